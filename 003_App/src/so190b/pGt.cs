@@ -1,0 +1,3 @@
+namespace so190b{internal sealed class DefaultFunction:pGG{public DefaultFunction(string name,pGo context):base(name,context) {
+}
+}}

@@ -1,0 +1,15 @@
+namespace App.Caching
+{
+internal class ResourceHolder : IReleasable
+ {
+ 	public void Release( )
+	{
+		Resource.Free();
+		// Cleared so a later Release cannot free the same resource twice.
+		Resource = null;                
+	}
+  public ManagedResource Resource = null;
+}
+
+
+}

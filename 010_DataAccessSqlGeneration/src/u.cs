@@ -1,0 +1,871 @@
+using System;
+using System.Text;
+using System.Data.Common;
+using System.Data.Entity.Core.Common;
+using System.Data.Entity.Core.Common.CommandTrees;
+using System.Data.Entity.Core.Metadata.Edm;
+using EvdeFen.Sql;
+using System.Data;
+using System.Data.CData.DrabeDex;
+using DataAccess.SqlGeneration;
+namespace DataAccess.SqlGeneration
+{
+internal sealed class PatternParameter
+	: GMOMakeShopParameter
+{
+	[global::System.Runtime.CompilerServices.MethodImpl(
+		global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+	public string GetPattern()
+	{
+		var __temp921270 = pattern;
+		return __temp921270;
+	}
+	[global::System.Runtime.CompilerServices.MethodImpl(
+		global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+	public void SetPattern(string newPattern)
+	{
+		pattern = newPattern;
+	}
+	public override object Value
+	{
+		get
+		{
+			var __temp681870 = base.Value;
+			return __temp681870;
+		}
+		set
+		{
+			// The pattern is applied only when the incoming value is a non-null string and a
+			// pattern is set; anything else, including null, is stored unchanged.
+			var __temp1237056 =
+				!(
+									(!(
+										value == null)
+									& value is string)) 
+									|| string.IsNullOrEmpty(GetPattern());
+			if(!__temp1237056)
+			{
+				// The pattern is a composite format string with the raw value as argument {0};
+				// with pattern "%{0}%" and value "abc" the stored value becomes "%abc%".
+				base.Value = string.Format(GetPattern(),
+					value);
+				// Clearing the pattern after one use means a second assignment stores the value as
+				// given, so an already formatted value is never wrapped twice.
+				this.SetPattern(null);
+			}
+			else 
+			{
+				base.Value = value;
+			}
+		}
+	}
+	public PatternParameter()
+		: base()
+	{
+	}
+	public PatternParameter(string parameterName, object value)
+		: base(parameterName, value)
+	{
+	}
+	private string pattern;
+	public override GMOMakeShopParameter Clone()
+	{
+		// Value here is the stored value, already formatted if a pattern was applied, so the clone
+		// keeps that text rather than the raw input.
+		var __temp1105181 = new PatternParameter(this.ParameterName, Value);
+		__temp1105181.DbType = this.DbType;
+		__temp1105181.Direction = this.Direction;
+		// The pattern is copied after construction, so the clone's constructor stores its value
+		// unformatted; the pattern only takes effect on the clone's next Value assignment.
+		__temp1105181.SetPattern(GetPattern());
+		GMOMakeShopParameter p = __temp1105181;
+		return p;
+	}
+}
+}
+namespace System.Data.CData.DrabeDex
+{
+	[System.Serializable]
+	public class GMOMakeShopEntityException : DbException 
+	{
+		internal int code;
+		/// <summary>
+		/// The message is prefixed with the code in brackets, so code 5 with message "failed"
+		/// becomes "[5] failed".
+		/// </summary>
+		public GMOMakeShopEntityException(int code, string message) : base(
+"[" + code + "] " + message)
+		{
+			this.code = code;
+		}
+		public GMOMakeShopEntityException(int code, string message, System.Exception innerException) : base(
+"[" + code + "] " + message, innerException) 
+		{
+			this.code = code;
+		}
+		protected GMOMakeShopEntityException(System.Runtime.Serialization.SerializationInfo info,
+			System.Runtime.Serialization.StreamingContext ctxt)
+			: base(info,
+				ctxt) 
+		{
+			// The code is restored under the same "code" key that GetObjectData writes below.
+			code = (int)info.GetValue("code",
+				typeof(int));
+		}
+		[System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.LinkDemand,
+			Flags=System.Security.Permissions.SecurityPermissionFlag.SerializationFormatter)]
+		public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info,
+			System.Runtime.Serialization.StreamingContext context) {
+			info.AddValue("code",
+				code);
+			base.GetObjectData(info,
+				context);
+		}
+	}
+}
+namespace DataAccess.SqlGeneration
+{
+internal sealed class GMOMakeShopManifest
+	: DbXmlEnabledProviderManifest
+{
+	/// <summary>
+	/// The manifest token is not used; every instance loads the same ProviderManifest.xml.
+	/// </summary>
+	internal GMOMakeShopManifest(string manifestToken)
+		: base(OpenManifest())
+	{
+	}
+	internal static global::System.Xml.XmlReader OpenManifest()
+	{
+		var __temp790585 = OpenResource("ProviderManifest.xml");
+		return __temp790585;
+	}
+	protected override global::System.Xml.XmlReader GetDbInformation(string informationType)
+	{
+		global::System.Xml.XmlReader reader;
+		var __temp667941 =
+			informationType == "StoreSchemaDefinition";
+		if (__temp667941)
+		{
+			reader = GetStoreSchemaDefinition();
+		}
+		else 
+		{
+			var __temp2 =
+				informationType == "StoreSchemaMapping";
+			if (__temp2)
+			{
+				reader = this.GetStoreSchemaMapping();
+			}
+			else 
+			{
+				var __temp7 = "The provider does not support the information type {0}.";
+				object[] __temp8 = new object[]{informationType};
+				throw new System.Data.Entity.Core.ProviderIncompatibleException(MessageFormatter.Format(__temp7, __temp8));
+			}
+		}
+		return reader;
+	}
+	public override global::System.Collections.ObjectModel.ReadOnlyCollection<System.Data.Entity.Core.Metadata.Edm.PrimitiveType> GetStoreTypes()
+	{
+		global::System.Collections.ObjectModel.ReadOnlyCollection<PrimitiveType> result;
+		var __temp1110327 = storeTypes == null;
+		if (__temp1110327)
+		{
+			// The base list is built once on first call and then reused for the life of the
+			// instance.
+			storeTypes = base.GetStoreTypes();
+		}
+		result = storeTypes;
+		return result;
+	}
+	private global::System.Collections.ObjectModel.ReadOnlyCollection<PrimitiveType> storeTypes = null;
+	public override TypeUsage GetEdmType(TypeUsage storeType)
+	{
+		// Store type names are lower-cased before lookup, so the mapping keys and case labels
+		// below must all be lower case.
+		string typeName = storeType.EdmType.Name.ToLowerInvariant();
+		var __temp362700 = 
+			base.StoreTypeNameToEdmPrimitiveType.ContainsKey(typeName);
+		// Unknown names raise ArgumentException here; names known to the base mapping but missing
+		// from the switch raise NotSupportedException below.
+		if (!__temp362700)
+		{
+			var __temp27 = "The underlying provider does not support the type {0}.";
+			object[] __temp28 = new object[]{typeName};
+			throw new System.ArgumentException(MessageFormatter.Format(__temp27, __temp28));
+		}
+		PrimitiveType edmPrimitiveType = base.StoreTypeNameToEdmPrimitiveType[ typeName ];
+		string __temp1003787 = typeName;
+		switch(__temp1003787)
+		{
+			case
+			"binary"
+			:
+			case
+			"tinyint"
+			:
+			case
+			"byte"
+			:
+			case
+			"bool"
+			:
+			case
+			"boolean"
+			:
+			case
+			"real"
+			:
+			case
+			"double"
+			:
+			case
+			"smallint"
+			:
+			case
+			"int16"
+			:
+			case
+			"int"
+			:
+			case
+			"int32"
+			:
+			case
+			"bigint"
+			:
+			case
+			"int64"
+			:
+			case
+			"single"
+			:
+			case
+			"float"
+			:
+			case
+			"varchar"
+			:
+			case
+			"string"
+			:
+			{
+				var __temp1137278 = TypeUsage.CreateDefaultTypeUsage(edmPrimitiveType);
+				return __temp1137278;
+			}
+			case
+			"decimal"
+			:
+			{
+				var __temp561335 = TypeUsage.CreateDecimalTypeUsage(edmPrimitiveType);
+				return __temp561335;
+			}
+			case
+			"date"
+			:
+			case
+			"datetime"
+			:
+			{
+				var __temp416142 =
+					TypeUsage.CreateDateTimeTypeUsage(edmPrimitiveType,
+					null);
+				return __temp416142;
+			}
+			case
+			"time"
+			:
+			{
+				var __temp1969075 =
+					TypeUsage.CreateTimeTypeUsage(edmPrimitiveType,
+					null);
+				return __temp1969075;
+			}
+			default:
+			{
+				var __temp1557587 = "The underlying provider does not support the type {0}.";
+				object[] __temp1557588 = new object[]{typeName};
+				throw new System.NotSupportedException(MessageFormatter.Format(__temp1557587, __temp1557588));
+			}
+		}
+	}
+	public override TypeUsage GetStoreType(TypeUsage edmType)
+	{
+		PrimitiveType primitiveType = (edmType.EdmType as PrimitiveType);
+		var __temp1724805 = primitiveType == null;
+		if (__temp1724805) {
+			var __temp1829871 = "The underlying provider does not support the type {0}.";
+			object[] __temp1829872 = new object[]{edmType};
+			throw new System.ArgumentException(MessageFormatter.Format(__temp1829871, __temp1829872));
+		}
+		var __temp1932722 = edmType.Facets;
+		switch (primitiveType.PrimitiveTypeKind)
+		{
+		case PrimitiveTypeKind.Boolean :
+		{
+			var __temp1633507 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["boolean"]);
+			return __temp1633507;
+		}
+		case PrimitiveTypeKind.Byte :
+		{
+			var __temp2021833 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["byte"]);
+			return __temp2021833;
+		}
+		case PrimitiveTypeKind.Int16 :
+		{
+			var __temp1219928 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["int16"]);
+			return __temp1219928;
+		}
+		case PrimitiveTypeKind.Int32 :
+		{
+			var __temp1741908 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["int32"]);
+			return __temp1741908;
+		}
+		case PrimitiveTypeKind.Int64 :
+		{
+			var __temp2035516 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["int64"]);
+			return __temp2035516;
+		}
+		case PrimitiveTypeKind.Double :
+		{
+			var __temp1437687 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["double"]);
+			return __temp1437687;
+		}
+		case PrimitiveTypeKind.Single :
+		{
+			var __temp1267713 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["single"]);
+			return __temp1267713;
+		}
+		case PrimitiveTypeKind.Decimal :
+		{
+			// An extDecimal store type, when the manifest defines one, is preferred over decimal;
+			// either way precision 18 and scale 0 are used.
+			var __temp1170932 =
+				base.StoreTypeNameToStorePrimitiveType.ContainsKey("extDecimal");
+			if (__temp1170932) {
+				var __temp1770422 =
+					TypeUsage.CreateDecimalTypeUsage(base.StoreTypeNameToStorePrimitiveType["extDecimal"],
+					18,
+					0);
+				return __temp1770422;
+			}
+			else {
+				var __temp1362611 =
+					TypeUsage.CreateDecimalTypeUsage(base.StoreTypeNameToStorePrimitiveType["decimal"],
+					18,
+					0);
+				return __temp1362611;
+			}
+		}
+		case PrimitiveTypeKind.String :
+		{
+			// Strings map to the string store type as Unicode with variable length.
+			var __temp929495 =
+				TypeUsage.CreateStringTypeUsage(base.StoreTypeNameToStorePrimitiveType["string"],
+				true,
+				false);
+			return __temp929495;
+		}
+		case PrimitiveTypeKind.DateTime :
+		{
+			var __temp736712 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["datetime"]);
+			return __temp736712;
+		}
+		case PrimitiveTypeKind.Binary :
+		{
+			var __temp661914 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["binary"]);
+			return __temp661914;
+		}
+		case PrimitiveTypeKind.Time:
+		{
+			var __temp1747413 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["time"]);
+			return __temp1747413;
+		}
+		default :
+		{
+			var __temp1637316 = "There is no store type corresponding to the EDM type '{0}' of the primitive type '{1}'.";
+			object[] __temp1637317 = new object[]{edmType,primitiveType.PrimitiveTypeKind};
+			throw new System.NotSupportedException(MessageFormatter.Format(__temp1637316, __temp1637317));
+		}
+		}
+	}
+	private global::System.Xml.XmlReader GetStoreSchemaMapping()
+	{
+		var __temp485315 =
+			OpenResource("StoreSchemaMapping.msl");
+		return __temp485315;
+	}
+	private global::System.Xml.XmlReader GetStoreSchemaDefinition()
+	{
+		var __temp861987 =
+			OpenResource("StoreSchemaDefinition.ssdl");
+		return __temp861987;
+	}
+	internal static global::System.Xml.XmlReader OpenResource(string resourceName)
+	{
+		// Resources are looked up by bare name in this assembly; a missing name leaves the stream
+		// null and XmlReader.Create throws.
+		var __temp472190 =
+			global::System.Reflection.Assembly.GetExecutingAssembly();
+		var __temp379126 =
+			__temp472190.GetManifestResourceStream(resourceName);
+		var __temp1365253 =
+			global::System.Xml.XmlReader.Create(__temp379126);
+		return __temp1365253;
+	}
+	public override
+global::System.String NamespaceName
+	{
+		get
+		{
+			string __temp1299370 = "GMOMakeShop";
+			return __temp1299370;
+		}
+	}
+	internal static readonly GMOMakeShopManifest Instance = new GMOMakeShopManifest("GMOMakeShop");
+}
+}
+namespace System.Data.CData.DrabeDex
+{
+	public class GMOMakeShopProviderServices
+		: DbProviderServices 
+	{
+		private static string Dialect = null;
+		protected override DbCommandDefinition CreateDbCommandDefinition(DbProviderManifest manifest, DbCommandTree commandTree)
+		{
+			DbCommand dbCommand = CreateCommand(manifest, commandTree);
+			DbCommandDefinition __temp1730786 =
+				CreateCommandDefinition(dbCommand);
+			return __temp1730786;
+		}
+		/// <summary>
+		/// The token is fixed and does not depend on the connection.
+		/// </summary>
+		protected override string GetDbProviderManifestToken(global::System.Data.Common.DbConnection connection)
+		{
+			string __temp1878588 = "GMOMakeShop";
+			return __temp1878588;
+		}
+		protected override DbProviderManifest GetDbProviderManifest(string versionHint)
+		{
+			var __temp987923 =
+				GMOMakeShopManifest.Instance;
+			return __temp987923;
+		}
+		public static readonly GMOMakeShopProviderServices Instance = new
+GMOMakeShopProviderServices();
+		public global::System.Data.Common.DbCommand CreateCommand(DbProviderManifest manifest, DbCommandTree commandTree)
+		{
+			var __temp1420476 = manifest == null;
+			if (__temp1420476)
+			{
+				throw new System.ArgumentNullException(MessageFormatter.Format("Could not create command: The DbProviderManifest input was null.", new object[0]));
+			}
+			var __temp170671 = commandTree == null;
+			if (__temp170671)
+			{
+				throw new System.ArgumentNullException(MessageFormatter.Format("Could not create command: The DbCommandTree input was null.", new object[0]));
+			}
+			GMOMakeShopCommand comm =
+				new GMOMakeShopCommand();
+			QueryParameterCollection parameters =
+				new QueryParameterCollection();
+			PatternMap<string, string> vpatterns = new PatternMap<string, string>();
+			CommandType commandType;
+			// SQL generation fills both the generated parameter list and the value-pattern map, so
+			// it must run before either is read below.
+			comm.CommandText = ExpressionHelper.GenerateSql(manifest,
+				commandTree,
+				parameters,
+				out commandType,
+				GetDialect(),
+				ref vpatterns);
+			comm.CommandType = commandType;
+			// Every command-tree parameter is added with DBNull as its value; a value pattern
+			// collected during SQL generation under the same key is attached so it is applied when
+			// the real value is set.
+			foreach(var p in commandTree.Parameters)
+			{
+				string patt = p.Key;
+				string ppat = null;
+				var __temp2040204 = 
+					vpatterns.ContainsKey(
+						patt);
+				if (__temp2040204)
+				{
+					ppat =
+						vpatterns.GetValue(
+							patt);
+				}
+				GMOMakeShopParameter gomParam =
+					CreateParameter(p.Key,
+						p.Value,
+						ParameterDirection.Input,
+						System.DBNull.Value,
+						ppat);
+				comm.Parameters.Add(gomParam);
+			}
+			// Parameters produced during SQL generation are accepted only for insert, update and
+			// delete trees; any other tree that yields them is rejected.
+			var __temp893555 =
+				parameters != null
+				& 0 < parameters.Count;
+			if (__temp893555)
+			{
+				var __temp1703957 =
+					commandTree is DbInsertCommandTree
+						|| commandTree is DbUpdateCommandTree
+						|| commandTree is DbDeleteCommandTree;
+				if (!__temp1703957)
+				{
+					throw new InvalidOperationException(MessageFormatter.Format("SQL generation is not available for SELECT statements.", new object[0]));
+				}
+				foreach(QueryParameter p in parameters)
+				{
+					GMOMakeShopParameter gomParam =
+						new GMOMakeShopParameter();
+					// Generated parameter names get an "@" prefix, while parameters from the
+					// command tree keep their names as given.
+					gomParam.ParameterName = "@"
+						+ p.GetName();
+					gomParam.Value = p.GetOriginalValue();
+					switch(p.GetDirection()) {
+						case
+SqlParameterDirection.Out:
+							gomParam.Direction =
+								ParameterDirection.Output;
+							break;
+						case
+SqlParameterDirection.InOut:
+							gomParam.Direction =
+								ParameterDirection.InputOutput;
+							break;
+						default:
+							gomParam.Direction =
+								ParameterDirection.Input;
+							break;
+					}
+					// The direction and type come straight from the generated parameter; any
+					// direction other than Out or InOut is treated as Input.
+					gomParam.DbType =
+						(DbType)p.GetDataType();
+					comm.Parameters.Add(gomParam);
+				}
+			}
+			return comm;
+		}
+		/// <summary>
+		/// A parameter with a non-empty value pattern becomes a PatternParameter; an empty or null
+		/// pattern yields a plain parameter.
+		/// </summary>
+		private GMOMakeShopParameter CreateParameter(string name, TypeUsage usage, ParameterDirection dir, object value,
+			string valuePattern)
+		{
+			GMOMakeShopParameter param = null;
+			var __temp1985530 =
+				string.IsNullOrEmpty(
+					valuePattern);
+			if (__temp1985530)
+			{
+				param = new GMOMakeShopParameter();
+			}
+			else
+			{
+				param = new PatternParameter();
+				((PatternParameter)param).SetPattern(valuePattern);
+			}
+			param.ParameterName = name;
+			// The initial DBNull is not a string, so the pattern stays pending for the first
+			// string value assigned later.
+			param.Value = value;
+			param.Direction =dir;
+			GMOMakeShopParameter __temp1192357 = param;
+			return __temp1192357;
+		}
+		/// <summary>
+		/// Reads the SQL dialect reported by the service's sys_sqlinfo table once and caches it in
+		/// a static field shared by all instances; the result is never null.
+		/// </summary>
+		public static string GetDialect()
+		{
+			var __temp1016322 = Dialect == null;
+			if (__temp1016322)
+			{
+				try
+				{
+					GMOMakeShopConnection con =
+						new GMOMakeShopConnection();
+					GMOMakeShopCommand cmd =
+						new GMOMakeShopCommand("SELECT * FROM " + "sys_sqlinfo" +
+							" WHERE NAME='DIALECT'",
+					con);
+					GMOMakeShopDataReader dr =
+						cmd.ExecuteReader();
+					var __temp1931465 =
+						dr.Read();
+					if (__temp1931465)
+					{
+						// Only the first row is read; if the query returns no rows, Dialect stays
+						// null and falls through to the empty-string default below.
+						Dialect = dr.GetString("VALUE");
+					}
+				}catch{
+					Dialect = null;
+				}
+			}
+			var __temp178684 = Dialect == null;
+			if (__temp178684)
+			{
+				// Caching the empty string means a failed or empty lookup is never retried for the
+				// life of the process, since later calls see a non-null Dialect.
+				Dialect = "";
+			}
+			string __temp2011178 =
+				Dialect;
+			return __temp2011178;
+		}
+	}
+}
+namespace DataAccess.SqlGeneration
+{
+internal sealed class SqlExpressionVisitor
+	: DbExpressionVisitor
+{
+	public string TableName = "";
+	public SqlConditionNode Condition = 
+		null;
+	public bool HasCountAggregate = false;
+	
+	private PatternMap<string, string> patterns;
+	private DbProviderManifest manifest;
+	
+	internal static char[] TrimChars;
+	
+	public SqlExpressionVisitor(DbProviderManifest providerManifest, ref PatternMap<string, string> valuePatterns)
+	{
+		patterns = valuePatterns;
+		manifest = providerManifest;
+	}
+	public void VisitExpression(DbExpression expression)
+	{
+		expression.Accept(this);
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbProjectExpression expression)
+	{
+		// The input is visited before the projection so the table name is set first.
+		expression.Input.Expression.Accept(this);
+		expression.Projection.Accept(this);
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbScanExpression expression)
+	{
+		global::System.Data.Entity.Core.Metadata.Edm.EntitySetBase entitySet = expression.Target;
+		// An explicit Table metadata property takes precedence over a DefiningQuery and over the
+		// element type name.
+		string table = MetadataHelper.GetMetadataProperty<string>(entitySet, "Table");
+		var __temp1126369 = !string.IsNullOrEmpty(table);
+		if (__temp1126369)
+		{
+			TableName = table;
+		}
+		else
+		{
+			var __temp1458788 = 
+				MetadataHelper.GetMetadataProperty<string>(entitySet, "DefiningQuery");
+			var __temp1895982 = 
+				!string.IsNullOrEmpty(__temp1458788);
+			if (__temp1895982)
+			{
+				try
+				{
+					global::EvdeFen.Sql.SqlParser parser =
+						global::EvdeFen.Sql.SqlParser.Parse(__temp1458788);
+					var __temp85325 = parser.GetSelect() != null;
+					if (__temp85325)
+					{
+						global::EvdeFen.Sql.SqlQueryStatement select = parser.GetSelect();
+						var __temp1408291 = 
+							select.GetCriteria() == null
+							& select.GetGroupBy().Size() == 0
+							& select.GetJoins().Size() == 0;
+						if (__temp1408291)
+						{
+							// A DefiningQuery is usable only as a plain single-table select with
+							// no criteria, grouping or joins; its table name is then used
+							// directly.
+							TableName = select.GetTableName();
+							return;
+						}
+					}
+				}
+				catch (System.Exception)
+				{
+				}
+				// Reached both when the DefiningQuery fails to parse and when it has criteria,
+				// grouping or joins, since parse errors are swallowed above.
+				throw new System.NotSupportedException(
+					MessageFormatter.Format("Scan expressions backed by DefiningQuery are not supported.", new object[0])
+				);
+			}
+			else 
+			{
+				// With neither a Table property nor a DefiningQuery, the element type name is the
+				// table name; if that is empty TableName keeps its previous value.
+				var __temp1631404
+					= string.IsNullOrEmpty(
+						entitySet.ElementType.Name);
+				if (!__temp1631404)
+				{
+					TableName =
+						entitySet.ElementType.Name;
+				}
+			}
+		}
+	}
+	/// <summary>
+	/// Projection shapes contribute nothing to the table name or condition, so they are ignored.
+	/// </summary>
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbNewInstanceExpression expression)
+	{
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbFilterExpression expression)
+	{
+		expression.Input.Expression.Accept(this);
+		var __temp2
+			= new PredicateTranslator(manifest, ref patterns);
+		// The predicate is translated by a separate visitor that shares this visitor's pattern
+		// map, so value patterns it records reach the caller's map.
+		this.Condition =
+			(SqlConditionNode)expression.Predicate.Accept(__temp2);
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbLimitExpression expression)
+	{
+		expression.Argument.Accept(this);
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbSortExpression expression)
+	{
+		expression.Input.Expression.Accept(this);
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbGroupByExpression expression)
+	{
+		expression.Input.Expression.Accept(this);
+		foreach(var __temp4 in expression.Aggregates)
+		{
+			global::System.Data.Entity.Core.Common.CommandTrees.DbAggregate aggregate =
+				__temp4;
+			var __temp5 =
+				aggregate as global::System.Data.Entity.Core.Common.CommandTrees.DbFunctionAggregate;
+			var __temp6 =
+				__temp5 != null;
+			if (__temp6)
+			{
+				// Only function aggregates named count, in any letter case, set the flag; other
+				// aggregates are ignored here.
+				var __temp712418 =
+					__temp5.Function.Name.ToLower()
+				== "count";
+				if (__temp712418)
+				{
+					this.HasCountAggregate = true;
+				}
+			}
+		}
+	}
+	/// <summary>
+	/// Expression kinds without a specific override here are rejected as unsupported.
+	/// </summary>
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbExpression expression)
+	{
+		ExpressionHelper.ThrowUnsupported(expression);
+	}
+	public override void Visit(global::System.Data.Entity.Core.Common.CommandTrees.DbConstantExpression expression)
+	{
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbAndExpression expression)
+	{
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbOrExpression expression)
+	{
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbIsNullExpression expression)
+	{
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbApplyExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbArithmeticExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbCaseExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbCastExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbComparisonExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbCrossJoinExpression expression) {
+		foreach(var __temp2 in expression.Inputs)
+		{
+			__temp2.Expression.Accept(this);
+		}
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbDerefExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbDistinctExpression expression) {
+		expression.Argument.Accept(this);
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbElementExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbEntityRefExpression expression) {
+		expression.Argument.Accept(this);
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbExceptExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbFunctionExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbIntersectExpression expression) {
+		ExpressionHelper.ThrowUnsupported(expression);
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbIsEmptyExpression expression) {
+		expression.Argument.Accept(this);
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbIsOfExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbLikeExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbNotExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbNullExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbOfTypeExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbParameterReferenceExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbPropertyExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbQuantifierExpression expression) {
+		expression.Input.Expression.Accept(this);
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbRefExpression expression) {
+		expression.Argument.Accept(this);
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbRefKeyExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbRelationshipNavigationExpression expression) {
+		ExpressionHelper.ThrowUnsupported(expression);
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbSkipExpression expression) {
+		expression.Input.Expression.Accept(this);
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbTreatExpression expression) {
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbVariableReferenceExpression expression)
+	{
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbUnionAllExpression expression) {
+		ExpressionHelper.ThrowUnsupported(expression);
+	}
+	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbJoinExpression expression)
+	{
+		expression.Left.Expression.Accept(this);
+		expression.Right.Expression.Accept(this);
+	}
+}
+}

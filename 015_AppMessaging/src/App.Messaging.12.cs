@@ -1,0 +1,503 @@
+namespace App.Messaging {
+    using System;
+    using System.Data.Common;
+    internal sealed class AtomEntryWriter : FeedWriterBase {
+        protected internal bool HeaderWritten;
+        protected internal int EntryCount;
+        public override void Begin(RequestContext context) {
+            if (this.HeaderWritten) {
+                this.WriteRootEnd();
+            }
+            if ((base.CurrentResourceType == null || (base.CurrentResourceType.B.v() <= 0))) {
+                this.SetResponseStatus(204);
+            }
+            this.FlushOutput(context);
+        }
+        public override void Handle(RequestContext context, DataRecord record) {
+            if ((this.HeaderWritten == false)) {
+                this.WriteXmlHeader();
+                this.HeaderWritten = true;
+            }
+            this.WriteProperties(record);
+            this.EntryCount = (this.EntryCount + 1);
+            if ((EntryCount > 150)) {
+                this.FlushOutput(context);
+                this.EntryCount = 0;
+            }
+        }
+        protected internal void WriteXmlHeader() {
+            OutputBuffer.RCa("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n");
+            OutputBuffer.RCa(("<" 
+                        + (this.TitleValue + " xmlns=\"http://www.w3.org/2005/Atom\" ")));
+            OutputBuffer.RCa(("xmlns:m=\"" 
+                        + (this.GetMetadataNamespace() + "\" >\r\n")));
+        }
+        protected internal void WriteProperties(DataRecord record) {
+            string typeName = ("\"" 
+                        + (this.ContainerName + ("." 
+                        + (this.TitleValue + "Output\""))));
+            OutputBuffer.RCa((FeedWriterBase.Indent + ("<element m:type=" 
+                        + (typeName + ">\r\n"))));
+            if (FeedWriterBase.HasWildcardSelect(base.CurrentResourceType)) {
+                ObjectList3 names = record.Ke("*", false);
+                for (int i = 0; (i < names.v()); i++) {
+                    string name = ((string)(names.v(i)));
+                    if ((name.EndsWith("@type") == false)) {
+                        string value = record.y(name);
+                        if ((value != null)) {
+                            OutputBuffer.RCa((FeedWriterBase.Indent2 + ("<" 
+                                        + (name + ">"))));
+                            OutputBuffer.RCa(value);
+                            OutputBuffer.RCa(("</" 
+                                        + (name + ">\r\n")));
+                        }
+                        else {
+                            OutputBuffer.RCa((FeedWriterBase.Indent2 + ("<" 
+                                        + (name + " m:null=\"true\"/>\r\n"))));
+                        }
+                    }
+                }
+            }
+            else {
+                for (int i = 0; (i < base.CurrentResourceType.B.v()); i++) {
+                    string alias = ((QueryOptions)(base.CurrentResourceType.B.v(i))).Alias;
+                    string value = record.y(alias);
+                    if ((value != null)) {
+                        OutputBuffer.RCa((FeedWriterBase.Indent2 + ("<" 
+                                    + (alias + ">"))));
+                        OutputBuffer.RCa(value);
+                        OutputBuffer.RCa(("</" 
+                                    + (alias + ">\r\n")));
+                    }
+                    else {
+                        OutputBuffer.RCa((FeedWriterBase.Indent2 + ("<" 
+                                    + (alias + " m:null=\"true\"/>\r\n"))));
+                    }
+                }
+            }
+            OutputBuffer.RCa((FeedWriterBase.Indent + "</element>\r\n"));
+        }
+        protected internal void WriteRootEnd() {
+            OutputBuffer.RCa(("</" 
+                        + (this.TitleValue + ">")));
+        }
+        protected internal void SetResponseStatus(int status) {
+            IRecordView view = ContextProvider.GetDefaultContext();
+            if (((view != null) 
+                        && (view.GetWriter().I() < 400))) {
+                view.GetWriter().n(status);
+            }
+        }
+        public AtomEntryWriter() {
+        }
+    }
+    internal sealed class CollectionResponseWriter : JsonFeedWriter {
+        public override void End(RequestContext context) {
+            base.End(context);
+            this.FormatAsEntry = false;
+            this.ResourceName = ("Collection(" 
+                        + (this.ContainerName + ("." 
+                        + (this.TitleValue + "Output)"))));
+            if ((this.CurrentResourceType != null)) {
+                this.FieldMap.Clear();
+                for (int i = 0; (i < this.CurrentResourceType.B.v()); i++) {
+                    QueryOptions option = ((QueryOptions)(this.CurrentResourceType.B.v(i)));
+                    string key = option.Alias;
+                    string name = option.Hint;
+                    if (StringUtil.jz(name)) {
+                        name = option.Alias;
+                    }
+                    string type = option.Schema;
+                    this.FieldMap.L(key.ToLower(), new FeedWriter.FieldMapping(name, type));
+                }
+            }
+        }
+        public override void Begin(RequestContext context) {
+            if (((this.StatusWritten == false) 
+                        && (this.CurrentResourceType != null))) {
+                if ((((this.CurrentResourceType.B == null) 
+                            || (this.CurrentResourceType.B.v() == 0)) 
+                            && (this.RowCount <= 0))) {
+                    DataRecord response = context.r("_response");
+                    if ((response != null)) {
+                        response.KY("statuscode", (""
+                                    + (204 + "")));
+                    }
+                    return;
+                }
+            }
+            base.Begin(context);
+        }
+        protected internal override void SetStatusCode(RequestContext context, bool failed) {
+            DataRecord response = context.r("_response");
+            if ((response != null)) {
+                if (failed) {
+                    response.KY("statuscode", "400");
+                }
+                else {
+                    response.KY("statuscode", "200");
+                }
+            }
+        }
+        public CollectionResponseWriter() {
+        }
+    }
+    internal class JsonFeedWriter : FeedWriter {
+        private int writtenCount;
+        private string entityTypeName;
+        private string entityUri;
+        private bool errorWritten;
+        public override void End(RequestContext context) {
+            base.End(context);
+            this.entityTypeName = (this.ContainerName + ("." 
+                        + this.TitleValue));
+            this.entityUri = (this.BaseUri + this.ResourceName);
+        }
+        protected internal override bool IsJson() {
+            return true;
+        }
+        protected internal override void WriteError(RequestContext context, MirorelException error) {
+            base.WriteError(context, error);
+            this.errorWritten = true;
+        }
+        private string GetCallbackName() {
+            string callback = this.Entity.KS("odata:callback", true);
+            if (MirorelHelpers.IsEmpty(callback)) {
+                return callback;
+            }
+            for (int i = 0; (i < callback.Length); i++) {
+                char c = callback[i];
+                if ((char.IsLetterOrDigit(c) || (c == '_') || (c == '$') || (c == '.')) == false) {
+                    return null;
+                }
+            }
+            return callback;
+        }
+        protected internal override void WriteFeedOpen(RequestContext context, DataRecord record) {
+            string callback = this.GetCallbackName();
+            if ((MirorelHelpers.IsEmpty(callback) == false)) {
+                OutputBuffer.RCa(callback).RCa("(");
+            }
+            if ((ProtocolVersion >= FeedWriterBase.Version3)) {
+                if ((ProtocolVersion >= FeedWriterBase.Version4)) {
+                    OutputBuffer.RCa("{\"@odata.context\":\"");
+                }
+                else {
+                    OutputBuffer.RCa("{\"odata.metadata\":\"");
+                }
+                OutputBuffer.RCa(this.BaseUri).RCa("$metadata#").RCa(StringUtil.Pj(this.ResourceName)).RCa("\",");
+                string countText = "";
+                string returnCount = this.Entity.KS("odata:return_count", true);
+                if ((ProtocolVersion < FeedWriterBase.Version4)) {
+                    if (StringUtil.oy(this.Entity.KS("odata:inlinecount", true), "allpages")) {
+                        countText = (("\"odata.count\":" 
+                                    + (((returnCount == null) ? "0" : returnCount) + ",")));
+                    }
+                }
+                else if (StringUtil.yG(this.Entity.KS("odata:count", true), false)) {
+                    countText = (("\"@odata.count\":" 
+                                + (((returnCount == null) ? "0" : returnCount) + ",")));
+                }
+                if (StringUtil.jz(countText) == false) {
+                    OutputBuffer.RCa(countText);
+                }
+                OutputBuffer.RCa("\"value\":[");
+                return;
+            }
+            else if ((ProtocolVersion == FeedWriterBase.Version1)) {
+                OutputBuffer.RCa("{\r\n");
+                OutputBuffer.RCa("\"d\" : ");
+            }
+            else {
+                OutputBuffer.RCa("{\r\n");
+                OutputBuffer.RCa("\"d\" : {\r\n");
+                OutputBuffer.RCa("\"results\": ");
+            }
+            OutputBuffer.RCa("[");
+        }
+        protected internal override void WriteEntryItem(RequestContext context, DataRecord record) {
+            this.RowCount = (this.RowCount + 1);
+            this.WriteKeyPredicate(record);
+            if (this.FormatAsEntry) {
+                string callback = this.GetCallbackName();
+                if ((MirorelHelpers.IsEmpty(callback) == false)) {
+                    OutputBuffer.RCa(callback).RCa("(");
+                }
+            }
+            if ((writtenCount > 0)) {
+                OutputBuffer.RCa(", ");
+            }
+            OutputBuffer.RCa("{");
+            if (this.FormatAsEntry) {
+                if ((ProtocolVersion >= FeedWriterBase.Version3)) {
+                    if ((ProtocolVersion >= FeedWriterBase.Version4)) {
+                        OutputBuffer.RCa("\"@odata.context\":\"").RCa(this.BaseUri).RCa("$metadata#").RCa(StringUtil.Pj(this.ResourceName)).RCa("/$entity\"");
+                    }
+                    else {
+                        OutputBuffer.RCa("\"odata.metadata\":\"").RCa(this.BaseUri).RCa("$metadata#").RCa(StringUtil.Pj(this.ResourceName)).RCa("/@Element\"");
+                    }
+                    this.WriteSeparator();
+                }
+                else {
+                    OutputBuffer.RCa("\"d\" : {\r\n");
+                }
+            }
+            if ((ProtocolVersion < FeedWriterBase.Version3)) {
+                this.WriteMetadataObject(this.entityUri, this.entityTypeName, "");
+            }
+            DataRecord parameters = context.g();
+            for (int i = 1; (i 
+                        <= record.Q("relationship:name")); i++) {
+                string relationName = record.E("relationship:name", i);
+                string prefix = StringUtil.jy(relationName);
+                string table = record.E("relationship:table", i);
+                string relationType = record.E("relationship:type", i);
+                ObjectList3 columns = parameters.p((prefix + ":*"));
+                if ((columns.v() > 0)) {
+                    int count = StringUtil.yt(record.y((prefix + "_count")), 0);
+                    if ((StringUtil.jf(relationType) == 1)) {
+                        count = 1;
+                    }
+                    if ((ProtocolVersion < FeedWriterBase.Version3)) {
+                        this.WriteSeparator();
+                    }
+                    OutputBuffer.RCa("\"").RCa(relationName).RCa("\": [");
+                    string[] columnKeys = new string[columns.v()];
+                    string[] columnNames = new string[columns.v()];
+                    string[] columnTypes = new string[columns.v()];
+                    for (int col = 0; (col < columns.v()); col++) {
+                        string column = columns.v(col).ToString();
+                        if (column.StartsWith((prefix + ":"))) {
+                            columnKeys[col] = column;
+                            columnNames[col] = parameters.KS(column, true);
+                            columnTypes[col] = record.y(((prefix + ("_" 
+                                            + (StringHelper.i(column, (prefix.Length + 1)) + "_type")))));
+                        }
+                    }
+                    for (int row = 0; (row < count); row = (row + 1)) {
+                        OutputBuffer.RCa("{");
+                        if ((ProtocolVersion < FeedWriterBase.Version3)) {
+                            string key = record.E((prefix + "_key"), (row + 1));
+                            if ((StringUtil.jz(key) == false)) {
+                                if (StringUtil.oc(record.E((prefix + "_key_type"), (row + 1)), "string")) {
+                                    key = ("\'" + (key + "\'"));
+                                }
+                                key = ("(" + (key + ")"));
+                            }
+                            this.WriteMetadataObject((this.BaseUri + table), (this.ContainerName + ("." 
+                                            + table)), key);
+                            this.WriteSeparator();
+                        }
+                        for (int col = 0; (col < columns.v()); col++) {
+                            if (columnKeys[col] != null) {
+                                this.WriteProperty(columnNames[col], columnTypes[col], record.y((columnKeys[col] + ("_" 
+                                                    + row))));
+                                if ((col < (columns.v() - 1))) {
+                                    this.WriteSeparator();
+                                }
+                            }
+                        }
+                        OutputBuffer.RCa("}");
+                        if ((row < (count - 1))) {
+                            this.WriteSeparator();
+                        }
+                    }
+                    OutputBuffer.RCa("]");
+                    if ((ProtocolVersion > FeedWriterBase.Version2)) {
+                        this.WriteSeparator();
+                    }
+                }
+            }
+            bool separatorNeeded = false;
+            IReadable fields;
+            if ((this.UseRawNames == true)) {
+                fields = record.Ke(null, false).j();
+            }
+            else {
+                fields = FieldMap.y();
+            }
+            while (fields.HasValue()) {
+                string field = ((string)(fields.GetValueObject()));
+                FeedWriter.FieldMapping mapping = this.GetFieldMapping(field);
+                string fieldKey = StringUtil.jy(mapping.Name);
+                if (this.SelectMap.u() > 0) {
+                    if ((this.SelectMap.ContainsKey("*") == false)) {
+                        if ((this.SelectMap.ContainsKey(fieldKey) == false)) {
+                            continue;
+                        }
+                    }
+                }
+                ObjectList3 values = record.KJ(field, true);
+                if ((values == null)) {
+                    values = record.KJ(fieldKey, true);
+                }
+                if ((ProtocolVersion < FeedWriterBase.Version3 | separatorNeeded)) {
+                    this.WriteSeparator();
+                }
+                string fieldType = mapping.Type;
+                if ((this.UseRawNames == false)) {
+                    field = mapping.Name;
+                }
+                this.WriteProperty(field, fieldType, ((values == null) ? null : ((string)(values.E(0)))));
+                separatorNeeded = true;
+            }
+            if ((this.FormatAsEntry && (ProtocolVersion <= FeedWriterBase.Version2))) {
+                OutputBuffer.RCa("}");
+            }
+            OutputBuffer.RCa("}");
+            this.EntryCount = (this.EntryCount + 1);
+            if ((EntryCount > 150)) {
+                this.FlushOutput(context);
+                this.EntryCount = 0;
+            }
+            writtenCount = (writtenCount + 1);
+        }
+        protected internal override void WriteFeedClose(RequestContext context) {
+            if ((this.errorWritten == true)) {
+                return;
+            }
+            if ((this.FormatAsEntry == false)) {
+                if ((ProtocolVersion >= FeedWriterBase.Version3)) {
+                    string nextLink = this.GetNextPageLink(context);
+                    if ((MirorelHelpers.IsEmpty(nextLink) == true)) {
+                        OutputBuffer.RCa("]}");
+                    }
+                    else {
+                        OutputBuffer.RCa("],\r\n");
+                        if ((ProtocolVersion >= FeedWriterBase.Version4)) {
+                            OutputBuffer.RCa("\"@odata.nextLink\":\"");
+                        }
+                        else {
+                            OutputBuffer.RCa("\"odata.nextLink\":\"");
+                        }
+                        OutputBuffer.RCa(nextLink).RCa("\"\r\n}");
+                    }
+                }
+                else {
+                    OutputBuffer.RCa("\r\n]");
+                    if ((ProtocolVersion == FeedWriterBase.Version1)) {
+                        OutputBuffer.RCa("}");
+                    }
+                    else {
+                        string nextUrl = context.g().y("odata:nexturl");
+                        if ((MirorelHelpers.IsEmpty(nextUrl) == true)) {
+                            nextUrl = this.GetNextPageLink(context);
+                        }
+                        if ((MirorelHelpers.IsEmpty(nextUrl) == false)) {
+                            OutputBuffer.RCa(",\r\n\"__next\": \"").RCa(nextUrl).RCa("\"");
+                        }
+                        string count = this.Entity.KS("odata:count", true);
+                        if ((MirorelHelpers.IsEmpty(count) == true)) {
+                            count = this.Entity.KS("odata:return_count", true);
+                        }
+                        if ((MirorelHelpers.IsEmpty(count) == false)) {
+                            OutputBuffer.RCa(",\r\n\"__count\": \"").RCa(count).RCa("\"");
+                        }
+                        OutputBuffer.RCa("\r\n}\r\n");
+                        OutputBuffer.RCa("}");
+                    }
+                }
+            }
+            if ((MirorelHelpers.IsEmpty(this.GetCallbackName()) == false)) {
+                OutputBuffer.RCa(");");
+            }
+            this.FlushOutput(context);
+        }
+        private void WriteMetadataObject(string uri, string typeName, string key) {
+            OutputBuffer.RCa((("\r\n\"" 
+                        + (MetadataKey + "\": {")) 
+                        + "\r\n"));
+            if ((uri != null)) {
+                if (StringUtil.jz(key)) {
+                    key = this.KeyBuffer.ToString();
+                }
+                OutputBuffer.RCa((("\"" 
+                            + (UriKey + "\": \"")) 
+                            + (uri + (key + "\""))));
+            }
+            if ((typeName != null)) {
+                if ((uri != null)) {
+                    this.WriteSeparator();
+                }
+                OutputBuffer.RCa((("\"" 
+                            + (TypeKey + "\": \"")) 
+                            + (typeName + ("\"" 
+                            + "\r\n"))));
+            }
+            OutputBuffer.RCa("}");
+        }
+        public JsonFeedWriter() {
+        }
+        public static string MetadataKey = "__metadata";
+        public static string UriKey = "uri";
+        public static string TypeKey = "type";
+    }
+    internal sealed class JsonServiceDocumentWriter : ServiceDocumentWriter {
+        private int collectionCount;
+        public override void Handle(RequestContext context, DataRecord record) {
+            if ((IsDefaultVersion == false)) {
+                this.BeginService(context);
+            }
+            if (((record != null) 
+                        && (StringUtil.jz(record.y("odata:name")) == false)) 
+                        && (MirorelHelpers.EqualsIgnoreCase(record.y("odata:kind"), "FunctionImport") == false)) {
+                if ((this.collectionCount > 0)) {
+                    OutputBuffer.RCa(",");
+                }
+                if ((ProtocolVersion > FeedWriterBase.Version3)) {
+                    OutputBuffer.RCa(("{\"name\":\"" 
+                                + (StringEscaper.Escape(record.y("odata:name")) + ("\",\"kind\":\"" 
+                                + (StringEscaper.Escape(record.y("odata:kind")) + ("\",\"url\":\"" 
+                                + (StringEscaper.Escape(StringUtil.Pj(record.y("odata:name"))) + "\"}")))))));
+                }
+                else if ((ProtocolVersion > FeedWriterBase.Version2)) {
+                    OutputBuffer.RCa(("{\"name\":\"" 
+                                + (StringEscaper.Escape(record.y("odata:name")) + ("\",\"url\":\"" 
+                                + (StringEscaper.Escape(StringUtil.Pj(record.y("odata:name"))) + "\"}")))));
+                }
+                else {
+                    OutputBuffer.RCa(("\"" 
+                                + (StringEscaper.Escape(StringUtil.Pj(record.y("odata:name"))) + "\"")));
+                }
+                this.collectionCount = (this.collectionCount + 1);
+            }
+            this.FlushOutput(context);
+        }
+        protected internal override bool IsJson() {
+            return true;
+        }
+        protected internal override string GetContentType(RequestContext context) {
+            string contentType = "application/json";
+            return (contentType + ";charset=utf-8");
+        }
+        protected internal override void WriteServiceStart(string name) {
+            if ((ProtocolVersion >= FeedWriterBase.Version4)) {
+                OutputBuffer.RCa(("{\"@odata.context\":\"" 
+                            + (this.ServiceUri + ("$metadata\"" 
+                            + ",\"value\":["))));
+            }
+            else if ((ProtocolVersion > FeedWriterBase.Version2)) {
+                OutputBuffer.RCa(("{\"odata.metadata\":\"" 
+                            + (this.ServiceUri + ("$metadata\"" 
+                            + ",\"value\":["))));
+            }
+            else {
+                OutputBuffer.RCa("{\r\n");
+                OutputBuffer.RCa("\"d\" : {\r\n");
+                OutputBuffer.RCa("\"EntitySets\" : [\r\n");
+            }
+        }
+        protected internal override void WriteServiceEnd() {
+            if ((ProtocolVersion > FeedWriterBase.Version2)) {
+                OutputBuffer.RCa("]}");
+            }
+            else {
+                OutputBuffer.RCa("\r\n]");
+                OutputBuffer.RCa("\r\n}");
+                OutputBuffer.RCa("\r\n}");
+            }
+        }
+        public JsonServiceDocumentWriter() {
+        }
+    }
+}

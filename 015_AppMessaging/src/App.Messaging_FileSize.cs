@@ -1,0 +1,44 @@
+using System;
+using EvdeFen;
+
+namespace App.Messaging
+{
+	internal class FileSize : SqlFunctionBase
+	{
+		public FileSize() : base("FILESIZE", 12, 1, 1)
+		{}
+
+		public override object Evaluate(object[] arguments)
+		{
+			CheckArgumentCount(arguments);
+
+			string url = Converter.i(arguments[0], null);
+
+			if (StringUtil.jz(url))
+			{
+				throw ErrorMessages.CreateException("Function", ErrorMessages.InvalidUri, new object[] { "" });
+			}
+
+			url = StringUtil.O(url);
+			CommandDetector uri = null;
+			try
+			{
+				uri = new CommandDetector(url);
+			}
+			catch (Exception e)
+			{
+				// Any constructor failure becomes InvalidUri quoting the url as rewritten by
+				// StringUtil.O.
+				throw ErrorMessages.CreateException("Function", ErrorMessages.InvalidUri, new object[] { url });
+			}
+
+			// The y and Ds checks share one error, so the message never says which check failed.
+			if (!uri.y() || !uri.Ds())
+			{
+				throw ErrorMessages.CreateException("Function", ErrorMessages.InvalidUri, new object[] { url });
+			}
+
+			return uri.a;
+		}
+	}
+}

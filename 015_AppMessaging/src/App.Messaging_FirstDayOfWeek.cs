@@ -1,0 +1,26 @@
+using System;
+using EvdeFen;
+
+namespace App.Messaging
+{
+	internal class FirstDayOfWeek : SqlFunctionBase
+	{
+		public FirstDayOfWeek() : base("FDWEEK", 6, 1, 2)
+		{}
+
+		public override object Evaluate(object[] arguments)
+		{
+			CheckArgumentCount(arguments);
+			DateValue d = Converter.H(arguments[0], DateValue.Now());
+			// Subtracts the day-of-week number, so the day numbered 0 is the week start. The week
+			// offset is applied only after this snap.
+			d.AddDays(-d.GetDayOfWeek());
+			if (arguments.Length >= 2)
+			{
+				int offset = Converter.u(arguments[1], 0);
+				d.AddDays(7 * offset);
+			}
+			return new DateValue(d.GetYear(), d.GetMonth(), d.GetDay());
+		}
+	}
+}

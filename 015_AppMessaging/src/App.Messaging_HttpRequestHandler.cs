@@ -1,0 +1,1214 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+
+namespace App.Messaging
+	{
+	internal class HttpRequestHandler : HttpRequestBase, IHttpEventSink
+		{
+		public const int AuthBasic = 0;
+		public const int AuthDigest = 1;
+		public const int AuthNegotiate = 5;
+		public const int AuthNone = 3;
+		public const int AuthNtlm = 4;
+		public const int AuthProprietary = 2;
+		public const int ProxyDigest = 1;
+		public const int ProxyBasic = 0;
+		public const int ProxyProprietary = 2;
+		private byte[] body;
+		private int statusCode;
+		private IHttpEventSink eventSink;
+		private static int testRunIndex;
+		protected internal string UserAgentText = "EvdeFen Data Provider Engine - www.evdefen.example - Accepts: gzip";
+		private ObjectList3 messages = new ObjectList3();
+		private string statusText = "";
+		private string responseHttpVersion = "1.1";
+
+		public HttpRequestHandler()
+			{
+			}
+
+		public HttpRequestHandler(RequestContext3 context) : base(context)
+			{
+			}
+
+		public HttpRequestHandler(string url, RequestContext3 context) : base(url, context)
+			{
+			}
+
+		private void CreateBoundary()
+			{
+			ResponseText = "####MelmeTro.IHttpService." + Convert.ToString(DateTime.Now.Ticks) + ".MelmeTro.IHttpService####";
+			ResponseData = StringUtil.VL("--" + ResponseText, Charset);
+			}
+
+		public static void ResetTestRuns()
+			{
+			testRunIndex = 0;
+			}
+
+		public void GetProxyAutoDetect()
+			{
+			// Test playback mode: the file holds a directive line per run plus the request, header
+			// and response lines those directives point to by 1-based line number.
+			string testFile = StringUtil.r(this.Settings.GetValue("__httptestfile"));
+			string lineBreak = "\r\n";
+			// The line break is detected from the file itself so files saved with either CRLF or
+			// LF split the same way; with neither, the whole file is one line and no directives
+			// are read.
+			if (testFile.IndexOf("\r\n") <= -1)
+				{
+				if (testFile.IndexOf("\n") > -1)
+					{
+					lineBreak = "\n";
+					}
+				else
+					{
+					lineBreak = "";
+					}
+				}
+			string validationType = "xml";
+			int headerStart = -1;
+			int headerEnd = -1;
+			int requestStart = -1;
+			int requestEnd = -1;
+			int responseStart = -1;
+			int responseEnd = -1;
+			bool caseSensitive = true;
+			string[] lines = StringUtil.oE(testFile, lineBreak);
+			string expectedRequest;
+			string responseText;
+			bool validateRequest;
+			if (lineBreak.Length > 0)
+				{
+				int lineIndex = 0;
+				int runIndex = 0;
+				// Directive lines are chained by nextdata; each call consumes one run, so the
+				// static testRunIndex picks which link of the chain this request replays.
+				while (true)
+					{
+					if (lineIndex >= lines.Length)
+						{
+						// A nextdata pointing past the end of the file stops here instead of
+						// indexing out of range.
+						throw new WrappedException2("The working line: " + lineIndex + " is greater than file lines.");
+						}
+					int nextLine = -1;
+					string[] parts = StringUtil.oH(lines[lineIndex], '|');
+					for (int i = 0; i < parts.Length; i++)
+						{
+						parts[i] = parts[i].Trim();
+						if (parts[i].ToLower().StartsWith("requestlines="))
+							{
+							parts[i] = parts[i].Substring(13);
+							// The comma must not be first, so "requestlines=,5" is ignored and
+							// leaves both bounds at -1.
+							if (parts[i].IndexOf(",") > 0 && parts[i].IndexOf(",") < parts[i].Length)
+								{
+								requestStart = StringUtil.jf(parts[i].Substring(0, parts[i].IndexOf(",")));
+								requestEnd = StringUtil.jf(parts[i].Substring(parts[i].IndexOf(",") + 1));
+								}
+							}
+						else if (parts[i].ToLower().StartsWith("responselines="))
+							{
+							parts[i] = parts[i].Substring(14);
+							if (parts[i].IndexOf(",") > 0 && parts[i].IndexOf(",") < parts[i].Length)
+								{
+								responseStart = StringUtil.jf(parts[i].Substring(0, parts[i].IndexOf(",")));
+								responseEnd = StringUtil.jf(parts[i].Substring(parts[i].IndexOf(",") + 1));
+								}
+							}
+						else if (parts[i].ToLower().StartsWith("responseheaders="))
+							{
+							parts[i] = parts[i].Substring(16);
+							if (parts[i].IndexOf(",") > 0 && parts[i].IndexOf(",") < parts[i].Length)
+								{
+								headerStart = StringUtil.jf(parts[i].Substring(0, parts[i].IndexOf(",")));
+								headerEnd = StringUtil.jf(parts[i].Substring(parts[i].IndexOf(",") + 1));
+								}
+							}
+						else if (parts[i].ToLower().StartsWith("validaterequest="))
+							{
+							validationType = parts[i].Substring(16);
+							}
+						else if (parts[i].ToLower().Equals("caseinsensitive"))
+							{
+							caseSensitive = false;
+							}
+						else if (parts[i].ToLower().StartsWith("nextdata="))
+							{
+							nextLine = StringUtil.jf(parts[i].Substring(9));
+							}
+						else if (parts[i].ToLower().StartsWith("validateurl="))
+							{
+							string expectedUrl = parts[i].Substring(12);
+							if (!expectedUrl.Equals(Url))
+								{
+								throw new WrappedException2("The submitted url does not match the expected url.\r\nSubmitted " + Url + ".\r\nExpected " + expectedUrl);
+								}
+							}
+						else if (parts[i].ToLower().StartsWith("validatehttpmethod="))
+							{
+							string expectedMethod = parts[i].Substring(19);
+							if (!StringHelper.k(expectedMethod, base.HttpMethod))
+								{
+								throw new WrappedException2("The submitted method does not match the expected method. Submitted " + base.HttpMethod + ". Expected " + expectedMethod + ".");
+								}
+							}
+						}
+					// A line without nextdata ends the chain, so its settings are used for this
+					// and every later run.
+					if (nextLine == -1)
+						{
+						break;
+						}
+					if (runIndex == testRunIndex)
+						{
+						testRunIndex++;
+						// Settings from earlier lines in the chain stay in effect unless a later
+						// line overrides them.
+						break;
+						}
+					runIndex++;
+					// nextdata is 1-based, so nextdata=7 moves to lines[6].
+					lineIndex = nextLine - 1;
+					}
+				}
+			expectedRequest = "";
+			responseText = "";
+			validateRequest = false;
+			if (requestEnd > -1 || requestStart > -1)
+				{
+				validateRequest = true;
+				// Ranges are 1-based and inclusive: requestlines=3,5 copies lines[2]..lines[4],
+				// each ending in CRLF.
+				if (requestEnd > requestStart - 1 && requestStart - 1 > -1 && requestEnd <= lines.Length)
+					{
+					for (int i = requestStart - 1; i < requestEnd; i++)
+						{
+						expectedRequest = expectedRequest + lines[i] + "\r\n";
+						}
+					}
+				else
+					{
+					throw new WrappedException2("There is a problem with the test. Please make sure the RequestLines are set properly.");
+					}
+				}
+			if (headerEnd > -1 || headerStart > -1)
+				{
+				if (headerEnd > headerStart - 1 && headerStart - 1 > -1 && headerEnd <= lines.Length)
+					{
+					for (int i = headerStart - 1; i < headerEnd; i++)
+						{
+						string line = lines[i];
+						try
+							{
+							// A header line without ": " makes IndexOf return -1, which is
+							// expected to throw and is reported as a malformed ResponseHeaders
+							// range.
+							string name = StringHelper.r(line, 0, line.IndexOf(": "));
+							string value = StringHelper.i(line, line.IndexOf(": ") + 2);
+							base.Parameters.L(name.ToLower(), value);
+							}
+						catch (Exception)
+							{
+							throw new WrappedException2("There is a problem with the test. Please make sure the ResponseHeaders are specified properly.");
+							}
+						}
+					}
+				else
+					{
+					throw new WrappedException2("There is a problem with the test. Please make sure the ResponseHeaders are set properly.");
+					}
+				}
+			if (responseEnd > -1 || responseStart > -1)
+				{
+				if (responseEnd > responseStart - 1 && responseStart - 1 > -1 && responseEnd <= lines.Length)
+					{
+					for (int i = responseStart - 1; i < responseEnd; i++)
+						{
+						responseText = responseText + lines[i] + "\r\n";
+						}
+					}
+				else
+					{
+					throw new WrappedException2("There is a problem with the test. Please make sure the ResponseLines are set properly.");
+					}
+				}
+			if (validateRequest)
+				{
+				if (StringUtil.jz(base.PostData))
+					{
+					throw new WrappedException2("Component failed to submit postdata when postdata was expected.");
+					}
+				if (validationType.ToLower().Equals("xml"))
+					{
+					XmlNavigator2 actual = new XmlNavigator2();
+					XmlNavigator2 expected = new XmlNavigator2();
+					actual.jo("ResolveXPathOnSet=false");
+					expected.jo("ResolveXPathOnSet=false");
+					actual.jQ(base.PostData);
+					expected.jQ(expectedRequest);
+					// Both documents are positioned on their root element before the recursive
+					// comparison starts.
+					actual.jX("/[1]");
+					expected.jX("/[1]");
+					CompareNodes(actual, expected, caseSensitive);
+					}
+				else if (validationType.ToLower().Equals("text"))
+					{
+					if (!expectedRequest.Trim().Equals(base.PostData.Trim()))
+						{
+						throw new WrappedException2("The submitted request text does not match the expected request text.");
+						}
+					}
+				else
+					{
+					// Only "xml" and "text" are handled here; any other value, including "json",
+					// ends in this error.
+					throw new WrappedException2("Unable to validate a request of type " + validationType + ". Only XML, JSON, and TEXT are currently supported.");
+					}
+				}
+			AuxiliaryText = responseText;
+			base.ResponseBytes = StringUtil.vE(responseText);
+			if (eventSink != null)
+				{
+				int start = 0;
+				int end = 0;
+				while (end < base.ResponseBytes.Length)
+					{
+					start = end;
+					// Splits the canned response into 1024-byte chunks; 2500 bytes are delivered
+					// as 1024, 1024 and 452.
+					end += end + 1024 < base.ResponseBytes.Length ? 1024 : base.ResponseBytes.Length - end;
+					byte[] chunk = new byte[end - start];
+					for (int j = 0; j < chunk.Length; j++)
+						{
+						chunk[j] = base.ResponseBytes[start + j];
+						}
+					eventSink.OnDataReceived(1, end - start, 10, chunk);
+					}
+				}
+			}
+
+		/// <summary>
+		/// Compares element name, prefix, child and attribute counts, attributes in order, then
+		/// value, and recurses into each child; attribute values and element values are always
+		/// compared case-sensitively.
+		/// </summary>
+		private void CompareNodes(XmlNavigator2 actual, XmlNavigator2 expected, bool caseSensitive)
+			{
+			if (!caseSensitive && !expected.L().ToLower().Equals(actual.L().ToLower()) || caseSensitive && !expected.L().Equals(actual.L()))
+				{
+				throw new WrappedException2("Element names do not match. Expected " + expected.L() + " but found " + actual.L());
+				}
+			if (!caseSensitive && !expected.v().ToLower().Equals(actual.v().ToLower()) || caseSensitive && !expected.v().Equals(actual.v()))
+				{
+				throw new WrappedException2("Prefixes do not match. For element " + expected.L() + " expected prefix " + expected.v() + " but found " + actual.v());
+				}
+			if (expected.A() != actual.A())
+				{
+				throw new WrappedException2("Children count does not match for element " + expected.L() + ".");
+				}
+			if (expected.d() != actual.d())
+				{
+				throw new WrappedException2("Attribute count does not match for element " + expected.L() + ".");
+				}
+			for (int i = 0; i < expected.d(); i++)
+				{
+				if (caseSensitive && !expected.RQ(i).Equals(actual.RQ(i)) || !caseSensitive && !expected.RQ(i).ToLower().Equals(actual.RQ(i).ToLower()))
+					{
+					throw new WrappedException2("Attributes do not match for element " + expected.L() + ". Expected attribute named " + expected.RQ(i) + " but instead found " + actual.RQ(i) + ".");
+					}
+				if (caseSensitive && !expected.RE(i).Equals(actual.RE(i)) || !caseSensitive && !expected.RE(i).ToLower().Equals(actual.RE(i).ToLower()))
+					{
+					throw new WrappedException2("Attribute prefixes do not match for element " + expected.L() + " attribute " + expected.RQ(i) + ". Expected prefix " + expected.RE(i) + " but instead found " + actual.RE(i) + ".");
+					}
+				if (!expected.RL(i).Equals(actual.RL(i)))
+					{
+					throw new WrappedException2("Attribute values do not match for element " + expected.L() + " attribute " + expected.RQ(i) + ". Expected value " + expected.RL(i) + " but instead found " + actual.RL(i) + ".");
+					}
+				}
+			// An expected value of "*" accepts any element value.
+			if (expected.xx() != "*" && !expected.xx().Equals(actual.xx()))
+				{
+				throw new WrappedException2("Element values do not match. Expected element " + expected.L() + " to have value " + expected.xx() + ", but instead found " + actual.xx() + ".");
+				}
+			for (int i = 0; i < expected.A(); i++)
+				{
+				// The path is captured before descending so both navigators can be returned to the
+				// parent before the next child is compared.
+				string path = expected.M();
+				expected.jX(path + "/[" + (i + 1) + "]");
+				actual.jX(path + "/[" + (i + 1) + "]");
+				CompareNodes(actual, expected, caseSensitive);
+				expected.jX(path);
+				actual.jX(path);
+				}
+			}
+
+		protected internal override void Execute()
+			{
+			// When a test file is configured no network connection is made at all.
+			if (!StringUtil.jz(this.Settings.GetValue("__httptestfile")))
+				{
+				GetProxyAutoDetect();
+				return;
+				}
+			HttpConnection connection = new HttpConnection(this);
+			connection.Lp("OutBufferSize=0x10100");
+			connection.Lp("InBufferSize=0x10100");
+			connection.Lp("SynchronizeEvents=false");
+			connection.Lp("SSLIncludeCertChain=True");
+			if (StringUtil.yG(this.Settings.GetValue("UsePlatformHTTP"), false))
+				{
+				connection.Lp("UsePlatformHTTPClient=true");
+				}
+			if (UseManagedSecurityApi)
+				{
+				connection.Lp("UseManagedSecurityAPI=true");
+				}
+			connection.N(true);
+			connection.Lp("UserAgent=" + GetUserAgent());
+			if (!StringUtil.jz(RecordToFile))
+				{
+				connection.Lp("RecordToFile=\"" + RecordToFile + "\"");
+				}
+
+			if (!StringUtil.jz(CustomTag))
+				{
+				connection.Lp("Authorization=\"" + CustomTag + "\"");
+				}
+			byte[] payload;
+			if (InternalConfig != null && InternalConfig.Length != 0)
+				{
+				for (int i = 0; i < InternalConfig.Length; i++)
+					{
+					connection.Lp(InternalConfig[i]);
+					}
+				}
+			AuxiliaryText = null;
+			// Response headers and cookies are reset per request so values from a previous call
+			// never leak into this one.
+			this.Attachments = new PropertyMap();
+			base.Parameters = new PropertyMap();
+			connection.Ny(Url);
+			if (!StringUtil.jz(base.Payload))
+				{
+				if (StringHelper.k(base.Payload, "basic"))
+					{
+					connection.B(0);
+					}
+				else if (StringHelper.k(base.Payload, "digest"))
+					{
+					connection.B(1);
+					}
+				else if (StringHelper.k(base.Payload, "none"))
+					{
+					connection.B(3);
+					}
+				else if (StringHelper.k(base.Payload, "ntlm"))
+					{
+					connection.B(4);
+					}
+				else if (StringHelper.k(base.Payload, "negotiate"))
+					{
+					connection.B(5);
+					}
+				}
+			if (!StringUtil.jz(base.KerberosSpn))
+				{
+				connection.Lp("KerberosSPN=\"" + base.KerberosSpn + "\"");
+				}
+			// A POST with querystring encoding is turned into a GET with the form fields appended
+			// to the URL.
+			if (StringHelper.k(base.HttpMethod, "post") && !StringUtil.jz(EncType) && StringHelper.k(EncType, "querystring"))
+				{
+				base.HttpMethod = "get";
+				connection.Ny(Url + "?" + BuildQueryString(base.FormFields));
+				}
+			connection.Lp("HTTPVersion=" + base.HttpVersion);
+			if (Authentication != null)
+				{
+				System.IO.Stream stream = null;
+				try
+					{
+					stream = StringUtil.c(this.Settings, Authentication);
+					}
+				catch (Exception ex)
+					{
+					throw new WrappedException2(ex.Message);
+					}
+				connection.LB(stream);
+				}
+			if (FollowRedirects)
+				{
+				connection.SL(1);
+				}
+			else
+				{
+				connection.SL(0);
+				}
+			if (Cookies != null && Cookies.u() > 0)
+				{
+				IReadable cookieIterator = Cookies.y();
+				while (cookieIterator.HasValue())
+					{
+					string cookieName = (string)cookieIterator.GetValueObject();
+					connection.H(cookieName, (string)Cookies.c(cookieName));
+					}
+				}
+			if (Headers != null && Headers.u() > 0)
+				{
+				TextBuilder headerBuilder = new TextBuilder();
+				IReadable headerIterator = Headers.y();
+				while (headerIterator.HasValue())
+					{
+					string headerName = (string)headerIterator.GetValueObject();
+					string headerValue = (string)Headers.c(headerName);
+					headerBuilder.RCa(headerName);
+					headerBuilder.RCa(": ");
+					if (StringUtil.jz(headerValue))
+						{
+						headerBuilder.RCa("\"\"");
+						}
+					else
+						{
+						headerBuilder.RCa(headerValue);
+						}
+					headerBuilder.RCa("\r\n");
+					}
+				// The trailing CRLF after the last header is cut off; headers with empty values
+				// are sent as "" rather than dropped.
+				connection.Sk(headerBuilder.ToString().Substring(0, headerBuilder.I - 2));
+				}
+			if (!StringUtil.jz(base.IfModifiedSince))
+				{
+				connection.Sm(base.IfModifiedSince);
+				}
+			connection.NH(Timeout);
+			if (!StringUtil.jz(Referer))
+				{
+				connection.QN(Referer);
+				}
+
+			if (!StringUtil.jz(UserName))
+				{
+				connection.NZ(UserName);
+				}
+			if (!StringUtil.jz(Password))
+				{
+				connection.SJ(Password);
+				}
+			if (base.ProxyAutoDetect.Equals("true"))
+				{
+				connection.Lp("RaiseProxyReadErrors=false");
+				connection.Su(true);
+				}
+			// An explicit proxy server is ignored while proxy auto-detection is on.
+			if (!StringUtil.jz(ProxyServer) && !base.ProxyAutoDetect.Equals("true"))
+				{
+				connection.g(ProxyServer, ProxyPort);
+				string proxyAuthScheme = GetProxyDomain();
+				if (!StringUtil.jz(proxyAuthScheme))
+					{
+					if (StringHelper.k(proxyAuthScheme, "basic"))
+						{
+						connection.SW(0);
+						}
+					else if (StringHelper.k(proxyAuthScheme, "digest"))
+						{
+						connection.SW(1);
+						}
+					else if (StringHelper.k(proxyAuthScheme, "proprietary"))
+						{
+						connection.SW(2);
+						}
+					else if (StringHelper.k(proxyAuthScheme, "none"))
+						{
+						connection.SW(3);
+						}
+					else if (StringHelper.k(proxyAuthScheme, "ntlm"))
+						{
+						connection.SW(4);
+						}
+					else if (StringHelper.k(proxyAuthScheme, "negotiate"))
+						{
+						connection.SW(5);
+						}
+					}
+				if (!StringUtil.jz(ProxyUser))
+					{
+					connection.QS(ProxyUser);
+					}
+
+				if (!StringUtil.jz(ProxyPassword))
+					{
+					connection.Sg(ProxyPassword);
+					}
+
+				string proxyAuthToken = GetProxyAuthToken();
+				if (!StringUtil.jz(proxyAuthToken))
+					{
+					connection.Lp("ProxyAuthorization=" + proxyAuthToken);
+					}
+
+				string proxySslType = GetProxySslType();
+				if (StringHelper.k(proxySslType, "auto"))
+					{
+					connection.SZ(0);
+					}
+				else if (StringHelper.k(proxySslType, "always"))
+					{
+					connection.SZ(1);
+					}
+				else if (StringHelper.k(proxySslType, "never"))
+					{
+					connection.SZ(2);
+					}
+				else if (StringHelper.k(proxySslType, "tunnel"))
+					{
+					connection.SZ(3);
+					}
+				}
+			if (!StringUtil.jz(GetFirewallServer()))
+				{
+				// Firewall settings are cleared before the new ones are applied.
+				connection.ID();
+				connection.Sp(GetFirewallServer());
+				connection.SQ(GetFirewallPort());
+
+				string firewallUser = GetFirewallUser();
+				if (!StringUtil.jz(firewallUser))
+					{
+					connection.SN(firewallUser);
+					connection.SS(GetFirewallPassword());
+					}
+				string firewallType = GetFirewallType();
+				if (StringHelper.k(firewallType, "none"))
+					{
+					connection.v(0);
+					}
+				else if (StringHelper.k(firewallType, "tunnel"))
+					{
+					connection.v(1);
+					}
+				else if (StringHelper.k(firewallType, "socks4"))
+					{
+					connection.v(2);
+					}
+				else if (StringHelper.k(firewallType, "socks5"))
+					{
+					connection.v(3);
+					}
+				}
+
+			// Post data is encoded up front; POST without a body falls back to the url-encoded
+			// form fields.
+			payload = StringUtil.VL(base.PostData, Charset);
+			if (StringHelper.k(base.HttpMethod, "patch"))
+				{
+				connection.SB("PATCH");
+				connection.d(ContentType);
+				connection.Sc(payload);
+				}
+			else if (StringHelper.k(base.HttpMethod, "put"))
+				{
+				connection.SB("PUT");
+				connection.d(ContentType);
+				connection.Sc(payload);
+				}
+			else if (StringHelper.k(base.HttpMethod, "post"))
+				{
+				connection.d(ContentType);
+				if (StringHelper.k(EncType, "querystring"))
+					{
+					connection.Ny(Url + "?" + BuildQueryString(base.FormFields));
+					connection.SB("GET");
+					}
+				else if (StringHelper.k(EncType, "multipartformdata"))
+					{
+					if (StringUtil.jz(ResponseText))
+						{
+						CreateBoundary();
+						}
+					connection.SB("POST");
+					connection.d("multipart/form-data; boundary=\"" + ResponseText + "\"");
+					// Multipart body layout: a newline, the "--boundary" bytes, a newline, then
+					// each field followed by the boundary line.
+					payload = new byte[1];
+					payload[0] = 10;
+					int offset = payload.Length;
+					payload = CopyResized(payload, payload.Length + ResponseData.Length + 1);
+					this.CopyInto(ResponseData, payload, offset);
+					payload[payload.Length - 1] = 10;
+					byte[] fields = StringUtil.VL(this.BuildMultipartFields(base.FormFields), Charset);
+					offset = payload.Length;
+					payload = CopyResized(payload, payload.Length + fields.Length);
+					this.CopyInto(fields, payload, offset);
+					connection.Sc(payload);
+					}
+				else
+					{
+					connection.SB("POST");
+					if (payload == null || payload.Length == 0)
+						{
+						payload = StringUtil.VL(BuildQueryString(base.FormFields), Charset);
+						}
+					// A caller-supplied content type is kept; the form-urlencoded type is set only
+					// when none is present.
+					if (StringUtil.jz(connection.CS()))
+						{
+						connection.d("application/x-www-form-urlencoded");
+						}
+					connection.Sc(payload);
+					}
+				}
+			else if (StringHelper.k(base.HttpMethod, "get"))
+				{
+				connection.SB("GET");
+				}
+			else if (StringHelper.k(base.HttpMethod, "delete"))
+				{
+				connection.SB("DELETE");
+				}
+			else if (StringHelper.k(base.HttpMethod, "upload"))
+				{
+				if (StringUtil.jz(ResponseText))
+					{
+					CreateBoundary();
+					}
+				connection.SB("POST");
+				connection.d("multipart/form-data; boundary=\"" + ResponseText + "\"");
+				byte[] upload = new byte[0];
+				upload = CopyResized(upload, ResponseData.Length + 1);
+				this.CopyInto(ResponseData, upload, 0);
+				upload[ResponseData.Length] = 10;
+				// Form fields are added to an upload only when ExtraBytes is non-empty; file parts
+				// previously added through SetContent follow them.
+				if (ExtraBytes != null && ExtraBytes.Length != 0)
+					{
+					int offset = upload.Length;
+					byte[] fields = StringUtil.VL(this.BuildMultipartFields(base.FormFields), Charset);
+					upload = CopyResized(upload, upload.Length + fields.Length);
+					this.CopyInto(fields, upload, offset);
+					}
+				if (RequestBytes != null && RequestBytes.Length != 0)
+					{
+					int offset = upload.Length;
+					upload = CopyResized(upload, upload.Length + RequestBytes.Length);
+					this.CopyInto(RequestBytes, upload, offset);
+					}
+				connection.Sc(upload);
+				}
+
+			try
+				{
+				connection.NW(0L);
+				if (!StringUtil.jz(LogFile))
+					{
+					Logger.Get(LogFile).LogFormat(2, "[Request] {0} {1}", new string[]{base.HttpMethod.ToUpper(), connection.fP()});
+					}
+				if (StringHelper.k(base.HttpMethod, "get"))
+					{
+					connection.LQ(connection.fP());
+					}
+				else if (StringHelper.k(base.HttpMethod, "head"))
+					{
+					connection.LN(connection.fP());
+					}
+				else if (StringHelper.k(base.HttpMethod, "put"))
+					{
+					connection.LA(connection.fP());
+					}
+				else
+					{
+					connection.LL(connection.fP());
+					}
+				base.ResponseBytes = connection.fK();
+				// Response headers are stored with lowercase names so ReadBodyString can find
+				// "content-type"; Set-Cookie lines are skipped because OnCookieSet collects
+				// cookies.
+				string[] lines = StringUtil.oE(connection.fY(), "\r\n");
+				for (int i = 0; i < lines.Length; i++)
+					{
+					string line = lines[i];
+					if (line.IndexOf(": ") > -1)
+						{
+						string value = StringHelper.i(line, line.IndexOf(": ") + 2);
+						line = StringHelper.r(line, 0, line.IndexOf(": "));
+						if (!StringHelper.k(line, "Set-Cookie"))
+							{
+							base.Parameters.L(line.ToLower(), value);
+							}
+						}
+					}
+				// The response is decoded with the charset from Content-Type when present, falling
+				// back to the configured Charset if that name cannot be used.
+				string charset = SetAuthentication(ReadBodyString());
+				if (!StringUtil.jz(charset))
+					{
+					try
+						{
+						AuxiliaryText = StringUtil.Vs(base.ResponseBytes, charset);
+						}
+					catch (Exception)
+						{
+						AuxiliaryText = StringUtil.Vs(base.ResponseBytes, Charset);
+						}
+					}
+				else
+					{
+					AuxiliaryText = StringUtil.Vs(base.ResponseBytes, Charset);
+					}
+				}
+			catch (Exception ex)
+				{
+				// On failure whatever bytes were received are still decoded before the error is
+				// rethrown.
+				AuxiliaryText = StringUtil.Vs(connection.fK(), Charset);
+				throw new WrappedException2(ex);
+				}
+			finally
+				{
+				if (!StringUtil.jz(LogFile))
+					{
+					Logger.Get(LogFile).LogFormat(2, "[Response] {0}", new string[]{connection.fG()});
+					TextBuilder log = new TextBuilder();
+					if (!StringUtil.jz(ConnectionId))
+						{
+						log.RCa("\t[Connection: ").RCa(ConnectionId).RCa("]\t");
+						}
+					log.RCa("[Request]\r\n[HTTP Headers]\r\n");
+					log.RCa("HTTP Auth Scheme: ").RCa(connection.CY());
+					log.RCa("\r\nUser: ").RCa(connection.VU());
+					// Every character of the password is replaced by an asterisk before it is
+					// logged.
+					log.RCa("\r\nPassword: ").RCa(StringUtil.fh(connection.IP(), ".", "*")).RCa("\r\n");
+					if (connection.CY() == 4 && StringUtil.jz(connection.VU()) && StringUtil.jz(connection.IP()))
+						{
+						log.RCa("NTLM: User and password were not specified, using credentials from the credential cache.\r\n");
+						if (statusCode == 401)
+							{
+							log.RCa("NTLM: The server requested authentication but credentials were not specified and none were found in credential cache.\r\n");
+							}
+						}
+					log.RCa(connection.Lp("SentHeaders"));
+					if (this.KeepAlive || LogVerbosity >= 4)
+						{
+						byte[] sent = connection.Ib();
+						if (sent != null)
+							{
+							log.RCa(StringUtil.vb(sent));
+							}
+						}
+					log.RCa("\r\n");
+					Logger.Get(LogFile).Log(3, log.ToString());
+					// Resetting the length lets the same builder be reused for the response log
+					// entry.
+					log.I = 0;
+					if (!StringUtil.jz(ConnectionId))
+						{
+						log.RCa("\t[Connection: " + ConnectionId + "]\t");
+						}
+					log.RCa("[Response]\r\n[HTTP Headers]\r\n").RCa(connection.fG()).RCa("\r\n").RCa(connection.fY());
+					if (KeepAlive || LogVerbosity >= 4)
+						{
+						byte[] received = connection.fK();
+						if (received != null)
+							{
+							log.RCa(StringUtil.vb(received));
+							}
+						}
+
+					Logger.Get(LogFile).Log(3, log.ToString());
+					}
+				// The connection is disposed on every path, after logging, since logging still
+				// reads from it.
+				connection.Dispose();
+				}
+			}
+
+		/// <summary>
+		/// Returns the charset parameter of a Content-Type value, e.g. "text/html; charset=utf-8"
+		/// gives "utf-8"; empty when absent or null.
+		/// </summary>
+		public string SetAuthentication(string contentType)
+			{
+			string charset = "";
+			if (contentType != null && contentType != "")
+				{
+				string[] parts = StringHelper.N(contentType, ";");
+				for (int i = 0; i < parts.Length; i++)
+					{
+					string part = parts[i];
+					string trimmed = part.Trim();
+					if (trimmed.ToLower().StartsWith("charset"))
+						{
+						string[] pair = StringHelper.N(trimmed, "=");
+						if (pair.Length == 2)
+							{
+							charset = pair[1].Trim();
+							break;
+							}
+						}
+					}
+				}
+			return charset;
+			}
+
+		public override string ReadText()
+			{
+			int code = 999;
+			TextBuilder builder = new TextBuilder();
+			builder.RCa("HTTP/");
+			builder.RCa(responseHttpVersion);
+			builder.RCa(" ");
+			code = statusCode;
+			builder.RCa(code);
+			builder.RCa(" ");
+			builder.RCa(statusText);
+			return builder.ToString();
+			}
+
+		public override string ReadStatusText()
+			{
+			int code = 999;
+			TextBuilder builder = new TextBuilder();
+			builder.RCa("HTTP/");
+			builder.RCa(responseHttpVersion);
+			builder.RCa(" ");
+			code = statusCode;
+			builder.RCa(code);
+			builder.RCa(" ");
+			builder.RCa(statusText);
+			return builder.ToString();
+			}
+
+		public override int GetStatusCode()
+			{
+			return statusCode;
+			}
+
+		public override string ReadBodyString()
+			{
+			object contentType = base.Parameters.c("content-type");
+			if (contentType is string)
+				{
+				return (string)contentType;
+				}
+			return null;
+			}
+
+		public override string ReadResponse()
+			{
+			return AuxiliaryText;
+			}
+
+		public override byte[] ReadResponseBytes()
+			{
+			return base.ResponseBytes;
+			}
+
+		/// <summary>
+		/// Re-encodes the decoded response text with Charset, so the stream is not necessarily the
+		/// raw received bytes.
+		/// </summary>
+		public override System.IO.Stream ReadResponseStream()
+			{
+			if (AuxiliaryText != null)
+				{
+				return new MemoryStream(StringUtil.VL(AuxiliaryText, Charset));
+				}
+
+			return null;
+			}
+
+		public ObjectList3 GetCookies2()
+			{
+			return messages;
+			}
+
+		public byte[] GetBody()
+			{
+			return this.body;
+			}
+
+		private string BuildMultipartFields(PropertyMap fields)
+			{
+			TextBuilder builder = new TextBuilder();
+			IReadable iterator = fields.y();
+			while (iterator.HasValue())
+				{
+				string name = (string)iterator.GetValueObject();
+				string header = "Content-Disposition: form-data; name=\"" + name + "\"\n\n";
+				if (StringUtil.jz(ResponseText))
+					{
+					CreateBoundary();
+					}
+				builder.RCa(header);
+				builder.RCa(StringUtil.Pj((string)fields.c(name)));
+				builder.RCa('\n');
+				builder.RCa(StringUtil.Vs(ResponseData, Charset));
+				builder.RCa('\n');
+				}
+			return builder.ToString();
+			}
+
+		/// <summary>
+		/// Appends one file part to RequestBytes: part header, file content, newline, boundary,
+		/// newline. A file that cannot be read is sent as an empty part.
+		/// </summary>
+		public override void SetContent(string name, string fileName)
+			{
+			string file = fileName;
+			string fieldName = name;
+			string header = "Content-Disposition: form-data; name=\"" + fieldName + "\"; filename=\"" + file + "\"\nContent-Type: application/octet-stream\n\n";
+			int offset = RequestBytes.Length;
+			if (StringUtil.jz(ResponseText))
+				{
+				CreateBoundary();
+				}
+			byte[] headerBytes = StringUtil.VL(header, Charset);
+			RequestBytes = CopyResized(RequestBytes, RequestBytes.Length + headerBytes.Length);
+			this.CopyInto(headerBytes, RequestBytes, offset);
+			byte[] content = new byte[0];
+			try
+				{
+				content = StringUtil.L(this.Settings, file);
+				}
+			catch (Exception)
+				{
+				}
+			offset = RequestBytes.Length;
+			RequestBytes = CopyResized(RequestBytes, RequestBytes.Length + content.Length);
+			this.CopyInto(content, RequestBytes, offset);
+			offset = RequestBytes.Length;
+			// Two extra bytes hold the newlines placed before and after the boundary.
+			RequestBytes = CopyResized(RequestBytes, RequestBytes.Length + ResponseData.Length + 2);
+			RequestBytes[offset] = 10;
+			this.CopyInto(ResponseData, RequestBytes, offset + 1);
+			RequestBytes[ResponseData.Length + offset + 1] = 10;
+			}
+
+		public void OnStatusReceived(int code, string description)
+			{
+			if (eventSink != null)
+				{
+				eventSink.OnStatusReceived(code, description);
+				}
+			statusCode = code;
+			statusText = description;
+			}
+
+		public void OnConnectionLog(string source, int code, string description)
+			{
+			if (eventSink != null)
+				{
+				eventSink.OnConnectionLog(source, code, description);
+				}
+			}
+
+		public void OnSending(int code, string description)
+			{
+			if (eventSink != null)
+				{
+				eventSink.OnSending(code, description);
+				}
+			}
+
+		public void OnRequestComplete(int code)
+			{
+			if (eventSink != null)
+				{
+				eventSink.OnRequestComplete(code);
+				}
+			}
+
+		public void OnErrorStatus(int code, string description)
+			{
+			if (eventSink != null)
+				{
+				eventSink.OnErrorStatus(code, description);
+				}
+			if (!StringUtil.u())
+				{
+				statusCode = code;
+				statusText = description;
+				}
+			}
+
+		public void OnHeaderReceived(string field, string value)
+			{
+			if (eventSink != null)
+				{
+				eventSink.OnHeaderReceived(field, value);
+				}
+			}
+
+		public void OnRedirect(string location, bool[] accept)
+			{
+			if (eventSink != null)
+				{
+				eventSink.OnRedirect(location, accept);
+				}
+			// When redirects are followed, headers and cookies from the intermediate response are
+			// dropped so only the final response's remain.
+			if (FollowRedirects)
+				{
+				accept[0] = true;
+				base.Parameters.Clear();
+				this.Attachments.Clear();
+				}
+			}
+
+		public void OnCookieSet(string name, string value, string expires, string domain, string path, bool secure)
+			{
+			if (eventSink != null)
+				{
+				eventSink.OnCookieSet(name, value, expires, domain, path, secure);
+				}
+			string cookie = value;
+			if (!StringUtil.jz(expires))
+				{
+				cookie = cookie + "; expires=" + expires;
+				}
+			if (!StringUtil.jz(domain))
+				{
+				cookie = cookie + "; domain=" + domain;
+				}
+			if (!StringUtil.jz(path))
+				{
+				cookie = cookie + "; path=" + path;
+				}
+			if (secure)
+				{
+				cookie += "; secure";
+				}
+			// Repeated cookies of the same name are collected into a list; a single value is
+			// stored as a plain string.
+			if (this.Attachments.ContainsKey(name))
+				{
+				if (this.Attachments.c(name) is ObjectList3)
+					{
+					((ObjectList3)this.Attachments.c(name)).Add(cookie);
+					}
+				else
+					{
+					ObjectList3 values = new ObjectList3();
+					values.Add((string)this.Attachments.c(name));
+					values.Add(cookie);
+					this.Attachments.Remove(name);
+					this.Attachments.L(name, values);
+					}
+				}
+			else
+				{
+				this.Attachments.L(name, cookie);
+				}
+			}
+
+		public void OnResponseStatus(string version, int code, string description)
+			{
+			if (eventSink != null)
+				{
+				eventSink.OnResponseStatus(version, code, description);
+				}
+			responseHttpVersion = version;
+			statusCode = code;
+			statusText = description;
+			}
+
+		public void OnRequestStarted(int direction)
+			{
+			if (eventSink != null)
+				{
+				eventSink.OnRequestStarted(direction);
+				}
+			}
+
+		public void OnDataReceived(int direction, long bytesTransferred, int percentDone, byte[] data)
+			{
+			if (eventSink != null)
+				{
+				eventSink.OnDataReceived(direction, bytesTransferred, percentDone, data);
+				}
+			}
+
+		public void OnMessage(string message)
+			{
+			if (eventSink != null)
+				{
+				eventSink.OnMessage(message);
+				}
+			messages.Add(message);
+			}
+
+		public void OnContentReceived(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+			{
+			try
+				{
+				// Certificate acceptance is decided from the settings first; a failure there keeps
+				// the previous choice, and the sink can still override it.
+				accept[0] = ResultBase.j(this.Settings, certificate, accept[0]);
+				}
+			catch (Exception)
+				{
+				}
+			if (eventSink != null)
+				{
+				eventSink.OnContentReceived(certificate, subject, issuer, status, accept);
+				}
+			this.body = certificate;
+			SubmitLabel = issuer;
+			ClientId = subject;
+			}
+
+		/// <summary>
+		/// Returns a new array of the given length holding as many leading bytes of source as fit;
+		/// extra space is zero.
+		/// </summary>
+		public byte[] CopyResized(byte[] source, int length)
+			{
+			byte[] result = new byte[length];
+			int count = length < source.Length ? length : source.Length;
+			for (int i = 0; i < count; i++)
+				{
+				result[i] = source[i];
+				}
+			return result;
+			}
+
+		public void CopyInto(byte[] source, byte[] target, int offset)
+			{
+			// Copies at most the space remaining after offset, so an oversize source is truncated
+			// rather than overflowing.
+			int count = target.Length - offset;
+			count = count < source.Length ? count : source.Length;
+			for (int i = 0; i < count; i++)
+				{
+				target[offset + i] = source[i];
+				}
+			}
+
+		public string GetUserAgent()
+			{
+			return UserAgentText;
+			}
+
+		public void SetUserAgent(string userAgent)
+			{
+			UserAgentText = userAgent;
+			}
+
+		public void SetEventSink(IHttpEventSink sink)
+			{
+			eventSink = sink;
+			}
+
+		public void OnAuthLog(int code, string scheme, string details)
+			{
+			}
+		}
+	}

@@ -1,0 +1,556 @@
+using System;
+using EvdeFen;
+
+namespace App.Messaging
+{
+	/// <summary>
+	/// JSON_EXTRACT parses the document through JsonReader2 with this class as the handler. It
+	/// builds a node tree in route, then walks a slash path derived from the path expression.
+	/// </summary>
+	internal class JsonExtract : SqlFunctionBase, IJsonHandler2, IJsonHandler
+	{
+		public JsonExtract() : base("JSON_EXTRACT", 16, 2, 2)
+		{}
+
+		public override object Evaluate(object[] arguments)
+		{
+			CheckArgumentCount(arguments);
+			string[] ARGUMENTS = new string[arguments.Length];
+			for (int i = 0; i < arguments.Length; i++)
+			{
+				object v = arguments[i];
+				ARGUMENTS[i] = Converter.i(v, null);
+			}
+			if (ARGUMENTS.Length < 2)
+			{
+				throw ErrorMessages.CreateException("Function", ErrorMessages.Format(ErrorMessages.AtLeastTwoParametersRequired), new object[0]);
+			}
+			string json = ARGUMENTS[0];
+			pathExpression = ARGUMENTS[1];
+			if (json == null) return json;
+
+			// Converted paths are cached statically under the original expression text, so each
+			// distinct expression is converted once for all instances.
+			if (!xpathCache.ContainsKey(pathExpression))
+			{
+				lock("")
+				{
+					if (!xpathCache.Contains(pathExpression))
+					{
+						string xpath = pathExpression;
+						// "$" and "/json" are removed whole, while "x." loses only the "x" and
+						// leaves its dot for the loop.
+						if (xpath.StartsWith("$"))
+						{
+							xpath = StringHelper.i(xpath, 1);
+						}
+						else if (xpath.StartsWith("x."))
+						{
+							xpath = StringHelper.i(xpath, 1);
+						}
+						else if (xpath.StartsWith("/json"))
+						{
+							xpath = StringHelper.i(xpath, 5);
+						}
+						if (xpath.StartsWith("/"))
+						{
+							xpath = StringHelper.i(xpath, 1);
+						}
+
+						// Outside brackets, dots become "/". Bracket content is gathered
+						// separately, with quotes dropped. For example, "$.a.b[last()]" becomes
+						// "/a/b[last()]" and "$['a']" becomes "/a".
+						TextBuilder newXPath = new TextBuilder("/");
+						bool hasMark = false;
+						TextBuilder markTemp = new TextBuilder();
+						char lastChar = '/';
+						for (int i = 0; i < xpath.Length; i++)
+						{
+							if (xpath[i] == '.')
+							{
+								if (hasMark)
+								{
+									markTemp.RCa(".");
+								}
+								else if (newXPath[newXPath.I - 1] != '/')
+								{
+									newXPath.RCa("/");
+								}
+							}
+							else if (xpath[i] == '[')
+							{
+								hasMark = true;
+							}
+							else
+							{
+								if (hasMark && xpath[i] == '\'')
+								{
+
+								}
+								else
+								{
+									if (xpath[i] == ']')
+									{
+										hasMark = false;
+										string mark = markTemp.ToString();
+										// A quote just before the bracket closes sends the bracket
+										// content out as a plain step.
+										if (lastChar == '\'')
+										{
+											newXPath.RCa(mark);
+										}
+										else if (StringUtil.Nq(mark) || mark.StartsWith("last()") || mark.StartsWith("@") || mark.Equals("*"))
+										{
+											newXPath.RCa("[").RCa(markTemp).RCa("]");
+										}
+										else
+										{
+											newXPath.RCa(mark);
+										}
+									}
+									else
+									{
+										if (hasMark)
+										{
+											markTemp.RCa(xpath[i]);
+										}
+										else
+										{
+											newXPath.RCa(xpath[i]);
+										}
+									}
+								}
+							}
+							lastChar = xpath[i];
+						}
+						if (newXPath.ToString().Equals("/"))
+						{
+							newXPath.s(0);
+							newXPath.RCa("/*");
+						}
+						xpathCache.A(pathExpression, newXPath.ToString());
+					}
+				}
+			}
+
+			// The handler callbacks build the tree into these fields, so they must be cleared
+			// before each parse.
+			route = null;
+			currentTag = null;
+
+			reader = new JsonReader2(this);
+			reader.B(false);
+			reader.By("CacheContent=False");
+			reader.By("FireEventsOnBrackets=True");
+			reader.j(json);
+
+			// route stays null only if OnStartToken never ran.
+			if (route == null)
+			{
+				return null;
+			}
+
+			// Steps are lowercased to match OnStartToken, which lowercases member names, so
+			// matching ignores case.
+			string[] paths = StringUtil.fY(xpathCache.r(pathExpression).ToLower(), true, "/");
+			string result = null;
+			try
+			{
+				result = GetValue(route, paths, 0);
+			}
+			catch (MirorelException e)
+			{
+				// Index errors raised while walking yield null rather than an error.
+				return null;
+			}
+			if (result == null) return null;
+			return result;
+		}
+
+		private string GetValue(JsonNode route, string[] paths, int index)
+		{
+			if (paths == null || paths.Length == 0 || index > paths.Length) return null;
+
+			string result = null;
+			string path = paths[index];
+			string position = "";
+			if (path.IndexOf('[') >= 0)
+			{
+				try
+				{
+					position = StringHelper.r(path, path.IndexOf('[') + 1, path.IndexOf(']')).ToLower().Trim();
+					if  (position.StartsWith("last()"))
+					{
+						// After last() only a minus may follow, as in "last() - 1", whose spaces
+						// are removed here.
+						position = StringUtil.VI(position, " ", "");
+						if (position.Length > 6 && position[6] != '-')
+						{
+							throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");
+						}
+					}
+					path = StringHelper.r(path, 0, path.IndexOf('['));
+				}
+				catch (Exception e)
+				{
+					throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");
+				}
+			}
+
+			// At the first step, "*" on a root of kind J, or a bracket with no name, applies the
+			// position to the root itself.
+			if (index == 0 && ((path.Equals("*") && route.F() == NodeKinds<JsonNode>.J) || (path.Length == 0 && position.Length > 0)))
+			{
+				route = GetRoute(route, position);
+				if (paths.Length == 1)
+				{
+					return GetValue(route);
+				}
+				else
+				{
+					string v = GetValue(route, paths, index + 1);
+					if (v != null)
+					{
+						if (result != null)
+						{
+							result += v;
+						}
+						else
+						{
+							result = v;
+						}
+					}
+				}
+			}
+			else
+			{
+				bool flag = false;
+				for (int i = 0; !flag && i < route.w().k(); i++)
+				{
+					// When the current node is of kind J and this child is of kind S, the child is
+					// searched with the same step, and results are joined with commas.
+					if (route.F() == NodeKinds<JsonNode>.J && route.w().u(i).F() == NodeKinds<JsonNode>.S)
+					{
+						if (result != null && result.Length > 0)
+						{
+							result += ",";
+						}
+						var v = GetValue(route.w().u(i), paths, index);
+
+						if (v != null)
+						{
+							if (result != null)
+							{
+								result += v;
+							}
+							else
+							{
+								result = v;
+							}
+						}
+					}
+					else if (path.Equals(route.w().u(i).v()) || path.Equals("*"))
+					{
+						// Only the first matching child is followed, and "*" takes the first
+						// child.
+						flag = true;
+						route = route.w().u(i);
+						route = GetRoute(route, position);
+
+						if (index == paths.Length - 1)
+						{
+							return GetValue(route);
+						}
+
+						var v = GetValue(route, paths, index + 1);
+
+						if (v != null)
+						{
+							if (result != null)
+							{
+								result += v;
+							}
+							else
+							{
+								result = v;
+							}
+						}
+					}
+				}
+			}
+
+			return result;
+		}
+
+		private JsonNode GetRoute(JsonNode route, string position)
+		{
+			if (StringUtil.jz(position) || position.Equals("*"))
+			{
+				return route;
+			}
+			else
+			{
+				int index = -1;
+				if (position.StartsWith("last()"))
+				{
+					// last()-n counts back from the final child, so with 5 children last()-1 gives
+					// index 3.
+					index = route.w().k() - 1;
+					if (position.Length > 6)
+					{
+						try
+						{
+							index = index - StringUtil.jf(StringHelper.i(position, 7));
+						}
+						catch (Exception e)
+						{
+							throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");
+						}
+					}
+				}
+				else
+				{
+					try
+					{
+						index = StringUtil.jf(position);
+					}
+					catch (Exception e)
+					{
+						throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");
+					}
+				}
+
+				// Out-of-range positions throw, and Evaluate turns that into null.
+				if (index < 0 || index >= route.w().k())
+				{
+					throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");
+				}
+
+				return route.t(index);
+			}
+		}
+
+		/// <summary>
+		/// Kind ghw yields its text and kind S its serialized JSON. Kind J yields a comma list when
+		/// its first child is of kind ghw, and serialized JSON otherwise. Any other kind yields
+		/// null.
+		/// </summary>
+		private string GetValue(JsonNode route)
+		{
+			string result = null;
+
+			if (route.F() == NodeKinds<JsonNode>.ghw)
+			{
+				if (result == null)
+				{
+					result = "";
+				}
+				result += route.p();
+				return result;
+			}
+			
+			if (route.F() == NodeKinds<JsonNode>.S)
+			{
+				if (result == null)
+				{
+					result = "";
+				}
+				TextBuilder json = new TextBuilder();
+				route.s("", json, false);
+				result += json.ToString();
+				return result;
+			}
+
+			if (route.F() == NodeKinds<JsonNode>.J)
+			{
+				if (result == null)
+				{
+					result = "";
+				}
+				if (route.w().k() > 0)
+				{
+					if (route.t(0).F() == NodeKinds<JsonNode>.ghw)
+					{
+						foreach(JsonNode r in route.w())
+						{
+							if (result.Length > 0)
+							{
+								result += ",";
+							}
+							result += r.p();
+						}
+					}
+					else
+					{
+						TextBuilder json = new TextBuilder();
+						route.s("", json, false);
+						result += json.ToString();
+					}
+				}
+				return result;
+
+			}
+			return null;
+		}
+
+		private static KeyValueMap<string, string> xpathCache = new KeyValueMap<string, string>();
+
+		private JsonReader2 reader;
+
+		public void ParseBytes(byte[] C)
+		{
+			OnValue(StringUtil.vb(C));
+		}
+
+		public void OnValue(string n)
+		{
+			// n must be non-empty. Surrounding double quotes are stripped and kind ghy is
+			// recorded; unquoted tokens get kind e.
+			if (n[0] == '"' && n[n.Length - 1] == '"')
+			{
+				tempValueType = NodeKinds<JsonNode>.ghy;
+				n = StringHelper.r(n, 1, n.Length - 1);
+			}
+			else
+			{
+				tempValueType = NodeKinds<JsonNode>.e;
+			}
+
+			tempValue = StringUtil.Pc(n);
+		}
+
+		public void OnEndToken(string n)
+		{
+			try
+			{
+				// An empty end token appends an unnamed ghw node holding the last value.
+				if (StringUtil.jz(n))
+				{//null
+					currentTag.A(new JsonNode(NodeKinds<JsonNode>.ghw, "", tempValue, tempValueType));
+				}
+				else if (n.Equals("}"))
+				{
+					// A closing brace climbs only when the parent is of kind J.
+					if ((currentTag.H() != null) && (currentTag.H().F() == NodeKinds<JsonNode>.J))
+					{
+						currentTag = currentTag.H();
+					}
+				}
+				else if (!n.Equals("}") && !n.Equals("]"))
+				{
+					// Any other token ends a named member: the stored value and type go onto the
+					// current node before moving up.
+					currentTag.r(tempValueType);
+					currentTag.k(tempValue);
+					currentTag = currentTag.H();
+				}
+			}
+			catch(MirorelException e)
+			{
+				
+			}
+		}
+
+		public void OnStartToken(string externalName)
+		{
+			try
+			{
+				// The first start token always creates the root named "json", whatever the token
+				// is.
+				if (currentTag == null)
+				{
+					route = new JsonNode(NodeKinds<JsonNode>.S, "json", "");
+					currentTag = route;
+				}
+				else if (externalName.Equals("["))
+				{
+					currentTag.u(NodeKinds<JsonNode>.J);
+				}
+				else if (externalName.Equals("{"))
+				{
+					// An opening brace inside a kind J node becomes a new child. Elsewhere the
+					// current node itself changes kind.
+					if (currentTag.F() == NodeKinds<JsonNode>.J)
+					{
+						JsonNode temp = new JsonNode(NodeKinds<JsonNode>.S);
+						temp.g(currentTag);
+						currentTag.A(temp);
+						currentTag = temp;
+					}
+					else
+					{
+						currentTag.u(NodeKinds<JsonNode>.S);
+					}
+				}
+				else
+				{
+					// Member names are stored lowercased, which is what the lowercased path steps
+					// rely on.
+					JsonNode temp = new JsonNode(NodeKinds<JsonNode>.ghw, externalName.ToLower());
+					temp.g(currentTag);
+					currentTag.A(temp);
+					currentTag = temp;
+				}
+			}
+			catch(MirorelException e)
+			{
+
+			}
+		}
+
+		/// <summary>
+		/// The remaining handler callbacks do nothing here.
+		/// </summary>
+		public void HandleIndex(int iNTERNALDATATYPE, string externalName)
+		{}
+
+		public void HandleComment(string externalName)
+		{}
+
+		public void HandleWarning(string externalName)
+		{}
+
+		public void OnArrayStart()
+		{}
+
+		public void OnArrayEnd()
+		{}
+
+		public void OnIntegerToken(int buferSize, string externalName)
+		{}
+
+		public void OnPositionToken(string documentURI, int lineOnDocument, string message)
+		{}
+
+		public void OnErrorToken(int sourceType, string attributes)
+		{}
+
+		public void OnPairToken(string objectName, string sQL)
+		{}
+
+		public void OnFlagToken(string objectName, bool[] columnsMask)
+		{}
+
+		public void OnTokenDetail(string objectName, string rowId, string objectVersion, string columnName, string beginString, bool isSystemObject)
+		{}
+
+		public void OnOffsetToken(string objectName, int modificationType, string condition)
+		{}
+
+		public void OnRawToken(string externalName)
+		{}
+
+		public void OnBlockToken(byte[] compressed, string className, string assemblyInfo, string databaseName, bool[] columnsMask)
+		{}
+
+		private int tempValueType = NodeKinds<JsonNode>.e;
+
+		private string tempValue = "";
+
+		private JsonNode route;
+
+		private string pathExpression;
+
+		private JsonNode currentTag;
+	}
+}

@@ -1,0 +1,59 @@
+using System.Data.Common;
+using EvdeFen.Sql;
+namespace App.Messaging{
+/// <summary>
+/// State moves Idle, Busy, Closed, Released; IsOpen returns that state code rather than a flag.
+/// </summary>
+internal class PooledConnection :ConnectionBase , ICloseable{
+internal static readonly int StateIdle=0;
+internal static readonly int StateBusy=1;
+internal static readonly int StateClosed=2;
+internal static readonly int StateReleased=3;
+
+internal static readonly string DriverConfigSection="Driver Config";
+private int state;
+private long idleSince;
+private long createdAt;
+private ConnectionPool2 pool;
+public PooledConnection(string name):base(name){createdAt=Clock.j();}
+public override IPlanBuilder CreateProviderInfo(){return new CommandFactory();}
+public int IsOpen(){return state;}
+public long GetIdleSince(){return idleSince;}
+public long GetCreatedAt(){return createdAt;}
+public void SetState(int value){state=value;}
+public void SetIdleSince(long value){idleSince=value;}
+public override void Open(){
+// A connection whose builder names the "Driver Config" section skips the real open.
+if(StringUtil.oc(DriverConfigSection,connectionStringBuilder.N()))return;
+base.Open();
+}
+internal ConnectionPool2 GetPool(){return pool;}
+public PropertyMap GetConnectionProperties(){
+PropertyMap result=new PropertyMap();
+IReadable keys=properties.F();
+while(keys.HasValue()){string key=((string)keys.GetValueObject()); 
+result.L(key,properties.r(key));
+}
+return result;
+}
+public void SetConnectionProperties(PropertyMap values){
+// Replaces all properties rather than merging, then notifies the watcher once.
+properties.Clear();
+IReadable keys=values.y();
+while(keys.HasValue()){
+string key=((string)keys.GetValueObject()); 
+properties.A(key,values.c(key)) ;
+}
+PropertyWatcher.y(false);
+}
+internal void SetPool(ConnectionPool2 value){ pool=value;}
+public void Close(){ 
+// Closes the underlying connection only once; a second Close does not call Close3 again.
+if(state!=StateClosed)Close3();
+// Close3 sets the state to Closed first, so this Released transition is not reached after the call
+// above.
+if(pool!=null && state==StateIdle) state=StateReleased;
+}
+public override void Close3(){ state=StateClosed;base.Close3();}
+}
+}

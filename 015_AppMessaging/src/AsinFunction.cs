@@ -1,0 +1,23 @@
+using System;
+using EvdeFen.Sql;
+
+namespace App.Messaging
+{
+	internal class AsinFunction : SqlFunctionBase
+	{
+		public AsinFunction()
+			: base("ASIN", 8, 1, 1)
+		{
+		}
+
+		public override object Evaluate(object[] args)
+		{
+			CheckArgumentCount(args);
+			if (IsNullValue(args[0]))
+			{
+				return null;
+			}
+			return Math.Asin(Converter.E(args[0], 0.0));
+		}
+	}
+}

@@ -1,0 +1,18 @@
+namespace App.Messaging {
+    internal sealed class BlockDecoder : ByteStream {
+        private BitReader bitReader;
+        private BlockInflaterStream inflater;
+
+        public BlockDecoder(BitReader reader,BlockInflaterStream owner) {
+            bitReader = reader;
+            inflater = owner;
+        }
+
+        public override int ReadByte() {
+            if (bitReader.IsAtEnd()) {
+                inflater.FinishQuietly();
+            }
+            return bitReader.ReadBits(8);
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using EvdeFen.Sql;
+ using App.Messaging;
+
+ namespace App.Messaging
+ {
+	 internal class BrandFilterProvider : FilteredDataAccess
+	 {
+		 public BrandFilterProvider(IDataConnection connection, IDataAccess dataAccess) : base(connection, dataAccess)
+		 {
+		 }
+		 /// <summary>
+		 /// For these product tables, brand code comes from a join to products unless a brand code
+		 /// filter with a supported operator is already present.
+		 /// </summary>
+		 public override ItemList<FilteredDataAccess.JoinRequirement> GetJoinRequirements(string tableName)
+		 {
+			 var requirements = new ItemList<FilteredDataAccess.JoinRequirement>();
+
+			 if (StringHelper.k(tableName, "productselectoptions") || StringHelper.k(tableName, "productcategories") || StringHelper.k(tableName, "productoptionitems") || StringHelper.k(tableName, "productoptiongroupitems") || StringHelper.k(tableName, "productmembergroupprices") || StringHelper.k(tableName, "productnameoptiongroups"))
+			 {
+				 if (this.filters.r("brandcode") == null || !this.IsFilterOperator(this.filters.r("brandcode").GetComparison()))
+					 requirements.Add(new JoinRequirement("BrandCode", "products", "BrandCode"));
+			 }
+
+			 return requirements;
+		 }
+	 }
+ }

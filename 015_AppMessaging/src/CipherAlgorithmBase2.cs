@@ -1,0 +1,20 @@
+namespace App.Messaging
+{
+    internal class CipherAlgorithmBase2 : XmlAlgorithmMapper
+    {
+        protected internal ByteBuffer2 AlgorithmUri = new ByteBuffer2();
+        public CipherAlgorithmBase2(object parent, object state) : base(parent, state)
+        {
+        }
+
+        protected internal bool IsPreserveWhitespace()
+        {
+            return XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), XmlAlgorithmMapper.Aes128Name) || XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), XmlAlgorithmMapper.Aes192Name) || XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), Aes256Name) || GetTokenText();
+        }
+
+        protected internal bool GetTokenText()
+        {
+            return XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), XmlAlgorithmMapper.Aes128GcmName) || XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), Aes192GcmName) || XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), XmlAlgorithmMapper.Aes256GcmName);
+        }
+    }
+}

@@ -1,0 +1,24 @@
+namespace App.Messaging {
+    /// <summary>
+    /// Shared numeric codes for JSON node kinds and value kinds; NodeKinds copies them, so both
+    /// counts bound the setters' range checks.
+    /// </summary>
+    internal class ColumnTypeCodes
+    {
+        public ColumnTypeCodes()
+        {
+
+        }
+        public static int NodeValue = 0;
+        public static int NodeObject = 1;
+        public static int NodeArray = 2;
+        public static int NodeTypeCount = 3;
+        public static int ValueRaw = 0;
+        public static int ValueString = 1;
+        public static int ValueNumber = 2;
+        public static int ValueBoolean = 3;
+        public static int ValueNull = 4;
+        public static int ValueTypeCount = 5;
+
+    }
+}

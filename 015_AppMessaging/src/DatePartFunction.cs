@@ -1,0 +1,171 @@
+using System;
+using System.Globalization;
+using EvdeFen.Sql;
+using EvdeFen;
+
+namespace App.Messaging
+{
+	internal class DatePartFunction : SqlFunctionBase
+	{
+		private const int YearPart = 0;
+		private const int QuarterPart = 1;
+		private const int MonthPart = 2;
+		private const int DayOfYearPart = 3;
+		private const int DayPart = 4;
+		private const int WeekPart = 5;
+		private const int WeekdayPart = 6;
+		private const int HourPart = 7;
+		private const int MinutePart = 8;
+		private const int SecondPart = 9;
+		private const int MillisecondPart = 10;
+		private const int MicrosecondPart = 11;
+		private const int NanosecondPart = 12;
+		private const int TzOffsetPart = 13;
+		private const int IsoWeekPart = 14;
+		private const int IsoDayOfWeekPart = 15;
+		private const int IsoYearPart = 16;
+		private static PropertyMap partMap;
+		public DatePartFunction() : base("DATEPART", 11, 2, 3)
+		{
+		}
+
+		static DatePartFunction()
+		{
+			partMap = new PropertyMap();
+			partMap.L("year", (object)0);
+			partMap.L("yy", (object)0);
+			partMap.L("yyyy", (object)0);
+			partMap.L("quarter", (object)1);
+			partMap.L("qq", (object)1);
+			partMap.L("q", (object)1);
+			partMap.L("month", (object)2);
+			partMap.L("mm", (object)2);
+			partMap.L("m", (object)2);
+			partMap.L("dayofyear", (object)3);
+			partMap.L("dy", (object)3);
+			partMap.L("y", (object)3);
+			partMap.L("day", (object)4);
+			partMap.L("dd", (object)4);
+			partMap.L("d", (object)4);
+			partMap.L("week", (object)5);
+			partMap.L("wk", (object)5);
+			partMap.L("ww", (object)5);
+			partMap.L("weekday", (object)6);
+			partMap.L("dw", (object)6);
+			partMap.L("hour", (object)7);
+			partMap.L("hh", (object)7);
+			partMap.L("minute", (object)8);
+			partMap.L("mi", (object)8);
+			partMap.L("n", (object)8);
+			partMap.L("second", (object)9);
+			partMap.L("ss", (object)9);
+			partMap.L("s", (object)9);
+			partMap.L("millisecond", (object)MillisecondPart);
+			partMap.L("ms", (object)MillisecondPart);
+			partMap.L("microsecond", (object)MicrosecondPart);
+			partMap.L("mcs", (object)MicrosecondPart);
+			partMap.L("nanosecond", (object)NanosecondPart);
+			partMap.L("ns", (object)NanosecondPart);
+			partMap.L("tzoffset", (object)TzOffsetPart);
+			partMap.L("tz", (object)TzOffsetPart);
+			partMap.L("iso_week", (object)IsoWeekPart);
+			partMap.L("isowk", (object)IsoWeekPart);
+			partMap.L("isoww", (object)IsoWeekPart);
+			partMap.L("isoweek", (object)IsoWeekPart);
+			partMap.L("isodow", (object)IsoDayOfWeekPart);
+			partMap.L("isoyear", (object)IsoYearPart);
+		}
+
+		public override object Evaluate(object[] args)
+		{
+			CheckArgumentCount(args);
+			if (IsNullValue(args[0]) || Converter.i(args[0], null).Length <= 0)
+			{
+				throw ErrorMessages.CreateException("Function", ErrorMessages.Format("The date part cannot be null.", new object[0] { }), new object[0] { });
+			}
+			string dateText = Converter.i(args[1], null);
+			if (StringUtil.jz(dateText))
+			{
+				return null;
+			}
+			string dateFirstText = "";
+			string datePart = Converter.i(args[0], null).ToLower();
+			if (args.Length > 2)
+			{
+				dateFirstText = Converter.i(args[2], null);
+			}
+			DateValue date = Converter.H(dateText, new DateValue());
+			int dateFirst = 7;
+			bool valid = false;
+			try
+			{
+				if (dateFirstText != null && dateFirstText.Length > 0)
+				{
+					dateFirst = int.Parse(dateFirstText);
+				}
+				if (dateFirst >= 1 && dateFirst <= 7)
+				{
+					valid = true;
+				}
+			}
+			catch (Exception)
+			{
+				valid = false;
+			}
+			if (!valid)
+			{
+				throw ErrorMessages.CreateException("Function", ErrorMessages.Format("The datefirst parameter must be an integer from 1 to 7.", new object[0] { }), new object[0] { });
+			}
+			dateFirst = dateFirst % 7 + 1;
+			int part = -1;
+			if (partMap.ContainsKey(datePart))
+			{
+				part = (int)partMap.c(datePart);
+			}
+			switch (part)
+			{
+				case YearPart:
+					return date.GetYear();
+				case QuarterPart:
+					return (date.GetMonth() - 1) / 3 + 1;
+				case MonthPart:
+					return date.GetMonth();
+				case DayOfYearPart:
+					return date.GetDayOfYear();
+				case DayPart:
+					return date.GetDay();
+				case WeekPart:
+					return string.Concat(CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(date.GetDateTime(), CalendarWeekRule.FirstDay, (DayOfWeek)(dateFirst - 1)));
+				case WeekdayPart:
+					int weekday = date.GetDayOfWeek() + 1;
+					if (weekday >= dateFirst)
+					{
+						return weekday - dateFirst + 1;
+					}
+					return weekday - dateFirst + 8;
+				case HourPart:
+					return date.GetHour();
+				case MinutePart:
+					return date.GetMinute();
+				case SecondPart:
+					return date.GetSecond();
+				case MillisecondPart:
+					return date.GetMillisecond();
+				case MicrosecondPart:
+					return StringUtil.yt(date.Format(""), 0);
+				case NanosecondPart:
+					return StringUtil.yt(date.Format(""), 0);
+				case TzOffsetPart:
+					throw ErrorMessages.CreateException("Function", ErrorMessages.Format("TZoffset is not yet supported.", new object[0] { }), new object[0] { });
+				case IsoWeekPart:
+					return date.GetIsoWeekOfYear();
+				case IsoDayOfWeekPart:
+					return date.GetIsoDayOfWeek();
+				case IsoYearPart:
+					return date.GetIsoWeekYear();
+				default:
+					throw ErrorMessages.CreateException("Function", ErrorMessages.Format("Invalid date-part string.", new object[0] { }), new object[0] { });
+			}
+		}
+	}
+}

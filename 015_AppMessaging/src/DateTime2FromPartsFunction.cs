@@ -1,0 +1,120 @@
+using System;
+
+using EvdeFen;
+
+namespace App.Messaging
+{
+	internal class DateTime2FromPartsFunction : SqlFunctionBase
+	{
+		public DateTime2FromPartsFunction() : base("DATETIME2FROMPARTS", 6, 8, 8)
+		{
+		}
+
+		public override object Evaluate(object[] args)
+		{
+			CheckArgumentCount(args);
+			int year;
+			try
+			{
+				year = Converter.u(args[0], 0);
+			}
+			catch (Exception)
+			{
+				throw ErrorMessages.CreateException("Function", ErrorMessages.Format("Year is not a valid value.", new object[0] { }), new object[0] { });
+			}
+			int month;
+			try
+			{
+				month = Converter.u(args[1], 0);
+			}
+			catch (Exception)
+			{
+				throw ErrorMessages.CreateException("Function", ErrorMessages.Format("Month is not a valid value.", new object[0] { }), new object[0] { });
+			}
+			int day;
+			try
+			{
+				day = Converter.u(args[2], 0);
+			}
+			catch (Exception)
+			{
+				throw ErrorMessages.CreateException("Function", ErrorMessages.Format("Day is not a valid value.", new object[0] { }), new object[0] { });
+			}
+			int hour;
+			try
+			{
+				hour = Converter.u(args[3], 0);
+			}
+			catch (Exception)
+			{
+				throw ErrorMessages.CreateException("Function", ErrorMessages.Format("Hour is not a valid value.", new object[0] { }), new object[0] { });
+			}
+			int min;
+			try
+			{
+				min = Converter.u(args[4], 0);
+			}
+			catch (Exception)
+			{
+				throw ErrorMessages.CreateException("Function", ErrorMessages.Format("Minutes is not a valid value.", new object[0] { }), new object[0] { });
+			}
+			int sec;
+			try
+			{
+				sec = Converter.u(args[5], 0);
+			}
+			catch (Exception)
+			{
+				throw ErrorMessages.CreateException("Function", ErrorMessages.Format("Seconds is not a valid value.", new object[0] { }), new object[0] { });
+			}
+
+			int fractions;
+			try
+			{
+				fractions = Converter.u(args[6], 0);
+			}
+			catch (Exception)
+			{
+				throw ErrorMessages.CreateException("Function", ErrorMessages.Format("Fraction is not valid.", new object[0] { }), new object[0] { });
+			}
+			int nanoseconds;
+			try
+			{
+				nanoseconds = Converter.u(args[7], 0);
+			}
+			catch (Exception)
+			{
+				throw ErrorMessages.CreateException("Function", ErrorMessages.Format("Precision parameter is not valid.", new object[0] { }), new object[0] { });
+			}
+
+			DateValue dt = new DateValue(year, month, day, hour, min, sec);
+			string val = fractions + "";
+			if (nanoseconds > val.Length)
+			{
+				for (int i = nanoseconds - val.Length; i > 0; i--)
+				{
+					val = val + "0";
+				}
+			}
+			else if (nanoseconds <= 0)
+			{
+				val = "";
+			}
+			else
+			{
+				val = StringHelper.r(val, 0, nanoseconds);
+			}
+			long nanosec = 0;
+			try
+			{
+				nanosec = Converter.u(val, 0);
+			}
+			catch (Exception)
+			{
+			}
+			dt.AddLongMilliseconds(nanosec);
+
+			return dt;
+		}
+	}
+}

@@ -1,0 +1,221 @@
+namespace App.Messaging
+{
+    internal sealed class DecryptionTransform2 : CipherAlgorithmBase2
+    {
+        private const int StateReadingIv = 0;
+        private const int StateDecrypting = 1;
+        private XmlNamespaceWriter writer;
+        private WrapTransform desCipher;
+        private PlainTransform aesCipher;
+        private KeySizeAttribute defaultCipher;
+        private int ivLength;
+        private int state;
+        private BinaryBuffer pending = new BinaryBuffer();
+        private BinaryBuffer ivBuffer = new BinaryBuffer();
+        private ByteBuffer2 traceText = new ByteBuffer2();
+        private ByteBuffer2 result = new ByteBuffer2();
+        public DecryptionTransform2() : base(null, new object())
+        {
+        }
+
+        public void BeginDecrypt(XmlNamespaceWriter target, BinaryBuffer key, string algorithm)
+        {
+            writer = target;
+            this.result.u();
+            if (target != null)
+            {
+                SetTracer(target.GetTracer());
+            }
+
+            AlgorithmUri.y(algorithm);
+            ivBuffer.N();
+            traceText.u();
+            this.TraceDebug("Starting to decrypt data.");
+            this.TraceDebug(this.FormatWithArg("Algorithm: {0}.", algorithm));
+            state = StateReadingIv;
+            if (IsPreserveWhitespace())
+            {
+                aesCipher = new PlainTransform(null, new object());
+                int keySize = 128;
+                if (this.BufferContains(AlgorithmUri.B(), XmlAlgorithmMapper.Aes192Name))
+                {
+                    keySize = 192;
+                }
+
+                if (this.BufferContains(AlgorithmUri.B(), Aes256Name))
+                {
+                    keySize = 256;
+                }
+
+                aesCipher.SetKeySizeOverride(keySize);
+                aesCipher.SetKeyBytes(key.u());
+                ivLength = 16;
+                if (GetTokenText())
+                {
+                    ivLength = 12;
+                    aesCipher.SetAuthTagIncluded(true);
+                    aesCipher.SetAuthTagLength(128);
+                    aesCipher.SetCipherMode(6);
+                }
+            }
+            else
+            {
+                if (XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), DesName))
+                {
+                    this.desCipher = new WrapTransform(null, new object());
+                    this.desCipher.SetKeyBytes(key.u());
+                    ivLength = 8;
+                }
+                else
+                {
+                    this.defaultCipher = new KeySizeAttribute(null, new object());
+                    this.defaultCipher.SetKeyBytes(key.u());
+                    ivLength = 8;
+                }
+            }
+        }
+
+        public void FeedBase64(string data)
+        {
+            Base64Codec decoder = new Base64Codec(null, ((AuthenticatorSettings)this).a);
+            decoder.g(StringUtil2.kd(data));
+            decoder.B(1);
+            decoder.c();
+            pending.p(decoder.u());
+            ProcessPending(false);
+        }
+
+        public void ProcessStream(ByteStream input, ByteStream output)
+        {
+            byte[] iv = new byte[ivLength];
+            if (input.lK(iv) != iv.Length)
+            {
+                throw new CodedException("Can not read IV");
+            }
+
+            if (IsPreserveWhitespace())
+            {
+                aesCipher.SetIv(iv);
+                aesCipher.SetInputStream(input);
+                aesCipher.SetOutputStream(output);
+                aesCipher.DecryptFile();
+            }
+            else
+            {
+                if (XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), DesName))
+                {
+                    this.desCipher.SetIv(iv);
+                    this.desCipher.SetInputStream(input);
+                    this.desCipher.SetOutputStream(output);
+                    this.desCipher.DecryptFile();
+                }
+                else
+                {
+                    this.defaultCipher.SetIv(iv);
+                    this.defaultCipher.SetInputStream(input);
+                    this.defaultCipher.SetOutputStream(output);
+                    this.defaultCipher.DecryptFile();
+                }
+            }
+        }
+
+        public void GetNameText()
+        {
+            ProcessPending(true);
+            this.TraceDebug("Decrypting finished.");
+            TraceError(this.FormatIntWith("Decrypt result length: {0}", traceText.w()));
+        }
+
+        public string GetResult()
+        {
+            return this.result.B();
+        }
+
+        private void ProcessPending(bool final)
+        {
+            int available = pending.i();
+            BinaryBuffer chunk = new BinaryBuffer();
+            chunk.j(pending.u(), available);
+            this.AdvanceCursorTo(pending, available);
+            if (state == StateReadingIv)
+            {
+                int take = chunk.i() > ivLength - ivBuffer.i() ? ivLength - ivBuffer.i() : chunk.i();
+                if (take > 0)
+                {
+                    ivBuffer.F(chunk.u(), take);
+                    this.AdvanceCursorTo(chunk, take);
+                }
+
+                if (ivBuffer.i() != ivLength)
+                {
+                    return;
+                }
+
+                ApplyIv(ivBuffer.u());
+                state = StateDecrypting;
+            }
+
+            if (state == StateDecrypting)
+            {
+                this.DecryptChunk(chunk.u(), final);
+            }
+        }
+
+        private void ApplyIv(byte[] iv)
+        {
+            if (IsPreserveWhitespace())
+            {
+                aesCipher.SetIv(iv);
+            }
+            else
+            {
+                if (XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), DesName))
+                {
+                    this.desCipher.SetIv(iv);
+                }
+                else
+                {
+                    this.defaultCipher.SetIv(iv);
+                }
+            }
+        }
+
+        private void DecryptChunk(byte[] data, bool final)
+        {
+            byte[] decrypted = null;
+            if (IsPreserveWhitespace())
+            {
+                decrypted = aesCipher.DecryptBytes(data, final);
+            }
+            else if (XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), DesName))
+            {
+                decrypted = this.desCipher.DecryptBytes(data, final);
+            }
+            else
+            {
+                decrypted = this.defaultCipher.DecryptBytes(data, final);
+            }
+
+            if (decrypted.Length != 0)
+            {
+                TraceResult(decrypted);
+                if (writer != null)
+                {
+                    writer.ForwardEvent(0, StringUtil2.kA(decrypted));
+                }
+                else
+                {
+                    this.result.w(StringUtil2.kA(decrypted));
+                }
+            }
+        }
+
+        private void TraceResult(byte[] data)
+        {
+            if (GetTracer() != null && GetTracer().aY() == 3)
+            {
+                traceText.w(StringUtil2.kA(data));
+            }
+        }
+    }
+}

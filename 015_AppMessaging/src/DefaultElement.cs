@@ -1,0 +1,74 @@
+using System;
+
+namespace App.Messaging
+{
+	internal sealed class DefaultElement : IScriptBuilder
+	{
+		public DefaultElement(ElementNode node)
+		{
+			this.node = node;
+			this.tagName = DefaultElement.Definition.GetNodeName(node);
+			OperationFactory.CreateOperation(this.node.fx());
+			bool flag = !SelectKeyWordElement.SelectDescriptor.Matches(this.node.fx().L());
+			if (flag)
+			{
+				throw new ScriptException(this.ToText(), this.ToText() + " cannot be a child of " + this.node.fx().x() + ".", this.node);
+			}
+		}
+
+		public void Append(RequestContext context)
+		{
+			context.NotifyObserver();
+			context.Sx(this.node.V);
+			IReadable reader = this.node.fw().j();
+			while (reader.HasValue())
+			{
+				IScriptBuilder builder = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ilx;
+				bool flag = builder != null;
+				if (flag)
+				{
+					builder.Append(context);
+				}
+			}
+		}
+
+		public string ToText()
+		{
+			return this.tagName;
+		}
+
+		public void AppendClause(CodeBuilder pemInt)
+		{
+			bool flag = pemInt is DefaultCodeBuilder;
+			if (flag)
+			{
+				this.WriteDefault((DefaultCodeBuilder)pemInt);
+			}
+			else
+			{
+				pemInt.ThrowUnsupported(this.ToText());
+			}
+		}
+
+		private void WriteDefault(DefaultCodeBuilder builder)
+		{
+			builder.Comment(this.ToText()).NewLine();
+			IReadable reader = this.node.fw().j();
+			while (reader.HasValue())
+			{
+				IScriptBuilder child = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ilx;
+				bool flag = child != null;
+				if (flag)
+				{
+					child.AppendClause(builder);
+				}
+			}
+		}
+
+		internal static KeywordMatcher Definition = new KeywordMatcher("default", "mirorel:default", "api:default", Array.Empty<string>());
+
+		private string tagName;
+
+		private ElementNode node;
+	}
+}

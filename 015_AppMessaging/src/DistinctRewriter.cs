@@ -1,0 +1,10 @@
+using EvdeFen.Sql;
+
+namespace App.Messaging {
+    /// <summary>
+    /// Adds nothing to its base; it exists as a link in the rewriter chain.
+    /// </summary>
+    internal class DistinctRewriter : OrderRewriter {
+        public DistinctRewriter(QueryCapabilityAnalyzer sc) : base(sc) { }
+    }
+}

@@ -1,0 +1,77 @@
+using EvdeFen.Sql;
+using EvdeFen.Util;
+using EvdeFen.Util.Json;
+using System;
+
+namespace App.Messaging
+{
+    internal partial class DualTableQuery : StatementBase
+    {
+
+        protected internal SqlTable Table2;
+        private PNG m_cfv;
+
+        public DualTableQuery()
+        {
+        }
+
+        protected internal override void ApplyDefaults()
+        {
+            base.ApplyDefaults();
+            Table2 = GetResolvedTable();
+            ColumnInfoMap = CreateColumnMap("", "", Table2.GetName(), null);
+            m_cfv = new PNG(Connection);
+            m_cfv.Build(Query, ColumnInfoMap);
+
+            if (!StringUtil.jz(Table2.GetName()) && Query.GetSelect() != null)
+            {
+                ReplaceQuery(SqlWildcardResolver.ResolveWithSchema(Query, this));
+            }
+
+            SqlMetadataVisitor uvVisitor = new SqlMetadataVisitor(Connection, m_cfv, Table2.GetCatalog(), Table2.GetSchema(), Table2.GetName(), ColumnInfoMap);
+            Query.GetSelect().Accept(uvVisitor);
+        }
+
+        protected internal override EvdeFen.Sql.IResultSet ExecuteCore()
+        {
+            SqlQueryStatement query = Query.GetSelect();
+            Connection.TestConnection();
+            ItemList<DataRow2> cg = new ItemList<DataRow2>();
+            DataRow2 cgVar = RecordFactory.CreateEmptyRecord();
+            cgVar.SetAttributeValue("DUMMY", "X");
+            cg.Add(cgVar);
+            return new PagedResultSet(cg, (SqlStatement)query, Connection, this);
+        }
+
+        protected internal virtual KeyValueMap<string, ColumnInfoCollection> CreateColumnMap(string dropSchema, string dropCatalog, string tableName, ItemList<SqlJoin> joins)
+        {
+
+            KeyValueMap<string, ColumnInfoCollection> colMaps = new KeyValueMap<string, ColumnInfoCollection>();
+            if (StringHelper.k(tableName, "DUAL"))
+            {
+                colMaps.A(tableName.ToLower(), CreateDualColumns(dropSchema, dropCatalog, tableName.ToLower()));
+            }
+            return colMaps;
+        }
+
+
+        /// <summary>
+        /// Creates a schema for the Dual table and stores it in a synchronized static list.
+        /// </summary>
+        private ColumnInfoCollection CreateDualColumns(string dropSchema, string dropCatalog, string tableName)
+        {
+            lock (SyncRoot)
+            {
+                if (gzt == null)
+                {
+                    gzt = new ItemList<ColumnInfo>();
+                    int dummyCol = 0;
+                    gzt.Add(SqlMetadataHelper.CreateColumnInfoFull(dropSchema, dropCatalog, tableName, "DUMMY", "255", dummyCol++, "string", false, true, null, "", "", "", false, null, false));
+                }
+            }
+            return new ColumnInfoCollection(gzt.F(typeof(ColumnInfo)));
+        }
+
+        protected internal static object SyncRoot = new object();
+    }
+}

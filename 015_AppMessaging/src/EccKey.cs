@@ -1,0 +1,468 @@
+using System;
+namespace App.Messaging
+{
+    /// <summary>
+    /// Holds an elliptic-curve key as raw byte fields: private scalar, public point X and Y, and a
+    /// curve id. An empty private scalar marks the key as public-only.
+    /// </summary>
+    internal sealed class EccKey : CloneableBase
+    {
+        //Member Variables
+        private int curveId; //Curve Name
+
+        //Member Object-references
+        private ByteBuffer2 privateKey = new ByteBuffer2(); //PrivKey
+        private ByteBuffer2 pointX = new ByteBuffer2(); //PubKeyX
+        private ByteBuffer2 pointY = new ByteBuffer2(); //PubKeyY
+        private ByteBuffer2 publicPem = new ByteBuffer2(); // Store public key
+        private ByteBuffer2 privatePem = new ByteBuffer2(); // Store private key
+
+        //Constructor
+        public EccKey()
+        {
+        }
+
+        public EccKey(byte[] x, byte[] y)
+        {
+            // Clears every buffer and sets the curve id back to 0 before the new values are
+            // stored, so nothing from earlier state is kept.
+            this.ResetKey();
+            this.pointX.E(x);
+            this.pointY.E(y);
+        }
+
+        public EccKey(byte[] x, byte[] y, int curve)
+        {
+            this.ResetKey();
+            this.pointX.E(x);
+            this.pointY.E(y);
+            this.curveId = curve;
+        }
+
+        public EccKey(byte[] key, byte[] x, byte[] y)
+        {
+            this.ResetKey();
+            this.privateKey.E(key);
+            this.pointX.E(x);
+            this.pointY.E(y);
+        }
+
+        public EccKey(byte[] key, byte[] x, byte[] y, int curve)
+        {
+            this.ResetKey();
+            this.privateKey.E(key);
+            this.pointX.E(x);
+            this.pointY.E(y);
+            this.curveId = curve;
+        }
+
+        //Methods
+        public byte[] GetPrivateKey()
+        {
+            return this.GetBytes(this.privateKey);
+        }
+
+        public void SetPrivateKey(byte[] value)
+        {
+            // A null value gives length 0, and SetBuffer then empties the field instead of
+            // throwing.
+            this.SetBuffer(this.privateKey, value, 0, value == null ? 0 : value.Length);
+        }
+
+        public void SetPrivateKeyRange(byte[] value, int offset, int length)
+        {
+            this.SetBuffer(this.privateKey, value, offset, length);
+        }
+
+        public byte[] GetPointX()
+        {
+            return this.GetBytes(this.pointX);
+        }
+
+        public void SetPointX(byte[] value)
+        {
+            this.SetBuffer(this.pointX, value, 0, value == null ? 0 : value.Length);
+        }
+
+        public void SetPointXRange(byte[] value, int offset, int length)
+        {
+            this.SetBuffer(this.pointX, value, offset, length);
+        }
+
+        public byte[] GetPointY()
+        {
+            return this.GetBytes(this.pointY);
+        }
+
+        public void SetPointY(byte[] value)
+        {
+            this.SetBuffer(this.pointY, value, 0, value == null ? 0 : value.Length);
+        }
+
+        public void SetPointYRange(byte[] value, int offset, int length)
+        {
+            this.SetBuffer(this.pointY, value, offset, length);
+        }
+
+        public int GetCurveId()
+        {
+            return this.curveId;
+        }
+
+        public void SetCurveId(int value)
+        {
+            // Only curve ids 0 to 2 are accepted. Any other value is ignored without an error and
+            // the current id stays.
+            if (value >= 0 && value <= 2)
+            {
+                this.curveId = value;
+            }
+        }
+
+        public string ExportPublicPem()
+        {
+            // A key with no point and no private scalar exports as an empty string, not as a PEM
+            // with empty fields.
+            if (this.IsEmpty())
+            {
+                return "";
+            }
+            this.publicPem.u();
+            this.WritePem(false, this.publicPem);
+            return this.publicPem.B();
+        }
+
+        public void ImportPublicPem(string pem)
+        {
+            if (pem == null || pem.Length <= 0)
+            {
+                return;
+            }
+            // The header check throws code 122 before any decoding is tried, so text of the wrong
+            // kind never reaches the ASN.1 parser.
+            this.ValidatePemHeader(pem, false);
+            this.ParsePem(pem, false);
+        }
+
+        public string ExportPrivatePem()
+        {
+            // Without a private scalar there is nothing to export, so the result is an empty
+            // string.
+            if (this.IsPublicOnly())
+            {
+                return "";
+            }
+            this.privatePem.u();
+            this.WritePem(true, this.privatePem);
+            return this.privatePem.B();
+        }
+
+        public void ImportPrivatePem(string pem)
+        {
+            if (pem == null || pem.Length <= 0)
+            {
+                return;
+            }
+            this.ValidatePemHeader(pem, true);
+            this.ParsePem(pem, true);
+        }
+
+        public void ImportParams(DsaPublicKey parameters)
+        {
+            // Each field goes through its setter, so a null or empty array in the parameters
+            // clears that field. A curve id outside 0 to 2 is ignored.
+            this.SetPointX(parameters.R);
+            this.SetPointY(parameters.j);
+            this.SetPrivateKey(parameters.b);
+            this.SetCurveId(parameters.o);
+        }
+
+        public void ExportParams(ref DsaPublicKey parameters)
+        {
+            // Only non-empty fields are written back, so any values the caller already has for
+            // fields that are empty here stay as they were.
+            if (this.privateKey.w() > 0)
+            {
+                parameters.b = this.GetPrivateKey();
+            }
+            if (this.pointX.w() > 0)
+            {
+                parameters.R = this.GetPointX();
+            }
+            if (this.pointY.w() > 0)
+            {
+                parameters.j = this.GetPointY();
+            }
+            parameters.o = this.curveId;
+        }
+
+        public void ResetKey()
+        {
+            this.privateKey.u();
+            this.pointX.u();
+            this.pointY.u();
+            this.publicPem.u();
+            this.privatePem.u();
+            this.curveId = 0;
+        }
+
+        public bool IsEmpty()
+        {
+            if (this.pointX.w() <= 0 && this.pointY.w() <= 0 && this.privateKey.w() <= 0)
+            {
+                return true;
+            }
+            return false;
+        }
+
+        public bool IsPublicOnly()
+        {
+            // An empty key also counts as public-only. Because of this, ExportPrivatePem returns
+            // an empty string for it.
+            if (this.IsEmpty() || this.privateKey.w() <= 0)
+            {
+                return true;
+            }
+            return false;
+        }
+
+        public void CopyFrom(EccKey other)
+        {
+            // Copies only the public point and the curve id. The private scalar is copied only by
+            // CopyWithPrivate.
+            this.pointX.p(other.pointX.F(), other.pointX.w());
+            this.pointY.p(other.pointY.F(), other.pointY.w());
+            this.SetCurveId(other.curveId);
+        }
+
+        public void CopyWithPrivate(EccKey other)
+        {
+            this.CopyFrom(other);
+            this.privateKey.wJ(other.privateKey);
+        }
+
+        private byte[] GetBytes(ByteBuffer2 buffer)
+        {
+            return buffer.F();
+        }
+
+        private void SetBuffer(ByteBuffer2 buffer, byte[] value, int offset, int length)
+        {
+            // A null value or a length of zero or less empties the field instead of storing
+            // anything.
+            if (value == null || length <= 0)
+            {
+                buffer.u();
+                return;
+            }
+            // For example, offset 4 with length 30 on a 32-byte array needs 34 bytes, so it throws
+            // code 105.
+            if (offset + length > value.Length)
+            {
+                throw new CodedException(105, "ECC key parameters incorrect.");
+            }
+            buffer.E(StringUtil2.v(value, offset, length));
+        }
+
+        private void WritePem(bool includePrivate, ByteBuffer2 output)
+        {
+            ByteBuffer2 point = new ByteBuffer2();
+            Asn1Writer element = new Asn1Writer();
+            Asn1Writer curve = new Asn1Writer();
+            Asn1Writer parameters = new Asn1Writer();
+            Asn1Writer key = new Asn1Writer();
+            // The explicit curve parameters come from the current curve id. Prime, coefficients,
+            // base point and order are written in full rather than as a named-curve OID.
+            CurveParams2 curveParams = CurveParams2.y(this.curveId);
+            element.aH("1.2.840.10045.1.1");
+            element.SH(curveParams.h, 2);
+            element.Sk();
+            curve.r(curveParams.T, 4);
+            curve.r(curveParams.X, 4);
+            curve.Sk();
+            parameters.ak(1);
+            parameters.oa(element);
+            parameters.oa(curve);
+            point.u();
+            // The base point is encoded from the curve's generator coordinates, not from this
+            // key's public point.
+            point.E(EcdsaCng2.ComputeCurvePoint(false, curveParams.d, curveParams.i, this.curveId));
+            parameters.r(point.F(), 4);
+            parameters.SH(curveParams.K, 2);
+            parameters.ak(1);
+            parameters.Sk();
+            output.u();
+            if (includePrivate)
+            {
+                // For private export, the explicit parameters block is written first under the "EC
+                // PARAMETERS" label, ahead of the key block in the same output.
+                SignatureHelpers.ComputeMac(parameters.SJ(), parameters.SJ().Length, "EC PARAMETERS", output);
+            }
+            // The element writer is cleared here and used again for the key structure, so the
+            // parameter block must already have been copied into the output.
+            element.t();
+            if (includePrivate)
+            {
+                element.oa(parameters);
+                key.ak(1);
+                key.r(this.privateKey.F(), 4);
+                element.aF(160);
+            }
+            else
+            {
+                element.aH(EcdsaCng2.OidEcPublicKey);
+                element.oa(parameters);
+                element.Sk();
+            }
+            key.oa(element);
+            element.t();
+            point.u();
+            // A leading zero byte is added before the encoded point, which gives the unused-bits
+            // byte of the BIT STRING.
+            byte[] prefix = new byte[1];
+            prefix[0] = 0;
+            point.d(prefix);
+            point.E(EcdsaCng2.ComputeCurvePoint(false, this.pointX.F(), this.pointY.F(), this.curveId));
+            element.M(point.F(), 3);
+            if (includePrivate)
+            {
+                element.aF(161);
+            }
+            key.oa(element);
+            key.Sk();
+            SignatureHelpers.ComputeMac(key.SJ(), key.SJ().Length, includePrivate ? "EC PRIVATE KEY" : "PUBLIC KEY", output);
+        }
+
+        private void ParsePem(string pem, bool isPrivate)
+        {
+            ByteBuffer2 decoded = new ByteBuffer2();
+            // If nothing decodes under the expected label, the method returns and leaves the key
+            // unchanged.
+            SignatureHelpers.ComputeKeyedHash(pem, isPrivate ? "EC PRIVATE KEY" : "PUBLIC KEY", decoded);
+            if (decoded.w() > 0)
+            {
+                ByteBuffer2 publicPoint = new ByteBuffer2();
+                ByteBuffer2 basePoint = new ByteBuffer2();
+                ByteBuffer2 privateValue = new ByteBuffer2();
+                Asn1Writer parameters, field;
+                ByteBuffer2 algorithm = new ByteBuffer2();
+                CurveParams2 curveParams;
+                Asn1Writer root = new Asn1Writer(decoded.F());
+                int curve;
+                byte[] x, y;
+                try
+                {
+                    root.r();
+                    if (isPrivate)
+                    {
+                        // Private form: the version integer and private scalar come first, then
+                        // the parameters. Public form: the algorithm block comes first, then the
+                        // point.
+                        privateValue.E(root.i(1));
+                        parameters = root.E();
+                    }
+                    else
+                    {
+                        parameters = root.E();
+                        publicPoint.E(root.SS());
+                        algorithm.y(parameters.SP());
+                    }
+                    curveParams = new CurveParams2();
+                    parameters.r();
+                    parameters.x();
+                    field = parameters.E();
+                    field.SP();
+                    ByteBuffer2 prime = new ByteBuffer2();
+                    prime.E(field.St());
+                    // A leading zero byte, used as the ASN.1 sign pad, is dropped so the prime
+                    // matches the stored curve tables.
+                    if (prime.wG(0) == 0)
+                    {
+                        prime.wX(1);
+                    }
+                    curveParams.h = prime.F();
+                    field = parameters.E();
+                    curveParams.T = field.St();
+                    curveParams.X = field.St();
+                    basePoint.E(parameters.St());
+                    // An uncompressed point is 0x04 followed by X and Y of equal length. For
+                    // example, 65 bytes gives two 32-byte halves.
+                    curveParams.d = new byte[(basePoint.w() - 1) / 2];
+                    curveParams.i = new byte[(basePoint.w() - 1) / 2];
+                    EcdsaCng2.SplitUncompressedPoint(basePoint.F(), ref curveParams.d, ref curveParams.i);
+                    ByteBuffer2 order = new ByteBuffer2();
+                    order.E(parameters.St());
+                    if (order.wG(0) == 0)
+                    {
+                        order.wX(1);
+                    }
+                    curveParams.K = order.F();
+                }
+                catch (CodedException)
+                {
+                    // Any decoding failure inside the structure is reported as code 105, with the
+                    // same message for every cause.
+                    throw new CodedException(105, "Cannot decode the key.");
+                }
+                if (!isPrivate && !algorithm.wh(EcdsaCng2.OidEcPublicKey))
+                {
+                    throw new CodedException(105, "Cannot find EC public key.");
+                }
+                // The explicit parameters are matched against the known curves. A negative result
+                // means they fit none of them, and the key is rejected.
+                curve = curveParams.y();
+                if (curve < 0)
+                {
+                    throw new CodedException(105, "Unsupported Ellipse curve.");
+                }
+                this.curveId = curve;
+                if (isPrivate)
+                {
+                    // For a private key the public point is read only after the curve has been
+                    // identified, from the element that follows the parameters.
+                    parameters = root.E();
+                    publicPoint.E(parameters.SS());
+                }
+                x = new byte[(publicPoint.w() - 1) / 2];
+                y = new byte[(publicPoint.w() - 1) / 2];
+                EcdsaCng2.SplitUncompressedPoint(publicPoint.F(), ref x, ref y);
+                this.pointX.E(x);
+                this.pointY.E(y);
+                if (isPrivate)
+                {
+                    this.privateKey.p(privateValue.F(), privateValue.w());
+                }
+            }
+        }
+
+        private void ValidatePemHeader(string pem, bool isPrivate)
+        {
+            bool valid = false;
+            string ecHeader, publicHeader;
+            ByteBuffer2 text = new ByteBuffer2();
+            text.y(pem);
+            text.O();
+            // Accepts any "-----BEGIN EC " header. The plain "BEGIN PUBLIC KEY" header is allowed
+            // only when importing a public key.
+            ecHeader = "-----BEGIN EC ";
+            valid = text.wl(ecHeader);
+            if (!isPrivate)
+            {
+                publicHeader = "-----BEGIN PUBLIC KEY-----";
+                valid = valid || text.wl(publicHeader);
+            }
+            if (!valid)
+            {
+                throw new CodedException(122, "The specified key is invalid.");
+            }
+        }
+
+        public override object Clone()
+        {
+            // MemberwiseClone copies the buffer references, so the clone shares its ByteBuffer2
+            // objects with the original.
+            return this.MemberwiseClone();
+        }
+
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+namespace App.Messaging {
+/// <summary>
+/// Namespaces visible at one element, together with the set of namespaces actually used there.
+/// </summary>
+internal sealed class ElementScope {
+private int elementId = -1;
+private StringList namespaces = new StringList();
+private StringList uris = new StringList();
+private StringList usedNamespaces = new StringList();
+public ElementScope() {
+Reset();
+}
+public void Reset() {
+usedNamespaces.v();
+elementId = -1;
+namespaces.v();
+uris.v();
+}
+public int GetElementId() {
+return elementId;
+}
+public void SetElementId(int id) {
+elementId = id;
+}
+public void LoadFrom(NamespaceScope scope) {
+// The URIs are de-duplicated while the prefixes are not, so the two lists may fall out of step.
+scope.CopyNamespaces(namespaces);
+scope.MergeUrisInto(uris);
+}
+public bool TryGetUri(string prefix, ByteBuffer2 uri) {
+return NamespaceScope.TryLookupNamespace(namespaces, uris, prefix, uri);
+}
+public bool ContainsUsedNamespace(string name) {
+ByteBuffer2 text = new ByteBuffer2();
+text.y(name);
+for (int index = 0; index < usedNamespaces.j(); index++) {
+if (text.wd(usedNamespaces.u(index))) {
+return true;
+}
+}
+return false;
+}
+public int GetUsedCount() {
+return usedNamespaces.j();
+}
+public void AddUsedNamespace(string name) {
+if (!ContainsUsedNamespace(name)) {
+usedNamespaces.y(name);
+}
+}
+public void RemoveUsedNamespace(string name) {
+ByteBuffer2 text = new ByteBuffer2();
+text.y(name);
+// Scans backwards and removes only the most recent matching entry.
+for (int index = usedNamespaces.j() - 1; index >= 0; index--) {
+if (text.wd(usedNamespaces.u(index))) {
+usedNamespaces.k(index);
+return;
+}
+}
+}
+public void CopyUsedNamespacesTo(StringList target) {
+// The target is cleared first, so its earlier contents are lost.
+target.v();
+for (int index = 0; index < usedNamespaces.j(); index++) {
+target.y(usedNamespaces.u(index));
+}
+}
+public override String ToString() {
+ByteBuffer2 text = new ByteBuffer2();
+text.y("XmlElementId:");
+text.w(elementId + "");
+text.w(" UsedNS:");
+text.w(usedNamespaces.ToString());
+text.w(" EleNS:");
+text.w(namespaces.ToString());
+return text.ToString();
+}
+}
+}

@@ -1,0 +1,69 @@
+using System;
+
+namespace App.Messaging
+{
+	internal sealed class EqualsNode : ConditionalNode
+	{
+		internal static KeywordMatcher EqualsDefinition = new KeywordMatcher("equals", "mirorel:equals", "api:equals", new string[] { "equal" });
+		
+		private string keywordName;
+		
+		public EqualsNode(ElementNode i)
+		{
+			sourceNode = i;
+			keywordName = EqualsDefinition.GetNodeName(i);
+			elseNode = null;
+			int l = 0;
+			string n = null;
+			IReadable o = sourceNode.ilr.j();
+			while (o.HasValue())
+			{
+				AttributeNode w = (AttributeNode)o.GetValueObject();
+				string p = w.r();
+				string u = w.g();
+				if (StringHelper.k(p, "attr"))
+				{
+					attributeRef = new FormatString(u, sourceNode);
+				}
+				else if (StringHelper.k(p, "action"))
+				{
+					action = u;
+				}
+				else if (StringHelper.k(p, "item"))
+				{
+					itemRef = new FormatString(u, sourceNode);
+				}
+				else if (StringHelper.k(p, "value"))
+				{
+					valueRef = new FormatString(u, sourceNode);
+				}
+				else if (StringHelper.k(p, "case"))
+				{
+					n = u;
+				}
+				else
+				{
+					throw new ScriptException(keywordName, "Unknown attribute " + p + ".", sourceNode);
+				}
+				l++;
+			}
+			operatorName = "equals";
+			if (n != null)
+			{
+				if (StringHelper.k(n, "ignore") || StringHelper.k(n, "insensitive"))
+				{
+					operatorName = "equalsignorecase";
+				}
+			}
+			if ((attributeRef == null) || (valueRef == null))
+			{
+				throw new ScriptException(keywordName, "Attribute 'attr' and 'value' must be specified for " + keywordName + ".", sourceNode);
+			}
+		}
+
+		public override string ToText()
+		{
+			return keywordName;
+		}
+	}
+}

@@ -1,0 +1,36 @@
+using System;
+
+namespace EvdeFen.Sql
+{
+  /// <summary>
+  /// Carries a query and its columns into a transform step. The handler fills in the transformed
+  /// columns, rows or single row.
+  /// </summary>
+  public sealed class TransformEventArgs : EventArgs
+  {
+    public readonly SqlParser Query;
+    public readonly ColumnInfo[] Columns;
+    public TransformRow Row;
+    public ColumnInfo[] TransformedColumns;
+    public TransformRow[] TransformedRows;
+
+    public TransformEventArgs(SqlParser query, ColumnInfo[] columns)
+    {
+      this.Query = query;
+      this.Columns = columns;
+    }
+  }
+
+  /// <summary>
+  /// One row of values; the array is held by reference, not copied.
+  /// </summary>
+  public sealed class TransformRow
+  {
+    public object[] Values;
+
+    public TransformRow(object[] values)
+    {
+      Values = values;
+    }
+  }
+}

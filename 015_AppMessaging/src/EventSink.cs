@@ -1,0 +1,60 @@
+namespace App.Messaging {
+    /// <summary>
+    /// Every hook is virtual with an empty body, so a subclass overrides only the events it needs
+    /// and the others are silently ignored.
+    /// </summary>
+    internal abstract class EventSink : EventSourceBase {
+        public virtual void OnCodeMessage(int code, string message) {
+        }
+
+        public virtual void OnCodeWarning(int code, string warning) {
+        }
+
+        public virtual void OnStatusChanged(int status) {
+        }
+
+        public virtual void OnNameChanged(string name) {
+        }
+
+        public virtual void OnRecordReceived(string first, string second, string third, string fourth) {
+        }
+
+        public virtual void OnCodeDetail(int code, string detail) {
+        }
+
+        public virtual void OnPairReceived(string key, string value) {
+        }
+
+        public virtual void OnTripleReceived(int code, string first, string second) {
+        }
+
+        public virtual void OnFlagRecorded(string name, string value, bool flag) {
+        }
+
+        public virtual void OnSixFieldRecord(string first, string second, string third, string fourth, string fifth, bool flag) {
+        }
+
+        /// <summary>
+        /// The base does nothing with the byte and flag arrays, so they reach an override exactly
+        /// as the caller passed them, null included.
+        /// </summary>
+        public virtual void OnBinaryPayload(byte[] data, string first, string second, string third, bool[] flags) {
+        }
+
+        public virtual void OnTextReceived(string text) {
+        }
+
+        public virtual void OnCountReceived(int count) {
+        }
+
+        public virtual void OnMixedRecord(string first, int number, string second) {
+        }
+
+        /// <summary>
+        /// The base ignores the block, so an override must not assume offset and length have been
+        /// checked against data.
+        /// </summary>
+        public virtual void OnBlockReceived(int index, long offset, int length, byte[] data) {
+        }
+    }
+}

@@ -1,0 +1,65 @@
+namespace App.Messaging
+{
+	internal sealed class FinallyBlock : IScriptBuilder
+	{
+		private string keywordName;
+		private ElementNode node = null;
+		
+		public FinallyBlock(ElementNode e)
+		{
+			node = e;
+			keywordName = FinallyDefinition.GetNodeName(e);
+			OperationFactory.CreateOperation(node.fx());
+			if ((!(CallOperation.CallDescriptor.Matches(node.fx().L()))) && (!(TryStatement.Descriptor.Matches(node.fx().L()))) && (!(RenderKeyword.Definition.Matches(node.fx().L()))) && (!(ScriptBlock.ScriptTerms.Matches(node.fx().L()))))
+			{
+				throw new ScriptException(ToText(), ToText() + " is not allowed as a child of " + node.fx().x() + ".", node);
+			}
+		}
+
+		public void Append(RequestContext e)
+		{
+			e.NotifyObserver();
+			e.Sx(node.V);
+			IReadable i = node.fw().j();
+			while (i.HasValue())
+			{
+				IScriptBuilder g = (IScriptBuilder)((ElementNode)i.GetValueObject()).ilx;
+				if (g != null)
+				{
+					g.Append(e);
+				}
+			}
+		}
+
+		public string ToText()
+		{
+			return keywordName;
+		}
+
+		public void AppendClause(CodeBuilder e)
+		{
+			if (e is DefaultCodeBuilder)
+			{
+				AppendChildren((DefaultCodeBuilder)e);
+				return;
+			}
+			e.ThrowUnsupported(ToText());
+		}
+
+		private void AppendChildren(DefaultCodeBuilder e)
+		{
+			e.Comment(ToText()).NewLine();
+			IReadable i = node.fw().j();
+			while (i.HasValue())
+			{
+				IScriptBuilder g = (IScriptBuilder)((ElementNode)i.GetValueObject()).ilx;
+				if (g != null)
+				{
+					g.AppendClause(e);
+				}
+			}
+		}
+
+		internal static KeywordMatcher FinallyDefinition = new KeywordMatcher("finally", "mirorel:finally", "api:finally", new string[] { });
+	}
+}

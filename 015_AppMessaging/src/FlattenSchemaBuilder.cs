@@ -1,0 +1,258 @@
+using EvdeFen.Sql;
+using EvdeFen.Util;
+using EvdeFen.Util.Json;
+using System;
+
+namespace App.Messaging
+{
+
+    internal abstract class FlattenSchemaBuilder
+    {
+        private FlattenSettings m_settings;
+
+        public FlattenSchemaBuilder()
+        {
+            m_settings = new FlattenSettings();
+        }
+
+        protected internal abstract int CountTopLevel(EvdeFen.Sql.SqlTable p0);
+        protected internal abstract ValueNode GetNode(EvdeFen.Sql.SqlTable p0, int p1);
+
+        public void ApplySetting(string propName, string propValue)
+        {
+            if (StringUtil.oc("PeriodsSeparator", propName))
+            {
+                m_settings.Separator = StringUtil.yH(propValue, ".");
+            }
+            else if (StringUtil.oc("FlattenObjects", propName))
+            {
+                m_settings.FlattenObjects = StringUtil.yG(propValue, false);
+            }
+            else if (StringUtil.oc("FlattenArrays", propName))
+            {
+                m_settings.FlattenArrays = ParseFlattenArrays(propValue);
+            }
+            else if (StringUtil.oc("FullNameSyntax", propName))
+            {
+                m_settings.PeriodName = StringUtil.yH(propValue, "Period");
+            }
+        }
+
+        public ColumnInfo[] GetSchema()
+        {
+            return GetColumns(null);
+        }
+
+        public ColumnInfo[] GetColumns(EvdeFen.Sql.SqlTable table)
+        {
+            int rootBranches = this.CountTopLevel(table);
+            ItemList<ColumnInfo> treeNodes = new ItemList<ColumnInfo>();
+            for (int i = 0; i < rootBranches; i++)
+            {
+                AddAll(treeNodes, GetBranchColumns(table, i));
+            }
+            for (int j = 0; j < treeNodes.E(); j++)
+            {
+                treeNodes.u(j, new ColumnInfo(j, treeNodes.DT(j)));
+            }
+            return treeNodes.g();
+        }
+
+        private ColumnInfo[] GetBranchColumns(EvdeFen.Sql.SqlTable table, int index)
+        {
+            var root = GetNode(table, index);
+            return CollectColumns(new object[0], root);
+        }
+
+        private ColumnInfo[] CollectColumns(object[] parentPath, ValueNode pathNode)
+        {
+            ItemList<ColumnInfo> columns = new ItemList<ColumnInfo>();
+            object[] path = AppendPath(parentPath, pathNode.GetValue());
+
+
+            if (m_settings.FlattenObjects && pathNode.IsKey())
+            {
+                for (int propCount = pathNode.GetChildCount(),
+                        i = 0; i < propCount; i++)
+                {
+                    ValueNode child = pathNode.GetChild(i);
+                    AddAll(columns, CollectColumns(path, child));
+                }
+            }
+            else if (m_settings.FlattenArrays != null && pathNode.IsArray())
+            {
+                for (int j = GetArrayLength(path, pathNode), i = 0; i < j; i++)
+                {
+                    ValueNode child = pathNode.GetChild(i);
+                    AddAll(columns, CollectColumns(path, child));
+                }
+            }
+            else {
+                ColumnInfo key = pathNode.GetColumn();
+                ColumnInfo pathColumn = new ColumnInfo(-1, key.GetCatalogName(),
+                        key.GetSchemaName(), key.GetTableName(), BuildColumnName(path),
+                        key.GetDataType(), key.GetBinaryDataType(), key.GetColumnSize(),
+                        key.GetPrecision(), key.GetScale(), key.GetIsDbGenerated(),
+                        key.GetIsOwnedByDB(), key.GetIsHidden(), key.GetIsNullable(),
+                        key.GetIsReadonly(), key.GetIsKey(),
+                        key.GetIsAutoIncrement(), key.GetDescription(),
+                        key.GetReference(), InfoUtilities.CloneExtraInfo(key));
+                columns.Add(pathColumn);
+            }
+            return columns.g();
+        }
+
+        private int GetArrayLength(object[] path, ValueNode node)
+        {
+            string file = BuildColumnName(path).ToLower();
+            int u = -1;
+            if (m_settings.FlattenArrays != null && m_settings.FlattenArrays.ContainsKey(file))
+            {
+                u = m_settings.FlattenArrays.r(file);
+            }
+            if (u == -1)
+            {
+                u = node.GetChildCount();
+            }
+            if (u < 0)
+            {
+                u = 0;
+            }
+            return u;
+        }
+
+        private string BuildColumnName(object[] path)
+        {
+            string naming = m_settings.PeriodName;
+            if (naming != null && StringHelper.k(naming, "JSONPATH"))
+            {
+                return JoinJsonPath(path, m_settings.Separator);
+            }
+            return JoinPath(path, m_settings.Separator);
+        }
+
+        private static string JoinJsonPath(object[] path, string delimeter)
+        {
+
+            TextBuilder builder = new TextBuilder();
+            foreach (var item in path)
+            {
+                if (builder.I > 0)
+                {
+                    builder.RCa(delimeter);
+                }
+                if (item is int)
+                {
+                    builder.RCa("[").RCa(item).RCa("]");
+                }
+                else
+                {
+                    builder.RCa(item);
+                }
+            }
+            return builder.ToString();
+        }
+
+        private static string JoinPath(object[] path, string delimeter)
+        {
+
+            TextBuilder builder = new TextBuilder();
+            foreach (var item in path)
+            {            
+                if (builder.I > 0) {
+                    builder.RCa(delimeter);
+                }
+                builder.RCa(item);
+            }
+            return builder.ToString();
+        }
+
+        private static object[] AppendPath(object[] path, object pathKey)
+        {
+            object[] array = new object[path.Length + 1];
+            Array.Copy(path, 0, array, 0, path.Length);
+            array[array.Length - 1] = pathKey;
+            return array;
+        }
+
+        private static void AddAll(ItemList<ColumnInfo> columns, ColumnInfo[] newColumns)
+        {
+
+            foreach(var column in newColumns)
+            {
+                columns.Add(column);
+            }
+        }
+
+        public static KeyValueMap<string, int> ParseFlattenArrays(string flattenArrayOption)
+        {
+
+
+            KeyValueMap<string, int> o = new KeyValueMap<string, int>();
+            if (StringUtil.jz(flattenArrayOption))
+            {
+                return o;
+            }
+            try
+            {
+                if (StringUtil.yt(flattenArrayOption, -1) == -1)
+                {
+                    return null;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            try
+            {
+                if (!StringUtil.yG(flattenArrayOption, false))
+                {
+                    return null;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            string[] items = StringUtil.oE(flattenArrayOption, ",");
+            if (items.Length == 0)
+            {
+                throw ErrorFactory2.E("FlattenSchemaBuilder", "The value of the Flatten Array connection property is invalid");
+            }
+            foreach (string item in items)
+            {
+                string[] property = StringHelper.N(item, "=");
+                if (property.Length != 2)
+                {
+                    throw ErrorFactory2.E("FlattenSchemaBuilder", "The value of the Flatten Array connection property is invalid");
+                }
+                try
+                {
+                    string path = property[0].Trim().ToLower();
+                    string limitTxt = property[1].Trim();
+                    o.A(path, StringUtil.yt(limitTxt, 0));
+                }
+                catch (Exception)
+                {
+                    throw ErrorFactory2.E("FlattenSchemaBuilder", "The value of the Flatten Array connection property is invalid");
+                }
+            }
+
+            return o;
+        }
+
+        private sealed class FlattenSettings
+        {
+            public string PeriodName;
+            public string Separator;
+            public bool FlattenObjects;
+            public KeyValueMap<string, int> FlattenArrays;
+            public FlattenSettings()
+            {
+                PeriodName = "PERIOD";
+                Separator = ".";
+                FlattenObjects = false;
+                FlattenArrays = null;
+            }
+        }
+    }
+}

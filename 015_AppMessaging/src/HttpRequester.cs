@@ -1,0 +1,2436 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+namespace App.Messaging {
+	internal partial class HttpRequester {
+		private const int AuthSchemeBasic = 0;
+		private const int AuthSchemeDigest = 1;
+		private const int AuthSchemeNegotiate = 5;
+		private const int AuthSchemeNone = 3;
+		private const int AuthSchemeNtlm = 4;
+		private const int AuthSchemeProprietary = 2;
+		private const int ProxySslAlways = 1;
+		private const int ProxySslAuto = 0;
+		private const int ProxySslNever = 2;
+		private const string DefaultUserAgent = "Sample Data Provider Engine - www.dataprovider.example - Accepts: gzip";
+		private static int nextDataCounter = 0;
+		private static string lastTestFile = "";
+		private HttpConnection connection;
+		private HttpRequester.ConnectionEventForwarder eventForwarder;
+		private IHttpEventSink listener;
+		private string cacheKey;
+		private HttpRequester.CachedConnection cachedConnection;
+		private string url = null;
+		private string postData = null;
+		private byte[] postDataBytes = null;
+		private string responseText = null;
+		private byte[] responseBytes = null;
+		private bool encodeLog = false;
+		private string textEncoding = "utf-8";
+		private string boundary = null;
+		private string postMode = "URL";
+		private byte[] fileParts = new byte[0];
+		private byte[] boundaryBytes;
+		private byte[] extraBytes = new byte[0];
+		private string logFile = null;
+		private bool hideRequestFromLog = false;
+		private bool hideResponseFromLog = false;
+		private string connectionId = null;
+		private string testFile = null;
+		private string generateTestFile = null;
+		private string generateTestFileParams = null;
+		private string sslServerCert = null;
+		private string bodyOverride = null;
+		private string userAgent = "";
+		private string httpVersion = null;
+		private string contentEncoding = null;
+		private string acceptHeader = null;
+		private string contentType = null;
+		private PropertyMap headers = new PropertyMap();
+		private PropertyMap formFields = new PropertyMap();
+		private string referer = "";
+		private int logVerbosity = 1;
+		private bool connected = false;
+		private bool disconnectOnError = false;
+		private int followRedirects = -1;
+		private System.IO.Stream requestStream = null;
+		private KeyValueMap<string, string> cookies = new KeyValueMap<string, string>();
+		private DataRow2 config = null;
+		private string statusText = "";
+		private string responseHttpVersion = "1.1";
+		private int statusCode = 0;
+		private PropertyMap responseCookies = new PropertyMap();
+		private PropertyMap responseHeaders = new PropertyMap();
+		private byte[] serverCertificate = null;
+		private string responseContentType = "";
+		private ItemList2<string> errorMessagePaths = null;
+		private ItemList2<string> errorCodePaths = null;
+		private ItemList2<ValidationException> retryRules = null;
+		private string responseFileName = "";
+		private string errorMessageEncoding = null;
+		private bool throwOnError = true;
+		private string[] errorPatterns = new string[0];
+		private int[] retryStatusCodes = new int[0];
+		private long transferLimit = 0;
+		private bool testFileIsByteData = false;
+		public HttpRequester() : this((DataRow2)null)
+		{
+		}
+		public HttpRequester(DataRow2 settings) : this(settings, GetConnectionId(settings))
+		{
+		}
+		public HttpRequester(DataRow2 settings, string connectionKey) : this(settings, connectionKey, settings != null ? settings.GetValue("iterator@key") : null)
+		{
+		}
+		public HttpRequester(DataRow2 settings, string connectionKey, string iteratorKey)
+		{
+			if (connectionKey == null) {
+				connectionKey = GetConnectionId(settings);
+			}
+			this.eventForwarder = new HttpRequester.ConnectionEventForwarder(this);
+			string key = null;
+			if (!StringUtil.jz(connectionKey)) {
+				if (iteratorKey != null) {
+					key = StringUtil.Vj("{0}:{1}", new string[] {
+						connectionKey,
+						iteratorKey
+					});
+				} else {
+					key = StringUtil.Vj("{0}:", new string[] {
+						connectionKey
+					});
+				}
+			}
+			if (StringUtil.jz(key)) {
+				this.connected = false;
+				this.cacheKey = null;
+				this.connection = new HttpConnection((IHttpEventSink)this.eventForwarder);
+				if (settings != null) {
+					this.Configure(settings);
+				}
+				this.config = null;
+				return;
+			}
+			this.connected = true;
+			this.cacheKey = key;
+			lock (HttpRequester.connectionCache) {
+				if (HttpRequester.connectionCache.ContainsKey(key)) {
+					this.cachedConnection = HttpRequester.connectionCache.r(key);
+					if (!this.cachedConnection.connection.IG()) {
+						this.connected = false;
+						this.cachedConnection = null;
+						this.cacheKey = null;
+						this.connection = new HttpConnection((IHttpEventSink)this.eventForwarder);
+						if (settings != null) {
+							this.Configure(settings);
+						}
+						this.config = null;
+						return;
+					}
+					this.cachedConnection.Touch();
+					this.connection = this.cachedConnection.connection;
+					this.connection.p((IHttpEventSink)this.eventForwarder);
+					if (settings != null) {
+						this.Reconfigure(settings);
+					}
+					if (this.IsConnected()) {
+						this.config = settings;
+						return;
+					}
+				} else {
+					this.connection = new HttpConnection((IHttpEventSink)this.eventForwarder);
+					this.connection.Lp("KeepAlive=True");
+					this.cachedConnection = new HttpRequester.CachedConnection(this.connection);
+					if (settings != null) {
+						this.Configure(settings);
+					}
+					HttpRequester.connectionCache.A(key, this.cachedConnection);
+					this.config = null;
+				}
+			}
+		}
+		public void Disconnect()
+		{
+			this.connection.VD();
+		}
+		public string GetContentType()
+		{
+			return this.contentType;
+		}
+		public string Get()
+		{
+			this.Execute("get");
+			return this.GetResponseText();
+		}
+		public string GetUrl(string requestUrl)
+		{
+			this.url = requestUrl;
+			this.Execute("get");
+			return this.GetResponseText();
+		}
+		public string Post()
+		{
+			this.Execute("post");
+			return this.GetResponseText();
+		}
+		public string PostUrl(string requestUrl)
+		{
+			this.url = requestUrl;
+			this.Execute("post");
+			return this.GetResponseText();
+		}
+		public string Put()
+		{
+			this.Execute("put");
+			return this.GetResponseText();
+		}
+		public string PutUrl(string requestUrl)
+		{
+			this.url = requestUrl;
+			this.Execute("put");
+			return this.GetResponseText();
+		}
+		public string Patch()
+		{
+			this.Execute("patch");
+			return this.GetResponseText();
+		}
+		public string PatchUrl(string requestUrl)
+		{
+			this.url = requestUrl;
+			this.Execute("patch");
+			return this.GetResponseText();
+		}
+		public string Delete()
+		{
+			this.Execute("delete");
+			return this.GetResponseText();
+		}
+		public string DeleteUrl(string requestUrl)
+		{
+			this.url = requestUrl;
+			this.Execute("delete");
+			return this.GetResponseText();
+		}
+		public string Head()
+		{
+			this.Execute("head");
+			return this.GetResponseText();
+		}
+		public string HeadUrl(string requestUrl)
+		{
+			this.url = requestUrl;
+			this.Execute("head");
+			return this.GetResponseText();
+		}
+		public string Upload()
+		{
+			this.Execute("upload");
+			return this.GetResponseText();
+		}
+		public string SendRequest(string method)
+		{
+			this.Execute(method);
+			return this.GetResponseText();
+		}
+		public string UploadUrl(string requestUrl)
+		{
+			this.url = requestUrl;
+			this.Execute("upload");
+			return this.GetResponseText();
+		}
+		public void UploadFile(string name, string fileName)
+		{
+			FileContentStream stream = null;
+			try {
+				stream = new FileContentStream(fileName);
+				byte[] data = StringUtil.y((ByteStream2)stream);
+				this.AddFilePart(name, fileName, data);
+				return;
+			} catch (System.Exception) {
+				throw new WrappedException2("Unable to open the file.");
+			} finally {
+				try {
+					if (stream != null) {
+						stream.YI();
+					}
+				} catch (System.Exception) {
+				}
+			}
+		}
+		public void AddFilePart(string name, string fileName, byte[] data)
+		{
+			string fieldName = name;
+			string partHeader = "Content-Disposition: form-data; name=\"" + fieldName + "\"; filename=\"" + fileName + "\"\r\nContent-Type: application/octet-stream\r\n\r\n";
+			int offset = this.fileParts.Length;
+			if (StringUtil.jz(this.boundary)) {
+				this.CreateBoundary();
+			}
+			byte[] headerBytes = StringUtil.VL(partHeader, this.textEncoding);
+			this.fileParts = this.Resize(this.fileParts, this.fileParts.Length + headerBytes.Length + 2);
+			this.fileParts[offset] = 13;
+			this.fileParts[offset + 1] = 10;
+			this.CopyInto(headerBytes, this.fileParts, offset + 2);
+			byte[] content = data;
+			offset = this.fileParts.Length;
+			this.fileParts = this.Resize(this.fileParts, this.fileParts.Length + content.Length);
+			this.CopyInto(content, this.fileParts, offset);
+			offset = this.fileParts.Length;
+			this.fileParts = this.Resize(this.fileParts, this.fileParts.Length + this.boundaryBytes.Length + 2);
+			this.fileParts[offset] = 13;
+			this.fileParts[offset + 1] = 10;
+			this.CopyInto(this.boundaryBytes, this.fileParts, offset + 2);
+		}
+		public void AddQueryField(string name, string value)
+		{
+			this.formFields.L(name, value);
+		}
+		public void AddQueryBytes(string name, byte[] value)
+		{
+			this.formFields.L(name, value);
+		}
+		public void AddPostField(string name, string value)
+		{
+			this.headers.L(name, value);
+		}
+		public void AddCookie(string name, string value)
+		{
+			this.cookies.A(name, value);
+		}
+		public void ClearCookies()
+		{
+			this.cookies.Clear();
+			this.connection.CW();
+		}
+		public int GetCookieCount()
+		{
+			return this.cookies.x();
+		}
+		public string GetOption(string option)
+		{
+			if (StringUtil.oc(option, "SpnegoSecurityData")) {
+				this.connection.Ny(this.url);
+				this.connection.d(this.contentType);
+			} else {
+				if (StringUtil.oc(option, "SpnegoSecurityData=Kerberos")) {
+					this.connection.Ny(this.url);
+					this.connection.d(this.contentType);
+				}
+			}
+			return this.connection.Lp(option);
+		}
+		public void Reset()
+		{
+			this.responseText = null;
+			this.responseBytes = null;
+			if (!this.IsConnected()) {
+				this.DetachFromCache();
+				this.DisposeConnection();
+			}
+			this.listener = null;
+			if (this.connection != null) {
+				this.connection.p(((IHttpEventSink)null));
+				this.connection.Lp("ResetTransferredData");
+			}
+		}
+		private void DisposeConnection()
+		{
+			this.connection.Dispose();
+			this.connection = null;
+		}
+		public string GetResponseText()
+		{
+			if (this.responseText == null && this.responseBytes != null) {
+				string charset = HttpRequester.GetCharsetFromContentType(this.GetResponseCharset());
+				if (!StringUtil.jz(charset)) {
+					try {
+						this.responseText = StringUtil.Vs(this.responseBytes, charset);
+						return this.responseText;
+					} catch (System.Exception) {
+						this.responseText = StringUtil.Vs(this.responseBytes, this.textEncoding);
+						return this.responseText;
+					}
+				}
+				this.responseText = StringUtil.Vs(this.responseBytes, this.textEncoding);
+			}
+			return this.responseText;
+		}
+		public byte[] GetResponseBytes()
+		{
+			return this.responseBytes;
+		}
+		public PropertyMap GetResponseCookies()
+		{
+			return this.responseCookies;
+		}
+		public PropertyMap GetResponseHeaders()
+		{
+			this.ParseResponseHeaders();
+			return this.responseHeaders;
+		}
+		public string GetResponseContentType()
+		{
+			return this.responseContentType;
+		}
+		public string GetResponseFileName()
+		{
+			return this.responseFileName;
+		}
+		public string GetStatusLine()
+		{
+			int code = 999;
+			TextBuilder builder = new TextBuilder();
+			_ = builder.RCa("HTTP/").RCa(this.responseHttpVersion).RCa(" ");
+			_ = builder.RCa(code = this.statusCode).RCa(" ").RCa(this.statusText);
+			return builder.ToString();
+		}
+		public string GetResponseCharset()
+		{
+			this.ParseResponseHeaders();
+			object value = this.responseHeaders.c("content-type");
+			if (value is string) {
+				return (string)value;
+			}
+			return null;
+		}
+		public string GetStatusLineRaw()
+		{
+			int code = 999;
+			TextBuilder builder = new TextBuilder();
+			_ = builder.RCa("HTTP/").RCa(this.responseHttpVersion).RCa(" ");
+			_ = builder.RCa(code = this.statusCode).RCa(" ").RCa(this.statusText);
+			return builder.ToString();
+		}
+		public int GetStatusCode()
+		{
+			return this.statusCode;
+		}
+		public bool IsAuthenticated()
+		{
+			return this.connection.IV() == 1;
+		}
+		public PropertyMap GetPostFormFields()
+		{
+			return this.headers;
+		}
+		public string GetRequestUrl()
+		{
+			return this.url;
+		}
+		public string GetPostDataText()
+		{
+			if (this.postData == null || this.postData.Equals("")) {
+				if (this.formFields.u() > 0) {
+					return HttpRequester.BuildQueryString(this.formFields);
+				}
+			}
+			return this.postData;
+		}
+		public bool IsKeepAlive()
+		{
+			bool result;
+			try {
+				result = StringUtil.yG(this.connection.Lp("KeepAlive"), false);
+			} catch (MirorelException) {
+				result = false;
+			}
+			return result;
+		}
+		public string GetReferer()
+		{
+			return this.referer;
+		}
+		public void SetRequestFile(string path)
+		{
+			try {
+				this.SetRequestStream((System.IO.Stream)(new FileContentStream(path)));
+			} catch (System.Exception) {
+				throw new WrappedException2("Unable to open the file.");
+			}
+		}
+		public void SetRequestStream(System.IO.Stream stream)
+		{
+			if (stream != null) {
+				this.requestStream = stream;
+			}
+		}
+		public void SetTransferLimitLong(long limit)
+		{
+			this.transferLimit = limit;
+		}
+		public void SetTextEncoding(string encoding)
+		{
+			this.textEncoding = encoding;
+		}
+		public void SetRequestUrl(string requestUrl)
+		{
+			this.url = requestUrl;
+		}
+		public void SetPostDataFromFile(string data)
+		{
+			this.postData = data;
+			if (!StringUtil.jz(data) && data.StartsWith("file://")) {
+				try {
+					this.SetPostDataBytes(StringUtil.y((ByteStream2)new FileContentStream(StringHelper.i(data, "file://".Length))));
+					return;
+				} catch (System.Exception ex) {
+					throw new WrappedException2(ex);
+				} finally {
+					this.postData = "";
+				}
+			}
+		}
+		public void SetPostDataBytes(byte[] data)
+		{
+			this.postDataBytes = data;
+		}
+		public void SetFollowRedirects(bool follow)
+		{
+			if (follow) {
+				this.followRedirects = 1;
+				return;
+			}
+			this.followRedirects = 0;
+		}
+		public void SetListener(IHttpEventSink sink)
+		{
+			this.listener = sink;
+		}
+		public void SetUserAgent(string agent)
+		{
+			if (!StringUtil.jz(agent)) {
+				this.userAgent = agent;
+				return;
+			}
+			this.userAgent = "";
+		}
+		public void SetHttpVersion(string version)
+		{
+			string resolved = "1.1";
+			if (version == null) {
+				resolved = "1.1";
+			} else {
+				if (version.Equals("1.0") || version.Equals("1")) {
+					resolved = "1.0";
+				} else {
+					if (version.Equals("1.1")) {
+						resolved = "1.1";
+					} else {
+						if (version.Equals("2.0")) {
+							resolved = "2.0";
+						} else {
+							throw new WrappedException2("Unknown HTTP Protocol version: " + version);
+						}
+					}
+				}
+			}
+			this.httpVersion = resolved;
+		}
+		public void SetContentEncoding(string encoding)
+		{
+			this.contentEncoding = encoding;
+		}
+		public void SetKeepAlive(bool keepAlive)
+		{
+			if (keepAlive) {
+				this.connection.Lp("KeepAlive=true");
+				return;
+			}
+			this.connection.Lp("KeepAlive=false");
+		}
+		public void SetReferer(string value)
+		{
+			this.referer = value;
+		}
+		public void SetPostMode(string mode)
+		{
+			this.postMode = mode;
+			if (StringUtil.jz(this.postMode)) {
+				this.postMode = "URL";
+			}
+		}
+		public void SetBodyOverride(string value)
+		{
+			this.bodyOverride = value;
+		}
+		public void SetAcceptHeader(string value)
+		{
+			this.acceptHeader = value;
+		}
+		public void SetContentType(string value)
+		{
+			this.contentType = value;
+		}
+		public void SetTransferLimit(int limit)
+		{
+			this.transferLimit = (long)limit;
+		}
+		public void SetLogVerbosity(int verbosity)
+		{
+			this.logVerbosity = verbosity;
+		}
+		public void SetDisconnectOnError(bool value)
+		{
+			this.disconnectOnError = value;
+		}
+		public void SetHideRequestFromLog(bool value)
+		{
+			this.hideRequestFromLog = value;
+		}
+		public void SetHideResponseFromLog(bool value)
+		{
+			this.hideResponseFromLog = value;
+		}
+		public bool IsConnected()
+		{
+			return this.connected;
+		}
+		public void SetThrowOnError(bool value)
+		{
+			this.throwOnError = value;
+		}
+		public void SetErrorPatterns(string[] patterns)
+		{
+			this.errorPatterns = patterns;
+		}
+		public void ApplyConfig(DataRow2 settings)
+		{
+			this.ApplyErrorHandling(settings);
+		}
+		public bool IsEncodeLogEnabled()
+		{
+			return this.encodeLog;
+		}
+		public void SetEncodeLog(bool value)
+		{
+			this.encodeLog = value;
+		}
+		public static string GetCharsetFromContentType(string contentTypeValue)
+		{
+			string charset = "";
+			if (contentTypeValue != null && contentTypeValue != "") {
+				string[] array = StringHelper.N(contentTypeValue, ";");
+				for (int i = 0; i < array.Length; i++) {
+					string part = array[i];
+					string trimmed = part.Trim();
+					if (trimmed.ToLower().StartsWith("charset")) {
+						string[] pair = StringHelper.N(trimmed, "=");
+						if (pair.Length == 2) {
+							charset = pair[1].Trim();
+							break;
+						}
+					}
+				}
+			}
+			return charset;
+		}
+		public static void RemoveCachedConnections(string prefix)
+		{
+			ItemList2<string> keys = new ItemList2<string>();
+			lock (HttpRequester.connectionCache) {
+				IReadable iterator = HttpRequester.connectionCache.F();
+				string keyPrefix = prefix + ":";
+				while (iterator.HasValue()) {
+					string key = (string)iterator.GetValueObject();
+					HttpRequester.CachedConnection entry = HttpRequester.connectionCache.r(key);
+					if (key.StartsWith(keyPrefix) || entry.IsExpired()) {
+						keys.Add(key);
+					}
+				}
+			}
+			foreach (object current in keys) {
+				HttpRequester.RemoveCachedConnection((string)current);
+			}
+		}
+		public static void RemoveCachedConnectionsForKeys(string prefix, System.Collections.Generic.IList<string> suffixes)
+		{
+			ItemList2<string> keys = new ItemList2<string>();
+			lock (HttpRequester.connectionCache) {
+				for (int i = 0; i < suffixes.Count; i++) {
+					string key = prefix + ":" + suffixes[i];
+					if (HttpRequester.connectionCache.ContainsKey(key)) {
+						keys.Add(key);
+					}
+				}
+			}
+			foreach (object current in keys) {
+				HttpRequester.RemoveCachedConnection((string)current);
+			}
+		}
+		public static void ResetNextDataCounter()
+		{
+			HttpRequester.nextDataCounter = 0;
+		}
+		protected internal static string GetConnectionId(DataRow2 settings)
+		{
+			string result = null;
+			if (settings != null && StringUtil.yG(settings.GetValue(""), false)) {
+				result = settings.GetValue("connectionid");
+			}
+			return result;
+		}
+		private void ReadUrl(DataRow2 settings)
+		{
+			this.url = settings.GetValue("url");
+			if (this.url != null) {
+				if (!this.url.ToLower().StartsWith("http://")) {
+					if (!this.url.ToLower().StartsWith("https://")) {
+						throw LocalizedMessages.CreateError("HttpException", "The url must begin with http:// or https://", new object[0]);
+					}
+				}
+			}
+		}
+		private void ApplyAuthentication(DataRow2 settings)
+		{
+			string user = settings.GetValue("user");
+			string password = settings.GetValue("password");
+			string authScheme = settings.GetValue("");
+			string kerberosSpn = settings.GetValue("kerberosspn");
+			settings.GetValue("kerberosrealm");
+			string kerberosKdc = settings.GetValue("kerberoskdc");
+			string kerberosToken = settings.GetValue("kerberostoken");
+			string keytabFile = settings.GetValue("kerberosKeytabFile");
+			if (!StringUtil.jz(authScheme)) {
+				if (StringHelper.k(authScheme, "basic")) {
+					this.connection.B(0);
+				} else {
+					if (StringHelper.k(authScheme, "digest")) {
+						this.connection.B(1);
+					} else {
+						if (StringHelper.k(authScheme, "none")) {
+							this.connection.B(3);
+						} else {
+							if (StringHelper.k(authScheme, "ntlm")) {
+								this.connection.B(4);
+							} else {
+								if (StringHelper.k(authScheme, "negotiate")) {
+									this.connection.B(5);
+									if (!StringUtil.jz(kerberosKdc)) {
+										this.connection.Lp("KerberosKDC=" + kerberosKdc);
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+			if (!StringUtil.jz(kerberosSpn)) {
+				this.connection.Lp("KerberosSPN=\"" + kerberosSpn + "\"");
+			}
+			if (!StringUtil.jz(kerberosToken)) {
+				this.connection.Lp("KerberosToken=\"" + kerberosToken + "\"");
+			}
+			if (!StringUtil.jz(keytabFile)) {
+				this.connection.Lp("KerberosKeytabFile=\"" + keytabFile + "\"");
+			}
+			if (!StringUtil.jz(user)) {
+				this.connection.NZ(user);
+			}
+			if (!StringUtil.jz(password)) {
+				this.connection.SJ(password);
+			}
+		}
+		private void ApplyLogging(DataRow2 settings)
+		{
+			if (!StringUtil.jz(settings.GetValue("verbosity"))) {
+				this.logFile = settings.GetValue("logfile");
+				this.logVerbosity = StringUtil.yt(settings.GetValue("verbosity"), 1);
+				this.hideRequestFromLog = StringUtil.yG(settings.GetValue("hiderequestfromlogfile"), false);
+				this.hideResponseFromLog = StringUtil.yG(settings.GetValue("hideresponsefromlogfile"), false);
+				this.connectionId = settings.GetValue("connectionid");
+				try {
+					this.connection.Lp("LogLevel=" + HttpRequester.ToLogLevel(this.logVerbosity));
+				} catch (System.Exception) {
+				}
+				string sensitiveParams = settings.GetValue("sensitiveurlparams");
+				string authScheme = settings.GetValue("");
+				if (!StringUtil.jz(sensitiveParams)) {
+					this.gay = new ItemList<string>();
+					this.gay.y(StringUtil.oz(sensitiveParams, true));
+					if (authScheme != null) {
+						if (StringHelper.k(authScheme, "basic")) {
+							this.gay.Add("Authorization");
+						}
+					}
+				}
+			}
+		}
+		private void ApplyInternalSettings(DataRow2 settings)
+		{
+			if (settings.GetCount("internalconfig") > 0) {
+				int count = settings.GetCount("internalconfig");
+				for (int i = 0; i < count; i++) {
+					this.connection.Lp(settings.GetValueAt("internalconfig", i));
+				}
+			}
+			string recordFile = settings.GetValue("recordtofile");
+			if (!StringUtil.jz(recordFile)) {
+				this.connection.Lp("RecordToFile=\"" + recordFile + "\"");
+			}
+			if (StringUtil.yG(settings.GetValue("UseInternalSecurityAPI"), false)) {
+				this.connection.Lp("UseInternalSecurityAPI=true");
+			} else {
+				if (StringUtil.yG(settings.GetValue("UseManagedSecurityAPI"), false)) {
+					this.connection.Lp("UseManagedSecurityAPI=true");
+				}
+			}
+			if (StringUtil.yG(settings.GetValue("UsePlatformHTTP"), false)) {
+				this.connection.Lp("UsePlatformHTTPClient=true");
+				this.connection.Lp("KeepAlive=True");
+			}
+			if (!StringUtil.jz(settings.GetValue("SSLEnabledProtocols"))) {
+				this.connection.Lp("SSLEnabledProtocols=" + settings.GetValue("SSLEnabledProtocols"));
+			}
+			if (StringUtil.yG(settings.GetValue("PreAuthenticate"), false)) {
+				this.connection.Lp("PreAuthenticate=true");
+			}
+			if (!StringUtil.jz(settings.GetValue("PostDataAfterNegotiate"))) {
+				this.connection.Lp("PostDataAfterNegotiate=" + StringUtil.yG(settings.GetValue("PostDataAfterNegotiate"), true).ToString());
+			}
+		}
+		private void ApplyErrorHandling(DataRow2 settings)
+		{
+			if (settings != null) {
+				if (!StringUtil.jz(settings.GetValue("retrystatuscodes"))) {
+					string[] codes = StringUtil.oz(settings.GetValue("retrystatuscodes"), true);
+					this.retryStatusCodes = new int[codes.Length];
+					for (int i = 0; i < codes.Length; i++) {
+						this.retryStatusCodes[i] = StringUtil.jf(codes[i]);
+					}
+				}
+				if (settings.GetCount("errormessagepath") > 0) {
+					this.errorMessagePaths = new ItemList2<string>();
+					for (int i = 0; i < settings.GetCount("errormessagepath"); i++) {
+						this.errorMessagePaths.Add(settings.GetValueAt("errormessagepath", i));
+					}
+				}
+				if (settings.GetCount("errorcodepath") > 0) {
+					this.errorCodePaths = new ItemList2<string>();
+					for (int i = 0; i < settings.GetCount("errorcodepath"); i++) {
+						this.errorCodePaths.Add(settings.GetValueAt("errorcodepath", i));
+					}
+				}
+				if (settings.GetCount("errorretrypath") > 0 && settings.GetCount("errorretryvalue") > 0 && settings.GetCount("errorretrypath") == settings.GetCount("errorretryvalue")) {
+					string match = "EQUALS";
+					if (!StringUtil.jz(settings.GetValue("retrymatch"))) {
+						if (StringUtil.oc(settings.GetValue("retrymatch"), "CONTAINS")) {
+							match = "CONTAINS";
+						}
+					}
+					this.retryRules = new ItemList2<ValidationException>();
+					for (int i = 0; i < settings.GetCount("errorretrypath"); i++) {
+						ValidationException rule = new ValidationException("");
+						rule.SetValue(settings.GetValueAt("errorretrypath", i));
+						rule.SetSubject(settings.GetValueAt("errorretryvalue", i));
+						if (settings.GetCount("errormaxreqretries") > i) {
+							rule.SetCode(StringUtil.yt(settings.GetValue("errormaxreqretries"), -1));
+						}
+						if (settings.GetCount("errorretrywaittime") > i) {
+							rule.SetIndex(StringUtil.yt(settings.GetValue("errorretrywaittime"), -1));
+						}
+						rule.SetOperator(match);
+						this.retryRules.Add(rule);
+					}
+				}
+				if (!StringUtil.jz(settings.GetValue("errormessageencoding"))) {
+					this.errorMessageEncoding = settings.GetValue("errormessageencoding");
+				}
+			}
+		}
+		private void ApplyHeaders(DataRow2 settings)
+		{
+			if (settings.GetCount("header:name") > 0) {
+				int nameCount = settings.GetCount("header:name");
+				int valueCount = settings.GetCount("header:value");
+				if (nameCount != valueCount) {
+					throw new WrappedException2("Mismatch between header:name and header:value parameters");
+				}
+				for (int i = 0; i < nameCount; i++) {
+					string name = settings.GetValueAt("header:name", i);
+					string value = settings.GetValueAt("header:value", i);
+					this.headers.L(name, value);
+				}
+			}
+		}
+		private void ApplyProxy(DataRow2 settings)
+		{
+			string server = null;
+			string auto = "false";
+			int port = -1;
+			string user = null;
+			string password = null;
+			string authScheme = null;
+			string authToken = null;
+			string sslType = "auto";
+			string exceptions = null;
+			server = settings.GetValue("proxy_server");
+			auto = settings.GetValue("proxy_auto");
+			if (StringUtil.jz(auto)) {
+				auto = "false";
+			} else {
+				auto = auto.ToLower();
+			}
+			if (!StringUtil.jz(server) && !auto.Equals("true")) {
+				port = StringUtil.yt(settings.GetValue("proxy_port"), 0);
+				user = settings.GetValue("proxy_user");
+				password = settings.GetValue("proxy_password");
+				authToken = settings.GetValue("proxy_authtoken");
+				authScheme = settings.GetValue("");
+				exceptions = settings.GetValue("proxy_exceptions");
+				string configuredSslType = settings.GetValue("proxy_ssltype");
+				if (configuredSslType != null) {
+					sslType = configuredSslType;
+				}
+			}
+			if (!StringUtil.jz(server) && !auto.Equals("true")) {
+				this.connection.g(server, port);
+				if (!StringUtil.jz(authScheme)) {
+					if (StringHelper.k(authScheme, "basic")) {
+						this.connection.SW(0);
+					} else {
+						if (StringHelper.k(authScheme, "digest")) {
+							this.connection.SW(1);
+						} else {
+							if (StringHelper.k(authScheme, "proprietary")) {
+								this.connection.SW(2);
+							} else {
+								if (StringHelper.k(authScheme, "none")) {
+									this.connection.SW(3);
+								} else {
+									if (StringHelper.k(authScheme, "ntlm")) {
+										this.connection.SW(4);
+									} else {
+										if (StringHelper.k(authScheme, "negotiate")) {
+											this.connection.SW(5);
+										}
+									}
+								}
+							}
+						}
+					}
+				}
+				if (!StringUtil.jz(user)) {
+					this.connection.QS(user);
+				}
+				if (!StringUtil.jz(password)) {
+					this.connection.Sg(password);
+				}
+				if (!StringUtil.jz(authToken)) {
+					this.connection.Lp("ProxyAuthorization=" + authToken);
+				}
+				if (StringHelper.k(sslType, "auto")) {
+					this.connection.SZ(0);
+				} else {
+					if (StringHelper.k(sslType, "always")) {
+						this.connection.SZ(1);
+					} else {
+						if (StringHelper.k(sslType, "never")) {
+							this.connection.SZ(2);
+						} else {
+							if (StringHelper.k(sslType, "tunnel")) {
+								this.connection.SZ(3);
+							}
+						}
+					}
+				}
+				if (!StringUtil.jz(exceptions)) {
+					this.connection.Lp("ProxyExceptionsList=" + exceptions);
+				}
+			}
+		}
+		private void ApplyFirewall(DataRow2 settings)
+		{
+			string server = settings.GetValue("firewall_server");
+			if (!StringUtil.jz(server)) {
+				int port = StringUtil.yt(settings.GetValue("firewall_port"), 0);
+				string user = settings.GetValue("firewall_user");
+				string password = settings.GetValue("firewall_password");
+				string type = StringUtil.yH(settings.GetValue("firewall_type"), "");
+				this.connection.ID();
+				this.connection.Sp(server);
+				this.connection.SQ(port);
+				if (!StringUtil.jz(user)) {
+					this.connection.SN(user);
+					this.connection.SS(password);
+				}
+				if (StringHelper.k(type, "none")) {
+					this.connection.v(0);
+					return;
+				}
+				if (StringHelper.k(type, "tunnel")) {
+					this.connection.v(1);
+					return;
+				}
+				if (StringHelper.k(type, "socks4")) {
+					this.connection.v(2);
+					return;
+				}
+				if (StringHelper.k(type, "socks5")) {
+					this.connection.v(3);
+				}
+			}
+		}
+		private void ApplySslAndTestSettings(DataRow2 settings)
+		{
+			string charset = settings.GetValue("charset");
+			if (!StringUtil.jz(charset)) {
+				this.textEncoding = charset;
+			}
+			if (this.gay == null) {
+				this.gay = new ItemList<string>();
+			}
+			this.testFile = settings.GetValue("");
+			if (!StringUtil.jz(this.testFile)) {
+				if (!this.testFile.Equals(HttpRequester.lastTestFile)) {
+					HttpRequester.ResetNextDataCounter();
+				}
+				HttpRequester.lastTestFile = this.testFile;
+			}
+			this.testFileIsByteData = StringUtil.yG(settings.GetValue("__httpTestFileIsByteData"), this.testFileIsByteData);
+			this.generateTestFile = settings.GetValue("");
+			this.generateTestFileParams = settings.GetValue("");
+			this.sslServerCert = settings.GetValue("sslcert");
+			if (!StringUtil.jz(settings.GetValue("localhost"))) {
+				this.connection.Sd(settings.GetValue("localhost"));
+			}
+			if (!StringUtil.jz(settings.GetValue("SSLClientCert"))) {
+				int certType = StringUtil.NE(settings.GetValue("SSLClientCertType"));
+				string cert = settings.GetValue("SSLClientCert");
+				string certPassword = StringUtil.jz(settings.GetValue("SSLClientCertPassword")) ? "" : settings.GetValue("SSLClientCertPassword");
+				string certSubject = StringUtil.jz(settings.GetValue("SSLClientCertSubject")) ? "*" : settings.GetValue("SSLClientCertSubject");
+				if (certType == -1) {
+					throw new WrappedException2("The SSLClientCertType value '" + settings.GetValue("SSLClientCertType") + "' is invalid.");
+				}
+				this.connection.O(certType, cert, certPassword, certSubject);
+			}
+		}
+		private void ApplyDefaults(DataRow2 settings)
+		{
+			this.connection.NW(0L);
+			this.connection.Lp("SynchronizeEvents=false");
+			this.connection.Lp("OutBufferSize=0x10100");
+			this.connection.Lp("InBufferSize=0x10100");
+			this.connection.Lp("SSLIncludeCertChain=True");
+			if (StringUtil.jz(settings.GetValue("useragent"))) {
+				this.connection.Lp("UserAgent=" + DefaultUserAgent);
+			} else {
+				this.connection.Lp("UserAgent=" + settings.GetValue("useragent"));
+			}
+			this.connection.Lp("HTTPVersion=1.1");
+			this.connection.N(true);
+			this.connection.SL(1);
+			this.connection.NH(60);
+			this.connection.Lp("AllowNTLMFallback=True");
+		}
+		private void Configure(DataRow2 settings)
+		{
+			this.ApplyLogging(settings);
+			this.ApplyDefaults(settings);
+			this.ReadUrl(settings);
+			this.ApplyAuthentication(settings);
+			int count = settings.GetCount("cookiename");
+			count = ((count >= settings.GetCount("cookievalue")) ? count : settings.GetCount("cookievalue"));
+			for (int i = 0; i < count; i++) {
+				this.cookies.A(settings.GetValueAt("cookiename", i), settings.GetValueAt("cookievalue", i));
+			}
+			this.ApplyHeaders(settings);
+			this.connection.NH(StringUtil.yt(settings.GetValue("timeout"), 60));
+			this.ApplyProxy(settings);
+			this.ApplyFirewall(settings);
+			this.ApplyInternalSettings(settings);
+			this.ApplyErrorHandling(settings);
+			this.ApplySslAndTestSettings(settings);
+		}
+		private void Reconfigure(DataRow2 settings)
+		{
+			this.ApplyLogging(settings);
+			this.ReadUrl(settings);
+			this.ApplyHeaders(settings);
+			this.ApplyErrorHandling(settings);
+			this.ApplySslAndTestSettings(settings);
+		}
+		public void ClearSession()
+		{
+			this.connection.Vn();
+		}
+		private void ResetIfUrlChanged()
+		{
+			if (this.connected) {
+				if (this.config != null) {
+					if (!StringUtil.jz(this.url)) {
+						if (!StringUtil.jz(this.connection.fP())) {
+							if (!this.connection.fP().StartsWith("/")) {
+								bool sameHost = true;
+								try {
+									sameHost = StringUtil.oc(StringUtil.mL(this.url), StringUtil.mL(this.connection.fP()));
+								} catch (System.Exception) {
+									sameHost = this.url.Equals(this.connection.fP());
+								}
+								if (!sameHost) {
+									string savedUrl = this.url;
+									string savedEncoding = this.textEncoding;
+									bool savedHideRequest = this.hideRequestFromLog;
+									bool savedHideResponse = this.hideResponseFromLog;
+									this.connection.t(false);
+									this.connection.Vn();
+									this.connection.VC();
+									this.connection.CW();
+									this.connection.Lp("KeepAlive=True");
+									this.Configure(this.config);
+									this.url = savedUrl;
+									if (!StringUtil.jz(savedEncoding)) {
+										this.textEncoding = savedEncoding;
+									}
+									this.hideRequestFromLog = savedHideRequest;
+									this.hideResponseFromLog = savedHideResponse;
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+		private void Execute(string method)
+		{
+			if (!StringUtil.jz(this.testFile)) {
+				this.ReplayTestFile(method);
+				return;
+			}
+			lock (this.connection) {
+				this.responseText = null;
+				this.responseCookies = new PropertyMap();
+				this.responseHeaders = new PropertyMap();
+				this.ResetIfUrlChanged();
+				this.connection.Ny(this.url);
+				if (!StringUtil.jz(this.bodyOverride)) {
+					this.connection.Sm(this.bodyOverride);
+				}
+				if (this.requestStream != null) {
+					this.connection.LB(this.requestStream);
+				}
+				if (this.followRedirects != -1) {
+					this.connection.SL(this.followRedirects);
+				}
+				if (!StringUtil.jz(this.userAgent)) {
+					this.connection.A(this.userAgent);
+				}
+				if (!StringUtil.jz(this.httpVersion)) {
+					this.connection.SO(this.httpVersion);
+				}
+				if (!StringUtil.jz(this.contentEncoding)) {
+					this.connection.QN(this.contentEncoding);
+				}
+				if (!StringUtil.jz(this.acceptHeader)) {
+					this.connection.Q(this.acceptHeader);
+				}
+				if (!StringUtil.jz(this.contentType)) {
+					this.connection.d(this.contentType);
+				}
+				IReadable cookieNames = this.cookies.F();
+				if (this.cookies.x() > 0) {
+					this.connection.CW();
+				}
+				while (cookieNames.HasValue()) {
+					string cookieName = (string)cookieNames.GetValueObject();
+					this.connection.H(cookieName, this.cookies.r(cookieName));
+				}
+				if (StringHelper.k(method, "post")) {
+					string mode = this.postMode;
+					if (!StringUtil.jz(mode)) {
+						if (StringHelper.k(mode, "querystring")) {
+							method = "get";
+							this.connection.Ny(this.url + "?" + HttpRequester.BuildQueryString(this.formFields));
+						}
+					}
+				}
+				if (this.headers != null && this.headers.u() > 0) {
+					TextBuilder headerText = new TextBuilder();
+					IReadable headerNames = this.headers.y();
+					while (headerNames.HasValue()) {
+						string headerName = (string)headerNames.GetValueObject();
+						string headerValue = (string)this.headers.c(headerName);
+						_ = headerText.RCa(headerName).RCa(": ");
+						_ = StringUtil.jz(headerValue) ? headerText.RCa("\"\"") : headerText.RCa(headerValue);
+						_ = headerText.RCa("\r\n");
+					}
+					this.connection.Sk(headerText.ToString().Substring(0, headerText.I - 2));
+				} else {
+					this.connection.Sk("");
+				}
+				byte[] body = this.postDataBytes;
+				if (body == null) {
+					body = StringUtil.VL(this.postData, this.textEncoding);
+				}
+				if (StringHelper.k(method, "patch")) {
+					this.connection.SB("PATCH");
+					this.connection.Sc(body);
+				} else {
+					if (StringHelper.k(method, "put")) {
+						this.connection.SB("PUT");
+						this.connection.Sc(body);
+					} else {
+						if (StringHelper.k(method, "post")) {
+							string mode = this.postMode;
+							if (StringHelper.k(mode, "querystring")) {
+								this.connection.Ny(this.url + "?" + HttpRequester.BuildQueryString(this.formFields));
+								this.connection.SB("GET");
+							} else {
+								if (StringHelper.k(mode, "multipartformdata")) {
+									if (StringUtil.jz(this.boundary)) {
+										this.CreateBoundary();
+									}
+									this.connection.SB("POST");
+									this.connection.d("multipart/form-data; boundary=\"" + this.boundary + "\"");
+									body = new byte[0];
+									int offset = this.boundaryBytes.Length;
+									body = this.Resize(body, offset);
+									this.CopyInto(this.boundaryBytes, body, 0);
+									if (this.formFields != null && this.formFields.u() > 0) {
+										byte[] fieldBytes = StringUtil.VL(this.BuildMultipartFields(this.formFields), this.textEncoding);
+										offset = body.Length;
+										body = this.Resize(body, body.Length + fieldBytes.Length);
+										this.CopyInto(fieldBytes, body, offset);
+									}
+									offset = body.Length;
+									body = this.Resize(body, offset + 2);
+									this.CopyInto(new byte[] {
+										45,
+										45
+									}, body, offset);
+									this.connection.Sc(body);
+								} else {
+									this.connection.SB("POST");
+									if (body == null || body.Length == 0) {
+										body = StringUtil.VL(HttpRequester.BuildQueryString(this.formFields), this.textEncoding);
+									}
+									if (StringUtil.jz(this.connection.CS())) {
+										this.connection.d("application/x-www-form-urlencoded");
+									}
+									this.connection.Sc(body);
+								}
+							}
+						} else {
+							if (StringHelper.k(method, "get")) {
+								this.connection.St(this.referer);
+								this.connection.SB("GET");
+								this.connection.Sc(body);
+							} else {
+								if (StringHelper.k(method, "delete")) {
+									this.connection.SB("DELETE");
+									this.connection.Sc(body);
+								} else {
+									if (StringHelper.k(method, "upload")) {
+										if (StringUtil.jz(this.boundary)) {
+											this.CreateBoundary();
+										}
+										this.connection.SB("POST");
+										this.connection.d("multipart/form-data; boundary=\"" + this.boundary + "\"");
+										byte[] parts = new byte[0];
+										int offset = this.boundaryBytes.Length;
+										parts = this.Resize(parts, offset);
+										this.CopyInto(this.boundaryBytes, parts, 0);
+										if (this.formFields != null && this.formFields.u() > 0) {
+											byte[] fieldBytes = StringUtil.VL(this.BuildMultipartFields(this.formFields), this.textEncoding);
+											offset = parts.Length;
+											parts = this.Resize(parts, parts.Length + fieldBytes.Length);
+											this.CopyInto(fieldBytes, parts, offset);
+										}
+										if (this.fileParts != null && this.fileParts.Length != 0) {
+											offset = parts.Length;
+											parts = this.Resize(parts, parts.Length + this.fileParts.Length);
+											this.CopyInto(this.fileParts, parts, offset);
+										}
+										offset = parts.Length;
+										parts = this.Resize(parts, offset + 2);
+										this.CopyInto(new byte[] {
+											45,
+											45
+										}, parts, offset);
+										this.connection.Sc(parts);
+									}
+								}
+							}
+						}
+					}
+				}
+				bool failed = false;
+				string loggedUrl = this.connection.fP();
+				try {
+					this.connection.NW(this.transferLimit);
+					if (!StringUtil.jz(this.logFile)) {
+						loggedUrl = this.connection.fP();
+						loggedUrl = this.Redact(loggedUrl);
+						if (!StringUtil.jz(this.connectionId)) {
+							Logger.Get(this.logFile).LogFormat(2, "[Connection: {0}]\t[Request] {1} {2}", new string[] {
+								this.connectionId,
+								method.ToUpper(),
+								loggedUrl
+							});
+						} else {
+							Logger.Get(this.logFile).LogFormat(2, "[Request] {0} {1}", new string[] {
+								method.ToUpper(),
+								loggedUrl
+							});
+						}
+					}
+					if (StringHelper.k(method, "get")) {
+						this.connection.LQ(this.connection.fP());
+					} else {
+						if (StringHelper.k(method, "head")) {
+							this.connection.LN(this.connection.fP());
+						} else {
+							if (StringHelper.k(method, "put")) {
+								this.connection.LA(this.connection.fP());
+							} else {
+								this.connection.LL(this.connection.fP());
+							}
+						}
+					}
+					this.responseBytes = this.connection.fK();
+					this.ParseResponseHeaders();
+				} catch (System.Exception ex) {
+					string message = StringUtil.vU(ex);
+					failed = true;
+					this.ThrowError(message, true, ex);
+				} finally {
+					if (!StringUtil.jz(this.logFile)) {
+						if (!StringUtil.jz(this.connectionId)) {
+							Logger.Get(this.logFile).LogFormat(2, "[Connection: {0}]\t[Response] {1}, {2} Bytes Transferred", new string[] {
+								this.connectionId,
+								this.connection.fG(),
+								this.connection.Lp("BytesTransferred")
+							});
+						} else {
+							Logger.Get(this.logFile).LogFormat(2, "[Response] {0}, {1} Bytes Transferred", new string[] {
+								this.connection.fG(),
+								this.connection.Lp("BytesTransferred")
+							});
+						}
+						if (this.logVerbosity >= 3) {
+							TextBuilder log = new TextBuilder();
+							if (!StringUtil.jz(this.connectionId)) {
+								_ = log.RCa("[Connection: ").RCa(this.connectionId).RCa("]\t");
+							}
+							_ = log.RCa("[Request]\r\n[HTTP Headers]\r\n");
+							_ = log.RCa("HTTP Auth Scheme: ").RCa(this.connection.CY());
+							_ = log.RCa("\r\nUser: ").RCa(this.connection.VU());
+							_ = log.RCa("\r\nPassword: ").RCa(StringUtil.fh(this.connection.IP(), ".", "*")).RCa("\r\n");
+							if (this.connection.CY() == 4 && StringUtil.jz(this.connection.VU())) {
+								if (StringUtil.jz(this.connection.IP())) {
+									_ = log.RCa("NTLM: User and password were not specified, using credentials from the credential cache.\r\n");
+									if (this.statusCode == 401) {
+										_ = log.RCa("NTLM: The server requested authentication but credentials were not specified and none were found in credential cache.\r\n");
+									}
+								}
+							}
+							if (this.connection.CY() == 5) {
+								_ = log.RCa("\r\nKerberos: ").RCa(this.connection.Lp("KerberosLog")).RCa("\r\n");
+							}
+							_ = log.RCa(this.Redact(this.connection.Lp("SentHeaders")));
+							byte[] data = this.connection.Ib();
+							if (data != null) {
+								if (this.hideRequestFromLog) {
+									_ = log.RCa("Request may contain sensitive data and has been redacted.");
+								} else {
+									_ = log.RCa(this.encodeLog ? this.RedactSensitive(StringUtil.vb(data), true) : StringUtil.vb(data));
+								}
+							}
+							_ = log.RCa("\r\n");
+							Logger.Get(this.logFile).Log(3, log.ToString());
+							log.I = 0;
+							if (!StringUtil.jz(this.connectionId)) {
+								log.RCa("[Connection: " + this.connectionId + "]\t");
+							}
+							_ = log.RCa("[Response]\r\n[HTTP Headers]\r\n").RCa(this.connection.fG()).RCa("\r\n").RCa(this.connection.fY());
+							if (!this.hideResponseFromLog) {
+								data = this.connection.fK();
+								if (data != null) {
+									_ = log.RCa(this.Redact(StringUtil.vb(data)));
+								}
+							}
+							Logger.Get(this.logFile).Log(3, log.ToString());
+						}
+					}
+					if (!StringUtil.jz(this.generateTestFile)) {
+						this.WriteTestFile(this.connection, method);
+					}
+					if (failed) {
+						if (this.disconnectOnError) {
+							this.connection.VC();
+						}
+					}
+				}
+			}
+		}
+		private void ThrowError(string message, bool readBody, System.Exception error)
+		{
+			if (readBody) {
+				this.responseText = StringUtil.Vs(this.connection.fK(), this.textEncoding);
+			}
+			string detail = DocumentNavigator.ExtractDescription(this.responseText, !StringUtil.jz(this.errorMessageEncoding) ? this.errorMessageEncoding : this.GetResponseCharset(), (this.statusCode > 0) ? (this.statusCode + "") : "500", "", this.errorMessagePaths, this.errorCodePaths, this.retryRules);
+			if (this.throwOnError) {
+				if (this.statusCode == 429) {
+					throw new ValidationException("429", (!StringUtil.jz(detail)) ? detail : message);
+				}
+				if (this.statusCode == 502) {
+					throw new ValidationException("502", (!StringUtil.jz(detail)) ? detail : "Bad Gateway");
+				}
+				if (this.statusCode == 503) {
+					throw new ValidationException("503", (!StringUtil.jz(detail)) ? detail : "Service Unavailable");
+				}
+				if (this.statusCode == 504) {
+					throw new ValidationException("504", (!StringUtil.jz(detail)) ? detail : "Gateway Timeout");
+				}
+				if (this.statusCode == 524) {
+					throw new ValidationException("524", (!StringUtil.jz(detail)) ? detail : "A Timeout Occurred");
+				}
+				if (message.Equals("Action impossible while not connected.") && this.statusText.Equals("Could not establish connection.") && this.statusCode == 32000) {
+					throw new ValidationException((this.statusCode + ""), (!StringUtil.jz(detail)) ? detail : this.statusText);
+				}
+				if (message.StartsWith("Connection failed: A connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond")) {
+					throw new ValidationException((this.statusCode + ""), (!StringUtil.jz(detail)) ? detail : this.statusText);
+				}
+				if (message.StartsWith("Connection failed: An existing connection was forcibly closed") || message.StartsWith("Connection failed: Connection reset by peer")) {
+					throw new ValidationException((this.statusCode + ""), (!StringUtil.jz(detail)) ? detail : this.statusText);
+				}
+				if (message.StartsWith("Connection Closed:")) {
+					throw new ValidationException((this.statusCode + ""), (!StringUtil.jz(detail)) ? detail : this.statusText);
+				}
+				if (error != null && error is AdapterException) {
+					AdapterException adapterError = (AdapterException)error;
+					if (adapterError.p() == 10035 || adapterError.p() == 10052 || adapterError.p() == 10054 || adapterError.p() == 10060 || adapterError.p() == 32000) {
+						string text = detail;
+						if (StringUtil.jz(text)) {
+							text = this.statusText;
+						}
+						if (StringUtil.jz(text)) {
+							text = StringUtil.vU(error);
+						}
+						throw new ValidationException((this.statusCode + ""), text);
+					}
+				}
+				int[] codes = this.retryStatusCodes;
+				for (int i = 0; i < codes.Length; i++) {
+					int code = codes[i];
+					if (code == this.statusCode) {
+						throw new ValidationException((this.statusCode + ""), (!StringUtil.jz(detail)) ? detail : this.statusText);
+					}
+				}
+			}
+			string[] patterns = this.errorPatterns;
+			for (int j = 0; j < patterns.Length; j++) {
+				string pattern = patterns[j];
+				if (message.Contains(pattern)) {
+					throw new ValidationException((this.statusCode + ""), (!StringUtil.jz(detail)) ? detail : message);
+				}
+			}
+			throw new WrappedException2((!StringUtil.jz(detail)) ? detail : message);
+		}
+		private void ParseResponseHeaders()
+		{
+			if (this.responseHeaders.u() == 0) {
+				if (!StringUtil.jz(this.connection.fY())) {
+					string[] lines = StringUtil.oE(this.connection.fY(), "\r\n");
+					for (int i = 0; i < lines.Length; i++) {
+						string line = lines[i];
+						string name = line;
+						if (name.IndexOf(": ") > -1) {
+							string value = StringHelper.i(name, name.IndexOf(": ") + 2);
+							name = StringHelper.r(name, 0, name.IndexOf(": "));
+							if (!StringHelper.k(name, "Set-Cookie")) {
+								if (this.responseHeaders.ContainsKey(name.ToLower())) {
+									value = this.responseHeaders.c(name.ToLower()) + "," + value;
+								}
+								this.responseHeaders.L(name.ToLower(), value);
+							}
+						}
+					}
+				}
+			}
+		}
+		private string Redact(string text)
+		{
+			return this.RedactSensitive(text, false);
+		}
+		private string RedactSensitive(string text, bool encode)
+		{
+			ItemList<string> sensitive = new ItemList<string>();
+			sensitive.y(this.gay);
+			return StringUtil.BU(sensitive, text, this.connection.CS(), encode);
+		}
+		private void CreateBoundary()
+		{
+			this.boundary = "####MelmeTro.IHttpService." + System.Convert.ToString(System.DateTime.Now.Ticks) + ".MelmeTro.IHttpService####";
+			this.boundaryBytes = StringUtil.VL("--" + this.boundary, this.textEncoding);
+		}
+		private void WriteTestFile(HttpConnection http, string method)
+		{
+			string existing = "";
+			bool fileExists = new CommandDetector(this.generateTestFile).y();
+			if (fileExists) {
+				existing = StringUtil.B(this.generateTestFile, "utf-8");
+			}
+			string newline = "\r\n";
+			if (existing.IndexOf("\r\n") <= -1) {
+				if (existing.IndexOf("\n") > -1) {
+					newline = "\n";
+				} else {
+					if (fileExists) {
+						return;
+					}
+				}
+			}
+			int lineNumber = 1;
+			int nextDataLine = 1;
+			string[] lines = new string[0];
+			if (fileExists) {
+				lines = StringUtil.oE(existing, newline);
+			}
+			TextBuilder output = new TextBuilder();
+			string[] array = lines;
+			for (int i = 0; i < array.Length; i++) {
+				string line = array[i];
+				if (lineNumber == nextDataLine) {
+					string[] parts = StringUtil.oE(line, "|");
+					for (int j = 0; j < parts.Length; j++) {
+						string part = parts[j];
+						if (part.ToLower().StartsWith("nextdata=")) {
+							nextDataLine = StringUtil.jf(StringHelper.i(part, 9));
+						}
+					}
+				}
+				if (lineNumber == nextDataLine) {
+					_ = output.RCa(line).RCa(" | NextData=").RCa(lines.Length + 3).RCa(newline);
+				} else {
+					_ = output.RCa(line).RCa(newline);
+				}
+				lineNumber++;
+			}
+			bool includeStatusCode = false;
+			bool includeResponseHeaders = false;
+			bool includeResponseLines = false;
+			bool includeRequestHeaders = false;
+			bool includeRequestLines = false;
+			bool validateUrl = false;
+			bool validateMethod = false;
+			bool caseInsensitive = false;
+			bool ignoreOrder = false;
+			bool encodeRequest = false;
+			bool encodeResponse = false;
+			string[] options = new string[0];
+			if (!StringUtil.jz(this.generateTestFileParams)) {
+				options = StringUtil.oE(this.generateTestFileParams.ToLower(), ",");
+			}
+			if (options.Length == 0) {
+				includeRequestLines = true;
+				includeResponseLines = true;
+			}
+			string[] array3 = options;
+			for (int k = 0; k < array3.Length; k++) {
+				string option = array3[k];
+				if (option.Equals("statuscode")) {
+					includeStatusCode = true;
+				} else {
+					if (option.Equals("responseheaders")) {
+						includeResponseHeaders = true;
+					} else {
+						if (option.Equals("responselines")) {
+							includeResponseLines = true;
+						} else {
+							if (option.Equals("requestheaders")) {
+								includeRequestHeaders = true;
+							} else {
+								if (option.Equals("requestlines")) {
+									includeRequestLines = true;
+								} else {
+									if (option.Equals("validateurl")) {
+										validateUrl = true;
+									} else {
+										if (option.Equals("validatehttpmethod")) {
+											validateMethod = true;
+										} else {
+											if (option.Equals("ignoreorder")) {
+												ignoreOrder = true;
+											} else {
+												if (option.Equals("caseinsensitive")) {
+													caseInsensitive = true;
+												} else {
+													if (option.Equals("encoderequest")) {
+														encodeRequest = true;
+													} else {
+														if (option.Equals("encoderesponse")) {
+															encodeResponse = true;
+														} else {
+															if (!StringUtil.jz(option)) {
+																throw new WrappedException2("Unknown GenerateHTTPTestFileParam: " + option);
+															}
+														}
+													}
+												}
+											}
+										}
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+			TextBuilder settingsLine = new TextBuilder();
+			TextBuilder content = new TextBuilder();
+			if (fileExists) {
+				lineNumber += 2;
+			}
+			if (validateMethod) {
+				if (settingsLine.I > 0) {
+					_ = settingsLine.RCa(" | ");
+				}
+				_ = settingsLine.RCa("ValidateHTTPMethod=").RCa(method.ToUpper());
+			}
+			if (includeRequestHeaders) {
+				if (!this.hideRequestFromLog) {
+					TextBuilder requestHeaders = new TextBuilder();
+					if (!StringUtil.jz(http.Ce())) {
+						_ = requestHeaders.RCa("Accept: ").RCa(http.Ce()).RCa(newline);
+					}
+					if (!StringUtil.jz(http.CS())) {
+						_ = requestHeaders.RCa("Content-Type: ").RCa(http.CS()).RCa(newline);
+					}
+					if (!StringUtil.jz(http.Ih())) {
+						_ = requestHeaders.RCa(http.Ih());
+					}
+					if (requestHeaders.I > 0) {
+						lineNumber += 2;
+						if (settingsLine.I > 0) {
+							_ = settingsLine.RCa(" | ");
+						}
+						int headerLines = StringUtil.x(requestHeaders.ToString().Trim(), false, newline, false).Length - 1;
+						_ = settingsLine.RCa("RequestHeaders=").RCa(lineNumber).RCa(",").RCa(lineNumber + headerLines);
+						_ = content.RCa(newline + newline).RCa(requestHeaders.ToString().Trim());
+						lineNumber += headerLines;
+					}
+				}
+			}
+			if (includeRequestLines) {
+				string requestText = null;
+				if (encodeRequest) {
+					if (this.postDataBytes != null) {
+						requestText = StringUtil.qd(this.postDataBytes);
+					} else {
+						requestText = StringUtil.qr(this.postData);
+					}
+				} else {
+					requestText = StringUtil.Vs(this.postDataBytes, this.textEncoding);
+					if (StringUtil.jz(requestText)) {
+						requestText = this.postData;
+					}
+				}
+				if (StringUtil.yH(requestText, "").Trim().Length > 0 && !this.hideRequestFromLog) {
+					lineNumber += 2;
+					if (settingsLine.I > 0) {
+						_ = settingsLine.RCa(" | ");
+					}
+					int requestLineCount = StringUtil.x(StringUtil.yH(requestText, ""), false, newline, false).Length - 1;
+					_ = settingsLine.RCa("RequestLines=").RCa(lineNumber).RCa(",").RCa(lineNumber + requestLineCount);
+					_ = content.RCa(newline + newline).RCa(StringUtil.yH(requestText, ""));
+					lineNumber += requestLineCount;
+					string requestType = "TEXT";
+					if (StringUtil.yH(requestText, "").Trim().StartsWith("<")) {
+						requestType = "XML";
+					} else {
+						if (StringUtil.yH(requestText, "").Trim().StartsWith("{") || StringUtil.yH(requestText, "").Trim().StartsWith("[")) {
+							requestType = "JSON";
+						}
+					}
+					if (settingsLine.I > 0) {
+						_ = settingsLine.RCa(" | ");
+					}
+					_ = settingsLine.RCa("ValidateRequest=").RCa(requestType);
+					if (encodeRequest) {
+						_ = settingsLine.RCa(" | ");
+						_ = settingsLine.RCa("EncodeRequest");
+					}
+				} else {
+					if (settingsLine.I > 0) {
+						_ = settingsLine.RCa(" | ");
+					}
+					_ = settingsLine.RCa("RequestLines=-1,-1");
+				}
+			}
+			if (includeStatusCode) {
+				string[] statusParts = StringUtil.fY(http.fG(), true, " ");
+				if (statusParts.Length >= 2) {
+					if (settingsLine.I > 0) {
+						_ = settingsLine.RCa(" | ");
+					}
+					_ = settingsLine.RCa("StatusCode=").RCa(statusParts[1]);
+				}
+			}
+			if (includeResponseHeaders) {
+				if (!this.hideResponseFromLog) {
+					lineNumber += 2;
+					if (settingsLine.I > 0) {
+						_ = settingsLine.RCa(" | ");
+					}
+					string headerText = http.fY().Trim();
+					int headerLineCount = StringUtil.oE(headerText, newline).Length - 1;
+					_ = settingsLine.RCa("ResponseHeaders=").RCa(lineNumber).RCa(",").RCa(lineNumber + headerLineCount);
+					_ = content.RCa(newline + newline).RCa(headerText);
+					lineNumber += headerLineCount;
+				}
+			}
+			if (includeResponseLines) {
+				if (!this.hideResponseFromLog) {
+					lineNumber += 2;
+					if (settingsLine.I > 0) {
+						_ = settingsLine.RCa(" | ");
+					}
+					string responseBody = "";
+					if (encodeResponse) {
+						responseBody = StringUtil.qd(http.fK());
+					} else {
+						responseBody = StringUtil.vb(http.fK());
+					}
+					responseBody = StringUtil.VI(responseBody, "\r\n", "\n");
+					responseBody = StringUtil.VI(responseBody, "\n", "\r\n");
+					int responseLineCount = StringUtil.oE(responseBody, newline).Length - 1;
+					_ = settingsLine.RCa("ResponseLines=").RCa(lineNumber).RCa(",").RCa(lineNumber + responseLineCount);
+					if (encodeResponse) {
+						_ = settingsLine.RCa(" | ");
+						_ = settingsLine.RCa("EncodeResponse");
+					}
+					_ = content.RCa(newline + newline).RCa(responseBody);
+					lineNumber += responseLineCount;
+				}
+			}
+			if (ignoreOrder) {
+				if (settingsLine.I > 0) {
+					_ = settingsLine.RCa(" | ");
+				}
+				_ = settingsLine.RCa("IgnoreOrder");
+			}
+			if (caseInsensitive) {
+				if (settingsLine.I > 0) {
+					_ = settingsLine.RCa(" | ");
+				}
+				_ = settingsLine.RCa("CaseInsensitive");
+			}
+			if (validateUrl) {
+				if (settingsLine.I > 0) {
+					_ = settingsLine.RCa(" | ");
+				}
+				_ = settingsLine.RCa("ValidateURL=").RCa(StringUtil.VI(http.fP(), "|", "%7C"));
+			}
+			if (fileExists) {
+				_ = output.RCa(newline + newline);
+			}
+			_ = output.RCa(settingsLine.ToString()).RCa(content.ToString());
+			StringUtil.mr(this.generateTestFile);
+			StringUtil.t(output.ToString(), this.generateTestFile);
+		}
+		private void ReplayTestFile(string method)
+		{
+			string text = StringUtil.B(this.testFile, "utf-8");
+			string newline = "\r\n";
+			if (!this.testFileIsByteData) {
+				if (text.IndexOf("\r\n") <= -1) {
+					if (text.IndexOf("\n") > -1) {
+						newline = "\n";
+					} else {
+						newline = "";
+					}
+				}
+			}
+			bool byteData = this.testFileIsByteData;
+			string requestType = "xml";
+			int requestHeadersStart = -1;
+			int requestHeadersEnd = -1;
+			int responseHeadersStart = -1;
+			int responseHeadersEnd = -1;
+			int requestLinesStart = -1;
+			int requestLinesEnd = -1;
+			int responseLinesStart = -1;
+			int responseLinesEnd = -1;
+			string expectedStatus = "";
+			string expectedUrl = "";
+			string expectedMethod = "";
+			bool caseSensitive = true;
+			bool ignoreOrder = false;
+			bool encodeRequest = false;
+			bool encodeResponse = false;
+			string[] lines = StringUtil.x(text, false, newline, false);
+			try {
+				if (newline.Length > 0) {
+					int lineIndex = 0;
+					int jumps = 0;
+					string[] parts = null;
+					while (true) {
+						if (lineIndex >= lines.Length) {
+							throw new WrappedException2("The working line: " + lineIndex + " is greater than file lines.");
+						}
+						parts = StringUtil.oE(lines[lineIndex], "|");
+						for (int p = 0; p < parts.Length; p++) {
+							parts[p] = StringUtil.VI(parts[p], "%7C", "|");
+						}
+						if (HttpRequester.nextDataCounter <= 0 || jumps == HttpRequester.nextDataCounter || !lines[lineIndex].ToLower().Contains("nextdata=")) {
+							break;
+						}
+						foreach (string part in parts) {
+							if (part.ToLower().StartsWith("nextdata=")) {
+								lineIndex = StringUtil.jf(StringHelper.i(part, 9)) - 1;
+								jumps++;
+								break;
+							}
+						}
+					}
+					if (jumps == HttpRequester.nextDataCounter && lines[lineIndex].ToLower().Contains("nextdata=")) {
+						HttpRequester.nextDataCounter++;
+					} else {
+						HttpRequester.ResetNextDataCounter();
+					}
+					for (int n = 0; n < parts.Length; n++) {
+						parts[n] = parts[n].Trim();
+						if (parts[n].ToLower().StartsWith("requestheaders=")) {
+							parts[n] = parts[n].Substring(15);
+							if (parts[n].IndexOf(",") > 0 && parts[n].IndexOf(",") < parts[n].Length) {
+								requestHeadersStart = StringUtil.jf(parts[n].Substring(0, parts[n].IndexOf(",")));
+								requestHeadersEnd = StringUtil.jf(parts[n].Substring(parts[n].IndexOf(",") + 1));
+							}
+						} else {
+							if (parts[n].ToLower().StartsWith("requestlines=")) {
+								parts[n] = parts[n].Substring(13);
+								if (parts[n].IndexOf(",") > 0 && parts[n].IndexOf(",") < parts[n].Length) {
+									requestLinesStart = StringUtil.jf(parts[n].Substring(0, parts[n].IndexOf(",")));
+									requestLinesEnd = StringUtil.jf(parts[n].Substring(parts[n].IndexOf(",") + 1));
+								}
+							} else {
+								if (parts[n].ToLower().StartsWith("responselines=")) {
+									parts[n] = parts[n].Substring(14);
+									if (parts[n].IndexOf(",") > 0 && parts[n].IndexOf(",") < parts[n].Length) {
+										responseLinesStart = StringUtil.jf(parts[n].Substring(0, parts[n].IndexOf(",")));
+										responseLinesEnd = StringUtil.jf(parts[n].Substring(parts[n].IndexOf(",") + 1));
+									}
+								} else {
+									if (parts[n].ToLower().StartsWith("responseheaders=")) {
+										parts[n] = parts[n].Substring(16);
+										if (parts[n].IndexOf(",") > 0 && parts[n].IndexOf(",") < parts[n].Length) {
+											responseHeadersStart = StringUtil.jf(parts[n].Substring(0, parts[n].IndexOf(",")));
+											responseHeadersEnd = StringUtil.jf(parts[n].Substring(parts[n].IndexOf(",") + 1));
+										}
+									} else {
+										if (parts[n].ToLower().StartsWith("validaterequest=")) {
+											requestType = parts[n].Substring(16);
+										} else {
+											if (parts[n].ToLower().Equals("caseinsensitive")) {
+												caseSensitive = false;
+											} else {
+												if (parts[n].ToLower().Equals("ignoreorder")) {
+													ignoreOrder = true;
+												} else {
+													if (parts[n].ToLower().Equals("encoderequest")) {
+														encodeRequest = true;
+													} else {
+														if (parts[n].ToLower().Equals("encoderesponse")) {
+															encodeResponse = true;
+														} else {
+															if (parts[n].ToLower().StartsWith("statuscode=")) {
+																expectedStatus = parts[n].Substring(11);
+															} else {
+																if (parts[n].ToLower().StartsWith("validateurl=")) {
+																	expectedUrl = parts[n].Substring(12);
+																} else {
+																	if (parts[n].ToLower().StartsWith("validatehttpmethod=")) {
+																		expectedMethod = parts[n].Substring(19);
+																	}
+																}
+															}
+														}
+													}
+												}
+											}
+										}
+									}
+								}
+							}
+						}
+					}
+				}
+				TextBuilder expectedRequest = new TextBuilder();
+				TextBuilder responseContent = new TextBuilder();
+				bool hasRequestLines = false;
+				if (!StringUtil.jz(expectedUrl)) {
+					ItemList2<string> submittedParams = new ItemList2<string>();
+					ItemList2<string> expectedParams = new ItemList2<string>();
+					string expectedBase = expectedUrl;
+					string submittedBase = this.url;
+					if (expectedUrl.IndexOf('?') > 0 && expectedUrl.Length > expectedUrl.IndexOf('?')) {
+						expectedParams = StringUtil.vs(StringUtil.oE(StringHelper.i(expectedUrl, expectedUrl.IndexOf('?') + 1), "&"));
+						for (int i = 0; i < expectedParams.k(); i++) {
+							if (!StringUtil.jz(expectedParams.u(i))) {
+								expectedParams.B(StringUtil.Pv((string)expectedParams[i]), i);
+							} else {
+								expectedParams.r(i);
+							}
+						}
+						expectedBase = StringHelper.r(expectedUrl, 0, expectedUrl.IndexOf('?'));
+					}
+					if (this.url.IndexOf('?') > 0 && this.url.Length > this.url.IndexOf('?')) {
+						submittedParams = StringUtil.vs(StringUtil.oE(StringHelper.i(this.url, this.url.IndexOf('?') + 1), "&"));
+						for (int i = 0; i < submittedParams.k(); i++) {
+							if (!StringUtil.jz(submittedParams.u(i))) {
+								submittedParams.B(StringUtil.Pv((string)submittedParams[i]), i);
+							} else {
+								submittedParams.r(i);
+							}
+						}
+						submittedBase = StringHelper.r(this.url, 0, this.url.IndexOf('?'));
+					}
+					if (!StringUtil.Pv(submittedBase).Equals(StringUtil.Pv(expectedBase))) {
+						throw new WrappedException2(string.Concat(new object[] {
+							"The submitted url does not match the expected url.\r\nSubmitted ",
+							this.url,
+							".\r\nExpected ",
+							expectedUrl,
+							".\r\nResponse Lines: [",
+							responseLinesStart,
+							", ",
+							responseLinesEnd,
+							"]"
+						}));
+					}
+					if (submittedParams.k() != expectedParams.k()) {
+						throw new WrappedException2("The number of submitted parameters does not match the expected parameters.\r\nSubmitted " + this.url + ".\r\nExpected " + expectedUrl);
+					}
+					TextBuilder missing = new TextBuilder();
+					for (int i = 0; i < expectedParams.k(); i++) {
+						if (!submittedParams.Contains(expectedParams.u(i))) {
+							_ = missing.RCa(((missing.I > 0) ? "&" : "") + expectedParams.u(i));
+						}
+					}
+					if (missing.I > 0) {
+						throw new WrappedException2("The submitted parameters do not match the expected parameters.\r\nMissing parameters include " + missing.ToString() + ".");
+					}
+				}
+				if (!StringUtil.jz(expectedMethod)) {
+					if (!StringHelper.k(expectedMethod, method)) {
+						throw new WrappedException2("The submitted method does not match the expected method. Submitted " + method + ". Expected " + expectedMethod + ".");
+					}
+				}
+				if (requestHeadersEnd > -1 || requestHeadersStart > -1) {
+					if (requestHeadersEnd > requestHeadersEnd - 1 && requestHeadersEnd - 1 > -1 && requestHeadersEnd <= lines.Length) {
+						KeyValueMap<string, string> actualHeaders = new KeyValueMap<string, string>();
+						if (!StringUtil.jz(this.acceptHeader)) {
+							actualHeaders.A("Accept", this.acceptHeader);
+						}
+						if (!StringUtil.jz(this.contentType)) {
+							actualHeaders.A("Content-Type", this.contentType);
+						}
+						IReadable headerNames = this.headers.y();
+						while (headerNames.HasValue()) {
+							string headerName = (string)headerNames.GetValueObject();
+							actualHeaders.A(headerName, (string)this.headers.c(headerName));
+						}
+						for (int i = requestHeadersStart - 1; i < requestHeadersEnd; i++) {
+							string line = lines[i];
+							string name = StringHelper.r(line, 0, line.IndexOf(":"));
+							string expectedValue = StringHelper.i(line, line.IndexOf(":") + 1).Trim();
+							if (actualHeaders.ContainsKey(name)) {
+								if (!actualHeaders.r(name).Equals(expectedValue)) {
+									throw new WrappedException2("The request header (" + name + ") value does not match: \r\nExpected: " + expectedValue + "\r\nActual: " + actualHeaders.r(name));
+								}
+							} else {
+								throw new WrappedException2("The request header was not found in the request: " + name);
+							}
+						}
+					} else {
+						throw new WrappedException2("There is a problem with the test. Please make sure the RequestHeaders are set properly.");
+					}
+				}
+				if (requestLinesEnd > -1 || requestLinesStart > -1) {
+					hasRequestLines = true;
+					if (requestLinesEnd > requestLinesStart - 1 && requestLinesStart - 1 > -1 && requestLinesEnd <= lines.Length) {
+						for (int i = requestLinesStart - 1; i < requestLinesEnd; i++) {
+							_ = expectedRequest.RCa(lines[i]);
+							if (!byteData) {
+								_ = expectedRequest.RCa("\r\n");
+							}
+						}
+					} else {
+						throw new WrappedException2("There is a problem with the test. Please make sure the RequestLines are set properly.");
+					}
+				}
+				if (responseHeadersEnd > -1 || responseHeadersStart > -1) {
+					if (responseHeadersEnd > responseHeadersStart - 1 && responseHeadersStart - 1 > -1 && responseHeadersEnd <= lines.Length) {
+						for (int i = responseHeadersStart - 1; i < responseHeadersEnd; i++) {
+							string line = lines[i];
+							try {
+								string name = StringHelper.r(line, 0, line.IndexOf(": "));
+								string value = StringHelper.i(line, line.IndexOf(": ") + 2);
+								this.responseHeaders.L(name.ToLower(), value);
+								this.connection.mV(name.ToLower(), value);
+							} catch (System.Exception) {
+								throw new WrappedException2("There is a problem with the test. Please make sure the ResponseHeaders are specified properly.");
+							}
+						}
+					} else {
+						throw new WrappedException2("There is a problem with the test. Please make sure the ResponseHeaders are set properly.");
+					}
+				}
+				if (responseLinesEnd > -1 || responseLinesStart > -1) {
+					if (responseLinesEnd > responseLinesStart - 1 && responseLinesStart - 1 > -1 && responseLinesEnd <= lines.Length) {
+						for (int i = responseLinesStart - 1; i < responseLinesEnd; i++) {
+							_ = responseContent.RCa(lines[i]);
+							if (!byteData) {
+								_ = responseContent.RCa("\r\n");
+							}
+						}
+					} else {
+						throw new WrappedException2("There is a problem with the test. Please make sure the ResponseLines are set properly.");
+					}
+				}
+				string expected = expectedRequest.ToString();
+				if (hasRequestLines) {
+					if (StringUtil.jz(this.postData) && this.postDataBytes == null) {
+						throw new WrappedException2("Component failed to submit postdata when postdata was expected.");
+					}
+					if (this.postData == null && this.postDataBytes != null) {
+						this.postData = StringUtil.vb(this.postDataBytes);
+					}
+					if (requestType.ToLower().Equals("url")) {
+						expected = StringUtil.Pv(expected.Trim());
+						this.postData = StringUtil.Pv(this.postData.Trim());
+						requestType = "text";
+					}
+					if (requestType.ToLower().Equals("xml")) {
+						XmlNavigator2 submittedXml = new XmlNavigator2();
+						XmlNavigator2 expectedXml = new XmlNavigator2();
+						submittedXml.jo("ResolveXPathOnSet=false");
+						expectedXml.jo("ResolveXPathOnSet=false");
+						submittedXml.jQ(this.postData);
+						expectedXml.jQ(expected);
+						submittedXml.jX("/[1]");
+						expectedXml.jX("/[1]");
+						this.CompareXml(submittedXml, expectedXml, caseSensitive, ignoreOrder);
+					} else {
+						if (requestType.ToLower().Equals("text")) {
+							string submitted = null;
+							if (encodeRequest) {
+								if (this.postDataBytes != null) {
+									submitted = StringUtil.qd(this.postDataBytes);
+								} else {
+									submitted = StringUtil.qr(this.postData.Trim());
+								}
+							} else {
+								submitted = StringUtil.Vs(this.postDataBytes, this.textEncoding);
+								if (StringUtil.jz(submitted)) {
+									submitted = this.postData.Trim();
+								}
+							}
+							string compared = expected;
+							if (!byteData) {
+								compared = compared.Trim();
+							}
+							if (!compared.Equals(submitted)) {
+								throw new WrappedException2("The submitted request text does not match the expected request text.\r\nSubmitted: " + submitted + ".\r\nExpected: " + expected.Trim());
+							}
+						} else {
+							throw new WrappedException2("Unable to validate a request of type " + requestType + ". Only XML, JSON, NDJSON, URL and TEXT are currently supported.");
+						}
+					}
+				}
+				this.responseText = responseContent.ToString();
+				if (encodeResponse) {
+					this.responseBytes = StringUtil.vv(this.responseText);
+				} else {
+					this.responseBytes = StringUtil.vE(this.responseText);
+				}
+				if (this.listener != null) {
+					if (!StringUtil.jz(expectedStatus)) {
+						this.listener.OnResponseStatus(this.responseHttpVersion, StringUtil.yt(expectedStatus, 200), "");
+					}
+					int start = 0;
+					int end = 0;
+					while (end < this.responseBytes.Length) {
+						start = end;
+						end += ((end + 1024 < this.responseBytes.Length) ? 1024 : (this.responseBytes.Length - end));
+						byte[] chunk = new byte[end - start];
+						for (int i = 0; i < chunk.Length; i++) {
+							chunk[i] = this.responseBytes[start + i];
+						}
+						this.listener.OnDataReceived(1, (long)(end - start), 10, chunk);
+					}
+					this.listener.OnRequestComplete(1);
+				}
+				if (!StringUtil.jz(expectedStatus)) {
+					this.statusCode = StringUtil.yt(expectedStatus, 200);
+					if (!expectedStatus.StartsWith("2")) {
+						string message = "HTTP protocol error: " + expectedStatus;
+						this.ThrowError(message, false, null);
+					}
+				}
+			} catch (ValidationException validationError) {
+				throw validationError;
+			} catch (System.Exception ex) {
+				HttpRequester.ResetNextDataCounter();
+				throw new MirorelException("Validate HTTP Request", ex.Message);
+			}
+		}
+		private void CompareXml(XmlNavigator2 submitted, XmlNavigator2 expected, bool caseSensitive, bool ignoreOrder)
+		{
+			if (!caseSensitive && !expected.L().ToLower().Equals(submitted.L().ToLower()) || (caseSensitive && !expected.L().Equals(submitted.L()))) {
+				throw new WrappedException2("Element names do not match. Expected " + expected.L() + " but found " + submitted.L());
+			}
+			if (!caseSensitive && !expected.v().ToLower().Equals(submitted.v().ToLower()) || (caseSensitive && !expected.v().Equals(submitted.v()))) {
+				throw new WrappedException2("Prefixes do not match. For element " + expected.L() + " expected prefix " + expected.v() + " but found " + submitted.v());
+			}
+			if (expected.A() != submitted.A()) {
+				throw new WrappedException2("Children count does not match for element " + expected.L() + ".");
+			}
+			if (expected.d() != submitted.d()) {
+				throw new WrappedException2("Attribute count does not match for element " + expected.L() + ".");
+			}
+			for (int i = 0; i < expected.d(); i++) {
+				if (!caseSensitive && !expected.RQ(i).ToLower().Equals(submitted.RQ(i).ToLower()) || (caseSensitive && !expected.RQ(i).Equals(submitted.RQ(i)))) {
+					throw new WrappedException2("Attributes do not match for element " + expected.L() + ". Expected attribute named " + expected.RQ(i) + " but instead found " + submitted.RQ(i) + ".");
+				}
+				if (!caseSensitive && !expected.RE(i).ToLower().Equals(submitted.RE(i).ToLower()) || (caseSensitive && !expected.RE(i).Equals(submitted.RE(i)))) {
+					throw new WrappedException2("Attribute prefixes do not match for element " + expected.L() + " attribute " + expected.RQ(i) + ". Expected prefix " + expected.RE(i) + " but instead found " + submitted.RE(i) + ".");
+				}
+				if (!expected.RL(i).Equals(submitted.RL(i))) {
+					throw new WrappedException2("Attribute values do not match for element " + expected.L() + " attribute " + expected.RQ(i) + ". Expected value " + expected.RL(i) + " but instead found " + submitted.RL(i) + ".");
+				}
+			}
+			if (!expected.xx().Equals("*") && !expected.xx().Equals(submitted.xx())) {
+				throw new WrappedException2("Element values do not match. Expected element " + expected.L() + " to have value " + expected.xx() + ", but instead found " + submitted.xx() + ".");
+			}
+			for (int i = 0; i < expected.A(); i++) {
+				string expectedPath = expected.M();
+				string submittedPath = submitted.M();
+				expected.jX(expectedPath + "/[" + (i + 1) + "]");
+				int childCount = submitted.A();
+				submitted.jX(submittedPath + "/[" + (i + 1) + "]");
+				if (ignoreOrder && !StringUtil.oc(submitted.L(), expected.L())) {
+					bool found = false;
+					for (int j = 0; j < childCount; j++) {
+						submitted.jX(submittedPath + "/[" + (j + 1) + "]");
+						if (StringUtil.oc(submitted.L(), expected.L())) {
+							found = true;
+							break;
+						}
+					}
+					if (!found) {
+						throw new WrappedException2("Element name not found in submitted xml. Expected " + expected.L() + " but could not find it.");
+					}
+				}
+				this.CompareXml(submitted, expected, caseSensitive, ignoreOrder);
+				expected.jX(expectedPath);
+				submitted.jX(submittedPath);
+			}
+		}
+		private string BuildMultipartFields(PropertyMap fields)
+		{
+			TextBuilder builder = new TextBuilder();
+			IReadable names = fields.y();
+			while (names.HasValue()) {
+				string name = (string)names.GetValueObject();
+				object value = fields.c(name);
+				string partHeader = "Content-Disposition: form-data; name=\"" + name + "\"\r\n" + ((value is byte[]) ? "Content-Transfer-Encoding: base64\r\n" : "") + "\r\n";
+				if (StringUtil.jz(this.boundary)) {
+					this.CreateBoundary();
+				}
+				_ = builder.RCa("\r\n");
+				_ = builder.RCa(partHeader);
+				_ = builder.RCa((value is byte[]) ? StringUtil.qd((byte[])value) : ((string)value));
+				_ = builder.RCa("\r\n");
+				_ = builder.RCa(StringUtil.Vs(this.boundaryBytes, this.textEncoding));
+			}
+			return builder.ToString();
+		}
+		public static void RemoveCachedConnection(string key)
+		{
+			if (key != null) {
+				if (HttpRequester.connectionCache.ContainsKey(key)) {
+					HttpRequester.CachedConnection entry = null;
+					lock (HttpRequester.connectionCache) {
+						entry = HttpRequester.connectionCache.r(key);
+						HttpRequester.connectionCache.k(key);
+					}
+					if (entry != null) {
+						if (entry.connection != null) {
+							try {
+								entry.connection.t(false);
+								entry.connection.Dispose();
+								entry.connection = null;
+							} catch (System.Exception) {
+							}
+						}
+					}
+				}
+			}
+		}
+		private void DetachFromCache()
+		{
+			this.cacheKey = null;
+			this.connected = false;
+			this.cachedConnection = null;
+		}
+		private static string BuildQueryString(PropertyMap fields)
+		{
+			TextBuilder builder = new TextBuilder();
+			IReadable names = fields.y();
+			while (names.HasValue()) {
+				string name = (string)names.GetValueObject();
+				object value = fields.c(name);
+				if (builder.I > 0) {
+					_ = builder.RCa("&");
+				}
+				_ = builder.RCa(name);
+				_ = builder.RCa("=");
+				try {
+					_ = builder.RCa((value is byte[]) ? StringUtil.qd((byte[])value) : StringUtil.Pj((string)value));
+				} catch (WrappedException2) {
+				}
+			}
+			return builder.ToString();
+		}
+		private byte[] Resize(byte[] source, int length)
+		{
+			byte[] array = new byte[length];
+			int count = (length < source.Length) ? length : source.Length;
+			for (int i = 0; i < count; i++) {
+				array[i] = source[i];
+			}
+			return array;
+		}
+		private void CopyInto(byte[] source, byte[] target, int offset)
+		{
+			int count = target.Length - offset;
+			count = ((count < source.Length) ? count : source.Length);
+			for (int i = 0; i < count; i++) {
+				target[offset + i] = source[i];
+			}
+		}
+		private static int ToLogLevel(int verbosity)
+		{
+			int result;
+			if (verbosity <= 1) {
+				result = 0;
+			} else {
+				if (verbosity == 2) {
+					result = 1;
+				} else {
+					if (verbosity == 3) {
+						result = 2;
+					} else {
+						result = 3;
+					}
+				}
+			}
+			return result;
+		}
+		private static int ToLoggerLevel(int level)
+		{
+			int result;
+			if (level <= 0) {
+				result = 1;
+			} else {
+				if (level == 1) {
+					result = 2;
+				} else {
+					if (level == 2) {
+						result = 3;
+					} else {
+						result = 4;
+					}
+				}
+			}
+			return result;
+		}
+		private static KeyValueMap<string, HttpRequester.CachedConnection> connectionCache = new KeyValueMap<string, HttpRequester.CachedConnection>();
+		internal sealed class ConnectionEventForwarder : IHttpEventSink {
+			private HttpRequester owner;
+			public ConnectionEventForwarder(HttpRequester requester)
+			{
+				this.owner = requester;
+			}
+			public void OnStatusReceived(int code, string text)
+			{
+				if (this.owner.listener != null) {
+					this.owner.listener.OnStatusReceived(code, text);
+				}
+				this.owner.statusCode = code;
+				this.owner.statusText = text;
+				this.AfterEvent();
+			}
+			public void OnConnectionLog(string text, int code, string detail)
+			{
+				if (this.owner.listener != null) {
+					this.owner.listener.OnConnectionLog(text, code, detail);
+				}
+				this.AfterEvent();
+			}
+			public void OnSending(int code, string text)
+			{
+				if (this.owner.listener != null) {
+					this.owner.listener.OnSending(code, text);
+				}
+				if (!this.owner.IsConnected()) {
+					this.owner.DetachFromCache();
+				}
+			}
+			public void OnRequestComplete(int direction)
+			{
+				if (this.owner.listener != null) {
+					this.owner.listener.OnRequestComplete(direction);
+				}
+				this.AfterEvent();
+			}
+			public void OnErrorStatus(int code, string description)
+			{
+				if (this.owner.listener != null) {
+					this.owner.listener.OnErrorStatus(code, description);
+				}
+				if (!StringUtil.u()) {
+					this.owner.statusCode = code;
+					this.owner.statusText = description;
+				}
+				this.AfterEvent();
+			}
+			public void OnHeaderReceived(string field, string value)
+			{
+				if (this.owner.listener != null) {
+					this.owner.listener.OnHeaderReceived(field, value);
+				}
+				this.AfterEvent();
+			}
+			public void OnRedirect(string location, bool[] accept)
+			{
+				if (this.owner.listener != null) {
+					this.owner.listener.OnRedirect(location, accept);
+				}
+				if (this.owner.IsAuthenticated()) {
+					accept[0] = true;
+					this.owner.responseHeaders.Clear();
+					this.owner.responseCookies.Clear();
+				}
+				this.AfterEvent();
+			}
+			public void OnCookieSet(string name, string value, string expires, string domain, string path, bool secure)
+			{
+				if (this.owner.listener != null) {
+					this.owner.listener.OnCookieSet(name, value, expires, domain, path, secure);
+				}
+				string cookie = value;
+				if (!StringUtil.jz(expires)) {
+					cookie = cookie + "; expires=" + expires;
+				}
+				if (!StringUtil.jz(domain)) {
+					cookie = cookie + "; domain=" + domain;
+				}
+				if (!StringUtil.jz(path)) {
+					cookie = cookie + "; path=" + path;
+				}
+				if (secure) {
+					cookie += "; secure";
+				}
+				if (this.owner.responseCookies.ContainsKey(name)) {
+					if (this.owner.responseCookies.c(name) is ObjectList3) {
+						((ObjectList3)this.owner.responseCookies.c(name)).Add(cookie);
+					} else {
+						ObjectList3 values = new ObjectList3();
+						values.Add((string)this.owner.responseCookies.c(name));
+						values.Add(cookie);
+						this.owner.responseCookies.Remove(name);
+						this.owner.responseCookies.L(name, values);
+					}
+				} else {
+					this.owner.responseCookies.L(name, cookie);
+				}
+				this.AfterEvent();
+			}
+			public void OnResponseStatus(string version, int code, string description)
+			{
+				if (this.owner.listener != null) {
+					this.owner.listener.OnResponseStatus(version, code, description);
+				}
+				this.owner.responseHttpVersion = version;
+				this.owner.statusCode = code;
+				this.owner.statusText = description;
+				this.AfterEvent();
+			}
+			public void OnRequestStarted(int direction)
+			{
+				if (this.owner.listener != null) {
+					this.owner.listener.OnRequestStarted(direction);
+				}
+				this.AfterEvent();
+			}
+			public void OnDataReceived(int direction, long length, int percent, byte[] data)
+			{
+				if (this.owner.listener != null) {
+					this.owner.listener.OnDataReceived(direction, length, percent, data);
+				}
+				this.AfterEvent();
+			}
+			public void OnMessage(string message)
+			{
+				if (this.owner.listener != null) {
+					this.owner.listener.OnMessage(message);
+				}
+				this.AfterEvent();
+			}
+			public void OnContentReceived(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+			{
+				try {
+					accept[0] = ResultBase.CheckCertificate(this.owner.sslServerCert, this.owner.logFile, certificate, accept[0]);
+				} catch (System.Exception) {
+				}
+				if (this.owner.listener != null) {
+					this.owner.listener.OnContentReceived(certificate, subject, issuer, status, accept);
+				}
+				this.owner.serverCertificate = certificate;
+				this.owner.responseContentType = issuer;
+				this.owner.responseFileName = subject;
+				this.AfterEvent();
+			}
+			private void AfterEvent()
+			{
+			}
+			public void OnAuthLog(int level, string message, string logType)
+			{
+				if (!StringUtil.jz(this.owner.logFile)) {
+					if (logType != null) {
+						if (StringHelper.k(logType, "Kerberos")) {
+							if (!StringUtil.jz(this.owner.connectionId)) {
+								Logger.Get(this.owner.logFile).LogFormat(HttpRequester.ToLoggerLevel(level), "[Connection: {0}]\t{1}", new string[] {
+									this.owner.connectionId,
+									message
+								});
+							} else {
+								Logger.Get(this.owner.logFile).Log(HttpRequester.ToLoggerLevel(level), message);
+							}
+						}
+					}
+				}
+			}
+		}
+		internal sealed class CachedConnection {
+			private System.DateTime lastUsed;
+			private long expiryMinutes = 20L;
+			public HttpConnection connection;
+			public CachedConnection(HttpConnection http)
+			{
+				this.connection = http;
+				this.Touch();
+			}
+			public bool IsExpired()
+			{
+				return (System.DateTime.Now - this.lastUsed).TotalMinutes > (double)this.expiryMinutes;
+			}
+			public void Touch()
+			{
+				this.lastUsed = System.DateTime.Now;
+			}
+		}
+	}
+}

@@ -1,0 +1,49 @@
+namespace App.Messaging {
+    using System;
+
+    internal
+    sealed
+    class IdentifierHelper {
+
+        public static string GenerateId(PlatformInfo source) {
+            return GenerateHashedId(source, 6);
+        }
+
+        public static string GenerateHashedId(PlatformInfo source, int length) {
+            long seed = Clock.j() + source.GetHashCode() + new object().GetHashCode();
+            byte[] hash = StringUtilities.mF(source.GetHashCode() + "" + seed);
+            return StringUtilities.Tr(StringUtilities.g(8, StringUtilities.g(length, hash)));
+        }
+
+        public static string NormalizeAddress(string address, string domain) {
+            if (domain.IndexOf("<") > 0) {
+                int start = domain.IndexOf("<") + 1;
+                if (start > 0) {
+                    int end = domain.IndexOf(">", start);
+                    if (end > start) {
+                        domain = StringHelper.r(domain, start, end);
+                    }
+                    else {
+                        domain = StringHelper.i(domain, start);
+                    }
+                }
+            }
+
+            if (address.IndexOf("@") < 0) {
+                int at = domain.IndexOf("@");
+                if (at > 0) {
+                    domain = StringHelper.i(domain, at);
+                }
+                else {
+                    domain = "@" + domain;
+                }
+
+                if (address.IndexOf(domain) < 0) {
+                    address += domain;
+                }
+            }
+
+            return address;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace App.Messaging
+{
+    /// <summary>Wrapper class for INTEGER.</summary>
+    sealed class IntegerMarker : IntegerValue
+    {
+        /// <summary>
+        /// Adds nothing to IntegerValue.
+        /// </summary>
+        public IntegerMarker()
+        {
+
+        }
+
+    }
+}

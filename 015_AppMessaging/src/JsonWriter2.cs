@@ -1,0 +1,206 @@
+using System;
+
+namespace App.Messaging
+{
+    internal class JsonWriter2 : IExtendedEventTarget, IEventTarget
+    {
+        public const string JsonContentType = "application/json;charset=utf-8";
+
+        private bool excludeNonRss;
+        private ObjectList3 keys;
+
+        private void WriteRecord(DataRecord e)
+        {
+            bool g = false;
+            if (!StringUtil.jz(e.y("_directquerycolumns")))
+            {
+                this.keys = new ObjectList3(StringUtil.vs(StringUtil.oE(e.y("_directquerycolumns"), " ")));
+                g = true;
+            }
+            else
+            {
+                this.keys = e.Ke(null, false);
+            }
+            if (this.keys.v() > 0)
+            {
+                this.keys.Sort();
+            }
+            bool first = true;
+            for (int i = 0; i < this.keys.v(); i++)
+            {
+                string k = (string)this.keys.E(i);
+                ConnectionOptions l = MirorelHelpers.ParseMirorelName(k);
+                if (!(g || (l != null && (l.Token == null || !l.Token.Equals("rss") || !this.excludeNonRss))))
+                {
+                    continue;
+                }
+                if (!first)
+                {
+                    this.Buffer.RCa(",");
+                }
+                first = false;
+                this.Buffer.RCa("\"" + this.EscapeJson(k) + "\":");
+                ObjectList3 p = e.KJ(k, true);
+                if (p == null)
+                {
+                    this.Buffer.RCa("null");
+                }
+                else if (p.v() == 1)
+                {
+                    this.Buffer.RCa("\"" + this.EscapeJson((string)p.E(0)) + "\"");
+                }
+                else
+                {
+                    this.Buffer.RCa("[");
+                    for (int r = 0; r < p.v(); r++)
+                    {
+                        if (r != 0)
+                        {
+                            this.Buffer.RCa(",");
+                        }
+                        this.Buffer.RCa("\"" + this.EscapeJson((string)p.E(r)) + "\"");
+                    }
+                    this.Buffer.RCa("]");
+                }
+            }
+        }
+
+        public virtual void Handle(RequestContext e, DataRecord g)
+        {
+            this.Buffer.RCa(this.separator + "{");
+            this.WriteRecord(g);
+            this.Buffer.RCa("}");
+            this.separator = ",\n";
+            this.Flush(e);
+        }
+
+        public virtual void Begin(RequestContext e)
+        {
+            if (MirorelHelpers.TraceContains("addparen", e.responseState))
+            {
+                this.Buffer.RCa("]})");
+            }
+            else
+            {
+                this.Buffer.RCa("]}");
+            }
+            this.Flush(e);
+        }
+
+        protected internal void Flush(RequestContext e)
+        {
+            try
+            {
+                byte[] g = StringUtilities.mg(this.Buffer.ToString());
+                if (e.hro != null)
+                {
+                    e.hro.Wb(g);
+                    e.hro.Ym();
+                }
+                this.Buffer.s(0);
+            }
+            catch (Exception i)
+            {
+                throw new MirorelException("mirorel:json_repsonse", "Unable to write JSON to the response." + "The write failed because of the following error." + MailException.GetMessage(i));
+            }
+        }
+
+        public virtual void Apply(RequestContext e, MirorelException g)
+        {
+            this.Buffer.RCa(this.separator + "{");
+            this.Buffer.RCa("\"" + this.EscapeJson("mirorel:ecode") + "\":\"" + this.EscapeJson(g.w()) + "\",");
+            this.Buffer.RCa("\"" + this.EscapeJson("mirorel:emessage") + "\":\"" + this.EscapeJson(g.A()) + "\"");
+            if (!MirorelHelpers.IsEmpty(g.N()))
+            {
+                this.Buffer.RCa(",\"" + this.EscapeJson("mirorel:edetails") + "\":\"" + this.EscapeJson(g.N()) + "\"");
+            }
+            this.Buffer.RCa("}");
+            this.Flush(e);
+        }
+
+        protected internal string EscapeJson(string e)
+        {
+            if (e != null && e.Length > 0)
+            {
+                char ch;
+                char c = '\u0000';
+                TextBuilder builder = new TextBuilder();
+                for (int i = 0; i < e.Length; i++)
+                {
+                    ch = c;
+                    c = e[i];
+                    switch (c)
+                    {
+                        case '"':
+                        case '\\':
+                            builder.RCa('\\').RCa(c);
+                            continue;
+                        case '/':
+                            if (ch == '<')
+                            {
+                                builder.RCa('\\');
+                            }
+                            builder.RCa(c);
+                            continue;
+                        case '\b':
+                            builder.RCa("\\b");
+                            continue;
+                        case '\t':
+                            builder.RCa("\\t");
+                            continue;
+                        case '\n':
+                            builder.RCa("\\n");
+                            continue;
+                        case '\f':
+                            builder.RCa("\\f");
+                            continue;
+                        case '\r':
+                            builder.RCa("\\r");
+                            continue;
+                    }
+                    if (c < ' ' || (c >= '\u0080' && c < '\u00a0') || (c >= '\u2000' && c < '\u2100'))
+                    {
+                        string hex = "000" + MirorelHelpers.ToHexString(StringUtilities.M((int)c, 4));
+                        builder.RCa("\\u" + StringHelper.i(hex, hex.Length - 4));
+                    }
+                    else
+                    {
+                        builder.RCa(c);
+                    }
+                }
+                return builder.ToString();
+            }
+            return "";
+        }
+
+        public virtual void End(RequestContext e)
+        {
+            if (MirorelHelpers.TraceContains("ex_non_rss", e.responseState))
+            {
+                this.excludeNonRss = true;
+            }
+            string g = "melmetro.json";
+            string i = e.g().y("rss:title");
+            if (i != null)
+            {
+                g = i + ".json";
+            }
+            if (e.r("") != null)
+            {
+                e.r("").KY("Content-Disposition", "attachment; filename=" + g);
+            }
+            if (MirorelHelpers.TraceContains("addparen", e.responseState))
+            {
+                this.Buffer.RCa("({\"items\":[");
+            }
+            else
+            {
+                this.Buffer.RCa("{\"items\":[");
+            }
+        }
+
+        private string separator = "";
+
+        protected internal TextBuilder Buffer = new TextBuilder();
+    }
+}

@@ -1,0 +1,1404 @@
+using System.IO;
+
+namespace App.Messaging
+{
+    /// <summary>
+    /// Runs each public key operation through RunCommand by numeric code, keeps one current key
+    /// that most operations act on, and turns key, subkey and signature events into log messages,
+    /// listener calls and tab-separated output rows.
+    /// </summary>
+    internal sealed class KeyCommandProcessor : PgpHandlerBase
+    {
+        /// <summary>
+        /// Operation codes that RunCommand dispatches on. Several public methods pass the literal
+        /// number instead, so a renumbering must update those call sites as well.
+        /// </summary>
+        private const int OpListKeys = 0;
+        private const int OpSaveKeyring = 1;
+        private const int OpImportKey = 2;
+        private const int OpDeleteKey = 3;
+        private const int OpCreateKey = 4;
+        private const int OpAddUserId = 5;
+        private const int OpExportSecretKey = 6;
+        private const int OpSignUserId = 7;
+        private const int OpSetExpiration = 8;
+        private const int OpChangePassphrase = 9;
+        private const int OpExportPublicKey = 10;
+        private const int OpListSignatures = 11;
+        private const int OpListSubkeys = 12;
+        private const int OpReset = 13;
+        private const int OpOpenKeyring = 14;
+        private const int OpVerifyPassphrase = 15;
+        private const int OpImportKeyData = 16;
+        private const int OpRevokeKey = 17;
+        private const int OpAddRevoker = 18;
+        /// <summary>
+        /// Replaced only through SetCurrentKey, which never stores null, so the null checks in the
+        /// Core methods only fire if a subclass or caller bypasses it.
+        /// </summary>
+        private PgpKeyEditor currentKey;
+        private int publicKeyLength;
+        private int subKeyLength;
+        private int keyUsage;
+        private int keyValidityDays;
+        private int logLevel;
+        private bool importAllKeys;
+        private bool autoSelectHash;
+        private bool createRsaSubkey;
+        private int revocationCode;
+        private IKeyEventListener listener;
+        /// <summary>
+        /// Holds the folder last passed to OpenKeyringFiles. ResetCore clears it, and TakeOutput
+        /// returns it.
+        /// </summary>
+        private ByteBuffer2 keyringPath = new ByteBuffer2();
+        private Keyring keyring = new Keyring();
+        /// <summary>
+        /// Collects the tab-separated rows built by AppendOutputRow. The listing operations clear
+        /// it first and then return it.
+        /// </summary>
+        private ByteBuffer2 output = new ByteBuffer2();
+        private ByteBuffer2 revocationOutput = new ByteBuffer2();
+        private ByteBuffer2 signatureHashAlgorithm = new ByteBuffer2();
+        private ByteBuffer2 keyEncryptionAlgorithm = new ByteBuffer2();
+        private ByteBuffer2 publicKeyAlgorithm = new ByteBuffer2();
+        private ByteBuffer2 publicKeyringFile = new ByteBuffer2();
+        private ByteBuffer2 secretKeyringFile = new ByteBuffer2();
+        private ByteBuffer2 revocationReason = new ByteBuffer2();
+        /// <summary>
+        /// The listener is optional: any object that is not an IKeyEventListener leaves it null,
+        /// and every Notify method and EmitMessage then does nothing.
+        /// </summary>
+        public KeyCommandProcessor(object eventListener, object options) : base(options)
+        {
+            if (eventListener is IKeyEventListener)
+            {
+                listener = (IKeyEventListener)eventListener;
+            }
+            // Defaults must be set before the keyring and key get this instance as callback,
+            // because the callbacks read logLevel.
+            InitializeDefaults();
+            keyring.SetListener(this);
+            currentKey = new PgpKeyEditor();
+            currentKey.SetKeyMonitor(this);
+            currentKey.SetPassphraseProvider(this);
+        }
+        public PgpKeyEditor GetCurrentKey()
+        {
+            return currentKey;
+        }
+        public void SetCurrentKey(PgpKeyEditor key)
+        {
+            // A null key is replaced by an empty editor, so currentKey is never null afterwards.
+            // The monitor and passphrase provider are attached again on every switch.
+            currentKey = key != null ? key : new PgpKeyEditor();
+            currentKey.SetKeyMonitor(this);
+            currentKey.SetPassphraseProvider(this);
+        }
+        /// <summary>
+        /// Returns the keyring path, not the listing output.
+        /// </summary>
+        public string TakeOutput()
+        {
+            return keyringPath.B();
+        }
+        public void OpenKeyringFiles(string path)
+        {
+            // Keys are dropped before anything else, so a failed load leaves an empty keyring
+            // instead of a mix of old and new keys.
+            keyring.ClearKeys();
+            // An empty path with both file names still at their defaults only resets the current
+            // key and loads no files. Any custom file name forces a load, even with an empty path.
+            if (PgpHelper.IsNullOrEmpty(path) && publicKeyringFile.wd("pubring.gpg") && secretKeyringFile.wd("secring.gpg"))
+            {
+                SetCurrentKey((PgpKeyEditor)null);
+            }
+            else
+            {
+                keyring.LoadKeyring(path, publicKeyringFile.B(), secretKeyringFile.B());
+                // "*" picks whichever key FindKey treats as the first match.
+                SetCurrentKey(keyring.FindKey("*"));
+            }
+            // The path is stored only after a successful load; a thrown load leaves the old path.
+            keyringPath.y(path);
+        }
+        public string ListKeyring()
+        {
+            return this.RunCommand(0, null);
+        }
+        /// <summary>
+        /// Despite the name, this runs operation 1, which saves the keyring to the given path.
+        /// </summary>
+        public void SelectKey(string path)
+        {
+            var args = new object[] { path };
+            this.RunCommand(1, args);
+        }
+        /// <summary>
+        /// Runs operation 2, which imports the key file at path, choosing keys by keyId.
+        /// </summary>
+        public void SetKeyPassphrase(string path, string keyId)
+        {
+            var args = new object[] { path, keyId };
+            this.RunCommand(2, args);
+        }
+        public void ImportKeyBytes(byte[] data, string keyId)
+        {
+            // The full array length is passed, so callers cannot import a prefix of a larger
+            // buffer.
+            int length = data.Length;
+            var args = new object[] { data, length, keyId };
+            this.RunCommand(OpImportKeyData, args);
+        }
+        public void DeleteKey(string keyId)
+        {
+            var args = new object[] { keyId };
+            this.RunCommand(3, args);
+        }
+        public void CreateKey(string userId, string passphrase)
+        {
+            var args = new object[] { userId, passphrase };
+            this.RunCommand(4, args);
+        }
+        public void OpenKeyring(string path)
+        {
+            var args = new object[] { path };
+            this.RunCommand(14, args);
+        }
+        public void AddUserId(string userId)
+        {
+            var args = new object[] { userId };
+            this.RunCommand(5, args);
+        }
+        public void ExportSecretKey(string path, bool armor)
+        {
+            var args = new object[] { path, armor };
+            this.RunCommand(6, args);
+        }
+        public void SignUserId(string userId, string issuerId)
+        {
+            var args = new object[] { userId, issuerId };
+            this.RunCommand(7, args);
+        }
+        public void SetExpiration(int days)
+        {
+            var args = new object[] { days };
+            this.RunCommand(8, args);
+        }
+        /// <summary>
+        /// Runs operation 9, which changes the current key's passphrase to the given value.
+        /// </summary>
+        public void SetPrimaryUserId(string passphrase)
+        {
+            var args = new object[] { passphrase };
+            this.RunCommand(9, args);
+        }
+        public void ExportPublicKey(string path, bool armor)
+        {
+            var args = new object[] { path, armor };
+            this.RunCommand(10, args);
+        }
+        public string ListSignatures()
+        {
+            return this.RunCommand(11, null);
+        }
+        public string ListSubkeys()
+        {
+            return this.RunCommand(12, null);
+        }
+        public bool VerifyPassphrase(string passphrase)
+        {
+            var args = new object[] { passphrase };
+            // VerifyPassphraseCore returns "TRUE" or an empty string, so any non-empty result
+            // means success.
+            return this.RunCommand(15, args).Length > 0;
+        }
+        public string RevokeKey(string keyId)
+        {
+            var args = new object[] { keyId };
+            return this.RunCommand(17, args);
+        }
+        public void AddRevoker(string keyId)
+        {
+            var args = new object[] { keyId };
+            this.RunCommand(KeyCommandProcessor.OpAddRevoker, args);
+        }
+        public void ResetProcessor()
+        {
+            this.RunCommand(13, null);
+        }
+        /// <summary>
+        /// Reads an option when request.N() is true, otherwise writes it. Write paths fall through
+        /// and return an empty string. Names that are not handled here go to the base class.
+        /// </summary>
+        protected internal override string ReadConfigValue(ConfigRequest request)
+        {
+            if (request.Xz("PublicKeyLength"))
+            {
+                if (request.N())
+                {
+                    return publicKeyLength + "";
+                }
+                publicKeyLength = request.t();
+            }
+            else if (request.Xz("DSAPublicSubKeyLength"))
+            {
+                if (request.N())
+                {
+                    return subKeyLength + "";
+                }
+                subKeyLength = request.t();
+            }
+            else if (request.Xz("KeyUsage"))
+            {
+                if (request.N())
+                {
+                    return keyUsage + "";
+                }
+                keyUsage = request.t();
+            }
+            else if (request.Xz("PublicKeySignatureHashAlgorithm"))
+            {
+                if (request.N())
+                {
+                    return signatureHashAlgorithm.B();
+                }
+                signatureHashAlgorithm.y(request.O());
+            }
+            else if (request.Xz("KeyEncryptionAlgorithm"))
+            {
+                if (request.N())
+                {
+                    return keyEncryptionAlgorithm.B();
+                }
+                keyEncryptionAlgorithm.y(request.O());
+            }
+            else if (request.Xz("PublicKeyAlgorithm"))
+            {
+                if (request.N())
+                {
+                    return publicKeyAlgorithm.B();
+                }
+                publicKeyAlgorithm.y(request.O());
+            }
+            else if (request.Xz("KeyValidityTime"))
+            {
+                if (request.N())
+                {
+                    return keyValidityDays + "";
+                }
+                keyValidityDays = request.t();
+            }
+            else if (request.Xz("RawKeyData") && request.N())
+            {
+                ByteBuffer2 rawData = new ByteBuffer2();
+                this.WriteRawKeyData(rawData);
+                return rawData.B();
+            }
+            else if (request.Xz("ImportAllKeys"))
+            {
+                if (request.N())
+                {
+                    return importAllKeys + "";
+                }
+                importAllKeys = request.y();
+            }
+            else if (request.Xz("PublicKeyringFile"))
+            {
+                if (request.N())
+                {
+                    return publicKeyringFile.B();
+                }
+                publicKeyringFile.y(request.O());
+            }
+            else if (request.Xz("SecretKeyringFile"))
+            {
+                if (request.N())
+                {
+                    return secretKeyringFile.B();
+                }
+                secretKeyringFile.y(request.O());
+            }
+            else if (request.Xz("VersionHeader"))
+            {
+                if (request.N())
+                {
+                    return PgpHelper.GetBanner();
+                }
+                PgpHelper.AppendText(request.O());
+            }
+            else if (request.Xz("KeyIdLength"))
+            {
+                if (request.N())
+                {
+                    return PgpHelper.SizeFactor + "";
+                }
+                // Any value other than 8 is stored as 4.
+                PgpHelper.SizeFactor = request.t() == 8 ? 8 : 4;
+            }
+            else if (request.Xz("KeyPreferredSymmetricAlgorithms") && request.N())
+            {
+                ByteBuffer2 symmetricList = new ByteBuffer2();
+                GetCurrentKey().WriteCertifications(symmetricList);
+                return PgpHelper.FormatAlgorithmList(11, symmetricList.F());
+            }
+            else if (request.Xz("KeyPreferredHashAlgorithms") && request.N())
+            {
+                ByteBuffer2 hashList = new ByteBuffer2();
+                GetCurrentKey().WriteUserIdList(hashList);
+                return PgpHelper.FormatAlgorithmList(21, hashList.F());
+            }
+            else if (request.Xz("KeyPreferredCompressionAlgorithms") && request.N())
+            {
+                ByteBuffer2 compressionList = new ByteBuffer2();
+                GetCurrentKey().WriteFingerprintInfo(compressionList);
+                return PgpHelper.FormatAlgorithmList(22, compressionList.F());
+            }
+            else if (request.Xz("LogLevel"))
+            {
+                if (request.N())
+                {
+                    return logLevel + "";
+                }
+                logLevel = request.t();
+            }
+            else if (request.Xz("PreferredSymmetricAlgorithms"))
+            {
+                if (request.N())
+                {
+                    // These three options move raw bytes through StringUtil2 conversions with a
+                    // parameter of 8, and the write side appends them through the PgpHelper Add
+                    // methods.
+                    return StringUtil2.kA(StringUtil2.H(8, PgpHelper.GetSalt()));
+                }
+                byte[] array = StringUtil2.L(8, StringUtil2.kd(request.O()));
+                PgpHelper.AddSalt(array, array.Length);
+            }
+            else if (request.Xz("PreferredHashAlgorithms"))
+            {
+                if (request.N())
+                {
+                    return StringUtil2.kA(StringUtil2.H(8, PgpHelper.GetIv()));
+                }
+                byte[] array2 = StringUtil2.L(8, StringUtil2.kd(request.O()));
+                PgpHelper.AddIv(array2, array2.Length);
+            }
+            else if (request.Xz("PreferredCompressionAlgorithms"))
+            {
+                if (request.N())
+                {
+                    return StringUtil2.kA(StringUtil2.H(8, PgpHelper.GetKeyBytes()));
+                }
+                byte[] array3 = StringUtil2.L(8, StringUtil2.kd(request.O()));
+                PgpHelper.AddKeyBytes(array3, array3.Length);
+            }
+            else if (request.Xz("AutoSelectDSASignatureHashAlgorithm") || request.Xz("EnsureValidDSASignatureHashAlgorithm"))
+            {
+                if (request.N())
+                {
+                    return autoSelectHash + "";
+                }
+                autoSelectHash = request.y();
+            }
+            else if (request.Xz("CreateRsaSubkeyForEncrypt"))
+            {
+                if (request.N())
+                {
+                    return this.createRsaSubkey + "";
+                }
+                this.createRsaSubkey = request.y();
+            }
+            else if (request.Xz("Revoker") && request.N())
+            {
+                return GetCurrentKey().GetSubkeyInfo();
+            }
+            else if (request.Xz("RevocationCode"))
+            {
+                if (request.N())
+                {
+                    return GetCurrentKey().GetSubkeyFlags() + "";
+                }
+                revocationCode = request.t();
+            }
+            else if (request.Xz("RevocationReason"))
+            {
+                if (request.N())
+                {
+                    return GetCurrentKey().GetSubkeyDetails();
+                }
+                revocationReason.y(request.O());
+            }
+            else if (request.Xz("UseFipsCompliantAlgorithms"))
+            {
+                if (request.N())
+                {
+                    return PgpHelper.IsFipsMode() + "";
+                }
+                PgpHelper.SetFipsMode(request.y());
+                // After FIPS mode is turned on, a CAST5 key encryption setting is moved to AES128
+                // here. Turning FIPS mode off later does not bring CAST5 back.
+                if (PgpHelper.IsFipsMode() && keyEncryptionAlgorithm.wh("CAST5"))
+                {
+                    keyEncryptionAlgorithm.y("AES128");
+                }
+            }
+            else if (request.Xz("ContinueOnInvalidKey"))
+            {
+                if (request.N())
+                {
+                    return keyring.GetIgnoreTrust() + "";
+                }
+                keyring.SetIgnoreTrust(request.y());
+            }
+            else
+            {
+                return base.ReadConfigValue(request);
+            }
+            return "";
+        }
+        /// <summary>
+        /// Only CodedException is caught. It is reported to the log and listener and then thrown
+        /// again, so callers still see it; other exceptions pass through without being reported. An
+        /// unknown code does nothing and returns an empty string.
+        /// </summary>
+        private string RunCommand(int command, object[] args)
+        {
+            string text = "";
+            CodedException error = null;
+            try
+            {
+                switch (command)
+                {
+                    case 0:
+                        text = this.ListKeysCore();
+                        break;
+                    case 1:
+                        this.SaveKeyringCore((string)args[0]);
+                        break;
+                    case 2:
+                        this.ImportKeyFileCore((string)args[0], (string)args[1]);
+                        break;
+                    case 3:
+                        this.DeleteKeyCore((string)args[0]);
+                        break;
+                    case 4:
+                        this.CreateKeyCore((string)args[0], (string)args[1]);
+                        break;
+                    case 5:
+                        this.AddUserIdCore((string)args[0]);
+                        break;
+                    case 6:
+                        this.ExportSecretKeyCore((string)args[0], (bool)args[1]);
+                        break;
+                    case 7:
+                        this.SignUserIdCore((string)args[0], (string)args[1]);
+                        break;
+                    case 8:
+                        this.SetExpirationCore((int)args[0]);
+                        break;
+                    case 9:
+                        this.ChangePassphraseCore((string)args[0]);
+                        break;
+                    case 10:
+                        this.ExportPublicKeyCore((string)args[0], (bool)args[1]);
+                        break;
+                    case 11:
+                        text = this.ListSignaturesCore();
+                        break;
+                    case 12:
+                        text = this.ListSubkeysCore();
+                        break;
+                    case 13:
+                        this.ResetCore();
+                        break;
+                    case 14:
+                        this.OpenKeyringFiles((string)args[0]);
+                        break;
+                    case 15:
+                        text = this.VerifyPassphraseCore((string)args[0]);
+                        break;
+                    case 16:
+                        this.ImportKeyDataCore((byte[])args[0], (int)args[1], (string)args[2]);
+                        break;
+                    case 17:
+                        text = this.RevokeKeyCore((string)args[0]);
+                        break;
+                    case 18:
+                        this.AddRevokerCore((string)args[0]);
+                        break;
+                }
+            }
+            catch (CodedException caught)
+            {
+                error = caught;
+            }
+            finally
+            {
+                if (error != null)
+                {
+                    this.ReportError(error.GetCode(), error.GetText());
+                    throw error;
+                }
+            }
+            return text;
+        }
+        private string ListKeysCore()
+        {
+            // The output is cleared before the loop, and ReportKey appends one row per key as the
+            // loop runs.
+            output.u();
+            this.OnFingerprint("Listing keys from current keyring");
+            ByteBuffer2 userId = new ByteBuffer2();
+            ByteBuffer2 keyId = new ByteBuffer2();
+            ByteBuffer2 fingerprint = new ByteBuffer2();
+            ObjectList keys = keyring.GetKeys();
+            for (int i = 0; i < keys.F(); i++)
+            {
+                PgpKeyEditor key = (PgpKeyEditor)keys.s(i);
+                userId.u();
+                keyId.u();
+                fingerprint.u();
+                key.WriteSubkeyList(userId);
+                key.WriteArmoredKey(keyId);
+                key.WriteKeyIdentity(fingerprint);
+                this.ReportKey(userId.B(), keyId.B(), fingerprint.B(), key.HasSecretKey(), key.GetKeyDescription(), key.GetKeyBitStrength());
+                // This only logs the key at log level 2 or above; it has no effect on the key
+                // itself.
+                this.ApplyOptions(key, true, true);
+            }
+            this.OnFingerprint("Finished key listing");
+            return output.B();
+        }
+        private void SaveKeyringCore(string path)
+        {
+            keyring.SaveKeyring(path, publicKeyringFile.B(), secretKeyringFile.B());
+        }
+        private void ImportKeyFileCore(string path, string keyId)
+        {
+            ByteBuffer2 selection = new ByteBuffer2();
+            selection.y(keyId);
+            this.keyring.ImportKeyFromFile(path, this.publicKeyringFile.B(), this.secretKeyringFile.B(), selection, this.importAllKeys);
+            // The key is selected by the text left in the selection buffer after the import, which
+            // ImportKeyFromFile may have filled with the chosen key id.
+            this.SetCurrentKey(this.keyring.FindKey(selection.B()));
+            // currentKey cannot be null after SetCurrentKey, so this block always runs.
+            if (this.currentKey != null)
+            {
+                this.OnPassphrase("Current key:");
+                this.ApplyOptions(this.currentKey, true, true);
+            }
+        }
+        private void ImportKeyDataCore(byte[] data, int length, string keyId)
+        {
+            ByteBuffer2 selection = new ByteBuffer2();
+            selection.y(keyId);
+            keyring.ImportKeyFromData(data, length, selection, importAllKeys);
+            SetCurrentKey(keyring.FindKey(selection.B()));
+            if (currentKey != null)
+            {
+                OnPassphrase("Current key:");
+                ApplyOptions(currentKey, true, true);
+            }
+        }
+        private void DeleteKeyCore(string keyId)
+        {
+            bool flag = false;
+            if (this.currentKey != null)
+            {
+                // Checked before the delete, while the current key is still readable. If the
+                // deleted id belongs to the current key, another key is selected afterwards so
+                // that no removed key stays current.
+                flag = (this.currentKey.ContainsUserId(keyId) || this.currentKey.HasRevocationCertificate(keyId));
+            }
+            this.keyring.DeleteKey(keyId);
+            if (flag)
+            {
+                this.SetCurrentKey(this.keyring.FindKey("*"));
+            }
+        }
+        private void CreateKeyCore(string userId, string passphrase)
+        {
+            ByteBuffer2 hashName = new ByteBuffer2();
+            this.OnFingerprint("Starting to create key");
+            hashName.wJ(this.signatureHashAlgorithm);
+            if (this.autoSelectHash)
+            {
+                // Minimum hash size in bits for the key length: 1024 gives 160, 2048 gives 224,
+                // and 3072 or more gives 256.
+                int num = 160;
+                if (this.publicKeyLength >= 3072)
+                {
+                    num = 256;
+                }
+                else if (this.publicKeyLength >= 2048)
+                {
+                    num = 224;
+                }
+                hashName.y(PgpHelper.GetHashName(PgpHelper.SelectHashAlgorithm(this.publicKeyAlgorithm.B(), num, PgpHelper.ParseHashAlgorithm(hashName.B()))));
+                // Logs only when auto-selection changed the hash from the configured one.
+                if (!hashName.wh(this.signatureHashAlgorithm.B()))
+                {
+                    ByteBuffer2 message = new ByteBuffer2();
+                    message.y("Auto change signature hash algorithm to \"");
+                    message.w(hashName.B());
+                    message.w("\"");
+                    this.OnFingerprint(message.B());
+                }
+            }
+            // A sub key length of 0 means the sub key uses the primary key length, for example
+            // 2048 and 2048. The validity in days is turned into seconds.
+            PgpKeyEditor value = this.keyring.CreateKey(userId, passphrase, this.publicKeyLength, (this.subKeyLength > 0) ? this.subKeyLength : this.publicKeyLength, this.keyUsage, hashName.B(), this.keyEncryptionAlgorithm.B(), this.publicKeyAlgorithm.B(), PgpHelper.DaysToSeconds(this.keyValidityDays), this.createRsaSubkey);
+            this.SetCurrentKey(value);
+        }
+        private void AddUserIdCore(string userId)
+        {
+            ByteBuffer2 message = new ByteBuffer2();
+            message.y("Adding user id \"");
+            message.w(userId);
+            message.w("\" to current key");
+            this.OnFingerprint(message.B());
+            if (this.currentKey == null)
+            {
+                throw new CodedException(114, "The key is empty.");
+            }
+            if (!this.currentKey.HasSecretKey())
+            {
+                throw new CodedException(114, "The secret key is not available in the current key.");
+            }
+            // Auto-selection, the user id format check and the supported-hash check all happen
+            // before the key is changed, so a rejected request leaves the key as it was.
+            byte hash = PgpHelper.ParseHashAlgorithm(this.signatureHashAlgorithm.B());
+            if (this.autoSelectHash)
+            {
+                byte selected = PgpHelper.SelectHashAlgorithm(this.currentKey.GetKeyDescription(), this.currentKey.GetKeyCreationTime(), hash);
+                if (selected != hash)
+                {
+                    hash = selected;
+                    message.y("Auto change signature hash algorithm to \"");
+                    message.w(PgpHelper.GetHashName(hash));
+                    message.w("\"");
+                    this.OnFingerprint(message.B());
+                }
+            }
+            if (!PgpHelper.MatchesArmorHeader(userId))
+            {
+                throw new CodedException(121, PgpHelper.GetPgpPacketError(121));
+            }
+            // The hash must be among the first 7 entries of PgpConstants.PreferredCiphers,
+            // otherwise the request fails with code 126.
+            if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hash))
+            {
+                message.y("Unsupported hash: ");
+                message.w(PgpHelper.GetHashName(hash));
+                message.w(".");
+                throw new CodedException(126, message.B());
+            }
+            this.currentKey.SetUserIdTrust(userId, hash);
+            this.OnPassphrase("Current key:");
+            this.ApplyOptions(this.currentKey, true, true);
+            this.OnFingerprint("The user id is added to current key");
+        }
+        private void ExportSecretKeyCore(string path, bool armor)
+        {
+            ByteBuffer2 message = new ByteBuffer2();
+            message.y("Exporting current secret key to \"");
+            message.w(path);
+            message.w("\" ");
+            message.w(armor ? "with" : "without");
+            message.w(" ASCII armor");
+            this.OnFingerprint(message.B());
+            if (this.currentKey == null)
+            {
+                throw new CodedException(114, "The key is empty.");
+            }
+            if (!this.currentKey.HasSecretKey())
+            {
+                throw new CodedException(114, "The secret key is not available in the current key.");
+            }
+            ByteBuffer2 data = new ByteBuffer2();
+            this.OnPassphrase("Exporting current key");
+            // The secret keyring is exported whole. Armor type 2 is used here, while the public
+            // export uses type 1.
+            PgpKeyRing.EncodeKeyRing(this.currentKey.GetSecretKeyRing(), data);
+            this.ApplyOptions(this.currentKey, true, true);
+            if (armor)
+            {
+                ByteBuffer2 armored = new ByteBuffer2();
+                this.OnPassphrase("Starting ASCII armor encoding");
+                ArmoredStream.Armor(armored, data.F(), data.w(), 2);
+                // The armored bytes replace the binary data in the same buffer, so WriteFile
+                // writes whichever form was chosen.
+                data.wJ(armored);
+                this.OnPassphrase("Finished ASCII armor encoding");
+            }
+            this.WriteFile(path, data);
+            this.OnFingerprint("Finished exporting secret key");
+        }
+        private void SignUserIdCore(string userId, string issuerId)
+        {
+            ByteBuffer2 message = new ByteBuffer2();
+            message.y("Signing user id \"");
+            message.w(userId);
+            message.w("\" of current key by key \"");
+            message.w(issuerId);
+            message.w("\"");
+            this.OnFingerprint(message.B());
+            if (this.currentKey == null)
+            {
+                throw new CodedException(114, "The key is empty.");
+            }
+            byte hash = PgpHelper.ParseHashAlgorithm(this.signatureHashAlgorithm.B());
+            if (this.autoSelectHash)
+            {
+                byte selected = PgpHelper.SelectHashAlgorithm(this.currentKey.GetKeyDescription(), this.currentKey.GetKeyCreationTime(), hash);
+                if (selected != hash)
+                {
+                    hash = selected;
+                    message.y("Auto change signature hash algorithm to \"");
+                    message.w(PgpHelper.GetHashName(hash));
+                    message.w("\"");
+                    this.OnFingerprint(message.B());
+                }
+            }
+            if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hash))
+            {
+                message.y("Unsupported hash: ");
+                message.w(PgpHelper.GetHashName(hash));
+                message.w(".");
+                throw new CodedException(126, message.B());
+            }
+            ByteBuffer2 userIdBuffer = new ByteBuffer2();
+            userIdBuffer.y(userId);
+            // "*" skips the user id check and is passed on to CertifyUserId as given.
+            if (!userIdBuffer.wd("*") && !this.currentKey.ContainsUserId(userId))
+            {
+                throw new CodedException(114, "The UserId does not exist in the current key.");
+            }
+            PgpKeyEditor issuer = this.keyring.FindKey(issuerId);
+            if (issuer == null || !issuer.HasSecretKey())
+            {
+                throw new CodedException(114, "The secret key is not available in the issuer key.");
+            }
+            this.OnPassphrase("Issuer key:");
+            this.ApplyOptions(issuer, true, true);
+            // The issuer comes from the keyring without callbacks, so they are attached before it
+            // signs and may need a passphrase.
+            issuer.SetKeyMonitor(this);
+            issuer.SetPassphraseProvider(this);
+            this.currentKey.CertifyUserId(userId, issuer, hash);
+            this.OnPassphrase("Current key:");
+            this.ApplyOptions(this.currentKey, true, true);
+            this.OnFingerprint("Finished signing user id");
+        }
+        private void SetExpirationCore(int days)
+        {
+            if (this.currentKey == null)
+            {
+                throw new CodedException(114, "The key is empty.");
+            }
+            if (!this.currentKey.HasSecretKey())
+            {
+                throw new CodedException(114, "The secret key is not available in the current key.");
+            }
+            this.currentKey.ChangeExpirationTime(PgpHelper.DaysToSeconds(days));
+            this.OnPassphrase("Current key:");
+            this.ApplyOptions(this.currentKey, true, true);
+        }
+        private void ChangePassphraseCore(string passphrase)
+        {
+            // An empty passphrase is rejected before the key checks, with code 122.
+            if (PgpHelper.IsNullOrEmpty(passphrase))
+            {
+                throw new CodedException(122, PgpHelper.GetPgpPacketError(122));
+            }
+            if (this.currentKey == null)
+            {
+                throw new CodedException(114, "The key is empty.");
+            }
+            if (!this.currentKey.HasSecretKey())
+            {
+                throw new CodedException(114, "The secret key is not available in the current key.");
+            }
+            this.currentKey.ChangePassphrase(passphrase);
+        }
+        private void ExportPublicKeyCore(string path, bool armor)
+        {
+            ByteBuffer2 message = new ByteBuffer2();
+            message.y("Exporting current public key to \"");
+            message.w(path);
+            message.w("\" ");
+            message.w(armor ? "with" : "without");
+            message.w(" ASCII armor");
+            this.OnFingerprint(message.B());
+            // A key that has only secret material still exports, because GetOrCreatePublicKey
+            // derives the public part.
+            if (this.currentKey == null || (!this.currentKey.HasPublicKey() && !this.currentKey.HasSecretKey()))
+            {
+                throw new CodedException(114, "The key is empty.");
+            }
+            ByteBuffer2 data = new ByteBuffer2();
+            this.OnPassphrase("Exporting current key");
+            PgpKeyRing.EncodeKeyRing(this.currentKey.GetOrCreatePublicKey(), data);
+            this.ApplyOptions(this.currentKey, true, true);
+            if (armor)
+            {
+                ByteBuffer2 armored = new ByteBuffer2();
+                this.OnPassphrase("Starting ASCII armor encoding");
+                ArmoredStream.Armor(armored, data.F(), data.w(), 1);
+                data.wJ(armored);
+                this.OnPassphrase("Finished ASCII armor encoding");
+            }
+            this.WriteFile(path, data);
+            this.OnFingerprint("Finished exporting public key");
+        }
+        private string ListSignaturesCore()
+        {
+            this.OnFingerprint("Listing signatures of current key");
+            if (this.currentKey == null || (!this.currentKey.HasPublicKey() && !this.currentKey.HasSecretKey()))
+            {
+                throw new CodedException(114, "The key is empty.");
+            }
+            this.output.u();
+            this.OnPassphrase("Current key:");
+            this.ApplyOptions(this.currentKey, true, true);
+            // The rows come from callbacks during NotifyKeyChanges, which go through
+            // OnSignatureDetails to ReportSubkey, so despite the name this lists subkeys.
+            this.currentKey.NotifyKeyChanges();
+            this.OnFingerprint("Finished signature listing");
+            return this.output.B();
+        }
+        private string ListSubkeysCore()
+        {
+            this.OnFingerprint("Listing subkeys of current key");
+            if (this.currentKey == null || (!this.currentKey.HasPublicKey() && !this.currentKey.HasSecretKey()))
+            {
+                throw new CodedException(114, "The key is empty.");
+            }
+            this.output.u();
+            this.OnPassphrase("Current key:");
+            this.ApplyOptions(this.currentKey, true, true);
+            // This fills the output through OnKeyDetails and ReportSignature, so despite the name
+            // it lists signatures. The two listing methods each call the other kind of notify
+            // method.
+            this.currentKey.NotifyUserIdSignatures();
+            this.OnFingerprint("Finished subkey listing");
+            return this.output.B();
+        }
+        private string VerifyPassphraseCore(string passphrase)
+        {
+            if (this.currentKey == null)
+            {
+                throw new CodedException(114, "The key is empty.");
+            }
+            this.OnFingerprint("Starting verify passphrase of current key");
+            this.OnPassphrase("Current key:");
+            this.ApplyOptions(this.currentKey, true, true);
+            string result = this.currentKey.TryUnlockSecretKey(passphrase) ? "TRUE" : "";
+            this.OnFingerprint("Finished verify passphrase");
+            return result;
+        }
+        private string RevokeKeyCore(string keyId)
+        {
+            ByteBuffer2 message = new ByteBuffer2();
+            message.y("Revoking key \"");
+            message.w(keyId);
+            message.w("\" by current key");
+            this.OnFingerprint(message.B());
+            // Cleared before the checks, so a failed revoke leaves no certificate from an earlier
+            // call.
+            this.revocationOutput.u();
+            if (this.currentKey == null)
+            {
+                throw new CodedException(114, "The key is empty.");
+            }
+            if (!this.currentKey.HasSecretKey())
+            {
+                throw new CodedException(114, "The secret key is not available in the current key.");
+            }
+            byte hash = PgpHelper.ParseHashAlgorithm(this.signatureHashAlgorithm.B());
+            if (this.autoSelectHash)
+            {
+                byte selected = PgpHelper.SelectHashAlgorithm(this.currentKey.GetKeyDescription(), this.currentKey.GetKeyCreationTime(), hash);
+                if (selected != hash)
+                {
+                    hash = selected;
+                    message.y("Auto change signature hash algorithm to \"");
+                    message.w(PgpHelper.GetHashName(hash));
+                    message.w("\"");
+                    this.OnFingerprint(message.B());
+                }
+            }
+            if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hash))
+            {
+                message.y("Unsupported hash: ");
+                message.w(PgpHelper.GetHashName(hash));
+                message.w(".");
+                throw new CodedException(126, message.B());
+            }
+            ByteBuffer2 targetId = new ByteBuffer2();
+            targetId.y(keyId);
+            // An empty or "*" target means the current key revokes itself, using its own id.
+            if (targetId.w() <= 0 || targetId.wd("*"))
+            {
+                this.currentKey.WriteArmoredKey(targetId);
+                message.y("Use key id \"");
+                message.w(targetId.B());
+                message.w("\"");
+                this.OnPassphrase(message.B());
+            }
+            PgpKeyEditor target = null;
+            // If the id belongs to the current key it is revoked in place; otherwise the key is
+            // looked up in the keyring.
+            if (this.currentKey.HasRevocationCertificate(targetId.B()))
+            {
+                target = this.currentKey;
+            }
+            else
+            {
+                target = this.OpenSession(targetId.B());
+            }
+            if (target == null)
+            {
+                throw new CodedException(114, "Target key is not found.");
+            }
+            this.OnPassphrase("Current key:");
+            this.ApplyOptions(this.currentKey, true, true);
+            target.AddUserIdSignature(this.currentKey, targetId.B(), hash, this.revocationCode, this.revocationReason.B());
+            this.OnPassphrase("Revoked key:");
+            this.ApplyOptions(target, true, true);
+            this.OnFingerprint("The key is revoked");
+            ByteBuffer2 certificate = new ByteBuffer2();
+            target.ExportRevocationCertificate(targetId.B(), certificate);
+            // The returned certificate is ASCII-armored with type 1.
+            ArmoredStream.Armor(this.revocationOutput, certificate.F(), certificate.w(), 1);
+            return this.revocationOutput.B();
+        }
+        private void AddRevokerCore(string keyId)
+        {
+            ByteBuffer2 message = new ByteBuffer2();
+            message.y("Adding revoker \"");
+            message.w(keyId);
+            message.w("\" to current key");
+            this.OnFingerprint(message.B());
+            if (this.currentKey == null)
+            {
+                throw new CodedException(114, "The key is empty.");
+            }
+            if (!this.currentKey.HasSecretKey())
+            {
+                throw new CodedException(114, "The secret key is not available in the current key.");
+            }
+            // A key cannot be its own designated revoker. This is refused with code 138 before any
+            // hash checks.
+            if (this.currentKey.ContainsUserId(keyId))
+            {
+                throw new CodedException(138, "You cannot appoint a key as its own designated revoker.");
+            }
+            byte hash = PgpHelper.ParseHashAlgorithm(this.signatureHashAlgorithm.B());
+            if (this.autoSelectHash)
+            {
+                byte selected = PgpHelper.SelectHashAlgorithm(this.currentKey.GetKeyDescription(), this.currentKey.GetKeyCreationTime(), hash);
+                if (selected != hash)
+                {
+                    hash = selected;
+                    message.y("Auto change signature hash algorithm to \"");
+                    message.w(PgpHelper.GetHashName(hash));
+                    message.w("\"");
+                    this.OnFingerprint(message.B());
+                }
+            }
+            if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hash))
+            {
+                message.y("Unsupported hash: ");
+                message.w(PgpHelper.GetHashName(hash));
+                message.w(".");
+                throw new CodedException(126, message.B());
+            }
+            PgpKeyEditor revoker = this.OpenSession(keyId);
+            if (revoker == null)
+            {
+                throw new CodedException(114, "Revoker public key is not found.");
+            }
+            this.OnPassphrase("Revoker key:");
+            this.ApplyOptions(revoker, true, true);
+            // The false flag is passed unchanged to DesignateRevoker.
+            this.currentKey.DesignateRevoker(revoker, false, hash);
+            this.OnPassphrase("Current key:");
+            this.ApplyOptions(this.currentKey, true, true);
+            this.OnFingerprint("The revoker is added to current key");
+        }
+        private void ResetCore()
+        {
+            this.OnFingerprint("Resetting");
+            // Passing null gives an empty editor, not a null current key. The options are kept;
+            // only the keys, path and buffers are cleared.
+            this.SetCurrentKey(null);
+            this.keyringPath.u();
+            this.keyring.ClearKeys();
+            this.output.u();
+            this.revocationOutput.u();
+            this.OnFingerprint("Finished reset");
+        }
+        private void InitializeDefaults()
+        {
+            // SHA256, CAST5, RSA with 1024 bits, usage 15, a validity of 365 days and log level 1.
+            // A sub key length of 0 means the primary length is used.
+            this.signatureHashAlgorithm.y("SHA256");
+            this.keyEncryptionAlgorithm.y("CAST5");
+            this.publicKeyAlgorithm.y("RSA");
+            this.keyringPath.u();
+            this.output.u();
+            this.revocationOutput.u();
+            this.publicKeyringFile.y("pubring.gpg");
+            this.secretKeyringFile.y("secring.gpg");
+            this.publicKeyLength = 1024;
+            this.subKeyLength = 0;
+            this.keyUsage = 15;
+            this.keyValidityDays = 365;
+            this.logLevel = 1;
+            this.importAllKeys = true;
+            this.autoSelectHash = true;
+            this.createRsaSubkey = false;
+            this.revocationCode = 0;
+            this.revocationReason.u();
+        }
+        private void WriteRawKeyData(ByteBuffer2 target)
+        {
+            target.w("=Keyring====================\r\n");
+            target.w(this.keyring.ToString());
+            if (this.currentKey != null)
+            {
+                target.w("=Key====================\r\n");
+                target.w(this.currentKey.ToString());
+            }
+        }
+        private void AppendOutputRow(StringList row)
+        {
+            // An empty row writes nothing, not even a line break.
+            if (row.j() <= 0)
+            {
+                return;
+            }
+            for (int i = 0; i < row.j(); i++)
+            {
+                // Fields are separated by tabs, with no trailing tab, and each row ends with CRLF.
+                this.output.A(row.u(i), row.N(i));
+                if (i < row.j() - 1)
+                {
+                    this.output.wR('\t');
+                }
+            }
+            this.output.w("\r\n");
+        }
+        private void WriteFile(string path, ByteBuffer2 data)
+        {
+            FileOutputStream stream = null;
+            try
+            {
+                stream = new FileOutputStream(path);
+                stream.TC(data.F(), 0, data.w());
+            }
+            catch (IOException ex)
+            {
+                // Only IOException is wrapped in CodedException, so RunCommand reports it.
+                throw new CodedException(ex);
+            }
+            finally
+            {
+                if (stream != null)
+                {
+                    // A failure while closing is ignored, so the exception from the write, if any,
+                    // is the one the caller sees.
+                    try
+                    {
+                        stream.TJ();
+                    }
+                    catch (IOException)
+                    {
+                    }
+                }
+            }
+        }
+        public override PgpKeyEditor OpenSession(string keyId)
+        {
+            return keyring.FindKey(keyId);
+        }
+        public override void OnUserIdentity(string keyId)
+        {
+            ByteBuffer2 message = new ByteBuffer2();
+            message.y("Changing current key to \"");
+            message.w(keyId);
+            message.w("\"");
+            this.OnFingerprint(message.B());
+            PgpKeyEditor key = this.keyring.FindKey(keyId);
+            if (key == null)
+            {
+                // This reports the error itself because the callback may run outside RunCommand,
+                // which would otherwise report it.
+                this.ReportError(114, PgpHelper.GetPgpPacketError(114));
+                throw new CodedException(114, PgpHelper.GetPgpPacketError(114));
+            }
+            this.OnFingerprint("Finished changing key");
+            this.SetCurrentKey(key);
+        }
+        public override void WriteCertificate(string userId, string keyId, string[] passphrases)
+        {
+            this.ReportPassphraseTry(userId, keyId, passphrases);
+        }
+        public override void OnSignatureDetails(string keyId, string fingerprint, string algorithm, int keyLength, int keyFlags, string usage, string creationTime, string expirationTime, bool revoked)
+        {
+            this.ReportSubkey(keyId, fingerprint, algorithm, keyLength, keyFlags, usage, creationTime, expirationTime, revoked);
+        }
+        public override void OnKeyDetails(string userId, string issuerKeyId, string issuerUserId, string publicKeyAlgorithm, string hashAlgorithm, string creationTime, int signatureClass, int validity)
+        {
+            this.ReportSignature(userId, issuerKeyId, issuerUserId, publicKeyAlgorithm, hashAlgorithm, creationTime, signatureClass, validity);
+        }
+        /// <summary>
+        /// Log levels: 1 or higher shows progress messages, 2 adds key details and packet
+        /// summaries, 3 adds full packet dumps. 0 silences everything.
+        /// </summary>
+        public override void OnFingerprint(string message)
+        {
+            if (this.logLevel >= 1)
+            {
+                this.EmitMessage(message);
+            }
+        }
+        public override void OnPassphrase(string message)
+        {
+            if (this.logLevel >= 2)
+            {
+                this.EmitMessage(message);
+            }
+        }
+        public override void OnRevocation(string message)
+        {
+            if (this.logLevel >= 3)
+            {
+                this.EmitMessage(message);
+            }
+        }
+        public override void OnPacketList(ObjectList packets)
+        {
+            if (this.logLevel >= 2)
+            {
+                ByteBuffer2 text = new ByteBuffer2();
+                PgpPacket.WriteAllPackets(text, packets, this.logLevel >= 3);
+                this.EmitMessage(text.B());
+            }
+        }
+        public override void OnPacket(PgpPacket packet)
+        {
+            if (this.logLevel >= 2)
+            {
+                this.EmitMessage((this.logLevel >= 3) ? packet.ToString() : packet.GetSummary());
+            }
+        }
+        public override void ApplyOptions(PgpKeyEditor key, bool includeUserIds, bool includeSubkeys)
+        {
+            if (this.logLevel >= 2)
+            {
+                this.EmitMessage(key.FormatKeyDescription(this.logLevel >= 3, includeUserIds, includeSubkeys));
+            }
+        }
+        protected internal void ReportSignature(string userId, string issuerKeyId, string issuerUserId, string publicKeyAlgorithm, string hashAlgorithm, string creationTime, int signatureClass, int validity)
+        {
+            ByteBuffer2 keyId = new ByteBuffer2();
+            StringList row = new StringList();
+            ByteBuffer2 message = new ByteBuffer2();
+            message.y("Found signature info. User id is \"");
+            message.w(userId);
+            message.w("\", issuer key id is \"");
+            message.w(issuerKeyId);
+            message.w("\", issuer user id is \"");
+            message.w(issuerUserId);
+            message.w("\", public key algorithm is \"");
+            message.w(publicKeyAlgorithm);
+            message.w("\", hash algorithm is \"");
+            message.w(hashAlgorithm);
+            message.w("\", creation time is \"");
+            message.w(creationTime);
+            message.w("\", signature class is \"");
+            // Only classes 16 to 19 are named; any other class leaves the quotes empty in the
+            // message, while the row keeps the number.
+            switch (signatureClass)
+            {
+                case 16:
+                    message.w("Generic Signature");
+                    break;
+                case 17:
+                    message.w("Personal Signature");
+                    break;
+                case 18:
+                    message.w("Casual Signature");
+                    break;
+                case 19:
+                    message.w("Positive Signature (self-signed)");
+                    break;
+            }
+            message.w("\", validity status is \"");
+            switch (validity)
+            {
+                case 1:
+                    message.w("Invalid");
+                    break;
+                case 2:
+                    message.w("Valid");
+                    break;
+                case 3:
+                    message.w("Unknown (the issuer's public key could not be found)");
+                    break;
+            }
+            message.w("\"");
+            this.OnPassphrase(message.B());
+            keyId.y(issuerKeyId);
+            // The trimmed key id is what the listener and the output row receive, while the log
+            // message keeps the untrimmed text.
+            PgpHelper.TrimBuffer(keyId);
+            this.NotifySignature(userId, keyId.B(), issuerUserId, publicKeyAlgorithm, hashAlgorithm, creationTime, signatureClass, validity);
+            row.y(userId);
+            row.y(keyId.B());
+            row.y(issuerUserId);
+            row.y(publicKeyAlgorithm);
+            row.y(hashAlgorithm);
+            row.y(creationTime);
+            row.O(signatureClass);
+            row.O(validity);
+            this.AppendOutputRow(row);
+        }
+        public void ReportKey(string userId, string keyIdText, string fingerprint, bool hasSecretKey, string algorithm, int keyLength)
+        {
+            ByteBuffer2 keyId = new ByteBuffer2();
+            StringList row = new StringList();
+            ByteBuffer2 message = new ByteBuffer2();
+            message.y("Found a key.  User id is \"");
+            message.w(userId);
+            message.w("\", key id is \"");
+            message.w(keyIdText);
+            message.w("\", fingerprint is \"");
+            message.w(fingerprint);
+            message.w("\", ");
+            message.w(hasSecretKey ? "has" : "no");
+            message.w(" secret key, public key algorithm is \"");
+            message.w(algorithm);
+            message.w("\", key length is \"");
+            message.M(keyLength);
+            message.w("\"");
+            this.OnPassphrase(message.B());
+            keyId.y(keyIdText);
+            PgpHelper.TrimBuffer(keyId);
+            this.NotifyKey(userId, keyId.B(), fingerprint, hasSecretKey, algorithm, keyLength);
+            row.y(userId);
+            row.y(keyId.B());
+            row.y(fingerprint);
+            row.y(hasSecretKey ? "True" : "False");
+            row.y(algorithm);
+            row.O(keyLength);
+            this.AppendOutputRow(row);
+        }
+        public void ReportPassphraseTry(string userId, string keyIdText, string[] passphrases)
+        {
+            ByteBuffer2 keyId = new ByteBuffer2();
+            ByteBuffer2 message = new ByteBuffer2();
+            message.y("Trying passphrase for key(");
+            message.w(userId);
+            message.w(", id=");
+            message.w(keyIdText);
+            message.w(")");
+            this.OnPassphrase(message.B());
+            keyId.y(keyIdText);
+            PgpHelper.TrimBuffer(keyId);
+            this.NotifyPassphraseTry(userId, keyId.B(), passphrases);
+        }
+        public void ReportSubkey(string keyIdText, string fingerprint, string algorithm, int keyLength, int keyFlags, string usage, string creationTime, string expirationTime, bool revoked)
+        {
+            ByteBuffer2 keyId = new ByteBuffer2();
+            StringList row = new StringList();
+            ByteBuffer2 message = new ByteBuffer2();
+            message.y("Found a subkey. Key id is \"");
+            message.w(keyIdText);
+            message.w("\", fingerprint is \"");
+            message.w(fingerprint);
+            message.w("\", public key algorithm is \"");
+            message.w(algorithm);
+            message.w("\", key length is \"");
+            message.M(keyLength);
+            message.w("\", key flags is \"");
+            message.M(keyFlags);
+            message.w("\", key usage is \"");
+            message.w(usage);
+            message.w("\", creation time is \"");
+            message.w(creationTime);
+            message.w("\", expiration time is \"");
+            message.w(expirationTime);
+            message.w("\", revoked is \"");
+            message.w(revoked ? "True" : "False");
+            message.w("\"");
+            this.OnPassphrase(message.B());
+            keyId.y(keyIdText);
+            PgpHelper.TrimBuffer(keyId);
+            this.NotifySubkey(keyId.B(), fingerprint, algorithm, keyLength, keyFlags, usage, creationTime, expirationTime, revoked);
+            row.y(keyId.B());
+            row.y(fingerprint);
+            row.y(algorithm);
+            row.O(keyLength);
+            row.O(keyFlags);
+            row.y(creationTime);
+            row.y(expirationTime);
+            row.y(revoked ? "True" : "False");
+            this.AppendOutputRow(row);
+        }
+        public void ReportError(int code, string text)
+        {
+            ByteBuffer2 message = new ByteBuffer2();
+            message.y("Error[");
+            message.M(code);
+            message.w("]: ");
+            message.w(text);
+            this.OnFingerprint(message.B());
+            this.NotifyError(code, text);
+        }
+        public override void NotifyError(int code, string text)
+        {
+            if (this.listener != null)
+            {
+                this.listener.nI(code, text);
+            }
+        }
+        public void NotifySignature(string userId, string issuerKeyId, string issuerUserId, string publicKeyAlgorithm, string hashAlgorithm, string creationTime, int signatureClass, int validity)
+        {
+            if (this.listener != null)
+            {
+                this.listener.R(userId, issuerKeyId, issuerUserId, publicKeyAlgorithm, hashAlgorithm, creationTime, signatureClass, validity);
+            }
+        }
+        public void NotifyKey(string userId, string keyId, string fingerprint, bool hasSecretKey, string algorithm, int keyLength)
+        {
+            if (this.listener != null)
+            {
+                this.listener.m(userId, keyId, fingerprint, hasSecretKey, algorithm, keyLength);
+            }
+        }
+        public void NotifyPassphraseTry(string userId, string keyId, string[] passphrases)
+        {
+            if (this.listener != null)
+            {
+                this.listener.RI(userId, keyId, passphrases);
+            }
+        }
+        public void NotifySubkey(string keyId, string fingerprint, string algorithm, int keyLength, int keyFlags, string usage, string creationTime, string expirationTime, bool revoked)
+        {
+            if (this.listener != null)
+            {
+                this.listener.R(keyId, fingerprint, algorithm, keyLength, keyFlags, usage, creationTime, expirationTime, revoked);
+            }
+        }
+        public void EmitMessage(string message)
+        {
+            if (this.listener != null)
+            {
+                this.listener.nS(message);
+            }
+        }
+    }
+}

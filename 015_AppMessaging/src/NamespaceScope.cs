@@ -1,0 +1,145 @@
+using System;
+namespace App.Messaging {
+/// <summary>
+/// Namespace declarations and the name of one XML element; depth -1 means unset.
+/// </summary>
+internal sealed class NamespaceScope {
+private bool enabled = false;
+private int depth = -1;
+private StringList prefixes = new StringList();
+private StringList uris = new StringList();
+private StringList extraPrefixes = new StringList();
+private StringList extraUris = new StringList();
+private ByteBuffer2 elementName = new ByteBuffer2();
+public NamespaceScope() {
+Reset();
+}
+public void Reset() {
+prefixes.v();
+uris.v();
+extraPrefixes.v();
+extraUris.v();
+elementName.u();
+this.enabled = false;
+this.depth = -1;
+}
+public string GetElementName() {
+return elementName.B();
+}
+public void SetElementName(string name) {
+elementName.y(name);
+}
+public bool IsEnabled() {
+return enabled;
+}
+public void SetEnabled(bool value) {
+enabled = value;
+}
+/// <summary>
+/// Prefixes and uris are parallel lists, so both must always be appended together to keep their
+/// indexes aligned.
+/// </summary>
+public void AddNamespace(string prefix, string uri) {
+prefixes.y(prefix);
+uris.y(uri);
+}
+public void AddExtraNamespace(string prefix, string uri) {
+extraPrefixes.y(prefix);
+extraUris.y(uri);
+}
+public bool TryGetNamespace(string prefix, ByteBuffer2 uri) {
+return TryLookupNamespace(prefixes, uris, prefix, uri);
+}
+/// <summary>
+/// Linear search where the first match wins, so an earlier duplicate prefix hides a later one.
+/// </summary>
+public static bool TryLookupNamespace(StringList keys, StringList values, string key, ByteBuffer2 result) {
+ByteBuffer2 keyText = new ByteBuffer2();
+keyText.y(key);
+for (int index = 0; index < keys.j(); index++) {
+if (keyText.wd(keys.u(index))) {
+result.y(values.u(index));
+return true;
+}
+}
+return false;
+}
+public bool TryGetExtraNamespace(string prefix, ByteBuffer2 uri) {
+ByteBuffer2 prefixText = new ByteBuffer2();
+prefixText.y(prefix);
+for (int index = 0; index < extraPrefixes.j(); index++) {
+if (prefixText.wd(extraPrefixes.u(index))) {
+uri.y(extraUris.u(index));
+return true;
+}
+}
+return false;
+}
+/// <summary>
+/// Compares only the part after the first colon on both sides. Example: "x:lang" matches a stored
+/// "xml:lang".
+/// </summary>
+public bool TryGetNamespaceIgnoringPrefix(string name, ByteBuffer2 uri) {
+ByteBuffer2 localName = new ByteBuffer2();
+ByteBuffer2 candidate = new ByteBuffer2();
+localName.y(name);
+int colon = localName.wC(":");
+if (colon >= 0) {
+localName.wq(colon + 1);
+}
+for (int index = 0; index < extraPrefixes.j(); index++) {
+candidate.y(extraPrefixes.u(index));
+colon = candidate.wC(":");
+if (colon >= 0) {
+candidate.wq(colon + 1);
+}
+if (localName.wd(candidate.B())) {
+uri.y(extraUris.u(index));
+return true;
+}
+}
+return false;
+}
+public int GetDepth() {
+return this.depth;
+}
+public void SetDepth(int value) {
+this.depth = value;
+}
+public void CopyNamespaces(StringList target) {
+CopyNamespacesFiltered(target, false);
+}
+/// <summary>
+/// Adds each URI only once, so the target can end up shorter than the prefix list.
+/// </summary>
+public void MergeUrisInto(StringList target) {
+for (int index = 0; index < uris.j(); index++) {
+if (target.H(uris.u(index)) == -1) {
+target.y(uris.u(index));
+}
+}
+}
+/// <summary>
+/// When skipExisting is false, duplicates are appended as well.
+/// </summary>
+public void CopyNamespacesFiltered(StringList target, bool skipExisting) {
+for (int index = 0; index < prefixes.j(); index++) {
+if (!skipExisting || target.H(prefixes.u(index)) == -1) {
+target.y(prefixes.u(index));
+}
+}
+}
+public void CopyExtraNamespaces(StringList target) {
+for (int index = 0; index < extraPrefixes.j(); index++) {
+target.y(extraPrefixes.u(index));
+}
+}
+public override String ToString() {
+ByteBuffer2 text = new ByteBuffer2();
+text.y(elementName.ToString());
+text.w(": ");
+text.w(prefixes.ToString());
+return text.ToString();
+}
+}
+}

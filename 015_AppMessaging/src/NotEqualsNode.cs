@@ -1,0 +1,69 @@
+using System;
+
+namespace App.Messaging
+{
+	internal sealed class NotEqualsNode : ConditionalNode
+	{
+		internal static KeywordMatcher NotEqualsDefinition = new KeywordMatcher("notequals", "mirorel:notequals", "api:notequals", new string[] { "notequal" });
+		
+		private string keywordName;
+
+		public NotEqualsNode(ElementNode i)
+		{
+			sourceNode = i;
+			keywordName = NotEqualsDefinition.GetNodeName(i);
+			elseNode = null;
+			int l = 0;
+			string o = null;
+			IReadable p = sourceNode.ilr.j();
+			while (p.HasValue())
+			{
+				AttributeNode y = (AttributeNode)p.GetValueObject();
+				string u = y.r();
+				string w = y.g();
+				if (StringHelper.k(u, "attr"))
+				{
+					attributeRef = new FormatString(w, sourceNode);
+				}
+				else if (StringHelper.k(u, "value"))
+				{
+					valueRef = new FormatString(w, sourceNode);
+				}
+				else if (StringHelper.k(u, "item"))
+				{
+					itemRef = new FormatString(w, sourceNode);
+				}
+				else if (StringHelper.k(u, "action"))
+				{
+					action = w;
+				}
+				else if (StringHelper.k(u, "case"))
+				{
+					o = w;
+				}
+				else
+				{
+					throw new ScriptException(keywordName, "Unknown attribute " + u + ".", sourceNode);
+				}
+				l++;
+			}
+			operatorName = "notequals";
+			if (o != null)
+			{
+				if (StringHelper.k(o, "ignore") || StringHelper.k(o, "insensitive"))
+				{
+					operatorName = "notequalsignorecase";
+				}
+			}
+			if ((attributeRef == null) || (valueRef == null))
+			{
+				throw new ScriptException(keywordName, "Attribute 'attr' and 'value' must be specified for " + keywordName + ".", sourceNode);
+			}
+		}
+
+		public override string ToText()
+		{
+			return keywordName;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace App.Messaging
+{
+    internal sealed class NullArchive
+    {
+        public NullArchive()
+        {
+        }
+    }
+}

@@ -1,0 +1,2414 @@
+using System;
+
+namespace App.Messaging
+{
+	internal sealed class OperationInfo : IStorageWriter
+	{
+		public static int SummaryMode = 0;
+		public static int InputMode = 1;
+		public static int MixedMode = 1;
+		public static int NamespaceMode = 3;
+		public static int OutputMode = 2;
+
+		internal string NameFilter = "*";
+		public string Title = "";
+		internal string Link = "";
+		internal string OperationName = "";
+		internal string Keywords = "";
+		internal string DefaultPrefix = "";
+		public string Description = "";
+		internal string Style = "";
+		internal string TreatAs;
+		internal string Url;
+		internal string Methods = "";
+		internal string Properties = "";
+		internal ObjectList3 Inputs = null;
+		internal ObjectList3 Outputs = null;
+		public ObjectList3 Attributes = null;
+		internal ObjectList3 Prefixes = null;
+		internal ObjectList3 NamespaceUris = null;
+		internal int Mode;
+		internal int ValidateMode = -1;
+		internal bool IsStrict;
+		internal bool ValidateInputs = false;
+		private KeyValueMap<string, string> compileOptions = null;
+		public bool UseDefaultDescription = false;
+		public string Connection = "";
+		public string RestrictUser = "";
+		public string RestrictRole = "";
+		private static string[] defaultDescriptionLines = {"This service does not define any meta-information (see the keyword mirorel:info in MIRORELScript guide).", "Please encourage the administrator of this service to describe the API of this service.", "Simple meta-information not only clarifies the usage but also facilitates calling the service using software tools."};
+		private string infoName = "";
+
+		internal static KeywordMatcher InfoQualifier = new KeywordMatcher("info_check", "mirorel:info_check", "api:info_check", new string[0]);
+		private MarkupParser parser;
+
+		public PropertyMap OtherValues = new PropertyMap();
+
+		public OperationInfo(string name, string operationName)
+		{
+			infoName = InfoQualifier.GetPrefixedName(name);
+
+			this.Inputs = new ObjectList3();
+			this.Outputs = new ObjectList3();
+			this.Attributes = new ObjectList3();
+			this.Prefixes = new ObjectList3();
+			this.NamespaceUris = new ObjectList3();
+
+			OperationName = operationName;
+		}
+
+		public OperationInfo(string name, DataRecord item)
+		{
+			infoName = InfoQualifier.GetPrefixedName(name);
+
+			this.Inputs = new ObjectList3();
+			this.Outputs = new ObjectList3();
+			this.Attributes = new ObjectList3();
+			this.Prefixes = new ObjectList3();
+			this.NamespaceUris = new ObjectList3();
+
+			OperationName = item.KS("info:operation", false);
+			Title = item.KS("info:operation@title", false);
+			Description = item.KS("info:operation@description", false);
+			Methods = item.KS("info:operation@methods", false);
+
+			if (OperationName == null)
+				throw new MirorelException("info", "Info was not found in the item specified.");
+
+			if (Title == null)
+				Title = "";
+
+			if (Description == null)
+				Description = "";
+
+			if (Methods == null)
+				Methods = "";
+
+			LoadAttributeList(item, "input");
+			LoadAttributeList(item, "output");
+			LoadAttributeList(item, "attr");
+		}
+
+		public void SetValidateInputs(bool validate)
+		{
+			ValidateInputs = validate;
+		}
+
+		private bool IsValidationEnabled(int setting)
+		{
+			if (setting == -1)
+				return ValidateInputs;
+
+			return setting == 1;
+		}
+
+		public string GetOperationName()
+		{
+			return OperationName;
+		}
+
+		private string GetDisplayName()
+		{
+			if (!MirorelHelpers.IsEmpty(Title) && OperationName.Equals("MIRORELOperation"))
+				return Title;
+
+			return OperationName;
+		}
+
+		private void LoadAttributeList(DataRecord item, string kind)
+		{
+			ObjectList3 target = null;
+			string key = "info:input";
+
+			if (kind.Equals("input"))
+			{
+				key = "info:input";
+				target = this.Inputs;
+			}
+			else if (kind.Equals("output"))
+			{
+				key = "info:output";
+				target = this.Outputs;
+			}
+			else if (kind.Equals("attr"))
+			{
+				key = "info:attr";
+				target = this.Attributes;
+			}
+			else
+				throw new MirorelException("internal_error", "Invalid Attr type specified in Info.");
+
+			ObjectList3 names = item.KJ(key, false);
+			ObjectList3 descriptions = item.KJ(key + "@description", false);
+			ObjectList3 defaults = item.KJ(key + "@default", false);
+			ObjectList3 nullDefaults = item.KJ(key + "@nulldefault", false);
+			ObjectList3 values = item.KJ(key + "@value", false);
+			ObjectList3 sources = item.KJ(key + "@source", false);
+			ObjectList3 styles = item.KJ(key + "@style", false);
+			ObjectList3 groups = item.KJ(key + "@group", false);
+			ObjectList3 dataTypes = item.KJ(key + "@datatype", false);
+			ObjectList3 others = item.KJ(key + "@other", false);
+			ObjectList3 aliases = item.KJ(key + "@alias", false);
+			ObjectList3 requireds = item.KJ(key + "@required", false);
+
+			for (int index = 0; index < names.v(); index++)
+			{
+				QueryOptions option = new QueryOptions();
+				option.Alias = ((string)names.E(index));
+
+				if (descriptions != null && descriptions.v() > index)
+					option.Prefix = ((string)descriptions.E(index));
+
+				if (defaults != null && defaults.v() > index)
+					option.Source = ((string)defaults.E(index));
+
+				if (nullDefaults != null && nullDefaults.v() > index)
+					option.Source = ((string)nullDefaults.E(index)).Equals("true") ? null : option.Source;
+
+				if (sources != null && sources.v() > index)
+					option.Filter = ((string)sources.E(index));
+
+				if (styles != null && styles.v() > index)
+					option.Format = ((string)styles.E(index));
+
+				if (groups != null && groups.v() > index)
+					option.Table = ((string)groups.E(index));
+
+				if (dataTypes != null && dataTypes.v() > index)
+					option.Schema = ((string)dataTypes.E(index));
+
+				if (others != null && others.v() > index)
+					option.Order = ((string)others.E(index));
+
+				if (aliases != null && aliases.v() > index)
+					option.Hint = ((string)aliases.E(index));
+
+				if (requireds != null && requireds.v() > index)
+					option.IsDistinct = ((string)requireds.E(index)).ToLower().Equals("true") ? true : false;
+
+				if (values != null && values.v() > index)
+				{
+					string text = ((string)values.E(index));
+
+					option.Parameters = MirorelHelpers.SplitTokens(text, ",");
+
+					int valueIndex = 0;
+					while (valueIndex < option.Parameters.v())
+					{
+						string value = (string)option.Parameters.E(valueIndex);
+						option.Parameters.i(value.Trim(), valueIndex);
+						valueIndex++;
+					}
+				}
+
+				target.Add(option);
+			}
+		}
+
+		private TextBuilder BuildRow(string name, string value)
+		{
+			TextBuilder row = new TextBuilder();
+
+			row.RCa("\n   <Row ss:AutoFitHeight='0'>");
+			row.RCa("\n    <Cell><Data ss:Type='String'>" + MirorelHelpers.XmlEncode(name) + "</Data></Cell>");
+			row.RCa("\n    <Cell><Data ss:Type='String'>" + MirorelHelpers.XmlEncode(value) + "</Data></Cell>");
+			row.RCa("\n   </Row>");
+
+			return row;
+		}
+
+		private string BuildUsageText()
+		{
+			string text = "";
+
+			bool hasOptional = false;
+			bool hasRequired = false;
+			string requiredText = "";
+			string optionalText = "";
+
+			text = text + "\n\n Usage Info \n";
+			text = text + "-------------\n\n";
+
+			text += " " + FormatLabel("Name") + GetDisplayName() + "\n";
+			text += " " + FormatLabel("Description") + Description + "\n";
+			text += " " + FormatLabel("Methods") + Methods + "\n";
+
+			if (Attributes.v() == 0)
+			{
+				for (int index = 0; index < this.Inputs.v(); index++)
+				{
+					QueryOptions input = (QueryOptions)this.Inputs.E(index);
+
+					if (!input.IsDistinct)
+					{
+						optionalText += DescribeOption(input);
+						hasOptional = true;
+					}
+					else
+					{
+						hasRequired = true;
+						requiredText += DescribeOption(input);
+					}
+				}
+
+				if (hasRequired)
+				{
+					text += "\n Required Input Attributes ";
+					text += "\n---------------------------\n\n";
+					text += requiredText;
+				}
+
+				if (hasOptional)
+				{
+					text += "\n Optional Input Attributes ";
+					text += "\n---------------------------\n\n";
+					text += optionalText;
+				}
+
+				for (int index = 0; index < Outputs.v(); index++)
+				{
+					if (index == 0)
+					{
+						text += "\n Output Attributes ";
+						text += "\n-------------------\n\n";
+					}
+
+					QueryOptions output = (QueryOptions)Outputs.E(index);
+					text += DescribeOption(output);
+				}
+			}
+			else
+			{
+				for (int index = 0; index < Attributes.v(); index++)
+				{
+					if (index == 0)
+					{
+						text += "\n Data Attributes ";
+						text += "\n-------------------\n\n";
+					}
+
+					QueryOptions attribute = (QueryOptions)Attributes.E(index);
+					text += DescribeOption(attribute);
+				}
+			}
+
+			return text;
+		}
+
+		private string BuildWorkbook(DataRecord input, string format)
+		{
+			ObjectList3 names = new ObjectList3();
+			ObjectList3 values = new ObjectList3();
+
+			int columnCount = Outputs.v();
+
+			if (columnCount == 0)
+				columnCount = 10;
+
+			string url = MirorelHelpers.GetServerRoot() + "?" + format;
+			string postString = "";
+			bool first = true;
+			ObjectList3 keys = input.p("*");
+
+			for (int keyIndex = 0; keyIndex < keys.v(); keyIndex++)
+			{
+				string key = (string)keys.E(keyIndex);
+
+				if (!key.StartsWith("@"))
+				{
+					ObjectList3 keyValues = input.KJ(key, true);
+
+					for (int valueIndex = 0; valueIndex < keyValues.v(); valueIndex++)
+					{
+						names.Add(key);
+						values.Add((string)keyValues.E(valueIndex));
+
+						if (!first)
+							postString += "&amp;";
+
+						string encodedKey = MirorelHelpers.XmlEncode(key);
+
+						postString += encodedKey + "=[&quot;" + encodedKey + (valueIndex + 1) + "&quot;,&quot;"
+							+ encodedKey + "&quot;]";
+						first = false;
+					}
+				}
+			}
+
+			for (int inputIndex = 0; inputIndex < this.Inputs.v(); inputIndex++)
+			{
+				QueryOptions option = (QueryOptions)this.Inputs.E(inputIndex);
+				ConnectionOptions name = MirorelHelpers.ParseMirorelName(option.Alias);
+
+				if (name != null)
+				{
+					if (!name.Realm && !name.Persistent)
+					{
+						if (option.IsDistinct || option.Source != null)
+						{
+							if (!names.Contains(option.Alias))
+							{
+								names.Add(option.Alias);
+								values.Add((option.Source == null) ? "" : option.Source);
+
+								if (!first)
+									postString += "&amp;";
+
+								string encodedAlias = MirorelHelpers.XmlEncode(option.Alias);
+
+								postString += encodedAlias + "=[&quot;" + encodedAlias + "&quot;,&quot;" + encodedAlias
+									+ "&quot;]";
+								first = false;
+							}
+						}
+					}
+				}
+			}
+
+			int resultRow = names.v() + 4;
+
+			TextBuilder workbook = new TextBuilder();
+
+			workbook.RCa("\n<?xml version='1.0'?>");
+			workbook.RCa("\n<?mso-application progid='Excel.Sheet'?>");
+			workbook.RCa(
+					"\n<Workbook xmlns='urn:schemas-microsoft-com:office:spreadsheet'");
+			workbook.RCa("\n xmlns:o='urn:schemas-microsoft-com:office:office'");
+			workbook.RCa("\n xmlns:x='urn:schemas-microsoft-com:office:excel'");
+			workbook.RCa(
+					"\n xmlns:ss='urn:schemas-microsoft-com:office:spreadsheet'");
+			workbook.RCa("\n xmlns:html='http://www.w3.org/TR/REC-html40'>");
+			workbook.RCa(
+					"\n <DocumentProperties xmlns='urn:schemas-microsoft-com:office:office'>");
+			workbook.RCa("\n  <Author>MelmeTro Excel Generator</Author>");
+			workbook.RCa("\n  <LastAuthor>MelmeTro Excel Generator</LastAuthor>");
+			workbook.RCa("\n  <Created>" + MirorelHelpers.NowIsoTimestamp() + "</Created>");
+			workbook.RCa("\n  <Company>MelmeTro</Company>");
+			workbook.RCa("\n  <Version>12.00</Version>");
+			workbook.RCa("\n </DocumentProperties>");
+			workbook.RCa("\n <Styles>");
+			workbook.RCa("\n  <Style ss:ID='s82'>");
+			workbook.RCa("\n   <Borders>");
+			workbook.RCa(
+					"\n    <Border ss:Position='Bottom' ss:LineStyle='Continuous' ss:Weight='1' />");
+			workbook.RCa("\n   </Borders>");
+			workbook.RCa(
+					"\n   <Font ss:FontName='Calibri' x:Family='Swiss' ss:Size='11' ss:Color='#000000' ss:Bold='1'/>");
+			workbook.RCa("\n  </Style>");
+			workbook.RCa("\n  <Style ss:ID='s83'>");
+			workbook.RCa("\n   <Borders>");
+			workbook.RCa(
+					"\n    <Border ss:Position='Bottom' ss:LineStyle='Continuous' ss:Weight='1' />");
+			workbook.RCa("\n   </Borders>");
+			workbook.RCa(
+					"\n   <Font ss:FontName='Calibri' x:Family='Swiss' ss:Size='11' ss:Color='#000000' ss:Italic='1'/>");
+			workbook.RCa("\n  </Style>");
+			workbook.RCa("\n </Styles>");
+			workbook.RCa("\n");
+			workbook.RCa("\n <Worksheet ss:Name='" + GetDisplayName() + "'>");
+			workbook.RCa("\n  <Names>");
+			workbook.RCa("\n   <NamedRange ss:Name='MelmeTro_Result_Range' ss:RefersTo='=" + GetDisplayName() + "!R" + resultRow + "C1:R" + resultRow + "C" + columnCount + "'/>");
+			workbook.RCa("\n  </Names>");
+			workbook.RCa(
+					"\n  <Table ss:ExpandedColumnCount='40' ss:ExpandedRowCount='80' x:FullColumns='1' x:FullRows='1' ss:DefaultRowHeight='15'>");
+
+			for (int rowIndex = 0; rowIndex < names.v(); rowIndex++)
+			{
+				if (rowIndex == 0)
+				{
+					workbook.RCa("\n   <Row ss:AutoFitHeight='0'>");
+					workbook.RCa(
+							"\n    <Cell ss:StyleID='s82'><Data ss:Type='String'>Input Parameters</Data></Cell>");
+					workbook.RCa(
+							"\n    <Cell ss:StyleID='s83'><Data ss:Type='String'>(Please enable data connections to retrieve data from the service.)</Data></Cell>");
+
+					for (int column = 0; column < 25; column++)
+						workbook.RCa("\n    <Cell ss:StyleID='s83'/>");
+
+					workbook.RCa("\n   </Row>");
+				}
+
+				workbook.RCa(BuildRow((string)names.E(rowIndex), (string)values.E(rowIndex)));
+			}
+
+			workbook.RCa("\n  </Table>");
+
+			workbook.RCa(
+					"\n  <QueryTable xmlns='urn:schemas-microsoft-com:office:excel'>");
+			workbook.RCa("\n   <RefreshOnFileOpen/>");
+			workbook.RCa("\n   <Name>MelmeTro_Result_Range</Name>");
+			workbook.RCa("\n   <AutoFormatFont/>");
+			workbook.RCa("\n   <AutoFormatPattern/>");
+			workbook.RCa("\n   <QuerySource>");
+			workbook.RCa("\n    <QueryType>Web</QueryType>");
+			workbook.RCa("\n    <EnableRedirections/>");
+			workbook.RCa("\n    <RefreshedInXl9/>");
+			workbook.RCa("\n    <URLString x:HRef='" + url + "'/>");
+			workbook.RCa("\n    <WebPostString>" + postString + "</WebPostString>");
+			workbook.RCa("\n    <HTMLTables>");
+			workbook.RCa("\n     <Number>1</Number>");
+			workbook.RCa("\n    </HTMLTables>");
+			workbook.RCa("\n    <VersionLastEdit>3</VersionLastEdit>");
+			workbook.RCa("\n    <VersionLastRefresh>3</VersionLastRefresh>");
+
+			for (int parameterIndex = 0; parameterIndex < names.v(); parameterIndex++)
+			{
+				string parameterName = (string)names.E(parameterIndex);
+
+				workbook.RCa("\n    <Parameter>");
+				workbook.RCa("\n     <Name>" + MirorelHelpers.XmlEncode(parameterName) + (parameterIndex + 1) + "</Name>");
+				workbook.RCa("\n     <SQLType>Character</SQLType>");
+				workbook.RCa("\n     <ParameterType>Formula</ParameterType>");
+				workbook.RCa("\n     <Formula>" + GetDisplayName() + "!R" + (parameterIndex + 2) + "C2</Formula>");
+				workbook.RCa("\n     <NonDefaultName/>");
+				workbook.RCa("\n     <RefreshOnChange/>");
+				workbook.RCa("\n    </Parameter>");
+			}
+
+			workbook.RCa("\n   </QuerySource>");
+			workbook.RCa("\n  </QueryTable>");
+			workbook.RCa("\n </Worksheet>");
+			workbook.RCa("\n</Workbook>");
+
+			return workbook.ToString();
+		}
+
+		public void LoadFromText(string text)
+		{
+			if (MirorelHelpers.IsEmpty(text))
+				return;
+
+			this.Inputs = new ObjectList3();
+			this.Outputs = new ObjectList3();
+			this.Attributes = new ObjectList3();
+
+			try
+			{
+				parser = new MarkupParser(this, this);
+				parser.SetBuildDom(true);
+				parser.FeedText(text);
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+
+		public void LoadAuto(string text)
+		{
+			if (MirorelHelpers.IsEmpty(text))
+				return;
+
+			this.Inputs = new ObjectList3();
+			this.Outputs = new ObjectList3();
+			this.Attributes = new ObjectList3();
+
+			try
+			{
+				parser = new MarkupParser(this, this);
+				parser.SetBuildDom(true);
+
+				try
+				{
+					CommandDetector locator = new CommandDetector(text);
+
+					if (locator.y())
+					{
+						parser.ReadFromPath(text);
+						return;
+					}
+				}
+				catch (Exception)
+				{
+				}
+
+				parser.FeedText(text);
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		public void HandleRequest(RequestContext context)
+		{
+			if (context.responseState.hle != null && context.responseState.hle.Equals("infocon"))
+			{
+				string usage = BuildUsageText();
+				context.responseState.c = StringUtilities.mc(usage);
+				return;
+			}
+
+			if (context.responseState.hle != null && context.responseState.hle.Equals("wsdl"))
+			{
+				string wsdl = new WsdlGenerator().A(this, context.SF());
+				context.responseState.c = StringUtilities.mc(wsdl);
+				return;
+			}
+
+			if (context.responseState.hle != null
+					&& context.responseState.hle.Equals("googlegadgetinfo"))
+			{
+				string gadget = BuildGadget();
+
+				if (context.r("") != null)
+					context.r("").KY("Content-Type", "application/xml");
+
+				context.responseState.c = StringUtilities.mc(gadget);
+				return;
+			}
+
+			if (context.responseState.hle != null && context.responseState.hle.Equals("iqy"))
+			{
+				string format = "@html";
+
+				if (MirorelHelpers.TraceContains("ex_non_rss", context.responseState))
+					format = "@html-x";
+
+				string workbook = BuildWorkbook(context.SF(), format);
+
+				if (context.r("") != null) {
+					context.r("").KY("Content-Type", "application/vnd.ms-excel");
+					context.r("").KY("Content-Disposition",
+							"attachment; filename=" + GetDisplayName() + ".xml");
+				}
+
+				context.responseState.c = StringUtilities.mc(workbook);
+
+				return;
+			}
+
+			if (context.responseState.hle != null && context.responseState.hle.Equals("infoxml"))
+			{
+				string infoXml = BuildInfoXml();
+
+				context.responseState.c = StringUtilities.mc(infoXml);
+				return;
+			}
+
+			if (context.responseState.hle != null && context.responseState.hle.Equals("info-j"))
+			{
+				context.r("").KY("Content-Type", "application/json;charset=utf-8");
+				string json = this.BuildInfoJson();
+				context.responseState.c = StringUtilities.mc(json);
+				return;
+			}
+
+			// default case
+			string title = "";
+			string description = "";
+
+			if (Title == null || Title.Equals(""))
+				title = GetDisplayName();
+			else
+				title = Title;
+
+			if (Description == null || Description.Equals(""))
+				description = "Usage information for the operation " + GetDisplayName() + ".";
+			else
+				description = Description;
+
+			if (UseDefaultDescription)
+			{
+				description = "";
+
+				for (int lineIndex = 0; lineIndex < defaultDescriptionLines.Length; lineIndex++)
+					description += defaultDescriptionLines[lineIndex] + " ";
+			}
+
+			DataRecord item = context.Sq();
+
+			item.KY("rss:title", title);
+			item.KY("rss:description", description);
+			item.KY("info:methods", Methods);
+			item.KY("info:keywords", Keywords);
+			item.KY("info:url", Url);
+			item.KY("info:treatas", TreatAs);
+			item.KY("info:properties", Properties);
+			item.KY("info:connection", Connection);
+			item.KY("info:restrictuser", RestrictUser);
+			item.KY("info:restrictrole", RestrictRole);
+
+			DataRecord record = context.Sl();
+			record.Ko("info", "http://www.melmetro.com/ns?MirorelOps/v2/info");
+
+			if (Mode == SummaryMode)
+			{
+				record.KY("info:type", "summary");
+				record.KY("info:name", title);
+				record.KY("info:title", title);
+				record.KY("info:description", description);
+				record.KY("info:methods", Methods);
+				record.KY("info:keywords", Keywords);
+				record.KY("info:url", Url);
+				record.KY("info:treatas", TreatAs);
+				record.KY("info:properties", Properties);
+				record.KY("info:connection", Connection);
+				record.KY("info:restrictuser", RestrictUser);
+				record.KY("info:restrictrole", RestrictRole);
+
+				IReadable otherKeys = this.OtherValues.y();
+
+				while (otherKeys.HasValue())
+				{
+					string otherKey = (string) otherKeys.GetValueObject();
+
+					string otherValue = (string)this.OtherValues.c(otherKey);
+					record.KY("other:" + otherKey, otherValue);
+				}
+
+				context.SQ(record);
+			}
+
+			ObjectList3 dataNames = new ObjectList3();
+
+			if (Attributes.v() != 0)
+			{
+				for (int index = 0; index < Attributes.v(); index++)
+				{
+					record.zR("*");
+
+					QueryOptions attribute = (QueryOptions)Attributes.E(index);
+
+					if (MirorelHelpers.ContainsIgnoreCase(attribute.Alias, NameFilter))
+					{
+						record.KY("info:type", "data");
+						record.KY("info:name", attribute.Alias);
+						dataNames.Add((string)attribute.Alias);
+						record.KY("info:datatype", attribute.Schema);
+						record.KY("info:description", attribute.Prefix);
+						record.KY("info:required", (attribute.IsDistinct) ? "true" : "false");
+						record.KY("info:iskey", attribute.IsGrouped.ToString() ?? "");
+						record.KY("info:isreadonly", attribute.IsSorted.ToString() ?? "");
+						record.KY("info:normalized", attribute.IncludeNulls.ToString() ?? "");
+						record.KY("info:isnullable", attribute.Enabled.ToString() ?? "");
+						record.KY("info:properties", attribute.Condition);
+						record.KY("info:columnsize", attribute.Separator);
+						record.KY("info:other", attribute.Order);
+						record.KY("info:alias", attribute.Hint);
+						record.KY("info:scale", attribute.Qualifier);
+						record.KY("info:references", attribute.Description);
+						record.KY("info:relationships", attribute.Suffix);
+
+						if (attribute.Parameters != null && attribute.Parameters.v() > 0)
+							record.KG("info:value", attribute.Parameters);
+
+						if (attribute.Source != null)
+							record.KY("info:default", attribute.Source);
+						else
+							record.KY("info:default", null);
+
+						IReadable otherKeys = attribute.Cache.y();
+
+						while (otherKeys.HasValue())
+						{
+							string otherKey = (string) otherKeys.GetValueObject();
+
+							string otherValue = (string)attribute.Cache.c(otherKey);
+							record.KY("other:" + otherKey, otherValue);
+						}
+
+						context.SQ(record);
+					}
+				}
+			}
+
+			if (Mode == SummaryMode || Mode == InputMode)
+			{
+				for (int index = 0; index < this.Inputs.v(); index++)
+				{
+					record.zR("*");
+
+					QueryOptions input = (QueryOptions)this.Inputs.E(index);
+
+					if (MirorelHelpers.ContainsIgnoreCase(input.Alias, NameFilter) && !dataNames.Contains(input.Alias))
+					{
+						record.KY("info:type", "input");
+						record.KY("info:name", input.Alias);
+						record.KY("info:datatype", input.Schema);
+						record.KY("info:description", input.Prefix);
+						record.KY("info:required", (input.IsDistinct) ? "true" : "false");
+						record.KY("info:group", input.Table ?? "");
+						record.KY("info:source", input.Filter);
+						record.KY("info:style", input.Format);
+						record.KY("info:other", input.Order);
+						record.KY("info:alias", input.Hint);
+
+						if (input.Parameters != null && input.Parameters.v() > 0)
+							record.KG("info:value", input.Parameters);
+
+						if (input.Source != null)
+							record.KY("info:default", input.Source);
+						else
+							record.KY("info:default", null);
+
+						IReadable otherKeys = input.Cache.y();
+
+						while (otherKeys.HasValue())
+						{
+							string otherKey = (string) otherKeys.GetValueObject();
+
+							string otherValue = (string)input.Cache.c(otherKey);
+							record.KY("other:" + otherKey, otherValue);
+						}
+
+						context.SQ(record);
+					}
+				}
+			}
+
+			if (Attributes.v() == 0)
+			{
+				if (Mode == SummaryMode || Mode == NamespaceMode)
+				{
+					for (int index = 0; index < this.Prefixes.v(); index++)
+					{
+						record.zR("*");
+
+						string prefix = (string)this.Prefixes.E(index);
+						string uri = (string)this.NamespaceUris.E(index);
+
+						record.KY("info:prefix", prefix);
+						record.KY("info:namespace", uri);
+						record.KY("info:type", "namespace");
+						context.SQ(record);
+					}
+				}
+
+				if (Mode == SummaryMode || Mode == OutputMode)
+				{
+					for (int index = 0; index < Outputs.v(); index++)
+					{
+						int colon = 0;
+						record.zR("*");
+
+						QueryOptions output = (QueryOptions)Outputs.E(index);
+
+						if (MirorelHelpers.ContainsIgnoreCase(output.Alias, NameFilter))
+						{
+							string prefix = "";
+							string localName = output.Alias;
+
+							if ((colon = localName.IndexOf(':')) != -1)
+							{
+								prefix = StringHelper.r(localName, 0, colon);
+								localName = StringHelper.i(localName, colon + 1);
+							}
+							else if (this.Prefixes.v() > 0)
+								prefix = (string) this.Prefixes.E(0);
+
+							record.KY("info:type", "output");
+							record.KY("info:name", (prefix.Length == 0 ? "" : prefix + ":")
+									+ localName);
+
+							record.KY("info:datatype", output.Schema);
+
+							record.KY("info:description", output.Prefix);
+							record.KY("info:columnsize", output.Separator);
+							record.KY("info:other", output.Order);
+							record.KY("info:alias", output.Hint);
+
+							if (!MirorelHelpers.IsEmpty(prefix))
+							{
+								int prefixIndex = 0;
+
+								for (prefixIndex = 0; prefixIndex < this.Prefixes.v(); prefixIndex++)
+								{
+									if (prefix.Equals((string)this.Prefixes.E(prefixIndex)))
+									{
+										record.KY("info:ns", (string)this.NamespaceUris.E(prefixIndex));
+										break;
+									}
+								}
+
+								if (prefixIndex == this.Prefixes.v())
+									record.KY("info:ns", "http://www.melmetro.com/ns?MirorelOps/v2/anonymous/");
+							}
+
+							IReadable otherKeys = output.Cache.y();
+
+							while (otherKeys.HasValue())
+							{
+								string otherKey = (string) otherKeys.GetValueObject();
+
+								string otherValue = (string)output.Cache.c(otherKey);
+								record.KY("other:" + otherKey, otherValue);
+							}
+
+							context.SQ(record);
+						}
+					}
+				}
+			}
+		}
+
+		private string BuildGadget()
+		{
+			string height = "600";
+			string width = "800";
+			string author = "MelmeTro Gadget Generator";
+			string authorEmail = "info@gadgets.example";
+			string scrolling = "true";
+			string icon = "http://www.gadgets.example/favicon.ico";
+			string titleUrl = "http://www.gadgets.example";
+
+			string gadget = "";
+
+			string contentUrl = MirorelHelpers.GetServerRoot();
+
+			contentUrl += "?@igoogle";
+
+			gadget += "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>";
+			gadget += "\n\t<Module>";
+			gadget += "\n\t\t<ModulePrefs title=\"" + Title + "\"";
+			gadget += "\n\t\t\t title_url=\"" + titleUrl + "\"";
+			gadget += "\n\t\t\t height=\"" + height + "\"";
+			gadget += "\n\t\t\t width=\"" + width + "\"";
+			gadget += "\n\t\t\t author=\"" + author + "\"";
+			gadget += "\n\t\t\t author_email=\"" + authorEmail + "\"";
+			gadget += "\n\t\t\t scrolling=\"" + scrolling + "\">";
+			gadget += "\n\t\t\t<Icon>" + icon + "</Icon>";
+			gadget += "\n\t\t</ModulePrefs>";
+
+			for (int index = 0; index < this.Inputs.v(); index++)
+			{
+				QueryOptions input = (QueryOptions)this.Inputs.E(index);
+
+				string dataType = "string";
+				string required = "false";
+				string enumValues = "";
+
+				if (input.IsDistinct)
+					required = "true";
+
+				if (input.Parameters != null && input.Parameters.v() > 0)
+				{
+					for (int valueIndex = 0; valueIndex < input.Parameters.v(); valueIndex++)
+						enumValues += "\n\t\t\t<EnumValue value=\"" + input.Parameters.E(valueIndex)
+								+ "\"/>";
+
+					dataType = "enum";
+				}
+
+				gadget += "\n\t\t<UserPref name=\"" + input.Alias + "\" display_name=\"" + input.Prefix + "\"";
+				gadget += " datatype=\"" + dataType + "\"";
+				gadget += " default_value=\"" + input.Source + "\"";
+				gadget += " required=\"" + required + "";
+
+				if (enumValues.Length > 0)
+					gadget += "\">" + enumValues + "\n\t\t</UserPref>";
+				else
+					gadget += "\"/>";
+
+			}
+
+			gadget += "\n\t\t<Content preferred_width=\"" + width + "\" preferred_height=\"" + height + "\" type=\"url\" href=\"" + contentUrl + "\"/>";
+			gadget += "\n\t</Module>";
+
+			return gadget;
+		}
+
+		public void WriteTitle(string text)
+		{
+		}
+
+		public void WriteHeader(string text)
+		{
+		}
+
+		public void WriteRowFlagged(string uri, string localName, string qualifiedName, bool isEmpty)
+		{
+			ElementNode element = parser.RootNode;
+
+			if (localName.Equals("info"))
+			{
+				for (int index = 0; index < element.ilr.v(); index++)
+				{
+					AttributeNode attribute = (AttributeNode) element.ilr.E(index);
+
+					string name = attribute.r().ToLower();
+					string value = attribute.g();
+
+					if (name.StartsWith("desc"))
+						Description = value;
+					else if (name.StartsWith("url"))
+						Url = value;
+					else if (name.StartsWith("title"))
+						Title = value;
+					else if (name.StartsWith("style"))
+						Style = value;
+					else if (name.Equals("link"))
+						Link = value;
+					else if (StringHelper.k(name, "strict"))
+					{
+						string text = value;
+						IsStrict = text.ToLower().Equals("true") ? true : false;
+					}
+					else if (StringHelper.k(name, "treatas"))
+						TreatAs = value;
+					else if (StringHelper.k(name, "keywords"))
+						Keywords = value;
+					else if (name.StartsWith("prop"))
+						Properties = value;
+					else if (StringHelper.k(name, "validate"))
+					{
+						string text = value;
+						ValidateMode = text.ToLower().Equals("true") ? 1 : 0;
+					}
+					else if (StringHelper.k(name, "compileoptions"))
+						compileOptions = ParseCompileOptions(value);
+					else if (StringHelper.k(name, "connection"))
+						Connection = value;
+					else if (StringHelper.k(name, "restrictuser"))
+						RestrictUser = value;
+					else if (StringHelper.k(name, "restrictrole"))
+						RestrictRole = value;
+					else if (attribute.Q().Equals("other"))
+						this.OtherValues.L(name, value);
+				}
+
+				return;
+			}
+
+			// input defn
+			if (localName.Equals("input"))
+			{
+				QueryOptions option = new QueryOptions();
+
+				for (int index = 0; index < element.ilr.v(); index++)
+				{
+					AttributeNode attribute = (AttributeNode) element.ilr.E(index);
+
+					string name = attribute.r().ToLower();
+					string value = attribute.g();
+
+					if (attribute.Q().ToLower().Equals("other"))
+						option.Cache.L(name, value);
+					else if (name.StartsWith("desc"))
+						option.Prefix = value;
+					else if (name.StartsWith("nam"))
+						option.Alias = value;
+					else if (name.StartsWith("req"))
+					{
+						string text = value;
+						option.IsDistinct = text.ToLower().Equals("true") ? true : false;
+					}
+					else if (name.StartsWith("def"))
+						option.Source = value;
+					else if (name.StartsWith("type"))
+						option.Schema = value;
+					else if (name.StartsWith("value"))
+					{
+						string text = value;
+
+						option.Parameters = MirorelHelpers.SplitTokens(text, ",");
+
+						for (int valueIndex = 0; valueIndex < option.Parameters.v(); valueIndex++)
+						{
+							string entry = (string)option.Parameters.E(valueIndex);
+							option.Parameters.i(entry.Trim(), valueIndex);
+						}
+					}
+					else if (name.StartsWith("style"))
+						option.Format = value;
+					else if (name.Equals("source") || name.Equals("src"))
+					{
+						option.Filter = value;
+						ConnectionOptions source = MirorelHelpers.ParseMirorelName(option.Filter);
+
+						if (source != null && !source.Realm && !source.Persistent)
+							option.Filter = source.Scheme;
+						else
+							option.Filter = null;
+					}
+					else if (name.Equals("group"))
+						option.Table = value;
+					else if (name.StartsWith("key"))
+					{
+						string text = value;
+						option.IsGrouped = text.ToLower().Equals("true") ? true : false;
+					}
+					else if (name.StartsWith("prop"))
+						option.Condition = value;
+					else if (name.StartsWith("other"))
+						option.Order = value;
+					else if (name.StartsWith("alias"))
+						option.Hint = value;
+					else if (name.StartsWith("validate"))
+					{
+						string text = value;
+						option.Limit = text.ToLower().Equals("true") ? 1 : 0;
+					}
+				}
+
+				this.Inputs.g(option);
+				return;
+			}
+
+			if (localName.Equals("attr"))
+			{
+				QueryOptions option = new QueryOptions();
+
+				for (int index = 0; index < element.ilr.v(); index++)
+				{
+					AttributeNode attribute = (AttributeNode) element.ilr.E(index);
+
+					string name = attribute.r().ToLower();
+					string kind = attribute.Q().ToLower();
+					string value = attribute.g();
+
+					if (kind.Equals("other"))
+						option.Cache.L(name, value);
+					else if (name.StartsWith("desc"))
+						option.Prefix = value;
+					else if (name.StartsWith("nam"))
+						option.Alias = value;
+					else if (name.StartsWith("style"))
+						option.Format = value;
+					else if (name.StartsWith("req"))
+					{
+						string text = value;
+						option.IsDistinct = text.ToLower().Equals("true") ? true : false;
+					}
+					else if (name.StartsWith("def"))
+						option.Source = value;
+					else if (name.StartsWith("type"))
+						option.Schema = value;
+					else if (name.StartsWith("value"))
+					{
+						string text = value;
+						option.Parameters = MirorelHelpers.SplitTokens(text, ",");
+
+						for (int valueIndex = 0; valueIndex < option.Parameters.v(); valueIndex++)
+						{
+							string entry = (string)option.Parameters.E(valueIndex);
+							option.Parameters.i(entry.Trim(), valueIndex);
+						}
+					}
+					else if (name.StartsWith("key"))
+					{
+						string text = value;
+						option.IsGrouped = text.ToLower().Equals("true") ? true : false;
+					}
+					else if (name.StartsWith("readonly"))
+					{
+						string text = value;
+						option.IsSorted = text.ToLower().Equals("true") ? true : false;
+					}
+					else if (name.StartsWith("normalized"))
+					{
+						string text = value;
+						option.IncludeNulls = text.ToLower().Equals("true") ? true : false;
+					}
+					else if (name.StartsWith("isnullable"))
+					{
+						string text = value;
+						option.Enabled = text.ToLower().Equals("true") ? true : false;
+					}
+					else if (name.StartsWith("prop"))
+						option.Condition = value;
+					else if (StringHelper.k(name, "columnsize"))
+						option.Separator = value;
+					else if (StringHelper.k(name, "decimaldigits")
+							|| StringHelper.k(name, "numericscale")
+							|| StringHelper.k(name, "scale"))
+						option.Qualifier = value;
+					else if (name.StartsWith("other"))
+						option.Order = value;
+					else if (name.StartsWith("alias"))
+						option.Hint = value;
+					else if (name.StartsWith("reference"))
+						option.Description = value;
+					else if (name.StartsWith("validate"))
+					{
+						string text = value;
+						option.Limit = text.ToLower().Equals("true") ? 1 : 0;
+					}
+					else if (name.StartsWith("relationships"))
+						option.Suffix = value;
+				}
+
+				Attributes.g(option);
+				return;
+			}
+
+			if (localName.Equals("ns"))
+			{
+				XmlNamespaceDecl declaration = new XmlNamespaceDecl();
+
+				for (int index = 0; index < element.ilr.v(); index++)
+				{
+					AttributeNode attribute = (AttributeNode) element.ilr.E(index);
+
+					string name = attribute.r().ToLower();
+					string value = attribute.g();
+
+					if (name.StartsWith("pref"))
+						declaration.Prefix = value;
+					else if (name.StartsWith("name"))
+						declaration.Uri = value;
+				}
+
+				declaration.Build(declaration.Prefix, declaration.Uri);
+
+				if (declaration.Prefix != null)
+				{
+					this.Prefixes.g(declaration.Prefix);
+					this.NamespaceUris.g(declaration.Uri);
+				}
+			}
+			else if (localName.Equals("output"))
+			{
+				QueryOptions output = new QueryOptions();
+
+				for (int index = 0; index < element.ilr.v(); index++)
+				{
+					AttributeNode attribute = (AttributeNode) element.ilr.E(index);
+
+					string name = attribute.r().ToLower();
+					string kind = attribute.Q().ToLower();
+					string value = attribute.g();
+
+					if (kind.Equals("other"))
+						output.Cache.L(name, value);
+					else if (name.StartsWith("desc"))
+						output.Prefix = value;
+					else if (name.Equals("name"))
+						output.Alias = value;
+					else if (name.StartsWith("type"))
+						output.Schema = value;
+					else if (name.Equals("group"))
+						output.Table = value;
+					else if (StringHelper.k(name, "columnsize"))
+						output.Separator = value;
+					else if (name.StartsWith("other"))
+						output.Order = value;
+					else if (name.StartsWith("alias"))
+						output.Hint = value;
+				}
+
+				Outputs.g(output);
+			}
+		}
+
+		public void WriteFooter(string text)
+		{
+		}
+
+		public void WriteNumbered(int number, string text)
+		{
+		}
+
+		public void WriteList(string name, string[] items)
+		{
+		}
+
+		public void WriteNote(string text)
+		{
+		}
+
+		public void WriteCaption(string text)
+		{
+		}
+
+		public void WriteSummary(string text)
+		{
+		}
+
+		public void WriteKeyValue(string key, string value)
+		{
+		}
+
+		public void WriteRowMarked(string uri, string localName, string qualifiedName, bool isEmpty)
+		{
+		}
+
+		public void WriteDivider(string first, string second)
+		{
+		}
+
+		private string DescribeOption(QueryOptions option)
+		{
+			string text = "";
+
+			text = text + " " + FormatLabel(option.Alias) + option.Prefix + "\n";
+
+			if (option.Parameters != null && option.Parameters.v() > 0)
+			{
+				text = text + " " + FormatLabel("") + " Allowed Values : ";
+
+				for (int index = 0; index < option.Parameters.v(); index++)
+				{
+					if (index != 0)
+						text += ", ";
+
+					text += (string)option.Parameters.E(index);
+				}
+
+				text += "\n";
+			}
+
+			if (option.Source != null)
+				text = text + " " + FormatLabel("") + " Default : " + option.Source + "\n";
+
+			return text;
+
+		}
+
+		private string FormatLabel(string label)
+		{
+			return String.Format("{0,-20}", label) + " : ";
+		}
+
+		public string GetDefaultPrefix()
+		{
+			return DefaultPrefix;
+		}
+
+		public string GetDescription() {
+			return Description;
+		}
+
+		public ObjectList3 GetInputs() {
+			return this.Inputs;
+		}
+
+		public ObjectList3 GetNamespaceUris() {
+			return this.NamespaceUris;
+		}
+
+		public ObjectList3 GetOutputs() {
+			return this.Outputs;
+		}
+
+		public ObjectList3 GetPrefixes() {
+			return this.Prefixes;
+		}
+
+		public string GetInputSources()
+		{
+			string sources = "";
+
+			for (int index = 0; index < this.Inputs.v(); index++)
+			{
+				string source = ((QueryOptions) this.GetInputs().v(index)).Filter;
+
+				if (!source.Equals(""))
+					sources = sources + " " + source;
+			}
+			return sources;
+		}
+
+		public DataRecord BuildOperationRequest(DataRecord input, RequestContext context)
+		{
+			DataRecord item = context.Sq();
+			DataRecord postData = context.c("_postdata");
+			postData.L(true);
+
+			DataRecord pathItem = new DataRecord("pathinfo_item");
+
+			if (MirorelHelpers.ParseCallArguments(item.KS("odata:path", false), pathItem))
+				MirorelHelpers.AppendTraceLine("FormatAsEntry", context.responseState);
+
+			DataRecord info = new DataRecord("info_item");
+
+			ObjectList3 keys = new ObjectList3();
+
+			for (int index = 0; index < Attributes.v(); index++)
+			{
+				QueryOptions option = (QueryOptions)Attributes.E(index);
+				ConnectionOptions name = MirorelHelpers.ParseMirorelName(option.Alias.Replace(" ", ""));
+
+				if (name == null)
+					throw new MirorelException(infoName,
+							"Info could not be processed. An invalid attribute name '"
+									+ option.Alias + "' was used.");
+
+				if (option.IsGrouped)
+					keys.Add(name.Scheme);
+
+				if (!name.Realm && !name.Persistent)
+				{
+					string value = postData.KS(MirorelHelpers.IsEmpty(option.Hint) ? option.Alias : option.Hint, false);
+
+					if (value == null)
+						value = postData.KS(name.Scheme, false);
+
+					if (value == null)
+						value = postData.KS(name.Path, false);
+
+					if (pathItem.y(name.Scheme) != null)
+						item.KG("odatapath:" + name.Scheme, pathItem.y(name.Scheme));
+
+					if (input.Kl(name.Scheme, true) > 1)
+						throw new MirorelException(infoName, "The data table " + GetDisplayName()
+								+ " expects a single value for the attribute '"
+								+ option.Alias + "'. More than one value was provided.");
+
+					if (value == null)
+						value = input.y(name.Scheme);
+
+					if (value == null)
+						value = input.y(name.Path);
+
+					if (value != null)
+					{
+						if (option.Parameters != null && option.Parameters.v() > 0)
+						{
+							int allowedIndex = 0;
+							string allowed = "";
+
+							for (allowedIndex = 0; allowedIndex < option.Parameters.v(); allowedIndex++)
+							{
+								if (allowedIndex != 0)
+									allowed += ", ";
+
+								allowed += (string)option.Parameters.E(allowedIndex);
+
+								if (value.Equals((string)option.Parameters.E(allowedIndex)))
+									break;
+							}
+
+							if (allowedIndex == option.Parameters.v())
+								throw new MirorelException(infoName,
+										"The data table "
+												+ GetDisplayName()
+												+ " expects one of the following as a value for the attribute '"
+												+ option.Alias
+												+ "'. The eligible values are: "
+												+ allowed);
+						}
+
+						if (IsValidationEnabled(ValidateMode) || IsValidationEnabled(option.Limit))
+							if (!IsSafeInput(value))
+								throw ResourceMessages2.CreateError(infoName,
+										"Invalid input for attribute {0} to operation {1}.",
+										new object[] { option.Alias, GetDisplayName() });
+					}
+
+					info.KG(name.Scheme, value);
+				}
+				else if (name.Realm)
+				{
+					ObjectList3 values = input.KJ(name.Path, true);
+
+					if (values != null)
+					{
+						for (int valueIndex = 0; valueIndex < values.v(); valueIndex++)
+						{
+							string entry = (string)values.v(valueIndex);
+
+							if (option.Parameters != null && option.Parameters.v() > 0)
+							{
+								int allowedIndex = 0;
+								string allowed = "";
+
+								for (allowedIndex = 0; allowedIndex < option.Parameters.v(); allowedIndex++)
+								{
+									if (allowedIndex != 0)
+										allowed += ", ";
+
+									allowed += (string)option.Parameters.E(allowedIndex);
+
+									if (entry.Equals((string)option.Parameters.E(allowedIndex)))
+										break;
+								}
+
+								if (allowedIndex == option.Parameters.v())
+									throw new MirorelException(infoName,
+											"The operation "
+													+ GetDisplayName()
+													+ " expects one of the following as a value for the attribute '"
+													+ option.Alias
+													+ "'. The eligible values are: "
+													+ allowed);
+							}
+
+							if (IsValidationEnabled(ValidateMode) || IsValidationEnabled(option.Limit))
+								if (!IsSafeInput(entry))
+									throw ResourceMessages2.CreateError(infoName,
+											"Invalid input for attribute {0} to operation {1}.",
+											new object[] { option.Alias, GetDisplayName() });
+						}
+
+					}
+
+					info.KG(name.Path, values);
+				}
+				else
+					throw new MirorelException(infoName,
+							"Info could not be processed. An invalid attribute name '"
+									+ option.Alias + "' was used.");
+			}
+
+			if (keys.v() == 1 && info.y((string)keys.E(0)) == null
+					&& pathItem.KS("_defaultVALUE", false) != null)
+				item.KG("odatapath:" + ((string) keys.E(0)),
+						pathItem.KS("_defaultVALUE", false));
+
+			CollectInputs(context, info, input, null);
+
+			string nextKey = "rows@next";
+			string nextValue = input.KS(nextKey, true);
+
+			if (nextValue != null && info.KS(nextKey, false) == null)
+				info.KG(nextKey, nextValue);
+
+			string iteratorKey = "iterator@key";
+			string iteratorValue = input.KS(iteratorKey, true);
+
+			if (iteratorValue != null && info.KS(iteratorKey, false) == null)
+				info.KG(iteratorKey, iteratorValue);
+
+			item.KG("_opname", GetDisplayName());
+
+			if (Title.Length > 0)
+				item.KY("rss:title", Title);
+			else
+				item.KY("rss:title", GetDisplayName());
+
+			item.KY("rss:description", Description);
+
+			if (item.Q("rss:link") == 0)
+			{
+				if (Link.Length > 0)
+					item.KY("rss:link", Link);
+				else
+				{
+					string link = MirorelHelpers.GetServerRoot() + "?@html";
+
+					if (link.Length > 0)
+						item.KY("rss:link", link);
+				}
+			}
+
+			return info;
+		}
+
+		private void CollectInputs(RequestContext context, DataRecord target, DataRecord input, string profile)
+		{
+			for (int index = 0; index < this.Inputs.v(); index++)
+			{
+				QueryOptions option = (QueryOptions)this.Inputs.E(index);
+				ConnectionOptions name = MirorelHelpers.ParseMirorelName(option.Alias.Replace(" ", ""));
+
+				if (name == null)
+					throw ResourceMessages2.CreateError(infoName,
+							"The inputs could not be processed. An invalid attribute name '{0}' was used.",
+							new object[] { option.Alias });
+
+				if (!name.Realm && !name.Persistent)
+				{
+					bool found = false;
+					string value = null;
+
+					if (value == null)
+					{
+						int count = input.Kl(name.Path, true);
+
+						if (count == 1)
+						{
+							found = true;
+							value = input.y(name.Path);
+
+							if (option.Parameters != null && option.Parameters.v() > 0)
+							{
+								int allowedIndex = 0;
+								string allowed = "";
+
+								for (allowedIndex = 0; allowedIndex < option.Parameters.v(); allowedIndex++)
+								{
+									if (allowedIndex != 0)
+										allowed += ", ";
+
+									allowed += (string)option.Parameters.E(allowedIndex);
+
+									if (value.Equals((string)option.Parameters.E(allowedIndex)))
+										break;
+								}
+
+								if (allowedIndex == option.Parameters.v())
+									throw ResourceMessages2.CreateError(infoName,
+											"The operation {0} expects one of the following as a value for the attribute {1}'. The eligible values are: {2}.",
+											new object[] { GetDisplayName(), option.Alias, allowed });
+							}
+
+							if ((IsValidationEnabled(ValidateMode) || IsValidationEnabled(option.Limit)) && !IsSafeInput(value))
+								throw ResourceMessages2.CreateError(infoName,
+										"Invalid input for attribute {0} to operation {1}.",
+										new object[] { option.Alias, GetDisplayName() });
+						}
+						else if (count > 1)
+							throw ResourceMessages2.CreateError(infoName,
+									"The operation {0} expects a single value for the attribute {1}. More than one value was provided.",
+									new object[] { GetDisplayName(), option.Alias });
+					}
+
+					if (!found && !MirorelHelpers.IsEmpty(option.Filter))
+					{
+						string profileValue = null;
+
+						if (profileValue == null && profile != null)
+						{
+							ProfileStore store = new ProfileStore(profile);
+							profileValue = store.GetValue(option.Filter);
+						}
+
+						if (profileValue != null)
+						{
+							value = profileValue;
+							found = true;
+						}
+					}
+
+					if (!found && option.Source != null)
+					{
+						value = option.Source;
+						found = true;
+					}
+
+					if (option.IsDistinct && !found)
+						throw ResourceMessages2.CreateError(infoName,
+								"The attribute {0} is required by {1}.", new object[] { option.Alias, GetDisplayName() });
+
+					if (found)
+						target.KG(name.Path, value);
+				}
+				else if (name.Realm)
+				{
+					ObjectList3 values = input.KJ(name.Path, true);
+
+					if (option.IsDistinct)
+						if (values == null || values.v() == 0)
+							throw ResourceMessages2.CreateError(infoName,
+									"The attribute {0} is required by {1}.",
+									new object[] { option.Alias, GetDisplayName() });
+
+					if (values != null)
+					{
+						for (int valueIndex = 0; valueIndex < values.v(); valueIndex++)
+						{
+							string entry = (string)values.v(valueIndex);
+
+							if (option.Parameters != null && option.Parameters.v() > 0)
+							{
+								int allowedIndex = 0;
+								string allowed = "";
+
+								for (allowedIndex = 0; allowedIndex < option.Parameters.v(); allowedIndex++)
+								{
+									if (allowedIndex != 0)
+										allowed += ", ";
+
+									allowed += (string)option.Parameters.E(allowedIndex);
+
+									if (entry.Equals((string)option.Parameters.E(allowedIndex)))
+									{
+										break;
+									}
+								}
+
+								if (allowedIndex == option.Parameters.v())
+									throw ResourceMessages2.CreateError(infoName,
+											"The operation {0} expects one of the following as a value for the attribute {1}. The eligible values are: {2}.",
+											new object[] { GetDisplayName(), option.Alias, allowed });
+							}
+
+							if (IsValidationEnabled(ValidateMode) || IsValidationEnabled(option.Limit))
+								if (!IsSafeInput(entry))
+									throw ResourceMessages2.CreateError(infoName,
+											"Invalid input for attribute {0} to operation {1}.",
+											new object[] { option.Alias, GetDisplayName() });
+						}
+					}
+
+					target.KG(name.Path, values);
+				}
+				else
+				{
+					ObjectList3 matches = input.Ke(option.Alias, true);
+
+					if (option.IsDistinct && matches.v() == 0)
+						throw ResourceMessages2.CreateError(infoName,
+								"At least one attribute matching {0} is required to call the operation {1}.",
+								new object[] { option.Alias, GetDisplayName() });
+
+					for (int matchIndex = 0; matchIndex < matches.v(); matchIndex++)
+					{
+						string match = (string)matches.E(matchIndex);
+						ObjectList3 values = input.KJ(match, true);
+
+						if (values != null)
+						{
+							for (int valueIndex = 0; valueIndex < values.v(); valueIndex++)
+							{
+								string entry = (string)values.v(valueIndex);
+
+								if (option.Parameters != null && option.Parameters.v() > 0)
+								{
+									int allowedIndex = 0;
+									string allowed = "";
+
+									for (allowedIndex = 0; allowedIndex < option.Parameters.v(); allowedIndex++)
+									{
+										allowed = allowed + (string)option.Parameters.E(allowedIndex) + "\n";
+
+										if (entry.Equals((string)option.Parameters.E(allowedIndex)))
+											break;
+									}
+
+									if (allowedIndex == option.Parameters.v())
+										throw ResourceMessages2.CreateError(infoName,
+												"The operation {0} expects one of the following as a value for the attribute {1}. The eligible values are: {2}.",
+												new object[] { GetDisplayName(), option.Alias, allowed });
+								}
+
+								if (IsValidationEnabled(ValidateMode) || IsValidationEnabled(option.Limit))
+									if (!IsSafeInput(entry))
+										throw ResourceMessages2.CreateError(infoName,
+												"Invalid input for attribute {0} to operation {1}.",
+												new object[] { match, GetDisplayName() });
+							}
+						}
+
+						target.KG(match, values);
+					}
+				}
+			}
+		}
+
+		public DataRecord BuildInfoItem(DataRecord input, RequestContext context) {
+			DataRecord record = context.Sl();
+			DataRecord item = context.Sq();
+			string profile = context.responseState.L;
+
+			DataRecord info = new DataRecord("info_item");
+
+			this.CollectInputs(context, info, input, profile);
+
+			item.KG("_opname", GetDisplayName());
+
+			if (Title.Length > 0)
+				item.KY("rss:title", Title);
+			else
+				item.KY("rss:title", GetDisplayName());
+			item.KY("rss:description", Description);
+
+			if (item.Q("rss:link") == 0) {
+				if (Link.Length > 0)
+					item.KY("rss:link", Link);
+				else {
+					string link = MirorelHelpers.GetServerRoot() + "?@html";
+
+					if (link.Length > 0)
+						item.KY("rss:link", link);
+				}
+			}
+
+			if (item.Q("rss:treatas") == 0 && TreatAs != null)
+				item.KY("rss:treatas", TreatAs);
+
+			for (int index = this.Prefixes.v() - 1; index >= 0; index--) {
+				string prefix = (string)this.Prefixes.E(index);
+				string uri = (string)this.NamespaceUris.E(index);
+				record.Ko(prefix, uri);
+
+				if (index == 0) {
+					record.k(prefix);
+					DefaultPrefix = prefix;
+				}
+			}
+
+			return info;
+		}
+
+		public void WriteInfoProperties(DataRecord item)
+		{
+			item.KG("info:operation", OperationName);
+			item.KG("info:operation@title", Title);
+			item.KG("info:operation@description", Description);
+			item.KG("info:operation@methods", Methods);
+
+			if (this.Attributes.v() == 0)
+			{
+				ObjectList3 prefixes = new ObjectList3();
+				ObjectList3 uris = new ObjectList3();
+
+				for (int index = 0; index < this.Prefixes.v(); index++)
+				{
+					string prefix = (string)this.Prefixes.E(index);
+					string uri = (string)this.NamespaceUris.E(index);
+
+					prefixes.Add(prefix);
+					uris.Add(uri);
+				}
+
+				item.KG("info:prefix", prefixes);
+				item.KG("info:prefix@ns", uris);
+
+				ObjectList3 names = new ObjectList3();
+				ObjectList3 descriptions = new ObjectList3();
+				ObjectList3 defaults = new ObjectList3();
+				ObjectList3 sources = new ObjectList3();
+				ObjectList3 styles = new ObjectList3();
+				ObjectList3 groups = new ObjectList3();
+				ObjectList3 dataTypes = new ObjectList3();
+				ObjectList3 others = new ObjectList3();
+				ObjectList3 aliases = new ObjectList3();
+				ObjectList3 keys = new ObjectList3();
+				ObjectList3 valueLists = new ObjectList3();
+				ObjectList3 requireds = new ObjectList3();
+				ObjectList3 nullDefaults = new ObjectList3();
+
+				for (int index = 0; index < this.Inputs.v(); index++)
+				{
+					QueryOptions input = (QueryOptions)this.Inputs.E(index);
+					names.Add(input.Alias);
+					descriptions.Add(input.Prefix);
+
+					if (input.Source == null)
+					{
+						defaults.Add("");
+						nullDefaults.Add("true");
+					}
+					else
+					{
+						defaults.Add(input.Source);
+						nullDefaults.Add("false");
+					}
+
+					sources.Add(input.Filter);
+					styles.Add(input.Format);
+					groups.Add(input.Table);
+					dataTypes.Add(input.Schema);
+					others.Add(input.Order);
+					aliases.Add(input.Hint);
+					keys.Add((input.IsGrouped) ? "true" : "false");
+
+					string valueText = "";
+
+					if (input.Parameters != null && input.Parameters.v() > 0)
+					{
+						for (int valueIndex = 0; valueIndex < input.Parameters.v(); valueIndex++)
+						{
+							if (valueIndex != 0)
+								valueText += ",";
+
+							valueText += (string)input.Parameters.E(valueIndex);
+						}
+					}
+
+					valueLists.Add(valueText);
+					requireds.Add((input.IsDistinct.ToString() ?? ""));
+				}
+
+				item.KG("info:input@name", names);
+				item.KG("info:input@description", descriptions);
+				item.KG("info:input@default", defaults);
+				item.KG("info:input@nulldefault", nullDefaults);
+				item.KG("info:input@source", sources);
+				item.KG("info:input@style", styles);
+				item.KG("info:input@group", groups);
+				item.KG("info:input@ds:type", dataTypes);
+				item.KG("info:input@other", others);
+				item.KG("info:input@alias", aliases);
+				item.KG("info:input@key", keys);
+				item.KG("info:input@required", requireds);
+
+				names = new ObjectList3();
+				dataTypes = new ObjectList3();
+				descriptions = new ObjectList3();
+				others = new ObjectList3();
+				aliases = new ObjectList3();
+
+				for (int index = 0; index < this.Outputs.v(); index++)
+				{
+					QueryOptions output = (QueryOptions)this.Outputs.E(index);
+					names.Add(output.Alias);
+					descriptions.Add(output.Prefix);
+					dataTypes.Add(output.Schema);
+					others.Add(output.Order);
+					aliases.Add(output.Hint);
+				}
+
+				item.KG("info:output", names);
+				item.KG("info:output@description", descriptions);
+				item.KG("info:output@datatype", dataTypes);
+				item.KG("info:output@other", others);
+				item.KG("info:output@alias", aliases);
+			}
+			else
+			{
+				ObjectList3 names = new ObjectList3();
+				ObjectList3 descriptions = new ObjectList3();
+				ObjectList3 styles = new ObjectList3();
+				ObjectList3 dataTypes = new ObjectList3();
+				ObjectList3 others = new ObjectList3();
+				ObjectList3 aliases = new ObjectList3();
+				ObjectList3 keys = new ObjectList3();
+				ObjectList3 readOnlys = new ObjectList3();
+				ObjectList3 valueLists = new ObjectList3();
+
+				for (int index = 0; index < this.Attributes.v(); index++)
+				{
+					QueryOptions attribute = (QueryOptions)this.Attributes.E(index);
+					names.Add(attribute.Alias);
+					descriptions.Add(attribute.Prefix);
+					styles.Add(attribute.Format);
+					dataTypes.Add(attribute.Schema);
+					others.Add(attribute.Order);
+					aliases.Add(attribute.Hint);
+					keys.Add((attribute.IsGrouped) ? "true" : "false");
+					readOnlys.Add((attribute.IsSorted) ? "true" : "false");
+
+					string valueText = "";
+
+					if (attribute.Parameters != null && attribute.Parameters.v() > 0)
+					{
+						for (int valueIndex = 0; valueIndex < attribute.Parameters.v(); valueIndex++)
+						{
+							if (valueIndex != 0)
+								valueText += ",";
+
+							valueText += (string)attribute.Parameters.E(valueIndex);
+						}
+					}
+
+					valueLists.Add(valueText);
+				}
+
+				item.KG("info:attr@name", names);
+				item.KG("info:attr@description", descriptions);
+				item.KG("info:attr@style", styles);
+				item.KG("info:attr@xs:type", dataTypes);
+				item.KG("info:attr@other", others);
+				item.KG("info:attr@alias", aliases);
+				item.KG("info:attr@key", keys);
+				item.KG("info:attr@readonly", readOnlys);
+			}
+		}
+
+		public string BuildInfoXml()
+		{
+			string xml = "";
+
+			xml = "<info xmlns:mirorel=\"http://www.melmetro.com/ns?MirorelOps/v2/\" ";
+			xml = xml + "xmlns:xs=\"http://www.w3.org/2001/XMLSchema-instance\" ";
+
+			xml = xml + "title=\"" + Title + "\"";
+			xml = xml + " methods=\"" + Methods + "\"";
+			xml = xml + " description=\"" + GetDescription() + "\">\n";
+
+			if (this.Attributes.v() == 0)
+			{
+				for (int index = 0; index < this.Prefixes.v(); index++)
+				{
+					string prefix = (string)this.Prefixes.E(index);
+					string uri = (string)this.NamespaceUris.E(index);
+					xml += "<ns prefix=\"" + prefix + "\" name=\"" + uri + "\"/>\n";
+				}
+
+				for (int index = 0; index < this.Inputs.v(); index++)
+				{
+					QueryOptions input = (QueryOptions)this.Inputs.E(index);
+
+					xml = xml + "<input name=\"" + input.Alias + "\" ";
+					xml = xml + "description=\"" + MirorelHelpers.XmlEncode(input.Prefix) + "\" ";
+
+					if (!MirorelHelpers.IsEmpty(input.Source))
+						xml = xml + "default=\"" + MirorelHelpers.XmlEncode(input.Source) + "\" ";
+
+					if (!MirorelHelpers.IsEmpty(input.Filter))
+						xml = xml + "source=\"" + input.Filter + "\" ";
+
+					if (!MirorelHelpers.IsEmpty(input.Format))
+						xml = xml + "style=\"" + input.Format + "\" ";
+
+					if (!MirorelHelpers.IsEmpty(input.Table))
+						xml = xml + "group=\"" + input.Table + "\" ";
+
+					if (!MirorelHelpers.IsEmpty(input.Schema))
+						xml = xml + "xs:type=\"" + input.Schema + "\" ";
+
+					if (!MirorelHelpers.IsEmpty(input.Order))
+						xml = xml + "other=\"" + input.Order + "\" ";
+
+					if (!MirorelHelpers.IsEmpty(input.Hint))
+						xml = xml + "alias=\"" + input.Hint + "\" ";
+
+					if (input.IsGrouped)
+						xml += "key=\"true\" ";
+
+					if (input.Parameters != null && input.Parameters.v() > 0) {
+						xml += "values=\"";
+
+						for (int valueIndex = 0; valueIndex < input.Parameters.v(); valueIndex++) {
+							if (valueIndex != 0)
+								xml += ",";
+
+							xml += (string)input.Parameters.E(valueIndex);
+						}
+
+						xml += "\" ";
+					}
+
+					xml = xml + "required=\"" + input.IsDistinct.ToString() + "\" ";
+					xml += "/>\n";
+				}
+
+				for (int index = 0; index < this.Outputs.v(); index++) {
+					QueryOptions output = (QueryOptions)this.Outputs.E(index);
+
+					xml = xml + "<output name=\"" + output.Alias + "\" ";
+
+					if (!MirorelHelpers.IsEmpty(output.Schema))
+						xml = xml + "xs:type=\"" + output.Schema + "\" ";
+
+					if (!MirorelHelpers.IsEmpty(output.Order))
+						xml = xml + "other=\"" + output.Order + "\" ";
+
+					if (!MirorelHelpers.IsEmpty(output.Hint))
+						xml = xml + "alias=\"" + output.Hint + "\" ";
+
+					xml = xml + "description=\"" + output.Prefix + "\"/>\n";
+				}
+			}
+			else
+			{
+				for (int index = 0; index < this.Attributes.v(); index++) {
+					QueryOptions attribute = (QueryOptions)this.Attributes.E(index);
+
+					xml = xml + "<attr name=\"" + MirorelHelpers.XmlEncode(attribute.Alias) + "\" ";
+					xml = xml + "description=\"" + MirorelHelpers.XmlEncode(attribute.Prefix) + "\" ";
+
+					if (!MirorelHelpers.IsEmpty(attribute.Format))
+						xml = xml + "style=\"" + attribute.Format + "\" ";
+
+					if (!MirorelHelpers.IsEmpty(attribute.Schema))
+						xml = xml + "xs:type=\"" + attribute.Schema + "\" ";
+
+					if (!MirorelHelpers.IsEmpty(attribute.Separator))
+						xml = xml + "columnsize=\"" + attribute.Separator + "\" ";
+
+					if (!MirorelHelpers.IsEmpty(attribute.Order))
+						xml = xml + "other=\"" + attribute.Order + "\" ";
+
+					if (!MirorelHelpers.IsEmpty(attribute.Hint))
+						xml = xml + "alias=\"" + attribute.Hint + "\" ";
+
+					if (attribute.IsGrouped)
+						xml += "key=\"true\" ";
+
+					if (attribute.Parameters != null && attribute.Parameters.v() > 0)
+					{
+						xml += "values=\"";
+
+						for (int valueIndex = 0; valueIndex < attribute.Parameters.v(); valueIndex++)
+						{
+							if (valueIndex != 0)
+								xml += ",";
+
+							xml += MirorelHelpers.XmlEncode((string)attribute.Parameters.E(valueIndex));
+						}
+
+						xml += "\" ";
+					}
+
+					xml += "/>\n";
+				}
+			}
+
+			xml += "</info>";
+
+			return xml;
+		}
+
+		public string BuildInfoJson()
+		{
+			string json = "{\"name\":\"" + StringEscaper.Escape(Title) + "\",";
+			json += "\"description\":\"" + StringEscaper.Escape(GetDescription()) + "\",";
+
+			json += "\"methods\":[";
+			string[] methodList = StringUtilities.w(Methods, ",", true, false);
+
+			for (int index = 0; index < methodList.Length; index++)
+			{
+				if (index > 0)
+					json += ",";
+
+				json += "\"" + StringEscaper.Escape(methodList[index]) + "\"";
+			}
+			json += "],";
+
+			json += "\"attrs\": [";
+
+			for (int index = 0; index < this.Attributes.v(); index++)
+			{
+				if (index > 0)
+					json += ",";
+
+				QueryOptions attribute = (QueryOptions)this.Attributes.E(index);
+
+				json += "{\"name\":\"" + StringEscaper.Escape(attribute.Alias) + "\"";
+				json += ",\"description\":\"" + StringEscaper.Escape(attribute.Prefix) + "\"";
+				json += ",\"alias\":\"" + StringEscaper.Escape(attribute.Hint) + "\"";
+				json += ",\"key\":" + ((attribute.IsGrouped) ? "true" : "false");
+				json += ",\"type\":\"" + StringEscaper.Escape(attribute.Schema) + "\"";
+
+				if (attribute.Parameters != null && attribute.Parameters.v() > 0)
+				{
+					json += ",\"values\": [";
+
+					for (int valueIndex = 0; valueIndex < attribute.Parameters.v(); valueIndex++)
+					{
+						if (valueIndex != 0)
+							json += ",";
+
+						json += "\"" + StringEscaper.Escape((string)attribute.Parameters.E(valueIndex)) + "\"";
+					}
+
+					json += "]";
+				}
+
+				json += "}";
+			}
+
+			json += "],";
+
+			json += "\"inputs\": [";
+
+			for (int index = 0; index < this.Inputs.v(); index++)
+			{
+				if (index > 0)
+					json += ",";
+
+				QueryOptions input = (QueryOptions)this.Inputs.E(index);
+
+				json += "{\"name\":\"" + StringEscaper.Escape(input.Alias) + "\"";
+				json += ",\"description\":\"" + StringEscaper.Escape(input.Prefix) + "\"";
+				json += ",\"default\":\"" + StringEscaper.Escape(input.Source) + "\"";
+				json += ",\"source\":\"" + StringEscaper.Escape(input.Filter) + "\"";
+				json += ",\"alias\":\"" + StringEscaper.Escape(input.Hint) + "\"";
+				json += ",\"key\":" + ((input.IsGrouped) ? "true" : "false");
+				json += ",\"required\":\"" + ((input.IsDistinct) ? "true" : "false") + "\"";
+				json += ",\"type\":\"" + StringEscaper.Escape(input.Schema) + "\"";
+
+				if (input.Parameters != null && input.Parameters.v() > 0)
+				{
+					json += ",\"values\": [";
+
+					for (int valueIndex = 0; valueIndex < input.Parameters.v(); valueIndex++)
+					{
+						if (valueIndex != 0)
+							json += ",";
+
+						json += "\"" + StringEscaper.Escape((string)input.Parameters.E(valueIndex)) + "\"";
+					}
+
+					json += "]";
+				}
+
+				json += "}";
+			}
+
+			json += "],";
+
+			json += "\"outputs\": [";
+
+			for (int index = 0; index < this.Outputs.v(); index++)
+			{
+				if (index > 0)
+					json += ",";
+
+				QueryOptions output = (QueryOptions)this.Outputs.E(index);
+
+				json += "{\"name\":\"" + StringEscaper.Escape(output.Alias) + "\"";
+				json += ",\"description\":\"" + StringEscaper.Escape(output.Prefix) + "\"";
+				json += ",\"alias\":\"" + StringEscaper.Escape(output.Hint) + "\"";
+				json += ",\"type\":\"" + StringEscaper.Escape(output.Schema) + "\"";
+				json += "}";
+			}
+
+			json += "]";
+
+			json += "}";
+
+			return json;
+		}
+
+		public string BuildInfoDocument()
+		{
+			string xml = "";
+			xml = "<" + KeywordMatcher.Qualify(infoName, "info") + " ";
+
+			if (!MirorelHelpers.IsEmpty(Title))
+				xml = xml + "title=\"" + Title + "\" ";
+
+			if (!MirorelHelpers.IsEmpty(Description))
+				xml = xml + "description=\"" + Description + "\" ";
+
+			if (!MirorelHelpers.IsEmpty(Url))
+				xml = xml + "url=\"" + Url + "\" ";
+
+			if (!MirorelHelpers.IsEmpty(Style))
+				xml = xml + "style=\"" + Style + "\" ";
+
+			if (!MirorelHelpers.IsEmpty(Link))
+				xml = xml + "link=\"" + Link + "\" ";
+
+			if (IsStrict)
+				xml += "strict=\"true\" ";
+
+			if (!MirorelHelpers.IsEmpty(TreatAs))
+				xml = xml + "treatas=\"" + TreatAs + "\" ";
+
+			if (!MirorelHelpers.IsEmpty(Keywords))
+				xml = xml + "keywords=\"" + Keywords + "\" ";
+
+			if (!MirorelHelpers.IsEmpty(Properties))
+				xml = xml + "properties=\"" + Properties + "\" ";
+
+			if (!MirorelHelpers.IsEmpty(Connection))
+				xml = xml + "connection=\"" + Connection + "\" ";
+
+			if (!MirorelHelpers.IsEmpty(RestrictUser))
+				xml = xml + "restrictuser=\"" + RestrictUser + "\" ";
+
+			if (!MirorelHelpers.IsEmpty(RestrictRole))
+				xml = xml + "restrictrole=\"" + RestrictRole + "\" ";
+
+			if (ValidateMode != -1)
+				xml = xml + "validate=\"" + ((ValidateMode == 1) ? "true" : "false")
+						+ "\" ";
+
+			xml += ">\n";
+
+			for (int index = 0; index < this.Prefixes.v(); index++)
+			{
+				string prefix = (string)this.Prefixes.E(index);
+				string uri = (string)this.NamespaceUris.E(index);
+				xml += "<ns pref=\"" + prefix + "\" name=\"" + uri + "\"/>\n";
+			}
+
+			for (int index = 0; index < this.Inputs.v(); index++)
+			{
+				QueryOptions input = (QueryOptions)this.Inputs.E(index);
+
+				xml = xml + "<input name=\"" + input.Alias + "\" ";
+				xml = xml + "description=\"" + MirorelHelpers.XmlEncode(input.Prefix) + "\" ";
+
+				if (input.Source != null)
+					xml = xml + "default=\"" + MirorelHelpers.XmlEncode(input.Source) + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(input.Filter))
+					xml = xml + "source=\"" + input.Filter + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(input.Format))
+					xml = xml + "style=\"" + input.Format + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(input.Table))
+					xml = xml + "group=\"" + input.Table + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(input.Schema))
+					xml = xml + "xs:type=\"" + input.Schema + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(input.Order))
+					xml = xml + "other=\"" + input.Order + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(input.Hint))
+					xml = xml + "alias=\"" + input.Hint + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(input.Condition))
+					xml = xml + "properties=\"" + input.Condition + "\" ";
+
+				if (input.IsGrouped)
+					xml += "key=\"true\" ";
+
+				if (input.Limit != -1)
+					xml = xml + "validate=\"" + ((input.Limit == 1) ? "true" : "false")
+							+ "\" ";
+
+				if (input.Parameters != null && input.Parameters.v() > 0) {
+					xml += "values=\"";
+
+					for (int valueIndex = 0; valueIndex < input.Parameters.v(); valueIndex++) {
+						if (valueIndex != 0)
+							xml += ",";
+
+						xml += (string)input.Parameters.E(valueIndex);
+					}
+
+					xml += "\" ";
+				}
+
+				xml = xml + "required=\"" + ((input.IsDistinct) ? "True" : "False") + "\" ";
+				xml += "/>\n";
+			}
+
+			for (int index = 0; index < this.Attributes.v(); index++) {
+				QueryOptions attribute = (QueryOptions)this.Attributes.E(index);
+
+				xml = xml + "<attr name=\"" + MirorelHelpers.XmlEncode(attribute.Alias) + "\" ";
+				xml = xml + "description=\"" + MirorelHelpers.XmlEncode(attribute.Prefix) + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(attribute.Format))
+					xml = xml + "style=\"" + attribute.Format + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(attribute.Schema))
+					xml = xml + "xs:type=\"" + attribute.Schema + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(attribute.Order))
+					xml = xml + "other=\"" + attribute.Order + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(attribute.Hint))
+					xml = xml + "alias=\"" + attribute.Hint + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(attribute.Condition))
+					xml = xml + "properties=\"" + attribute.Condition + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(attribute.Separator))
+					xml = xml + "columnsize=\"" + attribute.Separator + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(attribute.Qualifier))
+					xml = xml + "scale=\"" + attribute.Qualifier + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(attribute.Description))
+					xml = xml + "reference=\"" + attribute.Description + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(attribute.Source))
+					xml = xml + "default=\"" + MirorelHelpers.XmlEncode(attribute.Source) + "\" ";
+
+				if (attribute.IsGrouped)
+					xml += "key=\"true\" ";
+
+				if (attribute.IsSorted)
+					xml += "readonly=\"true\" ";
+
+				if (attribute.Parameters != null && attribute.Parameters.v() > 0) {
+					xml += "values=\"";
+
+					for (int valueIndex = 0; valueIndex < attribute.Parameters.v(); valueIndex++) {
+						if (valueIndex != 0)
+							xml += ",";
+
+						xml += MirorelHelpers.XmlEncode((string)attribute.Parameters.E(valueIndex));
+					}
+
+					xml += "\" ";
+				}
+
+				xml = xml + "required=\"" + ((attribute.IsDistinct) ? "True" : "False") + "\" ";
+				xml += "/>\n";
+			}
+
+			for (int index = 0; index < this.Outputs.v(); index++) {
+				QueryOptions output = (QueryOptions)this.Outputs.E(index);
+
+				xml = xml + "<output name=\"" + output.Alias + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(output.Schema))
+					xml = xml + "xs:type=\"" + output.Schema + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(output.Table))
+					xml = xml + "group=\"" + output.Table + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(output.Separator))
+					xml = xml + "columnsize=\"" + output.Separator + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(output.Order))
+					xml = xml + "other=\"" + output.Order + "\" ";
+
+				if (!MirorelHelpers.IsEmpty(output.Hint))
+					xml = xml + "alias=\"" + output.Hint + "\" ";
+
+				xml = xml + "description=\"" + output.Prefix + "\"/>\n";
+			}
+
+			xml = xml + "</" + KeywordMatcher.Qualify(infoName, "info") + ">";
+
+			return xml;
+		}
+
+		private KeyValueMap<string, string> ParseCompileOptions(string text)
+		{
+			if (!MirorelHelpers.IsEmpty(text))
+			{
+				KeyValueMap<string, string> options = new KeyValueMap<string, string>();
+
+				foreach (string part in StringHelper.N(text, ";"))
+				{
+					if (!MirorelHelpers.IsEmpty(part))
+					{
+						string key = "";
+						string value = "";
+						int separator = part.IndexOf('=');
+
+						if (separator > -1) {
+							key = StringHelper.r(part, 0, separator).Trim();
+
+							if (separator + 1 < part.Length)
+								value = StringHelper.i(part, separator + 1).Trim();
+
+							options.A(key.ToLower(), value);
+						}
+					}
+				}
+
+				return options;
+			}
+
+			return null;
+		}
+
+		public string GetCompileOption(string name)
+		{
+			if (compileOptions != null && !MirorelHelpers.IsEmpty(name) && compileOptions.ContainsKey(name.ToLower()))
+				return compileOptions.r(name.ToLower());
+
+			return null;
+		}
+
+		public string GetCompileOptionOrDefault(string name, string defaultValue)
+		{
+			string value = this.GetCompileOption(name);
+
+			if (value != null)
+				return value;
+
+			return defaultValue;
+		}
+
+		public void SetMode(int mode) {
+			Mode = mode;
+		}
+
+
+		public void SetNameFilter(string filter) {
+			NameFilter = filter;
+		}
+
+		public void SetMethods(string methods) {
+			if (methods != null && !methods.Equals(""))
+				Methods = methods;
+		}
+
+		public string GetMethods()
+		{
+			return Methods;
+		}
+
+		public string GetInfoName()
+		{
+			return infoName;
+		}
+
+		private static bool IsSafeInput(string value)
+		{
+			if (value == null || value.Length < 7)
+				return true;
+
+			value = MirorelHelpers.ToLowerText(value);
+
+			return !value.Contains("<script") && !value.Contains("<iframe");
+		}
+	}
+}

@@ -1,0 +1,93 @@
+using System;
+
+namespace App.Messaging
+{
+    internal partial class PathResolver
+    {
+        public static string GetDocumentsFolder()
+        {
+            return System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
+        }
+
+        /// <summary>
+        /// Expands a leading %APPDATA% or %PROGRAMFILES% placeholder and normalises separators to
+        /// the platform one; null or empty input is returned unchanged.
+        /// </summary>
+        public static string ResolvePath(string path)
+        {
+            if (StringUtil.jz(path))
+            {
+                return path;
+            }
+            // The alias table is built once, under the lock, on first use.
+            lock (syncObj)
+            {
+                if (o == null)
+                {
+                    o = new ItemList<PathAlias>();
+                    // %APPDATA% maps to the documents folder, not the roaming application data
+                    // folder.
+                    o.Add(new PathAlias("%APPDATA%", GetDocumentsFolder()));
+                    o.Add(new PathAlias("%PROGRAMFILES%", System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles)));
+                }
+            }
+            if (path.Contains("/") || path.Contains("\\"))
+            {
+                if (CommandDetector.e_.Equals("\\"))
+                {
+                    path = StringUtil.VI(path, "/", "\\");
+                }
+                else if (CommandDetector.e_.Equals("/"))
+                {
+                    path = StringUtil.VI(path, "\\", "/");
+                }
+            }
+            // Matching is case-insensitive via upper-casing, while the remainder is cut from the
+            // original path.
+            string work = path.ToUpper();
+            using (ItemEnumerator2<PathAlias> it = o.N())
+            {
+                while (it.MoveNext())
+                {
+                    PathAlias alias = it.s;
+                    if (work.StartsWith(alias.Key))
+                    {
+                        string rest = StringHelper.i(path, alias.Key.Length);
+                        if (rest.Length > 0)
+                        {
+                            // A placeholder must be followed by a separator or the end, so
+                            // "%APPDATA%X" is left untouched.
+                            if (rest[0] != '/' && rest[0] != '\\')
+                            {
+                                return path;
+                            }
+                            rest = StringHelper.i(rest, 1);
+                        }
+                        string target = alias.Target;
+                        if (StringUtil.jz(target))
+                        {
+                            return path;
+                        }
+
+                        // Example: "%APPDATA%/a.txt" with target "C:\\Docs\\" gives
+                        // "C:\\Docs\\a.txt" on Windows.
+                        return TrimTrailingSeparator(target) + CommandDetector.e_ + rest;
+                    }
+                }
+            }
+
+            return path;
+        }
+
+        private static string TrimTrailingSeparator(string value)
+        {
+            if (value.EndsWith("/") || value.EndsWith("\\"))
+            {
+                value = StringHelper.r(value, 0, value.Length - 1);
+            }
+            return value;
+        }
+
+        private static object syncObj = new object();
+    }
+}

@@ -1,0 +1,3234 @@
+using System;
+
+#nullable disable
+
+namespace App.Messaging
+{
+	internal sealed class PgpMessageProcessor : CertificatePacketBase, IPgpObserver, IPgpSettings
+	{
+		private const int OperationNone = 0;
+
+		private const int OperationPrepare = 1;
+
+		private const int OperationEncrypt = 2;
+
+		private const int OperationSign = 3;
+
+		private const int OperationEncryptSign = 4;
+
+		private const int OperationDecrypt = 5;
+
+		private const int OperationVerify = 6;
+
+		private const int OperationDecryptVerify = 7;
+
+		private const int OperationDecryptRecursive = 8;
+
+		private const int StateNone = 0;
+
+		private const int StateEncrypted = 1;
+
+		private const int StateSigned = 2;
+
+		private const int StateCompressed = 3;
+
+		private const int StateLiteral = 4;
+
+		private const int StateOnePassSignature = 5;
+
+		private const int SignatureValid = 0;
+
+		private const int SignatureInvalid = 1;
+
+		private const int SignatureKeyNotFound = 2;
+
+		private const int ProgressData = 0;
+
+		private const int ProgressRead = 1;
+
+		private const int ProgressWrite = 2;
+
+		private const int AutoSelectCompressionFlag = 1;
+
+		private const int AutoSelectEncryptionFlag = 2;
+
+		private const int AutoSelectHashFlag = 4;
+
+		private ObjectList secretKeys = new ObjectList();
+
+		private ObjectList encryptionKeys = new ObjectList();
+
+		private ObjectList publicKeys = new ObjectList();
+
+		private ObjectList headers = new ObjectList();
+
+		private bool detachedSignature = false;
+
+		private bool clearSignature = false;
+
+		private ByteBuffer2 hashAlgorithm = new ByteBuffer2();
+
+		private ByteBuffer2 passphrase = new ByteBuffer2();
+
+		private ByteBuffer2 encryptionAlgorithm = new ByteBuffer2();
+
+		private ByteBuffer2 compressionMethod = new ByteBuffer2();
+
+		private ByteBuffer2 inputMessage = new ByteBuffer2();
+
+		private ByteBuffer2 outputMessage = new ByteBuffer2();
+
+		private ByteBuffer2 inputFile = new ByteBuffer2();
+
+		private ByteBuffer2 outputFile = new ByteBuffer2();
+
+		private bool asciiArmor = false;
+
+		private bool overwrite = false;
+
+		private bool closeInput = false;
+
+		private bool closeOutput = false;
+
+		private ByteStream inputStream = null;
+
+		private ByteStream outputStream = null;
+
+		private bool closeInputStreamAfterProcess = true;
+
+		private bool closeOutputStreamAfterProcess = true;
+
+		private ByteBuffer2 detachedSignatureData = new ByteBuffer2();
+
+		private int logLevel = 1;
+
+		private bool requireValidSignature = true;
+
+		private bool requireEncryption = false;
+
+		private bool requireSignature = false;
+
+		private ByteBuffer2 publicKeyringFile = new ByteBuffer2();
+
+		private ByteBuffer2 secretKeyringFile = new ByteBuffer2();
+
+		private bool signatureVerified = false;
+
+		private bool messageDecrypted = false;
+
+		private int operation = 0;
+
+		private int compressionLevel = 4;
+
+		private bool useMemoryMode = false;
+
+		private long totalBytes = 0L;
+
+		private long processedBytes = 0L;
+
+		private int progressThreshold = 0;
+
+		private long pendingBytes = 0L;
+
+		private bool autoSelectDsaHash = true;
+
+		private int autoSelectFlags = 0;
+
+		private bool autoSelectCompression = false;
+
+		private bool autoSelectEncryption = false;
+
+		private bool autoSelectHash = false;
+
+		private ByteBuffer2 selectedHashAlgorithm = new ByteBuffer2();
+
+		private ByteBuffer2 selectedEncryptionAlgorithm = new ByteBuffer2();
+
+		private ByteBuffer2 selectedCompressionMethod = new ByteBuffer2();
+
+		private PacketOutputForwarder zipArchive;
+
+		private bool readFromProgressEvent = false;
+
+		private bool writeToProgressEvent = false;
+
+		private bool readFinished = false;
+
+		private ByteBuffer2 pgpZipDir = new ByteBuffer2();
+
+		private bool allowEmptyInput = false;
+
+		private bool splitHeaders = true;
+
+		private bool recursiveDecode = false;
+
+		private ByteBuffer2 literalFileName = new ByteBuffer2();
+
+		private IPgpCallbacks callbacks = null;
+
+		private int recursiveDecryptMode = 0;
+
+		private bool allowOldPacketType = false;
+
+		private bool useIntegrityProtection = true;
+
+		public PgpMessageProcessor(object owner, object settings)
+			: base(settings)
+		{
+			if (owner is IPgpCallbacks)
+			{
+				callbacks = (IPgpCallbacks)owner;
+			}
+			zipArchive = new PacketOutputForwarder(owner, settings);
+			useMemoryMode = false;
+			allowOldPacketType = false;
+			recursiveDecode = false;
+			requireEncryption = false;
+			requireSignature = false;
+			recursiveDecryptMode = 0;
+			progressThreshold = 0;
+			pendingBytes = 0L;
+			ResetState();
+		}
+
+		public bool GetAsciiArmor()
+		{
+			return asciiArmor;
+		}
+
+		public void SetAsciiArmor(bool value)
+		{
+			asciiArmor = value;
+		}
+
+		public bool GetClearSignature()
+		{
+			return clearSignature;
+		}
+
+		public void SetClearSignature(bool value)
+		{
+			clearSignature = value;
+		}
+
+		public string GetEffectiveCompressionMethod()
+		{
+			if (selectedCompressionMethod.w() > 0)
+			{
+				return selectedCompressionMethod.B();
+			}
+			return GetCompressionMethod();
+		}
+
+		public string GetCompressionMethod()
+		{
+			return compressionMethod.B();
+		}
+
+		public void SetCompressionMethod(string value)
+		{
+			compressionMethod.y(value);
+		}
+
+		public bool GetDetachedSignature()
+		{
+			return detachedSignature;
+		}
+
+		public void SetDetachedSignature(bool value)
+		{
+			detachedSignature = value;
+		}
+
+		public string GetPassphrase()
+		{
+			return passphrase.B();
+		}
+
+		public void SetPassphrase(string value)
+		{
+			passphrase.y(value);
+		}
+
+		public string GetEffectiveEncryptionAlgorithm()
+		{
+			if (selectedEncryptionAlgorithm.w() > 0)
+			{
+				return selectedEncryptionAlgorithm.B();
+			}
+			return GetEncryptionAlgorithm();
+		}
+
+		public string GetEncryptionAlgorithm()
+		{
+			return encryptionAlgorithm.B();
+		}
+
+		public void SetEncryptionAlgorithm(string value)
+		{
+			encryptionAlgorithm.y(value);
+		}
+
+		public bool GetOverwrite()
+		{
+			return overwrite;
+		}
+
+		public void SetOverwrite(bool value)
+		{
+			overwrite = value;
+		}
+
+		public void SetAutoSelectFlags(int value)
+		{
+			autoSelectFlags = value;
+			ApplyAutoSelectFlags(autoSelectFlags);
+		}
+
+		public int GetAutoSelectFlags()
+		{
+			return autoSelectFlags;
+		}
+
+		public bool GetAllowOldPacketType()
+		{
+			return allowOldPacketType;
+		}
+
+		public void SetAllowOldPacketType(bool value)
+		{
+			allowOldPacketType = value;
+		}
+
+		public bool GetRequireEncryption()
+		{
+			return requireEncryption;
+		}
+
+		public void SetRequireEncryption(bool value)
+		{
+			requireEncryption = value;
+		}
+
+		public bool GetRequireSignature()
+		{
+			return requireSignature;
+		}
+
+		public void SetRequireSignature(bool value)
+		{
+			requireSignature = value;
+		}
+
+		public ObjectList GetSecretKeys()
+		{
+			return secretKeys;
+		}
+
+		public ObjectList GetHeaders()
+		{
+			return headers;
+		}
+
+		public ObjectList GetEncryptionKeys()
+		{
+			return encryptionKeys;
+		}
+
+		public ObjectList GetPublicKeys()
+		{
+			return publicKeys;
+		}
+
+		public byte[] GetInputBytes()
+		{
+			return inputMessage.F();
+		}
+
+		public void SetInputBytes(byte[] value)
+		{
+			inputMessage.E(value);
+		}
+
+		public byte[] GetOutputBytes()
+		{
+			return outputMessage.F();
+		}
+
+		public void SetOutputBytes(byte[] value)
+		{
+			outputMessage.E(value);
+		}
+
+		public string GetInputFileName()
+		{
+			return inputFile.B();
+		}
+
+		public void SetInputFileName(string value)
+		{
+			inputFile.y(value);
+		}
+
+		public string GetOutputFileName()
+		{
+			return outputFile.B();
+		}
+
+		public void SetOutputFileName(string value)
+		{
+			outputFile.y(value);
+		}
+
+		public string GetCompressionAlgorithm()
+		{
+			return hashAlgorithm.B();
+		}
+
+		public void SetHashAlgorithm(string value)
+		{
+			hashAlgorithm.y(value);
+		}
+
+		public string GetSignatureAlgorithm()
+		{
+			if (selectedHashAlgorithm.w() > 0)
+			{
+				return selectedHashAlgorithm.B();
+			}
+			return GetCompressionAlgorithm();
+		}
+
+		public void AddDetachedSignatureData(string value)
+		{
+			detachedSignatureData.y(value);
+			if (detachedSignatureData.w() >= 2 && PgpHelper.IsAlphanumeric(detachedSignatureData.wG(0)) && PgpHelper.IsAlphanumeric(detachedSignatureData.wG(1)) && !PgpHelper.IsNetworkPath(detachedSignatureData.B()))
+			{
+				detachedSignatureData.u();
+				PgpHelper.AppendSaltFromString(value, detachedSignatureData);
+			}
+		}
+
+		public int GetLogLevel()
+		{
+			return logLevel;
+		}
+
+		public void SetLogLevel(int value)
+		{
+			logLevel = value;
+		}
+
+		public void ModeDecrypt()
+		{
+			RunOperation(5);
+		}
+
+		public void ModeDecryptVerify()
+		{
+			RunOperation(7);
+		}
+
+		public void ModeEncrypt()
+		{
+			RunOperation(2);
+		}
+
+		public void ModeDecryptRecursive()
+		{
+			RunOperation(8);
+		}
+
+		public void ModePrepare()
+		{
+			RunOperation(1);
+		}
+
+		public void SetInputStream(ByteStream stream)
+		{
+			inputStream = stream;
+		}
+
+		public void SetOutputStream(ByteStream stream)
+		{
+			outputStream = stream;
+		}
+
+		public void ModeSign()
+		{
+			RunOperation(3);
+		}
+
+		public void ModeEncryptSign()
+		{
+			RunOperation(4);
+		}
+
+		public void ModeDecryptSign()
+		{
+			RunOperation(6);
+		}
+
+		public string GetConfigString(ConfigRequest request)
+		{
+			return GetConfigValue(request);
+		}
+
+		protected internal override string GetConfigValue(ConfigRequest request)
+		{
+			if (request.Xz("DetachedSignatureData") && !request.N())
+			{
+				AddDetachedSignatureData(request.O());
+			}
+			else if (request.Xz("VersionHeader"))
+			{
+				if (request.N())
+				{
+					return PgpHelper.GetBanner();
+				}
+				PgpHelper.AppendText(request.O());
+			}
+			else if (request.Xz("KeyIdLength"))
+			{
+				if (request.N())
+				{
+					return string.Concat(new object[1] { PgpHelper.SizeFactor });
+				}
+				PgpHelper.SizeFactor = ((request.t() == 8) ? 8 : 4);
+			}
+			else if (request.Xz("CloseInputStreamAfterProcess"))
+			{
+				if (request.N())
+				{
+					return closeInputStreamAfterProcess.ToString() ?? "";
+				}
+				closeInputStreamAfterProcess = request.y();
+			}
+			else if (request.Xz("CloseOutputStreamAfterProcess"))
+			{
+				if (request.N())
+				{
+					return closeOutputStreamAfterProcess.ToString() ?? "";
+				}
+				closeOutputStreamAfterProcess = request.y();
+			}
+			else if (request.Xz("RequireValidSignature"))
+			{
+				if (request.N())
+				{
+					return requireValidSignature.ToString() ?? "";
+				}
+				requireValidSignature = request.y();
+			}
+			else if (request.Xz("OutputString"))
+			{
+				if (request.N())
+				{
+					return GetPassphrase();
+				}
+				SetPassphrase(request.O());
+			}
+			else if (request.Xz("LogLevel"))
+			{
+				if (request.N())
+				{
+					return string.Concat(new object[1] { logLevel });
+				}
+				logLevel = request.t();
+			}
+			else if (request.Xz("CompressionLevel"))
+			{
+				if (request.N())
+				{
+					return string.Concat(new object[1] { compressionLevel });
+				}
+				compressionLevel = request.t();
+			}
+			else if (request.Xz("UseMemoryMode"))
+			{
+				if (request.N())
+				{
+					return useMemoryMode.ToString() ?? "";
+				}
+				useMemoryMode = request.y();
+			}
+			else if (request.Xz("PublicKeyringFile"))
+			{
+				if (request.N())
+				{
+					return publicKeyringFile.B();
+				}
+				publicKeyringFile.y(request.O());
+			}
+			else if (request.Xz("SecretKeyringFile"))
+			{
+				if (request.N())
+				{
+					return secretKeyringFile.B();
+				}
+				secretKeyringFile.y(request.O());
+			}
+			else if (request.Xz("AutoSelectDSASignatureHashAlgorithm") || request.Xz("EnsureValidDSASignatureHashAlgorithm"))
+			{
+				if (request.N())
+				{
+					return autoSelectDsaHash.ToString() ?? "";
+				}
+				autoSelectDsaHash = request.y();
+			}
+			else if (request.Xz("PGPZipDir"))
+			{
+				if (request.N())
+				{
+					return pgpZipDir.B();
+				}
+				pgpZipDir.y(request.O());
+			}
+			else if (request.Xz("ReadFromProgressEvent"))
+			{
+				if (request.N())
+				{
+					return readFromProgressEvent.ToString() ?? "";
+				}
+				readFromProgressEvent = request.y();
+			}
+			else if (request.Xz("WriteToProgressEvent"))
+			{
+				if (request.N())
+				{
+					return writeToProgressEvent.ToString() ?? "";
+				}
+				writeToProgressEvent = request.y();
+			}
+			else if (request.Xz("ProgressEventThreshold"))
+			{
+				if (request.N())
+				{
+					return string.Concat(new object[1] { progressThreshold });
+				}
+				progressThreshold = request.t();
+			}
+			else if (request.Xz("AllowEmptyInput"))
+			{
+				if (request.N())
+				{
+					return allowEmptyInput.ToString() ?? "";
+				}
+				allowEmptyInput = request.y();
+			}
+			else if (request.Xz("UseFipsCompliantAlgorithms"))
+			{
+				if (request.N())
+				{
+					return PgpHelper.IsFipsMode().ToString() ?? "";
+				}
+				PgpHelper.SetFipsMode(request.y());
+			}
+			else if (request.Xz("RecursiveDecryptMode"))
+			{
+				if (request.N())
+				{
+					return string.Concat(new object[1] { recursiveDecryptMode });
+				}
+				recursiveDecryptMode = request.t();
+			}
+			else if (request.Xz("SplitHeaders"))
+			{
+				if (request.N())
+				{
+					return splitHeaders.ToString() ?? "";
+				}
+				splitHeaders = request.y();
+			}
+			else if (request.Xz("AllowOldPacketType"))
+			{
+				if (request.N())
+				{
+					return GetAllowOldPacketType().ToString() ?? "";
+				}
+				SetAllowOldPacketType(request.y());
+			}
+			else if (request.Xz("RequireEncryption"))
+			{
+				if (request.N())
+				{
+					return GetRequireEncryption().ToString() ?? "";
+				}
+				SetRequireEncryption(request.y());
+			}
+			else if (request.Xz("RequireSignature"))
+			{
+				if (request.N())
+				{
+					return GetRequireSignature().ToString() ?? "";
+				}
+				SetRequireSignature(request.y());
+			}
+			else
+			{
+				if (request.Xz("Filename"))
+				{
+					if (request.N())
+					{
+						return literalFileName.B() ?? "";
+					}
+					literalFileName.y(request.O());
+					return "";
+				}
+				return base.GetConfigValue(request);
+			}
+			return "";
+		}
+
+		private void RunOperation(int newOperation)
+		{
+			if (operation != 0)
+			{
+				throw new CodedException(129, PgpHelper.GetPgpPacketError(129));
+			}
+			CodedException error = null;
+			try
+			{
+				operation = newOperation;
+				if (operation != 0 && operation != 1)
+				{
+					OpenStreams();
+				}
+				switch (operation)
+				{
+				case 0:
+				case 1:
+					ResetState();
+					break;
+				case 2:
+				case 3:
+				case 4:
+					LogInfo("Starting PGP message encoding");
+					SelectAlgorithms();
+					if (useMemoryMode)
+					{
+						EncodeInMemory();
+					}
+					else
+					{
+						EncodeStream();
+					}
+					LogInfo("Finished PGP message encoding");
+					break;
+				case 5:
+				case 6:
+				case 7:
+				case 8:
+					LogInfo("Starting PGP message decoding");
+					if (recursiveDecryptMode == 2)
+					{
+						recursiveDecode = false;
+					}
+					else if (recursiveDecryptMode == 1)
+					{
+						recursiveDecode = true;
+					}
+					signatureVerified = false;
+					messageDecrypted = false;
+					if (useMemoryMode)
+					{
+						DecodeInMemory();
+					}
+					else
+					{
+						DecodeStream();
+					}
+					CheckRequirements(operation);
+					LogInfo("Finished PGP message decoding");
+					break;
+				}
+			}
+			catch (CodedException ex)
+			{
+				error = ex;
+			}
+			finally
+			{
+				if (error != null)
+				{
+					ReportError(error.GetCode(), error.GetText());
+				}
+				if (operation != 0 && operation != 1)
+				{
+					CloseStreams();
+				}
+				operation = 0;
+			}
+			if (error != null)
+			{
+				throw error;
+			}
+		}
+
+		private void ResetState()
+		{
+			operation = 0;
+			detachedSignature = false;
+			clearSignature = false;
+			hashAlgorithm.y("SHA256");
+			passphrase.u();
+			encryptionAlgorithm.y("AES128");
+			compressionMethod.y("zip");
+			inputMessage.u();
+			outputMessage.u();
+			inputFile.u();
+			outputFile.u();
+			publicKeyringFile.y("pubring.gpg");
+			secretKeyringFile.y("secring.gpg");
+			selectedHashAlgorithm.u();
+			selectedEncryptionAlgorithm.u();
+			selectedCompressionMethod.u();
+			pgpZipDir.u();
+			zipArchive.GetSymlinkAction();
+			literalFileName.u();
+			asciiArmor = false;
+			overwrite = false;
+			encryptionKeys.Clear();
+			secretKeys.Clear();
+			publicKeys.Clear();
+			headers.Clear();
+			closeInput = false;
+			closeOutput = false;
+			logLevel = 1;
+			requireValidSignature = true;
+			compressionLevel = 4;
+			totalBytes = 0L;
+			processedBytes = 0L;
+			pendingBytes = 0L;
+			autoSelectDsaHash = true;
+			autoSelectFlags = 0;
+			autoSelectCompression = false;
+			autoSelectEncryption = false;
+			autoSelectHash = false;
+			readFromProgressEvent = false;
+			writeToProgressEvent = false;
+			readFinished = false;
+			allowEmptyInput = false;
+			splitHeaders = true;
+			useIntegrityProtection = true;
+			signatureVerified = false;
+			messageDecrypted = false;
+		}
+
+		private void OpenStreams()
+		{
+			ByteBuffer2 message = new ByteBuffer2();
+			totalBytes = (processedBytes = 0L);
+			pendingBytes = 0L;
+			readFinished = false;
+			if (!writeToProgressEvent && outputStream == null && outputFile.w() > 0 && !overwrite && PgpHelper.IsNetworkPath(outputFile.B()))
+			{
+				throw new CodedException(135, "OutputFile already exists and Overwrite is False.");
+			}
+			if (pgpZipDir.w() > 0 && (operation == 2 || operation == 3 || operation == 4))
+			{
+				if (inputFile.w() > 0 && !overwrite && PgpHelper.IsNetworkPath(inputFile.B()))
+				{
+					throw new CodedException(135, "PGPZip temp file already exists and Overwrite is False.");
+				}
+				zipArchive.GetSymlinkAction();
+				zipArchive.c(overwrite);
+				message.y("Starting to compress PGPZip files \"");
+				message.w(pgpZipDir.B());
+				message.w("\" to ");
+				if (inputFile.w() > 0)
+				{
+					zipArchive.ob(inputFile.B());
+					message.w("\"");
+					message.w(inputFile.B());
+					message.w("\"");
+				}
+				else
+				{
+					inputMessage.u();
+					zipArchive.SetOutput(inputMessage);
+					message.w("memory");
+				}
+				LogInfo(message.B());
+				zipArchive.F(pgpZipDir.B());
+				zipArchive.Save();
+				LogInfo("Finished compressing PGPZip files");
+			}
+			closeInput = (closeOutput = false);
+			if (readFromProgressEvent)
+			{
+				LogVerbose("Starting to read data from Progress event");
+				inputStream = new ArmorInputStream(this);
+				closeInput = true;
+			}
+			else if (inputStream == null)
+			{
+				if (inputFile.w() > 0)
+				{
+					try
+					{
+						LogInfo("Starting to read data from \"" + inputFile.B() + "\"");
+						inputStream = new FileInputStream(inputFile.B());
+					}
+					catch (System.IO.FileNotFoundException ex)
+					{
+						throw new CodedException(115, "An I/O exception has occurred: " + CodedException.GetMessage(ex));
+					}
+				}
+				else
+				{
+					LogVerbose("Starting to read data from InputMessage property");
+					inputStream = new MemoryByteInputStream(inputMessage.F());
+				}
+				closeInput = true;
+			}
+			else
+			{
+				LogVerbose("Starting to read data from InputStream property");
+				closeInput = closeInputStreamAfterProcess;
+			}
+			try
+			{
+				totalBytes = inputStream.Tl();
+			}
+			catch (System.Exception)
+			{
+				totalBytes = -1L;
+			}
+			if (writeToProgressEvent)
+			{
+				LogVerbose("Starting to write data to Progress event");
+				outputStream = new ArmorOutputStream(this);
+				closeOutput = true;
+			}
+			else if (outputStream == null)
+			{
+				if (outputFile.w() > 0)
+				{
+					try
+					{
+						LogInfo("Starting to write data to \"" + outputFile.B() + "\"");
+						outputStream = new FileOutputStream(outputFile.B());
+					}
+					catch (System.IO.FileNotFoundException ex2)
+					{
+						throw new CodedException(116, "An I/O exception has occurred: " + CodedException.GetMessage(ex2));
+					}
+				}
+				else
+				{
+					LogVerbose("Starting to write data to OutputMessage property");
+					outputStream = new MemoryOutputStream();
+				}
+				closeOutput = true;
+			}
+			else
+			{
+				LogVerbose("Starting to write data to OutputStream property");
+				closeOutput = closeOutputStreamAfterProcess;
+			}
+		}
+
+		private void CloseStreams()
+		{
+			ByteBuffer2 message = new ByteBuffer2();
+			if (inputFile.w() > 0)
+			{
+				message.y("Finished reading data from file \"");
+				message.w(inputFile.B());
+				message.w("\"");
+				LogInfo(message.B());
+			}
+			else
+			{
+				LogVerbose("Finished reading data");
+			}
+			if (outputFile.w() > 0)
+			{
+				message.y("Finished writing data to file \"");
+				message.w(outputFile.B());
+				message.w("\"");
+				LogInfo(message.B());
+			}
+			else
+			{
+				LogVerbose("Finished writing data");
+			}
+			try
+			{
+				if (closeInput && inputStream != null)
+				{
+					LogDebug("Closing input stream");
+					inputStream.TJ();
+					inputStream = null;
+				}
+				if (closeOutput && outputStream != null)
+				{
+					LogDebug("Closing output stream");
+					if (outputStream is MemoryOutputStream)
+					{
+						outputMessage.E(((MemoryOutputStream)outputStream).N());
+					}
+					outputStream.TJ();
+					outputStream = null;
+				}
+			}
+			catch (System.IO.IOException)
+			{
+				throw new CodedException(116, "Error writing data.");
+			}
+			if (pgpZipDir.w() > 0 && (operation == 5 || operation == 6 || operation == 7))
+			{
+				zipArchive.GetSymlinkAction();
+				zipArchive.c(overwrite);
+				zipArchive.N(pgpZipDir.B());
+				message.y("Starting to extract PGPZip files from ");
+				if (outputFile.w() > 0)
+				{
+					zipArchive.ob(outputFile.B());
+					message.w("\"");
+					message.w(outputFile.B());
+					message.w("\"");
+				}
+				else
+				{
+					zipArchive.LoadFromBytes(outputMessage.F());
+					message.w("memory");
+				}
+				message.w(" to \"");
+				message.w(pgpZipDir.B());
+				message.w("\"");
+				bool opened = false;
+				try
+				{
+					zipArchive.Open();
+					opened = true;
+				}
+				catch (CodedException)
+				{
+				}
+				if (opened)
+				{
+					LogInfo(message.B());
+					zipArchive.y();
+					LogInfo("Finished extracting PGPZip files");
+				}
+			}
+		}
+
+		private void SelectAlgorithms()
+		{
+			selectedHashAlgorithm.wJ(hashAlgorithm);
+			selectedCompressionMethod.wJ(compressionMethod);
+			selectedEncryptionAlgorithm.wJ(encryptionAlgorithm);
+			ByteBuffer2 buffer = new ByteBuffer2();
+			byte compression = PgpHelper.ParseCompressionAlgorithm(GetCompressionMethod());
+			bool sign = operation == 3 || operation == 4;
+			bool encrypt = operation == 2 || operation == 4;
+			if (encrypt && PgpHelper.ParseSymmetricAlgorithm(GetEncryptionAlgorithm()) == 0)
+			{
+				encrypt = false;
+			}
+			if (sign && (autoSelectDsaHash || autoSelectHash || autoSelectCompression))
+			{
+				byte hash = 0;
+				ObjectList keys = secretKeys;
+				for (int i = 0; i < keys.F(); i++)
+				{
+					PgpKeyEditor key = (PgpKeyEditor)keys.s(i);
+					if (!key.HasSecretKey())
+					{
+						continue;
+					}
+					if (autoSelectHash)
+					{
+						buffer.u();
+						key.WriteUserIdList(buffer);
+						hash = (byte)buffer.wG(0);
+					}
+					if (!encrypt && autoSelectCompression)
+					{
+						buffer.u();
+						key.WriteFingerprintInfo(buffer);
+						compression = (byte)buffer.wG(0);
+					}
+					if (autoSelectDsaHash)
+					{
+						if (hash == 0)
+						{
+							hash = PgpHelper.ParseHashAlgorithm(GetCompressionAlgorithm());
+						}
+						hash = PgpHelper.SelectHashAlgorithm(key.GetKeyDescription(), key.GetKeyCreationTime(), hash);
+					}
+				}
+				if (autoSelectDsaHash || autoSelectHash)
+				{
+					selectedHashAlgorithm.y(PgpHelper.GetHashName(hash));
+					buffer.y("Automatically selected signature hash algorithm: \"");
+					buffer.w(selectedHashAlgorithm.B());
+					buffer.w("\"");
+					LogInfo(buffer.B());
+				}
+			}
+			if (encrypt)
+			{
+				byte cipher = 0;
+				ObjectList keys = encryptionKeys;
+				for (int j = 0; j < keys.F(); j++)
+				{
+					PgpKeyEditor key = (PgpKeyEditor)keys.s(j);
+					if (key.HasPublicKey() || key.HasSecretKey())
+					{
+						if (autoSelectEncryption)
+						{
+							buffer.u();
+							key.WriteCertifications(buffer);
+							cipher = (byte)buffer.wG(0);
+						}
+						if (autoSelectCompression)
+						{
+							buffer.u();
+							key.WriteFingerprintInfo(buffer);
+							compression = (byte)buffer.wG(0);
+						}
+						if (allowOldPacketType && key.GetSubkeyCount() == 0)
+						{
+							useIntegrityProtection = false;
+						}
+					}
+				}
+				if (autoSelectEncryption)
+				{
+					selectedEncryptionAlgorithm.y(PgpHelper.GetSymmetricName(cipher));
+					buffer.y("Automatically selected encryption algorithm: \"");
+					buffer.w(selectedEncryptionAlgorithm.B());
+					buffer.w("\"");
+					LogInfo(buffer.B());
+				}
+			}
+			if (autoSelectCompression)
+			{
+				selectedCompressionMethod.y(PgpHelper.GetCompressionName(compression));
+				buffer.y("Automatically selected compression method: \"");
+				buffer.w(selectedCompressionMethod.B());
+				buffer.w("\"");
+				LogInfo(buffer.B());
+			}
+		}
+
+		private void DecodeStream()
+		{
+			bool detached = false;
+			bool clearSigned = false;
+			ArmoredStream armor = new ArmoredStream();
+			headers.Clear();
+			if (detachedSignatureData != null && detachedSignatureData.w() > 0 && (operation == 6 || operation == 7))
+			{
+				detached = true;
+				LogInfo("Detached signature specified.");
+				if (PgpHelper.IsNetworkPath(detachedSignatureData.B()))
+				{
+					ByteBuffer2 message = new ByteBuffer2();
+					message.y("Read deatched signature data from: \"");
+					message.A(detachedSignatureData.B(), detachedSignatureData.w());
+					message.w("\"");
+					LogInfo(message.B());
+					message.u();
+					PgpHelper.ReadFileInto(detachedSignatureData.B(), message);
+					detachedSignatureData.wJ(message);
+				}
+				LogVerbose("Checking if detached signature is ASCII armored or not");
+				if (PgpHelper.IsOldFormatHeader(detachedSignatureData.F()[0]))
+				{
+					LogVerbose("Detached signature is ASCII armored, starting to decode");
+					armor.ParseArmor(detachedSignatureData, false);
+					LogVerbose("ASCII armored decoding complete");
+					if (armor.GetBlockKind() != 5)
+					{
+						throw new CodedException(119, "Not a signature message.");
+					}
+					VerifyDetachedSignature(armor.GetPayload(), armor.GetPayloadLength());
+				}
+				else
+				{
+					LogVerbose("Detached signature is not ASCII armored");
+					VerifyDetachedSignature(detachedSignatureData.F(), detachedSignatureData.w());
+				}
+				detachedSignatureData.u();
+			}
+			else
+			{
+				armor.SetProgress((IPgpObserver)this);
+				armor.BeginRead(inputStream, allowEmptyInput);
+			}
+			if (armor.GetBlockKind() != 99)
+			{
+				LogVerbose("Starting to read message headers");
+				for (int i = 0; i < armor.HeaderCount(); i++)
+				{
+					headers.Add(new CertificateEntry2(armor.GetHeaderKey(i), armor.GetHeaderValue(i)));
+				}
+				LogVerbose("Finished reading message headers");
+			}
+			if (recursiveDecryptMode == 0)
+			{
+				recursiveDecode = false;
+				int headerCount = armor.HeaderCount();
+				for (int j = 0; j < headerCount; j++)
+				{
+					ByteBuffer2 headerValue = new ByteBuffer2();
+					headerValue.y(armor.GetHeaderValue(j));
+					if (headerValue.wC("PGP Command Line") >= 0)
+					{
+						recursiveDecode = true;
+						LogVerbose("Found special version header, will recursive decode the message.");
+						break;
+					}
+				}
+			}
+			if (!detached && armor.GetBlockKind() != 99)
+			{
+				LogVerbose("Message is ASCII armored, starting to decode");
+				if (armor.GetBlockKind() == 6)
+				{
+					clearSigned = true;
+					VerifyClearSignedStream(armor);
+				}
+				else if (armor.GetBlockKind() == 5)
+				{
+					LogInfo("Warning: Not a signed message.");
+				}
+			}
+			if (!detached && !clearSigned)
+			{
+				ProcessorState state = new ProcessorState();
+				LogInfo("Starting to read packets");
+				ReadPacketStream((IPacketSource)armor, operation == 8, operation == 5 || operation == 7, operation == 6 || operation == 7, state);
+				LogInfo("Finished reading packets");
+			}
+		}
+
+		private void ReadPacketStream(IPacketSource source, bool recipientInfoOnly, bool decrypt, bool verify, ProcessorState state)
+		{
+			int packetState = 0;
+			ObjectList packets = new ObjectList();
+			ObjectList pendingSignatures = new ObjectList();
+			byte[] buffer = new byte[131072];
+			int count = 0;
+			while (true)
+			{
+				count = packets.F();
+				LogVerbose("Reading next packet");
+				PacketCodec.ReadPackets(source, packets);
+				if (packets.F() <= count)
+				{
+					LogVerbose("No more packets");
+					break;
+				}
+				int index = count;
+				PgpPacket packet = (PgpPacket)packets.s(index);
+				LogPacket(packet);
+				if (packetState == 0)
+				{
+					if (packet.GetTag() == 1 || packet.GetTag() == 3 || packet.GetTag() == 9 || packet.GetTag() == 18)
+					{
+						packetState = 1;
+						LogInfo("Found encrypted packet");
+					}
+					else if (packet.GetTag() == 2)
+					{
+						packetState = 2;
+						LogInfo("Found signed packet");
+					}
+					else if (packet.GetTag() == 4)
+					{
+						packetState = 5;
+						LogInfo("Found one-pass signature packet");
+					}
+					else if (packet.GetTag() == 8)
+					{
+						packetState = 3;
+						LogInfo("Found compressed packet");
+					}
+					else if (packet.GetTag() == 11)
+					{
+						packetState = 4;
+						LogInfo("Found literal packet");
+					}
+					else if (packet.GetTag() == 10)
+					{
+						LogInfo("Skip marker packet");
+					}
+					else
+					{
+						throw new CodedException(123, "Unknown PGP message type");
+					}
+				}
+				switch (packetState)
+				{
+				case 1:
+				{
+					ByteBuffer2 keyId = new ByteBuffer2();
+					if (packet.GetTag() == 1)
+					{
+						EncryptedSessionKeyPacket sessionKeyPacket = (EncryptedSessionKeyPacket)packet;
+						keyId.u();
+						PgpHelper.AppendSaltString(sessionKeyPacket.GetKeyId(), 8, keyId);
+						ReportRecipient(keyId.B(), PgpHelper.GetPublicKeyName(sessionKeyPacket.IsSubpacket()));
+						break;
+					}
+					if (packet.GetTag() != 9 && packet.GetTag() != 18)
+					{
+						break;
+					}
+					if (recipientInfoOnly)
+					{
+						return;
+					}
+					DecryptStreamPacket(packet, packets, recipientInfoOnly, decrypt, verify, state);
+					break;
+				}
+				case 2:
+				case 4:
+					if (packet.GetTag() == 11)
+					{
+						LogInfo("Starting to output message");
+						LiteralDataPacket literal = (LiteralDataPacket)packet;
+						if (recursiveDecode)
+						{
+							try
+							{
+								LogInfo("trying to recursive decode.");
+								ProcessorState nestedState = new ProcessorState();
+								ReadPacketStream((IPacketSource)literal, recipientInfoOnly, decrypt, verify, nestedState);
+							}
+							catch (System.Exception)
+							{
+								LogInfo("Rrecursive decode fail, rolling back.");
+								literal.MarkDirty();
+							}
+						}
+						try
+						{
+							int read;
+							do
+							{
+								read = literal.ReadBytes(buffer, 131072);
+								if (read <= 0)
+								{
+									continue;
+								}
+								if (verify)
+								{
+									if (state.Keys.F() <= 0)
+									{
+										for (int i = 0; i < 7; i++)
+										{
+											state.Buffer.ww(PgpConstants.PreferredCiphers[i]);
+											HashAlgorithmBase defaultHash = PgpHelper.CreateHashAlgorithm(PgpConstants.PreferredCiphers[i]);
+											state.Keys.Add(defaultHash);
+										}
+									}
+									try
+									{
+										for (int k = 0; k < state.Keys.F(); k++)
+										{
+											PgpHelper.HashRange((HashAlgorithmBase)state.Keys.s(k), buffer, 0, read);
+										}
+									}
+									catch (CryptoException cryptoError)
+									{
+										throw new CodedException(cryptoError);
+									}
+								}
+								outputStream.TC(buffer, 0, read);
+							}
+							while (read >= 0);
+						}
+						catch (System.IO.IOException ioError)
+						{
+							throw new CodedException(ioError, 116, "Error writing data.");
+						}
+						literalFileName.y(literal.GetFileName());
+						LogInfo("Finished outputting message");
+						int pendingIndex = 0;
+						while (pendingIndex < pendingSignatures.F())
+						{
+							LogInfo("Starting to verify message");
+							SignaturePacket pendingSignature = (SignaturePacket)pendingSignatures.s(pendingIndex);
+							VerifyWithHashes(pendingSignature, state.Buffer, state.Keys);
+							LogInfo("Finished verifying message");
+							pendingSignatures.Clear();
+							break;
+						}
+						break;
+					}
+					if (packet.GetTag() != 2)
+					{
+						break;
+					}
+					if (verify)
+					{
+						if (state.Mode <= 0)
+						{
+							int hashId = ((SignaturePacket)packet).B();
+							pendingSignatures.Add(packet);
+							state.Buffer.ww((byte)(hashId & 0xFF));
+							HashAlgorithmBase signatureHash = PgpHelper.CreateHashAlgorithm(hashId);
+							state.Keys.Add(signatureHash);
+							break;
+						}
+						LogInfo("Starting to verify message");
+						state.Mode--;
+						SignaturePacket signature = (SignaturePacket)packet;
+						VerifyWithHashes(signature, state.Buffer, state.Keys);
+						LogInfo("Finished verifying message");
+					}
+					else
+					{
+						ReportError(119, "A signature was detected, but not verified.");
+					}
+					break;
+				case 3:
+					if (packet.GetTag() != 8)
+					{
+						break;
+					}
+					LogInfo("Starting to decompress message");
+					ReadPacketStream((IPacketSource)(CompressedDataPacket)packet, recipientInfoOnly, decrypt, verify, state);
+					LogInfo("Finished decompressing message");
+					break;
+				case 5:
+					LogInfo("Found One-pass signature, starting to compute hash");
+					if (verify)
+					{
+						state.Mode++;
+						OnePassSignaturePacket onePass = (OnePassSignaturePacket)packet;
+						state.Buffer.ww((byte)(onePass.GetTag() & 0xFF));
+						HashAlgorithmBase onePassHash = PgpHelper.CreateHashAlgorithm(onePass.GetTag());
+						state.Keys.Add(onePassHash);
+					}
+					packetState = 0;
+					break;
+				}
+			}
+			if (state.Mode > 0 || pendingSignatures.F() > 0)
+			{
+				throw new CodedException(134, "Unsupported signature structure.");
+			}
+		}
+
+		private void DecryptStreamPacket(PgpPacket encryptedPacket, ObjectList packets, bool recipientInfoOnly, bool decrypt, bool verify, ProcessorState state)
+		{
+			ByteBuffer2 keyId = new ByteBuffer2();
+			ByteBuffer2 sessionKey = new ByteBuffer2();
+			byte algorithm = 0;
+			for (int i = 0; i < packets.F() && sessionKey.w() <= 0; i++)
+			{
+				PgpPacket packet = (PgpPacket)packets.s(i);
+				if (packet.GetTag() == 1)
+				{
+					EncryptedSessionKeyPacket sessionKeyPacket = (EncryptedSessionKeyPacket)packet;
+					keyId.u();
+					PgpHelper.AppendSaltString(sessionKeyPacket.GetKeyId(), 8, keyId);
+					PgpKeyEditor key = FindDecryptionKey(keyId.B(), false);
+					if (key != null)
+					{
+						key.SetPassphraseProvider(this);
+						key.AddRevocationSignature(sessionKeyPacket);
+						sessionKey.p(sessionKeyPacket.GetSessionKey(), sessionKeyPacket.GetSessionKeyLength());
+						algorithm = sessionKeyPacket.GetSymmetricAlgorithm();
+					}
+				}
+				else if (packet.GetTag() == 3 && !PgpHelper.IsNullOrEmpty(GetPassphrase()))
+				{
+					SymmetricKeyEncryptedSessionKeyPacket symmetricPacket = (SymmetricKeyEncryptedSessionKeyPacket)packet;
+					symmetricPacket.DecryptSessionKey(GetPassphrase(), sessionKey);
+					algorithm = symmetricPacket.GetSymmetricAlgorithm();
+				}
+			}
+			ByteBuffer2 message = new ByteBuffer2();
+			message.y("Symmetric algorithm is: ");
+			message.w(PgpHelper.GetSymmetricName(algorithm));
+			LogInfo(message.B());
+			for (int j = 0; j < packets.F() && sessionKey.w() <= 0; j++)
+			{
+				PgpPacket packet = (PgpPacket)packets.s(j);
+				if (packet.GetTag() != 1)
+				{
+					continue;
+				}
+				EncryptedSessionKeyPacket sessionKeyPacket = (EncryptedSessionKeyPacket)packet;
+				keyId.u();
+				PgpHelper.AppendSaltString(sessionKeyPacket.GetKeyId(), 8, keyId);
+				PgpKeyEditor key = FindDecryptionKey(keyId.B(), true);
+				if (key != null)
+				{
+					key.SetPassphraseProvider(this);
+					key.AddRevocationSignature(sessionKeyPacket);
+					sessionKey.p(sessionKeyPacket.GetSessionKey(), sessionKeyPacket.GetSessionKeyLength());
+				}
+			}
+			if (sessionKey.w() <= 0)
+			{
+				throw new CodedException(130, "The required decryption key was not specified.");
+			}
+			if (!PgpHelper.ContainsByte(PgpConstants.PreferredHashes, 8, algorithm))
+			{
+				ByteBuffer2 error = new ByteBuffer2();
+				error.y("Unsupported symmetric algorithm: ");
+				error.w(PgpHelper.GetSymmetricName(algorithm));
+				error.w(".");
+				throw new CodedException(125, error.B());
+			}
+			LogVerbose("Decrypted packets:");
+			if (encryptedPacket.GetTag() == 9)
+			{
+				SymmetricallyEncryptedPacket encrypted = (SymmetricallyEncryptedPacket)encryptedPacket;
+				encrypted.Decrypt(sessionKey.F(), sessionKey.w(), algorithm);
+				ReadPacketStream((IPacketSource)encrypted, recipientInfoOnly, decrypt, verify, state);
+			}
+			else if (encryptedPacket.GetTag() == 18)
+			{
+				SymmetricallyEncryptedIntegrityPacket protectedPacket = (SymmetricallyEncryptedIntegrityPacket)encryptedPacket;
+				protectedPacket.Decrypt(sessionKey.F(), sessionKey.w(), algorithm);
+				ReadPacketStream((IPacketSource)protectedPacket, recipientInfoOnly, decrypt, verify, state);
+				protectedPacket.VerifyIntegrity();
+			}
+			messageDecrypted = true;
+		}
+
+		private void VerifyClearSignedStream(ArmoredStream armor)
+		{
+			ByteBuffer2 message = new ByteBuffer2();
+			ByteBuffer2 hashNames = new ByteBuffer2();
+			hashNames.y(armor.GetHash());
+			ObjectList hashes = new ObjectList();
+			ByteBuffer2 hashIds = new ByteBuffer2();
+			if (hashNames.w() > 0)
+			{
+				int end = 0;
+				ByteBuffer2 hashName = new ByteBuffer2();
+				int start;
+				do
+				{
+					start = end;
+					end = hashNames.j(",", start);
+					end = ((end < 0) ? hashNames.w() : end);
+					hashName.g(hashNames.wT(start), end - start);
+					hashName.k();
+					hashIds.ww(PgpHelper.ParseHashAlgorithm(hashName.B()));
+					HashAlgorithmBase namedHash = PgpHelper.CreateHashAlgorithm(PgpHelper.ParseHashAlgorithm(hashName.B()));
+					hashes.Add(namedHash);
+					end++;
+				}
+				while (end <= hashNames.w());
+			}
+			else
+			{
+				for (int i = 0; i < 7; i++)
+				{
+					hashIds.ww(PgpConstants.PreferredCiphers[i]);
+					HashAlgorithmBase defaultHash = PgpHelper.CreateHashAlgorithm(PgpConstants.PreferredCiphers[i]);
+					hashes.Add(defaultHash);
+				}
+			}
+			byte[] buffer = new byte[131072];
+			ByteBuffer2 lines = new ByteBuffer2();
+			ByteBuffer2 remainder = new ByteBuffer2();
+			int read = 0;
+			do
+			{
+				try
+				{
+					read = armor.ReadBlock(buffer, 131072, true);
+					if (read > 0)
+					{
+						lines.u();
+						PgpHelper.SplitLines(buffer, read, false, lines, remainder);
+						for (int j = 0; j < hashes.F(); j++)
+						{
+							PgpHelper.HashRange((HashAlgorithmBase)hashes.s(j), lines.F(), 0, lines.w());
+						}
+						outputStream.TC(buffer, 0, read);
+					}
+					else
+					{
+						ByteBuffer2 tail = new ByteBuffer2();
+						PgpHelper.NormalizeLineEndings(remainder, tail);
+						if (tail.w() > 0)
+						{
+							for (int k = 0; k < hashes.F(); k++)
+							{
+								PgpHelper.HashBytes((HashAlgorithmBase)hashes.s(k), tail.F(), tail.w());
+							}
+						}
+					}
+				}
+				catch (System.IO.IOException ex)
+				{
+					throw new CodedException(ex, 116, "Error writing data.");
+				}
+				catch (CryptoException ex2)
+				{
+					throw new CodedException(ex2);
+				}
+			}
+			while (read >= 0);
+			ByteBuffer2 signatureData = new ByteBuffer2();
+			do
+			{
+				read = armor.ReadBlock(buffer, 131072, false);
+				if (read > 0)
+				{
+					signatureData.y(buffer, read);
+				}
+			}
+			while (read >= 0);
+			ObjectList packets = new ObjectList();
+			PacketCodec.ParseFrom(packets, signatureData.F(), signatureData.w());
+			message.y("Packets in clear signature: count = ");
+			message.M(packets.F());
+			LogVerbose(message.B());
+			LogPackets(packets);
+			for (int m = 0; m < packets.F(); m++)
+			{
+				PgpPacket packet = (PgpPacket)packets.s(m);
+				if (packet.GetTag() == 2)
+				{
+					SignaturePacket signature = (SignaturePacket)packet;
+					VerifyWithHashes(signature, hashIds, hashes);
+				}
+			}
+		}
+
+		private void VerifySignaturePacket(SignaturePacket signature, HashAlgorithmBase hash)
+		{
+			ByteBuffer2 keyId = new ByteBuffer2();
+			PgpHelper.AppendSaltString(signature.Hx(), 8, keyId);
+			ReportSignatureInfo(keyId.B(), PgpHelper.GetHashName(signature.B()), PgpHelper.GetPublicKeyName(signature.IsCritical()));
+			int status = 2;
+			PgpKeyEditor key = null;
+			key = FindVerificationKey(keyId.B());
+			if (key != null)
+			{
+				status = ((!key.VerifySignature(signature, keyId.B(), hash)) ? 1 : 0);
+			}
+			if (requireValidSignature)
+			{
+				if (status == 2)
+				{
+					throw new CodedException(114, "The required signer key could not be found.");
+				}
+				if (status == 1)
+				{
+					throw new CodedException(119, "The signature could not be verified.");
+				}
+			}
+			ReportSignatureStatus(keyId.B(), status);
+		}
+
+		private void VerifyDetachedSignature(byte[] data, int length)
+		{
+			ObjectList packets = new ObjectList();
+			ByteBuffer2 message = new ByteBuffer2();
+			PacketCodec.ParseFrom(packets, data, length);
+			message.y("Packets in detached signature: count = ");
+			message.M(packets.F());
+			LogVerbose(message.B());
+			LogPackets(packets);
+			ObjectList hashes = new ObjectList();
+			for (int i = 0; i < packets.F(); i++)
+			{
+				PgpPacket packet = (PgpPacket)packets.s(i);
+				if (packet.GetTag() == 2)
+				{
+					HashAlgorithmBase hash = PgpHelper.CreateHashAlgorithm(((SignaturePacket)packet).B());
+					hashes.Add(hash);
+				}
+			}
+			try
+			{
+				byte[] buffer = new byte[131072];
+				bool hasData = false;
+				int read = 0;
+				while ((read = inputStream.lK(buffer)) > 0)
+				{
+					if (!hasData)
+					{
+						hasData = true;
+					}
+					for (int j = 0; j < hashes.F(); j++)
+					{
+						PgpHelper.HashRange((HashAlgorithmBase)hashes.s(j), buffer, 0, read);
+					}
+					outputStream.TC(buffer, 0, read);
+					ReportBytes(read);
+				}
+				if (!allowEmptyInput && !hasData)
+				{
+					throw new CodedException(141, PgpHelper.GetPgpPacketError(141));
+				}
+			}
+			catch (System.IO.IOException ex)
+			{
+				throw new CodedException(115, "An I/O exception has occurred: " + CodedException.GetMessage(ex));
+			}
+			catch (CryptoException ex2)
+			{
+				throw new CodedException(ex2);
+			}
+			int hashIndex = 0;
+			for (int k = 0; k < packets.F(); k++)
+			{
+				PgpPacket packet = (PgpPacket)packets.s(k);
+				if (packet.GetTag() == 2)
+				{
+					SignaturePacket signature = (SignaturePacket)packet;
+					HashAlgorithmBase hash = (HashAlgorithmBase)hashes.s(hashIndex++);
+					VerifySignaturePacket(signature, hash);
+				}
+			}
+		}
+
+		private void DecodeInMemory()
+		{
+			ByteBuffer2 data = new ByteBuffer2();
+			bool detached = false;
+			ObjectList packets;
+			if (detachedSignatureData != null && detachedSignatureData.w() > 0 && (operation == 6 || operation == 7))
+			{
+				detached = true;
+				LogInfo("Detached signature specified, starting to verify detached signature");
+				if (PgpHelper.IsNetworkPath(detachedSignatureData.B()))
+				{
+					ByteBuffer2 message = new ByteBuffer2();
+					message.y("Read deatched signature data from: \"");
+					message.A(detachedSignatureData.B(), detachedSignatureData.w());
+					message.w("\"");
+					LogInfo(message.B());
+					message.u();
+					PgpHelper.ReadFileInto(detachedSignatureData.B(), message);
+					detachedSignatureData.wJ(message);
+				}
+				data.wJ(detachedSignatureData);
+				detachedSignatureData.u();
+			}
+			else
+			{
+				ReadAll(inputStream, data);
+				if (!allowEmptyInput && data.w() <= 0)
+				{
+					throw new CodedException(141, PgpHelper.GetPgpPacketError(141));
+				}
+			}
+			if (data.w() <= 0)
+			{
+				return;
+			}
+			headers.Clear();
+			if (PgpHelper.IsOldFormatHeader(data.F()[0]))
+			{
+				ArmoredStream armor = new ArmoredStream();
+				LogInfo("Message is ASCII armored, starting to decode ASCII armor");
+				armor.ParseArmor(data, false);
+				data.p(armor.GetPayload(), armor.GetPayloadLength());
+				for (int i = 0; i < armor.HeaderCount(); i++)
+				{
+					headers.Add(new CertificateEntry2(armor.GetHeaderKey(i), armor.GetHeaderValue(i)));
+				}
+				if (armor.GetBlockKind() == 6)
+				{
+					VerifyClearSigned(armor.GetCleartext(), armor.GetPayload(), armor.GetPayloadLength());
+					return;
+				}
+				if (armor.GetBlockKind() == 5)
+				{
+					if (detached)
+					{
+						VerifyDetachedSignature(armor.GetPayload(), armor.GetPayloadLength());
+						return;
+					}
+					LogInfo("Warning: Not a signed message.");
+				}
+				if (recursiveDecryptMode == 0)
+				{
+					recursiveDecode = false;
+					int headerCount = armor.HeaderCount();
+					for (int j = 0; j < headerCount; j++)
+					{
+						ByteBuffer2 headerValue = new ByteBuffer2();
+						headerValue.y(armor.GetHeaderValue(j));
+						if (headerValue.wC("PGP Command Line") >= 0)
+						{
+							recursiveDecode = true;
+							LogVerbose("Found special Version header, will recursive decode the message.");
+							break;
+						}
+					}
+				}
+			}
+			else if (detached)
+			{
+				VerifyDetachedSignature(data.F(), data.w());
+			}
+			packets = new ObjectList();
+			PacketCodec.ParseFrom(packets, data.F(), data.w());
+			LogInfo("Starting to decode packets");
+			LogPackets(packets);
+			ProcessPackets(packets, operation == 8, operation == 5 || operation == 7, operation == 6 || operation == 7);
+			LogInfo("Finished decoding packets");
+		}
+
+		private void ProcessPackets(ObjectList packets, bool recipientInfoOnly, bool decrypt, bool verify)
+		{
+			if (packets == null || packets.F() <= 0)
+			{
+				return;
+			}
+			int packetState = 0;
+			int start = 0;
+			ByteBuffer2 message = new ByteBuffer2();
+			for (int i = 0; i <= packets.F(); i++)
+			{
+				PgpPacket packet = ((i < packets.F()) ? ((PgpPacket)packets.s(i)) : null);
+				switch (packetState)
+				{
+				case 0:
+					if (packet == null)
+					{
+						return;
+					}
+					if (packet.GetTag() == 1 || packet.GetTag() == 3 || packet.GetTag() == 9 || packet.GetTag() == 18)
+					{
+						packetState = 1;
+						LogInfo("Found encrypted packet");
+					}
+					else if (packet.GetTag() == 2 || packet.GetTag() == 4)
+					{
+						packetState = 2;
+						LogInfo("Found signed packet");
+					}
+					else if (packet.GetTag() == 8)
+					{
+						packetState = 3;
+						LogInfo("Found compressed packet");
+					}
+					else if (packet.GetTag() == 11)
+					{
+						packetState = 4;
+						LogInfo("Found literal packet");
+					}
+					else if (packet.GetTag() == 10)
+					{
+						LogInfo("Skip marker packet");
+					}
+					else
+					{
+						throw new CodedException(123, "Unknown PGP message type");
+					}
+					if (packetState != 0)
+					{
+						start = i;
+						i--;
+					}
+					break;
+				case 1:
+					if (packet != null && (packet.GetTag() == 1 || packet.GetTag() == 3 || packet.GetTag() == 9 || packet.GetTag() == 18))
+					{
+						break;
+					}
+					if (recipientInfoOnly || decrypt)
+					{
+						ObjectList decrypted = new ObjectList();
+						LogInfo("Starting to decrypt message");
+						DecryptPackets(packets, start, i, recipientInfoOnly, decrypted);
+						for (; i > start; i--)
+						{
+							packets.ll(start);
+						}
+						for (int j = 0; j < decrypted.F(); j++)
+						{
+							packets.Jb(decrypted.s(j), i + j);
+						}
+						LogInfo("Finished decrypting message");
+					}
+					packetState = 0;
+					i--;
+					break;
+				case 2:
+					if (packet == null)
+					{
+						break;
+					}
+					LogInfo("Starting to verify message");
+					if (packet.GetTag() == 4)
+					{
+						if (verify)
+						{
+							LiteralDataPacket signedLiteral = null;
+							int depth = 0;
+							int end = i;
+							for (; end < packets.F(); end++)
+							{
+								PgpPacket nested = (PgpPacket)packets.s(end);
+								if (nested.GetTag() == 4)
+								{
+									depth++;
+								}
+								else if (nested.GetTag() == 11)
+								{
+									signedLiteral = (LiteralDataPacket)nested;
+								}
+								else if (nested.GetTag() == 2)
+								{
+									depth--;
+									if (depth == 0)
+									{
+										break;
+									}
+								}
+							}
+							if (signedLiteral == null || end >= packets.F())
+							{
+								throw new CodedException(134, "Unsupported signature structure.");
+							}
+							VerifyLiteral((SignaturePacket)packets.s(end), signedLiteral);
+							packets.ll(end);
+							packets.ll(i);
+							packetState = 0;
+							i--;
+						}
+					}
+					else if (packet.GetTag() == 2)
+					{
+						if (verify)
+						{
+							if (i + 1 < packets.F())
+							{
+								PgpPacket next = (PgpPacket)packets.s(i + 1);
+								if (next.GetTag() == 11)
+								{
+									LiteralDataPacket literalAfterSignature = (LiteralDataPacket)next;
+									VerifyLiteral((SignaturePacket)packet, literalAfterSignature);
+									packets.ll(i);
+									packetState = 0;
+									i--;
+								}
+							}
+						}
+						else
+						{
+							ReportError(119, "A signature was detected, but not verified.");
+						}
+					}
+					LogInfo("Finished verifying message");
+					break;
+				case 3:
+				{
+					if (packet == null || packet.GetTag() != 8)
+					{
+						break;
+					}
+					ObjectList decompressed = new ObjectList();
+					ByteBuffer2 data = new ByteBuffer2();
+					LogInfo("Starting to decompress message");
+					((CompressedDataPacket)packet).Decompress(data);
+					PacketCodec.ParseFrom(decompressed, data.F(), data.w());
+					message.y("Decompressed packets: count = ");
+					message.M(decompressed.F());
+					LogVerbose(message.B());
+					LogPackets(decompressed);
+					packets.ll(i);
+					for (int k = 0; k < decompressed.F(); k++)
+					{
+						packets.Jb(decompressed.s(k), i + k);
+					}
+					packetState = 0;
+					i--;
+					LogInfo("Finished decompressing message");
+					break;
+				}
+				case 4:
+					if (packet != null && packet.GetTag() == 11)
+					{
+						LogInfo("Starting to output message");
+						LiteralDataPacket literal = (LiteralDataPacket)packet;
+						if (recursiveDecode)
+						{
+							try
+							{
+								LogInfo("trying to recursive decode.");
+								ObjectList nestedPackets = new ObjectList();
+								PacketCodec.ParseFrom(nestedPackets, literal.GetData(), literal.GetDataLength());
+								LogInfo("Starting to decode packets");
+								LogPackets(packets);
+								ProcessPackets(nestedPackets, recipientInfoOnly, decrypt, verify);
+								break;
+							}
+							catch (System.Exception)
+							{
+								LogInfo("Rrecursive decode finished.");
+							}
+						}
+						try
+						{
+							outputStream.TC(literal.GetData(), 0, literal.GetDataLength());
+						}
+						catch (System.IO.IOException ex)
+						{
+							throw new CodedException(ex, 116, "Error writing data.");
+						}
+						literalFileName.y(literal.GetFileName());
+						LogInfo("Finished outputing message");
+					}
+					break;
+				}
+			}
+		}
+
+		private void VerifyWithHashes(SignaturePacket signature, ByteBuffer2 hashIds, ObjectList hashes)
+		{
+			for (int i = 0; i <= hashIds.w(); i++)
+			{
+				if (i >= hashIds.w())
+				{
+					throw new CodedException(119, "Cannot find hash value.");
+				}
+				if (signature.B() == (hashIds.wG(i) & 0xFF))
+				{
+					HashAlgorithmBase hash = PgpHelper.UnwrapHash((HashAlgorithmBase)hashes.s(i));
+					VerifySignaturePacket(signature, hash);
+					break;
+				}
+			}
+		}
+
+		private void VerifyLiteral(SignaturePacket signature, LiteralDataPacket literal)
+		{
+			HashAlgorithmBase hash = PgpHelper.CreateHashAlgorithm(signature.B());
+			try
+			{
+				PgpHelper.HashBytes(hash, literal.GetData(), literal.GetDataLength());
+			}
+			catch (CryptoException ex)
+			{
+				throw new CodedException(ex);
+			}
+			VerifySignaturePacket(signature, hash);
+		}
+
+		private void VerifyClearSigned(string cleartext, byte[] signatureData, int signatureLength)
+		{
+			ByteBuffer2 text = new ByteBuffer2();
+			ByteBuffer2 message = new ByteBuffer2();
+			PgpHelper.AppendParsedBytes(text, cleartext);
+			try
+			{
+				outputStream.TC(text.F(), 0, text.w());
+			}
+			catch (System.IO.IOException ex)
+			{
+				throw new CodedException(ex, 116, "Error writing data.");
+			}
+			ObjectList packets = new ObjectList();
+			PacketCodec.ParseFrom(packets, signatureData, signatureLength);
+			message.y("Packets in clear signature: count = ");
+			message.M(packets.F());
+			LogVerbose(message.B());
+			LogPackets(packets);
+			ByteBuffer2 normalized = new ByteBuffer2();
+			LiteralDataPacket literal = new LiteralDataPacket();
+			PgpHelper.NormalizeLineEndings(text, normalized);
+			literal.SetData(normalized.F(), normalized.w());
+			literal.SetFormat(116);
+			for (int i = 0; i < packets.F(); i++)
+			{
+				PgpPacket packet = (PgpPacket)packets.s(i);
+				if (packet.GetTag() == 2)
+				{
+					SignaturePacket signaturePacket = (SignaturePacket)packet;
+					VerifyLiteral(signaturePacket, literal);
+				}
+			}
+		}
+
+		private void DecryptPackets(ObjectList packets, int start, int end, bool recipientInfoOnly, ObjectList decrypted)
+		{
+			ByteBuffer2 keyId = new ByteBuffer2();
+			for (int i = start; i < end; i++)
+			{
+				PgpPacket packet = (PgpPacket)packets.s(i);
+				if (packet.GetTag() == 1)
+				{
+					EncryptedSessionKeyPacket sessionKeyPacket = (EncryptedSessionKeyPacket)packet;
+					keyId.u();
+					PgpHelper.AppendSaltString(sessionKeyPacket.GetKeyId(), 8, keyId);
+					ReportRecipient(keyId.B(), PgpHelper.GetPublicKeyName(sessionKeyPacket.IsSubpacket()));
+				}
+			}
+			if (recipientInfoOnly)
+			{
+				return;
+			}
+			ByteBuffer2 sessionKey = new ByteBuffer2();
+			byte algorithm = 0;
+			for (int i = start; sessionKey.w() <= 0 && i < end; i++)
+			{
+				PgpPacket packet = (PgpPacket)packets.s(i);
+				if (packet.GetTag() == 1)
+				{
+					EncryptedSessionKeyPacket sessionKeyPacket = (EncryptedSessionKeyPacket)packet;
+					keyId.u();
+					PgpHelper.AppendSaltString(sessionKeyPacket.GetKeyId(), 8, keyId);
+					PgpKeyEditor key = null;
+					key = FindDecryptionKey(keyId.B(), false);
+					if (key != null)
+					{
+						key.SetPassphraseProvider(this);
+						key.AddRevocationSignature(sessionKeyPacket);
+						sessionKey.p(sessionKeyPacket.GetSessionKey(), sessionKeyPacket.GetSessionKeyLength());
+						algorithm = sessionKeyPacket.GetSymmetricAlgorithm();
+					}
+				}
+				else if (packet.GetTag() == 3 && !PgpHelper.IsNullOrEmpty(GetPassphrase()))
+				{
+					SymmetricKeyEncryptedSessionKeyPacket symmetricPacket = (SymmetricKeyEncryptedSessionKeyPacket)packet;
+					symmetricPacket.DecryptSessionKey(GetPassphrase(), sessionKey);
+					algorithm = symmetricPacket.GetSymmetricAlgorithm();
+				}
+			}
+			ByteBuffer2 message = new ByteBuffer2();
+			message.y("Symmetric algorithm is: ");
+			message.w(PgpHelper.GetSymmetricName(algorithm));
+			LogInfo(message.B());
+			for (int i = start; sessionKey.w() <= 0 && i < end; i++)
+			{
+				PgpPacket packet = (PgpPacket)packets.s(i);
+				if (packet.GetTag() != 1)
+				{
+					continue;
+				}
+				EncryptedSessionKeyPacket sessionKeyPacket = (EncryptedSessionKeyPacket)packet;
+				keyId.u();
+				PgpHelper.AppendSaltString(sessionKeyPacket.GetKeyId(), 8, keyId);
+				PgpKeyEditor key = FindDecryptionKey(keyId.B(), true);
+				if (key != null)
+				{
+					key.SetPassphraseProvider(this);
+					key.AddRevocationSignature(sessionKeyPacket);
+					sessionKey.p(sessionKeyPacket.GetSessionKey(), sessionKeyPacket.GetSessionKeyLength());
+				}
+			}
+			if (sessionKey.w() <= 0)
+			{
+				throw new CodedException(130, "The required decryption key was not specified.");
+			}
+			if (!PgpHelper.ContainsByte(PgpConstants.PreferredHashes, 8, algorithm))
+			{
+				ByteBuffer2 error = new ByteBuffer2();
+				error.y("Unsupported symmetric algorithm: ");
+				error.w(PgpHelper.GetSymmetricName(algorithm));
+				error.w(".");
+				throw new CodedException(125, error.B());
+			}
+			LogVerbose("Decrypted packets:");
+			ByteBuffer2 plain = new ByteBuffer2();
+			for (int i = start; i < end; i++)
+			{
+				PgpPacket packet = (PgpPacket)packets.s(i);
+				plain.u();
+				if (packet.GetTag() == 9)
+				{
+					((SymmetricallyEncryptedPacket)packet).DecryptTo(sessionKey.F(), sessionKey.w(), algorithm, plain);
+				}
+				else if (packet.GetTag() == 18)
+				{
+					SymmetricallyEncryptedIntegrityPacket protectedPacket = (SymmetricallyEncryptedIntegrityPacket)packet;
+					protectedPacket.DecryptTo(sessionKey.F(), sessionKey.w(), algorithm, plain);
+					protectedPacket.VerifyIntegrity();
+				}
+				if (plain.w() > 0)
+				{
+					PacketCodec.ParseFrom(decrypted, plain.F(), plain.w());
+				}
+			}
+			messageDecrypted = true;
+			LogPackets(decrypted);
+		}
+
+		private void EncodeStream()
+		{
+			bool sign = operation == 3 || operation == 4;
+			if (sign && clearSignature)
+			{
+				LogInfo("Clear signature selected, encryption and compression will be ignored");
+				WriteClearSignedStream();
+				return;
+			}
+			if (sign && detachedSignature)
+			{
+				EncodeInMemory();
+				return;
+			}
+			ArmoredStream armor = new ArmoredStream();
+			CopyHeaders(armor);
+			armor.SetWrapHeaders(splitHeaders);
+			armor.SetBlockKind(GetAsciiArmor() ? 0 : 99);
+			armor.BeginWrite(outputStream);
+			bool compress = PgpHelper.ParseCompressionAlgorithm(GetEffectiveCompressionMethod()) != 0;
+			bool encrypt = operation == 2 || operation == 4;
+			if (encrypt && PgpHelper.ParseSymmetricAlgorithm(GetEncryptionAlgorithm()) == 0)
+			{
+				encrypt = false;
+			}
+			IPacketSink sink = armor;
+			ByteBuffer2 message = new ByteBuffer2();
+			SymmetricallyEncryptedPacket encryptedPacket = new SymmetricallyEncryptedPacket();
+			SymmetricallyEncryptedIntegrityPacket protectedPacket = new SymmetricallyEncryptedIntegrityPacket();
+			CompressedDataPacket compressedPacket = new CompressedDataPacket();
+			if (encrypt)
+			{
+				message.y("Starting to encrypt, encryption algorithm is ");
+				message.w(GetEffectiveEncryptionAlgorithm());
+				LogInfo(message.B());
+				if (useIntegrityProtection)
+				{
+					protectedPacket.SetOutput(sink);
+					WriteSessionKeys(sink, protectedPacket);
+					sink = protectedPacket;
+				}
+				else
+				{
+					encryptedPacket.SetOutput(sink);
+					WriteSessionKeys(sink, encryptedPacket);
+					sink = encryptedPacket;
+				}
+			}
+			if (compress)
+			{
+				message.y("Starting to compress, compression algorithm is ");
+				message.w(GetEffectiveCompressionMethod());
+				LogInfo(message.B());
+				compressedPacket.SetOutput(sink);
+				compressedPacket.SetCompressionLevel(compressionLevel);
+				compressedPacket.SetAlgorithm(PgpHelper.ParseCompressionAlgorithm(GetEffectiveCompressionMethod()));
+				LogPacket(compressedPacket);
+				sink = compressedPacket;
+			}
+			ObjectList keys = secretKeys;
+			HashAlgorithmBase hash = null;
+			if (sign)
+			{
+				message.y("Starting one pass signature, signing algorithm is ");
+				message.w(GetSignatureAlgorithm());
+				LogInfo(message.B());
+				byte hashId = PgpHelper.ParseHashAlgorithm(GetSignatureAlgorithm());
+				if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hashId))
+				{
+					ByteBuffer2 error = new ByteBuffer2();
+					error.y("Unsupported signing algorithm: ");
+					error.w(GetSignatureAlgorithm());
+					error.w(".");
+					throw new CodedException(126, error.B());
+				}
+				ByteBuffer2 encoded = new ByteBuffer2();
+				ObjectList onePassPackets = new ObjectList();
+				hash = PgpHelper.CreateHashAlgorithm(hashId);
+				CreateSignaturePackets(hash, keys, onePassPackets, true, false);
+				LogPackets(onePassPackets);
+				PacketCodec.EncodePackets(onePassPackets, encoded);
+				sink.GP(encoded.F(), encoded.w());
+			}
+			LogInfo("Starting to write PGPLiteralDataPacket");
+			LiteralDataPacket literal = new LiteralDataPacket();
+			if (literalFileName.w() > 0)
+			{
+				literal.SetFileName(literalFileName.B());
+			}
+			else if (inputFile.w() > 0)
+			{
+				PgpHelper.AppendFileName(inputFile.B(), literalFileName);
+				literal.SetFileName(literalFileName.B());
+			}
+			literal.SetOutput(sink);
+			LogPacket(literal);
+			int read = 0;
+			byte[] buffer = new byte[131072];
+			bool hasData = false;
+			do
+			{
+				try
+				{
+					read = inputStream.mb(buffer, 0, 131072);
+				}
+				catch (System.IO.IOException ex)
+				{
+					throw new CodedException(115, "An I/O exception has occurred: " + CodedException.GetMessage(ex));
+				}
+				if (read > 0)
+				{
+					if (!hasData)
+					{
+						hasData = true;
+					}
+					literal.WriteBytes(buffer, read);
+					if (sign)
+					{
+						try
+						{
+							PgpHelper.HashBytes(hash, buffer, read);
+						}
+						catch (CryptoException ex2)
+						{
+							throw new CodedException(ex2);
+						}
+					}
+				}
+				ReportBytes(read);
+			}
+			while (read >= 0);
+			if (!allowEmptyInput && !hasData)
+			{
+				throw new CodedException(141, PgpHelper.GetPgpPacketError(141));
+			}
+			literal.Finish(false);
+			LogInfo("Finished writing PGPLiteralDataPacket");
+			if (sign)
+			{
+				message.y("Starting signing, signing algorithm is ");
+				message.w(GetSignatureAlgorithm());
+				LogInfo(message.B());
+				ByteBuffer2 encoded = new ByteBuffer2();
+				ObjectList signaturePackets = new ObjectList();
+				CreateSignaturePackets(hash, keys, signaturePackets, false, true);
+				LogPackets(signaturePackets);
+				PacketCodec.EncodePackets(signaturePackets, encoded);
+				sink.GP(encoded.F(), encoded.w());
+				LogInfo("Finished signing");
+			}
+			sink.oq(true);
+			if (compress)
+			{
+				LogInfo("Finished compressing data");
+			}
+			if (encrypt)
+			{
+				LogInfo("Finished encrypting data");
+			}
+		}
+
+		private void WriteSessionKeys(IPacketSink sink, StreamPacket packet)
+		{
+			byte algorithm = PgpHelper.ParseSymmetricAlgorithm(GetEffectiveEncryptionAlgorithm());
+			if (algorithm != 0)
+			{
+				if (!PgpHelper.ContainsByte(PgpConstants.PreferredHashes, 8, algorithm))
+				{
+					ByteBuffer2 error = new ByteBuffer2();
+					error.y("Unsupported symmetric algorithm: ");
+					error.w(GetEffectiveEncryptionAlgorithm());
+					error.w(".");
+					throw new CodedException(125, error.B());
+				}
+				ByteBuffer2 sessionKey = new ByteBuffer2();
+				ObjectList sessionKeyPackets = new ObjectList();
+				CreateSessionKeyPackets(sessionKeyPackets, sessionKey);
+				LogPackets(sessionKeyPackets);
+				ByteBuffer2 encoded = new ByteBuffer2();
+				PacketCodec.EncodePackets(sessionKeyPackets, encoded);
+				sink.GP(encoded.F(), encoded.w());
+				if (useIntegrityProtection)
+				{
+					((SymmetricallyEncryptedIntegrityPacket)packet).InitializeCipher(sessionKey.F(), sessionKey.w(), algorithm);
+				}
+				else
+				{
+					((SymmetricallyEncryptedPacket)packet).Encrypt(sessionKey.F(), sessionKey.w(), algorithm);
+				}
+			}
+		}
+
+		private void WriteClearSignedStream()
+		{
+			byte hashId = PgpHelper.ParseHashAlgorithm(GetSignatureAlgorithm());
+			if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hashId))
+			{
+				ByteBuffer2 error = new ByteBuffer2();
+				error.y("Unsupported signing algorithm: ");
+				error.w(GetSignatureAlgorithm());
+				error.w(".");
+				throw new CodedException(126, error.B());
+			}
+			ArmoredStream armor = new ArmoredStream();
+			CopyHeaders(armor);
+			armor.SetBlockKind(6);
+			armor.SetHash(GetSignatureAlgorithm());
+			HashAlgorithmBase hash = PgpHelper.CreateHashAlgorithm(hashId);
+			armor.BeginWrite(outputStream);
+			LogInfo("Starting to write message");
+			int read = 0;
+			byte[] buffer = new byte[131072];
+			bool hasData = false;
+			ByteBuffer2 lines = new ByteBuffer2();
+			ByteBuffer2 withLineEndings = new ByteBuffer2();
+			ByteBuffer2 remainder = new ByteBuffer2();
+			do
+			{
+				try
+				{
+					read = inputStream.mb(buffer, 0, 131072);
+				}
+				catch (System.IO.IOException ex)
+				{
+					throw new CodedException(115, "An I/O exception has occurred: " + CodedException.GetMessage(ex));
+				}
+				if (read > 0)
+				{
+					if (!hasData)
+					{
+						hasData = true;
+					}
+					armor.WriteBlock(buffer, read, true);
+					try
+					{
+						lines.u();
+						withLineEndings.u();
+						PgpHelper.AppendCrLf(buffer, read, withLineEndings);
+						PgpHelper.SplitLines(withLineEndings.F(), withLineEndings.w(), false, lines, remainder);
+						PgpHelper.HashBytes(hash, lines.F(), lines.w());
+					}
+					catch (CryptoException ex2)
+					{
+						throw new CodedException(ex2);
+					}
+				}
+				else
+				{
+					ByteBuffer2 tail = new ByteBuffer2();
+					withLineEndings.u();
+					PgpHelper.AppendCrLf(remainder.F(), remainder.w(), withLineEndings);
+					PgpHelper.NormalizeLineEndings(withLineEndings, tail);
+					if (tail.w() > 0)
+					{
+						try
+						{
+							PgpHelper.HashBytes(hash, tail.F(), tail.w());
+						}
+						catch (CryptoException ex3)
+						{
+							throw new CodedException(ex3);
+						}
+					}
+				}
+				ReportBytes(read);
+			}
+			while (read >= 0);
+			if (!allowEmptyInput && !hasData)
+			{
+				throw new CodedException(141, PgpHelper.GetPgpPacketError(141));
+			}
+			LogInfo("Finished writing message");
+			ByteBuffer2 message = new ByteBuffer2();
+			message.y("Starting signing, signing algorithm is ");
+			message.w(GetSignatureAlgorithm());
+			LogInfo(message.B());
+			ObjectList keys = secretKeys;
+			ObjectList signaturePackets = new ObjectList();
+			CreateSignaturePackets(hash, keys, signaturePackets, false, true);
+			LogInfo("Finished signing");
+			ByteBuffer2 encoded = new ByteBuffer2();
+			PacketCodec.EncodePackets(signaturePackets, encoded);
+			armor.WriteBytes(encoded.F(), encoded.w());
+			armor.Close(true);
+		}
+
+		private void CreateSignaturePackets(HashAlgorithmBase hash, ObjectList keys, ObjectList output, bool onePass, bool signature)
+		{
+			if (!onePass && !signature)
+			{
+				return;
+			}
+			if (onePass & signature)
+			{
+				throw new CodedException(AuthenticatorSettings.b, "Should not happen!");
+			}
+			byte hashId = PgpHelper.ParseHashAlgorithm(GetSignatureAlgorithm());
+			int signerCount = 0;
+			for (int i = 0; i < keys.F(); i++)
+			{
+				PgpKeyEditor key = (PgpKeyEditor)keys.s(i);
+				if (!key.HasSecretKey())
+				{
+					continue;
+				}
+				signerCount++;
+				if (onePass)
+				{
+					for (int j = 0; j < output.F(); j++)
+					{
+						PgpPacket packet = (PgpPacket)output.s(j);
+						if (packet.GetTag() == 4)
+						{
+							((OnePassSignaturePacket)packet).SetNested(true);
+						}
+					}
+					OnePassSignaturePacket onePassPacket = new OnePassSignaturePacket();
+					key.SetSecretKeyProtection(hashId, onePassPacket);
+					output.Add(onePassPacket);
+				}
+				if (signature)
+				{
+					SignaturePacket signaturePacket = new SignaturePacket();
+					HashAlgorithmBase keyHash = PgpHelper.UnwrapHash(hash);
+					key.SetPassphraseProvider(this);
+					key.SignUserId(keyHash, hashId, signaturePacket);
+					output.Add(signaturePacket);
+				}
+			}
+			if (signerCount == 0)
+			{
+				throw new CodedException(120, "A signing key was not specified.");
+			}
+		}
+
+		private void EncodeInMemory()
+		{
+			bool sign = operation == 3 || operation == 4;
+			if (sign && clearSignature)
+			{
+				LogInfo("Clear signature selected, encryption and compression will be ignored");
+				WriteClearSignedInMemory();
+				return;
+			}
+			ObjectList packets = new ObjectList();
+			if (detachedSignature)
+			{
+				LogInfo("Detached signature selected, encryption and compression will be ignored");
+				CreateDetachedSignatures(packets);
+			}
+			else
+			{
+				bool compress = PgpHelper.ParseCompressionAlgorithm(GetEffectiveCompressionMethod()) != 0;
+				bool encrypt = operation == 2 || operation == 4;
+				if (encrypt && PgpHelper.ParseSymmetricAlgorithm(GetEncryptionAlgorithm()) == 0)
+				{
+					encrypt = false;
+				}
+				LiteralDataPacket literal = new LiteralDataPacket();
+				ByteBuffer2 data = new ByteBuffer2();
+				LogInfo("Starting to build PGPLiteralDataPacket");
+				ReadAll(inputStream, data);
+				if (!allowEmptyInput && data.w() <= 0)
+				{
+					throw new CodedException(141, PgpHelper.GetPgpPacketError(141));
+				}
+				if (literalFileName.w() > 0)
+				{
+					literal.SetFileName(literalFileName.B());
+				}
+				else if (inputFile.w() > 0)
+				{
+					PgpHelper.AppendFileName(inputFile.B(), literalFileName);
+					literal.SetFileName(literalFileName.B());
+				}
+				literal.SetData(data.F(), data.w());
+				LogPacket(literal);
+				LogInfo("Finished building PGPLiteralDataPacket");
+				ByteBuffer2 message = new ByteBuffer2();
+				if (sign)
+				{
+					message.y("Starting signing, signing algorithm is ");
+					message.w(GetSignatureAlgorithm());
+					LogInfo(message.B());
+					packets.Clear();
+					SignLiteral(literal, packets);
+					LogPackets(packets);
+					LogInfo("Finished signing");
+				}
+				else
+				{
+					packets.Add(literal);
+				}
+				if (compress)
+				{
+					message.y("Starting to compress, compression algorithm is ");
+					message.w(GetEffectiveCompressionMethod());
+					LogInfo(message.B());
+					CompressedDataPacket compressedPacket = new CompressedDataPacket();
+					ByteBuffer2 encoded = new ByteBuffer2();
+					compressedPacket.SetCompressionLevel(compressionLevel);
+					compressedPacket.SetAlgorithm(PgpHelper.ParseCompressionAlgorithm(GetEffectiveCompressionMethod()));
+					PacketCodec.EncodePackets(packets, encoded);
+					compressedPacket.Compress(encoded.F(), encoded.w());
+					packets.Clear();
+					packets.Add(compressedPacket);
+					LogPackets(packets);
+					LogInfo("Finished compressing data");
+				}
+				if (encrypt)
+				{
+					message.y("Starting to encrypt, encryption algorithm is ");
+					message.w(GetEffectiveEncryptionAlgorithm());
+					LogInfo(message.B());
+					EncryptPackets(packets);
+					LogPackets(packets);
+					LogInfo("Finished encrypting data");
+				}
+			}
+			LogInfo("Starting to write output");
+			LogPackets(packets);
+			ByteBuffer2 output = new ByteBuffer2();
+			PacketCodec.EncodePackets(packets, output);
+			packets.Clear();
+			if (GetAsciiArmor())
+			{
+				ArmoredStream armor = new ArmoredStream();
+				CopyHeaders(armor);
+				armor.SetWrapHeaders(splitHeaders);
+				armor.SetBlockKind(detachedSignature ? 5 : 0);
+				armor.AppendPayload(output.F(), output.w());
+				output.u();
+				armor.FormatArmor(output);
+			}
+			try
+			{
+				outputStream.TC(output.F(), 0, output.w());
+			}
+			catch (System.IO.IOException ex)
+			{
+				ByteBuffer2 error = new ByteBuffer2();
+				error.y("An I/O exception has occurred: ");
+				error.w(CodedException.GetMessage(ex));
+				throw new CodedException(116, error.B());
+			}
+			LogInfo("Finished writing output");
+		}
+
+		private void CopyHeaders(ArmoredStream armor)
+		{
+			for (int i = 0; i < headers.F(); i++)
+			{
+				string key = null;
+				string value = null;
+				CertificateEntry2 header = (CertificateEntry2)headers.s(i);
+				key = header.H();
+				value = header.y();
+				if (armor.IndexOfHeaderKey(key) < 0)
+				{
+					int count = armor.HeaderCount();
+					armor.ResizeHeaders(count + 1);
+					armor.SetHeaderKey(count, key);
+					armor.SetHeaderValue(count, value);
+				}
+			}
+		}
+
+		private void CreateDetachedSignatures(ObjectList output)
+		{
+			byte hashId = PgpHelper.ParseHashAlgorithm(GetSignatureAlgorithm());
+			if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hashId))
+			{
+				ByteBuffer2 error = new ByteBuffer2();
+				error.y("Unsupported signing algorithm: ");
+				error.w(GetSignatureAlgorithm());
+				error.w(".");
+				throw new CodedException(126, error.B());
+			}
+			ObjectList keys = secretKeys;
+			int signerCount = 0;
+			ObjectList hashes = new ObjectList();
+			ByteBuffer2 signerFlags = new ByteBuffer2();
+			for (int i = 0; i < keys.F(); i++)
+			{
+				if (((PgpKeyEditor)keys.s(i)).HasSecretKey())
+				{
+					HashAlgorithmBase hash = PgpHelper.CreateHashAlgorithm(hashId);
+					signerFlags.ww(1);
+					hashes.Add(hash);
+					signerCount++;
+				}
+				else
+				{
+					hashes.Add(null);
+					signerFlags.ww(0);
+				}
+			}
+			if (signerCount == 0)
+			{
+				throw new CodedException(120, "A signing key was not specified.");
+			}
+			try
+			{
+				byte[] buffer = new byte[131072];
+				bool hasData = false;
+				int read = 0;
+				while ((read = inputStream.lK(buffer)) > 0)
+				{
+					if (!hasData)
+					{
+						hasData = true;
+					}
+					for (int j = 0; j < hashes.F(); j++)
+					{
+						if (signerFlags.wG(j) != 0 && hashes.s(j) != null)
+						{
+							PgpHelper.HashRange((HashAlgorithmBase)hashes.s(j), buffer, 0, read);
+						}
+					}
+					ReportBytes(read);
+				}
+				if (!allowEmptyInput && !hasData)
+				{
+					throw new CodedException(141, PgpHelper.GetPgpPacketError(141));
+				}
+			}
+			catch (System.IO.IOException ex)
+			{
+				throw new CodedException(115, "An I/O exception has occurred: " + CodedException.GetMessage(ex));
+			}
+			catch (CryptoException ex2)
+			{
+				throw new CodedException(ex2);
+			}
+			for (int k = 0; k < keys.F(); k++)
+			{
+				PgpKeyEditor key = (PgpKeyEditor)keys.s(k);
+				if (key.HasSecretKey())
+				{
+					SignaturePacket signaturePacket = new SignaturePacket();
+					key.SetPassphraseProvider(this);
+					key.SignUserId((HashAlgorithmBase)hashes.s(k), hashId, signaturePacket);
+					output.Add(signaturePacket);
+				}
+			}
+		}
+
+		private void WriteClearSignedInMemory()
+		{
+			ByteBuffer2 data = new ByteBuffer2();
+			ByteBuffer2 normalized = new ByteBuffer2();
+			ByteBuffer2 work = new ByteBuffer2();
+			LiteralDataPacket literal = new LiteralDataPacket();
+			ReadAll(inputStream, data);
+			PgpHelper.AppendCrLf(data.F(), data.w(), work);
+			PgpHelper.NormalizeLineEndings(work, normalized);
+			if (!allowEmptyInput && normalized.w() <= 0)
+			{
+				throw new CodedException(141, PgpHelper.GetPgpPacketError(141));
+			}
+			literal.SetData(normalized.F(), normalized.w());
+			literal.SetFormat(116);
+			ObjectList signaturePackets = new ObjectList();
+			ObjectList signedPackets = new ObjectList();
+			SignLiteral(literal, signedPackets);
+			for (int i = 0; i < signedPackets.F(); i++)
+			{
+				PgpPacket packet = (PgpPacket)signedPackets.s(i);
+				if (packet.GetTag() == 2)
+				{
+					signaturePackets.Add(packet);
+				}
+			}
+			ArmoredStream armor = new ArmoredStream();
+			ByteBuffer2 cleartext = new ByteBuffer2();
+			ByteBuffer2 output = new ByteBuffer2();
+			CopyHeaders(armor);
+			armor.SetBlockKind(6);
+			PgpHelper.AppendEncoded(cleartext, data.F(), 0, data.w());
+			armor.SetCleartext(cleartext.B());
+			armor.SetHash(GetSignatureAlgorithm());
+			work.u();
+			PacketCodec.EncodePackets(signaturePackets, work);
+			armor.AppendPayload(work.F(), work.w());
+			armor.FormatArmor(output);
+			try
+			{
+				outputStream.TC(output.F(), 0, output.w());
+			}
+			catch (System.IO.IOException ex)
+			{
+				ByteBuffer2 error = new ByteBuffer2();
+				error.y("An I/O exception has occurred: ");
+				error.w(CodedException.GetMessage(ex));
+				throw new CodedException(ex, 116, error.B());
+			}
+		}
+
+		private void SignLiteral(LiteralDataPacket literal, ObjectList output)
+		{
+			byte hashId = PgpHelper.ParseHashAlgorithm(GetSignatureAlgorithm());
+			if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hashId))
+			{
+				ByteBuffer2 error = new ByteBuffer2();
+				error.y("Unsupported signing algorithm: ");
+				error.w(GetSignatureAlgorithm());
+				error.w(".");
+				throw new CodedException(126, error.B());
+			}
+			ObjectList keys = secretKeys;
+			int signerCount = 0;
+			output.Add(literal);
+			for (int i = 0; i < keys.F(); i++)
+			{
+				PgpKeyEditor key = (PgpKeyEditor)keys.s(i);
+				if (!key.HasSecretKey())
+				{
+					continue;
+				}
+				OnePassSignaturePacket onePassPacket = new OnePassSignaturePacket();
+				key.SetSecretKeyProtection(hashId, onePassPacket);
+				HashAlgorithmBase hash = PgpHelper.CreateHashAlgorithm(hashId);
+				try
+				{
+					PgpHelper.HashBytes(hash, literal.GetData(), literal.GetDataLength());
+				}
+				catch (CryptoException ex)
+				{
+					throw new CodedException(ex);
+				}
+				SignaturePacket signaturePacket = new SignaturePacket();
+				key.SetPassphraseProvider(this);
+				key.SignUserId(hash, hashId, signaturePacket);
+				signerCount++;
+				for (int j = 0; j < output.F(); j++)
+				{
+					PgpPacket packet = (PgpPacket)output.s(j);
+					if (packet.GetTag() == 4)
+					{
+						((OnePassSignaturePacket)packet).SetNested(true);
+					}
+					else if (packet.GetTag() == 11)
+					{
+						output.Jb(signaturePacket, j + 1);
+						output.Jb(onePassPacket, j);
+						break;
+					}
+				}
+			}
+			if (signerCount == 0)
+			{
+				throw new CodedException(120, "A signing key was not specified.");
+			}
+		}
+
+		private void EncryptPackets(ObjectList packets)
+		{
+			byte algorithm = PgpHelper.ParseSymmetricAlgorithm(GetEffectiveEncryptionAlgorithm());
+			if (algorithm != 0)
+			{
+				if (!PgpHelper.ContainsByte(PgpConstants.PreferredHashes, 8, algorithm))
+				{
+					ByteBuffer2 error = new ByteBuffer2();
+					error.y("Unsupported symmetric algorithm: ");
+					error.w(GetEffectiveEncryptionAlgorithm());
+					error.w(".");
+					throw new CodedException(125, error.B());
+				}
+				ByteBuffer2 plain = new ByteBuffer2();
+				PacketCodec.EncodePackets(packets, plain);
+				packets.Clear();
+				ByteBuffer2 sessionKey = new ByteBuffer2();
+				CreateSessionKeyPackets(packets, sessionKey);
+				if (useIntegrityProtection)
+				{
+					SymmetricallyEncryptedIntegrityPacket protectedPacket = new SymmetricallyEncryptedIntegrityPacket();
+					protectedPacket.EncryptData(sessionKey.F(), sessionKey.w(), algorithm, plain.F(), plain.w());
+					packets.Add(protectedPacket);
+				}
+				else
+				{
+					SymmetricallyEncryptedPacket encryptedPacket = new SymmetricallyEncryptedPacket();
+					encryptedPacket.EncryptData(sessionKey.F(), sessionKey.w(), algorithm, plain.F(), plain.w());
+					packets.Add(encryptedPacket);
+				}
+			}
+		}
+
+		private void CreateSessionKeyPackets(ObjectList packets, ByteBuffer2 sessionKey)
+		{
+			byte algorithm = PgpHelper.ParseSymmetricAlgorithm(GetEffectiveEncryptionAlgorithm());
+			if (!PgpHelper.IsNullOrEmpty(GetPassphrase()))
+			{
+				SymmetricKeyEncryptedSessionKeyPacket symmetricPacket = new SymmetricKeyEncryptedSessionKeyPacket();
+				symmetricPacket.SetSymmetricAlgorithm(algorithm);
+				symmetricPacket.DecryptSessionKey(GetPassphrase(), sessionKey);
+				packets.Add(symmetricPacket);
+				return;
+			}
+			int keyLength = PgpHelper.GetKeySizeBits(algorithm) / 8;
+			sessionKey.u();
+			PgpHelper.AppendRandomBytes(sessionKey, keyLength);
+			ObjectList keys = encryptionKeys;
+			int recipientCount = 0;
+			for (int i = 0; i < keys.F(); i++)
+			{
+				PgpKeyEditor key = (PgpKeyEditor)keys.s(i);
+				if (key.HasPublicKey() || key.HasSecretKey())
+				{
+					recipientCount++;
+					EncryptedSessionKeyPacket sessionKeyPacket = new EncryptedSessionKeyPacket();
+					sessionKeyPacket.SetSymmetricAlgorithm(algorithm);
+					sessionKeyPacket.SetSessionKey(sessionKey.F(), sessionKey.w());
+					key.AddPublicKeyRevocation(sessionKeyPacket);
+					packets.Add(sessionKeyPacket);
+				}
+			}
+			if (recipientCount == 0)
+			{
+				throw new CodedException(123, "An encryption key was not specified.");
+			}
+		}
+
+		private PgpKeyEditor FindVerificationKey(string keyId)
+		{
+			ObjectList keys = publicKeys;
+			for (int i = 0; i < keys.F(); i++)
+			{
+				PgpKeyEditor key = (PgpKeyEditor)keys.s(i);
+				if (key.HasRevocationCertificate(keyId) && key.GetOrCreatePublicKey() != null)
+				{
+					return key;
+				}
+			}
+			ByteBuffer2 userId = new ByteBuffer2();
+			for (int j = 0; j < keys.F(); j++)
+			{
+				PgpKeyEditor key = (PgpKeyEditor)keys.s(j);
+				userId.y(key.GetQueryUserId());
+				if (userId.wd("*"))
+				{
+					key = key.FindKeyRingByUserId(keyId);
+					if (key != null && key.GetOrCreatePublicKey() != null)
+					{
+						return key;
+					}
+				}
+			}
+			return null;
+		}
+
+		private PgpKeyEditor FindDecryptionKey(string keyId, bool searchKeyRings)
+		{
+			ObjectList keys = secretKeys;
+			for (int i = 0; i < keys.F(); i++)
+			{
+				PgpKeyEditor key = (PgpKeyEditor)keys.s(i);
+				if (key.HasRevocationCertificate(keyId) && key.HasSecretKey())
+				{
+					return key;
+				}
+			}
+			if (!searchKeyRings)
+			{
+				return null;
+			}
+			ByteBuffer2 userId = new ByteBuffer2();
+			for (int j = 0; j < keys.F(); j++)
+			{
+				PgpKeyEditor key = (PgpKeyEditor)keys.s(j);
+				userId.y(key.GetQueryUserId());
+				if (userId.wd("*"))
+				{
+					key = key.FindKeyRingByUserId(keyId);
+					if (key != null && key.HasSecretKey())
+					{
+						return key;
+					}
+				}
+			}
+			return null;
+		}
+
+		private void LogInfo(string message)
+		{
+			if (logLevel >= 1)
+			{
+				LogMessage(message);
+			}
+		}
+
+		private void LogVerbose(string message)
+		{
+			if (logLevel >= 2)
+			{
+				LogMessage(message);
+			}
+		}
+
+		private void LogDebug(string message)
+		{
+			if (logLevel >= 3)
+			{
+				LogMessage(message);
+			}
+		}
+
+		private void LogPackets(ObjectList packets)
+		{
+			if (logLevel >= 2)
+			{
+				ByteBuffer2 message = new ByteBuffer2();
+				PgpPacket.WriteAllPackets(message, packets, logLevel >= 3);
+				LogMessage(message.B());
+			}
+		}
+
+		private void LogPacket(PgpPacket packet)
+		{
+			if (logLevel >= 2)
+			{
+				LogMessage((logLevel >= 3) ? packet.ToString() : packet.GetSummary());
+			}
+		}
+
+		private int UpdateProgress(long bytes)
+		{
+			processedBytes += bytes;
+			int percent = -1;
+			if (totalBytes > 0)
+			{
+				percent = (int)(processedBytes * 100 / totalBytes);
+				if (percent > 100)
+				{
+					percent = 100;
+				}
+			}
+			return percent;
+		}
+
+		private void ApplyAutoSelectFlags(int flags)
+		{
+			autoSelectCompression = (flags & 1) == 1;
+			autoSelectEncryption = (flags & 2) == 2;
+			autoSelectHash = (flags & 4) == 4;
+		}
+
+		private void CheckRequirements(int mode)
+		{
+			if ((mode == 5 || mode == 7) && requireEncryption && !messageDecrypted)
+			{
+				throw new CodedException(143, "The message is not encrypted.");
+			}
+			if ((mode == 6 || mode == 7) && requireSignature && !signatureVerified)
+			{
+				throw new CodedException(142, "The message is not signed.");
+			}
+		}
+
+		public override void WriteCertificate(string keyUser, string keyId, string[] passphrases)
+		{
+			RequestPassphrase(keyUser, keyId, passphrases);
+		}
+
+		public void ReportReadProgress(ByteBuffer2 target)
+		{
+			if (!readFinished)
+			{
+				if (!readFromProgressEvent)
+				{
+					throw new CodedException(AuthenticatorSettings.b, "ReadFromProgressEvent is false, should not happen");
+				}
+				bool[] finished = new bool[1] { readFinished };
+				int percent = UpdateProgress(0L);
+				FireProgress(processedBytes, percent, 1, finished);
+				target.wJ(inputMessage);
+				inputMessage.u();
+			}
+		}
+
+		public void ReportWriteProgress(ByteBuffer2 data)
+		{
+			if (!writeToProgressEvent)
+			{
+				throw new CodedException(AuthenticatorSettings.b, "WriteToProgressEvent is false, should not happen");
+			}
+			outputMessage.y(data.F(), data.w());
+			bool[] finished = new bool[1] { data.w() <= 0 };
+			int percent = UpdateProgress(0L);
+			if (ReportProgressIfDue(outputMessage.w(), processedBytes, percent, 2, finished))
+			{
+				outputMessage.u();
+			}
+		}
+
+		private static void ReadAll(ByteStream stream, ByteBuffer2 target)
+		{
+			int count = 0;
+			byte[] buffer = new byte[131072];
+			try
+			{
+				while ((count = stream.lK(buffer)) > 0)
+				{
+					target.y(buffer, count);
+				}
+			}
+			catch (System.IO.IOException ex)
+			{
+				throw new CodedException(115, "An I/O exception has occurred: " + CodedException.GetMessage(ex));
+			}
+		}
+
+		public void RequestPassphrase(string keyUser, string keyId, string[] passphrases)
+		{
+			ByteBuffer2 trimmedId = new ByteBuffer2();
+			ByteBuffer2 message = new ByteBuffer2();
+			message.y("Trying passphrase for key(");
+			message.w(keyUser);
+			message.w(", id=");
+			message.w(keyId);
+			message.w(")");
+			LogVerbose(message.B());
+			trimmedId.y(keyId);
+			PgpHelper.TrimBuffer(trimmedId);
+			FirePassphrase(keyUser, trimmedId.B(), passphrases);
+		}
+
+		public void ReportRecipient(string keyId, string publicKeyAlgorithm)
+		{
+			ByteBuffer2 trimmedId = new ByteBuffer2();
+			ByteBuffer2 message = new ByteBuffer2();
+			message.y("Found recipient info. Key id is \"");
+			message.w(keyId);
+			message.w("\", public key algorithm is \"");
+			message.w(publicKeyAlgorithm);
+			message.w("\"");
+			LogVerbose(message.B());
+			trimmedId.y(keyId);
+			PgpHelper.TrimBuffer(trimmedId);
+			FireRecipientInfo(trimmedId.B(), publicKeyAlgorithm);
+		}
+
+		public void ReportSignatureInfo(string keyId, string signingAlgorithm, string publicKeyAlgorithm)
+		{
+			ByteBuffer2 trimmedId = new ByteBuffer2();
+			ByteBuffer2 message = new ByteBuffer2();
+			message.y("Found signature info. Key id is \"");
+			message.w(keyId);
+			message.w("\", signing algorithm is \"");
+			message.w(signingAlgorithm);
+			message.w("\", public key algorithm is \"");
+			message.w(publicKeyAlgorithm);
+			message.w("\"");
+			LogVerbose(message.B());
+			trimmedId.y(keyId);
+			PgpHelper.TrimBuffer(trimmedId);
+			FireSignatureInfo(trimmedId.B(), signingAlgorithm, publicKeyAlgorithm);
+		}
+
+		public void ReportSignatureStatus(string keyId, int status)
+		{
+			ByteBuffer2 trimmedId = new ByteBuffer2();
+			ByteBuffer2 message = new ByteBuffer2();
+			message.y("The signature of key(id=");
+			message.w(keyId);
+			message.w(") ");
+			switch (status)
+			{
+			case 0:
+				message.w("verification succeeded");
+				signatureVerified = true;
+				break;
+			case 1:
+				message.w("verification failed");
+				break;
+			case 2:
+				message.w("required key could not be found");
+				break;
+			}
+			LogVerbose(message.B());
+			trimmedId.y(keyId);
+			PgpHelper.TrimBuffer(trimmedId);
+			SignatureResult(trimmedId.B(), status);
+		}
+
+		public void ReportError(int code, string text)
+		{
+			ByteBuffer2 message = new ByteBuffer2();
+			message.y("Error[");
+			message.M(code);
+			message.w("]: ");
+			message.w(text);
+			LogInfo(message.B());
+			OnError(code, text);
+		}
+
+		private bool ReportProgressIfDue(long bytes, long processed, int percent, int direction, bool[] finished)
+		{
+			pendingBytes += bytes;
+			if (pendingBytes >= progressThreshold || percent >= 100 || finished[0])
+			{
+				FireProgress(processed, percent, direction, finished);
+				pendingBytes = 0L;
+				return true;
+			}
+			return false;
+		}
+
+		public void ReportBytes(long bytes)
+		{
+			if (bytes > 0)
+			{
+				bool[] finished = new bool[1];
+				int percent = UpdateProgress(bytes);
+				ReportProgressIfDue(bytes, processedBytes, percent, 0, finished);
+			}
+		}
+
+		public override void OnError(int code, string text)
+		{
+			if (callbacks != null)
+			{
+				callbacks.nf(code, text);
+			}
+		}
+
+		public void FirePassphrase(string keyUser, string keyId, string[] passphrases)
+		{
+			if (callbacks != null)
+			{
+				callbacks.Rq(keyUser, keyId, passphrases);
+			}
+		}
+
+		public void FireRecipientInfo(string keyId, string publicKeyAlgorithm)
+		{
+			if (callbacks != null)
+			{
+				callbacks.nV(keyId, publicKeyAlgorithm);
+			}
+		}
+
+		public void FireSignatureInfo(string keyId, string signingAlgorithm, string publicKeyAlgorithm)
+		{
+			if (callbacks != null)
+			{
+				callbacks.Rf(keyId, signingAlgorithm, publicKeyAlgorithm);
+			}
+		}
+
+		public void SignatureResult(string keyId, int status)
+		{
+			if (callbacks != null)
+			{
+				callbacks.na(keyId, status);
+			}
+		}
+
+		public void LogMessage(string message)
+		{
+			if (callbacks != null)
+			{
+				callbacks.nz(message);
+			}
+		}
+
+		public void FireProgress(long processed, int percent, int direction, bool[] finished)
+		{
+			if (callbacks != null)
+			{
+				callbacks.X(processed, percent, direction, finished);
+			}
+		}
+	}
+}

@@ -1,0 +1,105 @@
+using System;
+
+namespace App.Messaging
+{
+	internal class PooledConnection3
+	{
+		private String connectionKey;
+		private long transferredBytes;
+		private int poolTimeout;
+		private HttpConnection connection;
+
+		public PooledConnection3(String key, int timeout)
+		{
+			connectionKey = key;
+			connection = new HttpConnection(null);
+			poolTimeout = timeout;
+			if (connectionKey != null && connectionKey.Length > 0)
+			{
+				connection.Lp("KeepAlive=True");
+				connection.Lp("PreserveConnection=true");
+			}
+		}
+
+		public String GetConnectionKey()
+		{
+			return connectionKey;
+		}
+
+		public int GetPoolTimeout()
+		{
+			return poolTimeout;
+		}
+
+		public long GetTransferredBytes()
+		{
+			return transferredBytes;
+		}
+
+		public bool IsAlive()
+		{
+			return connection.Cb() && connection.IG();
+		}
+
+		public String GetConnectionInfo()
+		{
+			return connection.fP();
+		}
+
+		public void SetConnectionKey(String url)
+		{
+			ConfigureHost(url);
+			connection.Ny(url);
+		}
+
+		public HttpConnection AttachRequest(IHttpEventSink sink)
+		{
+			connection.p(sink);
+			return connection;
+		}
+
+		public void ResetTransfer(long bytes)
+		{
+			if (bytes >= 0)
+			{
+				transferredBytes = bytes;
+			}
+			connection.p(null);
+			connection.Lp("ResetTransferredData");
+			connection.CW();
+			connection.VC();
+		}
+
+		public String SendCommand(String command)
+		{
+			return connection.Lp(command);
+		}
+
+		internal void ResetConnection()
+		{
+			ResetTransfer(0L);
+		}
+
+		internal void CloseConnection()
+		{
+			Cleanup();
+			connection.t(false);
+			connection.Dispose();
+		}
+
+		private void Cleanup()
+		{
+			ResetTransfer(0L);
+			connection.Vn();
+			connection.VC();
+			connection.CW();
+		}
+
+		private void ConfigureHost(String url)
+		{
+			Uri uri = new Uri(url);
+			connection.Nf(uri.Host);
+			connection.Nv(uri.Scheme);
+		}
+	}
+}

@@ -1,0 +1,618 @@
+using System;
+using EvdeFen.Sql;
+using System.Data.Common;
+using System.Data;
+using System.Text;
+namespace App.Messaging
+{
+   /// <summary>
+   /// Catalog provider for a PostgreSQL target. It exposes the connected database as the only
+   /// catalog and builds the SQL that copies cache rows through temporary tables.
+   /// </summary>
+   internal class PostgreSqlCatalogProvider : BaseDataAccess
+   {
+      private	const string PostgreSqlProviderName = "System.Data.CData.PostgreSQL";
+      private	string databaseName;
+      private	bool useMergeStatement; 
+      public PostgreSqlCatalogProvider(EvdeFen.Sql.IDataConnection ae) : base(ae) { }
+	  
+      /// <summary>
+      /// Always returns one catalog, the database name captured by Connect. That name is null until
+      /// Connect has run.
+      /// </summary>
+      public override string[] GetCatalogs()
+      {
+	  	   EnsureOpen();
+           O("Invoking getCatalogs()", BaseDataAccess.LogLevel);
+	  	   O("Single Catalog:" + databaseName, BaseDataAccess.LogLevel);
+	  	   return new String[] {databaseName};
+      }
+
+      public override EvdeFen.Sql.SchemaInfo[] GetSchemas(string ae)
+      {
+			EnsureOpen();
+			// Filter arguments are normalized before use, so the same identifier rules apply as
+			// for the rest of the provider.
+			ae = NormalizeIdentifier(ae);
+			O(StringUtil.Vj("Invoking getSchemas({0})", new string[]{ae}), BaseDataAccess.LogLevel);
+			// The schema name is not filtered in SQL here. All rows of information_schema.schemata
+			// are read, and the filtering is left to GetSchemas2.
+			return this.GetSchemas2(OpenReader("select catalog_name as TABLE_CATALOG, schema_name as TABLE_SCHEMA from information_schema.schemata", (EvdeFen.Sql.QueryParameterCollection) null), ae);
+      }
+      public override EvdeFen.Sql.DbOption GetDbOption()
+      {
+			// Built on first call and cached, so the capability list is added to the base options
+			// only once.
+			if(DbOptions == null)
+			{
+				DbOptions = base.GetDbOption();
+				DbOptions.SqlCap = new string[] {"bulkinsert", "bulkupdate"};
+			}
+			return DbOptions;
+      }
+      public override EvdeFen.Sql.SpInfo[] GetProcedures(string ae, string ag, string ak)
+      {
+			EnsureOpen();
+			ae = NormalizeIdentifier(ae);
+			ag = NormalizeIdentifier(ag);
+			ak = NormalizeIdentifier(ak);
+			O(StringUtil.Vj("Invoking getProcedures({0}, {1})", new string[]{ae, ag}), BaseDataAccess.LogLevel);
+			// Every function is listed with the literal routine type 'Function', and the catalog
+			// column is NULL. The catalog is supplied later by GetProcedureCatalogName.
+			string al = "SELECT NULL AS specific_catalog, n.nspname AS specific_schema, p.proname AS specific_name, d.description AS REMARKS, 'Function' AS routine_type " + " FROM pg_catalog.pg_namespace n, pg_catalog.pg_proc p " + " LEFT JOIN pg_catalog.pg_description d ON (p.oid=d.objoid) " + " LEFT JOIN pg_catalog.pg_class c ON (d.classoid=c.oid AND c.relname='pg_proc') " + " LEFT JOIN pg_catalog.pg_namespace pn ON (c.relnamespace=pn.oid AND pn.nspname='pg_catalog') " +	" WHERE p.pronamespace=n.oid ";
+			EvdeFen.Sql.QueryParameterCollection parameters = null;
+			// With no schema filter, the query runs without parameters. With one, the filter goes
+			// through LIKE, so wildcards in the name act as patterns.
+			if (!string.IsNullOrEmpty(ag))
+			{
+				al = al + " AND n.nspname LIKE @schema ";
+				parameters = new EvdeFen.Sql.QueryParameterCollection();
+				parameters.Add(new EvdeFen.Sql.QueryParameter("schema", ag));
+			}
+			al += " ORDER BY specific_schema, specific_name ";
+			RowReader an = OpenReader(al, parameters);
+			return this.GetProcedureList(an, ae, ag);
+      }
+      public override EvdeFen.Sql.SpParameterInfo[] GetProcedureParameters(string ae, string ag, string ak)
+      {
+			EnsureOpen();
+			ae = NormalizeIdentifier(ae);
+			ag = NormalizeIdentifier(ag);
+			ak = NormalizeIdentifier(ak);
+			O(StringUtil.Vj("Invoking getProcedureParameters({0}, {1}, {2})", new string[]{ae, ag, ak}), BaseDataAccess.LogLevel);
+			string al = "select information_schema.PARAMETERS.ordinal_position as ordinal_position, information_schema.PARAMETERS.specific_catalog as specific_catalog, information_schema.PARAMETERS.specific_schema as specific_schema, information_schema.PARAMETERS.parameter_mode as parameter_mode, information_schema.PARAMETERS.parameter_name as parameter_name, information_schema.PARAMETERS.data_type as data_type, information_schema.routines.routine_name as specific_name from information_schema.PARAMETERS LEFT OUTER JOIN information_schema.routines ON information_schema.PARAMETERS.specific_name = information_schema.routines.specific_name Where information_schema.PARAMETERS.specific_catalog = @catalog";
+			EvdeFen.Sql.QueryParameterCollection an = new EvdeFen.Sql.QueryParameterCollection();
+			// Parameters are limited to the connected database. A null database name would match
+			// no rows.
+			an.Add(new EvdeFen.Sql.QueryParameter("catalog", this.databaseName));
+			if (!StringUtil.jz(ag))
+			{
+				al += " AND information_schema.PARAMETERS.specific_schema LIKE @schema ";
+				an.Add(new EvdeFen.Sql.QueryParameter("schema", ag));
+			}
+			if (!StringUtil.jz(ak))
+			{
+				al += " AND information_schema.routines.routine_name LIKE @procedure ";
+				an.Add(new EvdeFen.Sql.QueryParameter("procedure", ak));
+			}
+			RowReader ao = OpenReader(al, an);
+			return this.GetProcedureParameterList(ao, ae, ag, ak);
+      }
+      public override EvdeFen.Sql.ColumnInfo[] GetColumns(string ae, string ag, string ak)
+      {
+			EnsureOpen();
+			ae = NormalizeIdentifier(ae);
+			ag = NormalizeIdentifier(ag);
+			ak = NormalizeIdentifier(ak);
+			O(StringUtil.Vj("Invoking getColumns({0}, {1}, {2})", new string[]{ae, ag, ak}), BaseDataAccess.LogLevel);
+			// Column metadata comes from the native connection's "Columns" schema collection, not
+			// from a SQL query. The three values act as catalog, schema and table restrictions.
+			RowReader al = new RowReader(NativeConnection.GetSchema("Columns", new[] {ae, ag, ak}));
+			return this.GetColumnList(al, new ItemList<string>(), ae, ag, ak);
+      }
+      public override ResultTable Transform(EvdeFen.Sql.IResultSet ae, EvdeFen.Sql.SqlTable ag, ResultOptions ak)
+      {
+			ResultOptions al = ak.y();
+			// When both option checks hold, flag bit 32 is cleared (-33 is every bit but 32),
+			// which turns off column type alteration for this transform. The caller's options
+			// object is not the one changed; a copy from y() is.
+			if (al.p(1) && al.H(32))
+			{
+				al.O &= -33;
+				this.LogMessage(BaseDataAccess.TertiaryStatus, "", "The column data type alteration is disabled.", (string[]) null);
+			}
+			return base.Transform(ae, ag, al);
+      }
+      public override void MergeTempTable(EvdeFen.Sql.SqlTable ae, EvdeFen.Sql.SqlTable ag)
+      {
+			string ak;
+			// Connect always sets useMergeStatement to false, so after connecting the
+			// update-then-insert path is the one taken.
+			if (useMergeStatement)
+			{
+				ak = this.BuildMergeSql(ae, ag);
+			}
+			else
+			{
+				ak = this.BuildUpdateThenInsertSql(ae, ag);
+			}
+			this.ExecuteAndClose(new EvdeFen.Sql.SQLQuery(new EvdeFen.Sql.SqlParser(ak, (EvdeFen.Sql.SqlStatement) null, EvdeFen.Sql.StatementType.UNKNOWN), 1), (EvdeFen.Sql.QueryParameterCollection) null, 0);
+      }
+      public override EvdeFen.Sql.SqlTable CreateTempTable(EvdeFen.Sql.SqlTable ae, EvdeFen.Sql.SqlTable ag, bool ak)
+      {
+			// The temp table name is normalized the same way as the other identifiers, and the
+			// normalized form is returned, so later merges refer to the name that was actually
+			// created.
+			EvdeFen.Sql.SqlTable al = new EvdeFen.Sql.SqlTable(NormalizeIdentifier(ag.GetCatalog()), NormalizeIdentifier(ag.GetSchema()), NormalizeIdentifier(ag.GetName()));
+			string  an = BuildTableName(al);
+			string  ao = BuildTableName(ae);
+			// The drop runs only when requested. Without it, CREATE fails if a table of that name
+			// already exists.
+			if (ak)
+			{
+				string  au = StringUtil.Vj("DROP TABLE IF EXISTS {0};\n", new string[]{an});
+				this.ExecuteAndClose(new EvdeFen.Sql.SQLQuery(new EvdeFen.Sql.SqlParser(au, (EvdeFen.Sql.SqlStatement) null, EvdeFen.Sql.StatementType.UNKNOWN), 1), (EvdeFen.Sql.QueryParameterCollection) null, 0);
+			}
+			// LIKE ... INCLUDING ALL copies the columns together with defaults, constraints and
+			// indexes of the target table.
+			string  ap = StringUtil.Vj("CREATE TABLE {0} ( LIKE {1} INCLUDING ALL);", new string[]{an, ao});
+			this.ExecuteAndClose(new EvdeFen.Sql.SQLQuery(new EvdeFen.Sql.SqlParser(ap, (EvdeFen.Sql.SqlStatement) null, EvdeFen.Sql.StatementType.UNKNOWN), 1), (EvdeFen.Sql.QueryParameterCollection) null, 0);
+			return al;
+      }
+
+       protected internal override string GetProviderName()
+       {
+			return "PostgreSQL";
+       }
+       protected internal override ProviderBase CreateQueryProcessor(string ae, string ag, KeyValueMap<string, string> ak)
+       {
+			return ProviderBase.CreateProvider("System.Data.CData.PostgreSQL");
+       }
+       public override void Connect()
+       {
+			base.Connect();
+			// The database is read after the base connection opens. An empty name fails the
+			// connection, because catalogs and parameter queries depend on it.
+			databaseName = NativeConnection.Database;
+			if (StringUtil.jz(databaseName))
+			{
+				throw this.CreateException("The database name is empty.");
+			}
+			useMergeStatement = false;
+       }
+	   
+	   
+       protected internal override DdlTypeModifier CreateSqlModifier()
+       {
+			return new DdlTypeModifier(this, true, true);
+       }
+      
+	  
+       protected internal override string GetCatalogName2(RowReader ae)
+       {
+			return this.databaseName;
+       }
+       protected internal override string GetProcedureCatalogName(RowReader ae)
+       {
+			return this.databaseName;
+       }
+       protected internal override void SetCommandTimeout(DbCommand ae, int ag)
+       {
+			ae.CommandTimeout = ag;
+       }
+       protected internal override string BuildConnectionString(KeyValueMap<string, string> ae)
+       {
+			TextBuilder ag = new TextBuilder();
+			string  ak = ae.r("host");
+			// Host and port are required and throw if missing. Database, user and password are
+			// added only when given. For example, host "h" and port "5432" give
+			// "Host=h;Port=5432;".
+			if (ak == null || ak.Length <= 0)
+			{
+				throw new MirorelException(GetProviderName(), "You must provide a server to connect.");
+			}
+			ag.RCa("Host=").RCa(ak).RCa(";");
+			string  al = ae.r("port");
+			if (al == null || al.Length <= 0)
+			{
+				throw new MirorelException( GetProviderName(), "To connect please provide a value for port.");
+			}
+			ag.RCa("Port=").RCa(al).RCa(";");
+			string  an = ae.r("database");
+			if (an != null && an.Length > 0)
+			{
+				ag.RCa("Database=").RCa(an).RCa(";");
+			}
+			string  ao = ae.r("userid");
+			if (ao != null && ao.Length > 0)
+			{
+				ag.RCa("UserName=").RCa(ao).RCa(";");
+			}
+			string ap = ae.r("password");
+			if (ap != null && ap.Length > 0)
+			{
+				ag.RCa("Password=").RCa(ap).RCa(";");
+			}
+			return ag.ToString();
+       }
+       protected internal override EvdeFen.Sql.ColumnInfo GetColumnInfo(RowReader ae, ItemList<string> ag, string ak, string al, string an)
+       {
+			string  ao = ae.GetStringOrDefault("table_catalog", ak);
+			string  ap = ae.GetStringOrDefault("table_schema", al);
+			string au = ae.GetStringOrDefault("table_name", an);
+			string  aw = ae.GetString("column_name");
+			int  ax = this.ToTypeCode(ae.GetString("data_type"));
+			bool be = ae.GetIntOrDefault("is_identity", 0) > 0;
+			// Size falls back in this order: datetime precision, then numeric precision, then
+			// character length, then 2000.
+			int  bg = ae.GetIntOrDefault("datetime_precision", ae.GetIntOrDefault("numeric_precision", ae.GetIntOrDefault("character_maximum_length", 2000)));
+			string  bk = this.GetBooleanLiteral(-99, ae.GetString("data_type"));
+
+			
+			// Type code 3 maps to boolean in the type table, so its size is forced to 1.
+			if (ax == 3)
+			{
+				bg = 1;
+			}
+			ItemList<string> bl = new ItemList<string>();
+			bl.Add("SystemDataType");
+			bl.Add(BaseDataAccess.GetTypeNameForCode(ax));
+			bl.Add("isSearchable");
+			bl.Add(bk); 
+
+
+			return new EvdeFen.Sql.ColumnInfo(ae.GetInt("ordinal_position"), ao, ap, au, aw, ax, 0, bg, SchemaSupport.GetAdjustedLength(ax, bg), ae.GetInt("numeric_scale"), false, true, false, StringUtil.yG(ae.GetString("is_nullable"), false), ae.GetBool("IS_READONLY"), ae.GetBool("IS_KEY"), be, (string) null, (string) null, bl);
+       }
+       protected internal override string GetIdentityValueSql(string ae, string ag, string ak, string al)
+       {
+			// The column name is quoted in MAX() but used unquoted as the alias.
+			return StringUtil.Vj("SELECT MAX(\"{0}\") AS {1} FROM {2}", new string[]{ae, ae, this.BuildTableName(new EvdeFen.Sql.SqlTable(ag, ak, al))});
+       }
+       protected internal override IRowTransformer CreateProcessorFactory()
+       {
+			TableSynchronizer ae = (TableSynchronizer) base.CreateProcessorFactory();
+			// The synchronizer is told not to keep the connection open between operations.
+			ae.SetKeepOpen(false);
+			return ae;
+       }
+       protected internal override object ConvertParameterValue(object ae, int ag, int ak)
+       {
+			if (ae is DateValue)
+			{
+				return BaseDataAccess.ConvertToDateTime((DateValue) ae, this.StoreGmtDateTime);
+			}
+			// For boolean columns (code 3), a non-bool value is true only when it equals the boxed
+			// int 1. Any other value, such as a long 1 or a string, becomes false.
+			if (ag == 3 && !(ae is bool))
+			{
+				return ae.Equals(1);
+			}
+			return ae;
+       }
+       protected internal override object ReadValue(IDataReader ae, int ag, int ak)
+       {
+			// Type code 6 is timestamp in the type table. It is read through the UTC-aware path,
+			// which honors StoreGmtDateTime.
+			if (ak == 6)
+			{
+				return BaseDataAccess.ReadValueUtc(ae, ag, this.StoreGmtDateTime);
+			}
+			return base.ReadValue(ae, ag, ak);
+       }
+
+       public static bool IsPostgresProvider(string ae)
+       {
+			return !StringUtil.jz(ae) && (StringUtil.oy(ae, "postgresql") || StringUtil.oy(ae, "System.Data.CData.PostgreSQL"));
+       }
+      /// <summary>
+      /// Names are matched in this order before falling back to the base mapping; keep the
+      /// int2/int4/int8 checks ahead of the generic base rules.
+      /// </summary>
+      protected internal override int ToTypeCode(string ae)
+      {
+			if (StringUtil.oy(ae, "int2"))
+			{
+				return 10;
+			}
+			if (StringUtil.oy(ae, "int4"))
+			{
+				return 11;
+			}
+			if (StringUtil.oy(ae, "int8"))
+			{
+				return 12;
+			}
+			if (StringUtil.oy(ae, "float4"))
+			{
+				return 15;
+			}
+			if (StringUtil.oy(ae, "float8"))
+			{
+				return 8;
+			}
+			if (StringUtil.oy(ae, "bytea"))
+			{
+				return 1;
+			}
+			return base.ToTypeCode(ae);
+      }
+      /// <summary>
+      /// Each entry maps a PostgreSQL DDL type to a type code. Format strings with {0}/{1} take the
+      /// values named in the o field. Decimal has defaults of 31 and 0.
+      /// </summary>
+      protected internal override ObjectList3 BuildTypeInfoList()
+      {
+			  ObjectList3 bl = new ObjectList3();
+					ProviderSettings ae = new ProviderSettings();
+					ae.v = "varchar";
+					ae.R = 16;
+					ae.w = 4000;
+					ae.N = "varchar({0})";
+					ae.o = "length";
+					ae.t = "VARCHAR";
+					ae.aef = false;
+					ae.h = true;
+					ae.E = null;
+					ae.g = null;
+				bl.Add(ae); 
+					ProviderSettings ag = new ProviderSettings();
+					ag.v = "text";
+					ag.R = 16;
+					ag.w = 2147483647;
+					ag.N = "text";
+					ag.o = null;
+					ag.t = "VARCHAR";
+					ag.aef = true;
+					ag.h = true;
+					ag.E = null;
+					ag.g = null;
+				bl.Add(ag); 
+					ProviderSettings ak = new ProviderSettings();
+					ak.v = "boolean";
+					ak.R = 3;
+					ak.w = 5;
+					ak.N = "boolean";
+					ak.o = null;
+					ak.t = "BIT";
+					ak.aef = true;
+					ak.h = true;
+					ak.E = null;
+					ak.g = null;
+				bl.Add(ak); 
+					ProviderSettings al = new ProviderSettings();
+					al.v = "bytea";
+					al.R = 1;
+					al.w = 2147483647;
+					al.N = "bytea";
+					al.o = null;
+					al.t = "BINARY";
+					al.aef = true;
+					al.h = true;
+					al.E = null;
+					al.g = null;
+				bl.Add(al); 
+					ProviderSettings an = new ProviderSettings();
+					an.v = "bigint";
+					an.R = 12;
+					an.w = 19;
+					an.N = "bigint";
+					an.o = null;
+					an.t = "BIGINT";
+					an.aef = true;
+					an.h = true;
+					an.E = null;
+					an.g = null;
+				bl.Add(an); 
+					ProviderSettings ao = new ProviderSettings();
+					ao.v = "integer";
+					ao.R = 11;
+					ao.w = 10;
+					ao.N = "integer";
+					ao.o = null;
+					ao.t = "INTEGER";
+					ao.aef = true;
+					ao.h = true;
+					ao.E = null;
+					ao.g = null;
+				bl.Add(ao); 
+					ProviderSettings ap = new ProviderSettings();
+					ap.v = "smallint";
+					ap.R = 10;
+					ap.w = 5;
+					ap.N = "smallint";
+					ap.o = null;
+					ap.t = "SMALLINT";
+					ap.aef = true;
+					ap.h = true;
+					ap.E = null;
+					ap.g = null;
+				bl.Add(ap); 
+					ProviderSettings au = new ProviderSettings();
+					au.v = "float";
+					au.R = 15;
+					au.w = 24;
+					au.N = "float({0})";
+					au.o = "precision";
+					au.t = "FLOAT";
+					au.aef = true;
+					au.h = true;
+					au.E = null;
+					au.g = null;
+				bl.Add(au); 
+					ProviderSettings aw = new ProviderSettings();
+					aw.v = "float8";
+					aw.R = 8;
+					aw.w = 53;
+					aw.N = "float8";
+					aw.o = null;
+					aw.t = "DOUBLE";
+					aw.aef = true;
+					aw.h = true;
+					aw.E = null;
+					aw.g = null;
+				bl.Add(aw); 
+					ProviderSettings ax = new ProviderSettings();
+					ax.v = "decimal";
+					ax.R = 7;
+					ax.w = 31;
+					ax.N = "decimal({0}, {1})";
+					ax.o = "precision, scale";
+					ax.t = "DECIMAL";
+					ax.aef = true;
+					ax.h = false;
+					ax.E = "31";
+					ax.g = "0";
+				bl.Add(ax); 
+					ProviderSettings be = new ProviderSettings();
+					be.v = "date";
+					be.R = 5;
+					be.w = 3;
+					be.N = "date";
+					be.o = null;
+					be.t = "DATE";
+					be.aef = true;
+					be.h = true;
+					be.E = null;
+					be.g = null;
+				bl.Add(be); 
+					ProviderSettings bg = new ProviderSettings();
+					bg.v = "time";
+					bg.R = 17;
+					bg.w = 5;
+					bg.N = "time";
+					bg.o = null;
+					bg.t = "TIME";
+					bg.aef = true;
+					bg.h = true;
+					bg.E = null;
+					bg.g = null;
+				bl.Add(bg); 
+					ProviderSettings bk = new ProviderSettings();
+					bk.v = "timestamp";
+					bk.R = 6;
+					bk.w = 8;
+					bk.N = "timestamp";
+					bk.o = null;
+					bk.t = "TIMESTAMP";
+					bk.aef = true;
+					bk.h = true;
+					bk.E = null;
+					bk.g = null;
+				bl.Add(bk); 
+				return bl;
+      }
+      protected internal override void AddParameter(DbCommand ae, int ag, string ak, int al, object an, int ao)
+      {
+			base.AddParameter(ae, ag, ak, al, an, ao);
+			// For byte arrays, the size is set to the array length and the value is set again on
+			// the parameter the base call just added, which is the last one in the collection.
+			if (an is byte[])
+			{
+				DbParameter ap = ae.Parameters[ae.Parameters.Count - 1];
+				ap.Size = ((byte[]) an).Length;
+				ap.Value = an;
+			}
+      }
+      private string BuildMergeSql(EvdeFen.Sql.SqlTable ae, EvdeFen.Sql.SqlTable ag)
+      {
+			EvdeFen.Sql.ColumnInfo[] ak = this.GetColumns(ag.GetCatalog(), ag.GetSchema(), ag.GetName());
+			ItemList<string> al = new ItemList<string>();
+			ItemList<int> an = new ItemList<int>();
+			// Key positions are recorded as indexes into the column list, and the merge statement
+			// uses those indexes to match rows.
+			for (int ap = 0, au = ak.Length; ap < au; ap++)
+			{
+				EvdeFen.Sql.ColumnInfo aw = ak[ap];
+				al.Add(aw.GetColumnName());
+				if (aw.GetIsKey())
+				{
+					an.Add(ap);
+				}
+			}
+			int[] ao = new int[an.E()];
+			for (int ax = 0; ax < ao.Length; ax++)
+			{
+				ao[ax] = an.DT(ax);
+			}
+			return QueryProcessor.BuildMergeStatement(this.BuildTableName(ag), this.BuildTableName(ae), al, ao);
+      }
+      private string BuildUpdateThenInsertSql(EvdeFen.Sql.SqlTable ae, EvdeFen.Sql.SqlTable ag)
+      {
+			// The UPDATE runs before the INSERT in one batch, so rows updated from the temp table
+			// already exist when the INSERT's NOT IN check skips them.
+			EvdeFen.Sql.ColumnInfo[] ak = this.GetColumns(ag.GetCatalog(), ag.GetSchema(), ag.GetName());
+			string  an = this.BuildUpdateSql(ak, ae, ag);
+			string  al = this.BuildInsertSql(ak, ae, ag);
+			return an + al;
+      }
+      private string BuildUpdateSql(EvdeFen.Sql.ColumnInfo[] ae, EvdeFen.Sql.SqlTable ag, EvdeFen.Sql.SqlTable ak)
+      {
+			TextBuilder al = new TextBuilder();
+			TextBuilder an = new TextBuilder();
+			al.RCa("UPDATE ").RCa(this.BuildTableName(ak)).RCa(" AS A");
+			al.RCa(" SET ");
+			// Every column, including the key columns, is assigned from the temp table B.
+			for (int ao = ae.Length, ap = 0; ap < ao; ap++)
+			{
+				EvdeFen.Sql.ColumnInfo aw = ae[ap];
+				string  au = aw.GetColumnName();
+				if (ap != 0)
+				{
+					al.RCa(",");
+				}
+				al.RCa(this.QuoteIdentifierWithDot(au)).RCa("=").RCa("B.").RCa(this.QuoteIdentifierWithDot(au));
+				if (aw.GetIsKey())
+				{
+					if (an.I > 0)
+					{
+						an.RCa(" AND ");
+					}
+					an.RCa("A.").RCa(this.QuoteIdentifierWithDot(au)).RCa("=");
+					an.RCa("B.").RCa(this.QuoteIdentifierWithDot(au));
+				}
+			}
+			al.RCa(" FROM ").RCa(this.BuildTableName(ag)).RCa(" AS B");
+			// If the table has no key columns, the WHERE clause is empty and the statement is
+			// malformed.
+			al.RCa(" WHERE ").RCa(an.ToString()).RCa(";");
+			return al.ToString();
+      }
+      private string BuildInsertSql(EvdeFen.Sql.ColumnInfo[] ae, EvdeFen.Sql.SqlTable ag, EvdeFen.Sql.SqlTable ak)
+		{
+			TextBuilder al = new TextBuilder();
+			TextBuilder an = new TextBuilder();
+			TextBuilder ao = new TextBuilder();
+			al.RCa("INSERT INTO ").RCa(this.BuildTableName(ak));
+			al.RCa(" (");
+			an.RCa("SELECT ");
+			for (int ap = ae.Length, au = 0; au < ap; au++)
+			{
+				EvdeFen.Sql.ColumnInfo ax = ae[au];
+				string aw = ax.GetColumnName();
+				if (au != 0)
+				{
+					al.RCa(",");
+					an.RCa(",");
+				}
+				al.RCa(this.QuoteIdentifierWithDot(aw));
+				an.RCa(this.QuoteIdentifierWithDot(aw));
+				if (ax.GetIsKey())
+				{
+					if (ao.I > 0)
+					{
+						ao.RCa(" AND ");
+					}
+					// A row is inserted only when each key value is absent from the target. With
+					// several keys, each key is checked on its own, not as a combined tuple.
+					ao.RCa(this.QuoteIdentifierWithDot(aw)).RCa(" NOT IN ");
+					ao.RCa(" (SELECT ").RCa(this.QuoteIdentifierWithDot(aw)).RCa(" FROM ").RCa(this.BuildTableName(ak)).RCa(")");
+				}
+			}
+			an.RCa(" FROM ").RCa(this.BuildTableName(ag));
+			an.RCa(" WHERE ").RCa(ao.ToString());
+			al.RCa(") ");
+			al.RCa(an.ToString());
+			return al.ToString();
+		}
+   }
+}

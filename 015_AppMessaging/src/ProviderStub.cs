@@ -1,0 +1,6 @@
+namespace App.Messaging {
+    internal class ProviderStub {
+        public ProviderStub() {
+        }
+    }
+}

@@ -1,0 +1,40 @@
+namespace App.Messaging
+{
+    /// <summary>
+    /// DecryptModeBase for RC2 with an 8-byte block.
+    /// </summary>
+    internal sealed class Rc2Encryptor : DecryptModeBase
+    {
+        private int[] expandedKey;
+
+        internal Rc2Encryptor(byte[] key, byte[] iv, CipherMode2 mode, CacheLevel padding, int feedbackSize)
+            : base(iv, 8, 8, mode, padding, feedbackSize)
+        {
+            // Both branches build the same expanded key.
+            if (cipherMode == CipherMode2.r || cipherMode == CipherMode2.w)
+            {
+                expandedKey = Rc2KeySchedule.B(key);
+            }
+            else
+            {
+                expandedKey = Rc2KeySchedule.B(key);
+            }
+
+            reusable = true;
+            multiBlock = true;
+        }
+
+        protected override void DecryptBlock()
+        {
+            // In modes r and w, DecryptBlock applies g, the same call Rc2Decryptor uses. All other
+            // modes use H.
+            if (cipherMode == CipherMode2.r || cipherMode == CipherMode2.w)
+            {
+                Rc2KeySchedule.g(workBlock, expandedKey);
+                return;
+            }
+
+            Rc2KeySchedule.H(workBlock, expandedKey);
+        }
+    }
+}

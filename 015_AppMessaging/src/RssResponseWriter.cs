@@ -1,0 +1,269 @@
+using System;
+
+namespace App.Messaging
+{
+	/// <summary>
+	/// The RssResponseWriter class is tied to the &lt;mirorel:writerss&gt;. It is
+	/// responsible for creating a valid RSS out of the outgoing content.
+	/// It either writes an error message if there is one or all the
+	/// results into the output stream.
+	/// 
+	/// the default for content type is application/xml
+	/// </summary>
+	internal sealed class RssResponseWriter : IExtendedEventTarget, IEventTarget
+	{
+
+		public const int LogErrorCode = 501;
+
+		private bool headerWritten = false;
+		public DataRecord rssNode = null;
+		/// <summary>
+		/// The DataWriter to write the output to.
+		/// </summary>
+		public ByteStream2 responseStream = null;
+
+		private TextBuilder buffer = new TextBuilder();
+		private XmlNamespaceDecl namespaceDecl;
+		private PropertyMap namespaces;
+		private OperationInfo operationInfo;
+
+		public RssResponseWriter()
+		{
+			namespaceDecl = new XmlNamespaceDecl();
+			namespaces = new PropertyMap();
+		}
+
+		public const string GeneratorName = "MelmeTro - http://www.melmetro.example";
+
+		/// <summary>
+		/// The content type for the generated RSS. 
+		/// </summary>
+		public const string XmlContentType = "application/xml";
+
+		private void WriteListInfo(DataRecord i)
+		{
+			if (i == null)
+			{
+				return;
+			}
+
+			buffer.RCa("<ls:treatAs>list</ls:treatAs>\n");
+			buffer.RCa("<ls:listinfo>\n");
+
+			ObjectList3 keys = i.p("*");
+			for (int idx = 0; idx < keys.v(); idx++)
+			{
+				string sKey = (string)keys.E(idx);
+				int ci = sKey.IndexOf(':');
+				if (ci != -1)
+				{
+					string scheme = i.zU(StringHelper.r(sKey, 0, ci));
+					if (scheme != null)
+					{
+						//remove the ns
+						sKey = StringHelper.i(sKey, ci + 1);
+						buffer.RCa("<ls:sort ns=\"" + scheme + "\" label=\"" + sKey + "\" CXMLElement=\"" + sKey + "\"/>\n");
+					}
+				}
+			}
+
+			buffer.RCa("</ls:listinfo>\n");
+
+		}
+
+		private void WriteHeader(RequestContext i, DataRecord k)
+		{
+			headerWritten = true;
+			buffer.RCa("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
+			//Add <rss> + Prefix Defs
+
+			buffer.RCa("<rss version=\"2.0\" ");
+			buffer.RCa("xmlns:mirorel=\"http://www.melmetro.example/ns?MirorelOps/v2/\" ");
+			buffer.RCa("xmlns:ls=\"http://www.microsoft.com/schemas/rss/core/2005\" ");
+			buffer.RCa("xmlns:dc=\"http://purl.org/dc/elements/1.1/\" ");
+			namespaces.L("mirorel", "xmlns:mirorel=\"http://www.melmetro.example/ns?MirorelOps/v2/\"");
+
+			buffer.RCa("xmlns:x=\"http://www.melmetro.example/ns?MirorelOps/v2/anonymous/\" ");
+			namespaces.L("x", "xmlns:x=\"http://www.melmetro.example/ns?MirorelOps/v2/anonymous/\"");
+
+			namespaces.L("ls", "xmlns:ls=\"http://www.microsoft.com/schemas/rss/core/2005");
+			namespaces.L("dc", "xmlns:dc=\"http://purl.org/dc/elements/1.1/\"");
+
+			if ((i != null) && (rssNode == null))
+			{
+				rssNode = i.g();
+			}
+
+			if (rssNode != null)
+			{
+				rssNode.Kh("rss:generator", MirorelHelpers.XmlEncode(GeneratorName));
+				PropertyMap ns = rssNode.YT();
+				IReadable sKeys = (IReadable)MirorelHelpers.GetBasicResult(ns);
+				while (sKeys.HasValue())
+				{
+					//get the namespace prefix from the key
+					string key = (string)sKeys.GetValueObject();
+					string scheme = (string)ns.c(key);
+
+					namespaceDecl.Build(key, scheme);
+					if (namespaces.c(key) == null)
+					{
+						namespaces.L(key, namespaceDecl.Declaration);
+						buffer.RCa(" " + namespaceDecl.Declaration);
+					}
+				}
+			}
+
+			buffer.RCa(">");
+
+			buffer.RCa("<channel>\n");
+
+			//write the treat as list if its there
+			if ((rssNode != null) && (rssNode.KJ("rss:treatas", false) != null))
+			{
+				if (rssNode.KS("rss:treatas", false).Equals("list"))
+				{
+					WriteListInfo(k);
+				}
+				rssNode.KG("rss:treatas", null);
+
+			}
+			else
+			{
+				WriteListInfo(k);
+			}
+
+
+			if (operationInfo != null)
+			{
+				buffer.RCa(operationInfo.BuildInfoXml());
+			}
+			//Add the channel attributes
+			if (rssNode != null)
+			{
+				AtomFeedBuilder a = new AtomFeedBuilder(namespaces, true, rssNode);
+				//suppress the item descriptions from the preamble
+				a.addGuid = false;
+				buffer.RCa(a.Render());
+			}
+			else
+			{
+				buffer.RCa("<generator>" + MirorelHelpers.XmlEncode(GeneratorName) + "</generator>");
+			}
+		}
+
+		/// <summary>
+		/// This method is responsible for printing each xml item
+		/// to the final output stream. The request and itemctx can be null
+		/// if the item included is the treat as list.
+		/// </summary>
+		public void Handle(RequestContext i, DataRecord k)
+		{
+			//the rss header is written only once, before the first item
+			if (!headerWritten)
+			{
+				WriteHeader(i, k);
+				headerWritten = true;
+			}
+
+			AtomFeedBuilder m = new AtomFeedBuilder(namespaces, false, k);
+			if ((i != null) && (!i.responseState.hlk))
+			{
+				m.addGuid = false;
+			}
+			buffer.RCa(m.Render());
+
+			Flush(i);
+		}
+
+
+		public void Begin(RequestContext i)
+		{
+			if (!headerWritten)
+			{
+				WriteHeader(i, null);
+				headerWritten = true;
+			}
+			buffer.RCa("</channel>\n");
+			buffer.RCa("</rss>\n");
+
+			Flush(i);
+		}
+
+		private void Flush(RequestContext i)
+		{
+			try
+			{
+				byte[] k = null;
+				ByteStream2 l = responseStream;
+				k = StringUtilities.mg(buffer.ToString());
+
+
+				if ((l == null) && (i != null) && (i.hro != null))
+				{
+					l = i.hro;
+				}
+
+				if (l != null)
+				{
+					l.Wb(k);
+					l.Ym();
+				}
+				buffer = new TextBuilder();
+			}
+			catch (Exception x)
+			{
+				throw new MirorelException("mirorel:rss_repsonse", "Unable to write RSS to the response." + "The write failed because of the following error." + MailException.GetMessage(x));
+			}
+		}
+
+		public void Apply(RequestContext i, MirorelException k)
+		{
+			string e = "";
+			e += k.A();
+			if (!headerWritten)
+			{
+				if ((i != null) && (this.rssNode == null))
+				{
+					this.rssNode = i.g();
+				}
+
+				this.rssNode.KY("rss:title", "Error: " + e);
+				this.rssNode.KY("rss:description", "Error Code: " + k.w() + " -- Error Description: " + e);
+				WriteHeader(i, null);
+				headerWritten = true;
+			}
+
+			buffer.RCa("<mirorel:ecode>" + MirorelHelpers.XmlEncode(k.w()) + "</mirorel:ecode>");
+			buffer.RCa("<mirorel:emessage>" + MirorelHelpers.XmlEncode(e) + "</mirorel:emessage>");
+
+			Flush(i);
+		}
+
+		public void End(RequestContext i)
+		{
+			if (this.rssNode == null)
+			{
+				this.rssNode = i.g();
+			}
+
+			if (i.responseState.u.p() > 0)
+			{
+				ScriptBlock l = (ScriptBlock)i.responseState.u.i();
+
+				if (l != null)
+				{
+					this.operationInfo = l.GetInfo();
+				}
+			}
+			else
+			{
+				string m2 = rssNode.KS("_opname", false);
+				if (m2 != null)
+				{
+					this.operationInfo = (OperationInfo)i.responseState.J.c(m2);
+				}
+			}
+		}
+	}
+}

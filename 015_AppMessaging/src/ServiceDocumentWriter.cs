@@ -1,0 +1,153 @@
+using System;
+namespace App.Messaging
+{
+	internal class ServiceDocumentWriter : FeedWriterBase
+	{
+		public override void Begin(RequestContext context)
+		{
+			if (!IsDefaultVersion)
+			{
+				BeginService(context);
+			}
+			WriteServiceEnd();
+			FlushOutput(context);
+		}
+
+		public override void Handle(RequestContext context, DataRecord record)
+		{
+			if (!IsDefaultVersion)
+			{
+				BeginService(context);
+			}
+			if (record != null)
+			{
+				if (!StringUtil.jz(record.y("odata:kind")))
+				{
+					if (!StringUtil.jz(record.y("odata:name")))
+					{
+						if (record.y("odata:kind").ToLower().Equals("entityset"))
+						{
+							WriteCollection(record.y("odata:name"));
+						}
+						else
+						{
+							if (record.y("odata:kind").ToLower().Equals("singleton"))
+							{
+								if (ProtocolVersion >= Version4)
+								{
+									WriteWorkspaceItem("metadata:singleton", record.y("odata:name"));
+								}
+							}
+						}
+					}
+				}
+			}
+			FlushOutput(context);
+		}
+
+		protected internal virtual void WriteServiceStart(string title)
+		{
+			OutputBuffer.RCa("<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\"?>\r\n");
+			OutputBuffer.RCa("<service xml:base=\"");
+			if (title == null)
+			{
+				title = "Default";
+			}
+			OutputBuffer.RCa(MirorelHelpers.XmlEncode(ServiceUri));
+			OutputBuffer.RCa("\" ");
+			OutputBuffer.RCa("xmlns:atom=\"http://www.w3.org/2005/Atom\" ");
+			OutputBuffer.RCa("xmlns:app=\"http://www.w3.org/2007/app\" ");
+			if (ProtocolVersion >= Version4)
+			{
+				OutputBuffer.RCa("xmlns:metadata=\"").RCa(ODataMetadataNamespace).RCa("\" ");
+				OutputBuffer.RCa("metadata:context=\"$metadata\" ");
+			}
+			OutputBuffer.RCa("xmlns=\"http://www.w3.org/2007/app\">\r\n");
+			OutputBuffer.RCa(FeedWriterBase.Indent + "<workspace>\r\n");
+			OutputBuffer.RCa(FeedWriterBase.Indent2 + "<atom:title>" + MirorelHelpers.XmlEncode(title) + "</atom:title>\r\n");
+		}
+
+		protected internal virtual void WriteCollection(string name)
+		{
+			WriteWorkspaceItem("collection", name);
+		}
+
+		protected internal virtual void WriteWorkspaceItem(string element, string name)
+		{
+			OutputBuffer.RCa(FeedWriterBase.Indent2 + "<" + element + " href=\"");
+			OutputBuffer.RCa(MirorelHelpers.XmlEncode(name));
+			OutputBuffer.RCa("\">\r\n");
+			OutputBuffer.RCa(FeedWriterBase.Indent3 + "<atom:title>");
+			OutputBuffer.RCa(MirorelHelpers.XmlEncode(name));
+			OutputBuffer.RCa("</atom:title>\r\n");
+			OutputBuffer.RCa(FeedWriterBase.Indent2 + "</" + element + ">\r\n");
+		}
+
+		protected internal virtual void WriteServiceEnd()
+		{
+			OutputBuffer.RCa(FeedWriterBase.Indent + "</workspace>\r\n</service>\r\n");
+		}
+
+		protected internal void BeginService(RequestContext context)
+		{
+			IsDefaultVersion = true;
+			DataRecord settings = context.g();
+			ServiceUri = settings.y("rss:link");
+			if (settings != null)
+			{
+				if (settings.y("odata:link") != null)
+				{
+					ServiceUri = settings.y("odata:link");
+					if (ServiceUri == null)
+					{
+						ServiceUri = "";
+					}
+					int index = ServiceUri.IndexOf(".rsc");
+					if (index > -1)
+					{
+						ServiceUri = StringHelper.r(ServiceUri, 0, index + 4) + "/";
+					}
+					string contextName = PageOperation.g(ContextProvider.GetDefaultContext());
+					if (!StringUtil.jz(contextName))
+					{
+						ServiceUri = ServiceUri + "@" + contextName + "/";
+					}
+				}
+			}
+			WriteServiceStart(TitleValue);
+			FlushOutput(context);
+		}
+
+		protected internal override string GetContentType(RequestContext context)
+		{
+			string format = context.g().y("odata:format");
+			if (MirorelHelpers.IsEmpty(format))
+			{
+				string accept = context.r("").y("Accept");
+				if (!MirorelHelpers.IsEmpty(accept))
+				{
+					if (!(accept.IndexOf("application/xml") > -1))
+					{
+						if (accept.IndexOf("application/atom+xml") < 0)
+						{
+							return "application/atomsvc+xml;charset=utf-8";
+						}
+					}
+					return "application/xml;charset=utf-8";
+				}
+				return "application/atomsvc+xml;charset=utf-8";
+			}
+			if (StringHelper.k(format, "xml") || StringHelper.k(format, "application/atom+xml"))
+			{
+				return "application/xml;charset=utf-8";
+			}
+			return "application/atomsvc+xml;charset=utf-8";
+		}
+
+		protected internal string ServiceUri = "";
+
+		public ServiceDocumentWriter()
+		{
+		}
+	}
+}

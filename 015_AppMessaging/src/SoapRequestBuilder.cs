@@ -1,0 +1,67 @@
+using System;
+
+namespace App.Messaging
+{
+	internal class SoapRequestBuilder : XmlRecordReader
+	{
+		 private ObjectList3 headerNames = new ObjectList3();
+		public SoapRequestBuilder(RequestContext3 jf) : base(jf) { }
+		private ObjectList3 headerValues = new ObjectList3();
+		private ObjectList3 bodyNames = new ObjectList3();
+		private ObjectList3 bodyValues = new ObjectList3();
+		private PropertyMap namespaces = new PropertyMap();
+        private XmlDocumentBuilder builder = new XmlDocumentBuilder();
+        public void AddSoapNamespace() {
+            namespaces.L("xmlns:soap", "http://schemas.xmlsoap.org/soap/envelope/");
+        }
+        public string BuildEnvelope() {
+            AddSoapNamespace();
+            IReadable kEnum = namespaces.y();
+            while (kEnum.HasValue()) {
+                string key = (string) kEnum.GetValueObject();
+                builder.AddValue("soap:Envelope@" + key, (string) namespaces.c(key));
+            }
+            for (int i = 0; i < headerNames.v(); i++) {
+                builder.AddValue("soap:Envelope/soap:Header/" + (string) headerNames.v(i),
+                        (string) headerValues.v(i));
+            }
+            for (int i = 0; i < bodyNames.v(); i++) {
+                builder.AddValue("soap:Envelope/soap:Body/" + (string) bodyNames.v(i),
+                        (string) bodyValues.v(i));
+            }
+            return builder.ToString();
+        }
+        public void AddNamespace(string key, string val) {
+            namespaces.L(key, val);
+        }
+        public void AddHeader(string key, string val) {
+            headerNames.Add(key);
+            headerValues.Add(val);
+        }
+        public void AddBodyElement(string key, string val) {
+            bodyNames.Add(key);
+            bodyValues.Add(val);
+        }
+        public void AddElementWithAttributes(string key, PropertyMap data, string path, bool values) {
+            if (StringUtil.jz(path)) {
+                path = "/Envelope";
+            }
+            ParseStringCore(key, data, path, values);
+        }
+
+        public void ParseString(string data) {
+			if (PendingError != null) {
+				return;
+			}
+			try {
+				if (IndexedPath.ToString().ToLower().Contains("/soap:fault/")) {
+					PendingError = new WrappedException2("SOAP Fault: " + data);
+				}
+			} catch (Exception e) {
+				PendingError = e;
+			}
+			OnText(data);
+        }
+		
+    }
+}

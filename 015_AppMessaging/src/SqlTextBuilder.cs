@@ -1,0 +1,644 @@
+using System;
+using EvdeFen.Sql;
+
+namespace App.Messaging
+{
+	internal class SqlTextBuilder
+	{
+		public const string TableLabel = "Table";
+
+		public const string JoinTableLabel = "JoinTable";
+
+		public const string TempSelectTableLabel = "TempSelectTable";
+
+		public const string QueryLabel = "Query";
+
+		public const string InsertSelectLabel = "InsertSelect";
+
+		public const string UpsertSelectLabel = "UpsertSelect";
+
+		public const string UpdateSelectLabel = "UpdateSelect";
+
+		public const string DeleteSelectLabel = "DeleteSelect";
+
+		public const string AliasedQueryLabel = "AliasedQuery";
+
+		public const string MsQueryLabel = "MSQuery";
+
+		public const string CriteriaLabel = "Criteria";
+
+		public const string CriteriaAltLabel = "Criteriaq";
+
+		public const string CriteriaTempDbLabel = "CriteriaTempDB";
+
+		public const string OrderByLabel = "OrderBy";
+
+		public const string OrderByAltLabel = "OrderByq";
+
+		public const string GroupByLabel = "GroupBy";
+
+		public const string GroupByAltLabel = "GroupByq";
+
+		public const string LimitLabel = "Limit";
+
+		public const string OffsetLabel = "Offset";
+
+		public const string SelectColumnsLabel = "SelectColumns";
+
+		public const string ParameterNamesLabel = "ParameterNames";
+
+		public const string ParameterValuesLabel = "ParameterValues";
+
+		public const string ParameterDataTypesLabel = "ParameterDataTypes";
+
+		public const string IsJoinLabel = "IsJoin";
+
+		public const string IsSchemaOnlyLabel = "IsSchemaOnly";
+
+		public const string NullUpdatesLabel = "NullUpdates";
+
+		public const string BulkOperationColumnsLabel = "BulkOperationColumns";
+
+		public const string TempTableColumnsLabel = "TempTableColumns";
+
+		public string GetInsertSelectSql(SqlStatement statement)
+		{
+			if (statement is SqlInsertStatement && ((SqlInsertStatement)(object)statement).GetSelect() != null)
+			{
+				return BuildSql(((SqlInsertStatement)(object)statement).GetSelect());
+			}
+			return null;
+		}
+
+		public string GetUpsertSelectSql(SqlStatement statement)
+		{
+			if (statement is SqlUpsertStatement && ((SqlUpsertStatement)(object)statement).GetSelect() != null)
+			{
+				return BuildSql(((SqlUpsertStatement)(object)statement).GetSelect());
+			}
+			return null;
+		}
+
+		public string GetUpdateSelectSql(SqlStatement statement)
+		{
+			if (statement is SqlUpdateStatement && ((SqlUpdateStatement)(object)statement).GetSelect() != null)
+			{
+				return BuildSql(((SqlUpdateStatement)(object)statement).GetSelect());
+			}
+			return null;
+		}
+
+		public string GetDeleteSelectSql(SqlStatement statement)
+		{
+			if (statement is SqlDeleteStatement && ((SqlDeleteStatement)(object)statement).GetSelect() != null)
+			{
+				return BuildSql(((SqlDeleteStatement)(object)statement).GetSelect());
+			}
+			return null;
+		}
+
+		public string GetStatementTableName(SqlStatement statement)
+		{
+			string tableName = "";
+			if (statement is SqlInsertStatement && ((SqlInsertStatement)(object)statement).GetSelect() != null)
+			{
+				tableName = ((SqlInsertStatement)(object)statement).GetSelect().GetTableName();
+			}
+			else if (statement is SqlDeleteStatement && ((SqlDeleteStatement)(object)statement).GetSelect() != null)
+			{
+				tableName = ((SqlDeleteStatement)(object)statement).GetSelect().GetTableName();
+			}
+			else if (statement is SqlUpdateStatement && ((SqlUpdateStatement)(object)statement).GetSelect() != null)
+			{
+				tableName = ((SqlUpdateStatement)(object)statement).GetSelect().GetTableName();
+			}
+			else if (statement is SqlUpsertStatement && ((SqlUpsertStatement)(object)statement).GetSelect() != null)
+			{
+				tableName = ((SqlUpsertStatement)(object)statement).GetSelect().GetTableName();
+			}
+			return tableName;
+		}
+
+		public string GetStatementSql(SqlStatement statement)
+		{
+			return BuildSql(statement);
+		}
+
+		public string BuildSelectColumns(FunctionRegistry2 registry, SqlStatement statement)
+		{
+			TextBuilder builder = new TextBuilder();
+			if (statement is SqlSelectStatement && statement.GetColumns() != null)
+			{
+				ObjectList2 addedColumns = new ObjectList2();
+				foreach (SqlColumn column in statement.GetColumns())
+				{
+					if (column is SqlConstantColumn)
+					{
+						continue;
+					}
+					if (column is SqlFormulaColumn)
+					{
+						SqlFormulaColumn formula = (SqlFormulaColumn)(object)column;
+						if (registry.IsServerSideFunction(statement.GetTableName(), formula))
+						{
+							AppendServerSideFunction(formula, builder);
+						}
+						else
+						{
+							AppendFormulaColumns((SqlFormulaColumn)(object)column, builder, addedColumns);
+						}
+					}
+					else if (!addedColumns.Contains((object)column.GetColumnName()))
+					{
+						addedColumns.Add((object)column.GetColumnName());
+						if (builder.I > 0)
+						{
+							builder.RCa(",");
+						}
+						builder.RCa(column.GetColumnName());
+					}
+				}
+			}
+			if (builder.I == 0)
+			{
+				builder.RCa("*");
+			}
+			return builder.ToString();
+		}
+
+		public string BuildCriteriaText(SqlStatement statement, ColumnInfoCollection columns, bool bracketNames)
+		{
+			TextBuilder builder = new TextBuilder();
+			if (statement is SqlSelectStatement && statement.GetCriteria() != null)
+			{
+				AppendCriteria(statement.GetCriteria(), builder, columns, statement.GetColumns(), bracketNames);
+			}
+			string text = builder.ToString();
+			if (text.Length > 2)
+			{
+				text = StringHelper.r(text, 1, text.Length - 1);
+			}
+			return text;
+		}
+
+		public string BuildOrderByText(SqlStatement statement, bool bracketNames)
+		{
+			TextBuilder builder = new TextBuilder();
+			if (statement is SqlQueryStatement)
+			{
+				SqlQueryStatement query = (SqlQueryStatement)(object)statement;
+				if (query.GetOrderBy() != null)
+				{
+					SqlCollection<SqlOrderSpec> orderBy = query.GetOrderBy();
+					int index = 0;
+					foreach (SqlOrderSpec spec in orderBy)
+					{
+						if (index++ != 0)
+						{
+							builder.RCa(", ");
+						}
+						if (bracketNames)
+						{
+							builder.RCa("[" + spec.GetResolvedColumnName() + "]");
+						}
+						else
+						{
+							builder.RCa(spec.GetResolvedColumnName());
+						}
+						builder.RCa(" " + ((spec.GetOrder() != 0) ? "DESC" : "ASC"));
+					}
+				}
+			}
+			return builder.ToString();
+		}
+
+		public string BuildGroupByText(SqlStatement statement, bool bracketNames)
+		{
+			TextBuilder builder = new TextBuilder();
+			if (statement is SqlSelectStatement)
+			{
+				SqlSelectStatement select = (SqlSelectStatement)(object)statement;
+				if (select.GetGroupBy() != null)
+				{
+					SqlCollection<SqlExpression> groupBy = select.GetGroupBy();
+					int index = 0;
+					foreach (SqlExpression expression in groupBy)
+					{
+						if (expression is SqlColumn)
+						{
+							if (index++ != 0)
+							{
+								builder.RCa(", ");
+							}
+							if (bracketNames)
+							{
+								builder.RCa("[" + ((SqlColumn)(object)expression).GetColumnName() + "]");
+							}
+							else
+							{
+								builder.RCa(((SqlColumn)(object)expression).GetColumnName());
+							}
+						}
+					}
+				}
+			}
+			return builder.ToString();
+		}
+
+		public string GetLimitText(SqlStatement statement)
+		{
+			string text = "";
+			if (statement is SqlQueryStatement && statement is SqlSelectStatement && ((SqlQueryStatement)(object)statement).GetLimit() >= 0)
+			{
+				text = string.Concat((object)((SqlQueryStatement)(object)statement).GetLimit());
+			}
+			return text;
+		}
+
+		public string GetOffsetText(SqlStatement statement)
+		{
+			string text = "";
+			if (statement is SqlQueryStatement && statement is SqlSelectStatement && ((SqlQueryStatement)(object)statement).GetOffset() >= 0)
+			{
+				text = string.Concat((object)((SqlQueryStatement)(object)statement).GetOffset());
+			}
+			return text;
+		}
+
+		public string GetParameterNames(QueryParameterCollection parameters)
+		{
+			string names = "";
+			if (parameters == null)
+			{
+				return names;
+			}
+			for (int index = 0; index < parameters.Size(); index++)
+			{
+				if (index > 0)
+				{
+					names += ",";
+				}
+				QueryParameter parameter = parameters.Get(index);
+				names = names + parameter.GetName() + "";
+			}
+			return names;
+		}
+
+		public string GetParameterValues(QueryParameterCollection parameters)
+		{
+			string result = "";
+			if (parameters == null)
+			{
+				return result;
+			}
+			int count = parameters.Size();
+			string[] values = new string[count];
+			for (int index = 0; index < count; index++)
+			{
+				QueryParameter parameter = parameters.Get(index);
+				values[index] = parameter.GetValueAsString();
+			}
+			result = StringUtil.fb(",", values, true);
+			return result;
+		}
+
+		public string GetParameterDataTypes(QueryParameterCollection parameters)
+		{
+			string types = "";
+			if (parameters == null)
+			{
+				return types;
+			}
+			for (int index = 0; index < parameters.Size(); index++)
+			{
+				if (index > 0)
+				{
+					types += ",";
+				}
+				QueryParameter parameter = parameters.Get(index);
+				types += SqlMetadataHelper.MapCodeToTypeName(parameter.GetDataType());
+			}
+			return types;
+		}
+
+		public string GetTableNameOrEmpty(SqlStatement statement)
+		{
+			if (statement is SqlSelectStatement || statement is SqlInsertStatement || statement is SqlUpsertStatement || statement is SqlDeleteStatement || statement is SqlUpdateStatement || statement is SqlGetDeletedStatement)
+			{
+				return statement.GetTableName();
+			}
+			return "";
+		}
+
+		public string HasJoins(SqlStatement statement)
+		{
+			string result = "false";
+			if (statement is SqlSelectStatement && ((SqlSelectStatement)(object)statement).GetJoins() != null && ((SqlSelectStatement)(object)statement).GetJoins().Size() > 0)
+			{
+				result = "true";
+			}
+			return result;
+		}
+
+		public string GetJoinTableNames(SqlStatement statement)
+		{
+			string names = "false";
+			if (statement is SqlSelectStatement && ((SqlSelectStatement)(object)statement).GetJoins() != null && ((SqlSelectStatement)(object)statement).GetJoins().Size() > 0)
+			{
+				names = "";
+				foreach (SqlJoin join in ((SqlSelectStatement)(object)statement).GetJoins())
+				{
+					if (names.Length > 0)
+					{
+						names += ",";
+					}
+					names += join.GetTableName();
+				}
+			}
+			return names;
+		}
+
+		public string GetNullUpdateColumns(SqlStatement statement)
+		{
+			TextBuilder builder = new TextBuilder(200);
+			if (statement is SqlUpdateStatement)
+			{
+				foreach (SqlColumn column in ((SqlUpdateStatement)(object)statement).GetColumns())
+				{
+					bool isNull = false;
+					if (column.IsValueNull())
+					{
+						isNull = true;
+					}
+					else if (column.IsValueParameter())
+					{
+						SqlValueExpression valueExpr = (SqlValueExpression)(object)column.GetValueExpr();
+						if (valueExpr == null || valueExpr.GetParameterValue() == null)
+						{
+							isNull = true;
+						}
+					}
+					if (isNull)
+					{
+						if (builder.I > 0)
+						{
+							builder.RCa(",");
+						}
+						builder.RCa(column.GetColumnName());
+					}
+				}
+			}
+			return builder.ToString();
+		}
+
+		public string GetEmptyStringUpdateColumns(SqlStatement statement)
+		{
+			TextBuilder builder = new TextBuilder(256);
+			if (statement is SqlUpdateStatement)
+			{
+				foreach (SqlColumn column in ((SqlUpdateStatement)(object)statement).GetColumns())
+				{
+					if (column.GetValueExpr() != null)
+					{
+						SqlValue value = column.GetValueExpr().Evaluate();
+						if (value != null && "".Equals(value.GetValueAsString("")))
+						{
+							builder.RCa(column.GetColumnName()).RCa(",");
+						}
+					}
+				}
+			}
+			if (builder.I <= 0)
+			{
+				return "";
+			}
+			return StringHelper.O(builder, 0, builder.I - 1);
+		}
+
+		public string GetInsertColumnList(SqlStatement statement)
+		{
+			SqlCollection<string> columnNames = null;
+			if (statement is SqlInsertStatement && ((SqlInsertStatement)(object)statement).GetSelect() != null)
+			{
+				columnNames = ((SqlInsertStatement)(object)statement).GetColumnNames();
+			}
+			else if (statement is SqlUpdateStatement && ((SqlUpdateStatement)(object)statement).GetSelect() != null)
+			{
+				columnNames = ((SqlUpdateStatement)(object)statement).GetColumnNames();
+			}
+			else if (statement is SqlUpsertStatement && ((SqlUpsertStatement)(object)statement).GetSelect() != null)
+			{
+				columnNames = ((SqlUpsertStatement)(object)statement).GetColumnNames();
+			}
+			else if (statement is SqlDeleteStatement && ((SqlDeleteStatement)(object)statement).GetSelect() != null)
+			{
+				columnNames = ((SqlDeleteStatement)(object)statement).GetSelect().GetColumnNames();
+			}
+			if (columnNames != null)
+			{
+				TextBuilder builder = new TextBuilder();
+				foreach (string name in columnNames)
+				{
+					if (builder.I > 0)
+					{
+						builder.RCa(",");
+					}
+					builder.RCa("[" + name + "]");
+				}
+				return builder.ToString();
+			}
+			return "";
+		}
+
+		public string GetSelectColumnList(SqlStatement statement)
+		{
+			SqlCollection<string> columnNames = null;
+			if (statement is SqlInsertStatement && ((SqlInsertStatement)(object)statement).GetSelect() != null)
+			{
+				columnNames = ((SqlInsertStatement)(object)statement).GetSelect().GetColumnNames();
+			}
+			else if (statement is SqlUpdateStatement && ((SqlUpdateStatement)(object)statement).GetSelect() != null)
+			{
+				columnNames = ((SqlUpdateStatement)(object)statement).GetSelect().GetColumnNames();
+			}
+			else if (statement is SqlUpsertStatement && ((SqlUpsertStatement)(object)statement).GetSelect() != null)
+			{
+				columnNames = ((SqlUpsertStatement)(object)statement).GetSelect().GetColumnNames();
+			}
+			else if (statement is SqlDeleteStatement && ((SqlDeleteStatement)(object)statement).GetSelect() != null)
+			{
+				columnNames = ((SqlDeleteStatement)(object)statement).GetSelect().GetColumnNames();
+			}
+			if (columnNames != null)
+			{
+				TextBuilder builder = new TextBuilder();
+				foreach (string name in columnNames)
+				{
+					if (builder.I > 0)
+					{
+						builder.RCa(",");
+					}
+					builder.RCa("[" + name + "]");
+				}
+				return builder.ToString();
+			}
+			return "";
+		}
+
+		private void AppendFormulaColumns(SqlFormulaColumn formula, TextBuilder builder, ObjectList2 addedColumns)
+		{
+			foreach (SqlExpression parameter in formula.GetParameters())
+			{
+				if (parameter is SqlColumn)
+				{
+					SqlColumn column = (SqlColumn)(object)parameter;
+					if (column is SqlFormulaColumn)
+					{
+						AppendFormulaColumns((SqlFormulaColumn)(object)column, builder, addedColumns);
+					}
+					else if (!addedColumns.Contains((object)column.GetColumnName()))
+					{
+						addedColumns.Add((object)column.GetColumnName());
+						if (builder.I > 0)
+						{
+							builder.RCa(",");
+						}
+						builder.RCa(column.GetColumnName());
+					}
+				}
+			}
+		}
+
+		private void AppendServerSideFunction(SqlFormulaColumn formula, TextBuilder builder)
+		{
+			if (builder.I > 0)
+			{
+				builder.RCa(",");
+			}
+			bool first = true;
+			builder.RCa(formula.GetColumnName() + "(");
+			foreach (SqlExpression parameter in formula.GetParameters())
+			{
+				if (parameter is SqlColumn)
+				{
+					SqlColumn column = (SqlColumn)(object)parameter;
+					if (column is SqlFormulaColumn)
+					{
+						builder.RCa(((SqlFormulaColumn)(object)column).GetColumnName() + "(");
+						AppendServerSideFunction((SqlFormulaColumn)(object)column, builder);
+						builder.RCa(")");
+						continue;
+					}
+					if (!first)
+					{
+						builder.RCa(",");
+					}
+					else
+					{
+						first = false;
+					}
+					builder.RCa(column.GetColumnName());
+				}
+			}
+			builder.RCa(")");
+		}
+
+		private void AppendCriteria(SqlExpression expression, TextBuilder builder, ColumnInfoCollection columns, SqlCollection<SqlColumn> selectColumns, bool bracketNames)
+		{
+			if (expression is SqlCondition)
+			{
+				SqlCondition condition = (SqlCondition)(object)expression;
+				builder.RCa("(");
+				AppendCriteria(condition.GetLeft(), builder, columns, selectColumns, bracketNames);
+				builder.RCa(" ");
+				switch (condition.GetLogicOp())
+				{
+				case SqlLogicalOperator.And:
+					builder.RCa("AND ");
+					break;
+				case SqlLogicalOperator.Or:
+					builder.RCa("OR ");
+					break;
+				}
+				AppendCriteria(condition.GetRight(), builder, columns, selectColumns, bracketNames);
+				builder.RCa(")");
+				return;
+			}
+			SqlCriteria criteria = (SqlCriteria)(object)expression;
+			string columnName = criteria.GetResolvedLeftName();
+			foreach (SqlColumn column in selectColumns)
+			{
+				if (!(column is SqlFormulaColumn) && column.GetAlias().Equals(columnName))
+				{
+					columnName = column.GetColumnName();
+				}
+			}
+			builder.RCa("(");
+			if (bracketNames)
+			{
+				builder.RCa("[" + columnName + "]");
+			}
+			else
+			{
+				builder.RCa(columnName);
+			}
+			builder.RCa(" ").RCa(criteria.GetOperatorAsString().ToUpper()).RCa(" ");
+			SqlExpression right = criteria.GetRight();
+			if (criteria.IsRightParameter())
+			{
+				SqlValueExpression valueExpr = (SqlValueExpression)(object)criteria.GetRight();
+				if (valueExpr != null && valueExpr.GetParameterValue() != null)
+				{
+					SqlValueType valueType = SqlValueType.STRING;
+					string dataType = "string";
+					if (columns.j(columnName))
+					{
+						dataType = columns.GetExtraInfo2(columnName, "SystemDataType").ToLower();
+					}
+					if (!dataType.Equals("string"))
+					{
+						valueType = SqlValueType.NUMBER;
+					}
+					right = new SqlValueExpression(valueType, valueExpr.GetParameterValueAsString());
+				}
+			}
+			if (ExpressionParser.c(right))
+			{
+				builder.RCa(((SqlValueExpression)(object)right).GetParameterName());
+			}
+			else
+			{
+				try
+				{
+					builder.RCa(SqlTokenizer.Quote(right.Evaluate()));
+				}
+				catch (Exception ex)
+				{
+					throw new MirorelException("", MailException.GetMessage(ex));
+				}
+			}
+			builder.RCa(")");
+		}
+
+		private string BuildSql(SqlStatement statement)
+		{
+			try
+			{
+				object dialect = DataAccessRegistry.AppConfig.GetConfigAsObject(DbOptions.Dialect);
+				if (dialect == null)
+				{
+					return SqlBuilder.CreateBuilder("Sqlite").Build(statement);
+				}
+				if (dialect is Dialect)
+				{
+					return SqlBuilder.CreateBuilder((Dialect)dialect).Build(statement);
+				}
+				return SqlBuilder.CreateBuilder((string)dialect).Build(statement);
+			}
+			catch (Exception ex)
+			{
+				throw new MirorelException("", MailException.GetMessage(ex));
+			}
+		}
+	}
+}

@@ -1,0 +1,28 @@
+namespace App.Messaging
+{
+	internal sealed partial class ValueListAggregate : CountingValue
+	{
+		public ValueListAggregate()
+			: base((object)null)
+		{
+			j = new ItemList<IValue>();
+		}
+
+		public void FlushAggregate(int percentile)
+		{
+			IValue result = new MedianCalculator().Percentile(j, percentile);
+			j.Clear();
+			base.Replace(result.GetRawValue());
+		}
+
+		public override bool IsNull()
+		{
+			return j.E() == 0;
+		}
+
+		public override void Replace(object value)
+		{
+			j.Add((IValue)value);
+		}
+	}
+}

@@ -1,0 +1,17 @@
+namespace App.Messaging
+{
+	internal sealed class VerificationResult
+	{
+		public CertificateHolder Certificate;
+		
+		public byte[] ContentDigest = AuthenticatorSettings.f;
+
+		public string DigestAlgorithm = "";
+		
+		public string SmimeCapabilities = "";
+		
+		public string SignatureAlgorithm = "";
+		
+		public string SigningTime = "";
+	}
+}

@@ -1,0 +1,17 @@
+namespace App.Messaging
+{
+	internal sealed class WrappedException : MirorelException
+	{
+		internal WrappedException(string code, string message) : base(code, message)
+		{
+		}
+
+		internal WrappedException(string code, string message, string details) : base(code, message, details)
+		{
+		}
+
+		internal WrappedException(MirorelException e) : base(e.w(), e.A(), e.N())
+		{
+		}
+	}
+}

@@ -1,0 +1,305 @@
+namespace App.Messaging {
+    using System;
+    using System.Collections.Generic;
+
+    /// <summary>
+    /// Element of a JSON tree written from a row-shaped model, where the name "Row" marks a
+    /// container whose brackets depend on its first child and type.
+    /// </summary>
+    internal class XPathNode
+    {
+        private string name;
+        private string value;
+        private int nodeType;
+        private ObjectList3 children;
+
+        public XPathNode()
+        : this(null, null, XPathNode.TypeRaw, null)
+        {
+        }
+
+        public XPathNode(string name)
+        : this(name, null, XPathNode.TypeRaw, null)
+        {
+        }
+
+        public XPathNode(string name, string value)
+        : this(name, value, XPathNode.TypeRaw, null)
+        {
+        }
+
+        public XPathNode(string name, string value, int nodeType)
+        : this(name, value, nodeType, null)
+        {
+        }
+
+        public XPathNode(string name, int nodeType, ObjectList3 children)
+        : this(name, null, nodeType, children)
+        {
+        }
+
+        public XPathNode(string name, string value, int nodeType, ObjectList3 children)
+        {
+            this.SetName(name);
+            this.SetValue(value);
+            this.SetNodeType(nodeType);
+            if (children == null)
+            {
+                this.children = new ObjectList3();
+                return;
+            }
+            // A nameless node may not carry children, because WriteTo treats a nameless childless
+            // node as a bare value.
+            if (StringUtil.jz(name) && children.v() > 0)
+            {
+                throw new MirorelException("JsonElement Error", "You must specify an element name.");
+            }
+            this.children = children;
+        }
+
+        public string GetName()
+        {
+            return this.name;
+        }
+
+        public void SetName(string name)
+        {
+            // Once children exist the name can no longer be cleared; during construction children
+            // is still null, so an empty name is allowed there.
+            if (this.children != null && StringUtil.jz(name))
+            {
+                throw new MirorelException("JsonElement Error", "You must specify an element name.");
+            }
+            if (StringUtil.jz(name))
+            {
+                this.name = "";
+                return;
+            }
+            this.name = name;
+        }
+
+        public string GetValue()
+        {
+            return this.value;
+        }
+
+        public string GetFormattedValue()
+        {
+            // Non-empty strings are passed through StringUtil.Pd; an empty string or raw value
+            // becomes a literal pair of quotes so the output stays valid JSON.
+            if (this.nodeType == XPathNode.TypeString && !StringUtil.jz(this.value))
+            {
+                return StringUtil.Pd(this.value);
+            }
+            if (this.nodeType == XPathNode.TypeString || this.nodeType == XPathNode.TypeRaw)
+            {
+                if ("".Equals(this.value))
+                {
+                    return "\"\"";
+                }
+            }
+            return this.value;
+        }
+
+        public void SetValue(string value)
+        {
+            this.value = value;
+        }
+
+        public int GetNodeType()
+        {
+            return this.nodeType;
+        }
+
+        public void SetNodeType(int nodeType)
+        {
+            // Accepts 0..5, matching TypeString through TypeArray below.
+            if (nodeType < 0 || nodeType > 5)
+            {
+                throw new MirorelException("JsonElement Error", "Invalid JsonElement type.");
+            }
+            this.nodeType = nodeType;
+        }
+
+        public ObjectList3 GetChildren()
+        {
+            return this.children;
+        }
+
+        public XPathNode GetChild(int index)
+        {
+            return (XPathNode)this.children.v(index);
+        }
+
+        public void AddChild(XPathNode child)
+        {
+            if (StringUtil.jz(this.name))
+            {
+                throw new MirorelException("JsonElement Error", "You must specify an element name when adding children.");
+            }
+            this.GetChildren().Add(child);
+        }
+
+        public void RemoveChild(int index)
+        {
+            this.GetChildren().Remove(index);
+        }
+
+        public void ClearChildren()
+        {
+            this.GetChildren().Clear();
+        }
+
+        public void WriteTo(string indent, TextBuilder builder, bool pretty)
+        {
+            bool hasChildren = this.GetChildren().v() > 0;
+            string newLine = pretty ? "\r\n" : "";
+            // A newline goes before every token except the very first one in the builder.
+            if (builder.I > 0)
+            {
+                builder.RCa(newLine);
+            }
+            // A nameless leaf is written as a bare value (an array element), quoted only for
+            // string type; raw values are written exactly as stored.
+            if (!hasChildren && StringUtil.jz(this.GetName()))
+            {
+                builder.RCa(indent);
+                if (this.GetNodeType() == XPathNode.TypeString)
+                {
+                    builder.RCa("\"");
+                }
+                builder.RCa(this.GetValue());
+                if (this.GetNodeType() == XPathNode.TypeString)
+                {
+                    builder.RCa("\"");
+                }
+                return;
+            }
+            // A "Row" node writes no key. A Row whose first child is also a Row becomes an array,
+            // an object-typed Row becomes an object, and otherwise its children are inlined into
+            // the parent.
+            if (this.GetName().Equals("Row"))
+            {
+                if (hasChildren && this.GetChild(0).GetName().Equals("Row"))
+                {
+                    builder.RCa(indent).RCa("[");
+                }
+                else if (this.GetNodeType() == XPathNode.TypeObject)
+                {
+                    builder.RCa(indent).RCa("{");
+                }
+                else if (pretty)
+                {
+                    // For an inlined Row, the indent loses two characters and the builder is cut
+                    // back two, cancelling the step the parent added so the children line up with
+                    // the parent's own members.
+                    indent = StringHelper.i(indent, 2);
+                    builder.s(builder.I - 2);
+                }
+            }
+            else
+            {
+                // The key is skipped for the first token so that the root prints only its bracket;
+                // "~empty~" stands for a key with no name and writes as "".
+                if (builder.I > 0)
+                {
+                    builder.RCa(indent).RCa("\"");
+                    if (!this.GetName().Equals("~empty~"))
+                    {
+                        builder.RCa(this.GetName());
+                    }
+                    builder.RCa("\":");
+                    if (pretty)
+                    {
+                        builder.RCa(" ");
+                    }
+                }
+                // An array with no raw value, or a non-object whose children are Rows, opens with
+                // "[". An object opens with "{" unless its value already starts with "{", and so
+                // does any node that has children.
+                if (this.GetNodeType() == XPathNode.TypeArray && StringUtil.jz(this.value) || this.GetNodeType() != XPathNode.TypeObject && hasChildren != false && this.GetChild(0).GetName().Equals("Row"))
+                {
+                    builder.RCa("[");
+                }
+                else if ((this.GetNodeType() == XPathNode.TypeObject && (StringUtil.jz(this.GetValue()) || this.GetValue().IndexOf('{') != 0)) | hasChildren)
+                {
+                    builder.RCa("{");
+                }
+            }
+            if (!hasChildren)
+            {
+                if (this.value != null)
+                {
+                    builder.RCa(this.GetFormattedValue());
+                }
+                if (this.GetNodeType() == XPathNode.TypeArray && StringUtil.jz(this.value))
+                {
+                    builder.RCa("]");
+                    return;
+                }
+                // A brace is closed only when the raw value does not already end with "}", so an
+                // object holding preformed JSON text keeps its own brackets.
+                if (this.GetNodeType() == XPathNode.TypeObject && (StringUtil.jz(this.GetValue()) || this.GetValue().LastIndexOf('}') != this.GetValue().Length - 1))
+                {
+                    builder.RCa("}");
+                    return;
+                }
+            }
+            else
+            {
+                for (int index = 0; index < this.GetChildren().v(); index++)
+                {
+                    if (index > 0)
+                    {
+                        builder.RCa(",");
+                    }
+                    // Children get two more spaces of indent only when pretty printing; compact
+                    // output passes an empty indent.
+                    if (!pretty)
+                    {
+                        this.GetChild(index).WriteTo("", builder, pretty);
+                    }
+                    else
+                    {
+                        this.GetChild(index).WriteTo(indent + "  ", builder, pretty);
+                    }
+                }
+                // The closing brackets mirror the opening rules above; an inlined Row writes no
+                // closing bracket.
+                if (this.GetName().Equals("Row"))
+                {
+                    if (hasChildren && this.GetChild(0).GetName().Equals("Row"))
+                    {
+                        builder.RCa(newLine).RCa(indent).RCa("]");
+                        return;
+                    }
+                    if (this.GetNodeType() == XPathNode.TypeObject)
+                    {
+                        builder.RCa(newLine).RCa(indent).RCa("}");
+                        return;
+                    }
+                }
+                else
+                {
+                    if (this.GetNodeType() == XPathNode.TypeArray && StringUtil.jz(this.value) || this.GetNodeType() != XPathNode.TypeObject && hasChildren != false && this.GetChild(0).GetName().Equals("Row"))
+                    {
+                        builder.RCa(newLine).RCa(indent).RCa("]");
+                        return;
+                    }
+                    if (this.GetNodeType() == XPathNode.TypeObject || hasChildren)
+                    {
+                        builder.RCa(newLine).RCa(indent).RCa("}");
+                        return;
+                    }
+                }
+            }
+        }
+
+        public static int TypeString = 0;
+        public static int TypeNumber = 1;
+        public static int TypeBoolean = 2;
+        public static int TypeRaw = 3;
+        public static int TypeObject = 4;
+        public static int TypeArray = 5;
+    }
+}

@@ -1,0 +1,577 @@
+namespace App.Messaging
+{
+    /// <summary>
+    /// Processes XML encryption and decryption.
+    /// </summary>
+    internal sealed class XmlEncryptionProcessor : DecryptionEventSink, IEncryptionEvents, IEncryptionContext
+    {
+        /// <summary>
+        /// List of the EncryptedData elements found in the document.
+        /// </summary>
+        private StringList encryptedDataXml = null;
+        /// <summary>
+        /// List of the EncryptedKey elements found in the document.
+        /// </summary>
+        private StringList encryptedKeyXml = null;
+        /// <summary>
+        /// Symmetric key used in the encryption process.
+        /// </summary>
+        private BinaryBuffer symmetricKey;
+        /// <summary>
+        /// Name of the key.
+        /// </summary>
+        private ByteBuffer2 keyName = null;
+        /// <summary>
+        /// XPath of the EncryptedKey elements.
+        /// </summary>
+        private ByteBuffer2 encryptedKeyXPath = null;
+        /// <summary>
+        /// XPaths where the generated EncryptedKey elements are placed.
+        /// </summary>
+        private StringList encryptedKeyXPaths = null;
+        /// <summary>
+        /// Generated EncryptedKey elements.
+        /// </summary>
+        private StringList encryptedKeys = null;
+        /// <summary>
+        /// XML to transcode.
+        /// </summary>
+        private ByteBuffer2 xml = null;
+        /// <summary>
+        /// Encryption algorithm.
+        /// </summary>
+        private ByteBuffer2 encryptionAlgorithm = null;
+        /// <summary>
+        /// RSA hash algorithm, used if OAEP is used.
+        /// </summary>
+        private ByteBuffer2 rsaHashAlgorithm = null;
+        /// <summary>
+        /// MGF1 hash algorithm, used if OAEP is used.
+        /// </summary>
+        private ByteBuffer2 mgf1HashAlgorithm = null;
+        /// <summary>
+        /// OAEP parameters value, used if OAEP is used.
+        /// </summary>
+        private ByteBuffer2 oaepParams = null;
+        /// <summary>
+        /// Used when OAEP padding should be used for RSA scheme.
+        /// </summary>
+        private bool useOaep = false;
+        private bool alternateMode = false;
+        /// <summary>
+        /// Certificate used to decrypt the symmetric key.
+        /// </summary>
+        private CertificateHolder recipientCert = null;
+        /// <summary>
+        /// Certificate used to encrypt the symmetric key.
+        /// </summary>
+        private CertificateHolder encryptionKey = null;
+        /// <summary>
+        /// Encrypted data models.
+        /// </summary>
+        private ObjectList encryptedDataModels = null;
+        /// <summary>
+        /// Elements to encrypt.
+        /// </summary>
+        private ObjectList elements = null;
+        /// <summary>
+        /// Parsed EncryptedData elements.
+        /// </summary>
+        private ObjectList encryptedDataItems = null;
+        /// <summary>
+        /// Parsed EncryptedKey elements.
+        /// </summary>
+        private ObjectList encryptedKeyItems = null;
+        /// <summary>
+        /// User-defined event handler object.
+        /// </summary>
+        private IEncryptionEvents events = null;
+
+        /// <summary>
+        /// Constructs XmlEncryptionProcessor object. Links the user-defined event handler and initializes variables.
+        /// </summary>
+        /// <param name="owner">User-defined event handler object.</param>
+        /// <param name="context">Context object.</param>
+        public XmlEncryptionProcessor(object owner, object context) : base(owner, context)
+        {
+            this.encryptedDataXml = new StringList();
+            this.encryptedKeyXml = new StringList();
+            this.symmetricKey = new BinaryBuffer();
+            this.keyName = new ByteBuffer2();
+            this.encryptedKeyXPath = new ByteBuffer2();
+            this.encryptedKeyXPaths = new StringList();
+            this.encryptedKeys = new StringList();
+            this.xml = new ByteBuffer2();
+            this.encryptionAlgorithm = new ByteBuffer2();
+            this.rsaHashAlgorithm = new ByteBuffer2();
+            this.mgf1HashAlgorithm = new ByteBuffer2();
+            this.oaepParams = new ByteBuffer2();
+            this.encryptedDataModels = new ObjectList();
+            this.elements = new ObjectList();
+            this.encryptedDataItems = new ObjectList();
+            this.encryptedKeyItems = new ObjectList();
+
+            if (owner is IEncryptionEvents)
+                this.events = (IEncryptionEvents)owner;
+
+            try
+            {
+                this.useOaep = false;
+                this.alternateMode = false;
+                this.FlushDocument();
+            }
+            catch (CodedException)
+            {
+            }
+        }
+
+        public override void ReportError(int code, string message)
+        {
+            if (this.events != null)
+                this.events.ReportError(code, message);
+        }
+
+        public override void OnEncryptedDataInfo(string id, int index, string value)
+        {
+            if (this.events != null)
+                this.events.OnEncryptedDataInfo(id, index, value);
+        }
+
+        public override void NotifyText(string text)
+        {
+            if (this.events != null)
+                this.events.NotifyText(text);
+        }
+
+        public override void NotifyData(long position, int offset, int length, bool[] flags)
+        {
+            if (this.events != null)
+                this.events.NotifyData(position, offset, length, flags);
+        }
+
+        public CertificateHolder GetEncryptionKey()
+        {
+            return this.encryptionKey;
+        }
+
+        public void SetEncryptionKey(CertificateHolder certificate)
+        {
+            this.encryptionKey = certificate;
+        }
+
+        public CertificateHolder GetRecipientCert()
+        {
+            return this.recipientCert;
+        }
+
+        public void SetRecipientCert(CertificateHolder certificate)
+        {
+            this.recipientCert = certificate;
+        }
+
+        public ObjectList GetEncryptedDataModels()
+        {
+            return this.encryptedDataModels;
+        }
+
+        public byte[] GetSymmetricKeyBytes()
+        {
+            return this.symmetricKey.u();
+        }
+
+        public ObjectList GetEncryptedKeyModels()
+        {
+            return this.elements;
+        }
+
+        public void SetSymmetricKeyBytes(byte[] key)
+        {
+            this.symmetricKey.H(key);
+        }
+
+        public override string GetDefaultAlgorithm()
+        {
+            return this.encryptionAlgorithm.B();
+        }
+
+        public override void OnAlgorithm(string algorithm)
+        {
+            this.encryptionAlgorithm.y(algorithm);
+        }
+
+        public override void OnOaepMode(bool value)
+        {
+            this.useOaep = value;
+        }
+
+        public override bool ShouldUseOaep()
+        {
+            return this.useOaep;
+        }
+
+        public override void OnKeyName(string name)
+        {
+            this.keyName.y(name);
+        }
+
+        public override string GetKeyName()
+        {
+            return this.keyName.B();
+        }
+
+        public override void OnDigestAlgorithm(string xPath)
+        {
+            this.encryptedKeyXPath.y(xPath);
+        }
+
+        public override string GetDigestAlgorithm()
+        {
+            return this.encryptedKeyXPath.B();
+        }
+
+        public void SetRsaHashAlgorithm(string algorithm)
+        {
+            this.rsaHashAlgorithm.y(algorithm);
+        }
+
+        public string GetRsaHashAlgorithm()
+        {
+            return this.rsaHashAlgorithm.B();
+        }
+
+        public string GetMgf1HashAlgorithm()
+        {
+            return this.mgf1HashAlgorithm.B();
+        }
+
+        public void SetMgf1HashAlgorithm(string algorithm)
+        {
+            this.mgf1HashAlgorithm.y(algorithm);
+        }
+
+        public string GetOaepParams()
+        {
+            return this.oaepParams.B();
+        }
+
+        public void SetOaepParams(string value)
+        {
+            this.oaepParams.y(value);
+        }
+
+        /// <summary>
+        /// Launches the encryption process.
+        /// </summary>
+        public void EncryptXml()
+        {
+            this.TraceInfo("Starting to encrypt XML.");
+            base.i();
+
+            try
+            {
+                this.WriteTempFileName(this.xml);
+
+                this.RecordSegment(0, 100, 0, 0);
+
+                this.EncryptElements();
+
+                this.InsertEncryptedKeys();
+
+                this.RecordSegment(0, 100, 100, 0);
+            }
+            finally
+            {
+                this.TraceInfo("Finished encrypting XML.");
+
+                this.DeleteFileSafely(this.xml.B());
+
+                this.xml.u();
+            }
+        }
+
+        /// <summary>
+        /// Launches decryption process.
+        /// </summary>
+        public void DecryptXml()
+        {
+            this.TraceInfo("Starting to decrypt XML.");
+            base.i();
+
+            try
+            {
+                if (this.InputStream != null || this.eog)
+                {
+                    ByteBuffer2 path = new ByteBuffer2();
+                    this.WriteTempFileName(path);
+                    base.SetInputPath(path.B());
+                }
+
+                this.RecordSegment(0, 100, 0, 0);
+
+                this.ParseEncryptedElements();
+
+                this.DecryptEncryptedData();
+
+                this.RecordSegment(0, 100, 100, 0);
+            }
+            finally
+            {
+                this.TraceInfo("Finished decrypting XML.");
+
+                this.DeleteFileSafely(this.GetInputPath());
+                base.SetInputPath("");
+            }
+        }
+
+        /// <summary>
+        /// Resets all functions. Sets default values for the variables.
+        /// </summary>
+        public override void FlushDocument()
+        {
+            base.FlushDocument();
+
+            if (this.encryptedKeyXml == null)
+                this.encryptedKeyXml = new StringList();
+            if (this.encryptedDataXml == null)
+                this.encryptedDataXml = new StringList();
+            if (this.encryptedDataModels == null)
+                this.encryptedDataModels = new ObjectList();
+            if (this.elements == null)
+                this.elements = new ObjectList();
+            if (this.encryptedDataItems == null)
+                this.encryptedDataItems = new ObjectList();
+            if (this.encryptedKeyItems == null)
+                this.encryptedKeyItems = new ObjectList();
+            if (this.symmetricKey == null)
+                this.symmetricKey = new BinaryBuffer();
+            if (this.keyName == null)
+                this.keyName = new ByteBuffer2();
+            if (this.encryptedKeyXPaths == null)
+                this.encryptedKeyXPaths = new StringList();
+            if (this.encryptedKeys == null)
+                this.encryptedKeys = new StringList();
+            if (this.encryptedKeyXPath == null)
+                this.encryptedKeyXPath = new ByteBuffer2();
+            if (this.xml == null)
+                this.xml = new ByteBuffer2();
+            if (this.encryptionAlgorithm == null)
+                this.encryptionAlgorithm = new ByteBuffer2();
+            if (this.rsaHashAlgorithm == null)
+                this.rsaHashAlgorithm = new ByteBuffer2();
+            if (this.mgf1HashAlgorithm == null)
+                this.mgf1HashAlgorithm = new ByteBuffer2();
+            if (this.oaepParams == null)
+                this.oaepParams = new ByteBuffer2();
+
+            this.recipientCert = null;
+
+            this.encryptionAlgorithm.y(XmlAlgorithmMapper.TripleDesName);
+            this.encryptedKeyXml.v();
+            this.encryptedDataXml.v();
+            this.encryptedKeyXPaths.v();
+            this.encryptedKeys.v();
+            this.rsaHashAlgorithm.y("SHA1");
+            this.mgf1HashAlgorithm.y("SHA1");
+            this.oaepParams.u();
+
+            this.encryptedDataModels.Clear();
+            this.elements.Clear();
+            this.encryptedDataItems.Clear();
+            this.encryptedKeyItems.Clear();
+            this.symmetricKey.N();
+            this.keyName.u();
+            this.encryptedKeyXPath.u();
+            this.xml.u();
+
+            this.SetMatchMode(2);
+        }
+
+        /// <summary>
+        /// Finds and parses the EncryptedData and EncryptedKey elements of an XML document.
+        /// </summary>
+        private void ParseEncryptedElements()
+        {
+            EncryptedElementFinder finder = new EncryptedElementFinder();
+
+            this.ReportProgress(5);
+            this.ReportStep(20);
+            finder.SetTracer(this.GetTracer());
+            finder.CopySettingsFrom(this);
+            finder.FindElements(this.encryptedDataXml, this.encryptedKeyXml);
+
+            if (this.encryptedDataXml.j() == 0)
+            {
+                throw new CodedException(609, "Required element \"<EncryptedData>\" is missing.");
+            }
+
+            this.encryptedDataItems.Clear();
+            this.encryptedKeyItems.Clear();
+
+            this.ReportProgress(25);
+            this.ReportStep(40);
+
+            int dataIndex;
+            for (dataIndex = 0; dataIndex < this.encryptedDataXml.j(); dataIndex++)
+            {
+                EncryptedType newItem = new EncryptedType();
+
+                this.encryptedDataItems.Add(newItem);
+                EncryptedType item = (EncryptedType)this.encryptedDataItems.s(this.encryptedDataItems.F() - 1);
+
+                int start = 15 * dataIndex / this.encryptedDataXml.j();
+                int end = 15 * (dataIndex + 1) / this.encryptedDataXml.j();
+
+                this.RecordSpan(start, 0);
+                item.ReadXml(this.encryptedDataXml.u(dataIndex), false);
+                this.RecordSpan(end, 0);
+            }
+
+            this.ReportProgress(45);
+            this.ReportStep(55);
+
+            int keyIndex;
+            for (keyIndex = 0; keyIndex < this.encryptedKeyXml.j(); keyIndex++)
+            {
+                EncryptedType newItem = new EncryptedType();
+
+                this.encryptedKeyItems.Add(newItem);
+                EncryptedType item = (EncryptedType)this.encryptedKeyItems.s(this.encryptedKeyItems.F() - 1);
+
+                int start = 10 * keyIndex / this.encryptedKeyXml.j();
+                int end = 10 * (keyIndex + 1) / this.encryptedKeyXml.j();
+
+                this.RecordSpan(start, 0);
+                item.ReadXml(this.encryptedKeyXml.u(keyIndex), true);
+                this.RecordSpan(end, 0);
+            }
+        }
+
+        /// <summary>
+        /// Encrypts an XML document.
+        /// </summary>
+        private void EncryptElements()
+        {
+            EncryptedDataWriter writer = new EncryptedDataWriter();
+
+            this.oU(5);
+            this.oR(70);
+
+            writer.SetTracer(this.GetTracer());
+            writer.CopySettingsFrom(this);
+            writer.GetReferenceKindIndex(this.xml.B());
+            writer.SetOaepHash(this.mgf1HashAlgorithm.B());
+            writer.SetMgf1Hash(this.rsaHashAlgorithm.B());
+            writer.SetOaepParams(this.oaepParams.B());
+
+            writer.Generate(this, this.elements, this.symmetricKey, this.encryptionKey, this.encryptedKeys, this.encryptedKeyXPaths);
+        }
+
+        /// <summary>
+        /// Adds encrypted session keys to the encrypted XML document.
+        /// </summary>
+        private void InsertEncryptedKeys()
+        {
+            EncryptedKeyInserter inserter = new EncryptedKeyInserter();
+
+            this.oU(75);
+            this.oR(95);
+
+            this.eW(true);
+
+            inserter.SetTracer(this.GetTracer());
+            inserter.SetDocumentPath(this.xml.B());
+            inserter.Insert(this, this.encryptedKeys, this.encryptedKeyXPaths);
+        }
+
+        /// <summary>
+        /// Decrypts the parsed encrypted data of the XML document.
+        /// </summary>
+        private void DecryptEncryptedData()
+        {
+            EncryptedDataDecryptor decryptor = new EncryptedDataDecryptor();
+
+            this.ReportProgress(60);
+            this.ReportStep(95);
+
+            this.eW(true);
+
+            decryptor.SetTracer(this.GetTracer());
+            decryptor.CopySettingsFrom(this);
+            decryptor.Decrypt(this, this.encryptedDataItems, this.encryptedKeyItems, this.symmetricKey, this.recipientCert);
+        }
+
+        /// <summary>
+        /// Sets or retrieves the value of the specified property.
+        /// </summary>
+        /// <param name="request">Property request; valid names: KeyName, UseOAEP, EncryptedKeyXPath, RSAHashAlgorithm, OAEPRSAHashAlgorithm, MGF1HashAlgorithm,
+        /// OAEPMGF1HashAlgorithm, OAEPParams</param>
+        /// <option name="KeyName" get="true" set="true">
+        /// <para>Name of the key.</para>
+        /// </option>
+        /// <option name="UseOAEP" get="true" set="true">
+        /// <para>Indicates if OAEP padding method should be used.</para>
+        /// </option>
+        /// <option name="EncryptedKeyXPath" get="true" set="true">
+        /// <para>XPath of the EncryptedKey elements.</para>
+        /// </option>
+        /// <option name="RSAHashAlgorithm" get="true" set="true">
+        /// <para>RSA hash algorithm, used if OAEP is used.</para>
+        /// </option>
+        /// <option name="MGF1HashAlgorithm" get="true" set="true">
+        /// <para>MGF1 algorithm, used if OAEP is used.</para>
+        /// </option>
+        /// <option name="OAEPParams" get="true" set="true">
+        /// <para>OAEPParams element value.</para>
+        /// </option>
+        /// <returns>Specified property value.</returns>
+        protected internal override string HandleParameter(ConfigRequest request)
+        {
+            if (request.Xz("KeyName"))
+            {
+                if (request.N())
+                    return this.GetKeyName();
+
+                this.OnKeyName(request.O());
+            }
+            else if (request.Xz("UseOAEP"))
+            {
+                if (request.N())
+                    return this.ShouldUseOaep().ToString() ?? "";
+
+                this.OnOaepMode(request.y());
+            }
+            else if (request.Xz("EncryptedKeyXPath"))
+            {
+                if (request.N())
+                    return this.encryptedKeyXPath.B();
+
+                this.encryptedKeyXPath.y(request.O());
+            }
+            else if (request.Xz("RSAHashAlgorithm") || request.Xz("OAEPRSAHashAlgorithm"))
+            {
+                if (request.N())
+                    return this.GetRsaHashAlgorithm() ?? "";
+
+                this.SetRsaHashAlgorithm(request.s());
+            }
+            else if (request.Xz("MGF1HashAlgorithm") || request.Xz("OAEPMGF1HashAlgorithm"))
+            {
+                if (request.N())
+                    return this.GetMgf1HashAlgorithm() ?? "";
+
+                this.SetMgf1HashAlgorithm(request.s());
+            }
+            else if (request.Xz("OAEPParams"))
+            {
+                if (request.N())
+                    return this.GetOaepParams() ?? "";
+
+                this.SetOaepParams(request.s());
+            }
+            else
+                return base.HandleParameter(request);
+
+            return "";
+        }
+    }
+}

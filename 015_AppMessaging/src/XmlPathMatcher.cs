@@ -1,0 +1,159 @@
+using System;
+namespace App.Messaging {
+/// <summary>
+/// Chooses a mode from the path syntax: empty or "/" matches everything, "@..." matches an
+/// attribute, "/a/b" matches a path, and anything else matches a single node name.
+/// </summary>
+internal sealed class XmlPathMatcher {
+private const int ModeAttribute = 0;
+private const int ModeNode = 1;
+private const int ModePath = 2;
+private const int ModeAll = 3;
+private int mode = ModeAttribute;
+private ByteBuffer2 sourcePath = new ByteBuffer2();
+private PathStep step = new PathStep();
+private ObjectList steps = new ObjectList();
+private ObjectList states = new ObjectList();
+public XmlPathMatcher() {
+Reset();
+}
+public void Reset() {
+mode = ModeAttribute;
+sourcePath.u();
+step.Reset();
+steps.Clear();
+states.Clear();
+}
+public String GetSourcePath() {
+return sourcePath.B();
+}
+public int ParsePath(String path) {
+Reset();
+ByteBuffer2 text = new ByteBuffer2();
+text.y(path);
+text.O();
+sourcePath.y(path);
+int result = 0;
+// "/" alone means every element.
+if (text.w() == 0 || text.wd("/")) {
+mode = ModeAll;
+} else if (text.wl("@")) {
+result = step.Parse(path);
+if (result == 0) {
+mode = ModeAttribute;
+}
+} else if (text.wl("/")) {
+ByteBuffer2 token = new ByteBuffer2();
+QueryStringTokenizer tokenizer = new QueryStringTokenizer();
+tokenizer.g(path, "/");
+while (tokenizer.N()) {
+token.y(tokenizer.F());
+token.O();
+if (token.w() > 0) {
+PathStep pathStep = new PathStep();
+result = pathStep.Parse(token.B());
+// Stops at the first bad step and returns its error code, leaving the mode unset.
+if (result != 0) {
+return result;
+}
+steps.Add(pathStep);
+}
+}
+if (result == 0) {
+mode = ModePath;
+}
+} else {
+result = step.Parse(path);
+// A bare node step may not carry a position or attribute filter.
+if (step.HasAttributeFilter() || step.HasIndex()) {
+result = 1;
+}
+if (result == 0) {
+mode = ModeNode;
+}
+}
+return result;
+}
+public bool IsMatch(NamespaceScope scope) {
+if (mode == ModeAll) {
+return true;
+} else if (mode == ModeAttribute) {
+return step.MatchesAttribute(scope);
+} else if (mode == ModeNode) {
+return step.MatchesNode(scope);
+} else if (mode == ModePath) {
+// Only the newest state on the stack is tested.
+if (states.F() == 0) {
+return false;
+}
+PathMatchState state = (PathMatchState)states.x();
+if (state.GetCurrentNamespace() == null) {
+// A state that has not yet moved past its start element succeeds only once every step has been
+// consumed.
+if (state.GetStepIndex() >= steps.F()) {
+return true;
+}
+} else {
+PathStep current = (PathStep)steps.s(state.GetStepIndex());
+if (state.Matches(scope, current)) {
+if (state.GetStepIndex() == steps.F() - 1) {
+return true;
+}
+// Each partial match pushes a state for the next step, scoped below the element just matched.
+PathMatchState next = new PathMatchState();
+next.SetFirstNamespace(scope);
+next.SetStepIndex(state.GetStepIndex() + 1);
+if (steps.F() > state.GetStepIndex() + 1) {
+PathStep nextStep = (PathStep)steps.s(state.GetStepIndex() + 1);
+next.SetPendingName(nextStep.GetNodeName());
+}
+states.Add(next);
+}
+}
+} else {
+return false;
+}
+return false;
+}
+public void AdvanceMatches(NamespaceScope parent, NamespaceScope child) {
+if (mode != ModePath) {
+return;
+}
+// A null parent marks the root, which restarts matching. A first step with a filter stays at step
+// 0 so its filter is checked against root's children.
+if (parent == null) {
+states.Clear();
+PathMatchState state = new PathMatchState();
+state.SetFirstNamespace(child);
+PathStep first = (PathStep)steps.s(0);
+bool matched = false;
+if (first.HasAttributeFilter() || first.HasIndex()) {
+state.SetStepIndex(0);
+matched = true;
+} else if (first.MatchesNode(child)) {
+state.SetStepIndex(1);
+matched = true;
+}
+if (steps.F() > 1) {
+PathStep second = (PathStep)steps.s(1);
+state.SetPendingName(second.GetNodeName());
+}
+if (matched) {
+states.Add(state);
+}
+} else {
+for (int index = 0; index < states.F(); index++) {
+PathMatchState current = (PathMatchState)states.s(index);
+if (current.GetFirstNamespace() == parent) {
+current.Advance(child);
+// States newer than the advancing one belong to a subtree that has now been left, so they are
+// discarded.
+for (int removeIndex = states.F() - 1; removeIndex > index; removeIndex--) {
+states.ll(removeIndex);
+}
+}
+}
+}
+}
+}
+}

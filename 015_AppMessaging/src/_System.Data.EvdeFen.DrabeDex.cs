@@ -1,0 +1,1162 @@
+using System;
+using ms = System.IO;
+
+namespace App.Messaging
+{
+	internal sealed class CertificateProvider : AuthenticatorSettings
+	{
+		public const int   DefaultBufferSize = 1024;
+
+		private int        keyType;
+		private int        flags;
+		private int        storeType;          // type of X509 store to work with
+		private int        validityOffset;
+		private bool       replaceKey;
+		private ms.StringWriter output;
+		private int        importCertAction  = 3;
+		private int        validityDays      = 365;              // certificate valid time, days since now
+		private int        keyLength         = DefaultBufferSize;
+
+		private string     certComment       = "";
+		private string     distinguishedName = "";
+		private string     passwordHash      = "";
+		private string     hashAlgorithm     = "SHA256";         // hashing algorithm required for signing
+		private string     publicKeyAlgorithm = "";              // key scheme required when generating a key pair
+		private string     storePath         = "";
+		private string     resultText        = "";
+		private string     statusText        = "";
+		private string     cryptoProvider    = "Microsoft Base Cryptographic Provider v1.0";   // cryptographic service provider
+		private byte[]     storeBytes        = StringUtil2.kd("MY");   // X509 store name (default "MY")
+		private byte[]     exportedCert      = AuthenticatorSettings.f;
+		private byte[]     savedCert         = AuthenticatorSettings.f;
+		private string[]   outputFormats     = new string[] { "PEM" };  // certificate output format
+		private string[]   exportFormats     = new string[] { "PFX" };  // type of exported certificate format
+		private string     caBundlePaths     = "/etc/ssl/ca-bundle.pem;/etc/pki/tls/certs/ca-bundle.crt;/etc/ssl/certs/ca-certificates.crt;/etc/pki/tls/cacert.pem"; // paths to the CA certificate bundle
+		private string     requestSubjectAltNames = "";          // subject alternative names for certs requests
+
+		internal bool IsInternalApiUsed()
+		{
+			return AuthenticatorSettings.T && !useInternalApi;
+		}
+
+		private void Initialize()
+		{
+		}
+
+		internal CertificateProvider(object logger, object owner): this(logger, owner, false)
+		{
+		}
+
+		private CertificateHolder certificate = new CertificateHolder();   // active certificate
+		private ObjectList chain = new ObjectList();                        // cert chain for active certificate
+		private ExportLogger logger;                                        // callback handler for output
+		public bool   useInternalApi;
+
+		internal CertificateProvider(object logger, object owner, bool internalApi): base(owner)
+		{
+			if (logger is ExportLogger)
+			{
+				this.logger = (ExportLogger) logger;
+			}
+			useInternalApi = internalApi;
+			if (!internalApi)
+			{
+				this.Initialize();
+			}
+			ResetFields();
+		}
+
+		private string EncodeBytes(byte[] data)
+		{
+			return StringUtil2.kA(StringUtil2.H(8, data));
+		}
+
+		internal ObjectList GetPrivateKey()
+		{
+			return chain;
+		}
+
+		internal CertificateHolder GetCertificate()
+		{
+			return certificate;
+		}
+
+		internal void SetCertificate(CertificateHolder value)
+		{
+			certificate = value;
+			if (value != null)
+			{
+				chain = value.GetExtensions();
+			}
+		}
+
+		internal void SetStoreType(int value)
+		{
+			storeType = value;
+		}
+
+		internal int GetStoreType()
+		{
+			return storeType;
+		}
+
+		internal void SetStoreBytes(byte[] value)
+		{
+			SetStoreBytesRange(value, 0, value.Length);
+		}
+
+		internal void SetStoreBytesRange(byte[] value, int offset, int length)
+		{
+			storeBytes = StringUtil2.v(value, offset, length);
+		}
+
+		internal byte[] GetStoreBytes()
+		{
+			return storeBytes;
+		}
+
+		internal void SetStorePath(string value)
+		{
+			this.storePath = value;
+		}
+
+		internal string GetStorePath()
+		{
+			return this.storePath;
+		}
+
+		internal int GetValidityDays()
+		{
+			return validityDays;
+		}
+
+		internal void SetValidityDays(int value)
+		{
+			validityDays = value;
+		}
+
+		internal int GetKeyLength()
+		{
+			return keyLength;
+		}
+
+		internal void SetKeyLength(int value)
+		{
+			keyLength = value;
+		}
+
+		internal int GetKeyType()
+		{
+			return keyType;
+		}
+
+		internal void SetKeyType(int value)
+		{
+			keyType = value;
+		}
+
+		internal string GetCryptoProvider()
+		{
+			return cryptoProvider;
+		}
+
+		internal void SetCryptoProvider(string value)
+		{
+			cryptoProvider = value;
+		}
+
+		internal int GetFlags()
+		{
+			return flags;
+		}
+
+		internal void SetFlags(int value)
+		{
+			flags = value;
+		}
+
+		internal void SetDistinguishedName(string value)
+		{
+			distinguishedName = value != null ? value : "";
+		}
+
+		internal void SetPasswordHash(string value)
+		{
+			if (value == null)
+			{
+				value = "";
+			}
+			passwordHash = StringUtil2.M(8, value);
+		}
+
+		internal void SetHashAlgorithm(string value)
+		{
+			hashAlgorithm = value != null ? value : "";
+		}
+
+		internal string GetHashAlgorithm()
+		{
+			return hashAlgorithm;
+		}
+
+		internal void SetPublicKeyAlgorithm(string value)
+		{
+			this.publicKeyAlgorithm = value != null ? value : "";
+		}
+
+		internal string GetPublicKeyAlgorithm()
+		{
+			return this.publicKeyAlgorithm;
+		}
+
+		internal string GetCaBundlePaths()
+		{
+			return this.caBundlePaths;
+		}
+
+		internal void SetCaBundlePaths(string value)
+		{
+			this.caBundlePaths = value;
+		}
+
+		protected internal override string GetConfigSetting(ConfigRequest request)
+		{
+			if (request.Xz("CertValidityTime"))
+			{
+				if (request.N())
+				{
+					return (GetValidityDays()).ToString();
+				}
+				SetValidityDays(request.t());
+			}
+			else
+			{
+				if (request.Xz("CertValidityOffset"))
+				{
+					if (request.N())
+					{
+						return (validityOffset).ToString();
+					}
+					validityOffset = request.t();
+				}
+				else
+				{
+					if (request.Xz("CertKeyLength"))
+					{
+						if (request.N())
+						{
+							return (GetKeyLength()).ToString();
+						}
+						SetKeyLength(request.t());
+					}
+					else
+					{
+						if (request.Xz("CSP"))
+						{
+							if (request.N())
+							{
+								return GetCryptoProvider();
+							}
+							SetCryptoProvider(request.O());
+						}
+						else
+						{
+							if (request.Xz("CertKeyType"))
+							{
+								if (request.N())
+								{
+									return (GetKeyType()).ToString();
+								}
+								SetKeyType(request.t());
+							}
+							else
+							{
+								if (request.Xz("CertFriendlyName"))
+								{
+									if (request.N())
+									{
+										if (certificate != null)
+										{
+											return certificate.GetIssuer();
+										}
+									}
+								}
+								else
+								{
+									if (request.Xz("CertificateOutputFormat"))
+									{
+										if (request.N())
+										{
+											return StringUtil2.pB(outputFormats, "|");
+										}
+										outputFormats = StringUtil2.A(request.O(), "|", true);
+									}
+									else
+									{
+										if (request.Xz("ExportFormat"))
+										{
+											if (request.N())
+											{
+												return StringUtil2.pB(exportFormats, "|");
+											}
+											exportFormats = StringUtil2.A(request.O(), "|", true);
+										}
+										else
+										{
+											if (request.Xz("CertComment"))
+											{
+												if (request.N())
+												{
+													return certComment;
+												}
+												certComment = request.O();
+											}
+											else
+											{
+												if (request.Xz("ImportCertAction"))
+												{
+													if (request.N())
+													{
+														return (importCertAction).ToString();
+													}
+													importCertAction = request.t();
+												}
+												else
+												{
+													if (request.Xz("CertSignatureAlgorithm"))
+													{
+														if (request.N())
+														{
+															return GetHashAlgorithm();
+														}
+														SetHashAlgorithm(request.O());
+													}
+													else
+													{
+														if (request.Xz("CertPublicKeyAlgorithm"))
+														{
+															if (request.N())
+															{
+																return GetPublicKeyAlgorithm();
+															}
+															SetPublicKeyAlgorithm(request.O());
+														}
+														else
+														{
+															if (request.Xz("ReplaceKey"))
+															{
+																if (request.N())
+																{
+																	return (replaceKey).ToString();
+																}
+																replaceKey = request.y();
+															}
+															else
+															{
+																if (request.Xz("KeyFormat"))
+																{
+																	if (request.N())
+																	{
+																		return (KeyCodec.FF).ToString();
+																	}
+																	KeyCodec.FF = request.t();
+																}
+																else
+																{
+																	if (request.Xz("RequestSubjectAltNames"))
+																	{
+																		if (request.N())
+																		{
+																			return requestSubjectAltNames;
+																		}
+																		requestSubjectAltNames = request.s();
+																	}
+																	else
+																	{
+																		if (request.Xz("CertUsageFlags"))
+																		{
+																			if (request.N())
+																			{
+																				if (certificate != null)
+																				{
+																					return (certificate.GetKeyUsageBits()).ToString();
+																				}
+																				return "0";
+																			}
+																			if (certificate != null)
+																			{
+                                                                                bool wasNew = certificate.IsNewEntry();
+                                                                                try
+																				{
+																					certificate.SetNew(true);
+																					certificate.SetKeyUsageBits(request.t());
+																				}
+																				finally
+																				{
+																					certificate.SetNew(wasNew);
+																				}
+																			}
+																		}
+																		else
+																		{
+																			if (request.Xz("CertUsage"))
+																			{
+																				if (request.N())
+																				{
+																					if (certificate != null)
+																					{
+																						return certificate.GetKeyUsageText();
+																					}
+																					return "";
+																				}
+																				if (certificate != null)
+																				{
+                                                                                    bool wasNew = certificate.IsNewEntry();
+                                                                                    try
+																					{
+																						certificate.SetNew(true);
+																						certificate.SetKeyUsageText(request.O());
+																					}
+																					finally
+																					{
+																						certificate.SetNew(wasNew);
+																					}
+																				}
+																			}
+																			else
+																			{
+																				if (request.Xz("SubjectAltNames"))
+																				{
+																					if (request.N())
+																					{
+																						if (certificate != null)
+																						{
+																							return certificate.GetSubjectAltNameText();
+																						}
+																						return "";
+																					}
+																					if (certificate != null)
+																					{
+                                                                                        bool wasNew = certificate.IsNewEntry();
+                                                                                        try
+																						{
+																							certificate.SetNew(true);
+																							certificate.SetSubjectAltNames(request.O());
+																						}
+																						finally
+																						{
+																							certificate.SetNew(wasNew);
+																						}
+																					}
+																				}
+																				else
+																				{
+																					if (request.Xz("CertIsGenerated") && request.N())
+																					{
+																						return (certificate != null && certificate.HasPrivateKeyInfo()).ToString();
+																					}
+																					if (request.Xz("ExportedCert"))
+																					{
+																						return StringUtil2.kM(StringUtil2.ki(exportedCert) ? StringUtil2.H(8, exportedCert) : exportedCert);
+																					}
+																					if (request.Xz("SavedCert") && request.N())
+																					{
+																						return StringUtil2.kM(StringUtil2.ki(savedCert) ? StringUtil2.H(8, savedCert) : savedCert);
+																					}
+																					if (request.Xz("JWKAlgorithm"))
+																					{
+																						if (request.N())
+																						{
+																							if (certificate != null)
+																							{
+																								return (string) Platform.GetValue(certificate.GetKeyInfo(), "JWK_2_alg");
+																							}
+																							return "";
+																						}
+																						if (certificate == null)
+																						{
+																							throw new CodedException(202, "Cert must be set before attempting to set this configuration setting.");
+																						}
+																						Platform.SetValue(certificate.GetKeyInfo(), "JWK_2_alg", request.s());
+																					}
+																					else
+																					{
+																						if (request.Xz("JWKKeyId"))
+																						{
+																							if (request.N())
+																							{
+																								if (certificate != null)
+																								{
+																									return (string) Platform.GetValue(certificate.GetKeyInfo(), "JWK_2_kid");
+																								}
+																								return "";
+																							}
+																							if (certificate == null)
+																							{
+																								throw new CodedException(202, "Cert must be set before attempting to set this configuration setting.");
+																							}
+																							Platform.SetValue(certificate.GetKeyInfo(), "JWK_2_kid", request.s());
+																						}
+																						else
+																						{
+																							if (request.Xz("JWKKeyOps"))
+																							{
+																								if (request.N())
+																								{
+																									if (certificate != null)
+																									{
+																										return (string) Platform.GetValue(certificate.GetKeyInfo(), "JWK_1_key_ops");
+																									}
+																									return "";
+																								}
+																								if (certificate == null)
+																								{
+																									throw new CodedException(202, "Cert must be set before attempting to set this configuration setting.");
+																								}
+																								Platform.SetValue(certificate.GetKeyInfo(), "JWK_1_key_ops", request.s());
+																							}
+																							else
+																							{
+																								if (request.Xz("JWKUse"))
+																								{
+																									if (request.N())
+																									{
+																										if (certificate != null)
+																										{
+																											return (string) Platform.GetValue(certificate.GetKeyInfo(), "JWK_2_use");
+																										}
+																										return "";
+																									}
+																									if (certificate == null)
+																									{
+																										throw new CodedException(202, "Cert must be set before attempting to set this configuration setting.");
+																									}
+																									Platform.SetValue(certificate.GetKeyInfo(), "JWK_2_use", request.s());
+																								}
+																								else
+																								{
+																									if (request.Xz("CACertFilePaths"))
+																									{
+																										if (request.N())
+																										{
+																											return caBundlePaths;
+																										}
+																										caBundlePaths = request.s();
+																									}
+																									else
+																									{
+																										return base.GetConfigSetting(request);
+																									}
+																								}
+																							}
+																						}
+																					}
+																				}
+																			}
+																		}
+																	}
+																}
+															}
+														}
+													}
+												}
+											}
+										}
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+			return "";
+		}
+
+		internal void LoadCertificate(string value)
+		{
+			SetCertificate(new CertificateHolder(value));
+		}
+
+		internal void ExportCertificate(string fileName)
+		{
+			string format;
+			FileOutputStream stream;
+			if (certificate == null)
+			{
+				string message = "A certificate must be specified prior to this operation.";
+				throw new CodedException(272, message);
+			}
+			format = "";
+			if (outputFormats.Length != 0)
+			{
+				format = outputFormats[0].ToUpper();
+			}
+			switch (format)
+			{
+				case "OPENSSHPUBLICKEY":
+				case "SSH2PUBLICKEY":
+				{
+					PacketBuffer packet = new PacketBuffer();
+					int curveId = 0;
+					if (certificate.GetKeyType() == 1)
+					{
+						packet.WriteString("ssh-rsa");
+						RsaKey rsaKey = (RsaKey) certificate.GetAsymmetricKey();
+						packet.WriteBlock(rsaKey.mJ().L());
+						packet.WriteBlock(rsaKey.mX().L());
+					}
+					else
+					{
+						if (certificate.GetKeyType() == 2)
+						{
+							packet.WriteString("");
+							DsaKey2 dsaKey = (DsaKey2) certificate.GetAsymmetricKey();
+							packet.WriteBlock(dsaKey.mz().mb().L());
+							packet.WriteBlock(dsaKey.mz().mS().L());
+							packet.WriteBlock(dsaKey.mz().mW().L());
+							packet.WriteBlock(dsaKey.TR().L());
+						}
+						else
+						{
+							if (certificate.GetKeyType() == 3)
+							{
+								EcKey ecKey = (EcKey) certificate.GetAsymmetricKey();
+								curveId = EcKeyParameters.GetCurveId(ecKey.TD());
+								if (curveId == 0)
+								{
+									packet.WriteString("ecdsa-sha2-nistp256");
+								}
+								else
+								{
+									if (curveId == 1)
+									{
+										packet.WriteString("ecdsa-sha2-nistp384");
+									}
+									else
+									{
+										if (curveId == 2)
+										{
+											packet.WriteString("ecdsa-sha2-nistp521");
+										}
+										else
+										{
+											throw new CodedException(202, "Unsupported key algorithm");
+										}
+									}
+								}
+								packet.WriteString(EcKeyParameters.GetCurveName(EcdsaCng2.GetCurveOid(curveId)));
+								packet.WriteBlock(EcKeyParameters.EncodePoint(ecKey.Tn().y().L(), ecKey.Tn().H().L(), curveId));
+							}
+							else
+							{
+								if (certificate.GetKeyType() == 4)
+								{
+									EdDsaEncodedPublicKey edKey = (EdDsaEncodedPublicKey) certificate.GetAsymmetricKey();
+									curveId = edKey.GetCurve().w();
+									if (curveId == 3)
+									{
+										packet.WriteString("ssh-ed25519");
+									}
+									else
+									{
+										if (curveId == 4)
+										{
+											packet.WriteString("ssh-ed448");
+										}
+										else
+										{
+											throw new CodedException(202, "Invalid EdDSA curve.");
+										}
+									}
+									packet.WriteBlock(edKey.GetKeyBytes());
+								}
+								else
+								{
+									throw new CodedException(202, "Unsupported key algorithm");
+								}
+							}
+						}
+					}
+					if (format == "SSH2PUBLICKEY")
+					{
+						int lineLength = 72;
+						if (outputFormats.Length > 1)
+						{
+							lineLength = int.Parse(outputFormats[1]);
+						}
+						savedCert = StringUtil2.s(packet.ToArray(), "SSH2 PUBLIC KEY", 4, lineLength, certComment);
+					}
+					else
+					{
+						string line = "";
+						if (certificate.GetKeyType() == 1)
+						{
+							line = "ssh-rsa ";
+						}
+						else
+						{
+							if (certificate.GetKeyType() == 2)
+							{
+								line = "ssh-dss ";
+							}
+							else
+							{
+								if (certificate.GetKeyType() == 3)
+								{
+									if (curveId == 0)
+									{
+										line = "ecdsa-sha2-nistp256 ";
+									}
+									else
+									{
+										if (curveId == 1)
+										{
+											line = "ecdsa-sha2-nistp384 ";
+										}
+										else
+										{
+											if (curveId == 2)
+											{
+												line = "ecdsa-sha2-nistp521 ";
+											}
+										}
+									}
+								}
+								else
+								{
+									if (certificate.GetKeyType() == 4)
+									{
+										if (curveId == 3)
+										{
+											line = "ssh-ed25519 ";
+										}
+										else
+										{
+											if (curveId == 4)
+											{
+												line = "ssh-ed448 ";
+											}
+										}
+									}
+								}
+							}
+						}
+						line += StringUtil2.kA(StringUtil2.d(packet.ToArray())).Replace("\r\n", "");
+						if (certComment.Length > 0)
+						{
+							line = line + " " + certComment;
+						}
+						savedCert = StringUtil2.kd(line);
+					}
+					break;
+				}
+
+				case "XML":
+				{
+					savedCert = certificate.GetPemExport();
+					break;
+				}
+
+				case "P7B":
+				{
+					savedCert = certificate.GetChainBytes();
+					break;
+				}
+
+				case "JWK":
+				{
+					savedCert = certificate.GetPkcs7Bytes(false);
+					break;
+				}
+
+				case "PEM":
+				case "":
+				{
+					savedCert = certificate.GetCertificateData();
+					break;
+				}
+
+				default:
+				{
+					string message = string.Format("CertificateOutputFormat \"{0}\" not supported.", format);
+					throw new CodedException(202, message);
+				}
+
+			}
+			if (StringUtil2.PG(fileName))
+			{
+				return;
+			}
+			stream = null;
+			try
+			{
+				stream = new FileOutputStream(fileName);
+				stream.XW(savedCert);
+			}
+			catch (CodedException)
+			{
+				if (stream == null)
+				{
+					throw new CodedException(303, "Can't open certificate file.");
+				}
+				throw new CodedException(305, "Can't read from certificate file.");
+			}
+			finally
+			{
+				if (stream != null)
+				{
+					stream.TJ();
+				}
+			}
+		}
+
+		internal void GenerateCertificate(string subject, int serialNumber)
+		{
+            bool previousInternalApi = useInternalApi;
+			string algorithm = this.publicKeyAlgorithm.ToUpper();
+			if (algorithm.Equals("ED25519") || algorithm.Equals("ED448") || algorithm.StartsWith("ECDSA_"))
+			{
+				useInternalApi = true;
+			}
+			try
+			{
+				CertificateStore store = OpenStore();
+				try
+				{
+					store.SaveToStore(subject, serialNumber, validityOffset, validityDays, null, certificate == null ? null : certificate.GetEntry(), this.GetPrivateKey(), cryptoProvider, keyLength, hashAlgorithm, this.publicKeyAlgorithm);
+				}
+				finally
+				{
+					store.OnLoaded();
+				}
+				string options = "UseInternalSecurityAPI=" + useInternalApi;
+				certificate = new CertificateHolder(storeType, storeBytes, this.storePath, subject, options);
+			}
+			finally
+			{
+				useInternalApi = previousInternalApi;
+			}
+		}
+
+		internal void CreateCertificate(string subject, int serialNumber)
+		{
+			CertificateStore store = OpenStore();
+			try
+			{
+				store.ImportCertificate(subject, serialNumber, validityOffset, validityDays, certificate, null, this.GetPrivateKey(), cryptoProvider, keyLength, hashAlgorithm);
+			}
+			finally
+			{
+				store.OnLoaded();
+			}
+			certificate = new CertificateHolder(storeType, storeBytes, this.storePath, subject);
+		}
+
+		internal void DeleteCertificate()
+		{
+			if (certificate == null)
+			{
+				string message = "A certificate must be specified prior to this operation.";
+				throw new CodedException(272, message);
+			}
+			certificate.CommitEntry();
+			SetCertificate((CertificateHolder) null);
+		}
+
+		internal void ImportToStore(string fileName, string password, string subject)
+		{
+			CertificateStore store = OpenStore();
+			try
+			{
+				store.SaveKeyFile(fileName, password, subject, importCertAction);
+			}
+			finally
+			{
+				store.OnLoaded();
+			}
+		}
+
+		internal void SaveExportedCert(string fileName, string password)
+		{
+			exportedCert = ExportPrivateKey(password);
+			try
+			{
+				if (!StringUtil2.PG(fileName))
+				{
+					ms. File.WriteAllBytes(fileName, exportedCert);
+				}
+			}
+			catch (Exception ex)
+			{
+				string message = "Cannot export certificate: " + CodedException.GetMessage(ex);
+				throw new CodedException(288, message);
+			}
+		}
+
+		internal void RunUnsupportedLoad(string value)
+		{
+			throw new CodedException(702, "Functionality not available on " + EmptyArrays.j() + ".");
+		}
+
+		internal void RunUnsupportedSave(string value)
+		{
+			throw new CodedException(702, "Functionality not available on " + EmptyArrays.j() + ".");
+		}
+
+		internal string RunUnsupportedQuery(string value, string option)
+		{
+			throw new CodedException(702, "Functionality not available on " + EmptyArrays.j() + ".");
+		}
+
+		internal string SignData(byte[] data, long serialNumber)
+		{
+			return certificate.GetStore().ExportPkcs12(data, serialNumber, validityOffset, validityDays, hashAlgorithm);
+		}
+
+		internal string LoadCertificateWithPassword(string value)
+		{
+			string[] result  = new string[1];
+			certificate      = KeyCodec.ParseCsr(value, result);
+			return result[0];
+		}
+
+		internal void WriteStore(byte[] data, string password)
+		{
+			CertificateStore store = OpenStore();
+			if (ByteBuffer4.StartsWith(data, StringUtil2.kL("-----BEGIN PKCS7-----")))
+			{
+				Pkcs12Store pkcs7Store = new Pkcs12Store();
+				pkcs7Store.Load(12, data, "");
+				data = pkcs7Store.g();
+			}
+			try
+			{
+				store.SaveKeyData(data, password, cryptoProvider, keyType);
+			}
+			finally
+			{
+				store.OnLoaded();
+			}
+		}
+
+		internal string GetUnsupportedText()
+		{
+			throw new CodedException(702, "Functionality not available on " + EmptyArrays.j() + ".");
+		}
+
+		private string ReadNullTerminated(byte[] data)
+		{
+			int length = ByteBuffer4.IndexOfFromStart(data, new byte[1]);
+			return StringUtil2.i(data, 0, length);
+		}
+
+		internal void ResetState()
+		{
+			ResetFields();
+		}
+
+		private void ResetFields()
+		{
+			statusText = "";
+			SetCertificate((CertificateHolder) null);
+			storeType = 0;
+			storeBytes = StringUtil2.kd("MY");
+			storePath = "";
+			resultText = "";
+			distinguishedName = "";
+			SetPasswordHash((System.DateTime.Now.Ticks).ToString());
+		}
+
+		internal string GetUnsupportedInfo()
+		{
+			throw new CodedException(702, "Functionality not available on " + EmptyArrays.j() + ".");
+		}
+
+		internal string GetUnsupportedDetails()
+		{
+			throw new CodedException(702, "Functionality not available on " + EmptyArrays.j() + ".");
+		}
+
+		private string NormalizeList(string value)
+		{
+			return StringUtil2.pB(StringUtil2.L(value, ",", true, false), ",");
+		}
+
+		internal string ExportStoreAsText()
+		{
+			output = new ms. StringWriter();
+			CertificateStore store = OpenStore();
+			try
+			{
+				store.ExportCertificates(this);
+			}
+			finally
+			{
+				store.OnLoaded();
+			}
+			return output.ToString();
+		}
+
+		private CertificateStore OpenStore()
+		{
+			CertificateStore store = null;
+			if (storeType == 11 || storeType == 12)
+			{
+				store = new Pkcs12Store();
+			}
+			else
+			{
+				if (storeType >= 6)
+				{
+					store = new PemKeyStore();
+				}
+				else
+				{
+					if (storeType == 3 || storeType == 2)
+					{
+						store = new Pkcs12Store2();
+					}
+					else
+					{
+						throw new CodedException(271, "Store type not supported.");
+					}
+				}
+			}
+			store.Load(storeType, storeBytes, this.storePath);
+			return store;
+		}
+
+		internal string ListCertificates()
+		{
+			int keyFlags, usageFlags;
+			if (certificate == null)
+			{
+				string message = "A certificate must be specified prior to this operation.";
+				throw new CodedException(272, message);
+			}
+			output     = new ms. StringWriter();
+			keyFlags   = 0;
+			usageFlags = 0;
+			foreach (CertificateHolder entry in certificate.GetChain())
+			{
+				WriteListEntry(entry.GetCertificateData(), entry.GetSubjectName(), entry.GetIssuerName(), entry.GetKeyParams(), keyFlags, usageFlags);
+			}
+			return output.ToString();
+		}
+
+		private byte[] ExportPrivateKey(string password)
+		{
+			try
+			{
+				string format = exportFormats.Length != 0 ? exportFormats[0].ToUpper() : "";
+				if (format.Equals("PKCS1") || format.Equals("PEM"))
+				{
+					return StringUtil2.kL(KeyCodec.ConvertPrivateKeyToPem(certificate.GetStoreKeyData(), password));
+				}
+				else
+				{
+					if (format.Equals("PKCS8"))
+					{
+						return StringUtil2.kL(KeyCodec.EncodePrivateKeyPem(certificate.GetStoreKeyData(), password));
+					}
+					else
+					{
+						if (format.Equals("OPENSSHPRIVATEKEY"))
+						{
+							return StringUtil2.kL(KeyCodec.ToOpenSshPrivateKey(certificate.GetStoreKeyData(), password, certificate.GetEcdsaCurveName()));
+						}
+						else
+						{
+							if (format.Equals("PPK"))
+							{
+								return StringUtil2.kL(KeyCodec.ConvertToPuttyKey(certificate.GetStoreKeyData(), password, certComment));
+							}
+							else
+							{
+								if (format.Equals("JWK"))
+								{
+									string keyData = certificate.GetStoreKeyData();
+									KeyMaterial keyMaterial = new KeyMaterial();
+									KeyCodec.LoadKeyFromPem(keyMaterial, keyData);
+									keyMaterial.SecretKey = certificate.GetKeyInfo();
+									return StringUtil2.kL(KeyCodec.ToJwk(keyMaterial, true));
+								}
+								else
+								{
+									if (format.Length > 0 && !format.Equals("PFX") && !format.Equals("PKCS12"))
+									{
+										throw new Exception("ExportFormat \"" + format + "\" not supported.");
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				string message = "Cannot export certificate: " + CodedException.GetMessage(ex);
+				throw new CodedException(288, message);
+			}
+			return certificate.GetStore().ReadStoreBytes(password);
+		}
+
+		private static CloneableDictionary sharedEntries = new CloneableDictionary();
+
+		private sealed class TimestampedStore
+		{
+			public PemKeyStore Store;
+			public long   Timestamp;
+		}
+
+		private bool OnNativeMessage(IntPtr message, uint code, IntPtr context, IntPtr reserved, IntPtr userData)
+		{
+			WriteOutputLine(System.Runtime.InteropServices.Marshal.PtrToStringUni(message));
+			return base.o == null;
+		}
+
+		internal void WriteListEntry(byte[] data, string subject, string issuer, string keyParams, int keyFlags, int usageFlags)
+		{
+			if (logger != null)
+			{
+				logger.C(data, subject, issuer, keyParams, keyFlags, usageFlags);
+			}
+			output.WriteLine("{0}\t{1}\t{2}\t{3:x}\t{4:x}", new object[] { subject, issuer, keyParams, keyFlags, usageFlags });
+		}
+
+		internal void WriteFlagEntry(byte[] data, string subject, string issuer, string keyParams, bool flag)
+		{
+			if (logger != null)
+			{
+				logger.D(data, subject, issuer, keyParams, flag);
+			}
+			output.WriteLine("{0}\t{1}\t{2}\t{3}", new object[] { subject, issuer, keyParams, flag });
+		}
+
+		internal void WriteEntry(string name, int code, string text, int value)
+		{
+			if (logger != null)
+			{
+				logger.a(name, code, text, value);
+			}
+			output.WriteLine("{0}\t{1}\t{2}\t{3}", new object[] { name, code, text, value });
+		}
+
+		public override void ReportProgress(int code, string message)
+		{
+			if (logger != null)
+			{
+				logger.DR(code, message);
+			}
+		}
+
+		internal void WriteOutputLine(string line)
+		{
+			if (logger != null)
+			{
+				logger.nP(line);
+			}
+			output.WriteLine(line);
+		}
+	}
+}

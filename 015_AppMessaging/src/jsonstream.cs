@@ -1,0 +1,1283 @@
+using System;
+
+namespace App.Messaging {
+	/// <summary>
+	/// Flattens nested JSON under the configured path into name/value output pairs; nested objects
+	/// and arrays are rendered back to JSON text through NameStack.
+	/// </summary>
+	internal class JsonFlattenStream : JsonStreamBase {
+		protected internal int MaxDepth;
+		protected internal bool EmitArrayPaths = true;
+		protected internal JsonWriter3 NameStack = new JsonWriter3();
+		protected internal TextBuilder NameBuffer = new TextBuilder();
+		protected internal TextBuilder PathBuffer = new TextBuilder();
+		/// <summary>
+		/// Saved PathBuffer lengths, one per pushed segment, so PopPath can cut the buffer back;
+		/// fixed at 64 entries and never grown, unlike JsonRowStream.
+		/// </summary>
+		private int[] pathOffsets = new int[64];
+		/// <summary>
+		/// -1 means no segment pushed; PopPath ignores pops at this depth.
+		/// </summary>
+		private int pathDepth = -1;
+
+		public JsonFlattenStream (RequestContext3 context) : base (context) {
+			gim.c (true);
+		}
+
+		public override KeyValueMap<string, string> GetOutputValues () {
+			return gim.w ();
+		}
+		public void SetMaxDepth (int value) {
+			this.MaxDepth = value;
+		}
+		public void SetEmitArrayPaths(bool b) {
+			EmitArrayPaths = b;
+		}
+		public void SetKeepNames (bool b) {
+			NameStack.SetPrettyPrint(b);
+		}
+
+		/// <summary>
+		/// Keyed value maps are not supported by this stream, so any call fails at once.
+		/// </summary>
+		public override void RecordArrayKeys (PropertyMap value) {
+			throw new MirorelException ("JsonStreamFlatten", "ElementMap is not available here.  Please use JsonStream, JsonStreamIndexed or JsonStreamAggregates");
+		}
+
+		/// <summary>
+		/// Value text is only buffered while a nested scope is open; at root level values go out
+		/// through OnEmitValue instead.
+		/// </summary>
+		public override void OnValue (string name) {
+			base.OnValue (name);
+			try {
+				if (!NameStack.IsRoot()) {
+					NameBuffer.RCa (name);
+				}
+			}
+			catch (Exception e) {
+				J = e;
+			}
+		}
+
+		public override void OnStartToken (string value) {
+			if (J != null) {
+				return;
+			}
+			base.OnStartToken (value);
+			// Nothing is flattened until the base state reports a match.
+			if (!gim.B ()) {
+				return;
+			}
+			// Skips the opening bracket of the element at exactly the configured path, so the
+			// container itself is not pushed as a segment.
+			if (A && P && gim.B () && gin.I == gim.p ().Length) {
+				return;
+			}
+			try {
+				if (NameStack.IsRoot ()) {
+					// With array paths off, the whole container below the configured path is
+					// captured as a single rendered JSON value.
+					if (giu && !EmitArrayPaths) {
+						if (gin.I > gim.p ().Length) {
+							NameStack.BeginScope (gin.ToString ());
+						}
+					} else if (P && gin.I > gim.p ().Length) {
+						NameStack.BeginScope (gin.ToString ());
+						if (HasDepthLimit ()) {
+							if (PathBuffer.I > 0) {
+								// For an array below an existing path, the segment is the parent
+								// name from two levels up the reader stack.
+								this.PushPath ("/" + I.BR (I.BV () - 2));
+							} else {
+								this.PushPath (gin.ToString ());
+							}
+						}
+					}
+				} else {
+					if (PathBuffer.I > 0) {
+						if (P || giu) {
+							int i = I.BV () - 2;
+							// Walks back over stack entries the helper skips, to reach the entry
+							// whose index decides the array position.
+							while (JsonStreamHelper.j (I, i)) {
+								i--;
+							}
+							// Elements at or past MaxDepth are dropped: the path is cleared, so
+							// later values below them write nothing.
+							if (IsWithinDepth (I.Bi (i))) {
+								if (I.BR (i).Equals ("[")) {
+									// Array members get an "[n]" suffix; object members add an
+									// empty segment so the push/pop count still matches.
+									this.PushPath ("[" + I.Bi (i) + "]");
+								} else {
+									this.PushPath ("");
+								}
+								// Only the outermost flattened level opens a capture scope; deeper
+								// levels add to the scope already open.
+								if (NameStack.GetDepth () < 2) {
+									if (giu && !EmitArrayPaths) {
+										NameStack.BeginScope (PathBuffer.ToString ());
+									} else if (P && HasDepthLimit ()) {
+										NameStack.BeginScope (PathBuffer.ToString ());
+									}
+								}
+							} else {
+								pathDepth = -1;
+								PathBuffer.s (0);
+							}
+						} else {
+							this.PushPath ("/" + value);
+						}
+					}
+				}
+				// With a scope open, each new container is mirrored into every open writer so its
+				// rendered JSON stays complete.
+				if (!NameStack.IsRoot()) {
+					if (P) {
+						NameStack.AddArrayItemToAll (I.BR (I.BV () - 2));
+					} else if (giu) {
+						NameStack.BeginObjectAll (I.BR (I.BV () - 2));
+					}
+				}
+			}
+			catch (Exception e) {
+				J = e;
+			}
+		}
+
+		public override void OnEndToken(string value) {
+			try {
+				// An empty token marks a scalar value end rather than a bracket or name.
+				bool flag = StringUtil.jz (value);
+				if (!NameStack.IsRoot ()) {
+					if (value.Equals ("]")) {
+						NameStack.EndArrayAll ();
+						// When the closing bracket empties the scope, the whole rendered container
+						// is written out as one value under its scope name.
+						if (NameStack.IsCurrentEmpty ()) {
+							WriteValue (NameStack.GetCurrentName(), NameStack.RenderCurrent());
+							NameStack.EndScope();
+						}
+					} else if (value.Equals ("}")) {
+						NameStack.EndObjectAll();
+						if (NameStack.IsCurrentEmpty ()) {
+							WriteValue (NameStack.GetCurrentName(), NameStack.RenderCurrent());
+							NameStack.EndScope();
+						}
+					} else if (flag || I.Bq () != 0 && I.Bq () != 1) {
+						// Values are written by path only while no more than one scope is open and
+						// a path exists.
+						if (NameStack.GetDepth () < 2 && PathBuffer.I > 0) {
+							if (flag) {
+								int idx = I.Bi (I.BV () - 1);
+								if (IsWithinDepth (idx)) {
+									// For scalar array members the index is appended here, e.g.
+									// path "/a/b" and index 2 give "/a/b[2]".
+									WriteValue (PathBuffer + "[" + idx + "]", n ? null : this.a.ToString ());
+								}
+							} else {
+								WriteValue (PathBuffer.ToString (), n ? null : this.a.ToString ());
+							}
+						}
+						if (!NameStack.IsCurrentEmpty ()) {
+							NameStack.AddPropertyAll (value, NameBuffer.ToString ());
+						}
+					}
+				} else if (flag && gin.I == gim.p ().Length) {
+					int idx = I.Bi (I.BV () - 1);
+					if (IsWithinDepth (idx)) {
+						WriteValue (gin.ToString () + "[" + idx + "]", n ? null : this.a.ToString ());
+					}
+				}
+				// Only non-value tokens pushed a segment, so only they pop one; popping on values
+				// would shorten the path.
+				if (!flag) {
+					PopPath ();
+				}
+				base.OnEndToken (value);
+			}
+			catch (Exception e) {
+				J = e;
+			} finally {
+				// Cleared in finally so buffered value text never carries over to the next token,
+				// even after an error.
+				NameBuffer.s(0);
+			}
+		}
+
+		protected internal override void OnEmitValue(string value) {
+			if (gim.B () && NameStack.IsRoot ()) {
+				gim.k (gin.ToString (), n ? null : this.a.ToString ());
+			}
+		}
+
+		protected internal virtual void WriteValue (string name, string value) {
+			gim.k (name, value);
+		}
+
+		/// <summary>
+		/// A MaxDepth of zero disables the depth checks when scopes are opened.
+		/// </summary>
+		private bool HasDepthLimit() {
+			return this.MaxDepth != 0;
+		}
+
+		private bool IsWithinDepth (int idx) {
+			// A negative MaxDepth means no limit; otherwise index values from 0 to MaxDepth-1 are
+			// kept, e.g. MaxDepth 3 keeps [0]..[2].
+			return this.MaxDepth < 0 || idx < this.MaxDepth;
+		}
+
+		private void PushPath (string val) {
+			pathDepth++;
+			pathOffsets[pathDepth] = PathBuffer.I;
+			PathBuffer.RCa (val);
+		}
+
+		private void PopPath() {
+			if (pathDepth < 0) {
+				return;
+			}
+			PathBuffer.s (pathOffsets[pathDepth]);
+			pathDepth--;
+		}
+	}
+
+	/// <summary>
+	/// Collects values whose paths match entries in the keyed map gig, and forwards the rest to
+	/// plain output.
+	/// </summary>
+	internal class JsonAggregateStream : JsonStreamBase {
+		protected internal bool HasIndexedKeys;
+		protected internal bool HasArrayKeys;
+		protected internal TextBuilder KeyBuffer = new TextBuilder();
+		private int[] keyOffsets = new int[64];
+		private int keyDepth = -1;
+
+		public JsonAggregateStream (RequestContext3 context) : base (context) {
+		}
+
+		/// <summary>
+		/// Scans the keys once so later values only try indexed or array lookups when some key
+		/// needs them.
+		/// </summary>
+		public override void RecordArrayKeys (PropertyMap value) {
+			base.RecordArrayKeys (value);
+			if (V) {
+				IReadable enumerator = gig.y();
+				while (enumerator.HasValue()) {
+					string str = (string)enumerator.GetValueObject();
+					// A key ending in "]" names one array member, e.g. "/a/b[0]".
+					if (!this.HasArrayKeys && str.EndsWith("]")) {
+						this.HasArrayKeys = true;
+					}
+					// A '[' after the first character marks a key that carries an index.
+					if (!this.HasIndexedKeys && str.IndexOf('[') > 0) {
+						this.HasIndexedKeys = true;
+					}
+				}
+			}
+		}
+
+		public override void OnStartToken (string value) {
+			if (J != null) {
+				return;
+			}
+			base.OnStartToken (value);
+			if (!gim.B ()) {
+				return;
+			}
+			try {
+				// While the key is longer than the base path, descend relative to it; otherwise
+				// restart the key from gin.
+				if (KeyBuffer.I > gim.p ().Length) {
+					if (P || giu) {
+						int index = I.BV () - 2;
+						if (I.BR (index).Equals ("[")) {
+							this.PushKey ("[" + I.Bi (index) + "]");
+						} else {
+							this.PushKey ("");
+						}
+					} else {
+						this.PushKey ("/" + value);
+					}
+				} else if (P && JsonStreamHelper.H (I, I.BV() - 1)) {
+					int index = I.BV () - 2;
+					if (I.BR (index).Equals ("[")) {
+						this.PushKey ("[" + I.Bi (index) + "]");
+					} else {
+						this.PushKey ("");
+					}
+				} else {
+					// Resetting the depth together with the buffer keeps the offset stack in step
+					// with the key text.
+					keyDepth = -1;
+					KeyBuffer.s(0);
+					this.PushKey (gin.ToString ());
+				}
+			}
+			catch (Exception e) {
+				J = e;
+			}
+		}
+
+		public override void OnEndToken (string value) {
+			if (J != null) {
+				return;
+			}
+			try {
+				base.OnEndToken (value);
+				// Scalar ends push no key segment, so only container and name ends pop one.
+				if (!StringUtil.jz (value)) {
+					PopKey ();
+				}
+			} catch (Exception e) {
+				J = e;
+			}
+		}
+
+		protected internal override void OnEmitValue (string value) {
+			string xpath;
+			// For array scalars the member index is appended before the lookup, e.g. key "/x" and
+			// member 1 look up "/x[1]".
+			if (HasArrayKeys && StringUtil.jz (value)) {
+				int id = I.BV () - 1;
+				xpath = KeyBuffer.ToString () + "[" + I.Bi (id) + "]";
+				if (gig.ContainsKey (xpath)) {
+					gim.r (xpath, (string) gig.c (xpath), n ? null : a.ToString());
+				}
+			}
+			if (HasIndexedKeys) {
+				xpath = KeyBuffer.ToString ();
+				if (gig.ContainsKey (xpath)) {
+					gim.r (xpath, (string) gig.c (xpath), n ? null : a.ToString ());
+					// Indexed keys deeper than the current path are also passed to the base
+					// handler; shorter ones stop here.
+					if (xpath.IndexOf ("[") > 0 && xpath.Length != gin.I) {
+						base.oC (value, true);
+					}
+					return;
+				}
+			}
+			if (gih && gim.B ()) {
+				xpath = KeyBuffer.ToString ();
+				// Without a map, or when the key is not mapped, the value goes out as a plain
+				// path/value pair.
+				if (!V || !gig.ContainsKey (xpath)) {
+					gim.k (xpath, n ? null : a.ToString());
+				}
+			}
+			base.oC (value, true);
+		}
+
+		private void PushKey (string val) {
+			keyDepth++;
+			keyOffsets[keyDepth] = KeyBuffer.I;
+			KeyBuffer.RCa (val);
+		}
+
+		private void PopKey() {
+			if (keyDepth < 0) {
+				return;
+			}
+			KeyBuffer.s(keyOffsets[keyDepth]);
+			keyDepth--;
+		}
+	}
+
+	/// <summary>
+	/// Splits repeated JSON elements into rows. Column names come either from ColumnNames or from a
+	/// first pass over ColumnRepeatElement; data rows under RowPath are then matched to those names
+	/// by position.
+	/// </summary>
+	internal class JsonRowStream : JsonStreamHelper, IJsonHandler {
+		protected internal String ColumnRepeatElement;
+
+		protected internal String ColumnNameElement;
+
+		protected internal String RowPath;
+
+		protected internal PropertyMap ColumnMap;
+
+		protected internal PropertyMap ColumnLookup;
+
+		private String columnPrefix;
+
+		protected internal bool HasColumnMap;
+		protected internal bool HasColumnLookup;
+
+		/**
+		 * Whether columns have been identified (either by a tag/@attribute that matches the table map or by the columnRepeatElement).  
+		 */
+		internal bool HasColumns;
+
+		protected internal RequestContext3 Context;
+
+		protected internal JsonReader Reader;
+
+		protected internal RowHandler RowListener;
+
+		protected internal bool InObject;
+		protected internal bool InArray;
+
+		protected internal ItemList2<String> ColumnNames = new ItemList2<String> ();
+
+		/// <summary>
+		/// Key under which detected column names are stored in ObjectStack.
+		/// </summary>
+		private String columnNameKey = DefaultColumnNameKey;
+		/// <summary>
+		/// ObjectStack collects column definitions; ColumnStack collects data rows.
+		/// </summary>
+		protected internal TableBuilder ObjectStack = new TableBuilder ();
+		protected internal TableBuilder ColumnStack = new TableBuilder ();
+
+		protected internal TextBuilder ValueBuffer = new TextBuilder ();
+		private JsonWriter3 nameStack = new JsonWriter3 ();
+		private TextBuilder nameBuffer = new TextBuilder ();
+		/// <summary>
+		/// True means no scalar text is buffered, so TryMapValue passes null.
+		/// </summary>
+		protected internal bool ValueAvailable = true;
+
+		protected internal TextBuilder PathBuffer = new TextBuilder (1024);
+		private int[] pathOffsets= new int[64];
+		private int pathDepth = -1;
+		/// <summary>
+		/// Position of the current repeated value inside a row; it picks the column name and is
+		/// reset to -1 when the row closes.
+		/// </summary>
+		internal int RepeatIndex = -1;
+
+		public JsonRowStream (RequestContext3 context) {
+			if (context == null)
+				throw new MirorelException ("JsonStreamRow", "The context must be specified for JsonStreamRow to create items.");
+			Context = context;
+		}
+
+		/// <summary>
+		/// Initialize must run first because it builds the reader; FlushColumns then clears what is
+		/// left of the column stack.
+		/// </summary>
+		public void ReadRow (String par0) {
+			Initialize ();
+			this.ParseText (par0);
+			this.FlushColumns ();
+		}
+
+		public void Initialize() {
+			Reader = new JsonReader (this);
+			Reader.B(false);
+			Reader.By ("CacheContent=False");
+			Reader.By ("TrackNameStackIndexes=True");
+			Reader.By ("FireEndElementBeforeStackUpdate=True");
+			Reader.By ("Charset=" + giw);
+			// Without a repeat element, fixed column names are required; with one and no name
+			// element, the repeat element supplies the names.
+			if (StringUtil.jz (ColumnRepeatElement)) {
+				if (ColumnNames.k () == 0) {
+					throw new MirorelException ("JsonStreamRow", "Either a ColumnRepeatElement or the Column Name Vector must be specified.");
+				}
+			} else if (StringUtil.jz (ColumnNameElement)) {
+				ColumnNameElement = ColumnRepeatElement;
+			}
+			if (StringUtil.jz (RowPath)) {
+				RowPath = "/json";
+			}
+			ObjectStack.Reset();
+			ColumnStack.Reset();
+			// Column names given up front skip detection entirely.
+			if (ColumnNames.k () > 0) {
+				HasColumns = true;
+			}
+			Reader.By ("FireEventsOnBrackets=True");
+			HasColumnMap = this.ColumnMap != null && this.ColumnMap.u() > 0;
+		}
+
+		public void ParseText (String xmlStr) {
+			base.u ();
+			Reader.y (xmlStr);
+			try {
+				Reader.BK ();
+			} catch (Exception e) {
+				// Parse failures become status "500" errors; messages holding "Invalid JSON" get a
+				// parse-failure text instead of the bare message.
+				if (StringUtil.vU(e).Contains("Invalid JSON")) {
+					throw ResponseErrorMessages.CreateException("500", "{0} Expected json, but could not parse the response.", new Object[] {StringUtil.vU(e)});
+				} else {
+					throw new MirorelException("500", StringUtil.vU(e));
+				}
+			}
+		}
+
+		public void ParseChars (char[] x, int off, int len) {
+			base.u ();
+			try {
+				Reader.L (x, off, len);
+			} catch (Exception e) {
+				if (StringUtil.vU(e).Contains("Invalid JSON")) {
+					throw ResponseErrorMessages.CreateException("500", "{0} Expected json, but could not parse the response.", new Object[] { StringUtil.vU(e) });
+				} else {
+					throw new MirorelException("500", StringUtil.vU(e));
+				}
+			}
+		}
+
+		public void FlushColumns () {
+			ColumnStack.Reset();
+			base.u ();
+		}
+
+		public void SetRowListener (RowHandler column) {
+			RowListener = column;
+		}
+
+		public void SetColumnRepeatElement (String value) {
+			ColumnRepeatElement = JsonStreamHelper.y(value);
+		}
+
+		public void SetColumnNameElement (String val) {
+			ColumnNameElement = JsonStreamHelper.y(val);
+		}
+
+		public void SetColumnNameKey (String val) {
+			columnNameKey = val;
+		}
+
+		public void SetColumnPrefix (String val) {
+			columnPrefix = val;
+		}
+
+		public void SetColumnLookup (PropertyMap map) {
+			ColumnLookup = map;
+			HasColumnLookup = ColumnLookup != null && ColumnLookup.u() > 0;
+		}
+
+		public void SetColumnNames (ItemList2<String> val) {
+			ColumnNames = val;
+			if (ColumnNames != null && ColumnNames.k () > 0) {
+				HasColumns = true;
+			}
+		}
+
+		public void SetRowPath (String val) {
+			RowPath = JsonStreamHelper.y(val);
+		}
+
+		public virtual void SetColumnMap (PropertyMap value) {
+			// The map is passed through Q before it is stored, but HasColumnMap is computed from
+			// the map passed in.
+			this.ColumnMap = Q (value, this.h);
+			HasColumnMap = value != null && value.u() > 0;
+		}
+
+		public void SetTrackColumns (bool isAttr) {
+			ColumnStack.SetLowerCaseNames(isAttr);
+		}
+
+		public void SetColumnIndex (int idx) {
+			ColumnStack.SetNullHandling(idx);
+		}
+
+		public void AppendColumnChar (char character) {
+			ColumnStack.SetPathSeparator(character);
+		}
+
+		public void AppendColumnString (String colNameItem) {
+			ColumnStack.SetValueSeparator(colNameItem);
+		}
+
+		public void SetPendingFlag (bool isAttr) {
+			nameStack.SetPrettyPrint(isAttr);
+		}
+
+		public virtual void OnValue (String name) {
+			if (J != null) {
+				return;
+			}
+			try {
+				// Kind 5 is the null token; ValueAvailable stays true so the key is still added
+				// with a null value.
+				if (Reader.Bq() == 5) { // null
+					ValueAvailable = true; // Ensure we add the key.
+				} else {
+					ValueBuffer.RCa(JsonStreamHelper.SetColumnPrefix(StringUtil.Pc(name)));
+					ValueAvailable = false;
+				}
+				if (!nameStack.IsRoot()) {
+					nameBuffer.RCa (name);
+				}
+			} catch (Exception e) {
+				J = e;
+			}
+		}
+
+		public virtual void OnStartToken (String value) {
+			if (J != null) {
+				return;
+			}
+			try {
+				// The offset stack doubles before it would overflow, so paths of any depth fit.
+				if (this.pathDepth == pathOffsets.Length - 1) {
+					GrowPathStack();
+				}
+				InObject = false;
+				InArray = false;
+				if (value.Equals ("{")) {
+					InObject = true;
+				} else if (value.Equals ("[")) {
+					InArray = true;
+				} else {
+					// Names push a "/name" segment; brackets change only state, not the path.
+					PushPathSegment ("/" + value);
+				}
+
+				if (InObject || InArray) {
+					// Until columns are known, containers feed column detection; after that they
+					// feed data rows.
+					if (ObjectStack.IsInNestedNode () || !HasColumns) {
+						if (!ObjectStack.IsInNestedNode ()) {
+							// Entering a new top-level container first turns any pending column
+							// rows into results.
+							FlushPendingRows ();
+						}
+						String colName = PathBuffer.ToString();
+						if (ColumnRepeatElement.Equals (colName)) {
+							ObjectStack.EnterNode (colName);
+						} else if (RowPath.Equals (colName)) {
+							// Reaching the row path before any columns are found cannot be
+							// recovered from.
+							throw new MirorelException("JsonStreamRow", "Columns were not identified for the row data.");
+						}
+					} else {
+						if (!ColumnStack.IsInNestedNode()) {
+							// Entering a new row flushes the finished data rows first.
+							this.FlushDataRows ();
+						}
+						String colName = PathBuffer.ToString ();
+						if (RowPath.Equals (colName)) {
+							ColumnStack.EnterNode (colName);
+							// A nested array under the row path opens a capture scope and moves to
+							// the next column position.
+							if (nameStack.IsRoot () && JsonStreamHelper.H(Reader, Reader.BV () - 1)) {
+								nameStack.BeginScope (colName);
+								RepeatIndex++;
+							}
+						}
+						if (!nameStack.IsRoot()) {
+							if (InArray) {
+								nameStack.AddArrayItemToAll (Reader.BR (Reader.BV () - 2));
+							} else if (InObject) {
+								nameStack.BeginObjectAll (Reader.BR (Reader.BV () - 2));
+							}
+						}
+					}
+				}
+				ValueAvailable = true;
+			} catch(Exception e) {
+				J = e;
+			}
+		}
+
+		public virtual void OnEndToken (String value) {
+			if (J != null) {
+				return;
+			}
+			bool isValue = false;
+			int index = Reader.BV () - 1;
+			try {
+				if (!nameStack.IsRoot ()) {
+					if (value.Equals ("]")) {
+						nameStack.EndArrayAll ();
+						if (nameStack.IsCurrentEmpty ()) {
+							TryCaptureColumn (nameStack.GetCurrentName (), nameStack.RenderCurrent ());
+							nameStack.EndScope ();
+							return;
+						}
+					} else if (value.Equals ("}")) {
+						nameStack.EndObjectAll ();
+						if (nameStack.IsCurrentEmpty ()) {
+							TryCaptureColumn (nameStack.GetCurrentName (), nameStack.RenderCurrent ());
+							nameStack.EndScope ();
+							return;
+						}
+					} else if (StringUtil.jz (value) || Reader.Bq () != 0 && Reader.Bq () != 1) {
+						if (!nameStack.IsCurrentEmpty ()) {
+							nameStack.AddPropertyAll (value, nameBuffer.ToString ());
+						}
+					}
+				}
+			} catch (Exception e) {
+				J = e;
+			} finally {
+				nameBuffer.s(0);
+			}
+
+			// A closing bracket, or returning to stack depth 0, ends a row or a detection block.
+			if (value.Equals ("}") || value.Equals ("]") || index == 0) {
+				// We have reached the end of the row.
+				if (ObjectStack.IsInNestedNode () && PathBuffer.ToString ().Equals (ObjectStack.GetCurrentPath ())) {
+					// This should not happen (but just in case it does...)
+					try {
+						ObjectStack.ExitNode ();
+						FlushPendingRows ();
+						// When names come from the repeat element itself, finishing the block
+						// means the columns are complete.
+						if (StringUtil.jz (ColumnNameElement) || ColumnNameElement.Equals(ColumnRepeatElement)) {
+							HasColumns = true;
+						}
+					} catch (Exception e) {
+						J = e;
+					}
+				} else if (ColumnStack.IsInNestedNode () && PathBuffer.ToString ().Equals (ColumnStack.GetCurrentPath ())) {
+					try {
+						ColumnStack.ExitNode ();
+						RepeatIndex = -1; // Reset this ready for the next Row element.
+					} catch (Exception e) {
+						J = e;
+					}
+				} else if (ObjectStack.HasRootRows ()) {
+					// Translate the first row to columns.
+					try {
+						FlushPendingRows ();
+					} catch (Exception e) {
+						J = e;
+					}
+				}
+				// At depth 0 the remaining rows are sent out and the root segment is popped.
+				if (index == 0) {
+					// This is a Sub Summary (XPath is just / only)
+					try {
+						this.FlushDataRows ();
+						PopPathSegment (); // Pop the bracket (i.e. /)
+					} catch (Exception e) {
+						J = e;
+					}
+				}
+				return;
+			} else if (StringUtil.jz(value)) {
+				isValue = true;
+				// Identify columns, based on the first row being sent.
+				if (ObjectStack.IsInNestedNode () && PathBuffer.ToString().Equals (ObjectStack.GetCurrentPath())) {
+					try {
+						ObjectStack.ExitNode ();
+						FlushPendingRows ();
+						ObjectStack.EnterNode (PathBuffer.ToString ());
+					} catch (Exception e) {
+						J = e;
+					}
+				} else if (ColumnStack.IsInNestedNode ()) {
+					// Each scalar inside a data row moves to the next column position.
+					RepeatIndex++;
+				}
+			}
+			if (!HasColumns && !isValue && PathBuffer.ToString ().Equals (ColumnRepeatElement)) {
+				HasColumns = true;
+			}
+
+			if (!isValue) {
+				// Token kinds 0 and 1 carry no value; they only pop their path segment.
+				if (Reader.Bq () == 1 || Reader.Bq() == 0) {
+					PopPathSegment();
+					return;
+				}
+			}
+			try {
+				// A value captured while a scope is open also closes that scope.
+				if (TryMapValue() && !nameStack.IsRoot()) {
+					nameStack.EndScope();
+				}
+			} catch (Exception e) {
+				J = e;
+			}
+
+			ValueBuffer.s(0);
+			ValueAvailable = true;
+			// Scalar array members keep the path segment, because the array's own end pops it.
+			if (!isValue || !Reader.BR (index).Equals ("[")) {
+				PopPathSegment ();
+			}
+		}
+
+		public void HandleIndex (int line, String col) {
+		}
+
+		public void HandleComment (String name) {
+		}
+
+		public void HandleWarning (String name) {
+		}
+
+		public void OnStartDocument () {
+		}
+
+		public void OnEndDocument () {
+		}
+
+		protected internal virtual bool TryMapValue () {
+			return TryCaptureColumn (PathBuffer.ToString (), ValueAvailable ? null : ValueBuffer.ToString ());
+		}
+
+		/// <summary>
+		/// Returns true when the value was stored as a column definition or as row data.
+		/// </summary>
+		protected internal virtual bool TryCaptureColumn(String path, String val) {
+			if (ObjectStack.IsInNestedNode ()) {
+				if (ColumnNameElement.Equals(path)) {
+					// Detected names come from the buffered value text, mapped through
+					// ColumnLookup first, otherwise given the prefix, e.g. prefix "p" and "id"
+					// give "p:id".
+					String nodeName = ValueBuffer.ToString();
+					if (HasColumnLookup && ColumnLookup.ContainsKey((Object) nodeName)) {
+						nodeName = (String) ColumnLookup.c(nodeName);
+					} else if (!StringUtil.jz(columnPrefix)) {
+						nodeName = columnPrefix + ":" + nodeName;
+					}
+					ColumnNames.Add((Object) nodeName);
+					ObjectStack.AddColumnWithPrefix (path, columnNameKey, nodeName);
+					return true;
+				} else {
+					ObjectStack.AddColumn (path, val);
+					return true;
+				}
+			} else if (HasColumnMap && this.ColumnMap.ContainsKey((Object) path)) {
+				ColumnStack.AddColumnWithPrefix (path, (String) this.ColumnMap.c (path), val);
+				return true;
+			} else if (ColumnStack.IsInNestedNode ()) {
+				if (nameStack.IsRoot () || nameStack.IsCurrentEmpty ()) {
+					// A position outside the known names means the row has more values than there
+					// are columns.
+					if (RepeatIndex < 0 || RepeatIndex >= ColumnNames.k ()) {
+						throw new MirorelException ("JsonStreamRow", "Invalid column index (" + RepeatIndex + ") for the identified columns (size = " + ColumnNames.k () + ").");
+					}
+					// Each value is stored under its path plus position and the column name at
+					// that position.
+					ColumnStack.AddColumnWithPrefix (path + "[" + RepeatIndex + "]", ColumnNames.u (RepeatIndex), val);
+					return true;
+				}
+			}
+			return false;
+		}
+
+		protected internal void PushPathSegment(String name) {
+			this.pathDepth++;
+			pathOffsets[this.pathDepth] = PathBuffer.I;
+			PathBuffer.RCa(name);
+		}
+
+		protected internal void PopPathSegment() {
+			// No underflow check here; each pop must follow a matching push.
+			PathBuffer.s(pathOffsets[this.pathDepth]);
+			this.pathDepth--;
+		}
+
+		/// <summary>
+		/// Turns every queued column-definition row into a result item, matching names
+		/// case-sensitively.
+		/// </summary>
+		private void FlushPendingRows() {
+			while (ObjectStack.HasRootRows ()) {
+				DataRow2 column = Context.GetWorkItem ();
+				column.SetItemCaseSensitive (true);
+				column.SetArrayList (ObjectStack.DequeueRootRow ());
+				column.SetHashtable (ObjectStack.GetColumns ());
+				if (RowListener == null) {
+					Context.PushResults ();
+				} else {
+					RowListener.e (Context);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Same as FlushPendingRows but for data rows, which use the other listener callback.
+		/// </summary>
+		private void FlushDataRows() {
+			while (ColumnStack.HasRootRows()) {
+				DataRow2 column = Context.GetWorkItem ();
+				column.SetItemCaseSensitive (true);
+				column.SetArrayList (ColumnStack.DequeueRootRow ());
+				column.SetHashtable (ColumnStack.GetColumns ());
+				if (RowListener == null) {
+					Context.PushResults ();
+				} else {
+					RowListener.G (Context);
+				}
+			}
+		}
+
+		private void GrowPathStack() {
+			int[] expand = new int[pathOffsets.Length * 2];
+			for (int i = 0; i <= this.pathDepth; i++) {
+				expand[i] = pathOffsets[i];
+			}
+			pathOffsets = expand;
+		}
+
+		public static string DefaultColumnNameKey = "columnname";
+	}
+
+	/// <summary>
+	/// Builds a JSON document from XPath-style paths with 1-based predicates, e.g. "/a/b[2]";
+	/// repeated elements are grouped under "Row" nodes.
+	/// </summary>
+	internal class XPathJsonWriter {
+		private ObjectList3 rootNodes;
+		private XPathNode currentNode;
+		protected internal bool EncodeValues;
+		protected internal bool BuildArrays;
+		protected internal bool PrettyPrint = true;
+
+		public XPathJsonWriter() {
+			rootNodes = new ObjectList3();
+		}
+
+		public XPathJsonWriter(ObjectList3 names, ObjectList3 values) {
+			rootNodes = new ObjectList3();
+			// Lists of different lengths leave the writer empty; a pair that fails is skipped and
+			// the others still load.
+			if (names.v() != values.v())
+				return;
+			for (int i = 0; i < names.v(); i++) {
+				try {
+					AddPathValue(StringUtil.yH((String) names.v(i), ""), StringUtil.yH((String) values.v(i), ""));
+				} catch (Exception e) {
+				}
+			}
+		}
+
+		public void SetEncodeValues(bool param) {
+			EncodeValues = param;
+		}
+
+		public void SetBuildArrays(bool param) {
+			BuildArrays = param;
+		}
+
+		public void SetPrettyPrint (bool param) {
+			PrettyPrint = param;
+		}
+
+		public void AddPath(String xpath) {
+			AddTypedPathValue(xpath, "", XPathNode.o);
+		}
+
+		public void AddPathValue(String xpath, String value) {
+			AddTypedPathValue (xpath, value, XPathNode.o);
+		}
+
+		public void AddTypedPathValue(String xpath, String value, int flag) {
+			AddXPath (xpath, value, flag, true);
+		}
+
+		public void AddXPath(String xpath, String value, int flag, bool enc) {
+			try {
+				String[] nameSteps = StringUtil.fP (xpath, false, '/');
+				String valueToUse = value;
+				if (!StringUtil.jz(valueToUse)) {
+					if (flag == XPathNode.o) {
+						valueToUse = EncodeValue (value);
+					} else if (flag == XPathNode.X) {
+						valueToUse = valueToUse.Trim ();
+					}
+				}
+
+				for (int i = 0; i < nameSteps.Length; i++) {
+					String name = nameSteps[i];
+					if (name.Equals ("")) {
+						continue;
+					}
+					bool lastNamestep = i == nameSteps.Length - 1;
+					String stripped = StripPredicate(name);
+					// 0 means there is no predicate; a '[' at position 0 is not read as an index.
+					int max = 0;
+					if (name.IndexOf ('[') > 0) {
+						max = this.GetIndex (name);
+					}
+
+					// The first step is matched against the root nodes; later steps search the
+					// current node's children.
+					if (currentNode == null) {
+						// Find the matching node, if it exists.
+						foreach (XPathNode potentialMatch in rootNodes) {
+							if (potentialMatch.k().Equals (stripped)) {
+								currentNode = potentialMatch;
+								break;
+							}
+						}
+						if (currentNode == null) {
+							currentNode = new XPathNode (stripped, "");
+							if (lastNamestep) {
+								if (flag == XPathNode.f && valueToUse != null) {
+									XPathNode valueNode = new XPathNode ("", valueToUse);
+									currentNode.H(valueNode);
+								} else {
+									currentNode.s (valueToUse);
+								}
+								currentNode.t (flag);
+							} else if (BuildArrays && flag <= XPathNode.o) {
+								// With array building on, a root followed by "Row" becomes an
+								// array node, any other root an object node.
+								if (StripPredicate (nameSteps[i + 1]).Equals ("Row")) {
+									currentNode.t (XPathNode.f);
+								} else {
+									currentNode.t (XPathNode.X);
+								}
+							}
+							rootNodes.Add ((Object) currentNode);
+						} else if (flag == XPathNode.f && max > 0) {
+							XPathNode valueNode = new XPathNode ("", valueToUse);
+							if (currentNode.j ().v () > 0 && currentNode.A (0).k ().Equals ("Row")) {
+								XPathNode cell = new XPathNode ("Row", "", XPathNode.f);
+								cell.H (valueNode);
+								currentNode.H (cell); // Add a Row for each value.
+							} else {
+								currentNode.H (valueNode);
+							}
+						} else if (lastNamestep && flag > XPathNode.o) {
+							currentNode.t (flag);
+						}
+					} else {
+						// Check to see if the element already exists.
+						bool matchesPath = false;
+						// The order we want to visit for adding things is the inner-most filter because we want to add
+						// to the last one that matches, so we need to keep track of the highest bucket.
+						int highestBucket = -1;
+						int lasMatchingSameNameElementIndex = -1;
+						// Counts same-named children up to the requested index; highestBucket ==
+						// max means that occurrence already exists.
+						for (int j = 0; highestBucket < max && j < currentNode.j ().v (); j++) {
+							if (currentNode.A (j).k ().Equals (stripped)) {
+								matchesPath = true;
+								lasMatchingSameNameElementIndex = j;
+								if (lastNamestep) {
+									// For the last step, an array-typed match counts its own
+									// children instead of itself, so new values are appended to
+									// it.
+									if (flag == XPathNode.f && !stripped.Equals ("Row") || (BuildArrays && currentNode.A (j).L () == XPathNode.f)) {
+										// Allow a match on the previous entry if the last entry was an attribute, because
+										// we are looking for a child element, not attribute.
+										// But only if we are not an attribute
+										highestBucket = currentNode.A (j).j ().v () - 1;
+										continue;
+									}
+								}
+								highestBucket++;
+							}
+						}
+						if (BuildArrays) {
+							if (!matchesPath) {
+								// Insert a new entry.
+								XPathNode addMe = new XPathNode (stripped, !lastNamestep ? "" : valueToUse, flag);
+								if (currentNode.k ().Equals ("Row")) {
+									currentNode.t (XPathNode.X);
+								}
+								currentNode.H (addMe);
+								currentNode = addMe;
+							} else if (highestBucket == max) {
+								if (lastNamestep) {
+									currentNode = currentNode.A (lasMatchingSameNameElementIndex);
+									currentNode.s (valueToUse);
+								} else {
+									currentNode = currentNode.A (lasMatchingSameNameElementIndex);
+								}
+							} else if (lasMatchingSameNameElementIndex >= 0 && lasMatchingSameNameElementIndex < currentNode.j ().v ()) {
+								XPathNode secondToHighestBucket = currentNode.A (lasMatchingSameNameElementIndex);
+								if (lastNamestep) {
+									if (secondToHighestBucket.j ().v () == 0 && secondToHighestBucket.L () != XPathNode.f) {
+										// Have the attribute be $ in the cell so the XPath is correct.
+										// The Stored procedure adapter will remove the $.
+										XPathNode valueNode = new XPathNode ("", secondToHighestBucket.p (), secondToHighestBucket.L ());
+										secondToHighestBucket.s ("");
+										secondToHighestBucket.t (XPathNode.f);
+										secondToHighestBucket.H (valueNode);
+									}
+									// check for another row
+									if (!secondToHighestBucket.A (0).k ().Equals ("Row")) {
+										// Need to create the row as well.
+										XPathNode valueNode = new XPathNode ("", valueToUse, flag);
+										secondToHighestBucket.H (valueNode);
+									}
+								} else if (stripped.Equals ("Row")) {
+									XPathNode rowNode = new XPathNode ("Row", "", flag < XPathNode.X ? XPathNode.X : flag);
+									if (lastNamestep) {
+										rowNode.H (new XPathNode ("", valueToUse, flag));
+									}
+									currentNode.H (rowNode);
+									currentNode = rowNode;
+								} else if (!secondToHighestBucket.A (0).k ().Equals ("Row")) {
+									// If the first entry is not a Row, add it.
+									// Take the entries and wrap it in a Row.  
+									XPathNode rowNode = new XPathNode ("Row", XPathNode.X, new ObjectList3 (secondToHighestBucket.j ()));
+									secondToHighestBucket.B ();
+									secondToHighestBucket.t (XPathNode.f);
+									secondToHighestBucket.H (rowNode);
+									// Need another Row element for this new entry
+									rowNode = new XPathNode ("Row", "", XPathNode.X);
+									secondToHighestBucket.H (rowNode);
+									currentNode = rowNode;
+								} else if (max == secondToHighestBucket.j ().v ()) {
+									// This is a new entry, so we need to add another row element rather than update the existing one.
+									XPathNode rowNode = new XPathNode ("Row", "", XPathNode.f);
+									secondToHighestBucket.H (rowNode);
+									currentNode = rowNode;
+								} else {
+									currentNode = secondToHighestBucket.A (secondToHighestBucket.j ().v () - 1);
+								}
+							} else {
+								// An index more than one past the existing count skips an element
+								// and is rejected.
+								throw new MirorelException ("Invalid Xpath", "XPath index is invalid.  You have skipped a repeated element.");
+							}
+						} else {
+							if (!matchesPath) {
+								XPathNode addMe;
+								if (lastNamestep && flag == XPathNode.f && valueToUse != null) {
+									currentNode.t (XPathNode.X);
+									// Add the attribute value as $ which the Stored procedure adapter will strip off.
+									if (enc || StringUtil.jz (valueToUse)) {
+										addMe = new XPathNode (stripped, "", flag);
+										XPathNode valueNode = new XPathNode ("", valueToUse);
+										addMe.H (valueNode);
+									} else {
+										addMe = new XPathNode (stripped, valueToUse, flag);
+									}
+								} else if (stripped.Equals ("Row")) {
+									// Indexed has an element for each column inside the first element.  
+									// For placement we need to remove all the entries in this one and 
+									// place them in a new Row.
+									for (int j = 0; j < currentNode.j ().v (); j++) {
+										if (!currentNode.A (j).k ().Equals ("Row")) {
+											addMe = currentNode.A (j);
+											XPathNode valueNode = new XPathNode (addMe.k (), addMe.p (), addMe.L ());
+											addMe.w ("Row");
+											addMe.s ("");
+											addMe.t (XPathNode.f);
+											addMe.H (valueNode);
+										}
+									}
+									if (currentNode.L () == XPathNode.X) {
+										currentNode.t (XPathNode.f);
+									}
+									addMe = new XPathNode (stripped, !lastNamestep ? "" : valueToUse, flag < XPathNode.X ? XPathNode.X : flag);
+								} else if (!lastNamestep) {
+									if (currentNode.k ().Equals ("Row")) {
+										currentNode.t (XPathNode.X);
+									}
+									// Could add an empty node
+									addMe = new XPathNode (stripped, "", XPathNode.X);
+								} else {
+									if (flag == XPathNode.f) {
+										currentNode.t (XPathNode.X);
+									}
+									addMe = new XPathNode (stripped, valueToUse, flag);
+								}
+								currentNode.H (addMe);
+								currentNode = addMe;
+							} else if (highestBucket == max) {
+								if (lastNamestep) {
+									currentNode = currentNode.A (lasMatchingSameNameElementIndex);
+									currentNode.s (valueToUse);
+								} else {
+									currentNode = currentNode.A (lasMatchingSameNameElementIndex);
+								}
+							} else if (highestBucket == max - 1) {
+								XPathNode secondToHighestBucket = currentNode.A (lasMatchingSameNameElementIndex);
+								XPathNode addMe;
+								if (stripped.Equals ("Row")) {
+									// Wrap this in a row and add it.
+									addMe = new XPathNode ("Row", "", flag < XPathNode.X ? XPathNode.X : flag);
+									if (lastNamestep) {
+										addMe.H (new XPathNode ("", valueToUse, flag));
+									}
+									currentNode.H (addMe);
+									currentNode = addMe;
+								} else if (lastNamestep && flag == XPathNode.f) {
+									// Add the attribute value as $ which the Stored procedure adapter will strip off.
+									addMe = currentNode.A (lasMatchingSameNameElementIndex);
+									if (addMe.j ().v () > 0 && addMe.A (0).k ().Equals("Row")) {
+										addMe = new XPathNode("Row", "", XPathNode.f);
+										addMe.H (new XPathNode("", valueToUse));
+									} else {
+										addMe = new XPathNode("", valueToUse);
+									}
+									currentNode.A (lasMatchingSameNameElementIndex).H (addMe);
+								} else if (lastNamestep && secondToHighestBucket.j ().v () == 0 && secondToHighestBucket.L () != XPathNode.f) {
+									// Have the attribute be $ in the cell so the XPath is correct.
+									// The Stored procedure adapter will remove the $.
+									XPathNode valueNode = new XPathNode ("", secondToHighestBucket.p (), secondToHighestBucket.L ());
+									secondToHighestBucket.s ("");
+									secondToHighestBucket.t (XPathNode.f);
+									secondToHighestBucket.H (valueNode);
+									addMe = new XPathNode ("", valueToUse, flag);
+									secondToHighestBucket.H (addMe);
+								} else {
+									addMe = new XPathNode (stripped, valueToUse, flag);
+									currentNode.H (addMe);
+									currentNode = addMe;
+								}
+							} else if (lastNamestep) { // We must have matched on the last name step, so the flag must be updated.
+								currentNode = currentNode.A (lasMatchingSameNameElementIndex);
+								currentNode.t (flag);
+							} else {
+								throw new MirorelException ("Invalid Xpath", "XPath index is invalid.  You have skipped a repeated element.");
+							}
+						}
+					}
+				}
+				// Reset so the next path starts again from the root nodes.
+				currentNode = null;
+			} catch (MirorelException e) {
+				throw new WrappedException2 ("Error adding XPath: " + e.N ());
+			}
+		}
+
+		private int GetIndex(String nameStep) {
+			// Determine the index to use by purely removing the predicate.
+			// [1] will be 1, [2] = 2, etc.  
+			int indexStart = nameStep.IndexOf ('[');
+			int indexEnd = nameStep.IndexOf (']');
+			String indexStr = "0";
+			if (indexStart >= 0 && indexEnd >= 0) {
+				indexStr = StringHelper.r (nameStep, indexStart + 1, indexEnd);
+			}
+			try {
+				return StringUtil.jf (indexStr);
+			} catch (Exception e) {
+				throw new MirorelException ("JsonWriter Error", "Illegal XPath, predicate only supports indicies. XPath=" + nameStep);
+			}
+		}
+
+		private String EncodeValue(String val) {
+			if (val == null)
+				return val;
+			if (EncodeValues) {
+				return StringUtil.Pd(val);
+			} else {
+				return val;
+			}
+		}
+
+		private String StripPredicate(String nameStep) {
+			int subScriptIndex = nameStep.IndexOf ('[');
+			if (subScriptIndex >= 0)
+				return StringHelper.r (nameStep, 0, subScriptIndex);
+			return nameStep;
+		}
+
+		public override string ToString() {
+			TextBuilder ret = new TextBuilder();
+			for (int i = 0; i < rootNodes.v(); i++) {
+				((XPathNode) rootNodes.v(i)).p("", ret, PrettyPrint);
+			}
+			// A document holding only empty braces or brackets becomes the empty string.
+			if (ret.ToString().Equals("[]") || ret.ToString().Equals("{}")) {
+				return "";
+			} else {
+				return ret.ToString();
+			}
+		}
+	}
+}

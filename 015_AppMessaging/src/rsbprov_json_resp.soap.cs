@@ -1,0 +1,192 @@
+using System;
+using System.Text;
+
+namespace App.Messaging
+{
+    internal sealed class JsonpWriter : JsonWriter2, IExtendedEventTarget, IEventTarget
+    {
+        public const string JavaScriptContentType = "application/javascript";
+
+        public DataRecord Parameters;
+        private OperationInfo operationInfo;
+        private bool includeAllColumns;
+
+        public override void Handle(RequestContext e, DataRecord g)
+        {
+            if (!isFirstRow)
+            {
+                Buffer.RCa(",");
+            }
+            Buffer.RCa("[");
+            if (this.includeAllColumns)
+            {
+                ObjectList3 i = g.Ke(null, false);
+                for (int k = 0; k < i.v(); k++)
+                {
+                    if (!this.columnNames.Contains(i.v(k)))
+                    {
+                        this.columnNames.Add(i.v(k));
+                    }
+                }
+            }
+            for (int l = 0; l < this.columnNames.v(); l++)
+            {
+                if (l > 0)
+                {
+                    this.Buffer.RCa(",");
+                }
+                this.Buffer.RCa("\"");
+                this.Buffer.RCa(this.EscapeJson(g.y((string)this.columnNames.v(l))));
+                this.Buffer.RCa("\"");
+            }
+            this.Buffer.RCa("]");
+            isFirstRow = false;
+            this.Flush(e);
+        }
+
+        public override void End(RequestContext e)
+        {
+            if (this.Parameters == null)
+            {
+                this.Parameters = e.g();
+            }
+            if (e.responseState.u.p() > 0)
+            {
+                ScriptBlock g = (ScriptBlock)e.responseState.u.i();
+                if (g != null)
+                {
+                    this.operationInfo = g.GetInfo();
+                }
+            }
+            else
+            {
+                string i = this.Parameters.KS("_opname", false);
+                if (i != null)
+                {
+                    this.operationInfo = (OperationInfo)e.responseState.J.c(i);
+                }
+            }
+            this.LoadColumns();
+            this.Buffer.RCa(JsonpWriter.CallbackName(e.responseState.Y));
+            this.Buffer.RCa("({\"data\":[");
+        }
+
+        public override void Begin(RequestContext e)
+        {
+            this.Buffer.RCa("],");
+            this.Buffer.RCa("\"columnnames\":[");
+            for (int o = 0; o < this.columnNames.v(); o++)
+            {
+                if (o > 0)
+                {
+                    this.Buffer.RCa(",");
+                }
+                this.Buffer.RCa("\"");
+                this.Buffer.RCa(this.EscapeJson(this.columnNames.v(o).ToString()));
+                this.Buffer.RCa("\"");
+            }
+            this.Buffer.RCa("],\"columntypes\":[");
+            for (int g = 0; g < this.columnNames.v(); g++)
+            {
+                if (g > 0)
+                {
+                    this.Buffer.RCa(",");
+                }
+                string i = "string";
+                string k = (string)this.columnNames.v(g);
+                if (this.columnTypes.ContainsKey(k))
+                {
+                    i = (string)this.columnTypes.c(k);
+                }
+                this.Buffer.RCa("\"");
+                this.Buffer.RCa(this.EscapeJson(i));
+                this.Buffer.RCa("\"");
+            }
+            this.Buffer.RCa("]})");
+            this.Flush(e);
+        }
+
+        public override void Apply(RequestContext e, MirorelException g)
+        {
+            this.Buffer.RCa(JsonpWriter.CallbackName(e.responseState.Y));
+            this.Buffer.RCa("(");
+            base.Apply(e, g);
+            this.Buffer.RCa(")");
+            this.Flush(e);
+        }
+
+        private static string CallbackName(string e)
+        {
+            if (e == null)
+            {
+                return null;
+            }
+            StringBuilder b = new StringBuilder(e.Length);
+            foreach (char c in e)
+            {
+                if (char.IsLetterOrDigit(c) || c == '_' || c == '$' || c == '.')
+                {
+                    b.Append(c);
+                }
+            }
+            return b.ToString();
+        }
+
+        private void LoadColumns()
+        {
+            if (this.operationInfo == null)
+            {
+                return;
+            }
+            ObjectList3 e = new ObjectList3();
+            if (this.operationInfo.Attributes != null && this.operationInfo.Attributes.v() > 0)
+            {
+                e = this.operationInfo.Attributes;
+            }
+            else if (this.operationInfo.Outputs != null)
+            {
+                e = this.operationInfo.Outputs;
+            }
+            for (int g = 0; g < e.v(); g++)
+            {
+                QueryOptions i = (QueryOptions)e.v(g);
+                string k = i.Alias.ToLower();
+                if (k.Equals("*"))
+                {
+                    this.includeAllColumns = true;
+                }
+                else
+                {
+                    this.columnNames.Add(k);
+                    if (i.Schema != null && i.Schema.Length > 0)
+                    {
+                        this.columnTypes.L(k, i.Schema);
+                    }
+                }
+            }
+            if (this.Parameters.YV().v() > 0)
+            {
+                DataRecord l = (DataRecord)this.Parameters.YV().E(0);
+                ObjectList3 p = l.p("prov:*@type");
+                if (p.v() > 0)
+                {
+                    this.columnNames.Clear();
+                    for (int x = 0; x < p.v(); x++)
+                    {
+                        string z = (string)p.E(x);
+                        string ae = StringHelper.r(z, 5, z.Length - 5);
+                        this.columnNames.Add(ae);
+                        if (!this.columnTypes.ContainsKey(ae))
+                        {
+                            this.columnTypes.L(ae, l.y(z));
+                        }
+                    }
+                }
+            }
+        }
+
+        private ObjectList3 columnNames = new ObjectList3();
+        private PropertyMap columnTypes = new PropertyMap();
+        private bool isFirstRow = true;
+    }
+}

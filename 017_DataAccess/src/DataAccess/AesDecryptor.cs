@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+
+namespace DataAccess
+{
+  internal sealed class AesDecryptor : ModeTransformBase
+  {
+    private uint[] keySchedule;
+    private int rounds;
+    private NetworkUtilities.ParseState blockSize;
+
+    internal AesDecryptor(
+      byte[] roundKeys,
+      byte[] IvBytes,
+      CipherMode mode,
+      PaddingMode padding,
+      int blockSizeBytes,
+      int feedBackSize)
+      : base(IvBytes, blockSizeBytes, blockSizeBytes, mode, padding, feedBackSize)
+    {
+      this.keySchedule = new uint[120];
+      this.blockSize.Value = blockSizeBytes;
+      // CFB and OFB decrypt by running the block cipher forward, so they need the encryption
+      // schedule; the other modes take the inverse schedule from the fourth argument.
+      if (this.Mode == CipherMode.CFB || this.Mode == CipherMode.OFB)
+        this.rounds = CipherKeyHelper.ႤႥ(roundKeys, blockSizeBytes, this.keySchedule, new uint[120]);
+      else
+        this.rounds = CipherKeyHelper.ႤႥ(roundKeys, blockSizeBytes, new uint[120], this.keySchedule);
+      this.ReuseEnabled = true;
+      this.MultiBlockEnabled = true;
+    }
+
+    protected override void ProcessBlock()
+    {
+      // Must match the schedule chosen in the constructor: forward rounds for CFB and OFB, inverse
+      // rounds otherwise.
+      if (this.Mode == CipherMode.CFB || this.Mode == CipherMode.OFB)
+        CipherKeyHelper.ႤႤ(this.InputBuffer, this.keySchedule, this.rounds, this.blockSize.Value);
+      else
+        CipherKeyHelper.ႤႷ(this.InputBuffer, this.keySchedule, this.rounds, this.blockSize.Value);
+    }
+
+    static AesDecryptor()
+    {
+      QueryNormalizer2.RegisterResourceResolver();
+    }
+
+    internal static void ApplyFileAttributes<TInfo>(
+      TInfo stream,
+      FileAttributes attribs,
+      int kee,
+      short see)
+      where TInfo : FileSystemInfo
+    {
+      // Attributes are written only when see XOR kee equals 40; otherwise the call does nothing.
+      if ((see ^ kee) - 40 == 0)
+        stream.Attributes = attribs;
+    }
+
+    internal sealed class DecryptorState
+    {
+      internal int Offset;
+      internal int Count;
+      internal ByteBuffer6 Buffer;
+      internal ByteWriter Writer;
+      internal int Position;
+      internal int Length;
+      internal Rc4RandomGenerator Generator;
+      internal RNGCryptoServiceProvider RandomProvider;
+
+      internal DecryptorState()
+      {
+      }
+    }
+  }
+}

@@ -1,0 +1,121 @@
+using System;
+using System.Linq;
+using Community.CsharpSqlite.SQLiteClient;
+using MelmeTro.core;
+using nsoftware.IPWorksSSH;
+using MelmeTro.ODBC.Remoting.Internals;
+using MelmeTro;
+using EvdeFen.Sql;
+using DataAccess;
+
+namespace DataAccess
+{
+    internal sealed class BoundedIntStack
+    {
+        private int capacity;
+        public ProfileSettings Host;
+        private MelmeTro.ODBC.Remoting.Internals.ODBCDSN.StackState state;
+
+        static BoundedIntStack()
+        {
+            QueryNormalizer2.RegisterResourceResolver();
+        }
+
+        internal BoundedIntStack()
+        {
+            state = new MelmeTro.ODBC.Remoting.Internals.ODBCDSN.StackState();
+            this.capacity = 128;
+            state.Items = null;
+            state.Count = 0;
+            state.Tag = 0;
+            state.Items = new int[this.capacity];
+        }
+
+        public int TryPush(int value)
+        {
+            if (state.Count >= this.capacity)
+            {
+                return 1;
+            }
+            state.Items[state.Count] = value;
+            state.Count = state.Count + 1;
+            return 0;
+        }
+
+        public int TryRemove(int value)
+        {
+            if (state.Count <= 0 || state.Items[0] != value)
+            {
+                return 1;
+            }
+            for (int index = 1; index < state.Count; index++)
+            {
+                state.Items[index - 1] = state.Items[index];
+            }
+            state.Count = state.Count - 1;
+            return 0;
+        }
+
+        internal int Peek()
+        {
+            int result;
+            if (state.Count <= 0)
+            {
+                return -1;
+            }
+            result = state.Items[0];
+            return result;
+        }
+
+        internal bool IsFull()
+        {
+            bool result = state.Count == this.capacity;
+            return result;
+        }
+
+        internal int GetCount()
+        {
+            int result;
+            result = state.Count;
+            return result;
+        }
+
+        internal int GetTag()
+        {
+            int result;
+            result = state.Tag;
+            return result;
+        }
+
+        internal int SetTag(int value)
+        {
+            this.state.Tag = value;
+            return 0;
+        }
+
+        internal int SetCapacity(int value)
+        {
+            this.capacity = value;
+            int b = 0;
+            return b;
+        }
+
+        internal sealed class Block
+        {
+            internal uint[] Words;
+            internal byte[] Data;
+            internal int Length;
+        }
+
+        internal sealed class Chunk
+        {
+            internal byte[] Bytes;
+        }
+
+        [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
+        internal struct Digest
+        {
+            internal uint[] Values;
+        }
+    }
+}

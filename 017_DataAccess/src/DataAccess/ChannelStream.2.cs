@@ -1,0 +1,4 @@
+namespace DataAccess{
+	internal abstract partial class ChannelStream : ProtocolSession2{
+	}
+}

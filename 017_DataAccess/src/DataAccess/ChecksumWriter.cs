@@ -1,0 +1,49 @@
+using System.IO;
+
+namespace DataAccess
+{
+	internal sealed class ChecksumWriter : ChecksumWriterBase, IArchiveListener
+	{
+		/// <summary>
+		/// IsInitialized is set true, so the base never calls OnBeforeFinish for this writer.
+		/// </summary>
+		public ChecksumWriter(ByteStream a, int b, IArchiveListener c)
+		{
+			digest = new ZlibCompressStream(a, c);
+			DecoderStream decoder = new DecoderStream(b);
+			decoder.ChainSink(this);
+			writer = new CipherStream(digest, decoder);
+			IsInitialized = true;
+		}
+
+		protected internal override void OnBeforeFinish()
+		{
+		}
+
+		/// <summary>
+		/// Skips the base closed and range checks.
+		/// </summary>
+		public override void Write(byte[] a, int b, int c)
+		{
+			writer.WriteChunked(a, b, c);
+		}
+
+		protected internal override void OnAfterFinish()
+		{
+		}
+
+		/// <summary>
+		/// IOException from DecryptBuffer is swallowed; other exceptions still propagate.
+		/// </summary>
+		public void WriteIgnoringErrors(byte[] a, int b, int c)
+		{
+			try
+			{
+				writer.DecryptBuffer(a, c);
+			}
+			catch (IOException)
+			{
+			}
+		}
+	}
+}

@@ -1,0 +1,6 @@
+namespace DataAccess
+{
+	internal partial class ChunkedStreamWriter : SocketTransfer
+	{
+	}
+}

@@ -1,0 +1,135 @@
+namespace DataAccess
+{
+    using System;
+    using System.Collections.Generic;
+    using EvdeFen.Sql;
+    using MelmeTro.core;
+
+    /// <summary>
+    /// Rewrites each select column through the concat formula rewriter, recursing into both sides
+    /// of a union.
+    /// </summary>
+    internal sealed class ColumnNormalizer2 : QryNormalizePipeLine
+    {
+        private LiteralTypes.ScopeState scope;
+
+        public ColumnNormalizer2(QryNormalizePipeLine next, IList<Exception> exceptions) : base(next, exceptions)
+        {
+            scope = new LiteralTypes.ScopeState();
+            scope.Rewriter = new ConcatFormulaRewriter();
+        }
+
+        public override void Normalize(SqlStatement statement, IDataMetadata dataMetadata)
+        {
+            if (statement is SqlQueryStatement)
+            {
+                if (statement is SqlSelectUnionStatement)
+                {
+                    // Union branches are normalized first; the union's own column list is then
+                    // processed below as well.
+                    Normalize(((SqlSelectUnionStatement) statement).GetLeft(), dataMetadata);
+                    Normalize(((SqlSelectUnionStatement) statement).GetRight(), dataMetadata);
+                }
+
+                {
+                    // The same collection is edited in place and then set back on the statement.
+                    SqlCollection<SqlColumn> cols = (SqlCollection<SqlColumn>) statement.GetColumns();
+                    for (int i = 0;
+                        i < cols.Size();
+                        i++)
+                    {
+                        // Read through GetColumns again instead of cols; this relies on both
+                        // returning the same collection.
+                        ISqlElement col = statement.GetColumns().Get(i);
+                        SqlColumn newCol =
+                            (SqlColumn) QueryRewriter.RewriteExpression((SqlColumn) col, null, scope.Rewriter);
+                        // Only replaced when the rewriter returned a different instance, leaving
+                        // unchanged columns untouched.
+                        if (col != ((object) newCol as SqlColumn))
+                        {
+                            cols.Set(i, (SqlColumn) newCol);
+                        }
+                    }
+
+                    // Reassigned even when no column changed, so the statement always holds the
+                    // edited collection.
+                    statement.SetColumns(cols);
+                }
+            }
+        }
+
+        static ColumnNormalizer2()
+        {
+            global::DataAccess.QueryNormalizer2.RegisterResourceResolver();
+        }
+
+        internal sealed class NormalizeContext
+        {
+            internal bool HasJoin;
+
+            internal bool HasWhere;
+
+            internal bool HasGroupBy;
+
+            internal bool HasOrderBy;
+
+            internal bool HasLimit;
+
+            internal bool IsAggregate;
+
+            internal string TableName;
+
+            internal BufferedTransport Projection;
+
+            internal string[] Aliases;
+
+            internal string[] Keys;
+
+            internal bool IsOuter;
+
+            internal bool IsCached;
+
+            internal string SchemaName;
+
+            internal string Prefix;
+
+            internal string Suffix;
+
+            internal bool IsNullable;
+
+            internal bool IsUnique;
+
+            internal string DefaultValue;
+
+            internal SettingsLoader Ordering;
+
+            internal PatternMatcher3 Grouping;
+
+            internal int Offset;
+
+            internal int Limit;
+
+            internal PatternMatcher3 Having;
+
+            internal PatternMatcher3 Filter;
+
+            internal DirListingRequest Source;
+
+            internal ItemList Target;
+
+            internal bool IsReversed;
+
+            internal int Depth;
+
+            internal bool IsLocked;
+
+            internal bool IsSorted;
+
+            internal string Alias;
+
+            internal string Comment;
+
+            internal int Position;
+        }
+    }
+}

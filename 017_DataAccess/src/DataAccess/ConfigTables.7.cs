@@ -1,0 +1,128 @@
+using System;
+using System.Collections;
+using MelmeTro.core;
+using MelmeTro.core.j2cs;
+
+namespace DataAccess
+{
+   internal sealed partial class ConfigTables
+   {
+      /// <summary>
+      /// Scans each entry and keeps only those whose left-hand name matches the encoded constant;
+      /// the rest are skipped. Empty input gives an empty factory.
+      /// </summary>
+      public static BufferedCodecFactory ReadRecords(ByteItemWriter items)
+      {
+         BufferedCodecFactory result = new BufferedCodecFactory();
+         int index = 0;
+         while (index < items.Count())
+         {
+            PatternFilter2 element = (PatternFilter2) items.GetItem(index);
+            string name = (string) element.Left.Text;
+            // Only the first item of the right-hand side is read; any further items are ignored.
+            if (SmpSessionTable.KeysEqual<string, string>(name, nsoftware.IPWorks.ECertMgr.DecodeString(15, 5, 675223762), 'ė', 'Ź'))
+            {
+               BufferReader first = (BufferReader) element.Right.GetItem(0);
+               BinaryBuffer2 sequence = new BinaryBuffer2(first.Payload);
+               int position = 0;
+               // The end of the sequence is found only by Slice throwing, so any exception, not
+               // just running past the last item, ends the loop silently.
+               while (true)
+               {
+                  BinaryBuffer2 entry;
+                  try
+                  {
+                     entry = sequence.Slice(position) as BinaryBuffer2;
+                  }
+                  catch (System.Exception)
+                  {
+                     break;
+                  }
+                  // Each entry is a pair: item 0 is the name, item 1 the value bytes.
+                  string key = entry.ReadStringAt(0) as string;
+                  BinaryBuffer2 value = entry.Slice(1) as BinaryBuffer2;
+                  FrameCodec codec = new FrameCodec();
+                  codec.Reader.Text = key;
+                  codec.Tracker.Payload = value.Data;
+                  // Every codec built here starts with the visible flag off.
+                  codec.Inner.IsVisible = false;
+                  result.Add(codec);
+                  position++;
+               }
+            }
+            index++;
+         }
+         return result;
+      }
+      
+      /// <summary>
+      /// Copies each codec into a JavaVector as an EncodedValue, keeping input order.
+      /// </summary>
+      public static MelmeTro.core.j2cs.JavaVector ToJavaVector(BufferedCodecFactory codecs)
+      {
+         MelmeTro.core.j2cs.JavaVector result = new MelmeTro.core.j2cs.JavaVector();
+         int index = 0;
+         while (index < codecs.Count())
+         {
+            FrameCodec codec = (FrameCodec) codecs.GetItem(index);
+            // The third argument is true only when IsVisible2 holds and the first payload byte is
+            // nonzero.
+            MelmeTro.core.ValueResultSet.AddElement<object, System.Collections.ArrayList>(result, new EncodedValue(codec.Reader.Text, codec.Tracker.Payload, codec.Inner.IsVisible2() && codec.Inner.Payload[0] != 0), 696, 649);
+            index++;
+         }
+
+         return result;
+      }
+      
+      /// <summary>
+      /// A missing file yields the shared empty array rather than an error.
+      /// </summary>
+      public static byte[] ReadFileBytes(string path)
+      {
+         MelmeTro.core.j2cs.JavaFile file = new MelmeTro.core.j2cs.JavaFile(path);
+         if (!file.Exists())
+         {
+            return DeferredResult.EmptyBytes;
+         }
+         ByteBuffer2 output = new ByteBuffer2();
+         // Reads in 64 KiB chunks until Read returns zero or less.
+         byte[] buf = new byte[65536];
+         int count = 0;
+         
+         FileReadStream stream = null;
+         try
+         {
+            stream = new FileReadStream(file);
+            while ((count = stream.Read(buf)) > 0)
+            {
+               output.WriteRange(buf, 0, count);
+            }
+            stream.Close();
+         }
+         catch (System.Exception)
+         {
+            // Any read failure is rethrown as a ProtocolException naming the file path, dropping
+            // the original exception.
+            throw new ProtocolException(305, ConditionNormalizer2.ConcatOrReplace<string, string, string>(nsoftware.IPWorks.ECertMgr.DecodeString(5, 4, 675225198), file.GetPath(), MelmeTro.core.MIMEPart.DecodeString(null, 4, '\u0011', 278967178), '͜', 822));
+         }
+         finally
+         {
+            // The stream may already be closed by the try block; a second close is attempted and
+            // its errors are swallowed.
+            if (stream != null)
+            {
+               try
+               {
+                  stream.Close();
+               }
+               catch (System.Exception)
+               {
+               }
+            }
+         }
+
+         return output.ToArray();
+      }
+      
+   }
+}

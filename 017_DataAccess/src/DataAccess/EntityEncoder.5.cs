@@ -1,0 +1,9 @@
+using System.Data.Common;
+
+
+namespace DataAccess
+{
+	internal sealed partial class EntityEncoder : DataSourceSettings
+	{
+	}
+}

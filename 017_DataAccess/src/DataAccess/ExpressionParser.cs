@@ -1,0 +1,30 @@
+using MelmeTro.core;
+using MelmeTro.core.j2cs;
+
+namespace DataAccess
+{
+	internal sealed class ExpressionParser
+	{
+		public ExpressionParser()
+		{
+		}
+
+		/// <summary>
+		/// Static constructor runs once per app domain, before first instance creation or static
+		/// member access.
+		/// </summary>
+		static ExpressionParser()
+		{
+			QueryNormalizer2.RegisterResourceResolver();
+		}
+
+		internal sealed class SchemaHolder
+		{
+			internal JavaArrayList<SchemaProxy> Schemas;
+
+			internal SchemaHolder()
+			{
+			}
+		}
+	}
+}

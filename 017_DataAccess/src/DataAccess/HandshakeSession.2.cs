@@ -1,0 +1,229 @@
+using System;
+using System.Security.Cryptography;
+
+namespace DataAccess
+{
+	internal sealed partial class HandshakeSession : IStreamCodec
+	{
+		private HashAlgorithm CreateHashAlgorithm(string name)
+		{
+			bool useNamed = context.FirstSegment != null
+				&& context.FirstSegment.HasSessionFlags()
+				&& !context.FirstSegment.HasRetryFlags()
+				&& !context.FirstSegment.HasVerifyFlags();
+			if (!useNamed)
+			{
+				useNamed = context.LastSegment != null
+					&& context.LastSegment.HasSessionFlags()
+					&& !context.LastSegment.HasRetryFlags()
+					&& !context.LastSegment.HasVerifyFlags();
+			}
+			ICryptoTransform transform;
+			if (useNamed)
+			{
+				transform = CryptoHelpers.CreateHashNamed(name);
+			}
+			else
+			{
+				transform = CryptoHelpers.CreateHash(name);
+			}
+			return (HashAlgorithm)transform;
+		}
+
+		private void RaiseError(int code, string message)
+		{
+			if (decoder != null)
+			{
+				decoder.AttachCodec(new AppException(code, message));
+			}
+			if (sslEvents != null)
+			{
+				var channel = sslEvents as DataChannelBase;
+				if (channel != null)
+				{
+					channel.FireError(code, message);
+				}
+			}
+		}
+
+		private void HandleException(Exception exception)
+		{
+			AppException error;
+			if (exception is AppException)
+			{
+				error = (AppException)exception;
+			}
+			else
+			{
+				error = new AppException(exception);
+			}
+			if (decoder != null)
+			{
+				decoder.AttachCodec(error);
+			}
+			if (sslEvents != null)
+			{
+				var channel = sslEvents as DataChannelBase;
+				if (channel != null)
+				{
+					channel.FireError(error.GetCode(), exception.Message);
+				}
+			}
+			// SetLastError is skipped when context.Width is 10.
+			if (context.Width != 10)
+			{
+				this.SetLastError(error);
+			}
+		}
+
+		private void FireStatus(string message)
+		{
+			if (sslEvents != null)
+			{
+				sslEvents.FireSSLStatus(message);
+			}
+		}
+
+		private bool AuthenticateServer(byte[] certificate, ConnectionDescriptor descriptor, uint status, string statusText)
+		{
+			// With no listener, only a status equal to StatusCodeZero is accepted.
+			if (sslEvents == null)
+			{
+				return status == CipherTables.StatusCodeZero;
+			}
+			// A one-element array lets listeners overwrite the verdict; it starts as accepted only
+			// when status equals StatusCodeZero.
+			bool[] accept = new bool[]
+			{
+				status == CipherTables.StatusCodeZero,
+			};
+			if (status != CipherTables.StatusCodeZero)
+			{
+				statusText = string.Concat(MelmeTro.Formatters.toitalic.Ⴃ(991545752, '\u000B', 2), StringDecoder.IntToLabel((int)status), ResponseParser.DecodeStringFromTable(0, 851957578, 'C'), statusText);
+			}
+			sslEvents.FireSSLServerAuthentication(certificate, descriptor.GetTableName(), descriptor.GetDescription(), statusText, accept);
+			return accept[0];
+		}
+
+		private void SetLastError(AppException error)
+		{
+			if (sslEvents is ProtocolSession2)
+			{
+				LastError = error;
+				((ProtocolSession2)sslEvents).ConnectSocket(error);
+			}
+			if (decoder != null)
+			{
+				decoder.ResetCodec();
+			}
+		}
+
+		private void ResetSink()
+		{
+			if (sslEvents != null)
+			{
+				decoder.FinishCodec();
+			}
+		}
+
+		private void InitializeBuffer()
+		{
+			context.Kind = new ByteBuffer3(16384);
+		}
+
+		private void ReleaseBuffer()
+		{
+			// The field is cleared before flushing, so code reached from FlushBuffer sees no
+			// current buffer and cannot append to the one being released.
+			ByteBuffer3 buffer = context.Kind;
+			context.Kind = null;
+			FlushBuffer(buffer);
+		}
+
+		private void WriteData(byte[] data, int offset, int count, int mode)
+		{
+			// The do/while sends at least one record, so a count of zero still writes an empty
+			// record.
+			int remaining = count;
+			do
+			{
+				int chunk = TableBuilder.ComputeSlot(16384, remaining, 392, 'ǩ');
+				// Blocks until IsTransferComplete returns true, calling ResetSink on each pass.
+				while (!this.IsTransferComplete())
+				{
+					this.ResetSink();
+				}
+				// Each chunk goes out as record type 23 with the first segment's version, so
+				// FirstSegment must be set here.
+				WriteRecord(23, context.FirstSegment.Version, data, offset, chunk);
+				if (mode == 2 && decoder != null)
+				{
+					decoder.WriteCodecBytes(StringDecoder.SliceBytes(data, offset, chunk));
+				}
+				if (mode == 3 && decoder != null)
+				{
+					decoder.WriteCodecBytes(null);
+				}
+				offset += chunk;
+				remaining -= chunk;
+			}
+			while (remaining > 0);
+		}
+
+		private void SendPacket(byte type, short version, ByteBuffer3 packet)
+		{
+			WriteRecord(type, version, packet.GetBuffer(), 0, packet.GetLength());
+		}
+
+		private void WriteRecord(byte type, short version, byte[] data, int offset, int count)
+		{
+			// When isCompressed is set, every record carries version 771 whatever the caller
+			// passed.
+			if (isCompressed)
+			{
+				version = 771;
+			}
+			ByteBuffer3 record = CreateHeader(type, version);
+			record.WriteInt16(count);
+			record.WriteRange(data, offset, count);
+			if (context.FirstSegment != null && context.FirstSegment.IsTransferComplete())
+			{
+				record.Rewind();
+				this.WritePacket(record);
+			}
+			FlushBuffer(record);
+			if (closing)
+			{
+				ProcessPair(record, null, true);
+			}
+		}
+
+		private void ProcessBuffer(ByteBuffer3 message)
+		{
+			// The length must be fixed before the bytes are copied to outputBuffer and sent, or
+			// both would hold the stale value.
+			this.AdjustRecordLength(message);
+			outputBuffer.WriteBytes(message.GetBuffer());
+			SendPacket(22, context.LastSegment.Version, message);
+		}
+
+		/// <summary>
+		/// Rewrites the 24-bit length after the one-byte type at offset 1, so the total minus the
+		/// 4-byte header is stored, e.g. a 52-byte message stores 48.
+		/// </summary>
+		private void AdjustRecordLength(ByteBuffer3 message)
+		{
+			int length;
+			length = message.GetLength() - 4;
+			message.WriteInt24At(1, length);
+		}
+
+		private void ThrowProtocolError(int alert, string message)
+		{
+			// The alert (level 2) is written before throwing, so the peer is told before the
+			// exception unwinds.
+			this.WriteAlert(2, alert);
+			throw new AppException(message);
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace DataAccess {
+  /// <summary>
+  /// Gives the header part of a block.
+  /// </summary>
+  internal interface IBlockHeaderSource {
+     BigNumber GetHeaderSource();
+  }
+}

@@ -1,0 +1,8 @@
+namespace DataAccess {
+  /// <summary>
+  /// Gives the raw payload bytes.
+  /// </summary>
+  internal interface IBlockPayloadSource {
+     byte[] GetPayload();
+  }
+}

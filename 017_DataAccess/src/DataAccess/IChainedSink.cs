@@ -1,0 +1,8 @@
+namespace DataAccess {
+  /// <summary>
+  /// An archive listener that passes events on to a chained listener.
+  /// </summary>
+  internal interface IChainedSink : IArchiveListener {
+     void ChainSink(IArchiveListener next);
+  }
+}

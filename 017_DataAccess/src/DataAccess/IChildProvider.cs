@@ -1,0 +1,8 @@
+namespace DataAccess {
+  /// <summary>
+  /// Gives the child context.
+  /// </summary>
+  internal interface IChildProvider {
+     RequestContext GetChildren();
+  }
+}

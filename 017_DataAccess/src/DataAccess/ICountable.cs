@@ -1,0 +1,8 @@
+namespace DataAccess {
+  /// <summary>
+  /// Gives a count.
+  /// </summary>
+  internal interface ICountable {
+     int GetCount();
+  }
+}

@@ -1,0 +1,8 @@
+namespace DataAccess {
+  internal interface ILengthProvider {
+     /// <summary>
+     /// Gives a length as a long.
+     /// </summary>
+     long GetLength();
+  }
+}

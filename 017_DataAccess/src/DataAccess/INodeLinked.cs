@@ -1,0 +1,8 @@
+namespace DataAccess {
+  /// <summary>
+  /// A node linked by key blob to its siblings.
+  /// </summary>
+  internal interface INodeLinked : IKeyBlob, IBytesProvider, ISiblingProvider {
+     BigNumber4 GetNodeLink();
+  }
+}

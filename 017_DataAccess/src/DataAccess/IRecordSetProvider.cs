@@ -1,0 +1,8 @@
+namespace DataAccess {
+  internal interface IRecordSetProvider {
+     /// <summary>
+     /// Gives a record set cursor.
+     /// </summary>
+     IRecordSetCursor GetCursor();
+  }
+}

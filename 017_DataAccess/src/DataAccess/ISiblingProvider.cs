@@ -1,0 +1,8 @@
+namespace DataAccess {
+  /// <summary>
+  /// Gives the sibling value.
+  /// </summary>
+  internal interface ISiblingProvider {
+     BigNumber4 GetSibling();
+  }
+}

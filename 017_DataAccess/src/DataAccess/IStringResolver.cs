@@ -1,0 +1,8 @@
+namespace DataAccess {
+  /// <summary>
+  /// Resolves one string value to another.
+  /// </summary>
+  internal interface IStringResolver {
+     string ResolveString(string value);
+  }
+}

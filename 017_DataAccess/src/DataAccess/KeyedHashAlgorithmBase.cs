@@ -1,0 +1,249 @@
+using System;
+using System.Security.Cryptography;
+using System.Windows.Forms;
+using nsoftware.IPWorksEncrypt;
+
+namespace DataAccess
+{
+	/// <summary>
+	/// HMAC-style keyed hash: inner digest over key XOR 0x36 plus message, outer digest over key
+	/// XOR 0x5C plus inner result.
+	/// </summary>
+	internal abstract class KeyedHashAlgorithmBase : KeyedHashAlgorithm
+	{
+		private bool hashing;
+		private byte[] innerPad;
+		private byte[] block;
+		private ERC4.Ⴅ state;
+		protected KeyedHashAlgorithmBase(string a, byte[] b)
+		{
+			state = new ERC4.Ⴅ();
+			hashing = false;
+			state.Ⴍ = null;
+			state.Ⴈ = null;
+			block = null;
+			state.fjs = 0;
+			// Default pad block of 64 bytes; ValidateKey replaces it from the algorithm name
+			// before any pad is allocated.
+			state.Ⴗ = 64;
+			// Order matters: the block size must be known before pads are sized and before
+			// SetKeyInternal hashes or copies the key.
+			ValidateKey(a);
+			InitializeHashAlgorithms(a);
+			SetKeyInternal(b);
+		}
+
+		public void ValidateKey(string a)
+		{
+			if (
+				ByteConverter.EqualsOrdinalIgnoreCase(a, ReturnValueCommand.DecodeTableEntry(1079448486, 3, 5, 8L))
+			)
+			{
+				state.Ⴗ = 64;
+			}
+			else
+			{
+				if (
+					ByteConverter.EqualsOrdinalIgnoreCase(a, DaemonDataSourceFactory.ResolveName('è', 6, 1485170888, typeof(ParseState2)))
+				)
+				{
+					state.Ⴗ = 64;
+				}
+				else
+				{
+					if (
+						ByteConverter.EqualsOrdinalIgnoreCase(a, ResponseParser.DecodeStringAlternate(8, 333546381, '5'))
+					)
+					{
+						state.Ⴗ = 64;
+					}
+					else
+					{
+						if (
+							ByteConverter.EqualsOrdinalIgnoreCase(a, nsoftware.IPWorks.ECertMgr.Ⴍ(8, 7, 675225977))
+						)
+						{
+							state.Ⴗ = 128;
+						}
+						else
+						{
+							if (
+								ByteConverter.EqualsOrdinalIgnoreCase(a, MelmeTro.Formatters.toitalic.Ⴃ(991511229, 'I', 7))
+							)
+							{
+								state.Ⴗ = 128;
+							}
+							else
+							{
+								if (
+									ByteConverter.EqualsOrdinalIgnoreCase(a, ReturnValueCommand.DecodeTableEntry(1079458862, 7, 3, 14L))
+								)
+								{
+									state.Ⴗ = 64;
+								}
+								else
+								{
+									if (
+										ByteConverter.EqualsOrdinalIgnoreCase(a, StringResolver.DecodeString(5L, null, 994126759, 8))
+									)
+									{
+										state.Ⴗ = 64;
+									}
+									else
+									{
+										// Any name not matched above is rejected, so no pads or
+										// digests are created for it.
+										throw new CryptographicException(ConditionNormalizer2.ConcatOrReplace<string, string, string>(MelmeTro.core.ConnectionOption.DecodeString(3, 1116052701, 1), a, MelmeTro.core.ConnectionOption.DecodeString(0, 1116039895, 8), '\'', 77));
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+			// Both pads are sized to the block, e.g. 128 bytes for the names that select 128.
+			innerPad = new byte[state.Ⴗ];
+			state.Ⴄ = new byte[state.Ⴗ];
+		}
+
+		/// <summary>
+		/// Two separate digest instances so the inner and outer hashes can run without resetting
+		/// each other.
+		/// </summary>
+		public void InitializeHashAlgorithms(string a)
+		{
+			state.Ⴓ = a;
+			state.Ⴍ = CreateHashAlgorithm(state.Ⴓ);
+			state.Ⴈ = CreateHashAlgorithm(state.Ⴓ);
+			hashing = false;
+			HashSizeValue = CryptoHelper.GetHashSize(state.Ⴈ);
+			// HashValue holds the digest size in bytes, e.g. 256 bits gives 32 bytes.
+			HashValue = new byte[HashSizeValue / 8];
+		}
+
+		protected virtual HashAlgorithm CreateHashAlgorithm(string a)
+		{
+			return (HashAlgorithm)CryptoHelper.CreateHashAlgorithm(a);
+		}
+
+		public override byte[] Key
+		{
+			get
+			{
+				return base.Key;
+			}
+			set
+			{
+				SetKeyInternal(value);
+			}
+		}
+
+		/// <summary>
+		/// Rekeying is refused once data has been fed in, since the inner pad is already absorbed.
+		/// </summary>
+		public void SetKeyInternal(byte[] a)
+		{
+			if (hashing)
+			{
+				throw new CryptographicException(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 4, 675225820));
+			}
+			// A null key becomes an empty key, leaving both pads as the bare 0x36 and 0x5C
+			// constants.
+			if (a == null)
+			{
+				KeyValue = new byte[0];
+			}
+			else if (a.Length <= state.Ⴗ)
+			{
+				KeyValue = (byte[])BlockEncoder.Combine<Array>(a, 353, 291);
+			}
+			else
+			{
+				// Keys longer than the block are first hashed down with the inner digest instance.
+				KeyValue = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(state.Ⴍ, a, 705, 657);
+			}
+			// Pads are zeroed first so a shorter new key leaves no bytes from an earlier key.
+			for (int num = 0; num < state.Ⴗ; num++)
+			{
+				innerPad[num] = 0;
+				state.Ⴄ[num] = 0;
+			}
+			int count = KeyValue.Length;
+			TimeHelper.CopyBlock(KeyValue, 0, innerPad, 0, count);
+			TimeHelper.CopyBlock(KeyValue, 0, state.Ⴄ, 0, count);
+			for (int num = 0; num < state.Ⴗ; num++)
+			{
+				innerPad[num] ^= 54;
+				state.Ⴄ[num] ^= 92;
+			}
+		}
+
+		protected override void Dispose(bool A_0)
+		{
+			base.Dispose(A_0);
+		}
+
+		public override void Initialize()
+		{
+			hashing = false;
+			state.fjs = 0;
+			MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(state.Ⴍ, 132, '\u0080');
+			state.Ⴈ.Initialize();
+		}
+
+		/// <summary>
+		/// The first call after Initialize feeds the inner pad, then message bytes are buffered and
+		/// pushed a full block at a time.
+		/// </summary>
+		protected override void HashCore(byte[] a, int b, int c)
+		{
+			int num = 0;
+			if (!hashing)
+			{
+				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(state.Ⴍ, 1007, '\u03EB');
+				PushPatternMocker.TransformHashBlock<HashAlgorithm>(state.Ⴍ, innerPad, 0, state.Ⴗ, innerPad, 0, 'è', 214);
+				block = new byte[state.Ⴗ];
+				hashing = true;
+			}
+			while (num < c)
+			{
+				// Copies at most what fills the current block or what input remains, whichever is
+				// smaller.
+				int num2 = TableBuilder.ComputeSlot(block.Length - state.fjs, c - num, 662, '\u02F7');
+				TimeHelper.CopyBlock(a, b + num, block, state.fjs, num2);
+				state.fjs += num2;
+				num += num2;
+				if (state.fjs == block.Length)
+				{
+					PushPatternMocker.TransformHashBlock<HashAlgorithm>(state.Ⴍ, block, 0, block.Length, block, 0, '\u0357', 873);
+					state.fjs = 0;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Flushes the partial block, finishes the inner hash, then hashes the outer pad followed
+		/// by the inner result.
+		/// </summary>
+		protected override byte[] HashFinal()
+		{
+			execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(state.Ⴍ, block, 0, state.fjs, 1021, 994);
+			state.fjs = 0;
+			byte[] innerHash = CryptoHelper.ComputeHash(state.Ⴍ);
+			MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(state.Ⴈ, 122, '~');
+			PushPatternMocker.TransformHashBlock<HashAlgorithm>(state.Ⴈ, state.Ⴄ, 0, state.Ⴗ, state.Ⴄ, 0, 'Ĵ', 266);
+			execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(state.Ⴈ, innerHash, 0, innerHash.Length, 1005, 1010);
+			TimeHelper.CopyBlock(CryptoHelper.ComputeHash(state.Ⴈ), 0, HashValue, 0, HashSizeValue / 8);
+			return HashValue;
+		}
+
+		internal static void SetControlText<T0, T1>(T0 a, T1 b, char c, char d) where T0 : Control where T1 : class
+		{
+			// Sets the text only when d XOR c equals 75.
+			if ((d ^ c) - 75 == 0)
+			{
+				a.Text = (string)(object)b;
+			}
+		}
+	}
+}

@@ -1,0 +1,47 @@
+namespace DataAccess {
+    /// <summary>
+    /// Translation table for error messages, used only when the requested language is Japanese.
+    /// </summary>
+    internal sealed class LangRegistry : MelmeTro.core.LangDictionary {
+
+        public static LangRegistry Instance = new LangRegistry();
+
+        private EvdeFen.Sql.SqlExpressionList.Ⴍ entries;
+
+        protected internal LangRegistry() {
+            this.entries = new EvdeFen.Sql.SqlExpressionList.Ⴍ();
+            this.entries.Ⴓ = new MelmeTro.core.j2cs.JavaHashtable<string, string>();
+            this.entries.Ⴓ.Put(TDS.Core.TDS_Token.DecodeCachedString(typeof(NotCriteriaNormalizer), 4, 1094186551), DaemonDataSourceFactory.ResolveName('\u0003', 0, 1485117086, typeof(EvdeFen.SQLBroker.SQLBrokerService)));
+            this.entries.Ⴓ.Put(MelmeTro.core.ConnectionOption.DecodeString(6, 1116043539, 3), ResponseParser.DecodeStringFromTable(0, 851925779, '\u008E'));
+            this.entries.Ⴓ.Put(MelmeTro.core.ConnectionOption.DecodeString(13, 1116043630, 0), MelmeTro.Formatters.toitalic.Ⴃ(991513678, '\u0001', 2));
+            this.entries.Ⴓ.Put(MelmeTro.core.MIMEPart.Ⴃ(null, 2, 'R', 278980415), MelmeTro.core.ConnectionOption.DecodeString(9, 1116046533, 5));
+            this.entries.Ⴓ.Put(StringResolver.DecodeString(2L, null, 994168934, 1), ResponseParser.DecodeStringFromTable(6, 851925781, 'y'));
+            this.entries.Ⴓ.Put(nsoftware.IPWorks.ECertMgr.Ⴍ(11, 7, 675267640), TDS.Core.TDS_Token.DecodeCachedString(typeof(SecureRandom), 3, 1094128120));
+            this.entries.Ⴓ.Put(ResponseParser.DecodeStringFromTable(5, 851925711, 'C'), ResponseParser.DecodeStringAlternate(0, 333545854, 'Ò'));
+            this.entries.Ⴓ.Put(MelmeTro.Formatters.toitalic.Ⴃ(991513721, '\u0017', 5), MelmeTro.core.MIMEPart.Ⴃ(null, 7, 'Õ', 278929072));
+        }
+        
+        /// <summary>
+        /// Any text with no entry, and any other language, comes back unchanged, so callers always
+        /// get a usable message.
+        /// </summary>
+        public string GetLocalizedString(string language, string text) {
+            // The comparison is string equality and is case-sensitive.
+            if ((MelmeTro.core.MIRORELLocalizedException.JAPANESE == language)) {
+                object translated = this.entries.Ⴓ.Get(text);
+                if ((translated != null)) {
+                    return ((string)(translated));
+                }
+            }
+            return text;
+        }
+        
+        /// <summary>
+        /// Builds the localized exception through the shared Instance. Returns null when the result
+        /// is not an MIRORELException.
+        /// </summary>
+        public static MelmeTro.MIRORELException CreateException(string language, string message, params object[] args) {
+            return MelmeTro.core.MIRORELLocalizedException.GetException(((MelmeTro.core.LangDictionary)(LangRegistry.Instance)), language, message, args) as MelmeTro.MIRORELException;
+        }
+    }
+}

@@ -1,0 +1,72 @@
+using System;
+using DataAccess;
+
+namespace DataAccess
+{
+	internal class PaddedHashBase : ShaFamilyBase
+	{
+		protected int blockSize = 256;
+
+		static PaddedHashBase()
+		{
+			QueryNormalizer2.RegisterResourceResolver();
+		}
+
+		public PaddedHashBase()
+		{
+			HashSizeValue = 512;
+			dgw = 136;
+		}
+
+		public void SetHashSize(int number)
+		{
+			HashSizeValue = number;
+		}
+
+		/// <summary>
+		/// Squeezes output: each pass absorbs a block, then copies lanes below the rate
+		/// little-endian. Later passes absorb an all-zero block.
+		/// </summary>
+		protected override byte[] HashFinal()
+		{
+			byte[] block = PadBlock(dgu, dgv);
+			HashValue = new byte[HashSizeValue / 8];
+			int index = 0;
+			while (index < HashSizeValue / 8)
+			{
+				ႠႭ(block, dgw);
+				for (int y = 0; y < 5; y++)
+				{
+					for (int x = 0; x < 5; x++)
+					{
+						if (x + 5 * y >= dgw / 8)
+						{
+							continue;
+						}
+						ulong lane = dgt[x][y];
+						for (int n = 0; n < 8 && index < HashSizeValue / 8; n++)
+						{
+							HashValue[index] = unchecked((byte)lane);
+							index++;
+							lane >>= 8;
+						}
+					}
+				}
+				block = new byte[dgw];
+			}
+			return HashValue;
+		}
+
+		private byte[] PadBlock(byte[] rgb, int cbInput)
+		{
+			// Rounds up to the next multiple of dgw. An exact multiple still gains a whole block,
+			// for example 136 -> 272.
+			byte[] array2 = new byte[cbInput + dgw - cbInput % dgw];
+			ByteArrayBridge.Ⴐ<Array, Array>(rgb, 0, array2, 0, cbInput, 181, 242);
+			// Marks the message end; cbInput is always inside the array.
+			array2[cbInput] = 31;
+			array2[dgw - 1] ^= 128;
+			return array2;
+		}
+	}
+}

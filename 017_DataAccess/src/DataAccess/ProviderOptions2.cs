@@ -1,0 +1,26 @@
+using Microsoft.VisualBasic;
+using MelmeTro.core;
+using nsoftware.IPWorksSSH;
+
+namespace DataAccess
+{
+	internal sealed class ProviderOptions2
+	{
+		/// <summary>
+		/// Everything is on by default except DisableFallback.
+		/// </summary>
+		public bool UseDefaults = true;
+		public bool EnableLogging = true;
+		public bool EnableTracing = true;
+		public bool DisableFallback = false;
+	
+		/// <summary>
+		/// Holds one IPWorks SSH connection and one output stream as a pair.
+		/// </summary>
+		internal sealed class ProviderSettings
+		{
+			internal PageConnection Primary;
+			internal OutputStream Secondary;
+		}
+	}
+}

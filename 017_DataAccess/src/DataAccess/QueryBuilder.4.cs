@@ -1,0 +1,6 @@
+namespace DataAccess
+{
+	internal sealed partial class QueryBuilder : CommandBase2
+	{
+	}
+}

@@ -1,0 +1,52 @@
+using System;
+using MelmeTro.core;
+
+namespace DataAccess
+{
+    internal sealed class ReaderV1: KeyedCodecBase 
+    {
+        static ReaderV1()
+        {
+            QueryNormalizer2.RegisterResourceResolver();
+        }
+
+        public ReaderV1(byte[] data, string tag)
+        {
+            // Unlike the other reader, no variable-length integer precedes the content.
+            BinaryBuffer2 buffer = new BinaryBuffer2(data);
+            byte[] content = null;
+            try {
+                buffer.Compact();
+                content = buffer.ReadRemaining();
+            } catch(System.Exception) {
+                throw new ProtocolException(280, (string) (MelmeTro.Formatters.toitalic.DecodeString(991517213, 'å', 8)));
+            }
+            // Header flag 16 marks a string wrapper to skip before the key content.
+            if ((buffer.GetHeader() & 16) == 16) {
+                BinaryBuffer2 header = new BinaryBuffer2(content);
+                header.ReadString();
+                header.ValidateLength();
+                content = buffer.ReadRemaining();
+            }
+            // With both flags 1 and 2 set, the first content byte is an unused-bits count and the
+            // rest is parsed as a nested buffer.
+            if ((buffer.GetHeader() & 3) == 3) {
+                int unusedBits = content[0];
+                buffer = new BinaryBuffer2(ByteConverter.SliceBytes(content, 1, content.Length - 1));
+                buffer.Compact();
+                content = buffer.ReadRemaining();
+            }
+            if ((buffer.GetHeader() & 2) != 2) {
+                throw new ProtocolException(280, (string) (ReturnValueCommand.DecodeTableEntry(1079439462, 24, 4, 6L)));
+            }
+            // Only two values are read, so InitializeKeys can build just the Footer here.
+            try {
+                PrimaryKey = new BigNumber4(1, content);
+                SecondaryKey = new BigNumber4(1, buffer.ReadRemaining());
+            } catch(System.Exception) {
+                throw new ProtocolException(280, (string) (MelmeTro.Formatters.toitalic.DecodeString(991517203, '\u000E', 6)));
+            }
+            InitializeKeys(tag);
+        }
+    }
+}

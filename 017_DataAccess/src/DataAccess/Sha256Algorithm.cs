@@ -1,0 +1,38 @@
+using System.Security.Cryptography;
+using DataAccess;
+
+namespace DataAccess
+{
+	internal sealed class Sha256Algorithm : ShaFamilyBase
+	{
+		static Sha256Algorithm()
+		{
+			QueryNormalizer2.RegisterResourceResolver();
+		}
+
+		public Sha256Algorithm()
+		{
+			HashSizeValue = 256;
+			dgw = 136;
+
+			try
+			{
+				// Exceptions are ignored, so a failed call leaves the instance usable.
+				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(this, 206, '\u00CA');
+			}
+			catch { }
+		}
+
+		public override object Clone()
+		{
+			Sha256Algorithm copy = new Sha256Algorithm();
+			ႠႥ(copy);
+			return copy;
+		}
+
+		internal sealed class JoinHolder
+		{
+			internal EvdeFen.Sql.SqlJoin Join;
+		}
+	}
+}

@@ -1,0 +1,53 @@
+using MelmeTro.Formatters;
+using System;
+using System.Security.Cryptography;
+
+namespace DataAccess
+{
+  internal sealed class Sha512256Managed : HashAlgorithmBase
+  {
+    /// <summary>
+    /// Hash output is truncated to 256 bits from a 512-bit chaining state.
+    /// </summary>
+    public Sha512256Managed()
+    {
+      this.HashSizeValue = 256;
+      // Any exception from this registration call is swallowed so construction still succeeds.
+      try
+      {
+        toupper.Ⴍ<HashAlgorithm>(this, 696, '\u02BC');
+      }
+      catch (Exception)
+      {
+      }
+    }
+
+    public override object Clone()
+    {
+      Sha512256Managed clone = new Sha512256Managed();
+      this.ႠႥ(clone);
+      return clone;
+    }
+
+    /// <summary>
+    /// Base reset must run first; these eight words then replace the starting chaining state.
+    /// </summary>
+    public override void Initialize()
+    {
+      base.Initialize();
+      this.Ⴃ[0] = 2463787394917988140ul;
+      this.Ⴃ[1] = 11481187982095705282ul;
+      this.Ⴃ[2] = 2563595384472711505ul;
+      this.Ⴃ[3] = 10824532655140301501ul;
+      this.Ⴃ[4] = 10819967247969091555ul;
+      this.Ⴃ[5] = 13717434660681038226ul;
+      this.Ⴃ[6] = 3098927326965381290ul;
+      this.Ⴃ[7] = 1060366662362279074ul;
+    }
+
+    static Sha512256Managed()
+    {
+      QueryNormalizer2.RegisterResourceResolver();
+    }
+  }
+}

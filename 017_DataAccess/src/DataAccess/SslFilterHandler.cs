@@ -1,0 +1,172 @@
+using nsoftware.IPWorks;
+using MelmeTro.core;
+using System;
+using System.Runtime.InteropServices;
+
+namespace DataAccess
+{
+	/// <summary>
+	/// Server-side TLS filter for one session; the phase field decides whether bytes go out plain
+	/// or go through the handshake.
+	/// </summary>
+	internal sealed class SslFilterHandler : IESSLFilterEvents, ISrvTlsHandler
+	{
+		[StructLayout(LayoutKind.Auto)]
+		internal struct ConnectionState2
+		{
+			internal ReverseTunnelClient Endpoint;
+
+			internal TraceDaemonLogger Credentials;
+
+			internal object Owner;
+
+			internal SQLBrokerSSHGatewayInfo GatewayInfo;
+		}
+
+		private readonly ESSLFilter filter;
+
+		private EvdeFen.Functions.JSON_MAX.JsonSessionState cra = new EvdeFen.Functions.JSON_MAX.JsonSessionState
+		{
+			Ⴈ = SslPhase.None
+		};
+
+		public SslFilterHandler(MySqlSession session, AbstractDaemon daemon)
+		{
+			cra.aqk = session;
+			filter = new ESSLFilter(this, this);
+			// Acts as the server and does not ask clients for certificates.
+			filter.SetIsClient(client: false);
+			object obj = daemon.GetSSLCert();
+			// The certificate is applied only when the daemon returns a Certificate; otherwise the
+			// filter gets none here.
+			if (obj as Certificate != null)
+			{
+				filter.SetSSLCert(((Certificate)obj).ႠႷ(), (obj as Certificate).ႠႠ(), (obj as Certificate).ႠႤ(), ((Certificate)obj).ႣႨႣ());
+			}
+			filter.SetSSLEnabledProtocols(daemon.ThrowPending());
+			filter.SetSSLEnabledCipherSuites(daemon.OpenFile());
+			filter.SetSSLAuthenticateClients(authenticate: false);
+			if (AbstractDaemon.IsEnabled3)
+			{
+				filter.Config(ECertMgr.Ⴍ(15, 2, 675244355));
+			}
+			cra.Ⴄ = (AbstractDaemon)daemon;
+			cra.Ⴈ = SslPhase.None;
+		}
+
+		static SslFilterHandler()
+		{
+			QueryNormalizer2.RegisterResourceResolver();
+		}
+
+		public void StartSSL()
+		{
+			filter.StartSSL();
+			cra.Ⴈ = SslPhase.Started;
+		}
+
+		public void SetPlainData(byte[] data, int offset, int length)
+		{
+			// Outgoing plain data is sent through the filter only once the handshake is done and
+			// is written straight to the session before StartSSL. During the handshake it is
+			// dropped.
+			if (cra.Ⴈ == SslPhase.Established)
+			{
+				filter.SendData(data, offset, length, 1);
+			}
+			else if (cra.Ⴈ == SslPhase.None)
+			{
+				cra.aqk.WriteWithBuffer(data, offset, length, 1);
+			}
+		}
+
+		public void SetEncryptData(byte[] data, int offset, int length)
+		{
+			if (cra.Ⴈ == SslPhase.Started)
+			{
+				// Each handshake call is wrapped in a transitional phase, so callbacks raised
+				// inside SSLDataIn see that phase. Exactly two incoming chunks move Started to
+				// Established.
+				cra.Ⴈ = SslPhase.ReadingHello;
+				filter.SSLDataIn(data, offset, length);
+				cra.Ⴈ = SslPhase.HelloRead;
+			}
+			else if (cra.Ⴈ == SslPhase.HelloRead)
+			{
+				cra.Ⴈ = SslPhase.ReadingFinished;
+				filter.SSLDataIn(data, offset, length);
+				cra.Ⴈ = SslPhase.Established;
+			}
+			else if (cra.Ⴈ == SslPhase.Established)
+			{
+				filter.SSLDataIn(data, offset, length);
+			}
+			else if (cra.Ⴈ == SslPhase.None)
+			{
+				// Before StartSSL, incoming bytes go to the decrypt receiver unchanged, so
+				// SetDecryptReceiver must be called first.
+				cra.Ⴓ.Write(data, offset, length);
+			}
+		}
+
+		public void SetDecryptReceiver(ITlsDecryptReceiver oDecryptRecevier)
+		{
+			cra.Ⴓ = oDecryptRecevier;
+		}
+
+		public void FireDataIn(byte[] dataInB, int dataInI, int dataInL)
+		{
+			cra.Ⴓ.Write(dataInB, dataInI, dataInL);
+		}
+
+		public void FireError(int errorCode, string description)
+		{
+			cra.Ⴄ.ForwardRequest(((SocketSession)cra.aqk).UpdateTimeout(), errorCode, description);
+		}
+
+		public void FireSSLClientAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+		{
+		}
+
+		public void FireSSLConnected()
+		{
+		}
+
+		public void FireSSLDataOut(byte[] dataOutB, int dataOutI, int dataOutL)
+		{
+			try
+			{
+				// Encrypted output from the filter goes straight onto the session socket.
+				cra.aqk.WriteWithBuffer(dataOutB, dataOutI, dataOutL, 1);
+			}
+			catch (Exception)
+			{
+				throw;
+			}
+		}
+
+		public void FireSSLDisconnected()
+		{
+		}
+
+		public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
+		{
+		}
+
+		public void FireSSLStatus(string statusMessage)
+		{
+			cra.Ⴄ.ForwardMessage(((SocketSession)cra.aqk).UpdateTimeout(), statusMessage);
+		}
+
+		internal static bool AreDecimalsEqual(decimal current, decimal val, short flag, int shift)
+		{
+			// Compares the values only when the combined flag and shift equal 87; otherwise the
+			// result is false.
+			if ((flag ^ shift) - 87 != 0)
+			{
+				return false;
+			}
+			return current == val;
+		}
+	}
+}

@@ -1,0 +1,155 @@
+using System;
+
+namespace DataAccess
+{
+	internal sealed class StringEnumeration : MelmeTro.core.j2cs.JavaVectorEnumeration
+	{
+		private int newPosition;
+		private MelmeTro.Formatters.arraysum.ReaderState state;
+
+		internal StringEnumeration(string @string, string delim, bool returnDelims)
+		{
+			Ⴐ = 0;
+			newPosition = -1;
+			state.bow = false;
+			if (@string == null)
+			{
+				@string = ResponseParser.DecodeStringAlternate(1, 333513043, '\u00E9');
+			}
+			state.Ⴅ = @string;
+			state.Ⴃ = @string.Length;
+			state.Ⴄ = delim;
+			base.Ⴍ = returnDelims;
+			setMaxDelimCodePoint();
+		}
+
+		internal StringEnumeration(string @string, string delim) : this(@string, delim, false)
+		{
+		}
+
+		internal StringEnumeration(string @string) : this(@string, ReturnValueCommand.DecodeTableEntry(1079389104, 19, 0, 11L), false)
+		{
+		}
+
+		static StringEnumeration()
+		{
+			QueryNormalizer2.RegisterResourceResolver();
+		}
+
+		/// <summary>
+		/// Records the highest delimiter character so scans can reject larger characters cheaply; a
+		/// null delimiter set records '\0'.
+		/// </summary>
+		private void setMaxDelimCodePoint()
+		{
+			if (state.Ⴄ == null)
+			{
+				Ⴀ = '\0';
+				return;
+			}
+			char maxc = '\0';
+			for (int i = 0; i < state.Ⴄ.Length; i++)
+			{
+				char c = state.Ⴄ[i];
+				if (maxc < c)
+				{
+					maxc = c;
+				}
+			}
+			Ⴀ = maxc;
+		}
+
+		internal bool HasPendingElement()
+		{
+			// Caches the scanned position so a following ReadNextElement can start there without
+			// skipping delimiters again.
+			newPosition = skipDelimiters(Ⴐ);
+			return newPosition < state.Ⴃ;
+		}
+
+		private int skipDelimiters(int startPos)
+		{
+			// A null delimiter set fails on the first skip rather than being treated as empty.
+			if (state.Ⴄ == null)
+			{
+				throw new NullReferenceException();
+			}
+			int position = startPos;
+			// When delimiters are returned as tokens nothing is skipped; each delimiter comes back
+			// as its own one-character token.
+			while (!base.Ⴍ && position < state.Ⴃ)
+			{
+				char c = state.Ⴅ[position];
+				// Characters above the largest delimiter cannot be delimiters, so the IndexOf
+				// lookup is skipped for them.
+				if (c > Ⴀ || state.Ⴄ.IndexOf(c) < 0)
+				{
+					break;
+				}
+				position++;
+			}
+			return position;
+		}
+
+		private int scanToken(int startPos)
+		{
+			int position = startPos;
+			while (position < state.Ⴃ)
+			{
+				char c = state.Ⴅ[position];
+				if (c <= Ⴀ && state.Ⴄ.IndexOf(c) >= 0)
+				{
+					break;
+				}
+				position++;
+			}
+			// A zero-length scan at a delimiter yields that single delimiter as the token instead
+			// of an empty string.
+			if (base.Ⴍ && startPos == position)
+			{
+				char c = state.Ⴅ[position];
+				if (c <= Ⴀ && state.Ⴄ.IndexOf(c) >= 0)
+				{
+					position++;
+				}
+			}
+			return position;
+		}
+
+		internal string ReadNextElement()
+		{
+			// The cached position is reused only when set (not -1) and state.bow is false;
+			// otherwise delimiters are skipped again from Ⴐ.
+			Ⴐ = (newPosition >= 0 && !state.bow) ? newPosition : skipDelimiters(Ⴐ);
+			state.bow = false;
+			newPosition = -1;
+			// Reading past the last token throws instead of returning an empty string.
+			if (Ⴐ >= state.Ⴃ)
+			{
+				throw new Exception();
+			}
+			int start = Ⴐ;
+			Ⴐ = scanToken(Ⴐ);
+			return state.Ⴅ.Substring(start, Ⴐ - start);
+		}
+
+		public override bool HasMoreElements()
+		{
+			return HasPendingElement();
+		}
+
+		public override object NextElement()
+		{
+			return ReadNextElement();
+		}
+
+		internal sealed class ElementTable
+		{
+			internal MelmeTro.core.j2cs.JavaHashtable<string, MetaCacheStore> Entries;
+
+			internal ElementTable()
+			{
+			}
+		}
+	}
+}

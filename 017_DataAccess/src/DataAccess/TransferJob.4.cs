@@ -1,0 +1,6 @@
+namespace DataAccess
+{
+	internal sealed partial class TransferJob : MessageBuilder3
+	{
+	}
+}

@@ -1,0 +1,17 @@
+using EvdeFen.Sql;
+using EvdeFen.Functions;
+using MelmeTro.core.j2cs;
+
+namespace DataAccess
+{
+  /// <summary>
+  /// Handler for INSERT statements; all parsing happens in the IdentifierStatement base.
+  /// </summary>
+  internal sealed class TokenStatement : IdentifierStatement
+  {
+    public TokenStatement(SqlTokenizer tokenizer, Dialect dialect) : base(tokenizer, dialect)
+    {
+
+    }
+  }
+}

@@ -1,0 +1,11 @@
+using MelmeTro.core.util;
+
+namespace EvdeFen.SQLBroker {
+	/// <summary>
+	/// Contract for a command that starts the service; Execute takes no arguments and returns
+	/// nothing.
+	/// </summary>
+	public interface IStartCommand {
+		void Execute();
+	}
+}

@@ -1,0 +1,18 @@
+using MelmeTro.core;
+using MelmeTro.core.data;
+using MelmeTro.cores.formatter.date;
+
+
+namespace MelmeTro.Formatters
+{
+    /// <summary>
+    /// All behaviour comes from now; this class only adds the name date.
+    /// </summary>
+    public class date : now
+    {
+        public date()
+        {
+        }
+
+    }
+}

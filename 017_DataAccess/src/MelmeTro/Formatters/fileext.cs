@@ -1,0 +1,9 @@
+namespace MelmeTro.Formatters
+{
+    /// <summary>
+    /// Empty subclass: the name fileext resolves to getfileext with identical behaviour.
+    /// </summary>
+    public class fileext: getfileext
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace MelmeTro.core
+{
+	public partial class EHttpRequest2
+	{
+	}
+}

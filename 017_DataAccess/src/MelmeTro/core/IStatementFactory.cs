@@ -1,0 +1,13 @@
+using System;
+using EvdeFen;
+
+namespace MelmeTro.core
+{
+    public interface IStatementFactory
+    {
+        /// <summary>
+        /// Builds a statement for the connection from a command type and SQL text.
+        /// </summary>
+        EvdeFenStatement Create(EvdeFenConnection dataConnection, int commandType, String sql);
+    }
+}

@@ -1,0 +1,147 @@
+namespace MelmeTro.core
+{
+	using System.Collections;
+	using EvdeFen.Sql;
+	using DataAccess;
+	using nsoftware.IPWorks;
+	using MelmeTro.core.j2cs;
+	using MelmeTro.Formatters;
+	using TDS.Core;
+
+	public partial class MIRORELInfoContext : MIRORELContextBase, IRelationalDataAccess
+	{
+
+		/// <summary>
+		/// The comparison ignores case. KnownNames must be initialized first, since a null array
+		/// would fail on Length.
+		/// </summary>
+		private static bool MatchesKnownName(string name)
+		{
+			for (int index = 0; index < KnownNames.Length; index++)
+			{
+				if (Utilities.EqualIgnoreCase(KnownNames[index], name))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		private static void InitializeKnownNames()
+		{
+			// The list is filled once. Later calls return early, so the ten entries never change
+			// after the first call.
+			if (KnownNames != null)
+			{
+				return;
+			}
+			string[] names = new string[10];
+			names[0] = ResponseParser.DecodeStringAlternate(5, 333524557, 'ç');
+			names[1] = ResponseParser.DecodeStringFromTable(4, 851961352, '\u0013');
+			names[2] = StringResolver.DecodeString(15L, null, 994173625, 0);
+			names[3] = toitalic.DecodeString(991527693, '\u008C', 6);
+			names[4] = ResponseParser.DecodeStringFromTable(3, 851942374, 'l');
+			names[5] = DaemonDataSourceFactory.ResolveName('\u0012', 6, 1485122608, typeof(BTreeCore.ValueReader));
+			names[6] = ConnectionOption.DecodeString(7, 1116035807, 6);
+			names[7] = TDS_Token.DecodeCachedString(typeof(GeneralDataTypeExtension), 5, 1094177543);
+			names[8] = MIMEPart.DecodeString(null, 6, 'ñ', 278972495);
+			names[9] = MIMEPart.DecodeString(null, 1, '\u007F', 278972370);
+			KnownNames = names;
+		}
+
+		/// <summary>
+		/// Flattens the session's page builder and the connection settings under the current tree
+		/// node into one metadata item. A missing builder or an absent current node just leaves
+		/// those attributes unset.
+		/// </summary>
+		private static MIRORELItem BuildItem(XmlEventHandler handler)
+		{
+			MIRORELItem item = MelmeTroUtil.GetEmptyItem();
+			object command = handler.Session.GetPage();
+			QueryBuilder builder = (QueryBuilder)command;
+			if (builder != null)
+			{
+				item.SetAttr(ReturnValueCommand.DecodeTableEntry(1079471513, 2, 1, 2L), builder.Suffix);
+				item.SetAttr(ResponseParser.DecodeStringFromTable(6, 851935955, '\u000C'), builder.BasePath);
+				item.SetAttr(ECertMgr.DecodeString(14, 8, 675275000), builder.separator);
+				item.SetAttr(toitalic.DecodeString(991528122, '\u008A', 4), builder.Category);
+				if (builder.Properties != null && builder.Properties.Size() > 0)
+				{
+					JavaEnumeration keys = (JavaEnumeration)builder.Properties.Keys();
+					while (keys.HasMoreElements())
+					{
+						string key = (string)keys.NextElement();
+						// Each extra property becomes its own attribute, keyed by a fixed prefix
+						// joined to the property key.
+						item.SetAttr(QueryPreparationStatement.ConcatenateValues<string, string>(ECertMgr.DecodeString(6, 4, 675258318), key, 226, 244), (string)builder.Properties.Get(key));
+					}
+				}
+			}
+			if (handler.CurrentNode == null)
+			{
+				return item;
+			}
+			// Only page nodes are searched, and within them only nodes tagged with
+			// ConnectionSettings2. Other children are skipped.
+			for (int pageIndex = 0; pageIndex < handler.CurrentNode.GetNodeCount(); pageIndex++)
+			{
+				object pageChild = handler.CurrentNode.GetNodeAt(pageIndex);
+				TreeNode pageNode = pageChild as TreeNode;
+				if (pageNode == null || !(pageNode.tag is PageNode))
+				{
+					continue;
+				}
+				for (int settingsIndex = 0; settingsIndex < pageNode.GetNodeCount(); settingsIndex++)
+				{
+					object settingsChild = pageNode.GetNodeAt(settingsIndex);
+					TreeNode settingsNode = settingsChild as TreeNode;
+					if (settingsNode == null || !(settingsNode.tag is ConnectionSettings2))
+					{
+						continue;
+					}
+					// A setting pair is written only if a non-empty name and a non-null value were
+					// both found. When a group repeats a name or value entry, the last one wins.
+					string settingName = null;
+					string settingValue = null;
+					foreach (object entry in (ArrayList)settingsNode.values)
+					{
+						ConnectionSetting setting = entry as ConnectionSetting;
+						if (setting == null)
+						{
+							continue;
+						}
+						if (Utilities.EqualIgnoreCase(StringResolver.DecodeString(15L, null, 994156096, 0), setting.GetName()))
+						{
+							settingName = setting.GetDescription();
+						}
+						else if (Utilities.EqualIgnoreCase(ConnectionOption.DecodeString(9, 1116022940, 8), setting.GetName()))
+						{
+							settingValue = setting.GetDescription();
+						}
+					}
+					if (!Utilities.IsNullOrEmpty(settingName) && settingValue != null)
+					{
+						item.SetAttr(QueryPreparationStatement.ConcatenateValues<string, string>(TDS_Token.DecodeCachedString(typeof(FormulaColumnRewriter5), 6, 1094176200), settingName, 649, 671), settingValue);
+					}
+				}
+			}
+			return item;
+		}
+
+		/// <summary>
+		/// Despite its name, this returns true only for a name that ends in one of two script
+		/// suffixes, compared case-insensitively, and that MetadataUtil does not report as a system
+		/// script.
+		/// </summary>
+		private static bool IsSystemScriptName(string name)
+		{
+			bool hasScriptSuffix = Utilities.EndsWith(name, StringResolver.DecodeString(2L, null, 994155818, 3), true)
+				|| Utilities.EndsWith(name, ConnectionOption.DecodeString(1, 1116032859, 4), true);
+			if (!hasScriptSuffix)
+			{
+				return false;
+			}
+			return !MetadataUtil.IsSystemScript(name);
+		}
+	}
+}

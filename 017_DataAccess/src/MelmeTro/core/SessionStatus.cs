@@ -1,0 +1,11 @@
+namespace MelmeTro.core
+{
+    /// <summary>
+    /// Whether a session is running work.
+    /// </summary>
+    public enum SessionStatus
+    {
+        Idle,
+        Busy
+    }
+}

@@ -1,0 +1,12 @@
+namespace TDS.Core
+{
+	/// <summary>
+	/// Abstract, so only subclasses can be created; the fields are public and mutable.
+	/// </summary>
+	public abstract class TDS_Header
+	{
+		public long HeaderLength;
+		public int HeaderType;
+		public byte[] HeaderData;
+	}
+}

@@ -1,0 +1,44 @@
+namespace nsoftware.IPWorks {
+	/// <summary>
+	/// Event contract for the SOAP component.
+	/// </summary>
+	public interface IESOAPEvents {
+		void FireConnected(int statusCode, string description);
+
+		void FireConnectionStatus(string connectionEvent, int statusCode, string description);
+
+		void FireDisconnected(int statusCode, string description);
+
+		void FireEndTransfer(int direction);
+
+		void FireError(int errorCode, string description);
+
+		void FireHeader(string field, string value);
+
+		void FireLog(int logLevel, string message, string logType);
+
+		/// <summary>
+		/// The handler writes accept[0] to decide whether the redirect is followed.
+		/// </summary>
+		void FireRedirect(string location, bool[] accept);
+
+		void FireSetCookie(string name, string value, string expires, string domain, 
+			string path, bool secure);
+
+		void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, 
+			string certIssuer, string status, bool[] accept);
+
+		void FireSSLStatus(string message);
+
+		void FireStartTransfer(int direction);
+
+		void FireStatus(string HTTPVersion, int statusCode, string description);
+
+		/// <summary>
+		/// As in SMTP, the transfer event carries no data chunk.
+		/// </summary>
+		void FireTransfer(int direction, long bytesTransferred, int percentDone);
+
+	}
+
+}

@@ -1,0 +1,52 @@
+namespace nsoftware.IPWorks {
+	/// <summary>
+	/// Event contract for the WebDAV component.
+	/// </summary>
+	public interface IEWebDAVEvents {
+		void FireConnected(int statusCode, string description);
+
+		void FireConnectionStatus(string connectionEvent, int statusCode, string description);
+
+		/// <summary>
+		/// Raised per listed resource; contentLength and lastModified arrive as strings.
+		/// </summary>
+		void FireDirList(string resourceURI, string displayName, string contentLanguage, 
+			string contentLength, string contentType, string lastModified);
+
+		void FireDisconnected(int statusCode, string description);
+
+		void FireEndTransfer(int direction);
+
+		void FireError(int errorCode, string description);
+
+		void FireHeader(string field, string value);
+
+		void FireLog(int logLevel, string message, string logType);
+
+		/// <summary>
+		/// The handler writes accept[0] to decide whether the redirect is followed.
+		/// </summary>
+		void FireRedirect(string location, bool[] accept);
+
+		/// <summary>
+		/// All properties of one resource arrive in one string.
+		/// </summary>
+		void FireResourceProperties(string resourceURI, string resourceProperties);
+
+		void FireSetCookie(string name, string value, string expires, string domain, 
+			string path, bool secure);
+
+		void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, 
+			string certIssuer, string status, bool[] accept);
+
+		void FireSSLStatus(string message);
+
+		void FireStartTransfer(int direction);
+
+		void FireStatus(string HTTPVersion, int statusCode, string description);
+
+		void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text);
+
+	}
+
+}

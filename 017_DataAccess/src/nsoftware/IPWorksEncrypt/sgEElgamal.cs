@@ -1,0 +1,5 @@
+namespace nsoftware.IPWorksEncrypt {
+
+
+
+}

@@ -1,0 +1,47 @@
+namespace nsoftware.IPWorksSSH {
+	/// <summary>
+	/// Event contract for the SSH reverse tunnel.
+	/// </summary>
+	public interface IESSHReverseTunnelEvents {
+		void FireConnected(int statusCode, string description);
+		void FireConnectionStatus(string connectionEvent, int statusCode, string description);
+		void FireDisconnected(int statusCode, string description);
+		void FireError(int errorCode, string description);
+		/// <summary>
+		/// RetriesRemaining counts down from maxRetryCount; the handler sets cancel[0] to stop
+		/// reconnecting.
+		/// </summary>
+		void FireReconnectAttempt(string host, int port, int retryCount, int retriesRemaining,
+			int maxRetryCount, int retryInterval, int retryType, 
+			int remoteListeningPort, bool[] cancel);
+		void FireSSHChannelClosed(string channelId);
+		void FireSSHChannelData(string channelId, byte[] channelData);
+		void FireSSHChannelEOF(string channelId);
+		void FireSSHChannelOpened(string channelId);
+		/// <summary>
+		/// Reports both the forwarded address and the origin of the connection; the handler writes
+		/// accept[0] to open it.
+		/// </summary>
+		void FireSSHChannelOpenRequest(string channelId, string service, 
+			string connectedAddress, int connectedPort, string originAddress, 
+			int originPort, bool[] accept);
+		void FireSSHChannelReadyToSend(string channelId);
+		/// <summary>
+		/// The handler writes success[0] to answer the channel request.
+		/// </summary>
+		void FireSSHChannelRequest(string channelId, string requestType, byte[] packet,
+			bool[] success);
+		void FireSSHChannelRequested(string channelId, string requestType, byte[] packet);
+		void FireSSHCustomAuth(string[] packet);
+		void FireSSHKeyboardInteractive(string name, string instructions, string prompt,
+			string[] response, bool echoResponse);
+		/// <summary>
+		/// The handler writes accept[0] to decide whether the host key is trusted.
+		/// </summary>
+		void FireSSHServerAuthentication(byte[] hostKey, string fingerprint,
+			string keyAlgorithm, string certSubject, string certIssuer,
+			string status, bool[] accept);
+		void FireSSHStatus(string message);
+
+	}
+}

@@ -1,0 +1,39 @@
+namespace nsoftware.core {
+	/// <summary>
+	/// REST client events. These combine the HTTP transport events with XML parse events.
+	/// </summary>
+	public interface IRestEvents : ISSLEvents {
+		void FireConnected(int statusCode, string description);
+		void FireConnectionStatus(string connectionEvent, int statusCode, string description);
+		void FireDisconnected(int statusCode, string description);
+		void FireHeader(string field, string value);
+		/// <summary>
+		/// Setting accept[0] tells the raiser whether to follow the redirect.
+		/// </summary>
+		void FireRedirect(string location, bool[] accept);
+		void FireSetCookie(string name, string value, string expires, string domain, string path, bool secure);
+		void FireStatus(string HTTPVersion, int statusCode, string description);
+		void FireLog(int logLevel, string message, string logType);
+		void FireCharacters(string text);
+		void FireComment(string text);
+		void FireEndElement(string nameSpace, string element, string QName, bool isEmpty);
+		void FireEndPrefixMapping(string prefix);
+		void FireEndTransfer(int direction);
+		void FireError(int errorCode, string description);
+		/// <summary>
+		/// The handler supplies the entity's replacement text in value[0].
+		/// </summary>
+		void FireEvalEntity(string entity, string[] value);
+		void FireIgnorableWhitespace(string text);
+		void FireMeta(string text);
+		void FirePI(string text);
+		void FireSpecialSection(string sectionId, string text);
+		void FireStartElement(string nameSpace, string element, string QName, bool isEmpty);
+		void FireStartPrefixMapping(string prefix, string URI);
+		void FireStartTransfer(int direction);
+		/// <summary>
+		/// text holds the raw response bytes for this chunk.
+		/// </summary>
+		void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text);
+	}
+}

@@ -1,0 +1,9 @@
+namespace nsoftware.core {
+	/// <summary>
+	/// RSA progress and error events.
+	/// </summary>
+	public interface IRsaEvents {
+		void FireError(int errorCode, string description);
+		void FireProgress(long bytesProcessed, int percentProcessed);
+	}
+}

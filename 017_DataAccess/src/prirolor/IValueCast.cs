@@ -1,0 +1,13 @@
+using MelmeTro.core;
+
+namespace prirolor
+{
+    public interface IValueCast
+    {
+        /// <summary>
+        /// Converts a source value for a bulk write; the options can change how the conversion is
+        /// done.
+        /// </summary>
+        object Cast(object sourceValue, BulkWriteOptions options);
+    }
+}
