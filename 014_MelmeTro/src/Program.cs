@@ -6,7 +6,7 @@ namespace MelmeTro
 {
   public class Program
   {
-    [DllImport("ODBCCP32.dll", SetLastError = false)]
+    [DllImport("ODBCCP32.dll", SetLastError = false, CharSet = CharSet.Unicode, EntryPoint = "SQLConfigDataSourceW")]
     private static extern Boolean
 
     SQLConfigDataSource( // Function to configure a DSN.
@@ -24,16 +24,18 @@ namespace MelmeTro
       Application.EnableVisualStyles();
       Application.SetCompatibleTextRenderingDefault(false);
 
-      // Request 2 adds a system DSN, visible to all users. Attributes are keyword=value pairs
-      // separated by a null character. The zero parent handle means no setup dialog is shown.
+      // Request 4 (ODBC_ADD_SYS_DSN) adds a system DSN, visible to all users. Attributes are
+      // keyword=value pairs, each ended by a null character, and a second null ends the list; the
+      // wide entry point takes the string with its nulls (an ANSI string ends at the first one under
+      // Mono). The zero parent handle means no setup dialog is shown.
       try
       {
         // Add a system data source.
 
         SQLConfigDataSource(IntPtr.Zero,
-                            2,
+                            4,
                             "CData ODBC Driver for SharePoint",
-                            string.Format("DSN={0}\0PLAT=AUTO", "CData SharePoint Source"));
+                            string.Format("DSN={0}\0PLAT=AUTO\0", "CData SharePoint Source"));
       }
       catch (Exception ex)
       {
