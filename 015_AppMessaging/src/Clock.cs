@@ -1,0 +1,52 @@
+using System;
+
+namespace App.Messaging
+{
+    /// <summary>
+    /// The current time in milliseconds since 1970 (UTC) and array copies.
+    /// </summary>
+    internal static class Clock
+    {
+        private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+        public static long CurrentTimeMillis()
+        {
+            return (DateTime.UtcNow.Ticks - Epoch.Ticks) / TimeSpan.TicksPerMillisecond;
+        }
+
+        public static long CurrentMillis()
+        {
+            return CurrentTimeMillis();
+        }
+
+        public static long NowMillis()
+        {
+            return CurrentTimeMillis();
+        }
+
+        public static long j()
+        {
+            return CurrentTimeMillis();
+        }
+
+        public static void Copy(Array source, int sourceIndex, Array target, int targetIndex, int length)
+        {
+            Array.Copy(source, sourceIndex, target, targetIndex, length);
+        }
+
+        public static void ArrayCopy(Array source, int sourceIndex, Array target, int targetIndex, int length)
+        {
+            Array.Copy(source, sourceIndex, target, targetIndex, length);
+        }
+
+        public static void CopyArray(Array source, int sourceIndex, Array target, int targetIndex, int length)
+        {
+            Array.Copy(source, sourceIndex, target, targetIndex, length);
+        }
+
+        public static void y(Array source, int sourceIndex, Array target, int targetIndex, int length)
+        {
+            Array.Copy(source, sourceIndex, target, targetIndex, length);
+        }
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Text;
+
+namespace App.Messaging
+{
+    /// <summary>
+    /// Comparisons and substrings. Ranges are given as start and end index (end excluded).
+    /// </summary>
+    internal static class StringHelper
+    {
+        public static bool EqualsIgnoreCase(string first, string second)
+        {
+            return string.Equals(first, second, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool k(string first, string second)
+        {
+            return EqualsIgnoreCase(first, second);
+        }
+
+        public static bool SameText(string first, string second)
+        {
+            return EqualsIgnoreCase(first, second);
+        }
+
+        public static bool AreEqual(string first, string second)
+        {
+            return EqualsIgnoreCase(first, second);
+        }
+
+        public static bool StartsWith(string text, string prefix)
+        {
+            return text != null && prefix != null && text.StartsWith(prefix, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static string Substring(string text, int start)
+        {
+            return text.Substring(start);
+        }
+
+        public static string Substring(string text, int start, int end)
+        {
+            return text.Substring(start, end - start);
+        }
+
+        public static string SubstringFrom(string text, int start)
+        {
+            return Substring(text, start);
+        }
+
+        public static string SubstringRange(string text, int start, int end)
+        {
+            return Substring(text, start, end);
+        }
+
+        public static string i(string text, int start)
+        {
+            return Substring(text, start);
+        }
+
+        public static string r(string text, int start, int end)
+        {
+            return Substring(text, start, end);
+        }
+
+        public static string O(TextBuilder text, int start)
+        {
+            return text.Substring(start, text.Length);
+        }
+
+        public static string O(TextBuilder text, int start, int end)
+        {
+            return text.Substring(start, end);
+        }
+
+        public static string[] Split(string text, string separator)
+        {
+            return text.Split(new string[] { separator }, StringSplitOptions.None);
+        }
+
+        public static string[] N(string text, string separator)
+        {
+            return Split(text, separator);
+        }
+
+        /// <summary>The UTF-8 bytes of the text.</summary>
+        public static byte[] NE(string text)
+        {
+            return new UTF8Encoding(false).GetBytes(text ?? "");
+        }
+    }
+}
