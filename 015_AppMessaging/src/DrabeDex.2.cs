@@ -968,7 +968,7 @@ internal sealed class LocalFileService : IStorage, FileService
         if(!file.y()){
           throw new MirorelException("file:FileService","The specified file does not exist.");
         }
-        return(file.N());
+        return(file.a);
       }
       /// <summary>Copy a file to a new name and folder.</summary>
       public void Append(string path, string target, string mode){
@@ -1076,7 +1076,7 @@ internal sealed class LocalFileService : IStorage, FileService
           files[ind].Name = MesFilesList[ind];
           CommandDetector f = new CommandDetector(this.ResolvePath(path), MesFilesList[ind]);
 
-          files[ind].Size = (f.N());
+          files[ind].Size = (f.a);
           files[ind].FullPath = (f.DH());
 
           System.IO.FileInfo MesFI = new System.IO.FileInfo(files[ind].FullPath);

@@ -1720,6 +1720,16 @@ namespace App.Messaging
             {
                 return;
             }
+            t(path);
+        }
+
+        /// <summary>Moves the file aside under its name with the date and time added, so a new file can start at the path.</summary>
+        public static void t(string path)
+        {
+            if (!File.Exists(path))
+            {
+                return;
+            }
             string target = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), Path.GetFileNameWithoutExtension(path) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + Path.GetExtension(path));
             File.Move(path, target);
         }
