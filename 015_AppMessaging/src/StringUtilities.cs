@@ -1,0 +1,540 @@
+using System;
+using System.Globalization;
+using System.Text;
+
+namespace App.Messaging
+{
+    /// <summary>
+    /// Text, byte and number helpers of the transfer and certificate components; the same
+    /// conventions and codec formats as StringUtil2.
+    /// </summary>
+    internal static class StringUtilities
+    {
+        /// <summary>The Japanese charset.</summary>
+        public static readonly string f = "ISO-2022-JP";
+
+        // ---- codec ----
+
+        public static byte[] EncodeBytes(int format, byte[] data)
+        {
+            return StringUtil2.Encode(format, data);
+        }
+
+        public static byte[] g(int format, byte[] data)
+        {
+            return StringUtil2.Encode(format, data);
+        }
+
+        public static byte[] Transform(int format, byte[] data)
+        {
+            return StringUtil2.Encode(format, data);
+        }
+
+        public static byte[] ConvertBytes(int format, byte[] data, int offset, int count, bool lowercase)
+        {
+            return StringUtil2.g(format, data, offset, count, lowercase);
+        }
+
+        public static string Encode(int format, string text)
+        {
+            return StringUtil2.Encode(format, text);
+        }
+
+        public static string EncodeText(int format, string text)
+        {
+            return StringUtil2.Encode(format, text);
+        }
+
+        public static string EncodeValue(int format, string text)
+        {
+            return StringUtil2.Encode(format, text);
+        }
+
+        public static string N(int format, string text)
+        {
+            return StringUtil2.Encode(format, text);
+        }
+
+        public static byte[] DecodeBytes(int format, byte[] data)
+        {
+            return StringUtil2.Decode(format, data);
+        }
+
+        public static byte[] i(int format, byte[] data)
+        {
+            return StringUtil2.Decode(format, data);
+        }
+
+        public static string Decode(int format, string text)
+        {
+            return StringUtil2.i(format, text);
+        }
+
+        public static string DecodeValue(int format, string text)
+        {
+            return StringUtil2.i(format, text);
+        }
+
+        /// <summary>Base64 of the bytes with line breaks.</summary>
+        public static byte[] i(byte[] data)
+        {
+            return StringUtil2.p(data, true);
+        }
+
+        public static byte[] EncodeBase64(byte[] data, int offset, int count, bool lineBreaks, int lineLength)
+        {
+            return StringUtil2.r(data, offset, count, lineBreaks, lineLength);
+        }
+
+        public static string ToBase64(byte[] data)
+        {
+            return StringUtil2.ToBase64(data);
+        }
+
+        public static byte[] s(byte[] data)
+        {
+            return StringUtil2.DecodeBase64(data);
+        }
+
+        public static byte[] DecodeBase64(byte[] data)
+        {
+            return StringUtil2.DecodeBase64(data);
+        }
+
+        public static byte[] DecodeBase64(string text)
+        {
+            return StringUtil2.H(text);
+        }
+
+        public static byte[] L(string text)
+        {
+            return StringUtil2.H(text);
+        }
+
+        public static byte[] ToPem(byte[] data, string label)
+        {
+            return StringUtil2.fp(data, label);
+        }
+
+        public static byte[] Z(byte[] data, string label)
+        {
+            return StringUtil2.fp(data, label);
+        }
+
+        public static byte[] t(byte[] data, string label, int dashCount, int lineLength, string comment)
+        {
+            return StringUtil2.s(data, label, dashCount, lineLength, comment);
+        }
+
+        public static bool TH(byte[] data)
+        {
+            return StringUtil2.ki(data);
+        }
+
+        // ---- text and bytes ----
+
+        public static byte[] ToBytes(string text)
+        {
+            return StringUtil2.kd(text);
+        }
+
+        public static byte[] GetBytes(string text)
+        {
+            return StringUtil2.kd(text);
+        }
+
+        public static byte[] mc(string text)
+        {
+            return StringUtil2.kd(text);
+        }
+
+        public static byte[] mF(string text)
+        {
+            return StringUtil2.kd(text);
+        }
+
+        public static byte[] StringToBytes(string text)
+        {
+            return StringUtil2.kd(text);
+        }
+
+        public static byte[] EncodeDefault(string text)
+        {
+            return StringUtil2.kd(text);
+        }
+
+        public static byte[] GetAsciiBytes(string text)
+        {
+            return StringUtil2.GetAsciiBytes(text);
+        }
+
+        public static byte[] mg(string text)
+        {
+            return StringUtil2.kt(text);
+        }
+
+        public static byte[] GetUtf8Bytes(string text)
+        {
+            return StringUtil2.kt(text);
+        }
+
+        public static byte[] ToUtf8Bytes(string text)
+        {
+            return StringUtil2.kt(text);
+        }
+
+        public static byte[] Encode(string text, string charset)
+        {
+            return StringUtil2.GetBytes(text, charset);
+        }
+
+        public static byte[] Vt(string text, string charset)
+        {
+            return StringUtil2.GetBytes(text, charset);
+        }
+
+        public static byte[] EncodeString(string text, Encoding encoding)
+        {
+            return encoding.GetBytes(text ?? "");
+        }
+
+        public static string Tx(byte[] data)
+        {
+            return StringUtil2.kA(data);
+        }
+
+        public static string Tr(byte[] data)
+        {
+            return StringUtil2.kA(data);
+        }
+
+        public static string TZ(byte[] data)
+        {
+            return StringUtil2.kA(data);
+        }
+
+        public static string Tg(byte[] data)
+        {
+            return StringUtil2.kA(data);
+        }
+
+        public static string ToText(byte[] data)
+        {
+            return StringUtil2.kA(data);
+        }
+
+        public static string ToLine(byte[] data)
+        {
+            return StringUtil2.kA(data);
+        }
+
+        public static string ToDisplayText(byte[] data)
+        {
+            return StringUtil2.kA(data);
+        }
+
+        public static string GetString(byte[] data)
+        {
+            return StringUtil2.kA(data);
+        }
+
+        public static string BytesToString(byte[] data)
+        {
+            return StringUtil2.kA(data);
+        }
+
+        public static string DecodeDefault(byte[] data)
+        {
+            return StringUtil2.kA(data);
+        }
+
+        public static string GetString(byte[] data, int offset, int count)
+        {
+            return StringUtil2.i(data, offset, count);
+        }
+
+        public static string DO(byte[] data, int offset, int count)
+        {
+            return StringUtil2.i(data, offset, count);
+        }
+
+        public static string DQ(byte[] data, int offset, int count)
+        {
+            return StringUtil2.i(data, offset, count);
+        }
+
+        public static string t(byte[] data, int offset, int count)
+        {
+            return StringUtil2.i(data, offset, count);
+        }
+
+        public static string ToTextRange(byte[] data, int offset, int count)
+        {
+            return StringUtil2.i(data, offset, count);
+        }
+
+        public static string GetString(byte[] data, string charset)
+        {
+            return StringUtil2.GetString(data, charset);
+        }
+
+        public static string VN(byte[] data, string charset)
+        {
+            return StringUtil2.GetString(data, charset);
+        }
+
+        // ---- byte arrays ----
+
+        public static byte[] Copy(byte[] data)
+        {
+            return StringUtil2.s(data);
+        }
+
+        public static byte[] CopyOf(byte[] data)
+        {
+            return StringUtil2.s(data);
+        }
+
+        public static byte[] CloneBytes(byte[] data)
+        {
+            return StringUtil2.s(data);
+        }
+
+        public static byte[] Q(byte[] data)
+        {
+            return StringUtil2.s(data);
+        }
+
+        public static byte[] x(byte[] data)
+        {
+            return StringUtil2.s(data);
+        }
+
+        public static byte[] CopyBytes(byte[] data, int offset, int count)
+        {
+            return StringUtil2.v(data, offset, count);
+        }
+
+        public static byte[] CopyRange(byte[] data, int offset, int count)
+        {
+            return StringUtil2.v(data, offset, count);
+        }
+
+        public static byte[] w(byte[] data, int offset, int count)
+        {
+            return StringUtil2.v(data, offset, count);
+        }
+
+        public static bool AreEqual(byte[] first, byte[] second)
+        {
+            return StringUtil2.BytesEqual(first, second);
+        }
+
+        public static bool DQ(byte[] first, byte[] second)
+        {
+            return StringUtil2.BytesEqual(first, second);
+        }
+
+        public static bool Dj(byte[] first, byte[] second)
+        {
+            return StringUtil2.BytesEqual(first, second);
+        }
+
+        // ---- numbers ----
+
+        public static byte[] M(int value, int count)
+        {
+            return StringUtil2.pn(value, count);
+        }
+
+        public static byte[] FromInt(int value, int count)
+        {
+            return StringUtil2.pn(value, count);
+        }
+
+        public static byte[] VM(long value, int count)
+        {
+            return StringUtil2.pn(value, count);
+        }
+
+        /// <summary>The value little-endian in count bytes.</summary>
+        public static byte[] Vx(int value, int count)
+        {
+            return StringUtil2.pe(value, count);
+        }
+
+        public static int ToInt(byte[] data, int offset, int count)
+        {
+            return StringUtil2.N(data, offset, count);
+        }
+
+        public static long ms(byte[] data)
+        {
+            return StringUtil2.Pr(data);
+        }
+
+        public static long Ts(string text)
+        {
+            return long.Parse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture);
+        }
+
+        public static long mQ(string text)
+        {
+            return StringUtil2.ke(text);
+        }
+
+        public static string Z(long value, int count, bool lowercase)
+        {
+            return StringUtil2.t(value, count, lowercase);
+        }
+
+        public static string ToHex(int value, int count)
+        {
+            return StringUtil2.pf(value, count);
+        }
+
+        public static string ByteToHex(byte value, int count)
+        {
+            return StringUtil2.pf(value, count);
+        }
+
+        public static string ToHex(int value)
+        {
+            return value.ToString("x");
+        }
+
+        public static string md(int value)
+        {
+            return value.ToString("X");
+        }
+
+        public static string TF(byte value)
+        {
+            return StringUtil2.ToHex(value);
+        }
+
+        /// <summary>The value in decimal, padded with zeros to at least the given number of digits.</summary>
+        public static string DM(int value, int digits)
+        {
+            return value.ToString(CultureInfo.InvariantCulture).PadLeft(digits, '0');
+        }
+
+        // ---- strings ----
+
+        public static bool IsNullOrEmpty(string text)
+        {
+            return string.IsNullOrEmpty(text);
+        }
+
+        public static bool IsEmpty(string text)
+        {
+            return string.IsNullOrEmpty(text);
+        }
+
+        public static bool mZ(string text)
+        {
+            return string.IsNullOrEmpty(text);
+        }
+
+        public static string NullToEmpty(string text)
+        {
+            return text ?? "";
+        }
+
+        public static string F(string text)
+        {
+            return text ?? "";
+        }
+
+        /// <summary>A new unique identifier of 32 hexadecimal digits.</summary>
+        public static string F()
+        {
+            return Guid.NewGuid().ToString("N");
+        }
+
+        public static string NewGuid()
+        {
+            return Guid.NewGuid().ToString();
+        }
+
+        public static bool EqualsIgnoreCase(string first, string second)
+        {
+            return StringUtil2.EqualsIgnoreCase(first, second);
+        }
+
+        public static bool Vj(string first, string second)
+        {
+            return StringUtil2.EqualsIgnoreCase(first, second);
+        }
+
+        public static string w(string first, string second)
+        {
+            return StringUtil.CombinePath(first, second);
+        }
+
+        public static string Slice(string text, int start, int end)
+        {
+            return StringUtil2.E(text, start, end);
+        }
+
+        public static string SliceFrom(string text, int start)
+        {
+            return StringUtil2.po(text, start);
+        }
+
+        public static string Vw(string text, int start)
+        {
+            return StringUtil2.po(text, start);
+        }
+
+        public static string Dw(TextBuilder text, int start, int end)
+        {
+            return text.Substring(start, end);
+        }
+
+        public static string DZ(TextBuilder text, int start)
+        {
+            return text.Substring(start, text.Length);
+        }
+
+        public static char Dx(TextBuilder text, int index)
+        {
+            return text[index];
+        }
+
+        public static string VZ(string[] values, string separator)
+        {
+            return string.Join(separator, values);
+        }
+
+        public static string[] w(string text, string separators, bool trim, bool removeEmpty)
+        {
+            return StringUtil2.L(text, separators, trim, removeEmpty);
+        }
+
+        public static string[] M(string text, string separators, bool trim)
+        {
+            return StringUtil2.L(text, separators, trim, true);
+        }
+
+        public static string[] Split(string text, string separators, bool trim)
+        {
+            return StringUtil2.L(text, separators, trim, true);
+        }
+
+        public static string[] Split(string text, string separators)
+        {
+            return StringUtil2.L(text, separators, false, false);
+        }
+
+        public static string[] Dt(string text, string separators)
+        {
+            return StringUtil2.L(text, separators, false, false);
+        }
+
+        public static string[] Tokenize(string text, string separator)
+        {
+            return StringUtil.Split(text, false, separator, true);
+        }
+    }
+}
