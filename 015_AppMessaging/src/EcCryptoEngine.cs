@@ -610,7 +610,7 @@ namespace App.Messaging
 			{
 				if (p.N ()) 
 				{
-					return string.Concat(bD);
+					return string.Concat(IsInternalSecurityApi());
 				}
 				// The engine flag is set to the opposite of the requested value, and the request
 				// is then passed on to the base settings.
