@@ -1,6 +1,5 @@
 using EvdeFen.Sql;
 using EvdeFen.Util;
-using EvdeFen.Util.Collections;
 using System;
 
 namespace App.Messaging
