@@ -322,6 +322,36 @@ namespace App.Messaging
 
         protected internal virtual string GetConfigSetting(ConfigRequest request)
         {
+            return AccessProperty(request);
+        }
+
+        protected internal virtual string AccessProperty(ConfigRequest request)
+        {
+            return HandleProperty(request);
+        }
+
+        protected internal virtual string HandleProperty(ConfigRequest request)
+        {
+            return ProcessSetting(request);
+        }
+
+        protected internal virtual string ProcessSetting(ConfigRequest request)
+        {
+            return GetPropertyValue(request);
+        }
+
+        protected internal virtual string GetPropertyValue(ConfigRequest request)
+        {
+            return GetStringProperty(request);
+        }
+
+        protected internal virtual string GetStringProperty(ConfigRequest request)
+        {
+            return HandleParameter(request);
+        }
+
+        protected internal virtual string HandleParameter(ConfigRequest request)
+        {
             return ReadFeature(request);
         }
 

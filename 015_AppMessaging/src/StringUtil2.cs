@@ -12,7 +12,7 @@ namespace App.Messaging
     /// one character per byte (ISO-8859-1). The formats taken by the codec methods are 1 Base64,
     /// 3 URL encoding, 6 MD5, 7 SHA-1, 8 hexadecimal, 14 Base64 URL-safe and 15 SHA-256.
     /// </summary>
-    internal static class StringUtil2
+    internal class StringUtil2
     {
         /// <summary>The charset every mode knows.</summary>
         public static readonly string h = "US-ASCII";

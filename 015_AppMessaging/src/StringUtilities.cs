@@ -8,7 +8,7 @@ namespace App.Messaging
     /// Text, byte and number helpers of the transfer and certificate components; the same
     /// conventions and codec formats as StringUtil2.
     /// </summary>
-    internal static class StringUtilities
+    internal class StringUtilities
     {
         /// <summary>The Japanese charset.</summary>
         public static readonly string f = "ISO-2022-JP";
@@ -274,6 +274,11 @@ namespace App.Messaging
         }
 
         public static string GetString(byte[] data, string charset)
+        {
+            return StringUtil2.GetString(data, charset);
+        }
+
+        public static string Decode(byte[] data, string charset)
         {
             return StringUtil2.GetString(data, charset);
         }
