@@ -7,7 +7,7 @@ namespace App.Messaging
     /// Wraps a stream and can keep a prefix window of bytes read from it. Position can then move
     /// back inside that window without seeking the inner stream.
     /// </summary>
-    internal sealed class BufferedInput : Stream
+    internal sealed class BufferedInput : ByteStream
     {
         private Stream inner;
         private byte[] prefix;

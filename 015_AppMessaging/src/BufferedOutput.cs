@@ -5,7 +5,7 @@ namespace App.Messaging
     /// <summary>
     /// Passes every call straight to the wrapped stream and keeps no buffer of its own.
     /// </summary>
-    internal sealed class BufferedOutput : Stream
+    internal sealed class BufferedOutput : ByteStream
     {
         private Stream inner;
 

@@ -11,7 +11,7 @@ namespace App.Messaging {
 		public static String[] PropertyNames = new String[] {"Name", "ShortDescription", "Type", "Values", "Default", "Category", "Required", "Value", "IsSessionProperty", "PropertyName"};
 		public ConnectionPropertyList (String[] values) : this(values, ConnectionPropertyList.PropertyNames){ }
 		protected internal ConnectionPropertyList (String[] values, String[] names) : base(new DataRow2[0]){
-			this.items = (new ItemList<DataRow2>());
+			this._list = (new ItemList<DataRow2>());
 			this.Load(values, names);
 		}
 		public void Load (String[] values, String[] names) {
@@ -37,7 +37,7 @@ namespace App.Messaging {
 						column++;
 					}
 				}
-				this.items.Add(item);
+				this._list.Add(item);
 			}
 		}
 		public String GetName (int index) {

@@ -1,5 +1,5 @@
 using System;
-using System.Data.CData.Sql;
+using EvdeFen.Sql;
 using System.Text.RegularExpressions;
 using CData = System.Data.CData;
 
@@ -11,7 +11,7 @@ namespace App.Messaging
     internal class CriteriaCondition : MetaColumnBase, ExpressionNode, IColumnMeta
     {
         // extended attributes
-        private CData.Sql.SqlCriteria criteria;
+        private EvdeFen.Sql.SqlCriteria criteria;
         private CriteriaCondition.ComparisonEvaluator evaluator;
         private string joinAlias;
         private bool inJoin;
@@ -23,11 +23,11 @@ namespace App.Messaging
         /// InSelectEvaluator, whatever its operator. CONTAINS is evaluated as equality, and any
         /// unlisted operator always yields unknown.
         /// </summary>
-        public CriteriaCondition(SqlCriteria c, ExpressionNode p, CData.Sql.SqlJoin jl, bool il) : base(c.GetOperatorAsString(), p)
+        public CriteriaCondition(SqlCriteria c, ExpressionNode p, EvdeFen.Sql.SqlJoin jl, bool il) : base(c.GetOperatorAsString(), p)
         {
             criteria = c;
             Accept(c);
-            CData.Sql.SqlTable t = (jl == null) ? null : jl.GetTable();
+            EvdeFen.Sql.SqlTable t = (jl == null) ? null : jl.GetTable();
             joinAlias = (t == null) ? null : t.GetAlias();
             inJoin = il;
             if (IsInSelect())
@@ -37,47 +37,47 @@ namespace App.Messaging
             else
             {
                 ComparisonType ct = criteria.GetOperator();
-                if (ct.Equals(CData.Sql.ComparisonType.EQUAL) || ct.Equals(CData.Sql.ComparisonType.CONTAINS))
+                if (ct.Equals(EvdeFen.Sql.ComparisonType.EQUAL) || ct.Equals(EvdeFen.Sql.ComparisonType.CONTAINS))
                 {
                     evaluator = new EqualEvaluator();
                 }
-                else if (ct.Equals(CData.Sql.ComparisonType.BIGGER))
+                else if (ct.Equals(EvdeFen.Sql.ComparisonType.BIGGER))
                 {
                     evaluator = new GreaterThanEvaluator();
                 }
-                else if (ct.Equals(CData.Sql.ComparisonType.BIGGER_EQUAL))
+                else if (ct.Equals(EvdeFen.Sql.ComparisonType.BIGGER_EQUAL))
                 {
                     evaluator = new GreaterOrEqualEvaluator();
                 }
-                else if (ct.Equals(CData.Sql.ComparisonType.SMALLER))
+                else if (ct.Equals(EvdeFen.Sql.ComparisonType.SMALLER))
                 {
                     evaluator = new LessThanEvaluator();
                 }
-                else if (ct.Equals(CData.Sql.ComparisonType.SMALLER_EQUAL))
+                else if (ct.Equals(EvdeFen.Sql.ComparisonType.SMALLER_EQUAL))
                 {
                     evaluator = new LessOrEqualEvaluator();
                 }
-                else if (ct.Equals(CData.Sql.ComparisonType.NOT_EQUAL))
+                else if (ct.Equals(EvdeFen.Sql.ComparisonType.NOT_EQUAL))
                 {
                     evaluator = new NotEqualEvaluator();
                 }
-                else if (ct.Equals(CData.Sql.ComparisonType.IS))
+                else if (ct.Equals(EvdeFen.Sql.ComparisonType.IS))
                 {
                     evaluator = new IsEvaluator();
                 }
-                else if (ct.Equals(CData.Sql.ComparisonType.IS_NOT))
+                else if (ct.Equals(EvdeFen.Sql.ComparisonType.IS_NOT))
                 {
                     evaluator = new IsNotEvaluator();
                 }
-                else if (ct.Equals(CData.Sql.ComparisonType.LIKE))
+                else if (ct.Equals(EvdeFen.Sql.ComparisonType.LIKE))
                 {
                     evaluator = new LikeEvaluator();
                 }
-                else if (ct.Equals(CData.Sql.ComparisonType.IN))
+                else if (ct.Equals(EvdeFen.Sql.ComparisonType.IN))
                 {
                     evaluator = new InEvaluator();
                 }
-                else if (ct.Equals(CData.Sql.ComparisonType.NOT_IN))
+                else if (ct.Equals(EvdeFen.Sql.ComparisonType.NOT_IN))
                 {
                     evaluator = new NotInEvaluator();
                 }
@@ -91,7 +91,7 @@ namespace App.Messaging
         /// <summary>
         /// Gets criteria operator type.
         /// </summary>
-        public CData.Sql.ComparisonType GetOperator()
+        public EvdeFen.Sql.ComparisonType GetOperator()
         {
             return criteria.GetOperator();
         }
@@ -101,7 +101,7 @@ namespace App.Messaging
         /// </summary>
         public bool IsInSelect()
         {
-            return criteria is CData.Sql.SqlConditionInSelect;
+            return criteria is EvdeFen.Sql.SqlConditionInSelect;
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace App.Messaging
         /// Builds the SQL predicate for this condition, replacing an IN subselect
         /// on the given table with its list of values where possible.
         /// </summary>
-        internal ConditionResult BuildPredicate(QueryCapabilityAnalyzer p, bool u, CData.Sql.SqlTable v)
+        internal ConditionResult BuildPredicate(QueryCapabilityAnalyzer p, bool u, EvdeFen.Sql.SqlTable v)
         {
             // d starts as true when u is false and as null otherwise.
             bool? d = (!u) ? true : (null as bool?);
@@ -178,7 +178,7 @@ namespace App.Messaging
                     {
                         SetValue(TriState.TrueValue); // gonna cause scan, but ok
                     }
-                    else if (!ReferencesExpression(p.GetRankElements(CData.Sql.OperationRank.Where)))
+                    else if (!ReferencesExpression(p.GetRankElements(EvdeFen.Sql.OperationRank.Where)))
                     {
                         u = true;
                         d = null;
@@ -190,14 +190,14 @@ namespace App.Messaging
                             memo = "IN (NULL)";
                         }
                         TextBuilder cond = new TextBuilder();
-                        var builder = CData.Sql.SqlBuilder.CreateBuilder();
+                        var builder = EvdeFen.Sql.SqlBuilder.CreateBuilder();
                         cond.RCa(builder.BuildExpr(criteria.GetLeft()));
                         cond.RCa(" ").RCa(memo);
                         return new ConditionResult(u, cond.ToString(), d);
                     }
                 }
             }
-            return new ConditionResult(u, CData.Sql.SqlBuilder.CreateBuilder().BuildCriteria(criteria), d);
+            return new ConditionResult(u, EvdeFen.Sql.SqlBuilder.CreateBuilder().BuildCriteria(criteria), d);
         }
 
         protected override IValue Combine(IValue left, IValue right)

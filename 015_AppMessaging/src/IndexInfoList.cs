@@ -111,7 +111,7 @@ internal class IndexInfoList : ItemCollectionBase<IndexInfo>
     }
     public IndexInfo[] ToArray()
     {
-        return items.ToArray();
+        return _list.ToArray();
     }
     /// <summary>
     /// Builds a probe from only the four name parts, because CompareItems ignores every other

@@ -15,7 +15,7 @@ namespace App.Messaging
         {
             foreach(string key in order.Keys)
             {
-                hbp.Add(key);
+                _list.Add(key);
             }
             positions = order;
         }

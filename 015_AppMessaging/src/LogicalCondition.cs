@@ -1,5 +1,5 @@
 using System;
-using System.Data.CData.Sql;
+using EvdeFen.Sql;
 using CData = System.Data.CData;
 
 namespace App.Messaging
@@ -11,15 +11,15 @@ namespace App.Messaging
     internal class LogicalCondition : MetaColumnBase, ExpressionNode, IColumnMeta
     {
         // extended attributes
-        private CData.Sql.SqlCondition condition;
+        private EvdeFen.Sql.SqlCondition condition;
         private string joinAlias;
         private bool inJoin;
 
-        public LogicalCondition(CData.Sql.SqlCondition c, ExpressionNode p, CData.Sql.SqlJoin jl, bool il) : base("LOGICAL", p)
+        public LogicalCondition(EvdeFen.Sql.SqlCondition c, ExpressionNode p, EvdeFen.Sql.SqlJoin jl, bool il) : base("LOGICAL", p)
         {
             condition = c;
             Accept(c);
-            CData.Sql.SqlTable t = (jl == null) ? null : jl.GetTable();
+            EvdeFen.Sql.SqlTable t = (jl == null) ? null : jl.GetTable();
             joinAlias = (t == null) ? null : t.GetAlias();
             inJoin = il;
         }
@@ -27,7 +27,7 @@ namespace App.Messaging
         /// <summary>
         /// Gets logical operator.
         /// </summary>
-        public CData.Sql.SqlLogicalOperator LogicOperator()
+        public EvdeFen.Sql.SqlLogicalOperator LogicOperator()
         {
             return condition.GetLogicOp();
         }
@@ -53,11 +53,11 @@ namespace App.Messaging
                 else
                 {
                     IValue o = (left == null) ? right : left;
-                    if ((this.LogicOperator() == CData.Sql.SqlLogicalOperator.And) && o.Equals(TriState.FalseValue))
+                    if ((this.LogicOperator() == EvdeFen.Sql.SqlLogicalOperator.And) && o.Equals(TriState.FalseValue))
                     {
                         SetValue(o);
                     }
-                    else if ((this.LogicOperator() == CData.Sql.SqlLogicalOperator.Or) && o.Equals(TriState.TrueValue))
+                    else if ((this.LogicOperator() == EvdeFen.Sql.SqlLogicalOperator.Or) && o.Equals(TriState.TrueValue))
                     {
                         SetValue(o);
                     }
@@ -67,11 +67,11 @@ namespace App.Messaging
 
         protected override IValue Combine(IValue left, IValue right)
         {
-            if (this.LogicOperator() == CData.Sql.SqlLogicalOperator.And)
+            if (this.LogicOperator() == EvdeFen.Sql.SqlLogicalOperator.And)
             {
                 return TriState.And(left, right);
             } 
-            else if (this.LogicOperator() == CData.Sql.SqlLogicalOperator.Or)
+            else if (this.LogicOperator() == EvdeFen.Sql.SqlLogicalOperator.Or)
             {
                 return TriState.Or(left, right);
             } 

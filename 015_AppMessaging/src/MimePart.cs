@@ -531,7 +531,7 @@ namespace App.Messaging {
 		public override object Clone() {
 			return base.MemberwiseClone();
 		}
-		public override string GetDecodedText() {
+		public override string GetEncodingName() {
 			if (StringUtil2.PG(this.Charset) && this.IsEncoded()) {
 				byte[] data = this.GetData();
 				if (data != null && data.Length != 0) {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Data.CData.Sql;
+using EvdeFen.Sql;
 using CData = System.Data.CData;
 
 namespace App.Messaging
@@ -64,7 +64,7 @@ namespace App.Messaging
         {
             this.leftChain = new ItemList<ExpressionNode>();
             this.rightChain = new ItemList<ExpressionNode>();
-            this.tableMap = new KeyValueMap<int, ItemList<CData.Sql.SqlTable>>();
+            this.tableMap = new KeyValueMap<int, ItemList<EvdeFen.Sql.SqlTable>>();
         }
         
         /// <summary>
@@ -183,7 +183,7 @@ namespace App.Messaging
         /// </summary>
         /// <param name="i">Is insert?</param>
         /// <returns>Expanded column nodes, or null.</returns>
-        private ItemList<ColumnNode> BindColumnNode(bool i, bool inner, KeyValueMap<string, ItemList<CData.Sql.ColumnInfo>> tables, CData.Sql.ColumnInfo[] source, ExpressionNode param, CData.Sql.SqlTable t, int o)
+        private ItemList<ColumnNode> BindColumnNode(bool i, bool inner, KeyValueMap<string, ItemList<EvdeFen.Sql.ColumnInfo>> tables, EvdeFen.Sql.ColumnInfo[] source, ExpressionNode param, EvdeFen.Sql.SqlTable t, int o)
         {
             // Children are bound first. A wildcard child that expands into several columns is
             // replaced once for each expanded node, through SetChildren.
@@ -230,7 +230,7 @@ namespace App.Messaging
                 {
                     up = new ItemList<ColumnNode>();
                     done = true;
-                    foreach (CData.Sql.ColumnInfo c in source)
+                    foreach (EvdeFen.Sql.ColumnInfo c in source)
                     {
                         // For an inner binding, only columns whose table alias matches this table
                         // are expanded. Otherwise every source column is expanded.
@@ -247,11 +247,11 @@ namespace App.Messaging
                 }
                 else
                 {
-                    CData.Sql.ColumnInfo c = null;
+                    EvdeFen.Sql.ColumnInfo c = null;
                     // A leaf is first matched by its column alias against the source.
                     if (((ExpressionBase)q).IsLeaf())
                     {
-                        foreach (CData.Sql.ColumnInfo c1 in source)
+                        foreach (EvdeFen.Sql.ColumnInfo c1 in source)
                         {
                             if (IdentifierComparison.EqualsIgnoreCase(c1.GetColumnAlias(), q.GetColumnAlias()))
                             {
@@ -301,7 +301,7 @@ namespace App.Messaging
         /// <param name="i">Is insert?</param>
         /// <param name="n">Source metadata.</param>
         /// <param name="p">Table alias.</param>
-        private CData.Sql.ColumnInfo AdjustColumnInfo(bool i, CData.Sql.ColumnInfo n, string p)
+        private EvdeFen.Sql.ColumnInfo AdjustColumnInfo(bool i, EvdeFen.Sql.ColumnInfo n, string p)
         {
             // Metadata is copied only for inserts. Otherwise the same instance is returned
             // unchanged.
@@ -324,7 +324,7 @@ namespace App.Messaging
                 eins.Add("InternalTableName");
                 eins.Add("");
             }
-            return new CData.Sql.MetaInfo(n.GetOrdinal(), n.GetCatalogName(), n.GetSchemaName(), n.GetTableName(),
+            return new EvdeFen.Sql.MetaInfo(n.GetOrdinal(), n.GetCatalogName(), n.GetSchemaName(), n.GetTableName(),
                 p, n.GetColumnName(), n.GetColumnAlias(), n.GetDataType(), n.GetBinaryDataType(), n.GetColumnSize(), n.GetPrecision(), n.GetScale(),
                 n.GetIsDbGenerated(), n.GetIsOwnedByDB(), n.GetIsHidden(), n.GetIsNullable(), n.GetIsReadonly(), n.GetIsKey(), n.GetIsAutoIncrement(), n.GetDescription(),  n.GetReference(),
                 eins);
@@ -333,7 +333,7 @@ namespace App.Messaging
         /// <summary>
         /// Collects the tables of the given source into the list and returns the columns belonging to them.
         /// </summary>
-        private ItemList<ColumnNode> CollectTableColumns(CData.Sql.SqlTable t, ItemList<CData.Sql.SqlTable> list, bool nt)
+        private ItemList<ColumnNode> CollectTableColumns(EvdeFen.Sql.SqlTable t, ItemList<EvdeFen.Sql.SqlTable> list, bool nt)
         {
             // For a plain table, the table itself is recorded and its columns are selected by
             // alias. A nested join records each table inside it instead.
@@ -344,13 +344,13 @@ namespace App.Messaging
             }
             {
                 ItemList<ColumnNode> base_0 = GetDistinctColumns(null);
-                ItemList<CData.Sql.SqlTable> ravt = QueryResolver.GetTableSources(t);
+                ItemList<EvdeFen.Sql.SqlTable> ravt = QueryResolver.GetTableSources(t);
                 ItemList<ColumnNode> found = new ItemList<ColumnNode>();
                 using (var ravt2 = ravt.N())
                 {
                     while (ravt2.MoveNext())
                     {
-                        CData.Sql.SqlTable en = ravt2.s;
+                        EvdeFen.Sql.SqlTable en = ravt2.s;
                         list.Add(en);
                         string curT = en.GetAlias();
                         int i = 0;
@@ -407,7 +407,7 @@ namespace App.Messaging
         /// Binds the column nodes of all roots to the columns of the given tables,
         /// expanding wildcards, then rebuilds the column list.
         /// </summary>
-        public void BindColumns(bool insert, bool noCrossTables, ItemList<CData.Sql.SqlTable> list, KeyValueMap<string, ItemList<CData.Sql.ColumnInfo>> tables, CData.Sql.ColumnInfo[] source, int destPfx)
+        public void BindColumns(bool insert, bool noCrossTables, ItemList<EvdeFen.Sql.SqlTable> list, KeyValueMap<string, ItemList<EvdeFen.Sql.ColumnInfo>> tables, EvdeFen.Sql.ColumnInfo[] source, int destPfx)
         {
             // Roots are bound in place. The list returned by GetRoots is the cached list, so
             // changes here persist.
@@ -419,7 +419,7 @@ namespace App.Messaging
                 {
                     while (en.MoveNext())
                     {
-                        CData.Sql.SqlTable aliastable = en.s;
+                        EvdeFen.Sql.SqlTable aliastable = en.s;
                         ItemList<ColumnNode> u = BindColumnNode(insert, noCrossTables, tables, source, exp, aliastable, destPfx);
                         if (u != null && u.E() > 0)
                         {
@@ -449,7 +449,7 @@ namespace App.Messaging
                 {
                     while (en.MoveNext())
                     {
-                        CData.Sql.SqlTable exTable = en.s;
+                        EvdeFen.Sql.SqlTable exTable = en.s;
                         using (var en1 = this.leftChain.N())
                         {
                             if (en1.MoveNext())
@@ -713,7 +713,7 @@ namespace App.Messaging
         /// <summary>
         /// Gets tables stored under an index in join decomposition.
         /// </summary>
-        public ItemList<CData.Sql.SqlTable> GetTables(int n)
+        public ItemList<EvdeFen.Sql.SqlTable> GetTables(int n)
         {
             // Throws or returns whatever the map's r gives for a missing index. Index 0 is read by
             // Prepare.
@@ -723,11 +723,11 @@ namespace App.Messaging
         /// <summary>
         /// Sets tables stored under an index in join decomposition.
         /// </summary>
-        public void SetTables(int n, ItemList<CData.Sql.SqlTable> x)
+        public void SetTables(int n, ItemList<EvdeFen.Sql.SqlTable> x)
         {
             if (tableMap == null)
             {
-                tableMap = new KeyValueMap<int, ItemList<CData.Sql.SqlTable>>();
+                tableMap = new KeyValueMap<int, ItemList<EvdeFen.Sql.SqlTable>>();
             }
             tableMap.A(n, x);
         }
@@ -749,7 +749,7 @@ namespace App.Messaging
         /// <summary>
         /// Asks the pushdown planner about the given table.
         /// </summary>
-        public bool HasTable(CData.Sql.SqlTable x)
+        public bool HasTable(EvdeFen.Sql.SqlTable x)
         {
             return planner.IsAlwaysFalse(x);
         }
@@ -765,7 +765,7 @@ namespace App.Messaging
         /// <summary>
         /// Calculates query parameters for provided table.
         /// </summary>
-        public CData.Sql.QueryParameterCollection GetParameters(CData.Sql.SqlTable x)
+        public EvdeFen.Sql.QueryParameterCollection GetParameters(EvdeFen.Sql.SqlTable x)
         {
             return planner.GetTableParameters(x);
         }
@@ -773,7 +773,7 @@ namespace App.Messaging
         /// <summary>
         /// Gets the pushdown joins of the given table.
         /// </summary>
-        public GroupedColumns<ColumnNode, PushdownParams> GetRows(CData.Sql.SqlTable tx, int xt)
+        public GroupedColumns<ColumnNode, PushdownParams> GetRows(EvdeFen.Sql.SqlTable tx, int xt)
         {
             return planner.GetPushdownJoins(GetRoots(), tx, xt);
         }
@@ -785,9 +785,9 @@ namespace App.Messaging
         /// <param name="t">Table to select from.</param>
         /// <param name="nt">Whether the table is a nested join.</param>
         /// <param name="db">Connection used to normalize the statement, or null.</param>
-        public CData.Sql.SqlParser BuildSelect(bool dis, CData.Sql.SqlTable t, bool nt, CData.Sql.IDataConnection db)
+        public EvdeFen.Sql.SqlParser BuildSelect(bool dis, EvdeFen.Sql.SqlTable t, bool nt, EvdeFen.Sql.IDataConnection db)
         {
-            ItemList<CData.Sql.SqlTable> alias = new ItemList<CData.Sql.SqlTable>();
+            ItemList<EvdeFen.Sql.SqlTable> alias = new ItemList<EvdeFen.Sql.SqlTable>();
             ItemList<ColumnNode> lst = CollectTableColumns(t, alias, nt);
 
             TextBuilder cv = new TextBuilder();
@@ -845,7 +845,7 @@ namespace App.Messaging
             cv.RCa(" FROM ");
             if (nt)
             {
-                cv.RCa(CData.Sql.SqlBuilder.CreateBuilder().BuildTable(t.GetNestedJoin()));
+                cv.RCa(EvdeFen.Sql.SqlBuilder.CreateBuilder().BuildTable(t.GetNestedJoin()));
             }
             else
             {
@@ -856,11 +856,11 @@ namespace App.Messaging
 
             // The text is parsed back so the caller receives a parsed statement. Normalization
             // needs a connection and is skipped without one.
-            CData.Sql.SqlParser parser = CData.Sql.SqlParser.Parse(cv.ToString());
+            EvdeFen.Sql.SqlParser parser = EvdeFen.Sql.SqlParser.Parse(cv.ToString());
             
             if (db != null)
             {
-                CData.Sql.SqlParser.Normalize(parser, db);
+                EvdeFen.Sql.SqlParser.Normalize(parser, db);
             }
             return parser;
         }

@@ -1,0 +1,199 @@
+using System.Collections;
+
+namespace App.Messaging
+{
+	/// <summary>
+	/// A growable list of objects in the manner of a vector. v(), Size, GetCount and Count give
+	/// the length; v(i), E, Get, ItemAt, GetItem and GetAt the item at an index.
+	/// </summary>
+	internal class ObjectList3 : ArrayList
+	{
+		public ObjectList3()
+		{
+		}
+
+		public ObjectList3(int capacity) : base(capacity)
+		{
+		}
+
+		public ObjectList3(ICollection items) : base(items)
+		{
+		}
+
+		public int v()
+		{
+			return base.Count;
+		}
+
+		public int Size()
+		{
+			return base.Count;
+		}
+
+		public int GetCount()
+		{
+			return base.Count;
+		}
+
+		public new int Count()
+		{
+			return base.Count;
+		}
+
+		/// <summary>
+		/// True when the list is empty.
+		/// </summary>
+		public bool k()
+		{
+			return base.Count == 0;
+		}
+
+		public object v(int index)
+		{
+			return this[index];
+		}
+
+		public object E(int index)
+		{
+			return this[index];
+		}
+
+		public object Get(int index)
+		{
+			return this[index];
+		}
+
+		public object ItemAt(int index)
+		{
+			return this[index];
+		}
+
+		public object GetItem(int index)
+		{
+			return this[index];
+		}
+
+		public object GetAt(int index)
+		{
+			return this[index];
+		}
+
+		public object B()
+		{
+			return this[base.Count - 1];
+		}
+
+		public object GetLast()
+		{
+			return this[base.Count - 1];
+		}
+
+		public void g(object item)
+		{
+			Add(item);
+		}
+
+		public void Append(object item)
+		{
+			Add(item);
+		}
+
+		public void c(ICollection items)
+		{
+			AddRange(items);
+		}
+
+		public void i(object item, int index)
+		{
+			this[index] = item;
+		}
+
+		public void SetAt(object item, int index)
+		{
+			this[index] = item;
+		}
+
+		public void Set(object item, int index)
+		{
+			this[index] = item;
+		}
+
+		public void Set(int index, object item)
+		{
+			this[index] = item;
+		}
+
+		public void B(int index, object item)
+		{
+			this[index] = item;
+		}
+
+		public void k(int index, object item)
+		{
+			Insert(index, item);
+		}
+
+		public void InsertAt(int index, object item)
+		{
+			Insert(index, item);
+		}
+
+		public void InsertAt(object item, int index)
+		{
+			Insert(index, item);
+		}
+
+		public void u(int index)
+		{
+			RemoveAt(index);
+		}
+
+		public void RemoveItemAt(int index)
+		{
+			RemoveAt(index);
+		}
+
+		public void Remove(int index)
+		{
+			RemoveAt(index);
+		}
+
+		/// <summary>
+		/// Sets the length: a longer list is cut, a shorter one is filled with nulls.
+		/// </summary>
+		public void k(int size)
+		{
+			if (size < base.Count)
+			{
+				RemoveRange(size, base.Count - size);
+			}
+			while (base.Count < size)
+			{
+				Add(null);
+			}
+		}
+
+		public void SetSize(int size)
+		{
+			k(size);
+		}
+
+		public IReadable j()
+		{
+			return new SnapshotReader(this);
+		}
+
+		public IReadable Iterator()
+		{
+			return new SnapshotReader(this);
+		}
+
+		/// <summary>
+		/// A shallow copy: the items are shared with this list.
+		/// </summary>
+		public override object Clone()
+		{
+			return new ObjectList3(this);
+		}
+	}
+}
