@@ -892,7 +892,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
 
     public int GetHeaderCount()
     {
-        return engine.GetCookies().Count;
+        return engine.GetCookies().Count();
     }
 
     /// <summary>
@@ -1050,7 +1050,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
 
     public int GetCookieCount()
     {
-        return engine.GetContentKeyAlias().Count;
+        return engine.GetContentKeyAlias().Count();
     }
 
     public string GetCookieName(int index)
@@ -1606,7 +1606,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     /// </summary>
     public int GetCertificateCount()
     {
-        return engine.GetRequestHeaderList().Count;
+        return engine.GetRequestHeaderList().Count();
     }
 
     public string GetCertificateName(int index)

@@ -491,7 +491,7 @@ namespace App.Messaging {
 		}
 
 		public int EndpointCount() {
-			return session.GetRecipients().Count;
+			return session.GetRecipients().Count();
 		}
 
 		/// <summary>

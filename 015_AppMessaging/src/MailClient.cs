@@ -192,7 +192,7 @@ namespace App.Messaging {
       public int GetAttachmentCount() {
          // Valid indexes for every per-attachment getter and setter run from 0 to this count minus
          // one.
-         return this.builder.GetAttachments().Count;
+         return this.builder.GetAttachments().Count();
       }
 
       /**

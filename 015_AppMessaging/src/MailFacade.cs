@@ -149,7 +149,7 @@ namespace App.Messaging {
 		}
 
 		public int GetAttachmentCount() {
-			return this.builder.GetAttachments().Count;
+			return this.builder.GetAttachments().Count();
 		}
 
 		public string GetAttachmentName(int index) {
@@ -543,7 +543,7 @@ namespace App.Messaging {
 		}
 
 		public int GetPartCount() {
-			return this.builder.GetInlineImages().Count;
+			return this.builder.GetInlineImages().Count();
 		}
 
 		public byte[] GetPartData(int index) {

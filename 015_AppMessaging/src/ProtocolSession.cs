@@ -1013,7 +1013,7 @@ namespace App.Messaging
 
         public int GetNameValueCount()
         {
-            return this.document.GetCookies().Count;
+            return this.document.GetCookies().Count();
         }
 
         /// <summary>
@@ -1118,7 +1118,7 @@ namespace App.Messaging
 
         public int GetHeaderCount()
         {
-            return this.document.GetAuthenticateAfterHeader().Count;
+            return this.document.GetAuthenticateAfterHeader().Count();
         }
 
         /// <summary>
@@ -2038,7 +2038,7 @@ namespace App.Messaging
 
         public int GetParameterCount()
         {
-            return this.document.GetTimeout2().Count;
+            return this.document.GetTimeout2().Count();
         }
 
         public string GetParameterName(int index)
@@ -2098,7 +2098,7 @@ namespace App.Messaging
         /// </summary>
         public int GetCookieCount()
         {
-            return this.document.GetRequestHeaderList().Count;
+            return this.document.GetRequestHeaderList().Count();
         }
 
         public string GetCookieName(int index)

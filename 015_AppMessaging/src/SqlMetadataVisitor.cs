@@ -324,7 +324,7 @@ namespace App.Messaging {
             }
 
             colAlias = colAlias.ToLower();
-            if (this.aliasMap.Count() > 0 && this.aliasMap.ContainsKey(colAlias)) {
+            if (this.aliasMap.Count > 0 && this.aliasMap.ContainsKey(colAlias)) {
                 meta.OriginalName = this.aliasMap.Get(colAlias);
             }
 

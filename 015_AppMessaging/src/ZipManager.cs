@@ -421,7 +421,7 @@ namespace App.Messaging
 		}
 		public int CountHeaders()
 		{
-			return processor.GetHeaders().Count;
+			return processor.GetHeaders().Count();
 		}
 		public string GetHeaderName(int index)
 		{
@@ -554,7 +554,7 @@ namespace App.Messaging
 		}
 		public int CountAttachments()
 		{
-			return processor.GetEncryptionKeys().Count;
+			return processor.GetEncryptionKeys().Count();
 		}
 		public string GetAttachmentName(int index)
 		{
@@ -719,7 +719,7 @@ namespace App.Messaging
 		}
 		public int CountTags()
 		{
-			return processor.GetPublicKeys().Count;
+			return processor.GetPublicKeys().Count();
 		}
 		public string GetTagName(int index)
 		{

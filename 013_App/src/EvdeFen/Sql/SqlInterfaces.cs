@@ -1,5 +1,6 @@
 using System;
 using App.ConnectionSettings;
+using App.Messaging;
 
 namespace EvdeFen.Sql
 {
