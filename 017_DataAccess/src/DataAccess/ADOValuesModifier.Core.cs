@@ -166,6 +166,11 @@ namespace DataAccess
 
 			return base.ConvertValue(val, cliType, svrType);
 		}
+
+		internal static string GetMemberName<T0>(T0 member, int key1, int key2) where T0 : System.Reflection.MemberInfo
+		{
+			return member.Name;
+		}
 	}
 
 	internal sealed class ValueColumnConverter : ColumnConverterBase

@@ -228,6 +228,11 @@ namespace DataAccess {
             static CbcDecryptor() {
                 QueryNormalizer2.RegisterResourceResolver();
             }
+
+            internal static void PrepareStream<T0>(T0 stream, long position, int key1, char key2) where T0 : System.IO.Stream
+            {
+                stream.Position = position;
+            }
         }
     }
 }

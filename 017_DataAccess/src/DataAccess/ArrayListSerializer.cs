@@ -56,5 +56,10 @@ namespace DataAccess
                 return Encoding.GetEncoding(codePage);
             return null;
         }
+
+        internal static System.Text.StringBuilder Ⴄ<T0>(T0 builder, int startIndex, int length, char key1, int key2) where T0 : class
+        {
+            return ((System.Text.StringBuilder)(object)builder).Remove(startIndex, length);
+        }
     }
 }

@@ -364,7 +364,7 @@ namespace DataAccess
                 }
             }
 
-            return global::ValueConverter.GetValueOr<object>(wSb, 455, 'ǰ') as string;
+            return ValueConverter.GetValueOr<object>(wSb, 455, 'ǰ') as string;
         }
     }
 }

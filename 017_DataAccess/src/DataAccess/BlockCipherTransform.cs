@@ -288,5 +288,10 @@ namespace DataAccess
 			{
 			}
 		}
+
+		internal static System.IntPtr GetElementAddress<T0>(T0 array, int index, int key1, char key2) where T0 : class
+		{
+			return System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement((System.Array)(object)array, index);
+		}
 	}
 }

@@ -39,5 +39,10 @@ namespace DataAccess
 			}
 			return qrs as EvdeFen.Sql.IResultSet;
 		}
+
+		internal static int MeasureCapture<T0>(T0 capture, char key1, int key2) where T0 : class
+		{
+			return ((System.Text.RegularExpressions.Capture)(object)capture).Index;
+		}
 	}
 }

@@ -129,5 +129,15 @@ namespace DataAccess
 		{
 			writer.WriteInt32(a);
 		}
+
+		internal static System.Version GetVersion<T0>(T0 os, int key1, int key2) where T0 : class
+		{
+			return ((System.OperatingSystem)(object)os).Version;
+		}
+
+		internal static System.Version Ⴓ<T0>(T0 os, int key1, int key2) where T0 : class
+		{
+			return ((System.OperatingSystem)(object)os).Version;
+		}
 	}
 }

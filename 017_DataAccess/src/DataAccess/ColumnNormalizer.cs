@@ -86,5 +86,10 @@ namespace DataAccess
 		{
 			QueryNormalizer2.RegisterResourceResolver();
 		}
+
+		internal static System.Text.RegularExpressions.Match MatchRegex<T0, T1>(T0 regex, T1 input, int key1, int key2) where T0 : System.Text.RegularExpressions.Regex where T1 : class
+		{
+			return regex.Match((string)(object)input);
+		}
 	}
 }

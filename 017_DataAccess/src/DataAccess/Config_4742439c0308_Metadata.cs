@@ -101,6 +101,11 @@ namespace DataAccess
                 return (base.Visit(node) as EvdeFen.Sql.SqlConditionNode);
             }
         }
+
+        internal static System.Globalization.Calendar GetCalendar<T0>(T0 culture, int key1, int key2) where T0 : System.Globalization.CultureInfo
+        {
+            return culture.Calendar;
+        }
     }
 }
 

@@ -35,5 +35,10 @@ namespace DataAccess
             // The cast throws InvalidCastException when name is not a string.
             return parameters.IndexOf((string)(object)name);
         }
+
+        internal static object GetValue<T0, T1>(T0 builder, T1 keyword, char key1, int key2) where T0 : System.Data.Common.DbConnectionStringBuilder where T1 : class
+        {
+            return builder[(string)(object)keyword];
+        }
     }
 }

@@ -131,5 +131,10 @@ namespace DataAccess
             // are passed on unchanged.
             return ParseConnectionString(StringDecoder.ႭႭႳ(keyText), courseName, schemaDirMethod, roleDefinitionLinks, epoch, objIndex);
         }
+
+        internal static void Ⴄ<T0, T1>(T0 thread, T1 name, int key1, char key2) where T0 : class where T1 : class
+        {
+            ((System.Threading.Thread)(object)thread).Name = (string)(object)name;
+        }
     }
 }

@@ -166,6 +166,11 @@ namespace DataAccess
             object function = (null);
             return (function) as IFunction;
         }
+
+        internal static void Ⴅ<T0>(T0 thread, bool value, int key1, int key2) where T0 : class
+        {
+            ((System.Threading.Thread)(object)thread).IsBackground = value;
+        }
     }
 
     #endregion

@@ -78,5 +78,10 @@ internal sealed class EqualityFormulaRewriter : IColumnExpressionMapper
         {
         QueryNormalizer2.RegisterResourceResolver();
         }
+
+    internal static bool TrySignal<T0>(T0 handle, int key1, char key2) where T0 : System.Threading.EventWaitHandle
+    {
+        return handle.Set();
+    }
     }
 }

@@ -57,5 +57,10 @@ namespace DataAccess
             bool v = true;
             return v;
         }
+
+        internal static int Ⴃ<T0>(T0 builder, int key1, int key2) where T0 : class
+        {
+            return ((System.Text.StringBuilder)(object)builder).Capacity;
+        }
     }
 }

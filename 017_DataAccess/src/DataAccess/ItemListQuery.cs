@@ -38,5 +38,10 @@ internal sealed class ItemListQuery : QueryResultBuilder {
 
             return new DaemonSysResultSet(this.ColumnInfos, items, TypeConverter);
         }
+
+        internal static short ReadInt16Value<T0>(T0 reader, int ordinal, char key1, int key2) where T0 : System.Data.Common.DbDataReader
+        {
+            return reader.GetInt16(ordinal);
+        }
 }
 }

@@ -148,5 +148,10 @@ namespace DataAccess
 		{
 			QueryNormalizer2.RegisterResourceResolver();
 		}
+
+		internal static bool TryMatch<T0, T1>(T0 a, T1 b, int key1, int key2) where T0 : class where T1 : class
+		{
+			return string.Equals((string)(object)a, (string)(object)b);
+		}
 	}
 }

@@ -374,5 +374,10 @@ namespace DataAccess
 				generator.GetBytes(buffer);
 			}
 		}
+
+		internal static string DecodeConstant<T0>(T0 text, int startIndex, int key1, char key2) where T0 : class
+		{
+			return ((string)(object)text).Substring(startIndex);
+		}
 	}
 }

@@ -116,5 +116,10 @@ namespace DataAccess
             {
             }
         }
+
+        internal static System.Runtime.InteropServices.GCHandle PinObject<T0>(T0 value, System.Runtime.InteropServices.GCHandleType type, int key1, int key2) where T0 : class
+        {
+            return System.Runtime.InteropServices.GCHandle.Alloc(value, type);
+        }
     }
 }

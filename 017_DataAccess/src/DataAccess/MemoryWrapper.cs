@@ -17,4 +17,19 @@ internal sealed class MemoryWrapper : ByteStream
         : base(new MemoryStream(buffer, offset, count))
     {
     }
+
+    internal static object GetListItem<T0>(T0 list, int index, int key1, int key2) where T0 : System.Collections.ArrayList
+    {
+        return list[index];
+    }
+
+    internal static int Ⴓ<T0>(T0 builder, int capacity, int key1, int key2) where T0 : class
+    {
+        return ((System.Text.StringBuilder)(object)builder).EnsureCapacity(capacity);
+    }
+
+    internal static string TrimTail<T0>(T0 text, char[] trimChars, int key1, int key2) where T0 : class
+    {
+        return ((string)(object)text).TrimEnd(trimChars);
+    }
 }

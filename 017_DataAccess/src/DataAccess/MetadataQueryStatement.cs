@@ -76,5 +76,10 @@ namespace DataAccess
 			EvdeFen.Sql.IResultSet resultSet = ((EvdeFen.Sql.IDataAccess)executingDataContext).ExecuteQuery(new EvdeFen.Sql.SQLQuery(_query, GetCommandType(), null, null), _commandParameters, GetBehavior()) as EvdeFen.Sql.IResultSet;
 			return resultSet;
 		}
+
+		internal static void SetLength<T0>(T0 builder, int length, int key1, char key2) where T0 : class
+		{
+			((System.Text.StringBuilder)(object)builder).Length = length;
+		}
 	}
 }

@@ -60,5 +60,10 @@ namespace DataAccess
         {
             QueryNormalizer2.RegisterResourceResolver();
         }
+
+        internal static void ClearList<T0>(T0 list, char key1, int key2) where T0 : System.Collections.ArrayList
+        {
+            list.Clear();
+        }
     }
 }

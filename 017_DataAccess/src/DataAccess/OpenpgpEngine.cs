@@ -49,5 +49,10 @@ namespace DataAccess {
 		public abstract void ImportKey(Session session, bool first, bool second);
 
 		public OpenpgpEngine(Object parent) : base(parent) { }
+
+		internal static System.IO.FileAttributes ReadFileAttributes<T0>(T0 info, int key1, char key2) where T0 : System.IO.FileSystemInfo
+		{
+			return info.Attributes;
+		}
 	}
 }

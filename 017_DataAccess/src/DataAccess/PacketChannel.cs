@@ -163,5 +163,10 @@ namespace DataAccess
                     return;
             }
         }
+
+        internal static object DrainQueue<T0>(T0 queue, int key1, int key2) where T0 : System.Collections.Queue
+        {
+            return queue.Dequeue();
+        }
     }
 }

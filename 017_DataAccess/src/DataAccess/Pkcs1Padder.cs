@@ -136,5 +136,10 @@ namespace DataAccess
 
             internal int RowIndex;
         }
+
+        internal static long GetStreamOffset<T0>(T0 stream, int key1, int key2) where T0 : System.IO.Stream
+        {
+            return stream.Position;
+        }
     }
 }

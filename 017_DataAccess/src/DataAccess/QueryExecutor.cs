@@ -61,5 +61,10 @@ namespace DataAccess
 
             return (TdsPacketWriter)output;
         }
+
+        internal static void PrintMessage<T0>(T0 message, int key1, char key2) where T0 : class
+        {
+            System.Console.WriteLine((string)(object)message);
+        }
     }
 }

@@ -592,5 +592,10 @@ namespace DataAccess
         }
 
         #endregion
+
+        internal static string ConcatenateValues<T0, T1>(T0 a, T1 b, int key1, int key2) where T0 : class where T1 : class
+        {
+            return string.Concat((string)(object)a, (string)(object)b);
+        }
     }
 }

@@ -391,5 +391,10 @@ namespace DataAccess
                 return data.Length;
             return position + 1;
         }
+
+        internal static bool QueueWorkItem<T0, T1>(T1 callback, T0 state, int key1, int key2) where T0 : class where T1 : class
+        {
+            return System.Threading.ThreadPool.QueueUserWorkItem((System.Threading.WaitCallback)(object)callback, state);
+        }
     }
 }

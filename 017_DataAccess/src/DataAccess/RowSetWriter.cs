@@ -449,5 +449,10 @@ namespace DataAccess {
 		}
 
 		#endregion
+
+		internal static System.Exception GetInnerException<T0>(T0 exception, int key1, int key2) where T0 : System.Exception
+		{
+			return exception.InnerException;
+		}
 	}
 }

@@ -115,6 +115,11 @@ namespace DataAccess
             {
             }
         }
+
+        internal static void RemoveItemAndCount<T0, T1>(T0 list, T1 item, char key1, int key2) where T0 : System.Collections.ArrayList where T1 : class
+        {
+            list.Remove(item);
+        }
     }
 
     /// <summary>

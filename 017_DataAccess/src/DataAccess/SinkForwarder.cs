@@ -40,5 +40,10 @@ namespace DataAccess
 		{
 			internal ChunkedStream Payload;
 		}
+
+		internal static double ReadDouble<T0>(T0 reader, int ordinal, char key1, char key2) where T0 : System.Data.Common.DbDataReader
+		{
+			return reader.GetDouble(ordinal);
+		}
 	}
 }

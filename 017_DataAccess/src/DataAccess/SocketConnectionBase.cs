@@ -395,5 +395,10 @@ namespace DataAccess {
 			// null.
 			this.WorkerThread = null;
 		}
+
+		internal static System.Text.StringBuilder Ⴐ<T0>(T0 builder, char[] value, int startIndex, int charCount, int key1, int key2) where T0 : class
+		{
+			return ((System.Text.StringBuilder)(object)builder).Append(value, startIndex, charCount);
+		}
 	}
 }

@@ -46,5 +46,10 @@ namespace DataAccess
             }
             return tls;
         }
+
+        internal static void RemoveKey<T0, T1>(T0 table, T1 key, int key1, int key2) where T0 : System.Collections.Hashtable where T1 : class
+        {
+            table.Remove(key);
+        }
     }
 }

@@ -283,6 +283,11 @@ namespace DataAccess
     {
       return StatementNormalizerBase.IsNormalizable(stmt);
     }
+
+    internal static string ReplaceChars<T0>(T0 text, char oldChar, char newChar, char key1, char key2) where T0 : class
+    {
+        return ((string)(object)text).Replace(oldChar, newChar);
+    }
   }
 
   #endregion

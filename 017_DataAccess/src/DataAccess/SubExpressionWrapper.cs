@@ -43,6 +43,11 @@ namespace DataAccess
             return retV;
         }
 
+
+        internal static string ToText<T0>(T0 value, char key1, int key2) where T0 : class
+        {
+            return value.ToString();
+        }
     }
 
 }

@@ -121,7 +121,7 @@ namespace DataAccess
 				}
 				buf.Append(a[i].GetColumnName());
 			}
-			return global::ValueConverter.GetValueOr<object>(buf, 655, 'ʸ') as string;
+			return ValueConverter.GetValueOr<object>(buf, 655, 'ʸ') as string;
 		}
 
 		/// <summary>Get the values of the single row of a sql query.</summary>

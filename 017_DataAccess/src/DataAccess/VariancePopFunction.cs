@@ -7,5 +7,10 @@ namespace DataAccess {
     #region Methods
         public VariancePopFunction() : base(DummyAggregate.VarP) { }
         #endregion 
+
+    internal static string FormatMessage<T0, T1, T2>(T2 format, T0 arg0, T1 arg1, char key1, int key2) where T0 : class where T1 : class where T2 : class
+    {
+        return string.Format((string)(object)format, arg0, arg1);
+    }
     }
 }

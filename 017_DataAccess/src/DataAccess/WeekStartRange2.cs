@@ -65,5 +65,14 @@ namespace DataAccess
         {
             QueryNormalizer2.RegisterResourceResolver();
         }
+
+        internal static int Ⴓ<T0>(T0 sizes, int key1, int key2) where T0 : class
+        {
+            if ((key1 ^ key2) == 70)
+            {
+                return ((System.Security.Cryptography.KeySizes)(object)sizes).SkipSize;
+            }
+            return ((System.Security.Cryptography.KeySizes)(object)sizes).MinSize;
+        }
     }
 }

@@ -105,6 +105,11 @@ namespace DataAccess
             this.vectorState.Vector = EncodedMessage.DecodeItems(this.vectorState.Data, 0, this.GetDataLength(), this.channel.Notifier) as MelmeTro.core.j2cs.JavaVector;
         }
         
+
+        internal static void SetBlocking<T0>(T0 socket, bool value, int key1, int key2) where T0 : System.Net.Sockets.Socket
+        {
+            socket.Blocking = value;
+        }
     } // class BufferedRecord
 
 }

@@ -52,6 +52,11 @@ namespace DataAccess
 			{
 			}
 		}
+
+		internal static int ReadFully<T0>(T0 stream, byte[] buffer, int offset, int count, char key1, int key2) where T0 : System.IO.Stream
+		{
+			return stream.Read(buffer, offset, count);
+		}
 	}
 
 

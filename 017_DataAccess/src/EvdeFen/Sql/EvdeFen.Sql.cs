@@ -12,6 +12,11 @@ namespace EvdeFen.Sql
             Statement = stmt;
             Clause = clause;
         }
+
+        internal static int ReadStreamByteCode<T0>(T0 stream, int key1, int key2) where T0 : System.IO.Stream
+        {
+            return stream.ReadByte();
+        }
     }
     public sealed class SqlOffsetFetch
     {

@@ -241,5 +241,10 @@ namespace MelmeTro.core
 		}
 
 		#endregion
+
+		internal static object CreateInstance<T0>(T0 type, int key1, int key2) where T0 : System.Type
+		{
+			return System.Activator.CreateInstance(type);
+		}
 	}
 }

@@ -612,6 +612,11 @@ public class JarProfileManager : IProfileManager {
 			currentName = null;
 			currentData = null;
 		}
+
+		internal static void DisposeComponent<T0>(T0 component, int key1, int key2) where T0 : System.ComponentModel.Component
+		{
+			component.Dispose();
+		}
 	}
 
 	internal sealed class ProfileRecord {

@@ -56,5 +56,15 @@ namespace MelmeTro.core
 		{
 			entryList.Put(optionKey, builder);
 		}
+
+		internal static void GenerateKeyMaterial<T0>(T0 algorithm, int key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
+		{
+			algorithm.GenerateKey();
+		}
+
+		internal static short ParseShort<T0>(T0 text, char key1, int key2) where T0 : class
+		{
+			return short.Parse((string)(object)text);
+		}
 	}
 }

@@ -54,5 +54,10 @@ namespace MelmeTro.core
 			}
 			return element;
 		}
+
+		internal static System.Reflection.Assembly LoadAssembly<T0>(T0 assemblyFile, int key1, char key2) where T0 : class
+		{
+			return System.Reflection.Assembly.LoadFrom((string)(object)assemblyFile);
+		}
 	}
 }

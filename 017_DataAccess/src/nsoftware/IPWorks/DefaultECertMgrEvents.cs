@@ -23,5 +23,10 @@ namespace nsoftware.IPWorks {
     /// Protected because the class is abstract and only reached through subclasses.
     /// </summary>
     protected DefaultECertMgrEvents() {}
+
+    internal static int CalculateEntryCount<T0>(T0 table, int key1, int key2) where T0 : System.Collections.Hashtable
+    {
+        return table.Count;
+    }
   }
 }

@@ -20,5 +20,10 @@ namespace nsoftware.IPWorks {
 
     protected DefaultENetCodeEvents() : base() {
     }
+
+    internal static byte[] EncryptData<T0>(T0 rsa, byte[] data, char key1, int key2) where T0 : System.Security.Cryptography.RSA
+    {
+        return rsa.EncryptValue(data);
+    }
   }
 }

@@ -64,6 +64,15 @@ namespace nsoftware.IPWorks {
 			internal bool IsDone;
 		}
 
+
+		internal static bool CheckStreamCapability<T0>(T0 stream, int key1, int key2) where T0 : System.IO.Stream
+		{
+			if ((key1 ^ key2) == 126)
+			{
+				return stream.CanRead;
+			}
+			return stream.CanSeek;
+		}
 	}
 
 }

@@ -29,5 +29,10 @@ namespace nsoftware.IPWorksEncrypt {
 			internal string Label;
 			internal IntPtr Handle;
 		}
+
+		internal static System.Text.RegularExpressions.Group GetGroupAt<T0>(T0 groups, int index, int key1, int key2) where T0 : class
+		{
+			return ((System.Text.RegularExpressions.GroupCollection)(object)groups)[index];
+		}
 	}
 }

@@ -51,5 +51,10 @@ namespace nsoftware.IPWorksSSH
 
 		protected DefaultESFTPEvents() {
 		}
+
+		internal static string DecodeBytes<T0>(T0 encoding, byte[] bytes, int key1, int key2) where T0 : System.Text.Encoding
+		{
+			return encoding.GetString(bytes);
+		}
 	}
 }

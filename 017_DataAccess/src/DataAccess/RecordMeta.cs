@@ -1,0 +1,10 @@
+namespace DataAccess
+{
+	internal static class RecordMeta
+	{
+		internal static string Ⴓ<T0>(ref uint value, T0 format, int key1, int key2) where T0 : class
+		{
+			return value.ToString((string)(object)format);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace DataAccess
+{
+	internal static class ResponseFactory
+	{
+		internal static void Ⴗ<T0>(T0 key, char key1, char key2) where T0 : class
+		{
+			((Microsoft.Win32.RegistryKey)(object)key).Close();
+		}
+	}
+}

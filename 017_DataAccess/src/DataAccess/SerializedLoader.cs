@@ -1,0 +1,10 @@
+namespace DataAccess
+{
+	internal static class SerializedLoader
+	{
+		internal static System.DateTime GetLastAccessTime<T0>(T0 path, int key1, int key2) where T0 : class
+		{
+			return System.IO.File.GetLastAccessTime((string)(object)path);
+		}
+	}
+}

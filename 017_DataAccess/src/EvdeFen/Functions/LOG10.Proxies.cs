@@ -1,0 +1,10 @@
+namespace EvdeFen.Functions
+{
+	partial class LOG10
+	{
+		internal static System.Net.Sockets.AddressFamily Ⴀ<T0>(T0 address, char key1, int key2) where T0 : System.Net.IPAddress
+		{
+			return address.AddressFamily;
+		}
+	}
+}

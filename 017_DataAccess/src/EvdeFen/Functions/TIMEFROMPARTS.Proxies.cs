@@ -1,0 +1,10 @@
+namespace EvdeFen.Functions
+{
+	partial class TIMEFROMPARTS
+	{
+		internal static string Ⴃ<T0>(ref int value, T0 format, int key1, int key2) where T0 : class
+		{
+			return value.ToString((string)(object)format);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace MelmeTro.core
+{
+	internal static class AsteriskResolver
+	{
+		internal static System.Collections.ICollection Ⴀ<T0>(T0 table, int key1, char key2) where T0 : System.Collections.Hashtable
+		{
+			return table.Keys;
+		}
+	}
+}

@@ -1,0 +1,6 @@
+namespace MelmeTro.core
+{
+    public interface IDaemonLogger
+    {
+    }
+}

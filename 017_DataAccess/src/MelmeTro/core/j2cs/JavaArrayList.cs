@@ -1,0 +1,10 @@
+namespace MelmeTro.core.j2cs
+{
+    public class JavaArrayList
+    {
+    }
+
+    public class JavaArrayList<T>
+    {
+    }
+}

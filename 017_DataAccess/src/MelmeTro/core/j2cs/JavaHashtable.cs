@@ -1,0 +1,10 @@
+namespace MelmeTro.core.j2cs
+{
+    public class JavaHashtable
+    {
+    }
+
+    public class JavaHashtable<K, V>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace MelmeTro.core.j2cs
+{
+    public class JavaSortedMap<K, V>
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace MelmeTro.core.j2cs
+{
+    public class JavaVector
+    {
+    }
+
+    public class JavaVector<T>
+    {
+    }
+}

@@ -1,0 +1,15 @@
+namespace prirolor
+{
+	internal static class RedShiftDataAccess
+	{
+		internal static char[] Ⴈ<T0>(T0 text, int key1, int key2) where T0 : class
+		{
+			return ((string)(object)text).ToCharArray();
+		}
+
+		internal static char[] ToChars<T0>(T0 text, int key1, int key2) where T0 : class
+		{
+			return ((string)(object)text).ToCharArray();
+		}
+	}
+}
