@@ -176,7 +176,7 @@ internal abstract class AesCipherBase : BlockCipher
 		KeyLabel = MelmeTro.core.ConnectionOption.DecodeString(1, 1116069593, 5);
 	}
 
-	private sealed class BufferedCipherTransform : ICryptoStreamTransform, ICryptoTransform, IDisposable
+	internal sealed class BufferedCipherTransform : ICryptoStreamTransform, ICryptoTransform, IDisposable
 	{
 		private NativeCrypto.CipherContext context;
 		private byte[] tagBuffer;
@@ -452,7 +452,7 @@ internal abstract class AesCipherBase : BlockCipher
 		}
 	}
 
-	private sealed class EncryptorTransform : BlockCipherTransform, ICryptoStreamTransform, ICryptoTransform, IDisposable
+	internal sealed class EncryptorTransform : BlockCipherTransform, ICryptoStreamTransform, ICryptoTransform, IDisposable
 	{
 		private AesCipherBase.BufferedCipherTransform transform = null;
 

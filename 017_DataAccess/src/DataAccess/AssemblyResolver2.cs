@@ -5,9 +5,9 @@ using System.Collections.Generic;
 using System.Reflection;
 
 namespace DataAccess {
-    internal sealed partial class AssemblyResolver2 : QryNormalizePipeLine
+    internal sealed partial class QueryNormalizer2 : QryNormalizePipeLine
     {
-        public AssemblyResolver2(QryNormalizePipeLine lastStep, IList<Exception> exceptions) : base(lastStep, exceptions) { }
+        public QueryNormalizer2(QryNormalizePipeLine lastStep, IList<Exception> exceptions) : base(lastStep, exceptions) { }
 
         /// <summary>
         /// Unions are normalized side by side recursively; other query statements are visited
@@ -148,14 +148,9 @@ namespace DataAccess {
         /// <summary>
         /// Registers the resource resolver once, before the type is first used.
         /// </summary>
-        static AssemblyResolver2()
+        static QueryNormalizer2()
         {
             QueryNormalizer2.RegisterResourceResolver();
-        }
-
-        internal static Assembly ResolveAssembly(object sender, ResolveEventArgs args)
-        {
-            return (Assembly)LoadEmbeddedAssembly(null, 205, "c00f109b-aa09-47e5-b891-dfba1a97b028", 27736, null, args, 4, typeof(AssemblyMarker));
         }
     }
 }

@@ -285,5 +285,7 @@ namespace DataAccess
 
             private BTreeCore owner;
         }
+        // Type keys of the string decoders (typeof only), declared empty.
+        internal class CursorPosition { }
     }
 }

@@ -172,7 +172,7 @@ namespace DataAccess
 			IsDraining = false;
 		} ////static BatchResultSet
 
-		private sealed class BatchCursor
+		internal sealed class BatchCursor
 		{
 			private MelmeTro.core.j2cs.JavaArrayList<SqlQueryStatement> statements;
 			private MelmeTro.core.j2cs.JavaArrayList<object[]> rows;

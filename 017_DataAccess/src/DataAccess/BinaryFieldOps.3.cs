@@ -4,7 +4,7 @@ namespace DataAccess
     /// Reductions of double-width values: one prime-field routine and one routine per
     /// binary-polynomial field. Each works in place on BigNumber5 digit arrays of 32-bit words.
     /// </summary>
-    internal sealed class BinaryFieldOps
+    internal sealed partial class BinaryFieldOps
     {
         public static void CopyStateWords(BigNumber5 source, BigNumber5 modulus, BigNumber5 result, BigNumber5 temp)
         {

@@ -4,7 +4,7 @@ namespace DataAccess
 	/// Relays transport events to the listener held in resultSet.ႣႣ; every relay checks it for null
 	/// first, so events raised while no listener is attached are dropped.
 	/// </summary>
-	internal sealed class BlockCipherWriter : SocketTransfer
+	internal sealed partial class BlockCipherWriter : SocketTransfer
 	{
 		private static byte[] DefaultIv;
 

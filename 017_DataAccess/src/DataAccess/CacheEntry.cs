@@ -5,7 +5,7 @@ using TDS.Core;
 
 namespace DataAccess
 {
-    internal sealed class CacheEntry
+    internal sealed partial class CacheEntry
     {
         /// <summary>
         /// These three tables are static and shared by every CacheEntry. Each must be filled before

@@ -5,12 +5,6 @@ namespace DataAccess
 {
 	internal sealed partial class CacheWriter  : OpenpgpComponentBase, IChunkReporter, IChunkSource
 	{
-		// ---------------------------------------------------------------- attr
-		
-		private ItemList items; private ByteBuffer6 buffer;
-		private bool isReady;
-		private MelmeTro.core.CriteriaDateFilterModifier.DateRangeOptions state;
-		
 		// ---------------------------------------------------------------- meth
 		
 		private void  ComputeDigests(HandshakeSession2 what, ByteBuffer6 hash, ItemList vals)

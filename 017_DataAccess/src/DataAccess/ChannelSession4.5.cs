@@ -1,8 +1,5 @@
 namespace DataAccess {
    internal sealed partial class ChannelSession4 : SessionBase2 {
-      private static long sequenceNumber;
-      private CryptoKeyStore session;
-      private MelmeTro.core.OAuthTokenEncryptor.CipherContext context;
       /// <summary>
       /// Reads one handshake message whose body is b bytes long; a second call on the same context
       /// is rejected before any bytes are read.

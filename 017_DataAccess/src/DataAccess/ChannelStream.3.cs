@@ -6,8 +6,6 @@ namespace DataAccess
 
     internal abstract partial class ChannelStream : ProtocolSession2
     {
-        public abstract void Connect(string target);
-        public abstract void Connect2(string target);
         public void WriteToChannel(string channelName, byte[] data)
         {
             StreamBuffer channel = FindChannel(channelName);

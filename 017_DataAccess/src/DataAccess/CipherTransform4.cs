@@ -290,7 +290,7 @@ namespace DataAccess
         /// <summary>
         /// In this side the own public value goes to Buffer and the peer value goes to Carry.
         /// </summary>
-        private sealed class StandardTransform : CipherTransform4
+        internal sealed class StandardTransform : CipherTransform4
         {
             public override byte[] GetOutputBytes()
             {

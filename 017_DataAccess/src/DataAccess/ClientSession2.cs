@@ -334,7 +334,7 @@ namespace DataAccess
 			return isValid;
 		}
 
-		private sealed class HandshakeData
+		internal sealed class HandshakeData
 		{
 			public int capabilityFlags;
 			public string userName;

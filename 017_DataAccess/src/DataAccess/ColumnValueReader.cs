@@ -112,7 +112,7 @@ namespace DataAccess
 		{
 			QueryNormalizer2.RegisterResourceResolver();
 		}
-		private sealed class RowCapture : CSVEvents
+		internal sealed class RowCapture : CSVEvents
 		{
 			private bool rowEnded = false;
 			private JavaVector<string> row = new JavaVector<string>();

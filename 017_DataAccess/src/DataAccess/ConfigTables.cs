@@ -10,7 +10,7 @@ namespace DataAccess
 	/// Holds the subject-name tables and the parse, render and date helpers. Every table is built
 	/// once, in the static constructor.
 	/// </summary>
-	sealed class ConfigTables
+	sealed partial class ConfigTables
 	{
 		public static int[] LookupTable2;
 		public static string [] Labels;

@@ -61,7 +61,7 @@ namespace DataAccess
             return parentTransformer.Transform(parser);
         }
         
-        private sealed class ConditionJoinModifier : EvdeFen.Sql.SqlModifier
+        internal sealed class ConditionJoinModifier : EvdeFen.Sql.SqlModifier
         {
             
             private readonly EvdeFen.Sql.SqlValue value;

@@ -2,7 +2,7 @@ using System.Collections;
 
 namespace DataAccess
 {
-    internal sealed class CryptoContext2
+    internal sealed partial class CryptoContext2
     {
         /// <summary>
         /// Returns the text for a numeric key, preferring the cached entry in keyCache and

@@ -136,7 +136,7 @@ namespace DataAccess
 		/// Collects CSV events: the cells up to the first row end become lower-cased column names
 		/// mapped to their order, and later cells form data rows.
 		/// </summary>
-		private sealed class CsvRowCollector : CSVEvents
+		internal sealed class CsvRowCollector : CSVEvents
 		{
 			private JavaHashtable columnIndexes;
 			private JavaVector<JavaVector<string>> rows;

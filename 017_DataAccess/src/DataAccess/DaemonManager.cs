@@ -339,14 +339,14 @@ namespace DataAccess
             return context;
         }
 
-        private sealed class TunnelEndpoint
+        internal sealed class TunnelEndpoint
         {
             public int RemotePort;
             public string LocalHost;
             public int LocalPort;
         }
 
-        private sealed class ServiceRunner
+        internal sealed class ServiceRunner
         {
             public SQLBrokerServiceInfo ServiceInfo;
             public IDaemonEvent EventHandler;
@@ -411,7 +411,7 @@ namespace DataAccess
             }
         }
 
-        private sealed class UserEntry
+        internal sealed class UserEntry
         {
             public string Username;
             public string Password;

@@ -257,7 +257,7 @@ namespace DataAccess
         /// <summary>
         /// Writer passed to the settings that discards every pair written to it.
         /// </summary>
-        private sealed class NullListener : IPairWriter
+        internal sealed class NullListener : IPairWriter
         {
             static NullListener()
             {

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Text;
 namespace DataAccess
 {
-  	internal class FileTransfer : DataChannelBase
+  	internal partial class FileTransfer : DataChannelBase
 	{
      private static PatternMatcher3 sharedConfig;
      /*Flag (bytes) characters*/

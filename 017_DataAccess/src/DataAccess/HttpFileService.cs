@@ -527,7 +527,7 @@ namespace DataAccess
 			}
 		}
 
-		private sealed class HttpFileStream : Stream
+		internal sealed class HttpFileStream : Stream
 		{
 			private HttpRequestHandler handler;
 			private Stream inner;

@@ -1,6 +1,6 @@
 namespace DataAccess
 {
-    internal sealed class BinaryFieldMath
+    internal sealed partial class BinaryFieldMath
     {
         private static uint[] dec;
 

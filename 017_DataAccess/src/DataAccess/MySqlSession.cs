@@ -379,7 +379,7 @@ namespace DataAccess
 
 		private static int connectionCounter = 0;
 
-		protected sealed class EmptyLogger : IPairWriter
+		protected internal sealed class EmptyLogger : IPairWriter
 		{
 			public void WritePair(string a, string b)
 			{

@@ -5,13 +5,6 @@ namespace DataAccess
 {
 	internal sealed partial class NCryptKeyStore : CipherAlgorithmBase2
 	{
-		[DllImport("ncrypt.dll", EntryPoint = "NCryptImportKey", CharSet = CharSet.Unicode)]
-		private static extern uint NCryptImportKey(IntPtr providerHandle, IntPtr importKeyHandle, string blobType, IntPtr parameterList, out IntPtr keyHandle, byte[] data, int dataLength, int flags);
-
-
-		[DllImport("ncrypt.dll", EntryPoint = "NCryptFreeObject", CharSet = CharSet.Unicode)]
-		private static extern uint NCryptFreeObject(IntPtr handle);
-		
 		/// <summary>
 		/// Derives key material from a fresh secret agreement; the first three inputs are required
 		/// and non-empty, the last two are added only when non-empty.

@@ -7,13 +7,6 @@ namespace DataAccess
 	internal sealed partial class NCryptKeyStore : CipherAlgorithmBase2
 	{
 		/// <summary>
-		/// P/Invoke into CNG; a return of 0 means success and any other value is an NTSTATUS-style
-		/// error code that callers pass to CheckStatus.
-		/// </summary>
-		[DllImport("ncrypt.dll", CharSet = CharSet.Unicode)]
-		private static extern uint NCryptFinalizeKey(IntPtr p0, int p1);
-
-		/// <summary>
 		/// Converts a CNG status into an AppException; only a zero status returns normally, so
 		/// every other code throws.
 		/// </summary>

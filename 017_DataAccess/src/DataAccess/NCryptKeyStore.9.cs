@@ -7,9 +7,6 @@ namespace DataAccess
 {
     internal sealed partial class NCryptKeyStore : CipherAlgorithmBase2
     {
-        [DllImport("ncrypt.dll", CharSet = CharSet.Unicode)]
-        private static extern uint NCryptFreeObject(IntPtr p0);
-
         public bool TryDecrypt(byte[] data, byte[] signature)
         {
             if (options.Locked)

@@ -57,9 +57,6 @@ namespace DataAccess
 		[DllImport("ncrypt.dll", EntryPoint = "NCryptExportKey", CharSet = CharSet.Unicode)]
 		private static extern uint NCryptExportKey(IntPtr keyHandle, IntPtr exportKeyHandle, string blobType, IntPtr parameterList, byte[] output, int outputSize, out int resultSize, int flags);
 
-		[DllImport("ncrypt.dll", EntryPoint = "NCryptSignHash", CharSet = CharSet.Unicode)]
-		private static extern uint NCryptSignHash(IntPtr keyHandle, IntPtr paddingInfo, byte[] hash, int hashSize, byte[] signature, int signatureSize, out int resultSize, int flags);
-
 		[DllImport("ncrypt.dll", EntryPoint = "NCryptVerifySignature", CharSet = CharSet.Unicode)]
 		private static extern uint NCryptVerifySignature(IntPtr keyHandle, IntPtr paddingInfo, byte[] hash, int hashSize, byte[] signature, int signatureSize, int flags);
 

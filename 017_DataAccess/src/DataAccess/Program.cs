@@ -145,7 +145,7 @@ namespace DataAccess
         /// Holds one service found by the management query. StartType is the result of GetStartType
         /// for the service's start-mode text.
         /// </summary>
-        private sealed class ServiceEntry
+        internal sealed class ServiceEntry
         {
             public string DisplayName;
             public string ExecutablePath;

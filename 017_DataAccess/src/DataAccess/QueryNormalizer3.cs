@@ -323,7 +323,7 @@ namespace DataAccess {
         /// back. The collections are the statement's own, so adding to them changes the statement
         /// directly.
         /// </summary>
-        private sealed class QueryClauses {
+        internal sealed class QueryClauses {
             public SqlCollection<SqlColumn> Columns;
             public SqlConditionNode Criteria;
             public SqlConditionNode HavingClause;

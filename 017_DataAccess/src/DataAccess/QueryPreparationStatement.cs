@@ -247,7 +247,7 @@ namespace DataAccess
         /// <summary>
         /// Internal class used to isolate lookups of metadata from the query's values
         /// </summary>
-        sealed class ConnectionWrapper : ICoreConnection, IDataConnection
+        internal sealed class ConnectionWrapper : ICoreConnection, IDataConnection
         {
             #region Private Fields
 

@@ -8,8 +8,6 @@ namespace DataAccess
     {
         internal abstract partial class JoinStep
         {
-            public abstract SqlStatement GetStatement();
-
             /// <summary>
             /// Copies rows into the target in batches and returns the total rows written; returns 0
             /// when the run is skipped.

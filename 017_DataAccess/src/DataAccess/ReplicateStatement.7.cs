@@ -119,7 +119,7 @@ namespace DataAccess
 				return str;
 			}
 
-			private sealed class ReplicateJob
+			internal sealed class ReplicateJob
 			{
 				private ReplicateStatement.JoinStep owner;
 

@@ -3,8 +3,20 @@ using System.Text;
 
 namespace DataAccess
 {
-	internal partial class ResponseParser : UdpPortEventAdapter
+	internal partial class ResponseParser
 	{
+		private static readonly System.Array DefaultSlots;
+
+		private static readonly System.Array KeyChars;
+
+		private static readonly System.Array StringCache;
+
+		private static readonly System.Array SecondarySalt;
+
+		private static readonly System.Array PadTable;
+
+		private static readonly System.Array MarkerTable;
+
 		internal static string DecodeStringFromTable(int a, int b, char c)
 		{
 			int index = b ^ 851956685 ^ a;

@@ -23,18 +23,6 @@ namespace DataAccess
 
         internal int maxLength;
 
-        private static readonly System.Array DefaultSlots;
-
-        private static readonly System.Array KeyChars;
-
-        private static readonly System.Array StringCache;
-
-        private static readonly System.Array SecondarySalt;
-
-        private static readonly System.Array PadTable;
-
-        private static readonly System.Array MarkerTable;
-
         public ResponseParser(object owner, object context) : base(owner, context)
         {
             this.output = new FeedSession.StringHolder();

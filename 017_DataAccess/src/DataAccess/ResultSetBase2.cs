@@ -58,7 +58,7 @@ namespace DataAccess
         /// Every key goes through the same transform before storing and before a lookup, so all
         /// three operations must keep using it.
         /// </summary>
-        protected sealed class ResultStore<TValue>
+        protected internal sealed class ResultStore<TValue>
         {
             private readonly JavaHashtable<string, TValue> table = new JavaHashtable<string, TValue>();
 

@@ -4,7 +4,7 @@ using TDS.Core;
 
 namespace DataAccess
 {
-	internal sealed class ReturnValueCommand : TdsCommandHandler
+	internal sealed partial class ReturnValueCommand : TdsCommandHandler
 	{
 		public ReturnValueCommand(IDaemonHost host, TdsPacketWriter writer, IDaemonLogger logger)
 			: base(host, 2, logger)

@@ -1,10 +1,5 @@
 namespace DataAccess {
     internal sealed partial class SessionHandler4 : SocketTransfer, nsoftware.core.IXmlpEvents {
-        private static byte[] keyBytes;
-        private ResultWriter session;
-        private static string[] ColumnTypes;
-        private string lastError;
-        private QueryStatementBase.ConnectionOptions state;
 
         /// <summary>
         /// Escapes the five characters double quote, apostrophe, ampersand, less-than and

@@ -63,7 +63,7 @@ namespace DataAccess
 			return retpack as Packet;
 		}
 
-		sealed class DecryptReceiver : ITlsDecryptReceiver
+		internal sealed class DecryptReceiver : ITlsDecryptReceiver
         {
 			private readonly TruncatingStream target;
 

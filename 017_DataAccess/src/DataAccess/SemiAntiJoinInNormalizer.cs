@@ -27,7 +27,7 @@ namespace DataAccess
 			piper = new SemiJoinNormalizer(NormalizationOptions.SemiAntiJoinIN, null, errorHolder.Errors);
 			piper = new QueryNormalizer3(piper, errorHolder.Errors);
 			piper = new WildcardExpandingNormalizer(piper, errorHolder.Errors);
-			piper = new AssemblyResolver2(piper, errorHolder.Errors);
+			piper = new QueryNormalizer2(piper, errorHolder.Errors);
 			piper.Do_normalize((SqlQueryStatement)query, Metadata);
 		}
 

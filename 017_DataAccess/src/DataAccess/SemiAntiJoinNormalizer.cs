@@ -23,7 +23,7 @@ namespace DataAccess
             QryNormalizePipeLine lastPipe = new SemiJoinNormalizer(NormalizationOptions.SemiAntiJoinEXISTS, null, m_errorList);
             QryNormalizePipeLine nextpipe = new QueryNormalizer3(lastPipe, m_errorList);
             QryNormalizePipeLine expandPipe = new WildcardExpandingNormalizer(nextpipe, m_errorList);
-            QryNormalizePipeLine firstPipe = new AssemblyResolver2(expandPipe, m_errorList);
+            QryNormalizePipeLine firstPipe = new QueryNormalizer2(expandPipe, m_errorList);
 
             // Casts without a check, so a statement that is not a query statement throws here
             // instead of being recorded.

@@ -4,7 +4,7 @@ using System.Collections;
 
 namespace DataAccess
 {
-	internal sealed class SessionHandler4 : SocketTransfer, nsoftware.core.IXmlpEvents
+	internal sealed partial class SessionHandler4 : SocketTransfer, nsoftware.core.IXmlpEvents
 	{
 		private static string LastOutput;
 

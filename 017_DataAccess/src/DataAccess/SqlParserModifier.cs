@@ -41,7 +41,7 @@ namespace DataAccess
 		{
 			QueryNormalizer2.RegisterResourceResolver();
 		}
-		private sealed class ConditionModifier : EvdeFen.Sql.SqlModifier
+		internal sealed class ConditionModifier : EvdeFen.Sql.SqlModifier
 		{
 			protected override EvdeFen.Sql.SqlConditionNode Visit(EvdeFen.Sql.SqlConditionNode a)
 			{

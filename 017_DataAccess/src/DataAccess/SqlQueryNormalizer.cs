@@ -444,7 +444,7 @@ namespace DataAccess
 				QueryNormalizer2.RegisterResourceResolver();
 			}
 
-			private sealed class TableMatcher : ITableMatch
+			internal sealed class TableMatcher : ITableMatch
 			{
 				public TableMatcher()
 				{

@@ -146,12 +146,12 @@ namespace DataAccess
       //local scope
       {
         // The stages are built innermost first: QueryNormalizer3 ends the chain,
-        // WildcardExpandingNormalizer wraps it and AssemblyResolver2 is the outer stage called
+        // WildcardExpandingNormalizer wraps it and QueryNormalizer2 is the outer stage called
         // below. All three share the same exception list.
         PipelineBase joinType_udtOp = new QueryNormalizer3(null, context.Ⴈ);
         PipelineBase sarg = new WildcardExpandingNormalizer(joinType_udtOp as QryNormalizePipeLine, context.Ⴈ);
 
-        master = new AssemblyResolver2(sarg as QryNormalizePipeLine, context.Ⴈ);
+        master = new QueryNormalizer2(sarg as QryNormalizePipeLine, context.Ⴈ);
       }
 
       master.Do_normalize((SqlQueryStatement)stmt, Metadata);
@@ -265,16 +265,16 @@ namespace DataAccess
   {
     public TableAliasNormalizer(IDataMetadata metadata, IList<Exception> exceptions) : base(NormalizationOptions.ResolveTableAlias, metadata)
     {
-      // The supplied list is stored in SubQueryErrors, and the AssemblyResolver2 stage below
+      // The supplied list is stored in SubQueryErrors, and the QueryNormalizer2 stage below
       // reports into that same list.
       SubQueryErrors = exceptions;
     }
 
     protected internal override void ApplyNormalization(SqlStatement stmt)
     {
-      // Passing null as the first argument means AssemblyResolver2 has no further stage chained
+      // Passing null as the first argument means QueryNormalizer2 has no further stage chained
       // after it.
-      QryNormalizePipeLine pipe = new AssemblyResolver2(null, SubQueryErrors);
+      QryNormalizePipeLine pipe = new QueryNormalizer2(null, SubQueryErrors);
 
       pipe.Do_normalize((SqlQueryStatement)stmt, Metadata);
     }

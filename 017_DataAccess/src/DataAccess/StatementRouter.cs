@@ -132,7 +132,7 @@ namespace DataAccess
             return new NonQueryOperator(connection, logger, host);
         }
 
-        private sealed class TableMatcher : ITableMatch
+        internal sealed class TableMatcher : ITableMatch
         {
             public SqlTable Create(SqlTable table, TablePartType type)
             {

@@ -8,22 +8,6 @@ namespace DataAccess
   {
     internal abstract partial class JoinStep
     {
-      public SqlReplicateStatement ReplicateStatement;
-      protected SqlTable Table;
-      protected ReplicateStatement Owner;
-      protected ILogger Logger;
-      protected CacheOptions Options;
-
-      public abstract void ApplyName(string name);
-
-      public abstract SqlTable GetTable3();
-
-      public abstract SqlStatement GetStatement();
-
-      public abstract SqlTable GetTargetTable();
-
-      public abstract SqlColumn GetColumn();
-
       /// <summary>
       /// Builds the changed-rows query for one window; returns null when the step's statement
       /// selects no columns, so no cache write is set up for it.

@@ -92,7 +92,7 @@ namespace DataAccess
 		/// Keeps only the first simple table that names a schema or catalog; once target is set,
 		/// Accept and Unwind both return false to stop further matching.
 		/// </summary>
-		private sealed class TableMatcher : ITableMatch
+		internal sealed class TableMatcher : ITableMatch
 		{
 			private SqlTable target;
 

@@ -32,7 +32,7 @@ namespace DataAccess {
         /// <summary>
         /// Holds the three shared parameters in fixed order; writers and Equals rely on that order.
         /// </summary>
-        private sealed class StoreNode : INodeCollection {
+        internal sealed class StoreNode : INodeCollection {
             private BigNumber4 nodeA;
             private BigNumber4 nodeB;
             private BigNumber4 nodeC;

@@ -58,7 +58,7 @@ namespace execmodel
             }
         }
 
-        private class FloatEqualityOperation : ComparableOperandBase
+        internal class FloatEqualityOperation : ComparableOperandBase
         {
             public static FloatEqualityOperation FloatEqualityInstance = new FloatEqualityOperation();
 
@@ -79,7 +79,7 @@ namespace execmodel
             }
         }
 
-        private sealed class NegatedFloatEqualityOperation : FloatEqualityOperation
+        internal sealed class NegatedFloatEqualityOperation : FloatEqualityOperation
         {
             public static NegatedFloatEqualityOperation NegatedFloatEqualityInstance = new NegatedFloatEqualityOperation();
 
@@ -98,7 +98,7 @@ namespace execmodel
             }
         }
 
-        private class DoubleEqualityOperation : ComparableOperandBase
+        internal class DoubleEqualityOperation : ComparableOperandBase
         {
             public static DoubleEqualityOperation DoubleEqualityInstance = new DoubleEqualityOperation();
 
@@ -140,7 +140,7 @@ namespace execmodel
             }
         }
 
-        private class StringEqualityOperation : ComparableOperandBase
+        internal class StringEqualityOperation : ComparableOperandBase
         {
             public static StringEqualityOperation StringEqualityInstance = new StringEqualityOperation();
 
@@ -217,7 +217,7 @@ namespace execmodel
 
         #region arithmetic
 
-        private class ShortArithmeticOperation : ArithmeticOperandBase
+        internal class ShortArithmeticOperation : ArithmeticOperandBase
         {
             public static ShortArithmeticOperation ShortArithmeticInstance = new ShortArithmeticOperation();
 
@@ -284,7 +284,7 @@ namespace execmodel
             }
         }
 
-        private class IntArithmeticOperation : ArithmeticOperandBase
+        internal class IntArithmeticOperation : ArithmeticOperandBase
         {
             public static IntArithmeticOperation IntArithmeticInstance = new IntArithmeticOperation();
 
@@ -352,7 +352,7 @@ namespace execmodel
             }
         }
 
-        private sealed class NegatedShortArithmeticOperation : ShortArithmeticOperation
+        internal sealed class NegatedShortArithmeticOperation : ShortArithmeticOperation
         {
             public static NegatedShortArithmeticOperation NegatedShortArithmeticInstance = new NegatedShortArithmeticOperation();
 
@@ -390,7 +390,7 @@ namespace execmodel
             }
         }
 
-        private sealed class NegatedIntArithmeticOperation : IntArithmeticOperation
+        internal sealed class NegatedIntArithmeticOperation : IntArithmeticOperation
         {
             public static NegatedIntArithmeticOperation NegatedIntArithmeticInstance = new NegatedIntArithmeticOperation();
 
@@ -426,7 +426,7 @@ namespace execmodel
             }
         }
 
-        private partial class LongArithmeticOperation : ArithmeticOperandBase
+        internal partial class LongArithmeticOperation : ArithmeticOperandBase
         {
             private long ComputeLongDifference(IValue a, IValue b)
             {

@@ -5,7 +5,7 @@ namespace execmodel
 {
 	public abstract partial class BaseValue : IValue
 	{
-		private partial class LongArithmeticOperation : ArithmeticOperandBase
+		internal partial class LongArithmeticOperation : ArithmeticOperandBase
 		{
 			/// <summary>
 			/// Unboxing with (long) needs the left value to be a boxed long exactly, so a boxed int
@@ -58,7 +58,7 @@ namespace execmodel
 			}
 		}
 
-		private class FloatOperations : ArithmeticOperandBase
+		internal class FloatOperations : ArithmeticOperandBase
 		{
 			public static FloatOperations Instance = new FloatOperations();
 
@@ -124,7 +124,7 @@ namespace execmodel
 			}
 		}
 
-		private sealed class NegatedFloatOperations : FloatOperations
+		internal sealed class NegatedFloatOperations : FloatOperations
 		{
 			public new static NegatedFloatOperations Instance = new NegatedFloatOperations();
 
@@ -154,7 +154,7 @@ namespace execmodel
 			}
 		}
 
-		private class DoubleOperations : ArithmeticOperandBase
+		internal class DoubleOperations : ArithmeticOperandBase
 		{
 			public static DoubleOperations Instance = new DoubleOperations();
 
@@ -221,7 +221,7 @@ namespace execmodel
 			}
 		}
 
-		private sealed class NegatedDoubleOperations : DoubleOperations
+		internal sealed class NegatedDoubleOperations : DoubleOperations
 		{
 			public static NegatedDoubleOperations Instance83 = new NegatedDoubleOperations();
 
@@ -254,7 +254,7 @@ namespace execmodel
 		/// float holds integers exactly only up to 2^24, so 16777217 becomes 16777216 when compared
 		/// or added.
 		/// </summary>
-		private class CoercibleOperandBase : ArithmeticOperandBase
+		internal class CoercibleOperandBase : ArithmeticOperandBase
 		{
 			public static CoercibleOperandBase Instance = new CoercibleOperandBase();
 
@@ -336,7 +336,7 @@ namespace execmodel
 			}
 		}
 
-		private sealed class ShortOperations : ArithmeticOperandBase
+		internal sealed class ShortOperations : ArithmeticOperandBase
 		{
 			public static ShortOperations Instance = new ShortOperations();
 
@@ -428,7 +428,7 @@ namespace execmodel
 		/// The left operand is a boxed short and the right a boxed int, and the arithmetic is done
 		/// in int.
 		/// </summary>
-		private class ReversibleOperandBase : ArithmeticOperandBase
+		internal class ReversibleOperandBase : ArithmeticOperandBase
 		{
 			public static ReversibleOperandBase Instance = new ReversibleOperandBase();
 

@@ -227,7 +227,7 @@ namespace execmodel
 		/// Swapped and negated counterpart of FloatOperandBase. Subtract unboxes the base result as
 		/// float, so the base must return a boxed float.
 		/// </summary>
-		private sealed class NegatedFloat : FloatOperandBase
+		internal sealed class NegatedFloat : FloatOperandBase
 		{
 			public static new NegatedFloat Instance = new NegatedFloat();
 
@@ -257,7 +257,7 @@ namespace execmodel
 		/// Swapped and negated counterpart of IntFloatOperations. The base Subtract must return a
 		/// boxed float.
 		/// </summary>
-		private sealed class NegatedSingle : IntFloatOperations
+		internal sealed class NegatedSingle : IntFloatOperations
 		{
 			public static NegatedSingle Instance5 = new NegatedSingle();
 
@@ -287,7 +287,7 @@ namespace execmodel
 		/// Swapped and negated counterpart of DoubleOperandBase. The base Subtract must return a
 		/// boxed double for the unboxing to succeed.
 		/// </summary>
-		private sealed class NegatedDouble : DoubleOperandBase
+		internal sealed class NegatedDouble : DoubleOperandBase
 		{
 			public static NegatedDouble Instance7 = new NegatedDouble();
 
@@ -313,7 +313,7 @@ namespace execmodel
 			}
 		}
 
-		private sealed class ReversedNegatedDouble : DoubleReversibleBase
+		internal sealed class ReversedNegatedDouble : DoubleReversibleBase
 		{
 			public static ReversedNegatedDouble Instance3 = new ReversedNegatedDouble();
 
@@ -343,7 +343,7 @@ namespace execmodel
 		/// Swapped and negated counterpart of CoercibleOperandBase. The base Subtract must return a
 		/// boxed float.
 		/// </summary>
-		private sealed class NegatedFloatCoercion : CoercibleOperandBase
+		internal sealed class NegatedFloatCoercion : CoercibleOperandBase
 		{
 			public static NegatedFloatCoercion Instance8 = new NegatedFloatCoercion();
 
@@ -399,7 +399,7 @@ namespace execmodel
 			}
 		}
 
-		private sealed class SingleDifference : ArithmeticOperandBase
+		internal sealed class SingleDifference : ArithmeticOperandBase
 		{
 			public static SingleDifference Instance = new SingleDifference();
 
@@ -438,7 +438,7 @@ namespace execmodel
 			}
 		}
 
-		private class DoubleSum : ArithmeticOperandBase
+		internal class DoubleSum : ArithmeticOperandBase
 		{
 			public static DoubleSum Instance = new DoubleSum();
 
@@ -509,7 +509,7 @@ namespace execmodel
 			}
 		}
 
-		private sealed class DoubleDifference : ArithmeticOperandBase
+		internal sealed class DoubleDifference : ArithmeticOperandBase
 		{
 			public static DoubleDifference Instance = new DoubleDifference();
 
@@ -550,7 +550,7 @@ namespace execmodel
 			}
 		}
 
-		private partial class DecimalCompareBase : ArithmeticOperandBase
+		internal partial class DecimalCompareBase : ArithmeticOperandBase
 		{
 			/// <summary>
 			/// Not assigned in the code shown. Callers need it to be set before use.

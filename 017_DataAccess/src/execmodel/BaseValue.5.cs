@@ -5,7 +5,7 @@ namespace execmodel
 {
 	public abstract partial class BaseValue : IValue
 	{
-		private partial class DecimalCompareBase : BaseValue.ArithmeticOperandBase
+		internal partial class DecimalCompareBase : BaseValue.ArithmeticOperandBase
 		{
 			public override int Compare(IValue left, IValue right)
 			{
@@ -136,7 +136,7 @@ namespace execmodel
 			}
 		}
 
-		private class IntOperand : BaseValue.DecimalCompareBase
+		internal class IntOperand : BaseValue.DecimalCompareBase
 		{
 			public static BaseValue.IntOperand Instance47;
 
@@ -200,7 +200,7 @@ namespace execmodel
 			}
 		}
 
-		private sealed class ReversedIntOperand : BaseValue.IntOperand
+		internal sealed class ReversedIntOperand : BaseValue.IntOperand
 		{
 			public static BaseValue.ReversedIntOperand Instance74;
 
@@ -230,7 +230,7 @@ namespace execmodel
 			}
 		}
 
-		private class FloatOperand : BaseValue.DecimalCompareBase
+		internal class FloatOperand : BaseValue.DecimalCompareBase
 		{
 			public static BaseValue.FloatOperand Instance45;
 
@@ -266,7 +266,7 @@ namespace execmodel
 			}
 		}
 
-		private sealed class ReversedFloatOperand : BaseValue.FloatOperand
+		internal sealed class ReversedFloatOperand : BaseValue.FloatOperand
 		{
 			public static BaseValue.ReversedFloatOperand Instance78;
 
@@ -296,7 +296,7 @@ namespace execmodel
 			}
 		}
 
-		private class DoubleOperand : BaseValue.DecimalCompareBase
+		internal class DoubleOperand : BaseValue.DecimalCompareBase
 		{
 			public static BaseValue.DoubleOperand Instance82;
 
@@ -332,7 +332,7 @@ namespace execmodel
 			}
 		}
 
-		private sealed class ReversedDoubleOperand : BaseValue.DoubleOperand
+		internal sealed class ReversedDoubleOperand : BaseValue.DoubleOperand
 		{
 			public static BaseValue.ReversedDoubleOperand Instance86;
 
@@ -362,7 +362,7 @@ namespace execmodel
 			}
 		}
 
-		private class DecimalOperand : BaseValue.DecimalCompareBase
+		internal class DecimalOperand : BaseValue.DecimalCompareBase
 		{
 			public static BaseValue.DecimalOperand Instance87;
 
@@ -447,7 +447,7 @@ namespace execmodel
 			}
 		}
 
-		private class BoolOperand : BaseValue.ComparableOperandBase
+		internal class BoolOperand : BaseValue.ComparableOperandBase
 		{
 			public static BaseValue.BoolOperand Instance;
 
@@ -476,7 +476,7 @@ namespace execmodel
 			}
 		}
 
-		private sealed class ReversedBoolOperand : BaseValue.BoolOperand
+		internal sealed class ReversedBoolOperand : BaseValue.BoolOperand
 		{
 			public static BaseValue.ReversedBoolOperand Instance;
 
@@ -502,7 +502,7 @@ namespace execmodel
 			}
 		}
 
-		private sealed partial class ByteOperand : BaseValue.ArithmeticOperandBase
+		internal sealed partial class ByteOperand : BaseValue.ArithmeticOperandBase
 		{
 			public static BaseValue.ByteOperand Instance;
 		}

@@ -8,7 +8,7 @@ namespace execmodel
 {
     public abstract partial class BaseValue : IValue
     {
-        private sealed partial class ByteOperand : ArithmeticOperandBase
+        internal sealed partial class ByteOperand : ArithmeticOperandBase
         {
             /// <summary>
             /// The difference is computed in int, so it can fall below zero: 3 - 200 gives -197
@@ -70,7 +70,7 @@ namespace execmodel
         /// <summary>
         /// The left operand is a byte and the right a short. Results are ints.
         /// </summary>
-        private class ShortOperand2 : ArithmeticOperandBase
+        internal class ShortOperand2 : ArithmeticOperandBase
         {
             public static ShortOperand2 Instance;
 
@@ -122,7 +122,7 @@ namespace execmodel
         /// The left operand is a byte and the right an int. Add and Subtract run in int and are
         /// unchecked unless the build says otherwise.
         /// </summary>
-        private class IntOperand2 : ArithmeticOperandBase
+        internal class IntOperand2 : ArithmeticOperandBase
         {
             public static IntOperand2 Instance;
 
@@ -225,7 +225,7 @@ namespace execmodel
         /// <summary>
         /// byte + float is evaluated in float, so the boxed results are floats.
         /// </summary>
-        private class FloatOperand2 : ArithmeticOperandBase
+        internal class FloatOperand2 : ArithmeticOperandBase
         {
             public static FloatOperand2 Instance;
 
@@ -273,7 +273,7 @@ namespace execmodel
             }
         }
 
-        private class DoubleOperand2 : ArithmeticOperandBase
+        internal class DoubleOperand2 : ArithmeticOperandBase
         {
             public static DoubleOperand2 Instance;
 
@@ -325,7 +325,7 @@ namespace execmodel
         /// This variant is for the reversed order: op1 holds the short and op2 the byte. Each
         /// operation swaps the operands before calling the base class.
         /// </summary>
-        private sealed class NegatedShortOperand : ShortOperand2
+        internal sealed class NegatedShortOperand : ShortOperand2
         {
             public static new NegatedShortOperand Instance;
 
@@ -460,7 +460,7 @@ namespace execmodel
         /// <summary>
         /// op1 holds the float and op2 the byte.
         /// </summary>
-        private sealed class NegatedFloatOperand : FloatOperand2
+        internal sealed class NegatedFloatOperand : FloatOperand2
         {
             public static new NegatedFloatOperand Instance;
 
@@ -502,7 +502,7 @@ namespace execmodel
         /// <summary>
         /// op1 holds the double and op2 the byte.
         /// </summary>
-        private sealed class NegatedDoubleOperand : DoubleOperand2
+        internal sealed class NegatedDoubleOperand : DoubleOperand2
         {
             public static new NegatedDoubleOperand Instance;
 
@@ -637,7 +637,7 @@ namespace execmodel
             }
         }
 
-        private partial class ObjectOperand : ArithmeticOperandBase
+        internal partial class ObjectOperand : ArithmeticOperandBase
         {
             public static ObjectOperand Instance;
 

@@ -6,7 +6,7 @@ namespace execmodel
 {
 	public abstract partial class BaseValue : IValue
 	{
-		private partial class DateTimeOperationBase : BinaryOperation
+		internal partial class DateTimeOperationBase : BinaryOperation
 		{
 			static DateTimeOperationBase()
 			{
@@ -36,7 +36,7 @@ namespace execmodel
 			}
 		}
 
-		private sealed class DateTimeReverseComparison : DateTimeOperationBase
+		internal sealed class DateTimeReverseComparison : DateTimeOperationBase
 		{
 			public static new DateTimeReverseComparison Instance = new DateTimeReverseComparison();
 
@@ -121,7 +121,7 @@ namespace execmodel
 			}
 		}
 
-		private class FloatOperandBase : ArithmeticOperandBase
+		internal class FloatOperandBase : ArithmeticOperandBase
 		{
 			public static FloatOperandBase Instance = new FloatOperandBase();
 
@@ -161,7 +161,7 @@ namespace execmodel
 			}
 		}
 
-		private class IntFloatOperations : ArithmeticOperandBase
+		internal class IntFloatOperations : ArithmeticOperandBase
 		{
 			public static IntFloatOperations Instance = new IntFloatOperations();
 
@@ -204,7 +204,7 @@ namespace execmodel
 			}
 		}
 
-		private class DoubleOperandBase : ArithmeticOperandBase
+		internal class DoubleOperandBase : ArithmeticOperandBase
 		{
 			public static DoubleOperandBase Instance = new DoubleOperandBase();
 
@@ -242,7 +242,7 @@ namespace execmodel
 			}
 		}
 
-		private class DoubleReversibleBase : ArithmeticOperandBase
+		internal class DoubleReversibleBase : ArithmeticOperandBase
 		{
 			public static DoubleReversibleBase Instance = new DoubleReversibleBase();
 
@@ -278,7 +278,7 @@ namespace execmodel
 			}
 		}
 
-		private abstract class ComparableOperandBase : ArithmeticOperandBase
+		internal abstract class ComparableOperandBase : ArithmeticOperandBase
 		{
 			/// <summary>
 			/// Always throws, so these operand pairs can be compared and converted but never added
@@ -313,7 +313,7 @@ namespace execmodel
 			}
 		}
 
-		private class ShortBoolComparison : ComparableOperandBase
+		internal class ShortBoolComparison : ComparableOperandBase
 		{
 			public static ShortBoolComparison Instance = new ShortBoolComparison();
 
@@ -332,7 +332,7 @@ namespace execmodel
 			}
 		}
 
-		private class IntBoolComparison : ComparableOperandBase
+		internal class IntBoolComparison : ComparableOperandBase
 		{
 			public static IntBoolComparison Instance = new IntBoolComparison();
 
@@ -383,5 +383,7 @@ namespace execmodel
 				return -base.Compare(right, left);
 			}
 		}
+		// Type keys of the string decoders (typeof only), declared empty.
+		internal class IntLongOperand { }
 	}
 }

@@ -156,5 +156,7 @@ namespace execmodel
 
             return ret;
         }
+        // Type keys of the string decoders (typeof only), declared empty.
+        internal class SourceList { }
     }
 }

@@ -174,7 +174,7 @@ namespace execmodel
 			new ConjunctionMethod[] { Conj.Default, Conj.Default, Conj.Default, Conj.Default, Conj.Default, Conj.Default }
 		};
 
-		protected abstract class ConjunctionMethod
+		protected internal abstract class ConjunctionMethod
 		{
 			protected abstract VariableBoundary[] Conjunct(VariableBoundary boundary1, VariableBoundary boundary2);
 
@@ -446,5 +446,19 @@ namespace execmodel
 
 
 		#endregion
+		// Type keys of the string decoders (typeof only), declared empty.
+		internal class EqualEqual { }
+		internal class EqualGreaterOrEqual { }
+		internal class EqualGreaterThan { }
+		internal class EqualLessOrEqual { }
+		internal class GreaterOrEqualEqual { }
+		internal class GreaterThanGreaterThan { }
+		internal class GreaterThanLessThan { }
+		internal class LessOrEqualEqual { }
+		internal class LessOrEqualGreaterThan { }
+		internal class LessOrEqualLessOrEqual { }
+		internal class LessThanGreaterOrEqual { }
+		internal class LessThanGreaterThan { }
+		internal class LessThanLessOrEqual { }
 	}
 }

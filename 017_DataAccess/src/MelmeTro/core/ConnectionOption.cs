@@ -5,7 +5,7 @@ namespace MelmeTro.core
 	/// <summary>
 	/// One connection setting; public fields, so null until assigned.
 	/// </summary>
-	public class ConnectionOption
+	public partial class ConnectionOption
 	{
 		public string Name;
 

@@ -177,6 +177,8 @@ namespace MelmeTro.core
 			return result;
 		}
 
+		// Type keys of the string decoders (typeof only), declared empty.
+		internal class BodyBuffer { }
 	}
 
 }

@@ -418,5 +418,7 @@ namespace MelmeTro.core
 				}
 			}
 		}
+		// Type keys of the string decoders (typeof only), declared empty.
+		internal class ႭႭ { }
 	}
 }

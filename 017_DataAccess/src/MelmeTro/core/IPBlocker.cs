@@ -12,7 +12,7 @@ namespace MelmeTro.core
         public const int MAX_ATTEMPTS = 5;
         private CountMinSketch cms;
 
-        private sealed class BlockEntry
+        internal sealed class BlockEntry
         {
             public String Ip;
             public long ExpiresAtMs;

@@ -3,7 +3,7 @@ namespace TDS.Core
     /// <summary>
     /// Base for protocol tokens; each kind is identified by its type code.
     /// </summary>
-    public abstract class TDS_Token
+    public abstract partial class TDS_Token
     {
         public readonly byte TokenType;
 

@@ -1,0 +1,219 @@
+// Type keys of the string decoders: these types appear only as typeof() arguments of the
+// decoder calls in this part (the decoders ignore them). Declared empty.
+
+namespace DataAccess
+{
+	internal class AddressSizeReader { }
+	internal class AesCipher2
+	{
+		internal class CipherTransform { }
+	}
+	internal class AggregateOperator
+	{
+		internal class AverageAccumulator { }
+		internal class CountBigAccumulator { }
+		internal class FirstAccumulator { }
+		internal class MedianAccumulator { }
+		internal class MinAccumulator { }
+		internal class SumAccumulator { }
+	}
+	internal class AliasResolver { }
+	internal class ArgumentHolder { }
+	internal class AssemblyMarker { }
+	internal class AuthSettings { }
+	internal class Base32Tea { }
+	internal class BatchProcessor { }
+	internal class BatchStatement { }
+	internal class BlockEncoder4 { }
+	internal class BufferedSink2 { }
+	internal class CertificateHolder2
+	{
+		internal class CertificateEntry { }
+	}
+	internal class ChaCha20Algorithm { }
+	internal class ChannelHelper { }
+	internal class ChannelSetup { }
+	internal class ChannelState2 { }
+	internal class ChannelTokens { }
+	internal class CmsPropertyHolder { }
+	internal class CodecHelpers { }
+	internal class ColumnBinder
+	{
+		internal class Binding { }
+		internal class ႷႨႣ { }
+	}
+	internal class ColumnTypeInfoFunction { }
+	internal class ColumnWriter { }
+	internal class CommandBase { }
+	internal class CommandHeader { }
+	internal class CommandRunner { }
+	internal class CompactEncryptor { }
+	internal class ConversionFunctions { }
+	internal class CsvUtilities { }
+	internal class DataConfig { }
+	internal class DateFunctions { }
+	internal class DateTimeHolder { }
+	internal class DecoderKey { }
+	internal class DecompressingDataSink { }
+	internal class DerHolder { }
+	internal class DirListingItem { }
+	internal class DispositionLine { }
+	internal class DoubleNegation { }
+	internal class EmptyResultStatement { }
+	internal class EncodingKeySource { }
+	internal class EntryList { }
+	internal class ErrorInfo { }
+	internal class ErrorMessages2 { }
+	internal class ErrorTable { }
+	internal class FileDialogHelper { }
+	internal class FileSink { }
+	internal class FooterInfo { }
+	internal class FormulaFunction { }
+	internal class ForwardEntry { }
+	internal class HandlerRegistry
+	{
+		internal class DatabaseHandler { }
+		internal class LoggerHandler { }
+		internal class MailHandler { }
+		internal class MenuHandler { }
+		internal class ProxyHandler { }
+		internal class RouterHandler { }
+		internal class ServerHandler { }
+		internal class SocketHandler { }
+		internal class TimerHandler { }
+		internal class TokenHandler { }
+	}
+	internal class HeaderFilter { }
+	internal class HeaderToken { }
+	internal class HmacCalculator { }
+	internal class HttpRequest { }
+	internal class ICacheItem { }
+	internal class IndexBlock { }
+	internal class IndexSegment { }
+	internal class InflateStream { }
+	internal class IntParameterFormula { }
+	internal class ItemMarker { }
+	internal class JsonStreamRow { }
+	internal class KeyScheduleEntry
+	{
+		internal class ႷႭႳ { }
+	}
+	internal class KeyTable { }
+	internal class KeyTag { }
+	internal class KillStatement { }
+	internal class LogServiceAdapter { }
+	internal class LookupTableSet { }
+	internal class MarkerType { }
+	internal class MessageHolder { }
+	internal class ModuleLoader { }
+	internal class MultiQueryPageProvider { }
+	internal class MultiStageDecoder { }
+	internal class NativeBridge { }
+	internal class NativeEntry { }
+	internal class NativeInvoker { }
+	internal class NativeStringRef { }
+	internal class NntpConnection { }
+	internal class NodeFactory
+	{
+		internal class PairConverter { }
+	}
+	internal class NodeVisitor { }
+	internal class PacketWriter2 { }
+	internal class PairEncoder { }
+	internal class ParameterTypeMarker { }
+	internal class ParentTelnetHandler { }
+	internal class ParseToken { }
+	internal class PassThroughTransform { }
+	internal class PatternFilter { }
+	internal class PlainPump { }
+	internal class PrimaryEncoder { }
+	internal class ProtocolHelper { }
+	internal class ProviderKindD { }
+	internal class ProviderKindE { }
+	internal class ProviderTypeFour { }
+	internal class ProxyHelper { }
+	internal class ProxySettings { }
+	internal class PseudoRandomGenerator { }
+	internal class QueryNode { }
+	internal class QueryTokenizer { }
+	internal class RangeSet { }
+	internal class ReaderLoader { }
+	internal class RecordCursor { }
+	internal class ResourceAnchor { }
+	internal class ResourceHolder { }
+	internal class ResourceLoader { }
+	internal class ResourceLoader2 { }
+	internal class ResourceMarker { }
+	internal class ResultCursor2 { }
+	internal class ResultSetExporter2 { }
+	internal class ResultType { }
+	internal class RsaPublicKeyDecoder { }
+	internal class ScopeMarker { }
+	internal class SecTrustResultType { }
+	internal class SeekableCursor { }
+	internal class ServerSettings { }
+	internal class SettingsSchemaMarker { }
+	internal class ShellChannel2 { }
+	internal class SidList { }
+	internal class SignedKeyDecoder { }
+	internal class SQLBrokerRegistrySettingsBuilder { }
+	internal class StreamCursor { }
+	internal class StreamDecoder { }
+	internal class StreamMarker { }
+	internal class StringLookup { }
+	internal class StringValueFormula { }
+	internal class SubItemLocator { }
+	internal class Subsystem
+	{
+		internal class Descriptor { }
+		internal class Entry { }
+		internal class Handle { }
+		internal class Strings { }
+		internal class ႷႨႠ { }
+		internal class ႷႨႭ { }
+		internal class ႷႨႼ { }
+	}
+	internal class SyslogSession { }
+	internal class TaggedEntry { }
+	internal class TaggedRange { }
+	internal class TdsRecord { }
+	internal class TextPager { }
+	internal class TextRecord { }
+	internal class TftpTransfer { }
+	internal class TimedLoader { }
+	internal class TlsHandshakePump
+	{
+		internal class HandshakeState { }
+	}
+	internal class TlsPassthroughPump { }
+	internal class TokenType { }
+	internal class TokenType2 { }
+	internal class TokenTypeA { }
+	internal class TokenTypeB { }
+	internal class TypeCheckFormula { }
+	internal class TypeMarkerD { }
+	internal class TypeMarkerFour { }
+	internal class TypeMarkerThree { }
+	internal class UnionValueType { }
+	internal class ValueKind { }
+	internal class ValueTag { }
+	internal class ValueWriter { }
+	internal class WorkItem { }
+	internal class XmlAggregateList { }
+	internal class XmlParserAdapter { }
+	internal class XxteaCipher { }
+	internal class ႭႠႰႤ { }
+	internal class ႭႣႤႣ { }
+	internal class ႭႣႤႷ { }
+	internal class ႭႣႷႼ { }
+	internal class ႭႣႼႨ { }
+	internal class ႭႰႨႷ { }
+	internal class ႭႳႣႤ { }
+	internal class ႭႳႨႨ { }
+	internal class ႰႭႣ { }
+	internal class ႷႣႰ { }
+	internal class ႷႤႼႭ { }
+	internal class ႷႥႠႣ { }
+	internal class ႷႥႷႤ { }
+	internal class ႷႨႤႨ { }
+}

@@ -1,0 +1,16 @@
+// Type keys of the string decoders: these types appear only as typeof() arguments of the
+// decoder calls in this part (the decoders ignore them). Declared empty.
+
+namespace EvdeFen.Sql
+{
+	internal class ForeignKeyTypes { }
+	internal class IConvertibleObject { }
+	internal class IWarningsSupport { }
+	internal class SqlCallSPStatement { }
+	internal class SqlCheckCacheStatement { }
+	internal class SqlCommitStatement { }
+	internal class SqlKillStatement { }
+	internal class SqlMetaQueryStatement { }
+	internal class SqlUpdatability { }
+	internal class SqlXmlStatement { }
+}

@@ -1,0 +1,7 @@
+// Type keys of the string decoders: these types appear only as typeof() arguments of the
+// decoder calls in this part (the decoders ignore them). Declared empty.
+
+namespace MelmeTro
+{
+	internal class MIRORELEventService { }
+}

@@ -1,0 +1,101 @@
+// Type keys of the string decoders: these types appear only as typeof() arguments of the
+// decoder calls in this part (the decoders ignore them). Declared empty.
+
+namespace MelmeTro.core
+{
+	internal class Accumulator { }
+	internal class BigDecimalImp { }
+	internal class BitReader2 { }
+	internal class CacheTableModifier { }
+	internal class CallContext { }
+	internal class CertificateGeneratorForm { }
+	internal class ChannelHandler { }
+	internal class CommonErrorParser { }
+	internal class ConnectionConfig3 { }
+	internal class ConnectionStringParser2 { }
+	internal class ConnPropCollection { }
+	internal class ConstantModifier { }
+	internal class CreateSchema { }
+	internal class CriteriaValue { }
+	internal class CrossApplyDataAccess
+	{
+		internal class ႠႨ { }
+	}
+	internal class DaemonConfigs { }
+	internal class datepart { }
+	internal class DerbyDialect { }
+	internal class DesKeyScheduler { }
+	internal class DoneToken { }
+	internal class EHttpRequestSink { }
+	internal class EncodedMessage { }
+	internal class EncryptedKeyDecoder { }
+	internal class EncUtilities { }
+	internal class ESysLog { }
+	internal class EvdeFenConnectionLogEvent { }
+	internal class ExtendedDateTime { }
+	internal class FeedFormatterAdapter { }
+	internal class FixedLengthParser { }
+	internal class FlattenSchemaBuilder { }
+	internal class FlushStage { }
+	internal class FuncAliasModifier { }
+	internal class GeneralBatchOperationMgr { }
+	internal class GeneralQueryEvaluation { }
+	internal class HeaderBytesItem { }
+	internal class highlightword { }
+	internal class HTTPReceiver { }
+	internal class ICriteriaValue { }
+	internal class IDataConnectionEvents { }
+	internal class InputArgsBuilder { }
+	internal class isbetween { }
+	internal class JsonElement { }
+	internal class JsonStream { }
+	internal class JsonStreamCore { }
+	internal class JsonStreamFlatten { }
+	internal class JsonStreamIndexed { }
+	internal class JsonWriter { }
+	internal class MemoryDbBatchOperationMgr
+	{
+		internal class ႥႠ { }
+	}
+	internal class MIMEDecodeResult { }
+	internal class MimeExportWriter { }
+	internal class MIRORELXmlWriter { }
+	internal class MySqlIDialect { }
+	internal class NextResultToken { }
+	internal class OutputNode { }
+	internal class prod { }
+	internal class PropertyIterator { }
+	internal class ProviderFunctionsFilter { }
+	internal class RecordItem { }
+	internal class ResultSetCacheRow { }
+	internal class rjust { }
+	internal class RowScanColumns { }
+	internal class RowScanDataType { }
+	internal class RsaPrivateKeyDecoder { }
+	internal class SchemaCollection { }
+	internal class SchemaRestrictions { }
+	internal class space { }
+	internal class SQLBrokerAppInfo { }
+	internal class SQLBrokerCliConfig { }
+	internal class SQLBrokerConfigBase { }
+	internal class SqlInfoCollection { }
+	internal class SqlTokenizerImpl { }
+	internal class startswith2 { }
+	internal class StatusWriter { }
+	internal class StringTableAnchor { }
+	internal class TeaCipher3 { }
+	internal class TypeAnchor1 { }
+	internal class TypeAnchor2 { }
+	internal class UidHelper { }
+	internal class Updategrams { }
+	internal class UpgSync { }
+	internal class ValueBuilder { }
+	internal class ViewCommandHandler { }
+	internal class WinCharsetMap { }
+	internal class XmlStreamCore
+	{
+		internal class XMLElementStack { }
+	}
+	internal class XmlStreamFlatten { }
+	internal class XmlUtilities { }
+}

@@ -1,0 +1,33 @@
+// Type keys of the string decoders: these types appear only as typeof() arguments of the
+// decoder calls in this part (the decoders ignore them). Declared empty.
+
+namespace execmodel
+{
+	internal class DecoratingRowset
+	{
+		internal class ႳႷႳ { }
+	}
+	internal class DistinctOperator { }
+	internal class Element<T> { }
+	internal class InsensitiveComparator { }
+	internal class JoiningRowCache { }
+	internal class JoiningRowSet<T> { }
+	internal class PushedCriteria { }
+	internal class RowCache
+	{
+		internal class Entry { }
+	}
+	internal class ScalarSubQuery { }
+	internal class ServerSourcePath { }
+	internal class StatementExecutor { }
+	internal class StatementVisitor<T1, T2> { }
+	internal class SubQueryExecutor { }
+	internal class UnaryFunc { }
+	internal class UnionRowset { }
+	internal class UnionStatement
+	{
+		internal class BranchInfo { }
+		internal class NestedState { }
+		internal class ႳႷႼ { }
+	}
+}

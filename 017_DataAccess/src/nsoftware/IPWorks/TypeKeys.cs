@@ -1,0 +1,19 @@
+// Type keys of the string decoders: these types appear only as typeof() arguments of the
+// decoder calls in this part (the decoders ignore them). Declared empty.
+
+namespace nsoftware.IPWorks
+{
+	internal class CursorWrapper { }
+	internal class DefaultESSLFilterEvents { }
+	internal class DefaultEWhoisEvents { }
+	internal class EAtom { }
+	internal class ECalDAV { }
+	internal class EIMAP { }
+	internal class EMIME { }
+	internal class EMX { }
+	internal class ENetCode { }
+	internal class ENNTP { }
+	internal class EPOP { }
+	internal class ESNPP { }
+	internal class ESOAP { }
+}
