@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Windows.Forms;
-using EvdeFen.Functions.DATE_FORMAT;
+using static EvdeFen.Functions.DATE_FORMAT;
 
 namespace DataAccess
 {

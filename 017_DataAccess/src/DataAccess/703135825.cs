@@ -2,7 +2,6 @@ using MelmeTro;
 
 using MelmeTro.core;
 using MelmeTro.core.j2cs;
-using MelmeTro.Formatters.json_avg;
 using EvdeFen.Sql;
 
 

@@ -7,15 +7,10 @@ using System.Runtime.CompilerServices;
 
 using System.Net.Security;
 
-using MelmeTroInterfaces;
 
 using MelmeTro.core;
-using MelmeTro.core.rpc;
-using MelmeTro.core.data;
-using MelmeTro.core.net;
 
 using EvdeFen.Sql;
-using EvdeFen.Sql.Update;
 
 using System.ComponentModel;
 

@@ -6,7 +6,6 @@ using System.Linq;
 using MelmeTro;
 using MelmeTro.core;
 using MelmeTro.core.j2cs;
-using MelmeTro.core.RSSExpressions;
 using MelmeTro.Formatters;
 
 using EvdeFen.Sql;

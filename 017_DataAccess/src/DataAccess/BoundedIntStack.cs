@@ -3,7 +3,6 @@ using System.Linq;
 using Community.CsharpSqlite.SQLiteClient;
 using MelmeTro.core;
 using nsoftware.IPWorksSSH;
-using MelmeTro.ODBC.Remoting.Internals;
 using MelmeTro;
 using EvdeFen.Sql;
 using DataAccess;

@@ -2,7 +2,6 @@ using System.Drawing;
 using EvdeFen.Sql;
 using MelmeTro.core;
 using MelmeTro.core.j2cs;
-using MelmeTro.Formatters.join;
 
 namespace DataAccess;
 

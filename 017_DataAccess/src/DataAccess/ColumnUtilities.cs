@@ -11,13 +11,6 @@ namespace DataAccess
 	using MelmeTro;
 	using MelmeTro.core;
 	using EvdeFen.Sql;
-	using CData.Odata2;
-	using CData.Rest;
-	using CData.AmazonRedshift;
-	using CData.Reflection;
-	using CData.BigCommerce;
-	using CData.BigQuery;
-	using CData.Box;
     using Microsoft.VisualBasic.ApplicationServices;
 
 	

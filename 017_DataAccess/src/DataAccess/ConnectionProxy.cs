@@ -1,9 +1,7 @@
 using MelmeTro.core.j2cs;
 using MelmeTro.core;
-using MelmeTro.core.utils;
 
 using MelmeTro.Formatters;
-using MelmeTro.services;
 using EvdeFen.Sql;
 
 namespace DataAccess

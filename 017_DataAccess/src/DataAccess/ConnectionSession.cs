@@ -8,7 +8,7 @@ using System.Xml.XPath;
 using System.Xml.Xsl;
 using System.Xml.Serialization;
 
-using EvdeFen.Sql.CommandBehaviors;
+using static EvdeFen.Sql.CommandBehaviors;
 
 using MelmeTro.core;
 using MelmeTro.core.j2cs;

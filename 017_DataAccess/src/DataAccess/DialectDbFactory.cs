@@ -1,7 +1,6 @@
 using EvdeFen.Sql;
 using MelmeTro.core;
 using MelmeTro.Formatters;
-using MelmeTro.Formatters.now;
 
 namespace DataAccess
 {

@@ -1,4 +1,3 @@
-using Defaults;
 using System.Collections;
 
 namespace DataAccess

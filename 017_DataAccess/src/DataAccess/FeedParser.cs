@@ -1,6 +1,6 @@
 using System;
 using MelmeTro.core.j2cs;
-using EvdeFen.Functions.LEAST;
+using static EvdeFen.Functions.LEAST;
 
 namespace DataAccess {
     /// <summary>

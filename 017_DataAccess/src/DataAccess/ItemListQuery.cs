@@ -1,10 +1,7 @@
 using System.Data.Common;
 using EvdeFen.Sql;
-using EvdeFen.Sql.Functions;
 using MelmeTro;
-using MelmeTro.ConnectionInterfaces;
 using MelmeTro.core;
-using MelmeTro.core.jarowpa.java_ext.exceptions;
 using MelmeTro.core.j2cs;
 using nsoftware.IPWorks;
 

@@ -1,5 +1,5 @@
 using execmodel;
-using execmodel.BaseValue;
+using static execmodel.BaseValue;
 
 namespace DataAccess
 {

@@ -3,7 +3,6 @@ using System;
 using MelmeTro.core;
 using EvdeFen.Sql;
 using MelmeTro.core.j2cs;
-using MelmeTro.Formatters.s3link;
 
 namespace DataAccess
 {

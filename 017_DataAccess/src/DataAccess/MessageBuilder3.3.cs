@@ -1,16 +1,10 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Collections;
-using MelmeTro.data;
 using MelmeTro.core;
 using MelmeTro;
-using REXNET.Common;
 using EvdeFen.Sql;
-using EvdeFen.Library;
-using EvdeFen.AdoNetCore.Core;
 using TDS.Core;
-using TDS.IO;
-using TDS.Packets;
 
 namespace DataAccess
 {

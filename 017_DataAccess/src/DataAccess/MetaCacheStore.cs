@@ -1,5 +1,5 @@
 using System.Collections;
-using EvdeFen.Functions.ISDATE;
+using static EvdeFen.Functions.ISDATE;
 using EvdeFen.Sql;
 using MelmeTro.core;
 using MelmeTro.core.j2cs;

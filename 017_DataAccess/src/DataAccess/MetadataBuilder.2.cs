@@ -3,7 +3,7 @@ using EvdeFen.Sql;
 using MelmeTro.core;
 using MelmeTro.core.j2cs;
 using TDS.Core;
-using execmodel.BaseValue;
+using static execmodel.BaseValue;
 
 namespace DataAccess
 {

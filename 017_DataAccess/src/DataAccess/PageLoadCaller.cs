@@ -2,7 +2,6 @@ using EvdeFen.Sql;
 using MelmeTro;
 using MelmeTro.core;
 using MelmeTro.core.j2cs;
-using MelmeTro.sql;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -14,7 +14,6 @@ using EvdeFen.Sql;
 using EvdeFen.Functions;
 using Community.CsharpSqlite.SQLiteClient;
 using execmodel;
-using execmodel.CompilationResult;
 using nsoftware.IPWorks;
 namespace DataAccess
 {

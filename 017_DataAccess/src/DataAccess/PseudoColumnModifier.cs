@@ -11,7 +11,6 @@ using EvdeFen.Sql;
 using MelmeTro;
 using MelmeTro.core;
 using MelmeTro.core.j2cs;
-using MelmeTro.core.json;
 using MelmeTro.Formatters;
 
 using Microsoft.Win32;
@@ -19,7 +18,6 @@ using Microsoft.Win32;
 using Community.CsharpSqlite.SQLiteClient;
 using nsoftware.IPWorks;
 using nsoftware.IPWorksSSH;
-using nsoftware.IPWorksTunnel;
 
 
 namespace DataAccess {

@@ -7,7 +7,6 @@ using MelmeTro.core;
 using EvdeFen.Sql;
 using System.Data.SqlClient;
 using MelmeTro.core.j2cs;
-using MelmeTro.my.ext;
 using System.Data.Common;
 
 namespace DataAccess

@@ -1,7 +1,7 @@
 using System;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
-using execmodel.SelectStatement.SourceList;
+using static execmodel.SelectStatement.SourceList;
 
 namespace DataAccess
 {

@@ -9,7 +9,6 @@ using MelmeTro.Formatters;
 using MelmeTro.core.j2cs;
 using System.Collections;
 using nsoftware.IPWorks;
-using nsoftware.Sys.Internal.Public.Kerberos;
 
 namespace DataAccess
 {

@@ -1,6 +1,5 @@
 using Core = MelmeTro.core;
 using MelmeTro.core.j2cs;
-using MelmeTro.core.mirorel_exceptions;
 
 namespace DataAccess
 {

@@ -3,7 +3,7 @@ using EvdeFen.SQLBroker;
 using MelmeTro.core;
 using System.Collections.Generic;
 using System.Threading;
-using prirolor.CommunitySqliteDataAccess;
+using static prirolor.CommunitySqliteDataAccess;
 using System.ServiceProcess;
 using Timer = System.Threading.Timer;
 using System.Configuration.Install;
@@ -11,7 +11,6 @@ using System.Collections;
 using System.Diagnostics;
 using System.Management;
 using Microsoft.Win32;
-using MelmeTro.core.module;
 using DataAccess;
 using System.Windows.Forms;
 namespace DataAccess

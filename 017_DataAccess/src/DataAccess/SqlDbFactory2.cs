@@ -4,7 +4,6 @@ using EvdeFen.Sql;
 
 using MelmeTro.core;
 using MelmeTro.core.j2cs;
-using MelmeTro.core.jdbc;
 using MelmeTro.Formatters;
 
 namespace DataAccess

@@ -1,6 +1,5 @@
 using System;
 
-using MelmeTro.Properties;
 
 using EvdeFen.Sql;
 using MelmeTro.core;

@@ -5,7 +5,6 @@ using EvdeFen.Sql;
 
 using MelmeTro;
 using MelmeTro.core;
-using MelmeTro.connectors;
 
 namespace DataAccess
 {

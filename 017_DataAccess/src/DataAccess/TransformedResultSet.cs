@@ -1,7 +1,6 @@
 using EvdeFen.Sql;
 using MelmeTro;
 using MelmeTro.core;
-using MelmeTro.core.data;
 using System;
 using System.Collections.Generic;
 using System.Data;

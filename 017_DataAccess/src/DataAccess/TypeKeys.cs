@@ -58,7 +58,6 @@ namespace DataAccess
 	internal class DerHolder { }
 	internal class DirListingItem { }
 	internal class DispositionLine { }
-	internal class DoubleNegation { }
 	internal class EmptyResultStatement { }
 	internal class EncodingKeySource { }
 	internal class EntryList { }

@@ -5,7 +5,6 @@ using System.Text;
 using System.IO;
 using System.Windows.Forms;
 using MelmeTro.core.j2cs;
-using MelmeTro.core.jdbc;
 
 
 namespace  DataAccess {

@@ -481,7 +481,7 @@ namespace execmodel
 		/// Mirror of DoubleSum: a is the boxed float and b the boxed double. Swapping the arguments
 		/// restores the order the base expects.
 		/// </summary>
-		private sealed class DoubleNegation : DoubleSum
+		internal sealed class DoubleNegation : DoubleSum
 		{
 			public static DoubleNegation Instance4 = new DoubleNegation();
 

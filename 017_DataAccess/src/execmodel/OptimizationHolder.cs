@@ -1,8 +1,6 @@
 using System;
 using MelmeTro.core.j2cs;
 using EvdeFen.Sql;
-using EvdeFen.Sql.Compiler;
-using MelmeTro.core.searchtype;
 
 namespace execmodel
 {

@@ -1,15 +1,12 @@
 using System;
-using EvdeFen.Common;
 
 using Community.CsharpSqlite.SQLiteClient;
 using nsoftware.IPWorks;
 using nsoftware.IPWorksSSH;
 using MelmeTro;
 using MelmeTro.core;
-using MelmeTro.service;
 using MelmeTro.Formatters;
 
-using Sharpen;
 
 namespace execmodel
 {

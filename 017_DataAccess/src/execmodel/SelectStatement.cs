@@ -2,7 +2,6 @@ using EvdeFen.Sql;
 using EvdeFen.Functions;
 using MelmeTro.core.j2cs;
 using System;
-using MelmeTro.core.functions.md;
 using MelmeTro.core;
 
 namespace execmodel

@@ -3,7 +3,7 @@ using System.Data;
 using System.Collections.Generic;
 using System.Collections;
 using EvdeFen.Sql;
-using MelmeTro.Formatters.mathsub;
+using static MelmeTro.Formatters.mathsub;
 
 namespace execmodel
 {

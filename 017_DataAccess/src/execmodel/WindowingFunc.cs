@@ -4,16 +4,9 @@ using MelmeTro.core.j2cs;
 using MelmeTro.Formatters;
 using System;
 using Community.CsharpSqlite.SQLiteClient;
-using EvdeFen.Sql.ExprTree;
-using MelmeTro.Data.Models;
 using System.Data.SqlTypes;
-using MelmeTro.core.json.xml;
-using MelmeTro.Services.Data;
-using EvdeFen.Sql.Properties;
 using MelmeTro.core;
 using nsoftware.IPWorks;
-using EvdeFen.Sql.DataSync;
-using MelmeTro.core.io;
 using DataAccess;
 
 namespace execmodel

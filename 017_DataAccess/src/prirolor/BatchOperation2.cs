@@ -3,8 +3,6 @@ using System.Data;
 using EvdeFen.Sql;
 using MelmeTro;
 using MelmeTro.core;
-using MelmeTro.Extensibility;
-using dbdataaccess;
 
 namespace prirolor
 {

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.Common;
 
-using EvdeFen.Core.Xml.Schema;
 
 using EvdeFen.Functions;
 
@@ -11,7 +10,6 @@ using EvdeFen.Sql;
 using MelmeTro.core;
 using MelmeTro.core.j2cs;
 
-using TDS.Data;
 
 namespace prirolor
 {

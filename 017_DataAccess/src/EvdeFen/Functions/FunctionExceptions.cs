@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 
 using MelmeTro.core;
-using MelmeTro.proto;
 
 namespace EvdeFen.Functions {
   /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using EvdeFen.Functions;
 using MelmeTro.core;
-using MelmeTro.Sql;
 
 namespace EvdeFen.Functions
 {

@@ -1,4 +1,3 @@
-using MelmeTro.core.util;
 
 namespace EvdeFen.SQLBroker {
 	/// <summary>

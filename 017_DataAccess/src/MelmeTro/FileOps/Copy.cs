@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 
-using MelmeTro.Resource;
 using MelmeTro;
-using MelmeTro.XForm;
 using MelmeTro.core.j2cs;
 using DataAccess;
 

@@ -1,8 +1,6 @@
 using System;
 using MelmeTro.core;
-using MelmeTro.core.data;
 using Community.CsharpSqlite.SQLiteClient;
-using MelmeTro.core.net;
 
 
 

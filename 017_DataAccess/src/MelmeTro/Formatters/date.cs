@@ -1,6 +1,4 @@
 using MelmeTro.core;
-using MelmeTro.core.data;
-using MelmeTro.cores.formatter.date;
 
 
 namespace MelmeTro.Formatters

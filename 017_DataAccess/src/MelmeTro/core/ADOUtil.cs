@@ -1,8 +1,6 @@
 namespace MelmeTro.core
 {
-    using com.melmetro.melmetro.shared;
     using EvdeFen.Sql;
-    using com.melmetro.resourceutil;
     using DataAccess;
     using MelmeTro.core.j2cs;
     using System;

@@ -4,15 +4,10 @@ using System.Security.Cryptography;
 using System.IO.Compression;
 using System.Net.Mail;
 using System.Runtime.Serialization.Json;
-using MelmeTro.Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
 using EvdeFen.Sql;
 using DataAccess;
 using MelmeTro.core;
-using MelmeTro.core.io;
-using MelmeTro.core.net;
-using MelmeTro.core.sql;
-using MelmeTro.core.schema;
 
 namespace MelmeTro.core
 {

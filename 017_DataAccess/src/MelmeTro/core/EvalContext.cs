@@ -1,7 +1,5 @@
 using EvdeFen.Sql;
 using EvdeFen.Functions;
-using CData.Metadata.Json;
-using EvdeFen.Functions.MainScriptFunctions;
 using DataAccess;
 namespace MelmeTro.core
 {

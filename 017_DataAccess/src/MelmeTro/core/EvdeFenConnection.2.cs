@@ -8,10 +8,7 @@ using DataAccess;
 
 using Microsoft.Win32;
 
-using MelmeTro.core.config;
-using MelmeTro.core.data;
 using MelmeTro.core.j2cs;
-using MelmeTro.core.logging;
 
 namespace MelmeTro.core {
   public abstract partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql.IDataConnection, LogEventHandler {

@@ -1,7 +1,6 @@
 using System;
 using EvdeFen.Sql;
 using MelmeTro.core.j2cs;
-using MelmeTro.core.log;
 using DataAccess;
 
 namespace MelmeTro.core

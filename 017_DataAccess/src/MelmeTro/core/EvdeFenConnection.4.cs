@@ -3,8 +3,6 @@ using System;
 using EvdeFen.Sql;
 
 using MelmeTro.core.j2cs;
-using MelmeTro.core.schema;
-using MelmeTro.core.util;
 
 using DataAccess;
 

@@ -1,11 +1,8 @@
 using System;
 using System.Collections;
 
-using MelmeTro.core.sql;
-using MelmeTro.core.sql.types;
 
 using TDS.Core;
-using EvdeFen.Core;
 using EvdeFen.Sql;
 using MelmeTro.core.j2cs;
 using MelmeTro.Formatters;

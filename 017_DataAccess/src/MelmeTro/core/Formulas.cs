@@ -1,6 +1,5 @@
 using System;
 using MelmeTro.core.j2cs;
-using MelmeTro.core.LastResults;
 using MelmeTro.core;
 using EvdeFen.Sql;
 

@@ -1,8 +1,5 @@
 using System.Collections;
 
-using MelmeTro.core.Extensions;
-using MelmeTro.config.model;
-using MelmeTro.util;
 
 namespace MelmeTro.core
 {

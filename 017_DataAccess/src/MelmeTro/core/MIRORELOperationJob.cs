@@ -7,12 +7,7 @@ using EvdeFen.Sql;
 
 using MelmeTro;
 using MelmeTro.core;
-using MelmeTro.Framework;
-using MelmeTro.Framework.BinaryTree;
-using MelmeTro.Services;
-using MelmeTro.Util;
 using nsoftware.IPWorksSSH;
-using nsoftware.IPWorksSFTP;
 using DataAccess;
 
 

@@ -1,11 +1,7 @@
 using System;
 using System.Text;
-using MelmeTro.conf;
-using MelmeTro.security;
-using MelmeTro.util;
 using MelmeTro.core.j2cs;
 using EvdeFen.Sql;
-using EvdeFen.Sql.Expression;
 using DataAccess;
 
 namespace MelmeTro.core

@@ -2,7 +2,6 @@ using EvdeFen.Sql;
 using DataAccess;
 using MelmeTro.core.j2cs;
 using MelmeTro.Formatters;
-using MelmeTro.schema;
 
 namespace MelmeTro.core {
   public partial class MetadataQueryContext : ProxyIDataAccess, IQueryEvaluation {

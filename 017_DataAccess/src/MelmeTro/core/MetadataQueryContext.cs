@@ -1,13 +1,9 @@
 using System;
 using System.Data.Common;
 using TDS.Core;
-using MelmeTro.Folders;
 using MelmeTro.core.j2cs;
 using MelmeTro.Formatters;
 using execmodel;
-using maxeval;
-using Formatter;
-using Util;
 using EvdeFen.Sql;
 using DataAccess;
 

@@ -1,6 +1,5 @@
 using System;
 
-using MelmeTro.formatter;
 
 namespace MelmeTro.core
 {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using MelmeTro;
-using MelmeTro.data;
 
 namespace MelmeTro.core {
 	public partial class SQLBrokerForm : Form {

@@ -4,7 +4,6 @@ using System.ServiceProcess;
 using System.Windows.Forms;
 
 using MelmeTro;
-using MelmeTro.core.BusinessTasks;
 using EvdeFen.SQLBroker;
 
 namespace MelmeTro.core

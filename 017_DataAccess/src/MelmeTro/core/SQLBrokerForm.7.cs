@@ -4,7 +4,6 @@ namespace MelmeTro.core
     using System.Collections.Generic;
     using System.Windows.Forms;
     using DataAccess;
-    using SaaS;
 
     public partial class SQLBrokerForm : Form
     {

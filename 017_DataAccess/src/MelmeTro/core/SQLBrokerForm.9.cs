@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Data.CData.SQLSyntax;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Windows.Forms;
 using DataAccess;
-using CData.Connection;
 using EvdeFen.SQLBroker;
 using MelmeTro.core;
 

@@ -2,7 +2,6 @@ using Community.CsharpSqlite.SQLiteClient;
 using System;
 using System.Net.Sockets;
 using System.Security.Principal;
-using MelmeTro.core.util;
 using System.Threading;
 using System.ServiceProcess;
 using Microsoft.VisualBasic;

@@ -1,8 +1,4 @@
 using System;
-using MelmeTro.Extensions.Crypto;
-using MelmeTro.Auth;
-using MelmeTro.jsEngine;
-using MelmeTro.JSON;
 using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Resources;
@@ -10,7 +6,6 @@ using System.Security.AccessControl;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Xml.Schema;
-using Ionic.Zip;
 using Microsoft.Win32;
 namespace MelmeTro.core
 {

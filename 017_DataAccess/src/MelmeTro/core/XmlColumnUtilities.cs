@@ -5,7 +5,6 @@ namespace MelmeTro.core
     using System.Linq;
     using System.Security.Cryptography;
     using MelmeTro.core.j2cs;
-    using MelmeTro.core.Security;
     using System.Net.Mail;
     using nsoftware.IPWorksSSH;
     using MelmeTro;

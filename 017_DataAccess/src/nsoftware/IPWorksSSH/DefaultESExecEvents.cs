@@ -1,5 +1,4 @@
 namespace nsoftware.IPWorksSSH {
-using nsoftware.Async;
 using nsoftware.IPWorksSSH;
 
         /// <summary>
