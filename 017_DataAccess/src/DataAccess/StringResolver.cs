@@ -3,7 +3,7 @@ using System.Text;
 
 namespace DataAccess
 {
-	internal partial class StringResolver
+	internal static partial class StringResolver
 	{
 		private static readonly System.Array ResolverTable;
 

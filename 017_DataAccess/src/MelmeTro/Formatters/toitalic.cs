@@ -51,9 +51,9 @@ namespace MelmeTro.Formatters
 		/// <summary>
 		/// The same entry read under the other names its callers use.
 		/// </summary>
-		internal static string DecodeString(int a, char b, int c)
+		internal static string DecodeString(long a, char b, int c)
 		{
-			return Ⴃ(a, b, c);
+			return Ⴃ((int)a, b, c);
 		}
 
 		internal static string DecodeText(int a, char b, int c)

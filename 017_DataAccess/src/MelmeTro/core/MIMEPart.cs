@@ -51,9 +51,9 @@ namespace MelmeTro.core
 		/// <summary>
 		/// The same entry read under the other names its callers use.
 		/// </summary>
-		internal static string DecodeString(object a, int b, char c, int d)
+		internal static string DecodeString(object a, int b, char c, long d)
 		{
-			return Ⴃ(a, b, c, d);
+			return Ⴃ(a, b, c, (int)d);
 		}
 
 		internal static string DecodeText(object a, int b, char c, int d)

@@ -5,7 +5,6 @@ namespace MelmeTro.core.j2cs
 {
 	internal class DotNetInputStream { }
 	internal class DotNetOutputStream { }
-	internal class JavaStack<T> { }
 	internal class MD2CryptoServiceProvider { }
 	internal class OutputStreamWriter { }
 }
