@@ -125,7 +125,7 @@ namespace App.Messaging
 				{
 					WriteListInfo(k);
 				}
-				rssNode.KG("rss:treatas", null);
+				rssNode.KG("rss:treatas", (ObjectList3)null);
 
 			}
 			else
