@@ -754,7 +754,7 @@ namespace App.Messaging
             context = p0;
             outerColumns = p2;
             columnOffset = p1;
-            context.SetLimits(limit, offset);
+            context.Prepare(limit, offset);
             OpenSource();
             Guard.Assert(result != null);
             columns = LoadColumns();
@@ -778,11 +778,11 @@ namespace App.Messaging
             }
             if (joinType.Equals(EvdeFen.Sql.JoinType.NONE))
             {
-                selectList = context.GetSelectList();
+                selectList = context.GetRoots();
                 ApplyCachedValues();
-                outputColumnCount = context.GetOutputColumnCount();
-                havingCondition = SplitFirst(context.GetHavingList(), havingList);
-                distinctKey = SplitFirst(context.GetDistinctList(), distinctList);
+                outputColumnCount = context.GetStandaloneCount();
+                havingCondition = SplitFirst(context.GetRightChain(), havingList);
+                distinctKey = SplitFirst(context.GetLeftChain(), distinctList);
                 BindExpressionTables(selectList);
                 PrepareColumns();
                 hasNextJoin = (nextJoin != null && nextJoin.HasNextJoin());
@@ -790,7 +790,7 @@ namespace App.Messaging
             else
             {
                 CreateTrackers();
-                sourceKey = context.RegisterSource(table, columnOffset);
+                sourceKey = context.GetRows(table, columnOffset);
             }
             FindJoinCondition();
         }
@@ -801,7 +801,7 @@ namespace App.Messaging
             {
                 CloseJoin(false);
             }
-            int mode = context.GetParameters().GetParameterMode();
+            int mode = context.GetMetaSource().GetParameterMode();
             // Non-strict parameter modes are replaced: 16 for a joined table, 0 for the driving
             // one.
             if (!ResultFlags.IsStrict(mode)) mode = IsJoined() ? 16 : 0;
@@ -812,7 +812,7 @@ namespace App.Messaging
 
         private void FindJoinCondition()
         {
-            using (ItemEnumerator2<ExpressionNode> it = context.GetSelectList().Iterate())
+            using (ItemEnumerator2<ExpressionNode> it = context.GetRoots().Iterate())
             {
                 while (it.MoveNext())
                 {
@@ -1081,7 +1081,7 @@ namespace App.Messaging
                 byName.Put(name.ToLower(), list);
             }
             ItemList<EvdeFen.Sql.SqlTable> sources = QueryResolver.GetTableSources(p0);
-            p1.RegisterColumns(isQuery, isNested, sources, byName, p2, columnOffset);
+            p1.BindColumns(isQuery, isNested, sources, byName, p2, columnOffset);
         }
 
         protected virtual void ResolveValues(SqlValueCache p0, ItemList<ExpressionNode> p1)

@@ -55,7 +55,7 @@ namespace App.Messaging {
             IParameterContext sxc = new ParameterContext(parameters, mode, transform);
             StatementNode<IDataConnection> pipe = CreatePipeline(query, sxc);
             pipe.Ra<QueryContext2>(xDataSource);
-            xDataSource.GetResult().a(sxc, values);
+            xDataSource.GetResult().Initialize(sxc, values);
 
             // Union queries get a separate plan type.
             ExecutionPlanBuilder xProcessor = CreatePlanBuilder(xDataSource.GetResult(), query is SqlSelectUnionStatement);

@@ -49,7 +49,7 @@ namespace App.Messaging
             SqlQueryStatement query;
             if (table.GetNestedJoin() != null)
             {
-                query = queryContext.U(isSemiJoin, table, true, context.Rb()).GetSelect();
+                query = queryContext.BuildSelect(isSemiJoin, table, true, context.Rb()).GetSelect();
                 if (ExecutionModel.TracingEnabled)
                 {
                     traceName = "*** Executing nested join ***";
@@ -101,7 +101,7 @@ namespace App.Messaging
         private IResultSet ExecutePushedQuery(SqlTable table, QueryContext2 queryContext, int maxRows)
         {
             IDataConnection connection = context.Rb();
-            SqlParser parser = queryContext.U(isSemiJoin, table, false, connection);
+            SqlParser parser = queryContext.BuildSelect(isSemiJoin, table, false, connection);
             if (ExecutionModel.TracingEnabled)
             {
                 Console.Out.WriteLine("*** Pushed query *** " + parser.GetStatement());
@@ -109,7 +109,7 @@ namespace App.Messaging
 
             // When no rows are expected, only the column metadata is fetched, so the join still
             // sees the table's shape without a round trip for data.
-            if (queryContext.z(table))
+            if (queryContext.HasTable(table))
             {
                 ColumnInfo[] columns = dataAccess.GetColumns(table.GetCatalog(), table.GetSchema(), table.GetName());
                 if (ExecutionModel.TracingEnabled)
@@ -123,7 +123,7 @@ namespace App.Messaging
 
             SQLQuery query = new SQLQuery(parser, 1, null, null);
             IDataAccess target = isSemiJoin ? context.RS() : dataAccess;
-            QueryParameterCollection parameters = queryContext.RU(table);
+            QueryParameterCollection parameters = queryContext.GetParameters(table);
             context.LogExecutingQuery(parser.GetOriginal());
             return target.ExecuteQuery(query, parameters, maxRows);
         }
@@ -144,7 +144,7 @@ namespace App.Messaging
                 parameters.Add(parameter);
             }
 
-            return context.ExecuteSelect(statement, parameters, maxRows, queryContext.RJ());
+            return context.ExecuteSelect(statement, parameters, maxRows, queryContext.GetValueCache());
         }
 
         /// <summary>

@@ -131,7 +131,7 @@ namespace App.Messaging
 		{
 			ItemList<SqlTable> tables = new ItemList<SqlTable>();
 			tables.Add(table);
-			context.U(false, false, tables, this.B, columns, 0);
+			context.BindColumns(false, false, tables, this.B, columns, 0);
 		}
 
 		private ItemList<ColumnNode> CreateColumnNodes(ColumnInfo[] columns, UnionSelectPlan.UnionColumnExpression template)

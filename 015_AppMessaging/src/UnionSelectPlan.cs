@@ -111,8 +111,8 @@ namespace App.Messaging
 		protected override void ApplyLimitClause(SqlStatement statement, QueryContext2 context)
 		{
 			SqlSelectUnionStatement sqlSelectUnionStatement = (SqlSelectUnionStatement)statement;
-			context.S(sqlSelectUnionStatement.GetLimit());
-			context.b(sqlSelectUnionStatement.GetOffset());
+			context.SetTableCount(sqlSelectUnionStatement.GetLimit());
+			context.SetColumnCount(sqlSelectUnionStatement.GetOffset());
 		}
 	}
 }
