@@ -150,7 +150,7 @@ namespace App.Messaging
                 isHeaderRow = false;
                 pushDummy = false;
             }
-            row.SetHashtable(columnIndexes);
+            row.SetHashtable(new PropertyMap(columnIndexes));
         }
 
         public override bool CanProcess()
