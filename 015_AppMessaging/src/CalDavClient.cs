@@ -78,7 +78,7 @@ namespace App.Messaging {
         private ObjectList savedFreeBusy = new ObjectList();
         private ObjectList savedExtraProperties = new ObjectList();
         private string rawCalendar = "";
-        private TextBuffer calendarBuilder = new TextBuffer();
+        private ByteBuffer2 calendarBuilder = new ByteBuffer2();
         private AddressParts recurrence = new AddressParts();
         private AddressParts savedRecurrence = new AddressParts();
 
@@ -657,7 +657,7 @@ namespace App.Messaging {
             productId = DefaultProductId;
             expandRecurringEvents = false;
             if (calendarBuilder == null) {
-                calendarBuilder = new TextBuffer();
+                calendarBuilder = new ByteBuffer2();
             }
 
             calendarBuilder.u();
@@ -713,7 +713,7 @@ namespace App.Messaging {
         }
 
         private string BuildMkCalendarBody() {
-            TextBuffer ae = new TextBuffer();
+            ByteBuffer2 ae = new ByteBuffer2();
             var ag = GetDavPrefix();
             var ak = GetCalDavPrefix();
             ae.w(XmlDeclaration);
@@ -777,7 +777,7 @@ namespace App.Messaging {
         }
 
         private string BuildCalendarQueryBody() {
-            TextBuffer ae = new TextBuffer();
+            ByteBuffer2 ae = new ByteBuffer2();
             var ag = GetDavPrefix();
             var ak = GetCalDavPrefix();
             ae.w("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<" + ak + "calendar-query" + base.GetContentKeyAlias() + ">\r\n");
@@ -923,7 +923,7 @@ namespace App.Messaging {
         /// Both bounds are optional. An empty range writes nothing, so callers can pass empty
         /// filter values without checking first.
         /// </summary>
-        private void WriteTimeRange(TextBuffer ae, string ag, string ak, string al, string an) {
+        private void WriteTimeRange(ByteBuffer2 ae, string ag, string ak, string al, string an) {
             if (al.Length == 0 && an.Length == 0) {
                 return;
             }
@@ -941,7 +941,7 @@ namespace App.Messaging {
         }
 
         private string BuildFreeBusyQueryBody() {
-            TextBuffer ae = new TextBuffer();
+            ByteBuffer2 ae = new ByteBuffer2();
             var ag = GetCalDavPrefix();
             ae.w(XmlDeclaration);
             ae.w("\r\n<" + ag + "free-busy-query" + base.GetContentKeyAlias() + ">\r\n");
@@ -982,14 +982,14 @@ namespace App.Messaging {
         }
 
         private string BuildCalendar(bool ae) {
-            TextBuffer ag = new TextBuffer();
+            ByteBuffer2 ag = new ByteBuffer2();
             WriteCalendarStart(ag, ae);
             WriteEvent(ag);
             WriteCalendarEnd(ag);
             return ag.B();
         }
 
-        private void WriteCalendarStart(TextBuffer ae, bool ag) {
+        private void WriteCalendarStart(ByteBuffer2 ae, bool ag) {
             if (recurrence == null) {
                 recurrence = new AddressParts();
             }
@@ -1009,7 +1009,7 @@ namespace App.Messaging {
             }
         }
 
-        private void WriteEvent(TextBuffer ae) {
+        private void WriteEvent(ByteBuffer2 ae) {
             var ag = "VEVENT";
             var ak = GetContentKeyAlias();
             switch (ak) {
@@ -1078,11 +1078,11 @@ namespace App.Messaging {
             WriteValueProperty(ae, "END", ag);
         }
 
-        private void WriteCalendarEnd(TextBuffer ae) {
+        private void WriteCalendarEnd(ByteBuffer2 ae) {
             WriteValueProperty(ae, "END", "VCALENDAR");
         }
 
-        private void WriteMultiValueProperty(TextBuffer ae, string ag, string ak) {
+        private void WriteMultiValueProperty(ByteBuffer2 ae, string ag, string ak) {
             WriteMultiValuePropertyWithParams(ae, ag, ak, "");
         }
 
@@ -1092,7 +1092,7 @@ namespace App.Messaging {
         /// comma (index 0) is not treated as a separator, so the rest of the string is written as a
         /// single value.
         /// </summary>
-        private void WriteMultiValuePropertyWithParams(TextBuffer ae, string ag, string ak, string al) {
+        private void WriteMultiValuePropertyWithParams(ByteBuffer2 ae, string ag, string ak, string al) {
             if (ak == null || ak.Length <= 0) {
                 return;
             }
@@ -1351,7 +1351,7 @@ namespace App.Messaging {
         /// named after the property, with its parameters as attributes.
         /// </summary>
         private string ConvertToXml(string ae) {
-            TextBuffer ag = new TextBuffer();
+            ByteBuffer2 ag = new ByteBuffer2();
             ObjectList ak = new ObjectList();
             TextBuilder al = new TextBuilder();
             for (var an = 0; an < ae.Length; an++) {
@@ -1573,11 +1573,11 @@ namespace App.Messaging {
             return ag.i();
         }
 
-        internal static void WriteOpenTag(TextBuffer ae, string ag, string ak) {
+        internal static void WriteOpenTag(ByteBuffer2 ae, string ag, string ak) {
             WriteOpenTagWithAttrs(ae, ag, ak, "");
         }
 
-        internal static void WriteOpenTagWithAttrs(TextBuffer ae, string ag, string ak, string al) {
+        internal static void WriteOpenTagWithAttrs(ByteBuffer2 ae, string ag, string ak, string al) {
             ae.w("<" + ag + ak);
             if (al.Length > 0) {
                 if (al[0] != ' ') {
@@ -1590,19 +1590,19 @@ namespace App.Messaging {
             ae.w(">\r\n");
         }
 
-        internal static void WriteCloseTag(TextBuffer ae, string ag, string ak) {
+        internal static void WriteCloseTag(ByteBuffer2 ae, string ag, string ak) {
             ae.w("</" + ag + ak + ">\r\n");
         }
 
-        internal static void WriteIntElement(TextBuffer ae, string ag, string ak, int al) {
+        internal static void WriteIntElement(ByteBuffer2 ae, string ag, string ak, int al) {
             WriteIntElementWithAttrs(ae, ag, ak, al, "");
         }
 
-        internal static void WriteIntElementWithAttrs(TextBuffer ae, string ag, string ak, int al, string an) {
+        internal static void WriteIntElementWithAttrs(ByteBuffer2 ae, string ag, string ak, int al, string an) {
             WriteElementWithAttrs(ae, ag, ak, al + "", an);
         }
 
-        internal static void WriteTextElement(TextBuffer ae, string ag, string ak, string al) {
+        internal static void WriteTextElement(ByteBuffer2 ae, string ag, string ak, string al) {
             WriteElementWithAttrs(ae, ag, ak, al, "");
         }
 
@@ -1610,7 +1610,7 @@ namespace App.Messaging {
         /// Empty or null content produces a self-closing element. An attribute string without a
         /// leading space gets one added.
         /// </summary>
-        internal static void WriteElementWithAttrs(TextBuffer ae, string ag, string ak, string al, string an) {
+        internal static void WriteElementWithAttrs(ByteBuffer2 ae, string ag, string ak, string al, string an) {
             ae.w("<" + ag + ak);
             if (an.Length > 0) {
                 if (an[0] != ' ') {
@@ -1628,15 +1628,15 @@ namespace App.Messaging {
             ae.w(">" + al + "</" + ag + ak + ">\r\n");
         }
 
-        internal static void WriteIntProperty(TextBuffer ae, string ag, int ak) {
+        internal static void WriteIntProperty(ByteBuffer2 ae, string ag, int ak) {
             WriteIntPropertyWithParams(ae, ag, ak, "");
         }
 
-        internal static void WriteValueProperty(TextBuffer ae, string ag, string ak) {
+        internal static void WriteValueProperty(ByteBuffer2 ae, string ag, string ak) {
             WritePropertyWithParams(ae, ag, ak, "");
         }
 
-        internal static void WriteIntPropertyWithParams(TextBuffer ae, string ag, int ak, string al) {
+        internal static void WriteIntPropertyWithParams(ByteBuffer2 ae, string ag, int ak, string al) {
             WritePropertyWithParams(ae, ag, ak + "", al);
         }
 
@@ -1644,7 +1644,7 @@ namespace App.Messaging {
         /// Properties with a null or empty value are never written, so unset fields are left out of
         /// the generated iCalendar.
         /// </summary>
-        internal static void WritePropertyWithParams(TextBuffer ae, string ag, string ak, string al) {
+        internal static void WritePropertyWithParams(ByteBuffer2 ae, string ag, string ak, string al) {
             if (ak != null && ak.Length > 0) {
                 ae.w(ag);
                 if (al.Length > 0) {
