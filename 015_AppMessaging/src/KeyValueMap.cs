@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace App.Messaging
 {
 	/// <summary>
-	/// A typed map. A, Put and Set store (replacing an existing value); r, Get and get give the
-	/// value or the type's default when the key is missing; Add throws on an existing key.
+	/// A typed map in the manner of a hashtable. A, Put, Set and Add store (replacing an existing
+	/// value); r, Get and get give the value or the type's default when the key is missing.
 	/// The key walks (F, GetKeys, KeyReader and the like) go over a copy of the keys, so the map
 	/// may be changed during the walk.
 	/// </summary>
@@ -19,6 +19,11 @@ namespace App.Messaging
 		}
 
 		public void A(K key, V value)
+		{
+			this[key] = value;
+		}
+
+		public new void Add(K key, V value)
 		{
 			this[key] = value;
 		}
