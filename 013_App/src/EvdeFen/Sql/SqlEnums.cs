@@ -87,6 +87,7 @@ namespace EvdeFen.Sql
 		RENAME_COLUMN,
 		RENAME_TABLE,
 		ADD_FOREIGN_KEY,
+		DROP_CONSTRAINT,
 	}
 
 	public enum SqlIntervalFieldTypes {
@@ -107,6 +108,7 @@ namespace EvdeFen.Sql
 	public enum SqlMergeOpType {
 		MERGE_UPDATE,
 		MERGE_INSERT,
+		MERGE_DELETE,
 	}
 
 	public enum SqlOperationType {
@@ -129,6 +131,7 @@ namespace EvdeFen.Sql
 		NUMBER,
 		DATETIME,
 		BINARY,
+		TABLE_COLUMN,
 	}
 
 	public enum TablePartType {

@@ -18,12 +18,12 @@ namespace EvdeFen.Sql
 			tokenizer.NextToken(); // GETDELETED
 			tokenizer.EnsureNextToken("FROM");
 			ParseTableName(tokenizer);
-			this.condition = BulkRowsCache.ExpressionParser.ParseConditionalExpression(tokenizer, (SqlStatement)this);
+			this.condition = ExpressionParser.ParseConditionalExpression(tokenizer, (SqlStatement)this);
 			// A temporary select statement lets the shared ORDER BY and LIMIT parsers be reused;
 			// its results are copied out below.
 			SqlSelectStatement sqlSelectStatement = new SqlSelectStatement(GetDialectProcessor());
-			BulkRowsCache.ExpressionParser.ParseOrderByClause(sqlSelectStatement, tokenizer);
-			BulkRowsCache.ExpressionParser.ParseLimitClause(sqlSelectStatement, tokenizer);
+			ExpressionParser.ParseOrderByClause(sqlSelectStatement, tokenizer);
+			ExpressionParser.ParseLimitClause(sqlSelectStatement, tokenizer);
 			// Replaces the empty default collection with whatever the parser produced.
 			this.orderBy = sqlSelectStatement.GetOrderBy();
 			this.limitExpr = sqlSelectStatement.GetLimitExpr();
@@ -130,13 +130,13 @@ namespace EvdeFen.Sql
 			SqlToken sqlToken = tokenizer.LookaheadToken2();
 			if (sqlToken.IsEmpty())
 			{
-				throw tokenizer.MalformedSql(BulkRowsCache.ErrorFactory.Localize("Expected table name but statement ended prematurely.", new object[0]));
+				throw tokenizer.MalformedSql(string.Format("Expected table name but statement ended prematurely.", new object[0]));
 			}
 			if (sqlToken.Equals((object)"WHERE"))
 			{
-				throw tokenizer.MalformedSql(BulkRowsCache.ErrorFactory.Localize("Expected table name before WHERE keyword.", new object[0]));
+				throw tokenizer.MalformedSql(string.Format("Expected table name before WHERE keyword.", new object[0]));
 			}
-			string[] array = BulkRowsCache.ExpressionParser.ParseFrom(tokenizer, GetDialectProcessor());
+			string[] array = ExpressionParser.ParseFrom(tokenizer, GetDialectProcessor());
 			// The third element of ParseFrom's result is the table name, passed to SqlTable twice.
 			tableName = array[2];
 			table = new SqlTable(array[0], array[1], tableName, tableName);

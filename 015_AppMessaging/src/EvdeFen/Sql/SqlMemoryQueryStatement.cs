@@ -23,7 +23,7 @@ namespace EvdeFen.Sql
 			tableName = tokenizer.NextIdentifier().Value;
 			table = new SqlTable(tableName);
 			Query = tokenizer.NextToken().Value;
-			BulkRowsCache.ExpressionParser.ParseLocalClauses((SqlStatement)this, tokenizer);
+			ExpressionParser.ParseLocalClauses((SqlStatement)this, tokenizer);
 		}
 
 		private SqlMemoryQueryStatement(Dialect dialectProcessor) : base(dialectProcessor)

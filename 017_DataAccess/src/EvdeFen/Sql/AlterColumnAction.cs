@@ -15,12 +15,12 @@ namespace EvdeFen.Sql
     public abstract class TableConstraint
     {
         private readonly TableConstraintType constraintType;
-        private DataAccess.HashedStreamWriter.ColumnSet columnSet;
+        private SqlCollection<SqlColumn> columnList;
 
         protected TableConstraint(TableConstraintType cnType, SqlCollection<SqlColumn> column_list)
         {
             constraintType = cnType;
-            columnSet.Columns = column_list;
+            columnList = column_list;
         }
 
         public TableConstraintType GetTableCstType()
@@ -30,9 +30,7 @@ namespace EvdeFen.Sql
 
         public SqlCollection<SqlColumn> GetColumnList()
         {
-            // The "as" cast yields null, rather than throwing, when the stored columns are not a
-            // SqlCollection<SqlColumn>.
-            return columnSet.Columns as SqlCollection<SqlColumn>;
+            return columnList;
         }
 
     }
@@ -62,18 +60,17 @@ namespace EvdeFen.Sql
 
     public class DropConstraintAction : AlterTableAction
     {
-        private MelmeTro.Formatters.json_avg.ConstraintTarget constraintTarget = new MelmeTro.Formatters.json_avg.ConstraintTarget();
+        private SqlTable constraintName;
 
         public DropConstraintAction(SqlTable cnName)
             : base(SqlAlterOptions.DROP_CONSTRAINT)
         {
-            constraintTarget.Table = cnName as SqlTable;
+            constraintName = cnName;
         }
 
         public SqlTable GetConstraintName()
         {
-            // This cast throws if the stored target is not a SqlTable.
-            return (SqlTable)constraintTarget.Table;
+            return constraintName;
         }
     }
 }

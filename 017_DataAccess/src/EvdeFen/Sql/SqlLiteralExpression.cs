@@ -9,7 +9,7 @@ public class SqlLiteralExpression : SqlExpression {
 
     // Constructor
     public SqlLiteralExpression(String literalValue) {
-      this.fValue.Text = literalValue;
+      this.fValue = literalValue;
     }
 
     // Is expression evaluatable
@@ -26,9 +26,7 @@ public class SqlLiteralExpression : SqlExpression {
 
     // Clone this expression
     public override Object Clone() {
-      // The clone gets a new holder with the same text, so later edits to one holder do not reach
-      // the other.
-      return (Object)new SqlLiteralExpression(this.fValue.Text);
+      return (Object)new SqlLiteralExpression(this.fValue);
     }
 
     // Copy object data
@@ -39,14 +37,14 @@ public class SqlLiteralExpression : SqlExpression {
 
     // Get expression value
     public String GetLiteralValue() {
-      return this.fValue.Text as String;
+      return this.fValue;
     }
 
     #endregion
 
     #region Private Data Members
 
-    private DataAccess.FeedSession.StringHolder fValue = new DataAccess.FeedSession.StringHolder();
+    private String fValue;
 
     #endregion
   } // class SqlLiteralExpression

@@ -1,0 +1,23 @@
+namespace EvdeFen.Sql
+{
+	/// <summary>
+	/// COMMIT [TRANSACTION | WORK].
+	/// </summary>
+	public class SqlCommitStatement : SqlStatement
+	{
+		public SqlCommitStatement(Dialect dialectProcessor) : base(dialectProcessor)
+		{
+		}
+
+		public override void Accept(ISqlQueryVisitor visitor)
+		{
+		}
+
+		public override object Clone()
+		{
+			SqlCommitStatement copy = new SqlCommitStatement(GetDialectProcessor());
+			copy.Copy(this);
+			return copy;
+		}
+	}
+}
