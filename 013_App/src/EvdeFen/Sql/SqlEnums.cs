@@ -45,6 +45,9 @@ namespace EvdeFen.Sql
 		RemoveDistinctIfColumnUnique,
 		StrExprOrderBy,
 		WrapSubExpr,
+		ConcatFlatten,
+		SemiAntiJoinEXISTS,
+		SemiAntiJoinIN,
 	}
 
 	/// <summary>

@@ -290,16 +290,11 @@ namespace EvdeFen.Sql
 			{
 				tokenizer.NextToken();
 				SqlExpression pattern = ParseAdditive(tokenizer, statement);
-				char escape = '\0';
+				SqlExpression escape = null;
 				if (tokenizer.LookaheadToken2().Equals("ESCAPE"))
 				{
 					tokenizer.NextToken();
-					SqlToken escapeToken = tokenizer.NextToken();
-					if (escapeToken.Kind != TokenKind.Str || escapeToken.Value.Length != 1)
-					{
-						throw tokenizer.MalformedSql("ESCAPE must be followed by a single character string.");
-					}
-					escape = escapeToken.Value[0];
+					escape = ParseAdditive(tokenizer, statement);
 				}
 				SqlConditionNode like = new SqlCriteria(left, token.Equals("LIKE") ? ComparisonType.LIKE : ComparisonType.ILIKE, null, pattern, escape);
 				return negated ? new SqlConditionNot(like) : like;
@@ -712,7 +707,7 @@ namespace EvdeFen.Sql
 				case 1:
 					return new SqlTable(parts[0]);
 				case 2:
-					return new SqlTable(null, parts[0], parts[1]);
+					return new SqlTable((string)null, parts[0], parts[1]);
 				default:
 					return new SqlTable(parts[count - 3], parts[count - 2], parts[count - 1]);
 			}

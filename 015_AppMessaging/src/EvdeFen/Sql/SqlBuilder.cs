@@ -228,6 +228,22 @@ namespace EvdeFen.Sql
 
 		private void WriteStatement(StringBuilder text, SqlStatement statement, bool overrides)
 		{
+			if (statement != null && statement.GetWithClause() != null && statement.GetWithClause().Size() > 0)
+			{
+				text.Append("WITH ");
+				for (int i = 0; i < statement.GetWithClause().Size(); i++)
+				{
+					SqlTable named = statement.GetWithClause().Get(i);
+					if (i > 0)
+					{
+						text.Append(", ");
+					}
+					text.Append(Identifier(named.GetValidName())).Append(" AS (");
+					WriteStatement(text, named.GetQuery(), false);
+					text.Append(')');
+				}
+				text.Append(' ');
+			}
 			if (statement is SqlSelectStatement)
 			{
 				WriteSelect(text, (SqlSelectStatement)statement, overrides, null);
@@ -311,6 +327,10 @@ namespace EvdeFen.Sql
 			{
 				SqlLoadMemoryQueryStatement load = (SqlLoadMemoryQueryStatement)statement;
 				text.Append("LOADMEMORYQUERY ").Append(Identifier(load.GetTableName())).Append(' ').Append(SqlTokenizer.Quote(load.GetQuery()));
+			}
+			else if (statement is SqlMetaQueryStatement)
+			{
+				text.Append("METAQUERY ").Append(SqlTokenizer.Quote(((SqlMetaQueryStatement)statement).GetQuery()));
 			}
 			else if (statement is SqlMergeStatement)
 			{
@@ -1284,7 +1304,7 @@ namespace EvdeFen.Sql
 			}
 			else if (expression is SqlConditionNot)
 			{
-				SqlConditionNode inner = ((SqlConditionNot)expression).GetCondition();
+				SqlExpression inner = ((SqlConditionNot)expression).GetCondition();
 				text.Append("NOT ");
 				if (inner is SqlConditionExists)
 				{
@@ -1360,9 +1380,10 @@ namespace EvdeFen.Sql
 			{
 				WriteExpr(text, right, Precedence.Additive);
 			}
-			if (criteria.GetEscape() != '\0')
+			if (criteria.GetEscape() != null)
 			{
-				text.Append(" ESCAPE ").Append(SqlTokenizer.Quote(criteria.GetEscape().ToString()));
+				text.Append(" ESCAPE ");
+				WriteExpr(text, criteria.GetEscape(), Precedence.Additive);
 			}
 		}
 

@@ -91,6 +91,15 @@ namespace EvdeFen.Sql
 			return _valueExpr is SqlValueExpression && ((SqlValueExpression)_valueExpr).IsParameter();
 		}
 
+		/// <summary>
+		/// True when the value is the literal NULL.
+		/// </summary>
+		public bool IsValueNull()
+		{
+			return _valueExpr is SqlValueExpression && !((SqlValueExpression)_valueExpr).IsParameter()
+				&& ((SqlValueExpression)_valueExpr).Evaluate().GetValueType() == SqlValueType.NULL;
+		}
+
 		public string GetValueParameterName()
 		{
 			return IsValueParameter() ? ((SqlValueExpression)_valueExpr).GetParameterName() : null;

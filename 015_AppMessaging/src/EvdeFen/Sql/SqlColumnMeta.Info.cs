@@ -2,7 +2,8 @@ namespace EvdeFen.Sql
 {
 	public sealed partial class SqlColumnMeta
 	{
-		private readonly ColumnInfo _info;
+		private ColumnInfo _info;
+		public IFormula Formula;
 
 		public SqlColumnMeta(ColumnInfo info)
 		{
@@ -12,6 +13,11 @@ namespace EvdeFen.Sql
 		public ColumnInfo GetInfo()
 		{
 			return _info;
+		}
+
+		public void SetInfo(ColumnInfo info)
+		{
+			_info = info;
 		}
 	}
 }

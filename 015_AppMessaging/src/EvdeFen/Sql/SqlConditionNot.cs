@@ -2,14 +2,14 @@ namespace EvdeFen.Sql
 {
 	public class SqlConditionNot : SqlConditionNode
 	{
-		private SqlConditionNode _condition;
+		private SqlExpression _condition;
 
-		public SqlConditionNot(SqlConditionNode condition)
+		public SqlConditionNot(SqlExpression condition)
 		{
 			_condition = condition;
 		}
 
-		public SqlConditionNode GetCondition()
+		public SqlExpression GetCondition()
 		{
 			return _condition;
 		}
@@ -17,9 +17,9 @@ namespace EvdeFen.Sql
 		public override void Accept(ISqlQueryVisitor visitor)
 		{
 			visitor.Visit(this);
-			if (_condition != null)
+			if (_condition is SqlConditionNode)
 			{
-				_condition.Accept(visitor);
+				((SqlConditionNode)_condition).Accept(visitor);
 			}
 		}
 
@@ -35,7 +35,7 @@ namespace EvdeFen.Sql
 
 		public override object Clone()
 		{
-			return new SqlConditionNot(_condition == null ? null : (SqlConditionNode)_condition.Clone());
+			return new SqlConditionNot(_condition == null ? null : (SqlExpression)_condition.Clone());
 		}
 	}
 }

@@ -14,19 +14,27 @@ namespace EvdeFen.Sql
 		private ComparisonType _operator;
 		private string _customOp;
 		private SqlExpression _right;
-		private char _escape;
+		private SqlExpression _escape;
 
 		public SqlCriteria(SqlExpression left, ComparisonType op, SqlExpression right)
-			: this(left, op, null, right, '\0')
+			: this(left, op, null, right, null)
+		{
+		}
+
+		/// <summary>
+		/// A criteria with the dialect's own operator (CUSTOM).
+		/// </summary>
+		public SqlCriteria(SqlExpression left, string customOp, SqlExpression right)
+			: this(left, ComparisonType.CUSTOM, customOp, right, null)
 		{
 		}
 
 		public SqlCriteria(SqlExpression left, ComparisonType op, string customOp, SqlExpression right)
-			: this(left, op, customOp, right, '\0')
+			: this(left, op, customOp, right, null)
 		{
 		}
 
-		public SqlCriteria(SqlExpression left, ComparisonType op, string customOp, SqlExpression right, char escape)
+		public SqlCriteria(SqlExpression left, ComparisonType op, string customOp, SqlExpression right, SqlExpression escape)
 		{
 			_left = left;
 			_operator = op;
@@ -55,7 +63,10 @@ namespace EvdeFen.Sql
 			return _customOp;
 		}
 
-		public char GetEscape()
+		/// <summary>
+		/// The ESCAPE expression of a LIKE, or null.
+		/// </summary>
+		public SqlExpression GetEscape()
 		{
 			return _escape;
 		}
@@ -163,7 +174,13 @@ namespace EvdeFen.Sql
 			}
 			if (_operator == ComparisonType.LIKE || _operator == ComparisonType.ILIKE)
 			{
-				return Bool(Like(left.GetValueAsString(), right.GetValueAsString(), _escape));
+				char escape = '\0';
+				if (_escape != null && _escape.IsEvaluatable())
+				{
+					string text = _escape.Evaluate().GetValueAsString();
+					escape = string.IsNullOrEmpty(text) ? '\0' : text[0];
+				}
+				return Bool(Like(left.GetValueAsString(), right.GetValueAsString(), escape));
 			}
 			int order = Compare(left, right);
 			switch (_operator)
@@ -235,7 +252,7 @@ namespace EvdeFen.Sql
 		public override object Clone()
 		{
 			return new SqlCriteria(_left == null ? null : (SqlExpression)_left.Clone(), _operator, _customOp,
-				_right == null ? null : (SqlExpression)_right.Clone(), _escape);
+				_right == null ? null : (SqlExpression)_right.Clone(), _escape == null ? null : (SqlExpression)_escape.Clone());
 		}
 	}
 }

@@ -83,6 +83,18 @@ namespace EvdeFen.Sql
 			return null;
 		}
 
+		public SqlColumnDefinition GetColumnDef(string columnName)
+		{
+			foreach (SqlColumnDefinition definition in _columnDefinitions)
+			{
+				if (string.Equals(definition.ColumnName, columnName, StringComparison.OrdinalIgnoreCase))
+				{
+					return definition;
+				}
+			}
+			return null;
+		}
+
 		/// <summary>
 		/// Whether the column is one of the WITH definitions. A column qualified by a table must
 		/// name this apply's alias; with strict set, an unqualified column does not match.

@@ -39,6 +39,14 @@ namespace EvdeFen.Sql
 		}
 
 		/// <summary>
+		/// The procedure name with its catalog and schema, as catalog.schema.name.
+		/// </summary>
+		public string GetSPName()
+		{
+			return table == null ? tableName : table.GetFullName();
+		}
+
+		/// <summary>
 		/// True for CALL procedure(...) and {call procedure(...)}.
 		/// </summary>
 		public bool IsCall()

@@ -43,6 +43,57 @@ namespace EvdeFen.Sql
 			return _parameters;
 		}
 
+		/// <summary>
+		/// The function name as written, schema prefix included.
+		/// </summary>
+		public string GetFullName()
+		{
+			return _columnName;
+		}
+
+		/// <summary>
+		/// True for the aggregate functions (COUNT, SUM, AVG, MIN, MAX and the like).
+		/// </summary>
+		public bool IsAggregate()
+		{
+			return IsAggregateName(_columnName);
+		}
+
+		/// <summary>
+		/// True for a function computed row by row: neither an aggregate nor a windowed call.
+		/// </summary>
+		public bool IsScalarFunction()
+		{
+			return !IsAggregate() && _overClause == null;
+		}
+
+		internal static bool IsAggregateName(string name)
+		{
+			if (name == null)
+			{
+				return false;
+			}
+			switch (name.ToUpperInvariant())
+			{
+				case "COUNT":
+				case "COUNT_BIG":
+				case "SUM":
+				case "AVG":
+				case "MIN":
+				case "MAX":
+				case "STDEV":
+				case "STDEVP":
+				case "VAR":
+				case "VARP":
+				case "GROUP_CONCAT":
+				case "STRING_AGG":
+				case "LISTAGG":
+					return true;
+				default:
+					return false;
+			}
+		}
+
 		public SqlOverClause GetOverClause()
 		{
 			return _overClause;

@@ -29,6 +29,11 @@ namespace EvdeFen.Sql
 		/// <summary>
 		/// Rewrites the parser's statement and tells whether anything changed.
 		/// </summary>
+		public bool Modify(SqlStatement statement)
+		{
+			return Modify(new SqlParser(statement));
+		}
+
 		public bool Modify(SqlParser parser)
 		{
 			SqlStatement statement = parser == null ? null : parser.GetStatement();
@@ -101,6 +106,26 @@ namespace EvdeFen.Sql
 			{
 				_clause = CLAUSE_TYPE.COLUMNS;
 				statement.SetColumns(Track(statement.GetColumns(), Visit(statement.GetColumns())));
+			}
+			if (statement is SqlCreateTableStatement)
+			{
+				SqlCreateTableStatement create = (SqlCreateTableStatement)statement;
+				_clause = CLAUSE_TYPE.COLUMNS;
+				create.SetColumnDefinition(Track(create.GetColumnDefinitions(), Visit(create.GetColumnDefinitions())));
+			}
+			if (statement is SqlAlterTableStatement)
+			{
+				SqlCollection<SqlColumnDefinition> definitions = ((SqlAlterTableStatement)statement).GetColumnDefinitions();
+				_clause = CLAUSE_TYPE.COLUMNS;
+				for (int i = 0; i < definitions.Size(); i++)
+				{
+					SqlColumnDefinition visited = Visit(definitions.Get(i));
+					if (visited != null && visited != definitions.Get(i))
+					{
+						_modified = true;
+						definitions.Set(i, visited);
+					}
+				}
 			}
 			if (statement is SqlUpdateStatement)
 			{
@@ -270,14 +295,14 @@ namespace EvdeFen.Sql
 			}
 			if (condition is SqlConditionNot)
 			{
-				SqlConditionNode inner = ((SqlConditionNot)condition).GetCondition();
+				SqlExpression inner = ((SqlConditionNot)condition).GetCondition();
 				SqlExpression visited = Visit(inner);
 				if (visited == inner)
 				{
 					return condition;
 				}
 				_modified = true;
-				return visited == null ? null : new SqlConditionNot(visited as SqlConditionNode ?? new SqlCriteria(visited, ComparisonType.EQUAL, new SqlValueExpression(SqlValueType.BOOLEAN, "TRUE")));
+				return visited == null ? null : new SqlConditionNot(visited);
 			}
 			if (condition is SqlConditionInSelect)
 			{
@@ -306,16 +331,7 @@ namespace EvdeFen.Sql
 			SqlTable nestedJoin = table.GetNestedJoin();
 			SqlTable visitedNested = nestedJoin == null ? null : Visit(nestedJoin);
 			SqlJoin join = table.GetJoin();
-			SqlJoin visitedJoin = join;
-			if (join != null)
-			{
-				SqlTable joined = Visit(join.GetTable());
-				SqlConditionNode condition = join.GetCondition() == null ? null : Visit(join.GetCondition());
-				if (joined != join.GetTable() || condition != join.GetCondition())
-				{
-					visitedJoin = new SqlJoin(join.GetJoinType(), joined, condition, join.IsEach(), join.HasOuter());
-				}
-			}
+			SqlJoin visitedJoin = join == null ? null : Visit(join);
 			if (visitedNested == nestedJoin && visitedJoin == join)
 			{
 				return table;
@@ -323,6 +339,33 @@ namespace EvdeFen.Sql
 			_modified = true;
 			return new SqlTable(table.GetCatalog(), table.GetSchema(), table.GetName(), table.GetAlias(), visitedJoin, visitedNested,
 				table.GetQuery(), table.GetTableValueFunction(), table.GetCrossApply());
+		}
+
+		/// <summary>
+		/// Visits the joined table and the ON condition; a new join only when one changed.
+		/// </summary>
+		protected virtual SqlJoin Visit(SqlJoin join)
+		{
+			if (join == null)
+			{
+				return null;
+			}
+			SqlTable joined = Visit(join.GetTable());
+			SqlConditionNode condition = join.GetCondition() == null ? null : Visit(join.GetCondition());
+			if (joined == join.GetTable() && condition == join.GetCondition())
+			{
+				return join;
+			}
+			_modified = true;
+			return new SqlJoin(join.GetJoinType(), joined, condition, join.IsEach(), join.HasOuter());
+		}
+
+		/// <summary>
+		/// A column definition of CREATE TABLE or ALTER TABLE; kept as it is.
+		/// </summary>
+		protected virtual SqlColumnDefinition Visit(SqlColumnDefinition definition)
+		{
+			return definition;
 		}
 
 		protected virtual SqlOrderSpec Visit(SqlOrderSpec orderSpec)
@@ -382,6 +425,10 @@ namespace EvdeFen.Sql
 			if (item is SqlOrderSpec)
 			{
 				return Visit((SqlOrderSpec)item);
+			}
+			if (item is SqlColumnDefinition)
+			{
+				return Visit((SqlColumnDefinition)item);
 			}
 			if (item is SqlExpression)
 			{

@@ -8,7 +8,7 @@ namespace EvdeFen.Sql
 	/// that cannot be read leaves no statement and keeps the error in failedParseException, which
 	/// the caller throws when it needs the statement.
 	/// </summary>
-	public class SqlParser : ISqlCloneable
+	public partial class SqlParser : ISqlCloneable
 	{
 		public Exception failedParseException;
 
@@ -217,6 +217,10 @@ namespace EvdeFen.Sql
 					return new SqlMemoryQueryStatement(tokenizer, dialect);
 				case "LOADMEMORYQUERY":
 					return new SqlLoadMemoryQueryStatement(tokenizer, dialect);
+				case "METAQUERY":
+					return new SqlMetaQueryStatement(tokenizer, dialect);
+				case "WITH":
+					return ParseWith(tokenizer, dialect);
 				case "COMMIT":
 					tokenizer.NextToken();
 					if (tokenizer.LookaheadToken2().Equals("TRANSACTION") || tokenizer.LookaheadToken2().Equals("WORK"))
@@ -236,6 +240,39 @@ namespace EvdeFen.Sql
 					return new SqlResetStatement(schemaCache, dialect);
 			}
 			throw tokenizer.MalformedSql(string.Format("Unknown statement '{0}'.", token.Value));
+		}
+
+		/// <summary>
+		/// WITH name [(columns)] AS (query), ... statement: the named queries become tables of the
+		/// statement's WITH clause.
+		/// </summary>
+		private static SqlStatement ParseWith(SqlTokenizer tokenizer, Dialect dialect)
+		{
+			tokenizer.EnsureNextToken("WITH");
+			SqlCollection<SqlTable> named = new SqlCollection<SqlTable>();
+			SqlCollection<SqlValueExpression> parameters = new SqlCollection<SqlValueExpression>();
+			do
+			{
+				if (named.Size() > 0)
+				{
+					tokenizer.NextToken();
+				}
+				string name = DialectUtilities.ParseIdentifierName(tokenizer.NextIdentifier(), dialect);
+				tokenizer.EnsureNextToken("AS");
+				tokenizer.EnsureNextToken("(");
+				SqlQueryStatement query = ExpressionParser.ParseQuery(tokenizer, dialect, parameters);
+				tokenizer.EnsureNextToken(")");
+				named.Add(new SqlTable(query, name, name));
+			}
+			while (tokenizer.LookaheadToken2().Equals(","));
+			SqlStatement statement = ParseStatement(tokenizer, dialect);
+			statement.SetWithClause(named);
+			foreach (SqlValueExpression parameter in statement.GetParameterList())
+			{
+				parameters.Add(parameter);
+			}
+			statement.SetParameterList(parameters);
+			return statement;
 		}
 
 		private static bool IsQueryAhead(SqlTokenizer tokenizer)
@@ -340,6 +377,10 @@ namespace EvdeFen.Sql
 			if (statement is SqlLoadMemoryQueryStatement)
 			{
 				return StatementType.LOADMEMORYQUERY;
+			}
+			if (statement is SqlMetaQueryStatement)
+			{
+				return StatementType.METAQUERY;
 			}
 			if (statement is SqlCommitStatement)
 			{
@@ -484,6 +525,11 @@ namespace EvdeFen.Sql
 		public SqlLoadMemoryQueryStatement GetLoadMemoryQuery()
 		{
 			return statement as SqlLoadMemoryQueryStatement;
+		}
+
+		public SqlMetaQueryStatement GetMetaQuery()
+		{
+			return statement as SqlMetaQueryStatement;
 		}
 
 		public SqlCommitStatement GetCommit()

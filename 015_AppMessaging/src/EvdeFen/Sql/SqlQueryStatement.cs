@@ -95,37 +95,6 @@ namespace EvdeFen.Sql
 		{
 		}
 
-		public virtual SqlCollection<SqlTable> GetTables()
-		{
-			SqlCollection<SqlTable> tables = new SqlCollection<SqlTable>();
-			if (table != null)
-			{
-				tables.Add(table);
-			}
-			return tables;
-		}
-
-		/// <summary>
-		/// The joins of the FROM clause, in order.
-		/// </summary>
-		public SqlCollection<SqlJoin> GetJoins()
-		{
-			SqlCollection<SqlJoin> joins = new SqlCollection<SqlJoin>();
-			foreach (SqlTable source in GetTables())
-			{
-				for (SqlTable t = source; t != null && t.HasJoin(); t = t.GetJoin().GetTable())
-				{
-					joins.Add(t.GetJoin());
-				}
-			}
-			return joins;
-		}
-
-		public bool IsJoinQuery()
-		{
-			return GetJoins().Size() > 0 || GetTables().Size() > 1;
-		}
-
 		/// <summary>
 		/// True when the select list holds * or table.*.
 		/// </summary>
@@ -144,67 +113,6 @@ namespace EvdeFen.Sql
 				}
 			}
 			return false;
-		}
-
-		/// <summary>
-		/// The FROM source whose alias (or name) matches, ignoring case, searched through joins
-		/// and nested joins; with a null alias, the first table.
-		/// </summary>
-		public SqlTable GetResolvedTable(string alias)
-		{
-			if (alias == null)
-			{
-				return GetTable();
-			}
-			foreach (SqlTable source in GetTables())
-			{
-				SqlTable found = FindTable(source, alias);
-				if (found != null)
-				{
-					return found;
-				}
-			}
-			return null;
-		}
-
-		public string GetResolvedTableName(string alias)
-		{
-			SqlTable resolved = GetResolvedTable(alias);
-			return resolved == null ? null : resolved.GetName();
-		}
-
-		private static SqlTable FindTable(SqlTable table, string alias)
-		{
-			for (SqlTable t = table; t != null; t = t.HasJoin() ? t.GetJoin().GetTable() : null)
-			{
-				if (string.Equals(t.GetAlias(), alias, StringComparison.OrdinalIgnoreCase))
-				{
-					return t;
-				}
-				if (t.GetNestedJoin() != null)
-				{
-					SqlTable nested = FindTable(t.GetNestedJoin(), alias);
-					if (nested != null)
-					{
-						return nested;
-					}
-				}
-				for (SqlCrossApply apply = t.GetCrossApply(); apply != null; apply = apply.GetCrossApply())
-				{
-					if (string.Equals(apply.GetAlias(), alias, StringComparison.OrdinalIgnoreCase))
-					{
-						return apply.GetPseudoTable();
-					}
-				}
-			}
-			for (SqlTable t = table; t != null; t = t.HasJoin() ? t.GetJoin().GetTable() : null)
-			{
-				if (!t.HasAlias() && string.Equals(t.GetName(), alias, StringComparison.OrdinalIgnoreCase))
-				{
-					return t;
-				}
-			}
-			return null;
 		}
 
 		protected override void Copy(SqlStatement obj)

@@ -39,6 +39,11 @@ namespace EvdeFen.Sql
 		{
 		}
 
+		public SqlTable(SqlQueryStatement query, string name, string alias)
+			: this(null, null, name, alias, null, null, query, null, null)
+		{
+		}
+
 		public SqlTable(string alias, SqlTable nestedJoin)
 			: this(null, null, null, alias, null, nestedJoin, null, null, null)
 		{
@@ -218,6 +223,29 @@ namespace EvdeFen.Sql
 		public bool IsFunctionValueTable()
 		{
 			return _tableValueFunction != null;
+		}
+
+		/// <summary>
+		/// The table a source stands for: for a subquery that only reads one table, with no joins,
+		/// conditions, grouping or limits, that table (resolved in turn); else this source.
+		/// </summary>
+		public SqlTable Resolve()
+		{
+			SqlSelectStatement select = _query as SqlSelectStatement;
+			if (select == null || select.GetTables().Size() != 1 || select.IsJoinQuery() || select.GetCriteria() != null
+				|| select.GetGroupBy().Size() > 0 || select.GetHavingClause() != null || select.GetLimitExpr() != null
+				|| select.GetOffsetExpr() != null || select.IsDistinct())
+			{
+				return this;
+			}
+			foreach (SqlColumn column in select.GetColumns())
+			{
+				if (!(column is SqlWildcardColumn))
+				{
+					return this;
+				}
+			}
+			return select.GetTable().Resolve();
 		}
 
 		/// <summary>

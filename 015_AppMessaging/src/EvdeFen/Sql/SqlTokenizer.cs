@@ -190,6 +190,14 @@ namespace EvdeFen.Sql
 			return "'" + value.Replace("\\", "\\\\").Replace("'", "''") + "'";
 		}
 
+		/// <summary>
+		/// The value's text between single quotes; NULL for a null value.
+		/// </summary>
+		public static string Quote(SqlValue value)
+		{
+			return Quote(value == null ? null : value.GetValueAsString());
+		}
+
 		public static bool IsKeyword(string word)
 		{
 			return word != null && Keywords.Contains(word);

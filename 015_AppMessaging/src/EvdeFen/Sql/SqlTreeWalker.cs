@@ -239,6 +239,7 @@ namespace EvdeFen.Sql
 			{
 				Add(((SqlCriteria)expression).GetLeft(), found);
 				Add(((SqlCriteria)expression).GetRight(), found);
+				Add(((SqlCriteria)expression).GetEscape(), found);
 			}
 			else if (expression is SqlCondition)
 			{

@@ -34,6 +34,16 @@ namespace EvdeFen.Sql
 			this.columns = columns ?? new SqlCollection<SqlColumn>();
 		}
 
+		/// <summary>
+		/// The target table followed by the FROM sources.
+		/// </summary>
+		public override SqlCollection<SqlTable> GetTables()
+		{
+			SqlCollection<SqlTable> tables = base.GetTables();
+			tables.AddAll(fromClause);
+			return tables;
+		}
+
 		public SqlCollection<SqlTable> GetFromClause()
 		{
 			return fromClause;

@@ -45,6 +45,14 @@ namespace EvdeFen.Sql
 			return _parameterName;
 		}
 
+		/// <summary>
+		/// The parameter's name as the target writes it (see RebuildOptions.FormatParameter).
+		/// </summary>
+		public string GetValueAsNamedParameter(RebuildOptions options)
+		{
+			return options == null ? _parameterName : options.FormatParameter(_parameterName);
+		}
+
 		public void UpdateValue(SqlValue value)
 		{
 			_value = value;

@@ -17,6 +17,11 @@ namespace EvdeFen.Sql
 			return xml;
 		}
 
+		public string GetXmlString()
+		{
+			return xml;
+		}
+
 		public override void Accept(ISqlQueryVisitor visitor)
 		{
 		}
