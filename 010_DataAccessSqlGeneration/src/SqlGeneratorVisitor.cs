@@ -84,7 +84,7 @@ namespace DataAccess.SqlGeneration
         public override SqlExpression Visit(DbComparisonExpression expression)
         {
             SqlExpression operand1 = null;
-            ComparisonType comparisonType = ComparisonType.Equals;
+            ComparisonType comparisonType = ComparisonType.EQUAL;
             SqlExpression operand2 = null;
 
             bool bIndexOf = false;
@@ -240,27 +240,27 @@ namespace DataAccess.SqlGeneration
             {
                 case DbExpressionKind.Equals:
                     {
-                        return ComparisonType.Equals;
+                        return ComparisonType.EQUAL;
                     }
                 case DbExpressionKind.GreaterThan:
                     {
-                        return ComparisonType.GreaterThan;
+                        return ComparisonType.BIGGER;
                     }
                 case DbExpressionKind.GreaterThanOrEquals:
                     {
-                        return ComparisonType.GreaterThanOrEquals;
+                        return ComparisonType.BIGGER_EQUAL;
                     }
                 case DbExpressionKind.LessThan:
                     {
-                        return ComparisonType.LessThan;
+                        return ComparisonType.SMALLER;
                     }
                 case DbExpressionKind.LessThanOrEquals:
                     {
-                        return ComparisonType.LessThanOrEquals;
+                        return ComparisonType.SMALLER_EQUAL;
                     }
                 case DbExpressionKind.NotEquals:
                     {
-                        return ComparisonType.NotEquals;
+                        return ComparisonType.NOT_EQUAL;
                     }
                 default:
                     {
@@ -272,7 +272,7 @@ namespace DataAccess.SqlGeneration
         public override SqlExpression Visit(DbIsNullExpression expression)
         {
             // This uses IS NULL because an SQL equality with NULL never yields true.
-            return new SqlCriteria(expression.Argument.Accept(this), ComparisonType.Is, new SqlValueExpression(SqlValue.GetNullValueInstance()));
+            return new SqlCriteria(expression.Argument.Accept(this), ComparisonType.IS, new SqlValueExpression(SqlValue.GetNullValueInstance()));
         }
 
         /// <summary>
@@ -589,7 +589,7 @@ namespace DataAccess.SqlGeneration
         {
             SqlExpression operand1 = expression.Left.Accept(this);
             SqlExpression operand2 = expression.Right.Accept(this);
-            ComparisonType comparisonType = ComparisonType.Equals;
+            ComparisonType comparisonType = ComparisonType.EQUAL;
 
             return new SqlCriteria(operand1, comparisonType, operand2);
         }

@@ -91,7 +91,7 @@ namespace DataAccess.SqlGeneration
                     SqlParser pr = SqlParser.Parse(definingQuery);
                     if (pr.GetSelect() != null)
                     {
-                        SqlSelectStatement sel = pr.GetSelect();
+                        SqlSelectStatement sel = (SqlSelectStatement)pr.GetSelect();
 
                         // A defining query is accepted only as a plain select with no criteria,
                         // grouping or joins. It is then replaced by a table named after the
@@ -194,13 +194,13 @@ namespace DataAccess.SqlGeneration
             }
 
             // The limit value is rendered as literal text through ToString on the constant.
-            this.limit = new SqlValueExpression(new SqlValue(SqlValueType.Literal, constant.Value.ToString()));
+            this.limit = new SqlValueExpression(new SqlValue(SqlValueType.NUMBER, constant.Value.ToString()));
             // A zero offset is set only if no skip has been recorded yet. The argument is visited
             // after this, so a skip beneath the limit still overwrites it. For Take(10) over
             // Skip(20), offset is first "0" and then becomes 20, giving limit 10 and offset 20.
             if (this.offset == null)
             {
-                this.offset = new SqlValueExpression(new SqlValue(SqlValueType.Literal, "0"));
+                this.offset = new SqlValueExpression(new SqlValue(SqlValueType.NUMBER, "0"));
             }
 
             // The argument is visited last so that a nested skip can replace the default offset
@@ -214,7 +214,7 @@ namespace DataAccess.SqlGeneration
             foreach (DbSortClause clausex in expression.SortOrder)
             {
                 // The descending flag is passed alongside the sort order as a separate boolean.
-                SortOrder order = (clausex.Ascending ? SortOrder.Ascending : SortOrder.Descending);
+                SortOrder order = (clausex.Ascending ? SortOrder.Asc : SortOrder.Desc);
 
                 // Only plain property references can be sorted on. Computed sort keys are
                 // rejected.
@@ -224,7 +224,7 @@ namespace DataAccess.SqlGeneration
                     ExpressionHelper.ThrowNotSupported(clausex.Expression);
                 }
 
-                this.orderBy.Add(new SqlOrderSpec(ExpressionHelper.CreateColumn(property, null, tables), order, (order == SortOrder.Descending), false));
+                this.orderBy.Add(new SqlOrderSpec(ExpressionHelper.CreateColumn(property, null, tables), order, (order == SortOrder.Desc), false));
             }
         }
 
@@ -357,7 +357,7 @@ namespace DataAccess.SqlGeneration
             // any ordering collected from sorts further down the tree.
             foreach (DbSortClause clausex in expression.SortOrder)
             {
-                SortOrder order = (clausex.Ascending ? SortOrder.Ascending : SortOrder.Descending);
+                SortOrder order = (clausex.Ascending ? SortOrder.Asc : SortOrder.Desc);
 
                 DbPropertyExpression property = clausex.Expression as DbPropertyExpression;
                 if (property == null)
@@ -369,11 +369,11 @@ namespace DataAccess.SqlGeneration
                 // instance is qualified with a table named after the property's declaring type.
                 if (property.Instance is DbVariableReferenceExpression)
                 {
-                    this.orderBy.Add(new SqlOrderSpec(new SqlGeneralColumn(property.Property.Name), order, (order == SortOrder.Descending), false));
+                    this.orderBy.Add(new SqlOrderSpec(new SqlGeneralColumn(property.Property.Name), order, (order == SortOrder.Desc), false));
                 }
                 else
                 {
-                    this.orderBy.Add(new SqlOrderSpec(new SqlGeneralColumn(new SqlTable(property.Property.DeclaringType.Name), property.Property.Name), order, (order == SortOrder.Descending), false));
+                    this.orderBy.Add(new SqlOrderSpec(new SqlGeneralColumn(new SqlTable(property.Property.DeclaringType.Name), property.Property.Name), order, (order == SortOrder.Desc), false));
                 }
             }
 
@@ -565,18 +565,18 @@ namespace DataAccess.SqlGeneration
             var right = this.table;
 
             // Join kinds other than the three tested here stay as a full join.
-            var joinType = JoinType.FullJoin;
+            var joinType = JoinType.FULL;
             if (expression.ExpressionKind == DbExpressionKind.FullOuterJoin)
             {
-                joinType = JoinType.FullJoin;
+                joinType = JoinType.FULL;
             }
             else if (expression.ExpressionKind == DbExpressionKind.InnerJoin)
             {
-                joinType = JoinType.InnerJoin;
+                joinType = JoinType.INNER;
             }
             else if (expression.ExpressionKind == DbExpressionKind.LeftOuterJoin)
             {
-                joinType = JoinType.LeftJoin;
+                joinType = JoinType.LEFT;
             }
 
             var visitor = new JoinConditionTranslator(this.providerManifest, ref this.parameterMap);

@@ -4,6 +4,7 @@ using System.Data.Common;
 using System.IO;
 using System.Reflection;
 using EvdeFen.Sql;
+using StatementType = EvdeFen.Sql.StatementType;
 
 namespace App.Messaging
 {

@@ -1,7 +1,7 @@
 using System;
-using System.Data.CData.Sql;
+using EvdeFen.Sql;
 using System.Text.RegularExpressions;
-using CData = System.Data.CData;
+using CData = EvdeFen;
 
 namespace App.Messaging
 {

@@ -109,7 +109,7 @@ namespace App.Messaging
 							if (parameters.Size() > 0)
 							{
 								SqlValue sqlValue = ((SqlExpression)parameters.Get(0)).Evaluate();
-								if (parameters.Size() == 1 && sqlValue.GetDataType() == SqlValueType.INTEGER && sqlValue.GetValueAsInt(0) > 0)
+								if (parameters.Size() == 1 && sqlValue.GetDataType() == 11 && sqlValue.GetValueAsInt(0) > 0)
 								{
 									// The count is stored on the shared handler and read later by
 									// RangeStart or RangeEnd.

@@ -1,6 +1,6 @@
 using System;
-using System.Data.CData.Sql;
-using CData = System.Data.CData;
+using EvdeFen.Sql;
+using CData = EvdeFen;
 
 namespace App.Messaging
 {

@@ -290,7 +290,7 @@ namespace App.Messaging
                 tokenizer.EnsureNextToken("TO");
                 token = tokenizer.NextToken();
                 newName = DialectUtilities.ParseIdentifierName(token, this);
-                return new ReNameColumnAction(new SqlGeneralColumn(new SqlTable(null, catalog, table), column), new SqlGeneralColumn(newName));
+                return new ReNameColumnAction(new SqlGeneralColumn(new SqlTable((string)null, catalog, table), column), new SqlGeneralColumn(newName));
             }
             return base.ParseAlterAction(tokenizer);
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using EvdeFen.Sql;
+using StatementType = EvdeFen.Sql.StatementType;
 using System.Runtime.CompilerServices;
 
 namespace App.Messaging
@@ -2949,7 +2950,7 @@ namespace App.Messaging
 			}
 			if (!found)
 			{
-				tableKey = StringUtil.NormalizeKey(sqlBuilder.BuildTable(new SqlTable(null, schema, table)));
+				tableKey = StringUtil.NormalizeKey(sqlBuilder.BuildTable(new SqlTable((string)null, schema, table)));
 				if (tableColumns.ContainsKey(tableKey))
 				{
 					found = true;

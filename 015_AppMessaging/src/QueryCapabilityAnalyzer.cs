@@ -316,7 +316,7 @@ namespace App.Messaging {
             else if ((condition is EvdeFen.Sql.SqlFormulaColumn)) {
                 EvdeFen.Sql.SqlFormulaColumn col = ((EvdeFen.Sql.SqlFormulaColumn)(condition));
                 bool aggregation = QueryResolver.IsAggregateFunction(col.GetColumnName());
-                EvdeFen.Sql.SqlExpression[] exprParams = col.GetParameters();
+                EvdeFen.Sql.SqlExpression[] exprParams = col.GetParameters().ToArray();
                 int exprParamsLength = exprParams.Length;
                 for (int paraCnt = 0; (paraCnt < exprParamsLength); paraCnt++) {
                     QueryCapabilityAnalyzer.MatchKind result = QueryCapabilityAnalyzer.FindReference(exprParams[paraCnt], matchValue);

@@ -1,5 +1,5 @@
 using System;
-using System.Data.CData.Sql;
+using EvdeFen.Sql;
 
 namespace App.Messaging
 {

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 
 using EvdeFen.Sql;
+using StatementType = EvdeFen.Sql.StatementType;
 
 using System.Data;
 using System.Data.Common;

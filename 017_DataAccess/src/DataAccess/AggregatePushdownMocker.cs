@@ -151,7 +151,7 @@ namespace DataAccess
             mockQuery.SetColumns(columns);
             EvdeFen.Sql.SqlGeneralColumn orderColumn = new EvdeFen.Sql.SqlGeneralColumn((EvdeFen.Sql.SqlTable)table.Clone(), sourceColumn.GetColumnName());
             EvdeFen.Sql.SqlOrderSpec orderSpec = new EvdeFen.Sql.SqlOrderSpec(orderColumn
-                , ascending ? EvdeFen.Sql.SortOrder.ASC : EvdeFen.Sql.SortOrder.DESC, true, false);
+                , ascending ? EvdeFen.Sql.SortOrder.Asc : EvdeFen.Sql.SortOrder.Desc, true, false);
             EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlOrderSpec> orderBy = new EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlOrderSpec>();
             orderBy.Add(orderSpec);
             mockQuery.SetOrderBy(orderBy);

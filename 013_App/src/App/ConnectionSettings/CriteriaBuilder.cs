@@ -214,7 +214,7 @@ namespace App.ConnectionSettings
 						EvdeFen.Sql.SortOrder order = orderSpec.GetOrder();
 						// The orders setting lists the ascending value, then the descending value,
 						// separated by ";".
-						string sortValue = (order == EvdeFen.Sql.SortOrder.ASC) ? orderValues[0] : orderValues[1];
+						string sortValue = (order == EvdeFen.Sql.SortOrder.Asc) ? orderValues[0] : orderValues[1];
 						Parameters.p("sort_order", new QueryFilterCondition("sort_order", sortValue, EvdeFen.Sql.ComparisonType.EQUAL, null));
 						sortSet = true;
 						applied = true;

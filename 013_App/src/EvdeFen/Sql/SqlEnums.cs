@@ -48,6 +48,7 @@ namespace EvdeFen.Sql
 		ConcatFlatten,
 		SemiAntiJoinEXISTS,
 		SemiAntiJoinIN,
+		UniqueAlias,
 	}
 
 	/// <summary>

@@ -1452,6 +1452,33 @@ namespace EvdeFen.Sql
 
 		// ---- statements
 
+		/// <summary>
+		/// OUTPUT columns [INTO table], when the next token is OUTPUT.
+		/// </summary>
+		private static void ParseOutputClause(SqlStatement statement, SqlTokenizer tokenizer)
+		{
+			if (!tokenizer.LookaheadToken2().Equals("OUTPUT"))
+			{
+				return;
+			}
+			tokenizer.NextToken();
+			SqlCollection<SqlColumn> columns = new SqlCollection<SqlColumn>();
+			columns.Add(ParseSelectItem(tokenizer, statement));
+			while (tokenizer.LookaheadToken2().Equals(","))
+			{
+				tokenizer.NextToken();
+				columns.Add(ParseSelectItem(tokenizer, statement));
+			}
+			SqlTable into = null;
+			if (tokenizer.LookaheadToken2().Equals("INTO"))
+			{
+				tokenizer.NextToken();
+				string[] parts = ToThreeParts(ParseQualifiedName(tokenizer, statement.GetDialectProcessor()));
+				into = new SqlTable(parts[0], parts[1], parts[2]);
+			}
+			statement.SetOutputClause(new SqlOutputClause(columns, into));
+		}
+
 		internal static void ParseXsert(SqlXsertStatement statement, SqlTokenizer tokenizer, string keyword)
 		{
 			Dialect dialect = statement.GetDialectProcessor();
@@ -1478,6 +1505,7 @@ namespace EvdeFen.Sql
 				while (tokenizer.LookaheadToken2().Equals(","));
 				tokenizer.EnsureNextToken(")");
 			}
+			ParseOutputClause(statement, tokenizer);
 			SqlCollection<SqlColumn> columns = new SqlCollection<SqlColumn>();
 			if (tokenizer.LookaheadToken2().Equals("VALUES"))
 			{
@@ -1558,6 +1586,7 @@ namespace EvdeFen.Sql
 			}
 			while (tokenizer.LookaheadToken2().Equals(","));
 			statement.SetColumns(columns);
+			ParseOutputClause(statement, tokenizer);
 			if (tokenizer.LookaheadToken2().Equals("FROM"))
 			{
 				tokenizer.NextToken();
@@ -1577,6 +1606,7 @@ namespace EvdeFen.Sql
 			string[] parts = ToThreeParts(ParseQualifiedName(tokenizer, dialect));
 			string alias = ParseAlias(tokenizer, dialect);
 			statement.SetTable(new SqlTable(parts[0], parts[1], parts[2], alias));
+			ParseOutputClause(statement, tokenizer);
 			if (tokenizer.LookaheadToken2().Equals("SELECT") || tokenizer.LookaheadToken2().Kind == TokenKind.Open)
 			{
 				statement.SetSelect(ParseQuery(tokenizer, dialect, statement.GetParameterList()));

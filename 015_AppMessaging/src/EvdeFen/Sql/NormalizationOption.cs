@@ -66,7 +66,7 @@ namespace EvdeFen.Sql
 		public bool NormalizeCriteria() { return IsEnabled(NormalizationOptions.Criteria); }
 		public bool NormalizeResolveTableAlias() { return IsEnabled(NormalizationOptions.ResolveTableAlias); }
 		public bool NormalizeFixUniqueAlias() { return IsEnabled(NormalizationOptions.FixUniqueAlias); }
-		public bool NormalizeUniqueAlias() { return IsEnabled(NormalizationOptions.FixUniqueAlias); }
+		public bool NormalizeUniqueAlias() { return IsEnabled(NormalizationOptions.UniqueAlias); }
 		public bool NormalizeCriteriaInJoin() { return IsEnabled(NormalizationOptions.CriteriaInJoin); }
 		public bool NormalizeOperationExpression() { return IsEnabled(NormalizationOptions.OperationExpression); }
 		public bool NormalizeNestedQueryTableName() { return IsEnabled(NormalizationOptions.AppendNestedQueryTableName); }

@@ -298,13 +298,13 @@ namespace EvdeFen.Sql
 				SqlSelectIntoStatement into = (SqlSelectIntoStatement)statement;
 				WriteSelect(text, into.GetSelectStatement(), overrides, into);
 			}
-			else if (statement is SqlCacheStatement)
-			{
-				WriteCache(text, (SqlCacheStatement)statement);
-			}
 			else if (statement is SqlReplicateStatement)
 			{
 				WriteReplicate(text, (SqlReplicateStatement)statement);
+			}
+			else if (statement is SqlCacheStatement)
+			{
+				WriteCache(text, (SqlCacheStatement)statement);
 			}
 			else if (statement is SqlCheckCacheStatement)
 			{
@@ -548,6 +548,21 @@ namespace EvdeFen.Sql
 			}
 		}
 
+		private void WriteOutput(StringBuilder text, SqlStatement statement)
+		{
+			SqlOutputClause output = statement.GetOutputClause();
+			if (output == null)
+			{
+				return;
+			}
+			text.Append(" OUTPUT ");
+			WriteColumns(text, output.GetDmlSelectList());
+			if (output.GetIntoTable() != null)
+			{
+				text.Append(" INTO ").Append(TableName(output.GetIntoTable()));
+			}
+		}
+
 		private void WriteXsert(StringBuilder text, SqlXsertStatement xsert, bool overrides)
 		{
 			SqlCollection<SqlColumn> names = overrides && columns != null ? columns : xsert.GetColumns();
@@ -572,6 +587,7 @@ namespace EvdeFen.Sql
 				}
 				text.Append(')');
 			}
+			WriteOutput(text, xsert);
 			if (xsert.GetSelect() != null && !(overrides && values != null))
 			{
 				text.Append(' ');
@@ -639,6 +655,7 @@ namespace EvdeFen.Sql
 					WriteExpr(text, column.GetValueExpr(), Precedence.Lowest);
 				}
 			}
+			WriteOutput(text, update);
 			if (update.GetFromClause().Size() > 0)
 			{
 				text.Append(" FROM ");
@@ -659,6 +676,7 @@ namespace EvdeFen.Sql
 			SqlConditionNode where = overrides && criteriaSet ? criteria : delete.GetCriteria();
 			text.Append("DELETE FROM ");
 			WriteTable(text, Pick(overrides, delete.GetTable()));
+			WriteOutput(text, delete);
 			if (delete.GetSelect() != null)
 			{
 				text.Append(' ');
@@ -1247,6 +1265,10 @@ namespace EvdeFen.Sql
 			if (expression is SqlValueExpression)
 			{
 				WriteValueExpression(text, (SqlValueExpression)expression);
+			}
+			else if (expression is SqlValue)
+			{
+				WriteValue(text, (SqlValue)expression);
 			}
 			else if (expression is SqlWildcardColumn)
 			{

@@ -8,7 +8,7 @@ namespace EvdeFen.Sql
 	/// Ordered list of syntax-tree parts. Clone copies the list and clones each element that is
 	/// ISqlCloneable; other elements are shared.
 	/// </summary>
-	public class SqlCollection<T> : IEnumerable<T>, ISqlCloneable
+	public class SqlCollection<T> : IEnumerable<T>, ISqlCloneable, ISqlElement
 	{
 		private readonly List<T> _items;
 
@@ -123,6 +123,21 @@ namespace EvdeFen.Sql
 				copy._items.Add(cloneable != null ? (T)cloneable.Clone() : item);
 			}
 			return copy;
+		}
+
+		/// <summary>
+		/// Lets each element that is an ISqlElement accept the visitor, in order.
+		/// </summary>
+		public void Accept(ISqlQueryVisitor visitor)
+		{
+			foreach (T item in _items)
+			{
+				ISqlElement element = item as ISqlElement;
+				if (element != null)
+				{
+					element.Accept(visitor);
+				}
+			}
 		}
 
 		public SqlCollectionEnum<T> GetEnumerator()

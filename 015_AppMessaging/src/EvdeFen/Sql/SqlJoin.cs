@@ -4,7 +4,7 @@ namespace EvdeFen.Sql
 	/// The join from a table to the next: its kind, the joined table (which may carry the next
 	/// join) and the ON condition. HasOuter records a written OUTER, IsEach a written EACH.
 	/// </summary>
-	public class SqlJoin : ISqlCloneable
+	public class SqlJoin : ISqlElement, ISqlCloneable
 	{
 		private JoinType _joinType;
 		private SqlTable _table;
@@ -54,6 +54,21 @@ namespace EvdeFen.Sql
 		public bool HasOuter()
 		{
 			return _outer;
+		}
+
+		/// <summary>
+		/// Visits the joined table and the ON condition.
+		/// </summary>
+		public void Accept(ISqlQueryVisitor visitor)
+		{
+			if (_table != null)
+			{
+				_table.Accept(visitor);
+			}
+			if (_condition != null)
+			{
+				_condition.Accept(visitor);
+			}
 		}
 
 		public object Clone()

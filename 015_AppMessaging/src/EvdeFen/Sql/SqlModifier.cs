@@ -23,7 +23,7 @@ namespace EvdeFen.Sql
 		}
 
 		protected CLAUSE_TYPE _clause = CLAUSE_TYPE.NONE;
-		protected SqlQueryStatement _statement;
+		protected SqlStatement _statement;
 		private bool _modified;
 
 		/// <summary>
@@ -42,7 +42,7 @@ namespace EvdeFen.Sql
 				return false;
 			}
 			CLAUSE_TYPE savedClause = _clause;
-			SqlQueryStatement savedStatement = _statement;
+			SqlStatement savedStatement = _statement;
 			bool savedModified = _modified;
 			_modified = false;
 			bool changed;
@@ -72,7 +72,7 @@ namespace EvdeFen.Sql
 				union.SetOrderBy(Track(union.GetOrderBy(), Visit(union.GetOrderBy())));
 				return;
 			}
-			_statement = statement as SqlQueryStatement;
+			_statement = statement;
 			if (statement is SqlSelectStatement)
 			{
 				SqlSelectStatement select = (SqlSelectStatement)statement;

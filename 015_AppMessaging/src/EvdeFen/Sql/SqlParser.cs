@@ -354,13 +354,13 @@ namespace EvdeFen.Sql
 			{
 				return StatementType.MERGE;
 			}
-			if (statement is SqlCacheStatement)
-			{
-				return StatementType.CACHE;
-			}
 			if (statement is SqlReplicateStatement)
 			{
 				return StatementType.REPLICATE;
+			}
+			if (statement is SqlCacheStatement)
+			{
+				return StatementType.CACHE;
 			}
 			if (statement is SqlCheckCacheStatement)
 			{

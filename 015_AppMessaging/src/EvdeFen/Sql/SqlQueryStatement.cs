@@ -76,6 +76,11 @@ namespace EvdeFen.Sql
 			return new SqlCollection<SqlExpression>();
 		}
 
+		public virtual bool GetEachGroupBy()
+		{
+			return false;
+		}
+
 		public virtual SqlConditionNode GetHavingClause()
 		{
 			return null;

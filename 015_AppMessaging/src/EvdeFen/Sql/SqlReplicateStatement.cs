@@ -1,14 +1,12 @@
 namespace EvdeFen.Sql
 {
 	/// <summary>
-	/// REPLICATE table [WITH option [= value], ...] [query] copies a table (or the rows of the
-	/// query) into the replica, updating what changed since the last run. REPLICATE ALL copies
-	/// every table, limited by INCLUDE (tables), EXCLUDE (tables) and EXCLUDE COLUMNS (columns).
+	/// REPLICATE table [WITH option [= value], ...] [query]: a CACHE that keeps the replica up to
+	/// date, copying only what changed since the last run. REPLICATE ALL copies every table,
+	/// limited by INCLUDE (tables), EXCLUDE (tables) and EXCLUDE COLUMNS (columns).
 	/// </summary>
-	public class SqlReplicateStatement : SqlStatement
+	public class SqlReplicateStatement : SqlCacheStatement
 	{
-		private SqlStatement cacheStatement;
-		private SqlCollection<SqlCacheOption> options = new SqlCollection<SqlCacheOption>();
 		private bool replicateAll;
 		private SqlCollection<SqlTable> includedTables = new SqlCollection<SqlTable>();
 		private SqlCollection<SqlTable> excludedTables = new SqlCollection<SqlTable>();
@@ -21,30 +19,6 @@ namespace EvdeFen.Sql
 		public SqlReplicateStatement(SqlTokenizer tokenizer, Dialect dialectProcessor) : base(dialectProcessor)
 		{
 			ExpressionParser.ParseReplicate(this, tokenizer);
-		}
-
-		public SqlStatement GetCacheStatement()
-		{
-			return cacheStatement;
-		}
-
-		public void SetCacheStatement(SqlStatement statement)
-		{
-			cacheStatement = statement;
-			if (statement != null)
-			{
-				parameterList = statement.GetParameterList();
-			}
-		}
-
-		public SqlCollection<SqlCacheOption> GetOptions()
-		{
-			return options;
-		}
-
-		public void SetOptions(SqlCollection<SqlCacheOption> options)
-		{
-			this.options = options ?? new SqlCollection<SqlCacheOption>();
 		}
 
 		public bool IsReplicateAllQuery()
@@ -87,33 +61,6 @@ namespace EvdeFen.Sql
 			excludedColumns = columns ?? new SqlCollection<SqlColumn>();
 		}
 
-		public override SqlTable GetTable()
-		{
-			if (table == null && cacheStatement != null)
-			{
-				return cacheStatement.GetTable();
-			}
-			return table;
-		}
-
-		public override string GetTableName()
-		{
-			SqlTable target = GetTable();
-			return target == null ? null : target.GetName();
-		}
-
-		public override void Accept(ISqlQueryVisitor visitor)
-		{
-			if (table != null)
-			{
-				table.Accept(visitor);
-			}
-			if (cacheStatement != null)
-			{
-				cacheStatement.Accept(visitor);
-			}
-		}
-
 		public override object Clone()
 		{
 			SqlReplicateStatement copy = new SqlReplicateStatement(GetDialectProcessor());
@@ -125,16 +72,10 @@ namespace EvdeFen.Sql
 		{
 			base.Copy(obj);
 			SqlReplicateStatement other = (SqlReplicateStatement)obj;
-			cacheStatement = CloneOf(other.cacheStatement);
-			options = (SqlCollection<SqlCacheOption>)other.options.Clone();
 			replicateAll = other.replicateAll;
 			includedTables = (SqlCollection<SqlTable>)other.includedTables.Clone();
 			excludedTables = (SqlCollection<SqlTable>)other.excludedTables.Clone();
 			excludedColumns = (SqlCollection<SqlColumn>)other.excludedColumns.Clone();
-			if (cacheStatement != null)
-			{
-				parameterList = cacheStatement.GetParameterList();
-			}
 		}
 	}
 }

@@ -123,7 +123,7 @@ namespace EvdeFen.Sql
 			return groupBy;
 		}
 
-		public bool GetEachGroupBy()
+		public override bool GetEachGroupBy()
 		{
 			return eachGroupBy;
 		}

@@ -10,6 +10,7 @@ namespace EvdeFen.Sql
 		protected string tableName;
 		protected SqlCollection<SqlValueExpression> parameterList = new SqlCollection<SqlValueExpression>();
 		protected SqlCollection<SqlTable> withClause;
+		protected SqlOutputClause outputClause;
 		private Dialect _dialect;
 
 		protected SqlStatement(Dialect dialectProcessor)
@@ -247,6 +248,19 @@ namespace EvdeFen.Sql
 			SetCriteria(criteria == null ? condition : new SqlCondition(criteria, SqlLogicalOperator.And, condition));
 		}
 
+		/// <summary>
+		/// The OUTPUT clause of an INSERT, UPDATE or DELETE, or null.
+		/// </summary>
+		public SqlOutputClause GetOutputClause()
+		{
+			return outputClause;
+		}
+
+		public void SetOutputClause(SqlOutputClause outputClause)
+		{
+			this.outputClause = outputClause;
+		}
+
 		public SqlCollection<SqlValueExpression> GetParameterList()
 		{
 			return parameterList;
@@ -272,6 +286,7 @@ namespace EvdeFen.Sql
 			table = obj.table == null ? null : (SqlTable)obj.table.Clone();
 			parameterList = obj.parameterList == null ? new SqlCollection<SqlValueExpression>() : (SqlCollection<SqlValueExpression>)obj.parameterList.Clone();
 			withClause = obj.withClause == null ? null : (SqlCollection<SqlTable>)obj.withClause.Clone();
+			outputClause = obj.outputClause == null ? null : (SqlOutputClause)obj.outputClause.Clone();
 		}
 
 		protected static T CloneOf<T>(T item) where T : class, ISqlCloneable

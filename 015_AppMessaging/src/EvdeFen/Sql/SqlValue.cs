@@ -7,20 +7,21 @@ namespace EvdeFen.Sql
 	/// <summary>
 	/// A constant of the syntax tree: its kind (SqlValueType), its text as written and, when it
 	/// came from a bound parameter, the original value and its data type code (a DbType number).
+	/// As an expression it evaluates to itself.
 	/// </summary>
-	public class SqlValue : ISqlCloneable
+	public class SqlValue : SqlExpression
 	{
 		public const string DEFAULTDATETIMEFORMAT = "yyyy-MM-dd HH:mm:ss";
 
 		private static readonly SqlValue NullValue = new SqlValue(SqlValueType.NULL, null);
 		private static readonly SqlValue TrueValue = new SqlValue(SqlValueType.BOOLEAN, "TRUE");
 
-		private readonly SqlValueType _type;
-		private readonly string _text;
-		private readonly object _original;
-		private readonly int _dataType;
-		private readonly string _format;
-		private readonly CultureInfo _culture;
+		private SqlValueType _type;
+		private string _text;
+		private object _original;
+		private int _dataType;
+		private string _format;
+		private CultureInfo _culture;
 
 		public SqlValue(SqlValueType type) : this(type, null)
 		{
@@ -38,6 +39,10 @@ namespace EvdeFen.Sql
 			_dataType = DataTypeOf(_type, value);
 			_culture = culture;
 			_format = DEFAULTDATETIMEFORMAT;
+		}
+
+		public SqlValue(int dataType, object value) : this(dataType, value, null)
+		{
 		}
 
 		/// <summary>
@@ -220,9 +225,30 @@ namespace EvdeFen.Sql
 			return defaultValue;
 		}
 
-		public object Clone()
+		public override bool IsEvaluatable()
+		{
+			return true;
+		}
+
+		public override SqlValue Evaluate()
+		{
+			return this;
+		}
+
+		public override object Clone()
 		{
 			return new SqlValue(this);
+		}
+
+		protected override void Copy(SqlExpression obj)
+		{
+			SqlValue other = (SqlValue)obj;
+			_type = other._type;
+			_text = other._text;
+			_original = other._original;
+			_dataType = other._dataType;
+			_format = other._format;
+			_culture = other._culture;
 		}
 
 		public override bool Equals(object obj)

@@ -35,6 +35,14 @@ namespace EvdeFen.Sql
 			_value = new SqlValue(type, value);
 		}
 
+		/// <summary>
+		/// A new NULL literal.
+		/// </summary>
+		public static SqlValueExpression GetNullValueInstance()
+		{
+			return new SqlValueExpression(SqlValue.GetNullValueInstance());
+		}
+
 		public bool IsParameter()
 		{
 			return _parameterName != null;

@@ -183,7 +183,7 @@ namespace MelmeTro.core
 
 		internal sealed class ProxySqlModifier:EvdeFen.Sql.SqlModifier
 		{
-			private ExpressionParser.SchemaHolder holder = new ExpressionParser.SchemaHolder();
+			private DataAccess.ExpressionParser.SchemaHolder holder = new DataAccess.ExpressionParser.SchemaHolder();
 
 			public bool ModifyWithProxies(JavaArrayList<SchemaProxy> proxies, SqlParser parser)
 			{
