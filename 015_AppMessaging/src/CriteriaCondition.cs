@@ -1,7 +1,7 @@
 using System;
 using EvdeFen.Sql;
 using System.Text.RegularExpressions;
-using CData = System.Data.CData;
+using CData = EvdeFen;
 
 namespace App.Messaging
 {

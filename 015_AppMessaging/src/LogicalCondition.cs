@@ -1,6 +1,6 @@
 using System;
 using EvdeFen.Sql;
-using CData = System.Data.CData;
+using CData = EvdeFen;
 
 namespace App.Messaging
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using EvdeFen.Sql;
-using CData = System.Data.CData;
+using CData = EvdeFen;
 
 namespace App.Messaging
 {

@@ -45,6 +45,10 @@ namespace EvdeFen.Sql
 		RemoveDistinctIfColumnUnique,
 		StrExprOrderBy,
 		WrapSubExpr,
+		ConcatFlatten,
+		SemiAntiJoinEXISTS,
+		SemiAntiJoinIN,
+		UniqueAlias,
 	}
 
 	/// <summary>
@@ -87,6 +91,7 @@ namespace EvdeFen.Sql
 		RENAME_COLUMN,
 		RENAME_TABLE,
 		ADD_FOREIGN_KEY,
+		DROP_CONSTRAINT,
 	}
 
 	public enum SqlIntervalFieldTypes {
@@ -107,6 +112,7 @@ namespace EvdeFen.Sql
 	public enum SqlMergeOpType {
 		MERGE_UPDATE,
 		MERGE_INSERT,
+		MERGE_DELETE,
 	}
 
 	public enum SqlOperationType {
@@ -129,6 +135,7 @@ namespace EvdeFen.Sql
 		NUMBER,
 		DATETIME,
 		BINARY,
+		TABLE_COLUMN,
 	}
 
 	public enum TablePartType {
