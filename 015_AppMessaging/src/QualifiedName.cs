@@ -34,6 +34,11 @@ namespace App.Messaging
 		/// If the prefix is null or empty, then this property is the same a "name".
 		/// </remarks>
 		public String FullName; // Convenience property for Prefix and LocalName combined.
+
+		// the short names MarkupParser reads them under
+		internal String B { get { return Prefix; } set { Prefix = value; } }
+		internal String F { get { return NamespaceUri; } set { NamespaceUri = value; } }
+		internal String a { get { return LocalName; } set { LocalName = value; } }
 		
 		public QualifiedName()
 		{

@@ -1625,7 +1625,7 @@ namespace App.Messaging {
         public void OnEntity(string name, string[] values) {
         }
 
-        public void OnCdataSection(string text) {
+        public void OnEvdefenSection(string text) {
         }
 
         public void OnWhitespace(string text) {

@@ -1,0 +1,43 @@
+namespace App.Messaging
+{
+	/// <summary>
+	/// One configuration request of a component ("Name" reads the setting, "Name=Value" sets it),
+	/// as the components' setting handlers read it.
+	/// </summary>
+	internal sealed class ConfigParser
+	{
+		private readonly ConfigRequest request;
+
+		public ConfigParser(string text)
+		{
+			request = new ConfigRequest(text);
+		}
+
+		/// <summary>Whether the request names this setting (case ignored).</summary>
+		public bool O(string settingName)
+		{
+			return request.Xz(settingName);
+		}
+
+		/// <summary>Whether the request reads the setting.</summary>
+		public bool A()
+		{
+			return request.N();
+		}
+
+		public string w()
+		{
+			return request.O();
+		}
+
+		public string L()
+		{
+			return request.O();
+		}
+
+		public bool s()
+		{
+			return request.y();
+		}
+	}
+}

@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Text;
+
+namespace App.Messaging
+{
+	/// <summary>
+	/// Writes the tree a MarkupParser built to a binary file: two signature bytes (7, 2), then per
+	/// element its qualified name, its text, its attributes (name and value) and its children.
+	/// ExternalEntityLoader reads such a file back.
+	/// </summary>
+	internal sealed class DomBuilder
+	{
+		internal const byte SignatureByte1 = 7;
+		internal const byte SignatureByte2 = 2;
+
+		public void y(MarkupParser parser, string path)
+		{
+			try
+			{
+				using (BinaryWriter writer = new BinaryWriter(new FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.Read), Encoding.UTF8))
+				{
+					writer.Write(SignatureByte1);
+					writer.Write(SignatureByte2);
+					WriteNode(writer, parser.RootNode);
+				}
+			}
+			catch (Exception ex)
+			{
+				throw new MailException(ex);
+			}
+		}
+
+		private static void WriteNode(BinaryWriter writer, ElementNode node)
+		{
+			writer.Write(node.x());
+			writer.Write(node.fL());
+			writer.Write(node.ilr.v());
+			for (int index = 0; index < node.ilr.v(); index++)
+			{
+				AttributeNode attribute = (AttributeNode)node.ilr.E(index);
+				string prefix = attribute.Q();
+				writer.Write(string.IsNullOrEmpty(prefix) ? attribute.r() : prefix + ":" + attribute.r());
+				writer.Write(attribute.g() ?? "");
+			}
+			writer.Write(node.fi());
+			for (int index = 0; index < node.fi(); index++)
+				WriteNode(writer, node.NE(index));
+		}
+	}
+}

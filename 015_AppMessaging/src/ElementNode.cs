@@ -1,0 +1,481 @@
+namespace App.Messaging
+{
+	/// <summary>
+	/// One element of the tree MarkupParser builds: its name, attribute and namespace lists, the
+	/// text read inside it, the source offsets and line, the script builder made for it (ilx) and
+	/// the parser it came from (ily). Children are kept as a linked list.
+	/// </summary>
+	internal sealed class ElementNode
+	{
+		private ElementNode parent;
+		private ElementNode previous;
+		private ElementNode next;
+		private ElementNode firstChild;
+		private ElementNode lastChild;
+		private int childCount;
+		private ObjectList3 childCache;
+		private QualifiedName name;
+
+		// attributes (AttributeNode) and namespace declarations (NamespaceEntry)
+		internal ObjectList3 ilr;
+		internal ObjectList3 y;
+
+		// the text inside the element
+		internal TextBuilder n = new TextBuilder();
+
+		// raw offsets: start of the start tag, end of the element, start and end of the content
+		internal int t;
+		internal int S;
+		internal int ils;
+		internal int ilt;
+
+		// line of the start tag
+		internal int V;
+
+		// the script builder made for this element, and the parser (document) it came from
+		internal object ilx;
+		internal MarkupParser ily;
+
+		public ElementNode(ElementNode parentNode, QualifiedName qualifiedName, ObjectList3 attributes, ObjectList3 namespaces, int tagStart, int contentStart, MarkupParser document, int line)
+		{
+			parent = parentNode;
+			name = qualifiedName;
+			ilr = attributes;
+			y = namespaces;
+			t = tagStart;
+			ils = contentStart;
+			ily = document;
+			V = line;
+		}
+
+		public ElementNode(ElementNode parentNode, string namespaceUri, string fullName, string prefix, string localName, ObjectList3 attributes, ObjectList3 namespaces, int tagStart, int contentStart, MarkupParser document, int line)
+			: this(parentNode, new QualifiedName(prefix, localName, namespaceUri, fullName), attributes, namespaces, tagStart, contentStart, document, line)
+		{
+		}
+
+		// ---- names ----
+
+		public string x()
+		{
+			return name.FullName;
+		}
+
+		public string w()
+		{
+			return name.FullName;
+		}
+
+		public string GetName()
+		{
+			return name.LocalName;
+		}
+
+		public string L()
+		{
+			return name.LocalName;
+		}
+
+		public string i()
+		{
+			return name.Prefix;
+		}
+
+		public string p()
+		{
+			return name.NamespaceUri;
+		}
+
+		/// <summary>The path from the root: "/" and the qualified name of each element.</summary>
+		public string M()
+		{
+			string path = "";
+			if (parent != null)
+				path = parent.M();
+			return path + "/" + name.FullName;
+		}
+
+		/// <summary>Whether the name matches: empty and "*" match any element.</summary>
+		public bool H(string elementName)
+		{
+			if (elementName.Length == 0 || elementName.Equals("*"))
+				return true;
+			return name.Matches(elementName);
+		}
+
+		// ---- text ----
+
+		public string fL()
+		{
+			return n.ToString();
+		}
+
+		// ---- attributes and namespaces ----
+
+		public ObjectList3 Attributes
+		{
+			get
+			{
+				return ilr;
+			}
+		}
+
+		/// <summary>
+		/// The namespace URI bound to a prefix, searched from this element up through its parents.
+		/// Empty when no element declares it.
+		/// </summary>
+		public string k(string prefix)
+		{
+			if (y != null)
+			{
+				for (int index = 0; index < y.v(); index++)
+				{
+					NamespaceEntry entry = (NamespaceEntry)y.E(index);
+					if (entry.g().Equals(prefix))
+						return entry.y();
+				}
+			}
+			if (parent == null)
+				return "";
+			return parent.k(prefix);
+		}
+
+		private bool HasAttribute(string attributeName, string attributeValue)
+		{
+			string prefix = "";
+			int colon = attributeName.IndexOf(':');
+			if (colon >= 0)
+			{
+				prefix = attributeName.Substring(0, colon);
+				attributeName = attributeName.Substring(colon + 1);
+			}
+			for (int index = 0; index < ilr.v(); index++)
+			{
+				AttributeNode attribute = (AttributeNode)ilr.E(index);
+				if (prefix.Length > 0 && !attribute.iln.Equals(prefix))
+					continue;
+				if (attribute.Q().Equals(attributeName) && attribute.g().Equals(attributeValue))
+					return true;
+			}
+			return false;
+		}
+
+		// ---- the script side ----
+
+		public object Handler
+		{
+			get
+			{
+				return ilx;
+			}
+		}
+
+		public object Statement
+		{
+			get
+			{
+				return ilx;
+			}
+		}
+
+		public int Line
+		{
+			get
+			{
+				return V;
+			}
+		}
+
+		public int LineNumber
+		{
+			get
+			{
+				return V;
+			}
+		}
+
+		public MarkupParser Document
+		{
+			get
+			{
+				return ily;
+			}
+		}
+
+		// ---- parent and children ----
+
+		public ElementNode fx()
+		{
+			return parent;
+		}
+
+		public ElementNode GetRoot()
+		{
+			return parent;
+		}
+
+		public void F(ElementNode parentNode)
+		{
+			parent = parentNode;
+		}
+
+		public int fi()
+		{
+			return childCount;
+		}
+
+		public int B()
+		{
+			return childCount;
+		}
+
+		/// <summary>The children in order. The list is rebuilt after every change.</summary>
+		public ObjectList3 fw()
+		{
+			if (childCache == null)
+			{
+				childCache = new ObjectList3(childCount);
+				for (ElementNode child = firstChild; child != null; child = child.next)
+					childCache.Add(child);
+			}
+			return childCache;
+		}
+
+		public ObjectList3 GetChildren()
+		{
+			return fw();
+		}
+
+		/// <summary>The child at a zero-based position, null past the last child.</summary>
+		public ElementNode NE(int position)
+		{
+			ElementNode child = firstChild;
+			while (position-- > 0 && child != null)
+				child = child.next;
+			return child;
+		}
+
+		/// <summary>The first child whose name matches.</summary>
+		public ElementNode Ni(string childName)
+		{
+			for (ElementNode child = firstChild; child != null; child = child.next)
+			{
+				if (child.H(childName))
+					return child;
+			}
+			return null;
+		}
+
+		/// <summary>Appends a child and makes this element its parent.</summary>
+		public void v(ElementNode child)
+		{
+			child.parent = this;
+			childCount++;
+			if (lastChild == null)
+			{
+				firstChild = lastChild = child;
+				child.previous = null;
+				child.next = null;
+			}
+			else
+			{
+				lastChild.next = child;
+				child.previous = lastChild;
+				child.next = null;
+				lastChild = child;
+			}
+			childCache = null;
+		}
+
+		/// <summary>Unlinks a child. An element with another parent is left alone.</summary>
+		public void NN(ElementNode child)
+		{
+			if (child.parent != this)
+				return;
+			childCount--;
+			ElementNode before = child.previous;
+			ElementNode after = child.next;
+			if (before == null)
+				firstChild = after;
+			else
+				before.next = after;
+			if (after == null)
+				lastChild = before;
+			else
+				after.previous = before;
+			child.previous = null;
+			child.next = null;
+			childCache = null;
+		}
+
+		public void RemoveChild(ElementNode child)
+		{
+			NN(child);
+		}
+
+		// ---- paths ----
+
+		/// <summary>
+		/// Resolves the steps of a path. "." is this element and ".." its parent; a step is a name,
+		/// with an optional prefix resolved through the namespaces in scope, and an optional
+		/// predicate: [n] (the n-th child of that name), [@attr] or [@attr='value'], [last()] or
+		/// [last()-n]. With self set, the first step must describe this element itself. Null when a
+		/// step does not match.
+		/// </summary>
+		public ElementNode O(PathTokenizer path, bool self)
+		{
+			ElementNode result = null;
+			string step = path.Q();
+			if (step.Equals("."))
+			{
+				result = this;
+			}
+			else if (step.Equals(".."))
+			{
+				result = parent;
+			}
+			else
+			{
+				string predicate = "";
+				int start = step.IndexOf('[');
+				if (start > -1)
+				{
+					int end = step.IndexOf(']', start);
+					if (end < 0)
+						end = step.Length;
+					predicate = step.Substring(start + 1, end - start - 1).Trim();
+					step = step.Substring(0, start).Trim();
+				}
+				int colon = step.IndexOf(':');
+				if (colon != -1)
+				{
+					string uri = k(step.Substring(0, colon).Trim());
+					if (uri.Length == 0)
+						return null;
+					if (!uri.EndsWith("/"))
+						uri = uri + "/";
+					step = uri + step.Substring(colon + 1).Trim();
+				}
+				if (self && step.Length > 0 && !H(step))
+					return null;
+				if (predicate.Length == 0)
+				{
+					if (!self)
+					{
+						result = firstChild;
+						while (result != null && !result.H(step))
+							result = result.next;
+					}
+				}
+				else if (IsDigits(predicate))
+				{
+					int position = ParseDigits(predicate);
+					if (self)
+					{
+						if (position != 1)
+							return null;
+					}
+					else
+					{
+						if (position < 1 || position > childCount)
+							return null;
+						result = firstChild;
+						while (result != null)
+						{
+							if (result.H(step) && --position == 0)
+								break;
+							result = result.next;
+						}
+					}
+				}
+				else if (predicate.StartsWith("@"))
+				{
+					string attributeName;
+					string attributeValue = "";
+					int equals = predicate.IndexOf('=', 1);
+					if (equals <= 1)
+					{
+						attributeName = predicate.Substring(1).Trim();
+					}
+					else
+					{
+						attributeName = predicate.Substring(1, equals - 1).Trim();
+						int first = equals + 1;
+						int last = predicate.Length - 1;
+						char quote = predicate[last];
+						if (quote == '"' || quote == '\'')
+						{
+							while (first < last && predicate[first] == quote)
+								first++;
+							while (last >= first && predicate[last] == quote)
+								last--;
+						}
+						attributeValue = predicate.Substring(first, last + 1 - first).Trim();
+					}
+					if (self)
+					{
+						if (!HasAttribute(attributeName, attributeValue))
+							return null;
+					}
+					else
+					{
+						result = firstChild;
+						while (result != null && !(result.H(step) && result.HasAttribute(attributeName, attributeValue)))
+							result = result.next;
+					}
+				}
+				else if (predicate.StartsWith("last()"))
+				{
+					int offset = 0;
+					int dash = predicate.IndexOf('-');
+					if (dash > -1)
+					{
+						string count = predicate.Substring(dash + 1).Trim();
+						if (!IsDigits(count))
+							return null;
+						offset = ParseDigits(count);
+					}
+					result = lastChild;
+					while (result != null)
+					{
+						if (result.H(step))
+						{
+							if (offset == 0)
+								break;
+							offset--;
+						}
+						result = result.previous;
+					}
+				}
+				else
+				{
+					return null;
+				}
+			}
+			if (self)
+				result = this;
+			if (path.j() && result != null)
+				return result.O(path, false);
+			return result;
+		}
+
+		private static bool IsDigits(string text)
+		{
+			if (text.Length == 0)
+				return false;
+			for (int index = 0; index < text.Length; index++)
+			{
+				if (text[index] < '0' || text[index] > '9')
+					return false;
+			}
+			return true;
+		}
+
+		private static int ParseDigits(string text)
+		{
+			int value = 0;
+			for (int index = 0; index < text.Length; index++)
+				value = value * 10 + (text[index] - '0');
+			return value;
+		}
+	}
+}

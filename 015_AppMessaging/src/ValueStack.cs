@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+
+namespace App.Messaging
+{
+	/// <summary>
+	/// A stack that can also be read by position: index 0 is the bottom, the value pushed first.
+	/// </summary>
+	internal class ValueStack
+	{
+		private readonly List<object> items = new List<object>();
+
+		public void Push(object value)
+		{
+			items.Add(value);
+		}
+
+		public void p(object value)
+		{
+			Push(value);
+		}
+
+		/// <summary>The top value, null when empty.</summary>
+		public object Peek()
+		{
+			return items.Count == 0 ? null : items[items.Count - 1];
+		}
+
+		public object i()
+		{
+			return Peek();
+		}
+
+		/// <summary>Removes and returns the top value, null when empty.</summary>
+		public object Pop()
+		{
+			if (items.Count == 0)
+				return null;
+			object value = items[items.Count - 1];
+			items.RemoveAt(items.Count - 1);
+			return value;
+		}
+
+		public object x()
+		{
+			return Pop();
+		}
+
+		public int Count()
+		{
+			return items.Count;
+		}
+
+		public int p()
+		{
+			return items.Count;
+		}
+
+		public object Get(int index)
+		{
+			return items[index];
+		}
+
+		public object F(int index)
+		{
+			return items[index];
+		}
+
+		public void Set(object value, int index)
+		{
+			items[index] = value;
+		}
+	}
+}

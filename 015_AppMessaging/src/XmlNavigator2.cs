@@ -1,0 +1,469 @@
+using System;
+using System.Globalization;
+
+namespace App.Messaging
+{
+	/// <summary>
+	/// A streaming XML reader: text is fed in pieces (s) or whole (jQ), and the handler gets its
+	/// events (elements, text, sections) as soon as the markup is read. During an element start
+	/// the element's attributes can be read (d, RQ, RL, RE). With the tree built (H(true), the
+	/// default) the document can be navigated afterwards by path (jX, jT) and the selected
+	/// element read (name, prefix, text, attributes, children). The parsing is MarkupParser's.
+	/// </summary>
+	internal sealed class XmlNavigator2
+	{
+		private readonly MarkupParser parser;
+		private readonly IXmlHandler handler;
+		private int stringProcessingOptions;
+		private bool disableEntityEvent;
+
+		public XmlNavigator2() : this(null)
+		{
+		}
+
+		public XmlNavigator2(IXmlHandler eventHandler)
+		{
+			handler = eventHandler;
+			parser = new MarkupParser(new EventRelay(this), this);
+			parser.SetBuildDom(true);
+		}
+
+		// ---- settings ----
+
+		/// <summary>Whether the element tree is kept for navigation.</summary>
+		public void H(bool value)
+		{
+			parser.SetBuildDom(value);
+		}
+
+		public void SetBuildDom(bool value)
+		{
+			parser.SetBuildDom(value);
+		}
+
+		/// <summary>Whether end tags are checked against the open elements.</summary>
+		public void RH(bool value)
+		{
+			parser.SetBalanceCheck(value);
+		}
+
+		public void SetValidate(bool value)
+		{
+			parser.SetBalanceCheck(value);
+		}
+
+		/// <summary>
+		/// Reads ("Name") or sets ("Name=Value") a setting. StringProcessingOptions (1: entity
+		/// references in text and attribute values are decoded) and DisableEvalEntityEvent are
+		/// kept here; the others are the parser's.
+		/// </summary>
+		public string jo(string setting)
+		{
+			ConfigParser request = new ConfigParser(setting);
+			if (request.O("StringProcessingOptions"))
+			{
+				if (request.A())
+					return stringProcessingOptions.ToString(CultureInfo.InvariantCulture);
+				stringProcessingOptions = int.Parse(request.w().Trim(), CultureInfo.InvariantCulture);
+				return "";
+			}
+			if (request.O("DisableEvalEntityEvent"))
+			{
+				if (request.A())
+					return disableEntityEvent.ToString();
+				disableEntityEvent = request.s();
+				return "";
+			}
+			return parser.d(setting);
+		}
+
+		public string SetConfig(string setting)
+		{
+			return jo(setting);
+		}
+
+		// ---- input ----
+
+		public void s(char[] buffer, int offset, int count)
+		{
+			parser.FeedBuffer(buffer, offset, count);
+		}
+
+		/// <summary>Parses a whole document, then selects its root when the tree is kept.</summary>
+		public void jQ(string text)
+		{
+			parser.ResetParser();
+			parser.FeedChars(text ?? "");
+			Finish();
+		}
+
+		public void Parse(string text)
+		{
+			jQ(text);
+		}
+
+		/// <summary>Parses the document in a file.</summary>
+		public void LoadDocument(string path)
+		{
+			parser.ResetParser();
+			parser.ReadFromPath(path);
+			Finish();
+		}
+
+		private void Finish()
+		{
+			parser.CloseParser(false);
+			if (parser.GetBuildDom() && parser.RootNode != null)
+				parser.SelectOrThrow("/");
+		}
+
+		/// <summary>Reports the text still buffered and starts over.</summary>
+		public void xB()
+		{
+			parser.FlushAndReset(true);
+		}
+
+		// ---- attributes of the current element ----
+
+		public int d()
+		{
+			return parser.GetAttributeCount();
+		}
+
+		public int GetAttributeCount()
+		{
+			return d();
+		}
+
+		private AttributeNode Attribute(int index)
+		{
+			return (AttributeNode)parser.Attributes.E(index);
+		}
+
+		public string RQ(int index)
+		{
+			return Attribute(index).r();
+		}
+
+		public string GetAttributeLocalName(int index)
+		{
+			return RQ(index);
+		}
+
+		public string RL(int index)
+		{
+			return Attribute(index).g();
+		}
+
+		public string GetAttributeValue(int index)
+		{
+			return RL(index);
+		}
+
+		public string RE(int index)
+		{
+			return Attribute(index).Q();
+		}
+
+		public string GetAttributePrefix(int index)
+		{
+			return RE(index);
+		}
+
+		public string GetAttributeName(int index)
+		{
+			string prefix = RE(index);
+			return string.IsNullOrEmpty(prefix) ? RQ(index) : prefix + ":" + RQ(index);
+		}
+
+		/// <summary>The value of the current element's attribute with this name, "" when missing.</summary>
+		public string jH(string name)
+		{
+			for (int index = 0; index < d(); index++)
+			{
+				if (RQ(index).Equals(name) || GetAttributeName(index).Equals(name))
+					return RL(index);
+			}
+			return "";
+		}
+
+		public string GetAttribute(string name)
+		{
+			return jH(name);
+		}
+
+		// ---- navigation ----
+
+		/// <summary>Selects the element at a path; an unknown path fails.</summary>
+		public void jX(string path)
+		{
+			parser.SelectOrThrow(path);
+		}
+
+		public void MoveTo(string path)
+		{
+			jX(path);
+		}
+
+		public bool jT(string path)
+		{
+			return parser.NodeExists(path);
+		}
+
+		public bool HasPath(string path)
+		{
+			return jT(path);
+		}
+
+		public string M()
+		{
+			return parser.GetCurrentXPath();
+		}
+
+		public string GetXPath()
+		{
+			return M();
+		}
+
+		private ElementNode Current()
+		{
+			if (parser.currentNode == null)
+				throw new MailException(MarkupParser.ErrDomUnavailable, "DOM tree unavailable (set BuildDOM to true and reparse).");
+			return parser.currentNode;
+		}
+
+		public string L()
+		{
+			return Current().L();
+		}
+
+		public string GetNodeName()
+		{
+			return L();
+		}
+
+		public string v()
+		{
+			return Current().i();
+		}
+
+		public string GetPrefix()
+		{
+			return v();
+		}
+
+		public string GetNamespaceUri()
+		{
+			return Current().p();
+		}
+
+		public string GetNodeType()
+		{
+			return "element";
+		}
+
+		/// <summary>The text inside the current element.</summary>
+		public string xx()
+		{
+			return Current().fL();
+		}
+
+		public string GetText()
+		{
+			return xx();
+		}
+
+		/// <summary>The current element as written; needs CacheContent.</summary>
+		public string GetOuterXml()
+		{
+			return parser.GetRawMarkup();
+		}
+
+		public int A()
+		{
+			return Current().fi();
+		}
+
+		public int GetChildCount()
+		{
+			return A();
+		}
+
+		public string jb(int index)
+		{
+			return Current().NE(index).L();
+		}
+
+		public string GetChildName(int index)
+		{
+			return jb(index);
+		}
+
+		public string jU(int index)
+		{
+			return Current().NE(index).fL();
+		}
+
+		public string GetChildType(int index)
+		{
+			return jU(index);
+		}
+
+		public string GetChildNamespace(int index)
+		{
+			return Current().NE(index).p();
+		}
+
+		public string GetChildPrefix(int index)
+		{
+			return Current().NE(index).i();
+		}
+
+		public int GetNamespaceCount()
+		{
+			return parser.GetNamespaceCount();
+		}
+
+		public string GetNamespacePrefix(int index)
+		{
+			return parser.GetNamespaceAt(index).g();
+		}
+
+		public string GetNamespaceUri(int index)
+		{
+			return parser.GetNamespaceAt(index).y();
+		}
+
+		// ---- events ----
+
+		private static string DecodeEntity(string name)
+		{
+			switch (name)
+			{
+				case "lt": return "<";
+				case "gt": return ">";
+				case "amp": return "&";
+				case "apos": return "'";
+				case "quot": return "\"";
+			}
+			try
+			{
+				if (name.StartsWith("#x") || name.StartsWith("#X"))
+					return char.ConvertFromUtf32(int.Parse(name.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture));
+				if (name.StartsWith("#"))
+					return char.ConvertFromUtf32(int.Parse(name.Substring(1), NumberStyles.Integer, CultureInfo.InvariantCulture));
+			}
+			catch (FormatException)
+			{
+			}
+			catch (OverflowException)
+			{
+			}
+			catch (ArgumentOutOfRangeException)
+			{
+			}
+			return null;
+		}
+
+		/// <summary>Passes the parser's events on to the handler.</summary>
+		private sealed class EventRelay : IStorageWriter
+		{
+			private readonly XmlNavigator2 owner;
+
+			public EventRelay(XmlNavigator2 navigator)
+			{
+				owner = navigator;
+			}
+
+			private IXmlHandler Handler
+			{
+				get
+				{
+					return owner.handler;
+				}
+			}
+
+			public void WriteTitle(string text)
+			{
+				if (Handler != null)
+					Handler.OnText(text);
+			}
+
+			public void WriteDivider(string prefix, string uri)
+			{
+				if (Handler != null)
+					Handler.OnDefaultAttribute(prefix, uri);
+			}
+
+			public void WriteFooter(string uri)
+			{
+				if (Handler != null)
+					Handler.OnSignificantWhitespace(uri);
+			}
+
+			public void WriteNote(string text)
+			{
+				if (Handler != null)
+					Handler.OnWhitespace(text);
+			}
+
+			/// <summary>
+			/// An entity reference the parser left as written is decoded when the string
+			/// processing options ask for it.
+			/// </summary>
+			public void WriteList(string name, string[] values)
+			{
+				if ((owner.stringProcessingOptions & 1) != 0 && values[0].StartsWith("&"))
+				{
+					string decoded = DecodeEntity(name);
+					if (decoded != null)
+						values[0] = decoded;
+				}
+				if (Handler != null && !owner.disableEntityEvent)
+					Handler.OnEntity(name, values);
+			}
+
+			public void WriteRowMarked(string uri, string localName, string qualifiedName, bool selfClosing)
+			{
+				if (Handler != null)
+					Handler.OnElementStart(uri, localName, qualifiedName, selfClosing);
+			}
+
+			public void WriteRowFlagged(string uri, string localName, string qualifiedName, bool selfClosing)
+			{
+				if (Handler != null)
+					Handler.OnElementEnd(uri, localName, qualifiedName, selfClosing);
+			}
+
+			public void WriteSummary(string text)
+			{
+				if (Handler != null)
+					Handler.OnProcessingInstruction(text);
+			}
+
+			public void WriteHeader(string text)
+			{
+				if (Handler != null)
+					Handler.OnComment(text);
+			}
+
+			public void WriteKeyValue(string name, string text)
+			{
+				if (Handler != null)
+					Handler.OnAttribute(name, text);
+			}
+
+			public void WriteCaption(string text)
+			{
+				if (Handler != null)
+					Handler.OnEvdefenSection(text);
+			}
+
+			public void WriteNumbered(int code, string message)
+			{
+				if (Handler != null)
+					Handler.OnWarning(code, message);
+			}
+		}
+	}
+}
