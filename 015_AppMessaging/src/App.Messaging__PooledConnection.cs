@@ -2,7 +2,7 @@ using System.Data.Common;
 using EvdeFen.Sql;
 namespace App.Messaging{
 /// <summary>
-/// State moves Idle, Busy, Closed, Released; IsOpen returns that state code rather than a flag.
+/// State moves Idle, Busy, Closed, Released; GetState returns that state code.
 /// </summary>
 internal class PooledConnection :ConnectionBase , ICloseable{
 internal static readonly int StateIdle=0;
@@ -17,7 +17,7 @@ private long createdAt;
 private ConnectionPool2 pool;
 public PooledConnection(string name):base(name){createdAt=Clock.j();}
 public override IPlanBuilder CreateProviderInfo(){return new CommandFactory();}
-public int IsOpen(){return state;}
+public int GetState(){return state;}
 public long GetIdleSince(){return idleSince;}
 public long GetCreatedAt(){return createdAt;}
 public void SetState(int value){state=value;}

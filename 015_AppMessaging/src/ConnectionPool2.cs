@@ -79,7 +79,7 @@ namespace App.Messaging
 					{
 						PooledConnection connection = idle[idle.Count - 1];
 						idle.RemoveAt(idle.Count - 1);
-						if (IsExpired(connection) || connection.IsOpen() == PooledConnection.StateClosed)
+						if (IsExpired(connection) || connection.GetState() == PooledConnection.StateClosed)
 						{
 							Discard(connection);
 							continue;
@@ -123,7 +123,7 @@ namespace App.Messaging
 		{
 			lock (sync)
 			{
-				if (shutdown || IsExpired(connection) || connection.IsOpen() == PooledConnection.StateClosed)
+				if (shutdown || IsExpired(connection) || connection.GetState() == PooledConnection.StateClosed)
 				{
 					Discard(connection);
 				}
@@ -210,7 +210,7 @@ namespace App.Messaging
 		private void Discard(PooledConnection connection)
 		{
 			openCount--;
-			if (connection.IsOpen() != PooledConnection.StateClosed)
+			if (connection.GetState() != PooledConnection.StateClosed)
 			{
 				connection.Close3();
 			}

@@ -8,6 +8,7 @@ namespace App.Messaging {
     public static KeyValueMap<string, Type> StatementTypes;
     public static KeyValueMap<string, Type> AdditionalStatementTypes;
     public static DbOptionBuilder OptionBuilder;
+    public static DbOptionBuilder AppConfig { get { return OptionBuilder; } }
 
     static DataAccessRegistry() {
       StatementTypes = new KeyValueMap<string, Type>();
@@ -22,12 +23,12 @@ namespace App.Messaging {
       OptionBuilder.Config(DbOptions.UseNewResultSetPolicy, true);
       OptionBuilder.Config(DbOptions.QuerySlicer, new BrandColumnRegistry());
 
-      StatementTypes.Add("MELMETRO.GMOMAKESHOPADOOPS.SELECT", typeof(GMOMakeShopSelect));
-      StatementTypes.Add("MELMETRO.GMOMAKESHOPADOOPS.INSERT", typeof(GMOMakeShopInsert));
-      StatementTypes.Add("MELMETRO.GMOMAKESHOPADOOPS.UPDATE", typeof(GMOMakeShopUpdate));
-      StatementTypes.Add("MELMETRO.GMOMAKESHOPADOOPS.DELETE", typeof(ResultDataRequest));
-      StatementTypes.Add("MELMETRO.GMOMAKESHOPADOOPS.TESTCONNECTION", typeof(GMOMakeShopTestConnection));
-      StatementTypes.Add("MELMETRO.GMOMAKESHOPADOOPS.EXECUTEOPERATION", typeof(OperationRouter));
+      StatementTypes.Add("MELMETRO.DRABEDEXADOOPS.SELECT", typeof(GMOMakeShopSelect));
+      StatementTypes.Add("MELMETRO.DRABEDEXADOOPS.INSERT", typeof(GMOMakeShopInsert));
+      StatementTypes.Add("MELMETRO.DRABEDEXADOOPS.UPDATE", typeof(GMOMakeShopUpdate));
+      StatementTypes.Add("MELMETRO.DRABEDEXADOOPS.DELETE", typeof(ResultDataRequest));
+      StatementTypes.Add("MELMETRO.DRABEDEXADOOPS.TESTCONNECTION", typeof(GMOMakeShopTestConnection));
+      StatementTypes.Add("MELMETRO.DRABEDEXADOOPS.EXECUTEOPERATION", typeof(OperationRouter));
     }
 
     public static IDataAccess CreateDataAccess(IDataConnection connection, DataAccessOptions options) {

@@ -95,13 +95,13 @@ namespace App.Messaging {
 				if (null == this.registry) {
 					String shop;
 					// With multiple schemas, or with no schema name on the connection, the fixed
-					// "GMOMakeShop" registry is used.
+					// "DrabeDex" registry is used.
 					if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleSchemas)) {
-						shop = "GMOMakeShop";
+						shop = "DrabeDex";
 					} else {
 						shop = this.GetConnection().GetSchemaName();
 						if (StringUtil.IsNullOrEmpty(shop)) {
-							shop = "GMOMakeShop";
+							shop = "DrabeDex";
 						}
 					}
 					this.registry = ScriptRegistry.ForShop(shop);

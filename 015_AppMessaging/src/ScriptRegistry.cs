@@ -561,6 +561,10 @@ internal class ScriptRegistry {
     return GetFile(name) != null;
   }
 
+  public bool HasResource(string name) {
+    return HasFile(name);
+  }
+
   /// <summary>
   /// The array is sized from the map's count before iterating, so it assumes the key enumeration
   /// yields exactly that many names. Names come back in whatever order the map enumerates, already

@@ -255,9 +255,10 @@ namespace App.Messaging
             return value == null ? null : value.Trim().ToUpperInvariant();
         }
 
+        /// <summary>A type name as the operation registries key it: trimmed and upper case.</summary>
         public static string NormalizeName(string value)
         {
-            return value == null ? null : value.Trim();
+            return value == null ? null : value.Trim().ToUpperInvariant();
         }
 
         public static string NormalizeUrl(string value)
