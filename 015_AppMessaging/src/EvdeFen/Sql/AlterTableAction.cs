@@ -51,4 +51,45 @@ namespace EvdeFen.Sql
 			return ifExistsForColumn;
 		}
 	}
+
+	/// <summary>ALTER TABLE ... RENAME COLUMN old TO new.</summary>
+	public sealed class ReNameColumnAction : AlterTableAction
+	{
+		private readonly SqlColumn srcColumn;
+		private readonly SqlColumn nameToColumn;
+
+		public ReNameColumnAction(SqlColumn source, SqlColumn target)
+			: base(SqlAlterOptions.RENAME_COLUMN)
+		{
+			srcColumn = source;
+			nameToColumn = target;
+		}
+
+		public SqlColumn GetSrcColumn()
+		{
+			return srcColumn;
+		}
+
+		public SqlColumn GetNameToColumn()
+		{
+			return nameToColumn;
+		}
+	}
+
+	/// <summary>ALTER TABLE ... RENAME TO new.</summary>
+	public sealed class ReNameTableAction : AlterTableAction
+	{
+		private readonly SqlTable nameToTable;
+
+		public ReNameTableAction(SqlTable target)
+			: base(SqlAlterOptions.RENAME_TABLE)
+		{
+			nameToTable = target;
+		}
+
+		public SqlTable GetNameToTable()
+		{
+			return nameToTable;
+		}
+	}
 }
