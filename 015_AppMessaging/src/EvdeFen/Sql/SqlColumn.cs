@@ -7,7 +7,7 @@ namespace EvdeFen.Sql
 	/// to the column name; HasAlias tells whether one was written. A column of an INSERT or UPDATE
 	/// also carries the value expression assigned to it.
 	/// </summary>
-	public abstract class SqlColumn : SqlExpression, ISqlElement
+	public abstract partial class SqlColumn : SqlExpression, ISqlElement
 	{
 		protected SqlTable _table;
 		protected string _columnName;

@@ -4,7 +4,7 @@ namespace EvdeFen.Sql
 	/// Base of the boolean parts of a statement: criteria, AND/OR, NOT, EXISTS and IN (SELECT).
 	/// Accept visits the node and then its child conditions.
 	/// </summary>
-	public abstract class SqlConditionNode : SqlExpression, ISqlElement
+	public abstract partial class SqlConditionNode : SqlExpression, ISqlElement
 	{
 		public virtual void Accept(ISqlQueryVisitor visitor)
 		{

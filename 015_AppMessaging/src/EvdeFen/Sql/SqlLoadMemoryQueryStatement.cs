@@ -4,7 +4,7 @@ namespace EvdeFen.Sql
 	/// LOADMEMORYQUERY table query-text: keeps the result of the query text in memory under the
 	/// table name.
 	/// </summary>
-	public class SqlLoadMemoryQueryStatement : SqlStatement
+	public partial class SqlLoadMemoryQueryStatement : SqlStatement
 	{
 		private SqlMemoryQueryStatement memoryQuery;
 

@@ -3,7 +3,7 @@ namespace EvdeFen.Sql
 	/// <summary>
 	/// WHEN MATCHED THEN UPDATE SET ...: the columns to set, each carrying its value.
 	/// </summary>
-	public class SqlMergeUpdateSpec : SqlMergeOpSpec
+	public partial class SqlMergeUpdateSpec : SqlMergeOpSpec
 	{
 		private readonly SqlCollection<SqlColumn> updateColumns;
 

@@ -7,10 +7,6 @@ namespace EvdeFen.Sql
 	internal class IConvertibleObject { }
 	internal class IWarningsSupport { }
 	internal class SqlCallSPStatement { }
-	internal class SqlCheckCacheStatement { }
-	internal class SqlCommitStatement { }
 	internal class SqlKillStatement { }
-	internal class SqlMetaQueryStatement { }
 	internal class SqlUpdatability { }
-	internal class SqlXmlStatement { }
 }
