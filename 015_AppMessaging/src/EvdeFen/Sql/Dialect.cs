@@ -272,9 +272,11 @@ namespace EvdeFen.Sql
 		protected string Quote(string name)
 		{
 			RebuildOptions options = GetRebuildOptions();
-			if (options != null)
+			string open;
+			string close;
+			if (options != null && options.SplitPattern(out open, out close))
 			{
-				return options.QuoteIdentifier(name);
+				return options.QuoteIdentifier(EncodeIdentifier(name, open, close));
 			}
 			return SqlBuilder.QuoteIfNeeded(name);
 		}

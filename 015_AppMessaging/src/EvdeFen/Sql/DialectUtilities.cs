@@ -236,7 +236,11 @@ namespace EvdeFen.Sql
 		public static string BuildColumnDefinition(SqlColumnDefinition column, RebuildOptions options)
 		{
 			StringBuilder text = new StringBuilder(" ");
-			text.Append(options != null ? options.QuoteIdentifier(column.ColumnName) : SqlBuilder.QuoteIfNeeded(column.ColumnName));
+			string open;
+			string close;
+			text.Append(options != null && options.SplitPattern(out open, out close)
+				? options.QuoteIdentifier(Dialect.Default.EncodeIdentifier(column.ColumnName, open, close))
+				: SqlBuilder.QuoteIfNeeded(column.ColumnName));
 			text.Append(' ').Append(AppendDataType(column.DataType, column.ColumnSize, column.Scale));
 			if (!column.IsNullable)
 			{

@@ -11,12 +11,12 @@ namespace EvdeFen.Sql
 	/// </summary>
 	public class RebuildOptions
 	{
-		public static readonly RebuildOptions SQLite = new RebuildOptions("[%s]", "@{0}", true, false, true, false, false);
-		public static readonly RebuildOptions MySQL = new RebuildOptions("`%s`", "@{0}", true, false, true, false, false);
-		public static readonly RebuildOptions Oracle = new RebuildOptions("\"%s\"", ":{0}", false, false, false, true, false);
-		public static readonly RebuildOptions PostgreSQL = new RebuildOptions("\"%s\"", "@{0}", true, false, true, false, true);
-		public static readonly RebuildOptions DB2 = new RebuildOptions("\"%s\"", "?", false, false, false, true, false);
-		public static readonly RebuildOptions SQL = new RebuildOptions("[%s]", "@{0}", false, true, false, false, false);
+		public static readonly RebuildOptions SQLite = new RebuildOptions("[{0}]", "@{0}", true, false, true, false, false);
+		public static readonly RebuildOptions MySQL = new RebuildOptions("`{0}`", "@{0}", true, false, true, false, false);
+		public static readonly RebuildOptions Oracle = new RebuildOptions("\"{0}\"", ":{0}", false, false, false, true, false);
+		public static readonly RebuildOptions PostgreSQL = new RebuildOptions("\"{0}\"", "@{0}", true, false, true, false, true);
+		public static readonly RebuildOptions DB2 = new RebuildOptions("\"{0}\"", "?", false, false, false, true, false);
+		public static readonly RebuildOptions SQL = new RebuildOptions("[{0}]", "@{0}", false, true, false, false, false);
 
 		private string identifierQuotePattern;
 		private string paraNamePattern;
@@ -133,30 +133,46 @@ namespace EvdeFen.Sql
 		}
 
 		/// <summary>
-		/// Puts the name into the quote pattern (%s or {0} marks its place), doubling the closing
-		/// quote inside it. Without a pattern the name is returned as it is.
+		/// Puts the name into the quote pattern (%s or {0} marks its place); the name is expected
+		/// to be encoded for the quotes already (see Dialect.EncodeIdentifier). Without a pattern
+		/// the name is returned as it is.
 		/// </summary>
 		public string QuoteIdentifier(string name)
 		{
-			if (name == null || string.IsNullOrEmpty(identifierQuotePattern))
+			string open;
+			string close;
+			if (name == null || !SplitPattern(out open, out close))
 			{
 				return name;
 			}
-			string pattern = identifierQuotePattern;
-			int at = pattern.IndexOf("%s", StringComparison.Ordinal);
+			return open + name + close;
+		}
+
+		/// <summary>
+		/// The text before and after the name in the quote pattern.
+		/// </summary>
+		internal bool SplitPattern(out string open, out string close)
+		{
+			open = null;
+			close = null;
+			if (string.IsNullOrEmpty(identifierQuotePattern))
+			{
+				return false;
+			}
+			int at = identifierQuotePattern.IndexOf("%s", StringComparison.Ordinal);
 			int length = 2;
 			if (at < 0)
 			{
-				at = pattern.IndexOf("{0}", StringComparison.Ordinal);
+				at = identifierQuotePattern.IndexOf("{0}", StringComparison.Ordinal);
 				length = 3;
 			}
 			if (at < 0)
 			{
-				return name;
+				return false;
 			}
-			string close = pattern.Substring(at + length);
-			string escaped = close.Length > 0 ? name.Replace(close, close + close) : name;
-			return pattern.Substring(0, at) + escaped + close;
+			open = identifierQuotePattern.Substring(0, at);
+			close = identifierQuotePattern.Substring(at + length);
+			return true;
 		}
 
 		/// <summary>

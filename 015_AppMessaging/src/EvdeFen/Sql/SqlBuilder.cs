@@ -196,7 +196,7 @@ namespace EvdeFen.Sql
 		/// </summary>
 		public void SetSelectOptionsPart(bool distinct, bool selectAll)
 		{
-			this.distinct = distinct && !selectAll ? true : distinct;
+			this.distinct = distinct;
 			distinctSet = true;
 		}
 
@@ -1658,9 +1658,11 @@ namespace EvdeFen.Sql
 				return "";
 			}
 			RebuildOptions o = Options();
-			if (!string.IsNullOrEmpty(o.GetIdentifierQuotePattern()))
+			string open;
+			string close;
+			if (o.SplitPattern(out open, out close))
 			{
-				return o.QuoteIdentifier(name);
+				return o.QuoteIdentifier((dialectProcessor ?? Dialect.Default).EncodeIdentifier(name, open, close));
 			}
 			return QuoteIfNeeded(name);
 		}

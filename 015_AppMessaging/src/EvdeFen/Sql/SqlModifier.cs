@@ -7,7 +7,8 @@ namespace EvdeFen.Sql
 	/// list, WHERE, GROUP BY, HAVING, ORDER BY) through the Visit methods, telling the clause in
 	/// _clause and the statement in _statement; a Visit returns the part to keep (null drops it
 	/// from a list or a condition). The base Visit methods walk the parts of a node and rebuild it
-	/// only when a part changed; subqueries are left to the modifiers that want them.
+	/// only when a part changed. The subqueries of EXISTS and IN (SELECT ...) are modified in place
+	/// as statements of their own; other subqueries are left to the modifiers that want them.
 	/// </summary>
 	public abstract class SqlModifier
 	{
@@ -139,6 +140,29 @@ namespace EvdeFen.Sql
 				statement.SetCriteria(VisitCondition(statement.GetCriteria()));
 			}
 			_clause = CLAUSE_TYPE.NONE;
+		}
+
+		/// <summary>
+		/// Modifies a subquery in place as a statement of its own, then returns to the clause and
+		/// statement being walked.
+		/// </summary>
+		private void ModifyNested(SqlStatement statement)
+		{
+			if (statement == null)
+			{
+				return;
+			}
+			CLAUSE_TYPE savedClause = _clause;
+			SqlStatement savedStatement = _statement;
+			try
+			{
+				ModifyStatement(statement);
+			}
+			finally
+			{
+				_clause = savedClause;
+				_statement = savedStatement;
+			}
 		}
 
 		private SqlCollection<T> Track<T>(SqlCollection<T> before, SqlCollection<T> after)
@@ -304,9 +328,15 @@ namespace EvdeFen.Sql
 				_modified = true;
 				return visited == null ? null : new SqlConditionNot(visited);
 			}
+			if (condition is SqlConditionExists)
+			{
+				ModifyNested(((SqlConditionExists)condition).GetSubQuery());
+				return condition;
+			}
 			if (condition is SqlConditionInSelect)
 			{
 				SqlConditionInSelect inSelect = (SqlConditionInSelect)condition;
+				ModifyNested(inSelect.GetRightQuery());
 				SqlExpression left = Visit(inSelect.GetLeft());
 				if (left == inSelect.GetLeft())
 				{
