@@ -1243,6 +1243,17 @@ namespace EvdeFen.Sql
 				left = union;
 				last = right;
 			}
+			if (parenthesized && left == last)
+			{
+				if (left.GetOrderBy().Size() == 0)
+				{
+					ParseOrderByClause(left, tokenizer);
+				}
+				if (left.GetLimitExpr() == null && left.GetOffsetExpr() == null)
+				{
+					ParseLimitClause(left, tokenizer);
+				}
+			}
 			if (left is SqlSelectUnionStatement)
 			{
 				if (!lastParenthesized)
@@ -1274,14 +1285,6 @@ namespace EvdeFen.Sql
 				SqlQueryStatement inner = ParseQuery(tokenizer, dialect, parameters);
 				tokenizer.EnsureNextToken(")");
 				parenthesized = true;
-				if (inner is SqlSelectStatement)
-				{
-					ParseOrderByClause(inner, tokenizer);
-					if (inner.GetLimitExpr() == null && inner.GetOffsetExpr() == null)
-					{
-						ParseLimitClause(inner, tokenizer);
-					}
-				}
 				return inner;
 			}
 			parenthesized = false;

@@ -36,7 +36,7 @@ namespace EvdeFen.Sql
 		public virtual void SetTable(SqlTable table)
 		{
 			this.table = table;
-			this.tableName = table == null ? null : table.GetName();
+			this.tableName = table == null ? null : table.GetValidName();
 		}
 
 		public virtual string GetTableName()
