@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace EvdeFen.Sql
 {
@@ -25,7 +26,20 @@ namespace EvdeFen.Sql
 
 		protected CLAUSE_TYPE _clause = CLAUSE_TYPE.NONE;
 		protected SqlStatement _statement;
+		/// <summary>
+		/// The statements and clauses the walk came from into the subquery being modified; empty
+		/// at the top statement.
+		/// </summary>
+		protected readonly StatusStack _statuses = new StatusStack();
 		private bool _modified;
+
+		protected sealed class StatusStack : Stack<SqlModifierStatus>
+		{
+			public bool Empty()
+			{
+				return Count == 0;
+			}
+		}
 
 		/// <summary>
 		/// Rewrites the parser's statement and tells whether anything changed.
@@ -47,12 +61,21 @@ namespace EvdeFen.Sql
 			bool savedModified = _modified;
 			_modified = false;
 			bool changed;
+			bool nested = savedStatement != null;
+			if (nested)
+			{
+				_statuses.Push(new SqlModifierStatus(savedStatement, savedClause));
+			}
 			try
 			{
 				ModifyStatement(statement);
 			}
 			finally
 			{
+				if (nested)
+				{
+					_statuses.Pop();
+				}
 				changed = _modified;
 				_clause = savedClause;
 				_statement = savedStatement;
@@ -154,12 +177,14 @@ namespace EvdeFen.Sql
 			}
 			CLAUSE_TYPE savedClause = _clause;
 			SqlStatement savedStatement = _statement;
+			_statuses.Push(new SqlModifierStatus(savedStatement, savedClause));
 			try
 			{
 				ModifyStatement(statement);
 			}
 			finally
 			{
+				_statuses.Pop();
 				_clause = savedClause;
 				_statement = savedStatement;
 			}
