@@ -97,7 +97,7 @@ namespace App.Messaging
 		private void CheckResponseErrors()
 		{
 			XmlRecordReader reader = ((StreamRecordWriter)responseHandler).xmlWriter;
-			if (StringUtil.StartsWith(requestSender.GetContentType(), "application/xml", true) || StringUtil.StartsWith(requestSender.GetContentType(), "text/xml", true))
+			if (StringUtil.StartsWith(requestSender.GetContentTypeHeader(), "application/xml", true) || StringUtil.StartsWith(requestSender.GetContentTypeHeader(), "text/xml", true))
 			{
 				// Checks the body when there are no records or the first record's status code is
 				// not 200.

@@ -369,7 +369,7 @@ namespace App.Messaging
 
                     if (!StringUtil.jz(current.ProxyPassword))
                     {
-                        request.Sy(current.ProxyPassword);
+                        request.Sg(current.ProxyPassword);
                     }
 
                     if (!StringUtil.jz(current.ProxySslType))

@@ -18,7 +18,7 @@ namespace App.Messaging
 			StringUtil.CopyAttributes(context.GetInputItem(), item, false);
 			// The endpoint table is loaded before the lookup below.
 			TableRegistry.Initialize();
-			string queryedAccessCode = "https://www.makeshop.jp/api/" + TableRegistry.Endpoints.Get("deliverystatuschange");
+			string queryedAccessCode = TableRegistry.GetBaseUrl((ConnectionBase)context.GetContextAttribute("connection")) + TableRegistry.Endpoints.Get("deliverystatuschange");
 			string ordersAccessCode = item.GetValue("ordersaccesscode");
 			// The orders access code is also the API token, so the call fails early with a 500
 			// when it is missing.

@@ -482,7 +482,7 @@ namespace App.Messaging
 
         public override void WriteString(string str)
         {
-            this.JsonWriter.SetExpectedRoot(str);
+            this.JsonWriter.SetContentType(str);
         }
 
         public override void Initialize(RequestContext3 context)
@@ -495,7 +495,7 @@ namespace App.Messaging
             {
                 this.JsonWriter = aggregateNames.Size() == 0
                     ? new JsonStreamBase(context)
-                    : new KeyedJsonStream(context);
+                    : new JsonAggregateStream(context);
             }
 
             // Sub-repeat paths are merged into the repeat paths, so this writer treats them as
@@ -531,14 +531,14 @@ namespace App.Messaging
 
         public override void WriteChars(char[] value, int start, int len)
         {
-            this.JsonWriter.ParseBuffer(value, start, len);
+            this.JsonWriter.ParseChunk(value, start, len);
         }
 
         public override void Finish()
         {
             if (this.JsonWriter != null)
             {
-                this.JsonWriter.FlushPending();
+                this.JsonWriter.Complete();
             }
         }
     }
@@ -946,7 +946,7 @@ namespace App.Messaging
                     // written unquoted.
                     jsonProcess.AddTypedPathValue(current.GetExtraInfo(), current.GetValue(),
                         ProviderHelper.MapDataTypeCode(current.GetColumnInfo().GetDataType(),
-                            NodeKinds<JsonNode>.DefaultKind));
+                            NodeKinds<JsonNode>.RawValue));
                 }
             }
 

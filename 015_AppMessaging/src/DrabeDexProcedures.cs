@@ -294,6 +294,21 @@ namespace App.Messaging
             throw new MirorelException("Generic Core", "You must override this method.");
         }
 
+        public void i()
+        {
+            Translate();
+        }
+
+        public bool O()
+        {
+            return ApplySorting();
+        }
+
+        public bool k(EvdeFen.Sql.SqlExpression expression, ItemList<FilterCriterion> criteria, bool negated)
+        {
+            return CollectCriteria(expression, criteria, negated);
+        }
+
         public virtual void CollectColumns(EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> columns)
         {
         }
@@ -433,7 +448,7 @@ namespace App.Messaging
             }
         }
 
-        public string GetGeneratedQuery()
+        public string GetUrl()
         {
             return generatedQuery;
         }
@@ -441,7 +456,7 @@ namespace App.Messaging
         /// <summary>
         /// Returns the live filters map, not a copy.
         /// </summary>
-        public KeyValueMap<string, FilterCriterion> IsCriteriaValid()
+        public KeyValueMap<string, FilterCriterion> GetCriteria()
         {
             return filters;
         }

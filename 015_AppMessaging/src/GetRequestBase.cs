@@ -55,7 +55,7 @@ namespace App.Messaging
 					requestItem.SetAttributeValue("delimitedpath#", delimitedPath);
 				}
 			}
-			IReadable keys = statementTranslator.GetCriteria().KeyIterator();
+			IReadable keys = statementTranslator.GetCriteria().GetKeyIterator();
 			while (keys.HasValue())
 			{
 				FilterCriterion criterion = (FilterCriterion)statementTranslator.GetCriteria().Get((string)keys.GetValueObject());

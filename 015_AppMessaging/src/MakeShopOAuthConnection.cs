@@ -26,7 +26,7 @@ namespace App.Messaging {
       TableRegistry.CheckUserConfigErrors();
 
       this.tableName = StringUtil.NormalizeBaseUrl(this.tableName);
-      lastError = "https://www.makeshop.jp/api/";
+      lastError = TableRegistry.GetBaseUrl(connection);
     }
 
     public override void OnInitialize()
@@ -221,7 +221,7 @@ namespace App.Messaging {
       while (keys.HasValue()) {
         String key = (string)keys.GetValueObject();
         FilterCriterion operand = data.Get(key);
-        ColumnInfo info = operand.GetMetaColumn();
+        ColumnInfo info = operand.GetColumnInfo();
         if (info != null && !StringUtil.IsNullOrEmpty(info.GetExtraInfo(SqlRequestHandlerBase.FilterNameAttribute))) {
           key = info.GetExtraInfo(SqlRequestHandlerBase.FilterNameAttribute);
         }

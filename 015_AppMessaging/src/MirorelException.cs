@@ -49,6 +49,11 @@ internal class MirorelException : System.Exception
         return errorCode;
     }
 
+    public string A()
+    {
+        return GetMessage();
+    }
+
 
 }
 }

@@ -30,11 +30,11 @@ namespace App.Messaging
 			int timeout = StringUtil.ToInt(request.GetValue("Timeout"), 300);
 			// The timeout never goes below 300. For example, Timeout=60 gives 300 and Timeout=600
 			// gives 600.
-			iteratorState.Resource.SetTimeout((timeout > 300) ? (timeout) : 300);
+			iteratorState.Resource.SetTimeoutSeconds((timeout > 300) ? (timeout) : 300);
 			// The buffer holds five pages, so the default page size of 1000 gives a buffer of 5000
 			// rows.
-			iteratorState.Resource.SetBufferSize(pageSize * 5);
-			iteratorState.Resource.SetWorkerCount(1);
+			iteratorState.Resource.SetQueueSize(pageSize * 5);
+			iteratorState.Resource.SetOverflowPolicy(1);
 			store.Register("ITERATOR", iteratorState);
 			ReadPage();
 		}
@@ -42,9 +42,9 @@ namespace App.Messaging
 		void ReadPage()
 		{
 			// Writes at most pageSize rows and stops early once the enumerator is exhausted.
-			for (int count = 0; iteratorState.Resource.HasNext() && count < pageSize; count++)
+			for (int count = 0; iteratorState.Resource.MoveNextAvailable() && count < pageSize; count++)
 			{
-				iteratorState.Resource.WriteNext(request);
+				iteratorState.Resource.Attach(request);
 			}
 		}
 	}

@@ -567,7 +567,7 @@ namespace App.Messaging
 
         public override void Apply(DataRow2 row)
         {
-            foreach (var name in timestampColumns)
+            foreach (string name in timestampColumns)
             {
                 String value = row.GetValue(name);
                 if (!StringUtil.IsNullOrEmpty(value))
@@ -1057,7 +1057,7 @@ namespace App.Messaging
             }
             else if (responseHandler.transport != null)
             {
-                System.Exception error = responseHandler.transport.GetError();
+                System.Exception error = responseHandler.transport.BuildResult();
                 if (error != null)
                 {
                     throw new MirorelException("ExecuteRequest", StringUtil.GetMessage(error));

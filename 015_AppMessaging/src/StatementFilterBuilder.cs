@@ -321,7 +321,7 @@ using System;
  			// An empty statement name means this table does not support that statement type.
  			if (StringUtil.jz(str))
  			{
- 				throw ErrorMessages4.CreateWithArgs("500", "'{0}' is not supported by this table", statementName);
+ 				throw ErrorMessages4.CreateWithArgs("500", "'{0}' is not supported by this table", new object[] { statementName });
  			}
  			
  			return str;
