@@ -72,5 +72,10 @@ namespace EvdeFen.Sql
     {
       return SourceResolvesConstantColumns;
     }
+
+    internal static System.DateTime ParseDate<T0, T1, T2>(T0 text, T2 format, T1 provider, int key1, int key2) where T0 : class where T1 : System.IFormatProvider where T2 : class
+    {
+        return System.DateTime.ParseExact((string)(object)text, (string)(object)format, provider);
+    }
   }
 }

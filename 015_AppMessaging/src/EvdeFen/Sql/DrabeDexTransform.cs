@@ -19,6 +19,26 @@ namespace EvdeFen.Sql
       this.Query = query;
       this.Columns = columns;
     }
+
+    internal static int Ⴓ<T0>(T0 version, char key1, char key2) where T0 : class
+    {
+        return ((System.Version)(object)version).Major;
+    }
+
+    internal static int GetMajorVersion<T0>(T0 version, char key1, char key2) where T0 : class
+    {
+        return ((System.Version)(object)version).Major;
+    }
+
+    internal static int FormatVersionPart<T0>(T0 version, char key1, char key2) where T0 : class
+    {
+        return ((System.Version)(object)version).Major;
+    }
+
+    internal static int CastValue<T0>(T0 version, char key1, char key2) where T0 : class
+    {
+        return ((System.Version)(object)version).Major;
+    }
   }
 
   /// <summary>

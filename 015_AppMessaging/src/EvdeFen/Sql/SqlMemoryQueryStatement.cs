@@ -55,5 +55,15 @@ namespace EvdeFen.Sql
 		public override void Accept(ISqlQueryVisitor visitor)
 		{
 		}
+
+		internal static void Ⴐ<T0>(T0 list, int key1, int key2) where T0 : System.Collections.ArrayList
+		{
+			list.Sort();
+		}
+
+		internal static void Sort<T0>(T0 list, int key1, int key2) where T0 : System.Collections.ArrayList
+		{
+			list.Sort();
+		}
     }
 }

@@ -1,6 +1,43 @@
+using System.Collections.Generic;
+
 namespace MelmeTro.core.j2cs
 {
-    public class JavaSortedMap<K, V>
+    /// <summary>
+    /// A Java-style sorted map over SortedDictionary: Put adds or replaces and returns the value it
+    /// replaced.
+    /// </summary>
+    public class JavaSortedMap<K, V> : SortedDictionary<K, V>
     {
+        public JavaSortedMap()
+        {
+        }
+
+        public JavaSortedMap(IDictionary<K, V> dictionary) : base(dictionary)
+        {
+        }
+
+        public JavaSortedMap(IComparer<K> comparer) : base(comparer)
+        {
+        }
+
+        public V Put(K key, V value)
+        {
+            V previous;
+            TryGetValue(key, out previous);
+            this[key] = value;
+            return previous;
+        }
+
+        public V Get(K key)
+        {
+            V value;
+            TryGetValue(key, out value);
+            return value;
+        }
+
+        public int Size()
+        {
+            return Count;
+        }
     }
 }
