@@ -1,6 +1,0 @@
-namespace DataAccess
-{
-    public class ConnectionDescriptor
-    {
-    }
-}
