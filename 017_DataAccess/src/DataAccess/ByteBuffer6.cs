@@ -461,6 +461,20 @@ namespace DataAccess
             return AppendText(value.ToString());
         }
 
+        /// <summary>
+        /// Appends a hex dump of the bytes: two hex digits per byte, sixteen bytes to a line.
+        /// </summary>
+        public ByteBuffer6 ႤႤႷ(byte[] bytes)
+        {
+            StringBuilder dump = new StringBuilder();
+            for (int i = 0; i < bytes.Length; i++)
+            {
+                dump.Append(bytes[i].ToString("X2"));
+                dump.Append(i % 16 == 15 || i == bytes.Length - 1 ? Environment.NewLine : " ");
+            }
+            return AppendText(dump.ToString());
+        }
+
         public ByteBuffer6 AppendBase64(byte[] bytes, int length)
         {
             return AppendText(Convert.ToBase64String(bytes, 0, length));

@@ -76,6 +76,14 @@ namespace DataAccess
         }
 
         /// <summary>
+        /// Wraps the exception with a message of its own, taking its code as ႨႰ gives it.
+        /// </summary>
+        public ProtocolException(Exception innerException, string message)
+            : this(innerException, ႨႰ(innerException), message)
+        {
+        }
+
+        /// <summary>
         /// Wraps the exception, keeping its message and taking its code as ႨႰ gives it.
         /// </summary>
         public ProtocolException(Exception innerException)

@@ -88,7 +88,7 @@ namespace execmodel
 			else
 			{
 				// Only AND and OR are expected; any other operator yields a null boolean.
-				Debug.Assert(false, MelmeTro.core.ConnectionOption.DecodeString(11, 1116040430, 0) + this.Ⴅ);
+				System.Diagnostics.Debug.Assert(false, MelmeTro.core.ConnectionOption.DecodeString(11, 1116040430, 0) + this.Ⴅ);
 				result = BooleanValue.NullBoolean;
 			}
 

@@ -26,7 +26,7 @@ namespace execmodel
 		{
 			Object pair = null;
 
-			Debug.Assert(evaluationStatus == BoundaryStatus.ValuePropagation || evaluationStatus == BoundaryStatus.Optimized);
+			System.Diagnostics.Debug.Assert(evaluationStatus == BoundaryStatus.ValuePropagation || evaluationStatus == BoundaryStatus.Optimized);
 
 			// add or update existing variable
             foreach(Variable variable in Keys)
@@ -97,7 +97,7 @@ namespace execmodel
 		{
 			Object pair = null;
 
-			Debug.Assert(evaluationStatus == BoundaryStatus.ValuePropagation || evaluationStatus == BoundaryStatus.Optimized);
+			System.Diagnostics.Debug.Assert(evaluationStatus == BoundaryStatus.ValuePropagation || evaluationStatus == BoundaryStatus.Optimized);
 
 			// add or update existing variable
             foreach(Variable variable in Keys)

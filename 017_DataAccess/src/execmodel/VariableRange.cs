@@ -133,7 +133,7 @@ namespace execmodel {
                 boundaryListRef.Add((AndBoundaries)projectedBoundaries);
             }
 
-            Debug.Assert(boundaryListRef!=null);
+            System.Diagnostics.Debug.Assert(boundaryListRef!=null);
             return boundaryListRef;
         }
 

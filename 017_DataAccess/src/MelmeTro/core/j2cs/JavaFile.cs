@@ -54,6 +54,11 @@ namespace MelmeTro.core.j2cs
             return Path.GetFullPath(path);
         }
 
+        public string GetCanonicalPath()
+        {
+            return Path.GetFullPath(path);
+        }
+
         public string GetName()
         {
             return Path.GetFileName(path);
@@ -123,6 +128,41 @@ namespace MelmeTro.core.j2cs
         public long ႥႷ()
         {
             return LastModified();
+        }
+
+        /// <summary>
+        /// Sets the last write time from ticks; false when the file cannot be changed.
+        /// </summary>
+        public bool SetLastModified(long ticks)
+        {
+            try
+            {
+                if (File.Exists(path))
+                {
+                    File.SetLastWriteTime(path, new DateTime(ticks));
+                    return true;
+                }
+                if (Directory.Exists(path))
+                {
+                    Directory.SetLastWriteTime(path, new DateTime(ticks));
+                    return true;
+                }
+            }
+            catch (IOException)
+            {
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+            }
+            return false;
+        }
+
+        public bool setLastModified(long ticks)
+        {
+            return SetLastModified(ticks);
         }
 
         /// <summary>
