@@ -1178,6 +1178,10 @@ namespace App.Messaging
         bool HasNextJoin();
 
         IEvaluationContext AddPadding(IEvaluationContext context);
+
+        ItemList<IEvaluationContext> JoinAll(ItemList<IEvaluationContext> rows);
+
+        ItemList<IEvaluationContext> GetAllRows();
     }
 
     internal interface IFileFilter
@@ -1244,6 +1248,10 @@ namespace App.Messaging
 
     internal interface IJoinPushdown
     {
+        void AddMapping(EvdeFen.Sql.SqlTable table, ColumnNode column, FlaggedList conditions, bool joinCondition);
+
+        GroupedColumns<ColumnNode, FlaggedList> ResolveMap(EvdeFen.Sql.SqlTable table, int columnOffset);
+
         void Clear();
     }
 

@@ -15,7 +15,7 @@ namespace App.Messaging
             inner = innerSet;
         }
 
-        public void Dispatch<TInput>(jy<TInput, T> items)
+        public void Dispatch<TInput>(IResultBuilder<TInput, T> items)
         {
             try
             {
@@ -35,6 +35,6 @@ namespace App.Messaging
             return inner;
         }
 
-        protected abstract void ProcessItems<TInput>(jy<TInput, T> items);
+        protected abstract void ProcessItems<TInput>(IResultBuilder<TInput, T> items);
     }
 }

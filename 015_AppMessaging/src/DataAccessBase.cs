@@ -449,7 +449,7 @@ namespace App.Messaging
                             aw = z;
                         }
                     }
-                    PNG bo = new PNG(ConnectionHandle);
+                    FormulaFactory bo = new FormulaFactory(ConnectionHandle);
                     bo.Build(z, null);
                     ax = new SqlMetadataVisitor(ConnectionHandle, bo, ae.GetCatalog(), ae.GetSchema(), ae.GetName(), bn);
                 }
@@ -646,7 +646,7 @@ namespace App.Messaging
                 }
                 if (ao != null)
                 {
-                    PNG bo = new PNG(ConnectionHandle);
+                    FormulaFactory bo = new FormulaFactory(ConnectionHandle);
                     bo.Build(z, null);
                     ap = new SqlMetadataVisitor(ConnectionHandle, bo, ae.GetCatalog(), ae.GetSchema(), ae.GetName(), au);
                 }

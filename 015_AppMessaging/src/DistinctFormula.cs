@@ -59,7 +59,7 @@ namespace App.Messaging
 
             // Windowed parents keep a set of seen values for each window context; all other rows
             // share one static empty context.
-            IEvaluationContext context = GetParent() != null && GetParent().IsWindowed() ? ((ColumnFlagNode)GetParent()).X() : emptyContext;
+            IEvaluationContext context = GetParent() != null && GetParent().IsWindowed() ? ((ColumnFlagNode)GetParent()).GetRowSource() : emptyContext;
             if (!seenValues.ContainsKey(context.GetIdentity()))
             {
                 seenValues.A(context.GetIdentity(), new KeyValueMap<object, object>());

@@ -8,7 +8,7 @@ namespace App.Messaging
     {
 
         protected internal SqlTable Table2;
-        private PNG m_cfv;
+        private FormulaFactory m_cfv;
 
         public DualTableQuery()
         {
@@ -19,7 +19,7 @@ namespace App.Messaging
             base.ApplyDefaults();
             Table2 = GetResolvedTable();
             ColumnInfoMap = CreateColumnMap("", "", Table2.GetName(), null);
-            m_cfv = new PNG(Connection);
+            m_cfv = new FormulaFactory(Connection);
             m_cfv.Build(Query, ColumnInfoMap);
 
             if (!StringUtil.jz(Table2.GetName()) && Query.GetSelect() != null)

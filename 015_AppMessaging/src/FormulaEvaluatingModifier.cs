@@ -16,7 +16,7 @@ using SqlValueType = EvdeFen.Sql.SqlValueType;
 namespace App.Messaging {
   internal class FormulaEvaluatingModifier : SqlModifier {
     private readonly ConnectionBase _server;
-    private PNG _funcCatalog;
+    private FormulaFactory _funcCatalog;
 
     public FormulaEvaluatingModifier(ConnectionBase server) {
       _server = server;
@@ -54,7 +54,7 @@ namespace App.Messaging {
               if (success) {
                 // The function catalog is built once and kept for later formulas.
                 if (_funcCatalog == null) {
-                  _funcCatalog = new PNG(_server);
+                  _funcCatalog = new FormulaFactory(_server);
                   _funcCatalog.Initialize(_statement, null);
                 }
                 EvdeFen.Sql.IFunctionArg res = SqlMetadataVisitor.PrepareFunctionArgs(node.GetFunction(), formula, _funcCatalog, null);

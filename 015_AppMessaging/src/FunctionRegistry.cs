@@ -32,7 +32,7 @@ namespace App.Messaging
 				functions.A("JSON_SUM", new SumFunction2());
 				//string functions
 				functions.A("CONCAT", new ConcatFunction());
-				functions.A("UPPER", new Wv());
+				functions.A("UPPER", new UpperFunction2());
 				functions.A("ASCII", new AsciiFunction());
 				functions.A("CHAR", new CharFunction());
 				functions.A("CHARINDEX", new CharIndexFunction());
@@ -43,9 +43,9 @@ namespace App.Messaging
 				functions.A("NCHAR", new CharFromCodeFunction());
 				functions.A("SOUNDEX", new SoundexFunction());
 				functions.A("SPACE", new SpaceFunction());
-				functions.A("TRIM", new Wj());
+				functions.A("TRIM", new TrimFunction2());
 				functions.A("RTRIM", new TrimRightFunction());
-				functions.A("UNICODE", new Wq());
+				functions.A("UNICODE", new UnicodeFunction2());
 				functions.A("PATINDEX", new PatternIndexFunction());
 				functions.A("STR", new StrFunction());
 				functions.A("QUOTENAME", new QuoteNameFunction());
@@ -61,8 +61,8 @@ namespace App.Messaging
 				functions.A("ENDSWITH", new EndsWithFunction());
 
 				//new extension functions
-				functions.A("XML_EXTRACT", new Wf());
-				functions.A("TOSTRING", new Wh());
+				functions.A("XML_EXTRACT", new XmlExtractFunction2());
+				functions.A("TOSTRING", new ToStringFunction2());
 
 				//date-time functions
 				functions.A("CURRENT_TIMESTAMP", new CurrentTimestampFunction());
@@ -77,11 +77,11 @@ namespace App.Messaging
 				//add a few more (start)
 				functions.A("DATETIMEFROMPARTS", new DateTimeFromPartsFunction());
 				functions.A("SYSUTCDATETIME", new SysUtcDateTimeFunction());
-				functions.A("TIMEFROMPARTS", new fz());
+				functions.A("TIMEFROMPARTS", new TimeFromPartsFunction2());
 				//add a few more (end)
 
 				//keep the simple date functions
-				functions.A("YEAR", new WW());
+				functions.A("YEAR", new YearFunction2());
 				functions.A("MONTH", new MonthFunction());
 				functions.A("DAY", new DayFunction());
 				functions.A("DATEDIFF", new DateDiffFunction());
@@ -132,7 +132,7 @@ namespace App.Messaging
 				functions.A("NEGATE", new NegateFunction());
 				functions.A("QUARTER", new QuarterFunction());
 				functions.A("MOD", new ModFunction());
-				functions.A("WEEK", new Wi());
+				functions.A("WEEK", new WeekFunction());
 				functions.A("HOUR", new Hour());
 				functions.A("MINUTE", new MinuteFunction());
 				functions.A("SECOND", new SecondFunction());
@@ -145,7 +145,7 @@ namespace App.Messaging
 				functions.A("CHAR_LENGTH", new CharLengthFunction());
 				functions.A("OCTET_LENGTH", new ByteLengthFunction());
 				functions.A("DATE_FORMAT", new DateFormatFunction());
-				functions.A("TRUNC", new WP());
+				functions.A("TRUNC", new TruncFunction());
 				functions.A("DATE_TRUNC", new DateTruncFunction());
 
 				functions.A("DATE", new DateFunction());
@@ -153,7 +153,7 @@ namespace App.Messaging
 				functions.A("FILESIZE", new FileSize());
 				functions.A("FILEMODIFIEDTIME", new FileModifiedTime());
 
-				functions.A("TO_DAYS", new Wm());
+				functions.A("TO_DAYS", new ToDaysFunction());
 
 				functions.A("LAST_WEEK", new LastWeekFunction());
 				functions.A("LAST_MONTH", new LastMonthFunction());

@@ -48,6 +48,14 @@ namespace App.Messaging
         private int offset;
         private JoinCursor<TResult>.JoinTimer timer;
         private QueryContext2 context;
+        private ItemList<ExpressionNode> selectList;
+        private ItemList<ExpressionNode> havingList;
+        private ItemList<ExpressionNode> distinctList;
+        private ItemList<IEvaluationContext> outputRows;
+        private NodeMap groupRows;
+        private NodeMap distinctRows;
+        private RowCursor pageBuffer;
+        private GroupedColumns<ColumnNode, FlaggedList> sourceKey;
 
         protected abstract EvdeFen.Sql.ColumnInfo[] BuildColumns(TResult p0, QueryContext2 p1);
 
@@ -187,7 +195,7 @@ namespace App.Messaging
             {
                 if (pageBuffer != null)
                 {
-                    pageBuffer.Reset(p);
+                    pageBuffer.ResetTo(p);
                     return;
                 }
                 if (NeedsReopen()) OpenSource();
@@ -294,7 +302,7 @@ namespace App.Messaging
         /// </summary>
         private ItemList<IEvaluationContext> ProjectRows(ItemList<IEvaluationContext> p, bool keepAll)
         {
-            if (selectList.Length == 0) return p;
+            if (selectList.GetSize() == 0) return p;
             ItemList<IEvaluationContext> q = new ItemList<IEvaluationContext>();
             using (ItemEnumerator2<IEvaluationContext> it = p.Iterate())
             {
@@ -307,7 +315,7 @@ namespace App.Messaging
                     // Walks the hidden nodes after the output columns from last to first. An
                     // aggregate or ordered node supplies the group key; any other must yield a
                     // TriState, and a non-true value rejects the row.
-                    for (int i = selectList.Length - 1; i >= outputColumnCount & accepted; i--)
+                    for (int i = selectList.GetSize() - 1; i >= outputColumnCount & accepted; i--)
                     {
                         ExpressionNode node = selectList[i];
                         if (!node.IsGrouped())
@@ -349,7 +357,7 @@ namespace App.Messaging
             for (int i = 0; i < count; i++)
             {
                 ExpressionNode node = nodes[i];
-                if (node.IsWindowed()) ((ColumnFlagNode) node).Accumulate(groups.GetEntry(key), i + start, keepAll);
+                if (node.IsWindowed()) ((ColumnFlagNode) node).Prepare(groups.GetEntry(key), i + start, keepAll);
                 IValue value = node.GetValueForRow(p);
                 projected.AddItem(value);
             }
@@ -481,7 +489,7 @@ namespace App.Messaging
                     if (node.IsWindowed())
                     {
                         flagged++;
-                        needsFinalPass = needsFinalPass || ((ColumnFlagNode) node).RequiresFinalPass();
+                        needsFinalPass = needsFinalPass || ((ColumnFlagNode) node).IsSumState();
                     }
                     if (node.IsAggregate()) aggregated++;
                     if (node.IsOrdered()) ordered++;
@@ -682,7 +690,7 @@ namespace App.Messaging
             if (matchedRight == null) return f;
             // Unmatched right rows need a full scan of the raw source, so the block buffer is
             // bypassed and restored afterwards.
-            PageBuffer saved = pageBuffer;
+            RowCursor saved = pageBuffer;
             pageBuffer = null;
             try
             {
@@ -967,14 +975,14 @@ namespace App.Messaging
         /// </summary>
         private bool FillBuffer(bool first)
         {
-            PageBuffer buffer = pageBuffer;
+            RowCursor buffer = pageBuffer;
             if (buffer != null)
             {
                 buffer.Clear();
             }
             else
             {
-                buffer = new PageBuffer(sourceKey, columns, outerColumns);
+                buffer = new RowCursor(sourceKey, columns, outerColumns);
             }
             // Set to null so NextRow reads the raw source while filling.
             pageBuffer = null;
@@ -999,20 +1007,20 @@ namespace App.Messaging
             while (left > 0 && (paging == false || pageRows > 0))
             {
                 int wanted = (paging == true ? pageRows : blockSize);
-                buffer.SetLimit(buffer.GetCount() + wanted);
-                int before = buffer.GetCount();
-                while (buffer.TryAdd(NextRow()))
+                buffer.SetCapacity(buffer.CountRows() + wanted);
+                int before = buffer.CountRows();
+                while (buffer.TryAddRow(NextRow()))
                 {
                 }
                 // A short page means the source is exhausted.
-                if ((buffer.GetCount() - before) < wanted)
+                if ((buffer.CountRows() - before) < wanted)
                 {
                     break;
                 }
                 left--;
                 if (left > 0)
                     pageRows = QueryRowsOffset();
-                else if (first && buffer.GetCount() < blockSize)
+                else if (first && buffer.CountRows() < blockSize)
                 {
                     left = pages;
                     totalPages += pages;
@@ -1023,7 +1031,7 @@ namespace App.Messaging
             // The cache is reset to one page so that row reads outside block filling take single
             // pages.
             SetCacheSize(1);
-            int count = buffer.GetCount();
+            int count = buffer.CountRows();
             pageBuffer = buffer;
             timer.SetRowTotal(count);
             return count > 0;

@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='RIGHT ( character_expression , integer_expression )' desc='Returns the right part of the string with the specified number of characters.'><ns prefix=SqlString         name=http://www.vendor.example/formatters/string /><input name='character_expression' desc='The character expression.' required='true' /><input name='integer_expression' desc='The positive integer that specifies how many characters of the character expression will be returned.' required='true' /><output desc='The substring.'/></mirorel:info>";
         }
 
-        public override string EvaluateLeft(string[] args)
+        public override string Evaluate(string[] args)
         {
             if (args.Length != 2)
             {

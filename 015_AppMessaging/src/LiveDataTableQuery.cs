@@ -33,7 +33,7 @@ namespace App.Messaging
                 }
                 ReplaceQuery(SqlWildcardResolver.ResolveWithSchema(Query, this));
                 NormalizationOption fdNormalizationOption = NormalizationOption.BuildNormalizationOption(NormalizationOption.DEFAULT_NORMALIZATIONS);
-                base.Query.Normalize(fdNormalizationOption, new MetadataProvider(Connection)); // Normalize to work with registry dual
+                base.Query.Normalize(fdNormalizationOption, new global::DataAccess.MetadataProvider(Connection)); // Normalize to work with registry dual
 
                 return;
             }

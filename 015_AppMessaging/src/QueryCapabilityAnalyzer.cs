@@ -414,7 +414,7 @@ namespace App.Messaging {
                 AggregateQueryRewriter subtree = new CountHavingRewriter(statement, funcResolver);
                 result = this.ResolveSubtree(subtree, conn, tableAccess);
                 if ((result != null)) {
-                    return result.D(null, contextParams, fetchLimit, null);
+                    return result.ExecuteSelect(null, contextParams, fetchLimit, null);
                 }
                 if (!analyzed) {
                     return null;
@@ -422,7 +422,7 @@ namespace App.Messaging {
                 subtree = new PrecomputedQueryRewriter(QueryRewriter.CreateRewriter(this), statement, funcResolver);
                 result = this.ResolveSubtree(subtree, conn, tableAccess);
                 if ((result != null)) {
-                    return result.D(null, contextParams, fetchLimit, null);
+                    return result.ExecuteSelect(null, contextParams, fetchLimit, null);
                 }
             }
             finally {

@@ -773,7 +773,7 @@ namespace App.Messaging
         /// <summary>
         /// Gets the pushdown joins of the given table.
         /// </summary>
-        public GroupedColumns<ColumnNode, PushdownParams> GetRows(EvdeFen.Sql.SqlTable tx, int xt)
+        public GroupedColumns<ColumnNode, FlaggedList> GetRows(EvdeFen.Sql.SqlTable tx, int xt)
         {
             return planner.GetPushdownJoins(GetRoots(), tx, xt);
         }

@@ -295,7 +295,7 @@ namespace App.Messaging {
         {
             // The params are built with the flag inverted: they are marked usable only when the
             // condition is not independent.
-            PushdownParams optionalConditions = new PushdownParams((subOnHold == false));
+            FlaggedList optionalConditions = new FlaggedList((subOnHold == false));
             ColumnNode primaryCondition = null;
             using (ItemEnumerator2<ExpressionBase> iterator5 = criteria.GetChildren().N()) {
                 while (iterator5.MoveNext()) {
@@ -398,7 +398,7 @@ namespace App.Messaging {
         /// <summary>
         /// The criteria argument is not used; mappings come from PlanPushdown.
         /// </summary>
-        public GroupedColumns<ColumnNode, PushdownParams> GetPushdownJoins(ItemList<ExpressionNode> criteria, EvdeFen.Sql.SqlTable table, int limit)
+        public GroupedColumns<ColumnNode, FlaggedList> GetPushdownJoins(ItemList<ExpressionNode> criteria, EvdeFen.Sql.SqlTable table, int limit)
         {
             return this.joinPushdown.ResolveMap(table, limit);
         }

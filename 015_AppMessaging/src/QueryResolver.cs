@@ -741,7 +741,7 @@ namespace App.Messaging {
 								while (t.GetParent() != null) {
 									t = t.GetParent();
 								}
-								if (t.IsWindowed() && !((ColumnFlagNode)t).m()) {
+								if (t.IsWindowed() && !((ColumnFlagNode)t).IsCountStar()) {
 									ThrowStarNotAllowed(column);
 								}
 							}

@@ -101,7 +101,7 @@ namespace App.Messaging {
             if(source != null) {
                 // Reads from the current page at rowIndex; this assumes Next has positioned the
                 // cursor on a row.
-                return source.AsRowSource().nC()[this.rowIndex].DT(column).GetRawValue();
+                return source.AsRowSource().GetOutput()[this.rowIndex].GetItem(column).GetRawValue();
             }
             return null;
         }
@@ -141,7 +141,7 @@ namespace App.Messaging {
         private int GetRowCount() {
             IRowSource2 rows = source == null ? null : source.AsRowSource();
             if(rows != null) {
-                return rows.nC().H;
+                return rows.GetOutput().H;
             }
             return 0;
         }
@@ -172,7 +172,7 @@ namespace App.Messaging {
             }
             // Past the end of the current page, the next page is fetched; for example, with 10
             // rows, index 10 triggers FetchNext.
-            int pageSize = source.AsRowSource().nC().H;
+            int pageSize = source.AsRowSource().GetOutput().H;
             this.rowIndex++;
             return this.rowIndex < pageSize || FetchNext();
         }

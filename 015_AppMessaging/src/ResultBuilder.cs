@@ -2,7 +2,7 @@ using System;
 
 namespace App.Messaging
 {
-	internal abstract class ResultBuilder<TResult, TContext> : IResultVisitor<TResult, TContext>
+	internal abstract class ResultBuilder<TResult, TContext> : IResultBuilder<TResult, TContext>
 	{
 		public abstract TResult GetResult();
 

@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='RTRIM(character_expression)' desc='Returns the character expression after it removes trailing blanks.'><ns prefix=SqlString         name=http://www.vendor.example/formatters/string /><input name='character_expression' desc='The character expression.' req='true'/><output desc='The character expression with no trailing blanks.'/></mirorel:info>";
         }
 
-        public override string EvaluateRightTrim(string[] args)
+        public override string Evaluate(string[] args)
         {
             if (args.Length != 1)
             {

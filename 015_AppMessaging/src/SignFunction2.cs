@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='SIGN ( numeric_expression )' desc='Returns the positive sign (1), 0, or negative sign (-1) of the specified expression.'><ns prefix=SqlMath        name=http://www.vendor.example/formatters/string /><input name='numeric_expression' desc='The expression of an indeterminate data type except for the bit data type.' required='true' /><output desc='The positive sign (1) , 0, or negative sign (-1).' xs:type='int'/></mirorel:info>";
         }
 
-        public override string EvaluateSign(string[] args)
+        public override string Evaluate(string[] args)
         {
             if (args.Length != 1)
             {

@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='SIN ( float_expression )' desc='Returns the trigonometric sine of the angle in radians.'><ns prefix=SqlMath        name=http://www.vendor.example/formatters/string /><input name='float_expression' desc='The float expression specifying the angle in radians.' required='true' /><output desc='The trigonometric sine.' xs:type='double'/></mirorel:info>";
         }
 
-        public override string EvaluateSine(string[] args)
+        public override string Evaluate(string[] args)
         {
             if (args.Length != 1)
             {

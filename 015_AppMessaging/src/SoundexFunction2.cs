@@ -13,7 +13,7 @@ namespace App.Messaging
             return "<mirorel:info title='SOUNDEX(character_expression)' desc='Returns the four-character Soundex code, based on how the string sounds when spoken.'><ns prefix=SqlString         name=http://www.vendor.example/formatters/string /><input name='character_expression' desc='The alphanumeric expression of character data.' req=true /><output desc='The four-character Soundex code.'/></mirorel:info>";
         }
 
-        public override string EvaluateSoundex(string[] args)
+        public override string Evaluate(string[] args)
         {
             if (args.Length != 1)
             {

@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='SPACE(repeatcount)' desc='Returns the string that consists of repeated spaces.'><ns prefix=SqlString         name=http://www.vendor.example/formatters/string /><input name='repeatcount' desc='The number of spaces.' required='true' /><output desc='The string of spaces.'/></mirorel:info>";
         }
 
-        public override string EvaluateSpace(string[] args)
+        public override string Evaluate(string[] args)
         {
             if (args.Length != 1)
             {

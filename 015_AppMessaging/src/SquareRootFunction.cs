@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='SQRT ( float_expression )' desc='Returns the square root of the specified float value.'><ns prefix=SqlMath        name=http://www.vendor.example/formatters/string /><input name='float_expression' desc='The expression of type float.' required='true' /><output desc='The square root of the specified float expression.' xs:type='double'/></mirorel:info>";
         }
 
-        public override string EvaluateSquareRoot(string[] args)
+        public override string Evaluate(string[] args)
         {
             // Only a missing argument is rejected. Arguments after the first are ignored.
             if (args.Length < 1)

@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='STARTSWITH(character_expression, character_prefix)' desc='Returns 1 if character_expression starts with character_prefix; otherwise, 0.'><ns prefix=SqlString         name=http://www.vendor.example/formatters/string /><input name='character_expression' desc='The character expression.' req='true'/><input name='character_prefix' desc='The character prefix to search for.' req='true'/><output desc='Returns 1 if character_expression starts with character_prefix; otherwise, 0.' xs:type='int'/></mirorel:info>";
         }
 
-        public override string EvaluateStartsWith(string[] args)
+        public override string Evaluate(string[] args)
         {
             if (args.Length != 2)
             {

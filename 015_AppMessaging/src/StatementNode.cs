@@ -80,7 +80,7 @@ namespace App.Messaging
 		/// Children are dispatched first and this node last, so inner results exist before the
 		/// outer one is built.
 		/// </summary>
-		protected override void ProcessItems<TResult>(IResultVisitor<TResult, TContext> ist)
+		protected override void ProcessItems<TResult>(IResultBuilder<TResult, TContext> ist)
 		{
 			using (ItemEnumerator2<ResultSet<TContext>> qk = GetChildren().GetItemEnumerator())
 			{

@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='SUBSTRING(expression,integer_start,integer_length)' desc='Returns the part of the string with the specified length; starts at the specified index.'><ns prefix=SqlString         name=http://www.vendor.example/formatters/string /><input name='expression' desc='The character string.' req='true' /><input name='start' desc='The positive integer that specifies the start index of characters to return.' req='true'/><input name='length' desc='The positive integer that specifies how many characters will be returned.' req='true'/><output desc='The part of the string.'/></mirorel:info>";
         }
 
-        public override string EvaluateSubstring(string[] args)
+        public override string Evaluate(string[] args)
         {
             if (args == null || args.Length != 3)
             {

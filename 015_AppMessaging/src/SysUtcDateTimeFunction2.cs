@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='SYSUTCDATETIME()' desc='Returns the current system date and time as a UTC datetime value. It is equal to GETUTCDATE.'><ns prefix=SqlDate         name=http://www.vendor.example/formatters/string /><output desc='The current system date formatted as specified.' xs:type='datetime'/></mirorel:info>";
         }
 
-        public override string EvaluateSysUtcDateTime(string[] args)
+        public override string Evaluate(string[] args)
         {
             if (args.Length != 0)
             {

@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='TRIM(character_expression)' desc='Returns the character expression with leading and trailing blanks removed.'><ns prefix=SqlString         name=http://www.vendor.example/formatters/string /><input name='character_expression' desc='The character expression.' req='true'/><output desc='The character expression with leading and trailing blanks removed.'/></mirorel:info>";
         }
 
-        public override string EvaluateTrim(string[] args)
+        public override string Evaluate(string[] args)
         {
             // Exactly one argument is accepted. Any other count throws.
             if (args.Length != 1)

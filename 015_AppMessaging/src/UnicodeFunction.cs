@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='UNICODE(ncharacter_expression)' desc='Returns the integer value defined by the Unicode standard of the first character of the input expression.'><ns prefix=SqlString         name=http://www.vendor.example/formatters/string /><input name='ncharacter_expression' desc='The Unicode character expression.' req=true/><output desc='The integer code as defined by the Unicode standard of the first character.' xs:type='int'/></mirorel:info>";
         }
 
-        public override string EvaluateUnicode(string[] args)
+        public override string Evaluate(string[] args)
         {
             if (args.Length != 1)
             {

@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='UPPER ( character_expression )' desc='Returns the character expression with lowercase character data converted to uppercase.'><ns prefix=SqlString         name=http://www.vendor.example/formatters/string /><input name='character_expression' desc='The character expression.' required='true' /><output desc='The string in uppercase.'/></mirorel:info>";
         }
 
-        public override string EvaluateUpper(string[] args)
+        public override string Evaluate(string[] args)
         {
             if (args.Length != 1)
             {

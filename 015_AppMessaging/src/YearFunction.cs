@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='YEAR(date)' desc='Returns the integer that specifies the year of the specified date.'><ns prefix=SqlDate         name=http://www.vendor.example/formatters/string /><input name='date' desc='The datetime string.' req=true/><output desc='The integer that specifies the year of the specified date.' xs:type='int'/></mirorel:info>";
         }
 
-        public override string EvaluateYear(string[] args)
+        public override string Evaluate(string[] args)
         {
             // Exactly one argument is accepted. Any other count throws.
             if (args.Length != 1)

@@ -146,7 +146,7 @@ namespace App.Messaging
                 }
                 if (sqlTable != null && sqlTable.GetName() != null)
                 {
-                    PNG png = new PNG(this.Connection);
+                    FormulaFactory png = new FormulaFactory(this.Connection);
                     png.SetResolverMode(e);
                     png.Build(base.Query, this.ColumnInfoMap);
                     SqlMetadataVisitor pWj = new SqlMetadataVisitor(this.Connection, (IFormulaFactory)png, sqlTable.GetCatalog(), sqlTable.GetSchema(), sqlTable.GetName(), this.ColumnInfoMap);

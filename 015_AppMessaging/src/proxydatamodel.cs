@@ -983,7 +983,7 @@ namespace App.Messaging
         private SqlCrossApply crossApply;
         private System.String rootPath;
         private int mode;
-        private XmlNavigator navigator;
+        private XmlNavigator2 navigator;
         private bool loaded;
         private int position;
         private bool exhausted;
@@ -1098,11 +1098,11 @@ namespace App.Messaging
         private System.String FindAttribute(System.String key)
         {
 
-            for (int r = 0; r < navigator.Il(); r++)
+            for (int r = 0; r < navigator.GetAttributeCount(); r++)
             {
-                if (StringUtil.oy(key, navigator.j(r)))
+                if (StringUtil.oy(key, navigator.GetAttributeName(r)))
                 {
-                    return navigator.Ao(r);
+                    return navigator.GetAttributeValue(r);
                 }
             }
 
@@ -1113,13 +1113,13 @@ namespace App.Messaging
         private System.String FindElement(System.String key)
         {
 
-            System.String xpath = navigator.mR();
+            System.String xpath = navigator.GetXPath();
 
             try
             {
 
-                navigator.Al(key);
-                return navigator.mC();
+                navigator.MoveTo(key);
+                return navigator.GetText();
 
             }
             catch (System.Exception)
@@ -1131,7 +1131,7 @@ namespace App.Messaging
 
                 // Navigation is restored to the current row node even when the element lookup
                 // throws. Otherwise the next column or Advance would start from the wrong node.
-                navigator.Al(IndexedPath(xpath, position));
+                navigator.MoveTo(IndexedPath(xpath, position));
 
             }
 
@@ -1157,11 +1157,10 @@ namespace App.Messaging
                 return;
             }
 
-            navigator = new XmlNavigator();
-            navigator.y(true);
+            navigator = new XmlNavigator2();
+            navigator.SetBuildDom(true);
 
-            navigator.i(content);
-            navigator.mT();
+            navigator.Parse(content);
 
             Advance();
         }
@@ -1181,7 +1180,7 @@ namespace App.Messaging
 
             try
             {
-                navigator.Al(IndexedPath(rootPath, position));
+                navigator.MoveTo(IndexedPath(rootPath, position));
             }
             catch (System.Exception)
             {
