@@ -444,6 +444,36 @@ namespace App.Messaging
         void SetFlag(bool flag);
 
         string GetText();
+
+        // the response as the script elements write it: status code, status with text, end,
+        // redirect, header, buffering, content type, charset, raw bytes
+        int I();
+
+        int GetStatusCode();
+
+        void SetStatusCode(int code);
+
+        void n(int code);
+
+        void c(int code, string text);
+
+        void r();
+
+        void F(string path);
+
+        string L();
+
+        void L(string name, string value);
+
+        bool U();
+
+        void g(bool buffered);
+
+        void W(string contentType);
+
+        void k(string charset);
+
+        void y(byte[] buffer, int offset, int count);
     }
 
     internal interface IStringAccessor
@@ -505,6 +535,37 @@ namespace App.Messaging
         string GetDescription();
 
         void SetValue(string value);
+
+        // the request as the script elements read it: a header, a server variable (or the header
+        // names), a query parameter, the query text, the URL, the path, the script path, the HTTP
+        // method, the client address, the query and form keys, the posted data and its size
+        string F(string name);
+
+        string u(string name);
+
+        string[] u();
+
+        string w(string name);
+
+        string GetVariable(string name);
+
+        string D();
+
+        string c();
+
+        string N();
+
+        string i();
+
+        string h();
+
+        string o();
+
+        string[] P();
+
+        string j();
+
+        long a();
     }
 
     internal interface IRecordView
@@ -516,6 +577,11 @@ namespace App.Messaging
         IStreamWriter GetWriter();
 
         ISchemaWriter GetSchema();
+
+        // the signed-in user, and whether the user is in a role
+        string s();
+
+        bool s(string role);
 
         string GetPath();
 
@@ -614,6 +680,8 @@ namespace App.Messaging
     internal interface IFlushable
     {
         void Flush();
+
+        ItemList<DataRow2> FetchRetrying();
     }
 
     internal interface IFormulaFactory
@@ -635,6 +703,10 @@ namespace App.Messaging
         bool MoveNext();
 
         ColumnInfoCollection GetCurrent();
+
+        ItemList<DataRow2> FetchRows();
+
+        ItemList<DataRow2> GetSchemaRows();
     }
 
     internal enum ErrorLevel

@@ -85,7 +85,7 @@ namespace App.Messaging
 					DataRecord item = (DataRecord)items.Get(index);
 					next.Clear("*");
 					next.CopyFrom(item, true);
-					context.PushOutput(next);
+					context.HandleCurrent(next);
 				}
 			}
 		}

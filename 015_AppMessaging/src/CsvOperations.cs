@@ -53,7 +53,7 @@ namespace App.Messaging
 			return s == null || !(s.Length > 0);
 		}
         public static void RejectColumnMappings(RequestContext3 context) {
-            String[] map_colnames = context.GetInputItem().hn(CsvOperations.MappingParam);
+            String[] map_colnames = context.GetInputItem().GetNamesWithPrefix(CsvOperations.MappingParam);
 			if (map_colnames != null && map_colnames.Length > 0) {
 				throw new WrappedException2("Column mappings are not supported in this version.");
 			}
@@ -134,7 +134,7 @@ namespace App.Messaging
             return ReadMappingDictionary(context, prefix, false, (ObjectList3) null);
         }
         public static PropertyMap ReadMappingDictionary(RequestContext3 context, string prefix, bool validate, ObjectList3 columns) {
-            string[] names = context.GetInputItem().hn(prefix);
+            string[] names = context.GetInputItem().GetNamesWithPrefix(prefix);
             if (names == null || names.Length == 0) {
                 return null;
             }

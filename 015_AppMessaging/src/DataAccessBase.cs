@@ -752,7 +752,7 @@ namespace App.Messaging
             {
                 throw au.DT(0);
             }
-            return ap.KW();
+            return ap.FetchRetrying();
         }
 
         public static TemplateEngine FindDriverAssembly(ConnectionBase g)

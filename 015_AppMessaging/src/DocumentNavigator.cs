@@ -1509,7 +1509,7 @@ namespace App.Messaging
 			}
 
 			// Nothing is written when the work item already has an "attrName" attribute.
-			if (Context != null && Context.GetWorkItem().GetAttribute("attrName") != null)
+			if (Context != null && Context.GetWorkItem().GetValue("attrName") != null)
 			{
 				return;
 			}

@@ -331,6 +331,34 @@ namespace App.Messaging
       public ObjectList3 Trailers = new ObjectList3();
       public bool FollowRedirects = true;
       public int  Retries = -1;
+
+      // state of one script run, and the short names the script elements read the fields under
+      public ValueStack ScriptStack = new ValueStack();
+      public PropertyMap Operations = new PropertyMap();
+      public bool Internal = false;
+      public bool Quiet = false;
+      public bool Q = false;
+      public bool P = false;
+      public bool hlk = false;
+      public string p = null;
+      public string L = null;
+      public string R = null;
+      public string e = null;
+      public string F = null;
+      public string H = null;
+      public string S = null;
+      public ValueStack u { get { return ScriptStack; } }
+      public ValueStack scripts { get { return ScriptStack; } }
+      public PropertyMap J { get { return Operations; } }
+      public PropertyMap operations { get { return Operations; } }
+      public ObjectList3 U { get { return Trailers; } }
+      public string hle { get { return ContentTypeHeader; } set { ContentTypeHeader = value; } }
+      public string k { get { return Accept; } set { Accept = value; } }
+      public string Y { get { return Encoding; } set { Encoding = value; } }
+      public string w { get { return Url; } set { Url = value; } }
+      public byte[] c { get { return RawBody; } set { RawBody = value; } }
+      public int hlj { get { return Retries; } set { Retries = value; } }
+      public string T { get { return Timezone; } set { Timezone = value; } }
     }
 }
 
@@ -1561,7 +1589,7 @@ internal sealed class FeedScriptHost : ResponseContext
         script.H(name).zn(data);
       }
       public void ExecuteQuery(string first, string second, string third){
-        script.r().qP(first, second, third);
+        script.r().RegisterName(first, second, third);
       }
 
     }

@@ -187,7 +187,7 @@ namespace App.Messaging
 			this.KerberosSpn = c.GetValue("kerberosspn");
 			this.KerberosRealm = c.GetValue("kerberosrealm");
 			this.KerberosKdc = c.GetValue("kerberoskdc");
-			var cookiesList = Settings.GetInputItem().hn("cookie:*");
+			var cookiesList = Settings.GetInputItem().GetNamesWithPrefix("cookie:*");
 			if (cookiesList != null)
 			{
 				for (int i = 0; i < cookiesList.Length; i++)
@@ -199,7 +199,7 @@ namespace App.Messaging
 
 			if (c.GetValueCount("internalconfig") > 0)
 			{
-				var internalConfigCount = c.GetInputItem().hD("internalconfig");
+				var internalConfigCount = c.GetInputItem().GetCount("internalconfig");
 				this.InternalConfig = new string[internalConfigCount];
 				for (int i = 0; i < internalConfigCount; i++)
 				{
@@ -210,7 +210,7 @@ namespace App.Messaging
 			this.RecordToFile = c.GetValue("recordtofile");
 			if (c.GetValueCount("header:name") > 0)
 			{
-				var nameCount = c.GetInputItem().hD("header:name");
+				var nameCount = c.GetInputItem().GetCount("header:name");
 				var valueCount = c.GetValueCount("header:value");
 				if (nameCount != valueCount)
 				{

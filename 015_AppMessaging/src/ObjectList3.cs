@@ -188,6 +188,11 @@ namespace App.Messaging
 			return new SnapshotReader(this);
 		}
 
+		public IReadable Enumerate()
+		{
+			return new SnapshotReader(this);
+		}
+
 		/// <summary>
 		/// A shallow copy: the items are shared with this list.
 		/// </summary>

@@ -441,7 +441,7 @@ namespace App.Messaging {
       closed = true;
       for (int i = 0; i < this.slots.Length; i++) {
         if (this.slots[i].slotState == Busy) {
-          this.slots[i].pendingRequest.KW();
+          this.slots[i].pendingRequest.FetchRetrying();
         }
       }
       IteratorPageRequest.RemoveIteratorKey(base.connection, this.query.GetQueryId());
@@ -694,7 +694,7 @@ namespace App.Messaging {
       }
       IFlushable request = sourceFactory.CreateRowSource(this.session, state, args);
       PageProviderBase.ExecuteAndCheck(this.connection, request);
-      hem = request.KW();
+      hem = request.FetchRetrying();
       if (hem.E() > 0) {
         // The next-page token is read from the last row of the page.
         nextToken = hem.DT(hem.E() - 1).GetValue(NextRowsKey);

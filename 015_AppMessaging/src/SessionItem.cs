@@ -35,7 +35,7 @@ namespace App.Messaging
 			if (this.recordView != null && this.recordView.GetSchema() != null)
 			{
 
-				value = this.recordView.GetSchema().I(name.ToLower());
+				value = this.recordView.GetSchema().Lookup(name.ToLower());
 			}
 			else
 			{
@@ -56,7 +56,7 @@ namespace App.Messaging
 			ObjectList3 names = new ObjectList3();
 			if (this.recordView != null && this.recordView.GetSchema() != null)
 			{
-				string[] keys = this.recordView.GetSchema().b();
+				string[] keys = this.recordView.GetSchema().GetNames();
 				for (int i = 0; i < keys.Length; i++)
 				{
 					if (   (WildcardMatcher.Match(keys[i], pattern))
@@ -75,7 +75,7 @@ namespace App.Messaging
 		{
 			if (this.recordView != null && this.recordView.GetSchema() != null)
 			{
-				this.recordView.GetSchema().C(name.ToLower(), value);
+				this.recordView.GetSchema().SetName(name.ToLower(), value);
 			}
 			else
 			{

@@ -45,12 +45,34 @@ namespace App.Messaging
 			return Pop();
 		}
 
+		/// <summary>The directory of the script running now (the top of a path stack).</summary>
+		public object GetDirectory()
+		{
+			return Peek();
+		}
+
+		/// <summary>The first directory pushed (the bottom of a path stack).</summary>
+		public object GetRootPath()
+		{
+			return items.Count == 0 ? null : items[0];
+		}
+
 		public int Count()
 		{
 			return items.Count;
 		}
 
 		public int p()
+		{
+			return items.Count;
+		}
+
+		public int GetCount()
+		{
+			return items.Count;
+		}
+
+		public int Depth()
 		{
 			return items.Count;
 		}

@@ -695,7 +695,7 @@ namespace App.Messaging
                 else
                 {
                     string u = MirorelHelpers.NormalizeRootPath(this.urlParts[0]);
-                    if (e.r().Kz(CodeBuilder.GetDefaultNamespace(u) + "." + CodeBuilder.GetClassName(u), 5) != null)
+                    if (e.r().FindColumn(CodeBuilder.GetDefaultNamespace(u) + "." + CodeBuilder.GetClassName(u), 5) != null)
                     {
                         this.loader = new ClassResource(u, i);
                     }
@@ -970,6 +970,22 @@ namespace App.Messaging
         public static string Timestamp()
         {
             return new DateValue().Format("yyyy-MM-dd'T'HH:mm:ss.fff");
+        }
+
+        // the short names the script elements log under
+        public void O(string source, string type, string message)
+        {
+            this.LogMessage(source, type, message);
+        }
+
+        public void u(string detail, Exception error)
+        {
+            this.LogException("", detail, error);
+        }
+
+        public void Warn(string detail, Exception error)
+        {
+            this.LogException("", detail, error);
         }
     }
 

@@ -746,7 +746,7 @@ namespace App.Messaging
 							cname= templatename;
 						}
 						string bcname= CodeBuilder.GetDefaultNamespace(cname)+"."+CodeBuilder.GetClassName(cname);
-						if (mctx.r().Kz(bcname,5)!=null)
+						if (mctx.r().FindColumn(bcname,5)!=null)
 						{
 							target_script= mctx.St(bcname);
 							ClassResource.SetLocation(mctx,target_script,mwd,templatename);

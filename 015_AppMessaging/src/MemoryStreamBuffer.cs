@@ -1,0 +1,17 @@
+using System.IO;
+
+namespace App.Messaging
+{
+	/// <summary>A stream writing into memory; H gives the bytes written so far.</summary>
+	internal class MemoryStreamBuffer : ByteStream2
+	{
+		public MemoryStreamBuffer() : base(new MemoryStream())
+		{
+		}
+
+		public byte[] H()
+		{
+			return ((MemoryStream)fty).ToArray();
+		}
+	}
+}

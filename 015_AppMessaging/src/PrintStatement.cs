@@ -1,0 +1,74 @@
+namespace App.Messaging
+{
+	/// <summary>
+	/// Text of a script that is not a keyword (mirorel:print). Running it writes the text, with its
+	/// formatters evaluated, to the response stream; a literal print gives its text as read.
+	/// </summary>
+	internal sealed class PrintStatement : IScriptBuilder
+	{
+		internal static KeywordMatcher PrintKeyword = new KeywordMatcher("print", "mirorel:print", "api:print");
+
+		private readonly ElementNode node;
+		private readonly string tagName;
+		private FormatString content;
+		public bool IsLiteral;
+
+		public PrintStatement(ElementNode element)
+		{
+			node = element;
+			tagName = PrintKeyword.GetNodeName(element);
+		}
+
+		/// <summary>Adds text read after the print was made.</summary>
+		public void AppendText(string text)
+		{
+			node.n.RCa(text);
+			content = null;
+		}
+
+		/// <summary>The text of the print; with a context and not literal, its formatters evaluated.</summary>
+		public static string EvaluateContent(PrintStatement print, RequestContext context)
+		{
+			string text = print.node.fL();
+			if (print.IsLiteral || context == null)
+				return text;
+			if (print.content == null)
+				print.content = new FormatString(text, print.node);
+			return print.content.Evaluate(context);
+		}
+
+		public void Append(RequestContext context)
+		{
+			context.NotifyObserver();
+			context.Sx(node.V);
+			string text = EvaluateContent(this, context);
+			if (context.OutputStream == null || string.IsNullOrEmpty(text))
+				return;
+			try
+			{
+				context.OutputStream.Wb(StringUtilities.mg(text));
+			}
+			catch (System.IO.IOException ex)
+			{
+				throw new ScriptException(ToText(), "Unable to write to the response. " + MailException.GetMessage(ex), node);
+			}
+		}
+
+		public string ToText()
+		{
+			return tagName;
+		}
+
+		public void AppendClause(CodeBuilder builder)
+		{
+			if (!(builder is DefaultCodeBuilder))
+			{
+				builder.ThrowUnsupported(ToText());
+				return;
+			}
+			builder.Write("MIRORELPrintKeyWord.Exec(");
+			builder.WriteConstructorCall("MIRORELPrintKeyWord", new object[] { ToText(), node.fL(), IsLiteral });
+			builder.Write(", ").WriteCurrentVariable().Write(")").EndStatement();
+		}
+	}
+}
