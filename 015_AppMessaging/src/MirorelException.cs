@@ -49,10 +49,11 @@ internal class MirorelException : System.Exception
         return errorCode;
     }
 
-    public string A()
-    {
-        return GetMessage();
-    }
+    // the short names the script engine reads them under
+    public string w() { return errorCode; }
+    public string A() { return Message; }
+    public string N() { return fullMessage; }
+    public string GetErrorMessage() { return Message; }
 
 
 }
