@@ -471,7 +471,7 @@ namespace App.Messaging
             {
                 certStore.Close();
             }
-            throw new AdapterException(ErrorHttpProtocol, "No client certificate matches the subject " + subject + ".");
+            throw new AdapterException(new CodedException(ErrorHttpProtocol, "No client certificate matches the subject " + subject + "."));
         }
 
         public void g(string server, int port)
@@ -635,7 +635,7 @@ namespace App.Messaging
             }
             catch (Exception ex)
             {
-                throw new AdapterException(ErrorHttpProtocol, "Invalid URL: " + url + " (" + ex.Message + ")");
+                throw new AdapterException(new CodedException(ErrorHttpProtocol, "Invalid URL: " + url + " (" + ex.Message + ")"));
             }
             request.Method = verb;
             ApplySettings(request);
@@ -671,7 +671,7 @@ namespace App.Messaging
             int status = (int)response.StatusCode;
             if (status >= 300 && !IsSet("separatehttperrors"))
             {
-                throw new AdapterException(ErrorHttpProtocol, "HTTP protocol error. " + status + " " + response.StatusDescription);
+                throw new AdapterException(new CodedException(ErrorHttpProtocol, "HTTP protocol error. " + status + " " + response.StatusDescription));
             }
         }
 
@@ -810,7 +810,7 @@ namespace App.Messaging
             {
                 if (firewallType != 1)
                 {
-                    throw new AdapterException(ErrorHttpProtocol, "SOCKS firewalls are not supported by this HTTP client.");
+                    throw new AdapterException(new CodedException(ErrorHttpProtocol, "SOCKS firewalls are not supported by this HTTP client."));
                 }
                 WebProxy tunnel = new WebProxy(firewallServer, firewallPort);
                 if (!StringUtil.IsNullOrEmpty(firewallUser))
@@ -955,7 +955,7 @@ namespace App.Messaging
             }
             catch (IOException ex)
             {
-                throw new AdapterException(ErrorConnection, "Connection failed: " + ex.Message);
+                throw new AdapterException(new CodedException(ErrorConnection, "Connection failed: " + ex.Message));
             }
             catch (WebException ex)
             {
@@ -995,13 +995,13 @@ namespace App.Messaging
         {
             if (ex.Status == WebExceptionStatus.Timeout)
             {
-                return new AdapterException(ErrorTimeout, "Timeout. Please try again.");
+                return new AdapterException(new CodedException(ErrorTimeout, "Timeout. Please try again."));
             }
             if (ex.Status == WebExceptionStatus.RequestCanceled)
             {
-                return new AdapterException(ErrorConnection, "Connection Closed: the request was interrupted.");
+                return new AdapterException(new CodedException(ErrorConnection, "Connection Closed: the request was interrupted."));
             }
-            return new AdapterException(ErrorConnection, "Connection failed: " + ex.Message);
+            return new AdapterException(new CodedException(ErrorConnection, "Connection failed: " + ex.Message));
         }
 
         #endregion

@@ -1,65 +1,51 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// A range of legal key (or block, or tag) sizes in bits: from the minimum to the maximum in
-	/// steps of the skip size. k, S and b (x(), F() and i()) are the minimum, maximum and skip.
+	/// A range of legal sizes in bits: from the minimum to the maximum in steps of the skip size,
+	/// in the manner of System.Security.Cryptography.KeySizes. The cipher classes read it under
+	/// short names: x()/k the minimum, F()/S the maximum, i()/b the step.
 	/// </summary>
 	internal sealed class KeySizes
 	{
-		private int minSize;
-		private int maxSize;
-		private int skipSize;
+		internal int k;
+		internal int S;
+		internal int b;
 
 		public KeySizes(int minSize, int maxSize, int skipSize)
 		{
-			this.minSize = minSize;
-			this.maxSize = maxSize;
-			this.skipSize = skipSize;
+			k = minSize;
+			S = maxSize;
+			b = skipSize;
 		}
 
 		public int MinSize
 		{
-			get { return minSize; }
+			get { return k; }
 		}
 
 		public int MaxSize
 		{
-			get { return maxSize; }
+			get { return S; }
 		}
 
 		public int SkipSize
 		{
-			get { return skipSize; }
-		}
-
-		public int k
-		{
-			get { return minSize; }
-		}
-
-		public int S
-		{
-			get { return maxSize; }
-		}
-
-		public int b
-		{
-			get { return skipSize; }
+			get { return b; }
 		}
 
 		public int x()
 		{
-			return minSize;
+			return k;
 		}
 
 		public int F()
 		{
-			return maxSize;
+			return S;
 		}
 
 		public int i()
 		{
-			return skipSize;
+			return b;
 		}
 	}
 }
