@@ -134,7 +134,7 @@ using EvdeFen.Sql;
 		/// that are neither subqueries nor nested joins, and never descends into them.
 		/// </summary>
 		internal sealed class TableMatchRule : ITableMatch {
-			public SqlTable Create(SqlTable table) {
+			public SqlTable Create(SqlTable table, TablePartType partType) {
 				return new SqlTable(table.GetCatalog(), table.GetSchema(), table.GetName(), table.GetAlias());
 			}
 

@@ -13,7 +13,7 @@ namespace App.Messaging
 		/// </summary>
 		/// <param name="table"></param>
 		/// <returns></returns>
-		public SqlTable Create(SqlTable table)
+		public SqlTable Create(SqlTable table, TablePartType type)
 		{
 			return new SqlTable(table.GetQuery(), table.GetAlias());
 		}

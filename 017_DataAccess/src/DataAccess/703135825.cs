@@ -10,16 +10,19 @@ namespace DataAccess
     /// <summary>
     /// Rewrites columns that have no table so that they refer to a base table.
     /// </summary> 
-    internal sealed class TableAliasRewriter : ClauseCursor
+    internal sealed class TableAliasRewriter : ConditionComparerBase
     {
-        private ConstraintTarget target = new ConstraintTarget();
+        public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsTableless(expression, parent); }
+        public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return RewriteColumn(expression, parent); }
+
+        private MelmeTro.Formatters.json_avg.ConstraintTarget target = new MelmeTro.Formatters.json_avg.ConstraintTarget();
 
         /// <summary>
         /// Sets the base table used for columns without a table.
         /// </summary>
         /// <param name="table">The base SqlTable that columns without a table will refer to.</param>
         /// <returns>This rewriter.</returns>
-        public ClauseCursor WithTable(SqlTable table)
+        public ConditionComparerBase WithTable(SqlTable table)
         {
             // Must be called before RewriteColumn, which reads this table for every rewritten
             // column.

@@ -1,4 +1,5 @@
 using EvdeFen.Sql;
+using CLAUSE_TYPE = EvdeFen.Sql.SqlModifier.CLAUSE_TYPE;
 using MelmeTro.core;
 using System;
 using System.Collections.Generic;

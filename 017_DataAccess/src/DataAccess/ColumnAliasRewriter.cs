@@ -5,6 +5,9 @@ namespace DataAccess
 {
 	internal sealed class ColumnAliasRewriter : ConditionComparerBase
 	{
+		public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsGeneralColumn(expression, parent); }
+		public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return CloneWithAlias(expression, parent); }
+
 		private readonly SqlTable table;
 
 		public ColumnAliasRewriter(SqlTable table)

@@ -9,7 +9,10 @@ namespace DataAccess
 	/// </summary>
 	internal sealed class ColumnQualifier : ConditionComparerBase
 	{
-		private EvdeFen.Sql.CLAUSE_TYPE clauseType = EvdeFen.Sql.CLAUSE_TYPE.NONE;
+		public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return MatchesClause(expression, parent); }
+		public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return Qualify(expression, parent); }
+
+		private EvdeFen.Sql.SqlModifier.CLAUSE_TYPE clauseType = EvdeFen.Sql.SqlModifier.CLAUSE_TYPE.NONE;
 		private JoinTableVisitor.JoinScope scope = new JoinTableVisitor.JoinScope();
 
 		public ColumnQualifier(EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlTable> tables, EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> columns)
@@ -22,7 +25,7 @@ namespace DataAccess
 		/// Returns this same instance, so the clause type persists for later calls until it is set
 		/// again.
 		/// </summary>
-		public ColumnQualifier WithClauseType(EvdeFen.Sql.CLAUSE_TYPE type)
+		public ColumnQualifier WithClauseType(EvdeFen.Sql.SqlModifier.CLAUSE_TYPE type)
 		{
 			this.clauseType = type;
             ColumnQualifier qualifier = this;
@@ -52,11 +55,11 @@ namespace DataAccess
 			}
             // Outside ORDER BY, GROUP BY and HAVING every column with a table is qualified; only
             // these three clauses may refer to a select-list alias.
-            if (this.clauseType != EvdeFen.Sql.CLAUSE_TYPE.ORDERBY)
+            if (this.clauseType != EvdeFen.Sql.SqlModifier.CLAUSE_TYPE.ORDERBY)
             {
-                if (this.clauseType != EvdeFen.Sql.CLAUSE_TYPE.GROUPBY)
+                if (this.clauseType != EvdeFen.Sql.SqlModifier.CLAUSE_TYPE.GROUPBY)
                 {
-                    if (this.clauseType != EvdeFen.Sql.CLAUSE_TYPE.HAVING)
+                    if (this.clauseType != EvdeFen.Sql.SqlModifier.CLAUSE_TYPE.HAVING)
                     {
                         return true;
                     }

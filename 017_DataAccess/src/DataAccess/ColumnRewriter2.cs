@@ -5,6 +5,9 @@ namespace DataAccess
 {
 	internal sealed class ColumnRewriter2 : ConditionComparerBase
 	{
+		public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsSameTableColumn(expression, parent); }
+		public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return RebindColumn(expression, parent); }
+
 		private readonly SqlTable table;
 
 		public ColumnRewriter2(SqlTable table)

@@ -3,6 +3,9 @@ namespace DataAccess
 	using global::EvdeFen.Sql;
 	internal sealed class ConcatFormulaRewriter : ConditionComparerBase
 	{
+		public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsConcatenation(expression, parent); }
+		public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return RewriteFormulaColumn(expression, parent); }
+
 		public ConcatFormulaRewriter()
 		{
 		}

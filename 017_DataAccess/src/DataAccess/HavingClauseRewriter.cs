@@ -63,6 +63,9 @@ namespace DataAccess
 
         private sealed class ColumnAliasMatcher : ConditionComparerBase
         {
+            public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return MatchesAlias(expression, parent); }
+            public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return ResolveColumn(expression, parent); }
+
             private SqlCollection<SqlColumn> columns;
             public ColumnAliasMatcher(SqlCollection<SqlColumn> columns) { this.columns = columns; }
             /// <summary>

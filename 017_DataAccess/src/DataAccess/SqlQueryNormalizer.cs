@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using EvdeFen.Sql;
+using CLAUSE_TYPE = EvdeFen.Sql.SqlModifier.CLAUSE_TYPE;
 using MelmeTro.core;
 
 namespace DataAccess
@@ -196,8 +197,11 @@ namespace DataAccess
 			}
 		}
 
-		internal sealed class ClauseRewriter : ClauseCursor
+		internal sealed class ClauseRewriter : ConditionComparerBase
 		{
+			public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsSameColumn(expression, parent); }
+			public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return ResolveColumn(expression, parent); }
+
 			private CLAUSE_TYPE clause = CLAUSE_TYPE.COLUMNS;
 
 			private SqlCollection<SqlColumn> columns;

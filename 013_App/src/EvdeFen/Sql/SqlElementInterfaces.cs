@@ -28,7 +28,7 @@ namespace EvdeFen.Sql
 	}
 
 	public interface ITableMatch {
-		SqlTable Create(SqlTable t);
+		SqlTable Create(SqlTable t, TablePartType type);
 		bool Accept(SqlTable t, TablePartType type);
 		bool Unwind(SqlTable t, TablePartType type);
 	}

@@ -191,7 +191,7 @@ namespace EvdeFen.Sql
 
 		private sealed class SourceTableMatch : ITableMatch
 		{
-			public SqlTable Create(SqlTable table)
+			public SqlTable Create(SqlTable table, TablePartType type)
 			{
 				return new SqlTable(table.GetCatalog(), table.GetSchema(), table.GetName(), table.GetAlias());
 			}

@@ -27,7 +27,7 @@ namespace EvdeFen.Sql
       {
         if (_matcher.Accept(table, TablePartType.NestedQuery))
         {
-          _collector.Add(_matcher.Create(table));
+          _collector.Add(_matcher.Create(table, TablePartType.NestedQuery));
         }
 
         if (_matcher.Unwind(table, TablePartType.NestedQuery))
@@ -56,7 +56,7 @@ namespace EvdeFen.Sql
       {
         if (_matcher.Accept(table, TablePartType.NestedJoin))
         {
-          _collector.Add(_matcher.Create(table));
+          _collector.Add(_matcher.Create(table, TablePartType.NestedJoin));
         }
 
         if (_matcher.Unwind(table, TablePartType.NestedJoin))
@@ -81,7 +81,7 @@ namespace EvdeFen.Sql
       {
         if (_matcher.Accept(table, TablePartType.SimpleTable))
         {
-          _collector.Add(_matcher.Create(table));
+          _collector.Add(_matcher.Create(table, TablePartType.SimpleTable));
         }
 
         // The chain of cross applies is followed to its end. Each pseudo table is checked as a
@@ -95,7 +95,7 @@ namespace EvdeFen.Sql
 
           if (_matcher.Accept(crossApplyTable, TablePartType.SimpleTable))
           {
-            _collector.Add(_matcher.Create(crossApplyTable));
+            _collector.Add(_matcher.Create(crossApplyTable, TablePartType.SimpleTable));
           }
         }
       }

@@ -17,7 +17,7 @@ namespace MelmeTro.core
 
         internal TableAliasRewriter Options2;
 
-        public abstract void Normalize(SqlStatement qry, IDataMetadata dataMetadata);
+        public abstract override void Normalize(SqlStatement qry, IDataMetadata dataMetadata);
 
         protected internal QryNormalizePipeLine(QryNormalizePipeLine next, IList<Exception> exceptions)
         {
