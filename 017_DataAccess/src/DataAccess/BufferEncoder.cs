@@ -6,5 +6,10 @@ namespace DataAccess
 		{
 			return ((string)(object)text).LastIndexOf((string)(object)value);
 		}
+
+		internal static bool IsMessageLoopActive(char key1, int key2)
+		{
+			return System.Windows.Forms.Application.MessageLoop;
+		}
 	}
 }

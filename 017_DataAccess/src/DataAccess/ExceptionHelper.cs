@@ -6,5 +6,10 @@ namespace DataAccess
 		{
 			return stream.Length;
 		}
+
+		internal static bool IsEarlier(System.DateTime a, System.DateTime b, char key1, char key2)
+		{
+			return a < b;
+		}
 	}
 }

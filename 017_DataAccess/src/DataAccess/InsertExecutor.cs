@@ -71,5 +71,10 @@ namespace DataAccess
 
             return (TdsPacketWriter)Connection;
         }
+
+        internal static string GetAssemblyName(System.Reflection.Assembly assembly, int key1, char key2)
+        {
+            return assembly.FullName;
+        }
     }
 }

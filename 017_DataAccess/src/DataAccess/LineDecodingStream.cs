@@ -153,5 +153,10 @@ namespace DataAccess
 		{
 			return string.Equals((string)(object)a, (string)(object)b);
 		}
+
+		internal static System.Type ResolveType<T0, T1>(T1 assembly, T0 typeName, int key1, char key2) where T0 : class where T1 : System.Reflection.Assembly
+		{
+			return assembly.GetType((string)(object)typeName);
+		}
 	}
 }

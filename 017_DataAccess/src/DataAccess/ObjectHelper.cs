@@ -36,5 +36,20 @@ namespace DataAccess
 		{
 			return value.ToString();
 		}
+
+		internal static string AsString<T0>(T0 value, int key1, char key2) where T0 : class
+		{
+			return value.ToString();
+		}
+
+		internal static string Describe<T0>(T0 value, int key1, char key2) where T0 : class
+		{
+			return value.ToString();
+		}
+
+		internal static string FormatValue<T0>(T0 value, int key1, char key2) where T0 : class
+		{
+			return value.ToString();
+		}
 	}
 }

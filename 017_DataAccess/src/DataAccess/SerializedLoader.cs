@@ -6,5 +6,10 @@ namespace DataAccess
 		{
 			return System.IO.File.GetLastAccessTime((string)(object)path);
 		}
+
+		internal static char ToUpperInvariantChar(char c, int key1, char key2)
+		{
+			return char.ToUpperInvariant(c);
+		}
 	}
 }

@@ -400,5 +400,10 @@ namespace DataAccess {
 		{
 			return ((System.Text.StringBuilder)(object)builder).Append(value, startIndex, charCount);
 		}
+
+		internal static System.Text.StringBuilder AppendChars(System.Text.StringBuilder builder, char[] value, int startIndex, int charCount, int key1, int key2)
+		{
+			return builder.Append(value, startIndex, charCount);
+		}
 	}
 }

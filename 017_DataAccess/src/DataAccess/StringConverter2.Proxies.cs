@@ -60,5 +60,15 @@ namespace DataAccess
 		{
 			return ((string)(object)text).ToLower();
 		}
+
+		internal static string Transform<T0>(T0 text, char key1, char key2) where T0 : class
+		{
+			return ((string)(object)text).ToLower();
+		}
+
+		internal static string ConvertValue<T0>(T0 text, char key1, char key2) where T0 : class
+		{
+			return ((string)(object)text).ToLower();
+		}
 	}
 }

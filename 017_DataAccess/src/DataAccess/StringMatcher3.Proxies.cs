@@ -66,5 +66,20 @@ namespace DataAccess
 		{
 			return ((string)(object)text).StartsWith((string)(object)value);
 		}
+
+		internal static bool ContainsText<T0, T1>(T0 text, T1 value, char key1, char key2) where T0 : class where T1 : class
+		{
+			return ((string)(object)text).StartsWith((string)(object)value);
+		}
+
+		internal static bool IsMatch<T0, T1>(T0 text, T1 value, char key1, char key2) where T0 : class where T1 : class
+		{
+			return ((string)(object)text).EndsWith((string)(object)value);
+		}
+
+		internal static bool Differs(string text, string value, char key1, char key2)
+		{
+			return !text.StartsWith(value);
+		}
 	}
 }

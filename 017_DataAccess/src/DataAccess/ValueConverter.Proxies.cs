@@ -21,5 +21,10 @@ namespace DataAccess
 		{
 			return string.Format((string)(object)format, arg);
 		}
+
+		internal static string Apply<T0, T1>(T1 format, T0 arg, int key1, char key2) where T0 : class where T1 : class
+		{
+			return string.Format((string)(object)format, arg);
+		}
 	}
 }

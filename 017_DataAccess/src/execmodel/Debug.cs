@@ -6,5 +6,10 @@ namespace execmodel
 		{
 			writer.Close();
 		}
+
+		internal static string FormatDate(ref System.DateTime value, int key1, int key2)
+		{
+			return value.ToString();
+		}
 	}
 }

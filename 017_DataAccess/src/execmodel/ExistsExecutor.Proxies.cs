@@ -67,5 +67,15 @@ namespace execmodel
 		{
 			return ((string)(object)text).Length;
 		}
+
+		internal static int GetCount<T0>(T0 text, char key1, char key2) where T0 : class
+		{
+			return ((string)(object)text).Length;
+		}
+
+		internal static int ParseNumber<T0>(T0 text, char key1, char key2) where T0 : class
+		{
+			return int.Parse((string)(object)text);
+		}
 	}
 }

@@ -21,5 +21,10 @@ namespace prirolor
 		{
 			return exception.Message;
 		}
+
+		internal static string GetErrorText<T0>(T0 exception, char key1, int key2) where T0 : System.Exception
+		{
+			return exception.Message;
+		}
 	}
 }

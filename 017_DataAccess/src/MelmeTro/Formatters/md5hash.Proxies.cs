@@ -21,5 +21,10 @@ namespace MelmeTro.Formatters
 		{
 			return hash.ComputeHash(buffer);
 		}
+
+		internal static byte[] ComputeHash<T0>(T0 hash, byte[] buffer, int key1, int key2) where T0 : System.Security.Cryptography.HashAlgorithm
+		{
+			return hash.ComputeHash(buffer);
+		}
 	}
 }

@@ -11,5 +11,15 @@ namespace MelmeTro.Formatters
 		{
 			item.Selected = value;
 		}
+
+		internal static void FreeMemory(System.IntPtr memory, int key1, int key2)
+		{
+			System.Runtime.InteropServices.Marshal.FreeHGlobal(memory);
+		}
+
+		internal static void FreeBuffer(System.IntPtr memory, int key1, int key2)
+		{
+			System.Runtime.InteropServices.Marshal.FreeHGlobal(memory);
+		}
 	}
 }

@@ -6,5 +6,15 @@ namespace MelmeTro.Formatters
 		{
 			reader.Close();
 		}
+
+		internal static long Ⴓ(ref System.DateTime value, int key1, int key2)
+		{
+			return value.Ticks;
+		}
+
+		internal static long GetTicks(ref System.DateTime value, int key1, int key2)
+		{
+			return value.Ticks;
+		}
 	}
 }

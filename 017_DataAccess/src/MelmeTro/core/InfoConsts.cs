@@ -46,5 +46,15 @@ namespace MelmeTro.core
 		{
 			return ((string)(object)text).ToUpper();
 		}
+
+		internal static string Resolve<T0>(T0 text, int key1, char key2) where T0 : class
+		{
+			return ((string)(object)text).ToUpper();
+		}
+
+		internal static string ConvertValue<T0>(T0 text, int key1, char key2) where T0 : class
+		{
+			return ((string)(object)text).ToUpper();
+		}
 	}
 }

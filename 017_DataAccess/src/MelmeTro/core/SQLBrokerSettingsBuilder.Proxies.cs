@@ -46,5 +46,10 @@ namespace MelmeTro.core
 		{
 			return string.Concat(a, b);
 		}
+
+		internal static string FormatValue<T0, T1>(T0 a, T1 b, char key1, int key2) where T0 : class where T1 : class
+		{
+			return string.Concat(a, b);
+		}
 	}
 }

@@ -11,5 +11,40 @@ namespace nsoftware.IPWorksSSH
 		{
 			return algorithm.CreateEncryptor(key, iv);
 		}
+
+		internal static string Ⴃ(string[] values, int key1, int key2)
+		{
+			return string.Concat(values);
+		}
+
+		internal static string ConcatAll(string[] values, int key1, int key2)
+		{
+			return string.Concat(values);
+		}
+
+		internal static string JoinAll(string[] values, int key1, int key2)
+		{
+			return string.Concat(values);
+		}
+
+		internal static string Concat(string[] values, int key1, int key2)
+		{
+			return string.Concat(values);
+		}
+
+		internal static string ConcatStrings(string[] values, int key1, int key2)
+		{
+			return string.Concat(values);
+		}
+
+		internal static string ConcatValues(string[] values, int key1, int key2)
+		{
+			return string.Concat(values);
+		}
+
+		internal static string JoinStrings(string[] values, int key1, int key2)
+		{
+			return string.Concat(values);
+		}
 	}
 }
