@@ -6,7 +6,7 @@ namespace DataAccess
     /// One channel of a channel session: the local and remote ids, window sizes and packet limits,
     /// the data waiting for window, and the flags and counters the session keeps for it.
     /// </summary>
-    internal class StreamBuffer : ICloneable
+    internal partial class StreamBuffer : ICloneable
     {
         protected internal int mode;
         protected internal string label2;
@@ -151,11 +151,6 @@ namespace DataAccess
             Buffer.BlockCopy(pending, 0, joined, 0, pending.Length);
             Buffer.BlockCopy(source, offset, joined, pending.Length, count);
             pending = joined;
-        }
-
-        public void AppendRange(byte[] source, int offset, int count)
-        {
-            AppendData(source, offset, count);
         }
 
         public void Append(byte[] source)
