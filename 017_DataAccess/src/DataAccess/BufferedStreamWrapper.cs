@@ -8,7 +8,7 @@ namespace DataAccess
 	/// Serves reads from a read-ahead buffer while one is attached, and passes every call straight
 	/// to the wrapped stream once the buffer is null.
 	/// </summary>
-	internal sealed class BufferedStreamWrapper : System.IO.Stream
+	internal sealed class BufferedStreamWrapper : ByteStream
 	{
 		// Nested Types
 		internal sealed class ConnectionInfo

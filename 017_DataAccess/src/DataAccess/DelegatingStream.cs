@@ -4,7 +4,7 @@ namespace DataAccess {
 /// <summary>
 /// Forwards every member to the wrapped stream, with no buffering.
 /// </summary>
-internal sealed class DelegatingStream : System.IO.Stream
+internal sealed class DelegatingStream : ByteStream
 {
 	public DelegatingStream(System.IO.Stream a)
 	{

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace MelmeTro.core.j2cs
 {
     /// <summary>
-    /// A Java-style sorted map over SortedDictionary: Put adds or replaces and returns the value it
-    /// replaced.
+    /// A Java-style sorted map over SortedDictionary: Put adds or replaces, Get gives the default
+    /// value for a missing key.
     /// </summary>
     public class JavaSortedMap<K, V> : SortedDictionary<K, V>
     {
@@ -20,12 +20,9 @@ namespace MelmeTro.core.j2cs
         {
         }
 
-        public V Put(K key, V value)
+        public void Put(K key, V value)
         {
-            V previous;
-            TryGetValue(key, out previous);
             this[key] = value;
-            return previous;
         }
 
         public V Get(K key)
