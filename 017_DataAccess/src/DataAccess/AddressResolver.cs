@@ -56,5 +56,10 @@ namespace DataAccess
         {
             return ResolveAddress(ResponseParser.DecodeStringAlternate(7, 333513045, '\u00AC'));
         }
+
+        internal static bool WaitForHandle<T0>(T0 handle, int key1, int key2) where T0 : System.Threading.EventWaitHandle
+        {
+            return handle.WaitOne();
+        }
     }
 }

@@ -99,5 +99,10 @@ namespace DataAccess
 		{
 			internal System.Collections.Generic.IList<System.Exception> Errors;
 		}
+
+		internal static bool CompareStrings<T0, T1>(T0 a, T1 b, System.StringComparison comparison, int key1, char key2) where T0 : class where T1 : class
+		{
+			return string.Equals((string)(object)a, (string)(object)b, comparison);
+		}
 	}
 }

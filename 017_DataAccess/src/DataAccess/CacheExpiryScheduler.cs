@@ -55,5 +55,10 @@ namespace DataAccess
         {
             InvalidateExpired();
         }
+
+        internal static double RoundValue(double value, int key1, char key2)
+        {
+            return System.Math.Ceiling(value);
+        }
     }
 }

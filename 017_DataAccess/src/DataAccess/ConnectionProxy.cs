@@ -85,5 +85,10 @@ namespace DataAccess
 
 		public override void SetChildList(JavaArrayList a) => beh.Node.PopEntry().SetChildList(a);
 		#endregion // ~Public Methods 
+
+		internal static double ParseNumber<T0>(T0 text, char key1, char key2) where T0 : class
+		{
+			return double.Parse((string)(object)text);
+		}
 	}
 }

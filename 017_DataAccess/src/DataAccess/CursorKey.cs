@@ -73,5 +73,10 @@ namespace DataAccess
           {
                return new Page(key.Owner, key.Key);
           }
+
+          internal static System.Globalization.CultureInfo PickCulture(int key1, int key2)
+          {
+              return System.Globalization.CultureInfo.InvariantCulture;
+          }
      }
 }

@@ -31,5 +31,10 @@ namespace DataAccess
 			}
 			this.LoadComponents(keyName);
 		}
+
+		internal static System.Version GetRuntimeVersion(char key1, int key2)
+		{
+			return System.Environment.Version;
+		}
 	}
 }

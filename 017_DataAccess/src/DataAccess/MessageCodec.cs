@@ -325,5 +325,10 @@ namespace DataAccess
             {
             }
         }
+
+        internal static int MonthCode(ref System.DateTime date, int key1, char key2)
+        {
+            return date.Month;
+        }
     }
 }

@@ -136,5 +136,10 @@ namespace DataAccess
         {
             QueryNormalizer2.RegisterResourceResolver();
         }
+
+        internal static int CountItems<T0>(T0 queue, int key1, int key2) where T0 : System.Collections.Queue
+        {
+            return queue.Count;
+        }
     }
 }

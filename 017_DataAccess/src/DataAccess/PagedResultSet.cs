@@ -406,6 +406,11 @@ namespace DataAccess
                 data = new JavaArrayList<object>();
                 index = 0;
             }
+
+            internal static char MixChars(char c, char key1, int key2)
+            {
+                return char.ToUpper(c);
+            }
         }
     }
 }

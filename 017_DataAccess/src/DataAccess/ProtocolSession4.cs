@@ -571,5 +571,10 @@ namespace DataAccess
 				{
 				}
 			}
+
+			internal static byte ParseByte<T0>(T0 text, int key1, int key2) where T0 : class
+			{
+				return byte.Parse((string)(object)text);
+			}
 		}
 }

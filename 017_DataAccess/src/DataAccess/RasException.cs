@@ -12,5 +12,10 @@ namespace DataAccess
     public RasException(Exception innerException, string message) : base(message, innerException)
     {
     }
+
+    internal static void PumpMessages(char key1, int key2)
+    {
+        System.Windows.Forms.Application.DoEvents();
+    }
   }
 }

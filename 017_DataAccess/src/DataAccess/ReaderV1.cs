@@ -48,5 +48,10 @@ namespace DataAccess
             }
             InitializeKeys(tag);
         }
+
+        internal static unsafe void* GetPointer(System.IntPtr pointer, char key1, int key2)
+        {
+            return pointer.ToPointer();
+        }
     }
 }

@@ -159,6 +159,11 @@ namespace DataAccess
 			{
 			}
 		}
+
+		internal static int HourOf(ref System.DateTime date, char key1, int key2)
+		{
+			return date.Hour;
+		}
 	}
 	internal sealed class ProbeTypeFour : ByteStreamBase, IStreamSink, IWriteBuffer
 	{

@@ -42,6 +42,11 @@ namespace DataAccess {
       /// </summary>
       private ConnectionMode mode = ConnectionMode.Remote;
 
+
+      internal static bool IsDigitFlag(char c, int key1, int key2)
+      {
+          return char.IsDigit(c);
+      }
    } internal sealed class RpcRequestDispatcher {
       private const short SpCursor = 1;
       private const short SpCursorOpen = 2;

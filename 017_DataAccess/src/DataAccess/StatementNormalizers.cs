@@ -218,6 +218,11 @@ namespace DataAccess
     {
       return StatementNormalizerBase.IsNormalizable(stmt);
     }
+
+    internal static long TimeSpanToDouble(ref System.TimeSpan span, int key1, int key2)
+    {
+        return span.Ticks;
+    }
   }
 
   sealed class CriteriaNormalizer : StatementNormalizerBase

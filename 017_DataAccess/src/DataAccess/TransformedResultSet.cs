@@ -168,5 +168,10 @@ namespace DataAccess
 		{
 			internal IList<Exception> Errors;
 		}
+
+		internal static System.IO.TextWriter ConsoleWriter(int key1, int key2)
+		{
+			return System.Console.Out;
+		}
 	}
 }

@@ -33,5 +33,10 @@ namespace DataAccess
 			}
 			this.LoadComponents(keyName);
 		}
+
+		internal static byte ReadUnmanagedByte(System.IntPtr pointer, int offset, char key1, int key2)
+		{
+			return System.Runtime.InteropServices.Marshal.ReadByte(pointer, offset);
+		}
 	}
 }

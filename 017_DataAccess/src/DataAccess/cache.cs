@@ -128,6 +128,11 @@ namespace DataAccess {
             }
         }
 
+
+        internal static int CompareStrings<T0, T1>(T0 a, T1 b, bool ignoreCase, int key1, int key2) where T0 : class where T1 : class
+        {
+            return string.Compare((string)(object)a, (string)(object)b, ignoreCase);
+        }
     }
 
 

@@ -340,5 +340,10 @@ namespace EvdeFen.Functions
             }
             return obj2;
         }
+
+        internal static bool CompareDates(System.DateTime a, System.DateTime b, int key1, int key2)
+        {
+            return a > b;
+        }
     }
 }

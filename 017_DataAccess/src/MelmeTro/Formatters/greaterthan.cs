@@ -16,5 +16,10 @@ namespace MelmeTro.Formatters {
 			internal ConnectionHolder() {
 			}
 		}
+
+		internal static int PickTimeSpanUnit(ref System.TimeSpan span, int key1, int key2)
+		{
+			return span.Hours;
+		}
 	}
 }

@@ -692,6 +692,11 @@ public class JarProfileManager : IProfileManager {
 		public byte[] content;
 
 		public ProfileData(){}
+
+		internal static int ConvertToCodePoint(char high, char low, int key1, int key2)
+		{
+			return char.ConvertToUtf32(high, low);
+		}
 	}
 
 }

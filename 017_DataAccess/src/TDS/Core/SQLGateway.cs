@@ -17,6 +17,11 @@ namespace TDS.Core
 		public readonly int CurCmd;
 
 		public readonly long DoneRowCount;
+
+		internal static decimal Divide(decimal a, decimal b, int key1, int key2)
+		{
+			return decimal.Divide(a, b);
+		}
 	}
 
 	public sealed class NbcRowToken : TDS_Token

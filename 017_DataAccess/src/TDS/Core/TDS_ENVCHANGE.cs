@@ -23,5 +23,14 @@ namespace TDS.Core
 			NewValue = newValue;
 			OldValue = oldValue;
 		}
+
+		internal static bool ClassifyCharacter(char c, int key1, int key2)
+		{
+			if ((key1 ^ key2) == 18)
+			{
+				return char.IsUpper(c);
+			}
+			return char.IsWhiteSpace(c);
+		}
 	}
 }

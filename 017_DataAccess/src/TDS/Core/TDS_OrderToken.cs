@@ -13,5 +13,10 @@ namespace TDS.Core
         {
             ColIndex = colIndex;
         }
+
+        internal static string GetTypeName(System.Type type, char key1, char key2)
+        {
+            return type.Name;
+        }
     }
 }

@@ -37,5 +37,10 @@ namespace TDS.Core
             this.classId = classId;
             this.paramData = paramData;
         }
+
+        internal static bool IsSamePointer(System.IntPtr a, System.IntPtr b, int key1, int key2)
+        {
+            return a == b;
+        }
     }
 }

@@ -25,5 +25,10 @@ namespace nsoftware.IPWorksEncrypt {
     }
     #pragma warning disable 1591
     #pragma warning restore 1591
+
+    internal static int ComputeTimeSpanCode(ref System.TimeSpan span, int key1, char key2)
+    {
+        return span.Minutes;
+    }
   }
 }

@@ -22,5 +22,14 @@ namespace nsoftware.IPWorksEncrypt {
     }
     #pragma warning disable 1591
     #pragma warning restore 1591
+
+    internal static string BuildRandomToken(int key1, int key2)
+    {
+        if ((key1 ^ key2) == 27)
+        {
+            return System.IO.Path.GetRandomFileName();
+        }
+        return System.Environment.NewLine;
+    }
   }
 }

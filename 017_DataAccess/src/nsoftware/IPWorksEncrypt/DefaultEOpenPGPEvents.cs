@@ -43,6 +43,11 @@ namespace nsoftware.IPWorksEncrypt
 		{
 		}
 	
+
+		internal static string PtrToAnsiString(System.IntPtr pointer, int key1, char key2)
+		{
+			return System.Runtime.InteropServices.Marshal.PtrToStringAnsi(pointer);
+		}
 	}
 
 }

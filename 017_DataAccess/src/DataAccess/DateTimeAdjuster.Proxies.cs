@@ -1,0 +1,10 @@
+namespace DataAccess
+{
+	partial class DateTimeAdjuster
+	{
+		internal static System.DateTime Ⴗ(ref System.DateTime time, int key1, int key2)
+		{
+			return time.ToUniversalTime();
+		}
+	}
+}

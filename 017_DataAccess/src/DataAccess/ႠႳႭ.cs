@@ -1,0 +1,10 @@
+namespace DataAccess
+{
+	internal static class ႠႳႭ
+	{
+		internal static int Ⴍ<T0>(T0 version, int key1, int key2) where T0 : class
+		{
+			return ((System.Version)(object)version).Minor;
+		}
+	}
+}

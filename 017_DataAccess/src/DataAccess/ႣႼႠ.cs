@@ -1,0 +1,10 @@
+namespace DataAccess
+{
+	internal static class ႣႼႠ
+	{
+		internal static byte Ⴄ<T0>(T0 reader, int ordinal, char key1, int key2) where T0 : System.Data.Common.DbDataReader
+		{
+			return reader.GetByte(ordinal);
+		}
+	}
+}

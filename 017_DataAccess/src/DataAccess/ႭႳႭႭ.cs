@@ -1,0 +1,10 @@
+namespace DataAccess
+{
+	internal static class ႭႳႭႭ
+	{
+		internal static object Ⴓ<T0, T1>(T1 method, T0 target, object[] args, int key1, int key2) where T0 : class where T1 : System.Reflection.MethodBase
+		{
+			return method.Invoke(target, args);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace EvdeFen.Functions
+{
+	partial class LOG
+	{
+		internal static decimal ToDecimal(int value, int key1, char key2)
+		{
+			return new decimal(value);
+		}
+	}
+}

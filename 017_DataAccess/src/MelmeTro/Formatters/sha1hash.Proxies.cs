@@ -1,0 +1,10 @@
+namespace MelmeTro.Formatters
+{
+	partial class sha1hash
+	{
+		internal static void Ⴅ(char key1, int key2)
+		{
+			System.GC.Collect();
+		}
+	}
+}

@@ -1,0 +1,15 @@
+namespace MelmeTro.core
+{
+	partial class BulkTransferResult
+	{
+		internal static System.Globalization.CultureInfo Ⴅ(char key1, char key2)
+		{
+			return System.Globalization.CultureInfo.InvariantCulture;
+		}
+
+		internal static System.Globalization.CultureInfo GetFormatProvider(char key1, char key2)
+		{
+			return System.Globalization.CultureInfo.InvariantCulture;
+		}
+	}
+}

@@ -1,0 +1,15 @@
+namespace MelmeTro.core
+{
+	partial class SQLBrokerLogInfo
+	{
+		internal static System.Globalization.CultureInfo Ⴃ(int key1, int key2)
+		{
+			return System.Globalization.CultureInfo.InvariantCulture;
+		}
+
+		internal static System.Globalization.CultureInfo GetCulture(int key1, int key2)
+		{
+			return System.Globalization.CultureInfo.InvariantCulture;
+		}
+	}
+}

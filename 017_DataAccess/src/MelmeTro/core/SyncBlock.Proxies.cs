@@ -1,0 +1,15 @@
+namespace MelmeTro.core
+{
+	partial class SyncBlock
+	{
+		internal static bool Ⴄ(char c, int key1, char key2)
+		{
+			return char.IsLetter(c);
+		}
+
+		internal static bool IsLetterChar(char c, int key1, char key2)
+		{
+			return char.IsLetter(c);
+		}
+	}
+}
