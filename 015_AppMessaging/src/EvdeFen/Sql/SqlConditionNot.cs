@@ -1,6 +1,6 @@
 namespace EvdeFen.Sql
 {
-	public class SqlConditionNot : SqlConditionNode
+	public partial class SqlConditionNot : SqlConditionNode
 	{
 		private SqlExpression _condition;
 
