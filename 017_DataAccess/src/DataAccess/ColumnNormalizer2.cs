@@ -16,7 +16,7 @@ namespace DataAccess
         public ColumnNormalizer2(QryNormalizePipeLine next, IList<Exception> exceptions) : base(next, exceptions)
         {
             scope = new LiteralTypes.ScopeState();
-            scope.Rewriter = new ConcatFormulaRewriter();
+            scope.Value = new ConcatFormulaRewriter();
         }
 
         public override void Normalize(SqlStatement statement, IDataMetadata dataMetadata)
@@ -42,7 +42,7 @@ namespace DataAccess
                         // returning the same collection.
                         ISqlElement col = statement.GetColumns().Get(i);
                         SqlColumn newCol =
-                            (SqlColumn) QueryRewriter.RewriteExpression((SqlColumn) col, null, scope.Rewriter);
+                            (SqlColumn) QueryRewriter.RewriteExpression((SqlColumn) col, null, scope.Value);
                         // Only replaced when the rewriter returned a different instance, leaving
                         // unchanged columns untouched.
                         if (col != ((object) newCol as SqlColumn))

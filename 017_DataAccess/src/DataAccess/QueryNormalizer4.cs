@@ -5,6 +5,8 @@ using MelmeTro.core;
 using MelmeTro.core.j2cs;
 namespace DataAccess{
 	sealed partial class QueryNormalizer4 : QryNormalizePipeLine {
+		private readonly TableAliasRewriter cloneContext;
+
 		/// <summary>
 		/// The rewriter built here is reused for every expression rewritten in Normalize; its table
 		/// is set only after the joins have been reordered.

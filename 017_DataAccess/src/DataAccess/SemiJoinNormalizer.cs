@@ -33,8 +33,6 @@ namespace DataAccess {
 				} else {
 					NormalizingQueryVisitor q = new NormalizingQueryVisitor(this, exceptions, cols);
 					stmt.Accept(q);
-				}
-			} else {
 				SqlSelectStatement sel = (SqlSelectStatement) stmt;
 				SqlCollection<SqlColumn> columns = (SqlCollection<SqlColumn>) sel.GetColumns();
 				SqlConditionNode criteria = sel.GetCriteria();
@@ -63,6 +61,7 @@ namespace DataAccess {
 					if (null == sel.GetOffsetExpr()) {
 						sel.SetOffsetExpr(expressions[1]);
 					}
+				}
 				}
 			}
 		}

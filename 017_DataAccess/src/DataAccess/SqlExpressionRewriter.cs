@@ -6,6 +6,17 @@ namespace DataAccess
 	// Expression replacer
 	internal abstract partial class SqlExpressionRewriter
 	{
+		/// <summary>
+		/// The kind of expression a rewrite started from.
+		/// </summary>
+		protected internal enum ExpressionContext
+		{
+			None,
+			Column,
+			Condition,
+			Formula,
+		}
+
 		protected internal SqlExpression CurrentExpression;
 		protected internal ExpressionContext Context;
 		private SqlExpression cachedExpression;

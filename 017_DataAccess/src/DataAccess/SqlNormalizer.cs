@@ -6,6 +6,18 @@ namespace DataAccess
 
         private readonly System.Collections.Generic.IList<System.Exception> errors;
 
+        private readonly NormalizerContext Context = new NormalizerContext();
+
+        /// <summary>
+        /// The options the steps are chosen by and the metadata every step is built with.
+        /// </summary>
+        private sealed class NormalizerContext
+        {
+            internal EvdeFen.Sql.NormalizationOption Options;
+
+            internal EvdeFen.Sql.IDataMetadata Metadata;
+        }
+
         /// <summary>
         /// The resource resolver is registered once per type, before any instance exists and before
         /// any step or trace output can need it.

@@ -231,7 +231,7 @@ namespace DataAccess
 
     public CriteriaNormalizer(IDataMetadata metadata, IList<Exception> exceptions) : base(NormalizationOptions.Criteria, metadata)
     {
-      errorHolder.Ⴗ = exceptions as IList<Exception>;
+      errorHolder.Exceptions = exceptions as IList<Exception>;
     }
 
     protected internal override void ApplyNormalization(SqlStatement stmt)
@@ -242,12 +242,12 @@ namespace DataAccess
       // may be left partly rewritten.
       try
       {
-        new ConditionNormalizer2().Modify((SqlParser)sspec);
+        new App.Messaging.CriteriaOrderNormalizer().Modify((SqlParser)sspec);
       }
       catch (Exception ex)
       {
         Exception ex2 = ex;
-        errorHolder.Ⴗ.Add(ex2);
+        errorHolder.Exceptions.Add(ex2);
       }
     }
 

@@ -13,6 +13,15 @@ namespace EvdeFen.Sql
 			_expr = expr;
 		}
 
+		/// <summary>
+		/// name is the column's name; hasAlias tells whether it was also given as an alias.
+		/// </summary>
+		public SqlSubQueryColumn(string name, bool hasAlias, SqlSubQueryExpression expr)
+			: base(null, name, name, null, hasAlias)
+		{
+			_expr = expr;
+		}
+
 		public override SqlExpression GetExpr()
 		{
 			return _expr;

@@ -19,6 +19,14 @@ namespace MelmeTro.core
 
 		execmodel.Value.PageState value;
 
+		/// <summary>
+		/// The tables a column resolver looks columns up in.
+		/// </summary>
+		internal struct SqlTableHolder
+		{
+			internal EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlTable> Tables;
+		}
+
 		public PageBuffer(int maxPages,int mode,EvdeFenConnection dataConnection)
 		{
 			value.Mode=mode;

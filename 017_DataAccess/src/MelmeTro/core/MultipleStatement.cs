@@ -1,0 +1,17 @@
+using EvdeFen.Sql;
+
+namespace MelmeTro.core
+{
+	public partial class MultipleStatement
+	{
+		/// <summary>
+		/// The join a semi-join rewrite builds and the option it was asked for.
+		/// </summary>
+		internal struct aw
+		{
+			internal JoinType Ⴐ;
+
+			internal NormalizationOptions Ⴍ;
+		}
+	}
+}

@@ -1,0 +1,37 @@
+using EvdeFen.Sql;
+
+namespace MelmeTro.core
+{
+	/// <summary>
+	/// Parser helpers the normalizer steps share.
+	/// </summary>
+	public static partial class ParserCore
+	{
+		/// <summary>
+		/// A table name counts as valid when it names something: null, empty and blank names do
+		/// not.
+		/// </summary>
+		public static bool IsValidTableName(string name)
+		{
+			return name != null && name.Trim().Length > 0;
+		}
+
+		/// <summary>
+		/// Appends the joins hanging off the table, in chain order, after those already in joins.
+		/// </summary>
+		public static void FlattenJoins(SqlCollection<SqlJoin> joins, SqlTable table)
+		{
+			while (table != null && table.HasJoin())
+			{
+				SqlJoin join = table.GetJoin();
+				joins.Add(join);
+				table = join.GetTable();
+			}
+		}
+
+		public static bool IsParameterExpression(SqlExpression expression)
+		{
+			return ExpressionParser.IsParameterExpression(expression);
+		}
+	}
+}

@@ -1,0 +1,17 @@
+using EvdeFen.Sql;
+
+namespace MelmeTro.core
+{
+	public partial class SQLBrokerAdvancedInfo
+	{
+		/// <summary>
+		/// The tables of a statement and the metadata their columns are looked up in.
+		/// </summary>
+		internal struct Ⴅ
+		{
+			internal SqlCollection<SqlTable> Ⴄ;
+
+			internal IDataMetadata Ⴗ;
+		}
+	}
+}
