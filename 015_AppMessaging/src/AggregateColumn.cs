@@ -47,12 +47,12 @@ namespace App.Messaging
             ((ExpressionNode) argument).Resolve(context);
             // The two count functions are checked before the '*' guard because they are the only
             // ones that accept a star argument.
-            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.Y))
+            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.CountName))
             {
                 state = new CountState();
                 return;
             }
-            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.N))
+            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.CountBigName))
             {
                 state = new LongCountState();
                 return;
@@ -61,47 +61,47 @@ namespace App.Messaging
             {
                 throw new Exception("Aggregate function " + GetName2().ToUpper() + " cannot contain '*' argument");
             }
-            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.S))
+            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.AverageName))
             {
                 state = new AverageState(((ExpressionNode) argument).GetColumnInfo(-1, 0));
                 return;
             }
-            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.c))
+            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.VarName))
             {
                 state = new SampleVariance(((ExpressionNode) argument).GetColumnInfo(-1, 0));
                 return;
             }
-            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.u))
+            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.VarPName))
             {
                 state = new RunningVariance(((ExpressionNode) argument).GetColumnInfo(-1, 0));
                 return;
             }
-            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.k))
+            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.StdevName))
             {
                 state = new SampleStdDev(((ExpressionNode) argument).GetColumnInfo(-1, 0));
                 return;
             }
-            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.b))
+            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.StdevPName))
             {
                 state = new PopulationStdDev(((ExpressionNode) argument).GetColumnInfo(-1, 0));
                 return;
             }
-            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.M))
+            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.MinName))
             {
                 state = new MinState(((ExpressionNode) argument).GetColumnInfo(-1, 0));
                 return;
             }
-            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.h))
+            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.MaxName))
             {
                 state = new MaxState(((ExpressionNode) argument).GetColumnInfo(-1, 0));
                 return;
             }
-            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.D))
+            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.SumName))
             {
                 state = new SumState(((ExpressionNode) argument).GetColumnInfo(-1, 0));
                 return;
             }
-            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.q))
+            if (IdentifierComparison.EqualsIgnoreCase(GetName2(), AggregateFunctionNames.MedianName))
             {
                 state = new NumericAverageState(((ExpressionNode) argument).GetColumnInfo(-1, 0));
                 return;
@@ -153,7 +153,7 @@ namespace App.Messaging
             argument = right;
         }
 
-        public override ItemList<ExpressionBase> GetArguments()
+        public override ItemList<ExpressionBase> GetChildren()
         {
             if (argument == null)
             {
@@ -370,7 +370,7 @@ namespace App.Messaging
                     // additions start from a wider type. A long, decimal or double is kept as is.
                     if (value.GetTypeCode() == DataValue.DataType2.IntegerKind.GetOrdinal())
                     {
-                        raw = Convert.ToInt64((int)raw);
+                        raw = System.Convert.ToInt64((int)raw);
                     }
                     else if (value.GetTypeCode() == DataValue.DataType2.ShortKind.GetOrdinal())
                     {
@@ -574,7 +574,7 @@ namespace App.Messaging
                 // it.
                 if (GetDataType() == 8 && !state.IsNull())
                 {
-                    state.Replace(Convert.ToDouble((decimal) state.GetRawValue()));
+                    state.Replace(System.Convert.ToDouble((decimal) state.GetRawValue()));
                 }
                 return state;
             }
@@ -613,7 +613,7 @@ namespace App.Messaging
                 {
                     return null;
                 }
-                return (decimal) Math.Sqrt(Convert.ToDouble((decimal)value.GetRawValue()));
+                return (decimal) Math.Sqrt(System.Convert.ToDouble((decimal)value.GetRawValue()));
             }
         }
 
@@ -627,7 +627,7 @@ namespace App.Messaging
             {
                 // The square root is taken through double, so the decimal result carries only
                 // double precision.
-                return (decimal) Math.Sqrt(Convert.ToDouble((decimal)value.GetRawValue()));
+                return (decimal) Math.Sqrt(System.Convert.ToDouble((decimal)value.GetRawValue()));
             }
         }
 

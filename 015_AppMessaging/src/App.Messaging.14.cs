@@ -614,6 +614,8 @@ namespace App.Messaging
     internal interface IFlushable
     {
         void Flush();
+
+        ItemList<DataRow2> FetchRetrying();
     }
 
     internal interface IFormulaFactory
@@ -635,6 +637,10 @@ namespace App.Messaging
         bool MoveNext();
 
         ColumnInfoCollection GetCurrent();
+
+        ItemList<DataRow2> FetchRows();
+
+        ItemList<DataRow2> GetSchemaRows();
     }
 
     internal enum ErrorLevel
@@ -1189,8 +1195,6 @@ namespace App.Messaging
         bool Accept(FileHandle file, string pattern);
     }
 
-    internal delegate object ValueConverter(object value);
-
     /// <summary>
     /// Already reaches IList&lt;IValue&gt; through IEvaluationContext. Listing the collection
     /// interfaces again adds no members.
@@ -1543,6 +1547,10 @@ namespace App.Messaging
         int ComputeHash();
 
         void AppendAll(IEvaluationContext context);
+
+        IValue DT(int index);
+
+        IValue GetValueAt(int index);
     }
 
     internal interface DataRow2
@@ -1882,6 +1890,8 @@ namespace App.Messaging
         IValue GetNullValue();
 
         ExpressionNode GetParent();
+
+        ItemList<ExpressionBase> GetChildren();
     }
 
     internal interface ExpressionBase : ExpressionNode, IColumnMeta, IValue
@@ -2029,9 +2039,11 @@ namespace App.Messaging
     {
         int GetCount();
 
-        void SetIndex(int index);
+        void SetCurrentIndex(int index);
 
         void Add(ColumnNode node);
+
+        ItemList<ColumnNode> AsList();
     }
 
     internal interface IColumnMeta

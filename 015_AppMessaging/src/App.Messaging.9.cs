@@ -178,7 +178,7 @@ namespace App.Messaging {
                 if (isFirst) {
                     // Only on the first segment, "*" on an array-kind node or a bare "[n]" indexes
                     // the current node itself instead of looking for a child by name.
-                    bool selectsTop = name.Equals("*") && node.F() == NodeKinds<JsonNode>.J || name.Length == 0 && indexText.Length > 0;
+                    bool selectsTop = name.Equals("*") && node.GetNodeType() == NodeKinds<JsonNode>.ArrayNode || name.Length == 0 && indexText.Length > 0;
                     if (selectsTop) {
                         node = this.SelectIndex(node, indexText);
                         bool singleSegment = segments.Length == 1;
@@ -200,18 +200,18 @@ namespace App.Messaging {
                     }
                 }
                 bool found = false;
-                for (int i = 0; !found && i < node.w().k(); i++) {
+                for (int i = 0; !found && i < node.GetChildren().k(); i++) {
                     // When the current node has the kind set on "[" and its child has the kind set
                     // on "{", the same segment is tried inside every element. The results are
                     // joined with commas.
-                    if (node.F() == NodeKinds<JsonNode>.J && node.w().u(i).F() == NodeKinds<JsonNode>.S) {
+                    if (node.GetNodeType() == NodeKinds<JsonNode>.ArrayNode && node.GetChildren().u(i).GetNodeType() == NodeKinds<JsonNode>.ObjectNode) {
                         // The comma is added before the element is searched, so an element with no
                         // match still leaves a separator behind.
                         bool needsSeparator = result != null && result.Length > 0;
                         if (needsSeparator) {
                             result += ",";
                         }
-                        string itemValue = this.FindValue(node.w().u(i), segments, index);
+                        string itemValue = this.FindValue(node.GetChildren().u(i), segments, index);
                         bool hasItem = itemValue != null;
                         if (hasItem) {
                             bool hasResult = result != null;
@@ -222,12 +222,12 @@ namespace App.Messaging {
                             }
                         }
                     } else {
-                        bool nameMatches = name.Equals(node.w().u(i).v());
+                        bool nameMatches = name.Equals(node.GetChildren().u(i).GetName());
                         // found stops the loop at the first child whose name matches. With "*",
                         // that is simply the first child.
                         if (nameMatches || name.Equals("*")) {
                             found = true;
-                            node = node.w().u(i);
+                            node = node.GetChildren().u(i);
                             node = this.SelectIndex(node, indexText);
                             // On the last segment the matched node is formatted and returned
                             // directly, and nothing is accumulated.
@@ -266,7 +266,7 @@ namespace App.Messaging {
             if (isLast) {
                 // last() is the final child. An offset counts back from it: with 5 children,
                 // "last()-2" gives position 4 - 2 = 2.
-                position = node.w().k() - 1;
+                position = node.GetChildren().k() - 1;
                 bool hasOffset = indexText.Length > 6;
                 if (hasOffset) {
                     try {
@@ -285,11 +285,11 @@ namespace App.Messaging {
             }
             // Negative results, for example from an offset larger than the count, are rejected
             // here together with positions past the end.
-            bool outOfRange = position < 0 || position >= node.w().k();
+            bool outOfRange = position < 0 || position >= node.GetChildren().k();
             if (outOfRange) {
                 throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");
             }
-            return node.t(position);
+            return node.GetChild(position);
         }
 
         /// <summary>
@@ -299,39 +299,39 @@ namespace App.Messaging {
         /// </summary>
         private string FormatNode(JsonNode node) {
             string result = null;
-            int kind = node.F();
-            if (kind == NodeKinds<JsonNode>.ghw) {
+            int kind = node.GetNodeType();
+            if (kind == NodeKinds<JsonNode>.ValueNode) {
                 result = ((result == null) ? "" : result);
-                result += node.p();
+                result += node.GetValue();
                 return result;
             }
-            kind = node.F();
-            bool isObject = kind == NodeKinds<JsonNode>.S;
+            kind = node.GetNodeType();
+            bool isObject = kind == NodeKinds<JsonNode>.ObjectNode;
             if (isObject) {
                 result = ((result == null) ? "" : result);
                 TextBuilder text = new TextBuilder();
-                node.s("", text, false);
+                node.WriteTo("", text, false);
                 result += text.ToString();
                 return result;
             }
-            kind = node.F();
-            bool isArray = kind == NodeKinds<JsonNode>.J;
+            kind = node.GetNodeType();
+            bool isArray = kind == NodeKinds<JsonNode>.ArrayNode;
             if (isArray) {
                 result = ((result == null) ? "" : result);
-                bool hasItems = node.w().k() > 0;
+                bool hasItems = node.GetChildren().k() > 0;
                 if (hasItems) {
-                    kind = node.t(0).F();
-                    if (kind == NodeKinds<JsonNode>.ghw) {
-                        foreach (JsonNode current in node.w()) {
+                    kind = node.GetChild(0).GetNodeType();
+                    if (kind == NodeKinds<JsonNode>.ValueNode) {
+                        foreach (JsonNode current in node.GetChildren()) {
                             bool needsSeparator = result.Length > 0;
                             if (needsSeparator) {
                                 result += ",";
                             }
-                            result += current.p();
+                            result += current.GetValue();
                         }
                     } else {
                         TextBuilder text = new TextBuilder();
-                        node.s("", text, false);
+                        node.WriteTo("", text, false);
                         result += text.ToString();
                     }
                 }
@@ -349,10 +349,10 @@ namespace App.Messaging {
             // removed. Anything else, such as a number or literal, gets the other kind.
             bool isQuoted = value[0] == '"' && value[value.Length - 1] == '"';
             if (isQuoted) {
-                this.valueKind = NodeKinds<JsonNode>.ghy;
+                this.valueKind = NodeKinds<JsonNode>.StringValue;
                 value = StringHelper.r(value, 1, value.Length - 1);
             } else {
-                this.valueKind = NodeKinds<JsonNode>.e;
+                this.valueKind = NodeKinds<JsonNode>.RawValue;
             }
             // The value and its kind are kept until OnEndToken attaches them to a node.
             this.currentValue = StringUtil.Pc(value);
@@ -367,17 +367,17 @@ namespace App.Messaging {
                 // An empty token ends an array element, so a nameless leaf holding the pending
                 // value is added to the current node.
                 if (StringUtil.jz(token)) {
-                    this.currentNode.A(new JsonNode(NodeKinds<JsonNode>.ghw, "", this.currentValue, this.valueKind));
+                    this.currentNode.AddChild(new JsonNode(NodeKinds<JsonNode>.ValueNode, "", this.currentValue, this.valueKind));
                 } else if (token.Equals("}")) {
                     // "}" only climbs when the parent has the kind set on "[". That returns from
                     // an element object to its array so the next element is added there.
-                    if (this.currentNode.H() != null && this.currentNode.H().F() == NodeKinds<JsonNode>.J) {
-                        this.currentNode = this.currentNode.H();
+                    if (this.currentNode.GetParent() != null && this.currentNode.GetParent().GetNodeType() == NodeKinds<JsonNode>.ArrayNode) {
+                        this.currentNode = this.currentNode.GetParent();
                     }
                 } else if (!token.Equals("}") && !token.Equals("]")) {
-                    this.currentNode.r(this.valueKind);
-                    this.currentNode.k(this.currentValue);
-                    this.currentNode = this.currentNode.H();
+                    this.currentNode.SetValueType(this.valueKind);
+                    this.currentNode.SetValue(this.currentValue);
+                    this.currentNode = this.currentNode.GetParent();
                 }
             } catch (MirorelException) {
             }
@@ -389,7 +389,7 @@ namespace App.Messaging {
                 // The first token of any kind creates a synthetic root named "json". Every path is
                 // resolved below it.
                 if (noCurrent) {
-                    this.root = new JsonNode(NodeKinds<JsonNode>.S, "json", "");
+                    this.root = new JsonNode(NodeKinds<JsonNode>.ObjectNode, "json", "");
                     this.currentNode = this.root;
                     return;
                 }
@@ -397,24 +397,24 @@ namespace App.Messaging {
                 // opened. Inside an array, "{" instead adds a new element object and descends into
                 // it.
                 if (token.Equals("[")) {
-                    this.currentNode.u(NodeKinds<JsonNode>.J);
+                    this.currentNode.SetNodeType(NodeKinds<JsonNode>.ArrayNode);
                 } else if (token.Equals("{")) {
-                    int kind = this.currentNode.F();
-                    bool inArray = kind == NodeKinds<JsonNode>.J;
+                    int kind = this.currentNode.GetNodeType();
+                    bool inArray = kind == NodeKinds<JsonNode>.ArrayNode;
                     if (inArray) {
-                        JsonNode item = new JsonNode(NodeKinds<JsonNode>.S);
-                        item.g(this.currentNode);
-                        this.currentNode.A(item);
+                        JsonNode item = new JsonNode(NodeKinds<JsonNode>.ObjectNode);
+                        item.SetParent(this.currentNode);
+                        this.currentNode.AddChild(item);
                         this.currentNode = item;
                     } else {
-                        this.currentNode.u(NodeKinds<JsonNode>.S);
+                        this.currentNode.SetNodeType(NodeKinds<JsonNode>.ObjectNode);
                     }
                 } else {
                     // Property names are lowercased here, which is why Evaluate lowercases the
                     // path.
-                    JsonNode property = new JsonNode(NodeKinds<JsonNode>.ghw, token.ToLower());
-                    property.g(this.currentNode);
-                    this.currentNode.A(property);
+                    JsonNode property = new JsonNode(NodeKinds<JsonNode>.ValueNode, token.ToLower());
+                    property.SetParent(this.currentNode);
+                    this.currentNode.AddChild(property);
                     this.currentNode = property;
                 }
             } catch (MirorelException) {
@@ -465,7 +465,7 @@ namespace App.Messaging {
         /// <summary>
         /// Starts as the non-string kind, and OnValue overwrites it before each use.
         /// </summary>
-        internal int valueKind = NodeKinds<JsonNode>.e;
+        internal int valueKind = NodeKinds<JsonNode>.RawValue;
     }
     internal class JsonMaxFunction : SqlFunction, ElementFormatterBase {
         public string Describe()

@@ -199,7 +199,7 @@ namespace App.Messaging
 
 			// At the first step, "*" on a root of kind J, or a bracket with no name, applies the
 			// position to the root itself.
-			if (index == 0 && ((path.Equals("*") && route.F() == NodeKinds<JsonNode>.J) || (path.Length == 0 && position.Length > 0)))
+			if (index == 0 && ((path.Equals("*") && route.GetNodeType() == NodeKinds<JsonNode>.ArrayNode) || (path.Length == 0 && position.Length > 0)))
 			{
 				route = GetRoute(route, position);
 				if (paths.Length == 1)
@@ -225,17 +225,17 @@ namespace App.Messaging
 			else
 			{
 				bool flag = false;
-				for (int i = 0; !flag && i < route.w().k(); i++)
+				for (int i = 0; !flag && i < route.GetChildren().k(); i++)
 				{
 					// When the current node is of kind J and this child is of kind S, the child is
 					// searched with the same step, and results are joined with commas.
-					if (route.F() == NodeKinds<JsonNode>.J && route.w().u(i).F() == NodeKinds<JsonNode>.S)
+					if (route.GetNodeType() == NodeKinds<JsonNode>.ArrayNode && route.GetChildren().u(i).GetNodeType() == NodeKinds<JsonNode>.ObjectNode)
 					{
 						if (result != null && result.Length > 0)
 						{
 							result += ",";
 						}
-						var v = GetValue(route.w().u(i), paths, index);
+						var v = GetValue(route.GetChildren().u(i), paths, index);
 
 						if (v != null)
 						{
@@ -249,12 +249,12 @@ namespace App.Messaging
 							}
 						}
 					}
-					else if (path.Equals(route.w().u(i).v()) || path.Equals("*"))
+					else if (path.Equals(route.GetChildren().u(i).GetName()) || path.Equals("*"))
 					{
 						// Only the first matching child is followed, and "*" takes the first
 						// child.
 						flag = true;
-						route = route.w().u(i);
+						route = route.GetChildren().u(i);
 						route = GetRoute(route, position);
 
 						if (index == paths.Length - 1)
@@ -295,7 +295,7 @@ namespace App.Messaging
 				{
 					// last()-n counts back from the final child, so with 5 children last()-1 gives
 					// index 3.
-					index = route.w().k() - 1;
+					index = route.GetChildren().k() - 1;
 					if (position.Length > 6)
 					{
 						try
@@ -321,12 +321,12 @@ namespace App.Messaging
 				}
 
 				// Out-of-range positions throw, and Evaluate turns that into null.
-				if (index < 0 || index >= route.w().k())
+				if (index < 0 || index >= route.GetChildren().k())
 				{
 					throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");
 				}
 
-				return route.t(index);
+				return route.GetChild(index);
 			}
 		}
 
@@ -339,51 +339,51 @@ namespace App.Messaging
 		{
 			string result = null;
 
-			if (route.F() == NodeKinds<JsonNode>.ghw)
+			if (route.GetNodeType() == NodeKinds<JsonNode>.ValueNode)
 			{
 				if (result == null)
 				{
 					result = "";
 				}
-				result += route.p();
+				result += route.GetValue();
 				return result;
 			}
 			
-			if (route.F() == NodeKinds<JsonNode>.S)
+			if (route.GetNodeType() == NodeKinds<JsonNode>.ObjectNode)
 			{
 				if (result == null)
 				{
 					result = "";
 				}
 				TextBuilder json = new TextBuilder();
-				route.s("", json, false);
+				route.WriteTo("", json, false);
 				result += json.ToString();
 				return result;
 			}
 
-			if (route.F() == NodeKinds<JsonNode>.J)
+			if (route.GetNodeType() == NodeKinds<JsonNode>.ArrayNode)
 			{
 				if (result == null)
 				{
 					result = "";
 				}
-				if (route.w().k() > 0)
+				if (route.GetChildren().k() > 0)
 				{
-					if (route.t(0).F() == NodeKinds<JsonNode>.ghw)
+					if (route.GetChild(0).GetNodeType() == NodeKinds<JsonNode>.ValueNode)
 					{
-						foreach(JsonNode r in route.w())
+						foreach(JsonNode r in route.GetChildren())
 						{
 							if (result.Length > 0)
 							{
 								result += ",";
 							}
-							result += r.p();
+							result += r.GetValue();
 						}
 					}
 					else
 					{
 						TextBuilder json = new TextBuilder();
-						route.s("", json, false);
+						route.WriteTo("", json, false);
 						result += json.ToString();
 					}
 				}
@@ -408,12 +408,12 @@ namespace App.Messaging
 			// recorded; unquoted tokens get kind e.
 			if (n[0] == '"' && n[n.Length - 1] == '"')
 			{
-				tempValueType = NodeKinds<JsonNode>.ghy;
+				tempValueType = NodeKinds<JsonNode>.StringValue;
 				n = StringHelper.r(n, 1, n.Length - 1);
 			}
 			else
 			{
-				tempValueType = NodeKinds<JsonNode>.e;
+				tempValueType = NodeKinds<JsonNode>.RawValue;
 			}
 
 			tempValue = StringUtil.Pc(n);
@@ -426,23 +426,23 @@ namespace App.Messaging
 				// An empty end token appends an unnamed ghw node holding the last value.
 				if (StringUtil.jz(n))
 				{//null
-					currentTag.A(new JsonNode(NodeKinds<JsonNode>.ghw, "", tempValue, tempValueType));
+					currentTag.AddChild(new JsonNode(NodeKinds<JsonNode>.ValueNode, "", tempValue, tempValueType));
 				}
 				else if (n.Equals("}"))
 				{
 					// A closing brace climbs only when the parent is of kind J.
-					if ((currentTag.H() != null) && (currentTag.H().F() == NodeKinds<JsonNode>.J))
+					if ((currentTag.GetParent() != null) && (currentTag.GetParent().GetNodeType() == NodeKinds<JsonNode>.ArrayNode))
 					{
-						currentTag = currentTag.H();
+						currentTag = currentTag.GetParent();
 					}
 				}
 				else if (!n.Equals("}") && !n.Equals("]"))
 				{
 					// Any other token ends a named member: the stored value and type go onto the
 					// current node before moving up.
-					currentTag.r(tempValueType);
-					currentTag.k(tempValue);
-					currentTag = currentTag.H();
+					currentTag.SetValueType(tempValueType);
+					currentTag.SetValue(tempValue);
+					currentTag = currentTag.GetParent();
 				}
 			}
 			catch(MirorelException e)
@@ -459,36 +459,36 @@ namespace App.Messaging
 				// is.
 				if (currentTag == null)
 				{
-					route = new JsonNode(NodeKinds<JsonNode>.S, "json", "");
+					route = new JsonNode(NodeKinds<JsonNode>.ObjectNode, "json", "");
 					currentTag = route;
 				}
 				else if (externalName.Equals("["))
 				{
-					currentTag.u(NodeKinds<JsonNode>.J);
+					currentTag.SetNodeType(NodeKinds<JsonNode>.ArrayNode);
 				}
 				else if (externalName.Equals("{"))
 				{
 					// An opening brace inside a kind J node becomes a new child. Elsewhere the
 					// current node itself changes kind.
-					if (currentTag.F() == NodeKinds<JsonNode>.J)
+					if (currentTag.GetNodeType() == NodeKinds<JsonNode>.ArrayNode)
 					{
-						JsonNode temp = new JsonNode(NodeKinds<JsonNode>.S);
-						temp.g(currentTag);
-						currentTag.A(temp);
+						JsonNode temp = new JsonNode(NodeKinds<JsonNode>.ObjectNode);
+						temp.SetParent(currentTag);
+						currentTag.AddChild(temp);
 						currentTag = temp;
 					}
 					else
 					{
-						currentTag.u(NodeKinds<JsonNode>.S);
+						currentTag.SetNodeType(NodeKinds<JsonNode>.ObjectNode);
 					}
 				}
 				else
 				{
 					// Member names are stored lowercased, which is what the lowercased path steps
 					// rely on.
-					JsonNode temp = new JsonNode(NodeKinds<JsonNode>.ghw, externalName.ToLower());
-					temp.g(currentTag);
-					currentTag.A(temp);
+					JsonNode temp = new JsonNode(NodeKinds<JsonNode>.ValueNode, externalName.ToLower());
+					temp.SetParent(currentTag);
+					currentTag.AddChild(temp);
 					currentTag = temp;
 				}
 			}
@@ -543,7 +543,7 @@ namespace App.Messaging
 		public void OnBlockToken(byte[] compressed, string className, string assemblyInfo, string databaseName, bool[] columnsMask)
 		{}
 
-		private int tempValueType = NodeKinds<JsonNode>.e;
+		private int tempValueType = NodeKinds<JsonNode>.RawValue;
 
 		private string tempValue = "";
 

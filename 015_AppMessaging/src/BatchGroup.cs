@@ -4,6 +4,8 @@ namespace App.Messaging
 {
 	internal partial class BatchGroup
 	{
+		private ItemList<string> columnNames;
+		private ItemList<BatchItem> items;
 		/// <summary>
 		/// Holds every queued statement for one target table and one operation type. All of them
 		/// share one staging table.

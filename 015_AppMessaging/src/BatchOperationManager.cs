@@ -5,6 +5,7 @@ namespace App.Messaging
 {
 	internal partial class BatchOperationManager : IBatchOperationMgr
 	{
+		protected internal ItemList<BatchItem> items;
 		/// <summary>
 		/// Batch ids start at 1. Each ExecuteBatch call uses the current id as the label for every
 		/// group statement it runs.

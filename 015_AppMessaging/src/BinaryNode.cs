@@ -19,6 +19,8 @@ namespace App.Messaging
         /// </summary>
         private ExpressionBase rightOperand = null;
 
+        private ItemList<ExpressionBase> L;
+
         /// <summary>
         /// Calculates value of this binary parameter from the operand values of a row.
         /// </summary>
@@ -119,7 +121,7 @@ namespace App.Messaging
         /// Returns list of subexpressions (operands) rooted in this binary parameter.
         /// </summary>
         /// <returns>List of given operands.</returns>
-        public override ItemList<ExpressionBase> GetOperands()
+        public override ItemList<ExpressionBase> GetChildren()
         {
             // The list is built once and reused until SetLeft or SetRight clears it.
             if (L != null)

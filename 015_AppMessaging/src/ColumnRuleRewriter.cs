@@ -4,6 +4,7 @@ using System;
 namespace App.Messaging {
 
 	internal sealed partial class ColumnRuleRewriter : SqlModifier {
+		private ItemList<ColumnRule> w;
 		public ColumnRuleRewriter() {
             // Rules are kept in the order they were added, and that is the order they are applied
             // in.

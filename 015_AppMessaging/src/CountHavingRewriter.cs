@@ -4,6 +4,8 @@ namespace App.Messaging
 {
 	internal sealed partial class CountHavingRewriter : DefaultQueryRewriter
 	{
+		private ItemList<SqlFormulaColumn> aggregateColumns;
+
 		public CountHavingRewriter(SqlQueryStatement sql, IFunctionResolver resolver)
 			: base(sql, resolver)
 		{

@@ -244,6 +244,29 @@ namespace App.Messaging
 			return GetAttr(name, recursive);
 		}
 
+		/// <summary>
+		/// The value a parsed name selects: name#n the n-th value (null when there are fewer),
+		/// name# the count of values, a plain name the value.
+		/// </summary>
+		public string KX(ConnectionOptions name, bool recursive)
+		{
+			string fullName = name.Token == null ? name.Scheme : name.Token + ":" + name.Scheme;
+			if (!name.Realm)
+			{
+				return GetAttr(fullName, recursive);
+			}
+			ObjectList3 values = GetAttrValues(fullName, recursive);
+			if (name.Port == -1)
+			{
+				return "" + (values == null ? 0 : values.v());
+			}
+			if (values == null || values.v() < name.Port)
+			{
+				return null;
+			}
+			return (string)values.v(name.Port - 1);
+		}
+
 		public string GetString(string name, bool recursive)
 		{
 			return GetAttr(name, recursive);

@@ -7,6 +7,7 @@ namespace App.Messaging
 {
     internal partial class DatabaseSession
     {
+        private ItemList<QueryParameter2> parameters;
         public static DbType StringType = DbType.String;
         public static DbType Int32Type = DbType.Int32;
         public static DbType DoubleType = DbType.Double;

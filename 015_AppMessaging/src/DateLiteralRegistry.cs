@@ -14,6 +14,11 @@ namespace App.Messaging
 		private static object syncLock = new object();
 
 		/// <summary>
+		/// The date literal handlers, built once by Initialize.
+		/// </summary>
+		private static ItemList<DateLiteralHandler> hfa;
+
+		/// <summary>
 		/// Initialize the date literals.
 		/// </summary>
 		/// <param name="connection">Data connection object.</param>
@@ -117,7 +122,7 @@ namespace App.Messaging
 								}
 								else
 								{
-									throw new Exception(string.Format(ErrorFactory.N("Invalid parameter in literal '{0}'", System.Array.Empty<object>()), expression.GetColumnName()));
+									throw new Exception(string.Format(ErrorFactory2.j("Invalid parameter in literal '{0}'", System.Array.Empty<object>()), expression.GetColumnName()));
 								}
 							}
 							return exp;

@@ -6,6 +6,8 @@ namespace App.Messaging
 	{
 		private ExpressionBase inner;
 
+		private ItemList<ExpressionBase> cachedChildren;
+
 		protected DelegatingExpression(string sn, ExpressionNode expression)
 			: base(sn, expression)
 		{

@@ -6,6 +6,10 @@ namespace App.Messaging
 {
     internal partial class DualTableQuery : StatementBase
     {
+        /// <summary>
+        /// The Dual table's one dummy column, built once (under SyncRoot) and shared.
+        /// </summary>
+        private static ItemList<ColumnInfo> gzt;
 
         protected internal SqlTable Table2;
         private FormulaFactory m_cfv;

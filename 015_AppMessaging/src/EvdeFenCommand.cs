@@ -7,6 +7,7 @@ namespace App.Messaging {
 
         private ConnectionBase connection;
         private QueryParameterCollection parameters;
+        private ItemList<string> gup;
 
         public ParameterizingModifier(ConnectionBase conn, QueryParameterCollection queryParameters) : base() {
             this.connection = conn;

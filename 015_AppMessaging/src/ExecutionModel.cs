@@ -498,7 +498,7 @@ namespace App.Messaging
                     {
                         message += ((SqlTable)element).GetName();
                     }
-                    else if (element == WhereSentinel.a)
+                    else if (element == WhereSentinel.WhereMarker)
                     {
                         message += " WHERE (partial only)";
                     }
@@ -528,17 +528,17 @@ namespace App.Messaging
                 return;
             }
 
-            connection.RegisterFunction(new Ws());
-            connection.RegisterFunction(new WK());
-            connection.RegisterFunction(new Wt());
-            connection.RegisterFunction(new WL());
-            connection.RegisterFunction(new Wa());
-            connection.RegisterFunction(new WE());
-            connection.RegisterFunction(new Wr());
-            connection.RegisterFunction(new Wb());
-            connection.RegisterFunction(new Wy());
-            connection.RegisterFunction(new Wd());
-            connection.RegisterFunction(new Wc());
+            connection.RegisterFunction(new NumericAggregateFunction());
+            connection.RegisterFunction(new StdevFunction());
+            connection.RegisterFunction(new StdevPFunction());
+            connection.RegisterFunction(new VarFunction());
+            connection.RegisterFunction(new VarPFunction());
+            connection.RegisterFunction(new MedianFunction());
+            connection.RegisterFunction(new SumFunction3());
+            connection.RegisterFunction(new MaxFunction2());
+            connection.RegisterFunction(new MinFunction3());
+            connection.RegisterFunction(new CountFunction2());
+            connection.RegisterFunction(new CountBigFunction2());
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace App.Messaging
 
 			try
 			{
-				this.translator.i();
+				this.translator.Translate();
 				// The result reflects whether the whole criteria tree translated into filters.
 				return ((StatementFilterBuilder)this.translator).IsCriteriaValid();
 			}

@@ -14,6 +14,7 @@ namespace App.Messaging
         private String name;
         private ColumnInfo columnInfo;
         private IValue value;
+        private ItemList<Object> tk;
 
         /// <summary>
         /// Builds the column description on first request; GetColumnInfo caches the result, so this
@@ -58,8 +59,8 @@ namespace App.Messaging
         /// </summary>
         public static bool SameExpression(ExpressionNode first, ExpressionNode second)
         {
-            ItemList<ExpressionBase> firstArguments = first.GetArguments();
-            ItemList<ExpressionBase> secondArguments = second.GetArguments();
+            ItemList<ExpressionBase> firstArguments = first.GetChildren();
+            ItemList<ExpressionBase> secondArguments = second.GetChildren();
             // True when exactly one side is null, which is a mismatch.
             if (firstArguments == null ^ (secondArguments == null))
             {
@@ -94,6 +95,14 @@ namespace App.Messaging
                 alias = "";
             }
             return new MetaInfo(index, "", "", alias, alias, GetName2(), GetColumnAlias(), -99, 0, 0, 0, 0, false, false, false, true, true, false, false, null, null, null);
+        }
+
+        /// <summary>
+        /// The child expressions; null for a node without children.
+        /// </summary>
+        public virtual ItemList<ExpressionBase> GetChildren()
+        {
+            return null;
         }
 
         public void SetValue(IValue newValue)

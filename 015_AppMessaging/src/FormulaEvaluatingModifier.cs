@@ -90,7 +90,7 @@ namespace App.Messaging {
           builder.GetBuildOptions().SetResolveParameterValues(true);
           builder.SetStatement(query);
           string original = builder.Build();
-          if(new CommandFactory().BuildPlan(_server, 1, original).bb(null).Next()) {
+          if(new CommandFactory().BuildPlan(_server, 1, original).Execute(null).Next()) {
             return new SqlValueExpression(SqlValueType.BOOLEAN, "true");
           } else {
             return new SqlValueExpression(SqlValueType.BOOLEAN, "false");

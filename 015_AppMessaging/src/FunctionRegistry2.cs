@@ -385,7 +385,7 @@ namespace App.Messaging {
             try
             {
                 // An evaluation failure is ignored and treated as "no objection".
-                queryEvaluationResult = evaluation.CanExecute(new SQLQuery(new SqlParser(statement), QueryExecutionType.SELECT));
+                queryEvaluationResult = evaluation.CanExecute(new SQLQuery(new SqlParser(statement), QueryType.Select));
             }
             catch (Exception)
             {

@@ -11,7 +11,5 @@ namespace App.Messaging
         ISortKey GetNext();
 
         void SetNext(ISortKey key);
-
-        IValue DT(int index);
     }
 }

@@ -789,8 +789,8 @@ namespace App.Messaging
                 selectList = context.GetRoots();
                 ApplyCachedValues();
                 outputColumnCount = context.GetStandaloneCount();
-                havingCondition = SplitFirst(context.GetRightChain(), havingList);
-                distinctKey = SplitFirst(context.GetLeftChain(), distinctList);
+                havingCondition = SplitFirst(context.GetLeftChain(), havingList);
+                distinctKey = SplitFirst(context.GetRightChain(), distinctList);
                 BindExpressionTables(selectList);
                 PrepareColumns();
                 hasNextJoin = (nextJoin != null && nextJoin.HasNextJoin());

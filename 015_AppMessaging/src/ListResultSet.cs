@@ -10,6 +10,7 @@ internal partial class ListResultSet : IResultSet {
     private int rowIndex = -1;
     private ColumnInfo[] columns;
     private ValueConverter converter;
+    private ItemList<ObjectList3> rows;
 
     public ListResultSet(ColumnInfo[] columnInfos) {
         rows = new ItemList<ObjectList3>();

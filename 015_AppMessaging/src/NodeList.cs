@@ -38,6 +38,11 @@ namespace App.Messaging
             return identity;
         }
 
+        public IValue GetValueAt(int index)
+        {
+            return this[index];
+        }
+
         public void AddItem(IValue value)
         {
             Add(value);
@@ -64,6 +69,19 @@ namespace App.Messaging
         public int ComputeHash()
         {
             return joinedHash;
+        }
+
+        /// <summary>
+        /// Rows holding equal values hash alike.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            int hash = 17;
+            foreach (IValue value in this)
+            {
+                hash = hash * 31 + (value == null ? 0 : value.GetHashCode());
+            }
+            return hash;
         }
 
         public void AppendAll(IEvaluationContext context)

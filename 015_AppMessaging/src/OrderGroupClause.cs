@@ -7,6 +7,7 @@ namespace App.Messaging
         private bool isGrouping;
         private SqlCollection<SqlOrderSpec> orderSpecs;
         private KeyValueMap<ExpressionNode, SqlOrderSpec> columnSpecMap;
+        private CompositeNode aal;
 
         /// <summary>
         /// The base name is "ORDER BY" only when groupBy is null. An empty groupBy gives "GROUP"
@@ -48,7 +49,7 @@ namespace App.Messaging
             return orderSpecs;
         }
 
-        public override ItemList<ExpressionBase> GetRowSet()
+        public override ItemList<ExpressionBase> GetChildren()
         {
             return aal.GetChildren();
         }

@@ -22,6 +22,15 @@ namespace App.Messaging {
     protected internal PropertyMap parameters;
     protected internal ColumnInfoCollection schema;
     protected internal Queue<string> pendingTokens;
+    /// <summary>
+    /// The current page's data rows, kept until MoveNext or Reset.
+    /// </summary>
+    protected internal ItemList<DataRow2> hem;
+    /// <summary>
+    /// The schema rows split off the front of the first page.
+    /// </summary>
+    protected internal ItemList<DataRow2> hen;
+    protected internal abstract ItemList<DataRow2> FetchNextPage();
     public abstract bool MoveNext();
     public abstract void Post(string tokenValue);
     protected internal PageProviderBase(DataAccessBase dataAccess, ConnectionBase connection, RequestContext3 connectionContext, PropertyMap args, EvdeFen.Sql.SQLQuery query, object blob, int action) {
@@ -99,7 +108,7 @@ namespace App.Messaging {
           if (this.query.GetQuery().GetStatement() == null) {
             // With no parsed statement, the table name is taken as the third token of the raw
             // query text; fewer than three tokens leaves the table null.
-            string[] tokens = ExpressionParser.t(new EvdeFen.Sql.SqlTokenizer(this.query.GetQuery().GetOriginal()));
+            string[] tokens = EvdeFen.Sql.ExpressionParser.t(new EvdeFen.Sql.SqlTokenizer(this.query.GetQuery().GetOriginal()));
             if (tokens.Length >= 3) {
               table = new EvdeFen.Sql.SqlTable(tokens[2]);
             }
@@ -219,8 +228,8 @@ namespace App.Messaging {
       ParameterInfoList meta = this.connection.FindProcedureParameters(catalog, schema, table);
       ItemList<EvdeFen.Sql.ColumnInfo> pos = new ItemList<EvdeFen.Sql.ColumnInfo>();
       ItemList<string> names = new ItemList<string>();
-      if (meta.p() > 0) {
-        for (int i = 0; i < meta.p(); i++) {
+      if (meta.Count() > 0) {
+        for (int i = 0; i < meta.Count(); i++) {
           if (meta.GetParamTypeAt(i) == 4) {
             string col_catalog = meta.GetParamCatalogAt(i);
             string col_schema = meta.GetParamSchemaAt(i);
@@ -251,11 +260,11 @@ namespace App.Messaging {
       if (returnColumns != null) {
         KeyOrderComparer metadata = new KeyOrderComparer(returnColumns);
         // Orders the keys, so ordinals follow that order and not the row's own order.
-        metadata.u();
-        for (int i = 0; i < metadata.p(); i++ ) {
-          string key = metadata.r(i);
+        metadata.Sort();
+        for (int i = 0; i < metadata.Count(); i++ ) {
+          string key = metadata.GetItem(i);
           if (!ContainsName(names, key)) {
-            pos.Add(SqlMetadataHelper.CreateColumnInfoFull(queryCatalog, querySchema, table, metadata.r(i), "2000", queryOrdinal++, "string", false, true, null, "", "", "", false, null, false));
+            pos.Add(SqlMetadataHelper.CreateColumnInfoFull(queryCatalog, querySchema, table, metadata.GetItem(i), "2000", queryOrdinal++, "string", false, true, null, "", "", "", false, null, false));
             names.Add(key);
           }
         }
@@ -441,7 +450,7 @@ namespace App.Messaging {
       closed = true;
       for (int i = 0; i < this.slots.Length; i++) {
         if (this.slots[i].slotState == Busy) {
-          this.slots[i].pendingRequest.KW();
+          this.slots[i].pendingRequest.FetchRetrying();
         }
       }
       IteratorPageRequest.RemoveIteratorKey(base.connection, this.query.GetQueryId());
@@ -645,6 +654,7 @@ namespace App.Messaging {
       private ThreadedPageProvider owner;
       public int slotState;
       public IFlushable pendingRequest;
+      public ItemList<DataRow2> het;
       public RetryingPageSource reader;
       public string nextToken;
       public string token;
@@ -694,7 +704,7 @@ namespace App.Messaging {
       }
       IFlushable request = sourceFactory.CreateRowSource(this.session, state, args);
       PageProviderBase.ExecuteAndCheck(this.connection, request);
-      hem = request.KW();
+      hem = request.FetchRetrying();
       if (hem.E() > 0) {
         // The next-page token is read from the last row of the page.
         nextToken = hem.DT(hem.E() - 1).GetValue(NextRowsKey);
@@ -846,6 +856,7 @@ namespace App.Messaging {
     }
   }
   internal partial class TokenList : IDisposer {
+    private ItemList<string> f;
     public void AddToken(string token) {
       this.f.Add(token);
     }

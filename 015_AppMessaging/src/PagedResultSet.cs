@@ -14,6 +14,16 @@ namespace App.Messaging
         /// <summary>Returns the next set of data.</summary>
         private IQueryCursor pageSource;
 
+        /// <summary>
+        /// The rows of the current page.
+        /// </summary>
+        private ItemList<DataRow2> L;
+
+        /// <summary>
+        /// The watchers told when a page is fetched or ends.
+        /// </summary>
+        private ItemList<INextPageWatcher> J;
+
         /// <summary>Stores the ordinal of the column of column metadata in the resultset.</summary>
         private PagedResultSet.ColumnBinding[] columnBindings;
 
@@ -616,7 +626,7 @@ namespace App.Messaging
             // one exists; otherwise they fall through to ordinary conversion.
             if (i == 1 && info.GetDataType() == 1 && info.GetBinaryDataType() == 3)
             {
-                IValueResolver resolver = (this.settings == null) ? null : this.settings.H();
+                IValueResolver resolver = (this.settings == null) ? null : this.settings.CreateBinaryHandler();
                 if (resolver != null)
                 {
                     return this.ReadBinaryValue(resolver, info, e, text);
@@ -950,7 +960,7 @@ namespace App.Messaging
                 {
                     this.J.DT(i).OnNextPage();
                 }
-                return this.pageSource.hR();
+                return this.pageSource.FetchRows();
             }
             catch (Exception e)
             {
@@ -1049,6 +1059,7 @@ namespace App.Messaging
         internal sealed class CachedPage : App.Messaging.CachedPage
         {
             public PagedResultSet.ColumnBinding[] Columns;
+            public ItemList<DataRow2> v;
             /// <summary>
             /// Captured at construction, so GetSize keeps reporting the row count after Evict drops
             /// the rows.

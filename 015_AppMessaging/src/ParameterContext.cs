@@ -169,7 +169,7 @@ namespace App.Messaging {
             QueryParameterCollection parms = GetParameters();
             // With no parameters, non-strict mode throws, while strict mode returns a placeholder
             // of type 16 holding "0".
-            if(parms == null || parms.Count == 0) {
+            if(parms == null || parms.Count() == 0) {
                 if(!ResultFlags.IsStrict(this.mode)) {
                     throw new Exception("Parameters not assigned");
                 }

@@ -13,6 +13,11 @@ namespace App.Messaging {
         private EvdeFen.Sql.SqlStatement statement;
         
         private EvdeFen.Sql.ResultInfo resultInfo;
+
+        /// <summary>
+        /// The unsupported elements per operation rank.
+        /// </summary>
+        private KeyValueMap<EvdeFen.Sql.OperationRank, ItemList<object>> J;
         
         private bool analyzed;
         
@@ -52,7 +57,7 @@ namespace App.Messaging {
             if ((requestLimitOptimization 
                         && (this.J.ContainsKey(EvdeFen.Sql.OperationRank.Where) == false))) {
                 ItemList<object> complexWhere = new ItemList<object>();
-                complexWhere.Add(WhereSentinel.a);
+                complexWhere.Add(WhereSentinel.WhereMarker);
                 J.A(EvdeFen.Sql.OperationRank.Where, complexWhere);
             }
             AddUnsupportedElements(unsupportedClauseElements);
@@ -113,7 +118,7 @@ namespace App.Messaging {
         /// </summary>
         private EvdeFen.Sql.OperationRank GetOperationRank(object operation)
         {
-            if ((operation == WhereSentinel.a)) {
+            if ((operation == WhereSentinel.WhereMarker)) {
                 return EvdeFen.Sql.OperationRank.Where;
             }
             if ((QueryCapabilityAnalyzer.FindReference(this.statement.GetCriteria(), operation) != QueryCapabilityAnalyzer.MatchKind.None)) {

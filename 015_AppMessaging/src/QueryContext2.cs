@@ -43,7 +43,7 @@ namespace App.Messaging
 
 		QueryParameterCollection GetParameters(SqlTable table);
 
-		GroupedColumns<ColumnNode, PushdownParams> GetRows(SqlTable table, int offset);
+		GroupedColumns<ColumnNode, FlaggedList> GetRows(SqlTable table, int offset);
 
 		SqlParser BuildSelect(bool distinct, SqlTable table, bool nested, IDataConnection connection);
 

@@ -8,6 +8,8 @@ internal sealed partial class QueryEvaluationResult : IQueryEvaluationResult
     /// The level only ever moves downward: Complete, then Partial, then None.
     /// </summary>
     private ResultInfo resultInfo;
+    private ItemList<object> unsupportedElements;
+    private KeyValueMap<OperationRank, ItemList<object>> unsupportedOperations;
     public QueryEvaluationResult(ResultInfo initial)
     {
         resultInfo = initial;

@@ -32,6 +32,7 @@ internal partial class QueryEvaluator : IQueryEvaluation
     protected IDataConnection connection;
     protected SQLQuery query;
     private QueryEvaluationResult result;
+    protected ItemList<object> unsupportedElements;
     public static string FullCriteria = "Full";
     public static string PartialCriteria = "Partial";
     public static string NoFormulaCriteria = "NoFormula";

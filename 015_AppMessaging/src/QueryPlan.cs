@@ -57,6 +57,22 @@ namespace App.Messaging
         /// </summary>
         private int tableCount;
 
+        private ItemList<ExpressionNode> leftChain;
+
+        private ItemList<ExpressionNode> rightChain;
+
+        private KeyValueMap<int, ItemList<CData.Sql.SqlTable>> tableMap;
+
+        /// <summary>
+        /// The roots, once GetRoots has built them.
+        /// </summary>
+        private ItemList<ExpressionNode> y;
+
+        /// <summary>
+        /// The column nodes of the roots and chains, collected by GetRoots.
+        /// </summary>
+        private ItemList<ColumnNode> o;
+
         /// <summary>
         /// Standard constructor.
         /// </summary>
@@ -592,7 +608,7 @@ namespace App.Messaging
             Dictionary<ExpressionNode, Object> ta = new Dictionary<ExpressionNode, Object>();
             foreach (ClauseNodes i1 in sources.Values)
             {
-                using (var u2 = i1.nT().N())
+                using (var u2 = i1.AsList().N())
                 {
                     while (u2.MoveNext())
                     {

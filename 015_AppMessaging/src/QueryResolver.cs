@@ -14,7 +14,7 @@ namespace App.Messaging {
 			this.parameterContext = parameterContext;
 		}
 		public static bool IsAggregateFunction(string s) {
-			return IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.S) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.q) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.Y) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.N) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.M) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.h) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.D) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.c) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.k) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.b) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.u);
+			return IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.AverageName) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.MedianName) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.CountName) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.CountBigName) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.MinName) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.MaxName) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.SumName) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.VarName) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.StdevName) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.StdevPName) || IdentifierComparison.EqualsIgnoreCase(s, AggregateFunctionNames.VarPName);
 		}
 		public static void ThrowAmbiguousColumn(string name, SqlTable table) {
 			throw new Exception("Ambiguous column name '" + name + "' " + (table == null || table.GetFullName() == null ? "" : " for '" + table.GetFullName() + "'"));
@@ -164,7 +164,7 @@ namespace App.Messaging {
 		}
 		private void AddColumn(ColumnNode column) {
 			Guard.Assert(column.GetTable() != null);
-			columnMap.AddEntry(M(), -1, column);
+			columnMap.AddEntry(GetDepth(), -1, column);
 		}
 		/// <summary>
 		/// Binds a column to a table and records it. When there is no table: an empty FROM list is
@@ -277,7 +277,7 @@ namespace App.Messaging {
 				} else if (IdentifierComparison.EqualsIgnoreCase(name, ValueFuncNode.ValueMarker)) {
 					node = new ValueFuncNode(name, parent);
 				} else {
-					IFunction function = this.y().GetFunctionResolver(F()).ResolveFunction(formula);
+					IFunction function = this.GetData().GetFunctionResolver(GetStatement()).ResolveFunction(formula);
 					Guard.Assert(function != null);
 					if (function != null && function.IsServerSideFunction()) {
 						// Every argument of a server-side function must come from a single table
@@ -389,7 +389,7 @@ namespace App.Messaging {
 				SqlQueryStatement subQuery = ((SqlConditionExists)condition).GetSubQuery();
 				ItemList<ColumnNode> columns = GetCorrelatedColumns(subQuery, from);
 				SqlSubQueryExpression expr = new SqlSubQueryExpression(subQuery);
-				return new SubQueryNode(columns, expr, tableAlias, parent, subselect, queryContext, this.y());
+				return new SubQueryNode(columns, expr, tableAlias, parent, subselect, queryContext, this.GetData());
 			}
 
 			throw new Exception("Expression is not supported by condition clause: " + condition.ToString());
@@ -401,9 +401,9 @@ namespace App.Messaging {
 		/// the subquery and is not correlated.
 		/// </summary>
 		private ItemList<ColumnNode> GetCorrelatedColumns(SqlQueryStatement subQuery, ItemList<SqlTable> from) {
-			QueryResolver subResolver = new QueryResolver(this.y(), queryContext, subQuery, null, parameterContext);
+			QueryResolver subResolver = new QueryResolver(this.GetData(), queryContext, subQuery, null, parameterContext);
 			QueryContext2 subContext = new QueryPlan();
-			subResolver.Q(subContext);
+			subResolver.ResolveAll(subContext);
 			subContext.Initialize(parameterContext, null);
 			KeyValueMap<string, SqlTable> usedTables = new KeyValueMap<string, SqlTable>();
 			SqlTable table = subQuery.GetTable();
@@ -464,13 +464,13 @@ namespace App.Messaging {
 					if (parent == null || !(parent is CriteriaCondition) || !((CriteriaCondition)parent).IsInSelect()) {
 						ItemList<ColumnNode> columns = this.GetCorrelatedColumns(subQuery, from);
 						if (columns != null && columns.E() != 0) {
-							return new ScalarSubQueryNode(parent != null, columns, (SqlSubQueryExpression)expression, tableAlias, parent, subselect, this.queryContext, this.y());
+							return new ScalarSubQueryNode(parent != null, columns, (SqlSubQueryExpression)expression, tableAlias, parent, subselect, this.queryContext, this.GetData());
 						}
 
-						return new ScalarSubQuery((SqlSubQueryExpression)expression, tableAlias, parent, subselect, this.queryContext, this.y());
+						return new ScalarSubQuery((SqlSubQueryExpression)expression, tableAlias, parent, subselect, this.queryContext, this.GetData());
 					}
 
-					return new InListSubQuery((SqlSubQueryExpression)expression, tableAlias, parent, subselect, this.queryContext, this.y());
+					return new InListSubQuery((SqlSubQueryExpression)expression, tableAlias, parent, subselect, this.queryContext, this.GetData());
 				}
 			}
 			if (expression is SqlExpressionList) {
@@ -663,8 +663,8 @@ namespace App.Messaging {
 				groupByColumns = this.ExpandColumnNodes(gPO, null, null, false, sources);
 			}
 			if (!this.orderByUnresolved && orderByColumns != null && groupByColumns != null) {
-				ItemList<ExpressionBase> orderByNodes = orderByPo.GetRowSet();
-				ItemList<ExpressionBase> groupByNodes = gPO.GetRowSet();
+				ItemList<ExpressionBase> orderByNodes = orderByPo.GetChildren();
+				ItemList<ExpressionBase> groupByNodes = gPO.GetChildren();
 				for (int i = orderByNodes.E() - 1; i >= 0; i--) {
 					ExpressionBase orderByNode = orderByNodes.DT(i);
 					bool matched = false;
@@ -728,7 +728,7 @@ namespace App.Messaging {
 			KeyValueMap<ExpressionBase, ExpressionBase> orderBy = new KeyValueMap<ExpressionBase, ExpressionBase>();
 			KeyValueMap<ExpressionBase, ExpressionBase> usedInExpr = new KeyValueMap<ExpressionBase, ExpressionBase>();
 			foreach (ClauseNodes pathNode in sources.Values) {
-				using (ItemEnumerator2<ColumnNode> iterator = pathNode.nT().N()) {
+				using (ItemEnumerator2<ColumnNode> iterator = pathNode.AsList().N()) {
 					while (iterator.MoveNext()) {
 						ColumnNode column = iterator.s;
 						aggregated = (aggregated || column.IsWindowed());
@@ -833,7 +833,7 @@ namespace App.Messaging {
 		protected override void BindResult(int index, QueryContext2 portions) {
 			// Merges into the parent resolver's map only when there is a parent. Grouping is then
 			// validated on the merged columns, before the plan receives them.
-			this.MergeParentColumns((this.RP() == null) ? null : ((QueryResolver)this.RP()).columnMap, this.columnMap, index);
+			this.MergeParentColumns((this.GetInner() == null) ? null : ((QueryResolver)this.GetInner()).columnMap, this.columnMap, index);
 			ValidateGrouping(this.GetColumnGroups());
 			portions.SetSources(this.GetColumnGroups(), this.orderByUnresolved);
 		}
@@ -980,7 +980,7 @@ namespace App.Messaging {
 								path = new ClauseNodeSet();
 								toReturn.c(fullTableName, path);
 							}
-							path.Da(column);
+							path.Add(column);
 						}
 					}
 				}
@@ -1000,6 +1000,7 @@ namespace App.Messaging {
 				return toReturn;
 			}
 			public sealed partial class ColumnEntry {
+				private ItemList<ColumnNode> S;
 				public ColumnEntry() {
 					S = new ItemList<ColumnNode>();
 				}

@@ -54,12 +54,12 @@ namespace App.Messaging {
             // then feeds the plan builder.
             IParameterContext sxc = new ParameterContext(parameters, mode, transform);
             StatementNode<IDataConnection> pipe = CreatePipeline(query, sxc);
-            pipe.Ra<QueryContext2>(xDataSource);
+            pipe.Dispatch<QueryContext2>(xDataSource);
             xDataSource.GetResult().Initialize(sxc, values);
 
             // Union queries get a separate plan type.
             ExecutionPlanBuilder xProcessor = CreatePlanBuilder(xDataSource.GetResult(), query is SqlSelectUnionStatement);
-            pipe.Ra<IJoinSource>(xProcessor);
+            pipe.Dispatch<IJoinSource>(xProcessor);
             return xProcessor.GetResult();
         }
 

@@ -13,7 +13,5 @@ namespace App.Messaging
         void AddRow(IEvaluationContext row);
 
         void AddValue(IValue value);
-
-        IValue DT(int index);
     }
 }

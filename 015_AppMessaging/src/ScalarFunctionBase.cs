@@ -9,6 +9,8 @@ namespace App.Messaging
     /// </summary>
     internal abstract class ScalarFunctionBase : FormulaColumnBase, ExpressionBase, ExpressionNode, IColumnMeta, IValue
     {
+        protected ItemList<ExpressionBase> c;
+
         protected abstract IValue EvaluateValue(IEvaluationContext context);
 
         protected ScalarFunctionBase(String name, ExpressionNode parent) : base(name, parent)

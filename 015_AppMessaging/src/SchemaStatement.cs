@@ -35,11 +35,11 @@ namespace App.Messaging
             string text = "";
             // Catalog and schema prefixes are added only when the options allow them and the
             // values are present.
-            if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleCatalogs, bDefault: false) && !StringUtil.jz(state.GetTable().GetCatalog()))
+            if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleCatalogs, false) && !StringUtil.jz(state.GetTable().GetCatalog()))
             {
                 text = "[" + state.GetTable().GetCatalog() + "]";
             }
-            if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleSchemas, bDefault: false) && !StringUtil.jz(state.GetTable().GetSchema()))
+            if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleSchemas, false) && !StringUtil.jz(state.GetTable().GetSchema()))
             {
                 if (text.Length > 0)
                 {

@@ -105,7 +105,7 @@ namespace App.Messaging {
         /// types come back as the same instance.
         /// </summary>
         protected SqlExpression SubstituteColumns(SqlExpression expr, KeyValueMap<SqlColumn, SqlColumn> replacements) {
-            if(expr is SqlColumn && replacements.ContainsKey(expr)) {
+            if(expr is SqlColumn && replacements.ContainsKey((SqlColumn)expr)) {
                 return replacements.r((SqlColumn)expr);
             } else if(expr is SqlValueExpression || expr is SqlSubQueryExpression) {
                 return expr;

@@ -42,7 +42,7 @@ namespace App.Messaging {
             }
             BatchItem item = new BatchItem(parser, parameters);
             group.AddItem(item);
-            batchItems.Add(item);
+            items.Add(item);
         }
 
         protected internal override void ExecuteGroup(int operation) {
@@ -123,7 +123,7 @@ namespace App.Messaging {
                         } else {
                             record.SetAttributeValue("Success", "false");
                             record.SetAttributeValue("ErrorStatusCode", errors.Get(row).GetErrorCode());
-                            record.SetAttributeValue("ErrorMessage", errors.Get(row).GetErrorMessage());
+                            record.SetAttributeValue("ErrorMessage", errors.Get(row).GetMessage());
                         }
                         resultsTable.InsertRow("LastResultInfo", record);
                     }
@@ -139,7 +139,7 @@ namespace App.Messaging {
                             record.SetAttributeValue(keyName, keys.Get(row));
                         } else {
                             record.SetAttributeValue("ErrorStatusCode", errors.Get(row).GetErrorCode());
-                            record.SetAttributeValue("ErrorMessage", errors.Get(row).GetErrorMessage());
+                            record.SetAttributeValue("ErrorMessage", errors.Get(row).GetMessage());
                         }
                         records.Add(record);
                     }

@@ -480,7 +480,7 @@ namespace App.Messaging
             // Telemetry runs unless the DisableTelemetry connection property is true.
             if (!Connection.GetBoolProperty("DisableTelemetry", false))
             {
-                ProviderConfig.GetLicense().N(Connection);
+                ProviderConfig.GetLicense().CheckVersion(Connection);
             }
         }
 

@@ -23,7 +23,7 @@ using System;
  			if (sqlStatement.GetCriteria() != null)
  			{
  				// Criteria are walked only when present; with no WHERE clause the flag stays true.
- 				this.criteriaValid = k((EvdeFen.Sql.SqlExpression)sqlStatement.GetCriteria(), new ItemList<FilterCriterion>(), false);
+ 				this.criteriaValid = CollectCriteria((EvdeFen.Sql.SqlExpression)sqlStatement.GetCriteria(), new ItemList<FilterCriterion>(), false);
  			}
  
  			// The query is resolved after criteria are collected, because validation checks which
@@ -321,7 +321,7 @@ using System;
  			// An empty statement name means this table does not support that statement type.
  			if (StringUtil.jz(str))
  			{
- 				throw ErrorMessages4.CreateWithArgs("500", "'{0}' is not supported by this table", statementName);
+ 				throw ErrorMessages4.CreateWithArgs("500", "'{0}' is not supported by this table", new object[] { statementName });
  			}
  			
  			return str;

@@ -8,6 +8,8 @@ namespace App.Messaging
 
 		private TContext data;
 
+		private ItemList<ResultSet<TContext>> children;
+
 		protected StatementNode(TContext i, SqlStatement sql, ResultSet<TContext> a)
 			: base(a)
 		{
@@ -50,6 +52,17 @@ namespace App.Messaging
 				lg++;
 			}
 			return lg;
+		}
+
+		/// <summary>
+		/// Adds this node to the children of the node it is nested in.
+		/// </summary>
+		protected void g()
+		{
+			if (GetInner() is StatementNode<TContext>)
+			{
+				((StatementNode<TContext>)GetInner()).AddChild(this);
+			}
 		}
 
 		protected void AddChild(ResultSet<TContext> i)

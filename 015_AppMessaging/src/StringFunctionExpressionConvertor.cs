@@ -67,7 +67,7 @@ namespace App.Messaging
 				throw ErrorMessages2.CreateException(StringUtil.Na(this), "Two parameters are required.");
 			}
 
-			return evaluator.el(args[0], new string[] { args[1], "1", "0" });
+			return evaluator.Format(args[0], new string[] { args[1], "1", "0" });
 		}
 		#endregion
 	}
@@ -164,7 +164,7 @@ namespace App.Messaging
 				throw ErrorMessages2.CreateException(StringUtil.Na(this), "No parameters are accepted.");
 			}
 
-			return evaluator.el("", new string[0]);
+			return evaluator.Format("", new string[0]);
 		}
 		#endregion
 	}

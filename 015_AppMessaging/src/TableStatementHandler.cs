@@ -12,7 +12,7 @@ namespace App.Messaging {
 
 			if (Table != null)
 			{
-				BatchDataAccess dataAccess = Connection.GetPropertySynchronizer().GetBatchDataAccess();
+				BatchDataAccess dataAccess = Connection.GetPropertySynchronizer().GetDataAccess();
 				string tableName = Table.GetName();
 				columnMap.Put(tableName.ToLower(), new ColumnInfoCollection(dataAccess.GetColumns(null, null, Table.GetName())));
 			}
@@ -63,7 +63,7 @@ namespace App.Messaging {
 		protected internal override EvdeFen.Sql.IResultSet ExecuteCore()
 		{
 			EvdeFen.Sql.SQLQuery query = new EvdeFen.Sql.SQLQuery(Query, CommandType, (string)null, (string)null);
-			return Connection.GetPropertySynchronizer().GetBatchDataAccess().ExecuteQuery(query, Parameters, Behavior);
+			return Connection.GetPropertySynchronizer().GetDataAccess().ExecuteQuery(query, Parameters, Behavior);
 		}
 
 		private static void ConvertStringLiterals(EvdeFen.Sql.SqlStatement statement, EvdeFen.Sql.SqlTable table, ColumnInfoCollection columns, ConnectionBase connection)
@@ -89,7 +89,7 @@ namespace App.Messaging {
 								{
 									string tableName = SqlMetadataHelper.StripTableSuffix(table.GetName());
 									tableName = BatchDataAccess.StripOperationSuffix(tableName);
-									columns.AddColumns(connection.FindColumns(table.GetCatalog(), table.GetSchema(), tableName));
+									columns.AddColumns(connection.FindColumns(table.GetCatalog(), table.GetSchema(), tableName).ToArray());
 								} 
 								catch (Exception)
 								{

@@ -11,12 +11,12 @@ namespace App.Messaging
 
 		protected override int GetLimit2(StatementNode<IDataConnection> node)
 		{
-			return ((SqlSelectUnionStatement)node.F()).GetLimit();
+			return ((SqlSelectUnionStatement)node.GetStatement()).GetLimit();
 		}
 
 		protected override int GetOffset2(StatementNode<IDataConnection> node)
 		{
-			return ((SqlSelectUnionStatement)node.F()).GetOffset();
+			return ((SqlSelectUnionStatement)node.GetStatement()).GetOffset();
 		}
 	}
 }

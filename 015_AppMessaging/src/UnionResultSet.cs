@@ -23,6 +23,26 @@ namespace App.Messaging
 
 		private bool readingBottom;
 
+		/// <summary>
+		/// The merged columns of both queries by lower-cased alias (and name), as BindSqlColumns
+		/// hands them to the plan.
+		/// </summary>
+		private KeyValueMap<string, ItemList<ColumnInfo>> B = new KeyValueMap<string, ItemList<ColumnInfo>>();
+
+		/// <summary>
+		/// A plain UNION drops bottom rows equal to a row already returned; UNION ALL keeps them.
+		/// </summary>
+		public UnionResultSet(IDataAccess source, QueryContext context, SqlSelectUnionStatement union, JoinType joinType)
+			: base(source, context, union.GetTable(), joinType)
+		{
+			this.topQuery = union.GetLeft();
+			this.bottomQuery = union.GetRight();
+			if (union.GetUnionType() == UnionType.UNION)
+			{
+				this.seenRows = new KeyValueMap<int, object>();
+			}
+		}
+
 		protected override void ReleaseResult(IResultSet result)
 		{
 			base.ReleaseResult(result);

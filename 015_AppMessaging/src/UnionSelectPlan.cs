@@ -53,7 +53,7 @@ namespace App.Messaging
 
 		protected override void ProcessSelectColumns(SqlCollection<SqlColumn> selectColumns, ItemList<SqlTable> tables)
 		{
-			SqlSelectUnionStatement sqlSelectUnionStatement = (SqlSelectUnionStatement)F();
+			SqlSelectUnionStatement sqlSelectUnionStatement = (SqlSelectUnionStatement)GetStatement();
 			SqlCollection<SqlColumn> leftColumns = sqlSelectUnionStatement.GetLeft().GetColumns();
 			SqlCollection<SqlColumn> rightColumns = sqlSelectUnionStatement.GetRight().GetColumns();
 			if (leftColumns != null && rightColumns != null && leftColumns.Size() != rightColumns.Size())

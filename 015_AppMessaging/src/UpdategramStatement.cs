@@ -51,9 +51,9 @@ namespace App.Messaging
 							// Each batch fills a "<table>#Temp" table, which is dropped after the
 							// final statement.
 							string text = block.GetBlock(j).tableName + "#Temp";
-							for (int k = 0; k < batch.hgq.E(); k++)
+							for (int k = 0; k < batch.parameterSets.E(); k++)
 							{
-								ItemList<NameValuePair2> arguments = batch.hgq.DT(k);
+								ItemList<NameValuePair2> arguments = batch.parameterSets.DT(k);
 								// The shared Parameters collection is refilled for each row, so
 								// rows never mix values.
 								Parameters.Clear();
@@ -65,7 +65,7 @@ namespace App.Messaging
 										Parameters.Add(new QueryParameter(argument.ColumnName, argument.Value));
 									}
 								}
-								string text2 = batch.i.DT(k);
+								string text2 = batch.statements.DT(k);
 								if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.AllowNormalizeSQL, false))
 								{
 									text2 = StatementBase.CreateBuilder().Build(SqlParser.Parse(text2).GetStatement());
@@ -90,7 +90,7 @@ namespace App.Messaging
 						{
 							text4 = StatementBase.CreateBuilder().Build(SqlParser.Parse(text4).GetStatement());
 						}
-						ItemList<NameValuePair2> arguments2 = builder.G;
+						ItemList<NameValuePair2> arguments2 = builder.parameters;
 						Parameters.Clear();
 						using (ItemEnumerator2<NameValuePair2> enumerator2 = arguments2.N())
 						{

@@ -274,6 +274,37 @@ namespace App.Messaging
 		{
 			return FormatWithPattern(val, dateFormat);
 		}
+
+		public string Yj(object val)
+		{
+			return FormatValue(val);
+		}
+
+		public object N(string value, int jdbcType, int objStyle)
+		{
+			return ConvertValue(value, jdbcType, objStyle);
+		}
+
+		public object N(string value, int jdbcType, int objStyle, bool p_gmt)
+		{
+			return ConvertValueWith(value, jdbcType, objStyle, p_gmt);
+		}
+
+		public string y(object val, string format)
+		{
+			return FormatWithPattern(val, format);
+		}
+
+		/// <summary>
+		/// Formats a date in the date format as it stands in the local time zone, whatever the GMT
+		/// setting.
+		/// </summary>
+		public string convertDateTzLocalZone(DateValue date)
+		{
+			if (date == null)
+				return null;
+			return date.FormatCulture(dateFormat, false, culture);
+		}
 		/// <summary>
 		/// Returns a String version of the given Object.
 		/// </summary>

@@ -2,6 +2,8 @@ namespace App.Messaging
 {
 	internal sealed partial class ValueListAggregate : CountingValue
 	{
+		private ItemList<IValue> j;
+
 		public ValueListAggregate()
 			: base((object)null)
 		{

@@ -32,6 +32,8 @@ internal partial class WhereSentinel : IQueryEvaluation
     protected IDataConnection connection;
     protected SQLQuery query;
     private QueryEvaluationResult result;
+    protected ItemList<object> unsupportedElements;
+    protected KeyValueMap<OperationRank, ItemList<object>> unsupportedOperations;
     public static string FullCriteria = "Full";
     public static string PartialCriteria = "Partial";
     public static string NoFormulaCriteria = "NoFormula";
