@@ -87,7 +87,7 @@ namespace App.Messaging
 				this.ResultWriter.SetField("ssl:subject", this.subject);
 				this.ResultWriter.SetField("ssl:serialnum", this.serialNumber);
 			}
-			if (!StringUtil.jz(this.ResultWriter.GetValue("")) && ValueConverter3.c(this.ResultWriter.GetValue("")) && this.sslStatusMessages != null)
+			if (!StringUtil.jz(this.ResultWriter.GetValue("")) && ValueConverter3.ParseBool(this.ResultWriter.GetValue("")) && this.sslStatusMessages != null)
 			{
 				for (int i = 0; i < this.sslStatusMessages.v(); i++)
 				{
@@ -261,7 +261,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				if (!StringUtil.jz(this.ResultWriter.GetValue("showlog")) && ValueConverter3.c(this.ResultWriter.GetValue("showlog")))
+				if (!StringUtil.jz(this.ResultWriter.GetValue("showlog")) && ValueConverter3.ParseBool(this.ResultWriter.GetValue("showlog")))
 				{
 					this.ResultWriter.SetField("log#", message);
 				}

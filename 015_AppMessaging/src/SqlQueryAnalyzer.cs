@@ -362,7 +362,7 @@ namespace App.Messaging
 					SqlTable rightTable = GetHeadTable(join.GetTable());
 					// A missing ON condition counts as valid, for example a cross join.
 					bool isValidJoin = IsJoinConditionBetween(join.GetCondition(), leftTable, rightTable) || (join.GetCondition() == null);
-					SqlJoinCategory sqlCategory = join.GetJoinType();
+					JoinType sqlCategory = join.GetJoinType();
 					if (isValidJoin)
 					{
 						result = true;

@@ -24,7 +24,7 @@ namespace EvdeFen.Sql
 	/// </summary>
 	public interface IConnectionPool {
 		IDataConnection Acquire(string edition, string connectionString);
-		IDataConnection Acquire(string edition, string connectionString, PropertySet properties);
+		IDataConnection Acquire(string edition, string connectionString, PropertyMap properties);
 		void ReleaseConn(IDataConnection conn);
 		void ClearPool(string connectionString);
 		void ClearAll();

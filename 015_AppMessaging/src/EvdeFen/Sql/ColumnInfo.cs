@@ -146,6 +146,7 @@ namespace EvdeFen.Sql
 
     protected readonly string _description;
     protected readonly string _reference;
+    protected readonly ItemList<string> _extraInfo;
 
     /// <summary>
     /// Defaults for a column with no table: ordinal -1; empty catalog, schema and table names;

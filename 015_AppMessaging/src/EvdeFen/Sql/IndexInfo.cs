@@ -2,6 +2,7 @@ namespace EvdeFen.Sql
 {
   public sealed partial class IndexInfo : IExtraInfo
   {
+    private readonly App.Messaging.ItemList<string> _extraInfo;
     /// <summary>
     /// Index type codes kept in _Type and returned by GetType; callers compare against these
     /// values.

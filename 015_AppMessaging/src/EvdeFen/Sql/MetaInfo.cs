@@ -7,6 +7,8 @@ namespace EvdeFen.Sql
     /// </summary>
     public class MetaInfo : ColumnInfo
     {
+        private readonly string _tableAlias;
+        private readonly string _columnAlias;
         /// <summary>
         /// The two aliases are kept in this class; every other value goes to the ColumnInfo
         /// constructor.

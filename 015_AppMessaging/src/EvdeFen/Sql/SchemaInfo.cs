@@ -2,6 +2,7 @@ namespace EvdeFen.Sql
 {
   public sealed partial class SchemaInfo : IExtraInfo
   {
+    private readonly App.Messaging.ItemList<string> _extraInfo;
     public readonly string _catalogName;
     public readonly string _schemaName;
 

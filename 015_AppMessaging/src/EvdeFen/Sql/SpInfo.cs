@@ -2,6 +2,7 @@ namespace EvdeFen.Sql
 {
   public sealed partial class SpInfo : IExtraInfo
   {
+    private readonly App.Messaging.ItemList<string> _extraInfo;
     private readonly string _catalogName;
     private readonly string _schemaName;
     private readonly string _procedureName;

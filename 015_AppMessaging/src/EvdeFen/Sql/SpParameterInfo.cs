@@ -2,6 +2,7 @@ namespace EvdeFen.Sql
 {
   public sealed partial class SpParameterInfo : IExtraInfo
   {
+    private readonly App.Messaging.ItemList<string> _extraInfo;
     /// <summary>
     /// Parameter kind codes kept in _paramType and returned by GetParamType.
     /// </summary>
