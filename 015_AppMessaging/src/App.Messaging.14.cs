@@ -1261,8 +1261,6 @@ namespace App.Messaging
         bool Accept(FileHandle file, string pattern);
     }
 
-    internal delegate object ValueConverter(object value);
-
     /// <summary>
     /// Already reaches IList&lt;IValue&gt; through IEvaluationContext. Listing the collection
     /// interfaces again adds no members.
@@ -1615,6 +1613,10 @@ namespace App.Messaging
         int ComputeHash();
 
         void AppendAll(IEvaluationContext context);
+
+        IValue DT(int index);
+
+        IValue GetValueAt(int index);
     }
 
     internal interface DataRow2
@@ -1954,6 +1956,8 @@ namespace App.Messaging
         IValue GetNullValue();
 
         ExpressionNode GetParent();
+
+        ItemList<ExpressionBase> GetChildren();
     }
 
     internal interface ExpressionBase : ExpressionNode, IColumnMeta, IValue
@@ -2101,9 +2105,11 @@ namespace App.Messaging
     {
         int GetCount();
 
-        void SetIndex(int index);
+        void SetCurrentIndex(int index);
 
         void Add(ColumnNode node);
+
+        ItemList<ColumnNode> AsList();
     }
 
     internal interface IColumnMeta
