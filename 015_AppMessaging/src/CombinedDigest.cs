@@ -44,8 +44,8 @@ namespace App.Messaging
 			byte[] md5Hash = CryptoHelper.GetHash(md5);
 			byte[] sha1Hash = CryptoHelper.GetHash(sha1);
 			HashBytes = new byte[HashSizeBits / 8];
-			ArrayCopier.Copy(md5Hash, 0, HashBytes, 0, md5Hash.Length);
-			ArrayCopier.Copy(sha1Hash, 0, HashBytes, md5Hash.Length, sha1Hash.Length);
+			Clock.Copy(md5Hash, 0, HashBytes, 0, md5Hash.Length);
+			Clock.Copy(sha1Hash, 0, HashBytes, md5Hash.Length, sha1Hash.Length);
 			return HashBytes;
 		}
 

@@ -307,13 +307,13 @@ namespace App.Messaging
 			if (this.E + base.N - this.jup >= g)
 			{
 				int offset = this.juo - 32768;
-				ArrayCopier.y(base.o, offset, base.o, 0, this.E - offset);
+				Clock.y(base.o, offset, base.o, 0, this.E - offset);
 				this.SlideWindow(offset);
 				this.juo -= offset;
 				this.E -= offset;
 			}
 			int count = System.Math.Min(g - this.juo, base.N - this.jup);
-			ArrayCopier.y(base.A, this.jup, base.o, this.E, count);
+			Clock.y(base.A, this.jup, base.o, this.E, count);
 			this.E += count;
 			this.jup += count;
 		}

@@ -129,7 +129,7 @@ namespace App.Messaging
 			// Zero bytes are replaced before the copy, so the target range never receives a zero
 			// byte.
 			ReplaceZeroBytes(e, o);
-			ArrayCopier.y(o, 0, i, l, n);
+			Clock.y(o, 0, i, l, n);
 		}
 		/// <summary>
 		/// Replaces every zero byte with a nonzero byte from fresh random draws. Each round draws
@@ -297,7 +297,7 @@ namespace App.Messaging
 			if (e[0] == 0)
 			{
 				byte[] i = new byte[e.Length - 1];
-				ArrayCopier.y(e, 1, i, 0, i.Length);
+				Clock.y(e, 1, i, 0, i.Length);
 				e = i;
 			}
 			return e;
@@ -312,7 +312,7 @@ namespace App.Messaging
 			if (e[0] > 127)
 			{
 				byte[] i = new byte[e.Length + 1];
-				ArrayCopier.y(e, 0, i, 1, e.Length);
+				Clock.y(e, 0, i, 1, e.Length);
 				i[0] = 0;
 				e = i;
 			}
@@ -395,7 +395,7 @@ namespace App.Messaging
 					if (ao < n)
 					{
 						int au = System.Math.Min(ap, n - ao);
-						ArrayCopier.y(o, 0, z, ao, au);
+						Clock.y(o, 0, z, ao, au);
 						ap -= au;
 						ao += au;
 						if (ap == 0)
@@ -420,14 +420,14 @@ namespace App.Messaging
 				{
 					ao = System.Math.Min(ap, z.Length);
 				}
-				ArrayCopier.y(o, ap - ao, z, 0, ao);
+				Clock.y(o, ap - ao, z, 0, ao);
 				ap -= ao;
 				ae = true;
 				an = e.Transform(o, ak, ap, o, 0);
 				l.fU(o, 0, an);
 				al += an;
 				//Move remaining data to the beginning of the input buffer.
-				ArrayCopier.y(o, ak + ap - an, o, 0, ap - an);
+				Clock.y(o, ak + ap - an, o, 0, ap - an);
 				ak = ap - an;
 			}
 			//This is the last block: use it (even if it is a padding block).

@@ -310,7 +310,7 @@ namespace App.Messaging
 					SymmetricCipher2 obj = CryptoHelper.CreateSymmetricAlgorithm("3des");
 					CryptoHelper.SetPadding(obj, ResultState.Ready);
 					CryptoHelper.SetBlockMode(obj, ReportKind.Summary);
-					return obj.CreateDecryptor(key, iv).qS(data, 0, data.Length);
+					return obj.CreateDecryptor(key, iv).ProcessBlock(data, 0, data.Length);
 				}
 				if (oid.Equals("1.2.840.113549.1.12.1.5") || oid.Equals("1.2.840.113549.1.12.1.6"))
 				{
@@ -318,7 +318,7 @@ namespace App.Messaging
 					CryptoHelper.SetPadding(obj2, ResultState.Ready);
 					CryptoHelper.SetBlockMode(obj2, ReportKind.Summary);
 					CryptoHelper.SetFeedbackSize(obj2, keyBits);
-					return obj2.CreateDecryptor(key, iv).qS(data, 0, data.Length);
+					return obj2.CreateDecryptor(key, iv).ProcessBlock(data, 0, data.Length);
 				}
 				return PlatformInfo.EmptyBytes;
 			}

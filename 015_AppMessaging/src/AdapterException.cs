@@ -1,0 +1,17 @@
+namespace App.Messaging
+{
+	/// <summary>
+	/// Error the client facades raise for a CodedException from the engine below; p() gives its code.
+	/// </summary>
+	internal class AdapterException : ProviderException
+	{
+		internal AdapterException(CodedException t) : base(t)
+		{
+		}
+
+		public int p()
+		{
+			return ErrorCode;
+		}
+	}
+}

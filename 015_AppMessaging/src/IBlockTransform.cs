@@ -1,0 +1,9 @@
+namespace App.Messaging
+{
+	/// <summary>
+	/// The transform of an authenticated (AEAD) cipher.
+	/// </summary>
+	internal interface IBlockTransform : IBlockCodec
+	{
+	}
+}
