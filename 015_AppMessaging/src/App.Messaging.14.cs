@@ -1120,15 +1120,25 @@ namespace App.Messaging
     }
 
     /// <summary>
-    /// Numbering starts at 1. default(CipherMode2) is 0 and matches no mode.
+    /// Numbering as System.Security.Cryptography.CipherMode, from 1; default(CipherMode2) is 0
+    /// and matches no mode. The short names are the ones the cipher classes use: y the default
+    /// CBC, r CFB, w OFB, f CTS.
     /// </summary>
     internal enum CipherMode2
     {
-        Ecb = 0x1,
-        Cbc = 0x2,
-        Cfb = 0x3,
-        Ofb = 0x4,
-        Ctr = 0x5
+        CBC = 0x1,
+        ECB = 0x2,
+        OFB = 0x3,
+        CFB = 0x4,
+        CTS = 0x5,
+        Cbc = CBC,
+        Ecb = ECB,
+        Ofb = OFB,
+        Cfb = CFB,
+        y = CBC,
+        r = CFB,
+        w = OFB,
+        f = CTS
     }
 
     internal interface IValue
@@ -2094,7 +2104,7 @@ namespace App.Messaging
 
     internal interface IByteSink
     {
-        void OnBytes(byte[] buffer, int offset, int count);
+        void qa(byte[] buffer, int offset, int count);
     }
 
     internal interface IConnectionOptions : IClientEvents

@@ -1,6 +1,5 @@
 namespace App.Messaging {
 
-    using Xamarin.Forms;
 
     using static StringUtil2;
 

@@ -49,6 +49,38 @@ internal class MirorelException : System.Exception
         return errorCode;
     }
 
+    // The names other callers use: w and GetCode the code, A and GetErrorMessage the message, N the
+    // full message, L sets it.
+    public string w()
+    {
+        return errorCode;
+    }
+
+    public string GetCode()
+    {
+        return errorCode;
+    }
+
+    public string A()
+    {
+        return Message;
+    }
+
+    public string GetErrorMessage()
+    {
+        return Message;
+    }
+
+    public string N()
+    {
+        return fullMessage;
+    }
+
+    public void L(string v)
+    {
+        fullMessage = v;
+    }
+
 
 }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Xamarin.Forms;
 
 namespace App.Messaging
 {
