@@ -251,7 +251,7 @@ namespace App.Messaging {
         rtPlatform = (String)licConfig["@"];
         // The "@" value is the base licence string. It is NUL-terminated for the byte-level
         // validators, which read fixed offsets such as [5], [6] and [7].
-        licenseBuffer = StringBytes.r((rtPlatform + "\0"));
+        licenseBuffer = LicenseValidator.GetUtf8Bytes((rtPlatform + "\0"));
       } else {
         try {
           // The registry is not available here, so the requested key
@@ -277,7 +277,7 @@ namespace App.Messaging {
         sk[0] = (byte)'*';
         sk[1] = (byte)'\0';
       } else {
-        sk = StringBytes.r(LicenseValidator.GetHostIdentifier());
+        sk = LicenseValidator.GetUtf8Bytes(LicenseValidator.GetHostIdentifier());
       }
       try {
         // Only the first 8 bytes of the host id are used as the entry name in the file.
@@ -298,7 +298,7 @@ namespace App.Messaging {
         }
 
         if (val == null) return 8; // missing RtPrefs
-        license = StringBytes.r((string)val + "\0");
+        license = LicenseValidator.GetUtf8Bytes((string)val + "\0");
       } catch (Exception) {
         return 8; // missing RtPrefs
       }
