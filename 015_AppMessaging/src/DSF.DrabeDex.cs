@@ -766,31 +766,31 @@ namespace App.Messaging
   // The IDEA block cipher: 128-bit key, 64-bit block.
   internal class IdeaCipher : SymmetricCipherBase {
     public IdeaCipher() : base() {
-      ido = new KeySizeRange[]{ new KeySizeRange( 128, 128, 0 ) };
-      idn = new KeySizeRange[]{ new KeySizeRange( 64, 64, 0 ) };
-      idj = 64;
-      idk = 64;
-      idi = 128;
-      idp = ReportKind.Summary;
-      idq = ResultState.Pending;
+      legalKeySizes = new KeySizeRange[]{ new KeySizeRange( 128, 128, 0 ) };
+      legalBlockSizes = new KeySizeRange[]{ new KeySizeRange( 64, 64, 0 ) };
+      blockSize = 64;
+      feedbackSize = 64;
+      keySize = 128;
+      cipherMode = ReportKind.Summary;
+      paddingMode = ResultState.Pending;
     }
 
     public override IBlockCodec CreateDecryptor(byte[] rgbKey, byte[] rgbIV) {
-      return new IdeaDecryptor2(rgbKey, rgbIV, idp, idq);
+      return new IdeaDecryptor2(rgbKey, rgbIV, cipherMode, paddingMode);
     }
     public override IBlockCodec CreateEncryptor(byte[] rgbKey, byte[] rgbIV) {
-      return new IdeaEncryptor2(rgbKey, rgbIV, idp, idq);
+      return new IdeaEncryptor2(rgbKey, rgbIV, cipherMode, paddingMode);
     }
     //
     // Summary:
     // Generates a random key.
     public override void GenerateKey() {
-      this.SetKey(CryptoHelper.GenerateRandomBytes(idi / 8));
+      this.SetKey(CryptoHelper.GenerateRandomBytes(keySize / 8));
     }
     //
     // Summary:
     // Generates a random IV.
-    public override void GenerateIV() { SetIV(CryptoHelper.GenerateRandomBytes(idk / 8)); }
+    public override void GenerateIV() { SetIV(CryptoHelper.GenerateRandomBytes(feedbackSize / 8)); }
     public override void SetKey(byte[] rgb) { base.SetKey(rgb); }
   }
 
@@ -806,12 +806,12 @@ namespace App.Messaging
       // Set up the round keys
       IdeaCore.ExpandKey(rgbKey, u);
 
-      hwe = true;
-      hwf = true;
+      ReuseAllowed = true;
+      MultiBlockAllowed = true;
     }
 
     protected override void ProcessKeystream() {
-      IdeaCore.ProcessBlock(hwh, u);
+      IdeaCore.ProcessBlock(WorkBlock, u);
     }
   }
 
@@ -825,17 +825,17 @@ namespace App.Messaging
      : base(rgbIV, 8, 8, jce, pmode) {
       // For the modes selected here, decryption runs the block cipher forward with the encryption
       // schedule, as feedback modes do.
-      if (hwi == ReportKind.Errors || hwi == ReportKind.Totals) {
+      if (Mode == ReportKind.Errors || Mode == ReportKind.Totals) {
         IdeaCore.ExpandKey(rgbKey, u);
       } else {
         IdeaCore.ExpandDecryptKey(rgbKey, u);
       }
-      hwe = true;
-      hwf = true;
+      ReuseAllowed = true;
+      MultiBlockAllowed = true;
     }
 
     protected override void ProcessBlockCipher() {
-      IdeaCore.ProcessBlock(hwh, u);
+      IdeaCore.ProcessBlock(WorkBlock, u);
     }
   }
 

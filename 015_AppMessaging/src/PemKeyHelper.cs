@@ -1056,7 +1056,7 @@ namespace App.Messaging
 			{
 				DsaAlgorithm dsa = new DsaAlgorithm();
 				dsa.KeySize = keySize;
-				DsaParameters parameters = dsa.ExportParameters(true);
+				DsaParameters parameters = dsa.ExportKeyParameters(true);
 				privateKeyInfo = PemKeyHelper.BuildDsaPrivateKeyInfo(parameters);
 				keyParameters = parameters;
 			}
