@@ -1,9 +1,10 @@
 namespace App.Messaging
 {
-	/// <summary>
-	/// Base of the HTTP event sinks (IHttpResponseSink and the classes that take HTTP events).
-	/// </summary>
-	internal interface ResponseBase
-	{
-	}
+    /// <summary>
+    /// Marks the objects that take an HTTP reply's events; the HTTP component receives them as its
+    /// IHttpEventSink.
+    /// </summary>
+    internal interface ResponseBase
+    {
+    }
 }
