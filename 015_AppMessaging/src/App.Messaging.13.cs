@@ -986,6 +986,123 @@ namespace App.Messaging {
 			return data;
 		}
 		
+		/// <summary>
+		/// The hash of a PSS signature: the named one, or for a bare digest the SHA-2 or SHA-1
+		/// hash of its length.
+		/// </summary>
+		private static DigestBase ResolvePssHash(byte[] hash, object hashAlgorithm) {
+			if (hashAlgorithm is string || hashAlgorithm is DigestBase) {
+				return ResolveHash(hashAlgorithm);
+			}
+			switch (hash.Length) {
+				case 32:
+					return CryptoHelper.CreateHashAlgorithm("SHA256");
+				case 48:
+					return CryptoHelper.CreateHashAlgorithm("SHA384");
+				case 64:
+					return CryptoHelper.CreateHashAlgorithm("SHA512");
+				default:
+					return CryptoHelper.CreateHashAlgorithm("SHA1");
+			}
+		}
+		
+		private static CounterHashDeriver CreatePssMask(string maskHashName) {
+			CounterHashDeriver mask = new CounterHashDeriver();
+			if (!StringUtilities.mZ(maskHashName)) {
+				mask.SetHashName(maskHashName);
+			}
+			return mask;
+		}
+		
+		/// <summary>
+		/// EMSA-PSS encoding (RFC 8017, 9.1.1) of the digest into emBits bits; a negative salt
+		/// length takes the length of the digest.
+		/// </summary>
+		private byte[] H(byte[] hash, object hashAlgorithm, string maskHashName, int emBits, int saltLength, RandomNumberGenerator random) {
+			DigestBase digest = ResolvePssHash(hash, hashAlgorithm);
+			int hashLength = hash.Length;
+			int saltBytes = (saltLength < 0) ? hashLength : saltLength;
+			int emLength = (emBits + 7) / 8;
+			if (emLength < hashLength + saltBytes + 2) {
+				throw new CipherException("Encoding error: the key is too short for the hash and salt.");
+			}
+			byte[] salt = CryptoHelper.GetRandomBytes(random, saltBytes);
+			byte[] prefixed = new byte[8 + hashLength + saltBytes];
+			System.Array.Copy(hash, 0, prefixed, 8, hashLength);
+			System.Array.Copy(salt, 0, prefixed, 8 + hashLength, saltBytes);
+			byte[] h = digest.ComputeHash(prefixed);
+			byte[] block = new byte[emLength - hashLength - 1];
+			block[block.Length - saltBytes - 1] = 1;
+			System.Array.Copy(salt, 0, block, block.Length - saltBytes, saltBytes);
+			byte[] mask = CreatePssMask(maskHashName).Transform(h, block.Length);
+			for (int i = 0; i < block.Length; i++) {
+				block[i] = (byte)(block[i] ^ mask[i]);
+			}
+			block[0] &= (byte)(0xFF >> (8 * emLength - emBits));
+			byte[] encoded = new byte[emLength];
+			System.Array.Copy(block, 0, encoded, 0, block.Length);
+			System.Array.Copy(h, 0, encoded, block.Length, h.Length);
+			encoded[emLength - 1] = 0xBC;
+			return encoded;
+		}
+		
+		/// <summary>
+		/// EMSA-PSS verification (RFC 8017, 9.1.2) of the encoded block against the digest. The
+		/// block may carry a leading zero byte when emBits is a multiple of 8.
+		/// </summary>
+		private bool B(byte[] hash, byte[] encoded, object hashAlgorithm, string maskHashName, int emBits, int saltLength) {
+			DigestBase digest = ResolvePssHash(hash, hashAlgorithm);
+			int hashLength = hash.Length;
+			int emLength = (emBits + 7) / 8;
+			if (encoded.Length > emLength) {
+				for (int i = 0; i < encoded.Length - emLength; i++) {
+					if (encoded[i] != 0) {
+						return false;
+					}
+				}
+				byte[] trimmed = new byte[emLength];
+				System.Array.Copy(encoded, encoded.Length - emLength, trimmed, 0, emLength);
+				encoded = trimmed;
+			}
+			if (encoded.Length != emLength || emLength < hashLength + 2 || encoded[emLength - 1] != 0xBC) {
+				return false;
+			}
+			byte[] block = new byte[emLength - hashLength - 1];
+			byte[] h = new byte[hashLength];
+			System.Array.Copy(encoded, 0, block, 0, block.Length);
+			System.Array.Copy(encoded, block.Length, h, 0, hashLength);
+			int topMask = 0xFF >> (8 * emLength - emBits);
+			if ((block[0] & ~topMask) != 0) {
+				return false;
+			}
+			byte[] mask = CreatePssMask(maskHashName).Transform(h, block.Length);
+			for (int i = 0; i < block.Length; i++) {
+				block[i] = (byte)(block[i] ^ mask[i]);
+			}
+			block[0] &= (byte)topMask;
+			int separator = 0;
+			while (separator < block.Length && block[separator] == 0) {
+				separator++;
+			}
+			if (separator == block.Length || block[separator] != 1) {
+				return false;
+			}
+			int saltBytes = block.Length - separator - 1;
+			if (saltLength >= 0 && saltBytes != saltLength) {
+				return false;
+			}
+			byte[] prefixed = new byte[8 + hashLength + saltBytes];
+			System.Array.Copy(hash, 0, prefixed, 8, hashLength);
+			System.Array.Copy(block, separator + 1, prefixed, 8 + hashLength, saltBytes);
+			byte[] expected = digest.ComputeHash(prefixed);
+			for (int i = 0; i < hashLength; i++) {
+				if (expected[i] != h[i]) {
+					return false;
+				}
+			}
+			return true;
+		}
+		
 		private byte[] SignPss(byte[] hash, object hashAlgorithm, string maskHashName, int saltLength, RandomNumberGenerator random) {
 			if (((maskHashName == null) 
 						|| (maskHashName.Length == 0))) {

@@ -1271,8 +1271,6 @@ namespace App.Messaging
         bool Accept(FileHandle file, string pattern);
     }
 
-    internal delegate object ValueConverter(object value);
-
     /// <summary>
     /// Already reaches IList&lt;IValue&gt; through IEvaluationContext. Listing the collection
     /// interfaces again adds no members.

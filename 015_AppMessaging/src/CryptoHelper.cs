@@ -109,6 +109,9 @@ namespace App.Messaging
 		public static int F(DigestBase e) { return e.GetHashSize(); }
 		/// <summary>The digest computed last.</summary>
 		public static byte[] s(DigestBase e) { return e.GetHashValue(); }
+		public static int GetHashSizeBits(DigestBase e) { return e.GetHashSize(); }
+		public static byte[] GetHash(DigestBase e) { return e.GetHashValue(); }
+		public static byte[] GetHashResult(DigestBase e) { return e.GetHashValue(); }
 		public static byte[] ComputeHashRange(string e, byte[] i, int l, int n) { return CreateHashAlgorithm(e).ComputeHash(i, l, n); }
 		public static byte[] ComputeHash(string e, byte[] i) { return ComputeHashRange(e, i, 0, i.Length); }
 		public static KeyedHashBase CreateKeyedHashAlgorithm(string e) { return CryptoProvider.GetDefaultProvider().CreateKeyedHash(e); }

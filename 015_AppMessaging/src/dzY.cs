@@ -652,8 +652,8 @@ return output;
 protected abstract void DecryptBlock();
 }
 
-internal sealed class ErrorCodes {
-public ErrorCodes() {
+internal sealed class TransformErrorCodes {
+public TransformErrorCodes() {
 }
 
 internal const int FirstCode= 2800;
