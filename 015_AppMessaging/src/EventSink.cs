@@ -56,5 +56,21 @@ namespace App.Messaging {
         /// </summary>
         public virtual void OnBlockReceived(int index, long offset, int length, byte[] data) {
         }
+
+        void EventSourceBase.qo(int code, string message) { OnCodeMessage(code, message); }
+        void EventSourceBase.qK(int code, string warning) { OnCodeWarning(code, warning); }
+        void EventSourceBase.ml(int status) { OnStatusChanged(status); }
+        void EventSourceBase.mX(string name) { OnNameChanged(name); }
+        void EventSourceBase.RG(string first, string second, string third, string fourth) { OnRecordReceived(first, second, third, fourth); }
+        void EventSourceBase.qh(int code, string detail) { OnCodeDetail(code, detail); }
+        void EventSourceBase.qY(string key, string value) { OnPairReceived(key, value); }
+        void EventSourceBase.nb(int code, string first, string second) { OnTripleReceived(code, first, second); }
+        void EventSourceBase.nS(string name, string value, bool flag) { OnFlagRecorded(name, value, flag); }
+        void EventSourceBase.b(string first, string second, string third, string fourth, string fifth, bool flag) { OnSixFieldRecord(first, second, third, fourth, fifth, flag); }
+        void EventSourceBase.W(byte[] data, string first, string second, string third, bool[] flags) { OnBinaryPayload(data, first, second, third, flags); }
+        void EventSourceBase.mJ(string text) { OnTextReceived(text); }
+        void EventSourceBase.mG(int count) { OnCountReceived(count); }
+        void EventSourceBase.nW(string first, int number, string second) { OnMixedRecord(first, number, second); }
+        void EventSourceBase.Re(int index, long offset, int length, byte[] data) { OnBlockReceived(index, offset, length, data); }
     }
 }
