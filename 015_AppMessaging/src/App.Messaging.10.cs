@@ -4,6 +4,8 @@ namespace App.Messaging
     internal partial class JsonRecordReader : IJsonHandler
     {
         private string expectedRoot = null;
+        // the rows built as items, kept until the next parse
+        private ItemList<DataRow2> ghq;
         private PropertyMap columnMap = null;
         private PropertyMap pathAliases = null;
         private PropertyMap arrayAliases = null;
@@ -888,7 +890,7 @@ namespace App.Messaging
             }
             if (batched)
             {
-                this.RecordSink.YC(this.ghq);
+                this.RecordSink.OnRecords(this.ghq);
             }
             // Only batching clears the records after emitting. In the other modes they stay
             // available to GetRecords and GetRecordCount.

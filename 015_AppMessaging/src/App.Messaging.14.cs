@@ -613,6 +613,8 @@ namespace App.Messaging
     internal interface INameMapper
     {
         string MapName(string name);
+
+        ItemList<string> ListSchemaNames();
     }
 
     internal interface ITransformListener
@@ -1364,6 +1366,8 @@ namespace App.Messaging
     internal interface IRecordSink
     {
         void OnRowRead(RequestContext3 context);
+
+        void OnRecords(ItemList<DataRow2> records);
     }
 
     internal interface ErrorParserBase

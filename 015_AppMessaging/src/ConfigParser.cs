@@ -7,10 +7,19 @@ namespace App.Messaging
 	internal sealed class ConfigParser
 	{
 		private readonly ConfigRequest request;
+		private readonly string name;
 
 		public ConfigParser(string text)
 		{
 			request = new ConfigRequest(text);
+			int equals = (text ?? "").IndexOf('=');
+			name = (equals < 0 ? (text ?? "") : text.Substring(0, equals)).Trim();
+		}
+
+		/// <summary>The setting's name as written.</summary>
+		public string j()
+		{
+			return name;
 		}
 
 		/// <summary>Whether the request names this setting (case ignored).</summary>

@@ -1429,6 +1429,19 @@ namespace App.Messaging
       return "";
     }
 
+    // the short names the data-access layers call these under
+    public bool w(String name, bool defaultValue) { return GetBoolProperty(name, defaultValue); }
+    public INameMapper jW() { return GetAuxiliaryHandler(); }
+    public String jG() { return GetLocation(); }
+    public String jI() { return GetEffectiveSchema(); }
+    public String jV() { return GetDefaultLocation(); }
+    public bool jz() { return IsUpperCaseIdentifiers(); }
+    public bool UseUppercaseNames() { return IsUpperCaseIdentifiers(); }
+    public bool IsOfflineMode() { return GetOfflineFlag(); }
+    public String[] E() { return ListCatalogs(); }
+    public SchemaInfo[] O(String catalog) { return ListSchemas(catalog); }
+    public void Log(String message, int level) { WriteLog(message, level); }
+
     public TableInfoList FindTablesAndViews(String catalog, String schema, String table, bool includeEmpty)
     {
       ReadFlags options = new ReadFlags();
@@ -2633,7 +2646,7 @@ namespace App.Messaging
             TableInfo tableInfo = i < tablesLength ? tables[i] : views[i - tablesLength];
             foreach (IndexInfo index in access.GetIndexes(tableInfo.GetCatalogName(), tableInfo.GetSchemaName(), tableInfo.GetTableName()))
             {
-              if (merged.IndexOfIndex(index.GetCatalogName(), index.GetSchemaName(), index.GetTableName(), index.GetColumnName()) < 0)
+              if (merged.FindIndex(index.GetCatalogName(), index.GetSchemaName(), index.GetTableName(), index.GetColumnName()) < 0)
               {
                 merged.Add(index);
               }
@@ -2644,7 +2657,7 @@ namespace App.Messaging
         {
           foreach (IndexInfo index in access.GetIndexes(queryCatalog, querySchema, queryTable))
           {
-            if (merged.IndexOfIndex(index.GetCatalogName(), index.GetSchemaName(), index.GetTableName(), index.GetColumnName()) < 0)
+            if (merged.FindIndex(index.GetCatalogName(), index.GetSchemaName(), index.GetTableName(), index.GetColumnName()) < 0)
             {
               merged.Add(index);
             }
@@ -2668,7 +2681,7 @@ namespace App.Messaging
       if (options.IsHidden)
         merged.Sort();
 
-      return merged.GetAllIndexes();
+      return merged.ToArray();
     }
 
     // get a valid list of schemas to request data for based upon the specified catalog and schema

@@ -1833,7 +1833,7 @@ namespace App.Messaging
 
                 if (!p)
                 {
-                    p = MirorelHelpers.IsMobileAgent(m.GetRequestRecord().GetText("data:useragent"));
+                    p = MirorelHelpers.IsMobileAgent(m.GetRequestRecord().GetValue("data:useragent"));
                 }
             }
             catch (System.Exception) { }
@@ -1851,7 +1851,7 @@ namespace App.Messaging
                 ScriptCompiler a = new ScriptCompiler(y);
 
                 a.LoadFile();
-                OperationInfo k = a.rootElement.GetOperationInfo();
+                OperationInfo k = a.rootElement.GetInfo();
                 if (k != null)
                 {
                     string cc = null;

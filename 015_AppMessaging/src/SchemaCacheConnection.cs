@@ -719,7 +719,7 @@ namespace App.Messaging {
 			INameMapper mapper = ConnectionHandle.jW();
 			String directory;
 			if (mapper != null) {
-				using (ItemEnumerator2<String> nameEnumerator = mapper.hC().N()) {
+				using (ItemEnumerator2<String> nameEnumerator = mapper.ListSchemaNames().N()) {
 					while (nameEnumerator.MoveNext()) {
 						String fileName = nameEnumerator.s;
 						if (IsScriptFile(fileName)) {
@@ -756,7 +756,7 @@ namespace App.Messaging {
 			}
 			// Embedded schemas are included unless ExcludeEmbeddedSchemas is true.
 			if (!ConnectionHandle.w("ExcludeEmbeddedSchemas", false)) {
-				foreach (String embeddedName in GetQueryExecutor().GetSchema().t()) {
+				foreach (String embeddedName in GetQueryExecutor().GetSchema().GetFileNames()) {
 					if (IsScriptFile(embeddedName)) {
 						DataRow2 record = RecordFactory.CreateEmptyRecord();
 						record.SetAttributeValue("mirorel:fullpath", null);

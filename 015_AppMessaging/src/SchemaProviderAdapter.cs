@@ -20,7 +20,7 @@ namespace App.Messaging {
       if (this.schemaDefinition == null) {
         return new ItemList<string>();
       }
-      return (ItemList<string>)this.schemaDefinition.ListSchemas();
+      return new ItemList<string>(this.schemaDefinition.ListSchemas());
     }
 
     /// <summary>

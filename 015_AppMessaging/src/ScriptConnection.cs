@@ -846,7 +846,7 @@ namespace App.Messaging {
                 if (methods == null || !methods.ToLower().Contains("post")) {
                     throw ErrorFactory2.Create("ExecuteException", "The query cannot be executed: [CREATE TABLE] is not supported.");
                 }
-                if (ConnectionHandle.FindTables(null, null, statement.GetTableName()).GetCount() > 0) {
+                if (ConnectionHandle.FindTables(null, null, statement.GetTableName()).Count() > 0) {
                     if (statement.GetCreateIfNotExists()) {
                         return new EmptyResultCursor();
                     }
@@ -890,7 +890,7 @@ namespace App.Messaging {
                     throw ErrorFactory2.Create("ExecuteException", "The query cannot be executed: [DROP TABLE] is not supported.");
                 }
                 EvdeFen.Sql.SqlTable table = statement.GetTable();
-                if (ConnectionHandle.FindTables(table.GetCatalog(), table.GetSchema(), table.GetName()).GetCount() <= 0) {
+                if (ConnectionHandle.FindTables(table.GetCatalog(), table.GetSchema(), table.GetName()).Count() <= 0) {
                     if (statement.GetDropIfExist()) {
                         return new EmptyResultCursor();
                     }
@@ -952,7 +952,7 @@ namespace App.Messaging {
                     throw ErrorFactory2.Create("ExecuteException", "The query cannot be executed: [ALTER TABLE] is not supported.");
                 }
                 EvdeFen.Sql.SqlTable table = statement.GetTable();
-                if (ConnectionHandle.FindTables(table.GetCatalog(), table.GetSchema(), table.GetName()).GetCount() <= 0) {
+                if (ConnectionHandle.FindTables(table.GetCatalog(), table.GetSchema(), table.GetName()).Count() <= 0) {
                     if (statement.HasIfExists()) {
                         return new EmptyResultCursor();
                     }

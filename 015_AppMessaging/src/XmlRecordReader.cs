@@ -313,6 +313,11 @@ namespace App.Messaging {
         /// Whether any column holds a pending null value.
         /// </summary>
         internal bool HasPendingIndexes;
+        /// <summary>
+        /// The rows built as items, kept until the next parse; and the sibling counts per depth.
+        /// </summary>
+        private ItemList<DataRow2> gmg;
+        private ItemList<PropertyMap> glq;
 
         /// <summary>
         /// Constructor.
@@ -949,7 +954,7 @@ namespace App.Messaging {
                 }
             }
             if (batched) {
-                RecordSink.YC(gmg);
+                RecordSink.OnRecords(gmg);
             }
             // Positions added to the column index are copied back into AttributeIndex, so later
             // batches keep the same layout.
