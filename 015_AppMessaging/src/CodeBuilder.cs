@@ -217,14 +217,21 @@ namespace App.Messaging
 				names.Pop();
 		}
 
-		/// <summary>Declares a variable holding a new instance of the class and returns its name.</summary>
+		/// <summary>
+		/// Writes the declaration of a variable holding a new instance of the class (the caller ends
+		/// the statement) and returns the variable's name.
+		/// </summary>
 		public string DeclareVariable(string className, object[] args)
 		{
 			string name = NewVariableName(char.ToLowerInvariant(className[0]) + className.Substring(1));
 			Write(className).Write(" ").Write(name).Write(" = ");
 			WriteConstructorCall(className, args);
-			EndStatement();
 			return name;
+		}
+
+		public CodeBuilder WriteStringLiteral(string value)
+		{
+			return Write(value == null ? "null" : Quote(value));
 		}
 
 		public CodeBuilder WriteConstructorCall(string className, string name, object[] args)

@@ -83,6 +83,28 @@ namespace App.Messaging
 			AddRange(columns);
 		}
 
+		/// <summary>
+		/// The columns without the hidden ones, unless hidden columns are included; a hidden column
+		/// the pseudo-column setting names for the table (or with "*") is kept.
+		/// </summary>
+		public ColumnInfoCollection FilterColumns(string tableName, bool includeHidden, string pseudoColumns)
+		{
+			ItemList<PseudoColumnOption> pseudo = SqlMetadataHelper.FilterPseudoColumns(pseudoColumns, tableName);
+			ColumnInfoCollection result = new ColumnInfoCollection();
+			foreach (ColumnInfo column in ToArray())
+			{
+				bool keep = includeHidden || !column.GetIsHidden();
+				for (int index = 0; !keep && index < pseudo.Count(); index++)
+				{
+					string name = pseudo.Get(index).PseudoColumnName;
+					keep = name.Equals("*") || StringUtil.EqualsIgnoreCase(name, column.GetColumnName());
+				}
+				if (keep)
+					result.O(column);
+			}
+			return result;
+		}
+
 		public ColumnInfo[] ToArray()
 		{
 			return _list.ToArray();

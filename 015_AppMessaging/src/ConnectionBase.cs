@@ -1084,7 +1084,7 @@ namespace App.Messaging
         }
         else
         {
-          evaluation = new StandardQueryEvaluation();
+          evaluation = new QueryEvaluator();
         }
       }
       evaluation.SetConnection(this);
@@ -2053,7 +2053,7 @@ namespace App.Messaging
       }
       if (dialect == null)
       {
-        dialect = SqlParser.GetDialectProcessor();
+        dialect = Dialect.Default;
       }
     }
 

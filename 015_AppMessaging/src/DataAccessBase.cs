@@ -29,6 +29,7 @@ namespace App.Messaging
         private int status = -1;
 
         private ScriptRegistry scriptRegistry = null;
+        private ItemList<string> ignoredTypes;
 
         private RequestContext2 requestContext = null;
 
@@ -449,7 +450,7 @@ namespace App.Messaging
                             aw = z;
                         }
                     }
-                    PNG bo = new PNG(ConnectionHandle);
+                    FormulaFactory bo = new FormulaFactory(ConnectionHandle);
                     bo.Build(z, null);
                     ax = new SqlMetadataVisitor(ConnectionHandle, bo, ae.GetCatalog(), ae.GetSchema(), ae.GetName(), bn);
                 }
@@ -489,7 +490,7 @@ namespace App.Messaging
             }
             else if (ProviderHelper.HasSelectSubquery(z.GetStatement()))
             {
-                IResultSet bq = ConnectionHandle.GetPropertyReader().j("LastResultInfo");
+                IResultSet bq = ConnectionHandle.GetPropertyReader().QueryRows("LastResultInfo");
                 int or = new ColumnInfoCollection(bq.GetMetadata()).FindColumnIndex("Success", null);
                 int os = 0;
                 while (bq.Next())
@@ -527,11 +528,11 @@ namespace App.Messaging
             {
                 ak = p.FetchRows();
             }
-            catch (InternalException au)
+            catch (InternalException notFound)
             {
                 if (ConnectionHandle.GetBoolProperty("ThrowsKeyNotFound", false))
                 {
-                    throw au;
+                    throw notFound;
                 }
                 else
                 {
@@ -646,7 +647,7 @@ namespace App.Messaging
                 }
                 if (ao != null)
                 {
-                    PNG bo = new PNG(ConnectionHandle);
+                    FormulaFactory bo = new FormulaFactory(ConnectionHandle);
                     bo.Build(z, null);
                     ap = new SqlMetadataVisitor(ConnectionHandle, bo, ae.GetCatalog(), ae.GetSchema(), ae.GetName(), au);
                 }
@@ -686,7 +687,7 @@ namespace App.Messaging
         {
             if (ProviderHelper.HasSelectSubquery(g))
             {
-                IResultSet z = ConnectionHandle.GetPropertyReader().j("LastResultInfo");
+                IResultSet z = ConnectionHandle.GetPropertyReader().QueryRows("LastResultInfo");
                 int ae = new ColumnInfoCollection(z.GetMetadata()).FindColumnIndex("Success", null);
                 int ag = 0;
                 while (z.Next())
@@ -732,7 +733,7 @@ namespace App.Messaging
 
         private void RecordLastResult(SqlTable g, ItemList<DataRow2> n, int p, string z)
         {
-            ConnectionHandle.GetMetadataLoader().c(g, z, n, p);
+            ConnectionHandle.GetMetadataLoader().SetResult(g, z, n, p);
         }
 
         /// <summary>
@@ -907,11 +908,11 @@ namespace App.Messaging
             if (al.ResolveThreadCount(ConnectionHandle, g) == ThreadPolicy.ParallelMode)
             {
                 RequestContext3 an = this.GetQueryExecutor().CreateRequest(ak, null);
-                return new ThreadedPageProvider(this, ConnectionHandle, an, ak.GetOptions(), ak.GetQuery(), ae, ak.GetResultMode());
+                return new ThreadedPageProvider(this, ConnectionHandle, an, ak.GetOptions(), ak.GetQuery(), ae, (int)ak.GetResultMode());
             }
             RowBatch ao = new RowBatch();
             RequestContext3 ap = this.GetQueryExecutor().CreateRequest(ak, ao);
-            return new SequentialPageProvider(this, ConnectionHandle, ap, ak.GetOptions(), ak.GetQuery(), ae, ak.GetResultMode());
+            return new SequentialPageProvider(this, ConnectionHandle, ap, ak.GetOptions(), ak.GetQuery(), ae, (int)ak.GetResultMode());
         }
 
         private static DriverFactory GetDriverFactory()

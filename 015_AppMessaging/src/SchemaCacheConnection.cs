@@ -532,7 +532,7 @@ namespace App.Messaging {
 				Boolean isPseudoTable = StringUtil.yG(pseudoTable, false);
 				// Pseudo tables report ResultInfo.None instead of the base evaluation.
 				if (isPseudoTable) {
-					return new Pif(ResultInfo.None);
+					return new QueryEvaluationResult(ResultInfo.None);
 				}
 			}
 			return base.CanExecute(query);

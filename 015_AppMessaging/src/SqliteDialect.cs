@@ -20,7 +20,7 @@ namespace App.Messaging
 		{
 			return GENERIC_DIALECT;
 		}
-		private static EvdeFen.Sql.Dialect GENERIC_DIALECT = new Pay();
+		private static EvdeFen.Sql.Dialect GENERIC_DIALECT = new StandardSqlDialect();
 		public override DbType MapDbType(DbType dbType)
 		{
 			if (dbType == DbType.Boolean)
