@@ -12,6 +12,29 @@ namespace App.Messaging {
         /// cached once and then reused by every connection.
         /// </summary>
         private static object syncRoot = new object();
+        private static ItemList<ColumnInfo> catalogsColumns;
+        private static ItemList<ColumnInfo> schemasColumns;
+        private static ItemList<ColumnInfo> tablesViewsColumns;
+        private static ItemList<ColumnInfo> tablesColumns;
+        private static ItemList<ColumnInfo> viewsColumns;
+        private static ItemList<ColumnInfo> tableColumnsColumns;
+        private static ItemList<ColumnInfo> viewColumnsColumns;
+        private static ItemList<ColumnInfo> proceduresColumns;
+        private static ItemList<ColumnInfo> procedureParametersColumns;
+        private static ItemList<ColumnInfo> keyColumnsColumns;
+        private static ItemList<ColumnInfo> connectionPropsColumns;
+        private static ItemList<ColumnInfo> sqlInfoColumns;
+        private static ItemList<ColumnInfo> queryStatsColumns;
+        private static ItemList<ColumnInfo> syncStatusColumns;
+        private static ItemList<ColumnInfo> identityColumns;
+        private static ItemList<ColumnInfo> indexesColumns;
+        private static ItemList<ColumnInfo> optionsColumns;
+        private static ItemList<ColumnInfo> informationColumns;
+        private static ItemList<MetadataDataAccess.CustomColumn> customSysTablesColumns;
+        private static ItemList<MetadataDataAccess.CustomColumn> customSysViewsColumns;
+        private static ItemList<MetadataDataAccess.CustomColumn> customTableColumnColumns;
+        private static ItemList<MetadataDataAccess.CustomColumn> customViewColumnColumns;
+        private static ItemList<MetadataDataAccess.CustomColumn> customTablesViewsColumns;
         private string schemaPattern;
         private string tablePattern;
         private string columnPattern;
@@ -143,7 +166,7 @@ namespace App.Messaging {
                     tableColumns.Put(select.GetTableName().ToLower(), new ColumnInfoCollection(columns));
                 }
 
-                SqlInterpreter sqlInterpreter = new SqlInterpreter(connection);
+                FormulaFactory sqlInterpreter = new FormulaFactory(connection);
                 sqlInterpreter.Build(sqlQuery, tableColumns);
                 SqlMetadataVisitor visitor = new SqlMetadataVisitor(connection, (IFormulaFactory)sqlInterpreter, table.GetCatalog(), table.GetSchema(), table.GetName(), tableColumns);
                 select.Accept(visitor);
@@ -309,7 +332,7 @@ namespace App.Messaging {
             // here and no error.
             ItemList<DataRow2> rowArrayList = rows == null ? new ItemList<DataRow2>() : rows;
 
-            PagedResultSet resultSet = new PagedResultSet(rowArrayList, (SqlStatement)select, (IDataConnection)connection, null);
+            PagedResultSet resultSet = new PagedResultSet(rowArrayList, (SqlStatement)select, connection, null);
             // -1 is passed so the row cap works the same way for every metadata table.
             resultSet.SetTrialLimit(-1);
             return resultSet;
