@@ -1252,6 +1252,10 @@ namespace App.Messaging
         bool HasNextJoin();
 
         IEvaluationContext AddPadding(IEvaluationContext context);
+
+        ItemList<IEvaluationContext> JoinAll(ItemList<IEvaluationContext> rows);
+
+        ItemList<IEvaluationContext> GetAllRows();
     }
 
     internal interface IFileFilter
@@ -1318,6 +1322,10 @@ namespace App.Messaging
 
     internal interface IJoinPushdown
     {
+        void AddMapping(EvdeFen.Sql.SqlTable table, ColumnNode column, FlaggedList conditions, bool joinCondition);
+
+        GroupedColumns<ColumnNode, FlaggedList> ResolveMap(EvdeFen.Sql.SqlTable table, int columnOffset);
+
         void Clear();
     }
 

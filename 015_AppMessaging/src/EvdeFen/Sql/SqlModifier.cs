@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace EvdeFen.Sql
 {
@@ -7,7 +8,8 @@ namespace EvdeFen.Sql
 	/// list, WHERE, GROUP BY, HAVING, ORDER BY) through the Visit methods, telling the clause in
 	/// _clause and the statement in _statement; a Visit returns the part to keep (null drops it
 	/// from a list or a condition). The base Visit methods walk the parts of a node and rebuild it
-	/// only when a part changed; subqueries are left to the modifiers that want them.
+	/// only when a part changed. The subqueries of EXISTS and IN (SELECT ...) are modified in place
+	/// as statements of their own; other subqueries are left to the modifiers that want them.
 	/// </summary>
 	public abstract class SqlModifier
 	{
@@ -24,7 +26,20 @@ namespace EvdeFen.Sql
 
 		protected CLAUSE_TYPE _clause = CLAUSE_TYPE.NONE;
 		protected SqlStatement _statement;
+		/// <summary>
+		/// The statements and clauses the walk came from into the subquery being modified; empty
+		/// at the top statement.
+		/// </summary>
+		protected readonly StatusStack _statuses = new StatusStack();
 		private bool _modified;
+
+		protected sealed class StatusStack : Stack<SqlModifierStatus>
+		{
+			public bool Empty()
+			{
+				return Count == 0;
+			}
+		}
 
 		/// <summary>
 		/// Rewrites the parser's statement and tells whether anything changed.
@@ -46,12 +61,21 @@ namespace EvdeFen.Sql
 			bool savedModified = _modified;
 			_modified = false;
 			bool changed;
+			bool nested = savedStatement != null;
+			if (nested)
+			{
+				_statuses.Push(new SqlModifierStatus(savedStatement, savedClause));
+			}
 			try
 			{
 				ModifyStatement(statement);
 			}
 			finally
 			{
+				if (nested)
+				{
+					_statuses.Pop();
+				}
 				changed = _modified;
 				_clause = savedClause;
 				_statement = savedStatement;
@@ -139,6 +163,31 @@ namespace EvdeFen.Sql
 				statement.SetCriteria(VisitCondition(statement.GetCriteria()));
 			}
 			_clause = CLAUSE_TYPE.NONE;
+		}
+
+		/// <summary>
+		/// Modifies a subquery in place as a statement of its own, then returns to the clause and
+		/// statement being walked.
+		/// </summary>
+		private void ModifyNested(SqlStatement statement)
+		{
+			if (statement == null)
+			{
+				return;
+			}
+			CLAUSE_TYPE savedClause = _clause;
+			SqlStatement savedStatement = _statement;
+			_statuses.Push(new SqlModifierStatus(savedStatement, savedClause));
+			try
+			{
+				ModifyStatement(statement);
+			}
+			finally
+			{
+				_statuses.Pop();
+				_clause = savedClause;
+				_statement = savedStatement;
+			}
 		}
 
 		private SqlCollection<T> Track<T>(SqlCollection<T> before, SqlCollection<T> after)
@@ -304,9 +353,15 @@ namespace EvdeFen.Sql
 				_modified = true;
 				return visited == null ? null : new SqlConditionNot(visited);
 			}
+			if (condition is SqlConditionExists)
+			{
+				ModifyNested(((SqlConditionExists)condition).GetSubQuery());
+				return condition;
+			}
 			if (condition is SqlConditionInSelect)
 			{
 				SqlConditionInSelect inSelect = (SqlConditionInSelect)condition;
+				ModifyNested(inSelect.GetRightQuery());
 				SqlExpression left = Visit(inSelect.GetLeft());
 				if (left == inSelect.GetLeft())
 				{
