@@ -743,6 +743,7 @@ namespace App.Messaging
         /// </summary>
         private Dictionary<string, object> keys = new Dictionary<string, object>((IEqualityComparer<string>) StringComparer.OrdinalIgnoreCase);
         private static object Marker = new object();
+        private ItemList<T> items;
 
         public void AddUnique(string key, T item)
         {
@@ -779,6 +780,8 @@ namespace App.Messaging
         private const int StateValue = 3;
         private const int StateSync = 4;
         private int state;
+        private ItemList<ChangeBlock> blocks;
+        private ItemList<NameValuePair2> currentPairs;
         private MarkupParser parser;
         /// <summary>
         /// The first error is kept and parsing of later callbacks stops; GetSyncBlocks throws it
@@ -1038,6 +1041,7 @@ namespace App.Messaging
     internal partial class ChangeBlock : Object
     {
         public SqlStatementBuilder currentBlock;
+        private ItemList<SqlStatementBuilder> statements;
         public int GetBlockCount()
         {
             return this.statements.E();
@@ -1078,6 +1082,9 @@ namespace App.Messaging
     {
         public string tableName;
         public bool isUpsert;
+        public ItemList<NameValuePair2> beforeValues;
+        public ItemList<NameValuePair2> afterValues;
+        public ItemList<NameValuePair2> parameters;
         /// <summary>
         /// Chooses the statement. With no after values it deletes, or copies the before values into
         /// the temp table. With toTemp set it always inserts into the temp table. Otherwise an
@@ -1293,6 +1300,10 @@ namespace App.Messaging
     {
         private int kind;
         public string targetTable;
+        private ItemList<string> beforeColumns;
+        private ItemList<string> afterColumns;
+        private ItemList<string> statements;
+        private ItemList<ItemList<NameValuePair2>> parameterSets;
         private static int KindInsert = 1;
         private static int KindUpdate = 2;
         private static int KindUpsert = 3;
@@ -1473,6 +1484,7 @@ namespace App.Messaging
     internal class AffectedRowsResultSet : ResultSetBase
     {
         private int rowsAffected;
+        private ItemList<DataRow2> f;
         /// <summary>
         /// With no rows, only the count is reported.
         /// </summary>

@@ -375,7 +375,7 @@ namespace App.Messaging
 			SqlParser resolvedParser = SqlWildcardResolver.ResolveParser(parser, tables, null);
 			SqlMetadataVisitor visitor = new SqlMetadataVisitor(this.connection, formulaFactory, null, null, select.GetTableName(), tables);
 			resolvedParser.GetSelect().Accept(visitor);
-			return new ResultSetWrapper(new PagedResultSet(filteredRows, resolvedParser.GetSelect(), this.connection, null));
+			return new PagedResultSet(filteredRows, resolvedParser.GetSelect(), this.connection, null);
 		}
 
 		/// <summary>
@@ -548,6 +548,8 @@ namespace App.Messaging
 
 		internal sealed partial class TableCache
 		{
+			private ItemList<ResultTable2> tables;
+
 			/// <summary>
 			/// Tables match by catalog, schema and name, ignoring case. Failing that, they match by
 			/// name alone, so Leads in one schema is found by a lookup in another.

@@ -375,6 +375,8 @@ class DataTypeInfo {
 }
 sealed partial class MetaResultSet: EvdeFen.Sql.IResultSet {
   int position = -1;
+  ItemList<ObjectList3> rows;
+  EvdeFen.Sql.MetaInfo[ ] metadata;
   ValueConverter converter;
   public MetaResultSet( EvdeFen.Sql.MetaInfo[ ] columns) {
     rows = new ItemList<ObjectList3>();

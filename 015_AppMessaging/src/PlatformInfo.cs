@@ -1,7 +1,7 @@
 namespace App.Messaging
 {
 	/// <summary>Settings of the platform the engine runs on.</summary>
-	internal static class PlatformInfo
+	internal class PlatformInfo
 	{
 		private static bool useNativeApi = true;
 

@@ -116,6 +116,12 @@ namespace App.Messaging {
         public ResultTable() { 
             RowCount = 0;
         }
+
+        // the names the bulk writers and the cache statement use
+        public DateValue F { get { return Plan; } set { Plan = value; } }
+        public int M { get { return RowCount; } set { RowCount = value; } }
+        public Exception e { get { return Error; } set { Error = value; } }
+        public void t(ResultTable m) { Merge(m); }
         
         /// <summary>
         /// Row counts add up, and a later non-null error replaces an earlier one. Plan is never
@@ -197,6 +203,39 @@ namespace App.Messaging {
             Limit = -1;
         }
         
+        // the names the cache, dialect and data-access code use: the operations to run (n, p),
+        // the transfer mode (P), the schema-change flags (O, H), the row flags (V, j), bulk
+        // support (R), batch and transaction size (ay, aa), command timeout (am), identifier case
+        // (z), backup (ag), column name and long text limits (aI, aE), and the switches for
+        // case-sensitive names (B), shortened names (A), transactions (hib), kept state (W), the
+        // timestamp column (Y) and the statement id (hia)
+        public int n { get { return PrimaryFlags; } set { PrimaryFlags = value; } }
+        public int P { get { return Depth; } set { Depth = value; } }
+        public int O { get { return SecondaryFlags; } set { SecondaryFlags = value; } }
+        public int Flags { get { return SecondaryFlags; } set { SecondaryFlags = value; } }
+        public int V { get { return ExtraFlags; } set { ExtraFlags = value; } }
+        public bool R { get { return Enabled; } set { Enabled = value; } }
+        public int ay { get { return BatchSize; } set { BatchSize = value; } }
+        public int aa { get { return TimeoutSeconds; } set { TimeoutSeconds = value; } }
+        public int am { get { return LockTimeoutMs; } set { LockTimeoutMs = value; } }
+        public int z { get { return RetryCount; } set { RetryCount = value; } }
+        public int ag { get { return Level; } set { Level = value; } }
+        public int aI { get { return MaxDepth; } set { MaxDepth = value; } }
+        public int aE { get { return Limit; } set { Limit = value; } }
+        public bool B { get { return Verbose; } set { Verbose = value; } }
+        public bool A { get { return Strict; } set { Strict = value; } }
+        public bool hib { get { return UseCache; } set { UseCache = value; } }
+        public bool W { get { return Pooled; } set { Pooled = value; } }
+        public string Y { get { return Prefix; } set { Prefix = value; } }
+        public string hia { get { return Suffix; } set { Suffix = value; } }
+        public bool p(int val) { return HasPrimaryFlag(val); }
+        public bool HasOperation(int val) { return HasPrimaryFlag(val); }
+        public bool H(int val) { return HasSecondaryFlag(val); }
+        public bool HasFlag(int val) { return HasSecondaryFlag(val); }
+        public bool j(int val) { return HasExtraFlag(val); }
+        public ResultOptions y() { return Clone(); }
+        public ResultOptions Copy() { return Clone(); }
+
         public bool HasPrimaryFlag(int val) {
             // True if any bit of val is set, so a combined mask tests "any", not "all".
             return (PrimaryFlags & val) > 0;
