@@ -339,7 +339,7 @@ namespace App.Messaging
 
         public override bool NextResult()
         {
-            if (IsClosed())
+            if (IsClosed)
             {
                 throw MakeShopErrors.CreateDbException(500, "Invalid attempt to call NextResult when reader is closed.", new object[0]);
             }
@@ -822,14 +822,14 @@ namespace App.Messaging
             return 0;
         }
 
-        internal bool HasRows()
+        public override bool HasRows
         {
-            return rowsAvailable;
+            get { return rowsAvailable; }
         }
 
-        internal bool IsClosed()
+        public override bool IsClosed
         {
-            return results == null;
+            get { return results == null; }
         }
 
         private void ThrowNullValue()

@@ -94,7 +94,7 @@ namespace System.Data.CData.DrabeDex
 		}
 
 
-		internal override DbConnectionStringBuilder ConnectionStringBuilder
+		internal DbConnectionStringBuilder ConnectionStringBuilder
 		{
 			get {
 				// The builder is taken from the pooled entry for this key when one exists,
@@ -121,14 +121,18 @@ namespace System.Data.CData.DrabeDex
 
 		public override string ConnectionString
 		{
+			get {
+				return ((GMOMakeShopConnectionStringBuilder)ConnectionStringBuilder).ConnectionString;
+			}
 			set {
 				EnsureNotOpened();
 				connectionKey = value;
+				connString = null;
 			}
 		}
 
 
-		internal override ConnectionBase ActiveHandle
+		internal ConnectionBase ActiveHandle
 		{
 			get
 			{
@@ -138,6 +142,16 @@ namespace System.Data.CData.DrabeDex
 				}
 
 				return session;
+			}
+		}
+
+
+		public override string Database
+		{
+			get {
+				// An empty catalog name is reported as null.
+				string catalog = ActiveHandle.GetCatalogName();
+				return string.IsNullOrEmpty(catalog) ? null : catalog;
 			}
 		}
 
@@ -306,6 +320,27 @@ namespace System.Data.CData.DrabeDex
 			InitializeProperties();
 			session = new PooledConnection(ProviderConfig.ProviderDescription);
 			session.SetConnectionProperties(properties);
+		}
+
+
+		/// <summary>
+		/// Copies every connection-string property into the session properties where no value is
+		/// there yet, so a value given earlier through SetConnectionProperty wins; each is stored
+		/// as its text ("True", "100"). The hidden properties are copied over any earlier value.
+		/// </summary>
+		private void InitializeProperties()
+		{
+			GMOMakeShopConnectionStringBuilder builder = (GMOMakeShopConnectionStringBuilder)ConnectionStringBuilder;
+			foreach (string name in builder.Keys) {
+				string key = StringUtil.ToKey(name);
+				if (!properties.ContainsKey(key)) {
+					properties.Set(key, builder[name].ToString());
+				}
+			}
+
+			foreach (var pair in builder.UndocumentedProperties) {
+				properties.Set(StringUtil.ToKey(pair.Key), pair.Value);
+			}
 		}
 
 
