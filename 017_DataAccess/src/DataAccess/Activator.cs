@@ -63,7 +63,7 @@ namespace DataAccess
                 components[count++] = value;
             }
             int[] result = new int[count];
-            TimeHelpers.CopyArray(components, 0, result, 0, count);
+            TimeHelper.CopyBlock(components, 0, result, 0, count);
             // The first encoded component packs the first two arcs as first*40 + second; for
             // example 84 becomes 2 and 4. Values of 80 or more yield a leading arc above 2.
             int first = result[1];

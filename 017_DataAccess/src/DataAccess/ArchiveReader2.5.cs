@@ -129,7 +129,7 @@ namespace DataAccess
 					{
 						// Unread bytes are shifted to the front of the 63-byte window, and the
 						// freed tail is refilled from Source.
-						TimeHelpers.CopyArray(DataBuffer,inputOffset,DataBuffer,0,63-inputOffset);
+						TimeHelper.CopyBlock(DataBuffer,inputOffset,DataBuffer,0,63-inputOffset);
 					}
 					int bytesRead=Source.Read(DataBuffer,63-inputOffset,inputOffset);
 					ReleaseBuffer();
@@ -183,7 +183,7 @@ namespace DataAccess
 					}
 				}
 				nextIndex-=o_404_6;
-				TimeHelpers.CopyArray(currentChunk, o_404_6, nextChunk, 0, nextIndex);
+				TimeHelper.CopyBlock(currentChunk, o_404_6, nextChunk, 0, nextIndex);
 				currentChunk[o_404_6++]=61;
 			}
 			else if (nextIndex<=0)

@@ -269,6 +269,8 @@ namespace DataAccess
 		{
 		}
 
+		internal delegate IQueryResolver ResultHandler(Assembly assembly);
+
 		/// <summary>
 		/// Internal helper that creates a new <see cref="T:DataAccess.IQueryResolver" /> instance
 		/// for the <paramref name="assemblyReference" />.

@@ -16,8 +16,8 @@ namespace DataAccess
 		{
 			byte[] single = new byte[1];
 			byte[] data = new byte[carry.Length + c];
-			TimeHelpers.CopyArray(carry, 0, data, 0, carry.Length);
-			TimeHelpers.CopyArray(a, b, data, carry.Length, c);
+			TimeHelper.CopyBlock(carry, 0, data, 0, carry.Length);
+			TimeHelper.CopyBlock(a, b, data, carry.Length, c);
 			ByteBuffer7 output = new ByteBuffer7();
 			int start = 0;
 			byte[] pair = new byte[2];

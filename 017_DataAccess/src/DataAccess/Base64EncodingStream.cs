@@ -71,7 +71,7 @@ namespace DataAccess {
             // 196608 is a multiple of 3 (65536 groups), so a full block leaves no remainder apart
             // from the carried-over bytes.
             byte[] input = new byte[196608];
-            TimeHelpers.CopyArray(remainder, 0, input, 0, remainder.Length);
+            TimeHelper.CopyBlock(remainder, 0, input, 0, remainder.Length);
             int read = state.source.Read(input, remainder.Length, input.Length - remainder.Length);
             // A negative count from the source is treated as zero bytes read.
             int total = (read < 0 ? 0 : read) + remainder.Length;
@@ -80,7 +80,7 @@ namespace DataAccess {
             // Bytes that do not complete a 3-byte group are carried over and prefixed to the next
             // block's input.
             remainder = new byte[total % 3];
-            TimeHelpers.CopyArray(input, total - remainder.Length, remainder, 0, remainder.Length);
+            TimeHelper.CopyBlock(input, total - remainder.Length, remainder, 0, remainder.Length);
             for(int group = 0; group < groups; group++) {
                 int offset = group * 3;
                 byte[] payload = state.payload;

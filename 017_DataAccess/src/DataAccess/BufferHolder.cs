@@ -10,22 +10,22 @@ namespace DataAccess
 	{
 		public BufferHolder()
 		{
-			this.firstBuffer = new ByteBuffer4();
-			this.range.Start = new ByteBuffer4();
-			this.thirdBuffer = new ByteBuffer4();
-			this.fourthBuffer = new ByteBuffer4();
-			this.textBuffer = new ByteBuffer4();
-			this.range.End = new ByteBuffer4();
+			this.firstBuffer = new ByteBuffer6();
+			this.range.Start = new ByteBuffer6();
+			this.thirdBuffer = new ByteBuffer6();
+			this.fourthBuffer = new ByteBuffer6();
+			this.textBuffer = new ByteBuffer6();
+			this.range.End = new ByteBuffer6();
 		}
 
 		public BufferHolder(byte[] A_0, byte[] A_1, byte[] A_2)
 		{
-			this.firstBuffer = new ByteBuffer4();
-			this.range.Start = new ByteBuffer4();
-			this.thirdBuffer = new ByteBuffer4();
-			this.fourthBuffer = new ByteBuffer4();
-			this.textBuffer = new ByteBuffer4();
-			this.range.End = new ByteBuffer4();
+			this.firstBuffer = new ByteBuffer6();
+			this.range.Start = new ByteBuffer6();
+			this.thirdBuffer = new ByteBuffer6();
+			this.fourthBuffer = new ByteBuffer6();
+			this.textBuffer = new ByteBuffer6();
+			this.range.End = new ByteBuffer6();
 			// Clearing runs before the byte arrays are copied in, so every buffer the caller does
 			// not supply starts out empty.
 			this.GetQuoteString();
@@ -36,12 +36,12 @@ namespace DataAccess
 
 		public BufferHolder(byte[] A_0, byte[] A_1, byte[] A_2, byte[] A_3)
 		{
-			this.firstBuffer = new ByteBuffer4();
-			this.range.Start = new ByteBuffer4();
-			this.thirdBuffer = new ByteBuffer4();
-			this.fourthBuffer = new ByteBuffer4();
-			this.textBuffer = new ByteBuffer4();
-			this.range.End = new ByteBuffer4();
+			this.firstBuffer = new ByteBuffer6();
+			this.range.Start = new ByteBuffer6();
+			this.thirdBuffer = new ByteBuffer6();
+			this.fourthBuffer = new ByteBuffer6();
+			this.textBuffer = new ByteBuffer6();
+			this.range.End = new ByteBuffer6();
 			this.GetQuoteString();
 			this.firstBuffer.SetBytes(A_0);
 			this.range.Start.SetBytes(A_1);
@@ -195,12 +195,12 @@ namespace DataAccess
 			return base.MemberwiseClone();
 		}
 
-		private byte[] GetBufferBytes(ByteBuffer4 A_0)
+		private byte[] GetBufferBytes(ByteBuffer6 A_0)
 		{
 			return (byte[])A_0.ToArray();
 		}
 
-		private void SetBuffer(ByteBuffer4 A_0, byte[] A_1, int A_2, int A_3)
+		private void SetBuffer(ByteBuffer6 A_0, byte[] A_1, int A_2, int A_3)
 		{
 			// Null input or a non-positive count clears the target rather than failing.
 			if (A_1 == null || A_3 <= 0)
@@ -221,9 +221,9 @@ namespace DataAccess
 		/// The buffers are written in a fixed order (first, start, third, then fourth when A_0 is
 		/// true), and ParseText must read them back in that same order.
 		/// </summary>
-		private void BuildText(bool A_0, ByteBuffer4 A_1)
+		private void BuildText(bool A_0, ByteBuffer6 A_1)
 		{
-			ByteBuffer4 buffer = new ByteBuffer4();
+			ByteBuffer6 buffer = new ByteBuffer6();
 			RecordWriter6.WriteRangePair(buffer, this.firstBuffer);
 			RecordWriter6.WriteRangePair(buffer, this.range.Start);
 			RecordWriter6.WriteRangePair(buffer, this.thirdBuffer);
@@ -237,7 +237,7 @@ namespace DataAccess
 
 		private void ParseText(string A_0, bool A_1)
 		{
-			ByteBuffer4 buffer = new ByteBuffer4();
+			ByteBuffer6 buffer = new ByteBuffer6();
 			RecordWriter6.WriteEncryptedString(A_0, A_1 ? TDS.Core.TDS_Token.DecodeCachedString(typeof(ItemQueue), 8, 1094150858) : TDS.Core.TDS_Token.DecodeCachedString(typeof(ChecksumPackageLoader), 8, 1094150871), buffer);
 			// An empty decode result leaves the existing buffer contents untouched.
 			if (buffer.GetLength() <= 0)
@@ -259,7 +259,7 @@ namespace DataAccess
 		/// </summary>
 		private void ValidateHeader(string A_0, bool A_1)
 		{
-			ByteBuffer4 buffer = new ByteBuffer4();
+			ByteBuffer6 buffer = new ByteBuffer6();
 			buffer.SetText(A_0);
 			buffer.Normalize();
 			string header;
@@ -282,13 +282,13 @@ namespace DataAccess
 			QueryNormalizer2.RegisterResourceResolver();
 		}
 
-		private ByteBuffer4 firstBuffer;
+		private ByteBuffer6 firstBuffer;
 
-		private ByteBuffer4 thirdBuffer;
+		private ByteBuffer6 thirdBuffer;
 
-		private ByteBuffer4 fourthBuffer;
+		private ByteBuffer6 fourthBuffer;
 
-		private ByteBuffer4 textBuffer;
+		private ByteBuffer6 textBuffer;
 
 		private PageCursor.CursorRange range;
 	}

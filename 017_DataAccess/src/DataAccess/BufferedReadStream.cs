@@ -107,7 +107,7 @@ namespace DataAccess
 
 			// Unread bytes move to the front so the next read appends after them; Count shifts by
 			// the same amount to stay aligned.
-			TimeHelpers.CopyArray(segment.Data, head, segment.Data, 0, num); //拷贝num数目的字节
+			TimeHelper.CopyBlock(segment.Data, head, segment.Data, 0, num); //拷贝num数目的字节
 
 			segment.Count -= head;
 			head = 0;
@@ -140,7 +140,7 @@ namespace DataAccess
 			segment.Index = a;
 			segment.Data = new byte[a];
 
-			TimeHelpers.CopyArray(oldData, head, segment.Data, 0, num); //拷贝
+			TimeHelper.CopyBlock(oldData, head, segment.Data, 0, num); //拷贝
 
 			head = 0;
 			try
@@ -204,7 +204,7 @@ namespace DataAccess
 				{
 					return -1;
 				}
-				TimeHelpers.CopyArray(segment.Data, head, a, b, len);
+				TimeHelper.CopyBlock(segment.Data, head, a, b, len);
 				head += len;
 				return len;
 			}
@@ -219,7 +219,7 @@ namespace DataAccess
 			if (head + c >= segment.Offset && segment.Offset < tail)
 			{
 				int count = segment.Offset - head;
-				TimeHelpers.CopyArray(segment.Data, head, a, b, count);
+				TimeHelper.CopyBlock(segment.Data, head, a, b, count);
 				head = segment.Offset;
 				return count;
 			}
@@ -235,7 +235,7 @@ namespace DataAccess
 				FindBoundary();
 				return Read(a, b, c);
 			}
-			TimeHelpers.CopyArray(segment.Data, head, a, b, c);
+			TimeHelper.CopyBlock(segment.Data, head, a, b, c);
 			head += c;
 			return c;
 		}

@@ -34,7 +34,7 @@ namespace DataAccess
 			{
 				byte[] previous = this.data;
 				this.data = new byte[count];
-				TimeHelpers.CopyArray(previous, position, this.data, 0, available.Value);
+				TimeHelper.CopyBlock(previous, position, this.data, 0, available.Value);
 				position = 0;
 				int read = InnerStream.Read(this.data, available.Value, count - available.Value);
 				if (read == -1)

@@ -286,7 +286,7 @@ namespace DataAccess
         {
             byte[] result = new byte[length];
             byte[] pending = (byte[])Window.ႠႣ(length);
-            TimeHelpers.CopyArray(pending, 0, result, 0, pending.Length);
+            TimeHelper.CopyBlock(pending, 0, result, 0, pending.Length);
             if (pending.Length < length)
             {
                 try

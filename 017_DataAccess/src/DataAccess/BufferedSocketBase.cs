@@ -936,7 +936,7 @@ namespace DataAccess
 
             lock (this.Payload)
             {
-                now = TimeHelpers.GetUnixMillis();
+                now = TimeHelper.GetUnixTimeMilliseconds();
                 if (now - this.LastActivityTicks > 60000)
                 {
                     this.rateWindowStart = now;

@@ -112,7 +112,7 @@ namespace DataAccess
 			// in dst.
 			count = TableBuilder.ComputeSlot(Length - srcofs, count, 666, '˻');
 			count = TableBuilder.ComputeSlot(dst.Length - dstofs, count, 851, '̲');
-			TimeHelpers.CopyArray(Data, srcofs, dst, dstofs, count);
+			TimeHelper.CopyBlock(Data, srcofs, dst, dstofs, count);
 		}
 
 		public int GetPosition()
@@ -176,7 +176,7 @@ namespace DataAccess
 			if (missing > 0)
 			{
 				byte[] grown = new byte[Data.Length + missing];
-				TimeHelpers.CopyArray(Data, 0, grown, 0, Position);
+				TimeHelper.CopyBlock(Data, 0, grown, 0, Position);
 				Data = grown;
 			}
 		}
@@ -189,7 +189,7 @@ namespace DataAccess
 		public void WriteRange(byte[] src, int offset, int count)
 		{
 			EnsureCapacity(count);
-			TimeHelpers.CopyArray(src, offset, Data, Position, count);
+			TimeHelper.CopyBlock(src, offset, Data, Position, count);
 			Position += count;
 			// Length grows by count regardless of Position, so writing after a rewind adds to
 			// Length rather than overwriting within it.
@@ -315,7 +315,7 @@ namespace DataAccess
 		{
 			// Copies at most the unread bytes, and returns how many were actually copied.
 			count = TableBuilder.ComputeSlot(Length - Position, count, 330, 'ī');
-			TimeHelpers.CopyArray(Data, Position, dst, offset, count);
+			TimeHelper.CopyBlock(Data, Position, dst, offset, count);
 			Position += count;
 			return count;
 		}

@@ -227,6 +227,11 @@ namespace DataAccess
             Set(other.data, other.count);
         }
 
+        public void AssignFrom(ByteBuffer6 other)
+        {
+            ႤႥႷ(other);
+        }
+
         public void SetText(string text)
         {
             count = 0;
@@ -264,6 +269,16 @@ namespace DataAccess
         public ByteBuffer6 AppendBytes(byte[] bytes)
         {
             return Add(bytes, 0, bytes.Length);
+        }
+
+        public ByteBuffer6 WriteBytes(byte[] bytes)
+        {
+            return AppendBytes(bytes);
+        }
+
+        public void CopyFrom(byte[] bytes, int length)
+        {
+            Add(bytes, 0, length);
         }
 
         public ByteBuffer6 AppendBytes(byte[] bytes, int length)
@@ -514,6 +529,11 @@ namespace DataAccess
             RemoveFront(length);
         }
 
+        public void RemoveLeading(int length)
+        {
+            RemoveFront(length);
+        }
+
         public void RemoveStart(int length)
         {
             RemoveFront(length);
@@ -569,6 +589,16 @@ namespace DataAccess
             SetText(GetText().Trim());
         }
 
+        public void Normalize()
+        {
+            Trim();
+        }
+
+        public void ToLowerCase()
+        {
+            SetText(GetText().ToLowerInvariant());
+        }
+
         public void ႠႤ()
         {
             Trim();
@@ -601,6 +631,11 @@ namespace DataAccess
         public bool Contains(string text)
         {
             return GetText().IndexOf(text, StringComparison.Ordinal) >= 0;
+        }
+
+        public bool HasAttribute(string name)
+        {
+            return Contains(name);
         }
 
         public bool HasEntry(string text)
@@ -636,6 +671,11 @@ namespace DataAccess
         public bool EqualsText(string text)
         {
             return string.Equals(GetText(), text);
+        }
+
+        public bool IsEqualTo(string text)
+        {
+            return EqualsText(text);
         }
 
         public bool TextEquals(string text)
@@ -699,6 +739,11 @@ namespace DataAccess
         public void ReplaceToken(string oldValue, string newValue)
         {
             SetText(GetText().Replace(oldValue, newValue));
+        }
+
+        public void SetAttribute(string name, string value)
+        {
+            ReplaceToken(name, value);
         }
 
         public void ႭႣႭ(string oldValue, string newValue)

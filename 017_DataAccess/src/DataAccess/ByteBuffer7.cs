@@ -102,7 +102,7 @@ namespace DataAccess
             }
             else
             {
-                TimeHelpers.CopyArray(buffer, index, this._stream._buffer, 0, count);
+                TimeHelper.CopyBlock(buffer, index, this._stream._buffer, 0, count);
             }
             _pos = count;
             return this;
@@ -170,7 +170,7 @@ namespace DataAccess
             // go after the current content, at _pos.
             int n = end - start;
             MakeSpace(n);
-            TimeHelpers.CopyArray(buf, start, this._stream._buffer, _pos, n);
+            TimeHelper.CopyBlock(buf, start, this._stream._buffer, _pos, n);
             _pos += n;
             return this;
         }
@@ -203,7 +203,7 @@ namespace DataAccess
 
             // The tail after end is shifted left over the removed bytes. With _pos 10, start 2 and
             // end 5, bytes 5 to 9 move to 2 to 6 and _pos becomes 7.
-            TimeHelpers.CopyArray(this._stream._buffer, end, this._stream._buffer, start, _pos - end);
+            TimeHelper.CopyBlock(this._stream._buffer, end, this._stream._buffer, start, _pos - end);
             _pos -= end - start;
 
             return this;
@@ -234,8 +234,8 @@ namespace DataAccess
                 int newEnd = found + replacement.Length;
                 int diff = newEnd - oldEnd;
                 MakeSpace(diff);
-                TimeHelpers.CopyArray(this._stream._buffer, oldEnd, this._stream._buffer, newEnd, _pos - oldEnd);
-                TimeHelpers.CopyArray(replacement, 0, this._stream._buffer, found, replacement.Length);
+                TimeHelper.CopyBlock(this._stream._buffer, oldEnd, this._stream._buffer, newEnd, _pos - oldEnd);
+                TimeHelper.CopyBlock(replacement, 0, this._stream._buffer, found, replacement.Length);
                 startIndex = found + replacement.Length;
                 _pos += diff;
             }
@@ -263,7 +263,7 @@ namespace DataAccess
                 byte[] bytes = new byte[required + required / 4];
                 // Only the first _pos bytes are carried over, because bytes past the content are
                 // not part of it.
-                TimeHelpers.CopyArray(this._stream._buffer, 0, bytes, 0, this._pos);
+                TimeHelper.CopyBlock(this._stream._buffer, 0, bytes, 0, this._pos);
                 this._stream._buffer = bytes;
 	        }
         }
@@ -434,7 +434,7 @@ namespace DataAccess
         internal byte[] ToArray()
         {
             byte[] v = new byte[this._pos];
-            TimeHelpers.CopyArray(this._stream._buffer, 0, v, 0, this._pos);
+            TimeHelper.CopyBlock(this._stream._buffer, 0, v, 0, this._pos);
             return v;
         }
 
@@ -445,7 +445,7 @@ namespace DataAccess
         {
 	        byte[] output;
 	        output = new byte[end - start];
-	        TimeHelpers.CopyArray(this._stream._buffer, start, output, 0, end - start);
+	        TimeHelper.CopyBlock(this._stream._buffer, start, output, 0, end - start);
 
 	        return output;
         }

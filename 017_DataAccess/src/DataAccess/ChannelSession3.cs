@@ -11,8 +11,8 @@ namespace DataAccess
     internal sealed class ChannelSession3 : DataChannelBase
     {
         #region Private Fields
-        private ByteBuffer4 inputBuffer;
-        private ByteBuffer4 outputFile;
+        private ByteBuffer6 inputBuffer;
+        private ByteBuffer6 outputFile;
         private ByteWriter keyWriter;
         private ConnectionDescriptor pendingRequest;
         private bool closeInputStream;
@@ -39,10 +39,10 @@ namespace DataAccess
         public ChannelSession3(object events, object owner) : base(owner)
         {
             state.Header = new CacheWarmer();
-            inputBuffer = new ByteBuffer4();
-            state.FirstToken = new ByteBuffer4();
-            state.SecondToken = new ByteBuffer4();
-            outputFile = new ByteBuffer4();
+            inputBuffer = new ByteBuffer6();
+            state.FirstToken = new ByteBuffer6();
+            state.SecondToken = new ByteBuffer6();
+            outputFile = new ByteBuffer6();
             keyWriter = new ByteWriter();
             pendingRequest = null;
             state.Mode = new ItemList();
@@ -547,7 +547,7 @@ namespace DataAccess
             OpenStreams();
             try
             {
-                ByteBuffer4 message = new ByteBuffer4();
+                ByteBuffer6 message = new ByteBuffer6();
                 SftpHelper.CopyStream(state.LeftOperand, message);
                 ParseMessage(message.GetText(), state.Header);
                 VerifySignature(state.Header);
@@ -564,7 +564,7 @@ namespace DataAccess
             OpenStreams();
             try
             {
-                ByteBuffer4 message = new ByteBuffer4();
+                ByteBuffer6 message = new ByteBuffer6();
                 SftpHelper.CopyStream(state.LeftOperand, message);
                 ParseMessage(message.GetText(), state.Header);
                 WritePayload();
@@ -681,7 +681,7 @@ namespace DataAccess
         /// </summary>
         private void WriteSignedOutput(CacheWarmer message)
         {
-            ByteBuffer4 output = new ByteBuffer4();
+            ByteBuffer6 output = new ByteBuffer6();
             if (state.Length == 0)
             {
                 message.PrimaryStore.WriteTo(output);
@@ -696,9 +696,9 @@ namespace DataAccess
                 {
                     throw new AppException(206, MelmeTro.core.ConnectionOption.DecodeString(9, 1116070984, 6));
                 }
-                ByteBuffer4 header = new ByteBuffer4();
-                ByteBuffer4 signature = new ByteBuffer4();
-                ByteBuffer4 payload = new ByteBuffer4();
+                ByteBuffer6 header = new ByteBuffer6();
+                ByteBuffer6 signature = new ByteBuffer6();
+                ByteBuffer6 payload = new ByteBuffer6();
                 message.PrimaryStore.WriteTo(header);
                 RecordWriter6.WriteBufferChunks(message.TertiaryStore.GetBytes(), 0, message.TertiaryStore.GetLength(), signature);
                 RecordWriter6.WriteBufferChunks(message.SecondaryStore.GetBytes(), 0, message.SecondaryStore.GetLength(), payload);
@@ -805,13 +805,13 @@ namespace DataAccess
         /// </summary>
         private void ParseHeader(string encoded, TokenReader2 header)
         {
-            ByteBuffer4 decoded = new ByteBuffer4();
+            ByteBuffer6 decoded = new ByteBuffer6();
             NextMonthRange2.ClearList<System.Collections.ArrayList>(state.Mode, 'Τ', 981);
             header.GetItems();
             header.AppendRawText(encoded);
             RecordWriter6.WriteFileBytes(encoded, decoded);
             int index = 1;
-            ByteBuffer4 path = new ByteBuffer4();
+            ByteBuffer6 path = new ByteBuffer6();
             JsonpEventRelay json = new JsonpEventRelay(null, new object());
             json.SetCallbackName(decoded.GetText());
             json.SetSuspended(true);
@@ -823,7 +823,7 @@ namespace DataAccess
             bool found = json.HasKey(path.GetText());
             while (found)
             {
-                ByteBuffer4 name = new ByteBuffer4();
+                ByteBuffer6 name = new ByteBuffer6();
                 name.SetText(json.GetCounter());
                 string value = json.GetSource();
                 int type = json.GetCount();
@@ -836,7 +836,7 @@ namespace DataAccess
                     // value appended to the message.
                     if (header.GetOsMajorVersion())
                     {
-                        ByteBuffer4 error = new ByteBuffer4();
+                        ByteBuffer6 error = new ByteBuffer6();
                         error.Append(MelmeTro.Formatters.toitalic.DecodeString(991508960, '`', 3));
                         error.Append(value);
                         throw new AppException(206, error.GetText());
@@ -926,7 +926,7 @@ namespace DataAccess
         /// The signing input is the encoded header, a dot, then the encoded payload; signing and
         /// verifying must build it identically.
         /// </summary>
-        private static void BuildSigningInput(CacheWarmer message, ByteBuffer4 output)
+        private static void BuildSigningInput(CacheWarmer message, ByteBuffer6 output)
         {
             message.PrimaryStore.WriteTo(output);
             output.Append('.');
@@ -935,7 +935,7 @@ namespace DataAccess
 
         private static byte[] ComputeHmac(CacheWarmer message, byte[] key)
         {
-            ByteBuffer4 data = new ByteBuffer4();
+            ByteBuffer6 data = new ByteBuffer6();
             BuildSigningInput(message, data);
             int algorithm = message.PrimaryStore.GetQuoteString();
             HashStream hash = new HashStream(null, new object());
@@ -978,7 +978,7 @@ namespace DataAccess
             // / 8 = 48 bytes, so a 32-byte key is refused with error 204.
             if (key.Length < bits / 8)
             {
-                ByteBuffer4 error = new ByteBuffer4();
+                ByteBuffer6 error = new ByteBuffer6();
                 error.Append(MelmeTro.core.ConnectionOption.DecodeString(3, 1116071064, 7));
                 error.Append(bits);
                 error.Append(MelmeTro.Formatters.toitalic.DecodeString(991508749, '|', 7));
@@ -1044,7 +1044,7 @@ namespace DataAccess
 
         private static void SignRsa(ConnectionDescriptor certificate, CacheWarmer message)
         {
-            ByteBuffer4 data = new ByteBuffer4();
+            ByteBuffer6 data = new ByteBuffer6();
             BuildSigningInput(message, data);
             RsaSession session = new RsaSession(null, new object());
             session.SetKeyHandle(certificate);
@@ -1060,7 +1060,7 @@ namespace DataAccess
             {
                 return false;
             }
-            ByteBuffer4 data = new ByteBuffer4();
+            ByteBuffer6 data = new ByteBuffer6();
             BuildSigningInput(message, data);
             RsaSession session = new RsaSession(null, new object());
             session.SetPeerKey(certificate);
@@ -1122,7 +1122,7 @@ namespace DataAccess
 
         private static void SignEcdsa(DualBufferStream key, CacheWarmer message)
         {
-            ByteBuffer4 data = new ByteBuffer4();
+            ByteBuffer6 data = new ByteBuffer6();
             BuildSigningInput(message, data);
             SecureSession2 session = new SecureSession2(null, new object());
             ConfigureEcdsa(session, message.PrimaryStore.GetQuoteString());
@@ -1138,7 +1138,7 @@ namespace DataAccess
             {
                 return false;
             }
-            ByteBuffer4 data = new ByteBuffer4();
+            ByteBuffer6 data = new ByteBuffer6();
             BuildSigningInput(message, data);
             SecureSession2 session = new SecureSession2(null, new object());
             ConfigureEcdsa(session, message.PrimaryStore.GetQuoteString());

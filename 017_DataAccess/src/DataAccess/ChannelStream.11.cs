@@ -14,7 +14,7 @@ namespace DataAccess
 			// Works on a copy because masking writes into the buffer; changing the array passed in
 			// would alter the packet that is actually sent.
 			byte[] copy = new byte[a.Length];
-			TimeHelpers.CopyArray(a, 0, copy, 0, copy.Length);
+			TimeHelper.CopyBlock(a, 0, copy, 0, copy.Length);
 			ByteBuffer3 reader = new ByteBuffer3(copy);
 			// Skips the fields before the name in a fixed order: b header bytes, one byte, then
 			// two text fields. Changing this order would make the name read from the wrong place.

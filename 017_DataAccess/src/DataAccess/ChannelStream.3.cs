@@ -156,7 +156,7 @@ namespace DataAccess
                     // output in this.buffer. The flag ensures this happens only once per session.
                     if (!IsAuthenticated4)
                     {
-                        TimeHelpers.CopyArray(SharedKeyBytes, 0, this.buffer, 0, SharedKeyBytes.Length);
+                        TimeHelper.CopyBlock(SharedKeyBytes, 0, this.buffer, 0, SharedKeyBytes.Length);
                         compressedLength += SharedKeyBytes.Length;
                         IsAuthenticated4 = true;
                     }
@@ -190,7 +190,7 @@ namespace DataAccess
                     }
                     else
                     {
-                        TimeHelpers.CopyArray(this.buffer, 0, packetBytes, 5, payloadLength - 5);
+                        TimeHelper.CopyBlock(this.buffer, 0, packetBytes, 5, payloadLength - 5);
                     }
                     // Padding fills the space between the payload and the tag area.
                     CryptoHelpers.FillBytes(packetBytes, packetLength - paddingLength - 16, paddingLength);
@@ -212,7 +212,7 @@ namespace DataAccess
                     }
                     else
                     {
-                        TimeHelpers.CopyArray(this.buffer, 0, packetBytes, 5, payloadLength - 5);
+                        TimeHelper.CopyBlock(this.buffer, 0, packetBytes, 5, payloadLength - 5);
                     }
                     CryptoHelpers.FillBytes(packetBytes, packetLength - paddingLength, paddingLength);
                     if (KeyedHash != null)
@@ -225,7 +225,7 @@ namespace DataAccess
                         PushPatternMocker.TransformHashBlock<System.Security.Cryptography.HashAlgorithm>(KeyedHash, sequenceBytes, 0, sequenceBytes.Length, sequenceBytes, 0, '%', 27);
                         PushPatternMocker.TransformHashBlock<System.Security.Cryptography.HashAlgorithm>(KeyedHash, packetBytes, 0, packetLength, packetBytes, 0, ';', 832);
                         execmodel.VariableRange.ComputeHashBytes<System.Security.Cryptography.HashAlgorithm>(KeyedHash, new byte[0], 0, 0, 956, 931);
-                        TimeHelpers.CopyArray(CryptoHelpers.ComputeHashBytes(KeyedHash), 0, packetBytes, packetLength, HashLength);
+                        TimeHelper.CopyBlock(CryptoHelpers.ComputeHashBytes(KeyedHash), 0, packetBytes, packetLength, HashLength);
                     }
                     if (Encryptor != null)
                     {

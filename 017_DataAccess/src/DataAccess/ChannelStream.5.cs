@@ -196,7 +196,7 @@ namespace DataAccess
             // Unix milliseconds: 3 blocks at 500 gives now + 1500.
             if (buffer.GetBlockSize() > 0)
             {
-                buffer.SetOffset(TimeHelpers.GetUnixMillis() + buffer.GetBlockSize() * base.RetryInterval);
+                buffer.SetOffset(TimeHelper.GetUnixTimeMilliseconds() + buffer.GetBlockSize() * base.RetryInterval);
             }
         }
 

@@ -34,7 +34,7 @@ namespace DataAccess
 				// copied and the loop is skipped. For b = 32, 20 are copied here and 12 in one
 				// extra round.
 				int num = TableBuilder.ComputeSlot(array4.Length, b, 154, 'û');
-				TimeHelpers.CopyArray(array4, 0, array, 0, num);
+				TimeHelper.CopyBlock(array4, 0, array, 0, num);
 				// Extends the key when one digest is shorter than b. Each round hashes the secret,
 				// the exchange hash and all key bytes produced so far, then appends the digest.
 				while (num < array.Length)
@@ -46,7 +46,7 @@ namespace DataAccess
 					array4 = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(this.ExchangeHash, (obj as ByteBuffer3).ToArray(), 222, 142);
 					// Copies only what still fits, so the last round never writes past b bytes
 					// even when the digest overruns the remaining length.
-					TimeHelpers.CopyArray(array4, 0, array, num, TableBuilder.ComputeSlot(b - num, array4.Length, 418, 'ǃ'));
+					TimeHelper.CopyBlock(array4, 0, array, num, TableBuilder.ComputeSlot(b - num, array4.Length, 418, 'ǃ'));
 					num += array4.Length;
 				}
 			}

@@ -140,7 +140,7 @@ namespace DataAccess {
 				byte[] keyStream = new byte[blocks * counter.Length];
 
 				for (int i = 0; i < blocks; i++) {
-					TimeHelpers.CopyArray(counter, 0, keyStream, counter.Length * i,
+					TimeHelper.CopyBlock(counter, 0, keyStream, counter.Length * i,
 						counter.Length);
 					// The caller's counter array is advanced in place, one step per block, so the
 					// next call continues the keystream where this one stopped.

@@ -70,7 +70,7 @@ namespace DataAccess
 			{
 				IEnumerator eco = (IEnumerator)NetworkUtilities.GetDictionaryKeys((IDictionary)this.Handles);
 				ItemList expired = new ItemList();
-				long num = TimeHelpers.GetUnixMillis();
+				long num = TimeHelper.GetUnixTimeMilliseconds();
 				while (eco.MoveNext())
 				{
 					StreamBuffer buffer = NetworkUtilities.GetDictionaryValue((IDictionary)this.Handles, eco.Current) as StreamBuffer;
@@ -120,10 +120,10 @@ namespace DataAccess
 		{
 			// State.IsEnabled guards against overlapping sends; the next attempt is due one
 			// interval later, e.g. interval 30 gives now plus 30000 ms.
-			bool flag = !this.State.IsEnabled && TimeHelpers.GetUnixMillis() > this.TimeoutTicks;
+			bool flag = !this.State.IsEnabled && TimeHelper.GetUnixTimeMilliseconds() > this.TimeoutTicks;
 			if (flag)
 			{
-				this.TimeoutTicks = TimeHelpers.GetUnixMillis() + (long)(this.GetKeepAlive() * 1000);
+				this.TimeoutTicks = TimeHelper.GetUnixTimeMilliseconds() + (long)(this.GetKeepAlive() * 1000);
 				this.State.IsEnabled = true;
 				this.Attempts++;
 				try

@@ -177,15 +177,15 @@ namespace DataAccess
 
 		internal sealed class TransferState
 		{
-			internal ByteBuffer4 Host;
+			internal ByteBuffer6 Host;
 
-			internal ByteBuffer4 Path;
+			internal ByteBuffer6 Path;
 
-			internal ByteBuffer4 Method;
+			internal ByteBuffer6 Method;
 
-			internal ByteBuffer4 Version;
+			internal ByteBuffer6 Version;
 
-			internal ByteBuffer4 Protocol;
+			internal ByteBuffer6 Protocol;
 
 			internal ItemList Request;
 

@@ -45,8 +45,8 @@ namespace DataAccess
 		internal static byte[] ConcatBytes(byte[] a, byte[] b)
 		{
 			byte[] result = new byte[a.Length + b.Length];
-			TimeHelpers.CopyArray(a, 0, result, 0, a.Length);
-			TimeHelpers.CopyArray(b, 0, result, a.Length, b.Length);
+			TimeHelper.CopyBlock(a, 0, result, 0, a.Length);
+			TimeHelper.CopyBlock(b, 0, result, a.Length, b.Length);
 			return result;
 		}
 
@@ -57,9 +57,9 @@ namespace DataAccess
 		internal static byte[] ConcatThreeBytes(byte[] a, byte[] b, byte[] c)
 		{
 			byte[] result = new byte[a.Length + b.Length + c.Length];
-			TimeHelpers.CopyArray(a, 0, result, 0, a.Length);
-			TimeHelpers.CopyArray(b, 0, result, a.Length, b.Length);
-			TimeHelpers.CopyArray(c, 0, result, a.Length + b.Length, c.Length);
+			TimeHelper.CopyBlock(a, 0, result, 0, a.Length);
+			TimeHelper.CopyBlock(b, 0, result, a.Length, b.Length);
+			TimeHelper.CopyBlock(c, 0, result, a.Length + b.Length, c.Length);
 			return result;
 		}
 

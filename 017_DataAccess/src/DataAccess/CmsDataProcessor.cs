@@ -398,11 +398,11 @@ namespace DataAccess
                 // Example: 3 pending and 10 new make 13; if the parser takes 8, then 5 stay
                 // pending.
                 byte[] combined = new byte[session.PendingBytes.Length + iLength];
-                TimeHelpers.CopyArray(session.PendingBytes, 0, combined, 0, session.PendingBytes.Length);
-                TimeHelpers.CopyArray(pBytesTransferred, iStart, combined, session.PendingBytes.Length, iLength);
+                TimeHelper.CopyBlock(session.PendingBytes, 0, combined, 0, session.PendingBytes.Length);
+                TimeHelper.CopyBlock(pBytesTransferred, iStart, combined, session.PendingBytes.Length, iLength);
                 int parsed = session.SignedMessage.ParseFrame(combined, 0);
                 session.PendingBytes = new byte[combined.Length - parsed];
-                TimeHelpers.CopyArray(combined, parsed, session.PendingBytes, 0, combined.Length - parsed);
+                TimeHelper.CopyBlock(combined, parsed, session.PendingBytes, 0, combined.Length - parsed);
                 return parsed;
             }
             catch (Exception ex)
@@ -974,8 +974,8 @@ namespace DataAccess
                 }
                 byte[] current = new byte[element.GetContentLength() + element.HeaderLength];
                 byte[] rest = new byte[pContent.Length - current.Length];
-                TimeHelpers.CopyArray(pContent, 0, current, 0, current.Length);
-                TimeHelpers.CopyArray(pContent, current.Length, rest, 0, rest.Length);
+                TimeHelper.CopyBlock(pContent, 0, current, 0, current.Length);
+                TimeHelper.CopyBlock(pContent, current.Length, rest, 0, rest.Length);
                 pContent = rest;
                 element = new ByteBuffer4(current);
                 element.Decode();
@@ -1020,14 +1020,14 @@ namespace DataAccess
         {
             if (session.BufferedCount + iLength < session.Buffer.Length)
             {
-                TimeHelpers.CopyArray(pData, iStart, session.Buffer, session.BufferedCount, iLength);
+                TimeHelper.CopyBlock(pData, iStart, session.Buffer, session.BufferedCount, iLength);
                 session.BufferedCount += iLength;
             }
             else
             {
                 byte[] combined = new byte[session.BufferedCount + iLength];
-                TimeHelpers.CopyArray(session.Buffer, 0, combined, 0, session.BufferedCount);
-                TimeHelpers.CopyArray(pData, iStart, combined, session.BufferedCount, iLength);
+                TimeHelper.CopyBlock(session.Buffer, 0, combined, 0, session.BufferedCount);
+                TimeHelper.CopyBlock(pData, iStart, combined, session.BufferedCount, iLength);
                 UpdateHashes(combined, 0, combined.Length);
                 dataEvents.FireVerifiedData(combined, 0, combined.Length, false);
                 session.BufferedCount = 0;

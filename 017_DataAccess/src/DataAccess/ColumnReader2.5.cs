@@ -176,8 +176,8 @@ namespace DataAccess
 			if (appendLineBreak)
 			{
 				byte[] array = new byte[ojb.Length + 2];
-				TimeHelpers.CopyArray(ojb, 0, array, 0, ojb.Length);
-				TimeHelpers.CopyArray(DataChannelBase.CrLfBytes, 0, array, ojb.Length, 2);
+				TimeHelper.CopyBlock(ojb, 0, array, 0, ojb.Length);
+				TimeHelper.CopyBlock(DataChannelBase.CrLfBytes, 0, array, ojb.Length, 2);
 				ojb = array;
 				// Keeps the reported text in step with the bytes by appending the same line
 				// ending.

@@ -56,7 +56,7 @@ namespace DataAccess
         {
             // Whole seconds since the epoch, masked to the low 32 bits so the result always fits
             // an unsigned 32-bit field; for example 1000000000123 ms gives 1000000000.
-            return TimeHelpers.GetUnixMillis() / 1000L & 0xFFFFFFFFL;
+            return TimeHelper.GetUnixTimeMilliseconds() / 1000L & 0xFFFFFFFFL;
         }
 
         public static string CopyString(string text)

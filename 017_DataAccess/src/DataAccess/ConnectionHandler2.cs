@@ -408,13 +408,13 @@ namespace DataAccess
 			this.UpdateLastCheck();
 			// A zero Counter means no deadline, and StartTicks stays 0 so ScheduleCheck falls back
 			// to its fixed 100 ms.
-			StartTicks = Counter == 0 ? 0L : TimeHelpers.GetUnixMillis();
+			StartTicks = Counter == 0 ? 0L : TimeHelper.GetUnixTimeMilliseconds();
 		}
 
 		internal virtual void UpdateLastCheck()
 		{
 			// A zero Threshold leaves LastCheckTicks at 0, so the last-check time is not tracked.
-			LastCheckTicks = Threshold == 0 ? 0L : TimeHelpers.GetUnixMillis();
+			LastCheckTicks = Threshold == 0 ? 0L : TimeHelper.GetUnixTimeMilliseconds();
 		}
 
 		public virtual void Refresh()
@@ -517,7 +517,7 @@ namespace DataAccess
 			// StartTicks + Counter * PollInterval, e.g. start 10000, Counter 3, PollInterval 1000,
 			// now 12500 gives 500. Once that moment has passed the value goes negative and
 			// WaitForDelay throws.
-			int a = StartTicks == 0L ? 100 : (int)(StartTicks + Counter * PollInterval - TimeHelpers.GetUnixMillis());
+			int a = StartTicks == 0L ? 100 : (int)(StartTicks + Counter * PollInterval - TimeHelper.GetUnixTimeMilliseconds());
 			this.WaitForDelay(a);
 		}
 

@@ -253,7 +253,7 @@ namespace DataAccess
                     byte[] privateKey = new byte[32];
                     // Only the first 32 bytes of the private field are kept as the private key; a
                     // shorter field makes the copy fail.
-                    TimeHelpers.CopyArray(privateData, 0, privateKey, 0, 32);
+                    TimeHelper.CopyBlock(privateData, 0, privateKey, 0, 32);
                     result4 = new MessagePart(3, publicKey, privateKey, keyName, c);
                 }
                 else if (StringDecoder.EqualsIgnoreCase(s, StringResolver.DecodeString(11L, null, 994089339, 6)))
@@ -263,7 +263,7 @@ namespace DataAccess
                     string keyName = dataReader.ReadText();
                     byte[] privateKey = new byte[57];
                     // Same layout as the branch above, but the key is 57 bytes long.
-                    TimeHelpers.CopyArray(privateData, 0, privateKey, 0, 57);
+                    TimeHelper.CopyBlock(privateData, 0, privateKey, 0, 57);
                     result4 = new MessagePart(4, publicKey, privateKey, keyName, c);
                 }
             }

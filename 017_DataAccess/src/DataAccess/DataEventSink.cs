@@ -74,8 +74,8 @@ namespace DataAccess {
                         // new array of old length plus Count.
                         listener = StringDecoder.CloneBytes(Buffer);
                         Buffer = new byte[listener.Length + Count];
-                        TimeHelpers.CopyArray(listener, 0, Buffer, 0, listener.Length);
-                        TimeHelpers.CopyArray(data, dataStart, Buffer, listener.Length, Count);
+                        TimeHelper.CopyBlock(listener, 0, Buffer, 0, listener.Length);
+                        TimeHelper.CopyBlock(data, dataStart, Buffer, listener.Length, Count);
                     } else {
                         DataEvents.FireData(data, dataStart, Count);
                     }
@@ -108,8 +108,8 @@ namespace DataAccess {
                         if(DataEvents == null) {
                             listener = StringDecoder.CloneBytes(Buffer);
                             Buffer = new byte[listener.Length + Count];
-                            TimeHelpers.CopyArray(listener, 0, Buffer, 0, listener.Length);
-                            TimeHelpers.CopyArray(data, dataStart, Buffer, listener.Length, Count);
+                            TimeHelper.CopyBlock(listener, 0, Buffer, 0, listener.Length);
+                            TimeHelper.CopyBlock(data, dataStart, Buffer, listener.Length, Count);
                         } else {
                             DataEvents.FireData(data, dataStart, Count);
                         }

@@ -19,8 +19,8 @@ namespace DataAccess {
             state = new Md5Hasher.StateHolder();
             object records = new ItemList();
             state.Lookup = records as ItemList;
-            object cache = new ByteBuffer4();
-            state.Cache = cache as ByteBuffer4;
+            object cache = new ByteBuffer6();
+            state.Cache = cache as ByteBuffer6;
             this.engine = null;
             bool ready = false;
             state.IsReady = ready;
@@ -33,9 +33,9 @@ namespace DataAccess {
         /// if it passes the checks; otherwise a itself is read as one file.
         /// </summary>
         public void ExportData(string a, string b, string c) {
-            ByteBuffer4 path = new ByteBuffer4();
-            ByteBuffer4 content = new ByteBuffer4();
-            ByteBuffer4 message = new ByteBuffer4();
+            ByteBuffer6 path = new ByteBuffer6();
+            ByteBuffer6 content = new ByteBuffer6();
+            ByteBuffer6 message = new ByteBuffer6();
             message.Assign(DaemonDataSourceFactory.ResolveName('\u0083', 0, 1485160046, typeof(MelmeTro.core.AWSSignatureDateTime)));
             message.Append(a);
             message.Append(StringResolver.DecodeString(14L, null, 994114027, 7));
@@ -96,7 +96,7 @@ namespace DataAccess {
         /// file load does.
         /// </summary>
         public void WriteBytes(byte[] a, int b) {
-            ByteBuffer4 content = new ByteBuffer4();
+            ByteBuffer6 content = new ByteBuffer6();
             Trace(MelmeTro.core.ConnectionOption.DecodeString(0, 1116078035, 3));
             ResetRecords();
             content.SetBytes(a, b);
@@ -132,8 +132,8 @@ namespace DataAccess {
         /// or, for a single path, when a fails IsStrictlyValid.
         /// </summary>
         public void ExportSummary(string a, string b, string c) {
-            ByteBuffer4 path = new ByteBuffer4();
-            ByteBuffer4 message = new ByteBuffer4();
+            ByteBuffer6 path = new ByteBuffer6();
+            ByteBuffer6 message = new ByteBuffer6();
             bool publicMissing = false;
             bool secretMissing = false;
             message.Assign(TDS.Core.TDS_Token.DecodeCachedString(typeof(FormulaColumnRewriter), 6, 1094149114));
@@ -178,14 +178,14 @@ namespace DataAccess {
         /// IOException is wrapped as code 116 with its message.
         /// </summary>
         public void ExportHeader(string a, string b, string c) {
-            ByteBuffer4 message = new ByteBuffer4();
+            ByteBuffer6 message = new ByteBuffer6();
             message.Assign(StringResolver.DecodeString(11L, null, 994114070, 6));
             message.Append(a);
             message.Append(StringResolver.DecodeString(1L, null, 994163248, 6));
             Trace(message.GetText());
             try {
                 if (CryptoHelpers2.IsMatchingPattern(a, b, c)) {
-                    ByteBuffer4 path = new ByteBuffer4();
+                    ByteBuffer6 path = new ByteBuffer6();
                     CryptoHelpers2.WriteNamedValue(a, b, path);
                     this.SaveFile(path.GetText(), 1);
                     CryptoHelpers2.WriteNamedValue(a, c, path);
@@ -205,8 +205,8 @@ namespace DataAccess {
         /// Otherwise every key from the source keyring is loaded into a temporary exporter and
         /// merged one by one.
         /// </summary>
-        public void WriteRecord(string a, string b, string c, ByteBuffer4 d, bool e) {
-            ByteBuffer4 message = new ByteBuffer4();
+        public void WriteRecord(string a, string b, string c, ByteBuffer6 d, bool e) {
+            ByteBuffer6 message = new ByteBuffer6();
             message.Assign(DaemonDataSourceFactory.ResolveName('Ú', 5, 1485160114, typeof(prirolor.RedShiftDataAccess)));
             message.Append(d.GetText());
             message.Append(nsoftware.IPWorks.ECertMgr.DecodeString(14, 5, 675239219));
@@ -246,8 +246,8 @@ namespace DataAccess {
         /// Same as WriteRecord, but the source keyring comes from the first b bytes of a instead of
         /// files.
         /// </summary>
-        public void WriteRecordBytes(byte[] a, int b, ByteBuffer4 c, bool d) {
-            ByteBuffer4 message = new ByteBuffer4();
+        public void WriteRecordBytes(byte[] a, int b, ByteBuffer6 c, bool d) {
+            ByteBuffer6 message = new ByteBuffer6();
             message.Assign(DaemonDataSourceFactory.ResolveName('£', 0, 1485160119, typeof(FormulaColumnTranslator)));
             message.Append(c.GetText());
             message.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.IESSLFilterEvents), 7, 1094149014));
@@ -279,7 +279,7 @@ namespace DataAccess {
         /// and a missing key throws code 114.
         /// </summary>
         public void WriteLine(string a) {
-            ByteBuffer4 message = new ByteBuffer4();
+            ByteBuffer6 message = new ByteBuffer6();
             message.Assign(MelmeTro.Formatters.toitalic.DecodeString(991506942, '2', 2));
             message.Append(a);
             message.Append(StringResolver.DecodeString(7L, null, 994163251, 5));
@@ -299,7 +299,7 @@ namespace DataAccess {
         /// </summary>
         public Session CreateRow(string a, string b, int c, int d, int e, string f, string g, string h, int i, bool j) {
             bool useDefault = false;
-            ByteBuffer4 message = new ByteBuffer4();
+            ByteBuffer6 message = new ByteBuffer6();
             message.Assign(MelmeTro.Formatters.toitalic.DecodeString(991506742, '\u0016', 6));
             message.Append(a);
             message.Append(ResponseParser.DecodeStringFromTable(3, 851906376, '$'));
@@ -379,8 +379,8 @@ namespace DataAccess {
         /// is flushed in finally, and a flush IOException is ignored.
         /// </summary>
         private void SaveFile(string a, int b) {
-            ByteBuffer4 content = new ByteBuffer4();
-            ByteBuffer4 message = new ByteBuffer4();
+            ByteBuffer6 content = new ByteBuffer6();
+            ByteBuffer6 message = new ByteBuffer6();
             message.Assign(nsoftware.IPWorks.ECertMgr.DecodeString(b, 3, 675239275));
             string kind;
             if (b == 1)
@@ -414,9 +414,9 @@ namespace DataAccess {
         /// emits both for every session, skipping any that lack that part, and notifies the engine
         /// for each part.
         /// </summary>
-        private void SerializeKeys(int a, ByteBuffer4 b) {
+        private void SerializeKeys(int a, ByteBuffer6 b) {
             ItemList items = new ItemList();
-            ByteBuffer4 keyId = new ByteBuffer4();
+            ByteBuffer6 keyId = new ByteBuffer6();
             for (int i = 0; i < state.Lookup.CountItems(); i++) {
                 Session session = (Session)state.Lookup.GetValueAt(i);
                 keyId.Assign(MelmeTro.core.ConnectionOption.DecodeString(a, 1116077255, 4));
@@ -441,13 +441,13 @@ namespace DataAccess {
         /// block by block until it is used up, and the decoded bytes replace the input before
         /// parsing.
         /// </summary>
-        private void LoadKeys(ByteBuffer4 a) {
+        private void LoadKeys(ByteBuffer6 a) {
             if (a == null || a.GetLength() <= 0)
                 return;
             if (CryptoHelpers2.IsSevenBitByte(a.GetBytes()[0])) {
                 this.TraceDetail(MelmeTro.Formatters.toitalic.DecodeString(991506574, 'k', 0));
                 PagedStreamBuffer reader = new PagedStreamBuffer();
-                ByteBuffer4 decoded = new ByteBuffer4();
+                ByteBuffer6 decoded = new ByteBuffer6();
                 // The loop relies on WriteRecord consuming input from a; without that, it would
                 // never end.
                 do {
@@ -481,7 +481,7 @@ namespace DataAccess {
         private void MergeRecords(ItemList a) {
             if (a == null || a.CountItems() <= 0)
                 return;
-            ByteBuffer4 keyId = new ByteBuffer4();
+            ByteBuffer6 keyId = new ByteBuffer6();
             for (int i = 0; i < a.CountItems(); i++) {
                 SessionHandler5 handler = (SessionHandler5)a.GetValueAt(i);
                 Session session = null;
@@ -515,8 +515,8 @@ namespace DataAccess {
         /// key takes the pending value as a child record, or else takes whichever context and
         /// dispatcher a has, with flags recording which ones.
         /// </summary>
-        private void AddSession(Session a, ByteBuffer4 b) {
-            ByteBuffer4 keyId = new ByteBuffer4();
+        private void AddSession(Session a, ByteBuffer6 b) {
+            ByteBuffer6 keyId = new ByteBuffer6();
             a.ApplyToContext(keyId);
             Session existing = this.FindRow(keyId.GetText());
             if (existing == null) {
@@ -559,7 +559,7 @@ namespace DataAccess {
         /// always gives null.
         /// </summary>
         internal Session FindRow(string a) {
-            ByteBuffer4 message = new ByteBuffer4();
+            ByteBuffer6 message = new ByteBuffer6();
             message.Assign(MelmeTro.core.ConnectionOption.DecodeString(5, 1116076573, 2));
             message.Append(a);
             message.Append(StringResolver.DecodeString(2L, null, 994163248, 6));
@@ -570,7 +570,7 @@ namespace DataAccess {
             // that text matches the next check, the first entry is returned without searching.
             if (CryptoHelpers2.IsNonEmptyString(a))
                 a = ResponseParser.DecodeStringFromTable(7, 851956687, 'j');
-            ByteBuffer4 keyId = new ByteBuffer4();
+            ByteBuffer6 keyId = new ByteBuffer6();
             keyId.Assign(a);
             if (keyId.IsEqualTo(ResponseParser.DecodeStringFromTable(6, 851956686, '.')))
                 return (Session)state.Lookup.GetValueAt(0);

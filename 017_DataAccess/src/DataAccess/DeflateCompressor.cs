@@ -311,7 +311,7 @@ namespace DataAccess
                 // Keeps the last 32768 bytes before the current position as history, e.g. Mode
                 // 40000 gives shift 7232 and the copy starts there.
                 shift = Mode - 32768;
-                TimeHelpers.CopyArray(Buffer, shift, Buffer, 0, Step - shift);
+                TimeHelper.CopyBlock(Buffer, shift, Buffer, 0, Step - shift);
                 // The tables must be rebased in the same step as Mode and Step, or stored
                 // positions would point at the wrong bytes.
                 SlideTables(shift);
@@ -320,7 +320,7 @@ namespace DataAccess
             }
 
             int count = TableBuilder.ComputeSlot(65535 - Mode, InputEnd - InputPos, 23, 'v');
-            TimeHelpers.CopyArray(Input, InputPos, Buffer, Step, count);
+            TimeHelper.CopyBlock(Input, InputPos, Buffer, Step, count);
             Step += count;
             InputPos += count;
         }

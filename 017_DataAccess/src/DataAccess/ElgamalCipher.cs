@@ -233,8 +233,8 @@ namespace DataAccess
           byte[][] blocks = new byte[2][];
           blocks[0] = new byte[half];
           blocks[1] = new byte[half];
-          TimeHelpers.CopyArray(input.GetBytes(), 0, blocks[0], 0, half);
-          TimeHelpers.CopyArray(input.GetBytes(), half, blocks[1], 0, half);
+          TimeHelper.CopyBlock(input.GetBytes(), 0, blocks[0], 0, half);
+          TimeHelper.CopyBlock(input.GetBytes(), half, blocks[1], 0, half);
           // The public key is loaded here, after the input is validated, so invalid input fails
           // without touching the key.
           this.PreparePublicKey();

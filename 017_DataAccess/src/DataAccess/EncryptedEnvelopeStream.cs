@@ -281,7 +281,7 @@ namespace DataAccess
                 // Copies the smaller of the space left in the caller's buffer and the bytes left
                 // in the current piece.
                 copied = TableBuilder.ComputeSlot(count - total, this.length - this.state.BlockSize, 696, '˙');
-                TimeHelpers.CopyArray(this.state.Key, this.state.BlockSize, buffer, offset + total, copied);
+                TimeHelper.CopyBlock(this.state.Key, this.state.BlockSize, buffer, offset + total, copied);
                 total += copied;
                 this.state.BlockSize = this.state.BlockSize + copied;
             }
@@ -352,7 +352,7 @@ namespace DataAccess
             byte[] input = new byte[65536];
             // state.Iv here holds carry-over plaintext, not the IV. It starts as an empty array,
             // or as the prefix bytes after the header, so the first chunk begins with the prefix.
-            TimeHelpers.CopyArray(this.state.Iv, 0, input, 0, this.state.Iv.Length);
+            TimeHelper.CopyBlock(this.state.Iv, 0, input, 0, this.state.Iv.Length);
             // A read of 0 or less from the source is treated as end of data and moves on to the
             // final block.
             this.length = this.source.Read(input, this.state.Iv.Length, input.Length - this.state.Iv.Length);
@@ -384,7 +384,7 @@ namespace DataAccess
                 // byte and up to 4 length bytes.
                 this.state.Key = new byte[this.length + 6];
                 headerLength = WriteOctetStringHeader(this.state.Key, this.length);
-                TimeHelpers.CopyArray(output, 0, this.state.Key, headerLength, this.length);
+                TimeHelper.CopyBlock(output, 0, this.state.Key, headerLength, this.length);
                 this.length += headerLength;
             }
             else
@@ -396,7 +396,7 @@ namespace DataAccess
                     output = this.state.Transform.TransformFinalBlock(this.state.Iv, 0, this.state.Iv.Length);
                     this.state.Key = new byte[output.Length + 6];
                     headerLength = WriteOctetStringHeader(this.state.Key, output.Length);
-                    TimeHelpers.CopyArray(output, 0, this.state.Key, headerLength, output.Length);
+                    TimeHelper.CopyBlock(output, 0, this.state.Key, headerLength, output.Length);
                     this.length = headerLength + output.Length;
                     // The next call emits the trailer (state.Buffer) that was split off the
                     // encoded envelope in the constructor.

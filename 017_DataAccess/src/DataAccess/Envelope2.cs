@@ -8,16 +8,16 @@ namespace DataAccess
     {
         #region поля
 
-        protected internal ByteBuffer4 Output;
+        protected internal ByteBuffer6 Output;
         protected internal int Position;
 
-        private ByteBuffer4 buffer;
+        private ByteBuffer6 buffer;
         private int phase;
         private bool activated;
         private SessionState state;
 
-        internal ByteBuffer4 Scratch;
-        internal ByteBuffer4 Staging;
+        internal ByteBuffer6 Scratch;
+        internal ByteBuffer6 Staging;
         internal int Offset8;
 
         #endregion
@@ -27,8 +27,8 @@ namespace DataAccess
         public Envelope2()
         {
             state = new SessionState();
-            Output = new ByteBuffer4();
-            buffer = new ByteBuffer4();
+            Output = new ByteBuffer6();
+            buffer = new ByteBuffer6();
             state.Enabled = true;
             mode = 0;
             buffer.Clear();
@@ -181,9 +181,9 @@ namespace DataAccess
 
         #endregion
 
-        #region метод - OnBufferReady(ByteBuffer4)
+        #region метод - OnBufferReady(ByteBuffer6)
 
-        protected internal virtual void OnBufferReady(ByteBuffer4 target)
+        protected internal virtual void OnBufferReady(ByteBuffer6 target)
         {
             // virtual method - implementations can override, but don't have to
         }
@@ -311,9 +311,9 @@ namespace DataAccess
 
         #endregion
 
-        #region метод - WriteInt(ByteBuffer4, int, int)
+        #region метод - WriteInt(ByteBuffer6, int, int)
 
-        protected internal static void WriteInt(ByteBuffer4 target, int value, int size)
+        protected internal static void WriteInt(ByteBuffer6 target, int value, int size)
         {
             if (size < 1 || size > 4)
             {
@@ -348,37 +348,37 @@ namespace DataAccess
 
         #endregion
 
-        #region метод - WriteMilliseconds(ByteBuffer4, long)
+        #region метод - WriteMilliseconds(ByteBuffer6, long)
 
-        protected internal static void WriteMilliseconds(ByteBuffer4 target, long milliseconds)
+        protected internal static void WriteMilliseconds(ByteBuffer6 target, long milliseconds)
         {
             WriteInt(target, (int)(milliseconds / 1000L), 4);
         }
 
         #endregion
 
-        #region метод - WriteTo(ByteBuffer4)
+        #region метод - WriteTo(ByteBuffer6)
 
-        protected internal void WriteTo(ByteBuffer4 target)
+        protected internal void WriteTo(ByteBuffer6 target)
         {
             WriteValue(target, true);
         }
 
         #endregion
 
-        #region метод - WriteValue(ByteBuffer4, bool)
+        #region метод - WriteValue(ByteBuffer6, bool)
 
-        protected internal void WriteValue(ByteBuffer4 target, bool trimZeros)
+        protected internal void WriteValue(ByteBuffer6 target, bool trimZeros)
         {
             int length = 0;
-            ByteBuffer4 value;
+            ByteBuffer6 value;
             EnsureAvailable(2);
             // The two-byte prefix counts bits. Adding 7 before dividing by 8 rounds up to whole
             // bytes, so 9 bits needs 2 bytes and 0 bits needs 0 bytes.
             length = ReadValue(2) + 7;
             length = length / 8;
             EnsureAvailable(length);
-            value = new ByteBuffer4();
+            value = new ByteBuffer6();
             value.Append(buffer.GetBytesFrom(Position), length);
             // Leading zero bytes are dropped from the copy only. Position still advances by the
             // full encoded length, so the next field stays aligned.
@@ -395,9 +395,9 @@ namespace DataAccess
 
         #endregion
 
-        #region метод - WriteBitString(ByteBuffer4, byte[], int)
+        #region метод - WriteBitString(ByteBuffer6, byte[], int)
 
-        protected internal static void WriteBitString(ByteBuffer4 target, byte[] bytes, int length)
+        protected internal static void WriteBitString(ByteBuffer6 target, byte[] bytes, int length)
         {
             int bitCount;
             int index;
@@ -431,9 +431,9 @@ namespace DataAccess
 
         #endregion
 
-        #region метод - WritePaddedBits(ByteBuffer4, byte[], int)
+        #region метод - WritePaddedBits(ByteBuffer6, byte[], int)
 
-        protected internal static void WritePaddedBits(ByteBuffer4 target, byte[] bytes, int length)
+        protected internal static void WritePaddedBits(ByteBuffer6 target, byte[] bytes, int length)
         {
             int bitCount;
             int index;
@@ -470,9 +470,9 @@ namespace DataAccess
 
         #endregion
 
-        #region метод - CopyTo(ByteBuffer4, int)
+        #region метод - CopyTo(ByteBuffer6, int)
 
-        protected internal void CopyTo(ByteBuffer4 target, int length)
+        protected internal void CopyTo(ByteBuffer6 target, int length)
         {
             // A negative length means take everything left from Position to the end of the buffer.
             if (length < 0)
@@ -486,9 +486,9 @@ namespace DataAccess
 
         #endregion
 
-        #region метод - ReadInto(ByteBuffer4, int)
+        #region метод - ReadInto(ByteBuffer6, int)
 
-        protected internal void ReadInto(ByteBuffer4 target, int length)
+        protected internal void ReadInto(ByteBuffer6 target, int length)
         {
             if (length < 0)
             {
@@ -501,27 +501,27 @@ namespace DataAccess
 
         #endregion
 
-        #region метод - WriteString(ByteBuffer4, string)
+        #region метод - WriteString(ByteBuffer6, string)
 
-        protected internal static void WriteString(ByteBuffer4 target, string text)
+        protected internal static void WriteString(ByteBuffer6 target, string text)
         {
             CryptoHelpers2.WriteStringBytes(target, text);
         }
 
         #endregion
 
-        #region метод - CopyEightBytes(ByteBuffer4)
+        #region метод - CopyEightBytes(ByteBuffer6)
 
-        protected internal void CopyEightBytes(ByteBuffer4 target)
+        protected internal void CopyEightBytes(ByteBuffer6 target)
         {
             CopyTo(target, 8);
         }
 
         #endregion
 
-        #region метод - WriteBytesChecked(ByteBuffer4, byte[], int)
+        #region метод - WriteBytesChecked(ByteBuffer6, byte[], int)
 
-        protected internal static void WriteBytesChecked(ByteBuffer4 target, byte[] bytes, int length)
+        protected internal static void WriteBytesChecked(ByteBuffer6 target, byte[] bytes, int length)
         {
             if (bytes == null)
             {
@@ -549,9 +549,9 @@ namespace DataAccess
 
         #endregion
 
-        #region метод - Serialize(ByteBuffer4, HashedStreamWriter)
+        #region метод - Serialize(ByteBuffer6, HashedStreamWriter)
 
-        protected internal static void Serialize(ByteBuffer4 target, HashedStreamWriter writer)
+        protected internal static void Serialize(ByteBuffer6 target, HashedStreamWriter writer)
         {
             if (writer == null)
             {
@@ -576,9 +576,9 @@ namespace DataAccess
 
         #endregion
 
-        #region метод - WriteList(ByteBuffer4, ItemList, bool)
+        #region метод - WriteList(ByteBuffer6, ItemList, bool)
 
-        public static void WriteList(ByteBuffer4 target, ItemList items, bool useValue)
+        public static void WriteList(ByteBuffer6 target, ItemList items, bool useValue)
         {
             int index = 0;
             Envelope2 item;
@@ -671,9 +671,9 @@ namespace DataAccess
 
         #endregion
 
-        #region метод - WriteVarInt(ByteBuffer4, int, bool)
+        #region метод - WriteVarInt(ByteBuffer6, int, bool)
 
-        public static void WriteVarInt(ByteBuffer4 target, int value, bool partial)
+        public static void WriteVarInt(ByteBuffer6 target, int value, bool partial)
         {
             int rest;
 
@@ -711,9 +711,9 @@ namespace DataAccess
 
         #endregion
 
-        #region метод - WriteNamedList(string, ItemList, ByteBuffer4)
+        #region метод - WriteNamedList(string, ItemList, ByteBuffer6)
 
-        protected internal static void WriteNamedList(string name, ItemList items, ByteBuffer4 target)
+        protected internal static void WriteNamedList(string name, ItemList items, ByteBuffer6 target)
         {
             int index = 0;
             Envelope2 item;
@@ -739,8 +739,8 @@ namespace DataAccess
         public string BuildText()
         {
             IEnumerable text;
-            ByteBuffer4 content;
-            content = new ByteBuffer4();
+            ByteBuffer6 content;
+            content = new ByteBuffer6();
             // The byte count shown at the end of the text comes from this copy, which may rebuild
             // the buffer during the read phase.
             content.Append(GetHeaderSeparator(), GetQuoteString());

@@ -272,7 +272,7 @@ namespace DataAccess
       this.messages.Put(StringResolver.DecodeString(10L, null, 994176428, 6), nsoftware.IPWorks.ECertMgr.Ⴍ(8, 2, 675278605));
       this.messages.Put(ResponseParser.DecodeStringFromTable(8, 851939847, 'Î'), ResponseParser.DecodeStringAlternate(2, 333527334, 'è'));
       this.messages.Put(ResponseParser.DecodeStringAlternate(5, 333530866, '\u000E'), ReturnValueCommand.DecodeTableEntry(1079448104, 18, 1, 13L));
-      this.messages.Put(TDS_Token.DecodeCachedString(typeof (EmptyResultSetBuilder), 3, 1094179388), DaemonDataSourceFactory.ResolveName('\u0001', 4, 1485133785, typeof (TimeHelpers)));
+      this.messages.Put(TDS_Token.DecodeCachedString(typeof (EmptyResultSetBuilder), 3, 1094179388), DaemonDataSourceFactory.ResolveName('\u0001', 4, 1485133785, typeof (TimeHelper)));
       this.messages.Put(MIMEPart.Ⴃ(null, 3, 'l', 278975971), toitalic.Ⴃ(991529042, 'è', 0));
       this.messages.Put(StringResolver.DecodeString(10L, null, 994176488, 0), nsoftware.IPWorks.ECertMgr.Ⴍ(9, 7, 675278681));
       this.messages.Put(ResponseParser.DecodeStringFromTable(4, 851939881, '\u0094'), ResponseParser.DecodeStringAlternate(1, 333527496, 'N'));

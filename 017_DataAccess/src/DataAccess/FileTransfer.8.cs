@@ -12,7 +12,7 @@ namespace DataAccess
 			if (context.Buffer == ByteTable)
 			{
 				context.Buffer = new byte[ByteTable.Length];
-				TimeHelpers.CopyArray(ByteTable, 0, context.Buffer, 0, ByteTable.Length);
+				TimeHelper.CopyBlock(ByteTable, 0, context.Buffer, 0, ByteTable.Length);
 			}
 		}
 

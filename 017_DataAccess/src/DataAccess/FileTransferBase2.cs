@@ -352,7 +352,7 @@ if (b == 0 || b >= a.Length) {
 this.NotifyProgress(a, c, d, (int)(l));}
 else {
 byte[] bytes = new byte[b];
-TimeHelpers.CopyArray(a, 0, bytes, 0, b);
+TimeHelper.CopyBlock(a, 0, bytes, 0, b);
 this.NotifyProgress(bytes, c, d, (int)(l));}}
 protected internal virtual void NotifyProgress(byte[] a, string b, long c, int d) {
 if (Events != null)

@@ -274,14 +274,14 @@ namespace DataAccess
         /// </summary>
         internal sealed class ConnectionState2
         {
-            internal ByteBuffer4 Host;
-            internal ByteBuffer4 UserName;
-            internal ByteBuffer4 Password;
+            internal ByteBuffer6 Host;
+            internal ByteBuffer6 UserName;
+            internal ByteBuffer6 Password;
             internal bool IsSecure;
-            internal ByteBuffer4 Database;
+            internal ByteBuffer6 Database;
             internal int Timeout;
-            internal ByteBuffer4 Domain;
-            internal ByteBuffer4 Realm;
+            internal ByteBuffer6 Domain;
+            internal ByteBuffer6 Realm;
             internal int RetryCount;
             internal NetworkEventSink Proxy;
             internal nsoftware.core.IKerberosEvents KerberosEvents;

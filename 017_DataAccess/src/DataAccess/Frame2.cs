@@ -13,7 +13,7 @@ namespace DataAccess
         private int opcode = 0;
 		private ItemList sections = new ItemList();
 		private int version = 0xD;
-		private TimeHelpers.CacheEntry frame = new TimeHelpers.CacheEntry();
+		private TimeHelper.CacheEntry frame = new TimeHelper.CacheEntry();
 
 		static Frame2()
 		{

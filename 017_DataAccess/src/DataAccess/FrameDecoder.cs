@@ -206,9 +206,9 @@ namespace DataAccess
 					// to distanceLengths.
 					this.description.Ⴍ = new byte[this.description.cib];
 					distanceLengths = new byte[distanceCount];
-					TimeHelpers.CopyArray(this.codeLengths, 0, this.description.Ⴍ,
+					TimeHelper.CopyBlock(this.codeLengths, 0, this.description.Ⴍ,
 											0, this.description.Ⴍ.Length);
-					TimeHelpers.CopyArray(this.codeLengths, this.description.Ⴍ.Length, 
+					TimeHelper.CopyBlock(this.codeLengths, this.description.Ⴍ.Length, 
 									distanceLengths, 0, distanceLengths.Length);
 				}
 			}

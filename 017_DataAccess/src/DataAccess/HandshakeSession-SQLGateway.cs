@@ -140,7 +140,7 @@ namespace DataAccess
 
             ByteBuffer3 random = new ByteBuffer3();
             // Milliseconds divided by 1000 gives whole seconds, written as a 32-bit value.
-            random.WriteLong32(TimeHelpers.GetUnixMillis() / 1000L);
+            random.WriteLong32(TimeHelper.GetUnixTimeMilliseconds() / 1000L);
             // 28 random bytes plus the 4-byte seconds timestamp give the 32-byte hello random the
             // handshake formats expect.
             byte[] randomBytes = new byte[28];

@@ -210,7 +210,7 @@ namespace DataAccess {
 					marker = CipherTables.MarkerBytesB;
 				}
 				if (marker != null) {
-					TimeHelpers.CopyArray(marker, 0, context.Ⴀ.PreMasterSecret, context.Ⴀ.PreMasterSecret.Length - marker.Length, marker.Length);
+					TimeHelper.CopyBlock(marker, 0, context.Ⴀ.PreMasterSecret, context.Ⴀ.PreMasterSecret.Length - marker.Length, marker.Length);
 				}
 			}
 

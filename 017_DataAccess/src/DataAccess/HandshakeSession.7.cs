@@ -142,14 +142,14 @@ namespace DataAccess
 			if (keyLength < 32)
 			{
 				byte[] padded = new byte[32];
-				TimeHelpers.CopyArray(key, 0, padded, padded.Length - keyLength, keyLength);
+				TimeHelper.CopyBlock(key, 0, padded, padded.Length - keyLength, keyLength);
 				key = padded;
 			}
 			else if (keyLength > 32)
 			{
 				// Long keys keep only their last 32 bytes, so a 40-byte key drops its first 8.
 				byte[] trimmed = new byte[32];
-				TimeHelpers.CopyArray(key, key.Length - trimmed.Length, trimmed, 0, trimmed.Length);
+				TimeHelper.CopyBlock(key, key.Length - trimmed.Length, trimmed, 0, trimmed.Length);
 				key = trimmed;
 			}
 			this.context.LastSegment.SessionId = sessionId;

@@ -138,7 +138,7 @@ namespace DataAccess
                     {
                         break;
                     }
-                    line = QueryPreparationStatement.ConcatenateValues<string, string>(line, DaemonDataSourceFactory.ResolveName('¬', 5, 1485138187, typeof(TimeHelpers)), 709, 723);
+                    line = QueryPreparationStatement.ConcatenateValues<string, string>(line, DaemonDataSourceFactory.ResolveName('¬', 5, 1485138187, typeof(TimeHelper)), 709, 723);
                 }
                 // An empty logical line is skipped; position has already moved past it, so the
                 // loop still advances.

@@ -223,8 +223,8 @@ namespace DataAccess
                         keyData.WriteInt32(1);
                         keyData.WriteBytes(StringDecoder.EncodeBytes(passphrase));
                         byte[] secondHash = HashDigest.ProtectWithKey(ReturnValueCommand.DecodeTableEntry(1079448486, 5, 5, 2L), keyData.ToArray());
-                        TimeHelpers.CopyArray(firstHash, 0, cipherKey, 0, 20);
-                        TimeHelpers.CopyArray(secondHash, 0, cipherKey, 20, 12);
+                        TimeHelper.CopyBlock(firstHash, 0, cipherKey, 0, 20);
+                        TimeHelper.CopyBlock(secondHash, 0, cipherKey, 20, 12);
                         // The IV is all zero, so the output depends only on the passphrase and the
                         // private blob.
                         ArrayUtilities.FillArray<byte>(iv, 0);

@@ -98,11 +98,11 @@ namespace DataAccess
 				flag = (difference > 0);
 				if (flag)
 				{
-					TimeHelpers.CopyArray(data, 0, array, difference, data.Length);
+					TimeHelper.CopyBlock(data, 0, array, difference, data.Length);
 				}
 				else
 				{
-					TimeHelpers.CopyArray(data, -difference, array, 0, array.Length);
+					TimeHelper.CopyBlock(data, -difference, array, 0, array.Length);
 				}
 			}
 			return array;

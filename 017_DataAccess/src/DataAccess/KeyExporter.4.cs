@@ -87,7 +87,7 @@ namespace DataAccess
                 // unused bits. The extra leading byte stays zero and the encoded key is copied in
                 // after it. For example, a 270-byte key encoding becomes 271 bytes.
                 byte[] bits = new byte[encoded.Length + 1];
-                TimeHelpers.CopyArray(encoded, 0, bits, 1, encoded.Length);
+                TimeHelper.CopyBlock(encoded, 0, bits, 1, encoded.Length);
                 certificate.Content.PublicKeyInfo.Algorithm.Identifier.Title = ResponseParser.DecodeStringFromTable(0, 851920401, 'Ê');
                 certificate.Content.PublicKeyInfo.PublicKey.Buffer = bits;
                 certificate.Content.PublicKeyInfo.KeyValue = publicKey;
@@ -106,7 +106,7 @@ namespace DataAccess
                 publicKey.Buffer = dsa.Y;
                 encoded = publicKey.GetBytes();
                 byte[] bits = new byte[encoded.Length + 1];
-                TimeHelpers.CopyArray(encoded, 0, bits, 1, encoded.Length);
+                TimeHelper.CopyBlock(encoded, 0, bits, 1, encoded.Length);
                 certificate.Content.PublicKeyInfo.Algorithm.Identifier.Title = MelmeTro.core.MIMEPart.DecodeString(null, 5, 'é', 278923188);
                 certificate.Content.PublicKeyInfo.PublicKey.Buffer = bits;
                 certificate.Content.PublicKeyInfo.KeyValue = publicKey;
@@ -125,7 +125,7 @@ namespace DataAccess
                 byte[] point = DbSessionWrapper.ModularExponentiate(ecKey.Trailer, ecKey.Digest, ecKey.Position);
                 ByteBlock publicKey = new ByteBlock(point);
                 byte[] bits = new byte[point.Length + 1];
-                TimeHelpers.CopyArray(point, 0, bits, 1, point.Length);
+                TimeHelper.CopyBlock(point, 0, bits, 1, point.Length);
                 certificate.Content.PublicKeyInfo.Algorithm.Identifier.Title = ReturnValueCommand.DecodeTableEntry(1079439703, 26, 4, 6L);
                 certificate.Content.PublicKeyInfo.PublicKey.Buffer = bits;
                 certificate.Content.PublicKeyInfo.KeyValue = publicKey;
@@ -149,7 +149,7 @@ namespace DataAccess
                 }
                 ByteBlock publicKey = new ByteBlock(edKey.Checksum);
                 byte[] bits = new byte[edKey.Checksum.Length + 1];
-                TimeHelpers.CopyArray(edKey.Checksum, 0, bits, 1, edKey.Checksum.Length);
+                TimeHelper.CopyBlock(edKey.Checksum, 0, bits, 1, edKey.Checksum.Length);
                 certificate.Content.PublicKeyInfo.Algorithm.Identifier.Title = keyType;
                 certificate.Content.PublicKeyInfo.PublicKey.Buffer = bits;
                 certificate.Content.PublicKeyInfo.KeyValue = publicKey;
@@ -271,7 +271,7 @@ namespace DataAccess
             // The signature BIT STRING gets the same leading zero "unused bits" byte as the public
             // key, so the signature bytes start at offset 1.
             byte[] signatureValue = new byte[encoded.Length + 1];
-            TimeHelpers.CopyArray(encoded, 0, signatureValue, 1, encoded.Length);
+            TimeHelper.CopyBlock(encoded, 0, signatureValue, 1, encoded.Length);
             certificate.SignatureValue.Buffer = signatureValue;
             return certificate;
         }

@@ -37,8 +37,8 @@ namespace DataAccess
 				// concatenated value and swapping them would fail verification.
 				stage.ParseFrame(signer.Ⴓ.Buffer, 1);
 				byte[] signature = new byte[stage.Primary.Buffer.Length + stage.Secondary.Buffer.Length];
-				TimeHelpers.CopyArray(stage.Primary.Buffer, 0, signature, 0, stage.Primary.Buffer.Length);
-				TimeHelpers.CopyArray(stage.Secondary.Buffer, 0, signature, stage.Primary.Buffer.Length, stage.Secondary.Buffer.Length);
+				TimeHelper.CopyBlock(stage.Primary.Buffer, 0, signature, 0, stage.Primary.Buffer.Length);
+				TimeHelper.CopyBlock(stage.Secondary.Buffer, 0, signature, stage.Primary.Buffer.Length, stage.Secondary.Buffer.Length);
 				// The DSA hash name is fixed here rather than looked up from the signer's
 				// algorithm identifier.
 				return CryptoHelpers.VerifyRsaSignature(dsaParameters, signature, signer.Ⴃ.GetBytes(), ReturnValueCommand.DecodeTableEntry(1079448485, 10, 6, 4L));

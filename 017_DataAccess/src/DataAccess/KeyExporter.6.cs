@@ -108,7 +108,7 @@ namespace DataAccess
 			else
 			{
 				array = new byte[a.Length + 1];
-				TimeHelpers.CopyArray(a, 0, array, 1, a.Length);
+				TimeHelper.CopyBlock(a, 0, array, 1, a.Length);
 			}
 
             return array;

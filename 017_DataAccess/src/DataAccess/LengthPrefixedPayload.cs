@@ -10,7 +10,7 @@ namespace DataAccess
 			this.Data = new byte[count];
 			if (count > 0)
 			{
-				TimeHelpers.CopyArray(source, 0, this.Data, 0, count);
+				TimeHelper.CopyBlock(source, 0, this.Data, 0, count);
 			}
 		}
 

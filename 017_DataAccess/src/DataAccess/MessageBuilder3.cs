@@ -368,7 +368,7 @@ namespace DataAccess
 			{
 				return;
 			}
-			if (TimeHelpers.GetUnixMillis() < deadlineTicks)
+			if (TimeHelper.GetUnixTimeMilliseconds() < deadlineTicks)
 			{
 				return;
 			}
@@ -408,7 +408,7 @@ namespace DataAccess
 				}
 				// The next attempt is allowed columnCount seconds from now, whatever the outcome.
 				// For example, 5 gives now plus 5000 ms.
-				deadlineTicks = TimeHelpers.GetUnixMillis() + columnCount * 1000;
+				deadlineTicks = TimeHelper.GetUnixTimeMilliseconds() + columnCount * 1000;
 				context.UseCache = false;
 			}
 		}

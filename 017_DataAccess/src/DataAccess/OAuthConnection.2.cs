@@ -27,7 +27,7 @@ namespace DataAccess
 			{
 				throw new AppException(810, ResponseParser.DecodeStringAlternate(3, 333559934, 'ö'));
 			}
-			ByteBuffer4 request = new ByteBuffer4();
+			ByteBuffer6 request = new ByteBuffer6();
 			if (this.connectionState == 5)
 			{
 				request.Append(nsoftware.IPWorks.ECertMgr.DecodeString(3, 0, 675237833));

@@ -169,7 +169,7 @@ namespace DataAccess
             // gives a deadline 3000 ms from now.
             if (reconnectAttempts > 0)
             {
-                deadlineTicks = TimeHelpers.GetUnixMillis() + reconnectAttempts * ((ConnectionHandler2)this).PollInterval;
+                deadlineTicks = TimeHelper.GetUnixTimeMilliseconds() + reconnectAttempts * ((ConnectionHandler2)this).PollInterval;
             }
             while (this.authorizer.GetStatusDetail() && !settings.IsOptional)
             {
@@ -181,7 +181,7 @@ namespace DataAccess
                 }
                 // Once the deadline has passed, the listener is stopped and the store is flushed
                 // before error 201 is thrown.
-                if (reconnectAttempts > 0 && TimeHelpers.GetUnixMillis() > deadlineTicks)
+                if (reconnectAttempts > 0 && TimeHelper.GetUnixTimeMilliseconds() > deadlineTicks)
                 {
                     this.authorizer.SetReady(false);
                     FlushStore();

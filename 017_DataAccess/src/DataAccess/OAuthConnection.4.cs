@@ -74,11 +74,11 @@ namespace DataAccess
 			if (reconnectAttempts > 0)
 			{
 				// Example: 3 attempts with PollInterval 1000 gives a deadline 3000 ms from now.
-				deadlineTicks = TimeHelpers.GetUnixMillis() + reconnectAttempts * PollInterval;
+				deadlineTicks = TimeHelper.GetUnixTimeMilliseconds() + reconnectAttempts * PollInterval;
 			}
 			// With reconnectAttempts at zero or below no deadline is set, so this loop waits with
 			// no time limit until the authorizer reports no pending status.
-			while (reconnectAttempts <= 0 || TimeHelpers.GetUnixMillis() <= deadlineTicks)
+			while (reconnectAttempts <= 0 || TimeHelper.GetUnixTimeMilliseconds() <= deadlineTicks)
 			{
 				// Leaving the wait normally flushes the store only when the connection is not yet
 				// initialized.

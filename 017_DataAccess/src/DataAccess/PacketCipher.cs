@@ -60,7 +60,7 @@ namespace DataAccess
 			{
 				return StringDecoder.ReadUInt32(header, 0, 4);
 			}
-			TimeHelpers.CopyArray(header, 0, output, outputOffset, 4);
+			TimeHelper.CopyBlock(header, 0, output, outputOffset, 4);
 			return 0;
 		}
 
@@ -95,7 +95,7 @@ namespace DataAccess
 				{
 					TransformCore(input, offset, nonce, input, offset);
 				}
-				TimeHelpers.CopyArray(input, offset, pending, 0, pending.Length);
+				TimeHelper.CopyBlock(input, offset, pending, 0, pending.Length);
 				ProcessPacket(nonce, pending, output, outputOffset);
 			}
 			catch (Exception ex)
@@ -112,8 +112,8 @@ namespace DataAccess
 		{
 			int length = packet.Length;
 			byte[] header = new byte[4];
-			TimeHelpers.CopyArray(packet, 0, header, 0, header.Length);
-			TimeHelpers.CopyArray(packet, 0, output, outputOffset, 4);
+			TimeHelper.CopyBlock(packet, 0, header, 0, header.Length);
+			TimeHelper.CopyBlock(packet, 0, output, outputOffset, 4);
 			outputOffset += 4;
 			int tagLength = context.Primary.GetKeyBits() / 8;
 			ICryptoStreamTransform transform;
@@ -128,16 +128,16 @@ namespace DataAccess
 				context.Primary.SetKey(header);
 				context.Primary.SetIVBytes(nonce);
 				byte[] expectedTag = new byte[tagLength];
-				TimeHelpers.CopyArray(packet, length - tagLength, expectedTag, 0, tagLength);
+				TimeHelper.CopyBlock(packet, length - tagLength, expectedTag, 0, tagLength);
 				context.Primary.SetExtraKey(expectedTag);
 				transform = (ICryptoStreamTransform)MelmeTro.core.ServiceForm.CreateDecryptor<SymmetricAlgorithm>(context.Primary, '\'', 120);
 			}
 			byte[] body = transform.TransformFinalBlock(packet, 4, length - 4 - tagLength);
-			TimeHelpers.CopyArray(body, 0, output, outputOffset, body.Length);
+			TimeHelper.CopyBlock(body, 0, output, outputOffset, body.Length);
 			if (isEncryptor)
 			{
 				byte[] tag = transform.GetOutput();
-				TimeHelpers.CopyArray(tag, 0, output, outputOffset + body.Length, tag.Length);
+				TimeHelper.CopyBlock(tag, 0, output, outputOffset + body.Length, tag.Length);
 			}
 			ChannelStream.IncrementCounter(nonce);
 		}

@@ -56,7 +56,7 @@ namespace DataAccess
                 throw new AppException(220, MelmeTro.Formatters.toitalic.Ⴃ(991508005, '\u00C3', 2));
             }
             byte[] array = new byte[block.Length - i - 1];
-            TimeHelpers.CopyArray(block, i + 1, array, 0, array.Length);
+            TimeHelper.CopyBlock(block, i + 1, array, 0, array.Length);
             return array;
         }
 
@@ -93,7 +93,7 @@ namespace DataAccess
                 }
             }
             array[2 + num2] = 0;
-            TimeHelpers.CopyArray(data, 0, array, 3 + num2, data.Length);
+            TimeHelper.CopyBlock(data, 0, array, 3 + num2, data.Length);
             BigNumber padded = new BigNumber(1, array);
             BigNumber encrypted = padded.ႣႠႨ(exponent, modulus);
             byte[] result = encrypted.ႠႷ();
@@ -104,7 +104,7 @@ namespace DataAccess
                     return result;
                 }
                 byte[] trimmed = new byte[result.Length - 1];
-                TimeHelpers.CopyArray(result, 1, trimmed, 0, trimmed.Length);
+                TimeHelper.CopyBlock(result, 1, trimmed, 0, trimmed.Length);
                 result = trimmed;
             }
             if (result.Length >= num)
@@ -120,7 +120,7 @@ namespace DataAccess
             {
                 array2[i] = 0;
             }
-            TimeHelpers.CopyArray(result, 0, array2, num - result.Length, result.Length);
+            TimeHelper.CopyBlock(result, 0, array2, num - result.Length, result.Length);
             return array2;
         }
 

@@ -186,8 +186,8 @@ namespace DataAccess
 			packet[1] = 1;
 			packet[2] = (byte)(this.state.position >> 8);
 			packet[3] = (byte)(this.state.position & 255);
-			TimeHelpers.CopyArray(address, 1, packet, 4, 4);
-			TimeHelpers.CopyArray(userId, 0, packet, 8, userId.Length);
+			TimeHelper.CopyBlock(address, 1, packet, 4, 4);
+			TimeHelper.CopyBlock(userId, 0, packet, 8, userId.Length);
 			packet[packet.Length - 1] = 0;
 			this.WriteBytes2(packet);
 		}
@@ -214,9 +214,9 @@ namespace DataAccess
 				packet[3] = (byte)(this.state.position & 255);
 				packet[4] = (packet[5] = (packet[6] = 0));
 				packet[7] = 1;
-				TimeHelpers.CopyArray(userId, 0, packet, 8, userId.Length);
+				TimeHelper.CopyBlock(userId, 0, packet, 8, userId.Length);
 				packet[8 + userId.Length] = 0;
-				TimeHelpers.CopyArray(host, 2, packet, 9 + userId.Length, length - 2);
+				TimeHelper.CopyBlock(host, 2, packet, 9 + userId.Length, length - 2);
 				packet[packet.Length - 1] = 0;
 				this.WriteBytes2(packet);
 			}

@@ -27,9 +27,9 @@ namespace DataAccess
 			System.Byte[] message = new System.Byte[3 + userName.Length + password.Length];
 			message[0] = 1;
 			message[1] = (System.Byte) userName.Length;
-			TimeHelpers.CopyArray(userName, 0, message, 2, userName.Length);
+			TimeHelper.CopyBlock(userName, 0, message, 2, userName.Length);
 			message[2 + userName.Length] = (System.Byte) password.Length;
-			TimeHelpers.CopyArray(password, 0, message, 3 + userName.Length, password.Length);
+			TimeHelper.CopyBlock(password, 0, message, 3 + userName.Length, password.Length);
 			this.WriteBytes2(message);
 		}
 		private System.Byte[] EncodeCommand(System.String address)
@@ -67,7 +67,7 @@ namespace DataAccess
 			result = new System.Byte[length + 2];
 			result[0] = 3;
 			result[1] = length;
-			TimeHelpers.CopyArray(StringDecoder.GetBytes(address), 0, result, 2, length);
+			TimeHelper.CopyBlock(StringDecoder.GetBytes(address), 0, result, 2, length);
 			return result;
 		}
 		private void RunSessionSetup()
@@ -98,7 +98,7 @@ namespace DataAccess
 			message[0] = 5;
 			message[1] = 1;
 			message[2] = 0;
-			TimeHelpers.CopyArray(address, 0, message, 3, length);
+			TimeHelper.CopyBlock(address, 0, message, 3, length);
 			message[3 + length] = (System.Byte) (this.state.position >> 8);
 			message[4 + length] = (System.Byte) (this.state.position & 255);
 			this.WriteBytes2(message);
@@ -112,7 +112,7 @@ namespace DataAccess
 			// This builds a BIND request (command 2) with port 0.
 			message[1] = 2;
 			message[2] = 0;
-			TimeHelpers.CopyArray(address, 0, message, 3, length);
+			TimeHelper.CopyBlock(address, 0, message, 3, length);
 			message[3 + length] = (System.Byte) 0;
 			message[4 + length] = (System.Byte) 0;
 			this.WriteBytes2(message);

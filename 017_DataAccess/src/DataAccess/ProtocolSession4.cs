@@ -15,7 +15,7 @@ namespace DataAccess
 				options = new GroupedValuesResultSet.ExtendedOptions();
 				options.name = new ReportWriter3();
 				formatter = new ObjectFormatter();
-				options.buffer = new ByteBuffer4();
+				options.buffer = new ByteBuffer6();
 				byteWriter = new ByteWriter();
 				options.mode = new ItemList();
 				options.listener = null;
@@ -250,7 +250,7 @@ namespace DataAccess
 				}
 				if (options.buffer == null)
 				{
-					options.buffer = new ByteBuffer4();
+					options.buffer = new ByteBuffer6();
 				}
 				formatter.Reset();
 				byteWriter.Flush();
@@ -280,7 +280,7 @@ namespace DataAccess
 					// Otherwise the isolation level set earlier is left as it is.
 					if (((FileSession)this).Source != null || base.IsDirty)
 					{
-						ByteBuffer4 token = new ByteBuffer4();
+						ByteBuffer6 token = new ByteBuffer6();
 						ReadCurrentToken(token);
 						base.ParseIsolationLevel(token.GetText());
 					}
@@ -314,7 +314,7 @@ namespace DataAccess
 				{
 					if (((FileSession)this).Source != null || base.IsDirty)
 					{
-						ByteBuffer4 token = new ByteBuffer4();
+						ByteBuffer6 token = new ByteBuffer6();
 						ReadCurrentToken(token);
 						base.ParseIsolationLevel(token.GetText());
 					}
@@ -417,7 +417,7 @@ namespace DataAccess
 				RsaSession rsa = new RsaSession(null, new object());
 				DsaDataStream dsa = new DsaDataStream(null, new object());
 				HashStream hash = new HashStream(null, new object());
-				ByteBuffer4 keyText = new ByteBuffer4();
+				ByteBuffer6 keyText = new ByteBuffer6();
 				ResultCache cache = new ResultCache();
 				int algorithm = -1;
 				ForwardIntPair(70, 0);
@@ -478,7 +478,7 @@ namespace DataAccess
 						throw new AppException(604, ResponseParser.DecodeStringAlternate(8, 333563832, '\u0008'));
 					}
 				}
-				ByteBuffer4 digest = new ByteBuffer4();
+				ByteBuffer6 digest = new ByteBuffer6();
 				hash.SetFinalized(false);
 				hash.SetFlags(11);
 				hash.SetData(keyBytes);
@@ -527,7 +527,7 @@ namespace DataAccess
 				{
 					return;
 				}
-				ByteBuffer4 data = new ByteBuffer4();
+				ByteBuffer6 data = new ByteBuffer6();
 				data.Load(options.end.BuildPayload(false));
 				data.SetAttribute(DaemonDataSourceFactory.ResolveName('¯', 3, 1485138189, typeof(MelmeTro.core.BulkWriteOptions)), ResponseParser.DecodeStringAlternate(7, 333513045, '\u009A'));
 				// The payload goes into the primary slot only when the attribute is present.

@@ -153,7 +153,7 @@ namespace DataAccess
 				// attribute name, so the name ends one byte earlier. For plain "=" it ends at '='.
 				int end = (tag == 0) ? this.position : this.position - 1;
 				byte[] attribute = new byte[end - start];
-				TimeHelpers.CopyArray(state.Data, start, attribute, 0, end - start);
+				TimeHelper.CopyBlock(state.Data, start, attribute, 0, end - start);
 				item.WriteOctetString(attribute);
 				this.position++;
 				MemoryBuffer chunk = new MemoryBuffer();

@@ -194,7 +194,7 @@ namespace DataAccess
                     length = execmodel.ExistsExecutor.Ⴈ<string>(domain, 'ˍ', '˹') - start;
                 }
                 packet[position++] = (byte)length;
-                TimeHelpers.CopyArray(nameBytes, start, packet, position, length);
+                TimeHelper.CopyBlock(nameBytes, start, packet, position, length);
                 position += length;
                 start = dot + 1;
             }
@@ -217,7 +217,7 @@ namespace DataAccess
 
             try
             {
-                long started = TimeHelpers.GetUnixMillis();
+                long started = TimeHelper.GetUnixTimeMilliseconds();
                 if (!((SocketChannel2)this).GetStatusMessage())
                 {
                     base.SetStatusBit(true);
@@ -231,7 +231,7 @@ namespace DataAccess
                     {
                         // The deadline is Counter * PollInterval milliseconds from the send; e.g.
                         // Counter 5 and PollInterval 1000 allow 5000 ms in total.
-                        int remaining = (int)(started + Counter * PollInterval - TimeHelpers.GetUnixMillis());
+                        int remaining = (int)(started + Counter * PollInterval - TimeHelper.GetUnixTimeMilliseconds());
                         if (remaining <= 0)
                             throw new AppException(201, TDS.Core.TDS_Token.DecodeCachedString(typeof(RecordEntry), 8, 1094166354));
                         this.WaitForDelay(remaining);

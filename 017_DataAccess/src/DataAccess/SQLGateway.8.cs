@@ -272,7 +272,7 @@ namespace DataAccess
             {
                 this.capacity *= 2;
                 int[] grown = new int[this.capacity];
-                TimeHelpers.CopyArray(this.items.Values, 0, grown, 0, this.items.Count);
+                TimeHelper.CopyBlock(this.items.Values, 0, grown, 0, this.items.Count);
                 this.items.Values = grown;
             }
         }

@@ -27,7 +27,7 @@ namespace DataAccess
 			// only the bit offset within the first byte.
 			int shift = BitPosition / 8;
 			BytePosition -= shift;
-			TimeHelpers.CopyArray(Data, shift, Data, 0, BytePosition);
+			TimeHelper.CopyBlock(Data, shift, Data, 0, BytePosition);
 			BitPosition %= 8;
 		}
 		public bool HasBits(int size)

@@ -1164,7 +1164,7 @@ namespace DataAccess
                         {
                             byte[] source = a;
                             a = new byte[length];
-                            TimeHelpers.CopyArray(source, 1, a, 0, length);
+                            TimeHelper.CopyBlock(source, 1, a, 0, length);
                         }
                     }
                     // The next chunk only starts a line if this chunk ended one, so a "." in the

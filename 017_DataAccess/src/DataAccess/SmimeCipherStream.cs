@@ -180,13 +180,13 @@ namespace DataAccess
 			}
 
 			byte[] combined = new byte[headerBuffer.Length + count];
-			TimeHelpers.CopyArray(headerBuffer, 0, combined, 0, headerBuffer.Length);
-			TimeHelpers.CopyArray(buffer, offset, combined, headerBuffer.Length, count);
+			TimeHelper.CopyBlock(headerBuffer, 0, combined, 0, headerBuffer.Length);
+			TimeHelper.CopyBlock(buffer, offset, combined, headerBuffer.Length, count);
 			// The bytes the parser leaves unconsumed are kept in headerBuffer and prepended to the
 			// next call's input. This way a structure split across reads is parsed whole.
 			int consumed = parser.ParseFrame(combined, 0);
 			headerBuffer = new byte[combined.Length - consumed];
-			TimeHelpers.CopyArray(combined, consumed, headerBuffer, 0, combined.Length - consumed);
+			TimeHelper.CopyBlock(combined, consumed, headerBuffer, 0, combined.Length - consumed);
 			// The return value counts bytes consumed from the combined data, which includes
 			// earlier leftovers, not only this call's input.
 			return consumed;
@@ -206,7 +206,7 @@ namespace DataAccess
 			// exactly.
 			if (bufferedCount + count < state.ResponseBody.Length)
 			{
-				TimeHelpers.CopyArray(buffer, offset, state.ResponseBody, bufferedCount, count);
+				TimeHelper.CopyBlock(buffer, offset, state.ResponseBody, bufferedCount, count);
 				bufferedCount += count;
 			}
 			else
@@ -214,8 +214,8 @@ namespace DataAccess
 				// A fresh array merges the buffered bytes with the new chunk, because the chunk
 				// may not fit in the fixed buffer.
 				byte[] data = new byte[bufferedCount + count];
-				TimeHelpers.CopyArray(state.ResponseBody, 0, data, 0, bufferedCount);
-				TimeHelpers.CopyArray(buffer, offset, data, bufferedCount, count);
+				TimeHelper.CopyBlock(state.ResponseBody, 0, data, 0, bufferedCount);
+				TimeHelper.CopyBlock(buffer, offset, data, bufferedCount, count);
 				DecryptBlocks(data, 0, data.Length);
 				bufferedCount = 0;
 			}
@@ -733,7 +733,7 @@ namespace DataAccess
 			int length = cipherBuffer.GetPosition() - pendingLength;
 			// The held-back tail is saved before the transform. The next call prepends it, and
 			// FlushDecryption finishes it.
-			TimeHelpers.CopyArray(cipherBuffer.ToArray(), length, state.RequestBody, 0, pendingLength);
+			TimeHelper.CopyBlock(cipherBuffer.ToArray(), length, state.RequestBody, 0, pendingLength);
 
 			byte[] output = new byte[length];
 			int written = 0;

@@ -268,7 +268,7 @@ namespace DataAccess
 
                 // copy as many bytes as possible - because of buffer size limit
                 int n = TableBuilder.ComputeSlot(State.data.Length - BufferCount, count - written, 405, 'Ǵ');
-                TimeHelpers.CopyArray(buffer, offset, State.data, BufferCount, n);
+                TimeHelper.CopyBlock(buffer, offset, State.data, BufferCount, n);
                 // update indexes
                 BufferCount += n;
                 offset += n;

@@ -278,16 +278,16 @@ namespace DataAccess
             // Bytes the parser did not consume last time come first, so a frame split across
             // chunks is parsed whole.
             byte[] d = new byte[pending.Length + c];
-            TimeHelpers.CopyArray(pending, 0, d, 0, pending.Length);
+            TimeHelper.CopyBlock(pending, 0, d, 0, pending.Length);
 
-            TimeHelpers.CopyArray(a, b, d, pending.Length, c);
+            TimeHelper.CopyBlock(a, b, d, pending.Length, c);
             // ParseFrame returns how many bytes it consumed from the start of d.
             int e = parser.ParseFrame(d, 0);
 
             // The unconsumed tail is kept for the next call; for example 100 pending bytes plus
             // 4096 new, with 4000 consumed, leaves 196.
             pending = new byte[d.Length - e];
-            TimeHelpers.CopyArray(d, e, pending, 0, d.Length - e);
+            TimeHelper.CopyBlock(d, e, pending, 0, d.Length - e);
             int f = e;
 
             return f;

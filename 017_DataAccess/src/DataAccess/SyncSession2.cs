@@ -2,7 +2,7 @@ namespace DataAccess {
     internal sealed class SyncSession2 : QueryExecutor4 {
         private ObjectFormatter values;
 
-        private ByteBuffer4 buffer;
+        private ByteBuffer6 buffer;
 
         private UriPathFormula.StateHolder holder;
 
@@ -15,7 +15,7 @@ namespace DataAccess {
             holder.State = (sink as EncryptDataInfoSink);
             this.values = values;
             pendingRow = row;
-            ByteBuffer4 names = new ByteBuffer4();
+            ByteBuffer6 names = new ByteBuffer6();
             int index = 0;
             while (index < pendingRow.ReadSize()) {
                 // A separator goes in only before the second and later names, so three columns

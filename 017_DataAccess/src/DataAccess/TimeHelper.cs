@@ -19,6 +19,18 @@ namespace DataAccess
 			ByteArrayBridge.Ⴐ<Array, Array>(source, sourceIndex, destination, destinationIndex, length, 299, 364);
 		}
 
+		/// <summary>
+		/// One frame's flags, payload length, mask key and payload.
+		/// </summary>
+		internal sealed class CacheEntry
+		{
+			internal bool IsValid;
+			internal bool IsDirty;
+			internal long Expires;
+			internal byte[] Key;
+			internal byte[] Value;
+		}
+
 		static TimeHelper()
 		{
 			QueryNormalizer2.RegisterResourceResolver();

@@ -407,8 +407,8 @@ namespace DataAccess
             byte[] signature = (byte[])(object)CryptoHelpers.SignWithPlain(GetPrivateDsaParameters(key), data, ReturnValueCommand.DecodeTableEntry(1079448482, 13, 1, 12L));
             byte[] r = new byte[20];
             byte[] s = new byte[signature.Length - r.Length];
-            TimeHelpers.CopyArray(signature, 0, r, 0, r.Length);
-            TimeHelpers.CopyArray(signature, r.Length, s, 0, s.Length);
+            TimeHelper.CopyBlock(signature, 0, r, 0, r.Length);
+            TimeHelper.CopyBlock(signature, r.Length, s, 0, s.Length);
             ByteBuffer4 encoder = new ByteBuffer4();
             encoder.BeginSequence();
             encoder.WriteElement(r, 2);
@@ -421,7 +421,7 @@ namespace DataAccess
             if (data[0] == 0)
             {
                 byte[] trimmed = new byte[data.Length - 1];
-                TimeHelpers.CopyArray(data, 1, trimmed, 0, trimmed.Length);
+                TimeHelper.CopyBlock(data, 1, trimmed, 0, trimmed.Length);
                 return trimmed;
             }
             return data;

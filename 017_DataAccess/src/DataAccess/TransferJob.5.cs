@@ -211,7 +211,7 @@ namespace DataAccess
 									{
 										packet.WriteSegment(buffer, 0, count);
 										chunk = new byte[count];
-										TimeHelpers.CopyArray(buffer, 0, chunk, 0, count);
+										TimeHelper.CopyBlock(buffer, 0, chunk, 0, count);
 									}
 									else
 									{

@@ -227,7 +227,7 @@ namespace DataAccess
             // The result size is length plus the net growth of all replacements. Example: length
             // 10 with two 3-byte patterns each replaced by 1 byte gives 10 + 2*(1-3) = 6 bytes.
             var result = new byte[length + growth];
-            TimeHelpers.CopyArray(buffer.ToArray(), 0, result, 0, result.Length);
+            TimeHelper.CopyBlock(buffer.ToArray(), 0, result, 0, result.Length);
             return result;
         }
         /// <summary>

@@ -370,7 +370,7 @@ namespace DataAccess
 											// A copy is taken because buffer is reused on the next
 											// read, while data is handed to NotifyTransfer later.
 											data = new byte[read];
-											TimeHelpers.CopyArray(buffer, 0, data, 0, read);
+											TimeHelper.CopyBlock(buffer, 0, data, 0, read);
 										}
 										this.SendPacket2(writePacket);
 										session.Options.SetRequestId(this.state2.RequestId);

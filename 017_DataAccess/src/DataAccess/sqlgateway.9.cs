@@ -267,7 +267,7 @@ namespace DataAccess
         public void Grow()
         {
             byte[] grown = new byte[this.Data.Length * 2];
-            TimeHelpers.CopyArray(this.Data, 0, grown, 0, this.Data.Length);
+            TimeHelper.CopyBlock(this.Data, 0, grown, 0, this.Data.Length);
             this.Data = grown;
             // Doubling keeps the same 20-byte headroom, e.g. 66136 bytes gives a Limit of 66116.
             this.Limit = this.Data.Length - 20;
@@ -318,7 +318,7 @@ namespace DataAccess
                 this.BitCount -= 8;
             }
             count = TableBuilder.ComputeSlot(count, this.WritePos - this.ReadPos, 992, '\u0381');
-            TimeHelpers.CopyArray(this.Data, this.ReadPos, buffer, offset, count);
+            TimeHelper.CopyBlock(this.Data, this.ReadPos, buffer, offset, count);
             this.ReadPos += count;
             // Once everything is read both positions go back to zero, which also makes IsEmpty
             // true again.

@@ -9,13 +9,14 @@ namespace EvdeFen.Sql
 	// about the catalog.
 	public sealed class CatalogInfo : IExtraInfo
 	{
-		private readonly ExpressionNode.ParseContext context = new ExpressionNode.ParseContext();
+		private readonly string catalogName;
+		private readonly App.Messaging.ItemList<string> extraInfo;
 
-		public CatalogInfo(string catalogName, System.Collections.Generic.IList<string> extraInfo)
+		public CatalogInfo(string catalogName, App.Messaging.ItemList<string> extraInfo)
 		{
-			context.Name = catalogName;
+			this.catalogName = catalogName;
 			// The list is stored as given, so the caller's list and any clone share it.
-			context.Items = extraInfo as System.Collections.Generic.IList<string>;
+			this.extraInfo = extraInfo;
 		}
 
 		public static CatalogInfo[] Build(string[] catalogs)
@@ -37,22 +38,22 @@ namespace EvdeFen.Sql
 
 		public string GetCatalogName()
 		{
-			return context.Name;
+			return catalogName;
 		}
 
 		public string GetExtraInfo(string infoName)
 		{
-			return InfoUtilities.GetExtraInfo(context.Items, infoName);
+			return InfoUtilities.GetExtraInfo(extraInfo, infoName);
 		}
 
 		public string[] ListExtraInfoNames()
 		{
-			return InfoUtilities.ListExtraInfoNames(context.Items) as string[];
+			return InfoUtilities.ListExtraInfoNames(extraInfo);
 		}
 
 		public CatalogInfo Clone()
 		{
-			return new CatalogInfo(context.Name, context.Items);
+			return new CatalogInfo(catalogName, extraInfo);
 		}
 
 		/// <summary>

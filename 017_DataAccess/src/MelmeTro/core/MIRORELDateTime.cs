@@ -74,7 +74,7 @@ namespace MelmeTro.core
 				TDS_Token.DecodeCachedString(typeof(Pipeline), 1, 1094168379), DaemonDataSourceFactory.ResolveName('Ü', 1, 1485140188, typeof(UpdateDeleteValidator)),
 				TDS_Token.DecodeCachedString(typeof(FileHandle), 5, 1094168354), DaemonDataSourceFactory.ResolveName('P', 4, 1485140163, typeof(WrapperResultSet.ColumnIdentifier)),
 				TDS_Token.DecodeCachedString(typeof(RightJoinNormalizer), 8, 1094164678), DaemonDataSourceFactory.ResolveName('×', 1, 1485140782, typeof(EvdeFen.Sql.SqlWildcardColumn)),
-				TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.DefaultEHTMLMailerEvents), 6, 1094164721), DaemonDataSourceFactory.ResolveName('¬', 5, 1485140752, typeof(TimeHelpers)),
+				TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.DefaultEHTMLMailerEvents), 6, 1094164721), DaemonDataSourceFactory.ResolveName('¬', 5, 1485140752, typeof(TimeHelper)),
 				TDS_Token.DecodeCachedString(typeof(DaemonMetadataProvider), 5, 1094164632), DaemonDataSourceFactory.ResolveName('\u0098', 1, 1485140736, typeof(SpCollection)),
 				TDS_Token.DecodeCachedString(typeof(TDS_Token), 6, 1094164612), DaemonDataSourceFactory.ResolveName('\u0094', 2, 1485140852, typeof(InMemoryDataModel)),
 				TDS_Token.DecodeCachedString(typeof(Accumulator), 3, 1094164651), DaemonDataSourceFactory.ResolveName('p', 3, 1485140828, typeof(YearRange)),

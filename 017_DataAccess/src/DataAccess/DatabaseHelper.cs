@@ -1,0 +1,11 @@
+namespace DataAccess
+{
+	/// <summary>
+	/// An encoding and the offset in it where streamed content continues.
+	/// </summary>
+	internal sealed class DatabaseHelper
+	{
+		internal byte[] Buffer;
+		internal int Position;
+	}
+}
