@@ -220,7 +220,7 @@ namespace DataAccess
         /// </summary>
         public void UpdateTimeout()
         {
-            DataSourceFactory.RegisterProvider(ResponseParser.DecodeStringFromTable(7, 851934728, '\u0011'), new DaemonDataSourceFactory(Accounts, Logger));
+            DataSourceFactory.RegisterFactory(ResponseParser.DecodeStringFromTable(7, 851934728, '\u0011'), new DaemonDataSourceFactory(Accounts, Logger));
             DataSourceFactory.RegisterFunction(new DatabaseNameFunction(this));
             DataSourceFactory.RegisterFunction(new CurrentDatabaseFunction(this));
             DataSourceFactory.RegisterFunction(new TimeZoneOffsetFunction(this));

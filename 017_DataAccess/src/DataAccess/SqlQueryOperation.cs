@@ -44,7 +44,7 @@ namespace DataAccess
 				// A parser with no statement is treated as a plain SELECT. Otherwise it is run as
 				// general SQL.
 				query = new SQLQuery((SqlParser)input, ((SqlParser)input).GetStatement() == null ? Common.StatementType.SELECT : Common.StatementType.SQL, (string)obj);
-				JavaHashtable<string, object> settings = new JavaHashtable<string, object>();
+				App.Messaging.KeyValueMap<string, object> settings = new App.Messaging.KeyValueMap<string, object>();
 				((SQLQuery)query).SetSettings(settings);
 				string[] array = (string[])((MIRORELItem)inputItem).ListAttrs();
 				for (int i = 0; i < array.Length; i++)

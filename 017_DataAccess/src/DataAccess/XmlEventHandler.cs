@@ -5,6 +5,7 @@ namespace DataAccess
 	using execmodel;
 	using nsoftware.IPWorks;
 	using nsoftware.IPWorksSSH;
+	using ECertMgr = nsoftware.IPWorks.ECertMgr;
 	using MelmeTro;
 	using MelmeTro.core;
 	using MelmeTro.core.j2cs;

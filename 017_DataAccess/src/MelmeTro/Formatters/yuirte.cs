@@ -4,6 +4,7 @@ using DataAccess;
 using TDS.Core;
 using nsoftware.IPWorks;
 using nsoftware.IPWorksSSH;
+using ECertMgr = nsoftware.IPWorks.ECertMgr;
 
 using MelmeTro.core.j2cs;
 namespace MelmeTro.Formatters

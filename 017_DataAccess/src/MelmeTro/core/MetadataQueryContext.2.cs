@@ -46,7 +46,7 @@ namespace MelmeTro.core
 					catalogNameValue = Constants.SystemCatalog;
 				}
 				
-				if( null != updatedRows && ((JavaArrayList<MIRORELItem>)updatedRows).Count > 0 )
+				if( null != updatedRows && ((JavaArrayList<MIRORELItem>)updatedRows).Size() > 0 )
 				{
 					foreach(MIRORELItem update in (JavaArrayList<MIRORELItem>)updatedRows)
 					{

@@ -3,6 +3,7 @@
 
 namespace nsoftware.IPWorksSSH
 {
+	internal class ECertMgr { }
 	internal class EPSClient { }
 	internal class ESCP { }
 	internal class ESFTP { }

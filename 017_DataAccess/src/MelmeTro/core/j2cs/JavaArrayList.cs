@@ -41,7 +41,7 @@ namespace MelmeTro.core.j2cs
     /// <summary>
     /// The typed list: Get and the enumerator give T.
     /// </summary>
-    public class JavaArrayList<T> : ArrayList
+    public class JavaArrayList<T> : App.Messaging.ItemList<T>
     {
         public JavaArrayList()
         {
@@ -51,24 +51,8 @@ namespace MelmeTro.core.j2cs
         {
         }
 
-        public JavaArrayList(ICollection collection) : base(collection)
+        public JavaArrayList(ICollection collection) : base(System.Linq.Enumerable.Cast<T>(collection))
         {
-        }
-
-        public int Size()
-        {
-            return Count;
-        }
-
-        public T Get(int index)
-        {
-            return (T)this[index];
-        }
-
-        public bool AddAll(ICollection collection)
-        {
-            AddRange(collection);
-            return collection.Count > 0;
         }
 
         public new JavaArrayListEnum<T> GetEnumerator()
