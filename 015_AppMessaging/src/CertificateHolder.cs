@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 namespace App.Messaging {
-    internal sealed class CertificateHolder : CloneableBase, ICertificateOptions, System.IDisposable {
+    internal class CertificateHolder : CloneableBase, ICertificateOptions, System.IDisposable {
         string[] ICertificateOptions.J() { return new string[] { "StoreType", "Store", "StorePassword", "Subject" }; }
 
         bool ICertificateOptions.O() { return true; }
