@@ -1302,8 +1302,8 @@ namespace App.Messaging
         public string targetTable;
         private ItemList<string> beforeColumns;
         private ItemList<string> afterColumns;
-        private ItemList<string> statements;
-        private ItemList<ItemList<NameValuePair2>> parameterSets;
+        internal ItemList<string> statements;
+        internal ItemList<ItemList<NameValuePair2>> parameterSets;
         private static int KindInsert = 1;
         private static int KindUpdate = 2;
         private static int KindUpsert = 3;
