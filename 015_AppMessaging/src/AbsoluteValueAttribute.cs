@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='[rss:attr | " + StringUtil.GetName(this) + "()]' desc='Returns the absolute value of the numeric attribute value.'><ns prefix=Math             name=http://www.vendor.example/formatters/math /><output desc='The absolute value of the specified attribute value.'/></mirorel:info>";
         }
 
-        public override string ApplyAbsoluteValue(string value, string[] args)
+        public override string Format(string value, string[] args)
         {
             // An unparsable value counts as 0.
             return StringUtil.FormatDouble(Math.Abs(StringUtil.ParseDouble(value, 0.0)));

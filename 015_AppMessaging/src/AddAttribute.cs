@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='[rss:attr | " + StringUtil.GetName(this) + "([value])]' desc='Returns the sum of the numeric attribute value and the value specified by the parameter.'><ns prefix=Math             name=http://www.vendor.example/formatters/math /><input name='value' desc='The optional numeric value to add to the specified attribute value. Default is 1.' default='1'/><output desc='Result of adding the specified parameter value to the attribute value.'/></mirorel:info>";
         }
 
-        public override string ApplyAdd(string value, string[] args)
+        public override string Format(string value, string[] args)
         {
             // An unparsable attribute value counts as 0.
             double number = StringUtil.ParseDouble(value, 0.0);

@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='[rss:attr | and(value)]' desc='Returns the AND of two values.  The values provided on each side must be 1/0, yes/no or true/false.'><ns prefix=Math             name=http://www.vendor.example/formatters/math /><input name='value' desc='The boolean value to compare by.' required='true' /><output desc='The binary AND of the two inputs.'/></mirorel:info>";
         }
 
-        public override string ApplyAnd(string value, string[] args)
+        public override string Format(string value, string[] args)
         {
             if (args.Length < 1)
             {

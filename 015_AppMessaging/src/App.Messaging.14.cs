@@ -672,6 +672,8 @@ namespace App.Messaging
         void SetView(ProviderHelper.ValueKind kind);
 
         void SetInfo(EvdeFen.Sql.ColumnInfo info);
+
+        void SetValues(ItemList<string> values);
     }
 
     internal interface IValueResolver

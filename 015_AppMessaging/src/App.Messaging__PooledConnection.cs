@@ -44,7 +44,7 @@ while(keys.HasValue()){
 string key=((string)keys.GetValueObject()); 
 properties.A(key,values.c(key)) ;
 }
-PropertyWatcher.y(false);
+PropertyWatcher.RefreshFingerprint(false);
 }
 internal void SetPool(ConnectionPool2 value){ pool=value;}
 public void Close(){ 

@@ -323,7 +323,7 @@ namespace App.Messaging
 			foreach (SqlColumnDefinition sqlColumnDefinition in statement.GetColumnDefinitions())
 			{
 				// Ordinals follow definition order, starting at 0.
-				ColumnInfo columnInfo = SqlMetadataHelper.CreateColumnInfoFull(null, null, table.GetName(), sqlColumnDefinition.ColumnName, sqlColumnDefinition.ColumnSize, ordinal++, sqlColumnDefinition.GetDataTypeAsMIRORELType(), sqlColumnDefinition.IsKey, false, sqlColumnDefinition.IsNullable ? "true" : "false", "", "", sqlColumnDefinition.Scale, false, "false", false);
+				ColumnInfo columnInfo = SqlMetadataHelper.CreateColumnInfoFull(null, null, table.GetName(), sqlColumnDefinition.ColumnName, sqlColumnDefinition.ColumnSize, ordinal++, SqlMetadataHelper.MapCodeToTypeName(sqlColumnDefinition.GetDataTypeAsMIRORELType()), sqlColumnDefinition.IsKey, false, sqlColumnDefinition.IsNullable ? "true" : "false", "", "", sqlColumnDefinition.Scale, false, "false", false);
 				columns.Add(columnInfo);
 			}
 			ResultTable2 resultTable = new ResultTable2(table, columns, new ItemList<DataRow2>());

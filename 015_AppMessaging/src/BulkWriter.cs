@@ -63,14 +63,14 @@ namespace App.Messaging
 			ColumnInfo[] metadata = rows.GetMetadata();
 			int timestampIndex = ResolveTimestampColumn(metadata, options.Y, options.B);
 			// The length check runs only under p(2), with target columns known, and when the query
-			// processor's hP reports true.
-			bool checkSize = options.p(2) && targetColumns != null && targetColumns.Length != 0 && Connection.GetQueryProcessor().hP();
+			// processor says so (SQLite, which keeps text of any length, does not).
+			bool checkSize = options.p(2) && targetColumns != null && targetColumns.Length != 0 && Connection.GetQueryProcessor().SupportsBatchInsert();
 			DbTransaction dbTransaction = null;
 			DbDataAdapter dbDataAdapter = null;
-			string text = Connection.GetQueryProcessor().nz();
+			string text = Connection.GetQueryProcessor().GetProviderName();
 			if (dbDataAdapter == null)
 			{
-				// The adapter comes from the provider factory named by nz, so it matches the
+				// The adapter comes from the provider factory of that name, so it matches the
 				// provider of the native connection.
 				dbDataAdapter = ProviderFactoryLoader.LoadProviderFactory(text).CreateDataAdapter();
 			}

@@ -226,7 +226,7 @@ namespace App.Messaging {
 
     result = base.ProcessResult(result);
 
-    Connection.GetMetadataLoader().B(GetResolvedTable(), Query, result);
+    Connection.GetMetadataLoader().SetStatement(GetResolvedTable(), Query, result);
 
     return result;
   }
@@ -278,7 +278,7 @@ namespace App.Messaging {
         ExecutionSettings.V |= 4;
       }
 
-      if (schema.hit) {
+      if (schema.StoreUpperCaseIdentifiers) {
         ExecutionSettings.z = 1;
       } else if (schema.StoreLowerCaseIdentifiers) {
         ExecutionSettings.z = 2;
@@ -699,7 +699,7 @@ namespace App.Messaging {
     ITransformListener cacheState = state;
 
     bool filtered = ExecutionSettings.aI > 0 || ExecutionSettings.A;
-    bool hasDataContext = cache is EvdeFenSqlProvider;
+    bool hasDataContext = cache is CDataSqlProvider;
 
     if (filtered || hasDataContext) {
       ColumnTransform identifierNormalizer = new ColumnTransform();
@@ -714,7 +714,7 @@ namespace App.Messaging {
         EvdeFen.Sql.SQLQuery query = new EvdeFen.Sql.SQLQuery(EvdeFen.Sql.SqlParser.Parse("SELECT [VALUE] FROM [SYS_SQLINFO] WHERE [NAME] = 'IDENTIFIER_PATTERN'"), 1, null, null);
         EvdeFen.Sql.IResultSet rs = null;
         try {
-          rs = ((EvdeFenSqlProvider)cache).ExecuteQuery(query, null, 0);
+          rs = ((CDataSqlProvider)cache).ExecuteQuery(query, null, 0);
           if (rs.Next()) {
             pattern = (string)rs.GetValue(0, 16);
           }

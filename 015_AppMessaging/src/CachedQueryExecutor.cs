@@ -312,7 +312,7 @@ namespace App.Messaging {
 
 		protected internal override IResultSet ProcessResult(IResultSet rs) {
 			rs = base.ProcessResult(rs);
-			Connection.GetMetadataLoader().B(GetResolvedTable(), Query, rs);
+			Connection.GetMetadataLoader().SetStatement(GetResolvedTable(), Query, rs);
 			return rs;
 		}
 

@@ -13,7 +13,7 @@ namespace App.Messaging {
 		}
 
 		protected internal override void BuildColumnMappings() {
-			SqlCollection<SqlColumn> columns = o.GetColumns();
+			SqlCollection<SqlColumn> columns = statement.GetColumns();
 			columnMappings = new PagedResultWrapper.ColumnMapping[columns.Size()];
 			for (int i = 0, n = columns.Size(); i < n; i++) {
 				SqlColumn column = columns.Get(i);

@@ -14,7 +14,7 @@ namespace App.Messaging {
 			formulaFactory.Build(Query, null);
 			EvdeFen.Sql.SqlQueryStatement select = Query.GetSelect();
 			SqlMetadataVisitor visitor = new SqlMetadataVisitor(Connection, formulaFactory, (string)null, (string)null, (string)null, (KeyValueMap<string, ColumnInfoCollection>)null);
-			select.Accept((EvdeFen.Sql.SqlVisitor)visitor);
+			select.Accept(visitor);
 		}
 
 		protected internal override EvdeFen.Sql.IResultSet ExecuteCore()

@@ -6,6 +6,7 @@ namespace App.Messaging
 		public string ColumnName = "";
 		public ProviderHelper.ValueKind ColumnKind = ProviderHelper.ValueKind.None;
 		public EvdeFen.Sql.ColumnInfo ColumnInfo = null;
+		private ItemList<string> values;
 		
 		public string GetName() {
 			return this.ColumnName;

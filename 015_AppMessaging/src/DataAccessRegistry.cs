@@ -18,7 +18,7 @@ namespace App.Messaging {
         "yyyyMMddHHmmss", "yyyyMMddHHmm", "yyyyMMddHHzzzz", "yyyyMMddHHmmsszzz", "yyyyMMdd", "yyyy-MM-dd HH:mm:ss"
       });
       OptionBuilder.Config(DbOptions.NormalizationOptions, NormalizationOption.DEFAULT_NORMALIZATIONS);
-      OptionBuilder.Config(DbOptions.SQLCapabilityCriteria, SqlCapabilities.Criteria);
+      OptionBuilder.Config(DbOptions.SQLCapabilityCriteria, QueryEvaluator.PartialCriteria);
       OptionBuilder.Config(DbOptions.QueryEvaluation, typeof(FilterStatementHandler));
       OptionBuilder.Config(DbOptions.UseNewResultSetPolicy, true);
       OptionBuilder.Config(DbOptions.QuerySlicer, new BrandColumnRegistry());

@@ -91,7 +91,7 @@ namespace App.Messaging
 
 		public override void WriteByte(int value)
 		{
-			buffer.AppendByte(value);
+			buffer.WriteByte(value);
 		}
 	}
 }

@@ -134,6 +134,11 @@ namespace App.Messaging
 			return new ItemEnumerator2<T>(this);
 		}
 
+		public ItemEnumerator2<T> Iterator()
+		{
+			return new ItemEnumerator2<T>(this);
+		}
+
 		public T[] g()
 		{
 			return ToArray();

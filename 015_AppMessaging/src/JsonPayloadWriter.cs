@@ -188,7 +188,7 @@ namespace App.Messaging
 			}
 			string[] segments = StringUtil2.Split(name, "/");
 			int depth = 0;
-			while (depth < openPath.Count() && depth < segments.Length && ClientEngine.SameText(segments[depth], ((JsonPathSegment)openPath.Get(depth)).GetName()))
+			while (depth < openPath.Count() && depth < segments.Length && StringUtil.EqualsIgnoreCase(segments[depth], ((JsonPathSegment)openPath.Get(depth)).GetName()))
 			{
 				depth++;
 			}

@@ -132,7 +132,7 @@ namespace App.Messaging {
                public void Reset() {
                     throw new MirorelException("mirorel:iterator", "Reset is not supported.");
                }
-               public DataRow2 CurrentItem {
+               public DataRow2 Current {
                     get {
                          return current;
                     }

@@ -89,5 +89,6 @@ namespace App.Messaging
         }
 
         private static object syncObj = new object();
+        private static ItemList<PathAlias> o;
     }
 }

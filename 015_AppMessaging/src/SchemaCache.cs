@@ -340,7 +340,7 @@ namespace App.Messaging
 			{
 				if (m_hashColumnData.ContainsKey(key))
 				{
-					return (ColumnInfo[])m_hashColumnData.r(key).t;
+					return (ColumnInfo[])m_hashColumnData.r(key).value;
 				}
 				else
 				{
@@ -374,7 +374,7 @@ namespace App.Messaging
 
 						CacheEntry cacheInfo = m_hashColumnData.r(key2);
 
-						foreach (ColumnInfo o in (ColumnInfo[])cacheInfo.t)
+						foreach (ColumnInfo o in (ColumnInfo[])cacheInfo.value)
 						{
 							resultList.Add(o);
 						}
@@ -414,7 +414,7 @@ namespace App.Messaging
 
 			if (m_hashProcedureParamData.ContainsKey(key))
 			{
-				return ( SpParameterInfo[] )m_hashProcedureParamData.r(key).t;
+				return ( SpParameterInfo[] )m_hashProcedureParamData.r(key).value;
 			}
 			else
 			{
@@ -442,7 +442,7 @@ namespace App.Messaging
 
 			if (m_hashIndexInfoData.ContainsKey(key))
 			{
-				return (IndexInfo[])m_hashIndexInfoData.r(key).t;
+				return (IndexInfo[])m_hashIndexInfoData.r(key).value;
 			}
 			else
 			{
@@ -829,7 +829,7 @@ namespace App.Messaging
 			CacheEntry ci
 				= new CacheEntry();
 
-			ci.t = columnInfoList;
+			ci.value = columnInfoList;
 			// The timestamp is in the same units as Clock.j(); IsExpired compares these against
 			// seconds times 1000.
 			ci.timestamp = Clock.j();
@@ -846,7 +846,7 @@ namespace App.Messaging
 			CacheEntry ci
 				= new CacheEntry();
 
-			ci.t = ar;
+			ci.value = ar;
 			ci.timestamp = Clock.j();
 
 			m_hashIndexInfoData.A(strKey, ci);
@@ -861,7 +861,7 @@ namespace App.Messaging
 			CacheEntry ci
 				= new CacheEntry();
 
-			ci.t = strProcedureParameterList;
+			ci.value = strProcedureParameterList;
 			ci.timestamp = Clock.j();
 
 			m_hashProcedureParamData.A(strKey, ci);

@@ -10,7 +10,7 @@ namespace App.Messaging
 			this.ItemName = SettingsProvider.SettingsKey;
 		}
 
-		public override DataRecord Open(string dummy, bool dummy2)
+		public override DataRecord WithFilter(string dummy, bool dummy2)
 		{
 			return new SettingsProvider(this.context);
 		}
@@ -156,7 +156,7 @@ namespace App.Messaging
 
 		private static string GetPortId(RequestContext conn)
 		{
-			return StringUtil.ValueOrDefault(conn.GetConnection().GetProperty("connect:portid"), ":GLOBAL:");
+			return StringUtil.ValueOrDefault(conn.GetConnection().GetConnectionProperty("connect:portid"), ":GLOBAL:");
 		}
 
 		private static void Invalidate(string port)

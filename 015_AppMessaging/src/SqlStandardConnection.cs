@@ -20,7 +20,7 @@ namespace App.Messaging {
     /// </summary>
     protected internal override void EnsureConnection(bool serverSide) {
       base.EnsureConnection(serverSide);
-      QueryProcessor.s(RebuildSettings);
+      QueryProcessor.SetRebuildOptions(RebuildSettings);
     }
     
     /// <summary>

@@ -12,7 +12,7 @@ namespace App.Messaging
             return "<mirorel:info title='[rss:attr | " + StringUtil.GetName(this) + "(style)]' desc='Adds style to the string represented by the attribute value.'><ns prefix=HTML             name=http://www.vendor.example/formatters/html /><input  name='style' desc='The style to apply to the string represented by the attribute value.' required='true' /><output desc='The string after the style was added.' /></mirorel:info>";
         }
 
-        public override string ApplyStyle(string value, string[] args)
+        public override string Format(string value, string[] args)
         {
             if (args.Length < 1)
             {

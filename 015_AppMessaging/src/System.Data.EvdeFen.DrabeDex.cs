@@ -172,7 +172,7 @@ namespace App.Messaging
             // never called, so an explicit size wins.
             if (connection != null && !batchSizeSet)
             {
-                UpdateBatchSize = connection.i.d("BatchSize", 0);
+                UpdateBatchSize = connection.GetSession().GetIntProperty("BatchSize", 0);
             }
 
             return base.Update(dataRows, tableMapping);
@@ -197,15 +197,15 @@ namespace App.Messaging
 
             if (flag)
             {
-                batchManager = new BatchOperationWrapper(connection.i);
+                batchManager = new BatchOperationWrapper(connection.GetSession());
             }
             else if (configAsBoolean)
             {
-                batchManager = new BatchOperationManager(connection.i);
+                batchManager = new BatchOperationManager(connection.GetSession());
             }
             else
             {
-                batchManager = new SqlBatch(connection.i);
+                batchManager = new SqlBatch(connection.GetSession());
             }
         }
 
@@ -372,7 +372,7 @@ namespace App.Messaging
 
             // A statement result that reports a row count of zero or more is moved past with
             // NextResult before rows are read.
-            if (resultSet is StatementResultSet && (resultSet as StatementResultSet).Q().GetRowsAffected() >= 0)
+            if (resultSet is StatementResultSet && (resultSet as StatementResultSet).GetCurrentResultSet().GetRowsAffected() >= 0)
             {
                 NextResult();
             }

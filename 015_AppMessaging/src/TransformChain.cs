@@ -4,6 +4,8 @@ namespace App.Messaging
 {
 	sealed partial class TransformChain : ITransformListener
 	{
+      private ItemList<ITransformListener> stages;
+
       /// <summary>
       /// dst is stored first, so it runs first in OnStart and is the only stage OnEnd reaches.
       /// </summary>

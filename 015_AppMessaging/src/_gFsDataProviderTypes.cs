@@ -39,7 +39,7 @@ namespace App.Messaging
             int i = 0;
             // Stored procedure calls skip statement parsing and map parameters by position in
             // BuildProcedureParameters instead.
-            if (sq.GetCommandType() != CommandType.StoredProcedure && !_q.IsStoredProcedure())
+            if (sq.GetCommandType() != (int)CommandType.StoredProcedure && !_q.IsStoredProcedure())
             {
                 if (_q.GetStatementType() == StatementType.UNKNOWN)
                 {
@@ -675,6 +675,7 @@ namespace App.Messaging
     {
         protected internal ColumnInfoCollection metadata;
         private String _tableName;
+        private ItemList<DataRow2> _results;
 
         /// <summary>
         /// Builds metadata from schema rows: the first non-null "TableName" found names the table,
@@ -1072,6 +1073,7 @@ namespace App.Messaging
         private SqlTable _table;
         private SqlParser _parser;
         private IResultSet _resultSet;
+        private ItemList<DataRow2> _results;
         private int _rowCount;
         private String _queryName;
 

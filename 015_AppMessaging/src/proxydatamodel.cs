@@ -1681,8 +1681,8 @@ namespace App.Messaging
 
         public ColumnInfo GetInfo()
         {
-            int[] p = SchemaSupport.GetSizes(SqlMetadataHelper.MapTypeNameToCode(this.columnDef.GetDataTypeAsMIRORELType()), this.columnDef.ColumnSize, (System.String)null);
-            return new MetaInfo(this.ordinal, "", "", "", "", this.columnDef.ColumnName, this.columnDef.ColumnName, SqlMetadataHelper.MapTypeNameToCode(this.columnDef.GetDataTypeAsMIRORELType()), 0, p[0], p[1], p[2], false, false, false, true, true, false, false, null, null, null);
+            int[] p = SchemaSupport.GetSizes(this.columnDef.GetDataTypeAsMIRORELType(), this.columnDef.ColumnSize, (System.String)null);
+            return new MetaInfo(this.ordinal, "", "", "", "", this.columnDef.ColumnName, this.columnDef.ColumnName, this.columnDef.GetDataTypeAsMIRORELType(), 0, p[0], p[1], p[2], false, false, false, true, true, false, false, null, null, null);
         }
 
     }

@@ -24,7 +24,7 @@ namespace EvdeFen.Sql
 	/// </summary>
 	public interface IConnectionPool {
 		IDataConnection Acquire(string edition, string connectionString);
-		IDataConnection Acquire(string edition, string connectionString, PropertySet properties);
+		IDataConnection Acquire(string edition, string connectionString, App.Messaging.PropertyMap properties);
 		void ReleaseConn(IDataConnection conn);
 		void ClearPool(string connectionString);
 		void ClearAll();
@@ -136,7 +136,7 @@ namespace EvdeFen.Sql
 	public interface ILogger {
 		void Log(int logLevel, string code, string message);
 		void Log(int logLevel, string code, byte[] message);
-		void Log(int logLevel, string code, string format, string[] args);
+		void Log(int logLevel, string code, string format, params string[] args);
 		void LogException(int verbosity, string code, Exception ex);
 	}
 
