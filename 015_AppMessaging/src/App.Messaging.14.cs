@@ -1196,15 +1196,25 @@ namespace App.Messaging
     }
 
     /// <summary>
-    /// Numbering starts at 1. default(CipherMode2) is 0 and matches no mode.
+    /// Numbering as System.Security.Cryptography.CipherMode, from 1; default(CipherMode2) is 0
+    /// and matches no mode. The short names are the ones the cipher classes use: y the default
+    /// CBC, r CFB, w OFB, f CTS.
     /// </summary>
     internal enum CipherMode2
     {
-        Ecb = 0x1,
-        Cbc = 0x2,
-        Cfb = 0x3,
-        Ofb = 0x4,
-        Ctr = 0x5
+        CBC = 0x1,
+        ECB = 0x2,
+        OFB = 0x3,
+        CFB = 0x4,
+        CTS = 0x5,
+        Cbc = CBC,
+        Ecb = ECB,
+        Ofb = OFB,
+        Cfb = CFB,
+        y = CBC,
+        r = CFB,
+        w = OFB,
+        f = CTS
     }
 
     internal interface IValue
@@ -1264,8 +1274,6 @@ namespace App.Messaging
     {
         bool Accept(FileHandle file, string pattern);
     }
-
-    internal delegate object ValueConverter(object value);
 
     /// <summary>
     /// Already reaches IList&lt;IValue&gt; through IEvaluationContext. Listing the collection
@@ -1621,6 +1629,10 @@ namespace App.Messaging
         int ComputeHash();
 
         void AppendAll(IEvaluationContext context);
+
+        IValue DT(int index);
+
+        IValue GetValueAt(int index);
     }
 
     internal interface DataRow2
@@ -1960,6 +1972,8 @@ namespace App.Messaging
         IValue GetNullValue();
 
         ExpressionNode GetParent();
+
+        ItemList<ExpressionBase> GetChildren();
     }
 
     internal interface ExpressionBase : ExpressionNode, IColumnMeta, IValue
@@ -2107,9 +2121,11 @@ namespace App.Messaging
     {
         int GetCount();
 
-        void SetIndex(int index);
+        void SetCurrentIndex(int index);
 
         void Add(ColumnNode node);
+
+        ItemList<ColumnNode> AsList();
     }
 
     internal interface IColumnMeta
@@ -2180,7 +2196,7 @@ namespace App.Messaging
 
     internal interface IByteSink
     {
-        void OnBytes(byte[] buffer, int offset, int count);
+        void qa(byte[] buffer, int offset, int count);
     }
 
     internal interface IConnectionOptions : IClientEvents

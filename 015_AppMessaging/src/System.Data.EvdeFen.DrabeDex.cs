@@ -172,7 +172,7 @@ namespace App.Messaging
             // never called, so an explicit size wins.
             if (connection != null && !batchSizeSet)
             {
-                UpdateBatchSize = connection.GetSession().GetIntProperty("BatchSize", 0);
+                UpdateBatchSize = connection.session.GetIntProperty("BatchSize", 0);
             }
 
             return base.Update(dataRows, tableMapping);
@@ -197,15 +197,15 @@ namespace App.Messaging
 
             if (flag)
             {
-                batchManager = new BatchOperationWrapper(connection.GetSession());
+                batchManager = new BatchOperationWrapper(connection.session);
             }
             else if (configAsBoolean)
             {
-                batchManager = new BatchOperationManager(connection.GetSession());
+                batchManager = new BatchOperationManager(connection.session);
             }
             else
             {
-                batchManager = new SqlBatch(connection.GetSession());
+                batchManager = new SqlBatch(connection.session);
             }
         }
 
@@ -339,7 +339,7 @@ namespace App.Messaging
 
         public override bool NextResult()
         {
-            if (IsClosed())
+            if (IsClosed)
             {
                 throw MakeShopErrors.CreateDbException(500, "Invalid attempt to call NextResult when reader is closed.", new object[0]);
             }
@@ -822,14 +822,14 @@ namespace App.Messaging
             return 0;
         }
 
-        internal bool HasRows()
+        public override bool HasRows
         {
-            return rowsAvailable;
+            get { return rowsAvailable; }
         }
 
-        internal bool IsClosed()
+        public override bool IsClosed
         {
-            return results == null;
+            get { return results == null; }
         }
 
         private void ThrowNullValue()
