@@ -261,7 +261,7 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
       try {
         // A failed drop is only logged; creation is still attempted, and a clash there is reported
         // as a create failure.
-        ExecuteAndClose(new EvdeFen.Sql.SQLQuery(dropTableParser, EvdeFen.Sql.QueryType.UnKnown), null, 0);
+        ExecuteAndClose(new EvdeFen.Sql.SQLQuery(dropTableParser, QueryType.UnKnown), null, 0);
       } catch (Exception x) {
         LogWithProvider(BaseDataAccess.TertiaryStatus, "Unable to drop the temp table[{0}], error: {1}", new string[]{tempTableFullName, StringUtil.vU(x)});
       }

@@ -12,5 +12,7 @@ namespace App.Messaging
         public const int DML = 1;
 
         public const int DDL = 1;
+
+        public const int UnKnown = 1;
     }
 }

@@ -37,10 +37,10 @@ internal class SqliteProvider : BaseDataAccess {
   /// <summary>Connects this instance.</summary>
   public override void Connect() {
     base.Connect();
-    ExecuteAndClose(new EvdeFen.Sql.SQLQuery(new EvdeFen.Sql.SqlParser("PRAGMA journal_mode = OFF;", null, EvdeFen.Sql.StatementType.UNKNOWN), EvdeFen.Sql.QueryType.UnKnown), new EvdeFen.Sql.QueryParameterCollection(), 0);
-    ExecuteAndClose(new EvdeFen.Sql.SQLQuery(new EvdeFen.Sql.SqlParser("PRAGMA synchronous = OFF;", null, EvdeFen.Sql.StatementType.UNKNOWN), EvdeFen.Sql.QueryType.UnKnown), new EvdeFen.Sql.QueryParameterCollection(), 0);
-    ExecuteAndClose(new EvdeFen.Sql.SQLQuery(new EvdeFen.Sql.SqlParser("PRAGMA auto_vacuum = 1;", null, EvdeFen.Sql.StatementType.UNKNOWN), EvdeFen.Sql.QueryType.UnKnown), new EvdeFen.Sql.QueryParameterCollection(), 0);
-    ExecuteAndClose(new EvdeFen.Sql.SQLQuery(new EvdeFen.Sql.SqlParser("PRAGMA count_changes = 0;", null, EvdeFen.Sql.StatementType.UNKNOWN), EvdeFen.Sql.QueryType.UnKnown), new EvdeFen.Sql.QueryParameterCollection(), 0);
+    ExecuteAndClose(new EvdeFen.Sql.SQLQuery(new EvdeFen.Sql.SqlParser("PRAGMA journal_mode = OFF;", null, EvdeFen.Sql.StatementType.UNKNOWN), QueryType.UnKnown), new EvdeFen.Sql.QueryParameterCollection(), 0);
+    ExecuteAndClose(new EvdeFen.Sql.SQLQuery(new EvdeFen.Sql.SqlParser("PRAGMA synchronous = OFF;", null, EvdeFen.Sql.StatementType.UNKNOWN), QueryType.UnKnown), new EvdeFen.Sql.QueryParameterCollection(), 0);
+    ExecuteAndClose(new EvdeFen.Sql.SQLQuery(new EvdeFen.Sql.SqlParser("PRAGMA auto_vacuum = 1;", null, EvdeFen.Sql.StatementType.UNKNOWN), QueryType.UnKnown), new EvdeFen.Sql.QueryParameterCollection(), 0);
+    ExecuteAndClose(new EvdeFen.Sql.SQLQuery(new EvdeFen.Sql.SqlParser("PRAGMA count_changes = 0;", null, EvdeFen.Sql.StatementType.UNKNOWN), QueryType.UnKnown), new EvdeFen.Sql.QueryParameterCollection(), 0);
   }
 
   /// <inheritdoc />
