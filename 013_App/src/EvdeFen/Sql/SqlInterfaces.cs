@@ -136,7 +136,7 @@ namespace EvdeFen.Sql
 	public interface ILogger {
 		void Log(int logLevel, string code, string message);
 		void Log(int logLevel, string code, byte[] message);
-		void Log(int logLevel, string code, string format, string[] args);
+		void Log(int logLevel, string code, string format, params string[] args);
 		void LogException(int verbosity, string code, Exception ex);
 	}
 
