@@ -5,9 +5,10 @@ namespace App.Messaging
 	/// <summary>
 	/// Shared constants of the protocol and codec classes: the empty byte array (s, Bytes), the
 	/// line break as bytes (t) and as text (X), the space and tab a header line is folded at (G,
-	/// cxm), and the platform's name (j) and major version (c, PlatformLevel).
+	/// cxm), and the platform's name (j) and major version (c, PlatformLevel). NtlmAuthenticator
+	/// derives from it.
 	/// </summary>
-	internal static class EmptyArrays
+	internal class EmptyArrays
 	{
 		public static readonly byte[] s = new byte[0];
 		public static readonly byte[] Bytes = s;

@@ -1,0 +1,25 @@
+namespace App.Messaging
+{
+	/// <summary>
+	/// DES of the CipherAlgorithmBase family with the block functions the triple-DES transforms
+	/// call: v builds a key schedule, r and M encrypt and decrypt a block held as two words; all
+	/// three are DesAlgorithm's.
+	/// </summary>
+	internal sealed class DesAlgorithm2 : DesBase
+	{
+		internal static void v(byte[] key, int offset, uint[] schedule)
+		{
+			DesAlgorithm.y(key, offset, schedule);
+		}
+
+		internal static void r(uint[] words, uint[] schedule)
+		{
+			DesAlgorithm.r(words, schedule);
+		}
+
+		internal static void M(uint[] words, uint[] schedule)
+		{
+			DesAlgorithm.M(words, schedule);
+		}
+	}
+}
