@@ -1,0 +1,25 @@
+namespace App.Messaging
+{
+	/// <summary>
+	/// Blowfish of the CipherAlgorithmBase family with the block functions its transforms call:
+	/// i sets up the P-array and S-boxes from a key, d and g encrypt and decrypt an 8-byte block;
+	/// all three are BlowfishAlgorithm2's.
+	/// </summary>
+	internal sealed class BlowfishAlgorithm4 : BlowfishAlgorithm3
+	{
+		internal static void i(byte[] key, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
+		{
+			BlowfishAlgorithm2.j(key, p, s1, s2, s3, s4);
+		}
+
+		internal static void d(byte[] block, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
+		{
+			BlowfishAlgorithm2.N(block, p, s1, s2, s3, s4);
+		}
+
+		internal static void g(byte[] block, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
+		{
+			BlowfishAlgorithm2.s(block, p, s1, s2, s3, s4);
+		}
+	}
+}
