@@ -830,6 +830,8 @@ namespace App.Messaging
 
         int BlockSize { get; }
 
+        int OutputBlockSize { get; }
+
         /// <summary>
         /// Writes into a caller-supplied output array at outputOffset. Process instead returns a
         /// new array.
