@@ -613,6 +613,8 @@ namespace App.Messaging
     internal interface INameMapper
     {
         string MapName(string name);
+
+        ItemList<string> ListSchemaNames();
     }
 
     internal interface ITransformListener
@@ -1382,6 +1384,8 @@ namespace App.Messaging
     internal interface IRecordSink
     {
         void OnRowRead(RequestContext3 context);
+
+        void OnRecords(ItemList<DataRow2> records);
     }
 
     internal interface ErrorParserBase
@@ -1625,6 +1629,10 @@ namespace App.Messaging
         int ComputeHash();
 
         void AppendAll(IEvaluationContext context);
+
+        IValue DT(int index);
+
+        IValue GetValueAt(int index);
     }
 
     internal interface DataRow2
@@ -1964,6 +1972,8 @@ namespace App.Messaging
         IValue GetNullValue();
 
         ExpressionNode GetParent();
+
+        ItemList<ExpressionBase> GetChildren();
     }
 
     internal interface ExpressionBase : ExpressionNode, IColumnMeta, IValue
@@ -2111,9 +2121,11 @@ namespace App.Messaging
     {
         int GetCount();
 
-        void SetIndex(int index);
+        void SetCurrentIndex(int index);
 
         void Add(ColumnNode node);
+
+        ItemList<ColumnNode> AsList();
     }
 
     internal interface IColumnMeta
