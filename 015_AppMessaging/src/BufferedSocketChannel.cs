@@ -238,7 +238,7 @@ namespace App.Messaging
 		{
 			int count = System.Math.Min(length, GetFreeSpace());
 			System.Array.Copy(data, offset, buffer, writePosition, count);
-			host.c(1, data, offset, count);
+			host.Record(1, data, offset, count);
 			writePosition = WrapIndex(writePosition, count);
 			PumpReads();
 			return count;
@@ -261,7 +261,7 @@ namespace App.Messaging
 						throw new CodedException(ErrAlreadyConnecting, "Already connecting. If you want to reconnect, close the current connection first.");
 					}
 				}
-				ApplyConnectionState(connect, ((BaseCodec)host).s != 0);
+				ApplyConnectionState(connect, host.timeout != 0);
 			}
 		}
 		public void ApplyConnectionState(bool connect, bool blocking)
@@ -276,7 +276,7 @@ namespace App.Messaging
 							if (socket == null) {
 								throw new CodedException(ErrConnectionDropped, "Connection dropped by remote host.");
 							}
-							host.Tc();
+							host.WaitForTimeout();
 						}
 					}
 				}
@@ -322,9 +322,9 @@ namespace App.Messaging
 				}
 				isWaiting = false;
 			}
-			host.c(ModeIdleC, data, offset, length);
+			host.Record(ModeIdleC, data, offset, length);
 			if (activeReader != null) {
-				activeReader.nU(data, offset, length, flags);
+				activeReader.WriteApplicationData(data, offset, length, flags);
 			} else {
 				DoSend(data, offset, length, flags, blocking);
 			}
@@ -359,7 +359,7 @@ namespace App.Messaging
 					if (limit > 0 && WrapIndex(readPosition, -this.readStart) == limit) {
 						if (directBuffer != null) {
 							result = directBuffer;
-							host.eA = limit;
+							host.TimeoutValue = limit;
 						} else {
 							result = new byte[limit];
 						}
@@ -374,7 +374,7 @@ namespace App.Messaging
 						int length = WrapIndex(scan, -this.readStart) - delimiterLength;
 						if (directBuffer != null) {
 							result = directBuffer;
-							host.eA = length;
+							host.TimeoutValue = length;
 						} else {
 							result = new byte[length];
 						}
@@ -421,7 +421,7 @@ namespace App.Messaging
 					int length = WrapIndex(readPosition, -this.readStart) - 1;
 					if (directBuffer != null) {
 						result = directBuffer;
-						host.eA = length;
+						host.TimeoutValue = length;
 					} else {
 						result = new byte[length];
 					}
@@ -442,7 +442,7 @@ namespace App.Messaging
 			if (WrapIndex(writePosition, -this.readStart) >= size) {
 				if (directBuffer != null) {
 					result = directBuffer;
-					host.eA = size;
+					host.TimeoutValue = size;
 				} else {
 					result = new byte[size];
 				}
@@ -454,7 +454,7 @@ namespace App.Messaging
 				int available = WrapIndex(writePosition, -this.readStart);
 				if (directBuffer != null) {
 					result = directBuffer;
-					host.eA = available;
+					host.TimeoutValue = available;
 				} else {
 					result = new byte[available];
 				}
@@ -492,7 +492,7 @@ namespace App.Messaging
 			lock (base.a) {
 				if (activeReader != null) {
 					if (connectionState != ModeIdleC && connectionState != StateConnected) {
-						activeReader.fm();
+						activeReader.CloseConnection();
 					}
 					activeReader = null;
 					scratchBuffer = null;
@@ -506,7 +506,7 @@ namespace App.Messaging
 			if (this.connectMode == ModeIdleC) {
 				Platform.PulseAll(base.a);
 			}
-			host.le(ModeIdleC);
+			host.OnActivity(ModeIdleC);
 			SignalError(null);
 			if (socket != null) {
 				SignalConnected();
@@ -527,7 +527,7 @@ namespace App.Messaging
 				return;
 			}
 			while (rate > timeoutValue) {
-				host.Tc();
+				host.WaitForTimeout();
 				rate = GetTransferRate();
 			}
 		}
@@ -537,10 +537,10 @@ namespace App.Messaging
 				if (count > 0) {
 					if (activeReader != null) {
 						if (blockingFlag) {
-							activeReader.Tf(this.buffer, this.readStart, count);
+							activeReader.ReceiveRecords(this.buffer, this.readStart, count);
 							blockingFlag = false;
 						} else {
-							activeReader.Tf(scratchBuffer, 0, count);
+							activeReader.ReceiveRecords(scratchBuffer, 0, count);
 						}
 						count = 0;
 					}
@@ -555,7 +555,7 @@ namespace App.Messaging
 						scratchBuffer = null;
 					}
 					if (activeReader == null) {
-						host.c(1, this.buffer, writePosition, count);
+						host.Record(1, this.buffer, writePosition, count);
 					}
 					writePosition = WrapIndex(writePosition, count);
 					hasReceived = true;
@@ -572,7 +572,7 @@ namespace App.Messaging
 			if (force && connectionState == ModeIdleC) {
 				return;
 			}
-			if (isPumping || host.bit != null && System.Threading.Thread.CurrentThread != host.bit) {
+			if (isPumping || host.masterThread != null && System.Threading.Thread.CurrentThread != host.masterThread) {
 				Platform.PulseAll(base.a);
 				return;
 			}
@@ -598,7 +598,7 @@ namespace App.Messaging
 							data = ReadLine();
 							if (data != null) {
 								this.readStart = readPosition;
-								host.le(data == directBuffer ? host.eA : data.Length);
+								host.OnActivity(data == directBuffer ? host.TimeoutValue : data.Length);
 								this.DeliverData(data, true);
 								continue;
 							}
@@ -608,7 +608,7 @@ namespace App.Messaging
 							data = MatchDelimiter(pendingBytes, ref found);
 							if (data != null) {
 								this.readStart = readPosition;
-								host.le(data == directBuffer ? host.eA : data.Length);
+								host.OnActivity(data == directBuffer ? host.TimeoutValue : data.Length);
 								this.DeliverData(data, found);
 								continue;
 							}
@@ -616,7 +616,7 @@ namespace App.Messaging
 						data = ReadAvailable();
 						if (data != null) {
 							this.readStart = readPosition;
-							host.le(data == directBuffer ? host.eA : data.Length);
+							host.OnActivity(data == directBuffer ? host.TimeoutValue : data.Length);
 							this.DeliverData(data, false);
 							continue;
 						}
@@ -689,23 +689,23 @@ namespace App.Messaging
 		}
 		public virtual void SignalError(CodedException error)
 		{
-			host.Fm(error);
+			host.OnSocketConnected(error);
 		}
 		public virtual void SignalDisconnect(CodedException error)
 		{
-			host.FU(error);
+			host.OnSocketClosed(error);
 		}
 		public virtual void DeliverData(byte[] data, bool endOfLine)
 		{
-			host.hD(data, endOfLine);
+			host.OnDataArrived(data, endOfLine);
 		}
 		public virtual void SignalFailure(CodedException error)
 		{
-			host.FF(error);
+			host.OnSocketError(error);
 		}
 		public virtual void SignalConnected()
 		{
-			host.yT();
+			host.OnReadyToSend();
 		}
 		public virtual void SignalWouldBlock()
 		{
@@ -719,7 +719,7 @@ namespace App.Messaging
 		{
 			int count = System.Math.Min(length, GetFreeSpace());
 			System.Array.Copy(data, offset, this.buffer, writePosition, count);
-			host.c(1, data, offset, count);
+			host.Record(1, data, offset, count);
 			writePosition = WrapIndex(writePosition, count);
 			this.PumpReadsNow();
 			return count;
@@ -753,7 +753,7 @@ namespace App.Messaging
 		}
 		public void YieldToHost()
 		{
-			host.Tc();
+			host.WaitForTimeout();
 		}
 		public IStreamHandler GetActiveReader()
 		{
@@ -782,7 +782,7 @@ namespace App.Messaging
 			blockingFlag = !hasReceived;
 			replaceBuffer = false;
 			activeReader = reader;
-			activeReader.JJ(this);
+			activeReader.BeginHandshake(this);
 			if (hasReceived) {
 				isPumping = false;
 				OnReadable();
@@ -793,7 +793,7 @@ namespace App.Messaging
 			lock (base.a) {
 				if (activeReader != null) {
 					if (this.suppressEvents) {
-						activeReader.fm();
+						activeReader.CloseConnection();
 					} else {
 						activeReader = null;
 						replaceBuffer = true;
@@ -801,7 +801,7 @@ namespace App.Messaging
 					}
 				}
 				while (activeReader != null) {
-					host.Tc();
+					host.WaitForTimeout();
 				}
 			}
 			if (socket != null) {

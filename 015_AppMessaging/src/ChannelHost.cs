@@ -109,7 +109,7 @@ namespace App.Messaging
 		private bool negotiatingSsl;
 		private object sessionObject;
 		private CertificateHolder serverCertificate;
-		private ITlsSessionStore sessionStore;
+		private ISessionStore sessionStore;
 		private object resumableSession;
 		private bool allowWeakDhKeys;
 		private bool logSslPackets;
@@ -243,7 +243,7 @@ namespace App.Messaging
 			bytesSent = 0;
 			connectionTimeout = 0;
 			idleTimeout = 0;
-			lastActivityTime = 0L;
+			idleStart = 0L;
 			cipherStrength = 40;
 			sslSecurityFlags = 0;
 			certChainFlags = 0;
@@ -1036,7 +1036,7 @@ namespace App.Messaging
 		internal void FinishTimeout()
 		{
 			base.GetParseFlags();
-			if (eventThread == null)
+			if (masterThread == null)
 			{
 				// Queued events are run directly only when no event thread exists. Otherwise the
 				// event thread runs them.
@@ -1050,16 +1050,16 @@ namespace App.Messaging
 			{
 				base.UpdateConnections(waitTime);
 				// Idle disconnect: this fires when the last activity plus idleTimeout (scaled by
-				// timeUnit) is now or in the past. For example, with activity at 10000 ms, an idle
-				// timeout of 5 and a timeUnit of 1000, it fires at or after 15000 ms.
-				if (idleTimeout > 0 && lastActivityTime > 0L && GetSourceAddress() && lastActivityTime + idleTimeout * timeUnit - ArrayUtil.CurrentTimeMillis() <= 0L)
+				// timeoutUnit) is now or in the past. For example, with activity at 10000 ms, an idle
+				// timeout of 5 and a timeoutUnit of 1000, it fires at or after 15000 ms.
+				if (idleTimeout > 0 && idleStart > 0L && GetSourceAddress() && idleStart + idleTimeout * timeoutUnit - ArrayUtil.CurrentTimeMillis() <= 0L)
 					ChangeConnection(false, false);
 			}
 			finally
 			{
 				// Reads and queued events are pumped only on the event thread. Other threads just
 				// wait, and their callbacks run in the queued order.
-				if (Platform.CurrentThread() == eventThread)
+				if (Platform.CurrentThread() == masterThread)
 				{
 					lock (syncRoot)
 					{
@@ -1074,14 +1074,14 @@ namespace App.Messaging
 		protected internal void WaitForTransferDelay()
 		{
 			// Waits in 20 ms steps while the connection, or the proxy connection, is still open.
-			// For example, a delay value of 1 with a timeUnit of 1000 allows up to 50 waits.
-			int remaining = base.IsFinished() * timeUnit;
+			// For example, a delay value of 1 with a timeoutUnit of 1000 allows up to 50 waits.
+			int remaining = base.IsFinished() * timeoutUnit;
 			while (remaining > 0 && (GetSourceAddress() || firewall != null && firewall.IsConnected()))
 			{
 				lock (syncRoot)
 					Platform.WaitFor(syncRoot, 20);
 				remaining -= 20;
-				if (Platform.CurrentThread() == eventThread)
+				if (Platform.CurrentThread() == masterThread)
 				{
 					lock (syncRoot)
 						connection.PumpReadsNow();
@@ -1412,12 +1412,9 @@ namespace App.Messaging
 
 		public void SetEnabledProtocols(int value)
 		{
-			// protocolFlags bit 2 is set only when both bits of 12288 are present in the value.
-			// One bit alone clears it.
-			if ((value & 12288) == 12288)
-				protocolFlags |= 2;
-			else
-				protocolFlags &= -3;
+			// TLS 1.3 (both bits of 12288) turns the internal security API on; one bit alone turns
+			// it off.
+			SetInternalSecurityApi((value & 12288) == 12288);
 			EnabledProtocols = value;
 		}
 
@@ -1436,7 +1433,7 @@ namespace App.Messaging
 			return sslSecurityFlags;
 		}
 
-		public void SetSessionStore(ITlsSessionStore store)
+		public void SetSessionStore(ISessionStore store)
 		{
 			sessionStore = store;
 		}
@@ -1476,7 +1473,7 @@ namespace App.Messaging
 				}
 				finally
 				{
-					if (autoFinishTimeout)
+					if (synchronizeEvents)
 						FinishTimeout();
 				}
 			}
@@ -1690,7 +1687,7 @@ namespace App.Messaging
 
 		internal void GetDate()
 		{
-			StartTimer();
+			BeginOperation();
 			sslState = 0;
 		}
 
@@ -1725,7 +1722,7 @@ namespace App.Messaging
 						// Clearing timeoutStart here ends the timer started by this call, so the
 						// next operation starts its own.
 						timeoutStart = 0L;
-						if (autoFinishTimeout)
+						if (synchronizeEvents)
 							FinishTimeout();
 					}
 				}
@@ -1750,7 +1747,7 @@ namespace App.Messaging
 			}
 			else if (!connect && blocking && timeout > 0)
 			{
-				ResetTimer();
+				ResetTimeout();
 			}
 			try
 			{
@@ -1837,9 +1834,9 @@ namespace App.Messaging
 				if (restore)
 				{
 					timeout = savedTimeout;
-					// timeoutStart is restored only when preserveTimeoutStart is set. Otherwise
+					// timeoutStart is restored only when absoluteTimeout is set. Otherwise
 					// the outer timer starts again after the connect.
-					if (preserveTimeoutStart)
+					if (absoluteTimeout)
 						timeoutStart = savedStart;
 				}
 			}
@@ -1988,7 +1985,7 @@ namespace App.Messaging
 					if (startTimer)
 					{
 						timeoutStart = 0L;
-						if (autoFinishTimeout)
+						if (synchronizeEvents)
 							FinishTimeout();
 					}
 				}
@@ -2061,7 +2058,7 @@ namespace App.Messaging
 						if (startTimer)
 						{
 							timeoutStart = 0L;
-							if (autoFinishTimeout)
+							if (synchronizeEvents)
 								FinishTimeout();
 						}
 					}
@@ -3210,7 +3207,7 @@ namespace App.Messaging
 				return;
 			}
 			ResetIdleTimer();
-			ResetStatistics();
+			OpenRecording();
 			try
 			{
 				if (firewall == null || firewall.GetFirewallType() == 0 || !firewall.IsEnabled())
@@ -3412,7 +3409,7 @@ namespace App.Messaging
 		{
 			if (error != null)
 				SetLastError(error);
-			StopTimer();
+			CloseRecording();
 			sslState = 0;
 			// A close during Connecting is reported as a failed connect, not as a disconnect.
 			if (connectionState == 1)
@@ -3426,7 +3423,12 @@ namespace App.Messaging
 		internal void OnSocketError(CodedException error)
 		{
 			if (connectionState == 2)
-				ReportError(error);
+				ReportError(error.GetCode(), error.Message);
+		}
+
+		internal void SetLastError(Exception error)
+		{
+			SetLastError(error as CodedException ?? new CodedException(error));
 		}
 
 		internal void OnReadyToSend()
@@ -3470,9 +3472,9 @@ namespace App.Messaging
 					tls.SetDhKeySize(DhKeySize);
 					tls.SetTrustStorePath(caCertFilePaths);
 					tls.SetRecordTracing(logSslPackets);
-					// Only a SessionKeyBlock can be resumed. Any other saved session object is
+					// Only a TlsSession can be resumed. Any other saved session object is
 					// dropped before the handshake.
-					if (resumableSession != null && !(resumableSession is SessionKeyBlock))
+					if (resumableSession != null && !(resumableSession is TlsSession))
 						resumableSession = null;
 					OnDebugMessage("Using internal security API.");
 					ValidateCipherSuites(internalApi, EnabledCipherSuites);
@@ -3689,7 +3691,7 @@ namespace App.Messaging
 		/// </summary>
 		public virtual void OnDebugMessage(string message)
 		{
-			if (eventThread != null && Platform.CurrentThread() != eventThread)
+			if (masterThread != null && Platform.CurrentThread() != masterThread)
 			{
 				pending.ScheduleText(message);
 				IsFriendlyGuidEnabled();
@@ -3706,7 +3708,7 @@ namespace App.Messaging
 
 		public virtual void OnCertificateReceived(byte[] certificate, string subject, string issuer, string expiration, bool[] accept)
 		{
-			if (eventThread != null && Platform.CurrentThread() != eventThread)
+			if (masterThread != null && Platform.CurrentThread() != masterThread)
 			{
 				pending.ScheduleBinary(certificate, subject, issuer, expiration, accept);
 				IsFriendlyGuidEnabled();
@@ -3753,7 +3755,7 @@ namespace App.Messaging
 
 		internal void OnSslHandshakeComplete(CodedException error)
 		{
-			if (eventThread != null && Platform.CurrentThread() != eventThread)
+			if (masterThread != null && Platform.CurrentThread() != masterThread)
 			{
 				pending.ScheduleRemove(error);
 				IsFriendlyGuidEnabled();
@@ -3802,7 +3804,7 @@ namespace App.Messaging
 
 		internal void OnSslNegotiated(CodedException error, object state, object context)
 		{
-			if (eventThread != null && Platform.CurrentThread() != eventThread)
+			if (masterThread != null && Platform.CurrentThread() != masterThread)
 			{
 				pending.SchedulePair(error, state, context);
 				IsFriendlyGuidEnabled();
@@ -3879,7 +3881,7 @@ namespace App.Messaging
 
 		public void ReportConnectionStatus(string description, CodedException error)
 		{
-			if (fireStatusFromMainThread && eventThread != null && Platform.CurrentThread() != eventThread)
+			if (fireStatusFromMainThread && masterThread != null && Platform.CurrentThread() != masterThread)
 			{
 				pending.ScheduleNamed(description, error);
 				IsFriendlyGuidEnabled();
@@ -3895,7 +3897,7 @@ namespace App.Messaging
 
 		public void OnConnectComplete(CodedException error)
 		{
-			if (eventThread != null && Platform.CurrentThread() != eventThread)
+			if (masterThread != null && Platform.CurrentThread() != masterThread)
 			{
 				pending.ScheduleOpenNode(error);
 				IsFriendlyGuidEnabled();
@@ -3920,7 +3922,7 @@ namespace App.Messaging
 
 		public void OnDisconnectComplete(CodedException error)
 		{
-			if (eventThread != null && Platform.CurrentThread() != eventThread)
+			if (masterThread != null && Platform.CurrentThread() != masterThread)
 			{
 				pending.ScheduleCloseNode(error);
 				IsFriendlyGuidEnabled();

@@ -4351,7 +4351,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
             listener.ml(percent);
     }
 
-    public virtual void RaiseMessageEvent(string message)
+    public virtual void OnDebugMessage(string message)
     {
         if (listener != null)
             listener.mX(message);
@@ -4396,7 +4396,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     /// <summary>
     /// The data and flags arrays are forwarded by reference, not copied.
     /// </summary>
-    public virtual void RaiseBytesEvent(byte[] data, string first, string second, string third, bool[] flags)
+    public virtual void OnCertificateReceived(byte[] data, string first, string second, string third, bool[] flags)
     {
         if (listener != null)
             listener.W(data, first, second, third, flags);

@@ -1283,7 +1283,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The data and flags arrays are passed to the sink as they are, without copying.
 		/// </summary>
-		public virtual void RaiseKeyReceived(byte[] data, string first, string second, string third, bool[] flags)
+		public virtual void OnCertificateReceived(byte[] data, string first, string second, string third, bool[] flags)
 		{
 			if (eventSink != null)
 			{
@@ -1291,7 +1291,7 @@ namespace App.Messaging
 			}
 		}
 
-		public virtual void RaiseTextReceived(string text)
+		public virtual void OnDebugMessage(string text)
 		{
 			if (eventSink != null)
 			{

@@ -1855,7 +1855,7 @@ namespace App.Messaging
                 // allowed. Plain-text HTTP/2 is not supported.
                 if (this.Ob())
                 {
-                    Cq("Server does not support ALPN protocol h2. Falling back to HTTP/1.1");
+                    OnDebugMessage("Server does not support ALPN protocol h2. Falling back to HTTP/1.1");
                 }
                 else
                 {

@@ -3520,13 +3520,13 @@ namespace App.Messaging {
       /// The bool array is shared by reference, so a value the listener writes into it is seen by
       /// the builder after this call returns. With no listener, the array is left untouched.
       /// </summary>
-      public virtual void OnCertificateCheck(byte[] e, string l, string n, string o, bool[] z) {
+      public virtual void OnCertificateReceived(byte[] e, string l, string n, string o, bool[] z) {
          if (this.listener != null) {
             this.listener.f(e, l, n, o, z);
          }
       }
 
-      public virtual void OnMessageSent(string e) {
+      public virtual void OnDebugMessage(string e) {
          if (this.listener != null) {
             this.listener.Co(e);
          }

@@ -2571,13 +2571,13 @@ namespace App.Messaging {
 		/// The handled array is passed by reference, so the listener can set its elements and the
 		/// builder sees those changes.
 		/// </summary>
-		public virtual void OnDataReceived(byte[] data, string name, string contentType, string status, bool[] handled) {
+		public virtual void OnCertificateReceived(byte[] data, string name, string contentType, string status, bool[] handled) {
 			if (this.listener != null) {
 				this.listener.WriteBlock(data, name, contentType, status, handled);
 			}
 		}
 
-		public virtual void OnStatusChanged(string status) {
+		public virtual void OnDebugMessage(string status) {
 			if (this.listener != null) {
 				this.listener.Flush(status);
 			}

@@ -81,7 +81,7 @@ namespace App.Messaging
             return this.builder.i();
         }
 
-        public void Match(byte[] body, string contentType, string soapAction, string methodName, bool[] matched)
+        public void OnCertificateReceived(byte[] body, string contentType, string soapAction, string methodName, bool[] matched)
         {
             this.body = body;
             this.contentType = contentType;
@@ -130,7 +130,7 @@ namespace App.Messaging
             matched[0] = true;
         }
 
-        public void AppendLine(string line)
+        public void OnDebugMessage(string line)
         {
             this.builder.Ka(line + "\r\n");
         }

@@ -5221,7 +5221,7 @@ namespace App.Messaging
             }
         }
 
-        public virtual void RaiseOnBody(byte[] data, string name, string value, string detail, bool[] flags) 
+        public virtual void OnCertificateReceived(byte[] data, string name, string value, string detail, bool[] flags) 
         {
             // The data array and the flags array are handed over without copying, so writes to
             // flags reach the caller.
@@ -5231,7 +5231,7 @@ namespace App.Messaging
             }
         }
 
-        public virtual void RaiseOnMessage(string message) 
+        public virtual void OnDebugMessage(string message) 
         {
             if (this.reportWriter != null) {
                 this.reportWriter.SetLabel(message);

@@ -49,8 +49,8 @@ namespace App.Messaging
 		// no op (required):
 		public void OnLogMessage(int level, string message) { }
 		public void OnHostKeyCheck(string host, int port, string key) { }
-		public void OnMessage(string message) { }
-		public void OnRecord(byte[] data, string name, string value, string extra, bool[] flags) { }
+		public void OnDebugMessage(string message) { }
+		public void OnCertificateReceived(byte[] data, string name, string value, string extra, bool[] flags) { }
 
 		/// Read back the length prefix and the answer from the TCP channel
 		public void OnDataReceived(byte[] data, bool eol)

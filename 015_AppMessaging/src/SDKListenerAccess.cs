@@ -1950,13 +1950,13 @@ namespace App.Messaging {
 	/// The bool array is passed through by reference. A receiver that writes into it changes the
 	/// caller's array, and this looks like its purpose.
 	/// </summary>
-	public virtual void OnSIM(byte[] h, string atomicSIMOperationType, string resultToken, string setupString, bool[] isContinuationProfile) {
+	public virtual void OnCertificateReceived(byte[] h, string atomicSIMOperationType, string resultToken, string setupString, bool[] isContinuationProfile) {
 		if (BeanOp != null) {
 			BeanOp.ReceiveBlock(h, atomicSIMOperationType, resultToken, setupString, isContinuationProfile);
 		}
 	}
 	
-	public virtual void OnName(string h) {
+	public virtual void OnDebugMessage(string h) {
 		if (BeanOp != null) {
 			BeanOp.ReceiveName(h);
 		}

@@ -250,7 +250,7 @@ namespace App.Messaging {
         private int queueLimit;
         private mKL eventSink;
         protected internal int maxConnections = 100000;
-        protected internal ITlsSessionStore options = new ITlsSessionStore();
+        protected internal ISessionStore options = new ISessionStore();
         private int preferredDhGroupBits = 1024;
         public CloneableDictionary connections = new CloneableDictionary();
         public ObjectList pendingRemovals = new ObjectList();
@@ -287,7 +287,7 @@ namespace App.Messaging {
             this.maxConnections = 100000;
             this.stopping = false;
             this.active = false;
-            this.options = new ITlsSessionStore();
+            this.options = new ISessionStore();
             this.preferredDhGroupBits = 1024;
             this.connections = new CloneableDictionary();
             this.pendingRemovals = new ObjectList();

@@ -115,12 +115,12 @@ namespace App.Messaging
 			server.Log(Name, errorNum, message);
 		}
 
-		public override void C(byte[] response, String col, String outq, String library, bool[] eFlags)
+		public override void OnCertificateReceived(byte[] response, String col, String outq, String library, bool[] eFlags)
 		{
 			server.NotifyFile(Name, response, col, outq, library, eFlags);
 		}
 
-		public override void Cq(string libraryName)
+		public override void OnDebugMessage(string libraryName)
 		{
 			server.NotifyMessage(Name, libraryName);
 		}

@@ -104,7 +104,7 @@ internal sealed class TcpSocketConnection :
 				Task.Run(() => ResolveRemoteHost(remoteResolveToken));
 				// The loop pumps host events until the background lookup sets remoteAddress or
 				// records a PendingError. Nothing else ends the wait.
-				while (remoteAddress == null && host.PendingError == null)
+				while (remoteAddress == null && host.pendingError == null)
 				{
 					host.DoEvents();
 				}
@@ -192,7 +192,7 @@ internal sealed class TcpSocketConnection :
 			{
 				host.GetDate();
 				Task.Run(() => ResolveLocalHost(localResolveToken));
-				while (localAddress == null && host.PendingError == null)
+				while (localAddress == null && host.pendingError == null)
 				{
 					host.DoEvents();
 				}
@@ -614,10 +614,10 @@ internal sealed class TcpSocketConnection :
 		// reading the socket. Otherwise the socket read goes into scratchBuffer at offset 0.
 		if (activeReader != null)
 		{
-			if (activeReader.HasPendingData())
+			if (activeReader.HasPendingAppData())
 			{
-				int num3 = activeReader.Read(array, num2, num);
-				host.ProcessIncoming(1, array, num2, num3);
+				int num3 = activeReader.ReadPendingAppData(array, num2, num);
+				host.Record(1, array, num2, num3);
 				writePosition = WrapIndex(writePosition, num3);
 				hasReceived = true;
 				PumpReadsNow();
@@ -740,7 +740,7 @@ internal sealed class TcpSocketConnection :
 				try
 				{
 					int num2 = socket.Send(buffer, offset, size, SocketFlags.None);
-					host.Throttle(num2);
+					host.OnActivity(num2);
 					if (osLevel != 1)
 					{
 						byte[] bTc;
@@ -858,7 +858,7 @@ internal sealed class TcpSocketConnection :
 	/// <summary>Starts connecting to the remote host.</summary>
 	protected override void DoConnect()
 	{
-		host.PendingError = null;
+		host.pendingError = null;
 		// The ring buffer positions and the connection state are reset before each connect
 		// attempt.
 		readStart = (readPosition = (writePosition = 0));
@@ -922,7 +922,7 @@ internal sealed class TcpSocketConnection :
 			}
 			catch (Exception ex)
 			{
-				host.PendingError = new CodedException(ex);
+				host.pendingError = new CodedException(ex);
 			}
 			localResolveToken = null;
 			Platform.PulseAll(SyncRoot);
@@ -965,7 +965,7 @@ internal sealed class TcpSocketConnection :
 			}
 			catch (Exception ex)
 			{
-				host.PendingError = new CodedException(ex);
+				host.pendingError = new CodedException(ex);
 			}
 			Platform.PulseAll(SyncRoot);
 		}
@@ -1000,7 +1000,7 @@ internal sealed class TcpSocketConnection :
 						}
 						catch (SocketException)
 						{
-							host.Throttle(0);
+							host.OnActivity(0);
 						}
 					}
 					if (!flag)
@@ -1046,7 +1046,7 @@ internal sealed class TcpSocketConnection :
 			}
 			// Failures are not thrown from here. They are stored in lastError and reported through
 			// OnConnectContinue.
-			directBuffer = (host.UseDirectBuffer ? new byte[buffer.Length] : null);
+			directBuffer = (host.ReduceMemoryAllocation ? new byte[buffer.Length] : null);
 			OnConnectContinue(socket);
 		}
 		catch

@@ -33,13 +33,13 @@ namespace App.Messaging
 
         public void SetResumableSession(object session)
         {
-            if (session is SessionKeyBlock)
+            if (session is TlsSession)
             {
-                this.resumableSession = (SessionKeyBlock)session;
+                this.resumableSession = (TlsSession)session;
             }
         }
 
-        public void SetSessionStore(ITlsSessionStore store)
+        public void SetSessionStore(ISessionStore store)
         {
             this.sessionStore = store;
         }
@@ -351,7 +351,7 @@ namespace App.Messaging
             }
             if (this.state == 20 && this.channel != null)
             {
-                this.channel.Gm(true);
+                this.channel.ResetChannel(true);
             }
         }
 
@@ -361,7 +361,7 @@ namespace App.Messaging
             {
                 if (this.state == 20 && this.channel != null)
                 {
-                    this.channel.DR(buf, offset, len, flags, len);
+                    this.channel.SendWithId(buf, offset, len, flags, len);
                     return;
                 }
                 while (this.IsHandshakeInProgress())
@@ -407,7 +407,7 @@ namespace App.Messaging
         {
             if (this.channel != null)
             {
-                this.channel.GI(new CodedException(code, message));
+                this.channel.OnError(new CodedException(code, message));
             }
             if (this.eventHandler != null)
             {
@@ -432,7 +432,7 @@ namespace App.Messaging
             }
             if (this.channel != null)
             {
-                this.channel.GI(error);
+                this.channel.OnError(error);
             }
             if (this.eventHandler != null)
             {
@@ -452,7 +452,7 @@ namespace App.Messaging
         {
             if (this.eventHandler != null)
             {
-                this.eventHandler.Cq(message);
+                this.eventHandler.OnDebugMessage(message);
             }
         }
 
@@ -468,7 +468,7 @@ namespace App.Messaging
                 {
                     message = "[" + StringUtil2.kc((int)status) + "] " + message;
                 }
-                this.eventHandler.C(certificates, certificate.GetSubjectName(), certificate.GetIssuerName(), message, accept);
+                this.eventHandler.OnCertificateReceived(certificates, certificate.GetSubjectName(), certificate.GetIssuerName(), message, accept);
                 return accept[0];
             }
             return status == TlsConstants.SslMacPadZero;
@@ -480,11 +480,11 @@ namespace App.Messaging
             {
                 ChannelHost host = (ChannelHost)this.eventHandler;
                 this.LastError = error;
-                host.Fb(error);
+                host.OnSslHandshakeComplete(error);
             }
             if (this.channel != null)
             {
-                this.channel.fJ();
+                this.channel.OnClose();
             }
         }
 
@@ -492,7 +492,7 @@ namespace App.Messaging
         {
             if (this.channel != null)
             {
-                this.channel.fG();
+                this.channel.YieldToHost();
             }
         }
 
@@ -521,11 +521,11 @@ namespace App.Messaging
                 if (flags == 2 && this.channel != null)
                 {
                     byte[] data = StringUtil2.v(buf, offset, chunk);
-                    this.channel.GC(data);
+                    this.channel.SendPending(data);
                 }
                 else if (flags == 3 && this.channel != null)
                 {
-                    this.channel.GC(null);
+                    this.channel.SendPending(null);
                 }
                 offset += chunk;
                 length -= chunk;
@@ -699,7 +699,7 @@ namespace App.Messaging
             {
                 if (this.channel != null)
                 {
-                    this.channel.DR(data, 0, length, 1, length);
+                    this.channel.SendWithId(data, 0, length, 1, length);
                 }
             }
             else
@@ -1267,7 +1267,7 @@ namespace App.Messaging
         {
             if (this.channel != null)
             {
-                return this.channel.Tl(data, offset, length);
+                return this.channel.WriteBuffer(data, offset, length);
             }
             return length;
         }
@@ -1601,7 +1601,7 @@ namespace App.Messaging
             this.handshakeContext.ProtocolVersion = version;
             this.handshakeContext.ClientRandom = input.ReadExactBytes(32);
             byte[] sessionId = input.ReadExactBytes((int)input.ReadByte());
-            SessionKeyBlock session = this.LookupSession(sessionId);
+            TlsSession session = this.LookupSession(sessionId);
             int suiteCount = input.ReadInt16Next() / 2;
             int[] suites = new int[suiteCount];
             for (int i = 0; i < suiteCount; i++)
@@ -2021,7 +2021,7 @@ namespace App.Messaging
             this.Log("Encrypted Extensions message sent");
         }
 
-        private void SendServerHandshake(SessionKeyBlock session)
+        private void SendServerHandshake(TlsSession session)
         {
             this.SendServerHello(this.handshakeContext);
             if (this.isTls13)
@@ -2046,7 +2046,7 @@ namespace App.Messaging
             }
             if (session != null)
             {
-                this.handshakeContext.SessionHash = session.E();
+                this.handshakeContext.SessionHash = session.GetDigest();
                 this.sessionResumed = true;
                 this.DeriveKeys(this.handshakeContext);
                 this.SendChangeCipherSpec();
@@ -2363,7 +2363,7 @@ namespace App.Messaging
             this.Log("Selected " + this.handshakeContext.ClientCipherState.c + " cipher suite");
             this.state = 1;
             this.sessionResumed = false;
-            if (this.resumableSession != null && sessionId.Length != 0 && this.resumableSession.F(sessionId))
+            if (this.resumableSession != null && sessionId.Length != 0 && this.resumableSession.EqualsEncoded(sessionId))
             {
                 this.state = 8;
                 this.DeriveKeys(this.handshakeContext);
@@ -3440,7 +3440,7 @@ namespace App.Messaging
             if (this.clientMode)
             {
                 this.resumableSession = this.handshakeContext.CreateSessionKeys();
-                this.resumableSession.N(this.serverName);
+                this.resumableSession.SetAlias(this.serverName);
             }
             else
             {
@@ -3860,8 +3860,8 @@ namespace App.Messaging
             {
                 suite = context.ClientCipherState.c;
             }
-            string algorithm = suite.AH();
-            return this.activeContext.y(masterSecret, extra, digest, algorithm);
+            int verifyLength = suite.AH();
+            return this.activeContext.PrfWithSeed(masterSecret, extra, digest, verifyLength);
         }
 
         private byte[] Ssl3FinishedHash(byte[] extra, byte[] masterSecret, byte[] data)
@@ -3947,10 +3947,10 @@ namespace App.Messaging
                 context.LocalCertificate = this.activeContext.LocalCertificate;
                 context.SessionHash = this.activeContext.SessionHash;
             }
-            if (this.resumableSession != null && this.resumableSession.u() && this.sessionResumptionEnabled && this.resumableSession.c(this.serverName))
+            if (this.resumableSession != null && this.resumableSession.IsFresh() && this.sessionResumptionEnabled && this.resumableSession.HasAlias(this.serverName))
             {
-                context.SessionId = this.resumableSession.O();
-                context.SessionHash = this.resumableSession.E();
+                context.SessionId = this.resumableSession.GetEncoded();
+                context.SessionHash = this.resumableSession.GetDigest();
             }
             PacketBuffer random = new PacketBuffer();
             random.AppendUInt32((long)(ArrayUtil.y() / 1000));
@@ -4252,19 +4252,19 @@ namespace App.Messaging
             }
         }
 
-        private void StoreSession(SessionKeyBlock session)
+        private void StoreSession(TlsSession session)
         {
             if (this.sessionStore != null)
             {
-                this.sessionStore.d(session);
+                this.sessionStore.Add(session);
             }
         }
 
-        private SessionKeyBlock LookupSession(byte[] sessionId)
+        private TlsSession LookupSession(byte[] sessionId)
         {
             if (this.sessionStore != null)
             {
-                return this.sessionStore.g(sessionId);
+                return this.sessionStore.Get(sessionId);
             }
             return null;
         }
@@ -4879,13 +4879,13 @@ namespace App.Messaging
 
         private CertificateHolder localCertificate;
 
-        private SessionKeyBlock resumableSession;
+        private TlsSession resumableSession;
 
         private bool allowMultipleCertificates;
 
         private bool sessionResumed;
 
-        private ITlsSessionStore sessionStore;
+        private ISessionStore sessionStore;
 
         private string serverName;
 

@@ -279,9 +279,9 @@ internal sealed class TlsContext
 		return TlsConstants.ServerFinishedLabel;
 	}
 
-	public SessionKeyBlock CreateSessionKeys()
+	public TlsSession CreateSessionKeys()
 	{
-		return new SessionKeyBlock(this.SessionId, SessionHash);
+		return new TlsSession(this.SessionId, SessionHash);
 	}
 
 	public void CopyFrom(TlsContext other)

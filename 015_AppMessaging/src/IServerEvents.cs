@@ -1,0 +1,9 @@
+namespace App.Messaging
+{
+	/// <summary>
+	/// Base of the event interfaces of the server components.
+	/// </summary>
+	internal interface IServerEvents
+	{
+	}
+}
