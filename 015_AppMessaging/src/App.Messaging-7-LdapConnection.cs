@@ -739,7 +739,7 @@ this.Tc();
 internal void ResetSession2()
 {
 this.BeginReceive();
-this.et = 0;
+this.errorAction = 0;
 }
 
 /// <summary>

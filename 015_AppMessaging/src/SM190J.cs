@@ -243,12 +243,12 @@ namespace App.Messaging {
         public const int ClosedState = 108;
         private bool stopping;
         protected internal bool active;
-        protected internal myX listener;
+        protected internal IServerEvents listener;
         private bool secureFlag;
         private int activeCount;
         private int timeout;
         private int queueLimit;
-        private mKL eventSink;
+        private IServerEventSink eventSink;
         protected internal int maxConnections = 100000;
         protected internal ISessionStore options = new ISessionStore();
         private int preferredDhGroupBits = 1024;
@@ -258,20 +258,20 @@ namespace App.Messaging {
         private int maxLineLength = 2048;
         private string allowedClients = "*";
         /// <summary>
-        /// An owner that implements mKL receives the connection events. An owner that implements
-        /// myX receives the message and file notifications and switches the server off client-side
+        /// An owner that implements IServerEventSink receives the connection events. An owner that implements
+        /// IServerEvents receives the message and file notifications and switches the server off client-side
         /// TLS mode.
         /// </summary>
         public ConnectionServer(object owner, object syncRoot)
             : base(owner, syncRoot) {
 
-            if (owner is mKL) {
-                this.eventSink = (mKL)owner;
+            if (owner is IServerEventSink) {
+                this.eventSink = (IServerEventSink)owner;
             }
             this.ResetDefaults();
-            if (owner is myX) {
-                this.listener = (myX)owner;
-                this.md(false);
+            if (owner is IServerEvents) {
+                this.listener = (IServerEvents)owner;
+                this.SetSslClientMode(false);
                 try {
                     // A CodedException from SetPort is ignored here, so construction still
                     // succeeds when the port cannot be applied.
@@ -307,7 +307,7 @@ namespace App.Messaging {
             base.useAnyAddressFallback = true;
         }
         public override void Dispose6(bool disposing) {
-            if (disposing && !base.ctf) {
+            if (disposing && !base.disposed) {
                 this.GetState();
             }
             base.Dispose6(disposing);
@@ -316,19 +316,19 @@ namespace App.Messaging {
             this.GetConnection(connectionId).SetHttpVersion(text);
         }
         public void SendStream(object connectionId, ByteStream stream) {
-            this.GetConnection(connectionId).UN(stream);
+            this.GetConnection(connectionId).SendStream(stream);
         }
         public void SendBytes(object connectionId, byte[] data) {
-            this.GetConnection(connectionId).UP(data);
+            this.GetConnection(connectionId).SendData(data);
         }
         public void SendFileStream(object connectionId, ByteStream stream) {
-            this.GetConnection(connectionId).UV(stream);
+            this.GetConnection(connectionId).SendStream(stream);
         }
         public void SendLine(object connectionId, string line) {
-            this.GetConnection(connectionId).UP(ArticleFormatter.M(line + "\r\n"));
+            this.GetConnection(connectionId).SendData(ArticleFormatter.M(line + "\r\n"));
         }
         public void CloseConnection(object connectionId) {
-            this.GetConnection(connectionId).Ud(false);
+            this.GetConnection(connectionId).SetConnected(false);
         }
         public void Disconnect(string connectionId) {
             this.GetConnection(connectionId).CloseSocketOverride();
@@ -355,7 +355,7 @@ namespace App.Messaging {
                 // Pumps events until every connection has been queued for removal, or connections
                 // have been removed so that the counts meet.
                 while (this.pendingRemovals.F() < Platform.Count(this.connections)) {
-                    this.Tc();
+                    this.WaitForTimeout();
                 }
                 // The keys are enumerated over a clone, because closing a connection can remove it
                 // from the live dictionary during the loop. The ContainsKey check skips entries
@@ -364,13 +364,13 @@ namespace App.Messaging {
                 while (keys.MoveNext()) {
                     object key = keys.Current;
                     if (this.connections.ContainsKey(key)) {
-                        this.GetConnection(key).A(false, false);
+                        this.GetConnection(key).ChangeConnection(false, false);
                     }
                 }
                 // Keeps pumping until close events have emptied the dictionary. This can block for
                 // as long as any connection fails to close.
                 while (Platform.Count(this.connections) > 0) {
-                    this.Tc();
+                    this.WaitForTimeout();
                 }
                 this.pendingRemovals.Clear();
             } finally {
@@ -379,10 +379,10 @@ namespace App.Messaging {
         }
         public void ResumeConnection(object connectionId) {
             ChannelHost connection = this.GetConnection(connectionId);
-            connection.my(((BaseCodec)connection).IsFinished());
+            connection.StartSsl(((BaseCodec)connection).IsFinished());
         }
         public void ReleaseConnection(object connectionId) {
-            this.GetConnection(connectionId).OW();
+            this.GetConnection(connectionId).UnbindSsl();
         }
         public override void SetActive(bool value) {
             this.active = value;
@@ -413,44 +413,44 @@ namespace App.Messaging {
                 this.preferredDhGroupBits = request.t();
             } else if (request.Xz("SSLProvider")) {
                 if (request.N()) {
-                    return this.ql() ?? "";
+                    return this.GetSslProvider() ?? "";
                 }
-                this.XG(request.O());
+                this.SetSslProvider(request.O());
             } else if (request.Xz("SSLCipherStrength")) {
                 if (request.N()) {
-                    return "" + this.qX();
+                    return "" + this.GetCipherStrength();
                 }
-                this.Xe(request.t());
+                this.SetCipherStrength(request.t());
             } else if (request.Xz("SSLEnabledProtocols")) {
                 if (request.N()) {
-                    return "" + this.qJ();
+                    return "" + this.GetEnabledProtocols();
                 }
-                this.Xo(request.t());
+                this.SetEnabledProtocols(request.t());
             } else if (request.Xz("SSLEnabledCipherSuites")) {
                 if (request.N()) {
                     return this.GetMessageInSourceNpi();
                 }
-                base.mi(request.s());
+                base.SetCipherSuites(request.s());
             } else if (request.Xz("SSLSecurityFlags")) {
                 if (request.N()) {
-                    return "" + this.qG();
+                    return "" + this.GetSslSecurityFlags();
                 }
-                this.XK(request.t());
+                this.SetSslSecurityFlags(request.t());
             } else if (request.Xz("SSLClientMode")) {
                 if (request.N()) {
-                    return this.qf() + "";
+                    return this.GetSslClientMode() + "";
                 }
-                this.md(request.y());
+                this.SetSslClientMode(request.y());
             } else if (request.Xz("KeepAlive")) {
                 if (request.N()) {
-                    return this.Rx() + "";
+                    return this.GetTcpKeepAlive() + "";
                 }
-                this.Ux(request.y());
+                this.SetTcpKeepAlive(request.y());
             } else if (request.Xz("Linger")) {
                 if (request.N()) {
-                    return this.RO() + "";
+                    return this.GetLinger() + "";
                 }
-                this.Us(request.y());
+                this.SetLinger(request.y());
             } else if (request.Xz("DefaultConnectionTimeout")) {
                 if (request.N()) {
                     return "" + this.GetTimeout2();
@@ -489,7 +489,7 @@ namespace App.Messaging {
         }
         public virtual void SetActiveCount(int value) {
             this.activeCount = value;
-            TerminationOctetPolicy.GX(value > 0);
+            this.SetBindAsTransmitter(value > 0);
         }
         public int GetTimeout2() {
             return this.timeout;
@@ -517,12 +517,12 @@ namespace App.Messaging {
         /// cipher suites are applied before the base class starts listening.
         /// </summary>
         public override void SetListening(bool listening) {
-            if (listening && this.Ob()) {
-                if (this.qa() == null) {
+            if (listening && this.GetUseSsl()) {
+                if (this.GetClientCertificate() == null) {
                     string message = "A valid certificate is required before the server can be activated.";
                     throw new CodedException(282, message);
                 }
-                ChannelHost.hK(base.w(), this.GetMessageInSourceNpi());
+                ChannelHost.ValidateCipherSuites(base.w(), this.GetMessageInSourceNpi());
             }
             base.SetListening(listening);
         }
@@ -543,52 +543,52 @@ namespace App.Messaging {
                 string id = socket.GetHashCode() + "";
                 ChannelHost connection = this.CreateConnection(socket, id);
                 starter.Connection = connection;
-                connection.g(false);
+                connection.SetPendingComma(false);
                 connection.OnLock(this.GetDestinationStream());
                 connection.EncodeGsm7Char(this.GetTimeout2());
-                connection.UH(this.GetText());
-                connection.TL(this.GetLevel());
-                connection.Uo(this.GetDecryptedKeyName());
-                connection.Us(this.RO());
-                connection.Ui(this.Rc());
-                connection.UK(this.RH());
-                connection.Ur(this.RN());
-                connection.Ux(this.Rx());
+                connection.SetLineTerminator(this.GetText());
+                connection.SetSingleLineMode(this.GetLevel());
+                connection.SetMaxLineLength(this.GetDecryptedKeyName());
+                connection.SetLinger(this.GetLinger());
+                connection.SetLogLevel(this.GetLingerTime());
+                connection.SetKeepAliveTime(this.GetKeepAliveTime());
+                connection.SetKeepAliveInterval(this.GetKeepAliveInterval());
+                connection.SetTcpKeepAlive(this.GetTcpKeepAlive());
                 connection.OnLockRead(this.CloseStreams());
-                connection.OnLockWrite(this.Rk());
-                connection.Ts(this.OP());
-                connection.UZ(this.RQ());
+                connection.OnLockWrite(this.GetInBufferSize());
+                connection.SetTcpNoDelay(this.GetTcpNoDelay());
+                connection.SetUseHttpPolicyFileMethod(this.GetUseHttpPolicyFileMethod());
                 connection.XX(this.O());
                 connection.k(this.qK());
                 ((BaseCodec)connection).SetRecipientCertPath(((BaseCodec)this).GetLevel());
-                ((BaseCodec)connection).c(((BaseCodec)this).IsOaepEnabled());
+                ((BaseCodec)connection).ReadText(((BaseCodec)this).IsOaepEnabled());
                 connection.SetBindAsTransmitter(base.GetResponse());
-                connection.u(this.bD);
+                connection.SetReusePiSslSession(this.absoluteTimeout);
                 // XG is called here and again below with the same value.
-                connection.XG(this.ql());
-                connection.Xe(this.qX());
-                connection.mi(this.GetMessageInSourceNpi());
-                connection.Xo(this.qJ());
+                connection.SetSslProvider(this.GetSslProvider());
+                connection.SetCipherStrength(this.GetCipherStrength());
+                connection.SetCipherSuites(this.GetMessageInSourceNpi());
+                connection.SetEnabledProtocols(this.GetEnabledProtocols());
                 connection.SetRecipientCertPath(((ChannelHost)this).GetEncryptionAlgorithmName());
-                connection.SetCallName(this.OO());
-                connection.UseProxyScheme(this.Ou());
+                connection.SetCallName(this.GetTls13SupportedGroups());
+                connection.UseProxyScheme(this.GetTls13KeyShareGroups());
                 connection.SetTargetFile(base.IsIntermediateNotification());
-                connection.XK(this.qG());
-                connection.mc(this.OS());
-                connection.SetPort(this.OQ());
-                connection.XG(this.ql());
+                connection.SetSslSecurityFlags(this.GetSslSecurityFlags());
+                connection.SendCommand(((ChannelHost)this).GetDestinationStream());
+                connection.SetPort(this.GetSslStartMode());
+                connection.SetSslProvider(this.GetSslProvider());
                 // Accepted connections always run in server mode, whatever the listener's own
                 // client-mode setting is.
-                connection.md(false);
-                connection.XJ(this.qa());
+                connection.SetSslClientMode(false);
+                connection.SetClientCertificate(this.GetClientCertificate());
                 connection.SetActive(this.IsActive());
-                connection.TZ(this);
-                connection.mQ(this.OF());
-                connection.es = this.preferredDhGroupBits;
+                connection.CopyIncludeCertChain(this);
+                connection.SetAllowWeakDhKeys(this.GetAllowWeakDhKeys());
+                connection.DhKeySize = this.preferredDhGroupBits;
                 connection.ExecuteAction(this.GetTargetFilePath());
-                connection.mH(this.OV());
+                connection.SetEnableRenegotiation(this.GetEnableRenegotiation());
                 connection.SetPostDataAfterNegotiate(this.ResetState());
-                connection.TF(this.OR());
+                connection.SetAllowPlatformAes(this.GetAllowPlatformAes());
                 // The connection is registered before its start task runs, so events raised during
                 // startup can find it by id.
                 Platform.SetValue(this.connections, id, connection);
@@ -600,13 +600,13 @@ namespace App.Messaging {
         }
         protected internal virtual void CompleteConnection(object value) {
             SocketConnection connection = (SocketConnection)value;
-            lock (connection.k()) {
-                connection.A(true, false);
+            lock (connection.SyncRoot) {
+                connection.ChangeConnection(true, false);
             }
         }
         protected internal virtual ChannelHost CreateConnection(System.Net.Sockets.Socket socket, string id) {
             SocketConnection connection = new SocketConnection(this, socket, base.a, id);
-            connection.mx(this.options);
+            connection.SetSessionStore(this.options);
             return connection;
         }
         public void SetMaxConnections(int value) {
@@ -669,7 +669,7 @@ namespace App.Messaging {
             }
             foreach (string item in StringUtil2.fv(this.allowedClients, ",")) {
                 string pattern = item.Trim();
-                if (WildcardMatcher2.j(address, pattern)) {
+                if (WildcardMatcher.Match(address, pattern)) {
                     return true;
                 }
                 if (this.IsHostName(pattern)) {
@@ -684,7 +684,7 @@ namespace App.Messaging {
         }
         protected internal virtual void CheckClient(string address, int port, bool[] accept) {
             if (this.eventSink != null) {
-                this.eventSink.nD(address, port, accept);
+                this.eventSink.OnAccepted(address, port, accept);
             }
         }
         /// <summary>
@@ -704,7 +704,7 @@ namespace App.Messaging {
         }
         protected internal virtual void RaiseClosed(string connectionId, int code, string description) {
             if (this.eventSink != null) {
-                this.eventSink.nR(connectionId, code, description);
+                this.eventSink.OnConnected(connectionId, code, description);
             }
         }
         public void SendRaw(object connectionId, byte[] data, bool final) {
@@ -712,7 +712,7 @@ namespace App.Messaging {
         }
         protected internal virtual void RaiseDataReceived(string connectionId, byte[] data, bool final) {
             if (this.eventSink != null) {
-                this.eventSink.nn(connectionId, data, final);
+                this.eventSink.OnDataReceived(connectionId, data, final);
             }
         }
         /// <summary>
@@ -732,7 +732,7 @@ namespace App.Messaging {
         }
         protected internal virtual void RaiseDisconnected(string connectionId, int code, string description) {
             if (this.eventSink != null) {
-                this.eventSink.nC(connectionId, code, description);
+                this.eventSink.OnClosed(connectionId, code, description);
             }
         }
         public void SetCipherSuites(object connectionId) {
@@ -740,7 +740,7 @@ namespace App.Messaging {
         }
         public virtual void RaiseStop(string connectionId) {
             if (this.eventSink != null) {
-                this.eventSink.Ie(connectionId);
+                this.eventSink.OnIdle(connectionId);
             }
         }
         public void Log(object connectionId, int level, string message) {
@@ -750,7 +750,7 @@ namespace App.Messaging {
             if (this.eventSink != null) {
                 // The id prefix lets log lines from several connections be told apart.
                 // Server-level messages use "0".
-                this.eventSink.nI(connectionId, level, connectionId + ": " + message);
+                this.eventSink.OnError(connectionId, level, connectionId + ": " + message);
             }
         }
         public override void OnStatus(int level, string message) {
@@ -758,12 +758,12 @@ namespace App.Messaging {
         }
         public virtual void NotifyMessage(object connectionId, string message) {
             if (this.listener != null) {
-                this.listener.mP((string)connectionId, message);
+                this.listener.OnDebugMessage((string)connectionId, message);
             }
         }
         public virtual void NotifyFile(object connectionId, byte[] data, string first, string second, string third, bool[] flags) {
             if (this.listener != null) {
-                this.listener.o((string)connectionId, data, first, second, third, flags);
+                this.listener.OnCertificateReceived((string)connectionId, data, first, second, third, flags);
             }
         }
         /// <summary>
@@ -830,9 +830,9 @@ namespace App.Messaging {
         /// and 1 otherwise.
         /// </summary>
         internal override void ComputeMode() {
-            this.em = this.OQ();
-            if (this.em == 0) {
-                this.em = this.GetMailboxSize() == this.role ? 2 : 1;
+            this.effectiveSslMode = this.GetSslStartMode();
+            if (this.effectiveSslMode == 0) {
+                this.effectiveSslMode = this.GetMailboxSize() == this.role ? 2 : 1;
             }
         }
         public int GetState() {
@@ -886,7 +886,7 @@ namespace App.Messaging {
         }
         internal void BeginReceive() {
             this.GetDate();
-            this.et = 1;
+            this.errorAction = 1;
         }
         internal void SendAndWait(byte[] data) {
             this.Send(data, 1);
@@ -943,7 +943,7 @@ namespace App.Messaging {
                     throw new CodedException(304, ex.Message);
                 }
             } else {
-                this.x(data, offset, count, mode);
+                this.SendInChunks(data, offset, count, mode);
             }
         }
         /// <summary>
@@ -957,7 +957,7 @@ namespace App.Messaging {
                 }
                 this.SetUsePlatformClient(false);
                 this.lineBuffer.Reset();
-                this.A(true, true);
+                this.ChangeConnection(true, true);
             }
         }
         /// <summary>
@@ -967,7 +967,7 @@ namespace App.Messaging {
             lock (base.a) {
                 this.SetUsePlatformClient(true);
                 do {
-                    this.Tc();
+                    this.WaitForTimeout();
                 } while (this.GetSourceAddress());
             }
         }
@@ -1053,9 +1053,9 @@ namespace App.Messaging {
                     }
                 }
                 this.targetFileStream = new StreamSource(this.targetFilePath, "w");
-                this.targetFileStream.F(offset);
+                this.targetFileStream.SetLength(offset);
                 if (offset > 0L) {
-                    this.targetFileStream.g(offset);
+                    this.targetFileStream.Seek(offset);
                 }
             } catch (System.IO.IOException) {
                 CodedException error = new CodedException(304, "Cannot open/write file \"" + this.targetFilePath + "\".");
@@ -1088,9 +1088,9 @@ namespace App.Messaging {
                 }
             } else if (this.targetFileStream != null) {
                 try {
-                    this.targetFileStream.p(data, offset, count);
+                    this.targetFileStream.WriteRange(data, offset, count);
                     if (suffix.Length != 0) {
-                        this.targetFileStream.Q(suffix);
+                        this.targetFileStream.Write(suffix);
                     }
                 } catch (System.IO.IOException) {
                     this.CloseStreams();
@@ -1103,7 +1103,7 @@ namespace App.Messaging {
         /// owner and is not cleared. The target file is always closed.
         /// </summary>
         protected internal void CloseStreams() {
-            if (this.destinationStream != null && this.OP()) {
+            if (this.destinationStream != null && this.GetCloseStreamAfterTransfer()) {
                 try {
                     this.destinationStream.TJ();
                 } catch (System.IO.IOException) {
@@ -1113,7 +1113,7 @@ namespace App.Messaging {
             }
             if (this.targetFileStream != null) {
                 try {
-                    this.targetFileStream.x();
+                    this.targetFileStream.Close();
                 } catch (System.IO.IOException) {
                 } finally {
                     this.targetFileStream = null;
@@ -1165,7 +1165,7 @@ namespace App.Messaging {
             try {
                 this.CopyStream(input, mode, output);
             } finally {
-                if (this.sourceStream == null || this.OP()) {
+                if (this.sourceStream == null || this.GetCloseStreamAfterTransfer()) {
                     try {
                         input.TJ();
                     } catch (Exception) {
@@ -1228,9 +1228,9 @@ namespace App.Messaging {
             this.UpdateConnections(0);
             while (this.received == null) {
                 if (!this.GetSourceAddress()) {
-                    throw base.o ?? new CodedException(Rf, "Connection closed.");
+                    throw base.o ?? new CodedException(ErrorGeneral, "Connection closed.");
                 }
-                this.Tc();
+                this.WaitForTimeout();
             }
         }
         internal virtual void ReceiveOnce() {
@@ -1241,7 +1241,7 @@ namespace App.Messaging {
                     return;
                 }
                 this.SetUsePlatformClient(true);
-                this.Tc();
+                this.WaitForTimeout();
                 this.SetUsePlatformClient(false);
             }
         }

@@ -38,7 +38,7 @@ namespace App.Messaging
 
         public void SendData(ByteStream msg)
         {
-            UV(msg);
+            SendStream(msg);
         }
 
 		public string GetLevel()
@@ -66,11 +66,11 @@ namespace App.Messaging
 			return GetLocalHost();
 		}
 
-		public override void Th()
+		public override void OnSslStartModeChanged()
 		{
 			// When Ob() is true, the first incoming packet may be dropped by ProcessBytes; 16 only
 			// marks that this check is pending.
-			this.headerSkip = this.Ob() ? 16 : 0;
+			this.headerSkip = this.GetUseSsl() ? 16 : 0;
 		}
 
 		public override void OnBound(int errorNum, String message)

@@ -86,8 +86,8 @@ namespace App.Messaging {
                     throw new CodedException(107, "Cannot change LocalHost when Listening is true.");
                 }
 
-                P = host;
-                TerminationOctetPolicy.Gq(StringUtil2.k(host));
+                localHost = host;
+                base.SetLocalHost(StringUtil2.k(host));
             }
         } // setLocalHost
 
@@ -107,8 +107,8 @@ namespace App.Messaging {
                     return Platform.GetLocalAddress(listenSocket);
                 }
 
-                if (P != null && P.Length > 0) {
-                    return P;
+                if (localHost != null && localHost.Length > 0) {
+                    return localHost;
                 }
 
                 if (useDefaultAddress) {
@@ -169,12 +169,12 @@ namespace App.Messaging {
                 ComputeMode();
 
                 // Modes 0 and 1 need a certificate before the socket is opened.
-                if (OQ() == 1 || OQ() == 0) {
-                    if (this.qa() == null) {
+                if (GetSslStartMode() == 1 || GetSslStartMode() == 0) {
+                    if (this.GetClientCertificate() == null) {
                         string x = "A valid certificate is required before the server can be activated.";
                         throw new CodedException(282, x);
                     }
-                    ChannelHost.hK(((AuthenticatorSettings)this).w(), GetMessageInSourceNpi());
+                    ChannelHost.ValidateCipherSuites(((AuthenticatorSettings)this).w(), GetMessageInSourceNpi());
                 }
 
                 System.Net.IPAddress address = null;
@@ -185,7 +185,7 @@ namespace App.Messaging {
                 try {
                     // Default bind address is the any address of the chosen family, kept when the
                     // host is empty or does not resolve.
-                    address = Oj() ? System.Net.IPAddress.IPv6Any : System.Net.IPAddress.Any;
+                    address = GetUseIPv6() ? System.Net.IPAddress.IPv6Any : System.Net.IPAddress.Any;
 
                     if (name.Length > 0) {
                         // Look up local host address.
@@ -202,7 +202,7 @@ namespace App.Messaging {
                             for (int i = 0; i < hostEntry.AddressList.Length; i++) {
                                 // Prefers an address of the wanted family (23 = IPv6, 2 = IPv4)
                                 // and otherwise uses the first one returned.
-                                if ((int)hostEntry.AddressList[i].AddressFamily == (Oj() ? 23 : 2)) {
+                                if ((int)hostEntry.AddressList[i].AddressFamily == (GetUseIPv6() ? 23 : 2)) {
                                     address = hostEntry.AddressList[i];
                                     break;
                                 }
@@ -222,7 +222,7 @@ namespace App.Messaging {
                         if (name == null || name.Length == 0) {
                             if (useAnyAddressFallback) {
                                 // Try Ipv6
-                                address = jNc.v();
+                                address = System.Net.IPAddress.IPv6Any;
                                 listenSocket = new System.Net.Sockets.Socket(address.AddressFamily, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
                             }
                         }
@@ -312,7 +312,7 @@ namespace App.Messaging {
                     // when this returns.
                     while (!isListening) // Wait server startup
                     {
-                        Tc();
+                        WaitForTimeout();
                     }
                 } catch (CodedException e) {
                     this.StopListening();
@@ -410,7 +410,7 @@ namespace App.Messaging {
                     // Called from the listener thread itself, this would spin forever because that
                     // thread clears listenerThread only after it returns.
                     while (listenerThread != null) {
-                        Tc();
+                        WaitForTimeout();
                     }
                 }
             }
@@ -482,7 +482,7 @@ namespace App.Messaging {
 
                             string r = "Listening error: " + CodedException.GetMessage(e);
                             OnStatus(0, r);
-                            XR(e);
+                            SetLastError(e);
                         }
                     }
                 } catch (System.Net.Sockets.SocketException) {

@@ -648,7 +648,7 @@ internal sealed class TlsConstants
 			string part = ((string)parts.Get(i)).ToLower();
 			if (part.StartsWith("cn="))
 			{
-				return WildcardMatcher2.IsMatch(host, StringUtil2.SubstringFrom(part, 3), true);
+				return WildcardMatcher.MatchIgnoreCase(host, StringUtil2.SubstringFrom(part, 3));
 			}
 		}
 		return false;
@@ -664,7 +664,7 @@ internal sealed class TlsConstants
 		for (int i = 0; i < parts.Count(); i++)
 		{
 			string part = ((string)parts.Get(i)).ToLower();
-			if (part.StartsWith("dns:") && WildcardMatcher2.IsMatch(host, StringUtil2.SubstringFrom(part, 4), true) || part.StartsWith("ip:") && WildcardMatcher2.IsMatch(host, StringUtil2.SubstringFrom(part, 3), true))
+			if (part.StartsWith("dns:") && WildcardMatcher.MatchIgnoreCase(host, StringUtil2.SubstringFrom(part, 4)) || part.StartsWith("ip:") && WildcardMatcher.MatchIgnoreCase(host, StringUtil2.SubstringFrom(part, 3)))
 			{
 				return true;
 			}
