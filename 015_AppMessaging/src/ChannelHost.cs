@@ -128,6 +128,8 @@ namespace App.Messaging
 		private bool maskSensitive;
 		public bool ReduceMemoryAllocation;
 		public int TimeoutValue;
+		/// <summary>Connection flags; HttpRequester2 sets 4 while it connects for HTTP/2.</summary>
+		protected internal int bD;
 		private int responseLength;
 		private int fixedReadLength;
 		private bool inFixedDispatch;
@@ -380,6 +382,11 @@ namespace App.Messaging
 		public bool ResetState()
 		{
 			return logSslPackets;
+		}
+
+		public void u(int flags)
+		{
+			bD = flags;
 		}
 
 		public void SetPostDataAfterNegotiate(bool value)

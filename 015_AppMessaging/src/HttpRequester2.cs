@@ -236,7 +236,7 @@ namespace App.Messaging
 
         protected internal ByteBuffer4 transferLog;
 
-        private IHttpEventListener listener;
+        private IHttpEvents listener;
 
         private Inflater inflater;
 
@@ -379,9 +379,9 @@ namespace App.Messaging
         public HttpRequester2(object owner, object context)
             : base(owner, context)
         {
-            if (owner is IHttpEventListener)
+            if (owner is IHttpEvents)
             {
-                listener = (IHttpEventListener)owner;
+                listener = (IHttpEvents)owner;
             }
             IsFinished();
         }
@@ -660,7 +660,7 @@ namespace App.Messaging
         /// <summary>
         /// Returns the index of the HTTP cookie or -1 if it does not exist.
         /// </summary>
-        public int IndexOfCookie(HeaderEntry cookie)
+        public int IndexOfCookie(HttpCookieEntry cookie)
         {
             for (int index = 0; index < cookies.F(); index++)
             {
@@ -686,8 +686,8 @@ namespace App.Messaging
             ObjectList kept = new ObjectList();
             for (int index = 0; index < cookies.F(); index++)
             {
-                HeaderEntry cookie = (HeaderEntry)cookies.s(index);
-                if (cookie.g())
+                HttpCookieEntry cookie = (HttpCookieEntry)cookies.s(index);
+                if (cookie.IsUserDefined())
                 {
                     kept.k((object)cookie);
                 }
@@ -700,7 +700,7 @@ namespace App.Messaging
         /// </summary>
         public void CombinePath(string name, string value)
         {
-            HeaderEntry cookie = new HeaderEntry(name, value, "", "", "", false, true);
+            HttpCookieEntry cookie = new HttpCookieEntry(name, value, "", "", "", false, true);
             int index = IndexOfCookie(cookie);
             if (index == -1)
             {
@@ -750,35 +750,35 @@ namespace App.Messaging
                 OnReset();
             }
             proxyScheme = urlScheme;
-            if (cbn == null)
+            if (firewall == null)
             {
-                cbn = new ProxySettings2();
+                firewall = new ProxySettings2();
             }
-            cbn.B(GetAutoProxyHost(urlScheme));
-            cbn.c(GetAutoProxyPort(urlScheme));
-            string proxyHost = cbn.j();
-            int proxyPort = cbn.O();
+            firewall.SetHost(GetAutoProxyHost(urlScheme));
+            firewall.SetPort(GetAutoProxyPort(urlScheme));
+            string proxyHost = firewall.GetHost();
+            int proxyPort = firewall.GetPort();
             if (proxyHost.Length == 0 || proxyPort == 0)
             {
-                cbn.p(0);
+                firewall.SetFirewallType(0);
                 return;
             }
             if (urlScheme.Equals("http"))
             {
-                cbn.p(7);
+                firewall.SetFirewallType(7);
                 return;
             }
             if (urlScheme.Equals("https"))
             {
-                cbn.p(1);
+                firewall.SetFirewallType(1);
                 return;
             }
             if (urlScheme.Equals("socks"))
             {
-                cbn.p(3);
+                firewall.SetFirewallType(3);
                 return;
             }
-            cbn.p(0);
+            firewall.SetFirewallType(0);
         }
 
         /// <summary>
@@ -786,11 +786,11 @@ namespace App.Messaging
         /// </summary>
         private string GetAutoProxyHost(string urlScheme)
         {
-            if (!ProxySettings.IsAutoDetectAvailable(cdg))
+            if (!ProxySettings.IsAutoDetectAvailable(AuthenticatorSettings.T))
             {
                 return "";
             }
-            PathSplitter entries = new PathSplitter(ProxySettings.GetAutoConfigUrl(cdg), ";");
+            PathSplitter entries = new PathSplitter(ProxySettings.GetAutoConfigUrl(AuthenticatorSettings.T), ";");
             while (entries.j())
             {
                 string entry = entries.F();
@@ -824,11 +824,11 @@ namespace App.Messaging
         /// </summary>
         private int GetAutoProxyPort(string urlScheme)
         {
-            if (!ProxySettings.IsAutoDetectAvailable(cdg))
+            if (!ProxySettings.IsAutoDetectAvailable(AuthenticatorSettings.T))
             {
                 return 0;
             }
-            PathSplitter entries = new PathSplitter(ProxySettings.GetAutoConfigUrl(cdg), ";");
+            PathSplitter entries = new PathSplitter(ProxySettings.GetAutoConfigUrl(AuthenticatorSettings.T), ";");
             int result = 0;
             while (entries.j())
             {
@@ -854,7 +854,7 @@ namespace App.Messaging
             ConfigureProxyForScheme(urlScheme);
 
             // Set a socks proxy if it exists since it is not scheme specific.
-            if (cbn.i() == 0)
+            if (firewall.GetFirewallType() == 0)
             {
                 ConfigureProxyForScheme("socks");
                 return;
@@ -862,9 +862,9 @@ namespace App.Messaging
 
             if (urlScheme.Equals("http") || urlScheme.Equals("https"))
             {
-                proxy.SetHost(cbn.j());
-                proxy.SetPort(cbn.O());
-                cbn.p(0);
+                proxy.SetHost(firewall.GetHost());
+                proxy.SetPort(firewall.GetPort());
+                firewall.SetFirewallType(0);
             }
         }
 
@@ -899,17 +899,17 @@ namespace App.Messaging
                 else
                 {
                     // Scheme specific so clear previous data
-                    if (cbn != null)
-                        cbn.p(0);
+                    if (firewall != null)
+                        firewall.SetFirewallType(0);
                     if (proxy.GetHost().Length > 0)
                         proxy.SetHost("");
                 }
             }
 
-            bool tunnel = ProxySettings.IsBypassedByList(Ok(), host, port, scheme);
-            if (cbn != null)
+            bool tunnel = ProxySettings.IsBypassedByList(GetProxyExceptionsList(), host, port, scheme);
+            if (firewall != null)
             {
-                cbn.L(!tunnel);
+                firewall.SetEnabled(!tunnel);
             }
             if (proxy != null)
             {
@@ -920,21 +920,21 @@ namespace App.Messaging
             // goes straight to the server.
             if (proxy.GetHost().Length > 0 && proxy.GetProxyTypeOrDefault(StringUtil2.pD(scheme, schemeHttps)) != ProxyDefault && !tunnel)
             {
-                cbn.p(0);
+                firewall.SetFirewallType(0);
                 base.SetIfModifiedSince(proxy.GetHost());
-                Ug(proxy.GetPort());
+                SetRemotePort(proxy.GetPort());
                 proxyInfo = " via proxy server '" + proxy.GetHost() + ":" + proxy.GetPort() + "' with credentials '" +
 					proxy.GetUserName() + "\\" + this.MaskPassword(proxy.GetPassword()) + "' (" + proxy.GetAuthSchemeName() + ")";
             }
             else
             {
                 base.SetIfModifiedSince(host);
-                Ug(port);
+                SetRemotePort(port);
             }
 
             if (!StringUtil2.PG(userAgent))
             {
-                cbn.A(userAgent);
+                firewall.SetUserAgent(userAgent);
             }
 
             if (StringUtil2.pD(scheme, schemeHttp))
@@ -967,33 +967,33 @@ namespace App.Messaging
                         {
                             case ProxyAuthBasic:
                             case ProxyAuthNone:
-                                cbn.p(1);
+                                firewall.SetFirewallType(1);
                                 break;
 
                             case ProxyAuthDigest:
-                                cbn.p(8);
-                                cbn.d(GetPath());
+                                firewall.SetFirewallType(8);
+                                firewall.SetConnectTarget(GetPath());
                                 break;
 
                             case ProxyAuthNtlm:
-                                cbn.p(4);
+                                firewall.SetFirewallType(4);
                                 break;
 
                             case AuthNegotiate:
-                                cbn.p(5);
+                                firewall.SetFirewallType(5);
                                 break;
                         }
-                        cbn.B(proxy.GetHost());
-                        cbn.c(proxy.GetPort());
-                        cbn.E(proxy.GetUserName());
-                        cbn.F(proxy.GetPassword());
+                        firewall.SetHost(proxy.GetHost());
+                        firewall.SetPort(proxy.GetPort());
+                        firewall.SetUser(proxy.GetUserName());
+                        firewall.SetPassword(proxy.GetPassword());
                         break;
                 }
             }
-            if (cbn.i() != 0 && !tunnel)
+            if (firewall.GetFirewallType() != 0 && !tunnel)
             {
-                proxyInfo = " via proxy server '" + cbn.j() + ":" + cbn.O() + "' with credentials '" +
-					cbn.N() + "\\" + MaskPassword(cbn.Q()) + "' (" + proxy.GetAuthSchemeName() + ")";
+                proxyInfo = " via proxy server '" + firewall.GetHost() + ":" + firewall.GetPort() + "' with credentials '" +
+					firewall.GetUser() + "\\" + MaskPassword(firewall.GetPassword()) + "' (" + proxy.GetAuthSchemeName() + ")";
             }
             LogInfo(requestInfo + proxyInfo);
         }
@@ -1015,9 +1015,9 @@ namespace App.Messaging
         {
             lastMethod = method;
             // The port is left out of the request line and Host only when it is the default port
-            // for the connection type: 80, or 443 when OQ() is not 3.
+            // for the connection type: 80, or 443 when GetSslStartMode() is not 3.
             bool defaultPort = (port == 80);
-            if (OQ() != 3)
+            if (GetSslStartMode() != 3)
             {
                 defaultPort = (port == 443);
             }
@@ -1353,7 +1353,7 @@ namespace App.Messaging
         {
             // The timeout is the product of two BaseCodec values, passed to HttpClient in
             // milliseconds.
-            int timeout = ((BaseCodec)this).IsFinished() * ((BaseCodec)this).q;
+            int timeout = ((BaseCodec)this).IsFinished() * ((BaseCodec)this).timeoutUnit;
             string requestUrl = scheme + "://" + host + ":" + port + path;
             System.Net.Http.HttpClientHandler handler = new System.Net.Http.HttpClientHandler();
             System.Net.Http.HttpClient client = new System.Net.Http.HttpClient(handler);
@@ -1375,7 +1375,7 @@ namespace App.Messaging
                 }
                 else if (!StringUtil2.PG(this.GetUserName()))
                 {
-                    System.Net.NetworkCredential credential = new System.Net.NetworkCredential(this.GetUserName(), this.GetPassword(), cbh);
+                    System.Net.NetworkCredential credential = new System.Net.NetworkCredential(this.GetUserName(), this.GetPassword(), domain);
                     handler.Credentials = credential;
                 }
                 else if (state == AuthNtlm || state == AuthNegotiate)
@@ -1443,10 +1443,10 @@ namespace App.Messaging
                             break;
                     }
                 }
-                bool closeStream = base.a;
+                bool closeStream = closeStreamAfterTransfer;
                 Stream uploadStream = null;
                 string streamName = "";
-                MemoryStreamWrapper body = new MemoryStreamWrapper();
+                ConcatenatedStream body = new ConcatenatedStream();
                 System.Net.Http.StreamContent content = null;
                 if (isUpload)
                 {
@@ -1468,18 +1468,18 @@ namespace App.Messaging
                     }
                     // Write the body payload to the stream
                     base.bytesTransferred = 0;
-                    progressTrackers[0].w = 0;
+                    progressTrackers[0].total = 0;
                     if (postData != null)
                     {
-                        progressTrackers[0].w += postData.Length;
+                        progressTrackers[0].total += postData.Length;
                     }
                     if (uploadStream != null)
                     {
-                        progressTrackers[0].w += uploadStream.Length;
+                        progressTrackers[0].total += uploadStream.Length;
                     }
                     if (postData != null)
                     {
-                        body.y(new System.IO.MemoryStream(postData));
+                        body.Append(new System.IO.MemoryStream(postData));
                         base.bytesTransferred = base.bytesTransferred + postData.Length;
                         if (transferLog != null)
                         {
@@ -1507,7 +1507,7 @@ namespace App.Messaging
                             uploadStream = copy;
                             closeStream = false;
                         }
-                        body.y(uploadStream);
+                        body.Append(uploadStream);
                         base.bytesTransferred = base.bytesTransferred + uploadStream.Length;
                     }
                     // Prepare content to be sent
@@ -1604,7 +1604,7 @@ namespace App.Messaging
                                             catch (CodedException ex)
                                             {
                                                 bodyMode = BodyNone; // stop writing
-                                                XR(ex);
+                                                SetLastError(ex);
                                                 y(ex);
                                             }
                                         }
@@ -1683,7 +1683,7 @@ namespace App.Messaging
 
         protected internal void SendHttp1Request(string method, bool isUpload)
         {
-            progressTrackers[1].w = 0;
+            progressTrackers[1].total = 0;
             statusLine = "";
             wwwAuthenticate = "";
             proxyAuthenticate = "";
@@ -1706,7 +1706,7 @@ namespace App.Messaging
             else
             {
                 if (!GetSourceAddress()) {
-                    RH();
+                    Abort();
                 }
 
                 this.requestBytes = GetRequestBytes(method);
@@ -1722,9 +1722,9 @@ namespace App.Messaging
                     // Headers go first, then the body. With chunked encoding, chunking is turned
                     // on only after the headers so that the headers themselves are not
                     // chunk-framed.
-                    O(this.requestBytes, 1);
+                    Send(this.requestBytes, 1);
                     if (useChunked) {
-                        Ub(true);
+                        SetOptionFlag(true);
                     }
 
                     long uploadSize = 0;
@@ -1737,7 +1737,7 @@ namespace App.Messaging
                     if (uploadSize > 0 || (useChunked && sourceStream != null))
                     {
                         LogDetail("Upload Size: " + uploadSize, LogInfoLevel);
-                        progressTrackers[0].w = uploadSize;
+                        progressTrackers[0].total = uploadSize;
                         base.bytesTransferred = 0;
                         // Start transferring
                         if (redirectLocation.Length == 0 || alwaysFireStartTransfer)
@@ -1751,8 +1751,8 @@ namespace App.Messaging
                         }
                         if (sourceStream != null)
                         {
-                            SendBody(sourceStream, "UploadStream", base.a);
-                            if (base.a)
+                            SendBody(sourceStream, "UploadStream", closeStreamAfterTransfer);
+                            if (closeStreamAfterTransfer)
                             {
                                 sourceStream = null;
                             }
@@ -1792,7 +1792,7 @@ namespace App.Messaging
                 {
                     // Needs to stop chunking whether or not an error occurs
                     ReceiveResponse(sendError);
-                    this.Ub(false);
+                    this.SetOptionFlag(false);
                 }
                 if (sendError != null)
                 {
@@ -1820,9 +1820,9 @@ namespace App.Messaging
                 // Bit 4 of bD is set only while connecting.
                 bD |= 4;
                 try {
-                    RH();
+                    Abort();
                     if (keepAlive)
-                        http2.Rj();
+                        http2.Close();
                 }
                 finally {
                     bD &= -5;
@@ -1853,7 +1853,7 @@ namespace App.Messaging
                 }
                 // Without ALPN h2, a secure connection falls back to HTTP/1.1 when that is
                 // allowed. Plain-text HTTP/2 is not supported.
-                if (this.Ob())
+                if (this.GetUseSsl())
                 {
                     OnDebugMessage("Server does not support ALPN protocol h2. Falling back to HTTP/1.1");
                 }
@@ -1866,20 +1866,20 @@ namespace App.Messaging
                 return;
             }
 
-            base.TL(false);
+            base.SetSingleLineMode(false);
 
-            UH(AuthenticatorSettings.f);
+            SetLineTerminator(AuthenticatorSettings.f);
 
             uploading = false;
             try
             {
                 // start a new connection if one does not already exist.
-                if (!http2.RN()) {
-                    http2.Rc();
+                if (!http2.IsStarted()) {
+                    http2.Start();
                 }
 
                 if (useChunked) {
-                    Ub(true);
+                    SetOptionFlag(true);
                 }
 
                 long uploadSize = 0;
@@ -1891,13 +1891,13 @@ namespace App.Messaging
                 // write the headers out to the connection
                 ObjectList headerList = BuildHttp2Headers(method);
                 // When there is no body, END_STREAM is set on the headers frame.
-                http2.B(headerList, uploadSize == 0);
+                http2.SendHeaders(headerList, uploadSize == 0);
 
                 uploading = uploadSize > 0 || (useChunked && sourceStream != null);
                 if (uploading)
                 {
                     LogDetail("Upload Size: " + uploadSize, LogInfoLevel);
-                    progressTrackers[0].w = uploadSize;
+                    progressTrackers[0].total = uploadSize;
                     base.bytesTransferred = 0;
 
                     // Start transferring
@@ -1912,8 +1912,8 @@ namespace App.Messaging
                     }
                     if (sourceStream != null)
                     {
-                        SendHttp2Body(sourceStream, "UploadStream", base.a);
-                        if (base.a)
+                        SendHttp2Body(sourceStream, "UploadStream", closeStreamAfterTransfer);
+                        if (closeStreamAfterTransfer)
                         {
                             sourceStream = null;
                         }
@@ -1930,7 +1930,7 @@ namespace App.Messaging
                                 "Cannot open AttachedFile: " + CodedException.GetMessage(ex));
                         }
                     }
-                    http2.L(null, 0, 0, true); // end stream
+                    http2.SendData(null, 0, 0, true); // end stream
 
                 }
                 else if (alwaysFireStartTransfer) {
@@ -1944,7 +1944,7 @@ namespace App.Messaging
                 // the callbacks do the work; wait here until the response is received
                 while (GetSourceAddress() && responseState != StateStreamDone)
                 {
-                    Tc();
+                    WaitForTimeout();
                 }
 
             }
@@ -1955,9 +1955,9 @@ namespace App.Messaging
 
             try
             {
-                http2.Rx();
+                http2.Finish();
                 if (!keepAlive)
-                    http2.Rj();
+                    http2.Close();
                 CheckResponseStatus();
             }
             finally
@@ -2004,7 +2004,7 @@ namespace App.Messaging
                     {
                         LogVerbose(StringUtil2.Bv(buffer, 0, read), RequestBody);
                     }
-                    x(buffer, 0, read, 2);
+                    SendInChunks(buffer, 0, read, 2);
                     if (useChunked)
                     {
                         // Send a \r\n to complete the chunk.
@@ -2012,7 +2012,7 @@ namespace App.Messaging
                         {
                             LogVerbose("\r\n", RequestBody);
                         }
-                        O(AuthenticatorSettings.csw, 1);
+                        Send(AuthenticatorSettings.csw, 1);
                     }
                 }
                 return;
@@ -2045,14 +2045,14 @@ namespace App.Messaging
                 int read = 0;
                 byte[] buffer = null;
                 // Each read is sized to the HTTP/2 frame size reported by the session.
-                buffer = new byte[http2.Q()];
+                buffer = new byte[http2.GetMaxFrameSize()];
                 while ((read = input.mb(buffer, 0, buffer.Length)) > 0)
                 {
                     if (logLevel >= 3)
                     {
                         LogVerbose(StringUtil2.kH(StringUtil2.g(8, buffer, 0, read, true)), RequestBody);
                     }
-                    http2.L(buffer, 0, read, false); 
+                    http2.SendData(buffer, 0, read, false); 
                 }
                 return;
             }
@@ -2140,14 +2140,14 @@ namespace App.Messaging
         private void ReceiveResponse(System.Exception sendError)
         {
             try {
-                cbg.eT(true);
+                connection.SetIsAsync(true);
 
                 responseState = StateStatus;
                 SetReadMode(true, 0);
                 while (GetSourceAddress() && responseState == StateStatus)
                 {
                     LogDetail("Response Received", LogInfoLevel);
-                    statusLine = ((ChannelHost)this).v(0, this.Oc()); // text of status line
+                    statusLine = ((ChannelHost)this).ReadResponse(0, this.GetErrorEncoding()); // text of status line
                     try
                     {
                         string code = ParseStatusCode(statusLine);
@@ -2161,25 +2161,25 @@ namespace App.Messaging
                         // rest is read so the message can quote it, and then the error is thrown.
                         responseState = StateBody;
                         bodyMode = BodyMemory;
-                        base.TL(false);
-                        ProcessBytes(StringUtil2.pG(statusLine + "\r\n", Oc()), false);
-                        UH(AuthenticatorSettings.f);
+                        base.SetSingleLineMode(false);
+                        ProcessBytes(StringUtil2.pG(statusLine + "\r\n", GetErrorEncoding()), false);
+                        SetLineTerminator(AuthenticatorSettings.f);
                         base.SetUsePlatformClient(true);
                         while (GetSourceAddress() && responseState == StateBody)
                         {
-                            Tc();
+                            WaitForTimeout();
                         }
                         throw new CodedException(separateHttpErrors ? ErrorHttpParse : ErrorHttpProtocol,
-                            "Http protocol error. Cannot parse response code in \"" + cdd + "\".");
+                            "Http protocol error. Cannot parse response code in \"" + response + "\".");
                     }
-                    statusLine = cdd;
+                    statusLine = response;
                     responseHeaderBytes.Reset();
                     requestHeaders.Clear();
                     responseState = StateHeaders;
                     base.SetUsePlatformClient(true);
                     while (GetSourceAddress() && responseState == StateHeaders)
                     { // Consume headers.
-                        Tc();
+                        WaitForTimeout();
                     }
                 }
                 // An error raised while reading the headers takes priority, unless sending had
@@ -2196,7 +2196,7 @@ namespace App.Messaging
                     {
                         break;
                     }
-                    Tc();
+                    WaitForTimeout();
                 }
                 LogDetail("Transfer Complete", LogInfoLevel);
                 LogInfo("Response: " + statusLine + ", " + transferredBytes + " Bytes Transferred");
@@ -2211,7 +2211,7 @@ namespace App.Messaging
             finally
             {
                 base.SetUsePlatformClient(false);
-                cbg.eT(false);
+                connection.SetIsAsync(false);
             }
             if (redirectLocation.Length == 0)
             {
@@ -2257,7 +2257,7 @@ namespace App.Messaging
                 {
                     currentAction = ActionGet;
                     postData = AuthenticatorSettings.f;
-                    if (base.a && sourceStream != null)
+                    if (closeStreamAfterTransfer && sourceStream != null)
                     {
                         try
                         {
@@ -2343,7 +2343,7 @@ namespace App.Messaging
             if (name.Equals(":status"))
             {   // Http/2 pseudo status header
                 int code = int.Parse(value.Trim());
-                string reason = StatusCodes.d(code);
+                string reason = Http2Session.GetReasonPhrase(code);
                 statusLine = "HTTP/" + GetHttpVersion() + " " + value + " " + reason;
                 NotifyResponseStatus(GetHttpVersion(), code, reason);
                 return;
@@ -2471,7 +2471,7 @@ namespace App.Messaging
                 try
                 {
                     remainingLength = ParseLength(value.Trim(), 10);
-                    progressTrackers[1].w = remainingLength;
+                    progressTrackers[1].total = remainingLength;
                     lengthMode = LengthKnown;
                 }
                 catch (CodedException ex)
@@ -2479,12 +2479,12 @@ namespace App.Messaging
                     y(ex);
                     try
                     {
-                        Ud(false);
+                        SetConnected(false);
                     }
                     catch (CodedException)
                     {
                     }
-                    XR(ex);
+                    SetLastError(ex);
                 }
             }
             else if (name.StartsWith("transfer-encoding"))
@@ -2506,7 +2506,7 @@ namespace App.Messaging
             }
             else if (name.StartsWith("set-cookie"))
             {
-                HeaderEntry cookie = HeaderEntry.s(value);
+                HttpCookieEntry cookie = HttpCookieEntry.Parse(value);
                 if (cookie != null) {
                     StoreCookie(cookie);
                 }
@@ -2521,11 +2521,11 @@ namespace App.Messaging
         /// </summary>
         public override void ProcessBytes(byte[] data, bool isLine)
         {
-            // When cdj is set, only the first eA bytes of the buffer are valid, so the array
+            // When ReduceMemoryAllocation is set, only the first eA bytes of the buffer are valid, so the array
             // length cannot be used.
-            int length = cdj ? eA : data.Length;
+            int length = ReduceMemoryAllocation ? TimeoutValue : data.Length;
             if (httpVersion.Equals(Http20Version) && negotiatedVersion.Equals(Http20Version)) {
-				http2.r(data, length, isLine);
+				http2.ProcessData(data, length, isLine);
 				return;
 			}
 
@@ -2598,7 +2598,7 @@ namespace App.Messaging
                                 }
                                 catch (CodedException ex)
                                 {
-                                    XR(ex);
+                                    SetLastError(ex);
                                     y(ex);
                                 }
                             }
@@ -2619,12 +2619,12 @@ namespace App.Messaging
                     // When the known remaining length is smaller than the usual read size, the
                     // read is capped at that length. This keeps the bytes of the next response on
                     // a kept-alive connection from being read as part of this one.
-                    if (lengthMode == LengthKnown && remainingLength < this.GW())
+                    if (lengthMode == LengthKnown && remainingLength < this.GetProtocolId())
                     {
                         SetReadMode(false, remainingLength);
                         return;
                     }
-                    SetReadMode(false, this.GW());
+                    SetReadMode(false, this.GetProtocolId());
                     return;
                 case StateBody:
                     // In chunked mode a line holds the chunk size in hex. Anything after ';' is a
@@ -2664,12 +2664,12 @@ namespace App.Messaging
                             {
                                 try
                                 {
-                                    this.A(false, false);
+                                    this.ChangeConnection(false, false);
                                 }
                                 catch (CodedException)
                                 {
                                 } 
-                                XR(ex);
+                                SetLastError(ex);
                             }
                         }
                     }
@@ -2724,9 +2724,9 @@ namespace App.Messaging
                                 data = decodedBuffer.GetBuffer();
                                 length = decodedBuffer.GetLength();
                                 // The decoded buffer may be larger than its content. Unless the
-                                // length is passed separately through cdj, the bytes are copied to
+                                // length is passed separately through ReduceMemoryAllocation, the bytes are copied to
                                 // an array of exactly that length.
-                                if (!cdj && data.Length != length)
+                                if (!ReduceMemoryAllocation && data.Length != length)
                                 {
                                     data = decodedBuffer.ToArray();
                                 }
@@ -2752,7 +2752,7 @@ namespace App.Messaging
                                 {
                                     responseBody.AssignOrAppendRange(data, 0, count);
                                 }
-                                if (cdj)
+                                if (ReduceMemoryAllocation)
                                 {
                                     lastChunkLength = length;
                                 }
@@ -2775,7 +2775,7 @@ namespace App.Messaging
                                 catch (CodedException ex)
                                 {
                                     bodyMode = BodyNone; // stop writing
-                                    XR(ex);
+                                    SetLastError(ex);
                                     y(ex);
                                 }
                             }
@@ -2946,7 +2946,7 @@ namespace App.Messaging
                             }
                             catch (CodedException ex)
                             {
-                                XR(ex);
+                                SetLastError(ex);
                                 y(ex);
                             }
                         }
@@ -2992,7 +2992,7 @@ namespace App.Messaging
                         {
                             responseBody.AssignOrAppendRange(content, 0, count);
                         }
-                        if (cdj)
+                        if (ReduceMemoryAllocation)
                         {
                             lastChunkLength = length;
                         }
@@ -3015,7 +3015,7 @@ namespace App.Messaging
                         catch (CodedException ex)
                         {
                             bodyMode = BodyNone; // stop writing
-                            XR(ex);
+                            SetLastError(ex);
                             y(ex);
                         }
                     }
@@ -3051,7 +3051,7 @@ namespace App.Messaging
                         SetReadMode(true, 0);
                         return;
                     }
-                    else if (remainingLength < GW())
+                    else if (remainingLength < GetProtocolId())
                     {
                         SetReadMode(false, remainingLength);
                     }
@@ -3064,7 +3064,7 @@ namespace App.Messaging
                         SetReadMode(true, 0);
                         return;
                     }
-                    else if (remainingLength < GW())
+                    else if (remainingLength < GetProtocolId())
                     {
                         SetReadMode(false, remainingLength);
                     }
@@ -3081,9 +3081,9 @@ namespace App.Messaging
         {
             bool lastResponse = GetLastResponse();
             base.SetUsePlatformClient(false);
-            base.TL(lineMode);
-            UH(lineMode ? AuthenticatorSettings.csw : AuthenticatorSettings.f);
-            cbg.em((int)count);
+            base.SetSingleLineMode(lineMode);
+            SetLineTerminator(lineMode ? AuthenticatorSettings.csw : AuthenticatorSettings.f);
+            connection.SetMaxReadLength((int)count);
             base.SetUsePlatformClient(lastResponse);
         }
 
@@ -3143,7 +3143,7 @@ namespace App.Messaging
             user = password = authorization = "";
             cookies.Clear();
             requestHeaders.Clear();
-            http2.Ri();
+            http2.Reset();
             ResetDecompression();
         }
 
@@ -3230,18 +3230,18 @@ namespace App.Messaging
                         {
                             // Intermediate errors are cleared before the new URL is applied.
                             // Otherwise the 3xx error would stop the request that follows.
-                            XR(null);
+                            SetLastError(null);
                             ApplyUrl(redirectLocation, true);
-                            Tc();
+                            WaitForTimeout();
                         }
                         return proceed[0];
                     }
                     else
                     {
-                        XR(null);
+                        SetLastError(null);
                         // When the redirect budget is used up, the protocol error is replaced by a
                         // too-many-redirects error.
-                        XR(new CodedException(ErrorTooManyRedirects, "There were too many redirects."));
+                        SetLastError(new CodedException(ErrorTooManyRedirects, "There were too many redirects."));
                         return false;
                     }
                 }
@@ -3264,8 +3264,8 @@ namespace App.Messaging
                         {
                             if (!code.Equals("304") && !code.Equals("305"))
                             {
-                                XR(null); // clear intermediate errors
-                                XR(new CodedException(ErrorHttpProtocol, "HTTP protocol error. Expected header 'redirectlocation' was not found."));
+                                SetLastError(null); // clear intermediate errors
+                                SetLastError(new CodedException(ErrorHttpProtocol, "HTTP protocol error. Expected header 'redirectlocation' was not found."));
                             }
                         }
                     }
@@ -3292,7 +3292,7 @@ namespace App.Messaging
 					case AuthDigest:
                         if (challenge.StartsWith("digest") && authAttempt == 0)
                         {
-                            XR(null);
+                            SetLastError(null);
                         }
                         break;
 
@@ -3304,7 +3304,7 @@ namespace App.Messaging
                             {
                                 if (proxy.authorizationHeader.Length == 0 || authChallengeToken.Length != 0)
                                 {
-                                    XR(null);
+                                    SetLastError(null);
                                 }
                                 CertificateEntry2 connectionHeader = HeaderParser.FindHeader(requestHeaders, "Proxy-Connection");
                                 // During proxy NTLM or Negotiate, "Proxy-Connection: close" forces
@@ -3316,7 +3316,7 @@ namespace App.Messaging
                             {
                                 if (authorization.Length == 0 || authChallengeToken.Length != 0)
                                 {
-                                    XR(null);
+                                    SetLastError(null);
                                     // The server handshake has to stay on the same connection, so
                                     // closing is cancelled.
                                     closeConnection[0] = false;
@@ -3403,12 +3403,12 @@ namespace App.Messaging
                         if (currentAction != ActionReset && wwwAuthenticate.Length > 0 && authorization.Length == 0)
                         {
                             string message = "Server requires authentication but valid authorization credentials could not be found.";
-                            XR(new CodedException(ErrorAuthRequired, message));
+                            SetLastError(new CodedException(ErrorAuthRequired, message));
                         }
                         else if (currentAction != ActionReset && proxyAuthenticate.Length > 0 && proxy.authorizationHeader.Length == 0)
                         {
                             string message = "Server requires proxy authentication but valid proxy authorization credentials could not be found.";
-                            XR(new CodedException(ErrorAuthRequired, message));
+                            SetLastError(new CodedException(ErrorAuthRequired, message));
                         }
                         else
                         {
@@ -3439,7 +3439,7 @@ namespace App.Messaging
                     }
                     catch (CodedException ex)
                     {
-                        XR(new CodedException(ex));
+                        SetLastError(new CodedException(ex));
                     }
 
                     // When the status code is listed in RetryErrorCodes and Negotiate is in use
@@ -3504,7 +3504,7 @@ namespace App.Messaging
                     closeAfter = !(connectionKept || closeConnection[0] || authRetry);
                     if (closeConnection[0])
                     {
-                        A(false, false);
+                        ChangeConnection(false, false);
                         closeAfter = true;
                     }
                     if (closeAfter)
@@ -3512,9 +3512,9 @@ namespace App.Messaging
                         // The wait continues until the socket and any proxy channel have fully
                         // shut down, so the next action does not start on a half-closed
                         // connection.
-                        while (GetSourceAddress() || (cbn != null && cbn.t()))
+                        while (GetSourceAddress() || (firewall != null && firewall.IsConnected()))
                         {
-                            Tc();
+                            WaitForTimeout();
                         }
                     }
                 }
@@ -3524,10 +3524,10 @@ namespace App.Messaging
             {
                 if (closeAfter)
                 {
-                    OT();
+                    GetServiceType();
                 }
                 currentAction = ActionNone;
-                Oa();
+                FinishTimeout();
                 redirectLocation = "";
                 wwwAuthenticate = "";
                 proxyAuthenticate = "";
@@ -3590,7 +3590,7 @@ namespace App.Messaging
                 // AllowIdenticalRedirectURL is set.
                 if (!allowIdenticalRedirect && location.Equals(url))
                 {
-                    this.A(false, false);
+                    this.ChangeConnection(false, false);
                     string message = "Attempting to redirect to identical URL.  Aborting connection.";
                     throw new CodedException(ErrorHttpProtocol, message);
                 }
@@ -3621,7 +3621,7 @@ namespace App.Messaging
             if (!StringUtil2.pD(scheme, newScheme[0]) || !StringUtil2.pD(host, newHost[0]) || port != newPort[0])
 			{
 				// they're different - we cannot re-use the connection
-                A(false, false);
+                ChangeConnection(false, false);
             }
             if (newScheme[0].Length > 0)
             {
@@ -3783,7 +3783,7 @@ namespace App.Messaging
             if (bracketHost != null)
             {
                 urlHost[0] = bracketHost;
-                TQ(true);
+                SetUseIPv6(true);
             }
             bool encode = isRedirect ? encodeRedirectLocation : encodeUrl;
             // An empty path is sent as "/".
@@ -4168,7 +4168,7 @@ namespace App.Messaging
                             LogDetail("AuthScheme: Negotiate", LogInfoLevel);
                         }
                         // When no service principal name is set, "HTTP/" plus the host is used.
-                        string spn = OL();
+                        string spn = GetKerberosSpn();
                         if (spn == null || spn.Length == 0)
                         {
                             spn = "HTTP/" + host;
@@ -4181,9 +4181,9 @@ namespace App.Messaging
                             }
                             kerberos.A(spn);
                             kerberos.L(user);
-                            if (!StringUtil2.PG(cdk))
+                            if (!StringUtil2.PG(kerberosKdc))
                             {
-                                kerberos.g(cdk);
+                                kerberos.g(kerberosKdc);
                             }
                             else
                             {
@@ -4460,10 +4460,10 @@ namespace App.Messaging
         /// <summary>
         ///   <para>Returns the cookie at the given index.</para>
         /// </summary>
-        public HeaderEntry GetCookie(int index)
+        public HttpCookieEntry GetCookie(int index)
         {
             EnsureCookie(index);
-            return (HeaderEntry)cookies.i(index);
+            return (HttpCookieEntry)cookies.i(index);
         }
 
         /// <summary>
@@ -4478,14 +4478,14 @@ namespace App.Messaging
             }
             if (cookies.i(index) == null)
             {
-                cookies.k((object)new HeaderEntry(), index);
+                cookies.k((object)new HttpCookieEntry(), index);
             }
         }
 
         /// <summary>
         ///   <para>Adds a cookie that will be sent with future requests.</para>
         /// </summary>
-        public void AddCookie(HeaderEntry cookie)
+        public void AddCookie(HttpCookieEntry cookie)
         {
             cookies.Add(cookie);
         }
@@ -4562,15 +4562,15 @@ namespace App.Messaging
         {
             // grab the underlying token off of the ASN.1 NegTokenResp structure
             Asn1Writer token = new Asn1Writer(response);
-            token.SY();
-            if (token.oc(0).oc(0).oc(0).x() != 0) // Ensure that accepted has been selected (zero).
+            token.ParseRecursive();
+            if (token.GetChild(0).GetChild(0).GetChild(0).ReadInteger() != 0) // Ensure that accepted has been selected (zero).
             {
                 throw new CodedException(202,
                             "The target dosen't accept the preferred security mechanism.");
             }
-            Asn1Writer inner = token.oc(0).oc(2).oc(0).E();
-            inner.SY();
-            return inner.oc(2).g();
+            Asn1Writer inner = token.GetChild(0).GetChild(2).GetChild(0).ReadChild();
+            inner.ParseRecursive();
+            return inner.GetChild(2).GetBuffer();
         }
         /// <summary>
         /// Wraps a Kerberos token in a SPNEGO NegTokenInit that lists only Kerberos v5.
@@ -4578,22 +4578,22 @@ namespace App.Messaging
         private byte[] WrapSpnegoToken(byte[] mechToken)
         {
             Asn1Writer token = new Asn1Writer();
-            token.@or(96); // application 0
-            token.aH("1.3.6.1.5.5.2"); // SPNEGO OID
-            token.@or(160); // context 0
-            token.SW(); // sequence of
-            token.@or(160); // context 0
-            token.SW(); // sequence of
-            token.aH("1.2.840.113554.1.2.2"); // kerberos v5
-            token.So();
-            token.SE();
-            token.@or(162); // context 2
-            token.ax(mechToken);
-            token.SE();
-            token.So();
-            token.SE();
-            token.SE();
-            return token.SJ();
+            token.WriteIndefiniteHeader(96); // application 0
+            token.WriteObjectId("1.3.6.1.5.5.2"); // SPNEGO OID
+            token.WriteIndefiniteHeader(160); // context 0
+            token.BeginIndefiniteSequence(); // sequence of
+            token.WriteIndefiniteHeader(160); // context 0
+            token.BeginIndefiniteSequence(); // sequence of
+            token.WriteObjectId("1.2.840.113554.1.2.2"); // kerberos v5
+            token.EndSequence();
+            token.EndExplicit();
+            token.WriteIndefiniteHeader(162); // context 2
+            token.WriteOctetString(mechToken);
+            token.EndExplicit();
+            token.EndSequence();
+            token.EndExplicit();
+            token.EndExplicit();
+            return token.GetEncodedBytes();
         }
 
         /// <summary>
@@ -4608,14 +4608,14 @@ namespace App.Messaging
 
 			contentType = " application/soap+xml; charset=utf-8";
             LoggerBase kerberosClient = new LoggerBase(null, new object());
-			string spn = this.OL();
+			string spn = this.GetKerberosSpn();
             if (StringUtil2.PG(spn))
             {
                 spn = "HTTP/" + host;
             }
             kerberosClient.A(spn);
-			if (!StringUtil2.PG(cdk)) {
-				kerberosClient.g(cdk);
+			if (!StringUtil2.PG(kerberosKdc)) {
+				kerberosClient.g(kerberosKdc);
 			}
 			else {
 				kerberosClient.g(host);
@@ -4688,7 +4688,7 @@ namespace App.Messaging
 		private string GetNtlmSecurityData()
         {
 			NtlmAuthenticator ntlm = new NtlmAuthenticator(false, false, false);
-			ntlm.SetNtlm2Session(OD());
+			ntlm.SetNtlm2Session(GetUseNtlmV2());
 			ntlm.SetSealRequested(true);
 			XmlMarkupParser parser = new XmlMarkupParser(null, ((AuthenticatorSettings)this).a);
 			parser.SetBuildDom(true);
@@ -5104,7 +5104,7 @@ namespace App.Messaging
                 if (request.N())
                     return chunkSize + "";
                 chunkSize = request.t();
-                http2.w(chunkSize);
+                http2.SetMaxFrameSize(chunkSize);
             }
             else if (request.Xz("AllowIdenticalRedirectURL"))
             {
@@ -5164,8 +5164,8 @@ namespace App.Messaging
             else if (request.Xz("HTTP2HeadersWithoutIndexing"))
             {
                 if (request.N())
-                    return http2.Ru();
-                http2.c(request.s());
+                    return http2.GetHeadersWithoutIndexing();
+                http2.SetHeadersWithoutIndexing(request.s());
             }
             else if (request.Xz("UseInternalKerberos"))
             {
@@ -5219,7 +5219,7 @@ namespace App.Messaging
         {
             if (listener != null)
             {
-                listener.mT(code, description);
+                listener.OnConnected(code, description);
             }
         }
 
@@ -5230,7 +5230,7 @@ namespace App.Messaging
         {
             if (listener != null)
             {
-                listener.DX(source, code, text);
+                listener.OnConnectionStatus(source, code, text);
             }
         }
 
@@ -5241,7 +5241,7 @@ namespace App.Messaging
         {
             if (listener != null)
             {
-                listener.mq(code, description);
+                listener.OnDisconnected(code, description);
             }
         }
 
@@ -5252,7 +5252,7 @@ namespace App.Messaging
         {
             if (listener != null)
             {
-                listener.If(direction);
+                listener.OnStartTransfer(direction);
             }
         }
 
@@ -5261,7 +5261,7 @@ namespace App.Messaging
         /// </summary>
         public override void OnChunk(int direction, long transferred, byte[] data)
         {
-            NotifyTransferData(direction, transferred, progressTrackers[direction].j(transferred), data);
+            NotifyTransferData(direction, transferred, progressTrackers[direction].UpdatePercent(transferred), data);
         }
 
         /// <summary>
@@ -5271,7 +5271,7 @@ namespace App.Messaging
         {
             if (listener != null)
             {
-                listener.RD(direction, transferred, percentDone, data);
+                listener.OnTransfer(direction, transferred, percentDone, data);
             }
         }
 
@@ -5294,7 +5294,7 @@ namespace App.Messaging
         {
             if (listener != null)
             {
-                listener.Iq(direction);
+                listener.OnEndTransfer(direction);
             }
         }
 
@@ -5305,7 +5305,7 @@ namespace App.Messaging
         {
             if (listener != null)
             {
-                listener.mf(code, description);
+                listener.OnError(code, description);
             }
         }
 
@@ -5343,7 +5343,7 @@ namespace App.Messaging
                 // Header and cookie events are not fired while an error is pending.
                 if (((AuthenticatorSettings)this).o == null)
                 {
-                    listener.mV(name, value);
+                    listener.OnHeader(name, value);
                 }
             }
         }
@@ -5355,7 +5355,7 @@ namespace App.Messaging
         {
             if (listener != null)
             {
-                listener.DG(version, statusCode, description);
+                listener.OnStatus(version, statusCode, description);
             }
         }
 
@@ -5366,14 +5366,14 @@ namespace App.Messaging
         {
             if (listener != null)
             {
-                listener.DJ(level, message, logType);
+                listener.OnLog(level, message, logType);
             }
         }
 
         /// <summary>
         ///   <para>Stores a cookie received in a "Set-Cookie" header.</para>
         /// </summary>
-        public void StoreCookie(HeaderEntry cookie)
+        public void StoreCookie(HttpCookieEntry cookie)
         {
             // A cookie that matches an existing one replaces it in place. New cookies are added
             // only below MaxHTTPCookies, where -1 means no limit. The event fires in both cases.
@@ -5387,7 +5387,7 @@ namespace App.Messaging
                 cookies.k((object)cookie);
             }
 
-            NotifyCookie(cookie.F(), cookie.x(), cookie.i(), cookie.v(), cookie.j(), cookie.N());
+            NotifyCookie(cookie.GetName(), cookie.GetValue(), cookie.GetExpires(), cookie.GetDomain(), cookie.GetPath(), cookie.IsSecure());
         }
 
         /// <summary>
@@ -5399,7 +5399,7 @@ namespace App.Messaging
             {
                 if (((AuthenticatorSettings)this).o == null)
                 {
-                    listener.X(name, value, expires, domain, cookiePath, secure);
+                    listener.OnSetCookie(name, value, expires, domain, cookiePath, secure);
                 }
             }
         }
@@ -5411,7 +5411,7 @@ namespace App.Messaging
         {
             if (listener != null)
             {
-                listener.ma(location, accept);
+                listener.OnRedirect(location, accept);
             }
         }
 

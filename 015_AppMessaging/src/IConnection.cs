@@ -50,6 +50,7 @@ namespace App.Messaging
 		void SetDebug(bool value);
 		void SetHasReceived(bool value);
 		void SetIPVersion(int value);
+		void SetIsAsync(bool value);
 		void SetIsCopying(bool value);
 		void SetIsRecording(bool value);
 		void SetKeepAliveInterval(int value);
@@ -60,6 +61,7 @@ namespace App.Messaging
 		void SetLocalHost(string value);
 		void SetLocalPort(int value);
 		void SetMaxChunkSize(int value);
+		void SetMaxReadLength(int value);
 		void SetOutOfBandInline(bool value);
 		void SetPendingBytes(byte[] value);
 		void SetReadEnabled(bool enabled);

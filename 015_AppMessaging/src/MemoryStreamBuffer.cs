@@ -13,5 +13,10 @@ namespace App.Messaging
 		{
 			return ((MemoryStream)fty).ToArray();
 		}
+
+		public byte[] ToArray()
+		{
+			return H();
+		}
 	}
 }

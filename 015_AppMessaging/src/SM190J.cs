@@ -563,7 +563,7 @@ namespace App.Messaging {
                 ((BaseCodec)connection).SetRecipientCertPath(((BaseCodec)this).GetLevel());
                 ((BaseCodec)connection).ReadText(((BaseCodec)this).IsOaepEnabled());
                 connection.SetBindAsTransmitter(base.GetResponse());
-                connection.SetReusePiSslSession(this.absoluteTimeout);
+                connection.u(this.bD);
                 // XG is called here and again below with the same value.
                 connection.SetSslProvider(this.GetSslProvider());
                 connection.SetCipherStrength(this.GetCipherStrength());
@@ -922,7 +922,7 @@ namespace App.Messaging {
         internal void SendBytes(byte[] data) {
             this.Send(data, 1);
         }
-        private void Send(byte[] data, int mode) {
+        protected internal void Send(byte[] data, int mode) {
             this.WriteChunk(data, 0, data.Length, mode, null);
         }
         internal void SendBytesWith(byte[] data, int mode, ByteStream output) {

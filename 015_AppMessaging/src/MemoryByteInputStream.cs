@@ -1,0 +1,14 @@
+using System.IO;
+
+namespace App.Messaging
+{
+	/// <summary>
+	/// Reads a byte array as a stream (a request body held in memory).
+	/// </summary>
+	internal sealed class MemoryByteInputStream : ByteStream
+	{
+		public MemoryByteInputStream(byte[] data) : base(new MemoryStream(data))
+		{
+		}
+	}
+}
