@@ -907,20 +907,20 @@ namespace App.Messaging
                 rqstParms.Append("&a=").Append("xset");
             }
 
-            HttpDownloader licDload = new HttpDownloader(null, this);
+            HttpRequester2 licDload = new HttpRequester2(null, this);
             String regData;
             try
             {
-                ((PlatformInfo)licDload).SetConfig("EncodeURL=true");
-                licDload.SetRequestMode(1);
-                licDload.Download(rqstParms.ToString());
+                licDload.Config("EncodeURL=true");
+                licDload.SetFollowRedirects(1);
+                licDload.Get(rqstParms.ToString());
             }
             catch (System.Exception e)
             {
                 throw new MirorelException("", "Unable to download " + serverStr + " file: " + StringUtil.GetErrorMessage(e));
             }
 
-            regData = StringUtil.ToText(licDload.GetResponseData());
+            regData = StringUtil.ToText(licDload.GetResponseBody());
 
             // The response has to start with "REGEDIT4"; anything else, such as an error page, is
             // rejected and echoed in the message instead of being saved.
