@@ -39,7 +39,7 @@ namespace App.Messaging
             int i = 0;
             // Stored procedure calls skip statement parsing and map parameters by position in
             // BuildProcedureParameters instead.
-            if (sq.GetCommandType() != CommandType.StoredProcedure && !_q.IsStoredProcedure())
+            if (sq.GetCommandType() != (int)CommandType.StoredProcedure && !_q.IsStoredProcedure())
             {
                 if (_q.GetStatementType() == StatementType.UNKNOWN)
                 {
@@ -675,6 +675,7 @@ namespace App.Messaging
     {
         protected internal ColumnInfoCollection metadata;
         private String _tableName;
+        private ItemList<DataRow2> _results;
 
         /// <summary>
         /// Builds metadata from schema rows: the first non-null "TableName" found names the table,
@@ -907,20 +908,20 @@ namespace App.Messaging
                 rqstParms.Append("&a=").Append("xset");
             }
 
-            HttpDownloader licDload = new HttpDownloader(null, this);
+            HttpRequester2 licDload = new HttpRequester2(null, this);
             String regData;
             try
             {
-                ((PlatformInfo)licDload).SetConfig("EncodeURL=true");
-                licDload.SetRequestMode(1);
-                licDload.Download(rqstParms.ToString());
+                licDload.Config("EncodeURL=true");
+                licDload.SetFollowRedirects(1);
+                licDload.Get(rqstParms.ToString());
             }
             catch (System.Exception e)
             {
                 throw new MirorelException("", "Unable to download " + serverStr + " file: " + StringUtil.GetErrorMessage(e));
             }
 
-            regData = StringUtil.ToText(licDload.GetResponseData());
+            regData = StringUtil.ToText(licDload.GetResponseBody());
 
             // The response has to start with "REGEDIT4"; anything else, such as an error page, is
             // rejected and echoed in the message instead of being saved.
@@ -1072,6 +1073,7 @@ namespace App.Messaging
         private SqlTable _table;
         private SqlParser _parser;
         private IResultSet _resultSet;
+        private ItemList<DataRow2> _results;
         private int _rowCount;
         private String _queryName;
 
