@@ -315,13 +315,13 @@ namespace DataAccess {
             return ResultInfo.Partial;
         }
         public SQLQuery GetExecutableQuery() { return null as SQLQuery; }
-        public JavaArrayList<Object> GetUnsupportedElements()
+        public App.Messaging.ItemList<object> GetUnsupportedElements()
         {
             return new MelmeTro.core.j2cs.JavaArrayList<Object>() as JavaArrayList<Object>;
         }
-        public JavaHashtable<OperationRank, JavaArrayList<Object>> GetUnsupportedOperations()
+        public App.Messaging.KeyValueMap<OperationRank, App.Messaging.ItemList<object>> GetUnsupportedOperations()
         {
-            return null as JavaHashtable<OperationRank, JavaArrayList<Object>>;
+            return null as App.Messaging.KeyValueMap<OperationRank, App.Messaging.ItemList<object>>;
         }
         public QueryEvaluationResult()
         {

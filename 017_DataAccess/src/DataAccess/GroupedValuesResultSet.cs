@@ -18,7 +18,7 @@ namespace DataAccess
 		{
 			internal JavaArrayList<object> items;
 
-			internal JavaHashtable<EvdeFen.Sql.OperationRank, JavaArrayList<object>> itemsByRank;
+			internal App.Messaging.KeyValueMap<EvdeFen.Sql.OperationRank, App.Messaging.ItemList<object>> itemsByRank;
 
 			internal GroupingState()
 			{

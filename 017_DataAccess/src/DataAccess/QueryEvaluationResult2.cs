@@ -33,12 +33,12 @@ namespace DataAccess {
             return null;
         }
 
-        public JavaArrayList<object> GetUnsupportedElements() {
+        public App.Messaging.ItemList<object> GetUnsupportedElements() {
             // Returns the live list, so callers add unsupported elements to it directly.
             return unsupportedElements;
         }
 
-        public JavaHashtable<OperationRank, JavaArrayList<object>> GetUnsupportedOperations() {
+        public App.Messaging.KeyValueMap<OperationRank, App.Messaging.ItemList<object>> GetUnsupportedOperations() {
             return null;
         }
 

@@ -14,7 +14,7 @@ namespace DataAccess
         /// A rank is present only after something of that rank has been recorded. An absent key
         /// means the data source can run that operation natively.
         /// </summary>
-        internal JavaHashtable<OperationRank, JavaArrayList<object>> OperationsByRank = new JavaHashtable<OperationRank, JavaArrayList<object>>();
+        internal App.Messaging.KeyValueMap<OperationRank, App.Messaging.ItemList<object>> OperationsByRank = new App.Messaging.KeyValueMap<OperationRank, App.Messaging.ItemList<object>>();
         private ResultInfo resultInfo = ResultInfo.Partial;
 
         /// <summary>
@@ -53,9 +53,9 @@ namespace DataAccess
         /// full query cannot be executed and no executable query is returned from 
         /// GetExecutableQuery method.
         /// </summary>
-        public JavaArrayList<object> GetUnsupportedElements()
+        public App.Messaging.ItemList<object> GetUnsupportedElements()
         {
-            return null as JavaArrayList<object>;
+            return null as App.Messaging.ItemList<object>;
         }
 
         /// <summary>
@@ -73,13 +73,13 @@ namespace DataAccess
         /// Returns the hash table containing pairs of &lt;<see cref="EvdeFen.Sql.OperationRank"/>,collection of the operations unsupported  by the capabilities of associated data adapter&gt;.
         /// </summary>
         /// <returns>Hash table containing unsupported operations.</returns>
-        public JavaHashtable<OperationRank, JavaArrayList<object>> GetUnsupportedOperations()
+        public App.Messaging.KeyValueMap<OperationRank, App.Messaging.ItemList<object>> GetUnsupportedOperations()
         {
                 // This returns the live map rather than a copy, so callers see the same lists the
                 // analysis filled.
                 return
                         OperationsByRank as
-                        JavaHashtable<OperationRank, JavaArrayList<object>>;
+                        App.Messaging.KeyValueMap<OperationRank, App.Messaging.ItemList<object>>;
         }
 
         /// <summary>

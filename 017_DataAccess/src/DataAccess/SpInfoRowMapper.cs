@@ -68,7 +68,7 @@ namespace DataAccess
 			object properties = this.ParseXmlToList(this.ReadStringOrDefault(rs, ReferenceField.Ordinal, null));
 			// The parsed result must be a JavaArrayList<string>; any other type makes this cast
 			// throw InvalidCastException.
-			return new EvdeFen.Sql.SpInfo(catalogName, schemaName, procedureName, procedureType, description, (System.Collections.Generic.IList<string>)(MelmeTro.core.j2cs.JavaArrayList<string>)properties);
+			return new EvdeFen.Sql.SpInfo(catalogName, schemaName, procedureName, procedureType, description, (MelmeTro.core.j2cs.JavaArrayList<string>)properties);
 		}
 	}
 

@@ -44,9 +44,9 @@ namespace MelmeTro.core {
             this.unsupported.items = unsupportedElements;
         }
 
-        public void SetUnsupportedOperations(JavaHashtable<OperationRank, JavaArrayList<object>> _unsupportedOperations)
+        public void SetUnsupportedOperations(App.Messaging.KeyValueMap<OperationRank, App.Messaging.ItemList<object>> _unsupportedOperations)
         {
-            this.unsupported.itemsByRank = (_unsupportedOperations as JavaHashtable<OperationRank, JavaArrayList<object>>);
+            this.unsupported.itemsByRank = (_unsupportedOperations as App.Messaging.KeyValueMap<OperationRank, App.Messaging.ItemList<object>>);
         }
 
         public void SetExecutionTips(JavaHashtable<object, object> executionTips) {
@@ -67,17 +67,17 @@ namespace MelmeTro.core {
 
         }
 
-        public JavaArrayList<object> GetUnsupportedElements()
+        public App.Messaging.ItemList<object> GetUnsupportedElements()
         {
             // The as cast yields null when items holds some other type, as well as when nothing
             // was set.
             return this.unsupported.items as JavaArrayList<object>;
         }
 
-        public JavaHashtable<OperationRank, JavaArrayList<object>> GetUnsupportedOperations()
+        public App.Messaging.KeyValueMap<OperationRank, App.Messaging.ItemList<object>> GetUnsupportedOperations()
         {
             // Yields null when itemsByRank is unset or holds another type.
-            return this.unsupported.itemsByRank as JavaHashtable<OperationRank, JavaArrayList<object>>;
+            return this.unsupported.itemsByRank as App.Messaging.KeyValueMap<OperationRank, App.Messaging.ItemList<object>>;
         }
 
         public JavaHashtable<object, object> GetExecutionTips() {
