@@ -24,7 +24,7 @@ namespace App.Messaging
 
 		public AggregateXmlStream(RequestContext3 context) : base(context)
 		{
-			Writer.c(true);
+			Writer.SetRecordSourceMap(true);
 		}
 
 		/// <summary>
@@ -33,7 +33,7 @@ namespace App.Messaging
 		/// </summary>
 		public override void CompleteFlush()
 		{
-			if (HasRootItem && Writer.B() && CurrentNode.GetParent() != null)
+			if (HasRootItem && Writer.IsInNestedNode() && CurrentNode.GetParent() != null)
 			{
 				CurrentNode = CurrentNode.GetParent();
 			}
@@ -44,7 +44,7 @@ namespace App.Messaging
 
 		public override KeyValueMap<string, string> FlattenResults()
 		{
-			return Writer.w();
+			return Writer.GetPathByColumn();
 		}
 
 		public override KeyValueMap<string, string> AggregateResults()
@@ -87,12 +87,12 @@ namespace App.Messaging
 			}
 			// With a root item, each top-level element opens a "/" node so records under it become
 			// its children.
-			if (HasRootItem && !Writer.B() && Path.I == 0)
+			if (HasRootItem && !Writer.IsInNestedNode() && Path.I == 0)
 			{
 				CurrentNode = CurrentNode.AddChild("/", "");
 			}
 			base.OnElementStart(namespaceUri, localName, qualifiedName, isEmpty);
-			if (!Writer.B())
+			if (!Writer.IsInNestedNode())
 			{
 				return;
 			}
@@ -100,7 +100,7 @@ namespace App.Messaging
 			{
 				// A start at the record depth opens a new child node for the record; deeper starts
 				// are stored as elements of the current record.
-				if (Path.I == Writer.p().Length)
+				if (Path.I == Writer.GetCurrentPath().Length)
 				{
 					CurrentNode = CurrentNode.AddChild(Path.ToString(), localName);
 				}
@@ -130,12 +130,12 @@ namespace App.Messaging
 			}
 			try
 			{
-				if (Writer.B())
+				if (Writer.IsInNestedNode())
 				{
 					CurrentNode.AddText(Path.ToString(), Buffer.ToString());
 					// Closing at the record depth returns to the parent, which keeps AddChild and
 					// GetParent paired.
-					if (Path.I == Writer.p().Length)
+					if (Path.I == Writer.GetCurrentPath().Length)
 					{
 						CurrentNode = CurrentNode.GetParent();
 					}
@@ -176,7 +176,7 @@ namespace App.Messaging
 
 		protected internal virtual void FlushNode(XmlTreeBuilder node)
 		{
-			Writer.j(node.GetName());
+			Writer.EnterNode(node.GetName());
 			KeyValueMap<string, int> indexes = node.GetIndexes();
 			KeyValueMap<string, int> counters = new KeyValueMap<string, int>();
 			KeyValueMap<string, TextBuilder> joined = new KeyValueMap<string, TextBuilder>();
@@ -201,7 +201,7 @@ namespace App.Messaging
 			{
 				FlushNode(children.u(index));
 			}
-			Writer.r();
+			Writer.ExitNode();
 			base.FlushItems();
 		}
 
@@ -316,7 +316,7 @@ namespace App.Messaging
 
 		protected internal virtual void SetValue(string key, string value)
 		{
-			Writer.k(key, value);
+			Writer.AddColumn(key, value);
 		}
 
 		protected internal void WriteAttributes(string path, XmlElementPath element)

@@ -1261,7 +1261,7 @@ namespace App.Messaging
                         if (this.collectKeys)
                         {
                             string key = this.GetRelativeName();
-                            if (!this.collectedKeys.ContainsKey((object)key) && (key.Length != 1 || key[0] != this.pathSeparator))
+                            if (!this.collectedKeys.ContainsKey(key) && (key.Length != 1 || key[0] != this.pathSeparator))
                             {
                                 this.collectedKeys.A(key, this.InRecord);
                             }
@@ -1650,7 +1650,7 @@ namespace App.Messaging
                         {
                             if (this.InSingleObject)
                             {
-                                if (this.SingleValueLists.ContainsKey((object)aliasKey))
+                                if (this.SingleValueLists.ContainsKey(aliasKey))
                                 {
                                     this.SingleValueLists.r(aliasKey).RCa(this.valueSeparator).RCa(this.CurrentValue.ToString());
                                 }
@@ -1661,7 +1661,7 @@ namespace App.Messaging
                             }
                             else if (this.InRecord)
                             {
-                                if (this.RecordValueLists.ContainsKey((object)aliasKey))
+                                if (this.RecordValueLists.ContainsKey(aliasKey))
                                 {
                                     this.RecordValueLists.r(aliasKey).RCa(this.valueSeparator).RCa(this.CurrentValue.ToString());
                                 }
@@ -1670,7 +1670,7 @@ namespace App.Messaging
                                     this.RecordValueLists.A(aliasKey, new TextBuilder(this.CurrentValue.ToString()));
                                 }
                             }
-                            else if (this.ValueLists.ContainsKey((object)aliasKey))
+                            else if (this.ValueLists.ContainsKey(aliasKey))
                             {
                                 this.ValueLists.r(aliasKey).RCa(this.valueSeparator).RCa(this.CurrentValue.ToString());
                             }
@@ -1878,7 +1878,7 @@ namespace App.Messaging
             if (!this.InRecord)
             {
                 string name = (string)map.c((object)path);
-                if (!this.pendingValues.ContainsKey((object)name))
+                if (!this.pendingValues.ContainsKey(name))
                 {
                     this.pendingValues.A(name, new ItemList2<string>());
                 }

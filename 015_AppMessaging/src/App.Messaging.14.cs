@@ -1559,6 +1559,8 @@ namespace App.Messaging
     internal interface IRowSink
     {
         void OnRowRead(RequestContext3 context);
+
+        void OnRecords(ItemList<DataRow2> records);
     }
 
     internal interface RowHandler

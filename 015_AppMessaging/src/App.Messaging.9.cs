@@ -646,14 +646,14 @@ namespace App.Messaging {
                 } catch (MirorelException ex) {
                     throw new WrappedException2("Invalid path : " + path + ", " + MailException.GetMessage(ex));
                 }
-                global::JsonReader reader = new global::JsonReader(null, new object());
+                JsonReader reader = new JsonReader(null, new object());
                 reader.t(true);
                 reader.Rj(json);
                 // Set before any query so the "[position]" queries below use the same base as the
                 // loop.
                 reader.y(zeroBased);
                 ObjectList3 result = new ObjectList3();
-                global::JsonNode arrayNode = reader.Rx(prefix.ToString());
+                JsonNode arrayNode = reader.Rx(prefix.ToString());
                 bool hasArray = arrayNode != null;
                 if (hasArray) {
                     int count = arrayNode.jb();
@@ -676,7 +676,7 @@ namespace App.Messaging {
                             string value = null;
                             // Queries each element separately, for example
                             // "/json/items/[1]/price".
-                            global::JsonNode item = reader.Rx(prefix.ToString() + "[" + position + "]" + suffix.ToString());
+                            JsonNode item = reader.Rx(prefix.ToString() + "[" + position + "]" + suffix.ToString());
                             bool hasItem = item != null;
                             if (hasItem) {
                                 value = item.jj();

@@ -151,6 +151,11 @@ namespace App.Messaging
             this.pendingError = error;
         }
 
+        public void XR(CodedException error)
+        {
+            this.pendingError = error;
+        }
+
         public void y()
         {
             this.pendingError = null;

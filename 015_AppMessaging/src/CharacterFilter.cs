@@ -6,6 +6,8 @@ namespace App.Messaging
   {
     private int minLength;
     private int maxLength;
+    private ItemList<CharRange> includedRanges;
+    private ItemList<CharRange> excludedRanges;
     
     /**
      * 

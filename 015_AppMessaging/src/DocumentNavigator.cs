@@ -355,7 +355,7 @@ namespace App.Messaging
 			{
 				// Names of the "attr#" inputs become the attribute filter. A non-empty filter
 				// disables output-all and the child-element columns in ReadRecords.
-				attributeFilter = Context.GetInputItem().GetNames("attr#");
+				attributeFilter = Context.GetInputItem().GetNamesWithPrefix("attr#");
 			}
 		}
 
@@ -373,7 +373,7 @@ namespace App.Messaging
 
 			if (Context != null) 
 			{
-				attributeFilter = Context.GetInputItem().GetNames("attr#");
+				attributeFilter = Context.GetInputItem().GetNamesWithPrefix("attr#");
 			}
 		}
 
@@ -750,7 +750,7 @@ namespace App.Messaging
 						ReadColumn(nodePath, "@", false, 0, row);
 					}
 
-					rawXmlKeys = Context.GetInputItem().GetNames("rawxml#");
+					rawXmlKeys = Context.GetInputItem().GetNamesWithPrefix("rawxml#");
 					for (int j = 0; j < rawXmlKeys.Length; j++) 
 					{
 						ReadColumn((string)paths.GetItem(i), Context.GetValue(rawXmlKeys[j]), true, j, row);
@@ -1479,7 +1479,7 @@ namespace App.Messaging
 
 			for (int i = 0; i < patterns.Length; i++)
 			{
-				foreach (string key in context.GetInputItem().GetNames(patterns[i]))
+				foreach (string key in context.GetInputItem().GetNamesWithPrefix(patterns[i]))
 				{
 					string value = context.GetValue(key);
 					values.Put(key, value);

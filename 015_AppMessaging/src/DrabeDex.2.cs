@@ -1647,7 +1647,7 @@ internal sealed class JsonFeedParser
         for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.v()); MesCurrChildNodeInd++) {
           JsonNode MesCurrChildNode = (JsonNode) (MesChildNodes.E(MesCurrChildNodeInd));
 
-          string MesCurrNodeName = MesCurrChildNode.H();
+          string MesCurrNodeName = MesCurrChildNode.GetName();
 
           // Names are lowercased unless case is to be kept, and null or empty names are left
           // alone.
@@ -1698,7 +1698,7 @@ internal sealed class JsonFeedParser
           JSON_Data.t(true);
           JSON_Data.Rj(MesJSON);
           JsonNode root = JSON_Data.Rx("/");
-          string MesRootVal = root.H() ;
+          string MesRootVal = root.GetName() ;
           // Nodes are read only when the root's name is "json", so any other root gives no
           // variables and no error.
           if(StringHelper.k(MesRootVal, "json")){

@@ -16,6 +16,8 @@ namespace App.Messaging
 		protected internal KeyValueMap<string, string> FirstIndexAliases;
 		protected internal string CurrentName;
 		private bool elementStarted;
+		private new ItemList<string> LowerValues;
+		private ItemList<string> ExtraValues;
 
 		public FlattenXmlStream(RequestContext3 context) : base(context)
 		{
@@ -82,7 +84,7 @@ namespace App.Messaging
 			this.elementStarted = false;
 			CurrentName = Path.ToString();
 			base.OnElementStart(namespaceUri, localName, qualifiedName, isEmpty);
-			if (!Writer.B())
+			if (!Writer.IsInNestedNode())
 			{
 				return;
 			}
@@ -90,13 +92,13 @@ namespace App.Messaging
 			{
 				// Below the record depth the segment is appended; at or above it the path is
 				// rebuilt from the full parser path, resetting the offset stack.
-				if (Path2.I > Writer.p().Length)
+				if (Path2.I > Writer.GetCurrentPath().Length)
 				{
 					// Inserts the parent's index when it repeats under a known path, turning
 					// "/a/b" into "/a[2]/b".
-					if (PathStack.j(PathStack.B() - 2) > 0 && CurrentName.Length > Writer.p().Length && KnownPaths.ContainsKey(CurrentName))
+					if (PathStack.CountAt(PathStack.Depth() - 2) > 0 && CurrentName.Length > Writer.GetCurrentPath().Length && KnownPaths.ContainsKey(CurrentName))
 					{
-						PushSegment("[" + PathStack.j(PathStack.B() - 2) + "]/" + localName);
+						PushSegment("[" + PathStack.CountAt(PathStack.Depth() - 2) + "]/" + localName);
 					}
 					else
 					{
@@ -147,9 +149,9 @@ namespace App.Messaging
 			for (int index = 0; index < count; index++)
 			{
 				string key;
-				if (PathStack.i() > 0 && Path.I > Writer.p().Length && KnownPaths.ContainsKey(Path.ToString()))
+				if (PathStack.CurrentCount() > 0 && Path.I > Writer.GetCurrentPath().Length && KnownPaths.ContainsKey(Path.ToString()))
 				{
-					key = Path2.ToString() + "[" + PathStack.i() + "]@" + Parser.RQ(index);
+					key = Path2.ToString() + "[" + PathStack.CurrentCount() + "]@" + Parser.RQ(index);
 				}
 				else
 				{
@@ -173,12 +175,12 @@ namespace App.Messaging
 			}
 			if (this.HasIndexedKeys)
 			{
-				string indexedKey = key + "[" + PathStack.i() + "]";
+				string indexedKey = key + "[" + PathStack.CurrentCount() + "]";
 				if (Mappings.ContainsKey(indexedKey))
 				{
 					// Indexed mappings are written in addition to the plain key, so one value may
 					// fill both columns.
-					Writer.r(indexedKey, (string) Mappings.c(indexedKey), OmitValue ? null : Buffer.ToString());
+					Writer.AddColumnWithPrefix(indexedKey, (string) Mappings.c(indexedKey), OmitValue ? null : Buffer.ToString());
 				}
 			}
 			if (indexedOnly)
@@ -187,7 +189,7 @@ namespace App.Messaging
 			}
 			if (HasIndexedPaths && Mappings.ContainsKey(key))
 			{
-				Writer.r(key, (string) Mappings.c(key), OmitValue ? null : Buffer.ToString());
+				Writer.AddColumnWithPrefix(key, (string) Mappings.c(key), OmitValue ? null : Buffer.ToString());
 				// An aliased key containing "[" is also passed on to the indexed handling of the
 				// base stream.
 				if (key.IndexOf("[") > 0)
@@ -195,9 +197,9 @@ namespace App.Messaging
 					base.EmitValueAt(value, true);
 				}
 			}
-			else if (EmitValues && Writer.B())
+			else if (EmitValues && Writer.IsInNestedNode())
 			{
-				Writer.k(key, OmitValue ? null : Buffer.ToString());
+				Writer.AddColumn(key, OmitValue ? null : Buffer.ToString());
 			}
 			else if (this.HasMappings)
 			{
@@ -215,23 +217,23 @@ namespace App.Messaging
 			{
 				// Puts the index before the '@', so "/a@x" becomes "/a[1]@x" to match mapping
 				// keys.
-				string indexedKey = StringHelper.r(key, 0, key.LastIndexOf('@')) + "[" + PathStack.i() + "]@" + name;
+				string indexedKey = StringHelper.r(key, 0, key.LastIndexOf('@')) + "[" + PathStack.CurrentCount() + "]@" + name;
 				if (Mappings.ContainsKey(indexedKey))
 				{
-					Writer.r(indexedKey, (string) Mappings.c(indexedKey), value);
+					Writer.AddColumnWithPrefix(indexedKey, (string) Mappings.c(indexedKey), value);
 				}
 			}
 			if (HasIndexedPaths && Mappings.ContainsKey(key))
 			{
-				Writer.r(key, (string) Mappings.c(key), value);
+				Writer.AddColumnWithPrefix(key, (string) Mappings.c(key), value);
 				if (key.IndexOf("[") > 0)
 				{
 					base.EmitAttributeValue(Path.ToString() + "@" + name, name, value, true);
 				}
 			}
-			else if (EmitValues && Writer.B())
+			else if (EmitValues && Writer.IsInNestedNode())
 			{
-				Writer.k(key, value);
+				Writer.AddColumn(key, value);
 			}
 			else if (this.HasMappings)
 			{

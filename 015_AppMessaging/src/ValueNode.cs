@@ -17,6 +17,7 @@ namespace App.Messaging
         protected internal object Value;
         private EvdeFen.Sql.ColumnInfo m_column;
         private ValueNode.NodeKind m_kind;
+        private ItemList<ValueNode> c;
 
         protected internal ValueNode(object path, ColumnInfo key)
         {

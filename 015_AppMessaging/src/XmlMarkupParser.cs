@@ -608,7 +608,7 @@ namespace App.Messaging {
       System.IO.TextReader reader = null;
       lastXPath = "";
       try {
-        ByteStream input = new FileInputStream(path);
+        ByteStream input = new FileContentStream(path);
         DetectEncoding(input);
         k(this.documentEncoding);
         reader = Platform.CreateReaderWithEncoding((ByteStream)(Stream)new BufferedInput((Stream)input), qK());

@@ -22,11 +22,11 @@ namespace App.Messaging {
 		private int pathDepth = -1;
 
 		public JsonFlattenStream (RequestContext3 context) : base (context) {
-			gim.c (true);
+			table.SetRecordSourceMap (true);
 		}
 
 		public override KeyValueMap<string, string> GetOutputValues () {
-			return gim.w ();
+			return table.GetPathByColumn ();
 		}
 		public void SetMaxDepth (int value) {
 			this.MaxDepth = value;
@@ -57,69 +57,69 @@ namespace App.Messaging {
 				}
 			}
 			catch (Exception e) {
-				J = e;
+				LastError = e;
 			}
 		}
 
 		public override void OnStartToken (string value) {
-			if (J != null) {
+			if (LastError != null) {
 				return;
 			}
 			base.OnStartToken (value);
 			// Nothing is flattened until the base state reports a match.
-			if (!gim.B ()) {
+			if (!table.IsInNestedNode ()) {
 				return;
 			}
 			// Skips the opening bracket of the element at exactly the configured path, so the
 			// container itself is not pushed as a segment.
-			if (A && P && gim.B () && gin.I == gim.p ().Length) {
+			if (hasWildcardPaths && isArrayStart && table.IsInNestedNode () && currentPath.I == table.GetCurrentPath ().Length) {
 				return;
 			}
 			try {
 				if (NameStack.IsRoot ()) {
 					// With array paths off, the whole container below the configured path is
 					// captured as a single rendered JSON value.
-					if (giu && !EmitArrayPaths) {
-						if (gin.I > gim.p ().Length) {
-							NameStack.BeginScope (gin.ToString ());
+					if (isObjectStart && !EmitArrayPaths) {
+						if (currentPath.I > table.GetCurrentPath ().Length) {
+							NameStack.BeginScope (currentPath.ToString ());
 						}
-					} else if (P && gin.I > gim.p ().Length) {
-						NameStack.BeginScope (gin.ToString ());
+					} else if (isArrayStart && currentPath.I > table.GetCurrentPath ().Length) {
+						NameStack.BeginScope (currentPath.ToString ());
 						if (HasDepthLimit ()) {
 							if (PathBuffer.I > 0) {
 								// For an array below an existing path, the segment is the parent
 								// name from two levels up the reader stack.
-								this.PushPath ("/" + I.BR (I.BV () - 2));
+								this.PushPath ("/" + reader.BR (reader.BV () - 2));
 							} else {
-								this.PushPath (gin.ToString ());
+								this.PushPath (currentPath.ToString ());
 							}
 						}
 					}
 				} else {
 					if (PathBuffer.I > 0) {
-						if (P || giu) {
-							int i = I.BV () - 2;
+						if (isArrayStart || isObjectStart) {
+							int i = reader.BV () - 2;
 							// Walks back over stack entries the helper skips, to reach the entry
 							// whose index decides the array position.
-							while (JsonStreamHelper.j (I, i)) {
+							while (JsonStreamHelper.IsInParentArray (reader, i)) {
 								i--;
 							}
 							// Elements at or past MaxDepth are dropped: the path is cleared, so
 							// later values below them write nothing.
-							if (IsWithinDepth (I.Bi (i))) {
-								if (I.BR (i).Equals ("[")) {
+							if (IsWithinDepth (reader.Bi (i))) {
+								if (reader.BR (i).Equals ("[")) {
 									// Array members get an "[n]" suffix; object members add an
 									// empty segment so the push/pop count still matches.
-									this.PushPath ("[" + I.Bi (i) + "]");
+									this.PushPath ("[" + reader.Bi (i) + "]");
 								} else {
 									this.PushPath ("");
 								}
 								// Only the outermost flattened level opens a capture scope; deeper
 								// levels add to the scope already open.
 								if (NameStack.GetDepth () < 2) {
-									if (giu && !EmitArrayPaths) {
+									if (isObjectStart && !EmitArrayPaths) {
 										NameStack.BeginScope (PathBuffer.ToString ());
-									} else if (P && HasDepthLimit ()) {
+									} else if (isArrayStart && HasDepthLimit ()) {
 										NameStack.BeginScope (PathBuffer.ToString ());
 									}
 								}
@@ -135,15 +135,15 @@ namespace App.Messaging {
 				// With a scope open, each new container is mirrored into every open writer so its
 				// rendered JSON stays complete.
 				if (!NameStack.IsRoot()) {
-					if (P) {
-						NameStack.AddArrayItemToAll (I.BR (I.BV () - 2));
-					} else if (giu) {
-						NameStack.BeginObjectAll (I.BR (I.BV () - 2));
+					if (isArrayStart) {
+						NameStack.AddArrayItemToAll (reader.BR (reader.BV () - 2));
+					} else if (isObjectStart) {
+						NameStack.BeginObjectAll (reader.BR (reader.BV () - 2));
 					}
 				}
 			}
 			catch (Exception e) {
-				J = e;
+				LastError = e;
 			}
 		}
 
@@ -166,29 +166,29 @@ namespace App.Messaging {
 							WriteValue (NameStack.GetCurrentName(), NameStack.RenderCurrent());
 							NameStack.EndScope();
 						}
-					} else if (flag || I.Bq () != 0 && I.Bq () != 1) {
+					} else if (flag || reader.Bq () != 0 && reader.Bq () != 1) {
 						// Values are written by path only while no more than one scope is open and
 						// a path exists.
 						if (NameStack.GetDepth () < 2 && PathBuffer.I > 0) {
 							if (flag) {
-								int idx = I.Bi (I.BV () - 1);
+								int idx = reader.Bi (reader.BV () - 1);
 								if (IsWithinDepth (idx)) {
 									// For scalar array members the index is appended here, e.g.
 									// path "/a/b" and index 2 give "/a/b[2]".
-									WriteValue (PathBuffer + "[" + idx + "]", n ? null : this.a.ToString ());
+									WriteValue (PathBuffer + "[" + idx + "]", valueIsNull ? null : this.valueBuffer.ToString ());
 								}
 							} else {
-								WriteValue (PathBuffer.ToString (), n ? null : this.a.ToString ());
+								WriteValue (PathBuffer.ToString (), valueIsNull ? null : this.valueBuffer.ToString ());
 							}
 						}
 						if (!NameStack.IsCurrentEmpty ()) {
 							NameStack.AddPropertyAll (value, NameBuffer.ToString ());
 						}
 					}
-				} else if (flag && gin.I == gim.p ().Length) {
-					int idx = I.Bi (I.BV () - 1);
+				} else if (flag && currentPath.I == table.GetCurrentPath ().Length) {
+					int idx = reader.Bi (reader.BV () - 1);
 					if (IsWithinDepth (idx)) {
-						WriteValue (gin.ToString () + "[" + idx + "]", n ? null : this.a.ToString ());
+						WriteValue (currentPath.ToString () + "[" + idx + "]", valueIsNull ? null : this.valueBuffer.ToString ());
 					}
 				}
 				// Only non-value tokens pushed a segment, so only they pop one; popping on values
@@ -199,7 +199,7 @@ namespace App.Messaging {
 				base.OnEndToken (value);
 			}
 			catch (Exception e) {
-				J = e;
+				LastError = e;
 			} finally {
 				// Cleared in finally so buffered value text never carries over to the next token,
 				// even after an error.
@@ -208,13 +208,13 @@ namespace App.Messaging {
 		}
 
 		protected internal override void OnEmitValue(string value) {
-			if (gim.B () && NameStack.IsRoot ()) {
-				gim.k (gin.ToString (), n ? null : this.a.ToString ());
+			if (table.IsInNestedNode () && NameStack.IsRoot ()) {
+				table.AddColumn (currentPath.ToString (), valueIsNull ? null : this.valueBuffer.ToString ());
 			}
 		}
 
 		protected internal virtual void WriteValue (string name, string value) {
-			gim.k (name, value);
+			table.AddColumn (name, value);
 		}
 
 		/// <summary>
@@ -265,8 +265,8 @@ namespace App.Messaging {
 		/// </summary>
 		public override void RecordArrayKeys (PropertyMap value) {
 			base.RecordArrayKeys (value);
-			if (V) {
-				IReadable enumerator = gig.y();
+			if (hasColumnMap) {
+				IReadable enumerator = columnMap.y();
 				while (enumerator.HasValue()) {
 					string str = (string)enumerator.GetValueObject();
 					// A key ending in "]" names one array member, e.g. "/a/b[0]".
@@ -282,31 +282,31 @@ namespace App.Messaging {
 		}
 
 		public override void OnStartToken (string value) {
-			if (J != null) {
+			if (LastError != null) {
 				return;
 			}
 			base.OnStartToken (value);
-			if (!gim.B ()) {
+			if (!table.IsInNestedNode ()) {
 				return;
 			}
 			try {
 				// While the key is longer than the base path, descend relative to it; otherwise
 				// restart the key from gin.
-				if (KeyBuffer.I > gim.p ().Length) {
-					if (P || giu) {
-						int index = I.BV () - 2;
-						if (I.BR (index).Equals ("[")) {
-							this.PushKey ("[" + I.Bi (index) + "]");
+				if (KeyBuffer.I > table.GetCurrentPath ().Length) {
+					if (isArrayStart || isObjectStart) {
+						int index = reader.BV () - 2;
+						if (reader.BR (index).Equals ("[")) {
+							this.PushKey ("[" + reader.Bi (index) + "]");
 						} else {
 							this.PushKey ("");
 						}
 					} else {
 						this.PushKey ("/" + value);
 					}
-				} else if (P && JsonStreamHelper.H (I, I.BV() - 1)) {
-					int index = I.BV () - 2;
-					if (I.BR (index).Equals ("[")) {
-						this.PushKey ("[" + I.Bi (index) + "]");
+				} else if (isArrayStart && JsonStreamHelper.IsInArray (reader, reader.BV() - 1)) {
+					int index = reader.BV () - 2;
+					if (reader.BR (index).Equals ("[")) {
+						this.PushKey ("[" + reader.Bi (index) + "]");
 					} else {
 						this.PushKey ("");
 					}
@@ -315,16 +315,16 @@ namespace App.Messaging {
 					// with the key text.
 					keyDepth = -1;
 					KeyBuffer.s(0);
-					this.PushKey (gin.ToString ());
+					this.PushKey (currentPath.ToString ());
 				}
 			}
 			catch (Exception e) {
-				J = e;
+				LastError = e;
 			}
 		}
 
 		public override void OnEndToken (string value) {
-			if (J != null) {
+			if (LastError != null) {
 				return;
 			}
 			try {
@@ -334,7 +334,7 @@ namespace App.Messaging {
 					PopKey ();
 				}
 			} catch (Exception e) {
-				J = e;
+				LastError = e;
 			}
 		}
 
@@ -343,33 +343,33 @@ namespace App.Messaging {
 			// For array scalars the member index is appended before the lookup, e.g. key "/x" and
 			// member 1 look up "/x[1]".
 			if (HasArrayKeys && StringUtil.jz (value)) {
-				int id = I.BV () - 1;
-				xpath = KeyBuffer.ToString () + "[" + I.Bi (id) + "]";
-				if (gig.ContainsKey (xpath)) {
-					gim.r (xpath, (string) gig.c (xpath), n ? null : a.ToString());
+				int id = reader.BV () - 1;
+				xpath = KeyBuffer.ToString () + "[" + reader.Bi (id) + "]";
+				if (columnMap.ContainsKey (xpath)) {
+					table.AddColumnWithPrefix (xpath, (string) columnMap.c (xpath), valueIsNull ? null : valueBuffer.ToString());
 				}
 			}
 			if (HasIndexedKeys) {
 				xpath = KeyBuffer.ToString ();
-				if (gig.ContainsKey (xpath)) {
-					gim.r (xpath, (string) gig.c (xpath), n ? null : a.ToString ());
+				if (columnMap.ContainsKey (xpath)) {
+					table.AddColumnWithPrefix (xpath, (string) columnMap.c (xpath), valueIsNull ? null : valueBuffer.ToString ());
 					// Indexed keys deeper than the current path are also passed to the base
 					// handler; shorter ones stop here.
-					if (xpath.IndexOf ("[") > 0 && xpath.Length != gin.I) {
-						base.oC (value, true);
+					if (xpath.IndexOf ("[") > 0 && xpath.Length != currentPath.I) {
+						base.EmitValue (value, true);
 					}
 					return;
 				}
 			}
-			if (gih && gim.B ()) {
+			if (emitArrayPaths && table.IsInNestedNode ()) {
 				xpath = KeyBuffer.ToString ();
 				// Without a map, or when the key is not mapped, the value goes out as a plain
 				// path/value pair.
-				if (!V || !gig.ContainsKey (xpath)) {
-					gim.k (xpath, n ? null : a.ToString());
+				if (!hasColumnMap || !columnMap.ContainsKey (xpath)) {
+					table.AddColumn (xpath, valueIsNull ? null : valueBuffer.ToString());
 				}
 			}
-			base.oC (value, true);
+			base.EmitValue (value, true);
 		}
 
 		private void PushKey (string val) {
@@ -473,7 +473,7 @@ namespace App.Messaging {
 			Reader.By ("CacheContent=False");
 			Reader.By ("TrackNameStackIndexes=True");
 			Reader.By ("FireEndElementBeforeStackUpdate=True");
-			Reader.By ("Charset=" + giw);
+			Reader.By ("Charset=" + charset);
 			// Without a repeat element, fixed column names are required; with one and no name
 			// element, the repeat element supplies the names.
 			if (StringUtil.jz (ColumnRepeatElement)) {
@@ -497,7 +497,7 @@ namespace App.Messaging {
 		}
 
 		public void ParseText (String xmlStr) {
-			base.u ();
+			base.ThrowIfError ();
 			Reader.y (xmlStr);
 			try {
 				Reader.BK ();
@@ -513,7 +513,7 @@ namespace App.Messaging {
 		}
 
 		public void ParseChars (char[] x, int off, int len) {
-			base.u ();
+			base.ThrowIfError ();
 			try {
 				Reader.L (x, off, len);
 			} catch (Exception e) {
@@ -527,7 +527,7 @@ namespace App.Messaging {
 
 		public void FlushColumns () {
 			ColumnStack.Reset();
-			base.u ();
+			base.ThrowIfError ();
 		}
 
 		public void SetRowListener (RowHandler column) {
@@ -535,11 +535,11 @@ namespace App.Messaging {
 		}
 
 		public void SetColumnRepeatElement (String value) {
-			ColumnRepeatElement = JsonStreamHelper.y(value);
+			ColumnRepeatElement = JsonStreamHelper.NormalizePath(value);
 		}
 
 		public void SetColumnNameElement (String val) {
-			ColumnNameElement = JsonStreamHelper.y(val);
+			ColumnNameElement = JsonStreamHelper.NormalizePath(val);
 		}
 
 		public void SetColumnNameKey (String val) {
@@ -563,13 +563,13 @@ namespace App.Messaging {
 		}
 
 		public void SetRowPath (String val) {
-			RowPath = JsonStreamHelper.y(val);
+			RowPath = JsonStreamHelper.NormalizePath(val);
 		}
 
 		public virtual void SetColumnMap (PropertyMap value) {
 			// The map is passed through Q before it is stored, but HasColumnMap is computed from
 			// the map passed in.
-			this.ColumnMap = Q (value, this.h);
+			this.ColumnMap = NormalizeColumnMap (value, this.lowerCaseColumnNames);
 			HasColumnMap = value != null && value.u() > 0;
 		}
 
@@ -594,7 +594,7 @@ namespace App.Messaging {
 		}
 
 		public virtual void OnValue (String name) {
-			if (J != null) {
+			if (LastError != null) {
 				return;
 			}
 			try {
@@ -610,12 +610,12 @@ namespace App.Messaging {
 					nameBuffer.RCa (name);
 				}
 			} catch (Exception e) {
-				J = e;
+				LastError = e;
 			}
 		}
 
 		public virtual void OnStartToken (String value) {
-			if (J != null) {
+			if (LastError != null) {
 				return;
 			}
 			try {
@@ -661,7 +661,7 @@ namespace App.Messaging {
 							ColumnStack.EnterNode (colName);
 							// A nested array under the row path opens a capture scope and moves to
 							// the next column position.
-							if (nameStack.IsRoot () && JsonStreamHelper.H(Reader, Reader.BV () - 1)) {
+							if (nameStack.IsRoot () && JsonStreamHelper.IsInArray(Reader, Reader.BV () - 1)) {
 								nameStack.BeginScope (colName);
 								RepeatIndex++;
 							}
@@ -677,12 +677,12 @@ namespace App.Messaging {
 				}
 				ValueAvailable = true;
 			} catch(Exception e) {
-				J = e;
+				LastError = e;
 			}
 		}
 
 		public virtual void OnEndToken (String value) {
-			if (J != null) {
+			if (LastError != null) {
 				return;
 			}
 			bool isValue = false;
@@ -710,7 +710,7 @@ namespace App.Messaging {
 					}
 				}
 			} catch (Exception e) {
-				J = e;
+				LastError = e;
 			} finally {
 				nameBuffer.s(0);
 			}
@@ -729,21 +729,21 @@ namespace App.Messaging {
 							HasColumns = true;
 						}
 					} catch (Exception e) {
-						J = e;
+						LastError = e;
 					}
 				} else if (ColumnStack.IsInNestedNode () && PathBuffer.ToString ().Equals (ColumnStack.GetCurrentPath ())) {
 					try {
 						ColumnStack.ExitNode ();
 						RepeatIndex = -1; // Reset this ready for the next Row element.
 					} catch (Exception e) {
-						J = e;
+						LastError = e;
 					}
 				} else if (ObjectStack.HasRootRows ()) {
 					// Translate the first row to columns.
 					try {
 						FlushPendingRows ();
 					} catch (Exception e) {
-						J = e;
+						LastError = e;
 					}
 				}
 				// At depth 0 the remaining rows are sent out and the root segment is popped.
@@ -753,7 +753,7 @@ namespace App.Messaging {
 						this.FlushDataRows ();
 						PopPathSegment (); // Pop the bracket (i.e. /)
 					} catch (Exception e) {
-						J = e;
+						LastError = e;
 					}
 				}
 				return;
@@ -766,7 +766,7 @@ namespace App.Messaging {
 						FlushPendingRows ();
 						ObjectStack.EnterNode (PathBuffer.ToString ());
 					} catch (Exception e) {
-						J = e;
+						LastError = e;
 					}
 				} else if (ColumnStack.IsInNestedNode ()) {
 					// Each scalar inside a data row moves to the next column position.
@@ -790,7 +790,7 @@ namespace App.Messaging {
 					nameStack.EndScope();
 				}
 			} catch (Exception e) {
-				J = e;
+				LastError = e;
 			}
 
 			ValueBuffer.s(0);
@@ -886,7 +886,7 @@ namespace App.Messaging {
 				if (RowListener == null) {
 					Context.PushResults ();
 				} else {
-					RowListener.e (Context);
+					RowListener.OnStart (Context);
 				}
 			}
 		}
@@ -903,7 +903,7 @@ namespace App.Messaging {
 				if (RowListener == null) {
 					Context.PushResults ();
 				} else {
-					RowListener.G (Context);
+					RowListener.OnFinish (Context);
 				}
 			}
 		}
@@ -961,11 +961,11 @@ namespace App.Messaging {
 		}
 
 		public void AddPath(String xpath) {
-			AddTypedPathValue(xpath, "", XPathNode.o);
+			AddTypedPathValue(xpath, "", XPathNode.TypeRaw);
 		}
 
 		public void AddPathValue(String xpath, String value) {
-			AddTypedPathValue (xpath, value, XPathNode.o);
+			AddTypedPathValue (xpath, value, XPathNode.TypeRaw);
 		}
 
 		public void AddTypedPathValue(String xpath, String value, int flag) {
@@ -977,9 +977,9 @@ namespace App.Messaging {
 				String[] nameSteps = StringUtil.fP (xpath, false, '/');
 				String valueToUse = value;
 				if (!StringUtil.jz(valueToUse)) {
-					if (flag == XPathNode.o) {
+					if (flag == XPathNode.TypeRaw) {
 						valueToUse = EncodeValue (value);
-					} else if (flag == XPathNode.X) {
+					} else if (flag == XPathNode.TypeObject) {
 						valueToUse = valueToUse.Trim ();
 					}
 				}
@@ -1002,7 +1002,7 @@ namespace App.Messaging {
 					if (currentNode == null) {
 						// Find the matching node, if it exists.
 						foreach (XPathNode potentialMatch in rootNodes) {
-							if (potentialMatch.k().Equals (stripped)) {
+							if (potentialMatch.GetName().Equals (stripped)) {
 								currentNode = potentialMatch;
 								break;
 							}
@@ -1010,34 +1010,34 @@ namespace App.Messaging {
 						if (currentNode == null) {
 							currentNode = new XPathNode (stripped, "");
 							if (lastNamestep) {
-								if (flag == XPathNode.f && valueToUse != null) {
+								if (flag == XPathNode.TypeArray && valueToUse != null) {
 									XPathNode valueNode = new XPathNode ("", valueToUse);
-									currentNode.H(valueNode);
+									currentNode.AddChild(valueNode);
 								} else {
-									currentNode.s (valueToUse);
+									currentNode.SetValue (valueToUse);
 								}
-								currentNode.t (flag);
-							} else if (BuildArrays && flag <= XPathNode.o) {
+								currentNode.SetNodeType (flag);
+							} else if (BuildArrays && flag <= XPathNode.TypeRaw) {
 								// With array building on, a root followed by "Row" becomes an
 								// array node, any other root an object node.
 								if (StripPredicate (nameSteps[i + 1]).Equals ("Row")) {
-									currentNode.t (XPathNode.f);
+									currentNode.SetNodeType (XPathNode.TypeArray);
 								} else {
-									currentNode.t (XPathNode.X);
+									currentNode.SetNodeType (XPathNode.TypeObject);
 								}
 							}
 							rootNodes.Add ((Object) currentNode);
-						} else if (flag == XPathNode.f && max > 0) {
+						} else if (flag == XPathNode.TypeArray && max > 0) {
 							XPathNode valueNode = new XPathNode ("", valueToUse);
-							if (currentNode.j ().v () > 0 && currentNode.A (0).k ().Equals ("Row")) {
-								XPathNode cell = new XPathNode ("Row", "", XPathNode.f);
-								cell.H (valueNode);
-								currentNode.H (cell); // Add a Row for each value.
+							if (currentNode.GetChildren ().v () > 0 && currentNode.GetChild (0).GetName ().Equals ("Row")) {
+								XPathNode cell = new XPathNode ("Row", "", XPathNode.TypeArray);
+								cell.AddChild (valueNode);
+								currentNode.AddChild (cell); // Add a Row for each value.
 							} else {
-								currentNode.H (valueNode);
+								currentNode.AddChild (valueNode);
 							}
-						} else if (lastNamestep && flag > XPathNode.o) {
-							currentNode.t (flag);
+						} else if (lastNamestep && flag > XPathNode.TypeRaw) {
+							currentNode.SetNodeType (flag);
 						}
 					} else {
 						// Check to see if the element already exists.
@@ -1048,19 +1048,19 @@ namespace App.Messaging {
 						int lasMatchingSameNameElementIndex = -1;
 						// Counts same-named children up to the requested index; highestBucket ==
 						// max means that occurrence already exists.
-						for (int j = 0; highestBucket < max && j < currentNode.j ().v (); j++) {
-							if (currentNode.A (j).k ().Equals (stripped)) {
+						for (int j = 0; highestBucket < max && j < currentNode.GetChildren ().v (); j++) {
+							if (currentNode.GetChild (j).GetName ().Equals (stripped)) {
 								matchesPath = true;
 								lasMatchingSameNameElementIndex = j;
 								if (lastNamestep) {
 									// For the last step, an array-typed match counts its own
 									// children instead of itself, so new values are appended to
 									// it.
-									if (flag == XPathNode.f && !stripped.Equals ("Row") || (BuildArrays && currentNode.A (j).L () == XPathNode.f)) {
+									if (flag == XPathNode.TypeArray && !stripped.Equals ("Row") || (BuildArrays && currentNode.GetChild (j).GetNodeType () == XPathNode.TypeArray)) {
 										// Allow a match on the previous entry if the last entry was an attribute, because
 										// we are looking for a child element, not attribute.
 										// But only if we are not an attribute
-										highestBucket = currentNode.A (j).j ().v () - 1;
+										highestBucket = currentNode.GetChild (j).GetChildren ().v () - 1;
 										continue;
 									}
 								}
@@ -1071,60 +1071,60 @@ namespace App.Messaging {
 							if (!matchesPath) {
 								// Insert a new entry.
 								XPathNode addMe = new XPathNode (stripped, !lastNamestep ? "" : valueToUse, flag);
-								if (currentNode.k ().Equals ("Row")) {
-									currentNode.t (XPathNode.X);
+								if (currentNode.GetName ().Equals ("Row")) {
+									currentNode.SetNodeType (XPathNode.TypeObject);
 								}
-								currentNode.H (addMe);
+								currentNode.AddChild (addMe);
 								currentNode = addMe;
 							} else if (highestBucket == max) {
 								if (lastNamestep) {
-									currentNode = currentNode.A (lasMatchingSameNameElementIndex);
-									currentNode.s (valueToUse);
+									currentNode = currentNode.GetChild (lasMatchingSameNameElementIndex);
+									currentNode.SetValue (valueToUse);
 								} else {
-									currentNode = currentNode.A (lasMatchingSameNameElementIndex);
+									currentNode = currentNode.GetChild (lasMatchingSameNameElementIndex);
 								}
-							} else if (lasMatchingSameNameElementIndex >= 0 && lasMatchingSameNameElementIndex < currentNode.j ().v ()) {
-								XPathNode secondToHighestBucket = currentNode.A (lasMatchingSameNameElementIndex);
+							} else if (lasMatchingSameNameElementIndex >= 0 && lasMatchingSameNameElementIndex < currentNode.GetChildren ().v ()) {
+								XPathNode secondToHighestBucket = currentNode.GetChild (lasMatchingSameNameElementIndex);
 								if (lastNamestep) {
-									if (secondToHighestBucket.j ().v () == 0 && secondToHighestBucket.L () != XPathNode.f) {
+									if (secondToHighestBucket.GetChildren ().v () == 0 && secondToHighestBucket.GetNodeType () != XPathNode.TypeArray) {
 										// Have the attribute be $ in the cell so the XPath is correct.
 										// The Stored procedure adapter will remove the $.
-										XPathNode valueNode = new XPathNode ("", secondToHighestBucket.p (), secondToHighestBucket.L ());
-										secondToHighestBucket.s ("");
-										secondToHighestBucket.t (XPathNode.f);
-										secondToHighestBucket.H (valueNode);
+										XPathNode valueNode = new XPathNode ("", secondToHighestBucket.GetValue (), secondToHighestBucket.GetNodeType ());
+										secondToHighestBucket.SetValue ("");
+										secondToHighestBucket.SetNodeType (XPathNode.TypeArray);
+										secondToHighestBucket.AddChild (valueNode);
 									}
 									// check for another row
-									if (!secondToHighestBucket.A (0).k ().Equals ("Row")) {
+									if (!secondToHighestBucket.GetChild (0).GetName ().Equals ("Row")) {
 										// Need to create the row as well.
 										XPathNode valueNode = new XPathNode ("", valueToUse, flag);
-										secondToHighestBucket.H (valueNode);
+										secondToHighestBucket.AddChild (valueNode);
 									}
 								} else if (stripped.Equals ("Row")) {
-									XPathNode rowNode = new XPathNode ("Row", "", flag < XPathNode.X ? XPathNode.X : flag);
+									XPathNode rowNode = new XPathNode ("Row", "", flag < XPathNode.TypeObject ? XPathNode.TypeObject : flag);
 									if (lastNamestep) {
-										rowNode.H (new XPathNode ("", valueToUse, flag));
+										rowNode.AddChild (new XPathNode ("", valueToUse, flag));
 									}
-									currentNode.H (rowNode);
+									currentNode.AddChild (rowNode);
 									currentNode = rowNode;
-								} else if (!secondToHighestBucket.A (0).k ().Equals ("Row")) {
+								} else if (!secondToHighestBucket.GetChild (0).GetName ().Equals ("Row")) {
 									// If the first entry is not a Row, add it.
 									// Take the entries and wrap it in a Row.  
-									XPathNode rowNode = new XPathNode ("Row", XPathNode.X, new ObjectList3 (secondToHighestBucket.j ()));
-									secondToHighestBucket.B ();
-									secondToHighestBucket.t (XPathNode.f);
-									secondToHighestBucket.H (rowNode);
+									XPathNode rowNode = new XPathNode ("Row", XPathNode.TypeObject, new ObjectList3 (secondToHighestBucket.GetChildren ()));
+									secondToHighestBucket.ClearChildren ();
+									secondToHighestBucket.SetNodeType (XPathNode.TypeArray);
+									secondToHighestBucket.AddChild (rowNode);
 									// Need another Row element for this new entry
-									rowNode = new XPathNode ("Row", "", XPathNode.X);
-									secondToHighestBucket.H (rowNode);
+									rowNode = new XPathNode ("Row", "", XPathNode.TypeObject);
+									secondToHighestBucket.AddChild (rowNode);
 									currentNode = rowNode;
-								} else if (max == secondToHighestBucket.j ().v ()) {
+								} else if (max == secondToHighestBucket.GetChildren ().v ()) {
 									// This is a new entry, so we need to add another row element rather than update the existing one.
-									XPathNode rowNode = new XPathNode ("Row", "", XPathNode.f);
-									secondToHighestBucket.H (rowNode);
+									XPathNode rowNode = new XPathNode ("Row", "", XPathNode.TypeArray);
+									secondToHighestBucket.AddChild (rowNode);
 									currentNode = rowNode;
 								} else {
-									currentNode = secondToHighestBucket.A (secondToHighestBucket.j ().v () - 1);
+									currentNode = secondToHighestBucket.GetChild (secondToHighestBucket.GetChildren ().v () - 1);
 								}
 							} else {
 								// An index more than one past the existing count skips an element
@@ -1134,13 +1134,13 @@ namespace App.Messaging {
 						} else {
 							if (!matchesPath) {
 								XPathNode addMe;
-								if (lastNamestep && flag == XPathNode.f && valueToUse != null) {
-									currentNode.t (XPathNode.X);
+								if (lastNamestep && flag == XPathNode.TypeArray && valueToUse != null) {
+									currentNode.SetNodeType (XPathNode.TypeObject);
 									// Add the attribute value as $ which the Stored procedure adapter will strip off.
 									if (enc || StringUtil.jz (valueToUse)) {
 										addMe = new XPathNode (stripped, "", flag);
 										XPathNode valueNode = new XPathNode ("", valueToUse);
-										addMe.H (valueNode);
+										addMe.AddChild (valueNode);
 									} else {
 										addMe = new XPathNode (stripped, valueToUse, flag);
 									}
@@ -1148,79 +1148,79 @@ namespace App.Messaging {
 									// Indexed has an element for each column inside the first element.  
 									// For placement we need to remove all the entries in this one and 
 									// place them in a new Row.
-									for (int j = 0; j < currentNode.j ().v (); j++) {
-										if (!currentNode.A (j).k ().Equals ("Row")) {
-											addMe = currentNode.A (j);
-											XPathNode valueNode = new XPathNode (addMe.k (), addMe.p (), addMe.L ());
-											addMe.w ("Row");
-											addMe.s ("");
-											addMe.t (XPathNode.f);
-											addMe.H (valueNode);
+									for (int j = 0; j < currentNode.GetChildren ().v (); j++) {
+										if (!currentNode.GetChild (j).GetName ().Equals ("Row")) {
+											addMe = currentNode.GetChild (j);
+											XPathNode valueNode = new XPathNode (addMe.GetName (), addMe.GetValue (), addMe.GetNodeType ());
+											addMe.SetName ("Row");
+											addMe.SetValue ("");
+											addMe.SetNodeType (XPathNode.TypeArray);
+											addMe.AddChild (valueNode);
 										}
 									}
-									if (currentNode.L () == XPathNode.X) {
-										currentNode.t (XPathNode.f);
+									if (currentNode.GetNodeType () == XPathNode.TypeObject) {
+										currentNode.SetNodeType (XPathNode.TypeArray);
 									}
-									addMe = new XPathNode (stripped, !lastNamestep ? "" : valueToUse, flag < XPathNode.X ? XPathNode.X : flag);
+									addMe = new XPathNode (stripped, !lastNamestep ? "" : valueToUse, flag < XPathNode.TypeObject ? XPathNode.TypeObject : flag);
 								} else if (!lastNamestep) {
-									if (currentNode.k ().Equals ("Row")) {
-										currentNode.t (XPathNode.X);
+									if (currentNode.GetName ().Equals ("Row")) {
+										currentNode.SetNodeType (XPathNode.TypeObject);
 									}
 									// Could add an empty node
-									addMe = new XPathNode (stripped, "", XPathNode.X);
+									addMe = new XPathNode (stripped, "", XPathNode.TypeObject);
 								} else {
-									if (flag == XPathNode.f) {
-										currentNode.t (XPathNode.X);
+									if (flag == XPathNode.TypeArray) {
+										currentNode.SetNodeType (XPathNode.TypeObject);
 									}
 									addMe = new XPathNode (stripped, valueToUse, flag);
 								}
-								currentNode.H (addMe);
+								currentNode.AddChild (addMe);
 								currentNode = addMe;
 							} else if (highestBucket == max) {
 								if (lastNamestep) {
-									currentNode = currentNode.A (lasMatchingSameNameElementIndex);
-									currentNode.s (valueToUse);
+									currentNode = currentNode.GetChild (lasMatchingSameNameElementIndex);
+									currentNode.SetValue (valueToUse);
 								} else {
-									currentNode = currentNode.A (lasMatchingSameNameElementIndex);
+									currentNode = currentNode.GetChild (lasMatchingSameNameElementIndex);
 								}
 							} else if (highestBucket == max - 1) {
-								XPathNode secondToHighestBucket = currentNode.A (lasMatchingSameNameElementIndex);
+								XPathNode secondToHighestBucket = currentNode.GetChild (lasMatchingSameNameElementIndex);
 								XPathNode addMe;
 								if (stripped.Equals ("Row")) {
 									// Wrap this in a row and add it.
-									addMe = new XPathNode ("Row", "", flag < XPathNode.X ? XPathNode.X : flag);
+									addMe = new XPathNode ("Row", "", flag < XPathNode.TypeObject ? XPathNode.TypeObject : flag);
 									if (lastNamestep) {
-										addMe.H (new XPathNode ("", valueToUse, flag));
+										addMe.AddChild (new XPathNode ("", valueToUse, flag));
 									}
-									currentNode.H (addMe);
+									currentNode.AddChild (addMe);
 									currentNode = addMe;
-								} else if (lastNamestep && flag == XPathNode.f) {
+								} else if (lastNamestep && flag == XPathNode.TypeArray) {
 									// Add the attribute value as $ which the Stored procedure adapter will strip off.
-									addMe = currentNode.A (lasMatchingSameNameElementIndex);
-									if (addMe.j ().v () > 0 && addMe.A (0).k ().Equals("Row")) {
-										addMe = new XPathNode("Row", "", XPathNode.f);
-										addMe.H (new XPathNode("", valueToUse));
+									addMe = currentNode.GetChild (lasMatchingSameNameElementIndex);
+									if (addMe.GetChildren ().v () > 0 && addMe.GetChild (0).GetName ().Equals("Row")) {
+										addMe = new XPathNode("Row", "", XPathNode.TypeArray);
+										addMe.AddChild (new XPathNode("", valueToUse));
 									} else {
 										addMe = new XPathNode("", valueToUse);
 									}
-									currentNode.A (lasMatchingSameNameElementIndex).H (addMe);
-								} else if (lastNamestep && secondToHighestBucket.j ().v () == 0 && secondToHighestBucket.L () != XPathNode.f) {
+									currentNode.GetChild (lasMatchingSameNameElementIndex).AddChild (addMe);
+								} else if (lastNamestep && secondToHighestBucket.GetChildren ().v () == 0 && secondToHighestBucket.GetNodeType () != XPathNode.TypeArray) {
 									// Have the attribute be $ in the cell so the XPath is correct.
 									// The Stored procedure adapter will remove the $.
-									XPathNode valueNode = new XPathNode ("", secondToHighestBucket.p (), secondToHighestBucket.L ());
-									secondToHighestBucket.s ("");
-									secondToHighestBucket.t (XPathNode.f);
-									secondToHighestBucket.H (valueNode);
+									XPathNode valueNode = new XPathNode ("", secondToHighestBucket.GetValue (), secondToHighestBucket.GetNodeType ());
+									secondToHighestBucket.SetValue ("");
+									secondToHighestBucket.SetNodeType (XPathNode.TypeArray);
+									secondToHighestBucket.AddChild (valueNode);
 									addMe = new XPathNode ("", valueToUse, flag);
-									secondToHighestBucket.H (addMe);
+									secondToHighestBucket.AddChild (addMe);
 								} else {
 									addMe = new XPathNode (stripped, valueToUse, flag);
-									currentNode.H (addMe);
+									currentNode.AddChild (addMe);
 									currentNode = addMe;
 								}
 							} else if (lastNamestep) { // We must have matched on the last name step, so the flag must be updated.
-								currentNode = currentNode.A (lasMatchingSameNameElementIndex);
-								currentNode.t (flag);
+								currentNode = currentNode.GetChild (lasMatchingSameNameElementIndex);
+								currentNode.SetNodeType (flag);
 							} else {
 								throw new MirorelException ("Invalid Xpath", "XPath index is invalid.  You have skipped a repeated element.");
 							}
@@ -1270,7 +1270,7 @@ namespace App.Messaging {
 		public override string ToString() {
 			TextBuilder ret = new TextBuilder();
 			for (int i = 0; i < rootNodes.v(); i++) {
-				((XPathNode) rootNodes.v(i)).p("", ret, PrettyPrint);
+				((XPathNode) rootNodes.v(i)).WriteTo("", ret, PrettyPrint);
 			}
 			// A document holding only empty braces or brackets becomes the empty string.
 			if (ret.ToString().Equals("[]") || ret.ToString().Equals("{}")) {
