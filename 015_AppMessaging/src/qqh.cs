@@ -1,0 +1,48 @@
+namespace App.Messaging
+{
+	/// <summary>
+	/// The stack of elements an XML writer has open; index 0 is the outermost.
+	/// </summary>
+	internal sealed class qqh
+	{
+		private readonly ObjectList3 items = new ObjectList3();
+
+		public int Q()
+		{
+			return items.Count;
+		}
+
+		public bool t()
+		{
+			return items.Count == 0;
+		}
+
+		public void u()
+		{
+			items.Clear();
+		}
+
+		public void y(object item)
+		{
+			items.Add(item);
+		}
+
+		/// <summary>
+		/// Removes the innermost element.
+		/// </summary>
+		public void y()
+		{
+			items.RemoveAt(items.Count - 1);
+		}
+
+		public object M()
+		{
+			return items[items.Count - 1];
+		}
+
+		public object H(int index)
+		{
+			return items[index];
+		}
+	}
+}
