@@ -9,12 +9,12 @@ namespace App.Messaging
 
 		public int Q()
 		{
-			return items.Count;
+			return items.v();
 		}
 
 		public bool t()
 		{
-			return items.Count == 0;
+			return items.v() == 0;
 		}
 
 		public void u()
@@ -32,12 +32,12 @@ namespace App.Messaging
 		/// </summary>
 		public void y()
 		{
-			items.RemoveAt(items.Count - 1);
+			items.RemoveAt(items.v() - 1);
 		}
 
 		public object M()
 		{
-			return items[items.Count - 1];
+			return items[items.v() - 1];
 		}
 
 		public object H(int index)
