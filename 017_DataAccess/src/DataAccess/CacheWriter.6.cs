@@ -18,7 +18,7 @@ namespace DataAccess
 			ByteBuffer6 scratch = new ByteBuffer6();
 
 			ServerSession2 session = new ServerSession2();
-			this.CopyStream(Certificate, source);
+			CopyStream(Certificate, source);
 			CryptoHelpers2.WriteLinesWithCr(source.ႠႰ(), source.ႠႭ(), scratch);
 
 			CryptoHelpers2.CopyBuffer(scratch, encoded);
