@@ -613,6 +613,8 @@ namespace App.Messaging
     internal interface INameMapper
     {
         string MapName(string name);
+
+        ItemList<string> ListSchemaNames();
     }
 
     internal interface ITransformListener
@@ -670,6 +672,8 @@ namespace App.Messaging
         void SetView(ProviderHelper.ValueKind kind);
 
         void SetInfo(EvdeFen.Sql.ColumnInfo info);
+
+        void SetValues(ItemList<string> values);
     }
 
     internal interface IValueResolver
@@ -829,6 +833,8 @@ namespace App.Messaging
         bool CanRead { get; }
 
         int BlockSize { get; }
+
+        int OutputBlockSize { get; }
 
         /// <summary>
         /// Writes into a caller-supplied output array at outputOffset. Process instead returns a
@@ -1192,15 +1198,25 @@ namespace App.Messaging
     }
 
     /// <summary>
-    /// Numbering starts at 1. default(CipherMode2) is 0 and matches no mode.
+    /// Numbering as System.Security.Cryptography.CipherMode, from 1; default(CipherMode2) is 0
+    /// and matches no mode. The short names are the ones the cipher classes use: y the default
+    /// CBC, r CFB, w OFB, f CTS.
     /// </summary>
     internal enum CipherMode2
     {
-        Ecb = 0x1,
-        Cbc = 0x2,
-        Cfb = 0x3,
-        Ofb = 0x4,
-        Ctr = 0x5
+        CBC = 0x1,
+        ECB = 0x2,
+        OFB = 0x3,
+        CFB = 0x4,
+        CTS = 0x5,
+        Cbc = CBC,
+        Ecb = ECB,
+        Ofb = OFB,
+        Cfb = CFB,
+        y = CBC,
+        r = CFB,
+        w = OFB,
+        f = CTS
     }
 
     internal interface IValue
@@ -1260,8 +1276,6 @@ namespace App.Messaging
     {
         bool Accept(FileHandle file, string pattern);
     }
-
-    internal delegate object ValueConverter(object value);
 
     /// <summary>
     /// Already reaches IList&lt;IValue&gt; through IEvaluationContext. Listing the collection
@@ -1372,6 +1386,8 @@ namespace App.Messaging
     internal interface IRecordSink
     {
         void OnRowRead(RequestContext3 context);
+
+        void OnRecords(ItemList<DataRow2> records);
     }
 
     internal interface ErrorParserBase
@@ -1615,6 +1631,10 @@ namespace App.Messaging
         int ComputeHash();
 
         void AppendAll(IEvaluationContext context);
+
+        IValue DT(int index);
+
+        IValue GetValueAt(int index);
     }
 
     internal interface DataRow2
@@ -1954,6 +1974,8 @@ namespace App.Messaging
         IValue GetNullValue();
 
         ExpressionNode GetParent();
+
+        ItemList<ExpressionBase> GetChildren();
     }
 
     internal interface ExpressionBase : ExpressionNode, IColumnMeta, IValue
@@ -2101,9 +2123,11 @@ namespace App.Messaging
     {
         int GetCount();
 
-        void SetIndex(int index);
+        void SetCurrentIndex(int index);
 
         void Add(ColumnNode node);
+
+        ItemList<ColumnNode> AsList();
     }
 
     internal interface IColumnMeta
@@ -2174,7 +2198,7 @@ namespace App.Messaging
 
     internal interface IByteSink
     {
-        void OnBytes(byte[] buffer, int offset, int count);
+        void qa(byte[] buffer, int offset, int count);
     }
 
     internal interface IConnectionOptions : IClientEvents

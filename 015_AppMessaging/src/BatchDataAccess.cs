@@ -323,7 +323,7 @@ namespace App.Messaging
 			foreach (SqlColumnDefinition sqlColumnDefinition in statement.GetColumnDefinitions())
 			{
 				// Ordinals follow definition order, starting at 0.
-				ColumnInfo columnInfo = SqlMetadataHelper.CreateColumnInfoFull(null, null, table.GetName(), sqlColumnDefinition.ColumnName, sqlColumnDefinition.ColumnSize, ordinal++, sqlColumnDefinition.GetDataTypeAsMIRORELType(), sqlColumnDefinition.IsKey, false, sqlColumnDefinition.IsNullable ? "true" : "false", "", "", sqlColumnDefinition.Scale, false, "false", false);
+				ColumnInfo columnInfo = SqlMetadataHelper.CreateColumnInfoFull(null, null, table.GetName(), sqlColumnDefinition.ColumnName, sqlColumnDefinition.ColumnSize, ordinal++, SqlMetadataHelper.MapCodeToTypeName(sqlColumnDefinition.GetDataTypeAsMIRORELType()), sqlColumnDefinition.IsKey, false, sqlColumnDefinition.IsNullable ? "true" : "false", "", "", sqlColumnDefinition.Scale, false, "false", false);
 				columns.Add(columnInfo);
 			}
 			ResultTable2 resultTable = new ResultTable2(table, columns, new ItemList<DataRow2>());
@@ -375,7 +375,7 @@ namespace App.Messaging
 			SqlParser resolvedParser = SqlWildcardResolver.ResolveParser(parser, tables, null);
 			SqlMetadataVisitor visitor = new SqlMetadataVisitor(this.connection, formulaFactory, null, null, select.GetTableName(), tables);
 			resolvedParser.GetSelect().Accept(visitor);
-			return new ResultSetWrapper(new PagedResultSet(filteredRows, resolvedParser.GetSelect(), this.connection, null));
+			return new PagedResultSet(filteredRows, resolvedParser.GetSelect(), this.connection, null);
 		}
 
 		/// <summary>
@@ -548,6 +548,8 @@ namespace App.Messaging
 
 		internal sealed partial class TableCache
 		{
+			private ItemList<ResultTable2> tables;
+
 			/// <summary>
 			/// Tables match by catalog, schema and name, ignoring case. Failing that, they match by
 			/// name alone, so Leads in one schema is found by a lookup in another.

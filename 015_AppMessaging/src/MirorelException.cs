@@ -54,6 +54,8 @@ internal class MirorelException : System.Exception
     public string A() { return Message; }
     public string N() { return fullMessage; }
     public string GetErrorMessage() { return Message; }
+    public string GetCode() { return errorCode; }
+    public void L(string v) { fullMessage = v; }
 
 
 }
