@@ -1090,43 +1090,43 @@ namespace App.Messaging
                 try
                 {
                     Asn1Writer node = new Asn1Writer(token);
-                    node.SkipHeader();
-                    string oid = node.ReadOid();
+                    node.ReadHeader();
+                    string oid = node.ReadOidString();
                     log.Append("\tOID: ").Append(oid).Append("\r\n");
                     if (oid != null && oid.Equals("1.3.6.1.5.5.2"))
                     {
                         log.Append("\tFound SPNEGO token. ");
                         node = node.ReadChild();
-                        if (node.GetTag() == 160)
+                        if (node.GetExplicitTag() == 160)
                         {
                             log.Append("Init token (NegTokenInit):").Append("\r\n");
                             node = node.ReadChild();
                             while (!node.IsAtEnd())
                             {
                                 Asn1Writer child = node.ReadChild();
-                                if (child.GetTag() == 160)
+                                if (child.GetExplicitTag() == 160)
                                 {
                                     log.Append("\t\tFound mech types: ").Append("\r\n");
                                     child = child.ReadChild();
                                     while (!child.IsAtEnd())
                                     {
-                                        log.Append("\t\t\t").Append(child.ReadOid()).Append("\r\n");
+                                        log.Append("\t\t\t").Append(child.ReadOidString()).Append("\r\n");
                                     }
                                 }
-                                else if (child.GetTag() == 162)
+                                else if (child.GetExplicitTag() == 162)
                                 {
                                     byte[] mechToken = child.ReadContentBytes();
                                     log.Append("\t\tFound mech token, length is ").Append((object)mechToken.Length).Append(".");
                                     if (mechToken.Length != 0 && (mechToken[0] & 96) == 96)
                                     {
                                         Asn1Writer mechNode = new Asn1Writer(mechToken);
-                                        mechNode.SkipHeader();
-                                        string mechOid = mechNode.ReadOid();
+                                        mechNode.ReadHeader();
+                                        string mechOid = mechNode.ReadOidString();
                                         if (mechOid != null && mechOid.Equals("1.2.840.113554.1.2.2"))
                                         {
                                             log.Append(" Kerberos ");
-                                            int tokenType = mechNode.ReadUInt16();
-                                            mechNode.ReadUInt16();
+                                            int tokenType = mechNode.ReadByte();
+                                            mechNode.ReadByte();
                                             if (tokenType == 1)
                                             {
                                                 log.Append("KRB_AP_REQ token:").Append("\r\n");
@@ -1159,13 +1159,13 @@ namespace App.Messaging
                                 }
                             }
                         }
-                        else if (node.GetTag() == 161)
+                        else if (node.GetExplicitTag() == 161)
                         {
                             log.Append("Response token (NegTokenTarg).").Append("\r\n");
                         }
                         else
                         {
-                            log.Append("Unknown token type (").Append((object)node.GetTag()).Append(").").Append("\r\n");
+                            log.Append("Unknown token type (").Append((object)node.GetExplicitTag()).Append(").").Append("\r\n");
                         }
                     }
                     else
@@ -1228,11 +1228,11 @@ namespace App.Messaging
                 indent = "";
             }
             token = token.ReadChild();
-            token.SkipHeader();
+            token.ReadHeader();
             Asn1Writer element = token.ReadChild();
-            log.Append(indent).Append("Pvno : ").Append((object)element.ReadInt()).Append("\r\n");
+            log.Append(indent).Append("Pvno : ").Append((object)element.ReadInteger()).Append("\r\n");
             element = token.ReadChild();
-            int messageType = element.ReadInt();
+            int messageType = element.ReadInteger();
             log.Append(indent).Append("NSG Type : ");
             if (messageType == 14)
             {
@@ -1252,25 +1252,25 @@ namespace App.Messaging
                 }
                 element = token.ReadChild();
                 Asn1Writer ticket = element.ReadChild();
-                ticket.SkipHeader();
+                ticket.ReadHeader();
                 element = ticket.ReadChild();
                 log.Append(indent).Append("Ticket: ").Append("\r\n");
-                log.Append(indent).Append("\tTkt-vno: ").Append((object)element.ReadInt()).Append("\r\n");
+                log.Append(indent).Append("\tTkt-vno: ").Append((object)element.ReadInteger()).Append("\r\n");
                 element = ticket.ReadChild();
                 log.Append(indent).Append("\tRealm: ").Append(StringUtil2.ToText(element.ReadContentBytes())).Append("\r\n");
                 element = ticket.ReadChild();
-                element.SkipHeader();
-                log.Append(indent).Append("\tPrincipal Name: type(").Append((object)element.ReadChild().ReadInt()).Append(")").Append("\r\n");
+                element.ReadHeader();
+                log.Append(indent).Append("\tPrincipal Name: type(").Append((object)element.ReadChild().ReadInteger()).Append(")").Append("\r\n");
                 element = element.ReadChild();
-                element.SkipHeader();
+                element.ReadHeader();
                 while (!element.IsAtEnd())
                 {
                     log.Append(indent).Append("\t\tName: ").Append(StringUtil2.ToText(element.ReadContentBytes())).Append("\r\n");
                 }
                 element = token.ReadChild();
                 element = element.ReadChild();
-                element.SkipHeader();
-                log.Append(indent).Append("Authenticator Encryption Type: ").Append((object)element.ReadInt()).Append("\r\n");
+                element.ReadHeader();
+                log.Append(indent).Append("Authenticator Encryption Type: ").Append((object)element.ReadInteger()).Append("\r\n");
             }
             else if (messageType == 30)
             {
