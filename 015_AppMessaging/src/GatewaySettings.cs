@@ -2484,13 +2484,13 @@ namespace App.Messaging {
 		/// accept is passed by reference, so any element the listener sets is visible to the
 		/// session after the call returns.
 		/// </summary>
-		public virtual void OnCertificateChecked(byte[] certificate,String subject,String issuer,String status,bool[] accept) {
+		public virtual void OnCertificateReceived(byte[] certificate,String subject,String issuer,String status,bool[] accept) {
 			if (listener != null) {
 				listener.RC(certificate,subject,issuer,status,accept);
 			}
 		}
 
-		public virtual void OnTextReceived(String text) {
+		public virtual void OnDebugMessage(String text) {
 			if (listener != null) {
 				listener.TY(text);
 			}
