@@ -77,7 +77,7 @@ namespace App.Messaging
 
 		public static string EncodeText(byte[] data)
 		{
-			return StringUtilities.Tr(ByteEncoder.j(data, true));
+			return StringUtilities.Tr(TextEncoder.EncodeBase64(data, true));
 		}
 
 		/// <summary>
