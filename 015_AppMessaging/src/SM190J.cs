@@ -948,7 +948,7 @@ namespace App.Messaging {
         }
         /// <summary>
         /// Does nothing if GetSourceAddress() reports true. Otherwise it drops any partially
-        /// received line before closing.
+        /// received line and connects, waiting until the connection is up.
         /// </summary>
         internal void Abort() {
             lock (base.a) {

@@ -462,9 +462,9 @@ internal sealed class TlsContext
 			ArrayUtil.Copy(array, array2.Length, array3, 0, array3.Length);
 			Asn1Writer writer = new Asn1Writer();
 			writer.BeginSequence();
-			writer.WriteTagged(array2, 2);
-			writer.WriteTagged(array3, 2);
-			return writer.ToArray();
+			writer.WriteTaggedBytes(array2, 2);
+			writer.WriteTaggedBytes(array3, 2);
+			return writer.GetEncodedBytes();
 		}
 		}
 	}
