@@ -3430,12 +3430,12 @@ namespace App.Messaging
 		internal void OnSocketError(CodedException error)
 		{
 			if (connectionState == 2)
-				ReportError(error.GetCode(), error.Message);
+				OnStatus(error.GetCode(), error.Message);
 		}
 
 		internal void SetLastError(Exception error)
 		{
-			SetLastError(error as CodedException ?? new CodedException(error));
+			base.SetLastError(error as CodedException ?? new CodedException(error));
 		}
 
 		internal void OnReadyToSend()
