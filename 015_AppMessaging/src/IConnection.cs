@@ -24,6 +24,7 @@ namespace App.Messaging
 		int GetKeepAliveTime();
 		bool GetKeepOpen();
 		bool GetLingerEnabled();
+		int GetMaxReadLength();
 		int GetLingerTime();
 		string GetLocalHost();
 		int GetLocalPort();

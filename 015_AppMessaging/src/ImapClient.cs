@@ -1081,7 +1081,7 @@ namespace App.Messaging {
 
         internal override void ReceiveUntilLine() {
             try {
-                TerminationOctetPolicy.eT(true);
+                connection.SetIsAsync(true);
                 if (currentAction == ActionFetchText || currentAction == ActionFetchPart) {
                     base.ReceiveUntilLine();
                     return;
@@ -1110,7 +1110,7 @@ namespace App.Messaging {
                             while (readCount < literalLength) {
                                 int chunk = literalLength - readCount;
                                 chunk = Math.Min(chunk, GetProtocolId());
-                                TerminationOctetPolicy.em(chunk);
+                                connection.SetMaxReadLength(chunk);
                                 SetUsePlatformClient(true);
                                 Tc();
                                 if (base.lineBuffer.GetLength() > 0) {
@@ -1133,14 +1133,14 @@ namespace App.Messaging {
                             OnFinished(1);
                         }
 
-                        TerminationOctetPolicy.em(0);
+                        connection.SetMaxReadLength(0);
                         UH(AuthenticatorSettings.csw);
                     }
                 }
 
                 base.received = response.i();
             } finally {
-                TerminationOctetPolicy.eT(false);
+                connection.SetIsAsync(false);
             }
         }
 
@@ -2882,9 +2882,9 @@ namespace App.Messaging {
                 }
             }
 
-            if (TerminationOctetPolicy.VY() > 0) {
-                TerminationOctetPolicy.em(TerminationOctetPolicy.VY() - data.Length);
-                if (TerminationOctetPolicy.VY() == 0) {
+            if (connection.GetMaxReadLength() > 0) {
+                connection.SetMaxReadLength(connection.GetMaxReadLength() - data.Length);
+                if (connection.GetMaxReadLength() == 0) {
                     SetUsePlatformClient(false);
                 }
             }

@@ -354,7 +354,7 @@ namespace App.Messaging
         throw new CodedException(1117, "Action impossible while not connected.");
       }
       try {
-        if (!TerminationOctetPolicy.SupportsNonBlocking() && ((BaseCodec)this).IsFinished() == 0) {
+        if (!connection.GetBlocking() && ((BaseCodec)this).IsFinished() == 0) {
           throw new CodedException(702, "This operation cannot be performed in a non-blocking manner.");
         }
         byte[] buffer = new byte[maxFrameSize];
