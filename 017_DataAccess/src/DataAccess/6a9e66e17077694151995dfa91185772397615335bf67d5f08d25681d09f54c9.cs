@@ -121,7 +121,7 @@ namespace DataAccess
 }
 
 namespace DataAccess {
-    internal class CbcCipher : SymmetricCipherBase {
+    internal partial class CbcCipher : SymmetricCipherBase {
         public CbcCipher() {
             LegalKeySizesValue = new KeySizes[] { new KeySizes(128, 128, 0) };
             LegalBlockSizesValue = new KeySizes[] { new KeySizes(64, 64, 0) };
@@ -152,10 +152,6 @@ namespace DataAccess {
 
         public override ICryptoTransform CreateEncryptor(byte[] key, byte[] iv) {
             return new CbcEncryptor(key, iv, ModeValue, PaddingValue, SaltLength, FeedbackSizeValue);
-        }
-
-        internal static bool ObjectsEqual<TOther, TValue>(TValue value, TOther other, short key, int check) {
-            return ((object)value).Equals((object)other);
         }
 
         internal static PropertyInfo FindProperty<TName, TType>(TType type, TName name, BindingFlags flags, char key, short check) where TName : class where TType : Type {

@@ -10,7 +10,7 @@ namespace DataAccess
     /// <summary>
     /// Rewrites columns that have no table so that they refer to a base table.
     /// </summary> 
-    internal sealed class TableAliasRewriter : ConditionComparerBase
+    internal sealed partial class TableAliasRewriter : ConditionComparerBase
     {
         public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsTableless(expression, parent); }
         public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return RewriteColumn(expression, parent); }
@@ -62,13 +62,6 @@ namespace DataAccess
                 return new QueryColumnBuilder().WithExpression(column).WithTable(target.Table).WithName(column.GetAlias()).Build() as SqlExpression;
             else
                 return new QueryColumnBuilder().WithExpression(column).WithTable(target.Table).Build() as SqlExpression;
-        }
-
-        internal struct RewriteState
-        {
-            internal SqlTable Table;
-            internal JavaArrayList<MIRORELItem> Rows;
-            internal JavaHashtable Lookup;
         }
     }
 

@@ -5,7 +5,7 @@ using System.Security.Cryptography;
 
 namespace DataAccess
 {
-  internal class AesManagedCipher : SymmetricCipherBase
+  internal partial class AesManagedCipher : SymmetricCipherBase
   {
     public AesManagedCipher()
     {
@@ -64,15 +64,6 @@ namespace DataAccess
           break;
       }
       return result;
-    }
-
-    internal sealed class ExceptionListHolder
-    {
-      internal IList<Exception> Exceptions;
-
-      internal ExceptionListHolder()
-      {
-      }
     }
   }
 }

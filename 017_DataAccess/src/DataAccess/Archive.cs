@@ -20,7 +20,7 @@ namespace DataAccess
 		}
 	}
 
-	internal sealed class TrieCodec
+	internal sealed partial class TrieCodec
 	{
 		private ConnectionSettings13.StateHolder root = new ConnectionSettings13.StateHolder();
 
@@ -93,11 +93,6 @@ namespace DataAccess
 			}
 			// False when the bits run out before reaching a leaf, leaving the output untouched.
 			return false;
-		}
-
-		internal sealed class ErrorHolder
-		{
-			internal System.Collections.Generic.IList<System.Exception> Errors;
 		}
 
 		internal static bool CompareStrings<T0, T1>(T0 a, T1 b, System.StringComparison comparison, int key1, char key2) where T0 : class where T1 : class

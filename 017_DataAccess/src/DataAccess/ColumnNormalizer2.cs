@@ -9,7 +9,7 @@ namespace DataAccess
     /// Rewrites each select column through the concat formula rewriter, recursing into both sides
     /// of a union.
     /// </summary>
-    internal sealed class ColumnNormalizer2 : QryNormalizePipeLine
+    internal sealed partial class ColumnNormalizer2 : QryNormalizePipeLine
     {
         private LiteralTypes.ScopeState scope;
 
@@ -61,75 +61,6 @@ namespace DataAccess
         static ColumnNormalizer2()
         {
             global::DataAccess.QueryNormalizer2.RegisterResourceResolver();
-        }
-
-        internal sealed class NormalizeContext
-        {
-            internal bool HasJoin;
-
-            internal bool HasWhere;
-
-            internal bool HasGroupBy;
-
-            internal bool HasOrderBy;
-
-            internal bool HasLimit;
-
-            internal bool IsAggregate;
-
-            internal string TableName;
-
-            internal BufferedTransport Projection;
-
-            internal string[] Aliases;
-
-            internal string[] Keys;
-
-            internal bool IsOuter;
-
-            internal bool IsCached;
-
-            internal string SchemaName;
-
-            internal string Prefix;
-
-            internal string Suffix;
-
-            internal bool IsNullable;
-
-            internal bool IsUnique;
-
-            internal string DefaultValue;
-
-            internal SettingsLoader Ordering;
-
-            internal PatternMatcher3 Grouping;
-
-            internal int Offset;
-
-            internal int Limit;
-
-            internal PatternMatcher3 Having;
-
-            internal PatternMatcher3 Filter;
-
-            internal DirListingRequest Source;
-
-            internal ItemList Target;
-
-            internal bool IsReversed;
-
-            internal int Depth;
-
-            internal bool IsLocked;
-
-            internal bool IsSorted;
-
-            internal string Alias;
-
-            internal string Comment;
-
-            internal int Position;
         }
     }
 }

@@ -4,7 +4,7 @@ using MelmeTro.core;
 
 namespace DataAccess{
 
-internal sealed class ColumnNullCheckRewriter : IColumnExpressionMapper
+internal sealed partial class ColumnNullCheckRewriter : IColumnExpressionMapper
 {
     static ColumnNullCheckRewriter()
     {
@@ -46,24 +46,10 @@ internal sealed class ColumnNullCheckRewriter : IColumnExpressionMapper
         return flag;
     }
 
-    internal sealed class ColumnInfo2
-    {
-        internal string Name;
-        internal string Alias;
-        internal MIRORELByteBuffer Buffer;
-        internal string Prefix;
-    }
-
     internal sealed class CriteriaHolder
     {
         internal SqlExpression Expression;
         internal bool IsReady;
-    }
-
-    internal sealed class RewriteContext
-    {
-        internal BlockCipher Primary;
-        internal HashState2 Secondary;
     }
 }
 

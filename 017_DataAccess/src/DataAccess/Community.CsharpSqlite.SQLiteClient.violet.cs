@@ -6,7 +6,7 @@ namespace DataAccess
     using System.IO;
     using System.Text;
 
-    internal class StringDecoder : TextFormatSettings
+    internal partial class StringDecoder : TextFormatSettings
     {
         internal static byte[] Prefix;
 
@@ -950,14 +950,6 @@ namespace DataAccess
         public static string SubstringFrom(string text, int start)
         {
             return (string)ManagedRsa.DecodeConstant<string>(text, start, 590, 'ɼ');
-        }
-
-        /// <summary>
-        /// Takes an end index, not a length, unlike String.Substring.
-        /// </summary>
-        public static string Substring(string text, int start, int end)
-        {
-            return (string)QueryFormatter.ExtractSegment<string>(text, start, end - start, 215, 238);
         }
 
         public static bool EqualsIgnoreCase(string left, string right)

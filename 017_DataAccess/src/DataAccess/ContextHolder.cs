@@ -4,19 +4,8 @@ namespace DataAccess
 
 	using System.Collections.Generic;
 
-	internal class ContextHolder : MessageBase
+	internal partial class ContextHolder : MessageBase
 	{
-		/// <summary>
-		/// Nested holder types carry state and do no parsing of their own.
-		/// </summary>
-		internal sealed class ExceptionHolder
-		{
-			internal IList<Exception> Exceptions;
-
-			internal ExceptionHolder()
-			{
-			}
-		}
 
 		internal sealed class ByteHolder
 		{

@@ -14,7 +14,7 @@ namespace DataAccess {
             PacketBuffer.Write(a, b, c);
         }
     }
-    sealed class TlsSmpTransport : SmpTransport {
+    sealed partial class TlsSmpTransport : SmpTransport {
         private ISrvTlsHandler tlsHandler;
         /// <summary>
         /// Decrypted data is routed into PacketBuffer, so ProcessPacket sees plaintext.
@@ -28,11 +28,6 @@ namespace DataAccess {
         /// </summary>
         public override void Send(byte[] a, int b, int c) {
             tlsHandler.SetEncryptData(a, b, c);
-        }
-
-        [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
-        internal struct MetadataHolder {
-            internal EvdeFen.Sql.IDataMetadata Metadata;
         }
 
     }

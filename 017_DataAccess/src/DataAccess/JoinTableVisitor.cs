@@ -2,11 +2,7 @@ using System;
 using EvdeFen.Sql;
 
 namespace DataAccess {
-	internal sealed class JoinTableVisitor : ISqlQueryVisitor {
-		internal sealed class JoinScope {
-			internal SqlCollection<SqlTable> Tables;
-			internal SqlCollection<SqlColumn> Columns;
-		}
+	internal sealed partial class JoinTableVisitor : ISqlQueryVisitor {
 
 		private OperationResolver.TableCollectionHolder tableHolder = new OperationResolver.TableCollectionHolder();
 

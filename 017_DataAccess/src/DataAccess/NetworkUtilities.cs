@@ -9,7 +9,7 @@ using System.Threading;
 
 namespace DataAccess
 {
-    internal sealed class NetworkUtilities
+    internal sealed partial class NetworkUtilities
     {
         /// <summary>
         /// copy byte arrays. 
@@ -274,12 +274,6 @@ namespace DataAccess
         static NetworkUtilities()
         {
             QueryNormalizer2.RegisterResourceResolver();
-        }
-
-        [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
-        internal struct ParseState
-        {
-            internal int Value;
         }
     }
 }

@@ -11,7 +11,7 @@ namespace DataAccess
 	/// Rewrites operation expressions across the whole statement through a parser wrapped around
 	/// it.
 	/// </summary>
-	internal sealed class OperationExpressionNormalizer : StatementNormalizerBase
+	internal sealed partial class OperationExpressionNormalizer : StatementNormalizerBase
 	{
 
 		public OperationExpressionNormalizer(IDataMetadata metadata, IList<Exception> errors) : base(NormalizationOptions.OperationExpression, metadata)
@@ -49,13 +49,5 @@ namespace DataAccess
 		}
 
 		private ContextHolder.ExceptionHolder errorHolder = new ContextHolder.ExceptionHolder();
-
-		[StructLayout(LayoutKind.Auto)]
-		internal struct XmlNodeState
-		{
-			internal bool Found;
-
-			internal MIRORELXmlNode Node;
-		}
 	}
 }

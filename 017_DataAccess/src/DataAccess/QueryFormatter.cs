@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace DataAccess
 {
 	[Serializable]
-	internal sealed class QueryFormatter : BufferedWriter
+	internal sealed partial class QueryFormatter : BufferedWriter
 	{
 		[StructLayout(LayoutKind.Auto)]
 		internal struct ItemBuffer
@@ -19,14 +19,6 @@ namespace DataAccess
 		static QueryFormatter()
 		{
 			QueryNormalizer2.RegisterResourceResolver();
-		}
-
-		internal static string ExtractSegment<T0>(T0 source, int start, int length, short key, int salt) where T0 : class
-		{
-			// Source must actually be a string at run time, or the cast throws; key and salt play
-			// no part in the result.
-			string segment = ((string)(object)source).Substring(start, length);
-			return segment;
 		}
 
 		public override string Describe()

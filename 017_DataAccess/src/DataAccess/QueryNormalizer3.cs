@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 
 namespace DataAccess {
-    internal sealed class QueryNormalizer3: QryNormalizePipeLine {
+    internal sealed partial class QueryNormalizer3: QryNormalizePipeLine {
 
         public QueryNormalizer3(QryNormalizePipeLine next, IList<Exception> exceptions): base(next, exceptions) {
         }
@@ -345,12 +345,6 @@ namespace DataAccess {
             static QueryClauses() {
                 QueryNormalizer2.RegisterResourceResolver();
             }
-        }
-
-        internal sealed class AliasedSource {
-            internal string Name;
-            internal string Alias;
-            internal ISessionHost Source;
         }
     }
 }

@@ -10,7 +10,7 @@ using execmodel;
 
 namespace DataAccess
 {
-    sealed class QueryPreparationStatement : DualQueryStatement
+    sealed partial class QueryPreparationStatement : DualQueryStatement
     {
         #region Private Fields
 
@@ -592,10 +592,5 @@ namespace DataAccess
         }
 
         #endregion
-
-        internal static string ConcatenateValues<T0, T1>(T0 a, T1 b, int key1, int key2) where T0 : class where T1 : class
-        {
-            return string.Concat((string)(object)a, (string)(object)b);
-        }
     }
 }

@@ -8,7 +8,7 @@ namespace DataAccess
 	/// Holds a loaded key store: certificate records go into the inherited Rows list, encrypted key
 	/// entries into entries. Locator doubles as the store password and is read by every decryption.
 	/// </summary>
-	internal sealed class SecureChannel4 : ConnectionSession4
+	internal sealed partial class SecureChannel4 : ConnectionSession4
 	{
 		private JavaVector entries;
 		private FeedSession.StringHolder state;
@@ -559,18 +559,6 @@ namespace DataAccess
 		internal static int SendToSocket<TSocket>(TSocket socket, byte[] buffer, int offset, int size, SocketFlags socketFlags, short check1, short check2) where TSocket : Socket
 		{
 			return socket.Send(buffer, offset, size, socketFlags);
-		}
-
-		internal sealed class TransformState
-		{
-			internal MelmeTro.core.ITransformEvents Events;
-			internal EvdeFen.Sql.IResultSet Results;
-			internal object[] Values;
-			internal int Index;
-
-			internal TransformState()
-			{
-			}
 		}
 	}
 }

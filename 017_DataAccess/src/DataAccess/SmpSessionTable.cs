@@ -6,7 +6,7 @@ namespace DataAccess {
     /// <summary>
     /// Maps session IDs to session objects for one connection.
     /// </summary>
-    sealed class SmpSessionTable {
+    sealed partial class SmpSessionTable {
         private readonly string connectionString;
         private JavaHashtable<int, TDS.Core.SMPSessionObject> sessions = new JavaHashtable<int, TDS.Core.SMPSessionObject> { };
 
@@ -51,12 +51,6 @@ namespace DataAccess {
 
         public SmpSessionTable(string fieldName) {
             connectionString = fieldName;
-        }
-
-
-        internal static bool KeysEqual<T0, T1>(T0 a, T1 b, char key1, char key2) where T0 : class where T1 : class
-        {
-            return (string)(object)a == (string)(object)b;
         }
     }
 }

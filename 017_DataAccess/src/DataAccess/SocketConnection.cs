@@ -9,7 +9,7 @@ using TDS.Core;
 
 namespace DataAccess
 {
-	internal abstract class SocketConnection : ProtocolSession2
+	internal abstract partial class SocketConnection : ProtocolSession2
 	{
 		internal SocketConnection(object a, object b) : base(a, b)
 		{
@@ -565,13 +565,6 @@ namespace DataAccess
 		public bool GetActive()
 		{
 			return this.Connected;
-		}
-
-		internal static int GetErrorCode<T0>(T0 a, int b, int c) where T0 : ExternalException
-		{
-			// The exception's own code is returned only when b XOR c equals 49; otherwise c is
-			// returned.
-			return ((b ^ c) - 49 == 0) ? a.ErrorCode : c;
 		}
 
 		public Thread Worker;

@@ -2,7 +2,7 @@ using System;
 
 namespace DataAccess
 {
-	internal abstract class SqlExpression2
+	internal abstract partial class SqlExpression2
 	{
 		protected string source;
 
@@ -42,17 +42,6 @@ namespace DataAccess
 
 			// A name that matches no key throws, and the message ends with the tag, not the name.
 			throw new Exception(MelmeTro.core.MIMEPart.Ⴃ(null, 6, 'y', 278944157) + A_1);
-		}
-
-		internal static string JoinStrings<T0, T1, T2>(T1 A_0, T2 A_1, T0 A_2, short A_3, int A_4)
-		{
-			// Concatenates only when A_3 XOR A_4 equals 23; any other pair returns null.
-			if (((A_3 ^ A_4) - 23) == 0)
-			{
-				return string.Concat(A_0, A_1, A_2);
-			}
-
-			return null;
 		}
 
 		public abstract IKeyBlob Visit(SqlNode A_0);

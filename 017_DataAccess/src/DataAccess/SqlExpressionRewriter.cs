@@ -221,20 +221,6 @@ namespace DataAccess
 			return node;
 		}
 
-		// Nested Types
-		internal sealed class ScanState
-		{
-			// Variables
-			internal ValueResolver Kind;
-			internal string Label;
-			internal bool IsActive;
-			internal int Depth;
-
-			internal ScanState()
-			{
-			}
-		}
-
 
 	}
 }

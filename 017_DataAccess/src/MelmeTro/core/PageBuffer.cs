@@ -8,7 +8,7 @@ namespace MelmeTro.core
 	/// Ring of MaxPages slots; global page index p lives in slot p%MaxPages during lap p/MaxPages.
 	/// With 4 slots, page 9 uses slot 1, lap 2.
 	/// </summary>
-	public class PageBuffer : IStateItem, IPushable
+	public partial class PageBuffer : IStateItem, IPushable
 	{
 		public const int SEQUENCE_ORDER=1;
 		public const int SEQUENCE_DISORDER=2;
@@ -18,14 +18,6 @@ namespace MelmeTro.core
 		EvdeFenConnection m_conn;
 
 		execmodel.Value.PageState value;
-
-		/// <summary>
-		/// The tables a column resolver looks columns up in.
-		/// </summary>
-		internal struct SqlTableHolder
-		{
-			internal EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlTable> Tables;
-		}
 
 		public PageBuffer(int maxPages,int mode,EvdeFenConnection dataConnection)
 		{

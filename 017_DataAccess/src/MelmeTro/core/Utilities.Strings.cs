@@ -20,6 +20,11 @@ namespace MelmeTro.core
 			return string.Equals(first, second, StringComparison.InvariantCultureIgnoreCase);
 		}
 
+		public static bool IsNullOrEmpty(string value)
+		{
+			return App.Messaging.StringUtil.IsNullOrEmpty(value);
+		}
+
 		public static string ToUpper(string value)
 		{
 			return App.Messaging.StringUtil.ToUpperCase(value);

@@ -1,0 +1,16 @@
+using System.Threading;
+using DataAccess;
+using MelmeTro.core.j2cs;
+namespace MelmeTro.core
+{
+	public partial class PageBuffer
+	{
+		/// <summary>
+		/// The tables a column resolver looks columns up in.
+		/// </summary>
+		internal struct SqlTableHolder
+		{
+			internal EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlTable> Tables;
+		}
+	}
+}
