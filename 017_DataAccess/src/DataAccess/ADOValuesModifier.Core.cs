@@ -138,7 +138,7 @@ namespace DataAccess
 		}
 	}
 
-	internal sealed class DateTimeStringConverter : DateTimeColumnConverter
+	internal sealed partial class DateTimeStringConverter : DateTimeColumnConverter
 	{
 		public override object ConvertValue(string val, int cliType, int svrType)
 		{

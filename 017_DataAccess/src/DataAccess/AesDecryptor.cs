@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 
 namespace DataAccess
 {
-  internal sealed class AesDecryptor : ModeTransformBase
+  internal sealed partial class AesDecryptor : ModeTransformBase
   {
     private uint[] keySchedule;
     private int rounds;

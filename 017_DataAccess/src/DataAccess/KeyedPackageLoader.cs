@@ -2,7 +2,7 @@ using System;
 
 namespace DataAccess
 {
-	internal sealed class KeyedPackageLoader : DbSessionWrapper
+	internal sealed partial class KeyedPackageLoader : DbSessionWrapper
 	{
 		public KeyedPackageLoader(byte[] a, string b)
 		{

@@ -6,7 +6,7 @@ using System;
 using System.Runtime.CompilerServices;
 namespace DataAccess
 {
-	internal sealed class SchemaColumnRenamer : ITransformEvents
+	internal sealed partial class SchemaColumnRenamer : ITransformEvents
 	{
 		private bool enabled;
 		private DefaultEIMAPEvents.ParseState settings = new DefaultEIMAPEvents.ParseState();

@@ -2,7 +2,7 @@ using System.Security.Cryptography;
 
 namespace DataAccess
 {
-	internal sealed class XteaBlockEncryptor : CipherModeTransform
+	internal sealed partial class XteaBlockEncryptor : CipherModeTransform
 	{
 		private uint[] firstKeys;
 

@@ -1,0 +1,11 @@
+// Partial pieces of types that the normalizer chain names only as typeof() keys of the string
+// decoders (the decoders ignore them); each type's own file stays pending until it compiles.
+
+namespace DataAccess
+{
+	internal sealed partial class AesDecryptor { }
+	internal sealed partial class DateTimeStringConverter { }
+	internal sealed partial class KeyedPackageLoader { }
+	internal sealed partial class SchemaColumnRenamer { }
+	internal sealed partial class XteaBlockEncryptor { }
+}

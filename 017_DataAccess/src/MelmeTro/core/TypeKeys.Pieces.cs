@@ -1,0 +1,10 @@
+// Partial pieces of types that the normalizer chain names only as typeof() keys of the string
+// decoders (the decoders ignore them); each type's own files stay pending until they compile.
+
+namespace MelmeTro.core
+{
+	public abstract partial class EvdeFenConnection
+	{
+		protected internal partial class Properties { }
+	}
+}
