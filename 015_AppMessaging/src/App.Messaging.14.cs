@@ -672,6 +672,8 @@ namespace App.Messaging
         void SetView(ProviderHelper.ValueKind kind);
 
         void SetInfo(EvdeFen.Sql.ColumnInfo info);
+
+        void SetValues(ItemList<string> values);
     }
 
     internal interface IValueResolver
@@ -831,6 +833,8 @@ namespace App.Messaging
         bool CanRead { get; }
 
         int BlockSize { get; }
+
+        int OutputBlockSize { get; }
 
         /// <summary>
         /// Writes into a caller-supplied output array at outputOffset. Process instead returns a
