@@ -1,0 +1,25 @@
+using EvdeFen.Sql;
+using Xunit;
+
+namespace Tests
+{
+	public class NormalizerTests
+	{
+		// The default rewrites on a select of plain column references (no hidden string is read):
+		// FixUniqueAlias renames the repeated alias, ResolveTableAlias binds the alias-qualified
+		// columns to the FROM table they name.
+		[Fact]
+		public void DefaultOptionsRenameRepeatedAliasAndResolveTableAlias()
+		{
+			SqlParser parser = SqlParser.Parse("SELECT x.a AS c, x.b AS c FROM Orders x");
+			Assert.Equal("x", ((SqlSelectStatement)parser.GetStatement()).GetColumns().Get(0).GetTable().GetName());
+
+			parser.Normalize(NormalizationOption.BuildNormalizationOption(NormalizationOption.DEFAULT_NORMALIZATIONS), null);
+
+			SqlSelectStatement select = (SqlSelectStatement)parser.GetStatement();
+			Assert.Equal("SELECT [x].[a] AS [c], [x].[b] AS [c1] FROM [Orders] AS [x]", SqlBuilder.CreateBuilder().Build(select));
+			Assert.Equal("Orders", select.GetColumns().Get(0).GetTable().GetName());
+			Assert.Equal("Orders", select.GetColumns().Get(1).GetTable().GetName());
+		}
+	}
+}
