@@ -2069,9 +2069,9 @@ namespace App.Messaging
 
     internal interface DataSink
     {
-        void Write(byte[] data);
+        void p(byte[] data);
 
-        void WriteFinal(byte[] data);
+        void u(byte[] data);
     }
 
     internal interface IParseEventSink
@@ -2141,15 +2141,15 @@ namespace App.Messaging
 
     internal interface IDeflateOutput
     {
-        void SetFinish(bool finish);
+        void KT(bool finish);
 
-        void Write(byte[] buffer, int offset, int count);
+        void Tb(byte[] buffer, int offset, int count);
 
-        void SetLevel(int level);
+        void Kq(int value);
 
-        void Flush();
+        void Xa();
 
-        void Finish();
+        void Xl();
 
         void SetComment(string comment);
 
@@ -2259,11 +2259,11 @@ namespace App.Messaging
 
     internal interface IChecksum
     {
-        void Update(byte[] buffer, int offset, int count);
+        void TI(byte[] buffer, int offset, int count);
 
-        byte[] GetHash();
+        byte[] qS();
 
-        long GetLength();
+        long qb();
     }
 
     internal interface MailClientBase : IClientEvents

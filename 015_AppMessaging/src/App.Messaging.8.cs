@@ -8,6 +8,7 @@ private DataSink sink;
 private MemoryOutputStream memoryOutput;
 private ByteStream writeStream;
 private DecoderStream decoderStream;
+private OutputBuffer fog;
 private bool captureOutput;
 private StateDecoder headerDecoder;
 private bool finished;
@@ -152,7 +153,7 @@ if(!this.headerDecoder.IsComplete()) {
 int consumed = this.headerDecoder.Process(pendingInput, 0, pendingInput.Length);
 if(this.headerDecoder.IsComplete()) {
 // After the header, only the bytes past the consumed count go into the buffer the decoder reads.
-fog.c(pendingInput, consumed, pendingInput.Length);
+fog.AppendRange(pendingInput, consumed, pendingInput.Length - consumed);
 pendingInput = null;
 }
 else {
@@ -161,11 +162,11 @@ return;
 }
 }
 if(pendingInput != null && pendingInput.Length != 0) {
-fog.j(pendingInput);
+fog.AppendBytes(pendingInput);
 pendingInput = null;
 }
 if(this.decoderStream == null) {
-this.decoderStream = CreateDecoder(fog);
+this.decoderStream = CreateDecoder(new ByteStream(fog));
 this.decoderStream.SetAllowEmpty(true);
 this.decoderStream.MarkEndOfStream(true);
 }
@@ -179,7 +180,7 @@ break;
 }
 this.EmitOutputRange(chunk, 0, read);
 }
-fog.k();
+fog.DiscardConsumed();
 }
 catch(System.IO.IOException ex) {
 throw new CodedException(ex);
@@ -214,7 +215,7 @@ this.decoderStream = null;
 }
 if(fog != null) {
 try {
-fog.c();
+fog.Reset();
 }
 catch(System.IO.IOException) { }
 fog = null;

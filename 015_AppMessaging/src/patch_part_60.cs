@@ -1419,7 +1419,7 @@ namespace App.Messaging {
             chainLengths[5] = 1000;
             encoderState = new DeflateBlockWriter();
             bits = new BitBuffer();
-            foo = 0;
+            state = 0;
             totalBytes = 0;
 
             outputBuffer = new byte[MaxStoredBlock];
@@ -1610,7 +1610,7 @@ namespace App.Messaging {
 
         /// <summary>
         /// Pending encoded bits are always drained before any new input is compressed. A value of 1
-        /// in foo writes a final block and pads to a byte, then moves to 2. A value of 3 writes a
+        /// in state writes a final block and pads to a byte, then moves to 2. A value of 3 writes a
         /// non-final block and moves back to 0.
         /// </summary>
         public override int Transform(byte[] output, int offset, int length) {
@@ -1626,7 +1626,7 @@ namespace App.Messaging {
                 encoderState.Reset();
                 return CopyOutput(output, offset, length);
             }
-            if (foo == 1 || foo == 3) {
+            if (state == 1 || state == 3) {
                 CompressBlock(false);
                 // When the last pass stopped early because a block was full, that block is written
                 // and the rest waits for the next call.
@@ -1635,15 +1635,15 @@ namespace App.Messaging {
                     encoderState.Reset();
                     return CopyOutput(output, offset, length);
                 }
-                encoderState.WriteBlock(bits, foo == 1);
+                encoderState.WriteBlock(bits, state == 1);
                 encoderState.Reset();
-                if (foo == 1) {
+                if (state == 1) {
                     bits.FlushBits();
                 }
-                foo = foo == 1 ? 2 : 0;
+                state = state == 1 ? 2 : 0;
                 return CopyOutput(output, offset, length);
             }
-            if (foo == 2) {
+            if (state == 2) {
                 return CopyOutput(output, offset, length);
             }
             return 0;

@@ -1,0 +1,29 @@
+using System.IO;
+
+namespace App.Messaging
+{
+	/// <summary>A byte stream written into memory; N() gives what was written.</summary>
+	internal sealed class MemoryOutputStream : ByteStream
+	{
+		public MemoryOutputStream() : base(new MemoryStream())
+		{
+		}
+
+		public byte[] N()
+		{
+			return ((MemoryStream)fty).ToArray();
+		}
+
+		/// <summary>Drops what was written, so writing starts again from empty.</summary>
+		public void w()
+		{
+			fty.SetLength(0);
+		}
+
+		/// <summary>The number of bytes written.</summary>
+		public long A()
+		{
+			return fty.Length;
+		}
+	}
+}
