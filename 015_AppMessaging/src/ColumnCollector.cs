@@ -128,7 +128,7 @@ public RegistryEntry Clone( ){return new RegistryEntry(this.statement,this.Id,th
 private static string NewId( ){return Guid.NewGuid().ToString();}
 }
 internal partial class RetryingPageSource: IFlushable {
-public const int DefaultWaitMs = 2000;public const int DefaultMaxRetries = 4;private EvdeFen.Sql.IDataConnection connection;private int attempts;private int waitMs;private int maxRetries;private IFlushable inner;
+public const int DefaultWaitMs = 2000;public const int DefaultMaxRetries = 4;private EvdeFen.Sql.IDataConnection connection;private int attempts;private int waitMs;private int maxRetries;private IFlushable inner;private ItemList<ValidationException> errors;
 public RetryingPageSource( EvdeFen.Sql.IDataConnection connection,IFlushable inner){this.connection = connection;this.inner = inner;this.errors = new ItemList<ValidationException>( );this.attempts = 0;this.waitMs = this.GetRetryWaitTime();this.maxRetries = this.GetMaxRetries();}
 /// <summary>
 /// Retries only while attempts stay below maxRetries. If every attempt fails, the method returns
@@ -299,7 +299,7 @@ internal sealed partial class IteratorSlotPool {
 /// <summary>
 /// Each list position is one slot number and holds one of these states.
 /// </summary>
-private static int StateInUse = 1;private static int StateReserved = 2;private static int StateReleased = 3;private object syncRoot;
+private static int StateInUse = 1;private static int StateReserved = 2;private static int StateReleased = 3;private object syncRoot;private ItemList<int> slots;
 public IteratorSlotPool( ){this.syncRoot = new object();this.slots = new ItemList<int>( );}
 /// <summary>
 /// Released slots are handed out as their index strings and marked reserved, so a second call does

@@ -48,7 +48,7 @@ namespace App.Messaging
 						idleCount = 0;
 						try
 						{
-							this.host.CreateRequest(null, null, null, null).Dispatch(queuedEvent.EventName, (queuedEvent.Data == null) ? null : new MirorelItemView(queuedEvent.Data), queuedEvent.Origin, (queuedEvent.Metadata == null) ? null : new MirorelItemView(queuedEvent.Metadata), (queuedEvent.Options == null) ? null : new MirorelItemView(queuedEvent.Options));
+							this.host.CreateRequest(null, null, null, null).CallWithTwoOutputs(queuedEvent.EventName, (queuedEvent.Data == null) ? null : new MirorelItemView(queuedEvent.Data), queuedEvent.Origin, (queuedEvent.Metadata == null) ? null : new MirorelItemView(queuedEvent.Metadata), (queuedEvent.Options == null) ? null : new MirorelItemView(queuedEvent.Options));
 						}
 						catch (Exception ex)
 						{

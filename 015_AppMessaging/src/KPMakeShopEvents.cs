@@ -25,6 +25,7 @@ internal sealed class WhoisClient : TransferConnection
 	
 
 	private int m_iAction;
+	private string m_domainName = "";
 	private string m_serverDelegate = "";
 	/// <summary>
 	/// Referral server queried first when no delegate server has been set. Reinitialize restores
@@ -43,7 +44,7 @@ internal sealed class WhoisClient : TransferConnection
 		try
 		{
 			SetTimeout(kDefaultHttpTimeout);
-			TL(true);
+			SetSingleLineMode(true);
 		}
 		catch(CodedException)
 		{
@@ -94,7 +95,7 @@ internal sealed class WhoisClient : TransferConnection
 
 			BeginReceive();
 			m_iAction = kActionLookup;
-			cbh = domainName;
+			m_domainName = domainName;
 		}
 
 
@@ -107,15 +108,15 @@ internal sealed class WhoisClient : TransferConnection
 				SetIfModifiedSince(m_registrarServer);
 				lock(a)
 				{
-					A(true, true);
+					ChangeConnection(true, true);
 				}
 
 				// whois.iana.org takes the bare domain and replies with "refer:". Other registrars
 				// are sent "domain <name>" and reply with "Whois Server:".
 				if (m_registrarServer.ToLower().Equals("whois.iana.org"))
-					this.UP(StringUtil2.kd(domainName  + "\r\n"));
+					this.Write(StringUtil2.kd(domainName  + "\r\n"));
 				else
-					this.UP(StringUtil2.kd("domain " + domainName + "\r\n"));
+					this.Write(StringUtil2.kd("domain " + domainName + "\r\n"));
 
 
 				// Lines are read until one yields a server name. If the registrar never sends one,
@@ -182,7 +183,7 @@ internal sealed class WhoisClient : TransferConnection
 
 				lock(a) 
 				{
-					A(false, true);
+					ChangeConnection(false, true);
 				}
 			}
 
@@ -190,8 +191,8 @@ internal sealed class WhoisClient : TransferConnection
 			m_outputBuffer.B(0);
 			SetIfModifiedSince(m_serverDelegate);
 
-			RH();
-			this.UP(StringUtil2.kd(domainName  + "\r\n"));
+			Abort();
+			this.Write(StringUtil2.kd(domainName  + "\r\n"));
 
 
 			try
@@ -207,7 +208,7 @@ internal sealed class WhoisClient : TransferConnection
 			catch(CodedException ie)
 			{
 				//  this exception is thrown when pipeline is aborted.
-				if (ie.GetCode() != Rf)
+				if (ie.GetCode() != ErrorGeneral)
 				{
 					throw ie;
 				}
@@ -221,14 +222,14 @@ internal sealed class WhoisClient : TransferConnection
 			{
 				try
 				{
-					A(false, true);
+					ChangeConnection(false, true);
 				}
 				catch (CodedException)
 				{
 				}
 
 				m_iAction = kActionNone;
-				Oa();
+				FinishTimeout();
 			}
 
 			// A missing delegate server is raised from the finally block, which replaces any
@@ -294,7 +295,7 @@ internal sealed class WhoisClient : TransferConnection
 
 	public void SetTimeout(int newTimeout) 
 	{
-		Ug(newTimeout);
+		SetRemotePort(newTimeout);
 	}
 	
 
@@ -336,7 +337,7 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 	private System.Text.StringBuilder m_sInputBuffer = new StringBuilder();
 	private string m_sInputFilePath = "";
 	private string m_sOutputFile = "";
-	private XmlWriter m_xmlWriter;
+	private XmlStreamWriter2 m_xmlWriter;
 	private XmlDeclaration m_xmlDecl = new XmlDeclaration();
 	private bool m_bOverwrite = false;
 	private bool m_bCloseCurrentInput = false;
@@ -363,7 +364,7 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 			m_rewriteLifecycleSink = (IProcessorEvents)target;
 
 		m_rewriter = new XmlMarkupParser(this,sinkTask);
-		m_xmlWriter = new XmlWriter(this,sinkTask);
+		m_xmlWriter = new XmlStreamWriter2(this,sinkTask);
 		try 
 		{
 			ResetState();
@@ -376,7 +377,7 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 	public override void CloseResources(bool disposing)
 	{
 		m_rewriter.ResetBase(disposing);
-		m_xmlWriter.lT(disposing);
+		m_xmlWriter.ResetBase(disposing);
 
 		base.CloseResources(disposing);
 	}
@@ -405,7 +406,7 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 
 	public string GetOutputText() 
 	{
-		return StringUtil2.kH(m_xmlWriter.t());
+		return StringUtil2.kH(m_xmlWriter.GetBuffer());
 	}
 
 
@@ -580,7 +581,7 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 
 
 		m_rewriter.FlushDocument();
-		m_xmlWriter.r();
+		m_xmlWriter.Reset();
 	}
 
 
@@ -663,7 +664,7 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 	/// </summary>
 	public void CloseOutput() 
 	{
-		m_xmlWriter.L();
+		m_xmlWriter.CloseAll();
 		m_wasStarted = false;
 	}
 
@@ -672,49 +673,49 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 	public void WriteAttribute(string value, string tag) 
 	{
 		CheckAndOpenOutputStream();
-		m_xmlWriter.c(value, tag);
+		m_xmlWriter.WriteStartElement(value, tag);
 	}
 
 	public void WriteEnd() 
 	{
 		CheckAndOpenOutputStream();
-		m_xmlWriter.w();
+		m_xmlWriter.WriteEndElement();
 	}
 
 	public void WriteElement(string tag, string value, string end) 
 	{
 		CheckAndOpenOutputStream();
-		m_xmlWriter.H(tag, value, end);           
+		m_xmlWriter.WriteElementString(tag, value, end);           
 	}
 
 	public void WriteText(string tag) 
 	{
 		CheckAndOpenOutputStream();
-		m_xmlWriter.Z(tag);
+		m_xmlWriter.WriteString(tag);
 	}
 
 	public void WriteComment(string tag) 
 	{
 		CheckAndOpenOutputStream();
-		m_xmlWriter.g(tag);
+		m_xmlWriter.WriteComment(tag);
 	}
 
 	public void WriteProcessingInstruction(string name, string value, string end) 
 	{
 		CheckAndOpenOutputStream();
-		m_xmlWriter.p(name, value, end);
+		m_xmlWriter.WriteAttributeString(name, value, end);
 	}
 
 	public void WriteCData(string value) 
 	{
 		CheckAndOpenOutputStream();
-		m_xmlWriter.Q(value);
+		m_xmlWriter.WriteEvdeFen(value);
 	}
 
 	public void WriteEntity(string data) 
 	{
 		CheckAndOpenOutputStream();
-		m_xmlWriter.N(data);
+		m_xmlWriter.WriteRaw(data);
 	}
 
 	public void WriteRaw(string data) 
@@ -903,19 +904,19 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 		{
 			// A set keeps only the first character of the value, and an empty value throws.
 			if(pPropData.N())
-				return m_xmlWriter.N() + "";
+				return m_xmlWriter.GetQuoteChar() + "";
 			else
 			{
-				m_xmlWriter.s(pPropData.O()[0]);
+				m_xmlWriter.SetQuoteChar(pPropData.O()[0]);
 			}
 		}
 		else if(pPropData.Xz("EOL"))
 		{
 			if(pPropData.N())
-				return m_xmlWriter.u()+ "";
+				return m_xmlWriter.GetNewLine()+ "";
 			else
 			{
-				m_xmlWriter.x(pPropData.O());
+				m_xmlWriter.SetNewLine(pPropData.O());
 			}
 		}
 		else if(pPropData.Xz("IncludeXMLDeclaration"))
@@ -931,10 +932,10 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 		else if(pPropData.Xz("Indent"))
 		{
 			if(pPropData.N())
-				return m_xmlWriter.c() + "";
+				return m_xmlWriter.GetIndentString() + "";
 			else
 			{
-				m_xmlWriter.j(pPropData.O());
+				m_xmlWriter.SetIndentString(pPropData.O());
 			}
 		}
 		else if(pPropData.Xz("ExtraSpaceChars"))
@@ -1039,15 +1040,15 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 				}
 			}
 
-			m_xmlWriter.H(m_sOutputFile);
-			m_xmlWriter.F(m_outputStream);
-			m_xmlWriter.y(m_bCloseOutputStreamAfterProcess);
+			m_xmlWriter.SetOutputPath(m_sOutputFile);
+			m_xmlWriter.SetTargetStream(m_outputStream == null ? null : new ByteStream2(m_outputStream));
+			m_xmlWriter.SetCloseStream(m_bCloseOutputStreamAfterProcess);
 
 
 			// do the xml decl...
 			if ((!m_xmlDecl.HasNoVersion()) && m_bIncludeXMLDeclaration)
 			{ 
-				m_xmlWriter.j(m_xmlDecl.GetVersion(), !StringUtil2.PG(m_xmlDecl.GetEncoding()), m_xmlDecl.GetStandalone());
+				m_xmlWriter.WriteDeclaration(m_xmlDecl.GetVersion(), !StringUtil2.PG(m_xmlDecl.GetEncoding()), m_xmlDecl.GetStandalone());
 			}
 
 			m_wasStarted = true;
@@ -1057,57 +1058,57 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 	
 
 
-	public void NotifyStart(string name) 
+	public void VX(string name) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.VU(name);
 	}
-	public void NotifyAttribute(string name, string value) 
+	public void JR(string name, string value) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.XY(name, value);
 	}
-	public void NotifyEnd(string name) 
+	public void VG(string name) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.VD(name);
 	}
-	public void NotifyText(string text) 
+	public void Ve(string text) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.Vn(text);
 	}
-	public void NotifyList(string name, string[] values) 
+	public void Xz(string name, string[] values) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.XK(name, values);
 	}
-	public void NotifyElement(string name, string tag, string value, bool flag) 
+	public void DK(string name, string tag, string value, bool flag) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.DJ(name, tag, value, flag);
 	}
-	public void NotifyEntity(string name, string tag, string value, bool flag) 
+	public void Do(string name, string tag, string value, bool flag) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.DX(name, tag, value, flag);
 	}
-	public void NotifyComment(string comment) 
+	public void VK(string comment) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.VI(comment);
 	}
-	public void NotifyProcessing(string data) 
+	public void VJ(string data) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.VR(data);
 	}
-	public void NotifyAttributeValue(string name, string value) 
+	public void JU(string name, string value) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.Xh(name, value);
 	}
-	public void NotifyCData(string data) 
+	public void Vo(string data) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.VC(data);

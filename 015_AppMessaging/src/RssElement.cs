@@ -145,7 +145,7 @@ namespace App.Messaging
             return null;
         }
 
-        return attribute.R;
+        return attribute.value;
     }
 
     private XmlAttribute2 FindAttribute(string attributeName)
@@ -167,9 +167,9 @@ namespace App.Messaging
         if (attribute == null)
         {
             attributeList.Add((attribute = new XmlAttribute2()));
-            attribute.u = attributeName;
+            attribute.name = attributeName;
         }
-        attribute.R = attributeValue;
+        attribute.value = attributeValue;
     }
 
     public RssElement GetChild(int index)
@@ -225,12 +225,12 @@ namespace App.Messaging
         {
             XmlAttribute2 attribute = (XmlAttribute2)attributeList.i(index);
             output.Ka(" ");
-            if (attribute.G.Length > 0)
+            if (attribute.prefix.Length > 0)
             {
-                output.Ka(attribute.G + ":");
+                output.Ka(attribute.prefix + ":");
             }
 
-            output.Ka(attribute.u + "=\"" + Escape(attribute.R, true) + "\"");
+            output.Ka(attribute.name + "=\"" + Escape(attribute.value, true) + "\"");
         }
     }
 

@@ -5,7 +5,7 @@ using System.Resources;
 namespace App.Messaging
 {
 	/// <exclude/>
-	sealed internal class XmlStreamWriter2 : ArchiveEntryBase
+	sealed internal class XmlStreamWriter2 : AuthenticatorSettings
 	{
 		public const int ErrorInvalidArgument = 400;
 		
@@ -48,7 +48,7 @@ namespace App.Messaging
 		public XmlStreamWriter2(Object sink, Object owner)
 			: base(owner) {
 			if(sink is ILogWriter2) logWriter = (ILogWriter2) sink;
-			N("utf-8");
+			k("utf-8");
 		}
 		
 		public void SetErrorSink(Object sink) {
@@ -131,25 +131,25 @@ namespace App.Messaging
 		/// A query returns the current value as text; a set returns an empty string. Unknown
 		/// settings go to the base class.
 		/// </summary>
-		protected internal override String GetWriterSetting(ConfigParser setting) {
-			if(setting.O("CloseStream")) {
-				if(setting.A()) {
+		protected internal override String GetContentText(ConfigRequest setting) {
+			if(setting.IsNamed("CloseStream")) {
+				if(setting.IsQuery()) {
 					return ""+GetCloseStream();
 				}
 				else {
-					SetCloseStream(setting.s());
+					SetCloseStream(setting.GetBoolValue());
 				}
-			} else if(setting.O("QuoteChar")) {
-				if(setting.A()) {
+			} else if(setting.IsNamed("QuoteChar")) {
+				if(setting.IsQuery()) {
 					return ""+GetQuoteChar();
 				}
 				else {
 					// Only the first character of the value is used.
-					SetQuoteChar(setting.w()[0]);
+					SetQuoteChar(setting.GetValue()[0]);
 				}
 			}
 			else {
-				return base.GetWriterSetting(setting);
+				return base.GetContentText(setting);
 			}
 			return "";
 		}
