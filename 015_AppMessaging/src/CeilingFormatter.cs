@@ -1,0 +1,19 @@
+using System;
+
+namespace App.Messaging
+{
+	/// <summary>Returns the smallest integer not less than the numeric attribute value.</summary>
+	internal class CeilingFormatter : FormatterBase, ElementFormatterBase
+	{
+		public string Describe()
+		{
+			return "<mirorel:info title='[rss:attr | " + StringUtil.GetFormatterName(this) + "()]' desc='Returns the smallest integer not less than the numeric attribute value.'><ns prefix=Math name=http://schemas.example/formatters/math /><output desc='The rounded number.'/></mirorel:info>";
+		}
+
+		public override string Format(string value, string[] args)
+		{
+			double number = StringUtil.ParseDouble(value, 0.0);
+			return StringUtil.FormatDouble(Math.Ceiling(number));
+		}
+	}
+}

@@ -1,0 +1,19 @@
+using System;
+using System.IO;
+
+namespace App.Messaging
+{
+	/// <summary>Returns the absolute path of the path in the attribute value.</summary>
+	internal class GetFullPathFormatter : FormatterBase, ElementFormatterBase
+	{
+		public string Describe()
+		{
+			return "<mirorel:info title='[rss:attr | " + StringUtil.GetFormatterName(this) + "()]' desc='Returns the absolute path of the path in the attribute value.'><ns prefix=File name=http://schemas.example/formatters/file /><output desc='The path.'/></mirorel:info>";
+		}
+
+		public override string Format(string value, string[] args)
+		{
+			return Path.GetFullPath(value);
+		}
+	}
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Text.RegularExpressions;
+
+namespace App.Messaging
+{
+	/// <summary>Wraps every occurrence of the text in the attribute value in a span with the style (a yellow background by default).</summary>
+	internal class HighlightFormatter : FormatterBase, ElementFormatterBase
+	{
+		public string Describe()
+		{
+			return "<mirorel:info title='[rss:attr | " + StringUtil.GetFormatterName(this) + "(text[, style])]' desc='Wraps every occurrence of the text in the attribute value in a span with the style (a yellow background by default).'><ns prefix=HTML name=http://schemas.example/formatters/html /><output desc='The HTML.'/></mirorel:info>";
+		}
+
+		public override string Format(string value, string[] args)
+		{
+			FormatterArgs.Require(this, args, 1);
+			return FormatterArgs.Highlight(value, Regex.Escape(args[0]), FormatterArgs.Get(args, 1, "background-color:yellow"));
+		}
+	}
+}
