@@ -79,6 +79,22 @@ namespace App.Messaging
 			AppendValue(text);
 		}
 
+		/// <summary>
+		/// Adds a continuation line: a plain one after a space, a decoded one (from encoded words)
+		/// directly.
+		/// </summary>
+		public void AppendContinuation(string text, bool plain)
+		{
+			if (plain)
+			{
+				AppendValue(text);
+			}
+			else
+			{
+				value += text;
+			}
+		}
+
 		public bool NameEquals(string other)
 		{
 			return string.Equals(name, other, StringComparison.OrdinalIgnoreCase);

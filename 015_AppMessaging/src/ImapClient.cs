@@ -244,11 +244,11 @@ namespace App.Messaging {
             storeCommand = "";
             storeFlags = "";
             includeHeaders = false;
-            UH(AuthenticatorSettings.csw);
+            SetLineTerminator(AuthenticatorSettings.csw);
             codec.SetOverwrite(true);
 
             try {
-                Ug(DefaultPort);
+                SetRemotePort(DefaultPort);
             } catch (CodedException) {}
 
             role = DefaultPort;
@@ -264,7 +264,7 @@ namespace App.Messaging {
 
         public override void SetState(int mechanism) {
             if (mechanism == 6) {
-                cbk = true;
+                useSystemSspi = true;
             }
 
             base.SetState(mechanism);
@@ -273,9 +273,9 @@ namespace App.Messaging {
         public override void XX(int mode) {
             base.XX(mode);
             if (mode == 0) {
-                ArticleFormatter.A((String) null);
+                ArticleFormatter.SetCharset((String) null);
             } else if (mode == 1) {
-                ArticleFormatter.A("ISO-2022-JP");
+                ArticleFormatter.SetCharset("ISO-2022-JP");
             }
         }
 
@@ -445,7 +445,7 @@ namespace App.Messaging {
                 if (currentAction != ActionIdle) {
                     if (GetSourceAddress() && disconnectAfterIdle) {
                         try {
-                            A(false, false);
+                            ChangeConnection(false, false);
                         } catch (CodedException) {}
                     }
                 }
@@ -467,7 +467,7 @@ namespace App.Messaging {
             currentAction = 0;
             if (disconnectAfterIdle) {
                 try {
-                    A(false, false);
+                    ChangeConnection(false, false);
                 } catch (CodedException) {}
             }
         }
@@ -627,7 +627,7 @@ namespace App.Messaging {
         }
 
         public String EncodeText(String text) {
-            return CommandEncoder.y(text);
+            return CommandEncoder.NormalizeToLocal(text);
         }
 
         public void MoveMessages() {
@@ -853,11 +853,11 @@ namespace App.Messaging {
         }
 
         public void SetMailPort(int port) {
-            Ug(port);
+            SetRemotePort(port);
         }
 
         public String GetMailServer() {
-            return Gx();
+            return GetRemoteHost();
         }
 
         public void SetMailServer(String server) {
@@ -1064,10 +1064,10 @@ namespace App.Messaging {
         }
 
         protected internal override String DecodeText(byte[] data, int offset, int length) {
-            return ArticleFormatter.F(data, offset, length);
+            return ArticleFormatter.GetString(data, offset, length);
         }
 
-        protected internal override int GetEncodingKind() {
+        protected internal int GetEncodingKind() {
             return 0;
         }
 
@@ -1097,13 +1097,13 @@ namespace App.Messaging {
                     int start = base.received.LastIndexOf("{") + 1;
                     int literalLength = int.Parse(StringUtil2.E(base.received, start, base.received.Length - 1));
                     response.Ka("\r\n");
-                    progressTrackers[1].w = literalLength;
+                    progressTrackers[1].total = literalLength;
                     if (literalLength > 0) {
                         if (currentAction != ActionFetchInfo) {
                             OnProgressStep(1);
                         }
 
-                        UH(AuthenticatorSettings.f);
+                        SetLineTerminator(AuthenticatorSettings.f);
                         lock (a)
                         {
                             int readCount = 0;
@@ -1112,7 +1112,7 @@ namespace App.Messaging {
                                 chunk = Math.Min(chunk, GetProtocolId());
                                 connection.SetMaxReadLength(chunk);
                                 SetUsePlatformClient(true);
-                                Tc();
+                                WaitForTimeout();
                                 if (base.lineBuffer.GetLength() > 0) {
                                     int taken = Math.Min(chunk, base.lineBuffer.GetLength());
                                     readCount += taken;
@@ -1134,7 +1134,7 @@ namespace App.Messaging {
                         }
 
                         connection.SetMaxReadLength(0);
-                        UH(AuthenticatorSettings.csw);
+                        SetLineTerminator(AuthenticatorSettings.csw);
                     }
                 }
 
@@ -1561,7 +1561,7 @@ namespace App.Messaging {
             for (int index = 0; index < bytes.Length; ++index) {
                 byte current = bytes[index];
                 if (current == 37 && index + 2 < bytes.Length) {
-                    decoded.AppendByte((byte) (StringUtil2.ke(ArticleFormatter.F(bytes, index + 1, 2)) & 255L));
+                    decoded.AppendByte((byte) (StringUtil2.ke(ArticleFormatter.GetString(bytes, index + 1, 2)) & 255L));
                 }
                 else {
                     decoded.AppendByte(current);
@@ -1730,7 +1730,7 @@ namespace App.Messaging {
         private void ParseHeaderLines(String headers) {
             int written = 0;
             if (includeHeaders && HasPendingData()) {
-                progressTrackers[1].w = headers.Length + 4;
+                progressTrackers[1].total = headers.Length + 4;
                 OnProgressStep(1);
             }
 
@@ -1921,7 +1921,7 @@ namespace App.Messaging {
                 }
             }
 
-            progressTrackers[1].w = total;
+            progressTrackers[1].total = total;
             OnProgressStep(1);
             if (total < 0) {
                 WriteTextLine(base.received, readCount);
@@ -1992,7 +1992,7 @@ namespace App.Messaging {
 
             if (secondArgument != null) {
                 line.Ka(" ");
-                if (command.Equals("LOGIN") && Ox()) {
+                if (command.Equals("LOGIN") && GetMaskSensitive()) {
                     logLine.Ka(line.i());
                     int maskLength = secondArgument.Length > 0 ? secondArgument.Length : 2;
                     for (int index = 0; index < maskLength; ++index) {
@@ -2009,7 +2009,7 @@ namespace App.Messaging {
             }
 
             String text = line.i();
-            if (command.Equals("LOGIN") && Ox()) {
+            if (command.Equals("LOGIN") && GetMaskSensitive()) {
                 OnStatusText(0, logLine.i());
             }
             else {
@@ -2201,7 +2201,7 @@ namespace App.Messaging {
         }
 
         internal override void ComputeMode() {
-            em = 3;
+            effectiveSslMode = 3;
         }
 
         private void StartAction(int action) {
@@ -2257,13 +2257,13 @@ namespace App.Messaging {
                     {
                         lockState = ((BaseCodec) this).IsFinished();
                         OnLock(0);
-                        thread = bit;
-                        Oa();
+                        thread = masterThread;
+                        FinishTimeout();
                         try {
                             RunCommand("IDLE");
                         } finally {
                             OnLock(lockState);
-                            N(thread);
+                            SetMasterThread(thread);
                         }
 
                         break;
@@ -2274,9 +2274,9 @@ namespace App.Messaging {
                         if (!GetSourceAddress()) {
                             OnStatusText(2, "Connecting to IMAP server.");
                             mailboxSelected = false;
-                            RH();
+                            Abort();
                             greetingRead = false;
-                            int sslMode = OQ();
+                            int sslMode = GetSslStartMode();
                             if (sslMode == SslAutomatic && GetMailboxSize() == DefaultPort) {
                                 sslMode = SslExplicit;
                             }
@@ -2285,7 +2285,7 @@ namespace App.Messaging {
                             {
                                 case 0:
                                 {
-                                    OZ();
+                                    StartSsl();
                                     break;
                                 }
 
@@ -2295,13 +2295,13 @@ namespace App.Messaging {
                                     greetingRead = true;
                                     OnStatusText(1, base.received);
                                     RunCommand("");
-                                    OZ();
+                                    StartSsl();
                                     break;
                                 }
 
                                 case 1:
                                 {
-                                    OZ();
+                                    StartSsl();
                                     break;
                                 }
 
@@ -2337,8 +2337,8 @@ namespace App.Messaging {
                             case 2:
                             {
                                 RunCommand("AUTHENTICATE NTLM");
-                                SendAuthLine(NotifyGroupEntry("NTLM", user, password, Gx(), ""), false);
-                                SendAuthLine(NotifyGroupEntry("NTLM", user, password, Gx(), StringUtil2.po(base.received, base.received.IndexOf(" "))), true);
+                                SendAuthLine(NotifyGroupEntry("NTLM", user, password, GetRemoteHost(), ""), false);
+                                SendAuthLine(NotifyGroupEntry("NTLM", user, password, GetRemoteHost(), StringUtil2.po(base.received, base.received.IndexOf(" "))), true);
                                 break;
                             }
 
@@ -2384,13 +2384,13 @@ namespace App.Messaging {
                             case 6:
                             {
                                 RunCommand("AUTHENTICATE GSSAPI");
-                                String servicePrincipal = OL();
+                                String servicePrincipal = GetKerberosSpn();
                                 if (servicePrincipal == null || servicePrincipal.Length == 0) {
-                                    servicePrincipal = "IMAP4/" + Gx();
+                                    servicePrincipal = "IMAP4/" + GetRemoteHost();
                                 }
 
                                 SendAuthLine(NotifyGroupEntry("Kerberos", user, password, servicePrincipal, ""), false);
-                                SendAuthLine(j(StringUtil2.po(base.received, base.received.IndexOf(" ") + 1), user), true);
+                                SendAuthLine(BuildSignedToken(StringUtil2.po(base.received, base.received.IndexOf(" ") + 1), user), true);
                                 break;
                             }
                         }
@@ -2403,7 +2403,7 @@ namespace App.Messaging {
                         if (GetSourceAddress()) {
                             RunCommand("LOGOUT");
                             OnStatusText(2, "Forcing disconnection from IMAP server.");
-                            Ud(false);
+                            SetConnected(false);
                         }
 
                         break;
@@ -2746,12 +2746,12 @@ namespace App.Messaging {
             } finally {
                 lock (a) {
                     currentAction = 0;
-                    Oa();
+                    FinishTimeout();
                     subAction = 0;
                     if (((AuthenticatorSettings) this).o != null) {
                         if (((AuthenticatorSettings) this).o.GetCode() == 201) {
                             try {
-                                A(false, false);
+                                ChangeConnection(false, false);
                             } catch (CodedException) {}
                         }
 
@@ -2827,7 +2827,7 @@ namespace App.Messaging {
             for (int index = 0; index < messageHeaders.F(); ++index) {
                 CertificateEntry2 header = (CertificateEntry2) messageHeaders.i(index);
                 if (fold) {
-                    text = text + ArticleFormatter.B(header.H() + ": ", header.y(), 72) + "\r\n";
+                    text = text + ArticleFormatter.FoldHeader(header.H() + ": ", header.y(), 72) + "\r\n";
                 }
                 else {
                     text = text + header.H() + ": " + header.y() + "\r\n";
@@ -2844,7 +2844,7 @@ namespace App.Messaging {
             }
 
             if (autoDecodeHeaders) {
-                return HeaderParser.Unfold(ArticleFormatter.j(value));
+                return HeaderParser.Unfold(ArticleFormatter.DecodeWords(value));
             }
 
             return value;
@@ -2923,7 +2923,7 @@ namespace App.Messaging {
         private void AddHeader(String name, String value, bool unchanged) {
             if (name.Length == 0) {
                 if (headerLimit == -1 || messageHeaders.F() <= headerLimit) {
-                    ((CertificateEntry2) messageHeaders.x()).y(value, unchanged);
+                    ((CertificateEntry2) messageHeaders.x()).AppendContinuation(value, unchanged);
                 }
             }
             else if (headerLimit == -1 || messageHeaders.F() < headerLimit) {
@@ -2934,7 +2934,7 @@ namespace App.Messaging {
         }
 
         public override void OnStatusText(int direction, String text) {
-            le(0);
+            UpdateConnections(0);
             if (events != null) {
                 events.mh(direction, text);
             }
@@ -2981,7 +2981,7 @@ namespace App.Messaging {
 
         public void RaiseProgress(int direction, int position, String text) {
             if (events != null) {
-                events.RC(direction, position, progressTrackers[direction].j(position), text);
+                events.RC(direction, position, progressTrackers[direction].UpdatePercent(position), text);
             }
         }
 
