@@ -969,7 +969,7 @@ namespace App.Messaging
 			}
 		}
 
-		public void AppendText(string text)
+		public void VX(string text)
 		{
 			bool lastWasSpace = false;
 			if (textBody.S > 0)
@@ -1037,15 +1037,15 @@ namespace App.Messaging
 			}
 		}
 
-		public void OnDocTypeDecl(string name, string value)
+		public void JR(string name, string value)
 		{
 		}
 
-		public void OnUnparsed(string text)
+		public void VG(string text)
 		{
 		}
 
-		public void AppendRaw(string text)
+		public void Ve(string text)
 		{
 			if (textBody.S > 0)
 			{
@@ -1058,7 +1058,7 @@ namespace App.Messaging
 			htmlBody.Ka(text);
 		}
 
-		public void DecodeEntity(string entity, string[] result)
+		public void Xz(string entity, string[] result)
 		{
 			if (StringUtil2.pD(entity, "lt"))
 			{
@@ -1086,7 +1086,7 @@ namespace App.Messaging
 			}
 		}
 
-		public void OnStartTag(string prefix, string uri, string name, bool selfClosing)
+		public void DK(string prefix, string uri, string name, bool selfClosing)
 		{
 			htmlBody.Ka("<").Ka(name);
 			bool isImage = StringUtil2.pD(name, "IMG");
@@ -1192,7 +1192,7 @@ namespace App.Messaging
 			}
 		}
 
-		public void OnEndTag(string prefix, string uri, string name, bool selfClosing)
+		public void Do(string prefix, string uri, string name, bool selfClosing)
 		{
 			if (StringUtil2.pD(name, "PRE"))
 			{
@@ -1204,17 +1204,17 @@ namespace App.Messaging
 			}
 		}
 
-		public void OnProcessingInstruction(string text)
+		public void VK(string text)
 		{
 			htmlBody.Ka("<?" + text + ">");
 		}
 
-		public void OnComment(string text)
+		public void VJ(string text)
 		{
 			htmlBody.Ka("<!--" + text + "-->");
 		}
 
-		public void OnConditionalComment(string condition, string text)
+		public void JU(string condition, string text)
 		{
 			if (condition.ToLower().StartsWith("if") || StringUtil2.pD(condition, "endif"))
 			{
@@ -1226,7 +1226,7 @@ namespace App.Messaging
 			}
 		}
 
-		public void OnBangTag(string text)
+		public void Vo(string text)
 		{
 			htmlBody.Ka("<!" + text + ">");
 		}

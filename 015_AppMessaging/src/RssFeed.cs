@@ -1194,49 +1194,49 @@ namespace App.Messaging
         }
     }
 
-    public void IgnoreStartA(string text)
+    public void VX(string text)
     {
     }
 
-    public void IgnoreStartB(string text)
+    public void VG(string text)
     {
     }
 
-    public void IgnoreStartC(string name, string publicId, string systemId, bool flag)
+    public void DK(string name, string publicId, string systemId, bool flag)
     {
     }
 
-    public void IgnoreStartD(string text)
+    public void Ve(string text)
     {
     }
 
-    public void IgnoreStartE(string name, string[] values)
+    public void Xz(string name, string[] values)
     {
     }
 
-    public void IgnoreStartF(string text)
+    public void VJ(string text)
     {
     }
 
-    public void IgnoreStartG(string text)
+    public void Vo(string text)
     {
     }
 
     ///<summary>Fires to indicate any occurrences of processing instructions throughout the XML document.</summary>
-    public void AppendProcessingInstruction(string instruction)
+    public void VK(string instruction)
     {
         xmlProlog = xmlProlog + "<?" + instruction + "?>\r\n";
     }
 
-    public void IgnoreStartH(string name, string value)
+    public void JR(string name, string value)
     {
     }
 
-    public void IgnoreStartI(string name, string publicId, string systemId, bool flag)
+    public void Do(string name, string publicId, string systemId, bool flag)
     {
     }
 
-    public void IgnoreStartJ(string name, string value)
+    public void JU(string name, string value)
     {
     }
 }
