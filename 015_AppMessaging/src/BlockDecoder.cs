@@ -1,5 +1,5 @@
 namespace App.Messaging {
-    internal sealed class BlockDecoder : ByteStream {
+    internal sealed class BlockDecoder : ByteStream2 {
         private BitReader bitReader;
         private BlockInflaterStream inflater;
 

@@ -751,7 +751,7 @@ namespace App.Messaging
             this.SetupBlock();
         }
 
-        public long GetPosition()
+        public long bn()
         {
             try
             {

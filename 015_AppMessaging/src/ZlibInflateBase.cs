@@ -201,7 +201,7 @@ namespace App.Messaging
             }
             return requested - count;
         }
-        public long GetTotalBytesRead()
+        public long bn()
         {
             return totalBytesRead;
         }

@@ -162,7 +162,7 @@ namespace App.Messaging {
     }
 
     internal sealed class DeflateDecoder : Inflater {
-        private SymbolSource symbolSource;
+        private FileBackedStream symbolSource;
         private BlockInflaterStream outputStream;
 
         private BlockDecoder blockDecoder;
@@ -187,9 +187,9 @@ namespace App.Messaging {
                         return false;
 
                     blockDecoder = new BlockDecoder(this.bitReader, outputStream);
-                    symbolSource = new SymbolSource(blockDecoder);
+                    symbolSource = new FileBackedStream(blockDecoder);
 
-                    symbolSource.k();
+                    symbolSource.Restart();
                     blockState = StateDecoding;
                 }
 
