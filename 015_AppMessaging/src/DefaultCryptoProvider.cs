@@ -138,7 +138,7 @@ namespace App.Messaging
 			if (g.Equals("tea")) { return new Xtea(); }
 			if (g.Equals("xtea") || g.Equals("blocktea")) { return new XteaAlgorithm(); }
 			if (g.Equals("xxtea") || g.Equals("correctedblocktea")) { return new XxteaAlgorithm(); }
-			if (g.Equals("rijndael")) { return new RijndaelAlgorithm(); }
+			if (g.Equals("rijndael")) { return new Cipher256Algorithm(); }
 			if (g.Equals("aes-gcm")) { return new GcmCore(); }
 			if (g.Equals("chacha20")) { return new ChaCha20Core(); }
 			throw new CipherException("Could not create symmetric algorithm: \"" + e + "\" not supported.");

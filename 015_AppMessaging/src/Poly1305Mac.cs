@@ -216,13 +216,13 @@ namespace App.Messaging {
                 h[4] &= 0x00000003;
 
                 h[0] += u;
-                u = ((((h[0]) ^ (h[0] ^ (u))) | ((u) ^ ((h[0]) - (u) ^ (u)))) >> CarryShift);
+                u = (h[0] ^ ((h[0] ^ u) | ((h[0] - u) ^ u))) >> CarryShift;
                 h[1] += u;
-                u = ((((h[1]) ^ (h[1] ^ (u))) | ((u) ^ ((h[1]) - (u) ^ (u)))) >> CarryShift);
+                u = (h[1] ^ ((h[1] ^ u) | ((h[1] - u) ^ u))) >> CarryShift;
                 h[2] += u;
-                u = ((((h[2]) ^ (h[2] ^ (u))) | ((u) ^ ((h[2]) - (u) ^ (u)))) >> CarryShift);
+                u = (h[2] ^ ((h[2] ^ u) | ((h[2] - u) ^ u))) >> CarryShift;
                 h[3] += u;
-                u = ((((h[3]) ^ (h[3] ^ (u))) | ((u) ^ ((h[3]) - (u) ^ (u)))) >> CarryShift);
+                u = (h[3] ^ ((h[3] ^ u) | ((h[3] - u) ^ u))) >> CarryShift;
                 h[4] += u;
 
                 length -= 16;
