@@ -32,6 +32,9 @@ namespace App.Messaging
 		[DllImport("ncrypt.dll", EntryPoint = "NCryptDeriveKey", CharSet = CharSet.Unicode)]
 		private static extern uint NCryptDeriveKey(nint sharedSecret, string kdf, ref NcryptBufferDesc parameterList, byte[] derivedKey, int derivedKeyLength, out int result, int flags);
 
+		[DllImport("ncrypt.dll", EntryPoint = "NCryptExportKey", CharSet = CharSet.Unicode)]
+		private static extern uint I(nint key, nint exportKey, string blobType, nint parameterList, byte[] output, int outputLength, out int result, int flags);
+
 		[DllImport("ncrypt.dll", EntryPoint = "NCryptFreeObject", CharSet = CharSet.Unicode)]
 		private static extern uint NCryptFreeObject(nint handle);
 
@@ -2315,7 +2318,7 @@ namespace App.Messaging
 			{
 				this.cipher = symmetric.CreateEncryptor(cipherKey, iv);
 			}
-			this.hmac.aP(macKey);
+			this.hmac.SetKey(macKey);
 		}
 
 		public byte[] SignEdDsaMessage(byte[] message)
