@@ -904,6 +904,63 @@ internal sealed class Asn1Writer
 		return addr;
 	}
 
+	// The names the element classes use for the writes above.
+
+	internal void SetPrimitive(byte[] data, int type)
+	{
+		WriteTaggedBytes(data, type);
+	}
+
+	internal void WritePrimitive(byte[] data, int type)
+	{
+		WriteTaggedBytes(data, type);
+	}
+
+	internal void WriteTagged(byte[] data, int type)
+	{
+		WriteTaggedBytes(data, type);
+	}
+
+	internal void SetIdentifier(string oid, int type)
+	{
+		WriteObjectIdWithTag(oid, type);
+	}
+
+	internal void WriteOid(string oid)
+	{
+		WriteObjectId(oid);
+	}
+
+	internal void SetBitString(byte[] data, int type)
+	{
+		WriteValidBitString(data, type);
+	}
+
+	internal void WrapWithTag(int type)
+	{
+		SetExplicitTag(type);
+	}
+
+	internal void MarkSequence()
+	{
+		BeginSequence();
+	}
+
+	internal void Append(EncodedBytes encoded)
+	{
+		WriteEncoded(encoded);
+	}
+
+	internal void AppendRaw(byte[] data)
+	{
+		WriteRaw(data);
+	}
+
+	internal EncodedBytes GetBytes()
+	{
+		return EncodeToResult();
+	}
+
 	/// <summary>Sets the tag written around the encoded content.</summary>
 	/// <param name="length">tag of the constructed encoding.</param>
 	internal void SetExplicitTag(int length)
@@ -1454,7 +1511,7 @@ internal sealed class Asn1Writer
 
 		for (int i = cnt; i > 0; i--)
 		{
-			message.XW((uint)((length >> 8 * i - 8) & MaxByteValue));
+			message.XW((int)((length >> 8 * i - 8) & MaxByteValue));
 		}
 	}
 

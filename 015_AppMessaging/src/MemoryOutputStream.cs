@@ -32,6 +32,14 @@ namespace App.Messaging
 		}
 
 		/// <summary>
+		/// Writes the low byte of the value.
+		/// </summary>
+		public void XW(uint value)
+		{
+			WriteByte((byte)value);
+		}
+
+		/// <summary>
 		/// The number of bytes written.
 		/// </summary>
 		public long A()

@@ -1,0 +1,69 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+
+namespace App.Messaging
+{
+	/// <summary>
+	/// Host and address lookups in the manner of Java's InetAddress: k and Parse give the address of
+	/// a literal or a host name (IPv4 first), Q gives an address's bytes, GetAnyAddress the wildcard
+	/// address. An unknown host throws IpAddressException.
+	/// </summary>
+	internal static class IpAddressConverter
+	{
+		public static IPAddress k(string host)
+		{
+			IPAddress address;
+			if (IPAddress.TryParse(host, out address))
+			{
+				return address;
+			}
+			try
+			{
+				IPAddress[] addresses = Dns.GetHostAddresses(host);
+				foreach (IPAddress candidate in addresses)
+				{
+					if (candidate.AddressFamily == AddressFamily.InterNetwork)
+					{
+						return candidate;
+					}
+				}
+				if (addresses.Length > 0)
+				{
+					return addresses[0];
+				}
+			}
+			catch (SocketException e)
+			{
+				throw new IpAddressException(host, e);
+			}
+			catch (ArgumentException e)
+			{
+				throw new IpAddressException(host, e);
+			}
+			throw new IpAddressException(host, null);
+		}
+
+		public static IPAddress Parse(string host)
+		{
+			return k(host);
+		}
+
+		public static byte[] Q(IPAddress address)
+		{
+			return address.GetAddressBytes();
+		}
+
+		public static IPAddress GetAnyAddress()
+		{
+			return IPAddress.Any;
+		}
+	}
+
+	internal sealed class IpAddressException : Exception
+	{
+		public IpAddressException(string host, Exception inner) : base("Unknown host: " + host, inner)
+		{
+		}
+	}
+}
