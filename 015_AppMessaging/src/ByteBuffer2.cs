@@ -197,6 +197,14 @@ namespace App.Messaging
 			AppendString(text);
 		}
 
+		/// <summary>
+		/// Appends the first count bytes of data.
+		/// </summary>
+		public void Append(byte[] data, int count)
+		{
+			AppendRange(data, 0, count);
+		}
+
 		public void AppendText(string text)
 		{
 			AppendString(text);
