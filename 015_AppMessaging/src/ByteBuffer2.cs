@@ -535,6 +535,11 @@ namespace App.Messaging
 		/// <summary>
 		/// True when the buffer holds exactly the first count bytes of data.
 		/// </summary>
+		public bool w(byte[] data, int count)
+		{
+			return ContentEquals(data, count);
+		}
+
 		public bool ContentEquals(byte[] data, int count)
 		{
 			if (data == null || count != CountBytes() || count > data.Length)
