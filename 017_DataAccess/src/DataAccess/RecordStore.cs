@@ -13,7 +13,6 @@ using global::System.Data.Common;
 using global::MelmeTro;
 using global::MelmeTro.core;
 using global::MelmeTro.core.j2cs;
-using global::MelmeTro.util;
 namespace DataAccess {
 	/// <summary>
 	/// Base command node: every operation it does not support either throws an MIRORELException naming

@@ -1,6 +1,6 @@
 namespace DataAccess
 {
-	internal static class ResponseFactory
+	internal static partial class ResponseFactory
 	{
 		internal static void Ⴗ<T0>(T0 key, char key1, char key2) where T0 : class
 		{

@@ -13,7 +13,6 @@ using global::System.Globalization;
 using global::MelmeTro;
 using global::MelmeTro.core;
 using global::MelmeTro.core.j2cs;
-using global::MelmeTro.util;
 using global::MelmeTro.Formatters;
 using global::System.Data.Common;
 using global::Community.CsharpSqlite;

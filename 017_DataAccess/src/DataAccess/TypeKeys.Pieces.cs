@@ -8,4 +8,9 @@ namespace DataAccess
 	internal sealed partial class KeyedPackageLoader { }
 	internal sealed partial class SchemaColumnRenamer { }
 	internal sealed partial class XteaBlockEncryptor { }
+	internal static partial class ResponseFactory
+	{
+		internal class EncodedRequest { }
+		internal class EncodedResponse { }
+	}
 }

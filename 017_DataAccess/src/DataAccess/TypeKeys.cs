@@ -26,6 +26,7 @@ namespace DataAccess
 	internal class BatchStatement { }
 	internal class BlockEncoder4 { }
 	internal class BufferedSink2 { }
+	internal class CacheResetStatement { }
 	internal class CertificateHolder2
 	{
 		internal class CertificateEntry { }
@@ -42,6 +43,7 @@ namespace DataAccess
 		internal class Binding { }
 		internal class ႷႨႣ { }
 	}
+	internal class ColumnKey { }
 	internal class ColumnTypeInfoFunction { }
 	internal class ColumnWriter { }
 	internal class CommandBase { }
@@ -92,6 +94,7 @@ namespace DataAccess
 	internal class InflateStream { }
 	internal class IntParameterFormula { }
 	internal class ItemMarker { }
+	internal class JoinDesc { }
 	internal class JsonStreamRow { }
 	internal class KeyScheduleEntry
 	{
@@ -171,6 +174,7 @@ namespace DataAccess
 		internal class ႷႨႠ { }
 		internal class ႷႨႭ { }
 		internal class ႷႨႼ { }
+		internal class ႷႭႨ { }
 	}
 	internal class SyslogSession { }
 	internal class TaggedEntry { }
@@ -195,6 +199,7 @@ namespace DataAccess
 	internal class TypeMarkerThree { }
 	internal class UnionValueType { }
 	internal class ValueKind { }
+	internal class ValueStore { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
 	internal class WorkItem { }
@@ -202,7 +207,9 @@ namespace DataAccess
 	internal class XmlParserAdapter { }
 	internal class XxteaCipher { }
 	internal class ႭႠႰႤ { }
+	internal class ႭႠႳႼ { }
 	internal class ႭႣႤႣ { }
+	internal class ႭႣႤႥ { }
 	internal class ႭႣႤႷ { }
 	internal class ႭႣႷႼ { }
 	internal class ႭႣႼႨ { }

@@ -7,7 +7,7 @@ using static MelmeTro.Formatters.mathsub;
 
 namespace execmodel
 {
-	public class VariableBoundary: ScopeOperator<Variable>, IComparable<VariableBoundary>
+	public partial class VariableBoundary: ScopeOperator<Variable>, IComparable<VariableBoundary>
 	{
 		private ComparisonType comparisonType;
 		private BoundaryState state;

@@ -27,6 +27,7 @@ namespace Community.CsharpSqlite
 		internal class dxalarmCallback { }
 		internal class dxBusyHandler { }
 		internal class dxCallback { }
+		internal class dxClose { }
 		internal class dxCodec { }
 		internal class dxCollNeeded { }
 		internal class dxColname { }
@@ -47,6 +48,7 @@ namespace Community.CsharpSqlite
 		internal class dxFreeMem { }
 		internal class dxFunc { }
 		internal class dxInit { }
+		internal class dxIter { }
 		internal class dxLog { }
 		internal class dxMalloc { }
 		internal class dxMallocInt { }
@@ -64,6 +66,7 @@ namespace Community.CsharpSqlite
 		internal class dxPC_Fetch { }
 		internal class dxPC_Init { }
 		internal class dxPC_Pagecount { }
+		internal class dxPC_Rekey { }
 		internal class dxPC_Truncate { }
 		internal class dxProfile { }
 		internal class dxRealloc { }
@@ -201,6 +204,7 @@ namespace Community.CsharpSqlite
 namespace Community.CsharpSqlite.SQLiteClient
 {
 	internal class SqliteBusyException { }
+	internal class SqliteCommand { }
 	internal class SqliteCommandBuilder { }
 	internal class SqliteConnectionStringBuilder { }
 	internal class SqliteDataSourceEnumerator { }

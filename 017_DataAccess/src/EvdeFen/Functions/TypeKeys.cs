@@ -23,6 +23,7 @@ namespace EvdeFen.Functions
 	internal class FLOOR { }
 	internal class FROM_UNIXTIME { }
 	internal class GETDATE { }
+	internal class HOUR { }
 	internal class INDEXOF { }
 	internal class ISDATE { }
 	internal class JSON_EXTRACT { }

@@ -11,14 +11,17 @@ namespace MelmeTro.Formatters
 	internal class asin { }
 	internal class atn2 { }
 	internal class base64encode { }
+	internal class capitalize { }
 	internal class captcha { }
 	internal class char2 { }
 	internal class charindex { }
 	internal class concat { }
 	internal class contains2 { }
 	internal class cot { }
+	internal class count { }
 	internal class currency { }
 	internal class current_date { }
+	internal class current_timestamp { }
 	internal class datefromparts { }
 	internal class datename { }
 	internal class day { }
@@ -31,6 +34,7 @@ namespace MelmeTro.Formatters
 	internal class eomonth { }
 	internal class equals { }
 	internal class flattenxml { }
+	internal class function { }
 	internal class getfilectime { }
 	internal class getlength { }
 	internal class getrootpath { }
@@ -51,15 +55,19 @@ namespace MelmeTro.Formatters
 	internal class json_max { }
 	internal class log { }
 	internal class log10 { }
+	internal class match { }
 	internal class mathmod { }
+	internal class modulus { }
 	internal class month2 { }
 	internal class or { }
+	internal class pathcombine { }
 	internal class patindex { }
 	internal class platform { }
 	internal class print { }
 	internal class psvescape { }
 	internal class radians { }
 	internal class readablesize { }
+	internal class regex { }
 	internal class regexreplace { }
 	internal class replace2 { }
 	internal class replicate { }
@@ -73,6 +81,7 @@ namespace MelmeTro.Formatters
 	internal class sqrt { }
 	internal class substring { }
 	internal class substring2 { }
+	internal class tan { }
 	internal class timefromparts { }
 	internal class toalpha { }
 	internal class tobold { }
@@ -89,4 +98,5 @@ namespace MelmeTro.Formatters
 	internal class urlencode { }
 	internal class weekday { }
 	internal class xml_extract { }
+	internal class year { }
 }

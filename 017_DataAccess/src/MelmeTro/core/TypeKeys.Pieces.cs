@@ -7,4 +7,9 @@ namespace MelmeTro.core
 	{
 		protected internal partial class Properties { }
 	}
+	internal static partial class ServiceForm
+	{
+		internal class ServiceFormPart { }
+		internal class ႠႳႳ { }
+	}
 }

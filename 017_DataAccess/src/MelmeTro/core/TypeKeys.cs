@@ -32,6 +32,10 @@ namespace MelmeTro.core
 	internal class EncUtilities { }
 	internal class ESysLog { }
 	internal class EvdeFenConnectionLogEvent { }
+	internal class Events
+	{
+		internal class ႭႠ { }
+	}
 	internal class ExtendedDateTime { }
 	internal class FeedFormatterAdapter { }
 	internal class FixedLengthParser { }
@@ -58,10 +62,12 @@ namespace MelmeTro.core
 		internal class ႥႠ { }
 	}
 	internal class MIMEDecodeResult { }
+	internal class MIMEEncodeResult { }
 	internal class MimeExportWriter { }
 	internal class MIRORELXmlWriter { }
 	internal class MySqlIDialect { }
 	internal class NextResultToken { }
+	internal class OrderBy { }
 	internal class OutputNode { }
 	internal class prod { }
 	internal class PropertyIterator { }
@@ -81,6 +87,7 @@ namespace MelmeTro.core
 	internal class SqlInfoCollection { }
 	internal class SqlTokenizerImpl { }
 	internal class startswith2 { }
+	internal class StateStore { }
 	internal class StatusWriter { }
 	internal class StringTableAnchor { }
 	internal class TeaCipher3 { }

@@ -5,6 +5,7 @@ namespace nsoftware.IPWorks
 {
 	internal class CursorWrapper { }
 	internal class DefaultESSLFilterEvents { }
+	internal class DefaultEWebSocketEvents { }
 	internal class DefaultEWhoisEvents { }
 	internal class EAtom { }
 	internal class ECalDAV { }
