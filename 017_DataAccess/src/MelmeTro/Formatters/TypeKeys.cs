@@ -6,6 +6,7 @@ namespace MelmeTro.Formatters
 	internal class abs { }
 	internal class acos { }
 	internal class allownull { }
+	internal class @and { }
 	internal class arrayaverage { }
 	internal class arraymin { }
 	internal class asin { }
@@ -79,6 +80,7 @@ namespace MelmeTro.Formatters
 	internal class sin { }
 	internal class sqlescape { }
 	internal class sqrt { }
+	internal class startswith2 { }
 	internal class substring { }
 	internal class substring2 { }
 	internal class tan { }

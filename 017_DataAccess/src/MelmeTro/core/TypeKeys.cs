@@ -86,7 +86,6 @@ namespace MelmeTro.core
 	internal class SQLBrokerConfigBase { }
 	internal class SqlInfoCollection { }
 	internal class SqlTokenizerImpl { }
-	internal class startswith2 { }
 	internal class StateStore { }
 	internal class StatusWriter { }
 	internal class StringTableAnchor { }
