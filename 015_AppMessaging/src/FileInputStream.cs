@@ -5,12 +5,10 @@ using System;
 using System.IO;
 
 /// <summary>
-/// Read-only file stream, the reading twin of FileOutputStream; other readers may open the file
-/// at the same time.
+/// Read-only file stream, the reading twin of FileOutputStream. Other readers may open the file
+/// while this stream is open.
 /// </summary>
 internal sealed class FileInputStream : ByteStream {
-
-    internal FileInputStream(FileHandle f) : this(f.GetPath()) { }
 
     internal FileInputStream(string path) {
         try {

@@ -2,57 +2,44 @@ using System.IO;
 
 namespace App.Messaging
 {
-	/// <summary>
-	/// A byte stream written into memory, in the manner of Java's ByteArrayOutputStream; the
-	/// bytes written so far come back as a new array.
-	/// </summary>
+	/// <summary>A byte stream written into memory; N() gives what was written.</summary>
 	internal sealed class MemoryOutputStream : ByteStream
 	{
 		public MemoryOutputStream() : base(new MemoryStream())
 		{
 		}
 
-		public MemoryOutputStream(int capacity) : base(new MemoryStream(capacity))
-		{
-		}
-
-		public byte[] ToArray()
+		public byte[] N()
 		{
 			return ((MemoryStream)fty).ToArray();
 		}
 
+		public byte[] ToArray()
+		{
+			return N();
+		}
+
 		public byte[] GetBytes()
 		{
-			return ToArray();
+			return N();
 		}
 
-		public byte[] N()
-		{
-			return ToArray();
-		}
-
-		/// <summary>
-		/// Writes the low byte of the value.
-		/// </summary>
+		/// <summary>Writes the low byte of the value.</summary>
 		public void XW(uint value)
 		{
 			WriteByte((byte)value);
 		}
 
-		/// <summary>
-		/// The number of bytes written.
-		/// </summary>
+		/// <summary>Drops what was written, so writing starts again from empty.</summary>
+		public void w()
+		{
+			fty.SetLength(0);
+		}
+
+		/// <summary>The number of bytes written.</summary>
 		public long A()
 		{
 			return fty.Length;
-		}
-
-		/// <summary>
-		/// Drops what was written, so writing starts again from the beginning.
-		/// </summary>
-		public void w()
-		{
-			((MemoryStream)fty).SetLength(0);
 		}
 	}
 }
