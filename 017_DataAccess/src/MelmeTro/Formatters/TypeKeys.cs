@@ -6,19 +6,23 @@ namespace MelmeTro.Formatters
 	internal class abs { }
 	internal class acos { }
 	internal class allownull { }
+	internal class @and { }
 	internal class arrayaverage { }
 	internal class arraymin { }
 	internal class asin { }
 	internal class atn2 { }
 	internal class base64encode { }
+	internal class capitalize { }
 	internal class captcha { }
 	internal class char2 { }
 	internal class charindex { }
 	internal class concat { }
 	internal class contains2 { }
 	internal class cot { }
+	internal class count { }
 	internal class currency { }
 	internal class current_date { }
+	internal class current_timestamp { }
 	internal class datefromparts { }
 	internal class datename { }
 	internal class day { }
@@ -31,6 +35,7 @@ namespace MelmeTro.Formatters
 	internal class eomonth { }
 	internal class equals { }
 	internal class flattenxml { }
+	internal class function { }
 	internal class getfilectime { }
 	internal class getlength { }
 	internal class getrootpath { }
@@ -51,15 +56,19 @@ namespace MelmeTro.Formatters
 	internal class json_max { }
 	internal class log { }
 	internal class log10 { }
+	internal class match { }
 	internal class mathmod { }
+	internal class modulus { }
 	internal class month2 { }
 	internal class or { }
+	internal class pathcombine { }
 	internal class patindex { }
 	internal class platform { }
 	internal class print { }
 	internal class psvescape { }
 	internal class radians { }
 	internal class readablesize { }
+	internal class regex { }
 	internal class regexreplace { }
 	internal class replace2 { }
 	internal class replicate { }
@@ -71,8 +80,10 @@ namespace MelmeTro.Formatters
 	internal class sin { }
 	internal class sqlescape { }
 	internal class sqrt { }
+	internal class startswith2 { }
 	internal class substring { }
 	internal class substring2 { }
+	internal class tan { }
 	internal class timefromparts { }
 	internal class toalpha { }
 	internal class tobold { }
@@ -89,4 +100,5 @@ namespace MelmeTro.Formatters
 	internal class urlencode { }
 	internal class weekday { }
 	internal class xml_extract { }
+	internal class year { }
 }
