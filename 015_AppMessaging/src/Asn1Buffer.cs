@@ -703,6 +703,14 @@ namespace App.Messaging {
             WriteIpAddressTagged(address, MaxLengthOctets);
         }
 
+        internal void WriteIpAddressTagged(string address, int tag) {
+            try {
+                WriteBytes(IpAddressConverter.Q(IpAddressConverter.k(address)), tag);
+            } catch (IpAddressException) {
+                throw new MailException(ErrorEncodingCode, "Error encoding: IPAddress not known.");
+            }
+        }
+
         internal void WriteNullValue() {
             WriteTag(TagNull);
         }

@@ -1333,7 +1333,7 @@ internal sealed class Asn1Writer
 			// which still yields the single octet 0x7F.
 			if (0 <= firstInteger && firstInteger < 127)
 			{
-				baos.XW(firstInteger);
+				baos.XW((int)firstInteger);
 			}
 			else
 			{
@@ -1364,11 +1364,11 @@ internal sealed class Asn1Writer
 						mask = 266338304;
 					}
 					//write the group with the high bit set
-					baos.XW((firstInteger & mask) >> shift | 128);
+					baos.XW((int)((firstInteger & mask) >> shift | 128));
 					mask >>= 7;
 					shift -= 7;
 				}
-				baos.XW(firstInteger & mask);
+				baos.XW((int)(firstInteger & mask));
 			}
 		}
 
@@ -1454,7 +1454,7 @@ internal sealed class Asn1Writer
 
 		for (int i = cnt; i > 0; i--)
 		{
-			message.XW((uint)((length >> 8 * i - 8) & MaxByteValue));
+			message.XW((length >> 8 * i - 8) & MaxByteValue);
 		}
 	}
 

@@ -34,6 +34,14 @@ namespace App.Messaging
 			WriteBytes(data);
 		}
 
+		/// <summary>
+		/// Writes the low octet of the value.
+		/// </summary>
+		public void Wb(long value)
+		{
+			WriteByte((int)value);
+		}
+
 		public void fU(byte[] buffer, int offset, int count)
 		{
 			Write(buffer, offset, count);

@@ -14,6 +14,12 @@ namespace App.Messaging
 			return ((MemoryStream)fty).ToArray();
 		}
 
+		/// <summary>The number of bytes written.</summary>
+		public long j()
+		{
+			return fty.Length;
+		}
+
 		public byte[] ToArray()
 		{
 			return H();
