@@ -198,7 +198,7 @@ namespace App.Messaging
 	/// This is signed content: version, digest algorithms, encapsulated content, optional [0]
 	/// certificates, optional [1] CRLs, and then the signer entries.
 	/// </summary>
-	internal sealed class SignedData3 : AlgorithmParams
+	internal sealed class Asn1SignedContent : AlgorithmParams
 	{
 		private bool certificatesChecked;
 
@@ -216,14 +216,14 @@ namespace App.Messaging
 
 		internal SignerInfoSet4 SignerInfos = new SignerInfoSet4();
 
-		public SignedData3()
+		public Asn1SignedContent()
 		{
 			Tag = 48;
 			Certificates.Tag = 160;
 			Crls.SetPresent(false);
 		}
 
-		public SignedData3(IDecryptSink sink)
+		public Asn1SignedContent(IDecryptSink sink)
 		{
 			ContentInfo = new EncapsulatedContent(sink);
 			Tag = 48;
@@ -383,7 +383,7 @@ namespace App.Messaging
 		{
 		}
 	}
-	internal sealed class DigestAlgorithmInfo : AlgorithmParams
+	internal sealed class Asn1CompressedContent : AlgorithmParams
 	{
 		internal VersionNumber AlgorithmOid = new VersionNumber();
 
@@ -391,12 +391,12 @@ namespace App.Messaging
 
 		internal EncapsulatedContent OptionalData = new EncapsulatedContent();
 
-		public DigestAlgorithmInfo()
+		public Asn1CompressedContent()
 		{
 			Tag = 48;
 		}
 
-		public DigestAlgorithmInfo(IDecryptSink sink)
+		public Asn1CompressedContent(IDecryptSink sink)
 		{
 			Tag = 48;
 			OptionalData = new EncapsulatedContent(sink);
@@ -443,19 +443,19 @@ namespace App.Messaging
 
 		protected internal override int DecodeContents(byte[] data, int offset)
 		{
-			// The contents are skipped without being read. The offset simply moves past Length
+			// The contents are skipped without being read. The offset simply moves past ContentLength
 			// bytes.
 			Decoded = true;
-			return offset + Length;
+			return offset + ContentLength;
 		}
 	}
-	internal sealed class VersionedAlgorithm : AlgorithmParams
+	internal sealed class Asn1PlainContent : AlgorithmParams
 	{
 		internal VersionNumber Version = new VersionNumber();
 
 		internal ContentInfo Algorithm = new ContentInfo();
 
-		public VersionedAlgorithm()
+		public Asn1PlainContent()
 		{
 			Tag = 48;
 		}
@@ -485,13 +485,13 @@ namespace App.Messaging
 			return offset;
 		}
 	}
-	internal class ContentPair : AlgorithmParams
+	internal class EncryptedPrivateKeyInfo : AlgorithmParams
 	{
 		internal ContentTypeOid2 ContentTypeValue = new ContentTypeOid2();
 
 		internal OctetStringElement ContentValue = new OctetStringElement();
 
-		public ContentPair()
+		public EncryptedPrivateKeyInfo()
 		{
 			Tag = 48;
 		}
@@ -781,7 +781,7 @@ namespace App.Messaging
 			// Header and content lengths are taken from the child element, because this wrapper
 			// was never decoded through the base path.
 			HeaderLength = element.HeaderLength;
-			Length = element.Length;
+			ContentLength = element.ContentLength;
 			offset = CompleteDecode(data, offset);
 			return offset;
 		}
@@ -910,7 +910,7 @@ namespace App.Messaging
 		{
 			// The end offset is worked out from the content length, before any child moves the
 			// offset.
-			int end = offset + Length;
+			int end = offset + ContentLength;
 			offset = Version.Decode(data, offset);
 			if (!Version.Decoded)
 			{
@@ -1311,18 +1311,18 @@ namespace App.Messaging
 			Asn1Writer algorithm = new Asn1Writer();
 			algorithm.BeginSequence();
 			algorithm.WriteObjectId(EcdsaCng2.OidEcPublicKey);
-			algorithm.WriteObjectId(EcdsaCng2.GetCurveOid(Certificate.CurveId));
+			algorithm.WriteObjectId(EcdsaCng2.GetCurveOid(Certificate.o));
 			Asn1Writer privateKey = new Asn1Writer();
 			privateKey.BeginSequence();
 			// The inner key structure starts with version 1, followed by the private value wrapped
 			// with tag 4.
 			privateKey.WriteInteger(1);
-			privateKey.WriteTaggedCopy(Certificate.PrivateValue, 4);
+			privateKey.WriteTaggedCopy(Certificate.b, 4);
 			// The public point goes into the optional [1] field only when both coordinates are
 			// non-empty. Otherwise it is left out.
-			if (Certificate.PublicX != null && Certificate.PublicY != null && Certificate.PublicX.Length != 0 && Certificate.PublicY.Length != 0)
+			if (Certificate.R != null && Certificate.j != null && Certificate.R.Length != 0 && Certificate.j.Length != 0)
 			{
-				byte[] publicPoint = Certificate.GetPublicPoint(false);
+				byte[] publicPoint = Certificate.v(false);
 				Asn1Writer publicKey = new Asn1Writer();
 				publicKey.WriteIndefiniteHeader(161);
 				// The uncompressed point is written as a padded BIT STRING, tag 3, inside the [1]

@@ -26,6 +26,8 @@ namespace App.Messaging
 		
 		internal bool IsPrimitive = true;
 		
+		private bool present = true;
+		
 		public void SetExpectedTag(int tag)
 		{
 			ExpectedTag = tag;
@@ -44,6 +46,20 @@ namespace App.Messaging
 		public bool GetPrimitive()
 		{
 			return IsPrimitive;
+		}
+		
+		/// <summary>
+		/// Marks an optional field as present or absent; the enclosing element writes and reads
+		/// only the present ones.
+		/// </summary>
+		public void SetPresent(bool value)
+		{
+			present = value;
+		}
+		
+		public bool IsPresent()
+		{
+			return present;
 		}
 		
 		/// <summary>

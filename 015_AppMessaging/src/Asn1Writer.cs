@@ -2016,4 +2016,155 @@ internal sealed class Asn1Writer
 		this.openPositions.ll(this.openPositions.F() - 1);
 		return (value);
 	}
+
+	// The names the callers use for the methods above.
+
+	internal void WrapWithTag(int tag)
+	{
+		SetExplicitTag(tag);
+	}
+
+	internal void MarkConstructed(int tag)
+	{
+		SetExplicitTag(tag);
+	}
+
+	/// <summary>Wraps the output in a SEQUENCE when it is taken.</summary>
+	internal void MarkSequence()
+	{
+		BeginSequence();
+	}
+
+	internal void Complete()
+	{
+		BeginSequence();
+	}
+
+	internal EncodedBytes GetBytes()
+	{
+		return EncodeToResult();
+	}
+
+	internal byte[] ToByteArray()
+	{
+		return GetEncodedBytes();
+	}
+
+	internal byte[] AsBytes()
+	{
+		return GetEncodedBytes();
+	}
+
+	internal void Append(EncodedBytes encoded)
+	{
+		WriteEncoded(encoded);
+	}
+
+	internal void Append(Asn1Writer element)
+	{
+		WriteElement(element);
+	}
+
+	internal void AppendRaw(byte[] data)
+	{
+		WriteRaw(data);
+	}
+
+	internal void WriteTagged(byte[] data, int tag)
+	{
+		WriteTaggedBytes(data, tag);
+	}
+
+	internal void WritePrimitive(byte[] data, int tag)
+	{
+		WriteTaggedBytes(data, tag);
+	}
+
+	internal void SetPrimitive(byte[] data, int tag)
+	{
+		WriteTaggedBytes(data, tag);
+	}
+
+	internal void AppendString(byte[] data, int tag)
+	{
+		WriteTaggedBytes(data, tag);
+	}
+
+	/// <summary>Writes a bit string whose first octet is the count of unused bits.</summary>
+	internal void SetBitString(byte[] data, int tag)
+	{
+		WriteValidBitString(data, tag);
+	}
+
+	internal void WriteOid(string oid)
+	{
+		WriteObjectId(oid);
+	}
+
+	internal void SetIdentifier(string oid, int tag)
+	{
+		WriteObjectIdWithTag(oid, tag);
+	}
+
+	internal void BuildOID(string oid, int tag)
+	{
+		WriteObjectIdWithTag(oid, tag);
+	}
+
+	/// <summary>Narrows the decoder to the value of the next TLV.</summary>
+	internal void r()
+	{
+		TruncateToElement();
+	}
+
+	internal Asn1Writer r(int tlv)
+	{
+		return ReadChildAt(tlv);
+	}
+
+	internal Asn1Writer E()
+	{
+		return ReadChild();
+	}
+
+	internal byte[] St()
+	{
+		return ReadContentBytes();
+	}
+
+	internal byte[] i(int tlv)
+	{
+		return ReadBytesAt(tlv);
+	}
+
+	internal int x()
+	{
+		return ReadInteger();
+	}
+
+	internal string SP()
+	{
+		return ReadOidString();
+	}
+
+	internal void SV()
+	{
+		ReadNull();
+	}
+
+	/// <summary>The tag of the TLV last read.</summary>
+	internal int N()
+	{
+		return GetTagByte();
+	}
+
+	internal bool Q()
+	{
+		return HasMoreData();
+	}
+
+	internal static bool oY(byte[] content)
+	{
+		return IsWellFormed(content);
+	}
 }
