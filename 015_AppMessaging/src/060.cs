@@ -443,10 +443,10 @@ namespace App.Messaging
 
 		protected internal override int DecodeContents(byte[] data, int offset)
 		{
-			// The contents are skipped without being read. The offset simply moves past ContentLength
+			// The contents are skipped without being read. The offset simply moves past Length
 			// bytes.
 			Decoded = true;
-			return offset + ContentLength;
+			return offset + Length;
 		}
 	}
 	internal sealed class Asn1PlainContent : AlgorithmParams
@@ -781,7 +781,7 @@ namespace App.Messaging
 			// Header and content lengths are taken from the child element, because this wrapper
 			// was never decoded through the base path.
 			HeaderLength = element.HeaderLength;
-			ContentLength = element.ContentLength;
+			Length = element.Length;
 			offset = CompleteDecode(data, offset);
 			return offset;
 		}
@@ -910,7 +910,7 @@ namespace App.Messaging
 		{
 			// The end offset is worked out from the content length, before any child moves the
 			// offset.
-			int end = offset + ContentLength;
+			int end = offset + Length;
 			offset = Version.Decode(data, offset);
 			if (!Version.Decoded)
 			{
@@ -1311,18 +1311,18 @@ namespace App.Messaging
 			Asn1Writer algorithm = new Asn1Writer();
 			algorithm.BeginSequence();
 			algorithm.WriteObjectId(EcdsaCng2.OidEcPublicKey);
-			algorithm.WriteObjectId(EcdsaCng2.GetCurveOid(Certificate.o));
+			algorithm.WriteObjectId(EcdsaCng2.GetCurveOid(Certificate.CurveId));
 			Asn1Writer privateKey = new Asn1Writer();
 			privateKey.BeginSequence();
 			// The inner key structure starts with version 1, followed by the private value wrapped
 			// with tag 4.
 			privateKey.WriteInteger(1);
-			privateKey.WriteTaggedCopy(Certificate.b, 4);
+			privateKey.WriteTaggedCopy(Certificate.PrivateValue, 4);
 			// The public point goes into the optional [1] field only when both coordinates are
 			// non-empty. Otherwise it is left out.
-			if (Certificate.R != null && Certificate.j != null && Certificate.R.Length != 0 && Certificate.j.Length != 0)
+			if (Certificate.PublicX != null && Certificate.PublicY != null && Certificate.PublicX.Length != 0 && Certificate.PublicY.Length != 0)
 			{
-				byte[] publicPoint = Certificate.v(false);
+				byte[] publicPoint = Certificate.GetPublicPoint(false);
 				Asn1Writer publicKey = new Asn1Writer();
 				publicKey.WriteIndefiniteHeader(161);
 				// The uncompressed point is written as a padded BIT STRING, tag 3, inside the [1]

@@ -18,14 +18,14 @@ namespace App.Messaging {
         }
         protected internal override int DecodeContents(byte[] data, int offset) {
             offset = this.Oid.Decode(data,offset);
-            if (this.Oid.IsValid == false) {
+            if (this.Oid.IsDecoded == false) {
                 return offset;
             }
             offset = this.Parameters.Decode(data,offset);
-            if (this.Parameters.IsValid == false) {
+            if (this.Parameters.IsDecoded == false) {
                 return offset;
             }
-            offset = this.SkipToEnd(data,offset);
+            offset = this.FinishDecode(data,offset);
             return offset;
         }
     }

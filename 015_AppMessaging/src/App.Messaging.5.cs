@@ -13,7 +13,7 @@ namespace App.Messaging
             this.AttributeValue.SetCheckTag(false);
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             this.AttributeType.Encode(writer);
@@ -79,7 +79,7 @@ namespace App.Messaging
             this.Tag = 48;
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             this.AttributeType.Encode(writer);
@@ -197,7 +197,7 @@ namespace App.Messaging
 
         internal RdnSequence Names = new RdnSequence();
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             if (this.RawBytes != null)
             {
@@ -230,7 +230,7 @@ namespace App.Messaging
     {
         internal byte[] Bytes;
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             // Bytes captured during decoding take precedence and are written back under the
             // current tag. The base encoding is used only when nothing was captured.
@@ -239,7 +239,7 @@ namespace App.Messaging
                 output.WriteTagged(this.Bytes, this.Tag);
                 return;
             }
-            base.Write(output);
+            base.Encode(output);
         }
 
         protected internal override int DecodeContents(byte[] data, int offset)
@@ -263,7 +263,7 @@ namespace App.Messaging
             this.Tag = 48;
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             this.Name.Encode(writer);
@@ -340,7 +340,7 @@ namespace App.Messaging
             throw new CodedException(KeySizeErrorCode, "Unsupported key size for RC2.");
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             this.KeyCode.Encode(writer);
@@ -462,7 +462,7 @@ namespace App.Messaging
             this.Parameters.SetPresent(true);
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             this.AlgorithmOid.Write(writer);
@@ -578,7 +578,7 @@ namespace App.Messaging
             this.Tag = 48;
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             this.Version.Encode(writer);
@@ -681,7 +681,7 @@ namespace App.Messaging
             this.Content.SetTag(160);
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             this.ContentType.Write(writer);
@@ -732,7 +732,7 @@ namespace App.Messaging
             this.Content = new ContentInfo(sink);
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             this.Version.Encode(writer);
@@ -777,7 +777,7 @@ namespace App.Messaging
             this.Tag = tag;
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             this.Inner.Encode(writer);
@@ -1026,7 +1026,7 @@ namespace App.Messaging
             this.Tag = 48;
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             this.ContentType.Write(writer);
@@ -1128,7 +1128,7 @@ namespace App.Messaging
             return offset;
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             for (int i = 0; i < this.Items.Size(); i++)
@@ -1150,7 +1150,7 @@ namespace App.Messaging
             this.Tag = 48;
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             this.Modulus.Encode(writer);
@@ -1186,7 +1186,7 @@ namespace App.Messaging
             this.Tag = 48;
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             // The OID of the EC public key is written before the curve OID held in Text, and the
@@ -1212,7 +1212,7 @@ namespace App.Messaging
             this.Tag = 48;
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             writer.BeginSequence();
@@ -1235,7 +1235,7 @@ namespace App.Messaging
             this.Tag = 48;
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             this.First.Write(writer);
@@ -1275,7 +1275,7 @@ namespace App.Messaging
             this.Tag = 48;
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             this.Algorithm.Encode(writer);
@@ -1373,12 +1373,12 @@ namespace App.Messaging
             this.Version.Inner = new VersionNumber();
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             // The version field is written only when it holds a value, so certificates without a
             // version field encode again without one.
-            if (this.Version.IsPresent())
+            if (this.Version.HasValue)
             {
                 this.Version.Encode(writer);
             }
@@ -1540,7 +1540,7 @@ namespace App.Messaging
             this.Tag = 48;
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             // When encoded bytes are held, they are written out as they are and the parsed fields
             // are ignored.
@@ -1669,7 +1669,7 @@ namespace App.Messaging
             return offset;
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             // A hash or mask hash equal to the default is left out. The salt length and trailer
@@ -1713,7 +1713,7 @@ namespace App.Messaging
             this.Tag = 48;
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             this.Version.Encode(writer);
@@ -1757,7 +1757,7 @@ namespace App.Messaging
             this.Tag = 48;
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
             this.Certificate.Encode(writer);
@@ -1802,7 +1802,7 @@ namespace App.Messaging
         {
         }
 
-        public override void Write(Asn1Writer output)
+        public override void Encode(Asn1Writer output)
         {
             if (this.Certificate == null && this.ExtendedCertificate == null)
             {

@@ -904,6 +904,63 @@ internal sealed class Asn1Writer
 		return addr;
 	}
 
+	// The names the element classes use for the writes above.
+
+	internal void SetPrimitive(byte[] data, int type)
+	{
+		WriteTaggedBytes(data, type);
+	}
+
+	internal void WritePrimitive(byte[] data, int type)
+	{
+		WriteTaggedBytes(data, type);
+	}
+
+	internal void WriteTagged(byte[] data, int type)
+	{
+		WriteTaggedBytes(data, type);
+	}
+
+	internal void SetIdentifier(string oid, int type)
+	{
+		WriteObjectIdWithTag(oid, type);
+	}
+
+	internal void WriteOid(string oid)
+	{
+		WriteObjectId(oid);
+	}
+
+	internal void SetBitString(byte[] data, int type)
+	{
+		WriteValidBitString(data, type);
+	}
+
+	internal void WrapWithTag(int type)
+	{
+		SetExplicitTag(type);
+	}
+
+	internal void MarkSequence()
+	{
+		BeginSequence();
+	}
+
+	internal void Append(EncodedBytes encoded)
+	{
+		WriteEncoded(encoded);
+	}
+
+	internal void AppendRaw(byte[] data)
+	{
+		WriteRaw(data);
+	}
+
+	internal EncodedBytes GetBytes()
+	{
+		return EncodeToResult();
+	}
+
 	/// <summary>Sets the tag written around the encoded content.</summary>
 	/// <param name="length">tag of the constructed encoding.</param>
 	internal void SetExplicitTag(int length)
@@ -1454,7 +1511,7 @@ internal sealed class Asn1Writer
 
 		for (int i = cnt; i > 0; i--)
 		{
-			message.XW((length >> 8 * i - 8) & MaxByteValue);
+			message.XW((int)((length >> 8 * i - 8) & MaxByteValue));
 		}
 	}
 
@@ -2017,12 +2074,7 @@ internal sealed class Asn1Writer
 		return (value);
 	}
 
-	// The names the callers use for the methods above.
-
-	internal void WrapWithTag(int tag)
-	{
-		SetExplicitTag(tag);
-	}
+	// Further names the callers use for the methods above.
 
 	internal void MarkConstructed(int tag)
 	{
@@ -2030,19 +2082,9 @@ internal sealed class Asn1Writer
 	}
 
 	/// <summary>Wraps the output in a SEQUENCE when it is taken.</summary>
-	internal void MarkSequence()
-	{
-		BeginSequence();
-	}
-
 	internal void Complete()
 	{
 		BeginSequence();
-	}
-
-	internal EncodedBytes GetBytes()
-	{
-		return EncodeToResult();
 	}
 
 	internal byte[] ToByteArray()
@@ -2055,55 +2097,14 @@ internal sealed class Asn1Writer
 		return GetEncodedBytes();
 	}
 
-	internal void Append(EncodedBytes encoded)
-	{
-		WriteEncoded(encoded);
-	}
-
 	internal void Append(Asn1Writer element)
 	{
 		WriteElement(element);
 	}
 
-	internal void AppendRaw(byte[] data)
-	{
-		WriteRaw(data);
-	}
-
-	internal void WriteTagged(byte[] data, int tag)
-	{
-		WriteTaggedBytes(data, tag);
-	}
-
-	internal void WritePrimitive(byte[] data, int tag)
-	{
-		WriteTaggedBytes(data, tag);
-	}
-
-	internal void SetPrimitive(byte[] data, int tag)
-	{
-		WriteTaggedBytes(data, tag);
-	}
-
 	internal void AppendString(byte[] data, int tag)
 	{
 		WriteTaggedBytes(data, tag);
-	}
-
-	/// <summary>Writes a bit string whose first octet is the count of unused bits.</summary>
-	internal void SetBitString(byte[] data, int tag)
-	{
-		WriteValidBitString(data, tag);
-	}
-
-	internal void WriteOid(string oid)
-	{
-		WriteObjectId(oid);
-	}
-
-	internal void SetIdentifier(string oid, int tag)
-	{
-		WriteObjectIdWithTag(oid, tag);
 	}
 
 	internal void BuildOID(string oid, int tag)

@@ -27,11 +27,11 @@ namespace App.Messaging {
         /// </summary>
         protected internal override int DecodeContents(byte[] data, int offset) {
             offset = this.Version.Decode(data,offset);
-            if (this.Version.IsValid == false) {
+            if (this.Version.IsDecoded == false) {
                 return offset;
             }
             offset = this.Content.Decode(data,offset);
-            if (this.Content.IsValid == false) {
+            if (this.Content.IsDecoded == false) {
                 return offset;
             }
             if (this.attributesChecked == false) {
@@ -44,7 +44,7 @@ namespace App.Messaging {
                 offset = this.Attributes.Decode(data,offset);
             }
             // Moves past any remaining unread content of this element.
-            offset = this.SkipToEnd(data,offset);
+            offset = this.FinishDecode(data,offset);
             return offset;
         }
         private void CheckAttributes(byte[] data, int offset){

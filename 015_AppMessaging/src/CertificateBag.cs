@@ -20,12 +20,12 @@ namespace App.Messaging {
 
         protected internal override int DecodeContents(byte[] data, int offset){
             offset = this.TypeOid.Decode(data,offset);
-            if (this.TypeOid.IsValid == false) {
+            if (this.TypeOid.IsDecoded == false) {
                 return offset;
             }
             if (this.TypeOid.Value.Equals(Oids.X509CertBagOid)) {
                 offset = this.Value.DecodeWith(data,offset,new CertificateValue());
-                if (this.Value.IsValid == false) {
+                if (this.Value.IsDecoded == false) {
                     return offset;
                 }
             }
@@ -33,7 +33,7 @@ namespace App.Messaging {
                 // This exception is created but not thrown, so the rest of the element is skipped.
                 new CodedException(224, "Unrecognized Content-Type object identifier " + this.TypeOid.Value);
             }
-            offset = this.SkipToEnd(data,offset);
+            offset = this.FinishDecode(data,offset);
             return offset;
         }
     }

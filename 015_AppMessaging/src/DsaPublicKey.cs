@@ -3,7 +3,8 @@ namespace App.Messaging
 	/// <summary>
 	/// An elliptic curve key: o the internal curve id, R and j the public point, b the private
 	/// scalar; for Ed25519/Ed448, U the public and X the private key bytes. avx holds the domain
-	/// parameters once looked up (p()).
+	/// parameters once looked up (p()). CurveId, PublicX, PublicY, PrivateValue and GetPublicPoint
+	/// are the same under the names other callers use.
 	/// </summary>
 	internal sealed class DsaPublicKey
 	{
@@ -14,6 +15,35 @@ namespace App.Messaging
 		public byte[] U;
 		public byte[] X;
 		public CurveParams2 avx;
+
+		public int CurveId
+		{
+			get { return o; }
+			set { o = value; }
+		}
+
+		public byte[] PublicX
+		{
+			get { return R; }
+			set { R = value; }
+		}
+
+		public byte[] PublicY
+		{
+			get { return j; }
+			set { j = value; }
+		}
+
+		public byte[] PrivateValue
+		{
+			get { return b; }
+			set { b = value; }
+		}
+
+		public byte[] GetPublicPoint(bool compressed)
+		{
+			return v(compressed);
+		}
 
 		/// <summary>
 		/// The domain parameters of the key's curve, looked up from o on first use.

@@ -22,11 +22,11 @@ using System.IO;namespace App.Messaging {
         }
         protected internal override int DecodeContents(byte[] data, int offset) {
             offset = this.Header.Decode(data,offset);
-            if (this.Header.IsValid == false) {
+            if (this.Header.IsDecoded == false) {
                 return offset;
             }
             offset = this.Payload.Decode(data,offset);
-            if (this.Payload.IsValid == false) {
+            if (this.Payload.IsDecoded == false) {
                 return offset;
             }
             if (this.attributesChecked == false) {
@@ -38,7 +38,7 @@ using System.IO;namespace App.Messaging {
             if (this.Attributes.IsPresent()) {
                 offset = this.Attributes.Decode(data,offset);
             }
-            offset = this.SkipToEnd(data,offset);
+            offset = this.FinishDecode(data,offset);
             return offset;
         }
         /// <summary>

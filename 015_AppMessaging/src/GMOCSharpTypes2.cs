@@ -6,12 +6,12 @@ namespace App.Messaging
 	{
 		public ObjectIdentifierElement()
 		{
-			Tag = 6;
+			tagNumber = 6;
 		}
 
 		public override void Write(Asn1Writer mp_GMOASN1AbstractEncoder)
 		{
-			mp_GMOASN1AbstractEncoder.SetIdentifier(Value, Tag);
+			mp_GMOASN1AbstractEncoder.SetIdentifier(Value, tagNumber);
 		}
 
 		protected internal override void Read()
@@ -24,19 +24,19 @@ namespace App.Messaging
 			int num = 1;
 			int[] array = new int[255];
 			// An empty body has no subidentifiers and would leave no first arc to split.
-			if (ContentLength == 0)
+			if (lengthPos == 0)
 			{
 				throw new CodedException(446, "Error decoding.");
 			}
 			int num2 = 0;
-			int num3 = ContentLength;
+			int num3 = lengthPos;
 			while (num3 > 0)
 			{
 				int num4 = 0;
 				int num5;
 				do
 				{
-					num5 = (int)((long)Content[num2++] & 255L);
+					num5 = (int)((long)binPayLoadArray[num2++] & 255L);
 					// Stops before a further 7-bit shift could push bits out of the 32-bit
 					// accumulator; the mask covers the top seven bits.
 					if ((num4 & 4261412864L) != 0L)
@@ -96,24 +96,24 @@ namespace App.Messaging
 	{
 		public PrintableStringElement()
 		{
-			Tag = 19;
+			tagNumber = 19;
 		}
 
 		public PrintableStringElement(string mp_String)
 		{
-			Tag = 19;
+			tagNumber = 19;
 			Text = mp_String;
 		}
 
 		public override void Write(Asn1Writer mp_GMOASN1AbstractEncoder)
 		{
 			byte[] mp_ByteArray = StringUtil2.StrToOctArray(Text);
-			mp_GMOASN1AbstractEncoder.SetPrimitive(mp_ByteArray, Tag);
+			mp_GMOASN1AbstractEncoder.SetPrimitive(mp_ByteArray, tagNumber);
 		}
 
 		protected internal override void Read()
 		{
-			Text = StringUtil2.ToOctetStr(Content);
+			Text = StringUtil2.ToOctetStr(binPayLoadArray);
 		}
 
 		internal string Text = "";
@@ -122,15 +122,15 @@ namespace App.Messaging
 	{
 		public UtcTimeElement()
 		{
-			Tag = 23;
-			SetIncludeHeader(false);
+			tagNumber = 23;
+			FillContent(false);
 		}
 
 		public UtcTimeElement(string mp_String)
 		{
-			Tag = 23;
+			tagNumber = 23;
 			Time = mp_String;
-			SetIncludeHeader(false);
+			FillContent(false);
 		}
 
 		public void UpdateTime()
@@ -140,10 +140,10 @@ namespace App.Messaging
 			// 23.
 			if (Time.Length == 13)
 			{
-				Tag = 23;
+				tagNumber = 23;
 				return;
 			}
-			Tag = 24;
+			tagNumber = 24;
 		}
 
 		private static string GetNowTime()
@@ -162,15 +162,15 @@ namespace App.Messaging
 		public override void Write(Asn1Writer mp_GMOASN1AbstractEncoder)
 		{
 			byte[] mp_ByteArray = StringUtil2.StrToOctArray(Time);
-			mp_GMOASN1AbstractEncoder.SetPrimitive(mp_ByteArray, Tag);
+			mp_GMOASN1AbstractEncoder.SetPrimitive(mp_ByteArray, tagNumber);
 		}
 
 		protected internal override void Read()
 		{
-			Time = StringUtil2.ToOctetStr(Content);
+			Time = StringUtil2.ToOctetStr(binPayLoadArray);
 			// Keeps whichever time tag was actually read, so a four-digit-year value is written
 			// back with the same tag.
-			Tag = ActualTag;
+			tagNumber = currentTag;
 		}
 
 		internal string Time = "";
@@ -179,61 +179,61 @@ namespace App.Messaging
 	{
 		public OctetStringElement()
 		{
-			Tag = 4;
+			tagNumber = 4;
 		}
 
 		public OctetStringElement(byte[] mp_ByteArray)
 		{
-			Tag = 4;
-			Content = mp_ByteArray;
+			tagNumber = 4;
+			binPayLoadArray = mp_ByteArray;
 		}
 
 		public override void Write(Asn1Writer mp_GMOASN1AbstractEncoder)
 		{
-			mp_GMOASN1AbstractEncoder.SetPrimitive(Content, Tag);
+			mp_GMOASN1AbstractEncoder.SetPrimitive(binPayLoadArray, tagNumber);
 		}
 	}
 	internal sealed class Ia5StringElement : OctetStringElement
 	{
 		public Ia5StringElement()
 		{
-			Tag = 22;
+			tagNumber = 22;
 		}
 	}
 	internal sealed class Utf8StringElement : AlgorithmParams
 	{
 		public Utf8StringElement()
 		{
-			Tag = 12;
+			tagNumber = 12;
 		}
 
 		public Utf8StringElement(byte[] mp_ByteArray)
 		{
-			Tag = 12;
-			Content = mp_ByteArray;
+			tagNumber = 12;
+			binPayLoadArray = mp_ByteArray;
 		}
 
 		public override void Write(Asn1Writer mp_GMOASN1AbstractEncoder)
 		{
-			mp_GMOASN1AbstractEncoder.SetPrimitive(Content, Tag);
+			mp_GMOASN1AbstractEncoder.SetPrimitive(binPayLoadArray, tagNumber);
 		}
 	}
 	internal sealed class BitStringElement : AlgorithmParams
 	{
 		public BitStringElement()
 		{
-			Tag = 3;
+			tagNumber = 3;
 		}
 
 		public BitStringElement(byte[] mp_ByteArray)
 		{
-			Tag = 3;
-			Content = mp_ByteArray;
+			tagNumber = 3;
+			binPayLoadArray = mp_ByteArray;
 		}
 
 		public override void Write(Asn1Writer mp_GMOASN1AbstractEncoder)
 		{
-			mp_GMOASN1AbstractEncoder.SetBitString(Content, Tag);
+			mp_GMOASN1AbstractEncoder.SetBitString(binPayLoadArray, tagNumber);
 		}
 	}
 	internal abstract class ConstructedElement : AlgorithmParams
@@ -242,7 +242,7 @@ namespace App.Messaging
 		{
 			// Default tag 49 is a constructed set; subclasses supply the children through
 			// CreateChild.
-			Tag = 49;
+			tagNumber = 49;
 		}
 
 		public abstract override void Write(Asn1Writer mp_GMOASN1AbstractEncoder);
@@ -270,11 +270,11 @@ namespace App.Messaging
 		/// </summary>
 		protected internal override int DecodeBody(byte[] mp_ByteArray, int mp_Int32)
 		{
-			while (!IsComplete)
+			while (!encodingCompleted)
 			{
 				int size = Children.Size();
 				AlgorithmParams child;
-				if (size > 0 && !GetChild(size - 1).IsComplete)
+				if (size > 0 && !GetChild(size - 1).encodingCompleted)
 				{
 					child = GetChild(size - 1);
 				}
@@ -283,18 +283,18 @@ namespace App.Messaging
 					child = CreateChild();
 					Children.Add(child);
 				}
-				child.SetIncludeHeader(false);
-				mp_Int32 = child.Decode(mp_ByteArray, mp_Int32);
+				child.FillContent(false);
+				mp_Int32 = child.UpdateContent(mp_ByteArray, mp_Int32);
 				// The child needs more bytes, so the set stays incomplete and the current offset
 				// is returned.
-				if (!child.IsComplete)
+				if (!child.encodingCompleted)
 				{
 					break;
 				}
-				child.AdoptActualTag();
+				child.ConfigureEncoding();
 				// Adds the finished child's tag-plus-length size to the running total that decides
 				// when the set is complete.
-				mp_Int32 = CalcTotalLength(child.HeaderLength + child.ContentLength, mp_ByteArray, mp_Int32);
+				mp_Int32 = CalcTotalLength(child.tagPos + child.lengthPos, mp_ByteArray, mp_Int32);
 			}
 			return mp_Int32;
 		}
@@ -303,13 +303,13 @@ namespace App.Messaging
 		{
 			totalByteLength += tagpos;
 			// A definite-length set is complete once its children cover the declared length.
-			if (!IsIndefinite && totalByteLength >= ContentLength)
+			if (!isIndefiniteLength && totalByteLength >= lengthPos)
 			{
-				IsComplete = true;
+				encodingCompleted = true;
 			}
-			else if (IsIndefinite && mp_ByteArray.Length > mp_Int32 + 1 && ReadByteAt(mp_ByteArray, mp_Int32) == 0 && ReadByteAt(mp_ByteArray, mp_Int32 + 1) == 0)
+			else if (isIndefiniteLength && mp_ByteArray.Length > mp_Int32 + 1 && ByteAt(mp_ByteArray, mp_Int32) == 0 && ByteAt(mp_ByteArray, mp_Int32 + 1) == 0)
 			{
-				IsComplete = true;
+				encodingCompleted = true;
 				mp_Int32 += 2;
 			}
 			return mp_Int32;

@@ -1,31 +1,57 @@
+using System;
 using System.Net;
+using System.Net.Sockets;
 
 namespace App.Messaging
 {
 	/// <summary>
-	/// Turns dotted addresses into IPAddress values and their octets. k and Parse take the text
-	/// form (no name lookup), Q gives the octets in network order, GetAnyAddress the IPv4 wildcard.
+	/// Host and address lookups in the manner of Java's InetAddress: k and Parse give the address of
+	/// a literal or a host name (IPv4 first), Q gives an address's bytes, GetAnyAddress the wildcard
+	/// address. An unknown host throws IpAddressException.
 	/// </summary>
 	internal static class IpAddressConverter
 	{
-		public static IPAddress k(string address)
+		public static IPAddress k(string host)
 		{
-			IPAddress result;
-			if (address == null || !IPAddress.TryParse(address.Trim(), out result))
+			IPAddress address;
+			if (IPAddress.TryParse(host, out address))
 			{
-				throw new IpAddressException("Unknown IP address: " + address);
+				return address;
 			}
-			return result;
+			try
+			{
+				IPAddress[] addresses = Dns.GetHostAddresses(host);
+				foreach (IPAddress candidate in addresses)
+				{
+					if (candidate.AddressFamily == AddressFamily.InterNetwork)
+					{
+						return candidate;
+					}
+				}
+				if (addresses.Length > 0)
+				{
+					return addresses[0];
+				}
+			}
+			catch (SocketException e)
+			{
+				throw new IpAddressException(host, e);
+			}
+			catch (ArgumentException e)
+			{
+				throw new IpAddressException(host, e);
+			}
+			throw new IpAddressException(host, null);
+		}
+
+		public static IPAddress Parse(string host)
+		{
+			return k(host);
 		}
 
 		public static byte[] Q(IPAddress address)
 		{
 			return address.GetAddressBytes();
-		}
-
-		public static IPAddress Parse(string address)
-		{
-			return k(address);
 		}
 
 		public static IPAddress GetAnyAddress()
@@ -34,10 +60,9 @@ namespace App.Messaging
 		}
 	}
 
-	/// <summary>An address that can not be read.</summary>
-	internal sealed class IpAddressException : System.Exception
+	internal sealed class IpAddressException : Exception
 	{
-		public IpAddressException(string message) : base(message)
+		public IpAddressException(string host, Exception inner) : base("Unknown host: " + host, inner)
 		{
 		}
 	}

@@ -1,18 +1,18 @@
 namespace App.Messaging
 {
     /// <summary>Wrapper class for OtherPrimeInfo.</summary>
-    sealed class OtherPrimeInfo : AsnElement
+    sealed class OtherPrimeInfo : Asn1Element
     {
-        internal BigIntegerField Prime = new BigIntegerField(); // prime
-        internal BigIntegerField Exponent = new BigIntegerField(); // exponent
-        internal BigIntegerField Coefficient = new BigIntegerField(); // coefficient
+        internal BigIntegerElement Prime = new BigIntegerElement(); // prime
+        internal BigIntegerElement Exponent = new BigIntegerElement(); // exponent
+        internal BigIntegerElement Coefficient = new BigIntegerElement(); // coefficient
 
         /// <summary>
         /// Three big integers that must all be present, in the order prime, exponent, coefficient.
         /// </summary>
         public OtherPrimeInfo()
         {
-            iok = 48; // SEQUENCE
+            ExpectedTag = 48; // SEQUENCE
         }
 
         public override void Encode(Asn1Buffer e)
@@ -21,26 +21,26 @@ namespace App.Messaging
             Prime.Encode(f);
             Exponent.Encode(f);
             Coefficient.Encode(f);
-            f.SetEncodingTag(iok);
+            f.SetEncodingTag(ExpectedTag);
             e.WriteBlock(f.EncodeContent());
         }
 
         /// <summary>
         /// The first field that fails ends decoding at the offset reached.
         /// </summary>
-        protected internal override int Decode(byte[] e, int i)
+        protected internal override int DecodeContent(byte[] e, int i)
         {
-            i = Prime.hq(e, i);
-            if (!Prime.ion)
+            i = Prime.Decode(e, i);
+            if (!Prime.IsComplete)
                 return i;
-            i = Exponent.hq(e, i);
-            if (!Exponent.ion)
+            i = Exponent.Decode(e, i);
+            if (!Exponent.IsComplete)
                 return i;
-            i = Coefficient.hq(e, i);
-            if (!Coefficient.ion)
+            i = Coefficient.Decode(e, i);
+            if (!Coefficient.IsComplete)
                 return i;
 
-            i = A(e, i);
+            i = SkipEndOfContents(e, i);
             return i;
         }
     }

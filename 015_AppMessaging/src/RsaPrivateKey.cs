@@ -4,18 +4,18 @@ using System;
 namespace App.Messaging
 {
     /// <summary>Wrapper class for RSAPrivateKey.</summary>
-    sealed class RsaPrivateKey : AsnElement
+    sealed class RsaPrivateKey : Asn1Element
     {
         private bool otherPrimeInfosChecked;
-        internal VersionInteger Version = new VersionInteger(); // version
-        internal IntegerValue Modulus = new IntegerValue(); // modulus
-        internal IntegerValue PublicExponent = new IntegerValue(); // publicExponent
-        internal IntegerValue PrivateExponent = new IntegerValue(); // privateExponent
-        internal IntegerValue Prime1 = new IntegerValue(); // prime1
-        internal IntegerValue Prime2 = new IntegerValue(); // prime2
-        internal IntegerValue Exponent1 = new IntegerValue(); // exponent1
-        internal IntegerValue Exponent2 = new IntegerValue(); // exponent2
-        internal IntegerValue Coefficient = new IntegerValue(); // coefficient
+        internal IntegerElement Version = new IntegerElement(); // version
+        internal BigIntegerElement Modulus = new BigIntegerElement(); // modulus
+        internal BigIntegerElement PublicExponent = new BigIntegerElement(); // publicExponent
+        internal BigIntegerElement PrivateExponent = new BigIntegerElement(); // privateExponent
+        internal BigIntegerElement Prime1 = new BigIntegerElement(); // prime1
+        internal BigIntegerElement Prime2 = new BigIntegerElement(); // prime2
+        internal BigIntegerElement Exponent1 = new BigIntegerElement(); // exponent1
+        internal BigIntegerElement Exponent2 = new BigIntegerElement(); // exponent2
+        internal BigIntegerElement Coefficient = new BigIntegerElement(); // coefficient
         internal OtherPrimeInfosSet OtherPrimeInfos = new OtherPrimeInfosSet(); // otherPrimeInfo OPTIONAL
 
         /// <summary>
@@ -23,7 +23,7 @@ namespace App.Messaging
         /// </summary>
         public RsaPrivateKey()
         {
-            iok = 48; // SEQUENCE
+            ExpectedTag = 48; // SEQUENCE
         }
 
         /// <summary>
@@ -41,70 +41,70 @@ namespace App.Messaging
             Exponent1.Encode(f);
             Exponent2.Encode(f);
             Coefficient.Encode(f);
-            if (OtherPrimeInfos.k())
+            if (OtherPrimeInfos.IsPresent())
             {
                 // On encode the optional block is given tag 160, while Decode only accepts it
                 // under tag 48, so an encoded key with other primes does not read back into the
                 // same form.
-                OtherPrimeInfos.u(160); // context specific
+                OtherPrimeInfos.SetExpectedTag(160); // context specific
                 OtherPrimeInfos.Encode(f);
             }
-            f.SetEncodingTag(iok);
+            f.SetEncodingTag(ExpectedTag);
             e.WriteBlock(f.EncodeContent());
         }
 
-        protected internal override int Decode(byte[] e, int i)
+        protected internal override int DecodeContent(byte[] e, int i)
         {
-            i = Version.hq(e, i);
-            if (!Version.ion)
+            i = Version.Decode(e, i);
+            if (!Version.IsComplete)
                 return i;
-            i = Modulus.hq(e, i);
-            if (!Modulus.ion)
+            i = Modulus.Decode(e, i);
+            if (!Modulus.IsComplete)
                 return i;
-            i = PublicExponent.hq(e, i);
-            if (!PublicExponent.ion)
+            i = PublicExponent.Decode(e, i);
+            if (!PublicExponent.IsComplete)
                 return i;
-            i = PrivateExponent.hq(e, i);
-            if (!PrivateExponent.ion)
+            i = PrivateExponent.Decode(e, i);
+            if (!PrivateExponent.IsComplete)
                 return i;
-            i = Prime1.hq(e, i);
-            if (!Prime1.ion)
+            i = Prime1.Decode(e, i);
+            if (!Prime1.IsComplete)
                 return i;
-            i = Prime2.hq(e, i);
-            if (!Prime2.ion)
+            i = Prime2.Decode(e, i);
+            if (!Prime2.IsComplete)
                 return i;
-            i = Exponent1.hq(e, i);
-            if (!Exponent1.ion)
+            i = Exponent1.Decode(e, i);
+            if (!Exponent1.IsComplete)
                 return i;
-            i = Exponent2.hq(e, i);
-            if (!Exponent2.ion)
+            i = Exponent2.Decode(e, i);
+            if (!Exponent2.IsComplete)
                 return i;
-            i = Coefficient.hq(e, i);
-            if (!Coefficient.ion)
+            i = Coefficient.Decode(e, i);
+            if (!Coefficient.IsComplete)
                 return i;
             if (!otherPrimeInfosChecked)
             {
                 // Unlike the other optional probes, running out of bytes here still calls A before
                 // returning.
                 if (i >= e.Length)
-                    return A(e, i);
+                    return SkipEndOfContents(e, i);
                 CheckOtherPrimeInfosTag(e, i);
             }
-            if (OtherPrimeInfos.k())
+            if (OtherPrimeInfos.IsPresent())
             {
-                i = OtherPrimeInfos.hq(e, i);
+                i = OtherPrimeInfos.Decode(e, i);
             }
-            i = A(e, i);
+            i = SkipEndOfContents(e, i);
             return i;
         }
 
         private void CheckOtherPrimeInfosTag(byte[] e, int i)
         {
-            int v = y(e, i);
+            int v = ReadByteAt(e, i);
             // Only a SEQUENCE tag (48) switches the other-primes block on; it is never switched
             // off here.
             if (v == 48)
-                OtherPrimeInfos.y(true);
+                OtherPrimeInfos.SetPresent(true);
             otherPrimeInfosChecked = true;
         }
     }

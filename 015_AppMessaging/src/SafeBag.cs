@@ -26,20 +26,20 @@ namespace App.Messaging {
         }
         protected internal override int DecodeContents(byte[] data, int offset) {
             offset = this.BagType.Decode(data,offset);
-            if (this.BagType.IsValid == false) {
+            if (this.BagType.IsDecoded == false) {
                 return offset;
             }
             // Only the shrouded key bag and certificate bag types decode their value; for any
             // other type the value is not read.
             if (this.BagType.Value.Equals(Oids.ShroudedKeyBagOid)) {
                 offset = this.BagValue.DecodeWith(data,offset,new ShroudedKeyBagValue());
-                if (this.BagType.IsValid == false) {
+                if (this.BagType.IsDecoded == false) {
                     return offset;
                 }
             }
             else if (this.BagType.Value.Equals(Oids.CertBagOid)) {
                 offset = this.BagValue.DecodeWith(data,offset,new CertificateBag());
-                if (this.BagType.IsValid == false) {
+                if (this.BagType.IsDecoded == false) {
                     return offset;
                 }
             }
@@ -56,7 +56,7 @@ namespace App.Messaging {
                     offset = this.BagAttributes.Decode(data,offset);
                 }
             }
-            offset = this.SkipToEnd(data,offset);
+            offset = this.FinishDecode(data,offset);
             return offset;
         }
         private void CheckAttributes(byte[] data, int offset){
