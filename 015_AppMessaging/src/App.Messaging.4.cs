@@ -64,27 +64,27 @@ throw new CodedException(ex, "Cannot open certificate store: Invalid format or t
 private void ParseStore(byte[] data)
 {
 AuthenticatedSafe safe = new AuthenticatedSafe();
-safe.v(data);
+safe.DecodeFrom(data);
 ContentInfoSequence contents = new ContentInfoSequence();
-if (safe.Content.ExplicitContent.g is ConstructedOctetString)
+if (safe.Content.ExplicitContent.Inner is ConstructedOctetString)
 {
-contents.v(((ConstructedOctetString)safe.Content.ExplicitContent.g).w);
+contents.DecodeFrom(((ConstructedOctetString)safe.Content.ExplicitContent.Inner).RawContent);
 }
 for (int i = 0; i < contents.ChildCount(); i++)
 {
 EncapsulatedContent content = (EncapsulatedContent)contents.GetChild(i);
-if (content.ExplicitContent.g is ConstructedOctetString)
+if (content.ExplicitContent.Inner is ConstructedOctetString)
 {
-ParseSafeContents(((ConstructedOctetString)content.ExplicitContent.g).w);
+ParseSafeContents(((ConstructedOctetString)content.ExplicitContent.Inner).RawContent);
 }
 else
 {
-if (content.ExplicitContent.g is Asn1PlainContent)
+if (content.ExplicitContent.Inner is Asn1PlainContent)
 {
-Asn1PlainContent encrypted = (Asn1PlainContent)content.ExplicitContent.g;
-string algorithmOid = encrypted.r.B.D.o;
-AlgorithmParams parameters = encrypted.r.B.Q;
-byte[] decrypted = this.DecryptWithPasswordFallback(encrypted.r.eat.w, algorithmOid, parameters);
+Asn1PlainContent encrypted = (Asn1PlainContent)content.ExplicitContent.Inner;
+string algorithmOid = encrypted.Algorithm.Algorithm.AlgorithmOid.Value;
+AlgorithmParams parameters = encrypted.Algorithm.Algorithm.Parameters;
+byte[] decrypted = this.DecryptWithPasswordFallback(encrypted.Algorithm.Content.RawContent, algorithmOid, parameters);
 ParseSafeContents(decrypted);
 }
 }
@@ -97,32 +97,32 @@ ParseSafeContents(decrypted);
 private void ParseSafeContents(byte[] data)
 {
 SafeContentsSequence bags = new SafeContentsSequence();
-bags.v(data);
+bags.DecodeFrom(data);
 for (int i = 0; i < bags.ChildCount(); i++)
 {
 SafeBag bag = (SafeBag)bags.GetChild(i);
-if (bag.BagValue.g is CertificateBag)
+if (bag.BagValue.Inner is CertificateBag)
 {
-CertificateBag certificateBag = (CertificateBag)bag.BagValue.g;
-if (certificateBag.TypeOid.o.Equals("1.2.840.113549.1.9.22.1"))
+CertificateBag certificateBag = (CertificateBag)bag.BagValue.Inner;
+if (certificateBag.TypeOid.Value.Equals("1.2.840.113549.1.9.22.1"))
 {
 CertificateChoice certificate = new CertificateChoice();
-certificate.v(((CertificateValue)certificateBag.Value.g).w);
+certificate.DecodeFrom(((CertificateValue)certificateBag.Value.Inner).RawContent);
 CertificateEntry entry = new CertificateEntry();
-entry.Alias = GetBagAttribute(bag.BagAttributes.w, "1.2.840.113549.1.9.21");
-entry.LocalKeyId = GetBagAttribute(bag.BagAttributes.w, "1.2.840.113549.1.9.20");
+entry.Alias = GetBagAttribute(bag.BagAttributes.Children, "1.2.840.113549.1.9.21");
+entry.LocalKeyId = GetBagAttribute(bag.BagAttributes.Children, "1.2.840.113549.1.9.20");
 entry.Certificate = certificate;
 Entries.Add(entry);
 }
 }
 else
 {
-if (bag.BagValue.g is ShroudedKeyBagValue)
+if (bag.BagValue.Inner is ShroudedKeyBagValue)
 {
 KeyEntry keyEntry = new KeyEntry();
-keyEntry.KeyAlias = GetBagAttribute(bag.BagAttributes.w, "1.2.840.113549.1.9.21");
-keyEntry.FriendlyName = GetBagAttribute(bag.BagAttributes.w, "1.2.840.113549.1.9.20");
-keyEntry.KeyBag = (ShroudedKeyBagValue)bag.BagValue.g;
+keyEntry.KeyAlias = GetBagAttribute(bag.BagAttributes.Children, "1.2.840.113549.1.9.21");
+keyEntry.FriendlyName = GetBagAttribute(bag.BagAttributes.Children, "1.2.840.113549.1.9.20");
+keyEntry.KeyBag = (ShroudedKeyBagValue)bag.BagValue.Inner;
 keyEntries.Add(keyEntry);
 }
 }
@@ -137,17 +137,17 @@ private string GetBagAttribute(ObjectList attributes, string oid)
 for (int i = 0; i < attributes.F(); i++)
 {
 BagAttribute attribute = (BagAttribute)attributes.s(i);
-if (attribute.AttributeType.o.Equals(oid))
+if (attribute.AttributeType.Value.Equals(oid))
 {
 AlgorithmParams value = attribute.Values.GetChild(0);
-byte[] bytes = value.w;
-if (oid.Equals("1.2.840.113549.1.9.21") && value.x == 4)
+byte[] bytes = value.RawContent;
+if (oid.Equals("1.2.840.113549.1.9.21") && value.Tag == 4)
 {
 return StringUtil2.p(bytes, 0, bytes.Length) + "";
 }
 // A tag of 30 marks a BMPString, which is decoded as UTF-16BE. Trailing NUL characters are
 // stripped, so "ab\0\0" yields "ab".
-if (oid.Equals("1.2.840.113549.1.9.20") && value.x == 30)
+if (oid.Equals("1.2.840.113549.1.9.20") && value.Tag == 30)
 {
 string name = StringUtil2.pY(bytes, "UTF-16BE");
 for (; name.Length > 0 && name[name.Length - 1] == 0; name = StringUtil2.E(name, 0, name.Length - 1))
@@ -235,7 +235,7 @@ AlgorithmIdentifier2 pbeParameters;
 Pkcs12KeyDerivation derivation;
 if (algorithmOid.Equals("1.2.840.113549.1.5.13"))
 {
-Asn1Writer pbes2 = new Asn1Writer(parameters.w);
+Asn1Writer pbes2 = new Asn1Writer(parameters.RawContent);
 Asn1Writer kdfParameters = pbes2.r(0).r(1);
 byte[] salt = kdfParameters.St();
 int iterations = kdfParameters.x();
@@ -317,19 +317,19 @@ keyBits = 40;
 }
 }
 }
-encodedParameters = parameters.p();
+encodedParameters = parameters.GetEncodedBytes();
 pbeParameters = new AlgorithmIdentifier2();
-pbeParameters.v(encodedParameters);
+pbeParameters.DecodeFrom(encodedParameters);
 derivation = new Pkcs12KeyDerivation();
-derivation.SetSalt(pbeParameters.Oid.w);
+derivation.SetSalt(pbeParameters.Oid.RawContent);
 derivation.SetHashName("SHA1");
 derivation.SetPassword(Passphrase);
 try
 {
 // The derived byte count is keyBits / 8, so 192 bits gives a 24-byte key and 40 bits gives 5
 // bytes. The IV is always 8 bytes, the block size shared by 3DES and RC2.
-byte[] key = derivation.DeriveKey(pbeParameters.Parameters.D, keyBits / 8);
-byte[] iv = derivation.DeriveIv(pbeParameters.Parameters.D, 8);
+byte[] key = derivation.DeriveKey(pbeParameters.Parameters.Value, keyBits / 8);
+byte[] iv = derivation.DeriveIv(pbeParameters.Parameters.Value, 8);
 if (algorithmOid.Equals("1.2.840.113549.1.12.1.1") || algorithmOid.Equals("1.2.840.113549.1.12.1.2"))
 {
 if (AuthenticatorSettings.ctb)
@@ -440,21 +440,21 @@ byte[] decrypted = null;
 PrivateKeyInfo keyInfo;
 if (keyBag != null)
 {
-string algorithmOid = keyBag.n.D.o;
-AlgorithmParams parameters = keyBag.n.Q;
-decrypted = this.DecryptWithPasswordFallback(keyBag.y.w, algorithmOid, parameters);
+string algorithmOid = keyBag.ContentTypeValue.AlgorithmOid.Value;
+AlgorithmParams parameters = keyBag.ContentTypeValue.Parameters;
+decrypted = this.DecryptWithPasswordFallback(keyBag.ContentValue.RawContent, algorithmOid, parameters);
 }
 keyInfo = new PrivateKeyInfo();
-keyInfo.v(decrypted);
-keyAlgorithmOid = keyInfo.ebi.D.o;
+keyInfo.DecodeFrom(decrypted);
+keyAlgorithmOid = keyInfo.Algorithm.AlgorithmOid.Value;
 if (keyAlgorithmOid.Equals("1.2.840.113549.1.1.1"))
 {
-byte[] rsaKey = StringUtil2.s(keyInfo.J.w);
+byte[] rsaKey = StringUtil2.s(keyInfo.PrivateKey.RawContent);
 keyInfo = new PrivateKeyInfo();
-keyInfo.S.D = 0;
-keyInfo.ebi.D.o = keyAlgorithmOid;
-keyInfo.J.w = rsaKey;
-return StringUtil2.s(keyInfo.p());
+keyInfo.Version.Value = 0;
+keyInfo.Algorithm.AlgorithmOid.Value = keyAlgorithmOid;
+keyInfo.PrivateKey.RawContent = rsaKey;
+return StringUtil2.s(keyInfo.GetEncodedBytes());
 }
 else
 {
@@ -466,7 +466,7 @@ else
 {
 if (keyAlgorithmOid.Equals("1.2.840.10045.2.1") || keyAlgorithmOid.Equals("1.3.101.112") || keyAlgorithmOid.Equals("1.3.101.113"))
 {
-return StringUtil2.s(keyInfo.J.w);
+return StringUtil2.s(keyInfo.PrivateKey.RawContent);
 }
 else
 {
@@ -498,12 +498,12 @@ if (keyEntries.F() > 0)
 {
 ShroudedKeyBagValue keyBag = ((KeyEntry)keyEntries.s(0)).KeyBag;
 byte[] decrypted = null;
-string algorithmOid = keyBag.n.D.o;
-AlgorithmParams parameters = keyBag.n.Q;
-decrypted = this.DecryptWithPasswordFallback(keyBag.y.w, algorithmOid, parameters);
+string algorithmOid = keyBag.ContentTypeValue.AlgorithmOid.Value;
+AlgorithmParams parameters = keyBag.ContentTypeValue.Parameters;
+decrypted = this.DecryptWithPasswordFallback(keyBag.ContentValue.RawContent, algorithmOid, parameters);
 PrivateKeyInfo keyInfo = new PrivateKeyInfo();
-keyInfo.v(decrypted);
-keyAlgorithmOid = keyInfo.ebi.D.o;
+keyInfo.DecodeFrom(decrypted);
+keyAlgorithmOid = keyInfo.Algorithm.AlgorithmOid.Value;
 if (keyAlgorithmOid.Equals("1.2.840.113549.1.1.1"))
 {
 return 1;
@@ -531,42 +531,42 @@ byte[] keyData = null;
 PrivateKeyInfo keyInfo;
 if (entry.KeyBag != null)
 {
-string algorithmOid = entry.KeyBag.n.D.o;
-AlgorithmParams parameters = entry.KeyBag.n.Q;
-keyData = this.DecryptWithPasswordFallback(entry.KeyBag.y.w, algorithmOid, parameters);
+string algorithmOid = entry.KeyBag.ContentTypeValue.AlgorithmOid.Value;
+AlgorithmParams parameters = entry.KeyBag.ContentTypeValue.Parameters;
+keyData = this.DecryptWithPasswordFallback(entry.KeyBag.ContentValue.RawContent, algorithmOid, parameters);
 }
 keyInfo = new PrivateKeyInfo();
-keyInfo.v(keyData);
-keyAlgorithmOid = keyInfo.ebi.D.o;
+keyInfo.DecodeFrom(keyData);
+keyAlgorithmOid = keyInfo.Algorithm.AlgorithmOid.Value;
 if (keyAlgorithmOid.Equals("1.2.840.113549.1.1.1"))
 {
 RsaPrivateKey rsaKey = new RsaPrivateKey();
-rsaKey.v(keyInfo.J.w);
-BigNumber2 modulus = new BigNumber2(1, rsaKey.w.w);
-BigNumber2 publicExponent = new BigNumber2(1, rsaKey.D.w);
-BigNumber2 privateExponent = new BigNumber2(1, rsaKey.V.w);
-BigNumber2 prime1 = new BigNumber2(1, rsaKey.j.w);
-BigNumber2 prime2 = new BigNumber2(1, rsaKey.Q.w);
-BigNumber2 exponent1 = new BigNumber2(1, rsaKey.O.w);
-BigNumber2 exponent2 = new BigNumber2(1, rsaKey.i.w);
-BigNumber2 coefficient = new BigNumber2(1, rsaKey.N.w);
-KeyParameters rsaParameters = new RsaKeyParameters(modulus, publicExponent, privateExponent, prime1, prime2, exponent1, exponent2, coefficient);
+rsaKey.ReadRequired(keyInfo.PrivateKey.RawContent);
+BigNumber2 modulus = new BigNumber2(1, rsaKey.Modulus.Content);
+BigNumber2 publicExponent = new BigNumber2(1, rsaKey.PublicExponent.Content);
+BigNumber2 privateExponent = new BigNumber2(1, rsaKey.PrivateExponent.Content);
+BigNumber2 prime1 = new BigNumber2(1, rsaKey.Prime1.Content);
+BigNumber2 prime2 = new BigNumber2(1, rsaKey.Prime2.Content);
+BigNumber2 exponent1 = new BigNumber2(1, rsaKey.Exponent1.Content);
+BigNumber2 exponent2 = new BigNumber2(1, rsaKey.Exponent2.Content);
+BigNumber2 coefficient = new BigNumber2(1, rsaKey.Coefficient.Content);
+KeyParameters rsaParameters = new global::RsaKeyParameters(modulus, publicExponent, privateExponent, prime1, prime2, exponent1, exponent2, coefficient);
 return KeyFactory.w("RSA").lI(rsaParameters);
 }
 else
 {
 if (keyAlgorithmOid.Equals("1.2.840.10040.4.1"))
 {
-DsaPrivateKey domain = new DsaPrivateKey();
+DssParameters domain = new DssParameters();
 // The DSA domain parameters p, q and g come from the algorithm parameters, and x comes from the
 // key octets.
-domain.v(keyInfo.ebi.Q.p());
-DsaPublicKey keyValue = new DsaPublicKey();
-keyValue.v(keyInfo.J.w);
-BigNumber2 x = new BigNumber2(1, keyValue.w);
-BigNumber2 p = new BigNumber2(1, domain.w.w);
-BigNumber2 q = new BigNumber2(1, domain.j.w);
-BigNumber2 g = new BigNumber2(1, domain.F.w);
+domain.DecodeFrom(keyInfo.Algorithm.Parameters.GetEncodedBytes());
+Asn1Primitive keyValue = new Asn1Primitive();
+keyValue.DecodeFrom(keyInfo.PrivateKey.RawContent);
+BigNumber2 x = new BigNumber2(1, keyValue.RawContent);
+BigNumber2 p = new BigNumber2(1, domain.Prime.RawContent);
+BigNumber2 q = new BigNumber2(1, domain.SubPrime.RawContent);
+BigNumber2 g = new BigNumber2(1, domain.Generator.RawContent);
 KeyParameters dsaParameters = new DsaKeyParameters2(x, p, q, g);
 return KeyFactory.w("DSA").lI(dsaParameters);
 }
@@ -575,14 +575,14 @@ else
 if (keyAlgorithmOid.Equals("1.2.840.10045.2.1"))
 {
 EcPkcs8KeyReader ecReader = new EcPkcs8KeyReader(keyData, null);
-return ecReader.i();
+return ecReader.GetPrivateKey();
 }
 else
 {
 if (keyAlgorithmOid.Equals("1.3.101.112") || keyAlgorithmOid.Equals("1.3.101.113"))
 {
 EdDsaPkcs8KeyReader edDsaReader = new EdDsaPkcs8KeyReader(keyData, null);
-return edDsaReader.i();
+return edDsaReader.GetPrivateKey();
 }
 }
 }
@@ -732,7 +732,7 @@ CommandEncoder clock = new CommandEncoder();
 string format = "";
 // Below 10 the format pads with a space instead of a zero, as in "Jan  5". The pattern's [ \d]?\d
 // group accepts this form.
-if (clock.Q() < 10)
+if (clock.GetDay() < 10)
 {
 format = "MMM  d HH:mm:ss";
 }
@@ -743,11 +743,11 @@ format = "MMM dd HH:mm:ss";
 string timestamp = "";
 if (useLocalTime)
 {
-timestamp = clock.N(format);
+timestamp = clock.FormatAs(format);
 }
 else
 {
-timestamp = clock.Q(format);
+timestamp = clock.FormatUtc(format);
 }
 string host = "";
 try
@@ -916,7 +916,7 @@ rawMode = false;
 buffer = new ByteBuffer4();
 try
 {
-Ug(DefaultPort);
+SetRemotePort(DefaultPort);
 }
 catch (CodedException)
 {
@@ -926,22 +926,22 @@ base.role = DefaultPort;
 public void SendLine2(string line)
 {
 SetIfModifiedSince(line);
-Ud(true);
+SetConnected(true);
 }
 internal void GetTimeout2()
 {
 BeginReceive();
-Oa();
+SetConnected(false);
 }
 /// <summary>
-/// A zero value is replaced with 1, so em never stays 0.
+/// A zero value is replaced with 1, so the mode never stays 0.
 /// </summary>
 internal override void ComputeMode()
 {
-em = OQ();
-if (em == 0)
+effectiveSslMode = GetSslStartMode();
+if (effectiveSslMode == 0)
 {
-em = 1;
+effectiveSslMode = 1;
 }
 }
 public void WriteBytes(byte[] data, int offset, int count)
@@ -951,7 +951,7 @@ SendBytes(data, offset, count);
 public void SendCommand(byte command, byte option)
 {
 byte[] packet = new byte[]{255, command, option};
-UP(packet);
+SendData(packet);
 }
 public void SetBindAsTransmitter(bool enabled)
 {
@@ -968,7 +968,7 @@ WriteBytes(data, 0, data.Length);
 public void SendCommandByte(int command)
 {
 byte[] packet = new byte[]{255, ((byte)command)};
-UP(packet);
+SendData(packet);
 }
 public void SendDo(int option)
 {
@@ -993,10 +993,10 @@ SendSubnegotiationRange(data, 0, data.Length);
 public void SendSubnegotiationRange(byte[] data, int offset, int count)
 {
 byte[] begin = new byte[]{255, 250};
-UP(begin);
+SendData(begin);
 SendBytes(data, offset, count);
 byte[] end = new byte[]{255, 240};
-UP(end);
+SendData(end);
 }
 private void FlushData()
 {
@@ -1149,56 +1149,56 @@ public void RaiseCommand(int command)
 {
 if (handler != null)
 {
-handler.qe(command);
+handler.OnQuitChannel(command);
 }
 }
 public override void OnBound(int code, string description)
 {
 if (handler != null)
 {
-handler.aV(code, description);
+handler.OnStringPropertyNeeded(code, description);
 }
 }
 public override void OnDeliverSm(string host, int port, string text, string extra)
 {
 if (handler != null)
 {
-handler.If(host, port, text);
+handler.OnWebSite(host, port, text);
 }
 }
 public override void OnDisconnected(int code, string description)
 {
 if (handler != null)
 {
-handler.aa(code, description);
+handler.OnIntegerPropertyNeeded(code, description);
 }
 }
 public void RaiseData(byte[] data)
 {
 if (handler != null)
 {
-handler.qo(data);
+handler.OnInterServClose(data);
 }
 }
 public void RaiseMessageCode(int option)
 {
 if (handler != null)
 {
-handler.qK(option);
+handler.OnSize(option);
 }
 }
 public void RaiseOption(int option)
 {
 if (handler != null)
 {
-handler.qh(option);
+handler.OnFlag(option);
 }
 }
 public override void OnStatus(int code, string description)
 {
 if (handler != null)
 {
-handler.al(code, description);
+handler.OnNewChannel(code, description);
 }
 }
 public override void OnIdle()
@@ -1206,28 +1206,28 @@ public override void OnIdle()
 base.OnIdle();
 if (handler != null)
 {
-handler.CP();
+handler.OnNotifyEOP();
 }
 }
 public void RaiseSubData(byte[] data)
 {
 if (handler != null)
 {
-handler.qY(data);
+handler.OnShutdown(data);
 }
 }
 public void RaiseEcho(int option)
 {
 if (handler != null)
 {
-handler.qP(option);
+handler.OnObjectPropertyNeeded(option);
 }
 }
 public void ExecuteAction(int option)
 {
 if (handler != null)
 {
-handler.qb(option);
+handler.OnMasterDBClosed(option);
 }
 }
 }

@@ -1388,8 +1388,8 @@ namespace App.Messaging
             this.Validity.Encode(writer);
             this.Subject.Encode(writer);
             this.SubjectPublicKey.Encode(writer);
-            // The body is wrapped before the optional [1], [2] and [3] fields are appended, so
-            // those fields end up outside the sequence.
+            // The tag is set before the optional [1], [2] and [3] fields are appended; it is
+            // applied when the bytes are taken, so those fields are still inside the sequence.
             writer.WrapWithTag(this.Tag);
             if (this.IssuerUniqueId.IsPresent())
             {

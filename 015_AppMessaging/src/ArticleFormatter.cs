@@ -14,6 +14,11 @@ namespace App.Messaging
 			return charset;
 		}
 
+		public static string g()
+		{
+			return charset;
+		}
+
 		public static string GetEncodingName()
 		{
 			return charset;

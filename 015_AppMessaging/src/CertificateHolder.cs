@@ -386,7 +386,7 @@ namespace App.Messaging {
                 byte[] certBytes = certs[i].GetRawCertBytes();
                 Pkcs12Store.w(baos, certBytes);
             }
-            return baos.p();
+            return baos.GetEncodedBytes();
         }
 
         public byte[] GetPemExport() {
@@ -433,14 +433,14 @@ namespace App.Messaging {
             string subjAltNames = "";
             byte[] altnames = GetExtension("2.5.29.17");
             if (altnames != null && altnames.Length != 0) {
-                AsnExtensionSet genNameSeq = new AsnExtensionSet();
-                genNameSeq.v(altnames);
+                GeneralNames genNameSeq = new GeneralNames();
+                genNameSeq.DecodeFrom(altnames);
 
-                for (int itemCount = 0; itemCount < genNameSeq.H(); itemCount++) {
-                    AsnGeneralName idx = (AsnGeneralName)genNameSeq.H(itemCount);
-                    if (idx.S != null) {
+                for (int itemCount = 0; itemCount < genNameSeq.ChildCount(); itemCount++) {
+                    GeneralName2 idx = (GeneralName2)genNameSeq.GetChild(itemCount);
+                    if (idx.TextValue != null) {
                         if (subjAltNames.Length > 0) subjAltNames += ", ";
-                        subjAltNames += idx.S;
+                        subjAltNames += idx.TextValue;
                     }
                 }
             }
@@ -452,8 +452,8 @@ namespace App.Messaging {
             if (subjKeyId != null && subjKeyId.Length != 0) {
                 if (subjKeyId.Length > 1) {
                     OctetStringElement asn = new OctetStringElement();
-                    asn.v(subjKeyId);
-                    return asn.w;
+                    asn.DecodeFrom(subjKeyId);
+                    return asn.RawContent;
                 }
                 else
                     throw new CodedException("Unrecognized subject key identifier");
@@ -472,8 +472,8 @@ namespace App.Messaging {
         }
 
         public void SetSubjectAltNames(string headers) {
-            AsnExtensionSet gens = KeyCodec.ParseSubjectAltNames(headers);
-            SetExtension("2.5.29.17", gens.p());
+            GeneralNames gens = KeyCodec.ParseSubjectAltNames(headers);
+            SetExtension("2.5.29.17", gens.GetEncodedBytes());
         }
 
         public byte[] GetExtension(string oid) {
@@ -519,10 +519,10 @@ namespace App.Messaging {
             byte[] val = GetExtension("2.5.29.37");
             if (val != null && val.Length != 0) {
                 string s_val = "";
-                AsnKeyPurposeList extUsageSeq = new AsnKeyPurposeList();
-                extUsageSeq.v(val);
-                for (int itemCount = 0; itemCount < extUsageSeq.H(); itemCount++) {
-                    s_val += (s_val.Length > 0 ? ", " : "") + ((ObjectIdentifierElement)extUsageSeq.H(itemCount)).Value;
+                ExtendedKeyUsage extUsageSeq = new ExtendedKeyUsage();
+                extUsageSeq.DecodeFrom(val);
+                for (int itemCount = 0; itemCount < extUsageSeq.ChildCount(); itemCount++) {
+                    s_val += (s_val.Length > 0 ? ", " : "") + ((ObjectIdentifierElement)extUsageSeq.GetChild(itemCount)).Value;
                 }
                 return s_val;
             }
@@ -531,14 +531,14 @@ namespace App.Messaging {
 
         public void SetEnhancedKeyUsage(string extKeyUsage) {
             if (!isNew) throw new CodedException(202, "This property may not be set when a certificate is loaded.");
-            AsnKeyPurposeList extUsageSeq = new AsnKeyPurposeList();
+            ExtendedKeyUsage extUsageSeq = new ExtendedKeyUsage();
             foreach (string target in StringUtil2.fv(extKeyUsage, ",")) {
                 string str = target.Trim();
                 ObjectIdentifierElement ident = new ObjectIdentifierElement();
                 ident.Value = str;
-                extUsageSeq.j(ident);
+                extUsageSeq.AddChild(ident);
             }
-            SetExtension("2.5.29.37", extUsageSeq.p());
+            SetExtension("2.5.29.37", extUsageSeq.GetEncodedBytes());
         }
 
         public string GetIssuer() {
@@ -557,9 +557,9 @@ namespace App.Messaging {
         }
 
         public int GetValidityState() {
-            DateTime now = CommandEncoder.x(CommandEncoder.j("dd-MMM-yyyy HH:mm:ss"));
-            DateTime valFrom = CommandEncoder.x(GetNotBefore());
-            DateTime valTo = CommandEncoder.x(GetNotAfter());
+            DateTime now = CommandEncoder.Parse(CommandEncoder.FormatNow("dd-MMM-yyyy HH:mm:ss"));
+            DateTime valFrom = CommandEncoder.Parse(GetNotBefore());
+            DateTime valTo = CommandEncoder.Parse(GetNotAfter());
             if (now.CompareTo(valFrom) < 0)
                 return -1;
             if (now.CompareTo(valTo) > 0)
@@ -781,16 +781,16 @@ namespace App.Messaging {
             byte[] val = GetExtension("2.5.29.15");
             if (val == null || val.Length == 0) return 0;
             BitStringElement bstr = new BitStringElement();
-            bstr.v(val);
-            return StringUtil2.p(bstr.w, 0, bstr.w.Length) & 0xff;
+            bstr.DecodeFrom(val);
+            return StringUtil2.p(bstr.RawContent, 0, bstr.RawContent.Length) & 0xff;
         }
 
         public void SetKeyUsageBits(int usage) {
             if (!isNew) throw new CodedException(202, "This property may not be set when a certificate is loaded.");
             if (usage > 0) {
                 BitStringElement bstr = new BitStringElement();
-                bstr.w = StringUtil2.j(usage, 2);
-                SetExtension("2.5.29.15", bstr.p());
+                bstr.RawContent = StringUtil2.j(usage, 2);
+                SetExtension("2.5.29.15", bstr.GetEncodedBytes());
             }
             else {
                 if (extensions == null) GetExtensions(); //retrieve from keystore and place in member

@@ -178,7 +178,7 @@ namespace App.Messaging {
 		}
 		private static CertificateChoice ParseCertificate(byte[] data) {
 			CertificateChoice certificate = new CertificateChoice();
-			certificate.v(data);
+			certificate.DecodeFrom(data);
 			return certificate;
 		}
 		private static void ReadXmlKeys(XmlNode2 node, string password, ObjectList certificates, ObjectList keys) {
@@ -415,14 +415,14 @@ namespace App.Messaging {
 					sha.Initialize();
 					sha.Process(countSalt, 0, countSalt.Length);
 					byte[] saltHash = CryptographyHelper.GetHashDigestBytes(sha);
-					BlowfishAlgorithm4.d(passwordHash, saltHash, block);
+					BlowfishAlgorithm2.u(passwordHash, saltHash, block);
 					System.Array.Copy(block, 0, temp, 0, temp.Length);
 					int used;
 					for (int round = 1; round < rounds; round++) {
 						sha.Initialize();
 						sha.Process(temp, 0, temp.Length);
 						saltHash = CryptographyHelper.GetHashDigestBytes(sha);
-						BlowfishAlgorithm4.d(passwordHash, saltHash, temp);
+						BlowfishAlgorithm2.u(passwordHash, saltHash, temp);
 						for (int i = 0; i < 32; i++) {
 							block[i] ^= temp[i];
 						}
@@ -886,39 +886,39 @@ namespace App.Messaging {
 			throw new CodedException(702, "Not implemented.");
 		}
 		protected internal byte[] GetCertificateData(CertificateChoice certificate) {
-			return StringUtil2.s(certificate.p());
+			return StringUtil2.s(certificate.GetEncodedBytes());
 		}
 		protected internal string GetValidFrom(CertificateChoice certificate) {
-			return CommandEncoder.d(KeyCodec.ParseAsn1Time(certificate.Certificate.h.J.b.x, certificate.Certificate.h.J.b.R), "dd-MMM-yyyy HH:mm:ss");
+			return CommandEncoder.Format(KeyCodec.ParseAsn1Time(certificate.Certificate.TbsCertificate.Validity.First.Tag, certificate.Certificate.TbsCertificate.Validity.First.Time), "dd-MMM-yyyy HH:mm:ss");
 		}
 		protected internal string GetValidTo(CertificateChoice certificate) {
-			return CommandEncoder.d(KeyCodec.ParseAsn1Time(certificate.Certificate.h.J.R.x, certificate.Certificate.h.J.R.R), "dd-MMM-yyyy HH:mm:ss");
+			return CommandEncoder.Format(KeyCodec.ParseAsn1Time(certificate.Certificate.TbsCertificate.Validity.Second.Tag, certificate.Certificate.TbsCertificate.Validity.Second.Time), "dd-MMM-yyyy HH:mm:ss");
 		}
 		protected internal ObjectList GetExtensions(CertificateChoice certificate) {
-			if (certificate.Certificate.h.P.D) {
-				EncodedDataReader reader = new EncodedDataReader();
-				reader.v(certificate.Certificate.h.P.w);
+			if (certificate.Certificate.TbsCertificate.Extensions.IsPresent()) {
+				Extensions reader = new Extensions();
+				reader.DecodeFrom(certificate.Certificate.TbsCertificate.Extensions.RawContent);
 				return KeyCodec.ToExtensionList(reader);
 			}
 			return new ObjectList();
 		}
 		protected internal string GetIssuerName(CertificateChoice certificate) {
-			return KeyCodec.FormatDistinguishedName(certificate.Certificate.h.h.n);
+			return KeyCodec.FormatDistinguishedName(certificate.Certificate.TbsCertificate.Issuer.Names);
 		}
 		protected internal string GetIssuerDigest(CertificateChoice certificate) {
-			return KeyCodec.FormatNameAttributes(certificate.Certificate.h.h.n, true);
+			return KeyCodec.FormatNameAttributes(certificate.Certificate.TbsCertificate.Issuer.Names, true);
 		}
 		protected internal static string GetPublicKeyOid(CertificateChoice certificate) {
-			return KeyCodec.PublicKeyPem(certificate.Certificate.h.c);
+			return KeyCodec.PublicKeyPem(certificate.Certificate.TbsCertificate.SubjectPublicKey);
 		}
 		protected internal string GetPublicKeyAlgorithm(CertificateChoice certificate) {
-			return KeyCodec.GetPublicKeyAlgorithmName(certificate.Certificate.h.c);
+			return KeyCodec.GetPublicKeyAlgorithmName(certificate.Certificate.TbsCertificate.SubjectPublicKey);
 		}
 		protected internal int GetPublicKeyBits(CertificateChoice certificate) {
-			return KeyCodec.GetPublicKeyBits(certificate.Certificate.h.c);
+			return KeyCodec.GetPublicKeyBits(certificate.Certificate.TbsCertificate.SubjectPublicKey);
 		}
 		protected internal string GetKeyIdentifier(CertificateChoice certificate) {
-			byte[] serial = certificate.Certificate.h.U.w;
+			byte[] serial = certificate.Certificate.TbsCertificate.SerialNumber.RawContent;
 			string hex = new BigNumber2(1, serial).Gy(16).ToUpper();
 			for (int length = hex.Length; length < serial.Length * 2; length++) {
 				hex = "0" + hex;
@@ -926,16 +926,16 @@ namespace App.Messaging {
 			return hex;
 		}
 		protected internal string GetSignatureAlgorithm(CertificateChoice certificate) {
-			return KeyCodec.SignatureAlgorithmName(certificate.Certificate.S.D.o);
+			return KeyCodec.SignatureAlgorithmName(certificate.Certificate.SignatureAlgorithm.AlgorithmOid.Value);
 		}
 		protected internal static string GetSubjectName(CertificateChoice certificate) {
-			return KeyCodec.FormatDistinguishedName(certificate.Certificate.h.m.n);
+			return KeyCodec.FormatDistinguishedName(certificate.Certificate.TbsCertificate.Subject.Names);
 		}
 		protected internal static string GetSubjectDigest(CertificateChoice certificate) {
-			return KeyCodec.FormatNameAttributes(certificate.Certificate.h.m.n, true);
+			return KeyCodec.FormatNameAttributes(certificate.Certificate.TbsCertificate.Subject.Names, true);
 		}
 		protected internal string GetVersion(CertificateChoice certificate) {
-			switch (((VersionNumber)((object)certificate.Certificate.h.a.g)).D) {
+			switch (((VersionNumber)((object)certificate.Certificate.TbsCertificate.Version.Inner)).Value) {
 			case 0: {
 					return "V1";
 				}
@@ -985,7 +985,7 @@ namespace App.Messaging {
 			if (certificate == null) {
 				return null;
 			}
-			return KeyCodec.ParsePublicKey(certificate.Certificate.h.c);
+			return KeyCodec.ParsePublicKey(certificate.Certificate.TbsCertificate.SubjectPublicKey);
 		}
 		public virtual string GetPublicKeyPem(string subject, byte[] encoded) {
 			CertificateEntry found = null;

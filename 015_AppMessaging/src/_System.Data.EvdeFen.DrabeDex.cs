@@ -1119,7 +1119,7 @@ namespace App.Messaging
 		{
 			if (logger != null)
 			{
-				logger.C(data, subject, issuer, keyParams, keyFlags, usageFlags);
+				logger.CheckChainElement(data, subject, issuer, keyParams, keyFlags, usageFlags);
 			}
 			output.WriteLine("{0}\t{1}\t{2}\t{3:x}\t{4:x}", new object[] { subject, issuer, keyParams, keyFlags, usageFlags });
 		}
@@ -1128,7 +1128,7 @@ namespace App.Messaging
 		{
 			if (logger != null)
 			{
-				logger.D(data, subject, issuer, keyParams, flag);
+				logger.AddRootIfMissing(data, subject, issuer, keyParams, flag);
 			}
 			output.WriteLine("{0}\t{1}\t{2}\t{3}", new object[] { subject, issuer, keyParams, flag });
 		}
@@ -1137,7 +1137,7 @@ namespace App.Messaging
 		{
 			if (logger != null)
 			{
-				logger.a(name, code, text, value);
+				logger.OnChainDepth(name, code, text, value);
 			}
 			output.WriteLine("{0}\t{1}\t{2}\t{3}", new object[] { name, code, text, value });
 		}
@@ -1146,7 +1146,7 @@ namespace App.Messaging
 		{
 			if (logger != null)
 			{
-				logger.DR(code, message);
+				logger.OnChainStart(code, message);
 			}
 		}
 
@@ -1154,7 +1154,7 @@ namespace App.Messaging
 		{
 			if (logger != null)
 			{
-				logger.nP(line);
+				logger.OnChainEnd(line);
 			}
 			output.WriteLine(line);
 		}
