@@ -32,7 +32,7 @@ namespace DataAccess.SqlGeneration
             // The predicate refers to the target by its type's full name, so that name is mapped
             // to the table resolved above.
             tables.Add(tree.Target.VariableType.EdmType.FullName, this.table);
-            translator.U(tables);
+            translator.SetTables(tables);
             this.builder.SetCriteria((SqlConditionNode)tree.Predicate.Accept(translator));
             this.builder.SetTable(this.table);
             string[] result;
@@ -56,7 +56,7 @@ namespace DataAccess.SqlGeneration
             Dictionary<string, SqlTable> tables = new Dictionary<string, SqlTable>();
             // The target must be visited first so that this.table is set when it is mapped here.
             tables.Add(tree.Target.VariableType.EdmType.FullName, this.table);
-            translator.U(tables);
+            translator.SetTables(tables);
             this.builder.SetCriteria((SqlConditionNode)tree.Predicate.Accept(translator));
             // The columns gathered from the set clauses become the SET list. The predicate
             // supplies the WHERE criteria.

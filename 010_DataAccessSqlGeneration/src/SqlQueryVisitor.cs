@@ -324,7 +324,7 @@ namespace DataAccess.SqlGeneration
         /// </summary>
         private string ResolveColumnName(String pm)
         {
-            for (var num = 0; num < this.columns.Count; num++)
+            for (var num = 0; num < this.columns.Count(); num++)
             {
                 var column = this.columns.Get(num);
                 if (column.GetAlias().ToLower() == pm.ToLower())
@@ -579,7 +579,7 @@ namespace DataAccess.SqlGeneration
                 joinType = JoinType.LEFT;
             }
 
-            var visitor = new JoinConditionTranslator(this.providerManifest, ref this.parameterMap);
+            var visitor = new SimpleSqlExpressionVisitor(this.providerManifest, ref this.parameterMap);
             visitor.SetTables(tables);
 
             var join = new SqlJoin(joinType, right, (SqlConditionNode) expression.JoinCondition.Accept(visitor));

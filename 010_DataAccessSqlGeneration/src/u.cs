@@ -8,6 +8,7 @@ using EvdeFen.Sql;
 using System.Data;
 using System.Data.CData.DrabeDex;
 using DataAccess.SqlGeneration;
+using DataAccess;
 namespace DataAccess.SqlGeneration
 {
 internal sealed class PatternParameter
@@ -510,7 +511,7 @@ GMOMakeShopProviderServices();
 			// delete trees; any other tree that yields them is rejected.
 			var __temp893555 =
 				parameters != null
-				& 0 < parameters.Count;
+				& 0 < parameters.Count();
 			if (__temp893555)
 			{
 				var __temp1703957 =
@@ -532,12 +533,12 @@ GMOMakeShopProviderServices();
 					gomParam.Value = p.GetOriginalValue();
 					switch(p.GetDirection()) {
 						case
-SqlParameterDirection.Out:
+QueryParameter.DIR_OUT:
 							gomParam.Direction =
 								ParameterDirection.Output;
 							break;
 						case
-SqlParameterDirection.InOut:
+QueryParameter.DIR_INOUT:
 							gomParam.Direction =
 								ParameterDirection.InputOutput;
 							break;

@@ -1,0 +1,13 @@
+namespace DataAccess.SqlGeneration
+{
+	internal static class TextChecks
+	{
+		/// <summary>
+		/// True when the text is null or empty.
+		/// </summary>
+		public static bool q(string text)
+		{
+			return string.IsNullOrEmpty(text);
+		}
+	}
+}
