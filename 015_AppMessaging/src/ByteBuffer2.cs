@@ -197,6 +197,14 @@ namespace App.Messaging
 			AppendString(text);
 		}
 
+		/// <summary>
+		/// Appends the first count bytes of data.
+		/// </summary>
+		public void Append(byte[] data, int count)
+		{
+			AppendRange(data, 0, count);
+		}
+
 		public void AppendText(string text)
 		{
 			AppendString(text);
@@ -527,6 +535,11 @@ namespace App.Messaging
 		/// <summary>
 		/// True when the buffer holds exactly the first count bytes of data.
 		/// </summary>
+		public bool w(byte[] data, int count)
+		{
+			return ContentEquals(data, count);
+		}
+
 		public bool ContentEquals(byte[] data, int count)
 		{
 			if (data == null || count != CountBytes() || count > data.Length)
