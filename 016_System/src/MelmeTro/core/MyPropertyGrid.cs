@@ -27,6 +27,9 @@ namespace MelmeTro.core
         private PasswordTextAttributeVisitor _passwordVisitor;
         private Attribute _myAttribute = null;
         private List<string> _readOnlyProperties;
+        private bool _refreshing;
+        private ToolStrip _toolStrip;
+        private ToolStripItem[] _addedItems;
         /// <summary>
         /// Setting this removes every filter of the old attribute's type before storing the new
         /// one, then reapplies filtering from the current button state.
@@ -53,6 +56,14 @@ namespace MelmeTro.core
         protected override void OnSelectedObjectsChanged(EventArgs e)
         {
             base.OnSelectedObjectsChanged(e);
+            // Mono's grid builds its toolbar again for each selection, without the items added in front.
+            if (_toolStrip != null && !_toolStrip.Items.Contains(showAllButton))
+            {
+                for (int i = 0; i < _addedItems.Length; i++)
+                    _toolStrip.Items.Insert(i, _addedItems[i]);
+            }
+            if (_refreshing)
+                return;
             RemoveFilterAttribute(_myAttribute);
             _myAttribute = null;
         }
@@ -96,6 +107,8 @@ namespace MelmeTro.core
 
                     toolStrip.Items.Insert(0, showAllButton);
                     toolStrip.Items.Insert(0, showRequiredButton);
+                    _toolStrip = toolStrip;
+                    _addedItems = new ToolStripItem[] { showRequiredButton, showAllButton, toolStripSeparator1 };
 
                     if (filterAttribute != null)
                     {
@@ -192,7 +205,10 @@ namespace MelmeTro.core
         /// </summary>
         public override void Refresh()
         {
+            // Mono's Refresh sets the same selected objects again; that is not a new selection.
+            _refreshing = true;
             base.Refresh();
+            _refreshing = false;
             SetReadOnlyFlag();
         }
 

@@ -186,7 +186,7 @@ namespace System.Data.CData.DrabeDex {
     [Named("プロキシベースのファイアウォールへの認証に使われるパスワード。")]
     [DefaultValue("")]
     [RefreshProperties(RefreshProperties.All)]
-    [App.Messaging.ReadOnlyAttribute(true)]
+    [PasswordPropertyText(true)]
     public string FirewallPassword {
       get { return _FirewallPassword; }
       set {  _FirewallPassword = value; SetValue("Firewall Password", value); }
@@ -316,7 +316,7 @@ namespace System.Data.CData.DrabeDex {
     [Named("Password of the currently authenticated user.")]
     [DefaultValue("")]
     [RefreshProperties(RefreshProperties.All)]
-    [App.Messaging.ReadOnlyAttribute(true)]
+    [PasswordPropertyText(true)]
     public string Password {
       get { return _Password; }
       set {  _Password = value; SetValue("Password", value); }
@@ -400,7 +400,7 @@ namespace System.Data.CData.DrabeDex {
     [Named("ProxyServer プロキシへの認証に使われるパスワード。")]
     [DefaultValue("")]
     [RefreshProperties(RefreshProperties.All)]
-    [App.Messaging.ReadOnlyAttribute(true)]
+    [PasswordPropertyText(true)]
     public string ProxyPassword {
       get { return _ProxyPassword; }
       set {  _ProxyPassword = value; SetValue("Proxy Password", value); }
