@@ -829,11 +829,11 @@ namespace App.Messaging {
         }
 
         public byte[] GetRsaModulusBytes() {
-            return this.GetRsaPrivateKey().mG().L();
+            return this.GetRsaPrivateKey().GetModulus().L();
         }
 
         public byte[] GetRsaExponentBytes() {
-            return this.GetRsaPrivateKey().mX().L();
+            return this.GetRsaPrivateKey().GetPrivateExponent().L();
         }
 
         public IntPtr GetStoreHandle() {
@@ -868,30 +868,30 @@ namespace App.Messaging {
                         }
                         if (rsapk != null) {
                             blob.WriteString("ssh-rsa");
-                            blob.WriteBlock(rsapk.mJ().L());
-                            blob.WriteBlock(rsapk.mX().L());
+                            blob.WriteBlock(rsapk.GetModulus().L());
+                            blob.WriteBlock(rsapk.GetPublicExponent().L());
                         }
                     }
                     else if (this.GetKeyType() == 2) {
                         DsaKey2 dsapk = (DsaKey2)privk;
                         if (dsapk != null) {
                             blob.WriteString("");
-                            blob.WriteBlock(dsapk.mz().mb().L());
-                            blob.WriteBlock(dsapk.mz().mS().L());
-                            blob.WriteBlock(dsapk.mz().mW().L());
-                            blob.WriteBlock(dsapk.TR().L());
+                            blob.WriteBlock(dsapk.GetParameters().GetP().L());
+                            blob.WriteBlock(dsapk.GetParameters().GetQ().L());
+                            blob.WriteBlock(dsapk.GetParameters().GetG().L());
+                            blob.WriteBlock(dsapk.GetY().L());
                         }
                     }
                     else if (this.GetKeyType() == 3) {
                         EcKey epk = (EcKey)privk;
                         if (epk != null) {
-                            EcSshKeyWriter.p(epk, blob);
+                            EcSshKeyWriter.WritePublicKey(epk, blob);
                         }
                     }
                     else if (this.GetKeyType() == 4) {
                         EdDsaEncodedPublicKey epk = (EdDsaEncodedPublicKey)privk;
                         if (epk != null) {
-                            EdDsaSshKeyWriter.y(new DsaPublicKey { o = epk.GetCurve().w(), U = epk.GetKeyBytes() }, blob);
+                            EdDsaSshKeyWriter.WritePublicKey(new DsaPublicKey { o = epk.GetCurve().GetCurveId(), U = epk.GetKeyBytes() }, blob);
                         }
                     }
                 }

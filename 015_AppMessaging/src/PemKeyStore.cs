@@ -30,7 +30,7 @@ namespace App.Messaging {
 				return;
 			}
 			int entryCount = this.Entries.F();
-			MatchEnumerator match = KeyCodec.PemBlockRegex.Q(text);
+			MatchEnumerator match = KeyCodec.PemBlockRegex.Match(text);
 			if (match.HasMatch()) {
 				do {
 					string block = match.GetGroupValue(0);
@@ -85,7 +85,7 @@ namespace App.Messaging {
 				}
 			}
 			else if (format == 13 || format == 10) {
-				match = KeyCodec.SshPublicKeyRegex.Q(text);
+				match = KeyCodec.SshPublicKeyRegex.Match(text);
 				if (match.HasMatch()) {
 					text = match.GetGroupValue(6);
 					data = StringUtil2.kt(text);
@@ -838,7 +838,7 @@ namespace App.Messaging {
 					info.SetSource("EdDSA");
 				}
 				byte[] keyBytes = AuthenticatorSettings.f;
-				if (!KeyCodec.PemBlockRegex.Q(StringUtil2.kM(this.PublicKeyData)).HasMatch()) {
+				if (!KeyCodec.PemBlockRegex.Match(StringUtil2.kM(this.PublicKeyData)).HasMatch()) {
 					keyBytes = KeyCodec.L(this.PublicKeyData);
 				}
 				else {

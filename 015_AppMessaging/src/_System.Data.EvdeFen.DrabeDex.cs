@@ -602,8 +602,8 @@ namespace App.Messaging
 					{
 						packet.WriteString("ssh-rsa");
 						RsaKey rsaKey = (RsaKey) certificate.GetAsymmetricKey();
-						packet.WriteBlock(rsaKey.mJ().L());
-						packet.WriteBlock(rsaKey.mX().L());
+						packet.WriteBlock(rsaKey.GetModulus().L());
+						packet.WriteBlock(rsaKey.GetPublicExponent().L());
 					}
 					else
 					{
@@ -611,17 +611,17 @@ namespace App.Messaging
 						{
 							packet.WriteString("");
 							DsaKey2 dsaKey = (DsaKey2) certificate.GetAsymmetricKey();
-							packet.WriteBlock(dsaKey.mz().mb().L());
-							packet.WriteBlock(dsaKey.mz().mS().L());
-							packet.WriteBlock(dsaKey.mz().mW().L());
-							packet.WriteBlock(dsaKey.TR().L());
+							packet.WriteBlock(dsaKey.GetParameters().GetP().L());
+							packet.WriteBlock(dsaKey.GetParameters().GetQ().L());
+							packet.WriteBlock(dsaKey.GetParameters().GetG().L());
+							packet.WriteBlock(dsaKey.GetY().L());
 						}
 						else
 						{
 							if (certificate.GetKeyType() == 3)
 							{
 								EcKey ecKey = (EcKey) certificate.GetAsymmetricKey();
-								curveId = EcKeyParameters.GetCurveId(ecKey.TD());
+								curveId = EcKeyParameters.GetCurveId(ecKey.GetParameters());
 								if (curveId == 0)
 								{
 									packet.WriteString("ecdsa-sha2-nistp256");
@@ -645,14 +645,14 @@ namespace App.Messaging
 									}
 								}
 								packet.WriteString(EcKeyParameters.GetCurveName(EcdsaCng2.GetCurveOid(curveId)));
-								packet.WriteBlock(EcKeyParameters.EncodePoint(ecKey.Tn().y().L(), ecKey.Tn().H().L(), curveId));
+								packet.WriteBlock(EcKeyParameters.EncodePoint(ecKey.GetPublicPoint().y().L(), ecKey.GetPublicPoint().H().L(), curveId));
 							}
 							else
 							{
 								if (certificate.GetKeyType() == 4)
 								{
 									EdDsaEncodedPublicKey edKey = (EdDsaEncodedPublicKey) certificate.GetAsymmetricKey();
-									curveId = edKey.GetCurve().w();
+									curveId = edKey.GetCurve().GetCurveId();
 									if (curveId == 3)
 									{
 										packet.WriteString("ssh-ed25519");
