@@ -1847,6 +1847,37 @@ namespace App.Messaging
 			return writer.GetEncodedBytes();
 		}
 
+		/// <summary>
+		/// The ECPrivateKey (RFC 5915): version 1, d, the curve as [0] when the key stands alone
+		/// (inside PKCS #8 the algorithm names it), and the public point as [1].
+		/// </summary>
+		private static byte[] EcPrivateKeyBytes(DsaPublicKey ec, bool withCurve)
+		{
+			Asn1Writer key = new Asn1Writer();
+			key.WriteInteger(1);
+			key.WriteOctetString(ec.b);
+			if (withCurve)
+			{
+				Asn1Writer curve = new Asn1Writer();
+				curve.WriteObjectId(EcdsaCng2.GetCurveOid(ec.o));
+				curve.SetExplicitTag(160);
+				key.WriteElement(curve);
+			}
+			if (ec.R != null && ec.j != null)
+			{
+				byte[] point = new byte[1 + ec.R.Length + ec.j.Length];
+				point[0] = 4;
+				Array.Copy(ec.R, 0, point, 1, ec.R.Length);
+				Array.Copy(ec.j, 0, point, 1 + ec.R.Length, ec.j.Length);
+				Asn1Writer publicKey = new Asn1Writer();
+				publicKey.WriteBitStringPadded(point, 3);
+				publicKey.SetExplicitTag(161);
+				key.WriteElement(publicKey);
+			}
+			key.BeginSequence();
+			return key.GetEncodedBytes();
+		}
+
 		/// <summary>The PKCS #8 PrivateKeyInfo of the private key in the material.</summary>
 		private static byte[] PrivateKeyInfoBytes(KeyMaterial material)
 		{
@@ -1879,22 +1910,7 @@ namespace App.Messaging
 					curve.Value = EcdsaCng2.GetCurveOid(ec.o);
 					info.Algorithm.AlgorithmOid.Value = EcOid;
 					info.Algorithm.Parameters = curve;
-					Asn1Writer key = new Asn1Writer();
-					key.WriteInteger(1);
-					key.WriteOctetString(ec.b);
-					if (ec.R != null && ec.j != null)
-					{
-						byte[] point = new byte[1 + ec.R.Length + ec.j.Length];
-						point[0] = 4;
-						Array.Copy(ec.R, 0, point, 1, ec.R.Length);
-						Array.Copy(ec.j, 0, point, 1 + ec.R.Length, ec.j.Length);
-						Asn1Writer publicKey = new Asn1Writer();
-						publicKey.WriteBitStringPadded(point, 3);
-						publicKey.SetExplicitTag(161);
-						key.WriteElement(publicKey);
-					}
-					key.BeginSequence();
-					info.PrivateKey.Content = key.GetEncodedBytes();
+					info.PrivateKey.Content = EcPrivateKeyBytes(ec, false);
 					break;
 				}
 				case 4:
@@ -2514,13 +2530,9 @@ namespace App.Messaging
 					label = "DSA PRIVATE KEY";
 					break;
 				case 3:
-				{
-					PrivateKeyInfo info = new PrivateKeyInfo();
-					info.DecodeFrom(PrivateKeyInfoBytes(material));
-					der = info.PrivateKey.Content;
+					der = EcPrivateKeyBytes(material.EcParameters, true);
 					label = "EC PRIVATE KEY";
 					break;
-				}
 				default:
 					throw new CodedException(288, "The key has no traditional PEM form.");
 			}
@@ -2662,7 +2674,7 @@ namespace App.Messaging
 				signature = request.ReadBitString();
 				Asn1Writer info = new Asn1Writer(requestInfo);
 				info.TruncateToElement();
-				version = info.ReadInteger();
+				version = new Asn1Writer(info.ReadPrimitiveBytes()).ReadInteger();
 				subject.DecodeFrom(info.ReadPrimitiveBytes());
 				publicKeyInfo.DecodeFrom(info.ReadPrimitiveBytes());
 				if (info.HasMoreData())
