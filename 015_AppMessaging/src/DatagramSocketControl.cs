@@ -857,7 +857,7 @@ namespace App.Messaging
                     EnsureRemoteEndPoint();
                     UdpSocket.SendTo(data, offset, count, SocketFlags.None, RemoteEndPoint);
 
-                    le(count);
+                    OnActivity(count);
                     writable = true;
                 }
                 catch (Exception e2)
@@ -1078,7 +1078,7 @@ namespace App.Messaging
                 }
                 else
                 {
-                    Ti();
+                    BeginOperation();
 
                     IPHostEntry iPHostEntry = ResolveHost(host);
 
@@ -1374,7 +1374,7 @@ namespace App.Messaging
                         }
                     }
 
-                    le(bytesTransferred);
+                    OnActivity(bytesTransferred);
 
                     var iPEndPoint = (IPEndPoint)args.RemoteEndPoint;
 
