@@ -14,6 +14,22 @@ namespace App.Messaging
 			return ((MemoryStream)fty).ToArray();
 		}
 
+		public byte[] ToArray()
+		{
+			return N();
+		}
+
+		public byte[] GetBytes()
+		{
+			return N();
+		}
+
+		/// <summary>Writes the low byte of the value.</summary>
+		public void XW(uint value)
+		{
+			WriteByte((byte)value);
+		}
+
 		/// <summary>Drops what was written, so writing starts again from empty.</summary>
 		public void w()
 		{
