@@ -1074,7 +1074,7 @@ namespace App.Messaging
                 }
                 else if (this.ContentType.Value.Equals("1.2.840.113549.1.7.2"))
                 {
-                    offset = this.ExplicitContent.DecodeWith(data, offset, new SignedData3(this.sink));
+                    offset = this.ExplicitContent.DecodeWith(data, offset, new Asn1SignedContent(this.sink));
                 }
                 else if (this.ContentType.Value.Equals("1.2.840.113549.1.7.1"))
                 {
@@ -1082,11 +1082,11 @@ namespace App.Messaging
                 }
                 else if (this.ContentType.Value.Equals("1.2.840.113549.1.9.16.1.9"))
                 {
-                    offset = this.ExplicitContent.DecodeWith(data, offset, new DigestAlgorithmInfo(this.sink));
+                    offset = this.ExplicitContent.DecodeWith(data, offset, new Asn1CompressedContent(this.sink));
                 }
                 else if (this.ContentType.Value.Equals("1.2.840.113549.1.7.6"))
                 {
-                    offset = this.ExplicitContent.DecodeWith(data, offset, new VersionedAlgorithm());
+                    offset = this.ExplicitContent.DecodeWith(data, offset, new Asn1PlainContent());
                 }
                 else
                 {
@@ -1094,7 +1094,7 @@ namespace App.Messaging
                     {
                         throw new CodedException(224, "Unrecognized Content-Type object identifier " + this.ContentType.Value);
                     }
-                    offset = this.ExplicitContent.DecodeWith(data, offset, new ContentPair());
+                    offset = this.ExplicitContent.DecodeWith(data, offset, new Asn1AuthenticatedContent());
                 }
             }
             if (this.ExplicitContent.IsPresent() && !this.ExplicitContent.IsDecoded)
