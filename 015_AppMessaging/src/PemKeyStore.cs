@@ -1027,7 +1027,7 @@ namespace App.Messaging {
 				}
 			}
 			if (publicKey != null) {
-				keyBytes = publicKey.ml();
+				keyBytes = publicKey.GetEncoded();
 			}
 			if (algorithm.Equals("RSA_RSA")) {
 				keyBytes = StringUtil2.fp(keyBytes, "RSA PUBLIC KEY");
@@ -1051,7 +1051,7 @@ namespace App.Messaging {
 				IPrivateKey privateKey = this.Key.GetPrivateKey();
 				byte[] keyBytes = AuthenticatorSettings.f;
 				if (privateKey != null) {
-					keyBytes = privateKey.ml();
+					keyBytes = privateKey.GetEncoded();
 				}
 				switch (GetKeyType()) {
 				case 1: {
