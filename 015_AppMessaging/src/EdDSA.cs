@@ -23,7 +23,7 @@ namespace App.Messaging
 
 		public byte[] GetEncoded()
 		{
-			return new StringWithBytes(){Text = EdDsaKeyParameters.GetCurveOid(this.curve.GetCurveId()), Data = keyBytes}.p();
+			return new StringWithBytes(){Text = EdDsaKeyParameters.GetCurveOid(this.curve.GetCurveId()), Data = keyBytes}.GetEncodedBytes();
 		}
 
 		public EdDsaCurve GetCurve()
@@ -89,7 +89,7 @@ namespace App.Messaging
 
 		public byte[] GetEncoded()
 		{
-			return new mEG(){I = EdDsaKeyParameters.GetCurveOid(curve.GetCurveId()), A = publicBytes, b = privateBytes}.p();
+			return new KeyIdentifierEntry(){KeyName = EdDsaKeyParameters.GetCurveOid(curve.GetCurveId()), KeyBytes = publicBytes, ExtraBytes = privateBytes}.GetEncodedBytes();
 		}
 
 		public byte[] GetKeyBytes()

@@ -247,27 +247,27 @@ namespace App.Messaging
 		{
             Asn1Writer parser = new Asn1Writer(H);
 
-            parser.x();
+            parser.ReadInteger();
 
             // Decode the params.
-            Asn1Writer varz = new Asn1Writer(parser.St());
-            varz.SA();
-			mmP ap = new mmP(new BigNumber2(1, varz.St()));
+            Asn1Writer varz = new Asn1Writer(parser.ReadContentBytes());
+            varz.ReadOid();
+			mmP ap = new mmP(new BigNumber2(1, varz.ReadContentBytes()));
 
             // Decode the curve coefficients.
-            varz = new Asn1Writer(parser.St());
-            BigNumber2 order = new BigNumber2(1, varz.St());
-            BigNumber2 G = new BigNumber2(1, varz.St());
+            varz = new Asn1Writer(parser.ReadContentBytes());
+            BigNumber2 order = new BigNumber2(1, varz.ReadContentBytes());
+            BigNumber2 G = new BigNumber2(1, varz.ReadContentBytes());
 			byte[] abc_XON = null;
-            if (!varz.u())
+            if (!varz.IsAtEnd())
 			{
-                abc_XON = varz.SS();
+                abc_XON = varz.ReadBitString();
 			}
 
 			mmm avm_var_cs = new mmm(ap, order, G, abc_XON);
 
 			// Construct the point on the curve.
-            byte[] q = parser.St();
+            byte[] q = parser.ReadContentBytes();
 			// Assumes an uncompressed point: for 65 bytes, (65-1)/2 gives 32 bytes per coordinate.
 			int ec_size = (q.Length - 1) / 2;
 			byte[] abc_X = new byte[ec_size];
@@ -275,13 +275,13 @@ namespace App.Messaging
 			EcdsaCng2.SplitUncompressedPoint(q, ref abc_X, ref abc_Y);
 			EcCurve ECPoint = new EcCurve(new BigNumber2(1, abc_X), new BigNumber2(1, abc_Y));
 
-			BigNumber2 var_D = new BigNumber2(1, parser.St());
+			BigNumber2 var_D = new BigNumber2(1, parser.ReadContentBytes());
 
 			int asn1_version = 1;
             // The final field is optional and defaults to 1.
-            if (!parser.u())
+            if (!parser.IsAtEnd())
 			{
-                asn1_version = parser.x();
+                asn1_version = parser.ReadInteger();
 			}
 
             return new mhG(avm_var_cs, ECPoint, var_D, asn1_version);
@@ -297,8 +297,8 @@ namespace App.Messaging
 			// Decode the outside struct.                    
 			try
 			{
-                parser.r();
-                parser.x();
+                parser.TruncateToElement();
+                parser.ReadInteger();
 			}
 			catch (System.Exception e)
 			{
@@ -308,7 +308,7 @@ namespace App.Messaging
 
 			try
 			{
-                this.PrivateKeyValue = new BigNumber2(1, parser.St());
+                this.PrivateKeyValue = new BigNumber2(1, parser.ReadContentBytes());
 			}
 			catch (System.Exception e)
 			{
@@ -317,36 +317,36 @@ namespace App.Messaging
 			}
 
 			byte[] asn1_data = null;
-            if (!parser.u())
+            if (!parser.IsAtEnd())
 			{
-                asn1_data = parser.St();
+                asn1_data = parser.ReadContentBytes();
 			}
 
             // Context-specific constructed tag [0]: the curve parameters, either an OID or an
             // explicit curve.
-            if (asn1_data != null && (parser.N() & 32) == 32 && (parser.N() & 15) == 0)
+            if (asn1_data != null && (parser.GetTagByte() & 32) == 32 && (parser.GetTagByte() & 15) == 0)
 			{
                 Asn1Writer abc_SPKInfo = new Asn1Writer(asn1_data);
-				if ((abc_SPKInfo.Sg() & 16) == 16)
+				if ((abc_SPKInfo.PeekByte() & 16) == 16)
 				{
-					curveOid = EcdsaCng2.GetCurveOid(EcKeyParameters.GetCurveId(ReadKeyParameters(abc_SPKInfo.St())));
+					curveOid = EcdsaCng2.GetCurveOid(EcKeyParameters.GetCurveId(ReadKeyParameters(abc_SPKInfo.ReadContentBytes())));
 				}
 				else
 				{
-					curveOid = abc_SPKInfo.SP();
+					curveOid = abc_SPKInfo.ReadOidString();
 				}
 
-                if (!parser.u())
+                if (!parser.IsAtEnd())
 				{
-                    asn1_data = parser.St();
+                    asn1_data = parser.ReadContentBytes();
 				}
 			}
 
             // Tag [1] holds the public key BIT STRING. It can be absent, and then only d is known.
-            if (asn1_data != null && (parser.N() & 32) == 32 && (parser.N() & 15) == 1)
+            if (asn1_data != null && (parser.GetTagByte() & 32) == 32 && (parser.GetTagByte() & 15) == 1)
 			{
                 Asn1Writer abc_SPPKey = new Asn1Writer(asn1_data);
-                ReadPoint(abc_SPPKey.SS(), curveOid);
+                ReadPoint(abc_SPPKey.ReadBitString(), curveOid);
 			}
 
             CurveId = EcdsaCng2.GetCurveIdFromOid(curveOid);
@@ -364,8 +364,8 @@ namespace App.Messaging
 			byte[] abc_asn1_enveloped;
 			try
 			{
-                parser.r();
-                parser.x();
+                parser.TruncateToElement();
+                parser.ReadInteger();
 			}
 			catch (System.Exception e)
 			{
@@ -373,26 +373,26 @@ namespace App.Messaging
 				throw new CodedException(280, msg);
 			}
 
-			abc_asn1_enveloped = parser.St();
+			abc_asn1_enveloped = parser.ReadContentBytes();
             // Without an AlgorithmIdentifier nothing is read, and the object stays uninitialized
             // with CurveId -1.
-            if ((parser.N() & 16) == 16)
+            if ((parser.GetTagByte() & 16) == 16)
 			{
                 Asn1Writer asn1parser = new Asn1Writer(abc_asn1_enveloped);
-				asn1parser.SP();
+				asn1parser.ReadOidString();
 				string abc_OID_AID_HINT = null;
-				if ((asn1parser.Sg() & 16) == 16)
+				if ((asn1parser.PeekByte() & 16) == 16)
 				{
 					// The OID is a wrapped OID, not direct!
-					abc_OID_AID_HINT = EcdsaCng2.GetCurveOid(EcKeyParameters.GetCurveId(EcKeyReader.ReadKeyParameters(asn1parser.St())));
+					abc_OID_AID_HINT = EcdsaCng2.GetCurveOid(EcKeyParameters.GetCurveId(EcKeyReader.ReadKeyParameters(asn1parser.ReadContentBytes())));
 				}
 				else
 				{
-					abc_OID_AID_HINT = asn1parser.SP();
+					abc_OID_AID_HINT = asn1parser.ReadOidString();
 				}
 
 				// Step into the real key.
-                abc_asn1_enveloped = parser.St();
+                abc_asn1_enveloped = parser.ReadContentBytes();
                 ReadPrivateKey(abc_asn1_enveloped, provider, abc_OID_AID_HINT);
 			}
 		}
@@ -407,7 +407,7 @@ namespace App.Messaging
 			Asn1Writer asn1parser;
 			try
 			{
-                parser.r();
+                parser.TruncateToElement();
 			}
 			catch (System.Exception e)
 			{
@@ -415,27 +415,27 @@ namespace App.Messaging
 				throw new CodedException(280, msg);
 			}
 
-            asn1parser = parser.E();
+            asn1parser = parser.ReadChild();
 
 			// Only id-ecPublicKey is accepted.
-			if (!"1.2.840.10045.2.1".Equals(asn1parser.SP()))
+			if (!"1.2.840.10045.2.1".Equals(asn1parser.ReadOidString()))
 			{
 				throw new CodedException(280, "Unknown EC public key format.");
 			}
 
 			string ui = null;
-			if ((asn1parser.Sg() & 16) == 16)
+			if ((asn1parser.PeekByte() & 16) == 16)
 			{
 				// The OID is a wrapped OID, not direct!
-				ui = EcdsaCng2.GetCurveOid(EcKeyParameters.GetCurveId(EcKeyReader.ReadKeyParameters(asn1parser.St())));
+				ui = EcdsaCng2.GetCurveOid(EcKeyParameters.GetCurveId(EcKeyReader.ReadKeyParameters(asn1parser.ReadContentBytes())));
 			}
 			else
 			{
-				ui = asn1parser.SP();
+				ui = asn1parser.ReadOidString();
 			}
 
 
-            ReadPoint(parser.SS(), ui);
+            ReadPoint(parser.ReadBitString(), ui);
 
             this.CurveId = EcdsaCng2.GetCurveIdFromOid(ui);
             InitializeKey(provider);
@@ -620,7 +620,7 @@ namespace App.Messaging
 		{
 			int ci = EcdsaCng2.GetCurveIdFromOid(this.curveOid);
 			byte[] bufx = EcKeyParameters.EncodePoint(this.point.y().L(), this.point.H().L(), ci);
-			return new TypedStringValue(){Text = this.curveOid, Data = bufx}.p();
+			return new TypedStringValue(){Text = this.curveOid, Data = bufx}.GetEncodedBytes();
 		}
 
 		public mhG GetParameters()
@@ -681,16 +681,16 @@ namespace App.Messaging
             byte[] b_value = this.ValueX.L();
             int ci = EcdsaCng2.GetCurveIdFromOid(curveOid);
 
-            mEX encoded = new mEX();
-            encoded.w = new DsaPublicKey();
-            encoded.w.o = ci;
-            encoded.w.b = b_value;
+            CertificateEntry3 encoded = new CertificateEntry3();
+            encoded.Certificate = new DsaPublicKey();
+            encoded.Certificate.o = ci;
+            encoded.Certificate.b = b_value;
 
             // Coordinates are sized to the curve's coordinate length before they are encoded.
-            encoded.w.R = DsaPublicKey.y(ValueY.L(), EcdsaCng2.GetCoordinateSize(ci));
-            encoded.w.j = DsaPublicKey.y(this.ValueZ.L(), EcdsaCng2.GetCoordinateSize(ci));
+            encoded.Certificate.R = DsaPublicKey.y(ValueY.L(), EcdsaCng2.GetCoordinateSize(ci));
+            encoded.Certificate.j = DsaPublicKey.y(this.ValueZ.L(), EcdsaCng2.GetCoordinateSize(ci));
 
-            return encoded.p();
+            return encoded.GetEncodedBytes();
 		}
 
         public mhG GetParameters()

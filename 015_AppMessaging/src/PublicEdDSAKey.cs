@@ -145,8 +145,8 @@ namespace App.Messaging
 			try
 			{
 				// Decode the outside.
-                parser.r();
-                parser.x();
+                parser.TruncateToElement();
+                parser.ReadInteger();
 			}
 			catch (System.Exception e)
 			{
@@ -159,12 +159,12 @@ namespace App.Messaging
 			byte[] eddsaPubX = null;
 			byte[] eddsaD = null;
 
-			byte[] asn1_data = parser.St();
+			byte[] asn1_data = parser.ReadContentBytes();
 
-			if ((parser.N() & 16) == 16)
+			if ((parser.GetTagByte() & 16) == 16)
 			{
                 Asn1Writer algorithmParser = new Asn1Writer(asn1_data);
-				string oid = algorithmParser.SP();
+				string oid = algorithmParser.ReadOidString();
 				if ("1.3.101.112".Equals(oid))
 				{
 					eddsaCurve = 3;
@@ -174,16 +174,16 @@ namespace App.Messaging
 					eddsaCurve = 4;
 				}
 
-                asn1_data = parser.St();
+                asn1_data = parser.ReadContentBytes();
                 Asn1Writer keyParser = new Asn1Writer(asn1_data);
-				eddsaPubX = keyParser.St();
+				eddsaPubX = keyParser.ReadContentBytes();
 
 				// The remaining elements are scanned, and a primitive context-tagged [1] element
 				// is kept as the key value. A later match replaces an earlier one.
-				while (!parser.u())
+				while (!parser.IsAtEnd())
 				{
-					asn1_data = parser.St();
-					if ((parser.N() & 32) != 32 && (parser.N() & 129) == 129)
+					asn1_data = parser.ReadContentBytes();
+					if ((parser.GetTagByte() & 32) != 32 && (parser.GetTagByte() & 129) == 129)
 					{
 						eddsaD = asn1_data;
 					}

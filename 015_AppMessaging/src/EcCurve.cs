@@ -1,0 +1,27 @@
+namespace App.Messaging
+{
+	/// <summary>
+	/// A point of an elliptic curve in affine coordinates: y() is x, H() is y.
+	/// </summary>
+	internal sealed class EcCurve
+	{
+		private readonly BigNumber2 x;
+		private readonly BigNumber2 yValue;
+
+		public EcCurve(BigNumber2 x, BigNumber2 y)
+		{
+			this.x = x;
+			yValue = y;
+		}
+
+		public BigNumber2 y()
+		{
+			return x;
+		}
+
+		public BigNumber2 H()
+		{
+			return yValue;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace App.Messaging
+{
+	/// <summary>
+	/// A private key.
+	/// </summary>
+	internal interface IPrivateKey : mhh
+	{
+	}
+}

@@ -1,0 +1,17 @@
+namespace App.Messaging
+{
+	/// <summary>
+	/// The values of an RSA public key.
+	/// </summary>
+	internal sealed class mhW : KeyParameters
+	{
+		public readonly BigNumber2 Modulus;
+		public readonly BigNumber2 PublicExponent;
+
+		public mhW(BigNumber2 modulus, BigNumber2 publicExponent)
+		{
+			Modulus = modulus;
+			PublicExponent = publicExponent;
+		}
+	}
+}

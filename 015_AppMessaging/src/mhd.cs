@@ -1,0 +1,10 @@
+namespace App.Messaging
+{
+	/// <summary>
+	/// An elliptic curve key, with the domain parameters of its curve.
+	/// </summary>
+	internal interface mhd
+	{
+		mhG GetParameters();
+	}
+}
