@@ -1402,12 +1402,12 @@ namespace App.Messaging
 			writer.BeginIndefiniteSequence();
 			writer.WriteObjectId(KeyName);
 			writer.EndSet();
-			writer.BeginIndefiniteOctetString();
+			writer.WriteIndefiniteHeader(4);
 			writer.WriteTaggedCopy(KeyBytes, 4);
 			writer.EndOctetString();
 			if (hasExtra)
 			{
-				writer.WriteTaggedCopy(ExtraBytes, 129);
+				writer.WriteBitStringPadded(ExtraBytes, 129);
 			}
 			writer.EndSet();
 			output.WriteEncoded(writer.EncodeToResult());

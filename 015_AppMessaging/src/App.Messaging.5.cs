@@ -1190,14 +1190,14 @@ namespace App.Messaging
         {
             Asn1Writer writer = new Asn1Writer();
             // The OID of the EC public key is written before the curve OID held in Text, and the
-            // key bytes are then written as a primitive with tag 3.
+            // key bytes are then written as a BIT STRING (tag 3) after its zero unused-bits octet.
             writer.MarkSequence();
             writer.WriteOid(EcdsaCng2.OidEcPublicKey);
             writer.WriteOid(this.Text);
             Asn1Writer writer2 = new Asn1Writer();
             writer2.MarkSequence();
             writer2.Append(writer.GetBytes());
-            writer2.WritePrimitive(this.Data, 3);
+            writer2.WriteBitStringPadded(this.Data, 3);
             output.Append(writer2.GetBytes());
         }
     }
@@ -1215,11 +1215,11 @@ namespace App.Messaging
         public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
-            writer.BeginSequence();
-            writer.BeginSequence();
+            writer.BeginIndefiniteSequence();
+            writer.BeginIndefiniteSequence();
             writer.WriteOid(this.Text);
             writer.EndSequence();
-            writer.WritePrimitive(this.Data, 3);
+            writer.WriteBitStringPadded(this.Data, 3);
             writer.EndSequence();
             output.Append(writer.GetBytes());
         }

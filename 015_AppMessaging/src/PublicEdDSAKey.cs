@@ -179,13 +179,14 @@ namespace App.Messaging
 				eddsaPubX = keyParser.ReadContentBytes();
 
 				// The remaining elements are scanned, and a primitive context-tagged [1] element
-				// is kept as the key value. A later match replaces an earlier one.
+				// (a BIT STRING) is kept as the key value without its unused-bits octet. A later
+				// match replaces an earlier one.
 				while (!parser.IsAtEnd())
 				{
 					asn1_data = parser.ReadContentBytes();
 					if ((parser.GetTagByte() & 32) != 32 && (parser.GetTagByte() & 129) == 129)
 					{
-						eddsaD = asn1_data;
+						eddsaD = CryptographyHelper.StripLeadingZero(asn1_data);
 					}
 				}
 			}
