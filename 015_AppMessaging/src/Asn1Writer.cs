@@ -1390,7 +1390,7 @@ internal sealed class Asn1Writer
 			// which still yields the single octet 0x7F.
 			if (0 <= firstInteger && firstInteger < 127)
 			{
-				baos.XW(firstInteger);
+				baos.XW((int)firstInteger);
 			}
 			else
 			{
@@ -1421,11 +1421,11 @@ internal sealed class Asn1Writer
 						mask = 266338304;
 					}
 					//write the group with the high bit set
-					baos.XW((firstInteger & mask) >> shift | 128);
+					baos.XW((int)((firstInteger & mask) >> shift | 128));
 					mask >>= 7;
 					shift -= 7;
 				}
-				baos.XW(firstInteger & mask);
+				baos.XW((int)(firstInteger & mask));
 			}
 		}
 
@@ -2072,5 +2072,100 @@ internal sealed class Asn1Writer
 		int value = (int)this.openPositions.x();
 		this.openPositions.ll(this.openPositions.F() - 1);
 		return (value);
+	}
+
+	// Further names the callers use for the methods above.
+
+	internal void MarkConstructed(int tag)
+	{
+		SetExplicitTag(tag);
+	}
+
+	/// <summary>Wraps the output in a SEQUENCE when it is taken.</summary>
+	internal void Complete()
+	{
+		BeginSequence();
+	}
+
+	internal byte[] ToByteArray()
+	{
+		return GetEncodedBytes();
+	}
+
+	internal byte[] AsBytes()
+	{
+		return GetEncodedBytes();
+	}
+
+	internal void Append(Asn1Writer element)
+	{
+		WriteElement(element);
+	}
+
+	internal void AppendString(byte[] data, int tag)
+	{
+		WriteTaggedBytes(data, tag);
+	}
+
+	internal void BuildOID(string oid, int tag)
+	{
+		WriteObjectIdWithTag(oid, tag);
+	}
+
+	/// <summary>Narrows the decoder to the value of the next TLV.</summary>
+	internal void r()
+	{
+		TruncateToElement();
+	}
+
+	internal Asn1Writer r(int tlv)
+	{
+		return ReadChildAt(tlv);
+	}
+
+	internal Asn1Writer E()
+	{
+		return ReadChild();
+	}
+
+	internal byte[] St()
+	{
+		return ReadContentBytes();
+	}
+
+	internal byte[] i(int tlv)
+	{
+		return ReadBytesAt(tlv);
+	}
+
+	internal int x()
+	{
+		return ReadInteger();
+	}
+
+	internal string SP()
+	{
+		return ReadOidString();
+	}
+
+	internal void SV()
+	{
+		ReadNull();
+	}
+
+	/// <summary>The tag of the TLV last read.</summary>
+	internal int N()
+	{
+		return GetTagByte();
+	}
+
+	internal bool Q()
+	{
+		return HasMoreData();
+	}
+
+	internal static bool oY(byte[] content)
+	{
+		return IsWellFormed(content);
 	}
 }

@@ -1,103 +1,51 @@
+using System;
+using System.Numerics;
+using System.Security.Cryptography;
+
 namespace App.Messaging
 {
 	/// <summary>
-	/// One side of a Diffie-Hellman key agreement for TLS, over a prime field: g^x mod p is sent,
-	/// the peer's y^x mod p is the shared secret. EcdhKeyExchange does the same over an elliptic
-	/// curve. ExactSizeBits keeps the TLS named group when one was chosen, KeySizeBits the size of
-	/// the key.
+	/// The Diffie-Hellman key exchange of TLS over a prime field, and the base of the elliptic
+	/// curve exchange (EcdhKeyExchange). The groups are those of RFC 7919 (ffdhe2048 to
+	/// ffdhe8192, named 256 to 260); a group can also come from the peer (SetModulus and
+	/// SetGenerator). Values go in and out as unsigned big-endian bytes.
 	/// </summary>
 	internal class KeyAgreement
 	{
-		/// <summary>
-		/// The published groups with generator 2, by size in bits: RFC 2409's second Oakley group,
-		/// RFC 3526's 1536-bit group and RFC 7919's ffdhe groups (TLS named groups 256 to 260).
-		/// </summary>
-		private static readonly string[][] Groups = new string[][]
-		{
-			new string[] { "1024", "FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE65381FFFFFFFFFFFFFFFF" },
-			new string[] { "1536", "FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA237327FFFFFFFFFFFFFFFF" },
-			new string[] { "2048", "FFFFFFFFFFFFFFFFADF85458A2BB4A9AAFDC5620273D3CF1D8B9C583CE2D3695A9E13641146433FBCC939DCE249B3EF97D2FE363630C75D8F681B202AEC4617AD3DF1ED5D5FD65612433F51F5F066ED0856365553DED1AF3B557135E7F57C935984F0C70E0E68B77E2A689DAF3EFE8721DF158A136ADE73530ACCA4F483A797ABC0AB182B324FB61D108A94BB2C8E3FBB96ADAB760D7F4681D4F42A3DE394DF4AE56EDE76372BB190B07A7C8EE0A6D709E02FCE1CDF7E2ECC03404CD28342F619172FE9CE98583FF8E4F1232EEF28183C3FE3B1B4C6FAD733BB5FCBC2EC22005C58EF1837D1683B2C6F34A26C1B2EFFA886B423861285C97FFFFFFFFFFFFFFFF" },
-			new string[] { "3072", "FFFFFFFFFFFFFFFFADF85458A2BB4A9AAFDC5620273D3CF1D8B9C583CE2D3695A9E13641146433FBCC939DCE249B3EF97D2FE363630C75D8F681B202AEC4617AD3DF1ED5D5FD65612433F51F5F066ED0856365553DED1AF3B557135E7F57C935984F0C70E0E68B77E2A689DAF3EFE8721DF158A136ADE73530ACCA4F483A797ABC0AB182B324FB61D108A94BB2C8E3FBB96ADAB760D7F4681D4F42A3DE394DF4AE56EDE76372BB190B07A7C8EE0A6D709E02FCE1CDF7E2ECC03404CD28342F619172FE9CE98583FF8E4F1232EEF28183C3FE3B1B4C6FAD733BB5FCBC2EC22005C58EF1837D1683B2C6F34A26C1B2EFFA886B4238611FCFDCDE355B3B6519035BBC34F4DEF99C023861B46FC9D6E6C9077AD91D2691F7F7EE598CB0FAC186D91CAEFE130985139270B4130C93BC437944F4FD4452E2D74DD364F2E21E71F54BFF5CAE82AB9C9DF69EE86D2BC522363A0DABC521979B0DEADA1DBF9A42D5C4484E0ABCD06BFA53DDEF3C1B20EE3FD59D7C25E41D2B66C62E37FFFFFFFFFFFFFFFF" },
-			new string[] { "4096", "FFFFFFFFFFFFFFFFADF85458A2BB4A9AAFDC5620273D3CF1D8B9C583CE2D3695A9E13641146433FBCC939DCE249B3EF97D2FE363630C75D8F681B202AEC4617AD3DF1ED5D5FD65612433F51F5F066ED0856365553DED1AF3B557135E7F57C935984F0C70E0E68B77E2A689DAF3EFE8721DF158A136ADE73530ACCA4F483A797ABC0AB182B324FB61D108A94BB2C8E3FBB96ADAB760D7F4681D4F42A3DE394DF4AE56EDE76372BB190B07A7C8EE0A6D709E02FCE1CDF7E2ECC03404CD28342F619172FE9CE98583FF8E4F1232EEF28183C3FE3B1B4C6FAD733BB5FCBC2EC22005C58EF1837D1683B2C6F34A26C1B2EFFA886B4238611FCFDCDE355B3B6519035BBC34F4DEF99C023861B46FC9D6E6C9077AD91D2691F7F7EE598CB0FAC186D91CAEFE130985139270B4130C93BC437944F4FD4452E2D74DD364F2E21E71F54BFF5CAE82AB9C9DF69EE86D2BC522363A0DABC521979B0DEADA1DBF9A42D5C4484E0ABCD06BFA53DDEF3C1B20EE3FD59D7C25E41D2B669E1EF16E6F52C3164DF4FB7930E9E4E58857B6AC7D5F42D69F6D187763CF1D5503400487F55BA57E31CC7A7135C886EFB4318AED6A1E012D9E6832A907600A918130C46DC778F971AD0038092999A333CB8B7A1A1DB93D7140003C2A4ECEA9F98D0ACC0A8291CDCEC97DCF8EC9B55A7F88A46B4DB5A851F44182E1C68A007E5E655F6AFFFFFFFFFFFFFFFF" },
-			new string[] { "6144", "FFFFFFFFFFFFFFFFADF85458A2BB4A9AAFDC5620273D3CF1D8B9C583CE2D3695A9E13641146433FBCC939DCE249B3EF97D2FE363630C75D8F681B202AEC4617AD3DF1ED5D5FD65612433F51F5F066ED0856365553DED1AF3B557135E7F57C935984F0C70E0E68B77E2A689DAF3EFE8721DF158A136ADE73530ACCA4F483A797ABC0AB182B324FB61D108A94BB2C8E3FBB96ADAB760D7F4681D4F42A3DE394DF4AE56EDE76372BB190B07A7C8EE0A6D709E02FCE1CDF7E2ECC03404CD28342F619172FE9CE98583FF8E4F1232EEF28183C3FE3B1B4C6FAD733BB5FCBC2EC22005C58EF1837D1683B2C6F34A26C1B2EFFA886B4238611FCFDCDE355B3B6519035BBC34F4DEF99C023861B46FC9D6E6C9077AD91D2691F7F7EE598CB0FAC186D91CAEFE130985139270B4130C93BC437944F4FD4452E2D74DD364F2E21E71F54BFF5CAE82AB9C9DF69EE86D2BC522363A0DABC521979B0DEADA1DBF9A42D5C4484E0ABCD06BFA53DDEF3C1B20EE3FD59D7C25E41D2B669E1EF16E6F52C3164DF4FB7930E9E4E58857B6AC7D5F42D69F6D187763CF1D5503400487F55BA57E31CC7A7135C886EFB4318AED6A1E012D9E6832A907600A918130C46DC778F971AD0038092999A333CB8B7A1A1DB93D7140003C2A4ECEA9F98D0ACC0A8291CDCEC97DCF8EC9B55A7F88A46B4DB5A851F44182E1C68A007E5E0DD9020BFD64B645036C7A4E677D2C38532A3A23BA4442CAF53EA63BB454329B7624C8917BDD64B1C0FD4CB38E8C334C701C3ACDAD0657FCCFEC719B1F5C3E4E46041F388147FB4CFDB477A52471F7A9A96910B855322EDB6340D8A00EF092350511E30ABEC1FFF9E3A26E7FB29F8C183023C3587E38DA0077D9B4763E4E4B94B2BBC194C6651E77CAF992EEAAC0232A281BF6B3A739C1226116820AE8DB5847A67CBEF9C9091B462D538CD72B03746AE77F5E62292C311562A846505DC82DB854338AE49F5235C95B91178CCF2DD5CACEF403EC9D1810C6272B045B3B71F9DC6B80D63FDD4A8E9ADB1E6962A69526D43161C1A41D570D7938DAD4A40E329CD0E40E65FFFFFFFFFFFFFFFF" },
-			new string[] { "8192", "FFFFFFFFFFFFFFFFADF85458A2BB4A9AAFDC5620273D3CF1D8B9C583CE2D3695A9E13641146433FBCC939DCE249B3EF97D2FE363630C75D8F681B202AEC4617AD3DF1ED5D5FD65612433F51F5F066ED0856365553DED1AF3B557135E7F57C935984F0C70E0E68B77E2A689DAF3EFE8721DF158A136ADE73530ACCA4F483A797ABC0AB182B324FB61D108A94BB2C8E3FBB96ADAB760D7F4681D4F42A3DE394DF4AE56EDE76372BB190B07A7C8EE0A6D709E02FCE1CDF7E2ECC03404CD28342F619172FE9CE98583FF8E4F1232EEF28183C3FE3B1B4C6FAD733BB5FCBC2EC22005C58EF1837D1683B2C6F34A26C1B2EFFA886B4238611FCFDCDE355B3B6519035BBC34F4DEF99C023861B46FC9D6E6C9077AD91D2691F7F7EE598CB0FAC186D91CAEFE130985139270B4130C93BC437944F4FD4452E2D74DD364F2E21E71F54BFF5CAE82AB9C9DF69EE86D2BC522363A0DABC521979B0DEADA1DBF9A42D5C4484E0ABCD06BFA53DDEF3C1B20EE3FD59D7C25E41D2B669E1EF16E6F52C3164DF4FB7930E9E4E58857B6AC7D5F42D69F6D187763CF1D5503400487F55BA57E31CC7A7135C886EFB4318AED6A1E012D9E6832A907600A918130C46DC778F971AD0038092999A333CB8B7A1A1DB93D7140003C2A4ECEA9F98D0ACC0A8291CDCEC97DCF8EC9B55A7F88A46B4DB5A851F44182E1C68A007E5E0DD9020BFD64B645036C7A4E677D2C38532A3A23BA4442CAF53EA63BB454329B7624C8917BDD64B1C0FD4CB38E8C334C701C3ACDAD0657FCCFEC719B1F5C3E4E46041F388147FB4CFDB477A52471F7A9A96910B855322EDB6340D8A00EF092350511E30ABEC1FFF9E3A26E7FB29F8C183023C3587E38DA0077D9B4763E4E4B94B2BBC194C6651E77CAF992EEAAC0232A281BF6B3A739C1226116820AE8DB5847A67CBEF9C9091B462D538CD72B03746AE77F5E62292C311562A846505DC82DB854338AE49F5235C95B91178CCF2DD5CACEF403EC9D1810C6272B045B3B71F9DC6B80D63FDD4A8E9ADB1E6962A69526D43161C1A41D570D7938DAD4A40E329CCFF46AAA36AD004CF600C8381E425A31D951AE64FDB23FCEC9509D43687FEB69EDD1CC5E0B8CC3BDF64B10EF86B63142A3AB8829555B2F747C932665CB2C0F1CC01BD70229388839D2AF05E454504AC78B7582822846C0BA35C35F5C59160CC046FD8251541FC68C9C86B022BB7099876A460E7451A8A93109703FEE1C217E6C3826E52C51AA691E0E423CFC99E9E31650C1217B624816CDAD9A95F9D5B8019488D9C0A0A1FE3075A577E23183F81D4A3F2FA4571EFC8CE0BA8A4FE8B6855DFE72B0A66EDED2FBABFBE58A30FAFABE1C5D71A87E2F741EF8C1FE86FEA6BBFDE530677F0D97D11D49F7A8443D0822E506A9F4614E011E2A94838FF88CD68C8BB7C5C6424CFFFFFFFFFFFFFFFF" },
-		};
-
+		/// <summary>The size of the key: the modulus bits (the coordinate bytes for a curve).</summary>
 		public int KeySizeBits;
-		public int ExactSizeBits;
-		private BigNumber2 prime;
-		private BigNumber2 generator;
-		private BigNumber2 privateValue;
-		private BigNumber2 publicValue;
-		private BigNumber2 remoteValue;
-		private BigNumber2 sharedSecret;
 
-		/// <summary>
-		/// An agreement over an elliptic curve.
-		/// </summary>
+		/// <summary>The named group in use (a TLS group id).</summary>
+		public int ExactSizeBits;
+
+		private BigInteger modulus;
+
+		private BigInteger generator;
+
+		private BigInteger privateValue;
+
+		private BigInteger publicValue;
+
+		private BigInteger remoteValue;
+
+		private BigInteger sharedSecret;
+
+		/// <summary>An elliptic curve exchange.</summary>
 		public static KeyAgreement CreateStandardAgreement()
 		{
 			return new EcdhKeyExchange();
 		}
 
-		/// <summary>
-		/// An agreement over a prime field; the same as CreateDirectAgreement.
-		/// </summary>
+		/// <summary>A prime field exchange whose group is chosen with ConfigureGroup.</summary>
 		public static KeyAgreement CreateSwappedAgreement()
 		{
 			return new KeyAgreement();
 		}
 
+		/// <summary>A prime field exchange whose group the peer gives.</summary>
 		public static KeyAgreement CreateDirectAgreement()
 		{
 			return new KeyAgreement();
-		}
-
-		/// <summary>
-		/// Takes a published group and makes a key pair in it. With namedGroup the size is the TLS
-		/// named group (256 to 260), which is also kept in ExactSizeBits; otherwise it is the size
-		/// of the prime in bits. Export suites get no smaller group: none that small is published.
-		/// </summary>
-		public void ConfigureGroup(bool export, int size, bool namedGroup)
-		{
-			int bits = size;
-			if (namedGroup)
-			{
-				ExactSizeBits = size;
-				bits = TlsConstants.GroupIdToKeySize(size);
-			}
-			foreach (string[] group in Groups)
-			{
-				if (group[0] == bits.ToString())
-				{
-					SetModulus(StringUtil2.kJ(group[1]));
-					generator = BigNumber2.p(2);
-					RegenerateKeyPair();
-					return;
-				}
-			}
-			throw new CodedException("No Diffie-Hellman group of " + bits + " bits.");
-		}
-
-		public void SetModulus(byte[] value)
-		{
-			prime = new BigNumber2(1, value);
-			KeySizeBits = prime.BitLength();
-		}
-
-		public void SetGenerator(byte[] value)
-		{
-			generator = new BigNumber2(1, value);
-		}
-
-		public byte[] GetModulusBytes()
-		{
-			return prime.L();
-		}
-
-		public byte[] GetGeneratorBytes()
-		{
-			return generator.L();
 		}
 
 		public int GetKeySizeBits()
@@ -111,68 +59,191 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// A fresh key pair for the group or curve already chosen.
+		/// Takes the named group (256 to 260) or, when named is false, the RFC 7919 group of at
+		/// least the given number of bits (ffdhe2048 for anything up to 2048), and makes a key
+		/// pair in it.
 		/// </summary>
-		public void RegenerateKeyPair()
+		public void ConfigureGroup(bool export, int group, bool named)
 		{
-			GeneratePrivateValue(KeySizeBits);
+			int bits;
+			if (named)
+			{
+				int index = group - 256;
+				if (index < 0 || index >= FfdheBits.Length)
+				{
+					throw new CryptoException("Unsupported Diffie-Hellman group: " + group + ".");
+				}
+				bits = FfdheBits[index];
+				ExactSizeBits = group;
+			}
+			else
+			{
+				int index = 0;
+				while (index < FfdheBits.Length - 1 && FfdheBits[index] < group)
+				{
+					index++;
+				}
+				bits = FfdheBits[index];
+				ExactSizeBits = 256 + index;
+			}
+			modulus = FfdhePrime(bits);
+			generator = 2;
+			KeySizeBits = bits;
+			GeneratePrivateValue(ExactSizeBits);
 		}
 
-		/// <summary>
-		/// A random private value below 2^(bits - 1), so below p, and its public value.
-		/// </summary>
-		public virtual void GeneratePrivateValue(int bits)
+		public void SetModulus(byte[] value)
 		{
-			privateValue = new BigNumber2(1, CryptographyHelper.GenerateRandomBytes((bits - 1) / 8));
-			publicValue = generator.s(privateValue, prime);
+			modulus = FromUnsigned(value);
+			KeySizeBits = BitLength(modulus);
+		}
+
+		public void SetGenerator(byte[] value)
+		{
+			generator = FromUnsigned(value);
+		}
+
+		public byte[] GetModulusBytes()
+		{
+			return ToUnsigned(modulus, 0);
+		}
+
+		public byte[] GetGeneratorBytes()
+		{
+			return ToUnsigned(generator, 0);
+		}
+
+		/// <summary>The peer's public value.</summary>
+		public virtual void SetRemoteValueBytes(byte[] encoded)
+		{
+			remoteValue = FromUnsigned(encoded);
 		}
 
 		public virtual byte[] ExportPublicValue()
 		{
-			return publicValue.L();
+			return ToUnsigned(publicValue, 0);
 		}
 
-		/// <summary>
-		/// The public value left-padded with zeros to the length of p, as TLS 1.3 sends it.
-		/// </summary>
+		/// <summary>The public value padded with zeros to the length of the modulus.</summary>
 		public virtual byte[] GetPublicValuePadded()
 		{
-			return DsaPublicKey.y(publicValue.L(), GetModulusBytes().Length);
+			return ToUnsigned(publicValue, ModulusLength());
 		}
 
-		public virtual void StorePublicValue(BigNumber2 value)
+		public virtual void StorePublicValue(BigNumber2 info)
 		{
-			publicValue = value;
+			publicValue = FromUnsigned(info.ToByteArray());
 		}
 
-		public virtual void StoreRemoteValue(BigNumber2 value)
+		public virtual void StoreRemoteValue(BigNumber2 info)
 		{
-			remoteValue = value;
-		}
-
-		public virtual void SetRemoteValueBytes(byte[] value)
-		{
-			StoreRemoteValue(new BigNumber2(1, value));
+			remoteValue = FromUnsigned(info.ToByteArray());
 		}
 
 		public virtual void ComputeSharedSecret()
 		{
-			sharedSecret = remoteValue.s(privateValue, prime);
+			sharedSecret = BigInteger.ModPow(remoteValue, privateValue, modulus);
 		}
 
+		/// <summary>A new private value and its public value, in the group set before.</summary>
+		public virtual void GeneratePrivateValue(int namedGroup)
+		{
+			byte[] random = new byte[ModulusLength() + 8];
+			using (RandomNumberGenerator generatorSource = RandomNumberGenerator.Create())
+			{
+				generatorSource.GetBytes(random);
+			}
+			privateValue = FromUnsigned(random) % (modulus - 3) + 2;
+			publicValue = BigInteger.ModPow(generator, privateValue, modulus);
+		}
+
+		public void RegenerateKeyPair()
+		{
+			GeneratePrivateValue(ExactSizeBits);
+		}
+
+		/// <summary>The shared secret without leading zeros (TLS 1.2 and before).</summary>
 		public virtual byte[] GetSharedSecretBytes()
 		{
 			ComputeSharedSecret();
-			return sharedSecret.L();
+			return ToUnsigned(sharedSecret, 0);
 		}
 
-		/// <summary>
-		/// The shared secret left-padded with zeros to the length of p, as TLS 1.3 uses it.
-		/// </summary>
+		/// <summary>The shared secret padded to the length of the modulus (TLS 1.3).</summary>
 		public virtual byte[] GetSharedSecretPadded()
 		{
-			ComputeSharedSecret();
-			return DsaPublicKey.y(sharedSecret.L(), GetModulusBytes().Length);
+			return ToUnsigned(sharedSecret, ModulusLength());
+		}
+
+		private int ModulusLength()
+		{
+			return (BitLength(modulus) + 7) / 8;
+		}
+
+		private static readonly int[] FfdheBits = new int[] { 2048, 3072, 4096, 6144, 8192 };
+
+		private static readonly long[] FfdheAdjust = new long[] { 560316, 2625351, 5736041, 15705020, 10965728 };
+
+		/// <summary>
+		/// The RFC 7919 prime of the size: 2^b - 2^(b-64) + (floor(2^(b-130) * e) + X) * 2^64 - 1,
+		/// with e from its series and the X of the RFC.
+		/// </summary>
+		private static BigInteger FfdhePrime(int bits)
+		{
+			int precision = bits - 130;
+			BigInteger one = BigInteger.One << (precision + 64);
+			BigInteger sum = BigInteger.Zero;
+			BigInteger term = one;
+			for (int k = 1; !term.IsZero; k++)
+			{
+				sum += term;
+				term /= k;
+			}
+			BigInteger e = sum >> 64;
+			long adjust = FfdheAdjust[Array.IndexOf(FfdheBits, bits)];
+			return (BigInteger.One << bits) - (BigInteger.One << (bits - 64)) + ((e + adjust) << 64) - 1;
+		}
+
+		private static int BitLength(BigInteger value)
+		{
+			byte[] bytes = ToUnsigned(value, 0);
+			if (bytes.Length == 0)
+			{
+				return 0;
+			}
+			int bits = bytes.Length * 8;
+			for (int mask = 0x80; mask > 0 && (bytes[0] & mask) == 0; mask >>= 1)
+			{
+				bits--;
+			}
+			return bits;
+		}
+
+		private static BigInteger FromUnsigned(byte[] bigEndian)
+		{
+			byte[] littleEndian = new byte[bigEndian.Length + 1];
+			for (int index = 0; index < bigEndian.Length; index++)
+			{
+				littleEndian[index] = bigEndian[bigEndian.Length - 1 - index];
+			}
+			return new BigInteger(littleEndian);
+		}
+
+		/// <summary>Unsigned big-endian bytes, left-padded with zeros to length when it is larger.</summary>
+		private static byte[] ToUnsigned(BigInteger value, int length)
+		{
+			byte[] littleEndian = value.ToByteArray();
+			int size = littleEndian.Length;
+			while (size > 0 && littleEndian[size - 1] == 0)
+			{
+				size--;
+			}
+			byte[] bigEndian = new byte[Math.Max(size, length)];
+			for (int index = 0; index < size; index++)
+			{
+				bigEndian[bigEndian.Length - 1 - index] = littleEndian[index];
+			}
+			return bigEndian;
 		}
 	}
 }
