@@ -529,7 +529,7 @@ internal sealed class TlsContext
 		{
 			throw new CodedException(278, "Have no Certificate to get private keys from");
 		}
-		DsaKeyParameters privateKey = (DsaKeyParameters)certificate.GetPrivateKey();
+		global::DsaKeyParameters privateKey = (global::DsaKeyParameters)certificate.GetPrivateKey();
 		DhPublicParameters parameters = new DhPublicParameters();
 		DsaParameterSet domain = null;
 		if (privateKey != null)
