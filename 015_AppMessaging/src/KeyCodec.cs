@@ -999,6 +999,19 @@ namespace App.Messaging
 			return result;
 		}
 
+		/// <summary>The public key parameters of the certificate's subject key.</summary>
+		public static object GetPublicKey(CertificateHolder certificate)
+		{
+			Certificate parsed = new Certificate();
+			parsed.DecodeFrom(certificate.GetRawCertBytes());
+			return GetPublicParameters(parsed.TbsCertificate.SubjectPublicKey);
+		}
+
+		public static object j(CertificateHolder certificate)
+		{
+			return GetPublicKey(certificate);
+		}
+
 		/// <summary>Whether the issuer's public key verifies the certificate's signature.</summary>
 		public static bool VerifyCertificateSignature(Certificate certificate, CertificateHolder issuer)
 		{
