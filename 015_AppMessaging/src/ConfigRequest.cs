@@ -7,7 +7,7 @@ namespace App.Messaging
     /// One configuration request of a component, written "Name=Value" to set a setting or "Name"
     /// to read it. The name may carry an index, as in "Name[2]=Value". Names compare without case.
     /// </summary>
-    internal sealed class ConfigRequest
+    internal class ConfigRequest
     {
         private readonly string name;
         private readonly int index;

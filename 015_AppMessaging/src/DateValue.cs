@@ -2,7 +2,6 @@ using System;
 
 namespace App.Messaging {
     internal
-    sealed
     class DateValue {
 
         public const string UsDateTimeFormat = "MM/dd/yyyy HH:mm:ss";
@@ -476,7 +475,7 @@ namespace App.Messaging {
         }
 
         public static string[] Formats = { RfcDateShortYearFormat, RfcDateFormat, ShortRfcDateFormat, DayFirstRfcDateFormat, UsDateTimeFormat, "ddd, d MMM yy HH:mm:ss zz", "ddd, d MMM yyyy HH:mm:ss zz", "ddd, d MMM yy HH:mm:ss zzz", "ddd, d MMM yyyy HH:mm:ss zzz", "ddd, d MMM yy HH:mm:ss z", "ddd, d MMM yyyy HH:mm:ss z", "ddd, dd MMM yyyy HH:mm:ss \'GMT\'", "dddd, MMMM dd, yyyy h:mm:ss tt", "dddd, MMMM dd yyyy h:mm tt", "R", "s", "U", "u", "G", "g", "F", "f", "yyMMddHHmmssZ", "yyyyMMddHHmmssZ", "yyMMddHHmmsszzzz", "yyyyMMddHHmmsszzzz", CompactDateFormat, DashDateFormat};
-        private System.DateTime dateTime;
+        protected System.DateTime dateTime;
 
         private static System.Globalization.DateTimeFormatInfo formatInfo = new System.Globalization.CultureInfo("en-US").DateTimeFormat;
         private static System.DateTime emptyDate = new System.DateTime(0);

@@ -2,7 +2,7 @@ using System;
 
 namespace MelmeTro.core
 {
-    public class AWSSignatureDateTime : MIRORELDateTime
+    internal class AWSSignatureDateTime : MIRORELDateTime
     {
         private TimeZone _zone;
 

@@ -8,7 +8,7 @@ using EvdeFen.Sql;
 namespace MelmeTro.core
 {
 	//ForeignKeyCollection holds a list of ForeignKeyInfo-s. 
-	public class ForeignKeyCollection : ItemCollectionBase<ForeignKeyInfo>
+	internal class ForeignKeyCollection : ItemCollectionBase<ForeignKeyInfo>
 	{
 
 		/// <summary>
@@ -192,7 +192,7 @@ namespace MelmeTro.core
 		{
 			// The cast succeeds only if the list's array has a runtime element type assignable to
 			// ForeignKeyInfo. Otherwise it throws InvalidCastException.
-			object val = _listResults.ToArray();
+			object val = _list.ToArray();
 			return (ForeignKeyInfo[])val;
 		}
 

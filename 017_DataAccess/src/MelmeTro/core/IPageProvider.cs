@@ -2,7 +2,7 @@ using MelmeTro.core.j2cs;
 
 namespace MelmeTro.core
 {
-    public interface IPageProvider
+    internal interface IPageProvider
     {
         /// <summary>
         /// Yields result pages one by one; call Close when finished.

@@ -5,7 +5,7 @@ using TDS.Core;
 
 namespace MelmeTro.core
 {
-	public partial class MIRORELDateTime
+	internal partial class MIRORELDateTime
 	{
 		/// <summary>
 		/// Runs once per AppDomain, before the first use of MIRORELDateTime. If any step here throws,

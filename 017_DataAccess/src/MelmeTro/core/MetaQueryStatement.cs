@@ -345,7 +345,7 @@ public class  MetaQueryStatement  : CDataStatement {
 	/// <summary>
 	/// Writes the procedure row and then one row per distinct parameter id.
 	/// </summary>
-	public void AddProcMetadata(RealDbDataAccess ctx, string catalogName, string schemaName, string procName, 
+	internal void AddProcMetadata(RealDbDataAccess ctx, string catalogName, string schemaName, string procName, 
 						   SpParameterCollection plist) {
 		ExecuteProcedureInsert(ctx, catalogName, schemaName, procName, TDS.Core.TDS_Token.DecodeCachedString(typeof(ReplicateStatement), 0, 1094168778));
 		

@@ -19,7 +19,7 @@ namespace MelmeTro.core
         /// <param name="conn">The connection for which the metadata will be fetched.</param>
         /// <returns>The set of EvdeFen.Sql.ColumnInfo constructed from the
         /// provided MIROREL data.</returns>
-        public static ColumnCollection InfoToExtensionColumns(JavaArrayList<MIRORELItem> info, EvdeFenConnection conn)
+        internal static ColumnCollection InfoToExtensionColumns(JavaArrayList<MIRORELItem> info, EvdeFenConnection conn)
         {
             ColumnCollection result = new ColumnCollection();
             int pos = 0;
