@@ -198,7 +198,7 @@ namespace App.Messaging
 	/// This is signed content: version, digest algorithms, encapsulated content, optional [0]
 	/// certificates, optional [1] CRLs, and then the signer entries.
 	/// </summary>
-	internal sealed class SignedData3 : AlgorithmParams
+	internal sealed class Asn1SignedContent : AlgorithmParams
 	{
 		private bool certificatesChecked;
 
@@ -216,14 +216,14 @@ namespace App.Messaging
 
 		internal SignerInfoSet4 SignerInfos = new SignerInfoSet4();
 
-		public SignedData3()
+		public Asn1SignedContent()
 		{
 			Tag = 48;
 			Certificates.Tag = 160;
 			Crls.SetPresent(false);
 		}
 
-		public SignedData3(IDecryptSink sink)
+		public Asn1SignedContent(IDecryptSink sink)
 		{
 			ContentInfo = new EncapsulatedContent(sink);
 			Tag = 48;
@@ -383,7 +383,7 @@ namespace App.Messaging
 		{
 		}
 	}
-	internal sealed class DigestAlgorithmInfo : AlgorithmParams
+	internal sealed class Asn1CompressedContent : AlgorithmParams
 	{
 		internal VersionNumber AlgorithmOid = new VersionNumber();
 
@@ -391,12 +391,12 @@ namespace App.Messaging
 
 		internal EncapsulatedContent OptionalData = new EncapsulatedContent();
 
-		public DigestAlgorithmInfo()
+		public Asn1CompressedContent()
 		{
 			Tag = 48;
 		}
 
-		public DigestAlgorithmInfo(IDecryptSink sink)
+		public Asn1CompressedContent(IDecryptSink sink)
 		{
 			Tag = 48;
 			OptionalData = new EncapsulatedContent(sink);
@@ -449,13 +449,13 @@ namespace App.Messaging
 			return offset + Length;
 		}
 	}
-	internal sealed class VersionedAlgorithm : AlgorithmParams
+	internal sealed class Asn1PlainContent : AlgorithmParams
 	{
 		internal VersionNumber Version = new VersionNumber();
 
 		internal ContentInfo Algorithm = new ContentInfo();
 
-		public VersionedAlgorithm()
+		public Asn1PlainContent()
 		{
 			Tag = 48;
 		}
@@ -485,13 +485,13 @@ namespace App.Messaging
 			return offset;
 		}
 	}
-	internal class ContentPair : AlgorithmParams
+	internal class EncryptedPrivateKeyInfo : AlgorithmParams
 	{
 		internal ContentTypeOid2 ContentTypeValue = new ContentTypeOid2();
 
 		internal OctetStringElement ContentValue = new OctetStringElement();
 
-		public ContentPair()
+		public EncryptedPrivateKeyInfo()
 		{
 			Tag = 48;
 		}

@@ -1074,7 +1074,7 @@ namespace App.Messaging
                 }
                 else if (this.ContentType.Value.Equals("1.2.840.113549.1.7.2"))
                 {
-                    offset = this.ExplicitContent.DecodeWith(data, offset, new Asn1SignedContent(this.sink));
+                    offset = this.ExplicitContent.DecodeWith(data, offset, new SignedData3(this.sink));
                 }
                 else if (this.ContentType.Value.Equals("1.2.840.113549.1.7.1"))
                 {
@@ -1082,11 +1082,11 @@ namespace App.Messaging
                 }
                 else if (this.ContentType.Value.Equals("1.2.840.113549.1.9.16.1.9"))
                 {
-                    offset = this.ExplicitContent.DecodeWith(data, offset, new Asn1CompressedContent(this.sink));
+                    offset = this.ExplicitContent.DecodeWith(data, offset, new DigestAlgorithmInfo(this.sink));
                 }
                 else if (this.ContentType.Value.Equals("1.2.840.113549.1.7.6"))
                 {
-                    offset = this.ExplicitContent.DecodeWith(data, offset, new Asn1PlainContent());
+                    offset = this.ExplicitContent.DecodeWith(data, offset, new VersionedAlgorithm());
                 }
                 else
                 {
@@ -1094,7 +1094,7 @@ namespace App.Messaging
                     {
                         throw new CodedException(224, "Unrecognized Content-Type object identifier " + this.ContentType.Value);
                     }
-                    offset = this.ExplicitContent.DecodeWith(data, offset, new Asn1AuthenticatedContent());
+                    offset = this.ExplicitContent.DecodeWith(data, offset, new ContentPair());
                 }
             }
             if (this.ExplicitContent.IsPresent() && !this.ExplicitContent.IsDecoded)
@@ -1388,8 +1388,8 @@ namespace App.Messaging
             this.Validity.Encode(writer);
             this.Subject.Encode(writer);
             this.SubjectPublicKey.Encode(writer);
-            // The body is wrapped before the optional [1], [2] and [3] fields are appended, so
-            // those fields end up outside the sequence.
+            // The tag is set before the optional [1], [2] and [3] fields are appended; it is
+            // applied when the bytes are taken, so those fields are still inside the sequence.
             writer.WrapWithTag(this.Tag);
             if (this.IssuerUniqueId.IsPresent())
             {

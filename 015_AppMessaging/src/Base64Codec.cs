@@ -21,6 +21,14 @@ namespace App.Messaging
 
 		private bool lineBreaks = true;
 
+		private bool padding = true;
+
+		/// <summary>The input stream the stream members read.</summary>
+		public ByteStream J;
+
+		/// <summary>The output stream the stream members write.</summary>
+		public ByteStream coe;
+
 		private bool uppercaseHex = true;
 
 		private bool strict;
@@ -114,6 +122,10 @@ namespace App.Messaging
 				if (ub == 1)
 				{
 					encoded = StringUtil2.p(plain, lineBreaks);
+					if (!padding)
+					{
+						encoded = StringUtil2.kd(StringUtil2.kA(encoded).TrimEnd('='));
+					}
 				}
 				else if (ub == 2)
 				{
@@ -328,6 +340,152 @@ namespace App.Messaging
 				index = end + 1;
 			}
 			return result.ToString();
+		}
+
+		/// <summary>Whether Base64 output is padded with '='.</summary>
+		public void Op(bool value)
+		{
+			padding = value;
+		}
+
+		/// <summary>Sets the encoded side from a range of data.</summary>
+		public void u(byte[] data, int offset, int count)
+		{
+			encoded = Slice(data, offset, count);
+		}
+
+		/// <summary>Sets the plain side from a range of data.</summary>
+		public void p(byte[] data, int offset, int count)
+		{
+			plain = Slice(data, offset, count);
+		}
+
+		/// <summary>1 decodes, 2 encodes.</summary>
+		public void Ow(int action)
+		{
+			if (action == 1)
+			{
+				c();
+			}
+			else if (action == 2)
+			{
+				O();
+			}
+		}
+
+		/// <summary>The character whose code is the two hex digits at position.</summary>
+		public static char t(string text, int position)
+		{
+			return (char)Convert.ToInt32(text.Substring(position, 2), 16);
+		}
+
+		// The stream members move the whole of J through a format into coe.
+
+		/// <summary>Decodes quoted-printable from J into coe; ignoreInvalid keeps bad escapes as they are.</summary>
+		public void Oi(bool ignoreInvalid)
+		{
+			bool saved = strict;
+			strict = !ignoreInvalid;
+			try
+			{
+				coe.WriteBytes(DecodeQuotedPrintable(ReadAll()));
+			}
+			finally
+			{
+				strict = saved;
+			}
+		}
+
+		/// <summary>Decodes Base64 from J into coe.</summary>
+		public void dw()
+		{
+			coe.WriteBytes(StringUtil2.Decode(1, ReadAll()));
+		}
+
+		/// <summary>Decodes uuencoded data (the lines between "begin" and "end") from J into coe.</summary>
+		public void df()
+		{
+			coe.WriteBytes(DecodeUu(ReadAll()));
+		}
+
+		/// <summary>Flushes coe.</summary>
+		public void db()
+		{
+			coe.Flush();
+		}
+
+		/// <summary>Encodes J as quoted-printable into coe.</summary>
+		public void dz()
+		{
+			coe.WriteBytes(EncodeQuotedPrintable(ReadAll()));
+		}
+
+		/// <summary>Encodes J as Base64, in lines, into coe.</summary>
+		public void dO()
+		{
+			coe.WriteBytes(StringUtil2.p(ReadAll(), true));
+		}
+
+		private byte[] ReadAll()
+		{
+			MemoryStream all = new MemoryStream();
+			byte[] buffer = new byte[65536];
+			int count;
+			while ((count = J.Read(buffer)) > 0)
+			{
+				all.Write(buffer, 0, count);
+			}
+			return all.ToArray();
+		}
+
+		private static byte[] Slice(byte[] data, int offset, int count)
+		{
+			byte[] result = new byte[count];
+			Array.Copy(data, offset, result, 0, count);
+			return result;
+		}
+
+		private static byte[] DecodeUu(byte[] data)
+		{
+			MemoryStream output = new MemoryStream();
+			string[] lines = Encoding.ASCII.GetString(data).Replace("\r", "").Split('\n');
+			bool inBody = false;
+			foreach (string line in lines)
+			{
+				if (!inBody)
+				{
+					inBody = line.StartsWith("begin ");
+					continue;
+				}
+				if (line == "end")
+				{
+					break;
+				}
+				if (line.Length == 0)
+				{
+					continue;
+				}
+				// The first character gives the count of bytes on the line; each four characters
+				// carry three bytes, six bits each.
+				int count = (line[0] - 32) & 63;
+				for (int index = 1; count > 0 && index < line.Length; index += 4)
+				{
+					int c0 = UuValue(line, index);
+					int c1 = UuValue(line, index + 1);
+					int c2 = UuValue(line, index + 2);
+					int c3 = UuValue(line, index + 3);
+					byte[] group = { (byte)(c0 << 2 | c1 >> 4), (byte)(c1 << 4 | c2 >> 2), (byte)(c2 << 6 | c3) };
+					int take = Math.Min(3, count);
+					output.Write(group, 0, take);
+					count -= take;
+				}
+			}
+			return output.ToArray();
+		}
+
+		private static int UuValue(string line, int index)
+		{
+			return index < line.Length ? (line[index] - 32) & 63 : 0;
 		}
 	}
 }
