@@ -459,9 +459,9 @@ namespace DataAccess
                 }
                 tunnel.Config(DaemonDataSourceFactory.ResolveName('Í', 8, 1485161654, typeof(CloseCommand)));
                 // The certificate is set only when one is present and AuthMode is neither 2 nor 5.
-                if (sshInfo.Ⴅ != null && sshInfo.AuthMode != 2 && sshInfo.AuthMode != 5)
+                if (sshInfo.ClientCertificate != null && sshInfo.AuthMode != 2 && sshInfo.AuthMode != 5)
                 {
-                    tunnel.SetSSHCert(sshInfo.Ⴅ.ႠႷ(), sshInfo.Ⴅ.ႠႠ(), sshInfo.Ⴅ.ႠႤ(), sshInfo.Ⴅ.ႣႨႣ());
+                    tunnel.SetSSHCert(sshInfo.ClientCertificate.ႠႷ(), sshInfo.ClientCertificate.ႠႠ(), sshInfo.ClientCertificate.ႠႤ(), sshInfo.ClientCertificate.ႣႨႣ());
                 }
                 // The server fingerprint is always set, whatever the authentication mode.
                 tunnel.SetIdentity(sshInfo.SSHServerFingerprint);
@@ -540,10 +540,10 @@ namespace DataAccess
 
                     // SSL is turned on only when the service asks for it and an SSL certificate is
                     // configured. Otherwise it is explicitly turned off.
-                    if (advancedInfo.Ⴀ != null && serviceInfo.EnableSSL)
+                    if (advancedInfo.SslCertificate != null && serviceInfo.EnableSSL)
                     {
                         daemon.Config(DaemonDataSourceFactory.ResolveName('\u008B', 7, 1485160526, typeof(ExtendedEncoderHolder)), (object)true);
-                        daemon.SetSSLCert(advancedInfo.Ⴀ);
+                        daemon.SetSSLCert(advancedInfo.SslCertificate);
                     }
                     else
                     {

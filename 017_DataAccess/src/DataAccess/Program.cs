@@ -366,7 +366,7 @@ namespace DataAccess
                 {
                     temp = new Certificate(2, nsoftware.IPWorks.ECertMgr.Ⴍ(2, 5, 675242708), TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.UrlUtil), 8, 1094170884), ResponseParser.DecodeStringFromTable(4, 851956684, 'E'));
                 }
-                ((MelmeTro.core.SQLBrokerAdvancedInfo)obfa).Ⴀ = (Certificate)temp;
+                ((MelmeTro.core.SQLBrokerAdvancedInfo)obfa).SslCertificate = (Certificate)temp;
                 (obfa as MelmeTro.core.SQLBrokerAdvancedInfo).Logs = new MelmeTro.core.SQLBrokerLogInfo();
                 ((MelmeTro.core.SQLBrokerAdvancedInfo)obfa).Logs.Enabled = false;
                 ((MelmeTro.core.SQLBrokerAdvancedInfo)obfa).Logs.LogFile = ResponseParser.DecodeStringAlternate(2, 333513040, '\u0080');

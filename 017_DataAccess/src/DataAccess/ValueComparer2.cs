@@ -13,7 +13,7 @@ namespace DataAccess {
     /// Compares two values for query filters. The comparison kind is chosen from the runtime types
     /// of both operands.
     /// </summary>
-    internal sealed class ValueComparer2 {
+    internal class ValueComparer2 {
         private const int KindString = 1;
         private const int KindLong = 2;
         private const int KindDouble = 3;

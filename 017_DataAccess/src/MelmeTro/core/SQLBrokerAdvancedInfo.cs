@@ -2,7 +2,7 @@ using EvdeFen.Sql;
 
 namespace MelmeTro.core
 {
-	public partial class SQLBrokerAdvancedInfo
+	internal partial class SQLBrokerAdvancedInfo
 	{
 		/// <summary>
 		/// The tables of a statement and the metadata their columns are looked up in.

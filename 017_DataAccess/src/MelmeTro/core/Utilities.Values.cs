@@ -244,27 +244,11 @@ namespace MelmeTro.core
 		}
 
 		/// <summary>
-		/// The regular expression matching what the SQL LIKE pattern matches.
+		/// The SQL LIKE pattern as a StringMatcher pattern (% to *, _ to ?).
 		/// </summary>
 		public static string Like2Regex(string pattern)
 		{
-			StringBuilder regex = new StringBuilder("^");
-			foreach (char c in pattern)
-			{
-				if (c == '%')
-				{
-					regex.Append(".*");
-				}
-				else if (c == '_')
-				{
-					regex.Append('.');
-				}
-				else
-				{
-					regex.Append(Regex.Escape(c.ToString()));
-				}
-			}
-			return regex.Append('$').ToString();
+			return StringUtil.LikeToWildcard(pattern);
 		}
 
 		/// <summary>
