@@ -8,7 +8,7 @@ namespace DataAccess
   /// Fills the local cache from the load-memory query, then returns that query's rows from the
   /// cache.
   /// </summary>
-  sealed class CacheQueryStatement2 : CDataStatement
+  sealed class CacheQueryStatement2 : EvdeFenStatement
   {
     protected internal override void OnVerifyQueryCanExecute()
     {

@@ -33,7 +33,7 @@ namespace DataAccess
 		
 		private ArrayJoiner.ConnectionContext state = new ArrayJoiner.ConnectionContext();
 
-		public CompositePageProvider(CDataConnection conn, PageProvider tokens, PageProvider withouttokens)
+		public CompositePageProvider(EvdeFenConnection conn, PageProvider tokens, PageProvider withouttokens)
 		{
 			state.Flags = 0;
 			state.Rank = -1;

@@ -44,7 +44,7 @@ namespace DataAccess
 				}
 				else
 				{
-					if (MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase(obj2 as string, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.CDataConnection.Properties), 8, 1094170415)))
+					if (MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase(obj2 as string, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.EvdeFenConnection.Properties), 8, 1094170415)))
 					{
 						obj = text;
 					}

@@ -9,7 +9,7 @@ namespace DataAccess
   /// Runs the memory query directly against the connection's cache data context, without loading it
   /// first.
   /// </summary>
-  sealed class MemoryQueryStatement : CDataStatement
+  sealed class MemoryQueryStatement : EvdeFenStatement
   {
 
     protected internal override void OnVerifyQueryCanExecute()

@@ -12,7 +12,7 @@ namespace DataAccess
   {
     SIGN.SignatureState state = new SIGN.SignatureState();
 
-    public ParameterizedQueryModifier(CDataConnection connection, QueryParameterCollection parameters)
+    public ParameterizedQueryModifier(EvdeFenConnection connection, QueryParameterCollection parameters)
     {
 		this.connection = connection;
 		state.Parameters = parameters;

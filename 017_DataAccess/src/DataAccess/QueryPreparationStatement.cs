@@ -259,7 +259,7 @@ namespace DataAccess
 
             #region Constructors
 
-            public ConnectionWrapper(CDataConnection connection)
+            public ConnectionWrapper(EvdeFenConnection connection)
             {
                 _state.Connection = connection;
                 // The resolver wraps the connection's own resolver with this wrapper as owner, so

@@ -6,7 +6,7 @@ using EvdeFen.Sql;
 
 namespace DataAccess
 {
-	sealed partial class ReplicateStatement : MelmeTro.core.CDataStatement
+	sealed partial class ReplicateStatement : MelmeTro.core.EvdeFenStatement
     {
 		MIRORELDateTime ReadMinDate(JoinStep step, SqlColumn column)
 		{
@@ -166,7 +166,7 @@ namespace DataAccess
 			return new UpdateResultSet(manager.Upgrade(statement, replicateWriter.GetCatalogName(), replicateWriter.GetSchemaName()));
 		}
 
-		IResultSet ExecuteQuery2(CDataStatement statement)
+		IResultSet ExecuteQuery2(EvdeFenStatement statement)
 		{
 			IResultSet result = null;
 

@@ -9,7 +9,7 @@ using MelmeTro.core.j2cs;
 
 namespace DataAccess
 {
-	internal sealed partial class ReplicateStatement : CDataStatement
+	internal sealed partial class ReplicateStatement : EvdeFenStatement
 	{
 		/// <summary>
 		/// Results are cached in Replication, so only the first call queries the connection; later

@@ -8,7 +8,7 @@ namespace DataAccess
 {
 	internal sealed class TableSyncOperation : MIRORELOperation
 	{
-		private CDataConnection connection;
+		private EvdeFenConnection connection;
 
 		private MelmeTro.core.FuncUnwinder.LogContext logContext = new MelmeTro.core.FuncUnwinder.LogContext();
 
@@ -32,7 +32,7 @@ namespace DataAccess
 		public void Exec(MIRORELContext context)
 		{
 			string mode = context.GetInput(ConnectionOption.DecodeString(10, 1116032761, 7));
-			connection = (CDataConnection)context.GetObject(ResponseParser.DecodeStringFromTable(2, 851967321, 'à'));
+			connection = (EvdeFenConnection)context.GetObject(ResponseParser.DecodeStringFromTable(2, 851967321, 'à'));
 			// The logger may be null when the connection's logger is not an ILogger; every log
 			// call below checks for this before writing.
 			logContext.Logger = connection.GetLogger() as ILogger;

@@ -346,7 +346,7 @@ namespace DataAccess
                 column.SetMetadata(meta);
                 selectColumns.Add(column);
                 select.SetColumns(selectColumns);
-                QueryResultSet resultSet = new QueryResultSet(select, (ICoreConnection)_dataConnection, (CDataStatement)null);
+                QueryResultSet resultSet = new QueryResultSet(select, (ICoreConnection)_dataConnection, (EvdeFenStatement)null);
                 resultSet.ႭႣ(data);
                 resultSet.Initialize();
                 return resultSet;
@@ -436,7 +436,7 @@ namespace DataAccess
             }
         }
 
-        private static void CheckUpdateColumns(CDataConnection p_connection, SqlUpdateStatement p_update, JavaHashtable<string, ColumnCollection> ic)
+        private static void CheckUpdateColumns(EvdeFenConnection p_connection, SqlUpdateStatement p_update, JavaHashtable<string, ColumnCollection> ic)
         {
             if ((p_update == null) || (ic == null))
             {
@@ -453,7 +453,7 @@ namespace DataAccess
             }
             foreach (SqlColumn col in p_update.GetColumns())
             {
-                CDataStatement.CheckColumnCanUpdate(p_connection, col, c);
+                EvdeFenStatement.CheckColumnCanUpdate(p_connection, col, c);
             }
         }
 

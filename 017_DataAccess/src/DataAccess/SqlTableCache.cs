@@ -29,7 +29,7 @@ namespace DataAccess {
         /// Returns a new bound instance; this one is left unchanged and acts only as a template, so
         /// static Columns is shared across all bound copies.
         /// </summary>
-        public override UpgradeStep Bind(CDataConnection conn, IDataAccess access, SqlTable table, CacheOptions cacheOptions){
+        public override UpgradeStep Bind(EvdeFenConnection conn, IDataAccess access, SqlTable table, CacheOptions cacheOptions){
             SqlTableCache tbl = new SqlTableCache();
             tbl.state.Connection = conn;
             tbl.access = access;

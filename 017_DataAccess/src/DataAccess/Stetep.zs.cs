@@ -4,7 +4,7 @@ using MelmeTro.core;
 
 namespace DataAccess
 {
-  internal sealed partial class ReplicateStatement : CDataStatement
+  internal sealed partial class ReplicateStatement : EvdeFenStatement
   {
     internal abstract partial class JoinStep
     {

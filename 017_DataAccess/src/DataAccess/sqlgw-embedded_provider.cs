@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace DataAccess {
 
 internal sealed class WeekEndRange2:DateFormula {
-    public WeekEndRange2(MelmeTro.core.CDataConnection connection) : base(connection) {
+    public WeekEndRange2(MelmeTro.core.EvdeFenConnection connection) : base(connection) {
     }
     
     public override string GetName() {
@@ -47,7 +47,7 @@ internal sealed class WeekEndRange2:DateFormula {
 }
 
 internal sealed class WeekStartRange:DateFormula {
-    public WeekStartRange(MelmeTro.core.CDataConnection connection) : base (connection) {
+    public WeekStartRange(MelmeTro.core.EvdeFenConnection connection) : base (connection) {
     }
     
     public override string GetName() {
@@ -78,7 +78,7 @@ internal sealed class WeekStartRange:DateFormula {
 }
 
 internal sealed class NextMonthRange:DateFormula {
-    public NextMonthRange(global::MelmeTro.core.CDataConnection connection) : base(connection) {
+    public NextMonthRange(global::MelmeTro.core.EvdeFenConnection connection) : base(connection) {
     }
     
     public override string GetName() {
@@ -115,7 +115,7 @@ internal sealed class NextMonthRange:DateFormula {
 }
 
 internal sealed class PreviousMonthRange:DateFormula {
-    public PreviousMonthRange(MelmeTro.core.CDataConnection connection) : base(connection) {
+    public PreviousMonthRange(MelmeTro.core.EvdeFenConnection connection) : base(connection) {
     }
     
     public override string GetName() {
@@ -145,7 +145,7 @@ internal sealed class PreviousMonthRange:DateFormula {
 }
 
 internal sealed class QuarterRange:DateFormula {
-    public QuarterRange(MelmeTro.core.CDataConnection connection) : base(connection) {
+    public QuarterRange(MelmeTro.core.EvdeFenConnection connection) : base(connection) {
     }
     
     public override string GetName() {
@@ -177,7 +177,7 @@ internal sealed class QuarterRange:DateFormula {
 }
 
 internal sealed class PreviousQuarterRange:DateFormula {
-    public PreviousQuarterRange(MelmeTro.core.CDataConnection connection) : base(connection) {
+    public PreviousQuarterRange(MelmeTro.core.EvdeFenConnection connection) : base(connection) {
     }
     
     public override string GetName() {
@@ -212,7 +212,7 @@ internal sealed class PreviousQuarterRange:DateFormula {
 }
 
 internal sealed class YearRange:DateFormula {
-    public YearRange(MelmeTro.core.CDataConnection connection) : base(connection) {
+    public YearRange(MelmeTro.core.EvdeFenConnection connection) : base(connection) {
     }
     
     public override string GetName() {

@@ -12,7 +12,7 @@ namespace MelmeTro.Formatters
 	///     bitsize = 256 | 384 (default) | 512
 	///     base64 = true (default) | false (uppercase hex)
 	/// </summary>
-	public class sha2hash : SingleValueNotNullFormatter, MIRORELFormatter
+	public partial class sha2hash : SingleValueNotNullFormatter, MIRORELFormatter
 	{
 		public string Info()
 		{

@@ -71,10 +71,10 @@ namespace MelmeTro.core
 		}
 
 		/// <summary>
-		/// The value of the text for the data type; null or empty text gives null. The server type
-		/// does not change the result.
+		/// The value of the text for the data type; null or empty text gives null. The third
+		/// argument (the server type or the scale, by caller) does not change the result.
 		/// </summary>
-		public object ConvertToObject(string value, int dataType, int serverType)
+		public object ConvertToObject(string value, int dataType, int extra)
 		{
 			if (string.IsNullOrEmpty(value))
 			{

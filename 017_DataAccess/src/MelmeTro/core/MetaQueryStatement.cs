@@ -8,7 +8,7 @@ namespace MelmeTro.core {
  * Adapter that handles queries against meta query tables
  */
 
-public class  MetaQueryStatement  : CDataStatement {
+public class  MetaQueryStatement  : EvdeFenStatement {
 
 	private const int PARAM_STRING = 16;
 	private const int PARAM_INT32 = 11;
@@ -450,7 +450,7 @@ public class  MetaQueryStatement  : CDataStatement {
 		
 		isql = SQL_INSERT(CreateTable(KEY_COLUMN_TABLE), BuildValueColumns(KEY_COLUMN_COLUMNS));
 		parms.Add(new EvdeFen.Sql.QueryParameter(ResponseParser.DecodeStringAlternate(0, 333527741, '\u009D'), PARAM_STRING, keyName));
-		parms.Add(new EvdeFen.Sql.QueryParameter(DaemonDataSourceFactory.ResolveName('\u0010', 7, 1485134473, typeof(CDataConnection.ProviderExtensions)), PARAM_STRING, keyName));
+		parms.Add(new EvdeFen.Sql.QueryParameter(DaemonDataSourceFactory.ResolveName('\u0010', 7, 1485134473, typeof(EvdeFenConnection.ProviderExtensions)), PARAM_STRING, keyName));
 		parms.Add(new EvdeFen.Sql.QueryParameter(MelmeTro.Formatters.toitalic.DecodeString(991530179, 'F', 2), PARAM_STRING,
 			BuildKey(new string[] { catalog, schema, table, column })));
 		
@@ -582,7 +582,7 @@ public class  MetaQueryStatement  : CDataStatement {
 	/// </summary>
 	private EvdeFen.Sql.IResultSet ExecuteDataAccessStatement(String query, EvdeFen.Sql.QueryParameterCollection parameters) {
 		
-		Object ret = (new ADOStatementFactory().Create(this._dataConnection, 1, query) as CDataStatement).Execute(parameters);
+		Object ret = (new ADOStatementFactory().Create(this._dataConnection, 1, query) as EvdeFenStatement).Execute(parameters);
 		
 		return ret as EvdeFen.Sql.IResultSet;
 	}

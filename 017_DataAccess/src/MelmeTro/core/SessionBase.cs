@@ -7,7 +7,7 @@ namespace MelmeTro.core
 	/// database it has selected, and its status and idle time (from which the daemon closes idle
 	/// sessions).
 	/// </summary>
-	public abstract class SessionBase
+	public abstract partial class SessionBase
 	{
 		private readonly string userName;
 		private readonly string remoteHost;

@@ -24,18 +24,18 @@ namespace MelmeTro.core
 
             // Provider connections carry their own data configuration. Other connections look up
             // each option individually, and any of the results may be null, meaning "no default".
-            if (connection is CDataConnection)
+            if (connection is EvdeFenConnection)
             {
-                defaultStringColumnSize = ((CDataConnection)connection).GetDataConfiguration().DefaultStringColumnSize;
-                defaultBooleanColumnSize = ((CDataConnection)connection).GetDataConfiguration().BooleanColumnSize;
-                defaultDateTimeColumnSize = ((CDataConnection)connection).GetDataConfiguration().DateTimeColumnSize;
-                defaultDateColumnSize = ((CDataConnection)connection).GetDataConfiguration().DateColumnSize;
-                defaultTimeColumnSize = ((CDataConnection)connection).GetDataConfiguration().TimeColumnSize;
-                defaultDecimalPrecision = ((CDataConnection)connection).GetDataConfiguration().DefaultDecimalPrecision;
-                defaultDecimalScale = ((CDataConnection)connection).GetDataConfiguration().DefaultDecimalScale;
-                defaultTimeStampScale = ((CDataConnection)connection).GetDataConfiguration().DefaultTimeStampScale;
-                maxPrecision = ((CDataConnection)connection).GetDataConfiguration().MaxPrecision;
-                maxKeyColumnSize = ((CDataConnection)connection).GetDataConfiguration().MaxKeyColumnSize;
+                defaultStringColumnSize = ((EvdeFenConnection)connection).GetDataConfiguration().DefaultStringColumnSize;
+                defaultBooleanColumnSize = ((EvdeFenConnection)connection).GetDataConfiguration().BooleanColumnSize;
+                defaultDateTimeColumnSize = ((EvdeFenConnection)connection).GetDataConfiguration().DateTimeColumnSize;
+                defaultDateColumnSize = ((EvdeFenConnection)connection).GetDataConfiguration().DateColumnSize;
+                defaultTimeColumnSize = ((EvdeFenConnection)connection).GetDataConfiguration().TimeColumnSize;
+                defaultDecimalPrecision = ((EvdeFenConnection)connection).GetDataConfiguration().DefaultDecimalPrecision;
+                defaultDecimalScale = ((EvdeFenConnection)connection).GetDataConfiguration().DefaultDecimalScale;
+                defaultTimeStampScale = ((EvdeFenConnection)connection).GetDataConfiguration().DefaultTimeStampScale;
+                maxPrecision = ((EvdeFenConnection)connection).GetDataConfiguration().MaxPrecision;
+                maxKeyColumnSize = ((EvdeFenConnection)connection).GetDataConfiguration().MaxKeyColumnSize;
             }
             else
             {
