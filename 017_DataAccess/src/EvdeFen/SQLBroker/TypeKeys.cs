@@ -3,7 +3,7 @@
 
 namespace EvdeFen.SQLBroker
 {
-	internal class Program { }
+	internal static partial class Program { }
 	internal class PromptCommand { }
 	internal class SQLBrokerService { }
 	internal class WindowsServiceCommand { }

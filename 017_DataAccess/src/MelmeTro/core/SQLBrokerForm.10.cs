@@ -224,7 +224,7 @@ namespace MelmeTro.core
 
 			private IList<string> items;
 
-			private MelmeTro.Formatters.rand2.ArmState armOwner;
+			private MelmeTro.Formatters.rand2.ArmState armOwner = new MelmeTro.Formatters.rand2.ArmState();
 
 			public ActionRunner(IList<string> allactions, ISynchronizeInvoke synprovider, Action<IList<string>> finishedCallback, Action<IList<string>> armCallback, ISettingsValidator validator)
 			{

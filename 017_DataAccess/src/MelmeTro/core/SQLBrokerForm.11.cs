@@ -21,7 +21,7 @@ namespace MelmeTro.core
 			{
 				try
 				{
-					if (armOwner.Ⴍ.ႳႰႣ(items))
+					if (armOwner.Validator.IsValidSet(items))
 					{
 						syncInvoker.Invoke(callback, new object[] { items });
 					}
@@ -54,13 +54,13 @@ namespace MelmeTro.core
 			}
 
 			/// <summary>
-			/// Same flow as DispatchPrimary but with the ႳႰႭ check.
+			/// Same flow as DispatchPrimary but with the IsValidList check (the start).
 			/// </summary>
 			private void DispatchSecondary()
 			{
 				try
 				{
-					if (armOwner.Ⴍ.ႳႰႭ(items))
+					if (armOwner.Validator.IsValidList(items))
 					{
 						syncInvoker.Invoke(callback, new object[] { items });
 					}

@@ -12,8 +12,8 @@ namespace MelmeTro.core
         private void ApplySettings(SQLBrokerSettings settings)
         {
             brokerContext.enableCheckBox.Checked = settings.Advanced.RunAsService;
-            // The AllowAllDrivers option is kept in isDirty rather than in a visible control.
-            brokerContext.isDirty = settings.Advanced.AllowAllDrivers;
+            // The AllowAllDrivers option is kept in allowAllDrivers rather than in a visible control.
+            brokerContext.allowAllDrivers = settings.Advanced.AllowAllDrivers;
 
             serviceListView.Items.Clear();
             ListViewItem firstService = null;

@@ -42,7 +42,7 @@ namespace MelmeTro.core
       settings.SSHGateway.AuthMode = (brokerContext.sshAuthModeCB.SelectedItem == null ? SQLBrokerForm.AuthModeItem.None : (SQLBrokerForm.AuthModeItem)brokerContext.sshAuthModeCB.SelectedItem).Mode;
       settings.SSHGateway.Username = brokerContext.sshUsernameTB.Text;
       settings.SSHGateway.Password = descriptionTextBox.Text;
-      settings.SSHGateway.KeyPath = (DataAccess.Certificate)brokerContext.selectedKeyPath.Tag;
+      settings.SSHGateway.ClientCertificate = (DataAccess.Certificate)brokerContext.selectedKeyPath.Tag;
       settings.SSHGateway.SSHServerFingerprint = fingerprintTextBox.Text;
       settings.SSHGateway.Timeout = (int)portNumericUpDown.Value;
       settings.SSHGateway.AutoReconnect = enabledCheckBox.Checked;
@@ -62,7 +62,7 @@ namespace MelmeTro.core
       settings.Advanced.IdleConnectionTimeout = Convert.ToInt32(brokerContext.idleConnectionTimeoutNUD.Value);
       settings.Advanced.MaxConnections = Convert.ToInt32(maxConnectionsNumeric.Value);
       settings.Advanced.AllowAllDrivers = brokerContext.allowAllDrivers;
-      settings.Advanced.LogLevel = (DataAccess.Certificate)brokerContext.logLevelCB.Tag;
+      settings.Advanced.SslCertificate = (DataAccess.Certificate)brokerContext.logLevelCB.Tag;
       return settings;
     }
 
@@ -112,7 +112,7 @@ namespace MelmeTro.core
       serviceListView.SelectedIndexChanged += new EventHandler(ReloadSettings);
       serviceListView.DoubleClick += new EventHandler(UpdateServiceDetails);
       serviceListView.KeyDown += new KeyEventHandler(HandleListKeyDown);
-      serviceContextMenu.Opening += new CancelEventHandler(UpdateMenuItems);
+      serviceMenu.Opening += new CancelEventHandler(UpdateMenuItems);
       startMenuItem.Click += new EventHandler(AddNewServiceItem);
       brokerContext.editServiceItem.Click += new EventHandler(EditSelectedService);
       brokerContext.reloadServicesItem.Click += new EventHandler(ReloadBrokerList);
@@ -129,7 +129,7 @@ namespace MelmeTro.core
       serviceMenuItem.SelectedIndexChanged += new EventHandler(OnReloadServicesClick);
       serviceMenuItem.DoubleClick += new EventHandler(OnEditUserClick);
       serviceMenuItem.KeyDown += new KeyEventHandler(OnUserListKeyDown);
-      userContextMenu.Opening += new CancelEventHandler(OnFormClosing);
+      userMenu.Opening += new CancelEventHandler(OnFormClosing);
       brokerContext.editUserItem.Click += new EventHandler(EditSelectedUser2);
       brokerContext.deleteUserItem.Click += new EventHandler(DeleteUser);
       brokerContext.addUserButton.Click += new EventHandler(AddUser);
@@ -155,7 +155,7 @@ namespace MelmeTro.core
       // so it is already in place once those events are wired.
       brokerContext.logForm.Dirty += new EventHandler(RefreshServiceState);
 
-      sshKeyPathButton.Click += new EventHandler(EditSelectedUser);
+      loggingButton.Click += new EventHandler(EditSelectedUser);
       brokerContext.idleConnectionTimeoutNUD.ValueChanged += new EventHandler(HandleRefreshClick);
       maxConnectionsNumeric.ValueChanged += new EventHandler(HandleDeleteClick);
       brokerContext.logForm.AttachEvents();

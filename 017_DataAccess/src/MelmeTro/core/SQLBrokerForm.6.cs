@@ -12,7 +12,7 @@ namespace MelmeTro.core
 	{
 		private void UpdateButtonStates()
 		{
-			if ( this.serviceListView.CheckedItems.Count > 0)
+			if ( this.serviceListView.SelectedItems.Count > 0)
 			{
 				this.addButton.Enabled = true;
 				this.actionButton.Enabled = true;
@@ -62,7 +62,7 @@ namespace MelmeTro.core
 
 		private void UpdateToolsState()
 		{
-			if (this.serviceMenuItem.CheckedItems.Count > 0)
+			if (this.serviceMenuItem.SelectedItems.Count > 0)
 			{
 				this.refreshButton.Enabled = true;
 				this.brokerContext.okButton.Enabled = true;
@@ -76,7 +76,7 @@ namespace MelmeTro.core
 
 		private void UpdateToolStripItems()
 		{
-			if (this.serviceMenuItem.CheckedItems.Count > 0)
+			if (this.serviceMenuItem.SelectedItems.Count > 0)
 			{
 				this.brokerContext.ValueTables.Enabled = true;
 				this.brokerContext.editMenuItem.Enabled = true;
@@ -164,7 +164,7 @@ namespace MelmeTro.core
 			if (this.brokerContext.logPanel == null)
 				return;
 
-			List<String> serviceInstances = this.brokerContext.logPanel.GetServiceNames();
+			List<String> serviceInstances = this.brokerContext.logPanel.GetErrors();
 
             foreach (ListViewItem item in this.serviceListView.Items)
             {

@@ -134,7 +134,7 @@ namespace MelmeTro.core
 
 		private void ReloadServiceList(string serviceName)
 		{
-			if (isConnected && brokerContext.logPanel.HasPendingChanges(null))
+			if (isConnected && brokerContext.logPanel.IsValidName(null))
 			{
 				UpdateItems(serviceName, true);
 				// Cancel abandons the reload, leaving pending changes unapplied.

@@ -45,11 +45,11 @@ namespace MelmeTro.core
                     // itemList is rebuilt here because ReloadItems reads it to decide what to
                     // start once the stop has finished.
                     brokerContext.itemList.Clear();
-                    brokerContext.itemList.AddRange(brokerContext.logPanel.GetServiceNames());
+                    brokerContext.itemList.AddRange(brokerContext.logPanel.GetErrors());
                     // With no name, every service in the log panel is restarted. With a name, that
                     // service is queued in itemList for the later start.
                     if (string.IsNullOrEmpty(serviceName))
-                        toRestart.AddRange(brokerContext.logPanel.GetServiceNames());
+                        toRestart.AddRange(brokerContext.logPanel.GetErrors());
                     else
                         brokerContext.itemList.Add(serviceName);
                 }
@@ -61,7 +61,7 @@ namespace MelmeTro.core
                 if (!string.IsNullOrEmpty(serviceName))
                     toRestart.Add(serviceName);
                 else
-                    toRestart.AddRange(brokerContext.logPanel.GetServiceNames());
+                    toRestart.AddRange(brokerContext.logPanel.GetErrors());
                 // Without a connection, the queued items are exactly the services being restarted.
                 brokerContext.itemList.Clear();
                 brokerContext.itemList.AddRange(toRestart);
@@ -100,7 +100,7 @@ namespace MelmeTro.core
                     SQLBrokerConfig.SettingsBuilder.ReadSettings();
                     TraceLog.ReportBuilderErrors(SQLBrokerConfig.SettingsBuilder);
                     isInitialized = true;
-                    toStop.AddRange(brokerContext.logPanel.GetServiceNames());
+                    toStop.AddRange(brokerContext.logPanel.GetErrors());
                 }
             }
             else
@@ -109,7 +109,7 @@ namespace MelmeTro.core
                 if (!string.IsNullOrEmpty(serviceName))
                     toStop.Add(serviceName);
                 else
-                    toStop.AddRange(brokerContext.logPanel.GetServiceNames());
+                    toStop.AddRange(brokerContext.logPanel.GetErrors());
             }
             // Validation only guards the closing path. A plain stop goes ahead even when
             // validation would fail.
@@ -346,7 +346,7 @@ namespace MelmeTro.core
                     {
                         // A service meant to start counts as failed when it is not running
                         // afterwards.
-                        if (brokerContext.logPanel.IsServiceRunning(serviceName))
+                        if (brokerContext.logPanel.IsValidName(serviceName))
                             LogStatus(serviceNames[i], ServiceStatus.Started);
                         else
                             LogStatus(serviceNames[i], ServiceStatus.Failure);
@@ -355,7 +355,7 @@ namespace MelmeTro.core
                     {
                         // The check is inverted for a stop: a service still running counts as
                         // failed.
-                        if (brokerContext.logPanel.IsServiceRunning(serviceName))
+                        if (brokerContext.logPanel.IsValidName(serviceName))
                             LogStatus(serviceNames[i], ServiceStatus.Failure);
                         else
                             LogStatus(serviceNames[i], ServiceStatus.Stopped);

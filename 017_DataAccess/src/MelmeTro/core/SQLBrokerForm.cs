@@ -16,8 +16,8 @@ namespace MelmeTro.core
 	public partial class SQLBrokerForm : System.Windows.Forms.Form
 	{
 		/// <summary>
-		/// Layout stays suspended until all controls are added; StartTimer runs
-		/// SaveSelectedServices from construction; settingsNumeric1 starts at -1.
+		/// Layout stays suspended until all controls are added; StartTimer runs from construction
+		/// (AttachHandlers gives it SaveSelectedServices); settingsNumeric1 starts at -1.
 		/// </summary>
 		private void InitializeComponent()
 		{
@@ -892,7 +892,6 @@ namespace MelmeTro.core
 			// StartTimer
 			// 
 			this.StartTimer.Enabled = true;
-			this.StartTimer.Tick += new System.EventHandler(this.SaveSelectedServices);
 			// 
 			// toolStripDropDownButton1
 			// 

@@ -38,7 +38,7 @@ namespace MelmeTro.core
 		{
 		}
 
-		public object ReadSettings()
+		public SQLBrokerSettings ReadSettings()
 		{
 			errors.Clear();
 			SQLBrokerSettings settings = new SQLBrokerSettings();

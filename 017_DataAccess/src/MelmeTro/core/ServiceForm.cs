@@ -1,6 +1,6 @@
 namespace MelmeTro.core
 {
-	internal static partial class ServiceForm
+	internal partial class ServiceForm
 	{
 		internal static System.Security.Cryptography.ICryptoTransform ႭႣ<T0>(T0 algorithm, char key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
 		{

@@ -7,7 +7,7 @@ namespace MelmeTro.core
 	{
 		protected internal partial class Properties { }
 	}
-	internal static partial class ServiceForm
+	internal partial class ServiceForm
 	{
 		internal class ServiceFormPart { }
 		internal class ႠႳႳ { }
