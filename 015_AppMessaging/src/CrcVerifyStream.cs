@@ -42,7 +42,7 @@ namespace App.Messaging
       int read = Source.Read(buffer, offset, count);
       if (Crc != null)
       {
-        Crc.Update(buffer, offset, read);
+        Crc.TI(buffer, offset, read);
       }
       return read;
     }
@@ -50,7 +50,7 @@ namespace App.Messaging
     public override void Close()
     {
       Source.Close();
-      if (Crc != null && (long)(uint)ExpectedCrc != Crc.GetValue())
+      if (Crc != null && (long)(uint)ExpectedCrc != Crc.qb())
       {
         throw new CodedException(127, "The CRC checksum is incorrect.");
       }

@@ -13,7 +13,7 @@ namespace App.Messaging
         private ByteStream outputStream; //Output stream
         private bool overwrite; // If it is ok to overwrite the output file.
         private bool armor; //If it is armored
-        private ErrorSink errorSink; // notification
+        private IErrorSink errorSink; // notification
 
         private int keySize; //KeySize
         private bool closeInput; //If need close input stream.
@@ -30,9 +30,9 @@ namespace App.Messaging
         //Constructor
         public ElGamalCipher2(object sink, object settings) : base(settings)
         {
-            if (sink is ErrorSink)
+            if (sink is IErrorSink)
             {
-                this.errorSink = (ErrorSink)sink;
+                this.errorSink = (IErrorSink)sink;
             }
             // The algorithm object is created before ResetState runs, because ResetState calls
             // Reset on it.
@@ -513,7 +513,7 @@ namespace App.Messaging
         {
             if (this.errorSink != null)
             {
-                this.errorSink.Da(code, message);
+                this.errorSink.OnError(code, message);
             }
         }
 

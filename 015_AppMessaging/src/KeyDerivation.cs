@@ -37,7 +37,7 @@ namespace App.Messaging
 		private byte[] ComputeHmac(byte[] key, byte[] text)
 		{
 			HmacSha12 hmacProc = new HmacSha12(key);
-			return hmacProc.Q(text);
+			return hmacProc.ComputeHash(text);
 		}
 
 		private byte[] ComputeBlock(byte[] password, byte[] salt, int n)
