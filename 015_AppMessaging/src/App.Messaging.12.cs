@@ -8,7 +8,7 @@ namespace App.Messaging {
             if (this.HeaderWritten) {
                 this.WriteRootEnd();
             }
-            if ((base.CurrentResourceType == null || (base.CurrentResourceType.B.v() <= 0))) {
+            if ((base.CurrentResourceType == null || (base.CurrentResourceType.Outputs.v() <= 0))) {
                 this.SetResponseStatus(204);
             }
             this.FlushOutput(context);
@@ -59,8 +59,8 @@ namespace App.Messaging {
                 }
             }
             else {
-                for (int i = 0; (i < base.CurrentResourceType.B.v()); i++) {
-                    string alias = ((QueryOptions)(base.CurrentResourceType.B.v(i))).Alias;
+                for (int i = 0; (i < base.CurrentResourceType.Outputs.v()); i++) {
+                    string alias = ((QueryOptions)(base.CurrentResourceType.Outputs.v(i))).Alias;
                     string value = record.y(alias);
                     if ((value != null)) {
                         OutputBuffer.RCa((FeedWriterBase.Indent2 + ("<" 
@@ -100,8 +100,8 @@ namespace App.Messaging {
                         + (this.TitleValue + "Output)"))));
             if ((this.CurrentResourceType != null)) {
                 this.FieldMap.Clear();
-                for (int i = 0; (i < this.CurrentResourceType.B.v()); i++) {
-                    QueryOptions option = ((QueryOptions)(this.CurrentResourceType.B.v(i)));
+                for (int i = 0; (i < this.CurrentResourceType.Outputs.v()); i++) {
+                    QueryOptions option = ((QueryOptions)(this.CurrentResourceType.Outputs.v(i)));
                     string key = option.Alias;
                     string name = option.Hint;
                     if (StringUtil.jz(name)) {
@@ -115,8 +115,8 @@ namespace App.Messaging {
         public override void Begin(RequestContext context) {
             if (((this.StatusWritten == false) 
                         && (this.CurrentResourceType != null))) {
-                if ((((this.CurrentResourceType.B == null) 
-                            || (this.CurrentResourceType.B.v() == 0)) 
+                if ((((this.CurrentResourceType.Outputs == null) 
+                            || (this.CurrentResourceType.Outputs.v() == 0)) 
                             && (this.RowCount <= 0))) {
                     DataRecord response = context.r("_response");
                     if ((response != null)) {

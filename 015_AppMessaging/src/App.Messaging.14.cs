@@ -2225,6 +2225,8 @@ namespace App.Messaging
         void OnError(int code, string message);
 
         void OnPart(int index, string name, byte[] data);
+
+        void OnProgress(int percent);
     }
 
     internal interface HtmlParserSink : IClientEvents

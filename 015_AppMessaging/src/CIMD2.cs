@@ -376,7 +376,7 @@ namespace App.Messaging
 		private void WriteNumber(int value, int width)
 		{
 			ByteBuffer2 buffer = new ByteBuffer2();
-			buffer.Append(value);
+			buffer.AppendNumber(value);
 			// Pads with leading zeros or trims to the exact width; for example, 7 at width 3 gives
 			// "007".
 			int num = width - buffer.GetLength();
@@ -384,7 +384,7 @@ namespace App.Messaging
 			{
 				buffer.Clear();
 				buffer.AppendRepeated(num, '0');
-				buffer.Append(value);
+				buffer.AppendNumber(value);
 			}
 			else if (num < 0)
 			{

@@ -2,7 +2,7 @@ namespace App.Messaging
 {
 	// A class which supports appropriately escaping "." at the beginning of
 	// text lines, according to RFCs 0821/5321, section 4.5.2.
-	internal sealed class DotStuffedFileStream : FileSourceBase
+	internal sealed class DotStuffedFileStream : StreamSource
 	{
 		private const byte Dot = 46;
 		private const byte LineFeed = 10;
@@ -16,7 +16,7 @@ namespace App.Messaging
 		{
 		}
 
-		public override int Read(byte[] b, int off, int len)
+		public override int ReadInto(byte[] b, int off, int len)
 		{
 			// Grows the buffer keeping unread bytes, and refills from the file only when the
 			// request exceeds what is held.
@@ -28,7 +28,7 @@ namespace App.Messaging
 
 				Clock.y(g1, position, pending, 0, available);
 
-				int x = base.Read(pending, available, len - available);
+				int x = base.ReadInto(pending, available, len - available);
 
 				// End of file ends the stream only after held bytes are drained.
 				if (x == -1)

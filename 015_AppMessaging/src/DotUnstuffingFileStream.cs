@@ -19,7 +19,7 @@ internal sealed class DotUnstuffingFileStream : StreamSource
     {
     }
 
-    public override int Read(byte[] destination, int offset, int count)
+    public override int ReadInto(byte[] destination, int offset, int count)
     {
         // Unread bytes are carried over to the front of a new buffer sized to count before reading
         // more from the file.
@@ -28,7 +28,7 @@ internal sealed class DotUnstuffingFileStream : StreamSource
             byte[] previous = this.buffer;
             this.buffer = new byte[count];
             ArrayUtil.Copy(previous, this.position, this.buffer, 0, this.available);
-            int read = base.Read(this.buffer, this.available, count - this.available);
+            int read = base.ReadInto(this.buffer, this.available, count - this.available);
             if (read == -1)
             {
                 // -1 is returned only once the file is exhausted and no buffered bytes remain.

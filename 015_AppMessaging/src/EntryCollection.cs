@@ -20,13 +20,13 @@ public void SetDocument(XmlNode2 document)
 internal override void InsertEntry(int index, object entry)
 {
 	int first=FirstEntryIndex();
-	Document.InsertChild(((FeedEntry)entry).GetNode(), first+index);
+	Document.InsertChild(((FeedEntry)entry).GetRoot(), first+index);
 	base.InsertEntry(index, entry);
 } // InsertEntry
 
 public override int Add(object entry)
 {
-	Document.AppendChild(((FeedEntry)entry).GetNode());
+	Document.AppendChild(((FeedEntry)entry).GetRoot());
 	return base.Add(entry);
 } // Add
 
@@ -44,7 +44,7 @@ public override void Clear()
 
 internal override bool RemoveEntry(object entry)
 {
-	Document.RemoveChild(((FeedEntry)entry).GetNode());
+	Document.RemoveChild(((FeedEntry)entry).GetRoot());
 	return base.RemoveEntry(entry);
 } // RemoveEntry
 
@@ -58,7 +58,7 @@ internal override void RemoveAt(int index)
 internal override void InsertEntryAt(object entry, int index)
 {
 	int first=FirstEntryIndex();
-	Document.InsertChild(((FeedEntry)entry).GetNode(), first+index);
+	Document.InsertChild(((FeedEntry)entry).GetRoot(), first+index);
 	base.InsertEntryAt(entry, index);
 } // InsertEntryAt
 

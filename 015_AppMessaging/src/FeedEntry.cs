@@ -576,7 +576,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				attribute.RawValue = TypeToString(type);
+				attribute.rawValue = TypeToString(type);
 			}
 			IsDirty = true;
 		}
@@ -620,7 +620,7 @@ namespace App.Messaging
 				}
 				else
 				{
-					attribute.RawValue = value;
+					attribute.rawValue = value;
 				}
 			}
 			else

@@ -234,7 +234,7 @@ void SetTypeAttribute(string path, int type, bool remove)
 	XmlAttribute2 attribute=null;
 	attribute=this.FindAttribute(node.namespaces, attributeName);
 	if (attribute==null) { attribute=new XmlAttribute2(attributeName, "", "", TypeName(type)); node.namespaces.Add(attribute); }
-	else attribute.Value=TypeName(type);
+	else attribute.rawValue=TypeName(type);
 } // SetTypeAttribute
 public void SetValue(string path, string value)
 {
@@ -266,7 +266,7 @@ public void SetValue(string path, string value)
 		XmlAttribute2 attribute=null;
 		attribute=this.FindAttribute(node.namespaces, attributeName);
 		if (attribute==null) { attribute=new XmlAttribute2(attributeName, "", "", value); node.namespaces.Add(attribute); }
-		else attribute.Value=value;
+		else attribute.rawValue=value;
 	} // if
 	else node.SetText(value);
 } // SetValue

@@ -59,7 +59,7 @@ namespace App.Messaging
 				{
 					BaseUri = StringHelper.r(BaseUri, 0, index + 4) + "/";
 				}
-				string contextName = PageOperation.g(ContextProvider.GetDefaultContext());
+				string contextName = PageOperation.GetPathAuthToken(ContextProvider.GetDefaultContext());
 				if (!StringUtil.jz(contextName))
 				{
 					BaseUri = BaseUri + "@" + contextName + "/";

@@ -107,7 +107,7 @@ namespace App.Messaging {
 					// set file name and last modified from the file on disk
 					System.IO.FileInfo info = new System.IO.FileInfo(path);
 					FileName = info.Name;
-					LastModified = CommandEncoder.FormatDate(info.LastWriteTime, "yyyy'-'MM'-'dd'T'HH':'mm':'ss'Z'");
+					LastModified = CommandEncoder.Format(info.LastWriteTime, "yyyy'-'MM'-'dd'T'HH':'mm':'ss'Z'");
 				}
 			}
 			

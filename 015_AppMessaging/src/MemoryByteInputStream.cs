@@ -10,5 +10,9 @@ namespace App.Messaging
 		public MemoryByteInputStream(byte[] data) : base(new MemoryStream(data))
 		{
 		}
+
+		public MemoryByteInputStream(byte[] data, int offset, int count) : base(new MemoryStream(data, offset, count))
+		{
+		}
 	}
 }

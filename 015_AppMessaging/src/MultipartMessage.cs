@@ -1391,7 +1391,7 @@ namespace App.Messaging
 		{
 			if (eventSink != null)
 			{
-				eventSink.nX(partIndex, name, value);
+				eventSink.OnPart(partIndex, name, value);
 			}
 		}
 		
@@ -1399,7 +1399,7 @@ namespace App.Messaging
 		{
 			if (eventSink != null)
 			{
-				eventSink.Iz(percent);
+				eventSink.OnProgress(percent);
 			}
 		}
 
@@ -1424,6 +1424,7 @@ namespace App.Messaging
 		private MimePart rootPart;
 		private ByteStream inputStream, outputStream;
 		private PartEventSink eventSink;
+		private MimeCodec ctd = new MimeCodec();
 		private bool requireVersionHeader, autoJapaneseCharset, allowMissingBoundary, sanitizeFilename;
 		private string alternateCharsetNames = "";
 				public const int WriteToFileAction = 3;

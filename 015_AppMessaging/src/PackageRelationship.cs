@@ -30,21 +30,21 @@ namespace App.Messaging
             for (int i = 0; i < node.namespaces.F(); i++)
             {
                 XmlAttribute2 attribute = (XmlAttribute2)(node.namespaces.s(i));
-                if (attribute.u.Equals("Id"))
+                if (attribute.GetLocalName().Equals("Id"))
                 {
-                    this.id = attribute.R;
+                    this.id = attribute.GetRawValue();
                 }
-                else if (attribute.u.Equals("Type"))
+                else if (attribute.GetLocalName().Equals("Type"))
                 {
-                    type = attribute.R;
+                    type = attribute.GetRawValue();
                 }
-                else if (attribute.u.Equals("Target"))
+                else if (attribute.GetLocalName().Equals("Target"))
                 {
-                    target = attribute.R;
+                    target = attribute.GetRawValue();
                 }
-                else if (attribute.u.Equals("TargetMode"))
+                else if (attribute.GetLocalName().Equals("TargetMode"))
                 {
-                    isExternal = attribute.R.Equals("External");
+                    isExternal = attribute.GetRawValue().Equals("External");
                 }
             }
             // External targets are kept as written. Other targets get basePath prepended by plain

@@ -1,9 +1,9 @@
 namespace App.Messaging {
     internal sealed class RandomFiller {
-        private XorshiftGenerator generator;
+        private SecureRandomSource2 generator;
 
         public RandomFiller() {
-            generator = new XorshiftGenerator();
+            generator = new SecureRandomSource2();
         }
 
         public void NextBytes(byte[] data) {

@@ -84,7 +84,7 @@ namespace App.Messaging
 				RandomFiller random = new RandomFiller();
 				for (int i = 0; i < paddingLength; i++)
 				{
-					block[2 + i] = (byte)(random.M(255) + 1);
+					block[2 + i] = (byte)(random.NextInt(255) + 1);
 				}
 			}
 			block[2 + paddingLength] = 0;

@@ -107,7 +107,7 @@ namespace App.Messaging
 					{
 						ServiceUri = StringHelper.r(ServiceUri, 0, index + 4) + "/";
 					}
-					string contextName = PageOperation.g(ContextProvider.GetDefaultContext());
+					string contextName = PageOperation.GetPathAuthToken(ContextProvider.GetDefaultContext());
 					if (!StringUtil.jz(contextName))
 					{
 						ServiceUri = ServiceUri + "@" + contextName + "/";
