@@ -337,7 +337,6 @@ namespace App.Messaging
       public PropertyMap Operations = new PropertyMap();
       public bool Internal = false;
       public bool Quiet = false;
-      public bool Q = false;
       public bool P = false;
       public bool hlk = false;
       public string p = null;
@@ -348,6 +347,7 @@ namespace App.Messaging
       public string H = null;
       public string S = null;
       public ValueStack u { get { return ScriptStack; } }
+      public bool Q { get { return Quiet; } set { Quiet = value; } }
       public ValueStack scripts { get { return ScriptStack; } }
       public PropertyMap J { get { return Operations; } }
       public PropertyMap operations { get { return Operations; } }
