@@ -55,10 +55,11 @@ namespace EvdeFen.Sql
 		}
 
 		/// <summary>
-		/// Only the table and condition are visited; ordering, limit and offset are not.
+		/// Only the statement, the table and condition are visited; ordering, limit and offset are not.
 		/// </summary>
 		public override void Accept(ISqlQueryVisitor visitor)
 		{
+			visitor.Visit(this);
 			if (table != null)
 			{
 				table.Accept(visitor);

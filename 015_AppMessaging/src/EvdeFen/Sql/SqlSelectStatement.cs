@@ -178,11 +178,12 @@ namespace EvdeFen.Sql
 		}
 
 		/// <summary>
-		/// Visits the FROM sources, the select list, WHERE and HAVING, and the subqueries of the
+		/// Visits the statement, then the FROM sources, the select list, WHERE and HAVING, and the subqueries of the
 		/// FROM sources.
 		/// </summary>
 		public override void Accept(ISqlQueryVisitor visitor)
 		{
+			visitor.Visit(this);
 			foreach (SqlTable source in tables)
 			{
 				source.Accept(visitor);
