@@ -313,6 +313,18 @@ namespace App.Messaging
 			return column.GetColumnName();
 		}
 
+		/// <summary>
+		/// For the NotFoundError rule, hidden columns never match.
+		/// </summary>
+		protected internal override bool MatchesRule(ColumnInfo column, int rule, string pattern, string field)
+		{
+			if (rule == NotFoundError)
+			{
+				return !column.GetIsHidden();
+			}
+			return base.MatchesRule(column, rule, pattern, field);
+		}
+
 		private static bool SameName(string first, string second)
 		{
 			return string.Equals(first, second, StringComparison.OrdinalIgnoreCase);
