@@ -86,6 +86,30 @@ namespace Tests
 			Assert.Equal("Hanako <b>", rows[1].GetValue("member_name"));
 		}
 
+		// The public provider class answers GetSchema's Tables and Columns from the same scripts once
+		// opened; no shop call is made (the base URL points at a closed port).
+		[Fact]
+		public void GetSchemaThroughTheProviderClass()
+		{
+			using (var connection = new System.Data.CData.DrabeDex.GMOMakeShopConnection("Shop Id=stubshop;DisableTelemetry=true;Other=\"BaseURL=http://127.0.0.1:1/api/\""))
+			{
+				connection.Open();
+				System.Data.DataTable tables = connection.GetSchema("Tables");
+				System.Data.DataRow members = tables.Select("TABLE_NAME = 'Members'").Single();
+				Assert.Equal("BASE TABLE", members["TABLE_TYPE"]);
+				Assert.Equal("VIEW", tables.Select("TABLE_NAME = 'Orders'").Single()["TABLE_TYPE"]);
+
+				System.Data.DataTable columns = connection.GetSchema("Columns", new string[] { null, null, "Members" });
+				System.Data.DataRow memberId = columns.Rows[0];
+				Assert.Equal("MemberId", memberId["COLUMN_NAME"]);
+				Assert.Equal(1, System.Convert.ToInt32(memberId["ORDINAL_POSITION"]));
+				Assert.True((bool)memberId["IS_KEY"]);
+				System.Data.DataRow joinDate = columns.Select("COLUMN_NAME = 'JoinDate'").Single();
+				Assert.True((bool)joinDate["IS_READONLY"]);
+				Assert.Equal("YES", joinDate["IS_NULLABLE"]);
+			}
+		}
+
 		private static string AttributeValue(ElementNode node, string name)
 		{
 			foreach (object item in node.ilr)
