@@ -36,7 +36,7 @@ namespace App.Messaging
             {
                 throw new CipherException("Invalid length.");
             }
-            PUz aes = new PUz(){ Padding = ResultState.Pending, Mode = ReportKind.Detail };
+            AesAlgorithm2 aes = new AesAlgorithm2(){ Padding = ResultState.Pending, Mode = ReportKind.Detail };
             aes.SetKey(key);
             IBlockCodec encryptor = aes.CreateEncryptorWithDefaults();
             byte[] output = new byte[length + 8];
@@ -84,7 +84,7 @@ namespace App.Messaging
             {
                 throw new CipherException("Invalid length.");
             }
-            PUz aes = new PUz(){ Padding = ResultState.Pending, Mode = ReportKind.Detail };
+            AesAlgorithm2 aes = new AesAlgorithm2(){ Padding = ResultState.Pending, Mode = ReportKind.Detail };
             aes.SetKey(key);
             IBlockCodec decryptor = aes.CreateDecryptorUnchecked();
             byte[] output = new byte[length - 8];

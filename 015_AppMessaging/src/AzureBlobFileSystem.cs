@@ -107,7 +107,7 @@ namespace App.Messaging {
             var dt = request.Head().LastModified;
             // Converted to local time first, so the result depends on the machine's time zone.
             dt = dt.ToLocalTime();
-            return (AttributeHelper.ConvertTicks(dt.Ticks));
+            return (FlagConverter.c(dt.Ticks));
 		}
 
         /// <summary>
@@ -275,7 +275,7 @@ namespace App.Messaging {
 
             private void ParseQuery(Uri parms) {
                 // Only ContentType and SharedKey are read, and other parameters are ignored.
-                foreach (var parm in NameValuePair.ParseAll(parms.Query, '&')) {
+                foreach (NameValuePair parm in NameValuePair.ParseAll(parms.Query, '&')) {
                     if (parm.MatchesName("ContentType")) {
                         contentType = parm.GetValue();
                     }

@@ -101,10 +101,10 @@ namespace App.Messaging {
 		public long GetFileSize(String name) {
             var session = new PooledSession(ParseLocation(name));
             var dt = session.Head().LastModified;
-            // Converted to local time before ConvertTicks, so the result depends on the host's
+            // Converted to local time before the conversion to milliseconds, so the result depends on the host's
             // time zone.
             dt = dt.ToLocalTime();
-            return (AttributeHelper.ConvertTicks(dt.Ticks));
+            return (FlagConverter.c(dt.Ticks));
 		}
 
         /// <summary>
@@ -269,7 +269,7 @@ namespace App.Messaging {
             }
 
             private void ParseQuery(Uri parms) {
-                foreach (var parm in NameValuePair.ParseAll(parms.Query, '&')) {
+                foreach (NameValuePair parm in NameValuePair.ParseAll(parms.Query, '&')) {
                     if (parm.MatchesName("ContentType")) {
                         contentType = parm.GetValue();
                     }

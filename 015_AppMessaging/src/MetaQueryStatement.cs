@@ -470,7 +470,7 @@ internal  sealed class MetaQueryStatement : StatementBase
     EvdeFen.Sql.IResultSet result = null;
     try
     {
-      result = dataAccess.ExecuteQuery(new EvdeFen.Sql.SQLQuery(EvdeFen.Sql.SqlParser.Parse(sql), EvdeFen.Sql.QueryBehavior.QueryBehavior_RawResult, null, null), parameters, EvdeFen.Sql.QueryControlBehavior.QueryControlBehavior_None);
+      result = dataAccess.ExecuteQuery(new EvdeFen.Sql.SQLQuery(EvdeFen.Sql.SqlParser.Parse(sql), EvdeFen.Sql.CommandTypes.TEXT, null, null), parameters, EvdeFen.Sql.CommandBehaviors.DEFAULT);
     }
     finally
     {
@@ -484,7 +484,7 @@ internal  sealed class MetaQueryStatement : StatementBase
   {
     CommandFactory executor = new CommandFactory();
     // Runs against the Connection directly, not through the passed data access.
-    return executor.BuildPlan(Connection, EvdeFen.Sql.QueryBehavior.QueryBehavior_RawResult, sql).Execute(parameters);
+    return executor.BuildPlan(Connection, EvdeFen.Sql.CommandTypes.TEXT, sql).Execute(parameters);
   }  /* Makes a new meta table name to be used. */
   private EvdeFen.Sql.SqlTable MakeTable(string name)
   {
