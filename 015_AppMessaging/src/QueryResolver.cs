@@ -258,6 +258,7 @@ namespace App.Messaging {
 			if (column is SqlFormulaColumn) {
 				SqlFormulaColumn formula = (SqlFormulaColumn)column;
 				ExpressionBase node = null;
+				ExpressionBase aggregate = null;
 				string name = formula.GetColumnName();
 				if (name != null) {
 					// Function names are upper-cased before matching; a null name stays null and
@@ -272,6 +273,13 @@ namespace App.Messaging {
 						throw new Exception("Cannot perform an aggregate function on an expression containing an aggregate");
 					}
 					node = new AggregateColumn(formula, parent);
+					if (formula.IsDistinct()) {
+						// The parser marks F(DISTINCT x) on the formula; the engine counts the
+						// arguments through a DISTINCT node under the aggregate.
+						aggregate = node;
+						node = new DistinctFormula(formula, (ExpressionNode)aggregate);
+						((ExpressionNode)aggregate).SetChildren(null, node);
+					}
 				} else if (IdentifierComparison.EqualsIgnoreCase(name, "DISTINCT")) {
 					node = new DistinctFormula(formula, parent);
 				} else if (IdentifierComparison.EqualsIgnoreCase(name, ValueFuncNode.ValueMarker)) {
@@ -320,10 +328,10 @@ namespace App.Messaging {
 					((ExpressionNode)node).SetChildren((ExpressionBase)null, arg);
 					i++;
 				}
-				return (ExpressionBase)node;
+				return aggregate != null ? aggregate : (ExpressionBase)node;
 			}
 			origExpr = column.GetExpr();
-			if (origExpr != null) {
+			if (origExpr != null && origExpr != column) {
 				return this.BuildExpressionNode(origExpr, column.GetAlias(), parent, null, subselect, from);
 			}
 			if (column is SqlGeneralColumn) {

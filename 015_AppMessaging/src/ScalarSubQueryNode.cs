@@ -21,6 +21,14 @@ namespace App.Messaging
             return new ScalarSubQueryNode(criteria, GetCorrelations(), subQuery, alias, parent, subselect, context, connection);
         }
 
+        /// <summary>
+        /// A value, not a condition: correlated only as part of a condition.
+        /// </summary>
+        public override bool IsCorrelated()
+        {
+            return criteria && GetParent().IsCorrelated();
+        }
+
         protected override bool HasResultRow(IResultSet results)
         {
             return results.GetColumnCount() == 1;

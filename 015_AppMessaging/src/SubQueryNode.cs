@@ -54,6 +54,14 @@ namespace App.Messaging
             }
         }
 
+        /// <summary>
+        /// An EXISTS is a condition, and conditions report true (see CriteriaCondition).
+        /// </summary>
+        public override bool IsCorrelated()
+        {
+            return true;
+        }
+
         public override IValue GetValueForRow(IEvaluationContext row)
         {
             currentRow = row;

@@ -44,6 +44,7 @@ namespace EvdeFen.Sql
 
 		public override void Accept(ISqlQueryVisitor visitor)
 		{
+			visitor.Visit(this);
 			if (table != null)
 			{
 				table.Accept(visitor);

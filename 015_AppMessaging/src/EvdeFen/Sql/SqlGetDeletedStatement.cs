@@ -59,6 +59,7 @@ namespace EvdeFen.Sql
 		/// </summary>
 		public override void Accept(ISqlQueryVisitor visitor)
 		{
+			visitor.Visit(this);
 			if (table != null)
 			{
 				table.Accept(visitor);

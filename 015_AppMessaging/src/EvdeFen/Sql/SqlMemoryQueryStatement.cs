@@ -54,6 +54,7 @@ namespace EvdeFen.Sql
 		/// </summary>
 		public override void Accept(ISqlQueryVisitor visitor)
 		{
+			visitor.Visit(this);
 		}
 
 		internal static void Ⴐ<T0>(T0 list, int key1, int key2) where T0 : System.Collections.ArrayList

@@ -78,6 +78,7 @@ namespace EvdeFen.Sql
 
 		public override void Accept(ISqlQueryVisitor visitor)
 		{
+			visitor.Visit(this);
 			if (table != null)
 			{
 				table.Accept(visitor);

@@ -19,6 +19,7 @@ namespace EvdeFen.Sql
 
 		public override void Accept(ISqlQueryVisitor visitor)
 		{
+			visitor.Visit(this);
 		}
 
 		public override object Clone()

@@ -49,6 +49,7 @@ namespace EvdeFen.Sql
 
 		public override void Accept(ISqlQueryVisitor visitor)
 		{
+			visitor.Visit(this);
 			if (intoTable != null)
 			{
 				intoTable.Accept(visitor);

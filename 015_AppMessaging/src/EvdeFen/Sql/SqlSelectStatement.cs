@@ -183,6 +183,7 @@ namespace EvdeFen.Sql
 		/// </summary>
 		public override void Accept(ISqlQueryVisitor visitor)
 		{
+			visitor.Visit(this);
 			foreach (SqlTable source in tables)
 			{
 				source.Accept(visitor);

@@ -71,6 +71,7 @@ namespace EvdeFen.Sql
 
 		public override void Accept(ISqlQueryVisitor visitor)
 		{
+			visitor.Visit(this);
 			if (left != null)
 			{
 				left.Accept(visitor);
