@@ -316,6 +316,8 @@ namespace App.Messaging
                 }
 
                 LogExecutingQuery(statement.ToString());
+                // Unnamed select items get names, as SelectExecutor gives them to the outer query.
+                ColumnRewriter.g(statement.GetColumns());
                 SqlParser parser = new SqlParser(statement);
                 // Some single-column statements are answered by QueryRewriter without running a
                 // query.

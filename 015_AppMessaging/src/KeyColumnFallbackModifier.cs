@@ -50,7 +50,7 @@ namespace App.Messaging {
             {
                 return sqlCollection;
             }
-            SqlTable table = this.Parser.GetStatement().GetTable();
+            SqlTable table = this._statement.GetTable();
             // Without a connection, column metadata cannot be read, so a constant column is used.
             // With a connection but no table, an empty list is returned.
             if (this.Connection == null)

@@ -457,6 +457,11 @@ namespace App.Messaging {
 			if (expression is SqlColumn) {
 				return this.BuildColumnNode((SqlColumn)expression, parent, subselect, from);
 			}
+			if (expression is SqlOperationExpression && parent == null) {
+				// Arithmetic of the select list goes as the EXPR function (operator, left, right),
+				// which the layer above evaluates on the result rows.
+				return this.BuildColumnNode((SqlColumn)new OperationFormulaRewriter().Rewrite(expression), parent, subselect, from);
+			}
 			if (expression is SqlConditionNode) {
 				return this.BuildConditionNode((SqlConditionNode)expression, tableAlias, parent, tableJoin, subselect, from);
 			}
