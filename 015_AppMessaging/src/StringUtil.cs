@@ -660,9 +660,12 @@ namespace App.Messaging
             return Split(text, trim, separator, false);
         }
 
+        /// <summary>
+        /// Tokens between separators; empty tokens are dropped, so "/a/b" gives "a", "b".
+        /// </summary>
         public static string[] fY(string text, bool trim, string separator)
         {
-            return Split(text, trim, separator, false);
+            return Split(text, trim, separator, true);
         }
 
         public static string[] i(string text, bool trim, char separator, bool removeEmpty)
