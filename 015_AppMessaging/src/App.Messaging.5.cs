@@ -1074,7 +1074,7 @@ namespace App.Messaging
                 }
                 else if (this.ContentType.Value.Equals("1.2.840.113549.1.7.2"))
                 {
-                    offset = this.ExplicitContent.DecodeWith(data, offset, new SignedData3(this.sink));
+                    offset = this.ExplicitContent.DecodeWith(data, offset, new Asn1SignedContent(this.sink));
                 }
                 else if (this.ContentType.Value.Equals("1.2.840.113549.1.7.1"))
                 {
@@ -1082,11 +1082,11 @@ namespace App.Messaging
                 }
                 else if (this.ContentType.Value.Equals("1.2.840.113549.1.9.16.1.9"))
                 {
-                    offset = this.ExplicitContent.DecodeWith(data, offset, new DigestAlgorithmInfo(this.sink));
+                    offset = this.ExplicitContent.DecodeWith(data, offset, new Asn1CompressedContent(this.sink));
                 }
                 else if (this.ContentType.Value.Equals("1.2.840.113549.1.7.6"))
                 {
-                    offset = this.ExplicitContent.DecodeWith(data, offset, new VersionedAlgorithm());
+                    offset = this.ExplicitContent.DecodeWith(data, offset, new Asn1PlainContent());
                 }
                 else
                 {
@@ -1094,7 +1094,7 @@ namespace App.Messaging
                     {
                         throw new CodedException(224, "Unrecognized Content-Type object identifier " + this.ContentType.Value);
                     }
-                    offset = this.ExplicitContent.DecodeWith(data, offset, new ContentPair());
+                    offset = this.ExplicitContent.DecodeWith(data, offset, new Asn1AuthenticatedContent());
                 }
             }
             if (this.ExplicitContent.IsPresent() && !this.ExplicitContent.IsDecoded)
@@ -1190,14 +1190,14 @@ namespace App.Messaging
         {
             Asn1Writer writer = new Asn1Writer();
             // The OID of the EC public key is written before the curve OID held in Text, and the
-            // key bytes are then written as a primitive with tag 3.
+            // key bytes are then written as a BIT STRING (tag 3) after its zero unused-bits octet.
             writer.MarkSequence();
             writer.WriteOid(EcdsaCng2.OidEcPublicKey);
             writer.WriteOid(this.Text);
             Asn1Writer writer2 = new Asn1Writer();
             writer2.MarkSequence();
             writer2.Append(writer.GetBytes());
-            writer2.WritePrimitive(this.Data, 3);
+            writer2.WriteBitStringPadded(this.Data, 3);
             output.Append(writer2.GetBytes());
         }
     }
@@ -1215,11 +1215,11 @@ namespace App.Messaging
         public override void Encode(Asn1Writer output)
         {
             Asn1Writer writer = new Asn1Writer();
-            writer.BeginSequence();
-            writer.BeginSequence();
+            writer.BeginIndefiniteSequence();
+            writer.BeginIndefiniteSequence();
             writer.WriteOid(this.Text);
             writer.EndSequence();
-            writer.WritePrimitive(this.Data, 3);
+            writer.WriteBitStringPadded(this.Data, 3);
             writer.EndSequence();
             output.Append(writer.GetBytes());
         }

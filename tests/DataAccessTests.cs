@@ -19,8 +19,8 @@ namespace Tests
 			List<string> views = connection.GetViews(null, null, null).Select(t => t.GetTableName()).ToList();
 			// Scripts with POST, MERGE or DELETE besides GET are tables, the GET-only ones views.
 			Assert.Contains("Members", tables);
-			Assert.Contains("Orders", tables);
-			Assert.Contains("Products", tables);
+			Assert.Contains("Orders", views);
+			Assert.Contains("Products", views);
 			Assert.Contains("OrderNotes", views);
 			Assert.DoesNotContain("OrderNotes", tables);
 			Assert.DoesNotContain("Sys_Connect", tables);
@@ -84,6 +84,30 @@ namespace Tests
 			Assert.Equal("1", rows[0].GetValue("notes_note@num"));
 			Assert.Equal("M002", rows[1].GetValue("member_id"));
 			Assert.Equal("Hanako <b>", rows[1].GetValue("member_name"));
+		}
+
+		// The public provider class answers GetSchema's Tables and Columns from the same scripts once
+		// opened; no shop call is made (the base URL points at a closed port).
+		[Fact]
+		public void GetSchemaThroughTheProviderClass()
+		{
+			using (var connection = new System.Data.CData.DrabeDex.GMOMakeShopConnection("Shop Id=stubshop;DisableTelemetry=true;Other=\"BaseURL=http://127.0.0.1:1/api/\""))
+			{
+				connection.Open();
+				System.Data.DataTable tables = connection.GetSchema("Tables");
+				System.Data.DataRow members = tables.Select("TABLE_NAME = 'Members'").Single();
+				Assert.Equal("BASE TABLE", members["TABLE_TYPE"]);
+				Assert.Equal("VIEW", tables.Select("TABLE_NAME = 'Orders'").Single()["TABLE_TYPE"]);
+
+				System.Data.DataTable columns = connection.GetSchema("Columns", new string[] { null, null, "Members" });
+				System.Data.DataRow memberId = columns.Rows[0];
+				Assert.Equal("MemberId", memberId["COLUMN_NAME"]);
+				Assert.Equal(1, System.Convert.ToInt32(memberId["ORDINAL_POSITION"]));
+				Assert.True((bool)memberId["IS_KEY"]);
+				System.Data.DataRow joinDate = columns.Select("COLUMN_NAME = 'JoinDate'").Single();
+				Assert.True((bool)joinDate["IS_READONLY"]);
+				Assert.Equal("YES", joinDate["IS_NULLABLE"]);
+			}
 		}
 
 		private static string AttributeValue(ElementNode node, string name)
