@@ -309,7 +309,9 @@ namespace EvdeFen.Sql
 				if (StartsQuery(tokenizer, 2))
 				{
 					SqlQueryStatement subQuery = ParseParenthesizedQuery(tokenizer, statement);
-					return new SqlConditionInSelect(left, subQuery, false, negated ? ComparisonType.NOT_IN : ComparisonType.IN);
+					// The engine evaluates an IN sub-query; NOT IN is its negation, as for LIKE.
+					SqlConditionNode inSelect = new SqlConditionInSelect(left, subQuery, false, ComparisonType.IN);
+					return negated ? new SqlConditionNot(inSelect) : inSelect;
 				}
 				tokenizer.NextToken();
 				List<SqlExpression> items = new List<SqlExpression>();

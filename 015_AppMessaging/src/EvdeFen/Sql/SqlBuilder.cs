@@ -1312,7 +1312,7 @@ namespace EvdeFen.Sql
 				WriteList(text, ((SqlExpressionList)expression).GetExprList());
 				text.Append(')');
 			}
-			else if (expression is SqlCriteria)
+			else if (expression is SqlCriteria && !(expression is SqlConditionInSelect))
 			{
 				WriteCriteria(text, (SqlCriteria)expression);
 			}

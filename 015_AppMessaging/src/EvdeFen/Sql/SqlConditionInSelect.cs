@@ -4,24 +4,16 @@ namespace EvdeFen.Sql
 	/// left IN (subquery), left NOT IN (subquery), or left op ANY/ALL (subquery); IsAll tells ALL
 	/// from ANY.
 	/// </summary>
-	public class SqlConditionInSelect : SqlConditionNode
+	public class SqlConditionInSelect : SqlCriteria
 	{
-		private SqlExpression _left;
 		private SqlQueryStatement _rightQuery;
 		private bool _all;
-		private ComparisonType _operator;
 
 		public SqlConditionInSelect(SqlExpression left, SqlQueryStatement rightQuery, bool all, ComparisonType op)
+			: base(left, op, new SqlSubQueryExpression(rightQuery))
 		{
-			_left = left;
 			_rightQuery = rightQuery;
 			_all = all;
-			_operator = op;
-		}
-
-		public SqlExpression GetLeft()
-		{
-			return _left;
 		}
 
 		public SqlQueryStatement GetRightQuery()
@@ -29,25 +21,15 @@ namespace EvdeFen.Sql
 			return _rightQuery;
 		}
 
-		public SqlExpression GetRight()
-		{
-			return new SqlSubQueryExpression(_rightQuery);
-		}
-
 		public bool IsAll()
 		{
 			return _all;
 		}
 
-		public ComparisonType GetOperator()
-		{
-			return _operator;
-		}
-
 		public override object Clone()
 		{
-			return new SqlConditionInSelect(_left == null ? null : (SqlExpression)_left.Clone(),
-				_rightQuery == null ? null : (SqlQueryStatement)_rightQuery.Clone(), _all, _operator);
+			return new SqlConditionInSelect(GetLeft() == null ? null : (SqlExpression)GetLeft().Clone(),
+				_rightQuery == null ? null : (SqlQueryStatement)_rightQuery.Clone(), _all, GetOperator());
 		}
 	}
 }

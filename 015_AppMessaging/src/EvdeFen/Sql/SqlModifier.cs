@@ -330,7 +330,7 @@ namespace EvdeFen.Sql
 				}
 				return new SqlCondition(left, logic.GetLogicOp(), right);
 			}
-			if (condition is SqlCriteria)
+			if (condition is SqlCriteria && !(condition is SqlConditionInSelect))
 			{
 				SqlCriteria criteria = (SqlCriteria)condition;
 				SqlExpression left = Visit(criteria.GetLeft());

@@ -235,7 +235,7 @@ namespace EvdeFen.Sql
 					Add(item, found);
 				}
 			}
-			else if (expression is SqlCriteria)
+			else if (expression is SqlCriteria && !(expression is SqlConditionInSelect))
 			{
 				Add(((SqlCriteria)expression).GetLeft(), found);
 				Add(((SqlCriteria)expression).GetRight(), found);
