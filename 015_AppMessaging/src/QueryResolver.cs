@@ -866,7 +866,16 @@ namespace App.Messaging {
 			}
 		}
 		protected virtual SqlCollection<SqlExpression> GetGroupBy2(SqlStatement statement) {
-			return ((SqlSelectStatement)statement).GetGroupBy();
+			SqlSelectStatement select = (SqlSelectStatement)statement;
+			// SELECT DISTINCT without GROUP BY, * or aggregates is grouped by its select items.
+			if (select.IsDistinct() && select.GetGroupBy().Size() == 0 && !select.IsAsteriskQuery() && !SqlQueryAnalyzer.HasAggregateColumn(select.GetColumns())) {
+				SqlCollection<SqlExpression> items = new SqlCollection<SqlExpression>();
+				foreach (SqlColumn column in select.GetColumns()) {
+					items.Add(column);
+				}
+				return items;
+			}
+			return select.GetGroupBy();
 		}
 		protected virtual SqlCollection<SqlOrderSpec> GetOrderBy2(SqlStatement statement) {
 			return ((SqlSelectStatement)statement).GetOrderBy();
