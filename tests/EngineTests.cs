@@ -6,9 +6,10 @@ using Xunit;
 
 namespace Tests
 {
-	// The query engine as the provider joins it (DataAccessRegistry: ExecutionModel over the data
-	// access below it), with that lower data access answering from rows held in memory instead of
-	// the shop's HTTP API. The engine gets the table's rows and evaluates the rest itself.
+	// The query engine as the provider joins it (DataAccessRegistry: DelegatingDataAccess over
+	// ExecutionModel over the data access below it), with that lower data access answering from
+	// rows held in memory instead of the shop's HTTP API. The engine gets the table's rows and
+	// evaluates the rest itself.
 	public class EngineTests
 	{
 		private sealed class Table
