@@ -26,6 +26,12 @@ namespace DataAccess
 
 		public bool Overflowed;
 
+		/// <summary>The words under the name the binary-field code reads them by.</summary>
+		public uint[] Digits
+		{
+			get { return Words; }
+		}
+
 		static BigNumber2()
 		{
 			QueryNormalizer2.RegisterResourceResolver();
@@ -72,6 +78,16 @@ namespace DataAccess
 			{
 				number.Words[index] = 0u;
 			}
+		}
+
+		public static void FromByteRange(byte[] data, int offset, int count, BigNumber2 number)
+		{
+			ReadBytesInto(data, offset, count, number);
+		}
+
+		public static void ShiftLeft(BigNumber2 number)
+		{
+			ShiftLeftOne(number);
 		}
 
 		public static void FromBytes(byte[] data, BigNumber2 number)

@@ -1,3 +1,4 @@
+using BigNumber5 = DataAccess.BigNumber2;
 namespace DataAccess
 {
 	internal sealed partial class BinaryFieldOps

@@ -1,3 +1,4 @@
+using BigNumber5 = DataAccess.BigNumber2;
 using System;
 using System.Security.Cryptography;
 

@@ -3,11 +3,11 @@ using System.Security.Cryptography;
 
 namespace DataAccess {
     internal sealed class ManagedDsa : DsaBase {
-        private static BigNumber2 Two;
-        private BigNumber2 p;
-        private BigNumber2 q;
-        private BigNumber2 g;
-        private BigNumber2 x;
+        private static BigNumber4 Two;
+        private BigNumber4 p;
+        private BigNumber4 q;
+        private BigNumber4 g;
+        private BigNumber4 x;
 
         public ManagedDsa() : this(false) {
         }
@@ -44,15 +44,15 @@ namespace DataAccess {
             byte[] rBytes;
             byte[] sBytes;
             while (true) {
-                BigNumber2 k;
+                BigNumber4 k;
                 do {
-                    k = new BigNumber2(1, CryptoHelper.CreateRandomBytes(length));
-                } while (k.Equals(BigNumber2.Zero) || k.CompareTo(q) >= 0);
-                BigNumber2 m = new BigNumber2(1, hash);
-                BigNumber2 r = g.ModPow(k, p).Mod(q);
-                BigNumber2 kInverse = k.ModInverse(q);
-                BigNumber2 sum = m.Add(x.Multiply(r));
-                BigNumber2 s = kInverse.Multiply(sum).Mod(q);
+                    k = new BigNumber4(1, CryptoHelper.CreateRandomBytes(length));
+                } while (k.Equals(BigNumber4.Zero) || k.CompareTo(q) >= 0);
+                BigNumber4 m = new BigNumber4(1, hash);
+                BigNumber4 r = g.ModPow(k, p).Mod(q);
+                BigNumber4 kInverse = k.ModInverse(q);
+                BigNumber4 sum = m.Add(x.Multiply(r));
+                BigNumber4 s = kInverse.Multiply(sum).Mod(q);
                 rBytes = CryptoHelper.GetUnsignedBytes(r);
                 sBytes = CryptoHelper.GetUnsignedBytes(s);
                 // Keeps looping until both r and s fill exactly length bytes, so the raw format is
@@ -106,34 +106,34 @@ namespace DataAccess {
             } else {
                 qBits = 256;
             }
-            BigNumber2 qMin = Two.Pow(qBits - 1);
-            BigNumber2 qMax = Two.Pow(qBits).Subtract(BigNumber2.One);
-            BigNumber2 pMin = Two.Pow(KeySizeValue - 1);
-            BigNumber2 pMax = Two.Pow(KeySizeValue).Subtract(BigNumber2.One);
+            BigNumber4 qMin = Two.Pow(qBits - 1);
+            BigNumber4 qMax = Two.Pow(qBits).Subtract(BigNumber4.One);
+            BigNumber4 pMin = Two.Pow(KeySizeValue - 1);
+            BigNumber4 pMax = Two.Pow(KeySizeValue).Subtract(BigNumber4.One);
             // Parameters are drawn again whenever p comes back null.
             do {
-                q = CryptoHelper.ModPowBlinded(qMin, qMax, BigNumber2.Zero, BigNumber2.One, random);
-                p = CryptoHelper.ModPowBlinded(pMin, pMax, BigNumber2.One, q, random);
+                q = CryptoHelper.ModPowBlinded(qMin, qMax, BigNumber4.Zero, BigNumber4.One, random);
+                p = CryptoHelper.ModPowBlinded(pMin, pMax, BigNumber4.One, q, random);
             } while (p == null);
-            BigNumber2 h = Two;
+            BigNumber4 h = Two;
             // Exponent (p-1)/q, so g = h^((p-1)/q) mod p; h starts at 2 and increases until g is
             // above 1.
-            BigNumber2 exponent = p.Subtract(BigNumber2.One).Divide(q);
+            BigNumber4 exponent = p.Subtract(BigNumber4.One).Divide(q);
             while (true) {
                 g = h.ModPow(exponent, p);
-                if (g.CompareTo(BigNumber2.One) > 0) {
+                if (g.CompareTo(BigNumber4.One) > 0) {
                     break;
                 }
-                h = h.Add(BigNumber2.One);
+                h = h.Add(BigNumber4.One);
                 // Stops trying h at p-1; g is then whatever the last attempt gave.
-                if (h.CompareTo(p.Subtract(BigNumber2.One)) >= 0) {
+                if (h.CompareTo(p.Subtract(BigNumber4.One)) >= 0) {
                     break;
                 }
             }
             do {
                 // x is drawn with qBits random bits and kept only when it lies in 1..q-1.
-                x = new BigNumber2(qBits, random);
-            } while (x.CompareTo(BigNumber2.Zero) <= 0 || x.CompareTo(q) >= 0);
+                x = new BigNumber4(qBits, random);
+            } while (x.CompareTo(BigNumber4.Zero) <= 0 || x.CompareTo(q) >= 0);
             Y = g.ModPow(x, p);
         }
 
@@ -157,13 +157,13 @@ namespace DataAccess {
         }
 
         public override void ImportParameters(DSAParameters parameters) {
-            BigNumber2 prime = null;
-            BigNumber2 subprime = null;
+            BigNumber4 prime = null;
+            BigNumber4 subprime = null;
             bool valid = false;
             if (parameters.P != null) {
-                prime = new BigNumber2(1, parameters.P);
+                prime = new BigNumber4(1, parameters.P);
                 if (prime.Signum() != 0 && parameters.Q != null) {
-                    subprime = new BigNumber2(1, parameters.Q);
+                    subprime = new BigNumber4(1, parameters.Q);
                     // A usable key needs non-zero P and Q, a G, and at least one of Y or X.
                     valid = subprime.Signum() != 0 && parameters.G != null && (parameters.Y != null || parameters.X != null);
                 }
@@ -178,14 +178,14 @@ namespace DataAccess {
             KeySizeValue = prime.BitLength();
             p = prime;
             q = subprime;
-            g = new BigNumber2(1, parameters.G);
+            g = new BigNumber4(1, parameters.G);
             // Y and X are each replaced only when supplied, so an earlier value stays when one is
             // left out.
             if (parameters.Y != null) {
-                Y = new BigNumber2(1, parameters.Y);
+                Y = new BigNumber4(1, parameters.Y);
             }
             if (parameters.X != null) {
-                x = new BigNumber2(1, parameters.X);
+                x = new BigNumber4(1, parameters.X);
             }
         }
 
@@ -299,23 +299,23 @@ namespace DataAccess {
                 sBytes = new byte[sLength];
                 TimeHelper.CopyBlock(signature, hash.Length, sBytes, 0, signature.Length - hash.Length);
             }
-            BigNumber2 r = new BigNumber2(1, rBytes);
-            BigNumber2 s = new BigNumber2(1, sBytes);
+            BigNumber4 r = new BigNumber4(1, rBytes);
+            BigNumber4 s = new BigNumber4(1, sBytes);
             // r and s outside 1..q-1 are rejected before any modular inverse is taken.
-            if (BigNumber2.Zero.CompareTo(r) >= 0 || q.CompareTo(r) <= 0) {
+            if (BigNumber4.Zero.CompareTo(r) >= 0 || q.CompareTo(r) <= 0) {
                 return false;
             }
-            if (BigNumber2.Zero.CompareTo(s) >= 0 || q.CompareTo(s) <= 0) {
+            if (BigNumber4.Zero.CompareTo(s) >= 0 || q.CompareTo(s) <= 0) {
                 return false;
             }
-            BigNumber2 m = new BigNumber2(1, hash);
-            BigNumber2 w = s.ModInverse(q);
-            BigNumber2 u1 = m.Multiply(w).Mod(q);
-            BigNumber2 u2 = r.Multiply(w).Mod(q);
-            BigNumber2 v1 = g.ModPow(u1, p);
-            BigNumber2 v2 = Y.ModPow(u2, p);
+            BigNumber4 m = new BigNumber4(1, hash);
+            BigNumber4 w = s.ModInverse(q);
+            BigNumber4 u1 = m.Multiply(w).Mod(q);
+            BigNumber4 u2 = r.Multiply(w).Mod(q);
+            BigNumber4 v1 = g.ModPow(u1, p);
+            BigNumber4 v2 = Y.ModPow(u2, p);
             // Standard DSA check: v = (g^u1 * y^u2 mod p) mod q must equal r.
-            BigNumber2 v = v1.Multiply(v2).Mod(p).Mod(q);
+            BigNumber4 v = v1.Multiply(v2).Mod(p).Mod(q);
             return v.Equals(r);
         }
 
@@ -372,7 +372,7 @@ namespace DataAccess {
         static ManagedDsa() {
             QueryNormalizer2.RegisterResourceResolver();
             // Two is built here, so it is ready before GenerateKeyPair runs.
-            Two = BigNumber2.ValueOf(2L);
+            Two = BigNumber4.ValueOf(2L);
         }
 
         private sealed class CryptoRandom : Random {

@@ -1,0 +1,26 @@
+namespace DataAccess
+{
+	/// <summary>
+	/// A field element of FieldArithmetic (p = 2^448 - 2^224 - 1): sixteen 28-bit words, Word1 the
+	/// lowest. A value type, so an element passed without ref is a copy.
+	/// </summary>
+	internal struct UIntBlock
+	{
+		public uint Word1;
+		public uint Word2;
+		public uint Word3;
+		public uint Word4;
+		public uint Word5;
+		public uint Word6;
+		public uint Word7;
+		public uint Word8;
+		public uint Word9;
+		public uint Word10;
+		public uint Word11;
+		public uint Word12;
+		public uint Word13;
+		public uint Word14;
+		public uint Word15;
+		public uint Word16;
+	}
+}
