@@ -908,11 +908,11 @@ namespace App.Messaging
             if (al.ResolveThreadCount(ConnectionHandle, g) == ThreadPolicy.ParallelMode)
             {
                 RequestContext3 an = this.GetQueryExecutor().CreateRequest(ak, null);
-                return new ThreadedPageProvider(this, ConnectionHandle, an, ak.GetOptions(), ak.GetQuery(), ae, (int)ak.GetResultMode());
+                return new ThreadedPageProvider(this, ConnectionHandle, an, ak.GetOptions(), ak.GetQuery(), ae, ak.GetBehavior());
             }
             RowBatch ao = new RowBatch();
             RequestContext3 ap = this.GetQueryExecutor().CreateRequest(ak, ao);
-            return new SequentialPageProvider(this, ConnectionHandle, ap, ak.GetOptions(), ak.GetQuery(), ae, (int)ak.GetResultMode());
+            return new SequentialPageProvider(this, ConnectionHandle, ap, ak.GetOptions(), ak.GetQuery(), ae, ak.GetBehavior());
         }
 
         private static DriverFactory GetDriverFactory()

@@ -22,6 +22,12 @@ namespace App.Messaging
 		private MirorelAttributes attrs;
 		private PropertyMap namespaces;
 		private ObjectList3 links = new ObjectList3();
+
+		/// <summary>
+		/// Set while a lookup walks this item's links: items may link each other both ways (an
+		/// operation's meta and the caller's), and a walk that comes back here stops.
+		/// </summary>
+		private bool visiting;
 		private bool indexed;
 		private bool strict;
 
@@ -220,15 +226,23 @@ namespace App.Messaging
 			{
 				return (string)attrs.GetSingleValue(baseName, position - 1);
 			}
-			if (recursive)
+			if (recursive && !visiting)
 			{
-				for (int index = 0; index < links.v(); index++)
+				visiting = true;
+				try
 				{
-					string value = ((DataRecord)links.v(index)).GetAttr(name, true);
-					if (value != null)
+					for (int index = 0; index < links.v(); index++)
 					{
-						return value;
+						string value = ((DataRecord)links.v(index)).GetAttr(name, true);
+						if (value != null)
+						{
+							return value;
+						}
 					}
+				}
+				finally
+				{
+					visiting = false;
 				}
 			}
 			return null;
@@ -360,15 +374,23 @@ namespace App.Messaging
 			{
 				return new ObjectList3(values);
 			}
-			if (recursive)
+			if (recursive && !visiting)
 			{
-				for (int index = 0; index < links.v(); index++)
+				visiting = true;
+				try
 				{
-					values = ((DataRecord)links.v(index)).GetAttrValues(name, true);
-					if (values != null)
+					for (int index = 0; index < links.v(); index++)
 					{
-						return values;
+						values = ((DataRecord)links.v(index)).GetAttrValues(name, true);
+						if (values != null)
+						{
+							return values;
+						}
 					}
+				}
+				finally
+				{
+					visiting = false;
 				}
 			}
 			return null;
@@ -455,17 +477,25 @@ namespace App.Messaging
 			{
 				result.Add(name);
 			}
-			if (recursive)
+			if (recursive && !visiting)
 			{
-				for (int index = 0; index < links.v(); index++)
+				visiting = true;
+				try
 				{
-					foreach (object name in ((DataRecord)links.v(index)).ListAttrs(pattern, true))
+					for (int index = 0; index < links.v(); index++)
 					{
-						if (!result.Contains(name))
+						foreach (object name in ((DataRecord)links.v(index)).ListAttrs(pattern, true))
 						{
-							result.Add(name);
+							if (!result.Contains(name))
+							{
+								result.Add(name);
+							}
 						}
 					}
+				}
+				finally
+				{
+					visiting = false;
 				}
 			}
 			return result;
@@ -667,11 +697,17 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// A null name clears every value (the names stay); otherwise the attributes whose names
-		/// match the pattern are removed.
+		/// A null name clears every value (the names stay); "*" drops every attribute, leaving the
+		/// name index an indexed item was given (shared by the rows of a reply) as it was;
+		/// otherwise the attributes whose names match the pattern are removed.
 		/// </summary>
 		public virtual void ClearAttribute(string name)
 		{
+			if (name != null && name.Equals("*"))
+			{
+				attrs = new MirorelAttributes(attrs.IsCaseSensitive(), new PropertyMap(), new ObjectList3(), attrs.GetPrefixes());
+				return;
+			}
 			attrs.RemoveNames(name == null ? null : ListAttrs(name, false));
 		}
 

@@ -62,7 +62,12 @@ namespace App.Messaging {
 			return items;
 		}
 		public void Execute(RequestContext context) {
-			ExecuteWith(context, new DataRecord());
+			DataRecord item = new DataRecord();
+			// With an input given by the caller (skipScope), that input shows through the new item.
+			if (skipScope) {
+				item.LinkTo(context.PeekInput());
+			}
+			ExecuteWith(context, item);
 		}
 		public void ExecuteWith(RequestContext context, DataRecord input) {
 			ObjectList3 seen;

@@ -93,6 +93,9 @@ namespace App.Messaging
 		//Used for parsing the rows from the request
 		public virtual void AddRow(DataRow2 row)
 		{
+			// The reader hands on a copy of the request's work item; the hooks work on the work
+			// item itself, which is what OnRowEnd pushes.
+			row = request.GetWorkItem();
 			RowCount++;
 			if (CachedRecord == null)
 			{

@@ -658,7 +658,7 @@ namespace App.Messaging
                     }
                     else if (name.Equals("@x-http-method"))
                     {
-                        string method = meta.ReadAttr("", false);
+                        string method = meta.ReadAttr("data:httpmethod", false);
                         if (method == null || StringHelper.EqualsIgnoreCase(method, "post") || StringHelper.EqualsIgnoreCase(method, "get"))
                         {
                             meta.SetAttr("data:httpmethod", value.ToLower());

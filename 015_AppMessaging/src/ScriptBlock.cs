@@ -243,7 +243,7 @@ namespace App.Messaging
                 }
             }
 
-            string reqmMethod = context.Sq().y("");
+            string reqmMethod = context.Sq().y("data:httpmethod");
 
             if (block.methods != null && reqmMethod != null)
             {
