@@ -133,7 +133,7 @@ namespace MelmeTro.core
 		private object sharedLock;
 
 		/// <summary>
-		/// Set when the logging setup must be rebuilt by the next BindSettings.
+		/// Set when the next BindSettings must rebuild the logging setup and hand it the settings.
 		/// </summary>
 		private bool isDirty;
 
@@ -266,11 +266,13 @@ namespace MelmeTro.core
 		}
 
 		/// <summary>
-		/// Marks the controls as changed, which enables saving.
+		/// Marks the controls as changed, which enables saving; the next BindSettings hands the
+		/// saved settings to the services again.
 		/// </summary>
 		private void RefreshServiceState(object sender, EventArgs e)
 		{
 			isConnected = true;
+			isDirty = true;
 			SetSecondaryMenuEnabled();
 		}
 
