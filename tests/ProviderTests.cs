@@ -38,5 +38,23 @@ namespace Tests
 				Assert.Equal("hanako@example.com", ((DataRow)Assert.Single(table.Rows))["Email"]);
 			}
 		}
+			[Fact]
+		public void ErrorsComeBackAsExceptions()
+		{
+			using (var shop = new Shop())
+			{
+				using (var wrong = new GMOMakeShopConnection(shop.ConnectionString.Replace(ShopStub.ShopServer.MembersAccessCode, "wrongcode")))
+				{
+					wrong.Open();
+					Assert.Contains("[404]", Assert.ThrowsAny<System.Exception>(() => Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members", wrong))).Message);
+				}
+				using (GMOMakeShopConnection connection = shop.Open())
+				{
+					Assert.Contains("[Nope]", Assert.ThrowsAny<System.Exception>(() => Shop.Table(new GMOMakeShopCommand("SELECT * FROM Nope", connection))).Message);
+					Assert.Contains("Malformed SQL", Assert.ThrowsAny<System.Exception>(() => Shop.Table(new GMOMakeShopCommand("SELEC x", connection))).Message);
+				}
+				Assert.IsType<GMOMakeShopException>(Record.Exception(() => new GMOMakeShopCommand("SELECT MemberId FROM Members").ExecuteNonQuery()));
+			}
+		}
 	}
 }
