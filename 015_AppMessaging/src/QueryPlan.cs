@@ -813,7 +813,7 @@ namespace App.Messaging
                 cv.RCa("DISTINCT ");
             }
 
-            // An empty column list also selects [*].
+            // An empty column list also selects *.
             bool all = lst.E() == 0;
             bool otherThanWildcard = false; /* others like funs exps etc; we cannot mix wildcard w other columns  if we want this to be complete SQL */
             using (var l = lst.N())
@@ -828,11 +828,11 @@ namespace App.Messaging
             bool laisvas = false;
             if (all)
             {
-                cv.RCa("[*]");
+                cv.RCa("*");
                 laisvas = true;
             }
-            // When a wildcard is present, only pseudo columns and leaves are appended after [*],
-            // so a wildcard plus a leaf gives "SELECT [*], col".
+            // When a wildcard is present, only pseudo columns and leaves are appended after *,
+            // so a wildcard plus a leaf gives "SELECT *, col".
             if (!all || otherThanWildcard)
             {
                 using (var rty = lst.N())
