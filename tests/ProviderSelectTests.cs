@@ -1,0 +1,91 @@
+using System;
+using System.Data;
+using System.Data.CData.DrabeDex;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+	// SELECT on Members, Products and the product sub-tables behind the beta-expiry check.
+	public class ProviderSelectTests
+	{
+		private static string[] Column(DataTable table, string name)
+		{
+			return table.Rows.Cast<DataRow>().Select(row => Convert.ToString(row[name])).ToArray();
+		}
+
+		/// <summary>Search calls (one per page) the stand-in answered.</summary>
+		private static int Searches(StringWriter log)
+		{
+			return log.ToString().Split('\n').Count(line => line.Contains("/search/"));
+		}
+
+		[Fact]
+		public void SelectsProductSubTables()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				// One page of all products: a reply long enough to arrive in several pieces.
+				DataTable all = Shop.Table(new GMOMakeShopCommand("SELECT * FROM ProductCategories", connection));
+				Assert.Equal(new[] { "000000000001", "000000000001", "000000000002", "000000000003" }, Column(all, "BrandCode"));
+				Assert.Equal(new[] { "001", "001001", "002", "001" }, Column(all, "CategoryCode"));
+				DataTable one = Shop.Table(new GMOMakeShopCommand("SELECT * FROM ProductSelectOptions WHERE BrandCode = '000000000001'", connection));
+				Assert.Equal(new[] { "1_1", "2_1", "3_2" }, Column(one, "OptionId"));
+			}
+		}
+
+		// Every page of a search is fetched (display_page up to total_count), and only those pages.
+		[Theory]
+		[InlineData("SELECT MemberId FROM Members", "taro,hanako,jiro")]
+		[InlineData("SELECT BrandCode FROM Products", "000000000001,000000000002,000000000003")]
+		public void FetchesEveryPage(string sql, string expected)
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				StringWriter log = new StringWriter();
+				shop.Server.Log = log;
+				shop.Server.PageSize = 2;
+				DataTable table = Shop.Table(new GMOMakeShopCommand(sql, connection));
+				Assert.Equal(expected.Split(','), Column(table, table.Columns[0].ColumnName));
+				Assert.Equal(2, Searches(log));
+			}
+		}
+
+		// Date ranges go to the search as its from/to fields in the column's date format: one page of
+		// one match each shows the shop did the filtering.
+		[Theory]
+		[InlineData("SELECT MemberId FROM Members WHERE JoinDate BETWEEN '2020-01-01' AND '2021-12-31'", "taro,hanako")]
+		[InlineData("SELECT BrandCode FROM Products WHERE ModifiedDate >= '2024-01-01'", "000000000001,000000000002")]
+		public void SendsDateRangeFilters(string sql, string expected)
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				StringWriter log = new StringWriter();
+				shop.Server.Log = log;
+				shop.Server.PageSize = 1;
+				DataTable table = Shop.Table(new GMOMakeShopCommand(sql, connection));
+				Assert.Equal(expected.Split(','), Column(table, table.Columns[0].ColumnName));
+				Assert.Equal(expected.Split(',').Length, Searches(log));
+			}
+		}
+
+		// A * the engine pushes down with LIMIT/OFFSET or a WHERE still gives the table's columns.
+		[Fact]
+		public void ExpandsStarWithLimitAndWhere()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				shop.Server.PageSize = 1;
+				DataRow row = Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT * FROM Members LIMIT 1 OFFSET 1", connection)).Rows.Cast<DataRow>());
+				Assert.Equal("hanako@example.com", row["Email"]);
+				row = Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT * FROM Members WHERE MemberId = 'jiro'", connection)).Rows.Cast<DataRow>());
+				Assert.Equal("Jiro Suzuki", row["MemberName"]);
+			}
+		}
+	}
+}
