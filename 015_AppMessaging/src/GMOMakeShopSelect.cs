@@ -155,7 +155,7 @@ namespace App.Messaging
 					}
 					if (column.GetDataType() == 6)
 					{
-						dateColumns.Add(column.GetColumnName());
+						dateColumns.Add(StringUtil.js(column.GetColumnName()));
 					}
 					if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo(IndexInternalNameKey)))
 					{
