@@ -467,7 +467,7 @@ namespace App.Messaging
 
 				return GetErrorCode();
 			}
-			catch (MirorelException)
+			catch (Exception)
 			{
 			}
 

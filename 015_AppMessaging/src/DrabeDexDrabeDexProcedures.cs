@@ -339,12 +339,12 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// Each chunk is passed on as a string, so the reader may receive a document split at any
+        /// Each chunk is fed to the reader's running parse, so a document may arrive split at any
         /// character boundary.
         /// </summary>
         public override void WriteChars(char[] value, int start, int len)
         {
-            this.xmlWriter.FeedText(new string(value, start, len));
+            this.xmlWriter.FeedBuffer(value, start, len);
         }
 
         public override void Finish()
