@@ -674,7 +674,8 @@ namespace EvdeFen.Sql
 		}
 
 		/// <summary>
-		/// A column (name, table.name, table.*) or a function call with its OVER clause.
+		/// A column (name, table.name, table.*, and [*] as the engine writes the wildcard of a
+		/// pushed query) or a function call with its OVER clause.
 		/// </summary>
 		private static SqlExpression ParseNameTerm(SqlTokenizer tokenizer, SqlStatement statement)
 		{
@@ -697,6 +698,10 @@ namespace EvdeFen.Sql
 				return ParseFunction(string.Join(".", parts.ToArray()), tokenizer, statement);
 			}
 			string column = parts[parts.Count - 1];
+			if (column == SqlWildcardColumn.WILDCARD)
+			{
+				return new SqlWildcardColumn(TableOf(parts, parts.Count - 1));
+			}
 			return new SqlGeneralColumn(TableOf(parts, parts.Count - 1), column);
 		}
 
