@@ -155,15 +155,15 @@ namespace App.Messaging
 					}
 					if (column.GetDataType() == 6)
 					{
-						dateColumns.Add(column.GetColumnName());
+						dateColumns.Add(StringUtil.js(column.GetColumnName()));
 					}
 					if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo(IndexInternalNameKey)))
 					{
-						indexedColumns.Put(column.GetColumnName(), column.GetExtraInfo(IndexInternalNameKey));
+						indexedColumns.Put(StringUtil.js(column.GetColumnName()), column.GetExtraInfo(IndexInternalNameKey));
 					}
 					if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo(AggregateAttribute)))
 					{
-						aggregateColumns.Add(column.GetColumnName());
+						aggregateColumns.Add(StringUtil.js(column.GetColumnName()));
 					}
 				}
 			}
