@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests
 {
 	// Orders and its sub-tables through the provider's execute path, against the stand-in shop: order 1001
-	// (yesterday, two line items, an order note, 100 shop points), 1002 (five days ago), 1003 (canceled),
+	// (yesterday, two line items, one with a name option, an order note, 100 shop points), 1002 (five days ago), 1003 (canceled),
 	// 1000 (240 days ago, before the default six-month search).
 	public class ProviderOrderTests
 	{
@@ -79,6 +79,7 @@ namespace Tests
 				DataTable items = Select(connection, "SELECT * FROM OrderLineItems WHERE OrderNumber = '1001'");
 				Assert.Equal(new[] { "Basic T-shirt", "Name Mug" }, Column(items, "Name"));
 				Assert.Equal(new[] { "1001", "1001" }, Column(items, "OrderNumber"));
+				Assert.Contains("Name to print:JIRO", Convert.ToString(items.Select("Name = 'Name Mug'").Single()["NameOptions"]));
 			}
 		}
 	}

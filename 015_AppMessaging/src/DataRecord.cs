@@ -553,7 +553,8 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// Replaces the value; name#n replaces only the n-th value.
+		/// Replaces the value; name#n replaces only the n-th value, and name# adds a value after
+		/// those the attribute has.
 		/// </summary>
 		public virtual void SetValue(string name, string value)
 		{
@@ -562,6 +563,10 @@ namespace App.Messaging
 			if (position > 0)
 			{
 				attrs.SetIndexed(baseName, value, position - 1);
+			}
+			else if (name != null && name.Length > 1 && name[name.Length - 1] == '#')
+			{
+				attrs.AddValue(name.Substring(0, name.Length - 1), value);
 			}
 			else
 			{
