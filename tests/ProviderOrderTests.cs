@@ -79,7 +79,9 @@ namespace Tests
 				DataTable items = Select(connection, "SELECT * FROM OrderLineItems WHERE OrderNumber = '1001'");
 				Assert.Equal(new[] { "Basic T-shirt", "Name Mug" }, Column(items, "Name"));
 				Assert.Equal(new[] { "1001", "1001" }, Column(items, "OrderNumber"));
-				Assert.Contains("Name to print:JIRO", Convert.ToString(items.Select("Name = 'Name Mug'").Single()["NameOptions"]));
+				DataRow mug = items.Select("Name = 'Name Mug'").Single();
+				Assert.Contains("Name to print:JIRO", Convert.ToString(mug["NameOptions"]));
+				Assert.Equal(new[] { 18, 0, 0 }, new[] { "ShopPoints", "OBRELINPoints", "YahooPoints" }.Select(name => Convert.ToInt32(mug[name])));
 			}
 		}
 	}

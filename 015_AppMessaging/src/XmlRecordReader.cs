@@ -1450,10 +1450,11 @@ namespace App.Messaging {
                         column = BuildColumnName("/");
                         // When the element has text and a sibling index, the trailing "_n" is cut
                         // from the column name, so repeats fold into one column as a list. For
-                        // example, "tag_2" becomes "tag".
+                        // example, "tag_2" becomes "tag". Inside a nested row the name comes from
+                        // the plain path, which has no "_n" to cut.
                         if (CurrentText.I > 0) {
                             string suffix = "_" + StringUtil.ja(CurrentIndex);
-                            if (CurrentIndex > 0) {
+                            if (CurrentIndex > 0 && !InCollapse) {
                                 column = StringHelper.r(column, 0, column.Length - suffix.Length);
                             }
                         }
