@@ -84,7 +84,7 @@ namespace App.Messaging
 			{
 				for (int i = 0; i < schema.Count(); i++)
 				{
-					string name = schema.ColumnAt(i).GetColumnName();
+					string name = StringUtil.js(schema.ColumnAt(i).GetColumnName());
 					// Only single-valued columns are decoded; repeated values are left as they are.
 					if (row.GetCount(name) == 1 && !StringUtil.IsNullOrEmpty(row.GetValue(name)))
 					{
@@ -159,11 +159,11 @@ namespace App.Messaging
 					}
 					if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo(IndexInternalNameKey)))
 					{
-						indexedColumns.Put(column.GetColumnName(), column.GetExtraInfo(IndexInternalNameKey));
+						indexedColumns.Put(StringUtil.js(column.GetColumnName()), column.GetExtraInfo(IndexInternalNameKey));
 					}
 					if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo(AggregateAttribute)))
 					{
-						aggregateColumns.Add(column.GetColumnName());
+						aggregateColumns.Add(StringUtil.js(column.GetColumnName()));
 					}
 				}
 			}
