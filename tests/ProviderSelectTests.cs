@@ -36,6 +36,18 @@ namespace Tests
 			}
 		}
 
+		// The shop sorts only by a column with sort codes (other:orders); any other ORDER BY is sorted here.
+		[Fact]
+		public void OrdersByAColumnTheShopCannotSort()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				Assert.Equal(new[] { "hanako", "jiro", "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members ORDER BY MemberName", connection)), "MemberId"));
+				Assert.Equal(new[] { "jiro", "hanako", "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members ORDER BY JoinDate DESC", connection)), "MemberId"));
+			}
+		}
+
 		// Every page of a search is fetched (display_page up to total_count), and only those pages.
 		[Theory]
 		[InlineData("SELECT MemberId FROM Members", "taro,hanako,jiro")]

@@ -179,6 +179,11 @@ using System;
  			return resolved;
  		}
  		
+ 		public override bool ApplySorting()
+ 		{
+ 			return ApplySortOrder(((EvdeFen.Sql.SqlSelectStatement)statement).GetOrderBy());
+ 		}
+ 
  		public bool ApplySortOrder(SqlCollection<SqlOrderSpec> orderBy)
  		{
  			bool applied = true;
