@@ -58,7 +58,9 @@ namespace App.Messaging
 			context.CallWithItem(executeQueryer, item);
 
 			// Success is reported whenever CallWithItem returns without throwing.
-			context.SetField("Success", "true");
+			// The name is lower-case: reading the XML reply made the work item case-sensitive, and
+			// the result columns are looked up by lower-case name.
+			context.SetField("success", "true");
 			context.PushResults();
 		}
 	}

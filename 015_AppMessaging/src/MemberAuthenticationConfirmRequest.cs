@@ -58,13 +58,15 @@ namespace App.Messaging
 		public void AddRow(DataRow2 row)
 		{
 			// Success depends only on a status code of 200, not on the rest of the reply.
+			// The name is lower-case: reading the XML reply made the work item case-sensitive, and
+			// the result columns are looked up by lower-case name.
 			if (StringUtil.EqualsIgnoreCase(context.GetWorkItem().GetValue("statuscode"), "200"))
 			{
-				context.SetField("Success", "True");
+				context.SetField("success", "True");
 			}
 			else
 			{
-				context.SetField("Success", "False");
+				context.SetField("success", "False");
 			}
 			context.PushResults();
 		}

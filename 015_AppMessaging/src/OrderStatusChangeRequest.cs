@@ -65,13 +65,15 @@ namespace App.Messaging
 		public void AddRow(DataRow2 row)
 		{
 			// Success is read from the response_code field rather than the HTTP status.
+			// The name is lower-case: reading the XML reply made the work item case-sensitive, and
+			// the result columns are looked up by lower-case name.
 			if (StringUtil.EqualsIgnoreCase(context.GetWorkItem().GetValue("response_code"), "200"))
 			{
-				context.SetField("Success", "True");
+				context.SetField("success", "True");
 			}
 			else
 			{
-				context.SetField("Success", "False");
+				context.SetField("success", "False");
 			}
 			context.PushResults();
 		}

@@ -91,8 +91,8 @@ internal class ScriptRegistry {
     builder.Append("    <attr name=\"AdditionalOption5\"         xs:type=\"string\"  readonly=\"false\"      other:internalname=\"additional_option5\"             desc=\"Additional input item 5.\"/>");
     builder.Append("    <attr name=\"AdditionalOption6\"         xs:type=\"string\"  readonly=\"false\"      other:internalname=\"additional_option6\"             desc=\"Additional input item 6.\"/>");
     builder.Append("    <attr name=\"AdditionalOption7\"         xs:type=\"string\"  readonly=\"false\"      other:internalname=\"additional_option7\"             desc=\"Additional input item 7.\"/>");
-    builder.Append("    <attr name=\"LoginEmail\"                xs:type=\"string\"  readonly=\"false\"      other:internalname=\"login_email\"                    desc=\"Mail address authentication setting - Y: allow member login with e-mail address N: do not allow member login with e-mail address.\"/>");
-    builder.Append("    <attr name=\"Memo\"                      xs:type=\"string\"  readonly=\"false\"      values=\"Y,N\"                                        desc=\"Member information memo.\"/>     ");
+    builder.Append("    <attr name=\"LoginEmail\"                xs:type=\"string\"  readonly=\"false\"      other:internalname=\"login_email\"  values=\"Y,N\"    desc=\"Mail address authentication setting - Y: allow member login with e-mail address N: do not allow member login with e-mail address.\"/>");
+    builder.Append("    <attr name=\"Memo\"                      xs:type=\"string\"  readonly=\"false\"                                                            desc=\"Member information memo.\"/>     ");
     // GetDeleted is an input, not a column. It only narrows what a GET returns, defaulting to 0
     // per its description.
     builder.Append("    <input name=\"GetDeleted\"               xs:type=\"integer\"                        other:filterable=\"true\"      values=\"0,1\"          desc=\"Specify this as 1 to acquire deleted members. Defaults to 0 and deleted members will not be retrieved.\"/>");

@@ -430,9 +430,13 @@ namespace EvdeFen.Sql
 			return dialect;
 		}
 
+		/// <summary>
+		/// A procedure name given as the command text (command type StoredProcedure), or an
+		/// EXEC/EXECUTE/CALL statement.
+		/// </summary>
 		public bool IsStoredProcedure()
 		{
-			return statementType == StatementType.SP;
+			return statementType == StatementType.SP || statement is SqlExecStatement;
 		}
 
 		public SqlQueryStatement GetSelect()
