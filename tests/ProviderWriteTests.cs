@@ -106,6 +106,8 @@ namespace Tests
 				Assert.Equal("True", Shop.Table(Procedure(connection, "MemberAuthenticationConfirm", "MemberId", "taro", "MemberPassword", "taro-pass")).Rows[0]["Success"]);
 				Assert.Equal("False", Shop.Table(Procedure(connection, "MemberAuthenticationConfirm", "MemberId", "taro", "MemberPassword", "wrong")).Rows[0]["Success"]);
 				Assert.Equal("True", Shop.Table(Command(connection, "EXECUTE MemberAuthenticationConfirm @MemberId = 'hanako@example.com', @MemberPassword = 'hanako-pass'")).Rows[0]["Success"]);
+				// Positional arguments go to the procedure's inputs in their order.
+				Assert.Equal("True", Shop.Table(Command(connection, "EXEC MemberAuthenticationConfirm 'jiro', 'jiro-pass'")).Rows[0]["Success"]);
 			}
 		}
 

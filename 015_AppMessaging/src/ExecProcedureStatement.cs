@@ -16,8 +16,12 @@ namespace App.Messaging {
 
             QueryParameterCollection parameters = new QueryParameterCollection();
 
+            int position = 0;
             foreach (SqlColumn column in Query.GetExec().GetColumns()) {
-                string name = column.GetColumnName();
+                position++;
+                // A positional argument has no name; it is named by its position, which the base
+                // ApplyDefaults maps to the procedure's parameter at that position.
+                string name = column.GetColumnName() ?? position.ToString();
                 if (name.StartsWith("@")) {
                     name = StringHelper.Substring(name, 1);
                 }
