@@ -57,6 +57,9 @@ namespace Tests
 
 				Assert.Equal(1, Shop.NonQuery(Command(connection, "DELETE FROM Members WHERE MemberId = @id", "@id", "saburo")));
 				Assert.Null(Member(connection, "saburo"));
+				// A DELETE on a non-key column deletes the members a search by it finds.
+				Assert.Equal(1, Shop.NonQuery(Command(connection, "DELETE FROM Members WHERE MemberName = @name", "@name", "Jiro Suzuki")));
+				Assert.Null(Member(connection, "jiro"));
 			}
 		}
 

@@ -22,6 +22,15 @@ namespace EvdeFen.Sql
 			ExpressionParser.ParseDelete(this, tokenizer);
 		}
 
+		/// <summary>
+		/// A DELETE sets no columns: an empty list (not null), so the update handler's key
+		/// selection treats it as a write with nothing to evaluate.
+		/// </summary>
+		public override SqlCollection<SqlColumn> GetColumns()
+		{
+			return new SqlCollection<SqlColumn>();
+		}
+
 		public override SqlConditionNode GetCriteria()
 		{
 			return criteria;
