@@ -4,6 +4,10 @@ using System.Data.CData.DrabeDex;
 using App.Messaging;
 using ShopStub;
 
+// The provider keeps process-wide state (DataAccessRegistry's options and its one query slicer, the
+// global function registry), so the test classes run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
 	// The shop API stand-in (stubs/shopserver) for one test, a connection string pointing at it, and the
