@@ -261,9 +261,10 @@ namespace App.Messaging
             return value == null ? null : value.Trim().ToUpperInvariant();
         }
 
+        /// <summary>A url read from a reply, with its XML entities decoded.</summary>
         public static string NormalizeUrl(string value)
         {
-            return value == null ? null : value.Trim();
+            return XmlDecode(value);
         }
 
         /// <summary>Property names are kept lower case and trimmed.</summary>
