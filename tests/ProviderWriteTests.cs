@@ -60,6 +60,12 @@ namespace Tests
 				// A DELETE on a non-key column deletes the members a search by it finds.
 				Assert.Equal(1, Shop.NonQuery(Command(connection, "DELETE FROM Members WHERE MemberName = @name", "@name", "Jiro Suzuki")));
 				Assert.Null(Member(connection, "jiro"));
+				// Keys in an IN list are searched first too, then each member is changed by its key.
+				Assert.Equal(2, Shop.NonQuery(Command(connection, "UPDATE Members SET Memo = @memo WHERE MemberId IN (@a, @b)",
+					"@memo", "Key list", "@a", "taro", "@b", "hanako")));
+				Assert.Equal("Key list", Member(connection, "hanako")["Memo"]);
+				Assert.Equal(2, Shop.NonQuery(Command(connection, "DELETE FROM Members WHERE MemberId IN (@a, @b)", "@a", "taro", "@b", "hanako")));
+				Assert.Null(Member(connection, "taro"));
 			}
 		}
 

@@ -274,7 +274,7 @@ namespace App.Messaging {
 		private bool IsCoveredByCriteria(EvdeFen.Sql.SqlConditionNode criteria, EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> keyColumns, EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> whereColumns)
 		{
 			ItemList<EvdeFen.Sql.SqlColumn> criteriaColumns = ColumnCollector.CollectColumns(criteria);
-			if (criteriaColumns == null || criteriaColumns.GetCount() == 0)
+			if (criteriaColumns == null || criteriaColumns.GetCount() == 0 || !IsEqualityOnly(criteria))
 				return false;
 
 			KeyValueMap<string, EvdeFen.Sql.SqlColumn> columnsByName = new KeyValueMap<string, EvdeFen.Sql.SqlColumn>();
@@ -298,6 +298,16 @@ namespace App.Messaging {
 					matched++;
 
 			return keyColumns.Size() + matched == columnsByName.GetCount();
+		}
+
+		// The shop takes the WHERE clause of an update or delete only as "column = value"; any other
+		// comparison (IN, <, LIKE ...) needs the keys fetched first.
+		private static bool IsEqualityOnly(EvdeFen.Sql.SqlExpression criteria)
+		{
+			if (criteria is EvdeFen.Sql.SqlCondition)
+				return IsEqualityOnly(((EvdeFen.Sql.SqlCondition)criteria).GetLeft()) && IsEqualityOnly(((EvdeFen.Sql.SqlCondition)criteria).GetRight());
+
+			return criteria is EvdeFen.Sql.SqlCriteria && ((EvdeFen.Sql.SqlCriteria)criteria).GetOperator() == EvdeFen.Sql.ComparisonType.EQUAL;
 		}
 
 		private EvdeFen.Sql.ColumnInfo[] SelectTargetColumns(EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> updateColumns, EvdeFen.Sql.ColumnInfo[] tableColumns)
