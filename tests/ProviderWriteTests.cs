@@ -92,17 +92,17 @@ namespace Tests
 			using (GMOMakeShopConnection connection = shop.Open())
 			{
 				DataRow canceled = Shop.Table(Procedure(connection, "OrderStatusChange", "OrderNumber", "1001", "CancelReason", "Out of stock")).Rows[0];
-				Assert.Equal("True", canceled["Success"]);
+				Assert.Equal("True", canceled["Status"]);
 				// The order is canceled on the shop now: a second cancel (EXEC form) is refused, and so is a delivery change.
 				DataRow again = Shop.Table(Command(connection, "EXEC OrderStatusChange @OrderNumber = @number", "@number", "1001")).Rows[0];
-				Assert.Equal("False", again["Success"]);
+				Assert.Equal("False", again["Status"]);
 				Assert.Contains("already canceled", (string)again["response_message"]);
 				Assert.Contains("canceled", Assert.ThrowsAny<Exception>(() => Shop.Table(Procedure(connection, "DeliveryStatusChange",
 					"OrderNumber", "1001", "DeliveryId", 1, "DeliveryStatus", "3"))).Message);
 
 				DataTable delivered = Shop.Table(Procedure(connection, "DeliveryStatusChange", "OrderNumber", "1002", "DeliveryId", 1,
 					"DeliveryStatus", "3", "Carrier", "yamato", "DeliveryNumber", "1234-5678"));
-				Assert.Equal("true", delivered.Rows[delivered.Rows.Count - 1]["Success"]);
+				Assert.Equal("true", ((DataRow)Assert.Single(delivered.Rows))["Status"]);
 			}
 		}
 

@@ -55,12 +55,13 @@ namespace App.Messaging
 			item.SetAttributeValue("requesttype", "post");
 			item.SetAttributeValue("postData", postData);
 			item.SetAttributeValue("url", queryedAccessCode);
-			context.CallWithItem(executeQueryer, item);
+			// The reply rows are taken, not pushed: the procedure returns the one status row below.
+			context.QueryItems(executeQueryer, item);
 
-			// Success is reported whenever CallWithItem returns without throwing.
+			// Success is reported whenever QueryItems returns without throwing.
 			// The name is lower-case: reading the XML reply made the work item case-sensitive, and
 			// the result columns are looked up by lower-case name.
-			context.SetField("success", "true");
+			context.SetField("status", "true");
 			context.PushResults();
 		}
 	}

@@ -15,7 +15,7 @@ namespace App.Messaging
 
 		/// <summary>
 		/// Changes an order's status by posting the shop id, orders access code, command and order
-		/// number; the outcome is reported as Success.
+		/// number; the outcome is reported as Status, the output the script declares.
 		/// </summary>
 		public void Execute(RequestContext3 context)
 		{
@@ -52,7 +52,7 @@ namespace App.Messaging
 			item.SetAttributeValue("requesttype", "post");
 			item.SetAttributeValue("postData", postData);
 			item.SetAttributeValue("url", url);
-			// API errors are swallowed; only a reply row reports Success.
+			// API errors are swallowed; only a reply row reports Status.
 			try
 			{
 				context.CallWithCallback(executor, item, this);
@@ -69,11 +69,11 @@ namespace App.Messaging
 			// the result columns are looked up by lower-case name.
 			if (StringUtil.EqualsIgnoreCase(context.GetWorkItem().GetValue("response_code"), "200"))
 			{
-				context.SetField("success", "True");
+				context.SetField("status", "True");
 			}
 			else
 			{
-				context.SetField("success", "False");
+				context.SetField("status", "False");
 			}
 			context.PushResults();
 		}
