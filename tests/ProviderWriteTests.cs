@@ -60,6 +60,12 @@ namespace Tests
 				// A DELETE on a non-key column deletes the members a search by it finds.
 				Assert.Equal(1, Shop.NonQuery(Command(connection, "DELETE FROM Members WHERE MemberName = @name", "@name", "Jiro Suzuki")));
 				Assert.Null(Member(connection, "jiro"));
+				// Keys in an IN list are searched first too, then each member is changed by its key.
+				Assert.Equal(2, Shop.NonQuery(Command(connection, "UPDATE Members SET Memo = @memo WHERE MemberId IN (@a, @b)",
+					"@memo", "Key list", "@a", "taro", "@b", "hanako")));
+				Assert.Equal("Key list", Member(connection, "hanako")["Memo"]);
+				Assert.Equal(2, Shop.NonQuery(Command(connection, "DELETE FROM Members WHERE MemberId IN (@a, @b)", "@a", "taro", "@b", "hanako")));
+				Assert.Null(Member(connection, "taro"));
 			}
 		}
 
@@ -86,17 +92,17 @@ namespace Tests
 			using (GMOMakeShopConnection connection = shop.Open())
 			{
 				DataRow canceled = Shop.Table(Procedure(connection, "OrderStatusChange", "OrderNumber", "1001", "CancelReason", "Out of stock")).Rows[0];
-				Assert.Equal("True", canceled["Success"]);
+				Assert.Equal("True", canceled["Status"]);
 				// The order is canceled on the shop now: a second cancel (EXEC form) is refused, and so is a delivery change.
 				DataRow again = Shop.Table(Command(connection, "EXEC OrderStatusChange @OrderNumber = @number", "@number", "1001")).Rows[0];
-				Assert.Equal("False", again["Success"]);
+				Assert.Equal("False", again["Status"]);
 				Assert.Contains("already canceled", (string)again["response_message"]);
 				Assert.Contains("canceled", Assert.ThrowsAny<Exception>(() => Shop.Table(Procedure(connection, "DeliveryStatusChange",
 					"OrderNumber", "1001", "DeliveryId", 1, "DeliveryStatus", "3"))).Message);
 
 				DataTable delivered = Shop.Table(Procedure(connection, "DeliveryStatusChange", "OrderNumber", "1002", "DeliveryId", 1,
 					"DeliveryStatus", "3", "Carrier", "yamato", "DeliveryNumber", "1234-5678"));
-				Assert.Equal("true", delivered.Rows[delivered.Rows.Count - 1]["Success"]);
+				Assert.Equal("true", ((DataRow)Assert.Single(delivered.Rows))["Status"]);
 			}
 		}
 
