@@ -717,8 +717,9 @@ namespace App.Messaging
                 {
                     return CollectFilters(((EvdeFen.Sql.SqlConditionNot)expression).GetCondition(), alias);
                 }
-                EvdeFen.Sql.SqlCriteria criterion = (EvdeFen.Sql.SqlCriteria)expression;
-                EvdeFen.Sql.ComparisonType comparison = criterion.GetOperator();
+                // EXISTS and other non-criteria conditions name no filter column.
+                EvdeFen.Sql.SqlCriteria criterion = expression as EvdeFen.Sql.SqlCriteria;
+                EvdeFen.Sql.ComparisonType comparison = criterion == null ? EvdeFen.Sql.ComparisonType.NONE : criterion.GetOperator();
                 if (IsFilterOperator(comparison))
                 {
                     EvdeFen.Sql.SqlGeneralColumn column = null;

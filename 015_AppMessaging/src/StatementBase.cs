@@ -528,6 +528,9 @@ namespace App.Messaging
                 // Flags are joined with |= so one step reporting no change does not hide an
                 // earlier change.
                 result |= filter.Modify(Query);
+                // NULLIF, COALESCE, IIF and @@ system variables become the CASE and
+                // SYSTEM_VARIABLE forms the local functions evaluate.
+                result |= new CompositeColumnRewriter().Modify(Query);
                 if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(EvdeFen.Sql.DbOptions.CriteriaDateFilter, false))
                 {
                     DateBoundaryRewriter rewriter = new DateBoundaryRewriter(Connection);

@@ -20,6 +20,11 @@ namespace EvdeFen.Sql
 			"LEFT", "RIGHT", "INSERT",
 		};
 
+		private static readonly HashSet<string> DatePartFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+		{
+			"DATEADD", "DATEDIFF", "DATEPART", "DATENAME",
+		};
+
 		// ---- small checks used by callers
 
 		public static bool IsParameter(SqlExpression expression)
@@ -515,6 +520,10 @@ namespace EvdeFen.Sql
 						{
 							return ParseCast(tokenizer, statement);
 						}
+						if (token.Equals("CONVERT") && tokenizer.LookaheadToken(2).Kind == TokenKind.Open)
+						{
+							return ParseConvert(tokenizer, statement);
+						}
 						if (token.Equals("EXISTS"))
 						{
 							tokenizer.NextToken();
@@ -629,6 +638,27 @@ namespace EvdeFen.Sql
 			parameters.Add(ParseOr(tokenizer, statement));
 			tokenizer.EnsureNextToken("AS");
 			DataTypeDefinition type = DialectUtilities.ParseDataType(tokenizer, null);
+			tokenizer.EnsureNextToken(")");
+			return CastOf(parameters, type);
+		}
+
+		/// <summary>
+		/// CONVERT(type, expression) is the CAST of the expression to the type.
+		/// </summary>
+		private static SqlExpression ParseConvert(SqlTokenizer tokenizer, SqlStatement statement)
+		{
+			tokenizer.NextToken();
+			tokenizer.EnsureNextToken("(");
+			DataTypeDefinition type = DialectUtilities.ParseDataType(tokenizer, null);
+			tokenizer.EnsureNextToken(",");
+			SqlCollection<SqlExpression> parameters = new SqlCollection<SqlExpression>();
+			parameters.Add(ParseOr(tokenizer, statement));
+			tokenizer.EnsureNextToken(")");
+			return CastOf(parameters, type);
+		}
+
+		private static SqlFormulaColumn CastOf(SqlCollection<SqlExpression> parameters, DataTypeDefinition type)
+		{
 			parameters.Add(new SqlValueExpression(SqlValueType.STRING, type.GetDataType()));
 			foreach (string factor in type.GetFactors())
 			{
@@ -636,7 +666,6 @@ namespace EvdeFen.Sql
 				bool numeric = double.TryParse(factor, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number);
 				parameters.Add(new SqlValueExpression(numeric ? SqlValueType.NUMBER : SqlValueType.STRING, factor));
 			}
-			tokenizer.EnsureNextToken(")");
 			return new SqlFormulaColumn("CAST", parameters);
 		}
 
@@ -739,6 +768,12 @@ namespace EvdeFen.Sql
 				}
 			}
 			tokenizer.EnsureNextToken(")");
+			// The date part (DATEADD(day, ...)) is a keyword, not a column: the functions read
+			// it as its name.
+			if (DatePartFunctions.Contains(name) && parameters.Size() > 0 && parameters.Get(0) is SqlGeneralColumn && ((SqlGeneralColumn)parameters.Get(0)).GetTable() == null)
+			{
+				parameters.Set(0, new SqlValueExpression(SqlValueType.STRING, ((SqlGeneralColumn)parameters.Get(0)).GetColumnName()));
+			}
 			SqlOverClause over = null;
 			if (tokenizer.LookaheadToken2().Equals("OVER"))
 			{

@@ -1,0 +1,42 @@
+using System.Data;
+using System.Data.CData.DrabeDex;
+using Xunit;
+
+namespace Tests
+{
+	public class ProviderEngineTests
+	{
+		[Fact]
+		public void EvaluatesFunctionsAndSubqueriesLocally()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				// COALESCE, NULLIF and IIF are rewritten to CASE; CONVERT is read as CAST; the date
+				// part of DATEADD is a keyword.
+				DataTable table = Shop.Table(new GMOMakeShopCommand("SELECT COALESCE(NULL, MemberName) AS C, NULLIF(MemberId, 'hanako') AS N, IIF(GroupId = 2, 'two', 'other') AS I, "
+					+ "CONVERT(INT, GroupId) + 1 AS V, DATEADD(day, 1, JoinDate) AS D FROM Members WHERE MemberId = 'hanako'", connection));
+				DataRow row = (DataRow)Assert.Single(table.Rows);
+				Assert.Equal("Hanako Sato", row["C"]);
+				Assert.Equal(System.DBNull.Value, row["N"]);
+				Assert.Equal("two", row["I"]);
+				Assert.Equal(3, System.Convert.ToInt32(row["V"]));
+				Assert.Equal(new System.DateTime(2021, 6, 16), System.Convert.ToDateTime(row["D"]));
+
+				// A correlated EXISTS: only members who bought something.
+				table = Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members m WHERE EXISTS (SELECT 1 FROM Orders o WHERE o.BuyerId = m.MemberId) ORDER BY MemberId", connection));
+				Assert.Equal(new[] { "hanako", "taro" }, Column(table, "MemberId"));
+			}
+		}
+
+		private static string[] Column(DataTable table, string name)
+		{
+			string[] values = new string[table.Rows.Count];
+			for (int i = 0; i < values.Length; i++)
+			{
+				values[i] = System.Convert.ToString(table.Rows[i][name]);
+			}
+			return values;
+		}
+	}
+}
