@@ -141,7 +141,7 @@ foreach (object item in pools.Values)
 /// Extra properties with empty values are ignored; non-string values add only their hash code, so
 /// different values can collide.
 /// </summary>
-private static string BuildPoolKey(string connectionString,PropertyMap extra){ if(extra==null || extra.u()==0) return connectionString; KeyBuilder builder=new KeyBuilder(); IReadable keys = extra.y(); while(keys.HasValue()) { string key = (string)keys.GetValueObject(); object value = extra.c(key); if( value!=null && !"".Equals(value)) { if(value is string) { builder.Append(key); builder.Append((string)value); } else { builder.Append(key); builder.Append(""+value.GetHashCode());} } } return connectionString+builder.Finish(); }
+internal static string BuildPoolKey(string connectionString,PropertyMap extra){ if(extra==null || extra.u()==0) return connectionString; KeyBuilder builder=new KeyBuilder(); IReadable keys = extra.y(); while(keys.HasValue()) { string key = (string)keys.GetValueObject(); object value = extra.c(key); if( value!=null && !"".Equals(value)) { if(value is string) { builder.Append(key); builder.Append((string)value); } else { builder.Append(key); builder.Append(""+value.GetHashCode());} } } return connectionString+builder.Finish(); }
 internal static PoolOptions ParsePoolOptions(PropertyMap settings){
 // Without useconnectionpooling=true, a pool of size 1 with pooling disabled is returned.
 if(!StringUtil.yG((string)settings.c(UseConnectionPoolingKey),false)) return new PoolOptions(1,1,0,0,0,false);

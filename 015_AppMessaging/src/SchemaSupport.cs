@@ -250,7 +250,7 @@ namespace App.Messaging
             };
 
         internal static FormulaColumnInfo[] IndexesSchemaFields = new FormulaColumnInfo[] {
-                new FormulaColumnInfo(SchemaSupport.IndexCatalogKey, "CatalogName", 255, 16), new FormulaColumnInfo(SchemaSupport.IndexSchemaKey, "SchemaName", 255, 16), new FormulaColumnInfo(SchemaSupport.IndexNameKey, "IndexName", 255, 16), new FormulaColumnInfo(SchemaSupport.IndexTableNameColumn, SchemaSupport.TableNameField, 255, 16), new FormulaColumnInfo(SchemaSupport.UniqueKey, SchemaSupport.IsUniqueField, 255, 3), new FormulaColumnInfo(SchemaSupport.PrimaryKeyText, "IsPrimary", 255, 3), new FormulaColumnInfo(SchemaSupport.TypeKey, SchemaSupport.TypeField, 255, 10), new FormulaColumnInfo(SchemaSupport.CommentKey, "", 255, 16)
+                new FormulaColumnInfo(SchemaSupport.IndexCatalogKey, "CatalogName", 255, 16), new FormulaColumnInfo(SchemaSupport.IndexSchemaKey, "SchemaName", 255, 16), new FormulaColumnInfo(SchemaSupport.IndexNameKey, "IndexName", 255, 16), new FormulaColumnInfo(SchemaSupport.IndexTableNameColumn, SchemaSupport.TableNameField, 255, 16), new FormulaColumnInfo(SchemaSupport.UniqueKey, SchemaSupport.IsUniqueField, 255, 3), new FormulaColumnInfo(SchemaSupport.PrimaryKeyText, "IsPrimary", 255, 3), new FormulaColumnInfo(SchemaSupport.TypeKey, SchemaSupport.TypeField, 255, 10), new FormulaColumnInfo(SchemaSupport.CommentKey, "''", 255, 16)
             };
 
         internal static FormulaColumnInfo[] IndexColumnsSchemaFields = new FormulaColumnInfo[] {
@@ -408,7 +408,7 @@ namespace App.Messaging
             };
 
         internal static FormulaColumnInfo[] ConfigurationSchemaFields = new FormulaColumnInfo[] {
-                new FormulaColumnInfo(SchemaSupport.NameField, SchemaSupport.NameField, 255, 16), new FormulaColumnInfo(SchemaSupport.ShortDescriptionField, SchemaSupport.ShortDescriptionField, 255, 16), new FormulaColumnInfo(SchemaSupport.TypeField, SchemaSupport.TypeField, 255, 16), new FormulaColumnInfo(SchemaSupport.ValuesField, SchemaSupport.ValuesField, 255, 16), new FormulaColumnInfo(SchemaSupport.DefaultField, SchemaSupport.DefaultField, 255, 16), new FormulaColumnInfo(SchemaSupport.CategoryField, SchemaSupport.CategoryField, 255, 16), new FormulaColumnInfo(SchemaSupport.RequiredField, SchemaSupport.RequiredField, 255, 16), new FormulaColumnInfo(SchemaSupport.ValueField, SchemaSupport.ValueField, 255, 16), new FormulaColumnInfo(SchemaSupport.VisibleField, SchemaSupport.VisibleField, 255, 16)
+                new FormulaColumnInfo(SchemaSupport.NameField, SchemaSupport.NameField, 255, 16), new FormulaColumnInfo(SchemaSupport.ShortDescriptionField, SchemaSupport.ShortDescriptionField, 255, 16), new FormulaColumnInfo(SchemaSupport.TypeField, SchemaSupport.TypeField, 255, 16), new FormulaColumnInfo(SchemaSupport.ValuesField, "[" + SchemaSupport.ValuesField + "]", 255, 16), new FormulaColumnInfo(SchemaSupport.DefaultField, SchemaSupport.DefaultField, 255, 16), new FormulaColumnInfo(SchemaSupport.CategoryField, SchemaSupport.CategoryField, 255, 16), new FormulaColumnInfo(SchemaSupport.RequiredField, SchemaSupport.RequiredField, 255, 16), new FormulaColumnInfo(SchemaSupport.ValueField, SchemaSupport.ValueField, 255, 16), new FormulaColumnInfo(SchemaSupport.VisibleField, SchemaSupport.VisibleField, 255, 16)
             };
 
         internal static FormulaColumnInfo[] ReservedWordsSchemaFields = new FormulaColumnInfo[] {

@@ -991,8 +991,9 @@ namespace App.Messaging
         // ---- wildcards ----
 
         /// <summary>
-        /// Whether the pattern holds unescaped SQL wildcards (% or _). When it does not, the
-        /// unescaped pattern is written into the builder.
+        /// Whether the pattern holds unescaped SQL wildcards (% or _); a null pattern matches
+        /// anything and counts as one. When it does not, the unescaped pattern is written into
+        /// the builder.
         /// </summary>
         public static bool HasWildcards(string pattern, TextBuilder literal)
         {
@@ -1002,7 +1003,7 @@ namespace App.Messaging
             }
             if (pattern == null)
             {
-                return false;
+                return true;
             }
             for (int index = 0; index < pattern.Length; index++)
             {

@@ -444,8 +444,10 @@ namespace System.Data.CData.DrabeDex
 
 		public static void ClearPool(GMOMakeShopConnection connection)
 		{
+			// The pool is registered under the connection string joined with the session
+			// properties, so it is cleared under that same key.
 			if (connection != null) {
-				ConnectionPool.GetInstance().ClearPool(connection.connectionKey);
+				ConnectionPool.GetInstance().ClearPool(ConnectionPool.BuildPoolKey(connection.connectionKey, connection.properties));
 			}
 		}
 
