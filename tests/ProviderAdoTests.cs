@@ -1,15 +1,66 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.CData.DrabeDex;
+using System.Data.Common;
+using System.IO;
 using System.Linq;
+using App.Messaging;
 using Xunit;
 
 namespace Tests
 {
 	// The provider's ADO.NET surface: GetSchema collections (from the scripts in ScriptRegistry), the
-	// sys_sqlinfo query, pooling.
+	// sys_sqlinfo query, the data adapter and command builder, the factory, transactions, pooling,
+	// logging, user functions, Config and SetSchemaDefinition.
 	public class ProviderAdoTests
 	{
+		// The builder reads the select's schema table with KeyInfo as GetSchemaTable does, behind
+		// the beta-expiry check.
+		private sealed class BehindTheCheckBuilder : GMOMakeShopCommandBuilder
+		{
+			public BehindTheCheckBuilder(GMOMakeShopDataAdapter adapter) : base(adapter)
+			{
+			}
+
+			protected override DataTable GetSchemaTable(DbCommand command)
+			{
+				StatementBase plan = Shop.Plan((GMOMakeShopCommand)command);
+				int behavior = ProviderHelper.CommandBehaviorToInt(CommandBehavior.KeyInfo | CommandBehavior.SchemaOnly);
+				plan.SetBehavior(behavior);
+				using (var reader = new GMOMakeShopDataReader(plan.Execute(((GMOMakeShopCommand)command).DeriveParameters()), plan.GetResolvedTable().GetAlias(), behavior))
+				{
+					reader.Init();
+					return reader.GetSchemaTable();
+				}
+			}
+		}
+
+		private sealed class Shout : SqlFunctionBase
+		{
+			public Shout() : base("ADO_SHOUT", 16, 1, 1)
+			{
+			}
+
+			public override object Evaluate(object[] args)
+			{
+				return args[0] == null ? null : args[0].ToString().ToUpperInvariant() + "!";
+			}
+		}
+
+		private sealed class MembersDefinition : ISchemaDefinition
+		{
+			public List<string> ListSchemas()
+			{
+				return new List<string> { "Members.rsd" };
+			}
+
+			public string GetSchema(string schemaName)
+			{
+				return schemaName == "Members.rsd" ? ScriptRegistry.ForShop("DrabeDex").GetFile("Members.rsd").Replace("Member email address.", "Where mail goes.") : null;
+			}
+		}
+
 		private static string[] Column(DataTable table, string name)
 		{
 			return table.Rows.Cast<DataRow>().Select(row => Convert.ToString(row[name])).ToArray();
@@ -95,6 +146,103 @@ namespace Tests
 				Assert.NotSame(session, third.GetSession());
 				third.Close();
 				GMOMakeShopConnection.ClearAllPools();
+			}
+		}
+	
+		[Fact]
+		public void AdapterRowsGoBackThroughTheBuildersCommands()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				var adapter = new GMOMakeShopDataAdapter("SELECT MemberId, MemberName, Email FROM Members", connection);
+				Assert.Contains("has expired", Assert.ThrowsAny<Exception>(() => adapter.Fill(new DataTable())).Message);
+
+				// DataTable.Load on the select's reader stands for Fill.
+				DataTable members = Shop.Table(adapter.SelectCommand);
+				DataRow hanako = members.Rows.Cast<DataRow>().Single(row => (string)row["MemberId"] == "hanako");
+				hanako["Email"] = "hanako@example.net";
+
+				GMOMakeShopCommand update = new BehindTheCheckBuilder(adapter).GetUpdateCommand();
+				Assert.StartsWith("UPDATE [EvdeFen].[DrabeDex].[Members] SET", update.CommandText);
+				foreach (GMOMakeShopParameter parameter in update.Parameters)
+				{
+					parameter.Value = parameter.SourceColumnNullMapping ? (object)(hanako[parameter.SourceColumn, DataRowVersion.Original] is DBNull ? 1 : 0) : hanako[parameter.SourceColumn, parameter.SourceVersion];
+				}
+				Assert.Equal(1, Shop.NonQuery(update));
+				Assert.Equal("hanako@example.net", Shop.Table(new GMOMakeShopCommand("SELECT Email FROM Members WHERE MemberId = 'hanako'", connection)).Rows[0]["Email"]);
+			}
+		}
+
+		[Fact]
+		public void FactoryMakesTheProviderTypesAndTransactionsAreNoOps()
+		{
+			GMOMakeShopProviderFactory factory = GMOMakeShopProviderFactory.Instance;
+			Assert.IsType<GMOMakeShopConnection>(factory.CreateConnection());
+			Assert.IsType<GMOMakeShopCommand>(factory.CreateCommand());
+			Assert.IsType<GMOMakeShopParameter>(factory.CreateParameter());
+			Assert.IsType<GMOMakeShopDataAdapter>(factory.CreateDataAdapter());
+			Assert.IsType<GMOMakeShopCommandBuilder>(factory.CreateCommandBuilder());
+			Assert.IsType<GMOMakeShopConnectionStringBuilder>(factory.CreateConnectionStringBuilder());
+			using (var connection = new GMOMakeShopConnection())
+			{
+				Assert.Same(factory, DbProviderFactories.GetFactory(connection));
+				// Without SupportTransaction a transaction touches no session; it can end once.
+				GMOMakeShopTransaction transaction = connection.BeginTransaction(IsolationLevel.Serializable);
+				Assert.Equal(ConnectionState.Closed, connection.State);
+				transaction.Commit();
+				Assert.Throws<InvalidOperationException>(() => transaction.Rollback());
+			}
+		}
+
+		[Fact]
+		public void LogEventAndLogfileGetTheConnectionsMessages()
+		{
+			using (var shop = new Shop())
+			{
+				string directory = Path.Combine(Path.GetTempPath(), "ProviderAdoTests-" + Guid.NewGuid().ToString("N"));
+				Directory.CreateDirectory(directory);
+				try
+				{
+					string logfile = Path.Combine(directory, "provider.log");
+					foreach (string extra in new[] { "", ";Logfile=" + logfile })
+					{
+						var messages = new List<string>();
+						using (var connection = new GMOMakeShopConnection(shop.ConnectionString + extra))
+						{
+							connection.Log += (sender, e) => messages.Add(e.Message);
+							connection.Open();
+							Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members", connection));
+						}
+						Assert.Contains(messages, message => message.Contains("POST " + shop.Server.BaseUrl + "member/search/"));
+					}
+					Assert.Contains("POST " + shop.Server.BaseUrl + "member/search/", File.ReadAllText(logfile));
+				}
+				finally
+				{
+					Directory.Delete(directory, true);
+				}
+			}
+		}
+
+		[Fact]
+		public void UserFunctionsConfigAndSchemaDefinitionsReachTheQueries()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				// A schema definition given before the first query supplies the table's script.
+				connection.SetSchemaDefinition(new MembersDefinition());
+				DataTable columns = connection.GetSchema("Columns", new[] { "Members" });
+				Assert.Equal("Where mail goes.", columns.Rows.Cast<DataRow>().Single(row => (string)row["COLUMN_NAME"] == "Email")["COLUMN_COMMENT"]);
+
+				GMOMakeShopConnection.RegisterFunction(new Shout());
+				Assert.Equal("HANAKO!", Shop.Table(new GMOMakeShopCommand("SELECT ADO_SHOUT(MemberId) AS Loud FROM Members WHERE MemberId = 'hanako'", connection)).Rows[0]["Loud"]);
+
+				Assert.Equal("", connection.Config("Greeting=hello"));
+				Assert.Equal("hello", connection.Config("Greeting"));
+				connection.Config("FlatProcedureResults=true");
+				Assert.Equal("True", connection.Config("FlatProcedureResults"));
 			}
 		}
 	}

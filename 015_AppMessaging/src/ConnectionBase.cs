@@ -800,13 +800,13 @@ namespace App.Messaging
     }
 
     /// <summary>
-    /// The logger is rebuilt only if one already exists. Otherwise the sink takes effect when the
-    /// logger is next created.
+    /// The logger is rebuilt at once on an open connection (a sink without a log file gets one of
+    /// its own); otherwise the sink takes effect when the connection opens.
     /// </summary>
     public void SetLogSink(IWaitable sink)
     {
       logSink = sink;
-      if (logger != null)
+      if (connected)
       {
         CreateLogger();
       }
