@@ -110,7 +110,7 @@ namespace Tests
 		{
 			// sys_sqlinfo is read with no beta-expiry check (its execution mode is 0), as the
 			// designer's connection support and the EF provider's GetDialect read it.
-			using (var connection = new GMOMakeShopConnection())
+			using (var connection = new GMOMakeShopConnection("DisableTelemetry=true"))
 			using (GMOMakeShopDataReader reader = new GMOMakeShopCommand("SELECT NAME, VALUE FROM sys_sqlinfo", connection).ExecuteReader())
 			{
 				var info = new System.Collections.Generic.Dictionary<string, object>();
@@ -163,7 +163,9 @@ namespace Tests
 				DataRow hanako = members.Rows.Cast<DataRow>().Single(row => (string)row["MemberId"] == "hanako");
 				hanako["Email"] = "hanako@example.net";
 
-				GMOMakeShopCommand update = new BehindTheCheckBuilder(adapter).GetUpdateCommand();
+				var builder = new BehindTheCheckBuilder(adapter);
+				Assert.Contains("has expired", Assert.ThrowsAny<Exception>(() => adapter.Update(members)).Message);
+				GMOMakeShopCommand update = builder.GetUpdateCommand();
 				Assert.StartsWith("UPDATE [EvdeFen].[DrabeDex].[Members] SET", update.CommandText);
 				foreach (GMOMakeShopParameter parameter in update.Parameters)
 				{
