@@ -238,9 +238,11 @@ namespace Tests
 				DataTable columns = connection.GetSchema("Columns", new[] { "Members" });
 				Assert.Equal("Where mail goes.", columns.Rows.Cast<DataRow>().Single(row => (string)row["COLUMN_NAME"] == "Email")["COLUMN_COMMENT"]);
 
+				Assert.Equal("", connection.Config("Timeout=45"));
+				Assert.Equal("45", connection.Config("Timeout"));
+
 				GMOMakeShopConnection.RegisterFunction(new Shout());
 				Assert.Equal("HANAKO!", Shop.Table(new GMOMakeShopCommand("SELECT ADO_SHOUT(MemberId) AS Loud FROM Members WHERE MemberId = 'hanako'", connection)).Rows[0]["Loud"]);
-
 				Assert.Equal("", connection.Config("Greeting=hello"));
 				Assert.Equal("hello", connection.Config("Greeting"));
 				connection.Config("FlatProcedureResults=true");

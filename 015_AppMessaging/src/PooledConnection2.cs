@@ -310,7 +310,9 @@ namespace App.Messaging
                 {
                     return StringUtil.ja(this.session.GetTimeoutSeconds());
                 }
-                this.session.SetConnectionProperty("Timeout", property.L());
+                // Set as a session property: SetConnectionProperty ignores it once the session
+                // is open, and Config only runs on one.
+                this.session.SetProperty("Timeout", property.L());
             }
             else if (property.O("FlatProcedureResults"))
             {
