@@ -75,6 +75,9 @@ namespace Tests
 				string[] collections = Column(connection.GetSchema(), "CollectionName");
 				Assert.Subset(collections.ToHashSet(), new[] { "Tables", "Columns", "Procedures", "ProcedureParameters", "Indexes", "ConnectionProperties", "Restrictions" }.ToHashSet());
 				Assert.Contains("Members", Column(connection.GetSchema("Tables"), "TABLE_NAME"));
+				// A LIKE pattern as a restriction: the tables whose name starts with Order.
+				Assert.Equal(new[] { "OrderDeliveries", "OrderDeliveryCarriages", "OrderDeliveryLineItems", "OrderDeliveryNotes", "OrderLineItems", "OrderNotes", "Orders" },
+					Column(connection.GetSchema("Tables", new[] { null, null, "Order%" }), "TABLE_NAME").OrderBy(name => name, StringComparer.Ordinal));
 
 				DataTable columns = connection.GetSchema("Columns", new[] { "Members" });
 				Assert.Equal(new[] { "Members" }, Column(columns, "TABLE_NAME").Distinct());
@@ -88,6 +91,7 @@ namespace Tests
 
 				Assert.Contains("MEMBERS_PRIMARYKEY", Column(connection.GetSchema("Indexes", new[] { "Members" }), "INDEX_NAME"));
 				Assert.Contains("Pool Max Size", Column(connection.GetSchema("ConnectionProperties"), "Name"));
+				Assert.Contains("NONE,TUNNEL,SOCKS4,SOCKS5", Column(connection.GetSchema("ConnectionProperties", new[] { "ado" }), "Values"));
 				Assert.Equal("[", connection.GetSchema("DataSourceInformation").Rows[0]["IdentifierOpenQuote"]);
 			}
 		}

@@ -11,14 +11,15 @@ namespace App.Messaging
         /// <summary>
         /// These names are off by one from their comments: Like checks starts-with, StartsWith
         /// checks ends-with, EndsWith checks contains, Contains checks match, and ReverseLike
-        /// checks equality, as MatchesRule shows.
+        /// checks equality, as MatchesRule shows. The values are LikePattern's kinds (1 exact,
+        /// 2 "x%", 3 "%x", 4 "%x%") and 5 for a whole LIKE pattern.
         /// </summary>
         public const int None = 0; // No criteria
-        public const int Like = 1; // STARTSWITH
-        public const int StartsWith = 2; // ENDSWITH
-        public const int EndsWith = 3; // CONTAINS
-        public const int Contains = 4; // MATCHES
-        public const int ReverseLike = 5; // EQUALS
+        public const int Like = 2; // STARTSWITH
+        public const int StartsWith = 3; // ENDSWITH
+        public const int EndsWith = 4; // CONTAINS
+        public const int Contains = 5; // MATCHES
+        public const int ReverseLike = 1; // EQUALS
 
         public const int NotFoundError = 1001;
         public const int DuplicateError = 1002;

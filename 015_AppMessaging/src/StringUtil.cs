@@ -158,14 +158,14 @@ namespace App.Messaging
             return text.IndexOf(part, ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal) >= 0;
         }
 
-        /// <summary>Whether the text matches the regular expression.</summary>
+        /// <summary>Whether the text matches the SQL LIKE pattern (% any run, _ one character).</summary>
         public static bool Matches(string text, string pattern, bool ignoreCase)
         {
             if (text == null || pattern == null)
             {
                 return false;
             }
-            return Regex.IsMatch(text, pattern, ignoreCase ? RegexOptions.IgnoreCase : RegexOptions.None);
+            return ignoreCase ? WildcardMatcher.MatchIgnoreCase(text, LikeToWildcard(pattern)) : WildcardMatcher.Match(text, LikeToWildcard(pattern));
         }
 
         /// <summary>Index of the value in the array, ignoring case; -1 when it is not there.</summary>

@@ -520,7 +520,9 @@ namespace EvdeFen.Sql
 							tokenizer.NextToken();
 							return new SqlConditionExists(ParseParenthesizedQuery(tokenizer, statement));
 						}
-						if (token.Kind == TokenKind.Keyword && !(FunctionKeywords.Contains(token.Value) && tokenizer.LookaheadToken(2).Kind == TokenKind.Open))
+						// VALUES ends an INSERT's column list only; in an expression it names a column
+						// (sys_connection_props has one).
+						if (token.Kind == TokenKind.Keyword && !token.Equals("VALUES") && !(FunctionKeywords.Contains(token.Value) && tokenizer.LookaheadToken(2).Kind == TokenKind.Open))
 						{
 							break;
 						}
