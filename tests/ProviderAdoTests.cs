@@ -97,7 +97,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void GetSchemaRejectsWhatItDoesNotKnow()
+		public void GetSchemaAndCommandsOnWhatTheyDoNotKnowOrAClosedConnection()
 		{
 			using (var shop = new Shop())
 			using (GMOMakeShopConnection connection = shop.Open())
@@ -106,6 +106,9 @@ namespace Tests
 				Assert.Contains("More restrictions", Assert.Throws<GMOMakeShopException>(() => connection.GetSchema("Procedures", new[] { "a", "b", "c", "d" })).Message);
 				connection.Close();
 				Assert.Throws<GMOMakeShopException>(() => connection.GetSchema("Tables"));
+				// A command on the closed connection opens it before the beta-expiry check stops it.
+				Assert.Contains("has expired", Assert.ThrowsAny<Exception>(() => new GMOMakeShopCommand("SELECT MemberId FROM Members", connection).ExecuteReader()).Message);
+				Assert.Equal(ConnectionState.Open, connection.State);
 			}
 		}
 
