@@ -158,14 +158,14 @@ namespace App.Messaging
             return text.IndexOf(part, ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal) >= 0;
         }
 
-        /// <summary>Whether the text matches the regular expression.</summary>
+        /// <summary>Whether the text matches the SQL LIKE pattern (% any run, _ one character).</summary>
         public static bool Matches(string text, string pattern, bool ignoreCase)
         {
             if (text == null || pattern == null)
             {
                 return false;
             }
-            return Regex.IsMatch(text, pattern, ignoreCase ? RegexOptions.IgnoreCase : RegexOptions.None);
+            return ignoreCase ? WildcardMatcher.MatchIgnoreCase(text, LikeToWildcard(pattern)) : WildcardMatcher.Match(text, LikeToWildcard(pattern));
         }
 
         /// <summary>Index of the value in the array, ignoring case; -1 when it is not there.</summary>
@@ -992,8 +992,9 @@ namespace App.Messaging
         // ---- wildcards ----
 
         /// <summary>
-        /// Whether the pattern holds unescaped SQL wildcards (% or _). When it does not, the
-        /// unescaped pattern is written into the builder.
+        /// Whether the pattern holds unescaped SQL wildcards (% or _); a null pattern matches
+        /// anything and counts as one. When it does not, the unescaped pattern is written into
+        /// the builder.
         /// </summary>
         public static bool HasWildcards(string pattern, TextBuilder literal)
         {
@@ -1003,7 +1004,7 @@ namespace App.Messaging
             }
             if (pattern == null)
             {
-                return false;
+                return true;
             }
             for (int index = 0; index < pattern.Length; index++)
             {
