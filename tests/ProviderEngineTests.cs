@@ -26,6 +26,12 @@ namespace Tests
 				// A correlated EXISTS: only members who bought something.
 				table = Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members m WHERE EXISTS (SELECT 1 FROM Orders o WHERE o.BuyerId = m.MemberId) ORDER BY MemberId", connection));
 				Assert.Equal(new[] { "hanako", "taro" }, Column(table, "MemberId"));
+
+				// DISTINCT is applied locally; each UNION branch keeps its own WHERE.
+				table = Shop.Table(new GMOMakeShopCommand("SELECT DISTINCT GroupId FROM Members ORDER BY GroupId", connection));
+				Assert.Equal(new[] { "1", "2" }, Column(table, "GroupId"));
+				table = Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE GroupId = 2 UNION SELECT MemberId FROM Members WHERE MemberId = 'jiro'", connection));
+				Assert.Equal(new[] { "hanako", "jiro" }, Column(table, "MemberId"));
 			}
 		}
 

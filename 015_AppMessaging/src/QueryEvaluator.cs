@@ -154,6 +154,11 @@ internal partial class QueryEvaluator : IQueryEvaluation
                 }
             }
         }
+        // DISTINCT has no capability of its own: the rows are made distinct locally, as GROUP BY.
+        if (statement.IsDistinct() && !supportsGroupBy)
+        {
+            result.SetResultInfo(ResultInfo.Partial);
+        }
         // A null HAVING clause passes CanHandleHaving, so a query without HAVING is never
         // downgraded here.
         if (statement is SqlSelectStatement && !this.CanHandleHaving(((SqlSelectStatement)statement).GetHavingClause()))

@@ -64,11 +64,6 @@ namespace EvdeFen.Sql
 			return left == null ? new SqlCollection<SqlTable>() : left.GetTables();
 		}
 
-		public override SqlConditionNode GetCriteria()
-		{
-			return left == null ? null : left.GetCriteria();
-		}
-
 		public override void Accept(ISqlQueryVisitor visitor)
 		{
 			visitor.Visit(this);
