@@ -23,6 +23,14 @@ namespace Tests
 				Assert.Equal(3, System.Convert.ToInt32(row["V"]));
 				Assert.Equal(new System.DateTime(2021, 6, 16), System.Convert.ToDateTime(row["D"]));
 
+				// Arithmetic is lifted into EXPR formulas: '+' adds numbers and joins text, and an
+				// aggregate sums the computed numbers.
+				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT 1 + GroupId AS X, MemberId + '-' AS S FROM Members WHERE MemberId = 'taro'", connection)).Rows);
+				Assert.Equal(2, System.Convert.ToInt32(row["X"]));
+				Assert.Equal("taro-", row["S"]);
+				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT SUM(GroupId * 2) AS S FROM Members", connection)).Rows);
+				Assert.Equal(8, System.Convert.ToInt32(row["S"]));
+
 				// A correlated EXISTS: only members who bought something.
 				table = Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members m WHERE EXISTS (SELECT 1 FROM Orders o WHERE o.BuyerId = m.MemberId) ORDER BY MemberId", connection));
 				Assert.Equal(new[] { "hanako", "taro" }, Column(table, "MemberId"));

@@ -531,6 +531,7 @@ namespace App.Messaging
                 // NULLIF, COALESCE, IIF and @@ system variables become the CASE and
                 // SYSTEM_VARIABLE forms the local functions evaluate.
                 result |= new CompositeColumnRewriter().Modify(Query);
+                result |= new OperationLifter().Modify(Query);
                 if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(EvdeFen.Sql.DbOptions.CriteriaDateFilter, false))
                 {
                     DateBoundaryRewriter rewriter = new DateBoundaryRewriter(Connection);

@@ -72,13 +72,14 @@ namespace EvdeFen.Sql
 			{
 				return SqlValue.GetNullValueInstance();
 			}
-			bool numeric = left.GetValueType() == SqlValueType.NUMBER && right.GetValueType() == SqlValueType.NUMBER;
-			if (_operator == SqlOperationType.CONCAT || (!numeric && _operator == SqlOperationType.PLUS))
+			// Operands often arrive as strings (EXPR and the formula evaluator pass them so): '+'
+			// adds when both read as numbers and joins the texts otherwise.
+			object l = left.GetValueAsNumber(null);
+			object r = right.GetValueAsNumber(null);
+			if (_operator == SqlOperationType.CONCAT || ((l == null || r == null) && _operator == SqlOperationType.PLUS))
 			{
 				return new SqlValue(SqlValueType.STRING, left.GetValueAsString() + right.GetValueAsString());
 			}
-			object l = left.GetValueAsNumber(null);
-			object r = right.GetValueAsNumber(null);
 			if (l == null || r == null)
 			{
 				return SqlValue.GetNullValueInstance();
@@ -118,7 +119,8 @@ namespace EvdeFen.Sql
 
 		private static SqlValue Number(object value)
 		{
-			return new SqlValue(SqlValueType.NUMBER, System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
+			// The number itself is the original value, which EXPR hands on to aggregates.
+			return new SqlValue(value is long ? 12 : 7, value);
 		}
 
 		public override object Clone()
