@@ -28,6 +28,9 @@ namespace Tests
 				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT 1 + GroupId AS X, MemberId + '-' AS S FROM Members WHERE MemberId = 'taro'", connection)).Rows);
 				Assert.Equal(2, System.Convert.ToInt32(row["X"]));
 				Assert.Equal("taro-", row["S"]);
+				// A query without a table is answered locally.
+				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT UPPER('abc') AS U", connection)).Rows);
+				Assert.Equal("ABC", row["U"]);
 				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT SUM(GroupId * 2) AS S FROM Members", connection)).Rows);
 				Assert.Equal(8, System.Convert.ToInt32(row["S"]));
 

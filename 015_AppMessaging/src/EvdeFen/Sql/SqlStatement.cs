@@ -39,9 +39,12 @@ namespace EvdeFen.Sql
 			this.tableName = table == null ? null : table.GetValidName();
 		}
 
+		/// <summary>
+		/// Empty, not null, without a table (SELECT 1): callers compare it with "".
+		/// </summary>
 		public virtual string GetTableName()
 		{
-			return tableName;
+			return tableName == null ? "" : tableName;
 		}
 
 		public string GetCatalogName()
