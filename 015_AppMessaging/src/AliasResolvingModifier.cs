@@ -64,6 +64,13 @@ namespace App.Messaging {
                 if (ShouldResolveAliases())
                 {
                     column = ColumnRewriter.j(column, Columns);
+                    // The source answers a plain column under its own name, which is how its
+                    // results are matched to the select list (PagedResultWrapper); the alias
+                    // stays on the statement the caller reads.
+                    if (column is SqlGeneralColumn)
+                    {
+                        column = StripAlias(column);
+                    }
                 }
             }
             else if (_clause == SqlModifier.CLAUSE_TYPE.ORDERBY || _clause == SqlModifier.CLAUSE_TYPE.GROUPBY || _clause == SqlModifier.CLAUSE_TYPE.HAVING)
