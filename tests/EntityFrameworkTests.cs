@@ -37,9 +37,6 @@ namespace Tests
 		static EntityFrameworkTests()
 		{
 			DbConfiguration.SetConfiguration(new GMOMakeShopEfConfiguration());
-			// GetDialect would ask a service for its dialect (sys_sqlinfo) over a connection without
-			// settings; there is none here: the default dialect, as when that query fails.
-			typeof(GMOMakeShopProviderServices).GetField("Dialect", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "");
 		}
 
 		[Fact]
