@@ -639,9 +639,39 @@ namespace App.Messaging
       return bulkRowsTable;
     }
 
-    public IDataAccess GetDataAccessFor(bool value)
+    /// <summary>
+    /// false gives the connection's own data access. true gives a new, unconnected data access on
+    /// the cache database: CacheProvider with CacheConnection when a provider is set, otherwise
+    /// System.Data.SQLite on the CacheLocation file (a folder gets the cache file name inside it).
+    /// The caller connects and disconnects it.
+    /// </summary>
+    public IDataAccess GetDataAccessFor(bool cache)
     {
-      return null;
+      if (!cache)
+      {
+        return GetDataAccess();
+      }
+      if (dataAccessManager == null)
+      {
+        dataAccessManager = new DataAccessManager(this);
+      }
+      ConnectionOptions2 options = ParseConnectionString();
+      String providerName = options.CacheProvider;
+      String connectionString = options.CacheConnection;
+      if (StringUtil.jz(providerName))
+      {
+        String location = ResolveLocation(options.CacheLocation);
+        if (Directory.Exists(location))
+        {
+          location = Path.Combine(location, PropertyWatcher.CacheFileName);
+        }
+        providerName = "System.Data.SQLite";
+        connectionString = "Data Source=" + location;
+      }
+      PropertyMap cacheProperties = new PropertyMap();
+      cacheProperties.L("providername", providerName);
+      cacheProperties.L("connectionstring", connectionString);
+      return dataAccessManager.CreateDataAccess(providerName, cacheProperties);
     }
 
     /// <summary>

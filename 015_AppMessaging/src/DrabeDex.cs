@@ -172,6 +172,11 @@ class DataAccessManager {
     else if (Db2Provider.GetConnectionProperty(providerName)) {
       access = new Db2Provider(connection);
     }
+    // System.Data.SQLite (the default cache database) has its own backend; any other SQLite name
+    // is the csharp-sqlite one.
+    else if (StringUtil.oc(providerName, "System.Data.SQLite")) {
+      access = new SqliteSchemaProvider(connection);
+    }
     else if (SqliteProvider.QuoteIdentifierWithDot(providerName)) {
       access = new SqliteProvider(connection);
     }

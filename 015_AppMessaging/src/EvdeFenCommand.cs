@@ -208,13 +208,14 @@ namespace App.Messaging {
 
         public StatementBase BuildCommand(ConnectionBase connection, SqlParser parser)
         {
-            connection.GetOfflineFlag();
+            bool offline = connection.GetOfflineFlag();
             bool allowUpdategrams = connection.GetBoolProperty("allowupdategrams", false);
             bool skip = false;
             StatementBase statement;
             statement = null;
             // The order of these checks sets the precedence. Updategram XML comes first, then
-            // commit, reset, system tables and temp tables, and only then the ordinary kinds of
+            // commit, reset, system tables, a CACHE statement, offline mode (every other statement
+            // runs on the cache database) and temp tables, and only then the ordinary kinds of
             // statement.
             if (allowUpdategrams && parser.GetXml() != null)
             {
@@ -231,6 +232,14 @@ namespace App.Messaging {
             else if (IsSystemTableQuery(connection, parser))
             {
                 statement = new LiveDataTableQuery();
+            }
+            else if (parser.GetCache() != null)
+            {
+                statement = new CacheStatementExecutor();
+            }
+            else if (offline)
+            {
+                statement = new CachedQueryExecutor();
             }
             else if (!skip)
             {

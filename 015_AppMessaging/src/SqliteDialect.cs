@@ -20,7 +20,7 @@ namespace App.Messaging
 		{
 			return GENERIC_DIALECT;
 		}
-		private static EvdeFen.Sql.Dialect GENERIC_DIALECT = new StandardSqlDialect();
+		private static EvdeFen.Sql.Dialect GENERIC_DIALECT = new NativeSqliteDialect();
 		public override DbType MapDbType(DbType dbType)
 		{
 			if (dbType == DbType.Boolean)
