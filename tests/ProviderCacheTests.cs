@@ -16,12 +16,31 @@ namespace Tests
 			return table.Rows.Cast<DataRow>().Select(row => Convert.ToString(row[name])).ToArray();
 		}
 
+		// The shop has no join or grouping: both tables are read and joined, grouped and summed here.
 		[Fact]
-		public void CachesMembersAndAnswersOffline()
+		public void JoinsAndAggregatesOrdersWithTheirLineItems()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				DataTable table = Shop.Table(new GMOMakeShopCommand("SELECT o.OrderNumber, COUNT(*) AS Items, SUM(i.Amount) AS Pieces"
+					+ " FROM Orders o INNER JOIN OrderLineItems i ON i.OrderNumber = o.OrderNumber GROUP BY o.OrderNumber ORDER BY o.OrderNumber", connection));
+				Assert.Equal(new[] { "1001", "1002" }, Column(table, "OrderNumber"));
+				Assert.Equal(new[] { "2", "1" }, Column(table, "Items"));
+				Assert.Equal(new[] { "3", "1" }, Column(table, "Pieces"));
+			}
+		}
+
+		// CACHE writes the live rows to the cache database (System.Data.SQLite): in a CacheLocation folder as its
+		// cache.db, or where CacheProvider and CacheConnection say. Offline=true then answers from there alone.
+		[Theory]
+		[InlineData("Cache Location={0}", "cache.db")]
+		[InlineData("Cache Provider=System.Data.SQLite;Cache Connection=\"Data Source={0}/shop.db\"", "shop.db")]
+		public void CachesMembersAndAnswersOffline(string setting, string file)
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "cache-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
-			string cache = ";Cache Location=" + Path.Combine(folder, "shop.db");
+			string cache = ";" + string.Format(setting, folder);
 			try
 			{
 				string connectionString;
@@ -32,15 +51,21 @@ namespace Tests
 					{
 						connection.Open();
 						DataTable result = Shop.Table(new GMOMakeShopCommand("CACHE SELECT * FROM Members", connection));
-						Assert.Equal("3", Convert.ToString(result.Rows[0]["AFFECTED_ROWS"]));
+						Assert.Equal(new[] { "3" }, Column(result, "AFFECTED_ROWS"));
 					}
 				}
+				Assert.True(File.Exists(Path.Combine(folder, file)));
 				// The stand-in is stopped: the rows come from the cache database.
 				using (GMOMakeShopConnection connection = new GMOMakeShopConnection(connectionString + cache + ";Offline=true"))
 				{
 					connection.Open();
-					DataTable members = Shop.Table(new GMOMakeShopCommand("SELECT MemberId, MemberName FROM Members ORDER BY MemberId", connection));
-					Assert.Equal(new[] { "hanako", "jiro", "taro" }, Column(members, "MemberId"));
+					DataTable members = Shop.Table(new GMOMakeShopCommand("SELECT MemberId, MemberName FROM Members WHERE MemberId <> 'taro' ORDER BY MemberId", connection));
+					Assert.Equal(new[] { "hanako", "jiro" }, Column(members, "MemberId"));
+					Assert.Equal(new[] { "Hanako Sato", "Jiro Suzuki" }, Column(members, "MemberName"));
+					Assert.Equal(new[] { "3" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT COUNT(*) AS N FROM Members", connection)), "N"));
+					// A table that was never cached has no schema there.
+					Exception error = Assert.ThrowsAny<Exception>(() => Shop.Table(new GMOMakeShopCommand("SELECT * FROM Products", connection)));
+					Assert.Contains("Unable to get schema", error.Message);
 				}
 			}
 			finally
