@@ -34,10 +34,11 @@ namespace Tests
 				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT SUM(GroupId * 2) AS S FROM Members", connection)).Rows);
 				Assert.Equal(8, System.Convert.ToInt32(row["S"]));
 
-				// Plain columns keep their values under an alias, in a join and in a derived table.
-				table = Shop.Table(new GMOMakeShopCommand("SELECT t.G, t.B FROM (SELECT m.GroupId AS G, o.BuyerId AS B FROM Members m JOIN Orders o ON o.BuyerId = m.MemberId) t ORDER BY t.G", connection));
-				Assert.Equal(new[] { "1", "2" }, Column(table, "G"));
-				Assert.Equal(new[] { "taro", "hanako" }, Column(table, "B"));
+				// Plain columns keep their values under an alias, in a join and in a derived table;
+				// ORDER BY 1 names the first select column.
+				table = Shop.Table(new GMOMakeShopCommand("SELECT t.G, t.B FROM (SELECT m.GroupId AS G, o.BuyerId AS B FROM Members m JOIN Orders o ON o.BuyerId = m.MemberId) t ORDER BY 1 DESC", connection));
+				Assert.Equal(new[] { "2", "1" }, Column(table, "G"));
+				Assert.Equal(new[] { "hanako", "taro" }, Column(table, "B"));
 
 				// A correlated EXISTS: only members who bought something.
 				table = Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members m WHERE EXISTS (SELECT 1 FROM Orders o WHERE o.BuyerId = m.MemberId) ORDER BY MemberId", connection));

@@ -893,6 +893,28 @@ namespace EvdeFen.Sql
 			}
 		}
 
+		/// <summary>
+		/// ORDER BY 2 sorts by the second column of the select list (of the left query of a
+		/// union): by its alias, or by the column itself when it has none.
+		/// </summary>
+		private static void ResolveOrderPositions(SqlQueryStatement query)
+		{
+			SqlCollection<SqlOrderSpec> specs = query.GetOrderBy();
+			SqlCollection<SqlColumn> columns = query.GetColumns();
+			for (int i = 0; specs != null && columns != null && i < specs.Size(); i++)
+			{
+				SqlValueExpression position = specs.Get(i).GetExpr() as SqlValueExpression;
+				int n;
+				if (position != null && !position.IsParameter() && position.GetValueType() == SqlValueType.NUMBER && int.TryParse(position.GetValueAsString(), out n)
+					&& n >= 1 && n <= columns.Size() && !(columns.Get(n - 1) is SqlWildcardColumn))
+				{
+					SqlColumn column = columns.Get(n - 1);
+					SqlExpression target = column.HasAlias() ? new SqlGeneralColumn(column.GetAlias()) : (SqlExpression)column.Clone();
+					specs.Set(i, new SqlOrderSpec(target, specs.Get(i).GetOrder(), specs.Get(i).IsNullsFirst(), specs.Get(i).HasNulls()));
+				}
+			}
+		}
+
 		private static SqlCollection<SqlOrderSpec> ParseOrderSpecs(SqlTokenizer tokenizer, SqlStatement statement)
 		{
 			SqlCollection<SqlOrderSpec> specs = new SqlCollection<SqlOrderSpec>();
@@ -1313,6 +1335,7 @@ namespace EvdeFen.Sql
 					ParseLimitClause(left, tokenizer);
 				}
 			}
+			ResolveOrderPositions(left);
 			return left;
 		}
 
