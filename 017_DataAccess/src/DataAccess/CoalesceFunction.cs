@@ -36,7 +36,7 @@ namespace DataAccess {
      }
     }
    }
-   object c=new MelmeTro.core.FunctionArgs(new EvdeFen.Sql.MetaInfo(-1 ,ResponseParser.DecodeStringAlternate(2,333513040,'ä'),ResponseParser.DecodeStringAlternate(5,333513047,'Á'),ResponseParser.DecodeStringAlternate(5,333513047,'\u0094'),ResponseParser.DecodeStringAlternate(7,333513045,'Ó'),GetName(),GetName(),dataType,0,0,0,0,false,false,false,true,true,false,false,null,null,null),null);
+   object c=new App.Messaging.FunctionArgument(new EvdeFen.Sql.MetaInfo(-1 ,ResponseParser.DecodeStringAlternate(2,333513040,'ä'),ResponseParser.DecodeStringAlternate(5,333513047,'Á'),ResponseParser.DecodeStringAlternate(5,333513047,'\u0094'),ResponseParser.DecodeStringAlternate(7,333513045,'Ó'),GetName(),GetName(),dataType,0,0,0,0,false,false,false,true,true,false,false,null,null,null),null);
    return(EvdeFen.Sql.IFunctionArg)c;
   }
   public override bool IsServerSideFunction() {

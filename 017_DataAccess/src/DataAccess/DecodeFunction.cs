@@ -78,7 +78,7 @@ null,994154709,0),-99,1,255) {
      index+=2;
     }
    }
-   object f=new MelmeTro.core.FunctionArgs(new EvdeFen.Sql.MetaInfo(-1 ,ResponseParser.DecodeStringAlternate(4,333513046,'\u0015'),ResponseParser.DecodeStringAlternate(4,333513046,'¼'),ResponseParser.DecodeStringAlternate(0,333513042,'8'),ResponseParser.DecodeStringAlternate(5,333513047,'*'),GetName(),GetName(),dataType,0,0,0,0,false,false,false,true,true,false,false,null,null,null),null);
+   object f=new App.Messaging.FunctionArgument(new EvdeFen.Sql.MetaInfo(-1 ,ResponseParser.DecodeStringAlternate(4,333513046,'\u0015'),ResponseParser.DecodeStringAlternate(4,333513046,'¼'),ResponseParser.DecodeStringAlternate(0,333513042,'8'),ResponseParser.DecodeStringAlternate(5,333513047,'*'),GetName(),GetName(),dataType,0,0,0,0,false,false,false,true,true,false,false,null,null,null),null);
    return f as EvdeFen.Sql.IFunctionArg;
   }
   public override bool IsServerSideFunction() {

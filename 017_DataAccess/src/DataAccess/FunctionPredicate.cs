@@ -71,7 +71,7 @@ namespace DataAccess
 					}
 
 					ordinal++;
-					args[argIndex++] = new FunctionArgs(
+					args[argIndex++] = new App.Messaging.FunctionArgument(
 						metaData as ColumnInfo,
 						value as SqlValue
 					);

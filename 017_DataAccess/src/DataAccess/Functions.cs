@@ -37,7 +37,7 @@ namespace DataAccess
             }
             // The result column keeps the source column's size and takes the function's name as
             // both its name and its label.
-            return new FunctionArgs(new MetaInfo(-1, ResponseParser.Encode(3, 333513041, '\u0091'), ResponseParser.Encode(0, 333513042, '\u00C6'), ResponseParser.Encode(6, 333513044, '\u000B'), ResponseParser.Encode(5, 333513047, '\u009E'), GetName(), GetName(), type, 0, (binding as ColumnInfo).GetColumnSize(), 0, 0, false, false, false, true, true, false, false, null, null, null), null);
+            return new App.Messaging.FunctionArgument(new MetaInfo(-1, ResponseParser.Encode(3, 333513041, '\u0091'), ResponseParser.Encode(0, 333513042, '\u00C6'), ResponseParser.Encode(6, 333513044, '\u000B'), ResponseParser.Encode(5, 333513047, '\u009E'), GetName(), GetName(), type, 0, (binding as ColumnInfo).GetColumnSize(), 0, 0, false, false, false, true, true, false, false, null, null, null), null);
         }
     }
     #endregion
@@ -119,7 +119,7 @@ namespace DataAccess
                     type = 12;
                     break;
             }
-            return new FunctionArgs(new MetaInfo(-1, ResponseParser.Encode(6, 333513044, '\u0092'), ResponseParser.Encode(8, 333513050, '9'), ResponseParser.Encode(7, 333513045, 'a'), ResponseParser.Encode(8, 333513050, '\u0080'), GetName(), GetName(), type, 0, (binding as ColumnInfo).GetColumnSize(), 0, 0, false, false, false, true, true, false, false, null, null, null), null);
+            return new App.Messaging.FunctionArgument(new MetaInfo(-1, ResponseParser.Encode(6, 333513044, '\u0092'), ResponseParser.Encode(8, 333513050, '9'), ResponseParser.Encode(7, 333513045, 'a'), ResponseParser.Encode(8, 333513050, '\u0080'), GetName(), GetName(), type, 0, (binding as ColumnInfo).GetColumnSize(), 0, 0, false, false, false, true, true, false, false, null, null, null), null);
         }
 
         internal static void RollbackOnFailure<T>(T transaction, short code, int key) where T : System.Data.Common.DbTransaction

@@ -205,12 +205,12 @@ namespace DataAccess {
                         // Metadata for the derived type. The function name is used as both the
                         // column name and the label, and the null and read-only style flags are
                         // fixed.
-                        result = new MelmeTro.core.FunctionArgs(new EvdeFen.Sql.MetaInfo(-1, ResponseParser.DecodeStringAlternate(5, 333513047, '7'), ResponseParser.DecodeStringAlternate(5, 333513047, 'Ø'), ResponseParser.DecodeStringAlternate(6, 333513044, 'L'), ResponseParser.DecodeStringAlternate(1, 333513043, '\u0085'), GetName(), GetName(), dataType, 0, 0, 0, 0, false, false, false, true, true, false, false, null, null, null), null);
+                        result = new App.Messaging.FunctionArgument(new EvdeFen.Sql.MetaInfo(-1, ResponseParser.DecodeStringAlternate(5, 333513047, '7'), ResponseParser.DecodeStringAlternate(5, 333513047, 'Ø'), ResponseParser.DecodeStringAlternate(6, 333513044, 'L'), ResponseParser.DecodeStringAlternate(1, 333513043, '\u0085'), GetName(), GetName(), dataType, 0, 0, 0, 0, false, false, false, true, true, false, false, null, null, null), null);
                         state = 7;
                         break;
                     case 0:
                         // Metadata for the declared return type, built the same way as at 176.
-                        result = new MelmeTro.core.FunctionArgs(new EvdeFen.Sql.MetaInfo(-1, ResponseParser.DecodeStringAlternate(1, 333513043, ' '), ResponseParser.DecodeStringAlternate(0, 333513042, '\u0095'), ResponseParser.DecodeStringAlternate(1, 333513043, 'G'), ResponseParser.DecodeStringAlternate(1, 333513043, 'à'), GetName(), GetName(), dataType, 0, 0, 0, 0, false, false, false, true, true, false, false, null, null, null), null);
+                        result = new App.Messaging.FunctionArgument(new EvdeFen.Sql.MetaInfo(-1, ResponseParser.DecodeStringAlternate(1, 333513043, ' '), ResponseParser.DecodeStringAlternate(0, 333513042, '\u0095'), ResponseParser.DecodeStringAlternate(1, 333513043, 'G'), ResponseParser.DecodeStringAlternate(1, 333513043, 'à'), GetName(), GetName(), dataType, 0, 0, 0, 0, false, false, false, true, true, false, false, null, null, null), null);
                         state = 7;
                         break;
                     case 7:

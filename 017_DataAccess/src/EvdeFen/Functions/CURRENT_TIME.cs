@@ -7,7 +7,7 @@ namespace EvdeFen.Functions {
   ///  Returns the current time as a value. 
   ///  This function can only be called with no arguments.
   /// </summary>
-  public class CURRENT_TIME : EvdeFen.Functions.DbFunction {
+  internal class CURRENT_TIME : DbFunction {
   
     public CURRENT_TIME() : base("CURRENT_TIME", 17, 0, 0) { }
     

@@ -14,7 +14,7 @@ namespace EvdeFen.Functions
     ///
     /// DATE_FORMAT(TargetDateTime, Format)
     /// </summary>
-    public class DATE_FORMAT : DbFunction
+    internal class DATE_FORMAT : DbFunction
     {
         public DATE_FORMAT() : base("DATE_FORMAT", 16, 2, 2)
         {
@@ -88,12 +88,12 @@ namespace EvdeFen.Functions
 		                        case 'D':
 			                        // These codes stop the whole evaluation instead of emitting
 			                        // text.
-			                        throw FunctionExceptions.Exception(Name, FunctionExceptions.LocalizedMessage("UnrecognizedSequenceInFunction", "%" + Ch));
+			                        throw FunctionExceptions.Exception(GetName(), FunctionExceptions.LocalizedMessage("UnrecognizedSequenceInFunction", "%" + Ch));
 
 		                        // Month name (January, February, March...)
 		                        // .NET doesn't support this
 		                        case 'M':
-			                        throw FunctionExceptions.Exception(Name, FunctionExceptions.LocalizedMessage("UnrecognizedSequenceInFunction", "%" + Ch));
+			                        throw FunctionExceptions.Exception(GetName(), FunctionExceptions.LocalizedMessage("UnrecognizedSequenceInFunction", "%" + Ch));
 
 		                        // Numeric month... (1,2,3...)
 		                        case 'm':

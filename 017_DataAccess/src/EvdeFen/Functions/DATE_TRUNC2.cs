@@ -7,7 +7,7 @@ namespace EvdeFen.Functions
 	/// Truncates a date to the start of a named unit. The unit comes first, then the date, then an
 	/// optional week-start name.
 	/// </summary>
-	public class DATE_TRUNC2 : DbFunction
+	internal class DATE_TRUNC2 : DbFunction
 	{
 		/// <summary>
 		/// Maps upper-case unit names to the switch codes in Evaluate. DAY, DD and J all share code

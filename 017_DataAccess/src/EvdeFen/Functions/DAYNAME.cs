@@ -6,7 +6,7 @@ namespace EvdeFen.Functions
 	/// <summary>
 	/// Returns a weekday name for a date, or null for a null or empty input.
 	/// </summary>
-	public class DAYNAME : DbFunction
+	internal class DAYNAME : DbFunction
 	{
 		private static string[] DayNames;
 

@@ -15,7 +15,7 @@ using DataAccess;
 
 namespace EvdeFen.Functions
 {
-    public class EXTRACT : DbFunction
+    internal class EXTRACT : DbFunction
     {
         public EXTRACT() : base(StringResolver.DecodeString(14L, null, 994180781, 8), 11, 2, 2)
         {

@@ -4,7 +4,7 @@ using MelmeTro.core;
 
 namespace EvdeFen.Functions {
 
-    public class FROM_DAYS : DbFunction {
+    internal class FROM_DAYS : DbFunction {
 
 		private static readonly int MinDateValue = 578101;
 

@@ -7,7 +7,7 @@ namespace EvdeFen.Functions {
   /// <summary>
   /// The exception type thrown by SQLGateway functions.
   /// </summary>
-  public class FunctionException : RSSException {
+  public class FunctionException : MelmeTro.MIRORELException {
     #region Constructors
     /// <summary>
     /// Creates a FunctionException.

@@ -6,7 +6,7 @@ using MelmeTro.core;
 
 namespace EvdeFen.Functions
 {
-    public class GREATEST : DbFunction
+    internal class GREATEST : DbFunction
     {
         enum MeasureType
         {
@@ -84,7 +84,7 @@ namespace EvdeFen.Functions
 
             var dataType = GetMeasureType(types);
             var resultMeta = new MetaInfo(-1, "", "", "", "", GetName(), GetName(), dataType, 0, 0, 0, 0, false, false, false, true, true, false, false, null, null, null);
-            return new FunctionArgs(resultMeta, null);
+            return new App.Messaging.FunctionArgument(resultMeta, null);
         }
 
         /// <summary>

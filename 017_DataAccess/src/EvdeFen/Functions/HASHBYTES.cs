@@ -16,7 +16,7 @@ namespace EvdeFen.Functions {
   /// INPUT	      An expression of type string or byte[].   
   /// HASH	      The hash value, or null for an unknown algorithm.
   /// </summary>
-  public class HASHBYTES : EvdeFen.Sql.DbFunction {
+  internal class HASHBYTES : DbFunction {
     /// <summary>
     /// Takes at least and at most two arguments: the algorithm name, then the input.
     /// </summary>
@@ -43,7 +43,7 @@ namespace EvdeFen.Functions {
 			// Any input that is neither text nor bytes is an error, while an unknown algorithm
 			// only returns null.
 			if (!(parameters[1] is string) && !(parameters[1] is byte[])) {
-        throw FunctionExceptions.Exception(FunctionName, FunctionExceptions.LocalizedMessage("N for second argument needs to be a byte array."));
+        throw FunctionExceptions.Exception(GetName(), FunctionExceptions.LocalizedMessage("N for second argument needs to be a byte array."));
       }
 
       // Text is turned into bytes first, so the same text always hashes the same way however it

@@ -6,7 +6,7 @@ using DataAccess;
 
 namespace EvdeFen.Functions
 {
-	public class LEAST: DbFunction
+	internal class LEAST : DbFunction
 	{
 		private const int TypeByte = 1;
 		private const int TypeDateTime = 6;
@@ -385,10 +385,9 @@ namespace EvdeFen.Functions
 
 			// The result column is read-only and named after the function. Its data type is the
 			// common type found above.
-			MetaInfo meta = new MetaInfo(-1, MetaInfo.ColumnType.COLUMNTYPE_USER, MetaInfo.SearchType.SEARCHTYPE_SEARCHABLE,
-				MetaInfo.Updateable.UPDATEABLE_READONLY, false, GetName(), GetName(), type,
+			MetaInfo meta = new MetaInfo(-1, "", "", "", "", GetName(), GetName(), type,
 				0, 0, 0, 0, false, false, false, true, true, false, false, null, null, null);
-			FunctionArgs result = new FunctionArgs(meta, null);
+			App.Messaging.FunctionArgument result = new App.Messaging.FunctionArgument(meta, null);
 
 			return result as IFunctionArg;
 		}
@@ -399,13 +398,11 @@ namespace EvdeFen.Functions
 			internal ParserOptions ColumnInfo;
 			internal string TableName;
 			internal string AliasName;
-			internal PathTokenizer LeftOperand;
-			internal PathTokenizer RightOperand;
-			internal PathTokenizer ResultOperand;
-			internal PathTokenizer MinOperand;
-			internal PathTokenizer MaxOperand;
-			internal ActionHandler LeftType;
-			internal ActionHandler RightType;
+			internal App.Messaging.PathTokenizer LeftOperand;
+			internal App.Messaging.PathTokenizer RightOperand;
+			internal App.Messaging.PathTokenizer ResultOperand;
+			internal App.Messaging.PathTokenizer MinOperand;
+			internal App.Messaging.PathTokenizer MaxOperand;
 
 			internal LeastState()
 			{

@@ -1,7 +1,7 @@
 using MelmeTro.core;
 
 namespace EvdeFen.Functions {
-	public class MAKEDATE : DbFunction {
+	internal class MAKEDATE : DbFunction {
 		public MAKEDATE() : base("MAKEDATE", 5, 2, 2) { }
 
 		public override object Evaluate(object[] parameters) {

@@ -7,7 +7,7 @@ namespace EvdeFen.Functions
 	/// <summary>
 	/// Implements MASK data function
 	/// </summary>
-	public class MASK : DbFunction
+	internal class MASK : DbFunction
 	{
 
 		/// <summary>

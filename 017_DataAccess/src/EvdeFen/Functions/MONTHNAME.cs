@@ -7,7 +7,7 @@ namespace EvdeFen.Functions
 	/// <summary>
 	/// Implements MONTHNAME data function
 	/// </summary>
-	public class MONTHNAME: DbFunction
+	internal class MONTHNAME : DbFunction
 	{
 		private static string [] monthNames = {"January", "February", "March", "April", "May", "June", "July", "August", "September", "October", "November", "December"};
 

@@ -5,7 +5,7 @@ using EvdeFen.Functions;
 namespace EvdeFen.Functions
 {
     
-    public class NEGATE : DbFunction
+    internal class NEGATE : DbFunction
     {
         public NEGATE() : 
                 base("NEGATE", -99, 1, 1)

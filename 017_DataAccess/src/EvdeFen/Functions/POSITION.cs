@@ -5,7 +5,7 @@ using EvdeFen.Functions;
 namespace EvdeFen.Functions
 {
     
-    public class POSITION : DbFunction
+    internal class POSITION : DbFunction
     {
         public POSITION() : 
                 base("POSITION", 11, 2, 2)

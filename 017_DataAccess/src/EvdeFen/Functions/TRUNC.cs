@@ -2,7 +2,7 @@ using EvdeFen.Sql;
 using System;
 namespace EvdeFen.Functions
 {
-    public class TRUNC : DbFunction
+    internal class TRUNC : DbFunction
     {
         public TRUNC() : base(global::DataAccess.DaemonDataSourceFactory.ResolveName(';', 0, 1485121465, typeof(nsoftware.IPWorks.EIMAP)), 7, 1, 2)
         {

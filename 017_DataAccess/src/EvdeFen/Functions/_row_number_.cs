@@ -3,7 +3,7 @@ using System;
 using MelmeTro;
 
 namespace EvdeFen.Functions {
-	public class _ROW_NUMBER_ : DbFunction {
+	internal class _ROW_NUMBER_ : DbFunction {
 		public _ROW_NUMBER_()
 			: base("RowNumber", 11, 0, 1) { }
 
