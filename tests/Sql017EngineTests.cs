@@ -1,4 +1,6 @@
+using DataAccess;
 using EvdeFen.Functions;
+using EvdeFen.Sql;
 using Xunit;
 
 namespace Tests
@@ -16,6 +18,24 @@ namespace Tests
 			Assert.Contains("one parameter", Assert.ThrowsAny<System.Exception>(() => new NEGATE().Evaluate(new object[] { 1, 2 })).Message);
 			// Both texts are read through DbFunction.Converter: the position of the first in the second.
 			Assert.Equal(4, new POSITION().Evaluate(new object[] { "lo", "hello" }));
+		}
+	
+		[Fact]
+		public void AggregatesOn015sAggregateBaseTypeTheirResultAndName()
+		{
+			IFunctionArg[] intColumn = { new App.Messaging.FunctionArgument(new MetaInfo(-1, "", "", "", "", "N", "N", 2, 0, 4, 0, 0, false, false, false, true, true, false, false, null, null, null), null) };
+			// MAX has no OnPrepare of its own: the base keeps the column's type and size.
+			ColumnInfo result = new MaxFunction().Prepare(intColumn).GetDynamicBinding();
+			Assert.Equal(2, result.GetDataType());
+			Assert.Equal(4, result.GetColumnSize());
+			Assert.Equal("STDEVP", new StdevPFunction().GetName());
+		}
+
+		[Fact]
+		public void PeriodTableNamesReadIntoThreeParts()
+		{
+			Assert.Equal(new[] { "c", "s", "t" }, MelmeTro.core.ParserCore.ParsePeriodTableName(new SqlTokenizer("c.s.t")));
+			Assert.Equal(new[] { null, null, "t" }, MelmeTro.core.ParserCore.ParsePeriodTableName(new SqlTokenizer("t")));
 		}
 	}
 }

@@ -24,6 +24,11 @@ namespace EvdeFen.Functions
 		{
 			return IsNullValue(parameter);
 		}
+
+		public virtual bool IsPredictableReturnDataType()
+		{
+			return false;
+		}
 	}
 
 	/// <summary>

@@ -33,5 +33,13 @@ namespace MelmeTro.core
 		{
 			return ExpressionParser.IsParameterExpression(expression);
 		}
+
+		/// <summary>
+		/// Reads a dotted name (catalog.schema.table) into three parts, missing leading parts null.
+		/// </summary>
+		public static string[] ParsePeriodTableName(SqlTokenizer tokenizer)
+		{
+			return ExpressionParser.ParseTableName(tokenizer);
+		}
 	}
 }
