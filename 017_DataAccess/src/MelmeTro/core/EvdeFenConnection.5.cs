@@ -156,7 +156,7 @@ namespace MelmeTro.core
 		/// Builds the data access chain once and keeps it in constraintState.SecondaryDataAccess;
 		/// later calls return the same instance even if properties change.
 		/// </summary>
-		private IDataAccess BuildDataAccess()
+		internal IDataAccess BuildDataAccess()
 		{
 			object dc;
 			bool value;
