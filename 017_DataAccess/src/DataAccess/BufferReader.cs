@@ -29,7 +29,7 @@ namespace DataAccess
 			return this.IsVisible;
 		}
 
-		public virtual void Accept(BinaryBuffer2 buffer)
+		public virtual void Accept(ByteBuffer4 buffer)
 		{
 			buffer.WriteBytesChecked(this.Payload, this.Level);
 		}
@@ -171,15 +171,15 @@ namespace DataAccess
 
 		public byte[] GetBytes()
 		{
-			ByteBuffer5 result = this.Build();
-			return (byte[])result.Payload;
+			DatabaseHelper result = this.Build();
+			return (byte[])result.Buffer;
 		}
 
-		public ByteBuffer5 Build()
+		public DatabaseHelper Build()
 		{
-			BinaryBuffer2 buffer = new BinaryBuffer2();
+			ByteBuffer4 buffer = new ByteBuffer4();
 			this.Accept(buffer);
-			return buffer.Serialize();
+			return buffer.GetResult();
 		}
 
 		protected internal void ThrowMismatch()

@@ -722,6 +722,133 @@ namespace DataAccess
 
 		#endregion
 
+		#region names of the record writers (BufferReader and its kinds)
+
+		public byte[] ReadRemaining()
+		{
+			return ReadBytes();
+		}
+
+		public int GetHeader()
+		{
+			return GetTag();
+		}
+
+		public void Compact()
+		{
+			ReadHeader();
+		}
+
+		public int ReadVarInt()
+		{
+			return ReadInteger();
+		}
+
+		public void ValidateLength()
+		{
+			ႭႰႣ();
+		}
+
+		public ByteBuffer4 Slice(int index)
+		{
+			return GetChild(index);
+		}
+
+		public string ReadStringAt(int index)
+		{
+			return GetText(index);
+		}
+
+		internal byte[] Data
+		{
+			get { return Content; }
+		}
+
+		public static bool TryParse(byte[] bytes)
+		{
+			return IsWellFormed(bytes);
+		}
+
+		/// <summary>
+		/// Like StartSequence, with any tag: the bytes written, before or after, go under it.
+		/// </summary>
+		public void SetTag(int tag)
+		{
+			encodingTag = tag;
+		}
+
+		public void ResetKind()
+		{
+			StartSequence();
+		}
+
+		public void SetEnabled(bool value)
+		{
+			SetFinal(value);
+		}
+
+		public void ႠႰ(int tag)
+		{
+			WrapAs(tag);
+		}
+
+		public void SetType(int tag)
+		{
+			WrapAs(tag);
+		}
+
+		public byte[] GetPayload()
+		{
+			return ToArray();
+		}
+
+		public byte[] Serialize()
+		{
+			return ToArray();
+		}
+
+		public void ႠႨ(byte[] bytes)
+		{
+			Append(bytes);
+		}
+
+		public void AppendBytes(byte[] bytes)
+		{
+			Append(bytes);
+		}
+
+		public void WriteFrom(ByteBuffer4 other)
+		{
+			Append(other.ToArray());
+		}
+
+		public void WriteBytesChecked(byte[] bytes, int tag)
+		{
+			WriteTagged(bytes, tag);
+		}
+
+		public void WriteInt(int value)
+		{
+			WriteInteger(value, 2);
+		}
+
+		public void WriteInt32(int value, int tag)
+		{
+			WriteInteger(value, tag);
+		}
+
+		public void WriteText(string text)
+		{
+			WriteIdentifier(text, 6);
+		}
+
+		public void WriteString(string text, int tag)
+		{
+			WriteIdentifier(text, tag);
+		}
+		#endregion
+
+
 		#region helpers
 
 		private void AppendBase128(long value)

@@ -62,12 +62,12 @@ namespace DataAccess
 
 			public byte[] GetBytes()
 			{
-				BinaryBuffer2 buffer = new BinaryBuffer2();
+				ByteBuffer4 buffer = new ByteBuffer4();
 				buffer.WriteText(ReturnValueCommand.DecodeTableEntry(1079439699, 1, 0, 0L));
 				int difference = CertificateHandler.ComputeDifference(this.context);
 				buffer.WriteText(CngSignatureKey.GetAlgorithmName(difference));
 				object obj = buffer.GetPayload();
-				buffer = new BinaryBuffer2();
+				buffer = new ByteBuffer4();
 				buffer.WriteBytesChecked(obj as byte[], 48);
 				buffer.WriteBytesChecked(CertificateHandler.Combine(this.state.Ⴐ.GetLeft().ႠႷ(), this.state.Ⴐ.GetRight().ႠႷ(), difference), 3);
 				buffer.ResetKind();

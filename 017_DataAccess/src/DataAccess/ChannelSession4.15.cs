@@ -82,7 +82,7 @@ namespace DataAccess
 			{
 				// Builds the entry's name as a DER SEQUENCE (tag 48) of SETs (tag 49), one per
 				// attribute=value pair, in the order the pairs appear in the string.
-				BinaryBuffer2 sequence = new BinaryBuffer2();
+				ByteBuffer4 sequence = new ByteBuffer4();
 				MelmeTro.core.j2cs.ByteBuffer attributeName = new MelmeTro.core.j2cs.ByteBuffer();
 				MelmeTro.core.j2cs.ByteBuffer attributeValue = new MelmeTro.core.j2cs.ByteBuffer();
 				// Parser state: readingName collects the attribute name up to '='; after that,
@@ -140,7 +140,7 @@ namespace DataAccess
 					}
 					if (complete)
 					{
-						BinaryBuffer2 pair = EncodeAttribute(ValueConverter.GetValueOr<object>(attributeName, 200, 'ÿ'), ValueConverter.GetValueOr<object>(attributeValue, 94, 'i'));
+						ByteBuffer4 pair = EncodeAttribute(ValueConverter.GetValueOr<object>(attributeName, 200, 'ÿ'), ValueConverter.GetValueOr<object>(attributeValue, 94, 'i'));
 						sequence.WriteFrom(WrapInSet(pair));
 						// Both buffers are cleared after each pair, so values do not carry over
 						// into the next attribute.
@@ -153,17 +153,17 @@ namespace DataAccess
 				return (byte[])(object)sequence.GetPayload();
 			}
 
-			private BinaryBuffer2 WrapInSet(BinaryBuffer2 attribute)
+			private ByteBuffer4 WrapInSet(ByteBuffer4 attribute)
 			{
-				BinaryBuffer2 set = new BinaryBuffer2();
+				ByteBuffer4 set = new ByteBuffer4();
 				set.SetTag(49);
 				set.WriteFrom(attribute);
 				return set;
 			}
 
-			private BinaryBuffer2 EncodeAttribute(string name, string value)
+			private ByteBuffer4 EncodeAttribute(string name, string value)
 			{
-				BinaryBuffer2 pair = new BinaryBuffer2();
+				ByteBuffer4 pair = new ByteBuffer4();
 				string identifier = ResolveIdentifier(name);
 				// Tag 6 is the DER OBJECT IDENTIFIER tag. Names found in settings are written as
 				// their mapped identifier, and any other name is written as given.

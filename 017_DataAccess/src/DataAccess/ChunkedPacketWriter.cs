@@ -17,9 +17,9 @@ namespace DataAccess
             this.Level = 48;
         }		
 
-        public override void Accept(BinaryBuffer2 b)
+        public override void Accept(ByteBuffer4 b)
         {
-            BinaryBuffer2 nb = new BinaryBuffer2();
+            ByteBuffer4 nb = new ByteBuffer4();
             headerWriter.Accept(nb);
 
             bodyWriter.Accept(nb);

@@ -35,7 +35,7 @@ namespace DataAccess
             }
             else if (SmpSessionTable.KeysEqual<string, string>(a, MelmeTro.Formatters.toitalic.Ⴃ(991517249, 'ù', 2), 'Õ', '»'))
             {
-                algorithm = new HashAlgorithmBase();
+                algorithm = new Sha512Hasher();
             }
             else if (a.Equals(StringResolver.DecodeString(14L, null, 994137854, 8)))
             {
@@ -70,7 +70,7 @@ namespace DataAccess
             }
             else if (SmpSessionTable.KeysEqual<string, string>(a, MelmeTro.core.MIMEPart.Ⴃ(null, 0, 'S', 278923255), 'ƨ', 'ǆ'))
             {
-                algorithm = new HashAlgorithmBase();
+                algorithm = new Sha512Hasher();
             }
             else if (SmpSessionTable.KeysEqual<string, string>(a, nsoftware.IPWorks.ECertMgr.Ⴍ(7, 8, 675233718), 'Ä', 'ª'))
             {

@@ -23,16 +23,16 @@ namespace DataAccess
             if (SmpSessionTable.KeysEqual<string, string>(name, nsoftware.IPWorks.ECertMgr.DecodeString(15, 5, 675223762), 'ė', 'Ź'))
             {
                BufferReader first = (BufferReader) element.Right.GetItem(0);
-               BinaryBuffer2 sequence = new BinaryBuffer2(first.Payload);
+               ByteBuffer4 sequence = new ByteBuffer4(first.Payload);
                int position = 0;
                // The end of the sequence is found only by Slice throwing, so any exception, not
                // just running past the last item, ends the loop silently.
                while (true)
                {
-                  BinaryBuffer2 entry;
+                  ByteBuffer4 entry;
                   try
                   {
-                     entry = sequence.Slice(position) as BinaryBuffer2;
+                     entry = sequence.Slice(position) as ByteBuffer4;
                   }
                   catch (System.Exception)
                   {
@@ -40,7 +40,7 @@ namespace DataAccess
                   }
                   // Each entry is a pair: item 0 is the name, item 1 the value bytes.
                   string key = entry.ReadStringAt(0) as string;
-                  BinaryBuffer2 value = entry.Slice(1) as BinaryBuffer2;
+                  ByteBuffer4 value = entry.Slice(1) as ByteBuffer4;
                   FrameCodec codec = new FrameCodec();
                   codec.Reader.Text = key;
                   codec.Tracker.Payload = value.Data;

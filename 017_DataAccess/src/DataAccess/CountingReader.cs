@@ -7,7 +7,7 @@ namespace DataAccess
 			this.Level = 2;
 		}
 
-		public override void Accept(BinaryBuffer2 buffer)
+		public override void Accept(ByteBuffer4 buffer)
 		{
 			buffer.WriteInt32(this.Checksum, this.Level);
 		}

@@ -359,7 +359,7 @@ namespace DataAccess
                 byte[] s = new byte[dsaSignature.Length - r.Length];
                 TimeHelper.CopyBlock(dsaSignature, 0, r, 0, r.Length);
                 TimeHelper.CopyBlock(dsaSignature, r.Length, s, 0, s.Length);
-                BinaryBuffer2 encoder = new BinaryBuffer2();
+                ByteBuffer4 encoder = new ByteBuffer4();
                 encoder.ResetKind();
                 encoder.WriteBytesChecked(r, 2);
                 encoder.WriteBytesChecked(s, 2);

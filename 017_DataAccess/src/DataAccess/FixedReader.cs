@@ -10,7 +10,7 @@ namespace DataAccess
 			this.Level = 2;
 		}
 
-		public override void Accept(BinaryBuffer2 buffer)
+		public override void Accept(ByteBuffer4 buffer)
 		{
 			buffer.WriteBytesChecked(this.Payload, this.Level);
 		}

@@ -45,28 +45,28 @@ namespace DataAccess
 			this.CipherTransport.Level = 161;
 		}
 		
-		public override void Accept(BinaryBuffer2 output)
+		public override void Accept(ByteBuffer4 output)
 		{
-			BinaryBuffer2 buffer = new BinaryBuffer2();
-			this.HeaderReader.Accept(buffer as BinaryBuffer2);
+			ByteBuffer4 buffer = new ByteBuffer4();
+			this.HeaderReader.Accept(buffer as ByteBuffer4);
 			this.PayloadReader.Accept(buffer);
-			this.HandshakeReader.Accept(buffer as BinaryBuffer2);
+			this.HandshakeReader.Accept(buffer as ByteBuffer4);
 			bool flag = this.Transport.IsVisible2();
 			if (flag)
 			{
 				this.Transport.SetLevel(160);
-				this.Transport.Accept(buffer as BinaryBuffer2);
+				this.Transport.Accept(buffer as ByteBuffer4);
 			}
-			this.AuthReader.Accept(buffer as BinaryBuffer2);
-			this.ChannelReader.Accept(buffer as BinaryBuffer2);
+			this.AuthReader.Accept(buffer as ByteBuffer4);
+			this.ChannelReader.Accept(buffer as ByteBuffer4);
 			flag = this.CipherTransport.IsVisible2();
 			if (flag)
 			{
 				this.CipherTransport.SetLevel(161);
-				this.CipherTransport.Accept(buffer as BinaryBuffer2);
+				this.CipherTransport.Accept(buffer as ByteBuffer4);
 			}
-			(buffer as BinaryBuffer2).ႠႰ(base.Level);
-			output.ႠႨ(((BinaryBuffer2)buffer).Serialize());
+			(buffer as ByteBuffer4).ႠႰ(base.Level);
+			output.ႠႨ(((ByteBuffer4)buffer).Serialize());
 		}
 		
 		/// <summary>

@@ -12,9 +12,9 @@ namespace DataAccess
 		/// Writes each item in turn under tag 49 and throws on the first item that is not a
 		/// FrameParser, so an output with an item of the wrong kind stops partway.
 		/// </summary>
-		public override void Accept(BinaryBuffer2 output)
+		public override void Accept(ByteBuffer4 output)
 		{
-			BinaryBuffer2 buffer = new BinaryBuffer2();
+			ByteBuffer4 buffer = new ByteBuffer4();
 			for (int i = 0; i < base.Items.Size(); i++)
 			{
 				bool flag = base.Items.Get(i) is FrameParser;
@@ -24,8 +24,8 @@ namespace DataAccess
 				}
 				((FrameParser)base.Items.Get(i)).Accept(buffer);
 			}
-			(buffer as BinaryBuffer2).ႠႰ(base.Level);
-			output.ႠႨ((buffer as BinaryBuffer2).Serialize());
+			(buffer as ByteBuffer4).ႠႰ(base.Level);
+			output.ႠႨ((buffer as ByteBuffer4).Serialize());
 		}
 		
 		/// <summary>

@@ -24,9 +24,9 @@ namespace DataAccess
 			base.Level = 48;
 		}
 
-		public override void Accept(BinaryBuffer2 output)
+		public override void Accept(ByteBuffer4 output)
 		{
-			BinaryBuffer2 result = new BinaryBuffer2();
+			ByteBuffer4 result = new ByteBuffer4();
 			Primary.Accept(result);
 			Secondary.Accept(result);
 
@@ -96,9 +96,9 @@ namespace DataAccess
 			this.Level = 48;
 		}
 
-		public override void Accept(BinaryBuffer2 output)
+		public override void Accept(ByteBuffer4 output)
 		{
-			BinaryBuffer2 result = new BinaryBuffer2();
+			ByteBuffer4 result = new ByteBuffer4();
 
 			// Every element must be a PipelineEncoder; any other type aborts encoding with error
 			// 222 before the tagged result is appended.
@@ -127,9 +127,9 @@ namespace DataAccess
 			this.Level = 48;
 		}
 
-		public override void Accept(BinaryBuffer2 output)
+		public override void Accept(ByteBuffer4 output)
 		{
-			BinaryBuffer2 result = new BinaryBuffer2();
+			ByteBuffer4 result = new ByteBuffer4();
 
 			// Every element must be a StreamDecoder3; any other type aborts with error 222.
 			for (int i = 0; i < Items.Size(); i++)
@@ -166,9 +166,9 @@ namespace DataAccess
 			this.Level = 48;
 		}
 
-		public override void Accept(BinaryBuffer2 output)
+		public override void Accept(ByteBuffer4 output)
 		{
-			BinaryBuffer2 result = new BinaryBuffer2();
+			ByteBuffer4 result = new ByteBuffer4();
 			Header.Accept(result);
 			Items.Accept(result);
 
@@ -250,9 +250,9 @@ namespace DataAccess
 			base.Level = 48;
 		}
 
-		public override void Accept(BinaryBuffer2 output)
+		public override void Accept(ByteBuffer4 output)
 		{
-			BinaryBuffer2 result = new BinaryBuffer2();
+			ByteBuffer4 result = new ByteBuffer4();
 			Left.Accept(result);
 			Right.Accept(result);
 			// Unlike its siblings, this record resets its kind instead of setting tag 48 before it
@@ -300,9 +300,9 @@ namespace DataAccess
 			base.Level = 49;
 		}
 
-		public override void Accept(BinaryBuffer2 output)
+		public override void Accept(ByteBuffer4 output)
 		{
-			BinaryBuffer2 result = new BinaryBuffer2();
+			ByteBuffer4 result = new ByteBuffer4();
 
 			// Only ExtendedFilter elements are accepted; any other type throws error 222.
 			for (int i = 0; i < Items.Size(); i++)

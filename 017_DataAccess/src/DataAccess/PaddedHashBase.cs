@@ -3,7 +3,7 @@ using DataAccess;
 
 namespace DataAccess
 {
-	internal class PaddedHashBase : ShaFamilyBase
+	internal class PaddedHashBase : SpongeHashAlgorithm
 	{
 		protected int blockSize = 256;
 
@@ -15,7 +15,7 @@ namespace DataAccess
 		public PaddedHashBase()
 		{
 			HashSizeValue = 512;
-			dgw = 136;
+			RateBytes = 136;
 		}
 
 		public void SetHashSize(int number)
@@ -29,21 +29,21 @@ namespace DataAccess
 		/// </summary>
 		protected override byte[] HashFinal()
 		{
-			byte[] block = PadBlock(dgu, dgv);
+			byte[] block = PadBlock(InputBuffer, BufferedLength);
 			HashValue = new byte[HashSizeValue / 8];
 			int index = 0;
 			while (index < HashSizeValue / 8)
 			{
-				ႠႭ(block, dgw);
+				Absorb(block, RateBytes);
 				for (int y = 0; y < 5; y++)
 				{
 					for (int x = 0; x < 5; x++)
 					{
-						if (x + 5 * y >= dgw / 8)
+						if (x + 5 * y >= RateBytes / 8)
 						{
 							continue;
 						}
-						ulong lane = dgt[x][y];
+						ulong lane = Lanes[x][y];
 						for (int n = 0; n < 8 && index < HashSizeValue / 8; n++)
 						{
 							HashValue[index] = unchecked((byte)lane);
@@ -52,20 +52,20 @@ namespace DataAccess
 						}
 					}
 				}
-				block = new byte[dgw];
+				block = new byte[RateBytes];
 			}
 			return HashValue;
 		}
 
 		private byte[] PadBlock(byte[] rgb, int cbInput)
 		{
-			// Rounds up to the next multiple of dgw. An exact multiple still gains a whole block,
+			// Rounds up to the next multiple of RateBytes. An exact multiple still gains a whole block,
 			// for example 136 -> 272.
-			byte[] array2 = new byte[cbInput + dgw - cbInput % dgw];
+			byte[] array2 = new byte[cbInput + RateBytes - cbInput % RateBytes];
 			ByteArrayBridge.Ⴐ<Array, Array>(rgb, 0, array2, 0, cbInput, 181, 242);
 			// Marks the message end; cbInput is always inside the array.
 			array2[cbInput] = 31;
-			array2[dgw - 1] ^= 128;
+			array2[RateBytes - 1] ^= 128;
 			return array2;
 		}
 	}

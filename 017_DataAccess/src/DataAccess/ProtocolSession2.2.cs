@@ -157,7 +157,7 @@ namespace DataAccess
 				// the integer settings allow.
 				SetPosition(parser.GetLongLength());
 			}
-			else if (parser.ContainsValue(DaemonDataSourceFactory.ResolveName('å', 0, 1485172685, typeof(BinaryBuffer2))))
+			else if (parser.ContainsValue(DaemonDataSourceFactory.ResolveName('å', 0, 1485172685, typeof(ByteBuffer4))))
 			{
 				if (parser.HasNoSeparator())
 				{

@@ -13,7 +13,7 @@ namespace DataAccess
         public ReaderV1(byte[] data, string tag)
         {
             // Unlike the other reader, no variable-length integer precedes the content.
-            BinaryBuffer2 buffer = new BinaryBuffer2(data);
+            ByteBuffer4 buffer = new ByteBuffer4(data);
             byte[] content = null;
             try {
                 buffer.Compact();
@@ -23,7 +23,7 @@ namespace DataAccess
             }
             // Header flag 16 marks a string wrapper to skip before the key content.
             if ((buffer.GetHeader() & 16) == 16) {
-                BinaryBuffer2 header = new BinaryBuffer2(content);
+                ByteBuffer4 header = new ByteBuffer4(content);
                 header.ReadString();
                 header.ValidateLength();
                 content = buffer.ReadRemaining();
@@ -32,7 +32,7 @@ namespace DataAccess
             // rest is parsed as a nested buffer.
             if ((buffer.GetHeader() & 3) == 3) {
                 int unusedBits = content[0];
-                buffer = new BinaryBuffer2(ByteConverter.SliceBytes(content, 1, content.Length - 1));
+                buffer = new ByteBuffer4(ByteConverter.SliceBytes(content, 1, content.Length - 1));
                 buffer.Compact();
                 content = buffer.ReadRemaining();
             }

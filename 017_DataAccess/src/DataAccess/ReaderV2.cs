@@ -13,7 +13,7 @@ namespace DataAccess
 
         public ReaderV2(byte[] data, string tag)
         {
-			BinaryBuffer2 buffer = new BinaryBuffer2(data);
+			ByteBuffer4 buffer = new ByteBuffer4(data);
 			// A leading wrapper and a variable-length integer are consumed before the key data;
 			// failure means the input is malformed.
 			try {
@@ -26,12 +26,12 @@ namespace DataAccess
 			// Header flag 16 marks an extra wrapper holding a string that must be skipped; flag 4
 			// inside it marks one more nested layer.
 			if ((buffer.GetHeader() & 16) == 16) {
-				BinaryBuffer2 header = new BinaryBuffer2(content);
+				ByteBuffer4 header = new ByteBuffer4(content);
 				header.ReadString();
 				header.ValidateLength();
 				content = buffer.ReadRemaining();
 				if ((buffer.GetHeader() & 4) == 4) {
-					buffer = new BinaryBuffer2(content);
+					buffer = new ByteBuffer4(content);
 					buffer.Compact();
 					buffer.ReadVarInt();
 					content = buffer.ReadRemaining();

@@ -125,7 +125,7 @@ namespace DataAccess
 					{
                         string a;object y;
 
-                            y = MelmeTro.core.CoreProviderExceptions.LocalizedMessage(TDS.Core.TDS_Token.DecodeCachedString(typeof(BinaryBuffer2), 4, 1094183063), new object[0]);
+                            y = MelmeTro.core.CoreProviderExceptions.LocalizedMessage(TDS.Core.TDS_Token.DecodeCachedString(typeof(ByteBuffer4), 4, 1094183063), new object[0]);
                             a = MelmeTro.core.CoreProviderExceptions.LocalizedMessage(nsoftware.IPWorks.ECertMgr.Ⴍ(12, 8, 675257272), new object[] { this.Options.ReplicateEndDate });
 						throw new Exception(((string)(y)) + ((string)(a)), ex);
 					} 

@@ -21,14 +21,14 @@ namespace DataAccess
 		/// The wrapper header, built from Level with bit 32 set, is written only when Payload is
 		/// non-empty, ahead of the base content.
 		/// </summary>
-		public override void Accept(BinaryBuffer2 A_0)
+		public override void Accept(ByteBuffer4 A_0)
 		{
 			if (Payload.Length != 0)
 			{
-				object obj = new BinaryBuffer2();
-				((BinaryBuffer2)obj).SetEnabled(false);
-				((BinaryBuffer2)obj).ႠႰ(base.Level | 32);
-				A_0.ႠႨ((obj as BinaryBuffer2).Serialize());
+				object obj = new ByteBuffer4();
+				((ByteBuffer4)obj).SetEnabled(false);
+				((ByteBuffer4)obj).ႠႰ(base.Level | 32);
+				A_0.ႠႨ((obj as ByteBuffer4).Serialize());
 			}
 			base.Accept(A_0);
 		}
@@ -69,16 +69,16 @@ namespace DataAccess
 		/// Both parts are encoded into a scratch buffer first so the whole record can be written
 		/// with this element's Level as its tag.
 		/// </summary>
-		public override void Accept(BinaryBuffer2 A_0)
+		public override void Accept(ByteBuffer4 A_0)
 		{
-			object obj = new BinaryBuffer2();
-			Primary.Accept((BinaryBuffer2)obj);
+			object obj = new ByteBuffer4();
+			Primary.Accept((ByteBuffer4)obj);
 			if (Secondary.IsVisible2())
 			{
-				Secondary.Accept(obj as BinaryBuffer2);
+				Secondary.Accept(obj as ByteBuffer4);
 			}
-			((BinaryBuffer2)obj).ႠႰ(base.Level);
-			A_0.ႠႨ((obj as BinaryBuffer2).Serialize());
+			((ByteBuffer4)obj).ႠႰ(base.Level);
+			A_0.ႠႨ((obj as ByteBuffer4).Serialize());
 		}
 
 		/// <summary>
@@ -177,13 +177,13 @@ namespace DataAccess
 			base.Level = 48;
 		}
 
-		public override void Accept(BinaryBuffer2 A_0)
+		public override void Accept(ByteBuffer4 A_0)
 		{
-			object obj = new BinaryBuffer2();
-			Primary.Accept(obj as BinaryBuffer2);
-			Secondary.Accept(obj as BinaryBuffer2);
-			((BinaryBuffer2)obj).ႠႰ(base.Level);
-			A_0.ႠႨ((obj as BinaryBuffer2).Serialize());
+			object obj = new ByteBuffer4();
+			Primary.Accept(obj as ByteBuffer4);
+			Secondary.Accept(obj as ByteBuffer4);
+			((ByteBuffer4)obj).ႠႰ(base.Level);
+			A_0.ႠႨ((obj as ByteBuffer4).Serialize());
 		}
 
 		/// <summary>

@@ -63,29 +63,29 @@ namespace DataAccess
 			this.CipherStage.SetVisible(false);
 		}
 		
-		public override void Accept(BinaryBuffer2 output)
+		public override void Accept(ByteBuffer4 output)
 		{
-			BinaryBuffer2 buffer = new BinaryBuffer2();
+			ByteBuffer4 buffer = new ByteBuffer4();
 			// The header payload is set to 1 on every write, overwriting any value already held.
 			this.HeaderStage.Payload = 1;
-			this.HeaderStage.Accept(buffer as BinaryBuffer2);
-			this.ExchangeStage.Accept(buffer as BinaryBuffer2);
+			this.HeaderStage.Accept(buffer as ByteBuffer4);
+			this.ExchangeStage.Accept(buffer as ByteBuffer4);
 			this.SessionStage.Accept(buffer);
 			bool flag = this.ChannelStage.IsVisible2();
 			if (flag)
 			{
 				this.ChannelStage.SetLevel(160);
-				this.ChannelStage.Accept(buffer as BinaryBuffer2);
+				this.ChannelStage.Accept(buffer as ByteBuffer4);
 			}
 			flag = this.CipherStage.IsVisible2();
 			if (flag)
 			{
 				this.CipherStage.SetLevel(161);
-				this.CipherStage.Accept(buffer as BinaryBuffer2);
+				this.CipherStage.Accept(buffer as ByteBuffer4);
 			}
-			this.AuthStage.Accept(buffer as BinaryBuffer2);
-			(buffer as BinaryBuffer2).ႠႰ(base.Level);
-			output.ႠႨ(((BinaryBuffer2)buffer).Serialize());
+			this.AuthStage.Accept(buffer as ByteBuffer4);
+			(buffer as ByteBuffer4).ႠႰ(base.Level);
+			output.ႠႨ(((ByteBuffer4)buffer).Serialize());
 		}
 		
 		protected internal override int ReadTail(byte[] data, int offset)

@@ -5,10 +5,10 @@ using DataAccess;
 namespace DataAccess
 {
 	/// <summary>
-	/// SHA-224 sized digest over the shared sponge base; dgw is the rate in bytes, read by
-	/// PaddedHashBase as dgw / 8 lanes.
+	/// SHA-224 sized digest over the shared sponge base; RateBytes is the rate in bytes, read by
+	/// PaddedHashBase as RateBytes / 8 lanes.
 	/// </summary>
-	internal sealed class Sha224Algorithm : ShaFamilyBase
+	internal sealed class Sha224Algorithm : SpongeHashAlgorithm
 	{
 		static Sha224Algorithm()
 		{
@@ -18,7 +18,7 @@ namespace DataAccess
 		public Sha224Algorithm()
 		{
 			HashSizeValue = 224;
-			dgw = 144;
+			RateBytes = 144;
 
 			try
 			{
@@ -28,10 +28,10 @@ namespace DataAccess
 			catch (Exception) { }
 		}
 
-		public override object Clone()
+		public override object CloneState()
 		{
 			Sha224Algorithm copy = new Sha224Algorithm();
-			ႠႥ(copy);
+			CopyStateTo(copy);
 			return copy;
 		}
 	}

@@ -3,7 +3,7 @@ using DataAccess;
 
 namespace DataAccess
 {
-	internal sealed class Sha256Algorithm : ShaFamilyBase
+	internal sealed class Sha256Algorithm : SpongeHashAlgorithm
 	{
 		static Sha256Algorithm()
 		{
@@ -13,7 +13,7 @@ namespace DataAccess
 		public Sha256Algorithm()
 		{
 			HashSizeValue = 256;
-			dgw = 136;
+			RateBytes = 136;
 
 			try
 			{
@@ -23,10 +23,10 @@ namespace DataAccess
 			catch { }
 		}
 
-		public override object Clone()
+		public override object CloneState()
 		{
 			Sha256Algorithm copy = new Sha256Algorithm();
-			ႠႥ(copy);
+			CopyStateTo(copy);
 			return copy;
 		}
 

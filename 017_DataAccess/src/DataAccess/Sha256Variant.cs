@@ -17,7 +17,7 @@ namespace DataAccess
 		public Sha256Variant()
 		{
 			HashSizeValue = 256;
-			dgw = 168;
+			RateBytes = 168;
 			blockSize = 128;
 		}
 

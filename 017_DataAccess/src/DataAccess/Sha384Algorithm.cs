@@ -6,7 +6,7 @@ using DataAccess;
 
 namespace DataAccess
 {
-	internal sealed class Sha384Algorithm : ShaFamilyBase
+	internal sealed class Sha384Algorithm : SpongeHashAlgorithm
 	{
 		static Sha384Algorithm()
 		{
@@ -17,7 +17,7 @@ namespace DataAccess
 		{
 			HashSizeValue = 384;
 			// A 104-byte rate gives 13 lanes per squeeze, enough for 48 output bytes in one pass.
-			dgw = 104;
+			RateBytes = 104;
 
 			try
 			{
@@ -26,10 +26,10 @@ namespace DataAccess
 			catch (Exception) { }
 		}
 
-		public override object Clone()
+		public override object CloneState()
 		{
 			Sha384Algorithm copy = new Sha384Algorithm();
-			ႠႥ(copy);
+			CopyStateTo(copy);
 			return copy;
 		}
 

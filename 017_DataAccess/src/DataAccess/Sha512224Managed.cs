@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 
 namespace DataAccess
 {
-  internal sealed class Sha512224Managed : HashAlgorithmBase
+  internal sealed class Sha512224Managed : Sha512Hasher
   {
     /// <summary>
     /// Hash output is truncated to 224 bits from a 512-bit chaining state.
@@ -22,10 +22,10 @@ namespace DataAccess
       }
     }
 
-    public override object Clone()
+    public override object Duplicate()
     {
       Sha512224Managed clone = new Sha512224Managed();
-      this.ႠႥ(clone);
+      this.CopyStateTo(clone);
       return clone;
     }
 
@@ -35,14 +35,14 @@ namespace DataAccess
     public override void Initialize()
     {
       base.Initialize();
-      this.Ⴃ[0] = 10105294471447203234ul;
-      this.Ⴃ[1] = 8350123849800275158ul;
-      this.Ⴃ[2] = 2160240930085379202ul;
-      this.Ⴃ[3] = 7466358040605728719ul;
-      this.Ⴃ[4] = 1111592415079452072ul;
-      this.Ⴃ[5] = 8638871050018654530ul;
-      this.Ⴃ[6] = 4583966954114332360ul;
-      this.Ⴃ[7] = 1230299281376055969ul;
+      this.HashState[0] = 10105294471447203234ul;
+      this.HashState[1] = 8350123849800275158ul;
+      this.HashState[2] = 2160240930085379202ul;
+      this.HashState[3] = 7466358040605728719ul;
+      this.HashState[4] = 1111592415079452072ul;
+      this.HashState[5] = 8638871050018654530ul;
+      this.HashState[6] = 4583966954114332360ul;
+      this.HashState[7] = 1230299281376055969ul;
     }
 
     static Sha512224Managed()

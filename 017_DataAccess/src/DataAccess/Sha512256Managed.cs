@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 
 namespace DataAccess
 {
-  internal sealed class Sha512256Managed : HashAlgorithmBase
+  internal sealed class Sha512256Managed : Sha512Hasher
   {
     /// <summary>
     /// Hash output is truncated to 256 bits from a 512-bit chaining state.
@@ -22,10 +22,10 @@ namespace DataAccess
       }
     }
 
-    public override object Clone()
+    public override object Duplicate()
     {
       Sha512256Managed clone = new Sha512256Managed();
-      this.ႠႥ(clone);
+      this.CopyStateTo(clone);
       return clone;
     }
 
@@ -35,14 +35,14 @@ namespace DataAccess
     public override void Initialize()
     {
       base.Initialize();
-      this.Ⴃ[0] = 2463787394917988140ul;
-      this.Ⴃ[1] = 11481187982095705282ul;
-      this.Ⴃ[2] = 2563595384472711505ul;
-      this.Ⴃ[3] = 10824532655140301501ul;
-      this.Ⴃ[4] = 10819967247969091555ul;
-      this.Ⴃ[5] = 13717434660681038226ul;
-      this.Ⴃ[6] = 3098927326965381290ul;
-      this.Ⴃ[7] = 1060366662362279074ul;
+      this.HashState[0] = 2463787394917988140ul;
+      this.HashState[1] = 11481187982095705282ul;
+      this.HashState[2] = 2563595384472711505ul;
+      this.HashState[3] = 10824532655140301501ul;
+      this.HashState[4] = 10819967247969091555ul;
+      this.HashState[5] = 13717434660681038226ul;
+      this.HashState[6] = 3098927326965381290ul;
+      this.HashState[7] = 1060366662362279074ul;
     }
 
     static Sha512256Managed()

@@ -16,7 +16,7 @@ namespace DataAccess
 		public Sha512Variant()
 		{
 			HashSizeValue = 512;
-			dgw = 136;
+			RateBytes = 136;
 			blockSize = 256;
 		}
 

@@ -226,7 +226,7 @@ namespace DataAccess
 			return array;
 		}
 
-		private void Absorb(byte[] A_0, int A_1)
+		protected void Absorb(byte[] A_0, int A_1)
 		{
 			// Callers must pass whole blocks only.
 			if (A_1 % this.RateBytes != 0)

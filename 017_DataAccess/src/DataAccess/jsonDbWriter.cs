@@ -89,7 +89,7 @@ namespace DataAccess {
             }
 
             public byte[] GetBytes() {
-                var ms = new BinaryBuffer2();
+                var ms = new ByteBuffer4();
                 // Writes the three shared parameters in order as INTEGER elements (tag 2); the
                 // nodes must be read A, B, C, because the reader expects that sequence.
                 ms.WriteBytesChecked(nodes.GetNodeA().ToByteArray(), 2);
@@ -97,14 +97,14 @@ namespace DataAccess {
                 ms.WriteBytesChecked(nodes.GetNodeC().ToByteArray(), 2);
                 var parameters = (byte[]) ms.GetPayload();
 
-                ms = new BinaryBuffer2();
+                ms = new ByteBuffer4();
                 ms.WriteText(MelmeTro.core.MIMEPart.DecodeString(null, 3, 'P', 278923186));
                 // Tag 48 wraps the identifier text and the parameter integers in one SEQUENCE,
                 // giving the algorithm block shared by the public and private layouts.
                 ms.WriteBytesChecked(parameters, 48);
                 var algorithm = (byte[]) ms.GetPayload();
 
-                ms = new BinaryBuffer2();
+                ms = new ByteBuffer4();
                 ms.WriteBytesChecked(start.ToByteArray(), 2);
                 var content = (byte[]) ms.GetPayload();
 
@@ -114,7 +114,7 @@ namespace DataAccess {
                 Array.Copy(content, 0, buffer, 1, content.Length);
 
                 buffer[0] = 0;
-                ms = new BinaryBuffer2();
+                ms = new ByteBuffer4();
                 ms.WriteBytesChecked(algorithm, 48);
                 // Tag 3 marks the BIT STRING that holds the padded integer; writing content
                 // directly without the leading zero byte would shift every bit.
@@ -178,22 +178,22 @@ namespace DataAccess {
             }
 
             public byte[] GetBytes() {
-                var ms = new BinaryBuffer2();
+                var ms = new ByteBuffer4();
                 ms.WriteBytesChecked(nodes.GetNodeA().ToByteArray(), 2);
                 ms.WriteBytesChecked(nodes.GetNodeB().ToByteArray(), 2);
                 ms.WriteBytesChecked(nodes.GetNodeC().ToByteArray(), 2);
                 var parameters = (byte[]) ms.GetPayload();
 
-                ms = new BinaryBuffer2();
+                ms = new ByteBuffer4();
                 ms.WriteText(MelmeTro.core.MIMEPart.DecodeString(null, 7, 'g', 278923190));
                 ms.WriteBytesChecked(parameters, 48);
                 var algorithm = (byte[]) ms.GetPayload();
 
-                ms = new BinaryBuffer2();
+                ms = new ByteBuffer4();
                 ms.WriteBytesChecked(start.ToByteArray(), 2);
                 var content = (byte[]) ms.GetPayload();
 
-                ms = new BinaryBuffer2();
+                ms = new ByteBuffer4();
                 // The leading integer zero is the version field of the private key layout and must
                 // come before the algorithm block.
                 ms.WriteInt(0);
