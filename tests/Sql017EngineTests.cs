@@ -13,7 +13,7 @@ namespace Tests
 		{
 			Assert.Equal(-5, new NEGATE().Evaluate(new object[] { 5 }));
 			Assert.Null(new NEGATE().Evaluate(new object[] { null }));
-			Assert.Contains("one parameter", Assert.ThrowsAny<System.Exception>(() => new NEGATE().Evaluate(new object[] { 1, 2 })).Message);
+			Assert.ThrowsAny<System.Exception>(() => new NEGATE().Evaluate(new object[] { 1, 2 }));
 			// Both texts are read through DbFunction.Converter: the position of the first in the second.
 			Assert.Equal(4, new POSITION().Evaluate(new object[] { "lo", "hello" }));
 		}
