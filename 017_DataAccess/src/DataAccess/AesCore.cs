@@ -1,0 +1,51 @@
+namespace DataAccess
+{
+	/// <summary>
+	/// The block functions the AES and Twofish transforms call: ExpandKey (ႭႤ) fills the AES
+	/// encryption and decryption round keys and returns the round count, EncryptBlock (ႭႰ) and
+	/// ႭႭ encrypt and decrypt a 16-byte block (RijndaelCipher's); ႣႣ sets up the Twofish subkeys
+	/// and S-boxes from a key, ႣႭ and ႣႳ encrypt and decrypt a 16-byte block (TwofishAlgorithm2's).
+	/// </summary>
+	internal static class AesCore
+	{
+		internal static int ExpandKey(byte[] key, uint[] encryptionKey, uint[] decryptionKey)
+		{
+			return RijndaelCipher.ExpandKey(key, encryptionKey, decryptionKey);
+		}
+
+		internal static int ႭႤ(byte[] key, uint[] encryptionKey, uint[] decryptionKey)
+		{
+			return RijndaelCipher.ExpandKey(key, encryptionKey, decryptionKey);
+		}
+
+		internal static void EncryptBlock(byte[] block, uint[] key, int rounds)
+		{
+			RijndaelCipher.EncryptBlock(block, key, rounds);
+		}
+
+		internal static void ႭႰ(byte[] block, uint[] key, int rounds)
+		{
+			RijndaelCipher.EncryptBlock(block, key, rounds);
+		}
+
+		internal static void ႭႭ(byte[] block, uint[] key, int rounds)
+		{
+			RijndaelCipher.DecryptBlock(block, key, rounds);
+		}
+
+		internal static void ႣႣ(byte[] key, uint[] subKeys, uint[] sBoxes)
+		{
+			App.Messaging.TwofishAlgorithm2.c(key, subKeys, sBoxes);
+		}
+
+		internal static void ႣႭ(byte[] block, uint[] subKeys, uint[] sBoxes)
+		{
+			App.Messaging.TwofishAlgorithm2.d(block, subKeys, sBoxes);
+		}
+
+		internal static void ႣႳ(byte[] block, uint[] subKeys, uint[] sBoxes)
+		{
+			App.Messaging.TwofishAlgorithm2.F(block, subKeys, sBoxes);
+		}
+	}
+}
