@@ -1,0 +1,38 @@
+namespace DataAccess
+{
+	/// <summary>
+	/// A point of an elliptic curve: GetFirst() (also ႠႰ()) is x, GetSecond() (also ႠႣ()) is y.
+	/// </summary>
+	internal sealed class KeyPair
+	{
+		private readonly BigNumber x;
+
+		private readonly BigNumber y;
+
+		public KeyPair(BigNumber x, BigNumber y)
+		{
+			this.x = x;
+			this.y = y;
+		}
+
+		public BigNumber GetFirst()
+		{
+			return x;
+		}
+
+		public BigNumber GetSecond()
+		{
+			return y;
+		}
+
+		public BigNumber ႠႰ()
+		{
+			return x;
+		}
+
+		public BigNumber ႠႣ()
+		{
+			return y;
+		}
+	}
+}
