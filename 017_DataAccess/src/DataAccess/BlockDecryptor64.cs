@@ -11,9 +11,9 @@ namespace DataAccess
 		internal BlockDecryptor64(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding, long counter) : base(iv, 64, 64, mode, padding, 64)
 		{
 			this.state = new PageCache2.StateHolder();
-			this.state.Hash = new HashState2();
+			this.state.hashState = new HashState2();
 			// Must run before any block is processed, since ProcessBlock uses the same state.
-			this.state.Hash.Compress(key, iv, counter);
+			this.state.hashState.Compress(key, iv, counter);
 			this.FinalBlockPending = true;
 			this.ReuseEnabled = true;
 			this.MultiBlockEnabled = true;
@@ -21,7 +21,7 @@ namespace DataAccess
 
 		protected override void ProcessBlock()
 		{
-			this.state.Hash.AbsorbTail(this.InputBuffer);
+			this.state.hashState.AbsorbTail(this.InputBuffer);
 		}
 
 		private PageCache2.StateHolder state;
