@@ -160,7 +160,7 @@ namespace DataAccess
 			string name = algorithmName.ToLower();
 			if (name.Equals("md5"))
 			{
-				obj = new Md5Hasher();
+				obj = new Md5Hasher2();
 			}
 			else if (name.Equals("rsa-sha1"))
 			{

@@ -298,4 +298,20 @@ namespace DataAccess
 			HashState[7] = 3204075428u;
 		}
 	}
+
+	internal sealed class RequestContext2
+	{
+		/// <summary>
+		/// The block Sha256Algorithm2 collects: Length of the 64 Payload bytes filled, IsFinal once
+		/// the 64-bit bit count has wrapped.
+		/// </summary>
+		internal sealed class FrameHeader
+		{
+			internal int Length;
+
+			internal byte[] Payload;
+
+			internal bool IsFinal;
+		}
+	}
 }
