@@ -338,6 +338,14 @@ namespace DataAccess
 			return result;
 		}
 
+		/// <summary>
+		/// Appends an OpenPGP time (seconds since 1970, UTC) as text in the given date format.
+		/// </summary>
+		public static void WriteTimestampValue(long seconds, string format, ByteBuffer6 output)
+		{
+			output.AppendText(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(seconds).ToString(format));
+		}
+
 		/// <summary>The time now in seconds since 1970 (UTC), as OpenPGP stamps packets.</summary>
 		public static long GetCurrentTimestamp()
 		{
