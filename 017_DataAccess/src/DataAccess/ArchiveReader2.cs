@@ -544,6 +544,11 @@ namespace DataAccess
             settings.IsComplete = a;
         }
 
+        public void SetIsLocked(bool a)
+        {
+            isLocked = a;
+        }
+
         public int GetPosition6()
         {
             return Mode;

@@ -283,7 +283,7 @@ namespace DataAccess
 				builder.Append('S');
 			}
 			// BlockSize selects the curve variant; values outside 0 to 2 are rejected below.
-			int length = this.GetSeparatorCode(BlockSize);
+			int length = GetSeparatorCode(BlockSize);
 			if (BlockSize == 0)
 			{
 				builder.Append(includePrivate ? MelmeTro.core.MIMEPart.GetString(null, 6, '\u0091', 278967180) : ResponseParser.DecodeStringFromTable(7, 851953110, '5'));

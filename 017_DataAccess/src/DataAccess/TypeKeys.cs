@@ -27,6 +27,7 @@ namespace DataAccess
 	internal class BlockEncoder4 { }
 	internal class BufferedSink2 { }
 	internal class CacheResetStatement { }
+	internal class CacheSession { }
 	internal class CertificateHolder2
 	{
 		internal class CertificateEntry { }
