@@ -336,7 +336,7 @@ namespace DataAccess
             int taken = this.TakeEntries(entries, 0, entries.Length);
             // With flag 41 each entry is copied into a settings node popped from the target before
             // it is applied. Otherwise the entries are applied directly.
-            if (ConnectionSettings3.IsFlagSet(41))
+            if (SessionHelper.IsKnownCode(41))
             {
                 for (int index = 0; index < entries.Length; index++)
                 {
@@ -399,7 +399,7 @@ namespace DataAccess
             {
                 item = ConfigNode.DeepCopy(entry, false);
             }
-            else if (ConnectionSettings3.IsFlagSet(40))
+            else if (SessionHelper.IsKnownCode(40))
             {
                 item = ConfigNode.ShallowCopy(entry, false);
                 entry.ClearValues(ResponseParser.DecodeStringFromTable(5, 851956685, '\u0088'));

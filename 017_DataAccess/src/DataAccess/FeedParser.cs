@@ -584,7 +584,7 @@ namespace DataAccess {
 
         protected internal void ProcessRecords(FeedContext a, ConfigNode b) {
             // The page index is logged only when that flag is set.
-            if (ConnectionSettings3.IsFlagSet(10)) {
+            if (SessionHelper.IsKnownCode(10)) {
                 logWriter.SetValue(DaemonDataSourceFactory.ResolveName('\u000E', 8, 1485124243, typeof(ProfileSettings)), pageIndex.ToString());
             }
             try {
@@ -626,7 +626,7 @@ namespace DataAccess {
                 finally {
                     // On a read-only result state, the values are cleared from the record after
                     // each pass unless that flag is set.
-                    if (a.ResultState != null && a.ResultState.ReadOnly && !ConnectionSettings3.IsFlagSet(40)) {
+                    if (a.ResultState != null && a.ResultState.ReadOnly && !SessionHelper.IsKnownCode(40)) {
                         b.ClearValues(ResponseParser.DecodeStringFromTable(2, 851956682, 'Ô'));
                     }
                     a.TryPopEntry();

@@ -39,5 +39,10 @@ namespace DataAccess {
      string GetSource();
      string GetTarget();
      void SetTimeoutValue(string value);
+     string GetOption(string name);
+     string GetValue(string name);
+     string[] GetNames();
+     string GetKind();
+     string GetProperty(string name);
   }
 }

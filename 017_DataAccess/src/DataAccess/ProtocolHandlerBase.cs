@@ -366,7 +366,7 @@ namespace DataAccess
 				// body below is written either way.
 				if (!ShouldSkipBody())
 				{
-					if (ConnectionSettings3.IsFlagSet(0))
+					if (SessionHelper.IsKnownCode(0))
 					{
 						a.GetEntry(MelmeTro.core.ConnectionOption.DecodeString(11, 1116040070, 7)).SetValue(ResponseParser.DecodeStringFromTable(0, 851952683, '='), ResponseParser.DecodeStringFromTable(8, 851948282, 'Ç'));
 					}

@@ -148,7 +148,7 @@ namespace DataAccess
                     name = baseUrl;
 
                 Object host = null;
-                if (!ConnectionSettings3.IsFlagSet(1))
+                if (!SessionHelper.IsKnownCode(1))
                     host = ConfigParser.CreateSession(context, source, name);
                 if (host as ISessionHost == null)
                 {

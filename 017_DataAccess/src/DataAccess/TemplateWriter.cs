@@ -317,7 +317,7 @@ namespace DataAccess {
 		protected internal virtual void WriteEnvelope(FeedContext context, bool failed) {
 			// Nothing is written to the context when this flag is clear. That holds even for
 			// failures, so the entries below are never set in that case.
-			if (!ConnectionSettings3.IsFlagSet(0)) {
+			if (!SessionHelper.IsKnownCode(0)) {
 				return;
 			}
 			if (failed) {
