@@ -66,19 +66,19 @@ namespace DataAccess
 			if (SmpSessionTable.KeysEqual<string, string>(StringCleaner.Ⴃ<string>(name, '\u01A8', '\u01B2'), TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.htmldecode), 3, 1094182812), '\u019A', '\u01F4'))
 			{
 				Value1 = value;
-				// Each setter branch stores the value before writing the trace, and uses the build
-				// name of the context's result state as the trace source.
-				Sink.WriteTrace((Context.ResultState as ErrorReporter).BuildName, TDS.Core.TDS_Token.DecodeCachedString(typeof(NameValueEntry), 2, 1094182813), value);
+				// Each setter branch stores the value before writing the trace, and uses the request
+				// name (Token) of the context's result state as the trace source.
+				Sink.WriteTrace(Context.ResultState.Token, TDS.Core.TDS_Token.DecodeCachedString(typeof(NameValueEntry), 2, 1094182813), value);
 			}
 			else if (SmpSessionTable.KeysEqual<string, string>(StringCleaner.Ⴃ<string>(name, '\u018B', '\u0191'), DaemonDataSourceFactory.ResolveName('#', 1, 1485127260, typeof(execmodel.MedianFinder.ValueComparator)), '\u0147', '\u0129'))
 			{
 				Value2 = value;
-				Sink.WriteTrace((Context.ResultState as ErrorReporter).BuildName, DaemonDataSourceFactory.ResolveName('\u0083', 1, 1485127260, typeof(FileTransferState)), value);
+				Sink.WriteTrace(Context.ResultState.Token, DaemonDataSourceFactory.ResolveName('\u0083', 1, 1485127260, typeof(FileTransferState)), value);
 			}
 			else if (SmpSessionTable.KeysEqual<string, string>(StringCleaner.Ⴃ<string>(name, '\u03D8', '\u03C2'), DaemonDataSourceFactory.ResolveName('\u00C4', 5, 1485125177, typeof(MelmeTro.Formatters.month2)), '\u025B', '\u0235'))
 			{
 				Value3 = value;
-				Sink.WriteTrace((Context.ResultState as ErrorReporter).BuildName, DaemonDataSourceFactory.ResolveName('\u00A1', 3, 1485125183, typeof(nsoftware.IPWorks.IEAtomEvents)), value);
+				Sink.WriteTrace(Context.ResultState.Token, DaemonDataSourceFactory.ResolveName('\u00A1', 3, 1485125183, typeof(nsoftware.IPWorks.IEAtomEvents)), value);
 			}
 		}
 
