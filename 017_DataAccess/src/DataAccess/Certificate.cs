@@ -1,0 +1,30 @@
+namespace DataAccess
+{
+	/// <summary>
+	/// 017's name for a certificate (a store type, the store, its password and the subject of the
+	/// certificate in it); the certificate itself is 015's CertificateHolder.
+	/// </summary>
+	internal class Certificate : App.Messaging.CertificateHolder
+	{
+		public Certificate()
+		{
+		}
+
+		public Certificate(byte[] encoded) : base(encoded)
+		{
+		}
+
+		public Certificate(int storeType, string store, string password, string subject) : base(storeType, store, password, subject)
+		{
+		}
+
+		public Certificate(int storeType, byte[] store, string password, string subject) : base(storeType, store, password, subject)
+		{
+		}
+
+		public string GetSubject()
+		{
+			return GetSubjectName();
+		}
+	}
+}
