@@ -26,5 +26,27 @@ namespace DataAccess
 		{
 			return GetSubjectName();
 		}
+
+		// The four parts in the order ESSLFilter.SetSSLCert and the tunnel's SetSSHCert take them:
+		// store type, store, store password, subject.
+		public int ႠႷ()
+		{
+			return GetStoreType();
+		}
+
+		public string ႠႠ()
+		{
+			return System.Text.Encoding.UTF8.GetString(GetStoreBytes());
+		}
+
+		public string ႠႤ()
+		{
+			return GetPassword();
+		}
+
+		public string ႣႨႣ()
+		{
+			return GetSubjectName();
+		}
 	}
 }

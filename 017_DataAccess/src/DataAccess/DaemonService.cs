@@ -27,6 +27,16 @@ namespace DataAccess
 
         TimeZoneOffsetFunction.OffsetState serverState;
 
+        /// <summary>
+        /// Built as DaemonSession is, named by the service type DaemonManager makes it for; the
+        /// shared server state that Config sets and each new session copies starts empty.
+        /// </summary>
+        public DaemonService(object a)
+            : base(ResponseParser.DecodeStringAlternate(7, 333516964, 'ò'), a, DaemonService.synclock)
+        {
+            serverState.Offset = new ConnectionInfo2();
+        }
+
         #region IDaemon Members
 
         public void Start()

@@ -87,8 +87,8 @@ namespace MelmeTro.core
 				this.subjectTextBox.Text = "*";
 				return;
 			}
-			this.storeTextBox.Text = System.Text.Encoding.UTF8.GetString(this.certificate.GetStoreBytes());
-			this.passwordTextBox.Text = this.certificate.GetPassword();
+			this.storeTextBox.Text = this.certificate.ႠႠ();
+			this.passwordTextBox.Text = this.certificate.ႠႤ();
 			this.subjectTextBox.Text = this.certificate.GetSubject();
 		}
 
