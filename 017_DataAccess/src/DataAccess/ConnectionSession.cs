@@ -55,6 +55,15 @@ internal sealed class ConnectionSession
 
 	private BehaviorState state = new BehaviorState();
 
+	/// <summary>The session's log, call queue, handler index and type resolver.</summary>
+	private sealed class BehaviorState
+	{
+		internal ErrorReporter Source;
+		internal RequestQueue Options;
+		internal int Index;
+		internal IQueryResolver Handler;
+	}
+
 	static ConnectionSession()
 	{
 		QueryNormalizer2.RegisterResourceResolver();
