@@ -19,5 +19,6 @@ namespace DataAccess {
      void WriteBytes(byte[] buffer, int offset, int count);
      void SetAutoFlush(bool autoFlush);
      string ReadText();
+     void SetValue(string name, string value);
   }
 }

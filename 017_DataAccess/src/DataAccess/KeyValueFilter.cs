@@ -79,7 +79,7 @@ namespace DataAccess
                     index = handler.Index - 1;
 
                 if (index >= 0 && index < v.Size())
-                    return MelmeTro.core.Utilities.ToString(v.Get(index));
+                    return MelmeTro.core.Utilities.GetValueAsString(v.Get(index), null);
                 return null;
             }
             else if (c.Equals(ResponseParser.DecodeStringAlternate(3, 333521372, '\u000C')))
