@@ -23,6 +23,10 @@ namespace DataAccess
 			QueryNormalizer2.RegisterResourceResolver();
 		}
 
+		protected internal MessagePart()
+		{
+		}
+
 		public MessagePart(int kind, byte[] payload, byte[] data, string label, string provider)
 		{
 			Kind = kind;
