@@ -30,12 +30,12 @@ internal sealed class IpHelperNative {
 		IEnumerable<char> name;
 		object layout = new ChainLayout();
 		if ((layout as ChainLayout).Head() != null) {
-			name = (layout as ChainLayout).Head().Tail()
-				.Head();
+			name = (layout as ChainLayout).Head().Target()
+				.ReadText();
 		}
 		else if (((ChainLayout)layout).Tail() != null) {
-			name = ((ChainLayout)layout).Tail().Tail()
-				.Head();
+			name = ((ChainLayout)layout).Tail().Target()
+				.ReadText();
 		}
 		else {
 			name = null;

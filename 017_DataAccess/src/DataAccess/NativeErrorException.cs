@@ -1,0 +1,12 @@
+namespace DataAccess
+{
+	/// <summary>
+	/// A failed native call, by the system error code it returned.
+	/// </summary>
+	internal sealed class NativeErrorException : System.ComponentModel.Win32Exception
+	{
+		public NativeErrorException(int error) : base(error)
+		{
+		}
+	}
+}
