@@ -8,7 +8,7 @@ namespace DataAccess
 	/// Streams input through a 64-byte buffer; state is the running digest, count the message
 	/// length in bits split across two 32-bit words, low word first.
 	/// </summary>
-	internal sealed class Md5Hasher2 : HashAlgorithm
+	internal sealed partial class Md5Hasher2 : HashAlgorithm
 	{
 		public Md5Hasher2()
 		{
