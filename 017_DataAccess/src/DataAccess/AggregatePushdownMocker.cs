@@ -33,7 +33,7 @@ namespace DataAccess
             }
             // Function names are compared without regard to case; any other aggregate makes the
             // whole query ineligible.
-            if (!execmodel.Utilities.EqualsIgnoreCase__(function.GetName(), ascendingFunctionName) && !execmodel.Utilities.EqualsIgnoreCase__(function.GetName(), descendingFunctionName))
+            if (!MelmeTro.core.Utilities.EqualsIgnoreCase__(function.GetName(), ascendingFunctionName) && !MelmeTro.core.Utilities.EqualsIgnoreCase__(function.GetName(), descendingFunctionName))
             {
                 return false;
             }
@@ -125,7 +125,7 @@ namespace DataAccess
                         sourceColumn = column;
                         firstAggregate = aggregate;
                     }
-                    else if (!(execmodel.Utilities.EqualsIgnoreCase__(sourceColumn.GetColumnName(), column.GetColumnName()) && execmodel.Utilities.EqualsIgnoreCase__(firstAggregate.GetColumnName(), aggregate.GetColumnName())))
+                    else if (!(MelmeTro.core.Utilities.EqualsIgnoreCase__(sourceColumn.GetColumnName(), column.GetColumnName()) && MelmeTro.core.Utilities.EqualsIgnoreCase__(firstAggregate.GetColumnName(), aggregate.GetColumnName())))
                     {
                         return null;
                     }
@@ -146,7 +146,7 @@ namespace DataAccess
             }
             // The sort direction follows the first aggregate's function; the check above makes all
             // of them equal.
-            bool ascending = execmodel.Utilities.EqualsIgnoreCase__(firstAggregate.GetColumnName(), ascendingFunctionName);
+            bool ascending = MelmeTro.core.Utilities.EqualsIgnoreCase__(firstAggregate.GetColumnName(), ascendingFunctionName);
             EvdeFen.Sql.SqlSelectStatement mockQuery = (EvdeFen.Sql.SqlSelectStatement)a.Clone();
             mockQuery.SetColumns(columns);
             EvdeFen.Sql.SqlGeneralColumn orderColumn = new EvdeFen.Sql.SqlGeneralColumn((EvdeFen.Sql.SqlTable)table.Clone(), sourceColumn.GetColumnName());

@@ -20,7 +20,7 @@ namespace DataAccess {
             // A nested formula column is accepted only under one fixed name, and the formula is
             // then returned unchanged.
             if (first is EvdeFen.Sql.SqlFormulaColumn) {
-                if (!execmodel.Utilities.EqualsIgnoreCase__(columnName, MelmeTro.core.MIMEPart.Ⴃ(null, 8, 'a', 278984339))) {
+                if (!MelmeTro.core.Utilities.EqualsIgnoreCase__(columnName, MelmeTro.core.MIMEPart.Ⴃ(null, 8, 'a', 278984339))) {
                     throw new System.Exception(QueryPreparationStatement.ConcatenateValues<string, string>(ReturnValueCommand.DecodeTableEntry(1079493857, 5, 6, 11L), formula.GetColumnName(), 973, 987));
                 }
                 return formula;

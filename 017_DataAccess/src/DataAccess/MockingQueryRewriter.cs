@@ -57,8 +57,8 @@ namespace DataAccess{
          if (!((ifunc as IFunction) != null)) {
             return false;
          }
-         if (Utilities.EqualsIgnoreCase__(((IFunction)ifunc).GetName(), _COUNT_FUNCTION)
-             || Utilities.EqualsIgnoreCase__(((IFunction)ifunc).GetName(), _ALTERNATE_COUNT_FUNCTION)) {
+         if (MelmeTro.core.Utilities.EqualsIgnoreCase__(((IFunction)ifunc).GetName(), _COUNT_FUNCTION)
+             || MelmeTro.core.Utilities.EqualsIgnoreCase__(((IFunction)ifunc).GetName(), _ALTERNATE_COUNT_FUNCTION)) {
             SqlCollection<SqlExpression> parameters = ((SqlFormulaColumn)expr).GetParameters();
             // A count aggregate qualifies only with exactly one argument, and that argument must
             // be the integer 1. It is accepted but never added to _hasAggregateFunction.

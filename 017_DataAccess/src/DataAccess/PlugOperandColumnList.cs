@@ -24,7 +24,7 @@ namespace DataAccess
             int index = 0;
             foreach (IValue aValue in this)
             {
-                if (aValue is IPlugOperand && Utilities.EqualsIgnoreCase__(((IPlugOperand)aValue).SourceTable().GetAlias(), tableVal.GetAlias()))
+                if (aValue is IPlugOperand && MelmeTro.core.Utilities.EqualsIgnoreCase__(((IPlugOperand)aValue).SourceTable().GetAlias(), tableVal.GetAlias()))
                 {
                     expressions[index++] = ((IPlugOperand)aValue).GetSqlPrimitive();
                 }

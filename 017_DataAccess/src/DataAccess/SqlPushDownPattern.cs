@@ -227,7 +227,7 @@ namespace DataAccess
             // Only column names are compared, ignoring case. Table and alias are not compared, so
             // two columns with the same name from different tables compare as equivalent.
             if ((exprA is EvdeFen.Sql.SqlGeneralColumn) && (exprB is EvdeFen.Sql.SqlGeneralColumn))
-                return execmodel.Utilities.EqualsIgnoreCase__(
+                return MelmeTro.core.Utilities.EqualsIgnoreCase__(
                     ((EvdeFen.Sql.SqlGeneralColumn)exprA).GetColumnName(),
                     ((EvdeFen.Sql.SqlGeneralColumn)exprB).GetColumnName()
                 );
@@ -273,7 +273,7 @@ namespace DataAccess
                         return false;
                     }
 
-                    if (!execmodel.Utilities.EqualsIgnoreCase__(leftValueA.
+                    if (!MelmeTro.core.Utilities.EqualsIgnoreCase__(leftValueA.
                     GetParameterName(), leftValueB.
                     GetParameterName()))
                     {

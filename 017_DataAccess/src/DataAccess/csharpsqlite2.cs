@@ -25,7 +25,7 @@ namespace DataAccess {
         /// sharing a name are not treated as one.
         /// </summary>
         private static bool ColumnMatches(EvdeFen.Sql.SqlColumn a, EvdeFen.Sql.SqlColumn b) {
-            if (!execmodel.Utilities.EqualsIgnoreCase__(a.GetAlias(), b.GetColumnName())) {
+            if (!MelmeTro.core.Utilities.EqualsIgnoreCase__(a.GetAlias(), b.GetColumnName())) {
                 return false;
             }
             if (a is EvdeFen.Sql.SqlFormulaColumn && b is EvdeFen.Sql.SqlFormulaColumn) {

@@ -151,17 +151,17 @@ namespace execmodel
             {
                 string value = (string)a.GetValue();
 
-                bool result = Utilities.EqualsIgnoreCase__(value, DataAccess.ReturnValueCommand.DecodeTableEntry(1079452913, 14, 8, 5L))
-                    || Utilities.EqualsIgnoreCase__(value, DataAccess.StringResolver.DecodeString(1L, null, 994161729, 4))
-                    || Utilities.EqualsIgnoreCase__(value, DataAccess.ResponseParser.DecodeStringFromTable(5, 851953108, '\u009B'));
+                bool result = MelmeTro.core.Utilities.EqualsIgnoreCase__(value, DataAccess.ReturnValueCommand.DecodeTableEntry(1079452913, 14, 8, 5L))
+                    || MelmeTro.core.Utilities.EqualsIgnoreCase__(value, DataAccess.StringResolver.DecodeString(1L, null, 994161729, 4))
+                    || MelmeTro.core.Utilities.EqualsIgnoreCase__(value, DataAccess.ResponseParser.DecodeStringFromTable(5, 851953108, '\u009B'));
 
                 // The second group of keywords never makes the result true. A match there only
                 // triggers the base Subtract call with the same operands.
                 if (!result)
                 {
-                    bool unsupported = Utilities.EqualsIgnoreCase__(value, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.EvdeFenConnectionLogEvent), 0, 1094166851))
-                        || Utilities.EqualsIgnoreCase__(value, MelmeTro.core.MIMEPart.Ⴃ(null, 6, '\t', 278968155))
-                        || Utilities.EqualsIgnoreCase__(value, MelmeTro.core.ConnectionOption.DecodeString(5, 1116023732, 4));
+                    bool unsupported = MelmeTro.core.Utilities.EqualsIgnoreCase__(value, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.EvdeFenConnectionLogEvent), 0, 1094166851))
+                        || MelmeTro.core.Utilities.EqualsIgnoreCase__(value, MelmeTro.core.MIMEPart.Ⴃ(null, 6, '\t', 278968155))
+                        || MelmeTro.core.Utilities.EqualsIgnoreCase__(value, MelmeTro.core.ConnectionOption.DecodeString(5, 1116023732, 4));
 
                     if (unsupported)
                     {

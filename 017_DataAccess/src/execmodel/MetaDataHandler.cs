@@ -31,12 +31,12 @@ namespace execmodel
 			SqlTable sqlTable = (SqlTable) srcColumn.SourceTable();
 			object metaCacheKey = (new MelmeTro.core.j2cs.ByteBuffer(sqlTable.GetName())).Append(".").Append(srcColumn.SourcColumn());
 			object schema = sqlTable.GetSchema();
-			if (!Utilities.IsNullOrEmpty__(schema as String))
+			if (!MelmeTro.core.Utilities.IsNullOrEmpty__(schema as String))
             {
 				((MelmeTro.core.j2cs.ByteBuffer)metaCacheKey).Append(".").Append((String) schema);
             }
 			object catalog = sqlTable.GetCatalog();
-			if (!Utilities.IsNullOrEmpty__((String) catalog))
+			if (!MelmeTro.core.Utilities.IsNullOrEmpty__((String) catalog))
             {
 				((MelmeTro.core.j2cs.ByteBuffer)metaCacheKey).Append(".").Append((String) catalog);
             }
@@ -50,11 +50,11 @@ namespace execmodel
 		private string GetMetaCacheKey(ColumnInfo colInfo, String catalog, String schema)
         {
 			object metaCacheKey = (new MelmeTro.core.j2cs.ByteBuffer(colInfo.GetTableName())).Append(".").Append(colInfo.GetColumnName());
-			if (!Utilities.IsNullOrEmpty__(schema))
+			if (!MelmeTro.core.Utilities.IsNullOrEmpty__(schema))
             {
 				((MelmeTro.core.j2cs.ByteBuffer)metaCacheKey).Append(".").Append(colInfo.GetSchemaName());
             }
-			if (!Utilities.IsNullOrEmpty__(catalog))
+			if (!MelmeTro.core.Utilities.IsNullOrEmpty__(catalog))
             {
 				((MelmeTro.core.j2cs.ByteBuffer)metaCacheKey).Append(".").Append(colInfo.GetCatalogName());
             }
@@ -88,7 +88,7 @@ namespace execmodel
 						this.metaDataCache.Put((String) infocacheKey, columnInfo1);
 						// Caching stops at the first match, so columns listed after it are fetched
 						// again on a later miss.
-						if (Utilities.EqualsIgnoreCase__((String) infocacheKey, metaCacheKey))
+						if (MelmeTro.core.Utilities.EqualsIgnoreCase__((String) infocacheKey, metaCacheKey))
                         {
 							colInfo = (ColumnInfo) columnInfo1;
 							found = true;

@@ -22,10 +22,10 @@ namespace  execmodel
           if (!p1.IsStaticValue() && !p2.IsStaticValue())
           {
             // Order is by source column ignoring case, then by table alias to break ties.
-            r = Utilities.CompareToIgnoreCase__(p1.SourcColumn(), p2.SourcColumn());
+            r = MelmeTro.core.Utilities.CompareToIgnoreCase__(p1.SourcColumn(), p2.SourcColumn());
             if (r == 0)
             {
-              r = Utilities.CompareToIgnoreCase__(p1.SourceTable().GetAlias(), p2.SourceTable().GetAlias());
+              r = MelmeTro.core.Utilities.CompareToIgnoreCase__(p1.SourceTable().GetAlias(), p2.SourceTable().GetAlias());
             }
           }
           else

@@ -105,9 +105,9 @@ namespace execmodel {
 				if(o1.IsStaticValue() && o2.IsStaticValue())
 					found = ((IPlugOperand) o1).CompareTo(o2);
 				else {
-					found = Utilities.CompareToIgnoreCase__(o1.SourcColumn(), o2.SourcColumn());
+					found = MelmeTro.core.Utilities.CompareToIgnoreCase__(o1.SourcColumn(), o2.SourcColumn());
 					if(0 == found)
-						found = Utilities.CompareToIgnoreCase__(o1.SourceTable().GetAlias(), o2.SourceTable().GetAlias());
+						found = MelmeTro.core.Utilities.CompareToIgnoreCase__(o1.SourceTable().GetAlias(), o2.SourceTable().GetAlias());
 				}
 				return found;
 					

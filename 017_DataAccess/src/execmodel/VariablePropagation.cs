@@ -55,8 +55,8 @@ namespace execmodel {
                     IPlugOperand operand = variableFromConcreteSet.GetOperator() as IPlugOperand;
                     // Columns and table aliases compare case-insensitively; the break leaves only
                     // the inner loop, so a later matching set overrides an earlier one.
-                    if (Utilities.EqualsIgnoreCase__(operand.SourcColumn(), sourcePlug.SourcColumn())
-                        && Utilities.EqualsIgnoreCase__(operand.SourceTable().GetAlias(), sourcePlug.SourceTable().GetAlias())) {
+                    if (MelmeTro.core.Utilities.EqualsIgnoreCase__(operand.SourcColumn(), sourcePlug.SourcColumn())
+                        && MelmeTro.core.Utilities.EqualsIgnoreCase__(operand.SourceTable().GetAlias(), sourcePlug.SourceTable().GetAlias())) {
                         variableSet = concreteVariableSet;
                         originalOperand = operand;
                         break;
@@ -73,7 +73,7 @@ namespace execmodel {
                 if ((object)operand == (object)originalOperand) {
                     continue;
                 }
-                if (Utilities.EqualsIgnoreCase__(operand.SourceTable().GetAlias(), targetTable.GetAlias())) {
+                if (MelmeTro.core.Utilities.EqualsIgnoreCase__(operand.SourceTable().GetAlias(), targetTable.GetAlias())) {
                     return operand;
                 }
             }
