@@ -12,6 +12,16 @@ namespace DataAccess
 		private string _charset;
 
         private BufferState _stream;
+
+        /// <summary>
+        /// The backing array and the length it is reset to by Trim.
+        /// </summary>
+        private sealed class BufferState
+        {
+            internal byte[] _buffer;
+            internal int _length;
+            internal bool isWritable;
+        }
 		#endregion
 
 		#region Constructors and Destructors
@@ -120,7 +130,7 @@ namespace DataAccess
 
         internal ByteBuffer7 AppendText(string s)
         {
-            return AppendAllBytes(StringDecoder.GetBytes(s, this._charset));
+            return AppendAllBytes(StringDecoder.EncodeWithCharset(s, this._charset));
         }
 
         internal ByteBuffer7 WriteAll(byte[] buffer)
@@ -145,7 +155,7 @@ namespace DataAccess
 
         internal ByteBuffer7 WriteText(string s)
         {
-            return WriteBuffer(StringDecoder.GetBytes(s, this._charset));
+            return WriteBuffer(StringDecoder.EncodeWithCharset(s, this._charset));
         }
 
         internal ByteBuffer7 WriteBuffer(byte[] buf)

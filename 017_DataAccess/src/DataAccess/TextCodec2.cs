@@ -9,14 +9,14 @@ internal sealed class TextCodec2
     public static byte[] ToBytes(string s, string name)
     {
         byte[] result;
-        result = StringDecoder.GetEncodedBytes(s, name);
+        result = StringDecoder.EncodeWithCharset(s, name);
         return result;
     }
 
     public static string ToText(byte[] bytes, string name)
     {
         string @string;
-        @string = StringDecoder.GetEncodedString(bytes, name);
+        @string = StringDecoder.DecodeWithCharset(bytes, name);
         return @string;
     }
 }
