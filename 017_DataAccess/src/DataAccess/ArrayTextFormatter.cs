@@ -15,11 +15,11 @@ namespace DataAccess
 			// Each byte is rendered by name after a separator; zero count yields only base text.
 			for (int i = 0; i < this.GetQuoteString(); i++)
 			{
-				TextBuilder.Append(ResponseParser.DecodeStringAlternate(2, 333517660, 'd'));
+				this.Output.Append(ResponseParser.DecodeStringAlternate(2, 333517660, 'd'));
 				// Throws InvalidCastException if Reset returns anything other than a byte array.
-				TextBuilder.Append(CryptoHelpers2.LookupNameByIndex(((byte[])b)[i]));
+				this.Output.Append(CryptoHelpers2.LookupNameByIndex(((byte[])b)[i]));
 			}
-			return (string)TextBuilder.GetText();
+			return (string)this.Output.GetText();
 		}
 
 		static ArrayTextFormatter()

@@ -16,12 +16,12 @@ namespace DataAccess
 			for (int i = 0; i < this.GetQuoteString(); i++)
 			{
 				// The separator goes before every code, including the first.
-				TextBuilder.Append(ResponseParser.DecodeStringAlternate(5, 333517659, 'Á'));
+				this.Output.Append(ResponseParser.DecodeStringAlternate(5, 333517659, 'Á'));
 				// A direct cast of Reset's result would throw for non-arrays; as-cast yields null
 				// instead.
-				TextBuilder.Append(CryptoHelpers2.GetCodeName((b as byte[])[i]));
+				this.Output.Append(CryptoHelpers2.GetCodeName((b as byte[])[i]));
 			}
-			return (string)(object)TextBuilder.GetText();
+			return (string)(object)this.Output.GetText();
 		}
 
 		static ComparableTextFormatter()

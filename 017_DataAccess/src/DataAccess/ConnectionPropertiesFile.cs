@@ -249,7 +249,7 @@ namespace DataAccess
 
       // Lines starting with '#' or '[' are both stored as comments, so a section header read here
       // becomes a comment entry and is written back unchanged.
-      flag = StringUtil.RegionMatchesIgnoreCase(line, "#", 0, 1) || StringUtil.RegionMatchesIgnoreCase(line, "[", 0, 1);
+      flag = App.Messaging.StringUtil.StartsWith(line, "#", true) || App.Messaging.StringUtil.StartsWith(line, "[", true);
       if (flag)
       {
         info.Kind = 1;

@@ -20,12 +20,12 @@ namespace DataAccess
 			{
 				// A fixed separator precedes each code, so the text starts with it and has none
 				// after the last code.
-				TextBuilder.Append(ResponseParser.DecodeStringAlternate(2, 333517660, 'K'));
+				this.Output.Append(ResponseParser.DecodeStringAlternate(2, 333517660, 'K'));
 				// Reset must yield a byte array; the as-cast gives null otherwise and indexing
 				// then throws.
-				TextBuilder.Append(CryptoHelpers2.LookupMnemonic((b as byte[])[i]));
+				this.Output.Append(CryptoHelpers2.LookupMnemonic((b as byte[])[i]));
 			}
-			return TextBuilder.GetText() as string;
+			return this.Output.GetText() as string;
 		}
 
 		static StatefulTextFormatter()
