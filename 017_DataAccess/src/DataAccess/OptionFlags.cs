@@ -137,7 +137,7 @@ namespace DataAccess
 		public void AddItems(string a)
 		{
 			// Every comma-separated item must be a known name, or AddItem throws.
-			string[] b = Utilities.SplitString(a, true, ',');
+			string[] b = Utilities.SplitString(a, true, ",");
 			for (int c = 0; c < b.Length; c++)
 				AddItem(b[c]);
 		}

@@ -78,7 +78,7 @@ namespace DataAccess
                     if (num > i)
                     {
                         string source = pattern.Substring(i + 1, num - (i + 1));
-                        string[] array = MelmeTro.core.Utilities.SplitString(source, false, ',');
+                        string[] array = MelmeTro.core.Utilities.SplitString(source, false, ",");
                         if (array.Length == 1)
                         {
                             if (!MelmeTro.core.Utilities.IsNullOrEmpty(array[0]))
