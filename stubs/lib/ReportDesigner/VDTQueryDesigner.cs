@@ -2,8 +2,8 @@
 // query designer base, Microsoft.ReportingServices.QueryDesigners.dll), which can't be had here. The Report
 // Designer gives the designer its service provider, the data source's connection and the dataset's command
 // (Initialize, the host's way in), then calls InitializeQueryDesigner. QueryDesigner is the designer's
-// control: a query builder with its toolbar. The base's stored procedure designer has no picker here and
-// reports success.
+// control, placed on it: a query builder with its toolbar. The base's stored procedure designer has no
+// picker here and reports success.
 
 using System;
 using System.Windows.Forms;
@@ -34,7 +34,8 @@ namespace Microsoft.ReportingServices.QueryDesigners
 			{
 				if (queryDesigner == null)
 				{
-					queryDesigner = new QueryBuilderCtlWithToolBar();
+					queryDesigner = new QueryBuilderCtlWithToolBar { Dock = DockStyle.Fill };
+					Controls.Add(queryDesigner);
 				}
 				return queryDesigner;
 			}
