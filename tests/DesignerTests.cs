@@ -15,8 +15,9 @@ using Xunit;
 
 namespace Tests
 {
-	// The connection-string editor, the connection's designer and toolbox item, as Visual Studio runs them.
-	// Under Mono with a display (xvfb-run). Each dialog is worked from a timer while it is shown modally.
+	// The connection-string editor, the connection's designer and toolbox item, and the adapter designer's preview,
+	// as Visual Studio runs them. Under Mono with a display (xvfb-run). Each dialog is worked from a timer while it
+	// is shown modally.
 	[Collection( "WinForms" )]
 	public class DesignerTests
 	{
@@ -89,14 +90,14 @@ namespace Tests
 
 				Assert.Equal( new[] { "接続文字列" }, designer.Verbs.Cast<DesignerVerb>().Select( v => v.Text ) );
 
-				ShowDialogOf( () => designer.Verbs[0].Invoke(), editor =>
+				ShowDialogOf<GMOMakeShopConnectionStringEditor>( () => designer.Verbs[0].Invoke(), editor =>
 				{
 					editor.ConnectionStringBuilder.ShopId = "changed";
 					editor.CancelButton.PerformClick();
 				} );
 				Assert.Equal( "first", ShopId( connection ) );
 
-				ShowDialogOf( () => designer.Verbs[0].Invoke(), editor =>
+				ShowDialogOf<GMOMakeShopConnectionStringEditor>( () => designer.Verbs[0].Invoke(), editor =>
 				{
 					Assert.Equal( "first", editor.ConnectionStringBuilder.ShopId );
 					editor.ConnectionStringBuilder.ShopId = "second";
@@ -121,7 +122,7 @@ namespace Tests
 				ToolboxItem item = new GMOMakeShopConnectionToolboxItem();
 
 				IComponent[] created = null;
-				ShowDialogOf( () => created = item.CreateComponents( host, new Hashtable() ), editor =>
+				ShowDialogOf<GMOMakeShopConnectionStringEditor>( () => created = item.CreateComponents( host, new Hashtable() ), editor =>
 				{
 					// Only the provider's own connection is offered; Load puts its settings in the grid.
 					ComboBox existing = editor.Controls.OfType<ComboBox>().Single();
@@ -180,6 +181,28 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void AdapterPreviewVerbShowsTheExpiryChecksRefusal()
+		{
+			using ( var shop = new Shop() )
+			using ( var surface = new DesignSurface( typeof( UserControl ) ) )
+			{
+				var host = (IDesignerHost)surface.GetService( typeof( IDesignerHost ) );
+				var adapter = (GMOMakeShopDataAdapter)host.CreateComponent( typeof( GMOMakeShopDataAdapter ) );
+				adapter.SelectCommand = new GMOMakeShopCommand( "SELECT MemberId FROM Members", new GMOMakeShopConnection( shop.ConnectionString ) );
+				var designer = new GMOMakeShopDataAdapterDesigner();
+				designer.Initialize( adapter );
+				string shown = null;
+
+				ShowDialogOf<Microsoft.VSDesigner.Data.VS.DataPreviewDialog>( () => designer.Verbs[2].Invoke(), dialog =>
+				{
+					shown = dialog.Controls.OfType<Label>().Single().Text;
+					dialog.CancelButton.PerformClick();
+				} );
+				Assert.Contains( "has expired", shown );
+			}
+		}
+
 		private static string ShopId( GMOMakeShopConnection connection )
 		{
 			return new GMOMakeShopConnectionStringBuilder( connection.ConnectionString ).ShopId;
@@ -195,7 +218,7 @@ namespace Tests
 		private static DialogResult ShowDialog( Form form, Action action )
 		{
 			DialogResult result = DialogResult.None;
-			ShowDialogOf( () => result = form.ShowDialog(), shown =>
+			ShowDialogOf<Form>( () => result = form.ShowDialog(), shown =>
 			{
 				Assert.Same( form, shown );
 				action();
@@ -203,14 +226,14 @@ namespace Tests
 			return result;
 		}
 
-		// Runs show, which opens the connection-string editor modally, and works the editor with the action.
-		private static void ShowDialogOf( Action show, Action<GMOMakeShopConnectionStringEditor> action )
+		// Runs show, which opens a dialog of type T modally, and works the dialog with the action.
+		private static void ShowDialogOf<T>( Action show, Action<T> action ) where T : Form
 		{
 			Exception failure = null;
 			var timer = new Timer { Interval = 50 };
 			timer.Tick += ( sender, e ) =>
 			{
-				GMOMakeShopConnectionStringEditor editor = Application.OpenForms.OfType<GMOMakeShopConnectionStringEditor>().FirstOrDefault( f => f.Visible );
+				T editor = Application.OpenForms.OfType<T>().FirstOrDefault( f => f.Visible );
 				if ( editor == null )
 				{
 					return;
