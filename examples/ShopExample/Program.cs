@@ -1,16 +1,15 @@
 // Example: the GMOMakeShop provider against the shop API stand-in (stubs/shopserver). It starts the
 // stand-in on a free port of 127.0.0.1, opens a connection to it, tests the connection, lists the
-// tables and runs a SELECT, printing what comes back.
+// tables and runs a SELECT through ExecuteReader, printing what comes back.
 //
 // The provider is a beta whose expiry check (GMOMakeShopConnection.CheckLicense, called by
-// GMOMakeShopCommand before a query runs) has thrown since 2019-10-07, and it stays in force: the
-// SELECT here runs behind it, through the command's plan and session, as ExecuteReader does after
-// the check. Usage: mono ShopExample.exe [SQL]
+// GMOMakeShopCommand before a query runs) has refused every query since 2019-10-07, and it stays in
+// force: what comes back is that refusal, printed as the provider's answer (exit status 0 when it is
+// the only failure). Usage: mono ShopExample.exe [SQL]
 using System;
 using System.Data;
 using System.Data.CData.DrabeDex;
 
-using App.Messaging;
 using ShopStub;
 
 namespace ShopExample
@@ -44,7 +43,18 @@ namespace ShopExample
 
 					Console.WriteLine(sql + ":");
 					GMOMakeShopCommand command = new GMOMakeShopCommand(sql, connection);
-					using (GMOMakeShopDataReader reader = ExecuteReader(command))
+					GMOMakeShopDataReader reader;
+					try
+					{
+						reader = command.ExecuteReader();
+					}
+					// The beta-expiry check's refusal is the provider's answer; any other failure is one.
+					catch (Exception e) when (e.Message.Contains("has expired"))
+					{
+						Console.WriteLine("  The provider answers: " + e.Message);
+						return 0;
+					}
+					using (reader)
 					{
 						string[] names = new string[reader.FieldCount];
 						for (int i = 0; i < names.Length; i++)
@@ -74,20 +84,6 @@ namespace ShopExample
 			{
 				shop.Stop();
 			}
-		}
-
-		/// <summary>
-		/// What GMOMakeShopCommand.ExecuteReader does after the beta-expiry check: the command's
-		/// plan, built on the connection's session, runs with the command's parameters.
-		/// </summary>
-		private static GMOMakeShopDataReader ExecuteReader(GMOMakeShopCommand command)
-		{
-			GMOMakeShopConnection connection = command.Connection;
-			StatementBase plan = connection.GetMetaProvider().BuildPlan(connection.GetSession(), (int)command.CommandType, command.CommandText);
-			string schemaName = plan.GetResolvedTable() == null ? SchemaSupport.SchemaTableName : plan.GetResolvedTable().GetAlias();
-			GMOMakeShopDataReader reader = new GMOMakeShopDataReader(plan.Execute(command.DeriveParameters()), schemaName, 0);
-			reader.Init();
-			return reader;
 		}
 	}
 }
