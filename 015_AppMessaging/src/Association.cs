@@ -27,11 +27,11 @@ namespace App.Messaging
 		/// </summary>
 		public AssociationEnd FindEnd(string role)
 		{
-			if (ClientEngine.SameText(role, firstEnd.GetRole()))
+			if (StringHelper.SameText(role, firstEnd.GetRole()))
 			{
 				return firstEnd;
 			}
-			if (ClientEngine.SameText(role, secondEnd.GetRole()))
+			if (StringHelper.SameText(role, secondEnd.GetRole()))
 			{
 				return secondEnd;
 			}

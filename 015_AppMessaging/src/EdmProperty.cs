@@ -54,15 +54,15 @@ namespace App.Messaging
 				{
 					attributesText += " ";
 				}
-				if (ClientEngine.SameText(attributeName, "Type"))
+				if (StringHelper.SameText(attributeName, "Type"))
 				{
 					this.typeName = attributeValue;
 				}
-				else if (ClientEngine.SameText(attributeName, "Nullable"))
+				else if (StringHelper.SameText(attributeName, "Nullable"))
 				{
 					// Nullable becomes false when the attribute is present and is not "true".
 					// Without the attribute it stays true.
-					nullable = ClientEngine.SameText(attributeValue, "true");
+					nullable = StringHelper.SameText(attributeValue, "true");
 				}
 			}
 		}

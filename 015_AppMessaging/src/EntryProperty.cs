@@ -65,7 +65,7 @@ namespace App.Messaging
 		{
 			this.value = value;
 			// An empty value counts as null. Call SetIsNull afterwards to override this.
-			this.isNull = ClientEngine.IsEmpty(value);
+			this.isNull = StringUtil.IsEmpty(value);
 		}
 
 		public string GetFullPath()

@@ -230,15 +230,15 @@ namespace App.Messaging
 				if (parser.HasNodeAtPath("OnDelete"))
 				{
 					string action = parser.GetAttributeValueByName("Action");
-					if (ClientEngine.SameText(action, "Cascade"))
+					if (StringHelper.SameText(action, "Cascade"))
 					{
 						deleteAction = 1;
 					}
-					else if (ClientEngine.SameText(action, "SetNull"))
+					else if (StringHelper.SameText(action, "SetNull"))
 					{
 						deleteAction = 2;
 					}
-					else if (ClientEngine.SameText(action, "SetDefault"))
+					else if (StringHelper.SameText(action, "SetDefault"))
 					{
 						deleteAction = 3;
 					}

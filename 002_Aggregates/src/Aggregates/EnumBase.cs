@@ -1,0 +1,9 @@
+namespace Aggregates
+{
+	/// <summary>
+	/// Base of ValueKind, which declares its three values itself.
+	/// </summary>
+	internal abstract class EnumBase
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace Aggregates
+{
+	/// <summary>
+	/// Base of RowState, which declares its three values itself.
+	/// </summary>
+	internal abstract class StatusBase
+	{
+	}
+}
