@@ -131,6 +131,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CommandBuilderDerivesAProceduresParameters()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				var command = new GMOMakeShopCommand("OrderStatusChange", connection);
+				GMOMakeShopCommandBuilder.DeriveParameters(command);
+				GMOMakeShopParameter[] parameters = command.Parameters.Cast<GMOMakeShopParameter>().ToArray();
+				Assert.Equal(new[] { "OrderNumber", "DeliveryId", "CancelReason", "Status" }, parameters.Select(p => p.ParameterName).ToArray());
+				Assert.Equal(new[] { DbType.String, DbType.Int32, DbType.String, DbType.String }, parameters.Select(p => p.DbType).ToArray());
+				Assert.Equal(ParameterDirection.Output, parameters[3].Direction);
+			}
+		}
+
+		[Fact]
 		public void PoolsSessionsUpToTheMaxSizeAndClearsThem()
 		{
 			using (var shop = new Shop())

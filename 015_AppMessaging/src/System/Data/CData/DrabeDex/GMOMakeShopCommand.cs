@@ -435,7 +435,7 @@ namespace System.Data.CData.DrabeDex
 
 				foreach (DataRow spParam in table.Rows) {
 					string paramName = spParam["PARAMETER_NAME"] as string;
-					DbType paramType = ProviderHelper.ToDbType(spParam["DATA_TYPE"] as Type);
+					DbType paramType = ProviderHelper.ToDbType(spParam["PROVIDER_TYPE"] as Type);
 					GMOMakeShopParameter param = new GMOMakeShopParameter(paramName, paramType);
 					string direction = spParam["PARAMETER_MODE"] as string;
 					// A missing or unknown mode is treated as Input; OUT and INOUT are compared
