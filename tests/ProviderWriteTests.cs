@@ -107,6 +107,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ProcedureOutputParametersGetTheOutputRowsValues()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				GMOMakeShopCommand command = Procedure(connection, "OrderStatusChange", "OrderNumber", "1001");
+				GMOMakeShopParameter status = command.Parameters.Add("Status", DbType.String);
+				status.Direction = ParameterDirection.Output;
+				Shop.Read(command).Close();
+				Assert.Equal("True", status.Value);
+			}
+		}
+
+		[Fact]
 		public void MemberAuthenticationConfirmChecksTheLogin()
 		{
 			using (var shop = new Shop())

@@ -51,6 +51,7 @@ namespace Tests
 			StatementBase plan = Plan(command);
 			string schemaName = plan.GetResolvedTable() == null ? SchemaSupport.SchemaTableName : plan.GetResolvedTable().GetAlias();
 			GMOMakeShopDataReader reader = new GMOMakeShopDataReader(plan.Execute(command.DeriveParameters()), schemaName, 0);
+			reader.Fetched += (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), command, "OnSPOutputResultFetched");
 			reader.Init();
 			return reader;
 		}

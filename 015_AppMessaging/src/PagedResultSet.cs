@@ -9,7 +9,7 @@ namespace App.Messaging
     /// <summary>
     /// Implements the IResultSet interface.
     /// </summary>
-    internal class PagedResultSet : ResultSetBase, INextPageWatcher, IPageResult
+    internal class PagedResultSet : ResultSetBase, INextPageWatcher, IPageResult, ISPResultSet
     {
         /// <summary>Returns the next set of data.</summary>
         private IQueryCursor pageSource;
@@ -381,6 +381,29 @@ namespace App.Messaging
         public override int GetRowsAffected()
         {
             return this.rowsAffected;
+        }
+
+        /// <summary>A procedure's output values stand in its output row, in the columns named after them.</summary>
+        public object GetOutputValue(string e, int i)
+        {
+            for (int l = 0; this.columns != null && l < this.columns.Length; l++)
+            {
+                if (StringUtil.EqualsIgnoreCase(this.columns[l].GetColumnAlias(), e))
+                {
+                    return i == -99 ? this.GetValue(l) : this.GetValue(l, i);
+                }
+            }
+            throw new MirorelException("QueryResultSet", "No output column " + e + ".");
+        }
+
+        public SpParameterInfo[] GetOutputParameters()
+        {
+            throw new NotSupportedException();
+        }
+
+        public object GetReturnValue(int e)
+        {
+            return null;
         }
 
         /// <summary>Invoked when moving to the next page.</summary>
