@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Data;
 using System.Data.CData.DrabeDex;
 using System.Data.Common;
 using System.Data.Entity;
@@ -23,6 +25,29 @@ namespace Tests
 			SetProviderServices("System.Data.CData.GMOMakeShop", GMOMakeShopProviderServices.Instance);
 			SetProviderFactory("System.Data.CData.GMOMakeShop", GMOMakeShopProviderFactory.Instance);
 		}
+	}
+
+	[Table("Members")]
+	public class ShopMember
+	{
+		[System.ComponentModel.DataAnnotations.Key]
+		public string MemberId { get; set; }
+		public string MemberName { get; set; }
+		public string GroupName { get; set; }
+	}
+
+	public class ShopContext : DbContext
+	{
+		static ShopContext()
+		{
+			Database.SetInitializer<ShopContext>(null);
+		}
+
+		public ShopContext(DbConnection connection) : base(connection, false)
+		{
+		}
+
+		public DbSet<ShopMember> Members { get; set; }
 	}
 
 	public class EntityFrameworkTests
@@ -71,6 +96,24 @@ namespace Tests
 
 			Assert.Equal("DELETE FROM [Products] WHERE [Products].[Id] = 7",
 				Command(new DbDeleteCommandTree(workspace, DataSpace.SSpace, target, idIs7)).CommandText);
+		}
+
+		// A LINQ query's SQL (as EF's ToString gives it) runs behind the beta-expiry check (see Shop.cs).
+		private static DataTable Run(GMOMakeShopConnection connection, IQueryable query)
+		{
+			return Shop.Table(new GMOMakeShopCommand(query.ToString(), connection));
+		}
+
+		[Fact]
+		public void LinqStartsWithAndContainsFindTheirMembers()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			using (var context = new ShopContext(connection))
+			{
+				Assert.Equal("taro", Run(connection, context.Members.Where(m => m.MemberName.StartsWith("Ta")).Select(m => m.MemberId)).Rows.Cast<DataRow>().Single()[0]);
+				Assert.Equal("hanako", Run(connection, context.Members.Where(m => m.MemberName.Contains("ak")).Select(m => m.MemberId)).Rows.Cast<DataRow>().Single()[0]);
+			}
 		}
 
 		// The embedded store schema maps Entity Framework's own schema-information model completely.

@@ -301,7 +301,7 @@ namespace EvdeFen.Sql
 					tokenizer.NextToken();
 					escape = ParseAdditive(tokenizer, statement);
 				}
-				SqlConditionNode like = new SqlCriteria(left, token.Equals("LIKE") ? ComparisonType.LIKE : ComparisonType.ILIKE, null, pattern, escape);
+				SqlConditionNode like = new SqlCriteria(left, ComparisonType.LIKE, null, pattern, escape);
 				return negated ? new SqlConditionNot(like) : like;
 			}
 			if (token.Equals("IN"))

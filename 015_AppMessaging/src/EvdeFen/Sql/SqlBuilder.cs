@@ -1568,6 +1568,7 @@ namespace EvdeFen.Sql
 					break;
 				case SqlValueType.STRING:
 				case SqlValueType.DATETIME:
+				case SqlValueType.TABLE_COLUMN:
 					text.Append(SqlTokenizer.Quote(raw));
 					break;
 				case SqlValueType.BINARY:
