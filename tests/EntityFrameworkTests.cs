@@ -116,6 +116,18 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void LinqGroupByCountsEachKey()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			using (var context = new ShopContext(connection))
+			{
+				DataTable groups = Run(connection, context.Members.GroupBy(m => m.GroupName).Select(g => new { g.Key, Count = g.Count() }));
+				Assert.Equal(new[] { "Gold 1", "Regular 2" }, groups.Rows.Cast<DataRow>().Select(row => row["K1"] + " " + row["A1"]).OrderBy(text => text));
+			}
+		}
+
 		// The embedded store schema maps Entity Framework's own schema-information model completely.
 		[Fact]
 		public void StoreSchemaResourcesMapTheSchemaInformationModel()

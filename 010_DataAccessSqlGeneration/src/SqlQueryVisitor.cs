@@ -255,6 +255,9 @@ namespace DataAccess.SqlGeneration
                     // projection's underlying column name.
                     var alias = this.ResolveColumnName(property.Property.Name);
                     this.groupBy.Add(new SqlGeneralColumn(alias));
+                    // The key is selected under its row-type name, as the aggregates below are, so the
+                    // projection's reference to that name is the key column itself.
+                    this.columns.Add(new SqlGeneralColumn(alias, member.Name));
 
                     enumerator.MoveNext();
                 }
