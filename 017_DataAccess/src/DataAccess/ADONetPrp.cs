@@ -84,11 +84,6 @@ namespace DataAccess
 
 			return (FlattenEntity)t;
 		}
-
-		internal static long ComputeTickKey(ref System.TimeSpan span, char key1, int key2)
-		{
-			return span.Ticks;
-		}
 	}
 
 	internal sealed class GroupEntity : FlattenEntity

@@ -72,6 +72,7 @@ namespace DataAccess
 	internal class FooterInfo { }
 	internal class FormulaFunction { }
 	internal class ForwardEntry { }
+	internal class GroupEntity { }
 	internal class HandlerRegistry
 	{
 		internal class DatabaseHandler { }
@@ -160,6 +161,7 @@ namespace DataAccess
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
+	internal class SimpleEntity { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
 	internal class StreamMarker { }
