@@ -51,6 +51,7 @@ namespace DataAccess
 	internal class CommandHeader { }
 	internal class CommandRunner { }
 	internal class CompactEncryptor { }
+	internal class ConnectionPool2 { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
 	internal class DataConfig { }
@@ -130,6 +131,7 @@ namespace DataAccess
 	internal class PassThroughTransform { }
 	internal class PatternFilter { }
 	internal class PlainPump { }
+	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
 	internal class ProtocolHelper { }
 	internal class ProviderKindD { }
