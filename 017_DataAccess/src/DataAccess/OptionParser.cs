@@ -2,12 +2,18 @@ namespace DataAccess
 {
     /// <summary>
     /// The base of the XML security components (signer, encryptor, canonicalizer, the key and value
-    /// validators): the tracer they share, messages to it at three levels, the progress range it
-    /// keeps, and the text helpers they all use (015's XmlAlgorithmMapper under 017's names).
+    /// validators) over the XML parser FileTransfer: the tracer they share, messages to it at three
+    /// levels, the progress range it keeps, and the text helpers they all use (015's
+    /// XmlAlgorithmMapper under 017's names).
     /// </summary>
-    internal class OptionParser : DataChannelBase
+    internal class OptionParser : FileTransfer
     {
         private IProgressTracer tracer;
+
+        /// <summary>
+        /// The result text of the namespace and attribute lookups.
+        /// </summary>
+        protected internal ByteBuffer6 Keys = new ByteBuffer6();
 
         public OptionParser()
             : this(null, new object())
@@ -15,7 +21,7 @@ namespace DataAccess
         }
 
         public OptionParser(object a, object b)
-            : base(b)
+            : base(a, b)
         {
             tracer = null;
         }
@@ -140,15 +146,6 @@ namespace DataAccess
         public int OnReset()
         {
             return tracer != null ? tracer.GetRangeEnd() : 0;
-        }
-
-        public virtual void ResetState()
-        {
-            LoadRecord();
-        }
-
-        public virtual void LoadRecord()
-        {
         }
     }
 
