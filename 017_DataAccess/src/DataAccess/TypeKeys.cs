@@ -51,6 +51,7 @@ namespace DataAccess
 	internal class CommandHeader { }
 	internal class CommandRunner { }
 	internal class CompactEncryptor { }
+	internal class ConnectionPool2 { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
 	internal class DataConfig { }
@@ -72,6 +73,7 @@ namespace DataAccess
 	internal class FooterInfo { }
 	internal class FormulaFunction { }
 	internal class ForwardEntry { }
+	internal class GroupEntity { }
 	internal class HandlerRegistry
 	{
 		internal class DatabaseHandler { }
@@ -129,6 +131,7 @@ namespace DataAccess
 	internal class PassThroughTransform { }
 	internal class PatternFilter { }
 	internal class PlainPump { }
+	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
 	internal class ProtocolHelper { }
 	internal class ProviderKindD { }
@@ -160,6 +163,7 @@ namespace DataAccess
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
+	internal class SimpleEntity { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
 	internal class StreamMarker { }
