@@ -140,14 +140,14 @@ namespace DataAccess
     /// </summary>
     internal abstract class DateFormula
     {
-        protected internal EvdeFen.Sql.IDataConnection Connection;
+        protected internal MelmeTro.core.ICoreConnection Connection;
         protected internal int ColumnIndex;
 
         public abstract string GetName();
         public abstract SqlValueExpression GetRangeStart();
         public abstract SqlValueExpression GetRangeEnd();
 
-        protected internal DateFormula(EvdeFen.Sql.IDataConnection connection)
+        protected internal DateFormula(MelmeTro.core.ICoreConnection connection)
         {
             Connection = connection;
         }
@@ -179,7 +179,7 @@ namespace DataAccess
             // midnight of that date.
             date = new MelmeTro.core.MIRORELDateTime(date.GetYear(), date.GetMonth(), date.GetDay(), 0, 0, 0);
             SqlExpression expression
-            = new SqlValueExpression(SqlValueType.DATETIME, ((MelmeTro.core.EvdeFenConnection)Connection).GetServerTypeConverter().ConvertToString(date));
+            = new SqlValueExpression(SqlValueType.DATETIME, Connection.GetServerTypeConverter().ConvertToString(date));
             return expression as SqlValueExpression;
         }
 
@@ -192,7 +192,7 @@ namespace DataAccess
             date.AddDays(1);
             date = new MelmeTro.core.MIRORELDateTime(date.GetYear(), date.GetMonth(), date.GetDay(), 0, 0, 0);
             SqlExpression expression
-            = new SqlValueExpression(SqlValueType.DATETIME, ((MelmeTro.core.EvdeFenConnection)Connection).GetServerTypeConverter().ConvertToString(date));
+            = new SqlValueExpression(SqlValueType.DATETIME, Connection.GetServerTypeConverter().ConvertToString(date));
             return expression as SqlValueExpression;
         }
     }
@@ -218,7 +218,7 @@ namespace DataAccess
             date.AddDays(-1);
             date = new MelmeTro.core.MIRORELDateTime(date.GetYear(), date.GetMonth(), date.GetDay(), 0, 0, 0);
             SqlExpression expression
-            = new SqlValueExpression(SqlValueType.DATETIME, ((MelmeTro.core.EvdeFenConnection)Connection).GetServerTypeConverter().ConvertToString(date));
+            = new SqlValueExpression(SqlValueType.DATETIME, Connection.GetServerTypeConverter().ConvertToString(date));
             return expression as SqlValueExpression;
         }
 
@@ -227,7 +227,7 @@ namespace DataAccess
             MelmeTro.core.MIRORELDateTime date = new MelmeTro.core.MIRORELDateTime();
             date = new MelmeTro.core.MIRORELDateTime(date.GetYear(), date.GetMonth(), date.GetDay(), 0, 0, 0);
             SqlExpression expression
-            = new SqlValueExpression(SqlValueType.DATETIME, ((MelmeTro.core.EvdeFenConnection)Connection).GetServerTypeConverter().ConvertToString(date));
+            = new SqlValueExpression(SqlValueType.DATETIME, Connection.GetServerTypeConverter().ConvertToString(date));
             SqlValueExpression result = expression as SqlValueExpression;
             return result;
         }
@@ -252,7 +252,7 @@ namespace DataAccess
             date.AddDays(1);
             date = new MelmeTro.core.MIRORELDateTime(date.GetYear(), date.GetMonth(), date.GetDay(), 0, 0, 0);
             SqlExpression expression
-            = new SqlValueExpression(SqlValueType.DATETIME, ((MelmeTro.core.EvdeFenConnection)Connection).GetServerTypeConverter().ConvertToString(date));
+            = new SqlValueExpression(SqlValueType.DATETIME, Connection.GetServerTypeConverter().ConvertToString(date));
             return (SqlValueExpression)expression;
         }
         public override SqlValueExpression GetRangeEnd()
@@ -261,7 +261,7 @@ namespace DataAccess
             date.AddDays(2);
             date = new MelmeTro.core.MIRORELDateTime(date.GetYear(), date.GetMonth(), date.GetDay(), 0, 0, 0);
             SqlExpression expression
-            = new SqlValueExpression(SqlValueType.DATETIME, ((MelmeTro.core.EvdeFenConnection)Connection).GetServerTypeConverter().ConvertToString(date));
+            = new SqlValueExpression(SqlValueType.DATETIME, Connection.GetServerTypeConverter().ConvertToString(date));
             return expression as SqlValueExpression;
         }
     }
@@ -289,7 +289,7 @@ namespace DataAccess
             date = new MelmeTro.core.MIRORELDateTime(date.GetYear(),
             date.GetMonth(), date.GetDay(), 0, 0, 0);
             SqlExpression expression
-            = new SqlValueExpression(SqlValueType.DATETIME, ((MelmeTro.core.EvdeFenConnection)Connection).GetServerTypeConverter().ConvertToString(date));
+            = new SqlValueExpression(SqlValueType.DATETIME, Connection.GetServerTypeConverter().ConvertToString(date));
             return expression as SqlValueExpression;
         }
         public override SqlValueExpression GetRangeEnd()
@@ -299,7 +299,7 @@ namespace DataAccess
             date = new MelmeTro.core.MIRORELDateTime(date.GetYear(),
             date.GetMonth(), date.GetDay(), 0, 0, 0);
             SqlExpression expression
-            = new SqlValueExpression(SqlValueType.DATETIME, ((MelmeTro.core.EvdeFenConnection)Connection).GetServerTypeConverter().ConvertToString(date));
+            = new SqlValueExpression(SqlValueType.DATETIME, Connection.GetServerTypeConverter().ConvertToString(date));
             return expression as SqlValueExpression;
         }
     }
