@@ -6,6 +6,8 @@ namespace DataAccess
 	// Orders keys by the position looked up for each of them.
 	internal sealed class KeyComparer : ItemCollectionBase<string>
 	{
+		internal static int[] OffsetTable;
+
 		private StringValueCast.CultureState valueState;
 
 		public override int Compare(string a, string b)

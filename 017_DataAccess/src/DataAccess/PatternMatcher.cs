@@ -6,6 +6,7 @@ namespace DataAccess
     /// </summary>
     internal sealed class PatternMatcher
     {
+        internal static int[] LookupTable;
 
         // Methods
         public static bool IsPatternMatch(string text, string pattern)

@@ -6,6 +6,8 @@ namespace DataAccess
 {
 	internal sealed class RollingFileLogger : LogWriterBase
 	{
+		internal static int[] lookupTable;
+
 		private int maxFiles;
 		private long bytesWritten;
 		private string fileNamePattern;

@@ -8,6 +8,8 @@ namespace DataAccess
 	/// </summary>
 	internal abstract class SessionConnectorBase : MelmeTro.core.SessionBase
 	{
+		internal static char[] CharTable;
+
 		public abstract Encoding ResolveClientEncoding();
 
 		public abstract int GetCharsetId();

@@ -103,6 +103,8 @@ namespace DataAccess {
 	}
 
 	internal sealed class ConditionCollector : ISqlQueryVisitor {
+		internal static char[] Lookup;
+
 		private readonly SqlCollection<SqlConditionNode> conditions;
 		private ICondition columns;
 

@@ -6,6 +6,8 @@ namespace EvdeFen.Sql
 	/// </summary>
 	public class SqlJoin : ISqlElement, ISqlCloneable
 	{
+		internal static byte[] ႰႠ;
+
 		private JoinType _joinType;
 		private SqlTable _table;
 		private SqlConditionNode _condition;
