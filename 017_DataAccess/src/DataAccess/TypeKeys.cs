@@ -104,6 +104,7 @@ namespace DataAccess
 	internal class KeyTable { }
 	internal class KeyTag { }
 	internal class KillStatement { }
+	internal class ListItemWriter { }
 	internal class LogServiceAdapter { }
 	internal class LookupTableSet { }
 	internal class MarkerType { }

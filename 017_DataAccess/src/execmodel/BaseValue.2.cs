@@ -29,7 +29,7 @@ namespace execmodel
                 return result;
             }
 
-            public override IValue Evaluate(IValue a, int b)
+            public override IValue ConvertValue(IValue a, int b)
             {
                 // Only exactly 1 yields true here, unlike Compare, which treats any nonzero value
                 // as true. For example, 5 evaluates to false.
@@ -51,7 +51,7 @@ namespace execmodel
                 return result;
             }
 
-            public override IValue Evaluate(IValue a, int b)
+            public override IValue ConvertValue(IValue a, int b)
             {
                 object value = a;
                 return (IValue)value;
@@ -71,7 +71,7 @@ namespace execmodel
                 return result;
             }
 
-            public override IValue Evaluate(IValue a, int b)
+            public override IValue ConvertValue(IValue a, int b)
             {
                 // Only exactly 1f yields true, so 0.5f evaluates to false.
                 object value = new Value((object)(((float)a.GetValue()) == 1f));
@@ -91,7 +91,7 @@ namespace execmodel
                 return result;
             }
 
-            public override IValue Evaluate(IValue a, int b)
+            public override IValue ConvertValue(IValue a, int b)
             {
                 IValue constantValue = a as IValue;
                 return constantValue;
@@ -113,7 +113,7 @@ namespace execmodel
                 return result;
             }
 
-            public override IValue Evaluate(IValue a, int b)
+            public override IValue ConvertValue(IValue a, int b)
             {
                 // Only exactly 1d yields true.
                 object value = new Value((object)(((double)a.GetValue()) == 1d));
@@ -133,7 +133,7 @@ namespace execmodel
                 return result;
             }
 
-            public override IValue Evaluate(IValue a, int b)
+            public override IValue ConvertValue(IValue a, int b)
             {
                 object value = a;
                 return value as IValue;
@@ -186,7 +186,7 @@ namespace execmodel
                 return result;
             }
 
-            public override IValue Evaluate(IValue a, int b)
+            public override IValue ConvertValue(IValue a, int b)
             {
                 // Only a is examined, so it is passed as both operands.
                 object value = new Value((object)MatchesKeyword(a, a));
@@ -206,7 +206,7 @@ namespace execmodel
                 return result;
             }
 
-            public override IValue Evaluate(IValue a, int b)
+            public override IValue ConvertValue(IValue a, int b)
             {
                 object value = a;
                 return (IValue)value;
@@ -267,7 +267,7 @@ namespace execmodel
                 return result;
             }
 
-            public override IValue Evaluate(IValue a, int b)
+            public override IValue ConvertValue(IValue a, int b)
             {
                 object value = a;
                 return (IValue)value;
@@ -328,7 +328,7 @@ namespace execmodel
                 return result;
             }
 
-            public override IValue Evaluate(IValue a, int b)
+            public override IValue ConvertValue(IValue a, int b)
             {
                 object value = a;
                 return (IValue)value;
@@ -373,7 +373,7 @@ namespace execmodel
                 return result;
             }
 
-            public override IValue Evaluate(IValue a, int b)
+            public override IValue ConvertValue(IValue a, int b)
             {
                 // The value is parsed to a short and wrapped in a new Value. The operand also
                 // receives the short through FixConstant.
@@ -409,7 +409,7 @@ namespace execmodel
                 return result;
             }
 
-            public override IValue Evaluate(IValue a, int b)
+            public override IValue ConvertValue(IValue a, int b)
             {
                 // The value is parsed to an int and wrapped in a new Value. The operand also
                 // receives the int through FixConstant.
@@ -468,7 +468,7 @@ namespace execmodel
                 return result;
             }
 
-            public override IValue Evaluate(IValue a, int b)
+            public override IValue ConvertValue(IValue a, int b)
             {
                 object value = a;
                 return value as IValue;

@@ -44,7 +44,7 @@ namespace execmodel
 				return -(long)base.Subtract(b, a);
 			}
 
-			public override IValue Evaluate(IValue a, int b)
+			public override IValue ConvertValue(IValue a, int b)
 			{
 				return new Value((object)ConvertToLong(a));
 			}
@@ -104,7 +104,7 @@ namespace execmodel
 				return FloatSubtract(a, b);
 			}
 
-			public override IValue Cast(IValue a, int b)
+			public override IValue ConvertValue(IValue a, int b)
 			{
 				return a;
 			}
@@ -142,7 +142,7 @@ namespace execmodel
 			/// Unlike the base, which returns the operand unchanged, this converts the operand to
 			/// float.
 			/// </summary>
-			public override IValue Cast(IValue a, int b)
+			public override IValue ConvertValue(IValue a, int b)
 			{
 				return new Value((object)ToFloat(a));
 			}
@@ -201,7 +201,7 @@ namespace execmodel
 				return DoubleSubtract(a, b);
 			}
 
-			public override IValue Cast(IValue a, int b)
+			public override IValue ConvertValue(IValue a, int b)
 			{
 				return a;
 			}
@@ -238,7 +238,7 @@ namespace execmodel
 			/// <summary>
 			/// Unlike the base, this converts the operand to double.
 			/// </summary>
-			public override IValue Cast(IValue a, int b)
+			public override IValue ConvertValue(IValue a, int b)
 			{
 				return new Value((object)ToDouble(a));
 			}
@@ -288,7 +288,7 @@ namespace execmodel
 			/// <summary>
 			/// This widens the long to float and may lose precision beyond 2^24.
 			/// </summary>
-			public override IValue Cast(IValue a, int b)
+			public override IValue ConvertValue(IValue a, int b)
 			{
 				return new Value((object)(float)(long)a.GetValue());
 			}
@@ -330,7 +330,7 @@ namespace execmodel
 				return (num > num2) ? 1 : -1;
 			}
 
-			public override IValue Cast(IValue a, int b)
+			public override IValue ConvertValue(IValue a, int b)
 			{
 				return new Value((object)(double)(long)a.GetValue());
 			}
@@ -378,7 +378,7 @@ namespace execmodel
 			/// <summary>
 			/// The operand is already the target type here, so no conversion is done.
 			/// </summary>
-			public override IValue Cast(IValue a, int b)
+			public override IValue ConvertValue(IValue a, int b)
 			{
 				return a;
 			}
@@ -418,7 +418,7 @@ namespace execmodel
 				return (num > num2) ? 1 : -1;
 			}
 
-			public override IValue Cast(IValue a, int b)
+			public override IValue ConvertValue(IValue a, int b)
 			{
 				return a;
 			}
@@ -463,7 +463,7 @@ namespace execmodel
 			/// <summary>
 			/// This widens the short to int, which is always exact.
 			/// </summary>
-			public override IValue Cast(IValue a, int b)
+			public override IValue ConvertValue(IValue a, int b)
 			{
 				short num = (short)a.GetValue();
 				return new Value((object)(int)num);

@@ -14,7 +14,7 @@ namespace execmodel
 				return num.CompareTo(d);
 			}
 
-			public override IValue ToValue(IValue value, int targetType)
+			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				return value;
 			}
@@ -47,7 +47,7 @@ namespace execmodel
 				return BulkInsertStatement.SubtractDecimals((decimal)left.GetValue(), new decimal((long)right.GetValue()), 500, 449);
 			}
 
-			public override IValue ToValue(IValue value, int targetType)
+			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				return value;
 			}
@@ -83,7 +83,7 @@ namespace execmodel
 				return BlockCipherAlgorithm.NegateDecimal((decimal)base.Subtract(right, left), 'S', '\b');
 			}
 
-			public override IValue ToValue(IValue value, int targetType)
+			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				// Converts the non-decimal operand to decimal so both sides share one type; the
 				// non-reversed handlers return the value unchanged because their left side is
@@ -118,7 +118,7 @@ namespace execmodel
 				return BulkInsertStatement.SubtractDecimals((decimal)left.GetValue(), new decimal((int)(short)right.GetValue()), 163, 150);
 			}
 
-			public override IValue ToValue(IValue value, int targetType)
+			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				return value;
 			}
@@ -150,7 +150,7 @@ namespace execmodel
 				return BulkInsertStatement.SubtractDecimals((decimal)left.GetValue(), new decimal((int)right.GetValue()), 337, 356);
 			}
 
-			public override IValue ToValue(IValue value, int targetType)
+			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				return value;
 			}
@@ -182,7 +182,7 @@ namespace execmodel
 				return BlockCipherAlgorithm.NegateDecimal((decimal)base.Subtract(right, left), 'Ϩ', 'γ');
 			}
 
-			public override IValue ToValue(IValue value, int targetType)
+			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				// The cast goes through short first because the value is stored as a boxed short;
 				// unboxing it directly as int would throw.
@@ -214,7 +214,7 @@ namespace execmodel
 				return BlockCipherAlgorithm.NegateDecimal((decimal)base.Subtract(right, left), 'á', 'º');
 			}
 
-			public override IValue ToValue(IValue value, int targetType)
+			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				return new Value((object)new decimal((int)value.GetValue()));
 			}
@@ -248,7 +248,7 @@ namespace execmodel
 				return BulkInsertStatement.SubtractDecimals((decimal)left.GetValue(), new decimal((float)right.GetValue()), 577, 628);
 			}
 
-			public override IValue ToValue(IValue value, int targetType)
+			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				return value;
 			}
@@ -280,7 +280,7 @@ namespace execmodel
 				return BlockCipherAlgorithm.NegateDecimal((decimal)base.Subtract(right, left), 'Ǿ', 'ƥ');
 			}
 
-			public override IValue ToValue(IValue value, int targetType)
+			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				return new Value((object)new decimal((float)value.GetValue()));
 			}
@@ -314,7 +314,7 @@ namespace execmodel
 				return BulkInsertStatement.SubtractDecimals((decimal)left.GetValue(), new decimal((double)right.GetValue()), 474, 495);
 			}
 
-			public override IValue ToValue(IValue value, int targetType)
+			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				return value;
 			}
@@ -346,7 +346,7 @@ namespace execmodel
 				return BlockCipherAlgorithm.NegateDecimal((decimal)base.Subtract(right, left), '͡', '̺');
 			}
 
-			public override IValue ToValue(IValue value, int targetType)
+			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				return new Value((object)new decimal((double)value.GetValue()));
 			}
@@ -397,7 +397,7 @@ namespace execmodel
 				return BulkInsertStatement.SubtractDecimals((decimal)left.GetValue(), ToDecimal(right), 654, 699);
 			}
 
-			public override IValue ToValue(IValue value, int targetType)
+			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				return value;
 			}
@@ -429,7 +429,7 @@ namespace execmodel
 				return BlockCipherAlgorithm.NegateDecimal((decimal)base.Subtract(right, left), 'ƫ', 'ǰ');
 			}
 
-			public override IValue ToValue(IValue value, int targetType)
+			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				// Unlike the other reversed handlers, this conversion parses through text and can
 				// throw when the left operand is not numeric.
@@ -462,7 +462,7 @@ namespace execmodel
 				return num.CompareTo(d);
 			}
 
-			public override IValue ToValue(IValue value, int targetType)
+			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				// Only a decimal equal to 1 becomes true; 0, 2 and -1 all become false, so this is
 				// not a nonzero test.
@@ -489,7 +489,7 @@ namespace execmodel
 				return -base.Compare(right, left);
 			}
 
-			public override IValue ToValue(IValue value, int targetType)
+			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				// The value is returned unchanged, leaving the decimal on the right to be
 				// converted elsewhere.

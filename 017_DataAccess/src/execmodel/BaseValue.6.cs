@@ -50,7 +50,7 @@ namespace execmodel
             /// <summary>
             /// Returns the same value object unchanged.
             /// </summary>
-            public override IValue CastTo(IValue v, int size)
+            public override IValue ConvertValue(IValue v, int size)
             {
                 object v2 = v;
                 return (IValue)v2;
@@ -105,7 +105,7 @@ namespace execmodel
             /// Widens the byte to short and wraps it in a new Value. The input object is left
             /// untouched.
             /// </summary>
-            public override IValue CastTo(IValue v, int size)
+            public override IValue ConvertValue(IValue v, int size)
             {
                 object v2 = new Value((object)(short)((byte)v.GetValue()));
                 return (IValue)v2;
@@ -158,7 +158,7 @@ namespace execmodel
                 return v;
             }
 
-            public override IValue CastTo(IValue v, int size)
+            public override IValue ConvertValue(IValue v, int size)
             {
                 object v2 = new Value((object)(int)((byte)v.GetValue()));
                 return v2 as IValue;
@@ -209,7 +209,7 @@ namespace execmodel
                 return v;
             }
 
-            public override IValue CastTo(IValue v, int size)
+            public override IValue ConvertValue(IValue v, int size)
             {
                 object v2 = new Value((object)(long)((byte)v.GetValue()));
                 return v2 as IValue;
@@ -260,7 +260,7 @@ namespace execmodel
                 return v;
             }
 
-            public override IValue CastTo(IValue v, int size)
+            public override IValue ConvertValue(IValue v, int size)
             {
                 object v2 = new Value((object)(float)((byte)v.GetValue()));
                 return v2 as IValue;
@@ -308,7 +308,7 @@ namespace execmodel
                 return v;
             }
 
-            public override IValue CastTo(IValue v, int size)
+            public override IValue ConvertValue(IValue v, int size)
             {
                 object v2 = new Value((object)(double)((byte)v.GetValue()));
                 return (IValue)v2;
@@ -360,7 +360,7 @@ namespace execmodel
             /// <summary>
             /// Returns the same value object, unlike the base class, which widens it.
             /// </summary>
-            public override IValue CastTo(IValue v, int size)
+            public override IValue ConvertValue(IValue v, int size)
             {
                 object v2 = v;
                 return v2 as IValue;
@@ -402,7 +402,7 @@ namespace execmodel
                 return v;
             }
 
-            public override IValue CastTo(IValue v, int size)
+            public override IValue ConvertValue(IValue v, int size)
             {
                 object v2 = v;
                 return v2 as IValue;
@@ -444,7 +444,7 @@ namespace execmodel
                 return v;
             }
 
-            public override IValue CastTo(IValue v, int size)
+            public override IValue ConvertValue(IValue v, int size)
             {
                 object v2 = v;
                 return (IValue)v2;
@@ -486,7 +486,7 @@ namespace execmodel
                 return v;
             }
 
-            public override IValue CastTo(IValue v, int size)
+            public override IValue ConvertValue(IValue v, int size)
             {
                 object v2 = v;
                 return v2 as IValue;
@@ -531,7 +531,7 @@ namespace execmodel
                 return v;
             }
 
-            public override IValue CastTo(IValue v, int size)
+            public override IValue ConvertValue(IValue v, int size)
             {
                 object v2 = v;
                 return v2 as IValue;
@@ -565,7 +565,7 @@ namespace execmodel
                 return v;
             }
 
-            public override IValue ToValue(IValue v, int size)
+            public override IValue ConvertValue(IValue v, int size)
             {
                 object v2 = v;
                 return (IValue)v2;
@@ -617,7 +617,7 @@ namespace execmodel
             /// Converts the byte to a decimal and wraps it in a new Value. The base class instead
             /// returns the input unchanged.
             /// </summary>
-            public override IValue ToValue(IValue v, int size)
+            public override IValue ConvertValue(IValue v, int size)
             {
                 decimal d = new decimal((int)(byte)v.GetValue());
                 object v2 = new Value((object)d);

@@ -98,6 +98,7 @@ namespace MelmeTro.core
 	internal class ValueBuilder { }
 	internal class ViewCommandHandler { }
 	internal class WinCharsetMap { }
+	internal class XmlFlattenNodeList { }
 	internal class XmlStreamCore
 	{
 		internal class XMLElementStack { }
