@@ -20,7 +20,7 @@ namespace DataAccess
         }
         virtual public int GetOverlappedDimension() { return 1; }
 
-        public bool IsExpired() { return expired; }
-        public virtual void Expire() { expired = true; }
+        public bool IsExpired() { return expiredFlag; }
+        public virtual void Expire() { expiredFlag = true; }
     }
 }
