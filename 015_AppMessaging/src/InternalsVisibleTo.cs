@@ -1,4 +1,6 @@
 // The tests reach the provider's internal classes (the data access layers, the script engine)
 // where the public classes stop at the licence check; so does the example (examples/ShopExample).
+// The gateway's start (programs/SQLBroker) hands the window its settings store.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("ShopExample")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("SQLBroker")]

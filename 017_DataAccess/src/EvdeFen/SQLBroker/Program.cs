@@ -5,7 +5,8 @@ using MelmeTro.core;
 namespace EvdeFen.SQLBroker
 {
 	/// <summary>
-	/// The gateway's start: opens its admin window (built as programs/SQLBroker).
+	/// The gateway's start: hands the window its settings store (the user's SQLBroker.ini) and
+	/// opens it (built as programs/SQLBroker).
 	/// </summary>
 	internal static partial class Program
 	{
@@ -14,6 +15,7 @@ namespace EvdeFen.SQLBroker
 		{
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
+			SQLBrokerConfig.SettingsBuilder = new SQLBrokerSettingsFile(SQLBrokerSettingsFile.DefaultPath);
 			Application.Run(new SQLBrokerForm());
 		}
 	}
