@@ -206,7 +206,7 @@ namespace DataAccess
                     ProcessBlockInverse(a, b, c, d);
                     break;
                 case 24835:
-                    ReduceBlock(a, b, c, d);
+                    Reduce(a, b, c, d);
                     break;
                 case 24836:
                     CopyStateWords(a, b, c, d);
