@@ -127,7 +127,7 @@ namespace DataAccess
             return result;
         }
 
-        internal static byte[] ToByteArray(string text)
+        internal static byte[] GetBytes(string text)
         {
             if (text == null)
             {
@@ -1175,6 +1175,11 @@ namespace DataAccess
         internal static byte[] EncodeString(string text)
         {
             return (byte[])nsoftware.IPWorks.DefaultEXMLEvents.EncodeStringBytes<Encoding, string>(GetHeaderSeparator(), text, 631, 'Ȳ');
+        }
+
+        internal static byte[] GetTextBytes(string text)
+        {
+            return EncodeString(text);
         }
 
         internal static byte[] EncodeDefault(string text)
