@@ -63,6 +63,80 @@ namespace Tests
 			Assert.Equal(new byte[16], block);
 		}
 
+		// The Edwards curves of 017's EdDSA keys, through the FieldArithmetic steps Ed25519Signer
+		// takes: the RFC 8032 public keys come out of the fixed-base multiplications, and the RFC's
+		// signatures of the empty message pass the verification equations.
+		[Fact]
+		public void EdwardsCurvesGiveTheRfc8032KeysAndVerify()
+		{
+			// Ed25519, test 1.
+			byte[] digest = System.Security.Cryptography.SHA512.Create().ComputeHash(Hex("9D61B19DEFFD5A60BA844AF492EC2CC44449C5697B326919703BAC031CAE7F60"));
+			digest[0] &= 0xF8;
+			digest[31] = (byte)((digest[31] & 0x3F) | 0x40);
+			EntryHolder point = new EntryHolder();
+			FieldArithmetic.ScalarMultiplyBase(ref point, digest);
+			byte[] publicKey = new byte[32];
+			FieldArithmetic.EncodePoint(publicKey, point);
+			Assert.Equal(Hex("D75A980182B10AB7D54BFED3C964073A0EE172F3DAA62325AF021A68F707511A"), publicKey);
+			byte[] signature = Hex("E5564300C360AC729086E2CC806E828A84877F1EB8E5D974D873E065224901555FB8821590A33BACC61E39701CF9B46BD25BF5F0595BBE24655141438E7A100B");
+			byte[] r = new byte[32], s = new byte[32], hashed = new byte[64];
+			Array.Copy(signature, r, 32);
+			Array.Copy(signature, 32, s, 0, 32);
+			Array.Copy(r, hashed, 32);
+			Array.Copy(publicKey, 0, hashed, 32, 32);
+			byte[] challenge = System.Security.Cryptography.SHA512.Create().ComputeHash(hashed);
+			FieldArithmetic.ReduceScalar(challenge);
+			EntryHolder negated = new EntryHolder();
+			Assert.True(FieldArithmetic.DecodePublicPoint(ref negated, publicKey));
+			IndexHolder result = new IndexHolder();
+			FieldArithmetic.DoubleScalarMultiply(ref result, challenge, negated, s);
+			byte[] encoded = new byte[32];
+			FieldArithmetic.EncodeProjective(encoded, result);
+			Assert.Equal(r, encoded);
+
+			// Ed448, test 1 (the 114-byte SHAKE256 digests from 015's Shake256Digest).
+			App.Messaging.Shake256Digest shake = new App.Messaging.Shake256Digest();
+			shake.SetOutputLength(912);
+			byte[] secret = shake.ComputeHash(Hex("6C82A562CB808D10D632BE89C8513EBF6C929F34DDFA8C9F63C9960EF6E348A3528C8A3FCC2F044E39A3FC5B94492F8F032E7549A20098F95B"));
+			secret[0] &= 0xFC;
+			secret[55] |= 0x80;
+			uint[] words = new uint[14];
+			FieldArithmetic.LoadWordChecked(ref words, secret);
+			DescriptorHolder extended = new DescriptorHolder();
+			FieldArithmetic.ExpandKeyBits(extended, words);
+			byte[] widePublicKey = new byte[57];
+			FieldArithmetic.EncodeScalarOutput(widePublicKey, extended);
+			Assert.Equal(Hex("5FD7449B59B461FD2CE787EC616AD46A1DA1342485A70E1F8A0EA75D80E96778EDF124769B46C7061BD6783DF1E50F6CD1FA1ABEAFE8256180"), widePublicKey);
+			byte[] wideSignature = Hex("533A37F6BBE457251F023C0D88F976AE2DFB504A843E34D2074FD823D41A591F2B233F034F628281F2FD7A22DDD47D7828C59BD0A21BFD3980FF0D2028D4B18A9DF63E006C5D1C2D345B925D8DC00B4104852DB99AC5C7CDDA8530A113A0F4DBB61149F05A7363268C71D95808FF2E652600");
+			DescriptorHolder publicPoint = new DescriptorHolder(), signaturePoint = new DescriptorHolder();
+			Assert.True(FieldArithmetic.DecodePoint(ref publicPoint, widePublicKey));
+			Assert.True(FieldArithmetic.DecodePoint(ref signaturePoint, wideSignature));
+			byte[] sBytes = new byte[57];
+			Array.Copy(wideSignature, 57, sBytes, 0, 57);
+			uint[] sWords = new uint[14];
+			Assert.NotEqual(0u, FieldArithmetic.LoadWordChecked(ref sWords, sBytes));
+			byte[] dom = new byte[10 + 57 + 57];
+			System.Text.Encoding.ASCII.GetBytes("SigEd448").CopyTo(dom, 0);
+			Array.Copy(wideSignature, 0, dom, 10, 57);
+			Array.Copy(widePublicKey, 0, dom, 67, 57);
+			shake = new App.Messaging.Shake256Digest();
+			shake.SetOutputLength(912);
+			byte[] wideHash = shake.ComputeHash(dom);
+			uint[] wideChallenge = new uint[14];
+			FieldArithmetic.PackBytesAndReduce(ref wideChallenge, wideHash, wideHash.Length);
+			MethodHolder expected = new MethodHolder(), left = new MethodHolder(), right = new MethodHolder();
+			TransformPool pool = new TransformPool();
+			FieldArithmetic.DecryptBlock(ref expected, sWords, 448);
+			FieldArithmetic.ComputeProduct(ref left, publicPoint);
+			FieldArithmetic.ProcessBlock(ref left, wideChallenge);
+			FieldArithmetic.ComputeProduct(ref right, signaturePoint);
+			FieldArithmetic.ModularMultiply(ref pool, right);
+			FieldArithmetic.LadderFirstStep(ref left, pool);
+			FieldArithmetic.ReduceProjective(expected);
+			FieldArithmetic.ReduceProjective(left);
+			Assert.True(FieldArithmetic.HasCommonBits(left, expected));
+		}
+
 		// The record writers' names on ByteBuffer4: SetTag (like ResetKind) puts everything written
 		// under its tag when the bytes are taken, whether it is called before or after the writes.
 		[Fact]

@@ -15,11 +15,11 @@ namespace App.Messaging
 	internal static class FieldMath
 	{
 		// ---- Ed25519 constants ----
-		private static readonly BigInteger P25519 = BigInteger.Pow(2, 255) - 19;
-		private static readonly BigInteger D25519 = Mod(-121665 * Inverse(121666, P25519), P25519);
+		internal static readonly BigInteger P25519 = BigInteger.Pow(2, 255) - 19;
+		internal static readonly BigInteger D25519 = Mod(-121665 * Inverse(121666, P25519), P25519);
 		private static readonly BigInteger L25519 = BigInteger.Pow(2, 252) + BigInteger.Parse("27742317777372353535851937790883648493");
 		private static readonly BigInteger SqrtM1 = BigInteger.ModPow(2, (P25519 - 1) / 4, P25519);
-		private static readonly BigInteger[] Base25519 = Decode25519Base();
+		internal static readonly BigInteger[] Base25519 = Decode25519Base();
 
 		// ---- Ed448 constants ----
 		private static readonly BigInteger P448 = BigInteger.Pow(2, 448) - BigInteger.Pow(2, 224) - 1;
@@ -120,7 +120,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Affine (x, y) from the RFC 8032 encoding, or null.
 		/// </summary>
-		private static BigInteger[] Decode25519(byte[] s)
+		internal static BigInteger[] Decode25519(byte[] s)
 		{
 			byte[] copy = new byte[32];
 			System.Array.Copy(s, 0, copy, 0, 32);
@@ -171,7 +171,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Extended-coordinate addition on -x^2 + y^2 = 1 + d x^2 y^2; it also doubles.
 		/// </summary>
-		private static BigInteger[] Add25519(BigInteger[] p, BigInteger[] q)
+		internal static BigInteger[] Add25519(BigInteger[] p, BigInteger[] q)
 		{
 			BigInteger a = Mod(p[1] - p[0], P25519) * Mod(q[1] - q[0], P25519) % P25519;
 			BigInteger b = (p[1] + p[0]) * (q[1] + q[0]) % P25519;
@@ -199,7 +199,7 @@ namespace App.Messaging
 			return result;
 		}
 
-		private static BigInteger[] Affine25519(BigInteger[] point)
+		internal static BigInteger[] Affine25519(BigInteger[] point)
 		{
 			BigInteger zi = Inverse(point[2], P25519);
 			return new BigInteger[] { point[0] * zi % P25519, point[1] * zi % P25519 };
@@ -227,7 +227,7 @@ namespace App.Messaging
 			StoreLimbs(h.Fourth, affine[0] * affine[1] % P25519);
 		}
 
-		private static BigInteger LoadLimbs(IntSet set)
+		internal static BigInteger LoadLimbs(IntSet set)
 		{
 			int[] limbs = { set.Rank, set.Degree, set.Index, set.Offset, set.Length, set.Stride, set.Capacity, set.Limit, set.Bound, set.Span };
 			BigInteger value = BigInteger.Zero;
@@ -240,7 +240,7 @@ namespace App.Messaging
 			return Mod(value, P25519);
 		}
 
-		private static void StoreLimbs(IntSet set, BigInteger value)
+		internal static void StoreLimbs(IntSet set, BigInteger value)
 		{
 			int[] limbs = new int[10];
 			for (int index = 0; index < limbs.Length; index++)
@@ -861,7 +861,7 @@ namespace App.Messaging
 			return new BigInteger(bytes);
 		}
 
-		private static void ToLittleEndian(BigInteger value, byte[] output, int offset, int count)
+		internal static void ToLittleEndian(BigInteger value, byte[] output, int offset, int count)
 		{
 			byte[] bytes = value.ToByteArray();
 			for (int index = 0; index < count; index++)
@@ -870,13 +870,13 @@ namespace App.Messaging
 			}
 		}
 
-		private static BigInteger Mod(BigInteger value, BigInteger modulus)
+		internal static BigInteger Mod(BigInteger value, BigInteger modulus)
 		{
 			BigInteger result = value % modulus;
 			return result.Sign < 0 ? result + modulus : result;
 		}
 
-		private static BigInteger Inverse(BigInteger value, BigInteger prime)
+		internal static BigInteger Inverse(BigInteger value, BigInteger prime)
 		{
 			return BigInteger.ModPow(Mod(value, prime), prime - 2, prime);
 		}

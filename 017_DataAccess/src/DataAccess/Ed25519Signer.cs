@@ -523,7 +523,7 @@ namespace DataAccess
         /// <summary>
         /// The prehashed-capable variant of ComputeChallenge, using the prehash domain prefix.
         /// </summary>
-        public static void SignContextCore(byte[] data, int offset, int count, bool prehashed, byte[] context, byte[] publicKey, byte[] privateKey, byte[] signature)
+        public static void SignExtendedWithContext(byte[] data, int offset, int count, bool prehashed, byte[] context, byte[] publicKey, byte[] privateKey, byte[] signature)
         {
             uint[] scalarWords;
             uint[] nonce;
@@ -748,7 +748,7 @@ namespace DataAccess
                 return false;
             }
             hash = new Sha512Variant();
-            // The prehashed branch needs exactly 64 bytes, the same as SignContextCore, or the
+            // The prehashed branch needs exactly 64 bytes, the same as SignExtendedWithContext, or the
             // challenge will differ.
             if (prehashed)
             {

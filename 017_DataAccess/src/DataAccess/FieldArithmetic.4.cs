@@ -18,7 +18,7 @@ namespace DataAccess
 		/// The factor is split at bit 28, and the uint cast keeps only 32 bits of factor &gt;&gt;
 		/// 28, so the factor must stay below 2^60.
 		/// </summary>
-		public static void MultiplyBySmall(ref UIntBlock result, UIntBlock element, ulong factor)
+		public static void MultiplySmall(ref UIntBlock result, UIntBlock element, ulong factor)
 		{
 			ulong accumLow = 0UL;
 			ulong accumHigh = 0UL;
@@ -104,7 +104,7 @@ namespace DataAccess
 		/// of ones in the exponent: 2^3-1, 2^6-1, 2^9-1, 2^18-1, 2^19-1, 2^37-1, 2^74-1, 2^111-1,
 		/// 2^222-1 and 2^223-1. The last multiply joins (2^223-1)*2^223 with 2^222-1.
 		/// </summary>
-		public static void Invert(ref UIntBlock result, UIntBlock element)
+		public static void PowerForSquareRoot(ref UIntBlock result, UIntBlock element)
 		{
 			UIntBlock t1 = new UIntBlock();
 			UIntBlock t2 = new UIntBlock();
@@ -178,7 +178,7 @@ namespace DataAccess
 		/// (element^2)^(2^446 - 2^222 - 1), squares once more and multiplies by element. For a
 		/// nonzero element this is its inverse; zero maps to zero.
 		/// </summary>
-		public static void PowerP58(ref UIntBlock result, UIntBlock element)
+		public static void Invert(ref UIntBlock result, UIntBlock element)
 		{
 			UIntBlock t1 = new UIntBlock();
 			UIntBlock t2 = new UIntBlock();
@@ -210,7 +210,7 @@ namespace DataAccess
 			FieldArithmetic.Multiply(ref t4, t3, t5);
 			FieldArithmetic.Square(ref t5, t4);
 			FieldArithmetic.Multiply(ref t3, t1, t5);
-			FieldArithmetic.CopyFieldElement(ref t5, t3);
+			FieldArithmetic.Copy(ref t5, t3);
 			for (i = 0; i <= 8; i++)
 			{
 				FieldArithmetic.Square(ref t6, t5);
@@ -249,10 +249,10 @@ namespace DataAccess
 			FieldArithmetic.Multiply(ref t2, t3, t5);
 			FieldArithmetic.Square(ref t1, t2);
 			FieldArithmetic.Multiply(ref t2, t1, element);
-			FieldArithmetic.CopyFieldElement(ref result, t2);
+			FieldArithmetic.Copy(ref result, t2);
 		}
 
-		public static bool DecodeElement(ref UIntBlock result, byte[] bytes)
+		public static bool DecodeFieldElement(ref UIntBlock result, byte[] bytes)
 		{
 			if (bytes.Length < 56)
 			{
@@ -305,7 +305,7 @@ namespace DataAccess
 		/// bytes. A value wider than 56 bits throws, but only after its 7 low bytes have already
 		/// been written.
 		/// </summary>
-		public static void WriteUInt64LittleEndian(byte[] buffer, ulong value, int offset)
+		public static void WriteUInt56(byte[] buffer, ulong value, int offset)
 		{
 			for (int i = 0; i < 7; i++)
 			{

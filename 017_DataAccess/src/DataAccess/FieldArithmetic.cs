@@ -35,7 +35,7 @@ namespace DataAccess
             ConditionalMove(ref point, negated, negative);
         }
 
-        public static void EncodeRadix16(ref EntryHolder result, byte[] scalar)
+        public static void ScalarMultiplyBase(ref EntryHolder result, byte[] scalar)
         {
             int carry = default(int), index = default(int);
             int[] digits = new int[64];
@@ -235,7 +235,7 @@ namespace DataAccess
             }
         }
 
-        public static void ZeroFieldElement(UIntBlock element)
+        public static void SetZero(UIntBlock element)
         {
             element.Word1 = 0u;
             element.Word2 = 0u;
@@ -258,7 +258,7 @@ namespace DataAccess
         /// <summary>
         /// One in limb form: only Word1 is nonzero.
         /// </summary>
-        public static void SetFieldOne(UIntBlock element)
+        public static void SetOne(UIntBlock element)
         {
             element.Word1 = 1u;
             element.Word2 = 0u;
@@ -278,7 +278,7 @@ namespace DataAccess
             element.Word16 = 0u;
         }
 
-        public static void CopyFieldElement(ref UIntBlock target, UIntBlock source)
+        public static void Copy(ref UIntBlock target, UIntBlock source)
         {
             target.Word1 = source.Word1;
             target.Word2 = source.Word2;
@@ -298,7 +298,7 @@ namespace DataAccess
             target.Word16 = source.Word16;
         }
 
-        public static void AddScaled(ref UIntBlock element, uint factor)
+        public static void Bias(ref UIntBlock element, uint factor)
         {
             // 268435455 is 2^28 - 1. Each word gains factor times it, and Word9 gains factor less:
             // factor 2 adds 536870910, or 536870908 to Word9. uint sums wrap silently, so factor

@@ -2,9 +2,10 @@ namespace DataAccess
 {
 	/// <summary>
 	/// A field element of FieldArithmetic (p = 2^448 - 2^224 - 1): sixteen 28-bit words, Word1 the
-	/// lowest. A value type, so an element passed without ref is a copy.
+	/// lowest. A reference type, as 015's WordBlock: SetZero, SetOne and the point holders change
+	/// an element passed without ref in place.
 	/// </summary>
-	internal struct UIntBlock
+	internal sealed class UIntBlock
 	{
 		public uint Word1;
 		public uint Word2;
