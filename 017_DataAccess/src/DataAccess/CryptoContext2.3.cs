@@ -24,11 +24,11 @@ namespace DataAccess
 
         public CryptoContext2(string name, int id, int cipherKind, int keyKind, string algorithm, int hashBits, int flags, int lookup, int version, bool register)
         {
-            this.settings.Ⴗ = name;
-            this.settings.Ⴍ = id;
+            this.settings.Label = name;
+            this.settings.First = id;
             this.blockIndex = cipherKind;
-            this.settings.Ⴀ = keyKind;
-            this.settings.Ⴐ = flags;
+            this.settings.Second = keyKind;
+            this.settings.Third = flags;
             this.KeyedLookup = lookup;
             this.algorithmName = algorithm;
             // The hash size is kept in bytes, so 256 bits is stored as 32. A bit count that is not
@@ -50,10 +50,10 @@ namespace DataAccess
 
         public void Initialize(bool option)
         {
-            this.settings.Ⴄ = CreateSymmetricAlgorithm(this.algorithmName, option) as SymmetricAlgorithm;
+            this.settings.Algorithm = CreateSymmetricAlgorithm(this.algorithmName, option) as SymmetricAlgorithm;
             // CreateSymmetricAlgorithm may return something that is not a SymmetricAlgorithm. The
             // as-cast then yields null, and construction fails here instead of later.
-            if (this.settings.Ⴄ == null)
+            if (this.settings.Algorithm == null)
             {
                 throw new CryptographicException(ConditionNormalizer2.ConcatOrReplace<string, string, string>(StringResolver.DecodeString(11L, null, 0x3afeaa2a, 8), this.algorithmName, ConnectionOption.DecodeString(1, 0x426381b4, 6), '͖', 0x33c));
             }
@@ -61,12 +61,12 @@ namespace DataAccess
             {
                 // Algorithms other than BlockCipher are set to CBC with no padding. Data passed to
                 // them must therefore already be a whole number of blocks.
-                CryptoHelpers.ApplyCipherMode(this.settings.Ⴄ, CipherMode.CBC);
-                CryptoHelpers.ApplyPaddingMode(this.settings.Ⴄ, PaddingMode.None);
+                CryptoHelpers.ApplyCipherMode(this.settings.Algorithm, CipherMode.CBC);
+                CryptoHelpers.ApplyPaddingMode(this.settings.Algorithm, PaddingMode.None);
             }
-            else if (this.settings.Ⴄ is AssemblyLoadingCipher)
+            else if (this.settings.Algorithm is AssemblyLoadingCipher)
             {
-                ((AssemblyLoadingCipher)this.settings.Ⴄ).SetFlag(true);
+                ((AssemblyLoadingCipher)this.settings.Algorithm).SetFlag(true);
             }
             // The hasher is created after the cipher is configured. GetHashSize, ComputeHash and
             // SetInitVector all need Initialize to have run first.
@@ -85,7 +85,7 @@ namespace DataAccess
 
         public int GetCipherMode()
         {
-            return DaemonDataSourceFactory.GetBlockPadding<SymmetricAlgorithm>(this.settings.Ⴄ, 0x2a, 0x6a);
+            return DaemonDataSourceFactory.GetBlockPadding<SymmetricAlgorithm>(this.settings.Algorithm, 0x2a, 0x6a);
         }
 
         public int GetBlockSize()
@@ -112,7 +112,7 @@ namespace DataAccess
         {
             // Suite ids 0x1301, 0x1302 and 0x1303 always report 12 without reading the algorithm.
             // Every other id derives the value from GetCipherMode in bits, so 128 gives 16.
-            if (this.settings.Ⴍ == 0x1301 || this.settings.Ⴍ == 0x1302 || this.settings.Ⴍ == 0x1303)
+            if (this.settings.First == 0x1301 || this.settings.First == 0x1302 || this.settings.First == 0x1303)
             {
                 return 12;
             }
@@ -162,14 +162,14 @@ namespace DataAccess
             // IV, so the previous key stays with a new IV.
             if (optionalData != null && optionalData.Length > 0)
             {
-                CryptoHelpers.ApplyKeyBytes(this.settings.Ⴄ, optionalData);
+                CryptoHelpers.ApplyKeyBytes(this.settings.Algorithm, optionalData);
             }
-            CryptoHelpers.ApplyInitVector(this.settings.Ⴄ, data);
+            CryptoHelpers.ApplyInitVector(this.settings.Algorithm, data);
         }
 
         public byte[] GetSymmetricKey()
         {
-            return CryptoHelpers.GetSymmetricKey(this.settings.Ⴄ) as byte[];
+            return CryptoHelpers.GetSymmetricKey(this.settings.Algorithm) as byte[];
         }
 
         public void SetInitVector(byte[] value)
@@ -181,12 +181,12 @@ namespace DataAccess
 
         public void SetSalt(byte[] value)
         {
-            this.settings.Ⴓ = value;
+            this.settings.Buffer = value;
         }
 
         public byte[] GetSalt()
         {
-            return this.settings.Ⴓ;
+            return this.settings.Buffer;
         }
 
         public int GetIvLength()
@@ -206,12 +206,12 @@ namespace DataAccess
 
         public bool IsSymmetricAlgorithm()
         {
-            return this.settings.Ⴄ is BlockCipherAlgorithm2;
+            return this.settings.Algorithm is BlockCipherAlgorithm2;
         }
 
         public bool IsEncryptorReady()
         {
-            return this.settings.Ⴄ is BlockCipher;
+            return this.settings.Algorithm is BlockCipher;
         }
 
         public ICryptoTransform GetEncryptor()
@@ -220,26 +220,26 @@ namespace DataAccess
             // EncryptBlocks.
             if (this.cryptoTransform == null)
             {
-                this.cryptoTransform = EncryptorFactory.CreateEncryptor<SymmetricAlgorithm>(this.settings.Ⴄ, 'ƌ', 'Ǳ');
+                this.cryptoTransform = EncryptorFactory.CreateEncryptor<SymmetricAlgorithm>(this.settings.Algorithm, 'ƌ', 'Ǳ');
             }
             return this.cryptoTransform;
         }
 
         public ICryptoTransform GetDecryptor()
         {
-            // The decryptor is cached in settings.Ⴅ, so later calls return the same transform.
-            if (this.settings.Ⴅ == null)
+            // The decryptor is cached in settings.Transform, so later calls return the same transform.
+            if (this.settings.Transform == null)
             {
-                this.settings.Ⴅ = (ICryptoTransform)ServiceForm.ႭႣ<SymmetricAlgorithm>(this.settings.Ⴄ, ';', 801);
+                this.settings.Transform = (ICryptoTransform)ServiceForm.ႭႣ<SymmetricAlgorithm>(this.settings.Algorithm, ';', 801);
             }
-            return this.settings.Ⴅ as ICryptoTransform;
+            return this.settings.Transform as ICryptoTransform;
         }
 
         public byte[] GetDefaultKey()
         {
             // keyKind 1 selects EntropyA. Every other value, including unknown ones, selects
             // EntropyB.
-            if (this.settings.Ⴀ == 1)
+            if (this.settings.Second == 1)
             {
                 return EntropyA;
             }
@@ -248,7 +248,7 @@ namespace DataAccess
 
         public byte[] GetAltKey()
         {
-            if (this.settings.Ⴀ == 1)
+            if (this.settings.Second == 1)
             {
                 return EntropyC;
             }
@@ -257,7 +257,7 @@ namespace DataAccess
 
         public string GetKeyDescription()
         {
-            switch (this.settings.Ⴀ)
+            switch (this.settings.Second)
             {
                 case 1:
                     return ReturnValueCommand.DecodeTableEntry(0x4068342a, 5, 7, 8L);
@@ -284,7 +284,7 @@ namespace DataAccess
         /// </summary>
         public int GetKeyBits()
         {
-            return this.settings.Ⴀ;
+            return this.settings.Second;
         }
 
         public byte[] ComputeHash(byte[] data)
@@ -350,7 +350,7 @@ namespace DataAccess
 
         public int GetMode()
         {
-            return this.settings.Ⴍ;
+            return this.settings.First;
         }
 
         public bool IsModeAllowed()

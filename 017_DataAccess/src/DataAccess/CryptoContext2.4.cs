@@ -36,7 +36,7 @@ internal sealed partial class CryptoContext2
 
 	public bool MatchesPrefix(string cipher)
 	{
-		return IndexEncoder.IndexOfSequence<string, string>(cipher, InfoConsts.NormalizeName<string>(settings.Name, 887, '\u034E'), 440, 423) >= 0;
+		return IndexEncoder.IndexOfSequence<string, string>(cipher, InfoConsts.NormalizeName<string>(settings.Label, 887, '\u034E'), 440, 423) >= 0;
 	}
 
 	public int MapStatusCode(int algId)
@@ -50,7 +50,7 @@ internal sealed partial class CryptoContext2
 		}
 		else
 		{
-			result = settings.Value;
+			result = settings.First;
 		}
 		return result;
 	}
@@ -72,13 +72,13 @@ internal sealed partial class CryptoContext2
 		{
 			if (i < contextList.CountItems())
 			{
-				flag = StringDecoder.EqualsIgnoreCase(((CryptoContext2)contextList.GetValueAt(i)).settings.Name, name);
+				flag = StringDecoder.EqualsIgnoreCase(((CryptoContext2)contextList.GetValueAt(i)).settings.Label, name);
 				if (!flag)
 				{
 					i++;
 					continue;
 				}
-				return ((CryptoContext2)contextList.GetValueAt(i)).settings.Id;
+				return ((CryptoContext2)contextList.GetValueAt(i)).settings.First;
 			}
 			return -1;
 		}
@@ -141,7 +141,7 @@ internal sealed partial class CryptoContext2
 		int[] array2 = new int[list.CountItems()];
 		for (int k = 0; k < array2.Length; k++)
 		{
-			array2[k] = ((CryptoContext2)list.GetValueAt(k)).settings.Id;
+			array2[k] = ((CryptoContext2)list.GetValueAt(k)).settings.First;
 		}
 		return array2;
 	}

@@ -105,20 +105,20 @@ namespace DataAccess
 
 		public override string ToString()
 		{
-			return EvdeFen.Functions.MINUTE.Concat<string, string, string, string>(settings.Name, MelmeTro.core.MIMEPart.DecodeString(null, 5, 'g', 278943617), StringDecoder.Int64ToHexFlag(settings.Code, 2, false), MelmeTro.core.ConnectionOption.DecodeString(3, 1116023037, 7), '\u0014', '\u0008') as string;
+			return EvdeFen.Functions.MINUTE.Concat<string, string, string, string>(settings.Label, MelmeTro.core.MIMEPart.DecodeString(null, 5, 'g', 278943617), StringDecoder.Int64ToHexFlag(settings.First, 2, false), MelmeTro.core.ConnectionOption.DecodeString(3, 1116023037, 7), '\u0014', '\u0008') as string;
 		}
 
 		public CryptoContext2 Duplicate(bool initialize)
 		{
 			// Hash size is kept in bytes, but the constructor takes bits.
-			CryptoContext2 copy = new CryptoContext2(settings.Name, settings.Code, blockIndex, settings.HashType, algorithmName, hashSizeBytes * 8, settings.Options, this.KeyedLookup, false);
+			CryptoContext2 copy = new CryptoContext2(settings.Label, settings.First, blockIndex, settings.Second, algorithmName, hashSizeBytes * 8, settings.Third, this.KeyedLookup, false);
 			copy.Initialize(initialize);
 			return copy;
 		}
 
 		public KeyedHashAlgorithm GetHashAlgorithm()
 		{
-			return CreateHashAlgorithm(settings.HashType);
+			return CreateHashAlgorithm(settings.Second);
 		}
 
 		private static KeyedHashAlgorithm CreateHashAlgorithm(int hashType)
@@ -181,7 +181,7 @@ namespace DataAccess
 			for (int i = 0; i < contextList.CountItems(); i++)
 			{
 				CryptoContext2 context = (CryptoContext2)contextList.GetValueAt(i);
-				if (SmpSessionTable.KeysEqual<string, string>(name, context.settings.Name, 'ώ', 'Π'))
+				if (SmpSessionTable.KeysEqual<string, string>(name, context.settings.Label, 'ώ', 'Π'))
 				{
 					return context;
 				}
