@@ -45,14 +45,14 @@ namespace DataAccess {
                 DbSessionWrapper session = new DbSessionWrapper();
                 // Both parts are copied together or not at all, so the object never holds only one
                 // of the pair.
-                if (keyBlob.PublicKey.Ⴀ != null && keyBlob.PublicKey.Ⴄ != null && keyBlob.PublicKey.Ⴀ.Length > 0 && keyBlob.PublicKey.Ⴄ.Length > 0) {
-                    session.HeaderKey = new BigNumber(1, keyBlob.PublicKey.Ⴀ);
-                    session.BodyKey = new BigNumber(1, keyBlob.PublicKey.Ⴄ);
+                if (keyBlob.PublicKey.Trailer != null && keyBlob.PublicKey.Digest != null && keyBlob.PublicKey.Trailer.Length > 0 && keyBlob.PublicKey.Digest.Length > 0) {
+                    session.HeaderKey = new BigNumber(1, keyBlob.PublicKey.Trailer);
+                    session.BodyKey = new BigNumber(1, keyBlob.PublicKey.Digest);
                 }
                 // EntryIndex is copied without an empty check, unlike the number parts around it.
-                session.EntryIndex = keyBlob.PublicKey.Ⴈ;
-                if (keyBlob.PublicKey.Ⴅ != null && keyBlob.PublicKey.Ⴅ.Length > 0) {
-                    session.MetaKey = new BigNumber(1, keyBlob.PublicKey.Ⴅ);
+                session.EntryIndex = keyBlob.PublicKey.Position;
+                if (keyBlob.PublicKey.Header != null && keyBlob.PublicKey.Header.Length > 0) {
+                    session.MetaKey = new BigNumber(1, keyBlob.PublicKey.Header);
                 }
                 session.Open(text);
                 result = session;
@@ -60,7 +60,7 @@ namespace DataAccess {
             else if (keyBlob.KeyType == 4) {
                 // Unlike the other branches, this one hands the raw parts straight to the
                 // constructor, with no check for null or empty.
-                result = new MessagePart(keyBlob.PrivateKey.Ⴈ, keyBlob.PrivateKey.Ⴍ, keyBlob.PrivateKey.Ⴗ, ResponseParser.DecodeStringAlternate(8, 333513050, '7'), text);
+                result = new MessagePart(keyBlob.PrivateKey.Position, keyBlob.PrivateKey.Checksum, keyBlob.PrivateKey.Signature, ResponseParser.DecodeStringAlternate(8, 333513050, '7'), text);
             }
             else if (keyBlob.KeyType == 2) {
                 KeyComponentsBase dsaKey = new KeyComponentsBase();

@@ -70,7 +70,7 @@ namespace DataAccess
                 {
                     keyComment = QueryPreparationStatement.ConcatenateValues<string, string>(nsoftware.IPWorks.ECertMgr.DecodeString(15, 4, 675248018), date.FormatLocal(StringResolver.DecodeString(9L, null, 994086315, 1)), 416, 438);
                 }
-                int curve = key.PublicKey.Curve;
+                int curve = key.PublicKey.Position;
                 if (curve == 0)
                 {
                     keyType = nsoftware.IPWorks.ECertMgr.DecodeString(4, 7, 675223948);
@@ -95,17 +95,17 @@ namespace DataAccess
                 }
                 // The public point is derived from X, Y and the curve index; only curves 0 to 2
                 // reach here, any other throws above.
-                byte[] point = DbSessionWrapper.ModularExponentiate(key.PublicKey.X, key.PublicKey.Y, curve);
+                byte[] point = DbSessionWrapper.ModularExponentiate(key.PublicKey.Trailer, key.PublicKey.Digest, curve);
                 publicBlob.WriteBlob(point);
-                privateBlob.WriteBlob(key.PublicKey.D);
+                privateBlob.WriteBlob(key.PublicKey.Header);
             }
             else if (type == 4)
             {
-                byte[] publicBytes = key.PrivateKey.PublicBytes;
+                byte[] publicBytes = key.PrivateKey.Checksum;
                 string algorithm;
                 // Curve 3 selects one algorithm name and every other curve value the other one,
                 // for both the key type and the default comment.
-                if (key.PrivateKey.Curve == 3)
+                if (key.PrivateKey.Position == 3)
                 {
                     algorithm = TDS.Core.TDS_Token.DecodeCachedString(typeof(BinaryExpression), 1, 1094133425);
                 }
@@ -117,7 +117,7 @@ namespace DataAccess
                 if (execmodel.ExistsExecutor.GetLength<string>(keyComment, '͆', 'Ͳ') == 0)
                 {
                     string prefix;
-                    if (key.PrivateKey.Curve == 3)
+                    if (key.PrivateKey.Position == 3)
                     {
                         prefix = nsoftware.IPWorks.ECertMgr.DecodeString(2, 5, 675248030);
                     }
@@ -129,7 +129,7 @@ namespace DataAccess
                 }
                 publicBlob.WriteString(algorithm);
                 publicBlob.WriteBlob(publicBytes);
-                byte[] privateBytes = key.PrivateKey.PrivateBytes;
+                byte[] privateBytes = key.PrivateKey.Signature;
                 // Unlike the other key types, the private bytes carry an explicit 32-bit length
                 // prefix followed by the raw bytes.
                 privateBlob.WriteInt32(privateBytes.Length);

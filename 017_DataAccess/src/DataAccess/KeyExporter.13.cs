@@ -78,15 +78,15 @@ namespace DataAccess
                 // elliptic-curve path in LoadPrivateKey.
                 keyBlob.KeyType = eccSource.Version;
                 if (eccSource.HeaderKey != null)
-                    keyBlob.PublicKey.X = eccSource.HeaderKey.GetBytes();
+                    keyBlob.PublicKey.Trailer = eccSource.HeaderKey.GetBytes();
 
                 if (eccSource.BodyKey != null)
-                    keyBlob.PublicKey.Y = eccSource.BodyKey.GetBytes();
+                    keyBlob.PublicKey.Digest = eccSource.BodyKey.GetBytes();
 
                 if (eccSource.MetaKey != null)
-                    keyBlob.PublicKey.D = eccSource.MetaKey.GetBytes();
+                    keyBlob.PublicKey.Header = eccSource.MetaKey.GetBytes();
 
-                keyBlob.PublicKey.CurveId = eccSource.EntryIndex;
+                keyBlob.PublicKey.Position = eccSource.EntryIndex;
                 return;
             }
 
@@ -95,15 +95,15 @@ namespace DataAccess
                 MessagePart part = (MessagePart)source;
 
                 keyBlob.KeyType = part.Version;
-                keyBlob.PrivateKey.Format = part.Kind;
+                keyBlob.PrivateKey.Position = part.Kind;
 
                 // Presence is tested through GetFooter and GetHeader, but the copied values come
                 // from Payload and Data.
                 if (part.GetFooter() != null)
-                    keyBlob.PrivateKey.PublicBlob = part.Payload;
+                    keyBlob.PrivateKey.Checksum = part.Payload;
 
                 if (part.GetHeader() != null)
-                    keyBlob.PrivateKey.PrivateBlob = part.Data;
+                    keyBlob.PrivateKey.Signature = part.Data;
             }
         }
 
@@ -197,9 +197,9 @@ namespace DataAccess
                     throw new AppException(280, "DecryptionFailed: DSA key type mis-match (private.pem) or corrupted privkey");
                 }
 
-                keyBlob.PrivateKey.Format = StringDecoder.EqualsIgnoreCase(keyType, "SSH2-RSA") ? 3 : 4;
-                keyBlob.PrivateKey.PublicBlob = publicBlob;
-                keyBlob.PrivateKey.PrivateBlob = privateBlob;
+                keyBlob.PrivateKey.Position = StringDecoder.EqualsIgnoreCase(keyType, "SSH2-RSA") ? 3 : 4;
+                keyBlob.PrivateKey.Checksum = publicBlob;
+                keyBlob.PrivateKey.Signature = privateBlob;
                 return;
             }
 
@@ -216,11 +216,11 @@ namespace DataAccess
                 // The curve name inside the public data is resolved through its alias before it is
                 // mapped to a curve id and used to split the encoded point into X and Y.
                 object curveName = DbSessionWrapper.ResolveAlias(publicData.ReadText());
-                keyBlob.PublicKey.CurveId = NCryptKeyStore.AlgorithmNameToId((string)curveName);
+                keyBlob.PublicKey.Position = NCryptKeyStore.AlgorithmNameToId((string)curveName);
                 object point = DbSessionWrapper.ParseKeyPair(publicData.ReadPrefixedBytes(), curveName as string);
-                keyBlob.PublicKey.X = (point as KeyPair).GetFirst().GetBytes();
-                keyBlob.PublicKey.Y = (point as KeyPair).GetSecond().GetBytes();
-                keyBlob.PublicKey.D = privateData.ReadPrefixedBytes();
+                keyBlob.PublicKey.Trailer = (point as KeyPair).GetFirst().GetBytes();
+                keyBlob.PublicKey.Digest = (point as KeyPair).GetSecond().GetBytes();
+                keyBlob.PublicKey.Header = privateData.ReadPrefixedBytes();
             }
             catch (Exception)
             {

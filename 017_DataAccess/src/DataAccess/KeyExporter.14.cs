@@ -63,15 +63,15 @@ namespace DataAccess
 					{
 						if (SmpSessionTable.KeysEqual<string, string>(MelmeTro.core.ConnectionOption.DecodeString(14, 1116068498, 6), value, '\u009F', 'ñ'))
 						{
-							instance.PublicKey.Ⴈ = 0;
+							instance.PublicKey.Position = 0;
 						}
 						else if (SmpSessionTable.KeysEqual<string, string>(ReturnValueCommand.DecodeTableEntry(1079326883, 19, 3, 11L), value, 'ǔ', 'ƺ'))
 						{
-							instance.PrivateKey.Ⴈ = 1;
+							instance.PrivateKey.Position = 1;
 						}
 						else if (SmpSessionTable.KeysEqual<string, string>(MelmeTro.core.ConnectionOption.DecodeString(15, 1116068500, 8), value, 'ǧ', 'Ɖ'))
 						{
-							instance.PrivateKey.Ⴈ = 2;
+							instance.PrivateKey.Position = 2;
 						}
 						else
 						{
@@ -80,15 +80,15 @@ namespace DataAccess
 					}
 					else if (SmpSessionTable.KeysEqual<string, string>(nsoftware.IPWorks.ECertMgr.Ⴍ(2, 5, 675263089), name, '\u0332', '\u035C'))
 					{
-						instance.PublicKey.Ⴀ = StringDecoder.EncodeToCipher(value);
+						instance.PublicKey.Trailer = StringDecoder.EncodeToCipher(value);
 					}
 					else if (SmpSessionTable.KeysEqual<string, string>(MelmeTro.core.MIMEPart.Ⴃ(null, 4, '\u001A', 278968135), name, 'ǵ', 'ƛ'))
 					{
-						instance.PublicKey.Ⴄ = StringDecoder.EncodeToCipher(value);
+						instance.PublicKey.Digest = StringDecoder.EncodeToCipher(value);
 					}
 					else if (SmpSessionTable.KeysEqual<string, string>(MelmeTro.core.MIMEPart.Ⴃ(null, 8, 'Æ', 278967482), name, 'Ļ', 'ŕ'))
 					{
-						instance.PublicKey.Ⴅ = StringDecoder.EncodeToCipher(value);
+						instance.PublicKey.Header = StringDecoder.EncodeToCipher(value);
 					}
 				}
 				else if (instance.KeyType == 1)
@@ -152,7 +152,7 @@ namespace DataAccess
 			if (instance.KeyType == 3)
 			{
 				// A KeyType 3 key needs both of these parts. The third part may stay null.
-				if (instance.PublicKey.Ⴀ == null || instance.PublicKey.Ⴄ == null)
+				if (instance.PublicKey.Trailer == null || instance.PublicKey.Digest == null)
 				{
 					throw new AppException(271, ReturnValueCommand.DecodeTableEntry(1079326894, 21, 6, 12L));
 				}

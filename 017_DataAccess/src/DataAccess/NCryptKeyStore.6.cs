@@ -154,7 +154,7 @@ namespace DataAccess
 		/// Derives session key material from the agreed secret, using either kdf 12 or a plain or
 		/// keyed hash.
 		/// </summary>
-		private byte[] DeriveSecret(AgreementKeyInfo agreement, int kdf, byte[] label, byte[] seed, byte[] hmacKey)
+		private byte[] DeriveSecret(CipherTransform2 agreement, int kdf, byte[] label, byte[] seed, byte[] hmacKey)
 		{
 			// kdf 12 needs a non-empty label and a seed of exactly 64 bytes, and it always returns
 			// 48 bytes.

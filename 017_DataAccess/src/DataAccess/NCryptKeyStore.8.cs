@@ -80,7 +80,7 @@ namespace DataAccess
 		}
 
 		//Create the cipher transform and the authentication key from the agreed secret
-		private void InitializeCipher(byte[] keyData, AgreementKeyInfo agreementKey, byte[] prefix, bool encrypt)
+		private void InitializeCipher(byte[] keyData, CipherTransform2 agreementKey, byte[] prefix, bool encrypt)
 		{
 			HashAlgorithm hash;
 			switch (RoundCount)
