@@ -214,14 +214,14 @@ namespace DataAccess
                 RSAParameters rsaParameters = new RSAParameters();
                 // Every component the loader does not supply stays null instead of becoming an
                 // empty array.
-                rsaParameters.Exponent = rsaKey.Exponent == null ? null : rsaKey.Exponent.ToByteArray();
-                rsaParameters.Modulus = rsaKey.Modulus == null ? null : rsaKey.Modulus.ToByteArray();
-                rsaParameters.D = rsaKey.D == null ? null : rsaKey.D.ToByteArray();
-                rsaParameters.DP = rsaKey.DP == null ? null : rsaKey.DP.ToByteArray();
-                rsaParameters.DQ = rsaKey.DQ == null ? null : rsaKey.DQ.ToByteArray();
-                rsaParameters.P = rsaKey.P == null ? null : rsaKey.P.ToByteArray();
-                rsaParameters.Q = rsaKey.Q == null ? null : rsaKey.Q.ToByteArray();
-                rsaParameters.InverseQ = rsaKey.InverseQ == null ? null : rsaKey.InverseQ.ToByteArray();
+                rsaParameters.Exponent = rsaKey.Salt == null ? null : rsaKey.Salt.ToByteArray();
+                rsaParameters.Modulus = rsaKey.Key == null ? null : rsaKey.Key.ToByteArray();
+                rsaParameters.D = rsaKey.Nonce == null ? null : rsaKey.Nonce.ToByteArray();
+                rsaParameters.DP = rsaKey.Digest == null ? null : rsaKey.Digest.ToByteArray();
+                rsaParameters.DQ = rsaKey.Signature == null ? null : rsaKey.Signature.ToByteArray();
+                rsaParameters.P = rsaKey.Tag == null ? null : rsaKey.Tag.ToByteArray();
+                rsaParameters.Q = rsaKey.Token == null ? null : rsaKey.Token.ToByteArray();
+                rsaParameters.InverseQ = rsaKey.Checksum == null ? null : rsaKey.Checksum.ToByteArray();
                 // A null or empty password returns the key unencrypted. Otherwise the exported
                 // text is decoded again and wrapped in a password-protected envelope.
                 if (StringDecoder.IsNullOrEmpty(password))
