@@ -61,7 +61,7 @@ internal sealed class DsaKeyAdapter
 		}
 		else
 		{
-			((DsaKeyOperations)holder.Algorithm).ႠႳ();
+			((DsaKeyOperations)holder.Algorithm).ResetKey();
 		}
 	}
 
@@ -90,7 +90,7 @@ internal sealed class DsaKeyAdapter
 		{
 			return AlgorithmRegistry.ExportDsaParameters<DSA>((DSACryptoServiceProvider)holder.Algorithm, includePrivateParameters, 736, 674);
 		}
-		return ((DsaKeyOperations)holder.Algorithm).ႠႨ(includePrivateParameters, flag);
+		return ((DsaKeyOperations)holder.Algorithm).GetParameters(includePrivateParameters, flag);
 	}
 
 	public byte[] CreateSignature(byte[] data, string hashAlgorithm, int option)
@@ -99,8 +99,8 @@ internal sealed class DsaKeyAdapter
 		{
 			return (byte[])(object)BlockEncoder3.Ⴅ<string, DSACryptoServiceProvider>((DSACryptoServiceProvider)holder.Algorithm, data, hashAlgorithm, 489, 466);
 		}
-		((DsaKeyOperations)holder.Algorithm).ႠႳ(option);
-		return (byte[])(object)((DsaKeyOperations)holder.Algorithm).ႠႭ(data, hashAlgorithm);
+		((DsaKeyOperations)holder.Algorithm).SetSignatureFormat(option);
+		return (byte[])(object)((DsaKeyOperations)holder.Algorithm).SignHash(data, hashAlgorithm);
 	}
 
 	public bool VerifySignature(byte[] data, string hashAlgorithm, byte[] signature)
@@ -109,6 +109,6 @@ internal sealed class DsaKeyAdapter
 		{
 			return SmimeWrapper.ႭႷ<string, DSACryptoServiceProvider>((DSACryptoServiceProvider)holder.Algorithm, data, hashAlgorithm, signature, 802, 789);
 		}
-		return ((DsaKeyOperations)holder.Algorithm).ႤႥ(data, hashAlgorithm, signature);
+		return ((DsaKeyOperations)holder.Algorithm).VerifyHash(data, hashAlgorithm, signature);
 	}
 }
