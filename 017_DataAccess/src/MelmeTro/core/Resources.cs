@@ -1,0 +1,19 @@
+using MelmeTro.core.j2cs;
+
+namespace MelmeTro.core
+{
+	/// <summary>
+	/// The engine's named strings: the option and attribute names ADOUtil reads from a connection
+	/// and sets on a request item. Hidden strings: their table is not part of the first commit and
+	/// stays unfilled, so a lookup fails as the string decoders' do.
+	/// </summary>
+	internal static class Resources
+	{
+		private static JavaHashtable<string, string> Strings;
+
+		public static string GetResourceString(string name)
+		{
+			return Strings.Get(name);
+		}
+	}
+}
