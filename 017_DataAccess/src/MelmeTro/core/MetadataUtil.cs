@@ -148,6 +148,19 @@ namespace MelmeTro.core
             return result;
         }
 
+        /// <summary>
+        /// One column of a fixed metadata table (the metadata query context's result columns):
+        /// 015's SqlMetadataHelper.CreateColumnInfoFull under the name 017 calls, with the table
+        /// name first.
+        /// </summary>
+        internal static ColumnInfo GetColumnDescriptor(String table, String catalog, String schema, String name, String length,
+            int ordinal, String dataTypeName, bool isKey, bool isReadOnly, String nullable, String description, String ordinalText,
+            String precision, bool isAutoIncrement, String autoIncrement, bool isGeneratedColumn)
+        {
+            return App.Messaging.SqlMetadataHelper.CreateColumnInfoFull(catalog, schema, table, name, length, ordinal, dataTypeName,
+                isKey, isReadOnly, nullable, description, ordinalText, precision, isAutoIncrement, autoIncrement, isGeneratedColumn);
+        }
+
         private static String TruncateWithSuffix(String name, int maxLength)
         {
             String result;
