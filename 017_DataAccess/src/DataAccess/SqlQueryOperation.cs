@@ -272,7 +272,7 @@ namespace DataAccess
 			{
 				// Parameter values are resolved against the statement here, using the default
 				// date-time format. A failure is reported as an MIRORELException.
-				ADOUtil.ResolveParametersValue(sqlParser, parameters, SqlValue.DEFAULTDATETIMEFORMAT);
+				App.Messaging.ProviderHelper.BindStatementParameters(sqlParser, parameters, SqlValue.DEFAULTDATETIMEFORMAT);
 			}
 			catch (Exception ex)
 			{

@@ -290,7 +290,7 @@ namespace DataAccess
 
                 // Parameter values are resolved after every name has been mapped, using the
                 // configured datetime format or the default.
-                MelmeTro.core.ADOUtil.ResolveParametersValue(_query, _commandParameters, MelmeTro.core.ProviderOptions.Configurations.GetConfigAsString(EvdeFen.Sql.DbOptions.SourceDatetimeStringFormat, EvdeFen.Sql.SqlValue.DEFAULTDATETIMEFORMAT));
+                App.Messaging.ProviderHelper.BindStatementParameters(_query, _commandParameters, MelmeTro.core.ProviderOptions.Configurations.GetConfigAsString(EvdeFen.Sql.DbOptions.SourceDatetimeStringFormat, EvdeFen.Sql.SqlValue.DEFAULTDATETIMEFORMAT));
             }
 
         }

@@ -139,7 +139,7 @@ namespace MelmeTro.core
 
 		protected internal void ResolveParametersValue()
 		{
-			ADOUtil.ResolveParametersValue(_query, _commandParameters, ProviderOptions.Configurations.GetConfigAsString(DbOptions.SourceDatetimeStringFormat, SqlValue.DEFAULTDATETIMEFORMAT));
+			App.Messaging.ProviderHelper.BindStatementParameters(_query, _commandParameters, ProviderOptions.Configurations.GetConfigAsString(DbOptions.SourceDatetimeStringFormat, SqlValue.DEFAULTDATETIMEFORMAT));
 		}
 
 		protected internal void UpdateQuery(SqlParser parser)
