@@ -10,7 +10,7 @@ namespace MelmeTro.core {
 		/// <summary>
         /// Debug connect.
         /// </summary>
-		private void OpenConnection() {
+		internal void OpenConnection() {
 			// Timing line is built up in one buffer so a single log entry carries either the
 			// failure text or the elapsed milliseconds.
 			var mtds = new ByteBuffer();
@@ -44,7 +44,7 @@ namespace MelmeTro.core {
 		/// <summary>
         /// Debug disconnect.
         /// </summary>
-		private void CloseConnection() {
+		internal void CloseConnection() {
 			var mtds = new ByteBuffer();
 			mtds.Append("Disconnect:");
 			long t0 = TimeHelper.GetUnixTimeMilliseconds();

@@ -21,7 +21,7 @@ namespace MelmeTro.core
 			JavaArrayList<FilterItemInfo> javaArrayList = new JavaArrayList<FilterItemInfo>();
 			// When the QueryFullMetadata option holds this entry, nothing is pushed to the source:
 			// every table is fetched and all three patterns are applied locally.
-			if (IndexOfOption((string[])GetDbOption(DbOptions.QueryFullMetadata), nsoftware.IPWorks.ECertMgr.Ⴍ(9, 6, 675253983)) <= -1)
+			if (Utilities.IndexOfIgnoreCase((string[])GetDbOption(DbOptions.QueryFullMetadata), nsoftware.IPWorks.ECertMgr.Ⴍ(9, 6, 675253983)) <= -1)
 			{
 				// Only a pattern of FilterType 1 is passed to the source; any other type becomes
 				// null so the source returns everything for that part.
@@ -58,11 +58,11 @@ namespace MelmeTro.core
 				{
 					tableCollection.Add(((IDataAccess)obj).GetTables((string)value4, (string)value5, (string)value6));
 				}
-				if (IsClientSideFilter((FilterItemInfo)value))
+				if (RequiresClientFilter((FilterItemInfo)value))
 				{
 					javaArrayList.Add((FilterItemInfo)value);
 				}
-				if (IsClientSideFilter((FilterItemInfo)value2))
+				if (RequiresClientFilter((FilterItemInfo)value2))
 				{
 					javaArrayList.Add((FilterItemInfo)value2);
 				}
@@ -116,7 +116,7 @@ namespace MelmeTro.core
 			object value3 = FilterItemInfo.Create(A_2, MIMEPart.Ⴃ(null, 4, '_', 278969627));
 			TableCollection tableCollection = new TableCollection();
 			JavaArrayList<FilterItemInfo> javaArrayList = new JavaArrayList<FilterItemInfo>();
-			if (IndexOfOption((string[])GetDbOption(DbOptions.QueryFullMetadata), TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.core.ITwofishEvents), 6, 1094172377)) <= -1)
+			if (Utilities.IndexOfIgnoreCase((string[])GetDbOption(DbOptions.QueryFullMetadata), TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.core.ITwofishEvents), 6, 1094172377)) <= -1)
 			{
 				object obj2 = (((FilterItemInfo)value).FilterType != 1) ? null : A_0;
 				object value4 = (((FilterItemInfo)value2).FilterType != 1) ? null : A_1;
@@ -135,11 +135,11 @@ namespace MelmeTro.core
 				{
 					tableCollection.Add(((IDataAccess)obj).GetViews((string)obj2, (string)value4, (string)obj3));
 				}
-				if (IsClientSideFilter((FilterItemInfo)value))
+				if (RequiresClientFilter((FilterItemInfo)value))
 				{
 					javaArrayList.Add((FilterItemInfo)value);
 				}
-				if (IsClientSideFilter((FilterItemInfo)value2))
+				if (RequiresClientFilter((FilterItemInfo)value2))
 				{
 					javaArrayList.Add((FilterItemInfo)value2);
 				}

@@ -26,7 +26,7 @@ namespace MelmeTro.core
 
             if (!(dataAccess is MetadataQueryContext))
             {
-                if (IndexOfIgnoreCase((string[])GetDbOption(DbOptions.QueryFullMetadata), MIMEPart.DecodeText(null, 0, '}', 278969214)) <= -1)
+                if (Utilities.IndexOfIgnoreCase((string[])GetDbOption(DbOptions.QueryFullMetadata), MIMEPart.DecodeText(null, 0, '}', 278969214)) <= -1)
                 {
                     // Only filter type 1 is passed to the source as a literal name; any other type
                     // leaves that level unrestricted here and relies on client-side filtering.

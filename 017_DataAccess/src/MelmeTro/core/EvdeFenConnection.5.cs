@@ -82,7 +82,7 @@ namespace MelmeTro.core
 					{
 						for (int i = 0; i < catalogs.Length; i++)
 						{
-							result.Add(new SchemaInfo(catalogs[i].GetCatalogName(), schema, (Hashtable)null));
+							result.Add(new SchemaInfo(catalogs[i].GetCatalogName(), schema, (App.Messaging.PropertyMap)null));
 						}
 					}
 					else
@@ -109,14 +109,14 @@ namespace MelmeTro.core
 					{
 						// Here schema may still be null, since the schema fallback runs only when
 						// multiple schemas are supported.
-						result.Add(new SchemaInfo(catalog, schema, (Hashtable)null));
+						result.Add(new SchemaInfo(catalog, schema, (App.Messaging.PropertyMap)null));
 					}
 					else
 					{
 						catalogs = GetCatalogs();
 						for (int i = 0; catalogs != null && i < catalogs.Length; i++)
 						{
-							result.Add(new SchemaInfo(catalogs[i].GetCatalogName(), schema, (Hashtable)null));
+							result.Add(new SchemaInfo(catalogs[i].GetCatalogName(), schema, (App.Messaging.PropertyMap)null));
 						}
 					}
 				}
@@ -124,7 +124,7 @@ namespace MelmeTro.core
 				{
 					if (schema != null)
 					{
-						result.Add(new SchemaInfo(catalog, schema, (Hashtable)null));
+						result.Add(new SchemaInfo(catalog, schema, (App.Messaging.PropertyMap)null));
 					}
 					else
 					{
@@ -142,7 +142,7 @@ namespace MelmeTro.core
 				{
 					// Neither supported: exactly one entry with the arguments as passed, which may
 					// both be null.
-					result.Add(new SchemaInfo(catalog, schema, (Hashtable)null));
+					result.Add(new SchemaInfo(catalog, schema, (App.Messaging.PropertyMap)null));
 				}
 			}
 			catch (Exception e)

@@ -9,7 +9,7 @@ namespace MelmeTro.core {
 			/// unchanged.
 			/// </summary>
 			public override EvdeFen.Sql.ColumnInfo[] GetColumns(string a, string b, string c) {
-				EvdeFenConnection connection = Ⴄ;
+				EvdeFenConnection connection = this.connection;
 				string startMessage = ConnectionOption.DecodeString(11, 1116025367, 3);
 				connection.Log(CoreLogMessages.LocalizedMessage(startMessage, new object[] { c == null ? MIMEPart.Ⴃ(null, 5, '\'', 278968933) : c }), 2);
 				long start = global::DataAccess.TimeHelper.GetUnixTimeMilliseconds();
@@ -17,13 +17,13 @@ namespace MelmeTro.core {
 					EvdeFen.Sql.ColumnInfo[] columns = GetNext().GetColumns(a, b, c);
 					// The properties are initialized before each read, so the settings reflect the
 					// connection at the time of the call.
-					Ⴄ._properties.Initialize(Ⴄ);
-					bool upperCase = Ⴄ._properties.UpperCaseIdentifiers;
-					bool returnCatalog = Ⴄ._properties.ReturnCatalog;
-					bool returnSchema = Ⴄ._properties.ReturnSchema;
+					connection._properties.Initialize(connection);
+					bool upperCase = connection._properties.UpperCaseIdentifiers;
+					bool returnCatalog = connection._properties.ReturnCatalog;
+					bool returnSchema = connection._properties.ReturnSchema;
 					// Full metadata is on when the QueryFullMetadata option list contains the
 					// given entry, meaning the search result is not -1.
-					bool fullMetadata = EvdeFenConnection.Ⴈ((string[])Ⴄ.GetDbOption(EvdeFen.Sql.DbOptions.QueryFullMetadata), MIMEPart.Ⴃ(null, 1, '@', 278969215)) > -1;
+					bool fullMetadata = EvdeFenConnection.Ⴈ((string[])connection.GetDbOption(EvdeFen.Sql.DbOptions.QueryFullMetadata), MIMEPart.Ⴃ(null, 1, '@', 278969215)) > -1;
 
 					// When nothing needs adjusting, the array from the next source is returned as
 					// is. A null result would fail at columns.Length here only when some
@@ -119,17 +119,17 @@ namespace MelmeTro.core {
 			/// </summary>
 			public override EvdeFen.Sql.SpInfo[] GetProcedures(string a, string b, string c)
 			{
-				EvdeFenConnection connection = Ⴄ;
+				EvdeFenConnection connection = this.connection;
 				string startMessage = nsoftware.IPWorks.ECertMgr.Ⴍ(13, 8, 675250948);
 				connection.Log(CoreLogMessages.LocalizedMessage(startMessage, new object[] { c == null ? MIMEPart.Ⴃ(null, 5, '»', 278968933) : c }), 2);
 				long start = global::DataAccess.TimeHelper.GetUnixTimeMilliseconds();
 				try {
 					EvdeFen.Sql.SpInfo[] procedures = GetNext().GetProcedures(a, b, c);
 					if (procedures != null) {
-						Ⴄ._properties.Initialize(Ⴄ);
-						bool upperCase = Ⴄ._properties.UpperCaseIdentifiers;
-						bool returnCatalog = Ⴄ._properties.ReturnCatalog;
-						bool returnSchema = Ⴄ._properties.ReturnSchema;
+						connection._properties.Initialize(connection);
+						bool upperCase = connection._properties.UpperCaseIdentifiers;
+						bool returnCatalog = connection._properties.ReturnCatalog;
+						bool returnSchema = connection._properties.ReturnSchema;
 
 						// With all settings at their defaults, the procedures are returned
 						// untouched.

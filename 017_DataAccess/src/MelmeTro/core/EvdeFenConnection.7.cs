@@ -20,7 +20,7 @@ namespace MelmeTro.core
 				// The elapsed time covers the call to the next layer and the name rewriting, but
 				// not the log calls after it.
 				long start = TimeHelper.GetUnixTimeMilliseconds();
-				_connection.Log(CoreLogMessages.LocalizedMessage("GETTING_PROCEDURE_PARAMETERS", procedureName ?? "ALL"), LogLevels.DEBUG);
+				connection.Log(CoreLogMessages.LocalizedMessage("GETTING_PROCEDURE_PARAMETERS", procedureName ?? "ALL"), LogLevels.DEBUG);
 				try
 				{
 					System.Array data = GetNext().GetProcedureParameters(catalogName, schemaName, procedureName);
@@ -32,10 +32,10 @@ namespace MelmeTro.core
 					// change to the connection properties affects the next metadata request. A
 					// null result from the next layer returns before this point and gets no result
 					// log.
-					_connection._properties.Initialize(_connection);
-					bool aUpperCaseIdentifiers = _connection._properties.UpperCaseIdentifiers;
-					bool aReturnCatalog = _connection._properties.ReturnCatalog;
-					bool aReturnSchema = _connection._properties.ReturnSchema;
+					connection._properties.Initialize(connection);
+					bool aUpperCaseIdentifiers = connection._properties.UpperCaseIdentifiers;
+					bool aReturnCatalog = connection._properties.ReturnCatalog;
+					bool aReturnSchema = connection._properties.ReturnSchema;
 
 					for(int i = 0; i < data.Length; i++)
 					{
@@ -98,7 +98,7 @@ namespace MelmeTro.core
 						}
 					}
 					long end = TimeHelper.GetUnixTimeMilliseconds();
-					_connection.Log(Utilities.FormatString("{0} {1} {2}", new string[] {
+					connection.Log(Utilities.FormatString("{0} {1} {2}", new string[] {
 						CoreLogMessages.LocalizedMessage("GOT_PROCEDURE_PARAMETERS", new object[] { procedureName ?? "ALL" }),
 						"-",
 						CoreLogMessages.LocalizedMessage("METADATA_QUERY_RESULT", new object[] { (data is SpParameterInfo[]) ? ((SpParameterInfo[])data).Length : 0, end - start }) }), LogLevels.INFO);
@@ -107,7 +107,7 @@ namespace MelmeTro.core
 					return (SpParameterInfo [])data;
 				} catch (Exception l)
 				{
-					_connection.Log(Utilities.FormatString("{0} {1} {2}", new string[] {
+					connection.Log(Utilities.FormatString("{0} {1} {2}", new string[] {
 						CoreLogMessages.LocalizedMessage("ERROR_GETTING_PROCEDURE_PARAMETERS", new object[] { procedureName ?? "ALL" }),
 						"-",
 						CoreLogMessages.LocalizedMessage("EXCEPTION_MESSAGE", new object[] { Utilities.GetExceptionMessage(l) }) }), LogLevels.INFO);
@@ -119,7 +119,7 @@ namespace MelmeTro.core
 			{
 				// Here the request is logged before the timer starts, unlike
 				// GetProcedureParameters, so the logged time leaves out the first log call.
-				_connection.Log(CoreLogMessages.LocalizedMessage("GETTING_INDEXES", tableName ?? "ALL"), LogLevels.DEBUG);
+				connection.Log(CoreLogMessages.LocalizedMessage("GETTING_INDEXES", tableName ?? "ALL"), LogLevels.DEBUG);
 				long start = TimeHelper.GetUnixTimeMilliseconds();
 				try
 				{
@@ -128,10 +128,10 @@ namespace MelmeTro.core
 					if (data == null) 
 						return null;
 					
-					_connection._properties.Initialize(_connection);
-					bool aUpperCaseIdentifiers = _connection._properties.UpperCaseIdentifiers;
-					bool aReturnCatalog = _connection._properties.ReturnCatalog;
-					bool aReturnSchema = _connection._properties.ReturnSchema;
+					connection._properties.Initialize(connection);
+					bool aUpperCaseIdentifiers = connection._properties.UpperCaseIdentifiers;
+					bool aReturnCatalog = connection._properties.ReturnCatalog;
+					bool aReturnSchema = connection._properties.ReturnSchema;
 
 					for(int i = 0; i < data.Length; i++)
 					{
@@ -194,7 +194,7 @@ namespace MelmeTro.core
 						}
 					}
 					long end = TimeHelper.GetUnixTimeMilliseconds();
-					_connection.Log(Utilities.FormatString("{0} {1} {2}", new string[] {
+					connection.Log(Utilities.FormatString("{0} {1} {2}", new string[] {
 						CoreLogMessages.LocalizedMessage("GOT_INDEXES", new object[] { tableName ?? "ALL" }),
 						"-",
 						CoreLogMessages.LocalizedMessage("METADATA_QUERY_RESULT", new object[] { (data is IndexInfo[]) ? ((IndexInfo[])data).Length : 0, end - start }) }), LogLevels.INFO);
@@ -205,14 +205,14 @@ namespace MelmeTro.core
 					return (IndexInfo [])data;
 				} catch (NotSupportException n)
 				{
-					_connection.Log(Utilities.FormatString("{0} {1} {2}", new string[] {
+					connection.Log(Utilities.FormatString("{0} {1} {2}", new string[] {
 						CoreLogMessages.LocalizedMessage("NOT_SUPPORTED_GET_INDEXES", new object[] { tableName ?? "ALL" }),
 						"-",
 						CoreLogMessages.LocalizedMessage("EXCEPTION_MESSAGE", new object[] { Utilities.GetExceptionMessage(n) }) }), LogLevels.DEBUG);
 					throw;
 				} catch (Exception k)
 				{
-					_connection.Log(Utilities.FormatString("{0} {1} {2}", new string[] {
+					connection.Log(Utilities.FormatString("{0} {1} {2}", new string[] {
 						CoreLogMessages.LocalizedMessage("ERROR_GET_INDEXES", new object[] { tableName ?? "ALL" }),
 						"-",
 						CoreLogMessages.LocalizedMessage("EXCEPTION_MESSAGE", new object[] { Utilities.GetExceptionMessage(k) }) }), LogLevels.INFO);

@@ -10,10 +10,10 @@ namespace MelmeTro.core {
     /// Holds the provider's optional extension hooks; each field may be left null.
     /// </summary>
     internal sealed class ProviderExtensions {
-      public EvdeFen.Sql.IProviderOptionsExtension OptionsExtension;
+      public EvdeFen.Sql.IProviderOptionsExtension ProviderOptionsExtension;
       public EvdeFen.Sql.IDataTypeExtension DataTypeExtension;
       public EvdeFen.Sql.IFunctionResolver FunctionResolver;
-      public IExternalBulkInfoColumns BulkInfoColumns;
+      public IExternalBulkInfoColumns ExternalBulkInfoColumns;
       public ICustomizedCapabilities CustomizedCapabilities;
 
       /// <summary>

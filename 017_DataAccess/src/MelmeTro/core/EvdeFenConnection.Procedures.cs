@@ -22,7 +22,7 @@ namespace MelmeTro.core
 			JavaArrayList<FilterItemInfo> filters = new JavaArrayList<FilterItemInfo>();
 			// With full metadata on, everything is fetched unfiltered and every non-empty filter
 			// is applied to the fetched results.
-			bool fullMetadata = IndexOfOption((string[])GetDbOption(DbOptions.QueryFullMetadata), ReturnValueCommand.DecodeTableEntry(1079456973, 1, 3, 10L)) > -1;
+			bool fullMetadata = Utilities.IndexOfIgnoreCase((string[])GetDbOption(DbOptions.QueryFullMetadata), ReturnValueCommand.DecodeTableEntry(1079456973, 1, 3, 10L)) > -1;
 			if (fullMetadata)
 			{
 				procedures.Add(dataAccess.GetProcedures(null, null, null));
@@ -75,7 +75,7 @@ namespace MelmeTro.core
 			FilterItemInfo procedureFilter = FilterItemInfo.Create(procedure, ReturnValueCommand.DecodeTableEntry(1079444146, 26, 6, 15L));
 			SpParameterCollection parameters = new SpParameterCollection();
 			JavaArrayList<FilterItemInfo> filters = new JavaArrayList<FilterItemInfo>();
-			bool fullMetadata = IndexOfOption((string[])GetDbOption(DbOptions.QueryFullMetadata), TDS_Token.DecodeCachedString(typeof(ESysLog), 7, 1094173092)) > -1;
+			bool fullMetadata = Utilities.IndexOfIgnoreCase((string[])GetDbOption(DbOptions.QueryFullMetadata), TDS_Token.DecodeCachedString(typeof(ESysLog), 7, 1094173092)) > -1;
 			if (fullMetadata)
 			{
 				parameters.Add(dataAccess.GetProcedureParameters(null, null, null));

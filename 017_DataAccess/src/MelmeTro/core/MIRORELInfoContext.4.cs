@@ -85,7 +85,7 @@ namespace MelmeTro.core {
 						{
 							continue;
 						}
-						temp.Add(new SchemaInfo(anItem.GetCatalogName(), thisSchemaName, (Hashtable)null));
+						temp.Add(new SchemaInfo(anItem.GetCatalogName(), thisSchemaName, (App.Messaging.PropertyMap)null));
 					}
 				}
 			}
@@ -124,7 +124,7 @@ namespace MelmeTro.core {
 				// only this catalog and schema
 				if ((a == null || Utilities.EqualIgnoreCase(a, thisCatName)) && (b == null || Utilities.EqualIgnoreCase(b, thisSchemaName)))
 				{
-					temp.Add(new SchemaInfo(thisCatName, thisSchemaName, (Hashtable)null));
+					temp.Add(new SchemaInfo(thisCatName, thisSchemaName, (App.Messaging.PropertyMap)null));
 				}
 			}
 

@@ -1,0 +1,316 @@
+using System;
+using System.Globalization;
+using EvdeFen.Sql;
+using MelmeTro.core.j2cs;
+
+namespace MelmeTro.core
+{
+	/// <summary>
+	/// The connection's state and its property, option and logging members, in the role of 015's
+	/// ConnectionBase: properties kept by lower-case name, options from the provider options
+	/// extension or the provider's configuration, the data access chain that a concrete connection
+	/// creates, and metadata through the chain BuildDataAccess wraps.
+	/// </summary>
+	public abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler
+	{
+		/// <summary>
+		/// The open connection's chains (the one CreateDataContextChain gives and the one
+		/// BuildDataAccess wraps around it), its logger and log sink, the profile manager and the
+		/// constraint mask parsed from the user id.
+		/// </summary>
+		internal sealed class ConnectionState
+		{
+			internal IDataAccess DataAccess;
+			internal IDataAccess SecondaryDataAccess;
+			internal ILogger Logger;
+			internal object LogSink;
+			internal IProfileManager ProfileManager;
+			internal uint RetryCount = ConstraintTypes.ALL;
+		}
+
+		internal ConnectionState constraintState = new ConnectionState();
+		protected internal JavaHashtable connParams = new JavaHashtable();
+		protected internal Properties _properties = new Properties();
+		private Dialect dialect;
+		private ProviderExtensions extensions = new ProviderExtensions();
+		private DataAccess.OptionFlags primaryEndpoint;
+		private DataAccess.OptionFlags secondaryEndpoint;
+		private CoreTypeConverter clientConverter;
+		private CoreTypeConverter serverConverter;
+
+		protected EvdeFenConnection()
+		{
+		}
+
+		/// <summary>
+		/// A connection with the properties of a connection string.
+		/// </summary>
+		protected EvdeFenConnection(string connectionString)
+		{
+			if (Utilities.IsNullOrEmpty(connectionString))
+				return;
+			foreach (System.Collections.DictionaryEntry option in (System.Collections.Hashtable)ADOUtil.ParseConnectionString(connectionString))
+				connParams.Put(option.Key, option.Value);
+		}
+
+		/// <summary>
+		/// The chain of data contexts this connection answers through, created on first use.
+		/// </summary>
+		protected abstract IDataAccess CreateDataContextChain();
+
+		internal IDataAccess GetDataContextChain()
+		{
+			EnsureDataAccess();
+			return constraintState.DataAccess;
+		}
+
+		public void TestConnection()
+		{
+			GetDataContextChain().TestConnection();
+		}
+
+		public App.Messaging.ItemList<string> ListConnectionPropertyNames()
+		{
+			App.Messaging.ItemList<string> names = new App.Messaging.ItemList<string>();
+			foreach (object key in ((System.Collections.Hashtable)connParams).Keys)
+			{
+				names.Add((string)key);
+			}
+			return names;
+		}
+
+		public string GetConnectionProperty(string name)
+		{
+			if (name == null)
+				return null;
+			return connParams.Get(App.Messaging.StringUtil.ToKey(name)) as string;
+		}
+
+		/// <summary>
+		/// Sets a property as the caller gives it; the cached property values are read again.
+		/// </summary>
+		public void SetConnectionProperty(string name, string value)
+		{
+			AddConnectionPropertyInternal(name, value);
+		}
+
+		internal void AddConnectionPropertyInternal(string name, string value)
+		{
+			if (name == null)
+				return;
+			string key = App.Messaging.StringUtil.ToKey(name);
+			if (value == null)
+				connParams.Remove(key);
+			else
+				connParams.Put(key, value);
+			_properties.Invalidate();
+		}
+
+		public bool GetConnectionPropertyAsBoolean(string name, bool defaultValue)
+		{
+			return Utilities.GetValueAsBool(GetConnectionProperty(name), defaultValue);
+		}
+
+		public int GetConnectionPropertyAsInt(string name, int defaultValue)
+		{
+			return Utilities.GetValueAsInt(GetConnectionProperty(name), defaultValue);
+		}
+
+		/// <summary>
+		/// The options of the provider options extension when one is loaded, else the provider's
+		/// configuration.
+		/// </summary>
+		protected internal DbOptionBuilder GetOptions()
+		{
+			ProviderOptionsExtension options = extensions.ProviderOptionsExtension as ProviderOptionsExtension;
+			return options != null ? options.GetOptions() : ProviderOptions.Configurations;
+		}
+
+		public DbOption GetDbOption()
+		{
+			return GetOptions().Build();
+		}
+
+		public object GetDbOption(DbOptions option)
+		{
+			return GetOptions().GetConfigAsObject(option);
+		}
+
+		internal object GetDbOptionAsObject(DbOptions option)
+		{
+			return GetOptions().GetConfigAsObject(option);
+		}
+
+		internal string GetDbOptionAsString(DbOptions option)
+		{
+			return GetOptions().GetConfigAsString(option);
+		}
+
+		internal bool GetDbOptionAsBoolean(DbOptions option)
+		{
+			return GetOptions().GetConfigAsBoolean(option);
+		}
+
+		internal bool GetDbOptionAsBoolean(DbOptions option, bool defaultValue)
+		{
+			return GetOptions().GetConfigAsBoolean(option, defaultValue);
+		}
+
+		internal Properties GetDataConfiguration()
+		{
+			_properties.Initialize(this);
+			return _properties;
+		}
+
+		internal bool GetOffline()
+		{
+			bool? offline = GetDataConfiguration().Offline;
+			return offline.HasValue && offline.Value;
+		}
+
+		internal bool GetQueryPassthrough()
+		{
+			bool? passthrough = GetDataConfiguration().QueryPassthrough;
+			return passthrough.HasValue && passthrough.Value;
+		}
+
+		private string GetLogFile()
+		{
+			return GetDataConfiguration().LogFile;
+		}
+
+		private int GetlogVerbosity()
+		{
+			int? verbosity = GetDataConfiguration().LogVerbosity;
+			return verbosity.HasValue ? verbosity.Value : 1;
+		}
+
+		public ILogger GetLogger()
+		{
+			return constraintState.Logger;
+		}
+
+		/// <summary>
+		/// Logging failures are swallowed, so logging never stops the caller.
+		/// </summary>
+		public void Log(string message, int verbosity)
+		{
+			try
+			{
+				ILogger logger = GetLogger();
+				if (logger != null)
+					logger.Log(verbosity, "", message);
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		public void Log(Exception exception, int verbosity)
+		{
+			try
+			{
+				ILogger logger = GetLogger();
+				if (logger != null)
+					logger.LogException(verbosity, "", exception);
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		public string GetCatalogName()
+		{
+			string property = GetDbOptionAsString(DbOptions.CatalogProperty);
+			string catalog = !Utilities.IsNullOrEmpty(property) ? GetConnectionProperty(property) : GetConnectionProperty(DataAccess.DaemonDataSourceFactory.ResolveName('ç', 7, 1485127842, typeof(execmodel.IAggregate)));
+			if (catalog == null)
+				catalog = GetDbOptionAsString(DbOptions.DefaultCatalog);
+			return catalog == null ? "" : catalog;
+		}
+
+		public string GetSchemaName()
+		{
+			string property = GetDbOptionAsString(DbOptions.SchemaProperty);
+			string schema = !Utilities.IsNullOrEmpty(property) ? GetConnectionProperty(property) : GetConnectionProperty(MelmeTro.Formatters.toitalic.DecodeString(991551874, '\u0011', 2));
+			return schema == null ? "" : schema;
+		}
+
+		public TableInfo[] GetTables(string catalog, string schema, string table)
+		{
+			return BuildDataAccess().GetTables(catalog, schema, table);
+		}
+
+		public TableInfo[] GetViews(string catalog, string schema, string view)
+		{
+			return BuildDataAccess().GetViews(catalog, schema, view);
+		}
+
+		public ColumnInfo[] GetColumns(string catalog, string schema, string table)
+		{
+			return BuildDataAccess().GetColumns(catalog, schema, table);
+		}
+
+		public SpInfo[] GetProcedures(string catalog, string schema, string procedure)
+		{
+			return BuildDataAccess().GetProcedures(catalog, schema, procedure);
+		}
+
+		public SpParameterInfo[] GetProcedureParameters(string catalog, string schema, string procedure)
+		{
+			return BuildDataAccess().GetProcedureParameters(catalog, schema, procedure);
+		}
+
+		/// <summary>
+		/// Functions go to the function resolver extension the provider configures; without one
+		/// there is nothing to register them with.
+		/// </summary>
+		public void RegisterFunction(IFunction function)
+		{
+			if (extensions.FunctionResolver != null)
+				extensions.FunctionResolver.Register(function);
+		}
+
+		public IFunctionResolver GetFunctionResolver(SqlStatement statement)
+		{
+			return extensions.FunctionResolver;
+		}
+
+		public CoreTypeConverter GetClientTypeConverter()
+		{
+			if (clientConverter == null)
+				clientConverter = new CoreTypeConverter(BuildClientCulture());
+			return clientConverter;
+		}
+
+		public CoreTypeConverter GetServerTypeConverter()
+		{
+			if (serverConverter == null)
+				serverConverter = new CoreTypeConverter(BuildServerCulture());
+			return serverConverter;
+		}
+
+		/// <summary>
+		/// The layer BuildDataAccess puts over the chain: it logs each metadata call with its count
+		/// and time and applies the connection's catalog, schema and identifier settings (015's
+		/// LoggingDataAccess).
+		/// </summary>
+		internal sealed partial class ConnectionDataAccess : ProxyIDataAccess, DataAccess.IColumnMetadataSource, IDataAccess, IRelationalDataAccess
+		{
+			private readonly EvdeFenConnection connection;
+
+			internal ConnectionDataAccess(IDataAccess next, EvdeFenConnection connection) : base(connection, next)
+			{
+				this.connection = connection;
+			}
+		}
+
+		/// <summary>
+		/// A filter that names one exact value goes to the source; LIKE patterns with a leading or
+		/// trailing '%' (kinds 2, 3 and 4) are applied to the results afterwards.
+		/// </summary>
+		private static bool RequiresClientFilter(FilterItemInfo filter)
+		{
+			return filter.FilterType == 4 || filter.FilterType == 2 || filter.FilterType == 3;
+		}
+	}
+}
