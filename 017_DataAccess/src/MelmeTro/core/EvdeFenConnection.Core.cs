@@ -235,6 +235,25 @@ namespace MelmeTro.core
 			return schema == null ? "" : schema;
 		}
 
+		/// <summary>
+		/// The catalogs the chain names, as catalog infos; null when the chain gives none.
+		/// </summary>
+		public CatalogInfo[] GetCatalogs()
+		{
+			string[] names = BuildDataAccess().GetCatalogs();
+			if (names == null)
+				return null;
+			CatalogInfo[] catalogs = new CatalogInfo[names.Length];
+			for (int i = 0; i < names.Length; i++)
+				catalogs[i] = new CatalogInfo(names[i], null);
+			return catalogs;
+		}
+
+		public SchemaInfo[] GetSchemas(string catalog)
+		{
+			return BuildDataAccess().GetSchemas(catalog);
+		}
+
 		public TableInfo[] GetTables(string catalog, string schema, string table)
 		{
 			return BuildDataAccess().GetTables(catalog, schema, table);

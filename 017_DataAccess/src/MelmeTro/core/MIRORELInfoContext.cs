@@ -14,6 +14,10 @@ namespace MelmeTro.core
   
   public partial class MIRORELInfoContext : MIRORELContextBase, IRelationalDataAccess
   {
+    public MIRORELInfoContext(IDataConnection connection, IDataAccess next) : base(connection, next)
+    {
+    }
+
     #region Methods
 
     /// <summary>

@@ -9,6 +9,10 @@ namespace MelmeTro.core
 {
     public partial class MIRORELSysContext : MIRORELContextBase
     {
+        public MIRORELSysContext(IDataConnection connection, IDataAccess next) : base(connection, next)
+        {
+        }
+
         /// <summary>
         /// Builds column metadata for one table from its column items. Catalog and schema come from
         /// the connection unless a column overrides them.
