@@ -11,6 +11,15 @@ namespace prirolor;
 
 public abstract partial class RealDbDataAccess: IDataAccess, IBulkTransfer, IRealDbDataAccess, IBatchOperationMgr
 {
+  /// <summary>
+  /// Log levels of the real-database access and its bulk writers: a message is written when the
+  /// logger's verbosity is at least its level, so errors come first, then warnings, then
+  /// information.
+  /// </summary>
+  public const int VERBOSITY_ERROR = 1;
+  public const int VERBOSITY_WARNING = 2;
+  public const int VERBOSITY_INFO = 3;
+
   public class DelegateInfo
   {
     public EventInfo Event;
