@@ -2,7 +2,7 @@ using System;
 
 namespace MelmeTro.core {
 
-	public class CoreProviderExceptions {
+	public partial class CoreProviderExceptions {
 
 		public const string ERROR_READ_REGISTRY = "Error reading registry: {0}";
 
