@@ -79,6 +79,15 @@ namespace MelmeTro.core
 			return names;
 		}
 
+		/// <summary>
+		/// Whether the constraint mask that ParseConnectionOptions reads from the user id keeps the
+		/// given kind of operation allowed; every kind is allowed until a revoke clears its bit.
+		/// </summary>
+		internal bool CheckConstraint(uint constraint)
+		{
+			return (constraintState.RetryCount & constraint) != 0;
+		}
+
 		public string GetConnectionProperty(string name)
 		{
 			if (name == null)
