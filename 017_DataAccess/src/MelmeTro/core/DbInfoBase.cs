@@ -27,7 +27,7 @@ namespace MelmeTro.core
 		/// Field initializers run before the constructor body, so context is never null when the
 		/// constructor writes to it.
 		/// </summary>
-		private readonly DataSourceContext context = new DataSourceContext();
+		private readonly EvdeFen.Functions.LEAST.DataSourceContext context = new EvdeFen.Functions.LEAST.DataSourceContext();
     }
 
 }

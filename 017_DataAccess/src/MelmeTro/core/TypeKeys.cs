@@ -73,6 +73,7 @@ namespace MelmeTro.core
 	internal class PropertyIterator { }
 	internal class ProviderFunctionsFilter { }
 	internal class RecordItem { }
+	internal class RequestState { }
 	internal class ResultSetCacheRow { }
 	internal class rjust { }
 	internal class RowScanColumns { }
