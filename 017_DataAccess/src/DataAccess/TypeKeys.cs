@@ -28,6 +28,7 @@ namespace DataAccess
 	internal class BufferedSink2 { }
 	internal class CacheResetStatement { }
 	internal class CacheSession { }
+	internal class Callback { }
 	internal class CertificateHolder2
 	{
 		internal class CertificateEntry { }
@@ -54,6 +55,7 @@ namespace DataAccess
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
 	internal class DataConfig { }
+	internal class DataConnection { }
 	internal class DateFunctions { }
 	internal class DateTimeHolder { }
 	internal class DecoderKey { }
