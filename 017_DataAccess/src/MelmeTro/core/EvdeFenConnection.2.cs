@@ -104,7 +104,7 @@ namespace MelmeTro.core {
           EvdeFen.Sql.ColumnInfo item = table.GetColumnInfo(index);
           // A name plus alias seen in two tables throws instead of silently keeping the first, so
           // a merged wildcard result has no ambiguous columns.
-          if (!HashToCollection.Exists(item.GetColumnName(), item.GetColumnAlias())) {
+          if (HashToCollection.IndexOf(item.GetColumnName(), item.GetColumnAlias()) == -1) {
             HashToCollection.Add(item);
           } else {
             throw new ProtocolException(CoreProviderExceptions.LocalizedMessage(MsgRes.Provider.DUPLICATE_COLUMN_ERROR_MESSAGE, new object[] { item.GetColumnName() }));
@@ -150,7 +150,7 @@ namespace MelmeTro.core {
               if (tables.ContainsKey(resolvedName)) {
                 ColumnCollection tableTemp = tables.Get(resolvedName);
                 String columnName = sql.GetResolvedColumn(sqlCTable.GetName(), ((SqlColumn) columnExpression).GetColumnName()).GetColumnName();
-                if (tableTemp.Exists(columnName, ((SqlColumn) columnExpression).GetAlias()))
+                if (tableTemp.IndexOf(columnName, ((SqlColumn) columnExpression).GetAlias()) != -1)
                   collFields.Add(tableTemp.GetColumnInfo(columnName, ((SqlColumn) columnExpression).GetAlias()));
               } // if matching (column info->table)
 
@@ -167,7 +167,7 @@ namespace MelmeTro.core {
 
               ColumnCollection tableTemp = tables.Get(sqlTable.GetName());
 
-              if (tableTemp.Exists(((SqlColumn) columnExpression).GetColumnName(), ((SqlColumn) columnExpression).GetAlias()))
+              if (tableTemp.IndexOf(((SqlColumn) columnExpression).GetColumnName(), ((SqlColumn) columnExpression).GetAlias()) != -1)
                 collFields.Add(tableTemp.GetColumnInfo(((SqlColumn) columnExpression).GetColumnName(), ((SqlColumn) columnExpression).GetAlias()));
 
             }
