@@ -22,7 +22,7 @@ namespace MelmeTro.core
             /// count and elapsed milliseconds, and applies the catalog visibility setting to the
             /// result.
             /// </summary>
-            public override CatalogInfo[] GetCatalogs()
+            public override string[] GetCatalogs()
             {
                 connection.Log(CoreLogMessages.LocalizedMessage(ReturnValueCommand.DecodeTableEntry(1079446471, 3, 0, 7L), new object[0]), 2);
                 // The elapsed time covers the lookup and the visibility filtering, but not the
@@ -30,7 +30,7 @@ namespace MelmeTro.core
                 long startTime = TimeHelper.GetUnixTimeMilliseconds();
                 try
                 {
-                    CatalogInfo[] retValue = GetNext().GetCatalogs();
+                    string[] retValue = GetNext().GetCatalogs();
                     if (retValue != null)
                     {
                         // The properties are initialized from the connection before the flags are
@@ -43,7 +43,7 @@ namespace MelmeTro.core
                         // nothing.
                         if (!(obj as Properties).ReturnCatalog)
                         {
-                            retValue = new CatalogInfo[0];
+                            retValue = new string[0];
                         }
                     }
 

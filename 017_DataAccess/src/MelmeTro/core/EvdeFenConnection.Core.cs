@@ -37,6 +37,7 @@ namespace MelmeTro.core
 		private DataAccess.OptionFlags secondaryEndpoint;
 		private CoreTypeConverter clientConverter;
 		private CoreTypeConverter serverConverter;
+		private readonly LastResults lastResults = new LastResults();
 
 		protected EvdeFenConnection()
 		{
@@ -62,6 +63,23 @@ namespace MelmeTro.core
 		{
 			EnsureDataAccess();
 			return constraintState.DataAccess;
+		}
+
+		/// <summary>
+		/// The chain the cache statements share (015's GetDataAccessFor(false)); every caller asks
+		/// for the connection's own chain, not a cache database's.
+		/// </summary>
+		public IDataAccess GetCacheDataContext(bool enableCache)
+		{
+			return GetDataContextChain();
+		}
+
+		/// <summary>
+		/// The table and rows of the last query or update, which the statements record here.
+		/// </summary>
+		public LastResults GetLastResults()
+		{
+			return lastResults;
 		}
 
 		public void TestConnection()
