@@ -9,7 +9,7 @@ namespace MelmeTro.core
 	/// The connection's state and its property, option and logging members, in the role of 015's
 	/// ConnectionBase: properties kept by lower-case name, options from the provider options
 	/// extension or the provider's configuration, the data access chain that a concrete connection
-	/// creates, and metadata through the chain BuildDataAccess wraps.
+	/// creates, and metadata through the chain BuildDataAccess wraps, filtered as 015's are.
 	/// </summary>
 	public abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler
 	{
@@ -281,29 +281,65 @@ namespace MelmeTro.core
 			return BuildDataAccess().GetSchemas(catalog);
 		}
 
+		/// <summary>
+		/// The tables the chain lists, filtered by the patterns (015's GetTables over QueryTables).
+		/// </summary>
 		public TableInfo[] GetTables(string catalog, string schema, string table)
 		{
-			return BuildDataAccess().GetTables(catalog, schema, table);
+			return ListFilteredTables(catalog, schema, table, PlainListing(), null);
 		}
 
 		public TableInfo[] GetViews(string catalog, string schema, string view)
 		{
-			return BuildDataAccess().GetViews(catalog, schema, view);
+			return ListFilteredViews(catalog, schema, view, PlainListing());
+		}
+
+		private static DataAccess.ConnectionFlags PlainListing()
+		{
+			DataAccess.ConnectionFlags flags = new DataAccess.ConnectionFlags();
+			flags.UseCache = false;
+			flags.UseEncryption = true;
+			flags.AllowRetry = false;
+			return flags;
 		}
 
 		public ColumnInfo[] GetColumns(string catalog, string schema, string table)
 		{
-			return BuildDataAccess().GetColumns(catalog, schema, table);
+			DataAccess.ProviderOptions2 options = new DataAccess.ProviderOptions2();
+			options.UseDefaults = false;
+			options.EnableLogging = true;
+			options.EnableTracing = true;
+			return CollectColumns(catalog, schema, table, options);
+		}
+
+		/// <summary>
+		/// The table's columns (015's FindColumns): expanded table by table when no exact table is
+		/// named, without the 1001 rule, and without the 1002 rule when hidden columns are asked for.
+		/// </summary>
+		internal ColumnCollection GetColumnCollection(string catalog, string schema, string table, bool includeHidden)
+		{
+			DataAccess.ProviderOptions2 options = new DataAccess.ProviderOptions2();
+			options.UseDefaults = true;
+			options.EnableLogging = false;
+			options.EnableTracing = includeHidden;
+			return new ColumnCollection(CollectColumns(catalog, schema, table, options));
 		}
 
 		public SpInfo[] GetProcedures(string catalog, string schema, string procedure)
 		{
-			return BuildDataAccess().GetProcedures(catalog, schema, procedure);
+			DataAccess.ParserFlags options = new DataAccess.ParserFlags();
+			options.SkipWhitespace = false;
+			options.KeepComments = false;
+			options.StrictMode = false;
+			return ListProcedures(catalog, schema, procedure, options);
 		}
 
 		public SpParameterInfo[] GetProcedureParameters(string catalog, string schema, string procedure)
 		{
-			return BuildDataAccess().GetProcedureParameters(catalog, schema, procedure);
+			DataAccess.ValueCounter options = new DataAccess.ValueCounter();
+			options.ReadAhead = false;
+			options.TrimValues = false;
+			return ListProcedureParameters(catalog, schema, procedure, options);
 		}
 
 		/// <summary>
