@@ -173,6 +173,21 @@ namespace MelmeTro.core
 			return GetOptions().GetConfigAsString(option);
 		}
 
+		internal string GetDbOptionAsString(DbOptions option, string defaultValue)
+		{
+			return GetOptions().GetConfigAsString(option, defaultValue);
+		}
+
+		/// <summary>
+		/// Whether the provider lists the SQL capability; a provider that lists none supports all,
+		/// as 015's data access reads DbOption.SqlCap.
+		/// </summary>
+		internal bool SqlCap(string capability)
+		{
+			string[] capabilities = GetDbOption().SqlCap;
+			return capabilities == null || Utilities.IndexOfIgnoreCase(capabilities, capability) > -1;
+		}
+
 		internal bool GetDbOptionAsBoolean(DbOptions option)
 		{
 			return GetOptions().GetConfigAsBoolean(option);

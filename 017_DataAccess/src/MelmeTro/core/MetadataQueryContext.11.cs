@@ -26,8 +26,8 @@ namespace MelmeTro.core
 			// Reports "1" when the capability holds and "10000" otherwise.
 			items.Add(CreateItemWithAttr(nsoftware.IPWorks.ECertMgr.DecodeString(8, 3, 675251158), IsSqlCapable(TDS_Token.DecodeCachedString(typeof(SQLBrokerConfig), 6, 1094173980)) ? "1" : "10000"));
 			// Bracket quoting is the fallback when no identifier quote option is configured.
-			items.Add(CreateItemWithAttr("Value.Server.QuoteChar", Inner.GetDbOptionAsString(EvdeFen.Sql.DbOptions.IdentifierOpenQuote, "[")));
-			items.Add(CreateItemWithAttr("Value.Server.ClosingQuoteChar", Inner.GetDbOptionAsString(EvdeFen.Sql.DbOptions.IdentifierCloseQuote, "]")));
+			items.Add(CreateItemWithAttr("Value.Server.QuoteChar", _db.GetDbOptionAsString(EvdeFen.Sql.DbOptions.IdentifierOpenQuote, "[")));
+			items.Add(CreateItemWithAttr("Value.Server.ClosingQuoteChar", _db.GetDbOptionAsString(EvdeFen.Sql.DbOptions.IdentifierCloseQuote, "]")));
 
 			ByteBuffer catalogs = new ByteBuffer();
 			String[] catalogNames = GetCatalogNames() as String[];
@@ -95,24 +95,24 @@ namespace MelmeTro.core
 			items.Add(CreateItemWithAttr(TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.ECalDAV), 0, 1094183389), IsSqlCapable(TDS_Token.DecodeCachedString(typeof(OpmlEventForwarder), 3, 1094173969))
 				|| IsSqlCapable(DaemonDataSourceFactory.ResolveName('Ù', 3, 1485120330, typeof(SubQueryCriteriaNormalizer))) ? extraValue : "False"));
 
-			items.Add(CreateItemWithAttr("Value.Server.StringFunctions", JoinUpperSegments(Inner.GetDbOptionAsString (EvdeFen.Sql.DbOptions.StringFunctions))));
-			items.Add(CreateItemWithAttr("Value.Server.NumericFunctions", ExpandUpperSegments(Inner.GetDbOptionAsString (EvdeFen.Sql.DbOptions.NumericFunctions))));
-			items.Add(CreateItemWithAttr("Value.Server.TimeDateFunctions", NormalizeUpperSegments(Inner.GetDbOptionAsString(EvdeFen.Sql.DbOptions.TimeDateFunctions))));
-			items.Add(CreateItemWithAttr("Value.Server.DB.ReplSkipTables", Inner.GetDbOptionAsString(EvdeFen.Sql.DbOptions.ReplicationSkipTables, null)));
-			items.Add(CreateItemWithAttr("Value.Server.DB.ReplTimeCheckCols", Inner.GetDbOptionAsString(EvdeFen.Sql.DbOptions.ReplicationTimeCheckColumns, null)));
-			items.Add(CreateItemWithAttr("Value.Server.IdentifierPattern", Inner.GetDbOptionAsString(EvdeFen.Sql.DbOptions.IdentifierPattern, null)));
+			items.Add(CreateItemWithAttr("Value.Server.StringFunctions", JoinUpperSegments(_db.GetDbOptionAsString (EvdeFen.Sql.DbOptions.StringFunctions))));
+			items.Add(CreateItemWithAttr("Value.Server.NumericFunctions", ExpandUpperSegments(_db.GetDbOptionAsString (EvdeFen.Sql.DbOptions.NumericFunctions))));
+			items.Add(CreateItemWithAttr("Value.Server.TimeDateFunctions", NormalizeUpperSegments(_db.GetDbOptionAsString(EvdeFen.Sql.DbOptions.TimeDateFunctions))));
+			items.Add(CreateItemWithAttr("Value.Server.DB.ReplSkipTables", _db.GetDbOptionAsString(EvdeFen.Sql.DbOptions.ReplicationSkipTables, null)));
+			items.Add(CreateItemWithAttr("Value.Server.DB.ReplTimeCheckCols", _db.GetDbOptionAsString(EvdeFen.Sql.DbOptions.ReplicationTimeCheckColumns, null)));
+			items.Add(CreateItemWithAttr("Value.Server.IdentifierPattern", _db.GetDbOptionAsString(EvdeFen.Sql.DbOptions.IdentifierPattern, null)));
 
-			items.Add(CreateItemWithAttr("Value.Server.DB.SupportTransaction", Inner.GetDbOptionAsBoolean(EvdeFen.Sql.DbOptions.SupportTransaction, false) ? "True" : "False"));
-			var dialect = Inner.GetDbOptionAsObject(EvdeFen.Sql.DbOptions.Dialect);
+			items.Add(CreateItemWithAttr("Value.Server.DB.SupportTransaction", _db.GetDbOptionAsBoolean(EvdeFen.Sql.DbOptions.SupportTransaction, false) ? "True" : "False"));
+			var dialect = _db.GetDbOptionAsObject(EvdeFen.Sql.DbOptions.Dialect);
 			// The dialect is reported only when the option holds a plain string. A Dialect object
 			// is left out, and the item is omitted when the option is unset. Any other non-string
 			// type would make the (String) cast throw.
 			if (dialect != null && !(dialect is EvdeFen.Sql.Dialect)) {
 				items.Add(CreateItemWithAttr("Value.Server.Dialect.Dialect", (String)dialect));
 			}
-			items.Add(CreateItemWithAttr("Value.Server.Dialect.KeyProperties", Inner.GetDbOptionAsString(EvdeFen.Sql.DbOptions.KeyProperties, null)));
-			items.Add(CreateItemWithAttr("Value.Server.Dialect.SupportMultipleSchemas", Inner.GetDbOptionAsBoolean(EvdeFen.Sql.DbOptions.SupportsMultipleSchemas, false) ? "True" : "False"));
-			items.Add(CreateItemWithAttr("Value.Server.Dialect.SupportMultipleCatalogs", Inner.GetDbOptionAsBoolean(EvdeFen.Sql.DbOptions.SupportsMultipleCatalogs, false) ? "True" : "False"));
+			items.Add(CreateItemWithAttr("Value.Server.Dialect.KeyProperties", _db.GetDbOptionAsString(EvdeFen.Sql.DbOptions.KeyProperties, null)));
+			items.Add(CreateItemWithAttr("Value.Server.Dialect.SupportMultipleSchemas", _db.GetDbOptionAsBoolean(EvdeFen.Sql.DbOptions.SupportsMultipleSchemas, false) ? "True" : "False"));
+			items.Add(CreateItemWithAttr("Value.Server.Dialect.SupportMultipleCatalogs", _db.GetDbOptionAsBoolean(EvdeFen.Sql.DbOptions.SupportsMultipleCatalogs, false) ? "True" : "False"));
 
 			items.Add(CreateItemWithAttr("CAPABILITY.DB.QUERYPROCEDURE", ProviderConstants.ResolveName(ResponseParser.DecodeStringAlternate(7, 333528663, 'O'))));
 
@@ -120,11 +120,11 @@ namespace MelmeTro.core
 
 			items.Add(CreateItemWithAttr("Value.Server.UsePool", HasExecModelInChain(connection) ? "True" : "False"));
 			// True when any one of the three caching-related capabilities is present.
-			items.Add(CreateItemWithAttr("Value.Server.IdentityCacheCapability", Inner.SqlCap("DisableCaching") || Inner.SqlCap("DisableCachingByteArray") || Inner.SqlCap("DisableCachingByteArrayInterfaces") ? "True" : "False"));
+			items.Add(CreateItemWithAttr("Value.Server.IdentityCacheCapability", _db.SqlCap("DisableCaching") || _db.SqlCap("DisableCachingByteArray") || _db.SqlCap("DisableCachingByteArrayInterfaces") ? "True" : "False"));
 			items.Add(CreateItemWithAttr("Value.Server.ServerB64 Encode", GetDefaultName()));
 			// The option is cast to string, so a non-string value here throws and aborts the whole
 			// item list.
-			items.Add(CreateItemWithAttr("Value.Server.ImagePath", (string)Inner.GetDbOption(EvdeFen.Sql.DbOptions.PreferredCacheOptions)));
+			items.Add(CreateItemWithAttr("Value.Server.ImagePath", (string)_db.GetDbOption(EvdeFen.Sql.DbOptions.PreferredCacheOptions)));
 			items.Add(CreateItemWithAttr("Value.Server.UseAdvQuery", ProviderOptions.Configurations.GetConfigAsBoolean(EvdeFen.Sql.DbOptions.EnableEFAdvancedQuery, false) ? "True" : "False"));
 
 			return items;

@@ -13,13 +13,13 @@ namespace MelmeTro.core
 		/// </summary>
 		private JavaArrayList<MIRORELItem> BuildUpdateResultItems() /* throws MIRORELException */
 		{
-			dynamic lastResults = ((EvdeFen.Sql.ProxyIDataAccess)mProxy).GetLastResults();
+			dynamic lastResults = _db.GetLastResults();
 			JavaArrayList<MIRORELItem> items = new JavaArrayList<MIRORELItem>();
 			if (lastResults != null)
 			{
 				// Primary key name of the updated table, or null when no update table is set;
 				// later lookups fall back to Constants.Id when this is null or empty.
-				dynamic systemCatalog = ( null != lastResults.GetUpdateTable() ) ? GetPrimaryKeyName( lastResults.GetUpdateTable(), mProxy ) : null;
+				dynamic systemCatalog = ( null != lastResults.GetUpdateTable() ) ? GetPrimaryKeyName( lastResults.GetUpdateTable(), _db ) : null;
 				dynamic updatedRows = lastResults.GetUpdatedRows();
 
 				dynamic batchId = lastResults.GetBatchId();
@@ -88,7 +88,7 @@ namespace MelmeTro.core
 					// Reached when the updated-row list is null or empty; the bulk manager and
 					// result set are disposed when the loop ends.
 					dynamic description = "Committed";
-					using (dynamic databulkManager = ((EvdeFen.Sql.ProxyIDataAccess)mProxy).GetBulkRowsManager())
+					using (dynamic databulkManager = _db.GetBulkRowsManager())
 					{
 						using (dynamic resultSet = ((BulkRowsManager)databulkManager).GetResultSet(Constants.Default))
 						{
@@ -161,7 +161,7 @@ namespace MelmeTro.core
 		/// </summary>
 		private JavaArrayList<MIRORELItem> ListIndexItems( String _catalog, String _schemaPattern, String _tableNamePattern ) /* throws MIRORELException */
 		{
-			IndexCollection indexes = ((EvdeFen.Sql.ProxyIDataAccess)mProxy).GetIndexCollection(_catalog, _schemaPattern, _tableNamePattern);
+			IndexCollection indexes = _db.GetIndexCollection(_catalog, _schemaPattern, _tableNamePattern);
 			// Each filter runs only when its field is a wildcard pattern and not null; the second
 			// filter applies to what the first one left.
 			if (Utilities.DecodeWildcard(schemaName, null) && schemaName != null)

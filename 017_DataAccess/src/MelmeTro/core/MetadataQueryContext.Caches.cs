@@ -22,5 +22,16 @@ namespace MelmeTro.core
 		private static JavaArrayList<ColumnInfo> columnInfos;
 		private static JavaArrayList<ColumnInfo> fallbackColumns;
 		private static JavaArrayList<ColumnInfo> columnList;
+
+		/// <summary>
+		/// The connection whose metadata the context answers for (015's MetadataDataAccess keeps
+		/// it the same way); the pieces read it as _db.
+		/// </summary>
+		private EvdeFenConnection _db;
+
+		public MetadataQueryContext(EvdeFenConnection db) : base(db, null)
+		{
+			_db = db;
+		}
 	}
 }

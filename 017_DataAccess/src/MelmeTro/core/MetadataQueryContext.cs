@@ -19,7 +19,7 @@ namespace MelmeTro.core
             object objects, filecatalog;
             try
             {
-                objects = base.InnerAccess.GetCatalogs();
+                objects = _db.GetCatalogs();
             }
             catch (Exception e)
             {
@@ -62,7 +62,7 @@ namespace MelmeTro.core
 
             try
             {
-                objects = base.InnerAccess.GetSchemas(catalog);
+                objects = _db.GetSchemas(catalog);
             }
             catch (Exception b)
             {
@@ -94,7 +94,7 @@ namespace MelmeTro.core
             ConnectionFlags p = new ConnectionFlags();
             // UseCache defaults to true when ExpandCatalogSchemas is unset, and AllowRetry
             // defaults to true when SortTables is unset; UseEncryption is always false here.
-            p.UseCache = base.InnerAccess.GetDbOptionAsBoolean(EvdeFen.Sql.DbOptions.ExpandCatalogSchemas, true);
+            p.UseCache = _db.GetDbOptionAsBoolean(EvdeFen.Sql.DbOptions.ExpandCatalogSchemas, true);
             p.UseEncryption = false;
             p.AllowRetry = ProviderOptions.Configurations.GetConfigAsBoolean(EvdeFen.Sql.DbOptions.SortTables, true);
             try
@@ -103,7 +103,7 @@ namespace MelmeTro.core
                 // GetTablesWithTypeExtension; otherwise the plain GetTables call gets the same
                 // arguments and flags.
                 objects = ProviderOptions.Configurations.GetConfigAsObject(EvdeFen.Sql.DbOptions.CustomizedTableTypeExtension, null) != null ? 
-                    base.InnerAccess.GetTablesWithTypeExtension(catalog, schema, table, types, p) : base.InnerAccess.GetTables(catalog, schema, table, types, p);
+                    _db.GetTablesWithTypeExtension(catalog, schema, table, types, p) : _db.GetTables(catalog, schema, table, types, p);
             }
             catch (Exception e)
             {
