@@ -134,5 +134,22 @@ namespace MelmeTro.core
 				return ADOUtil.TypeDetectionScheme.NONE;
 			return ADOUtil.TypeDetectionScheme.ROW_SCAN;
 		}
+
+		/// <summary>
+		/// The ADO.NET type of a data type code: 015's ProviderHelper.ToDbTypeFromCode.
+		/// </summary>
+		public static System.Data.DbType JavaTypeToNativeType(int dataType)
+		{
+			return App.Messaging.ProviderHelper.ToDbTypeFromCode(dataType);
+		}
+
+		/// <summary>
+		/// The parameter of a name, with or without its leading @, ignoring case; null when none:
+		/// 015's ProviderHelper.FindParameterByName.
+		/// </summary>
+		public static EvdeFen.Sql.QueryParameter FindParamByName(EvdeFen.Sql.QueryParameterCollection parameters, string name)
+		{
+			return App.Messaging.ProviderHelper.FindParameterByName(parameters, name);
+		}
 	}
 }
