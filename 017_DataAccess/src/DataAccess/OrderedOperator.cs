@@ -211,6 +211,8 @@ sealed class OrderedOperator : execmodel.BaseOperator, IOperand, IOperator, exec
 		return _r;
 	}
 
+	EvdeFen.Sql.SqlCollection<SqlOrderSpec> orderSpecs = null;
+	execmodel.ColumnList columnList = null;
 	MelmeTro.core.j2cs.JavaHashtable<IOperator, SqlOrderSpec> orderMap = null;
 	FormatterStateHolder.ConnectionStateFlags flags = new FormatterStateHolder.ConnectionStateFlags();
 }

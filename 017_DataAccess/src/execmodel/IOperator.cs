@@ -17,6 +17,9 @@ namespace execmodel
         IValue Finalize(IRow row);
         bool IsStaticValue();
         bool IsAggregatable();
+        bool IsGroupBy();
+        bool IsOrderBy();
+        bool IsPartitioning();
         bool EqualsToGroup(IOperand operand);
         IOperator[] GetResultDimensions();
         ColumnInfo GetTargetMetaData(int column, int level);
