@@ -116,6 +116,18 @@ namespace DataAccess
         /// </summary>
         internal sealed class QualifiedColumnFilter : ColumnFilter
         {
+            /// <summary>
+            /// Where BufferedByteReader reads from: a byte buffer or a stream, and its position.
+            /// </summary>
+            internal sealed class ReadState
+            {
+                internal byte[] Buffer;
+
+                internal MelmeTro.core.j2cs.CoreStream Stream;
+
+                internal long Position;
+            }
+
             private string catalog;
             private string table;
 

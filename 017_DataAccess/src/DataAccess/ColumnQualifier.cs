@@ -133,5 +133,15 @@ namespace DataAccess
 		{
 			QueryNormalizer2.RegisterResourceResolver();
 		}
+
+		/// <summary>
+		/// The join kind and alias a JoinStatement parsed.
+		/// </summary>
+		internal sealed class QualifierState
+		{
+			internal JoinKind source;
+
+			internal string alias;
+		}
 	}
 }

@@ -3,7 +3,7 @@ namespace DataAccess {
     /// Rewrites select statements in place, dropping distinct or group-by when they already cover a
     /// table's full primary key, and descends into nested queries, joins and subquery conditions.
     /// </summary>
-    internal sealed class QueryTableVisitor : EvdeFen.Sql.ISqlQueryVisitor {
+    internal sealed partial class QueryTableVisitor : EvdeFen.Sql.ISqlQueryVisitor {
         private EvdeFen.Sql.IDataMetadata metadata;
         public QueryTableVisitor(EvdeFen.Sql.IDataMetadata a) {
             metadata = a;

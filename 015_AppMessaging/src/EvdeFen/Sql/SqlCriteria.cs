@@ -8,7 +8,7 @@ namespace EvdeFen.Sql
 	/// A comparison: left operator right. LIKE may carry an escape character; CUSTOM keeps the
 	/// dialect's operator text in the custom operator.
 	/// </summary>
-	public class SqlCriteria : SqlConditionNode
+	public partial class SqlCriteria : SqlConditionNode
 	{
 		private SqlExpression _left;
 		private ComparisonType _operator;

@@ -1,0 +1,11 @@
+namespace DataAccess
+{
+	/// <summary>
+	/// Which of its two leading keywords a JoinStatement starts with.
+	/// </summary>
+	internal enum JoinKind
+	{
+		Inner,
+		Outer
+	}
+}

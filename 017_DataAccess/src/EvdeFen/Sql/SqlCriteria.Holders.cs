@@ -1,0 +1,13 @@
+namespace EvdeFen.Sql
+{
+	public partial class SqlCriteria
+	{
+		/// <summary>
+		/// The tokenizer a JoinClauseParser reads from.
+		/// </summary>
+		internal sealed class Ⴅ
+		{
+			internal SqlTokenizer apg;
+		}
+	}
+}
