@@ -113,7 +113,7 @@ namespace DataAccess
 
                 if (((SqlCollection<SqlExpression>)parameters).Size() == 1)
                 {
-                    if (((SqlValue)value).GetDataType() == (int)SqlValueType.INTEGER)
+                    if (((SqlValue)value).GetDataType() == 11)
                     {
                         // Zero and negative values fall through to the throw.
                         if ((value as SqlValue).GetValueAsInt(0) > 0)
