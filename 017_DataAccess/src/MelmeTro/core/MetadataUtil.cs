@@ -13,6 +13,12 @@ namespace MelmeTro.core
     public partial class MetadataUtil
     {
         /// <summary>
+        /// The ticks a time of day counts from when it has no date: 015's empty-date base, the
+        /// Unix epoch (SqlMetadataHelper.UnixEpochTicks).
+        /// </summary>
+        public static readonly long EMPTY_DATE_VALUE = App.Messaging.SqlMetadataHelper.UnixEpochTicks;
+
+        /// <summary>
         /// Converts raw MIROREL schema information to EvdeFen.Sql column metadata.
         /// </summary>
         /// <param name="info">The raw MIROREL schema information.</param>
