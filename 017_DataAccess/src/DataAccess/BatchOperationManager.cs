@@ -76,7 +76,7 @@ namespace DataAccess
                 command.CommandText = SqlBuilder.CreateBuilder().Build(parser.GetStatement());
 
                 SqlCollection<SqlColumn> columns = (SqlCollection<SqlColumn>)parser.GetStatement().GetColumns();
-                for (int index = 0; index < columns.Count; index++)
+                for (int index = 0; index < columns.Size(); index++)
                 {
                     DbParameter parameter = command.CreateParameter();
                     parameter.ParameterName = parameters.Get(index).GetName();
