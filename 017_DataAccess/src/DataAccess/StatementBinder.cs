@@ -46,7 +46,7 @@ namespace DataAccess
         
         public static void InsertValues(BufferedResultSet resultSet, SqlInsertStatement statement)
         {
-            SqlCollection<SqlExpression[]> columnValues;
+            SqlCollection<SqlCollection<SqlExpression>> columnValues;
             int rowIndex;
             SqlExpression[] columnExpr;
             int colIndex;
@@ -56,7 +56,7 @@ namespace DataAccess
             // Each VALUES tuple becomes one result row; a multi-row insert adds several rows.
             for (rowIndex = 0; rowIndex < columnValues.Size(); rowIndex++)
             {
-                columnExpr = columnValues.Get(rowIndex);
+                columnExpr = columnValues.Get(rowIndex).ToArray();
                 row = new object[columnExpr.Length];
                 for (colIndex = 0; colIndex < columnExpr.Length; colIndex++)
                 {
