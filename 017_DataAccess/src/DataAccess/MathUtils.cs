@@ -134,7 +134,7 @@ namespace DataAccess
 		{
 			if (file != null)
 			{
-				return file.Position();
+				return file.Length();
 			}
 			if (state.Stream != null)
 			{
