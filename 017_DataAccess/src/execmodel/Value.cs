@@ -25,6 +25,13 @@ namespace execmodel
 
 		protected internal long Ⴐ;
 
+		/// <summary>
+		/// An empty value of any type, as a window pointer starts.
+		/// </summary>
+		protected Value() : this(null, -99)
+		{
+		}
+
 		public Value(object value) : this(value, -99)
 		{
 		}
