@@ -415,7 +415,7 @@ namespace execmodel
 			}
 		}
 
-		private sealed class ReversedDecimalOperand : BaseValue.DecimalOperand
+		internal sealed class ReversedDecimalOperand : BaseValue.DecimalOperand
 		{
 			public static BaseValue.ReversedDecimalOperand Instance88;
 
