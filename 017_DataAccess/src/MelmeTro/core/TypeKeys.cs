@@ -49,6 +49,7 @@ namespace MelmeTro.core
 	internal class HTTPReceiver { }
 	internal class ICriteriaValue { }
 	internal class IDataConnectionEvents { }
+	internal class IErrorParser { }
 	internal class InputArgsBuilder { }
 	internal class isbetween { }
 	internal class JsonElement { }
@@ -57,6 +58,7 @@ namespace MelmeTro.core
 	internal class JsonStreamFlatten { }
 	internal class JsonStreamIndexed { }
 	internal class JsonWriter { }
+	internal class JsonWriter2 { }
 	internal class MemoryDbBatchOperationMgr
 	{
 		internal class ႥႠ { }

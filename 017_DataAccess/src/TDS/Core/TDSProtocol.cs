@@ -2,7 +2,7 @@ using System;
 
 namespace TDS.Core
 {
-    public class TDSProtocol
+    public partial class TDSProtocol
     {
         /// <summary>
         /// Status of the stream mode (netlibrary specific)

@@ -1,0 +1,75 @@
+using System.IO;
+using System.Text;
+using TDS.Core;
+using Xunit;
+
+namespace Tests
+{
+	// The gateway's TDS server reads a client's login and RPC requests as MS-TDS lays them out.
+	public class TdsServerTests
+	{
+		[Fact]
+		public void ALoginGivesItsVersionPacketSizeUserDecodedPasswordAndDatabase()
+		{
+			string[] texts = { "host", "sa", "pw", "app", "srv", "", "lib", "", "shop" };
+			MemoryStream body = new MemoryStream();
+			BinaryWriter w = new BinaryWriter(body);
+			w.Write(0); w.Write(0x74000004); w.Write(8192); w.Write(new byte[24]);
+			int offset = 36 + 4 * texts.Length;
+			foreach (string text in texts)
+			{
+				w.Write((short)offset); w.Write((short)text.Length);
+				offset += 2 * text.Length;
+			}
+			foreach (string text in texts)
+			{
+				byte[] bytes = Encoding.Unicode.GetBytes(text);
+				if (text == "pw")
+				{
+					// Each byte's halves swapped, then XOR 0xA5.
+					for (int i = 0; i < bytes.Length; i++) bytes[i] = (byte)(((bytes[i] << 4) | (bytes[i] >> 4)) ^ 0xA5);
+				}
+				w.Write(bytes);
+			}
+			byte[] login = body.ToArray();
+			new BinaryWriter(new MemoryStream(login)).Write(login.Length);
+
+			TDS_LOGIN7 parsed = TDSProtocol.ParseLOGIN7(new TDSReader(login));
+			Assert.Equal(TDSProtocol.TDS_VERSION_SQLSVR_2012, parsed.tdsVersion);
+			Assert.Equal(8192, parsed.packetSize);
+			Assert.Equal("sa", parsed.userName);
+			Assert.Equal("pw", parsed.password);
+			Assert.Equal("shop", parsed.database);
+		}
+
+		[Fact]
+		public void AnRpcGivesItsSystemProcedureAndTypedParametersAndADoneEndsTheReply()
+		{
+			MemoryStream body = new MemoryStream();
+			BinaryWriter w = new BinaryWriter(body);
+			// ALL_HEADERS with a transaction descriptor, sp_executesql by id, no option flags.
+			w.Write(22); w.Write(18); w.Write((short)2); w.Write(7L); w.Write(1);
+			w.Write((ushort)0xFFFF); w.Write((short)10); w.Write((short)0);
+			w.Write((byte)0); w.Write((byte)0); w.Write(TDSProtocol.TYPE_NVARCHARTYPE); w.Write((short)8000);
+			w.Write(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 });
+			byte[] sql = Encoding.Unicode.GetBytes("SELECT @id");
+			w.Write((short)sql.Length); w.Write(sql);
+			w.Write((byte)3); w.Write(Encoding.Unicode.GetBytes("@id")); w.Write((byte)0);
+			w.Write(TDSProtocol.TYPE_INTNTYPE); w.Write((byte)4); w.Write((byte)4); w.Write(-5);
+
+			TDS_RPCBatch rpc = TDSProtocol.ParseRPC(new TDSReader(body.ToArray()), TDSProtocol.TDS_VERSION_SQLSVR_2012);
+			Assert.Null(rpc.ProcName);
+			Assert.Equal("sp_executesql", TDS_RPCBatch.GetProcName(rpc.ProcID));
+			Assert.Equal(7L, rpc.Headers.TransactionDescriptor);
+			Assert.Equal(2, rpc.Parameters.Length);
+			Assert.Equal("SELECT @id", rpc.Parameters[0].Value);
+			Assert.Equal("@id", rpc.Parameters[1].ParamName);
+			Assert.Equal(-5, rpc.Parameters[1].Value);
+
+			// DONE: status, current command, and from TDS 7.2 on an 8-byte row count.
+			TDSWriter writer = new TDSWriter();
+			TDSProtocol.WriteDONE(writer, TDSProtocol.TDS_VERSION_SQLSVR_2012, 0x10, 0xC1, 3L);
+			Assert.Equal(new byte[] { 0xFD, 0x10, 0, 0xC1, 0, 3, 0, 0, 0, 0, 0, 0, 0 }, writer.GetBytes());
+		}
+	}
+}
