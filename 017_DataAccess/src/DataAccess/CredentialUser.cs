@@ -46,57 +46,57 @@ namespace DataAccess
         {
             if ((access & 32) > 0)
             {
-                privileges.Store(MelmeTro.core.Privileges.Create_priv, AccessFlag.Granted);
+                privileges.Store(MelmeTro.core.Privileges.Create_priv, PrivilegeValue.Y);
             }
 
             // Create_user_priv is stored on every call, whatever bits are set, including 0.
-            privileges.Store(MelmeTro.core.Privileges.Create_user_priv, AccessFlag.Granted);
+            privileges.Store(MelmeTro.core.Privileges.Create_user_priv, PrivilegeValue.Y);
             if ((access & 64) > 0)
             {
-                privileges.Store(MelmeTro.core.Privileges.Drop_priv, AccessFlag.Granted);
+                privileges.Store(MelmeTro.core.Privileges.Drop_priv, PrivilegeValue.Y);
             }
 
             if ((access & 128) > 0)
             {
-                privileges.Store(MelmeTro.core.Privileges.Grant_priv, AccessFlag.Granted);
+                privileges.Store(MelmeTro.core.Privileges.Grant_priv, PrivilegeValue.Y);
             }
 
             if ((access & 1) > 0)
             {
-                privileges.Store(MelmeTro.core.Privileges.Insert_priv, AccessFlag.Granted);
+                privileges.Store(MelmeTro.core.Privileges.Insert_priv, PrivilegeValue.Y);
             }
 
             if ((access & 2) > 0)
             {
-                privileges.Store(MelmeTro.core.Privileges.Update_priv, AccessFlag.Granted);
+                privileges.Store(MelmeTro.core.Privileges.Update_priv, PrivilegeValue.Y);
             }
 
             if ((access & 4) > 0)
             {
-                privileges.Store(MelmeTro.core.Privileges.Delete_priv, AccessFlag.Granted);
+                privileges.Store(MelmeTro.core.Privileges.Delete_priv, PrivilegeValue.Y);
             }
 
             if ((access & 8) > 0)
             {
-                privileges.Store(MelmeTro.core.Privileges.Select_priv, AccessFlag.Granted);
+                privileges.Store(MelmeTro.core.Privileges.Select_priv, PrivilegeValue.Y);
             }
 
             // Bit 16 grants two privileges, but Authorized(16) checks only Show_db_priv.
             if ((access & 16) > 0)
             {
-                privileges.Store(MelmeTro.core.Privileges.Show_db_priv, AccessFlag.Granted);
-                privileges.Store(MelmeTro.core.Privileges.Show_view_priv, AccessFlag.Granted);
+                privileges.Store(MelmeTro.core.Privileges.Show_db_priv, PrivilegeValue.Y);
+                privileges.Store(MelmeTro.core.Privileges.Show_view_priv, PrivilegeValue.Y);
             }
         }
 
         public override void Grant(MelmeTro.core.Privileges privilege)
         {
-            privileges.Store(privilege, AccessFlag.Granted);
+            privileges.Store(privilege, PrivilegeValue.Y);
         }
 
         public override bool Authorized(int access)
         {
-            var result = AccessFlag.Denied;
+            var result = PrivilegeValue.N;
             // Exactly one bit must be set; combined values such as 3, zero or unknown values fall
             // through to Denied.
             if (1 == access)
@@ -132,13 +132,13 @@ namespace DataAccess
                 result = privileges.Fetch(MelmeTro.core.Privileges.Grant_priv);
             }
 
-            return result == AccessFlag.Granted;
+            return result == PrivilegeValue.Y;
         }
 
         public override bool Authorized(MelmeTro.core.Privileges privilege)
         {
             var result = privileges.Fetch(privilege);
-            return result == AccessFlag.Granted;
+            return result == PrivilegeValue.Y;
         }
 
         internal sealed class SessionContext

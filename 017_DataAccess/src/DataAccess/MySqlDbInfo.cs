@@ -72,46 +72,46 @@ namespace DataAccess
 
 			if ((32 & flags) > 0)
 			{
-				descriptor.Store(MelmeTro.core.Privileges.Create_priv, AccessFlag.Allowed);
-				descriptor.Store(MelmeTro.core.Privileges.Create_user_priv, AccessFlag.Allowed);
+				descriptor.Store(MelmeTro.core.Privileges.Create_priv, PrivilegeValue.Y);
+				descriptor.Store(MelmeTro.core.Privileges.Create_user_priv, PrivilegeValue.Y);
 			}
 
 			if ((64 & flags) > 0)
 			{
-				descriptor.Store(MelmeTro.core.Privileges.Drop_priv, AccessFlag.Allowed);
+				descriptor.Store(MelmeTro.core.Privileges.Drop_priv, PrivilegeValue.Y);
 			}
 
 			if ((128 & flags) > 0)
 			{
-				descriptor.Store(MelmeTro.core.Privileges.Grant_priv, AccessFlag.Allowed);
+				descriptor.Store(MelmeTro.core.Privileges.Grant_priv, PrivilegeValue.Y);
 			}
 
 			if ((1 & flags) > 0)
 			{
-				descriptor.Store(MelmeTro.core.Privileges.Insert_priv, AccessFlag.Allowed);
+				descriptor.Store(MelmeTro.core.Privileges.Insert_priv, PrivilegeValue.Y);
 			}
 
 			if ((2 & flags) > 0)
 			{
-				descriptor.Store(MelmeTro.core.Privileges.Update_priv, AccessFlag.Allowed);
+				descriptor.Store(MelmeTro.core.Privileges.Update_priv, PrivilegeValue.Y);
 			}
 
 			if ((4 & flags) > 0)
 			{
-				descriptor.Store(MelmeTro.core.Privileges.Delete_priv, AccessFlag.Allowed);
+				descriptor.Store(MelmeTro.core.Privileges.Delete_priv, PrivilegeValue.Y);
 			}
 
 			if ((8 & flags) > 0)
 			{
-				descriptor.Store(MelmeTro.core.Privileges.Select_priv, AccessFlag.Allowed);
+				descriptor.Store(MelmeTro.core.Privileges.Select_priv, PrivilegeValue.Y);
 			}
 
 			// Bit 16 grants the two show privileges, but the flag check for 16 reads Select_priv
 			// instead.
 			if ((16 & flags) > 0)
 			{
-				descriptor.Store(MelmeTro.core.Privileges.Show_db_priv, AccessFlag.Allowed);
-				descriptor.Store(MelmeTro.core.Privileges.Show_view_priv, AccessFlag.Allowed);
+				descriptor.Store(MelmeTro.core.Privileges.Show_db_priv, PrivilegeValue.Y);
+				descriptor.Store(MelmeTro.core.Privileges.Show_view_priv, PrivilegeValue.Y);
 			}
 		}
 
@@ -124,7 +124,7 @@ namespace DataAccess
 				descriptors.Add(descriptor);
 			}
 
-			descriptor.Store(privilege, AccessFlag.Allowed);
+			descriptor.Store(privilege, PrivilegeValue.Y);
 		}
 
 		/// <summary>
@@ -141,7 +141,7 @@ namespace DataAccess
 				return false;
 			}
 
-			AccessFlag access = AccessFlag.Denied;
+			PrivilegeValue access = PrivilegeValue.N;
 			if (1 == flags)
 			{
 				access = descriptor.Fetch(MelmeTro.core.Privileges.Insert_priv);
@@ -175,7 +175,7 @@ namespace DataAccess
 				access = descriptor.Fetch(MelmeTro.core.Privileges.Grant_priv);
 			}
 
-			return access == AccessFlag.Allowed;
+			return access == PrivilegeValue.Y;
 		}
 
 		public override bool Authorized(string user, MelmeTro.core.Privileges privilege)
@@ -186,8 +186,8 @@ namespace DataAccess
 				return false;
 			}
 
-			AccessFlag access = descriptor.Fetch(privilege);
-			return access == AccessFlag.Allowed;
+			PrivilegeValue access = descriptor.Fetch(privilege);
+			return access == PrivilegeValue.Y;
 		}
 
 		/// <summary>

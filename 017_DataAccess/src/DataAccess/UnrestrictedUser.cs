@@ -27,7 +27,7 @@ namespace DataAccess
         public override bool Authorized(MelmeTro.core.Privileges privilege)
         {
             var flag = descriptorHolder.state.Fetch(privilege);
-            var result = flag == AccessFlag.Granted;
+            var result = flag == PrivilegeValue.Y;
             return result;
         }
 
