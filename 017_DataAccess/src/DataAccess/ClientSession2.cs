@@ -108,7 +108,7 @@ namespace DataAccess
             byte[] packet = MakeSrvAuthResponse((byte)seq, connectionId, seedPart1, seedPart2, withTransactions, withSsl);
             // The state changes only after the greeting is built, so a failure while building
             // leaves the earlier phase in place.
-            this.state = ConnectionPhase.HandshakeSent;
+            this.state = ConnectionPhase.Handshake;
             return packet;
         }
 
@@ -135,7 +135,7 @@ namespace DataAccess
                         MySQL.Core.MySqlCharset.E_LATIN_1);
                 }
 
-                this.state = ConnectionPhase.Authenticated;
+                this.state = ConnectionPhase.Command;
                 return PacketSerializer.BuildStmtExecutePacket(Packet.NextSequence(seq), 0, 0, 0,
                     ResponseParser.DecodeStringAlternate(1, 333513043, 'Ù'), false, MySQL.Core.MySqlCharset.E_LATIN_1);
             }
@@ -261,7 +261,7 @@ namespace DataAccess
                 // next packet, which ReadPacket handles.
                 if (PacketSerializer.MatchesDefaultOption(connReq.scramble))
                 {
-                    this.state = ConnectionPhase.AuthSwitchSent;
+                    this.state = ConnectionPhase.AuthSwitch;
                     connReq.scramble = PacketSerializer.LegacyOptionKey;
                     return PacketSerializer.BuildCommandPacket(Packet.NextSequence(seq), this.seed, PacketSerializer.LegacyOptionKey);
                 }
