@@ -17,7 +17,7 @@ namespace DataAccess
 		public override IAckReader HandlePacket(MySqlCommandPacket packet)
 		{
 			this.logger.Log(2, this.session.ReadStateText(), MySqlCommandPacket.GetCommandName(packet.GetCommand()));
-			object result = new StreamWriteTask(this.session, CommandHandlerBase.OkResult, false);
+			object result = new StreamWriteTask(this.session, CommandHandlerBase.defaultLabel, false);
 			return (IAckReader)result;
 		}
 

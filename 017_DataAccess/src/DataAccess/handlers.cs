@@ -37,7 +37,7 @@ namespace DataAccess
 
 			if (cmdPkt.GetCommand() == 14 || cmdPkt.GetCommand() == 0 || cmdPkt.GetCommand() == 11 ||
 				cmdPkt.GetCommand() == 15 || cmdPkt.GetCommand() == 16 || cmdPkt.GetCommand() == 20)
-				return new StreamWriteTask(session, OK, false);
+				return new StreamWriteTask(session, defaultLabel, false);
 
 			er = MySqlError.ER_BAD_SQL.Create(MySqlExceptions.LocalizedMessage(MySql.Constants.MsgQueryBad, cmdPkt.GetCommand()));
 			return new ErrorResponseTask(session, er);
@@ -86,7 +86,7 @@ namespace DataAccess
 
 			((PreparedStatement)preparedStmt).Values = new Object[((PreparedStatement)preparedStmt).Parameters.Length];
 
-			return new StreamWriteTask(session, OK, false);
+			return new StreamWriteTask(session, defaultLabel, false);
 		}
 	}
 
