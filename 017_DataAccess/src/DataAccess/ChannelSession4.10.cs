@@ -16,7 +16,7 @@ namespace DataAccess
 
 			BinaryBuffer buffer = CreateTokenBuffer(15);
 			byte[] payload = GetPayloadBytes();
-			TraceBytes(StringResolver.DecodeString(6L, null, 994091939, 4), payload);
+			LogHexDump(StringResolver.DecodeString(6L, null, 994091939, 4), payload);
 
 			byte[] hash;
 			if (ႤႳ.Transform.IsVersion768())
@@ -28,9 +28,9 @@ namespace DataAccess
 			else
 				hash = md5hash.ComputeDigest<HashAlgorithm>(CryptoHelper.CreateHashAlgorithmByName(ReturnValueCommand.DecodeTableEntry(1079448480, 26, 3, 10L)), payload, 497, 417);
 
-			TraceBytes(StringResolver.DecodeString(9L, null, 994092026, 4), hash);
+			LogHexDump(StringResolver.DecodeString(9L, null, 994092026, 4), hash);
 			byte[] signature = ႤႳ.Transform.SignData(hash);
-			TraceBytes(ResponseParser.DecodeStringAlternate(0, 333551232, '\u0089'), signature);
+			LogHexDump(ResponseParser.DecodeStringAlternate(0, 333551232, '\u0089'), signature);
 
 			// Only version 771 writes the two identifier bytes ahead of the signature. The value
 			// depends on the peer key type and, for key type 1, on KeyKind.
@@ -63,8 +63,8 @@ namespace DataAccess
 		{
 			byte[] sessionKey = keyStore.SessionKey;
 			byte[] payload = GetPayloadBytes();
-			TraceBytes(ResponseParser.DecodeStringFromTable(3, 851931165, '\u0013'), sessionKey);
-			TraceBytes(DaemonDataSourceFactory.ResolveName('â', 3, 1485176023, typeof(ExecuteProcedureCommand)), payload);
+			LogHexDump(ResponseParser.DecodeStringFromTable(3, 851931165, '\u0013'), sessionKey);
+			LogHexDump(DaemonDataSourceFactory.ResolveName('â', 3, 1485176023, typeof(ExecuteProcedureCommand)), payload);
 
 			if (keyStore.IsVersion768())
 				return ComputeSsl3Hash(label, sessionKey, payload);
@@ -72,10 +72,10 @@ namespace DataAccess
 			if (keyStore.IsKnownVersion())
 			{
 				byte[] hash = keyStore.ComputeHash(payload);
-				TraceBytes(ResponseParser.DecodeStringAlternate(7, 333551277, '$'), hash);
+				LogHexDump(ResponseParser.DecodeStringAlternate(7, 333551277, '$'), hash);
 				// The local flag picks which direction's cipher state keys the final hash.
 				CacheEntry entry = (CacheEntry)keyStore.SelectCipherState(local);
-				TraceBytes(toitalic.DecodeString(991522304, 'S', 7), entry.GetHashKey());
+				LogHexDump(toitalic.DecodeString(991522304, 'S', 7), entry.GetHashKey());
 				return entry.ComputeHash(hash);
 			}
 
@@ -113,11 +113,11 @@ namespace DataAccess
 
 		private void ComputeSessionKey(byte[] secret)
 		{
-			TraceBytes(MIMEPart.DecodeString(null, 8, 'A', 278936746), secret);
+			LogHexDump(MIMEPart.DecodeString(null, 8, 'A', 278936746), secret);
 			// Version 769 and above mixes a label into the seed; older versions seed with the two
 			// random values only. Either way the result is 48 bytes.
 			ႤႳ.Transform.SessionKey = ႤႳ.Transform.IsAtLeastVersion769() ? ComputeSessionKeyWithLabel(secret) : ComputeSessionKeyLegacy(secret);
-			TraceBytes(toitalic.DecodeString(991522347, 'F', 7), ႤႳ.Transform.SessionKey);
+			LogHexDump(toitalic.DecodeString(991522347, 'F', 7), ႤႳ.Transform.SessionKey);
 			WriteLine(MIMEPart.DecodeString(null, 0, 'É', 278936758));
 		}
 
@@ -125,9 +125,9 @@ namespace DataAccess
 		{
 			byte[] label = ResourceTables.PrimaryTable;
 			byte[] nonce = ႤႳ.Transform.Nonce;
-			TraceBytes(ResponseParser.DecodeStringFromTable(2, 851931181, 'h'), nonce);
+			LogHexDump(ResponseParser.DecodeStringFromTable(2, 851931181, 'h'), nonce);
 			byte[] macKey = ႤႳ.Transform.MacKey;
-			TraceBytes(ECertMgr.DecodeString(12, 0, 675224311), macKey);
+			LogHexDump(ECertMgr.DecodeString(12, 0, 675224311), macKey);
 			// The seed order is label, nonce, then MacKey; reordering it changes the derived key.
 			byte[] seed = ResourceTables.ConcatBytes(label, nonce, macKey);
 			return ႤႳ.Transform.DecryptKeyBlock(secret, seed, 48);
@@ -136,9 +136,9 @@ namespace DataAccess
 		private byte[] ComputeSessionKeyLegacy(byte[] secret)
 		{
 			byte[] nonce = ႤႳ.Transform.Nonce;
-			TraceBytes(ResponseParser.DecodeStringFromTable(0, 851931183, 'Î'), nonce);
+			LogHexDump(ResponseParser.DecodeStringFromTable(0, 851931183, 'Î'), nonce);
 			byte[] macKey = ႤႳ.Transform.MacKey;
-			TraceBytes(ECertMgr.DecodeString(15, 8, 675224319), macKey);
+			LogHexDump(ECertMgr.DecodeString(15, 8, 675224319), macKey);
 			byte[] seed = ResourceTables.ConcatBytes(nonce, macKey);
 			return ႤႳ.Transform.DecryptKeyBlock(secret, seed, 48);
 		}

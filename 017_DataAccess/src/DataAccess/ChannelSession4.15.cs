@@ -200,6 +200,11 @@ namespace DataAccess
 			}
 		}
 
+		internal void ႼႨ(string label, byte[] data)
+		{
+			LogHexDump(label, data);
+		}
+
 		internal void LogHexDump(string label, byte[] data)
 		{
 			object[] parts = null;

@@ -53,14 +53,14 @@ namespace DataAccess {
                 // record gets a new nonce; reusing a sequence would repeat the nonce.
                 session.ReadCipher.Cipher.Init(nonce.ToArray(), additionalData.ToArray(), null);
 
-                this.TraceBytes(TDS.Core.TDS_Token.DecodeCachedString(typeof(CipherTransform), 6, 1094133657), nonce.ToArray());
-                this.TraceBytes(StringResolver.DecodeString(4L, null, 994091455, 1), additionalData.ToArray());
-                this.TraceBytes(MelmeTro.core.ConnectionOption.DecodeString(15, 1116060979, 4), session.ReadCipher.Cipher.GetParameters());
+                this.LogHexDump(TDS.Core.TDS_Token.DecodeCachedString(typeof(CipherTransform), 6, 1094133657), nonce.ToArray());
+                this.LogHexDump(StringResolver.DecodeString(4L, null, 994091455, 1), additionalData.ToArray());
+                this.LogHexDump(MelmeTro.core.ConnectionOption.DecodeString(15, 1116060979, 4), session.ReadCipher.Cipher.GetParameters());
 
                 byte[] data = (byte[])input.ReadBytes(length);
 
                 if (IsReady) {
-                    this.TraceBytes(StringResolver.DecodeString(14L, null, 994091483, 6), data);
+                    this.LogHexDump(StringResolver.DecodeString(14L, null, 994091483, 6), data);
 
                     // The inner type is appended after the body, so the encrypted body is one byte
                     // longer than the length in the additional data.
@@ -71,11 +71,11 @@ namespace DataAccess {
                     inner[data.Length] = innerType;
 
                     data = inner;
-                    this.TraceBytes(ResponseParser.DecodeStringAlternate(3, 333550666, '\u008D'), inner);
+                    this.LogHexDump(ResponseParser.DecodeStringAlternate(3, 333550666, '\u008D'), inner);
                 }
 
                 byte[] encrypted = (byte[])session.ReadCipher.Cipher.Encrypt(data);
-                this.TraceBytes(ReturnValueCommand.DecodeTableEntry(1079429100, 23, 6, 6L), encrypted);
+                this.LogHexDump(ReturnValueCommand.DecodeTableEntry(1079429100, 23, 6, 6L), encrypted);
 
                 BinaryBuffer record = CreateBuffer(contentType, version);
 

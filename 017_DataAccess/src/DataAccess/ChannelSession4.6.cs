@@ -60,28 +60,28 @@ namespace DataAccess
                         // secret itself rather than by this derived block.
                         altBlock = CacheEntry.ComputeKeyBlock(((CacheEntry)suite).GetMode(), masterSecret as byte[], ResourceTables.BlockTableG, digest as byte[], altVersion ? ResourceTables.BlockTableI : ResourceTables.BlockTableH);
                         context.Transform.SessionKey = CacheEntry.ComputeHmac(((CacheEntry)suite).GetMode(), altVersion ? (byte[])masterSecret : (byte[])altBlock, secret as byte[]);
-                        this.TraceBytes(MelmeTro.Formatters.toitalic.DecodeString(991521017, 'E', 8), context.Transform.SessionKey);
+                        this.LogHexDump(MelmeTro.Formatters.toitalic.DecodeString(991521017, 'E', 8), context.Transform.SessionKey);
                         state = matcherTable[476] - 22836;
                         break;
                     case 3:
                         // This mirrors state 38 for the second direction, using the second block
                         // instead of the first.
                         secondKey = CacheEntry.DeriveBlock((suite as CacheEntry).GetMode(), secondBlock as byte[], ByteConverter.LoadDefaultBytes(DaemonDataSourceFactory.ResolveName('ð', 1, 1485134845, typeof(MethodResolver))), DeferredResult.EmptyBytes, (suite as CacheEntry).GetKeyBytes(), altVersion ? ResourceTables.BlockTableI : ResourceTables.BlockTableH);
-                        this.TraceBytes(StringResolver.DecodeString(0L, null, 994091717, 5), (byte[])secondKey);
+                        this.LogHexDump(StringResolver.DecodeString(0L, null, 994091717, 5), (byte[])secondKey);
                         state = comparerOffsets[104] - 27836;
                         break;
                     case 4:
                         secondIv = CacheEntry.DeriveBlock((suite as CacheEntry).GetMode(), (byte[])secondBlock, ByteConverter.LoadDefaultBytes(ResponseParser.DecodeStringAlternate(2, 333551369, '\u0018')), DeferredResult.EmptyBytes, (suite as CacheEntry).GetBlockSizeBytes(), altVersion ? ResourceTables.BlockTableI : ResourceTables.BlockTableH);
-                        this.TraceBytes(ReturnValueCommand.DecodeTableEntry(1079433631, 17, 1, 2L), (byte[])secondIv);
+                        this.LogHexDump(ReturnValueCommand.DecodeTableEntry(1079433631, 17, 1, 2L), (byte[])secondIv);
                         state = shellChars[186] - 41373;
                         break;
                     case 5:
-                        this.TraceBytes(ResponseParser.DecodeStringAlternate(1, 333551546, ','), (byte[])seedHash);
+                        this.LogHexDump(ResponseParser.DecodeStringAlternate(1, 333551546, ','), (byte[])seedHash);
                         state = 23;
                         break;
                     case 6:
                         firstIv = CacheEntry.DeriveBlock((suite as CacheEntry).GetMode(), (byte[])firstBlock, ByteConverter.LoadDefaultBytes(ResponseParser.DecodeStringAlternate(2, 333551369, 'X')), DeferredResult.EmptyBytes, (suite as CacheEntry).GetBlockSizeBytes(), altVersion ? ResourceTables.BlockTableI : ResourceTables.BlockTableH);
-                        this.TraceBytes(DaemonDataSourceFactory.ResolveName('¬', 5, 1485175401, typeof(MessageBase2)), firstIv as byte[]);
+                        this.LogHexDump(DaemonDataSourceFactory.ResolveName('¬', 5, 1485175401, typeof(MessageBase2)), firstIv as byte[]);
                         state = 3;
                         break;
                     case 7:
@@ -133,7 +133,7 @@ namespace DataAccess
                         state = optionCodes[72] - 17259;
                         break;
                     case 18:
-                        this.TraceBytes(DaemonDataSourceFactory.ResolveName('~', 2, 1485175302, typeof(MelmeTro.core.XmlStreamCore)), (byte[])masterSecret);
+                        this.LogHexDump(DaemonDataSourceFactory.ResolveName('~', 2, 1485175302, typeof(MelmeTro.core.XmlStreamCore)), (byte[])masterSecret);
                         state = charTable[158] - 11140;
                         break;
                     case 19:
@@ -153,12 +153,12 @@ namespace DataAccess
                             // of SessionConnectorBase.CharTable sees the new value.
                             SessionConnectorBase.CharTable[178] = (char)((uint)SessionConnectorBase.CharTable[178] - (uint)SessionConnectorBase.CharTable[62] & 238u);
                             secondBlock = CacheEntry.ComputeKeyBlock(mode, master, useHeader ? ResourceTables.HeaderTableE : ResourceTables.BlockTableD, sessionHash as byte[], altVersion ? ResourceTables.BlockTableI : ResourceTables.BlockTableH);
-                            this.TraceBytes(MelmeTro.Formatters.toitalic.DecodeString(991520986, '°', 0), (byte[])secondBlock);
+                            this.LogHexDump(MelmeTro.Formatters.toitalic.DecodeString(991520986, '°', 0), (byte[])secondBlock);
                             state = optionCodes[96] - 61567;
                             break;
                         }
                     case 21:
-                        this.TraceBytes(StringResolver.DecodeString(14L, null, 994091705, 0), context.Transform.WriteKey);
+                        this.LogHexDump(StringResolver.DecodeString(14L, null, 994091705, 0), context.Transform.WriteKey);
                         state = 14;
                         break;
                     case 22:
@@ -183,11 +183,11 @@ namespace DataAccess
                         break;
                     case 26:
                         secondMac = CacheEntry.DeriveBlock(((CacheEntry)suite).GetMode(), (byte[])secondBlock, ResourceTables.HeaderTableJ, DeferredResult.EmptyBytes, ((CacheEntry)suite).GetHashLength(), altVersion ? ResourceTables.BlockTableI : ResourceTables.BlockTableH);
-                        this.TraceBytes(nsoftware.IPWorks.ECertMgr.DecodeString(11, 2, 675224086), (byte[])secondMac);
+                        this.LogHexDump(nsoftware.IPWorks.ECertMgr.DecodeString(11, 2, 675224086), (byte[])secondMac);
                         state = optionCodes[131] - 35830;
                         break;
                     case 27:
-                        this.TraceBytes(StringResolver.DecodeString(1L, null, 994091702, 1), outputBuffer.ToArray());
+                        this.LogHexDump(StringResolver.DecodeString(1L, null, 994091702, 1), outputBuffer.ToArray());
                         state = 29;
                         break;
                     case 28:
@@ -204,7 +204,7 @@ namespace DataAccess
                         break;
                     case 30:
                         firstMac = CacheEntry.DeriveBlock(((CacheEntry)suite).GetMode(), firstBlock as byte[], ResourceTables.HeaderTableJ, DeferredResult.EmptyBytes, (suite as CacheEntry).GetHashLength(), altVersion ? ResourceTables.BlockTableI : ResourceTables.BlockTableH);
-                        this.TraceBytes(DaemonDataSourceFactory.ResolveName('¶', 8, 1485175390, typeof(AliasResolver)), (byte[])firstMac);
+                        this.LogHexDump(DaemonDataSourceFactory.ResolveName('¶', 8, 1485175390, typeof(AliasResolver)), (byte[])firstMac);
                         state = delimiterTable[81] - 35360;
                         break;
                     case 31:
@@ -215,15 +215,15 @@ namespace DataAccess
                         // master secret and session hash. Only the header table differs, so the
                         // two directions get separate material.
                         firstBlock = CacheEntry.ComputeKeyBlock(((CacheEntry)suite).GetMode(), masterSecret as byte[], altVersion ? ResourceTables.HeaderTableD : ResourceTables.BlockTableC, (byte[])sessionHash, altVersion ? ResourceTables.BlockTableI : ResourceTables.BlockTableH);
-                        this.TraceBytes(StringResolver.DecodeString(7L, null, 994091688, 3), (byte[])firstBlock);
+                        this.LogHexDump(StringResolver.DecodeString(7L, null, 994091688, 3), (byte[])firstBlock);
                         state = 20;
                         break;
                     case 33:
-                        this.TraceBytes(DaemonDataSourceFactory.ResolveName('S', 0, 1485174845, typeof(ProtocolException)), (byte[])sessionHash);
+                        this.LogHexDump(DaemonDataSourceFactory.ResolveName('S', 0, 1485174845, typeof(ProtocolException)), (byte[])sessionHash);
                         state = 32;
                         break;
                     case 34:
-                        this.TraceBytes(TDS.Core.TDS_Token.DecodeCachedString(typeof(ICryptoBlockTransform), 3, 1094138109), keyMaterial as byte[]);
+                        this.LogHexDump(TDS.Core.TDS_Token.DecodeCachedString(typeof(ICryptoBlockTransform), 3, 1094138109), keyMaterial as byte[]);
                         state = loggerTable[352] - 45073;
                         break;
                     case 35:
@@ -241,7 +241,7 @@ namespace DataAccess
                         break;
                     case 37:
                         handshakeDigest = context.Transform.Handshake.GetDigest();
-                        this.TraceBytes(MelmeTro.core.ConnectionOption.DecodeString(14, 1116060198, 3), handshakeDigest as byte[]);
+                        this.LogHexDump(MelmeTro.core.ConnectionOption.DecodeString(14, 1116060198, 3), handshakeDigest as byte[]);
                         state = readerCodes[73];
                         break;
                     case 38:
@@ -249,11 +249,11 @@ namespace DataAccess
                         // GetBlockSizeBytes(), and the MAC length in state 30 is GetHashLength().
                         // Each is cut from the same first block using a different label.
                         firstKey = CacheEntry.DeriveBlock(((CacheEntry)suite).GetMode(), (byte[])firstBlock, ByteConverter.LoadDefaultBytes(DaemonDataSourceFactory.ResolveName('_', 8, 1485134836, typeof(execmodel.BaseValue.IntArithmeticOperation))), DeferredResult.EmptyBytes, ((CacheEntry)suite).GetKeyBytes(), altVersion ? ResourceTables.BlockTableI : ResourceTables.BlockTableH);
-                        this.TraceBytes(ResponseParser.DecodeStringFromTable(5, 851931509, 'Ñ'), firstKey as byte[]);
+                        this.LogHexDump(ResponseParser.DecodeStringFromTable(5, 851931509, 'Ñ'), firstKey as byte[]);
                         state = adapterBuffer[79] - 236;
                         break;
                     case 39:
-                        this.TraceBytes(MelmeTro.core.ConnectionOption.DecodeString(6, 1116060239, 8), digest as byte[]);
+                        this.LogHexDump(MelmeTro.core.ConnectionOption.DecodeString(6, 1116060239, 8), digest as byte[]);
                         state = modifierNumbers[21] - 31174;
                         break;
                     case 40:

@@ -97,7 +97,7 @@ namespace DataAccess
         message.WriteInt16(extensions.GetLength());
         message.WriteAll(extensions.ToArray());
       }
-      this.LogBytes(DaemonDataSourceFactory.ResolveName('\u0094', 8, 1485175739, typeof (CodeTable)), message.ToArray());
+      this.LogHexDump(DaemonDataSourceFactory.ResolveName('\u0094', 8, 1485175739, typeof (CodeTable)), message.ToArray());
       this.FlushBuffer(message);
       this.WriteLine(TDS.Core.TDS_Token.DecodeCachedString(typeof (MelmeTro.core.ExprEval), 7, 1094137894));
     }
