@@ -12,7 +12,7 @@ namespace DataAccess
     internal sealed class BoundedIntStack
     {
         private int capacity;
-        public ProfileSettings Host;
+        public ProfileSettings RemoteAttributes;
         private MelmeTro.ODBC.Remoting.Internals.ODBCDSN.StackState state;
 
         static BoundedIntStack()
@@ -30,7 +30,7 @@ namespace DataAccess
             state.Items = new int[this.capacity];
         }
 
-        public int TryPush(int value)
+        public int SetRequestId(int value)
         {
             if (state.Count >= this.capacity)
             {
@@ -41,7 +41,7 @@ namespace DataAccess
             return 0;
         }
 
-        public int TryRemove(int value)
+        public int Acknowledge(int value)
         {
             if (state.Count <= 0 || state.Items[0] != value)
             {
@@ -55,7 +55,7 @@ namespace DataAccess
             return 0;
         }
 
-        internal int Peek()
+        internal int GetRequestId()
         {
             int result;
             if (state.Count <= 0)
@@ -66,33 +66,33 @@ namespace DataAccess
             return result;
         }
 
-        internal bool IsFull()
+        internal bool IsBusy()
         {
             bool result = state.Count == this.capacity;
             return result;
         }
 
-        internal int GetCount()
+        internal int GetOutstandingCount()
         {
             int result;
             result = state.Count;
             return result;
         }
 
-        internal int GetTag()
+        internal int GetState()
         {
             int result;
             result = state.Tag;
             return result;
         }
 
-        internal int SetTag(int value)
+        internal int SetState(int value)
         {
             this.state.Tag = value;
             return 0;
         }
 
-        internal int SetCapacity(int value)
+        internal int SetWindowSize(int value)
         {
             this.capacity = value;
             int b = 0;
