@@ -78,6 +78,15 @@ namespace DataAccess
             packet.WriteByte(messageType);
             return packet;
         }
+
+        /// <summary>
+        /// The message type of a received payload (SSH or SFTP): its first byte, read without
+        /// moving the position, so a handler may look at it before passing the payload on.
+        /// </summary>
+        public static int ReadStatusCode(ByteBuffer3 packet)
+        {
+            return packet.GetByte(0);
+        }
         protected internal virtual void OnConnected()
         {
         }
