@@ -65,8 +65,8 @@ namespace DataAccess
 
         internal sealed class FilterHolder
         {
-            internal nsoftware.IPWorks.ESSLFilter Filter;
-            internal MelmeTro.core.ISocketWriter Writer;
+            internal nsoftware.IPWorks.ESSLFilter Ⴗ;
+            internal MelmeTro.core.ISocketWriter Ⴐ;
 
             internal FilterHolder()
             {

@@ -35,7 +35,7 @@ namespace DataAccess
 			cra.aqk = session;
 			filter = new ESSLFilter(this, this);
 			// Acts as the server and does not ask clients for certificates.
-			filter.SetIsClient(client: false);
+			filter.SetIsClient(false);
 			object obj = daemon.GetSSLCert();
 			// The certificate is applied only when the daemon returns a Certificate; otherwise the
 			// filter gets none here.
@@ -45,7 +45,7 @@ namespace DataAccess
 			}
 			filter.SetSSLEnabledProtocols(daemon.ThrowPending());
 			filter.SetSSLEnabledCipherSuites(daemon.OpenFile());
-			filter.SetSSLAuthenticateClients(authenticate: false);
+			filter.SetSSLAuthenticateClients(false);
 			if (AbstractDaemon.IsEnabled3)
 			{
 				filter.Config(ECertMgr.Ⴍ(15, 2, 675244355));

@@ -1,0 +1,21 @@
+namespace EvdeFen.Functions
+{
+	internal partial class JSON_MAX
+	{
+		/// <summary>
+		/// SslFilterHandler's state: the filter's phase, the MySQL session it writes to, the daemon
+		/// that hears its errors and status, and the receiver of the decrypted bytes.
+		/// </summary>
+		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
+		internal struct JsonSessionState
+		{
+			internal DataAccess.SslPhase Ⴈ;
+
+			internal DataAccess.MySqlSession aqk;
+
+			internal DataAccess.AbstractDaemon Ⴄ;
+
+			internal MelmeTro.core.ITlsDecryptReceiver Ⴓ;
+		}
+	}
+}
