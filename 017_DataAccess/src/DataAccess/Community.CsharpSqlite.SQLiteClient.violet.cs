@@ -958,6 +958,14 @@ namespace DataAccess
             return CompareOrdinal(left, right) == 0;
         }
 
+        /// <summary>
+        /// Exact comparison; callers that want case ignored upper-case both sides first.
+        /// </summary>
+        public static bool IsSameText(string left, string right)
+        {
+            return string.Equals(left, right, StringComparison.Ordinal);
+        }
+
         public static int CompareText(string left, string right)
         {
             return NameParts.CompareOrdinalChecked<string, string>(left, right, 363, 'ē');
