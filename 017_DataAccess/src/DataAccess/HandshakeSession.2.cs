@@ -208,6 +208,18 @@ namespace DataAccess
 		}
 
 		/// <summary>
+		/// A handshake message of the given type with its 24-bit length left zero until
+		/// AdjustRecordLength fills it in (ChannelSession4.CreateTokenBuffer is its twin).
+		/// </summary>
+		private ByteBuffer3 CreateFrame(byte type)
+		{
+			ByteBuffer3 frame = new ByteBuffer3();
+			frame.WriteByte(type);
+			frame.WriteInt24(0);
+			return frame;
+		}
+
+		/// <summary>
 		/// Rewrites the 24-bit length after the one-byte type at offset 1, so the total minus the
 		/// 4-byte header is stored, e.g. a 52-byte message stores 48.
 		/// </summary>
