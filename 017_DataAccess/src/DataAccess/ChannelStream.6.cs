@@ -27,6 +27,26 @@ namespace DataAccess
 		string[] ParameterTypes = new string[1];
 		string[] Names = new string[1];
 
+		// What the key exchange negotiated (ReadNegotiation): the exchange, the host key, the
+		// ciphers, MACs and compression of each direction, and the group sizes of a group
+		// exchange.
+		protected internal string KeyAlgorithmName;
+		protected internal string ServerAlgorithmList;
+		protected internal string HostKeyType;
+		protected internal string MacAlgorithm;
+		protected internal string CipherName;
+		protected internal string CompressionAlgorithm;
+		protected internal string KeyExchangeMethod;
+		protected internal string HostKeyFingerprint;
+		protected internal int MinimumBits;
+		protected internal int MaximumBits;
+		protected internal int PreferredBits;
+		protected internal bool IsReceiveComplete;
+		protected internal bool IsSending;
+		protected internal long TimeoutTicks;
+		protected internal byte[] SessionKey;
+		protected internal byte[] InputBuffer;
+
 		protected internal BigNumber Modulus = null;
 		protected internal BigNumber Exponent = null;
 		protected internal BigNumber ParentNode = null;
