@@ -37,15 +37,15 @@ namespace DataAccess
 		[StructLayout(LayoutKind.Auto)]
 		internal struct WorkState
 		{
-			internal bool IsActive;
+			internal bool Closing;
 
 			internal byte[] Buffer;
 
-			internal bool IsComplete;
+			internal bool Enabled;
 
-			internal int Offset;
+			internal int Timeout;
 
-			internal int Length;
+			internal int RetryCount;
 
 			internal nsoftware.core.IIpdaemonEvents Events;
 		}
