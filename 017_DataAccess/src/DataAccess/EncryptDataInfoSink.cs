@@ -5,7 +5,7 @@ namespace DataAccess
     /// every getter returns a fixed value, so a subclass must override a getter to report anything
     /// else.
     /// </summary>
-    internal class EncryptDataInfoSink : DataAccess.TransferProgress, nsoftware.core.IEncryptDataInfoEvents
+    internal class EncryptDataInfoSink : DataAccess.QueryExecutor4, nsoftware.core.IEncryptDataInfoEvents
     {
         internal int dataLength;
 

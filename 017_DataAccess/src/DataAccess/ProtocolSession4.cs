@@ -3,7 +3,7 @@ using System.Collections;
 
 namespace DataAccess
 {
-		internal sealed class ProtocolSession4 : TransferProgress
+		internal sealed class ProtocolSession4 : QueryExecutor4
 		{
 			private ObjectFormatter formatter;
 			private ByteWriter byteWriter;
