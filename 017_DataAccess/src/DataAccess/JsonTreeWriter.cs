@@ -14,7 +14,7 @@ namespace DataAccess
         public static int ValueDepth = 2;
         private string name;
         private int depth;
-        private MelmeTro.core.JsonNode current;
+        private App.Messaging.JsonNode current;
         private bool collapseEmpty;
         private nsoftware.IPWorksEncrypt.DefaultEJWEEvents.StateFlags stateFlags = new nsoftware.IPWorksEncrypt.DefaultEJWEEvents.StateFlags();
 
@@ -55,8 +55,8 @@ namespace DataAccess
 
         public override string ToString()
         {
-            ByteBuffer buffer = new ByteBuffer();
-            this.current.ToString(ResponseParser.DecodeStringAlternate(2, 333513040, 'ï'), buffer, this.stateFlags.ConstantTables);
+            App.Messaging.TextBuilder buffer = new App.Messaging.TextBuilder();
+            this.current.WriteTo(ResponseParser.DecodeStringAlternate(2, 333513040, 'ï'), buffer, this.stateFlags.ConstantTables);
             // A length of two with matching brackets means the root rendered as an empty array or
             // object, which is replaced with preset text.
             if (this.collapseEmpty && buffer.Length == 2)
@@ -83,12 +83,12 @@ namespace DataAccess
         {
             if (this.current == null)
             {
-                this.current = new MelmeTro.core.JsonNode(MelmeTro.core.JsonConstants.NODETYPE_ARRAY);
+                this.current = new App.Messaging.JsonNode(MelmeTro.core.JsonConstants.NODETYPE_ARRAY);
                 this.depth = ArrayDepth;
             }
             else
             {
-                MelmeTro.core.JsonNode b = new MelmeTro.core.JsonNode(MelmeTro.core.JsonConstants.NODETYPE_ARRAY);
+                App.Messaging.JsonNode b = new App.Messaging.JsonNode(MelmeTro.core.JsonConstants.NODETYPE_ARRAY);
                 b.SetParent(this.current);
                 this.current.AddChild(b);
                 this.current = b;
@@ -115,7 +115,7 @@ namespace DataAccess
         {
             if (this.current == null)
             {
-                this.current = new MelmeTro.core.JsonNode(MelmeTro.core.JsonConstants.NODETYPE_OBJECT);
+                this.current = new App.Messaging.JsonNode(MelmeTro.core.JsonConstants.NODETYPE_OBJECT);
                 this.depth = RootDepth;
             }
             else
@@ -126,7 +126,7 @@ namespace DataAccess
                 {
                     this.depth = ValueDepth;
                 }
-                MelmeTro.core.JsonNode b = new MelmeTro.core.JsonNode(MelmeTro.core.JsonConstants.NODETYPE_OBJECT);
+                App.Messaging.JsonNode b = new App.Messaging.JsonNode(MelmeTro.core.JsonConstants.NODETYPE_OBJECT);
                 b.SetParent(this.current);
                 this.current.AddChild(b);
                 this.current = b;
@@ -149,7 +149,7 @@ namespace DataAccess
 
         public void AddValue(string a, string b)
         {
-            MelmeTro.core.JsonNode c = new MelmeTro.core.JsonNode(MelmeTro.core.JsonConstants.NODETYPE_VALUE, a, b);
+            App.Messaging.JsonNode c = new App.Messaging.JsonNode(MelmeTro.core.JsonConstants.NODETYPE_VALUE, a, b);
             // Values attach to the current container and do not move it, so they need no matching
             // end call; current must already be set.
             this.current.AddChild(c);

@@ -8,7 +8,7 @@ namespace MelmeTro.core
 	{
 		public const int NODETYPE_OBJECT = 1;
 		public const int NODETYPE_ARRAY = 2;
-		public const int NODETYPE_VALUE = 3;
+		public const int NODETYPE_VALUE = 0;
 
 		internal static string Ⴗ;
 	}
