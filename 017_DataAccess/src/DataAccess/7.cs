@@ -189,7 +189,7 @@ namespace DataAccess
 
             // Only an '=' after the first character counts; an empty name (separator at 0) is
             // rejected and both name and value are cleared.
-            int separator = text.IndexOf('=');
+            int separator = text.IndexOf("=");
             if (separator <= 0)
             {
                 this.nameBuffer.Clear();

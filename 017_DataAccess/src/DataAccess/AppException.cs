@@ -104,6 +104,11 @@ namespace DataAccess
 		{
 		}
 
+		public AppException()
+			: this(0, null)
+		{
+		}
+
 		public AppException(string message)
 			: this(0, message)
 		{

@@ -20,7 +20,7 @@ namespace DataAccess
 		public StreamDecoder2(int bufferSize, System.String inputCharset, System.String substitution, IDecodedSink listener)
 		{
 			this.listener = listener;
-			if (System.ReferenceEquals(substitution, null))
+			if (object.ReferenceEquals(substitution, null))
 			{
 				// With no substitution, undecodable input throws from Convert instead of being
 				// replaced.
@@ -33,7 +33,7 @@ namespace DataAccess
 			this.buffers.Chars = new char[bufferSize];
 			// The delimiter is set only for the one charset this comparison matches, and only when
 			// a substitution is given; otherwise it keeps '\0' and is never applied.
-			if (MelmeTro.core.Utilities.EqualIgnoreCaseInvariant(inputCharset, ResponseParser.DecodeStringFromTable(3, 851957643, 'C')) && !System.ReferenceEquals(substitution, null))
+			if (MelmeTro.core.Utilities.EqualIgnoreCaseInvariant(inputCharset, ResponseParser.DecodeStringFromTable(3, 851957643, 'C')) && !object.ReferenceEquals(substitution, null))
 			{
 				this.buffers.Delimiter = substitution[0];
 			}
