@@ -83,6 +83,48 @@ namespace DataAccess
             return buffer.GetText();
         }
 
+        /// <summary>
+        /// Equal texts.
+        /// </summary>
+        public bool MatchTextOption(string text, string other)
+        {
+            return text == other;
+        }
+
+        /// <summary>
+        /// Whether text starts with prefix.
+        /// </summary>
+        public bool MatchFlag(string text, string prefix)
+        {
+            return text.StartsWith(prefix, System.StringComparison.Ordinal);
+        }
+
+        /// <summary>
+        /// Splits a qualified name at its first colon into prefix and local name.
+        /// </summary>
+        public void ApplyPair(string qualifiedName, ByteBuffer6 prefix, ByteBuffer6 localName)
+        {
+            int separator = qualifiedName.IndexOf(':');
+            localName.SetText(separator >= 0 ? qualifiedName.Substring(separator + 1) : qualifiedName);
+            prefix.SetText(separator > 0 ? qualifiedName.Substring(0, separator) : "");
+        }
+
+        /// <summary>
+        /// The non-empty trimmed parts of text between any of the delimiter characters.
+        /// </summary>
+        public void ApplyMappedValue(string text, string delimiters, ObjectFormatter list)
+        {
+            list.Reset();
+            foreach (string part in text.Split(delimiters.ToCharArray()))
+            {
+                string token = part.Trim();
+                if (token.Length > 0)
+                {
+                    list.WriteName(token);
+                }
+            }
+        }
+
         public IProgressTracer GetTarget()
         {
             return tracer;
@@ -138,6 +180,40 @@ namespace DataAccess
             }
         }
 
+        /// <summary>
+        /// Tells the tracer of the current range's part from start (percent) over count units.
+        /// </summary>
+        public void ForwardIntPair(int start, int count)
+        {
+            if (tracer != null)
+            {
+                tracer.Replace(tracer.GetPosition(), tracer.GetRangeStart(), tracer.GetRangeEnd(), start, count, new bool[2]);
+            }
+        }
+
+        /// <summary>
+        /// Tells the tracer of a part of the range first..second, from third over fourth units.
+        /// </summary>
+        public void ForwardIntQuad(int first, int second, int third, int fourth)
+        {
+            if (tracer != null)
+            {
+                tracer.Replace(tracer.GetPosition(), first, second, third, fourth, new bool[2]);
+            }
+        }
+
+        /// <summary>
+        /// Moves the tracer's position on by offset bytes and tells it of count units there.
+        /// </summary>
+        public void ForwardLongValue(long offset, int count)
+        {
+            if (tracer != null)
+            {
+                tracer.SetPosition(tracer.GetPosition() + offset);
+                tracer.Process(tracer.GetPosition(), count, new bool[2]);
+            }
+        }
+
         public int GetFlag()
         {
             return tracer != null ? tracer.GetRangeStart() : 0;
@@ -166,6 +242,14 @@ namespace DataAccess
         int GetRangeEnd();
 
         int GetMode();
+
+        long GetPosition();
+
+        void SetPosition(long position);
+
+        void Process(long position, int count, bool[] flags);
+
+        void Replace(long position, int rangeStart, int rangeEnd, int start, int count, bool[] flags);
 
         int GetLimit();
     }

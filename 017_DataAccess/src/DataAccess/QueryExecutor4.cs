@@ -373,5 +373,16 @@ namespace DataAccess
             }
             return certificate.GetRawCertData();
         }
+
+        /// <summary>
+        /// The filters (QueryEngine), the path of the element that matched and the mode that
+        /// IsSuppressed reads.
+        /// </summary>
+        private struct ez
+        {
+            internal ItemList Ⴅ;
+            internal ByteBuffer6 Ⴗ;
+            internal int Ⴓ;
+        }
     }
 }

@@ -22,6 +22,15 @@ namespace DataAccess
             QueryNormalizer2.RegisterResourceResolver();
         }
 
+        public RecordWriter7(object a, object b)
+            : base(a, b)
+        {
+            this.columns = new DataAccess.ObjectFormatter();
+            this.columnText = new DataAccess.ByteBuffer6();
+            this.rowText = new DataAccess.ByteBuffer6();
+            this.rowContext.Context = new DataAccess.ObjectFormatter();
+        }
+
         /// <summary>
         /// Resets all collected state before reporting, so a repeated call never carries columns,
         /// rows or flags over from an earlier pass. Both target formatters are cleared too, so they

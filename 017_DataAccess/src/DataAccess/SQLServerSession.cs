@@ -10,7 +10,7 @@ namespace DataAccess
     /// Handles an RPC request: logs the call, runs it through a dispatched handler, sends the
     /// result set and records timing metrics.
     /// </summary>
-    sealed class RpcRequestHandler : TdsPacketHandlerBase
+    sealed partial class RpcRequestHandler : TdsPacketHandlerBase
     {
         public RpcRequestHandler(ConnectionInfo info, ISocketWriter sockWriter, IDaemonLogger logger, IDaemonHost host)
             : base(info, sockWriter, logger)

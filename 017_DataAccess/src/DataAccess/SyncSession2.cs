@@ -10,6 +10,10 @@ namespace DataAccess {
             QueryNormalizer2.RegisterResourceResolver();
         }
 
+        public SyncSession2(object a, object b) : base(a, b) {
+            buffer = new ByteBuffer6();
+        }
+
         public void Initialize(EncryptDataInfoSink sink, ObjectFormatter values, ObjectFormatter row) {
             // This must be set first, since every failure and flush is forwarded to it.
             holder.State = (sink as EncryptDataInfoSink);
