@@ -13,6 +13,10 @@ namespace DataAccess
 	{
 		private bool multiPart;
 		private MelmeTro.Formatters.toitalic.StreamHandle handle;
+		// The file name as given (with its run of '?' for the part number) and the number of the
+		// next part.
+		private string Ⴈ;
+		private int ayb;
 
 		public TextFileStream(string fileName)
 		{
