@@ -66,8 +66,9 @@ namespace DataAccess {
         [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
         internal struct ErrorDetail {
             internal string name;
-            internal string message;
+            internal string value;
             internal bool IsEmpty;
+            internal string Ⴍ;
         }
     }
     internal sealed class CipherStream2 : DataChannelBase {
