@@ -142,7 +142,7 @@ namespace DataAccess
 					}
 
 					// Example: 29 gives 286; with distanceCount 32, codeLengths holds 318.
-					description.cib = value + 257;
+					description.Count = value + 257;
 					stage = 1;
 				}
 
@@ -156,7 +156,7 @@ namespace DataAccess
 
 					distanceCount = value + 1;
 					stage = 2;
-					codeLengths = new byte[description.cib + distanceCount];
+					codeLengths = new byte[description.Count + distanceCount];
 				}
 
 				if (stage == 2)
@@ -170,7 +170,7 @@ namespace DataAccess
 					// Slots not read stay zero. A value of 0 fills only the first 4 in permutation
 					// order.
 					codeLengthCount = value + 4;
-					description.Ⴀ = new byte[19];
+					description.Source = new byte[19];
 					position = 0;
 					stage = 3;
 				}
@@ -185,11 +185,11 @@ namespace DataAccess
 							return false;
 						}
 
-						description.Ⴀ[codeLengthOrder[position]] = (byte) value;
+						description.Source[codeLengthOrder[position]] = (byte) value;
 						position++;
 					}
 
-					description.Ⴐ = new FrameBuffer(description.Ⴀ);
+					description.Frame = new FrameBuffer(description.Source);
 					position = 0;
 					stage = 4;
 					mode = 6;
@@ -197,18 +197,18 @@ namespace DataAccess
 
 				if (stage == 4)
 				{
-					if (!this.DecodeBlock(input, this.codeLengths, this.description.Ⴐ))
+					if (!this.DecodeBlock(input, this.codeLengths, this.description.Frame))
 					{
 						return false;
 					}
 
-					// The first cib lengths go to description.Ⴍ and the remaining distanceCount go
+					// The first Count lengths go to description.Target and the remaining distanceCount go
 					// to distanceLengths.
-					this.description.Ⴍ = new byte[this.description.cib];
+					this.description.Target = new byte[this.description.Count];
 					distanceLengths = new byte[distanceCount];
-					TimeHelper.CopyBlock(this.codeLengths, 0, this.description.Ⴍ,
-											0, this.description.Ⴍ.Length);
-					TimeHelper.CopyBlock(this.codeLengths, this.description.Ⴍ.Length, 
+					TimeHelper.CopyBlock(this.codeLengths, 0, this.description.Target,
+											0, this.description.Target.Length);
+					TimeHelper.CopyBlock(this.codeLengths, this.description.Target.Length, 
 									distanceLengths, 0, distanceLengths.Length);
 				}
 			}
@@ -226,7 +226,7 @@ namespace DataAccess
 
 		public FrameBuffer CreateBufferReader()
 		{
-			return new FrameBuffer(description.Ⴍ);
+			return new FrameBuffer(description.Target);
 		}
 
 		public FrameBuffer CreateInputReader()
