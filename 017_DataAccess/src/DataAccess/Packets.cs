@@ -120,7 +120,7 @@ namespace DataAccess
 		}
 	}
 
-	internal sealed class ChunkWriter : CompositeItem
+	internal sealed partial class ChunkWriter : CompositeItem
 	{
 		public ChunkWriter()
 		{

@@ -3,7 +3,7 @@ namespace nsoftware.IPWorks {
    /// Abstract base whose handlers all do nothing, so a subclass overrides only the client events
    /// it uses.
    /// </summary>
-   public abstract class DefaultEIPPortEvents : IEIPPortEvents
+   public abstract partial class DefaultEIPPortEvents : IEIPPortEvents
    {
       public virtual void FireConnected(int statusCode, string description)
       {

@@ -1,4 +1,4 @@
-namespace nsoftware.IPWorksSSH { public abstract class DefaultESCPEvents : IESCPEvents { 
+namespace nsoftware.IPWorksSSH { public abstract partial class DefaultESCPEvents : IESCPEvents { 
     /// <summary>
     /// Abstract base whose handlers all do nothing, so a subclass overrides only the events it uses
     /// and every other notification is ignored.

@@ -3,7 +3,7 @@ namespace nsoftware.IPWorksSSH
 	/// <summary>
 	/// Abstract with no abstract members, so subclasses override just the events they handle.
 	/// </summary>
-	public abstract class DefaultESFTPEvents : IESFTPEvents {
+	public abstract partial class DefaultESFTPEvents : IESFTPEvents {
 		public virtual void FireConnected(int statusCode, string description) {
 		}
 
