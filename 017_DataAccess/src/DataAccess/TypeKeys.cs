@@ -69,6 +69,7 @@ namespace DataAccess
 	internal class ErrorMessages2 { }
 	internal class ErrorTable { }
 	internal class FileDialogHelper { }
+	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
 	internal class FooterInfo { }
 	internal class FormulaFunction { }
