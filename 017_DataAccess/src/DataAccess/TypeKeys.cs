@@ -158,6 +158,7 @@ namespace DataAccess
 	internal class RsaPublicKeyDecoder { }
 	internal class ScopeMarker { }
 	internal class SecTrustResultType { }
+	internal class SecureRandom { }
 	internal class SeekableCursor { }
 	internal class ServerSettings { }
 	internal class SettingsSchemaMarker { }

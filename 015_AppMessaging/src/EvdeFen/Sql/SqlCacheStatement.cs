@@ -7,7 +7,7 @@ namespace EvdeFen.Sql
 	/// local cache table; CACHE RENAME a TO b renames a cached table; CACHE BEGIN | COMMIT |
 	/// ROLLBACK TRANSACTION [id] controls a cache transaction.
 	/// </summary>
-	public class SqlCacheStatement : SqlStatement
+	public partial class SqlCacheStatement : SqlStatement
 	{
 		public const string OPTION_TRUNCATE = "TRUNCATE";
 		public const string OPTION_DROPEXISTING = "DROPEXISTING";

@@ -3,7 +3,7 @@ namespace EvdeFen.Sql
 	/// <summary>
 	/// A parenthesized list of expressions, such as the right side of IN (1, 2, 3).
 	/// </summary>
-	public class SqlExpressionList : SqlExpression
+	public partial class SqlExpressionList : SqlExpression
 	{
 		private SqlExpression[] _items;
 

@@ -1,0 +1,13 @@
+namespace EvdeFen.Sql
+{
+	public partial class SqlExpressionList
+	{
+		/// <summary>
+		/// 017's LangRegistry: its table of translated messages.
+		/// </summary>
+		internal sealed class Ⴍ
+		{
+			internal MelmeTro.core.j2cs.JavaHashtable<string, string> Ⴓ;
+		}
+	}
+}
