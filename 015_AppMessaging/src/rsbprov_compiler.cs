@@ -206,9 +206,9 @@ namespace App.Messaging
     internal sealed class KeywordMatcher
     {
         private const string MirorelNamespace = "mirorel";
-        private const string MirorelPrefix = "mirorel:";
+        internal const string MirorelPrefix = "mirorel:";
         private const string ApiNamespace = "api";
-        private const string ApiPrefix = "api:";
+        internal const string ApiPrefix = "api:";
 
         private string name;
         private string mirorelName;

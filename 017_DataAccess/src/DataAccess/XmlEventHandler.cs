@@ -497,7 +497,7 @@ namespace DataAccess
 			{
 				FlushText();
 			}
-			if (ResponseBuilder.Settings.Contains(localName))
+			if (ResponseBuilder.Settings.IsExcludedName(localName))
 			{
 				collectText = false;
 			}
