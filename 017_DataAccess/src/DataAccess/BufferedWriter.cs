@@ -107,7 +107,7 @@ namespace DataAccess
 
 		public BufferedWriter AppendNode(TreeNode node)
 		{
-			return AppendQuoted(node.navigator.GetText(node.level, node.rowCount));
+			return AppendQuoted(node.navigator.ReadString(node.level, node.rowCount));
 		}
 
 		public BufferedWriter AppendFormat(string format, params string[] args)

@@ -51,6 +51,7 @@ namespace DataAccess
 	internal class CommandHeader { }
 	internal class CommandRunner { }
 	internal class CompactEncryptor { }
+	internal class ConditionalFormula { }
 	internal class ConnectionPool2 { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
@@ -126,6 +127,7 @@ namespace DataAccess
 	internal class NodeVisitor { }
 	internal class PacketWriter2 { }
 	internal class PairEncoder { }
+	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }
 	internal class ParentTelnetHandler { }
 	internal class ParseToken { }

@@ -17,7 +17,7 @@ namespace DataAccess
 	/// kinds. Errors raised while the tree is built are appended to errorText instead of thrown,
 	/// and Initialize reports them all at once after the feed.
 	/// </summary>
-	internal sealed class XmlEventHandler : CommandBase2, ISessionHost
+	internal sealed class XmlEventHandler : CommandBase2, ISessionHost, nsoftware.core.IXmlpEvents
 	{
 		private string errorText;
 		public TreeNode CurrentNode;
@@ -563,7 +563,7 @@ namespace DataAccess
 			{
 				sourceName = name;
 				parts.Mode = new EntityEncoder(this, this);
-				parts.Mode.ToggleBody(bodyEnabled);
+				parts.Mode.EnableBuffering(bodyEnabled);
 				parts.Mode.SetEnabled(true);
 				// A null host falls back to a fixed default before it is stored.
 				if (host == null)

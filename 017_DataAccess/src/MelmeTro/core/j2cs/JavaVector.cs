@@ -60,6 +60,11 @@ namespace MelmeTro.core.j2cs
             Insert(index, element);
         }
 
+        public bool IsEmpty()
+        {
+            return Count == 0;
+        }
+
         public void AddElement(object element)
         {
             Add(element);
