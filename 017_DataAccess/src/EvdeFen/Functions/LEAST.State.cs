@@ -15,6 +15,8 @@ namespace EvdeFen.Functions
 			internal PathTokenizer ResultOperand;
 			internal PathTokenizer MinOperand;
 			internal PathTokenizer MaxOperand;
+			internal ActionHandler LeftType;
+			internal ActionHandler RightType;
 
 			internal LeastState()
 			{
