@@ -1,0 +1,17 @@
+namespace DataAccess
+{
+	internal sealed partial class CaldavEventRelay
+	{
+		/// <summary>
+		/// One iCalendar property line, name:value (015's CalDavClient.WriteValueProperty); a
+		/// property without a value is left out.
+		/// </summary>
+		internal static void ႭႷ(ByteBuffer6 builder, string name, string value)
+		{
+			if (value != null && value.Length > 0)
+			{
+				builder.Append(name + ":" + value + "\r\n");
+			}
+		}
+	}
+}
