@@ -52,6 +52,7 @@ namespace DataAccess
 	internal class CommandHeader { }
 	internal class CommandRunner { }
 	internal class CompactEncryptor { }
+	internal class ConditionalFormula { }
 	internal class ConnectionPool2 { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
@@ -129,6 +130,7 @@ namespace DataAccess
 	internal class NodeVisitor { }
 	internal class PacketWriter2 { }
 	internal class PairEncoder { }
+	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }
 	internal class ParentTelnetHandler { }
 	internal class ParseToken { }
