@@ -621,9 +621,9 @@ namespace DataAccess {
             case 0:
                 return new UnreadableStream(stream, (int)(entry.GetSize() & 4294967295L), verify);
             case 8:
-                return new DecryptingStream3(stream, new SessionInfo2(), 4096, (int)(entry.GetSize() & 4294967295L), verify);
+                return new DecryptingStream3(stream, new App.Messaging.Inflater(), 4096, (int)(entry.GetSize() & 4294967295L), verify);
             case 9:
-                return new DecryptingStream3(stream, new InflateState(), 4096, (int)(entry.GetSize() & 4294967295L), verify);
+                return new DecryptingStream3(stream, new App.Messaging.FixedTableInitializer(), 4096, (int)(entry.GetSize() & 4294967295L), verify);
             case 12:
                 return new DecryptingStream3(stream, new RangeReader(entry.GetOffset()), 4096, (int)(entry.GetSize() & 4294967295L), verify);
             case 98:

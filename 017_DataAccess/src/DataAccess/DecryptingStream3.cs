@@ -7,7 +7,7 @@ namespace DataAccess
 	{
 
 		protected internal bool IsClosed;
-		protected internal SessionInfo2 Inner;
+		protected internal App.Messaging.Inflater Inner;
 		protected internal byte[] Buffer;
 		protected internal int BytesRead;
 		protected internal long Position = (long) 0;
@@ -24,7 +24,7 @@ namespace DataAccess
 			QueryNormalizer2.RegisterResourceResolver();
 		}
 
-		public DecryptingStream3(MelmeTro.core.j2cs.CoreStream baseStream, SessionInfo2 inner, int bufferSize, int limit, bool useChecksum)
+		public DecryptingStream3(MelmeTro.core.j2cs.CoreStream baseStream, App.Messaging.Inflater inner, int bufferSize, int limit, bool useChecksum)
 		{
 			state.Ⴐ = false;
 			BaseStream = baseStream;
@@ -43,7 +43,7 @@ namespace DataAccess
 		{
 			if (IsClosed)
 				throw new System.IO.IOException(ReturnValueCommand.DecodeTableEntry(1079428965, 17, 0, 1L));
-			return Inner.ႠႭ() ? 0 : 1;
+			return Inner.IsFinished() ? 0 : 1;
 		}
 
 		public override void Close()
@@ -71,9 +71,9 @@ namespace DataAccess
 			// A negative count from the base stream signals end of input to the decoder instead of
 			// passing data.
 			if (BytesRead <= -1)
-				Inner.ႰႭႳ();
+				Inner.OnUnexpectedEnd();
 			else
-				Inner.ႤႥ(Buffer, 0, BytesRead);
+				Inner.AppendInput(Buffer, 0, BytesRead);
 			return BytesRead;
 		}
 
@@ -94,16 +94,16 @@ namespace DataAccess
 			// its end.
 			while (true)
 			{
-				int num = Inner.ႤႤ(buffer, offset, count);
+				int num = Inner.Inflate(buffer, offset, count);
 				// The checksum sees every decoded chunk, including zero-length ones, so its
 				// running length matches the bytes handed to callers.
 				if (Transform != null)
 					Transform.WriteBuffer(buffer, offset, num);
 				if (num > 0)
 					return num;
-				if (Inner.ႠႭ())
+				if (Inner.IsFinished())
 					return -1;
-				if (!Inner.ႠႷ())
+				if (!Inner.IsEndOfInput())
 					throw new ProtocolException(199, MelmeTro.Formatters.toitalic.Ⴃ(991515679, ' ', 2));
 				if (FillBuffer() == 0 && returnOnEmptyFill)
 					return 0;
@@ -146,7 +146,7 @@ namespace DataAccess
 		protected internal byte[] ReadBytes(int a)
 		{
 			byte[] result = new byte[a];
-			byte[] bytes = Inner.ႠႥ(a);
+			byte[] bytes = Inner.ReadAvailable(a);
 			TimeHelper.CopyBlock(bytes, 0, result, 0, bytes.Length);
 			if (bytes.Length >= a)
 				return result;

@@ -2,7 +2,7 @@ namespace DataAccess
 {
 	using System;
 	using DataAccess;
-	internal sealed class InflateReader : SessionInfo2
+	internal sealed class InflateReader : App.Messaging.Inflater
 	{
 		private ClientContext input;
 
@@ -18,33 +18,33 @@ namespace DataAccess
 			frame.bfu = null;
 		}
 
-		protected internal override bool TryDecodeBlock()
+		protected internal override bool DecodeStep()
 		{
 			try
 			{
 				// The state value runs 0 (not started), then 1 (decoding), then 7 (finished).
-				// Reset sets 14, which reports finished once and then moves to 7.
-				switch (cii)
+				// OnUnexpectedEnd (the end of the input) sets 14, which reports finished once and then moves to 7.
+				switch (blockState)
 				{
 					case 0:
 						// Setup waits until at least one unit of input is available; false means
 						// call again later.
-						if (cil.ႠႠ() < 1)
+						if (bitReader.RemainingBytes() < 1)
 						{
 							return false;
 						}
 
-						frame.bfu = new ItemStreamReader(cil, input);
+						frame.bfu = new ItemStreamReader(bitReader, input);
 						frame.Ⴍ = new WaitHelper((MelmeTro.core.j2cs.CoreStream)frame.bfu);
 						frame.Ⴍ.ႠႷ();
-						cii = 1;
+						blockState = 1;
 						break;
 					case 1:
 						break;
 					case 7:
 						return false;
 					case 14:
-						cii = 7;
+						blockState = 7;
 						return true;
 					default:
 						throw new ProtocolException(199, ResponseParser.DecodeStringFromTable(1, 851931939, '\u0013'));
@@ -52,17 +52,17 @@ namespace DataAccess
 
 				// Decoding stops as soon as the output has no room left, keeping any rest of the
 				// stream for the next call.
-				while (cin.ႠႣ() > 0)
+				while (window.Available() > 0)
 				{
 					int value = frame.Ⴍ.Read();
 					// A value of -1 marks the end of the stream, so true is returned only once.
 					if (value == -1)
 					{
-						cii = 7;
+						blockState = 7;
 						return true;
 					}
 
-					cin.ႠႣ(value);
+					window.PutByte(value);
 				}
 
 				return false;
@@ -85,9 +85,9 @@ namespace DataAccess
 			}
 		}
 
-		public override void Reset()
+		public override void OnUnexpectedEnd()
 		{
-			cii = 14;
+			blockState = 14;
 		}
 
 		public void SetInput(ClientContext context)

@@ -2,7 +2,7 @@ using System;
 
 namespace DataAccess
 {
-	internal sealed class RangeReader : SessionInfo2
+	internal sealed class RangeReader : App.Messaging.Inflater
 	{
 		private BTreeCore decoder;
 
@@ -22,17 +22,17 @@ namespace DataAccess
 			QueryNormalizer2.RegisterResourceResolver();
 		}
 
-		protected internal override bool ReadAll()
+		protected internal override bool DecodeStep()
 		{
 			try
 			{
 				while (true)
 				{
-					switch (state)
+					switch (blockState)
 					{
 					case 0:
 					{
-						int header = input.ReadBits(16);
+						int header = bitReader.ReadBits(16);
 						if (header == -1)
 						{
 							return false;
@@ -56,18 +56,18 @@ namespace DataAccess
 						{
 							throw new ProtocolException(153, ResponseParser.DecodeStringFromTable(7, 851931904, '"'));
 						}
-						state = 1;
+						blockState = 1;
 						break;
 					}
 					case 1:
 						// Result 0 means more input is needed, 1 means the section is finished and
 						// 2 is an error, which the catch below turns into false.
-						switch (decoder.DecodeMatch(input, output))
+						switch (decoder.DecodeMatch(bitReader, window))
 						{
 						case 0:
 							return false;
 						case 1:
-							state = 7;
+							blockState = 7;
 							return true;
 						case 2:
 							throw new ProtocolException(130, MelmeTro.core.ConnectionOption.DecodeString(5, 1116060909, 1));
@@ -79,8 +79,8 @@ namespace DataAccess
 						return false;
 					case 14:
 						decoder.SetPosition(0);
-						decoder.DecodeMatch(input, output);
-						state = 7;
+						decoder.DecodeMatch(bitReader, window);
+						blockState = 7;
 						return true;
 					default:
 						throw new ProtocolException(199, ResponseParser.DecodeStringFromTable(5, 851931943, '\u009E'));
@@ -107,9 +107,9 @@ namespace DataAccess
 		/// Moves to state 14, which rewinds the decoder to position zero and decodes once more on
 		/// the next read.
 		/// </summary>
-		public override void Reset()
+		public override void OnUnexpectedEnd()
 		{
-			state = 14;
+			blockState = 14;
 		}
 
 		internal static double Evaluate(double value, char key, int salt)

@@ -156,6 +156,7 @@ namespace DataAccess
 	internal class SeekableCursor { }
 	internal class ServerSettings { }
 	internal class SettingsSchemaMarker { }
+	internal class SessionInfo2 { }
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
