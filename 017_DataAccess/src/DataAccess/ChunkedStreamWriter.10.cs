@@ -87,12 +87,12 @@ namespace DataAccess
 				// the limit, but the header is still forwarded below.
 				if (limit == -1 || Connection.CountItems() < limit)
 				{
-					Connection.AppendItem(new KeyValueRequest(field, value));
+					Connection.AppendItem(new KeyValueEntry(field, value));
 				}
 			}
 			else if (limit == -1 || Connection.CountItems() <= limit)
 			{
-				((KeyValueRequest)Connection.PeekLast()).AppendValue(value);
+				((KeyValueEntry)Connection.PeekLast()).AppendValue(value);
 			}
 			ForwardHeader(field, value);
 		}

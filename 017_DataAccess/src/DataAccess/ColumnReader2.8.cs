@@ -125,11 +125,11 @@ namespace DataAccess
 			// value.
 			for (int i = 0; i < Rows.CountItems(); i++)
 			{
-				KeyValueRequest item = (KeyValueRequest)Rows.GetItem(i);
+				KeyValueEntry item = (KeyValueEntry)Rows.GetItem(i);
 				if (quoted)
 				{
 					result = ConditionNormalizer2.ConcatOrReplace<string, string, string>(result,
-						StringUtil.ႭႨ(QueryPreparationStatement.ConcatenateValues<string, string>(item.GetQuoteString(), MelmeTro.core.MIMEPart.Ⴃ(null, 0, '¤', 278957394), 605, 587), item.GetValue(), 72),
+						StringUtil.ႭႨ(QueryPreparationStatement.ConcatenateValues<string, string>(item.GetName(), MelmeTro.core.MIMEPart.Ⴃ(null, 0, '¤', 278957394), 605, 587), item.GetValue(), 72),
 						DaemonDataSourceFactory.ResolveName('£', 7, 1485138185, typeof(execmodel.VariableBoundary.LessOrEqualEqual)),
 						'Ï', 165);
 				}
@@ -138,7 +138,7 @@ namespace DataAccess
 					result = nsoftware.IPWorksSSH.ESExec.Ⴃ(new string[]
 					{
 						result,
-						item.GetQuoteString(),
+						item.GetName(),
 						MelmeTro.core.MIMEPart.Ⴃ(null, 2, '\u001D', 278957392),
 						item.GetValue(),
 						DaemonDataSourceFactory.ResolveName('ð', 2, 1485138188, typeof(MelmeTro.core.NextResultToken))
@@ -279,7 +279,7 @@ namespace DataAccess
 				&& (selectedIndex == -1 || Rows.CountItems() <= selectedIndex);
 			if (appendToLast)
 			{
-				((KeyValueRequest)Rows.PeekLast()).AppendValueWhen(value, flag);
+				((KeyValueEntry)Rows.PeekLast()).AppendValueWhen(value, flag);
 			}
 			else
 			{
@@ -289,7 +289,7 @@ namespace DataAccess
 					|| (selectedIndex != -1 && Rows.CountItems() >= selectedIndex);
 				if (!skip)
 				{
-					Rows.AppendItem(new KeyValueRequest(name, value));
+					Rows.AppendItem(new KeyValueEntry(name, value));
 				}
 			}
 			// Every call reaches the listener, whether the value was appended, added or skipped.

@@ -533,8 +533,8 @@ namespace DataAccess {
         ItemList headers = state.Options.ႭႣႭ();
         string encoding = ResponseParser.DecodeStringAlternate(4, 333513046, '!');
         for (int i = 0; i < headers.CountItems(); i++) {
-          KeyValueRequest header = (KeyValueRequest)headers.GetItem(i);
-          if (header.MatchesKey(MelmeTro.core.MIMEPart.Ⴃ(null, 6, '2', 278951873))) {
+          KeyValueEntry header = (KeyValueEntry)headers.GetItem(i);
+          if (header.MatchesName(MelmeTro.core.MIMEPart.Ⴃ(null, 6, '2', 278951873))) {
             encoding = header.GetValue();
             encoding = EvdeFen.Functions.UPPER.Ⴈ<string>(PatternMatcher3.ReplacePattern(encoding, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.htmldecode), 7, 1094147168), ResponseParser.DecodeStringAlternate(3, 333513041, '\n')), 476, 412);
             break;
@@ -655,12 +655,12 @@ namespace DataAccess {
       if (a == state.Options) {
         ItemList current = a.ႭႣႭ();
         if (!QueryParser3.Contains(current, MelmeTro.core.MIMEPart.Ⴃ(null, 8, '\u000F', 278951887))) {
-          current.InsertItem(new KeyValueRequest(MelmeTro.core.MIMEPart.Ⴃ(null, 2, '\u0086', 278951877), MelmeTro.Formatters.toitalic.Ⴃ(991547720, 'C', 3)), 0);
+          current.InsertItem(new KeyValueEntry(MelmeTro.core.MIMEPart.Ⴃ(null, 2, '\u0086', 278951877), MelmeTro.Formatters.toitalic.Ⴃ(991547720, 'C', 3)), 0);
         }
       }
       for (int i = 0; i < headers.CountItems(); i++) {
-        KeyValueRequest header = (KeyValueRequest)headers.GetItem(i);
-        string name = QueryPreparationStatement.ConcatenateValues<string, string>(header.GetQuoteString(), MelmeTro.core.MIMEPart.Ⴃ(null, 7, 'ª', 278957397), 371, 357);
+        KeyValueEntry header = (KeyValueEntry)headers.GetItem(i);
+        string name = QueryPreparationStatement.ConcatenateValues<string, string>(header.GetName(), MelmeTro.core.MIMEPart.Ⴃ(null, 7, 'ª', 278957397), 371, 357);
         // Header lines are folded at 70 characters unless the flag is set, in which case they are
         // never folded.
         if (state.IsDirty) {
@@ -678,7 +678,7 @@ namespace DataAccess {
       ItemList headers = new ItemList();
       QueryParser3.Parse(headers, text);
       for (int i = 0; i < headers.CountItems(); i++) {
-        KeyValueRequest header = (KeyValueRequest)headers.GetItem(i);
+        KeyValueEntry header = (KeyValueEntry)headers.GetItem(i);
         header.SetValue(Cursor.ႠႷ(header.GetValue()));
       }
       // Header events carry the index of the last stored part, or -1 for the top-level message. A
@@ -688,8 +688,8 @@ namespace DataAccess {
         index = -1;
       }
       for (int i = 0; i < headers.CountItems(); i++) {
-        KeyValueRequest header = (KeyValueRequest)headers.GetItem(i);
-        FireHeaderEvent(index, header.GetQuoteString(), StringDecoder.ႭႭႳ(header.GetValue()));
+        KeyValueEntry header = (KeyValueEntry)headers.GetItem(i);
+        FireHeaderEvent(index, header.GetName(), StringDecoder.ႭႭႳ(header.GetValue()));
       }
       a.ႤႼ(headers, true, a == state.Options);
       // If the settings string is non-empty and lists the part's name followed by the separator,

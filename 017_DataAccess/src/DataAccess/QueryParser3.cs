@@ -50,17 +50,17 @@ namespace DataAccess
         }
 
         /// <summary>
-        /// GetValue returns the entry's quote string, while GetChars returns its value. The names
+        /// GetValue returns the entry's name, while GetChars returns its value. The names
         /// here do not match what each one returns.
         /// </summary>
         public string GetValue(int index)
         {
-            return ((KeyValueRequest)this.tokens.GetItem(index)).GetQuoteString();
+            return ((KeyValueEntry)this.tokens.GetItem(index)).GetName();
         }
 
         public string GetChars(int index)
         {
-            return ((KeyValueRequest)this.tokens.GetItem(index)).GetValue();
+            return ((KeyValueEntry)this.tokens.GetItem(index)).GetValue();
         }
 
         public void Tokenize()
@@ -224,11 +224,11 @@ namespace DataAccess
                 // PeekLast has nothing to return.
                 if (key.Length != 0)
                 {
-                    list.AppendItem(new KeyValueRequest(key, value));
+                    list.AppendItem(new KeyValueEntry(key, value));
                 }
                 else
                 {
-                    ((KeyValueRequest)list.PeekLast()).AppendValue(value);
+                    ((KeyValueEntry)list.PeekLast()).AppendValue(value);
                 }
             }
         }
@@ -241,13 +241,13 @@ namespace DataAccess
             string result = ResponseParser.DecodeStringAlternate(8, 333513050, '\u009F');
             for (int i = 0; i < list.CountItems(); i++)
             {
-                KeyValueRequest item = (KeyValueRequest)list.GetItem(i);
+                KeyValueEntry item = (KeyValueEntry)list.GetItem(i);
                 // Entries with an empty or missing name are left out of the output.
-                if (execmodel.ExistsExecutor.Ⴈ<string>(item.GetQuoteString(), '˵', 'ˁ') <= 0)
+                if (execmodel.ExistsExecutor.Ⴈ<string>(item.GetName(), '˵', 'ˁ') <= 0)
                 {
                     continue;
                 }
-                result = ConditionNormalizer2.ConcatOrReplace<string, string, string>(result, item.GetQuoteString(), ResponseParser.DecodeStringFromTable(8, 851956702, '¤'), 'è', 130);
+                result = ConditionNormalizer2.ConcatOrReplace<string, string, string>(result, item.GetName(), ResponseParser.DecodeStringFromTable(8, 851956702, '¤'), 'è', 130);
                 result = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(result, ReturnValueCommand.DecodeTableEntry(1079453762, 30, 5, 3L), item.GetValue(), DaemonDataSourceFactory.ResolveName('¯', 1, 1485138191, typeof(IRecordSetWriter)), 'ĕ', 'ĉ');
             }
             return result;
@@ -257,7 +257,7 @@ namespace DataAccess
         {
             for (int i = 0; i < list.CountItems(); i++)
             {
-                if (((KeyValueRequest)list.GetItem(i)).MatchesKey(key))
+                if (((KeyValueEntry)list.GetItem(i)).MatchesName(key))
                 {
                     return true;
                 }
@@ -266,10 +266,10 @@ namespace DataAccess
         }
 
         /// <summary>
-        /// A null list gives null rather than throwing. Key matching is left to MatchesKey, and the
+        /// A null list gives null rather than throwing. Key matching is left to MatchesName, and the
         /// first match wins when names repeat.
         /// </summary>
-        public static KeyValueRequest FindToken(ItemList list, string key)
+        public static KeyValueEntry FindToken(ItemList list, string key)
         {
             if (list == null)
             {
@@ -277,8 +277,8 @@ namespace DataAccess
             }
             for (int i = 0; i < list.CountItems(); i++)
             {
-                KeyValueRequest item = (KeyValueRequest)list.GetItem(i);
-                if (item.MatchesKey(key))
+                KeyValueEntry item = (KeyValueEntry)list.GetItem(i);
+                if (item.MatchesName(key))
                 {
                     return item;
                 }
@@ -291,7 +291,7 @@ namespace DataAccess
         /// </summary>
         public static string FindValue(ItemList list, string key)
         {
-            KeyValueRequest token = FindToken(list, key);
+            KeyValueEntry token = FindToken(list, key);
             if (token == null)
             {
                 return ResponseParser.DecodeStringAlternate(4, 333513046, 'Ï');
