@@ -11,7 +11,7 @@ namespace DataAccess
 		protected internal byte[] Buffer;
 		protected internal int BytesRead;
 		protected internal long Position = (long) 0;
-		protected internal IBufferStream Transform = null;
+		protected internal Crc32 Transform = null;
 		internal int Limit = 0;
 		private byte[] singleByte = new byte[1];
 		protected internal bool IsFinished = false;

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 namespace DataAccess
 {
-    internal sealed class ChannelRouter : MessageBase
+    internal sealed partial class ChannelRouter : MessageBase
     {
         internal DataRowWriter Sink;
         internal EncryptorListWriter Relay;
@@ -145,16 +145,6 @@ namespace DataAccess
         static ChannelRouter()
         {
             QueryNormalizer2.RegisterResourceResolver();
-        }
-        /// <summary>
-        /// Returns the current UTC time only when b XOR a equals 76, otherwise default(DateTime).
-        /// Example: a = 0, b = 'L' (76) gives 76.
-        /// </summary>
-        internal static DateTime GetUtcStamp(short a, char b)
-        {
-            if ((b ^ a) == 76)
-                return DateTime.UtcNow;
-            return default(DateTime);
         }
     }
 
