@@ -130,7 +130,7 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
 				data.ႠႳ(armor.ReadBlob(), armor.ReadLength());
 				for (int i = 0; i < armor.GetLength(); i++)
 				{
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(deletedRecords, new KeyValueRequest(armor.ReadKey(i), armor.ReadValue(i)), 845, 892);
+					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(deletedRecords, new KeyValueEntry(armor.ReadKey(i), armor.ReadValue(i)), 845, 892);
 				}
 				// Armor kind 6 goes to WriteRecord, kind 5 is skipped, and any other kind is
 				// hashed.

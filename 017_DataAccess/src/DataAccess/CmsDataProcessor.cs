@@ -1048,8 +1048,8 @@ namespace DataAccess
             QueryParser3.Parse(headers, pContentType);
             for (int e = 0; e < headers.CountItems(); e++)
             {
-                KeyValueRequest header = (KeyValueRequest)headers.GetItem(e);
-                if (!header.MatchesKey(ResponseParser.DecodeStringFromTable(5, 851952686, 'Ç')))
+                KeyValueEntry header = (KeyValueEntry)headers.GetItem(e);
+                if (!header.MatchesName(ResponseParser.DecodeStringFromTable(5, 851952686, 'Ç')))
                 {
                     continue;
                 }

@@ -293,7 +293,7 @@ namespace DataAccess
 			if (SmpSessionTable.KeysEqual<string, string>(GetServerName2(), ResponseParser.DecodeStringAlternate(5, 333538233, 'y'), 'Ū', 'Ą'))
 			{
 				object header = QueryParser3.FindToken(Connection, ResponseParser.DecodeStringFromTable(2, 851952681, '¶'));
-				object value = ((KeyValueRequest)header).GetValue();
+				object value = ((KeyValueEntry)header).GetValue();
 				LoadRecords(text, value as string);
 			}
 			else

@@ -304,28 +304,28 @@ namespace DataAccess
         {
             for (int index = 0; index < this.session.encoder.CountItems(); index++)
             {
-                KeyValueRequest header = (KeyValueRequest) this.session.encoder.GetValueAt(index);
-                if (header.MatchesKey(ReturnValueCommand.DecodeTableEntry(1079324757, 18, 6, 7L)))
+                KeyValueEntry header = (KeyValueEntry) this.session.encoder.GetValueAt(index);
+                if (header.MatchesName(ReturnValueCommand.DecodeTableEntry(1079324757, 18, 6, 7L)))
                 {
                     this.headerText1 = header.GetValue();
                 }
-                else if (header.MatchesKey(DaemonDataSourceFactory.ResolveName('\u0088', 1, 1485114089, typeof(CbcCipher2))))
+                else if (header.MatchesName(DaemonDataSourceFactory.ResolveName('\u0088', 1, 1485114089, typeof(CbcCipher2))))
                 {
                     this.session.fromAddress = header.GetValue();
                 }
-                else if (header.MatchesKey(MelmeTro.core.ConnectionOption.DecodeString(14, 1116023043, 2)))
+                else if (header.MatchesName(MelmeTro.core.ConnectionOption.DecodeString(14, 1116023043, 2)))
                 {
                     this.headerText2 = header.GetValue();
                 }
-                else if (header.MatchesKey(MelmeTro.core.MIMEPart.DecodeString(null, 3, '\u0012', 278946244)))
+                else if (header.MatchesName(MelmeTro.core.MIMEPart.DecodeString(null, 3, '\u0012', 278946244)))
                 {
                     this.headerText3 = header.GetValue();
                 }
-                else if (header.MatchesKey(nsoftware.IPWorks.ECertMgr.DecodeString(4, 5, 675237768)))
+                else if (header.MatchesName(nsoftware.IPWorks.ECertMgr.DecodeString(4, 5, 675237768)))
                 {
                     this.headerText4 = header.GetValue();
                 }
-                else if (header.MatchesKey(TDS.Core.TDS_Token.DecodeCachedString(typeof(prirolor.RealDbMultipleResultSet), 8, 1094186544)))
+                else if (header.MatchesName(TDS.Core.TDS_Token.DecodeCachedString(typeof(prirolor.RealDbMultipleResultSet), 8, 1094186544)))
                 {
                     this.session.toAddress = header.GetValue();
                 }
@@ -928,10 +928,10 @@ namespace DataAccess
             string text = ResponseParser.DecodeStringAlternate(2, 333513040, 'Í');
             for (int index = 0; index < this.session.encoder.CountItems(); index++)
             {
-                KeyValueRequest header = (KeyValueRequest) this.session.encoder.GetItem(index);
-                if (execmodel.ExistsExecutor.Evaluate<string>(header.GetQuoteString(), 'ȵ', 'ȁ') > 0)
+                KeyValueEntry header = (KeyValueEntry) this.session.encoder.GetItem(index);
+                if (execmodel.ExistsExecutor.Evaluate<string>(header.GetName(), 'ȵ', 'ȁ') > 0)
                 {
-                    text = ConditionNormalizer2.ConcatOrReplace<string, string, string>(text, header.GetQuoteString(), ResponseParser.DecodeStringFromTable(6, 851956688, 'ç'), 'Ϊ', 960);
+                    text = ConditionNormalizer2.ConcatOrReplace<string, string, string>(text, header.GetName(), ResponseParser.DecodeStringFromTable(6, 851956688, 'ç'), 'Ϊ', 960);
                 }
                 text = EvdeFen.Functions.MINUTE.Concat<string, string, string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453761, 21, 6, 6L), header.GetValue(), DaemonDataSourceFactory.ResolveName('¹', 3, 1485138189, typeof(ItemFormatter)), 'ǐ', 'ǌ');
             }
@@ -1103,12 +1103,12 @@ namespace DataAccess
                     {
                         try
                         {
-                            KeyValueRequest header = (KeyValueRequest) this.session.encoder.GetItem(this.session.messageNumber);
-                            if (StringDecoder.EqualsIgnoreCase(MelmeTro.core.ConnectionOption.DecodeString(3, 1116033579, 5), header.GetQuoteString()))
+                            KeyValueEntry header = (KeyValueEntry) this.session.encoder.GetItem(this.session.messageNumber);
+                            if (StringDecoder.EqualsIgnoreCase(MelmeTro.core.ConnectionOption.DecodeString(3, 1116033579, 5), header.GetName()))
                             {
                                 TagScanner.AppendRecord(this.headerRecords, header.GetValue(), 0);
                             }
-                            else if (StringDecoder.EqualsIgnoreCase(nsoftware.IPWorks.ECertMgr.DecodeString(11, 8, 675282694), header.GetQuoteString()))
+                            else if (StringDecoder.EqualsIgnoreCase(nsoftware.IPWorks.ECertMgr.DecodeString(11, 8, 675282694), header.GetName()))
                             {
                                 TagScanner.AppendRecord(this.headerRecords, header.GetValue(), 1);
                             }
@@ -1308,7 +1308,7 @@ namespace DataAccess
             // headers use < below. A maxHeaders of -1 means no limit.
             if (execmodel.ExistsExecutor.Evaluate<string>(a, '̷', '̃') == 0 && (this.maxHeaders == -1 || this.session.encoder.CountItems() <= this.maxHeaders))
             {
-                KeyValueRequest header = (KeyValueRequest) this.session.encoder.PeekLast();
+                KeyValueEntry header = (KeyValueEntry) this.session.encoder.PeekLast();
                 c = EvdeFen.Functions.UPPER.Transform<string>(c, 299, 363);
                 // When every condition holds, the text is joined directly onto the previous value.
                 // Otherwise AppendValue is used.
@@ -1325,7 +1325,7 @@ namespace DataAccess
             }
             else if (this.maxHeaders == -1 || this.session.encoder.CountItems() < this.maxHeaders)
             {
-                this.session.encoder.AppendItem(new KeyValueRequest(a, b));
+                this.session.encoder.AppendItem(new KeyValueEntry(a, b));
                 // messageNumber is the index of the header just added. Continuation handling in
                 // OnDataIn reads it, and CompleteTransfer resets it to -1.
                 this.session.messageNumber = this.session.encoder.CountItems() - 1;
