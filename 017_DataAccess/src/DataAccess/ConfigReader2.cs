@@ -1,68 +1,140 @@
 namespace DataAccess
 {
 	/// <summary>
-	/// The text codec of a protocol component (DataChannelBase.Cursor): the charset its text is
-	/// read and written in (empty: the default encoding) and the code page mode that
-	/// DataChannelBase.SetCodePage sets. The byte work is StringDecoder's charset pair.
+	/// The charset codec of a protocol component (DataChannelBase.Cursor): 015's MimeCodec under
+	/// the names the components call. The charset (read side) and the language (the charset
+	/// text is written in), the code page mode, RFC 2047 header words and the text/bytes
+	/// conversions are the codec's.
 	/// </summary>
 	internal sealed class ConfigReader2
 	{
-		private string charset = "";
-		private int mode;
+		private readonly App.Messaging.MimeCodec codec;
 
-		/// <summary>
-		/// The one caller, DataChannelBase, passes false.
-		/// </summary>
-		public ConfigReader2(bool flag)
+		public ConfigReader2(bool useSystemDefault)
 		{
+			codec = new App.Messaging.MimeCodec(useSystemDefault);
 		}
 
-		public void SetMode(int value)
+		public void SetMode(int mode)
 		{
-			mode = value;
+			codec.SetMode(mode);
 		}
 
 		public int GetCrLf()
 		{
-			return mode;
+			return codec.GetMode();
+		}
+
+		public void Reset()
+		{
+			codec.Reset();
 		}
 
 		/// <summary>
-		/// Sets the charset by name; null is taken as empty.
+		/// Sets the charset and the language from a "charset/language" specification.
 		/// </summary>
-		public void ToBytesFromText(string name)
+		public void ToBytesFromText(string spec)
 		{
-			charset = name == null ? "" : name;
+			codec.ParseCharsetSpec(spec);
 		}
 
 		public string GetQuoteString()
 		{
-			return charset;
+			return codec.GetFullCharset();
 		}
 
 		public string GetCharset()
 		{
-			return charset;
+			return codec.GetCharsetName();
+		}
+
+		public string ႠႷ()
+		{
+			return codec.GetCharsetName();
+		}
+
+		public void SetCharset(string name)
+		{
+			codec.SetCharsetName(name);
+		}
+
+		public void SetDefaultCharset(string name)
+		{
+			codec.SetCharsetName(name);
+		}
+
+		public void SetPrimaryText(string name)
+		{
+			codec.SetCharsetName(name);
+		}
+
+		public void SetSecondaryText(string name)
+		{
+			codec.SetLanguage(name);
+		}
+
+		public string GetEncodingName()
+		{
+			return codec.GetLanguage();
+		}
+
+		public void ParseContentType(string contentType)
+		{
+			codec.ApplyContentTypeCharset(contentType);
+		}
+
+		/// <summary>
+		/// A header line: the prefix (the name and its separator) and the value as RFC 2047
+		/// words in the language's charset, folded at maxLength.
+		/// </summary>
+		public string ႭႨ(string prefix, string text, int maxLength)
+		{
+			return codec.EncodeWithLanguage(prefix, text, maxLength);
+		}
+
+		public string ႠႷ(string text)
+		{
+			return codec.DecodeHeader(text);
+		}
+
+		public string DecodeHeaderValue(string text)
+		{
+			return codec.DecodeHeader(text);
 		}
 
 		public string GetString(byte[] data, int offset, int count)
 		{
-			return StringDecoder.DecodeChecked(data, offset, count, charset);
+			return codec.GetString(data, offset, count);
 		}
 
 		public string GetString(byte[] data)
 		{
-			return GetString(data, 0, data.Length);
+			return codec.DecodeBytes(data);
 		}
 
 		public string ToText(byte[] data)
 		{
-			return GetString(data, 0, data.Length);
+			return codec.DecodeBytes(data);
+		}
+
+		public string DecodeBytes(byte[] data)
+		{
+			return codec.DecodeBytes(data);
+		}
+
+		public string ႠႣ(byte[] data)
+		{
+			return codec.DecodeBytes(data);
+		}
+
+		public string Decode(byte[] data)
+		{
+			return codec.DecodeBytes(data);
 		}
 
 		public byte[] GetBytes(string text)
 		{
-			return StringDecoder.EncodeWithCharset(text, charset);
+			return codec.GetBytes(text);
 		}
 	}
 }
