@@ -427,8 +427,8 @@ namespace DataAccess
 			{
 				if (lineEnd)
 				{
-					this.state.decodedChars.Write(data, 0, data.Length);
-					int length = this.state.decodedChars.GetLength();
+					this.state.decodedChars.InsertBytes(data, 0, data.Length);
+					int length = this.state.decodedChars.GetPosition();
 					// A trailing carriage return (13) is dropped from the stored status line, and
 					// count shrinks by one so the byte is also left out of what OnDataWritten
 					// receives.
@@ -437,11 +437,11 @@ namespace DataAccess
 						length--;
 						count--;
 					}
-					RawData = this.state.decodedChars.ToArray(0, length);
+					RawData = this.state.decodedChars.Slice(0, length);
 				}
 				else
 				{
-					this.state.decodedChars.Append(data);
+					this.state.decodedChars.WriteBuffer(data);
 				}
 			}
 			else if (lineEnd && (data.Length == 0 || data[0] == 13))

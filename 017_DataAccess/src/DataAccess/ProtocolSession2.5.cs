@@ -8,7 +8,7 @@ namespace DataAccess
 	{
 		private void ProcessHandshakeMessage(byte[] a, bool b)
 		{
-			this.state.decodedBytes.Append(a);
+			this.state.decodedBytes.WriteBuffer(a);
 			if (!b && this.transport.GetLineMode())
 			{
 				return;
@@ -18,7 +18,7 @@ namespace DataAccess
 			{
 				case 1:
 				{
-					string line = this.state.decodedBytes.GetText();
+					string line = this.state.decodedBytes.GetAllText();
 					int first = IndexEncoder.IndexOfSequence<string, string>(line, ReturnValueCommand.DecodeTableEntry(1079453762, 29, 5, 6L), 476, 451);
 					int second = FormulaAliasRewriter.IndexOfFrom<string, string>(line, ReturnValueCommand.DecodeTableEntry(1079453763, 29, 4, 2L), first + 1, 324, 313);
 					string code = StringDecoder.Substring(line, first + 1, second);
@@ -36,13 +36,13 @@ namespace DataAccess
 						parts[3] = text;
 						throw new AppException(118, ArrayJoiner.JoinValues(parts, '-', 'G') as string);
 					}
-					this.state.decodedBytes.Clear();
+					this.state.decodedBytes.Reset();
 					this.ProtocolState = ((EvdeFen.Sql.SqlMergeUpdateSpec.GetChar<string>(code, 0, 'ɂ', 556) == '2') ? 5 : 2);
 					return;
 				}
 				case 2:
 				{
-					string line = this.state.decodedBytes.GetText();
+					string line = this.state.decodedBytes.GetAllText();
 					string name = QueryParser3.Normalize(line) as string;
 					string value = QueryParser3.Unquote(line) as string;
 					if (StringDecoder.EqualsIgnoreCase(name, MelmeTro.core.ConnectionOption.DecodeString(13, 1116050814, 5)))
@@ -55,7 +55,7 @@ namespace DataAccess
 						string scheme = this.ReadSessionName();
 						if (execmodel.ExistsExecutor.Evaluate<string>(value, 'Ɋ', 'ɾ') > execmodel.ExistsExecutor.Evaluate<string>(scheme, '͠', '͔') + 1)
 						{
-							this.state.decodedChars.SetText(StringDecoder.SubstringFrom(value, execmodel.ExistsExecutor.Evaluate<string>(scheme, 'ņ', 'Ų') + 1));
+							this.state.decodedChars.AppendText(StringDecoder.SubstringFrom(value, execmodel.ExistsExecutor.Evaluate<string>(scheme, 'ņ', 'Ų') + 1));
 						}
 					}
 					else if (StringDecoder.EqualsIgnoreCase(name, TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Functions.STARTSWITH), 2, 1094134808)))
@@ -81,23 +81,23 @@ namespace DataAccess
 					break;
 				case 4:
 				{
-					string line = this.state.decodedBytes.GetText();
+					string line = this.state.decodedBytes.GetAllText();
 					int first = IndexEncoder.IndexOfSequence<string, string>(line, ReturnValueCommand.DecodeTableEntry(1079453760, 23, 7, 6L), 864, 895);
 					int second = FormulaAliasRewriter.IndexOfFrom<string, string>(line, ReturnValueCommand.DecodeTableEntry(1079453761, 10, 6, 4L), first + 1, 486, 411);
 					string code = StringDecoder.Substring(line, first + 1, second);
 					string text = StringDecoder.SubstringFrom(line, second + 1);
 					if (EvdeFen.Sql.SqlMergeUpdateSpec.GetChar<string>(code, 0, '\u001E', 112) == '2')
 					{
-						this.state.decodedBytes.Clear();
+						this.state.decodedBytes.Reset();
 						this.ProtocolState = 5;
 						return;
 					}
 					this.FlushResults(false, false);
-					this.FireError(118, this.state.decodedChars.GetText());
+					this.FireError(118, this.state.decodedChars.GetAllText());
 					throw new AppException(118, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.tobold), 3, 1094134797) + code + ReturnValueCommand.DecodeTableEntry(1079453775, 16, 8, 15L) + text);
 				}
 				case 5:
-					this.state.decodedBytes.Clear();
+					this.state.decodedBytes.Reset();
 					if (b && a.Length == 0)
 					{
 						this.transport.SetLineMode(this.state.charBuffer);
@@ -106,12 +106,12 @@ namespace DataAccess
 					}
 					return;
 				case 6:
-					if (this.state.decodedBytes.GetLength() <= 0)
+					if (this.state.decodedBytes.GetPosition() <= 0)
 					{
-						this.state.decodedBytes.Clear();
+						this.state.decodedBytes.Reset();
 						return;
 					}
-					this.expectedLength = MemoryQueryStatement.ParseNumber<string>(EvdeFen.Functions.UPPER.Apply<string>(this.state.decodedBytes.GetText(), 904, 968), NumberStyles.HexNumber, 718, 742);
+					this.expectedLength = MemoryQueryStatement.ParseNumber<string>(EvdeFen.Functions.UPPER.Apply<string>(this.state.decodedBytes.GetAllText(), 904, 968), NumberStyles.HexNumber, 718, 742);
 					this.state.maxChars = 0;
 					this.ProtocolState = 3;
 					startBody = true;
@@ -121,7 +121,7 @@ namespace DataAccess
 			}
 			if (startBody)
 			{
-				this.state.decodedBytes.Clear();
+				this.state.decodedBytes.Reset();
 				if (this.ProtocolState != 3 || this.expectedLength != 0)
 				{
 					this.transport.SetEol(DataChannelBase.EmptyBytes);
@@ -129,8 +129,8 @@ namespace DataAccess
 					return;
 				}
 			}
-			this.state.maxChars += this.state.decodedBytes.GetLength();
-			this.state.decodedBytes.Clear();
+			this.state.maxChars += this.state.decodedBytes.GetPosition();
+			this.state.decodedBytes.Reset();
 			if (this.state.maxChars < this.expectedLength)
 			{
 				this.transport.SetEol(DataChannelBase.EmptyBytes);
@@ -144,7 +144,7 @@ namespace DataAccess
 				this.ProtocolState = 6;
 				return;
 			}
-			string authorization = this.ExecuteRequest(this.ReadSessionName(), this.Context.GetHost(), this.Context.GetTitle(), this.GetStoredPath(), this.state.decodedChars.GetText()) as string;
+			string authorization = this.ExecuteRequest(this.ReadSessionName(), this.Context.GetHost(), this.Context.GetTitle(), this.GetStoredPath(), this.state.decodedChars.GetAllText()) as string;
 			object[] request = new object[11];
 			request[0] = ResponseParser.DecodeStringAlternate(4, 333548264, 'l');
 			request[1] = this.GetStoredPath();

@@ -39,7 +39,7 @@ namespace DataAccess
 					{
 						case 1:
 							transport.SetLineTerminator(DataChannelBase.LfBytes);
-							state.decodedChars.Clear();
+							state.decodedChars.Reset();
 							RawData = null;
 							ProcessCommand();
 							break;
@@ -57,7 +57,7 @@ namespace DataAccess
 						case 4:
 						case 5:
 							transport.SetReceiveEnabled(true);
-							state.decodedChars.Clear();
+							state.decodedChars.Reset();
 							RawData = null;
 							SendStatusReport();
 							break;
@@ -70,7 +70,7 @@ namespace DataAccess
 							break;
 						case 8:
 							transport.SetReceiveEnabled(true);
-							state.decodedChars.Clear();
+							state.decodedChars.Reset();
 							RawData = null;
 							state.byteSink.ReadText();
 							SendConnectionInfo();
@@ -113,7 +113,7 @@ namespace DataAccess
 				{
 					// Bytes are appended only until Result is set, so later chunks are passed on
 					// but not decoded again.
-					state.decodedBytes.Append(data, 0, IsEncrypted2 ? PendingBytes : data.Length);
+					state.decodedBytes.InsertBytes(data, 0, IsEncrypted2 ? PendingBytes : data.Length);
 				}
 
 				bool pending;
@@ -125,7 +125,7 @@ namespace DataAccess
 				}
 				else if (state.bufferSize > 0)
 				{
-					pending = state.decodedBytes.GetLength() < state.bufferSize;
+					pending = state.decodedBytes.GetPosition() < state.bufferSize;
 				}
 				else
 				{
@@ -140,9 +140,9 @@ namespace DataAccess
 					}
 					else
 					{
-						Result = state.decodedBytes.ReadText();
+						Result = state.decodedBytes.GetAllText();
 					}
-					state.decodedBytes.Clear();
+					state.decodedBytes.Reset();
 					SetTransportEnabled(false);
 
 					try
