@@ -1,0 +1,24 @@
+namespace DataAccess
+{
+	/// <summary>
+	/// The text/bytes conversions the MIME, archive, feed and shell readers call under the
+	/// obfuscated names: ToByteArray and the charset pair EncodeWithCharset/DecodeWithCharset.
+	/// </summary>
+	internal partial class StringDecoder
+	{
+		internal static byte[] ႭႭႳ(string text)
+		{
+			return ToByteArray(text);
+		}
+
+		internal static byte[] ႨႳႭ(string text, string charset)
+		{
+			return EncodeWithCharset(text, charset);
+		}
+
+		internal static string ႨႨႠ(byte[] bytes, string charset)
+		{
+			return DecodeWithCharset(bytes, charset);
+		}
+	}
+}
