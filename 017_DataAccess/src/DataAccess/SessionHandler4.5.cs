@@ -6,10 +6,10 @@ namespace DataAccess
 	{
 		private void ProcessIncomingMessage()
 		{
-			string sSource = ႤႥ.Profile.GetAttribute(DaemonDataSourceFactory.ResolveName('g', 8, 1485114080, typeof(MelmeTro.core.SpParameterCollection)));
-			string sReference = ႤႥ.Profile.GetAttribute(TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.IEDNSEvents), 8, 1094186544));
-			string sTarget = ႤႥ.Profile.GetAttribute(nsoftware.IPWorks.ECertMgr.DecodeString(15, 6, 675257945));
-			string sKind = ႤႥ.Profile.GetAttribute(TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.QueryResultSet), 8, 1094170415));
+			string sSource = state.Profile.GetAttribute(DaemonDataSourceFactory.ResolveName('g', 8, 1485114080, typeof(MelmeTro.core.SpParameterCollection)));
+			string sReference = state.Profile.GetAttribute(TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.IEDNSEvents), 8, 1094186544));
+			string sTarget = state.Profile.GetAttribute(nsoftware.IPWorks.ECertMgr.DecodeString(15, 6, 675257945));
+			string sKind = state.Profile.GetAttribute(TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.QueryResultSet), 8, 1094170415));
 			// An unmatched kind stays 0, the same as a match on the first ႷႭ entry. When a kind
 			// appears more than once in ႷႭ, the break keeps the first index.
 			int intCurrentKind = 0;
@@ -25,22 +25,22 @@ namespace DataAccess
 			// without raising the message event or resetting Comment and Catalog.
 			if (intCurrentKind == 4)
 			{
-				ႤႥ.Profile.SetPath(DaemonDataSourceFactory.ResolveName('Î', 2, 1485127263, typeof(nsoftware.IPWorksSSH.IESFTPServerEvents)));
+				state.Profile.SetPath(DaemonDataSourceFactory.ResolveName('Î', 2, 1485127263, typeof(nsoftware.IPWorksSSH.IESFTPServerEvents)));
 				// 700 is the fallback code when the attribute does not parse. In that case the
 				// FormatException is dropped, and FireError still runs with 700.
 				int intErrorCode = 700;
 				try
 				{
-					intErrorCode = execmodel.ExistsExecutor.Evaluate<string>(ႤႥ.Profile.GetAttribute(DaemonDataSourceFactory.ResolveName('[', 5, 1485127309, typeof(TripleDesDecryptor))), 'Ϥ', 'ϑ');
+					intErrorCode = execmodel.ExistsExecutor.Evaluate<string>(state.Profile.GetAttribute(DaemonDataSourceFactory.ResolveName('[', 5, 1485127309, typeof(TripleDesDecryptor))), 'Ϥ', 'ϑ');
 				}
 				catch (FormatException)
 				{
 				}
-				FireError(intErrorCode, ႤႥ.Profile.GetText());
+				FireError(intErrorCode, state.Profile.GetText());
 				string sErrorKey = SqlExpression2.JoinStrings<object, object, object>(nsoftware.IPWorks.ECertMgr.DecodeString(5, 7, 675265677), intErrorCode, nsoftware.IPWorks.ECertMgr.DecodeString(0, 4, 675265678), 362, 381);
 				// Processing goes on past an error only when the joined key is positive and also
-				// appears in ႤႥ.Password. If either check fails, the method returns.
-				if (execmodel.ExistsExecutor.Evaluate<string>(sErrorKey, '\u0084', '°') <= 0 || IndexEncoder.IndexOfSequence<string, string>(ႤႥ.Password, sErrorKey, 860, 835) < 0)
+				// appears in state.Password. If either check fails, the method returns.
+				if (execmodel.ExistsExecutor.Evaluate<string>(sErrorKey, '\u0084', '°') <= 0 || IndexEncoder.IndexOfSequence<string, string>(state.Password, sErrorKey, 860, 835) < 0)
 				{
 					return;
 				}
@@ -50,32 +50,32 @@ namespace DataAccess
 			string sText3 = ResponseParser.DecodeStringAlternate(4, 333513046, 'Ì');
 			string sSubtree = ResponseParser.DecodeStringAlternate(7, 333513045, 'y');
 			TextBuffer sbOther = new TextBuffer();
-			int intChildCount = ႤႥ.Profile.GetChildren().GetCount();
+			int intChildCount = state.Profile.GetChildren().GetCount();
 			// Child paths are 1-based, running from 1 to the count. With no children, the loop
 			// does not run, and the defaults above plus an empty sbOther are passed on.
 			for (int intChild = 1; intChild <= intChildCount; intChild++)
 			{
-				ႤႥ.Profile.SetPath(SqlExpression2.JoinStrings<object, object, object>(MelmeTro.core.ConnectionOption.DecodeString(5, 1116072351, 8), intChild, StringResolver.DecodeString(12L, null, 994157583, 2), 538, 525));
-				string sElement = ႤႥ.Profile.GetElementName();
+				state.Profile.SetPath(SqlExpression2.JoinStrings<object, object, object>(MelmeTro.core.ConnectionOption.DecodeString(5, 1116072351, 8), intChild, StringResolver.DecodeString(12L, null, 994157583, 2), 538, 525));
+				string sElement = state.Profile.GetElementName();
 				if (StringDecoder.EqualsIgnoreCase(sElement, StringResolver.DecodeString(7L, null, 994171249, 6)))
 				{
-					sText1 = ႤႥ.Profile.GetElementText();
+					sText1 = state.Profile.GetElementText();
 				}
 				else if (StringDecoder.EqualsIgnoreCase(sElement, ResponseParser.DecodeStringAlternate(1, 333562650, 'P')))
 				{
-					sText2 = ႤႥ.Profile.GetElementText();
+					sText2 = state.Profile.GetElementText();
 				}
 				else if (StringDecoder.EqualsIgnoreCase(sElement, TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Sql.SqlOffsetFetch), 7, 1094182807)))
 				{
-					sSubtree = ႤႥ.Profile.GetSubtree();
+					sSubtree = state.Profile.GetSubtree();
 				}
 				else if (StringDecoder.EqualsIgnoreCase(sElement, ReturnValueCommand.DecodeTableEntry(1079324752, 11, 3, 12L)))
 				{
-					sText3 = ႤႥ.Profile.GetElementText();
+					sText3 = state.Profile.GetElementText();
 				}
 				else if (IsEnabled && this.MatchesValue(TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.BaseValue.ReversedIntOperand), 1, 1094150168), DaemonDataSourceFactory.ResolveName('é', 2, 1485154163, typeof(MetadataValueFormula))))
 				{
-					ႤႥ.Comment = ႤႥ.Profile.GetAttribute(nsoftware.IPWorks.ECertMgr.DecodeString(2, 2, 675257949));
+					state.Comment = state.Profile.GetAttribute(nsoftware.IPWorks.ECertMgr.DecodeString(2, 2, 675257949));
 				}
 				else if (IsEnabled && this.MatchesValue(MelmeTro.core.ConnectionOption.DecodeString(13, 1116072350, 6), DaemonDataSourceFactory.ResolveName('À', 6, 1485154167, typeof(ConnectionContext))))
 				{
@@ -95,13 +95,13 @@ namespace DataAccess
 				}
 				else if (this.MatchesValue(ReturnValueCommand.DecodeTableEntry(1079315155, 16, 6, 2L), MelmeTro.core.ConnectionOption.DecodeString(7, 1116072330, 4)))
 				{
-					ႤႥ.Catalog = ႤႥ.Profile.GetAttribute(MelmeTro.core.ConnectionOption.DecodeString(14, 1116072383, 0));
+					state.Catalog = state.Profile.GetAttribute(MelmeTro.core.ConnectionOption.DecodeString(14, 1116072383, 0));
 				}
 				else
 				{
 					// Children that match no branch are appended in document order and passed to
 					// OnMessageIn as a single combined text.
-					sbOther.Append(ႤႥ.Profile.GetSubtree());
+					sbOther.Append(state.Profile.GetSubtree());
 				}
 			}
 			// Monitor.Exit in the finally block releases this SyncRoot object, so the Release call
@@ -116,8 +116,8 @@ namespace DataAccess
 				// Suffix, Comment and Catalog are reset only after OnMessageIn returns. If the
 				// handler throws, the lock is still released, but these keep their current values.
 				Suffix = ResponseParser.DecodeStringAlternate(5, 333513047, 'þ');
-				ႤႥ.Comment = ResponseParser.DecodeStringAlternate(1, 333513043, 'E');
-				ႤႥ.Catalog = ResponseParser.DecodeStringAlternate(4, 333513046, '\u0082');
+				state.Comment = ResponseParser.DecodeStringAlternate(1, 333513043, 'E');
+				state.Catalog = ResponseParser.DecodeStringAlternate(4, 333513046, '\u0082');
 			}
 			finally
 			{
