@@ -51,7 +51,7 @@ namespace DataAccess
 
         public MatchCursor Match(string a)
         {
-            return new MatchCursor(a, Regex.Match(a, pattern.Text, options));
+            return new MatchCursor(a, Regex.Matches(a, pattern.Text, options));
         }
 
         /// <summary>

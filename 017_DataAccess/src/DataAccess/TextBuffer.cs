@@ -145,7 +145,7 @@ internal sealed class TextBuffer
 
     public byte[] ToBytes()
     {
-        return StringDecoder.GetTextBytes(ToText());
+        return StringDecoder.ToByteArray(ToText());
     }
 
     public string ToText()

@@ -190,7 +190,7 @@ namespace DataAccess
                 {
                     case 0:
                         {
-                            this.SetPostData(StringDecoder.TextToBytes(this.BuildQueryString()));
+                            this.SetPostData(StringDecoder.ToByteArray(this.BuildQueryString()));
                             this.Run(2);
                             break;
                         }
@@ -204,7 +204,7 @@ namespace DataAccess
                             for (int index = 0; (index < this.GetStatusMessage()); index++)
                             {
                                 TextPart part = this.GetHeaderField(index);
-                                part.SetData(StringDecoder.TextToBytes(part.GetText()));
+                                part.SetData(StringDecoder.ToByteArray(part.GetText()));
                                 part.SetEncodingMode(0);
                                 part.SetHeaders(ConditionNormalizer2.ConcatOrReplace(ResponseParser.DecodeStringFromTable(0, 851951799, 'X'), part.GetName(), ResponseParser.DecodeStringFromTable(4, 851953292, '\u008E'), 'Ė', 380));
                                 // The same TextPart objects are added to the MIME part list, so
