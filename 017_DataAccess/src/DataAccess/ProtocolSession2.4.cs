@@ -405,7 +405,7 @@ namespace DataAccess
 				request = EvdeFen.Functions.MINUTE.Concat<string, string, string, string>(request, MelmeTro.core.MIMEPart.DecodeString(null, 7, '/', 278923628), userName as string, DaemonDataSourceFactory.ResolveName('¬', 8, 1485138182, typeof(MelmeTro.core.CCmdBehavior)), 'ď', 'ē');
 
 			request = QueryPreparationStatement.ConcatenateValues<string, string>(request, this.ReadLabel(), 222, 200);
-			this.WriteBytes2(StringDecoder.ToBytes(ObjectHelper.GetValueOr<object>(request, 840, 'Ϳ')));
+			this.WriteBytes2(StringDecoder.ToByteArray(ObjectHelper.GetValueOr<object>(request, 840, 'Ϳ')));
 
 			// Extra header bytes are written after the request and label, and only when any are
 			// present.
@@ -427,8 +427,8 @@ namespace DataAccess
 			{
 				if (lineEnd)
 				{
-					this.state.decodedChars.Write(data, 0, data.Length);
-					int length = this.state.decodedChars.GetLength();
+					this.state.decodedChars.InsertBytes(data, 0, data.Length);
+					int length = this.state.decodedChars.GetPosition();
 					// A trailing carriage return (13) is dropped from the stored status line, and
 					// count shrinks by one so the byte is also left out of what OnDataWritten
 					// receives.
@@ -437,11 +437,11 @@ namespace DataAccess
 						length--;
 						count--;
 					}
-					RawData = this.state.decodedChars.ToArray(0, length);
+					RawData = this.state.decodedChars.Slice(0, length);
 				}
 				else
 				{
-					this.state.decodedChars.Append(data);
+					this.state.decodedChars.WriteBuffer(data);
 				}
 			}
 			else if (lineEnd && (data.Length == 0 || data[0] == 13))
