@@ -6,10 +6,6 @@ namespace DataAccess
 	internal sealed partial class AesDecryptor { }
 	internal sealed partial class DateTimeStringConverter { }
 	internal sealed partial class KeyedPackageLoader { }
-	internal partial class LookupTables
-	{
-		internal class FixedBlock124 { }
-	}
 	internal sealed partial class SchemaColumnRenamer { }
 	internal sealed partial class XteaBlockEncryptor { }
 	internal static partial class ResponseFactory
