@@ -28,7 +28,6 @@ namespace DataAccess
 	internal class BufferedSink2 { }
 	internal class CacheResetStatement { }
 	internal class CacheSession { }
-	internal class Callback { }
 	internal class CertificateHolder2
 	{
 		internal class CertificateEntry { }
