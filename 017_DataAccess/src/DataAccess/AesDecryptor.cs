@@ -60,13 +60,13 @@ namespace DataAccess
 
     internal sealed class DecryptorState
     {
-      internal int Offset;
-      internal int Count;
-      internal ByteBuffer6 Buffer;
-      internal ByteWriter Writer;
-      internal int Position;
-      internal int Length;
-      internal Rc4RandomGenerator Generator;
+      internal int Ⴄ;
+      internal int Ⴓ;
+      internal ByteBuffer6 Ⴐ;
+      internal ByteWriter Ⴍ;
+      internal int Ⴗ;
+      internal int Ⴃ;
+      internal Rc4RandomGenerator Ⴈ;
       internal RNGCryptoServiceProvider RandomProvider;
 
       internal DecryptorState()
