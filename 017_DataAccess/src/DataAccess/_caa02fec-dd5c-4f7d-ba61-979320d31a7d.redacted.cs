@@ -109,9 +109,9 @@ namespace DataAccess
         internal sealed class Frame
         {
 
-            internal WaitHelper waitHelper;
+            internal WaitHelper Ⴍ;
 
-            internal ItemStreamReader reader;
+            internal ItemStreamReader bfu;
 
             internal Frame()
             {
