@@ -3,6 +3,7 @@ namespace DataAccess
     internal sealed class BufferedByteStream : ReadableStream
     {
         private ByteBuffer7 buffer;
+        private int Ⴓ;
         public BufferedByteStream()
         {
             this.buffer = new ByteBuffer7();
