@@ -326,7 +326,7 @@ namespace App.Messaging
 		/// Prefix checks pass true as their third argument. A name with neither prefix is treated
 		/// as a file path.
 		/// </summary>
-		private static int GetKind(String name)
+		internal static int GetKind(String name)
 		{
 			if (StringUtil.fV(name, SinkEventPrefix, true))
 			{

@@ -23,7 +23,7 @@ namespace MelmeTro.core
 			internal IDataAccess DataAccess;
 			internal IDataAccess SecondaryDataAccess;
 			internal ILogger Logger;
-			internal object LogSink;
+			internal App.Messaging.IWaitable LogSink;
 			internal IProfileManager ProfileManager;
 			internal uint RetryCount = ConstraintTypes.ALL;
 		}
