@@ -3,7 +3,7 @@ using System;
 
 namespace App.Messaging
 {
-	internal sealed class TlsSession
+	internal class TlsSession
 	{
 		/// <summary>
 		/// Session lifetime in the units Clock.j returns; IsFresh compares creation time plus this

@@ -15,7 +15,7 @@ namespace DataAccess
 			internal int Length;
 		}
 
-		public void ProcessNodes(ChallengeToken token)
+		public void AddToken(ChallengeToken token)
 		{
 			// Insert and size check share one lock, so Purge never runs while another thread reads
 			// or writes tokens.
@@ -30,7 +30,7 @@ namespace DataAccess
 			}
 		}
 
-		public ChallengeToken LoadNode(byte[] data)
+		public ChallengeToken FindToken(byte[] data)
 		{
 			lock (syncRoot)
 			{
@@ -46,7 +46,7 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// Called only from ProcessNodes while syncRoot is already held.
+		/// Called only from AddToken while syncRoot is already held.
 		/// </summary>
 		private void Purge()
 		{
