@@ -22,6 +22,10 @@ namespace DataAccess
 		{
 		}
 
+		private Certificate(App.Messaging.DocumentInfo entry) : base(entry)
+		{
+		}
+
 		public string GetSubject()
 		{
 			return GetSubjectName();
@@ -47,6 +51,59 @@ namespace DataAccess
 		public string ႣႨႣ()
 		{
 			return GetSubjectName();
+		}
+
+		// The names the TLS client's certificate checks (ChannelSession4) and the chain builder
+		// (ConfigTables) read, as ConnectionDescriptor gives the same parts: validity, issuer,
+		// serial number, subject alternative names, signature algorithm, DER bytes, key type, chain.
+		public int ႣႨႨ()
+		{
+			return GetValidityState();
+		}
+
+		public string ႣႨႭ()
+		{
+			return GetIssuerName();
+		}
+
+		public string ႣႣႣ()
+		{
+			return GetSerialNumber();
+		}
+
+		public string ႼႥ()
+		{
+			return GetSubjectAltNameText();
+		}
+
+		public string ႣႣႭ()
+		{
+			return GetSignatureAlgorithm();
+		}
+
+		public byte[] ႼႳ()
+		{
+			return GetRawCertBytes();
+		}
+
+		public int ႣႨႼ()
+		{
+			return GetKeyType();
+		}
+
+		public Certificate[] ႠႼ()
+		{
+			App.Messaging.CertificateHolder[] chain = GetChain();
+			if (chain == null)
+			{
+				return null;
+			}
+			Certificate[] result = new Certificate[chain.Length];
+			for (int index = 0; index < chain.Length; index++)
+			{
+				result[index] = chain[index] as Certificate ?? new Certificate(chain[index].GetEntry());
+			}
+			return result;
 		}
 	}
 }
