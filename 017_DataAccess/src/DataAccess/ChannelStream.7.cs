@@ -70,6 +70,31 @@ namespace DataAccess
             this.SendPacket(this.Exponent.ModPow(this.ParentNode, this.Modulus));
         }
 
+        /// <summary>
+        /// The algorithm both sides use from our list and the peer's: the client's first choice
+        /// that the server also offers (the client and the server side put the lists in that
+        /// order for FindFirstDifference).
+        /// </summary>
+        protected internal abstract string RunScript(string[] local, string[] remote);
+
+        /// <summary>
+        /// The first name of the client's list that the server's list holds, or null.
+        /// </summary>
+        public static object FindFirstDifference(string[] client, string[] server)
+        {
+            for (int i = 0; i < client.Length; i++)
+            {
+                for (int j = 0; j < server.Length; j++)
+                {
+                    if (StringDecoder.EqualsIgnoreCase(client[i], server[j]))
+                    {
+                        return client[i];
+                    }
+                }
+            }
+            return null;
+        }
+
         protected internal virtual void ReadNegotiation(ByteBuffer3 buffer)
         {
             this.Log(TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.smdxRelease), 3, 1094155162));
