@@ -155,7 +155,7 @@ namespace DataAccess
 				}
 				// Each chunk goes out as record type 23 with the first segment's version, so
 				// FirstSegment must be set here.
-				WriteRecord(23, context.FirstSegment.Version, data, offset, chunk);
+				WriteRecord(23, context.FirstSegment.ProtocolVersion, data, offset, chunk);
 				if (mode == 2 && decoder != null)
 				{
 					decoder.WriteCodecBytes(StringDecoder.SliceBytes(data, offset, chunk));
@@ -204,7 +204,7 @@ namespace DataAccess
 			// both would hold the stale value.
 			this.AdjustRecordLength(message);
 			outputBuffer.WriteBytes(message.GetBuffer());
-			SendPacket(22, context.LastSegment.Version, message);
+			SendPacket(22, context.LastSegment.ProtocolVersion, message);
 		}
 
 		/// <summary>

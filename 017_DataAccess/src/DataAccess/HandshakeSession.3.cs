@@ -130,11 +130,11 @@ namespace DataAccess
 			int version;
 			if (this.context.FirstSegment != null)
 			{
-				version = this.context.FirstSegment.Version;
+				version = this.context.FirstSegment.ProtocolVersion;
 			}
 			else if (this.context.LastSegment != null)
 			{
-				version = this.context.LastSegment.Version;
+				version = this.context.LastSegment.ProtocolVersion;
 			}
 			else
 			{

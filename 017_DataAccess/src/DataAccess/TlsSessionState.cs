@@ -30,6 +30,7 @@ namespace DataAccess
         public byte[] FinishedLabel;
         public int ServerMacLength;
         public bool IsExtendedMasterSecret;
+        public bool CertificateRequested;
         public int HandshakeMessageCount;
         public byte[] HandshakeHash;
         private static RSAParameters temporaryRsaParameters;
