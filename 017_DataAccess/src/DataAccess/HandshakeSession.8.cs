@@ -117,9 +117,9 @@ namespace DataAccess {
             // Only the first certificate in the list becomes the descriptor stored in egw; the
             // whole list is still passed to ProcessRecords.
             if (certificates.CountItems() > 0)
-                context.LastSegment.egw = new ConnectionDescriptor((byte[])certificates.GetValueAt(0));
+                context.LastSegment.PeerPublicKey = new ConnectionDescriptor((byte[])certificates.GetValueAt(0));
 
-            if (context.LastSegment.egw == null)
+            if (context.LastSegment.PeerPublicKey == null)
             {
                 // An empty chain is tolerated only when context.IsActive is false and
                 // hasPendingRead is set; in every other case it ends the handshake.
@@ -128,13 +128,13 @@ namespace DataAccess {
             }
             else
             {
-                this.ProcessRecords(context.LastSegment.egw, certificates);
+                this.ProcessRecords(context.LastSegment.PeerPublicKey, certificates);
                 int kind = context.LastSegment.egz.Ⴍ.ႠႥ();
                 if (kind == 13 || kind == 14)
                 {
                     BlockHashBase hash = BlockHashBase.CreateCombined() as BlockHashBase;
                     BlobSessionStore store = (BlobSessionStore)(object)hash;
-                    CipherTransform2 certificateData = (CipherTransform2)KeyExporter.BuildCertificateData(context.LastSegment.egw);
+                    CipherTransform2 certificateData = (CipherTransform2)KeyExporter.BuildCertificateData(context.LastSegment.PeerPublicKey);
                     store.SetCount(certificateData.Position);
                     store.SetData(certificateData.Trailer, certificateData.Digest);
                     context.LastSegment.egy = hash;
@@ -166,7 +166,7 @@ namespace DataAccess {
             byte[] data = this.GetBufferedBytes() as byte[];
             this.WriteHexDump(MelmeTro.Formatters.toitalic.Ⴃ(991520818, '\0', 3), data);
 
-            bool isRsa = context.LastSegment.egw.GetStatus() == 1;
+            bool isRsa = context.LastSegment.PeerPublicKey.GetStatus() == 1;
             string hashName = isRsa
                 ? ReturnValueCommand.DecodeTableEntry(1079442563, 9, 2, 9L)
                 : ReturnValueCommand.DecodeTableEntry(1079448487, 6, 4, 13L);
