@@ -161,6 +161,7 @@ namespace DataAccess
 	internal class SecureRandom { }
 	internal class SeekableCursor { }
 	internal class ServerSettings { }
+	internal class SessionChannel { }
 	internal class SettingsSchemaMarker { }
 	internal class ShellChannel2 { }
 	internal class SidList { }
