@@ -164,6 +164,7 @@ namespace DataAccess
 	internal class SecureRandom { }
 	internal class SeekableCursor { }
 	internal class ServerSettings { }
+	internal class SessionChannel { }
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
 	internal class ShellChannel2 { }
