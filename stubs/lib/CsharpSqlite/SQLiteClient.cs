@@ -1,6 +1,7 @@
 // Stand-in for a type of the csharp-sqlite library's ADO.NET client (Community.CsharpSqlite.SQLiteClient),
 // which is not part of this tree and has no package here: only the nested holder the 017 part uses
-// (an error list a normalizer keeps) is declared.
+// (an error list a normalizer keeps) and the readers and adapters the part names, with only the static
+// tables its flattened state machines read (declared unfilled, as the part's own tables are).
 
 using System;
 using System.Collections.Generic;
@@ -13,5 +14,18 @@ namespace Community.CsharpSqlite.SQLiteClient
 		{
 			internal IList<Exception> Ⴅ;
 		}
+	}
+
+	internal class SqliteDataReader
+	{
+		internal static byte[] ByteTable;
+		internal static byte[] Codes;
+		internal static byte[] ႣႳ;
+	}
+
+	internal class SqliteDataAdapter
+	{
+		internal static byte[] ByteTable;
+		internal static byte[] Buffer;
 	}
 }
