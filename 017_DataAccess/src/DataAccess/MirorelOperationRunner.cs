@@ -155,12 +155,12 @@ namespace DataAccess
             }
             catch (Exception ex)
             {
-                // Query and file-lock errors pass through unchanged.
+                // Query and read-only item errors pass through unchanged.
                 if (ex is QueryException)
                 {
                     throw;
                 }
-                if (ex is FileLockException)
+                if (ex is App.Messaging.ReadOnlyItemException)
                 {
                     throw;
                 }

@@ -6,7 +6,7 @@ using MelmeTro.core.j2cs;
 namespace DataAccess
 {
 	/// <summary>
-	/// Every mutator throws FileLockException unless the dirty flag is set; readers work whatever
+	/// Every mutator throws ReadOnlyItemException unless the dirty flag is set; readers work whatever
 	/// the flag says.
 	/// </summary>
 	internal sealed class VectorMirorelItem : MIRORELItem
@@ -46,7 +46,7 @@ namespace DataAccess
 		{
 			if (!options.IsEnabled)
 			{
-				throw new FileLockException();
+				throw new App.Messaging.ReadOnlyItemException();
 			}
 			// The prefix is added only when SetName has set a name and the attribute has no colon
 			// of its own, so an attribute that already carries a prefix is left unchanged.
@@ -61,7 +61,7 @@ namespace DataAccess
 		{
 			if (!options.IsEnabled)
 			{
-				throw new FileLockException();
+				throw new App.Messaging.ReadOnlyItemException();
 			}
 			if (name != null && attr.IndexOf(ResponseParser.DecodeStringFromTable(2, 851956692, '\u000b')) == -1)
 			{
@@ -96,7 +96,7 @@ namespace DataAccess
 		{
 			if (!options.IsEnabled)
 			{
-				throw new FileLockException();
+				throw new App.Messaging.ReadOnlyItemException();
 			}
 			bdv.ClearValues(attr);
 		}
@@ -105,7 +105,7 @@ namespace DataAccess
 		{
 			if (!options.IsEnabled)
 			{
-				throw new FileLockException();
+				throw new App.Messaging.ReadOnlyItemException();
 			}
 			if (!(item is VectorMirorelItem))
 			{
@@ -212,7 +212,7 @@ namespace DataAccess
 		{
 			if (!options.IsEnabled)
 			{
-				throw new FileLockException();
+				throw new App.Messaging.ReadOnlyItemException();
 			}
 			if (name != null && attr.IndexOf(':') == -1)
 			{
@@ -225,7 +225,7 @@ namespace DataAccess
 		{
 			if (!options.IsEnabled)
 			{
-				throw new FileLockException();
+				throw new App.Messaging.ReadOnlyItemException();
 			}
 			if (name != null && attr.IndexOf(':') == -1)
 			{
@@ -248,14 +248,14 @@ namespace DataAccess
 				bdv.SetIndexedValue(index, value);
 				return;
 			}
-			throw new FileLockException();
+			throw new App.Messaging.ReadOnlyItemException();
 		}
 
 		public void SetAttr(int index, string value, int subindex)
 		{
 			if (!options.IsEnabled)
 			{
-				throw new FileLockException();
+				throw new App.Messaging.ReadOnlyItemException();
 			}
 			bdv.InsertValue(index, value, subindex);
 		}
@@ -279,7 +279,7 @@ namespace DataAccess
 				bdv.AddAttributeValue(prefix, uri);
 				return;
 			}
-			throw new FileLockException();
+			throw new App.Messaging.ReadOnlyItemException();
 		}
 
 		public void SetDirty(bool value)
