@@ -13,7 +13,7 @@ namespace DataAccess
         {
             this.server = ResponseParser.DecodeStringAlternate(7, 333513045, '\u0085');
             this.values.name = ResponseParser.DecodeStringFromTable(8, 851953125, '\u0002');
-            this.values.Ⴗ = ResponseParser.DecodeStringAlternate(0, 333513042, 'J');
+            this.values.alias = ResponseParser.DecodeStringAlternate(0, 333513042, 'J');
             this.database = ResponseParser.DecodeStringAlternate(7, 333513045, 'á');
             this.values.label = ResponseParser.DecodeStringAlternate(4, 333513046, '\u008F');
             this.values.dataType = ResponseParser.DecodeStringAlternate(0, 333513042, 'B');
@@ -34,7 +34,7 @@ namespace DataAccess
             {
                 return true;
             }
-            if (execmodel.ExistsExecutor.Ⴈ<string>(this.values.Ⴗ, 'ȁ', 'ȵ') > 0)
+            if (execmodel.ExistsExecutor.Ⴈ<string>(this.values.alias, 'ȁ', 'ȵ') > 0)
             {
                 return true;
             }
@@ -94,7 +94,7 @@ namespace DataAccess
             ByteBuffer6 builder = new ByteBuffer6();
             CaldavEventRelay.ႭႷ(builder, DaemonDataSourceFactory.ResolveName('1', 8, 1485120483, typeof(CommandScriptRunner)), TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.BaseValue.ByteOperand), 5, 1094140010));
             CaldavEventRelay.ႭႷ(builder, DaemonDataSourceFactory.ResolveName('}', 7, 1485165045, typeof(MelmeTro.core.UpdateResultSet)), this.server);
-            CaldavEventRelay.ႭႷ(builder, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 4, 675248805), this.values.Ⴗ);
+            CaldavEventRelay.ႭႷ(builder, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 4, 675248805), this.values.alias);
             if (execmodel.ExistsExecutor.Ⴈ<string>(this.values.label, 'ĺ', 'Ď') > 0
                 || execmodel.ExistsExecutor.Ⴈ<string>(this.values.dataType, '͔', '͠') > 0
                 || execmodel.ExistsExecutor.Ⴈ<string>(this.port, 'ɡ', 'ɕ') > 0
@@ -136,7 +136,7 @@ namespace DataAccess
                 this.dsp = record.ReadName();
             }
             this.server = formatter.RenderTemplate(record, ReturnValueCommand.DecodeTableEntry(1079322112, 7, 2, 15L));
-            this.values.Ⴗ = formatter.RenderTemplate(record, TDS.Core.TDS_Token.DecodeCachedString(typeof(AggregatePushdownMocker), 1, 1094140362));
+            this.values.alias = formatter.RenderTemplate(record, TDS.Core.TDS_Token.DecodeCachedString(typeof(AggregatePushdownMocker), 1, 1094140362));
             this.database = formatter.RenderTemplate(record, ResponseParser.DecodeStringAlternate(7, 333557580, '³'));
             this.values.label = formatter.RenderTemplate(record, MelmeTro.core.ConnectionOption.DecodeString(7, 1116068911, 4));
             this.values.dataType = formatter.RenderTemplate(record, nsoftware.IPWorks.ECertMgr.Ⴍ(3, 1, 675247404));
@@ -157,7 +157,7 @@ namespace DataAccess
 
         public void SetUser(string value)
         {
-            this.values.Ⴗ = value;
+            this.values.alias = value;
         }
 
         public void SetDatabase(string value)
@@ -222,7 +222,7 @@ namespace DataAccess
 
         public string GetUser()
         {
-            return this.values.Ⴗ;
+            return this.values.alias;
         }
 
         public string GetDatabase()
@@ -294,7 +294,7 @@ namespace DataAccess
             ConnectionSettings5 other = (ConnectionSettings5)value;
             copy.server = other.server;
             copy.values.name = other.values.name;
-            copy.values.Ⴗ = other.values.Ⴗ;
+            copy.values.alias = other.values.alias;
             copy.database = other.database;
             copy.values.label = other.values.label;
             copy.values.dataType = other.values.dataType;
@@ -322,7 +322,7 @@ namespace DataAccess
             {
                 return false;
             }
-            if (!SmpSessionTable.KeysEqual<string, string>(left.values.Ⴗ, right.values.Ⴗ, 'ƿ', 'Ǒ'))
+            if (!SmpSessionTable.KeysEqual<string, string>(left.values.alias, right.values.alias, 'ƿ', 'Ǒ'))
             {
                 return false;
             }
