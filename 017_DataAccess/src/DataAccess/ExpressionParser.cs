@@ -3,7 +3,7 @@ using MelmeTro.core.j2cs;
 
 namespace DataAccess
 {
-	internal sealed class ExpressionParser
+	internal sealed partial class ExpressionParser
 	{
 		public ExpressionParser()
 		{
