@@ -11,8 +11,8 @@ namespace Tests
 		[Fact]
 		public void FormatterLoadedByItsNameChoosesTheTrueOrFalseValue()
 		{
-			// Found the way 015's TemplateEngine finds a formatter: its name under MelmeTro.Formatters.,
-			// created with its parameterless constructor.
+			// Found as the formatter loaders find one: its name under MelmeTro.Formatters., created
+			// with its parameterless constructor.
 			Type type = typeof(MelmeTro.MIRORELFormatter).Assembly.GetType("MelmeTro.Formatters." + "startswith");
 			MelmeTro.MIRORELFormatter formatter = (MelmeTro.MIRORELFormatter)Activator.CreateInstance(type);
 			Assert.Equal("yes", formatter.Format(new[] { "invoice-17" }, new[] { "invoice", "yes", "no" }));
