@@ -38,5 +38,18 @@ namespace Tests
 			Assert.Equal(new[] { "c", "s", "t" }, MelmeTro.core.ParserCore.ParsePeriodTableName(new SqlTokenizer("c.s.t")));
 			Assert.Equal(new[] { null, null, "t" }, MelmeTro.core.ParserCore.ParsePeriodTableName(new SqlTokenizer("t")));
 		}
+	
+
+		[Fact]
+		public void ConditionCollectorTakesTheCriteriaOnAColumnThroughAndAndOr()
+		{
+			SqlConditionNode where = ((SqlSelectStatement)SqlParser.Parse("SELECT * FROM T WHERE A = 1 AND (B = 2 OR a > 3) AND 4 < A").GetStatement()).GetCriteria();
+			SqlCollection<SqlConditionNode> found = new SqlCollection<SqlConditionNode>();
+			new ConditionCollector(found, new ColumnNameFilter("A")).Visit(where);
+			// Both comparisons with A on the left, found inside AND and OR whatever the case; the one with A on the right is not.
+			Assert.Equal(2, found.Size());
+			Assert.Equal("1", ((SqlCriteria)found.Get(0)).GetRight().Evaluate().GetOriginalValue().ToString());
+			Assert.Equal(ComparisonType.BIGGER, ((SqlCriteria)found.Get(1)).GetOperator());
+		}
 	}
 }
