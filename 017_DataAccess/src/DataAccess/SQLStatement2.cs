@@ -13,7 +13,7 @@ namespace DataAccess
 		/// <summary>
 		/// Used by Clone. It starts with IsActive false and no assignments.
 		/// </summary>
-		public SqlUpdateStatement2() : base((SqlStatement)null)
+		public SqlUpdateStatement2() : base((Dialect)null)
 		{
 			entry = new ReaderCodec.ConfigEntry();
 			bool flag = false;
@@ -21,7 +21,7 @@ namespace DataAccess
 			this.assignments = new SqlCollection<SqlAssignment>();
 		}
 
-		public SqlUpdateStatement2(SqlTokenizer tokenizer) : base((SqlStatement)null)
+		public SqlUpdateStatement2(SqlTokenizer tokenizer) : base((Dialect)null)
 		{
 			entry = new ReaderCodec.ConfigEntry();
 			entry.IsActive = false;
@@ -219,7 +219,7 @@ namespace DataAccess
 		protected MelmeTro.core.j2cs.JavaArrayList<string> Keywords = new MelmeTro.core.j2cs.JavaArrayList<string>();
 
 		protected SqlBaseStatement()
-			: base((SqlStatement)null)
+			: base((Dialect)null)
 		{
 		}
 
@@ -229,7 +229,7 @@ namespace DataAccess
 		/// stopped.
 		/// </summary>
 		protected SqlBaseStatement(SqlTokenizer tokenizer)
-			: base((SqlStatement)null)
+			: base((Dialect)null)
 		{
 			JoinClauseParser joinParser = new JoinClauseParser(tokenizer, Names);
 			joinParser.ParseJoinTokens();
