@@ -177,20 +177,20 @@ internal class ConnectionSettings : IResultTarget, IChannelBinder {
         if (matchCache.Has(cacheKey)) {
           matches = matchCache.Get(cacheKey);
         } else {
-          MelmeTro.core.ExprEval includesEval = null;
+          App.Messaging.Expression includesEval = null;
           try {
             // A compile failure is rethrown as a query error carrying this rule's text, the filter
             // text and the evaluator message, so nothing is cached for a filter that does not
             // compile.
-            includesEval = MelmeTro.core.ExprEval.Compile(cacheKey, 1);
-          } catch (MelmeTro.core.ExprEvalException e) {
+            includesEval = App.Messaging.Expression.Compile(cacheKey, 1);
+          } catch (App.Messaging.ExpressionException e) {
             throw new QueryException(instance.GetResultText(), EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(MelmeTro.core.MIMEPart.Ⴃ(null, 6, 'Ü', 278986166), cacheKey, ReturnValueCommand.DecodeTableEntry(1079453613, 12, 7, 2L), MelmeTro.core.Utilities.GetExceptionMessage(e), '̎', '̒'), instance.Node);
           }
           if (includesEval != null) {
             object retValue;
             try {
-              retValue = includesEval.Eval(null);
-            } catch (MelmeTro.core.ExprEvalException e) {
+              retValue = includesEval.Calculate(null);
+            } catch (App.Messaging.ExpressionException e) {
               throw new QueryException(instance.GetResultText(), EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(MelmeTro.Formatters.toitalic.Ⴃ(991532394, '´', 1), cacheKey, ReturnValueCommand.DecodeTableEntry(1079453610, 15, 0, 12L), MelmeTro.core.Utilities.GetExceptionMessage(e), 'ˇ', '˛'), instance.Node);
             }
             // A result that does not read as a boolean still counts: any non-empty string matches

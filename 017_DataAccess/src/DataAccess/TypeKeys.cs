@@ -24,6 +24,7 @@ namespace DataAccess
 	internal class Base32Tea { }
 	internal class BatchProcessor { }
 	internal class BatchStatement { }
+	internal class BinaryExpression2 { }
 	internal class BlockEncoder4 { }
 	internal class BufferedSink2 { }
 	internal class CacheResetStatement { }
@@ -107,6 +108,7 @@ namespace DataAccess
 	internal class KeyTag { }
 	internal class KillStatement { }
 	internal class ListItemWriter { }
+	internal class LiteralExpression { }
 	internal class LogServiceAdapter { }
 	internal class LookupTableSet { }
 	internal class MarkerType { }

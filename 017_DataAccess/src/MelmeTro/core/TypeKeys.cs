@@ -28,6 +28,7 @@ namespace MelmeTro.core
 	internal class DoneToken { }
 	internal class EHttpRequestSink { }
 	internal class EncodedMessage { }
+	internal class ExprEval { }
 	internal class EncryptedKeyDecoder { }
 	internal class EncUtilities { }
 	internal class ESysLog { }
