@@ -42,6 +42,11 @@ namespace DataAccess
             }
         }
 
+        public SqlFormulaColumn GetColumn()
+        {
+            return null;
+        }
+
         public IFunction GetFunction()
         {
             object function = (null);
@@ -104,6 +109,11 @@ namespace DataAccess
             }
         }
 
+        public SqlFormulaColumn GetColumn()
+        {
+            return null;
+        }
+
         public IFunction GetFunction()
         {
             object function = (null);
@@ -134,6 +144,11 @@ namespace DataAccess
             return null;
         }
 
+        public SqlFormulaColumn GetColumn()
+        {
+            return null;
+        }
+
         public IFunction GetFunction()
         {
             object function = (null);
@@ -158,6 +173,11 @@ namespace DataAccess
             {
                 return global::MelmeTro.core.ConnectionOption.DecodeString(12, 1116035100, 3);
             }
+            return null;
+        }
+
+        public SqlFormulaColumn GetColumn()
+        {
             return null;
         }
 
