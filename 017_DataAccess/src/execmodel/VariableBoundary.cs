@@ -71,7 +71,7 @@ namespace execmodel
 			ISqlCloneable re = null;
 			if ((baseVariable as IPlugOperand).IsStaticValue())
 			{
-				SqlPrimitive primitive;
+				SqlExpression primitive;
 				if ((primitive = (baseVariable as IPlugOperand).GetSqlPrimitive()) != null)
 				{
 					re = primitive as SqlExpression;

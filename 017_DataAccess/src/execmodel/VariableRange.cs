@@ -257,7 +257,7 @@ namespace execmodel {
         /// with OR. For example, [x&gt;1, x&lt;5] and [x=9] give ((x&gt;1 AND x&lt;5) OR x=9).
         /// </summary>
         public String BuildCriteria() {
-            SqlPrimitive primitieObject=GetVariable().GetOperator().GetSqlPrimitive();
+            SqlExpression primitieObject=GetVariable().GetOperator().GetSqlPrimitive();
             SqlConditionNode criteria=null;
             SqlConditionNode orCriteria=null;
 
