@@ -394,7 +394,7 @@ namespace DataAccess
         static NativeSqliteFactory()
         {
             QueryNormalizer2.RegisterResourceResolver();
-            dialect = new MelmeTro.core.NativeSqliteDialect();
+            dialect = new App.Messaging.NativeSqliteDialect();
         }
 
         /// <summary>
