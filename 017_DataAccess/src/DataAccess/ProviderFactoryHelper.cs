@@ -68,7 +68,7 @@ namespace DataAccess
             string fileName = MelmeTro.core.Utilities.GetFilename(assemblyPath);
             // The decoded text is replaced in the file name to give the base name, which both
             // names the file loaded and supplies the provider name.
-            string baseName = (string)TargetRankComparator.ReplaceText<string, string, string>(fileName, ECertMgr.DecodeText(7, 7, 675253191), MIMEPart.DecodeText(null, 0, 'Í', 278940930), 579, 582);
+            string baseName = (string)CompilationResult.TargetRankComparator.ReplaceText<string, string, string>(fileName, ECertMgr.DecodeText(7, 7, 675253191), MIMEPart.DecodeText(null, 0, 'Í', 278940930), 579, 582);
             string assemblyFile = (string)SqlExpression2.JoinStrings<object, object, object>(MelmeTro.core.Utilities.GetDirectory(assemblyPath), Path.DirectorySeparatorChar, baseName, 313, 302);
             string providerName = GetProviderName(baseName);
             if (providerName != null)
