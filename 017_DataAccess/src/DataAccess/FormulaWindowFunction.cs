@@ -45,6 +45,12 @@ namespace DataAccess {
         {
         }
         /// <summary>
+        /// The window over the formula normalized for at most parameterLimit arguments.
+        /// </summary>
+        protected FormulaWindowFunction(EvdeFen.Sql.SqlFormulaColumn column, execmodel.IOperator parent, int parameterLimit, string name) : base(NormalizeFormula(column, parameterLimit), name, parent)
+        {
+        }
+        /// <summary>
         /// The length and step must both be constants known at compile time. Row data cannot change
         /// the frame shape.
         /// </summary>
