@@ -32,7 +32,7 @@ namespace DataAccess
 			// later matching and data-source lookup use that catalog.
 			if (table.GetCatalog() == null || execmodel.ExistsExecutor.Ⴈ<string>(table.GetCatalog(), 'Í', 'ù') <= 0)
 			{
-				table = new SqlTable(Session.GetSettings().ctb, table.GetSchema(), table.GetName());
+				table = new SqlTable(Session.GetSettings().DatabaseName, table.GetSchema(), table.GetName());
 			}
 
 			ITDSResult result = null;
@@ -40,7 +40,7 @@ namespace DataAccess
 			// work even when no catalog can be resolved.
 			if (TDSTableNameHelper.Match(table, null, null, MetadataBuilder.ColumnNameKeyA) || TDSTableNameHelper.Match(table, null, null, MetadataBuilder.ConfigText32))
 			{
-				result = MetadataBuilder.BuildNameListResult(Session.GetSettings().ႠႨ());
+				result = MetadataBuilder.BuildNameListResult(Session.GetSettings().GetDatabases());
 			}
 			else if (TDSTableNameHelper.Match(table, null, null, MetadataBuilder.ConfigText38))
 			{
@@ -86,15 +86,15 @@ namespace DataAccess
 
 				if (TDSTableNameHelper.Match(table, null, null, MetadataBuilder.ConfigText03))
 				{
-					result = MetadataBuilder.BuildNamedResult(daemonDataSource, parameters, Session.GetSettings().ctg.GetDateTime(), table);
+					result = MetadataBuilder.BuildNamedResult(daemonDataSource, parameters, Session.GetSettings().LoginTime.GetDateTime(), table);
 				}
 				else if (TDSTableNameHelper.Match(table, null, null, MetadataBuilder.CatalogFilter))
 				{
-					result = MetadataBuilder.BuildCatalogResult(daemonDataSource, parameters, Session.GetSettings().ctg.GetDateTime(), table);
+					result = MetadataBuilder.BuildCatalogResult(daemonDataSource, parameters, Session.GetSettings().LoginTime.GetDateTime(), table);
 				}
 				else if (TDSTableNameHelper.Match(table, null, null, MetadataBuilder.CatalogName))
 				{
-					result = MetadataBuilder.BuildParameterizedResult(daemonDataSource, parameters, Session.GetSettings().ctg.GetDateTime(), table);
+					result = MetadataBuilder.BuildParameterizedResult(daemonDataSource, parameters, Session.GetSettings().LoginTime.GetDateTime(), table);
 				}
 				else if (TDSTableNameHelper.Match(table, null, null, MetadataBuilder.ConfigText12))
 				{
@@ -118,15 +118,15 @@ namespace DataAccess
 				}
 				else if (TDSTableNameHelper.Match(table, null, null, MetadataBuilder.ColumnParamErrorName))
 				{
-					result = MetadataBuilder.BuildColumnResult(daemonDataSource, Session.GetSettings().Ⴅ, parameters, table);
+					result = MetadataBuilder.BuildColumnResult(daemonDataSource, Session.GetSettings().Collation, parameters, table);
 				}
 				else if (TDSTableNameHelper.Match(table, null, null, MetadataBuilder.ConfigText44))
 				{
-					result = MetadataBuilder.BuildTableListResult(daemonDataSource, Session.GetSettings().Ⴅ, parameters, table);
+					result = MetadataBuilder.BuildTableListResult(daemonDataSource, Session.GetSettings().Collation, parameters, table);
 				}
 				else if (TDSTableNameHelper.Match(table, null, null, MetadataBuilder.ConfigText59))
 				{
-					result = MetadataBuilder.ExecuteSqlQuery(daemonDataSource, parameters, Session.GetSettings().Ⴓ);
+					result = MetadataBuilder.ExecuteSqlQuery(daemonDataSource, parameters, Session.GetSettings().Uptime);
 				}
 				else
 				{
@@ -150,9 +150,9 @@ namespace DataAccess
 			}
 
 			// Token order is fixed: in-proc done, return status 0, then the final procedure done.
-			response.WriteDoneInProc(Session.GetSettings().Ⴓ, 17, 193, messageLength);
+			response.WriteDoneInProc(Session.GetSettings().Uptime, 17, 193, messageLength);
 			response.WriteReturnStatus(0);
-			response.WriteDoneProc(Session.GetSettings().Ⴓ, 0, 224, 0L);
+			response.WriteDoneProc(Session.GetSettings().Uptime, 0, 224, 0L);
 
 			return response;
 		}

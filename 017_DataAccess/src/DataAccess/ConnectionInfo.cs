@@ -25,7 +25,7 @@ internal sealed class ConnectionInfo
 
 	public string DatabaseName;
 
-	public long ConnectionId;
+	public string ConnectionId;
 
 	public string Language;
 
@@ -52,6 +52,22 @@ internal sealed class ConnectionInfo
 	public DataModelBase DataModel;
 
 	public ICloudDaemonEvent DaemonEvents;
+
+	public string RemoteAddress;
+
+	public int RemotePort;
+
+	/// <summary>
+	/// The server program's name, version and sub-build, as the login acknowledgement and the
+	/// pre-login reply give them.
+	/// </summary>
+	public string ProgramName;
+
+	public int ProgramVersion;
+
+	public short ProgramSubBuild;
+
+	public string ProtocolName;
 
 	public static byte[] SharedBuffer;
 

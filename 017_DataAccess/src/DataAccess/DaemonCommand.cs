@@ -71,13 +71,13 @@ namespace DataAccess
         {
             // Logged with the settings value ctm as the source, before anything is written to the
             // client.
-            Logger.Log(TraceLevel.Verbose, host.GetSettings().ctm, text);
+            Logger.Log(TraceLevel.Verbose, host.GetSettings().ConnectionId, text);
             try
             {
                 // The writer is marked pending before the error is written, so the error goes out
                 // as part of the current response.
                 this.Connection.SetIsPending(true);
-                this.Connection.WriteError(host.GetUptime(), 0, 1, 16, text, host.GetSettings().ctd,
+                this.Connection.WriteError(host.GetUptime(), 0, 1, 16, text, host.GetSettings().ServerName,
                     null, 1);
                 // The error is followed by a packet of type 2, which closes the reply to the
                 // client.

@@ -221,25 +221,25 @@ namespace DataAccess
             d.Daemon = this;
 			// Every new session starts on the 2012 protocol version with a 4096-byte packet size,
 			// whatever PACKETSIZE was configured to.
-			d.TdsVersion = TDSProtocol.TDS_VERSION_SQLSVR_2012;
-            d.PacketSize = 4096L;
+			d.Uptime = TDSProtocol.TDS_VERSION_SQLSVR_2012;
+            d.PacketSize = 4096;
 
             // Server, Timeout and Status are copied from the shared server state each time a
             // session opens, so a Config call affects only sessions opened after it.
             ssq = IsTransportReady();
-            d.Server = ssq.Server;
-            d.Timeout = ssq.Timeout;
+            d.ProgramName = ssq.Server;
+            d.ProgramVersion = ssq.Timeout;
 
-            d.Status = ssq.Status;
+            d.ProgramSubBuild = ssq.Status;
             d.Variables = this.OpenFile();
-            d.ConnectedAt = MIRORELDateTime.Now();
+            d.LoginTime = MIRORELDateTime.Now();
             d.Settings = new TDSSettings();
             d.SessionVariables = new TDSVariables();
             d.SessionId = UpdateTimeout();
             d.Variables.Set(ReturnValueCommand.DecodeTableEntry(1079323259, 11, 8, 10L), d.SessionId);
             d.ConnectionId = id;
-            d.CloudEvents = CloudEvents;
-            d.Accounts = Accounts;
+            d.DaemonEvents = CloudEvents;
+            d.DataModel = Accounts;
             t.SetContext(d);
             return t;
         }

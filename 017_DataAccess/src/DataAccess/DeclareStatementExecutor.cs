@@ -28,8 +28,8 @@ namespace DataAccess
             // Send an Okay response
             object f = new TDSWriter();
             // An empty DONE token acknowledges the DECLARE so the client can go on.
-            TDSProtocol.WriteDONE((TDSWriter)f, ((ConnectionInfo)d).DoneStatus, 2, 0, 0L);
-            object g = new RawPayloadResponse((int)((ConnectionInfo)d).PacketNumber, (short)4, (d as ConnectionInfo).SessionId, PrimaryRequest.GetWriter(), ((TDSWriter)f).GetBytes());
+            TDSProtocol.WriteDONE((TDSWriter)f, ((ConnectionInfo)d).Uptime, 2, 0, 0L);
+            object g = new RawPayloadResponse((int)((ConnectionInfo)d).PacketSize, (short)4, (d as ConnectionInfo).SessionId, PrimaryRequest.GetWriter(), ((TDSWriter)f).GetBytes());
 
             return g as TdsPacketWriter;
         }

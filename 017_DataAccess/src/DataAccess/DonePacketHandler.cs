@@ -23,17 +23,17 @@ namespace DataAccess
         {
             ICoreWriter rWriter = new TDSWriter();
 
-            logger.Log(LogLevel.DEBUG, connectionInfo.SourceName, "Canceling request");
+            logger.Log(LogLevel.DEBUG, connectionInfo.ConnectionId, "Canceling request");
 
             TDSProtocol.WriteDONE((TDSWriter)rWriter,
-                connectionInfo.TdsVersion,
+                connectionInfo.Uptime,
                 32,
                 253,
                 0L);
 
             // The DONE bytes go out as their own response, using the connection's current packet
             // ID and packet size.
-            TdsPacketWriter tdsThread = new RawPayloadResponse((int)connectionInfo.PacketId, (short)4, connectionInfo.PacketSize, socketWriter,
+            TdsPacketWriter tdsThread = new RawPayloadResponse((int)connectionInfo.PacketSize, (short)4, connectionInfo.SessionId, socketWriter,
                 ((TDSWriter)rWriter).GetBytes());
             ((TDSWriter)rWriter).Reset();
             tdsThread.SendPacket();

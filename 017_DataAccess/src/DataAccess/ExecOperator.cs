@@ -22,7 +22,7 @@ namespace DataAccess
 			// metadata without touching the data source.
 			if (isMetadata && TDS.Core.TDSTableNameHelper.Match((EvdeFen.Sql.SqlTable)table, null, null, MetadataBuilder.CatalogFilter))
 			{
-				object columns = MetadataBuilder.BuildColumnResult(this.host.GetSettings().ctn, (EvdeFen.Sql.SqlExecStatement)statement);
+				object columns = MetadataBuilder.BuildColumnResult(this.host.GetSettings().DataModel, (EvdeFen.Sql.SqlExecStatement)statement);
 				this.Connection.HandleResult((MelmeTro.core.ITDSResult)columns);
 				return (TdsPacketWriter)this.Connection;
 			}

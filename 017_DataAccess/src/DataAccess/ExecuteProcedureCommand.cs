@@ -21,7 +21,7 @@ namespace DataAccess
 
 		public override TdsPacketWriter CreateResponse(TDS_ParameterData[] parameters)
 		{
-			string catalog = Session.GetSettings().ctb;
+			string catalog = Session.GetSettings().DatabaseName;
 			object dataSource = Session.GetDataSource(catalog);
 			if (dataSource == null)
 			{

@@ -39,7 +39,7 @@ namespace DataAccess {
 			transactionDescriptor[0] = (byte)((transactionId >> 0) & 0xff);
 
 			this.host = parent;		
-			packetWriter = new ResultSetResponse((int)host.GetSettings().ctc, host.GetSettings().ctj, writer, host);
+			packetWriter = new ResultSetResponse((int)host.GetSettings().PacketSize, host.GetSettings().SessionId, writer, host);
 		}
 
 		public void SendAttention() {
@@ -105,20 +105,20 @@ namespace DataAccess {
 			bool bEncryptAll = false;
 
 			TDSReader loginReader = new TDSReader(p.body);
-			connectionInfo.Ⴀ = TDSProtocol.ParsePLOption(loginReader);
+			connectionInfo.LoginOptions = TDSProtocol.ParsePLOption(loginReader);
 
-			encrypt = connectionInfo.Ⴀ.encryption;
+			encrypt = connectionInfo.LoginOptions.encryption;
 
 			// Server-side column of the matrix: 0 when encryption is available, 2 when the option
 			// is off, 1 when encrypting everything as well.
 			useEncryption = 0;
 			
-			bEncrypt = connectionInfo.ctf.Find(ConnectionOption.DecodeString(10, 1116064339, 0)).GetBoolean();
+			bEncrypt = connectionInfo.Variables.Find(ConnectionOption.DecodeString(10, 1116064339, 0)).GetBoolean();
 
 			if (!bEncrypt)
 				useEncryption = 2;
 
-			bEncryptAll = connectionInfo.ctf.Find(ReturnValueCommand.DecodeTableEntry(1079323201, 6, 2, 3L)).GetBoolean();
+			bEncryptAll = connectionInfo.Variables.Find(ReturnValueCommand.DecodeTableEntry(1079323201, 6, 2, 3L)).GetBoolean();
 
 			if (bEncryptAll && bEncrypt)
 				useEncryption = 1;
@@ -133,12 +133,12 @@ namespace DataAccess {
 
 			// Stored on the connection so later handling can follow the negotiated value sent back
 			// in this response.
-			connectionInfo.ctl = useEncryption;
+			connectionInfo.Options = useEncryption;
 			TDSWriter respWriter = new TDSWriter();
 
-			TDSProtocol.WritePLOption(respWriter, connectionInfo.Ⴍ, connectionInfo.Ⴃ, connectionInfo.Ⴀ.mars != 0, useEncryption);	
+			TDSProtocol.WritePLOption(respWriter, connectionInfo.ProgramVersion, connectionInfo.ProgramSubBuild, connectionInfo.LoginOptions.mars != 0, useEncryption);	
 
-			RawPayloadResponse ssWriter = new RawPayloadResponse(4096, 4, connectionInfo.ctj, socketWriter, respWriter.GetBytes());
+			RawPayloadResponse ssWriter = new RawPayloadResponse(4096, 4, connectionInfo.SessionId, socketWriter, respWriter.GetBytes());
 
 			ssWriter.SendPacket();
 		}

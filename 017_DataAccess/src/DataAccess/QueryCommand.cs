@@ -22,7 +22,7 @@ namespace DataAccess
             : base( host, 13, logger )
         {
             this.writer = writer;
-            this.state.Cursor = new StatementRouter( host.GetSettings().ctm , host, Logger );
+            this.state.Cursor = new StatementRouter( host.GetSettings().ConnectionId , host, Logger );
         }
 
         /// <summary>

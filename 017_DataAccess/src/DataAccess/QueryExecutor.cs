@@ -36,7 +36,7 @@ namespace DataAccess
                     new RemoveQualifier((QryNormalizePipeLine)null).Normalize(a.GetSelect(), null);
                 }
 
-                new TdsQryNormalizer(SecondaryRequest.GetSettings().NormalizerOptions).Modify(a);
+                new TdsQryNormalizer(SecondaryRequest.GetSettings().ConnectionId).Modify(a);
                 object e = ((DaemonDataSource)d).ExecuteQuery(a, DaemonCommand.ToParameterCollection(b), 0);
 
                 l = new TDSGeneralResult(a.GetStatement().GetTable(), e as EvdeFen.Sql.IResultSet, SecondaryRequest.GetUptime());

@@ -20,17 +20,17 @@ namespace DataAccess
 
         public override void HandlePacket(TDSPacket packet)
         {
-            TDS_RPCBatch rpcBatch = TDSProtocol.ParseRPC(new TDSReader(packet.body), connectionInfo.TdsVersion);
+            TDS_RPCBatch rpcBatch = TDSProtocol.ParseRPC(new TDSReader(packet.body), connectionInfo.Uptime);
 
             // A null ProcName means the client named the procedure by ID, so the logged name is
             // looked up from ProcID instead.
             if (rpcBatch.ProcName != null)
             {
-                logger.Log(LogLevel.DEBUG, connectionInfo.SourceName, CoreLogMessages.LocalizedMessage("Procedure: {0}", new object[] { rpcBatch.ProcName }));
+                logger.Log(LogLevel.DEBUG, connectionInfo.ConnectionId, CoreLogMessages.LocalizedMessage("Procedure: {0}", new object[] { rpcBatch.ProcName }));
             }
             else
             {
-                logger.Log(LogLevel.DEBUG, connectionInfo.SourceName, CoreLogMessages.LocalizedMessage("System procedure: {0}", new object[] { TDS_RPCBatch.GetProcName(rpcBatch.ProcID) }));
+                logger.Log(LogLevel.DEBUG, connectionInfo.ConnectionId, CoreLogMessages.LocalizedMessage("System procedure: {0}", new object[] { TDS_RPCBatch.GetProcName(rpcBatch.ProcID) }));
             }
 
             if (rpcBatch.Parameters != null)
@@ -39,11 +39,11 @@ namespace DataAccess
                 for (int i = 0; i < parameters.Length; i++)
                 {
                     TDS_ParameterData param = parameters[i];
-                    logger.Log(LogLevel.DEBUG, connectionInfo.SourceName, CoreLogMessages.LocalizedMessage("Parameter: {0}, Value: {1}", new object[] { param.ParamName, param.Value }));
+                    logger.Log(LogLevel.DEBUG, connectionInfo.ConnectionId, CoreLogMessages.LocalizedMessage("Parameter: {0}, Value: {1}", new object[] { param.ParamName, param.Value }));
                 }
             }
 
-            TdsPacketWriter worker = new ResultSetResponse((int)connectionInfo.PacketId, connectionInfo.PacketSize, socketWriter, Context);
+            TdsPacketWriter worker = new ResultSetResponse((int)connectionInfo.PacketSize, connectionInfo.SessionId, socketWriter, Context);
             RpcRequestDispatcher dispatcher = new RpcRequestDispatcher(Context, logger);
             TdsCommandHandler handler = dispatcher.CreateRpcHandler(rpcBatch, worker);
 
@@ -74,16 +74,16 @@ namespace DataAccess
                 object met = Context.GetMetrics();
                 if (met != null)
                 {
-                    string dbName = Context.GetSettings().GetDBname();
-                    string user = Context.GetSettings().User;
-                    ((IDaemonMetrics)met).QueryExecuted(Constants.SourceName, Context.GetSettings().connectionId, dbName, user, nTime, bIsClosed);
+                    string dbName = Context.GetSettings().GetDriverName();
+                    string user = Context.GetSettings().UserName;
+                    ((IDaemonMetrics)met).QueryExecuted(Constants.SourceName, Context.GetSettings().DatabaseName, dbName, user, nTime, bIsClosed);
                 }
 
                 // Only a response that was not left pending and has a non-negative length is
                 // logged as sent.
                 if (!worker.GetIsPending() && worker.GetMessageLength() >= 0L)
                 {
-                    logger.Log(LogLevel.DEBUG, connectionInfo.SourceName, RemoteExceptions.LocalizedMessage("Sent {0} response, length: {1}, Exec time: {2}",
+                    logger.Log(LogLevel.DEBUG, connectionInfo.ConnectionId, RemoteExceptions.LocalizedMessage("Sent {0} response, length: {1}, Exec time: {2}",
                         new object[] { "RPC", worker.GetMessageLength(), nTime }));
                 }
             }

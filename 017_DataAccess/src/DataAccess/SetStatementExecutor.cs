@@ -105,8 +105,8 @@ namespace DataAccess
 
             object t = new TDSWriter();
             // The DONE token sends a zero row count, so the client gets an empty success.
-            TDSProtocol.WriteDONE((TDSWriter)t, ((ConnectionInfo)e).DoneStatus, 2, 0, 0L);
-            object r = new RawPayloadResponse((int)((ConnectionInfo)e).PacketNumber, (short)4, ((ConnectionInfo)e).SessionId, host.GetWriter(), ((TDSWriter)t).GetBytes());
+            TDSProtocol.WriteDONE((TDSWriter)t, ((ConnectionInfo)e).Uptime, 2, 0, 0L);
+            object r = new RawPayloadResponse((int)((ConnectionInfo)e).PacketSize, (short)4, ((ConnectionInfo)e).SessionId, host.GetWriter(), ((TDSWriter)t).GetBytes());
 
             return r as TdsPacketWriter;
         }
@@ -114,7 +114,7 @@ namespace DataAccess
         private void SetOption(IDaemonHost a, TDSSetStatement b)
         {
             object c = a.GetSettings();
-            ((ConnectionInfo)c).Options.Update(b.SettingKey, b.SettingValue);
+            ((ConnectionInfo)c).Settings.Update(b.SettingKey, b.SettingValue);
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace DataAccess
             {
                 object e = a.GetSettings();
 
-                object f = a.GetDataSource(((ConnectionInfo)e).DataSourceName);
+                object f = a.GetDataSource(((ConnectionInfo)e).DatabaseName);
 
                 object g = new SqlCollection<SqlColumn>();
                 (g as EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn>).Add((SqlColumn)(SqlFormulaColumn)(object)b.VariableValue);

@@ -214,8 +214,8 @@ namespace DataAccess {
          // A DONE token is written whether or not the switch succeeded, so the client always
          // receives a completed response.
          var writer = new TDS.Core.TDSWriter();
-         TDS.Core.TDSProtocol.WriteDONE(writer, this.css.Ⴃ.GetSettings().Ⴓ, 2, 0, 0L);
-         RawPayloadResponse response = new RawPayloadResponse((int)this.css.Ⴃ.GetSettings().ctc, (short)4, this.css.Ⴃ.GetSettings().ctj, this.css.Ⴃ.GetWriter(), writer.GetBytes());
+         TDS.Core.TDSProtocol.WriteDONE(writer, this.css.Ⴃ.GetSettings().Uptime, 2, 0, 0L);
+         RawPayloadResponse response = new RawPayloadResponse((int)this.css.Ⴃ.GetSettings().PacketSize, (short)4, this.css.Ⴃ.GetSettings().SessionId, this.css.Ⴃ.GetWriter(), writer.GetBytes());
          return response;
       }
    }

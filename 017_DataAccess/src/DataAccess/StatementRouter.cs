@@ -86,22 +86,22 @@ namespace DataAccess
                     // The setting ctb overrides the data source of a DaemonDataSource2 unless it
                     // equals UpsertToken.
                     if (dataSource is DaemonDataSource2
-                        && !Utilities.EqualIgnoreCase(StringTable.UpsertToken, host.GetSettings().ctb))
+                        && !Utilities.EqualIgnoreCase(StringTable.UpsertToken, host.GetSettings().DatabaseName))
                     {
-                        ((DaemonDataSource2)dataSource).SetDataSource(host.GetSettings().ctb);
+                        ((DaemonDataSource2)dataSource).SetDataSource(host.GetSettings().DatabaseName);
                     }
                     // Tables are gathered only when the select names a single table; otherwise
                     // tables stays null and no load is fired.
                     tables = SqlUtilities.GetTables(parser.GetStatement(), tableMatcher);
                 }
 
-                if (tables != null && tables.Size() > 0 && host.GetSettings().Ⴐ != null)
+                if (tables != null && tables.Size() > 0 && host.GetSettings().DaemonEvents != null)
                 {
                     try
                     {
                         // A failed database load is only logged; it never stops the select from
                         // being handled.
-                        host.GetSettings().Ⴐ.FireLoadDatabases(DatabaseName);
+                        host.GetSettings().DaemonEvents.FireLoadDatabases(DatabaseName);
                     }
                     catch (Exception ex)
                     {

@@ -38,12 +38,12 @@ namespace DataAccess {
             object obj = TDSProtocol.ParseLOGIN7(reader);
             // DbInfo is only loaded when Events is set. When it stays null, ValidateCredentials
             // returns false and every login fails.
-            if (connectionInfo.Events != null)
+            if (connectionInfo.DaemonEvents != null)
             {
-                connectionInfo.Events.FireUserAuthenticateRequest(connectionInfo.SessionId, ((TDS_LOGIN7)obj).userName);
-                connectionInfo.DbInfo = daemons.First.GetUserSession(connectionInfo.SessionId).GetDbInfo();
+                connectionInfo.DaemonEvents.FireUserAuthenticateRequest(connectionInfo.ConnectionId, ((TDS_LOGIN7)obj).userName);
+                connectionInfo.DataModel = daemons.First.GetUserSession(connectionInfo.ConnectionId).GetDbInfo();
             }
-            object connection = daemons.First.GetConnectionInfo(connectionInfo.SessionId);
+            object connection = daemons.First.GetConnectionInfo(connectionInfo.ConnectionId);
             if (connection is DaemonConnectionInfo)
             {
                 connectionInfo.RemoteAddress = ((DaemonConnectionInfo)connection).GetAddress();
@@ -63,30 +63,30 @@ namespace DataAccess {
             }
             loginName = (obj as TDS_LOGIN7).userName;
             connectionInfo.UserName = (obj as TDS_LOGIN7).userName;
-            logger.Log(2, connectionInfo.SessionId, RemoteExceptions.LocalizedMessage(ReturnValueCommand.DecodeTableEntry(1079431787, 11, 1, 8L), ((TDS_LOGIN7)obj).userName, connectionInfo.RemoteAddress, connectionInfo.RemotePort));
+            logger.Log(2, connectionInfo.ConnectionId, RemoteExceptions.LocalizedMessage(ReturnValueCommand.DecodeTableEntry(1079431787, 11, 1, 8L), ((TDS_LOGIN7)obj).userName, connectionInfo.RemoteAddress, connectionInfo.RemotePort));
             // The session TDS version only ever moves down, so a newer client is answered in the
             // older version the gateway already uses. INFO, LOGINACK and DONE below are all
             // written with this lowered value.
-            if ((obj as TDS_LOGIN7).tdsVersion < connectionInfo.TdsVersion)
+            if ((obj as TDS_LOGIN7).tdsVersion < connectionInfo.Uptime)
             {
-                connectionInfo.TdsVersion = (obj as TDS_LOGIN7).tdsVersion;
+                connectionInfo.Uptime = (obj as TDS_LOGIN7).tdsVersion;
             }
             TDSWriter writer = new TDSWriter();
             // The old database name is kept so that the ENVCHANGE reports old and new values. A
             // login that names no database still gets an ENVCHANGE, with both values equal.
-            string previousDatabase = connectionInfo.Database;
+            string previousDatabase = connectionInfo.DatabaseName;
             if ((obj as TDS_LOGIN7).database != null)
             {
-                connectionInfo.Database = (obj as TDS_LOGIN7).database;
+                connectionInfo.DatabaseName = (obj as TDS_LOGIN7).database;
             }
-            TDSProtocol.WriteENVCHANGE(writer, 1, previousDatabase, connectionInfo.Database);
+            TDSProtocol.WriteENVCHANGE(writer, 1, previousDatabase, connectionInfo.DatabaseName);
             connectionInfo.Collation = TDSCollations.GetCollaction(38735446068L);
-            connectionInfo.Properties.Update(ResponseParser.DecodeStringFromTable(6, 851927197, '¯'), connectionInfo.Collation.GetName());
+            connectionInfo.Settings.Update(ResponseParser.DecodeStringFromTable(6, 851927197, '¯'), connectionInfo.Collation.GetName());
             connectionInfo.Language = TDS_Token.DecodeCachedString(typeof(Source), 3, 1094142022);
             TDSProtocol.WriteENVCHANGE(writer, 7, null, connectionInfo.Collation.GetRaw());
             TDSProtocol.WriteENVCHANGE(writer, 2, null, connectionInfo.Language);
-            TDSProtocol.WriteINFO(writer, connectionInfo.TdsVersion, 5703, 1, 0, QueryPreparationStatement.ConcatenateValues<string, string>(ConnectionOption.DecodeString(7, 1116063493, 3), connectionInfo.Language, 739, 757), connectionInfo.ServerName, null, 1);
-            TDSProtocol.WriteLOGINACK(writer, connectionInfo.TdsVersion, 1, connectionInfo.ProgramName, connectionInfo.ProgramVersion);
+            TDSProtocol.WriteINFO(writer, connectionInfo.Uptime, 5703, 1, 0, QueryPreparationStatement.ConcatenateValues<string, string>(ConnectionOption.DecodeString(7, 1116063493, 3), connectionInfo.Language, 739, 757), connectionInfo.ServerName, null, 1);
+            TDSProtocol.WriteLOGINACK(writer, connectionInfo.Uptime, 1, connectionInfo.ProgramName, connectionInfo.ProgramVersion);
             // Both sides must be checked: a client that sends no packet size (zero) keeps the
             // current size, and an unchanged size produces no ENVCHANGE, so the client is only
             // told about real changes.
@@ -96,10 +96,10 @@ namespace DataAccess {
                 connectionInfo.PacketSize = (obj as TDS_LOGIN7).packetSize;
                 TDSProtocol.WriteENVCHANGE(writer, 4, SubExpressionWrapper.ToText<object>(previousPacketSize, 'û', 184), SubExpressionWrapper.ToText<object>(connectionInfo.PacketSize, 'ƹ', 506));
             }
-            TDSProtocol.WriteDONE(writer, connectionInfo.TdsVersion, 0, 0, 0L);
+            TDSProtocol.WriteDONE(writer, connectionInfo.Uptime, 0, 0, 0L);
             // The packet size is read after the change above, so this reply already uses the size
             // the client asked for.
-            RawPayloadResponse response = new RawPayloadResponse((int)connectionInfo.PacketSize, 4, connectionInfo.Spid, socketWriter, writer.GetBytes());
+            RawPayloadResponse response = new RawPayloadResponse((int)connectionInfo.PacketSize, 4, connectionInfo.SessionId, socketWriter, writer.GetBytes());
             response.SendPacket();
         }
 
@@ -107,11 +107,11 @@ namespace DataAccess {
         {
             // A missing user directory or an unknown user is treated like a wrong password, so the
             // caller cannot tell the three cases apart.
-            if (connectionInfo.DbInfo == null)
+            if (connectionInfo.DataModel == null)
             {
                 return false;
             }
-            UserInfoBase userInfoBase = connectionInfo.DbInfo.GetUser(user);
+            UserInfoBase userInfoBase = connectionInfo.DataModel.GetUser(user);
             if (userInfoBase == null)
             {
                 return false;
@@ -158,8 +158,8 @@ namespace DataAccess {
         public override void HandlePacket(TDSPacket packet)
         {
             object reader = new TDSReader(packet.body);
-            object obj = TDSProtocol.ParseSQLBatch(reader as TDSReader, connectionInfo.TdsVersion);
-            logger.Log(2, connectionInfo.SessionId, CoreLogMessages.LocalizedMessage(TDS_Token.DecodeCachedString(typeof(ConnectionBase), 0, 1094176739), NormalizeSqlText(((TDS_SQLBatch)obj).sqlText)));
+            object obj = TDSProtocol.ParseSQLBatch(reader as TDSReader, connectionInfo.Uptime);
+            logger.Log(2, connectionInfo.ConnectionId, CoreLogMessages.LocalizedMessage(TDS_Token.DecodeCachedString(typeof(ConnectionBase), 0, 1094176739), NormalizeSqlText(((TDS_SQLBatch)obj).sqlText)));
             SqlParser[] statements = null;
             try
             {
@@ -170,29 +170,29 @@ namespace DataAccess {
             catch (Exception ex)
             {
                 object exception = ex;
-                logger.Log(0, connectionInfo.SessionId, ProtocolException.FormatException(exception as Exception));
+                logger.Log(0, connectionInfo.ConnectionId, ProtocolException.FormatException(exception as Exception));
             }
-            ResultSetResponse response = new ResultSetResponse((int)connectionInfo.PacketSize, connectionInfo.Spid, socketWriter, daemon);
-            StatementRouter router = new StatementRouter(connectionInfo.SessionId, daemon, logger);
-            SessionBase session = (SessionBase)connectionInfo.Daemon.GetSession(connectionInfo.SessionId);
+            ResultSetResponse response = new ResultSetResponse((int)connectionInfo.PacketSize, connectionInfo.SessionId, socketWriter, daemon);
+            StatementRouter router = new StatementRouter(connectionInfo.ConnectionId, daemon, logger);
+            SessionBase session = (SessionBase)connectionInfo.Daemon.GetSession(connectionInfo.ConnectionId);
             foreach (SqlParser parser in statements ?? new SqlParser[0])
             {
                 object info = SqlStatementInfo.Create(parser.GetOriginal(), parser.GetStatement());
-                object resolver = new TableNameResolver(connectionInfo.Daemon.GetSession(connectionInfo.SessionId));
+                object resolver = new TableNameResolver(connectionInfo.Daemon.GetSession(connectionInfo.ConnectionId));
                 (resolver as TableNameResolver).WithSource(info as SqlStatementInfo);
-                DbInfoBase dbInfoBase = connectionInfo.DbInfo.GetDatabase((resolver as TableNameResolver).ResolveTableName());
+                DbInfoBase dbInfoBase = connectionInfo.DataModel.GetDatabase((resolver as TableNameResolver).ResolveTableName());
                 // Falls back to the session database when the name resolved from the statement
                 // matches no database, and also when the session database equals UpsertToken. An
                 // unresolved name with no session database ends the whole batch with an exception.
-                if (dbInfoBase == null || Utilities.EqualIgnoreCase(StringTable.UpsertToken, connectionInfo.Database))
+                if (dbInfoBase == null || Utilities.EqualIgnoreCase(StringTable.UpsertToken, connectionInfo.DatabaseName))
                 {
-                    dbInfoBase = connectionInfo.DbInfo.GetDatabase(connectionInfo.Database);
+                    dbInfoBase = connectionInfo.DataModel.GetDatabase(connectionInfo.DatabaseName);
                     if (dbInfoBase == null)
                     {
                         throw RemoteExceptions.Exception(null, ConnectionOption.DecodeString(8, 1116058497, 8), (resolver as TableNameResolver).ResolveTableName());
                     }
                 }
-                AccessController accessController = AccessController.Create(connectionInfo.DbInfo, dbInfoBase);
+                AccessController accessController = AccessController.Create(connectionInfo.DataModel, dbInfoBase);
                 // The check runs for every statement, so a denied statement stops the batch and
                 // the statements before it have already run.
                 if (!accessController.IsAuthorized(session.GetUserName(), (info as SqlStatementInfo).GetKind()))
@@ -232,7 +232,7 @@ namespace DataAccess {
                         // The user name and database reported here come from the daemon settings,
                         // not from the user who signed in on this session.
                         string userName = daemon.GetSettings().UserName;
-                        metrics.QueryExecuted(ResponseParser.DecodeStringAlternate(1, 333516962, 'j'), daemon.GetSettings().Database, driverName, userName, elapsed, flag);
+                        metrics.QueryExecuted(ResponseParser.DecodeStringAlternate(1, 333516962, 'j'), daemon.GetSettings().DatabaseName, driverName, userName, elapsed, flag);
                     }
                     // The result is only read when flag is true, which means Execute returned
                     // without throwing.
@@ -240,7 +240,7 @@ namespace DataAccess {
                     {
                         MelmeTro.core.IDaemonLogger log = logger;
                         int logLevel = 2;
-                        string sessionId = connectionInfo.SessionId;
+                        string sessionId = connectionInfo.ConnectionId;
                         string format = DaemonDataSourceFactory.ResolveName('\u0093', 8, 1485163823, typeof(Community.CsharpSqlite.Sqlite3.Lookaside));
                         object[] args = new object[3];
                         args[0] = MelmeTro.Formatters.toitalic.DecodeString(991495460, '?', 2);

@@ -45,14 +45,14 @@ namespace DataAccess
         {
             // The error is logged before anything is written, so it is recorded even if writing to
             // the client fails.
-            Logger.Log(IDaemonLogger.LogSeverity.Error, (host.GetSettings()).ctm, message);
+            Logger.Log(IDaemonLogger.LogSeverity.Error, (host.GetSettings()).ConnectionId, message);
             try
             {
                     writer.SetIsPending(true);
 
                     // Severity 16 in the TDS error token marks a user-correctable error, and the
                     // message is passed along unchanged.
-                    writer.WriteError(host.GetUptime(), 0, 1, 16, message, (host.GetSettings()).ctd, null, 1);
+                    writer.WriteError(host.GetUptime(), 0, 1, 16, message, (host.GetSettings()).ServerName, null, 1);
                     // Starts a packet of type 2 after the error token has been queued.
                     writer.BeginPacket(2, 0, 0L);
 

@@ -76,7 +76,7 @@ namespace DataAccess
 			if (StateKind.HandshakeStep1 == this.stateHolder.GetState() || StateKind.HandshakeStep2 == this.stateHolder.GetState())
 			{
 				object ssstream = this.outputBuffer.ToByteArray();
-				RawPayloadResponse blb = new RawPayloadResponse(4096, PreLoginPacketType, this.session.GetException().ctj, this.filter.Ⴐ, ssstream as byte[]);
+				RawPayloadResponse blb = new RawPayloadResponse(4096, PreLoginPacketType, this.session.GetException().SessionId, this.filter.Ⴐ, ssstream as byte[]);
 				try
 				{
 					blb.SendPacket();

@@ -20,8 +20,8 @@ namespace DataAccess
         /// </summary>
         public override void HandlePacket(TDSPacket packet)
         {
-            TDS_TransMgrReq mgtReq = TDSProtocol.Parse_TransMgrReq(new TDSReader(packet.body), connectionInfo.TdsVersion);
-            logger.Log(LogLevel.DEBUG, connectionInfo.SourceName, "Operation: " +
+            TDS_TransMgrReq mgtReq = TDSProtocol.Parse_TransMgrReq(new TDSReader(packet.body), connectionInfo.Uptime);
+            logger.Log(LogLevel.DEBUG, connectionInfo.ConnectionId, "Operation: " +
                 TDS_TransMgrReq.GetTranTypeName(mgtReq.RequestType));
 
             // A failure stored by an earlier command is reported on the next transaction request
