@@ -24,7 +24,7 @@ namespace DataAccess
 			SqlTable table = null;
 			// A name that fails to parse is reported to the client as a severity-16 protocol error
 			// rather than escaping as a raw exception.
-			try { table = TDSTableNameHelper.ParseTableName(csv); }
+			try { table = TDSTableNameHelper.ParseTableName(Query); }
 			catch (Exception ex) { throw new TDSProtocolException(16, ProtocolException.FormatException(ex), ex); }
 
 			// When the call names no catalog, or the check on the catalog text fails, the
