@@ -1,17 +1,18 @@
 namespace MelmeTro.core
 {
 	/// <summary>
-	/// Receives the counts of a gateway daemon: connections, sessions, logins and queries.
+	/// Receives the counts of a gateway daemon: its open connections and sessions after each opens or
+	/// closes, failed logins and queries.
 	/// </summary>
 	public interface IDaemonMetrics
 	{
-		void ConnectionOpened(string daemon, string host);
+		void ConnectionOpened(string daemon, int count);
 
-		void ConnectionClosed(string daemon, string host);
+		void ConnectionClosed(string daemon, int count);
 
-		void SessionOpened(string daemon, string host);
+		void SessionOpened(string daemon, int count);
 
-		void SessionClosed(string daemon, string host);
+		void SessionClosed(string daemon, int count);
 
 		void LoginFailed(string daemon, string user);
 
