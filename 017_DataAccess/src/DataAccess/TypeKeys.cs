@@ -52,7 +52,6 @@ namespace DataAccess
 	internal class CommandHeader { }
 	internal class CommandRunner { }
 	internal class CompactEncryptor { }
-	internal class ConditionalFormula { }
 	internal class ConnectionPool2 { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
