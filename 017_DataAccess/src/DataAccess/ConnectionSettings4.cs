@@ -700,13 +700,13 @@ namespace DataAccess
             {
                 CellReader column = (CellReader)descriptor.Kind.GetValueAt(i);
                 buffer.WriteText(MelmeTro.Formatters.toitalic.DecodeString(991499159, '\u0080', 2));
-                if (column.GetPrefix() != ResponseParser.DecodeStringFromTable(3, 851946174, '6'))
+                if (column.GetSecondValue() != ResponseParser.DecodeStringFromTable(3, 851946174, '6'))
                 {
                     buffer.WriteText(ResponseParser.DecodeStringFromTable(1, 851956695, 'f'));
-                    buffer.WriteText(column.GetPrefix());
+                    buffer.WriteText(column.GetSecondValue());
                 }
                 buffer.WriteText(ResponseParser.DecodeStringFromTable(6, 851954676, 'k'));
-                buffer.WriteText(column.GetUri());
+                buffer.WriteText(column.GetFirstValue());
                 buffer.WriteText(StringResolver.DecodeString(11L, null, 994163262, 8));
             }
             buffer.WriteText(TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Sql.SqlLiteralExpression), 5, 1094168030));

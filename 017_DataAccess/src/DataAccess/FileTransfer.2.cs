@@ -34,7 +34,7 @@ namespace DataAccess
 			attributeState.ႠႠ();
 			PrimarySession = null;
 			SecondarySession = null;
-			commandQueue = new CommandQueue();
+			commandQueue = new App.Messaging.StringTable();
 			buffer = new StringBuilder();
 			SetServerName(ResponseParser.DecodeStringFromTable(7, 851957647, 'Ö'));
 		}

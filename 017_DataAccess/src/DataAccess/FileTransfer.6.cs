@@ -45,19 +45,19 @@ namespace DataAccess
 		{
 			// Captures the pending text as the label before charCount moves past it; swapping
 			// these two lines would drop the text.
-			Label = commandQueue.GetText(buffer, charCount, RetryCount);
+			Label = commandQueue.r(buffer, charCount, RetryCount);
 			charCount = context.Position;
 			context.Text = ResponseParser.DecodeStringAlternate(7, 333513045, '1');
 			if (context.IsQuoted)
 			{
-				attributeState.Clear();
+				attributeState.IncrementCount();
 				ParentNode.AppendItem(Label);
 			}
 		}
 
 		private void RefreshCurrentValue()
 		{
-			context.Text = commandQueue.GetText(buffer, charCount, RetryCount);
+			context.Text = commandQueue.r(buffer, charCount, RetryCount);
 			charCount = context.Position;
 		}
 
@@ -83,7 +83,7 @@ namespace DataAccess
 				{
 					MelmeTro.core.ValueResultSet.AddItem(FirstChild, objectBean, 758, 711);
 				}
-				attributeState.Add(objectBean);
+				attributeState.AddEntry(objectBean);
 				// Context entries already bound to this prefix get the new URI before handlers are
 				// told about the mapping.
 				for (int i = 0; i < Context.CountItems(); i++)
@@ -111,7 +111,7 @@ namespace DataAccess
 				{
 					newModel = new PageData(context.Text);
 				}
-				AddRecord(newModel.LocalName, newModel.NamespaceUri, newModel.Prefix, this.TakePendingText());
+				AddRecord(newModel.BasePath, newModel.Suffix, newModel.Location, this.TakePendingText());
 			}
 			context.Text = ResponseParser.DecodeStringAlternate(3, 333513041, 'U');
 			charCount = context.Position;
@@ -142,7 +142,7 @@ namespace DataAccess
 					string a2 = context.IsIdentity ? Label : this.ParseKeyPart(Label);
 					obj = new PageData(a2);
 				}
-				this.ForwardStartElement(obj.NamespaceUri, obj.LocalName, Label, a);
+				this.ForwardStartElement(obj.Suffix, obj.BasePath, Label, a);
 				// Only escaped elements join the node tree; a node with no tail becomes the root.
 				if (context.IsEscaped)
 				{

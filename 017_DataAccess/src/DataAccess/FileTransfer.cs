@@ -10,7 +10,7 @@ namespace DataAccess
      /*Flag (bytes) characters*/
      public static byte[] ByteTable;
      private int Level;
-     private CommandQueue commandQueue;
+     private App.Messaging.StringTable commandQueue;
      private string Label;
      protected internal System.Text.StringBuilder buffer;
      protected internal ItemList ParentNode;

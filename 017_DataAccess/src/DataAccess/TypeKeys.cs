@@ -129,6 +129,7 @@ namespace DataAccess
 	}
 	internal class NodeVisitor { }
 	internal class PacketWriter2 { }
+	internal class PageHandle { }
 	internal class PairEncoder { }
 	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }

@@ -5,3 +5,8 @@ namespace MelmeTro
 {
 	internal class MIRORELEventService { }
 }
+
+namespace MelmeTro.ODBC.Remoting.Internals
+{
+	internal class ODBCMethods { }
+}
