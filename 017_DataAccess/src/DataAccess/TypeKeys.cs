@@ -26,7 +26,9 @@ namespace DataAccess
 	internal class BatchStatement { }
 	internal class BinaryExpression2 { }
 	internal class BlockEncoder4 { }
+	internal class BlockFormatter { }
 	internal class BufferedSink2 { }
+	internal class BufferedStream { }
 	internal class CacheResetStatement { }
 	internal class CacheSession { }
 	internal class CertificateHolder2
@@ -174,6 +176,7 @@ namespace DataAccess
 	internal class SignedKeyDecoder { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
+	internal class StatusHolder { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
 	internal class StreamMarker { }
@@ -191,10 +194,12 @@ namespace DataAccess
 		internal class ႷႨႼ { }
 		internal class ႷႭႨ { }
 	}
+	internal class SymmetricStream { }
 	internal class SyslogSession { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
+	internal class TextLineFormatter { }
 	internal class TextPager { }
 	internal class TextRecord { }
 	internal class TftpTransfer { }
