@@ -131,7 +131,6 @@ namespace DataAccess
 	}
 	internal class NodeVisitor { }
 	internal class PacketWriter2 { }
-	internal class PageHandle { }
 	internal class PairEncoder { }
 	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }
