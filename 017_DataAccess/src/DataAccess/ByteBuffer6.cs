@@ -619,6 +619,14 @@ namespace DataAccess
             TrimEnd();
         }
 
+        /// <summary>
+        /// Strips the character from both ends (a quoted value's quotes).
+        /// </summary>
+        public void TrimChar(char value)
+        {
+            SetText(GetText().Trim(value));
+        }
+
         #endregion
 
         #region searching and comparing
