@@ -462,7 +462,7 @@ namespace DataAccess
 				{
 					rsa.SetPeerKey(GetBaseText());
 					rsa.SetInputBytes(signature);
-					rsa.SetReceivedBytes(keyBytes);
+					rsa.SetMessage(keyBytes);
 					if (!rsa.FinishSession())
 					{
 						throw new AppException(604, ResponseParser.DecodeStringAlternate(8, 333563832, '\u009E'));

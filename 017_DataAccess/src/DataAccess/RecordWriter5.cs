@@ -94,8 +94,8 @@ namespace DataAccess
 			if (kind == 0)
 			{
 				rsa.SetKeyHandle(descriptor);
-				rsa.ႠႥ(bytes);
-				rsa.ႠႰႰ();
+				rsa.SetMessage(bytes);
+				rsa.Sign();
 				// Each branch converts its raw output the same way before storing it in result.
 				result.ႠႰ(StringDecoder.DecodeAll(StringDecoder.TransformBytes(rsa.ReadPayload(), false)));
 			}

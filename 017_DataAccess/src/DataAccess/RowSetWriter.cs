@@ -258,7 +258,7 @@ namespace DataAccess {
 				RsaSession rsa = new RsaSession(null, new object());
 				rsa.SetLocalKey(descriptor);
 				rsa.SetStatusBit(source.IsCompressed());
-				rsa.SetKeyData(key.ReadBytes());
+				rsa.SetMessage(key.ReadBytes());
 
 				if (buffers.Statistics.GetLength() > 0) {
 					rsa.SetIssuer(buffers.Statistics.GetText());
