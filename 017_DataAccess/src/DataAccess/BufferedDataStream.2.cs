@@ -352,7 +352,7 @@ namespace DataAccess
 				{
 					throw new ProtocolException(223, MelmeTro.core.ConnectionOption.DecodeString(8, 1116050584, 7));
 				}
-				if (DeferredResult.IsLegacyMode && TDS.Core.TDS_ParamsFMt.IsSamePointer(certificate.GetHandle(), IntPtr.Zero, 425, 420))
+				if (DeferredResult.IsLegacyMode && TDS.Core.TDS_ParamsFMt.IsSamePointer(certificate.GetStoreHandle(), IntPtr.Zero, 425, 420))
 				{
 					throw new ProtocolException(281, StringResolver.DecodeString(8L, null, 994138066, 7));
 				}

@@ -48,5 +48,75 @@ namespace DataAccess
 		{
 			return GetSubjectName();
 		}
+
+		// Accessors under the names the chain builder (ConfigTables), the key readers and the TLS
+		// engine's certificate check call them, as ConnectionDescriptor's for the same holder.
+		public string ႣႨႭ()
+		{
+			return GetIssuerName();
+		}
+
+		public byte[] ႼႳ()
+		{
+			return GetRawCertBytes();
+		}
+
+		public object ႣႣႠ()
+		{
+			return GetPrivateKey();
+		}
+
+		public object ႣႣႤ()
+		{
+			return GetAsymmetricKey();
+		}
+
+		public string ႣႨႠ()
+		{
+			return GetStoreDataText();
+		}
+
+		public bool ႣႨႳ()
+		{
+			return HasPrivateKey();
+		}
+
+		public int ႣႨႼ()
+		{
+			return GetKeyType();
+		}
+
+		public int ႣႨႨ()
+		{
+			return GetValidityState();
+		}
+
+		public string ႼႥ()
+		{
+			return GetSubjectAltNameText();
+		}
+
+		public string ႣႣႭ()
+		{
+			return GetSignatureAlgorithm();
+		}
+
+		/// <summary>
+		/// The chain, each entry as a Certificate (the TLS engine sends them in order).
+		/// </summary>
+		public Certificate[] ႠႼ()
+		{
+			App.Messaging.CertificateHolder[] chain = GetChain();
+			if (chain == null)
+			{
+				return null;
+			}
+			Certificate[] result = new Certificate[chain.Length];
+			for (int index = 0; index < chain.Length; index++)
+			{
+				result[index] = chain[index] as Certificate ?? new Certificate(chain[index].GetRawCertBytes());
+			}
+			return result;
+		}
 	}
 }

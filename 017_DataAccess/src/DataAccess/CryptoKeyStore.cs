@@ -441,7 +441,7 @@ namespace DataAccess
             {
                 return serverPublicKey;
             }
-            INodeLinked publicKey = (INodeLinked)key.GetPublicKey();
+            INodeLinked publicKey = (INodeLinked)key.GetAsymmetricKey();
             RSAParameters parameters = default(RSAParameters);
             if (publicKey != null)
             {
@@ -481,7 +481,7 @@ namespace DataAccess
             {
                 throw new ProtocolException(278, DaemonDataSourceFactory.ResolveName('±', 3, 1485170386, typeof(NullCriteriaFormulaRewriter)));
             }
-            ICompositeWriter publicKey = (ICompositeWriter)key.GetPublicKey();
+            ICompositeWriter publicKey = (ICompositeWriter)key.GetAsymmetricKey();
             DSAParameters parameters = default(DSAParameters);
             if (publicKey != null)
             {
