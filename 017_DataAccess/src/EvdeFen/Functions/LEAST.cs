@@ -6,7 +6,7 @@ using DataAccess;
 
 namespace EvdeFen.Functions
 {
-	internal class LEAST : DbFunction
+	internal partial class LEAST : DbFunction
 	{
 		private const int TypeByte = 1;
 		private const int TypeDateTime = 6;
@@ -390,23 +390,6 @@ namespace EvdeFen.Functions
 			App.Messaging.FunctionArgument result = new App.Messaging.FunctionArgument(meta, null);
 
 			return result as IFunctionArg;
-		}
-
-		internal sealed class LeastState
-		{
-			internal string SchemaName;
-			internal ParserOptions ColumnInfo;
-			internal string TableName;
-			internal string AliasName;
-			internal App.Messaging.PathTokenizer LeftOperand;
-			internal App.Messaging.PathTokenizer RightOperand;
-			internal App.Messaging.PathTokenizer ResultOperand;
-			internal App.Messaging.PathTokenizer MinOperand;
-			internal App.Messaging.PathTokenizer MaxOperand;
-
-			internal LeastState()
-			{
-			}
 		}
 
 		internal sealed class DataSourceContext
