@@ -478,7 +478,7 @@ namespace DataAccess
 				{
 					// The offset of 3 must equal the length of the prefix tested above. Changing
 					// one without the other shifts the pattern.
-					return WildcardMatcher.MatchPatternIgnoreCase(b, StringDecoder.SubstringFrom(token, 3), true);
+					return App.Messaging.WildcardMatcher3.IsMatchWithCase(b, StringDecoder.SubstringFrom(token, 3), true);
 				}
 			}
 			return false;
@@ -499,12 +499,12 @@ namespace DataAccess
 			{
 				string token = (string)StringConverter2.Ⴃ<string>((string)tokens.GetValueAt(index), 'ˣ', '˹');
 				if (StringMatcher3.Ⴀ<string, string>(token, DaemonDataSourceFactory.ResolveName('\u008F', 8, 1485170386, typeof(Endpoint)), 'Ŭ', 'Č')
-					&& WildcardMatcher.MatchPatternIgnoreCase(b, StringDecoder.SubstringFrom(token, 4), true))
+					&& App.Messaging.WildcardMatcher3.IsMatchWithCase(b, StringDecoder.SubstringFrom(token, 4), true))
 				{
 					return true;
 				}
 				if (StringMatcher3.Ⴀ<string, string>(token, StringResolver.DecodeString(7L, null, 994094651, 5), 'ϵ', 'Ε')
-					&& WildcardMatcher.MatchPatternIgnoreCase(b, StringDecoder.SubstringFrom(token, 3), true))
+					&& App.Messaging.WildcardMatcher3.IsMatchWithCase(b, StringDecoder.SubstringFrom(token, 3), true))
 				{
 					return true;
 				}
