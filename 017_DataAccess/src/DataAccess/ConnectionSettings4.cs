@@ -891,9 +891,9 @@ namespace DataAccess
             internal HashState2 Hash;
             internal Poly1305 Mac;
             internal long Counter;
-            internal int Position;
+            internal int TagBits;
             internal byte[] Key;
-            internal long Length;
+            internal long DataLength;
 
             internal CipherContext()
             {
