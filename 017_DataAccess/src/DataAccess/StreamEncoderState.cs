@@ -18,7 +18,7 @@ namespace DataAccess
 		public bool IsFirst = true;
 		public ulong TotalBits = 0uL;
 		public ulong ProcessedBits = 0uL;
-		public ulong[] StateWords = null;
+		public ulong[] InputWords = null;
 		public ulong[] OutputWords = null;
 		public byte[] Residue = null;
 		public uint[] RoundKeys = null;
