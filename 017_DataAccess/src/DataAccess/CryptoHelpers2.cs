@@ -8,8 +8,9 @@ namespace DataAccess
 	/// Static helpers of the OpenPGP code: algorithms by their OpenPGP numbers (hash 1 MD5, 2 SHA-1,
 	/// 3 RIPEMD-160, 8 to 11 SHA-256, SHA-384, SHA-512, SHA-224; cipher 2 TripleDES, 7 to 9 AES with
 	/// 128 to 256 bit keys), hashing and cipher settings, byte and number writing into ByteBuffer6,
-	/// the two-byte checksum and the CRC-24 table of armor. The names, messages and codes of its
-	/// lookups sit in tables of their own, which are never filled.
+	/// the two-byte checksum, the CRC-24 table of armor, and the keyring files' paths and reads.
+	/// The names, messages and codes of its lookups sit in tables of their own, which are never
+	/// filled.
 	/// </summary>
 	internal static class CryptoHelpers2
 	{
@@ -394,6 +395,88 @@ namespace DataAccess
 		public static bool IsIdentifierChar(char value)
 		{
 			return char.IsLetterOrDigit(value);
+		}
+
+		/// <summary>
+		/// Whether a keyring location is a directory to join the two key file names to (or no
+		/// location at all), rather than one file (015's PgpHelper.IsRemotePath).
+		/// </summary>
+		public static bool IsMatchingPattern(string path, string publicFileName, string secretFileName)
+		{
+			if (path == null || path.Length <= 0)
+			{
+				return true;
+			}
+			return IsValidIdentifier(path);
+		}
+
+		/// <summary>
+		/// The path of a key file: the file name alone without a location, joined to a directory
+		/// unless the name is absolute (a leading separator or a drive letter), and the location
+		/// itself when it is a file.
+		/// </summary>
+		public static void WriteNamedValue(string path, string fileName, ByteBuffer6 output)
+		{
+			if (path == null || path.Length <= 0)
+			{
+				output.SetText(fileName);
+			}
+			else if (IsValidIdentifier(path))
+			{
+				bool absolute = fileName.Length > 0 && (fileName[0] == '\\' || fileName[0] == '/' || fileName.IndexOf(':') == 1);
+				if (absolute)
+				{
+					output.SetText(fileName);
+				}
+				else
+				{
+					output.SetText(path);
+					if (!path.EndsWith("\\") && !path.EndsWith("/"))
+					{
+						output.Append(FileLocator.Separator());
+					}
+					output.Append(fileName);
+				}
+			}
+			else
+			{
+				output.SetText(path);
+			}
+		}
+
+		/// <summary>Whether a file or directory exists at the path.</summary>
+		public static bool IsStrictlyValid(string path)
+		{
+			return new FileLocator(path).HasFile();
+		}
+
+		/// <summary>Whether the path is an existing directory.</summary>
+		public static bool IsValidIdentifier(string path)
+		{
+			return new FileLocator(path).Exists();
+		}
+
+		/// <summary>
+		/// Appends the file's bytes to output; a read error is code 115.
+		/// </summary>
+		public static void CopyStreamToBuffer(string fileName, ByteBuffer6 output)
+		{
+			byte[] buffer = new byte[4096];
+			try
+			{
+				using (System.IO.FileStream stream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+				{
+					int count;
+					while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
+					{
+						output.Append(buffer, count);
+					}
+				}
+			}
+			catch (System.IO.IOException ex)
+			{
+				throw new AppException(115, "Read key file error: " + AppException.GetMessage(ex));
+			}
 		}
 	}
 }
