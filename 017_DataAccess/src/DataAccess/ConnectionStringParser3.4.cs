@@ -37,7 +37,7 @@ namespace DataAccess
 					match = entry;
 					break;
 				}
-				if (StringDecoder.EqualsIgnoreCase(entryKey, keyName) || StringDecoder.EqualsIgnoreCase(KeyExporter.RewriteStatement(entryKey), KeyExporter.RewriteStatement(keyName)))
+				if (StringDecoder.EqualsIgnoreCase(entryKey, keyName) || StringDecoder.EqualsIgnoreCase(ConfigTables.SplitFields(entryKey), ConfigTables.SplitFields(keyName)))
 				{
 					match = entry;
 					break;
@@ -46,7 +46,7 @@ namespace DataAccess
 				// replaces an earlier match found in the loop.
 				if (match == null
 					&& (IndexEncoder.IndexOfSequence<string, string>(StringConverter2.Fold<string>(entryKey, 'Ϝ', 'φ'), StringConverter2.Fold<string>(keyName, 'ɡ', 'ɻ'), 596, 587) > -1
-						|| IndexEncoder.IndexOfSequence<string, string>(StringConverter2.Fold<string>(KeyExporter.RewriteStatement(entryKey), '\u034F', '͕'), KeyExporter.RewriteStatement(StringConverter2.Fold<string>(keyName, 'g', '}')), 410, 389) > -1))
+						|| IndexEncoder.IndexOfSequence<string, string>(StringConverter2.Fold<string>(ConfigTables.SplitFields(entryKey), '\u034F', '͕'), ConfigTables.SplitFields(StringConverter2.Fold<string>(keyName, 'g', '}')), 410, 389) > -1))
 				{
 					match = entry;
 				}

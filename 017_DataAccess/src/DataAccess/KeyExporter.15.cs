@@ -83,14 +83,14 @@ namespace DataAccess
 				MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(candidates, candidate, 878, 863);
 			}
 			ConnectionDescriptor current = descriptor;
-			string issuer = RewriteStatement(current.GetDescription());
+			string issuer = ConfigTables.SplitFields(current.GetDescription());
 			int index = 0;
 			while (index < candidates.CountItems())
 			{
 				ConnectionDescriptor candidate = (ConnectionDescriptor)candidates.GetValueAt(index);
 				try
 				{
-					if (!SmpSessionTable.KeysEqual<string, string>(RewriteStatement(candidate.GetTableName()), issuer, 'ŀ', 'Į') || !ႰႳႣ(current.GetEncoded(), candidate.GetEncoded()))
+					if (!SmpSessionTable.KeysEqual<string, string>(ConfigTables.SplitFields(candidate.GetTableName()), issuer, 'ŀ', 'Į') || !ႰႳႣ(current.GetEncoded(), candidate.GetEncoded()))
 					{
 						index++;
 						continue;
@@ -102,7 +102,7 @@ namespace DataAccess
 				{
 				}
 				candidates.RemoveIndex(index);
-				issuer = RewriteStatement(current.GetDescription());
+				issuer = ConfigTables.SplitFields(current.GetDescription());
 				// After each removal the scan restarts from the front, because the issuer has
 				// changed.
 				index = 0;

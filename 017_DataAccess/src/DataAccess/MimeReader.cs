@@ -168,11 +168,11 @@ namespace DataAccess
                 if (name == ResponseParser.DecodeStringFromTable(2, 851956682, '<'))
                     match = entry;
                 else if (StringDecoder.EqualsIgnoreCase(keyName, name)
-                    || StringDecoder.EqualsIgnoreCase(KeyExporter.RewriteStatement(keyName), KeyExporter.RewriteStatement(name)))
+                    || StringDecoder.EqualsIgnoreCase(ConfigTables.SplitFields(keyName), ConfigTables.SplitFields(name)))
                     match = entry;
                 else if (match == null
                     && (keyName.ToLower().IndexOf(name.ToLower()) > -1
-                        || KeyExporter.RewriteStatement(keyName).ToLower().IndexOf(KeyExporter.RewriteStatement(name.ToLower())) > -1))
+                        || ConfigTables.SplitFields(keyName).ToLower().IndexOf(ConfigTables.SplitFields(name.ToLower())) > -1))
                     match = entry;
 
                 // A byte match on the payload overrides any name match, and a later entry replaces
