@@ -32,7 +32,7 @@ internal abstract class AesCipherBase : BlockCipher
 		NativeHandle = IntPtr.Zero;
 		nint emptyHandle;
 		emptyHandle = IntPtr.Zero;
-		keyHandle.Value = emptyHandle;
+		keyHandle.Handle = emptyHandle;
 		keyObject = IntPtr.Zero;
 		base.Identifier = NativeCrypto.ConstText05;
 		base.IsEnabled = false;
@@ -107,10 +107,10 @@ internal abstract class AesCipherBase : BlockCipher
 			keyObject = IntPtr.Zero;
 		}
 
-		if (ScriptBuilder.HandlesDiffer(keyHandle.Value, IntPtr.Zero, 102, '\u0007'))
+		if (ScriptBuilder.HandlesDiffer(keyHandle.Handle, IntPtr.Zero, 102, '\u0007'))
 		{
-			NativeCrypto.DestroyKey(keyHandle.Value);
-			keyHandle.Value = IntPtr.Zero;
+			NativeCrypto.DestroyKey(keyHandle.Handle);
+			keyHandle.Handle = IntPtr.Zero;
 		}
 	}
 
@@ -157,7 +157,7 @@ internal abstract class AesCipherBase : BlockCipher
 		NetworkUtilities.CopyBytes(MelmeTro.core.SQLBrokerPrivilegeInfo.GetKeyValue<System.Security.Cryptography.SymmetricAlgorithm>(this, '\u034d', 768), 0, blob, offset, MelmeTro.core.SQLBrokerPrivilegeInfo.GetKeyValue<System.Security.Cryptography.SymmetricAlgorithm>(this, '^', 19).Length);
 		uint result;
 		// A non-zero native status throws, and the status number is put into the message.
-		result = NativeCrypto.ImportKey(NativeHandle, IntPtr.Zero, NativeCrypto.QueryResultSetToken, out keyHandle.Value, keyObject, objectLength, blob, blob.Length, 0u);
+		result = NativeCrypto.ImportKey(NativeHandle, IntPtr.Zero, NativeCrypto.QueryResultSetToken, out keyHandle.Handle, keyObject, objectLength, blob, blob.Length, 0u);
 
 		bool imported;
 		imported = (result == 0u);
@@ -402,11 +402,11 @@ internal abstract class AesCipherBase : BlockCipher
 				}
 				else if (encrypting)
 				{
-					result = NativeCrypto.EncryptData(state.Owner.keyHandle.Value, buffer as byte[], tagBuffer, ref context);
+					result = NativeCrypto.EncryptData(state.Owner.keyHandle.Handle, buffer as byte[], tagBuffer, ref context);
 				}
 				else
 				{
-					result = NativeCrypto.DecryptData(state.Owner.keyHandle.Value, buffer as byte[], tagBuffer, ref context);
+					result = NativeCrypto.DecryptData(state.Owner.keyHandle.Handle, buffer as byte[], tagBuffer, ref context);
 				}
 			}
 			finally
