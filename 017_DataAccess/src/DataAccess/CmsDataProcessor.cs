@@ -632,7 +632,7 @@ namespace DataAccess
                     for (int ap = 0; ap < attributes.CountItems(); ap++)
                     {
                         ConverterSequence attribute = (ConverterSequence)attributes.GetValueAt(ap);
-                        string attributeName = attribute.Primary.Value;
+                        string attributeName = attribute.Primary.Title;
                         string attributeValue;
                         // Tag 30 is a BMPString, which needs its own text decoding. Every other
                         // string type is decoded with the default decoding.
@@ -846,7 +846,7 @@ namespace DataAccess
                     for (int s = 0; s < signerInfo.dataWriter.GetCount(); s++)
                     {
                         PairBuilder attribute = (PairBuilder)signerInfo.dataWriter.GetChild(s);
-                        if (SmpSessionTable.KeysEqual<string, string>(attribute.Keys.Value, ReturnValueCommand.DecodeTableEntry(1079440018, 22, 6, 11L), 'ȶ', 'ɘ'))
+                        if (SmpSessionTable.KeysEqual<string, string>(attribute.Keys.Title, ReturnValueCommand.DecodeTableEntry(1079440018, 22, 6, 11L), 'ȶ', 'ɘ'))
                         {
                             ConverterWalker values = (ConverterWalker)attribute.Values;
                             // The message digest attribute must have exactly one value, and that
@@ -864,7 +864,7 @@ namespace DataAccess
                             }
                             digestFound = true;
                         }
-                        else if (SmpSessionTable.KeysEqual<string, string>(attribute.Keys.Value, MelmeTro.Formatters.toitalic.DecodeString(991517027, '\u0099', 1), 'n', '\0'))
+                        else if (SmpSessionTable.KeysEqual<string, string>(attribute.Keys.Title, MelmeTro.Formatters.toitalic.DecodeString(991517027, '\u0099', 1), 'n', '\0'))
                         {
                             ConverterWalker values = (ConverterWalker)attribute.Values;
                             if (values.GetCount() >= 1)
@@ -872,7 +872,7 @@ namespace DataAccess
                                 pData.TrailerLabel = FormatDistinguishedName(((MessageBase)values.GetChild(0)).Buffer);
                             }
                         }
-                        else if (SmpSessionTable.KeysEqual<string, string>(attribute.Keys.Value, MelmeTro.core.MIMEPart.DecodeString(null, 7, 'a', 278923427), 'ʘ', '˶'))
+                        else if (SmpSessionTable.KeysEqual<string, string>(attribute.Keys.Title, MelmeTro.core.MIMEPart.DecodeString(null, 7, 'a', 278923427), 'ʘ', '˶'))
                         {
                             ConverterWalker values = (ConverterWalker)attribute.Values;
                             if (values.GetCount() >= 1)

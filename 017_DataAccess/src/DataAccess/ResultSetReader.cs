@@ -161,7 +161,7 @@ namespace DataAccess
 			for (int index = 0; index < attributes.CountItems(); index++)
 			{
 				ExtendedPairBuilder attribute = (ExtendedPairBuilder)attributes.GetValueAt(index);
-				if (!SmpSessionTable.KeysEqual<string, string>(attribute.Keys.Value, attributeId, 'ʣ', 'ˍ'))
+				if (!SmpSessionTable.KeysEqual<string, string>(attribute.Keys.Title, attributeId, 'ʣ', 'ˍ'))
 				{
 					continue;
 				}

@@ -237,7 +237,7 @@ namespace DataAccess
 				for (int attributeIndex = 0; attributeIndex < attributes.CountItems(); attributeIndex++)
 				{
 					ConverterSequence attribute = (ConverterSequence)attributes.GetValueAt(attributeIndex);
-					string type = attribute.Primary.Value;
+					string type = attribute.Primary.Title;
 					string value;
 					// String type 30 is decoded with an explicit charset. Other types use the
 					// default decoding.
