@@ -34,7 +34,7 @@ namespace DataAccess
 
             ItemList headerList = new ItemList();
             QueryParser3.Parse(headerList, headers);
-            string encoding = StringConverter2.Ⴃ<string>(SmimeWrapper.ႠႠ(headerList, ResponseParser.DecodeStringFromTable(0, 851906642, '/')), '͜', '͆');
+            string encoding = StringConverter2.Ⴃ<string>(QueryParser3.FindValue(headerList, ResponseParser.DecodeStringFromTable(0, 851906642, '/')), '͜', '͆');
             // Only one decoder is ever set. The first check wins, and the alternate decoder is
             // used only when the caller allows it.
             if (SmpSessionTable.KeysEqual<string, string>(encoding, TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.dxExprTreeFunction_NC), 7, 1094141028), 's', '\u001D'))
@@ -46,12 +46,12 @@ namespace DataAccess
                 State.metadata = new Base64Decoder();
             }
 
-            ContentType = StringConverter2.Ⴃ<string>(SmimeWrapper.ႠႠ(headerList, ResponseParser.DecodeStringFromTable(8, 851952675, 'k')), 'ύ', 'ϗ');
+            ContentType = StringConverter2.Ⴃ<string>(QueryParser3.FindValue(headerList, ResponseParser.DecodeStringFromTable(8, 851952675, 'k')), 'ύ', 'ϗ');
             bool nameMissing = false;
             bool nameChanged = false;
             bool fileRenamed = false;
 
-            string name = GetFileName(SmimeWrapper.ႠႠ(headerList, nsoftware.IPWorks.ECertMgr.Ⴍ(2, 3, 675278910)));
+            string name = GetFileName(QueryParser3.FindValue(headerList, nsoftware.IPWorks.ECertMgr.Ⴍ(2, 3, 675278910)));
             nameMissing = StringDecoder.IsNullOrEmpty(name);
             // Further headers are searched only when the first lookup found no name and the mode
             // is 2 or -1.
@@ -59,10 +59,10 @@ namespace DataAccess
             {
                 try
                 {
-                    name = GetFileName(SmimeWrapper.ႠႠ(headerList, ResponseParser.DecodeStringFromTable(1, 851952682, 'ú')));
+                    name = GetFileName(QueryParser3.FindValue(headerList, ResponseParser.DecodeStringFromTable(1, 851952682, 'ú')));
                     if (StringDecoder.IsNullOrEmpty(name))
                     {
-                        name = GetParameter(SmimeWrapper.ႠႠ(headerList, ResponseParser.DecodeStringFromTable(5, 851952686, 'ì')), ResponseParser.DecodeStringFromTable(5, 851954567, 'ú'));
+                        name = GetParameter(QueryParser3.FindValue(headerList, ResponseParser.DecodeStringFromTable(5, 851952686, 'ì')), ResponseParser.DecodeStringFromTable(5, 851954567, 'ú'));
                     }
                     nameMissing = StringDecoder.IsNullOrEmpty(name);
                 }
@@ -79,10 +79,10 @@ namespace DataAccess
                 {
                     ItemList extraList = new ItemList();
                     QueryParser3.Parse(extraList, extraHeaders);
-                    name = GetFileName(SmimeWrapper.ႠႠ(extraList, nsoftware.IPWorks.ECertMgr.Ⴍ(4, 6, 675278907)));
+                    name = GetFileName(QueryParser3.FindValue(extraList, nsoftware.IPWorks.ECertMgr.Ⴍ(4, 6, 675278907)));
                     if (StringDecoder.IsNullOrEmpty(name))
                     {
-                        name = GetParameter(SmimeWrapper.ႠႠ(extraList, ResponseParser.DecodeStringFromTable(6, 851952685, 'µ')), ResponseParser.DecodeStringFromTable(6, 851954564, '¥'));
+                        name = GetParameter(QueryParser3.FindValue(extraList, ResponseParser.DecodeStringFromTable(6, 851952685, 'µ')), ResponseParser.DecodeStringFromTable(6, 851954564, '¥'));
                     }
                     nameMissing = StringDecoder.IsNullOrEmpty(name);
                 }
