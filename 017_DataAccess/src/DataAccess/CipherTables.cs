@@ -3,7 +3,7 @@ using System.Collections;
 
 namespace DataAccess
 {
-	internal sealed class CipherTables
+	internal sealed partial class CipherTables
 	{
 		public static byte[] KeyMaterialA;
 		public static byte[] KeyMaterialB;
