@@ -506,7 +506,7 @@ namespace DataAccess
         /// </summary>
         protected internal string GetIssuerName(X509Certificate2 crt)
         {
-            return DateValue2.FormatDate(crt.NotBefore, nsoftware.IPWorks.ECertMgr.DecodeText(10, 4, 675232929));
+            return DateValue.FormatDate(crt.NotBefore, nsoftware.IPWorks.ECertMgr.DecodeText(10, 4, 675232929));
         }
 
         /// <summary>
@@ -514,7 +514,7 @@ namespace DataAccess
         /// </summary>
         protected internal string GetSubjectName(X509Certificate2 crt)
         {
-            return DateValue2.FormatDate(crt.NotAfter, nsoftware.IPWorks.ECertMgr.DecodeText(2, 5, 675232928));
+            return DateValue.FormatDate(crt.NotAfter, nsoftware.IPWorks.ECertMgr.DecodeText(2, 5, 675232928));
         }
 
         protected internal JavaVector GetExtensions(X509Certificate2 crt)

@@ -107,7 +107,7 @@ namespace DataAccess
 				formats[6] = MelmeTro.core.MIMEPart.DecodeString(null, 0, '\t', (278923075L));
 				formats[7] = MelmeTro.core.MIMEPart.DecodeString(null, 8, 'g', (278923097L));
 				formats[8] = ResponseParser.DecodeStringAlternate((int) (7), 333547965, 'f');
-				result = DateValue2.ParseWithFormats(text, formats, true);
+				result = DateValue.ParseExact(text, formats, true);
 			}
 			else
 			{
@@ -120,7 +120,7 @@ namespace DataAccess
 					text = QueryPreparationStatement.ConcatenateValues<string, string>(((MelmeTro.Formatters.toitalic.DecodeString(991517559L, '\u0006', 0))), text, 632, 622);
 				}
 
-				result = DateValue2.ParseUtc(text);
+				result = DateValue.ParseDate(text);
 			}
 
 			return result;
