@@ -124,7 +124,7 @@ namespace DataAccess
                     // and the KeyExporter check on both encoded forms succeeds.
                     if (this.MatchesCertificate(A_0, A_1, A_2, A_3, candidate)
                         || (SmpSessionTable.KeysEqual<string, string>(candidate.GetTableName(), A_2, '\u03EF', '\u0381')
-                            && KeyExporter.ႰႳႣ(new ConnectionDescriptor(A_0).GetEncoded(), candidate.GetEncoded())))
+                            && KeyExporter.VerifySignature(new ConnectionDescriptor(A_0).GetEncoded(), candidate.GetEncoded())))
                     {
                         // The first match ends the search. IsReady and a zero status together mark
                         // the chain as accepted.
