@@ -206,12 +206,12 @@ namespace DataAccess
                     certificate.SignatureAlgorithm.Identifier.Title = signatureAlgorithm;
                     DSAParameters dsa = (DSAParameters)key;
                     byte[] signature = CryptoHelpers.SignDataWithKey(dsa, certificate.Content.GetBytes(), ReturnValueCommand.DecodeTableEntry(1079448483, 12, 0, 3L));
-                    SessionWriterStage pair = new SessionWriterStage();
+                    RelayStage pair = new RelayStage();
                     // The DSA signature is treated as two fixed 20-byte halves, bytes 0 to 19 and
                     // 20 to 39. They are wrapped as the first and second values of a pair before
                     // the encoding is stored.
-                    pair.Primary.Buffer = StringDecoder.SliceBytes(signature, 0, 20);
-                    pair.Secondary.Buffer = StringDecoder.SliceBytes(signature, 20, 20);
+                    pair.First.Buffer = StringDecoder.SliceBytes(signature, 0, 20);
+                    pair.Second.Buffer = StringDecoder.SliceBytes(signature, 20, 20);
                     encoded = pair.GetBytes();
                 }
                 else if (SmpSessionTable.KeysEqual<string, string>(keyType, ReturnValueCommand.DecodeTableEntry(1079439700, 4, 7, 14L), '̔', 'ͺ'))
@@ -219,11 +219,11 @@ namespace DataAccess
                     certificate.SignatureAlgorithm.Identifier.Title = signatureAlgorithm;
                     CipherTransform2 ecKey = (CipherTransform2)key;
                     byte[] signature = CryptoHelpers.SignDataWithKey(ecKey, certificate.Content.GetBytes(), GetCurveHashAlgorithm(signatureAlgorithm));
-                    TeeStage pair = new TeeStage();
+                    RelayStage pair = new RelayStage();
                     // The curve signature is split exactly in half. For example, a 64-byte result
                     // gives two 32-byte values. With an odd length the last byte would be dropped.
-                    pair.Left.Buffer = StringDecoder.SliceBytes(signature, 0, signature.Length / 2);
-                    pair.Right.Buffer = StringDecoder.SliceBytes(signature, signature.Length / 2, signature.Length / 2);
+                    pair.First.Buffer = StringDecoder.SliceBytes(signature, 0, signature.Length / 2);
+                    pair.Second.Buffer = StringDecoder.SliceBytes(signature, signature.Length / 2, signature.Length / 2);
                     encoded = pair.GetBytes();
                 }
                 else if (SmpSessionTable.KeysEqual<string, string>(keyType, MelmeTro.core.ConnectionOption.DecodeString(11, 1116069097, 8), '̿', '͑')
@@ -252,9 +252,9 @@ namespace DataAccess
                 certificate.SignatureAlgorithm.Identifier.Title = signatureAlgorithm;
                 DSAParameters issuerKey = (DSAParameters)BuildDsaWrapper(issuer);
                 byte[] signature = CryptoHelpers.SignDataWithKey(issuerKey, certificate.Content.GetBytes(), ReturnValueCommand.DecodeTableEntry(1079448487, 2, 4, 0L));
-                SessionWriterStage pair = new SessionWriterStage();
-                pair.Primary.Buffer = StringDecoder.SliceBytes(signature, 0, 20);
-                pair.Secondary.Buffer = StringDecoder.SliceBytes(signature, 20, 20);
+                RelayStage pair = new RelayStage();
+                pair.First.Buffer = StringDecoder.SliceBytes(signature, 0, 20);
+                pair.Second.Buffer = StringDecoder.SliceBytes(signature, 20, 20);
                 encoded = pair.GetBytes();
             }
             else if (issuer.GetStatus() == 3)

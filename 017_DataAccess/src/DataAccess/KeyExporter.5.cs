@@ -31,14 +31,14 @@ namespace DataAccess
 			if (key.GetStatus() == 2)
 			{
 				DSAParameters dsaParameters = (DSAParameters)BuildDsaWrapper(key);
-				SessionWriterStage stage = new SessionWriterStage();
+				RelayStage stage = new RelayStage();
 				// The DSA signature is stored as two separate integers. They are joined into one
-				// array, Primary first and then Secondary, because the verifier takes a single
+				// array, First and then Second, because the verifier takes a single
 				// concatenated value and swapping them would fail verification.
 				stage.ParseFrame(signer.Ⴓ.Buffer, 1);
-				byte[] signature = new byte[stage.Primary.Buffer.Length + stage.Secondary.Buffer.Length];
-				TimeHelper.CopyBlock(stage.Primary.Buffer, 0, signature, 0, stage.Primary.Buffer.Length);
-				TimeHelper.CopyBlock(stage.Secondary.Buffer, 0, signature, stage.Primary.Buffer.Length, stage.Secondary.Buffer.Length);
+				byte[] signature = new byte[stage.First.Buffer.Length + stage.Second.Buffer.Length];
+				TimeHelper.CopyBlock(stage.First.Buffer, 0, signature, 0, stage.First.Buffer.Length);
+				TimeHelper.CopyBlock(stage.Second.Buffer, 0, signature, stage.First.Buffer.Length, stage.Second.Buffer.Length);
 				// The DSA hash name is fixed here rather than looked up from the signer's
 				// algorithm identifier.
 				return CryptoHelpers.VerifyRsaSignature(dsaParameters, signature, signer.Ⴃ.GetBytes(), ReturnValueCommand.DecodeTableEntry(1079448485, 10, 6, 4L));
