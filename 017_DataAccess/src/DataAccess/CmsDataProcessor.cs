@@ -527,10 +527,10 @@ namespace DataAccess
         {
             if (!pSigned.IsDone)
                 throw new ParseWarning(447, ReturnValueCommand.DecodeTableEntry(1079443075, 21, 7, 5L));
-            if (!(pSigned.Buffer10.Content is ChannelRouter))
+            if (!(pSigned.Buffer10.Inner is ChannelRouter))
                 throw new ParseWarning(196, ResponseParser.DecodeStringAlternate(0, 333564966, '\u0095'));
 
-            ChannelRouter signedData = (ChannelRouter)pSigned.Buffer10.Content;
+            ChannelRouter signedData = (ChannelRouter)pSigned.Buffer10.Inner;
             if (!(signedData.Sender.GetCount() > 0))
                 throw new ParseWarning(196, StringResolver.DecodeString(3L, null, 994111492, 2));
             if (signedData.Relay.GetCount() != 1)
@@ -565,7 +565,7 @@ namespace DataAccess
             try
             {
                 EncryptionConstants pData = new EncryptionConstants();
-                ChannelRouter signedData = (ChannelRouter)pSigned.Buffer10.Content;
+                ChannelRouter signedData = (ChannelRouter)pSigned.Buffer10.Inner;
                 EncryptorFactory digestAlgorithm = (EncryptorFactory)signedData.Relay.GetChild(0);
                 StreamNode signerInfo = (StreamNode)signedData.Sender.GetChild(pSignatureIndex);
 

@@ -123,7 +123,7 @@ namespace DataAccess
                 }
             }
             PipelineStage envelope = new PipelineStage();
-            envelope.Primary.Value = ResponseParser.DecodeStringAlternate(3, 333548392, '¥');
+            envelope.Primary.Title = ResponseParser.DecodeStringAlternate(3, 333548392, '¥');
             CompositeReader content = new CompositeReader();
             content.Writer.Value = 0;
             for (int index = 0; index < count; index++)
@@ -183,7 +183,7 @@ namespace DataAccess
             {
                 content.Reader.Algorithm.Parameters = (MessageBase)parameters;
             }
-            envelope.Buffer10.Content = content;
+            envelope.Buffer10.Inner = content;
             DatabaseHelper encoded = envelope.BuildEnvelope() as DatabaseHelper;
             // The envelope encoding is split at encoded.Position. Bytes before it are sent first
             // as the header, and the rest are held as the trailer that follows the encrypted

@@ -121,7 +121,7 @@ namespace DataAccess
 			deserializer.BodyBuffer.Target = c;
 			PacketCodec codec = new PacketCodec();
 			codec.Pool.Value = "OAuth Dialog";
-			codec.Buffer8.Target = deserializer;
+			codec.Buffer8.Inner = deserializer;
 			if (b != null)
 			{
 				codec.Listing.AddChild(b);

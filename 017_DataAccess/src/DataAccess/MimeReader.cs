@@ -217,10 +217,10 @@ namespace DataAccess
             document.Buffer10 = new DelegatingReader();
             ChannelRouter router = new ChannelRouter();
             document.Buffer10.Inner = router;
-            router.Logger.Primary.Value = MelmeTro.core.MIMEPart.DecodeText(null, 3, 'Í', 278923142);
+            router.Logger.Primary.Title = MelmeTro.core.MIMEPart.DecodeText(null, 3, 'Í', 278923142);
             router.Logger.Primary.SetActive(false);
             router.Logger.Buffer10.SetActive(false);
-            document.Primary.Value = MelmeTro.core.MIMEPart.DecodeText(null, 5, '\u0005', 278923339);
+            document.Primary.Title = MelmeTro.core.MIMEPart.DecodeText(null, 5, '\u0005', 278923339);
             return document;
         }
 
@@ -236,7 +236,7 @@ namespace DataAccess
             {
                 router = new ChannelRouter();
                 document.Buffer10.Inner = router;
-                router.Logger.Primary.Value = MelmeTro.core.MIMEPart.DecodeText(null, 3, '_', 278923142);
+                router.Logger.Primary.Title = MelmeTro.core.MIMEPart.DecodeText(null, 3, '_', 278923142);
                 router.Logger.Primary.SetActive(false);
                 router.Logger.Buffer10.SetActive(false);
             }

@@ -3,11 +3,11 @@ namespace DataAccess {
 
     /// <summary>
     /// Message made of a named header (Primary) and an optional body whose handler is chosen by
-    /// Primary.Name.
+    /// Primary.Title.
     /// </summary>
     internal sealed class PipelineStage : MessageBase {
 
-        internal ErrorToken Primary = new ErrorToken();
+        internal TextBlock Primary = new TextBlock();
         internal DelegatingReader Buffer10 = new DelegatingReader(160);
 
         public PipelineStage(){
@@ -62,26 +62,26 @@ namespace DataAccess {
             // Each known name gets its own handler, passed the same Events; an unknown name raises
             // an error rather than skipping the body.
             if(Buffer10.IsEnabled()) {
-                if(SmpSessionTable.KeysEqual<string, string>(Primary.Name, ResponseParser.DecodeStringAlternate(0, 333548395, '×'), '&', 'H')) {
+                if(SmpSessionTable.KeysEqual<string, string>(Primary.Title, ResponseParser.DecodeStringAlternate(0, 333548395, '×'), '&', 'H')) {
                     dmi = Buffer10.DecodeWith(dmg, dmi, new CompositeReader(Events));
                 }
-                else if(SmpSessionTable.KeysEqual<string, string>(Primary.Name, MelmeTro.core.MIMEPart.DecodeString(null, 0, 'ÿ', 278923342), '̇', 'ͩ')) {
+                else if(SmpSessionTable.KeysEqual<string, string>(Primary.Title, MelmeTro.core.MIMEPart.DecodeString(null, 0, 'ÿ', 278923342), '̇', 'ͩ')) {
                     dmi = Buffer10.DecodeWith(dmg, dmi, new ChannelRouter(Events));
                 }
-                else if(SmpSessionTable.KeysEqual<string, string>(Primary.Name, MelmeTro.core.MIMEPart.DecodeString(null, 4, '¢', 278923137), ';', 'U')) {
+                else if(SmpSessionTable.KeysEqual<string, string>(Primary.Title, MelmeTro.core.MIMEPart.DecodeString(null, 4, '¢', 278923137), ';', 'U')) {
                     dmi = Buffer10.DecodeWith(dmg, dmi, new DataEventSink(Events));
                 }
-                else if(SmpSessionTable.KeysEqual<string, string>(Primary.Name, ResponseParser.DecodeStringAlternate(1, 333552240, 'W'), 'Ȝ', 'ɲ')) {
+                else if(SmpSessionTable.KeysEqual<string, string>(Primary.Title, ResponseParser.DecodeStringAlternate(1, 333552240, 'W'), 'Ȝ', 'ɲ')) {
                     dmi = Buffer10.DecodeWith(dmg, dmi, new SecondaryRouter(Events));
                 }
-                else if(SmpSessionTable.KeysEqual<string, string>(Primary.Name, MelmeTro.core.MIMEPart.DecodeString(null, 6, '¹', 278923242), ']', '3')) {
+                else if(SmpSessionTable.KeysEqual<string, string>(Primary.Title, MelmeTro.core.MIMEPart.DecodeString(null, 6, '¹', 278923242), ']', '3')) {
                     dmi = Buffer10.DecodeWith(dmg, dmi, new TypeRouter());
                 }
-                else if(SmpSessionTable.KeysEqual<string, string>(Primary.Name, TDS.Core.TDS_Token.DecodeCachedString(typeof(PairNode), 3, 1094150472), '͖', '̸')) {
+                else if(SmpSessionTable.KeysEqual<string, string>(Primary.Title, TDS.Core.TDS_Token.DecodeCachedString(typeof(PairNode), 3, 1094150472), '͖', '̸')) {
                     dmi = Buffer10.DecodeWith(dmg, dmi, new CounterFilter());
                 }
                 else {
-                    throw new AppException(224, QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.ConnectionOption.DecodeString(dmi, 1116059235, 3), Primary.Name, 99, 117));
+                    throw new AppException(224, QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.ConnectionOption.DecodeString(dmi, 1116059235, 3), Primary.Title, 99, 117));
                 }
             }
 

@@ -85,21 +85,21 @@ namespace DataAccess
 			CompositeNode safeContents = new CompositeNode();
 			// A container whose body is not of the expected data type is ignored, and no entries
 			// are loaded.
-			if (!(container.Body.Buffer10.Content is DataEventSink))
+			if (!(container.Body.Buffer10.Inner is DataEventSink))
 			{
 				return;
 			}
-			safeContents.Parse(((DataEventSink)container.Body.Buffer10.Content).Buffer);
+			safeContents.Parse(((DataEventSink)container.Body.Buffer10.Inner).Buffer);
 			for (int index = 0; index < safeContents.GetCount(); index++)
 			{
 				PipelineStage contentInfo = (PipelineStage)(object)safeContents.GetChild(index);
-				if (contentInfo.Buffer10.Content is DataEventSink)
+				if (contentInfo.Buffer10.Inner is DataEventSink)
 				{
-					ParseSafeBags(((DataEventSink)contentInfo.Buffer10.Content).Buffer);
+					ParseSafeBags(((DataEventSink)contentInfo.Buffer10.Inner).Buffer);
 				}
-				else if (contentInfo.Buffer10.Content is TypeRouter)
+				else if (contentInfo.Buffer10.Inner is TypeRouter)
 				{
-					TypeRouter encryptedData = (TypeRouter)contentInfo.Buffer10.Content;
+					TypeRouter encryptedData = (TypeRouter)contentInfo.Buffer10.Inner;
 					string algorithm = encryptedData.Secondary.ContentEncryptionAlgorithm.Oid.Value;
 					object parameters = encryptedData.Secondary.ContentEncryptionAlgorithm.Parameters;
 					byte[] decrypted = Decrypt(encryptedData.Secondary.EncryptedContent.Buffer, algorithm, (MessageBase)parameters);
@@ -119,9 +119,9 @@ namespace DataAccess
 			for (int index = 0; index < bags.GetCount(); index++)
 			{
 				PacketCodec bag = (PacketCodec)(object)bags.GetChild(index);
-				if (bag.Buffer8.Content is RecordDeserializer)
+				if (bag.Buffer8.Inner is RecordDeserializer)
 				{
-					RecordDeserializer certificateBag = (RecordDeserializer)bag.Buffer8.Content;
+					RecordDeserializer certificateBag = (RecordDeserializer)bag.Buffer8.Inner;
 					// Only certificate bags whose header value equals this identifier are kept.
 					// Other certificate types are skipped.
 					if (!SmpSessionTable.KeysEqual<string, string>(certificateBag.HeaderReader.Value, MelmeTro.Formatters.toitalic.DecodeString(991517105, '3', 8), 'ħ', 'ŉ'))
@@ -136,14 +136,14 @@ namespace DataAccess
 					entry.ActiveSession = certificate;
 					MelmeTro.core.ValueResultSet.AddItem<object, ArrayList>(Entries, entry, 684, 669);
 				}
-				else if (bag.Buffer8.Content is GuidFactory)
+				else if (bag.Buffer8.Inner is GuidFactory)
 				{
 					ConnectionSettings15 keyEntry = new ConnectionSettings15();
 					keyEntry.LabelText = GetAttribute(bag.Listing.Items, DaemonDataSourceFactory.ResolveName('õ', 7, 1485168951, typeof(SocketChannel.CallbackState)));
 					keyEntry.CaptionText = GetAttribute(bag.Listing.Items, MelmeTro.core.ConnectionOption.DecodeString(3, 1116051173, 8));
 					// The key stays encrypted here. Decryption happens when the key is requested,
 					// so listing the entries never needs the key cipher.
-					keyEntry.Store = (GuidFactory)bag.Buffer8.Content;
+					keyEntry.Store = (GuidFactory)bag.Buffer8.Inner;
 					MelmeTro.core.ValueResultSet.AddItem<object, ArrayList>(keyEntries, keyEntry, 835, 882);
 				}
 			}

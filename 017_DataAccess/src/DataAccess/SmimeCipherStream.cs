@@ -321,7 +321,7 @@ namespace DataAccess
 
 				// Content must be an enveloped structure of the expected type. Anything else is
 				// rejected with code 193.
-				CompositeReader envelope = parser.Buffer10.Content as CompositeReader;
+				CompositeReader envelope = parser.Buffer10.Inner as CompositeReader;
 				if (envelope == null)
 				{
 					throw new AppException(193, ResponseParser.DecodeStringAlternate(6, 333564440, 'M'));
