@@ -61,6 +61,8 @@ namespace DataAccess
 			return GetValidityState();
 		}
 
+		// Accessors under the names the chain builder (ConfigTables), the key readers and the TLS
+		// engine's certificate check call them, as ConnectionDescriptor's for the same holder.
 		public string ႣႨႭ()
 		{
 			return GetIssuerName();
@@ -69,6 +71,22 @@ namespace DataAccess
 		public string ႣႣႣ()
 		{
 			return GetSerialNumber();
+		public byte[] ႼႳ()
+			return GetRawCertBytes();
+		}
+
+		public object ႣႣႠ()
+			return GetPrivateKey();
+		public object ႣႣႤ()
+			return GetAsymmetricKey();
+		public string ႣႨႠ()
+			return GetStoreDataText();
+		public bool ႣႨႳ()
+			return HasPrivateKey();
+		public int ႣႨႼ()
+			return GetKeyType();
+		public int ႣႨႨ()
+			return GetValidityState();
 		}
 
 		public string ႼႥ()
@@ -87,10 +105,10 @@ namespace DataAccess
 		}
 
 		public int ႣႨႼ()
-		{
 			return GetKeyType();
-		}
-
+		/// <summary>
+		/// The chain, each entry as a Certificate (the TLS engine sends them in order).
+		/// </summary>
 		public Certificate[] ႠႼ()
 		{
 			App.Messaging.CertificateHolder[] chain = GetChain();
@@ -102,6 +120,7 @@ namespace DataAccess
 			for (int index = 0; index < chain.Length; index++)
 			{
 				result[index] = chain[index] as Certificate ?? new Certificate(chain[index].GetEntry());
+				result[index] = chain[index] as Certificate ?? new Certificate(chain[index].GetRawCertBytes());
 			}
 			return result;
 		}
