@@ -206,18 +206,6 @@ namespace DataAccess
 			}
 		}
 
-		internal static int ParseIntOrZero(string text)
-		{
-			try
-			{
-				return execmodel.ExistsExecutor.Evaluate<string>(text, '΄', 'α');
-			}
-			catch (Exception ex)
-			{
-				return 0;
-			}
-		}
-
 		internal static long ParseLongOrZero(string text)
 		{
 			try

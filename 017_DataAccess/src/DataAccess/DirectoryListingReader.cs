@@ -3,7 +3,7 @@ using System.Collections;
 
 namespace DataAccess
 {
-    internal sealed class DirectoryListingReader : FileTransfer
+    internal sealed partial class DirectoryListingReader : FileTransfer
     {
         private TextBuffer resourceUri;
         private TextBuffer secondValue;
@@ -527,24 +527,6 @@ namespace DataAccess
         {
             if (currentText != null && SmpSessionTable.KeysEqual<string, string>(kind, StringResolver.DecodeString(15L, null, 994165591, 0), '͵', '̛'))
                 currentText.Append(text);
-        }
-
-        internal sealed class RequestState
-        {
-            internal Queue Pending;
-            internal object Payload;
-            internal int Attempts;
-            internal long Timestamp;
-            internal string Label;
-            internal XmlEventHandler Source;
-            internal MelmeTro.MIRORELItem Item;
-            internal IEventSink Filter;
-            internal IPositionSetter Log;
-        }
-
-        internal sealed class ValueHolder
-        {
-            internal IQueryResolver Sink;
         }
     }
 }

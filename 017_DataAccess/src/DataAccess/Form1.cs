@@ -190,13 +190,6 @@ namespace DataAccess
         {
             QueryNormalizer2.RegisterResourceResolver();
         }
-
-        [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
-        internal struct BufferPair
-        {
-            internal BufferStream Header;
-            internal ZlibDecompressStream Body;
-        }
     }
 
     /// <summary>

@@ -127,6 +127,8 @@ namespace DataAccess
 		internal class PairConverter { }
 	}
 	internal class NodeVisitor { }
+	internal class OpmlEventForwarder { }
+	internal class OpmlRssReader { }
 	internal class PacketWriter2 { }
 	internal class PairEncoder { }
 	internal class ParameterSet { }
@@ -164,6 +166,7 @@ namespace DataAccess
 	internal class SecureRandom { }
 	internal class SeekableCursor { }
 	internal class ServerSettings { }
+	internal class SessionHandler4 { }
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
 	internal class ShellChannel2 { }
@@ -214,6 +217,8 @@ namespace DataAccess
 	internal class ValueStore { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
+	internal class WebformEventHandler { }
+	internal class WebUploadEventForwarder { }
 	internal class WorkItem { }
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
