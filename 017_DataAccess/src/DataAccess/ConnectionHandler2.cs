@@ -632,21 +632,21 @@ namespace DataAccess
 			switch (a)
 			{
 				case 0:
-					this.WriteBytes(StringDecoder.ToByteArray(StringResolver.DecodeString(0L, null, 994126693, 2)));
+					this.WriteBytes(StringDecoder.GetBytes(StringResolver.DecodeString(0L, null, 994126693, 2)));
 					this.WriteEncoded(StringDecoder.SliceBytes(b, c, d));
 					this.WriteEncoded(StringDecoder.EncodeDefault(e));
-					this.WriteBytes(StringDecoder.ToByteArray(ResponseParser.DecodeStringFromTable(5, 851953293, '\u008E')));
+					this.WriteBytes(StringDecoder.GetBytes(ResponseParser.DecodeStringFromTable(5, 851953293, '\u008E')));
 					break;
 				case 1:
-					this.WriteBytes(StringDecoder.ToByteArray(ResponseParser.DecodeStringFromTable(5, 851946345, '£')));
+					this.WriteBytes(StringDecoder.GetBytes(ResponseParser.DecodeStringFromTable(5, 851946345, '£')));
 					this.WriteEncoded(StringDecoder.SliceBytes(b, c, d));
 					this.WriteEncoded(StringDecoder.EncodeDefault(e));
-					this.WriteBytes(StringDecoder.ToByteArray(ResponseParser.DecodeStringFromTable(5, 851953293, '\u0097')));
+					this.WriteBytes(StringDecoder.GetBytes(ResponseParser.DecodeStringFromTable(5, 851953293, '\u0097')));
 					break;
 				default:
 					this.WriteEncoded(StringDecoder.SliceBytes(b, c, d));
 					this.WriteEncoded(StringDecoder.EncodeDefault(e));
-					this.WriteBytes(StringDecoder.ToByteArray(ResponseParser.DecodeStringFromTable(5, 851953293, '\u008E')));
+					this.WriteBytes(StringDecoder.GetBytes(ResponseParser.DecodeStringFromTable(5, 851953293, '\u008E')));
 					break;
 			}
 		}
@@ -670,14 +670,14 @@ namespace DataAccess
 					parts[2] = e >> 3 & 7;
 					parts[3] = e & 7;
 					string f = ArrayJoiner.JoinValues(parts, 'Ͱ', '̚');
-					this.WriteBytes(StringDecoder.ToByteArray(f));
+					this.WriteBytes(StringDecoder.GetBytes(f));
 					continue;
 				}
 				// These punctuation characters get an escape prefix written in front of them, and
 				// then the byte itself is written unchanged.
 				if (d == '\\' || d == '$' || d == '"' || d == '{' || d == '}' || d == '[' || d == ']')
 				{
-					this.WriteBytes(StringDecoder.ToByteArray(TDS.Core.TDS_Token.DecodeCachedString(typeof(ForwardEntry), 6, 1094167585)));
+					this.WriteBytes(StringDecoder.GetBytes(TDS.Core.TDS_Token.DecodeCachedString(typeof(ForwardEntry), 6, 1094167585)));
 				}
 				single[0] = a[c];
 				this.WriteBytes(single);

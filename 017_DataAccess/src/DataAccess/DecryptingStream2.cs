@@ -103,7 +103,7 @@ namespace DataAccess {
             // State 0 emits the opening boundary line once, then moves on to passing content
             // through.
             case 0:
-                buffer = StringDecoder.ToByteArray(boundary + DaemonDataSourceFactory.ResolveName(';', 4, 1485138186, typeof(JsonParser)));
+                buffer = StringDecoder.GetBytes(boundary + DaemonDataSourceFactory.ResolveName(';', 4, 1485138186, typeof(JsonParser)));
                 count = buffer.Length;
                 state = 1;
                 break;

@@ -91,7 +91,7 @@ namespace DataAccess
                         // and that is also what goes into the recipient parameters.
                         if (useOaep && !StringDecoder.IsNullOrEmpty(label))
                         {
-                            labelBytes = StringDecoder.ApplyCipherBytes(8, StringDecoder.ToByteArray(label));
+                            labelBytes = StringDecoder.ApplyCipherBytes(8, StringDecoder.GetBytes(label));
                         }
                         // An empty hash name is replaced with a default, and the mask hash
                         // defaults to the hash. This happens before the first recipient is
@@ -334,7 +334,7 @@ namespace DataAccess
                     this.state.Offset = 1;
                     if (execmodel.ExistsExecutor.GetLength<string>(this.prefix, '̋', '̿') > 0)
                     {
-                        this.state.Iv = StringDecoder.ToByteArray(this.prefix);
+                        this.state.Iv = StringDecoder.GetBytes(this.prefix);
                     }
                     return;
                 case 1:

@@ -140,7 +140,7 @@ namespace DataAccess
                 // correct while each character encodes to exactly one byte.
                 WriteInt32(output, execmodel.ExistsExecutor.GetLength<string>(text, '\u022B', '\u021F'));
 
-                byte[] bytes = (byte[])StringDecoder.ToByteArray(text);
+                byte[] bytes = (byte[])StringDecoder.GetBytes(text);
                 output.Write(bytes, 0, bytes.Length);
             }
             else

@@ -78,7 +78,7 @@ internal sealed class PasswordEncoder
 			deriver.SetPassword(algorithm);
 			// The length is given in bytes but set in bits, so 24 bytes becomes 192.
 			deriver.SetKeyLength(length * 8);
-			deriver.SetSalt(StringDecoder.ToByteArray(salt));
+			deriver.SetSalt(StringDecoder.GetBytes(salt));
 			deriver.SetIterations(iterations);
 			deriver.SetOutput(initVector);
 			return deriver.ComputeKey() as byte[];
@@ -90,7 +90,7 @@ internal sealed class PasswordEncoder
 		byte[] saltBytes = EmptyBytes;
 		if (salt != null && execmodel.ExistsExecutor.GetLength<string>(salt, 'Ė', 'Ģ') > 0)
 		{
-			saltBytes = StringDecoder.ToByteArray(salt);
+			saltBytes = StringDecoder.GetBytes(salt);
 		}
 		if (initVector == null)
 		{

@@ -55,7 +55,7 @@ namespace DataAccess
 				}
 				// The encoded bytes are appended to the current buffer rather than replacing it,
 				// so writing this twice adds both values.
-				Append(StringDecoder.ToByteArray(parser.GetSourceValue()));
+				Append(StringDecoder.GetBytes(parser.GetSourceValue()));
 			}
 			else if (parser.ContainsValue(ResponseParser.DecodeStringFromTable(2, 851919465, '^')))
 			{

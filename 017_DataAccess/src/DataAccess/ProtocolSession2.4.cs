@@ -405,7 +405,7 @@ namespace DataAccess
 				request = EvdeFen.Functions.MINUTE.Concat<string, string, string, string>(request, MelmeTro.core.MIMEPart.DecodeString(null, 7, '/', 278923628), userName as string, DaemonDataSourceFactory.ResolveName('¬', 8, 1485138182, typeof(MelmeTro.core.CCmdBehavior)), 'ď', 'ē');
 
 			request = QueryPreparationStatement.ConcatenateValues<string, string>(request, this.ReadLabel(), 222, 200);
-			this.WriteBytes2(StringDecoder.ToByteArray(ObjectHelper.GetValueOr<object>(request, 840, 'Ϳ')));
+			this.WriteBytes2(StringDecoder.GetBytes(ObjectHelper.GetValueOr<object>(request, 840, 'Ϳ')));
 
 			// Extra header bytes are written after the request and label, and only when any are
 			// present.

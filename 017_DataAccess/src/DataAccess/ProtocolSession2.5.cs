@@ -158,7 +158,7 @@ namespace DataAccess
 			request[9] = this.ReadLabel();
 			request[10] = DaemonDataSourceFactory.ResolveName('\u0087', 4, 1485138186, typeof(LogWriterBase));
 			string requestText = ArrayJoiner.JoinValues(request, 'ψ', '\u03A2') as string;
-			this.WriteBytes2(StringDecoder.ToByteArray(requestText));
+			this.WriteBytes2(StringDecoder.GetBytes(requestText));
 			this.state.hasError = false;
 			this.expectedLength = 0;
 			this.state.maxChars = 0;
@@ -180,7 +180,7 @@ namespace DataAccess
 					throw new AppException(118, MelmeTro.core.MIMEPart.DecodeString(null, 7, 'ô', 278923663));
 				}
 			}
-			byte[] userId = StringDecoder.ToByteArray(this.Context.GetHost());
+			byte[] userId = StringDecoder.GetBytes(this.Context.GetHost());
 			byte[] packet = new byte[userId.Length + 9];
 			packet[0] = 4;
 			packet[1] = 1;
@@ -204,7 +204,7 @@ namespace DataAccess
 				{
 					throw ex;
 				}
-				byte[] userId = StringDecoder.ToByteArray(this.Context.GetHost());
+				byte[] userId = StringDecoder.GetBytes(this.Context.GetHost());
 				byte[] host = this.EncodeCommand(this.hostName);
 				int length = host.Length;
 				byte[] packet = new byte[8 + userId.Length + 1 + (length - 2) + 1];

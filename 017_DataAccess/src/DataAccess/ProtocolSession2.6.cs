@@ -19,8 +19,8 @@ namespace DataAccess
 		}
 		private void SendPayloadMessage()
 		{
-			System.Byte[] userName = StringDecoder.ToByteArray(this.Context.GetHost());
-			System.Byte[] password = StringDecoder.ToByteArray(this.Context.GetTitle());
+			System.Byte[] userName = StringDecoder.GetBytes(this.Context.GetHost());
+			System.Byte[] password = StringDecoder.GetBytes(this.Context.GetTitle());
 			// This is the user name and password login: version 1, the name length, the name, the
 			// password length, then the password. Each length is a single byte, so names or
 			// passwords longer than 255 bytes will not encode correctly.
@@ -67,7 +67,7 @@ namespace DataAccess
 			result = new System.Byte[length + 2];
 			result[0] = 3;
 			result[1] = length;
-			TimeHelper.CopyBlock(StringDecoder.ToByteArray(address), 0, result, 2, length);
+			TimeHelper.CopyBlock(StringDecoder.GetBytes(address), 0, result, 2, length);
 			return result;
 		}
 		private void RunSessionSetup()

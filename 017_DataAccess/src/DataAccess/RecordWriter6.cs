@@ -139,7 +139,7 @@ namespace DataAccess
 
 		public static void WriteEncryptedString(string text, string key, ByteBuffer6 buffer)
 		{
-			buffer.Write(StringDecoder.DecodeSecured(StringDecoder.ToByteArray(text), key));
+			buffer.Write(StringDecoder.DecodeSecured(StringDecoder.GetBytes(text), key));
 		}
 
 		/// <summary>
@@ -167,7 +167,7 @@ namespace DataAccess
 			// Odd-length text is skipped silently and nothing is written.
 			if (execmodel.ExistsExecutor.GetLength<string>(text, 'Ə', 'ƻ') % 2 == 0)
 			{
-				buffer.Write(StringDecoder.ApplyCipherBytes(8, StringDecoder.ToByteArray(text)));
+				buffer.Write(StringDecoder.ApplyCipherBytes(8, StringDecoder.GetBytes(text)));
 			}
 		}
 
@@ -225,7 +225,7 @@ namespace DataAccess
 
 		public static void WriteTextBytes(string text, ByteBuffer6 buffer)
 		{
-			byte[] bytes = StringDecoder.ToByteArray(text);
+			byte[] bytes = StringDecoder.GetBytes(text);
 			WriteBufferChunks(bytes, 0, bytes.Length, buffer);
 		}
 
@@ -248,7 +248,7 @@ namespace DataAccess
 
 		public static void WriteFileBytes(string text, ByteBuffer6 buffer)
 		{
-			byte[] bytes = StringDecoder.ToByteArray(text);
+			byte[] bytes = StringDecoder.GetBytes(text);
 			WriteStreamBytes(bytes, 0, bytes.Length, buffer);
 		}
 

@@ -89,7 +89,7 @@ namespace DataAccess {
       DoubleCrLf[2] = 13;
       DoubleCrLf[3] = 10;
       LookupKey = DaemonDataSourceFactory.ResolveName('È', 7, 1485138185, typeof(MelmeTro.core.UidHelper));
-      KeyBytes = StringDecoder.ToByteArray(LookupKey);
+      KeyBytes = StringDecoder.GetBytes(LookupKey);
       ResourceName = TDS.Core.TDS_Token.DecodeCachedString(typeof(ProxyFormula), 4, 1094167587);
       try {
         // A failure here is ignored and does not stop static initialization.

@@ -327,7 +327,7 @@ namespace DataAccess
             encoder.SetFinalFlag(false);
             encoder.SetOutputBytes(challenge);
             encoder.GetKeepAlive();
-            byte[] digest = new HmacSigner(StringDecoder.ToByteArray(secret)).ComputeSignature(encoder.GetActive());
+            byte[] digest = new HmacSigner(StringDecoder.GetBytes(secret)).ComputeSignature(encoder.GetActive());
 
             string hex = ResponseParser.DecodeStringAlternate(6, 333513044, 'ð');
             for (int i = 0; i < digest.Length; i++)
@@ -338,7 +338,7 @@ namespace DataAccess
                 hex = hex + (part.Length == 1 ? MelmeTro.core.ConnectionOption.DecodeString(13, 1116023728, 0) + part : part);
             }
 
-            encoder.StoreBytes(StringDecoder.ToByteArray(user + ReturnValueCommand.DecodeTableEntry(1079453763, 29, 4, 4L) + hex));
+            encoder.StoreBytes(StringDecoder.GetBytes(user + ReturnValueCommand.DecodeTableEntry(1079453763, 29, 4, 4L) + hex));
             encoder.PumpWorker();
             return (byte[])encoder.GetStopRequested();
         }

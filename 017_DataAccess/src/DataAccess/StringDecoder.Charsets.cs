@@ -2,13 +2,13 @@ namespace DataAccess
 {
 	/// <summary>
 	/// The text/bytes conversions the MIME, archive, feed and shell readers call under the
-	/// obfuscated names: ToByteArray and the charset pair EncodeWithCharset/DecodeWithCharset.
+	/// obfuscated names: GetBytes and the charset pair EncodeWithCharset/DecodeWithCharset.
 	/// </summary>
 	internal partial class StringDecoder
 	{
 		internal static byte[] ႭႭႳ(string text)
 		{
-			return ToByteArray(text);
+			return GetBytes(text);
 		}
 
 		internal static byte[] ႨႳႭ(string text, string charset)

@@ -145,7 +145,7 @@ internal sealed class TextBuffer
 
     public byte[] ToBytes()
     {
-        return StringDecoder.ToByteArray(ToText());
+        return StringDecoder.GetBytes(ToText());
     }
 
     public string ToText()

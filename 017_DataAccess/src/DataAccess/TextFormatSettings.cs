@@ -61,7 +61,7 @@ namespace DataAccess {
 			DoubleCrLfBytes = new byte[] { 13, 10, 13, 10 };
 			CrLfString = GetCrLf();
 			// Converted from CrLfString, so this line must follow GetCrLf.
-			LineBreakBytes = StringDecoder.ToByteArray(CrLfString);
+			LineBreakBytes = StringDecoder.GetBytes(CrLfString);
 			Terminator = GetHeaderSeparator();
 			// Any exception from reading the configuration section is discarded, so a missing or
 			// bad section never stops the type from initializing.

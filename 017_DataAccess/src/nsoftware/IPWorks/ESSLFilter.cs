@@ -315,7 +315,7 @@ namespace nsoftware.IPWorks {
 			try {
 				// Accepts the certificate as a string. StringDecoder.ToBytes turns it into the
 				// bytes that are stored.
-				handlers.filter.GetCounter().SetKey(StringDecoder.ToByteArray(encoded));
+				handlers.filter.GetCounter().SetKey(StringDecoder.GetBytes(encoded));
 			}
 			catch (AppException ex) {
 				throw new IPWorksException(ex);
@@ -502,7 +502,7 @@ namespace nsoftware.IPWorks {
 		/// </summary>
 		public void SetSSLCert_Store(string store) {
 			try {
-				handlers.filter.GetCounter().SetPayload(StringDecoder.ToByteArray(store));
+				handlers.filter.GetCounter().SetPayload(StringDecoder.GetBytes(store));
 			}
 			catch (AppException ex) {
 				throw new IPWorksException(ex);
