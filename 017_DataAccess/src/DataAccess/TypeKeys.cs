@@ -34,6 +34,7 @@ namespace DataAccess
 	}
 	internal class ChaCha20Algorithm { }
 	internal class ChannelHelper { }
+	internal class ChannelSession { }
 	internal class ChannelSetup { }
 	internal class ChannelState2 { }
 	internal class ChannelTokens { }
@@ -99,6 +100,7 @@ namespace DataAccess
 	internal class IndexSegment { }
 	internal class InflateStream { }
 	internal class IntParameterFormula { }
+	internal class IntRecord { }
 	internal class ItemMarker { }
 	internal class JoinDesc { }
 	internal class JsonStreamRow { }
@@ -137,6 +139,7 @@ namespace DataAccess
 	internal class ParseToken { }
 	internal class PassThroughTransform { }
 	internal class PatternFilter { }
+	internal class PayloadBuffer { }
 	internal class PlainPump { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }

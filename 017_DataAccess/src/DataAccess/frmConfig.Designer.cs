@@ -44,26 +44,8 @@ namespace DataAccess
         
     } // class IntRecord
 
-    internal sealed class BufferedRecord : MessageBase2
+    internal sealed partial class BufferedRecord : MessageBase2
     {
-        internal sealed class PopSession
-        {
-            internal int flags;
-            internal int timeout;
-            internal int status;
-            internal long byteCount;
-            internal string host;
-            internal string userName;
-            internal string password;
-            internal bool isSecure;
-            internal ItemList encoder;
-            internal ByteBuffer7 decoder;
-            internal string subject;
-            internal int messageNumber;
-            internal string fromAddress;
-            internal string toAddress;
-            internal nsoftware.core.IPopEvents events;
-        } // class PopSession
         
         private ChannelSession channel;
         private KeyedHashVariantB.VectorState vectorState;
@@ -106,10 +88,6 @@ namespace DataAccess
         }
         
 
-        internal static void SetBlocking<T0>(T0 socket, bool value, int key1, int key2) where T0 : System.Net.Sockets.Socket
-        {
-            socket.Blocking = value;
-        }
     } // class BufferedRecord
 
 }
