@@ -6,7 +6,7 @@ namespace DataAccess {
 	/// Adds the individual OpenPGP operations on top of the component base. Each operation is
 	/// abstract, so every engine must implement all of them.
 	/// </summary>
-	internal abstract class OpenpgpEngine : OpenpgpComponentBase {
+	internal abstract partial class OpenpgpEngine : OpenpgpComponentBase {
 		internal DataExporter Keys;
 		internal Session ActiveKey;
 		internal ByteBuffer6 Path;
@@ -49,10 +49,5 @@ namespace DataAccess {
 		public abstract void ImportKey(Session session, bool first, bool second);
 
 		public OpenpgpEngine(Object parent) : base(parent) { }
-
-		internal static System.IO.FileAttributes ReadFileAttributes<T0>(T0 info, int key1, char key2) where T0 : System.IO.FileSystemInfo
-		{
-			return info.Attributes;
-		}
 	}
 }

@@ -58,6 +58,7 @@ namespace DataAccess
 	internal class CsvUtilities { }
 	internal class DataConfig { }
 	internal class DataConnection { }
+	internal class DataExporter { }
 	internal class DateFunctions { }
 	internal class DateTimeHolder { }
 	internal class DecoderKey { }
