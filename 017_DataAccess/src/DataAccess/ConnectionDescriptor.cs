@@ -159,6 +159,199 @@ namespace DataAccess
 			ReloadEntry(subject, password);
 		}
 
+		/// <summary>
+		/// The certificate fields ESSLFilter reads and sets (SSLCert_*), in its order; 015's
+		/// GatewaySettings reads the same fields of CertificateHolder. First the date the
+		/// certificate becomes valid.
+		/// </summary>
+		public string GetAlias()
+		{
+			return GetNotBefore();
+		}
+
+		/// <summary>
+		/// The certificate as the component gives it (PEM or DER).
+		/// </summary>
+		public byte[] GetBytes()
+		{
+			return base.GetEncoded();
+		}
+
+		/// <summary>
+		/// Loads the certificate from its encoded bytes.
+		/// </summary>
+		public void SetKey(byte[] encoded)
+		{
+			SetPrivateKey(encoded);
+		}
+
+		/// <summary>
+		/// The date the certificate expires.
+		/// </summary>
+		public string GetPrefix()
+		{
+			return GetNotAfter();
+		}
+
+		public string GetCatalog()
+		{
+			return GetEnhancedKeyUsage();
+		}
+
+		public void SetValues(string extendedKeyUsage)
+		{
+			SetEnhancedKeyUsage(extendedKeyUsage);
+		}
+
+		/// <summary>
+		/// The private key, when it can be exported.
+		/// </summary>
+		public string GetHeader()
+		{
+			return GetEncodedPrimary();
+		}
+
+		/// <summary>
+		/// The private key container.
+		/// </summary>
+		public string GetContent()
+		{
+			return GetKeyAlgorithmText();
+		}
+
+		/// <summary>
+		/// The public key.
+		/// </summary>
+		public string GetFooter()
+		{
+			return GetPemPrimary();
+		}
+
+		/// <summary>
+		/// The public key algorithm.
+		/// </summary>
+		public string GetUri()
+		{
+			return GetKeyAlgorithmName();
+		}
+
+		public void SetMode(string algorithm)
+		{
+			SetKeyAlgorithm(algorithm);
+		}
+
+		/// <summary>
+		/// The public key length.
+		/// </summary>
+		public int GetFlags()
+		{
+			return GetKeySize();
+		}
+
+		/// <summary>
+		/// The store the certificate is read from.
+		/// </summary>
+		public byte[] GetData()
+		{
+			return GetStoreBytes();
+		}
+
+		public void SetPayload(byte[] store)
+		{
+			SetStoreBytes(store);
+		}
+
+		/// <summary>
+		/// The store password.
+		/// </summary>
+		public string GetName()
+		{
+			return GetPassword();
+		}
+
+		public void SetHeader(string password)
+		{
+			SetPassword(password);
+		}
+
+		/// <summary>
+		/// The store type.
+		/// </summary>
+		public int GetPosition()
+		{
+			return GetStoreType();
+		}
+
+		public void SetState(int storeType)
+		{
+			SetStoreType(storeType);
+		}
+
+		/// <summary>
+		/// Selects the certificate of the store by its subject.
+		/// </summary>
+		public void SetDestination(string subject)
+		{
+			SetAlias(subject);
+		}
+
+		/// <summary>
+		/// The subject alternative names.
+		/// </summary>
+		public string GetKey()
+		{
+			return GetDnsNames();
+		}
+
+		/// <summary>
+		/// The MD5 thumbprint (then SHA-1 and SHA-256).
+		/// </summary>
+		public string GetVersion()
+		{
+			return base.GetSerialNumber();
+		}
+
+		public string GetLocation()
+		{
+			return GetPublicKeyText();
+		}
+
+		public string GetSummary()
+		{
+			return GetSignatureHashText();
+		}
+
+		/// <summary>
+		/// The key usage, as text and as flags.
+		/// </summary>
+		public string GetFormat()
+		{
+			return GetKeyUsageText();
+		}
+
+		public void SetFilter(string usage)
+		{
+			SetKeyUsageText(usage);
+		}
+
+		public int ComputeChecksum()
+		{
+			return GetKeyUsageBits();
+		}
+
+		public void ApplyFlags(int usageFlags)
+		{
+			SetKeyUsageBits(usageFlags);
+		}
+
+		/// <summary>
+		/// The certificate version.
+		/// </summary>
+		public string GetHeaderText()
+		{
+			return GetThumbprintHex();
+		}
+
 		public ConnectionDescriptor[] GetRecords()
 		{
 			App.Messaging.CertificateHolder[] chain = GetChain();
