@@ -35,6 +35,7 @@ namespace DataAccess
 	}
 	internal class ChaCha20Algorithm { }
 	internal class ChannelHelper { }
+	internal class ChannelSession { }
 	internal class ChannelSetup { }
 	internal class ChannelState2 { }
 	internal class ChannelTokens { }
@@ -57,6 +58,7 @@ namespace DataAccess
 	internal class CsvUtilities { }
 	internal class DataConfig { }
 	internal class DataConnection { }
+	internal class DataExporter { }
 	internal class DateFunctions { }
 	internal class DateTimeHolder { }
 	internal class DecoderKey { }
@@ -99,6 +101,7 @@ namespace DataAccess
 	internal class IndexSegment { }
 	internal class InflateStream { }
 	internal class IntParameterFormula { }
+	internal class IntRecord { }
 	internal class ItemMarker { }
 	internal class JoinDesc { }
 	internal class JsonStreamRow { }
@@ -128,6 +131,8 @@ namespace DataAccess
 		internal class PairConverter { }
 	}
 	internal class NodeVisitor { }
+	internal class OpmlEventForwarder { }
+	internal class OpmlRssReader { }
 	internal class PacketWriter2 { }
 	internal class PairEncoder { }
 	internal class ParameterSet { }
@@ -136,6 +141,7 @@ namespace DataAccess
 	internal class ParseToken { }
 	internal class PassThroughTransform { }
 	internal class PatternFilter { }
+	internal class PayloadBuffer { }
 	internal class PlainPump { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
@@ -166,6 +172,7 @@ namespace DataAccess
 	internal class SeekableCursor { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
+	internal class SessionHandler4 { }
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
 	internal class ShellChannel2 { }
@@ -216,6 +223,8 @@ namespace DataAccess
 	internal class ValueStore { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
+	internal class WebformEventHandler { }
+	internal class WebUploadEventForwarder { }
 	internal class WorkItem { }
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
