@@ -134,6 +134,7 @@ namespace DataAccess
 	internal class OpmlEventForwarder { }
 	internal class OpmlRssReader { }
 	internal class PacketWriter2 { }
+	internal class PageHandle { }
 	internal class PairEncoder { }
 	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }
