@@ -145,6 +145,7 @@ namespace DataAccess
 	internal class ProviderTypeFour { }
 	internal class ProxyHelper { }
 	internal class ProxySettings { }
+	internal class PsClientEventAdapter { }
 	internal class PseudoRandomGenerator { }
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
@@ -168,11 +169,14 @@ namespace DataAccess
 	internal class SessionChannel { }
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
+	internal class SettingsStore { }
+	internal class SftpServerAdapter { }
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
+	internal class SocketSession2 { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
 	internal class StreamMarker { }
