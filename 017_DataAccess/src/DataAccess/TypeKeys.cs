@@ -152,6 +152,7 @@ namespace DataAccess
 	internal class ProviderTypeFour { }
 	internal class ProxyHelper { }
 	internal class ProxySettings { }
+	internal class PsClientEventAdapter { }
 	internal class PseudoRandomGenerator { }
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
@@ -176,11 +177,14 @@ namespace DataAccess
 	internal class SessionHandler4 { }
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
+	internal class SettingsStore { }
+	internal class SftpServerAdapter { }
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
+	internal class SocketSession2 { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
 	internal class StreamMarker { }
