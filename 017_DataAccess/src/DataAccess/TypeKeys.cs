@@ -70,12 +70,18 @@ namespace DataAccess
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
 	internal class ErrorTable { }
+	internal class ExistsSubQuery { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
 	internal class FooterInfo { }
 	internal class FormulaFunction { }
+	internal class FormulaWindowFunction
+	{
+		internal class WindowFrame { }
+	}
 	internal class ForwardEntry { }
+	internal class FunctionPredicate { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
 	{
@@ -171,6 +177,7 @@ namespace DataAccess
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
+	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
 	internal class StreamCursor { }

@@ -155,7 +155,5 @@ namespace execmodel
 
             return ret;
         }
-        // Type keys of the string decoders (typeof only), declared empty.
-        internal class SourceList { }
     }
 }

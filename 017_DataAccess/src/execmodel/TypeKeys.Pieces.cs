@@ -7,6 +7,14 @@ namespace execmodel
 	{
 		internal class ႳႨႼ { }
 	}
+	public partial class SelectStatement
+	{
+		internal class SourceList { }
+		public class SourceMap
+		{
+			public class SourceNode { }
+		}
+	}
 	public partial class VariableBoundary
 	{
 		internal class LessOrEqualLessThan { }

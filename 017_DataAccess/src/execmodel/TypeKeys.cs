@@ -7,16 +7,33 @@ namespace execmodel
 	{
 		internal class ႳႷႳ { }
 	}
+	internal class Constant { }
+	internal class CriteriaExecutor
+	{
+		internal class ConditionState { }
+		internal class CriteriaNode { }
+		internal class CriteriaTarget { }
+		internal class Evaluator { }
+		internal class Marker { }
+		internal class NestedEntry { }
+		internal class PasswordCriteria { }
+		internal class StringKey { }
+		internal class TypeAnchor { }
+		internal class ႳႠႨ { }
+		internal class ႳႠႰ { }
+	}
 	internal class DistinctOperator { }
 	internal class Element<T> { }
 	internal class InsensitiveComparator { }
 	internal class JoiningRowCache { }
 	internal class JoiningRowSet<T> { }
+	internal class NotExecutor { }
 	internal class PushedCriteria { }
 	internal class RowCache
 	{
 		internal class Entry { }
 	}
+	internal class ScalarGroupsSubQuery { }
 	internal class ScalarSubQuery { }
 	internal class ServerSourcePath { }
 	internal class StatementExecutor { }
@@ -30,4 +47,5 @@ namespace execmodel
 		internal class NestedState { }
 		internal class ႳႷႼ { }
 	}
+	internal class WindowingFunc { }
 }
