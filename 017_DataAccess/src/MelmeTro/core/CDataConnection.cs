@@ -17,6 +17,7 @@ namespace MelmeTro.core {
 			mtds.Append("Connect:");
 			long t0 = TimeHelper.GetUnixTimeMilliseconds();
 			try {
+				InitializeConnection();
 				// The data access chain is created lazily on first connect and reused afterwards;
 				// a failed cast from the chain leaves it null and Connect then throws.
 				if (constraintState.DataAccess == null)
@@ -92,7 +93,7 @@ namespace MelmeTro.core {
 				return;
 
 			try {
-				Type dialectType = GetOptions().GetDialectType() as Type;
+				Type dialectType = GetOptions().GetConfigAsObject(DbOptions.Dialect) as Type;
 				if (dialectType != null) {
 					dialect = (Dialect)CustomizedSchemaDataContext.CreateInstance(dialectType, 919, 934);
 				}
@@ -117,7 +118,7 @@ namespace MelmeTro.core {
 				}
 			}
 			
-			dialect = (Dialect)SqlParser.GetDialectProcessor();
+			dialect = Dialect.Default;
 		}
 
 		private void LoadExtensions() {

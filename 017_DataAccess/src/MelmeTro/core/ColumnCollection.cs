@@ -126,5 +126,14 @@ namespace MelmeTro.core
 		{
 			return GetItem(index).GetIsOwnedByDB();
 		}
+
+		/// <summary>
+		/// The visible columns of the table, and the hidden ones the pseudo-column setting names
+		/// for it (015's ColumnInfoCollection.FilterColumns).
+		/// </summary>
+		public ColumnCollection Filter(string tableName, bool includeHidden, string pseudoColumns)
+		{
+			return new ColumnCollection(new ColumnInfoCollection(ToArray()).FilterColumns(tableName, includeHidden, pseudoColumns).ToArray());
+		}
 	}
 }

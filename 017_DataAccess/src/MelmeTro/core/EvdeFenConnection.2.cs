@@ -57,7 +57,7 @@ namespace MelmeTro.core {
       // it back from there.
       constraintState.RetryCount = nConstraint;
 
-      Object cFuncWrapper = GetLogTarget();
+      Object cFuncWrapper = GetLogFile();
 
       // When the final mask lacks LOGGING_TO_FILE, a configured log target is accepted only if
       // AsyncLogger reports output mode 2 for it; any other mode throws.

@@ -38,6 +38,8 @@ namespace MelmeTro.core
 		private CoreTypeConverter clientConverter;
 		private CoreTypeConverter serverConverter;
 		private readonly LastResults lastResults = new LastResults();
+		private static int connectionCounter;
+		private readonly string instanceId = System.Threading.Interlocked.Increment(ref connectionCounter).ToString();
 
 		protected EvdeFenConnection()
 		{
@@ -52,6 +54,25 @@ namespace MelmeTro.core
 				return;
 			foreach (System.Collections.DictionaryEntry option in (System.Collections.Hashtable)ADOUtil.ParseConnectionString(connectionString))
 				connParams.Put(option.Key, option.Value);
+		}
+
+		/// <summary>
+		/// The settings steps of opening, in 015's order (ConnectCore): the settings file's and the
+		/// provider's default properties first, then the constraints from the user id, the host
+		/// endpoints, the extensions and the dialect they configure, the profile, and the logger
+		/// last, when every property is final.
+		/// </summary>
+		private void InitializeConnection()
+		{
+			ApplyConnectionParams();
+			CopyItemAttributes();
+			ParseConnectionOptions();
+			LoadHostEndpoints();
+			LoadExtensions();
+			LoadDialect();
+			LoadProfileManager();
+			ConfigureCustomFunctions();
+			InitializeLogger();
 		}
 
 		/// <summary>
@@ -227,6 +248,86 @@ namespace MelmeTro.core
 			return verbosity.HasValue ? verbosity.Value : 1;
 		}
 
+		/// <summary>
+		/// The connection's own name under the sink's log location when no log file is set, so
+		/// each connection logs under its own key (015's instance id).
+		/// </summary>
+		private string GetLogFileName()
+		{
+			return instanceId;
+		}
+
+		/// <summary>
+		/// The Location property, a file URI as its path, resolved as 015's GetLocation resolves
+		/// it; "" when none is set.
+		/// </summary>
+		internal string GetLocation()
+		{
+			string location = GetConnectionProperty("Location");
+			if (location != null && location.StartsWith("file://"))
+				location = App.Messaging.StringUtil.FromFileUri(location);
+			location = App.Messaging.ConnectionBase.ResolveLocation(location);
+			return location == null ? "" : location;
+		}
+
+		/// <summary>
+		/// Without a configured list of cache key properties, every property but these two keys
+		/// the cache (015's IsCacheKeyProperty).
+		/// </summary>
+		private static bool IsExcludedFromCacheKey(string name)
+		{
+			string key = name.ToLower();
+			return key.Equals("schemacacheduration") || key.Equals("other");
+		}
+
+		/// <summary>
+		/// The columns the external bulk info extension adds to every table; null without one.
+		/// </summary>
+		private ColumnCollection GetExtraColumns()
+		{
+			ColumnInfo[] columns = extensions.ExternalBulkInfoColumns == null ? null : extensions.ExternalBulkInfoColumns.GetExternalBulkInfoColumns();
+			return columns == null ? null : new ColumnCollection(columns);
+		}
+
+		/// <summary>
+		/// The columns of a table read beside others: plain selectable copies renumbered from 0,
+		/// with no key, read-only, generated or hidden mark (015's FlattenColumns).
+		/// </summary>
+		private static ColumnCollection FilterSelectable(ColumnCollection columns)
+		{
+			ColumnCollection selectable = new ColumnCollection();
+			for (int i = 0; i < columns.GetCount(); i++)
+			{
+				ColumnInfo column = columns.GetColumnInfo(i);
+				selectable.Add(ColumnInfo.CreateFrom(column, i, column.GetCatalogName(), column.GetSchemaName(), column.GetTableName(), column.GetTableAlias(), column.GetColumnName(), column.GetColumnAlias(), column.GetDataType(), 0, column.GetColumnSize(), column.GetPrecision(), column.GetScale(), false, false, false, true, false, false, false, column.GetDescription(), (string)null));
+			}
+			return selectable;
+		}
+
+		/// <summary>
+		/// The in-memory metadata cache is put in the chain when it caches any kind of metadata.
+		/// </summary>
+		private static bool UseInMemoryMetaCache(MetaCacheOptions options)
+		{
+			return options.CacheCatalogs || options.CacheSchemas || options.CacheTables || options.CacheViews
+				|| options.CacheProcedures || options.CacheColumns || options.CacheIndexes || options.CacheSpParameters;
+		}
+
+		/// <summary>
+		/// The foreign key a column's reference ("table.column") names: the referenced table and
+		/// column in the column's catalog and schema, the column itself as the referencing side, not
+		/// deferrable (ODBC's code 7).
+		/// </summary>
+		private static ForeignKeyInfo CreateForeignKeyInfo(ColumnInfo column)
+		{
+			string reference = column.GetReference();
+			int dot = reference.LastIndexOf('.');
+			string table = dot < 0 ? reference : reference.Substring(0, dot);
+			string key = dot < 0 ? null : reference.Substring(dot + 1);
+			return new ForeignKeyInfo(column.GetCatalogName(), column.GetSchemaName(), table, key,
+				column.GetCatalogName(), column.GetSchemaName(), column.GetTableName(), column.GetColumnName(), null, null, 7);
+		}
+
 		public ILogger GetLogger()
 		{
 			return constraintState.Logger;
@@ -395,9 +496,15 @@ namespace MelmeTro.core
 		{
 			private readonly EvdeFenConnection connection;
 
+			/// <summary>
+			/// Set: the table listing passes the table types on to a next access that takes them.
+			/// </summary>
+			private readonly DataAccess.FormatterStateHolder.ConnectionStateFlags dataFlags = new DataAccess.FormatterStateHolder.ConnectionStateFlags();
+
 			internal ConnectionDataAccess(IDataAccess next, EvdeFenConnection connection) : base(connection, next)
 			{
 				this.connection = connection;
+				dataFlags.Enabled = true;
 			}
 		}
 

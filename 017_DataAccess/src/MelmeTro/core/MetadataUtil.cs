@@ -167,6 +167,15 @@ namespace MelmeTro.core
                 isKey, isReadOnly, nullable, description, ordinalText, precision, isAutoIncrement, autoIncrement, isGeneratedColumn);
         }
 
+        /// <summary>
+        /// Whether a name starting with the metadata prefix names one of the metadata tables (a
+        /// suffixed name counts): 015's SqlMetadataHelper.IsSystemTableName under 017's name.
+        /// </summary>
+        internal static bool IsSystemTable(String table)
+        {
+            return App.Messaging.SqlMetadataHelper.IsSystemTableName(table);
+        }
+
         private static String TruncateWithSuffix(String name, int maxLength)
         {
             String result;

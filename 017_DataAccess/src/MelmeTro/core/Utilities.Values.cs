@@ -133,6 +133,31 @@ namespace MelmeTro.core
 			return StringUtil.Split(text, trim, separator);
 		}
 
+		public static string[] SplitString(string text, bool trim, char separator)
+		{
+			return StringUtil.Split(text, trim, separator);
+		}
+
+		public static string[] SplitString(string text, string separator)
+		{
+			return StringUtil.Split(text, separator);
+		}
+
+		public static string[] SplitString(string text, char separator)
+		{
+			return StringUtil.Split(text, separator);
+		}
+
+		public static string[] SplitString(string text, bool trim, string separator, bool removeEmpty)
+		{
+			return StringUtil.Split(text, trim, separator, removeEmpty);
+		}
+
+		public static string[] SplitString(string text, bool trim, char separator, bool removeEmpty, bool quoted)
+		{
+			return StringUtil.Tokenize(text, trim, separator, removeEmpty, quoted);
+		}
+
 		public static string ReplaceString(string text, string oldValue, string newValue)
 		{
 			return StringUtil.Replace(text, oldValue, newValue);
