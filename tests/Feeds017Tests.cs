@@ -1,4 +1,6 @@
 using System;
+using App.Messaging;
+using EvdeFen.Sql;
 using Xunit;
 
 namespace Tests
@@ -21,6 +23,18 @@ namespace Tests
 			// No prefix, or a missing value, is refused.
 			Assert.ThrowsAny<Exception>(() => formatter.Format(new[] { "invoice-17" }, new string[0]));
 			Assert.ThrowsAny<Exception>(() => formatter.Format(new string[0], new[] { "inv" }));
+		}
+
+		[Fact]
+		public void TheScriptEngineFindsAFormatterOfTheScriptApiByItsName()
+		{
+			// 015's engine looks a name it does not know up under MelmeTro.Formatters.; sha2hash is
+			// only there, a MIRORELFormatter.
+			PooledConnection connection = new PooledConnection(null);
+			CallFacade call = (CallFacade)new RequestContext2(connection, connection.GetDataAccess()).CreateRequest(null, new RowBatch());
+			ElementFormatterBase formatter = call.GetContext().GetFormatter("sha2hash");
+			Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", formatter.GetValue(new[] { "abc" }, new[] { "256", "false" }));
+			Assert.ThrowsAny<Exception>(() => call.GetContext().GetFormatter("nosuchformatter"));
 		}
 	}
 }

@@ -448,7 +448,9 @@ namespace App.Messaging {
 			if (instance == null) {
 				throw new MirorelException("mirorel:load_formatter", "The formatter '" + name + "' could not be found.");
 			}
-			return (ElementFormatterBase)instance;
+			// A formatter of 017's script API (MelmeTro.Formatters.*) is called through its own
+			// Format, 015's GetValue under another name.
+			return instance as ElementFormatterBase ?? new ScriptApiFormatter((MelmeTro.MIRORELFormatter)instance);
 		}
 
 		public ItemFormatter LoadItemFormatter(string name, RequestContext context) {
@@ -570,7 +572,7 @@ namespace App.Messaging {
 			if (instance is CachedQuery) {
 				return OperationKind;
 			}
-			if (instance is ElementFormatterBase) {
+			if (instance is ElementFormatterBase || instance is MelmeTro.MIRORELFormatter) {
 				return FormatterKind;
 			}
 			if (instance is FeedFormatter) {
@@ -583,6 +585,22 @@ namespace App.Messaging {
 				return FormatterLoader.CompiledScriptKind;
 			}
 			return -1;
+		}
+
+		private sealed class ScriptApiFormatter : ElementFormatterBase {
+			private readonly MelmeTro.MIRORELFormatter formatter;
+
+			public ScriptApiFormatter(MelmeTro.MIRORELFormatter formatter) {
+				this.formatter=formatter;
+			}
+
+			public string GetValue(string[] names, string[] values) {
+				return this.formatter.Format(names, values);
+			}
+
+			public string Describe() {
+				return null;
+			}
 		}
 
 	}
