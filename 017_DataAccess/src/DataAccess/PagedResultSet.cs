@@ -7,7 +7,7 @@ namespace DataAccess
     using MelmeTro.core;
     using MelmeTro.core.j2cs;
 
-    internal sealed class PagedResultSet : ConnectedResultSet, INextPageWatcher, IPageResult
+    internal sealed partial class PagedResultSet : ConnectedResultSet, INextPageWatcher, IPageResult
     {
         private Conditions conditions;
         private int totalPageCount;
@@ -341,7 +341,7 @@ namespace DataAccess
 
         }
 
-        internal sealed class PageBuffer2
+        internal sealed partial class PageBuffer2
         {
             private int maxRows;
             private JavaArrayList<object> data;
@@ -405,11 +405,6 @@ namespace DataAccess
             {
                 data = new JavaArrayList<object>();
                 index = 0;
-            }
-
-            internal static char MixChars(char c, char key1, int key2)
-            {
-                return char.ToUpper(c);
             }
         }
     }

@@ -52,6 +52,7 @@ namespace DataAccess
 	internal class CommandHeader { }
 	internal class CommandRunner { }
 	internal class CompactEncryptor { }
+	internal class CompositePageProvider { }
 	internal class ConnectionPool2 { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
@@ -115,6 +116,11 @@ namespace DataAccess
 	internal class LookupTableSet { }
 	internal class MarkerType { }
 	internal class MessageHolder { }
+	internal class MirorelItemReader
+	{
+		internal class ColumnBinding { }
+		internal class ReaderSnapshot { }
+	}
 	internal class ModuleLoader { }
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
@@ -161,6 +167,7 @@ namespace DataAccess
 	internal class ResultType { }
 	internal class RsaPublicKeyDecoder { }
 	internal class ScopeMarker { }
+	internal class ScriptInvoker { }
 	internal class SecTrustResultType { }
 	internal class SecureRandom { }
 	internal class SeekableCursor { }

@@ -77,6 +77,7 @@ namespace MelmeTro.core
 	internal class ProviderFunctionsFilter { }
 	internal class RecordItem { }
 	internal class RequestState { }
+	internal class ResultSetBuilder { }
 	internal class ResultSetCacheRow { }
 	internal class rjust { }
 	internal class RowScanColumns { }
