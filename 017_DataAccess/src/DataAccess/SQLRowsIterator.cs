@@ -14,7 +14,7 @@ namespace DataAccess
 		/// Rows are walked by position from -1; the current row is held in currentItem between
 		/// calls so value reads need no index argument.
 		/// </summary>
-		internal sealed class MemoryTableIterator : MelmeTro.core.BulkRowsIterator
+		internal sealed partial class MemoryTableIterator : MelmeTro.core.BulkRowsIterator
 		{
 			private MIRORELItem currentItem;
 			
