@@ -15,6 +15,7 @@ namespace MelmeTro.core
 		private string selectedDatabase;
 		private SessionStatus status = SessionStatus.Idle;
 		private long lastIdleTime = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+		private DataModelBase dbInfo;
 
 		protected SessionBase(string userName, string remoteHost, int remotePort)
 		{
@@ -68,6 +69,29 @@ namespace MelmeTro.core
 		public SessionStatus GetSessionStatus()
 		{
 			return status;
+		}
+
+		public void SetSessionStatus(SessionStatus value)
+		{
+			status = value;
+		}
+
+		public void SetLastIdleTime(long value)
+		{
+			lastIdleTime = value;
+		}
+
+		/// <summary>
+		/// The users and databases the session is checked against.
+		/// </summary>
+		public DataModelBase GetDbInfo()
+		{
+			return dbInfo;
+		}
+
+		public void SetDbInfo(DataModelBase value)
+		{
+			dbInfo = value;
 		}
 
 		/// <summary>
