@@ -144,7 +144,7 @@ namespace DataAccess
 
 		private void StartSession2()
 		{
-			this.buy = true;
+			this.ready = true;
 			this.Flush5();
 		}
 

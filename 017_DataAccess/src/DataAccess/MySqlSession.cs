@@ -90,7 +90,7 @@ namespace DataAccess
 				// The server sends the initial handshake first, carrying this connection's id. A
 				// failure is only logged.
 				object obj = base.Sink.SendLoginPacket(Packet.DefaultSequence, this.connectionState.Index, false, this.Context.IsPrimary);
-				this.WriteBlocks((byte[])obj, 1);
+				this.WriteWithBuffer((byte[])obj, 0, ((byte[])obj).Length, 1);
 			}
 			catch (Exception ex)
 			{

@@ -25,7 +25,7 @@ namespace DataAccess
 		/// </summary>
 		public override void Process(byte[] b, int i, int i2)
 		{
-			if (session.ႰႣႷ())
+			if (session.IsOpen())
 			{
 				tlsState.zf.SetPlainData(b, i, i2);
 			}
