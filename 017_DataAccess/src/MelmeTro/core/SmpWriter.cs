@@ -55,7 +55,7 @@ namespace MelmeTro.core
                 // give 116.
                 total = len + 16;
                 SMPProtocol.WriteHeader(hdrbuf, total, (byte)SMPProtocol.SMP_CONTROL_FLAGS_DATA, (short)smpSession.SID, (int)smpSession.SeqNumForSend, (int)smpSession.HighWaterForRecv);
-                logger.Log(DaemonLoggingLevel.VERBOSE, connectionID, TDSErrors.GetSmpRspDumping(smpSession, (byte)SMPProtocol.SMP_CONTROL_FLAGS_DATA, total));
+                logger.Log(LogLevel.DEBUG, connectionID, TDSErrors.GetSmpRspDumping(smpSession, (byte)SMPProtocol.SMP_CONTROL_FLAGS_DATA, total));
 
                 // Over TLS, the header and payload are copied into one buffer and sent in one
                 // write, rather than in two separate writes.
@@ -83,7 +83,7 @@ namespace MelmeTro.core
                 socketWriter.Write(hdrbuf, 0, hdrbuf.Length);
                 // Records what was acknowledged so the next ack waits for two more packets.
                 smpSession.LastHighWaterForRecv = smpSession.HighWaterForRecv;
-                logger.Log(DaemonLoggingLevel.VERBOSE, connectionID, TDSErrors.GetSmpRspDumping(smpSession, (byte)SMPProtocol.SMP_CONTROL_FLAGS_ACK, 16L));
+                logger.Log(LogLevel.DEBUG, connectionID, TDSErrors.GetSmpRspDumping(smpSession, (byte)SMPProtocol.SMP_CONTROL_FLAGS_ACK, 16L));
             }
         }
 
