@@ -170,7 +170,7 @@ namespace DataAccess
             // Slot 0 is the output handle parameter: it is assigned a fresh handle here and echoed
             // back in the return value before the statements are stored under it.
             context.state.WriteReturnStatus( 0 );
-            parameters[0].Value = ( ( CommandContext2 )Session ).NextHandle();
+            parameters[0].Value = ( ( CommandContext2 )Session ).NextId();
             
             context.state.WriteReturnValue( Session.GetUptime(), 0 , parameters[0].ParamName , 1 , 0 , 0 , parameters[0].TypeInfo , parameters[0].Value );
             context.state.WriteDoneProc( Session.GetUptime() , 0, 224 , 0L ); 

@@ -16,7 +16,7 @@ namespace DataAccess
 		{
 			// A new id is allocated and written back into parameter 0, so the handler and the
 			// client reply use it.
-			int statementId = ((CommandContext2)Session).AllocateStatementId();
+			int statementId = ((CommandContext2)Session).NextId();
 			parameters[0].Value = statementId;
 			TdsQueryHandler handler = new TdsQueryHandler(Session);
 			try

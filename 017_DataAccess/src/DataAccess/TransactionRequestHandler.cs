@@ -26,10 +26,10 @@ namespace DataAccess
 
             // A failure stored by an earlier command is reported on the next transaction request
             // instead of running it. It is cleared before the throw so it surfaces only once.
-            Exception x = ((CommandContext2)Session).GetLastException();
+            Exception x = ((CommandContext2)Session).GetError();
             if(x != null)
             {
-                ((CommandContext2)Session).SetLastException((Exception)null); //Remove last exception
+                ((CommandContext2)Session).SetError((Exception)null); //Remove last exception
                 throw new TDSProtocolException((int)TDS_ERROR_CATEGORY.TRANSACTION_MANAGMENT, 
                         Utilities.GetExceptionMessage(x));
 

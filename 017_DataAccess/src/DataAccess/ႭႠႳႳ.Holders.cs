@@ -1,0 +1,26 @@
+using MelmeTro.core.j2cs;
+using MelmeTro.core;
+
+namespace DataAccess
+{
+	/// <summary>
+	/// Outer type of a holder the obfuscator moved here; nothing else of it exists.
+	/// </summary>
+	internal partial class ႭႠႳႳ
+	{
+		/// <summary>
+		/// CommandContext2's state: the next id it hands out, the batches by id, its TDS session
+		/// and the writer replies go to.
+		/// </summary>
+		internal sealed class Ⴓ
+		{
+			internal int Ⴄ;
+
+			internal JavaHashtable<int, BatchRequest> Ⴈ;
+
+			internal TdsSession Ⴅ;
+
+			internal ISocketWriter Ⴀ;
+		}
+	}
+}
