@@ -22,10 +22,6 @@ namespace DataAccess
 		{
 		}
 
-		private Certificate(App.Messaging.DocumentInfo entry) : base(entry)
-		{
-		}
-
 		public string GetSubject()
 		{
 			return GetSubjectName();
@@ -53,14 +49,6 @@ namespace DataAccess
 			return GetSubjectName();
 		}
 
-		// The names the TLS client's certificate checks (ChannelSession4) and the chain builder
-		// (ConfigTables) read, as ConnectionDescriptor gives the same parts: validity, issuer,
-		// serial number, subject alternative names, signature algorithm, DER bytes, key type, chain.
-		public int ႣႨႨ()
-		{
-			return GetValidityState();
-		}
-
 		// Accessors under the names the chain builder (ConfigTables), the key readers and the TLS
 		// engine's certificate check call them, as ConnectionDescriptor's for the same holder.
 		public string ႣႨႭ()
@@ -68,24 +56,38 @@ namespace DataAccess
 			return GetIssuerName();
 		}
 
-		public string ႣႣႣ()
-		{
-			return GetSerialNumber();
 		public byte[] ႼႳ()
+		{
 			return GetRawCertBytes();
 		}
 
 		public object ႣႣႠ()
+		{
 			return GetPrivateKey();
+		}
+
 		public object ႣႣႤ()
+		{
 			return GetAsymmetricKey();
+		}
+
 		public string ႣႨႠ()
+		{
 			return GetStoreDataText();
+		}
+
 		public bool ႣႨႳ()
+		{
 			return HasPrivateKey();
+		}
+
 		public int ႣႨႼ()
+		{
 			return GetKeyType();
+		}
+
 		public int ႣႨႨ()
+		{
 			return GetValidityState();
 		}
 
@@ -94,18 +96,16 @@ namespace DataAccess
 			return GetSubjectAltNameText();
 		}
 
+		public string ႣႣႣ()
+		{
+			return GetSerialNumber();
+		}
+
 		public string ႣႣႭ()
 		{
 			return GetSignatureAlgorithm();
 		}
 
-		public byte[] ႼႳ()
-		{
-			return GetRawCertBytes();
-		}
-
-		public int ႣႨႼ()
-			return GetKeyType();
 		/// <summary>
 		/// The chain, each entry as a Certificate (the TLS engine sends them in order).
 		/// </summary>
@@ -119,7 +119,6 @@ namespace DataAccess
 			Certificate[] result = new Certificate[chain.Length];
 			for (int index = 0; index < chain.Length; index++)
 			{
-				result[index] = chain[index] as Certificate ?? new Certificate(chain[index].GetEntry());
 				result[index] = chain[index] as Certificate ?? new Certificate(chain[index].GetRawCertBytes());
 			}
 			return result;
