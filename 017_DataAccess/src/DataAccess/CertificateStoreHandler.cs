@@ -506,7 +506,7 @@ namespace DataAccess
         /// </summary>
         protected internal string GetIssuerName(X509Certificate2 crt)
         {
-            return DateValue2.FormatDate(crt.NotBefore, nsoftware.IPWorks.ECertMgr.DecodeText(10, 4, 675232929));
+            return DateValue.FormatDate(crt.NotBefore, nsoftware.IPWorks.ECertMgr.DecodeText(10, 4, 675232929));
         }
 
         /// <summary>
@@ -514,7 +514,7 @@ namespace DataAccess
         /// </summary>
         protected internal string GetSubjectName(X509Certificate2 crt)
         {
-            return DateValue2.FormatDate(crt.NotAfter, nsoftware.IPWorks.ECertMgr.DecodeText(2, 5, 675232928));
+            return DateValue.FormatDate(crt.NotAfter, nsoftware.IPWorks.ECertMgr.DecodeText(2, 5, 675232928));
         }
 
         protected internal JavaVector GetExtensions(X509Certificate2 crt)
@@ -646,7 +646,7 @@ namespace DataAccess
             {
                 byte[] certData = ByteConverter.LoadBytesFromSource(certStore.Certificates[i].RawData, ResponseParser.DecodeStringFromTable(6, 851946228, 'T'));
                 Certificate certBlob = new Certificate(certData);
-                builder.AddEntry(certData, certBlob.GetSubject(), certBlob.GetIssuer(), certBlob.GetSerialNumber(), certBlob.GetThumbprint());
+                builder.AddEntry(certData, certBlob.GetSubject(), certBlob.GetIssuer(), certBlob.GetSerialNumber(), certBlob.GetThumbprintHex());
             }
         }
 

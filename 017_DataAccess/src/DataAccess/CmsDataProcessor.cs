@@ -527,10 +527,10 @@ namespace DataAccess
         {
             if (!pSigned.IsDone)
                 throw new ParseWarning(447, ReturnValueCommand.DecodeTableEntry(1079443075, 21, 7, 5L));
-            if (!(pSigned.Buffer10.Content is ChannelRouter))
+            if (!(pSigned.Buffer10.Inner is ChannelRouter))
                 throw new ParseWarning(196, ResponseParser.DecodeStringAlternate(0, 333564966, '\u0095'));
 
-            ChannelRouter signedData = (ChannelRouter)pSigned.Buffer10.Content;
+            ChannelRouter signedData = (ChannelRouter)pSigned.Buffer10.Inner;
             if (!(signedData.Sender.GetCount() > 0))
                 throw new ParseWarning(196, StringResolver.DecodeString(3L, null, 994111492, 2));
             if (signedData.Relay.GetCount() != 1)
@@ -565,7 +565,7 @@ namespace DataAccess
             try
             {
                 EncryptionConstants pData = new EncryptionConstants();
-                ChannelRouter signedData = (ChannelRouter)pSigned.Buffer10.Content;
+                ChannelRouter signedData = (ChannelRouter)pSigned.Buffer10.Inner;
                 EncryptorFactory digestAlgorithm = (EncryptorFactory)signedData.Relay.GetChild(0);
                 StreamNode signerInfo = (StreamNode)signedData.Sender.GetChild(pSignatureIndex);
 
@@ -632,7 +632,7 @@ namespace DataAccess
                     for (int ap = 0; ap < attributes.CountItems(); ap++)
                     {
                         ConverterSequence attribute = (ConverterSequence)attributes.GetValueAt(ap);
-                        string attributeName = attribute.Primary.Value;
+                        string attributeName = attribute.Primary.Title;
                         string attributeValue;
                         // Tag 30 is a BMPString, which needs its own text decoding. Every other
                         // string type is decoded with the default decoding.
@@ -684,12 +684,12 @@ namespace DataAccess
                         if (logger != null && logger.GetCMSLogEnabled())
                         {
                             ByteBuffer6 logText = new ByteBuffer6();
-                            logText.AppendFormat(ResponseParser.DecodeStringAlternate(8, 333565056, 'O'), new object[] { KeyExporter.RewriteStatement(certificate.GetDescription()), certificate.GetSerialNumber() });
-                            logText.AppendLineFormat(MelmeTro.Formatters.toitalic.DecodeString(991508184, '¤', 1), new object[] { KeyExporter.RewriteStatement(issuer), serialText });
+                            logText.AppendFormat(ResponseParser.DecodeStringAlternate(8, 333565056, 'O'), new object[] { ConfigTables.SplitFields(certificate.GetDescription()), certificate.GetSerialNumber() });
+                            logText.AppendLineFormat(MelmeTro.Formatters.toitalic.DecodeString(991508184, '¤', 1), new object[] { ConfigTables.SplitFields(issuer), serialText });
                             logger.AppendCMSLog(MelmeTro.core.ConnectionOption.DecodeString(10, 1116075860, 3), logText.GetBuffer(), 0, logText.GetLength());
                         }
                         if (certificate != null
-                            && SmpSessionTable.KeysEqual<string, string>(KeyExporter.RewriteStatement(certificate.GetDescription()), KeyExporter.RewriteStatement(issuer), 'ʔ', '˺')
+                            && SmpSessionTable.KeysEqual<string, string>(ConfigTables.SplitFields(certificate.GetDescription()), ConfigTables.SplitFields(issuer), 'ʔ', '˺')
                             && KeyExporter.BytesEqual(StringDecoder.HexToBytes(certificate.GetSerialNumber()), serialNumber))
                         {
                             break;
@@ -846,7 +846,7 @@ namespace DataAccess
                     for (int s = 0; s < signerInfo.dataWriter.GetCount(); s++)
                     {
                         PairBuilder attribute = (PairBuilder)signerInfo.dataWriter.GetChild(s);
-                        if (SmpSessionTable.KeysEqual<string, string>(attribute.Keys.Value, ReturnValueCommand.DecodeTableEntry(1079440018, 22, 6, 11L), 'ȶ', 'ɘ'))
+                        if (SmpSessionTable.KeysEqual<string, string>(attribute.Keys.Title, ReturnValueCommand.DecodeTableEntry(1079440018, 22, 6, 11L), 'ȶ', 'ɘ'))
                         {
                             ConverterWalker values = (ConverterWalker)attribute.Values;
                             // The message digest attribute must have exactly one value, and that
@@ -864,7 +864,7 @@ namespace DataAccess
                             }
                             digestFound = true;
                         }
-                        else if (SmpSessionTable.KeysEqual<string, string>(attribute.Keys.Value, MelmeTro.Formatters.toitalic.DecodeString(991517027, '\u0099', 1), 'n', '\0'))
+                        else if (SmpSessionTable.KeysEqual<string, string>(attribute.Keys.Title, MelmeTro.Formatters.toitalic.DecodeString(991517027, '\u0099', 1), 'n', '\0'))
                         {
                             ConverterWalker values = (ConverterWalker)attribute.Values;
                             if (values.GetCount() >= 1)
@@ -872,7 +872,7 @@ namespace DataAccess
                                 pData.TrailerLabel = FormatDistinguishedName(((MessageBase)values.GetChild(0)).Buffer);
                             }
                         }
-                        else if (SmpSessionTable.KeysEqual<string, string>(attribute.Keys.Value, MelmeTro.core.MIMEPart.DecodeString(null, 7, 'a', 278923427), 'ʘ', '˶'))
+                        else if (SmpSessionTable.KeysEqual<string, string>(attribute.Keys.Title, MelmeTro.core.MIMEPart.DecodeString(null, 7, 'a', 278923427), 'ʘ', '˶'))
                         {
                             ConverterWalker values = (ConverterWalker)attribute.Values;
                             if (values.GetCount() >= 1)

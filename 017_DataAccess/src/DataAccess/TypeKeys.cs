@@ -37,6 +37,7 @@ namespace DataAccess
 	}
 	internal class ChaCha20Algorithm { }
 	internal class ChannelHelper { }
+	internal class ChannelSession { }
 	internal class ChannelSetup { }
 	internal class ChannelState2 { }
 	internal class ChannelTokens { }
@@ -54,11 +55,13 @@ namespace DataAccess
 	internal class CommandHeader { }
 	internal class CommandRunner { }
 	internal class CompactEncryptor { }
+	internal class CompositePageProvider { }
 	internal class ConnectionPool2 { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
 	internal class DataConfig { }
 	internal class DataConnection { }
+	internal class DataExporter { }
 	internal class DateFunctions { }
 	internal class DateTimeHolder { }
 	internal class DecoderKey { }
@@ -72,12 +75,18 @@ namespace DataAccess
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
 	internal class ErrorTable { }
+	internal class ExistsSubQuery { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
 	internal class FooterInfo { }
 	internal class FormulaFunction { }
+	internal class FormulaWindowFunction
+	{
+		internal class WindowFrame { }
+	}
 	internal class ForwardEntry { }
+	internal class FunctionPredicate { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
 	{
@@ -101,6 +110,7 @@ namespace DataAccess
 	internal class IndexSegment { }
 	internal class InflateStream { }
 	internal class IntParameterFormula { }
+	internal class IntRecord { }
 	internal class ItemMarker { }
 	internal class JoinDesc { }
 	internal class JsonStreamRow { }
@@ -117,6 +127,11 @@ namespace DataAccess
 	internal class LookupTableSet { }
 	internal class MarkerType { }
 	internal class MessageHolder { }
+	internal class MirorelItemReader
+	{
+		internal class ColumnBinding { }
+		internal class ReaderSnapshot { }
+	}
 	internal class ModuleLoader { }
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
@@ -130,6 +145,8 @@ namespace DataAccess
 		internal class PairConverter { }
 	}
 	internal class NodeVisitor { }
+	internal class OpmlEventForwarder { }
+	internal class OpmlRssReader { }
 	internal class PacketWriter2 { }
 	internal class PairEncoder { }
 	internal class ParameterSet { }
@@ -138,6 +155,7 @@ namespace DataAccess
 	internal class ParseToken { }
 	internal class PassThroughTransform { }
 	internal class PatternFilter { }
+	internal class PayloadBuffer { }
 	internal class PlainPump { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
@@ -147,12 +165,14 @@ namespace DataAccess
 	internal class ProviderTypeFour { }
 	internal class ProxyHelper { }
 	internal class ProxySettings { }
+	internal class PsClientEventAdapter { }
 	internal class PseudoRandomGenerator { }
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
 	internal class RangeSet { }
 	internal class ReaderLoader { }
 	internal class RecordCursor { }
+	internal class ReportFormatter { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
 	internal class ResourceLoader { }
@@ -163,18 +183,24 @@ namespace DataAccess
 	internal class ResultType { }
 	internal class RsaPublicKeyDecoder { }
 	internal class ScopeMarker { }
+	internal class ScriptInvoker { }
 	internal class SecTrustResultType { }
 	internal class SecureRandom { }
 	internal class SeekableCursor { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
+	internal class SessionHandler4 { }
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
+	internal class SettingsStore { }
+	internal class SftpServerAdapter { }
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
+	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
+	internal class SocketSession2 { }
 	internal class StatusHolder { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
@@ -221,6 +247,8 @@ namespace DataAccess
 	internal class ValueStore { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
+	internal class WebformEventHandler { }
+	internal class WebUploadEventForwarder { }
 	internal class WorkItem { }
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
