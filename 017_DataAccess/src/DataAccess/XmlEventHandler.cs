@@ -50,7 +50,7 @@ namespace DataAccess
 			collectText = true;
 			if (fileName != null)
 			{
-				filePath = ConfigParser.ResolvePath((FeedContext)null, fileName);
+				filePath = ConfigParser.ResolveFilePath((FeedContext)null, fileName);
 				sourceName = ConfigParser.ReadFile(filePath);
 			}
 			this.parts.Target = null;
