@@ -8,6 +8,12 @@ namespace MelmeTro
 	/// </summary>
 	public partial class MIRORELException : Exception
 	{
+		/// <summary>
+		/// The code of an error that has none of its own (DataAccess.StringHelpers raises those with
+		/// a null code).
+		/// </summary>
+		public const string MIROREL_ERROR_GENERIC = null;
+
 		private readonly string code;
 
 		private readonly string details;
