@@ -630,7 +630,7 @@ namespace DataAccess
             // differ here even when the checksums match.
             if (!this.HasConstraints)
             {
-                string stamp = (string)ConfigParser.CurrentStamp();
+                string stamp = (string)StringHelpers.CurrentTimestamp();
                 this.AppendStatement(ResponseParser.DecodeStringFromTable(3, 851945216, '\u0099'), stamp, (string[])null, (string[])null);
             }
 

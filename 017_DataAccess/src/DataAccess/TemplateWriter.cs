@@ -390,7 +390,7 @@ namespace DataAccess {
 				OutputBuffer.Append(Record.TryGetValue(nsoftware.IPWorks.ECertMgr.Ⴍ(14, 6, 675279196), true));
 			}
 			else {
-				OutputBuffer.Append(ConfigParser.CurrentStamp());
+				OutputBuffer.Append(StringHelpers.CurrentTimestamp());
 			}
 			OutputBuffer.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(TempTableBulkWriter), 6, 1094187095));
 			bool hideCommand = MelmeTro.core.Utilities.GetValueAsBoolSilent(Record.TryGetValue(TDS.Core.TDS_Token.DecodeCachedString(typeof(ColumnReader), 0, 1094187075), true), false);
@@ -620,7 +620,7 @@ namespace DataAccess {
 						header.Append(Record.TryGetValue(nsoftware.IPWorks.ECertMgr.Ⴍ(5, 7, 675279197), true));
 					}
 					else {
-						header.Append(ConfigParser.CurrentStamp());
+						header.Append(StringHelpers.CurrentTimestamp());
 					}
 					header.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(DatabaseInfoHolder), 4, 1094187093));
 					header.Append(FieldNameL).Append(ReturnValueCommand.DecodeTableEntry(1079499161, 9, 5, 2L));
@@ -653,7 +653,7 @@ namespace DataAccess {
 								items.Append(Record.TryGetValue(nsoftware.IPWorks.ECertMgr.Ⴍ(1, 3, 675279193), true));
 							}
 							else {
-								items.Append(ConfigParser.CurrentStamp());
+								items.Append(StringHelpers.CurrentTimestamp());
 							}
 							items.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(UnionValueType), 4, 1094187093));
 							items.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameL, FieldNameH, 286, 264)).Append(ReturnValueCommand.DecodeTableEntry(1079499057, 21, 0, 0L)).Append(name).Append(ReturnValueCommand.DecodeTableEntry(1079494528, 3, 8, 3L)).Append(QueryPreparationStatement.ConcatenateValues<string, string>(link, rowText, 912, 902)).Append(DaemonDataSourceFactory.ResolveName('á', 8, 1485123651, typeof(ClientAuthStage)));
