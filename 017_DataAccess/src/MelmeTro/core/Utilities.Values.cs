@@ -133,6 +133,11 @@ namespace MelmeTro.core
 			return StringUtil.Split(text, trim, separator);
 		}
 
+		public static string[] SplitString(string text, bool trim)
+		{
+			return SplitString(text, trim, ",");
+		}
+
 		public static string ReplaceString(string text, string oldValue, string newValue)
 		{
 			return StringUtil.Replace(text, oldValue, newValue);
@@ -256,6 +261,11 @@ namespace MelmeTro.core
 		/// '_', '-' and '.' become '_' (a colon is kept when keepColon is set); with
 		/// prefixLeadingDigit a name that does not start with a letter or '_' gets a '_' in front.
 		/// </summary>
+		public static string GetValidAttrName(string name)
+		{
+			return GetValidAttrName(name, false, true);
+		}
+
 		public static string GetValidAttrName(string name, bool keepColon, bool prefixLeadingDigit)
 		{
 			if (IsNullOrEmpty(name))
