@@ -213,6 +213,9 @@ namespace App.Messaging
 				formatters.A("MELMETRO.FORMATTERS.XMLDECODE", typeof(XmlDecodeFormatter));
 				formatters.A("MELMETRO.FORMATTERS.XMLENCODE", typeof(XmlEncodeFormatter));
 				formatters.A("MELMETRO.FORMATTERS.YEAR", typeof(YearFormatter));
+				formatters.A("MELMETRO.FORMATTERS.YUIBUTTON", typeof(YuiButtonFormatter));
+				formatters.A("MELMETRO.FORMATTERS.YUIDATEPICKER", typeof(YuiDatePickerFormatter));
+				formatters.A("MELMETRO.FORMATTERS.YUIRTE", typeof(RichTextEditorRenderer));
 			} // if (formatters == null)
 			// The key is checked first so that a name that was never registered returns null and
 			// does not rely on how r treats a missing key.
