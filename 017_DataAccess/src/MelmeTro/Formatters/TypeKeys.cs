@@ -101,4 +101,5 @@ namespace MelmeTro.Formatters
 	internal class weekday { }
 	internal class xml_extract { }
 	internal class year { }
+	internal class yuidatepicker { }
 }

@@ -13,7 +13,7 @@ namespace MelmeTro.Formatters
     /// Formatter that turns up to eight positional parameters into one page fragment: a script
     /// header followed by the widget markup built in bb2.
     /// </summary>
-    public class yuirte : MIRORELFormatter
+    public partial class yuirte : MIRORELFormatter
     {
 
         /// <summary>
@@ -426,30 +426,5 @@ namespace MelmeTro.Formatters
         {
             QueryNormalizer2.RegisterResourceResolver();
         }
-
-        #region Nested type: ConnectionState2
-        /// <summary>
-        /// Holder for connection-related fields with no behaviour of its own. Nothing in this class
-        /// reads or writes it.
-        /// </summary>
-        internal sealed class ConnectionState2
-        {
-            internal byte[] RowBuffer;
-            internal bool IsBuffered;
-            internal bool IsDirty;
-            internal ConnectionBase Options;
-            internal ByteStream Arguments;
-            internal string ServerName;
-            internal ByteStream Parameters;
-            internal nsoftware.core.IMimeEvents MimeEvents;
-            internal bool IsEnabled;
-            internal bool IsReadOnly;
-            internal bool IsCached;
-            internal bool IsLoaded;
-            internal bool IsOpen;
-            internal string CacheKey;
-            internal string ConnectionString;
-        }
-        #endregion
     }
 }
