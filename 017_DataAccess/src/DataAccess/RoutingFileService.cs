@@ -61,7 +61,7 @@ namespace DataAccess {
                 return new RemoteFileService(contextHolder.Node);
             }
             if (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps) {
-                return new DefaultFileService();
+                return new HttpFileService3();
             }
             if (uri.Scheme == MelmeTro.Formatters.toitalic.DecodeString(991531088, 'B', 5)
                 || uri.Scheme == ResponseParser.DecodeStringAlternate(6, 333533301, 'ü')) {
