@@ -654,7 +654,7 @@ namespace MelmeTro
 
                 ctx = ((FeedContext2)Context).GetConnection();
                 // Relative urls are resolved against the context's root path.
-                script = ConfigParser.ResolveScriptPath((FeedContext)ctx, (String)((FeedContext)ctx).Options.GetRootPath(), url);
+                script = ConfigParser.CombinePath((FeedContext)ctx, (String)((FeedContext)ctx).Options.GetRootPath(), url);
 
                 handler = new XmlEventHandler((String)script);
                 handler.SetEnabled(true);
