@@ -65,6 +65,11 @@ namespace MelmeTro.core.j2cs
             return Count == 0;
         }
 
+        public void Add(int index, object element)
+        {
+            Insert(index, element);
+        }
+
         public void AddElement(object element)
         {
             Add(element);
