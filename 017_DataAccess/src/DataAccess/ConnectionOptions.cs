@@ -41,6 +41,23 @@ namespace DataAccess
 		}
 
 		/// <summary>
+		/// The keyword's name under the prefix of the given name (015's KeywordMatcher.GetPrefixedName):
+		/// the qualified name given for that namespace, else prefix:name.
+		/// </summary>
+		public string ResolveAlias(string qualifiedName)
+		{
+			string prefix = KeywordMatcher.GetPrefix(qualifiedName);
+			for (int i = 0; i < qualifiedNames.Length; i++)
+			{
+				if (!StringUtil.jz(qualifiedNames[i]) && prefix.Equals(KeywordMatcher.GetPrefix(qualifiedNames[i])))
+				{
+					return qualifiedNames[i];
+				}
+			}
+			return prefix + ":" + name;
+		}
+
+		/// <summary>
 		/// Whether an element's local name is this keyword or one of its aliases, ignoring case.
 		/// </summary>
 		public bool IsExcludedName(string localName)
