@@ -61,7 +61,7 @@ namespace DataAccess
                 parser.ProcessToken(DaemonDataSourceFactory.ResolveName('\u00FD', 4, 1485127674, typeof(ConnectionContext2)));
                 // Iterates from 1 through the cursor count inclusive, so the cursor is treated as
                 // one-based.
-                for (int index = 1; index <= parser.ActiveCursor.GetCount(); index++)
+                for (int index = 1; index <= parser.ActiveCursor.GetNodeCount(); index++)
                 {
                     parser.ProcessToken(SqlExpression2.JoinStrings<object, object, object>(DaemonDataSourceFactory.ResolveName('G', 5, 1485127651, typeof(EvdeFenStatement)), index, StringResolver.DecodeString(9L, null, 994157582, 3), 30, 9));
                     // The result of ReadCurrentValue is stored as the key and ReadCurrentKey as
