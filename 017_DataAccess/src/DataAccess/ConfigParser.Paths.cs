@@ -27,6 +27,15 @@ namespace DataAccess
 		}
 
 		/// <summary>
+		/// The script path relative to the host's root (015's MirorelHelpers.NormalizeRootPath, which
+		/// IncludeDirective takes a script's name from, as ResultRowProcessor does).
+		/// </summary>
+		internal static string NormalizeName(string path)
+		{
+			return MirorelHelpers.NormalizeRootPath(path);
+		}
+
+		/// <summary>
 		/// A script's file path (015's MirorelHelpers.ResolveFilePath): relative to the directory of
 		/// the script running now, made absolute unless it is an http(s) address; empty for none.
 		/// </summary>
@@ -46,6 +55,15 @@ namespace DataAccess
 		internal static string ReadFile(string path)
 		{
 			return MirorelHelpers.TryReadFile(path);
+		}
+
+		/// <summary>
+		/// A script file's text (015's MirorelHelpers.ReadFileContent): in the platform's encoding
+		/// when scripts are platform encoded, else in UTF-8.
+		/// </summary>
+		internal static string ResolveFlagValue(MelmeTro.MIRORELContext context, string path, bool platformEncoded)
+		{
+			return ReadAllText(context, path, platformEncoded ? null : System.Text.Encoding.UTF8.WebName);
 		}
 
 		/// <summary>
