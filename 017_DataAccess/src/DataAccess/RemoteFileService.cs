@@ -135,7 +135,7 @@ namespace DataAccess
 			string path = virtualFileName;
 			Uri uri = null;
 			// Only absolute URIs are turned into local paths. If that conversion throws, the raw
-			// name is kept and still goes through MapPath, so a bad URI never fails the call here.
+			// name is kept and still goes through ResolveFilePath, so a bad URI never fails the call here.
 			bool isUri = RecordStore.TryCreateUri<string>(virtualFileName, UriKind.Absolute, ref uri, 340, 'Ń');
 			if (isUri)
 			{
@@ -149,7 +149,7 @@ namespace DataAccess
 			}
 			// Every public operation resolves names through this mapping against the session, so
 			// all paths depend on Session being set.
-			return ConfigParser.MapPath(Session, path) as string;
+			return ConfigParser.ResolveFilePath(Session, path);
 		}
 
 		public Stream Open(string virtualFileName, string mode, bool truncate)
