@@ -338,6 +338,15 @@ namespace DataAccess
 			return this.resolver.GetFeedFormatter(name, this);
 		}
 
+		/// <summary>
+		/// A script's call of a static method by name (015's RequestContext.Evaluate): this engine
+		/// runs none, so the value is null.
+		/// </summary>
+		public object InvokeMethod(string typeName, string value, string[] arguments)
+		{
+			return null;
+		}
+
 		public bool IsMode(int mode)
 		{
 			return this.flags == mode;
