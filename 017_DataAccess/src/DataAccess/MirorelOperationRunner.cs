@@ -131,7 +131,7 @@ namespace DataAccess
             // The context is popped in a fixed order: entry, operation, two pool entries, then
             // settings. Reordering these calls changes which value each variable gets.
             state.Parameters.AddChild(context.PopEntry());
-            ConfigNode result = queryBuilder.Build(state.Parameters, context) as ConfigNode;
+            ConfigNode result = queryBuilder.Evaluate(state.Parameters, context) as ConfigNode;
             // Distinct queries leave the parameters out of the result.
             if (!queryBuilder.isDistinct)
             {
