@@ -161,7 +161,7 @@ namespace DataAccess
         /// straight through to the current store's builder, so a generator reads old settings and
         /// writes new ones.
         /// </summary>
-        private sealed class IniSettingsBuilder : MelmeTro.core.SQLBrokerSettingsBuilder
+        internal sealed class IniSettingsBuilder : MelmeTro.core.SQLBrokerSettingsBuilder
         {
             private static readonly string ServiceSection;
             private static readonly string SslServiceSection;

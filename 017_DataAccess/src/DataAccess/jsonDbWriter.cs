@@ -63,7 +63,7 @@ namespace DataAccess {
             }
         }
 
-        private sealed class SegmentWriter : ICompositeWriter, IParentProvider, IKeyBlob, IBytesProvider {
+        internal sealed class SegmentWriter : ICompositeWriter, IParentProvider, IKeyBlob, IBytesProvider {
             private BigNumber4 start = null;
             private INodeCollection nodes = null;
 

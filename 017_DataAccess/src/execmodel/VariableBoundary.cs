@@ -208,7 +208,7 @@ namespace execmodel
 				return new VariableBoundary[] { boundary1, boundary2 };
 			}
 		}
-		protected class Conj : ConjunctionMethod
+		protected internal class Conj : ConjunctionMethod
 		{
 			protected override VariableBoundary[] Conjunct(VariableBoundary boundary1, VariableBoundary boundary2)
 			{
