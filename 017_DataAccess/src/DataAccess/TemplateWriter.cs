@@ -373,7 +373,7 @@ namespace DataAccess {
 			OutputBuffer.Append(ConditionNormalizer2.ConcatOrReplace<string, string, string>(MelmeTro.core.MIMEPart.Ⴃ(null, 0, 'ó', 278984974), Sender, ResponseParser.DecodeStringFromTable(1, 851947734, ':'), '\u0016', 124));
 			OutputBuffer.Append(ConditionNormalizer2.ConcatOrReplace<string, string, string>(ResponseParser.DecodeStringAlternate(2, 333533789, '\u0082'), ReadValueText(), ResponseParser.DecodeStringFromTable(2, 851947733, '\u0088'), '˸', 658));
 			OutputBuffer.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(ShellChannel), 1, 1094187152));
-			OutputBuffer.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(DefaultFileService), 3, 1094187174)).Append(GetLabel()).Append(StringResolver.DecodeString(7L, null, 994163253, 3));
+			OutputBuffer.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(HttpFileService3), 3, 1094187174)).Append(GetLabel()).Append(StringResolver.DecodeString(7L, null, 994163253, 3));
 			OutputBuffer.Append(StringResolver.DecodeString(4L, null, 994165825, 2));
 			OutputBuffer.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameH, nsoftware.IPWorks.ECertMgr.Ⴍ(8, 3, 675279161), 339, 325));
 			OutputBuffer.Append(Recipient);
