@@ -17,11 +17,13 @@ namespace DataAccess
 		internal class MinAccumulator { }
 		internal class SumAccumulator { }
 	}
+	internal class AggregatePushdownMocker { }
 	internal class AliasResolver { }
 	internal class ArgumentHolder { }
 	internal class AssemblyMarker { }
 	internal class AuthSettings { }
 	internal class Base32Tea { }
+	internal class BasePushOptimizer { }
 	internal class BatchProcessor { }
 	internal class BatchStatement { }
 	internal class BinaryExpression2 { }
@@ -61,6 +63,7 @@ namespace DataAccess
 	internal class DateTimeHolder { }
 	internal class DecoderKey { }
 	internal class DecompressingDataSink { }
+	internal class DeepJoinPushdownOptimizer { }
 	internal class DerHolder { }
 	internal class DirListingItem { }
 	internal class DispositionLine { }
@@ -121,6 +124,7 @@ namespace DataAccess
 	internal class LookupTableSet { }
 	internal class MarkerType { }
 	internal class MessageHolder { }
+	internal class MockingQueryRewriter { }
 	internal class ModuleLoader { }
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
@@ -186,6 +190,7 @@ namespace DataAccess
 	internal class StringLookup { }
 	internal class StringValueFormula { }
 	internal class SubItemLocator { }
+	internal class SubqueryPushOptimizer { }
 	internal class Subsystem
 	{
 		internal class Descriptor { }

@@ -198,7 +198,7 @@ namespace DataAccess {
 
 }
 namespace DataAccess {
-    internal class ExtendedPushOptimizer : BasePushOptimizer {
+    internal partial class ExtendedPushOptimizer : BasePushOptimizer {
         public ExtendedPushOptimizer(execmodel.PushOptimizationContext a) : base (a) {
 
         }
@@ -206,22 +206,11 @@ namespace DataAccess {
         {
             QueryNormalizer2.RegisterResourceResolver();
         }
-
-        internal sealed class BlobHolder {
-            internal BlobHolder() {
-            }
-
-            internal byte[] Data;
-
-            internal string Name;
-
-            internal bool IsEnabled;
-        }
     }
 
 }
 namespace DataAccess {
-    internal class ColumnPushOptimizer : ExtendedPushOptimizer {
+    internal partial class ColumnPushOptimizer : ExtendedPushOptimizer {
         public ColumnPushOptimizer(execmodel.PushOptimizationContext a) : base (a) {
 
         }
@@ -229,20 +218,11 @@ namespace DataAccess {
         {
             QueryNormalizer2.RegisterResourceResolver();
         }
-
-        internal sealed class PendingLists {
-            internal PendingLists() {
-            }
-
-            internal System.Collections.ArrayList Keys;
-
-            internal System.Collections.ArrayList Values;
-        }
     }
 
 }
 namespace DataAccess {
-    internal class ItemsPushOptimizer : ColumnPushOptimizer {
+    internal partial class ItemsPushOptimizer : ColumnPushOptimizer {
         public ItemsPushOptimizer(execmodel.PushOptimizationContext a) : base (a) {
 
         }
@@ -250,21 +230,11 @@ namespace DataAccess {
         {
             QueryNormalizer2.RegisterResourceResolver();
         }
-
-        /// <summary>
-        /// Returns the combo box's live Items collection, so changes made through it show in the
-        /// control.
-        /// </summary>
-        internal static System.Windows.Forms.ComboBox.ObjectCollection CollectItems<T0>(T0 a, char b, int c) where T0 : System.Windows.Forms.ComboBox {
-            System.Collections.IEnumerable e;
-            e = a.Items;
-            return (object)e as System.Windows.Forms.ComboBox.ObjectCollection;
-        }
     }
 
 }
 namespace DataAccess {
-    internal class FeedbackPushOptimizer : ItemsPushOptimizer {
+    internal partial class FeedbackPushOptimizer : ItemsPushOptimizer {
         public FeedbackPushOptimizer(execmodel.PushOptimizationContext a) : base (a) {
 
         }
@@ -272,30 +242,17 @@ namespace DataAccess {
         {
             QueryNormalizer2.RegisterResourceResolver();
         }
-
-        /// <summary>
-        /// The algorithm validates the value. A feedback size it does not accept causes the setter
-        /// to throw.
-        /// </summary>
-        internal static void SetFeedbackSize<T0>(T0 a, int b, char c, int d) where T0 : System.Security.Cryptography.SymmetricAlgorithm {
-            a.FeedbackSize = b;
-        }
     }
 
 }
 namespace DataAccess {
-    internal sealed class CollectionPushOptimizer : FeedbackPushOptimizer {
+    internal sealed partial class CollectionPushOptimizer : FeedbackPushOptimizer {
         public CollectionPushOptimizer(execmodel.PushOptimizationContext a) : base (a) {
 
         }
         static CollectionPushOptimizer()
         {
             QueryNormalizer2.RegisterResourceResolver();
-        }
-
-        internal static void AppendItems<T0, T1>(T1 a, T0 b, short c, char d) where T0 : System.Collections.ICollection where T1 : System.Collections.ArrayList {
-            // Appends b's elements to the end of a in the collection's enumeration order.
-            a.AddRange((System.Collections.ICollection)b);
         }
     }
 

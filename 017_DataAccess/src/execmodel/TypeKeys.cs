@@ -29,6 +29,14 @@ namespace execmodel
 	internal class JoiningRowSet<T> { }
 	internal class NotExecutor { }
 	internal class PushedCriteria { }
+	internal class PushOptimizationContext
+	{
+		internal class NestedRank { }
+	}
+	internal class PushPattern
+	{
+		internal class SelectListPropagation { }
+	}
 	internal class RowCache
 	{
 		internal class Entry { }
