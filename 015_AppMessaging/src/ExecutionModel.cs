@@ -65,7 +65,7 @@ namespace App.Messaging
             return connection;
         }
 
-        public IDataAccess RS()
+        public virtual IDataAccess RS()
         {
             return ((ConnectionBase)Rb()).GetDataAccess();
         }
@@ -82,7 +82,7 @@ namespace App.Messaging
             }
         }
 
-        public void LogExecutingQuery(string query)
+        public virtual void LogExecutingQuery(string query)
         {
             ((ConnectionBase)Rb()).WriteLog(ResourceMessages.Format("Executing query: [{0}].", new object[] { query }), 3);
         }

@@ -8,7 +8,7 @@ namespace execmodel
 	/// TracingEnabled; nothing turns filter propagation off, so DeactivatedFiltersPropagation stays
 	/// false.
 	/// </summary>
-	internal class ExecModel : App.Messaging.ExecutionModel
+	internal partial class ExecModel : App.Messaging.ExecutionModel
 	{
 		public static bool DeactivatedFiltersPropagation;
 
