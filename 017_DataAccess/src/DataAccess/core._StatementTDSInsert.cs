@@ -5,7 +5,8 @@ using MelmeTro.core.j2cs;
 namespace DataAccess
 {
   /// <summary>
-  /// Handler for INSERT statements; all parsing happens in the IdentifierStatement base.
+  /// A USE statement (the router gives it to UseDatabaseHandler); all parsing happens in the
+  /// IdentifierStatement base.
   /// </summary>
   internal sealed class TokenStatement : IdentifierStatement
   {
