@@ -22,10 +22,6 @@ namespace DataAccess
 		{
 		}
 
-		private Certificate(App.Messaging.DocumentInfo entry) : base(entry)
-		{
-		}
-
 		public string GetSubject()
 		{
 			return GetSubjectName();
@@ -53,32 +49,11 @@ namespace DataAccess
 			return GetSubjectName();
 		}
 
-		// The names the TLS client's certificate checks (ChannelSession4) and the chain builder
-		// (ConfigTables) read, as ConnectionDescriptor gives the same parts: validity, issuer,
-		// serial number, subject alternative names, signature algorithm, DER bytes, key type, chain.
-		public int ႣႨႨ()
-		{
-			return GetValidityState();
-		}
-
+		// Accessors under the names the chain builder (ConfigTables), the key readers and the TLS
+		// engine's certificate check call them, as ConnectionDescriptor's for the same holder.
 		public string ႣႨႭ()
 		{
 			return GetIssuerName();
-		}
-
-		public string ႣႣႣ()
-		{
-			return GetSerialNumber();
-		}
-
-		public string ႼႥ()
-		{
-			return GetSubjectAltNameText();
-		}
-
-		public string ႣႣႭ()
-		{
-			return GetSignatureAlgorithm();
 		}
 
 		public byte[] ႼႳ()
@@ -86,11 +61,54 @@ namespace DataAccess
 			return GetRawCertBytes();
 		}
 
+		public object ႣႣႠ()
+		{
+			return GetPrivateKey();
+		}
+
+		public object ႣႣႤ()
+		{
+			return GetAsymmetricKey();
+		}
+
+		public string ႣႨႠ()
+		{
+			return GetStoreDataText();
+		}
+
+		public bool ႣႨႳ()
+		{
+			return HasPrivateKey();
+		}
+
 		public int ႣႨႼ()
 		{
 			return GetKeyType();
 		}
 
+		public int ႣႨႨ()
+		{
+			return GetValidityState();
+		}
+
+		public string ႼႥ()
+		{
+			return GetSubjectAltNameText();
+		}
+
+		public string ႣႣႣ()
+		{
+			return GetSerialNumber();
+		}
+
+		public string ႣႣႭ()
+		{
+			return GetSignatureAlgorithm();
+		}
+
+		/// <summary>
+		/// The chain, each entry as a Certificate (the TLS engine sends them in order).
+		/// </summary>
 		public Certificate[] ႠႼ()
 		{
 			App.Messaging.CertificateHolder[] chain = GetChain();
@@ -101,7 +119,7 @@ namespace DataAccess
 			Certificate[] result = new Certificate[chain.Length];
 			for (int index = 0; index < chain.Length; index++)
 			{
-				result[index] = chain[index] as Certificate ?? new Certificate(chain[index].GetEntry());
+				result[index] = chain[index] as Certificate ?? new Certificate(chain[index].GetRawCertBytes());
 			}
 			return result;
 		}

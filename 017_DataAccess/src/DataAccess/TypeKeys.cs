@@ -28,7 +28,9 @@ namespace DataAccess
 	internal class BatchStatement { }
 	internal class BinaryExpression2 { }
 	internal class BlockEncoder4 { }
+	internal class BlockFormatter { }
 	internal class BufferedSink2 { }
+	internal class BufferedStream { }
 	internal class CacheResetStatement { }
 	internal class CacheSession { }
 	internal class CertificateHolder2
@@ -37,6 +39,7 @@ namespace DataAccess
 	}
 	internal class ChaCha20Algorithm { }
 	internal class ChannelHelper { }
+	internal class ChannelSession { }
 	internal class ChannelSetup { }
 	internal class ChannelState2 { }
 	internal class ChannelTokens { }
@@ -54,11 +57,13 @@ namespace DataAccess
 	internal class CommandHeader { }
 	internal class CommandRunner { }
 	internal class CompactEncryptor { }
+	internal class CompositePageProvider { }
 	internal class ConnectionPool2 { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
 	internal class DataConfig { }
 	internal class DataConnection { }
+	internal class DataExporter { }
 	internal class DateFunctions { }
 	internal class DateTimeHolder { }
 	internal class DecoderKey { }
@@ -108,6 +113,7 @@ namespace DataAccess
 	internal class IndexSegment { }
 	internal class InflateStream { }
 	internal class IntParameterFormula { }
+	internal class IntRecord { }
 	internal class ItemMarker { }
 	internal class JoinDesc { }
 	internal class JsonStreamRow { }
@@ -125,6 +131,11 @@ namespace DataAccess
 	internal class MarkerType { }
 	internal class MessageHolder { }
 	internal class MockingQueryRewriter { }
+	internal class MirorelItemReader
+	{
+		internal class ColumnBinding { }
+		internal class ReaderSnapshot { }
+	}
 	internal class ModuleLoader { }
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
@@ -138,6 +149,8 @@ namespace DataAccess
 		internal class PairConverter { }
 	}
 	internal class NodeVisitor { }
+	internal class OpmlEventForwarder { }
+	internal class OpmlRssReader { }
 	internal class PacketWriter2 { }
 	internal class PairEncoder { }
 	internal class ParameterSet { }
@@ -146,6 +159,7 @@ namespace DataAccess
 	internal class ParseToken { }
 	internal class PassThroughTransform { }
 	internal class PatternFilter { }
+	internal class PayloadBuffer { }
 	internal class PlainPump { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
@@ -155,12 +169,14 @@ namespace DataAccess
 	internal class ProviderTypeFour { }
 	internal class ProxyHelper { }
 	internal class ProxySettings { }
+	internal class PsClientEventAdapter { }
 	internal class PseudoRandomGenerator { }
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
 	internal class RangeSet { }
 	internal class ReaderLoader { }
 	internal class RecordCursor { }
+	internal class ReportFormatter { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
 	internal class ResourceLoader { }
@@ -171,19 +187,25 @@ namespace DataAccess
 	internal class ResultType { }
 	internal class RsaPublicKeyDecoder { }
 	internal class ScopeMarker { }
+	internal class ScriptInvoker { }
 	internal class SecTrustResultType { }
 	internal class SecureRandom { }
 	internal class SeekableCursor { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
+	internal class SessionHandler4 { }
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
+	internal class SettingsStore { }
+	internal class SftpServerAdapter { }
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
+	internal class SocketSession2 { }
+	internal class StatusHolder { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
 	internal class StreamMarker { }
@@ -202,10 +224,12 @@ namespace DataAccess
 		internal class ႷႨႼ { }
 		internal class ႷႭႨ { }
 	}
+	internal class SymmetricStream { }
 	internal class SyslogSession { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
+	internal class TextLineFormatter { }
 	internal class TextPager { }
 	internal class TextRecord { }
 	internal class TftpTransfer { }
@@ -228,6 +252,8 @@ namespace DataAccess
 	internal class ValueStore { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
+	internal class WebformEventHandler { }
+	internal class WebUploadEventForwarder { }
 	internal class WorkItem { }
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
