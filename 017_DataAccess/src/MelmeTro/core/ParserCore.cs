@@ -41,5 +41,31 @@ namespace MelmeTro.core
 		{
 			return ExpressionParser.ParseTableName(tokenizer);
 		}
+
+		/// <summary>
+		/// Reads a WHERE clause when the next token is WHERE (null otherwise).
+		/// </summary>
+		public static SqlConditionNode ParseWhere(SqlTokenizer tokenizer, SqlStatement statement)
+		{
+			return ExpressionParser.ParseConditionalExpression(tokenizer, statement);
+		}
+
+		public static SqlExpression ReadExpression(SqlTokenizer tokenizer, SqlStatement statement)
+		{
+			return ExpressionParser.ParseExpression(tokenizer, statement);
+		}
+
+		/// <summary>
+		/// Passes over the comments ahead of the statement's next token, so the statement reads the
+		/// name that follows its keyword (the TDS gateway's USE and alias commands).
+		/// </summary>
+		public static void ParseComment(SqlStatement statement, SqlTokenizer tokenizer)
+		{
+			SqlToken token;
+			while ((token = tokenizer.LookaheadToken2()) != null && token.Kind == TokenKind.Comment)
+			{
+				tokenizer.NextToken();
+			}
+		}
 	}
 }
