@@ -74,7 +74,7 @@ namespace DataAccess
 				single.ColumnName = MelmeTro.core.MIMEPart.Ⴃ(null, 5, '/', 278965952);
 				token = tokenizer.NextToken();
 				// This token is optional and is skipped only when it matches.
-				if (MelmeTro.core.Utilities.StringEquals(((SqlToken)token).Value, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 6, 675265712)))
+				if (MelmeTro.core.Utilities.StringEquals((SqlToken)token, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 6, 675265712)))
 				{
 					tokenizer.NextToken();
 				}
