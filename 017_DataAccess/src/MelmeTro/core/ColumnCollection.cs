@@ -47,6 +47,14 @@ namespace MelmeTro.core
 			return new ColumnInfoCollection(ToArray()).FindColumnIndex(name, alias);
 		}
 
+		/// <summary>
+		/// The same, among the columns of the table (its alias, else its name) when one is given.
+		/// </summary>
+		public int IndexOf(string table, string name, string alias)
+		{
+			return new ColumnInfoCollection(ToArray()).FindColumnIndex(table, name, alias);
+		}
+
 		public ColumnInfo GetColumnInfo(int index)
 		{
 			return GetItem(index);
