@@ -3,7 +3,7 @@ using System.ServiceProcess;
 using System.Text;
 
 namespace DataAccess {
-internal sealed class ColumnKeyFormula : SqlFunctionBase {
+internal sealed class ColumnKeyFormula : App.Messaging.SqlFunctionBase {
     public ColumnKeyFormula() : base(ReturnValueCommand.DecodeTableEntry(1079446642, 24, 4, 2L), 16, 0, 0) {
     }
 	public override object Evaluate(object[] args) {
