@@ -11,5 +11,14 @@ namespace DataAccess
 		{
 			return a < b;
 		}
+
+		/// <summary>
+		/// The provider's error of that code (240 no connection, 406 to 409 the auto-increment
+		/// column rules): 015's ErrorMessages3, whose codes these are.
+		/// </summary>
+		internal static System.Exception CreateException(int code)
+		{
+			return App.Messaging.ErrorMessages3.CreateException(code);
+		}
 	}
 }
