@@ -72,6 +72,7 @@ namespace DataAccess
 	internal class DerHolder { }
 	internal class DirListingItem { }
 	internal class DispositionLine { }
+	internal class DistinctValueSet { }
 	internal class EmptyResultStatement { }
 	internal class EncodingKeySource { }
 	internal class EntryList { }
@@ -249,6 +250,7 @@ namespace DataAccess
 	internal class TypeMarkerThree { }
 	internal class UnionValueType { }
 	internal class ValueKind { }
+	internal class ValueSet { }
 	internal class ValueStore { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
