@@ -17,11 +17,13 @@ namespace DataAccess
 		internal class MinAccumulator { }
 		internal class SumAccumulator { }
 	}
+	internal class AggregatePushdownMocker { }
 	internal class AliasResolver { }
 	internal class ArgumentHolder { }
 	internal class AssemblyMarker { }
 	internal class AuthSettings { }
 	internal class Base32Tea { }
+	internal class BasePushOptimizer { }
 	internal class BatchProcessor { }
 	internal class BatchStatement { }
 	internal class BinaryExpression2 { }
@@ -66,9 +68,11 @@ namespace DataAccess
 	internal class DateTimeHolder { }
 	internal class DecoderKey { }
 	internal class DecompressingDataSink { }
+	internal class DeepJoinPushdownOptimizer { }
 	internal class DerHolder { }
 	internal class DirListingItem { }
 	internal class DispositionLine { }
+	internal class DistinctValueSet { }
 	internal class EmptyResultStatement { }
 	internal class EncodingKeySource { }
 	internal class EntryList { }
@@ -127,6 +131,7 @@ namespace DataAccess
 	internal class LookupTableSet { }
 	internal class MarkerType { }
 	internal class MessageHolder { }
+	internal class MockingQueryRewriter { }
 	internal class MirorelItemReader
 	{
 		internal class ColumnBinding { }
@@ -208,6 +213,7 @@ namespace DataAccess
 	internal class StringLookup { }
 	internal class StringValueFormula { }
 	internal class SubItemLocator { }
+	internal class SubqueryPushOptimizer { }
 	internal class Subsystem
 	{
 		internal class Descriptor { }
@@ -244,6 +250,7 @@ namespace DataAccess
 	internal class TypeMarkerThree { }
 	internal class UnionValueType { }
 	internal class ValueKind { }
+	internal class ValueSet { }
 	internal class ValueStore { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
