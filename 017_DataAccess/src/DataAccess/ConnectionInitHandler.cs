@@ -20,9 +20,9 @@ namespace DataAccess
 			string schema;
 			// With no database selected, a fixed default schema is used so the access check and
 			// lookup still have a target.
-			if (this.session.GetRenameSource().CurrentDatabase != null)
+			if (this.session.GetRenameSource().DbInfo != null)
 			{
-				schema = this.session.GetRenameSource().CurrentDatabase.GetName();
+				schema = this.session.GetRenameSource().DbInfo.GetName();
 			}
 			else
 			{
@@ -32,10 +32,10 @@ namespace DataAccess
 			// The request is wrapped as a Select statement so the same rights rule that governs
 			// reading rows governs reading column metadata.
 			SqlStatementInfo statementInfo = new SqlStatementInfo(QueryPreparationStatement.ConcatenateValues<string, string>(ECertMgr.GetString(1, 5, 675245809), packet.GetStrArg1(), 699, 685), StatementKind.Select);
-			AccessController accessController = AccessController.Create(this.session.GetRenameTarget().DbInfo, this.session.GetRenameTarget().DbInfo.GetDatabase(schema));
+			AccessController accessController = AccessController.Create(this.session.GetRenameTarget().DataModel, this.session.GetRenameTarget().DataModel.GetDatabase(schema));
 			// Rights are checked against the user name only; the host appears just in the denial
 			// message.
-			bool authorized = accessController.IsAuthorized(this.session.GetRenameSource().User.GetName(), statementInfo.GetKind());
+			bool authorized = accessController.IsAuthorized(this.session.GetRenameSource().Cache.GetName(), statementInfo.GetKind());
 			object result;
 			if (authorized)
 			{
@@ -52,11 +52,11 @@ namespace DataAccess
 				string format = ResponseParser.DecodeStringAlternate(1, 333552873, 'Æ');
 				string message = RemoteExceptions.LocalizedMessage(format, new object[3]
 				{
-					this.session.GetRenameSource().User.GetName(),
-					this.session.GetRenameSource().User.GetHost(),
+					this.session.GetRenameSource().Cache.GetName(),
+					this.session.GetRenameSource().Cache.GetHost(),
 					RemoteExceptions.LocalizedMessage(MIMEPart.GetString(null, 2, 'h', 278944810), new object[2]
 					{
-						this.session.GetRenameSource().User.GetName(),
+						this.session.GetRenameSource().Cache.GetName(),
 						statementInfo.GetKey()
 					})
 				});

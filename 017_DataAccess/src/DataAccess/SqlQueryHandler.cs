@@ -44,11 +44,11 @@ namespace DataAccess
 			SqlStatementInfo statementInfo = SqlStatementInfo.Create(statement, ((SqlParser)parsed).GetStatement());
 			// The database is taken from the statement itself, so a qualified name can target a
 			// database other than the current one.
-			string databaseName = this.resultWriter.Resolve(statementInfo).GetDatabaseName();
+			string databaseName = this.resultWriter.WithSource(statementInfo).ResolveTableName();
 			// Called before the access check so the check is made against a database that exists.
 			this.RequireDatabase(databaseName);
-			AccessController accessController = AccessController.Create(this.session.GetRenameTarget().DbInfo, this.session.GetRenameTarget().DbInfo.GetDatabase(databaseName));
-			bool authorized = accessController.IsAuthorized(this.session.GetRenameSource().User.GetName(), statementInfo.GetKind());
+			AccessController accessController = AccessController.Create(this.session.GetRenameTarget().DataModel, this.session.GetRenameTarget().DataModel.GetDatabase(databaseName));
+			bool authorized = accessController.IsAuthorized(this.session.GetRenameSource().Cache.GetName(), statementInfo.GetKind());
 			if (authorized)
 			{
 				int charsetId = this.session.GetServerCharsetId();
@@ -64,11 +64,11 @@ namespace DataAccess
 				string format = ResponseParser.DecodeStringAlternate(1, 333552873, 'ë');
 				string message = RemoteExceptions.LocalizedMessage(format, new object[3]
 				{
-					this.session.GetRenameSource().User.GetName(),
-					this.session.GetRenameSource().User.GetHost(),
+					this.session.GetRenameSource().Cache.GetName(),
+					this.session.GetRenameSource().Cache.GetHost(),
 					RemoteExceptions.LocalizedMessage(MIMEPart.GetString(null, 2, '\u0013', 278944810), new object[2]
 					{
-						this.session.GetRenameSource().User.GetName(),
+						this.session.GetRenameSource().Cache.GetName(),
 						statement
 					})
 				});

@@ -30,9 +30,9 @@ namespace DataAccess
 			}
 			else
 			{
-				// Switched only after validation succeeded; later handlers read CurrentDatabase to
+				// Switched only after validation succeeded; later handlers read DbInfo to
 				// resolve unqualified names.
-				this.session.GetRenameSource().CurrentDatabase = this.session.GetRenameTarget().DbInfo.GetDatabase(packet.GetStrArg1());
+				this.session.GetRenameSource().DbInfo = this.session.GetRenameTarget().DataModel.GetDatabase(packet.GetStrArg1());
 				result = new StreamWriteTask(this.session, new LabelValue(0, 0, 0, MySqlExceptions.LocalizedMessage(StringResolver.DecodeString(11L, null, 994095124, 5), new object[0])), false);
 			}
 			return (IAckReader)result;

@@ -24,6 +24,14 @@ namespace DataAccess
             label = value;
         }
 
+        /// <summary>
+        /// The label: the client's host, as the MySQL session sets it after the login.
+        /// </summary>
+        public string GetHost()
+        {
+            return label;
+        }
+
         public override void Grant(int access) { }
 
         public override void Grant(MelmeTro.core.Privileges privilege) { }

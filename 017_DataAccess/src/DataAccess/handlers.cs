@@ -247,10 +247,10 @@ namespace DataAccess
 				parameters.Add(new QueryParameter((i + 1).ToString(), paramValues[i]));
 			}
 
-			string connectionName = resultWriter.GetConnection(((PreparedStatement)preparedStmt).Statement).GetName();
+			string connectionName = resultWriter.WithSource(((PreparedStatement)preparedStmt).Statement).ResolveTableName();
 			DaemonDataSource currConn = GetDataSource3(connectionName);
 
-			SqlParser oQuery = new SqlParser(((PreparedStatement)preparedStmt).Statement.GetQueryText(), ((PreparedStatement)preparedStmt).Statement.GetDataSource(), StatementType.UNKNOWN);
+			SqlParser oQuery = new SqlParser(((PreparedStatement)preparedStmt).Statement.GetKey(), ((PreparedStatement)preparedStmt).Statement.GetStatement(), StatementType.UNKNOWN);
 
 			new RemoveQualifier(null, true).Normalize(oQuery.GetStatement(), null);
 

@@ -17,5 +17,13 @@ namespace EvdeFen.Functions
 
 			internal MelmeTro.core.ITlsDecryptReceiver Ⴓ;
 		}
+
+		/// <summary>
+		/// UserProxy's state: the user it hands every check to.
+		/// </summary>
+		internal sealed class dj
+		{
+			internal MelmeTro.core.UserInfoBase Ⴓ;
+		}
 	}
 }
