@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text;
+using EvdeFen.Sql;
 using TDS.Core;
 using Xunit;
 
@@ -70,6 +71,23 @@ namespace Tests
 			TDSWriter writer = new TDSWriter();
 			TDSProtocol.WriteDONE(writer, TDSProtocol.TDS_VERSION_SQLSVR_2012, 0x10, 0xC1, 3L);
 			Assert.Equal(new byte[] { 0xFD, 0x10, 0, 0xC1, 0, 3, 0, 0, 0, 0, 0, 0, 0 }, writer.GetBytes());
+		}
+
+		[Fact]
+		public void TheGatewaysSetAndDeclareStatementsKeepTheOptionTheVariableAndItsType()
+		{
+			TDSSetStatement option = new TDSSetStatement(new SqlTokenizer("SET TRANSACTION ISOLATION LEVEL READ UNCOMMITTED"), null);
+			SqlCriteria operation = (SqlCriteria)option.GetOperations().Get(0);
+			Assert.StartsWith("isolationlevel", operation.GetResolvedLeftName());
+			Assert.Equal("READ UNCOMMITTED", option.SettingValue);
+
+			TDSSetStatement assignment = new TDSSetStatement(new SqlTokenizer("SET @total = 42"), null);
+			Assert.Equal("@total", assignment.VariableName);
+			Assert.Equal(0, assignment.GetOperations().Size());
+
+			TDSDeclareStatement declare = new TDSDeclareStatement(new SqlTokenizer("DECLARE @name nvarchar(50)"), null);
+			Assert.Equal("@name", declare.VariableName);
+			Assert.Equal("nvarchar(50)", declare.VariableDataType);
 		}
 	}
 }

@@ -7,8 +7,8 @@ using DataAccess;
 namespace MelmeTro.core
 {
   /// <summary>
-  /// SQL dialect that routes DELETE, INSERT, TRUNCATE and EXTERN statements to their own handlers
-  /// and uses GO as the batch separator.
+  /// SQL dialect that routes SET, USE, DECLARE and EXTERN statements to their own handlers and
+  /// uses GO as the batch separator.
   /// </summary>
   public class TDSSDialect : Dialect
   {
@@ -32,15 +32,15 @@ namespace MelmeTro.core
       // Peeks without consuming, so a null result leaves the tokenizer where it was for the base
       // parser.
       SqlToken token = tokenizer.LookaheadToken2() as SqlToken;
-      if (object.Equals(token, "DELETE"))
+      if (object.Equals(token, "SET"))
       {
         statement = new TDS.Core.TDSSetStatement(tokenizer, this);
       }
-      else if (object.Equals(token, "INSERT"))
+      else if (object.Equals(token, "USE"))
       {
         statement = new TokenStatement(tokenizer, this);
       }
-      else if (object.Equals(token, "TRUNCATE"))
+      else if (object.Equals(token, "DECLARE"))
       {
         statement = new TDS.Core.TDSDeclareStatement(tokenizer, this);
       }
