@@ -33,7 +33,7 @@ namespace DataAccess
 			{
                 // Execution failures are written to the same writer as an error rather than
                 // thrown, so the client always receives a response.
-                tmpcmd.Statement.Execute(pd, ns);
+                tmpcmd.QueryHandler.Execute(pd, ns);
             }
 			catch (Exception ex)
 			{

@@ -16,7 +16,7 @@ internal sealed class RecordEntry
 		}
 	}
 
-	public TdsQueryHandler Handler;
+	public TdsQueryHandler QueryHandler;
 
 	static RecordEntry()
 	{
