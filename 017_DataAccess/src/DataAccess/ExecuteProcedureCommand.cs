@@ -41,7 +41,7 @@ namespace DataAccess
 			IResultSet resultSet = null;
 			try
 			{
-				resultSet = (IResultSet)((DaemonDataSource)dataSource).ExecuteSP(csv, queryParameterCollection);
+				resultSet = (IResultSet)((DaemonDataSource)dataSource).ExecuteSP(Query, queryParameterCollection);
 			}
 			catch (Exception ex)
 			{
@@ -50,7 +50,7 @@ namespace DataAccess
 				ReportError(ex, Session, responseHolder.state);
 				return responseHolder.state;
 			}
-			TDSGeneralResult tdsgeneralResult = new TDSGeneralResult(new SqlTable(csv), resultSet, Session.GetUptime());
+			TDSGeneralResult tdsgeneralResult = new TDSGeneralResult(new SqlTable(Query), resultSet, Session.GetUptime());
 			try
 			{
 				responseHolder.state.HandleResult(tdsgeneralResult);
