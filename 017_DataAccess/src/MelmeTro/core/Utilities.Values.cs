@@ -133,6 +133,14 @@ namespace MelmeTro.core
 			return StringUtil.Split(text, trim, separator);
 		}
 
+		/// <summary>
+		/// The parts as they stand, untrimmed.
+		/// </summary>
+		public static string[] SplitString(string text, string separator)
+		{
+			return SplitString(text, false, separator);
+		}
+
 		public static string ReplaceString(string text, string oldValue, string newValue)
 		{
 			return StringUtil.Replace(text, oldValue, newValue);
