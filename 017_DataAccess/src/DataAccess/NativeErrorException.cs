@@ -8,5 +8,12 @@ namespace DataAccess
 		public NativeErrorException(int error) : base(error)
 		{
 		}
+
+		/// <summary>
+		/// The calling thread's last native error.
+		/// </summary>
+		public NativeErrorException()
+		{
+		}
 	}
 }
