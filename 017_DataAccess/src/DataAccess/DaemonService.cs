@@ -73,7 +73,7 @@ namespace DataAccess
             // runs.
             try
             {
-                DataSourceFactory.Shutdown();
+                DataSourceFactory.Initialize();
             }
             catch(Exception ex)
             {

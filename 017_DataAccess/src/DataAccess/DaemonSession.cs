@@ -69,7 +69,7 @@ namespace DataAccess
             // state is still reset.
             try
             {
-                DataSourceFactory.CloseAll();
+                DataSourceFactory.Initialize();
             }
             catch (Exception ex)
             {
