@@ -53,7 +53,7 @@ namespace EvdeFen.Sql
 	}
 
 	/// <summary>ALTER TABLE ... RENAME COLUMN old TO new.</summary>
-	public sealed class ReNameColumnAction : AlterTableAction
+	public sealed partial class ReNameColumnAction : AlterTableAction
 	{
 		private readonly SqlColumn srcColumn;
 		private readonly SqlColumn nameToColumn;

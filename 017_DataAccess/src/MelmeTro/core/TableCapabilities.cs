@@ -4,7 +4,7 @@ namespace MelmeTro.core
     /// Names for the bulk write operations a table can support, kept as constants so every use
     /// spells the same string.
     /// </summary>
-    public class TableCapabilities
+    public partial class TableCapabilities
     {
         public const string C_BULK_INSERT = "BULK_INSERT";
         public const string C_BULK_UPDATE = "BULK_UPDATE";

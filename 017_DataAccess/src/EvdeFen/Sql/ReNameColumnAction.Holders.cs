@@ -1,0 +1,16 @@
+namespace EvdeFen.Sql
+{
+	partial class ReNameColumnAction
+	{
+		/// <summary>
+		/// MySqlSessionConnector's state: the session's user and current database, and the daemon's
+		/// settings, users and databases.
+		/// </summary>
+		internal sealed class ColumnRenameState
+		{
+			internal global::DataAccess.DatabaseInfoHolder Ⴃ;
+
+			internal global::DataAccess.SessionSelector Ⴍ;
+		}
+	}
+}
