@@ -28,7 +28,7 @@ namespace App.Messaging
 		public static readonly byte[] u = Fill(0x36, 40);
 		public static readonly byte[] dhx = Fill(0x5C, 40);
 
-		private static readonly byte[] Tls13Prefix = Encoding.ASCII.GetBytes("tls13 ");
+		internal static readonly byte[] Tls13Prefix = Encoding.ASCII.GetBytes("tls13 ");
 
 		private static readonly CipherStateFactory[] Suites = new CipherStateFactory[]
 		{

@@ -33,7 +33,8 @@ namespace DataAccess
 		public static byte[] BlockTableC = TlsConstants.ClientHandshakeTrafficLabel;
 		public static byte[] BlockTableD = TlsConstants.ServerHandshakeTrafficLabel;
 		public static byte[] BlockTableG = TlsConstants.DerivedLabel;
-		public static byte[] BlockTableH = TlsConstants.EmptyLabel;
+		// The label prefix of TLS 1.3 (RFC 8446, HKDF-Expand-Label), which CacheEntry.HashConcat writes as given.
+		public static byte[] BlockTableH = CipherStateFactory.Tls13Prefix;
 		public static byte[] BlockTableI = StringUtil2.GetAsciiBytes("TLS 1.3, ");
 
 		internal static byte[] ConcatBytes(byte[] first, byte[] second)
