@@ -108,7 +108,7 @@ namespace DataAccess
 			{
 				methods.Add(new PasswordAuthenticationMethod(user, password));
 			}
-			ConnectionInfo info = new ConnectionInfo(host, port, user, methods.ToArray());
+			Renci.SshNet.ConnectionInfo info = new Renci.SshNet.ConnectionInfo(host, port, user, methods.ToArray());
 			if (timeout > 0)
 			{
 				info.Timeout = TimeSpan.FromSeconds(timeout);
