@@ -64,7 +64,7 @@ namespace DataAccess
             // Under TLS 1.0 and later the encrypted pre-master secret carries its own 16-bit
             // length prefix; older versions use the whole message length as its size.
             byte[] encrypted = buffer.ReadByteArray(size);
-            byte[] preMaster = (byte[])context.LastSegment.Decrypt(encrypted);
+            byte[] preMaster = (byte[])context.LastSegment.DecryptPreMasterSecret(encrypted);
             byte major = (byte)(context.LastSegment.CompressionMethod >> 8);
             byte minor = (byte)(context.LastSegment.CompressionMethod & 255);
             // The first two bytes of the decrypted pre-master secret must repeat the version

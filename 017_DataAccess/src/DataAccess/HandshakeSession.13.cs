@@ -75,9 +75,9 @@ namespace DataAccess
 			session.ReadCipher.ႠႥ(session.ReadCipher.Ⴍ.ႷႰႰ());
 			session.WriteCipher.ႠႥ(session.WriteCipher.Ⴍ.ႷႰႰ());
 			// The ciphers are reinitialised with keys before IVs, and both ciphers are reset last.
-			session.ReinitializeCiphers(session.ClientWriteKey, session.ServerWriteKey);
-			session.InitializeCiphers(session.ClientWriteIv, session.ServerWriteIv);
-			session.SetCipherIvs(session.ServerWriteKey, session.ServerWriteIv);
+			session.ReinitializeCiphers(session.FirstTrafficKey, session.FirstTrafficIv);
+			session.InitializeCiphers(session.SecondTrafficKey, session.SecondTrafficIv);
+			session.SetCipherIvs(session.FirstTrafficIv, session.SecondTrafficIv);
 			session.ReadCipher.ႠႷ();
 			session.WriteCipher.ႠႷ();
 		}

@@ -94,7 +94,7 @@ namespace DataAccess
 
             // The algorithm check runs only when a title is set, the last segment allows it, and
             // the certificate has a suffix. Otherwise every algorithm is accepted.
-            if (!StringDecoder.IsNullOrEmpty(context.Title) && context.LastSegment.ႠႭ() && certificate != null && certificate.GetSuffix() != null)
+            if (!StringDecoder.IsNullOrEmpty(context.Title) && context.LastSegment.IsTls12() && certificate != null && certificate.GetSuffix() != null)
             {
                 // The suffix is upper-cased first so each branch below compares against a single
                 // form.
@@ -214,7 +214,7 @@ namespace DataAccess
         {
             // The whole payload is transformed using the first segment's transform, and the
             // record's sequence number and type are passed through.
-            byte[] data = TransformBlock(context.FirstSegment.eha, payload, 0, payload.Length, sequence, recordType);
+            byte[] data = TransformBlock(context.FirstSegment.WriteCipher, payload, 0, payload.Length, sequence, recordType);
             buffer.WriteBytes(data);
         }
 
@@ -225,7 +225,7 @@ namespace DataAccess
         private byte[] TransformBlock(HashTransform transform, byte[] data, int offset, int count, long sequence, byte recordType)
         {
             byte[] result;
-            if (context.FirstSegment.ႠႤ())
+            if (context.FirstSegment.IsTls10OrLater())
             {
                 result = TransformPayload(transform, data, offset, count, sequence, recordType);
             }

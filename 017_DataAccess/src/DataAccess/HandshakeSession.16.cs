@@ -57,7 +57,7 @@ namespace DataAccess
 		{
 			byte[] array = (byte[])CipherTables.ConcatThreeBytes(context.LastSegment.ClientRandom, context.LastSegment.ServerRandom, data);
 			array = (byte[])md5hash.Compute<HashAlgorithm>(CreateHashAlgorithm(algorithm), array, 894, 814);
-			return (byte[])context.LastSegment.SignHash(array);
+			return (byte[])context.LastSegment.ExtractSignedPayload(array);
 		}
 
 		private byte[] GenerateSalt()

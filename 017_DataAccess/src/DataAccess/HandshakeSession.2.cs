@@ -186,7 +186,7 @@ namespace DataAccess
 			ByteBuffer3 record = CreateHeader(type, version);
 			record.WriteInt16(count);
 			record.WriteRange(data, offset, count);
-			if (context.FirstSegment != null && context.FirstSegment.IsTransferComplete())
+			if (context.FirstSegment != null && context.FirstSegment.IsWriteCipherReady())
 			{
 				record.Rewind();
 				this.WritePacket(record);

@@ -114,7 +114,7 @@ namespace DataAccess
 				return;
 			}
 			byte contentType = record.GetByte(0);
-			if (this.context.FirstSegment != null && this.context.FirstSegment.IsEstablished())
+			if (this.context.FirstSegment != null && this.context.FirstSegment.IsReadCipherReady())
 			{
 				if (!this.isCompressed || contentType == 23)
 				{

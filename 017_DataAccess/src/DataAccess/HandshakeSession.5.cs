@@ -6,19 +6,19 @@ namespace DataAccess
 		{
 			byte[] value = this.GetBufferedBytes();
 			this.WriteHexDump(MelmeTro.Formatters.toitalic.Ⴃ(991521248, '\u001F', 3), value);
-			byte[] sharedValue = this.context.FirstSegment.ႳႨႣ(value);
-			object obj = this.context.FirstSegment.ႳႨႨ(flag);
+			byte[] sharedValue = this.context.FirstSegment.ComputeFinishedHash(value);
+			object obj = this.context.FirstSegment.SelectCipherKey(flag);
 			// Both key blocks use the same shared value and key bits and differ only in the table
 			// passed, so each side gets distinct material.
-			byte[] firstKeyBlock = CryptoContext2.ႷႳ(((CryptoContext2)obj).GetKeyBits(), this.context.FirstSegment.Ⴍ, CipherTables.ChainTableB, sharedValue, CipherTables.ChainTableE);
-			byte[] secondKeyBlock = CryptoContext2.ႷႳ(((CryptoContext2)obj).GetKeyBits(), this.context.FirstSegment.Ⴍ, CipherTables.ChainTableC, sharedValue, CipherTables.ChainTableE);
-			this.context.FirstSegment.ehc = CryptoContext2.ႷႳ(((CryptoContext2)obj).GetKeyBits(), this.context.FirstSegment.Ⴍ, CipherTables.BlockTableE, sharedValue, CipherTables.ChainTableE);
+			byte[] firstKeyBlock = CryptoContext2.ႷႳ(((CryptoContext2)obj).GetKeyBits(), this.context.FirstSegment.WriteKeyMaterial, CipherTables.ChainTableB, sharedValue, CipherTables.ChainTableE);
+			byte[] secondKeyBlock = CryptoContext2.ႷႳ(((CryptoContext2)obj).GetKeyBits(), this.context.FirstSegment.WriteKeyMaterial, CipherTables.ChainTableC, sharedValue, CipherTables.ChainTableE);
+			this.context.FirstSegment.ehc = CryptoContext2.ႷႳ(((CryptoContext2)obj).GetKeyBits(), this.context.FirstSegment.WriteKeyMaterial, CipherTables.BlockTableE, sharedValue, CipherTables.ChainTableE);
 			// Lengths follow the context: two outputs take the block size and two take the key
 			// size.
-			this.context.FirstSegment.ehd = CryptoContext2.ComputeDerivedKey(((CryptoContext2)obj).GetKeyBits(), firstKeyBlock, StringDecoder.EncodeDefault(DaemonDataSourceFactory.ResolveName('\u0007', 0, 1485134844, typeof(PseudoColumnModifier))), DataChannelBase.EmptyBytes, ((CryptoContext2)obj).GetBlockSize(), CipherTables.ChainTableE);
-			this.context.FirstSegment.Ⴃ = CryptoContext2.ComputeDerivedKey(((CryptoContext2)obj).GetKeyBits(), firstKeyBlock, StringDecoder.EncodeDefault(ResponseParser.DecodeStringAlternate(6, 333551373, 'j')), DataChannelBase.EmptyBytes, ((CryptoContext2)obj).GetKeySize(), CipherTables.ChainTableE);
-			this.context.FirstSegment.Ⴜ = CryptoContext2.ComputeDerivedKey(((CryptoContext2)obj).GetKeyBits(), secondKeyBlock, StringDecoder.EncodeDefault(ResponseParser.DecodeStringAlternate(1, 333551370, '\u0088')), DataChannelBase.EmptyBytes, ((CryptoContext2)obj).GetKeySize(), CipherTables.ChainTableE);
-			this.context.FirstSegment.ehe = CryptoContext2.ComputeDerivedKey(((CryptoContext2)obj).GetKeyBits(), secondKeyBlock, StringDecoder.EncodeDefault(DaemonDataSourceFactory.ResolveName('ê', 3, 1485134847, typeof(KeyAlgorithmBase))), DataChannelBase.EmptyBytes, ((CryptoContext2)obj).GetBlockSize(), CipherTables.ChainTableE);
+			this.context.FirstSegment.FirstTrafficIv = CryptoContext2.ComputeDerivedKey(((CryptoContext2)obj).GetKeyBits(), firstKeyBlock, StringDecoder.EncodeDefault(DaemonDataSourceFactory.ResolveName('\u0007', 0, 1485134844, typeof(PseudoColumnModifier))), DataChannelBase.EmptyBytes, ((CryptoContext2)obj).GetBlockSize(), CipherTables.ChainTableE);
+			this.context.FirstSegment.FirstTrafficKey = CryptoContext2.ComputeDerivedKey(((CryptoContext2)obj).GetKeyBits(), firstKeyBlock, StringDecoder.EncodeDefault(ResponseParser.DecodeStringAlternate(6, 333551373, 'j')), DataChannelBase.EmptyBytes, ((CryptoContext2)obj).GetKeySize(), CipherTables.ChainTableE);
+			this.context.FirstSegment.SecondTrafficKey = CryptoContext2.ComputeDerivedKey(((CryptoContext2)obj).GetKeyBits(), secondKeyBlock, StringDecoder.EncodeDefault(ResponseParser.DecodeStringAlternate(1, 333551370, '\u0088')), DataChannelBase.EmptyBytes, ((CryptoContext2)obj).GetKeySize(), CipherTables.ChainTableE);
+			this.context.FirstSegment.SecondTrafficIv = CryptoContext2.ComputeDerivedKey(((CryptoContext2)obj).GetKeyBits(), secondKeyBlock, StringDecoder.EncodeDefault(DaemonDataSourceFactory.ResolveName('ê', 3, 1485134847, typeof(KeyAlgorithmBase))), DataChannelBase.EmptyBytes, ((CryptoContext2)obj).GetBlockSize(), CipherTables.ChainTableE);
 		}
 
 		private void WriteAlert(ByteBuffer3 buffer, int length)

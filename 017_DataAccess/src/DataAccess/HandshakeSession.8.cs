@@ -137,7 +137,7 @@ namespace DataAccess {
                     CipherTransform2 certificateData = (CipherTransform2)KeyExporter.BuildCertificateData(context.LastSegment.PeerPublicKey);
                     store.SetCount(certificateData.Position);
                     store.SetData(certificateData.Trailer, certificateData.Digest);
-                    context.LastSegment.egy = hash;
+                    context.LastSegment.KeyExchange = hash;
                 }
             }
 
@@ -152,7 +152,7 @@ namespace DataAccess {
             if (context.Width != 4)
                 this.ReportError(ResponseParser.DecodeStringAlternate(0, 333551535, '\''));
 
-            if (context.LastSegment.ႠႭ() || context.LastSegment.ႠႠ())
+            if (context.LastSegment.IsTls12() || context.LastSegment.IsTls13())
             {
                 context.LastSegment.ehf = buffer.ReadInt16();
                 if (isSecure)
@@ -177,20 +177,20 @@ namespace DataAccess {
                 hashName = nsoftware.IPWorks.ECertMgr.Ⴍ(type, 1, 675225983);
 
             byte[] hash;
-            if (context.LastSegment.ႠႥ())
+            if (context.LastSegment.IsSsl3())
             {
-                hash = this.DeriveKeys(null, context.LastSegment.Ⴍ, data) as byte[];
+                hash = this.DeriveKeys(null, context.LastSegment.WriteKeyMaterial, data) as byte[];
             }
-            else if (context.LastSegment.ႠႠ())
+            else if (context.LastSegment.IsTls13())
             {
                 // On this branch the hash name comes from the scheme code read earlier in ehf and
                 // overrides the RSA choice.
                 hashName = CipherTables.CodeToName(context.LastSegment.ehf);
-                hash = context.LastSegment.ႠႣ(data, false) as byte[];
+                hash = context.LastSegment.ComputeMac(data, false) as byte[];
             }
             else if (isRsa)
             {
-                hash = context.LastSegment.ႳႨႣ(data);
+                hash = context.LastSegment.ComputeFinishedHash(data);
             }
             else
             {
@@ -200,7 +200,7 @@ namespace DataAccess {
             this.WriteHexDump(nsoftware.IPWorks.ECertMgr.Ⴍ(type, 8, 675224096), hash);
             // A failed check throws with code 276, so state 8 below is only reached after a
             // verified signature.
-            if (!context.LastSegment.ႣႣ(hash, signature, hashName))
+            if (!context.LastSegment.VerifySignature(hash, signature, hashName))
             {
                 this.FireStatus(DaemonDataSourceFactory.ResolveName('N', 2, 1485176169, typeof(Community.CsharpSqlite.SQLiteClient.SqliteParameter)));
                 throw new AppException(276, ResponseParser.DecodeStringAlternate(4, 333551175, 'V'));

@@ -22,10 +22,11 @@ namespace DataAccess
         public HashTransform WriteCipher;
         public byte[] ClientRandom;
         public byte[] ServerRandom;
-        public byte[] ClientWriteKey;
-        public byte[] ServerWriteKey;
-        public byte[] ClientWriteIv;
-        public byte[] ServerWriteIv;
+        // The traffic keys and IVs of the two key blocks HandshakeSession.WriteHandshake derives.
+        public byte[] FirstTrafficKey;
+        public byte[] FirstTrafficIv;
+        public byte[] SecondTrafficKey;
+        public byte[] SecondTrafficIv;
         public int ClientMacLength;
         public byte[] FinishedLabel;
         public int ServerMacLength;
