@@ -46,11 +46,11 @@ namespace DataAccess
 		{
 			// A second exchange message in one session is a protocol error; the flag is set before
 			// parsing so a repeat is refused even when this one later fails.
-			if (this.context.LastSegment.ehh)
+			if (this.context.LastSegment.KeyExchangeReceived)
 			{
 				this.ThrowProtocolError(10, MelmeTro.core.MIMEPart.Ⴃ(null, 1, 'Ù', 278935866));
 			}
-			this.context.LastSegment.ehh = true;
+			this.context.LastSegment.KeyExchangeReceived = true;
 			buffer.ReadInt16();
 			int num = 2;
 			ItemList types = new ItemList();
@@ -97,7 +97,7 @@ namespace DataAccess
 			{
 				this.ThrowProtocolError(50, MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(ResponseParser.DecodeStringAlternate(4, 333561707, '\r'), (object)group, 'ʏ', 733));
 			}
-			this.context.LastSegment.ehi = group;
+			this.context.LastSegment.NamedGroup = group;
 			this.WriteResponse();
 		}
 	}

@@ -154,9 +154,9 @@ namespace DataAccess {
 
             if (context.LastSegment.IsTls12() || context.LastSegment.IsTls13())
             {
-                context.LastSegment.ehf = buffer.ReadInt16();
+                context.LastSegment.ClientMacLength = buffer.ReadInt16();
                 if (isSecure)
-                    this.WriteMessage(QueryPreparationStatement.ConcatenateValues<string, string>(DaemonDataSourceFactory.ResolveName('N', 0, 1485152314, typeof(MelmeTro.core.XmlUtilities)), CipherTables.ErrorMessageFor(context.LastSegment.ehf), 282, 268));
+                    this.WriteMessage(QueryPreparationStatement.ConcatenateValues<string, string>(DaemonDataSourceFactory.ResolveName('N', 0, 1485152314, typeof(MelmeTro.core.XmlUtilities)), CipherTables.ErrorMessageFor(context.LastSegment.ClientMacLength), 282, 268));
             }
 
             var signature = buffer.ReadByteArray(buffer.ReadInt16()) as byte[];
@@ -170,10 +170,10 @@ namespace DataAccess {
             string hashName = isRsa
                 ? ReturnValueCommand.DecodeTableEntry(1079442563, 9, 2, 9L)
                 : ReturnValueCommand.DecodeTableEntry(1079448487, 6, 4, 13L);
-            // For RSA, the value of Ⴓ can replace the default hash name chosen above.
-            if (isRsa && context.LastSegment.Ⴓ == 1)
+            // For RSA, the session's SecurityLevel can replace the default hash name chosen above.
+            if (isRsa && context.LastSegment.SecurityLevel == 1)
                 hashName = ResponseParser.DecodeStringAlternate(6, 333546371, 'á');
-            if (isRsa && context.LastSegment.Ⴓ == 2)
+            if (isRsa && context.LastSegment.SecurityLevel == 2)
                 hashName = nsoftware.IPWorks.ECertMgr.Ⴍ(type, 1, 675225983);
 
             byte[] hash;
@@ -183,9 +183,9 @@ namespace DataAccess {
             }
             else if (context.LastSegment.IsTls13())
             {
-                // On this branch the hash name comes from the scheme code read earlier in ehf and
+                // On this branch the hash name comes from the scheme code read earlier into ClientMacLength and
                 // overrides the RSA choice.
-                hashName = CipherTables.CodeToName(context.LastSegment.ehf);
+                hashName = CipherTables.CodeToName(context.LastSegment.ClientMacLength);
                 hash = context.LastSegment.ComputeMac(data, false) as byte[];
             }
             else if (isRsa)

@@ -32,6 +32,8 @@ namespace DataAccess
         public int ServerMacLength;
         public bool IsExtendedMasterSecret;
         public bool CertificateRequested;
+        public bool KeyExchangeReceived;
+        public int NamedGroup;
         public int HandshakeMessageCount;
         public byte[] HandshakeHash;
         private static RSAParameters temporaryRsaParameters;
