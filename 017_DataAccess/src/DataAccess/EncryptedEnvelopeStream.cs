@@ -91,7 +91,7 @@ namespace DataAccess
                         // and that is also what goes into the recipient parameters.
                         if (useOaep && !StringDecoder.IsNullOrEmpty(label))
                         {
-                            labelBytes = StringDecoder.ApplyCipherBytes(8, StringDecoder.ToByteArray(label));
+                            labelBytes = StringDecoder.ApplyCipherBytes(8, StringDecoder.GetBytes(label));
                         }
                         // An empty hash name is replaced with a default, and the mask hash
                         // defaults to the hash. This happens before the first recipient is
@@ -123,7 +123,7 @@ namespace DataAccess
                 }
             }
             PipelineStage envelope = new PipelineStage();
-            envelope.Primary.Value = ResponseParser.DecodeStringAlternate(3, 333548392, '¥');
+            envelope.Primary.Title = ResponseParser.DecodeStringAlternate(3, 333548392, '¥');
             CompositeReader content = new CompositeReader();
             content.Writer.Value = 0;
             for (int index = 0; index < count; index++)
@@ -183,7 +183,7 @@ namespace DataAccess
             {
                 content.Reader.Algorithm.Parameters = (MessageBase)parameters;
             }
-            envelope.Buffer10.Content = content;
+            envelope.Buffer10.Inner = content;
             DatabaseHelper encoded = envelope.BuildEnvelope() as DatabaseHelper;
             // The envelope encoding is split at encoded.Position. Bytes before it are sent first
             // as the header, and the rest are held as the trailer that follows the encrypted
@@ -334,7 +334,7 @@ namespace DataAccess
                     this.state.Offset = 1;
                     if (execmodel.ExistsExecutor.GetLength<string>(this.prefix, '̋', '̿') > 0)
                     {
-                        this.state.Iv = StringDecoder.ToByteArray(this.prefix);
+                        this.state.Iv = StringDecoder.GetBytes(this.prefix);
                     }
                     return;
                 case 1:

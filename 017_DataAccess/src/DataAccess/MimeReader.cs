@@ -168,11 +168,11 @@ namespace DataAccess
                 if (name == ResponseParser.DecodeStringFromTable(2, 851956682, '<'))
                     match = entry;
                 else if (StringDecoder.EqualsIgnoreCase(keyName, name)
-                    || StringDecoder.EqualsIgnoreCase(KeyExporter.RewriteStatement(keyName), KeyExporter.RewriteStatement(name)))
+                    || StringDecoder.EqualsIgnoreCase(ConfigTables.SplitFields(keyName), ConfigTables.SplitFields(name)))
                     match = entry;
                 else if (match == null
                     && (keyName.ToLower().IndexOf(name.ToLower()) > -1
-                        || KeyExporter.RewriteStatement(keyName).ToLower().IndexOf(KeyExporter.RewriteStatement(name.ToLower())) > -1))
+                        || ConfigTables.SplitFields(keyName).ToLower().IndexOf(ConfigTables.SplitFields(name.ToLower())) > -1))
                     match = entry;
 
                 // A byte match on the payload overrides any name match, and a later entry replaces
@@ -217,10 +217,10 @@ namespace DataAccess
             document.Buffer10 = new DelegatingReader();
             ChannelRouter router = new ChannelRouter();
             document.Buffer10.Inner = router;
-            router.Logger.Primary.Value = MelmeTro.core.MIMEPart.DecodeText(null, 3, 'Í', 278923142);
+            router.Logger.Primary.Title = MelmeTro.core.MIMEPart.DecodeText(null, 3, 'Í', 278923142);
             router.Logger.Primary.SetActive(false);
             router.Logger.Buffer10.SetActive(false);
-            document.Primary.Value = MelmeTro.core.MIMEPart.DecodeText(null, 5, '\u0005', 278923339);
+            document.Primary.Title = MelmeTro.core.MIMEPart.DecodeText(null, 5, '\u0005', 278923339);
             return document;
         }
 
@@ -236,7 +236,7 @@ namespace DataAccess
             {
                 router = new ChannelRouter();
                 document.Buffer10.Inner = router;
-                router.Logger.Primary.Value = MelmeTro.core.MIMEPart.DecodeText(null, 3, '_', 278923142);
+                router.Logger.Primary.Title = MelmeTro.core.MIMEPart.DecodeText(null, 3, '_', 278923142);
                 router.Logger.Primary.SetActive(false);
                 router.Logger.Buffer10.SetActive(false);
             }

@@ -35,6 +35,7 @@ namespace DataAccess
 	}
 	internal class ChaCha20Algorithm { }
 	internal class ChannelHelper { }
+	internal class ChannelSession { }
 	internal class ChannelSetup { }
 	internal class ChannelState2 { }
 	internal class ChannelTokens { }
@@ -52,11 +53,13 @@ namespace DataAccess
 	internal class CommandHeader { }
 	internal class CommandRunner { }
 	internal class CompactEncryptor { }
+	internal class CompositePageProvider { }
 	internal class ConnectionPool2 { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
 	internal class DataConfig { }
 	internal class DataConnection { }
+	internal class DataExporter { }
 	internal class DateFunctions { }
 	internal class DateTimeHolder { }
 	internal class DecoderKey { }
@@ -70,12 +73,18 @@ namespace DataAccess
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
 	internal class ErrorTable { }
+	internal class ExistsSubQuery { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
 	internal class FooterInfo { }
 	internal class FormulaFunction { }
+	internal class FormulaWindowFunction
+	{
+		internal class WindowFrame { }
+	}
 	internal class ForwardEntry { }
+	internal class FunctionPredicate { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
 	{
@@ -99,6 +108,7 @@ namespace DataAccess
 	internal class IndexSegment { }
 	internal class InflateStream { }
 	internal class IntParameterFormula { }
+	internal class IntRecord { }
 	internal class ItemMarker { }
 	internal class JoinDesc { }
 	internal class JsonStreamRow { }
@@ -115,6 +125,11 @@ namespace DataAccess
 	internal class LookupTableSet { }
 	internal class MarkerType { }
 	internal class MessageHolder { }
+	internal class MirorelItemReader
+	{
+		internal class ColumnBinding { }
+		internal class ReaderSnapshot { }
+	}
 	internal class ModuleLoader { }
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
@@ -128,7 +143,10 @@ namespace DataAccess
 		internal class PairConverter { }
 	}
 	internal class NodeVisitor { }
+	internal class OpmlEventForwarder { }
+	internal class OpmlRssReader { }
 	internal class PacketWriter2 { }
+	internal class PageHandle { }
 	internal class PairEncoder { }
 	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }
@@ -136,6 +154,7 @@ namespace DataAccess
 	internal class ParseToken { }
 	internal class PassThroughTransform { }
 	internal class PatternFilter { }
+	internal class PayloadBuffer { }
 	internal class PlainPump { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
@@ -162,11 +181,13 @@ namespace DataAccess
 	internal class ResultType { }
 	internal class RsaPublicKeyDecoder { }
 	internal class ScopeMarker { }
+	internal class ScriptInvoker { }
 	internal class SecTrustResultType { }
 	internal class SecureRandom { }
 	internal class SeekableCursor { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
+	internal class SessionHandler4 { }
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
 	internal class SettingsStore { }
@@ -174,6 +195,7 @@ namespace DataAccess
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
+	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
 	internal class SocketSession2 { }
@@ -220,6 +242,8 @@ namespace DataAccess
 	internal class ValueStore { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
+	internal class WebformEventHandler { }
+	internal class WebUploadEventForwarder { }
 	internal class WorkItem { }
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
