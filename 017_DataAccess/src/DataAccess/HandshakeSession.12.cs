@@ -65,7 +65,7 @@ namespace DataAccess
 						continue;
 					}
 					BlockHashBase keyShare;
-					if (this.IsSpecialCode(code))
+					if (IsSpecialCode(code))
 					{
 						keyShare = BlockHashBase.CreateCombined();
 						BlobSessionStore store = (BlobSessionStore)(object)keyShare;
@@ -108,7 +108,7 @@ namespace DataAccess
 				this.WriteBytes(a, 45, c.ToArray(), 1);
 			}
 
-			if (this.IsUnusableName(this.context.Label))
+			if (IsUnusableName(this.context.Label))
 			{
 				byte[] name = StringDecoder.EncodeToBytesRaw(this.context.Label);
 				a.WriteInt16(0);
@@ -154,7 +154,7 @@ namespace DataAccess
 
 			if (this.HasRetryFlags() && !StringDecoder.IsNullOrEmpty(this.context.Title))
 			{
-				byte[] entry = this.ParseEntry(this.context.Title);
+				byte[] entry = ParseEntry(this.context.Title);
 				if (entry.Length > 0)
 				{
 					a.WriteInt16(13);

@@ -51,7 +51,7 @@ namespace DataAccess
 					}
 					// The two-byte algorithm identifier is written only for TLS 1.2. Older
 					// versions go straight from the parameters to the signature.
-					frame.WriteBytes(this.ParseEntry(QueryPreparationStatement.ConcatenateValues<string, string>(
+					frame.WriteBytes(ParseEntry(QueryPreparationStatement.ConcatenateValues<string, string>(
 						algorithm,
 						alternateKey ? StringResolver.DecodeString(10L, null, 994091948, 4) : StringResolver.DecodeString(14L, null, 994091959, 6),
 						273,
@@ -258,7 +258,7 @@ namespace DataAccess
 						algorithm = TDS.Core.TDS_Token.DecodeCachedString(typeof(ReplicateStatement.JoinStep.ReplicateJob), 8, 1094128598);
 					}
 				}
-				frame.WriteBytes(this.ParseEntry(QueryPreparationStatement.ConcatenateValues<string, string>(
+				frame.WriteBytes(ParseEntry(QueryPreparationStatement.ConcatenateValues<string, string>(
 					algorithm,
 					primaryKey ? StringResolver.DecodeString(5L, null, 994091951, 7) : StringResolver.DecodeString(3L, null, 994091952, 1),
 					991,
