@@ -127,12 +127,12 @@ namespace DataAccess
 				string[] schemes = StringDecoder.SplitString(this.clientCertFile, nsoftware.IPWorks.ECertMgr.Ⴍ(11, 0, 675265674), true, false);
 				for (int f = 0; f < schemes.Length; f++)
 				{
-					c.WriteInt16(CipherTables.ႠႤ(schemes[f]));
+					c.WriteInt16(CipherTables.ParseSchemeCode(schemes[f]));
 				}
 				this.WriteBytes(a, 13, c.ToArray(), 2);
 			}
 
-			if (CryptoContext2.ႷႥႨ(this.context.ModifiedAt))
+			if (CryptoContext2.HasEccCipherSuite(this.context.ModifiedAt))
 			{
 				c = new ByteBuffer3();
 				string[] curves = StringDecoder.SplitString(this.certificatePath, nsoftware.IPWorks.ECertMgr.Ⴍ(5, 6, 675265676), true, false);
@@ -235,7 +235,7 @@ namespace DataAccess
 			else
 			{
 				c.WriteInt8(a.ReadCipher.ႠႥ());
-				if (CryptoContext2.ႷႥႣ(suite))
+				if (CryptoContext2.IsEccCipherSuite(suite))
 				{
 					f = new ByteBuffer3();
 					for (int h = 0; h < LookupTable.Length; h++)

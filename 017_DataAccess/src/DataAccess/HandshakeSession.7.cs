@@ -16,7 +16,7 @@ namespace DataAccess
 			{
 				// Codes keep the order of the split input, so the result preserves the peer's
 				// preference order.
-				codes[e] = CipherTables.ႠႤ(parts[e]);
+				codes[e] = CipherTables.ParseSchemeCode(parts[e]);
 			}
 			ItemList list = new ItemList();
 			int keyType = 0;
