@@ -85,7 +85,7 @@ namespace DataAccess
 			CacheEntry cipherEntry = (CacheEntry)keyStore.ReadCipher.Entry;
 			if (cipherEntry == null)
 				cipherEntry = (CacheEntry)keyStore.WriteCipher.Entry;
-			return Ⴈ.DecryptRsaPayload(sessionKey, label, handshakeHash, cipherEntry.GetSize());
+			return session.DecryptRsaPayload(sessionKey, label, handshakeHash, cipherEntry.GetSize());
 		}
 
 		private byte[] ComputeSsl3Hash(byte[] sender, byte[] secret, byte[] messages)
@@ -168,16 +168,16 @@ namespace DataAccess
 			keyStore.Version = 769;
 			keyStore.PeerKey = ႤႳ.Options;
 
-			if (Ⴈ != null)
+			if (session != null)
 			{
-				keyStore.KeyData = Ⴈ.KeyData;
-				keyStore.LocalKey = Ⴈ.LocalKey;
-				keyStore.SessionKey = Ⴈ.SessionKey;
+				keyStore.KeyData = session.KeyData;
+				keyStore.LocalKey = session.LocalKey;
+				keyStore.SessionKey = session.SessionKey;
 			}
 
-			// Key data and session key from the mode replace any values copied from Ⴈ, but only
+			// Key data and session key from the mode replace any values copied from session, but only
 			// when every one of these conditions holds.
-			if (ႤႳ.Mode != null && ႤႳ.Mode.IsAvailable() && ႤႳ.IsReady && ႤႳ.Mode.Matches(chb))
+			if (ႤႳ.Mode != null && ႤႳ.Mode.IsAvailable() && ႤႳ.IsReady && ႤႳ.Mode.Matches(Host))
 			{
 				keyStore.KeyData = ႤႳ.Mode.GetKeyData();
 				keyStore.SessionKey = ႤႳ.Mode.GetSessionKey();
