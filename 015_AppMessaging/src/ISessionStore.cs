@@ -6,7 +6,7 @@ namespace App.Messaging
 	/// <summary>
 	/// Session cache keyed by the text form of each encoded session; every access holds syncRoot.
 	/// </summary>
-	internal sealed class ISessionStore
+	internal class ISessionStore
 	{
 		public const int DefaultCapacity = 200;
 
