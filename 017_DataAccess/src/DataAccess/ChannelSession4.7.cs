@@ -33,7 +33,7 @@ namespace DataAccess
       int index;
       for (index = 0; index < cipherSuites.Length; ++index)
         message.WriteInt24(cipherSuites[index]);
-      this.WriteLine(this.BuildEscapedText(cipherSuites));
+      this.WriteLine(BuildEscapedText(cipherSuites));
       message.WriteAll(sessionId);
       // The challenge is zeroed before use, so all 16 bytes sent here are zero.
       for (index = 0; index < 16; ++index)
@@ -86,7 +86,7 @@ namespace DataAccess
         message.WriteInt16(cipherSuites[index]);
         MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.SecondList, cipherSuites[index], 110, 95);
       }
-      this.WriteLine(this.BuildEscapedText(cipherSuites));
+      this.WriteLine(BuildEscapedText(cipherSuites));
       // One compression method is listed, the value zero.
       message.WriteByteValue(1);
       message.WriteByteValue(0);

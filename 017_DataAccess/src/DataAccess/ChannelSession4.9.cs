@@ -171,7 +171,7 @@ namespace DataAccess
 					text2 = TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.cot), 3, 1094128605);
 					text = nsoftware.IPWorks.ECertMgr.Ⴍ(15, 4, 675225978);
 				}
-				buffer2.WriteAll(this.ParseTokenBytes(QueryPreparationStatement.ConcatenateValues<string, string>(text2, flag ? StringResolver.DecodeString(6L, null, 994091946, 2) : StringResolver.DecodeString(1L, null, 994091956, 5), 192, 214)));
+				buffer2.WriteAll(ParseTokenBytes(QueryPreparationStatement.ConcatenateValues<string, string>(text2, flag ? StringResolver.DecodeString(6L, null, 994091946, 2) : StringResolver.DecodeString(1L, null, 994091956, 5), 192, 214)));
 			}
 			// The signature is computed over the serialized parameters alone and written with a
 			// 16-bit length prefix.
@@ -226,7 +226,7 @@ namespace DataAccess
 						text2 = TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.RemoveQualifier), 4, 1094128602);
 						text = nsoftware.IPWorks.ECertMgr.Ⴍ(7, 6, 675225976);
 					}
-					buffer2.WriteAll(this.ParseTokenBytes(QueryPreparationStatement.ConcatenateValues<string, string>(text2, flag ? StringResolver.DecodeString(4L, null, 994091949, 5) : StringResolver.DecodeString(4L, null, 994091957, 4), 137, 159)));
+					buffer2.WriteAll(ParseTokenBytes(QueryPreparationStatement.ConcatenateValues<string, string>(text2, flag ? StringResolver.DecodeString(4L, null, 994091949, 5) : StringResolver.DecodeString(4L, null, 994091957, 4), 137, 159)));
 				}
 				byte[] array4 = this.ComputeHmacSignature(array3, text);
 				buffer2.WriteInt16(array4.Length);
