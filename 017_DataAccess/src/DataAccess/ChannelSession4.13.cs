@@ -5,7 +5,7 @@ using System.Security.Cryptography;
 #endregion
 namespace DataAccess
 {
-    internal sealed partial class ChannelSession4 : SessionBase2
+    internal sealed partial class ChannelSession4
     {
         /// <summary>
         /// The first hash covers the hash key, default key, e, f, the length d and d bytes of b

@@ -2,7 +2,7 @@ using MelmeTro.core.j2cs;
 
 namespace DataAccess
 {
-	internal sealed partial class ChannelSession4 : SessionBase2
+	internal sealed partial class ChannelSession4
 	{
 		/// <summary>
 		/// Returns the byte count consumed from buffer, advancing it past two Int32 fields, an

@@ -1,5 +1,5 @@
 namespace DataAccess {
-   internal sealed partial class ChannelSession4 : SessionBase2 {
+   internal sealed partial class ChannelSession4 {
       /// <summary>
       /// Reads one handshake message whose body is b bytes long; a second call on the same context
       /// is rejected before any bytes are read.

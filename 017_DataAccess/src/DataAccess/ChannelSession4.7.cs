@@ -3,7 +3,7 @@ using System.Collections;
 
 namespace DataAccess
 {
-  internal sealed partial class ChannelSession4 : SessionBase2
+  internal sealed partial class ChannelSession4
   {
     /// <summary>
     /// Builds the two-byte-header hello: a placeholder length word, the message type, the version,

@@ -3,7 +3,7 @@ namespace DataAccess
     using System;
     using System.Collections;
 
-    internal sealed partial class ChannelSession4 : SessionBase2
+    internal sealed partial class ChannelSession4
     {
         private BinaryBuffer BuildLoginPacket()
         {

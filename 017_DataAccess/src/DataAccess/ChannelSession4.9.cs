@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 namespace DataAccess
 {
-	internal sealed partial class ChannelSession4 : SessionBase2
+	internal sealed partial class ChannelSession4
 	{
 		private void FlushBuffers(CryptoKeyStore a)
 		{
