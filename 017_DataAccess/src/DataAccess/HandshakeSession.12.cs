@@ -65,7 +65,7 @@ namespace DataAccess
 						continue;
 					}
 					BlockHashBase keyShare;
-					if (this.IsSpecialCode(code))
+					if (IsSpecialCode(code))
 					{
 						keyShare = BlockHashBase.CreateCombined();
 						BlobSessionStore store = (BlobSessionStore)(object)keyShare;
@@ -108,7 +108,7 @@ namespace DataAccess
 				this.WriteBytes(a, 45, c.ToArray(), 1);
 			}
 
-			if (this.IsUnusableName(this.context.Label))
+			if (IsUnusableName(this.context.Label))
 			{
 				byte[] name = StringDecoder.EncodeToBytesRaw(this.context.Label);
 				a.WriteInt16(0);
@@ -127,12 +127,12 @@ namespace DataAccess
 				string[] schemes = StringDecoder.SplitString(this.clientCertFile, nsoftware.IPWorks.ECertMgr.Ⴍ(11, 0, 675265674), true, false);
 				for (int f = 0; f < schemes.Length; f++)
 				{
-					c.WriteInt16(CipherTables.ႠႤ(schemes[f]));
+					c.WriteInt16(CipherTables.ParseSchemeCode(schemes[f]));
 				}
 				this.WriteBytes(a, 13, c.ToArray(), 2);
 			}
 
-			if (CryptoContext2.ႷႥႨ(this.context.ModifiedAt))
+			if (CryptoContext2.HasEccCipherSuite(this.context.ModifiedAt))
 			{
 				c = new ByteBuffer3();
 				string[] curves = StringDecoder.SplitString(this.certificatePath, nsoftware.IPWorks.ECertMgr.Ⴍ(5, 6, 675265676), true, false);
@@ -154,7 +154,7 @@ namespace DataAccess
 
 			if (this.HasRetryFlags() && !StringDecoder.IsNullOrEmpty(this.context.Title))
 			{
-				byte[] entry = this.ParseEntry(this.context.Title);
+				byte[] entry = ParseEntry(this.context.Title);
 				if (entry.Length > 0)
 				{
 					a.WriteInt16(13);
@@ -235,7 +235,7 @@ namespace DataAccess
 			else
 			{
 				c.WriteInt8(a.ReadCipher.ႠႥ());
-				if (CryptoContext2.ႷႥႣ(suite))
+				if (CryptoContext2.IsEccCipherSuite(suite))
 				{
 					f = new ByteBuffer3();
 					for (int h = 0; h < LookupTable.Length; h++)
