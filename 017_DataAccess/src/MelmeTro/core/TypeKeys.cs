@@ -5,6 +5,7 @@ namespace MelmeTro.core
 {
 	internal class Accumulator { }
 	internal class BigDecimalImp { }
+	internal class BaseHTTPReceiver { }
 	internal class BitReader2 { }
 	internal class CacheTableModifier { }
 	internal class CallContext { }
@@ -26,6 +27,14 @@ namespace MelmeTro.core
 	internal class DerbyDialect { }
 	internal class DesKeyScheduler { }
 	internal class DoneToken { }
+	internal class EHttpRequest
+	{
+		internal class BodyBuffer { }
+	}
+	internal class EHttpRequest2
+	{
+		internal class ႭႭ { }
+	}
 	internal class EHttpRequestSink { }
 	internal class EncodedMessage { }
 	internal class ExprEval { }
