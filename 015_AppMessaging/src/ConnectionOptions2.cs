@@ -151,6 +151,14 @@ namespace App.Messaging {
       }
 
       ConnectionOptions2 config = new ConnectionOptions2();
+      Load(config, options, map);
+      return config;
+    }
+
+    /// <summary>
+    /// Sets the options from the outer connection string's keys and the option pairs.
+    /// </summary>
+    internal static void Load(ConnectionOptions2 config, KeyValueMap<string, string> options, KeyValueMap<string, string> map) {
       // CacheProvider/Driver
       config.CacheProvider = GetString(options, "cacheprovider", null);
       // cachedriver is consulted only when cacheprovider is absent or empty.
@@ -207,7 +215,6 @@ namespace App.Messaging {
       // not TransactionSize and BatchSize, are the values written back by ToConnectionString.
       config.DefaultTransactionSize = GetInt(map, TRANSACTION_SIZE, 50000);
       config.DefaultBatchSize = GetInt(map, BATCH_SIZE, 100);
-      return config;
     }
 
     /// <summary>
@@ -306,7 +313,7 @@ namespace App.Messaging {
     /// Parses a connection string into the map. A nested "other" value is parsed recursively into
     /// the same map. The first occurrence of a key wins, and a key without a value is stored as "".
     /// </summary>
-    private static void BuildMap(string options, KeyValueMap<string, string> map) {
+    internal static void BuildMap(string options, KeyValueMap<string, string> map) {
       ConnectionStringParser t = new ConnectionStringParser(options);
       ConnectionStringPair ntok;
       while ((ntok = t.ReadNextPair()) != null) {
@@ -352,7 +359,7 @@ namespace App.Messaging {
       }
     }
 
-    private static bool GetBool(KeyValueMap<string, string> map, string name, bool def) {
+    internal static bool GetBool(KeyValueMap<string, string> map, string name, bool def) {
       string value = GetString(map, name, null);
       if (value != null) {
         return StringUtil.yG(value, def);
@@ -392,7 +399,7 @@ namespace App.Messaging {
     /// Looks the key up by its lower-case form only, so the map must hold lower-case keys for the
     /// lookup to succeed.
     /// </summary>
-    private static string GetString(KeyValueMap<string, string> map, string name, string def) {
+    internal static string GetString(KeyValueMap<string, string> map, string name, string def) {
       string lower = name.ToLower();
       string value = null;
       if (map.ContainsKey(lower)) {

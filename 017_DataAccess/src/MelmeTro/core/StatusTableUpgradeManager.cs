@@ -35,7 +35,7 @@ namespace MelmeTro.core
 		/// <param name="conn">The data connection of the target database.</param>
 		/// <param name="dataAccess">The data access to perform data copy.</param>
 		/// <param name="options">The cache options provides additional instructions for upgrade process.</param>
-		public StatusTableUpgradeManager(EvdeFenConnection conn, EvdeFen.Sql.IDataAccess dataAccess, CacheOptions options)
+		internal StatusTableUpgradeManager(EvdeFenConnection conn, EvdeFen.Sql.IDataAccess dataAccess, CacheOptions options)
 		{
 			this.conn = conn;
 			this.options = options;
