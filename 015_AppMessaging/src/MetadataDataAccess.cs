@@ -1400,7 +1400,10 @@ namespace App.Messaging {
         private static ItemList<MetadataDataAccess.CustomColumn> ParseCustomColumns(EvdeFen.Sql.DbOptions options) {
             // Each entry has the form "OutputName = SourceKey", for example "Owner = owner_id". A
             // missing option gives an empty list, so the Ensure methods do not parse again.
-            string[] fmts = DataAccessRegistry.AppConfig.GetConfigAsStringArray(options);
+            return ParseCustomColumns(DataAccessRegistry.AppConfig.GetConfigAsStringArray(options));
+        }
+
+        internal static ItemList<MetadataDataAccess.CustomColumn> ParseCustomColumns(string[] fmts) {
             if (fmts == null) {
                 return new ItemList<MetadataDataAccess.CustomColumn>();
             }
@@ -1956,7 +1959,7 @@ namespace App.Messaging {
         /// A custom output column. OutputName is the row field it is written to, and SourceKey is
         /// the extra-info key it is read from.
         /// </summary>
-        private sealed class CustomColumn {
+        internal sealed class CustomColumn {
             public string OutputName;
             public string SourceKey;
 

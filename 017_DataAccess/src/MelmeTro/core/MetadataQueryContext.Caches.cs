@@ -24,6 +24,16 @@ namespace MelmeTro.core
 		private static JavaArrayList<ColumnInfo> columnList;
 
 		/// <summary>
+		/// The columns the provider adds to sys_catalogs, sys_tables, sys_tablecolumns, sys_views and
+		/// sys_viewcolumns, read once from its customized sys options.
+		/// </summary>
+		private static JavaArrayList<CatalogEntry> CustomCatalogs;
+		private static JavaArrayList<CatalogEntry> SysTables;
+		private static JavaArrayList<CatalogEntry> SysTableColumns;
+		private static JavaArrayList<CatalogEntry> SysViews;
+		private static JavaArrayList<CatalogEntry> SysViewColumns;
+
+		/// <summary>
 		/// The connection whose metadata the context answers for (015's MetadataDataAccess keeps
 		/// it the same way); the pieces read it as _db.
 		/// </summary>
@@ -32,6 +42,19 @@ namespace MelmeTro.core
 		public MetadataQueryContext(EvdeFenConnection db) : base(db, null)
 		{
 			_db = db;
+		}
+
+		/// <summary>
+		/// The option's "Name = key" entries, parsed by 015's rule (an entry with an empty name or
+		/// key is skipped, a malformed one fails the option); none when the option is not set.
+		/// </summary>
+		private static JavaArrayList<CatalogEntry> GetCustomSysCatalogs(DbOptions option)
+		{
+			App.Messaging.ItemList<App.Messaging.MetadataDataAccess.CustomColumn> columns = App.Messaging.MetadataDataAccess.ParseCustomColumns(ProviderOptions.Configurations.GetConfigAsStringArray(option));
+			JavaArrayList<CatalogEntry> entries = new JavaArrayList<CatalogEntry>();
+			for (int i = 0; i < columns.Size(); i++)
+				entries.Add(new CatalogEntry(columns.Get(i).OutputName, columns.Get(i).SourceKey));
+			return entries;
 		}
 	}
 }
