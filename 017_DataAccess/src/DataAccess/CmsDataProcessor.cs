@@ -571,12 +571,12 @@ namespace DataAccess
 
                 // The signer's digest must be the message's single declared digest, because only
                 // the digests named by the content type were computed.
-                if (!SmpSessionTable.KeysEqual<string, string>(signerInfo.encryptorFactory.Algorithm.Value, digestAlgorithm.Algorithm.Value, 'ȍ', 'ɣ'))
+                if (!SmpSessionTable.KeysEqual<string, string>(signerInfo.encryptorFactory.Identifier.Title, digestAlgorithm.Identifier.Title, 'ȍ', 'ɣ'))
                 {
                     throw new ParseWarning(220, ResponseParser.DecodeStringFromTable(8, 851915167, '9'));
                 }
 
-                string signatureOid = signerInfo.cryptoWriter.Algorithm.Value;
+                string signatureOid = signerInfo.cryptoWriter.Identifier.Title;
                 pData.PrefixLabel = StringConverter.ToCharSequence(signatureOid);
                 // For the PSS scheme the salt length comes from the signer's parameters. -1 marks
                 // "not PSS" for VerifyCoreFull.
@@ -624,7 +624,7 @@ namespace DataAccess
                 }
 
                 byte[] signature = signerInfo.addressSizer.Buffer;
-                ItemList issuerParts = (ItemList)signerInfo.bodyWriter.Issuer.Contents.Items;
+                ItemList issuerParts = (ItemList)signerInfo.bodyWriter.Issuer.Name.Items;
                 string issuer = ResponseParser.DecodeStringAlternate(0, 333513042, 'ã');
                 for (int x = 0; x < issuerParts.CountItems(); x++)
                 {
@@ -755,7 +755,7 @@ namespace DataAccess
                         // Only the first embedded certificate with the signer's serial is used.
                         // Every embedded certificate is still added to session.Certificates so
                         // callers can inspect them.
-                        if (signerKey == null && KeyExporter.BytesEqual(candidate.TbsCertificate.SerialNumber.Buffer, serialNumber))
+                        if (signerKey == null && KeyExporter.BytesEqual(candidate.Content.SerialNumber.Buffer, serialNumber))
                         {
                             signerKey = candidate;
                             encoded = signerKey.GetBytes();
@@ -773,13 +773,13 @@ namespace DataAccess
                     signerKey.Parse(encoded);
                     // A chosen candidate whose serial is not the signer's is rejected with 201,
                     // not tried further.
-                    if (!KeyExporter.BytesEqual(signerKey.TbsCertificate.SerialNumber.Buffer, serialNumber))
+                    if (!KeyExporter.BytesEqual(signerKey.Content.SerialNumber.Buffer, serialNumber))
                     {
                         throw new ParseWarning(201, ConditionNormalizer2.ConcatOrReplace<string, string, string>(ResponseParser.DecodeStringAlternate(3, 333565783, 'Z'), serialText, TDS.Core.TDS_Token.DecodeCachedString(typeof(DataSourceConnection), 5, 1094158635), 'Ǩ', 386));
                     }
                 }
 
-                MessageBase publicKey = (MessageBase)signerKey.TbsCertificate.PublicKeyInfo.PublicKey;
+                MessageBase publicKey = (MessageBase)signerKey.Content.PublicKeyInfo.Fallback;
                 byte[] decryptedBlock = null;
                 // In the padded RSA mode the signature is opened with the public key first. The
                 // result is compared with the expected digest further down.
@@ -789,7 +789,7 @@ namespace DataAccess
                     decryptedBlock = Pkcs1Padder.DecryptBlock(signature, rsaKey.First.Buffer, rsaKey.Second.Buffer);
                 }
 
-                string digestName = StringConverter.ConvertOrEmpty(digestAlgorithm.Algorithm.Value);
+                string digestName = StringConverter.ConvertOrEmpty(digestAlgorithm.Identifier.Title);
                 if (SmpSessionTable.KeysEqual<string, string>(digestName, StringResolver.DecodeString(6L, null, 994177128, 6), 'Ͻ', 'Γ'))
                 {
                     pData.HeaderLabel = StringResolver.DecodeString(3L, null, 994177129, 7);
@@ -822,7 +822,7 @@ namespace DataAccess
                 }
                 else
                 {
-                    throw new ParseWarning(196, QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.ConnectionOption.DecodeString(6, 1116075959, 2), digestAlgorithm.Algorithm.Value, 412, 394));
+                    throw new ParseWarning(196, QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.ConnectionOption.DecodeString(6, 1116075959, 2), digestAlgorithm.Identifier.Title, 412, 394));
                 }
 
                 // Copied so that changes to the comparison value never touch the digest returned
@@ -830,7 +830,7 @@ namespace DataAccess
                 byte[] contentDigest = StringDecoder.CloneBytes(pData.Salt);
                 byte[] signedDigest;
                 // Without signed attributes the signature covers the content digest itself.
-                if (!signerInfo.dataWriter.HasValue)
+                if (!signerInfo.dataWriter.IsEnabled())
                 {
                     signedDigest = contentDigest;
                 }
@@ -841,7 +841,7 @@ namespace DataAccess
                     // computed over their SET OF encoding, so the first byte is set to 0x31 (49)
                     // before hashing.
                     signedAttributes[0] = 49;
-                    signedDigest = ComputeDigest(signedAttributes, digestAlgorithm.Algorithm.Value);
+                    signedDigest = ComputeDigest(signedAttributes, digestAlgorithm.Identifier.Title);
                     bool digestFound = false;
                     for (int s = 0; s < signerInfo.dataWriter.GetCount(); s++)
                     {
@@ -906,10 +906,10 @@ namespace DataAccess
                 else
                 {
                     object verificationKey;
-                    if (EvdeFen.Functions.ACOS.MatchesText<string, string>(KeyExporter.NormalizeValue(signerKey.SignatureAlgorithm.Algorithm.Value), MelmeTro.Formatters.toitalic.DecodeString(991500399, '\u0084', 7), ')', 93))
+                    if (EvdeFen.Functions.ACOS.MatchesText<string, string>(KeyExporter.NormalizeValue(signerKey.SignatureAlgorithm.Identifier.Title), MelmeTro.Formatters.toitalic.DecodeString(991500399, '\u0084', 7), ')', 93))
                     {
                         CipherTransform2 curveKey = new CipherTransform2();
-                        curveKey.Position = NCryptKeyStore.AlgorithmNameToId(((TextBlock)signerKey.TbsCertificate.PublicKeyInfo.KeyAlgorithm.Parameters).Title);
+                        curveKey.Position = NCryptKeyStore.AlgorithmNameToId(((TextBlock)signerKey.Content.PublicKeyInfo.Prefix.Parameters).Title);
                         // An uncompressed EC point is one format byte followed by X and Y of equal
                         // length. Example: 65 bytes give X and Y of 32 bytes each.
                         int half = (publicKey.Buffer.Length - 1) / 2;

@@ -147,51 +147,51 @@ namespace DataAccess
 
 		protected internal String GetTimestampText(DigestBuilder item)
 		{
-			DateTime date = KeyExporter.ParseDate(item.Certificate.Info.Validity.NotBefore.Kind, item.Certificate.Info.Validity.NotBefore.Value);
+			DateTime date = KeyExporter.ParseDate(item.Certificate.Content.Validity.NotBefore.Length, item.Certificate.Content.Validity.NotBefore.Cookie);
 			return DateValue.FormatDate(date, nsoftware.IPWorks.ECertMgr.DecodeString(0, 4, 675232929));
 		}
 
 		protected internal String GetLabelText(DigestBuilder item)
 		{
-			DateTime date = KeyExporter.ParseDate(item.Certificate.Info.Validity.NotAfter.Kind, item.Certificate.Info.Validity.NotAfter.Value);
+			DateTime date = KeyExporter.ParseDate(item.Certificate.Content.Validity.NotAfter.Length, item.Certificate.Content.Validity.NotAfter.Cookie);
 			return DateValue.FormatDate(date, nsoftware.IPWorks.ECertMgr.DecodeString(14, 5, 675232928));
 		}
 
 		protected internal ItemList GetNodeValue(DigestBuilder item)
 		{
 			// A missing extensions block yields an empty list rather than null.
-			if (!item.Certificate.Info.Extensions.IsPresent)
+			if (!item.Certificate.Content.Extensions.IsEnabled())
 			{
 				return new ItemList();
 			}
 			ValueBuilder builder = new ValueBuilder();
-			builder.Parse(item.Certificate.Info.Extensions.Buffer);
+			builder.Parse(item.Certificate.Content.Extensions.Buffer);
 			return KeyExporter.BuildResults(builder);
 		}
 
 		protected internal String GetSourceName(DigestBuilder item)
 		{
-			return KeyExporter.ToText(item.Certificate.Info.Issuer.Name);
+			return KeyExporter.ToText(item.Certificate.Content.Issuer.Name);
 		}
 
 		protected internal String GetCommentText(DigestBuilder item)
 		{
-			return KeyExporter.BuildString(item.Certificate.Info.Issuer.Name, true);
+			return KeyExporter.BuildString(item.Certificate.Content.Issuer.Name, true);
 		}
 
 		protected internal static String GetAuthorName(DigestBuilder item)
 		{
-			return KeyExporter.ExtractText(item.Certificate.Info.KeyInfo);
+			return KeyExporter.ExtractText(item.Certificate.Content.PublicKeyInfo);
 		}
 
 		protected internal String GetOwnerName(DigestBuilder item)
 		{
-			return KeyExporter.ConvertToText(item.Certificate.Info.KeyInfo);
+			return KeyExporter.ConvertToText(item.Certificate.Content.PublicKeyInfo);
 		}
 
 		protected internal int GetFlagsValue(DigestBuilder item)
 		{
-			return KeyExporter.GetDamage(item.Certificate.Info.KeyInfo);
+			return KeyExporter.GetDamage(item.Certificate.Content.PublicKeyInfo);
 		}
 
 		protected internal String GetDescriptionText(DigestBuilder item)
@@ -199,7 +199,7 @@ namespace DataAccess
 			// The serial is read as a positive number, shown in base 16, then left-padded to two
 			// characters per serial byte so leading zero bytes are kept. For example, the bytes 00
 			// 0A give "a", which is padded to four characters.
-			byte[] serial = item.Certificate.Info.SerialNumber.Buffer;
+			byte[] serial = item.Certificate.Content.SerialNumber.Buffer;
 			String text = MelmeTro.core.InfoConsts.Normalize<string>(new BigNumber(1, serial).ToRadixString(16), 77, 't');
 			int length = execmodel.ExistsExecutor.GetLength<string>(text, 'Ź', 'ō');
 			for (; length < serial.Length * 2; length++)
@@ -211,24 +211,24 @@ namespace DataAccess
 
 		protected internal String GetCategoryName(DigestBuilder item)
 		{
-			return KeyExporter.NormalizeValue(item.Certificate.Algorithm.Identifier.Value);
+			return KeyExporter.NormalizeValue(item.Certificate.SignatureAlgorithm.Identifier.Title);
 		}
 
 		protected internal static String GetKeyName(DigestBuilder item)
 		{
-			return KeyExporter.ToText(item.Certificate.Info.Subject.Name);
+			return KeyExporter.ToText(item.Certificate.Content.Subject.Name);
 		}
 
 		protected internal static String GetTitleText(DigestBuilder item)
 		{
-			return KeyExporter.BuildString(item.Certificate.Info.Subject.Name, true);
+			return KeyExporter.BuildString(item.Certificate.Content.Subject.Name, true);
 		}
 
 		protected internal String GetTagValue(DigestBuilder item)
 		{
 			// The version number is mapped to a fixed label; any value other than 0, 1 or 2 falls
 			// through to the default label.
-			int version = ((DataRowWriter)item.Certificate.Info.Version.Value).Number;
+			int version = ((DataRowWriter)item.Certificate.Content.Version.Inner).Value;
 			switch (version)
 			{
 				case 0:

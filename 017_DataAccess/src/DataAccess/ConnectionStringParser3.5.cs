@@ -41,7 +41,7 @@ namespace DataAccess
 						{
 							// A CryptographicException from verification is swallowed so the
 							// search moves on to the next candidate with the same name.
-							bool flag3 = KeyExporter.VerifySignature(entry.Signature, descriptor);
+							bool flag3 = KeyExporter.VerifySignature(entry.Certificate, descriptor);
 							if (flag3)
 							{
 								MelmeTro.core.ValueResultSet.AddItem<object, ArrayList>(chain, descriptor, 431, 414);

@@ -180,7 +180,7 @@ namespace DataAccess {
                 EncryptorFactory digestAlgorithm = CreateHeaderPart(hashAlgorithm);
                 ChannelRouter signedData = new ChannelRouter();
                 // Version field set to 1.
-                signedData.Sink.Length = 1;
+                signedData.Sink.Value = 1;
                 signedData.Relay.AddChild(digestAlgorithm);
                 signedData.Logger.ContentType.Title = MelmeTro.core.MIMEPart.DecodeText(null, 4, 'R', 278923137);
                 signedData.Logger.Content.Inner = new IntegerMessage();
@@ -279,11 +279,11 @@ namespace DataAccess {
 
             // The signer is identified by the issuer and serial number taken from its parsed
             // certificate.
-            signerInfo.headerWriter.Length = 1;
-            signerInfo.bodyWriter.Issuer = key.Details.Issuer;
-            signerInfo.bodyWriter.Issuer.RawData = key.Details.Issuer.RawData;
-            signerInfo.bodyWriter.SerialNumber = key.Details.SerialNumber;
-            signerInfo.bodyWriter.SerialNumber.Value = key.Details.SerialNumber.Buffer;
+            signerInfo.headerWriter.Value = 1;
+            signerInfo.bodyWriter.Issuer = key.Content.Issuer;
+            signerInfo.bodyWriter.Issuer.RawData = key.Content.Issuer.RawData;
+            signerInfo.bodyWriter.SerialNumber = key.Content.SerialNumber;
+            signerInfo.bodyWriter.SerialNumber.Buffer = key.Content.SerialNumber.Buffer;
             signerInfo.encryptorFactory = digestAlgorithm;
             // Status 3 selects a signature algorithm identifier separate from RSA. The PSS
             // parameters repeat the digest algorithm for both hash and mask generation, with the

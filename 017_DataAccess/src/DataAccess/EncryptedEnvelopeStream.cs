@@ -38,14 +38,14 @@ namespace DataAccess
                 }
                 recipients[index] = new SignerKey();
                 recipients[index].Parse(certificates[index]);
-                string keyAlgorithm = recipients[index].TbsCertificate.SubjectPublicKeyInfo.Algorithm.Oid.Value;
+                string keyAlgorithm = recipients[index].Content.PublicKeyInfo.Prefix.Identifier.Title;
                 // Certificates whose public key algorithm matches this identifier are refused
                 // before any key is wrapped.
                 if (StringDecoder.EqualsIgnoreCase(keyAlgorithm, MelmeTro.core.MIMEPart.DecodeString(null, 7, 'p', 278923190)))
                 {
                     throw new AppException(199, MelmeTro.core.ConnectionOption.DecodeString(15, 1116076831, 6));
                 }
-                publicKeys[index] = (RelayStage)recipients[index].TbsCertificate.SubjectPublicKeyInfo.PublicKey;
+                publicKeys[index] = (RelayStage)recipients[index].Content.PublicKeyInfo.Fallback;
             }
             // The IV is 16 bytes when the algorithm name matches the checked substring, and 8
             // bytes otherwise. It must match the block size of the cipher chosen below, or

@@ -10,7 +10,7 @@ namespace DataAccess
             // This is the default key type. The branches below replace it, and the signature
             // algorithm, according to the runtime type of the key.
             string keyType = ResponseParser.DecodeStringFromTable(7, 851920406, 'f');
-            string signatureAlgorithm = GetSignatureAlgorithm(algorithm);
+            string signatureAlgorithm = NormalizeAlgorithmName(algorithm);
             if (key is DSAParameters)
             {
                 keyType = MelmeTro.core.MIMEPart.DecodeString(null, 0, 'u', 278923185);
@@ -33,7 +33,7 @@ namespace DataAccess
                 else
                 {
                     keyType = ReturnValueCommand.DecodeTableEntry(1079439707, 3, 8, 13L);
-                    signatureAlgorithm = GetCurveSignatureAlgorithm(((CipherTransform2)key).Position);
+                    signatureAlgorithm = GetHashNameBySize(((CipherTransform2)key).Position);
                 }
             }
 
@@ -42,7 +42,7 @@ namespace DataAccess
             // Version 3 is what allows the extensions block.
             version.Value = 2;
             SignerKey certificate = new SignerKey();
-            certificate.Content.Version.Value = version;
+            certificate.Content.Version.Inner = version;
             // Passing sign 1 makes the serial number positive, whatever the bit pattern of the
             // 32-bit integer.
             certificate.Content.SerialNumber.Buffer = new BigNumber(1, StringDecoder.Int32ToBytes(serialNumber)).ToByteArray();
@@ -88,9 +88,9 @@ namespace DataAccess
                 // after it. For example, a 270-byte key encoding becomes 271 bytes.
                 byte[] bits = new byte[encoded.Length + 1];
                 TimeHelper.CopyBlock(encoded, 0, bits, 1, encoded.Length);
-                certificate.Content.PublicKeyInfo.Algorithm.Identifier.Title = ResponseParser.DecodeStringFromTable(0, 851920401, 'Ê');
+                certificate.Content.PublicKeyInfo.Prefix.Identifier.Title = ResponseParser.DecodeStringFromTable(0, 851920401, 'Ê');
                 certificate.Content.PublicKeyInfo.PublicKey.Buffer = bits;
-                certificate.Content.PublicKeyInfo.KeyValue = publicKey;
+                certificate.Content.PublicKeyInfo.Fallback = publicKey;
                 certificate.Content.SignatureAlgorithm.Identifier.Title = signatureAlgorithm;
             }
             else if (SmpSessionTable.KeysEqual<string, string>(keyType, MelmeTro.core.MIMEPart.DecodeString(null, 0, 'Ò', 278923185), '\u0005', 'k'))
@@ -107,10 +107,10 @@ namespace DataAccess
                 encoded = publicKey.GetBytes();
                 byte[] bits = new byte[encoded.Length + 1];
                 TimeHelper.CopyBlock(encoded, 0, bits, 1, encoded.Length);
-                certificate.Content.PublicKeyInfo.Algorithm.Identifier.Title = MelmeTro.core.MIMEPart.DecodeString(null, 5, 'é', 278923188);
+                certificate.Content.PublicKeyInfo.Prefix.Identifier.Title = MelmeTro.core.MIMEPart.DecodeString(null, 5, 'é', 278923188);
                 certificate.Content.PublicKeyInfo.PublicKey.Buffer = bits;
-                certificate.Content.PublicKeyInfo.KeyValue = publicKey;
-                certificate.Content.PublicKeyInfo.Algorithm.Parameters = parameters;
+                certificate.Content.PublicKeyInfo.Fallback = publicKey;
+                certificate.Content.PublicKeyInfo.Prefix.Parameters = parameters;
                 certificate.Content.SignatureAlgorithm.Identifier.Title = signatureAlgorithm;
             }
             else if (SmpSessionTable.KeysEqual<string, string>(keyType, ReturnValueCommand.DecodeTableEntry(1079439703, 5, 4, 9L), 'Ƹ', 'ǖ'))
@@ -126,15 +126,15 @@ namespace DataAccess
                 ByteBlock publicKey = new ByteBlock(point);
                 byte[] bits = new byte[point.Length + 1];
                 TimeHelper.CopyBlock(point, 0, bits, 1, point.Length);
-                certificate.Content.PublicKeyInfo.Algorithm.Identifier.Title = ReturnValueCommand.DecodeTableEntry(1079439703, 26, 4, 6L);
+                certificate.Content.PublicKeyInfo.Prefix.Identifier.Title = ReturnValueCommand.DecodeTableEntry(1079439703, 26, 4, 6L);
                 certificate.Content.PublicKeyInfo.PublicKey.Buffer = bits;
-                certificate.Content.PublicKeyInfo.KeyValue = publicKey;
+                certificate.Content.PublicKeyInfo.Fallback = publicKey;
                 TextBlock curve = new TextBlock();
                 curve.Title = NCryptKeyStore.IdToAlgorithmName(ecKey.Position);
                 // The signature algorithm is recomputed from the key's curve, replacing whatever
                 // the algorithm argument chose.
-                signatureAlgorithm = GetCurveSignatureAlgorithm(ecKey.Position);
-                certificate.Content.PublicKeyInfo.Algorithm.Parameters = curve;
+                signatureAlgorithm = GetHashNameBySize(ecKey.Position);
+                certificate.Content.PublicKeyInfo.Prefix.Parameters = curve;
                 certificate.Content.SignatureAlgorithm.Identifier.Title = signatureAlgorithm;
             }
             else if (SmpSessionTable.KeysEqual<string, string>(keyType, MelmeTro.core.ConnectionOption.DecodeString(0, 1116069097, 8), 'r', '\u001C')
@@ -150,12 +150,12 @@ namespace DataAccess
                 ByteBlock publicKey = new ByteBlock(edKey.Checksum);
                 byte[] bits = new byte[edKey.Checksum.Length + 1];
                 TimeHelper.CopyBlock(edKey.Checksum, 0, bits, 1, edKey.Checksum.Length);
-                certificate.Content.PublicKeyInfo.Algorithm.Identifier.Title = keyType;
+                certificate.Content.PublicKeyInfo.Prefix.Identifier.Title = keyType;
                 certificate.Content.PublicKeyInfo.PublicKey.Buffer = bits;
-                certificate.Content.PublicKeyInfo.KeyValue = publicKey;
+                certificate.Content.PublicKeyInfo.Fallback = publicKey;
                 // Edwards-curve keys carry no algorithm parameters, so the parameters field is
                 // switched off rather than left empty.
-                certificate.Content.PublicKeyInfo.Algorithm.Parameters.Active = false;
+                certificate.Content.PublicKeyInfo.Prefix.Parameters.Active = false;
                 certificate.Content.SignatureAlgorithm.Identifier.Title = signatureAlgorithm;
             }
 
@@ -199,7 +199,7 @@ namespace DataAccess
                     RSAParameters rsa = (RSAParameters)key;
                     // The hash is derived from the signature algorithm name, so the two must
                     // agree.
-                    encoded = CryptoHelpers.SignDataWithKey(rsa, certificate.Content.GetBytes(), GetHashAlgorithm(signatureAlgorithm));
+                    encoded = CryptoHelpers.SignDataWithKey(rsa, certificate.Content.GetBytes(), GetRsaHashName(signatureAlgorithm));
                 }
                 else if (SmpSessionTable.KeysEqual<string, string>(keyType, MelmeTro.core.MIMEPart.DecodeString(null, 4, 'á', 278923189), '̔', 'ͺ'))
                 {
@@ -218,7 +218,7 @@ namespace DataAccess
                 {
                     certificate.SignatureAlgorithm.Identifier.Title = signatureAlgorithm;
                     CipherTransform2 ecKey = (CipherTransform2)key;
-                    byte[] signature = CryptoHelpers.SignDataWithKey(ecKey, certificate.Content.GetBytes(), GetCurveHashAlgorithm(signatureAlgorithm));
+                    byte[] signature = CryptoHelpers.SignDataWithKey(ecKey, certificate.Content.GetBytes(), GetEcdsaHashName(signatureAlgorithm));
                     RelayStage pair = new RelayStage();
                     // The curve signature is split exactly in half. For example, a 64-byte result
                     // gives two 32-byte values. With an odd length the last byte would be dropped.
@@ -245,7 +245,7 @@ namespace DataAccess
                 // The issuer key is rebuilt from the issuer descriptor. The subject key is not
                 // used for signing on this path.
                 RSAParameters issuerKey = (RSAParameters)CreateKeyObject(issuer);
-                encoded = CryptoHelpers.SignDataWithKey(issuerKey, certificate.Content.GetBytes(), GetHashAlgorithm(signatureAlgorithm));
+                encoded = CryptoHelpers.SignDataWithKey(issuerKey, certificate.Content.GetBytes(), GetRsaHashName(signatureAlgorithm));
             }
             else if (issuer.GetStatus() == 2)
             {

@@ -16,7 +16,7 @@ namespace DataAccess
 			((DigestBuilder)holder).Parse(signedData);
 			// The parsed signer record comes from the builder's Events after Parse, so Parse must
 			// run first.
-			return VerifySignature(((DigestBuilder)holder).Events, new ConnectionDescriptor(certificate));
+			return VerifySignature(((DigestBuilder)holder).Certificate, new ConnectionDescriptor(certificate));
 		}
 
 		public static bool VerifySignature(SignerKey signer, ConnectionDescriptor key)
@@ -26,7 +26,7 @@ namespace DataAccess
 			if (key.GetStatus() == 1)
 			{
 				RSAParameters rsaParameters = (RSAParameters)CreateKeyObject(key);
-				return CryptoHelpers.VerifyRsaSignature(rsaParameters, signer.Ⴓ.Buffer, signer.Ⴃ.GetBytes(), GetRsaHashName(signer.Ⴐ.Ⴃ.Ⴗ));
+				return CryptoHelpers.VerifyRsaSignature(rsaParameters, signer.SignatureValue.Buffer, signer.Content.GetBytes(), GetRsaHashName(signer.SignatureAlgorithm.Identifier.Title));
 			}
 			if (key.GetStatus() == 2)
 			{
@@ -35,29 +35,29 @@ namespace DataAccess
 				// The DSA signature is stored as two separate integers. They are joined into one
 				// array, First and then Second, because the verifier takes a single
 				// concatenated value and swapping them would fail verification.
-				stage.ParseFrame(signer.Ⴓ.Buffer, 1);
+				stage.ParseFrame(signer.SignatureValue.Buffer, 1);
 				byte[] signature = new byte[stage.First.Buffer.Length + stage.Second.Buffer.Length];
 				TimeHelper.CopyBlock(stage.First.Buffer, 0, signature, 0, stage.First.Buffer.Length);
 				TimeHelper.CopyBlock(stage.Second.Buffer, 0, signature, stage.First.Buffer.Length, stage.Second.Buffer.Length);
 				// The DSA hash name is fixed here rather than looked up from the signer's
 				// algorithm identifier.
-				return CryptoHelpers.VerifyRsaSignature(dsaParameters, signature, signer.Ⴃ.GetBytes(), ReturnValueCommand.DecodeTableEntry(1079448485, 10, 6, 4L));
+				return CryptoHelpers.VerifyRsaSignature(dsaParameters, signature, signer.Content.GetBytes(), ReturnValueCommand.DecodeTableEntry(1079448485, 10, 6, 4L));
 			}
 			if (key.GetStatus() == 3)
 			{
 				CipherTransform2 publicKey = (CipherTransform2)BuildCertificateData(key);
 				// The first byte of the stored signature is dropped, so a buffer of length n
 				// yields n - 1 signature bytes. An empty buffer would give a length of -1.
-				ByteBuffer7 signature = new ByteBuffer7(signer.Ⴓ.Buffer, 1, signer.Ⴓ.Buffer.Length - 1);
-				return CryptoHelpers.VerifyRsaSignature(publicKey, signature.ToArray(), signer.Ⴃ.GetBytes(), GetEcdsaHashName(signer.Ⴐ.Ⴃ.Ⴗ));
+				ByteBuffer7 signature = new ByteBuffer7(signer.SignatureValue.Buffer, 1, signer.SignatureValue.Buffer.Length - 1);
+				return CryptoHelpers.VerifyRsaSignature(publicKey, signature.ToArray(), signer.Content.GetBytes(), GetEcdsaHashName(signer.SignatureAlgorithm.Identifier.Title));
 			}
 			if (key.GetStatus() == 4)
 			{
 				CipherTransform2 publicKey = (CipherTransform2)BuildEcdsaKey(key);
-				ByteBuffer7 signature = new ByteBuffer7(signer.Ⴓ.Buffer, 1, signer.Ⴓ.Buffer.Length - 1);
+				ByteBuffer7 signature = new ByteBuffer7(signer.SignatureValue.Buffer, 1, signer.SignatureValue.Buffer.Length - 1);
 				// This key kind passes a null hash name, so the verifier receives no hash choice
 				// from this method.
-				return CryptoHelpers.VerifyRsaSignature(publicKey, signature.ToArray(), signer.Ⴃ.GetBytes(), (string)null);
+				return CryptoHelpers.VerifyRsaSignature(publicKey, signature.ToArray(), signer.Content.GetBytes(), (string)null);
 			}
 			return false;
 		}

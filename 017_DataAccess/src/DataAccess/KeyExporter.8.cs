@@ -30,7 +30,7 @@ namespace DataAccess
 		{
 			// Title is read with "as", so a non-string title becomes null and falls through to the
 			// final default name.
-			string text = a.Prefix.Algorithm.Title as string;
+			string text = a.Prefix.Identifier.Title as string;
 			if (SmpSessionTable.KeysEqual<string, string>(text, ResponseParser.DecodeStringFromTable(1, 851920400, 'i'), '\u008F', 'á'))
 			{
 				return MelmeTro.Formatters.toitalic.DecodeString(991517442, '@', 6);
@@ -110,7 +110,7 @@ namespace DataAccess
 					}
 					else
 					{
-						string algorithm = a.Prefix.Algorithm.Title as string;
+						string algorithm = a.Prefix.Identifier.Title as string;
 						if (SmpSessionTable.KeysEqual<string, string>(algorithm, MelmeTro.core.ConnectionOption.DecodeString(5, 1116069092, 5), 'ɳ', 'ȝ'))
 						{
 							name = NCryptKeyStore.AlgorithmNameThree;
@@ -153,7 +153,7 @@ namespace DataAccess
 			// The raw bytes are decrypted only for the recognised algorithm identifiers; any other
 			// identifier is decoded as-is.
 			object obj = a.GetBytes();
-			string text = a.Prefix.Algorithm.Title as string;
+			string text = a.Prefix.Identifier.Title as string;
 			if (SmpSessionTable.KeysEqual<string, string>(text, ResponseParser.DecodeStringFromTable(6, 851920407, '='), '́', 'ͯ'))
 			{
 				obj = StringDecoder.DecryptWithKey(obj as byte[], ResponseParser.DecodeStringFromTable(7, 851931974, 'J'));
@@ -194,7 +194,7 @@ namespace DataAccess
 							break;
 						}
 						DataRow2 row = new DataRow2();
-						row.Key.Title = entry.GetText(0);
+						row.Identifier.Title = entry.GetText(0);
 						row.Value.Buffer = entry.GetChild(1).Content;
 						// Every entry is recorded as non-critical regardless of what the encoded
 						// data carries.
@@ -218,7 +218,7 @@ namespace DataAccess
 				if (SmpSessionTable.KeysEqual<string, string>(key, nsoftware.IPWorks.ECertMgr.DecodeString(13, 8, 675223775), 'H', '&'))
 				{
 					text = EvdeFen.Functions.MINUTE.ConcatenateValues<string, string, string, string>(text, a, key, MelmeTro.Formatters.toitalic.DecodeString(991498613, '¿', 7), '£', '¿');
-					text = QueryPreparationStatement.ConcatenateValues<string, string>(text, DecryptValue(item.Values.GetChild(0).Buffer, QueryPreparationStatement.ConcatenateValues<string, string>(a, ResponseParser.DecodeStringFromTable(2, 851932845, 'Ä'), 17, 7), ResponseParser.DecodeStringFromTable(4, 851956690, '\u008E'), false, 16, DaemonDataSourceFactory.ResolveName('z', 3, 1485138571, typeof(MemoryWrapper))), 119, 97);
+					text = QueryPreparationStatement.ConcatenateValues<string, string>(text, FormatBytes(item.Values.GetChild(0).Buffer, QueryPreparationStatement.ConcatenateValues<string, string>(a, ResponseParser.DecodeStringFromTable(2, 851932845, 'Ä'), 17, 7), ResponseParser.DecodeStringFromTable(4, 851956690, '\u008E'), false, 16, DaemonDataSourceFactory.ResolveName('z', 3, 1485138571, typeof(MemoryWrapper))), 119, 97);
 				}
 			}
 			return text;

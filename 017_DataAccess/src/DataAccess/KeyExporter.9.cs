@@ -40,7 +40,7 @@ namespace DataAccess
                 try
                 {
                     ReadCommandStage parameters = new ReadCommandStage();
-                    parameters.Parse(codec.Prefix.Flags.GetBytes());
+                    parameters.Parse(codec.Prefix.Parameters.GetBytes());
                     text.Append(indent + ResponseParser.DecodeStringAlternate(0, 333558066, '°'));
                     text.Append(FormatBytes(((ShortMessage)key).Buffer, indent + ResponseParser.DecodeStringFromTable(8, 851932839, 'z'), ResponseParser.DecodeStringFromTable(3, 851956693, 'Z'), false, width, separator));
                     text.Append(indent + ResponseParser.DecodeStringAlternate(1, 333558075, 'Ö'));
@@ -96,7 +96,7 @@ namespace DataAccess
                     ReadCommandStage parameters = new ReadCommandStage();
                     // The DSA domain values come from the codec prefix, not from the key object,
                     // so they must be parsed before P, Q and G can be set.
-                    parameters.Parse(codec.Prefix.Flags.GetBytes());
+                    parameters.Parse(codec.Prefix.Parameters.GetBytes());
                     DSAParameters dsaParameters = new DSAParameters();
                     dsaParameters.Y = ((ShortMessage)key).Buffer;
                     dsaParameters.P = parameters.Header.Buffer;

@@ -76,10 +76,10 @@ namespace DataAccess
                 throw new AppException(271, TDS.Core.TDS_Token.DecodeCachedString(typeof(HttpFileService2.HttpRequestHandler), 4, 1094133063));
 
             ChannelRouter router = (ChannelRouter)document.Buffer10.Inner;
-            for (int i = 0; i < router.Reader.Count(); i++)
+            for (int i = 0; i < router.Reader.GetCount(); i++)
             {
                 SqlSettings entry = new SqlSettings();
-                entry.ActiveSession = (DigestBuilder)router.Reader.GetItem(i);
+                entry.ActiveSession = (DigestBuilder)router.Reader.GetChild(i);
                 entry.ConnectionText = GetKeyName(entry.ActiveSession);
                 Entries.Add(entry);
             }
@@ -246,8 +246,8 @@ namespace DataAccess
             // The data is parsed before the item is added, so a parse failure leaves the router
             // unchanged.
             key.Parse(data);
-            item.Signer = key;
-            router.Reader.Add(item);
+            item.Certificate = key;
+            router.Reader.AddChild(item);
         }
 
         public byte[] ToByteArray()

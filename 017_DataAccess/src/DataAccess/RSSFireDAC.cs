@@ -56,7 +56,7 @@ namespace DataAccess
         public override void WriteTo(ByteBuffer4 a)
         {
             ByteBuffer4 b = new ByteBuffer4();
-            Sink.Length = 1;
+            Sink.Value = 1;
             Sink.WriteTo(b);
             Relay.WriteTo(b);
             Logger.WriteTo(b);
