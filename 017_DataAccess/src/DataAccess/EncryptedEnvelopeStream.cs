@@ -133,17 +133,17 @@ namespace DataAccess
                 recipient.RowSection.Value = 0;
                 // The issuer and serial number identify which certificate each wrapped key belongs
                 // to, so they must come from the same certificate that was used for encryption.
-                recipient.CipherWriter.Issuer = recipients[index].TbsCertificate.Issuer;
-                recipient.CipherWriter.Issuer.Names = recipients[index].TbsCertificate.Issuer.Names;
-                recipient.CipherWriter.SerialNumber = recipients[index].TbsCertificate.SerialNumber;
-                recipient.CipherWriter.SerialNumber.Data = recipients[index].TbsCertificate.SerialNumber.Buffer;
-                recipient.ArgumentWriter.Oid.Value = useOaep ? MelmeTro.Formatters.toitalic.DecodeString(991503456, 'a', 4) : ResponseParser.DecodeStringFromTable(8, 851920409, 'C');
+                recipient.CipherWriter.Issuer = recipients[index].Content.Issuer;
+                recipient.CipherWriter.Issuer.Name = recipients[index].Content.Issuer.Name;
+                recipient.CipherWriter.SerialNumber = recipients[index].Content.SerialNumber;
+                recipient.CipherWriter.SerialNumber.Buffer = recipients[index].Content.SerialNumber.Buffer;
+                recipient.ArgumentWriter.Identifier.Title = useOaep ? MelmeTro.Formatters.toitalic.DecodeString(991503456, 'a', 4) : ResponseParser.DecodeStringFromTable(8, 851920409, 'C');
                 recipient.ArgumentWriter.Parameters = new IntegerMessage();
                 if (useOaep)
                 {
                     LoginRequest oaepParameters = new LoginRequest();
                     oaepParameters.Columns = new ListViewAdapter();
-                    oaepParameters.Columns.Writer.Value = StringConverter.ClassifyString(hashAlgorithm);
+                    oaepParameters.Columns.Identifier.Title = StringConverter.ClassifyString(hashAlgorithm);
                     oaepParameters.Values = new DataWriter();
                     if (StringDecoder.IsNullOrEmpty(maskHashAlgorithm))
                     {
@@ -151,17 +151,17 @@ namespace DataAccess
                     }
                     oaepParameters.Values.Algorithm.Oid.Value = StringConverter.ClassifyString(maskHashAlgorithm);
                     oaepParameters.Parameters = new ListViewAdapter();
-                    oaepParameters.Parameters.Writer.Value = TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.Statement<>), 4, 1094150566);
+                    oaepParameters.Parameters.Identifier.Title = TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.Statement<>), 4, 1094150566);
                     EncoderHolder labelHolder = new EncoderHolder();
                     labelHolder.Buffer = labelBytes as byte[];
-                    oaepParameters.Parameters.Encoder = labelHolder;
+                    oaepParameters.Parameters.Parameters = labelHolder;
                     recipient.ArgumentWriter.Parameters = oaepParameters;
                 }
                 recipient.RowSection.Value = 0;
-                content.Visitor.Add(recipient);
+                content.Visitor.AddChild(recipient);
             }
-            content.Reader.ContentType.Value = MelmeTro.core.MIMEPart.DecodeString(null, 4, 'À', 278923137);
-            content.Reader.Algorithm.Oid.Value = algorithm;
+            content.Reader.ContentType.Title = MelmeTro.core.MIMEPart.DecodeString(null, 4, 'À', 278923137);
+            content.Reader.ContentEncryptionAlgorithm.Identifier.Title = algorithm;
             object parameters = null;
             if (SmpSessionTable.KeysEqual<string, string>(algorithm, DaemonDataSourceFactory.ResolveName('z', 5, 1485168823, typeof(nsoftware.IPWorks.DefaultECertMgrEvents)), 'ɶ', 'Ș'))
             {
@@ -177,11 +177,11 @@ namespace DataAccess
             // carrying the IV.
             if (SmpSessionTable.KeysEqual<string, string>(algorithm, StringResolver.DecodeString(0L, null, 994093212, 2), '͋', '̥'))
             {
-                content.Reader.Algorithm.Parameters.SetActive(false);
+                content.Reader.ContentEncryptionAlgorithm.Parameters.SetActive(false);
             }
             else
             {
-                content.Reader.Algorithm.Parameters = (MessageBase)parameters;
+                content.Reader.ContentEncryptionAlgorithm.Parameters = (MessageBase)parameters;
             }
             envelope.Buffer10.Inner = content;
             DatabaseHelper encoded = envelope.BuildEnvelope() as DatabaseHelper;

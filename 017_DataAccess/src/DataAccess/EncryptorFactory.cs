@@ -4,7 +4,7 @@ namespace DataAccess
 	/// An algorithm identifier (015's AlgorithmIdentifier): the object identifier and its optional
 	/// parameters, a NULL unless a caller sets others or switches them off.
 	/// </summary>
-	internal sealed partial class EncryptorFactory : MessageBase
+	internal partial class EncryptorFactory : MessageBase
 	{
 		internal TextBlock Identifier = new TextBlock();
 

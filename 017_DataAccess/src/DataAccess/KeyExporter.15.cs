@@ -135,7 +135,7 @@ namespace DataAccess
 			for (int i = 0; i < reader.Entries.CountItems(); i++)
 			{
 				SqlSettings settings = (SqlSettings)reader.Entries.GetValueAt(i);
-				string text = StringDecoder.DecodeAll(StringDecoder.DecryptWithKey(settings.ActiveSession.ႠႨ(), ResponseParser.DecodeStringFromTable(8, 851946234, 'q')));
+				string text = StringDecoder.DecodeAll(StringDecoder.DecryptWithKey(settings.ActiveSession.GetBytes(), ResponseParser.DecodeStringFromTable(8, 851946234, 'q')));
 				MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(list, text, 651, 698);
 				if (labels != null)
 				{

@@ -100,7 +100,7 @@ namespace DataAccess
 				else if (contentInfo.Buffer10.Inner is TypeRouter)
 				{
 					TypeRouter encryptedData = (TypeRouter)contentInfo.Buffer10.Inner;
-					string algorithm = encryptedData.Secondary.ContentEncryptionAlgorithm.Oid.Value;
+					string algorithm = encryptedData.Secondary.ContentEncryptionAlgorithm.Identifier.Title;
 					object parameters = encryptedData.Secondary.ContentEncryptionAlgorithm.Parameters;
 					byte[] decrypted = Decrypt(encryptedData.Secondary.EncryptedContent.Buffer, algorithm, (MessageBase)parameters);
 					ParseSafeBags(decrypted);

@@ -229,7 +229,7 @@ namespace DataAccess
 		private static bool MatchesIssuer(string subject, RecordWriter3 identifier, Hashtable attributeNames, string[] issuerName)
 		{
 			bool matched = false;
-			ItemList relativeNames = (ItemList)identifier.Header.Content.Items;
+			ItemList relativeNames = (ItemList)identifier.Issuer.Name.Items;
 			for (int nameIndex = 0; nameIndex < relativeNames.CountItems(); nameIndex++)
 			{
 				ItemList attributes = (ItemList)((TableWriter)relativeNames.GetValueAt(nameIndex)).Items;
@@ -326,12 +326,12 @@ namespace DataAccess
 				{
 					throw new AppException(193, ResponseParser.DecodeStringAlternate(6, 333564440, 'M'));
 				}
-				if (!SmpSessionTable.KeysEqual<string, string>(envelope.Reader.ContentType.Value, MelmeTro.core.MIMEPart.GetText(null, 1, 'ç', 278923140), 'ĕ', 'Ż'))
+				if (!SmpSessionTable.KeysEqual<string, string>(envelope.Reader.ContentType.Title, MelmeTro.core.MIMEPart.GetText(null, 1, 'ç', 278923140), 'ĕ', 'Ż'))
 				{
 					throw new AppException(193, MelmeTro.core.ConnectionOption.DecodeString(7, 1116076058, 6));
 				}
 
-				algorithmId = envelope.Reader.EncryptionAlgorithm.Algorithm.Value;
+				algorithmId = envelope.Reader.ContentEncryptionAlgorithm.Identifier.Title;
 				bool supported = SmpSessionTable.KeysEqual<string, string>(algorithmId, ReturnValueCommand.DecodeTableEntry(1079440158, 30, 8, 11L), 'ϯ', '\u0381')
 					|| SmpSessionTable.KeysEqual<string, string>(algorithmId, DaemonDataSourceFactory.ResolveName('\u008D', 7, 1485168821, typeof(TripleDesEncryptor)), 'P', '>')
 					|| SmpSessionTable.KeysEqual<string, string>(algorithmId, StringResolver.DecodeString(3L, null, 994093213, 3), '\u0011', '\u007F')
@@ -344,7 +344,7 @@ namespace DataAccess
 					throw new AppException(194, StringResolver.DecodeString(7L, null, 994114914, 5));
 				}
 
-				MessageBase parameters = (MessageBase)envelope.Reader.EncryptionAlgorithm.Parameters;
+				MessageBase parameters = (MessageBase)envelope.Reader.ContentEncryptionAlgorithm.Parameters;
 				byte[] iv = null;
 				if (SmpSessionTable.KeysEqual<string, string>(algorithmId, ReturnValueCommand.DecodeTableEntry(1079440147, 2, 5, 8L), '¨', 'Æ')
 					|| SmpSessionTable.KeysEqual<string, string>(algorithmId, ReturnValueCommand.DecodeTableEntry(1079440482, 9, 1, 0L), 'Χ', 'ω')
@@ -384,7 +384,7 @@ namespace DataAccess
 				for (int index = 0; index < envelope.Visitor.GetCount(); index++)
 				{
 					CompositeWriter info = (CompositeWriter)envelope.Visitor.GetChild(index);
-					byte[] recipientSerial = info.CipherWriter.Body.Buffer;
+					byte[] recipientSerial = info.CipherWriter.SerialNumber.Buffer;
 					byte[] recipientKeyId = info.HeaderWriter.Buffer;
 					// The serial is normalized through an unsigned big number so leading-zero
 					// differences do not block a match. The hex text is padded to an even length
@@ -504,20 +504,20 @@ namespace DataAccess
 				byte[] encryptedKey = recipient.Emitter.Buffer;
 				ConnectionDescriptor keyCertificate = (ConnectionDescriptor)certificates.GetValueAt(certificateIndex);
 				object contentKey = null;
-				keyAlgorithmName = StringConverter.ClassifyKind(recipient.ArgumentWriter.Algorithm.Value);
+				keyAlgorithmName = StringConverter.ClassifyKind(recipient.ArgumentWriter.Identifier.Title);
 
 				bool useOaep;
-				if (SmpSessionTable.KeysEqual<string, string>(recipient.ArgumentWriter.Algorithm.Value, ResponseParser.DecodeStringFromTable(7, 851920406, '\u0014'), 'Ȅ', 'ɪ'))
+				if (SmpSessionTable.KeysEqual<string, string>(recipient.ArgumentWriter.Identifier.Title, ResponseParser.DecodeStringFromTable(7, 851920406, '\u0014'), 'Ȅ', 'ɪ'))
 				{
 					useOaep = false;
 				}
-				else if (SmpSessionTable.KeysEqual<string, string>(recipient.ArgumentWriter.Algorithm.Value, MelmeTro.Formatters.toitalic.GetText(991503461, '¸', 1), 'ʼ', '˒'))
+				else if (SmpSessionTable.KeysEqual<string, string>(recipient.ArgumentWriter.Identifier.Title, MelmeTro.Formatters.toitalic.GetText(991503461, '¸', 1), 'ʼ', '˒'))
 				{
 					useOaep = true;
 				}
 				else
 				{
-					throw new AppException(194, ConditionNormalizer2.ConcatOrReplace<string, string, string>(MelmeTro.core.MIMEPart.GetText(null, 1, 'Ð', 279027202), recipient.ArgumentWriter.Algorithm.Value, ResponseParser.DecodeStringFromTable(0, 851915449, '2'), 'ó', 153));
+					throw new AppException(194, ConditionNormalizer2.ConcatOrReplace<string, string, string>(MelmeTro.core.MIMEPart.GetText(null, 1, 'Ð', 279027202), recipient.ArgumentWriter.Identifier.Title, ResponseParser.DecodeStringFromTable(0, 851915449, '2'), 'ó', 153));
 				}
 
 				// RSA decryption through the key object is used when the alternative padder is
@@ -535,7 +535,7 @@ namespace DataAccess
 						{
 							if (oaepParameters.Columns != null)
 							{
-								hashName = StringConverter.ConvertValue(oaepParameters.Columns.Algorithm.Value);
+								hashName = StringConverter.ConvertValue(oaepParameters.Columns.Identifier.Title);
 							}
 							if (oaepParameters.Values != null)
 							{

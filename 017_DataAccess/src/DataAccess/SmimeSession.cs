@@ -159,7 +159,7 @@ namespace DataAccess
 
                     // Parsing ends as soon as the envelope is complete; bytes after it are not
                     // read.
-                    if ((object)parser.Buffer10.Ⴓ is CompositeReader && ((CompositeReader)(object)parser.Buffer10.Ⴓ).Visitor.IsDone)
+                    if ((object)parser.Buffer10.Inner is CompositeReader && ((CompositeReader)(object)parser.Buffer10.Inner).Visitor.IsDone)
                     {
                         ProcessRecipients();
                         break;
@@ -179,9 +179,9 @@ namespace DataAccess
             {
                 // Only reached after DecodeStream has seen a completed CompositeReader, so this
                 // cast holds.
-                CompositeReader envelope = (CompositeReader)(object)parser.Buffer10.Ⴓ;
+                CompositeReader envelope = (CompositeReader)(object)parser.Buffer10.Inner;
 
-                if (!SmpSessionTable.KeysEqual<string, string>(envelope.Reader.Ⴐ.Ⴗ, MelmeTro.core.MIMEPart.Ⴃ(null, 4, 'í', 278923137), 'ɺ', 'Ȕ'))
+                if (!SmpSessionTable.KeysEqual<string, string>(envelope.Reader.ContentType.Title, MelmeTro.core.MIMEPart.Ⴃ(null, 4, 'í', 278923137), 'ɺ', 'Ȕ'))
                 {
                     throw new AppException(193, MelmeTro.core.ConnectionOption.DecodeString(11, 1116076052, 8));
                 }
@@ -197,7 +197,7 @@ namespace DataAccess
                     CompositeWriter recipient = (CompositeWriter)(object)envelope.Visitor.GetChild(b);
 
                     /* serial number as hex text */
-                    byte[] serialBytes = recipient.CipherWriter.Ⴅ.Buffer;
+                    byte[] serialBytes = recipient.CipherWriter.SerialNumber.Buffer;
                     // The serial bytes are read as a positive big number and written in base 16.
                     string serial = MelmeTro.core.InfoConsts.Ⴈ<string>(new BigNumber(1, serialBytes).ႭႭႠ(16), 1020, 'υ');
 
@@ -209,7 +209,7 @@ namespace DataAccess
                     }
 
                     /* issuer name */
-                    ItemList names = (ItemList)(object)recipient.HeaderWriter.Ⴐ.Ⴃ;
+                    ItemList names = (ItemList)(object)recipient.CipherWriter.Issuer.Name.Items;
                     string issuer = ResponseParser.DecodeStringAlternate(1, 333513043, '\u0086');
 
                     // Each name entry holds one or more attributes; each is added to the issuer
@@ -222,7 +222,7 @@ namespace DataAccess
                         for (int j = 0; j < attributes.CountItems(); j++)
                         {
                             ConverterSequence attribute = (ConverterSequence)attributes.GetValueAt(j);
-                            string key = (object)attribute.Primary.Ⴗ as string;
+                            string key = (object)attribute.Primary.Title as string;
                             string value;
 
                             // Attribute values of length 30 are decoded with an explicit encoding;
@@ -248,7 +248,7 @@ namespace DataAccess
                     }
 
                     // Reported once per recipient, in envelope order.
-                    smimeEvents.FireRecipientInfo(issuer, serial, envelope.Reader.Ⴅ.Ⴃ.Ⴗ);
+                    smimeEvents.FireRecipientInfo(issuer, serial, envelope.Reader.ContentEncryptionAlgorithm.Identifier.Title);
                 }
             }
             catch (Exception e)

@@ -9,7 +9,7 @@ namespace DataAccess
 	{
 		internal DataRowWriter headerWriter = new DataRowWriter();
 
-		internal IssuerSerial bodyWriter = new IssuerSerial();
+		internal RecordWriter3 bodyWriter = new RecordWriter3();
 
 		internal EncryptorFactory encryptorFactory = new EncryptorFactory();
 
@@ -110,45 +110,6 @@ namespace DataAccess
 			protected internal override MessageBase CreateChild()
 			{
 				return new PairBuilder();
-			}
-		}
-
-		/// <summary>
-		/// The signer's certificate issuer and serial number (015's IssuerAndValue).
-		/// </summary>
-		internal sealed class IssuerSerial : MessageBase
-		{
-			internal DistinguishedName Issuer = new DistinguishedName();
-
-			internal ShortMessage SerialNumber = new ShortMessage();
-
-			public IssuerSerial()
-			{
-				Length = 48;
-			}
-
-			public override void WriteTo(ByteBuffer4 buffer)
-			{
-				ByteBuffer4 content = new ByteBuffer4();
-				Issuer.WriteTo(content);
-				SerialNumber.WriteTo(content);
-				content.WrapAs(Length);
-				buffer.Append(content.ToArray());
-			}
-
-			protected internal override int ParseBody(byte[] data, int offset)
-			{
-				offset = Issuer.ParseFrame(data, offset);
-				if (!Issuer.IsDone)
-				{
-					return offset;
-				}
-				offset = SerialNumber.ParseFrame(data, offset);
-				if (!SerialNumber.IsDone)
-				{
-					return offset;
-				}
-				return ReadEscapedValue(data, offset);
 			}
 		}
 	}
