@@ -2,12 +2,12 @@ using System.IO;
 
 namespace DataAccess
 {
-	internal sealed class ChecksumWriter : ChecksumWriterBase, IArchiveListener
+	internal sealed class ChecksumWriter : ChecksumWriterBase, App.Messaging.IArchiveSink
 	{
 		/// <summary>
 		/// IsInitialized is set true, so the base never calls OnBeforeFinish for this writer.
 		/// </summary>
-		public ChecksumWriter(ByteStream a, int b, IArchiveListener c)
+		public ChecksumWriter(ByteStream a, int b, App.Messaging.IArchiveSink c)
 		{
 			digest = new ZlibCompressStream(a, c);
 			DecoderStream decoder = new DecoderStream(b);

@@ -3,7 +3,7 @@ using nsoftware.core;
 
 namespace DataAccess
 {
-	internal sealed class GzipCompressor : FileTransferBase2, IArchiveListener
+	internal sealed class GzipCompressor : FileTransferBase2, App.Messaging.IArchiveSink
 	{
 		private GzipEntryReader reader;
 
@@ -49,7 +49,7 @@ namespace DataAccess
 			}
 		}
 
-		public void ProcessData(byte[] buffer, int offset, int count)
+		public void Write(byte[] buffer, int offset, int count)
 		{
 			this.WriteChunk(buffer, count, this.CurrentFile, this.BytesTransferred);
 		}

@@ -3,7 +3,7 @@ using System.IO;
 
 namespace DataAccess
 {
-	internal sealed class PageCache2 : FileTransferBase2, IArchiveListener
+	internal sealed class PageCache2 : FileTransferBase2, App.Messaging.IArchiveSink
 	{
 		private int compressionLevel;
 
@@ -206,7 +206,7 @@ namespace DataAccess
 			}
 		}
 
-		public void WriteBuffer7(byte[] buffer, int offset, int length)
+		public void Write(byte[] buffer, int offset, int length)
 		{
 			this.WriteChunk(buffer, length, CurrentFile, BytesTransferred);
 		}

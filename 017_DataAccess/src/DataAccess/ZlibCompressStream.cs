@@ -16,7 +16,7 @@ namespace DataAccess
 			QueryNormalizer2.RegisterResourceResolver();
 		}
 
-		public ZlibCompressStream(ByteStream stream, IArchiveListener listener)
+		public ZlibCompressStream(ByteStream stream, App.Messaging.IArchiveSink listener)
 		{
 			this.Names = new ItemList();
 			this.Offsets = new ItemList();
@@ -47,7 +47,7 @@ namespace DataAccess
 				}
 				if (this.listener != null)
 				{
-					this.listener.ႣႣ(this.Buffer, 0, this.BufferUsed);
+					this.listener.Write(this.Buffer, 0, this.BufferUsed);
 				}
 				this.BufferUsed = 0;
 			}
@@ -59,7 +59,7 @@ namespace DataAccess
 				}
 				if (this.listener != null)
 				{
-					this.listener.ႣႣ(bytes, offset, count);
+					this.listener.Write(bytes, offset, count);
 				}
 			}
 		}
@@ -78,7 +78,7 @@ namespace DataAccess
 				}
 				if (this.listener != null)
 				{
-					this.listener.ႣႣ(this.Buffer, 0, this.Buffer.Length);
+					this.listener.Write(this.Buffer, 0, this.Buffer.Length);
 				}
 				this.BufferUsed = 0;
 			}
@@ -180,7 +180,7 @@ namespace DataAccess
 
 		internal long SavedPosition;
 
-		private IArchiveListener listener;
+		private App.Messaging.IArchiveSink listener;
 
 		internal byte[] Buffer;
 

@@ -162,10 +162,10 @@ namespace DataAccess
             DecoderBase.Sentinel = -1;
         }
     }
-    internal sealed class DecoderStream : DecoderBase, IChainedSink, IArchiveListener
+    internal sealed class DecoderStream : DecoderBase, IChainedSink, App.Messaging.IArchiveSink
     {
         private int level;
-        private IArchiveListener sink;
+        private App.Messaging.IArchiveSink sink;
         public DecoderStream(int a)
         {
             this.level = 16;
@@ -221,7 +221,7 @@ namespace DataAccess
                 base.Inner.ႠႣ(value);
             }
         }
-        public void ChainSink(IArchiveListener a)
+        public void ChainSink(App.Messaging.IArchiveSink a)
         {
             this.sink = a;
         }
