@@ -46,6 +46,11 @@ namespace DataAccess
 			}
 		}
 
+		internal void SetLevel(int a)
+		{
+			writer.ApplyLevel(a);
+		}
+
 		internal void WriteInt(int a)
 		{
 			writer.WriteHeader(a);

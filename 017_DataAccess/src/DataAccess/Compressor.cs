@@ -34,13 +34,13 @@ namespace DataAccess
 		{
 			// The header goes out before finishing and the checksum after, giving header, data,
 			// trailer order.
-			digest.ႥႷ(header, 0, 2);
+			digest.WriteStreamBytes(header, 0, 2);
 		}
 
 		protected internal override void OnAfterFinish()
 		{
 			byte[] sum = checksumHolder.Source.ReadAll();
-			digest.ႥႷ(sum, 0, sum.Length);
+			digest.WriteStreamBytes(sum, 0, sum.Length);
 		}
 	}
 }

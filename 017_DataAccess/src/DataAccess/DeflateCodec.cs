@@ -32,8 +32,8 @@ namespace DataAccess
 					if (this.outputBuffer == null)
 					{
 						this.outputBuffer = new MemoryStream();
-						this.compressor = new Compressor(this.outputBuffer);
-						this.compressor.Abandon(true);
+						this.compressor = new Compressor(new ByteStream(this.outputBuffer));
+						this.compressor.Finish(true);
 						this.compressor.SetLevel(this.level);
 					}
 					this.compressor.Write(data, offset, count);
