@@ -212,6 +212,7 @@ namespace DataAccess
 	internal class TokenType2 { }
 	internal class TokenTypeA { }
 	internal class TokenTypeB { }
+	internal class TransferChannel { }
 	internal class TypeCheckFormula { }
 	internal class TypeMarkerD { }
 	internal class TypeMarkerFour { }
