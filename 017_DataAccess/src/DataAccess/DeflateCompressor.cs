@@ -4,7 +4,7 @@ namespace DataAccess
 {
     internal sealed class DeflateCompressor : DecoderBase
     {
-        internal BitStream bits;
+        internal BlockEncoder3 bits;
         internal int maxLazyMatch;
         internal int matchLength;
         public static int HashSize;
@@ -31,8 +31,8 @@ namespace DataAccess
             levelTable.Lookup[3] = 80;
             levelTable.Lookup[4] = 200;
             levelTable.Lookup[5] = 1000;
-            bits = new BitStream();
-            Bits = new BitBuffer();
+            bits = new BlockEncoder3();
+            Bits = new BitWriter();
             State = 0;
             TotalRead = 0L;
             Buffer = new byte[65535];
@@ -122,7 +122,7 @@ namespace DataAccess
         public override void Reset()
         {
             base.Reset();
-            bits.ႤႠႥ();
+            bits.Reset();
             for (int i = 0; i < HashSize; i++)
             {
                 hashHead[i] = Sentinel;
@@ -187,7 +187,7 @@ namespace DataAccess
                 if (bestLength <= 2)
                 {
                     InsertString(Buffer[Mode], Buffer[Mode + 1], Buffer[Mode + 2], Mode);
-                    full = bits.ႠႳ(Buffer[Mode++] & 255);
+                    full = bits.AddLiteral(Buffer[Mode++] & 255);
                     if (full)
                     {
                         return true;
@@ -206,7 +206,7 @@ namespace DataAccess
                     if (previousLength < bestLength)
                     {
                         InsertString(Buffer[Mode], Buffer[Mode + 1], Buffer[Mode + 2], Mode);
-                        full = bits.ႠႳ(Buffer[Mode++] & 255);
+                        full = bits.AddLiteral(Buffer[Mode++] & 255);
                         if (full)
                         {
                             return true;
@@ -219,7 +219,7 @@ namespace DataAccess
                 InsertString(Buffer[Mode], Buffer[Mode + 1], Buffer[Mode + 2], Mode);
                 // The distance is the gap back to the match start, e.g. Mode 1000 with
                 // bestPosition 990 gives distance 10.
-                full = bits.ႠႣ(bestLength, Mode - bestPosition);
+                full = bits.AddMatch(bestLength, Mode - bestPosition);
                 int end = Mode + bestLength;
                 Mode++;
                 if (full)
@@ -266,11 +266,11 @@ namespace DataAccess
                 InsertString(Buffer[Mode], Buffer[Mode + 1], Buffer[Mode + 2], Mode);
                 if (bestLength < 3)
                 {
-                    full = bits.ႠႳ(Buffer[Mode++] & 255);
+                    full = bits.AddLiteral(Buffer[Mode++] & 255);
                 }
                 else
                 {
-                    full = bits.ႠႣ(bestLength, Mode - bestPosition);
+                    full = bits.AddMatch(bestLength, Mode - bestPosition);
                     int end = Mode + bestLength;
                     Mode++;
                     while (Mode < end)
@@ -295,7 +295,7 @@ namespace DataAccess
             // The final one or two bytes cannot start a match and are sent as literals.
             while (Mode < Step)
             {
-                full = bits.ႠႳ(Buffer[Mode++] & 255);
+                full = bits.AddLiteral(Buffer[Mode++] & 255);
                 if (full)
                 {
                     return;
@@ -341,8 +341,8 @@ namespace DataAccess
             // non-final block.
             if (Mode + 257 <= Step && DeflateLazy(true))
             {
-                bits.ႠႭ(Bits, false);
-                bits.ႤႠႥ();
+                bits.WriteBlock(Bits, false);
+                bits.Reset();
                 return ReadBlock(buffer, offset, count);
             }
 
@@ -353,19 +353,19 @@ namespace DataAccess
                 DeflateLazy(false);
                 if (Mode == Step)
                 {
-                    bits.ႠႭ(Bits, State == 1);
-                    bits.ႤႠႥ();
+                    bits.WriteBlock(Bits, State == 1);
+                    bits.Reset();
                     if (State == 1)
                     {
-                        Bits.FinishBits();
+                        Bits.Flush();
                     }
 
                     State = State == 1 ? 2 : 0;
                     return ReadBlock(buffer, offset, count);
                 }
 
-                bits.ႠႭ(Bits, false);
-                bits.ႤႠႥ();
+                bits.WriteBlock(Bits, false);
+                bits.Reset();
                 return ReadBlock(buffer, offset, count);
             }
 

@@ -75,7 +75,7 @@ namespace DataAccess
         internal int InputPos;
         internal int InputEnd;
         internal long TotalRead;
-        internal BitBuffer Bits;
+        internal BitWriter Bits;
         /// <summary>
         /// State 0 is idle, 1 after BeginStream, 2 after the inner stream is finished, 3 after
         /// EndStream or while decoding.
@@ -87,7 +87,7 @@ namespace DataAccess
         {
             this.State = 0;
             this.TotalRead = 0L;
-            this.Bits.Clear();
+            this.Bits.ResetCounters();
             this.Mode = 1;
             this.Step = 1;
         }
@@ -113,7 +113,7 @@ namespace DataAccess
         }
         public int ReadBlock(byte[] buffer, int offset, int count)
         {
-            int read = this.Bits.ReadInto(buffer, offset, count);
+            int read = this.Bits.DrainTo(buffer, offset, count);
             this.TotalRead += read;
             return read;
         }
@@ -127,11 +127,11 @@ namespace DataAccess
                 // LEN 0 and NLEN 65535 complete the empty block, giving a sync flush that the
                 // reader can decode up to this point.
                 this.Bits.WriteBits(0, 3);
-                this.Bits.FinishBits();
+                this.Bits.Flush();
                 this.Bits.WriteBits(0, 16);
                 this.Bits.WriteBits(65535, 16);
             }
-            return this.Bits.ReadInto(buffer, offset, count);
+            return this.Bits.DrainTo(buffer, offset, count);
         }
         public void SetInput(byte[] buffer, int offset, int count)
         {
@@ -173,7 +173,7 @@ namespace DataAccess
             this.sink = null;
             this.level = a;
             base.State = 0;
-            base.Bits = new BitBuffer();
+            base.Bits = new BitWriter();
             this.Reset();
         }
         public override int Read(byte[] buffer, int offset, int count)
