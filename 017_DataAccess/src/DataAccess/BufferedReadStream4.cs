@@ -6,7 +6,7 @@ namespace DataAccess
     internal class BufferedReadStream4 : ByteStream, ILengthProvider
     {
         protected internal bool IsClosed;
-        protected internal SessionState3 Window;
+        protected internal App.Messaging.Inflater Window;
         protected internal byte[] Data;
         protected internal int BytesInBuffer;
         protected internal long Position;
@@ -32,13 +32,13 @@ namespace DataAccess
             singleByte.IsValid = false;
             isAbandoned = false;
             Inner = inner;
-            Window = new SessionState3();
+            Window = new App.Messaging.Inflater();
             BytesInBuffer = 0;
             Data = new byte[4096];
             IsClosed = false;
         }
 
-        public BufferedReadStream4(ByteStream inner, SessionState3 window, int bufferSize)
+        public BufferedReadStream4(ByteStream inner, App.Messaging.Inflater window, int bufferSize)
         {
             Position = 0;
             Tracker = null;
@@ -55,7 +55,7 @@ namespace DataAccess
             IsClosed = false;
         }
 
-        public BufferedReadStream4(ByteStream inner, SessionState3 window, int bufferSize, int expectedLength, bool verify)
+        public BufferedReadStream4(ByteStream inner, App.Messaging.Inflater window, int bufferSize, int expectedLength, bool verify)
         {
             Position = 0;
             Tracker = null;
@@ -86,7 +86,7 @@ namespace DataAccess
             }
             // Reports only whether more data may come (1) or the window is finished (0), not a
             // byte count.
-            return Window.ႭႠႳ() ? 0 : 1;
+            return Window.IsFinished() ? 0 : 1;
         }
 
         public override void Flush6()
@@ -103,7 +103,7 @@ namespace DataAccess
             }
             // OnClosing runs only when the window reports its finished state or AtEnd was set;
             // Inner is flushed and the stream marked closed either way.
-            if (Window.ႭႠႳ() || AtEnd)
+            if (Window.IsFinished() || AtEnd)
             {
                 OnClosing();
             }
@@ -131,12 +131,12 @@ namespace DataAccess
             // feeding a negative count into it.
             if (isAbandoned && BytesInBuffer <= 0)
             {
-                Window.ႤႠႣ();
+                Window.OnUnexpectedEnd();
                 return 0;
             }
             if (BytesInBuffer > -1)
             {
-                Window.ႠႥ(Data, 0, BytesInBuffer);
+                Window.AppendInput(Data, 0, BytesInBuffer);
             }
             return BytesInBuffer;
         }
@@ -169,7 +169,7 @@ namespace DataAccess
             }
             while (true)
             {
-                int read = Window.ႠႤ(buffer, offset, count);
+                int read = Window.Inflate(buffer, offset, count);
                 if (Tracker != null)
                 {
                     // The tracker is given every result, including zero, before the loop decides
@@ -180,11 +180,11 @@ namespace DataAccess
                 {
                     return read;
                 }
-                if (Window.ႭႠႳ())
+                if (Window.IsFinished())
                 {
                     return -1;
                 }
-                if (!Window.ႭႠႭ())
+                if (!Window.IsEndOfInput())
                 {
                     throw new AppException(199, MelmeTro.Formatters.toitalic.Ⴃ(991515674, 'ú', 7));
                 }
@@ -285,7 +285,7 @@ namespace DataAccess
         protected internal byte[] ReadBytes(int length)
         {
             byte[] result = new byte[length];
-            byte[] pending = (byte[])Window.ႠႣ(length);
+            byte[] pending = (byte[])Window.ReadAvailable(length);
             TimeHelper.CopyBlock(pending, 0, result, 0, pending.Length);
             if (pending.Length < length)
             {

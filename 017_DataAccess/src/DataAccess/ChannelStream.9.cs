@@ -108,7 +108,7 @@ namespace DataAccess {
 				if (SmpSessionTable.KeysEqual<string, string>(compression,
 						ResponseParser.DecodeStringFromTable(1,
 						851903072, 'ë'), 'Ù', '·')) {
-					State.Session = new SessionState3();
+					State.Session = new App.Messaging.Inflater();
 					// A 64 KiB buffer is allocated only when compression is on and is released
 					// otherwise.
 					IvBytes = new byte[0x00010000];

@@ -18,7 +18,7 @@ namespace DataAccess
 		{
 		}
 
-		public ZlibDecompressStream(ByteStream stream, bool readHeader) : base(stream, new SessionState3(), 4096)
+		public ZlibDecompressStream(ByteStream stream, bool readHeader) : base(stream, new App.Messaging.Inflater(), 4096)
 		{
 			this.checksum.Source = new Adler32Checksum();
 			if (readHeader)

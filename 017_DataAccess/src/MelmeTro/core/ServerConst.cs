@@ -44,7 +44,7 @@ namespace MelmeTro.core
             /// Compression stream for this connection's data.
             /// </summary>
             internal DataAccess.DeflateCompressor Channel;
-            internal DataAccess.SessionState3 Session;
+            internal App.Messaging.Inflater Session;
             internal bool HasPending;
             internal int Offset;
             internal int Length;
