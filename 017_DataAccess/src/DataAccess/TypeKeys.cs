@@ -30,6 +30,12 @@ namespace DataAccess
 	internal class BlockEncoder4 { }
 	internal class BlockFormatter { }
 	internal class BufferedSink2 { }
+	internal class BTreeCore
+	{
+		internal class CursorPosition { }
+		internal class CursorState { }
+		internal class ValueReader { }
+	}
 	internal class BufferedStream { }
 	internal class CacheResetStatement { }
 	internal class CacheSession { }
@@ -61,6 +67,7 @@ namespace DataAccess
 	internal class ConnectionPool2 { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
+	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
 	internal class DataExporter { }
