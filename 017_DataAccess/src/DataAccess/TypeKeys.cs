@@ -137,6 +137,7 @@ namespace DataAccess
 	internal class LogServiceAdapter { }
 	internal class LookupTableSet { }
 	internal class MarkerType { }
+	internal class Message2 { }
 	internal class MessageHolder { }
 	internal class MockingQueryRewriter { }
 	internal class MirorelItemReader
