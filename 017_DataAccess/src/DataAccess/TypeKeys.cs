@@ -65,6 +65,7 @@ namespace DataAccess
 	internal class CompactEncryptor { }
 	internal class CompositePageProvider { }
 	internal class ConnectionPool2 { }
+	internal class ConnectionProfile { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
 	internal class DaemonMetadataProvider { }
@@ -131,6 +132,7 @@ namespace DataAccess
 	}
 	internal class KeyTable { }
 	internal class KeyTag { }
+	internal interface KeywordMarker { }
 	internal class KillStatement { }
 	internal class ListItemWriter { }
 	internal class LiteralExpression { }

@@ -3,6 +3,7 @@
 
 namespace execmodel
 {
+	internal class CancelWatcher { }
 	internal class DecoratingRowset
 	{
 		internal class ႳႷႳ { }
