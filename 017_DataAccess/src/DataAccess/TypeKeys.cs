@@ -164,6 +164,7 @@ namespace DataAccess
 	internal class OpmlRssReader { }
 	internal class PacketWriter2 { }
 	internal class PairEncoder { }
+	internal class ParameterizedQueryModifier { }
 	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }
 	internal class ParentTelnetHandler { }
