@@ -33,6 +33,7 @@ namespace EvdeFen.Functions
 	internal class LDQUARTER { }
 	internal class LTRIM { }
 	internal class MONTH { }
+	internal class PacketBuffer { }
 	internal class PATINDEX { }
 	internal class QUARTER { }
 	internal class RADIANS { }
