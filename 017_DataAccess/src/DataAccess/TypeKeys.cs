@@ -141,6 +141,7 @@ namespace DataAccess
 	internal class MarkerType { }
 	internal class Message2 { }
 	internal class MessageHolder { }
+	internal class MessageTable { }
 	internal class MockingQueryRewriter { }
 	internal class MirorelItemReader
 	{

@@ -6,5 +6,10 @@ namespace DataAccess
 		{
 			return method.Invoke(target, args);
 		}
+
+		internal static int ႳႨႳ()
+		{
+			return System.Runtime.InteropServices.Marshal.GetLastWin32Error();
+		}
 	}
 }
