@@ -84,7 +84,7 @@ namespace DataAccess
 
         public void Disconnect(string id)
         {
-            ProcessTerminated(id);
+            CloseSession(id);
         }
         
         #endregion
@@ -118,12 +118,12 @@ namespace DataAccess
             else if(Utilities.EqualIgnoreCase(ph, "IDLESESSIONTIMEOUT"))
             {
                 // When the value cannot be read as a number, the defaults used are 7200000 ms (two
-                // hours) for the idle timeout and 10000 for the packet size.
+                // hours) for the idle timeout and 10000 for the session timeout.
                 SetIdleTimeout(Utilities.GetValueAsLong(pa, 7200000L));
             }
             else if(Utilities.EqualIgnoreCase(ph, "PACKETSIZE"))
             {
-                SetPacketSize(Utilities.GetValueAsLong(pa, 10000L));
+                SetSessionTimeout(Utilities.GetValueAsLong(pa, 10000L));
             }
             else if(Utilities.EqualIgnoreCase(ph, ConnectionOption.DecodeString(15, 1116058049, 0)))
             {
@@ -194,15 +194,15 @@ namespace DataAccess
         {
             // These four function names are always allowed; any other name makes this method
             // throw, with c passed into the message.
-            if(ADOValuesModifier.EqualIgnoreCase("RSXCONN", fn) || ADOValuesModifier.EqualIgnoreCase("rsbread", fn) || ADOValuesModifier.EqualIgnoreCase("RSBENCRYPT", fn) || ADOValuesModifier.EqualIgnoreCase("RSBDECRYPT", fn))
+            if(Utilities.EqualIgnoreCase("RSXCONN", fn) || Utilities.EqualIgnoreCase("rsbread", fn) || Utilities.EqualIgnoreCase("RSBENCRYPT", fn) || Utilities.EqualIgnoreCase("RSBDECRYPT", fn))
             {
                 return;
             }
             string tolower = ("TDSP")as string;
-            string e = TDSExceptions.LocalizedMessage("BLOCKED_FUNCTION", new object[] {});
+            string e = Remote.Common.RemoteExceptions.LocalizedMessage("BLOCKED_FUNCTION", new object[] {});
 			object[] f = new object[ 1];
             f[0] = c;
-            throw TDSExceptions.Exception(tolower, e, f);
+            throw Remote.Common.RemoteExceptions.Exception(tolower, e, f);
         }
 
         protected internal override BufferedDataStream CreateSession(System.Net.Sockets.Socket s, string id)

@@ -82,7 +82,7 @@ namespace DataAccess
             state.Started = false;
         }
         public void Disconnect(string username) {
-            DisconnectUser(username);
+            CloseSession(username);
         }
         /// <summary>
         /// Names are matched without regard to case, and the first match wins; a cast throws when
@@ -120,7 +120,7 @@ namespace DataAccess
                 SetIdleTimeout(Utilities.GetValueAsLong(ObjectHelper.Unwrap<object>(prpvalue, 829, '\u030A'), 7200000L));
 
             else if (Utilities.EqualIgnoreCase(ReturnValueCommand.DecodeTableEntry(1079432676, 24, 3, 13L), prptype))
-                this.SetCheckInterval(Utilities.GetValueAsLong(ObjectHelper.Unwrap<object>(prpvalue, 288, '\u0117'), 10000L));
+                this.SetSessionTimeout(Utilities.GetValueAsLong(ObjectHelper.Unwrap<object>(prpvalue, 288, '\u0117'), 10000L));
 
             else if (Utilities.EqualIgnoreCase(prptype, ConnectionOption.DecodeString(13, 1116058052, 5)))
                 SetStatus((int)prpvalue);
