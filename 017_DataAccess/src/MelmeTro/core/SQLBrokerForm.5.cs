@@ -54,7 +54,7 @@ namespace MelmeTro.core
 
         private void OpenUserDialog(object sender, EventArgs e)
         {
-            ResourceWrapper dialog = new ResourceWrapper((Certificate)brokerContext.pathTextBox.Tag, 2);
+            MainForm dialog = new MainForm((Certificate)brokerContext.pathTextBox.Tag, 2);
             dialog.RefreshLayout();
             if (dialog.ShowDialog(this) != DialogResult.OK)
                 return;
@@ -78,7 +78,7 @@ namespace MelmeTro.core
 
         private void EditSelectedUser(object sender, EventArgs e)
         {
-            ResourceWrapper dialog = new ResourceWrapper((Certificate)brokerContext.fileNameTextBox.Tag, 2);
+            MainForm dialog = new MainForm((Certificate)brokerContext.fileNameTextBox.Tag, 2);
             dialog.RefreshLayout();
             if (dialog.ShowDialog(this) != DialogResult.OK)
                 return;

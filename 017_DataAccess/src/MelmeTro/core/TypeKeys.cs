@@ -86,6 +86,7 @@ namespace MelmeTro.core
 	internal class ProviderFunctionsFilter { }
 	internal class RecordItem { }
 	internal class RequestState { }
+	internal class ResourceWrapper { }
 	internal class ResultSetBuilder { }
 	internal class ResultSetCacheRow { }
 	internal class rjust { }
