@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using EvdeFen.Sql;
-using MelmeTro.core;
 using MelmeTro.core.j2cs;
 
-namespace DataAccess
+namespace MelmeTro.core
 {
 	/// <summary>
 	/// The data sources the gateway's databases share, made by the factory registered for their
