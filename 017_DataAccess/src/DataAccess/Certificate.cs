@@ -22,9 +22,23 @@ namespace DataAccess
 		{
 		}
 
+		public Certificate(int storeType, byte[] store, string password, byte[] encoded) : base(storeType, store, password, encoded)
+		{
+		}
+
 		public string GetSubject()
 		{
 			return GetSubjectName();
+		}
+
+		public string GetStorePassword()
+		{
+			return GetPassword();
+		}
+
+		public string GetExpirationDate()
+		{
+			return GetNotAfter();
 		}
 
 		// The four parts in the order ESSLFilter.SetSSLCert and the tunnel's SetSSHCert take them:
