@@ -117,10 +117,10 @@ namespace DataAccess
         private static void BindRecordFields(KeyWriter a, ExtendedPairBuilder b, DoubleConverter c)
         {
 			RecordDeserializer deserializer = new RecordDeserializer();
-			deserializer.HeaderReader.Value = "Provider=MelmeTro.remote.OAuth;UserName=\"{user}\";Password=\"{password}\"";
-			deserializer.BodyBuffer.Target = c;
+			deserializer.HeaderReader.Title = "Provider=MelmeTro.remote.OAuth;UserName=\"{user}\";Password=\"{password}\"";
+			deserializer.BodyBuffer.Inner = c;
 			PacketCodec codec = new PacketCodec();
-			codec.Pool.Value = "OAuth Dialog";
+			codec.Pool.Title = "OAuth Dialog";
 			codec.Buffer8.Inner = deserializer;
 			if (b != null)
 			{

@@ -170,9 +170,9 @@ namespace DataAccess
 			return StringDecoder.DecodeDefault(obj as byte[]);
 		}
 
-		public static RowSource BuildEntries(SectionWriter a)
+		public static ValueBuilder BuildEntries(SectionWriter a)
 		{
-			RowSource rows = new RowSource();
+			ValueBuilder rows = new ValueBuilder();
 			for (int i = 0; i < a.GetCount(); i++)
 			{
 				PairBuilder item = (PairBuilder)a.GetChild(i);
@@ -199,7 +199,7 @@ namespace DataAccess
 						// Every entry is recorded as non-critical regardless of what the encoded
 						// data carries.
 						row.Critical.Active = false;
-						rows.Add(row);
+						rows.AddChild(row);
 					}
 				}
 			}

@@ -124,12 +124,12 @@ namespace DataAccess
 					RecordDeserializer certificateBag = (RecordDeserializer)bag.Buffer8.Inner;
 					// Only certificate bags whose header value equals this identifier are kept.
 					// Other certificate types are skipped.
-					if (!SmpSessionTable.KeysEqual<string, string>(certificateBag.HeaderReader.Value, MelmeTro.Formatters.toitalic.DecodeString(991517105, '3', 8), 'ħ', 'ŉ'))
+					if (!SmpSessionTable.KeysEqual<string, string>(certificateBag.HeaderReader.Title, MelmeTro.Formatters.toitalic.DecodeString(991517105, '3', 8), 'ħ', 'ŉ'))
 					{
 						continue;
 					}
 					DigestBuilder certificate = new DigestBuilder();
-					certificate.Parse(((DoubleConverter)certificateBag.BodyBuffer.Content).Buffer);
+					certificate.Parse(((DoubleConverter)certificateBag.BodyBuffer.Inner).Buffer);
 					SqlSettings entry = new SqlSettings();
 					entry.ConnectionText = GetAttribute(bag.Listing.Items, DaemonDataSourceFactory.ResolveName('o', 4, 1485168948, typeof(BasePushOptimizer)));
 					entry.CommandText = GetAttribute(bag.Listing.Items, MelmeTro.core.ConnectionOption.DecodeString(2, 1116051178, 7));
@@ -458,18 +458,18 @@ namespace DataAccess
 			{
 				return null;
 			}
-			string algorithm = keyBag.EncryptionAlgorithm.Oid.Value;
+			string algorithm = keyBag.EncryptionAlgorithm.Identifier.Title;
 			object parameters = keyBag.EncryptionAlgorithm.Parameters;
 			byte[] decrypted = Decrypt(keyBag.EncryptedData.Buffer, algorithm, parameters as MessageBase);
 			Pipeline keyInfo = new Pipeline();
 			keyInfo.Parse(decrypted);
-			bagType = keyInfo.Primary.Oid.Value;
+			bagType = keyInfo.Primary.Identifier.Title;
 			if (SmpSessionTable.KeysEqual<string, string>(bagType, ResponseParser.DecodeStringFromTable(2, 851920403, '{'), '̂', 'ͬ'))
 			{
 				byte[] privateKey = StringDecoder.CloneBytes(keyInfo.Secondary.Buffer);
 				keyInfo = new Pipeline();
 				keyInfo.Source.Value = 0;
-				keyInfo.Primary.Oid.Value = bagType;
+				keyInfo.Primary.Identifier.Title = bagType;
 				keyInfo.Secondary.Buffer = privateKey;
 				return StringDecoder.CloneBytes(keyInfo.GetBytes());
 			}
@@ -513,12 +513,12 @@ namespace DataAccess
 				return -1;
 			}
 			GuidFactory keyBag = ((ConnectionSettings15)keyEntries.GetValueAt(0)).Store;
-			string algorithm = keyBag.EncryptionAlgorithm.Oid.Value;
+			string algorithm = keyBag.EncryptionAlgorithm.Identifier.Title;
 			object parameters = keyBag.EncryptionAlgorithm.Parameters;
 			byte[] decrypted = Decrypt(keyBag.EncryptedData.Buffer, algorithm, (MessageBase)parameters);
 			Pipeline keyInfo = new Pipeline();
 			keyInfo.Parse(decrypted);
-			bagType = keyInfo.Primary.Oid.Value;
+			bagType = keyInfo.Primary.Identifier.Title;
 			if (SmpSessionTable.KeysEqual<string, string>(bagType, ResponseParser.DecodeStringFromTable(7, 851920406, '\u0002'), 'ɨ', 'Ȇ'))
 			{
 				return 1;
@@ -548,7 +548,7 @@ namespace DataAccess
 				byte[] keyData = null;
 				if (keyEntry.Store != null)
 				{
-					string algorithm = keyEntry.Store.EncryptionAlgorithm.Oid.Value;
+					string algorithm = keyEntry.Store.EncryptionAlgorithm.Identifier.Title;
 					object parameters = keyEntry.Store.EncryptionAlgorithm.Parameters;
 					keyData = Decrypt(keyEntry.Store.EncryptedData.Buffer, algorithm, parameters as MessageBase);
 				}
@@ -556,7 +556,7 @@ namespace DataAccess
 				// A null Store leaves keyData null, and that is passed to Parse. Any exception
 				// from Parse is turned into error 289 by the catch block below.
 				keyInfo.Parse(keyData);
-				bagType = keyInfo.Primary.Oid.Value;
+				bagType = keyInfo.Primary.Identifier.Title;
 				if (SmpSessionTable.KeysEqual<string, string>(bagType, ResponseParser.DecodeStringFromTable(0, 851920401, ','), 'ʒ', '˼'))
 				{
 					RecordWriter4 rsaKey = new RecordWriter4();
