@@ -1,0 +1,231 @@
+using App.Messaging;
+
+namespace DataAccess
+{
+	/// <summary>
+	/// 015's App.Messaging.KeyFactory under 017's names: Parse is its w (an algorithm name, RSA or
+	/// DSA), ConvertToPair its lC (a public key) and ConvertToTuple its lI (a private key). The keys
+	/// it gives are 015's keys seen through 017's key interfaces, with their parts as BigNumber.
+	/// </summary>
+	internal sealed class ExpressionNode
+	{
+		private readonly KeyFactory factory;
+
+		private ExpressionNode(KeyFactory factory)
+		{
+			this.factory = factory;
+		}
+
+		public static ExpressionNode Parse(string algorithm)
+		{
+			return new ExpressionNode(KeyFactory.w(algorithm));
+		}
+
+		public static ExpressionNode ParseWithType(string algorithm, string provider)
+		{
+			return new ExpressionNode(KeyFactory.w(algorithm, provider));
+		}
+
+		public ComparableValue ConvertToPair(ITypedNode spec)
+		{
+			CertificateObject key = factory.lC(spec.GetSpec());
+			if (key is RsaKey)
+			{
+				return new RsaPublicKey((RsaKey)key);
+			}
+			return new DsaPublicKey((DsaKey2)key);
+		}
+
+		public ValueReader ConvertToTuple(ITypedNode spec)
+		{
+			IPrivateKey key = factory.lI(spec.GetSpec());
+			if (key is RsaPrivateKeyExtended)
+			{
+				return new RsaCrtPrivateKey((RsaPrivateKeyExtended)key);
+			}
+			if (key is RsaPrivateKeyStructure)
+			{
+				return new RsaPrivateKey((RsaPrivateKeyStructure)key);
+			}
+			return new DsaPrivateKey((global::DsaKeyParameters)key);
+		}
+
+		internal static BigNumber2 ToValue(BigNumber number)
+		{
+			return BigNumber.FromTwosComplement(number.ToByteArray());
+		}
+
+		private static BigNumber ToNumber(BigNumber2 value)
+		{
+			return new BigNumber(value.ToByteArray());
+		}
+
+		private sealed class RsaPublicKey : IDataBlockReader
+		{
+			private readonly RsaKey key;
+
+			internal RsaPublicKey(RsaKey key)
+			{
+				this.key = key;
+			}
+
+			public byte[] GetPayload()
+			{
+				return key.GetEncoded();
+			}
+
+			public BigNumber GetHeaderSource()
+			{
+				return ToNumber(key.GetModulus());
+			}
+
+			public BigNumber GetBlockSource()
+			{
+				return ToNumber(key.GetPublicExponent());
+			}
+		}
+
+		private class RsaPrivateKey : IBlockStreamReader
+		{
+			private readonly RsaPrivateKeyStructure key;
+
+			internal RsaPrivateKey(RsaPrivateKeyStructure key)
+			{
+				this.key = key;
+			}
+
+			public byte[] GetPayload()
+			{
+				return key.GetEncoded();
+			}
+
+			public BigNumber GetHeaderSource()
+			{
+				return ToNumber(key.GetModulus());
+			}
+
+			public BigNumber GetStreamSource()
+			{
+				return ToNumber(key.GetPrivateExponent());
+			}
+		}
+
+		private sealed class RsaCrtPrivateKey : RsaPrivateKey, IRecordSetSource
+		{
+			private readonly RsaPrivateKeyExtended key;
+
+			internal RsaCrtPrivateKey(RsaPrivateKeyExtended key) : base(key)
+			{
+				this.key = key;
+			}
+
+			public BigNumber GetRecordSetA()
+			{
+				return ToNumber(key.GetPublicExponent());
+			}
+
+			public BigNumber GetRecordSetB()
+			{
+				return ToNumber(key.GetPrime1());
+			}
+
+			public BigNumber GetRecordSetC()
+			{
+				return ToNumber(key.GetPrime2());
+			}
+
+			public BigNumber GetRecordSetD()
+			{
+				return ToNumber(key.GetExponent1());
+			}
+
+			public BigNumber GetRecordSetE()
+			{
+				return ToNumber(key.GetExponent2());
+			}
+
+			public BigNumber GetRecordSetF()
+			{
+				return ToNumber(key.GetCoefficient());
+			}
+		}
+
+		/// <summary>
+		/// The domain parameters of a DSA key: first p, next q, previous g.
+		/// </summary>
+		private sealed class DsaDomain : IRecordSetCursor
+		{
+			private readonly DsaParameterSet parameters;
+
+			internal DsaDomain(DsaParameterSet parameters)
+			{
+				this.parameters = parameters;
+			}
+
+			public BigNumber GetFirstRecordSet()
+			{
+				return ToNumber(parameters.GetP());
+			}
+
+			public BigNumber GetNextRecordSet()
+			{
+				return ToNumber(parameters.GetQ());
+			}
+
+			public BigNumber GetPreviousRecordSet()
+			{
+				return ToNumber(parameters.GetG());
+			}
+		}
+
+		private sealed class DsaPublicKey : IRecordSetReader
+		{
+			private readonly DsaKey2 key;
+
+			internal DsaPublicKey(DsaKey2 key)
+			{
+				this.key = key;
+			}
+
+			public byte[] GetPayload()
+			{
+				return key.GetEncoded();
+			}
+
+			public BigNumber GetReaderSet()
+			{
+				return ToNumber(key.GetY());
+			}
+
+			public IRecordSetCursor GetCursor()
+			{
+				return new DsaDomain(key.GetParameters());
+			}
+		}
+
+		private sealed class DsaPrivateKey : IRecordSetWriter
+		{
+			private readonly global::DsaKeyParameters key;
+
+			internal DsaPrivateKey(global::DsaKeyParameters key)
+			{
+				this.key = key;
+			}
+
+			public byte[] GetPayload()
+			{
+				return key.GetEncoded();
+			}
+
+			public BigNumber GetWriterSet()
+			{
+				return ToNumber(key.GetX());
+			}
+
+			public IRecordSetCursor GetCursor()
+			{
+				return new DsaDomain(key.GetParameters());
+			}
+		}
+	}
+}
