@@ -10,6 +10,7 @@ namespace nsoftware.IPWorks
 	internal class EAtom { }
 	internal class ECalDAV { }
 	internal class EIMAP { }
+	internal class EIPDaemon { }
 	internal class EMIME { }
 	internal class EMX { }
 	internal class ENetCode { }
@@ -17,4 +18,5 @@ namespace nsoftware.IPWorks
 	internal class EPOP { }
 	internal class ESNPP { }
 	internal class ESOAP { }
+	internal class EXMPP { }
 }

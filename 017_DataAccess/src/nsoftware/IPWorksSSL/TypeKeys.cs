@@ -6,5 +6,7 @@ namespace nsoftware.IPWorksSSL
 	internal class EHTMLMailerS { }
 	internal class EJSONS { }
 	internal class EPOPS { }
+	internal class IEIPDaemonSEvents { }
 	internal class IEPOPSEvents { }
+	internal class IESMTPSEvents { }
 }

@@ -6,6 +6,7 @@ namespace nsoftware.core
 	internal class IBlowfishEvents { }
 	internal class IDesEvents { }
 	internal class IEzcryptEvents { }
+	internal class IGzipEvents { }
 	internal class IIdeaEvents { }
 	internal class IRc2Events { }
 	internal class IRijndaelEvents { }
