@@ -47,5 +47,43 @@ namespace DataAccess
 		{
 			transport.WriteBlock(data, offset, length, flags);
 		}
+
+		/// <summary>
+		/// The local port to bind (a listener's port); it cannot change while connected.
+		/// </summary>
+		public virtual void SetIndex(int value)
+		{
+			lock (CurrentValue)
+			{
+				if (state.Position != 0 && state.Position != 3)
+					throw new ProtocolException(106, "LocalPort cannot change while connected.");
+				transport.SetPort(value);
+			}
+		}
+
+		public virtual int GetStatus()
+		{
+			return transport.GetPort();
+		}
+
+		/// <summary>
+		/// The local address to bind; while connected ResolvePath gives the one set here, if any,
+		/// else the socket's.
+		/// </summary>
+		public virtual void SetPath(string value)
+		{
+			lock (CurrentValue)
+			{
+				if (state.Position != 0 && state.Position != 3)
+					throw new ProtocolException(107, "LocalHost cannot change while connected.");
+				CurrentToken = value;
+				transport.SetLabel2(value == null ? string.Empty : value);
+			}
+		}
+
+		public virtual string ResolvePath()
+		{
+			return state.Position == 2 && CurrentToken != null && CurrentToken.Length > 0 ? CurrentToken : transport.GetLabel();
+		}
 	}
 }

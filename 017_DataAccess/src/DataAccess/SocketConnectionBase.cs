@@ -81,7 +81,7 @@ namespace DataAccess {
 			if(this.IsStopping)
 				throw new ProtocolException(107, MelmeTro.core.MIMEPart.Ⴃ(null, 0, 'Â', 278922539));
 			CurrentToken = value;
-			transport.ႰႤႷ(ByteConverter.EnsureText(value));
+			transport.SetLabel2(ByteConverter.EnsureText(value));
 		}
 }
 

@@ -12,7 +12,7 @@ namespace DataAccess
 
 		public override void AttachSink(ProtocolException exception)
 		{
-			base.Options.ProcessRequest(exception);
+			base.Options.ProcessResult(exception);
 		}
 
 		public override void DetachSink(ProtocolException exception)
