@@ -69,7 +69,7 @@ namespace DataAccess
 				this.SendMessage(nsoftware.IPWorks.ECertMgr.Ⴍ(7, 2, 675232038), this.PendingException);
 				if (this.transport.GetHandler() != null)
 				{
-					object current = this.transport.GetHandler().GetCurrentRequest();
+					object current = this.transport.GetHandler().GetOwner();
 					if (current != null && current != this.PendingRequest)
 					{
 						if (this.state.Value is IDisposable)

@@ -327,7 +327,7 @@ namespace DataAccess
 
             if (ActiveRequest != null)
             {
-                ActiveRequest.Write(a, b, c, d);
+                ActiveRequest.Send(a, b, c, d);
             }
             else
             {
@@ -572,7 +572,7 @@ namespace DataAccess
                 {
                     if (ConnectionState == 0 || ConnectionState == 2)
                     {
-                        ActiveRequest.Close();
+                        ActiveRequest.CloseChannel();
                     }
 
                     ActiveRequest = null;
@@ -645,12 +645,12 @@ namespace DataAccess
                         // ReceiveBuffer at ReadPosition.
                         if (Draining == true)
                         {
-                            ActiveRequest.Receive(ReceiveBuffer, ReadPosition, a);
+                            ActiveRequest.Write(ReceiveBuffer, ReadPosition, a);
                             Draining = false;
                         }
                         else
                         {
-                            ActiveRequest.Receive(Scratch, 0, a);
+                            ActiveRequest.Write(Scratch, 0, a);
                         }
                         a = 0;
                     }
@@ -962,7 +962,7 @@ namespace DataAccess
             Draining = !Paused;
             Aborted = false;
             ActiveRequest = a;
-            ActiveRequest.Attach(this);
+            ActiveRequest.Open(this);
             if (Paused != false)
             {
                 this.processing = false;
@@ -981,7 +981,7 @@ namespace DataAccess
                 {
                     if (this.readPending == true)
                     {
-                        ActiveRequest.Close();
+                        ActiveRequest.CloseChannel();
                     }
                     else
                     {
