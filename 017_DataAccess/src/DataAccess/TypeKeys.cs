@@ -191,7 +191,9 @@ namespace DataAccess
 	internal class ScriptInvoker { }
 	internal class SecTrustResultType { }
 	internal class SecureRandom { }
+	internal class SecureSession2 { }
 	internal class SeekableCursor { }
+	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
 	internal class SessionHandler4 { }
