@@ -25,12 +25,12 @@ namespace DataAccess
             }
 
             byte[] seed = state.ComputeFinishedHash(handshakeData) as byte[];
-            CryptoContext2 keyContext = state.WriteCipher.Ⴍ as CryptoContext2;
+            CryptoContext2 keyContext = state.WriteCipher.Inner as CryptoContext2;
             // Falls back to the read-side cipher when the write side has no context yet; if
             // neither has one, the call below throws.
             if (keyContext == null)
             {
-                keyContext = state.ReadCipher.Ⴍ as CryptoContext2;
+                keyContext = state.ReadCipher.Inner as CryptoContext2;
             }
 
             return context.FirstSegment.DecryptKeyBlock(masterSecret, label, seed, keyContext.GetPosition()) as byte[];
@@ -167,7 +167,7 @@ namespace DataAccess
         private void ProcessHandshakeState(TlsSessionState state)
         {
             byte[] masterSecret = state.WriteKeyMaterial;
-            CryptoContext2 cipher = (CryptoContext2)state.ReadCipher.Ⴍ;
+            CryptoContext2 cipher = (CryptoContext2)state.ReadCipher.Inner;
             byte[] label = state.IsSsl3() ? DataChannelBase.EmptyBytes : CipherTables.KeyMaterialE;
             // The seed is PreMasterSecret followed by MacSecret; swapping the order would derive a
             // different key block.

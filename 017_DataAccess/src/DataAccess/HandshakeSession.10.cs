@@ -33,7 +33,7 @@ namespace DataAccess
             if (context.Width != 8 && context.Width != 4) {
                 ReportError(ReturnValueCommand.DecodeTableEntry(1079433734, 10, 2, 7L));
             }
-            int keyType = context.LastSegment.ReadCipher.Context.GetKeyType();
+            int keyType = context.LastSegment.ReadCipher.Inner.GetKeyType();
             // Key type 1 takes an encrypted pre-master secret, 2 takes a value with a 16-bit
             // length prefix, and 11–15 take a value with a one-byte length prefix. Any other type
             // does nothing.
@@ -116,7 +116,7 @@ namespace DataAccess
             context.LastSegment.KeyExchange.FeedBytes(publicValue);
             // For key types 13 and 14 the certificate data is attached to the key exchange before
             // the secret is computed, so it has to be set before GetOutputBytes.
-            if (context.LastSegment.ReadCipher.Context.GetKeyType() == 14 || context.LastSegment.ReadCipher.Context.GetKeyType() == 13) {
+            if (context.LastSegment.ReadCipher.Inner.GetKeyType() == 14 || context.LastSegment.ReadCipher.Inner.GetKeyType() == 13) {
                 CipherTransform2 record = (CipherTransform2)KeyExporter.BuildCertificateData(certificate);
                 ((BlobSessionStore)(object)context.LastSegment.KeyExchange).SetRecord(record);
             }
@@ -148,7 +148,7 @@ namespace DataAccess
                 text = (string)QueryPreparationStatement.ConcatenateValues<string, string>(text, StringResolver.DecodeString(10L, null, 994092078, 7), 450, 468);
                 break;
             }
-            CryptoContext2 cipher = (CryptoContext2)context.FirstSegment.ReadCipher.Context;
+            CryptoContext2 cipher = (CryptoContext2)context.FirstSegment.ReadCipher.Inner;
             object[] parts = new object[5];
             parts[0] = text;
             parts[1] = StringResolver.DecodeString(2L, null, 994091918, 5);

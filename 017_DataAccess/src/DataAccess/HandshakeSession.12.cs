@@ -209,7 +209,7 @@ namespace DataAccess
 			c.WriteBytes(a.PreMasterSecret);
 			c.WriteInt8(a.SessionId.Length);
 			c.WriteBytes(a.SessionId);
-			int suite = a.ReadCipher.Ⴍ.GetMode();
+			int suite = a.ReadCipher.Inner.GetMode();
 			c.WriteInt16(suite);
 			ByteBuffer3 e = new ByteBuffer3();
 			ByteBuffer3 f;

@@ -72,8 +72,8 @@ namespace DataAccess
 		}
 
 		private void ResetCipherStates(TlsSessionState session) {
-			session.ReadCipher.ႠႥ(session.ReadCipher.Ⴍ.ႷႰႰ());
-			session.WriteCipher.ႠႥ(session.WriteCipher.Ⴍ.ႷႰႰ());
+			session.ReadCipher.ႠႥ(session.ReadCipher.Inner.GetMode());
+			session.WriteCipher.ႠႥ(session.WriteCipher.Inner.GetMode());
 			// The ciphers are reinitialised with keys before IVs, and both ciphers are reset last.
 			session.ReinitializeCiphers(session.FirstTrafficKey, session.FirstTrafficIv);
 			session.InitializeCiphers(session.SecondTrafficKey, session.SecondTrafficIv);
@@ -151,7 +151,7 @@ namespace DataAccess
 		}
 
 		private void RunStateMachine() {
-			switch (context.LastSegment.ReadCipher.Ⴍ.ႠႥ()) {
+			switch (context.LastSegment.ReadCipher.Inner.GetKeyType()) {
 			case 2:
 			case 3:
 				if (context.LastSegment.HasValidRsaKey()) {
@@ -192,7 +192,7 @@ namespace DataAccess
 			byte[] dBProperty = parameters.ToArray();
 			ByteBuffer3 txtMessageOut = CreateFrame(12);
 			txtMessageOut.WriteBytes(dBProperty);
-			bool strongCipher = context.LastSegment.ReadCipher.Ⴍ.ႷႰႭ();
+			bool strongCipher = context.LastSegment.ReadCipher.Inner.IsInitialized();
 			string text = strongCipher ? ReturnValueCommand.DecodeTableEntry(1079442567, 24, 6, 10L) : ReturnValueCommand.DecodeTableEntry(1079448487, 12, 4, 5L);
 			// The algorithm identifier is written only for TLS 1.2. Older versions send the
 			// signature directly after the parameters.

@@ -7,7 +7,7 @@ namespace DataAccess
 		private void SendAuthenticationReply()
 		{
 			BlockHashBase exchange = BlockHashBase.CreateReverse();
-			exchange.ProcessMessage(this.context.LastSegment.ReadCipher.Ⴍ.ႷႰႠ(), this.bufferSize, false);
+			exchange.ProcessMessage(this.context.LastSegment.ReadCipher.Inner.IsFinalized(), this.bufferSize, false);
 			// Leading zero bytes are stripped so that each length prefix counts only significant
 			// bytes.
 			byte[] prime = TlsSessionState.RemoveLeadingZero(exchange.GetBufferBytes());
@@ -27,9 +27,9 @@ namespace DataAccess
 			frame.WriteBytes(parameterBytes);
 			// When this check is true, the frame carries the parameters alone, with no algorithm
 			// field and no signature.
-			if (!this.context.LastSegment.ReadCipher.Ⴍ.ႷႰႷ())
+			if (!this.context.LastSegment.ReadCipher.Inner.IsModeAllowed())
 			{
-				bool alternateKey = this.context.LastSegment.ReadCipher.Ⴍ.ႷႰႭ();
+				bool alternateKey = this.context.LastSegment.ReadCipher.Inner.IsInitialized();
 				string hashName = alternateKey
 					? ReturnValueCommand.DecodeTableEntry(1079442560, 9, 1, 5L)
 					: ReturnValueCommand.DecodeTableEntry(1079448491, 25, 8, 5L);
@@ -82,7 +82,7 @@ namespace DataAccess
 			byte[] parameterBytes = parameters.ToArray();
 			ByteBuffer3 frame = this.CreateFrame(12);
 			frame.WriteBytes(parameterBytes);
-			if (!this.context.LastSegment.ReadCipher.Ⴍ.ႷႰႷ())
+			if (!this.context.LastSegment.ReadCipher.Inner.IsModeAllowed())
 			{
 				string hashName = ReturnValueCommand.DecodeTableEntry(1079442565, 16, 4, 13L);
 				if (this.context.LastSegment.IsTls12())
@@ -105,7 +105,7 @@ namespace DataAccess
 					}
 					// The signature id depends on the read cipher's key type. The value 11 selects
 					// 3, and anything else selects 1.
-					int signatureId = this.context.LastSegment.ReadCipher.Ⴍ.ႠႥ() == 11 ? 3 : 1;
+					int signatureId = this.context.LastSegment.ReadCipher.Inner.GetKeyType() == 11 ? 3 : 1;
 					// The hash id and the hashName chosen above must stay paired by SecurityLevel.
 					// The peer checks the signature using the hash that this id names.
 					frame.WriteInt8(hashId);
@@ -124,7 +124,7 @@ namespace DataAccess
 			// The branch follows the write cipher's key type. The value 1 sends an encrypted
 			// random secret, 11 to 15 send a one-byte-length public value, and all others send a
 			// two-byte-length value.
-			switch (this.context.LastSegment.WriteCipher.Ⴍ.ႠႥ())
+			switch (this.context.LastSegment.WriteCipher.Inner.GetKeyType())
 			{
 			case 1:
 				this.SendPort();

@@ -199,12 +199,12 @@ namespace DataAccess
 				this.InitializeBuffer();
 				try
 				{
-					if (this.certificate != null && !this.context.LastSegment.ReadCipher.Ⴍ.ႷႰႷ())
+					if (this.certificate != null && !this.context.LastSegment.ReadCipher.Inner.IsModeAllowed())
 					{
 						this.SendCertificateChain();
 					}
 					this.RunStateMachine();
-					if (this.hasPendingRead && !this.context.LastSegment.ReadCipher.Ⴍ.ႷႰႷ())
+					if (this.hasPendingRead && !this.context.LastSegment.ReadCipher.Inner.IsModeAllowed())
 					{
 						this.SendHandshakeRecords();
 					}

@@ -129,7 +129,7 @@ namespace DataAccess {
             else
             {
                 this.ProcessRecords(context.LastSegment.PeerPublicKey, certificates);
-                int kind = context.LastSegment.egz.Ⴍ.ႠႥ();
+                int kind = context.LastSegment.ReadCipher.Inner.GetKeyType();
                 if (kind == 13 || kind == 14)
                 {
                     BlockHashBase hash = BlockHashBase.CreateCombined() as BlockHashBase;
@@ -217,7 +217,7 @@ namespace DataAccess {
 
             // The reader chosen depends on the key-exchange kind; kind 14 is reported as an error,
             // and unlisted kinds read nothing.
-            switch (context.LastSegment.egz.Ⴍ.ႠႥ())
+            switch (context.LastSegment.ReadCipher.Inner.GetKeyType())
             {
                 case 1:
                     this.ReadRsaParameters(buffer, type);

@@ -1,0 +1,74 @@
+namespace DataAccess
+{
+	/// <summary>
+	/// One direction of a TLS server connection's record layer (TlsSessionState.ReadCipher and
+	/// WriteCipher): its copy of the chosen cipher suite with the keys, the compression method and
+	/// whether the keys are in force. The flag set by ႠႣ goes to every copy of the suite it makes.
+	/// </summary>
+	internal sealed class HashTransform
+	{
+		public CryptoContext2 Inner;
+
+		private bool preferFull;
+
+		private int compression;
+
+		private bool active;
+
+		public void ႠႣ(bool value)
+		{
+			preferFull = value;
+		}
+
+		/// <summary>Takes a copy of the suite (without keys).</summary>
+		public void ႠႤ(CryptoContext2 suite)
+		{
+			Inner = suite == null ? null : suite.Duplicate(preferFull);
+		}
+
+		/// <summary>Takes a fresh copy of the suite with the id.</summary>
+		public void ႠႥ(int suiteId)
+		{
+			Inner = CryptoContext2.LookupByKey(suiteId, preferFull);
+		}
+
+		/// <summary>The compression method.</summary>
+		public void ႠႨ(int method)
+		{
+			compression = method;
+		}
+
+		public int ႠႥ()
+		{
+			return compression;
+		}
+
+		/// <summary>Puts the keys in force.</summary>
+		public void ႠႷ()
+		{
+			active = true;
+		}
+
+		public bool IsFinished()
+		{
+			return active;
+		}
+
+		public void WriteBlock(byte[] key, byte[] iv)
+		{
+			Inner.SetKeyAndIv(iv, key);
+		}
+
+		/// <summary>The MAC key.</summary>
+		public void Write(byte[] macKey)
+		{
+			Inner.SetInitVector(macKey);
+		}
+
+		/// <summary>The implicit nonce of an AEAD suite.</summary>
+		public void Read(byte[] iv)
+		{
+			Inner.SetSalt(iv);
+		}
+	}
+}
