@@ -104,12 +104,12 @@ namespace DataAccess
             store.FeedBytes(point);
             int end = buffer.GetPosition();
             byte[] signedData = (byte[])buffer.CopyRange(start, end - start);
-            if (!context.LastSegment.Settings.Protocol.SkipsVerification())
+            if (!context.LastSegment.ReadCipher.Inner.IsModeAllowed())
             {
-                string algorithm = context.LastSegment.Settings.Protocol.UsesAlternateHash()
+                string algorithm = context.LastSegment.ReadCipher.Inner.IsInitialized()
                     ? ReturnValueCommand.DecodeTableEntry(1079442564, 6, 5, 5L)
                     : ReturnValueCommand.DecodeTableEntry(1079448483, 27, 0, 1L);
-                if (context.LastSegment.HasSignatureAlgorithms())
+                if (context.LastSegment.IsTls12())
                 {
                     int hashAlgorithm = buffer.ReadByte();
                     buffer.ReadByte();
@@ -157,18 +157,18 @@ namespace DataAccess
             }
             int end = buffer.GetPosition();
             byte[] signedData = (byte[])buffer.CopyRange(start, end - start);
-            if (!context.LastSegment.Settings.Protocol.SkipsVerification())
+            if (!context.LastSegment.ReadCipher.Inner.IsModeAllowed())
             {
-                string algorithm = context.LastSegment.Settings.Protocol.UsesAlternateHash()
+                string algorithm = context.LastSegment.ReadCipher.Inner.IsInitialized()
                     ? ReturnValueCommand.DecodeTableEntry(1079442569, 7, 8, 12L)
                     : ReturnValueCommand.DecodeTableEntry(1079448487, 10, 4, 11L);
-                if (context.LastSegment.HasSignatureAlgorithms())
+                if (context.LastSegment.IsTls12())
                 {
                     int signatureAlgorithm = buffer.ReadInt16();
-                    if (context.LastSegment.Settings.Protocol.UsesAlternateHash())
+                    if (context.LastSegment.ReadCipher.Inner.IsInitialized())
                     {
                         algorithm = ResponseParser.DecodeStringAlternate(0, 333546373, 'Î');
-                        if (context.LastSegment.Mode == 2)
+                        if (context.LastSegment.SecurityLevel == 2)
                         {
                             algorithm = ECertMgr.DecodeString(length, 4, 675225978);
                         }
@@ -198,16 +198,16 @@ namespace DataAccess
             parameters.Exponent = buffer.ReadByteArray(buffer.ReadInt16());
             int end = buffer.GetPosition();
             byte[] signedData = (byte[])buffer.CopyRange(start, end - start);
-            string algorithm = context.LastSegment.Settings.Protocol.UsesAlternateHash()
+            string algorithm = context.LastSegment.ReadCipher.Inner.IsInitialized()
                 ? ReturnValueCommand.DecodeTableEntry(1079442560, 19, 1, 3L)
                 : ReturnValueCommand.DecodeTableEntry(1079448484, 27, 7, 10L);
-            if (context.LastSegment.HasSignatureAlgorithms())
+            if (context.LastSegment.IsTls12())
             {
                 int signatureAlgorithm = buffer.ReadInt16();
-                if (context.LastSegment.Settings.Protocol.UsesAlternateHash())
+                if (context.LastSegment.ReadCipher.Inner.IsInitialized())
                 {
                     algorithm = ResponseParser.DecodeStringAlternate(7, 333546370, '\u0095');
-                    if (context.LastSegment.Mode == 2)
+                    if (context.LastSegment.SecurityLevel == 2)
                     {
                         algorithm = ECertMgr.DecodeString(0, 4, 675225978);
                     }
@@ -226,7 +226,7 @@ namespace DataAccess
                 }
             }
             VerifySignature(signedData, buffer, algorithm);
-            context.LastSegment.SetServerKey(parameters);
+            context.LastSegment.SetRsaParameters(parameters);
         }
         private void RestoreSession(int value)
         {
