@@ -27,6 +27,7 @@ namespace DataAccess
 	internal class BatchProcessor { }
 	internal class BatchStatement { }
 	internal class BinaryExpression2 { }
+	internal class BitStream { }
 	internal class BlockEncoder4 { }
 	internal class BlockFormatter { }
 	internal class BufferedSink2 { }
