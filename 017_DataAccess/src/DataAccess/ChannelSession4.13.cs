@@ -57,7 +57,7 @@ namespace DataAccess
             // The nonce and MAC key are placed before the data in the same order as in
             // ComputeHmacSignature, so both sides hash identical input.
             d = ResourceTables.ConcatBytes(this.context.Transform.Nonce, this.context.Transform.MacKey, a);
-            d = this.CreateMacAlgorithm(c).ComputeHash(d);
+            d = this.CreateHandshakeHash(c).ComputeHash(d);
             byte[] e;
 
             // The signature is read as a 16-bit length followed by that many bytes.
@@ -79,7 +79,7 @@ namespace DataAccess
             byte[] d;
 
             d = ResourceTables.ConcatBytes(context.Transform.Nonce, context.Transform.MacKey, a);
-            c = this.CreateMacAlgorithm(b);
+            c = this.CreateHandshakeHash(b);
             d = c.ComputeHash(d);
             return context.Transform.SignData(d);
         }

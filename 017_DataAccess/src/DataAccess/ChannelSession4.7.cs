@@ -14,7 +14,7 @@ namespace DataAccess
       this.retryCount = 0;
       this.context.Iv = null;
       this.outputBuffer = new BinaryBuffer();
-      this.context.Transform = this.CreateSnapshot() as CryptoKeyStore;
+      this.context.Transform = this.CreateKeyStore() as CryptoKeyStore;
       BinaryBuffer message = new BinaryBuffer();
       // Placeholder for the record header; it is overwritten once the final length is known.
       message.WriteInt16(0);
@@ -60,7 +60,7 @@ namespace DataAccess
       if (!resume)
       {
         this.outputBuffer = new BinaryBuffer();
-        this.context.Transform = this.CreateSnapshot() as CryptoKeyStore;
+        this.context.Transform = this.CreateKeyStore() as CryptoKeyStore;
       }
       BinaryBuffer message = this.CreateTokenBuffer(1) as BinaryBuffer;
       this.context.Transform.Revision = this.GetProtocolVersion();

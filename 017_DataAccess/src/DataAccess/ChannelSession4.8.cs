@@ -292,9 +292,9 @@ namespace DataAccess
         {
             byte[] verifyData = (byte[])store.GetLabel(true);
             BinaryBuffer message = (BinaryBuffer)this.CreateTokenBuffer(20);
-            // The verify data comes from the store's label and passes through DecryptBlock before
+            // The verify data comes from the store's label and passes through ComputeFinishedData before
             // it is placed in the message.
-            message.WriteAll(this.DecryptBlock(store, verifyData, true));
+            message.WriteAll(this.ComputeFinishedData(store, verifyData, true));
             this.FlushBuffer(message);
             this.WriteLine(TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.HTTPReceiver), 4, 1094138351));
         }

@@ -261,7 +261,7 @@ namespace DataAccess
 			byte[] array = CryptoHelper.CreateRandomBytes(48);
 			array[0] = (byte)(this.context.Transform.Revision >> 8);
 			array[1] = checked((byte)(this.context.Transform.Revision & 255));
-			this.StoreToken(array);
+			this.ComputeSessionKey(array);
 			BinaryBuffer buffer = (BinaryBuffer)this.CreateTokenBuffer(16);
 			this.context.Transform.WriteMessage(array, buffer);
 			this.FlushBuffer(buffer);
@@ -293,7 +293,7 @@ namespace DataAccess
 				this.FlushBuffer(buffer);
 				this.WriteLine(nsoftware.IPWorks.ECertMgr.Ⴍ(14, 1, 675224246));
 				byte[] q = (byte[])this.context.Transform.Handshake.GetFinalOutput();
-				this.StoreToken(CryptoKeyStore.TrimLeadingZero(q));
+				this.ComputeSessionKey(CryptoKeyStore.TrimLeadingZero(q));
 				// The final output is zero-filled only after its trimmed copy has been stored.
 				this.ZeroFill(q);
 			}

@@ -8,15 +8,15 @@ namespace DataAccess
 		private HashAlgorithm CreateHashAlgorithm(string name)
 		{
 			bool useNamed = context.FirstSegment != null
-				&& context.FirstSegment.HasSessionFlags()
-				&& !context.FirstSegment.HasRetryFlags()
-				&& !context.FirstSegment.HasVerifyFlags();
+				&& context.FirstSegment.IsTls10OrLater()
+				&& !context.FirstSegment.IsSsl3()
+				&& !context.FirstSegment.IsTls12();
 			if (!useNamed)
 			{
 				useNamed = context.LastSegment != null
-					&& context.LastSegment.HasSessionFlags()
-					&& !context.LastSegment.HasRetryFlags()
-					&& !context.LastSegment.HasVerifyFlags();
+					&& context.LastSegment.IsTls10OrLater()
+					&& !context.LastSegment.IsSsl3()
+					&& !context.LastSegment.IsTls12();
 			}
 			ICryptoTransform transform;
 			if (useNamed)
