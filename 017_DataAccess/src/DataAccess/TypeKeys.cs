@@ -27,6 +27,7 @@ namespace DataAccess
 	internal class BatchProcessor { }
 	internal class BatchStatement { }
 	internal class BinaryExpression2 { }
+	internal class BitStream { }
 	internal class BlockEncoder4 { }
 	internal class BlockFormatter { }
 	internal class BufferedSink2 { }
@@ -198,7 +199,9 @@ namespace DataAccess
 	internal class ScriptInvoker { }
 	internal class SecTrustResultType { }
 	internal class SecureRandom { }
+	internal class SecureSession2 { }
 	internal class SeekableCursor { }
+	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
 	internal class SessionHandler4 { }
