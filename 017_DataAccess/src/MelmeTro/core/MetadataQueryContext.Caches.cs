@@ -44,6 +44,38 @@ namespace MelmeTro.core
 			_db = db;
 		}
 
+		internal EvdeFenConnection Connection
+		{
+			get { return _db; }
+		}
+
+		public void SetConnection(IDataConnection db)
+		{
+			if (db is EvdeFenConnection)
+				_db = (EvdeFenConnection)db;
+		}
+
+		public IDataConnection GetConnection()
+		{
+			return _db;
+		}
+
+		/// <summary>
+		/// Partial support whatever the query, as 015's metadata context answers.
+		/// </summary>
+		public IQueryEvaluationResult CanExecute(SQLQuery query)
+		{
+			return new App.Messaging.QueryEvaluationResult(ResultInfo.Partial);
+		}
+
+		/// <summary>
+		/// The name of the table's first key column; "" when it has none or the lookup fails (015's).
+		/// </summary>
+		private static string GetPrimaryKeyName(SqlTable table, IDataConnection connection)
+		{
+			return App.Messaging.MetadataDataAccess.GetPrimaryKeyName(table, connection);
+		}
+
 		/// <summary>
 		/// The option's "Name = key" entries, parsed by 015's rule (an entry with an empty name or
 		/// key is skipped, a malformed one fails the option); none when the option is not set.

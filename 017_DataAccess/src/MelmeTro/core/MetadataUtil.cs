@@ -168,6 +168,20 @@ namespace MelmeTro.core
         }
 
         /// <summary>
+        /// The same with the hidden flag, the aliased name and a column's own properties (015's
+        /// SqlMetadataHelper.BuildColumnInfo).
+        /// </summary>
+        internal static ColumnInfo GetColumnDescriptor(String table, String catalog, String schema, String name, String length,
+            int ordinal, String dataTypeName, bool isKey, bool isReadOnly, String nullable, String description, String ordinalText,
+            String precision, bool isAutoIncrement, String autoIncrement, bool isGeneratedColumn, bool isHidden, String aliasedName,
+            JavaHashtable properties)
+        {
+            return App.Messaging.SqlMetadataHelper.BuildColumnInfo(catalog, schema, table, name, length, ordinal, dataTypeName,
+                isKey, isReadOnly, nullable, description, ordinalText, precision, isAutoIncrement, autoIncrement, isGeneratedColumn,
+                isHidden, aliasedName, properties == null ? null : new App.Messaging.PropertyMap(properties));
+        }
+
+        /// <summary>
         /// Whether a name starting with the metadata prefix names one of the metadata tables (a
         /// suffixed name counts): 015's SqlMetadataHelper.IsSystemTableName under 017's name.
         /// </summary>
