@@ -161,7 +161,7 @@ namespace MelmeTro.core
                 throw CoreProviderExceptions.Exception(ConnectionOption.DecodeString(7, 1116021664, 1), MelmeTro.Formatters.toitalic.DecodeText(991557655, '\u001C', 4), new System.Object[] { table == null ? MIMEPart.DecodeText(null, 2, 'v', 278968930) : table });
             }
         }
-        /* package */ internal ForeignKeyInfo[] ReadForeignKeys(System.String catalog, System.String schema, System.String table, int keyType)
+        /* package */ internal ForeignKeyInfo[] GetForeignKeys(System.String catalog, System.String schema, System.String table, int keyType)
         {
             IDataAccess dataAccess = (IDataAccess)BuildDataAccess();
 
