@@ -70,5 +70,13 @@ namespace DataAccess
 			}
 			return ReadEscapedValue(data, offset);
 		}
+
+		/// <summary>
+		/// The session variables TDSSettings keeps.
+		/// </summary>
+		internal struct VariableList
+		{
+			internal MelmeTro.core.TDSVariable[] Variables;
+		}
 	}
 }

@@ -76,5 +76,18 @@ namespace DataAccess
 
 			internal bool IsReady;
 		}
+
+		/// <summary>
+		/// The columns of a TDS result (TDSGeneralResult): their metadata, the TDS version the
+		/// field types are converted for, and the converted fields, built once.
+		/// </summary>
+		internal sealed class ColumnSet
+		{
+			internal EvdeFen.Sql.ColumnInfo[] Columns;
+
+			internal int RowCount;
+
+			internal MelmeTro.core.TDSFieldInfo[] Fields;
+		}
 	}
 }
