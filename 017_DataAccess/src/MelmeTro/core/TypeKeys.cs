@@ -4,6 +4,7 @@
 namespace MelmeTro.core
 {
 	internal class Accumulator { }
+	internal class AWSSignatureDateTime { }
 	internal class BigDecimalImp { }
 	internal class BaseHTTPReceiver { }
 	internal class BitReader2 { }
@@ -11,12 +12,14 @@ namespace MelmeTro.core
 	internal class CallContext { }
 	internal class CertificateGeneratorForm { }
 	internal class ChannelHandler { }
+	internal class ClusterDataContext { }
 	internal class CommonErrorParser { }
 	internal class ConnectionConfig3 { }
 	internal class ConnectionStringParser2 { }
 	internal class ConnPropCollection { }
 	internal class ConstantModifier { }
 	internal class CreateSchema { }
+	internal class CreateSchemaBase { }
 	internal class CriteriaValue { }
 	internal class CrossApplyDataAccess
 	{
@@ -56,11 +59,13 @@ namespace MelmeTro.core
 	internal class GeneralQueryEvaluation { }
 	internal class HeaderBytesItem { }
 	internal class highlightword { }
+	internal class HttpOfflineTestWriter { }
 	internal class HTTPReceiver { }
 	internal class ICriteriaValue { }
 	internal class IDataConnectionEvents { }
 	internal class IErrorParser { }
 	internal class InputArgsBuilder { }
+	internal class InternalWinAdminTaskExecutor { }
 	internal class isbetween { }
 	internal class JsonElement { }
 	internal class JsonStream { }
@@ -73,6 +78,7 @@ namespace MelmeTro.core
 	{
 		internal class ႥႠ { }
 	}
+	internal class MetaQueryStatement { }
 	internal class MIMEDecodeResult { }
 	internal class MIMEEncodeResult { }
 	internal class MimeExportWriter { }
@@ -81,6 +87,7 @@ namespace MelmeTro.core
 	internal class NextResultToken { }
 	internal class OrderBy { }
 	internal class OutputNode { }
+	internal class ParallelOpsPageProvider { }
 	internal class prod { }
 	internal class PropertyIterator { }
 	internal class ProviderFunctionsFilter { }
