@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using EvdeFen.Sql;
 using MelmeTro.core;
 namespace DataAccess {
-    internal sealed class ConnectionDbFactory : DbFactory {
+    internal sealed partial class ConnectionDbFactory : DbFactory {
 		/// <summary>
 		/// The driver name lives in a holder, and CloneInternal copies its text into a new factory,
 		/// so a clone does not share the holder.
@@ -123,12 +123,6 @@ namespace DataAccess {
 
         public override Dialect GetDialect() {
             return null;
-        }
-
-        [StructLayout(LayoutKind.Auto)]
-        internal struct TelnetState {
-            internal int Index;
-            internal nsoftware.core.ITelnetEvents TelnetEvents;
         }
     }
 }

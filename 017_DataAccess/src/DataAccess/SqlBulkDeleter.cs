@@ -7,7 +7,7 @@ namespace DataAccess
     /// <summary>
     /// Bulk writer that deletes the rows matching the key columns of each incoming record.
     /// </summary>
-    internal sealed class SqlBulkDeleter : BulkWriterBase2
+    internal sealed partial class SqlBulkDeleter : BulkWriterBase2
     {
         static SqlBulkDeleter()
         {
@@ -123,16 +123,6 @@ namespace DataAccess
             statement.SetCriteria((SqlConditionNode)criteria);
 
             return DataAccess.BuildNativeSQL(statement);
-        }
-
-        internal static int FindIndexInList<T0, T1>(T1 list, T0 value, char key, int fallback) where T1 : ArrayList
-        {
-            if ((key ^ fallback) - 88 == 0)
-            {
-                return list.IndexOf(value);
-            }
-
-            return fallback;
         }
 
         internal static string TrimChars<T0>(T0 text, char[] trimChars, int key, int salt) where T0 : class

@@ -19,6 +19,7 @@ namespace DataAccess
 	}
 	internal class AggregatePushdownMocker { }
 	internal class AliasResolver { }
+	internal class AlternateDbFactory { }
 	internal class ArgumentHolder { }
 	internal class AssemblyMarker { }
 	internal class AuthSettings { }
@@ -31,6 +32,8 @@ namespace DataAccess
 	internal class BlockFormatter { }
 	internal class BufferedSink2 { }
 	internal class BufferedStream { }
+	internal class BulkWriter { }
+	internal class BulkWriterBase2 { }
 	internal class CacheResetStatement { }
 	internal class CacheSession { }
 	internal class CertificateHolder2
@@ -43,6 +46,7 @@ namespace DataAccess
 	internal class ChannelSetup { }
 	internal class ChannelState2 { }
 	internal class ChannelTokens { }
+	internal class CloneTableHandler { }
 	internal class CmsPropertyHolder { }
 	internal class CodecHelpers { }
 	internal class ColumnBinder
@@ -51,6 +55,7 @@ namespace DataAccess
 		internal class ႷႨႣ { }
 	}
 	internal class ColumnKey { }
+	internal class ColumnTypeDbFactory { }
 	internal class ColumnTypeInfoFunction { }
 	internal class ColumnWriter { }
 	internal class CommandBase { }
@@ -70,6 +75,8 @@ namespace DataAccess
 	internal class DecompressingDataSink { }
 	internal class DeepJoinPushdownOptimizer { }
 	internal class DerHolder { }
+	internal class DialectDbFactory { }
+	internal class DialectDbFactory2 { }
 	internal class DirListingItem { }
 	internal class DispositionLine { }
 	internal class DistinctValueSet { }
@@ -80,6 +87,7 @@ namespace DataAccess
 	internal class ErrorMessages2 { }
 	internal class ErrorTable { }
 	internal class ExistsSubQuery { }
+	internal class ExtendedDbFactory2 { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
@@ -140,9 +148,14 @@ namespace DataAccess
 	internal class ModuleLoader { }
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
+	internal class MySqlDbFactory { }
 	internal class NativeBridge { }
 	internal class NativeEntry { }
 	internal class NativeInvoker { }
+	internal class NativeSqliteFactory
+	{
+		internal class ValueNormalizingModifier { }
+	}
 	internal class NativeStringRef { }
 	internal class NntpConnection { }
 	internal class NodeFactory
@@ -189,6 +202,7 @@ namespace DataAccess
 	internal class RsaPublicKeyDecoder { }
 	internal class ScopeMarker { }
 	internal class ScriptInvoker { }
+	internal class SecondaryDbFactory { }
 	internal class SecTrustResultType { }
 	internal class SecureRandom { }
 	internal class SeekableCursor { }
@@ -206,6 +220,10 @@ namespace DataAccess
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
 	internal class SocketSession2 { }
+	internal class SqlDbFactory
+	{
+		internal class QueryModifier { }
+	}
 	internal class StatusHolder { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
@@ -230,6 +248,7 @@ namespace DataAccess
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
+	internal class TempTableBulkWriter { }
 	internal class TextLineFormatter { }
 	internal class TextPager { }
 	internal class TextRecord { }

@@ -24,6 +24,7 @@ namespace MelmeTro.core
 	}
 	internal class DaemonConfigs { }
 	internal class datepart { }
+	internal class DbFactory { }
 	internal class DerbyDialect { }
 	internal class DesKeyScheduler { }
 	internal class DoneToken { }
