@@ -19,6 +19,7 @@ namespace DataAccess
 	}
 	internal class AggregatePushdownMocker { }
 	internal class AliasResolver { }
+	internal class AlternateDbFactory { }
 	internal class ArgumentHolder { }
 	internal class AssemblyMarker { }
 	internal class AuthSettings { }
@@ -38,6 +39,8 @@ namespace DataAccess
 		internal class ValueReader { }
 	}
 	internal class BufferedStream { }
+	internal class BulkWriter { }
+	internal class BulkWriterBase2 { }
 	internal class CacheResetStatement { }
 	internal class CacheSession { }
 	internal class CertificateHolder2
@@ -50,6 +53,7 @@ namespace DataAccess
 	internal class ChannelSetup { }
 	internal class ChannelState2 { }
 	internal class ChannelTokens { }
+	internal class CloneTableHandler { }
 	internal class CmsPropertyHolder { }
 	internal class CodecHelpers { }
 	internal class ColumnBinder
@@ -58,6 +62,7 @@ namespace DataAccess
 		internal class ႷႨႣ { }
 	}
 	internal class ColumnKey { }
+	internal class ColumnTypeDbFactory { }
 	internal class ColumnTypeInfoFunction { }
 	internal class ColumnWriter { }
 	internal class CommandBase { }
@@ -78,6 +83,8 @@ namespace DataAccess
 	internal class DecompressingDataSink { }
 	internal class DeepJoinPushdownOptimizer { }
 	internal class DerHolder { }
+	internal class DialectDbFactory { }
+	internal class DialectDbFactory2 { }
 	internal class DirListingItem { }
 	internal class DispositionLine { }
 	internal class DistinctValueSet { }
@@ -88,6 +95,7 @@ namespace DataAccess
 	internal class ErrorMessages2 { }
 	internal class ErrorTable { }
 	internal class ExistsSubQuery { }
+	internal class ExtendedDbFactory2 { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
@@ -148,9 +156,14 @@ namespace DataAccess
 	internal class ModuleLoader { }
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
+	internal class MySqlDbFactory { }
 	internal class NativeBridge { }
 	internal class NativeEntry { }
 	internal class NativeInvoker { }
+	internal class NativeSqliteFactory
+	{
+		internal class ValueNormalizingModifier { }
+	}
 	internal class NativeStringRef { }
 	internal class NntpConnection { }
 	internal class NodeFactory
@@ -197,6 +210,7 @@ namespace DataAccess
 	internal class RsaPublicKeyDecoder { }
 	internal class ScopeMarker { }
 	internal class ScriptInvoker { }
+	internal class SecondaryDbFactory { }
 	internal class SecTrustResultType { }
 	internal class SecureRandom { }
 	internal class SecureSession2 { }
@@ -216,6 +230,10 @@ namespace DataAccess
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
 	internal class SocketSession2 { }
+	internal class SqlDbFactory
+	{
+		internal class QueryModifier { }
+	}
 	internal class StatusHolder { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
@@ -240,6 +258,7 @@ namespace DataAccess
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
+	internal class TempTableBulkWriter { }
 	internal class TextLineFormatter { }
 	internal class TextPager { }
 	internal class TextRecord { }
