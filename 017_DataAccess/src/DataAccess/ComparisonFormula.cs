@@ -9,10 +9,8 @@ namespace DataAccess
 	/// charTable is the obfuscator's state table that the flattened state machines read (unfilled,
 	/// as its twins are).
 	/// </summary>
-	internal sealed class ComparisonFormula : IFormulaEx
+	internal sealed partial class ComparisonFormula : IFormulaEx
 	{
-		internal static char[] charTable;
-
 		private readonly IFormulaEx left;
 
 		private readonly ComparisonType comparison;

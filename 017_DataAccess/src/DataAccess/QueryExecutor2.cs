@@ -1,6 +1,6 @@
 namespace DataAccess
 {
-	internal sealed class QueryExecutor2
+	internal sealed partial class QueryExecutor2
 	{
 		private int pendingOperation;
 
@@ -11,8 +11,6 @@ namespace DataAccess
 		private bool[] parameterFlags;
 
 		private ResourceApplier.State state = new ResourceApplier.State();
-
-		internal static char[] delimiters;
 
 		internal QueryExecutor2(ProtocolSession2 session)
 		{

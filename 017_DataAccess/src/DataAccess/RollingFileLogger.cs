@@ -4,10 +4,8 @@ using MelmeTro.core.j2cs;
 
 namespace DataAccess
 {
-	internal sealed class RollingFileLogger : LogWriterBase
+	internal sealed partial class RollingFileLogger : LogWriterBase
 	{
-		internal static int[] lookupTable;
-
 		private int maxFiles;
 		private long bytesWritten;
 		private string fileNamePattern;
