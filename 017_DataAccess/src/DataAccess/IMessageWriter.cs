@@ -6,6 +6,10 @@ namespace DataAccess {
      void WriteHeader(string name, string value);
      void WriteField(string name, string value);
      void Flush();
+     /// <summary>
+     /// Drops what was written so far (a failed script's partial output).
+     /// </summary>
+     void Reset();
      void WriteStatus(int code, string description);
      bool IsOpen();
      /// <summary>

@@ -173,7 +173,7 @@ namespace DataAccess
 				int size;
 				try
 				{
-					if ((e as IProviderContext).GetStore().GetStatusCode() < 400)
+					if ((e as IProviderContext).GetStore().GetCode() < 400)
 					{
 						if (ShouldRetry)
 						{
@@ -188,7 +188,7 @@ namespace DataAccess
 						// unparseable value keeps the default.
 						size = MelmeTro.core.Utilities.GetValueAsInt(a.GetFirstEntry().GetString(ReturnValueCommand.DecodeTableEntry(1079494491, 11, 8, 2L)), size);
 
-						(e as IProviderContext).GetStore().SetStatusCode(size);
+						(e as IProviderContext).GetStore().WriteCode(size);
 					}
 				}
 				catch (Exception)

@@ -217,7 +217,7 @@ namespace DataAccess
 					{
 						// Logging is best effort. A failure here must not stop the error report
 						// from being written.
-						provider.GetStore().WriteLog(501, message);
+						provider.GetStore().WriteStatus(501, message);
 					}
 					catch (Exception)
 					{

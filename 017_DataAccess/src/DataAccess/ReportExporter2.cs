@@ -125,9 +125,9 @@ namespace DataAccess
 			IProviderContext context = NullFactory.CreateNullValue() as IProviderContext;
 			// A status of 400 or above is kept, so an error set earlier is never replaced with
 			// 204. With no provider context, nothing is set.
-			if (context != null && context.GetStore().GetStatusCode() < 400)
+			if (context != null && context.GetStore().GetCode() < 400)
 			{
-				context.GetStore().SetStatusCode(A_0);
+				context.GetStore().WriteCode(A_0);
 			}
 		}
 

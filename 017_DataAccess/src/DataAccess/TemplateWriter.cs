@@ -324,7 +324,7 @@ namespace DataAccess {
 				IProviderContext provider = NullFactory.CreateNullValue();
 				// A failure marks the context entry only when there is no provider, or when its
 				// stored status is below 400. An existing status of 400 or above is left as it is.
-				if (!(provider != null && provider.GetStore().Ⴓ() >= 400)) {
+				if (!(provider != null && provider.GetStore().GetCode() >= 400)) {
 					context.GetEntry(ResponseParser.DecodeStringAlternate(0, 333533820, '\u0096')).SetValue(MelmeTro.core.MIMEPart.Ⴃ(null, 3, 'Ö', 278966782), ResponseParser.DecodeStringFromTable(5, 851947740, 'J'));
 				}
 			}
