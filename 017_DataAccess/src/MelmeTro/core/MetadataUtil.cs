@@ -176,6 +176,15 @@ namespace MelmeTro.core
             return App.Messaging.SqlMetadataHelper.IsSystemTableName(table);
         }
 
+        /// <summary>
+        /// The script's name of a column's data type code (string, int, datetime ...), which the
+        /// column listing operations output: 015's SqlMetadataHelper.MapCodeToTypeName.
+        /// </summary>
+        internal static String GetTypeName(int dataType)
+        {
+            return App.Messaging.SqlMetadataHelper.MapCodeToTypeName(dataType);
+        }
+
         private static String TruncateWithSuffix(String name, int maxLength)
         {
             String result;
