@@ -27,5 +27,29 @@ namespace DataAccess
 			}
 			return text.ToString();
 		}
+
+		/// <summary>
+		/// The operation name of a url, the part before its query string; the query's name=value
+		/// pairs, URL-decoded, are appended to the input node as inputs (015's
+		/// MirorelHelpers.SplitUrlParts, which OperationRunner calls in the same places).
+		/// </summary>
+		internal static string BuildQuery(string url, ConfigNode input)
+		{
+			int query = url.IndexOf('?');
+			if (query == -1)
+			{
+				return url;
+			}
+			foreach (string pair in url.Substring(query + 1).Split('&'))
+			{
+				string[] parts = pair.Split(new char[] { '=' }, 2);
+				string name = App.Messaging.StringUtilities.Decode(3, parts[0]);
+				if (name.Length > 0)
+				{
+					input.AppendValue(name + "#", parts.Length > 1 ? App.Messaging.StringUtilities.DecodeValue(3, parts[1]) : "");
+				}
+			}
+			return url.Substring(0, query);
+		}
 	}
 }
