@@ -81,5 +81,14 @@ namespace DataAccess
 		{
 			return MirorelHelpers.GetServerRoot();
 		}
+
+		/// <summary>
+		/// The path with forward slashes (015's MirorelHelpers.ToForwardSlashes), as PropertyResolver
+		/// (015's MirorelItem) shows the script's folder and the request's root.
+		/// </summary>
+		internal static string ႠႷ(string path)
+		{
+			return MirorelHelpers.ToForwardSlashes(path);
+		}
 	}
 }

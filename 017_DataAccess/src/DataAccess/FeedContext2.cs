@@ -442,7 +442,7 @@ internal sealed class FeedContext2
 		{
 			return null;
 		}
-		return (string)ConfigParser.ႤႳ(this.state.Sink, path);
+		return ConfigParser.ResolveFilePath(this.state.Sink, path);
 	}
 	
 	/// <summary>
