@@ -10,6 +10,8 @@ namespace MelmeTro
 	{
 		string GetAttr(string name);
 
+		string GetAttr(string name, int index);
+
 		int GetAttrCount(string name);
 
 		string[] ListAttrs();
