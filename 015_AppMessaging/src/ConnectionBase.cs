@@ -1783,6 +1783,9 @@ namespace App.Messaging
     {
       try
       {
+        // A rebuilt logger gives up the reference of the one it replaces.
+        if (logger is FileLogger2)
+          ((FileLogger2)logger).Close();
         logger = null;
         String logFile = GetLogFilePath();
         int verbosity = GetVerbosity();
