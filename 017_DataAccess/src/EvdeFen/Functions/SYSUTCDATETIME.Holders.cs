@@ -19,18 +19,4 @@ namespace EvdeFen.Functions
 			internal int Ⴍ;
 		}
 	}
-
-	internal partial class JSON_SUM
-	{
-		/// <summary>
-		/// MetaQueryStatement's state: the resolver of its query text and the resolved query.
-		/// </summary>
-		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
-		internal struct StatementState
-		{
-			internal DataAccess.IStringResolver Resolver;
-
-			internal string Query;
-		}
-	}
 }

@@ -28,6 +28,7 @@ namespace EvdeFen.Functions
 	internal class ISDATE { }
 	internal class JSON_EXTRACT { }
 	internal class JSON_MIN { }
+	internal class JSON_SUM { }
 	internal class LAST_MONTH { }
 	internal class LAST_YEAR { }
 	internal class LDQUARTER { }

@@ -15,6 +15,7 @@ namespace MelmeTro.core
 	internal class ClusterDataContext { }
 	internal class CommonErrorParser { }
 	internal class ConnectionConfig3 { }
+	internal class ConnectionPoolOptions { }
 	internal class ConnectionStringParser2 { }
 	internal class ConnPropCollection { }
 	internal class ConstantModifier { }
