@@ -3,14 +3,8 @@ using EvdeFen.Sql;
 using MelmeTro.core.j2cs;
 namespace DataAccess;
 
-internal sealed class JoinClauseParser
+internal sealed partial class JoinClauseParser
 {
-	[StructLayout(LayoutKind.Auto)]
-	internal struct ParserState
-	{
-		internal OutputStream cursor;
-	}
-
 	private readonly JavaArrayList<string> names;
 
 	/// <summary>

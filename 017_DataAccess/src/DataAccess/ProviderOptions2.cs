@@ -4,7 +4,7 @@ using nsoftware.IPWorksSSH;
 
 namespace DataAccess
 {
-	internal sealed class ProviderOptions2
+	internal sealed partial class ProviderOptions2
 	{
 		/// <summary>
 		/// Everything is on by default except DisableFallback.
@@ -13,14 +13,5 @@ namespace DataAccess
 		public bool EnableLogging = true;
 		public bool EnableTracing = true;
 		public bool DisableFallback = false;
-	
-		/// <summary>
-		/// Holds one IPWorks SSH connection and one output stream as a pair.
-		/// </summary>
-		internal sealed class ProviderSettings
-		{
-			internal PageConnection Primary;
-			internal OutputStream Secondary;
-		}
 	}
 }
