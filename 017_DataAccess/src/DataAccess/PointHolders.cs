@@ -8,6 +8,26 @@ namespace DataAccess
 	{
 		public UIntBlock Header = new UIntBlock();
 		public UIntBlock Payload = new UIntBlock();
+
+		/// <summary>
+		/// BufferedReadStream's buffer: the bytes (Data), its capacity (Index), the filled count
+		/// (Count), the boundary's offset (Offset), the total read (Length) and whether the last
+		/// read returned data (IsFinal).
+		/// </summary>
+		internal sealed class Segment
+		{
+			internal byte[] Data;
+
+			internal int Index;
+
+			internal int Count;
+
+			internal int Offset;
+
+			internal long Length;
+
+			internal bool IsFinal;
+		}
 	}
 
 	/// <summary>A point in extended form (x, y, z and the two factors of x*y).</summary>
