@@ -2322,7 +2322,7 @@ namespace App.Messaging
 			return 0;
 		}
 
-		private static bool IsNumericTypeCode(int typeCode)
+		internal static bool IsNumericTypeCode(int typeCode)
 		{
 			// Type codes treated as numeric for precision and scale: tinyint, smallint, integer,
 			// bigint, float, double and decimal.

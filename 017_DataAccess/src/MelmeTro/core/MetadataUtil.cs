@@ -182,6 +182,52 @@ namespace MelmeTro.core
         }
 
         /// <summary>
+        /// The type code of a script type name (015's SqlMetadataHelper.MapTypeNameToCode).
+        /// </summary>
+        internal static int GetTypeCode(String typeName)
+        {
+            return App.Messaging.SqlMetadataHelper.MapTypeNameToCode(typeName);
+        }
+
+        /// <summary>
+        /// The type name of a type code (015's SqlMetadataHelper.MapCodeToTypeName).
+        /// </summary>
+        internal static String GetTypeName(int typeCode)
+        {
+            return App.Messaging.SqlMetadataHelper.MapCodeToTypeName(typeCode);
+        }
+
+        /// <summary>
+        /// How a binary type's values are written: 1 base64, 2 raw, 3 stream, 0 not binary (015's
+        /// SqlMetadataHelper.GetBinaryTypeCode).
+        /// </summary>
+        internal static int GetBinaryDataFormat(String typeName)
+        {
+            return App.Messaging.SqlMetadataHelper.GetBinaryTypeCode(typeName);
+        }
+
+        /// <summary>
+        /// Whether the type code takes a precision and scale (015's IsNumericTypeCode).
+        /// </summary>
+        internal static bool IsNumericType(int typeCode)
+        {
+            return App.Messaging.BaseDataAccess.IsNumericTypeCode(typeCode);
+        }
+
+        /// <summary>
+        /// The provider's integer option for a connection that keeps no data configuration; null
+        /// when the option is not set or not a number.
+        /// </summary>
+        private static int? GetConfigValue(IDataConnection connection, DbOptions option)
+        {
+            object value = connection.GetDbOption(option);
+            if (value is int)
+                return (int)value;
+            int number;
+            return value != null && int.TryParse(value.ToString(), out number) ? number : (int?)null;
+        }
+
+        /// <summary>
         /// Whether a name starting with the metadata prefix names one of the metadata tables (a
         /// suffixed name counts): 015's SqlMetadataHelper.IsSystemTableName under 017's name.
         /// </summary>
@@ -217,7 +263,7 @@ namespace MelmeTro.core
             {
                 hash = (short)(hash * 31 + str[i]);
             }
-            return Utilities.ToHexString(hash, 2, true) as String;
+            return Utilities.ToHexString(new byte[] { (byte)(hash >> 8), (byte)hash }, 2, true) as String;
         }
     }
 }
