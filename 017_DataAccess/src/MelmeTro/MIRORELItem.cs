@@ -10,6 +10,11 @@ namespace MelmeTro
 	{
 		string GetAttr(string name);
 
+		/// <summary>
+		/// The attribute's value at the index, from 0 to GetAttrCount(name) - 1.
+		/// </summary>
+		string GetAttr(string name, int index);
+
 		int GetAttrCount(string name);
 
 		string[] ListAttrs();

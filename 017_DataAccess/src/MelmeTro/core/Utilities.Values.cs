@@ -203,6 +203,14 @@ namespace MelmeTro.core
 			return StringUtil.Contains(text, part, ignoreCase);
 		}
 
+		/// <summary>
+		/// Whether the list holds the value, ignoring case; a null list holds nothing.
+		/// </summary>
+		public static bool Contains(string[] values, string value)
+		{
+			return IndexOfIgnoreCase(values, value) > -1;
+		}
+
 		public static int IndexOfIgnoreCase(string[] values, string value)
 		{
 			for (int index = 0; values != null && index < values.Length; index++)
