@@ -29,6 +29,18 @@ namespace MelmeTro.core
 		}
 
 		/// <summary>
+		/// The table's columns (015's FindColumns): through the connection's own listing when it is
+		/// an EvdeFenConnection, else as the connection lists them.
+		/// </summary>
+		internal static ColumnCollection GetColumnCollection(EvdeFen.Sql.IDataConnection connection, string catalog, string schema, string table)
+		{
+			EvdeFenConnection engineConnection = connection as EvdeFenConnection;
+			if (engineConnection != null)
+				return engineConnection.GetColumnCollection(catalog, schema, table, true);
+			return new ColumnCollection(connection.GetColumns(catalog, schema, table));
+		}
+
+		/// <summary>
 		/// Maps operator text to a comparison kind, ignoring case. Text matching none of the known
 		/// operators, including null, returns CUSTOM rather than failing.
 		/// </summary>
