@@ -62,15 +62,19 @@ namespace DataAccess
 			// this entry to pulse it. Monitor.Wait needs this entry's monitor held.
 			lock (o as LockEntry)
 			{
-				try
+				WaitFor((o as LockEntry), timeout);
+			}
+			// Woken by ExitLock or timed out: the entry is taken if it is free now, else the
+			// table is busy.
+			lock (SyncRoot)
+			{
+				if (((LockEntry)o).IsFree)
 				{
-					WaitFor((o as LockEntry), timeout);
-				} // we did not get it
-				catch (Exception e)
-				{
-					throw new ReplicateBusyException("Timed Out trying to lock '" + this.Owner + "'");
+					((LockEntry)o).IsFree = false;
+					return;
 				}
 			}
+			throw new ReplicateBusyException("Timed Out trying to lock '" + this.Owner + "'");
 		}
 		/// <summary>
 		/// release the lock
