@@ -106,9 +106,9 @@ namespace DataAccess{
 				dataReader = new QueryCommand5();
 				(dataReader as QueryCommand5).SetDataConnection(base.Connection);
 				(dataReader as QueryCommand5).SetQuery(p as SqlParser);
-				((QueryCommand5)dataReader).SetCommandType(CommandType.Text);
+				((QueryCommand5)dataReader).SetCommandType((int)CommandType.Text);
 				((QueryCommand5)dataReader).Initialize();
-				(dataReader as QueryCommand5).SetBehavior(CommandBehavior.SchemaOnly);
+				(dataReader as QueryCommand5).SetBehavior((int)CommandBehavior.SchemaOnly);
 				rs = ((QueryCommand5)dataReader).Execute(new QueryParameterCollection());
 				ret = rs.GetMetadata();
   			} finally {
@@ -163,7 +163,7 @@ namespace DataAccess{
 
 			// A query that reads from any listed view, compared case-insensitively, is rejected,
 			// so views cannot be nested.
-			SqlCollection<SqlTable> sourceTables = SqlUtilities.GetSourceTables(p.GetStatement());
+			SqlCollection<SqlTable> sourceTables = new SqlCollection<SqlTable>(SqlUtilities.GetSourceTables(p.GetStatement()));
 			var sourceTableCount = sourceTables.Size();
 			for (var i = 0; i < sourceTableCount; ++i) {
 				SqlTable sourceTable = sourceTables.Get(i);
