@@ -27,6 +27,7 @@ namespace MelmeTro.core
 	}
 	internal class DaemonConfigs { }
 	internal class datepart { }
+	internal class DbFactory { }
 	internal class DerbyDialect { }
 	internal class DesKeyScheduler { }
 	internal class DoneToken { }
@@ -93,6 +94,7 @@ namespace MelmeTro.core
 	internal class ProviderFunctionsFilter { }
 	internal class RecordItem { }
 	internal class RequestState { }
+	internal class ResourceWrapper { }
 	internal class ResultSetBuilder { }
 	internal class ResultSetCacheRow { }
 	internal class rjust { }
