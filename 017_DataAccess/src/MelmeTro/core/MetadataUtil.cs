@@ -190,14 +190,6 @@ namespace MelmeTro.core
         }
 
         /// <summary>
-        /// The type name of a type code (015's SqlMetadataHelper.MapCodeToTypeName).
-        /// </summary>
-        internal static String GetTypeName(int typeCode)
-        {
-            return App.Messaging.SqlMetadataHelper.MapCodeToTypeName(typeCode);
-        }
-
-        /// <summary>
         /// How a binary type's values are written: 1 base64, 2 raw, 3 stream, 0 not binary (015's
         /// SqlMetadataHelper.GetBinaryTypeCode).
         /// </summary>
