@@ -39,6 +39,18 @@ namespace MelmeTro.core
 		/// </summary>
 		private EvdeFenConnection _db;
 
+		/// <summary>
+		/// The LIKE patterns of the query being answered (015's MetadataDataAccess keeps them as
+		/// schemaPattern, tablePattern and procedurePattern): the listings pass exact names to the
+		/// connection and narrow the rows by these afterwards; null when the query names none.
+		/// </summary>
+		private string CatalogPattern;
+		private string catalogFilter;
+		private string schemaFilter;
+		private string schemaName;
+		private string procedureNameFilter;
+		private string wildcardFilter;
+
 		public MetadataQueryContext(EvdeFenConnection db) : base(db, null)
 		{
 			_db = db;
