@@ -198,6 +198,32 @@ namespace DataAccess
 			}
 		}
 
+		private ByteBuffer3 CreateHeader(byte type, short version)
+		{
+			ByteBuffer3 header = new ByteBuffer3();
+			header.WriteByte(type);
+			header.WriteShort(version);
+			return header;
+		}
+
+		/// <summary>
+		/// Sends the bytes to the records being collected (context.Kind) and to the decoder, each only
+		/// when set (ChannelSession4.WriteChunk is its twin).
+		/// </summary>
+		private void FlushBuffer(ByteBuffer3 buffer)
+		{
+			byte[] data = buffer.GetBuffer();
+			int length = buffer.GetLength();
+			if (context.Kind != null)
+			{
+				context.Kind.WriteRange(data, 0, length);
+			}
+			if (decoder != null)
+			{
+				decoder.WriteCodec(data, 0, length, 1, length);
+			}
+		}
+
 		private void ProcessBuffer(ByteBuffer3 message)
 		{
 			// The length must be fixed before the bytes are copied to outputBuffer and sent, or

@@ -85,6 +85,7 @@ namespace DataAccess
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
 	internal class FooterInfo { }
+	internal class FormCloser { }
 	internal class FormulaFunction { }
 	internal class FormulaWindowFunction
 	{
@@ -114,6 +115,7 @@ namespace DataAccess
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateStream { }
+	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
 	internal class ItemMarker { }
@@ -131,6 +133,7 @@ namespace DataAccess
 	internal class LogServiceAdapter { }
 	internal class LookupTableSet { }
 	internal class MarkerType { }
+	internal class MessageBase2 { }
 	internal class MessageHolder { }
 	internal class MockingQueryRewriter { }
 	internal class MirorelItemReader
@@ -185,6 +188,7 @@ namespace DataAccess
 	internal class ResourceLoader2 { }
 	internal class ResourceMarker { }
 	internal class ResultCursor2 { }
+	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
 	internal class ResultType { }
 	internal class RsaPublicKeyDecoder { }

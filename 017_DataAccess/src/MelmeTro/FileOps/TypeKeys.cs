@@ -5,5 +5,6 @@ namespace MelmeTro.FileOps
 {
 	internal class Create { }
 	internal class Delete { }
+	internal class ListDir { }
 	internal class Write { }
 }
