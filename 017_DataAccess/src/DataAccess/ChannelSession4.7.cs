@@ -50,6 +50,18 @@ namespace DataAccess
       this.WriteLine(ResponseParser.DecodeStringFromTable(5, 851931208, '\u00D8'));
     }
 
+    /// <summary>
+    /// Starts the handshake of a session opened as the client: an SSLv2-compatible hello when SSL 3
+    /// is enabled and TLS 1.3 is not, else a TLS hello (HandshakeSession.ProcessRecords is its twin).
+    /// </summary>
+    private void ProcessPendingData()
+    {
+      if (this.HasFlagA() && !this.HasFlagE())
+        this.WriteHandshakeMessage();
+      else
+        this.BuildServerResponse();
+    }
+
     private void BuildServerResponse()
     {
       this.retryCount = 0;

@@ -198,6 +198,54 @@ namespace DataAccess
             }
         }
 
+        /// <summary>
+        /// A TLS client hello (ChannelSession4.BuildServerResponse is its twin): a fresh handshake
+        /// state unless a TLS 1.3 hello is sent again for a retry request, the version, random and
+        /// session id, the offered suites (kept in context.ModifiedAt), no compression and the
+        /// extensions.
+        /// </summary>
+        private void WriteResponse()
+        {
+            context.Width = 0;
+            pendingBuffer = null;
+            bool resume = outputBuffer != null && HasTimeoutFlags() && (context.LastSegment == null || context.LastSegment.IsExtendedMasterSecret);
+            if (!resume) {
+                outputBuffer = new ByteBuffer3();
+                context.LastSegment = (TlsSessionState)CreateHandshakeState();
+            }
+            ByteBuffer3 message = CreateFrame(1);
+            context.LastSegment.CompressionMethod = SelectProtocolVersion();
+            context.LastSegment.ProtocolVersion = context.LastSegment.CompressionMethod;
+            message.WriteShort(context.LastSegment.CompressionMethod);
+            message.WriteBytes(context.LastSegment.MacSecret);
+            FireStatus(ReadText());
+            byte[] sessionId = context.LastSegment.SessionId;
+            if (sessionId != null) {
+                message.WriteInt8(sessionId.Length);
+                message.WriteBytes(sessionId);
+            } else {
+                message.WriteInt8(0);
+            }
+            // With TLS 1.3 enabled the suites are chosen for version 772, whatever version the
+            // hello carries.
+            int[] cipherCodes = CryptoContext2.BuildIndexArray(serverName, HasTimeoutFlags() ? 772 : context.LastSegment.CompressionMethod, useCompression, key);
+            message.WriteInt16(cipherCodes.Length * 2);
+            context.ModifiedAt.Clear();
+            for (int i = 0; i < cipherCodes.Length; i++) {
+                message.WriteInt16(cipherCodes[i]);
+                context.ModifiedAt.Add(cipherCodes[i]);
+            }
+            FireStatus(ConvertCodesToString(cipherCodes));
+            message.WriteInt8(1);
+            message.WriteInt8(0);
+            ByteBuffer3 extensions = BuildHelloExtensions();
+            if (extensions.GetLength() > 0) {
+                message.WriteInt16(extensions.GetLength());
+                message.WriteBytes(extensions.ToArray());
+            }
+            ProcessBuffer(message);
+        }
+
         private void DeriveKeyBlock()
         {
             // A new hello resets the state machine and discards any buffered input before building
