@@ -142,6 +142,8 @@ namespace DataAccess
 	}
 	internal class KeyTable { }
 	internal class KeyTag { }
+	// Also the marker interface TunnelSession declares; nothing calls through it.
+	internal interface KeywordMarker { }
 	internal class KillStatement { }
 	internal class ListItemWriter { }
 	internal class LiteralExpression { }
