@@ -100,6 +100,7 @@ namespace DataAccess
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
 	internal class FooterInfo { }
+	internal class FormCloser { }
 	internal class FormulaFunction { }
 	internal class FormulaWindowFunction
 	{
@@ -129,6 +130,7 @@ namespace DataAccess
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateStream { }
+	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
 	internal class ItemMarker { }
@@ -140,12 +142,15 @@ namespace DataAccess
 	}
 	internal class KeyTable { }
 	internal class KeyTag { }
+	// Also the marker interface TunnelSession declares; nothing calls through it.
+	internal interface KeywordMarker { }
 	internal class KillStatement { }
 	internal class ListItemWriter { }
 	internal class LiteralExpression { }
 	internal class LogServiceAdapter { }
 	internal class LookupTableSet { }
 	internal class MarkerType { }
+	internal class MessageBase2 { }
 	internal class MessageHolder { }
 	internal class MockingQueryRewriter { }
 	internal class MirorelItemReader
@@ -205,6 +210,7 @@ namespace DataAccess
 	internal class ResourceLoader2 { }
 	internal class ResourceMarker { }
 	internal class ResultCursor2 { }
+	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
 	internal class ResultType { }
 	internal class RsaPublicKeyDecoder { }
