@@ -123,9 +123,9 @@ namespace DataAccess {
             
         }
 
-        public CatalogInfo[] GetCatalogs()
+        public string[] GetCatalogs()
         {
-            return new CatalogInfo[0];
+            return new string[0];
         }
 
         public SchemaInfo[] GetSchemas(String catalog)

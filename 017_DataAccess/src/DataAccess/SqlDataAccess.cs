@@ -95,9 +95,9 @@ namespace DataAccess
 		{
 		}
 
-		public CatalogInfo[] GetCatalogs()
+		public string[] GetCatalogs()
 		{
-			return new CatalogInfo[0];
+			return new string[0];
 		}
 
 		public SchemaInfo[] GetSchemas(string catalog)

@@ -69,6 +69,7 @@ namespace DataAccess
 	internal class DataConfig { }
 	internal class DataConnection { }
 	internal class DataExporter { }
+	internal class DataSourceConnection { }
 	internal class DateFunctions { }
 	internal class DateTimeHolder { }
 	internal class DecoderKey { }
