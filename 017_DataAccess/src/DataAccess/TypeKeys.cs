@@ -147,9 +147,23 @@ namespace DataAccess
 		internal class ReaderSnapshot { }
 	}
 	internal class ModuleLoader { }
+	internal class ModuleLoader2 { }
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
 	internal class MySqlDbFactory { }
+	internal class NativeApi
+	{
+		internal class BindParameterDelegate { }
+		internal class ConnectHandlerDelegate { }
+		internal class DisposeHandleDelegate { }
+		internal class FetchRowDelegate { }
+		internal class InitializeModuleDelegate { }
+		internal class OpenHandleDelegate { }
+		internal class QueryInfoDelegate { }
+		internal class ReadBufferDelegate { }
+		internal class ReleaseModuleDelegate { }
+		internal class SetValueDelegate { }
+	}
 	internal class NativeBridge { }
 	internal class NativeEntry { }
 	internal class NativeInvoker { }
