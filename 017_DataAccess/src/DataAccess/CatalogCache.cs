@@ -141,7 +141,7 @@ namespace DataAccess
                 if (this.catalog != null) {
                     str3 = this.catalog.GetCatalogName();
                 }
-                val = new MetaCacheStore(new SchemaInfo(str3, schemaName, (Hashtable) null));
+                val = new MetaCacheStore(new SchemaInfo(str3, schemaName, (App.Messaging.PropertyMap) null));
                 this.schemas.Entries.Put(comparable2, val);
             } else {
                 val = this.schemas.Entries.Get(comparable2);

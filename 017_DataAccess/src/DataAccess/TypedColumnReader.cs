@@ -99,9 +99,9 @@ namespace DataAccess
 			{
 				return;
 			}
-			// Tables.Add is keyed by the exact input text, although matching above ignores case;
-			// lookups through CreateTable must use the same spelling.
-			this.Tables.Add(text, sqlelement);
+			// The store upper-cases every key, as its lookups do, so CreateTable finds the table
+			// under any spelling of the name.
+			this.Tables.Put(text, sqlelement);
 		}
 
 		/// <summary>
@@ -114,7 +114,7 @@ namespace DataAccess
 			{
 				return null;
 			}
-			object table = this.Tables.Get(text);
+			object table = this.Tables.Lookup(text);
 			return table as ResultSetProvider;
 		}
 

@@ -45,7 +45,7 @@ namespace DataAccess
 			{
 				return;
 			}
-			this.Tables.Add(text, sqlelement as ResultSetProvider);
+			this.Tables.Put(text, sqlelement as ResultSetProvider);
 		}
 
 		/// <summary>
@@ -58,7 +58,7 @@ namespace DataAccess
 			{
 				return null;
 			}
-			object table = this.Tables.Get(text);
+			object table = this.Tables.Lookup(text);
 			return (ResultSetProvider)table;
 		}
 
