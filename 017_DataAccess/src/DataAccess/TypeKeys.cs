@@ -28,9 +28,16 @@ namespace DataAccess
 	internal class BatchProcessor { }
 	internal class BatchStatement { }
 	internal class BinaryExpression2 { }
+	internal class BitStream { }
 	internal class BlockEncoder4 { }
 	internal class BlockFormatter { }
 	internal class BufferedSink2 { }
+	internal class BTreeCore
+	{
+		internal class CursorPosition { }
+		internal class CursorState { }
+		internal class ValueReader { }
+	}
 	internal class BufferedStream { }
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
@@ -66,6 +73,7 @@ namespace DataAccess
 	internal class ConnectionPool2 { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
+	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
 	internal class DataExporter { }
@@ -220,7 +228,9 @@ namespace DataAccess
 	internal class SecondaryDbFactory { }
 	internal class SecTrustResultType { }
 	internal class SecureRandom { }
+	internal class SecureSession2 { }
 	internal class SeekableCursor { }
+	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
 	internal class SessionHandler4 { }
