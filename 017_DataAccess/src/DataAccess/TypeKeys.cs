@@ -77,6 +77,7 @@ namespace DataAccess
 	internal class DataConfig { }
 	internal class DataConnection { }
 	internal class DataExporter { }
+	internal class DataSourceConnection { }
 	internal class DateFunctions { }
 	internal class DateTimeHolder { }
 	internal class DecoderKey { }
@@ -159,9 +160,23 @@ namespace DataAccess
 		internal class ReaderSnapshot { }
 	}
 	internal class ModuleLoader { }
+	internal class ModuleLoader2 { }
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
 	internal class MySqlDbFactory { }
+	internal class NativeApi
+	{
+		internal class BindParameterDelegate { }
+		internal class ConnectHandlerDelegate { }
+		internal class DisposeHandleDelegate { }
+		internal class FetchRowDelegate { }
+		internal class InitializeModuleDelegate { }
+		internal class OpenHandleDelegate { }
+		internal class QueryInfoDelegate { }
+		internal class ReadBufferDelegate { }
+		internal class ReleaseModuleDelegate { }
+		internal class SetValueDelegate { }
+	}
 	internal class NativeBridge { }
 	internal class NativeEntry { }
 	internal class NativeInvoker { }
@@ -293,6 +308,7 @@ namespace DataAccess
 	internal class WebformEventHandler { }
 	internal class WebUploadEventForwarder { }
 	internal class WorkItem { }
+	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
 	internal class XxteaCipher { }
