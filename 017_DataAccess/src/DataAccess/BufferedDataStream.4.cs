@@ -105,7 +105,7 @@ namespace DataAccess
                     {
                         if (StringMatcher3.Ⴀ<string, string>(EvdeFen.Functions.UPPER.Ⴈ<string>(StringConverter2.Ⴃ<string>(value, '϶', 'Ϭ'), 221, 157), StringResolver.DecodeString(6L, null, 994164156, 8), '͵', '̕'))
                         {
-                            outbox.BuildCommandLine(value);
+                            outbox.ParseChallenge(value);
                         }
                     }
                     else if (MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase(name, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.GeneralQueryEvaluation), 0, 1094134810)))
@@ -214,9 +214,9 @@ namespace DataAccess
         /// </summary>
         private void ResendWithCredentials()
         {
-            outbox.SetPatterns(reader.ႠႠ(), reader.GetDatabase());
-            outbox.SetCredentials(MelmeTro.Formatters.toitalic.Ⴃ(991516774, '¨', 8), reader.GetPassword(), DeferredResult.EmptyBytes);
-            string credentials = outbox.SerializeToString();
+            outbox.SetCredentials(reader.GetUser(), reader.GetDatabase());
+            outbox.SetRequest(MelmeTro.Formatters.toitalic.Ⴃ(991516774, '¨', 8), reader.GetPassword(), DeferredResult.EmptyBytes);
+            string credentials = outbox.BuildAuthorizationHeader();
             string request = ArrayJoiner.JoinValues(new object[]
             {
                 ResponseParser.DecodeStringAlternate(4, 333548264, '\u0080'),

@@ -122,7 +122,7 @@ namespace DataAccess
             break;
         }
         if (finished) {
-          string response = (string) this.Authenticate (this.GetServerName (), this.reader.ႠႠ (), this.reader.GetDatabase (), this.GetText2 (), this.state.CurrentToken.ToEncodedText ());
+          string response = (string) this.Authenticate (this.GetServerName (), this.reader.GetUser (), this.reader.GetDatabase (), this.GetText2 (), this.state.CurrentToken.ToEncodedText ());
           object[] request = new object[11];
           request[0] = ResponseParser.DecodeStringAlternate (5, 333548265, '6');
           request[1] = this.GetText2 ();
@@ -157,7 +157,7 @@ namespace DataAccess
           throw new ProtocolException (118, MelmeTro.core.MIMEPart.Ⴃ (null, 1, '\u0005', 278923657));
         }
       }
-      byte[] user = ByteConverter.EncodeUtf8Bytes (this.reader.ႠႠ ());
+      byte[] user = ByteConverter.EncodeUtf8Bytes (this.reader.GetUser ());
       byte[] request = new byte[user.Length + 9];
       request [0] = 4;
       request [1] = 1;
@@ -199,7 +199,7 @@ namespace DataAccess
         if (error.ႣႥ () != 118) {
           throw;
         }
-        byte[] user = ByteConverter.EncodeUtf8Bytes (this.reader.ႠႠ ());
+        byte[] user = ByteConverter.EncodeUtf8Bytes (this.reader.GetUser ());
         byte[] host = (byte[]) this.EncodeText (this.PendingInput);
         int length = host.Length;
         // Example: user "ab" (2 bytes) and an encoded host of 10 bytes, whose first 2 bytes are
@@ -230,7 +230,7 @@ namespace DataAccess
     }
     void SendCombinedBuffers ()
     {
-      byte[] user = ByteConverter.EncodeUtf8Bytes (this.reader.ႠႠ ());
+      byte[] user = ByteConverter.EncodeUtf8Bytes (this.reader.GetUser ());
       byte[] password = ByteConverter.EncodeUtf8Bytes (this.reader.GetDatabase ());
       byte[] request = new byte[3 + user.Length + password.Length];
       // Version 1 of the username/password sub-negotiation, sent after the proxy picks method 2.

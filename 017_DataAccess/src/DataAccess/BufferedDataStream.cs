@@ -40,7 +40,7 @@ namespace DataAccess {
         private MessageBuilder2 session;
         private bool keepAlive;
         private bool autoFlush;
-        private ConnectionSettings10 outbox;
+        private App.Messaging.DigestAuthenticator outbox;
         private string localAddress;
         private ByteBuffer2 TokenReader;
         private int ExpectedLength;
@@ -92,7 +92,7 @@ namespace DataAccess {
             state.Data = DeferredResult.EmptyBytes;
             autoFlush = false;
             state.Buffer = DeferredResult.EmptyBytes;
-            outbox = new ConnectionSettings10();
+            outbox = new App.Messaging.DigestAuthenticator();
             localAddress = ResponseParser.DecodeStringAlternate(3, 333513041, ')');
             TokenReader = new ByteBuffer2();
             state.CurrentToken = new ByteBuffer2();
@@ -212,7 +212,7 @@ namespace DataAccess {
             state.Data = DeferredResult.EmptyBytes;
             autoFlush = false;
             state.Buffer = DeferredResult.EmptyBytes;
-            outbox = new ConnectionSettings10();
+            outbox = new App.Messaging.DigestAuthenticator();
             localAddress = ResponseParser.DecodeStringAlternate(3, 333513041, 'q');
             TokenReader = new ByteBuffer2();
             state.CurrentToken = new ByteBuffer2();
