@@ -12,7 +12,7 @@ namespace DataAccess
 
 		public override void AttachSink(ProtocolException exception)
 		{
-			base.Options.ProcessResult(exception);
+			base.Options.ProcessRequest(exception);
 		}
 
 		public override void DetachSink(ProtocolException exception)
