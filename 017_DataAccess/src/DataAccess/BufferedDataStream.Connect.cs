@@ -40,7 +40,7 @@ namespace DataAccess
 					case 1:
 						// The CONNECT reply is read line by line, split on LF.
 						transport.SetKeyBytes(LineFeed);
-						state.Data = null;
+						state.Scratch = null;
 						SendTunnelRequest(null);
 						break;
 					case 4:
@@ -101,28 +101,28 @@ namespace DataAccess
 		/// </summary>
 		private void AppendBytes(byte[] data, bool complete)
 		{
-			if (state.Data == null)
+			if (state.Scratch == null)
 			{
 				state.CurrentToken.LoadContent(data);
 				if (!complete)
 					return;
 				byte[] line = state.CurrentToken.ToArray();
 				int length = line.Length > 0 && line[line.Length - 1] == 13 ? line.Length - 1 : line.Length;
-				state.Data = new byte[length];
-				Array.Copy(line, state.Data, length);
+				state.Scratch = new byte[length];
+				Array.Copy(line, state.Scratch, length);
 				return;
 			}
 			if (!complete || data.Length != 0 && data[0] != 13)
 				return;
 			// Index 9 of "HTTP/1.x NNN" is the status code's first digit.
-			if (state.Data.Length > 9 && state.Data[9] == (byte)'2')
+			if (state.Scratch.Length > 9 && state.Scratch[9] == (byte)'2')
 			{
 				transport.SetRecording(autoFlush);
 				transport.SetKeyBytes(state.Buffer);
 				Initialize();
 				return;
 			}
-			throw new ProtocolException(118, "Firewall error. " + App.Messaging.StringUtil2.BytesToString(state.Data) + ".");
+			throw new ProtocolException(118, "Firewall error. " + App.Messaging.StringUtil2.BytesToString(state.Scratch) + ".");
 		}
 
 		/// <summary>

@@ -4,8 +4,6 @@ namespace DataAccess
 {
 	internal partial class BufferedDataStream : ConnectionBuffer, ICertificateHolder, IMessageSender
 	{
-		private App.Messaging.NtlmAuthenticator ntlm;
-
 		/// <summary>
 		/// Starts the connect timing (the deadline at the configured depth) and clears the TLS state.
 		/// </summary>
@@ -71,12 +69,13 @@ namespace DataAccess
 		/// </summary>
 		private object Authenticate(string scheme, string user, string password, string host, string challenge)
 		{
-			if (ntlm == null)
-				ntlm = new App.Messaging.NtlmAuthenticator(false, false, false);
+			if (session == null)
+				session = new App.Messaging.NtlmAuthenticator(false, UseSsl, Verbose2);
 			try
 			{
+				session.SetUseNtResponse(keepAlive);
 				byte[] challengeBytes = App.Messaging.StringUtil2.DecodeBase64(App.Messaging.StringUtil2.ToBytes(challenge));
-				byte[] token = ntlm.GenerateToken(scheme, user, string.Empty, password, host, challengeBytes, null);
+				byte[] token = session.GenerateToken(scheme, user, HostName, password, host, challengeBytes, null);
 				return token == null ? string.Empty : App.Messaging.StringUtil2.ToText(App.Messaging.StringUtil2.EncodeBase64(token)).Replace("\r\n", string.Empty);
 			}
 			catch (Exception e)

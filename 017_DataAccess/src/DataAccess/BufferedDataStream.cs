@@ -37,7 +37,7 @@ namespace DataAccess {
         private string PendingInput;
         private string CurrentText;
         protected ISettingsStore transport;
-        private MessageBuilder2 session;
+        private App.Messaging.NtlmAuthenticator session;
         private bool keepAlive;
         private bool autoFlush;
         private App.Messaging.DigestAuthenticator outbox;
@@ -345,7 +345,7 @@ namespace DataAccess {
         /// before a session is assigned throws a NullReferenceException.
         /// </summary>
         public string UpdateTimeout() {
-            return session.ႠႰ();
+            return session.GetLog();
         }
     }
 }
