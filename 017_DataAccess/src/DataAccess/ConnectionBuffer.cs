@@ -178,7 +178,7 @@ namespace DataAccess {
       } else if (setting.Matches(ReturnValueCommand.DecodeTableEntry(1079389749, 0, 6, 13L))) {
         if (setting.IsQuery()) {
           if (Writer != null) {
-            return ByteConverter.ႠႣ(Writer.ToArray());
+            return ByteConverter.DecodeText(Writer.ToArray());
           }
           return ResponseParser.DecodeStringAlternate(4, 333513046, '[');
         }
