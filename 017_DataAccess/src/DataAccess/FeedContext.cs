@@ -339,6 +339,20 @@ namespace DataAccess
 		}
 
 		/// <summary>
+		/// The service an operation asks its context for by name (015's RequestContext.GetService):
+		/// the file service, a RoutingFileService over this context, under the names 017's file
+		/// operations ask for it by ("file", "MIRORELFileService"); null for any other name.
+		/// </summary>
+		public object ResolveTypeFor(string name)
+		{
+			if (name == "file" || name == "MIRORELFileService")
+			{
+				return new RoutingFileService(this);
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// A script's call of a static method by name (015's RequestContext.Evaluate): this engine
 		/// runs none, so the value is null.
 		/// </summary>
