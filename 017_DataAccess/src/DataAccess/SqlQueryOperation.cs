@@ -284,7 +284,7 @@ namespace DataAccess
 		/// <summary>
 		/// Intentionally takes no action. Only the end of a page matters to this operation.
 		/// </summary>
-		public void OnNextPage(object state)
+		public void OnNextPage()
 		{
 		}
 
