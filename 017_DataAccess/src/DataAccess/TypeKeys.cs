@@ -258,6 +258,7 @@ namespace DataAccess
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
+	internal class TeeStage { }
 	internal class TempTableBulkWriter { }
 	internal class TextLineFormatter { }
 	internal class TextPager { }
