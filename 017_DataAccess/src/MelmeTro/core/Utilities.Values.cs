@@ -203,6 +203,15 @@ namespace MelmeTro.core
 			return StringUtil.Contains(text, part, ignoreCase);
 		}
 
+		/// <summary>
+		/// Whether the list holds the value, case ignored (015's StandardSqlDialect.ContainsType); a
+		/// null list holds nothing.
+		/// </summary>
+		public static bool Contains(string[] values, string value)
+		{
+			return IndexOfIgnoreCase(values, value) != -1;
+		}
+
 		public static int IndexOfIgnoreCase(string[] values, string value)
 		{
 			for (int index = 0; values != null && index < values.Length; index++)
