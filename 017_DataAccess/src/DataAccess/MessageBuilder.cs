@@ -38,7 +38,7 @@ namespace DataAccess
             {
                 return ConnectionOption.DecodeString(6, 1116041831, 0);
             }
-            object reader = NullFactory.CreateNullValue().GetConfigReader();
+            object reader = NullFactory.CreateNullValue().GetConfig();
             // Any failure reading the configuration or parsing the address falls back to the same
             // fixed name used when no factory value exists.
             try

@@ -30,7 +30,7 @@ namespace DataAccess
 			{
 				throw new MelmeTro.MIRORELException(MelmeTro.core.MIMEPart.Ⴃ(null, 5, 'Y', 278978700), MelmeTro.Formatters.toitalic.Ⴃ(991539141, 'Ï', 1));
 			}
-			return (string)state.Payload.GetSettings().Ⴀ(StringConverter2.Ⴃ<string>(a, 'ψ', 'ϒ'));
+			return (string)state.Payload.GetSettings().GetValue(StringConverter2.Ⴃ<string>(a, 'ψ', 'ϒ'));
 		}
 		public override MelmeTro.core.j2cs.JavaVector BuildValueList(string a, bool b)
 		{
@@ -45,7 +45,7 @@ namespace DataAccess
 				// throwing, unlike get and set.
 				return result;
 			}
-			string[] names = (string[])state.Payload.GetSettings().Ⴍ();
+			string[] names = (string[])state.Payload.GetSettings().GetKeys();
 			for (int i = 0; i < names.Length; i++)
 			{
 				// A name is listed only when it matches both the requested pattern and this node's
@@ -63,7 +63,7 @@ namespace DataAccess
 			{
 				throw new MelmeTro.MIRORELException(MelmeTro.core.MIMEPart.Ⴃ(null, 2, '{', 278978699), MelmeTro.Formatters.toitalic.Ⴃ(991539137, 'Â', 5));
 			}
-			state.Payload.GetSettings().Ⴈ(StringConverter2.Ⴃ<string>(a, 'q', 'k'), b);
+			state.Payload.GetSettings().SetValue(StringConverter2.Ⴃ<string>(a, 'q', 'k'), b);
 		}
 		static QueryNode2()
 		{
