@@ -24,7 +24,7 @@ namespace DataAccess
             string name = context.GetInput(MelmeTro.Formatters.toitalic.DecodeString(991551874, 'Ñ', 2)) as string;
             string connection = (string) context.GetInput(ResponseParser.DecodeStringAlternate(3, 333521329, '\u0092'));
             DaemonDataConnection dataConnection = (DaemonDataConnection) context.GetObject(ResponseParser.DecodeStringFromTable(3, 851967320, '8'));
-            object sysChain = dataConnection.GetDaemonSysChain();
+            object sysChain = dataConnection.GetDataContextChain();
             // The statement selects every column (wildcard) from the named table on the given
             // connection, so the column description reflects the table's full shape.
             SqlSelectStatement statement = new SqlSelectStatement((Dialect) null);
