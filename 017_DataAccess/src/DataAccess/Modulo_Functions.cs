@@ -197,7 +197,7 @@ internal sealed class StreamPipeline : CoreStream
     {
         // Marshals only when check XOR key equals 31, otherwise returns null.
         if ((check ^ key) - 31 == 0)
-            return Marshal.PtrToStructure(pointer, structureType);
+            return Marshal.PtrToStructure(pointer, (Type)structureType);
         return null;
     }
 }
