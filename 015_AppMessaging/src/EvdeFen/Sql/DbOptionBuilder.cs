@@ -3,7 +3,7 @@ using App.Messaging;
 
 namespace EvdeFen.Sql
 {
-  public class DbOptionBuilder
+  public partial class DbOptionBuilder
   {
     private readonly IDictionary<DbOptions, object> _options = new Dictionary<DbOptions, object>();
 
