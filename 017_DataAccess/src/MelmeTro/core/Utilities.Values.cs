@@ -204,12 +204,11 @@ namespace MelmeTro.core
 		}
 
 		/// <summary>
-		/// Whether the list holds the value, case ignored (015's StandardSqlDialect.ContainsType); a
-		/// null list holds nothing.
+		/// Whether the list holds the value, ignoring case; a null list holds nothing.
 		/// </summary>
 		public static bool Contains(string[] values, string value)
 		{
-			return IndexOfIgnoreCase(values, value) != -1;
+			return IndexOfIgnoreCase(values, value) > -1;
 		}
 
 		public static int IndexOfIgnoreCase(string[] values, string value)
