@@ -117,7 +117,7 @@ namespace DataAccess {
                         case 2:
                             // The store is held as UTF-8 bytes, so it is decoded for display and
                             // encoded again by SetTextValue.
-                            this.hostTextBox.Text = ByteConverter.DecodeUtf8Bytes(certificate.GetStore());
+                            this.hostTextBox.Text = ByteConverter.DecodeText(certificate.GetStoreBytes());
                             this.controls.PasswordTextBox.Text = certificate.GetStorePassword();
                             // The controller is pointed at the file store before FillListView,
                             // since listing uses whatever store is set.
@@ -208,7 +208,7 @@ namespace DataAccess {
                 ListViewItem item = new ListViewItem();
                 item.Text = certificate.GetSubject();
                 item.SubItems.Add(certificate.GetIssuer());
-                item.SubItems.Add(this.FormatDate(certificate.GetExpirationDate()));
+                item.SubItems.Add(FormatDate(certificate.GetExpirationDate()));
                 item.Tag = certificate;
                 listView.Items.Add(item);
             }
