@@ -640,6 +640,12 @@ namespace DataAccess
 
     internal static string DecodeText(byte[] data) => DecodeEncodedRange(data, 0, data.Length);
 
+    /// <summary>
+    /// The name the connection's memory log, the transfer channel's text and the key tables decode
+    /// bytes under: DecodeText.
+    /// </summary>
+    internal static string ႠႣ(byte[] data) => DecodeText(data);
+
     internal static Encoding GetDefaultEncoding() => PacketCipher.GetEncoding(846, 825);
 
     internal static string DecodeEncodedRange(byte[] data, int offset, int count) => EvdeFen.Functions.LEFT.DecodeBytes<Encoding>(GetDefaultEncoding(), data, offset, count, 779, '͵');
