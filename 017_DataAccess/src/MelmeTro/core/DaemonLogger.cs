@@ -1,13 +1,40 @@
 using System;
 using System.Text;
 
-namespace DataAccess
+namespace MelmeTro.core
 {
 	/// <summary>
-	/// Text the gateway's daemons log: an exception with its stack trace, and data as a hex dump.
+	/// A service's log file, as DaemonTraceListener writes the daemons' entries to it, and the text
+	/// the daemons log: an exception with its stack trace, and data as a hex dump.
 	/// </summary>
-	internal static class DaemonLogger
+	internal sealed class DaemonLogger
 	{
+		private readonly AsyncLogger log;
+
+		/// <summary>
+		/// The writer of the file (015's Logger as AsyncLogger gives it), keeping levels up to the
+		/// given one and rolling the file over at the rotation size; no file, no writer.
+		/// </summary>
+		public DaemonLogger(string logFile, int level, int rotation)
+		{
+			if (!string.IsNullOrEmpty(logFile))
+			{
+				log = AsyncLogger.Instance(logFile, level, rotation.ToString(), 0);
+			}
+		}
+
+		/// <summary>
+		/// The listener hands on text TraceDaemonLogger has formatted, its category included, so no
+		/// category is added here.
+		/// </summary>
+		public void Log(int level, string category, string message)
+		{
+			if (log != null)
+			{
+				log.Log(level, message);
+			}
+		}
+
 		public static string GetStackTrace(Exception exception)
 		{
 			return exception.ToString();
@@ -25,7 +52,7 @@ namespace DataAccess
 				int length = Math.Min(16, count - line);
 				if (line > 0)
 				{
-					text.Append(MelmeTro.core.Utilities.SYS_LINESEPARATOR);
+					text.Append(Utilities.SYS_LINESEPARATOR);
 				}
 				text.Append(line.ToString("X4")).Append("  ");
 				for (int i = 0; i < 16; i++)
