@@ -63,6 +63,26 @@ namespace Tests
 			Assert.Equal(new byte[16], block);
 		}
 
+		// The key factory the 017 key readers build RSA and DSA keys with (015's KeyFactory under
+		// 017's names): the public key is the SubjectPublicKeyInfo of (n, e), and the parts come back
+		// where KeyExporter reads them (modulus, exponent; DSA p, q, g from the cursor).
+		[Fact]
+		public void KeyFactoryBuildsRsaAndDsaKeysFromTheirParts()
+		{
+			ComparableValue rsa = ExpressionNode.Parse("RSA").ConvertToPair(new PairNode(new BigNumber(1, Hex("C5")), new BigNumber(1, Hex("03"))));
+			Assert.Equal(Hex("301B300D06092A864886F70D0101010500030A003007020200C5020103"), rsa.GetPayload());
+			Assert.Equal(Hex("00C5"), ((IDataBlockReader)rsa).GetHeaderSource().ToByteArray());
+			Assert.Equal(Hex("03"), ((IDataBlockReader)rsa).GetBlockSource().ToByteArray());
+
+			ValueReader dsa = ExpressionNode.Parse("DSA").ConvertToTuple(new ConnectionContext(new BigNumber(1, Hex("05")), new BigNumber(1, Hex("17")), new BigNumber(1, Hex("0B")), new BigNumber(1, Hex("04"))));
+			IRecordSetCursor domain = ((IRecordSetWriter)dsa).GetCursor();
+			Assert.Equal(Hex("05"), ((IRecordSetWriter)dsa).GetWriterSet().ToByteArray());
+			Assert.Equal(Hex("17"), domain.GetFirstRecordSet().ToByteArray());
+			Assert.Equal(Hex("0B"), domain.GetNextRecordSet().ToByteArray());
+			Assert.Equal(Hex("04"), domain.GetPreviousRecordSet().ToByteArray());
+			Assert.Throws<App.Messaging.CodedException>(() => ExpressionNode.Parse("EC"));
+		}
+
 		// The Edwards curves of 017's EdDSA keys, through the FieldArithmetic steps Ed25519Signer
 		// takes: the RFC 8032 public keys come out of the fixed-base multiplications, and the RFC's
 		// signatures of the empty message pass the verification equations.

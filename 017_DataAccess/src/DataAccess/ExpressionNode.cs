@@ -1,5 +1,3 @@
-using App.Messaging;
-
 namespace DataAccess
 {
 	/// <summary>
@@ -9,62 +7,62 @@ namespace DataAccess
 	/// </summary>
 	internal sealed class ExpressionNode
 	{
-		private readonly KeyFactory factory;
+		private readonly App.Messaging.KeyFactory factory;
 
-		private ExpressionNode(KeyFactory factory)
+		private ExpressionNode(App.Messaging.KeyFactory factory)
 		{
 			this.factory = factory;
 		}
 
 		public static ExpressionNode Parse(string algorithm)
 		{
-			return new ExpressionNode(KeyFactory.w(algorithm));
+			return new ExpressionNode(App.Messaging.KeyFactory.w(algorithm));
 		}
 
 		public static ExpressionNode ParseWithType(string algorithm, string provider)
 		{
-			return new ExpressionNode(KeyFactory.w(algorithm, provider));
+			return new ExpressionNode(App.Messaging.KeyFactory.w(algorithm, provider));
 		}
 
 		public ComparableValue ConvertToPair(ITypedNode spec)
 		{
-			CertificateObject key = factory.lC(spec.GetSpec());
-			if (key is RsaKey)
+			App.Messaging.CertificateObject key = factory.lC(spec.GetSpec());
+			if (key is App.Messaging.RsaKey)
 			{
-				return new RsaPublicKey((RsaKey)key);
+				return new RsaPublicKey((App.Messaging.RsaKey)key);
 			}
-			return new DsaPublicKey((DsaKey2)key);
+			return new DsaPublicKey((App.Messaging.DsaKey2)key);
 		}
 
 		public ValueReader ConvertToTuple(ITypedNode spec)
 		{
-			IPrivateKey key = factory.lI(spec.GetSpec());
-			if (key is RsaPrivateKeyExtended)
+			App.Messaging.IPrivateKey key = factory.lI(spec.GetSpec());
+			if (key is App.Messaging.RsaPrivateKeyExtended)
 			{
-				return new RsaCrtPrivateKey((RsaPrivateKeyExtended)key);
+				return new RsaCrtPrivateKey((App.Messaging.RsaPrivateKeyExtended)key);
 			}
-			if (key is RsaPrivateKeyStructure)
+			if (key is App.Messaging.RsaPrivateKeyStructure)
 			{
-				return new RsaPrivateKey((RsaPrivateKeyStructure)key);
+				return new RsaPrivateKey((App.Messaging.RsaPrivateKeyStructure)key);
 			}
 			return new DsaPrivateKey((global::DsaKeyParameters)key);
 		}
 
-		internal static BigNumber2 ToValue(BigNumber number)
+		internal static App.Messaging.BigNumber2 ToValue(BigNumber number)
 		{
 			return BigNumber.FromTwosComplement(number.ToByteArray());
 		}
 
-		private static BigNumber ToNumber(BigNumber2 value)
+		private static BigNumber ToNumber(App.Messaging.BigNumber2 value)
 		{
 			return new BigNumber(value.ToByteArray());
 		}
 
 		private sealed class RsaPublicKey : IDataBlockReader
 		{
-			private readonly RsaKey key;
+			private readonly App.Messaging.RsaKey key;
 
-			internal RsaPublicKey(RsaKey key)
+			internal RsaPublicKey(App.Messaging.RsaKey key)
 			{
 				this.key = key;
 			}
@@ -87,9 +85,9 @@ namespace DataAccess
 
 		private class RsaPrivateKey : IBlockStreamReader
 		{
-			private readonly RsaPrivateKeyStructure key;
+			private readonly App.Messaging.RsaPrivateKeyStructure key;
 
-			internal RsaPrivateKey(RsaPrivateKeyStructure key)
+			internal RsaPrivateKey(App.Messaging.RsaPrivateKeyStructure key)
 			{
 				this.key = key;
 			}
@@ -112,9 +110,9 @@ namespace DataAccess
 
 		private sealed class RsaCrtPrivateKey : RsaPrivateKey, IRecordSetSource
 		{
-			private readonly RsaPrivateKeyExtended key;
+			private readonly App.Messaging.RsaPrivateKeyExtended key;
 
-			internal RsaCrtPrivateKey(RsaPrivateKeyExtended key) : base(key)
+			internal RsaCrtPrivateKey(App.Messaging.RsaPrivateKeyExtended key) : base(key)
 			{
 				this.key = key;
 			}
@@ -155,9 +153,9 @@ namespace DataAccess
 		/// </summary>
 		private sealed class DsaDomain : IRecordSetCursor
 		{
-			private readonly DsaParameterSet parameters;
+			private readonly App.Messaging.DsaParameterSet parameters;
 
-			internal DsaDomain(DsaParameterSet parameters)
+			internal DsaDomain(App.Messaging.DsaParameterSet parameters)
 			{
 				this.parameters = parameters;
 			}
@@ -180,9 +178,9 @@ namespace DataAccess
 
 		private sealed class DsaPublicKey : IRecordSetReader
 		{
-			private readonly DsaKey2 key;
+			private readonly App.Messaging.DsaKey2 key;
 
-			internal DsaPublicKey(DsaKey2 key)
+			internal DsaPublicKey(App.Messaging.DsaKey2 key)
 			{
 				this.key = key;
 			}

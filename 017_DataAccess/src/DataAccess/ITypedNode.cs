@@ -1,5 +1,3 @@
-using App.Messaging;
-
 namespace DataAccess
 {
 	/// <summary>
@@ -8,7 +6,7 @@ namespace DataAccess
 	/// </summary>
 	internal interface ITypedNode
 	{
-		KeyParameters GetSpec();
+		App.Messaging.KeyParameters GetSpec();
 	}
 
 	/// <summary>
@@ -25,9 +23,9 @@ namespace DataAccess
 			this.exponent = exponent;
 		}
 
-		public KeyParameters GetSpec()
+		public App.Messaging.KeyParameters GetSpec()
 		{
-			return new mhW(ExpressionNode.ToValue(modulus), ExpressionNode.ToValue(exponent));
+			return new App.Messaging.mhW(ExpressionNode.ToValue(modulus), ExpressionNode.ToValue(exponent));
 		}
 	}
 
@@ -45,9 +43,9 @@ namespace DataAccess
 			this.exponent = exponent;
 		}
 
-		public KeyParameters GetSpec()
+		public App.Messaging.KeyParameters GetSpec()
 		{
-			return new mhO(ExpressionNode.ToValue(modulus), ExpressionNode.ToValue(exponent));
+			return new App.Messaging.mhO(ExpressionNode.ToValue(modulus), ExpressionNode.ToValue(exponent));
 		}
 	}
 
@@ -64,9 +62,9 @@ namespace DataAccess
 			values = new BigNumber[] { modulus, publicExponent, privateExponent, prime1, prime2, exponent1, exponent2, coefficient };
 		}
 
-		public KeyParameters GetSpec()
+		public App.Messaging.KeyParameters GetSpec()
 		{
-			BigNumber2[] v = new BigNumber2[values.Length];
+			App.Messaging.BigNumber2[] v = new App.Messaging.BigNumber2[values.Length];
 			for (int i = 0; i < v.Length; i++)
 			{
 				v[i] = ExpressionNode.ToValue(values[i]);
@@ -90,9 +88,9 @@ namespace DataAccess
 			this.g = g;
 		}
 
-		public KeyParameters GetSpec()
+		public App.Messaging.KeyParameters GetSpec()
 		{
-			return new mhE(ExpressionNode.ToValue(y), ExpressionNode.ToValue(p), ExpressionNode.ToValue(q), ExpressionNode.ToValue(g));
+			return new App.Messaging.mhE(ExpressionNode.ToValue(y), ExpressionNode.ToValue(p), ExpressionNode.ToValue(q), ExpressionNode.ToValue(g));
 		}
 	}
 
@@ -111,9 +109,9 @@ namespace DataAccess
 			this.g = g;
 		}
 
-		public KeyParameters GetSpec()
+		public App.Messaging.KeyParameters GetSpec()
 		{
-			return new DsaKeyParameters2(ExpressionNode.ToValue(x), ExpressionNode.ToValue(p), ExpressionNode.ToValue(q), ExpressionNode.ToValue(g));
+			return new App.Messaging.DsaKeyParameters2(ExpressionNode.ToValue(x), ExpressionNode.ToValue(p), ExpressionNode.ToValue(q), ExpressionNode.ToValue(g));
 		}
 	}
 }
