@@ -31,7 +31,7 @@ namespace DataAccess
             }
             else if (SmpSessionTable.KeysEqual<string, string>(a, TDS.Core.TDS_Token.DecodeCachedString(typeof(BufferedConnectionWriter), 1, 1094134377), '\u0354', '\u033A'))
             {
-                algorithm = new Hash384Algorithm();
+                algorithm = new Sha384Hasher();
             }
             else if (SmpSessionTable.KeysEqual<string, string>(a, MelmeTro.Formatters.toitalic.Ⴃ(991517249, 'ù', 2), 'Õ', '»'))
             {
@@ -66,7 +66,7 @@ namespace DataAccess
             }
             else if (SmpSessionTable.KeysEqual<string, string>(a, DaemonDataSourceFactory.ResolveName('Ã', 5, 1485169012, typeof(execmodel.CorrelationMap)), '˂', 'ʬ'))
             {
-                algorithm = new Hash384Algorithm();
+                algorithm = new Sha384Hasher();
             }
             else if (SmpSessionTable.KeysEqual<string, string>(a, MelmeTro.core.MIMEPart.Ⴃ(null, 0, 'S', 278923255), 'ƨ', 'ǆ'))
             {

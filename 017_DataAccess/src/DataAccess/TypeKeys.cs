@@ -106,6 +106,7 @@ namespace DataAccess
 		internal class TimerHandler { }
 		internal class TokenHandler { }
 	}
+	internal class Hash384Algorithm { }
 	internal class HeaderFilter { }
 	internal class HeaderToken { }
 	internal class HmacCalculator { }
