@@ -76,6 +76,7 @@ namespace DataAccess
 	internal class DistinctValueSet { }
 	internal class EmptyResultStatement { }
 	internal class EncodingKeySource { }
+	internal class EncryptedEnvelopeStream { }
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
@@ -204,6 +205,8 @@ namespace DataAccess
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
+	internal class SmimeCipherStream { }
+	internal class SmimeSession { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
