@@ -49,6 +49,10 @@ namespace MelmeTro.core
 	internal class ExtendedDateTime { }
 	internal class FeedFormatterAdapter { }
 	internal class FixedLengthParser { }
+	internal class FlattenEntity
+	{
+		internal class ႷႤ { }
+	}
 	internal class FlattenSchemaBuilder { }
 	internal class FlushStage { }
 	internal class FuncAliasModifier { }
