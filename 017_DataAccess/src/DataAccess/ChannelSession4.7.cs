@@ -14,7 +14,7 @@ namespace DataAccess
       this.retryCount = 0;
       this.context.Iv = null;
       this.outputBuffer = new BinaryBuffer();
-      this.context.Transform = this.CreateSnapshot() as CryptoKeyStore;
+      this.context.Transform = this.CreateKeyStore() as CryptoKeyStore;
       BinaryBuffer message = new BinaryBuffer();
       // Placeholder for the record header; it is overwritten once the final length is known.
       message.WriteInt16(0);
@@ -50,6 +50,18 @@ namespace DataAccess
       this.WriteLine(ResponseParser.DecodeStringFromTable(5, 851931208, '\u00D8'));
     }
 
+    /// <summary>
+    /// Starts the handshake of a session opened as the client: an SSLv2-compatible hello when SSL 3
+    /// is enabled and TLS 1.3 is not, else a TLS hello (HandshakeSession.ProcessRecords is its twin).
+    /// </summary>
+    private void ProcessPendingData()
+    {
+      if (this.HasFlagA() && !this.HasFlagE())
+        this.WriteHandshakeMessage();
+      else
+        this.BuildServerResponse();
+    }
+
     private void BuildServerResponse()
     {
       this.retryCount = 0;
@@ -60,7 +72,7 @@ namespace DataAccess
       if (!resume)
       {
         this.outputBuffer = new BinaryBuffer();
-        this.context.Transform = this.CreateSnapshot() as CryptoKeyStore;
+        this.context.Transform = this.CreateKeyStore() as CryptoKeyStore;
       }
       BinaryBuffer message = this.CreateTokenBuffer(1) as BinaryBuffer;
       this.context.Transform.Revision = this.GetProtocolVersion();

@@ -33,7 +33,7 @@ namespace DataAccess
             if (context.Width != 8 && context.Width != 4) {
                 ReportError(ReturnValueCommand.DecodeTableEntry(1079433734, 10, 2, 7L));
             }
-            int keyType = context.LastSegment.ReadCipher.Context.GetKeyType();
+            int keyType = context.LastSegment.ReadCipher.Inner.GetKeyType();
             // Key type 1 takes an encrypted pre-master secret, 2 takes a value with a 16-bit
             // length prefix, and 11–15 take a value with a one-byte length prefix. Any other type
             // does nothing.
@@ -116,7 +116,7 @@ namespace DataAccess
             context.LastSegment.KeyExchange.FeedBytes(publicValue);
             // For key types 13 and 14 the certificate data is attached to the key exchange before
             // the secret is computed, so it has to be set before GetOutputBytes.
-            if (context.LastSegment.ReadCipher.Context.GetKeyType() == 14 || context.LastSegment.ReadCipher.Context.GetKeyType() == 13) {
+            if (context.LastSegment.ReadCipher.Inner.GetKeyType() == 14 || context.LastSegment.ReadCipher.Inner.GetKeyType() == 13) {
                 CipherTransform2 record = (CipherTransform2)KeyExporter.BuildCertificateData(certificate);
                 ((BlobSessionStore)(object)context.LastSegment.KeyExchange).SetRecord(record);
             }
@@ -148,7 +148,7 @@ namespace DataAccess
                 text = (string)QueryPreparationStatement.ConcatenateValues<string, string>(text, StringResolver.DecodeString(10L, null, 994092078, 7), 450, 468);
                 break;
             }
-            CryptoContext2 cipher = (CryptoContext2)context.FirstSegment.ReadCipher.Context;
+            CryptoContext2 cipher = (CryptoContext2)context.FirstSegment.ReadCipher.Inner;
             object[] parts = new object[5];
             parts[0] = text;
             parts[1] = StringResolver.DecodeString(2L, null, 994091918, 5);
@@ -196,6 +196,54 @@ namespace DataAccess
             } else {
                 WriteResponse();
             }
+        }
+
+        /// <summary>
+        /// A TLS client hello (ChannelSession4.BuildServerResponse is its twin): a fresh handshake
+        /// state unless a TLS 1.3 hello is sent again for a retry request, the version, random and
+        /// session id, the offered suites (kept in context.ModifiedAt), no compression and the
+        /// extensions.
+        /// </summary>
+        private void WriteResponse()
+        {
+            context.Width = 0;
+            pendingBuffer = null;
+            bool resume = outputBuffer != null && HasTimeoutFlags() && (context.LastSegment == null || context.LastSegment.IsExtendedMasterSecret);
+            if (!resume) {
+                outputBuffer = new ByteBuffer3();
+                context.LastSegment = (TlsSessionState)CreateHandshakeState();
+            }
+            ByteBuffer3 message = CreateFrame(1);
+            context.LastSegment.CompressionMethod = SelectProtocolVersion();
+            context.LastSegment.ProtocolVersion = context.LastSegment.CompressionMethod;
+            message.WriteShort(context.LastSegment.CompressionMethod);
+            message.WriteBytes(context.LastSegment.MacSecret);
+            FireStatus(ReadText());
+            byte[] sessionId = context.LastSegment.SessionId;
+            if (sessionId != null) {
+                message.WriteInt8(sessionId.Length);
+                message.WriteBytes(sessionId);
+            } else {
+                message.WriteInt8(0);
+            }
+            // With TLS 1.3 enabled the suites are chosen for version 772, whatever version the
+            // hello carries.
+            int[] cipherCodes = CryptoContext2.BuildIndexArray(serverName, HasTimeoutFlags() ? 772 : context.LastSegment.CompressionMethod, useCompression, key);
+            message.WriteInt16(cipherCodes.Length * 2);
+            context.ModifiedAt.Clear();
+            for (int i = 0; i < cipherCodes.Length; i++) {
+                message.WriteInt16(cipherCodes[i]);
+                context.ModifiedAt.Add(cipherCodes[i]);
+            }
+            FireStatus(ConvertCodesToString(cipherCodes));
+            message.WriteInt8(1);
+            message.WriteInt8(0);
+            ByteBuffer3 extensions = BuildHelloExtensions();
+            if (extensions.GetLength() > 0) {
+                message.WriteInt16(extensions.GetLength());
+                message.WriteBytes(extensions.ToArray());
+            }
+            ProcessBuffer(message);
         }
 
         private void DeriveKeyBlock()

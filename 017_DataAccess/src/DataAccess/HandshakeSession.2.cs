@@ -8,15 +8,15 @@ namespace DataAccess
 		private HashAlgorithm CreateHashAlgorithm(string name)
 		{
 			bool useNamed = context.FirstSegment != null
-				&& context.FirstSegment.HasSessionFlags()
-				&& !context.FirstSegment.HasRetryFlags()
-				&& !context.FirstSegment.HasVerifyFlags();
+				&& context.FirstSegment.IsTls10OrLater()
+				&& !context.FirstSegment.IsSsl3()
+				&& !context.FirstSegment.IsTls12();
 			if (!useNamed)
 			{
 				useNamed = context.LastSegment != null
-					&& context.LastSegment.HasSessionFlags()
-					&& !context.LastSegment.HasRetryFlags()
-					&& !context.LastSegment.HasVerifyFlags();
+					&& context.LastSegment.IsTls10OrLater()
+					&& !context.LastSegment.IsSsl3()
+					&& !context.LastSegment.IsTls12();
 			}
 			ICryptoTransform transform;
 			if (useNamed)
@@ -195,6 +195,32 @@ namespace DataAccess
 			if (closing)
 			{
 				ProcessPair(record, null, true);
+			}
+		}
+
+		private ByteBuffer3 CreateHeader(byte type, short version)
+		{
+			ByteBuffer3 header = new ByteBuffer3();
+			header.WriteByte(type);
+			header.WriteShort(version);
+			return header;
+		}
+
+		/// <summary>
+		/// Sends the bytes to the records being collected (context.Kind) and to the decoder, each only
+		/// when set (ChannelSession4.WriteChunk is its twin).
+		/// </summary>
+		private void FlushBuffer(ByteBuffer3 buffer)
+		{
+			byte[] data = buffer.GetBuffer();
+			int length = buffer.GetLength();
+			if (context.Kind != null)
+			{
+				context.Kind.WriteRange(data, 0, length);
+			}
+			if (decoder != null)
+			{
+				decoder.WriteCodec(data, 0, length, 1, length);
 			}
 		}
 

@@ -19,6 +19,7 @@ namespace DataAccess
 	}
 	internal class AggregatePushdownMocker { }
 	internal class AliasResolver { }
+	internal class AlternateDbFactory { }
 	internal class ArgumentHolder { }
 	internal class AssemblyMarker { }
 	internal class AuthSettings { }
@@ -27,10 +28,19 @@ namespace DataAccess
 	internal class BatchProcessor { }
 	internal class BatchStatement { }
 	internal class BinaryExpression2 { }
+	internal class BitStream { }
 	internal class BlockEncoder4 { }
 	internal class BlockFormatter { }
 	internal class BufferedSink2 { }
+	internal class BTreeCore
+	{
+		internal class CursorPosition { }
+		internal class CursorState { }
+		internal class ValueReader { }
+	}
 	internal class BufferedStream { }
+	internal class BulkWriter { }
+	internal class BulkWriterBase2 { }
 	internal class CacheResetStatement { }
 	internal class CacheSession { }
 	internal class CertificateHolder2
@@ -44,6 +54,7 @@ namespace DataAccess
 	internal class ChannelSetup { }
 	internal class ChannelState2 { }
 	internal class ChannelTokens { }
+	internal class CloneTableHandler { }
 	internal class CmsPropertyHolder { }
 	internal class CodecHelpers { }
 	internal class ColumnBinder
@@ -52,25 +63,31 @@ namespace DataAccess
 		internal class ႷႨႣ { }
 	}
 	internal class ColumnKey { }
+	internal class ColumnTypeDbFactory { }
 	internal class ColumnTypeInfoFunction { }
 	internal class ColumnWriter { }
 	internal class CommandBase { }
 	internal class CommandHeader { }
 	internal class CommandRunner { }
 	internal class CompactEncryptor { }
+	internal class CompressingStream { }
 	internal class CompositePageProvider { }
 	internal class ConnectionPool2 { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
+	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
 	internal class DataExporter { }
+	internal class DataSourceConnection { }
 	internal class DateFunctions { }
 	internal class DateTimeHolder { }
 	internal class DecoderKey { }
 	internal class DecompressingDataSink { }
 	internal class DeepJoinPushdownOptimizer { }
 	internal class DerHolder { }
+	internal class DialectDbFactory { }
+	internal class DialectDbFactory2 { }
 	internal class DirListingItem { }
 	internal class DispositionLine { }
 	internal class DistinctValueSet { }
@@ -82,10 +99,12 @@ namespace DataAccess
 	internal class ErrorMessages2 { }
 	internal class ErrorTable { }
 	internal class ExistsSubQuery { }
+	internal class ExtendedDbFactory2 { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
 	internal class FooterInfo { }
+	internal class FormCloser { }
 	internal class FormulaFunction { }
 	internal class FormulaWindowFunction
 	{
@@ -116,6 +135,7 @@ namespace DataAccess
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateStream { }
+	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
 	internal class ItemMarker { }
@@ -127,12 +147,15 @@ namespace DataAccess
 	}
 	internal class KeyTable { }
 	internal class KeyTag { }
+	// Also the marker interface TunnelSession declares; nothing calls through it.
+	internal interface KeywordMarker { }
 	internal class KillStatement { }
 	internal class ListItemWriter { }
 	internal class LiteralExpression { }
 	internal class LogServiceAdapter { }
 	internal class LookupTableSet { }
 	internal class MarkerType { }
+	internal class MessageBase2 { }
 	internal class MessageHolder { }
 	internal class MockingQueryRewriter { }
 	internal class MirorelItemReader
@@ -141,11 +164,30 @@ namespace DataAccess
 		internal class ReaderSnapshot { }
 	}
 	internal class ModuleLoader { }
+	internal class ModuleLoader2 { }
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
+	internal class MySqlDbFactory { }
+	internal class NativeApi
+	{
+		internal class BindParameterDelegate { }
+		internal class ConnectHandlerDelegate { }
+		internal class DisposeHandleDelegate { }
+		internal class FetchRowDelegate { }
+		internal class InitializeModuleDelegate { }
+		internal class OpenHandleDelegate { }
+		internal class QueryInfoDelegate { }
+		internal class ReadBufferDelegate { }
+		internal class ReleaseModuleDelegate { }
+		internal class SetValueDelegate { }
+	}
 	internal class NativeBridge { }
 	internal class NativeEntry { }
 	internal class NativeInvoker { }
+	internal class NativeSqliteFactory
+	{
+		internal class ValueNormalizingModifier { }
+	}
 	internal class NativeStringRef { }
 	internal class NntpConnection { }
 	internal class NodeFactory
@@ -187,14 +229,18 @@ namespace DataAccess
 	internal class ResourceLoader2 { }
 	internal class ResourceMarker { }
 	internal class ResultCursor2 { }
+	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
 	internal class ResultType { }
 	internal class RsaPublicKeyDecoder { }
 	internal class ScopeMarker { }
 	internal class ScriptInvoker { }
+	internal class SecondaryDbFactory { }
 	internal class SecTrustResultType { }
 	internal class SecureRandom { }
+	internal class SecureSession2 { }
 	internal class SeekableCursor { }
+	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
 	internal class SessionHandler4 { }
@@ -211,6 +257,10 @@ namespace DataAccess
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
 	internal class SocketSession2 { }
+	internal class SqlDbFactory
+	{
+		internal class QueryModifier { }
+	}
 	internal class StatusHolder { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
@@ -235,6 +285,7 @@ namespace DataAccess
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
+	internal class TempTableBulkWriter { }
 	internal class TextLineFormatter { }
 	internal class TextPager { }
 	internal class TextRecord { }
@@ -263,6 +314,7 @@ namespace DataAccess
 	internal class WebformEventHandler { }
 	internal class WebUploadEventForwarder { }
 	internal class WorkItem { }
+	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
 	internal class XxteaCipher { }

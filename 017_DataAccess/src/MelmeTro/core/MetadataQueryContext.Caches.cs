@@ -39,9 +39,53 @@ namespace MelmeTro.core
 		/// </summary>
 		private EvdeFenConnection _db;
 
+		/// <summary>
+		/// The LIKE patterns of the query being answered (015's MetadataDataAccess keeps them as
+		/// schemaPattern, tablePattern and procedurePattern): the listings pass exact names to the
+		/// connection and narrow the rows by these afterwards; null when the query names none.
+		/// </summary>
+		private string CatalogPattern;
+		private string catalogFilter;
+		private string schemaFilter;
+		private string schemaName;
+		private string procedureNameFilter;
+		private string wildcardFilter;
+
 		public MetadataQueryContext(EvdeFenConnection db) : base(db, null)
 		{
 			_db = db;
+		}
+
+		internal EvdeFenConnection Connection
+		{
+			get { return _db; }
+		}
+
+		public void SetConnection(IDataConnection db)
+		{
+			if (db is EvdeFenConnection)
+				_db = (EvdeFenConnection)db;
+		}
+
+		public IDataConnection GetConnection()
+		{
+			return _db;
+		}
+
+		/// <summary>
+		/// Partial support whatever the query, as 015's metadata context answers.
+		/// </summary>
+		public IQueryEvaluationResult CanExecute(SQLQuery query)
+		{
+			return new App.Messaging.QueryEvaluationResult(ResultInfo.Partial);
+		}
+
+		/// <summary>
+		/// The name of the table's first key column; "" when it has none or the lookup fails (015's).
+		/// </summary>
+		private static string GetPrimaryKeyName(SqlTable table, IDataConnection connection)
+		{
+			return App.Messaging.MetadataDataAccess.GetPrimaryKeyName(table, connection);
 		}
 
 		/// <summary>
