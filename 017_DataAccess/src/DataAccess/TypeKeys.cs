@@ -47,7 +47,6 @@ namespace DataAccess
 	{
 		internal class CertificateEntry { }
 	}
-	internal class CertificateStoreHandler { }
 	internal class ChaCha20Algorithm { }
 	internal class ChannelHelper { }
 	internal class ChannelSession { }
