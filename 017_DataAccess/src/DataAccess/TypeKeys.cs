@@ -92,6 +92,7 @@ namespace DataAccess
 	internal class DistinctValueSet { }
 	internal class EmptyResultStatement { }
 	internal class EncodingKeySource { }
+	internal class EncryptedEnvelopeStream { }
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
@@ -124,6 +125,7 @@ namespace DataAccess
 		internal class TimerHandler { }
 		internal class TokenHandler { }
 	}
+	internal class Hash384Algorithm { }
 	internal class HeaderFilter { }
 	internal class HeaderToken { }
 	internal class HmacCalculator { }
@@ -248,6 +250,8 @@ namespace DataAccess
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
+	internal class SmimeCipherStream { }
+	internal class SmimeSession { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
