@@ -69,6 +69,7 @@ namespace DataAccess
 	internal class CommandHeader { }
 	internal class CommandRunner { }
 	internal class CompactEncryptor { }
+	internal class CompressingStream { }
 	internal class CompositePageProvider { }
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
@@ -78,6 +79,7 @@ namespace DataAccess
 	internal class DataConfig { }
 	internal class DataConnection { }
 	internal class DataExporter { }
+	internal class DataSourceConnection { }
 	internal class DateFunctions { }
 	internal class DateTimeHolder { }
 	internal class DecoderKey { }
@@ -91,6 +93,7 @@ namespace DataAccess
 	internal class DistinctValueSet { }
 	internal class EmptyResultStatement { }
 	internal class EncodingKeySource { }
+	internal class EncryptedEnvelopeStream { }
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
@@ -101,6 +104,7 @@ namespace DataAccess
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
 	internal class FooterInfo { }
+	internal class FormCloser { }
 	internal class FormulaFunction { }
 	internal class FormulaWindowFunction
 	{
@@ -122,6 +126,7 @@ namespace DataAccess
 		internal class TimerHandler { }
 		internal class TokenHandler { }
 	}
+	internal class Hash384Algorithm { }
 	internal class HeaderFilter { }
 	internal class HeaderToken { }
 	internal class HmacCalculator { }
@@ -130,6 +135,7 @@ namespace DataAccess
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateStream { }
+	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
 	internal class ItemMarker { }
@@ -141,6 +147,7 @@ namespace DataAccess
 	}
 	internal class KeyTable { }
 	internal class KeyTag { }
+	// Also the marker interface TunnelSession declares; nothing calls through it.
 	internal interface KeywordMarker { }
 	internal class KillStatement { }
 	internal class ListItemWriter { }
@@ -149,6 +156,7 @@ namespace DataAccess
 	internal class LookupTableSet { }
 	internal class MarkerType { }
 	internal class Message2 { }
+	internal class MessageBase2 { }
 	internal class MessageHolder { }
 	internal class MessageTable { }
 	internal class MockingQueryRewriter { }
@@ -158,9 +166,23 @@ namespace DataAccess
 		internal class ReaderSnapshot { }
 	}
 	internal class ModuleLoader { }
+	internal class ModuleLoader2 { }
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
 	internal class MySqlDbFactory { }
+	internal class NativeApi
+	{
+		internal class BindParameterDelegate { }
+		internal class ConnectHandlerDelegate { }
+		internal class DisposeHandleDelegate { }
+		internal class FetchRowDelegate { }
+		internal class InitializeModuleDelegate { }
+		internal class OpenHandleDelegate { }
+		internal class QueryInfoDelegate { }
+		internal class ReadBufferDelegate { }
+		internal class ReleaseModuleDelegate { }
+		internal class SetValueDelegate { }
+	}
 	internal class NativeBridge { }
 	internal class NativeEntry { }
 	internal class NativeInvoker { }
@@ -210,6 +232,7 @@ namespace DataAccess
 	internal class ResourceLoader2 { }
 	internal class ResourceMarker { }
 	internal class ResultCursor2 { }
+	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
 	internal class ResultType { }
 	internal class RsaPublicKeyDecoder { }
@@ -231,6 +254,8 @@ namespace DataAccess
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
+	internal class SmimeCipherStream { }
+	internal class SmimeSession { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
@@ -263,6 +288,7 @@ namespace DataAccess
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
+	internal class TeeStage { }
 	internal class TempTableBulkWriter { }
 	internal class TextLineFormatter { }
 	internal class TextPager { }
@@ -292,6 +318,7 @@ namespace DataAccess
 	internal class WebformEventHandler { }
 	internal class WebUploadEventForwarder { }
 	internal class WorkItem { }
+	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
 	internal class XxteaCipher { }
