@@ -85,7 +85,7 @@ namespace DataAccess
 		{
 			internal EvdeFen.Sql.ColumnInfo[] Columns;
 
-			internal int RowCount;
+			internal long RowCount;
 
 			internal MelmeTro.core.TDSFieldInfo[] Fields;
 		}
