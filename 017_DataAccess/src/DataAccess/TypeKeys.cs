@@ -69,6 +69,7 @@ namespace DataAccess
 	internal class CommandHeader { }
 	internal class CommandRunner { }
 	internal class CompactEncryptor { }
+	internal class CompressingStream { }
 	internal class CompositePageProvider { }
 	internal class ConnectionPool2 { }
 	internal class ConversionFunctions { }
@@ -77,6 +78,7 @@ namespace DataAccess
 	internal class DataConfig { }
 	internal class DataConnection { }
 	internal class DataExporter { }
+	internal class DataSourceConnection { }
 	internal class DateFunctions { }
 	internal class DateTimeHolder { }
 	internal class DecoderKey { }
@@ -90,6 +92,7 @@ namespace DataAccess
 	internal class DistinctValueSet { }
 	internal class EmptyResultStatement { }
 	internal class EncodingKeySource { }
+	internal class EncryptedEnvelopeStream { }
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
@@ -122,6 +125,7 @@ namespace DataAccess
 		internal class TimerHandler { }
 		internal class TokenHandler { }
 	}
+	internal class Hash384Algorithm { }
 	internal class HeaderFilter { }
 	internal class HeaderToken { }
 	internal class HmacCalculator { }
@@ -159,9 +163,23 @@ namespace DataAccess
 		internal class ReaderSnapshot { }
 	}
 	internal class ModuleLoader { }
+	internal class ModuleLoader2 { }
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
 	internal class MySqlDbFactory { }
+	internal class NativeApi
+	{
+		internal class BindParameterDelegate { }
+		internal class ConnectHandlerDelegate { }
+		internal class DisposeHandleDelegate { }
+		internal class FetchRowDelegate { }
+		internal class InitializeModuleDelegate { }
+		internal class OpenHandleDelegate { }
+		internal class QueryInfoDelegate { }
+		internal class ReadBufferDelegate { }
+		internal class ReleaseModuleDelegate { }
+		internal class SetValueDelegate { }
+	}
 	internal class NativeBridge { }
 	internal class NativeEntry { }
 	internal class NativeInvoker { }
@@ -232,6 +250,8 @@ namespace DataAccess
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
+	internal class SmimeCipherStream { }
+	internal class SmimeSession { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
@@ -264,6 +284,7 @@ namespace DataAccess
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
+	internal class TeeStage { }
 	internal class TempTableBulkWriter { }
 	internal class TextLineFormatter { }
 	internal class TextPager { }
@@ -293,6 +314,7 @@ namespace DataAccess
 	internal class WebformEventHandler { }
 	internal class WebUploadEventForwarder { }
 	internal class WorkItem { }
+	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
 	internal class XxteaCipher { }
