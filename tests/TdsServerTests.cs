@@ -89,5 +89,23 @@ namespace Tests
 			Assert.Equal("@name", declare.VariableName);
 			Assert.Equal("nvarchar(50)", declare.VariableDataType);
 		}
+
+		[Fact]
+		public void AResultColumnsTypeFollowsTheClientsTdsVersion()
+		{
+			TDS_TYPE_INFO date2008 = TDSTypes.TypeCode2TDSType(ColumnInfo.DATA_TYPE_DATE, TDSProtocol.TDS_VERSION_SQLSVR_2008, 0, 0, 0, true);
+			TDS_TYPE_INFO date2005 = TDSTypes.TypeCode2TDSType(ColumnInfo.DATA_TYPE_DATE, TDSProtocol.TDS_VERSION_SQLSVR_2005, 0, 0, 0, true);
+			Assert.Equal(TDSProtocol.TYPE_DATENTYPE, date2008._Type);
+			Assert.Equal(TDSProtocol.TYPE_DATETIMNTYPE, date2005._Type);
+
+			TDS_TYPE_INFO number = TDSTypes.TypeCode2TDSType(ColumnInfo.DATA_TYPE_DECIMAL, TDSProtocol.TDS_VERSION_SQLSVR_2012, 0, 0, 2, false);
+			Assert.Equal(18, number.Precision);
+			Assert.Equal(2, number.Scale);
+			Assert.Equal(9L, number.Length);
+
+			TDS_TYPE_INFO longText = TDSTypes.TypeCode2TDSType(ColumnInfo.DATA_TYPE_VARCHAR, TDSProtocol.TDS_VERSION_SQLSVR_2005, 100000, 0, 0, true);
+			Assert.Equal(TDSProtocol.TYPE_NVARCHARTYPE, longText._Type);
+			Assert.Equal(0xFFFFL, longText.Length);
+		}
 	}
 }
