@@ -5,7 +5,7 @@ using System.Threading;
 
 namespace DataAccess
 {
-	internal sealed class ShellEventRelay : StreamWriterBase
+	internal sealed partial class ShellEventRelay : StreamWriterBase
 	{
 		public ShellEventRelay(object a, object b) : base(a, b)
 		{
@@ -404,33 +404,5 @@ namespace DataAccess
 		private MelmeTro.core.PublicKeyForm.ႥႥ promptSettings;
 
 		private byte[] shellPrompt, firstReply, secondPrompt;
-
-		[StructLayout(LayoutKind.Auto)]
-		internal struct ConnectionContext
-		{
-			internal int RetryCount;
-
-			internal string Label;
-
-			internal int TimeoutMs;
-
-			internal int Port;
-
-			internal bool IsClosed;
-
-			internal bool IsBusy;
-
-			internal bool IsSecure;
-
-			internal AsyncCallback Callback;
-
-			internal WaitCallback Waiter;
-
-			internal AddressFamily Family;
-
-			internal IntPtr Handle;
-
-			internal int HandleCount;
-		}
 	}
 }

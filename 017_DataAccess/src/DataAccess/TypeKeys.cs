@@ -38,7 +38,9 @@ namespace DataAccess
 		internal class CursorState { }
 		internal class ValueReader { }
 	}
+	internal class BufferedSocketBase { }
 	internal class BufferedStream { }
+	internal class BufferedTransport { }
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
 	internal class CacheResetStatement { }
@@ -54,6 +56,7 @@ namespace DataAccess
 	internal class ChannelState2 { }
 	internal class ChannelTokens { }
 	internal class CloneTableHandler { }
+	internal class ClusterChannel { }
 	internal class CmsPropertyHolder { }
 	internal class CodecHelpers { }
 	internal class ColumnBinder
@@ -66,6 +69,7 @@ namespace DataAccess
 	internal class ColumnTypeInfoFunction { }
 	internal class ColumnWriter { }
 	internal class CommandBase { }
+	internal class CommandExecutor { }
 	internal class CommandHeader { }
 	internal class CommandRunner { }
 	internal class CompactEncryptor { }
@@ -96,6 +100,7 @@ namespace DataAccess
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
 	internal class ErrorTable { }
+	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
 	internal class FileDialogHelper { }
@@ -153,6 +158,7 @@ namespace DataAccess
 	internal class LookupTableSet { }
 	internal class MarkerType { }
 	internal class MessageBase2 { }
+	internal class MessageBuilder3 { }
 	internal class MessageHolder { }
 	internal class MockingQueryRewriter { }
 	internal class MirorelItemReader
@@ -244,10 +250,12 @@ namespace DataAccess
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
 	internal class SettingsStore { }
+	internal class SexecClient { }
 	internal class SftpServerAdapter { }
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
+	internal class SocketTransfer { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
