@@ -8,6 +8,14 @@ namespace DataAccess
     {
         #region Methods
 
+        /// <summary>
+        /// Sets the stream the data after the token goes to (015's ChannelHost.SetOutputStream).
+        /// </summary>
+        public void BeginRead(MelmeTro.core.j2cs.CoreStream stream)
+        {
+            coreStream = stream;
+        }
+
         internal void WriteChunk(byte[] buffer, bool last)
         {
             // Once an exception is pending, all further chunks are dropped.

@@ -137,6 +137,7 @@ namespace DataAccess
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateStream { }
+	internal class InnerStream2 { }
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
@@ -247,6 +248,9 @@ namespace DataAccess
 	internal class ServerSettings { }
 	internal class SessionChannel { }
 	internal class SessionHandler4 { }
+	// Also the owner type TunnelSession tests its owner against (and keeps in its decrypt context);
+	// nothing implements it.
+	internal interface SessionOwner { }
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
 	internal class SettingsStore { }

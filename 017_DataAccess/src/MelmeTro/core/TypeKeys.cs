@@ -103,6 +103,8 @@ namespace MelmeTro.core
 	internal class RsaPrivateKeyDecoder { }
 	internal class SchemaCollection { }
 	internal class SchemaRestrictions { }
+	// Also the type MIRORELSysContext's GetScriptManager returns; its members (IsBuiltIn) are declared nowhere.
+	internal class ScriptManager { }
 	internal class space { }
 	internal class SQLBrokerAppInfo { }
 	internal class SQLBrokerCliConfig { }
