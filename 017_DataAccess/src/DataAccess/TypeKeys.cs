@@ -76,6 +76,7 @@ namespace DataAccess
 	internal class CompressingStream { }
 	internal class CompositePageProvider { }
 	internal class ConnectionPool2 { }
+	internal class ConnectionProfile { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
 	internal class DaemonMetadataProvider { }
@@ -96,6 +97,7 @@ namespace DataAccess
 	internal class DistinctValueSet { }
 	internal class EmptyResultStatement { }
 	internal class EncodingKeySource { }
+	internal class EncryptedEnvelopeStream { }
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
@@ -129,6 +131,7 @@ namespace DataAccess
 		internal class TimerHandler { }
 		internal class TokenHandler { }
 	}
+	internal class Hash384Algorithm { }
 	internal class HeaderFilter { }
 	internal class HeaderToken { }
 	internal class HmacCalculator { }
@@ -158,9 +161,11 @@ namespace DataAccess
 	internal class LogServiceAdapter { }
 	internal class LookupTableSet { }
 	internal class MarkerType { }
+	internal class Message2 { }
 	internal class MessageBase2 { }
 	internal class MessageBuilder3 { }
 	internal class MessageHolder { }
+	internal class MessageTable { }
 	internal class MockingQueryRewriter { }
 	internal class MirorelItemReader
 	{
@@ -203,6 +208,7 @@ namespace DataAccess
 	internal class OpmlRssReader { }
 	internal class PacketWriter2 { }
 	internal class PairEncoder { }
+	internal class ParameterizedQueryModifier { }
 	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }
 	internal class ParentTelnetHandler { }
@@ -259,6 +265,8 @@ namespace DataAccess
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
+	internal class SmimeCipherStream { }
+	internal class SmimeSession { }
 	internal class SocketTransfer { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
@@ -292,6 +300,7 @@ namespace DataAccess
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
+	internal class TeeStage { }
 	internal class TempTableBulkWriter { }
 	internal class TextLineFormatter { }
 	internal class TextPager { }
