@@ -38,7 +38,9 @@ namespace DataAccess
 		internal class CursorState { }
 		internal class ValueReader { }
 	}
+	internal class BufferedSocketBase { }
 	internal class BufferedStream { }
+	internal class BufferedTransport { }
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
 	internal class CacheResetStatement { }
@@ -54,6 +56,7 @@ namespace DataAccess
 	internal class ChannelState2 { }
 	internal class ChannelTokens { }
 	internal class CloneTableHandler { }
+	internal class ClusterChannel { }
 	internal class CmsPropertyHolder { }
 	internal class CodecHelpers { }
 	internal class ColumnBinder
@@ -66,6 +69,7 @@ namespace DataAccess
 	internal class ColumnTypeInfoFunction { }
 	internal class ColumnWriter { }
 	internal class CommandBase { }
+	internal class CommandExecutor { }
 	internal class CommandHeader { }
 	internal class CommandRunner { }
 	internal class CompactEncryptor { }
@@ -98,6 +102,7 @@ namespace DataAccess
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
 	internal class ErrorTable { }
+	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
 	internal class FileDialogHelper { }
@@ -135,6 +140,7 @@ namespace DataAccess
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateStream { }
+	internal class InnerStream2 { }
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
@@ -157,6 +163,7 @@ namespace DataAccess
 	internal class MarkerType { }
 	internal class Message2 { }
 	internal class MessageBase2 { }
+	internal class MessageBuilder3 { }
 	internal class MessageHolder { }
 	internal class MessageTable { }
 	internal class MockingQueryRewriter { }
@@ -247,15 +254,20 @@ namespace DataAccess
 	internal class ServerSettings { }
 	internal class SessionChannel { }
 	internal class SessionHandler4 { }
+	// Also the owner type TunnelSession tests its owner against (and keeps in its decrypt context);
+	// nothing implements it.
+	internal interface SessionOwner { }
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
 	internal class SettingsStore { }
+	internal class SexecClient { }
 	internal class SftpServerAdapter { }
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
 	internal class SmimeCipherStream { }
 	internal class SmimeSession { }
+	internal class SocketTransfer { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
