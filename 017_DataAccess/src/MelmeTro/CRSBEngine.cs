@@ -32,7 +32,7 @@ namespace MelmeTro
         /// ConnectionSession, passing inputs, outputs, HTTP and proxy settings to the context and
         /// keeping the last results.
         /// </summary>
-        public abstract class CRSBEngine : IDisposable
+        public abstract partial class CRSBEngine : IDisposable
         { 
             public const int MELMETRO_SERVER = 1;
             public const int MELMETRO_DESKTOP = 2;
@@ -99,7 +99,6 @@ namespace MelmeTro
             }
 
             static Hashtable jimageMap = null;
-            public static bool usePlatformEncodedScripts = false;
             public static bool outputPlatformEncodedStrings = false;
 
             static string m_nodeId = null;
@@ -757,19 +756,9 @@ namespace MelmeTro
                 QueryNormalizer2.RegisterResourceResolver();
                 m_session = null;
                 jimageMap = new Hashtable();
-                usePlatformEncodedScripts = false;
                 outputPlatformEncodedStrings = false;
                 m_nodeId = null;
-                // A single '\0' character, which gives a marker distinct from null and from the
-                // empty string.
-                String ro = new String(new char[1]);
-                NULL_VALUE = ro;
             }
-
-            /// <summary>
-            /// Null value constant
-            /// </summary>
-            public static readonly string NULL_VALUE;
         }
     }
 }
