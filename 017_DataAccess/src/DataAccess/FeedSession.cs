@@ -3,7 +3,7 @@ using System.Collections;
 
 namespace DataAccess
 {
-	internal sealed class FeedSession : IEventSink
+	internal sealed partial class FeedSession : IEventSink
 	{
 		MelmeTro.MIRORELCallback callback;
 
@@ -291,13 +291,5 @@ namespace DataAccess
 			internal MelmeTro.core.j2cs.JavaVector Items;
 		}
 
-		internal sealed class StringHolder
-		{
-			internal string Text;
-
-			internal StringHolder()
-			{
-			}
-		}
 	}
 }

@@ -1,5 +1,5 @@
 namespace DataAccess {
-    internal sealed class HtmlDetailFormatter : FormatterBase {
+    internal sealed partial class HtmlDetailFormatter : FormatterBase {
         private bool tableOpen;
         private bool headerWritten;
         private MelmeTro.core.j2cs.JavaVector columnNames;
@@ -218,14 +218,6 @@ namespace DataAccess {
 
         static HtmlDetailFormatter() {
             QueryNormalizer2.RegisterResourceResolver();
-        }
-
-        internal static System.Text.RegularExpressions.Match GetMatchAt<T0>(T0 a, int b, int c, short d) where T0 : System.Text.RegularExpressions.MatchCollection {
-            // Returns null unless (d ^ c) equals 102; otherwise the match at index b, which throws
-            // when b is out of range.
-            if (((d ^ c) - 102) != 0)
-                return null;
-            return a[b];
         }
 
         internal static System.Reflection.MethodInfo FindMethod<T0, T1, T2>(T0 a, T2 b, System.Reflection.BindingFlags c, T1 d, System.Reflection.CallingConventions e, System.Type[] f, System.Reflection.ParameterModifier[] g, short h, int i) where T0 : System.Type where T1 : System.Reflection.Binder where T2 : class {

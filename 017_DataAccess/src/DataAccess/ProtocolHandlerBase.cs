@@ -4,12 +4,10 @@ using DataAccess;
 
 namespace DataAccess
 {
-	internal abstract class ProtocolHandlerBase : IOperationListener, IEventSink
+	internal abstract partial class ProtocolHandlerBase : IOperationListener, IEventSink
 	{
 		public static double ThresholdOne;
-		public static double ThresholdTwo;
 		public static double ThresholdThree;
-		public static double ThresholdFour;
 		protected internal static string ReplyPrefixA;
 		protected internal static string ReplyPrefixB;
 		protected internal static string ReplyPrefixC;
@@ -49,9 +47,7 @@ namespace DataAccess
 		{
 			QueryNormalizer2.RegisterResourceResolver();
 			ThresholdOne = 1d;
-			ThresholdTwo = 2d;
 			ThresholdThree = 3d;
-			ThresholdFour = 4d;
 			ReplyPrefixA = ResponseParser.DecodeStringAlternate(1, 333534006, 'A');
 			ReplyPrefixB = ResponseParser.DecodeStringAlternate(6, 333533990, 'å');
 			ReplyPrefixC = ResponseParser.DecodeStringAlternate(3, 333534160, '6');

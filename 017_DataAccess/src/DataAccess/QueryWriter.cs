@@ -16,7 +16,7 @@ namespace DataAccess
 	/// Writes one text statement per row, then a closing section built from the column list; output
 	/// accumulates in the base buffer and is flushed after each event.
 	/// </summary>
-	internal sealed class QueryWriter : ResultExporter, IOperationListener, IEventSink
+	internal sealed partial class QueryWriter : ResultExporter, IOperationListener, IEventSink
 	{
 		public ConfigNode Output = null;
 		private bool allColumns = false;
@@ -220,30 +220,6 @@ namespace DataAccess
 					allColumns = true;
 				}
 			}
-		}
-
-		/// <summary>
-		/// The selector is (key XOR keyChar) minus 25: 0 means prefix match, 1 means equality, and
-		/// any other value returns true.
-		/// </summary>
-		internal static bool MatchesString<T0, T1>(T0 value, T1 other, System.StringComparison comparison, int key, char keyChar) where T0 : class where T1 : class
-		{
-			bool result;
-
-			switch ((key ^ keyChar) - 25)
-			{
-				case 0:
-					result = ((string)(object)value).StartsWith((string)(object)other, comparison);
-					break;
-				case 1:
-					result = string.Equals((string)(object)value, (string)(object)other, comparison);
-					break;
-				default:
-					result = true;
-					break;
-			}
-
-			return result;
 		}
 
 

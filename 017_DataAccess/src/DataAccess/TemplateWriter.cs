@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using MelmeTro.core.j2cs;
 namespace DataAccess {
-	internal class TemplateWriter : ProtocolHandlerBase
+	internal partial class TemplateWriter : ProtocolHandlerBase
 	{
 		protected internal ConfigNode Record;
 		private string deferredContent;
@@ -836,25 +836,5 @@ namespace DataAccess {
 			return value;
 		}
 
-		/// <summary>
-		/// Pairs a display label with its type value for one field.
-		/// </summary>
-		protected internal sealed class FieldBinding {
-			public string Name;
-			public string Value;
-			public FieldBinding(string name, string value) {
-				this.Name = name;
-				this.Value = value;
-			}
-			static FieldBinding() {
-				QueryNormalizer2.RegisterResourceResolver();
-			}
-		}
-
-		internal sealed class ContextHolder {
-			internal BigNumber4 Context;
-			internal ContextHolder() {
-			}
-		}
 	}
 }

@@ -68,6 +68,7 @@ namespace DataAccess
 	internal class CommandBase { }
 	internal class CommandHeader { }
 	internal class CommandRunner { }
+	internal class CommandScriptRunner { }
 	internal class CompactEncryptor { }
 	internal class CompressingStream { }
 	internal class CompositePageProvider { }
@@ -252,6 +253,7 @@ namespace DataAccess
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
 	internal class SocketSession2 { }
+	internal class SqlCommandWriter { }
 	internal class SqlDbFactory
 	{
 		internal class QueryModifier { }
