@@ -15,6 +15,7 @@ namespace MelmeTro.core
 	internal class ClusterDataContext { }
 	internal class CommonErrorParser { }
 	internal class ConnectionConfig3 { }
+	internal class ConnectionPoolOptions { }
 	internal class ConnectionStringParser2 { }
 	internal class ConnPropCollection { }
 	internal class ConstantModifier { }
@@ -53,6 +54,10 @@ namespace MelmeTro.core
 	internal class ExtendedDateTime { }
 	internal class FeedFormatterAdapter { }
 	internal class FixedLengthParser { }
+	internal class FlattenEntity
+	{
+		internal class ႷႤ { }
+	}
 	internal class FlattenSchemaBuilder { }
 	internal class FlushStage { }
 	internal class FuncAliasModifier { }
@@ -103,6 +108,8 @@ namespace MelmeTro.core
 	internal class RsaPrivateKeyDecoder { }
 	internal class SchemaCollection { }
 	internal class SchemaRestrictions { }
+	// Also the type MIRORELSysContext's GetScriptManager returns; its members (IsBuiltIn) are declared nowhere.
+	internal class ScriptManager { }
 	internal class space { }
 	internal class SQLBrokerAppInfo { }
 	internal class SQLBrokerCliConfig { }
