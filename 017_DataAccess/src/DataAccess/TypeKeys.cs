@@ -72,6 +72,7 @@ namespace DataAccess
 	internal class CommandExecutor { }
 	internal class CommandHeader { }
 	internal class CommandRunner { }
+	internal class CommandScriptRunner { }
 	internal class CompactEncryptor { }
 	internal class CompressingStream { }
 	internal class CompositePageProvider { }
@@ -272,6 +273,7 @@ namespace DataAccess
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
 	internal class SocketSession2 { }
+	internal class SqlCommandWriter { }
 	internal class SqlDbFactory
 	{
 		internal class QueryModifier { }
