@@ -48,9 +48,9 @@ namespace DataAccess
 			return GetStoreType();
 		}
 
-		public string ႠႠ()
+		public byte[] ႠႠ()
 		{
-			return System.Text.Encoding.UTF8.GetString(GetStoreBytes());
+			return GetStoreBytes();
 		}
 
 		public string ႠႤ()
@@ -118,6 +118,24 @@ namespace DataAccess
 		public string ႣႣႭ()
 		{
 			return GetSignatureAlgorithm();
+		}
+
+		// The certificate chooser (MainForm) matches list entries by ႣႣႳ (the SHA-1 thumbprint,
+		// hex), shows ႣႨႥ (the serial number, as ConnectionDescriptor's ႣႨႥ over the same holder)
+		// and the encoded certificate ႼႨ.
+		public string ႣႣႳ()
+		{
+			return GetPublicKeyText();
+		}
+
+		public string ႣႨႥ()
+		{
+			return GetKeyParams();
+		}
+
+		public byte[] ႼႨ()
+		{
+			return GetEncoded();
 		}
 
 		/// <summary>

@@ -221,7 +221,7 @@ namespace MelmeTro.core
 		{
 			if (certificate != null)
 			{
-				WriteValues(text, name + "StoreType", certificate.ႠႷ(), name + "Store", certificate.ႠႠ(), name + "Password", certificate.ႠႤ(),
+				WriteValues(text, name + "StoreType", certificate.ႠႷ(), name + "Store", Encoding.UTF8.GetString(certificate.ႠႠ()), name + "Password", certificate.ႠႤ(),
 					name + "Subject", certificate.ႣႨႣ());
 			}
 		}
