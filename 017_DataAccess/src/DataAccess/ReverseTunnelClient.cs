@@ -86,6 +86,12 @@ namespace DataAccess
 				: new PrivateKeyFile(new MemoryStream(Encoding.UTF8.GetBytes(store)), storePassword);
 		}
 
+		// The store as bytes, as a Certificate gives it (ESSLFilter.SetSSLCert takes both forms).
+		public void SetSSHCert(int storeType, byte[] store, string storePassword, string subject)
+		{
+			SetSSHCert(storeType, Encoding.UTF8.GetString(store), storePassword, subject);
+		}
+
 		// The server's host key fingerprint (MD5 hex or SHA256 base64, as ssh prints them); empty accepts any key.
 		public void SetIdentity(string fingerprint)
 		{
