@@ -1,6 +1,6 @@
 namespace MelmeTro.core
 {
-	internal static class AsteriskResolver
+	internal static partial class AsteriskResolver
 	{
 		internal static System.Collections.ICollection Ⴀ<T0>(T0 table, int key1, char key2) where T0 : System.Collections.Hashtable
 		{
