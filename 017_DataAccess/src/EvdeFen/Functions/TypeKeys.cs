@@ -28,11 +28,13 @@ namespace EvdeFen.Functions
 	internal class ISDATE { }
 	internal class JSON_EXTRACT { }
 	internal class JSON_MIN { }
+	internal class JSON_SUM { }
 	internal class LAST_MONTH { }
 	internal class LAST_YEAR { }
 	internal class LDQUARTER { }
 	internal class LTRIM { }
 	internal class MONTH { }
+	internal class PacketBuffer { }
 	internal class PATINDEX { }
 	internal class QUARTER { }
 	internal class RADIANS { }
