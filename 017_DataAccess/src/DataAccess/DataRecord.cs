@@ -467,13 +467,13 @@ namespace DataAccess
 			{
 				throw new IOException(ReturnValueCommand.DecodeTableEntry(1079435018, 22, 3, 7L));
 			}
-			headerVersion = ArchiveReader.ReadUInt16(value, 0);
+			headerVersion = Remote.Common.CoreReader._2Bytes2Int_LE(value, 0);
 			if (headerVersion != 1 && headerVersion != 2)
 			{
 				throw new IOException(SqlExpression2.JoinStrings<object, object, object>(ResponseParser.DecodeStringFromTable(5, 851932186, '\u008C'), headerVersion, StringResolver.DecodeString(2L, null, 994157578, 7), 252, 235));
 			}
 			mode = value[4];
-			this.SetPageSize(ArchiveReader.ReadUInt16(value, 5));
+			this.SetPageSize(Remote.Common.CoreReader._2Bytes2Int_LE(value, 5));
 		}
 
 		/// <summary>
@@ -482,8 +482,8 @@ namespace DataAccess
 		/// </summary>
 		public void ParseRecord(byte[] value)
 		{
-			int format = ArchiveReader.ReadUInt16(value, 0);
-			int algorithm = ArchiveReader.ReadUInt16(value, 2);
+			int format = Remote.Common.CoreReader._2Bytes2Int_LE(value, 0);
+			int algorithm = Remote.Common.CoreReader._2Bytes2Int_LE(value, 2);
 			if (format != 2)
 			{
 				return;

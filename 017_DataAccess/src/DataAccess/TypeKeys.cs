@@ -20,6 +20,7 @@ namespace DataAccess
 	internal class AggregatePushdownMocker { }
 	internal class AliasResolver { }
 	internal class AlternateDbFactory { }
+	internal class ArchiveReader { }
 	internal class ArgumentHolder { }
 	internal class AssemblyMarker { }
 	internal class AuthSettings { }
@@ -318,6 +319,7 @@ namespace DataAccess
 	internal class WebformEventHandler { }
 	internal class WebUploadEventForwarder { }
 	internal class WorkItem { }
+	internal class WriterDecorator { }
 	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
