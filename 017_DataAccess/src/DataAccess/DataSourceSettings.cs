@@ -37,7 +37,7 @@ namespace DataAccess
         internal bool IsSealed;
         public bool HasPending;
 
-        protected internal ValueHolder ValueBox = new ValueHolder(false);
+        protected internal ConfigReader2 ValueBox = new ConfigReader2(false);
 
         protected internal ProtocolException PendingError;
 
@@ -132,25 +132,25 @@ namespace DataAccess
 
         public virtual void SetCount(int value)
         {
-            ValueBox.SetInt(value);
+            ValueBox.SetMode(value);
         }
 
         public virtual int GetCount()
         {
             int text;
-            text = ValueBox.GetInt();
+            text = ValueBox.GetCrLf();
             return text;
         }
 
         public virtual void SetText(string value)
         {
-            ValueBox.SetString(value);
+            ValueBox.ToBytesFromText(value);
         }
 
         public virtual string GetText()
         {
             IComparable value;
-            value = ValueBox.GetValue();
+            value = ValueBox.GetQuoteString();
             // Returns null when the stored value is not a string.
             return (object)value as string;
         }

@@ -43,7 +43,7 @@ namespace DataAccess
 
 		public bool IsDirty = false;
 
-		protected internal ValueHolder ValueStore = new ValueHolder(false);
+		protected internal ConfigReader2 ValueStore = new ConfigReader2(false);
 
 		protected internal ProtocolException PendingException = null;
 
@@ -192,22 +192,22 @@ namespace DataAccess
 
 		public virtual void SetCount(int value)
 		{
-			ValueStore.SetNumber(value);
+			ValueStore.SetMode(value);
 		}
 
 		public virtual int GetCount()
 		{
-			return ValueStore.GetNumber();
+			return ValueStore.GetCrLf();
 		}
 
 		public virtual void SetLabel(string value)
 		{
-			ValueStore.SetText(value);
+			ValueStore.ToBytesFromText(value);
 		}
 
 		public virtual string GetText()
 		{
-			return ValueStore.GetText();
+			return ValueStore.GetQuoteString();
 		}
 
 		/// <summary>
