@@ -27,6 +27,7 @@ namespace DataAccess
 	internal class BasePushOptimizer { }
 	internal class BatchProcessor { }
 	internal class BatchStatement { }
+	internal class BigEndianHasher { }
 	internal class BinaryExpression2 { }
 	internal class BitStream { }
 	internal class BlockEncoder4 { }
