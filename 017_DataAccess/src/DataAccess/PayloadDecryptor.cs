@@ -4,7 +4,7 @@ namespace DataAccess
 	/// Triple DES (CBC) decryption of a password-protected payload: 015's TripleDesHelper under
 	/// 017's name.
 	/// </summary>
-	internal sealed class PayloadDecryptor
+	internal static partial class PayloadDecryptor
 	{
 		internal static byte[] Decrypt(byte[] data, byte[] key, byte[] iv)
 		{

@@ -39,7 +39,9 @@ namespace DataAccess
 		internal class CursorState { }
 		internal class ValueReader { }
 	}
+	internal class BufferedSocketBase { }
 	internal class BufferedStream { }
+	internal class BufferedTransport { }
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
 	internal class CacheResetStatement { }
@@ -55,6 +57,7 @@ namespace DataAccess
 	internal class ChannelState2 { }
 	internal class ChannelTokens { }
 	internal class CloneTableHandler { }
+	internal class ClusterChannel { }
 	internal class CmsPropertyHolder { }
 	internal class CodecHelpers { }
 	internal class ColumnBinder
@@ -67,12 +70,15 @@ namespace DataAccess
 	internal class ColumnTypeInfoFunction { }
 	internal class ColumnWriter { }
 	internal class CommandBase { }
+	internal class CommandExecutor { }
 	internal class CommandHeader { }
 	internal class CommandRunner { }
+	internal class CommandScriptRunner { }
 	internal class CompactEncryptor { }
 	internal class CompressingStream { }
 	internal class CompositePageProvider { }
 	internal class ConnectionPool2 { }
+	internal class ConnectionProfile { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
 	internal class DaemonMetadataProvider { }
@@ -98,6 +104,7 @@ namespace DataAccess
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
 	internal class ErrorTable { }
+	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
 	internal class FileDialogHelper { }
@@ -135,6 +142,7 @@ namespace DataAccess
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateStream { }
+	internal class InnerStream2 { }
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
@@ -155,8 +163,11 @@ namespace DataAccess
 	internal class LogServiceAdapter { }
 	internal class LookupTableSet { }
 	internal class MarkerType { }
+	internal class Message2 { }
 	internal class MessageBase2 { }
+	internal class MessageBuilder3 { }
 	internal class MessageHolder { }
+	internal class MessageTable { }
 	internal class MockingQueryRewriter { }
 	internal class MirorelItemReader
 	{
@@ -199,6 +210,7 @@ namespace DataAccess
 	internal class OpmlRssReader { }
 	internal class PacketWriter2 { }
 	internal class PairEncoder { }
+	internal class ParameterizedQueryModifier { }
 	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }
 	internal class ParentTelnetHandler { }
@@ -244,19 +256,25 @@ namespace DataAccess
 	internal class ServerSettings { }
 	internal class SessionChannel { }
 	internal class SessionHandler4 { }
+	// Also the owner type TunnelSession tests its owner against (and keeps in its decrypt context);
+	// nothing implements it.
+	internal interface SessionOwner { }
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
 	internal class SettingsStore { }
+	internal class SexecClient { }
 	internal class SftpServerAdapter { }
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
 	internal class SmimeCipherStream { }
 	internal class SmimeSession { }
+	internal class SocketTransfer { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
 	internal class SocketSession2 { }
+	internal class SqlCommandWriter { }
 	internal class SqlDbFactory
 	{
 		internal class QueryModifier { }
