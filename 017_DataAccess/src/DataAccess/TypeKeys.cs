@@ -101,6 +101,7 @@ namespace DataAccess
 	internal class EmptyResultStatement { }
 	internal class EncodingKeySource { }
 	internal class EncryptedEnvelopeStream { }
+	internal class EncryptedReadStream2 { }
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
@@ -142,6 +143,7 @@ namespace DataAccess
 	internal class ICacheItem { }
 	internal class IndexBlock { }
 	internal class IndexSegment { }
+	internal class InflateReader { }
 	internal class InflateStream { }
 	internal class InnerStream2 { }
 	internal class IntFieldSerializer { }
