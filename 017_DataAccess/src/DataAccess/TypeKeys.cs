@@ -152,6 +152,7 @@ namespace DataAccess
 	internal class ItemMarker { }
 	internal class JoinDesc { }
 	internal class JsonStreamRow { }
+	internal class KerberosClient { }
 	internal class KeyScheduleEntry
 	{
 		internal class ႷႭႳ { }
