@@ -846,6 +846,11 @@ namespace DataAccess
 		{
 			WriteIdentifier(text, tag);
 		}
+
+		public void ႠႳ(string text, int tag)
+		{
+			WriteIdentifier(text, tag);
+		}
 		#endregion
 
 

@@ -158,6 +158,9 @@ namespace DataAccess
 			this.provider.WriteFlagEntry(encoded, subject, issuer, serialNumber, hasPrivateKey);
 		}
 
+		// A decoder type key (NativeCrypto).
+		internal class ႳႥႷ { }
+
 		private sealed class EventRelay : App.Messaging.ExportLogger
 		{
 			private readonly nsoftware.core.ICertmgrEvents events;

@@ -19,7 +19,7 @@ namespace DataAccess
 		/// </summary>
 		private void WriteEntries(DigestBuilder entry, ItemList chain)
 		{
-			object obj = this.GetKeyName(entry);
+			object obj = GetKeyName(entry);
 			IConvertible convertible = this.GetSourceName(entry);
 			// When key name equals source name the entry is treated as its own issuer, so the walk
 			// stops without adding anything.
@@ -29,13 +29,13 @@ namespace DataAccess
 				for (int i = 0; i < this.Entries.CountItems(); i++)
 				{
 					object obj2 = this.Entries.GetValueAt(i);
-					object obj3 = this.GetKeyName((obj2 as SqlSettings).ActiveSession);
+					object obj3 = GetKeyName((obj2 as SqlSettings).ActiveSession);
 					bool flag2 = SmpSessionTable.KeysEqual<string, string>((string)convertible, obj3 as string, 'P', '>');
 					if (flag2)
 					{
 						// Candidates are only decoded once their key name matches this entry's
 						// source name, so non-matching entries cost no decryption.
-						string text = StringDecoder.DecryptWithKey(this.GetPayloadBytes(((SqlSettings)obj2).ActiveSession), ResponseParser.DecodeStringFromTable(6, 851946228, 'ò'));
+						byte[] text = StringDecoder.DecryptWithKey(this.GetPayloadBytes(((SqlSettings)obj2).ActiveSession), ResponseParser.DecodeStringFromTable(6, 851946228, 'ò'));
 						ConnectionDescriptor descriptor = new ConnectionDescriptor(text);
 						try
 						{
@@ -70,7 +70,7 @@ namespace DataAccess
 			for (int i = 0; i < this.Entries.CountItems(); i++)
 			{
 				object obj = ((SqlSettings)this.Entries.GetValueAt(i)).ActiveSession;
-				writer.AddRow(StringDecoder.DecryptWithKey(this.GetPayloadBytes(obj as DigestBuilder), ResponseParser.DecodeStringFromTable(4, 851946230, ';')), this.GetKeyName(obj as DigestBuilder), this.GetSourceName(obj as DigestBuilder), this.GetDescriptionText(obj as DigestBuilder), false);
+				writer.AddRow(StringDecoder.DecryptWithKey(this.GetPayloadBytes(obj as DigestBuilder), ResponseParser.DecodeStringFromTable(4, 851946230, ';')), GetKeyName(obj as DigestBuilder), this.GetSourceName(obj as DigestBuilder), this.GetDescriptionText(obj as DigestBuilder), false);
 			}
 		}
 

@@ -6,13 +6,13 @@ namespace DataAccess
     internal partial class ConnectionStringParser3 : DataChannelBase, IClientSession
     {
         /// <summary>
-        /// Parses the given bytes into a new CmsRecipientItem.
+        /// Parses the given bytes into a new DigestBuilder.
         /// </summary>
         /// <param name="decodedBytes" >The byte array to decode.</param>
-        private static CmsRecipientItem ParseDerBlob(Byte[] decodedBytes)
+        private static DigestBuilder ParseDerBlob(Byte[] decodedBytes)
         {
-            CmsRecipientItem ans =
-                new CmsRecipientItem();
+            DigestBuilder ans =
+                new DigestBuilder();
             ans.ႭႠႳ(decodedBytes);
             return ans;
         }

@@ -70,6 +70,11 @@ namespace DataAccess
 			}
 		}
 
+		public void ႭႠႳ(byte[] data)
+		{
+			Parse(data);
+		}
+
 		public virtual int ParseFrame(byte[] data, int offset)
 		{
 			if (IsDone)

@@ -51,6 +51,7 @@ namespace DataAccess
 	{
 		internal class CertificateEntry { }
 	}
+	internal class CertificateStoreHandler { }
 	internal class ChaCha20Algorithm { }
 	internal class ChannelHelper { }
 	internal class ChannelSession { }
