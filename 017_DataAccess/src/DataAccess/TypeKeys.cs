@@ -260,6 +260,7 @@ namespace DataAccess
 	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
+	internal class SessionCommandHandler { }
 	internal class SessionHandler4 { }
 	// Also the owner type TunnelSession tests its owner against (and keeps in its decrypt context);
 	// nothing implements it.

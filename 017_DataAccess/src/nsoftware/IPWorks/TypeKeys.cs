@@ -18,5 +18,6 @@ namespace nsoftware.IPWorks
 	internal class EPOP { }
 	internal class ESNPP { }
 	internal class ESOAP { }
+	internal class EXML { }
 	internal class EXMPP { }
 }
