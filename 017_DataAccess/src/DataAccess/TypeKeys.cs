@@ -103,6 +103,7 @@ namespace DataAccess
 	internal class EncodingKeySource { }
 	internal class EncryptedEnvelopeStream { }
 	internal class EncryptedReadStream2 { }
+	internal class EncryptingStream { }
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
