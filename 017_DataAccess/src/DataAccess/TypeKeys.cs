@@ -255,6 +255,7 @@ namespace DataAccess
 	internal class ScriptInvoker { }
 	internal class SecondaryDbFactory { }
 	internal class SecTrustResultType { }
+	internal class SecureConnection { }
 	internal class SecureRandom { }
 	internal class SecureSession2 { }
 	internal class SeekableCursor { }
