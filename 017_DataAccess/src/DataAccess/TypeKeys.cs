@@ -82,6 +82,7 @@ namespace DataAccess
 	internal class ConnectionProfile { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
+	internal class CursorSerializer { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
