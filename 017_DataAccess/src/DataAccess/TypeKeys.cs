@@ -173,6 +173,7 @@ namespace DataAccess
 	internal class MessageBuilder3 { }
 	internal class MessageHolder { }
 	internal class MessageTable { }
+	internal class MimeSession { }
 	internal class MockingQueryRewriter { }
 	internal class MirorelItemReader
 	{
@@ -214,6 +215,7 @@ namespace DataAccess
 	internal class OpmlEventForwarder { }
 	internal class OpmlRssReader { }
 	internal class PacketWriter2 { }
+	internal class PagedStreamBuffer { }
 	internal class PairEncoder { }
 	internal class ParameterizedQueryModifier { }
 	internal class ParameterSet { }
@@ -274,6 +276,10 @@ namespace DataAccess
 	internal class SignedKeyDecoder { }
 	internal class SmimeCipherStream { }
 	internal class SmimeSession { }
+	internal class SocketConnection2
+	{
+		internal class CallbackState { }
+	}
 	internal class SocketTransfer { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
@@ -314,6 +320,7 @@ namespace DataAccess
 	internal class TextPager { }
 	internal class TextRecord { }
 	internal class TftpTransfer { }
+	internal class ThrottledStream { }
 	internal class TimedLoader { }
 	internal class TlsHandshakePump
 	{
