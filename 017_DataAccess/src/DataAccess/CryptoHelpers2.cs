@@ -305,6 +305,14 @@ namespace DataAccess
 			output.AppendText(text.ToString());
 		}
 
+		/// <summary>Appends count bytes of data from offset as they are.</summary>
+		public static void WriteSlice(ByteBuffer6 output, byte[] data, int offset, int count)
+		{
+			byte[] slice = new byte[count];
+			Buffer.BlockCopy(data, offset, slice, 0, count);
+			output.AppendBytes(slice);
+		}
+
 		public static void WriteStringBytes(ByteBuffer6 output, string text)
 		{
 			output.AppendBytes(Encoding.UTF8.GetBytes(text));
