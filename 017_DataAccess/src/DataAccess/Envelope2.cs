@@ -4,7 +4,7 @@ namespace DataAccess
 {
     #region Envelope2
 
-    internal class Envelope2 : RecordBase
+    internal partial class Envelope2 : RecordBase
     {
         #region поля
 
