@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using App.Messaging;
 
 namespace DataAccess
 {

@@ -1,5 +1,6 @@
 namespace DataAccess {
     using System;
+    using App.Messaging;
     
     
     internal sealed partial class ArchiveReader2 : ConnectionHandler2 {

@@ -1,6 +1,7 @@
 namespace DataAccess {
     using System;
     using System.IO;
+    using App.Messaging;
     
     
     internal sealed class XmlEventWriter : ConnectionHandler2 {
