@@ -121,7 +121,6 @@ namespace DataAccess
 		internal class WindowFrame { }
 	}
 	internal class ForwardEntry { }
-	internal class FunctionPredicate { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
 	{
@@ -239,6 +238,7 @@ namespace DataAccess
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
 	internal class RangeSet { }
+	internal class ReadCursor { }
 	internal class ReaderLoader { }
 	internal class RecordCursor { }
 	internal class ReportFormatter { }
