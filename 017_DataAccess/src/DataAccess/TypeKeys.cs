@@ -310,6 +310,7 @@ namespace DataAccess
 		internal class ႷႭႨ { }
 	}
 	internal class SymmetricStream { }
+	internal class SyncSession { }
 	internal class SyslogSession { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
