@@ -83,6 +83,7 @@ namespace DataAccess
 	internal class ConnectionProfile { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
+	internal class CursorSerializer { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
@@ -173,6 +174,7 @@ namespace DataAccess
 	internal class MessageBuilder3 { }
 	internal class MessageHolder { }
 	internal class MessageTable { }
+	internal class MimeSession { }
 	internal class MockingQueryRewriter { }
 	internal class MirorelItemReader
 	{
@@ -214,6 +216,7 @@ namespace DataAccess
 	internal class OpmlEventForwarder { }
 	internal class OpmlRssReader { }
 	internal class PacketWriter2 { }
+	internal class PagedStreamBuffer { }
 	internal class PairEncoder { }
 	internal class ParameterizedQueryModifier { }
 	internal class ParameterSet { }
@@ -277,6 +280,10 @@ namespace DataAccess
 	internal class SignedKeyDecoder { }
 	internal class SmimeCipherStream { }
 	internal class SmimeSession { }
+	internal class SocketConnection2
+	{
+		internal class CallbackState { }
+	}
 	internal class SocketTransfer { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
@@ -307,6 +314,7 @@ namespace DataAccess
 		internal class ႷႭႨ { }
 	}
 	internal class SymmetricStream { }
+	internal class SyncSession { }
 	internal class SyslogSession { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
@@ -317,6 +325,7 @@ namespace DataAccess
 	internal class TextPager { }
 	internal class TextRecord { }
 	internal class TftpTransfer { }
+	internal class ThrottledStream { }
 	internal class TimedLoader { }
 	internal class TlsHandshakePump
 	{
