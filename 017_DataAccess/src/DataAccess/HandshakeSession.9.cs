@@ -48,7 +48,7 @@ namespace DataAccess
             {
                 WriteMessage(QueryPreparationStatement.ConcatenateValues<string, string>(TDS_Token.DecodeCachedString(typeof(Sqlite3.dxWalCallback), 1, 1094144987), CipherTables.ErrorMessageFor(selected), 135, 145));
             }
-            context.LastSegment.CipherSuite = selected;
+            context.LastSegment.ServerMacLength = selected;
             if (remaining > 0)
             {
                 ItemList firstIds = new ItemList();

@@ -3,7 +3,8 @@ namespace DataAccess
 	/// <summary>
 	/// One direction of a TLS server connection's record layer (TlsSessionState.ReadCipher and
 	/// WriteCipher): its copy of the chosen cipher suite with the keys, the compression method and
-	/// whether the keys are in force. The flag set by ႠႣ goes to every copy of the suite it makes.
+	/// whether the keys are in force, and the record sequence number. The flag set by ႠႣ goes to
+	/// every copy of the suite it makes.
 	/// </summary>
 	internal sealed class HashTransform
 	{
@@ -14,6 +15,8 @@ namespace DataAccess
 		private int compression;
 
 		private bool active;
+
+		private long sequence;
 
 		public void ႠႣ(bool value)
 		{
@@ -43,15 +46,28 @@ namespace DataAccess
 			return compression;
 		}
 
-		/// <summary>Puts the keys in force.</summary>
+		/// <summary>Puts the keys in force and starts the sequence numbers again at 0.</summary>
 		public void ႠႷ()
 		{
 			active = true;
+			sequence = 0L;
 		}
 
 		public bool IsFinished()
 		{
 			return active;
+		}
+
+		/// <summary>The sequence number of the next record (then counts on).</summary>
+		public long NextSequenceNumber()
+		{
+			return sequence++;
+		}
+
+		/// <summary>The IV the AEAD nonces are made from.</summary>
+		public byte[] GetFixedIV()
+		{
+			return Inner.GetSalt();
 		}
 
 		public void WriteBlock(byte[] key, byte[] iv)

@@ -27,6 +27,8 @@ namespace DataAccess
         public byte[] FirstTrafficIv;
         public byte[] SecondTrafficKey;
         public byte[] SecondTrafficIv;
+        // The TLS 1.3 exporter master secret, derived beside the traffic keys (nothing reads it).
+        public byte[] ehc;
         public int ClientMacLength;
         public byte[] FinishedLabel;
         public int ServerMacLength;

@@ -98,6 +98,7 @@ namespace DataAccess
 	internal class DirListingItem { }
 	internal class DispositionLine { }
 	internal class DistinctValueSet { }
+	internal partial class DsaKeyDecoder { }
 	internal class EmptyResultStatement { }
 	internal class EncodingKeySource { }
 	internal class EncryptedEnvelopeStream { }
@@ -222,6 +223,7 @@ namespace DataAccess
 	internal class PassThroughTransform { }
 	internal class PatternFilter { }
 	internal class PayloadBuffer { }
+	internal partial class PayloadWriter { }
 	internal class PlainPump { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
