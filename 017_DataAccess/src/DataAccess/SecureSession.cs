@@ -388,7 +388,7 @@ namespace DataAccess
 			session.SetBufferSize(this.ReadInt32());
 			session.SetTimeoutMs(this.GetLength());
 			session.SetConnected2(((BufferedDataStream)this).GetValue2());
-			session.SetPosition(this.GetPosition4());
+			session.SetPosition(this.GetPosition());
 			session.SetCount(((DeferredResult)this).GetCount());
 			session.SetLabel(((DeferredResult)this).GetText());
 			session.SetTag(((ConnectionBuffer)this).GetValue2());

@@ -52,6 +52,7 @@ namespace DataAccess
 		internal class CertificateEntry { }
 	}
 	internal class ChaCha20Algorithm { }
+	internal partial class ChainedReader { }
 	internal class ChannelHelper { }
 	internal class ChannelSession { }
 	internal class ChannelSetup { }
@@ -86,6 +87,7 @@ namespace DataAccess
 	internal class DataConfig { }
 	internal class DataConnection { }
 	internal class DataExporter { }
+	internal partial class DataSession { }
 	internal class DataSourceConnection { }
 	internal class DateFunctions { }
 	internal class DateTimeHolder { }
@@ -100,6 +102,10 @@ namespace DataAccess
 	internal class DistinctValueSet { }
 	internal partial class DsaKeyDecoder { }
 	internal class EmptyResultStatement { }
+	internal partial class EncoderFactory
+	{
+		internal class PairEncoder { }
+	}
 	internal class EncodingKeySource { }
 	internal class EncryptedEnvelopeStream { }
 	internal class EncryptedReadStream2 { }
@@ -136,6 +142,7 @@ namespace DataAccess
 		internal class TimerHandler { }
 		internal class TokenHandler { }
 	}
+	internal class HandshakeSession2 { }
 	internal class Hash384Algorithm { }
 	internal class HeaderFilter { }
 	internal class HeaderToken { }
@@ -239,7 +246,9 @@ namespace DataAccess
 	internal class QueryTokenizer { }
 	internal class RangeSet { }
 	internal class ReaderLoader { }
+	internal class ReaderSession { }
 	internal class RecordCursor { }
+	internal class RecordWriter { }
 	internal class ReportFormatter { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }

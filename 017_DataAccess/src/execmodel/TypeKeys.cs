@@ -48,6 +48,7 @@ namespace execmodel
 	internal class StatementExecutor { }
 	internal class StatementVisitor<T1, T2> { }
 	internal class SubQueryExecutor { }
+	internal partial class SynthesizedQuery { }
 	internal class UnaryFunc { }
 	internal class UnionRowset { }
 	internal class UnionStatement

@@ -41,6 +41,7 @@ namespace EvdeFen.Functions
 	internal class REPLACE { }
 	internal class REPLICATE { }
 	internal class RIGHT { }
+	internal class SIGN { }
 	internal class STARTSWITH { }
 	internal class STRTODATE { }
 	internal class SYSDATETIME { }

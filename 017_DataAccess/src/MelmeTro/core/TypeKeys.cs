@@ -97,6 +97,7 @@ namespace MelmeTro.core
 	internal class prod { }
 	internal class PropertyIterator { }
 	internal class ProviderFunctionsFilter { }
+	internal class QueryStatus { }
 	internal class RecordItem { }
 	internal class RequestState { }
 	internal class ResourceWrapper { }
