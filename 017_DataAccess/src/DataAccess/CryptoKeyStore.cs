@@ -86,6 +86,16 @@ namespace DataAccess
             this.keysInitialized = true;
         }
 
+        public void ႳႠႳ(RSAParameters value)
+        {
+            setRSAPublicKey(value);
+        }
+
+        public short Ⴀ
+        {
+            get { return Version; }
+        }
+
         public int GetRsaKeySize()
         {
             if (Handshake != null)

@@ -1,9 +1,8 @@
 namespace DataAccess
 {
 	/// <summary>
-	/// A decoder type key and the outer type of a holder the obfuscator moved here. The TLS
-	/// record state that ChannelSession4 and CryptoKeyStore call on it (Cipher, Suite,
-	/// NextSequenceNumber, GetFixedIV, Activate ...) exists nowhere yet.
+	/// A decoder type key and the outer type of a holder the obfuscator moved here (its record
+	/// state is PageHandle.cs).
 	/// </summary>
 	internal partial class PageHandle
 	{
