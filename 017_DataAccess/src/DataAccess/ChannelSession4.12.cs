@@ -34,7 +34,7 @@ namespace DataAccess {
                     target = new Certificate(9, subjects as string, ResponseParser.DecodeStringAlternate(1, 333513043, '×'), certificate.ႣႨႣ());
                 }
 
-                int result = evaluator.ႨႳ((Certificate)target, Query);
+                int result = evaluator.Authenticate((Certificate)target, Query);
                 // A non-zero evaluator result can still be overturned, but only when a trusted
                 // list is configured in Suffix. The chain is then rebuilt, and its last element is
                 // compared against each configured entry.
@@ -95,7 +95,7 @@ namespace DataAccess {
 
                 // Key usage is checked only when a label is set, the transform allows it and the
                 // certificate carries a usage value. The usage is upper-cased before comparison.
-                if (!ByteConverter.IsNullOrEmptyText(context.Label) && context.Transform.ႠႥ() && certificate != null && certificate.ႣႣႭ() != null) {
+                if (!ByteConverter.IsNullOrEmptyText(context.Label) && context.Transform.IsVersion771() && certificate != null && certificate.ႣႣႭ() != null) {
                     object usage = EvdeFen.Functions.UPPER.Ⴈ<string>(certificate.ႣႣႭ(), 525, 589);
                     bool allowed = true;
                     if (MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase((string)usage, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 0, 675233744))) {
@@ -199,7 +199,7 @@ namespace DataAccess {
             (buffer as BinaryBuffer).WriteInt16Value(session.Version);
             (buffer as BinaryBuffer).WriteInt16(length);
             (buffer as BinaryBuffer).WriteRange(data, offset, length);
-            System.Array hash = handle.Current.ႠႠ((buffer as BinaryBuffer).ToArray());
+            System.Array hash = handle.Current.ComputeHash((buffer as BinaryBuffer).ToArray());
             return (byte[])(object)hash;
         }
     }

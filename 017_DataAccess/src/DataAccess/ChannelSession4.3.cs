@@ -24,9 +24,9 @@ namespace DataAccess {
 
             int length = input.ReadInt16();
             BinaryBuffer plain = new BinaryBuffer();
-            int blockSize = session.ReadCipher.Cipher.GetBlockSize();
+            int blockSize = session.ReadCipher.Cipher.GetBlockSizeBytes();
 
-            if (session.ReadCipher.Cipher.IsAead()) {
+            if (session.ReadCipher.Cipher.IsBlockMode()) {
                 BinaryBuffer nonce = new BinaryBuffer();
                 BinaryBuffer additionalData = new BinaryBuffer();
                 long sequence = session.ReadCipher.NextSequenceNumber();
@@ -51,11 +51,11 @@ namespace DataAccess {
 
                 // Init must run before Encrypt, and the sequence was advanced just above, so each
                 // record gets a new nonce; reusing a sequence would repeat the nonce.
-                session.ReadCipher.Cipher.Init(nonce.ToArray(), additionalData.ToArray(), null);
+                session.ReadCipher.Cipher.TransformBlocks(nonce.ToArray(), additionalData.ToArray(), null);
 
                 this.LogHexDump(TDS.Core.TDS_Token.DecodeCachedString(typeof(CipherTransform), 6, 1094133657), nonce.ToArray());
                 this.LogHexDump(StringResolver.DecodeString(4L, null, 994091455, 1), additionalData.ToArray());
-                this.LogHexDump(MelmeTro.core.ConnectionOption.DecodeString(15, 1116060979, 4), session.ReadCipher.Cipher.GetParameters());
+                this.LogHexDump(MelmeTro.core.ConnectionOption.DecodeString(15, 1116060979, 4), session.ReadCipher.Cipher.ExportKey());
 
                 byte[] data = (byte[])input.ReadBytes(length);
 
@@ -74,7 +74,7 @@ namespace DataAccess {
                     this.LogHexDump(ResponseParser.DecodeStringAlternate(3, 333550666, '\u008D'), inner);
                 }
 
-                byte[] encrypted = (byte[])session.ReadCipher.Cipher.Encrypt(data);
+                byte[] encrypted = (byte[])session.ReadCipher.Cipher.EncryptData(data);
                 this.LogHexDump(ReturnValueCommand.DecodeTableEntry(1079429100, 23, 6, 6L), encrypted);
 
                 BinaryBuffer record = CreateBuffer(contentType, version);
@@ -94,7 +94,7 @@ namespace DataAccess {
             } else {
                 // For block ciphers on sessions where IsAtLeastVersion770 holds, a random
                 // block-sized prefix goes in front of the body.
-                if (!session.ReadCipher.Cipher.IsStreamCipher() && session.IsAtLeastVersion770())
+                if (!session.ReadCipher.Cipher.IsStreamMode() && session.IsAtLeastVersion770())
                     plain.WriteAll((byte[])CryptoHelper.CreateRandomBytes(blockSize));
 
                 byte[] data = (byte[])input.ReadBytes(length);
@@ -105,7 +105,7 @@ namespace DataAccess {
                 // being built.
                 WriteTransformed(data, plain, sequence, contentType);
 
-                if (!session.ReadCipher.Cipher.IsStreamCipher()) {
+                if (!session.ReadCipher.Cipher.IsStreamMode()) {
                     // Padding plus its length byte fills the data out to a whole block. Example:
                     // blockSize 16 and length 37 give 37 + 1 = 38, 38 % 16 = 6, padding 10, so 37
                     // + 10 + 1 = 48 bytes. A result equal to blockSize is cut to 0, and then only
@@ -121,7 +121,7 @@ namespace DataAccess {
                     plain.WriteByteValue(padding);
                 }
 
-                byte[] encrypted = (byte[])session.ReadCipher.Cipher.Encrypt(plain.ToArray());
+                byte[] encrypted = (byte[])session.ReadCipher.Cipher.EncryptData(plain.ToArray());
                 BinaryBuffer record = CreateBuffer(contentType, version);
 
                 record.WriteInt16(encrypted.Length);

@@ -240,7 +240,7 @@ namespace DataAccess
                         state = 18;
                         break;
                     case 37:
-                        handshakeDigest = context.Transform.Handshake.GetDigest();
+                        handshakeDigest = context.Transform.Handshake.EncodeResult();
                         this.LogHexDump(MelmeTro.core.ConnectionOption.DecodeString(14, 1116060198, 3), handshakeDigest as byte[]);
                         state = readerCodes[73];
                         break;
@@ -265,7 +265,7 @@ namespace DataAccess
                         // WriteKey is cleared here, so the check in state 13 sees null on this
                         // path and state 10 then installs the fresh all-zero secret.
                         context.Transform.WriteKey = null;
-                        context.Transform.Handshake.Complete();
+                        context.Transform.Handshake.ProcessBlock();
                         state = 37;
                         break;
                 }

@@ -181,7 +181,7 @@ namespace DataAccess
                 message.WriteByteValue(store.KeyData.Length);
                 message.WriteAll(store.KeyData);
             }
-            message.WriteInt16(store.WriteCipher.Ⴐ.ႷႷႥ());
+            message.WriteInt16(store.WriteCipher.Ⴐ.GetId());
             if (!this.IsReady)
             {
                 message.WriteByteValue(store.WriteCipher.ႳႠႠ());
@@ -227,7 +227,7 @@ namespace DataAccess
                 message.WriteAll(algorithms);
             }
             ConditionEvaluator evaluator = new ConditionEvaluator();
-            MelmeTro.core.j2cs.JavaVector authorities = (MelmeTro.core.j2cs.JavaVector)(object)evaluator.ႠႣ();
+            MelmeTro.core.j2cs.JavaVector authorities = (MelmeTro.core.j2cs.JavaVector)(object)evaluator.GetEntries();
             // The authorities list length is not known until the loop ends. A zero placeholder is
             // written here and patched at 216.
             int lengthPosition = message.GetPosition();

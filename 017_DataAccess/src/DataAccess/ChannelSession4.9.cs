@@ -9,8 +9,8 @@ namespace DataAccess
 		{
 			// The ciphers are reset first, then the write, read and MAC blocks are derived in this
 			// order, and only then are both ciphers finalized.
-			a.WriteCipher.ႣႠႠ(a.WriteCipher.Ⴐ.ႷႷႥ());
-			a.ReadCipher.ႣႠႠ(a.ReadCipher.Ⴐ.ႷႷႥ());
+			a.WriteCipher.ႣႠႠ(a.WriteCipher.Ⴐ.GetId());
+			a.ReadCipher.ႣႠႠ(a.ReadCipher.Ⴐ.GetId());
 			a.ProcessWriteBlocks(a.WriteIv, a.ReadIv);
 			a.ProcessReadBlocks(a.Secret, a.Random);
 			a.ProcessMacBlocks(a.ReadIv, a.Random);
@@ -105,7 +105,7 @@ namespace DataAccess
 		}
 		private void ProcessMessages()
 		{
-			switch (this.context.Transform.WriteCipher.Ⴐ.ႠႠ())
+			switch (this.context.Transform.WriteCipher.Ⴐ.GetFeedbackSize())
 			{
 			// For case 2, parameters are only sent when the transform reports a large RSA key.
 			// Cases 5 to 10 send key-agreement values instead. Any other value sends nothing.
@@ -145,7 +145,7 @@ namespace DataAccess
 			byte[] array2 = (byte[])buffer.ToArray();
 			BinaryBuffer buffer2 = (BinaryBuffer)this.CreateTokenBuffer(12);
 			buffer2.WriteAll(array2);
-			bool flag = this.context.Transform.WriteCipher.Ⴐ.ႷႷႣ();
+			bool flag = this.context.Transform.WriteCipher.Ⴐ.IsNumericType();
 			string text;
 			if (flag)
 			{
@@ -184,7 +184,7 @@ namespace DataAccess
 		private void SendSessionKey()
 		{
 			CipherTransform4 handshake = CipherTransform4.CreateAlternate();
-			handshake.ProcessMessage(this.context.Transform.WriteCipher.Ⴐ.ႷႷႨ(), this.context.Length, false);
+			handshake.ProcessMessage(this.context.Transform.WriteCipher.Ⴐ.IsTextType(), this.context.Length, false);
 			byte[] array = CryptoKeyStore.TrimLeadingZero(handshake.GetInput());
 			byte[] array2 = (byte[])handshake.GetOutputArray();
 			byte[] o = CryptoKeyStore.TrimLeadingZero(handshake.GetOutputBytes());
@@ -201,9 +201,9 @@ namespace DataAccess
 			BinaryBuffer buffer2 = (BinaryBuffer)this.CreateTokenBuffer(12);
 			buffer2.WriteAll(array3);
 			// The signature block is written only when this check is false.
-			if (!this.context.Transform.WriteCipher.Ⴐ.ႷႷႳ())
+			if (!this.context.Transform.WriteCipher.Ⴐ.IsAeadMode())
 			{
-				bool flag = this.context.Transform.WriteCipher.Ⴐ.ႷႷႣ();
+				bool flag = this.context.Transform.WriteCipher.Ⴐ.IsNumericType();
 				string text;
 				if (flag)
 				{
@@ -240,7 +240,7 @@ namespace DataAccess
 		}
 		private void DispatchOutgoing()
 		{
-			switch (this.context.Transform.ReadCipher.Ⴐ.ႠႠ())
+			switch (this.context.Transform.ReadCipher.Ⴐ.GetFeedbackSize())
 			{
 			case 1:
 			case 2:
