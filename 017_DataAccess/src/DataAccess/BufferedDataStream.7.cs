@@ -24,8 +24,8 @@ namespace DataAccess
 						session.SetDescription(this.ServerName);
 						session.SetToken(this.state.Text);
 						session.SetLabel(this.SessionToken);
-						session.SetIsEmpty(this.state.IsEmpty);
-						session.SetMode(this.Mode);
+						session.SetHasValue(this.state.IsEmpty);
+						session.SetLength(this.Mode);
 						session.SetQuery(this.state.Version);
 						// A pending request is kept only if it matches the session kind this path
 						// builds.
