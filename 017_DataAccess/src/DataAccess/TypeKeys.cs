@@ -53,6 +53,7 @@ namespace DataAccess
 	}
 	internal class CertificateStoreHandler { }
 	internal class ChaCha20Algorithm { }
+	internal partial class ChainedReader { }
 	internal class ChannelHelper { }
 	internal class ChannelSession { }
 	internal class ChannelSetup { }
@@ -84,10 +85,12 @@ namespace DataAccess
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
 	internal class CursorSerializer { }
+	internal class CustomHashAlgorithm { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
 	internal class DataExporter { }
+	internal partial class DataSession { }
 	internal class DataSourceConnection { }
 	internal class DateFunctions { }
 	internal class DateTimeHolder { }
@@ -100,7 +103,12 @@ namespace DataAccess
 	internal class DirListingItem { }
 	internal class DispositionLine { }
 	internal class DistinctValueSet { }
+	internal partial class DsaKeyDecoder { }
 	internal class EmptyResultStatement { }
+	internal partial class EncoderFactory
+	{
+		internal class PairEncoder { }
+	}
 	internal class EncodingKeySource { }
 	internal class EncryptedEnvelopeStream { }
 	internal class EncryptedReadStream2 { }
@@ -137,6 +145,7 @@ namespace DataAccess
 		internal class TimerHandler { }
 		internal class TokenHandler { }
 	}
+	internal class HandshakeSession2 { }
 	internal class Hash384Algorithm { }
 	internal class HeaderFilter { }
 	internal class HeaderToken { }
@@ -226,6 +235,7 @@ namespace DataAccess
 	internal class PassThroughTransform { }
 	internal class PatternFilter { }
 	internal class PayloadBuffer { }
+	internal partial class PayloadWriter { }
 	internal class PlainPump { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
@@ -242,7 +252,9 @@ namespace DataAccess
 	internal class RangeSet { }
 	internal class ReadCursor { }
 	internal class ReaderLoader { }
+	internal class ReaderSession { }
 	internal class RecordCursor { }
+	internal class RecordWriter { }
 	internal class ReportFormatter { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
