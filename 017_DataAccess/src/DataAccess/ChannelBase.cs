@@ -73,7 +73,7 @@ namespace DataAccess
 
         internal sealed class EncodingHolder
         {
-            internal MySQL.Core.MySqlEncoding encoding;
+            internal MySQL.Core.MySqlCharset encoding;
 
             internal EncodingHolder()
             {

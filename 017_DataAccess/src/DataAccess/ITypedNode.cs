@@ -76,7 +76,7 @@ namespace DataAccess
 	/// <summary>
 	/// The values of a DSA public key: y, p, q, g (015's mhE).
 	/// </summary>
-	internal sealed class CommandContext : ITypedNode
+	internal sealed partial class CommandContext : ITypedNode
 	{
 		private readonly BigNumber y, p, q, g;
 

@@ -1,5 +1,7 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
-// decoder calls in this part (the decoders ignore them). Declared empty.
+// decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
+// DirListingRequest, ItemStreamReader and WaitHelper are also the types of holder fields that only left-out
+// files set (README), WaitHelper also the type a stream check tests for.
 
 namespace DataAccess
 {
@@ -52,6 +54,7 @@ namespace DataAccess
 		internal class CertificateEntry { }
 	}
 	internal class ChaCha20Algorithm { }
+	internal class ChainedReader { }
 	internal class ChannelHelper { }
 	internal class ChannelSession { }
 	internal class ChannelSetup { }
@@ -78,6 +81,7 @@ namespace DataAccess
 	internal class CompactEncryptor { }
 	internal class CompressingStream { }
 	internal class CompositePageProvider { }
+	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
 	internal class ConversionFunctions { }
@@ -96,6 +100,7 @@ namespace DataAccess
 	internal class DialectDbFactory { }
 	internal class DialectDbFactory2 { }
 	internal class DirListingItem { }
+	internal class DirListingRequest { }
 	internal class DispositionLine { }
 	internal class DistinctValueSet { }
 	internal class EmptyResultStatement { }
@@ -150,6 +155,7 @@ namespace DataAccess
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
 	internal class ItemMarker { }
+	internal class ItemStreamReader { }
 	internal class JoinDesc { }
 	internal class JsonStreamRow { }
 	internal class KerberosClient { }
@@ -244,6 +250,7 @@ namespace DataAccess
 	internal class ResourceLoader { }
 	internal class ResourceLoader2 { }
 	internal class ResourceMarker { }
+	internal class ResponseStream { }
 	internal class ResultCursor2 { }
 	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
@@ -334,6 +341,7 @@ namespace DataAccess
 	internal class ValueStore { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
+	internal class WaitHelper { }
 	internal class WebformEventHandler { }
 	internal class WebUploadEventForwarder { }
 	internal class WorkItem { }

@@ -28,6 +28,10 @@ namespace execmodel
 	internal class InsensitiveComparator { }
 	internal class JoiningRowCache { }
 	internal class JoiningRowSet<T> { }
+	internal class MedianFinder
+	{
+		internal class ValueComparator { }
+	}
 	internal class NotExecutor { }
 	internal class PushedCriteria { }
 	internal class PushOptimizationContext

@@ -1,6 +1,6 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
-// decoder calls in this part (the decoders ignore them). Declared empty. IRealDbDataAccessEvent is also
-// the type of a batch holder's field that nothing sets (BatchTransferHelper); its access is left out (README).
+// decoder calls in this part (the decoders ignore them). Declared empty. IRealDbDataAccessEvent and Version are
+// also the types of a batch holder's fields that nothing sets (BatchTransferHelper); its access is left out (README).
 
 namespace prirolor
 {
@@ -20,4 +20,5 @@ namespace prirolor
 	internal class RealDbMultipleResultSet { }
 	internal class SQLiteDataAccess { }
 	internal class SQLStandardDataAccess { }
+	internal class Version { }
 }

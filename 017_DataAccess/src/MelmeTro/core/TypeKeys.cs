@@ -1,5 +1,6 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
-// decoder calls in this part (the decoders ignore them). Declared empty.
+// decoder calls in this part (the decoders ignore them). Declared empty. IBulkTransfer and IConnectionPoolEvents
+// are also the types of holder fields that nothing sets (BatchTransferHelper, PoolEntryLoader).
 
 namespace MelmeTro.core
 {
@@ -67,6 +68,8 @@ namespace MelmeTro.core
 	internal class highlightword { }
 	internal class HttpOfflineTestWriter { }
 	internal class HTTPReceiver { }
+	internal class IBulkTransfer { }
+	internal class IConnectionPoolEvents { }
 	internal class ICriteriaValue { }
 	internal class IDataConnectionEvents { }
 	internal class IErrorParser { }
