@@ -242,6 +242,7 @@ namespace DataAccess
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
 	internal class RangeSet { }
+	internal class ReadAdapter { }
 	internal class ReaderLoader { }
 	internal class RecordCursor { }
 	internal class ReportFormatter { }
