@@ -18,6 +18,23 @@ internal sealed partial class JoinClauseParser
 		names = list;
 	}
 
+	/// <summary>
+	/// Reads the statement's names into the list: one at least, more while a separator follows.
+	/// </summary>
+	public void ParseJoinTokens()
+	{
+		while (true)
+		{
+			names.Add(state.apg.NextToken().Value);
+			object token = state.apg.LookaheadToken2();
+			if (!MelmeTro.core.Utilities.StringEquals((SqlToken)token, nsoftware.IPWorks.ECertMgr.Ⴍ(6, 2, 675265672)))
+			{
+				break;
+			}
+			state.apg.NextToken();
+		}
+	}
+
 	static JoinClauseParser()
 	{
 		// Runs before any instance exists, as in the other parsers here.

@@ -35,6 +35,11 @@ namespace EvdeFen.Functions {
   /// Functions for creating and handling exceptions to be thrown back to the connection stack.
   /// </summary>
   public static class FunctionExceptions {
+    /// <summary>
+    /// The error kind FROM_DAYS raises; hidden like its message, and not filled in this tree.
+    /// </summary>
+    internal static readonly string InvalidArgument;
+
     #region Public procedures
 
     /// <summary>
