@@ -98,9 +98,9 @@ namespace DataAccess
 			{
 				string delimiter = this.GetDelimiter();
 				ColumnValueReader.RowCapture capture = new ColumnValueReader.RowCapture();
-				CSVParser parser = new CSVParser(capture, delimiter, true);
-				parser.Add(text);
-				parser.Close();
+				App.Messaging.CsvParser parser = new App.Messaging.CsvParser(capture, delimiter, true);
+				parser.O(text);
+				parser.oe();
 				this.values = capture.GetRow();
 			}
 			else
@@ -112,7 +112,7 @@ namespace DataAccess
 		{
 			QueryNormalizer2.RegisterResourceResolver();
 		}
-		internal sealed class RowCapture : CSVEvents
+		internal sealed class RowCapture : App.Messaging.ILogWriter
 		{
 			private bool rowEnded = false;
 			private JavaVector<string> row = new JavaVector<string>();
@@ -124,14 +124,14 @@ namespace DataAccess
 			/// Cells after the first row end are ignored, which keeps only the first line of the
 			/// text.
 			/// </summary>
-			public void FireCell(string value)
+			public void WriteLog(string value)
 			{
 				if (!this.rowEnded)
 				{
 					ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(this.row, value, 753, 704);
 				}
 			}
-			public void FireEndRow()
+			public void ClearLog()
 			{
 				this.rowEnded = true;
 			}

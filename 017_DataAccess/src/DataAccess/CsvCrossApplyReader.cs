@@ -123,9 +123,9 @@ namespace DataAccess
 			this.collector = new CsvCrossApplyReader.CsvRowCollector();
 			if (!Utilities.IsNullOrEmpty(text))
 			{
-				CSVParser parser = new CSVParser(this.collector, this.GetDelimiter(), true);
-				parser.Add(text);
-				parser.Close();
+				App.Messaging.CsvParser parser = new App.Messaging.CsvParser(this.collector, this.GetDelimiter(), true);
+				parser.O(text);
+				parser.oe();
 			}
 		}
 		static CsvCrossApplyReader()
@@ -136,7 +136,7 @@ namespace DataAccess
 		/// Collects CSV events: the cells up to the first row end become lower-cased column names
 		/// mapped to their order, and later cells form data rows.
 		/// </summary>
-		internal sealed class CsvRowCollector : CSVEvents
+		internal sealed class CsvRowCollector : App.Messaging.ILogWriter
 		{
 			private JavaHashtable columnIndexes;
 			private JavaVector<JavaVector<string>> rows;
@@ -187,7 +187,7 @@ namespace DataAccess
 				}
 				return ((JavaVector<string>)row).Get(index) as string;
 			}
-			public void FireCell(string value)
+			public void WriteLog(string value)
 			{
 				if (!this.headerRead)
 				{
@@ -202,7 +202,7 @@ namespace DataAccess
 				}
 				ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(this.currentRow, value, 20, 37);
 			}
-			public void FireEndRow()
+			public void ClearLog()
 			{
 				// Any row end closes the header, even an empty first row, after which no names can
 				// be added.
