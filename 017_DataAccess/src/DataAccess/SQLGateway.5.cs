@@ -212,11 +212,11 @@ namespace DataAccess
 			// settings object, so there is no error path for an unknown scope.
 			if (MelmeTro.core.Utilities.EqualIgnoreCase(MelmeTro.core.ConnectionOption.DecodeString(4, 1116058002, 1), scope))
 			{
-				settings = session.GetRenameTarget().Ⴄ;
+				settings = session.GetRenameTarget().PrimarySession;
 			}
 			else
 			{
-				settings = session.GetRenameTarget().Ⴗ;
+				settings = session.GetRenameTarget().FallbackSession;
 			}
 			return ((ConnectionSettings7)settings).GetValue(key);
 		}

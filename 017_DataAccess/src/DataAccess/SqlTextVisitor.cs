@@ -199,7 +199,7 @@ namespace DataAccess {
          IdentifierStatement sql = (TokenStatement)vq.GetStatement();
          object name = sql.GetIdentifier();
 
-         object session = this.css.Ⴃ.GetSettings().Ⴗ.ႷႥႥ(this.css.Ⴃ.GetSettings().ctm);
+         object session = this.css.Ⴃ.GetSettings().Daemon.GetSession(this.css.Ⴃ.GetSettings().ConnectionId);
          // The session is asked to switch catalogs; the current catalog name is only updated when
          // the switch succeeds.
          bool selected = (session as MelmeTro.core.SessionBase).TrySetSelectDatabase((String) name);
@@ -209,7 +209,7 @@ namespace DataAccess {
                name as string
             }), this.css.Ⴃ);
          } else {
-            this.css.Ⴃ.GetSettings().ctb = (string) name;
+            this.css.Ⴃ.GetSettings().DatabaseName = (string) name;
          }
          // A DONE token is written whether or not the switch succeeded, so the client always
          // receives a completed response.
