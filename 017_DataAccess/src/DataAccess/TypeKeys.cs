@@ -1,7 +1,8 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
-// DirListingRequest, ItemStreamReader and WaitHelper are also the types of holder fields that only left-out
-// files set (README), WaitHelper also the type a stream check tests for.
+// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
+// holder fields that only left-out files set or nothing sets (README), WaitHelper also the type a stream check
+// tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
 
 namespace DataAccess
 {
@@ -45,15 +46,21 @@ namespace DataAccess
 	internal class BufferedSocketBase { }
 	internal class BufferedStream { }
 	internal class BufferedTransport { }
+	internal class BulkRowsManager
+	{
+		internal class RowBatch { }
+	}
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
 	internal class CacheResetStatement { }
 	internal class CacheSession { }
+	internal class CacheWarmer { }
 	internal class CertificateHolder2
 	{
 		internal class CertificateEntry { }
 	}
 	internal class ChaCha20Algorithm { }
+	internal class ChainedDecoder { }
 	internal class ChainedReader { }
 	internal class ChannelHelper { }
 	internal class ChannelSession { }
@@ -85,6 +92,7 @@ namespace DataAccess
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
 	internal class ConversionFunctions { }
+	internal class CryptoRandom { }
 	internal class CsvUtilities { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
@@ -114,6 +122,7 @@ namespace DataAccess
 	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
+	internal class FeedJsonWriter { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
@@ -126,6 +135,7 @@ namespace DataAccess
 	}
 	internal class ForwardEntry { }
 	internal class FunctionPredicate { }
+	internal class FunctionResolver { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
 	{
@@ -253,6 +263,7 @@ namespace DataAccess
 	internal class ResourceMarker { }
 	internal class ResponseStream { }
 	internal class ResultCursor2 { }
+	internal class ResultSetCacheRows { }
 	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
 	internal class ResultType { }
@@ -264,6 +275,8 @@ namespace DataAccess
 	internal class SecureRandom { }
 	internal class SecureSession2 { }
 	internal class SeekableCursor { }
+	internal class SeekableStream { }
+	internal class SegmentEncoder { }
 	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }

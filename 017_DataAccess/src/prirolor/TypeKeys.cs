@@ -17,6 +17,7 @@ namespace prirolor
 		internal class ReferenceColumn { }
 	}
 	internal class RealDbMetadataUtils { }
+	internal class RealDbModifier { }
 	internal class RealDbMultipleResultSet { }
 	internal class SQLiteDataAccess { }
 	internal class SQLStandardDataAccess { }
