@@ -59,6 +59,7 @@ namespace DataAccess
 	{
 		internal class CertificateEntry { }
 	}
+	internal class CertificateStoreHandler { }
 	internal class ChaCha20Algorithm { }
 	internal class ChainedDecoder { }
 	internal class ChainedReader { }
@@ -115,6 +116,7 @@ namespace DataAccess
 	internal class EncodingKeySource { }
 	internal class EncryptedEnvelopeStream { }
 	internal class EncryptedReadStream2 { }
+	internal class EncryptingStream { }
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
@@ -134,7 +136,6 @@ namespace DataAccess
 		internal class WindowFrame { }
 	}
 	internal class ForwardEntry { }
-	internal class FunctionPredicate { }
 	internal class FunctionResolver { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
@@ -253,6 +254,7 @@ namespace DataAccess
 	internal class QueryTokenizer { }
 	internal class RangeSet { }
 	internal class ReadAdapter { }
+	internal class ReadCursor { }
 	internal class ReaderLoader { }
 	internal class RecordCursor { }
 	internal class ReportFormatter { }
@@ -272,6 +274,7 @@ namespace DataAccess
 	internal class ScriptInvoker { }
 	internal class SecondaryDbFactory { }
 	internal class SecTrustResultType { }
+	internal class SecureConnection { }
 	internal class SecureRandom { }
 	internal class SecureSession2 { }
 	internal class SeekableCursor { }
@@ -280,6 +283,7 @@ namespace DataAccess
 	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
+	internal class SessionCommandHandler { }
 	internal class SessionHandler4 { }
 	// Also the owner type TunnelSession tests its owner against (and keeps in its decrypt context);
 	// nothing implements it.
