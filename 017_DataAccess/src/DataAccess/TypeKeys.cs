@@ -1,5 +1,8 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
-// decoder calls in this part (the decoders ignore them). Declared empty.
+// decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
+// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
+// holder fields that only left-out files set or nothing sets (README), WaitHelper also the type a stream check
+// tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
 
 namespace DataAccess
 {
@@ -43,16 +46,22 @@ namespace DataAccess
 	internal class BufferedSocketBase { }
 	internal class BufferedStream { }
 	internal class BufferedTransport { }
+	internal class BulkRowsManager
+	{
+		internal class RowBatch { }
+	}
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
 	internal class CacheResetStatement { }
 	internal class CacheSession { }
+	internal class CacheWarmer { }
 	internal class CertificateHolder2
 	{
 		internal class CertificateEntry { }
 	}
 	internal class CertificateStoreHandler { }
 	internal class ChaCha20Algorithm { }
+	internal class ChainedDecoder { }
 	internal partial class ChainedReader { }
 	internal class ChannelHelper { }
 	internal class ChannelSession { }
@@ -80,9 +89,11 @@ namespace DataAccess
 	internal class CompactEncryptor { }
 	internal class CompressingStream { }
 	internal class CompositePageProvider { }
+	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
 	internal class ConversionFunctions { }
+	internal class CryptoRandom { }
 	internal class CsvUtilities { }
 	internal class CursorSerializer { }
 	internal class CustomHashAlgorithm { }
@@ -101,6 +112,7 @@ namespace DataAccess
 	internal class DialectDbFactory { }
 	internal class DialectDbFactory2 { }
 	internal class DirListingItem { }
+	internal class DirListingRequest { }
 	internal class DispositionLine { }
 	internal class DistinctValueSet { }
 	internal partial class DsaKeyDecoder { }
@@ -120,6 +132,7 @@ namespace DataAccess
 	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
+	internal class FeedJsonWriter { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
@@ -131,6 +144,7 @@ namespace DataAccess
 		internal class WindowFrame { }
 	}
 	internal class ForwardEntry { }
+	internal class FunctionResolver { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
 	{
@@ -161,6 +175,7 @@ namespace DataAccess
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
 	internal class ItemMarker { }
+	internal class ItemStreamReader { }
 	internal class JoinDesc { }
 	internal class JsonStreamRow { }
 	internal class KerberosClient { }
@@ -250,6 +265,7 @@ namespace DataAccess
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
 	internal class RangeSet { }
+	internal class ReadAdapter { }
 	internal class ReadCursor { }
 	internal class ReaderLoader { }
 	internal class ReaderSession { }
@@ -261,7 +277,9 @@ namespace DataAccess
 	internal class ResourceLoader { }
 	internal class ResourceLoader2 { }
 	internal class ResourceMarker { }
+	internal class ResponseStream { }
 	internal class ResultCursor2 { }
+	internal class ResultSetCacheRows { }
 	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
 	internal class ResultType { }
@@ -274,6 +292,8 @@ namespace DataAccess
 	internal class SecureRandom { }
 	internal class SecureSession2 { }
 	internal class SeekableCursor { }
+	internal class SeekableStream { }
+	internal class SegmentEncoder { }
 	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
@@ -359,6 +379,7 @@ namespace DataAccess
 	internal class ValueStore { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
+	internal class WaitHelper { }
 	internal class WebformEventHandler { }
 	internal class WebUploadEventForwarder { }
 	internal class WorkItem { }
