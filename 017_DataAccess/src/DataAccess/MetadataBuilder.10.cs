@@ -120,7 +120,7 @@ namespace DataAccess {
 						string reference = column.GetReference() as string;
 						// A null or empty reference means a plain column, which is left out of the
 						// result.
-						bool hasReference = !MelmeTro.core.Utilities.IsNullOrEmpty((object) reference);
+						bool hasReference = !MelmeTro.core.Utilities.IsNullOrEmpty(reference);
 						if (!hasReference) {
 							continue;
 						}

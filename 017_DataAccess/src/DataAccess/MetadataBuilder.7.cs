@@ -16,7 +16,7 @@ namespace DataAccess
         /// </summary>
         public static ITDSResult BuildTableListResult(DaemonDataSource rssCon, TDS_COLLATION collate, TDS_ParameterData[] p, SqlTable table)
         {
-            object columns = ColumnCatalog.CreateList(ColumnCatalog.ColumnSetNine, null);
+            object columns = ColumnCatalog.BuildResultColumns(ColumnCatalog.ColumnSetNine, null);
             object result;
 
             JavaVector v = new JavaVector();

@@ -185,7 +185,7 @@ namespace DataAccess
 		{
 			int b = 0;
 			int c = 0;
-			Object i = ColumnCatalog.CreateList(ColumnCatalog.ColumnSetTen, null);
+			Object i = ColumnCatalog.BuildResultColumns(ColumnCatalog.ColumnSetTen, null);
 			Object j = new MelmeTro.core.j2cs.JavaVector();
 
 			try
@@ -236,7 +236,7 @@ namespace DataAccess
 		/// </summary>
 		public static ITDSResult CreateEmptyResult()
 		{
-			Object a = ColumnCatalog.CreateList(ColumnCatalog.ColumnSetEleven, null);
+			Object a = ColumnCatalog.BuildResultColumns(ColumnCatalog.ColumnSetEleven, null);
 			Object b = new MelmeTro.core.j2cs.JavaVector();
 			Object c = new TdsResultSet((a as MelmeTro.core.j2cs.JavaVector), ((MelmeTro.core.j2cs.JavaVector)b));
 			return (ITDSResult)c;
