@@ -225,6 +225,7 @@ namespace DataAccess
 	internal class PlainPump { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
+	internal class ProcedureListQuery { }
 	internal class ProtocolHelper { }
 	internal class ProviderKindD { }
 	internal class ProviderKindE { }
@@ -329,6 +330,7 @@ namespace DataAccess
 	internal class TypeMarkerFour { }
 	internal class TypeMarkerThree { }
 	internal class UnionValueType { }
+	internal class UserListQuery { }
 	internal class ValueKind { }
 	internal class ValueSet { }
 	internal class ValueStore { }

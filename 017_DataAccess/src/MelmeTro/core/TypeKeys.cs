@@ -89,6 +89,7 @@ namespace MelmeTro.core
 	internal class MIMEEncodeResult { }
 	internal class MimeExportWriter { }
 	internal class MIRORELXmlWriter { }
+	internal class MySQLSysSchemaQueryEvaluation { }
 	internal class MySqlIDialect { }
 	internal class NextResultToken { }
 	internal class OrderBy { }
