@@ -240,7 +240,7 @@ namespace DataAccess
 		}
 	}
 
-	internal class PatternFilter2 : BufferReader
+	internal partial class PatternFilter2 : BufferReader
 	{
 		internal EmptyFilter Left = new EmptyFilter();
 		internal ListItemWriter Right = new ListItemWriter();

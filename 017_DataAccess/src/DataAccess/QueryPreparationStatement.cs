@@ -71,7 +71,7 @@ namespace DataAccess
 
             // The scan covers every source table of the statement, joins included, not only the
             // main SELECT table.
-            SqlCollection<SqlTable> sourceTables = SqlUtilities.GetSourceTables(_query.GetStatement());
+            SqlTable[] sourceTables = SqlUtilities.GetSourceTables(_query.GetStatement());
             bool restrictedTableUsed = false;
             foreach (SqlTable sqlTable in sourceTables)
             {
@@ -310,9 +310,9 @@ namespace DataAccess
                 return (string) _state.Connection.GetSchemaName();
             }
 
-            public JavaArrayList<string> ListConnectionPropertyNames()
+            public App.Messaging.ItemList<string> ListConnectionPropertyNames()
             {
-                return (JavaArrayList<string>) _state.Connection.ListConnectionPropertyNames();
+                return _state.Connection.ListConnectionPropertyNames();
             }
 
             public string GetConnectionProperty(string name)
