@@ -22,6 +22,8 @@ using nsoftware.IPWorksSSH;
 
 namespace DataAccess {
   internal sealed partial class PseudoColumnModifier : SqlModifier {
+    private ColumnCollection _buildcols;
+    private string[] _pseudoCols;
     private string[] _pseudoFuncs;
 
     #region Constructors
