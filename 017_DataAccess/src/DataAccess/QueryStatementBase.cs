@@ -123,7 +123,7 @@ namespace DataAccess
 
             // The source tables are copied into the cache first, so the rewritten query below
             // finds them there.
-            SqlCollection<SqlTable> sourceTableAll = (SqlCollection<SqlTable>)SqlUtilities.GetSourceTables(_query.GetStatement());
+            SqlCollection<SqlTable> sourceTableAll = new SqlCollection<SqlTable>(SqlUtilities.GetSourceTables(_query.GetStatement()));
             this.ReplicateSourceTables(sourceTableAll);
 
             CacheQueryStatement cacheQuery = new CacheQueryStatement();

@@ -21,6 +21,7 @@ namespace MelmeTro.core
 		protected internal SQLQuery _preparedQuery;
 		internal JavaHashtable<string, ColumnCollection> _preparedSchemas;
 		protected internal bool _enableAccessibilityConstraint;
+		protected internal bool _alwaysEmptyResult;
 		private IDataAccess sharedDataContext;
 		private IResultSet result;
 
@@ -145,6 +146,33 @@ namespace MelmeTro.core
 		protected internal void UpdateQuery(SqlParser parser)
 		{
 			_query = parser;
+		}
+
+		public virtual void Normalize(SqlParser parser)
+		{
+			SqlParser.Normalize(parser, _dataConnection);
+		}
+
+		/// <summary>
+		/// The columns of the tables the query names, built once and kept; none while the statement
+		/// has no table (015's GetColumnMap).
+		/// </summary>
+		internal virtual JavaHashtable<string, ColumnCollection> PrepareSchemas()
+		{
+			if (_preparedSchemas == null && _table != null)
+			{
+				if (_query.GetSelect() != null)
+				{
+					// Read only for their effect before the columns are resolved.
+					_query.GetSelect().GetJoins();
+					if (_query.GetSelect() is SqlSelectStatement)
+					{
+						((SqlSelectStatement)_query.GetSelect()).GetTables();
+					}
+				}
+				_preparedSchemas = _dataConnection.BuildSchemas(_query.GetStatement());
+			}
+			return _preparedSchemas;
 		}
 
 		/// <summary>
