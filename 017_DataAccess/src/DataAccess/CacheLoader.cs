@@ -459,7 +459,7 @@ namespace DataAccess
             properties.Put(TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.Module), 8, 1094172387), statusProvider);
             properties.Put(MelmeTro.Formatters.toitalic.Ⴃ(991552970, 'Æ', 3), statusConnection);
 
-            IDataAccess access = (IDataAccess)new prirolor.RealDbDataContextFactory(dataConnection).Create(statusProvider, properties);
+            IDataAccess access = new App.Messaging.DataAccessManager(dataConnection).CreateDataAccess(statusProvider, new App.Messaging.PropertyMap(properties));
             access.Connect();
             return access;
         }
@@ -689,7 +689,7 @@ namespace DataAccess
             foreach (SqlCacheOption option in options)
             {
                 if (MelmeTro.core.Utilities.EqualIgnoreCase(option.GetOpName(), ResponseParser.DecodeStringFromTable(3, 851942327, '\0')))
-                    return option.GetOpValue().Evaluate().GetValueAsString((string)null);
+                    return option.GetOpValue();
             }
 
             return null;

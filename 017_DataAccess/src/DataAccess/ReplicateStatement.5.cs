@@ -28,7 +28,7 @@ namespace DataAccess
 					object obj = null;
 					try
 					{
-						obj = dataAccess.ExecuteQuery(new SQLQuery(sqlParser as SqlParser), null);
+						obj = dataAccess.ExecuteQuery(new SQLQuery(sqlParser as SqlParser, 1), null);
 						while ((obj as IResultSet).Next())
 						{
 							string key = (string)(obj as IResultSet).GetValue(0);
@@ -147,7 +147,7 @@ namespace DataAccess
 						// If two options normalize to the same name, the later one overwrites the
 						// earlier.
 						object obj2 = (obj as SqlCollectionEnum<SqlCacheOption>).Current;
-						((JavaHashtable<string, string>)result).Put(StringConverter2.Normalize<string>((obj2 as SqlCacheOption).GetOpName(), 'Ƀ', 'ə'), ((SqlCacheOption)obj2).GetOpValue().Evaluate().GetValueAsString("CACHEOPTIONS=1,"));
+						((JavaHashtable<string, string>)result).Put(StringConverter2.Normalize<string>((obj2 as SqlCacheOption).GetOpName(), 'Ƀ', 'ə'), ((SqlCacheOption)obj2).GetOpValue() ?? "CACHEOPTIONS=1,");
 					}
 				}
 				finally
