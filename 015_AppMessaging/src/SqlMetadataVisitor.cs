@@ -11,7 +11,7 @@ namespace App.Messaging {
     [SuppressMessage("ReSharper", "PartialTypeWithSinglePart")]
     [SuppressMessage("ReSharper", "StringLiteralTypo")]
     class SqlMetadataVisitor : ISqlQueryVisitor {
-        private readonly ConnectionBase connection;
+        private readonly IDataConnection connection;
 
         private readonly IFormulaFactory formulaFactory;
 
@@ -31,7 +31,7 @@ namespace App.Messaging {
         /// schemaStore keys must be lower-cased table names, because lookups lower-case the alias
         /// before searching.
         /// </summary>
-        public SqlMetadataVisitor(ConnectionBase connection, IFormulaFactory impl, string schemaName, string catalogName, string tableName, KeyValueMap<string, ColumnInfoCollection> schemaStore) {
+        public SqlMetadataVisitor(IDataConnection connection, IFormulaFactory impl, string schemaName, string catalogName, string tableName, KeyValueMap<string, ColumnInfoCollection> schemaStore) {
             this.connection = connection;
             this.formulaFactory = impl;
             this.schemaName = schemaName;
@@ -44,7 +44,7 @@ namespace App.Messaging {
         /// Builds a single-table visitor from one schema, keyed under the first column's table name
         /// or "dummy" when that name is empty or cannot be read.
         /// </summary>
-        public SqlMetadataVisitor(ConnectionBase connection, IFormulaFactory impl, ColumnInfoCollection schema) {
+        public SqlMetadataVisitor(IDataConnection connection, IFormulaFactory impl, ColumnInfoCollection schema) {
             this.connection = connection;
             this.formulaFactory = impl;
             this.schemaName = null;

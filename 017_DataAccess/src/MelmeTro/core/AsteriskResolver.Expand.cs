@@ -1,4 +1,3 @@
-using System.Collections;
 using App.Messaging;
 using EvdeFen.Sql;
 
@@ -13,11 +12,7 @@ namespace MelmeTro.core
 		/// </summary>
 		internal static SqlParser ExpandAsterisk(SqlParser parser, EvdeFenStatement statement)
 		{
-			KeyValueMap<string, ColumnInfoCollection> columnMap = new KeyValueMap<string, ColumnInfoCollection>();
-			foreach (DictionaryEntry entry in statement.GetDataConnection().BuildSchemas(parser.GetStatement()))
-			{
-				columnMap[(string)entry.Key] = new ColumnInfoCollection(((ColumnCollection)entry.Value).ToArray());
-			}
+			KeyValueMap<string, ColumnInfoCollection> columnMap = MetadataSchemaMgr.ToColumnMap(statement.GetDataConnection().BuildSchemas(parser.GetStatement()));
 			return SqlWildcardResolver.ResolveParser(parser, columnMap, null);
 		}
 	}
