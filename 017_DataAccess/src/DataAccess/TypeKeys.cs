@@ -66,6 +66,7 @@ namespace DataAccess
 		internal class Binding { }
 		internal class ႷႨႣ { }
 	}
+	internal class ColumnInfoRowMapper { }
 	internal class ColumnKey { }
 	internal class ColumnTypeDbFactory { }
 	internal class ColumnTypeInfoFunction { }
