@@ -7,7 +7,7 @@ internal sealed class ColumnKeyFormula : App.Messaging.SqlFunctionBase {
     public ColumnKeyFormula() : base(ReturnValueCommand.DecodeTableEntry(1079446642, 24, 4, 2L), 16, 0, 0) {
     }
 	public override object Evaluate(object[] args) {
- 		EvdeFen.Sql.IFormula formula;
+ 		object formula;
 		EvdeFen.Sql.IDataConnection connection;
 		object lastResults;
 		Array columns;

@@ -249,6 +249,7 @@ namespace DataAccess
 	internal class ResultCursor2 { }
 	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
+	internal class ResultSetWrapper { }
 	internal class ResultType { }
 	internal class RsaPublicKeyDecoder { }
 	internal class ScopeMarker { }
