@@ -22,7 +22,7 @@ namespace DataAccess
 			
 			OnPrepare();
 			
-			this._preparedQuery = new EvdeFen.Sql.SQLQuery(this._query, CommandType.Text);
+			this._preparedQuery = new EvdeFen.Sql.SQLQuery(this._query, (int)CommandType.Text);
 			
 			return null as EvdeFen.Sql.IResultSet;
 		}
@@ -227,7 +227,7 @@ namespace DataAccess
 			{
 				result = this._dataConnection.GetColumnCollection(_table.GetCatalog(),
 				_table.GetSchema(),
-				_table.GetName());
+				_table.GetName(), true);
 			}
 			catch (Exception e)
 			{
