@@ -5,7 +5,7 @@ namespace DataAccess
 	/// recipient's certificate named by issuer and serial (version 0) or by its [0] key
 	/// identifier (version 2), the key encryption algorithm and the encrypted key.
 	/// </summary>
-	internal sealed class CompositeWriter : MessageBase
+	internal sealed partial class CompositeWriter : MessageBase
 	{
 		internal DataRowWriter RowSection = new DataRowWriter();
 
@@ -69,14 +69,6 @@ namespace DataAccess
 				return offset;
 			}
 			return ReadEscapedValue(data, offset);
-		}
-
-		/// <summary>
-		/// The session variables TDSSettings keeps.
-		/// </summary>
-		internal struct VariableList
-		{
-			internal MelmeTro.core.TDSVariable[] Variables;
 		}
 	}
 }

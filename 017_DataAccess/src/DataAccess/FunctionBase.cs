@@ -10,7 +10,7 @@ namespace DataAccess
 	/// then hands them to its data source); Find and Exists look them up by name, in any case, as
 	/// the TDS visitor and result writer do for a select's columns.
 	/// </summary>
-	internal abstract class FunctionBase : App.Messaging.SqlFunctionBase
+	internal abstract partial class FunctionBase : App.Messaging.SqlFunctionBase
 	{
 		private static readonly Dictionary<string, FunctionBase> functions = new Dictionary<string, FunctionBase>(StringComparer.OrdinalIgnoreCase);
 

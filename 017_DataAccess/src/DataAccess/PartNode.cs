@@ -7,7 +7,7 @@ namespace DataAccess
 	/// A sub-part that must sit directly under one of four parent kinds and may carry no values of
 	/// its own.
 	/// </summary>
-	internal sealed class PartNode:IResultTarget
+	internal sealed partial class PartNode:IResultTarget
 	{
 		internal static ConnectionOptions Descriptor;
 		private TreeNode node;

@@ -1,12 +1,10 @@
 namespace DataAccess
 {
-	using System.Threading;
-
 	/// <summary>
 	/// RC2 parameters (015's Rc2Parameters): the key size's parameter code and the IV in
 	/// Formatter.
 	/// </summary>
-	internal sealed class ReportWriter2 : MessageBase
+	internal sealed partial class ReportWriter2 : MessageBase
 	{
 		internal DataRowWriter KeyCode = new DataRowWriter();
 
@@ -61,33 +59,6 @@ namespace DataAccess
 				return offset;
 			}
 			return ReadEscapedValue(data, offset);
-		}
-
-		/// <summary>
-		/// SingleInstanceLock's named handles.
-		/// </summary>
-		internal sealed class LockEntry
-		{
-			internal EventWaitHandle Signal;
-
-			internal Semaphore Gate;
-
-			internal string Name;
-
-			internal bool IsReady;
-		}
-
-		/// <summary>
-		/// The columns of a TDS result (TDSGeneralResult): their metadata, the TDS version the
-		/// field types are converted for, and the converted fields, built once.
-		/// </summary>
-		internal sealed class ColumnSet
-		{
-			internal EvdeFen.Sql.ColumnInfo[] Columns;
-
-			internal long RowCount;
-
-			internal MelmeTro.core.TDSFieldInfo[] Fields;
 		}
 	}
 }
