@@ -196,19 +196,5 @@ public partial class ADOUtil {
     // leaves 13.
     ordinals.Put(key, Math.Max(entry.Length, ord));
   }
-
-  /// <summary>
-  /// The options of a connection string by their property key (lower case, no spaces); a later
-  /// option of the same key replaces an earlier one.
-  /// </summary>
-  public static JavaHashtable ParseConnectionString(String connectionString) {
-    JavaHashtable props = new JavaHashtable();
-    ConnectionStringParser parser = new ConnectionStringParser(connectionString);
-    ConnectionOption option;
-    while ((option = parser.Next()) != null) {
-      props.Put(option.Key, option.Value);
-    }
-    return props;
-  }
 }
 }

@@ -163,5 +163,42 @@ namespace MelmeTro.core
 		{
 			return App.Messaging.ProviderHelper.FindParameterByName(parameters, name);
 		}
+
+		/// <summary>
+		/// The options of a connection string by their property key (lower case, no spaces); a later
+		/// option of the same key replaces an earlier one.
+		/// </summary>
+		public static j2cs.JavaHashtable ParseConnectionString(string connectionString)
+		{
+			j2cs.JavaHashtable props = new j2cs.JavaHashtable();
+			ConnectionStringParser parser = new ConnectionStringParser(connectionString);
+			ConnectionOption option;
+			while ((option = parser.Next()) != null)
+			{
+				props.Put(option.Key, option.Value);
+			}
+			return props;
+		}
+
+		/// <summary>
+		/// The cookies of a "name=value; name2=value2" connection property on the request item,
+		/// each pair at the position of its segment, as "name#position" from 1 (015's
+		/// ProviderHelper.WriteCookies on an item): a segment without '=' is skipped but uses up its
+		/// position, a trailing '=' gives an empty value.
+		/// </summary>
+		private static void GetCookies(string cookies, MIRORELItem item)
+		{
+			string[] parts = App.Messaging.StringUtil.Split(cookies, ';');
+			for (int i = 0; i < parts.Length; i++)
+			{
+				string part = parts[i].Trim();
+				int equals = part.IndexOf('=');
+				if (equals > -1)
+				{
+					item.SetAttr("cookiename#" + (i + 1), part.Substring(0, equals));
+					item.SetAttr("cookievalue#" + (i + 1), part.Substring(equals + 1));
+				}
+			}
+		}
 	}
 }

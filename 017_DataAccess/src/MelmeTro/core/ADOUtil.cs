@@ -26,7 +26,7 @@ namespace MelmeTro.core
 
             if (connectionItem.GetDbOption(DbOptions.HttpInBufferSize) != null)
             {
-                inputItem.SetAttr(Resources.GetResourceString("SQLService.OPT_CONNECTION_TIMEOUT"), Converter.ToString((int)connectionItem.GetDbOption(DbOptions.HttpInBufferSize)));
+                inputItem.SetAttr(Resources.GetResourceString("SQLService.OPT_CONNECTION_TIMEOUT"), ((int)connectionItem.GetDbOption(DbOptions.HttpInBufferSize)).ToString());
             }
 
             if (Utilities.IsNullOrEmpty(inputItem.GetAttr(Resources.GetResourceString("SQLService.REQ_USERNAME"))) && !Utilities.IsNullOrEmpty(connectionItem.GetConnectionProperty(Resources.GetResourceString("SQLService.REQ_USERNAME"))))

@@ -23,6 +23,7 @@ namespace MelmeTro.core {
 				if (constraintState.DataAccess == null)
 					constraintState.DataAccess = CreateDataContextChain() as IDataAccess;
 				constraintState.DataAccess.Connect();
+				opened = true;
 			}
 			catch (Exception e) {
 				mtds.Append(" failure : " + Utilities.GetExceptionMessage(e));
@@ -49,6 +50,7 @@ namespace MelmeTro.core {
 			var mtds = new ByteBuffer();
 			mtds.Append("Disconnect:");
 			long t0 = TimeHelper.GetUnixTimeMilliseconds();
+			opened = false;
 			try {
 				var con = GetDataContextChain() as IDataAccess;
 				con.Disconnect();

@@ -38,6 +38,7 @@ namespace MelmeTro.core
 		private CoreTypeConverter clientConverter;
 		private CoreTypeConverter serverConverter;
 		private readonly LastResults lastResults = new LastResults();
+		private bool opened;
 		private static int connectionCounter;
 		private readonly string instanceId = System.Threading.Interlocked.Increment(ref connectionCounter).ToString();
 
@@ -258,6 +259,16 @@ namespace MelmeTro.core
 		}
 
 		/// <summary>
+		/// The key under which the request layer keeps this connection's HTTP connections: the
+		/// connection's own instance id, as the gateway's connections are not pooled (015 sets its
+		/// pool's key on a pooled connection).
+		/// </summary>
+		internal string GetUniquePoolKey()
+		{
+			return instanceId;
+		}
+
+		/// <summary>
 		/// The Location property, a file URI as its path, resolved as 015's GetLocation resolves
 		/// it; "" when none is set.
 		/// </summary>
@@ -439,6 +450,27 @@ namespace MelmeTro.core
 			options.EnableLogging = false;
 			options.EnableTracing = includeHidden;
 			return new ColumnCollection(CollectColumns(catalog, schema, table, options));
+		}
+
+		/// <summary>
+		/// The columns of every table the statement reads, keyed by the table's valid name (015's
+		/// ResolveStatementColumns): what the statements prepare once and the * expansion reads.
+		/// </summary>
+		internal JavaHashtable<string, ColumnCollection> BuildSchemas(SqlStatement statement)
+		{
+			JavaHashtable<string, ColumnCollection> schemas = new JavaHashtable<string, ColumnCollection>();
+			if (statement != null)
+				CollectColumns(statement, schemas);
+			return schemas;
+		}
+
+		/// <summary>
+		/// True once OpenConnection has connected the data access chain, until CloseConnection (015's
+		/// IsOpen).
+		/// </summary>
+		public bool IsOpen()
+		{
+			return opened;
 		}
 
 		public SpInfo[] GetProcedures(string catalog, string schema, string procedure)
