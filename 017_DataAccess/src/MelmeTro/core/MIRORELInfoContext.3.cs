@@ -131,7 +131,7 @@ namespace MelmeTro.core
 		/// <summary>
 		/// Despite its name, this returns true only for a name that ends in one of two script
 		/// suffixes, compared case-insensitively, and that MetadataUtil does not report as a system
-		/// script.
+		/// table name (015's SchemaCacheConnection.IsScriptFile).
 		/// </summary>
 		private static bool IsSystemScriptName(string name)
 		{
@@ -141,7 +141,7 @@ namespace MelmeTro.core
 			{
 				return false;
 			}
-			return !MetadataUtil.IsSystemScript(name);
+			return !MetadataUtil.IsSystemTable(name);
 		}
 	}
 }
