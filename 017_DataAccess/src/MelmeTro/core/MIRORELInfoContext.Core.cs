@@ -1,3 +1,4 @@
+using EvdeFen.Sql;
 using MelmeTro.core.j2cs;
 
 namespace MelmeTro.core
@@ -18,6 +19,25 @@ namespace MelmeTro.core
 		private static void AddExtraInfo(JavaArrayList<string> extraInfo, string name, string value)
 		{
 			App.Messaging.DataAccessBase.UpsertPair(extraInfo, name, value);
+		}
+
+		/// <summary>
+		/// The relational calls go to the next access, as the connection's own layer passes them
+		/// (ConnectionDataAccess); null when the next access has none.
+		/// </summary>
+		public IResultSet GetRelationalCatalogs(string catalogName)
+		{
+			return (_next is IRelationalDataAccess) ? ((IRelationalDataAccess)_next).GetRelationalCatalogs(catalogName) : null;
+		}
+
+		public IResultSet GetRelationalUsers(string schemaName)
+		{
+			return (_next is IRelationalDataAccess) ? ((IRelationalDataAccess)_next).GetRelationalUsers(schemaName) : null;
+		}
+
+		public ForeignKeyInfo[] GetForeignKeys(string catalogName, string schemaName, string tableName, int direction)
+		{
+			return (_next is IRelationalDataAccess) ? ((IRelationalDataAccess)_next).GetForeignKeys(catalogName, schemaName, tableName, direction) : null;
 		}
 	}
 }

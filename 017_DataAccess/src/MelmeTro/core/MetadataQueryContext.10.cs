@@ -60,7 +60,7 @@ namespace MelmeTro.core
 		private JavaArrayList<MIRORELItem> GetTableItems()
 		{
 			// A custom table type extension on the connection replaces both default lists.
-			ITableTypeExtension extension = (ITableTypeExtension)base.Target.GetDbOption(DbOptions.CustomizedTableTypeExtension);
+			ITableTypeExtension extension = (ITableTypeExtension)_db.GetDbOption(DbOptions.CustomizedTableTypeExtension);
 			string[] tableTypes;
 			string[] viewTypes;
 			if (extension != null)
