@@ -1,6 +1,6 @@
 namespace App.Messaging
 {
-	internal sealed class CallFacade : RequestContext3
+	internal sealed class CallFacade : RequestContext3, MelmeTro.MIRORELContext
 	{
 		public CallFacade(RequestContext pcs)
 		{
@@ -590,6 +590,83 @@ namespace App.Messaging
 		public IScriptEnumerator CreateEnumerator(string opId, DataRow2 inputItem)
 		{
 			return new MirorelIterable(this, opId, inputItem);
+		}
+
+		// The script API's context (017's MIRORELContext) is this context under other names: an
+		// operation loaded by name runs through it.
+		void MelmeTro.MIRORELContext.Call(string path)
+		{
+			this.CallByName(path);
+		}
+
+		void MelmeTro.MIRORELContext.Call(MelmeTro.MIRORELOperation operation, MelmeTro.MIRORELItem input)
+		{
+			this.CallWithItem(new FormatterLoader.ScriptApiOperation(operation), (DataRow2)input);
+		}
+
+		MelmeTro.MIRORELItem MelmeTro.MIRORELContext.CreateItem()
+		{
+			return (MelmeTro.MIRORELItem)this.CreateItem();
+		}
+
+		string MelmeTro.MIRORELContext.GetInput(string name)
+		{
+			return this.GetValue(name);
+		}
+
+		int MelmeTro.MIRORELContext.GetInputCount(string name)
+		{
+			return this.GetValueCount(name);
+		}
+
+		MelmeTro.MIRORELItem MelmeTro.MIRORELContext.GetInputItem()
+		{
+			return this.inputItem;
+		}
+
+		MelmeTro.MIRORELItem MelmeTro.MIRORELContext.GetMetaItem()
+		{
+			return this.hostItem;
+		}
+
+		MelmeTro.MIRORELItem MelmeTro.MIRORELContext.GetOutputItem()
+		{
+			return this.workItem;
+		}
+
+		string MelmeTro.MIRORELContext.MapPath(string path)
+		{
+			return this.ResolvePath(path);
+		}
+
+		void MelmeTro.MIRORELContext.PushItem()
+		{
+			this.PushResults();
+		}
+
+		void MelmeTro.MIRORELContext.PushItem(string first, string second)
+		{
+			this.PushWithTitle(first, second);
+		}
+
+		void MelmeTro.MIRORELContext.SetOutput(string name, string value)
+		{
+			this.SetField(name, value);
+		}
+
+		object MelmeTro.MIRORELContext.GetService(string name)
+		{
+			return this.GetContextValue(name);
+		}
+
+		object MelmeTro.MIRORELContext.GetObject(string name)
+		{
+			return this.GetContextAttribute(name);
+		}
+
+		void MelmeTro.MIRORELContext.SetObject(string name, object value)
+		{
+			this.SetContextAttribute(name, value);
 		}
 
 		private IEventTarget callback;

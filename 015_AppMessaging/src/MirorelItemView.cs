@@ -4,7 +4,7 @@ using System.Collections;
 namespace App.Messaging
 {
     // This class provides a view of an MIROREL item.
-    internal sealed class MirorelItemView : DataRow2 {
+    internal sealed class MirorelItemView : DataRow2, MelmeTro.MIRORELItem {
         private string prefix;
         private string prefixWithColon;
         private DataRecord data;
@@ -329,6 +329,56 @@ namespace App.Messaging
                 values = new ObjectList3(list);
             }
             data.j(values);
+        }
+    
+
+        // The script API's item (017's MIRORELItem) is this view under other names.
+        string MelmeTro.MIRORELItem.GetAttr(string name) {
+            return GetValue(name);
+        }
+
+        string MelmeTro.MIRORELItem.GetAttr(string name, int index) {
+            return GetValueAt(name, index);
+        }
+
+        int MelmeTro.MIRORELItem.GetAttrCount(string name) {
+            return GetCount(name);
+        }
+
+        string[] MelmeTro.MIRORELItem.ListAttrs() {
+            return GetNames();
+        }
+
+        string[] MelmeTro.MIRORELItem.ListAttrs(string pattern) {
+            return GetNamesWithPrefix(pattern);
+        }
+
+        void MelmeTro.MIRORELItem.SetAttr(string name, string value) {
+            SetAttributeValue(name, value);
+        }
+
+        void MelmeTro.MIRORELItem.CopyFrom(MelmeTro.MIRORELItem item) {
+            CopyFrom(item as DataRow2);
+        }
+
+        bool MelmeTro.MIRORELItem.IsVectorItem() {
+            return IsIndexed();
+        }
+
+        void MelmeTro.MIRORELItem.UseVectorItem(bool value) {
+            SetItemCaseSensitive(value);
+        }
+
+        Hashtable MelmeTro.MIRORELItem.GetKeyIndex() {
+            return GetHashtable();
+        }
+
+        void MelmeTro.MIRORELItem.SetKeyIndex(Hashtable keyIndex) {
+            SetHashtable(keyIndex);
+        }
+
+        void MelmeTro.MIRORELItem.SetValues(ArrayList values) {
+            SetArrayList(values);
         }
     }
 }

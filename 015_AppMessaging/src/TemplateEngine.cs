@@ -440,7 +440,9 @@ namespace App.Messaging {
 			if (instance == null) {
 				throw new MirorelException("mirorel:load_operation", "The operation '" + name + "' could not be found.");
 			}
-			return (CachedQuery)instance;
+			// An operation of 017's script API (MelmeTro.FileOps.*) runs through its own Exec, with
+			// the call as its context.
+			return instance as CachedQuery ?? new ScriptApiOperation((MelmeTro.MIRORELOperation)instance);
 		}
 
 		public ElementFormatterBase LoadFormatter(string name, RequestContext context) {
@@ -569,7 +571,7 @@ namespace App.Messaging {
 		/// a CachedQuery that is also an IRowSource counts as an operation only.
 		/// </summary>
 		private int GetKind(object instance) {
-			if (instance is CachedQuery) {
+			if (instance is CachedQuery || instance is MelmeTro.MIRORELOperation) {
 				return OperationKind;
 			}
 			if (instance is ElementFormatterBase || instance is MelmeTro.MIRORELFormatter) {
@@ -585,6 +587,22 @@ namespace App.Messaging {
 				return FormatterLoader.CompiledScriptKind;
 			}
 			return -1;
+		}
+
+		internal sealed class ScriptApiOperation : CachedQuery {
+			private readonly MelmeTro.MIRORELOperation operation;
+
+			public ScriptApiOperation(MelmeTro.MIRORELOperation operation) {
+				this.operation=operation;
+			}
+
+			public string GetDescription() {
+				return this.operation.Info();
+			}
+
+			public void Execute(RequestContext3 context) {
+				this.operation.Exec((MelmeTro.MIRORELContext)context);
+			}
 		}
 
 		private sealed class ScriptApiFormatter : ElementFormatterBase {
