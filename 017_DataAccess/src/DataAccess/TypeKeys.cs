@@ -66,6 +66,7 @@ namespace DataAccess
 		internal class Binding { }
 		internal class ႷႨႣ { }
 	}
+	internal class ColumnInfoRowMapper { }
 	internal class ColumnKey { }
 	internal class ColumnTypeDbFactory { }
 	internal class ColumnTypeInfoFunction { }
@@ -274,6 +275,7 @@ namespace DataAccess
 	internal class SmimeCipherStream { }
 	internal class SmimeSession { }
 	internal class SocketTransfer { }
+	internal class SpInfoRowMapper { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
@@ -304,6 +306,7 @@ namespace DataAccess
 	}
 	internal class SymmetricStream { }
 	internal class SyslogSession { }
+	internal class TableInfoMapper { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }

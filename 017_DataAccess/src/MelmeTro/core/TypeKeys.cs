@@ -106,6 +106,7 @@ namespace MelmeTro.core
 	internal class RowScanColumns { }
 	internal class RowScanDataType { }
 	internal class RsaPrivateKeyDecoder { }
+	internal class SAXParser { }
 	internal class SchemaCollection { }
 	internal class SchemaRestrictions { }
 	// Also the type MIRORELSysContext's GetScriptManager returns; its members (IsBuiltIn) are declared nowhere.
