@@ -93,7 +93,7 @@ namespace DataAccess
     /// <summary>
     /// Wraps a TdsSession so the host can close it and ask whether it is still connected.
     /// </summary>
-    sealed class TdsSession2 : SessionBase
+    sealed partial class TdsSession2 : SessionBase
     {
         private TdsSession session;
         private ConnectionInfo connectionInfo;
