@@ -145,6 +145,7 @@ namespace DataAccess
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateReader { }
+	internal class InflateState { }
 	internal class InflateStream { }
 	internal class InnerStream2 { }
 	internal class IntFieldSerializer { }
@@ -226,6 +227,7 @@ namespace DataAccess
 	internal class PlainPump { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
+	internal class ProbeTypeFour { }
 	internal class ProtocolHelper { }
 	internal class ProviderKindD { }
 	internal class ProviderKindE { }
@@ -344,6 +346,7 @@ namespace DataAccess
 	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
+	internal class XmlTreeCursor { }
 	internal class XxteaCipher { }
 	internal class ႭႠႰႤ { }
 	internal class ႭႠႳႼ { }

@@ -88,6 +88,7 @@ namespace MelmeTro.core
 	internal class MIMEDecodeResult { }
 	internal class MIMEEncodeResult { }
 	internal class MimeExportWriter { }
+	internal class MIRORELXmlNode { }
 	internal class MIRORELXmlWriter { }
 	internal class MySqlIDialect { }
 	internal class NextResultToken { }
