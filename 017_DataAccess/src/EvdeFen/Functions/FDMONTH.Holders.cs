@@ -10,7 +10,7 @@ namespace EvdeFen.Functions
 		{
 			internal string[] Ⴅ;
 
-			internal MelmeTro.core.j2cs.JavaArrayList<string> Ⴃ;
+			internal System.Collections.Generic.List<string> Ⴃ;
 		}
 	}
 }
