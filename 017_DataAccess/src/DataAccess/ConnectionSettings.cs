@@ -19,12 +19,12 @@ internal class ConnectionSettings : IResultTarget, IChannelBinder {
   protected internal TreeNode Node;
   private FeedSession.StringHolder resultText = new FeedSession.StringHolder();
 
-  private static MelmeTro.core.LRUCache<string, bool> matchCache;
+  private static App.Messaging.LruCache<string, bool> matchCache;
   internal static readonly ConnectionOptions Defaults;
 
   static ConnectionSettings() {
     QueryNormalizer2.RegisterResourceResolver();
-    matchCache = new MelmeTro.core.LRUCache<string, bool>();
+    matchCache = new App.Messaging.LruCache<string, bool>();
     Defaults = new ConnectionOptions(MelmeTro.core.ConnectionOption.DecodeString(13, 1116037708, 0), ReturnValueCommand.DecodeTableEntry(1079500303, 1, 3, 8L), MelmeTro.core.ConnectionOption.DecodeString(4, 1116037706, 3), ReturnValueCommand.DecodeTableEntry(1079500338, 26, 7, 11L), new string[0]);
   }
         
@@ -174,7 +174,7 @@ internal class ConnectionSettings : IResultTarget, IChannelBinder {
         // Results are cached per evaluated filter text and shared by every instance, so two rules
         // whose filters read the same text reuse one compiled result. A filter whose value depends
         // on more than this text would keep returning its first cached answer.
-        if (matchCache.Has(cacheKey)) {
+        if (matchCache.Contains(cacheKey)) {
           matches = matchCache.Get(cacheKey);
         } else {
           App.Messaging.Expression includesEval = null;
