@@ -170,6 +170,7 @@ namespace DataAccess
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateReader { }
+	internal class InflateState { }
 	internal class InflateStream { }
 	internal class InnerStream2 { }
 	internal class IntFieldSerializer { }
@@ -256,6 +257,7 @@ namespace DataAccess
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
 	internal class ProcedureListQuery { }
+	internal class ProbeTypeFour { }
 	internal class ProtocolHelper { }
 	internal class ProviderKindD { }
 	internal class ProviderKindE { }
@@ -320,6 +322,7 @@ namespace DataAccess
 		internal class CallbackState { }
 	}
 	internal class SocketTransfer { }
+	internal class SpInfoRowMapper { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
@@ -351,6 +354,7 @@ namespace DataAccess
 	internal class SymmetricStream { }
 	internal class SyncSession { }
 	internal class SyslogSession { }
+	internal class TableInfoMapper { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
@@ -391,6 +395,7 @@ namespace DataAccess
 	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
+	internal class XmlTreeCursor { }
 	internal class XxteaCipher { }
 	internal class ႭႠႰႤ { }
 	internal class ႭႠႳႼ { }
