@@ -10,7 +10,7 @@ using prirolor;
 
 namespace DataAccess
 {
-    internal partial class MainForm : Form, IFormHost
+    internal partial class MainForm : Form, nsoftware.core.ICertmgrEvents
     {
         private void HandleListSelectionChanged(object sender, EventArgs e)
         {

@@ -5,7 +5,7 @@ using nsoftware.IPWorks;
 
 namespace DataAccess
 {
-	internal partial class MainForm : Form, IFormHost
+	internal partial class MainForm : Form, nsoftware.core.ICertmgrEvents
 	{
 		private static IFormatProvider formatProvider;
 		private Certificate currentRow;

@@ -3,7 +3,7 @@ namespace DataAccess {
     using System.Drawing;
     using System.Windows.Forms;
 
-    internal partial class MainForm : Form, IFormHost {
+    internal partial class MainForm : Form, nsoftware.core.ICertmgrEvents {
 
         /// <summary>
         /// Clears every result list and the current row, and disables the buttons that need a
@@ -34,10 +34,10 @@ namespace DataAccess {
             }
         }
 
-        void IFormHost.OnKeyListed(byte[] keyData, string name, string keyType, string fingerprint, int keySize, int flags) {
+        void nsoftware.core.ICertmgrEvents.FireCertChain(byte[] keyData, string name, string keyType, string fingerprint, int keySize, int flags) {
         }
 
-        void IFormHost.OnCertificateListed(byte[] encoded, string subject, string issuer, string serialNumber, bool hasPrivateKey) {
+        void nsoftware.core.ICertmgrEvents.FireCertList(byte[] encoded, string subject, string issuer, string serialNumber, bool hasPrivateKey) {
             // While isBusy is set, only certificates with a private key are collected; otherwise
             // every listed certificate is added.
             if (!this.isBusy || hasPrivateKey) {
@@ -47,13 +47,13 @@ namespace DataAccess {
             }
         }
 
-        void IFormHost.OnStatus(string message, int code, string detail, int level) {
+        void nsoftware.core.ICertmgrEvents.FireKeyList(string message, int code, string detail, int level) {
         }
 
-        void IFormHost.OnError(int code, string description) {
+        void nsoftware.core.ICertmgrEvents.FireError(int code, string description) {
         }
 
-        void IFormHost.OnStoreListed(string storeName) {
+        void nsoftware.core.ICertmgrEvents.FireStoreList(string storeName) {
             this.controls.StoreNames.Add(storeName);
         }
 
