@@ -167,7 +167,10 @@ namespace DataAccess
 	internal class LogServiceAdapter { }
 	internal class LookupTableSet { }
 	internal class MarkerType { }
-	internal class Message2 { }
+	internal class Message2
+	{
+		internal class ႳႣႰ { }
+	}
 	internal class MessageBase2 { }
 	internal class MessageBuilder3 { }
 	internal class MessageHolder { }
@@ -274,6 +277,7 @@ namespace DataAccess
 	internal class SmimeCipherStream { }
 	internal class SmimeSession { }
 	internal class SocketTransfer { }
+	internal class Source { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }

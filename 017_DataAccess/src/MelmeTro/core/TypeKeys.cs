@@ -96,6 +96,7 @@ namespace MelmeTro.core
 	internal class ParallelOpsPageProvider { }
 	internal class prod { }
 	internal class PropertyIterator { }
+	internal class PublicKeyForm { }
 	internal class ProviderFunctionsFilter { }
 	internal class RecordItem { }
 	internal class RequestState { }
