@@ -95,7 +95,7 @@ namespace DataAccess {
          // already returned an ExecuteProcedureCommand above.
          switch (rpc.ProcID) {
          case SpCursorOpen:
-            handler = (new BatchQueryCommand(host, rsp, this.loggerHolder.Logger));
+            handler = (new ReturnValueCommand(host, rsp, this.loggerHolder.Logger));
             break;
          case SpUnprepare:            
             handler = (new CloseCommand(host, rsp, this.loggerHolder.Logger));
@@ -112,7 +112,7 @@ namespace DataAccess {
             handler = (new CheckBoxCommand(host, rsp, this.loggerHolder.Logger));
             break;
          case SpCursorOption:
-            handler = (new ReturnValueCommand(host, rsp, this.loggerHolder.Logger));
+            handler = (new PreparedStatementRpc(host, rsp, this.loggerHolder.Logger));
             break;
          // These four ids share one handler that is given the ProcID.
          case SpCursorPrepare:
@@ -122,7 +122,7 @@ namespace DataAccess {
             handler = (new NotSupportedRpc(host, rpc.ProcID, rsp, this.loggerHolder.Logger));
             break;
          case SpPrepare:
-            handler = (new PreparedStatementRpc(host, rsp, this.loggerHolder.Logger));
+            handler = (new BatchQueryCommand(host, rsp, this.loggerHolder.Logger));
             break;
          case SpCursorFetch:
             handler = (new ForwardingCommand(host, rsp, this.loggerHolder.Logger));
