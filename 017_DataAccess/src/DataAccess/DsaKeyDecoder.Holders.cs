@@ -14,5 +14,14 @@ namespace DataAccess
 			internal object Value;
 			internal ErrorReporter Handler;
 		}
+
+		/// <summary>
+		/// ChannelFactory's session adapter: the pair's second connection and first endpoint.
+		/// </summary>
+		internal struct ValueHolder
+		{
+			internal RequestContext Parameter;
+			internal BigNumber4 BigValue;
+		}
 	}
 }
