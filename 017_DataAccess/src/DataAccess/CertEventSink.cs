@@ -45,7 +45,7 @@ namespace DataAccess
 
         public int ExecuteCertCommand(ConnectionDescriptor A_0, string A_1)
         {
-            ExportRowWriter writer = new ExportRowWriter(this, this, true);
+            CertificateBuilder writer = new CertificateBuilder(this, this, true);
             writer.ႠႥႠ(A_1);
             writer.ႠႥ(A_0);
             writer.ႠႠႥ();
@@ -66,7 +66,7 @@ namespace DataAccess
             if (this.state.Table == null)
             {
                 this.InitAliases();
-                ExportRowWriter writer = new ExportRowWriter(this, this);
+                CertificateBuilder writer = new CertificateBuilder(this, this);
                 this.state.Table = new Hashtable();
                 writer.eni = true;
                 writer.ႠႤ(StringDecoder.EncodeDefault(ResponseParser.DecodeStringAlternate(4, 333518764, ']')));
@@ -167,7 +167,7 @@ namespace DataAccess
         /// </summary>
         private byte[] EncodeDistinguishedName(string A_0)
         {
-            ByteBuffer2 sequence = new ByteBuffer2();
+            ByteBuffer4 sequence = new ByteBuffer4();
             TextBuffer key = new TextBuffer();
             TextBuffer value = new TextBuffer();
             bool inKey = true;
@@ -232,7 +232,7 @@ namespace DataAccess
 
                 if (flush)
                 {
-                    ByteBuffer2 attribute = this.BuildAttribute(key.ToText(), value.ToText());
+                    ByteBuffer4 attribute = this.BuildAttribute(key.ToText(), value.ToText());
                     sequence.ႠႣႼ(this.WrapInSet(attribute));
                     // Both buffers are cleared after a flush so the next attribute starts empty.
                     value.Truncate(0);
@@ -247,9 +247,9 @@ namespace DataAccess
             return sequence.ႭႭႥ();
         }
 
-        private ByteBuffer2 WrapInSet(ByteBuffer2 A_0)
+        private ByteBuffer4 WrapInSet(ByteBuffer4 A_0)
         {
-            ByteBuffer2 set = new ByteBuffer2();
+            ByteBuffer4 set = new ByteBuffer4();
             // Tag 49 (0x31, SET) holds exactly one attribute. Multi-valued RDNs are never produced
             // here.
             set.ႠႼ(49);
@@ -257,9 +257,9 @@ namespace DataAccess
             return set;
         }
 
-        private ByteBuffer2 BuildAttribute(string A_0, string A_1)
+        private ByteBuffer4 BuildAttribute(string A_0, string A_1)
         {
-            ByteBuffer2 attribute = new ByteBuffer2();
+            ByteBuffer4 attribute = new ByteBuffer4();
             string name = this.ResolveAlias(A_0);
             // Tag 6 is the OBJECT IDENTIFIER for the attribute type, built from the resolved
             // alias.

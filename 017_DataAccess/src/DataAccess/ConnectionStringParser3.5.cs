@@ -65,7 +65,7 @@ namespace DataAccess
 		/// Writes one row per stored entry, in Entries order, always passing false as the last
 		/// argument.
 		/// </summary>
-		public virtual void AttachSession(ExportRowWriter writer)
+		public virtual void AttachSession(CertificateBuilder writer)
 		{
 			for (int i = 0; i < this.Entries.CountItems(); i++)
 			{

@@ -7,7 +7,7 @@ namespace DataAccess
 	// 015's Ed25519 field element IntSet; the arithmetic runs through 015's FieldMath.
 
 	/// <summary>Extended point (X, Y, Z, T = XY/Z).</summary>
-	internal sealed class EntryHolder
+	internal sealed partial class EntryHolder
 	{
 		public IntSet First = new IntSet();
 		public IntSet Second = new IntSet();

@@ -10,7 +10,7 @@ namespace DataAccess {
      /// This takes an extra options string; OpenSessionShort takes the same arguments without it.
      /// </summary>
      void OpenSession(string host, int port, int timeout, int flags, ConnectionDescriptor descriptor, ProfileSettings2 profile, ItemList items, string user, int mode, string password, string options);
-     void AttachSession(ExportRowWriter writer);
+     void AttachSession(CertificateBuilder writer);
      void CloseSessionName(string name);
      ProfileSettings2 CreateSessionBytes(string name, byte[] data);
      ProfileSettings2 CreateSessionText(string name, string text);

@@ -614,7 +614,7 @@ namespace DataAccess
 		/// Adds one row per certificate. The last column says whether a key entry exists whose
 		/// label equals that certificate's first attribute.
 		/// </summary>
-		public override void AttachSession(ExportRowWriter writer)
+		public override void AttachSession(CertificateBuilder writer)
 		{
 			for (int index = 0; index < Entries.CountItems(); index++)
 			{
