@@ -62,7 +62,7 @@ namespace DataAccess
                 SqlColumn item = (SqlColumn) columns.Get(num);
                 // Every derived column is typed as string, numbered from 1, and tied to the
                 // statement's single table.
-                MetaInfo row = new MetaInfo(num + 1, table.GetCatalog(), table.GetSchema(), table.GetName(), null, item.GetColumnName(), item.GetAlias(), DbType.String, 0, 0x7d0, 0, 0, false, false, false, true, true, false, false, null, null, null);
+                MetaInfo row = new MetaInfo(num + 1, table.GetCatalog(), table.GetSchema(), table.GetName(), null, item.GetColumnName(), item.GetAlias(), (int)System.Data.DbType.String, 0, 0x7d0, 0, 0, false, false, false, true, true, false, false, null, null, null);
                 infoArray2[num] = row;
             }
             return infoArray2;

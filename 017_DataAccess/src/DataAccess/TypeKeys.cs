@@ -151,6 +151,7 @@ namespace DataAccess
 	internal class IntRecord { }
 	internal class ItemMarker { }
 	internal class JoinDesc { }
+	internal class JsonBuilder { }
 	internal class JsonStreamRow { }
 	internal class KerberosClient { }
 	internal class KeyScheduleEntry
