@@ -15,5 +15,22 @@ namespace MelmeTro.core
 		{
 			return Strings.Get(name);
 		}
+
+		/// <summary>
+		/// The MySQL server's error codes by number (its command handlers' MIRORELException codes);
+		/// the same unfilled kind of table.
+		/// </summary>
+		internal static class Daemon
+		{
+			internal static class ConnectionOption
+			{
+				private static string[] Codes;
+
+				public static string GetString(int index)
+				{
+					return Codes[index];
+				}
+			}
+		}
 	}
 }
