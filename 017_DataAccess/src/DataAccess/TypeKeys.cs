@@ -85,6 +85,8 @@ namespace DataAccess
 	internal class ConnectionProfile { }
 	internal class ConversionFunctions { }
 	internal class CsvUtilities { }
+	// CursorSession is also the type the left-out Session casts a parameter to.
+	internal class CursorSession { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
