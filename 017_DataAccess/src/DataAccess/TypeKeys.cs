@@ -1,5 +1,8 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
-// decoder calls in this part (the decoders ignore them). Declared empty.
+// decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
+// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
+// holder fields that only left-out files set or nothing sets (README), WaitHelper also the type a stream check
+// tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
 
 namespace DataAccess
 {
@@ -43,15 +46,23 @@ namespace DataAccess
 	internal class BufferedSocketBase { }
 	internal class BufferedStream { }
 	internal class BufferedTransport { }
+	internal class BulkRowsManager
+	{
+		internal class RowBatch { }
+	}
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
 	internal class CacheResetStatement { }
 	internal class CacheSession { }
+	internal class CacheWarmer { }
 	internal class CertificateHolder2
 	{
 		internal class CertificateEntry { }
 	}
+	internal class CertificateStoreHandler { }
 	internal class ChaCha20Algorithm { }
+	internal class ChainedDecoder { }
+	internal partial class ChainedReader { }
 	internal class ChannelHelper { }
 	internal class ChannelSession { }
 	internal class ChannelSetup { }
@@ -81,16 +92,21 @@ namespace DataAccess
 	// ConnectionBase is also the MIME part type of the left-out mail classes (MimeSession,
 	// FilemailerEventsAdapter) and the type of a holder field nothing sets (yuirte.ConnectionState2).
 	internal class ConnectionBase { }
+	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
 	internal class ConversionFunctions { }
+	internal class CryptoRandom { }
 	internal class CsvUtilities { }
+	internal class CursorSerializer { }
 	// CursorSession is also the type the left-out Session casts a parameter to.
 	internal class CursorSession { }
+	internal class CustomHashAlgorithm { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
 	internal class DataExporter { }
+	internal partial class DataSession { }
 	internal class DataSourceConnection { }
 	internal class DateFunctions { }
 	internal class DateTimeHolder { }
@@ -101,12 +117,19 @@ namespace DataAccess
 	internal class DialectDbFactory { }
 	internal class DialectDbFactory2 { }
 	internal class DirListingItem { }
+	internal class DirListingRequest { }
 	internal class DispositionLine { }
 	internal class DistinctValueSet { }
+	internal partial class DsaKeyDecoder { }
 	internal class EmptyResultStatement { }
+	internal partial class EncoderFactory
+	{
+		internal class PairEncoder { }
+	}
 	internal class EncodingKeySource { }
 	internal class EncryptedEnvelopeStream { }
 	internal class EncryptedReadStream2 { }
+	internal class EncryptingStream { }
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
@@ -114,6 +137,7 @@ namespace DataAccess
 	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
+	internal class FeedJsonWriter { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
@@ -125,7 +149,7 @@ namespace DataAccess
 		internal class WindowFrame { }
 	}
 	internal class ForwardEntry { }
-	internal class FunctionPredicate { }
+	internal class FunctionResolver { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
 	{
@@ -140,6 +164,7 @@ namespace DataAccess
 		internal class TimerHandler { }
 		internal class TokenHandler { }
 	}
+	internal class HandshakeSession2 { }
 	internal class Hash384Algorithm { }
 	internal class HeaderFilter { }
 	internal class HeaderToken { }
@@ -155,6 +180,7 @@ namespace DataAccess
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
 	internal class ItemMarker { }
+	internal class ItemStreamReader { }
 	internal class JoinDesc { }
 	internal class JsonBuilder { }
 	internal class JsonStreamRow { }
@@ -181,6 +207,7 @@ namespace DataAccess
 	internal class MessageBuilder3 { }
 	internal class MessageHolder { }
 	internal class MessageTable { }
+	internal class MimeSession { }
 	internal class MockingQueryRewriter { }
 	internal class MirorelItemReader
 	{
@@ -222,6 +249,7 @@ namespace DataAccess
 	internal class OpmlEventForwarder { }
 	internal class OpmlRssReader { }
 	internal class PacketWriter2 { }
+	internal class PagedStreamBuffer { }
 	internal class PairEncoder { }
 	internal class ParameterizedQueryModifier { }
 	internal class ParameterSet { }
@@ -231,6 +259,7 @@ namespace DataAccess
 	internal class PassThroughTransform { }
 	internal class PatternFilter { }
 	internal class PayloadBuffer { }
+	internal partial class PayloadWriter { }
 	internal class PlainPump { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
@@ -245,15 +274,21 @@ namespace DataAccess
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
 	internal class RangeSet { }
+	internal class ReadAdapter { }
+	internal class ReadCursor { }
 	internal class ReaderLoader { }
+	internal class ReaderSession { }
 	internal class RecordCursor { }
+	internal class RecordWriter { }
 	internal class ReportFormatter { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
 	internal class ResourceLoader { }
 	internal class ResourceLoader2 { }
 	internal class ResourceMarker { }
+	internal class ResponseStream { }
 	internal class ResultCursor2 { }
+	internal class ResultSetCacheRows { }
 	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
 	internal class ResultType { }
@@ -262,12 +297,16 @@ namespace DataAccess
 	internal class ScriptInvoker { }
 	internal class SecondaryDbFactory { }
 	internal class SecTrustResultType { }
+	internal class SecureConnection { }
 	internal class SecureRandom { }
 	internal class SecureSession2 { }
 	internal class SeekableCursor { }
+	internal class SeekableStream { }
+	internal class SegmentEncoder { }
 	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
+	internal class SessionCommandHandler { }
 	internal class SessionHandler4 { }
 	// Also the owner type TunnelSession tests its owner against (and keeps in its decrypt context);
 	// nothing implements it.
@@ -282,6 +321,10 @@ namespace DataAccess
 	internal class SignedKeyDecoder { }
 	internal class SmimeCipherStream { }
 	internal class SmimeSession { }
+	internal class SocketConnection2
+	{
+		internal class CallbackState { }
+	}
 	internal class SocketTransfer { }
 	internal class Source { }
 	internal class SpecializedWindowFunction { }
@@ -313,6 +356,7 @@ namespace DataAccess
 		internal class ႷႭႨ { }
 	}
 	internal class SymmetricStream { }
+	internal class SyncSession { }
 	internal class SyslogSession { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
@@ -323,6 +367,7 @@ namespace DataAccess
 	internal class TextPager { }
 	internal class TextRecord { }
 	internal class TftpTransfer { }
+	internal class ThrottledStream { }
 	internal class TimedLoader { }
 	internal class TlsHandshakePump
 	{
@@ -344,6 +389,7 @@ namespace DataAccess
 	internal class ValueStore { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
+	internal class WaitHelper { }
 	internal class WebformEventHandler { }
 	internal class WebUploadEventForwarder { }
 	internal class WorkItem { }

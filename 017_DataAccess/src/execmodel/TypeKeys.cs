@@ -28,6 +28,10 @@ namespace execmodel
 	internal class InsensitiveComparator { }
 	internal class JoiningRowCache { }
 	internal class JoiningRowSet<T> { }
+	internal class MedianFinder
+	{
+		internal class ValueComparator { }
+	}
 	internal class NotExecutor { }
 	internal class PushedCriteria { }
 	internal class PushOptimizationContext
@@ -48,6 +52,7 @@ namespace execmodel
 	internal class StatementExecutor { }
 	internal class StatementVisitor<T1, T2> { }
 	internal class SubQueryExecutor { }
+	internal partial class SynthesizedQuery { }
 	internal class UnaryFunc { }
 	internal class UnionRowset { }
 	internal class UnionStatement
