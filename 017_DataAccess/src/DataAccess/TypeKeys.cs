@@ -90,6 +90,9 @@ namespace DataAccess
 	internal class CompactEncryptor { }
 	internal class CompressingStream { }
 	internal class CompositePageProvider { }
+	// ConnectionBase is also the MIME part type of the left-out mail classes (MimeSession,
+	// FilemailerEventsAdapter) and the type of a holder field nothing sets (yuirte.ConnectionState2).
+	internal class ConnectionBase { }
 	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
@@ -97,6 +100,8 @@ namespace DataAccess
 	internal class CryptoRandom { }
 	internal class CsvUtilities { }
 	internal class CursorSerializer { }
+	// CursorSession is also the type the left-out Session casts a parameter to.
+	internal class CursorSession { }
 	internal class CustomHashAlgorithm { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
@@ -179,6 +184,7 @@ namespace DataAccess
 	internal class ItemMarker { }
 	internal class ItemStreamReader { }
 	internal class JoinDesc { }
+	internal class JsonBuilder { }
 	internal class JsonStreamRow { }
 	internal class KerberosClient { }
 	internal class KeyScheduleEntry
@@ -195,7 +201,10 @@ namespace DataAccess
 	internal class LogServiceAdapter { }
 	internal class LookupTableSet { }
 	internal class MarkerType { }
-	internal class Message2 { }
+	internal class Message2
+	{
+		internal class ႳႣႰ { }
+	}
 	internal class MessageBase2 { }
 	internal class MessageBuilder3 { }
 	internal class MessageHolder { }
@@ -323,6 +332,7 @@ namespace DataAccess
 	}
 	internal class SocketTransfer { }
 	internal class SpInfoRowMapper { }
+	internal class Source { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
