@@ -113,8 +113,8 @@ namespace DataAccess{
             }
             private void ParseQuery(Uri uri)
             {
-                MelmeTro.core.j2cs.JavaVector pairs = ConnectionPair.SplitPairs(uri.Query, '&');
-                foreach (ConnectionPair pair in pairs)
+                App.Messaging.ObjectList3 pairs = App.Messaging.NameValuePair.ParseAll(uri.Query, '&');
+                foreach (App.Messaging.NameValuePair pair in pairs)
                 {
                     if (pair.MatchesName("ContentType"))
                     {
