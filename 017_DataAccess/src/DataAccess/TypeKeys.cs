@@ -90,6 +90,9 @@ namespace DataAccess
 	internal class CompactEncryptor { }
 	internal class CompressingStream { }
 	internal class CompositePageProvider { }
+	// ConnectionBase is also the MIME part type of the left-out mail classes (MimeSession,
+	// FilemailerEventsAdapter) and the type of a holder field nothing sets (yuirte.ConnectionState2).
+	internal class ConnectionBase { }
 	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
@@ -97,6 +100,8 @@ namespace DataAccess
 	internal class CryptoRandom { }
 	internal class CsvUtilities { }
 	internal class CursorSerializer { }
+	// CursorSession is also the type the left-out Session casts a parameter to.
+	internal class CursorSession { }
 	internal class CustomHashAlgorithm { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
@@ -170,6 +175,7 @@ namespace DataAccess
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateReader { }
+	internal class InflateState { }
 	internal class InflateStream { }
 	internal class InnerStream2 { }
 	internal class IntFieldSerializer { }
@@ -178,6 +184,7 @@ namespace DataAccess
 	internal class ItemMarker { }
 	internal class ItemStreamReader { }
 	internal class JoinDesc { }
+	internal class JsonBuilder { }
 	internal class JsonStreamRow { }
 	internal class KerberosClient { }
 	internal class KeyScheduleEntry
@@ -194,7 +201,10 @@ namespace DataAccess
 	internal class LogServiceAdapter { }
 	internal class LookupTableSet { }
 	internal class MarkerType { }
-	internal class Message2 { }
+	internal class Message2
+	{
+		internal class ႳႣႰ { }
+	}
 	internal class MessageBase2 { }
 	internal class MessageBuilder3 { }
 	internal class MessageHolder { }
@@ -256,6 +266,7 @@ namespace DataAccess
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
 	internal class ProcedureListQuery { }
+	internal class ProbeTypeFour { }
 	internal class ProtocolHelper { }
 	internal class ProviderKindD { }
 	internal class ProviderKindE { }
@@ -320,6 +331,8 @@ namespace DataAccess
 		internal class CallbackState { }
 	}
 	internal class SocketTransfer { }
+	internal class SpInfoRowMapper { }
+	internal class Source { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
@@ -351,6 +364,7 @@ namespace DataAccess
 	internal class SymmetricStream { }
 	internal class SyncSession { }
 	internal class SyslogSession { }
+	internal class TableInfoMapper { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
@@ -391,6 +405,7 @@ namespace DataAccess
 	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
+	internal class XmlTreeCursor { }
 	internal class XxteaCipher { }
 	internal class ႭႠႰႤ { }
 	internal class ႭႠႳႼ { }

@@ -91,6 +91,7 @@ namespace MelmeTro.core
 	internal class MIMEDecodeResult { }
 	internal class MIMEEncodeResult { }
 	internal class MimeExportWriter { }
+	internal class MIRORELXmlNode { }
 	internal class MIRORELXmlWriter { }
 	internal class MySQLSysSchemaQueryEvaluation { }
 	internal class MySqlIDialect { }
@@ -100,6 +101,7 @@ namespace MelmeTro.core
 	internal class ParallelOpsPageProvider { }
 	internal class prod { }
 	internal class PropertyIterator { }
+	internal class PublicKeyForm { }
 	internal class ProviderFunctionsFilter { }
 	internal class QueryStatus { }
 	internal class RecordItem { }
@@ -111,6 +113,7 @@ namespace MelmeTro.core
 	internal class RowScanColumns { }
 	internal class RowScanDataType { }
 	internal class RsaPrivateKeyDecoder { }
+	internal class SAXParser { }
 	internal class SchemaCollection { }
 	internal class SchemaRestrictions { }
 	// Also the type MIRORELSysContext's GetScriptManager returns; its members (IsBuiltIn) are declared nowhere.
