@@ -91,7 +91,9 @@ namespace MelmeTro.core
 	internal class MIMEDecodeResult { }
 	internal class MIMEEncodeResult { }
 	internal class MimeExportWriter { }
+	internal class MIRORELXmlNode { }
 	internal class MIRORELXmlWriter { }
+	internal class MySQLSysSchemaQueryEvaluation { }
 	internal class MySqlIDialect { }
 	internal class NextResultToken { }
 	internal class OrderBy { }
@@ -111,6 +113,7 @@ namespace MelmeTro.core
 	internal class RowScanColumns { }
 	internal class RowScanDataType { }
 	internal class RsaPrivateKeyDecoder { }
+	internal class SAXParser { }
 	internal class SchemaCollection { }
 	internal class SchemaRestrictions { }
 	// Also the type MIRORELSysContext's GetScriptManager returns; its members (IsBuiltIn) are declared nowhere.
