@@ -33,6 +33,7 @@ namespace DataAccess
 	internal class BitStream { }
 	internal class BlockEncoder4 { }
 	internal class BlockFormatter { }
+	internal class BufferedFileStream { }
 	internal class BufferedSink2 { }
 	internal class BTreeCore
 	{
@@ -122,6 +123,7 @@ namespace DataAccess
 		internal class WindowFrame { }
 	}
 	internal class ForwardEntry { }
+	internal class ForwardingWriter { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
 	{
@@ -168,6 +170,7 @@ namespace DataAccess
 	internal class LogServiceAdapter { }
 	internal class LookupTableSet { }
 	internal class MarkerType { }
+	internal class MasterKeyEncryptor { }
 	internal class Message2 { }
 	internal class MessageBase2 { }
 	internal class MessageBuilder3 { }
@@ -234,6 +237,7 @@ namespace DataAccess
 	internal class ProxySettings { }
 	internal class PsClientEventAdapter { }
 	internal class PseudoRandomGenerator { }
+	internal class QueryCommand4 { }
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
 	internal class RangeSet { }
@@ -250,6 +254,7 @@ namespace DataAccess
 	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
 	internal class ResultType { }
+	internal class RsaPrivateKeyBlobDecoder { }
 	internal class RsaPublicKeyDecoder { }
 	internal class ScopeMarker { }
 	internal class ScriptInvoker { }
@@ -345,6 +350,7 @@ namespace DataAccess
 	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
+	internal class XmlParserBase { }
 	internal class XxteaCipher { }
 	internal class ႭႠႰႤ { }
 	internal class ႭႠႳႼ { }

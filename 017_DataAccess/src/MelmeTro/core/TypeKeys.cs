@@ -27,6 +27,7 @@ namespace MelmeTro.core
 		internal class ႠႨ { }
 	}
 	internal class DaemonConfigs { }
+	internal class DataOAuthContext { }
 	internal class datepart { }
 	internal class DbFactory { }
 	internal class DerbyDialect { }

@@ -15,6 +15,7 @@ namespace nsoftware.IPWorks
 	internal class EMX { }
 	internal class ENetCode { }
 	internal class ENNTP { }
+	internal class EOAuth { }
 	internal class EPOP { }
 	internal class ESNPP { }
 	internal class ESOAP { }
