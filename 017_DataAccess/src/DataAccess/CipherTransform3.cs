@@ -15,13 +15,13 @@ namespace DataAccess
 
 			keyHolder.Words = new ushort[52];
 			IdeaPrimitives.ExpandEncryptionKey(A_0, keyHolder.Words);
-			bqh = true;
-			bqi = true;
+			IsReusable = true;
+			AllowsMultipleBlocks = true;
 		}
 
 		protected override void ProcessBlock()
 		{
-			IdeaPrimitives.CipherBlock(bql, keyHolder.Words);
+			IdeaPrimitives.CipherBlock(ChainBlock, keyHolder.Words);
 		}
 		static CipherTransform3(){
 			QueryNormalizer2.RegisterResourceResolver();
