@@ -10,7 +10,7 @@ using MelmeTro.core.j2cs;
 /// Collects writes in memory and saves them to the path through the host's file service only on
 /// Close; nothing reaches the file before that.
 /// </summary>
-internal sealed class RemoteFileStream : CoreStream
+internal sealed partial class RemoteFileStream : CoreStream
 {
     private string label;
     private bool deferred;
