@@ -335,14 +335,6 @@ namespace DataAccess
 			output.AppendBytes(lines.ToArray());
 		}
 
-		/// <summary>Appends count bytes of data from offset as they are (a literal packet's text).</summary>
-		public static void WriteSlice(ByteBuffer6 output, byte[] data, int offset, int count)
-		{
-			byte[] slice = new byte[count];
-			Array.Copy(data, offset, slice, 0, count);
-			output.AppendBytes(slice);
-		}
-
 		/// <summary>
 		/// FIPS mode (015's AuthenticatorSettings): algorithms that are not FIPS approved, such as
 		/// ElGamal, are refused in it.

@@ -21,5 +21,5 @@ namespace prirolor
 	internal class RealDbMultipleResultSet { }
 	internal class SQLiteDataAccess { }
 	internal class SQLStandardDataAccess { }
-	internal class Version { }
+	internal partial class Version { }
 }
