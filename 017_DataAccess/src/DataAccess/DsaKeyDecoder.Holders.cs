@@ -1,14 +1,26 @@
+using System.Collections;
+
 namespace DataAccess
 {
 	partial class DsaKeyDecoder
 	{
 		/// <summary>
-		/// The request context and the number ChannelFactory's session adapter wraps.
+		/// TypeRegistry's state: the catalogs by assembly name, the object that guards them, and
+		/// the error reporter.
 		/// </summary>
-		internal sealed class ValueHolder
+		internal struct KeyHolder
+		{
+			internal Hashtable Table;
+			internal object Value;
+			internal ErrorReporter Handler;
+		}
+
+		/// <summary>
+		/// ChannelFactory's session adapter: the pair's second connection and first endpoint.
+		/// </summary>
+		internal struct ValueHolder
 		{
 			internal RequestContext Parameter;
-
 			internal BigNumber4 BigValue;
 		}
 	}

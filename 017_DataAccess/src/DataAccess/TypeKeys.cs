@@ -78,6 +78,7 @@ namespace DataAccess
 		internal class Binding { }
 		internal class ႷႨႣ { }
 	}
+	internal class ColumnInfoRowMapper { }
 	internal class ColumnKey { }
 	internal class ColumnTypeDbFactory { }
 	internal class ColumnTypeInfoFunction { }
@@ -90,6 +91,9 @@ namespace DataAccess
 	internal class CompactEncryptor { }
 	internal class CompressingStream { }
 	internal class CompositePageProvider { }
+	// ConnectionBase is also the MIME part type of the left-out mail classes (MimeSession,
+	// FilemailerEventsAdapter) and the type of a holder field nothing sets (yuirte.ConnectionState2).
+	internal class ConnectionBase { }
 	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
@@ -97,6 +101,8 @@ namespace DataAccess
 	internal class CryptoRandom { }
 	internal class CsvUtilities { }
 	internal class CursorSerializer { }
+	// CursorSession is also the type the left-out Session casts a parameter to.
+	internal class CursorSession { }
 	internal class CustomHashAlgorithm { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
@@ -171,6 +177,7 @@ namespace DataAccess
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateReader { }
+	internal class InflateState { }
 	internal class InflateStream { }
 	internal class InnerStream2 { }
 	internal class IntFieldSerializer { }
@@ -179,6 +186,7 @@ namespace DataAccess
 	internal class ItemMarker { }
 	internal class ItemStreamReader { }
 	internal class JoinDesc { }
+	internal class JsonBuilder { }
 	internal class JsonStreamRow { }
 	internal class KerberosClient { }
 	internal class KeyScheduleEntry
@@ -196,7 +204,10 @@ namespace DataAccess
 	internal class LookupTableSet { }
 	internal class MarkerType { }
 	internal class MasterKeyEncryptor { }
-	internal class Message2 { }
+	internal class Message2
+	{
+		internal class ႳႣႰ { }
+	}
 	internal class MessageBase2 { }
 	internal class MessageBuilder3 { }
 	internal class MessageHolder { }
@@ -257,6 +268,8 @@ namespace DataAccess
 	internal class PlainPump { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
+	internal class ProcedureListQuery { }
+	internal class ProbeTypeFour { }
 	internal class ProtocolHelper { }
 	internal class ProviderKindD { }
 	internal class ProviderKindE { }
@@ -286,6 +299,7 @@ namespace DataAccess
 	internal class ResultSetCacheRows { }
 	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
+	internal class ResultSetWrapper { }
 	internal class ResultType { }
 	internal class RsaPrivateKeyBlobDecoder { }
 	internal class RsaPublicKeyDecoder { }
@@ -322,6 +336,8 @@ namespace DataAccess
 		internal class CallbackState { }
 	}
 	internal class SocketTransfer { }
+	internal class SpInfoRowMapper { }
+	internal class Source { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
@@ -353,6 +369,7 @@ namespace DataAccess
 	internal class SymmetricStream { }
 	internal class SyncSession { }
 	internal class SyslogSession { }
+	internal class TableInfoMapper { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
@@ -379,6 +396,7 @@ namespace DataAccess
 	internal class TypeMarkerFour { }
 	internal class TypeMarkerThree { }
 	internal class UnionValueType { }
+	internal class UserListQuery { }
 	internal class ValueKind { }
 	internal class ValueSet { }
 	internal class ValueStore { }
@@ -393,6 +411,7 @@ namespace DataAccess
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
 	internal class XmlParserBase { }
+	internal class XmlTreeCursor { }
 	internal class XxteaCipher { }
 	internal class ႭႠႰႤ { }
 	internal class ႭႠႳႼ { }
