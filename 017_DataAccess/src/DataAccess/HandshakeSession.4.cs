@@ -141,7 +141,7 @@ namespace DataAccess
 			int f;
 			switch (c)
 			{
-				case 0:
+				case 4:
 				{
 					if (this.isSecure)
 					{
@@ -157,7 +157,7 @@ namespace DataAccess
 					break;
 				}
 				
-				case 1:
+				case 8:
 				{
 					if (this.isSecure)
 					{
@@ -190,7 +190,7 @@ namespace DataAccess
 					break;
 				}
 				
-				case 2:
+				case 6:
 				{
 					if (this.isSecure)
 					{
@@ -201,13 +201,13 @@ namespace DataAccess
 					break;
 				}
 				
-				case 3:
+				case 0:
 				{
 					this.WriteAlert(a, d);
 					break;
 				}
 				
-				case 4:
+				case 2:
 				{
 					if (this.isSecure)
 					{
@@ -218,7 +218,7 @@ namespace DataAccess
 					break;
 				}
 				
-				case 8:
+				case 1:
 				{
 					this.WriteBytes(c, a, b, e);
 					if (this.isSecure)
