@@ -5,7 +5,7 @@ namespace DataAccess
 {
 	internal sealed partial class ChannelSession4
 	{
-		private sealed partial class ConditionEvaluator : IFormHost
+		private sealed partial class ConditionEvaluator : nsoftware.core.ICertmgrEvents
 		{
 			private MelmeTro.core.j2cs.JavaHashtable settings;
 
@@ -29,7 +29,7 @@ namespace DataAccess
 					PopulateSettings();
 					CertificateBuilder client = new CertificateBuilder(this, this);
 					resultSet.Entries = new MelmeTro.core.j2cs.JavaHashtable();
-					// The search fills resultSet.Entries through the OnEntry callback, so the
+					// The search fills resultSet.Entries through the FireCertList callback, so the
 					// table must exist before Search runs.
 					client.CompareMode = true;
 					client.SetRequest(ByteConverter.LoadDefaultBytes(ResponseParser.Encode(8, 333518752, 'y')));
@@ -48,14 +48,14 @@ namespace DataAccess
 				return entries;
 			}
 
-			public void OnResult(byte[] data, string distinguishedName, string matchedName, string description, int resultCode, int messageId)
+			public void FireCertChain(byte[] data, string distinguishedName, string matchedName, string description, int resultCode, int messageId)
 			{
-				// The bind result reaches Authenticate only through this callback, which sets
+				// The chain result reaches Authenticate only through this callback, which sets
 				// resultSet.ResultCode before it is read.
 				resultSet.ResultCode = resultCode;
 			}
 
-			public void OnEntry(byte[] data, string distinguishedName, string attributeName, string attributeValue, bool isLast)
+			public void FireCertList(byte[] data, string distinguishedName, string attributeName, string attributeValue, bool isLast)
 			{
 				// An entry can arrive once for each attribute. Only the first callback for a given
 				// name stores its encoding.
@@ -66,16 +66,39 @@ namespace DataAccess
 				}
 			}
 
-			public void OnError(int errorCode, string description)
+			public void FireError(int errorCode, string description)
 			{
 			}
 
-			public void OnReferral(string url, int messageId, string description, int resultCode)
+			public void FireKeyList(string url, int messageId, string description, int resultCode)
 			{
 			}
 
-			public void OnStatus(string message)
+			public void FireStoreList(string message)
 			{
+			}
+
+			/// <summary>
+			/// The attribute names a distinguished name may use, each with its object identifier,
+			/// as 015's CertificateChainValidator maps them.
+			/// </summary>
+			private void PopulateSettings()
+			{
+				settings = new MelmeTro.core.j2cs.JavaHashtable();
+				NetworkHelper.SetValue(settings, "E", App.Messaging.CertificateChainValidator.EmailAddressOid);
+				NetworkHelper.SetValue(settings, "DC", App.Messaging.CertificateChainValidator.DomainComponentOid);
+				NetworkHelper.SetValue(settings, "CN", App.Messaging.CertificateChainValidator.CommonNameOid);
+				NetworkHelper.SetValue(settings, "C", App.Messaging.CertificateChainValidator.CountryOid);
+				NetworkHelper.SetValue(settings, "L", App.Messaging.CertificateChainValidator.LocalityOid);
+				NetworkHelper.SetValue(settings, "S", App.Messaging.CertificateChainValidator.StateOid);
+				NetworkHelper.SetValue(settings, "STREET", App.Messaging.CertificateChainValidator.StreetOid);
+				NetworkHelper.SetValue(settings, "O", App.Messaging.CertificateChainValidator.OrganizationOid);
+				NetworkHelper.SetValue(settings, "OU", App.Messaging.CertificateChainValidator.OrganizationalUnitOid);
+				NetworkHelper.SetValue(settings, "T", App.Messaging.CertificateChainValidator.TitleOid);
+				NetworkHelper.SetValue(settings, "PostalCode", App.Messaging.CertificateChainValidator.PostalCodeOid);
+				NetworkHelper.SetValue(settings, "SERIALNUMBER", App.Messaging.CertificateChainValidator.SerialNumberOid);
+				NetworkHelper.SetValue(settings, "UNSTRUCTUREDNAME", App.Messaging.CertificateChainValidator.UnstructuredNameOid);
+				NetworkHelper.SetValue(settings, "UNSTRUCTUREDADDRESS", App.Messaging.CertificateChainValidator.UnstructuredAddressOid);
 			}
 
 			private byte[] EncodeName(string name)
