@@ -7,7 +7,7 @@ namespace DataAccess
     /// Maps a formula column to a new formula column that reuses the same parameter list. Callers
     /// are expected to call IsMappable first, since MapColumn casts without checking.
     /// </summary>
-    internal sealed class FormulaColumnRewriter5 : IColumnExpressionMapper
+    internal sealed partial class FormulaColumnRewriter5 : IColumnExpressionMapper
     {
         static FormulaColumnRewriter5()
         {
