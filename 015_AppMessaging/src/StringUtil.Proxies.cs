@@ -1,8 +1,7 @@
 namespace App.Messaging
 {
     /// <summary>
-    /// The names 017's codec and XML writer (ArchiveReader2, XmlEventWriter) call StringUtil's
-    /// UTF-8 conversions by.
+    /// The names 017's codec ArchiveReader2 calls StringUtil's UTF-8 conversions by.
     /// </summary>
     internal static partial class StringUtil
     {
@@ -14,12 +13,6 @@ namespace App.Messaging
         public static string ႠႣ(byte[] data)
         {
             return GetString(data);
-        }
-
-        /// <summary>The name of the default encoding.</summary>
-        public static string ႠႣ()
-        {
-            return Nz(null);
         }
     }
 }

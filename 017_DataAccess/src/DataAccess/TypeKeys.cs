@@ -349,6 +349,7 @@ namespace DataAccess
 	internal class WriterDecorator { }
 	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
+	internal class XmlEventWriter { }
 	internal class XmlParserAdapter { }
 	internal class XxteaCipher { }
 	internal class ႭႠႰႤ { }

@@ -1,7 +1,6 @@
 namespace DataAccess {
     using System;
     using System.IO;
-    using App.Messaging;
     
     
     internal sealed class XmlEventWriter : ConnectionHandler2 {
