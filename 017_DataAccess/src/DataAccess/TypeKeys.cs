@@ -240,6 +240,7 @@ namespace DataAccess
 	internal class RangeSet { }
 	internal class ReadCursor { }
 	internal class ReaderLoader { }
+	internal class ReaderSession { }
 	internal class RecordCursor { }
 	internal class ReportFormatter { }
 	internal class ResourceAnchor { }
