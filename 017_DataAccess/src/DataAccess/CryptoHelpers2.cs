@@ -335,6 +335,15 @@ namespace DataAccess
 			output.AppendBytes(lines.ToArray());
 		}
 
+		/// <summary>
+		/// FIPS mode (015's AuthenticatorSettings): algorithms that are not FIPS approved, such as
+		/// ElGamal, are refused in it.
+		/// </summary>
+		public static bool IsEnabled()
+		{
+			return App.Messaging.AuthenticatorSettings.FipsMode;
+		}
+
 		/// <summary>A multiprecision integer: its bit count in two bytes, then its magnitude.</summary>
 		public static byte[] ExportAsymmetricKey(BigNumber value)
 		{

@@ -95,7 +95,7 @@ namespace DataAccess {
          // already returned an ExecuteProcedureCommand above.
          switch (rpc.ProcID) {
          case SpCursorOpen:
-            handler = (new BatchQueryCommand(host, rsp, this.loggerHolder.Logger));
+            handler = (new ReturnValueCommand(host, rsp, this.loggerHolder.Logger));
             break;
          case SpUnprepare:            
             handler = (new CloseCommand(host, rsp, this.loggerHolder.Logger));
@@ -112,7 +112,7 @@ namespace DataAccess {
             handler = (new CheckBoxCommand(host, rsp, this.loggerHolder.Logger));
             break;
          case SpCursorOption:
-            handler = (new ReturnValueCommand(host, rsp, this.loggerHolder.Logger));
+            handler = (new PreparedStatementRpc(host, rsp, this.loggerHolder.Logger));
             break;
          // These four ids share one handler that is given the ProcID.
          case SpCursorPrepare:
@@ -122,7 +122,7 @@ namespace DataAccess {
             handler = (new NotSupportedRpc(host, rpc.ProcID, rsp, this.loggerHolder.Logger));
             break;
          case SpPrepare:
-            handler = (new PreparedStatementRpc(host, rsp, this.loggerHolder.Logger));
+            handler = (new BatchQueryCommand(host, rsp, this.loggerHolder.Logger));
             break;
          case SpCursorFetch:
             handler = (new ForwardingCommand(host, rsp, this.loggerHolder.Logger));
@@ -199,7 +199,7 @@ namespace DataAccess {
          IdentifierStatement sql = (TokenStatement)vq.GetStatement();
          object name = sql.GetIdentifier();
 
-         object session = this.css.Ⴃ.GetSettings().Ⴗ.ႷႥႥ(this.css.Ⴃ.GetSettings().ctm);
+         object session = this.css.Ⴃ.GetSettings().Daemon.GetSession(this.css.Ⴃ.GetSettings().ConnectionId);
          // The session is asked to switch catalogs; the current catalog name is only updated when
          // the switch succeeds.
          bool selected = (session as MelmeTro.core.SessionBase).TrySetSelectDatabase((String) name);
@@ -209,7 +209,7 @@ namespace DataAccess {
                name as string
             }), this.css.Ⴃ);
          } else {
-            this.css.Ⴃ.GetSettings().ctb = (string) name;
+            this.css.Ⴃ.GetSettings().DatabaseName = (string) name;
          }
          // A DONE token is written whether or not the switch succeeded, so the client always
          // receives a completed response.

@@ -1,5 +1,8 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
-// decoder calls in this part (the decoders ignore them). Declared empty.
+// decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
+// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
+// holder fields that only left-out files set or nothing sets (README), WaitHelper also the type a stream check
+// tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
 
 namespace DataAccess
 {
@@ -43,15 +46,23 @@ namespace DataAccess
 	internal class BufferedSocketBase { }
 	internal class BufferedStream { }
 	internal class BufferedTransport { }
+	internal class BulkRowsManager
+	{
+		internal class RowBatch { }
+	}
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
 	internal class CacheResetStatement { }
 	internal class CacheSession { }
+	internal class CacheWarmer { }
 	internal class CertificateHolder2
 	{
 		internal class CertificateEntry { }
 	}
+	internal class CertificateStoreHandler { }
 	internal class ChaCha20Algorithm { }
+	internal class ChainedDecoder { }
+	internal partial class ChainedReader { }
 	internal class ChannelHelper { }
 	internal class ChannelSession { }
 	internal class ChannelSetup { }
@@ -66,6 +77,7 @@ namespace DataAccess
 		internal class Binding { }
 		internal class ႷႨႣ { }
 	}
+	internal class ColumnInfoRowMapper { }
 	internal class ColumnKey { }
 	internal class ColumnTypeDbFactory { }
 	internal class ColumnTypeInfoFunction { }
@@ -78,15 +90,24 @@ namespace DataAccess
 	internal class CompactEncryptor { }
 	internal class CompressingStream { }
 	internal class CompositePageProvider { }
+	// ConnectionBase is also the MIME part type of the left-out mail classes (MimeSession,
+	// FilemailerEventsAdapter) and the type of a holder field nothing sets (yuirte.ConnectionState2).
+	internal class ConnectionBase { }
+	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
 	internal class ConversionFunctions { }
+	internal class CryptoRandom { }
 	internal class CsvUtilities { }
 	internal class CursorSerializer { }
+	// CursorSession is also the type the left-out Session casts a parameter to.
+	internal class CursorSession { }
+	internal class CustomHashAlgorithm { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
 	internal class DataExporter { }
+	internal partial class DataSession { }
 	internal class DataSourceConnection { }
 	internal class DateFunctions { }
 	internal class DateTimeHolder { }
@@ -97,12 +118,19 @@ namespace DataAccess
 	internal class DialectDbFactory { }
 	internal class DialectDbFactory2 { }
 	internal class DirListingItem { }
+	internal class DirListingRequest { }
 	internal class DispositionLine { }
 	internal class DistinctValueSet { }
+	internal partial class DsaKeyDecoder { }
 	internal class EmptyResultStatement { }
+	internal partial class EncoderFactory
+	{
+		internal class PairEncoder { }
+	}
 	internal class EncodingKeySource { }
 	internal class EncryptedEnvelopeStream { }
 	internal class EncryptedReadStream2 { }
+	internal class EncryptingStream { }
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
@@ -110,6 +138,7 @@ namespace DataAccess
 	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
+	internal class FeedJsonWriter { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
@@ -121,6 +150,7 @@ namespace DataAccess
 		internal class WindowFrame { }
 	}
 	internal class ForwardEntry { }
+	internal class FunctionResolver { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
 	{
@@ -135,6 +165,7 @@ namespace DataAccess
 		internal class TimerHandler { }
 		internal class TokenHandler { }
 	}
+	internal class HandshakeSession2 { }
 	internal class Hash384Algorithm { }
 	internal class HeaderFilter { }
 	internal class HeaderToken { }
@@ -144,13 +175,16 @@ namespace DataAccess
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateReader { }
+	internal class InflateState { }
 	internal class InflateStream { }
 	internal class InnerStream2 { }
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
 	internal class ItemMarker { }
+	internal class ItemStreamReader { }
 	internal class JoinDesc { }
+	internal class JsonBuilder { }
 	internal class JsonStreamRow { }
 	internal class KerberosClient { }
 	internal class KeyScheduleEntry
@@ -167,7 +201,10 @@ namespace DataAccess
 	internal class LogServiceAdapter { }
 	internal class LookupTableSet { }
 	internal class MarkerType { }
-	internal class Message2 { }
+	internal class Message2
+	{
+		internal class ႳႣႰ { }
+	}
 	internal class MessageBase2 { }
 	internal class MessageBuilder3 { }
 	internal class MessageHolder { }
@@ -224,9 +261,12 @@ namespace DataAccess
 	internal class PassThroughTransform { }
 	internal class PatternFilter { }
 	internal class PayloadBuffer { }
+	internal partial class PayloadWriter { }
 	internal class PlainPump { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
+	internal class ProcedureListQuery { }
+	internal class ProbeTypeFour { }
 	internal class ProtocolHelper { }
 	internal class ProviderKindD { }
 	internal class ProviderKindE { }
@@ -238,31 +278,40 @@ namespace DataAccess
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
 	internal class RangeSet { }
+	internal class ReadAdapter { }
 	internal class ReadCursor { }
 	internal class ReaderLoader { }
 	internal class ReaderSession { }
 	internal class RecordCursor { }
+	internal class RecordWriter { }
 	internal class ReportFormatter { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
 	internal class ResourceLoader { }
 	internal class ResourceLoader2 { }
 	internal class ResourceMarker { }
+	internal class ResponseStream { }
 	internal class ResultCursor2 { }
+	internal class ResultSetCacheRows { }
 	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
+	internal class ResultSetWrapper { }
 	internal class ResultType { }
 	internal class RsaPublicKeyDecoder { }
 	internal class ScopeMarker { }
 	internal class ScriptInvoker { }
 	internal class SecondaryDbFactory { }
 	internal class SecTrustResultType { }
+	internal class SecureConnection { }
 	internal class SecureRandom { }
 	internal class SecureSession2 { }
 	internal class SeekableCursor { }
+	internal class SeekableStream { }
+	internal class SegmentEncoder { }
 	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
+	internal class SessionCommandHandler { }
 	internal class SessionHandler4 { }
 	// Also the owner type TunnelSession tests its owner against (and keeps in its decrypt context);
 	// nothing implements it.
@@ -282,6 +331,8 @@ namespace DataAccess
 		internal class CallbackState { }
 	}
 	internal class SocketTransfer { }
+	internal class SpInfoRowMapper { }
+	internal class Source { }
 	internal class SpecializedWindowFunction { }
 	internal class SQLBrokerRegistrySettingsBuilder { }
 	internal class SimpleEntity { }
@@ -313,6 +364,7 @@ namespace DataAccess
 	internal class SymmetricStream { }
 	internal class SyncSession { }
 	internal class SyslogSession { }
+	internal class TableInfoMapper { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
@@ -339,11 +391,13 @@ namespace DataAccess
 	internal class TypeMarkerFour { }
 	internal class TypeMarkerThree { }
 	internal class UnionValueType { }
+	internal class UserListQuery { }
 	internal class ValueKind { }
 	internal class ValueSet { }
 	internal class ValueStore { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
+	internal class WaitHelper { }
 	internal class WebformEventHandler { }
 	internal class WebUploadEventForwarder { }
 	internal class WorkItem { }
@@ -352,6 +406,7 @@ namespace DataAccess
 	internal class XmlAggregateList { }
 	internal class XmlEventWriter { }
 	internal class XmlParserAdapter { }
+	internal class XmlTreeCursor { }
 	internal class XxteaCipher { }
 	internal class ႭႠႰႤ { }
 	internal class ႭႠႳႼ { }

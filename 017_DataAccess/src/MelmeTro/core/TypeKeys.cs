@@ -1,5 +1,6 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
-// decoder calls in this part (the decoders ignore them). Declared empty.
+// decoder calls in this part (the decoders ignore them). Declared empty. IBulkTransfer and IConnectionPoolEvents
+// are also the types of holder fields that nothing sets (BatchTransferHelper, PoolEntryLoader).
 
 namespace MelmeTro.core
 {
@@ -67,6 +68,8 @@ namespace MelmeTro.core
 	internal class highlightword { }
 	internal class HttpOfflineTestWriter { }
 	internal class HTTPReceiver { }
+	internal class IBulkTransfer { }
+	internal class IConnectionPoolEvents { }
 	internal class ICriteriaValue { }
 	internal class IDataConnectionEvents { }
 	internal class IErrorParser { }
@@ -88,7 +91,9 @@ namespace MelmeTro.core
 	internal class MIMEDecodeResult { }
 	internal class MIMEEncodeResult { }
 	internal class MimeExportWriter { }
+	internal class MIRORELXmlNode { }
 	internal class MIRORELXmlWriter { }
+	internal class MySQLSysSchemaQueryEvaluation { }
 	internal class MySqlIDialect { }
 	internal class NextResultToken { }
 	internal class OrderBy { }
@@ -96,7 +101,9 @@ namespace MelmeTro.core
 	internal class ParallelOpsPageProvider { }
 	internal class prod { }
 	internal class PropertyIterator { }
+	internal class PublicKeyForm { }
 	internal class ProviderFunctionsFilter { }
+	internal class QueryStatus { }
 	internal class RecordItem { }
 	internal class RequestState { }
 	internal class ResourceWrapper { }
@@ -106,6 +113,7 @@ namespace MelmeTro.core
 	internal class RowScanColumns { }
 	internal class RowScanDataType { }
 	internal class RsaPrivateKeyDecoder { }
+	internal class SAXParser { }
 	internal class SchemaCollection { }
 	internal class SchemaRestrictions { }
 	// Also the type MIRORELSysContext's GetScriptManager returns; its members (IsBuiltIn) are declared nowhere.
@@ -119,6 +127,7 @@ namespace MelmeTro.core
 	internal class StateStore { }
 	internal class StatusWriter { }
 	internal class StringTableAnchor { }
+	internal class TDSSqlModifier { }
 	internal class TeaCipher3 { }
 	internal class TypeAnchor1 { }
 	internal class TypeAnchor2 { }
