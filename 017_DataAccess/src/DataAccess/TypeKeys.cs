@@ -324,6 +324,7 @@ namespace DataAccess
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
+	internal class SinkForwarder { }
 	internal class SmimeCipherStream { }
 	internal class SmimeSession { }
 	internal class SocketConnection2
