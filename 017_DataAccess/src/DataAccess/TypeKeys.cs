@@ -329,6 +329,7 @@ namespace DataAccess
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
+	internal class SinkForwarder { }
 	internal class SmimeCipherStream { }
 	internal class SmimeSession { }
 	internal class SocketConnection2
@@ -409,6 +410,7 @@ namespace DataAccess
 	internal class WriterDecorator { }
 	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
+	internal class XmlEventWriter { }
 	internal class XmlParserAdapter { }
 	internal class XmlParserBase { }
 	internal class XmlTreeCursor { }
