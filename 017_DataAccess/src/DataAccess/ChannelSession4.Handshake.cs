@@ -1,0 +1,62 @@
+namespace DataAccess
+{
+	internal sealed partial class ChannelSession4
+	{
+		/// <summary>
+		/// Splits length bytes of a handshake record into messages, each a type byte, a 24-bit
+		/// length and the body (HandshakeSession.ReadChunk2 is its twin). A message longer than
+		/// what remains is kept in context.Iv, which ProcessMessage joins to the next record.
+		/// </summary>
+		private void ႠႨ(BinaryBuffer record, int length)
+		{
+			do
+			{
+				int start = record.GetPosition();
+				int size = record.ReadInt24At(start + 1) + 4;
+				if (size == length)
+				{
+					ParseHandshakeMessage(record);
+					context.Iv = null;
+					length -= size;
+				}
+				else if (size >= length)
+				{
+					context.Iv = record.ReadTail(start);
+					length = 0;
+				}
+				else
+				{
+					ParseHandshakeMessage(new BinaryBuffer(record.ReadBytes(size)));
+					context.Iv = null;
+					length -= size;
+				}
+			}
+			while (length > 0);
+		}
+
+		/// <summary>
+		/// Hands one handshake message to its handler by its wire type (HandshakeSession.ParseFields
+		/// is its twin); the whole message, header included, joins the running handshake data.
+		/// </summary>
+		private void ParseHandshakeMessage(BinaryBuffer message)
+		{
+			int start = message.GetPosition();
+			byte type = message.ReadByte();
+			int length = message.ReadInt24();
+			switch (type)
+			{
+				case 6:
+					{
+						AppendPayload(type, message, start, length + 4);
+						ParseEntries(message, length);
+						break;
+					}
+				default:
+					{
+						WriteLine(MelmeTro.core.SQLBrokerSettingsBuilder.CombineValues<object, object>(ResponseParser.DecodeStringFromTable(0, 851931683, 'v'), type, 'ɂ', 528));
+						break;
+					}
+			}
+		}
+	}
+}
