@@ -45,6 +45,11 @@ namespace DataAccess
 			int length = message.ReadInt24();
 			switch (type)
 			{
+				case 0:
+					{
+						ReadHelloRequest();
+						break;
+					}
 				case 6:
 					{
 						AppendPayload(type, message, start, length + 4);
@@ -56,6 +61,26 @@ namespace DataAccess
 						WriteLine(MelmeTro.core.SQLBrokerSettingsBuilder.CombineValues<object, object>(ResponseParser.DecodeStringFromTable(0, 851931683, 'v'), type, 'ɂ', 528));
 						break;
 					}
+			}
+		}
+
+		/// <summary>
+		/// The peer's hello request (HandshakeSession.WriteAlert(buffer, length) is its twin): only
+		/// an established session (count 10) answers it, with a new hello when renegotiation is
+		/// enabled, else with the warning alert 100 (no renegotiation).
+		/// </summary>
+		private void ReadHelloRequest()
+		{
+			if (retryCount == 10)
+			{
+				if (!IsEnabledState())
+				{
+					SendIntPair(1, 100);
+				}
+				else
+				{
+					BuildServerResponse();
+				}
 			}
 		}
 	}
