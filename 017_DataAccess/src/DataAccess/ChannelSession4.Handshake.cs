@@ -56,6 +56,12 @@ namespace DataAccess
 						ParseEntries(message, length);
 						break;
 					}
+				case 14:
+					{
+						AppendPayload(type, message, start, length + 4);
+						ReadServerHelloDone();
+						break;
+					}
 				default:
 					{
 						WriteLine(MelmeTro.core.SQLBrokerSettingsBuilder.CombineValues<object, object>(ResponseParser.DecodeStringFromTable(0, 851931683, 'v'), type, 'ɂ', 528));
@@ -82,6 +88,28 @@ namespace DataAccess
 					BuildServerResponse();
 				}
 			}
+		}
+
+		/// <summary>
+		/// The server's hello done (HandshakeSession.RestoreSession is its twin): the client's
+		/// flight goes out: its certificate and its proof when one was
+		/// requested, the key exchange with the keys derived from it, the change cipher spec and
+		/// the finished message.
+		/// </summary>
+		private void ReadServerHelloDone()
+		{
+			retryCount = 8;
+			if (context.Transform.IsClosed)
+			{
+				SendKeyExchange();
+			}
+			DispatchOutgoing();
+			if (context.Transform.IsClosed)
+			{
+				SendVerifyMessage();
+			}
+			WriteSessionState();
+			WriteHttpRequest(context.Transform);
 		}
 	}
 }
