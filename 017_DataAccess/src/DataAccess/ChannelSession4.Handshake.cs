@@ -62,6 +62,13 @@ namespace DataAccess
 						ReadServerHelloDone();
 						break;
 					}
+				case 20:
+					{
+						ReadFinished(message, length);
+						AppendPayload(type, message, start, length + 4);
+						retryCount = 10;
+						break;
+					}
 				default:
 					{
 						WriteLine(MelmeTro.core.SQLBrokerSettingsBuilder.CombineValues<object, object>(ResponseParser.DecodeStringFromTable(0, 851931683, 'v'), type, 'ɂ', 528));
@@ -110,6 +117,26 @@ namespace DataAccess
 			}
 			WriteSessionState();
 			WriteHttpRequest(context.Transform);
+		}
+
+		/// <summary>
+		/// The peer's finished message (HandshakeSession.SendFinished is its twin), taken only in
+		/// state 8: its verify data must be what ComputeFinishedData makes of the handshake so far
+		/// under the peer's label, or the fatal alert 40 goes out. It joins the handshake data
+		/// after the check, and the session is established (state 10, as BuildErrorMessage sets it).
+		/// </summary>
+		private void ReadFinished(BinaryBuffer message, int length)
+		{
+			if (retryCount != 8)
+			{
+				ThrowError(10, ReturnValueCommand.DecodeTableEntry(1079433754, 12, 3, 9L));
+			}
+			byte[] received = message.ReadBytes(length);
+			byte[] expected = ComputeFinishedData(context.Transform, context.Transform.GetLabel(false), false);
+			if (!StringDecoder.BytesEqualLength(expected, received))
+			{
+				ThrowError(40, DaemonDataSourceFactory.ResolveName('\n', 8, 1485175808, typeof(MelmeTro.core.ConfigSetting)));
+			}
 		}
 	}
 }
