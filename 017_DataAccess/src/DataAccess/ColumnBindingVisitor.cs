@@ -119,7 +119,7 @@ namespace DataAccess
 			{
 				// Unmatched columns get a generic NVARCHAR column of length 2000 with ordinal -1
 				// instead of failing, so the query can still be analysed.
-				column.SetMetadata(new SqlColumnMeta(new MetaInfo(-1, ResponseParser.DecodeStringAlternate(6, 333513044, '·'), ResponseParser.DecodeStringAlternate(8, 333513050, '&'), ResponseParser.DecodeStringAlternate(8, 333513050, '\u0084'), ResponseParser.DecodeStringAlternate(7, 333513045, 'h'), columnName, column.GetAlias(), SqlDataType.SQL_NVARCHAR, 0, 2000, 0, 0, false, false, false, true, true, false, false, null, null, null)));
+				column.SetMetadata(new SqlColumnMeta(new MetaInfo(-1, ResponseParser.DecodeStringAlternate(6, 333513044, '·'), ResponseParser.DecodeStringAlternate(8, 333513050, '&'), ResponseParser.DecodeStringAlternate(8, 333513050, '\u0084'), ResponseParser.DecodeStringAlternate(7, 333513045, 'h'), columnName, column.GetAlias(), EvdeFen.Sql.ColumnInfo.DATA_TYPE_VARCHAR, 0, 2000, 0, 0, false, false, false, true, true, false, false, null, null, null)));
 			}
 		}
 

@@ -349,7 +349,7 @@ namespace DataAccess {
         }
         
         public string ReadBlockText() {
-            return ByteConverter.DecodeUtf8Bytes(ReadBlock());
+            return ByteConverter.DecodeText(ReadBlock());
         }
         
         public virtual byte[] ReadBlock() {

@@ -233,16 +233,16 @@ namespace DataAccess {
             int index;
             if (true) {
                 content = new ByteBuffer4();
-                for (index = 0; index < this.Items.Size(); index++)
+                for (index = 0; index < this.Items.CountItems(); index++)
                 {
                     // Any other item type aborts the whole write, so nothing partial is appended
                     // to output.
-                    if (!(this.Items.Get(index) is ExtendedPairBuilder))
+                    if (!(this.Items.GetItem(index) is ExtendedPairBuilder))
                     {
                         throw new AppException(222, StringResolver.DecodeString(5L, null, 994097596, 5));
                     }
 
-                    ((ExtendedPairBuilder)this.Items.Get(index)).WriteTo(content as ByteBuffer4);
+                    ((ExtendedPairBuilder)this.Items.GetItem(index)).WriteTo(content as ByteBuffer4);
                 }
 
                 (content as ByteBuffer4).WrapAs(base.Length);
