@@ -405,7 +405,9 @@ namespace DataAccess
 	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
 	internal class XmlParserAdapter { }
+	internal class XmlRowCursor { }
 	internal class XmlTreeCursor { }
+	internal class XPathCursor { }
 	internal class XxteaCipher { }
 	internal class ႭႠႰႤ { }
 	internal class ႭႠႳႼ { }
