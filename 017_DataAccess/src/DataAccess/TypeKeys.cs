@@ -177,6 +177,10 @@ namespace DataAccess
 	internal class InflateReader { }
 	internal class InflateState { }
 	internal class InflateStream { }
+	internal class InnerStream
+	{
+		internal class Entry { }
+	}
 	internal class InnerStream2 { }
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
