@@ -5,7 +5,7 @@ using MelmeTro.core.j2cs;
 
 namespace DataAccess;
 
-internal sealed class BufferedResultSet2 : IResultSet
+internal sealed partial class BufferedResultSet2 : IResultSet
 {
 	private CoreTypeConverter converter;
 

@@ -97,7 +97,7 @@ namespace DataAccess
         {
           Exception exception = ex;
           if (Logger != null)
-            Logger.Log(IRSBusLogger.LogLevel.fatal, CommandText, Utilities.GetExceptionMessage(exception));
+            Logger.Log(IDaemonLogger.LogSeverity.Error, CommandText, Utilities.GetExceptionMessage(exception));
         }
 
         foreach (TableInfo info in tableInfoArray1)
@@ -130,7 +130,7 @@ namespace DataAccess
           {
             Exception exception = ex;
             if (Logger != null)
-              Logger.Log(IRSBusLogger.LogLevel.fatal, CommandText, Utilities.GetExceptionMessage(exception));
+              Logger.Log(IDaemonLogger.LogSeverity.Error, CommandText, Utilities.GetExceptionMessage(exception));
           }
 
           foreach (ColumnInfo column in columnInfoArray2)
@@ -180,7 +180,7 @@ namespace DataAccess
         {
           Exception exception = ex;
           if (Logger != null)
-            Logger.Log(IRSBusLogger.LogLevel.fatal, CommandText, Utilities.GetExceptionMessage(exception));
+            Logger.Log(IDaemonLogger.LogSeverity.Error, CommandText, Utilities.GetExceptionMessage(exception));
         }
 
         foreach (TableInfo info in tableInfoArray2)

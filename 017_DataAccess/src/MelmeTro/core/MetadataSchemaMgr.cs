@@ -9,7 +9,7 @@ namespace MelmeTro.core
 	/// Works out the column metadata of a parsed statement from the columns of the tables it names:
 	/// 015's SqlMetadataVisitor under 017's name, over 017's formula resolver and table columns.
 	/// </summary>
-	internal sealed class MetadataSchemaMgr : SqlMetadataVisitor
+	internal sealed partial class MetadataSchemaMgr : SqlMetadataVisitor
 	{
 		public MetadataSchemaMgr(IDataConnection connection, IFormulaResolver resolver, string catalog, string schema, string table, JavaHashtable<string, ColumnCollection> schemas)
 			: base(connection, new ResolverFormulas(resolver), catalog, schema, table, ToColumnMap(schemas))
