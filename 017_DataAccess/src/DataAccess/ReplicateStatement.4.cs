@@ -202,15 +202,15 @@ namespace DataAccess
 
 			try
 			{
-				resultSet = (IResultSet)ExecuteStatement(statement, context.GetParameters());
+				resultSet = (IResultSet)ExecuteStatement(statement, context.BuildParameters());
 				var wrapper = new ReplicateStatement.ResultWrapper(resultSet);
 				// Only the first row is read; its timestamp, revision and label are copied into
 				// the context.
 				wrapper.ReadRow();
 
-				context.Timestamp = wrapper.Timestamp;
-				context.Revision = wrapper.Revision;
-				context.Label = wrapper.Label;
+				context.LastTime = wrapper.Timestamp;
+				context.Count = wrapper.Revision;
+				context.Name = wrapper.Label;
 			}
 			catch (System.Exception ex) 
 			{ 
@@ -228,7 +228,7 @@ namespace DataAccess
 				}
 			}
 
-			return context.Revision;
+			return context.Count;
 		}
 
 		ReplicateLock CreateReplicateLock(SqlTable table)

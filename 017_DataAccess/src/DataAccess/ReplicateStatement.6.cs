@@ -113,7 +113,7 @@ namespace DataAccess
                         {
                             // Progress is written after each batch, so an interrupted run can
                             // resume from the last range end written.
-                            Owner.WriteReplicateRow(ReplicateStatement, any, context.RowCount, now, context.RangeStart, context.RangeEnd, context.ErrorMessage, KeyColumn);
+                            Owner.WriteReplicateRow(ReplicateStatement, any, context.Count, now, context.StartTime, context.EndTime, context.ErrorMessage, KeyColumn);
                         }
 
                         // The job decides whether another range remains; the loop also ends when
@@ -140,7 +140,7 @@ namespace DataAccess
                     context.ErrorMessage = Utilities.GetExceptionMessage(ex);
                     if (Owner.replicateWriter != null)
                     {
-                        Owner.WriteReplicateRow(ReplicateStatement, any, context.RowCount, now, context.RangeStart, context.RangeEnd, context.ErrorMessage, KeyColumn);
+                        Owner.WriteReplicateRow(ReplicateStatement, any, context.Count, now, context.StartTime, context.EndTime, context.ErrorMessage, KeyColumn);
                     }
                     throw;
                 }

@@ -268,6 +268,8 @@ namespace DataAccess
             public MelmeTro.core.MIRORELDateTime LastTime;
             public int Count;
             public string Name;
+            public string ErrorMessage;
+            public SqlParser NextQuery;
             public EvdeFen.Sql.QueryParameterCollection Parameters;
             public CacheContext(EvdeFen.Sql.SqlParser parser, MelmeTro.core.MIRORELDateTime startTime, MelmeTro.core.MIRORELDateTime endTime, EvdeFen.Sql.QueryParameterCollection parameters)
             {

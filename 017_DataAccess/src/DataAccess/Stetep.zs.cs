@@ -130,7 +130,7 @@ namespace DataAccess
         if (context == null)
           return;
         statement.SetDataConnection(Owner._dataConnection);
-        statement.SetQuery(context.Query);
+        statement.SetQuery(context.Parser);
         statement.SetSchemaInStatement(ReplicateStatement.GetColumnDefinitions());
         statement.SetCommandType((byte) 1);
         statement.SetTransformEvent(Owner._dataConnection.GetTransformEvent());
@@ -161,7 +161,7 @@ namespace DataAccess
         if (context == null)
           return;
         statement.SetDataConnection(Owner._dataConnection);
-        statement.SetQuery(context.Query);
+        statement.SetQuery(context.Parser);
         statement.SetCommandType((byte) 1);
         statement.SetTransformEvent(Owner._dataConnection.GetTransformEvent());
         statement.SetSharedDataContext(Owner.fileMover.SharedContext);
