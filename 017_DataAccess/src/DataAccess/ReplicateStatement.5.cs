@@ -22,7 +22,7 @@ namespace DataAccess
 				Replication = new JavaHashtable<string, string>();
 				// Only a CData driver is queried for sys_connection_properties; any other data
 				// access leaves the map empty.
-				if (dataAccess is prirolor.RealDbDataAccess && ((prirolor.RealDbDataAccess)dataAccess).GetDriverInfo().IsCDataDriver)
+				if (dataAccess is prirolor.IRealDbDataAccess && ((prirolor.IRealDbDataAccess)dataAccess).GetDriverInfo().IsCDataDriver)
 				{
 					SqlParser sqlParser = SqlParser.Parse("SELECT Property, Value FROM sys_connection_properties");
 					object obj = null;
