@@ -9,7 +9,7 @@ namespace MelmeTro.core
 	/// statement class chosen by the kind of the parsed statement (015's CommandFactory under 017's
 	/// names: Create is BuildPlan, CreateSingleStatement BuildCommand).
 	/// </summary>
-	public class ADOStatementFactory : IStatementFactory
+	internal class ADOStatementFactory : IStatementFactory
 	{
 		public EvdeFenStatement Create(EvdeFenConnection dataConnection, int commandType, String sql)
 		{

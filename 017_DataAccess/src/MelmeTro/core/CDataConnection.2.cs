@@ -6,7 +6,7 @@ using DataAccess;
 namespace MelmeTro.core {
 #pragma warning disable 0108
 
-    public abstract partial class EvdeFenConnection : ICoreConnection {
+    internal abstract partial class EvdeFenConnection : ICoreConnection {
 
         /// <summary>
         /// Walks a statement tree and fills optable with the columns of every table it reads, keyed

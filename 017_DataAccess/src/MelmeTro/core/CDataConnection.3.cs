@@ -11,7 +11,7 @@ using MelmeTro.core;
 
 namespace MelmeTro.core
 {
-    public abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler
+    internal abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler
     {
         #region ConnectionDataAccess
         internal sealed partial class ConnectionDataAccess : ProxyIDataAccess, IColumnMetadataSource, IDataAccess, IRelationalDataAccess

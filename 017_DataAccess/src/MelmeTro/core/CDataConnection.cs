@@ -5,7 +5,7 @@ namespace MelmeTro.core {
 	using EvdeFen.Sql;
 	using DataAccess;
 
-	public abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler {
+	internal abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler {
 
 		/// <summary>
         /// Debug connect.

@@ -6,7 +6,7 @@ using MelmeTro.core.j2cs;
 
 namespace MelmeTro.core
 {
-	public class CustomizedSchemaDataContext : ProxyIDataAccess
+	internal class CustomizedSchemaDataContext : ProxyIDataAccess
 	{
 		public CustomizedSchemaDataContext(EvdeFenConnection pConnection, IDataAccess pNext) : base(pConnection, pNext)
 		{

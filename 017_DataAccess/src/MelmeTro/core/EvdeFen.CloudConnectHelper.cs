@@ -4,7 +4,7 @@ using EvdeFen.Sql;
 
 using MelmeTro.core.j2cs;
 namespace MelmeTro.core {
-public abstract partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql.IDataConnection, LogEventHandler {
+internal abstract partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql.IDataConnection, LogEventHandler {
 	/// <summary>
 	/// Builds the index list for the given catalog, schema and table. Key columns stand in for
 	/// indexes when the provider reports none. The result is filtered by the same three arguments

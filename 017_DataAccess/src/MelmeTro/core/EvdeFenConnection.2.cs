@@ -11,7 +11,7 @@ using Microsoft.Win32;
 using MelmeTro.core.j2cs;
 
 namespace MelmeTro.core {
-  public abstract partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql.IDataConnection, LogEventHandler {
+  internal abstract partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql.IDataConnection, LogEventHandler {
 
     #region Connection options
 

@@ -5,7 +5,7 @@ using DataAccess;
 
 namespace MelmeTro.core
 {
-	public abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler
+	internal abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler
 	{
 		/// <summary>
 		/// Builds one table list from the data source, then narrows it locally by every filter the

@@ -8,7 +8,7 @@ using DataAccess;
 
 namespace MelmeTro.core
 {
-    public abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler 
+    internal abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler 
     {
         /* package */ internal ColumnInfo[] CollectColumns(System.String catalog, System.String schema, System.String table, ProviderOptions2 options)
         {

@@ -11,7 +11,7 @@ using MelmeTro.core.j2cs;
 
 namespace MelmeTro.core
 {
-	public abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler
+	internal abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler
 	{
 		/// <summary>
 		/// Builds the catalog/schema pairs to list. A null catalog or schema means "not given";

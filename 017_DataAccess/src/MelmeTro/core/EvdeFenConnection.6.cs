@@ -1,7 +1,7 @@
 using System;
 
 namespace MelmeTro.core {
-	public abstract partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql.IDataConnection, LogEventHandler {
+	internal abstract partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql.IDataConnection, LogEventHandler {
 		internal sealed partial class ConnectionDataAccess : EvdeFen.Sql.ProxyIDataAccess, global::DataAccess.IColumnMetadataSource, EvdeFen.Sql.IDataAccess, EvdeFen.Sql.IRelationalDataAccess {
 			/// <summary>
 			/// Returns the next source's columns for table c, adjusted to the connection settings,

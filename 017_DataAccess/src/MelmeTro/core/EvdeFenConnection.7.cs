@@ -7,7 +7,7 @@ using DataAccess;
 
 namespace MelmeTro.core
 {
-	public abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler
+	internal abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler
 	{
 		/// <summary>
 		/// A proxy data access implementation that applies the Id-normalization and

@@ -10,7 +10,7 @@ using MelmeTro.core.j2cs;
 
 namespace MelmeTro.core
 {
-    public abstract partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql.IDataConnection, LogEventHandler
+    internal abstract partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql.IDataConnection, LogEventHandler
     {        
         protected internal partial class Properties
         {

@@ -4,7 +4,7 @@ using MelmeTro;
 using System.Data.Common;
 
 namespace MelmeTro.core {
-  public abstract partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql.IDataConnection, LogEventHandler {
+  internal abstract partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql.IDataConnection, LogEventHandler {
 
     /// <summary>
     /// Holds the provider's optional extension hooks; each field may be left null.

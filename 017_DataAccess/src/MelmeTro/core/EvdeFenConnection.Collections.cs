@@ -8,7 +8,7 @@ namespace MelmeTro.core
 	/// ConnectionBase FindTables, FindViews, FindProcedures, FindProcedureParameters and
 	/// FindIndexes over this connection's listings, with the same options.
 	/// </summary>
-	public abstract partial class EvdeFenConnection
+	internal abstract partial class EvdeFenConnection
 	{
 		internal TableCollection GetTableCollection(string catalog, string schema, string table)
 		{

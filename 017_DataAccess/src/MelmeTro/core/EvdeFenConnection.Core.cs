@@ -11,7 +11,7 @@ namespace MelmeTro.core
 	/// extension or the provider's configuration, the data access chain that a concrete connection
 	/// creates, and metadata through the chain BuildDataAccess wraps, filtered as 015's are.
 	/// </summary>
-	public abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler
+	internal abstract partial class EvdeFenConnection : App.Messaging.ConnectionBase, ICoreConnection, IDataConnection, LogEventHandler
 	{
 		/// <summary>
 		/// The open connection's chains (the one CreateDataContextChain gives and the one

@@ -6,7 +6,7 @@ using TDS.Core;
 
 namespace MelmeTro.core
 {
-	public abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler
+	internal abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler
 	{
 		/// <summary>
 		/// Returns the procedures matching the catalog, schema and procedure filters; results are

@@ -2,7 +2,7 @@ using EvdeFen.Sql;
 
 namespace MelmeTro.core
 {
-	public abstract partial class EvdeFenConnection
+	internal abstract partial class EvdeFenConnection
 	{
 		internal static int Ⴈ(string[] values, string value)
 		{

@@ -9,7 +9,7 @@ namespace MelmeTro.core
 	/// cache options and cache catalog and schema, its scripts folder and profile manager, as 015's
 	/// ConnectionBase gives them.
 	/// </summary>
-	public abstract partial class EvdeFenConnection
+	internal abstract partial class EvdeFenConnection
 	{
 		/// <summary>
 		/// The properties as a connection string, sorted by name, each value quoted (015's

@@ -6,11 +6,19 @@ namespace MelmeTro.core
 	/// What the statement factory reads of the connection: the factory itself and the dialect the
 	/// connection's text is parsed with (015's ConnectionBase.GetDialect).
 	/// </summary>
-	public abstract partial class EvdeFenConnection
+	internal abstract partial class EvdeFenConnection
 	{
 		public IStatementFactory CreateStatementFactory()
 		{
 			return new ADOStatementFactory();
+		}
+
+		/// <summary>
+		/// 015's side of the same factory, for what reaches this connection as a ConnectionBase.
+		/// </summary>
+		public override App.Messaging.IPlanBuilder CreateProviderInfo()
+		{
+			return new App.Messaging.CommandFactory();
 		}
 
 		internal Dialect GetDialect()

@@ -10,7 +10,7 @@ using nsoftware.IPWorks;
 
 namespace MelmeTro.core
 {
-	abstract public partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql.IDataConnection, LogEventHandler
+	internal abstract partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql.IDataConnection, LogEventHandler
 	{
 		/// <summary>
 		/// Builds the connection logger. Any exception is swallowed, so a failure here leaves the

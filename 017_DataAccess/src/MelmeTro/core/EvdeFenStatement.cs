@@ -10,7 +10,7 @@ namespace MelmeTro.core
 	/// steps the statements override in order (connection check, prepare, query check, executing,
 	/// the query, executed).
 	/// </summary>
-	public abstract class EvdeFenStatement : IDataStatement
+	internal abstract class EvdeFenStatement : IDataStatement
 	{
 		protected internal EvdeFenConnection _dataConnection;
 		protected internal SqlParser _query;

@@ -6,7 +6,7 @@ namespace MelmeTro.core
 	/// Reads the value of a binary column of an item (the provider names the type in its
 	/// BinaryDataOperation option).
 	/// </summary>
-	public interface IBinaryDataOperation
+	internal interface IBinaryDataOperation
 	{
 		object ReadColumn(EvdeFenConnection connection, ColumnInfo column, MIRORELItem item);
 	}

@@ -2,7 +2,7 @@ using EvdeFen.Sql;
 
 namespace MelmeTro.core
 {
-    public interface IQuerySlicer
+    internal interface IQuerySlicer
     {
         /// <summary>
         /// Splits one query into several queries that run on the given connection.

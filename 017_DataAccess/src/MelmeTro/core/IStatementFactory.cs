@@ -3,7 +3,7 @@ using EvdeFen;
 
 namespace MelmeTro.core
 {
-    public interface IStatementFactory
+    internal interface IStatementFactory
     {
         /// <summary>
         /// Builds a statement for the connection from a command type and SQL text.

@@ -9,7 +9,7 @@ namespace MelmeTro.core
 	/// name is asked of the next access once and then answered from a SchemaCacheSession (a null
 	/// from the session means not loaded yet).
 	/// </summary>
-	public class InMemoryMetaCacheContext : ProxyIDataAccess
+	internal class InMemoryMetaCacheContext : ProxyIDataAccess
 	{
 		public enum CacheNodeType
 		{

@@ -3,7 +3,7 @@ using DataAccess;
 
 namespace MelmeTro.core
 {
-    public class KeyCheckBase
+    internal class KeyCheckBase
     {
         /// <summary>
         /// The base check does nothing; subclasses override it to check a connection.

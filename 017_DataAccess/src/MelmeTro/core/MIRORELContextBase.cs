@@ -7,7 +7,7 @@ namespace MelmeTro.core
 	/// CredentialFileContext): a proxy over the next data access (ProxyIDataAccess keeps it as
 	/// _next) that keeps the connection it serves.
 	/// </summary>
-	public abstract class MIRORELContextBase : ProxyIDataAccess
+	internal abstract class MIRORELContextBase : ProxyIDataAccess
 	{
 		protected internal EvdeFenConnection _dataConnection;
 

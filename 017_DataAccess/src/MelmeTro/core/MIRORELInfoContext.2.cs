@@ -9,7 +9,7 @@ using MelmeTro.core.j2cs;
 using EvdeFen.Sql;
 
 namespace MelmeTro.core {
-  public partial class MIRORELInfoContext: MIRORELContextBase, IRelationalDataAccess {
+  internal partial class MIRORELInfoContext: MIRORELContextBase, IRelationalDataAccess {
 
     /// <summary>
     /// Turns each parameter item in paraItems into a descriptor appended to v. Items without a

@@ -8,7 +8,7 @@ namespace MelmeTro.core
 	using MelmeTro.Formatters;
 	using TDS.Core;
 
-	public partial class MIRORELInfoContext : MIRORELContextBase, IRelationalDataAccess
+	internal partial class MIRORELInfoContext : MIRORELContextBase, IRelationalDataAccess
 	{
 
 		/// <summary>

@@ -5,7 +5,7 @@ using DataAccess;
 using System.Collections;
 
 namespace MelmeTro.core {  
-	public partial class MIRORELInfoContext : MIRORELContextBase, IRelationalDataAccess
+	internal partial class MIRORELInfoContext : MIRORELContextBase, IRelationalDataAccess
 	{ 
 		static MIRORELInfoContext()
 		{

@@ -3,7 +3,7 @@ using MelmeTro.core.j2cs;
 
 namespace MelmeTro.core
 {
-	public partial class MIRORELInfoContext
+	internal partial class MIRORELInfoContext
 	{
 		/// <summary>
 		/// The item attributes that describe a column itself, filled once by InitializeKnownNames

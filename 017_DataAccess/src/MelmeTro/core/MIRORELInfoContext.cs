@@ -12,7 +12,7 @@ using DataAccess;
 namespace MelmeTro.core
 {
   
-  public partial class MIRORELInfoContext : MIRORELContextBase, IRelationalDataAccess
+  internal partial class MIRORELInfoContext : MIRORELContextBase, IRelationalDataAccess
   {
     public MIRORELInfoContext(IDataConnection connection, IDataAccess next) : base(connection, next)
     {

@@ -4,7 +4,7 @@ using EvdeFen.Sql;
 using MelmeTro.core.j2cs;
 
 namespace MelmeTro.core {
-  public partial class MIRORELSysContext : MIRORELContextBase {
+  internal partial class MIRORELSysContext : MIRORELContextBase {
     private EvdeFen.Sql.ColumnInfo[] GetColumns(string catalog, string schema, string table){
       JavaArrayList<MIRORELItem> res = new JavaArrayList<MIRORELItem>();
       String scriptName = MelmeTro.Formatters.toitalic.DecodeString(991530088, '"', 2);

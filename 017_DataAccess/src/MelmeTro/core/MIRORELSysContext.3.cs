@@ -4,7 +4,7 @@ namespace MelmeTro.core
 	using System.Security.AccessControl;
 	using j2cs;
 
-	public partial class MIRORELSysContext : MIRORELContextBase
+	internal partial class MIRORELSysContext : MIRORELContextBase
 	{
 		private CBaseResultSet ExecuteDropTable(EvdeFen.Sql.SQLQuery query)
 		{

@@ -10,7 +10,7 @@ using MelmeTro.core.j2cs;
 
 namespace MelmeTro.core
 {
-    public partial class MIRORELSysContext : MIRORELContextBase
+    internal partial class MIRORELSysContext : MIRORELContextBase
     {
         /// <summary>
         /// Fills the shared column-name array once; later calls leave an existing array unchanged.

@@ -7,7 +7,7 @@ using DataAccess;
 
 namespace MelmeTro.core
 {
-    public partial class MIRORELSysContext : MIRORELContextBase
+    internal partial class MIRORELSysContext : MIRORELContextBase
     {
         public MIRORELSysContext(IDataConnection connection, IDataAccess next) : base(connection, next)
         {

@@ -6,7 +6,7 @@ using DataAccess;
 
 namespace MelmeTro.core
 {
-    public partial class MetadataQueryContext: ProxyIDataAccess, IQueryEvaluation
+    internal partial class MetadataQueryContext: ProxyIDataAccess, IQueryEvaluation
     {
         private static string JoinUpperSegments(string ids)
         {

@@ -3,7 +3,7 @@ using System;
 using MelmeTro.core.j2cs;
 namespace MelmeTro.core
 {
-	public partial class MetadataQueryContext : ProxyIDataAccess, IQueryEvaluation
+	internal partial class MetadataQueryContext : ProxyIDataAccess, IQueryEvaluation
     {		
 /// <summary>
 /// Builds the shared column list once per process under syncRoot, then wraps a copy of it in a new

@@ -2,7 +2,7 @@ using EvdeFen.Sql;
 using MelmeTro.core.j2cs;
 namespace MelmeTro.core
 {
-    public partial class MetadataQueryContext : ProxyIDataAccess, IQueryEvaluation
+    internal partial class MetadataQueryContext : ProxyIDataAccess, IQueryEvaluation
     {
 
         /// <summary>

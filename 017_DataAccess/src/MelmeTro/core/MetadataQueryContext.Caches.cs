@@ -3,7 +3,7 @@ using MelmeTro.core.j2cs;
 
 namespace MelmeTro.core
 {
-	public partial class MetadataQueryContext
+	internal partial class MetadataQueryContext
 	{
 		/// <summary>
 		/// Guards the column layouts below: each is built once per process under this lock and

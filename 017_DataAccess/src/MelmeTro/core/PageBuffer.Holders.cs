@@ -3,7 +3,7 @@ using DataAccess;
 using MelmeTro.core.j2cs;
 namespace MelmeTro.core
 {
-	public partial class PageBuffer
+	internal partial class PageBuffer
 	{
 		/// <summary>
 		/// The tables a column resolver looks columns up in.

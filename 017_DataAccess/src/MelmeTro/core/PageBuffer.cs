@@ -8,7 +8,7 @@ namespace MelmeTro.core
 	/// Ring of MaxPages slots; global page index p lives in slot p%MaxPages during lap p/MaxPages.
 	/// With 4 slots, page 9 uses slot 1, lap 2.
 	/// </summary>
-	public partial class PageBuffer : IStateItem, IPushable
+	internal partial class PageBuffer : IStateItem, IPushable
 	{
 		public const int SEQUENCE_ORDER=1;
 		public const int SEQUENCE_DISORDER=2;

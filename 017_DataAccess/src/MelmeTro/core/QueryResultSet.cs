@@ -10,7 +10,7 @@ namespace MelmeTro.core
 	/// takes the metadata of the table's column of that name (a wildcard takes all of them), and
 	/// is read from the item attribute of that name.
 	/// </summary>
-	public class QueryResultSet : DaemonSysResultSet
+	internal class QueryResultSet : DaemonSysResultSet
 	{
 		private readonly SqlStatement statement;
 		private readonly ICoreConnection connection;

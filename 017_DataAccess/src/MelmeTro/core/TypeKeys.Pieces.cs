@@ -3,7 +3,7 @@
 
 namespace MelmeTro.core
 {
-	public abstract partial class EvdeFenConnection
+	internal abstract partial class EvdeFenConnection
 	{
 		protected internal partial class Properties { }
 	}
