@@ -54,7 +54,10 @@ namespace MelmeTro.core
 			if (Utilities.IsNullOrEmpty(connectionString))
 				return;
 			foreach (System.Collections.DictionaryEntry option in (System.Collections.Hashtable)ADOUtil.ParseConnectionString(connectionString))
+			{
 				connParams.Put(option.Key, option.Value);
+				SetProperty((string)option.Key, option.Value);
+			}
 		}
 
 		/// <summary>
@@ -152,6 +155,7 @@ namespace MelmeTro.core
 				connParams.Remove(key);
 			else
 				connParams.Put(key, value);
+			SetProperty(name, value);
 			_properties.Invalidate();
 		}
 

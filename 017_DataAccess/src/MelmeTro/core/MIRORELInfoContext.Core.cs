@@ -11,6 +11,53 @@ namespace MelmeTro.core
 		/// </summary>
 		private static string[] KnownNames;
 
+		private App.Messaging.SchemaCacheConnection schemaCache;
+
+		/// <summary>
+		/// The schema answers come from 015's SchemaCacheConnection (this context's twin: its script
+		/// files, schemas and script info are what CollectConnectionItems, FindSchemas and BuildItem
+		/// build here), over the same connection, a ConnectionBase, and the same next access.
+		/// </summary>
+		private App.Messaging.SchemaCacheConnection SchemaCache
+		{
+			get
+			{
+				if (schemaCache == null)
+					schemaCache = new App.Messaging.SchemaCacheConnection(_dataConnection, _next);
+				return schemaCache;
+			}
+		}
+
+		public override SchemaInfo[] GetSchemas(string catalog)
+		{
+			return SchemaCache.GetSchemas(catalog);
+		}
+
+		public override TableInfo[] GetTables(string catalog, string schema, string table)
+		{
+			return SchemaCache.GetTables(catalog, schema, table);
+		}
+
+		public override TableInfo[] GetViews(string catalog, string schema, string table)
+		{
+			return SchemaCache.GetViews(catalog, schema, table);
+		}
+
+		public override ColumnInfo[] GetColumns(string catalog, string schema, string table)
+		{
+			return SchemaCache.GetColumns(catalog, schema, table);
+		}
+
+		public override SpInfo[] GetProcedures(string catalog, string schema, string procedure)
+		{
+			return SchemaCache.GetProcedures(catalog, schema, procedure);
+		}
+
+		public override SpParameterInfo[] GetProcedureParameters(string catalog, string schema, string procedure)
+		{
+			return SchemaCache.GetProcedureParameters(catalog, schema, procedure);
+		}
+
 		/// <summary>
 		/// Sets a name/value pair of a parameter's extra info, kept as alternating names and values:
 		/// 015's DataAccessBase.UpsertPair (an empty name or value adds nothing, a known name gets the
