@@ -77,6 +77,7 @@ namespace DataAccess
 		internal class Binding { }
 		internal class ႷႨႣ { }
 	}
+	internal class ColumnFormula { }
 	internal class ColumnInfoRowMapper { }
 	internal class ColumnKey { }
 	internal class ColumnTypeDbFactory { }
@@ -92,6 +93,7 @@ namespace DataAccess
 	internal class CompositePageProvider { }
 	// ConnectionBase is also the MIME part type of the left-out mail classes (MimeSession,
 	// FilemailerEventsAdapter) and the type of a holder field nothing sets (yuirte.ConnectionState2).
+	internal class ConditionalFormula { }
 	internal class ConnectionBase { }
 	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
@@ -201,6 +203,7 @@ namespace DataAccess
 	internal class LogServiceAdapter { }
 	internal class LookupTableSet { }
 	internal class MarkerType { }
+	internal class MembershipFormula { }
 	internal class Message2
 	{
 		internal class ႳႣႰ { }

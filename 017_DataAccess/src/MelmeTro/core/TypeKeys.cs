@@ -43,6 +43,7 @@ namespace MelmeTro.core
 	}
 	internal class EHttpRequestSink { }
 	internal class EncodedMessage { }
+	internal class EvalContext { }
 	internal class ExprEval { }
 	internal class EncryptedKeyDecoder { }
 	internal class EncUtilities { }
@@ -61,6 +62,7 @@ namespace MelmeTro.core
 	}
 	internal class FlattenSchemaBuilder { }
 	internal class FlushStage { }
+	internal class Formulas { }
 	internal class FuncAliasModifier { }
 	internal class GeneralBatchOperationMgr { }
 	internal class GeneralQueryEvaluation { }
