@@ -27,6 +27,15 @@ namespace MelmeTro.core
 			return false;
 		}
 
+		/// <summary>
+		/// The item attributes that describe a column itself, for MIRORELSysContext's columns.
+		/// </summary>
+		internal static string[] GetKnownNames()
+		{
+			InitializeKnownNames();
+			return KnownNames;
+		}
+
 		private static void InitializeKnownNames()
 		{
 			// The list is filled once. Later calls return early, so the ten entries never change

@@ -11,23 +11,6 @@ namespace MelmeTro.core
 		/// </summary>
 		private static string[] KnownNames;
 
-		private App.Messaging.SchemaCacheConnection schemaCache;
-
-		/// <summary>
-		/// The schema answers come from 015's SchemaCacheConnection (this context's twin: its script
-		/// files, schemas and script info are what CollectConnectionItems, FindSchemas and BuildItem
-		/// build here), over the same connection, a ConnectionBase, and the same next access.
-		/// </summary>
-		private App.Messaging.SchemaCacheConnection SchemaCache
-		{
-			get
-			{
-				if (schemaCache == null)
-					schemaCache = new App.Messaging.SchemaCacheConnection(_dataConnection, _next);
-				return schemaCache;
-			}
-		}
-
 		public override SchemaInfo[] GetSchemas(string catalog)
 		{
 			return SchemaCache.GetSchemas(catalog);
