@@ -36,6 +36,7 @@ namespace DataAccess
 	internal class BitStream { }
 	internal class BlockEncoder4 { }
 	internal class BlockFormatter { }
+	internal class BufferedFileStream { }
 	internal class BufferedSink2 { }
 	internal class BTreeCore
 	{
@@ -152,6 +153,7 @@ namespace DataAccess
 		internal class WindowFrame { }
 	}
 	internal class ForwardEntry { }
+	internal class ForwardingWriter { }
 	internal class FunctionResolver { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
@@ -203,6 +205,7 @@ namespace DataAccess
 	internal class LogServiceAdapter { }
 	internal class LookupTableSet { }
 	internal class MarkerType { }
+	internal class MasterKeyEncryptor { }
 	internal class MembershipFormula { }
 	internal class Message2
 	{
@@ -278,6 +281,7 @@ namespace DataAccess
 	internal class ProxySettings { }
 	internal class PsClientEventAdapter { }
 	internal class PseudoRandomGenerator { }
+	internal class QueryCommand4 { }
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
 	internal class RangeSet { }
@@ -300,6 +304,7 @@ namespace DataAccess
 	internal class ResultSetExporter2 { }
 	internal class ResultSetWrapper { }
 	internal class ResultType { }
+	internal class RsaPrivateKeyBlobDecoder { }
 	internal class RsaPublicKeyDecoder { }
 	internal class ScopeMarker { }
 	internal class ScriptInvoker { }
@@ -327,6 +332,7 @@ namespace DataAccess
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
+	internal class SinkForwarder { }
 	internal class SmimeCipherStream { }
 	internal class SmimeSession { }
 	internal class SocketConnection2
@@ -407,7 +413,9 @@ namespace DataAccess
 	internal class WriterDecorator { }
 	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
+	internal class XmlEventWriter { }
 	internal class XmlParserAdapter { }
+	internal class XmlParserBase { }
 	internal class XmlTreeCursor { }
 	internal class XxteaCipher { }
 	internal class ႭႠႰႤ { }
