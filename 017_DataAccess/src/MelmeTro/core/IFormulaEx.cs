@@ -2,7 +2,7 @@ using EvdeFen.Sql;
 
 namespace MelmeTro.core
 {
-    public interface IFormulaEx
+    internal interface IFormulaEx
     {
         object Evaluate(EvalContext ctx, IResultSet rs);
         /// <summary>
