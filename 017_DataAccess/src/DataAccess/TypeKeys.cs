@@ -78,6 +78,7 @@ namespace DataAccess
 		internal class Binding { }
 		internal class ႷႨႣ { }
 	}
+	internal class ColumnFormula { }
 	internal class ColumnInfoRowMapper { }
 	internal class ColumnKey { }
 	internal class ColumnTypeDbFactory { }
@@ -93,6 +94,7 @@ namespace DataAccess
 	internal class CompositePageProvider { }
 	// ConnectionBase is also the MIME part type of the left-out mail classes (MimeSession,
 	// FilemailerEventsAdapter) and the type of a holder field nothing sets (yuirte.ConnectionState2).
+	internal class ConditionalFormula { }
 	internal class ConnectionBase { }
 	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
@@ -208,6 +210,7 @@ namespace DataAccess
 	internal class LookupTableSet { }
 	internal class MarkerType { }
 	internal class MasterKeyEncryptor { }
+	internal class MembershipFormula { }
 	internal class Message2
 	{
 		internal class ႳႣႰ { }

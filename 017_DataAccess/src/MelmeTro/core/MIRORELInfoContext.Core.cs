@@ -11,6 +11,36 @@ namespace MelmeTro.core
 		/// </summary>
 		private static string[] KnownNames;
 
+		public override SchemaInfo[] GetSchemas(string catalog)
+		{
+			return SchemaCache.GetSchemas(catalog);
+		}
+
+		public override TableInfo[] GetTables(string catalog, string schema, string table)
+		{
+			return SchemaCache.GetTables(catalog, schema, table);
+		}
+
+		public override TableInfo[] GetViews(string catalog, string schema, string table)
+		{
+			return SchemaCache.GetViews(catalog, schema, table);
+		}
+
+		public override ColumnInfo[] GetColumns(string catalog, string schema, string table)
+		{
+			return SchemaCache.GetColumns(catalog, schema, table);
+		}
+
+		public override SpInfo[] GetProcedures(string catalog, string schema, string procedure)
+		{
+			return SchemaCache.GetProcedures(catalog, schema, procedure);
+		}
+
+		public override SpParameterInfo[] GetProcedureParameters(string catalog, string schema, string procedure)
+		{
+			return SchemaCache.GetProcedureParameters(catalog, schema, procedure);
+		}
+
 		/// <summary>
 		/// Sets a name/value pair of a parameter's extra info, kept as alternating names and values:
 		/// 015's DataAccessBase.UpsertPair (an empty name or value adds nothing, a known name gets the
