@@ -89,8 +89,8 @@ namespace DataAccess
             WriteString(output, ValueConverter.GetValueOr<object>(node.Content, 886, '\u0301'));
 
             // The count is written before the items so a reader knows how many entries follow.
-            WriteInt32(output, node.Names.Count());
-            for (int index = 0; index < node.Names.Count(); index++)
+            WriteInt32(output, node.Names.CountItems());
+            for (int index = 0; index < node.Names.CountItems(); index++)
             {
                 WriteEntry(output, (ConnectionEntry3)node.Names.GetItem(index));
             }
