@@ -270,6 +270,7 @@ namespace DataAccess
 	internal class PrimaryEncoder { }
 	internal class ProcedureListQuery { }
 	internal class ProbeTypeFour { }
+	internal class ProgressRelay { }
 	internal class ProtocolHelper { }
 	internal class ProviderKindD { }
 	internal class ProviderKindE { }
