@@ -93,6 +93,7 @@ namespace MelmeTro.core
 	internal class MimeExportWriter { }
 	internal class MIRORELXmlNode { }
 	internal class MIRORELXmlWriter { }
+	internal class MySQLSysSchemaQueryEvaluation { }
 	internal class MySqlIDialect { }
 	internal class NextResultToken { }
 	internal class OrderBy { }
@@ -100,6 +101,7 @@ namespace MelmeTro.core
 	internal class ParallelOpsPageProvider { }
 	internal class prod { }
 	internal class PropertyIterator { }
+	internal class PublicKeyForm { }
 	internal class ProviderFunctionsFilter { }
 	internal class QueryStatus { }
 	internal class RecordItem { }
