@@ -656,6 +656,12 @@ namespace App.Messaging
 
 		object MelmeTro.MIRORELContext.GetService(string name)
 		{
+			// 017's file operations ask for their file service by 017's names (FeedContext.ResolveTypeFor):
+			// a RoutingFileService with no 017 request behind it, as their paths come mapped by MapPath.
+			if (name == "file" || name == "MIRORELFileService")
+			{
+				return new DataAccess.RoutingFileService(null);
+			}
 			return this.GetContextValue(name);
 		}
 

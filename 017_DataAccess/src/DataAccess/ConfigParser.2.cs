@@ -68,6 +68,15 @@ namespace DataAccess
 			return buf.ToString ();
 		}
 
+		/// <summary>
+		/// A script file's text (015's MirorelHelpers.ReadFileContent): in the platform's encoding
+		/// when scripts are platform encoded, else in UTF-8.
+		/// </summary>
+		internal static string ResolveFlagValue(MelmeTro.MIRORELContext context, string path, bool platformEncoded)
+		{
+			return ReadAllText(context, path, platformEncoded ? null : System.Text.Encoding.UTF8.WebName);
+		}
+
 		public static string ReadValue (MIRORELContext context, String input)
 		{
 			return ResolveFlagValue (context, input, false);

@@ -51,14 +51,5 @@ namespace DataAccess
 			}
 			return sb.ToString();
 		}
-
-		/// <summary>
-		/// Whether text matches the wildcard pattern ('*', '?', '[...]'), ignoring case; used for
-		/// file name filters, item names and error codes.
-		/// </summary>
-		internal static bool MatchesIgnoreCase(string text, string pattern)
-		{
-			return PatternMatcher.IsPatternMatchWithOption(text, pattern, true);
-		}
 	}
 }

@@ -20,5 +20,14 @@ namespace DataAccess
 		{
 			return new JavaVector(App.Messaging.MirorelHelpers.SplitTokens(text, separators));
 		}
+
+		/// <summary>
+		/// Whether text matches the wildcard pattern ('*', '?', '[...]'), ignoring case; used for
+		/// file name filters, item names and error codes.
+		/// </summary>
+		internal static bool MatchesIgnoreCase(string text, string pattern)
+		{
+			return PatternMatcher.IsPatternMatchWithOption(text, pattern, true);
+		}
 	}
 }

@@ -58,15 +58,6 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// A script file's text (015's MirorelHelpers.ReadFileContent): in the platform's encoding
-		/// when scripts are platform encoded, else in UTF-8.
-		/// </summary>
-		internal static string ResolveFlagValue(MelmeTro.MIRORELContext context, string path, bool platformEncoded)
-		{
-			return ReadAllText(context, path, platformEncoded ? null : System.Text.Encoding.UTF8.WebName);
-		}
-
-		/// <summary>
 		/// The number, 0 when the text is none (015's MirorelHelpers.ParseIntOrZero).
 		/// </summary>
 		internal static int ParseOptionFlags(string text)

@@ -5,7 +5,7 @@ namespace DataAccess
 	/// <summary>
 	/// Container message of type code 49 whose items must all be messages.
 	/// </summary>
-	internal sealed class ConverterWalker : ContainerBase
+	internal sealed partial class ConverterWalker : ContainerBase
 	{
 		static ConverterWalker()
 		{
@@ -42,11 +42,6 @@ namespace DataAccess
 		protected internal override MessageBase CreateChild()
 		{
 			return new MessageBase() as MessageBase;
-		}
-
-		internal sealed class NodeHolder
-		{
-			internal FeedContext Node;
 		}
 
 		internal sealed class EventsHolder

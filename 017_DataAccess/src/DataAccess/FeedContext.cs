@@ -12,7 +12,7 @@ namespace DataAccess
 	/// settings (ResultState) an operation reaches through FeedContext2. The Pop* members read the
 	/// top of a stack, the TryPop* members remove it and the Return* members push onto it.
 	/// </summary>
-	internal sealed class FeedContext
+	internal sealed partial class FeedContext
 	{
 		private ConnectionSession session;
 		private MIRORELKnownOperations operation;
@@ -33,11 +33,8 @@ namespace DataAccess
 		public CoreStream InputStream;
 		/// <summary>The request stream.</summary>
 		public CoreStream OutputStream;
-		public ConnectionSettings3 ResultState = new ConnectionSettings3();
 		public JavaHashtable Registry = new JavaHashtable();
 		public JavaHashtable Bindings = new JavaHashtable();
-		/// <summary>The script directories; the top is the one running now, the bottom the root.</summary>
-		public PathStack Options = new PathStack();
 		public ErrorReporter Formatter;
 		public bool IsComplete;
 
@@ -60,20 +57,6 @@ namespace DataAccess
 			this.ReturnToPool(poolEntry);
 			this.ReturnSettings(sink);
 			this.dispatcher = new ProxyRouter(new OperationResolver(session.GetResultSet(), operation), session.GetResultSet());
-		}
-
-		private static object Peek(JavaArrayList stack)
-		{
-			return stack.Count == 0 ? null : stack[stack.Count - 1];
-		}
-
-		private static object Pop(JavaArrayList stack)
-		{
-			if (stack.Count == 0)
-				return null;
-			object value = stack[stack.Count - 1];
-			stack.RemoveAt(stack.Count - 1);
-			return value;
 		}
 
 		public ConfigNode PopOperation()
@@ -493,39 +476,6 @@ namespace DataAccess
 			foreach (DictionaryEntry variable in this.variables)
 				context.variables.Put(variable.Key, variable.Value);
 			return context;
-		}
-
-		/// <summary>A stack of script directories.</summary>
-		internal sealed class PathStack
-		{
-			private JavaArrayList items = new JavaArrayList();
-
-			public void Push(object value)
-			{
-				this.items.Add(value);
-			}
-
-			public object Pop()
-			{
-				return FeedContext.Pop(this.items);
-			}
-
-			/// <summary>The directory of the script running now.</summary>
-			public object GetValue()
-			{
-				return FeedContext.Peek(this.items);
-			}
-
-			public object ႠႠ()
-			{
-				return FeedContext.Peek(this.items);
-			}
-
-			/// <summary>The first directory pushed.</summary>
-			public object GetRootPath()
-			{
-				return this.items.Count == 0 ? null : this.items[0];
-			}
 		}
 	}
 }

@@ -33,7 +33,7 @@ namespace DataAccess
 	}
 
 	/// <summary>Cached point (Y + X, Y - X, Z, 2dT).</summary>
-	internal sealed class AssemblyHolder
+	internal sealed partial class AssemblyHolder
 	{
 		public IntSet First = new IntSet();
 		public IntSet Second = new IntSet();

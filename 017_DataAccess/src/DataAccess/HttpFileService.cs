@@ -289,8 +289,8 @@ namespace DataAccess
 			/// </summary>
 			private void ParseQuery(Uri uri)
 			{
-				ArrayList pairs = ConnectionPair.SplitPairs(uri.Query, '&');
-				foreach (ConnectionPair pair in pairs)
+				App.Messaging.ObjectList3 pairs = App.Messaging.NameValuePair.ParseAll(uri.Query, '&');
+				foreach (App.Messaging.NameValuePair pair in pairs)
 				{
 					if (pair.MatchesName(TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.SQLiteClient.SqliteRowUpdatingEventHandler), 7, 1094128025)))
 					{

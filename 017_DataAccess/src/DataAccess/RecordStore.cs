@@ -18,7 +18,7 @@ namespace DataAccess {
 	/// Base command node: every operation it does not support either throws an MIRORELException naming
 	/// the operation or is a silent no-op, so subclasses override only what they handle.
 	/// </summary>
-	internal class RecordStore : ConfigNode {
+	internal partial class RecordStore : ConfigNode {
 		internal FeedContext Owner;
 		internal IProviderContext Cursor;
 		internal IProviderContext Command;
@@ -169,14 +169,6 @@ namespace DataAccess {
 
 		static RecordStore() {
 			QueryNormalizer2.RegisterResourceResolver();
-		}
-
-		internal static bool TryCreateUri<T0>(T0 text, System.UriKind kind, ref System.Uri result, short key1, char key2) where T0 : class {
-			return Uri.TryCreate((string) (object) text, (System.UriKind) kind, out result);
-		}
-
-		internal static string GetEnumName<T0, T1>(T0 enumType, T1 value, int key1, short key2) where T0 : System.Type {
-			return Enum.GetName((System.Type) enumType, (object) value);
 		}
 	}
 }

@@ -381,6 +381,7 @@ namespace DataAccess
 		internal class HandshakeState { }
 	}
 	internal class TlsPassthroughPump { }
+	internal class TokenTable { }
 	internal class TokenType { }
 	internal class TokenType2 { }
 	internal class TokenTypeA { }
