@@ -36,5 +36,28 @@ namespace Tests
 			Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", formatter.GetValue(new[] { "abc" }, new[] { "256", "false" }));
 			Assert.ThrowsAny<Exception>(() => call.GetContext().GetFormatter("nosuchformatter"));
 		}
+
+		[Fact]
+		public void TheFileServiceAScriptOperationAsksForMovesALocalFile()
+		{
+			// 017's file operations (fileCopy, fileMove) take their file service from the call by the
+			// name "file"; a local path goes to the session's own file service.
+			PooledConnection connection = new PooledConnection(null);
+			CallFacade call = (CallFacade)new RequestContext2(connection, connection.GetDataAccess()).CreateRequest(null, new RowBatch());
+			MelmeTro.MIRORELFileService files = (MelmeTro.MIRORELFileService)((MelmeTro.MIRORELContext)call).GetService("file");
+			string source = System.IO.Path.GetTempFileName();
+			string folder = source + ".dir";
+			System.IO.Directory.CreateDirectory(folder);
+			try
+			{
+				files.Move(source, System.IO.Path.Combine(folder, "moved"));
+				Assert.False(System.IO.File.Exists(source));
+				Assert.True(System.IO.File.Exists(System.IO.Path.Combine(folder, "moved")));
+			}
+			finally
+			{
+				System.IO.Directory.Delete(folder, true);
+			}
+		}
 	}
 }
