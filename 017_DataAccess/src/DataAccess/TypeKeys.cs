@@ -304,7 +304,7 @@ namespace DataAccess
 	internal class RsaPrivateKeyBlobDecoder { }
 	internal class RsaPublicKeyDecoder { }
 	internal class ScopeMarker { }
-	internal class ScriptInvoker { }
+	internal partial class ScriptInvoker { }
 	internal class SecondaryDbFactory { }
 	internal class SecTrustResultType { }
 	internal class SecureConnection { }
