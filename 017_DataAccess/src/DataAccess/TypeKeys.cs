@@ -179,6 +179,10 @@ namespace DataAccess
 	internal class InflateReader { }
 	internal class InflateState { }
 	internal class InflateStream { }
+	internal class InnerStream
+	{
+		internal class Entry { }
+	}
 	internal class InnerStream2 { }
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
@@ -329,6 +333,7 @@ namespace DataAccess
 	internal class ShellChannel2 { }
 	internal class SidList { }
 	internal class SignedKeyDecoder { }
+	internal class SinkForwarder { }
 	internal class SmimeCipherStream { }
 	internal class SmimeSession { }
 	internal class SocketConnection2
@@ -409,9 +414,12 @@ namespace DataAccess
 	internal class WriterDecorator { }
 	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
+	internal class XmlEventWriter { }
 	internal class XmlParserAdapter { }
 	internal class XmlParserBase { }
+	internal class XmlRowCursor { }
 	internal class XmlTreeCursor { }
+	internal class XPathCursor { }
 	internal class XxteaCipher { }
 	internal class ႭႠႰႤ { }
 	internal class ႭႠႳႼ { }
