@@ -139,9 +139,9 @@ namespace DataAccess
 		/// Splits comma-separated name=value text into a tree. Each pair becomes a row of its own
 		/// holding one entry. Empty text gives an empty tree.
 		/// </summary>
-		public static ContainerWriter ParseTree(String text)
+		public static NameSequence ParseTree(String text)
 		{
-			ContainerWriter tree = new ContainerWriter();
+			NameSequence tree = new NameSequence();
 			MelmeTro.core.j2cs.ByteBuffer key = new MelmeTro.core.j2cs.ByteBuffer();
 			MelmeTro.core.j2cs.ByteBuffer value = new MelmeTro.core.j2cs.ByteBuffer();
 			bool inKey = true;
@@ -213,16 +213,16 @@ namespace DataAccess
 
 				if ((complete))
 				{
-					CompositeFilter entry = new CompositeFilter();
+					ConverterSequence entry = new ConverterSequence();
 					// The name is stored under its canonical key, so a pair written with an alias
 					// renders back under the key form.
 					String name = ResolveAlias(ObjectHelper.BufferToString<object>(key, 698, 'ʍ'));
-					entry.Placeholder.Text = name;
-					entry.Inner.Level = ClassifyToken(name);
-					entry.Inner.Payload = ByteConverter.EncodeAsciiBytes(ObjectHelper.BufferToString<object>(value, 37, '\u0012'));
-					AdapterItemWriter item = new AdapterItemWriter();
-					item.Add(entry);
-					tree.Add(item);
+					entry.Primary.Title = name;
+					entry.Secondary.SetLength(ClassifyToken(name));
+					entry.Secondary.Buffer = ByteConverter.EncodeAsciiBytes(ObjectHelper.BufferToString<object>(value, 37, '\u0012'));
+					TableWriter item = new TableWriter();
+					item.AddChild(entry);
+					tree.AddChild(item);
 					complete = false;
 					// Fresh buffers are needed so the next pair does not carry over text from this
 					// one.
@@ -239,26 +239,26 @@ namespace DataAccess
 		/// Produces the reverse of ParseTree. Rows are visited in order, then the entries within
 		/// each row.
 		/// </summary>
-		public static String RenderTree(ContainerWriter tree)
+		public static String RenderTree(NameSequence tree)
 		{
 			String result = ResponseParser.DecodeStringAlternate((int) (1), 333513043, 'w');
-			for (int row = 0; (row < ((MelmeTro.core.j2cs.JavaVector)tree.Items).Size()); row++)
+			for (int row = 0; (row < tree.GetCount()); row++)
 			{
-				Object entries = ((AdapterItemWriter)(((MelmeTro.core.j2cs.JavaVector)tree.Items).Get(row))).Items;
-				for (int column = 0; (column < ((MelmeTro.core.j2cs.JavaVector)entries).Size()); column++)
+				TableWriter entries = (TableWriter)tree.GetChild(row);
+				for (int column = 0; (column < entries.GetCount()); column++)
 				{
-					CompositeFilter entry = (CompositeFilter)(((MelmeTro.core.j2cs.JavaVector)entries).Get(column));
-					String name = entry.Placeholder.Text;
+					ConverterSequence entry = (ConverterSequence)entries.GetChild(column);
+					String name = entry.Primary.Title;
 					String value = ResponseParser.DecodeStringAlternate((int) (5), 333513047, 'æ');
 					// Level 30 payloads are decoded with a named encoding. All other levels use
 					// the default decoding.
-					if (((entry.Inner.Level) == (30)))
+					if (((entry.Secondary.Length) == (30)))
 					{
-						value = ByteConverter.DecodeWithName(entry.Inner.Payload, ResponseParser.DecodeStringFromTable((int) (0), 851941831, '\u0085'));
+						value = ByteConverter.DecodeWithName(entry.Secondary.Buffer, ResponseParser.DecodeStringFromTable((int) (0), 851941831, '\u0085'));
 					}
 					else
 					{
-						value = ByteConverter.DecodeBytes(entry.Inner.Payload);
+						value = ByteConverter.DecodeText(entry.Secondary.Buffer);
 					}
 
 					// If the value contains a certain sequence, it is rewritten before being

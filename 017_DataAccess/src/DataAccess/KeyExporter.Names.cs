@@ -92,82 +92,14 @@ namespace DataAccess
 			return results;
 		}
 
-		/// <summary>
-		/// Comma-separated name=value text to a name, each pair a relative name of its own (as
-		/// ConfigTables.ParseTree). Spaces are dropped from names only; a quoted value may hold
-		/// commas and equals signs.
-		/// </summary>
 		public static NameSequence ParseRecord(string text)
 		{
-			NameSequence names = new NameSequence();
-			System.Text.StringBuilder key = new System.Text.StringBuilder();
-			System.Text.StringBuilder value = new System.Text.StringBuilder();
-			bool inKey = true;
-			bool inQuotes = false;
-			bool complete = false;
-			for (int index = 0; index < text.Length; index++)
-			{
-				char ch = text[index];
-				if (inKey)
-				{
-					if (ch == '=')
-					{
-						inKey = false;
-					}
-					else if (ch != ' ')
-					{
-						key.Append(ch);
-					}
-				}
-				else if (inQuotes)
-				{
-					if (ch == '"')
-					{
-						inQuotes = false;
-					}
-					else
-					{
-						value.Append(ch);
-					}
-				}
-				else if (ch == '"')
-				{
-					inQuotes = true;
-				}
-				else if (ch == ',')
-				{
-					inKey = true;
-					complete = true;
-				}
-				else
-				{
-					value.Append(ch);
-				}
-				if (index == text.Length - 1)
-				{
-					complete = true;
-				}
-				if (complete)
-				{
-					ConverterSequence entry = new ConverterSequence();
-					string name = FindEntryValue(key.ToString());
-					entry.Primary.Title = name;
-					entry.Secondary.SetLength(ResolveKeyFormat(name));
-					entry.Secondary.Buffer = StringDecoder.EncodeString(value.ToString());
-					TableWriter item = new TableWriter();
-					item.AddChild(entry);
-					names.AddChild(item);
-					complete = false;
-					key = new System.Text.StringBuilder();
-					value = new System.Text.StringBuilder();
-				}
-			}
-			return names;
+			return ConfigTables.ParseTree(text);
 		}
 
 		public static string ToText(NameSequence names)
 		{
-			return BuildString(names, false);
+			return ConfigTables.RenderTree(names);
 		}
 
 		/// <summary>

@@ -90,6 +90,7 @@ namespace DataAccess
 	internal class CommandScriptRunner { }
 	internal class CompactEncryptor { }
 	internal class CompressingStream { }
+	internal class CompositeFilter { }
 	internal class CompositePageProvider { }
 	// ConnectionBase is also the MIME part type of the left-out mail classes (MimeSession,
 	// FilemailerEventsAdapter) and the type of a holder field nothing sets (yuirte.ConnectionState2).
@@ -97,6 +98,7 @@ namespace DataAccess
 	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
+	internal class ContainerWriter { }
 	internal class ConversionFunctions { }
 	internal class CryptoRandom { }
 	internal class CsvUtilities { }
