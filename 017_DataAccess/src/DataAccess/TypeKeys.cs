@@ -181,6 +181,10 @@ namespace DataAccess
 	internal class InflateReader { }
 	internal class InflateState { }
 	internal class InflateStream { }
+	internal class InnerStream
+	{
+		internal class Entry { }
+	}
 	internal class InnerStream2 { }
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
@@ -415,7 +419,9 @@ namespace DataAccess
 	internal class XmlEventWriter { }
 	internal class XmlParserAdapter { }
 	internal class XmlParserBase { }
+	internal class XmlRowCursor { }
 	internal class XmlTreeCursor { }
+	internal class XPathCursor { }
 	internal class XxteaCipher { }
 	internal class ႭႠႰႤ { }
 	internal class ႭႠႳႼ { }
