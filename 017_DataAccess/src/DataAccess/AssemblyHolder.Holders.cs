@@ -1,3 +1,5 @@
+using System.Net;
+
 namespace DataAccess
 {
 	partial class AssemblyHolder
@@ -9,6 +11,15 @@ namespace DataAccess
 		internal struct BufferHolder
 		{
 			internal ushort[] Words;
+		}
+
+		/// <summary>
+		/// The request and reply of one call HttpFileService's request handler makes.
+		/// </summary>
+		internal sealed class WebExchange
+		{
+			internal HttpWebRequest Request;
+			internal HttpWebResponse Response;
 		}
 	}
 }

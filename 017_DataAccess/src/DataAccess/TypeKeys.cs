@@ -78,6 +78,7 @@ namespace DataAccess
 		internal class Binding { }
 		internal class ႷႨႣ { }
 	}
+	internal class ColumnFormula { }
 	internal class ColumnInfoRowMapper { }
 	internal class ColumnKey { }
 	internal class ColumnTypeDbFactory { }
@@ -90,13 +91,16 @@ namespace DataAccess
 	internal class CommandScriptRunner { }
 	internal class CompactEncryptor { }
 	internal class CompressingStream { }
+	internal class CompositeFilter { }
 	internal class CompositePageProvider { }
 	// ConnectionBase is also the MIME part type of the left-out mail classes (MimeSession,
 	// FilemailerEventsAdapter) and the type of a holder field nothing sets (yuirte.ConnectionState2).
+	internal class ConditionalFormula { }
 	internal class ConnectionBase { }
 	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
+	internal class ContainerWriter { }
 	internal class ConversionFunctions { }
 	internal class CryptoRandom { }
 	internal class CsvUtilities { }
@@ -179,6 +183,10 @@ namespace DataAccess
 	internal class InflateReader { }
 	internal class InflateState { }
 	internal class InflateStream { }
+	internal class InnerStream
+	{
+		internal class Entry { }
+	}
 	internal class InnerStream2 { }
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
@@ -204,6 +212,7 @@ namespace DataAccess
 	internal class LookupTableSet { }
 	internal class MarkerType { }
 	internal class MasterKeyEncryptor { }
+	internal class MembershipFormula { }
 	internal class Message2
 	{
 		internal class ႳႣႰ { }
@@ -270,6 +279,7 @@ namespace DataAccess
 	internal class PrimaryEncoder { }
 	internal class ProcedureListQuery { }
 	internal class ProbeTypeFour { }
+	internal class ProgressRelay { }
 	internal class ProtocolHelper { }
 	internal class ProviderKindD { }
 	internal class ProviderKindE { }
@@ -304,7 +314,7 @@ namespace DataAccess
 	internal class RsaPrivateKeyBlobDecoder { }
 	internal class RsaPublicKeyDecoder { }
 	internal class ScopeMarker { }
-	internal class ScriptInvoker { }
+	internal partial class ScriptInvoker { }
 	internal class SecondaryDbFactory { }
 	internal class SecTrustResultType { }
 	internal class SecureConnection { }
@@ -387,6 +397,7 @@ namespace DataAccess
 		internal class HandshakeState { }
 	}
 	internal class TlsPassthroughPump { }
+	internal class TokenTable { }
 	internal class TokenType { }
 	internal class TokenType2 { }
 	internal class TokenTypeA { }
@@ -413,7 +424,9 @@ namespace DataAccess
 	internal class XmlEventWriter { }
 	internal class XmlParserAdapter { }
 	internal class XmlParserBase { }
+	internal class XmlRowCursor { }
 	internal class XmlTreeCursor { }
+	internal class XPathCursor { }
 	internal class XxteaCipher { }
 	internal class ႭႠႰႤ { }
 	internal class ႭႠႳႼ { }

@@ -11,7 +11,7 @@ namespace MelmeTro.core
 	/// extension or the provider's configuration, the data access chain that a concrete connection
 	/// creates, and metadata through the chain BuildDataAccess wraps, filtered as 015's are.
 	/// </summary>
-	public abstract partial class EvdeFenConnection : ICoreConnection, IDataConnection, LogEventHandler
+	internal abstract partial class EvdeFenConnection : App.Messaging.ConnectionBase, ICoreConnection, IDataConnection, LogEventHandler
 	{
 		/// <summary>
 		/// The open connection's chains (the one CreateDataContextChain gives and the one
@@ -54,7 +54,10 @@ namespace MelmeTro.core
 			if (Utilities.IsNullOrEmpty(connectionString))
 				return;
 			foreach (System.Collections.DictionaryEntry option in (System.Collections.Hashtable)ADOUtil.ParseConnectionString(connectionString))
+			{
 				connParams.Put(option.Key, option.Value);
+				SetProperty((string)option.Key, option.Value);
+			}
 		}
 
 		/// <summary>
@@ -152,6 +155,7 @@ namespace MelmeTro.core
 				connParams.Remove(key);
 			else
 				connParams.Put(key, value);
+			SetProperty(name, value);
 			_properties.Invalidate();
 		}
 

@@ -8,7 +8,7 @@ namespace MelmeTro.core
 	using MelmeTro.Formatters;
 	using TDS.Core;
 
-	public partial class MIRORELInfoContext : MIRORELContextBase, IRelationalDataAccess
+	internal partial class MIRORELInfoContext : MIRORELContextBase, IRelationalDataAccess
 	{
 
 		/// <summary>
@@ -25,6 +25,15 @@ namespace MelmeTro.core
 				}
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// The item attributes that describe a column itself, for MIRORELSysContext's columns.
+		/// </summary>
+		internal static string[] GetKnownNames()
+		{
+			InitializeKnownNames();
+			return KnownNames;
 		}
 
 		private static void InitializeKnownNames()
