@@ -56,6 +56,12 @@ namespace DataAccess
 						ParseEntries(message, length);
 						break;
 					}
+				case 13:
+					{
+						AppendPayload(type, message, start, length + 4);
+						ReadCertificateRequest(message);
+						break;
+					}
 				case 14:
 					{
 						AppendPayload(type, message, start, length + 4);
@@ -137,6 +143,24 @@ namespace DataAccess
 			{
 				ThrowError(40, DaemonDataSourceFactory.ResolveName('\n', 8, 1485175808, typeof(MelmeTro.core.ConfigSetting)));
 			}
+		}
+
+		/// <summary>
+		/// The server's certificate request (HandshakeSession.ReadByteBlock is its twin), as
+		/// WriteParameterList writes it: the certificate types, the signature algorithms under
+		/// version 771, the authorities' names; the certificate is then requested (IsClosed) and
+		/// the state is 3.
+		/// </summary>
+		private void ReadCertificateRequest(BinaryBuffer message)
+		{
+			message.ReadBytes(message.ReadByte());
+			if (context.Transform.IsVersion771())
+			{
+				message.ReadBytes(message.ReadInt16());
+			}
+			message.ReadBytes(message.ReadInt16());
+			context.Transform.IsClosed = true;
+			retryCount = 3;
 		}
 	}
 }
