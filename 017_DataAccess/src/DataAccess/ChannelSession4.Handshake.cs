@@ -50,6 +50,12 @@ namespace DataAccess
 						ReadHelloRequest();
 						break;
 					}
+				case 2:
+					{
+						AppendPayload(type, message, start, length + 4);
+						ReadServerHello(message, length);
+						break;
+					}
 				case 6:
 					{
 						AppendPayload(type, message, start, length + 4);
@@ -161,6 +167,54 @@ namespace DataAccess
 			message.ReadBytes(message.ReadInt16());
 			context.Transform.IsClosed = true;
 			retryCount = 3;
+		}
+
+		/// <summary>
+		/// The server's hello (HandshakeSession.ParseRecord is its twin), as WriteRequestBody
+		/// writes it: the version, the server random (MacKey, as CreateKeyStore keeps it beside
+		/// the client's Nonce), the session id and compression unless IsReady, the suite, which
+		/// must be one BuildServerResponse offered (context.SecondList) and goes to both ciphers
+		/// (ႣႠႠ, as FlushBuffers takes it), and the extensions. The session id offered again
+		/// (KeyData) resumes the session: the keys come from its kept SessionKey and the state
+		/// is 8; else the new id is kept for the next resumption.
+		/// </summary>
+		private void ReadServerHello(BinaryBuffer message, int length)
+		{
+			CryptoKeyStore store = context.Transform;
+			store.Version = message.ReadInt16();
+			store.MacKey = message.ReadBytes(32);
+			length -= 36;
+			byte[] sessionId = DeferredResult.EmptyBytes;
+			if (!IsReady)
+			{
+				sessionId = message.ReadBytes(message.ReadByte());
+				length -= sessionId.Length + 1;
+			}
+			int suite = message.ReadInt16() & 65535;
+			if (!IsReady)
+			{
+				message.ReadByte();
+				length--;
+			}
+			if (length > 0)
+			{
+				message.ReadBytes(message.ReadInt16());
+			}
+			if (!context.SecondList.Contains(suite))
+			{
+				ThrowError(47, CipherTables.LookupName(47, true));
+			}
+			store.WriteCipher.ႣႠႠ(suite);
+			store.ReadCipher.ႣႠႠ(suite);
+			if (store.KeyData != null && sessionId.Length != 0 && StringDecoder.BytesEqualLength(store.KeyData, sessionId))
+			{
+				ProcessKeyExchange(store);
+				retryCount = 8;
+			}
+			else
+			{
+				store.KeyData = sessionId;
+			}
 		}
 	}
 }
