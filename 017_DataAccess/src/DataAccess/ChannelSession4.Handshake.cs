@@ -62,6 +62,12 @@ namespace DataAccess
 						ParseEntries(message, length);
 						break;
 					}
+				case 11:
+					{
+						AppendPayload(type, message, start, length + 4);
+						ReadCertificate(message);
+						break;
+					}
 				case 13:
 					{
 						AppendPayload(type, message, start, length + 4);
@@ -215,6 +221,43 @@ namespace DataAccess
 			{
 				store.KeyData = sessionId;
 			}
+		}
+
+		/// <summary>
+		/// The server's certificate (HandshakeSession.ProcessRecord is its twin), as SendKeyExchange
+		/// writes it: when IsReady, a request context with a one-byte length; then the
+		/// chain with a 24-bit length, each entry a 24-bit length, its bytes and, when IsReady, a
+		/// 16-bit extensions length. The first entry is the server's certificate, which MatchRecord
+		/// checks with the chain (through ConditionEvaluator); it becomes the store's LocalKey,
+		/// whose key CryptoKeyStore verifies the server's signature and encrypts the secret with.
+		/// An empty chain ends the handshake.
+		/// </summary>
+		private void ReadCertificate(BinaryBuffer message)
+		{
+			if (IsReady)
+			{
+				message.ReadBytes(message.ReadByte());
+			}
+			MelmeTro.core.j2cs.JavaVector chain = new MelmeTro.core.j2cs.JavaVector();
+			int listLength = message.ReadInt24();
+			int read = 0;
+			while (read < listLength)
+			{
+				int length = message.ReadInt24();
+				chain.Add(message.ReadBytes(length));
+				read += length + 3;
+				if (IsReady)
+				{
+					read += message.ReadBytes(message.ReadInt16()).Length + 2;
+				}
+			}
+			if (chain.Size() == 0)
+			{
+				throw new ProtocolException(276, MelmeTro.core.ConnectionOption.DecodeString(10, 1116060337, 4));
+			}
+			Certificate certificate = new Certificate((byte[])chain.Get(0));
+			MatchRecord(certificate, chain);
+			context.Transform.LocalKey = certificate;
 		}
 	}
 }
