@@ -68,6 +68,12 @@ namespace DataAccess
 						ReadCertificate(message);
 						break;
 					}
+				case 12:
+					{
+						AppendPayload(type, message, start, length + 4);
+						ReadServerKeyExchange(message);
+						break;
+					}
 				case 13:
 					{
 						AppendPayload(type, message, start, length + 4);
@@ -258,6 +264,58 @@ namespace DataAccess
 			Certificate certificate = new Certificate((byte[])chain.Get(0));
 			MatchRecord(certificate, chain);
 			context.Transform.LocalKey = certificate;
+		}
+
+		/// <summary>
+		/// The server's key exchange (HandshakeSession.DispatchRecordType is its twin), by the
+		/// suite's kind as ProcessMessages chooses it: the RSA key (SendPublicKey: modulus and
+		/// exponent, each with a 16-bit length) becomes the store's RSA key; else the
+		/// Diffie-Hellman values (SendSessionKey: prime, generator, server value) go to the
+		/// client's side of CipherTransform4, which SendEncryptedData answers with. The signature
+		/// (after the algorithm bytes under version 771, unsent for AEAD-mode suites) is checked
+		/// by VerifySignature over the parameters, with the writers' hash name.
+		/// </summary>
+		private void ReadServerKeyExchange(BinaryBuffer message)
+		{
+			CryptoKeyStore store = context.Transform;
+			CacheEntry suite = store.ReadCipher.Ⴐ;
+			bool numeric = suite.IsNumericType();
+			bool signed = true;
+			string hashName;
+			int start = message.GetPosition();
+			switch (suite.GetFeedbackSize())
+			{
+				case 2:
+				case 3:
+					{
+						System.Security.Cryptography.RSAParameters parameters = new System.Security.Cryptography.RSAParameters();
+						parameters.Modulus = message.ReadBytes(message.ReadInt16());
+						parameters.Exponent = message.ReadBytes(message.ReadInt16());
+						store.ႳႠႳ(parameters);
+						hashName = numeric ? ReturnValueCommand.DecodeTableEntry(1079442564, 20, 5, 2L) : ReturnValueCommand.DecodeTableEntry(1079448482, 27, 1, 14L);
+						break;
+					}
+				default:
+					{
+						CipherTransform4 handshake = CipherTransform4.CreateDefault();
+						handshake.SetInput(message.ReadBytes(message.ReadInt16()));
+						handshake.SetOutput(message.ReadBytes(message.ReadInt16()));
+						handshake.SetCarryFromBytes(message.ReadBytes(message.ReadInt16()));
+						store.Handshake = handshake;
+						signed = !suite.IsAeadMode();
+						hashName = numeric ? ReturnValueCommand.DecodeTableEntry(1079442565, 11, 4, 8L) : ReturnValueCommand.DecodeTableEntry(1079448480, 18, 3, 3L);
+						break;
+					}
+			}
+			byte[] signedData = ByteConverter.SliceBytes(message.GetBuffer(), start, message.GetPosition() - start);
+			if (signed)
+			{
+				if (store.IsVersion771())
+				{
+					message.ReadBytes(2);
+				}
+				VerifySignature(signedData, message, hashName);
+			}
 		}
 	}
 }
