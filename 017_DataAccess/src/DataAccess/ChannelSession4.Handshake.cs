@@ -317,5 +317,74 @@ namespace DataAccess
 				VerifySignature(signedData, message, hashName);
 			}
 		}
+
+		/// <summary>
+		/// The client's hello in the two-byte-header format (HandshakeSession.NegotiateSecureLogin
+		/// is its twin), as WriteHandshakeMessage writes it: the version (kept as received in
+		/// Revision, resolved in Version), the three list lengths, the suites (three bytes each),
+		/// the session id, read only to pass it (a new one is made), and the challenge, the
+		/// client's random (Nonce) padded or cut to 32 bytes. The suite is the first of the offered
+		/// that the server's certificate takes (alert 40 when none); then the server's flight.
+		/// </summary>
+		private void ReadServerResponse(BinaryBuffer message)
+		{
+			short version = message.ReadInt16();
+			context.Transform = CreateKeyStore();
+			CryptoKeyStore store = context.Transform;
+			store.Revision = version;
+			store.Version = ResolveVersion(version);
+			int count = message.ReadInt16() / 3;
+			int sessionIdLength = message.ReadInt16();
+			int keyLength = message.ReadInt16();
+			int[] suites = new int[count];
+			for (int i = 0; i < count; i++)
+			{
+				suites[i] = message.ReadInt24();
+			}
+			WriteLine(BuildEscapedText(suites));
+			CacheEntry suite = CacheEntry.FindMatch(suites, context.Options, Key, context.HasPadding, context.HasValue, false);
+			if (suite == null)
+			{
+				ThrowError(40, CipherTables.LookupName(40, true));
+			}
+			message.ReadBytes(sessionIdLength);
+			store.KeyData = GenerateRandomKey();
+			byte[] key = message.ReadBytes(keyLength);
+			if (keyLength < 16)
+			{
+				throw new ProtocolException(278, nsoftware.IPWorks.ECertMgr.Ⴍ(8, 3, 675224500));
+			}
+			store.Nonce = new byte[32];
+			if (keyLength < 32)
+			{
+				System.Array.Copy(key, 0, store.Nonce, 32 - keyLength, keyLength);
+			}
+			else
+			{
+				System.Array.Copy(key, keyLength - 32, store.Nonce, 0, 32);
+			}
+			store.WriteCipher.ႣႠႠ(suite.GetId());
+			store.ReadCipher.ႣႠႠ(suite.GetId());
+			SendServerHello(store);
+		}
+
+		/// <summary>
+		/// The server's flight after the client's hello (HandshakeSession.ExecuteCommand is its
+		/// twin, below version 772): the server hello, the certificate, the key exchange, the
+		/// certificate request when the client's certificate is asked for and not an AEAD-mode
+		/// suite, and the hello done; the state is then 8.
+		/// </summary>
+		private void SendServerHello(CryptoKeyStore store)
+		{
+			WriteRequestBody(store);
+			retryCount = 8;
+			SendKeyExchange();
+			ProcessMessages();
+			if (context.HasPadding && !store.WriteCipher.Ⴐ.IsAeadMode())
+			{
+				WriteParameterList();
+			}
+			WriteHeader();
+		}
 	}
 }
