@@ -7,7 +7,7 @@ namespace DataAccess
 /// Rewrites a two-argument call into a conditional that returns the first argument when it is not
 /// null, otherwise the second.
 /// </summary>
-internal sealed class NotNullFormulaRewriter : IColumnExpressionMapper
+internal sealed partial class NotNullFormulaRewriter : IColumnExpressionMapper
     {
     static NotNullFormulaRewriter()
         {
