@@ -439,12 +439,12 @@ namespace DataAccess
 
         public void GetKeepAlive()
         {
-            SetPosition2(1);
+            ExecuteSteps(1);
         }
 
         public void PumpWorker()
         {
-            SetPosition2(2);
+            ExecuteSteps(2);
         }
 
         public int GetWorkerThread()
@@ -611,6 +611,46 @@ namespace DataAccess
         public string GetSettingLabel()
         {
             return settings.CommandText;
+        }
+
+        public bool GetCanSeek()
+        {
+            return canSeek;
+        }
+
+        public void SetCanSeek(bool a)
+        {
+            canSeek = a;
+        }
+
+        public bool GetCanWrite()
+        {
+            return canWrite;
+        }
+
+        public void SetCanWrite(bool a)
+        {
+            canWrite = a;
+        }
+
+        public bool GetIsDisposed()
+        {
+            return isDisposed;
+        }
+
+        public void SetIsDisposed(bool a)
+        {
+            isDisposed = a;
+        }
+
+        public string GetText()
+        {
+            return serverName;
+        }
+
+        public void SetText(string a)
+        {
+            serverName = a;
         }
     }
 }

@@ -112,18 +112,18 @@ namespace DataAccess
 			{
 				return StringDecoder.ToBytesFromText(cmdText);
 			}
-			this.state.Provider.SetEnabled(false);
-			this.state.Provider.SetInput(StringUtil.ToBytes(cmdText));
-			this.state.Provider.SetMode(SerializeType);
+			this.state.Provider.SetActive5(false);
+			this.state.Provider.SetOutputBytes(StringUtil.ToBytes(cmdText));
+			this.state.Provider.SetPosition(SerializeType);
 			try
 			{
-				this.state.Provider.Run();
+				this.state.Provider.GetKeepAlive();
 			}
 			catch (AppException)
 			{
 				return DataChannelBase.EmptyBytes;
 			}
-			return this.state.Provider.GetOutput() as byte[];
+			return this.state.Provider.GetActive() as byte[];
 		}
 
 		private void SendCommand(string cmdText, int rbstatmentType)
