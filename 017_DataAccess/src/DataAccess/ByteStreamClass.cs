@@ -129,6 +129,11 @@ namespace DataAccess
             Write(new byte[] { (byte)value }, 0, 1);
         }
 
+        public void Write(int value)
+        {
+            WriteByte(value);
+        }
+
         public virtual void Write(byte[] buffer)
         {
             Write(buffer, 0, buffer.Length);
