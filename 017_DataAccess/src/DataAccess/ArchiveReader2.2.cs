@@ -143,7 +143,7 @@ namespace DataAccess
 						// unchanged.
 						if (Source is FileByteSource)
 						{
-							this.errorCount = ((FileByteSource)Source).GetCount();
+							this.errorCount = ((FileByteSource)Source).GetFileCount();
 						}
 						if (Target is MemoryBuffer)
 						{

@@ -652,5 +652,32 @@ namespace DataAccess
         {
             serverName = a;
         }
+
+        private void FireProgress(int a)
+        {
+            if (eventSink != null)
+            {
+                eventSink.FireProgress(a);
+            }
+        }
+
+        private void OpenStream(string a)
+        {
+            Target = new FileInputStream(a);
+        }
+
+        private void CloseStreams()
+        {
+            if (isReady && Source != null)
+            {
+                Source.Flush6();
+            }
+            if (settings.IsOpen && Target != null)
+            {
+                Target.Flush6();
+            }
+            Source = null;
+            Target = null;
+        }
     }
 }
