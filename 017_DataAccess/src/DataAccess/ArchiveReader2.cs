@@ -679,5 +679,39 @@ namespace DataAccess
             Source = null;
             Target = null;
         }
+
+        private void DecodePercentEscapes()
+        {
+            int c;
+            while ((c = Source.ReadByte()) != -1)
+            {
+                ReleaseBuffer();
+                if (c != 37)
+                {
+                    Target.WriteByte(c);
+                    continue;
+                }
+                int high = Source.ReadByte();
+                int low = Source.ReadByte();
+                Target.WriteByte(Convert.ToInt32(new string(new char[] { (char)high, (char)low }), 16));
+            }
+        }
+
+        private void EncodePercentEscapes()
+        {
+            int c;
+            while ((c = Source.ReadByte()) != -1)
+            {
+                ReleaseBuffer();
+                if (c >= 32 && c < 127 && flagTable[c - 32])
+                {
+                    Target.WriteByte(c);
+                    continue;
+                }
+                Target.WriteByte('%');
+                Target.WriteByte(HexDigits[c >> 4 & 15]);
+                Target.WriteByte(HexDigits[c & 15]);
+            }
+        }
     }
 }
