@@ -439,12 +439,12 @@ namespace DataAccess
 
         public void GetKeepAlive()
         {
-            SetPosition2(1);
+            ExecuteSteps(1);
         }
 
         public void PumpWorker()
         {
-            SetPosition2(2);
+            ExecuteSteps(2);
         }
 
         public int GetWorkerThread()
@@ -611,6 +611,107 @@ namespace DataAccess
         public string GetSettingLabel()
         {
             return settings.CommandText;
+        }
+
+        public bool GetCanSeek()
+        {
+            return canSeek;
+        }
+
+        public void SetCanSeek(bool a)
+        {
+            canSeek = a;
+        }
+
+        public bool GetCanWrite()
+        {
+            return canWrite;
+        }
+
+        public void SetCanWrite(bool a)
+        {
+            canWrite = a;
+        }
+
+        public bool GetIsDisposed()
+        {
+            return isDisposed;
+        }
+
+        public void SetIsDisposed(bool a)
+        {
+            isDisposed = a;
+        }
+
+        public string GetText()
+        {
+            return serverName;
+        }
+
+        public void SetText(string a)
+        {
+            serverName = a;
+        }
+
+        private void FireProgress(int a)
+        {
+            if (eventSink != null)
+            {
+                eventSink.FireProgress(a);
+            }
+        }
+
+        private void OpenStream(string a)
+        {
+            Target = new FileInputStream(a);
+        }
+
+        private void CloseStreams()
+        {
+            if (isReady && Source != null)
+            {
+                Source.Flush6();
+            }
+            if (settings.IsOpen && Target != null)
+            {
+                Target.Flush6();
+            }
+            Source = null;
+            Target = null;
+        }
+
+        private void DecodePercentEscapes()
+        {
+            int c;
+            while ((c = Source.ReadByte()) != -1)
+            {
+                ReleaseBuffer();
+                if (c != 37)
+                {
+                    Target.WriteByte(c);
+                    continue;
+                }
+                int high = Source.ReadByte();
+                int low = Source.ReadByte();
+                Target.WriteByte(Convert.ToInt32(new string(new char[] { (char)high, (char)low }), 16));
+            }
+        }
+
+        private void EncodePercentEscapes()
+        {
+            int c;
+            while ((c = Source.ReadByte()) != -1)
+            {
+                ReleaseBuffer();
+                if (c >= 32 && c < 127 && flagTable[c - 32])
+                {
+                    Target.WriteByte(c);
+                    continue;
+                }
+                Target.WriteByte('%');
+                Target.WriteByte(HexDigits[c >> 4 & 15]);
+                Target.WriteByte(HexDigits[c & 15]);
+            }
         }
     }
 }
