@@ -102,6 +102,17 @@ namespace DataAccess
 				return this.Peek();
 			}
 
+			public object GetValue()
+			{
+				return this.Peek();
+			}
+
+			/// <summary>The first entry pushed (the root script's directory).</summary>
+			public object GetRootPath()
+			{
+				return this.items.Count == 0 ? null : this.items[0];
+			}
+
 			public int Size()
 			{
 				return this.items.Count;

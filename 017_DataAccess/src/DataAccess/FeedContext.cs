@@ -59,6 +59,20 @@ namespace DataAccess
 			this.dispatcher = new ProxyRouter(new OperationResolver(session.GetResultSet(), operation), session.GetResultSet());
 		}
 
+		private static object Peek(JavaArrayList stack)
+		{
+			return stack.Count == 0 ? null : stack[stack.Count - 1];
+		}
+
+		private static object Pop(JavaArrayList stack)
+		{
+			if (stack.Count == 0)
+				return null;
+			object value = stack[stack.Count - 1];
+			stack.RemoveAt(stack.Count - 1);
+			return value;
+		}
+
 		public ConfigNode PopOperation()
 		{
 			return (ConfigNode)Peek(this.operations);
