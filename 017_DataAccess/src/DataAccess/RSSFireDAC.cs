@@ -252,7 +252,7 @@ namespace DataAccess
         }
     }
 
-    internal sealed class CounterFilter : MessageBase
+    internal sealed partial class CounterFilter : MessageBase
     {
         public CounterFilter()
         {
@@ -270,15 +270,9 @@ namespace DataAccess
         {
             QueryNormalizer2.RegisterResourceResolver();
         }
-        [StructLayout(LayoutKind.Auto)]
-        internal struct VariableState
-        {
-            internal bool IsSet;
-            internal execmodel.VariableRange Range;
-        }
     }
 
-    internal sealed class TypeRouter : MessageBase
+    internal sealed partial class TypeRouter : MessageBase
     {
         internal DataRowWriter Primary = new DataRowWriter();
         internal SectionReader Secondary = new SectionReader();
@@ -318,13 +312,6 @@ namespace DataAccess
             if ((c ^ b) == 60)
                 return a.GetType();
             return typeof(nsoftware.IPWorks.EOAuth);
-        }
-        internal sealed class ConnectionHolder
-        {
-            internal MelmeTro.core.ICoreConnection Connection;
-            internal ConnectionHolder()
-            {
-            }
         }
         internal sealed class KerberosHolder
         {
