@@ -389,6 +389,11 @@ namespace MelmeTro.core
 			return text == null ? null : Encoding.UTF8.GetBytes(text);
 		}
 
+		public static byte[] GetBytes(string text, string encoding)
+		{
+			return StringUtil.GetBytes(text, encoding);
+		}
+
 		public static byte[] Get8BitBytes(string text)
 		{
 			return text == null ? null : Encoding.GetEncoding("ISO-8859-1").GetBytes(text);
