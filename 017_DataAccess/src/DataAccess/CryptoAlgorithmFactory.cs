@@ -164,7 +164,7 @@ namespace DataAccess
 			}
 			else if (name.Equals("rsa-sha1"))
 			{
-				obj = new CustomHash();
+				obj = new CustomHashAlgorithm();
 			}
 			else
 			{

@@ -107,7 +107,6 @@ namespace DataAccess
 	internal class CursorSerializer { }
 	// CursorSession is also the type the left-out Session casts a parameter to.
 	internal class CursorSession { }
-	internal class CustomHashAlgorithm { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
@@ -271,6 +270,7 @@ namespace DataAccess
 	internal class ParentTelnetHandler { }
 	internal class ParseToken { }
 	internal class PassThroughTransform { }
+	internal class PathResolver { }
 	internal class PatternFilter { }
 	internal class PayloadBuffer { }
 	internal partial class PayloadWriter { }
@@ -358,6 +358,7 @@ namespace DataAccess
 	{
 		internal class QueryModifier { }
 	}
+	internal class StateHolder { }
 	internal class StatusHolder { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
