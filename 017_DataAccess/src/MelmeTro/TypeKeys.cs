@@ -8,5 +8,8 @@ namespace MelmeTro
 
 namespace MelmeTro.ODBC.Remoting.Internals
 {
-	internal class ODBCMethods { }
+	internal class ODBCMethods
+	{
+		internal class ႳႼႷ { }
+	}
 }

@@ -16,7 +16,7 @@ namespace prirolor
 	/// What a real-database access reports of its driver: whether it is a CData driver, and the names of the
 	/// properties that identify its connection.
 	/// </summary>
-	public sealed class DriverInfo
+	public sealed partial class DriverInfo
 	{
 		public bool IsCDataDriver;
 

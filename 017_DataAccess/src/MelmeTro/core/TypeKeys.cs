@@ -94,6 +94,7 @@ namespace MelmeTro.core
 	internal class MIMEDecodeResult { }
 	internal class MIMEEncodeResult { }
 	internal class MimeExportWriter { }
+	internal class MIRORELCaller { }
 	internal class MIRORELXmlNode { }
 	internal class MIRORELXmlWriter { }
 	internal class MySQLSysSchemaQueryEvaluation { }
