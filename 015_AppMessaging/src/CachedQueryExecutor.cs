@@ -41,7 +41,7 @@ namespace App.Messaging {
 
 		}
 
-		private readonly IFunctionResolver functionResolver = new JsonFunctionResolver();
+		internal static readonly IFunctionResolver functionResolver = new JsonFunctionResolver();
 
 		private ConnectionOptions2 options;
 

@@ -1,3 +1,4 @@
+using App.Messaging;
 using EvdeFen.Sql;
 using MelmeTro.core;
 
@@ -6,18 +7,18 @@ namespace DataAccess
   /// <summary>
   /// Maps each selected column to its source position; server-side formula columns get no position.
   /// </summary>
-  internal sealed class ColumnIdentifierResultSet : WrapperResultSet
+  internal sealed class ColumnIdentifierResultSet : PagedResultWrapper
   {
     public ColumnIdentifierResultSet(IResultSet source, SqlStatement stmt, EvdeFenConnection conn)
       : base(source, stmt, conn, true)
     {
     }
 
-    protected internal override void BuildIdentifiers()
+    protected internal override void BuildColumnMappings()
     {
-      SqlCollection<SqlColumn> cols = _stmt.GetColumns();
+      SqlCollection<SqlColumn> cols = statement.GetColumns();
       // One identifier per selected column, in select-list order.
-      _identifiers = new ColumnIdentifier[cols.Size()];
+      columnMappings = new ColumnMapping[cols.Size()];
 
       for (int i = 0, size = cols.Size(); i < size; ++i)
       {
@@ -27,10 +28,10 @@ namespace DataAccess
         // Server-side formula columns get position -1 because the server evaluates them, so their
         // values are computed rather than read from the source. Every other column keeps its
         // select-list index.
-        if (isFormula && CacheQueryStatement.Functions.IsServerSideFunction(null, expr as SqlFormulaColumn))
-          _identifiers[i] = new ColumnIdentifier(-1, ((SqlColumn)expr).GetColumnName());
+        if (isFormula && CachedQueryExecutor.functionResolver.IsServerSideFunction(null, expr as SqlFormulaColumn))
+          columnMappings[i] = new ColumnMapping(-1, ((SqlColumn)expr).GetColumnName());
         else
-          _identifiers[i] = new ColumnIdentifier(i, (expr as SqlColumn).GetColumnName());
+          columnMappings[i] = new ColumnMapping(i, (expr as SqlColumn).GetColumnName());
       }
     }
 

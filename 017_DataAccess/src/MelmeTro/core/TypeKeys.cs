@@ -140,6 +140,10 @@ namespace MelmeTro.core
 	internal class ValueBuilder { }
 	internal class ViewCommandHandler { }
 	internal class WinCharsetMap { }
+	internal class WrapperResultSet
+	{
+		internal class ColumnIdentifier { }
+	}
 	internal class XmlFlattenNodeList { }
 	internal class XmlStreamCore
 	{
