@@ -206,6 +206,7 @@ namespace DataAccess
 		{
 			if (!this.IsZero)
 			{
+				this.IsDone = true;
 				return offset;
 			}
 			// Both terminator bytes must be present before they are checked.
