@@ -3,6 +3,8 @@
 // DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
 // holder fields that only left-out files set or nothing sets (README), WaitHelper also the type a stream check
 // tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
+// CodecOptions is also the type of the options the content info elements hand on, which nothing outside them
+// passes. ChainedCodec, SegmentEncoder and TableCodec are partial: their element pieces wait with BufferReader.
 
 namespace DataAccess
 {
@@ -62,6 +64,7 @@ namespace DataAccess
 	}
 	internal class CertificateStoreHandler { }
 	internal class ChaCha20Algorithm { }
+	internal sealed partial class ChainedCodec { }
 	internal class ChainedDecoder { }
 	internal partial class ChainedReader { }
 	internal class ChannelHelper { }
@@ -73,6 +76,7 @@ namespace DataAccess
 	internal class ClusterChannel { }
 	internal class CmsPropertyHolder { }
 	internal class CodecHelpers { }
+	internal class CodecOptions { }
 	internal class ColumnBinder
 	{
 		internal class Binding { }
@@ -322,7 +326,7 @@ namespace DataAccess
 	internal class SecureSession2 { }
 	internal class SeekableCursor { }
 	internal class SeekableStream { }
-	internal class SegmentEncoder { }
+	internal sealed partial class SegmentEncoder { }
 	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
@@ -380,6 +384,7 @@ namespace DataAccess
 	internal class SymmetricStream { }
 	internal class SyncSession { }
 	internal class SyslogSession { }
+	internal sealed partial class TableCodec { }
 	internal class TableInfoMapper { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
