@@ -122,6 +122,17 @@ namespace App.Messaging {
 		}
 
 		public void InsertRow(SqlTable table, DataRow2 vector) {
+			InsertValues(table, vector.GetValue);
+		}
+
+		/// <summary>
+		/// 017's statements stage their rows as script items, whose values are read by attribute name.
+		/// </summary>
+		public void InsertRow(SqlTable table, MelmeTro.MIRORELItem item) {
+			InsertValues(table, item.GetAttr);
+		}
+
+		private void InsertValues(SqlTable table, Func<string, string> valueOf) {
 			connection.WriteLog("Insert data to BulkRows table:" + table.GetFullName(), 3);
 			BulkRowsTable.TableContext info = ResolveTable(table);
 
@@ -156,7 +167,7 @@ namespace App.Messaging {
 
 					int colType = columnMeta[i].GetDataType();
 
-					object parValue = this.ConvertValue(vector.GetValue(colName), colType, 0);
+					object parValue = this.ConvertValue(valueOf(colName), colType, 0);
 
 					pcol.Add(new QueryParameter(parName, columnMeta[i].GetDataType(), parValue));
 				}

@@ -35,12 +35,12 @@ namespace DataAccess
 		{
 			if (HasInsertSource() && _dropMemoryTable)
 			{
-				object bulkRowsManager = _dataConnection.GetBulkRowsManager();
+				object bulkRowsManager = _dataConnection.GetPropertyReader();
 
 				SqlTable table = GetInsertTable();
-				if (table != null && (bulkRowsManager as BulkRowsManager).ExistTable(table))
+				if (table != null && (bulkRowsManager as App.Messaging.BulkRowsTable).TableExists(table))
 				{
-					((BulkRowsManager)bulkRowsManager).DropTable(table);
+					((App.Messaging.BulkRowsTable)bulkRowsManager).DropTable(table);
 				}
 			}
 			base.Close();
@@ -323,14 +323,14 @@ namespace DataAccess
 		/// </summary>
 		protected internal void PrepareLastResults(bool clearTable)
 		{
-			object bulkRowsManager = _dataConnection.GetBulkRowsManager();
-			if ((bulkRowsManager as BulkRowsManager).ExistTable(BulkRowsManager.LAST_RESULT_TABLE))
+			object bulkRowsManager = _dataConnection.GetPropertyReader();
+			if ((bulkRowsManager as App.Messaging.BulkRowsTable).TableExists(App.Messaging.BulkRowsTable.ResultInfoTableName))
 			{
-				(bulkRowsManager as BulkRowsManager).ClearRows(BulkRowsManager.LAST_RESULT_TABLE);
+				(bulkRowsManager as App.Messaging.BulkRowsTable).ClearRows(App.Messaging.BulkRowsTable.ResultInfoTableName);
 			}
 			else if (!clearTable)
 			{
-				((BulkRowsManager)bulkRowsManager).CreateResultsTable();
+				((App.Messaging.BulkRowsTable)bulkRowsManager).CreateResultsTable();
 			}
 		}
 
@@ -339,11 +339,11 @@ namespace DataAccess
 			object insert = _query.GetInsert();
 			object table = _table;
 			object columns = (insert as SqlInsertStatement).GetColumns();
-			object bulkRowsManager = _dataConnection.GetBulkRowsManager();
+			object bulkRowsManager = _dataConnection.GetPropertyReader();
 			object clientTypeConverter = _dataConnection.GetClientTypeConverter();
 			try
 			{
-				(bulkRowsManager as BulkRowsManager).CreateTable(table as SqlTable, MatchColumns((insert as SqlInsertStatement).GetColumns(), LoadColumnInfo(Ⴈ())));
+				(bulkRowsManager as App.Messaging.BulkRowsTable).CreateTable(table as SqlTable, MatchColumns((insert as SqlInsertStatement).GetColumns(), LoadColumnInfo(Ⴈ())));
 				// Maps each target column name to its position in the INSERT column list. For
 				// columns (A, B, C) the map is A→0, B→1, C→2. Every staged row uses this map as
 				// its key index.
@@ -386,7 +386,7 @@ namespace DataAccess
 					(row as MelmeTro.MIRORELItem).UseVectorItem(true);
 					((MelmeTro.MIRORELItem)row).SetKeyIndex((MelmeTro.core.j2cs.JavaHashtable)hashtable);
 					(row as MelmeTro.MIRORELItem).SetValues((item as JavaVector));
-					(bulkRowsManager as BulkRowsManager).InsertRows(table as SqlTable, (MelmeTro.MIRORELItem)row);
+					(bulkRowsManager as App.Messaging.BulkRowsTable).InsertRow(table as SqlTable, (MelmeTro.MIRORELItem)row);
 				}
 				// The staged rows are moved into the real table by a single generated statement
 				// that selects from the temporary table.
@@ -398,10 +398,10 @@ namespace DataAccess
 			{
 				// The staging table is dropped and the manager closed whether the final statement
 				// succeeds or fails.
-				if (bulkRowsManager as EvdeFen.Sql.BulkRowsManager != null)
+				if (bulkRowsManager as App.Messaging.BulkRowsTable != null)
 				{
-					(bulkRowsManager as BulkRowsManager).DropTable(table as SqlTable);
-					(bulkRowsManager as BulkRowsManager).Close();
+					(bulkRowsManager as App.Messaging.BulkRowsTable).DropTable(table as SqlTable);
+					(bulkRowsManager as App.Messaging.BulkRowsTable).Close2();
 				}
 			}
 		}
@@ -598,15 +598,15 @@ namespace DataAccess
 		{
 			try
 			{
-				object cacheManager = _dataConnection.Ⴓ().GetQueryCache(false);
-				if (cacheManager as QueryCache != null)
+				object cacheManager = _dataConnection.GetPropertySynchronizer().GetQueryCache(false);
+				if (cacheManager as App.Messaging.ExpiringQueryCache != null)
 				{
-					(cacheManager as QueryCache).DeleteExpired(MelmeTro.core.Utilities.ToLower(_table.GetName()));
+					(cacheManager as App.Messaging.ExpiringQueryCache).Invalidate(MelmeTro.core.Utilities.ToLower(_table.GetName()));
 				}
 			}
 			catch (Exception ex)
 			{
-				_dataConnection.Log(MelmeTro.core.CoreLogMessages.LocalizedMessage(ResponseParser.DecodeStringFromTable(3, 851961722, '\u0081'), MelmeTro.core.Utilities.GetExceptionMessage(ex)), LogType.ERROR);
+				_dataConnection.Log(MelmeTro.core.CoreLogMessages.LocalizedMessage(ResponseParser.DecodeStringFromTable(3, 851961722, '\u0081'), MelmeTro.core.Utilities.GetExceptionMessage(ex)), 1);
 			}
 		}
 

@@ -51,9 +51,9 @@ namespace DataAccess
 			
 			if (Utilities.EqualIgnoreCase("system_tables", tableName))
 			{
-				BulkRowsManager bulkRowsManager = this._dataConnection.GetBulkRowsManager() as BulkRowsManager;
+				App.Messaging.BulkRowsTable bulkRowsManager = this._dataConnection.GetPropertyReader();
 
-				if (!bulkRowsManager.ExistTable(MelmeTro.Formatters.toitalic.Ⴃ(991557866, 'õ', 7)))
+				if (!bulkRowsManager.TableExists(MelmeTro.Formatters.toitalic.Ⴃ(991557866, 'õ', 7)))
 				{
 					bulkRowsManager.CreateResultsTable();
 				}

@@ -652,7 +652,7 @@ namespace DataAccess
         private IResultSet UpdateInBulk(IResultSet rowsToInsert)
         {
             object resultSet;
-            object bulk = _dataConnection.GetBulkRowsManager();
+            object bulk = _dataConnection.GetPropertyReader();
             try
             {
                 ColumnInfo[] tableCols = (ColumnInfo[])rowsToInsert.GetMetadata();
@@ -660,7 +660,7 @@ namespace DataAccess
                 ColumnInfo[] pkCols = GetTempTableColumns(selCols,
                                    _dataConnection.GetColumns(_table.GetCatalog(),
                                        _table.GetSchema(), _table.GetName()));
-                ((BulkRowsManager)bulk).CreateTable(_table, pkCols);
+                ((App.Messaging.BulkRowsTable)bulk).CreateTable(_table, pkCols);
                 object converter = _dataConnection.GetServerTypeConverter();
                 JavaHashtable tableKeyHashtable = new JavaHashtable();
                 JavaVector valCols = new JavaVector();
@@ -686,7 +686,7 @@ namespace DataAccess
                     }
                     bulkRow.SetKeyIndex(tableKeyHashtable);
                     bulkRow.SetValues(vals2);
-                    ((BulkRowsManager)bulk).InsertRows(_table, bulkRow);
+                    ((App.Messaging.BulkRowsTable)bulk).InsertRow(_table, bulkRow);
                     valsCount++;
                 }
                 // No matching rows means nothing is sent; one row skips the temporary table and
@@ -697,7 +697,7 @@ namespace DataAccess
                 }
                 else if (valsCount == 1)
                 {
-                    ((BulkRowsManager)bulk).DropTable(_table);
+                    ((App.Messaging.BulkRowsTable)bulk).DropTable(_table);
                     resultSet = UpdateRows(rowsToInsert, vals);
                 }
                 else
@@ -709,8 +709,8 @@ namespace DataAccess
             }
             finally
             {
-                ((BulkRowsManager)bulk).DropTable(_table);
-                ((BulkRowsManager)bulk).Close();
+                ((App.Messaging.BulkRowsTable)bulk).DropTable(_table);
+                ((App.Messaging.BulkRowsTable)bulk).Close2();
             }
             return (IResultSet)resultSet;
         }
