@@ -223,7 +223,7 @@ namespace DataAccess
 
 			// The values modifier may rewrite the query. The rewritten query is stored before base
 			// normalization runs on it.
-			if (!_dataConnection.GetQueryPassthrough() && new ADOValuesModifier(_dataConnection).Modify(_query))
+			if (!_dataConnection.GetQueryPassthrough() && new App.Messaging.ColumnValueCoercer(_dataConnection).Modify(_query))
 			{
 				UpdateQuery(_query);
 			}

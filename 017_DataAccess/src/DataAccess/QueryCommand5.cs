@@ -28,7 +28,7 @@ namespace DataAccess
                 // statements pass through untouched.
                 if (_query.GetSelect() != null || _query.GetInsert() != null || _query.GetUpdate() != null || _query.GetDelete() != null || _query.GetUpsert() != null || _query.GetGetDeleted() != null)
                 {
-                    new ADOValuesModifier(_dataConnection).Modify(_query);
+                    new App.Messaging.ColumnValueCoercer(_dataConnection).Modify(_query);
 
                     ColumnInfo[] columns = null;
                     IDataAccess dataAccess = GetExecutingDataContextChain();

@@ -22,6 +22,11 @@ namespace MelmeTro.core
 		internal JavaHashtable<string, ColumnCollection> _preparedSchemas;
 		protected internal bool _enableAccessibilityConstraint;
 		protected internal bool _alwaysEmptyResult;
+		// Nothing sets these three (nor 015's StatementBase label and context values, their twins):
+		// the staging table stays, the batch id and every context value read null.
+		protected internal bool _dropMemoryTable;
+		internal string _batchId;
+		internal JavaHashtable<string, object> _contextData = new JavaHashtable<string, object>();
 		private IDataAccess sharedDataContext;
 		private IResultSet result;
 
@@ -209,6 +214,24 @@ namespace MelmeTro.core
 		public void SetSharedDataContext(IDataAccess dataAccess)
 		{
 			sharedDataContext = dataAccess;
+		}
+
+		protected internal string GetBatchId()
+		{
+			return _batchId;
+		}
+
+		protected internal object GetContextData(string name)
+		{
+			return _contextData.Get(name.ToLower());
+		}
+
+		/// <summary>
+		/// The table metadata the statement's column lookups read: the connection's columns.
+		/// </summary>
+		protected internal IDataMetadata Ⴈ()
+		{
+			return new DataAccess.MetadataProvider(_dataConnection);
 		}
 
 		protected internal bool GetNewBatchOption(string name)

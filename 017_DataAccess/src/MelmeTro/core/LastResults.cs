@@ -25,14 +25,14 @@ namespace MelmeTro.core
 		/// <summary>
 		/// Keeps the rows of a query's result (those a QueryResultSet holds).
 		/// </summary>
-		public void SetQueryResult(SqlTable table, SQLQuery query, IResultSet result)
+		public void SetQueryResult(SqlTable table, SqlParser query, IResultSet result)
 		{
 			SetTable(table);
 			QueryResultSet rows = result as QueryResultSet;
 			lastResult = rows != null ? rows.ႥႥ() : new JavaArrayList<MIRORELItem>();
 		}
 
-		public void SetUpdateResult(SqlTable table, int invokeType, JavaArrayList<MIRORELItem> items, int rowsAffected)
+		public void SetUpdateResult(SqlTable table, string invokeType, JavaArrayList<MIRORELItem> items, int rowsAffected)
 		{
 			SetTable(table);
 			lastResult = items;
