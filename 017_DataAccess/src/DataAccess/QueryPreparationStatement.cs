@@ -251,7 +251,7 @@ namespace DataAccess
         {
             #region Private Fields
 
-            readonly FunctionResolver _functionResolver;
+            readonly App.Messaging.FunctionRegistry2 _functionResolver;
 
             TokenLoader.ConnectionContext _state = new TokenLoader.ConnectionContext();
 
@@ -262,10 +262,9 @@ namespace DataAccess
             public ConnectionWrapper(EvdeFenConnection connection)
             {
                 _state.Connection = connection;
-                // The resolver wraps the connection's own resolver with this wrapper as owner, so
-                // registrations below stay local to the wrapper and do not reach the shared
-                // connection.
-                _functionResolver = new FunctionResolver(this, _state.Connection.CreateFunctionResolver());
+                // The wrapper keeps a resolver of its own over the connection, so registrations
+                // below stay local to the wrapper and do not reach the shared connection.
+                _functionResolver = new App.Messaging.FunctionRegistry2(_state.Connection);
                 try
                 {
                     // Registration failures are ignored. The wrapper then works without one or
@@ -443,12 +442,12 @@ namespace DataAccess
                 {
                     return _functionResolver;
                 }
-                return _functionResolver.Create(statement);
+                return _functionResolver.ForStatement(statement);
             }
 
             public IQueryEvaluation GetQueryEvaluation()
             {
-                return (IQueryEvaluation) _state.Connection.GetQueryEvaluation();
+                return (IQueryEvaluation) _state.Connection.CreateQueryEvaluation();
             }
 
             public LastResults GetLastResults()
@@ -585,7 +584,7 @@ namespace DataAccess
 
                 int dataType = Converter.GetValueAsInt(args[0], 0);
 
-                return MetadataUtil.GetDefaultScaleForFloats(dataType);
+                return App.Messaging.SchemaSupport.GetDefaultScale(dataType);
             }
 
             #endregion

@@ -144,7 +144,7 @@ namespace DataAccess
 				{
 					logContext.Logger.Log(3, ResponseParser.DecodeStringAlternate(8, 333513050, 'ë'), StringResolver.DecodeString(3L, null, 994156023, 6), new string[]
 					{
-						connection.GetUserConnectionId(),
+						connection.GetConnectionId(),
 						table
 					});
 				}
@@ -155,7 +155,7 @@ namespace DataAccess
 				{
 					logContext.Logger.Log(1, ResponseParser.DecodeStringAlternate(2, 333513040, '±'), TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.utcnow), 2, 1094175928), new string[]
 					{
-						connection.GetUserConnectionId(),
+						connection.GetConnectionId(),
 						table,
 						ObjectHelper.ConvertToString<object>(query, 383, 'ň'),
 						Utilities.GetExceptionMessage(ex)
@@ -200,7 +200,7 @@ namespace DataAccess
 				{
 					logContext.Logger.Log(3, ResponseParser.DecodeStringAlternate(4, 333513046, '\u0013'), StringResolver.DecodeString(9L, null, 994156095, 3), new string[]
 					{
-						connection.GetUserConnectionId(),
+						connection.GetConnectionId(),
 						table
 					});
 				}
@@ -211,7 +211,7 @@ namespace DataAccess
 				{
 					logContext.Logger.Log(1, ResponseParser.DecodeStringAlternate(6, 333513044, '\u001A'), TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.core.IIpdaemonEvents), 6, 1094175772), new string[]
 					{
-						connection.GetUserConnectionId(),
+						connection.GetConnectionId(),
 						table,
 						ObjectHelper.ConvertToString<object>(query, 142, '¹'),
 						Utilities.GetExceptionMessage(ex)

@@ -179,7 +179,7 @@ namespace DataAccess
             {
                 return 0;
             }
-            if (_dataConnection.GetQueryEvaluation().CanExecuteCUD(new SQLQuery(_query, _commandType, (string)null, (string)null)).GetResultInfo() == ResultInfo.Complete)
+            if (_dataConnection.CreateQueryEvaluation().CanExecute(new SQLQuery(_query, _commandType, (string)null, (string)null)).GetResultInfo() == ResultInfo.Complete)
             {
                 return 0;
             }
