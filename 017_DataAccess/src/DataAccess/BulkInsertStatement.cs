@@ -280,7 +280,7 @@ namespace DataAccess
 			}
 			SqlInsertStatement insertStatement = (SqlInsertStatement)statement;
 			object values = insertStatement.GetValues();
-			bool flag = (values as SqlCollection<SqlExpression[]>).Size() > 1;
+			bool flag = (values as SqlCollection<SqlCollection<SqlExpression>>).Size() > 1;
 			if (flag && SupportsBatchOperations())
 			{
 				return 1;
@@ -367,10 +367,10 @@ namespace DataAccess
 					}
 				}
 
-				SqlCollection<SqlExpression[]> values = (insert as SqlInsertStatement).GetValues();
+				SqlCollection<SqlCollection<SqlExpression>> values = (insert as SqlInsertStatement).GetValues();
 				for (int i = 0; i < values.Size(); i++)
 				{
-					SqlExpression[] array = values.Get(i);
+					SqlExpression[] array = values.Get(i).ToArray();
 					JavaVector item = new JavaVector();
 					for (int i2 = 0; i2 < array.Length; i2++)
 					{
@@ -430,9 +430,9 @@ namespace DataAccess
 			}
 			(byteBuffer as MelmeTro.core.j2cs.ByteBuffer).Append(ConnectionOption.DecodeString(6, 1116023039, 5));
 			int rowsAffected = 0;
-			for (int i = 0; i < (values as SqlCollection<SqlExpression[]>).Size(); i++)
+			for (int i = 0; i < (values as SqlCollection<SqlCollection<SqlExpression>>).Size(); i++)
 			{
-				object rowValues = (values as SqlCollection<SqlExpression[]>).Get(i);
+				object rowValues = (values as SqlCollection<SqlCollection<SqlExpression>>).Get(i).ToArray();
 				object parameters = new QueryParameterCollection();
 				// Parameter j takes its name from INSERT column j and its type from the matched
 				// metadata at j.

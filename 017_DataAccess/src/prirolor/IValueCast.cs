@@ -2,7 +2,7 @@ using MelmeTro.core;
 
 namespace prirolor
 {
-    public interface IValueCast
+    internal interface IValueCast
     {
         /// <summary>
         /// Converts a source value for a bulk write; the options can change how the conversion is
