@@ -40,13 +40,10 @@ namespace DataAccess
         ((SqlCacheStatement)cacheStatement).SetTable((SqlTable)new SqlTable(loadStatement.GetTableName()));
         ((SqlCacheStatement)cacheStatement).SetCacheStatement(loadStatement);
 
-        var statement = new CacheStatement(false);
-        statement.SetSharedDataContext(_dataConnection.GetCacheDataContext(false));
-        statement.SetDataConnection(_dataConnection);
-        statement.SetQuery(new SqlParser(cacheStatement));
-        statement.SetCommandType(System.Data.CommandType.Text);
-        // Initialize runs after every setter and before Execute.
-        statement.Initialize();
+        var statement = new App.Messaging.CacheStatementExecutor();
+        statement.SetDataAccess(_dataConnection.GetCacheDataContext(false));
+        // Init sets the connection, query and command type and reads the cache options, before Execute.
+        statement.Init(_dataConnection, new SqlParser(cacheStatement), (int)System.Data.CommandType.Text);
         resultSet = statement.Execute(_commandParameters);
       }
       return resultSet as IResultSet;

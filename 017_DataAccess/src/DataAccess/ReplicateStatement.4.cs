@@ -196,7 +196,7 @@ namespace DataAccess
 			return result;
 		}
 
-		int RunCachedStatement(CacheStatement statement, ReplicateStatement.CacheContext context)
+		int RunCachedStatement(App.Messaging.CacheStatementExecutor statement, ReplicateStatement.CacheContext context)
 		{
 			IResultSet resultSet = null;
 
@@ -252,12 +252,12 @@ namespace DataAccess
 				replicateLock.ExitLock();
 		}
 
-		CacheStatement CreateCacheStatement()
+		App.Messaging.CacheStatementExecutor CreateCacheStatement()
 		{
-			CacheStatement statement = new CacheStatement(false);
+			App.Messaging.CacheStatementExecutor statement = new App.Messaging.CacheStatementExecutor();
 
 			if (fileMover.DataAccess != null)
-				statement.SetSharedDataContext(fileMover.DataAccess);
+				statement.SetDataAccess(fileMover.DataAccess);
 
 			return statement;
 		}

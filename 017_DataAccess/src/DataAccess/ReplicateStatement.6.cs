@@ -15,7 +15,7 @@ namespace DataAccess
             public int ReplicateRows(string target, QueryParameterCollection parameters)
             {
                 var now = MIRORELDateTime.Now();
-                any = 0;
+                RowIndex = 0;
                 BatchCount = 0;
 
                 object lastRun = null;
@@ -27,12 +27,12 @@ namespace DataAccess
                     // read; lastRun and rangeStart stay null and found stays false.
                     if (!(Options.DropExisting || Options.WithTruncate))
                     {
-                        Owner.replicateWriter.Seek(ReplicateStatement);
-                        if (Owner.replicateWriter.Read())
+                        Owner.replicateWriter.ExecuteReplicate(ReplicateStatement);
+                        if (Owner.replicateWriter.AdvanceRow())
                         {
                             found = true;
-                            lastRun = Owner.replicateWriter.GetLastReplicateTime();
-                            rangeStart = Owner.replicateWriter.GetLastRangeEnd();
+                            lastRun = Owner.replicateWriter.GetExpiresAt();
+                            rangeStart = Owner.replicateWriter.GetUpdatedAt();
                         }
                     }
                 }
@@ -53,7 +53,7 @@ namespace DataAccess
 
                 bool incremental = false;
                 ReplicateJob job = new ReplicateJob(this, rangeStart as MIRORELDateTime);
-                CacheStatement cacheStmt = Owner.CreateCacheStatement() as CacheStatement;
+                App.Messaging.CacheStatementExecutor cacheStmt = Owner.CreateCacheStatement();
                 CacheContext context = BuildStatement(job, parameters) as CacheContext;
                 CacheContext tableContext = null;
                 // The table statement is built only when a previous run was recorded, since a
@@ -93,14 +93,14 @@ namespace DataAccess
                             // schema policy and data policy, and incremental mode is set, so later
                             // batches add to what the first batch wrote rather than repeating its
                             // setup.
-                            cacheStmt.Options.Actions &= -2;
-                            cacheStmt.Options.SchemaPolicy &= -2;
-                            cacheStmt.Options.DataPolicy &= -2;
-                            cacheStmt.Options.IncrementalMode = true;
+                            ((BulkWriteOptions)cacheStmt.ExecutionSettings).Actions &= -2;
+                            ((BulkWriteOptions)cacheStmt.ExecutionSettings).SchemaPolicy &= -2;
+                            ((BulkWriteOptions)cacheStmt.ExecutionSettings).DataPolicy &= -2;
+                            ((BulkWriteOptions)cacheStmt.ExecutionSettings).IncrementalMode = true;
                         }
                         // The count builds up over all batches and is the value written to every
                         // progress row and returned.
-                        any += Owner.RunCachedStatement(cacheStmt, context);
+                        RowIndex += Owner.RunCachedStatement(cacheStmt, context);
 
                         // An error the cache statement records without throwing is raised here, so
                         // the catch block records it like any other failure.
@@ -113,7 +113,7 @@ namespace DataAccess
                         {
                             // Progress is written after each batch, so an interrupted run can
                             // resume from the last range end written.
-                            Owner.WriteReplicateRow(ReplicateStatement, any, context.Count, now, context.StartTime, context.EndTime, context.ErrorMessage, KeyColumn);
+                            Owner.WriteReplicateRow(ReplicateStatement, RowIndex, context.Count, now, context.StartTime, context.EndTime, context.ErrorMessage, KeyColumn);
                         }
 
                         // The job decides whether another range remains; the loop also ends when
@@ -140,7 +140,7 @@ namespace DataAccess
                     context.ErrorMessage = Utilities.GetExceptionMessage(ex);
                     if (Owner.replicateWriter != null)
                     {
-                        Owner.WriteReplicateRow(ReplicateStatement, any, context.Count, now, context.StartTime, context.EndTime, context.ErrorMessage, KeyColumn);
+                        Owner.WriteReplicateRow(ReplicateStatement, RowIndex, context.Count, now, context.StartTime, context.EndTime, context.ErrorMessage, KeyColumn);
                     }
                     throw;
                 }
@@ -150,14 +150,14 @@ namespace DataAccess
                     {
                         // Close errors are ignored so they cannot hide the exception or result
                         // from the loop.
-                        cacheStmt.Close();
+                        cacheStmt.Reset();
                     }
                     catch (Exception)
                     {
                     }
                 }
 
-                return any;
+                return RowIndex;
             }
 
             /// <summary>

@@ -293,7 +293,7 @@ namespace DataAccess
 			return value as EvdeFen.Sql.IDataAccess;
 		}
 
-        protected internal EvdeFen.Sql.IResultSet ExecuteStatement(MelmeTro.core.CacheStatement a, EvdeFen.Sql.QueryParameterCollection b)
+        protected internal EvdeFen.Sql.IResultSet ExecuteStatement(App.Messaging.CacheStatementExecutor a, EvdeFen.Sql.QueryParameterCollection b)
 		{
 			object value;
 

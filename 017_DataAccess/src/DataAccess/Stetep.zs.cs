@@ -122,19 +122,17 @@ namespace DataAccess
       /// Sets up the bulk write for changed rows; does nothing when no context was built.
       /// </summary>
       private void ConfigureIncremental(
-        CacheStatement statement,
+        App.Messaging.CacheStatementExecutor statement,
         string queryId,
         ReplicateStatement.CacheContext context)
       {
         object bulkOptions = (object) null;
         if (context == null)
           return;
-        statement.SetDataConnection(Owner._dataConnection);
-        statement.SetQuery(context.Parser);
+        statement.Init(Owner._dataConnection, context.Parser, 1);
         statement.SetSchemaInStatement(ReplicateStatement.GetColumnDefinitions());
-        statement.SetCommandType((byte) 1);
-        statement.SetTransformEvent(Owner._dataConnection.GetTransformEvent());
-        statement.SetSharedDataContext(Owner.fileMover.SharedContext);
+        statement.SetRowTransform(Owner._dataConnection.GetCustomFunctions());
+        statement.SetDataAccess(Owner.fileMover.SharedContext);
         bulkOptions = (object) new BulkWriteOptions();
         ApplyBulkWriteOptions((BulkWriteOptions) bulkOptions);
         // With these options set, the write is non-incremental.
@@ -144,8 +142,7 @@ namespace DataAccess
         }
         ((BulkWriteOptions) bulkOptions).QueryID = queryId;
         (bulkOptions as BulkWriteOptions).HasMore = context.NextQuery != null;
-        statement.Options = (BulkWriteOptions) bulkOptions;
-        statement.Initialize();
+        statement.ExecutionSettings = (BulkWriteOptions) bulkOptions;
       }
 
       /// <summary>
@@ -153,25 +150,22 @@ namespace DataAccess
       /// schema, uses action 4, and always marks HasMore as true.
       /// </summary>
       private void ConfigureBulkActions(
-        CacheStatement statement,
+        App.Messaging.CacheStatementExecutor statement,
         string queryId,
         ReplicateStatement.CacheContext context)
       {
         object bulkOptions = (object) null;
         if (context == null)
           return;
-        statement.SetDataConnection(Owner._dataConnection);
-        statement.SetQuery(context.Parser);
-        statement.SetCommandType((byte) 1);
-        statement.SetTransformEvent(Owner._dataConnection.GetTransformEvent());
-        statement.SetSharedDataContext(Owner.fileMover.SharedContext);
+        statement.Init(Owner._dataConnection, context.Parser, 1);
+        statement.SetRowTransform(Owner._dataConnection.GetCustomFunctions());
+        statement.SetDataAccess(Owner.fileMover.SharedContext);
         bulkOptions = (object) new BulkWriteOptions();
         ApplyBulkWriteOptions(bulkOptions as BulkWriteOptions);
         ((BulkWriteOptions) bulkOptions).Actions = (byte) 4;
         (bulkOptions as BulkWriteOptions).QueryID = queryId;
         ((BulkWriteOptions) bulkOptions).HasMore = true;
-        statement.Options = bulkOptions as BulkWriteOptions;
-        statement.Initialize();
+        statement.ExecutionSettings = bulkOptions as BulkWriteOptions;
       }
 
       /// <summary>

@@ -9,7 +9,7 @@ namespace MelmeTro.core
 	/// </summary>
 	internal class BulkWriteOptions : App.Messaging.ResultOptions
 	{
-		public byte Actions { get { return (byte)n; } set { n = value; } }
+		public int Actions { get { return n; } set { n = value; } }
 		public int SchemaPolicy { get { return O; } set { O = value; } }
 		public int DataPolicy { get { return V; } set { V = value; } }
 		public int BackupPolicy { get { return ag; } set { ag = value; } }
