@@ -69,7 +69,7 @@ namespace MelmeTro.core {
 		}
 
 		private void ConfigureCustomFunctions() {
-			constraintState.Resolver.SetAllowCustomFunction(
+			((App.Messaging.FunctionRegistry2)base.GetFunctionResolver(null)).SetAllowRegistered(
 				GetConnectionPropertyAsBoolean(ConnectionOption.CustomizedFunction, false));
 		}
 

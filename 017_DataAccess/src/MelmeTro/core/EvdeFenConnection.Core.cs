@@ -495,18 +495,21 @@ namespace MelmeTro.core
 		}
 
 		/// <summary>
-		/// Functions go to the function resolver extension the provider configures; without one
-		/// there is nothing to register them with.
+		/// Functions go to the function resolver extension the provider configures; without one to
+		/// the connection's own registry, 015's ConnectionBase's (built-in functions, registered
+		/// ones when the custom function property allows them).
 		/// </summary>
 		public void RegisterFunction(IFunction function)
 		{
 			if (extensions.FunctionResolver != null)
 				extensions.FunctionResolver.Register(function);
+			else
+				base.RegisterFunction(function);
 		}
 
 		public IFunctionResolver GetFunctionResolver(SqlStatement statement)
 		{
-			return extensions.FunctionResolver;
+			return extensions.FunctionResolver ?? base.GetFunctionResolver(statement);
 		}
 
 		public CoreTypeConverter GetClientTypeConverter()
