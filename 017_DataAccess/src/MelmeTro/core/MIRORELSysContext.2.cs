@@ -11,7 +11,7 @@ namespace MelmeTro.core {
       String filename = null;
       // Returns null when the script is neither on disk under the connection path nor built in; a
       // built-in script is still addressed by the combined path.
-      if(!Utilities.IsExists(Utilities.PathCombine(_dataConnection.GetMIRORELPath(), scriptName)) && !GetScriptManager().IsBuiltIn(scriptName))
+      if(!Utilities.IsExists(Utilities.PathCombine(_dataConnection.GetMIRORELPath(), scriptName)) && !GetScriptManager().HasResource(scriptName))
         return null;
 
       filename = Utilities.PathCombine(_dataConnection.GetMIRORELPath(), scriptName);
@@ -52,7 +52,7 @@ namespace MelmeTro.core {
       String scriptName = ConnectionOption.DecodeString(2, 1116034422, 0);
       String filename = null;
 
-      if(!Utilities.IsExists(Utilities.PathCombine(_dataConnection.GetMIRORELPath(), scriptName)) && !GetScriptManager().IsBuiltIn(scriptName))
+      if(!Utilities.IsExists(Utilities.PathCombine(_dataConnection.GetMIRORELPath(), scriptName)) && !GetScriptManager().HasResource(scriptName))
         return null;
 
       filename = Utilities.PathCombine(_dataConnection.GetMIRORELPath(), scriptName);
