@@ -91,6 +91,17 @@ namespace MelmeTro.core
 		}
 
 		/// <summary>
+		/// ConnectionBase's data access is this chain (GetDataContextChain is its twin), so the 015
+		/// metadata calls made on the connection (FindTables, FindColumns ..., which the
+		/// MetadataDataAccess and SchemaCacheConnection the metadata contexts build on make) reach
+		/// the same source, under ConnectionBase's own logging and metadata cache.
+		/// </summary>
+		public override IDataAccess GetDataAccess()
+		{
+			return GetDataContextChain();
+		}
+
+		/// <summary>
 		/// The chain the cache statements share (015's GetDataAccessFor(false)); every caller asks
 		/// for the connection's own chain, not a cache database's.
 		/// </summary>

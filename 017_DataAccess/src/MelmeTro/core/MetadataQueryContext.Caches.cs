@@ -51,7 +51,11 @@ namespace MelmeTro.core
 		private string procedureNameFilter;
 		private string wildcardFilter;
 
-		public MetadataQueryContext(EvdeFenConnection db) : base(db, null)
+		/// <summary>
+		/// 015's MetadataDataAccess, its twin, answers the sys_ tables (GetColumns, ExecuteQuery,
+		/// CanExecute) over the same connection, a ConnectionBase.
+		/// </summary>
+		public MetadataQueryContext(EvdeFenConnection db) : base(db)
 		{
 			_db = db;
 		}
@@ -59,25 +63,6 @@ namespace MelmeTro.core
 		internal EvdeFenConnection Connection
 		{
 			get { return _db; }
-		}
-
-		public void SetConnection(IDataConnection db)
-		{
-			if (db is EvdeFenConnection)
-				_db = (EvdeFenConnection)db;
-		}
-
-		public IDataConnection GetConnection()
-		{
-			return _db;
-		}
-
-		/// <summary>
-		/// Partial support whatever the query, as 015's metadata context answers.
-		/// </summary>
-		public IQueryEvaluationResult CanExecute(SQLQuery query)
-		{
-			return new App.Messaging.QueryEvaluationResult(ResultInfo.Partial);
 		}
 
 		/// <summary>
