@@ -5,7 +5,7 @@ using MelmeTro.core.j2cs;
 
 namespace MelmeTro.core
 {
-	internal partial class MetadataQueryContext : App.Messaging.MetadataDataAccess, IQueryEvaluation
+	internal partial class MetadataQueryContext : ProxyIDataAccess, IQueryEvaluation
 	{
 		/// <summary>
 		/// Returns the full settings list unless the condition is a single column comparison with

@@ -7,7 +7,7 @@ using TDS.Core;
 
 namespace MelmeTro.core
 {
-	internal partial class MetadataQueryContext : App.Messaging.MetadataDataAccess, IQueryEvaluation
+	internal partial class MetadataQueryContext : ProxyIDataAccess, IQueryEvaluation
     {
 		/// <summary>
 		/// Builds the server facts returned for a metadata query, one name/value item each. Boolean

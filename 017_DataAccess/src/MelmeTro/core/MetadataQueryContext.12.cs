@@ -6,7 +6,7 @@ using DataAccess;
 
 namespace MelmeTro.core
 {
-    internal partial class MetadataQueryContext: App.Messaging.MetadataDataAccess, IQueryEvaluation
+    internal partial class MetadataQueryContext: ProxyIDataAccess, IQueryEvaluation
     {
         private static string JoinUpperSegments(string ids)
         {

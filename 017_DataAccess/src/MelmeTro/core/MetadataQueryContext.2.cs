@@ -4,7 +4,7 @@ namespace MelmeTro.core
 	using MelmeTro.core.j2cs;
 	using EvdeFen.Sql;
 
-	internal partial class MetadataQueryContext : App.Messaging.MetadataDataAccess, EvdeFen.Sql.IQueryEvaluation
+	internal partial class MetadataQueryContext : EvdeFen.Sql.ProxyIDataAccess, EvdeFen.Sql.IQueryEvaluation
 	{
 		/// <summary>
 		/// Builds one result row per changed record from the proxy's last results. Returns an empty

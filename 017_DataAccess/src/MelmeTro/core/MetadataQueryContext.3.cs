@@ -4,7 +4,7 @@ using EvdeFen.Sql;
 using MelmeTro.core.j2cs;
 using DataAccess;
 namespace MelmeTro.core {
-    internal partial class MetadataQueryContext : App.Messaging.MetadataDataAccess, IQueryEvaluation {
+    internal partial class MetadataQueryContext : ProxyIDataAccess, IQueryEvaluation {
         private JavaArrayList<MIRORELItem> GetForeignKeyItems(string catalog, string schema, string table, string filter, int scope, bool emptyScopeIsWildcard, JavaArrayList<CatalogEntry> columnsCollatedToDB) {
             Object result = null;
             ForeignKeyInfo[] foreignKeys = new ForeignKeyInfo[] { };

@@ -5,7 +5,7 @@ using MelmeTro.core.j2cs;
 
 namespace MelmeTro.core 
 {
-    internal partial class MetadataQueryContext :  App.Messaging.MetadataDataAccess, IQueryEvaluation
+    internal partial class MetadataQueryContext :  ProxyIDataAccess, IQueryEvaluation
     {
 	/// <summary>
 	/// Appends the fixed result columns and then one column per catalog entry to the caller's list,

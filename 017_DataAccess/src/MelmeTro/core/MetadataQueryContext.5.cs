@@ -3,7 +3,7 @@ using MelmeTro.core.j2cs;
 using DataAccess;
 
 namespace MelmeTro.core {
-	internal partial class MetadataQueryContext : App.Messaging.MetadataDataAccess, IQueryEvaluation {
+	internal partial class MetadataQueryContext : ProxyIDataAccess, IQueryEvaluation {
 
     /// <summary>
     /// Returns the column layout used for one kind of metadata result. The layout is built once and

@@ -4,7 +4,7 @@ using MelmeTro.core.j2cs;
 using MelmeTro.Formatters;
 
 namespace MelmeTro.core {
-  internal partial class MetadataQueryContext : App.Messaging.MetadataDataAccess, IQueryEvaluation {
+  internal partial class MetadataQueryContext : ProxyIDataAccess, IQueryEvaluation {
 
     /// <summary>
     /// Returns the column layout of a metadata query result. The fifteen descriptors are built once

@@ -3,7 +3,7 @@ using System;
 using MelmeTro.core.j2cs;
 namespace MelmeTro.core
 {
-	internal partial class MetadataQueryContext : App.Messaging.MetadataDataAccess, IQueryEvaluation
+	internal partial class MetadataQueryContext : ProxyIDataAccess, IQueryEvaluation
     {		
 /// <summary>
 /// Builds the shared column list once per process under syncRoot, then wraps a copy of it in a new

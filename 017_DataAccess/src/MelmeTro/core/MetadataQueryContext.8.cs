@@ -2,7 +2,7 @@ using EvdeFen.Sql;
 using MelmeTro.core.j2cs;
 namespace MelmeTro.core
 {
-    internal partial class MetadataQueryContext : App.Messaging.MetadataDataAccess, IQueryEvaluation
+    internal partial class MetadataQueryContext : ProxyIDataAccess, IQueryEvaluation
     {
 
         /// <summary>

@@ -1,5 +1,5 @@
 namespace MelmeTro.core {
-  internal partial class MetadataQueryContext : App.Messaging.MetadataDataAccess, EvdeFen.Sql.IQueryEvaluation {
+  internal partial class MetadataQueryContext : EvdeFen.Sql.ProxyIDataAccess, EvdeFen.Sql.IQueryEvaluation {
     /// <summary>
     /// Returns the column descriptions for table metadata results, building the shared list on the
     /// first call and reusing it after that.

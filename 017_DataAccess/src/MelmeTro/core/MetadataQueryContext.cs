@@ -9,7 +9,7 @@ using DataAccess;
 
 namespace MelmeTro.core
 {
-    internal partial class MetadataQueryContext : App.Messaging.MetadataDataAccess, IQueryEvaluation
+    internal partial class MetadataQueryContext : EvdeFen.Sql.ProxyIDataAccess, IQueryEvaluation
     {
         /// <summary>
         /// Builds one item per catalog with its name plus any requested extra attributes.

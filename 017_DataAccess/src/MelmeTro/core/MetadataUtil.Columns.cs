@@ -41,19 +41,6 @@ namespace MelmeTro.core
         }
 
         /// <summary>
-        /// A column of no table typed by its CLR type (the metadata context's table listing): the
-        /// type code is 015's for the type's name (System.String is string), the flags go to
-        /// ColumnInfo's as the callers set them (read-only for all, nullable for catalog and schema).
-        /// </summary>
-        internal static ColumnInfo GetColumnDescriptor(String name, Type dataType, Type clientType, bool isKey, int length,
-            int ordinal, bool isAutoIncrement, bool isReadOnly, String description, bool isHidden, bool isNullable,
-            bool isDbGenerated, String reference, bool isOwnedByDB)
-        {
-            return new ColumnInfo(ordinal, null, null, null, name, App.Messaging.SqlMetadataHelper.MapTypeNameToCode(dataType.FullName),
-                length, 0, 0, isDbGenerated, isOwnedByDB, isHidden, isNullable, isReadOnly, isKey, isAutoIncrement, description, reference, null);
-        }
-
-        /// <summary>
         /// The type code of a script type name (015's SqlMetadataHelper.MapTypeNameToCode).
         /// </summary>
         internal static int GetTypeCode(String typeName)
