@@ -9,7 +9,7 @@ namespace DataAccess
 	/// <summary>
 	/// Summary description for SQLGatewayClientWrapper.
 	/// </summary>
-	internal sealed class ConnectionProxy : ConfigNode
+	internal sealed partial class ConnectionProxy : ConfigNode
 	{
 		#region Private Members 
 		private ConverterWalker.NodeHolder beh;
@@ -84,9 +84,5 @@ namespace DataAccess
 		public override void SetChildList(JavaArrayList a) => beh.Node.PopEntry().SetChildList(a);
 		#endregion // ~Public Methods 
 
-		internal static double ParseNumber<T0>(T0 text, char key1, char key2) where T0 : class
-		{
-			return double.Parse((string)(object)text);
-		}
 	}
 }

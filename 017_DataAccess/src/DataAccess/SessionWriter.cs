@@ -12,7 +12,7 @@ namespace DataAccess
 	/// Writes the session reply in order: header once, then one script block per event, then
 	/// closing content; every part is sent by Flush, which empties the buffer.
 	/// </summary>
-	internal sealed class SessionWriter : IOperationListener, IEventSink
+	internal sealed partial class SessionWriter : IOperationListener, IEventSink
 	{
 		private void WriteWarnings(ConfigNode config)
 		{
@@ -255,19 +255,6 @@ namespace DataAccess
 		static SessionWriter()
 		{
 			QueryNormalizer2.RegisterResourceResolver();
-		}
-
-		/// <summary>
-		/// Returns the encoding's web name only when key1 XOR key2 equals 56, for example 60 and 4;
-		/// any other pair gives null.
-		/// </summary>
-		internal static string GetWebName<T0>(T0 encoding, int key1, int key2) where T0 : Encoding
-		{
-			if ((key1 ^ key2) - 56 != 0)
-			{
-				return null;
-			}
-			return encoding.WebName;
 		}
 
 		private bool headerWritten;

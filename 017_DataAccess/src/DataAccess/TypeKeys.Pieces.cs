@@ -7,7 +7,6 @@ namespace DataAccess
 	internal sealed partial class DateTimeStringConverter { }
 	internal abstract partial class FunctionBase { }
 	internal sealed partial class KeyedPackageLoader { }
-	internal sealed partial class PartNode { }
 	internal sealed partial class SchemaColumnRenamer { }
 	internal sealed partial class XteaBlockEncryptor { }
 	internal static partial class ResponseFactory

@@ -1,8 +1,10 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
 // DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
-// holder fields that only left-out files set or nothing sets (README), WaitHelper also the type a stream check
-// tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
+// holder fields that only left-out files set or nothing sets (README), and so are ErrorReporter, ISessionHost,
+// PathTokenizer, QueryBuilder, ReportNode, RequestQueue and XmlEventHandler (of the left-out script engine);
+// WaitHelper is also the type a stream check tests for. CryptoRandom is the key of two decoder calls outside the
+// classes whose private random source it is.
 
 namespace DataAccess
 {
@@ -26,6 +28,10 @@ namespace DataAccess
 	internal class ArchiveReader { }
 	internal class ArgumentHolder { }
 	internal class AssemblyMarker { }
+	internal class AssemblyResolver
+	{
+		internal class ResultHandler { }
+	}
 	internal class AuthSettings { }
 	internal class Base32Tea { }
 	internal class BasePushOptimizer { }
@@ -53,6 +59,7 @@ namespace DataAccess
 	}
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
+	internal class CachedPage { }
 	internal class CacheResetStatement { }
 	internal class CacheSession { }
 	internal class CacheWarmer { }
@@ -100,6 +107,8 @@ namespace DataAccess
 	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
+	internal class ConnectionSession { }
+	internal class ConnectionSettings2 { }
 	internal class ContainerWriter { }
 	internal class ConversionFunctions { }
 	internal class CryptoRandom { }
@@ -136,14 +145,18 @@ namespace DataAccess
 	internal class EncryptedEnvelopeStream { }
 	internal class EncryptedReadStream2 { }
 	internal class EncryptingStream { }
+	internal class EntryCache { }
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
+	internal class ErrorReporter { }
 	internal class ErrorTable { }
 	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
 	internal class FeedJsonWriter { }
+	internal class FeedParser { }
+	internal class FeedRenderer { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
@@ -178,6 +191,7 @@ namespace DataAccess
 	internal class HmacCalculator { }
 	internal class HttpRequest { }
 	internal class ICacheItem { }
+	internal interface IExecutionObserver { }
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateReader { }
@@ -191,7 +205,10 @@ namespace DataAccess
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
+	internal interface IPacketSink { }
+	internal interface ISessionHost { }
 	internal class ItemMarker { }
+	internal class ItemQueue { }
 	internal class ItemStreamReader { }
 	internal class JoinDesc { }
 	internal class JsonBuilder { }
@@ -204,6 +221,7 @@ namespace DataAccess
 	internal class KeyTable { }
 	internal class KeyTag { }
 	// Also the marker interface TunnelSession declares; nothing calls through it.
+	internal class KeyValueFilter { }
 	internal interface KeywordMarker { }
 	internal class KillStatement { }
 	internal class ListItemWriter { }
@@ -270,7 +288,9 @@ namespace DataAccess
 	internal class ParameterTypeMarker { }
 	internal class ParentTelnetHandler { }
 	internal class ParseToken { }
+	internal class PartNode { }
 	internal class PassThroughTransform { }
+	internal class PathTokenizer { }
 	internal class PatternFilter { }
 	internal class PayloadBuffer { }
 	internal partial class PayloadWriter { }
@@ -288,6 +308,7 @@ namespace DataAccess
 	internal class ProxySettings { }
 	internal class PsClientEventAdapter { }
 	internal class PseudoRandomGenerator { }
+	internal class QueryBuilder { }
 	internal class QueryCommand4 { }
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
@@ -299,13 +320,17 @@ namespace DataAccess
 	internal class RecordCursor { }
 	internal class RecordWriter { }
 	internal class ReportFormatter { }
+	internal class ReportNode { }
+	internal class RequestQueue { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
 	internal class ResourceLoader { }
 	internal class ResourceLoader2 { }
 	internal class ResourceMarker { }
+	internal class ResponseBuilder { }
 	internal class ResponseStream { }
 	internal class ResultCursor2 { }
+	internal class ResultRowProcessor { }
 	internal class ResultSetCacheRows { }
 	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
@@ -358,6 +383,7 @@ namespace DataAccess
 	{
 		internal class QueryModifier { }
 	}
+	internal class SqlQueryOperation { }
 	internal class StatusHolder { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
@@ -381,6 +407,7 @@ namespace DataAccess
 	internal class SyncSession { }
 	internal class SyslogSession { }
 	internal class TableInfoMapper { }
+	internal class TableNode { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
@@ -389,6 +416,7 @@ namespace DataAccess
 	internal class TextLineFormatter { }
 	internal class TextPager { }
 	internal class TextRecord { }
+	internal class TextTransformer { }
 	internal class TftpTransfer { }
 	internal class ThrottledStream { }
 	internal class TimedLoader { }
@@ -408,6 +436,7 @@ namespace DataAccess
 	internal class TypeMarkerFour { }
 	internal class TypeMarkerThree { }
 	internal class UnionValueType { }
+	internal class UnsupportedSession { }
 	internal class UserListQuery { }
 	internal class ValueKind { }
 	internal class ValueSet { }
@@ -421,6 +450,7 @@ namespace DataAccess
 	internal class WriterDecorator { }
 	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
+	internal class XmlEventHandler { }
 	internal class XmlEventWriter { }
 	internal class XmlParserAdapter { }
 	internal class XmlParserBase { }

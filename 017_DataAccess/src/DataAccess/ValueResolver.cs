@@ -6,7 +6,7 @@ namespace DataAccess
     /// Resolves a text value by running each writer in Entries in order; only the first writer
     /// chooses a source node, and every later one reworks the previous writer's text.
     /// </summary>
-    internal sealed class ValueResolver
+    internal sealed partial class ValueResolver
     {
         internal PathTokenizer Primary;
 
@@ -106,17 +106,6 @@ namespace DataAccess
             }
 
             return result;
-        }
-
-        internal static string Stringify<T0>(T0 value, char key, int seed)
-        {
-            // Converts only when (seed ^ key) equals 10; otherwise null.
-            if (((seed ^ key) - 10) == 0)
-            {
-                return Convert.ToString((object)value);
-            }
-
-            return null;
         }
     }
 }
