@@ -1,10 +1,12 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
 // DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
-// holder fields that only left-out files set or nothing sets (README), WaitHelper also the type a stream check
-// tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
-// CodecOptions is also the type of the options the content info elements hand on, which nothing outside them
-// passes. ChainedCodec, SegmentEncoder and TableCodec are partial: their element pieces wait with BufferReader.
+// holder fields that only left-out files set or nothing sets (README), and so are ErrorReporter, ISessionHost,
+// PathTokenizer, QueryBuilder, ReportNode, RequestQueue and XmlEventHandler (of the left-out script engine);
+// WaitHelper is also the type a stream check tests for. CryptoRandom is the key of two decoder calls outside the
+// classes whose private random source it is. CodecOptions is also the type of the options the content info
+// elements hand on, which nothing outside them passes. ChainedCodec, SegmentEncoder and TableCodec are partial:
+// their element pieces wait with BufferReader.
 
 namespace DataAccess
 {
@@ -28,6 +30,10 @@ namespace DataAccess
 	internal class ArchiveReader { }
 	internal class ArgumentHolder { }
 	internal class AssemblyMarker { }
+	internal class AssemblyResolver
+	{
+		internal class ResultHandler { }
+	}
 	internal class AuthSettings { }
 	internal class Base32Tea { }
 	internal class BasePushOptimizer { }
@@ -55,6 +61,7 @@ namespace DataAccess
 	}
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
+	internal class CachedPage { }
 	internal class CacheResetStatement { }
 	internal class CacheSession { }
 	internal class CacheWarmer { }
@@ -104,6 +111,8 @@ namespace DataAccess
 	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
+	internal class ConnectionSession { }
+	internal class ConnectionSettings2 { }
 	internal class ContainerWriter { }
 	internal class ConversionFunctions { }
 	internal class CryptoRandom { }
@@ -139,14 +148,18 @@ namespace DataAccess
 	internal class EncryptedEnvelopeStream { }
 	internal class EncryptedReadStream2 { }
 	internal class EncryptingStream { }
+	internal class EntryCache { }
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
+	internal class ErrorReporter { }
 	internal class ErrorTable { }
 	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
 	internal class FeedJsonWriter { }
+	internal class FeedParser { }
+	internal class FeedRenderer { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
@@ -181,6 +194,7 @@ namespace DataAccess
 	internal class HmacCalculator { }
 	internal class HttpRequest { }
 	internal class ICacheItem { }
+	internal interface IExecutionObserver { }
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateReader { }
@@ -194,7 +208,10 @@ namespace DataAccess
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
+	internal interface IPacketSink { }
+	internal interface ISessionHost { }
 	internal class ItemMarker { }
+	internal class ItemQueue { }
 	internal class ItemStreamReader { }
 	internal class JoinDesc { }
 	internal class JsonBuilder { }
@@ -207,6 +224,7 @@ namespace DataAccess
 	internal class KeyTable { }
 	internal class KeyTag { }
 	// Also the marker interface TunnelSession declares; nothing calls through it.
+	internal class KeyValueFilter { }
 	internal interface KeywordMarker { }
 	internal class KillStatement { }
 	internal class ListItemWriter { }
@@ -273,8 +291,10 @@ namespace DataAccess
 	internal class ParameterTypeMarker { }
 	internal class ParentTelnetHandler { }
 	internal class ParseToken { }
+	internal class PartNode { }
 	internal class PassThroughTransform { }
 	internal class PathResolver { }
+	internal class PathTokenizer { }
 	internal class PatternFilter { }
 	internal class PayloadBuffer { }
 	internal partial class PayloadWriter { }
@@ -292,6 +312,7 @@ namespace DataAccess
 	internal class ProxySettings { }
 	internal class PsClientEventAdapter { }
 	internal class PseudoRandomGenerator { }
+	internal class QueryBuilder { }
 	internal class QueryCommand4 { }
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
@@ -303,13 +324,17 @@ namespace DataAccess
 	internal class RecordCursor { }
 	internal class RecordWriter { }
 	internal class ReportFormatter { }
+	internal class ReportNode { }
+	internal class RequestQueue { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
 	internal class ResourceLoader { }
 	internal class ResourceLoader2 { }
 	internal class ResourceMarker { }
+	internal class ResponseBuilder { }
 	internal class ResponseStream { }
 	internal class ResultCursor2 { }
+	internal class ResultRowProcessor { }
 	internal class ResultSetCacheRows { }
 	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
@@ -363,6 +388,7 @@ namespace DataAccess
 		internal class QueryModifier { }
 	}
 	internal class StateHolder { }
+	internal class SqlQueryOperation { }
 	internal class StatusHolder { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
@@ -387,6 +413,7 @@ namespace DataAccess
 	internal class SyslogSession { }
 	internal sealed partial class TableCodec { }
 	internal class TableInfoMapper { }
+	internal class TableNode { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
@@ -395,6 +422,7 @@ namespace DataAccess
 	internal class TextLineFormatter { }
 	internal class TextPager { }
 	internal class TextRecord { }
+	internal class TextTransformer { }
 	internal class TftpTransfer { }
 	internal class ThrottledStream { }
 	internal class TimedLoader { }
@@ -414,6 +442,7 @@ namespace DataAccess
 	internal class TypeMarkerFour { }
 	internal class TypeMarkerThree { }
 	internal class UnionValueType { }
+	internal class UnsupportedSession { }
 	internal class UserListQuery { }
 	internal class ValueKind { }
 	internal class ValueSet { }
@@ -427,6 +456,7 @@ namespace DataAccess
 	internal class WriterDecorator { }
 	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
+	internal class XmlEventHandler { }
 	internal class XmlEventWriter { }
 	internal class XmlParserAdapter { }
 	internal class XmlParserBase { }
