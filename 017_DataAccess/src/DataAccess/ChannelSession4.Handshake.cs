@@ -50,6 +50,13 @@ namespace DataAccess
 						ReadHelloRequest();
 						break;
 					}
+				case 1:
+					{
+						outputBuffer = new BinaryBuffer();
+						AppendPayload(type, message, start, length + 4);
+						ReadClientHello(message, length);
+						break;
+					}
 				case 2:
 					{
 						AppendPayload(type, message, start, length + 4);
@@ -86,10 +93,29 @@ namespace DataAccess
 						ReadServerHelloDone();
 						break;
 					}
+				case 15:
+					{
+						ReadCertificateVerify(message);
+						AppendPayload(type, message, start, length + 4);
+						break;
+					}
+				case 16:
+					{
+						AppendPayload(type, message, start, length + 4);
+						ReadClientKeyExchange(message, length);
+						break;
+					}
 				case 20:
 					{
 						ReadFinished(message, length);
 						AppendPayload(type, message, start, length + 4);
+						// The side whose finished comes second answers the peer's: the server of a
+						// new session, the client of a resumed one (IsClosed).
+						if (context.IsOpen == IsClosed)
+						{
+							WriteSessionState();
+							WriteHttpRequest(context.Transform);
+						}
 						retryCount = 10;
 						break;
 					}
@@ -188,7 +214,8 @@ namespace DataAccess
 		/// must be one BuildServerResponse offered (context.SecondList) and goes to both ciphers
 		/// (ႣႠႠ, as FlushBuffers takes it), and the extensions. The session id offered again
 		/// (KeyData) resumes the session: the keys come from its kept SessionKey and the state
-		/// is 8; else the new id is kept for the next resumption.
+		/// is 8 (IsClosed marks the session resumed); else the new id is kept for the next
+		/// resumption.
 		/// </summary>
 		private void ReadServerHello(BinaryBuffer message, int length)
 		{
@@ -218,7 +245,8 @@ namespace DataAccess
 			}
 			store.WriteCipher.ႣႠႠ(suite);
 			store.ReadCipher.ႣႠႠ(suite);
-			if (store.KeyData != null && sessionId.Length != 0 && StringDecoder.BytesEqualLength(store.KeyData, sessionId))
+			IsClosed = store.KeyData != null && sessionId.Length != 0 && StringDecoder.BytesEqualLength(store.KeyData, sessionId);
+			if (IsClosed)
 			{
 				ProcessKeyExchange(store);
 				retryCount = 8;
@@ -236,7 +264,8 @@ namespace DataAccess
 		/// 16-bit extensions length. The first entry is the server's certificate, which MatchRecord
 		/// checks with the chain (through ConditionEvaluator); it becomes the store's LocalKey,
 		/// whose key CryptoKeyStore verifies the server's signature and encrypts the secret with.
-		/// An empty chain ends the handshake.
+		/// An empty chain ends the handshake. The server, given the client's certificate, waits
+		/// for its proof (state 4).
 		/// </summary>
 		private void ReadCertificate(BinaryBuffer message)
 		{
@@ -264,6 +293,10 @@ namespace DataAccess
 			Certificate certificate = new Certificate((byte[])chain.Get(0));
 			MatchRecord(certificate, chain);
 			context.Transform.LocalKey = certificate;
+			if (!context.IsOpen)
+			{
+				retryCount = 4;
+			}
 		}
 
 		/// <summary>
@@ -365,19 +398,30 @@ namespace DataAccess
 			}
 			store.WriteCipher.ႣႠႠ(suite.GetId());
 			store.ReadCipher.ႣႠႠ(suite.GetId());
-			SendServerHello(store);
+			SendServerHello(store, null);
 		}
 
 		/// <summary>
 		/// The server's flight after the client's hello (HandshakeSession.ExecuteCommand is its
 		/// twin, below version 772): the server hello, the certificate, the key exchange, the
 		/// certificate request when the client's certificate is asked for and not an AEAD-mode
-		/// suite, and the hello done; the state is then 8.
+		/// suite, and the hello done; the state is then 8. A resumed session (IsClosed) sends the
+		/// server hello, then the change cipher spec and the finished message with the keys made
+		/// from its kept master secret.
 		/// </summary>
-		private void SendServerHello(CryptoKeyStore store)
+		private void SendServerHello(CryptoKeyStore store, CacheEntry2 resumed)
 		{
 			WriteRequestBody(store);
 			retryCount = 8;
+			IsClosed = resumed != null;
+			if (IsClosed)
+			{
+				store.SessionKey = resumed.GetSessionKey();
+				ProcessKeyExchange(store);
+				WriteSessionState();
+				WriteHttpRequest(store);
+				return;
+			}
 			SendKeyExchange();
 			ProcessMessages();
 			if (context.HasPadding && !store.WriteCipher.Ⴐ.IsAeadMode())
@@ -385,6 +429,173 @@ namespace DataAccess
 				WriteParameterList();
 			}
 			WriteHeader();
+		}
+
+		/// <summary>
+		/// The client's hello (HandshakeSession.ReadPacketFields is its twin, below version 772), as
+		/// BuildServerResponse writes it: the version (kept as received in Revision, resolved in
+		/// Version), the client's random (Nonce, beside the server's MacKey that CreateKeyStore
+		/// made), the session id, the suites (two bytes each), the compression methods, which must
+		/// hold the null one (alert 40), and the extensions, whose block must fill the rest
+		/// (alert 50). An established session takes a new hello only with renegotiation enabled,
+		/// else it answers with the warning alert 100. The suite is the first of the offered that
+		/// the server's certificate takes (alert 40 when none); a session id the store knows
+		/// (LoadToken) resumes that session, else a new id is made; then the server's flight.
+		/// </summary>
+		private void ReadClientHello(BinaryBuffer message, int length)
+		{
+			if (retryCount == 10 && !IsEnabledState())
+			{
+				SendIntPair(1, 100);
+				return;
+			}
+			if (retryCount != 10 && retryCount != 2)
+			{
+				ThrowError(10, DaemonDataSourceFactory.ResolveName('v', 3, 1485175728, typeof(nsoftware.IPWorks.DefaultEAtomEvents)));
+			}
+			int end = message.GetPosition() + length;
+			short version = message.ReadInt16();
+			context.Transform = CreateKeyStore();
+			CryptoKeyStore store = context.Transform;
+			store.Revision = version;
+			store.Version = ResolveVersion(version);
+			store.Nonce = message.ReadBytes(32);
+			byte[] sessionId = message.ReadBytes(message.ReadByte());
+			CacheEntry2 cached = sessionId.Length != 0 ? LoadToken(sessionId) : null;
+			int[] suites = new int[message.ReadInt16() / 2];
+			for (int i = 0; i < suites.Length; i++)
+			{
+				suites[i] = message.ReadInt16() & 65535;
+			}
+			WriteLine(BuildEscapedText(suites));
+			if (System.Array.IndexOf(message.ReadBytes(message.ReadByte()), (byte)0) < 0)
+			{
+				SendIntPair(2, 40);
+				throw new ProtocolException(278, ResponseParser.DecodeStringAlternate(1, 333551405, 'B'));
+			}
+			int remaining = end - message.GetPosition();
+			if (remaining > 0 && ReadValues(message, 2, 2, 2, new MelmeTro.core.j2cs.JavaVector(), new MelmeTro.core.j2cs.JavaVector()) != remaining)
+			{
+				ThrowError(50, DaemonDataSourceFactory.ResolveName('W', 3, 1485152719, typeof(prirolor.SQLiteDataAccess)));
+			}
+			CacheEntry suite = CacheEntry.FindMatch(suites, context.Options, Key, context.HasPadding, context.HasValue, false);
+			if (suite == null)
+			{
+				ThrowError(40, CipherTables.LookupName(40, true));
+			}
+			store.KeyData = cached != null ? sessionId : GenerateRandomKey();
+			store.WriteCipher.ႣႠႠ(suite.GetId());
+			store.ReadCipher.ႣႠႠ(suite.GetId());
+			SendServerHello(store, cached);
+		}
+
+		/// <summary>
+		/// The client's key exchange (HandshakeSession.ProcessHandshakeMessage is its twin), taken
+		/// in state 8, or 4 after the client's certificate, by the suite's kind as DispatchOutgoing
+		/// writes it: the premaster secret under the server's key (SendSequence: a 16-bit length
+		/// from version 769), whose first two bytes must repeat the version the client offered,
+		/// else 48 random bytes take its place and the handshake fails only at the finished check;
+		/// or the client's Diffie-Hellman value (SendEncryptedData), which the server's side of
+		/// CipherTransform4 (SendSessionKey) turns into the shared secret. The master secret and
+		/// the keys follow, as DispatchOutgoing makes them on the client.
+		/// </summary>
+		private void ReadClientKeyExchange(BinaryBuffer message, int length)
+		{
+			if (retryCount != 8 && retryCount != 4)
+			{
+				ThrowError(10, ReturnValueCommand.DecodeTableEntry(1079433734, 10, 2, 7L));
+			}
+			CryptoKeyStore store = context.Transform;
+			switch (store.ReadCipher.Ⴐ.GetFeedbackSize())
+			{
+				case 1:
+				case 2:
+					{
+						int size = store.IsAtLeastVersion769() ? message.ReadInt16() : length;
+						byte[] secret = store.EncryptRsaKey(message.ReadBytes(size));
+						if (secret[0] != (byte)(store.Revision >> 8) || secret[1] != (byte)(store.Revision & 255))
+						{
+							secret = CryptoHelper.CreateRandomBytes(48);
+							WriteLine(ReturnValueCommand.DecodeTableEntry(1079433787, 22, 3, 0L));
+						}
+						ComputeSessionKey(secret);
+						ZeroFill(secret);
+						break;
+					}
+				default:
+					{
+						byte[] value = message.ReadBytes(message.ReadInt16());
+						if (value.Length == 0)
+						{
+							if (store.LocalKey == null)
+							{
+								throw new ProtocolException(276, ResponseParser.DecodeStringAlternate(7, 333551124, 'E'));
+							}
+							throw new ProtocolException(278, MelmeTro.Formatters.toitalic.DecodeString(991522568, 'ß', 2));
+						}
+						store.Handshake.SetCarryFromBytes(value);
+						byte[] shared = store.Handshake.GetFinalOutput();
+						ComputeSessionKey(CryptoKeyStore.TrimLeadingZero(shared));
+						ZeroFill(shared);
+						break;
+					}
+			}
+			ProcessKeyExchange(store);
+		}
+
+		/// <summary>
+		/// The client's certificate verify (HandshakeSession.ComputeResponse is its twin), taken
+		/// only in state 4, as SendVerifyMessage writes it: the two algorithm bytes under version
+		/// 771, the signature scheme under the later versions, then the signature with a 16-bit
+		/// length. The handshake so far, this message not yet in it, is hashed as SendVerifyMessage
+		/// hashes it, by the client's certificate (LocalKey); the signature must verify under that
+		/// certificate with the hash CryptoKeyStore.SignData names, or the handshake fails; the
+		/// state is then 8.
+		/// </summary>
+		private void ReadCertificateVerify(BinaryBuffer message)
+		{
+			if (retryCount != 4)
+			{
+				ThrowError(10, ResponseParser.DecodeStringAlternate(0, 333551535, '\''));
+			}
+			CryptoKeyStore store = context.Transform;
+			string hashName = null;
+			if (store.IsVersion771())
+			{
+				message.ReadBytes(2);
+			}
+			else if (store.IsKnownVersion())
+			{
+				hashName = ResourceTables.FormatStatusText(message.ReadInt16());
+			}
+			byte[] signature = message.ReadBytes(message.ReadInt16());
+			byte[] payload = GetPayloadBytes();
+			bool rsa = store.LocalKey.GetKeyType() == 1;
+			byte[] hash;
+			if (store.IsVersion768())
+				hash = ComputeSsl3Hash(null, store.SessionKey, payload);
+			else if (store.IsKnownVersion())
+				hash = store.ComputeMac(payload, false);
+			else if (rsa)
+				hash = store.ComputeHash(payload);
+			else
+				hash = MelmeTro.Formatters.md5hash.ComputeDigest<System.Security.Cryptography.HashAlgorithm>(CryptoHelper.CreateHashAlgorithmByName(ReturnValueCommand.DecodeTableEntry(1079448480, 26, 3, 10L)), payload, 497, 417);
+			if (hashName == null)
+			{
+				if (!rsa)
+					hashName = ReturnValueCommand.DecodeTableEntry(1079448487, 3, 4, 13L);
+				else if (store.KeyKind == 1)
+					hashName = ResponseParser.DecodeStringAlternate(3, 333546374, '`');
+				else if (store.KeyKind == 2)
+					hashName = nsoftware.IPWorks.ECertMgr.DecodeString(9, 8, 675225974);
+				else
+					hashName = ReturnValueCommand.DecodeTableEntry(1079442569, 23, 8, 2L);
+			}
+			if (!store.VerifySignature(hash, signature, hashName))
+			{
+				throw new ProtocolException(276, ResponseParser.DecodeStringAlternate(4, 333551175, 'V'));
+			}
+			retryCount = 8;
 		}
 	}
 }
