@@ -63,25 +63,5 @@ namespace DataAccess
                 trailerWriter.SetVisible(true);
             cng = true;
         }
-
-        internal static System.PlatformID Ⴗ<T0>(T0 os, int key1, int key2) where T0 : class
-        {
-            return ((System.OperatingSystem)(object)os).Platform;
-        }
-
-        internal static System.PlatformID GetPlatform<T0>(T0 os, int key1, int key2) where T0 : class
-        {
-            return ((System.OperatingSystem)(object)os).Platform;
-        }
-
-        internal static System.PlatformID GetPlatformId<T0>(T0 os, int key1, int key2) where T0 : class
-        {
-            return ((System.OperatingSystem)(object)os).Platform;
-        }
-
-        internal static System.PlatformID ResolvePlatform<T0>(T0 os, int key1, int key2) where T0 : class
-        {
-            return ((System.OperatingSystem)(object)os).Platform;
-        }
     }
 }

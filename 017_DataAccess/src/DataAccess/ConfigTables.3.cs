@@ -7,6 +7,16 @@ namespace DataAccess
 	internal sealed partial class ConfigTables
 	{
 		/// <summary>
+		/// Rounds the key's bit length up to a whole number of bytes, returned in bits. For
+		/// example, 1021 bits gives (1021 + 7) / 8 * 8 = 1024, and an exact 2048 stays 2048.
+		/// </summary>
+		public static int PaddedLength(byte[] data)
+		{
+			int bitLength = new BigNumber4(data).GetBitLength();
+			return (bitLength + 7) / 8 * 8;
+		}
+
+		/// <summary>
 		/// Returns an array of exactly length bytes, or null when data is null. A shorter input is
 		/// left-padded with zeros, so 3 bytes padded to 5 give two zero bytes followed by the
 		/// original 3. A longer input keeps only its last length bytes, so 7 bytes cut to 5 drop

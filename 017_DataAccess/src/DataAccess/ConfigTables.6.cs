@@ -106,14 +106,6 @@ namespace DataAccess {
 			return text;
 		}
         /// <summary>
-        /// Rounds the key's bit length up to a whole number of bytes, returned in bits. For
-        /// example, 1021 bits gives (1021 + 7) / 8 * 8 = 1024, and an exact 2048 stays 2048.
-        /// </summary>
-        public static int PaddedLength(byte[] data) {
-			int bitLength = new BigNumber4(data).GetBitLength();
-			return (bitLength + 7) / 8 * 8;
-		}
-        /// <summary>
         /// The size is taken from the primary payload of a two-part key or from a fixed key's
         /// payload. Any other key form gives 0, not an error.
         /// </summary>

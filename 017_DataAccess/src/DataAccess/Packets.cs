@@ -275,11 +275,6 @@ namespace DataAccess
 			return offset;
 		}
 
-		internal static bool IsMatch<T0, T1>(T1 input, T0 pattern, RegexOptions options, char key1, short key2) where T0 : class where T1 : class
-		{
-			return Regex.IsMatch((string)(object)input, (string)(object)pattern, options);
-		}
-
 		internal static void SetTabIndex<T0>(T0 tabPage, int tabIndex, short key1, char key2) where T0 : TabPage
 		{
 			tabPage.TabIndex = tabIndex;

@@ -39,13 +39,8 @@ namespace DataAccess
 		}
 	}
 
-	internal sealed class PipelineEncoder : BufferReader
+	internal sealed partial class PipelineEncoder : BufferReader
 	{
-		internal sealed class WordTable
-		{
-			internal uint[] Words = null;
-		}
-
 		internal CharTable       Primary;
 		internal WidthEncoder          Secondary;
 		private execmodel.SynthesizedQuery.QueryState queryState = new execmodel.SynthesizedQuery.QueryState();
@@ -159,16 +154,8 @@ namespace DataAccess
 		}
 	}
 
-	internal sealed class DualPipelineEncoder : BufferReader
+	internal sealed partial class DualPipelineEncoder : BufferReader
 	{
-		internal sealed class StageContext
-		{
-			internal IEventSink Source;
-			internal FeedContext Sink;
-			internal VectorMirorelItem Head;
-			internal VectorMirorelItem Tail;
-		}
-
 		internal FixedReader Primary = new FixedReader();
 		internal FixedReader Secondary = new FixedReader();
 

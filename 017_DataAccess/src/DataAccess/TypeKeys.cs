@@ -2,7 +2,7 @@
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
 // DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
 // holder fields that only left-out files set or nothing sets (README), WaitHelper also the type a stream check
-// tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
+// tests for, BufferReader the type of ConnectionHandler2's Options, which nothing sets. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
 
 namespace DataAccess
 {
@@ -34,6 +34,7 @@ namespace DataAccess
 	internal class BigEndianHasher { }
 	internal class BinaryExpression2 { }
 	internal class BitStream { }
+	internal class BlockEncoder2 { }
 	internal class BlockEncoder4 { }
 	internal class BlockFormatter { }
 	internal class BufferedFileStream { }
@@ -47,6 +48,7 @@ namespace DataAccess
 	internal class BufferedSocketBase { }
 	internal class BufferedStream { }
 	internal class BufferedTransport { }
+	internal class BufferReader { }
 	internal class BulkRowsManager
 	{
 		internal class RowBatch { }
@@ -147,6 +149,7 @@ namespace DataAccess
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
+	internal class FileWriter { }
 	internal class FooterInfo { }
 	internal class FormCloser { }
 	internal class FormulaFunction { }
@@ -156,6 +159,7 @@ namespace DataAccess
 	}
 	internal class ForwardEntry { }
 	internal class ForwardingWriter { }
+	internal class FrameParser { }
 	internal class FunctionResolver { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
@@ -275,6 +279,7 @@ namespace DataAccess
 	internal class PayloadBuffer { }
 	internal partial class PayloadWriter { }
 	internal class PlainPump { }
+	internal class PlainReader { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
 	internal class ProcedureListQuery { }
@@ -297,6 +302,7 @@ namespace DataAccess
 	internal class ReaderLoader { }
 	internal class ReaderSession { }
 	internal class RecordCursor { }
+	internal class RecordEncoder { }
 	internal class RecordWriter { }
 	internal class ReportFormatter { }
 	internal class ResourceAnchor { }
