@@ -34,7 +34,7 @@ namespace DataAccess
 					{
 						// A candidate is accepted only when its subject fields equal the current
 						// certificate's issuer fields and it verifies the current signature.
-						if (!SmpSessionTable.KeysEqual<string, string>(SplitFields(candidate.ႣႨႣ()), (string)(object)issuer, '̄', 'ͪ') || !VerifySignature(current.ႼႳ(), candidate.ႼႳ()))
+						if (!SmpSessionTable.KeysEqual<string, string>(SplitFields(candidate.ႣႨႣ()), (string)(object)issuer, '̄', 'ͪ') || !KeyExporter.VerifySignature(current.ႼႳ(), candidate.ႼႳ()))
 						{
 							continue;
 						}

@@ -252,7 +252,7 @@ namespace DataAccess
 
 		public static byte[] WrapPayload(byte[] payload, string cipherName, string keyText, byte[] keyBytes, bool flag)
 		{
-			return DecryptPayload(payload, cipherName, keyText, keyBytes, flag, null, 0, null) as byte[];
+			return KeyExporter.DecryptData(payload, cipherName, keyText, keyBytes, flag, null, 0, null) as byte[];
 		}
 	}
 }

@@ -14,7 +14,7 @@ namespace DataAccess
             // Names are tested in this order and the first match wins.
             if (SmpSessionTable.KeysEqual<string, string>(a, TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.dxSectorSize), 7, 1094134450), 'ɮ', 'Ȁ'))
             {
-                algorithm = new Sha256Provider();
+                algorithm = new Sha256();
             }
             else if (SmpSessionTable.KeysEqual<string, string>(a, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.JsonNode), 1, 1094134367), 'Ț', 'ɴ'))
             {
