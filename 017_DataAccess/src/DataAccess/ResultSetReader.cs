@@ -578,7 +578,7 @@ namespace DataAccess
 				{
 					ReadCommandStage dsaParameters = new ReadCommandStage();
 					dsaParameters.Parse(keyInfo.Primary.Parameters.GetBytes());
-					DescriptorHolder2 dsaPrivate = new DescriptorHolder2();
+					ShortMessage dsaPrivate = new ShortMessage();
 					dsaPrivate.Parse(keyInfo.Secondary.Buffer);
 					BigNumber privateValue = new BigNumber(1, dsaPrivate.Buffer);
 					BigNumber prime = new BigNumber(1, dsaParameters.Header.Buffer);
