@@ -148,6 +148,56 @@ namespace DataAccess
 			return bytes as byte[];
 		}
 
+		/// <summary>
+		/// A missing file yields the shared empty array rather than an error.
+		/// </summary>
+		public static byte[] ReadFileBytes(string path)
+		{
+			MelmeTro.core.j2cs.JavaFile file = new MelmeTro.core.j2cs.JavaFile(path);
+			if (!file.Exists())
+			{
+				return DeferredResult.EmptyBytes;
+			}
+			ByteBuffer2 output = new ByteBuffer2();
+			// Reads in 64 KiB chunks until Read returns zero or less.
+			byte[] buf = new byte[65536];
+			int count = 0;
+
+			FileReadStream stream = null;
+			try
+			{
+				stream = new FileReadStream(file);
+				while ((count = stream.Read(buf)) > 0)
+				{
+					output.WriteRange(buf, 0, count);
+				}
+				stream.Close();
+			}
+			catch (System.Exception)
+			{
+				// Any read failure is rethrown as a ProtocolException naming the file path, dropping
+				// the original exception.
+				throw new ProtocolException(305, ConditionNormalizer2.ConcatOrReplace<string, string, string>(nsoftware.IPWorks.ECertMgr.DecodeString(5, 4, 675225198), file.GetPath(), MelmeTro.core.MIMEPart.DecodeString(null, 4, '\u0011', 278967178), '͜', 822));
+			}
+			finally
+			{
+				// The stream may already be closed by the try block; a second close is attempted and
+				// its errors are swallowed.
+				if (stream != null)
+				{
+					try
+					{
+						stream.Close();
+					}
+					catch (System.Exception)
+					{
+					}
+				}
+			}
+
+			return output.ToArray();
+		}
+
 		public static byte[] ReadFileBytes2(string path)
 		{
 			FileReadStream stream = null;

@@ -194,6 +194,11 @@ namespace DataAccess
 			return KeyExporter.GetDamage(item.Certificate.Content.PublicKeyInfo);
 		}
 
+		protected internal ComparableValue ResolveValue(DigestBuilder item)
+		{
+			return KeyExporter.BuildComparison(item.Certificate.Content.PublicKeyInfo);
+		}
+
 		protected internal String GetDescriptionText(DigestBuilder item)
 		{
 			// The serial is read as a positive number, shown in base 16, then left-padded to two

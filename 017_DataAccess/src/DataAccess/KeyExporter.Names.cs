@@ -54,6 +54,12 @@ namespace DataAccess
 			return ConfigTables.PaddedLength(data);
 		}
 
+		// The key store reader's file read (status 2): a missing file gives no bytes.
+		public static byte[] DecompressToBytes(string path)
+		{
+			return ConfigTables.ReadFileBytes(path);
+		}
+
 		/// <summary>
 		/// Bytes as hex pairs, each followed by the separator, bytesPerLine to a line and each line
 		/// indented (the key listings' form; KeyCodec.HexDump in 015).

@@ -590,13 +590,13 @@ namespace DataAccess
 				else if (SmpSessionTable.KeysEqual<string, string>(bagType, ReturnValueCommand.DecodeTableEntry(1079439707, 0, 8, 12L), 'ǋ', 'ƥ'))
 				{
 					ChecksumPackageLoader loader = new ChecksumPackageLoader(keyData, null);
-					result = loader.CreateKey();
+					result = loader.GetHeader();
 				}
 				else if (SmpSessionTable.KeysEqual<string, string>(bagType, MelmeTro.core.ConnectionOption.DecodeString(11, 1116069090, 3), 'Ǚ', 'Ʒ')
 					|| SmpSessionTable.KeysEqual<string, string>(bagType, MelmeTro.Formatters.toitalic.DecodeString(991498677, 'k', 1), 'ȏ', 'ɡ'))
 				{
 					SignedMessagePart loader = new SignedMessagePart(keyData, null);
-					result = loader.CreateKey();
+					result = loader.GetHeader();
 				}
 				else
 				{
