@@ -363,6 +363,7 @@ namespace DataAccess
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
 	internal class StreamMarker { }
+	internal class StringConverter { }
 	internal class StringLookup { }
 	internal class StringValueFormula { }
 	internal class SubItemLocator { }
