@@ -25,6 +25,7 @@ namespace DataAccess
 	internal class AlternateDbFactory { }
 	internal class ArchiveReader { }
 	internal class ArgumentHolder { }
+	internal class ArithmeticFormula { }
 	internal class AssemblyMarker { }
 	internal class AuthSettings { }
 	internal class Base32Tea { }
