@@ -30,6 +30,7 @@ namespace DataAccess
 	internal class AlternateDbFactory { }
 	internal class ArchiveReader { }
 	internal class ArgumentHolder { }
+	internal class ArithmeticFormula { }
 	internal class AssemblyMarker { }
 	internal class AssemblyResolver
 	{
@@ -401,6 +402,7 @@ namespace DataAccess
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
 	internal class StreamMarker { }
+	internal class StringConverter { }
 	internal class StringLookup { }
 	internal class StringValueFormula { }
 	internal class SubItemLocator { }
