@@ -86,21 +86,21 @@ namespace DataAccess
     /// </summary>
     internal static byte[] TransformSpanMode(byte[] data, int offset, int count, bool endOfInput, int lineLength)
     {
-      Base64Writer writer = new Base64Writer(null, new object());
-      writer.SetEndOfInput(endOfInput);
-      writer.SetLowercaseOutput(false);
-      writer.WriteRange(data, offset, count);
-      writer.SetMode(1);
-      writer.SetLineLength(lineLength);
+      ArchiveReader2 writer = new ArchiveReader2(null, new object());
+      writer.SetFinalFlag(endOfInput);
+      writer.SetFinalBlock(false);
+      writer.StoreSegment(data, offset, count);
+      writer.SetPosition(1);
+      writer.SetBufferSize(lineLength);
       try
       {
-        writer.IsLegacyPlatform();
+        writer.PumpWorker();
       }
-      catch (ProtocolException)
+      catch (AppException)
       {
         return ProtocolDefaults.EmptyBytes;
       }
-      return writer.GetSecondaryBuffer();
+      return writer.GetStopRequested();
     }
 
     internal static string ScrambleTextWithKey(int key, string text) => DecodeText(XorBytesWithKey(key, EncodeUtf8Bytes(text)));
@@ -115,19 +115,19 @@ namespace DataAccess
     /// </summary>
     internal static byte[] RunKeyedStream(int key, byte[] data, int offset, int count)
     {
-      Base64Writer writer = new Base64Writer(null, new object());
-      writer.SetEnabled2(false);
-      writer.SetBuffer(data, offset, count);
-      writer.SetMode(key);
+      ArchiveReader2 writer = new ArchiveReader2(null, new object());
+      writer.SetActive5(false);
+      writer.StoreOutput(data, offset, count);
+      writer.SetPosition(key);
       try
       {
-        writer.PopThread();
+        writer.GetKeepAlive();
       }
-      catch (ProtocolException)
+      catch (AppException)
       {
         return ProtocolDefaults.EmptyBytes;
       }
-      return writer.GetBuffer();
+      return writer.GetActive();
     }
 
     public static string DecodeKeyedText(int key, string text) => DecodeText(ApplyKeyedBytes(key, EncodeUtf8Bytes(text)));
@@ -152,20 +152,20 @@ namespace DataAccess
     /// </summary>
     internal static byte[] RunKeyedStreamMode(int key, byte[] data, int offset, int count, bool lowercase)
     {
-      Base64Writer writer = new Base64Writer(null, new object());
-      writer.SetEnabled(false);
-      writer.SetLowercaseOutput(lowercase);
-      writer.WriteRange(data, offset, count);
-      writer.SetMode(key);
+      ArchiveReader2 writer = new ArchiveReader2(null, new object());
+      writer.SetIsLocked(false);
+      writer.SetFinalBlock(lowercase);
+      writer.StoreSegment(data, offset, count);
+      writer.SetPosition(key);
       try
       {
-        writer.IsLegacyPlatform();
+        writer.PumpWorker();
       }
-      catch (ProtocolException)
+      catch (AppException)
       {
         return ProtocolDefaults.EmptyBytes;
       }
-      return writer.GetSecondaryBuffer();
+      return writer.GetStopRequested();
     }
 
     /// <summary>
@@ -355,12 +355,12 @@ namespace DataAccess
       // embedded unchanged.
       if (IsAsciiBytes(data))
       {
-        Base64Writer writer = new Base64Writer(null, new object());
-        writer.WriteRange(data, 0, data.Length);
-        writer.SetMode(1);
-        writer.SetLineLength(lineLength);
-        writer.IsLegacyPlatform();
-        data = writer.GetSecondaryBuffer();
+        ArchiveReader2 writer = new ArchiveReader2(null, new object());
+        writer.StoreSegment(data, 0, data.Length);
+        writer.SetPosition(1);
+        writer.SetBufferSize(lineLength);
+        writer.PumpWorker();
+        data = writer.GetStopRequested();
       }
       // Makes sure the footer always starts on its own line without ever producing a doubled CRLF.
       byte[] lineEnd = ByteBuffer2.EndsWithBytes(data, ProtocolDefaults.CrLfBytes) ? ProtocolDefaults.EmptyBytes : ProtocolDefaults.CrLfBytes;
@@ -537,7 +537,7 @@ namespace DataAccess
       return DecodeText(ApplyKeyedBytes(8, bytes));
     }
 
-    internal static string FormatLongWithFlag(long value, int length, bool lowercase) => DecodeText(Base64Writer.EncodeHex(LongToBigEndianBytes(value, length), lowercase));
+    internal static string FormatLongWithFlag(long value, int length, bool lowercase) => DecodeText(ArchiveReader2.DecodeHex(LongToBigEndianBytes(value, length), lowercase));
 
     public static char CharAtBuffer(ByteBuffer buffer, int index) => buffer.CharAt(index);
 

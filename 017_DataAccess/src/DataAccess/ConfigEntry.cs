@@ -60,7 +60,7 @@ namespace DataAccess
                 // without checking that both exist.
                 if (current == '%')
                 {
-                    current = Base64Writer.ReadHexByte(bytes, index);
+                    current = ArchiveReader2.ReadHexByte(bytes, index);
                     index += 2;
                 }
                 buffer.SetInt(current);

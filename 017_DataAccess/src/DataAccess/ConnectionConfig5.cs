@@ -185,22 +185,22 @@ namespace DataAccess
 				server = ResponseParser.DecodeStringAlternate(2, 333513040, '-');
 				return;
 			}
-			Base64Writer writer = new Base64Writer(null, new object());
-			writer.mode = 1;
+			ArchiveReader2 writer = new ArchiveReader2(null, new object());
+			writer.Mode = 1;
 			// A line length of 65535 keeps the encoded token on a single line for any realistic
 			// user and database.
-			writer.SetLineLength(65535);
-			writer.WriteEncoded(ByteConverter.EncodeUtf8Bytes(ConditionNormalizer2.ConcatOrReplace<string, string, string>(user, ResponseParser.DecodeStringFromTable(8, 851956702, '\u0012'), database, 'Ʌ', 559)));
+			writer.SetBufferSize(65535);
+			writer.StoreBytes(ByteConverter.EncodeUtf8Bytes(ConditionNormalizer2.ConcatOrReplace<string, string, string>(user, ResponseParser.DecodeStringFromTable(8, 851956702, '\u0012'), database, 'Ʌ', 559)));
 			try
 			{
 				// A ProtocolException while advancing is ignored, so the token is read from
 				// whatever the writer has buffered.
-				writer.Advance(2);
+				writer.PumpWorker();
 			}
-			catch (ProtocolException)
+			catch (AppException)
 			{
 			}
-			server = ByteConverter.DecodeFullText(writer.GetSecondaryBuffer());
+			server = ByteConverter.DecodeFullText(writer.GetStopRequested());
 		}
 
 		public bool IsEnabled()
