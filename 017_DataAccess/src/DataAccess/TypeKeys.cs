@@ -1,6 +1,6 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
-// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
+// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows and ParseNode are also the types of
 // holder fields that only left-out files set or nothing sets (README), WaitHelper also the type a stream check
 // tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
 
@@ -195,6 +195,7 @@ namespace DataAccess
 	internal class ItemStreamReader { }
 	internal class JoinDesc { }
 	internal class JsonBuilder { }
+	internal class JsonParser { }
 	internal class JsonStreamRow { }
 	internal class KerberosClient { }
 	internal class KeyScheduleEntry
@@ -269,6 +270,7 @@ namespace DataAccess
 	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }
 	internal class ParentTelnetHandler { }
+	internal class ParseNode { }
 	internal class ParseToken { }
 	internal class PassThroughTransform { }
 	internal class PatternFilter { }
