@@ -147,6 +147,11 @@ namespace DataAccess
             return GetDepth();
         }
 
+        internal void ႠႠ(int value)
+        {
+            SetTopInt(value);
+        }
+
         internal string ႠႨ(int index)
         {
             return GetString(index);

@@ -5,6 +5,8 @@ namespace DataAccess
 
     internal sealed partial class ColumnReader3 : ConnectionHandler2
     {
+        private static int[] CharClasses;
+
         private void RunStateMachine(int mode)
         {
             switch (mode)
