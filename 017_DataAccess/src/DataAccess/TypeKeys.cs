@@ -1,13 +1,13 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
-// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
-// holder fields that only left-out files set or nothing sets (README), and so are ErrorReporter, ISessionHost,
-// PathTokenizer, QueryBuilder, ReportNode, RequestQueue and XmlEventHandler (of the left-out script engine);
-// WaitHelper is also the type a stream check tests for, BufferReader the type of ConnectionHandler2's Options,
-// which nothing sets. CryptoRandom is the key of two decoder calls outside the classes whose private random
-// source it is. CodecOptions is also the type of the options the content info elements hand on, which nothing
-// outside them passes. ChainedCodec, SegmentEncoder and TableCodec are partial: their element pieces wait with
-// BufferReader.
+// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows and ParseNode are also the
+// types of holder fields that only left-out files set or nothing sets (README), and so are ErrorReporter,
+// ISessionHost, PathTokenizer, QueryBuilder, ReportNode, RequestQueue and XmlEventHandler (of the left-out script
+// engine); WaitHelper is also the type a stream check tests for, BufferReader the type of ConnectionHandler2's
+// Options, which nothing sets. CryptoRandom is the key of two decoder calls outside the classes whose private
+// random source it is. CodecOptions is also the type of the options the content info elements hand on, which
+// nothing outside them passes. ChainedCodec, SegmentEncoder and TableCodec are partial: their element pieces
+// wait with BufferReader.
 
 namespace DataAccess
 {
@@ -222,6 +222,7 @@ namespace DataAccess
 	internal class ItemStreamReader { }
 	internal class JoinDesc { }
 	internal class JsonBuilder { }
+	internal class JsonParser { }
 	internal class JsonStreamRow { }
 	internal class KerberosClient { }
 	internal class KeyScheduleEntry
@@ -297,6 +298,7 @@ namespace DataAccess
 	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }
 	internal class ParentTelnetHandler { }
+	internal class ParseNode { }
 	internal class ParseToken { }
 	internal class PartNode { }
 	internal class PassThroughTransform { }
