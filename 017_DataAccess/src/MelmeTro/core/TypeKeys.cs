@@ -130,7 +130,6 @@ namespace MelmeTro.core
 	internal class StateStore { }
 	internal class StatusWriter { }
 	internal class StringTableAnchor { }
-	internal class TDSSqlModifier { }
 	internal class TeaCipher3 { }
 	internal class TypeAnchor1 { }
 	internal class TypeAnchor2 { }
