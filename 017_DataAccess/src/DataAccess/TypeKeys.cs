@@ -2,9 +2,10 @@
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
 // DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
 // holder fields that only left-out files set or nothing sets (README), WaitHelper also the type a stream check
-// tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
-// CodecOptions is also the type of the options the content info elements hand on, which nothing outside them
-// passes. ChainedCodec, SegmentEncoder and TableCodec are partial: their element pieces wait with BufferReader.
+// tests for, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two decoder
+// calls outside the classes whose private random source it is. CodecOptions is also the type of the options the
+// content info elements hand on, which nothing outside them passes. ChainedCodec, SegmentEncoder and TableCodec
+// are partial: their element pieces wait with BufferReader.
 
 namespace DataAccess
 {
@@ -237,6 +238,7 @@ namespace DataAccess
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
 	internal class MySqlDbFactory { }
+	internal class NameValueStatement { }
 	internal class NativeApi
 	{
 		internal class BindParameterDelegate { }
