@@ -4,10 +4,10 @@
 // types of holder fields that only left-out files set or nothing sets (README), and so are ErrorReporter,
 // ISessionHost, PathTokenizer, QueryBuilder, ReportNode, RequestQueue and XmlEventHandler (of the left-out script
 // engine); WaitHelper is also the type a stream check tests for, BufferReader the type of ConnectionHandler2's
-// Options, which nothing sets. CryptoRandom is the key of two decoder calls outside the classes whose private
-// random source it is. CodecOptions is also the type of the options the content info elements hand on, which
-// nothing outside them passes. ChainedCodec, SegmentEncoder and TableCodec are partial: their element pieces
-// wait with BufferReader.
+// Options, which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key
+// of two decoder calls outside the classes whose private random source it is. CodecOptions is also the type of
+// the options the content info elements hand on, which nothing outside them passes. ChainedCodec, SegmentEncoder
+// and TableCodec are partial: their element pieces wait with BufferReader.
 
 namespace DataAccess
 {
@@ -262,6 +262,7 @@ namespace DataAccess
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
 	internal class MySqlDbFactory { }
+	internal class NameValueStatement { }
 	internal class NativeApi
 	{
 		internal class BindParameterDelegate { }
