@@ -66,7 +66,12 @@ internal class StatementRegistry {
 /// matched by reference, so repeated calls return the same id.
 /// </summary>
 public static string GetOrCreate( StatementBase statement,DateValue owner)
-{lock(entries){RegistryEntry entry = FindByStatement(statement);if(entry==null){entry = new RegistryEntry(statement,owner);entries.A(entry.Id,entry);}
+{return GetOrCreate(statement,statement.GetConnection().GetConnectionId(),owner);}
+/// <summary>
+/// 017's statements (a REPLICATE run) register under their connection's id the same way.
+/// </summary>
+public static string GetOrCreate( EvdeFen.Sql.IDataStatement statement,string connectionId,DateValue owner)
+{lock(entries){RegistryEntry entry = FindByStatement(statement);if(entry==null){entry = new RegistryEntry(statement,connectionId,owner);entries.A(entry.Id,entry);}
 return entry.Id;}
 }
 /// <summary>
@@ -114,17 +119,17 @@ return null;}
 }
 public StatementRegistry( ){}private static KeyValueMap<string,RegistryEntry> entries = new KeyValueMap<string,RegistryEntry>();}
 internal class RegistryEntry {
-public readonly string Id;public readonly string Signature;public readonly string OriginalQuery;public readonly DateValue Owner;public bool Pinned;public long UsageCount;private readonly StatementBase statement;
-public RegistryEntry( StatementBase statement,DateValue owner):this(statement,NewId(),owner,false,0L){}
+public readonly string Id;public readonly string Signature;public readonly string OriginalQuery;public readonly DateValue Owner;public bool Pinned;public long UsageCount;private readonly EvdeFen.Sql.IDataStatement statement;
+public RegistryEntry( EvdeFen.Sql.IDataStatement statement,string signature,DateValue owner):this(statement,NewId(),signature,owner,false,0L){}
 /// <summary>
 /// Signature is the connection id of the statement, captured once at construction.
 /// </summary>
-private RegistryEntry( StatementBase statement,string id,DateValue owner,bool pinned,long usageCount){this.statement = statement;this.Id = id;this.Owner = owner;this.Pinned = pinned;this.UsageCount = usageCount;this.Signature = this.statement.GetConnection().GetConnectionId();this.OriginalQuery = this.statement.GetQuery().GetOriginal();}
+private RegistryEntry( EvdeFen.Sql.IDataStatement statement,string id,string signature,DateValue owner,bool pinned,long usageCount){this.statement = statement;this.Id = id;this.Owner = owner;this.Pinned = pinned;this.UsageCount = usageCount;this.Signature = signature;this.OriginalQuery = this.statement.GetQuery().GetOriginal();}
 public EvdeFen.Sql.IDataStatement GetStatement( ){return this.statement;}
 /// <summary>
 /// The clone keeps the same Id, so results from FindEntries still refer to their registry entry.
 /// </summary>
-public RegistryEntry Clone( ){return new RegistryEntry(this.statement,this.Id,this.Owner,this.Pinned,this.UsageCount);}
+public RegistryEntry Clone( ){return new RegistryEntry(this.statement,this.Id,this.Signature,this.Owner,this.Pinned,this.UsageCount);}
 private static string NewId( ){return Guid.NewGuid().ToString();}
 }
 internal partial class RetryingPageSource: IFlushable {

@@ -185,8 +185,8 @@ namespace DataAccess
 			{
 				// The query status entry created here is always deleted in the outer finally, even
 				// when a table error is rethrown.
-				cols = MelmeTro.core.QueryStatisticsMgr.CreateQueryStatus(this, MelmeTro.core.MIRORELDateTime.Now());
-				MelmeTro.core.QueryStatisticsMgr.SetIsRunning(cols as string, true);
+				cols = App.Messaging.StatementRegistry.GetOrCreate(this, _dataConnection.GetConnectionId(), MelmeTro.core.MIRORELDateTime.Now());
+				App.Messaging.StatementRegistry.SetPinned(cols as string, true);
 				if (obj == null)
 				{
 					obj = fileMover.Items;
@@ -245,7 +245,7 @@ namespace DataAccess
 			}
 			finally
 			{
-				MelmeTro.core.QueryStatisticsMgr.Delete(cols as string);
+				App.Messaging.StatementRegistry.Remove(cols as string);
 			}
 		}
 
