@@ -83,7 +83,7 @@ namespace DataAccess
 		/// </summary>
 		private ReplicateStatement.JoinStep CreateReplicationItem(EvdeFen.Sql.SqlTable table, string prefix)
 		{
-			EvdeFen.Sql.SqlStatement sqlSelectStatement = new EvdeFen.Sql.SqlSelectStatement((EvdeFen.Sql.Dialect) new MelmeTro.core.GeneralDialectProcessor());
+			EvdeFen.Sql.SqlStatement sqlSelectStatement = new EvdeFen.Sql.SqlSelectStatement(EvdeFen.Sql.Dialect.Default);
 			EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> sqlCollection = new EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn>();
 			sqlCollection.Add((EvdeFen.Sql.SqlColumn) new EvdeFen.Sql.SqlWildcardColumn());
 			(sqlSelectStatement as EvdeFen.Sql.SqlQueryStatement).SetTable(table);

@@ -39,7 +39,7 @@ namespace DataAccess
 				command = new QueryCommand5();
 				command.SetDataConnection(_dataConnection);
 				command.SetQuery(parser);
-				command.SetCommandType(CommandTypes.Text);
+				command.SetCommandType(CommandTypes.TEXT);
 				command.Initialize();
 
 				resultSet = ExecuteQuery2(command);

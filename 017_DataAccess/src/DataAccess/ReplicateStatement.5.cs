@@ -28,7 +28,7 @@ namespace DataAccess
 					object obj = null;
 					try
 					{
-						obj = dataAccess.ExecuteQuery(new SQLQuery(sqlParser as SqlParser, 1), null);
+						obj = dataAccess.ExecuteQuery(new SQLQuery(sqlParser as SqlParser, 1), null, 0);
 						while ((obj as IResultSet).Next())
 						{
 							string key = (string)(obj as IResultSet).GetValue(0);

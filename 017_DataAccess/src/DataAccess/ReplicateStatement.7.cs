@@ -178,9 +178,9 @@ namespace DataAccess
 
 					if(endTime != null)
 					{
-						if(this.owner.Owner.fileMover.Ⴗ != null)
+						if(this.owner.Owner.fileMover.EndTime != null)
 						{
-							if(endTime.CompareTo(this.owner.Owner.fileMover.Ⴗ) < 0)
+							if(endTime.CompareTo(this.owner.Owner.fileMover.EndTime) < 0)
 							{
 								// The previous end becomes the new exclusive start, so the row at
 								// that exact time is not loaded again.

@@ -132,7 +132,7 @@ namespace DataAccess
         statement.Init(Owner._dataConnection, context.Parser, 1);
         statement.SetSchemaInStatement(ReplicateStatement.GetColumnDefinitions());
         statement.SetRowTransform(Owner._dataConnection.GetCustomFunctions());
-        statement.SetDataAccess(Owner.fileMover.SharedContext);
+        statement.SetDataAccess(Owner.fileMover.DataAccess);
         bulkOptions = (object) new BulkWriteOptions();
         ApplyBulkWriteOptions((BulkWriteOptions) bulkOptions);
         // With these options set, the write is non-incremental.
@@ -159,7 +159,7 @@ namespace DataAccess
           return;
         statement.Init(Owner._dataConnection, context.Parser, 1);
         statement.SetRowTransform(Owner._dataConnection.GetCustomFunctions());
-        statement.SetDataAccess(Owner.fileMover.SharedContext);
+        statement.SetDataAccess(Owner.fileMover.DataAccess);
         bulkOptions = (object) new BulkWriteOptions();
         ApplyBulkWriteOptions(bulkOptions as BulkWriteOptions);
         ((BulkWriteOptions) bulkOptions).Actions = (byte) 4;

@@ -7,7 +7,7 @@ using DataAccess;
 
 namespace MelmeTro.FileOps
 {
-	public class Move : MIRORELOperation
+	public partial class Move : MIRORELOperation
 	{
 		public string Info()
 		{

@@ -27,6 +27,8 @@ namespace MelmeTro.core
 		protected internal bool _dropMemoryTable;
 		internal string _batchId;
 		internal JavaHashtable<string, object> _contextData = new JavaHashtable<string, object>();
+		// When Execute began, in Unix milliseconds (015's StartTicks).
+		protected internal long queryStartTime;
 		private IDataAccess sharedDataContext;
 		private IResultSet result;
 
@@ -38,6 +40,7 @@ namespace MelmeTro.core
 		public virtual IResultSet Execute(QueryParameterCollection parameters)
 		{
 			_commandParameters = parameters;
+			queryStartTime = DataAccess.TimeHelper.GetUnixTimeMilliseconds();
 			try
 			{
 				OnVerifyConnectionPresentAndOpen();

@@ -17,6 +17,14 @@ namespace MelmeTro.core
 		}
 
 		/// <summary>
+		/// The log message formats REPLICATE's query steps and the status table's upgrade check name.
+		/// </summary>
+		public static string ExecutingMySqlQuery { get { return GetResourceString("ExecutingMySqlQuery"); } }
+		public static string MySqlQueryTime { get { return GetResourceString("MySqlQueryTime"); } }
+		public static string ErrorMySqlQuery { get { return GetResourceString("ErrorMySqlQuery"); } }
+		public static string TableNeedsUpgrade { get { return GetResourceString("TableNeedsUpgrade"); } }
+
+		/// <summary>
 		/// The MySQL server's error codes by number (its command handlers' MIRORELException codes);
 		/// the same unfilled kind of table.
 		/// </summary>
