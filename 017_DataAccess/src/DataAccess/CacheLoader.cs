@@ -791,7 +791,7 @@ namespace DataAccess
 
         private static string GetDefaultCacheConnection(MelmeTro.core.EvdeFenConnection connection)
         {
-            string location = connection.Ⴓ().ResolveCacheLocation();
+            string location = App.Messaging.ConnectionBase.ResolveLocation(connection.ParseConnectionString().CacheLocation);
             // When the resolved location is a directory, a fixed file name is appended so the
             // connection points at a file inside it.
             if (System.IO.Directory.Exists(location))

@@ -126,7 +126,7 @@ namespace DataAccess
             SqlCollection<SqlTable> sourceTableAll = new SqlCollection<SqlTable>(SqlUtilities.GetSourceTables(_query.GetStatement()));
             this.ReplicateSourceTables(sourceTableAll);
 
-            CacheQueryStatement cacheQuery = new CacheQueryStatement();
+            App.Messaging.CachedQueryExecutor cacheQuery = new App.Messaging.CachedQueryExecutor();
             // The cache query is parsed again from the original text, so the rewrites below do not
             // change _query.
             SqlParser cacheParser = SqlParser.Parse(_query.GetOriginal());
@@ -180,12 +180,9 @@ namespace DataAccess
             skipSubqueryAndExp.SetFlags(1);
             skipSubqueryAndExp.Modify(cacheParser);
 
-            cacheQuery.SetDataConnection(_dataConnection);
-            cacheQuery.SetQuery(cacheParser);
-            cacheQuery.SetCommandType(1);
-            cacheQuery.Initialize();
+            cacheQuery.Init(_dataConnection, cacheParser, 1);
             // The cache query shares the connection's cache data context.
-            cacheQuery.SetSharedDataContext(_dataConnection.GetCacheDataContext(false));
+            cacheQuery.SetDataAccess(_dataConnection.GetCacheDataContext(false));
 
             IResultSet cacheResult = (IResultSet)cacheQuery.Execute(_commandParameters);
             SqlParser resolvedQuery = this.ParseStatement(StringResolver.DecodeString(7L, null, 994154379, 1));
@@ -223,7 +220,7 @@ namespace DataAccess
                 // the options leave them empty, so explicit settings are kept.
                 if (Utilities.IsNullOrEmpty(cacheStatementQuery.Options.CacheProvider))
                 {
-                    cacheStatementQuery.Options.CacheProvider = _dataConnection.Ⴓ().GetCacheDriver();
+                    cacheStatementQuery.Options.CacheProvider = _dataConnection.ParseConnectionString().CacheProvider;
                 }
             }
 
@@ -231,7 +228,7 @@ namespace DataAccess
             {
                 if (Utilities.IsNullOrEmpty(cacheStatementQuery.Options.CacheConnection))
                 {
-                    cacheStatementQuery.Options.CacheConnection = _dataConnection.Ⴓ().GetCacheConnection();
+                    cacheStatementQuery.Options.CacheConnection = _dataConnection.ParseConnectionString().CacheConnection;
                 }
             }
 

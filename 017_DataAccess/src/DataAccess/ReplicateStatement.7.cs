@@ -283,7 +283,7 @@ namespace DataAccess
 				// The key column is resolved once and cached; later resets do not re-evaluate it.
 				if(KeyColumn == null)
 				{
-					string[] timeCheckColumns = ADOUtil.GetTimeCheckColumns((IDataConnection) Owner._dataConnection, SourceTable, Owner.logger);
+					string[] timeCheckColumns = App.Messaging.ProviderHelper.GetReplicationCheckColumns((IDataConnection) Owner._dataConnection, SourceTable, Owner.logger);
 
 					// Use first timecheck column in table config which is equal to joined configuration.
 					foreach(string colName in timeCheckColumns)

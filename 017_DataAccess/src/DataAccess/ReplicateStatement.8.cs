@@ -106,7 +106,7 @@ namespace DataAccess
                             // For each table, time-check column names are tried in the order
                             // returned; the first usable match ends the search for that table, but
                             // later tables can still overwrite KeyColumn.
-                            String[] timeCheckColumns = ADOUtil.GetTimeCheckColumns((IDataConnection) Owner._dataConnection, table, Logger);
+                            String[] timeCheckColumns = App.Messaging.ProviderHelper.GetReplicationCheckColumns((IDataConnection) Owner._dataConnection, table, Logger);
                             ColumnCollection columns = GetColumns2(table);
                             foreach (String timeCheckColumn in timeCheckColumns)
                             {
@@ -133,7 +133,7 @@ namespace DataAccess
                                     {
                                         try
                                         {
-                                            String columnName = columns.GetColumnName(timeCheckColumn);
+                                            String columnName = columns.GetColumnInfo(timeCheckColumn).GetColumnName();
                                             // The table qualifier is attached only when the
                                             // statement reads from more than one table; with a
                                             // single table the bare column name is used.
@@ -172,7 +172,7 @@ namespace DataAccess
                                         {
                                             try
                                             {
-                                                String columnName = columns.GetColumnName(timeCheckColumn);
+                                                String columnName = columns.GetColumnInfo(timeCheckColumn).GetColumnName();
 
                                                 KeyColumn = new SqlGeneralColumn(tables.Size() > 1 ? table : null, columnName);
                                             }
