@@ -60,7 +60,7 @@ namespace DataAccess
         public override void Finish()
         {
             // Finish removes the bound status table itself, along with every status row it holds.
-            DataAccessHelper.DropTable(dataAccess, target.Table, false);
+            App.Messaging.TableHelper.DropTable(dataAccess, target.Table);
         }
 
         public override ExpressionContext Replicate(SqlReplicateStatement rs, string selecttable, string selectwhere)

@@ -83,7 +83,7 @@ namespace DataAccess {
         /// </summary>
         public override void Finish()
         {
-            DataAccessHelper.DropTable(access, table, false);
+            App.Messaging.TableHelper.DropTable(access, table);
         }
 
         public override ExpressionContext Replicate(SqlReplicateStatement query, string searched, string next) {

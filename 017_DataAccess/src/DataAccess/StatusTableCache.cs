@@ -52,7 +52,7 @@ namespace DataAccess
 
     public override void Finish()
     {
-      DataAccessHelper.DropTable(upgradeDataAccess, targetTable, false);
+      App.Messaging.TableHelper.DropTable(upgradeDataAccess, targetTable);
     }
 
     override public ExpressionContext Replicate(

@@ -87,7 +87,7 @@ namespace DataAccess
 		private MIRORELItem CreateColumnItem(DataSourceEntry rsi, EvdeFen.Sql.ColumnInfo column, int snId)
 		{
 			var result = MelmeTroUtil.GetEmptyItem();
-			result.SetAttr(DaemonDataSourceFactory.ResolveName('p', 0, 1485128402, typeof(nsoftware.IPWorks.ESOAP)), snId);
+			result.SetAttr(DaemonDataSourceFactory.ResolveName('p', 0, 1485128402, typeof(nsoftware.IPWorks.ESOAP)), snId.ToString());
 			result.SetAttr(ResponseParser.DecodeStringFromTable(5, 851964033, 'ú'), rsi.Name);
 			result.SetAttr(MIMEPart.DecodeString(null, 8, '\u0081', 278969647), column.GetTableName());
 			result.SetAttr(MIMEPart.DecodeString(null, 6, 'l', 278968996), column.GetColumnName());
