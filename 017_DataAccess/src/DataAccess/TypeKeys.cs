@@ -54,7 +54,7 @@ namespace DataAccess
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
 	internal class CacheResetStatement { }
-	internal class CacheSession { }
+	internal partial class CacheSession { }
 	internal class CacheWarmer { }
 	internal class CertificateHolder2
 	{

@@ -5,7 +5,7 @@ namespace MySQL.Core
 	/// <summary>
 	/// A failure of the MySQL server in reading a request or answering it, with its error code.
 	/// </summary>
-	internal class MySqlProtocolException : DataAccess.ProtocolException
+	internal partial class MySqlProtocolException : DataAccess.ProtocolException
 	{
 		public MySqlProtocolException(int code, string message) : base(code, message)
 		{
