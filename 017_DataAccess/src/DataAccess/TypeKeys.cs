@@ -1,8 +1,8 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
-// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
-// holder fields that only left-out files set or nothing sets (README), WaitHelper also the type a stream check
-// tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
+// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows, ReportWriter3 and WriteCursor
+// are also the types of holder fields that only left-out files set or nothing sets (README), WaitHelper also the
+// type a stream check tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
 
 namespace DataAccess
 {
@@ -107,6 +107,7 @@ namespace DataAccess
 	internal class CursorSerializer { }
 	// CursorSession is also the type the left-out Session casts a parameter to.
 	internal class CursorSession { }
+	internal class CustomerRecord { }
 	internal class CustomHashAlgorithm { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
@@ -299,6 +300,7 @@ namespace DataAccess
 	internal class RecordCursor { }
 	internal class RecordWriter { }
 	internal class ReportFormatter { }
+	internal class ReportWriter3 { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
 	internal class ResourceLoader { }
@@ -420,6 +422,7 @@ namespace DataAccess
 	internal class WorkItem { }
 	internal class WriterDecorator { }
 	internal class WrappedResultSet { }
+	internal class WriteCursor { }
 	internal class XmlAggregateList { }
 	internal class XmlEventWriter { }
 	internal class XmlParserAdapter { }
