@@ -178,9 +178,9 @@ namespace DataAccess
 
 					if(endTime != null)
 					{
-						if(this.owner.Owner.fileMover.Ⴗ != null)
+						if(this.owner.Owner.fileMover.EndTime != null)
 						{
-							if(endTime.CompareTo(this.owner.Owner.fileMover.Ⴗ) < 0)
+							if(endTime.CompareTo(this.owner.Owner.fileMover.EndTime) < 0)
 							{
 								// The previous end becomes the new exclusive start, so the row at
 								// that exact time is not loaded again.
@@ -283,7 +283,7 @@ namespace DataAccess
 				// The key column is resolved once and cached; later resets do not re-evaluate it.
 				if(KeyColumn == null)
 				{
-					string[] timeCheckColumns = ADOUtil.GetTimeCheckColumns((IDataConnection) Owner._dataConnection, SourceTable, Owner.logger);
+					string[] timeCheckColumns = App.Messaging.ProviderHelper.GetReplicationCheckColumns((IDataConnection) Owner._dataConnection, SourceTable, Owner.logger);
 
 					// Use first timecheck column in table config which is equal to joined configuration.
 					foreach(string colName in timeCheckColumns)

@@ -1,13 +1,13 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
-// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows and ParseNode are also the
-// types of holder fields that only left-out files set or nothing sets (README), and so are ErrorReporter,
-// ISessionHost, PathTokenizer, QueryBuilder, ReportNode, RequestQueue and XmlEventHandler (of the left-out script
-// engine); WaitHelper is also the type a stream check tests for, BufferReader the type of ConnectionHandler2's
-// Options, which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key
-// of two decoder calls outside the classes whose private random source it is. CodecOptions is also the type of
-// the options the content info elements hand on, which nothing outside them passes. ChainedCodec, SegmentEncoder
-// and TableCodec are partial: their element pieces wait with BufferReader.
+// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows, ReportWriter3, WriteCursor and
+// ParseNode are also the types of holder fields that only left-out files set or nothing sets (README), and so are
+// ErrorReporter, ISessionHost, PathTokenizer, QueryBuilder, ReportNode, RequestQueue and XmlEventHandler (of the
+// left-out script engine); WaitHelper is also the type a stream check tests for, BufferReader the type of
+// ConnectionHandler2's Options, which nothing sets, NameValueStatement the type a statement's kind is told by.
+// CryptoRandom is the key of two decoder calls outside the classes whose private random source it is. CodecOptions
+// is also the type of the options the content info elements hand on, which nothing outside them passes.
+// ChainedCodec, SegmentEncoder and TableCodec are partial: their element pieces wait with BufferReader.
 
 namespace DataAccess
 {
@@ -67,7 +67,7 @@ namespace DataAccess
 	internal class BulkWriterBase2 { }
 	internal class CachedPage { }
 	internal class CacheResetStatement { }
-	internal class CacheSession { }
+	internal partial class CacheSession { }
 	internal class CacheWarmer { }
 	internal class CertificateHolder2
 	{
@@ -125,6 +125,7 @@ namespace DataAccess
 	internal class CursorSerializer { }
 	// CursorSession is also the type the left-out Session casts a parameter to.
 	internal class CursorSession { }
+	internal class CustomerRecord { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
@@ -337,6 +338,7 @@ namespace DataAccess
 	internal class RecordWriter { }
 	internal class ReportFormatter { }
 	internal class ReportNode { }
+	internal class ReportWriter3 { }
 	internal class RequestQueue { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
@@ -468,6 +470,7 @@ namespace DataAccess
 	internal class WorkItem { }
 	internal class WriterDecorator { }
 	internal class WrappedResultSet { }
+	internal class WriteCursor { }
 	internal class XmlAggregateList { }
 	internal class XmlEventHandler { }
 	internal class XmlEventWriter { }
