@@ -28,37 +28,6 @@ namespace MelmeTro.core
 		}
 
 		/// <summary>
-		/// The item attributes that describe a column itself, for MIRORELSysContext's columns.
-		/// </summary>
-		internal static string[] GetKnownNames()
-		{
-			InitializeKnownNames();
-			return KnownNames;
-		}
-
-		private static void InitializeKnownNames()
-		{
-			// The list is filled once. Later calls return early, so the ten entries never change
-			// after the first call.
-			if (KnownNames != null)
-			{
-				return;
-			}
-			string[] names = new string[10];
-			names[0] = ResponseParser.DecodeStringAlternate(5, 333524557, 'ç');
-			names[1] = ResponseParser.DecodeStringFromTable(4, 851961352, '\u0013');
-			names[2] = StringResolver.DecodeString(15L, null, 994173625, 0);
-			names[3] = toitalic.DecodeString(991527693, '\u008C', 6);
-			names[4] = ResponseParser.DecodeStringFromTable(3, 851942374, 'l');
-			names[5] = DaemonDataSourceFactory.ResolveName('\u0012', 6, 1485122608, typeof(BTreeCore.ValueReader));
-			names[6] = ConnectionOption.DecodeString(7, 1116035807, 6);
-			names[7] = TDS_Token.DecodeCachedString(typeof(GeneralDataTypeExtension), 5, 1094177543);
-			names[8] = MIMEPart.DecodeString(null, 6, 'ñ', 278972495);
-			names[9] = MIMEPart.DecodeString(null, 1, '\u007F', 278972370);
-			KnownNames = names;
-		}
-
-		/// <summary>
 		/// Flattens the session's page builder and the connection settings under the current tree
 		/// node into one metadata item. A missing builder or an absent current node just leaves
 		/// those attributes unset.

@@ -14,9 +14,6 @@ namespace MelmeTro.core
   
   internal partial class MIRORELInfoContext : MIRORELContextBase, IRelationalDataAccess
   {
-    public MIRORELInfoContext(IDataConnection connection, IDataAccess next) : base(connection, next)
-    {
-    }
 
     #region Methods
 

@@ -181,28 +181,5 @@ namespace MelmeTro.core
             }
         }
 
-        static MIRORELSysContext()
-        {
-            global::DataAccess.QueryNormalizer2.RegisterResourceResolver();
-        }
-
-        internal sealed class SchemaProxyHolder
-        {
-            internal JavaArrayList<SchemaProxy> SchemaProxies;
-
-            internal SchemaProxyHolder()
-            {
-            }
-        }
-
-        [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
-        internal struct StateFlags
-        {
-            internal bool IsOpen;
-
-            internal bool IsDirty;
-
-            internal bool IsLocked;
-        }
     }
 }

@@ -1,6 +1,7 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. IBulkTransfer and IConnectionPoolEvents
-// are also the types of holder fields that nothing sets (BatchTransferHelper, PoolEntryLoader).
+// are also the types of holder fields that nothing sets (BatchTransferHelper, PoolEntryLoader), as is
+// XmlFlattenNode (MIRORELInfoContext.ScanState, ProtocolSession4's ContextState).
 
 namespace MelmeTro.core
 {
@@ -140,6 +141,7 @@ namespace MelmeTro.core
 	internal class ValueBuilder { }
 	internal class ViewCommandHandler { }
 	internal class WinCharsetMap { }
+	internal class XmlFlattenNode { }
 	internal class XmlFlattenNodeList { }
 	internal class XmlStreamCore
 	{
