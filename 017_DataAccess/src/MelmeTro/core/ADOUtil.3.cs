@@ -5,6 +5,16 @@ namespace MelmeTro.core
 	public partial class ADOUtil
 	{
 		/// <summary>
+		/// The columns a replication checks for changed rows, the connection's
+		/// ReplicateTimeCheckColumns before the provider's defaults (015's
+		/// ProviderHelper.GetReplicationCheckColumns).
+		/// </summary>
+		internal static string[] GetTimeCheckColumns(EvdeFen.Sql.IDataConnection connection, EvdeFen.Sql.SqlTable table, EvdeFen.Sql.ILogger logger)
+		{
+			return App.Messaging.ProviderHelper.GetReplicationCheckColumns(connection, table, logger);
+		}
+
+		/// <summary>
 		/// Selects how column types are found when reading results: NONE skips detection, while
 		/// ROW_SCAN derives types by scanning rows.
 		/// </summary>
