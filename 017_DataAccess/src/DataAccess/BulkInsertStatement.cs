@@ -398,7 +398,7 @@ namespace DataAccess
 			{
 				// The staging table is dropped and the manager closed whether the final statement
 				// succeeds or fails.
-				if (bulkRowsManager as EvdeFen.Sql.BulkRowsManager != null)
+				if (bulkRowsManager as BulkRowsManager != null)
 				{
 					(bulkRowsManager as BulkRowsManager).DropTable(table as SqlTable);
 					(bulkRowsManager as BulkRowsManager).Close();

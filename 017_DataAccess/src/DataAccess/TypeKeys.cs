@@ -47,10 +47,6 @@ namespace DataAccess
 	internal class BufferedSocketBase { }
 	internal class BufferedStream { }
 	internal class BufferedTransport { }
-	internal class BulkRowsManager
-	{
-		internal class RowBatch { }
-	}
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
 	internal class CacheResetStatement { }

@@ -28,6 +28,15 @@ namespace MelmeTro.core
 		}
 
 		/// <summary>
+		/// The connection's tables of staged bulk rows and last results (015's GetPropertyReader:
+		/// a new view over the connection's tables on each call).
+		/// </summary>
+		internal DataAccess.BulkRowsManager GetBulkRowsManager()
+		{
+			return new DataAccess.BulkRowsManager(this);
+		}
+
+		/// <summary>
 		/// The id the gateway logs the connection's work under (015's GetConnectionId).
 		/// </summary>
 		internal string GetUserConnectionId()
