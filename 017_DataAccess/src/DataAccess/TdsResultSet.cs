@@ -108,7 +108,7 @@ namespace DataAccess
         /// </summary>
         public static MIRORELItem ToMirorelItem(TDSFieldInfo cs)
 		{
-            object retObj = new TDSDataItem();
+            object retObj = new AttributeItem();
             try
             {
                 ((MIRORELItem)retObj).SetAttr(MIMEPart.DecodeString(null, 4, 'ð', 278968998), cs.ColumnName);

@@ -1,12 +1,10 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
-// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
-// holder fields that only left-out files set or nothing sets (README), and so are ErrorReporter, ISessionHost,
-// PathTokenizer, QueryBuilder, ReportNode, RequestQueue and XmlEventHandler (of the left-out script engine);
-// WaitHelper is also the type a stream check tests for. CryptoRandom is the key of two decoder calls outside the
-// classes whose private random source it is. CodecOptions is also the type of the options the content info
-// elements hand on, which nothing outside them passes. ChainedCodec, SegmentEncoder and TableCodec are partial:
-// their element pieces wait with BufferReader.
+// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows, SqlExpression3 and ValueStore2
+// are also the types of holder fields that only left-out files set or nothing sets (README), and so are
+// ErrorReporter, ISessionHost, PathTokenizer, QueryBuilder, ReportNode, RequestQueue and XmlEventHandler (of the
+// left-out script engine); WaitHelper is also the type a stream check tests for. CryptoRandom is the key of two
+// decoder calls outside the classes whose private random source it is.
 
 namespace DataAccess
 {
@@ -120,6 +118,7 @@ namespace DataAccess
 	internal class CursorSerializer { }
 	// CursorSession is also the type the left-out Session casts a parameter to.
 	internal class CursorSession { }
+	internal class DaemonFactory { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
@@ -359,6 +358,7 @@ namespace DataAccess
 	internal class SessionHandler4 { }
 	// Also the owner type TunnelSession tests its owner against (and keeps in its decrypt context);
 	// nothing implements it.
+	internal class SessionHandler5 { }
 	internal interface SessionOwner { }
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
@@ -370,12 +370,14 @@ namespace DataAccess
 	internal class SignedKeyDecoder { }
 	internal class SinkForwarder { }
 	internal class SmimeCipherStream { }
+	internal class SmimeProcessor { }
 	internal class SmimeSession { }
 	internal class SocketConnection2
 	{
 		internal class CallbackState { }
 	}
 	internal class SocketTransfer { }
+	internal class SourceColumn { }
 	internal class SpInfoRowMapper { }
 	internal class Source { }
 	internal class SpecializedWindowFunction { }
@@ -387,6 +389,7 @@ namespace DataAccess
 	{
 		internal class QueryModifier { }
 	}
+	internal class SqlExpression3 { }
 	internal class StateHolder { }
 	internal class SqlQueryOperation { }
 	internal class StatusHolder { }
@@ -447,6 +450,7 @@ namespace DataAccess
 	internal class ValueKind { }
 	internal class ValueSet { }
 	internal class ValueStore { }
+	internal class ValueStore2 { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
 	internal class WaitHelper { }

@@ -6,6 +6,7 @@ namespace TDS.Core
 	internal class SMPErrors { }
 	internal class SMPProtocolException { }
 	internal class TDS_MsgToken { }
+	internal class TDSDataItem { }
 	internal class TDSTypeConverter { }
 	internal class TDSWriterExt { }
 }
