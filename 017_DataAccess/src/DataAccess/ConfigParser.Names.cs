@@ -1,3 +1,5 @@
+using System;
+
 namespace DataAccess
 {
 	// The name rules of ConfigParser that ConfigNode and ScriptGenerator call, apart from the script file
