@@ -2,9 +2,9 @@
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
 // DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows, SqlExpression3 and ValueStore2
 // are also the types of holder fields that only left-out files set or nothing sets (README), and so are
-// ErrorReporter, ISessionHost, PathTokenizer, QueryBuilder, ReportNode, RequestQueue and XmlEventHandler (of the
-// left-out script engine); WaitHelper is also the type a stream check tests for. CryptoRandom is the key of two
-// decoder calls outside the classes whose private random source it is.
+// ISessionHost, PathTokenizer and ReportNode (of the left-out script engine); WaitHelper is also the type a
+// stream check tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random
+// source it is.
 
 namespace DataAccess
 {
@@ -151,11 +151,11 @@ namespace DataAccess
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
-	internal class ErrorReporter { }
 	internal class ErrorTable { }
 	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
+	internal class FeedItemPublisher { }
 	internal class FeedJsonWriter { }
 	internal class FeedParser { }
 	internal class FeedRenderer { }
@@ -324,7 +324,6 @@ namespace DataAccess
 	internal class RecordWriter { }
 	internal class ReportFormatter { }
 	internal class ReportNode { }
-	internal class RequestQueue { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
 	internal class ResourceLoader { }
