@@ -1,8 +1,8 @@
 namespace DataAccess
 {
 	/// <summary>
-	/// The settings and script directories of a script request (the rest of FeedContext waits in
-	/// FeedContext.cs): what the file services and ConfigParser's path rules read of it.
+	/// The settings and script directories of a script request (the rest of FeedContext, FeedContext.cs, is
+	/// left out with the script engine): what the file services and ConfigParser's path rules read of it.
 	/// </summary>
 	internal sealed partial class FeedContext
 	{
