@@ -3,10 +3,11 @@
 // DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
 // holder fields that only left-out files set or nothing sets (README), and so are ErrorReporter, ISessionHost,
 // PathTokenizer, QueryBuilder, ReportNode, RequestQueue and XmlEventHandler (of the left-out script engine);
-// WaitHelper is also the type a stream check tests for. CryptoRandom is the key of two decoder calls outside the
-// classes whose private random source it is. CodecOptions is also the type of the options the content info
-// elements hand on, which nothing outside them passes. ChainedCodec, SegmentEncoder and TableCodec are partial:
-// their element pieces wait with BufferReader.
+// WaitHelper is also the type a stream check tests for, BufferReader the type of ConnectionHandler2's Options,
+// which nothing sets. CryptoRandom is the key of two decoder calls outside the classes whose private random
+// source it is. CodecOptions is also the type of the options the content info elements hand on, which nothing
+// outside them passes. ChainedCodec, SegmentEncoder and TableCodec are partial: their element pieces wait with
+// BufferReader.
 
 namespace DataAccess
 {
@@ -29,6 +30,7 @@ namespace DataAccess
 	internal class AlternateDbFactory { }
 	internal class ArchiveReader { }
 	internal class ArgumentHolder { }
+	internal class ArithmeticFormula { }
 	internal class AssemblyMarker { }
 	internal class AssemblyResolver
 	{
@@ -42,6 +44,7 @@ namespace DataAccess
 	internal class BigEndianHasher { }
 	internal class BinaryExpression2 { }
 	internal class BitStream { }
+	internal class BlockEncoder2 { }
 	internal class BlockEncoder4 { }
 	internal class BlockFormatter { }
 	internal class BufferedFileStream { }
@@ -55,6 +58,7 @@ namespace DataAccess
 	internal class BufferedSocketBase { }
 	internal class BufferedStream { }
 	internal class BufferedTransport { }
+	internal class BufferReader { }
 	internal class BulkRowsManager
 	{
 		internal class RowBatch { }
@@ -92,6 +96,7 @@ namespace DataAccess
 	internal class ColumnFormula { }
 	internal class ColumnInfoRowMapper { }
 	internal class ColumnKey { }
+	internal class ColumnMetadata { }
 	internal class ColumnTypeDbFactory { }
 	internal class ColumnTypeInfoFunction { }
 	internal class ColumnWriter { }
@@ -163,6 +168,7 @@ namespace DataAccess
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
+	internal class FileWriter { }
 	internal class FooterInfo { }
 	internal class FormCloser { }
 	internal class FormulaFunction { }
@@ -172,6 +178,7 @@ namespace DataAccess
 	}
 	internal class ForwardEntry { }
 	internal class ForwardingWriter { }
+	internal class FrameParser { }
 	internal class FunctionResolver { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
@@ -299,6 +306,7 @@ namespace DataAccess
 	internal class PayloadBuffer { }
 	internal partial class PayloadWriter { }
 	internal class PlainPump { }
+	internal class PlainReader { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
 	internal class ProcedureListQuery { }
@@ -322,6 +330,7 @@ namespace DataAccess
 	internal class ReaderLoader { }
 	internal class ReaderSession { }
 	internal class RecordCursor { }
+	internal class RecordEncoder { }
 	internal class RecordWriter { }
 	internal class ReportFormatter { }
 	internal class ReportNode { }
@@ -393,6 +402,7 @@ namespace DataAccess
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
 	internal class StreamMarker { }
+	internal class StringConverter { }
 	internal class StringLookup { }
 	internal class StringValueFormula { }
 	internal class SubItemLocator { }
