@@ -157,6 +157,20 @@ namespace Tests
 			Assert.True(FieldArithmetic.HasCommonBits(left, expected));
 		}
 
+		// The ChaCha20-Poly1305 engine's MAC (RFC 8439, 2.5.2), fed in two pieces that do not end on
+		// a block boundary, as the engine feeds associated data and ciphertext.
+		[Fact]
+		public void Poly1305GivesTheRfc8439Tag()
+		{
+			Poly1305 mac = new Poly1305();
+			mac.SetKey(Hex("85D6BE7857556D337F4452FE42D506A80103808AFB0DB2FD4ABFF6AF4149F51B"));
+			byte[] text = System.Text.Encoding.ASCII.GetBytes("Cryptographic Forum Research Group");
+			mac.Update(text, 0, 5);
+			mac.Update(text, 5, text.Length - 5);
+			mac.Finish();
+			Assert.Equal(Hex("A8061DC1305136C6C22B8BAF0C0127A9"), mac.GetTag());
+		}
+
 		// The record writers' names on ByteBuffer4: SetTag (like ResetKind) puts everything written
 		// under its tag when the bytes are taken, whether it is called before or after the writes.
 		[Fact]

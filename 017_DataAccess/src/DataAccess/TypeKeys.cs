@@ -193,6 +193,7 @@ namespace DataAccess
 		internal class Entry { }
 	}
 	internal class InnerStream2 { }
+	internal class InputStream { }
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }

@@ -10,7 +10,7 @@ namespace nsoftware.IPWorks {
     ///   and overriding/adding method code, the programmer can handle events raised by this 
     ///   component.</para>
     /// </summary>
-    public abstract class DefaultETelnetEvents : IETelnetEvents {
+    public abstract partial class DefaultETelnetEvents : IETelnetEvents {
     
         public virtual void FireCommand(int commandCode) {
         }
