@@ -1,8 +1,13 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
-// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
-// holder fields that only left-out files set or nothing sets (README), WaitHelper also the type a stream check
-// tests for, BufferReader the type of ConnectionHandler2's Options, which nothing sets. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
+// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows and ParseNode are also the
+// types of holder fields that only left-out files set or nothing sets (README), and so are ErrorReporter,
+// ISessionHost, PathTokenizer, QueryBuilder, ReportNode, RequestQueue and XmlEventHandler (of the left-out script
+// engine); WaitHelper is also the type a stream check tests for, BufferReader the type of ConnectionHandler2's
+// Options, which nothing sets. CryptoRandom is the key of two decoder calls outside the classes whose private
+// random source it is. CodecOptions is also the type of the options the content info elements hand on, which
+// nothing outside them passes. ChainedCodec, SegmentEncoder and TableCodec are partial: their element pieces
+// wait with BufferReader.
 
 namespace DataAccess
 {
@@ -25,7 +30,12 @@ namespace DataAccess
 	internal class AlternateDbFactory { }
 	internal class ArchiveReader { }
 	internal class ArgumentHolder { }
+	internal class ArithmeticFormula { }
 	internal class AssemblyMarker { }
+	internal class AssemblyResolver
+	{
+		internal class ResultHandler { }
+	}
 	internal class AuthSettings { }
 	internal class Base32Tea { }
 	internal class BasePushOptimizer { }
@@ -55,6 +65,7 @@ namespace DataAccess
 	}
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
+	internal class CachedPage { }
 	internal class CacheResetStatement { }
 	internal class CacheSession { }
 	internal class CacheWarmer { }
@@ -64,6 +75,7 @@ namespace DataAccess
 	}
 	internal class CertificateStoreHandler { }
 	internal class ChaCha20Algorithm { }
+	internal sealed partial class ChainedCodec { }
 	internal class ChainedDecoder { }
 	internal partial class ChainedReader { }
 	internal class ChannelHelper { }
@@ -75,6 +87,7 @@ namespace DataAccess
 	internal class ClusterChannel { }
 	internal class CmsPropertyHolder { }
 	internal class CodecHelpers { }
+	internal class CodecOptions { }
 	internal class ColumnBinder
 	{
 		internal class Binding { }
@@ -103,6 +116,8 @@ namespace DataAccess
 	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
+	internal class ConnectionSession { }
+	internal class ConnectionSettings2 { }
 	internal class ContainerWriter { }
 	internal class ConversionFunctions { }
 	internal class CryptoRandom { }
@@ -110,7 +125,6 @@ namespace DataAccess
 	internal class CursorSerializer { }
 	// CursorSession is also the type the left-out Session casts a parameter to.
 	internal class CursorSession { }
-	internal class CustomHashAlgorithm { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
@@ -139,14 +153,18 @@ namespace DataAccess
 	internal class EncryptedEnvelopeStream { }
 	internal class EncryptedReadStream2 { }
 	internal class EncryptingStream { }
+	internal class EntryCache { }
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
+	internal class ErrorReporter { }
 	internal class ErrorTable { }
 	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
 	internal class FeedJsonWriter { }
+	internal class FeedParser { }
+	internal class FeedRenderer { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
@@ -183,6 +201,7 @@ namespace DataAccess
 	internal class HmacCalculator { }
 	internal class HttpRequest { }
 	internal class ICacheItem { }
+	internal interface IExecutionObserver { }
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateReader { }
@@ -197,10 +216,14 @@ namespace DataAccess
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
+	internal interface IPacketSink { }
+	internal interface ISessionHost { }
 	internal class ItemMarker { }
+	internal class ItemQueue { }
 	internal class ItemStreamReader { }
 	internal class JoinDesc { }
 	internal class JsonBuilder { }
+	internal class JsonParser { }
 	internal class JsonStreamRow { }
 	internal class KerberosClient { }
 	internal class KeyScheduleEntry
@@ -210,6 +233,7 @@ namespace DataAccess
 	internal class KeyTable { }
 	internal class KeyTag { }
 	// Also the marker interface TunnelSession declares; nothing calls through it.
+	internal class KeyValueFilter { }
 	internal interface KeywordMarker { }
 	internal class KillStatement { }
 	internal class ListItemWriter { }
@@ -275,8 +299,12 @@ namespace DataAccess
 	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }
 	internal class ParentTelnetHandler { }
+	internal class ParseNode { }
 	internal class ParseToken { }
+	internal class PartNode { }
 	internal class PassThroughTransform { }
+	internal class PathResolver { }
+	internal class PathTokenizer { }
 	internal class PatternFilter { }
 	internal class PayloadBuffer { }
 	internal partial class PayloadWriter { }
@@ -295,6 +323,7 @@ namespace DataAccess
 	internal class ProxySettings { }
 	internal class PsClientEventAdapter { }
 	internal class PseudoRandomGenerator { }
+	internal class QueryBuilder { }
 	internal class QueryCommand4 { }
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
@@ -307,13 +336,17 @@ namespace DataAccess
 	internal class RecordEncoder { }
 	internal class RecordWriter { }
 	internal class ReportFormatter { }
+	internal class ReportNode { }
+	internal class RequestQueue { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
 	internal class ResourceLoader { }
 	internal class ResourceLoader2 { }
 	internal class ResourceMarker { }
+	internal class ResponseBuilder { }
 	internal class ResponseStream { }
 	internal class ResultCursor2 { }
+	internal class ResultRowProcessor { }
 	internal class ResultSetCacheRows { }
 	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
@@ -330,7 +363,7 @@ namespace DataAccess
 	internal class SecureSession2 { }
 	internal class SeekableCursor { }
 	internal class SeekableStream { }
-	internal class SegmentEncoder { }
+	internal sealed partial class SegmentEncoder { }
 	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
@@ -366,10 +399,13 @@ namespace DataAccess
 	{
 		internal class QueryModifier { }
 	}
+	internal class StateHolder { }
+	internal class SqlQueryOperation { }
 	internal class StatusHolder { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
 	internal class StreamMarker { }
+	internal class StringConverter { }
 	internal class StringLookup { }
 	internal class StringValueFormula { }
 	internal class SubItemLocator { }
@@ -388,7 +424,9 @@ namespace DataAccess
 	internal class SymmetricStream { }
 	internal class SyncSession { }
 	internal class SyslogSession { }
+	internal sealed partial class TableCodec { }
 	internal class TableInfoMapper { }
+	internal class TableNode { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
@@ -397,6 +435,7 @@ namespace DataAccess
 	internal class TextLineFormatter { }
 	internal class TextPager { }
 	internal class TextRecord { }
+	internal class TextTransformer { }
 	internal class TftpTransfer { }
 	internal class ThrottledStream { }
 	internal class TimedLoader { }
@@ -416,6 +455,7 @@ namespace DataAccess
 	internal class TypeMarkerFour { }
 	internal class TypeMarkerThree { }
 	internal class UnionValueType { }
+	internal class UnsupportedSession { }
 	internal class UserListQuery { }
 	internal class ValueKind { }
 	internal class ValueSet { }
@@ -429,6 +469,7 @@ namespace DataAccess
 	internal class WriterDecorator { }
 	internal class WrappedResultSet { }
 	internal class XmlAggregateList { }
+	internal class XmlEventHandler { }
 	internal class XmlEventWriter { }
 	internal class XmlParserAdapter { }
 	internal class XmlParserBase { }

@@ -94,6 +94,7 @@ namespace MelmeTro.core
 	internal class MIMEDecodeResult { }
 	internal class MIMEEncodeResult { }
 	internal class MimeExportWriter { }
+	internal class MIRORELCaller { }
 	internal class MIRORELXmlNode { }
 	internal class MIRORELXmlWriter { }
 	internal class MySQLSysSchemaQueryEvaluation { }
@@ -140,6 +141,10 @@ namespace MelmeTro.core
 	internal class ValueBuilder { }
 	internal class ViewCommandHandler { }
 	internal class WinCharsetMap { }
+	internal class WrapperResultSet
+	{
+		internal class ColumnIdentifier { }
+	}
 	internal class XmlFlattenNodeList { }
 	internal class XmlStreamCore
 	{
