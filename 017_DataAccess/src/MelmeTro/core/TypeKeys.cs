@@ -95,6 +95,7 @@ namespace MelmeTro.core
 	internal class MIMEDecodeResult { }
 	internal class MIMEEncodeResult { }
 	internal class MimeExportWriter { }
+	internal class MIRORELCaller { }
 	internal class MIRORELXmlNode { }
 	internal class MIRORELXmlWriter { }
 	internal class MySQLSysSchemaQueryEvaluation { }
@@ -141,6 +142,10 @@ namespace MelmeTro.core
 	internal class ValueBuilder { }
 	internal class ViewCommandHandler { }
 	internal class WinCharsetMap { }
+	internal class WrapperResultSet
+	{
+		internal class ColumnIdentifier { }
+	}
 	internal class XmlFlattenNode { }
 	internal class XmlFlattenNodeList { }
 	internal class XmlStreamCore
