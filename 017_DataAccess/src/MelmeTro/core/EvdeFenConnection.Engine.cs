@@ -10,32 +10,6 @@ namespace MelmeTro.core
 	internal abstract partial class EvdeFenConnection
 	{
 		/// <summary>
-		/// The query evaluation the provider configures, else the built-in one (015's
-		/// CreateQueryEvaluation), set on this connection.
-		/// </summary>
-		internal IQueryEvaluation GetQueryEvaluation()
-		{
-			return CreateQueryEvaluation();
-		}
-
-		/// <summary>
-		/// A resolver over the connection's functions for a wrapper that keeps its registrations to
-		/// itself: the connection's resolver for no particular statement.
-		/// </summary>
-		internal IFunctionResolver CreateFunctionResolver()
-		{
-			return GetFunctionResolver(null);
-		}
-
-		/// <summary>
-		/// The id the gateway logs the connection's work under (015's GetConnectionId).
-		/// </summary>
-		internal string GetUserConnectionId()
-		{
-			return GetConnectionId();
-		}
-
-		/// <summary>
 		/// The table's columns read with the given options (the listing CollectColumns makes).
 		/// </summary>
 		internal ColumnInfo[] GetColumnInfo(string catalog, string schema, string table, DataAccess.ProviderOptions2 options)

@@ -41,15 +41,6 @@ namespace MelmeTro.core
         }
 
         /// <summary>
-        /// The scale a type code takes when none is given (TO_SQLSERVER_SCALE): 015's
-        /// SchemaSupport.GetDefaultScale.
-        /// </summary>
-        internal static int GetDefaultScaleForFloats(int typeCode)
-        {
-            return App.Messaging.SchemaSupport.GetDefaultScale(typeCode);
-        }
-
-        /// <summary>
         /// The type code of a script type name (015's SqlMetadataHelper.MapTypeNameToCode).
         /// </summary>
         internal static int GetTypeCode(String typeName)
