@@ -1,10 +1,13 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
-// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows, SqlExpression3 and ValueStore2
-// are also the types of holder fields that only left-out files set or nothing sets (README), and so are
-// ISessionHost, PathTokenizer and ReportNode (of the left-out script engine); WaitHelper is also the type a
-// stream check tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random
-// source it is.
+// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows, ReportWriter3, WriteCursor,
+// ParseNode, SqlExpression3 and ValueStore2 are also the types of holder fields that only left-out files set or
+// nothing sets (README), and so are ISessionHost, PathTokenizer and ReportNode (of the left-out script engine);
+// WaitHelper is also the type a stream check tests for, BufferReader the type of ConnectionHandler2's Options,
+// which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two
+// decoder calls outside the classes whose private random source it is. CodecOptions is also the type of the
+// options the content info elements hand on, which nothing outside them passes. ChainedCodec, SegmentEncoder and
+// TableCodec are partial: their element pieces wait with BufferReader.
 
 namespace DataAccess
 {
@@ -27,6 +30,7 @@ namespace DataAccess
 	internal class AlternateDbFactory { }
 	internal class ArchiveReader { }
 	internal class ArgumentHolder { }
+	internal class ArithmeticFormula { }
 	internal class AssemblyMarker { }
 	internal class AssemblyResolver
 	{
@@ -40,6 +44,7 @@ namespace DataAccess
 	internal class BigEndianHasher { }
 	internal class BinaryExpression2 { }
 	internal class BitStream { }
+	internal class BlockEncoder2 { }
 	internal class BlockEncoder4 { }
 	internal class BlockFormatter { }
 	internal class BufferedFileStream { }
@@ -53,6 +58,7 @@ namespace DataAccess
 	internal class BufferedSocketBase { }
 	internal class BufferedStream { }
 	internal class BufferedTransport { }
+	internal class BufferReader { }
 	internal class BulkRowsManager
 	{
 		internal class RowBatch { }
@@ -61,7 +67,7 @@ namespace DataAccess
 	internal class BulkWriterBase2 { }
 	internal class CachedPage { }
 	internal class CacheResetStatement { }
-	internal class CacheSession { }
+	internal partial class CacheSession { }
 	internal class CacheWarmer { }
 	internal class CertificateHolder2
 	{
@@ -90,6 +96,7 @@ namespace DataAccess
 	internal class ColumnFormula { }
 	internal class ColumnInfoRowMapper { }
 	internal class ColumnKey { }
+	internal class ColumnMetadata { }
 	internal class ColumnTypeDbFactory { }
 	internal class ColumnTypeInfoFunction { }
 	internal class ColumnWriter { }
@@ -118,6 +125,7 @@ namespace DataAccess
 	internal class CursorSerializer { }
 	// CursorSession is also the type the left-out Session casts a parameter to.
 	internal class CursorSession { }
+	internal class CustomerRecord { }
 	internal class DaemonFactory { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
@@ -162,6 +170,7 @@ namespace DataAccess
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
+	internal class FileWriter { }
 	internal class FooterInfo { }
 	internal class FormCloser { }
 	internal class FormulaFunction { }
@@ -171,6 +180,7 @@ namespace DataAccess
 	}
 	internal class ForwardEntry { }
 	internal class ForwardingWriter { }
+	internal class FrameParser { }
 	internal class FunctionResolver { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
@@ -214,6 +224,7 @@ namespace DataAccess
 	internal class ItemStreamReader { }
 	internal class JoinDesc { }
 	internal class JsonBuilder { }
+	internal class JsonParser { }
 	internal class JsonStreamRow { }
 	internal class KerberosClient { }
 	internal class KeyScheduleEntry
@@ -253,6 +264,7 @@ namespace DataAccess
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
 	internal class MySqlDbFactory { }
+	internal class NameValueStatement { }
 	internal class NativeApi
 	{
 		internal class BindParameterDelegate { }
@@ -289,6 +301,7 @@ namespace DataAccess
 	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }
 	internal class ParentTelnetHandler { }
+	internal class ParseNode { }
 	internal class ParseToken { }
 	internal class PartNode { }
 	internal class PassThroughTransform { }
@@ -298,6 +311,7 @@ namespace DataAccess
 	internal class PayloadBuffer { }
 	internal partial class PayloadWriter { }
 	internal class PlainPump { }
+	internal class PlainReader { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
 	internal class ProcedureListQuery { }
@@ -321,9 +335,11 @@ namespace DataAccess
 	internal class ReaderLoader { }
 	internal class ReaderSession { }
 	internal class RecordCursor { }
+	internal class RecordEncoder { }
 	internal class RecordWriter { }
 	internal class ReportFormatter { }
 	internal class ReportNode { }
+	internal class ReportWriter3 { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
 	internal class ResourceLoader { }
@@ -395,6 +411,7 @@ namespace DataAccess
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
 	internal class StreamMarker { }
+	internal class StringConverter { }
 	internal class StringLookup { }
 	internal class StringValueFormula { }
 	internal class SubItemLocator { }
@@ -458,6 +475,7 @@ namespace DataAccess
 	internal class WorkItem { }
 	internal class WriterDecorator { }
 	internal class WrappedResultSet { }
+	internal class WriteCursor { }
 	internal class XmlAggregateList { }
 	internal class XmlEventHandler { }
 	internal class XmlEventWriter { }
