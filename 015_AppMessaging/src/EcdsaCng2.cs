@@ -731,7 +731,7 @@ namespace App.Messaging
 			return this.DeriveConcatKdfManaged(otherKey, hashName, algorithmId, partyUInfo, partyVInfo, suppPubInfo, suppPrivInfo);
 		}
 
-		private static string GetHashName(int algorithm)
+		internal static string GetHashName(int algorithm)
 		{
 			switch (algorithm)
 			{
@@ -1760,7 +1760,7 @@ namespace App.Messaging
 			return output;
 		}
 
-		private static byte[] ComputeTlsPrf(byte[] secret, byte[] label, byte[] seed, int length)
+		internal static byte[] ComputeTlsPrf(byte[] secret, byte[] label, byte[] seed, int length)
 		{
 			byte[] labelAndSeed = seed;
 			if(label != null && label.Length != 0)
