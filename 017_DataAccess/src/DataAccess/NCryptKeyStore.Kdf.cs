@@ -19,5 +19,20 @@ namespace DataAccess
 		{
 			return App.Messaging.EcdsaCng2.ComputeTlsPrf(secret, label, seed, length);
 		}
+
+		/// <summary>
+		/// The hash of the managed derivation for an algorithm id: the HMAC of the named hash for ids 7 to 11 (keyed
+		/// by the caller), else the hash, SHA-1 for an id that names none, as 015's EcdsaCng2.CreateKdfHash
+		/// creates them.
+		/// </summary>
+		private static System.Security.Cryptography.ICryptoTransform ႠႤႨ(int kdf)
+		{
+			string name = ResolveName(kdf);
+			if (kdf >= 7 && kdf <= 11)
+			{
+				return System.Security.Cryptography.KeyedHashAlgorithm.Create("HMAC" + name);
+			}
+			return System.Security.Cryptography.HashAlgorithm.Create(name.Length == 0 ? "SHA1" : name);
+		}
 	}
 }
