@@ -1,8 +1,13 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
-// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
-// holder fields that only left-out files set or nothing sets (README), WaitHelper also the type a stream check
-// tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
+// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows, ReportWriter3, WriteCursor,
+// ParseNode, SqlExpression3 and ValueStore2 are also the types of holder fields that only left-out files set or
+// nothing sets (README), and so are ISessionHost, PathTokenizer and ReportNode (of the left-out script engine);
+// WaitHelper is also the type a stream check tests for, BufferReader the type of ConnectionHandler2's Options,
+// which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two
+// decoder calls outside the classes whose private random source it is. CodecOptions is also the type of the
+// options the content info elements hand on, which nothing outside them passes. ChainedCodec, SegmentEncoder and
+// TableCodec are partial: their element pieces wait with BufferReader.
 
 namespace DataAccess
 {
@@ -27,6 +32,10 @@ namespace DataAccess
 	internal class ArgumentHolder { }
 	internal class ArithmeticFormula { }
 	internal class AssemblyMarker { }
+	internal class AssemblyResolver
+	{
+		internal class ResultHandler { }
+	}
 	internal class AuthSettings { }
 	internal class Base32Tea { }
 	internal class BasePushOptimizer { }
@@ -35,6 +44,7 @@ namespace DataAccess
 	internal class BigEndianHasher { }
 	internal class BinaryExpression2 { }
 	internal class BitStream { }
+	internal class BlockEncoder2 { }
 	internal class BlockEncoder4 { }
 	internal class BlockFormatter { }
 	internal class BufferedFileStream { }
@@ -48,14 +58,16 @@ namespace DataAccess
 	internal class BufferedSocketBase { }
 	internal class BufferedStream { }
 	internal class BufferedTransport { }
+	internal class BufferReader { }
 	internal class BulkRowsManager
 	{
 		internal class RowBatch { }
 	}
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
+	internal class CachedPage { }
 	internal class CacheResetStatement { }
-	internal class CacheSession { }
+	internal partial class CacheSession { }
 	internal class CacheWarmer { }
 	internal class CertificateHolder2
 	{
@@ -63,6 +75,7 @@ namespace DataAccess
 	}
 	internal class CertificateStoreHandler { }
 	internal class ChaCha20Algorithm { }
+	internal sealed partial class ChainedCodec { }
 	internal class ChainedDecoder { }
 	internal partial class ChainedReader { }
 	internal class ChannelHelper { }
@@ -74,6 +87,7 @@ namespace DataAccess
 	internal class ClusterChannel { }
 	internal class CmsPropertyHolder { }
 	internal class CodecHelpers { }
+	internal class CodecOptions { }
 	internal class ColumnBinder
 	{
 		internal class Binding { }
@@ -82,6 +96,7 @@ namespace DataAccess
 	internal class ColumnFormula { }
 	internal class ColumnInfoRowMapper { }
 	internal class ColumnKey { }
+	internal class ColumnMetadata { }
 	internal class ColumnTypeDbFactory { }
 	internal class ColumnTypeInfoFunction { }
 	internal class ColumnWriter { }
@@ -101,6 +116,8 @@ namespace DataAccess
 	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
+	internal class ConnectionSession { }
+	internal class ConnectionSettings2 { }
 	internal class ContainerWriter { }
 	internal class ConversionFunctions { }
 	internal class CryptoRandom { }
@@ -108,6 +125,8 @@ namespace DataAccess
 	internal class CursorSerializer { }
 	// CursorSession is also the type the left-out Session casts a parameter to.
 	internal class CursorSession { }
+	internal class CustomerRecord { }
+	internal class DaemonFactory { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
@@ -136,6 +155,7 @@ namespace DataAccess
 	internal class EncryptedEnvelopeStream { }
 	internal class EncryptedReadStream2 { }
 	internal class EncryptingStream { }
+	internal class EntryCache { }
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
@@ -143,10 +163,14 @@ namespace DataAccess
 	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
+	internal class FeedItemPublisher { }
 	internal class FeedJsonWriter { }
+	internal class FeedParser { }
+	internal class FeedRenderer { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
+	internal class FileWriter { }
 	internal class FooterInfo { }
 	internal class FormCloser { }
 	internal class FormulaFunction { }
@@ -156,6 +180,7 @@ namespace DataAccess
 	}
 	internal class ForwardEntry { }
 	internal class ForwardingWriter { }
+	internal class FrameParser { }
 	internal class FunctionResolver { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
@@ -178,6 +203,7 @@ namespace DataAccess
 	internal class HmacCalculator { }
 	internal class HttpRequest { }
 	internal class ICacheItem { }
+	internal interface IExecutionObserver { }
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateReader { }
@@ -191,10 +217,14 @@ namespace DataAccess
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
+	internal interface IPacketSink { }
+	internal interface ISessionHost { }
 	internal class ItemMarker { }
+	internal class ItemQueue { }
 	internal class ItemStreamReader { }
 	internal class JoinDesc { }
 	internal class JsonBuilder { }
+	internal class JsonParser { }
 	internal class JsonStreamRow { }
 	internal class KerberosClient { }
 	internal class KeyScheduleEntry
@@ -204,6 +234,7 @@ namespace DataAccess
 	internal class KeyTable { }
 	internal class KeyTag { }
 	// Also the marker interface TunnelSession declares; nothing calls through it.
+	internal class KeyValueFilter { }
 	internal interface KeywordMarker { }
 	internal class KillStatement { }
 	internal class ListItemWriter { }
@@ -233,6 +264,7 @@ namespace DataAccess
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
 	internal class MySqlDbFactory { }
+	internal class NameValueStatement { }
 	internal class NativeApi
 	{
 		internal class BindParameterDelegate { }
@@ -269,13 +301,17 @@ namespace DataAccess
 	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }
 	internal class ParentTelnetHandler { }
+	internal class ParseNode { }
 	internal class ParseToken { }
+	internal class PartNode { }
 	internal class PassThroughTransform { }
 	internal class PathResolver { }
+	internal class PathTokenizer { }
 	internal class PatternFilter { }
 	internal class PayloadBuffer { }
 	internal partial class PayloadWriter { }
 	internal class PlainPump { }
+	internal class PlainReader { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
 	internal class ProcedureListQuery { }
@@ -289,6 +325,7 @@ namespace DataAccess
 	internal class ProxySettings { }
 	internal class PsClientEventAdapter { }
 	internal class PseudoRandomGenerator { }
+	internal class QueryBuilder { }
 	internal class QueryCommand4 { }
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
@@ -298,15 +335,20 @@ namespace DataAccess
 	internal class ReaderLoader { }
 	internal class ReaderSession { }
 	internal class RecordCursor { }
+	internal class RecordEncoder { }
 	internal class RecordWriter { }
 	internal class ReportFormatter { }
+	internal class ReportNode { }
+	internal class ReportWriter3 { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
 	internal class ResourceLoader { }
 	internal class ResourceLoader2 { }
 	internal class ResourceMarker { }
+	internal class ResponseBuilder { }
 	internal class ResponseStream { }
 	internal class ResultCursor2 { }
+	internal class ResultRowProcessor { }
 	internal class ResultSetCacheRows { }
 	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
@@ -323,7 +365,7 @@ namespace DataAccess
 	internal class SecureSession2 { }
 	internal class SeekableCursor { }
 	internal class SeekableStream { }
-	internal class SegmentEncoder { }
+	internal sealed partial class SegmentEncoder { }
 	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
@@ -331,6 +373,7 @@ namespace DataAccess
 	internal class SessionHandler4 { }
 	// Also the owner type TunnelSession tests its owner against (and keeps in its decrypt context);
 	// nothing implements it.
+	internal class SessionHandler5 { }
 	internal interface SessionOwner { }
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
@@ -342,12 +385,14 @@ namespace DataAccess
 	internal class SignedKeyDecoder { }
 	internal class SinkForwarder { }
 	internal class SmimeCipherStream { }
+	internal class SmimeProcessor { }
 	internal class SmimeSession { }
 	internal class SocketConnection2
 	{
 		internal class CallbackState { }
 	}
 	internal class SocketTransfer { }
+	internal class SourceColumn { }
 	internal class SpInfoRowMapper { }
 	internal class Source { }
 	internal class SpecializedWindowFunction { }
@@ -359,7 +404,9 @@ namespace DataAccess
 	{
 		internal class QueryModifier { }
 	}
+	internal class SqlExpression3 { }
 	internal class StateHolder { }
+	internal class SqlQueryOperation { }
 	internal class StatusHolder { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
@@ -383,7 +430,9 @@ namespace DataAccess
 	internal class SymmetricStream { }
 	internal class SyncSession { }
 	internal class SyslogSession { }
+	internal sealed partial class TableCodec { }
 	internal class TableInfoMapper { }
+	internal class TableNode { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
@@ -392,6 +441,7 @@ namespace DataAccess
 	internal class TextLineFormatter { }
 	internal class TextPager { }
 	internal class TextRecord { }
+	internal class TextTransformer { }
 	internal class TftpTransfer { }
 	internal class ThrottledStream { }
 	internal class TimedLoader { }
@@ -411,10 +461,12 @@ namespace DataAccess
 	internal class TypeMarkerFour { }
 	internal class TypeMarkerThree { }
 	internal class UnionValueType { }
+	internal class UnsupportedSession { }
 	internal class UserListQuery { }
 	internal class ValueKind { }
 	internal class ValueSet { }
 	internal class ValueStore { }
+	internal class ValueStore2 { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
 	internal class WaitHelper { }
@@ -423,7 +475,9 @@ namespace DataAccess
 	internal class WorkItem { }
 	internal class WriterDecorator { }
 	internal class WrappedResultSet { }
+	internal class WriteCursor { }
 	internal class XmlAggregateList { }
+	internal class XmlEventHandler { }
 	internal class XmlEventWriter { }
 	internal class XmlParserAdapter { }
 	internal class XmlParserBase { }

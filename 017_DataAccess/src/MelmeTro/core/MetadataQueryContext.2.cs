@@ -88,9 +88,9 @@ namespace MelmeTro.core
 					// Reached when the updated-row list is null or empty; the bulk manager and
 					// result set are disposed when the loop ends.
 					dynamic description = "Committed";
-					using (dynamic databulkManager = _db.GetBulkRowsManager())
+					using (dynamic databulkManager = _db.GetPropertyReader())
 					{
-						using (dynamic resultSet = ((BulkRowsManager)databulkManager).GetResultSet(Constants.Default))
+						using (dynamic resultSet = ((App.Messaging.BulkRowsTable)databulkManager).QueryRows(Constants.Default))
 						{
 							bool attr_update = false;
 							ColumnCollection columns = new ColumnCollection((dynamic)resultSet.GetMetadata());

@@ -1,6 +1,7 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. IBulkTransfer and IConnectionPoolEvents
-// are also the types of holder fields that nothing sets (BatchTransferHelper, PoolEntryLoader).
+// are also the types of holder fields that nothing sets (BatchTransferHelper, PoolEntryLoader), as is
+// XmlFlattenNode (MIRORELInfoContext.ScanState, ProtocolSession4's ContextState).
 
 namespace MelmeTro.core
 {
@@ -131,7 +132,6 @@ namespace MelmeTro.core
 	internal class StateStore { }
 	internal class StatusWriter { }
 	internal class StringTableAnchor { }
-	internal class TDSSqlModifier { }
 	internal class TeaCipher3 { }
 	internal class TypeAnchor1 { }
 	internal class TypeAnchor2 { }
@@ -141,6 +141,11 @@ namespace MelmeTro.core
 	internal class ValueBuilder { }
 	internal class ViewCommandHandler { }
 	internal class WinCharsetMap { }
+	internal class WrapperResultSet
+	{
+		internal class ColumnIdentifier { }
+	}
+	internal class XmlFlattenNode { }
 	internal class XmlFlattenNodeList { }
 	internal class XmlStreamCore
 	{
