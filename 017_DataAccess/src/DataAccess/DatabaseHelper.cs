@@ -3,7 +3,7 @@ namespace DataAccess
 	/// <summary>
 	/// An encoding and the offset in it where streamed content continues.
 	/// </summary>
-	internal sealed class DatabaseHelper
+	internal sealed partial class DatabaseHelper
 	{
 		internal byte[] Buffer;
 		internal int Position;
