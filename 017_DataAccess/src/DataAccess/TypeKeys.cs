@@ -1,8 +1,13 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
-// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows, ReportWriter3 and WriteCursor
-// are also the types of holder fields that only left-out files set or nothing sets (README), WaitHelper also the
-// type a stream check tests for. CryptoRandom is the key of two decoder calls outside the classes whose private random source it is.
+// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows, ReportWriter3, WriteCursor and
+// ParseNode are also the types of holder fields that only left-out files set or nothing sets (README), and so are
+// ErrorReporter, ISessionHost, PathTokenizer, QueryBuilder, ReportNode, RequestQueue and XmlEventHandler (of the
+// left-out script engine); WaitHelper is also the type a stream check tests for, BufferReader the type of
+// ConnectionHandler2's Options, which nothing sets, NameValueStatement the type a statement's kind is told by.
+// CryptoRandom is the key of two decoder calls outside the classes whose private random source it is. CodecOptions
+// is also the type of the options the content info elements hand on, which nothing outside them passes.
+// ChainedCodec, SegmentEncoder and TableCodec are partial: their element pieces wait with BufferReader.
 
 namespace DataAccess
 {
@@ -25,7 +30,12 @@ namespace DataAccess
 	internal class AlternateDbFactory { }
 	internal class ArchiveReader { }
 	internal class ArgumentHolder { }
+	internal class ArithmeticFormula { }
 	internal class AssemblyMarker { }
+	internal class AssemblyResolver
+	{
+		internal class ResultHandler { }
+	}
 	internal class AuthSettings { }
 	internal class Base32Tea { }
 	internal class BasePushOptimizer { }
@@ -34,6 +44,7 @@ namespace DataAccess
 	internal class BigEndianHasher { }
 	internal class BinaryExpression2 { }
 	internal class BitStream { }
+	internal class BlockEncoder2 { }
 	internal class BlockEncoder4 { }
 	internal class BlockFormatter { }
 	internal class BufferedFileStream { }
@@ -47,12 +58,14 @@ namespace DataAccess
 	internal class BufferedSocketBase { }
 	internal class BufferedStream { }
 	internal class BufferedTransport { }
+	internal class BufferReader { }
 	internal class BulkRowsManager
 	{
 		internal class RowBatch { }
 	}
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
+	internal class CachedPage { }
 	internal class CacheResetStatement { }
 	internal partial class CacheSession { }
 	internal class CacheWarmer { }
@@ -62,6 +75,7 @@ namespace DataAccess
 	}
 	internal class CertificateStoreHandler { }
 	internal class ChaCha20Algorithm { }
+	internal sealed partial class ChainedCodec { }
 	internal class ChainedDecoder { }
 	internal partial class ChainedReader { }
 	internal class ChannelHelper { }
@@ -73,6 +87,7 @@ namespace DataAccess
 	internal class ClusterChannel { }
 	internal class CmsPropertyHolder { }
 	internal class CodecHelpers { }
+	internal class CodecOptions { }
 	internal class ColumnBinder
 	{
 		internal class Binding { }
@@ -81,6 +96,7 @@ namespace DataAccess
 	internal class ColumnFormula { }
 	internal class ColumnInfoRowMapper { }
 	internal class ColumnKey { }
+	internal class ColumnMetadata { }
 	internal class ColumnTypeDbFactory { }
 	internal class ColumnTypeInfoFunction { }
 	internal class ColumnWriter { }
@@ -100,6 +116,8 @@ namespace DataAccess
 	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
+	internal class ConnectionSession { }
+	internal class ConnectionSettings2 { }
 	internal class ContainerWriter { }
 	internal class ConversionFunctions { }
 	internal class CryptoRandom { }
@@ -108,7 +126,6 @@ namespace DataAccess
 	// CursorSession is also the type the left-out Session casts a parameter to.
 	internal class CursorSession { }
 	internal class CustomerRecord { }
-	internal class CustomHashAlgorithm { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
@@ -137,17 +154,22 @@ namespace DataAccess
 	internal class EncryptedEnvelopeStream { }
 	internal class EncryptedReadStream2 { }
 	internal class EncryptingStream { }
+	internal class EntryCache { }
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
+	internal class ErrorReporter { }
 	internal class ErrorTable { }
 	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
 	internal class FeedJsonWriter { }
+	internal class FeedParser { }
+	internal class FeedRenderer { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
+	internal class FileWriter { }
 	internal class FooterInfo { }
 	internal class FormCloser { }
 	internal class FormulaFunction { }
@@ -157,6 +179,7 @@ namespace DataAccess
 	}
 	internal class ForwardEntry { }
 	internal class ForwardingWriter { }
+	internal class FrameParser { }
 	internal class FunctionResolver { }
 	internal class GroupEntity { }
 	internal class HandlerRegistry
@@ -179,6 +202,7 @@ namespace DataAccess
 	internal class HmacCalculator { }
 	internal class HttpRequest { }
 	internal class ICacheItem { }
+	internal interface IExecutionObserver { }
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateReader { }
@@ -192,10 +216,14 @@ namespace DataAccess
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
+	internal interface IPacketSink { }
+	internal interface ISessionHost { }
 	internal class ItemMarker { }
+	internal class ItemQueue { }
 	internal class ItemStreamReader { }
 	internal class JoinDesc { }
 	internal class JsonBuilder { }
+	internal class JsonParser { }
 	internal class JsonStreamRow { }
 	internal class KerberosClient { }
 	internal class KeyScheduleEntry
@@ -205,6 +233,7 @@ namespace DataAccess
 	internal class KeyTable { }
 	internal class KeyTag { }
 	// Also the marker interface TunnelSession declares; nothing calls through it.
+	internal class KeyValueFilter { }
 	internal interface KeywordMarker { }
 	internal class KillStatement { }
 	internal class ListItemWriter { }
@@ -234,6 +263,7 @@ namespace DataAccess
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
 	internal class MySqlDbFactory { }
+	internal class NameValueStatement { }
 	internal class NativeApi
 	{
 		internal class BindParameterDelegate { }
@@ -270,12 +300,17 @@ namespace DataAccess
 	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }
 	internal class ParentTelnetHandler { }
+	internal class ParseNode { }
 	internal class ParseToken { }
+	internal class PartNode { }
 	internal class PassThroughTransform { }
+	internal class PathResolver { }
+	internal class PathTokenizer { }
 	internal class PatternFilter { }
 	internal class PayloadBuffer { }
 	internal partial class PayloadWriter { }
 	internal class PlainPump { }
+	internal class PlainReader { }
 	internal class PooledHTTPS { }
 	internal class PrimaryEncoder { }
 	internal class ProcedureListQuery { }
@@ -289,6 +324,7 @@ namespace DataAccess
 	internal class ProxySettings { }
 	internal class PsClientEventAdapter { }
 	internal class PseudoRandomGenerator { }
+	internal class QueryBuilder { }
 	internal class QueryCommand4 { }
 	internal class QueryNode { }
 	internal class QueryTokenizer { }
@@ -298,16 +334,21 @@ namespace DataAccess
 	internal class ReaderLoader { }
 	internal class ReaderSession { }
 	internal class RecordCursor { }
+	internal class RecordEncoder { }
 	internal class RecordWriter { }
 	internal class ReportFormatter { }
+	internal class ReportNode { }
 	internal class ReportWriter3 { }
+	internal class RequestQueue { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
 	internal class ResourceLoader { }
 	internal class ResourceLoader2 { }
 	internal class ResourceMarker { }
+	internal class ResponseBuilder { }
 	internal class ResponseStream { }
 	internal class ResultCursor2 { }
+	internal class ResultRowProcessor { }
 	internal class ResultSetCacheRows { }
 	internal class ResultSetExporter { }
 	internal class ResultSetExporter2 { }
@@ -324,7 +365,7 @@ namespace DataAccess
 	internal class SecureSession2 { }
 	internal class SeekableCursor { }
 	internal class SeekableStream { }
-	internal class SegmentEncoder { }
+	internal sealed partial class SegmentEncoder { }
 	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
@@ -360,10 +401,13 @@ namespace DataAccess
 	{
 		internal class QueryModifier { }
 	}
+	internal class StateHolder { }
+	internal class SqlQueryOperation { }
 	internal class StatusHolder { }
 	internal class StreamCursor { }
 	internal class StreamDecoder { }
 	internal class StreamMarker { }
+	internal class StringConverter { }
 	internal class StringLookup { }
 	internal class StringValueFormula { }
 	internal class SubItemLocator { }
@@ -382,7 +426,9 @@ namespace DataAccess
 	internal class SymmetricStream { }
 	internal class SyncSession { }
 	internal class SyslogSession { }
+	internal sealed partial class TableCodec { }
 	internal class TableInfoMapper { }
+	internal class TableNode { }
 	internal class TaggedEntry { }
 	internal class TaggedRange { }
 	internal class TdsRecord { }
@@ -391,6 +437,7 @@ namespace DataAccess
 	internal class TextLineFormatter { }
 	internal class TextPager { }
 	internal class TextRecord { }
+	internal class TextTransformer { }
 	internal class TftpTransfer { }
 	internal class ThrottledStream { }
 	internal class TimedLoader { }
@@ -410,6 +457,7 @@ namespace DataAccess
 	internal class TypeMarkerFour { }
 	internal class TypeMarkerThree { }
 	internal class UnionValueType { }
+	internal class UnsupportedSession { }
 	internal class UserListQuery { }
 	internal class ValueKind { }
 	internal class ValueSet { }
@@ -424,6 +472,7 @@ namespace DataAccess
 	internal class WrappedResultSet { }
 	internal class WriteCursor { }
 	internal class XmlAggregateList { }
+	internal class XmlEventHandler { }
 	internal class XmlEventWriter { }
 	internal class XmlParserAdapter { }
 	internal class XmlParserBase { }

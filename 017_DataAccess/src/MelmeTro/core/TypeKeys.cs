@@ -94,6 +94,7 @@ namespace MelmeTro.core
 	internal class MIMEDecodeResult { }
 	internal class MIMEEncodeResult { }
 	internal class MimeExportWriter { }
+	internal class MIRORELCaller { }
 	internal class MIRORELXmlNode { }
 	internal class MIRORELXmlWriter { }
 	internal class MySQLSysSchemaQueryEvaluation { }
@@ -130,7 +131,6 @@ namespace MelmeTro.core
 	internal class StateStore { }
 	internal class StatusWriter { }
 	internal class StringTableAnchor { }
-	internal class TDSSqlModifier { }
 	internal class TeaCipher3 { }
 	internal class TypeAnchor1 { }
 	internal class TypeAnchor2 { }
@@ -140,6 +140,10 @@ namespace MelmeTro.core
 	internal class ValueBuilder { }
 	internal class ViewCommandHandler { }
 	internal class WinCharsetMap { }
+	internal class WrapperResultSet
+	{
+		internal class ColumnIdentifier { }
+	}
 	internal class XmlFlattenNodeList { }
 	internal class XmlStreamCore
 	{
