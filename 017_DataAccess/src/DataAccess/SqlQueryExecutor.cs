@@ -94,7 +94,7 @@ namespace DataAccess
             // This path is taken only when the connection property read above is false; here the
             // criteria may be rewritten, and the query is replaced only when Modify reports a
             // change.
-            if (new ADOCriteriaModifier(_preparedSchemas, GetTable(), true).Modify(_query))
+            if (new App.Messaging.WhereClauseColumnFilter(_dataConnection.ResolveStatementColumns(_query.GetStatement()), GetTable(), true).Modify(_query))
             {
                 UpdateQuery(_query);
             }
