@@ -8,7 +8,7 @@ namespace App.Messaging {
 	/// the connection's property synchronizer. Every table name passes through ResolveTable first,
 	/// so any "#" suffix is removed before SQL is built.
 	/// </summary>
-	internal class BulkRowsTable {
+	internal class BulkRowsTable : System.IDisposable {
 		/// <summary>
 		/// Default Results Table Name
 		/// </summary>
@@ -388,6 +388,11 @@ namespace App.Messaging {
 		}
 
 		public void Close2() {
+		}
+
+		// 017's metadata context disposes of the manager it asks for (using).
+		public void Dispose() {
+			Close2();
 		}
 
 

@@ -1,13 +1,13 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
-// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows, ReportWriter3, WriteCursor and
-// ParseNode are also the types of holder fields that only left-out files set or nothing sets (README), and so are
-// ErrorReporter, ISessionHost, PathTokenizer, QueryBuilder, ReportNode, RequestQueue and XmlEventHandler (of the
-// left-out script engine); WaitHelper is also the type a stream check tests for, BufferReader the type of
-// ConnectionHandler2's Options, which nothing sets, NameValueStatement the type a statement's kind is told by.
-// CryptoRandom is the key of two decoder calls outside the classes whose private random source it is. CodecOptions
-// is also the type of the options the content info elements hand on, which nothing outside them passes.
-// ChainedCodec, SegmentEncoder and TableCodec are partial: their element pieces wait with BufferReader.
+// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows, ReportWriter3, WriteCursor,
+// ParseNode, SqlExpression3 and ValueStore2 are also the types of holder fields that only left-out files set or
+// nothing sets (README), and so are ISessionHost, PathTokenizer and ReportNode (of the left-out script engine);
+// WaitHelper is also the type a stream check tests for, BufferReader the type of ConnectionHandler2's Options,
+// which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two
+// decoder calls outside the classes whose private random source it is. CodecOptions is also the type of the
+// options the content info elements hand on, which nothing outside them passes. ChainedCodec, SegmentEncoder and
+// TableCodec are partial: their element pieces wait with BufferReader.
 
 namespace DataAccess
 {
@@ -126,6 +126,7 @@ namespace DataAccess
 	// CursorSession is also the type the left-out Session casts a parameter to.
 	internal class CursorSession { }
 	internal class CustomerRecord { }
+	internal class DaemonFactory { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
@@ -158,11 +159,11 @@ namespace DataAccess
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
-	internal class ErrorReporter { }
 	internal class ErrorTable { }
 	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
+	internal class FeedItemPublisher { }
 	internal class FeedJsonWriter { }
 	internal class FeedParser { }
 	internal class FeedRenderer { }
@@ -213,6 +214,7 @@ namespace DataAccess
 		internal class Entry { }
 	}
 	internal class InnerStream2 { }
+	internal class InputStream { }
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
@@ -339,7 +341,6 @@ namespace DataAccess
 	internal class ReportFormatter { }
 	internal class ReportNode { }
 	internal class ReportWriter3 { }
-	internal class RequestQueue { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
 	internal class ResourceLoader { }
@@ -373,6 +374,7 @@ namespace DataAccess
 	internal class SessionHandler4 { }
 	// Also the owner type TunnelSession tests its owner against (and keeps in its decrypt context);
 	// nothing implements it.
+	internal class SessionHandler5 { }
 	internal interface SessionOwner { }
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
@@ -384,12 +386,14 @@ namespace DataAccess
 	internal class SignedKeyDecoder { }
 	internal class SinkForwarder { }
 	internal class SmimeCipherStream { }
+	internal class SmimeProcessor { }
 	internal class SmimeSession { }
 	internal class SocketConnection2
 	{
 		internal class CallbackState { }
 	}
 	internal class SocketTransfer { }
+	internal class SourceColumn { }
 	internal class SpInfoRowMapper { }
 	internal class Source { }
 	internal class SpecializedWindowFunction { }
@@ -401,6 +405,7 @@ namespace DataAccess
 	{
 		internal class QueryModifier { }
 	}
+	internal class SqlExpression3 { }
 	internal class StateHolder { }
 	internal class SqlQueryOperation { }
 	internal class StatusHolder { }
@@ -462,6 +467,7 @@ namespace DataAccess
 	internal class ValueKind { }
 	internal class ValueSet { }
 	internal class ValueStore { }
+	internal class ValueStore2 { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
 	internal class WaitHelper { }
