@@ -2,7 +2,7 @@ using System.Threading;
 
 namespace DataAccess
 {
-	internal sealed class PageCursor
+	internal sealed partial class PageCursor
 	{
 		private int value;
 

@@ -6,7 +6,7 @@ namespace DataAccess {
     /// Builds another fixed row of settings with the same pattern as the extended builder, but with
     /// fewer attributes.
     /// </summary>
-    internal sealed class TagItemBuilder : ItemBuilder {
+    internal sealed partial class TagItemBuilder : ItemBuilder {
         public override MIRORELItem BuildItem() {
             object item = null;
             WithAttribute(MelmeTro.Formatters.toitalic.Ⴃ(991515017, '\u0015', 4), ReturnValueCommand.DecodeTableEntry(1079453431, 23, 2, 10L));

@@ -4,7 +4,7 @@ namespace EvdeFen.Sql
 	/// MERGE INTO target USING source ON condition WHEN MATCHED THEN UPDATE SET ... | DELETE
 	/// WHEN NOT MATCHED THEN INSERT (columns) VALUES (...).
 	/// </summary>
-	public class SqlMergeStatement : SqlStatement
+	public partial class SqlMergeStatement : SqlStatement
 	{
 		private SqlTable source;
 		private SqlConditionNode condition;

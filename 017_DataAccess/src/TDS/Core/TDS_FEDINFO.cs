@@ -1,6 +1,6 @@
 namespace TDS.Core
 {
-	public class TDS_FEDINFO : TDS_Token
+	public partial class TDS_FEDINFO : TDS_Token
 	{
 		public string spn;
 		public string stsurl;
