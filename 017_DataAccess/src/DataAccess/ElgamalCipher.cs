@@ -190,7 +190,7 @@ namespace DataAccess
       {
         this.SetKeySize(keySize);
         state.Header.Clear();
-        KeyMaterial parameters = state.Header.ExportKey(true, false);
+        KeyMaterial parameters = state.Header.GetKeyMaterial(true, false);
         state.Input.ApplyState(parameters);
       }
       catch (CryptographicException ex)

@@ -126,6 +126,7 @@ namespace MelmeTro.core
 	internal class SQLBrokerCliConfig { }
 	internal class SQLBrokerConfigBase { }
 	internal class SqlInfoCollection { }
+	internal class SQLStandardDialect { }
 	internal class SqlTokenizerImpl { }
 	internal class StateStore { }
 	internal class StatusWriter { }
