@@ -84,7 +84,7 @@ namespace DataAccess
             bool flag = _dataConnection.GetConnectionPropertyAsBoolean(ResponseParser.DecodeStringAlternate(4, 333528016, 'Ì'), true);
             if (flag)
             {
-                BatchState = GetInsertRowMode(ColumnMetadata(), _query.GetStatement());
+                BatchState = GetInsertRowMode(Ⴈ(), _query.GetStatement());
                 return;
             }
             if (null == _preparedSchemas)
@@ -179,7 +179,7 @@ namespace DataAccess
             {
                 return 0;
             }
-            if (_dataConnection.GetQueryEvaluation().CanExecuteCUD(new SQLQuery(_query, _commandType, (string)null, (string)null)).GetResultInfo() == ResultInfo.Complete)
+            if (_dataConnection.CreateQueryEvaluation().CanExecute(new SQLQuery(_query, _commandType, (string)null, (string)null)).GetResultInfo() == ResultInfo.Complete)
             {
                 return 0;
             }
@@ -297,7 +297,7 @@ namespace DataAccess
         {
             ItemCollectionBase<ColumnInfo> mQ;
             mQ = new ColumnCollection();
-            object columns = LoadColumnInfo(ColumnMetadata());
+            object columns = LoadColumnInfo(Ⴈ());
             foreach (ColumnInfo info in (ColumnInfo[])columns)
             {
                 if (info.GetIsKey())
@@ -358,7 +358,7 @@ namespace DataAccess
         {
             object str;
             object cols = new SqlCollection<SqlColumn>();
-            object columns = LoadColumnInfo(ColumnMetadata());
+            object columns = LoadColumnInfo(Ⴈ());
             foreach (ColumnInfo info2 in (ColumnInfo[])columns)
             {
                 object s = info2.GetColumnName();
@@ -652,7 +652,7 @@ namespace DataAccess
         private IResultSet UpdateInBulk(IResultSet rowsToInsert)
         {
             object resultSet;
-            object bulk = _dataConnection.GetBulkRowsManager();
+            object bulk = _dataConnection.GetPropertyReader();
             try
             {
                 ColumnInfo[] tableCols = (ColumnInfo[])rowsToInsert.GetMetadata();
@@ -660,7 +660,7 @@ namespace DataAccess
                 ColumnInfo[] pkCols = GetTempTableColumns(selCols,
                                    _dataConnection.GetColumns(_table.GetCatalog(),
                                        _table.GetSchema(), _table.GetName()));
-                ((BulkRowsManager)bulk).CreateTable(_table, pkCols);
+                ((App.Messaging.BulkRowsTable)bulk).CreateTable(_table, pkCols);
                 object converter = _dataConnection.GetServerTypeConverter();
                 JavaHashtable tableKeyHashtable = new JavaHashtable();
                 JavaVector valCols = new JavaVector();
@@ -686,7 +686,7 @@ namespace DataAccess
                     }
                     bulkRow.SetKeyIndex(tableKeyHashtable);
                     bulkRow.SetValues(vals2);
-                    ((BulkRowsManager)bulk).InsertRows(_table, bulkRow);
+                    ((App.Messaging.BulkRowsTable)bulk).InsertRow(_table, bulkRow);
                     valsCount++;
                 }
                 // No matching rows means nothing is sent; one row skips the temporary table and
@@ -697,7 +697,7 @@ namespace DataAccess
                 }
                 else if (valsCount == 1)
                 {
-                    ((BulkRowsManager)bulk).DropTable(_table);
+                    ((App.Messaging.BulkRowsTable)bulk).DropTable(_table);
                     resultSet = UpdateRows(rowsToInsert, vals);
                 }
                 else
@@ -709,8 +709,8 @@ namespace DataAccess
             }
             finally
             {
-                ((BulkRowsManager)bulk).DropTable(_table);
-                ((BulkRowsManager)bulk).Close();
+                ((App.Messaging.BulkRowsTable)bulk).DropTable(_table);
+                ((App.Messaging.BulkRowsTable)bulk).Close2();
             }
             return (IResultSet)resultSet;
         }

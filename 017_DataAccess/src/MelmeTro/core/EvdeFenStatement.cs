@@ -22,6 +22,13 @@ namespace MelmeTro.core
 		internal JavaHashtable<string, ColumnCollection> _preparedSchemas;
 		protected internal bool _enableAccessibilityConstraint;
 		protected internal bool _alwaysEmptyResult;
+		// Nothing sets these three (nor 015's StatementBase label and context values, their twins):
+		// the staging table stays, the batch id and every context value read null.
+		protected internal bool _dropMemoryTable;
+		internal string _batchId;
+		internal JavaHashtable<string, object> _contextData = new JavaHashtable<string, object>();
+		// When Execute began, in Unix milliseconds (015's StartTicks).
+		protected internal long queryStartTime;
 		private IDataAccess sharedDataContext;
 		private IResultSet result;
 
@@ -33,6 +40,7 @@ namespace MelmeTro.core
 		public virtual IResultSet Execute(QueryParameterCollection parameters)
 		{
 			_commandParameters = parameters;
+			queryStartTime = DataAccess.TimeHelper.GetUnixTimeMilliseconds();
 			try
 			{
 				OnVerifyConnectionPresentAndOpen();
@@ -209,6 +217,24 @@ namespace MelmeTro.core
 		public void SetSharedDataContext(IDataAccess dataAccess)
 		{
 			sharedDataContext = dataAccess;
+		}
+
+		protected internal string GetBatchId()
+		{
+			return _batchId;
+		}
+
+		protected internal object GetContextData(string name)
+		{
+			return _contextData.Get(name.ToLower());
+		}
+
+		/// <summary>
+		/// The table metadata the statement's column lookups read: the connection's columns.
+		/// </summary>
+		protected internal IDataMetadata Ⴈ()
+		{
+			return new DataAccess.MetadataProvider(_dataConnection);
 		}
 
 		protected internal bool GetNewBatchOption(string name)
