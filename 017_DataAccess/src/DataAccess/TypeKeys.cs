@@ -1,13 +1,13 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. ChainedReader, ConnectionConfig4,
-// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer and ResultSetCacheRows are also the types of
-// holder fields that only left-out files set or nothing sets (README), and so are ErrorReporter, ISessionHost,
-// PathTokenizer, QueryBuilder, ReportNode, RequestQueue and XmlEventHandler (of the left-out script engine);
+// DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows, ReportWriter3, WriteCursor,
+// ParseNode, SqlExpression3 and ValueStore2 are also the types of holder fields that only left-out files set or
+// nothing sets (README), and so are ISessionHost, PathTokenizer and ReportNode (of the left-out script engine);
 // WaitHelper is also the type a stream check tests for, BufferReader the type of ConnectionHandler2's Options,
-// which nothing sets. CryptoRandom is the key of two decoder calls outside the classes whose private random
-// source it is. CodecOptions is also the type of the options the content info elements hand on, which nothing
-// outside them passes. ChainedCodec, SegmentEncoder and TableCodec are partial: their element pieces wait with
-// BufferReader.
+// which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two
+// decoder calls outside the classes whose private random source it is. CodecOptions is also the type of the
+// options the content info elements hand on, which nothing outside them passes. ChainedCodec, SegmentEncoder and
+// TableCodec are partial: their element pieces wait with BufferReader.
 
 namespace DataAccess
 {
@@ -67,7 +67,7 @@ namespace DataAccess
 	internal class BulkWriterBase2 { }
 	internal class CachedPage { }
 	internal class CacheResetStatement { }
-	internal class CacheSession { }
+	internal partial class CacheSession { }
 	internal class CacheWarmer { }
 	internal class CertificateHolder2
 	{
@@ -125,6 +125,8 @@ namespace DataAccess
 	internal class CursorSerializer { }
 	// CursorSession is also the type the left-out Session casts a parameter to.
 	internal class CursorSession { }
+	internal class CustomerRecord { }
+	internal class DaemonFactory { }
 	internal class DaemonMetadataProvider { }
 	internal class DataConfig { }
 	internal class DataConnection { }
@@ -157,11 +159,11 @@ namespace DataAccess
 	internal class EntryList { }
 	internal class ErrorInfo { }
 	internal class ErrorMessages2 { }
-	internal class ErrorReporter { }
 	internal class ErrorTable { }
 	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
+	internal class FeedItemPublisher { }
 	internal class FeedJsonWriter { }
 	internal class FeedParser { }
 	internal class FeedRenderer { }
@@ -212,6 +214,7 @@ namespace DataAccess
 		internal class Entry { }
 	}
 	internal class InnerStream2 { }
+	internal class InputStream { }
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
@@ -222,6 +225,7 @@ namespace DataAccess
 	internal class ItemStreamReader { }
 	internal class JoinDesc { }
 	internal class JsonBuilder { }
+	internal class JsonParser { }
 	internal class JsonStreamRow { }
 	internal class KerberosClient { }
 	internal class KeyScheduleEntry
@@ -261,6 +265,7 @@ namespace DataAccess
 	internal class MultiQueryPageProvider { }
 	internal class MultiStageDecoder { }
 	internal class MySqlDbFactory { }
+	internal class NameValueStatement { }
 	internal class NativeApi
 	{
 		internal class BindParameterDelegate { }
@@ -297,6 +302,7 @@ namespace DataAccess
 	internal class ParameterSet { }
 	internal class ParameterTypeMarker { }
 	internal class ParentTelnetHandler { }
+	internal class ParseNode { }
 	internal class ParseToken { }
 	internal class PartNode { }
 	internal class PassThroughTransform { }
@@ -334,7 +340,7 @@ namespace DataAccess
 	internal class RecordWriter { }
 	internal class ReportFormatter { }
 	internal class ReportNode { }
-	internal class RequestQueue { }
+	internal class ReportWriter3 { }
 	internal class ResourceAnchor { }
 	internal class ResourceHolder { }
 	internal class ResourceLoader { }
@@ -368,6 +374,7 @@ namespace DataAccess
 	internal class SessionHandler4 { }
 	// Also the owner type TunnelSession tests its owner against (and keeps in its decrypt context);
 	// nothing implements it.
+	internal class SessionHandler5 { }
 	internal interface SessionOwner { }
 	internal class SettingsSchemaMarker { }
 	internal class SessionInfo2 { }
@@ -379,12 +386,14 @@ namespace DataAccess
 	internal class SignedKeyDecoder { }
 	internal class SinkForwarder { }
 	internal class SmimeCipherStream { }
+	internal class SmimeProcessor { }
 	internal class SmimeSession { }
 	internal class SocketConnection2
 	{
 		internal class CallbackState { }
 	}
 	internal class SocketTransfer { }
+	internal class SourceColumn { }
 	internal class SpInfoRowMapper { }
 	internal class Source { }
 	internal class SpecializedWindowFunction { }
@@ -396,6 +405,7 @@ namespace DataAccess
 	{
 		internal class QueryModifier { }
 	}
+	internal class SqlExpression3 { }
 	internal class StateHolder { }
 	internal class SqlQueryOperation { }
 	internal class StatusHolder { }
@@ -457,6 +467,7 @@ namespace DataAccess
 	internal class ValueKind { }
 	internal class ValueSet { }
 	internal class ValueStore { }
+	internal class ValueStore2 { }
 	internal class ValueTag { }
 	internal class ValueWriter { }
 	internal class WaitHelper { }
@@ -465,6 +476,7 @@ namespace DataAccess
 	internal class WorkItem { }
 	internal class WriterDecorator { }
 	internal class WrappedResultSet { }
+	internal class WriteCursor { }
 	internal class XmlAggregateList { }
 	internal class XmlEventHandler { }
 	internal class XmlEventWriter { }
