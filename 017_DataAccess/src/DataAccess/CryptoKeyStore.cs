@@ -325,7 +325,7 @@ namespace DataAccess
             {
                 throw new ProtocolException(278, StringResolver.DecodeString(5L, null, 994094683, 7));
             }
-            byte[] encrypted = CryptoHelper.DecryptAsymmetric(this.GetPublicRsaParameters(key), data, false);
+            byte[] encrypted = CryptoHelper.EncryptAsymmetric(this.GetPublicRsaParameters(key), data, false);
             int length = encrypted.Length;
             if (IsAtLeastVersion769())
             {
@@ -342,7 +342,7 @@ namespace DataAccess
                 throw new ProtocolException(278, StringResolver.DecodeString(13L, null, 994094684, 0));
             }
             RSAParameters parameters = this.HasLargeRsaKey() ? GetSharedRsaParameters() : this.GetPrivateRsaParameters(key);
-            return TrimLeadingZero(CryptoHelper.EncryptAsymmetric(parameters, data, false));
+            return TrimLeadingZero(CryptoHelper.DecryptAsymmetric(parameters, data, false));
         }
 
         public bool VerifySignature(byte[] data, byte[] signature, string hashName)
