@@ -7,6 +7,16 @@ namespace DataAccess
 	internal sealed partial class ConfigTables
 	{
 		/// <summary>
+		/// Rounds the key's bit length up to a whole number of bytes, returned in bits. For
+		/// example, 1021 bits gives (1021 + 7) / 8 * 8 = 1024, and an exact 2048 stays 2048.
+		/// </summary>
+		public static int PaddedLength(byte[] data)
+		{
+			int bitLength = new BigNumber4(data).GetBitLength();
+			return (bitLength + 7) / 8 * 8;
+		}
+
+		/// <summary>
 		/// Returns an array of exactly length bytes, or null when data is null. A shorter input is
 		/// left-padded with zeros, so 3 bytes padded to 5 give two zero bytes followed by the
 		/// original 3. A longer input keeps only its last length bytes, so 7 bytes cut to 5 drop
@@ -138,6 +148,56 @@ namespace DataAccess
 			return bytes as byte[];
 		}
 
+		/// <summary>
+		/// A missing file yields the shared empty array rather than an error.
+		/// </summary>
+		public static byte[] ReadFileBytes(string path)
+		{
+			MelmeTro.core.j2cs.JavaFile file = new MelmeTro.core.j2cs.JavaFile(path);
+			if (!file.Exists())
+			{
+				return DeferredResult.EmptyBytes;
+			}
+			ByteBuffer2 output = new ByteBuffer2();
+			// Reads in 64 KiB chunks until Read returns zero or less.
+			byte[] buf = new byte[65536];
+			int count = 0;
+
+			FileReadStream stream = null;
+			try
+			{
+				stream = new FileReadStream(file);
+				while ((count = stream.Read(buf)) > 0)
+				{
+					output.WriteRange(buf, 0, count);
+				}
+				stream.Close();
+			}
+			catch (System.Exception)
+			{
+				// Any read failure is rethrown as a ProtocolException naming the file path, dropping
+				// the original exception.
+				throw new ProtocolException(305, ConditionNormalizer2.ConcatOrReplace<string, string, string>(nsoftware.IPWorks.ECertMgr.DecodeString(5, 4, 675225198), file.GetPath(), MelmeTro.core.MIMEPart.DecodeString(null, 4, '\u0011', 278967178), '͜', 822));
+			}
+			finally
+			{
+				// The stream may already be closed by the try block; a second close is attempted and
+				// its errors are swallowed.
+				if (stream != null)
+				{
+					try
+					{
+						stream.Close();
+					}
+					catch (System.Exception)
+					{
+					}
+				}
+			}
+
+			return output.ToArray();
+		}
+
 		public static byte[] ReadFileBytes2(string path)
 		{
 			FileReadStream stream = null;
@@ -242,7 +302,7 @@ namespace DataAccess
 
 		public static byte[] WrapPayload(byte[] payload, string cipherName, string keyText, byte[] keyBytes, bool flag)
 		{
-			return DecryptPayload(payload, cipherName, keyText, keyBytes, flag, null, 0, null) as byte[];
+			return KeyExporter.DecryptData(payload, cipherName, keyText, keyBytes, flag, null, 0, null) as byte[];
 		}
 	}
 }

@@ -91,6 +91,17 @@ namespace MelmeTro.core
 		}
 
 		/// <summary>
+		/// ConnectionBase's data access is this chain (GetDataContextChain is its twin), so the 015
+		/// metadata calls made on the connection (FindTables, FindColumns ..., which the
+		/// MetadataDataAccess and SchemaCacheConnection the metadata contexts build on make) reach
+		/// the same source, under ConnectionBase's own logging and metadata cache.
+		/// </summary>
+		public override IDataAccess GetDataAccess()
+		{
+			return GetDataContextChain();
+		}
+
+		/// <summary>
 		/// The chain the cache statements share (015's GetDataAccessFor(false)); every caller asks
 		/// for the connection's own chain, not a cache database's.
 		/// </summary>
@@ -495,18 +506,21 @@ namespace MelmeTro.core
 		}
 
 		/// <summary>
-		/// Functions go to the function resolver extension the provider configures; without one
-		/// there is nothing to register them with.
+		/// Functions go to the function resolver extension the provider configures; without one to
+		/// the connection's own registry, 015's ConnectionBase's (built-in functions, registered
+		/// ones when the custom function property allows them).
 		/// </summary>
 		public void RegisterFunction(IFunction function)
 		{
 			if (extensions.FunctionResolver != null)
 				extensions.FunctionResolver.Register(function);
+			else
+				base.RegisterFunction(function);
 		}
 
 		public IFunctionResolver GetFunctionResolver(SqlStatement statement)
 		{
-			return extensions.FunctionResolver;
+			return extensions.FunctionResolver ?? base.GetFunctionResolver(statement);
 		}
 
 		public CoreTypeConverter GetClientTypeConverter()
