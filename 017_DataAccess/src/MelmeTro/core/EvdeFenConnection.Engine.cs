@@ -54,5 +54,18 @@ namespace MelmeTro.core
 				}
 			}
 		}
+
+		/// <summary>
+		/// The DML operations the source runs as batches (each statement looks for its own): none
+		/// unless the provider supports bulk mode (015's IsBulkModeSupport, as its batch executor and
+		/// adapter read it), else its DML capabilities, all that SupportsDml knows when it lists none.
+		/// </summary>
+		internal string[] GetBatchCapabilities(SqlStatement statement)
+		{
+			if (!GetDbOptionAsBoolean(DbOptions.IsBulkModeSupport, false))
+				return new string[0];
+			string[] capabilities = GetDbOption().DMLCapabilities;
+			return capabilities ?? new string[] { "INSERT", "UPDATE", "DELETE", "UPSERT", "MERGE" };
+		}
 	}
 }
