@@ -4,7 +4,7 @@ namespace DataAccess
 	/// Chars is the obfuscator's state table that the flattened state machines of CriteriaVisitor,
 	/// ScalarFunctionBase, CipherTables, ChannelSession4, ExpressionContext and MetadataBuilder read
 	/// (unfilled, as SessionConnectorBase.CharTable and ComparisonFormula.charTable are). The class
-	/// itself, the element PipelineEncoder reads first, is in CharTable.cs.
+	/// itself, the element PipelineEncoder reads first, is still missing.
 	/// </summary>
 	internal partial class CharTable
 	{

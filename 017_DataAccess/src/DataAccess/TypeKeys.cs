@@ -5,9 +5,7 @@
 // nothing sets (README), and so are ISessionHost, PathTokenizer and ReportNode (of the left-out script engine);
 // WaitHelper is also the type a stream check tests for, BufferReader the type of ConnectionHandler2's Options,
 // which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two
-// decoder calls outside the classes whose private random source it is. CodecOptions is also the type of the
-// options the content info elements hand on, which nothing outside them passes. ChainedCodec, SegmentEncoder and
-// TableCodec are partial: their element pieces wait with BufferReader.
+// decoder calls outside the classes whose private random source it is.
 
 namespace DataAccess
 {
@@ -75,7 +73,7 @@ namespace DataAccess
 	}
 	internal class CertificateStoreHandler { }
 	internal class ChaCha20Algorithm { }
-	internal sealed partial class ChainedCodec { }
+	internal class ChainedCodec { }
 	internal class ChainedDecoder { }
 	internal partial class ChainedReader { }
 	internal class ChannelHelper { }
@@ -87,7 +85,6 @@ namespace DataAccess
 	internal class ClusterChannel { }
 	internal class CmsPropertyHolder { }
 	internal class CodecHelpers { }
-	internal class CodecOptions { }
 	internal class ColumnBinder
 	{
 		internal class Binding { }
@@ -366,7 +363,7 @@ namespace DataAccess
 	internal class SecureSession2 { }
 	internal class SeekableCursor { }
 	internal class SeekableStream { }
-	internal sealed partial class SegmentEncoder { }
+	internal class SegmentEncoder { }
 	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
@@ -431,7 +428,6 @@ namespace DataAccess
 	internal class SymmetricStream { }
 	internal class SyncSession { }
 	internal class SyslogSession { }
-	internal sealed partial class TableCodec { }
 	internal class TableInfoMapper { }
 	internal class TableNode { }
 	internal class TaggedEntry { }
