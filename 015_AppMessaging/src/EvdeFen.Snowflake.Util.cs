@@ -101,7 +101,7 @@ internal sealed class SqlStatementHelper {
         }
     }
 
-    public static void RenameTable(BaseDataAccess dataAccess, EvdeFen.Sql.SqlTable table, EvdeFen.Sql.SqlTable newTable) {
+    public static void RenameTable(IDataAccess dataAccess, EvdeFen.Sql.SqlTable table, EvdeFen.Sql.SqlTable newTable) {
         SqlAlterTableStatement statement = new SqlAlterTableStatement(null);
         // Only the bare name of the new table is used, so its catalog and schema are dropped and
         // the rename stays in the source table's schema.

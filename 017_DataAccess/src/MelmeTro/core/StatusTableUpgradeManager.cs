@@ -132,7 +132,7 @@ namespace MelmeTro.core
 			{
 				throw new Exception(ConnectionOption.DecodeString(12, 1116040249, 2));
 			}
-			DataAccessHelper.RenameTable(dataAccess, this.tableMetadata, cacheMetadata);
+			App.Messaging.SqlStatementHelper.RenameTable(dataAccess, this.tableMetadata, cacheMetadata);
 			return previous.Bind(conn, dataAccess, cacheMetadata, options);
 		}
 
