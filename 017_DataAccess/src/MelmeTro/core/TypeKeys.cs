@@ -1,7 +1,8 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. IBulkTransfer and IConnectionPoolEvents
 // are also the types of holder fields that nothing sets (BatchTransferHelper, PoolEntryLoader), as is
-// XmlFlattenNode (MIRORELInfoContext.ScanState, ProtocolSession4's ContextState).
+// XmlFlattenNode (MIRORELInfoContext.ScanState, ProtocolSession4's ContextState), and BatchOperation the
+// element type of DefaultESNPPEvents.OperationBatch's list, which nothing uses.
 
 namespace MelmeTro.core
 {
@@ -9,6 +10,7 @@ namespace MelmeTro.core
 	internal class AWSSignatureDateTime { }
 	internal class BigDecimalImp { }
 	internal class BaseHTTPReceiver { }
+	internal class BatchOperation { }
 	internal class BitReader2 { }
 	internal class CacheTableModifier { }
 	internal class CallContext { }
@@ -67,6 +69,7 @@ namespace MelmeTro.core
 	internal class Formulas { }
 	internal class FuncAliasModifier { }
 	internal class GeneralBatchOperationMgr { }
+	internal class GeneralDialectProcessor { }
 	internal class GeneralQueryEvaluation { }
 	internal class HeaderBytesItem { }
 	internal class highlightword { }
