@@ -71,5 +71,14 @@ namespace MelmeTro.core
 		{
 			return constraintState.ProfileManager;
 		}
+
+		/// <summary>
+		/// Whether the source lists its catalogs in the place of schemas: several catalogs and no
+		/// schemas of its own (015's schema listing gives each catalog with the default schema then).
+		/// </summary>
+		internal bool IsSpecialArrangementOfCatalogsAsSchemas()
+		{
+			return GetDbOptionAsBoolean(DbOptions.SupportsMultipleCatalogs, false) && !GetDbOptionAsBoolean(DbOptions.SupportsMultipleSchemas, false);
+		}
 	}
 }
