@@ -1,6 +1,6 @@
 namespace DataAccess
 {
-    internal sealed class BufferedByteStream : ReadableStream
+    internal sealed class BufferedByteStream : ByteStream
     {
         private ByteBuffer7 buffer;
         private int Ⴓ;
@@ -42,6 +42,16 @@ namespace DataAccess
             }
             return this.buffer.GetByte(this.Ⴓ) & 255;
         }
+        /// <summary>
+        /// Reads byte by byte through ReadByte (it has no base stream for ByteStream to read).
+        /// </summary>
+        public override int Read(byte[] a, int b, int c)
+        {
+            int done = 0;
+            for (int value; done < c && (value = this.ReadByte()) != -1; done++)
+                a[b + done] = (byte)value;
+            return done == 0 && c > 0 ? -1 : done;
+        }
         public override int Available()
         {
             // Counts only the bytes after the last one read; with Ⴓ at -1 the whole buffered
@@ -81,7 +91,7 @@ namespace DataAccess
         /// EndStream or while decoding.
         /// </summary>
         internal int State;
-        internal InnerStream Inner;
+        internal App.Messaging.MatchFinder Inner;
         public abstract int Read(byte[] buffer, int offset, int count);
         public virtual void Reset()
         {
@@ -186,14 +196,14 @@ namespace DataAccess
                     // count is zero or negative, and switches to decoding.
                     case 0:
                         this.State = 3;
-                        base.Inner = new InnerStream(null, this.level, this, count > 0 ? count : 4096);
+                        base.Inner = new App.Messaging.MatchFinder(null, this.level, this, count > 0 ? count : 4096);
                         return this.Decode();
                     case 1:
                         // An inner stream made earlier is reused; it is created here only if
                         // decoding never began.
                         if (base.Inner == null)
-                            base.Inner = new InnerStream(null, this.level, this, count);
-                        base.Inner.ႠႨ();
+                            base.Inner = new App.Messaging.MatchFinder(null, this.level, this, count);
+                        base.Inner.d();
                         this.State = 2;
                         return 0;
                     case 3:
@@ -218,7 +228,7 @@ namespace DataAccess
                 int value = this.ReadSingleByte();
                 if (value == -1)
                     return 0;
-                base.Inner.ႠႣ(value);
+                base.Inner.j(value);
             }
         }
         public void ChainSink(App.Messaging.IArchiveSink a)
