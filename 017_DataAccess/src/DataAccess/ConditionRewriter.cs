@@ -8,7 +8,7 @@ namespace DataAccess
 	///   Rewrites the negated conditions of a Sql statement into
 	/// equivalent conditions without the negation.
 	/// </summary>
-	internal sealed class ConditionRewriter : EvdeFen.Sql.SqlModifier
+	internal sealed partial class ConditionRewriter : EvdeFen.Sql.SqlModifier
 	{
 		/// <summary>
 		/// The result is cast with "as", so a rewrite that does not yield a condition node comes

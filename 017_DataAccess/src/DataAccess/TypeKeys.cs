@@ -106,6 +106,7 @@ namespace DataAccess
 	internal class CommandRunner { }
 	internal class CommandScriptRunner { }
 	internal class CompactEncryptor { }
+	internal class CompositeWriter3 { }
 	internal class CompressingStream { }
 	internal class CompositeFilter { }
 	internal class CompositePageProvider { }

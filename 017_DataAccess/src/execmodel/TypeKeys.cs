@@ -49,6 +49,7 @@ namespace execmodel
 	internal class ScalarGroupsSubQuery { }
 	internal class ScalarSubQuery { }
 	internal class ServerSourcePath { }
+	internal class Statement<T> { }
 	internal class StatementExecutor { }
 	internal class StatementVisitor<T1, T2> { }
 	internal class SubQueryExecutor { }

@@ -1,7 +1,8 @@
 // Stand-in for a type of the csharp-sqlite library's ADO.NET client (Community.CsharpSqlite.SQLiteClient),
-// which is not part of this tree and has no package here: only the nested holder the 017 part uses
-// (an error list a normalizer keeps) and the readers and adapters the part names, with only the static
-// tables its flattened state machines read (declared unfilled, as the part's own tables are).
+// which is not part of this tree and has no package here: only the nested holders the 017 part uses
+// (an error list a normalizer keeps, the public key DiffieHellmanManaged keeps) and the readers and
+// adapters the part names, with only the static tables its flattened state machines read (declared
+// unfilled, as the part's own tables are).
 
 using System;
 using System.Collections.Generic;
@@ -13,6 +14,14 @@ namespace Community.CsharpSqlite.SQLiteClient
 		internal struct Ⴃ
 		{
 			internal IList<Exception> Ⴅ;
+		}
+	}
+
+	internal class SqliteException
+	{
+		internal sealed class ValueHolder
+		{
+			internal DataAccess.BigNumber Value;
 		}
 	}
 

@@ -208,7 +208,6 @@ namespace Community.CsharpSqlite.SQLiteClient
 	internal class SqliteCommandBuilder { }
 	internal class SqliteConnectionStringBuilder { }
 	internal class SqliteDataSourceEnumerator { }
-	internal class SqliteException { }
 	internal class SqliteExecutionException { }
 	internal class SqliteParameter { }
 	internal class SqliteRowUpdatedEventHandler { }

@@ -10,6 +10,7 @@ namespace MelmeTro.core
 	internal class BigDecimalImp { }
 	internal class BaseHTTPReceiver { }
 	internal class BitReader2 { }
+	internal class CacheStatement { }
 	internal class CacheTableModifier { }
 	internal class CallContext { }
 	internal class CertificateGeneratorForm { }
@@ -66,6 +67,7 @@ namespace MelmeTro.core
 	internal class FlushStage { }
 	internal class Formulas { }
 	internal class FuncAliasModifier { }
+	internal class FunctionResolver { }
 	internal class GeneralBatchOperationMgr { }
 	internal class GeneralQueryEvaluation { }
 	internal class HeaderBytesItem { }

@@ -16,6 +16,7 @@ namespace nsoftware.IPWorksEncrypt
 	internal class EIDEA { }
 	internal class EOpenPGP { }
 	internal class ERSA { }
+	internal class ESMIME { }
 	internal class ETEA { }
 	internal class ETripleDES { }
 	internal class ETwofish { }
