@@ -533,6 +533,11 @@ internal abstract class AesCipherBase : BlockCipher
 			return result as byte[];
 		}
 
+		public byte[] GetOutput()
+		{
+			return transform.GetOutput();
+		}
+
 		public void SetInput(byte[] input)
 		{
 			transform.SetInput(input);

@@ -9,7 +9,7 @@ namespace DataAccess {
 	/// Placeholder entries (NullDbInfo) stay in this class's own list, unlocked; everything else
 	/// goes to the in-memory store.
 	/// </summary>
-	sealed class LayeredDataModel : DataModelBase
+	sealed partial class LayeredDataModel : DataModelBase
 	{
 		DataModelBase m_inner;
 		JavaArrayList<DbInfoBase> m_databases;

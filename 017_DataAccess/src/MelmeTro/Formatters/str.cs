@@ -3,7 +3,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// Returns the value as text (the STR function as a formatter) (App.Messaging.StrFunction2).
 	/// </summary>
-	public class str : MIRORELFormatter
+	public partial class str : MIRORELFormatter
 	{
 		public string Format(string[] values, string[] parameters)
 		{

@@ -4,6 +4,7 @@
 namespace nsoftware.IPWorksSSL
 {
 	internal class EHTMLMailerS { }
+	internal class EHTTPS { }
 	internal class EJSONS { }
 	internal class EPOPS { }
 	internal class IEIPDaemonSEvents { }
