@@ -12,6 +12,7 @@ namespace MelmeTro.core
 	internal class BaseHTTPReceiver { }
 	internal class BatchOperation { }
 	internal class BitReader2 { }
+	internal class CacheStatement { }
 	internal class CacheTableModifier { }
 	internal class CallContext { }
 	internal class CertificateGeneratorForm { }
@@ -68,6 +69,7 @@ namespace MelmeTro.core
 	internal class FlushStage { }
 	internal class Formulas { }
 	internal class FuncAliasModifier { }
+	internal class FunctionResolver { }
 	internal class GeneralBatchOperationMgr { }
 	internal class GeneralDialectProcessor { }
 	internal class GeneralQueryEvaluation { }
