@@ -1,8 +1,7 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. IBulkTransfer and IConnectionPoolEvents
 // are also the types of holder fields that nothing sets (BatchTransferHelper, PoolEntryLoader), as is
-// XmlFlattenNode (MIRORELInfoContext.ScanState, ProtocolSession4's ContextState). CoreEngineContext is also the script engine that
-// left-out and pending files create and call (ScriptInvoker, ColumnsQueryStatement): its members exist nowhere.
+// XmlFlattenNode (MIRORELInfoContext.ScanState, ProtocolSession4's ContextState).
 
 namespace MelmeTro.core
 {
@@ -22,7 +21,6 @@ namespace MelmeTro.core
 	internal class ConnectionStringParser2 { }
 	internal class ConnPropCollection { }
 	internal class ConstantModifier { }
-	internal class CoreEngineContext { }
 	internal class CreateSchema { }
 	internal class CreateSchemaBase { }
 	internal class CriteriaValue { }
