@@ -95,7 +95,7 @@ namespace DataAccess {
                 GcmEngine2.AbsorbData(state, Scratch);
                 GcmEngine2.AbsorbAssociatedData(state, associatedData);
                 byte[] output = new byte[input.Length];
-                GcmEngine2.TransformData(state, input, output, true);
+                GcmEngine2.Transform(state, input, output, true);
                 return output;
             }
 
@@ -176,7 +176,7 @@ namespace DataAccess {
                 byte[] output = new byte[input.Length];
                 // The input and output arguments are in the opposite order from the encryptor, and
                 // false selects the decrypt direction.
-                GcmEngine2.TransformData(Engine, output, input, false);
+                GcmEngine2.Transform(Engine, output, input, false);
                 return output;
             }
 
