@@ -7,7 +7,7 @@ namespace MelmeTro.core
     /// The RemoveQualifier pipeline component removes the catalog and, optionally, the schema qualification
     /// from the tables of a query, including joined tables and nested joins.
     /// </summary>
-    public sealed class RemoveQualifier : QryNormalizePipeLine
+    public sealed partial class RemoveQualifier : QryNormalizePipeLine
     {
         bool removeCatalog;
         bool removeSchema;
