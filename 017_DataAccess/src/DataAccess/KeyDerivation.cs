@@ -47,13 +47,13 @@ namespace DataAccess
         {
             if (IndexEncoder.IndexOfSequence<string, string>(StringConverter2.Ⴃ<string>(algorithm, 'Ź', 'ţ'), ResponseParser.DecodeStringFromTable(1, 851926047, '\u001E'), 158, 129) >= 0)
             {
-                Pbkdf2KeyDerivation pbkdf2 = new Pbkdf2KeyDerivation();
+                Pbkdf2Deriver pbkdf2 = new Pbkdf2Deriver();
                 pbkdf2.SetPassword(algorithm);
-                pbkdf2.SetHashLength(keyLength * 8);
+                pbkdf2.SetKeyLength(keyLength * 8);
                 pbkdf2.SetSalt(ByteConverter.EncodeUtf8Bytes(password));
                 pbkdf2.SetIterations(iterations);
-                pbkdf2.SetKey(salt);
-                return pbkdf2.DeriveKey();
+                pbkdf2.SetOutput(salt);
+                return pbkdf2.ComputeKey();
             }
             HashAlgorithm hash = CryptoHelper.CreateHashAlgorithm(algorithm);
             byte[] passwordBytes = EmptyBytes;
