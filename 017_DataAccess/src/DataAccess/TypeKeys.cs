@@ -7,7 +7,8 @@
 // which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two
 // decoder calls outside the classes whose private random source it is. CodecOptions is also the type of the
 // options the content info elements hand on, which nothing outside them passes. ChainedCodec, SegmentEncoder and
-// TableCodec are partial: their element pieces wait with BufferReader.
+// TableCodec are partial: their element pieces wait with BufferReader. TokenTypes and QueryState are also the types
+// of EncryptDataInfoSink's key and XML info fields, which only the left-out RowSetWriter uses.
 
 namespace DataAccess
 {
@@ -329,6 +330,7 @@ namespace DataAccess
 	internal class QueryBuilder { }
 	internal class QueryCommand4 { }
 	internal class QueryNode { }
+	internal class QueryState { }
 	internal class QueryTokenizer { }
 	internal class RangeSet { }
 	internal class ReadAdapter { }
@@ -456,6 +458,7 @@ namespace DataAccess
 	internal class TokenType2 { }
 	internal class TokenTypeA { }
 	internal class TokenTypeB { }
+	internal class TokenTypes { }
 	internal class TransferChannel { }
 	internal class TypeCheckFormula { }
 	internal class TypeMarkerD { }

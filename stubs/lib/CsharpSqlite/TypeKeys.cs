@@ -206,11 +206,13 @@ namespace Community.CsharpSqlite.SQLiteClient
 	internal class SqliteBusyException { }
 	internal class SqliteCommand { }
 	internal class SqliteCommandBuilder { }
+	internal class SqliteConnection { }
 	internal class SqliteConnectionStringBuilder { }
 	internal class SqliteDataSourceEnumerator { }
 	internal class SqliteException { }
 	internal class SqliteExecutionException { }
 	internal class SqliteParameter { }
+	internal class SqliteParameterCollection { }
 	internal class SqliteRowUpdatedEventHandler { }
 	internal class SqliteRowUpdatingEventHandler { }
 	internal class SqliteTransaction { }
