@@ -3,7 +3,7 @@
 // DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows, ReportWriter3, WriteCursor,
 // ParseNode, SqlExpression3 and ValueStore2 are also the types of holder fields that only left-out files set or
 // nothing sets (README), and so are ISessionHost, PathTokenizer and ReportNode (of the left-out script engine);
-// WaitHelper is also the type a stream check tests for, BufferReader the type of ConnectionHandler2's Options,
+// WaitHelper and FileDecoder are also the types a stream check tests for, BufferReader the type of ConnectionHandler2's Options,
 // which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two
 // decoder calls outside the classes whose private random source it is. CodecOptions is also the type of the
 // options the content info elements hand on, which nothing outside them passes. ChainedCodec, SegmentEncoder and
@@ -168,6 +168,7 @@ namespace DataAccess
 	internal class FeedJsonWriter { }
 	internal class FeedParser { }
 	internal class FeedRenderer { }
+	internal class FileDecoder { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
