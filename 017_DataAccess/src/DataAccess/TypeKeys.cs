@@ -5,9 +5,7 @@
 // nothing sets (README), and so are ISessionHost, PathTokenizer and ReportNode (of the left-out script engine);
 // WaitHelper and FileDecoder are also the types a stream check tests for, BufferReader the type of ConnectionHandler2's Options,
 // which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two
-// decoder calls outside the classes whose private random source it is. CodecOptions is also the type of the
-// options the content info elements hand on, which nothing outside them passes. ChainedCodec, SegmentEncoder and
-// TableCodec are partial: their element pieces wait with BufferReader. TokenTypes and QueryState are also the types
+// decoder calls outside the classes whose private random source it is. TokenTypes and QueryState are also the types
 // of EncryptDataInfoSink's key and XML info fields, which only the left-out RowSetWriter uses.
 
 namespace DataAccess
@@ -76,7 +74,7 @@ namespace DataAccess
 	}
 	internal class CertificateStoreHandler { }
 	internal class ChaCha20Algorithm { }
-	internal sealed partial class ChainedCodec { }
+	internal class ChainedCodec { }
 	internal class ChainedDecoder { }
 	internal partial class ChainedReader { }
 	internal class ChannelHelper { }
@@ -88,7 +86,6 @@ namespace DataAccess
 	internal class ClusterChannel { }
 	internal class CmsPropertyHolder { }
 	internal class CodecHelpers { }
-	internal class CodecOptions { }
 	internal class ColumnBinder
 	{
 		internal class Binding { }
@@ -107,6 +104,7 @@ namespace DataAccess
 	internal class CommandRunner { }
 	internal class CommandScriptRunner { }
 	internal class CompactEncryptor { }
+	internal class CompositeWriter3 { }
 	internal class CompressingStream { }
 	internal class CompositeFilter { }
 	internal class CompositePageProvider { }
@@ -369,7 +367,7 @@ namespace DataAccess
 	internal class SecureSession2 { }
 	internal class SeekableCursor { }
 	internal class SeekableStream { }
-	internal sealed partial class SegmentEncoder { }
+	internal class SegmentEncoder { }
 	internal class ServerSession { }
 	internal class ServerSettings { }
 	internal class SessionChannel { }
@@ -434,7 +432,6 @@ namespace DataAccess
 	internal class SymmetricStream { }
 	internal class SyncSession { }
 	internal class SyslogSession { }
-	internal sealed partial class TableCodec { }
 	internal class TableInfoMapper { }
 	internal class TableNode { }
 	internal class TaggedEntry { }

@@ -209,7 +209,6 @@ namespace Community.CsharpSqlite.SQLiteClient
 	internal class SqliteConnection { }
 	internal class SqliteConnectionStringBuilder { }
 	internal class SqliteDataSourceEnumerator { }
-	internal class SqliteException { }
 	internal class SqliteExecutionException { }
 	internal class SqliteParameter { }
 	internal class SqliteParameterCollection { }
