@@ -3,9 +3,10 @@
 // DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows, ReportWriter3, WriteCursor,
 // ParseNode, SqlExpression3 and ValueStore2 are also the types of holder fields that only left-out files set or
 // nothing sets (README), and so are ISessionHost, PathTokenizer and ReportNode (of the left-out script engine);
-// WaitHelper is also the type a stream check tests for, BufferReader the type of ConnectionHandler2's Options,
+// WaitHelper and FileDecoder are also the types a stream check tests for, BufferReader the type of ConnectionHandler2's Options,
 // which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two
-// decoder calls outside the classes whose private random source it is.
+// decoder calls outside the classes whose private random source it is. TokenTypes and QueryState are also the types
+// of EncryptDataInfoSink's key and XML info fields, which only the left-out RowSetWriter uses.
 
 namespace DataAccess
 {
@@ -165,6 +166,7 @@ namespace DataAccess
 	internal class FeedJsonWriter { }
 	internal class FeedParser { }
 	internal class FeedRenderer { }
+	internal class FileDecoder { }
 	internal class FileDialogHelper { }
 	internal class FilemailerEventsAdapter { }
 	internal class FileSink { }
@@ -327,6 +329,7 @@ namespace DataAccess
 	internal class QueryBuilder { }
 	internal class QueryCommand4 { }
 	internal class QueryNode { }
+	internal class QueryState { }
 	internal class QueryTokenizer { }
 	internal class RangeSet { }
 	internal class ReadAdapter { }
@@ -453,6 +456,7 @@ namespace DataAccess
 	internal class TokenType2 { }
 	internal class TokenTypeA { }
 	internal class TokenTypeB { }
+	internal class TokenTypes { }
 	internal class TransferChannel { }
 	internal class TypeCheckFormula { }
 	internal class TypeMarkerD { }
