@@ -5,8 +5,6 @@ namespace DataAccess
 
     internal sealed partial class ColumnReader3 : ConnectionHandler2
     {
-        private static int[] CharClasses;
-
         private void RunStateMachine(int mode)
         {
             switch (mode)
@@ -274,7 +272,7 @@ namespace DataAccess
             {
                 this.capacity *= 2;
                 int[] grown = new int[this.capacity];
-                TimeHelper.CopyBlock(this.items.Values, 0, grown, 0, this.items.Count);
+                TimeHelpers.CopyArray(this.items.Values, 0, grown, 0, this.items.Count);
                 this.items.Values = grown;
             }
         }
