@@ -8,7 +8,7 @@ namespace nsoftware.IPWorks{
  * implements interface methods with empty default handlers
  */
 
-public abstract class DefaultEWebFormEvents : IEWebFormEvents
+public abstract partial class DefaultEWebFormEvents : IEWebFormEvents
 {
    public virtual void FireConnected(int statusCode, String description){
    }
