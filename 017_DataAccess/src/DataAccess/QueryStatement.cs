@@ -79,7 +79,7 @@ namespace DataAccess
 			this.insertState.Ⴗ = new ColumnConverter[length];
 
 			// Fetched once here and reused by every later InsertRow call.
-			this.insertState.Ⴐ = this._dataConnection.Ⴓ().GetMemoryCache().GetTable(this._table, true);
+			this.insertState.Ⴐ = this._dataConnection.GetPropertySynchronizer().GetMemoryCache().GetTable(this._table, true);
 			
 			for (int i = 0; i < length; i++)
 			{
@@ -123,7 +123,7 @@ namespace DataAccess
 
 		protected internal override EvdeFen.Sql.IResultSet ExecuteQuery()
 		{
-			ITableProvider myMemoryDbContext = this._dataConnection.Ⴓ().GetMemoryCache();
+			ITableProvider myMemoryDbContext = this._dataConnection.GetPropertySynchronizer().GetMemoryCache();
 			EvdeFen.Sql.ISqlElement statement = this._query.GetStatement();
 			EvdeFen.Sql.IResultSet resultSet;
 

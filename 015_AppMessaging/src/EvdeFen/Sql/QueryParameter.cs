@@ -124,7 +124,7 @@ namespace EvdeFen.Sql
       return new QueryParameter(_name, _dataType, _direction, _value);
     }
 
-    private static String ConvertToString(Object obj, CultureInfo culture,
+    internal static String ConvertToString(Object obj, CultureInfo culture,
       String dateFormats)
     {
       // Null becomes an empty string here, but GetValueAsString already returns null before

@@ -118,6 +118,14 @@ namespace EvdeFen.Sql
 			return _text ?? defaultValue;
 		}
 
+		/// <summary>
+		/// A bound value as text, as a parameter gives it: dates in format, numbers in culture.
+		/// </summary>
+		public static string GetValueAsString(object value, string defaultValue, string format, CultureInfo culture)
+		{
+			return value == null ? defaultValue : QueryParameter.ConvertToString(value, culture, format);
+		}
+
 		public bool GetValueAsBool(bool defaultValue)
 		{
 			if (_original is bool)
