@@ -30,7 +30,7 @@ namespace MelmeTro.core {
 			RefreshServiceState(a, b);
 			serviceListView.Refresh();
 			SetButtonsEnabled();
-			brokerContext.settingsMap.Add(item.Service.Name, (string)null);
+			brokerContext.settingsMap[item.Service.Name] = null;
 		}
 
 		private void ShowServiceDetails(object a, EventArgs b)

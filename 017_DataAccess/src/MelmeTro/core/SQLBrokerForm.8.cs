@@ -123,8 +123,9 @@ namespace MelmeTro.core
 			List<string> names = new List<string>();
 			foreach (SQLBrokerServiceInfo service in settings.Services)
 			{
-				// Any non-zero startup type counts as auto-start.
-				if (service.StartupType != 0)
+				// Startup type 0 is automatic: the services the start-all button and tray item
+				// are enabled for (HasAutoStartService).
+				if (service.StartupType == 0)
 				{
 					names.Add(service.Name);
 				}
