@@ -26,7 +26,7 @@ internal sealed class TagScanner
         // Counts down so that removing an entry does not shift the indices still to be visited.
         for (int index = list.CountItems() - 1; index >= 0; index--)
         {
-            if (((ConnectionOptions2)list.GetValueAt(index)).GetCrLf() == level)
+            if (((App.Messaging.ObjectReference)list.GetValueAt(index)).GetScope() == level)
             {
                 list.RemoveIndex(index);
             }
@@ -37,7 +37,7 @@ internal sealed class TagScanner
         TagScanner scanner = new TagScanner(text);
         while (scanner.ScanToken())
         {
-            MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(list, new ConnectionOptions2(scanner
+            MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(list, new App.Messaging.ObjectReference(scanner
                 .GetTagName(), scanner.GetTokenText(), ResponseParser.DecodeStringAlternate(2, 333513040, '¾'), level), 779, 826
                 );
         }
@@ -48,8 +48,8 @@ internal sealed class TagScanner
         TextBuffer buffer = new TextBuffer();
         for (int index = 0; index < list.CountItems(); index++)
         {
-            ConnectionOptions2 options = (ConnectionOptions2)list.GetItem(index);
-            if (options.GetCrLf() != level)
+            App.Messaging.ObjectReference options = (App.Messaging.ObjectReference)list.GetItem(index);
+            if (options.GetScope() != level)
             {
                 continue;
             }
@@ -60,7 +60,7 @@ internal sealed class TagScanner
                 buffer.Append(ResponseParser.DecodeStringAlternate(3, 333517661, '\u0008'));
             }
 
-            buffer.Append(options.BuildArguments());
+            buffer.Append(options.ToDisplayString());
         }
 
         return buffer.ToText();
