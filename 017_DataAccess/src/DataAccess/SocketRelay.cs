@@ -11,7 +11,7 @@ namespace DataAccess
             // nonzero runs it.
             if (!(flags == 0 && options == 0))
             {
-                NativeSocketMethods.Transfer(source, target, null, ref handle, flags, ref transferred, options);
+                NativeMethods2.ApplySocketQos(source, target, null, ref handle, flags, ref transferred, options);
             }
         }
 
@@ -19,7 +19,7 @@ namespace DataAccess
         {
             if (ScriptBuilder.HandlesDiffer(handle, IntPtr.Zero, 626, 'ȓ'))
             {
-                NativeSocketMethods.Close(handle);
+                NativeMethods2.CloseQosHandle(handle);
                 // Clearing after close keeps a second call from closing the same handle again.
                 handle = IntPtr.Zero;
             }
