@@ -3,11 +3,14 @@
 // DirListingRequest, ItemStreamReader, WaitHelper, CacheWarmer, ResultSetCacheRows, ReportWriter3, WriteCursor,
 // ParseNode, SqlExpression3 and ValueStore2 are also the types of holder fields that only left-out files set or
 // nothing sets (README), and so are ISessionHost, PathTokenizer and ReportNode (of the left-out script engine);
-// WaitHelper and FileDecoder are also the types a stream check tests for, BufferReader the type of ConnectionHandler2's Options,
+// WaitHelper and FileDecoder are also the types a stream check tests for (PageConnection, the left-out bzip2 engine's
+// entry stream, too), BufferReader the type of ConnectionHandler2's Options,
 // which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two
 // decoder calls outside the classes whose private random source it is. TokenTypes and QueryState are also the types
 // of EncryptDataInfoSink's key and XML info fields, which only the left-out RowSetWriter uses; ColumnReader3 the type of
 // SqlCatalogModifier.TableDefinition's Kind, which only the left-out OAuthConnection sets.
+// ConnectionState3 (the native security handle of the left-out SSPI classes) is also the type of
+// DefaultEDSAEvents.SearchState's Context, which only the left-out EncryptorEventHandler keeps.
 
 namespace DataAccess
 {
@@ -118,6 +121,7 @@ namespace DataAccess
 	internal class ConnectionPool2 { }
 	internal class ConnectionProfile { }
 	internal class ConnectionSession { }
+	internal class ConnectionState3 { }
 	internal class ConnectionSettings2 { }
 	internal class ContainerWriter { }
 	internal class ConversionFunctions { }
@@ -214,6 +218,7 @@ namespace DataAccess
 	internal class InnerStream
 	{
 		internal class Entry { }
+		internal class Segment { }
 	}
 	internal class InnerStream2 { }
 	internal class InputStream { }
@@ -298,6 +303,7 @@ namespace DataAccess
 	internal class OpmlEventForwarder { }
 	internal class OpmlRssReader { }
 	internal class PacketWriter2 { }
+	internal class PageConnection { }
 	internal class PagedStreamBuffer { }
 	internal class PairEncoder { }
 	internal class ParameterizedQueryModifier { }
