@@ -75,6 +75,13 @@ namespace App.Messaging {
 		public void SetRowTransform(ITransformListener state) {
 			this.state = state;
 		}
+		/// <summary>
+		/// Hands the cache table's column definitions to the CACHE statement this executor runs
+		/// (after Init has set its query).
+		/// </summary>
+		public void SetSchemaInStatement(EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumnDefinition> definitions) {
+			Query.GetCache().SetColumnDefinitions(definitions);
+		}
 
   public override void LoadTable() {
     base.LoadTable();

@@ -50,7 +50,7 @@ namespace DataAccess
 			catch (System.Exception ex)
 			{
 				if (logger != null)
-					logger.Log(2, CoreLogEvents.Of("replication", 0x4279B46a, '$'), Utilities.GetExceptionMessage(ex));
+					logger.Log(2, "", Utilities.GetExceptionMessage(ex));
 			}
 			finally
 			{
@@ -173,7 +173,7 @@ namespace DataAccess
 			try
 			{
 				if (logger != null)
-					logger.Log(1, CoreLogEvents.Of("replication", 0x4279B442, 'ß'), CoreLogMessages.LocalizedMessage(Resources.ExecutingMySqlQuery, new object[] { statement.GetQuery().GetOriginal() }));
+					logger.Log(1, "", CoreLogMessages.LocalizedMessage(Resources.ExecutingMySqlQuery, new object[] { statement.GetQuery().GetOriginal() }));
 
 				long start = TimeHelper.GetUnixTimeMilliseconds();
 
@@ -183,12 +183,12 @@ namespace DataAccess
 				result = statement.Execute(new QueryParameterCollection());
 
 				if (logger != null)
-					logger.Log(1, CoreLogEvents.Of("replication", 0x4279B442), CoreLogMessages.LocalizedMessage(Resources.MySqlQueryTime, new object[] { TimeHelper.GetUnixTimeMilliseconds() - start }));
+					logger.Log(1, "", CoreLogMessages.LocalizedMessage(Resources.MySqlQueryTime, new object[] { TimeHelper.GetUnixTimeMilliseconds() - start }));
 			}
 			catch (System.Exception ex)
 			{
 				if (logger != null)
-					logger.Log(1, CoreLogEvents.Of("replication", 0x4279B440), CoreLogMessages.LocalizedMessage(Resources.ErrorMySqlQuery, new object[] { Utilities.GetExceptionMessage(ex) }));
+					logger.Log(1, "", CoreLogMessages.LocalizedMessage(Resources.ErrorMySqlQuery, new object[] { Utilities.GetExceptionMessage(ex) }));
 
 				throw;
 			}
@@ -215,7 +215,7 @@ namespace DataAccess
 			catch (System.Exception ex) 
 			{ 
 				if(logger != null) 
-					logger.Log(1, CoreLogEvents.Of("replication", 0x4279B443), Utilities.GetExceptionMessage(ex));
+					logger.Log(1, "", Utilities.GetExceptionMessage(ex));
 
 				throw; 
 			}
@@ -236,9 +236,9 @@ namespace DataAccess
 			string name = table.GetFullName();
 
 			ReplicateLock replicateLock = ReplicateLock.Create(name, 0);
-			// Waits up to MaxRWTimeOut for the table lock, defaulting to 1200000 ms, which is 20
+			// Waits up to ReplicateWaitTime for the table lock, defaulting to 1200000 ms, which is 20
 			// minutes.
-			int timeout = Utilities.GetValueAsInt(_dataConnection.GetConnectionProperty(ProviderOptions.Configurations.MaxRWTimeOut), 1200000);
+			int timeout = Utilities.GetValueAsInt(_dataConnection.GetConnectionProperty("ReplicateWaitTime"), 1200000);
 			replicateLock.EnterLock(timeout);
 
 			return replicateLock;

@@ -17,6 +17,7 @@ namespace EvdeFen.Sql
 
 		private SqlStatement cacheStatement;
 		private SqlCollection<SqlCacheOption> options = new SqlCollection<SqlCacheOption>();
+		private SqlCollection<SqlColumnDefinition> columnDefinitions = new SqlCollection<SqlColumnDefinition>();
 		private string newTableName;
 		private string transactionCommand;
 		private string transactionId;
@@ -55,6 +56,20 @@ namespace EvdeFen.Sql
 		public void SetOptions(SqlCollection<SqlCacheOption> options)
 		{
 			this.options = options ?? new SqlCollection<SqlCacheOption>();
+		}
+
+		/// <summary>
+		/// The cache table's column definitions, as CREATE TABLE holds its own: REPLICATE's table
+		/// steps copy them from the statement, and hand them to the CACHE statements they run.
+		/// </summary>
+		public SqlCollection<SqlColumnDefinition> GetColumnDefinitions()
+		{
+			return columnDefinitions;
+		}
+
+		public void SetColumnDefinitions(SqlCollection<SqlColumnDefinition> definitions)
+		{
+			columnDefinitions = definitions ?? new SqlCollection<SqlColumnDefinition>();
 		}
 
 		public string GetOption(string name)
@@ -195,6 +210,7 @@ namespace EvdeFen.Sql
 			SqlCacheStatement other = (SqlCacheStatement)obj;
 			cacheStatement = CloneOf(other.cacheStatement);
 			options = (SqlCollection<SqlCacheOption>)other.options.Clone();
+			columnDefinitions = (SqlCollection<SqlColumnDefinition>)other.columnDefinitions.Clone();
 			newTableName = other.newTableName;
 			transactionCommand = other.transactionCommand;
 			transactionId = other.transactionId;
