@@ -65,6 +65,7 @@ namespace DataAccess
 	}
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
+	internal class BundleExportTask { }
 	internal class CachedPage { }
 	internal class CacheResetStatement { }
 	internal partial class CacheSession { }

@@ -122,10 +122,10 @@ namespace DataAccess
 
 		private int GetMaxCharLength()
 		{
-			string charsetName = this.sessionHolder.Session.GetRenameTarget().Settings.GetValue(ConnectionSettings7.EncodingKey);
+			string charsetName = this.sessionHolder.Session.GetRenameTarget().FallbackSession.GetValue(ConnectionSettings7.EncodingKey);
 			if (!MelmeTro.core.Utilities.IsNullOrEmpty(charsetName))
 			{
-				charsetName = this.sessionHolder.Session.GetRenameTarget().Settings.GetValue(ConnectionSettings7.CollationKey);
+				charsetName = this.sessionHolder.Session.GetRenameTarget().FallbackSession.GetValue(ConnectionSettings7.CollationKey);
 			}
 			MySQL.Core.MySqlCharset charset = MySQL.Core.MySqlCharset.FromCharsetName(charsetName) as MySQL.Core.MySqlCharset;
 			if (charset == null)
@@ -136,50 +136,6 @@ namespace DataAccess
 				return 8;
 			}
 			return charset.GetMaxLen();
-		}
-	}
-
-	internal sealed class BundleExportTask : ExportTaskBase
-	{
-		internal sealed class MimeEventSinks
-		{
-			internal MimeSession Context;
-
-			internal nsoftware.IPWorks.IEMIMEEvents MimeEvents;
-
-			internal MimeEventSinks()
-			{
-			}
-		}
-
-		internal sealed class MxEventSinks
-		{
-			internal ResponseParser Attributes;
-
-			internal nsoftware.IPWorks.IEMXEvents MxEvents;
-
-			internal MxEventSinks()
-			{
-			}
-		}
-
-		static BundleExportTask()
-		{
-			QueryNormalizer2.RegisterResourceResolver();
-		}
-
-		public BundleExportTask()
-		{
-		}
-
-		public override ItemBase Execute()
-		{
-			// Column layout of the cursor comes from the shared catalog, not from the table, so
-			// every cursor has the same shape whatever the table.
-			object columnSet = ColumnCatalog2.BuildColumnSet(false);
-			MelmeTro.core.j2cs.JavaVector columns = ItemExportTask.LoadColumns(this.Schema, this.TableName, this.DataSource);
-			// Rows are the raw attribute records, unfiltered, unlike ItemExportTask.
-			return new ResultSetCursor(this.Schema, columnSet as ColumnDefinition[], columns);
 		}
 	}
 }
