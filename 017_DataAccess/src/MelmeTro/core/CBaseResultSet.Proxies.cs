@@ -4,7 +4,7 @@ namespace MelmeTro.core
 	{
 		internal static void Ⴍ<T0>(T0 generator, byte[] data, char key1, int key2) where T0 : System.Security.Cryptography.RandomNumberGenerator
 		{
-			generator.GetBytes(data);
+			generator.GetNonZeroBytes(data);
 		}
 	}
 }
