@@ -12,7 +12,7 @@ namespace  DataAccess {
  /// <summary>
  /// ResetContent truncates the base stream to zero length, so its previous bytes are dropped.
  /// </summary>
- internal sealed class TruncatingStream : CoreStream{static TruncatingStream(){QueryNormalizer2.RegisterResourceResolver();}public TruncatingStream():base(){}public TruncatingStream(int capacity):base(capacity){}public long GetLength(){long length=ExceptionHelper.GetStreamLength<Stream>(base.BaseStream,'˒', 'ʳ');return length;}public byte[]ToByteArray(){object bytes=this.GetBytes();return (byte[])bytes;}public void ResetContent(){AesCipher3.CbcDecryptor.PrepareStream<Stream>(base.BaseStream,0, 758, 'ʷ');base.BaseStream.SetLength(0);}}
+ internal sealed class TruncatingStream : CoreStream{static TruncatingStream(){QueryNormalizer2.RegisterResourceResolver();}public TruncatingStream():base(new MemoryStream()){}public TruncatingStream(int capacity):base(capacity){}public long GetLength(){long length=ExceptionHelper.GetStreamLength<Stream>(base.BaseStream,'˒', 'ʳ');return length;}public byte[]ToByteArray(){object bytes=this.GetBytes();return (byte[])bytes;}public void ResetContent(){AesCipher3.CbcDecryptor.PrepareStream<Stream>(base.BaseStream,0, 758, 'ʷ');base.BaseStream.SetLength(0);}}
  internal sealed class MemoryBufferStream : CoreStream{static MemoryBufferStream(){QueryNormalizer2.RegisterResourceResolver();} internal MemoryBufferStream(byte[] buffer):base(new MemoryStream(buffer)){}internal MemoryBufferStream(byte[] buffer,int offset,int count):base(new MemoryStream(buffer,offset,count)){}}
  /// <summary>
  /// Opens with FileMode.Open, so a missing file fails instead of being created; FileShare.Read lets
