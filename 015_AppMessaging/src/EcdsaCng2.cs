@@ -1735,7 +1735,7 @@ namespace App.Messaging
 			}
 		}
 
-		private static byte[] ComputeConcatKdf(byte[] secret, HashAlgorithmBase hash, int keyLength, byte[] otherInfo)
+		internal static byte[] ComputeConcatKdf(byte[] secret, HashAlgorithmBase hash, int keyLength, byte[] otherInfo)
 		{
 			int hashLength = CryptographyHelper.GetHashStateBits(hash) / 8;
 			int rounds = keyLength / hashLength;

@@ -52,5 +52,27 @@ namespace DataAccess
 		{
 			return DeriveSharedSecret(secretKey, otherKey, useCofactor);
 		}
+
+		/// <summary>
+		/// Readies the encryption of ProcessBlocks: a fresh key pair on the store's curve, whose uncompressed
+		/// public point leads the output (pendingBuffer) and, with the stored public key, keys the cipher, as
+		/// 015's EcdsaCng2.PrepareCipherState does; EncryptBlocks reads that point back on the other side.
+		/// </summary>
+		private void InitializeTransform()
+		{
+			if (this.keyBlob == null || base.InputBuffer == null)
+			{
+				throw new System.Security.Cryptography.CryptographicException("ECC key not set.");
+			}
+			CipherTransform2 ephemeral = new CipherTransform2();
+			ephemeral.Position = this.BlockSize;
+			ImportKeyBlob(ephemeral);
+			this.pendingBuffer = ephemeral.Finish(false);
+			CipherTransform2 recipient = new CipherTransform2();
+			recipient.Position = this.BlockSize;
+			recipient.Trailer = this.keyBlob;
+			recipient.Digest = base.InputBuffer;
+			this.InitializeCipher(ephemeral.Header, recipient, this.pendingBuffer, true);
+		}
 	}
 }

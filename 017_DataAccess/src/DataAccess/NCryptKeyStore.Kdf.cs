@@ -34,5 +34,41 @@ namespace DataAccess
 			}
 			return System.Security.Cryptography.HashAlgorithm.Create(name.Length == 0 ? "SHA1" : name);
 		}
+
+		/// <summary>
+		/// The managed SP 800-56A concatenation derivation of ImportKeyBlob under the named hash: the agreed
+		/// secret, then the algorithm id, both parties' info and the optional public and private info as other
+		/// info, one hash block long, as 015's EcdsaCng2.DeriveConcatKdfManaged derives it. The required inputs
+		/// are checked as the native form (the six-argument DeriveKeyMaterial) checks them.
+		/// </summary>
+		private byte[] DeriveKeyMaterial(CipherTransform2 envelope, string hashName, byte[] algorithmId, byte[] partyUInfo, byte[] partyVInfo, byte[] suppPubInfo, byte[] suppPrivInfo)
+		{
+			if (algorithmId == null || algorithmId.Length == 0)
+			{
+				throw new System.Security.Cryptography.CryptographicException(DaemonDataSourceFactory.ResolveName('Ö', 0, 1485167563, typeof(MelmeTro.Formatters.tobold)));
+			}
+			if (partyUInfo == null || partyUInfo.Length == 0)
+			{
+				throw new System.Security.Cryptography.CryptographicException(MelmeTro.core.MIMEPart.GetString(null, 5, 'P', 278950031));
+			}
+			if (partyVInfo == null || partyVInfo.Length == 0)
+			{
+				throw new System.Security.Cryptography.CryptographicException(nsoftware.IPWorks.ECertMgr.GetString(13, 6, 675249711));
+			}
+			this.OpenStorage();
+			this.EnsureKeyReady();
+			this.ValidateEnvelope(envelope);
+			byte[] secret = ႭႨ(base.OutputBuffer, envelope, false);
+			System.IO.MemoryStream otherInfo = new System.IO.MemoryStream();
+			foreach (byte[] part in new byte[][] { algorithmId, partyUInfo, partyVInfo, suppPubInfo, suppPrivInfo })
+			{
+				if (part != null)
+				{
+					otherInfo.Write(part, 0, part.Length);
+				}
+			}
+			App.Messaging.HashAlgorithmBase hash = App.Messaging.CryptographyHelper.CreateHashAlgorithm(hashName);
+			return App.Messaging.EcdsaCng2.ComputeConcatKdf(secret, hash, App.Messaging.CryptographyHelper.GetHashStateBits(hash) / 8, otherInfo.ToArray());
+		}
 	}
 }
