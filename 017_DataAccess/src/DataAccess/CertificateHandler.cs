@@ -146,7 +146,7 @@ namespace DataAccess
             // A null context gives -1 without any comparison.
             if (context == null)
                 return -1;
-            EndpointWrapper endpoint = context.GetSource().GetChannelHandle();
+            EndpointWrapper endpoint = (EndpointWrapper)context.GetSource().GetChannelHandle();
             // The argument order follows the field order that ParseRecord reads back from a
             // CryptoContext.
             CryptoContext keys = new CryptoContext(
