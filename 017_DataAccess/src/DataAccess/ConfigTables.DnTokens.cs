@@ -70,5 +70,14 @@ namespace DataAccess
 			source.Text = "";
 			return text;
 		}
+
+		/// <summary>
+		/// The name of an OID that ResolveAlias2 does not map itself: 015's KeyCodec.OidToFriendlyName, the table
+		/// that the twin of ResolveAlias2 (PemKeyHelper.OidToSignatureName: four names, then this table) falls back to, as KeyCodec.SignatureAlgorithmName does; the OID itself if unknown.
+		/// </summary>
+		public static string ResolveSource(string oid)
+		{
+			return App.Messaging.KeyCodec.OidToFriendlyName(oid);
+		}
 	}
 }
