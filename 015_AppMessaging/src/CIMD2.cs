@@ -445,7 +445,7 @@ namespace App.Messaging
 			AppendByte(3);
 		}
 
-		private static string OperationName(int operation)
+		internal static string OperationName(int operation)
 		{
 			switch (operation)
 			{
