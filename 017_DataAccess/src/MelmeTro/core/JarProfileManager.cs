@@ -211,8 +211,8 @@ public class JarProfileManager : IProfileManager {
 						FileWriteStream fos = null;
 						try {
 							try {
-								input = (CoreStream)new UrlFileService().Open(path,
-										MelmeTro.Formatters.toitalic.Ⴃ(991548640, ',', 1), false);
+								input = new CoreStream(new HttpFileService3().Open(path,
+										MelmeTro.Formatters.toitalic.Ⴃ(991548640, ',', 1), false));
 								fos = new FileWriteStream(file, true);
 								byte[] buf = new byte[1024 * 10];
 								int size;
@@ -247,8 +247,8 @@ public class JarProfileManager : IProfileManager {
 			path = tempFile;
 		}
 
-		return (CoreStream)new RoutingFileService(null).Open(path,
-				MelmeTro.Formatters.toitalic.Ⴃ(991548649, 'g', 8), false);
+		return new CoreStream(new RoutingFileService(null).Open(path,
+				MelmeTro.Formatters.toitalic.Ⴃ(991548649, 'g', 8), false));
 	}
 
 	private String GetSignatureHash(byte[] signature, byte[] signer) {
