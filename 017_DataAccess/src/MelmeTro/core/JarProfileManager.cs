@@ -517,9 +517,9 @@ public class JarProfileManager : IProfileManager {
 			}
 			profiles = new JavaArrayList<String>();
 			reader.BeginBatch();
-			JavaVector entries = (JavaVector)reader.CloseFile();
+			JavaVector entries = reader.Entries;
 			for (int i = 0; i < entries.Size(); i++) {
-				TelnetOption entry = (TelnetOption)entries.Get(i);
+				ConnectionContext2 entry = (ConnectionContext2)entries.Get(i);
 				String name = entry.GetPassword();
 				String parent = Utilities.GetParentPath(name);
 				if (Utilities.IsNullOrEmpty(parent)
@@ -536,7 +536,7 @@ public class JarProfileManager : IProfileManager {
 					} else if (Utilities.EndsWith(name, ReturnValueCommand.DecodeTableEntry(1079448404, 15, 5, 3L), true)) {
 						signerName = entry.GetPassword();
 					} else if (Utilities.EndsWith(name, ResponseParser.DecodeStringAlternate(7, 333527061, '\u0011'), true)) {
-						profilePath = reader.GetText();
+						profilePath = entry.GetPassword();
 					}
 				}
 			}
