@@ -16,7 +16,6 @@ namespace nsoftware.IPWorksEncrypt
 	internal class EIDEA { }
 	internal class EOpenPGP { }
 	internal class ERSA { }
-	internal class ESMIME { }
 	internal class ETEA { }
 	internal class ETripleDES { }
 	internal class ETwofish { }
