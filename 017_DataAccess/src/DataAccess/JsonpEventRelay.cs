@@ -370,15 +370,15 @@ namespace DataAccess {
         }
 
         public int GetIntAt(int index) {
-            return state.Parser.GetFieldValue().GetIntValue(index);
+            return state.Parser.GetFieldValue().GetInt(index);
         }
 
         public string GetStringAt(int index) {
-            return state.Parser.GetFieldValue().GetStringValue(index);
+            return state.Parser.GetFieldValue().GetString(index);
         }
 
         public int GetDepth() {
-            return state.Parser.GetFieldValue().GetValueCount();
+            return state.Parser.GetFieldValue().GetDepth();
         }
 
         /// <summary>
@@ -429,9 +429,9 @@ namespace DataAccess {
                 SetMaxLength(setting.GetCharCount());
             } else if (setting.ContainsValue(DaemonDataSourceFactory.ResolveName('I', 7, 1485154494, typeof(EncoderFactory.PairEncoder)))) {
                 if (setting.HasNoSeparator()) {
-                    return SubExpressionWrapper.ToText<object>(state.Parser.GetLimit(), 'ȸ', 635);
+                    return SubExpressionWrapper.ToText<object>(state.Parser.GetBufferSize(), 'ȸ', 635);
                 }
-                state.Parser.SetLimit(setting.GetCharCount());
+                state.Parser.SetBufferSize(setting.GetCharCount());
             } else if (setting.ContainsValue(StringResolver.DecodeString(12L, null, 994087236, 4))) {
                 if (setting.HasNoSeparator()) {
                     return SubExpressionWrapper.ToText<object>(state.CloseInputStream, 'ʋ', 712);
@@ -721,7 +721,7 @@ namespace DataAccess {
             this.EmitJson(text);
             if (state.OutputStream != null) {
                 try {
-                    state.OutputStream.Write(StringDecoder.EncodeWith(text, Cursor.GetEncodingName()));
+                    state.OutputStream.Write(StringDecoder.EncodeWithCharset(text, Cursor.GetEncodingName()));
                 } catch (System.IO.IOException ex) {
                     throw new AppException(305, EvdeFen.Functions.MINUTE.Concat<string, string, string, string>(ResponseParser.DecodeStringAlternate(4, 333549367, 'G'), state.OutputFile, MelmeTro.core.ConnectionOption.DecodeString(11, 1116039200, 1), AppException.GetMessage(ex), 'Ĉ', 'Ĕ'));
                 }

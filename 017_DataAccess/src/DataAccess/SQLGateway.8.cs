@@ -5,6 +5,8 @@ namespace DataAccess
 
     internal sealed partial class ColumnReader3 : ConnectionHandler2
     {
+        private static int[] CharClasses;
+
         private void RunStateMachine(int mode)
         {
             switch (mode)
@@ -272,7 +274,7 @@ namespace DataAccess
             {
                 this.capacity *= 2;
                 int[] grown = new int[this.capacity];
-                TimeHelpers.CopyArray(this.items.Values, 0, grown, 0, this.items.Count);
+                TimeHelper.CopyBlock(this.items.Values, 0, grown, 0, this.items.Count);
                 this.items.Values = grown;
             }
         }

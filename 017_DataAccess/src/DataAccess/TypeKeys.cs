@@ -6,8 +6,7 @@
 // WaitHelper and FileDecoder are also the types a stream check tests for, BufferReader the type of ConnectionHandler2's Options,
 // which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two
 // decoder calls outside the classes whose private random source it is. TokenTypes and QueryState are also the types
-// of EncryptDataInfoSink's key and XML info fields, which only the left-out RowSetWriter uses; ColumnReader3 the type of
-// SqlCatalogModifier.TableDefinition's Kind, which only the left-out OAuthConnection sets.
+// of EncryptDataInfoSink's key and XML info fields, which only the left-out RowSetWriter uses.
 
 namespace DataAccess
 {
@@ -96,7 +95,6 @@ namespace DataAccess
 	internal class ColumnInfoRowMapper { }
 	internal class ColumnKey { }
 	internal class ColumnMetadata { }
-	internal class ColumnReader3 { }
 	internal class ColumnTypeDbFactory { }
 	internal class ColumnTypeInfoFunction { }
 	internal class ColumnWriter { }

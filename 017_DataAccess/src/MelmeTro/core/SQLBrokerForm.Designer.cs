@@ -658,7 +658,7 @@ namespace MelmeTro.core
 		/// A list whose cells are drawn by the subclass; a selected row is drawn in the highlight
 		/// colours.
 		/// </summary>
-		private abstract class RendererBase : ListView
+		internal abstract class RendererBase : ListView
 		{
 			protected SQLBrokerForm Owner;
 
