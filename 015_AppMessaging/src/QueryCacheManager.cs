@@ -7,7 +7,7 @@ namespace App.Messaging {
 	/// cache, and the batch data access. Each is built on first request and kept until
 	/// DisposeConnections.
 	/// </summary>
-	internal class QueryCacheManager {
+	internal partial class QueryCacheManager {
 
 		private ConnectionBase connection;
 		public string CacheFileName = "cache.db";
