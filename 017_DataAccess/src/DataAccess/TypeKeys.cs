@@ -7,7 +7,8 @@
 // which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two
 // decoder calls outside the classes whose private random source it is. TokenTypes and QueryState are also the types
 // of EncryptDataInfoSink's key and XML info fields, which only the left-out RowSetWriter uses; ColumnReader3 the type of
-// SqlCatalogModifier.TableDefinition's Kind, which only the left-out OAuthConnection sets.
+// SqlCatalogModifier.TableDefinition's Kind, which only the left-out OAuthConnection sets; UriParts the type of
+// QueryStatementBase.ConnectionOptions' Section, a holder only the left-out SessionHandler4 keeps.
 
 namespace DataAccess
 {
@@ -466,6 +467,7 @@ namespace DataAccess
 	internal class TypeMarkerThree { }
 	internal class UnionValueType { }
 	internal class UnsupportedSession { }
+	internal class UriParts { }
 	internal class UserListQuery { }
 	internal class ValueKind { }
 	internal class ValueSet { }
