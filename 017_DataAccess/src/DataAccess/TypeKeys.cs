@@ -10,7 +10,8 @@
 // of EncryptDataInfoSink's key and XML info fields, which only the left-out RowSetWriter uses; CommandBuilder the type of
 // PageCache.PageInfo's Mode, which nothing sets.
 // ConnectionState3 (the native security handle of the left-out SSPI classes) is also the type of
-// DefaultEDSAEvents.SearchState's Context, which only the left-out EncryptorEventHandler keeps.
+// DefaultEDSAEvents.SearchState's Context, which only the left-out EncryptorEventHandler keeps. UriParts is the type of
+// QueryStatementBase.ConnectionOptions' Section, a holder only the left-out SessionHandler4 keeps.
 
 namespace DataAccess
 {
@@ -473,6 +474,7 @@ namespace DataAccess
 	internal class TypeMarkerThree { }
 	internal class UnionValueType { }
 	internal class UnsupportedSession { }
+	internal class UriParts { }
 	internal class UserListQuery { }
 	internal class ValueKind { }
 	internal class ValueSet { }
