@@ -7,7 +7,8 @@
 // which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two
 // decoder calls outside the classes whose private random source it is. TokenTypes and QueryState are also the types
 // of EncryptDataInfoSink's key and XML info fields, which only the left-out RowSetWriter uses; ColumnReader3 the type of
-// SqlCatalogModifier.TableDefinition's Kind, which only the left-out OAuthConnection sets.
+// SqlCatalogModifier.TableDefinition's Kind, which only the left-out OAuthConnection sets; BaseCommand the type of
+// IdeaAlgorithm.KeyHolder's key, which nothing sets.
 
 namespace DataAccess
 {
@@ -38,6 +39,7 @@ namespace DataAccess
 	}
 	internal class AuthSettings { }
 	internal class Base32Tea { }
+	internal class BaseCommand { }
 	internal class BasePushOptimizer { }
 	internal class BatchProcessor { }
 	internal class BatchStatement { }

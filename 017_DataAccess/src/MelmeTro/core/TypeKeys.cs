@@ -1,8 +1,8 @@
 // Type keys of the string decoders: these types appear only as typeof() arguments of the
 // decoder calls in this part (the decoders ignore them). Declared empty. IBulkTransfer and IConnectionPoolEvents
 // are also the types of holder fields that nothing sets (BatchTransferHelper, PoolEntryLoader), as is
-// XmlFlattenNode (MIRORELInfoContext.ScanState, ProtocolSession4's ContextState), and BatchOperation the
-// element type of DefaultESNPPEvents.OperationBatch's list, which nothing uses.
+// XmlFlattenNode (MIRORELInfoContext.ScanState, ProtocolSession4's ContextState), and BatchOperation and Option the
+// element types of DefaultESNPPEvents.OperationBatch's and KeyedCodecBase.OptionSet's lists, which nothing uses.
 
 namespace MelmeTro.core
 {
@@ -106,6 +106,7 @@ namespace MelmeTro.core
 	internal class MySQLSysSchemaQueryEvaluation { }
 	internal class MySqlIDialect { }
 	internal class NextResultToken { }
+	internal class Option { }
 	internal class OrderBy { }
 	internal class OutputNode { }
 	internal class ParallelOpsPageProvider { }
