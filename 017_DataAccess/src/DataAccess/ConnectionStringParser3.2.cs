@@ -286,10 +286,5 @@ namespace DataAccess
             // Returns null when the private key type matches none of the branches.
             return result4;
         }
-
-        public static byte[] GetKeyBytes(SessionBase2 a, string b, string c)
-        {
-            return BuildEncryptedPayload(a, b, c, TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.SelectStatement.SourceMap.SourceNode), 8, 1094134420), 16);
-        }
     }
 }

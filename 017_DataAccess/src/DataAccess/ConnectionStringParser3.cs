@@ -122,16 +122,6 @@ namespace DataAccess
             return;
         }
 
-        /// <summary>
-        /// Decodes the key text and parses it together with the other given values.
-        /// </summary>
-        private static SessionBase2 ReadKeyFile(string keyText, string courseName, string schemaDirMethod, string roleDefinitionLinks, string epoch, string objIndex)
-        {
-            // The decoded key text is passed in place of the first argument, and the other values
-            // are passed on unchanged.
-            return ParseConnectionString(StringDecoder.ႭႭႳ(keyText), courseName, schemaDirMethod, roleDefinitionLinks, epoch, objIndex);
-        }
-
         internal static void Ⴄ<T0, T1>(T0 thread, T1 name, int key1, char key2) where T0 : class where T1 : class
         {
             ((System.Threading.Thread)(object)thread).Name = (string)(object)name;
