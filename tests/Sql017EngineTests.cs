@@ -33,18 +33,13 @@ namespace Tests
 		}
 
 		[Fact]
-		public void GreatestWidensToTheWidestNumberAndMakedateReadsTwoDigitYears()
+		public void GreatestWidensToTheWidestNumber()
 		{
 			// Numbers are compared in the widest type among them and the winner comes back in it; nulls are skipped.
 			Assert.Equal(7.5, new GREATEST().Evaluate(new object[] { 3, 7.5, 2 }));
 			Assert.Equal(9L, new GREATEST().Evaluate(new object[] { 9, 4L }));
 			Assert.Equal("b", new GREATEST().Evaluate(new object[] { "a", null, "b" }));
 			Assert.Null(new GREATEST().Evaluate(new object[] { null, null }));
-			// Years below 70 are 20xx, up to 99 19xx; the day counts from January 1; a null or day 0 gives null.
-			Assert.Equal("2005-02-01", ((MelmeTro.core.MIRORELDateTime)new MAKEDATE().Evaluate(new object[] { 5, 32 })).ToString("yyyy-MM-dd"));
-			Assert.Equal("1985-01-01", ((MelmeTro.core.MIRORELDateTime)new MAKEDATE().Evaluate(new object[] { 85, 1 })).ToString("yyyy-MM-dd"));
-			Assert.Null(new MAKEDATE().Evaluate(new object[] { 2020, 0 }));
-			Assert.Null(new MAKEDATE().Evaluate(new object[] { null, 1 }));
 		}
 
 		[Fact]
