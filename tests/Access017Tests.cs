@@ -24,5 +24,25 @@ namespace Tests
 			// Without a database only Global kinds can pass.
 			Assert.False(AccessController.Create(model, null).IsAuthorized("anyone", StatementKind.Select));
 		}
+
+		[Fact]
+		public void AServerChecksEachParsedStatementsKindAgainstTheGrantsOfItsMySqlDatabase()
+		{
+			// The service's admin gets 31 (insert, update, delete, select, show), as DaemonManager grants it.
+			MySqlDbInfo shop = new MySqlDbInfo("shop", "", "admin");
+			shop.Grant("admin", 31);
+			shop.Grant("reader", 8);
+			AccessController access = AccessController.Create(new InMemoryDataModel(), shop);
+			// The servers take the kind from the parsed statement (SqlStatementInfo), as for a client's query.
+			System.Func<string, StatementKind> kind = sql => SqlStatementInfo.Create(sql, EvdeFen.Sql.SqlParser.Parse(sql).GetStatement()).GetKind();
+			Assert.True(access.IsAuthorized("ADMIN", kind("UPDATE Orders SET Name = 'a'")));
+			Assert.False(access.IsAuthorized("admin", kind("EXEC ChangeStatus @Id = 1")));
+			Assert.True(access.IsAuthorized("reader", kind("SELECT * FROM Orders")));
+			Assert.False(access.IsAuthorized("reader", kind("DELETE FROM Orders")));
+			Assert.False(access.IsAuthorized("nobody", kind("SELECT * FROM Orders")));
+			// A flag check takes one bit at a time: a combined mask is refused.
+			Assert.True(shop.Authorized("admin", 4));
+			Assert.False(shop.Authorized("admin", 5));
+		}
 	}
 }
