@@ -211,8 +211,8 @@ public class JarProfileManager : IProfileManager {
 						FileWriteStream fos = null;
 						try {
 							try {
-								input = (CoreStream)new UrlFileService().Open(path,
-										MelmeTro.Formatters.toitalic.Ⴃ(991548640, ',', 1), false);
+								input = new CoreStream(new HttpFileService3().Open(path,
+										MelmeTro.Formatters.toitalic.Ⴃ(991548640, ',', 1), false));
 								fos = new FileWriteStream(file, true);
 								byte[] buf = new byte[1024 * 10];
 								int size;
@@ -247,8 +247,8 @@ public class JarProfileManager : IProfileManager {
 			path = tempFile;
 		}
 
-		return (CoreStream)new RoutingFileService(null).Open(path,
-				MelmeTro.Formatters.toitalic.Ⴃ(991548649, 'g', 8), false);
+		return new CoreStream(new RoutingFileService(null).Open(path,
+				MelmeTro.Formatters.toitalic.Ⴃ(991548649, 'g', 8), false));
 	}
 
 	private String GetSignatureHash(byte[] signature, byte[] signer) {
@@ -517,9 +517,9 @@ public class JarProfileManager : IProfileManager {
 			}
 			profiles = new JavaArrayList<String>();
 			reader.BeginBatch();
-			JavaVector entries = (JavaVector)reader.CloseFile();
+			JavaVector entries = reader.Entries;
 			for (int i = 0; i < entries.Size(); i++) {
-				TelnetOption entry = (TelnetOption)entries.Get(i);
+				ConnectionContext2 entry = (ConnectionContext2)entries.Get(i);
 				String name = entry.GetPassword();
 				String parent = Utilities.GetParentPath(name);
 				if (Utilities.IsNullOrEmpty(parent)
@@ -536,7 +536,7 @@ public class JarProfileManager : IProfileManager {
 					} else if (Utilities.EndsWith(name, ReturnValueCommand.DecodeTableEntry(1079448404, 15, 5, 3L), true)) {
 						signerName = entry.GetPassword();
 					} else if (Utilities.EndsWith(name, ResponseParser.DecodeStringAlternate(7, 333527061, '\u0011'), true)) {
-						profilePath = reader.GetText();
+						profilePath = entry.GetPassword();
 					}
 				}
 			}
