@@ -1,5 +1,6 @@
 using System.Threading;
 using DataAccess;
+using MelmeTro.core;
 using Xunit;
 
 namespace Tests
@@ -29,6 +30,51 @@ namespace Tests
 			Assert.Null(cache.Find(new byte[] { 1, 2, 3 }));
 			Assert.NotNull(cache.Find(new byte[] { 4 }));
 			Assert.NotNull(cache.Find(new byte[] { 5 }));
+		}
+
+		// The MySQL gateway's TLS read side (MySqlSession over SecureStreamWrapper): what the TLS
+		// handler decrypts is cut into whole MySQL packets (3-byte little-endian length, sequence
+		// id, body), handed on with their header; a packet still arriving waits, and the bytes
+		// past a packet stay for the next read. The handler here decrypts nothing (plain in, plain out).
+		[Fact]
+		public void DecryptedBytesComeOutAsWholeMySqlPackets()
+		{
+			SecureStreamWrapper stream = new SecureStreamWrapper(new PlainTls());
+			stream.SetPosition(0xFFFFFF);
+			stream.WriteEncrypted(new byte[] { 0, 4, 0, 0, 1, 0x0E, 0x41, 0x42 }, 1, 7);
+			Assert.Null(stream.ReadPacket());
+
+			stream.WriteEncrypted(new byte[] { 0x43, 1, 0, 0, 2, 0x01, 5, 0 }, 0, 8);
+			Packet packet = stream.ReadPacket();
+			Assert.Equal(1, packet.SequenceId);
+			Assert.Equal(new byte[] { 4, 0, 0, 1, 0x0E, 0x41, 0x42, 0x43 }, packet.Payload);
+			packet = stream.ReadPacket();
+			Assert.Equal(2, packet.SequenceId);
+			Assert.Equal(new byte[] { 1, 0, 0, 2, 0x01 }, packet.Payload);
+			Assert.Null(stream.ReadPacket());
+		}
+
+		private sealed class PlainTls : ISrvTlsHandler
+		{
+			private ITlsDecryptReceiver receiver;
+
+			public void StartSSL()
+			{
+			}
+
+			public void SetPlainData(byte[] data, int offset, int length)
+			{
+			}
+
+			public void SetEncryptData(byte[] data, int offset, int length)
+			{
+				this.receiver.Write(data, offset, length);
+			}
+
+			public void SetDecryptReceiver(ITlsDecryptReceiver receiver)
+			{
+				this.receiver = receiver;
+			}
 		}
 	}
 }
