@@ -115,7 +115,6 @@ namespace DataAccess
 	internal class CompositePageProvider { }
 	// ConnectionBase is also the MIME part type of the left-out mail classes (MimeSession,
 	// FilemailerEventsAdapter) and the type of a holder field nothing sets (yuirte.ConnectionState2).
-	internal class ConditionalFormula { }
 	internal class ConnectionBase { }
 	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
@@ -158,7 +157,6 @@ namespace DataAccess
 	}
 	internal class EncodingKeySource { }
 	internal class EncryptedEnvelopeStream { }
-	internal class EncryptedReadStream2 { }
 	internal class EncryptingStream { }
 	internal class EntryCache { }
 	internal class EntryList { }
@@ -168,7 +166,6 @@ namespace DataAccess
 	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
-	internal class FeedItemPublisher { }
 	internal class FeedJsonWriter { }
 	internal class FeedParser { }
 	internal class FeedRenderer { }
@@ -209,7 +206,6 @@ namespace DataAccess
 	internal class HmacCalculator { }
 	internal class HttpRequest { }
 	internal class ICacheItem { }
-	internal interface IExecutionObserver { }
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateReader { }
@@ -225,7 +221,6 @@ namespace DataAccess
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
-	internal interface IPacketSink { }
 	internal interface ISessionHost { }
 	internal class ItemMarker { }
 	internal class ItemQueue { }
@@ -300,7 +295,6 @@ namespace DataAccess
 		internal class PairConverter { }
 	}
 	internal class NodeVisitor { }
-	internal class OpmlEventForwarder { }
 	internal class OpmlRssReader { }
 	internal class PacketWriter2 { }
 	internal class PageConnection { }
