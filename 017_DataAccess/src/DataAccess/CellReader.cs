@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace DataAccess
 {
-	internal sealed class CellReader : RecordBase
+	internal sealed partial class CellReader : RecordBase
 	{
 		private SftpHelper.ErrorDetail attribute;
 

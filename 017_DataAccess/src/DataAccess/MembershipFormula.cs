@@ -11,7 +11,7 @@ namespace DataAccess
     /// input against each branch value. Without one it is the searched form, where each branch
     /// tests its own condition.
     /// </summary>
-    internal sealed class MembershipFormula : IFormulaEx
+    internal sealed partial class MembershipFormula : IFormulaEx
     {
         private readonly IFormulaEx input;
         private ReturnTypeInfo returnType = null;

@@ -11,6 +11,7 @@
 // SqlCatalogModifier.TableDefinition's Kind, which only the left-out OAuthConnection sets.
 // ConnectionState3 (the native security handle of the left-out SSPI classes) is also the type of
 // DefaultEDSAEvents.SearchState's Context, which only the left-out EncryptorEventHandler keeps.
+// MembershipFormula (partial) is the key of built decoder calls; its class (MembershipFormula.cs) waits in pending.
 
 namespace DataAccess
 {
@@ -33,7 +34,6 @@ namespace DataAccess
 	internal class AlternateDbFactory { }
 	internal class ArchiveReader { }
 	internal class ArgumentHolder { }
-	internal class ArithmeticFormula { }
 	internal class AssemblyMarker { }
 	internal class AssemblyResolver
 	{
@@ -95,7 +95,6 @@ namespace DataAccess
 		internal class Binding { }
 		internal class ႷႨႣ { }
 	}
-	internal class ColumnFormula { }
 	internal class ColumnInfoRowMapper { }
 	internal class ColumnKey { }
 	internal class ColumnMetadata { }
@@ -246,7 +245,7 @@ namespace DataAccess
 	internal class LookupTableSet { }
 	internal class MarkerType { }
 	internal class MasterKeyEncryptor { }
-	internal class MembershipFormula { }
+	internal partial class MembershipFormula { }
 	internal class Message2
 	{
 		internal class ႳႣႰ { }

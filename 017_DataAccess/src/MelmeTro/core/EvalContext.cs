@@ -7,7 +7,7 @@ namespace MelmeTro.core
 	/// Per-statement evaluation state: column lookup by alias over the supplied metadata, plus the
 	/// comparer, converter and function resolver derived from the connection.
 	/// </summary>
-	public class EvalContext
+	internal partial class EvalContext
 	{
 		private readonly ICoreConnection connection;
 		private readonly SqlStatement statement;

@@ -11,7 +11,7 @@ namespace MelmeTro.core
 		/// Recursively maps a parsed expression to a formula tree; operands are built before their
 		/// parent, so a nested operation yields nested formulas. Any other expression kind throws.
 		/// </summary>
-		public static IFormulaEx Build(SqlExpression expr)
+		internal static IFormulaEx Build(SqlExpression expr)
 		{
 			if (expr is SqlValueExpression)
 			{

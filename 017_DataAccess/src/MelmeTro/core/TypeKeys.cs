@@ -2,7 +2,8 @@
 // decoder calls in this part (the decoders ignore them). Declared empty. IBulkTransfer and IConnectionPoolEvents
 // are also the types of holder fields that nothing sets (BatchTransferHelper, PoolEntryLoader), as is
 // XmlFlattenNode (MIRORELInfoContext.ScanState, ProtocolSession4's ContextState), and BatchOperation the
-// element type of DefaultESNPPEvents.OperationBatch's list, which nothing uses.
+// element type of DefaultESNPPEvents.OperationBatch's list, which nothing uses. EvalContext (partial) is also the
+// parameter type of IFormulaEx and ValueTypeConverter, which are built; its class (EvalContext.cs) waits in pending.
 
 namespace MelmeTro.core
 {
@@ -48,7 +49,7 @@ namespace MelmeTro.core
 	}
 	internal class EHttpRequestSink { }
 	internal class EncodedMessage { }
-	internal class EvalContext { }
+	internal partial class EvalContext { }
 	internal class ExprEval { }
 	internal class EncryptedKeyDecoder { }
 	internal class EncUtilities { }
@@ -67,7 +68,6 @@ namespace MelmeTro.core
 	}
 	internal class FlattenSchemaBuilder { }
 	internal class FlushStage { }
-	internal class Formulas { }
 	internal class FuncAliasModifier { }
 	internal class FunctionResolver { }
 	internal class GeneralBatchOperationMgr { }

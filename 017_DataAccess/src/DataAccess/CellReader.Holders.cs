@@ -1,0 +1,18 @@
+using EvdeFen.Sql;
+
+namespace DataAccess
+{
+	partial class CellReader
+	{
+		/// <summary>
+		/// The evaluation state EvalContext keeps: the value comparer built from the connection's type
+		/// converter, and the connection's function resolver (null when it has none).
+		/// </summary>
+		internal sealed class mw
+		{
+			internal ValueComparer2 Ⴄ;
+
+			internal IFunctionResolver Ⴗ;
+		}
+	}
+}
