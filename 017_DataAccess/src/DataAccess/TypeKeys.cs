@@ -7,8 +7,8 @@
 // entry stream, too), BufferReader the type of ConnectionHandler2's Options,
 // which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two
 // decoder calls outside the classes whose private random source it is. TokenTypes and QueryState are also the types
-// of EncryptDataInfoSink's key and XML info fields, which only the left-out RowSetWriter uses; ColumnReader3 the type of
-// SqlCatalogModifier.TableDefinition's Kind, which only the left-out OAuthConnection sets.
+// of EncryptDataInfoSink's key and XML info fields, which only the left-out RowSetWriter uses; CommandBuilder the type of
+// PageCache.PageInfo's Mode, which nothing sets.
 // ConnectionState3 (the native security handle of the left-out SSPI classes) is also the type of
 // DefaultEDSAEvents.SearchState's Context, which only the left-out EncryptorEventHandler keeps.
 // MembershipFormula (partial) is the key of built decoder calls; its class (MembershipFormula.cs) waits in pending.
@@ -68,6 +68,7 @@ namespace DataAccess
 	}
 	internal class BulkWriter { }
 	internal class BulkWriterBase2 { }
+	internal class BundleExportTask { }
 	internal class CachedPage { }
 	internal class CacheResetStatement { }
 	internal partial class CacheSession { }
@@ -98,11 +99,11 @@ namespace DataAccess
 	internal class ColumnInfoRowMapper { }
 	internal class ColumnKey { }
 	internal class ColumnMetadata { }
-	internal class ColumnReader3 { }
 	internal class ColumnTypeDbFactory { }
 	internal class ColumnTypeInfoFunction { }
 	internal class ColumnWriter { }
 	internal class CommandBase { }
+	internal class CommandBuilder { }
 	internal class CommandExecutor { }
 	internal class CommandHeader { }
 	internal class CommandRunner { }
