@@ -8,9 +8,10 @@
 // which nothing sets, NameValueStatement the type a statement's kind is told by. CryptoRandom is the key of two
 // decoder calls outside the classes whose private random source it is. TokenTypes and QueryState are also the types
 // of EncryptDataInfoSink's key and XML info fields, which only the left-out RowSetWriter uses; CommandBuilder the type of
-// PageCache.PageInfo's Mode, which nothing sets.
+// PageCache.PageInfo's Mode, which nothing sets; BaseCommand the type of IdeaAlgorithm.KeyHolder's key, which nothing sets.
 // ConnectionState3 (the native security handle of the left-out SSPI classes) is also the type of
-// DefaultEDSAEvents.SearchState's Context, which only the left-out EncryptorEventHandler keeps.
+// DefaultEDSAEvents.SearchState's Context, which only the left-out EncryptorEventHandler keeps. UriParts is the type of
+// QueryStatementBase.ConnectionOptions' Section, a holder only the left-out SessionHandler4 keeps.
 // MembershipFormula (partial) is the key of built decoder calls; its class (MembershipFormula.cs) waits in pending.
 
 namespace DataAccess
@@ -41,6 +42,7 @@ namespace DataAccess
 	}
 	internal class AuthSettings { }
 	internal class Base32Tea { }
+	internal class BaseCommand { }
 	internal class BasePushOptimizer { }
 	internal class BatchProcessor { }
 	internal class BatchStatement { }
@@ -466,6 +468,7 @@ namespace DataAccess
 	internal class TypeMarkerThree { }
 	internal class UnionValueType { }
 	internal class UnsupportedSession { }
+	internal class UriParts { }
 	internal class UserListQuery { }
 	internal class ValueKind { }
 	internal class ValueSet { }
