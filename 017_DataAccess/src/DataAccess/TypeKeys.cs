@@ -12,7 +12,6 @@
 // ConnectionState3 (the native security handle of the left-out SSPI classes) is also the type of
 // DefaultEDSAEvents.SearchState's Context, which only the left-out EncryptorEventHandler keeps. UriParts is the type of
 // QueryStatementBase.ConnectionOptions' Section, a holder only the left-out SessionHandler4 keeps.
-// MembershipFormula (partial) is the key of built decoder calls; its class (MembershipFormula.cs) waits in pending.
 
 namespace DataAccess
 {
@@ -248,7 +247,6 @@ namespace DataAccess
 	internal class LookupTableSet { }
 	internal class MarkerType { }
 	internal class MasterKeyEncryptor { }
-	internal partial class MembershipFormula { }
 	internal class Message2
 	{
 		internal class ႳႣႰ { }

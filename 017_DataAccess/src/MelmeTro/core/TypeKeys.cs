@@ -3,8 +3,6 @@
 // are also the types of holder fields that nothing sets (BatchTransferHelper, PoolEntryLoader), as is
 // XmlFlattenNode (MIRORELInfoContext.ScanState, ProtocolSession4's ContextState), and BatchOperation and Option the
 // element types of DefaultESNPPEvents.OperationBatch's and KeyedCodecBase.OptionSet's lists, which nothing uses.
-// EvalContext (partial) is also the parameter type of IFormulaEx and ValueTypeConverter, which are built; its class
-// (EvalContext.cs) waits in pending.
 
 namespace MelmeTro.core
 {
@@ -50,7 +48,6 @@ namespace MelmeTro.core
 	}
 	internal class EHttpRequestSink { }
 	internal class EncodedMessage { }
-	internal partial class EvalContext { }
 	internal class ExprEval { }
 	internal class EncryptedKeyDecoder { }
 	internal class EncUtilities { }
