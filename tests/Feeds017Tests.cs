@@ -38,6 +38,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TheScriptEngineFindsAFileOperationByItsCallName()
+		{
+			// A script calls fileMove: 015's engine turns the name into FileOps.Move and finds it
+			// under MelmeTro., 017's MIRORELOperation.
+			PooledConnection connection = new PooledConnection(null);
+			CallFacade call = (CallFacade)new RequestContext2(connection, connection.GetDataAccess()).CreateRequest(null, new RowBatch());
+			Assert.Equal(new MelmeTro.FileOps.Move().Info(), call.GetContext().GetOperation("fileMove").GetDescription());
+			Assert.ThrowsAny<Exception>(() => call.GetContext().GetOperation("fileNoSuchOperation"));
+		}
+
+		[Fact]
 		public void TheFileServiceAScriptOperationAsksForMovesALocalFile()
 		{
 			// 017's file operations (fileCopy, fileMove) take their file service from the call by the
