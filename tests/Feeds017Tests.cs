@@ -13,16 +13,17 @@ namespace Tests
 		[Fact]
 		public void FormatterLoadedByItsNameChoosesTheTrueOrFalseValue()
 		{
-			// Found as the formatter loaders find one: its name under MelmeTro.Formatters., created
-			// with its parameterless constructor.
-			Type type = typeof(MelmeTro.MIRORELFormatter).Assembly.GetType("MelmeTro.Formatters." + "startswith");
-			MelmeTro.MIRORELFormatter formatter = (MelmeTro.MIRORELFormatter)Activator.CreateInstance(type);
-			Assert.Equal("yes", formatter.Format(new[] { "invoice-17" }, new[] { "invoice", "yes", "no" }));
-			Assert.Equal("no", formatter.Format(new[] { "order-17" }, new[] { "invoice", "yes", "no" }));
-			Assert.Equal("true", formatter.Format(new[] { "invoice-17" }, new[] { "inv" }));
+			// Loaded by its name as a script's formatter is: MelmeTro.Formatters.startswith is
+			// registered to 015's StartsWithEvaluator, which 017's startswith also calls.
+			PooledConnection connection = new PooledConnection(null);
+			CallFacade call = (CallFacade)new RequestContext2(connection, connection.GetDataAccess()).CreateRequest(null, new RowBatch());
+			ElementFormatterBase formatter = call.GetContext().GetFormatter("startswith");
+			Assert.Equal("yes", formatter.GetValue(new[] { "invoice-17" }, new[] { "invoice", "yes", "no" }));
+			Assert.Equal("no", formatter.GetValue(new[] { "order-17" }, new[] { "invoice", "yes", "no" }));
+			Assert.Equal("true", formatter.GetValue(new[] { "invoice-17" }, new[] { "inv" }));
 			// No prefix, or a missing value, is refused.
-			Assert.ThrowsAny<Exception>(() => formatter.Format(new[] { "invoice-17" }, new string[0]));
-			Assert.ThrowsAny<Exception>(() => formatter.Format(new string[0], new[] { "inv" }));
+			Assert.ThrowsAny<Exception>(() => formatter.GetValue(new[] { "invoice-17" }, new string[0]));
+			Assert.ThrowsAny<Exception>(() => formatter.GetValue(new string[0], new[] { "inv" }));
 		}
 
 		[Fact]
