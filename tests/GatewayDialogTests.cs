@@ -71,7 +71,7 @@ namespace Tests
 			Assert.All( form.GetPrivileges(), p => Assert.Equal( "bob", p.Username ) );
 		}
 
-		private static Control[] All( Control parent )
+		internal static Control[] All( Control parent )
 		{
 			return parent.Controls.Cast<Control>().SelectMany( c => new[] { c }.Concat( All( c ) ) ).ToArray();
 		}

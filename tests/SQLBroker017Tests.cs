@@ -63,13 +63,13 @@ namespace Tests
 				timer.Stop();
 				try
 				{
-					TextBox[] boxes = All( form ).OfType<TextBox>().Where( box => !( box.Parent is NumericUpDown ) ).ToArray();
+					TextBox[] boxes = GatewayDialogTests.All( form ).OfType<TextBox>().Where( box => !( box.Parent is NumericUpDown ) ).ToArray();
 					boxes[0].Text = "SHOP-TDS";
 					boxes[1].Text = "tds";
 					( (Button)form.AcceptButton ).PerformClick();
 					stayedOpen = form.Visible && form.DialogResult == DialogResult.None;
 					boxes[0].Text = "shop-tds2";
-					All( form ).OfType<NumericUpDown>().First().Value = 14339;
+					GatewayDialogTests.All( form ).OfType<NumericUpDown>().First().Value = 14339;
 					( (Button)form.AcceptButton ).PerformClick();
 				}
 				catch ( Exception ex )
@@ -99,11 +99,6 @@ namespace Tests
 			Assert.Equal( "shop-tds2", added.Name );
 			Assert.Equal( "tds", added.ServiceType );
 			Assert.Equal( 14339, added.LocalPort );
-		}
-
-		private static Control[] All( Control parent )
-		{
-			return parent.Controls.Cast<Control>().SelectMany( c => new[] { c }.Concat( All( c ) ) ).ToArray();
 		}
 	}
 
