@@ -85,7 +85,7 @@ namespace DataAccess
                 try
                 {
                     header.SetValue(StringResolver.DecodeString(14L, null, 994171816, 0), stamp ?? ResponseParser.Encode(6, 333513044, '\u008B'));
-                    stream = (CoreStream)fileService.Open(path, StringResolver.DecodeString(7L, null, 994165970, 1), true);
+                    stream = new CoreStream(fileService.Open(path, StringResolver.DecodeString(7L, null, 994165970, 1), true));
                     writer = new SessionWriter();
                     writer.Channel = header;
                     writer.Stream = stream;

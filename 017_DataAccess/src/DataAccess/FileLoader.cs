@@ -52,7 +52,7 @@ namespace DataAccess
                 byte[] buffer = new byte[2048];
                 int count = 0;
                 MelmeTro.MIRORELFileService fileService = (MelmeTro.MIRORELFileService)context.ResolveTypeFor(ResponseParser.DecodeStringAlternate(7, 333518449, '©'));
-                stream = (MelmeTro.core.j2cs.CoreStream)fileService.Open(path, MelmeTro.Formatters.toitalic.Ⴃ(991548646, '\u0019', 7), false);
+                stream = new MelmeTro.core.j2cs.CoreStream(fileService.Open(path, MelmeTro.Formatters.toitalic.Ⴃ(991548646, '\u0019', 7), false));
                 handler = new XmlSaxHandler(context);
                 // The loop ends only when Read returns -1, so a read of zero bytes does not stop
                 // it.

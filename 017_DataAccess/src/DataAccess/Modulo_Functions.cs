@@ -62,7 +62,7 @@ internal sealed partial class RemoteFileStream : CoreStream
         MIRORELFileService fileService = (MIRORELFileService)context.ResolveTypeFor(ResponseParser.DecodeStringAlternate(7, 333518449, '{'));
         try
         {
-            CoreStream output = (CoreStream)fileService.OpenWrite(path, StringResolver.DecodeString(2L, null, 994165973, 6), true);
+            CoreStream output = new CoreStream(fileService.OpenWrite(path, StringResolver.DecodeString(2L, null, 994165973, 6), true));
             output.Write(data, 0, data.Length);
             output.Close();
         }
