@@ -123,7 +123,7 @@ namespace DataAccess
 		private int GetMaxCharLength()
 		{
 			string charsetName = this.sessionHolder.Session.GetRenameTarget().FallbackSession.GetValue(ConnectionSettings7.EncodingKey);
-			if (!MelmeTro.core.Utilities.IsNullOrEmpty(charsetName))
+			if (MelmeTro.core.Utilities.IsNullOrEmpty(charsetName))
 			{
 				charsetName = this.sessionHolder.Session.GetRenameTarget().FallbackSession.GetValue(ConnectionSettings7.CollationKey);
 			}
