@@ -48,7 +48,6 @@ namespace MelmeTro.core
 	}
 	internal class EHttpRequestSink { }
 	internal class EncodedMessage { }
-	internal class EvalContext { }
 	internal class ExprEval { }
 	internal class EncryptedKeyDecoder { }
 	internal class EncUtilities { }
@@ -67,7 +66,6 @@ namespace MelmeTro.core
 	}
 	internal class FlattenSchemaBuilder { }
 	internal class FlushStage { }
-	internal class Formulas { }
 	internal class FuncAliasModifier { }
 	internal class FunctionResolver { }
 	internal class GeneralBatchOperationMgr { }
