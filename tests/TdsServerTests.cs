@@ -1,4 +1,5 @@
 using System.IO;
+using DataAccess;
 using System.Text;
 using EvdeFen.Sql;
 using TDS.Core;
@@ -88,6 +89,24 @@ namespace Tests
 			TDSDeclareStatement declare = new TDSDeclareStatement(new SqlTokenizer("DECLARE @name nvarchar(50)"), null);
 			Assert.Equal("@name", declare.VariableName);
 			Assert.Equal("nvarchar(50)", declare.VariableDataType);
+		}
+
+		[Fact]
+		public void ABatchsStatementGoesToTheCommandOfItsKind()
+		{
+			// The SQL batch handler parses in the server's dialect and asks the router for each statement's command.
+			StatementRouter router = new StatementRouter("c1", null, null);
+			System.Func<string, DaemonCommand> route = sql => router.CreateCommand(null, SqlParser.Parse(sql, DaemonService.Dialect));
+			Assert.IsType<ParseFailureExecutor>(route("SELEC a FROM"));
+			Assert.IsType<DeclareStatementExecutor>(route("DECLARE @a int"));
+			Assert.IsType<ExecOperator>(route("EXEC ChangeStatus @Id = 1"));
+			// A select with no table runs on the database's data source (QueryExecutor).
+			Assert.IsType<QueryExecutor>(route("SELECT 1"));
+			// An OUTPUT clause gets its statement's own executor; other writes go to the non-query operator.
+			Assert.IsType<UpdateOperator>(route("UPDATE T SET a = 1 OUTPUT inserted.a WHERE b = 2"));
+			Assert.IsType<InsertExecutor>(route("INSERT INTO T (a) OUTPUT inserted.a VALUES (1)"));
+			Assert.IsType<NonQueryOperator>(route("DELETE FROM T"));
+			// SET and USE, and a select naming a table, stop at hidden strings (ResponseParser, ECertMgr, StringTable).
 		}
 
 		[Fact]
