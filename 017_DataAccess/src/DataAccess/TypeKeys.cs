@@ -34,7 +34,6 @@ namespace DataAccess
 	internal class AlternateDbFactory { }
 	internal class ArchiveReader { }
 	internal class ArgumentHolder { }
-	internal class ArithmeticFormula { }
 	internal class AssemblyMarker { }
 	internal class AssemblyResolver
 	{
@@ -98,7 +97,6 @@ namespace DataAccess
 		internal class Binding { }
 		internal class ႷႨႣ { }
 	}
-	internal class ColumnFormula { }
 	internal class ColumnInfoRowMapper { }
 	internal class ColumnKey { }
 	internal class ColumnMetadata { }
@@ -118,7 +116,6 @@ namespace DataAccess
 	internal class CompositePageProvider { }
 	// ConnectionBase is also the MIME part type of the left-out mail classes (MimeSession,
 	// FilemailerEventsAdapter) and the type of a holder field nothing sets (yuirte.ConnectionState2).
-	internal class ConditionalFormula { }
 	internal class ConnectionBase { }
 	internal class ConnectionConfig4 { }
 	internal class ConnectionPool2 { }
@@ -161,7 +158,6 @@ namespace DataAccess
 	}
 	internal class EncodingKeySource { }
 	internal class EncryptedEnvelopeStream { }
-	internal class EncryptedReadStream2 { }
 	internal class EncryptingStream { }
 	internal class EntryCache { }
 	internal class EntryList { }
@@ -171,7 +167,6 @@ namespace DataAccess
 	internal class EventForwarder { }
 	internal class ExistsSubQuery { }
 	internal class ExtendedDbFactory2 { }
-	internal class FeedItemPublisher { }
 	internal class FeedJsonWriter { }
 	internal class FeedParser { }
 	internal class FeedRenderer { }
@@ -212,7 +207,6 @@ namespace DataAccess
 	internal class HmacCalculator { }
 	internal class HttpRequest { }
 	internal class ICacheItem { }
-	internal interface IExecutionObserver { }
 	internal class IndexBlock { }
 	internal class IndexSegment { }
 	internal class InflateReader { }
@@ -228,7 +222,6 @@ namespace DataAccess
 	internal class IntFieldSerializer { }
 	internal class IntParameterFormula { }
 	internal class IntRecord { }
-	internal interface IPacketSink { }
 	internal interface ISessionHost { }
 	internal class ItemMarker { }
 	internal class ItemQueue { }
@@ -254,7 +247,6 @@ namespace DataAccess
 	internal class LookupTableSet { }
 	internal class MarkerType { }
 	internal class MasterKeyEncryptor { }
-	internal class MembershipFormula { }
 	internal class Message2
 	{
 		internal class ႳႣႰ { }
@@ -303,7 +295,6 @@ namespace DataAccess
 		internal class PairConverter { }
 	}
 	internal class NodeVisitor { }
-	internal class OpmlEventForwarder { }
 	internal class OpmlRssReader { }
 	internal class PacketWriter2 { }
 	internal class PageConnection { }
