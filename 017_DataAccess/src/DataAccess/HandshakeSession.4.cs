@@ -267,14 +267,6 @@ namespace DataAccess
 					this.RestoreSession(d);
 					// After message 14, later output starts in a fresh buffer.
 					this.outputBuffer = new ByteBuffer3();
-					// The certificate and finished message are sent only when the context is not
-					// active and flagged is not set.
-					bool g = this.context.IsActive || this.flagged;
-					if (!g)
-					{
-						this.SendClientCertificate();
-						this.WriteFinishedMessage(this.context.LastSegment);
-					}
 					break;
 				}
 				
@@ -317,10 +309,17 @@ namespace DataAccess
 								this.WriteFinishedMessage(this.context.LastSegment);
 							}
 						}
+						// Cipher states are reset only after the finished handling and any reply
+						// above.
+						this.ResetCipherStates(this.context.LastSegment);
 					}
-					// Cipher states are reset only after the finished handling and any reply
-					// above.
-					this.ResetCipherStates(this.context.LastSegment);
+					// Below TLS 1.3 the server of a new session answers the client's finished with
+					// its change cipher spec and finished.
+					else if (!(this.context.IsActive || this.flagged))
+					{
+						this.SendClientCertificate();
+						this.WriteFinishedMessage(this.context.LastSegment);
+					}
 					this.BuildErrorMessage();
 					break;
 				}
