@@ -207,8 +207,8 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// Sends the bytes to the records being collected (context.Kind) and to the decoder, each only
-		/// when set (ChannelSession4.WriteChunk is its twin).
+		/// Adds the bytes to the records being collected (context.Kind) while a flight is gathered,
+		/// which ReleaseBuffer then sends at once; else sends them to the decoder.
 		/// </summary>
 		private void FlushBuffer(ByteBuffer3 buffer)
 		{
@@ -218,7 +218,7 @@ namespace DataAccess
 			{
 				context.Kind.WriteRange(data, 0, length);
 			}
-			if (decoder != null)
+			else if (decoder != null)
 			{
 				decoder.WriteCodec(data, 0, length, 1, length);
 			}
