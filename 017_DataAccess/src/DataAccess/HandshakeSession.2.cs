@@ -148,8 +148,9 @@ namespace DataAccess
 			do
 			{
 				int chunk = TableBuilder.ComputeSlot(16384, remaining, 392, 'ǩ');
-				// Blocks until IsTransferComplete returns true, calling ResetSink on each pass.
-				while (!this.IsTransferComplete())
+				// Waits while the handshake runs (IsTransferComplete true until Width is 10 or 20),
+				// calling ResetSink on each pass, as WriteStreamBlock does.
+				while (this.IsTransferComplete())
 				{
 					this.ResetSink();
 				}
