@@ -161,7 +161,6 @@ namespace DataAccess
 			if (this.closing)
 			{
 				this.ProcessPair(record, copy.GetLength() > 0 ? copy : null, false);
-				return;
 			}
 			switch (contentType)
 			{
