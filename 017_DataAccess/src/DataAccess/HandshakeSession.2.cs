@@ -148,8 +148,9 @@ namespace DataAccess
 			do
 			{
 				int chunk = TableBuilder.ComputeSlot(16384, remaining, 392, 'ǩ');
-				// Blocks until IsTransferComplete returns true, calling ResetSink on each pass.
-				while (!this.IsTransferComplete())
+				// Waits while the handshake runs (IsTransferComplete true until Width is 10 or 20),
+				// calling ResetSink on each pass, as WriteStreamBlock does.
+				while (this.IsTransferComplete())
 				{
 					this.ResetSink();
 				}
@@ -207,8 +208,8 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// Sends the bytes to the records being collected (context.Kind) and to the decoder, each only
-		/// when set (ChannelSession4.WriteChunk is its twin).
+		/// Adds the bytes to the records being collected (context.Kind) while a flight is gathered,
+		/// which ReleaseBuffer then sends at once; else sends them to the decoder.
 		/// </summary>
 		private void FlushBuffer(ByteBuffer3 buffer)
 		{
@@ -218,7 +219,7 @@ namespace DataAccess
 			{
 				context.Kind.WriteRange(data, 0, length);
 			}
-			if (decoder != null)
+			else if (decoder != null)
 			{
 				decoder.WriteCodec(data, 0, length, 1, length);
 			}
