@@ -95,6 +95,17 @@ namespace Tests
 			Assert.Equal(Hex("84983E441C3BD26EBAAE4AA1F95129E5E54670F1"), new Sha1Hasher2().ComputeHash(twoBlocks));
 		}
 
+		// SHA-224, OpenPGP's hash 11, as the signature packet (HandshakeSession2) and the S2K
+		// specifier take it from CryptoHelpers2: 017's Sha224 over its Sha256, each instance fresh;
+		// FIPS 180's one-block and two-block messages.
+		[Fact]
+		public void OpenPgpHashElevenGivesTheFipsSha224Answers()
+		{
+			Assert.Equal(Hex("23097D223405D8228642A477BDA255B32AADBCE4BDA0B3F7E36C9DA7"), CryptoHelpers2.CreateHashAlgorithm(11).ComputeHash(Encoding.ASCII.GetBytes("abc")));
+			byte[] twoBlocks = Encoding.ASCII.GetBytes("abcdbcdecdefdefgefghfghighijhijkijkljklmklmnlmnomnopnopq");
+			Assert.Equal(Hex("75388B16512776CC5DBA5DA1FD890150B0C6455CB4F58B1952522525"), CryptoHelpers2.CreateHashAlgorithm(11).ComputeHash(twoBlocks));
+		}
+
 		// PBKDF2 as KeyDerivation and PasswordEncoder set it up (the HMAC by name, the password as
 		// the key, the salt as the data, the length in bits): RFC 6070's keys, the second one
 		// longer than one HMAC-SHA1 block.

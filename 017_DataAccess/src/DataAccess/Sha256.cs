@@ -11,8 +11,6 @@ namespace DataAccess
 	{
 		public Sha256()
 		{
-			// The constructor leaves HashState zeroed; the base class is expected to call
-			// Initialize before hashing.
 			this.buffer = new ParseState2.Segment();
 			this.HashState = new uint[8];
 			this.bufferPosition = 0;
@@ -22,6 +20,7 @@ namespace DataAccess
 			this.buffer.IsPending = false;
 			this.buffer.IsClosed = false;
 			base.HashSizeValue = 256;
+			this.Initialize();
 		}
 
 		protected void CopyStateTo(Sha256 target)
