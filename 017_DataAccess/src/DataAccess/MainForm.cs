@@ -66,8 +66,8 @@ namespace DataAccess
 			// The helper and both lists are set before InitializeComponent so designer-raised
 			// events never see stale state from the struct.
 			controls.Impersonation = null;
-			controls.PendingItems = new ArrayList();
-			controls.LoadedItems = new ArrayList();
+			controls.Certificates = new ArrayList();
+			controls.StoreNames = new ArrayList();
 			isBusy = false;
 			// Any mode other than 1 counts as a restricted launch; the parameterless constructor
 			// passes 1, so a default window keeps every tab and opens on secondTab.

@@ -14,8 +14,6 @@ namespace MelmeTro.Formatters
 		internal struct FormatterState
 		{
 			internal global::DataAccess.ImpersonationHelper Impersonation;
-			internal ArrayList PendingItems;
-			internal ArrayList LoadedItems;
 			internal ArrayList Certificates;
 			internal ArrayList StoreNames;
 			internal TabPage ExtendedTab;
