@@ -9,16 +9,6 @@ namespace Tests
 	// 017's crypto names that its TLS layer and key writers call.
 	public class Crypto017Tests
 	{
-		private static byte[] Hex(string text)
-		{
-			byte[] bytes = new byte[text.Length / 2];
-			for (int i = 0; i < bytes.Length; i++)
-			{
-				bytes[i] = Convert.ToByte(text.Substring(2 * i, 2), 16);
-			}
-			return bytes;
-		}
-
 		// TLS 1.0/1.1's finished hash and RSA signing digest: MD5 then SHA-1 of the same input.
 		[Fact]
 		public void CustomHashAlgorithmGivesMd5ThenSha1()
@@ -47,19 +37,19 @@ namespace Tests
 			// IDEA (Lai's test vector).
 			IdeaAlgorithm idea = new IdeaAlgorithm();
 			idea.Mode = CipherMode.ECB;
-			byte[] key = Hex("00010002000300040005000600070008");
-			byte[] block = idea.CreateEncryptor(key, new byte[8]).TransformFinalBlock(Hex("0000000100020003"), 0, 8);
-			Assert.Equal(Hex("11FBED2B01986DE5"), block);
-			Assert.Equal(Hex("0000000100020003"), idea.CreateDecryptor(key, new byte[8]).TransformFinalBlock(block, 0, 8));
+			byte[] key = CryptoCoreTests.Hex("00010002000300040005000600070008");
+			byte[] block = idea.CreateEncryptor(key, new byte[8]).TransformFinalBlock(CryptoCoreTests.Hex("0000000100020003"), 0, 8);
+			Assert.Equal(CryptoCoreTests.Hex("11FBED2B01986DE5"), block);
+			Assert.Equal(CryptoCoreTests.Hex("0000000100020003"), idea.CreateDecryptor(key, new byte[8]).TransformFinalBlock(block, 0, 8));
 
 			// Blowfish (Eric Young's vectors: all-zero and all-one key and block).
 			BlowfishAlgorithm blowfish = new BlowfishAlgorithm();
 			blowfish.Mode = CipherMode.ECB;
 			block = blowfish.CreateEncryptor(new byte[8], new byte[8]).TransformFinalBlock(new byte[8], 0, 8);
-			Assert.Equal(Hex("4EF997456198DD78"), block);
-			key = Hex("FFFFFFFFFFFFFFFF");
+			Assert.Equal(CryptoCoreTests.Hex("4EF997456198DD78"), block);
+			key = CryptoCoreTests.Hex("FFFFFFFFFFFFFFFF");
 			block = blowfish.CreateEncryptor(key, new byte[8]).TransformFinalBlock(key, 0, 8);
-			Assert.Equal(Hex("51866FD5B85ECB8A"), block);
+			Assert.Equal(CryptoCoreTests.Hex("51866FD5B85ECB8A"), block);
 			Assert.Equal(key, blowfish.CreateDecryptor(key, new byte[8]).TransformFinalBlock(block, 0, 8));
 		}
 
@@ -75,14 +65,14 @@ namespace Tests
 			byte[] second = Encoding.ASCII.GetBytes("text");
 			RandomMasker.MaskWithRandom(first, generator);
 			RandomMasker.MaskWithRandom(second, generator);
-			Assert.Equal(Hex("BBF316E8D9"), first);
-			Assert.Equal(Hex("40AF0AD3"), second);
+			Assert.Equal(CryptoCoreTests.Hex("BBF316E8D9"), first);
+			Assert.Equal(CryptoCoreTests.Hex("40AF0AD3"), second);
 
 			Rc4RandomGenerator2 other = new Rc4RandomGenerator2();
 			other.ScheduleKey(Encoding.ASCII.GetBytes("Key"));
 			byte[] keystream = new byte[10];
 			other.GetBytes(keystream);
-			Assert.Equal(Hex("EB9F7781B734CA72A719"), keystream);
+			Assert.Equal(CryptoCoreTests.Hex("EB9F7781B734CA72A719"), keystream);
 		}
 
 		// SHA-1 as ManagedDsa signs with it and the script generator hashes with it (Sha1Hasher2):
@@ -90,9 +80,9 @@ namespace Tests
 		[Fact]
 		public void Sha1Hasher2GivesTheFipsAnswers()
 		{
-			Assert.Equal(Hex("A9993E364706816ABA3E25717850C26C9CD0D89D"), new Sha1Hasher2().ComputeHash(Encoding.ASCII.GetBytes("abc")));
+			Assert.Equal(CryptoCoreTests.Hex("A9993E364706816ABA3E25717850C26C9CD0D89D"), new Sha1Hasher2().ComputeHash(Encoding.ASCII.GetBytes("abc")));
 			byte[] twoBlocks = Encoding.ASCII.GetBytes("abcdbcdecdefdefgefghfghighijhijkijkljklmklmnlmnomnopnopq");
-			Assert.Equal(Hex("84983E441C3BD26EBAAE4AA1F95129E5E54670F1"), new Sha1Hasher2().ComputeHash(twoBlocks));
+			Assert.Equal(CryptoCoreTests.Hex("84983E441C3BD26EBAAE4AA1F95129E5E54670F1"), new Sha1Hasher2().ComputeHash(twoBlocks));
 		}
 
 		// SHA-224, OpenPGP's hash 11, as the signature packet (HandshakeSession2) and the S2K
@@ -101,9 +91,9 @@ namespace Tests
 		[Fact]
 		public void OpenPgpHashElevenGivesTheFipsSha224Answers()
 		{
-			Assert.Equal(Hex("23097D223405D8228642A477BDA255B32AADBCE4BDA0B3F7E36C9DA7"), CryptoHelpers2.CreateHashAlgorithm(11).ComputeHash(Encoding.ASCII.GetBytes("abc")));
+			Assert.Equal(CryptoCoreTests.Hex("23097D223405D8228642A477BDA255B32AADBCE4BDA0B3F7E36C9DA7"), CryptoHelpers2.CreateHashAlgorithm(11).ComputeHash(Encoding.ASCII.GetBytes("abc")));
 			byte[] twoBlocks = Encoding.ASCII.GetBytes("abcdbcdecdefdefgefghfghighijhijkijkljklmklmnlmnomnopnopq");
-			Assert.Equal(Hex("75388B16512776CC5DBA5DA1FD890150B0C6455CB4F58B1952522525"), CryptoHelpers2.CreateHashAlgorithm(11).ComputeHash(twoBlocks));
+			Assert.Equal(CryptoCoreTests.Hex("75388B16512776CC5DBA5DA1FD890150B0C6455CB4F58B1952522525"), CryptoHelpers2.CreateHashAlgorithm(11).ComputeHash(twoBlocks));
 		}
 
 		// PBKDF2 as KeyDerivation and PasswordEncoder set it up (the HMAC by name, the password as
@@ -118,13 +108,13 @@ namespace Tests
 			deriver.SetOutput(Encoding.ASCII.GetBytes("salt"));
 			deriver.SetIterations(2);
 			deriver.SetKeyLength(160);
-			Assert.Equal(Hex("EA6C014DC72D6F8CCD1ED92ACE1D41F0D8DE8957"), deriver.ComputeKey());
+			Assert.Equal(CryptoCoreTests.Hex("EA6C014DC72D6F8CCD1ED92ACE1D41F0D8DE8957"), deriver.ComputeKey());
 
 			deriver.SetSalt(Encoding.ASCII.GetBytes("passwordPASSWORDpassword"));
 			deriver.SetOutput(Encoding.ASCII.GetBytes("saltSALTsaltSALTsaltSALTsaltSALTsalt"));
 			deriver.SetIterations(4096);
 			deriver.SetKeyLength(200);
-			Assert.Equal(Hex("3D2EEC4FE41C849B80C8D83662C0E44A8B291A964CF2F07038"), deriver.ComputeKey());
+			Assert.Equal(CryptoCoreTests.Hex("3D2EEC4FE41C849B80C8D83662C0E44A8B291A964CF2F07038"), deriver.ComputeKey());
 		}
 	}
 }

@@ -6,7 +6,7 @@ namespace Tests
 {
 	public class CryptoCoreTests
 	{
-		private static byte[] Hex(string text)
+		internal static byte[] Hex(string text)
 		{
 			byte[] bytes = new byte[text.Length / 2];
 			for (int i = 0; i < bytes.Length; i++)
