@@ -323,11 +323,18 @@ namespace App.Messaging
 			foreach (SqlColumnDefinition sqlColumnDefinition in statement.GetColumnDefinitions())
 			{
 				// Ordinals follow definition order, starting at 0.
-				ColumnInfo columnInfo = SqlMetadataHelper.CreateColumnInfoFull(null, null, table.GetName(), sqlColumnDefinition.ColumnName, sqlColumnDefinition.ColumnSize, ordinal++, SqlMetadataHelper.MapCodeToTypeName(sqlColumnDefinition.GetDataTypeAsMIRORELType()), sqlColumnDefinition.IsKey, false, sqlColumnDefinition.IsNullable ? "true" : "false", "", "", sqlColumnDefinition.Scale, false, "false", false);
-				columns.Add(columnInfo);
+				columns.Add(CreateColumnInfo(table, sqlColumnDefinition, ordinal++));
 			}
 			ResultTable2 resultTable = new ResultTable2(table, columns, new ItemList<DataRow2>());
 			this.AddTable(resultTable);
+		}
+
+		/// <summary>
+		/// A created table's column as its definition gives it.
+		/// </summary>
+		internal static ColumnInfo CreateColumnInfo(SqlTable table, SqlColumnDefinition sqlColumnDefinition, int ordinal)
+		{
+			return SqlMetadataHelper.CreateColumnInfoFull(null, null, table.GetName(), sqlColumnDefinition.ColumnName, sqlColumnDefinition.ColumnSize, ordinal, SqlMetadataHelper.MapCodeToTypeName(sqlColumnDefinition.GetDataTypeAsMIRORELType()), sqlColumnDefinition.IsKey, false, sqlColumnDefinition.IsNullable ? "true" : "false", "", "", sqlColumnDefinition.Scale, false, "false", false);
 		}
 
 		private void ExecuteDrop(SqlDropStatement statement)

@@ -50,7 +50,7 @@ namespace MelmeTro.core
 			int ordinal = 0;
 			foreach (SqlColumnDefinition definition in statement.GetColumnDefinitions())
 			{
-				columns.Add(App.Messaging.SqlMetadataHelper.CreateColumnInfoFull(null, null, table.GetName(), definition.ColumnName, definition.ColumnSize, ordinal++, App.Messaging.SqlMetadataHelper.MapCodeToTypeName(definition.GetDataTypeAsMIRORELType()), definition.IsKey, false, definition.IsNullable ? "true" : "false", "", "", definition.Scale, false, "false", false));
+				columns.Add(App.Messaging.BatchDataAccess.CreateColumnInfo(table, definition, ordinal++));
 			}
 			lock (tables)
 			{
