@@ -87,6 +87,30 @@ namespace Tests
 			}
 		}
 
+		// An OR is evaluated here over an unfiltered search: its left side's input must not go to the shop,
+		// while an AND beside it and a lone key still do (one page of one member shows member_id was sent).
+		[Fact]
+		public void OrSendsNoInputOfItsLeftSide()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				StringWriter log = new StringWriter();
+				shop.Server.Log = log;
+				shop.Server.PageSize = 1;
+				Assert.Equal(new[] { "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE MemberId = 'taro'", connection)), "MemberId"));
+				Assert.Equal(1, Searches(log));
+				Assert.Equal(new[] { "taro", "hanako" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE MemberId = 'hanako' OR MemberId = 'taro'", connection)), "MemberId"));
+				Assert.Equal(new[] { "taro", "hanako" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE MemberId = 'taro' OR GroupName = 'Gold'", connection)), "MemberId"));
+				Assert.Equal(new[] { "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE GroupName = 'Regular' AND (MemberId = 'hanako' OR MemberId = 'taro')", connection)), "MemberId"));
+				Assert.Equal(new[] { "taro", "hanako", "jiro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE JoinDate >= '2021-01-01' OR MemberId = 'taro'", connection)), "MemberId"));
+				Assert.Equal(2, Shop.NonQuery(new GMOMakeShopCommand("UPDATE Members SET MemberPoint = 7 WHERE MemberId = 'hanako' OR MemberId = 'taro'", connection)));
+				Assert.Equal(new[] { "7", "7", "0" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberPoint FROM Members", connection)), "MemberPoint"));
+				Assert.Equal(2, Shop.NonQuery(new GMOMakeShopCommand("DELETE FROM Members WHERE MemberId = 'jiro' OR MemberId = 'taro'", connection)));
+				Assert.Equal(new[] { "hanako" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members", connection)), "MemberId"));
+			}
+		}
+
 		// A * the engine pushes down with LIMIT/OFFSET or a WHERE still gives the table's columns.
 		[Fact]
 		public void ExpandsStarWithLimitAndWhere()

@@ -325,7 +325,8 @@ namespace App.Messaging
                 EvdeFen.Sql.SqlCondition condition = (EvdeFen.Sql.SqlCondition)expression;
                 EvdeFen.Sql.SqlLogicalOperator logicOp = condition.GetLogicOp();
                 ItemList<FilterCriterion> leftCriteria = new ItemList<FilterCriterion>();
-                bool leftValid = CollectCriteria(condition.GetLeft(), leftCriteria, negated);
+                // An OR collects nothing unless isLimited is set, so no input of its left side is sent.
+                bool leftValid = (logicOp == EvdeFen.Sql.SqlLogicalOperator.And || isLimited) && CollectCriteria(condition.GetLeft(), leftCriteria, negated);
                 bool rightValid = false;
                 if (logicOp == EvdeFen.Sql.SqlLogicalOperator.And || leftValid && isLimited)
                 {
