@@ -73,5 +73,51 @@ namespace Tests
 				Directory.Delete(folder, true);
 			}
 		}
+
+		// CACHE and REPLICATE pass the rows they cache through the connection's SyncTransformSchema and
+		// SyncTransformRow handlers: what the row handler drops (the member hanako, and her order 1002) is not cached.
+		// The shop's default order search leaves out the canceled 1003, so Orders gives two rows.
+		[Fact]
+		public void CacheAndReplicateRaiseTheSyncTransformEvents()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "cache-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			string cache = ";Cache Location=" + folder;
+			try
+			{
+				string connectionString;
+				int schemas = 0, rows = 0;
+				using (var shop = new Shop())
+				{
+					connectionString = shop.ConnectionString;
+					using (GMOMakeShopConnection connection = new GMOMakeShopConnection(connectionString + cache))
+					{
+						connection.SyncTransformSchema += (sender, e) => schemas++;
+						connection.SyncTransformRow += (sender, e) =>
+						{
+							rows++;
+							e.TransformedRows = Array.IndexOf(e.Row.Values, "hanako") >= 0 ? new EvdeFen.Sql.TransformRow[0] : null;
+						};
+						connection.Open();
+						Shop.Table(new GMOMakeShopCommand("CACHE SELECT * FROM Members", connection));
+						Assert.Equal(1, schemas);
+						Assert.Equal(3, rows);
+						Shop.Table(new GMOMakeShopCommand("REPLICATE Orders", connection));
+						Assert.Equal(2, schemas);
+						Assert.Equal(5, rows);
+					}
+				}
+				using (GMOMakeShopConnection connection = new GMOMakeShopConnection(connectionString + cache + ";Offline=true"))
+				{
+					connection.Open();
+					Assert.Equal(new[] { "jiro", "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members ORDER BY MemberId", connection)), "MemberId"));
+					Assert.Equal(new[] { "1001" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT OrderNumber FROM Orders ORDER BY OrderNumber", connection)), "OrderNumber"));
+				}
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
 	}
 }

@@ -236,6 +236,7 @@ namespace App.Messaging {
             else if (parser.GetCache() != null)
             {
                 statement = new CacheStatementExecutor();
+                ((CacheStatementExecutor)statement).SetRowTransform(connection.GetCustomFunctions());
             }
             else if (offline)
             {
