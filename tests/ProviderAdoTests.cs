@@ -199,6 +199,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void BatchedAdapterUpdateStopsAtTheExpiryCheck()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				DataTable members = Shop.Table(new GMOMakeShopCommand("SELECT MemberId, Memo FROM Members WHERE MemberId IN ('taro', 'hanako')", connection));
+				foreach (DataRow row in members.Rows)
+				{
+					row["Memo"] = "Batched";
+				}
+				var adapter = new GMOMakeShopDataAdapter { UpdateCommand = new GMOMakeShopCommand("UPDATE Members SET Memo = @Memo WHERE MemberId = @MemberId", connection) };
+				adapter.UpdateCommand.Parameters.Add(new GMOMakeShopParameter("@Memo", DbType.String) { SourceColumn = "Memo" });
+				adapter.UpdateCommand.Parameters.Add(new GMOMakeShopParameter("@MemberId", DbType.String) { SourceColumn = "MemberId" });
+				Assert.Contains("has expired", Assert.ThrowsAny<Exception>(() => adapter.Update(members)).Message);
+				// Nothing reached the shop.
+				Assert.DoesNotContain("Batched", Column(Shop.Table(new GMOMakeShopCommand("SELECT Memo FROM Members", connection)), "Memo"));
+			}
+		}
+
+		[Fact]
 		public void FactoryMakesTheProviderTypesAndTransactionsAreNoOps()
 		{
 			GMOMakeShopProviderFactory factory = GMOMakeShopProviderFactory.Instance;

@@ -407,6 +407,9 @@ namespace System.Data.CData.DrabeDex
 
 		internal override global::EvdeFen.Sql.SqlParser GetSqlParser(string commandText)
 		{
+			// The batched update reaches the command only here: it stops at the beta expiry check too.
+			VerifyConnectionPresentAndOpen();
+
 			// The cache key ignores case, so texts differing only in case share one parser.
 			string key = commandText.ToLower();
 			if(_sqlParsers.ContainsKey(key)) return _sqlParsers.Get(key);
