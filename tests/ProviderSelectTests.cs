@@ -87,6 +87,33 @@ namespace Tests
 			}
 		}
 
+		// Each SELECT of a batch gives its own result; a SELECT affects no rows (-1), an UPDATE before it counts.
+		[Fact]
+		public void BatchOfSelectsGivesEveryResult()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				using (GMOMakeShopDataReader reader = Shop.Read(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE MemberId = 'taro'; SELECT MemberId FROM Members WHERE MemberId = 'jiro'", connection)))
+				{
+					Assert.True(reader.Read());
+					Assert.Equal("taro", reader[0]);
+					Assert.False(reader.Read());
+					Assert.True(reader.NextResult());
+					Assert.True(reader.Read());
+					Assert.Equal("jiro", reader[0]);
+					Assert.False(reader.NextResult());
+					Assert.Equal(-1, reader.RecordsAffected);
+				}
+				using (GMOMakeShopDataReader reader = Shop.Read(new GMOMakeShopCommand("UPDATE Members SET Memo = 'Batch' WHERE MemberId = 'taro'; SELECT MemberId FROM Members WHERE MemberId IN ('taro', 'jiro')", connection)))
+				{
+					Assert.True(reader.Read());
+					Assert.True(reader.Read());
+					Assert.Equal(1, reader.RecordsAffected);
+				}
+			}
+		}
+
 		// A * the engine pushes down with LIMIT/OFFSET or a WHERE still gives the table's columns.
 		[Fact]
 		public void ExpandsStarWithLimitAndWhere()

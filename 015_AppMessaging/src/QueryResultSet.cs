@@ -203,11 +203,11 @@ namespace App.Messaging {
         }
 
         /// <summary>
-        /// Return the number of rows affected by the query.
+        /// A select affects no rows: -1, as for any result with rows.
         /// </summary>
-        /// <returns> The number of rows affected by the query.</returns>
+        /// <returns> -1.</returns>
         public int GetRowsAffected() {
-            return source.GetOutputCount();
+            return -1;
         }
 
         /// <summary>
