@@ -84,5 +84,17 @@ namespace Tests
 				Assert.Equal(new[] { 18, 0, 0 }, new[] { "ShopPoints", "OBRELINPoints", "YahooPoints" }.Select(name => Convert.ToInt32(mug[name])));
 			}
 		}
+
+		[Fact]
+		public void SelectsEveryDeliveryOfAnOrder()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				DataTable deliveries = Select(connection, "SELECT OrderNumber, DeliveryId, Name FROM OrderDeliveries WHERE OrderNumber = '1001'");
+				Assert.Equal(new[] { "1", "2" }, Column(deliveries, "DeliveryId"));
+				Assert.Equal(new[] { "Jiro Suzuki", "Taro Yamada" }, Column(deliveries, "Name"));
+			}
+		}
 	}
 }

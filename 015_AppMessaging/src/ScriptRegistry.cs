@@ -162,6 +162,7 @@ internal class ScriptRegistry {
     // a separate listing.
     builder.Append("  <mirorel:set attr=\"isSubtable\" value=\"true\"/>");
     builder.Append("  <mirorel:set attr=\"repeatelementxpath\" value=\"/orders/order/\"/>");
+    builder.Append("  <mirorel:set attr=\"subrepeatelement#1\" value=\"/orders/order/deliveries/delivery/\"/>");
     builder.Append("  <!-- Operation definitions -->");
     builder.Append("  <mirorel:script method=\"GET\">");
     builder.Append("    <mirorel:call op=\"drabedexadoSelect\" out=\"toout\">");
