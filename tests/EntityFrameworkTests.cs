@@ -9,6 +9,7 @@ using System.Data.Entity.Core.Common.CommandTrees;
 using System.Data.Entity.Core.Common.CommandTrees.ExpressionBuilder;
 using System.Data.Entity.Core.Mapping;
 using System.Data.Entity.Core.Metadata.Edm;
+using System.Data.Entity.Infrastructure.Interception;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -24,6 +25,16 @@ namespace Tests
 		{
 			SetProviderServices("System.Data.CData.GMOMakeShop", GMOMakeShopProviderServices.Instance);
 			SetProviderFactory("System.Data.CData.GMOMakeShop", GMOMakeShopProviderFactory.Instance);
+			AddInterceptor(new ShopReaderInterceptor());
+		}
+	}
+
+	// EF's queries run behind the beta-expiry check (see Shop.cs): EF reads the provider's reader for each.
+	public class ShopReaderInterceptor : DbCommandInterceptor
+	{
+		public override void ReaderExecuting(DbCommand command, DbCommandInterceptionContext<DbDataReader> interceptionContext)
+		{
+			interceptionContext.Result = Shop.Read((GMOMakeShopCommand)command);
 		}
 	}
 
@@ -34,6 +45,15 @@ namespace Tests
 		public string MemberId { get; set; }
 		public string MemberName { get; set; }
 		public string GroupName { get; set; }
+		public System.DateTime? JoinDate { get; set; }
+	}
+
+	[Table("Orders")]
+	public class ShopOrder
+	{
+		[System.ComponentModel.DataAnnotations.Key]
+		public string OrderNumber { get; set; }
+		public string BuyerId { get; set; }
 	}
 
 	public class ShopContext : DbContext
@@ -48,6 +68,7 @@ namespace Tests
 		}
 
 		public DbSet<ShopMember> Members { get; set; }
+		public DbSet<ShopOrder> Orders { get; set; }
 	}
 
 	public class EntityFrameworkTests
@@ -116,15 +137,35 @@ namespace Tests
 			}
 		}
 
+		// EF reads a query's columns by position, in the order of its projection.
 		[Fact]
-		public void LinqGroupByCountsEachKey()
+		public void LinqProjectionsComeInTheirOrder()
 		{
 			using (var shop = new Shop())
 			using (GMOMakeShopConnection connection = shop.Open())
 			using (var context = new ShopContext(connection))
 			{
-				DataTable groups = Run(connection, context.Members.GroupBy(m => m.GroupName).Select(g => new { g.Key, Count = g.Count() }));
-				Assert.Equal(new[] { "Gold 1", "Regular 2" }, groups.Rows.Cast<DataRow>().Select(row => row["K1"] + " " + row["A1"]).OrderBy(text => text));
+				Assert.Equal(new[] { "Gold 1", "Regular 2" }, context.Members.GroupBy(m => m.GroupName).Select(g => new { g.Key, Count = g.Count() })
+					.ToList().Select(g => g.Key + " " + g.Count).OrderBy(text => text));
+				Assert.False(context.Members.Any(m => m.GroupName == "Platinum"));
+				Assert.False(context.Members.All(m => m.GroupName == "Regular"));
+				Assert.Equal(new[] { "hanako 1 Gold", "jiro 1 Regular", "taro 1 Regular" }, context.Members.OrderBy(m => m.MemberId)
+					.Select(m => new { m.MemberId, One = 1, m.GroupName }).ToList().Select(m => m.MemberId + " " + m.One + " " + m.GroupName));
+			}
+		}
+
+		// A subquery and a projected function read the columns of the query's own tables.
+		[Fact]
+		public void LinqSubqueriesAndJoinsReadTheOuterTables()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			using (var context = new ShopContext(connection))
+			{
+				Assert.Equal(new[] { "hanako", "taro" }, context.Members.Where(m => context.Orders.Any(o => o.BuyerId == m.MemberId))
+					.Select(m => m.MemberId).ToList().OrderBy(id => id));
+				Assert.Equal(new[] { "1001 4", "1002 6" }, (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId
+					select new { o.OrderNumber, L = m.JoinDate.Value.Month }).ToList().Select(r => r.OrderNumber + " " + r.L).OrderBy(text => text));
 			}
 		}
 

@@ -148,25 +148,28 @@ namespace DataAccess.SqlGeneration
 		}
 
 		/// <summary>
-		/// The columns collected so far followed by the new ones; a new column that names the alias
-		/// of one collected already (an aggregate of a group by) is that column and is not added
-		/// again.
+		/// The new columns in their order, a new column that names the alias of one collected already
+		/// (a key or aggregate of a group by, a column of an inner projection) being that column; the
+		/// collected columns that no new one names follow.
 		/// </summary>
 		public static SqlCollection<SqlColumn> MergeColumns(SqlCollection<SqlColumn> current, List<SqlColumn> added)
 		{
-			SqlCollection<SqlColumn> merged = new SqlCollection<SqlColumn>(current);
+			SqlCollection<SqlColumn> merged = new SqlCollection<SqlColumn>();
+			SqlCollection<SqlColumn> rest = new SqlCollection<SqlColumn>(current);
 			foreach (SqlColumn column in added)
 			{
-				bool known = false;
+				SqlColumn known = column;
 				foreach (SqlColumn existing in current)
 				{
-					known |= string.Equals(existing.GetAlias(), column.GetColumnName(), StringComparison.OrdinalIgnoreCase);
+					if (string.Equals(existing.GetAlias(), column.GetColumnName(), StringComparison.OrdinalIgnoreCase))
+					{
+						known = existing;
+					}
 				}
-				if (!known)
-				{
-					merged.Add(column);
-				}
+				merged.Add(known);
+				rest.Remove(known);
 			}
+			merged.AddAll(rest);
 			return merged;
 		}
 

@@ -325,8 +325,10 @@ namespace DataAccess.SqlGeneration
             var proj = (DbProjectExpression) expression;
 
             // The subquery is built by a separate visitor that shares the same parameter map and
-            // prefix, so its parameters and formats end up in the outer query's map.
+            // prefix, so its parameters and formats end up in the outer query's map, and that knows
+            // the outer query's tables, so a correlated column names its table.
             SqlQueryVisitor mybldr = new SqlQueryVisitor(manifest, ref NounParams);
+            mybldr.SetTables(Tables);
 
             var stmt = mybldr.BuildSql(proj, _Prefix);
             // Only the first generated statement is parsed back, to obtain the select tree that

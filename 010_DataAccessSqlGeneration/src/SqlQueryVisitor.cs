@@ -32,6 +32,15 @@ namespace DataAccess.SqlGeneration
             this.providerManifest = providerManifest;
         }
 
+        /// <summary>
+        /// The tables of an enclosing query, which a subquery's columns may name. They are copied,
+        /// so the subquery's own tables stay its own.
+        /// </summary>
+        public void SetTables(Dictionary<string, SqlTable> outer)
+        {
+            this.tables = new Dictionary<string, SqlTable>(outer);
+        }
+
         public string[] BuildSql(DbExpression expression, string dialect)
         {
             this.dialect = dialect;
@@ -655,6 +664,7 @@ namespace DataAccess.SqlGeneration
             // This translator is always created with the join flag false and with the current
             // dialect, unlike the one used for filters.
             var visitor = new PredicateTranslator(this.providerManifest, false, ref this.parameterMap, this.dialect);
+            visitor.SetTables(tables);
             var sqlExpr = expression.Accept(visitor);
             if (sqlExpr is SqlFormulaColumn)
             {
