@@ -164,6 +164,7 @@ namespace Tests
 			{
 				Assert.Equal(new[] { "hanako", "taro" }, context.Members.Where(m => context.Orders.Any(o => o.BuyerId == m.MemberId))
 					.Select(m => m.MemberId).ToList().OrderBy(id => id));
+				Assert.Equal(3, context.Members.Where(m => context.Members.Any(x => x.GroupName == "Gold")).ToList().Count);
 				Assert.Equal(new[] { "1001 4", "1002 6" }, (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId
 					select new { o.OrderNumber, L = m.JoinDate.Value.Month }).ToList().Select(r => r.OrderNumber + " " + r.L).OrderBy(text => text));
 			}

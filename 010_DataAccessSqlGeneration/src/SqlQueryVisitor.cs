@@ -25,6 +25,7 @@ namespace DataAccess.SqlGeneration
         private SqlValueExpression offset = null;
         private PatternMap<string, string> parameterMap;
         private Dictionary<string, SqlTable> tables = new Dictionary<string, SqlTable>();
+        private Dictionary<string, SqlTable> outerTables = new Dictionary<string, SqlTable>();
 
         public SqlQueryVisitor(DbProviderManifest providerManifest, ref PatternMap<string, string> parameterMap)
         {
@@ -38,7 +39,20 @@ namespace DataAccess.SqlGeneration
         /// </summary>
         public void SetTables(Dictionary<string, SqlTable> outer)
         {
+            this.outerTables = outer;
             this.tables = new Dictionary<string, SqlTable>(outer);
+        }
+
+        /// <summary>
+        /// A scan of a type the enclosing query scans too hides the outer table, as an inner name does in SQL.
+        /// </summary>
+        private void HideOuterTable(string key)
+        {
+            SqlTable outer;
+            if (this.outerTables.TryGetValue(key, out outer) && this.tables[key] == outer)
+            {
+                this.tables.Remove(key);
+            }
         }
 
         public string[] BuildSql(DbExpression expression, string dialect)
@@ -618,6 +632,7 @@ namespace DataAccess.SqlGeneration
                 // variable's EDM type. Add throws if a scan of the same type is bound twice, while
                 // other inputs are added only when the key is new.
                 this.table = new SqlTable(this.table.GetCatalog(), this.table.GetSchema(), this.table.GetName(), expression.VariableName, this.table.GetJoin(), this.table.GetNestedJoin(), this.table.GetQuery(), this.table.GetTableValueFunction());
+                HideOuterTable(expression.VariableType.EdmType.FullName);
                 this.tables.Add(expression.VariableType.EdmType.FullName, this.table);
             }
             else
@@ -639,6 +654,7 @@ namespace DataAccess.SqlGeneration
                 // Join and scan inputs are both re-aliased to the group variable name, and the
                 // same duplicate-key rule as VisitInput applies.
                 this.table = new SqlTable(this.table.GetCatalog(), this.table.GetSchema(), this.table.GetName(), expression.VariableName, this.table.GetJoin(), this.table.GetNestedJoin(), this.table.GetQuery(), this.table.GetTableValueFunction());
+                HideOuterTable(expression.VariableType.EdmType.FullName);
                 this.tables.Add(expression.VariableType.EdmType.FullName, this.table);
             }
             else
