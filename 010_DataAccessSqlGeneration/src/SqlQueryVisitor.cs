@@ -25,11 +25,34 @@ namespace DataAccess.SqlGeneration
         private SqlValueExpression offset = null;
         private PatternMap<string, string> parameterMap;
         private Dictionary<string, SqlTable> tables = new Dictionary<string, SqlTable>();
+        private Dictionary<string, SqlTable> outerTables = new Dictionary<string, SqlTable>();
 
         public SqlQueryVisitor(DbProviderManifest providerManifest, ref PatternMap<string, string> parameterMap)
         {
             this.parameterMap = parameterMap;
             this.providerManifest = providerManifest;
+        }
+
+        /// <summary>
+        /// The tables of an enclosing query, which a subquery's columns may name. They are copied,
+        /// so the subquery's own tables stay its own.
+        /// </summary>
+        public void SetTables(Dictionary<string, SqlTable> outer)
+        {
+            this.outerTables = outer;
+            this.tables = new Dictionary<string, SqlTable>(outer);
+        }
+
+        /// <summary>
+        /// A scan of a type the enclosing query scans too hides the outer table, as an inner name does in SQL.
+        /// </summary>
+        private void HideOuterTable(string key)
+        {
+            SqlTable outer;
+            if (this.outerTables.TryGetValue(key, out outer) && this.tables[key] == outer)
+            {
+                this.tables.Remove(key);
+            }
         }
 
         public string[] BuildSql(DbExpression expression, string dialect)
@@ -609,6 +632,7 @@ namespace DataAccess.SqlGeneration
                 // variable's EDM type. Add throws if a scan of the same type is bound twice, while
                 // other inputs are added only when the key is new.
                 this.table = new SqlTable(this.table.GetCatalog(), this.table.GetSchema(), this.table.GetName(), expression.VariableName, this.table.GetJoin(), this.table.GetNestedJoin(), this.table.GetQuery(), this.table.GetTableValueFunction());
+                HideOuterTable(expression.VariableType.EdmType.FullName);
                 this.tables.Add(expression.VariableType.EdmType.FullName, this.table);
             }
             else
@@ -630,6 +654,7 @@ namespace DataAccess.SqlGeneration
                 // Join and scan inputs are both re-aliased to the group variable name, and the
                 // same duplicate-key rule as VisitInput applies.
                 this.table = new SqlTable(this.table.GetCatalog(), this.table.GetSchema(), this.table.GetName(), expression.VariableName, this.table.GetJoin(), this.table.GetNestedJoin(), this.table.GetQuery(), this.table.GetTableValueFunction());
+                HideOuterTable(expression.VariableType.EdmType.FullName);
                 this.tables.Add(expression.VariableType.EdmType.FullName, this.table);
             }
             else
@@ -655,6 +680,7 @@ namespace DataAccess.SqlGeneration
             // This translator is always created with the join flag false and with the current
             // dialect, unlike the one used for filters.
             var visitor = new PredicateTranslator(this.providerManifest, false, ref this.parameterMap, this.dialect);
+            visitor.SetTables(tables);
             var sqlExpr = expression.Accept(visitor);
             if (sqlExpr is SqlFormulaColumn)
             {
