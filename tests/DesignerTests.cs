@@ -35,11 +35,12 @@ namespace Tests
 			var editor = new GMOMakeShopConnectionStringEditor( Services() );
 			editor.ConnectionStringBuilder = new GMOMakeShopConnectionStringBuilder( "Shop Id=myshop;Members Access Code=mcode;Password=secret" );
 			List<string> all = null, required = null, allAgain = null;
-			GridItem password = null;
+			GridItem opened = null, password = null;
 
 			DialogResult result = ShowDialog( editor, () =>
 			{
 				MyPropertyGrid grid = editor.Controls.OfType<MyPropertyGrid>().Single();
+				opened = grid.SelectedGridItem;
 				all = Labels( grid );
 				Assert.Equal( "myshop", Item( grid, "Shop Id" ).Value );
 				password = Item( grid, "Password" );
@@ -60,6 +61,7 @@ namespace Tests
 			} );
 
 			Assert.Equal( DialogResult.OK, result );
+			Assert.Equal( "Member Authentication Code", opened.Label );
 			Assert.Contains( "Auto Cache", all );
 			Assert.Contains( "Members Access Code", all );
 			Assert.DoesNotContain( "ConnectionString", all );
@@ -75,6 +77,22 @@ namespace Tests
 			Assert.Contains( "shop id=othershop", edited );
 			Assert.Contains( "members access code=mcode", edited );
 			Assert.Contains( "password=secret", edited );
+		}
+
+		[Fact]
+		public void BuilderGivesTheGridItsCategoriesDescriptionsOrderAndValueLists()
+		{
+			var builder = new GMOMakeShopConnectionStringBuilder();
+			PropertyDescriptor firewallType = TypeDescriptor.GetProperties( builder )["FirewallType"];
+
+			Assert.Equal( "Firewall", firewallType.Category );
+			Assert.Equal( "プロキシベースのファイアウォールで使われるプロトコル。", firewallType.Description );
+			Assert.True( firewallType.Converter.GetStandardValuesSupported( new Row( firewallType ) ) );
+			Assert.Equal( new[] { "NONE", "TUNNEL", "SOCKS4", "SOCKS5" }, firewallType.Converter.GetStandardValues( new Row( firewallType ) ).Cast<string>() );
+			Assert.Equal( "MemberAuthenticationCode", TypeDescriptor.GetDefaultProperty( builder ).Name );
+			PropertyDescriptorCollection ordered = TypeDescriptor.GetConverter( builder ).GetProperties( builder );
+			Assert.Equal( new[] { "MemberAuthenticationCode", "MembersAccessCode", "OrdersAccessCode", "Password", "ProductsAccessCode", "ShopId", "AutoCache" },
+				ordered.Cast<PropertyDescriptor>().Take( 7 ).Select( p => p.Name ) );
 		}
 
 		[Fact]
@@ -211,6 +229,22 @@ namespace Tests
 		private static IServiceProvider Services()
 		{
 			return new ServiceContainer();
+		}
+
+		// A grid row's context, as a property's converter is given it.
+		private sealed class Row : ITypeDescriptorContext
+		{
+			public Row( PropertyDescriptor property )
+			{
+				PropertyDescriptor = property;
+			}
+
+			public PropertyDescriptor PropertyDescriptor { get; private set; }
+			public IContainer Container { get { return null; } }
+			public object Instance { get { return null; } }
+			public void OnComponentChanged() { }
+			public bool OnComponentChanging() { return true; }
+			public object GetService( Type serviceType ) { return null; }
 		}
 
 		// Shows the form modally and runs the action once it is on screen; an assertion that fails in the action

@@ -6,7 +6,7 @@ namespace App.Messaging {
 	/// Equality and hashing follow the name, so instances with equal names are interchangeable.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.All)]
-	class LabelAttribute : Attribute {
+	class LabelAttribute : System.ComponentModel.CategoryAttribute {
 		//一致するかどうかを判定する
 		public override Boolean Equals(Object obj)
 		{
@@ -21,7 +21,7 @@ namespace App.Messaging {
 		//デフォルトコンストラクタ
 		public LabelAttribute() : this("Default") {}
 		//コンストラクタ
-		public LabelAttribute(string name)
+		public LabelAttribute(string name) : base(name)
 		{
 			this.label = name;
 		}

@@ -6,8 +6,8 @@ namespace App.Messaging {
 	/// the same attribute.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.All)]
-	class NamedAttribute : Attribute {
-		public static readonly NamedAttribute Default = new NamedAttribute();
+	class NamedAttribute : System.ComponentModel.DescriptionAttribute {
+		public static readonly new NamedAttribute Default = new NamedAttribute();
 
 
 		//一致するかどうかを判定する
@@ -32,7 +32,7 @@ namespace App.Messaging {
 		public NamedAttribute() : this(string.Empty) {}
 
 		//コンストラクタ
-		public NamedAttribute(string name)
+		public NamedAttribute(string name) : base(name)
 		{
 			this.rawName = name;
 		}

@@ -62,6 +62,14 @@ namespace MelmeTro.core
                 for (int i = 0; i < _addedItems.Length; i++)
                     _toolStrip.Items.Insert(i, _addedItems[i]);
             }
+            // Mono's grid looks the default property up by its label, so one with a display name is not found.
+            PropertyDescriptor defaultProperty = SelectedObject == null ? null : TypeDescriptor.GetDefaultProperty(SelectedObject);
+            GridItem root = SelectedGridItem;
+            while (root != null && root.Parent != null)
+                root = root.Parent;
+            GridItem defaultItem = defaultProperty == null || root == null ? null : FindItem(root.GridItems, defaultProperty.Name);
+            if (defaultItem != null)
+                defaultItem.Select();
             if (_refreshing)
                 return;
             RemoveFilterAttribute(_myAttribute);
@@ -388,6 +396,17 @@ namespace MelmeTro.core
             {
                 if (c.Text == name)
                     return c;
+            }
+            return null;
+        }
+
+        private static GridItem FindItem(GridItemCollection items, string name)
+        {
+            foreach (GridItem item in items)
+            {
+                GridItem found = item.PropertyDescriptor != null && item.PropertyDescriptor.Name == name ? item : FindItem(item.GridItems, name);
+                if (found != null)
+                    return found;
             }
             return null;
         }

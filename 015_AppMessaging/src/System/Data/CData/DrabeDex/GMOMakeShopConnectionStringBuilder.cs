@@ -9,7 +9,8 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace System.Data.CData.DrabeDex {
-    [App.Messaging.DescriptionAttribute("MemberAuthenticationCode")]
+    [DefaultProperty("MemberAuthenticationCode")]
+    [TypeConverter(typeof(GMOMakeShopConnectionStringBuilderPropertySorter))]
   public class GMOMakeShopConnectionStringBuilder : DbConnectionStringBuilder {
     public GMOMakeShopConnectionStringBuilder() : this("") { }
     private bool _AutoCache;
@@ -215,6 +216,7 @@ namespace System.Data.CData.DrabeDex {
     [DefaultValue("NONE")]
     [RefreshProperties(RefreshProperties.All)]
     [CandidateValue("NONE,TUNNEL,SOCKS4,SOCKS5")]
+    [TypeConverter(typeof(GMOMakeShopConnectionStringBuilderConverter))]
     public string FirewallType {
       get { return _FirewallType; }
       set {  _FirewallType = value; SetValue("Firewall Type", value); }
@@ -373,6 +375,7 @@ namespace System.Data.CData.DrabeDex {
     [DefaultValue("BASIC")]
     [RefreshProperties(RefreshProperties.All)]
     [CandidateValue("BASIC,DIGEST,NONE,NEGOTIATE,NTLM,PROPRIETARY")]
+    [TypeConverter(typeof(GMOMakeShopConnectionStringBuilderConverter))]
     public string ProxyAuthScheme {
       get { return _ProxyAuthScheme; }
       set {  _ProxyAuthScheme = value; SetValue("Proxy Auth Scheme", value); }
@@ -429,6 +432,7 @@ namespace System.Data.CData.DrabeDex {
     [DefaultValue("AUTO")]
     [RefreshProperties(RefreshProperties.All)]
     [CandidateValue("AUTO,ALWAYS,NEVER,TUNNEL")]
+    [TypeConverter(typeof(GMOMakeShopConnectionStringBuilderConverter))]
     public string ProxySSLType {
       get { return _ProxySSLType; }
       set {  _ProxySSLType = value; SetValue("Proxy SSL Type", value); }
