@@ -52,6 +52,20 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void PlusJoinsStringsAndAddsNumbers()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				// Two String columns and two string literals are joined even when they read as numbers.
+				DataRow row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT HomePrefectureCode + HomePost AS X, '01' + '02' AS Y, 1 + GroupId AS Z FROM Members WHERE MemberId = 'taro'", connection)).Rows);
+				Assert.Equal("131500001", row["X"]);
+				Assert.Equal("0102", row["Y"]);
+				Assert.Equal(2, System.Convert.ToInt32(row["Z"]));
+			}
+		}
+
 		private static string[] Column(DataTable table, string name)
 		{
 			string[] values = new string[table.Rows.Count];

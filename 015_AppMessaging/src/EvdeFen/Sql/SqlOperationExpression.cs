@@ -72,11 +72,11 @@ namespace EvdeFen.Sql
 			{
 				return SqlValue.GetNullValueInstance();
 			}
-			// Operands often arrive as strings (EXPR and the formula evaluator pass them so): '+'
-			// adds when both read as numbers and joins the texts otherwise.
+			// '+' joins two strings, and adds otherwise when both read as numbers.
 			object l = left.GetValueAsNumber(null);
 			object r = right.GetValueAsNumber(null);
-			if (_operator == SqlOperationType.CONCAT || ((l == null || r == null) && _operator == SqlOperationType.PLUS))
+			bool text = left.GetValueType() == SqlValueType.STRING && right.GetValueType() == SqlValueType.STRING;
+			if (_operator == SqlOperationType.CONCAT || ((text || l == null || r == null) && _operator == SqlOperationType.PLUS))
 			{
 				return new SqlValue(SqlValueType.STRING, left.GetValueAsString() + right.GetValueAsString());
 			}
