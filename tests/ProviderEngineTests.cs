@@ -66,6 +66,24 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void AggregatesInsideExpressionsKeepTheirOwnValues()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				DataRow row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT COUNT(Memo) + 0 AS A, COUNT(*) + 0 AS B FROM Members", connection)).Rows);
+				Assert.Equal(1, System.Convert.ToInt32(row["A"]));
+				Assert.Equal(3, System.Convert.ToInt32(row["B"]));
+				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT UPPER(MAX(GroupName)) AS G, UPPER(MAX(MemberId)) AS M FROM Members", connection)).Rows);
+				Assert.Equal("REGULAR", row["G"]);
+				Assert.Equal("TARO", row["M"]);
+				// DISTINCT stays on an aggregate of arithmetic.
+				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT COUNT(DISTINCT GroupId + 0) AS C FROM Members", connection)).Rows);
+				Assert.Equal(2, System.Convert.ToInt32(row["C"]));
+			}
+		}
+
 		private static string[] Column(DataTable table, string name)
 		{
 			string[] values = new string[table.Rows.Count];

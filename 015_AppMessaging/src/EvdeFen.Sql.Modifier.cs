@@ -547,7 +547,9 @@ using EvdeFen.Sql;
 				parameters.Add(rewrittenParameter);
 			}
 			this.context = previous;
-			return new SqlFormulaColumn(formula.GetColumnName(), formula.GetAlias(), parameters);
+			SqlFormulaColumn result = new SqlFormulaColumn(formula.GetColumnName(), formula.GetAlias(), parameters, formula.HasAlias(), null);
+			result.SetDistinct(formula.IsDistinct());
+			return result;
 		}
 
 		protected internal virtual SqlColumn Rewrite(SqlOperationColumn column) {

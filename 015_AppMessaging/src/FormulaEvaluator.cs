@@ -160,7 +160,10 @@ namespace App.Messaging
                                     columnAlias = column.GetAlias();
                               }
 
-                              index = metadata.H(tableAlias, columnName, columnAlias);
+                              // A formula without an alias comes first under the built name
+                              // FormulaPushdownModifier fetches a formula argument by.
+                              index = column is SqlFormulaColumn && !column.HasAlias() ? metadata.H(tableAlias, columnName, ProviderHelper.BuildFormulaColumnName((SqlFormulaColumn)column)) : -1;
+                              index = index > -1 ? index : metadata.H(tableAlias, columnName, columnAlias);
                               // A miss is cached as well, so a column absent from the result is
                               // looked up once and afterwards always reads as null.
                               cache.A(column, index);

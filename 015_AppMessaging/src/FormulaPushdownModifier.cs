@@ -137,7 +137,15 @@ namespace App.Messaging {
             SqlCollection<SqlColumn> sqlCollection = new SqlCollection<SqlColumn>();
             if (expression is SqlColumn && this.IsSupported(expression, functionResolver))
             {
-                sqlCollection.Add((SqlColumn)expression);
+                SqlColumn column = (SqlColumn)expression;
+                // A formula argument is fetched under its built name, which FormulaEvaluator reads
+                // it by: MAX(a) and MAX(b) would both be MAX.
+                if (column is SqlFormulaColumn)
+                {
+                    column = (SqlColumn)column.Clone();
+                    column.SetAlias(ProviderHelper.BuildFormulaColumnName((SqlFormulaColumn)column));
+                }
+                sqlCollection.Add(column);
                 return sqlCollection;
             }
             if (expression is SqlFormulaColumn)
