@@ -84,6 +84,30 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void UnionReturnsEachRowOnceInTheFirstQuerysTypes()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				DataTable table = Shop.Table(new GMOMakeShopCommand("SELECT GroupName FROM Members UNION SELECT GroupName FROM Members", connection));
+				Assert.Equal(new[] { "Regular", "Gold" }, Column(table, "GroupName"));
+				// A branch without a table.
+				table = Shop.Table(new GMOMakeShopCommand("SELECT GroupName FROM Members UNION SELECT 'Platinum'", connection));
+				Assert.Equal(new[] { "Regular", "Gold", "Platinum" }, Column(table, "GroupName"));
+				// The second query's numbers come as the first query's strings.
+				System.Collections.Generic.List<object> values = new System.Collections.Generic.List<object>();
+				using (GMOMakeShopDataReader reader = Shop.Read(new GMOMakeShopCommand("SELECT GroupName FROM Members UNION SELECT GroupId FROM Members", connection)))
+				{
+					while (reader.Read())
+					{
+						values.Add(reader.GetValue(0));
+					}
+				}
+				Assert.Equal(new object[] { "Regular", "Gold", "1", "2" }, values);
+			}
+		}
+
 		private static string[] Column(DataTable table, string name)
 		{
 			string[] values = new string[table.Rows.Count];

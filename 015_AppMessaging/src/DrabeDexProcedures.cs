@@ -631,7 +631,8 @@ namespace App.Messaging
         public virtual void ApplyQueryFilters(EvdeFen.Sql.SQLQuery query)
         {
             EvdeFen.Sql.SqlQueryStatement select = query.GetQuery().GetSelect();
-            if (query.GetQuery().GetStatementType() == EvdeFen.Sql.StatementType.SELECT)
+            // A select without a table (SELECT 'x' as a UNION branch) names nothing to filter.
+            if (query.GetQuery().GetStatementType() == EvdeFen.Sql.StatementType.SELECT && select.GetTable() != null)
             {
                 // The base table and every joined table are checked, each under its own alias.
                 AddJoinConditions(query, select.GetTableName(), select.GetTable().GetAlias());

@@ -182,14 +182,13 @@ namespace App.Messaging
 		protected override IEvaluationContext FetchRow(IResultSet result, IEvaluationContext row)
 		{
 			IEvaluationContext fetched = base.FetchRow(result, row);
-			if (fetched != null)
+			// A plain UNION skips a row equal to one already returned, in either query.
+			while (fetched != null && this.seenRows != null && this.seenRows.ContainsKey(this.GetRowKey(fetched)))
 			{
-				if (this.seenRows != null)
-				{
-					this.seenRows.A(this.GetRowKey(fetched), UnionResultSet.RowMarker);
-				}
+				row.Clear();
+				fetched = base.FetchRow(result, row);
 			}
-			else
+			if (fetched == null)
 			{
 				do
 				{
@@ -206,6 +205,10 @@ namespace App.Messaging
 				}
 				while (this.seenRows != null && this.seenRows.ContainsKey(this.GetRowKey(row)));
 			}
+			if (this.seenRows != null)
+			{
+				this.seenRows.A(this.GetRowKey(row), UnionResultSet.RowMarker);
+			}
 			return row;
 		}
 
@@ -215,7 +218,7 @@ namespace App.Messaging
 			{
 				return value;
 			}
-			return ParameterContext.GetSettings(true).N(ParameterContext.GetSettings(true).Yj(value), this.bottomColumns[index].GetDataType(), this.bottomColumns[index].GetScale());
+			return ParameterContext.GetSettings(true).N(ParameterContext.GetSettings(true).Yj(value), this.topColumns[index].GetDataType(), this.topColumns[index].GetScale());
 		}
 
 		private int GetRowKey(IEvaluationContext row)
