@@ -108,6 +108,29 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void SubqueriesCompareAndComputeAsWritten()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				// ALL and ANY compare with every value of the subquery; = ANY is IN.
+				DataTable table = Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE MemberPoint >= ALL (SELECT MemberPoint FROM Members)", connection));
+				Assert.Equal(new[] { "hanako" }, Column(table, "MemberId"));
+				table = Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE MemberId <> ALL (SELECT BuyerId FROM Orders)", connection));
+				Assert.Equal(new[] { "jiro" }, Column(table, "MemberId"));
+				table = Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE MemberPoint > ANY (SELECT MemberPoint FROM Members) ORDER BY MemberId", connection));
+				Assert.Equal(new[] { "hanako", "taro" }, Column(table, "MemberId"));
+				table = Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE MemberId = ANY (SELECT BuyerId FROM Orders) ORDER BY MemberId", connection));
+				Assert.Equal(new[] { "hanako", "taro" }, Column(table, "MemberId"));
+
+				// A subquery as an operand of arithmetic.
+				table = Shop.Table(new GMOMakeShopCommand("SELECT MemberId, MemberPoint - (SELECT MIN(MemberPoint) FROM Members) AS D, MemberPoint + (SELECT MAX(MemberPoint) FROM Members) AS S FROM Members ORDER BY MemberId", connection));
+				Assert.Equal(new[] { "560", "0", "120" }, Column(table, "D"));
+				Assert.Equal(new[] { "1120", "560", "680" }, Column(table, "S"));
+			}
+		}
+
 		private static string[] Column(DataTable table, string name)
 		{
 			string[] values = new string[table.Rows.Count];

@@ -19,9 +19,9 @@ namespace App.Messaging
         private static Regex regexSpecialChars = new Regex(@"[\{\}\(\)\[\]\.\+\*\?\^\$\|]");
 
         /// <summary>
-        /// The evaluator is picked once from the operator. A subselect always uses
-        /// InSelectEvaluator, whatever its operator. CONTAINS is evaluated as equality, and any
-        /// unlisted operator always yields unknown.
+        /// The evaluator is picked once from the operator. IN (subselect) uses InSelectEvaluator,
+        /// op ANY/ALL (subselect) the operator's evaluator over each value. CONTAINS is evaluated
+        /// as equality, and any unlisted operator always yields unknown.
         /// </summary>
         public CriteriaCondition(SqlCriteria c, ExpressionNode p, EvdeFen.Sql.SqlJoin jl, bool il) : base(c.GetOperatorAsString(), p)
         {
@@ -30,7 +30,7 @@ namespace App.Messaging
             EvdeFen.Sql.SqlTable t = (jl == null) ? null : jl.GetTable();
             joinAlias = (t == null) ? null : t.GetAlias();
             inJoin = il;
-            if (IsInSelect())
+            if (IsInSelect() && criteria.GetOperator().Equals(EvdeFen.Sql.ComparisonType.IN))
             {
                 evaluator = new InSelectEvaluator();
             }
@@ -84,6 +84,10 @@ namespace App.Messaging
                 else
                 {
                     evaluator = new UnknownEvaluator();
+                }
+                if (IsInSelect())
+                {
+                    evaluator = new QuantifiedEvaluator(evaluator, ((EvdeFen.Sql.SqlConditionInSelect)criteria).IsAll());
                 }
             }
         }
@@ -166,7 +170,7 @@ namespace App.Messaging
         {
             // d starts as true when u is false and as null otherwise.
             bool? d = (!u) ? true : (null as bool?);
-            if (IsInSelect())
+            if (evaluator is InSelectEvaluator)
             {
                 var l = GetLeft();
                 var r = GetRight();
@@ -511,6 +515,37 @@ namespace App.Messaging
                 {
                     return TriState.FalseValue;
                 }
+            }
+        }
+        /// <summary>
+        /// op ALL (subselect) holds when op holds for every value, op ANY (subselect) when it holds
+        /// for one: an empty subselect gives true for ALL and false for ANY.
+        /// </summary>
+        private sealed class QuantifiedEvaluator : CriteriaCondition.ComparisonEvaluator
+        {
+            private CriteriaCondition.ComparisonEvaluator comparison;
+            private bool all;
+
+            public QuantifiedEvaluator(CriteriaCondition.ComparisonEvaluator comparison, bool all)
+            {
+                this.comparison = comparison;
+                this.all = all;
+            }
+
+            protected override bool ShouldSkip(IValue left, IValue right)
+            {
+                return false;
+            }
+
+            protected override TriState Compare(IValue left, IValue right)
+            {
+                TriState result = all ? TriState.TrueValue : TriState.FalseValue;
+                foreach (IValue value in ((ValueSet)right).Keys)
+                {
+                    IValue one = comparison.Evaluate(left, value);
+                    result = all ? TriState.And(result, one) : TriState.Or(result, one);
+                }
+                return result;
             }
         }
         private sealed class UnknownEvaluator : CriteriaCondition.ComparisonEvaluator

@@ -327,6 +327,12 @@ namespace App.Messaging
                         return ResolveColumnValue((SqlColumn)expression, evaluator, source, columns);
                   }
 
+                  if (expression is SqlSubQueryExpression)
+                  {
+                        SqlColumn computed = new SqlGeneralColumn(FormulaPushdownModifier.GetSubQueryName((SqlSubQueryExpression)expression));
+                        return GetColumnValue(new KeyValueMap<SqlColumn, int>(), source, evaluator.statement, computed, columns);
+                  }
+
                   if (expression is SqlToken)
                   {
                         return ((SqlToken)expression).Value;

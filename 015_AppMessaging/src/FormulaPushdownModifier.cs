@@ -219,7 +219,18 @@ namespace App.Messaging {
                 }
                 return sqlCollection;
             }
+            // A sub-query argument is computed by the next layer, as a sub-query column is, under
+            // the name FormulaEvaluator reads it by.
+            if (expression is SqlSubQueryExpression)
+            {
+                sqlCollection.Add(new SqlSubQueryColumn(GetSubQueryName((SqlSubQueryExpression)expression), (SqlSubQueryExpression)expression));
+            }
             return sqlCollection;
+        }
+
+        internal static string GetSubQueryName(SqlSubQueryExpression subQuery)
+        {
+            return "rsbexpr" + ProviderHelper.SumCharCodes(subQuery.ToString());
         }
     }
 }

@@ -199,6 +199,10 @@ namespace App.Messaging {
                     SqlValue value2 = ((SqlValueExpression)expr).Evaluate();
                     args[i] = new FunctionArgument(null, value2);
                 }
+                else if (expr is SqlSubQueryExpression) {
+                    // A sub-query is computed by the next layer; its argument has no metadata here.
+                    args[i] = new FunctionArgument(null, null);
+                }
             }
             // Any failure in Prepare is rethrown as MirorelException so callers see a single exception
             // type.
