@@ -52,6 +52,85 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void PlusJoinsStringsAndAddsNumbers()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				// Two String columns and two string literals are joined even when they read as numbers.
+				DataRow row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT HomePrefectureCode + HomePost AS X, '01' + '02' AS Y, 1 + GroupId AS Z FROM Members WHERE MemberId = 'taro'", connection)).Rows);
+				Assert.Equal("131500001", row["X"]);
+				Assert.Equal("0102", row["Y"]);
+				Assert.Equal(2, System.Convert.ToInt32(row["Z"]));
+			}
+		}
+
+		[Fact]
+		public void AggregatesInsideExpressionsKeepTheirOwnValues()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				DataRow row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT COUNT(Memo) + 0 AS A, COUNT(*) + 0 AS B FROM Members", connection)).Rows);
+				Assert.Equal(1, System.Convert.ToInt32(row["A"]));
+				Assert.Equal(3, System.Convert.ToInt32(row["B"]));
+				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT UPPER(MAX(GroupName)) AS G, UPPER(MAX(MemberId)) AS M FROM Members", connection)).Rows);
+				Assert.Equal("REGULAR", row["G"]);
+				Assert.Equal("TARO", row["M"]);
+				// DISTINCT stays on an aggregate of arithmetic.
+				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT COUNT(DISTINCT GroupId + 0) AS C FROM Members", connection)).Rows);
+				Assert.Equal(2, System.Convert.ToInt32(row["C"]));
+			}
+		}
+
+		[Fact]
+		public void UnionReturnsEachRowOnceInTheFirstQuerysTypes()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				DataTable table = Shop.Table(new GMOMakeShopCommand("SELECT GroupName FROM Members UNION SELECT GroupName FROM Members", connection));
+				Assert.Equal(new[] { "Regular", "Gold" }, Column(table, "GroupName"));
+				// A branch without a table.
+				table = Shop.Table(new GMOMakeShopCommand("SELECT GroupName FROM Members UNION SELECT 'Platinum'", connection));
+				Assert.Equal(new[] { "Regular", "Gold", "Platinum" }, Column(table, "GroupName"));
+				// The second query's numbers come as the first query's strings.
+				System.Collections.Generic.List<object> values = new System.Collections.Generic.List<object>();
+				using (GMOMakeShopDataReader reader = Shop.Read(new GMOMakeShopCommand("SELECT GroupName FROM Members UNION SELECT GroupId FROM Members", connection)))
+				{
+					while (reader.Read())
+					{
+						values.Add(reader.GetValue(0));
+					}
+				}
+				Assert.Equal(new object[] { "Regular", "Gold", "1", "2" }, values);
+			}
+		}
+
+		[Fact]
+		public void SubqueriesCompareAndComputeAsWritten()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				// ALL and ANY compare with every value of the subquery; = ANY is IN.
+				DataTable table = Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE MemberPoint >= ALL (SELECT MemberPoint FROM Members)", connection));
+				Assert.Equal(new[] { "hanako" }, Column(table, "MemberId"));
+				table = Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE MemberId <> ALL (SELECT BuyerId FROM Orders)", connection));
+				Assert.Equal(new[] { "jiro" }, Column(table, "MemberId"));
+				table = Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE MemberPoint > ANY (SELECT MemberPoint FROM Members) ORDER BY MemberId", connection));
+				Assert.Equal(new[] { "hanako", "taro" }, Column(table, "MemberId"));
+				table = Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE MemberId = ANY (SELECT BuyerId FROM Orders) ORDER BY MemberId", connection));
+				Assert.Equal(new[] { "hanako", "taro" }, Column(table, "MemberId"));
+
+				// A subquery as an operand of arithmetic.
+				table = Shop.Table(new GMOMakeShopCommand("SELECT MemberId, MemberPoint - (SELECT MIN(MemberPoint) FROM Members) AS D, MemberPoint + (SELECT MAX(MemberPoint) FROM Members) AS S FROM Members ORDER BY MemberId", connection));
+				Assert.Equal(new[] { "560", "0", "120" }, Column(table, "D"));
+				Assert.Equal(new[] { "1120", "560", "680" }, Column(table, "S"));
+			}
+		}
+
 		private static string[] Column(DataTable table, string name)
 		{
 			string[] values = new string[table.Rows.Count];

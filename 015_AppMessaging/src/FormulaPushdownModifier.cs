@@ -137,7 +137,15 @@ namespace App.Messaging {
             SqlCollection<SqlColumn> sqlCollection = new SqlCollection<SqlColumn>();
             if (expression is SqlColumn && this.IsSupported(expression, functionResolver))
             {
-                sqlCollection.Add((SqlColumn)expression);
+                SqlColumn column = (SqlColumn)expression;
+                // A formula argument is fetched under its built name, which FormulaEvaluator reads
+                // it by: MAX(a) and MAX(b) would both be MAX.
+                if (column is SqlFormulaColumn)
+                {
+                    column = (SqlColumn)column.Clone();
+                    column.SetAlias(ProviderHelper.BuildFormulaColumnName((SqlFormulaColumn)column));
+                }
+                sqlCollection.Add(column);
                 return sqlCollection;
             }
             if (expression is SqlFormulaColumn)
@@ -211,7 +219,18 @@ namespace App.Messaging {
                 }
                 return sqlCollection;
             }
+            // A sub-query argument is computed by the next layer, as a sub-query column is, under
+            // the name FormulaEvaluator reads it by.
+            if (expression is SqlSubQueryExpression)
+            {
+                sqlCollection.Add(new SqlSubQueryColumn(GetSubQueryName((SqlSubQueryExpression)expression), (SqlSubQueryExpression)expression));
+            }
             return sqlCollection;
+        }
+
+        internal static string GetSubQueryName(SqlSubQueryExpression subQuery)
+        {
+            return "rsbexpr" + ProviderHelper.SumCharCodes(subQuery.ToString());
         }
     }
 }
