@@ -6,6 +6,26 @@ namespace Tests
 {
 	public class ProviderEngineTests
 	{
+		// A computed column's declared type is the type of its values, so the typed getters read them.
+		[Fact]
+		public void TypesComputedColumnsByTheirValues()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			using (GMOMakeShopDataReader reader = Shop.Read(new GMOMakeShopCommand("SELECT MemberPoint * 2 AS X, (SELECT COUNT(*) FROM Members) AS C, "
+				+ "DATEPART(week, '2024-01-10') AS W FROM Members WHERE MemberId = 'hanako'", connection)))
+			{
+				Assert.True(reader.Read());
+				for (int i = 0; i < reader.FieldCount; i++)
+				{
+					Assert.Equal(reader.GetFieldType(i), reader.GetValue(i).GetType());
+				}
+				Assert.Equal(1120, System.Convert.ToInt32(reader.GetValue(0)));
+				Assert.Equal(3, System.Convert.ToInt32(reader.GetValue(1)));
+				Assert.Equal(2, System.Convert.ToInt32(reader.GetValue(2)));
+			}
+		}
+
 		[Fact]
 		public void EvaluatesFunctionsAndSubqueriesLocally()
 		{

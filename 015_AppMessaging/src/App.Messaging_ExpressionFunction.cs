@@ -116,7 +116,9 @@ namespace App.Messaging
 				{
 					return null;
 				}
-				return operatedValue.GetOriginalValue();
+				// Prepare declares arithmetic as 8, so a number is handed on as a double.
+				object result = operatedValue.GetOriginalValue();
+				return result is string ? result : System.Convert.ToDouble(result, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else
 			{

@@ -135,7 +135,7 @@ namespace App.Messaging
 				case DayPart:
 					return date.GetDay();
 				case WeekPart:
-					return string.Concat(CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(date.GetDateTime(), CalendarWeekRule.FirstDay, (DayOfWeek)(dateFirst - 1)));
+					return CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(date.GetDateTime(), CalendarWeekRule.FirstDay, (DayOfWeek)(dateFirst - 1));
 				case WeekdayPart:
 					int weekday = date.GetDayOfWeek() + 1;
 					if (weekday >= dateFirst)

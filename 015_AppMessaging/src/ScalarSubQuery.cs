@@ -24,7 +24,7 @@ namespace App.Messaging {
             if(!results.Next()) {
                 return ScalarValue.NullValue;
             } else {
-                return new RankedValue(results.GetValue(0, results.GetMetadata()[0].GetDataType()));
+                return new RankedValue(results.GetValue(0, GetColumnInfo(-1, 0).GetDataType()));
             }
         }
     }
