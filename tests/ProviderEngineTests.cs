@@ -26,6 +26,19 @@ namespace Tests
 			}
 		}
 
+		// DATEPART reads the fraction of a second.
+		[Fact]
+		public void EvaluatesDatePartFractions()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				DataRow row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT DATEPART(microsecond, '2024-01-01 13:45:10.123') AS U, DATEPART(nanosecond, '2024-01-01 13:45:10.123') AS N", connection)).Rows);
+				Assert.Equal(123000, System.Convert.ToInt32(row["U"]));
+				Assert.Equal(123000000, System.Convert.ToInt32(row["N"]));
+			}
+		}
+
 		[Fact]
 		public void EvaluatesFunctionsAndSubqueriesLocally()
 		{
