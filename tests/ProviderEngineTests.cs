@@ -39,6 +39,19 @@ namespace Tests
 			}
 		}
 
+		// LIKE reads a bracketed _ as itself; NULL IN (...) is unknown, so NOT (x IN ...) drops it as NOT IN does.
+		[Fact]
+		public void FiltersLikeBracketsAndInOnNull()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				Assert.Empty(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE Email LIKE '%[_]%'", connection)).Rows);
+				Assert.Equal(new[] { "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE NOT (Memo IN ('x'))", connection)), "MemberId"));
+				Assert.Equal(new[] { "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE Memo NOT IN ('x')", connection)), "MemberId"));
+			}
+		}
+
 		[Fact]
 		public void EvaluatesFunctionsAndSubqueriesLocally()
 		{

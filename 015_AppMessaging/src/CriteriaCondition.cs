@@ -371,10 +371,9 @@ namespace App.Messaging
             private string ToRegexPattern(string l)
             {
                 // Regex metacharacters are escaped first. % and _ are not in that set, so they can
-                // still be mapped afterwards. For example, "a_b%" becomes "^a.b.*$".
+                // still be mapped afterwards, outside brackets. For example, "a_b%" becomes "^a.b.*$".
                 l = EscapeRegex(l);
-                l = l.Replace("%", ".*");
-                l = l.Replace("_", ".");
+                l = Regex.Replace(l, @"\\\[.*?\\\]|%|_", m => m.Value == "%" ? ".*" : m.Value == "_" ? "." : m.Value);
 
                 // Escaping turned [ ] ^ into \[ \] \^. These lines undo that, so brackets act as
                 // character classes. For example, "[ab]%" becomes "^[ab].*$".
@@ -441,7 +440,7 @@ namespace App.Messaging
         {
             protected override bool ShouldSkip(IValue left, IValue right)
             {
-                return false;
+                return left.IsNull();
             }
 
             protected virtual bool ContainsValue(IValue left, IValue right)
@@ -467,8 +466,7 @@ namespace App.Messaging
 
             protected override TriState Compare(IValue left, IValue right)
             {
-                // A NULL left operand gives false here, not unknown, because ShouldSkip returns
-                // false.
+                // A NULL left operand reaches here only from a subselect, and gives false.
                 if (!left.IsNull() && ContainsValue(left, right))
                 {
                     return TriState.TrueValue;
@@ -502,7 +500,6 @@ namespace App.Messaging
         {
             protected override TriState Compare(IValue left, IValue right)
             {
-                // A NULL left operand also gives false for NOT IN.
                 if (!left.IsNull() && !ContainsValue(left, right))
                 {
                     return TriState.TrueValue;
