@@ -52,6 +52,18 @@ namespace Tests
 			}
 		}
 
+		// OFFSET without FETCH, and LIMIT -1 as EF's Skip sends it, skip rows.
+		[Fact]
+		public void SkipsRowsWithoutALimit()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				Assert.Equal(new[] { "jiro", "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members ORDER BY MemberId OFFSET 1 ROWS", connection)), "MemberId"));
+				Assert.Equal(new[] { "jiro", "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members ORDER BY MemberId LIMIT -1 OFFSET 1", connection)), "MemberId"));
+			}
+		}
+
 		[Fact]
 		public void EvaluatesFunctionsAndSubqueriesLocally()
 		{

@@ -916,8 +916,9 @@ namespace App.Messaging
                 if (limit >= 0)
                 {
                     remaining = limit;
-                    if (offset >= 0) { remaining += offset; skip = offset; }
+                    if (offset >= 0) remaining += offset;
                 }
+                if (offset >= 0) skip = offset;
             }
             ItemList<IEvaluationContext> rows = JoinAll(null);
             while (skip > 0 && rows != null && rows.GetSize() > 0)
