@@ -6,6 +6,64 @@ namespace Tests
 {
 	public class ProviderEngineTests
 	{
+		// A computed column's declared type is the type of its values, so the typed getters read them.
+		[Fact]
+		public void TypesComputedColumnsByTheirValues()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			using (GMOMakeShopDataReader reader = Shop.Read(new GMOMakeShopCommand("SELECT MemberPoint * 2 AS X, (SELECT COUNT(*) FROM Members) AS C, "
+				+ "DATEPART(week, '2024-01-10') AS W FROM Members WHERE MemberId = 'hanako'", connection)))
+			{
+				Assert.True(reader.Read());
+				for (int i = 0; i < reader.FieldCount; i++)
+				{
+					Assert.Equal(reader.GetFieldType(i), reader.GetValue(i).GetType());
+				}
+				Assert.Equal(1120, System.Convert.ToInt32(reader.GetValue(0)));
+				Assert.Equal(3, System.Convert.ToInt32(reader.GetValue(1)));
+				Assert.Equal(2, System.Convert.ToInt32(reader.GetValue(2)));
+			}
+		}
+
+		// DATEPART reads the fraction of a second.
+		[Fact]
+		public void EvaluatesDatePartFractions()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				DataRow row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT DATEPART(microsecond, '2024-01-01 13:45:10.123') AS U, DATEPART(nanosecond, '2024-01-01 13:45:10.123') AS N", connection)).Rows);
+				Assert.Equal(123000, System.Convert.ToInt32(row["U"]));
+				Assert.Equal(123000000, System.Convert.ToInt32(row["N"]));
+			}
+		}
+
+		// LIKE reads a bracketed _ as itself; NULL IN (...) is unknown, so NOT (x IN ...) drops it as NOT IN does.
+		[Fact]
+		public void FiltersLikeBracketsAndInOnNull()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				Assert.Empty(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE Email LIKE '%[_]%'", connection)).Rows);
+				Assert.Equal(new[] { "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE NOT (Memo IN ('x'))", connection)), "MemberId"));
+				Assert.Equal(new[] { "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members WHERE Memo NOT IN ('x')", connection)), "MemberId"));
+			}
+		}
+
+		// OFFSET without FETCH, and LIMIT -1 as EF's Skip sends it, skip rows.
+		[Fact]
+		public void SkipsRowsWithoutALimit()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				Assert.Equal(new[] { "jiro", "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members ORDER BY MemberId OFFSET 1 ROWS", connection)), "MemberId"));
+				Assert.Equal(new[] { "jiro", "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members ORDER BY MemberId LIMIT -1 OFFSET 1", connection)), "MemberId"));
+			}
+		}
+
 		[Fact]
 		public void EvaluatesFunctionsAndSubqueriesLocally()
 		{
