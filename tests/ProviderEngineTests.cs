@@ -136,9 +136,12 @@ namespace Tests
 				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT UPPER(MAX(GroupName)) AS G, UPPER(MAX(MemberId)) AS M FROM Members", connection)).Rows);
 				Assert.Equal("REGULAR", row["G"]);
 				Assert.Equal("TARO", row["M"]);
-				// DISTINCT stays on an aggregate of arithmetic.
+				// DISTINCT stays on an aggregate of arithmetic, and on the second of two aggregates named alike.
 				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT COUNT(DISTINCT GroupId + 0) AS C FROM Members", connection)).Rows);
 				Assert.Equal(2, System.Convert.ToInt32(row["C"]));
+				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT COUNT(DISTINCT GroupId), COUNT(DISTINCT GroupName) FROM Members", connection)).Rows);
+				Assert.Equal(2, System.Convert.ToInt32(row[0]));
+				Assert.Equal(2, System.Convert.ToInt32(row[1]));
 			}
 		}
 

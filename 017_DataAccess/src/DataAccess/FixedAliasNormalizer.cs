@@ -149,6 +149,7 @@ namespace DataAccess
                 else if (column is SqlFormulaColumn)
                 {
                     renamed = new SqlFormulaColumn(column.GetColumnName(), newAlias as string, ((SqlFormulaColumn)column).GetParameters(), ((SqlFormulaColumn)column).GetOverClause());
+                    ((SqlFormulaColumn)renamed).SetDistinct(((SqlFormulaColumn)column).IsDistinct());
                 }
                 columns.Set(index, renamed);
             }
