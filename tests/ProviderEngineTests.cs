@@ -12,17 +12,22 @@ namespace Tests
 		{
 			using (var shop = new Shop())
 			using (GMOMakeShopConnection connection = shop.Open())
-			using (GMOMakeShopDataReader reader = Shop.Read(new GMOMakeShopCommand("SELECT MemberPoint * 2 AS X, (SELECT COUNT(*) FROM Members) AS C, "
-				+ "DATEPART(week, '2024-01-10') AS W FROM Members WHERE MemberId = 'hanako'", connection)))
 			{
-				Assert.True(reader.Read());
-				for (int i = 0; i < reader.FieldCount; i++)
+				using (GMOMakeShopDataReader reader = Shop.Read(new GMOMakeShopCommand("SELECT MemberPoint * 2 AS X, (SELECT COUNT(*) FROM Members) AS C, "
+					+ "DATEPART(week, '2024-01-10') AS W FROM Members WHERE MemberId = 'hanako'", connection)))
 				{
-					Assert.Equal(reader.GetFieldType(i), reader.GetValue(i).GetType());
+					Assert.True(reader.Read());
+					for (int i = 0; i < reader.FieldCount; i++)
+					{
+						Assert.Equal(reader.GetFieldType(i), reader.GetValue(i).GetType());
+					}
+					Assert.Equal(1120, System.Convert.ToInt32(reader.GetValue(0)));
+					Assert.Equal(3, System.Convert.ToInt32(reader.GetValue(1)));
+					Assert.Equal(2, System.Convert.ToInt32(reader.GetValue(2)));
 				}
-				Assert.Equal(1120, System.Convert.ToInt32(reader.GetValue(0)));
-				Assert.Equal(3, System.Convert.ToInt32(reader.GetValue(1)));
-				Assert.Equal(2, System.Convert.ToInt32(reader.GetValue(2)));
+				// ISNULL's second value comes in the first one's type.
+				DataRow row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT ISNULL(Birthday, '2000-05-05') AS B FROM Members WHERE MemberId = 'jiro'", connection)).Rows);
+				Assert.Equal(new System.DateTime(2000, 5, 5), row["B"]);
 			}
 		}
 

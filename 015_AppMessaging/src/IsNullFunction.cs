@@ -72,7 +72,9 @@ namespace App.Messaging {
 
       public override bool IsDeterministic()
       {
-        return true;
+        // The second argument may have another type than the first, whose type the column has:
+        // its values are converted to it.
+        return false;
       }
 
       /// <summary>
