@@ -14,7 +14,7 @@ namespace Tests
 			using (GMOMakeShopConnection connection = shop.Open())
 			{
 				using (GMOMakeShopDataReader reader = Shop.Read(new GMOMakeShopCommand("SELECT MemberPoint * 2 AS X, (SELECT COUNT(*) FROM Members) AS C, "
-					+ "DATEPART(week, '2024-01-10') AS W FROM Members WHERE MemberId = 'hanako'", connection)))
+					+ "DATEPART(week, '2024-01-10') AS W, CHAR_LENGTH(MemberId) AS L, OCTET_LENGTH(MemberName) AS O FROM Members WHERE MemberId = 'hanako'", connection)))
 				{
 					Assert.True(reader.Read());
 					for (int i = 0; i < reader.FieldCount; i++)
@@ -24,6 +24,8 @@ namespace Tests
 					Assert.Equal(1120, System.Convert.ToInt32(reader.GetValue(0)));
 					Assert.Equal(3, System.Convert.ToInt32(reader.GetValue(1)));
 					Assert.Equal(2, System.Convert.ToInt32(reader.GetValue(2)));
+					Assert.Equal(6, reader.GetInt32(3));
+					Assert.Equal(11, reader.GetInt32(4));
 				}
 				// ISNULL's second value comes in the first one's type.
 				DataRow row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT ISNULL(Birthday, '2000-05-05') AS B FROM Members WHERE MemberId = 'jiro'", connection)).Rows);

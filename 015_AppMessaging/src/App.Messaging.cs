@@ -615,7 +615,7 @@ namespace App.Messaging
   }
   internal class ByteLengthFunction : SqlFunctionBase
   {
-    public ByteLengthFunction() : base("OCTET_LENGTH", 8, 1, 1)
+    public ByteLengthFunction() : base("OCTET_LENGTH", 11, 1, 1)
   {
   }
     /// <summary>

@@ -5,7 +5,7 @@ namespace App.Messaging
 	internal class CharLengthFunction : SqlFunctionBase
 	{
 		public CharLengthFunction()
-			: base("CHAR_LENGTH", 8, 1, 1)
+			: base("CHAR_LENGTH", 11, 1, 1)
 		{
 		}
 
