@@ -94,6 +94,10 @@ namespace Tests
 				DataTable deliveries = Select(connection, "SELECT OrderNumber, DeliveryId, Name FROM OrderDeliveries WHERE OrderNumber = '1001'");
 				Assert.Equal(new[] { "1", "2" }, Column(deliveries, "DeliveryId"));
 				Assert.Equal(new[] { "Jiro Suzuki", "Taro Yamada" }, Column(deliveries, "Name"));
+				// The gift message is a note of the second delivery.
+				DataTable notes = Select(connection, "SELECT d.Name, n.NoteValue FROM OrderDeliveries d JOIN OrderDeliveryNotes n ON n.OrderNumber = d.OrderNumber AND n.DeliveryId = d.DeliveryId");
+				Assert.Equal("Jiro Suzuki", Assert.Single(notes.Rows.Cast<DataRow>())["Name"]);
+				Assert.Equal("Happy birthday", notes.Rows[0]["NoteValue"]);
 			}
 		}
 	}
