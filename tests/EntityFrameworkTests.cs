@@ -154,7 +154,7 @@ namespace Tests
 			}
 		}
 
-		// A subquery and a projected function read the columns of the query's own tables.
+		// A subquery, a projected function and a join's aggregates and sort keys read the columns of the query's own tables.
 		[Fact]
 		public void LinqSubqueriesAndJoinsReadTheOuterTables()
 		{
@@ -167,6 +167,8 @@ namespace Tests
 				Assert.Equal(3, context.Members.Where(m => context.Members.Any(x => x.GroupName == "Gold")).ToList().Count);
 				Assert.Equal(new[] { "1001 4", "1002 6" }, (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId
 					select new { o.OrderNumber, L = m.JoinDate.Value.Month }).ToList().Select(r => r.OrderNumber + " " + r.L).OrderBy(text => text));
+				// A join's aggregates read the sides they name.
+				Assert.Equal(2, (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId select o).Count());
 			}
 		}
 

@@ -648,11 +648,11 @@ namespace DataAccess.SqlGeneration
 
         private void VisitGroupInput(DbGroupExpressionBinding expression)
         {
-            if (expression.Expression is DbJoinExpression || expression.Expression is DbScanExpression)
+            if (expression.Expression is DbScanExpression)
             {
                 expression.Expression.Accept(this);
-                // Join and scan inputs are both re-aliased to the group variable name, and the
-                // same duplicate-key rule as VisitInput applies.
+                // A scan input is re-aliased to the group variable name, as VisitInput does (a join
+                // keeps the aliases its sides' columns name), and the same duplicate-key rule applies.
                 this.table = new SqlTable(this.table.GetCatalog(), this.table.GetSchema(), this.table.GetName(), expression.VariableName, this.table.GetJoin(), this.table.GetNestedJoin(), this.table.GetQuery(), this.table.GetTableValueFunction());
                 HideOuterTable(expression.VariableType.EdmType.FullName);
                 this.tables.Add(expression.VariableType.EdmType.FullName, this.table);
