@@ -275,12 +275,12 @@ namespace DataAccess.SqlGeneration
                     }
 
                     // A key that names an alias from an earlier projection is mapped back to that
-                    // projection's underlying column name.
-                    var alias = this.ResolveColumnName(property.Property.Name);
-                    this.groupBy.Add(new SqlGeneralColumn(alias));
+                    // projection's underlying column.
+                    var column = this.ResolveColumn(property);
+                    this.groupBy.Add(column);
                     // The key is selected under its row-type name, as the aggregates below are, so the
                     // projection's reference to that name is the key column itself.
-                    this.columns.Add(new SqlGeneralColumn(alias, member.Name));
+                    this.columns.Add(new SqlGeneralColumn(column.GetTable(), column.GetColumnName(), member.Name));
 
                     enumerator.MoveNext();
                 }
@@ -312,8 +312,7 @@ namespace DataAccess.SqlGeneration
                             ExpressionHelper.ThrowNotSupported(aggregate.Arguments[0]);
                         }
 
-                        var alias = this.ResolveColumnName(property.Property.Name);
-                        argument = new SqlGeneralColumn(alias);
+                        argument = this.ResolveColumn(property);
                     }
                     else if (aggregate.Arguments[0] is DbConstantExpression)
                     {
@@ -345,21 +344,23 @@ namespace DataAccess.SqlGeneration
         }
 
         /// <summary>
-        /// Compares aliases without regard to case and returns the column name of the first match.
-        /// A name with no matching alias is returned unchanged.
+        /// Compares aliases with the property's name without regard to case and returns the column
+        /// of the first match. A name with no matching alias is the property's own column, qualified
+        /// by the table its instance is bound to, as every other column is (a join's columns
+        /// unqualified are ambiguous to the engine).
         /// </summary>
-        private string ResolveColumnName(String pm)
+        private SqlGeneralColumn ResolveColumn(DbPropertyExpression property)
         {
             for (var num = 0; num < this.columns.Count(); num++)
             {
                 var column = this.columns.Get(num);
-                if (column.GetAlias().ToLower() == pm.ToLower())
+                if (column.GetAlias().ToLower() == property.Property.Name.ToLower())
                 {
-                    return column.GetColumnName();
+                    return new SqlGeneralColumn(column.GetTable(), column.GetColumnName());
                 }
             }
 
-            return pm;
+            return (SqlGeneralColumn)ExpressionHelper.CreateColumn(property, null, tables);
         }
 
         public override void Visit(DbSkipExpression expression)
