@@ -247,7 +247,19 @@ namespace DataAccess.SqlGeneration
                     ExpressionHelper.ThrowNotSupported(clausex.Expression);
                 }
 
-                this.orderBy.Add(new SqlOrderSpec(ExpressionHelper.CreateColumn(property, null, tables), order, (order == SortOrder.Desc), false));
+                // A key that names a column of a projection below is that column: the projection's
+                // row is bound to the table of its input, which for a join is the join's first table.
+                SqlExpression key = ExpressionHelper.CreateColumn(property, null, tables);
+                foreach (SqlColumn column in this.columns)
+                {
+                    if (string.Equals(column.GetAlias(), property.Property.Name, StringComparison.OrdinalIgnoreCase))
+                    {
+                        key = column;
+                        break;
+                    }
+                }
+
+                this.orderBy.Add(new SqlOrderSpec(key, order, (order == SortOrder.Desc), false));
             }
         }
 
