@@ -151,6 +151,11 @@ namespace Tests
 				Assert.False(context.Members.All(m => m.GroupName == "Regular"));
 				Assert.Equal(new[] { "hanako 1 Gold", "jiro 1 Regular", "taro 1 Regular" }, context.Members.OrderBy(m => m.MemberId)
 					.Select(m => new { m.MemberId, One = 1, m.GroupName }).ToList().Select(m => m.MemberId + " " + m.One + " " + m.GroupName));
+				// A projection over a projection (here one a sort or a filter stands between) names the inner one's columns.
+				Assert.Equal(new[] { "Regular 2", "Gold 1" }, context.Members.GroupBy(m => m.GroupName).Select(g => new { g.Key, N = g.Count() })
+					.OrderByDescending(g => g.N).ToList().Select(g => g.Key + " " + g.N));
+				Assert.Equal(new[] { "Gold 1", "Regular 2" }, context.Members.Where(m => m.MemberId != "x").GroupBy(m => m.GroupName)
+					.Select(g => new { g.Key, N = g.Count() }).OrderBy(g => g.Key).ToList().Select(g => g.Key + " " + g.N));
 			}
 		}
 

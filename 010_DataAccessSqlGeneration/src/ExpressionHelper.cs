@@ -149,8 +149,9 @@ namespace DataAccess.SqlGeneration
 
 		/// <summary>
 		/// The new columns in their order, a new column that names the alias of one collected already
-		/// (a key or aggregate of a group by, a column of an inner projection) being that column; the
-		/// collected columns that no new one names follow.
+		/// (a key or aggregate of a group by, a column of an inner projection) being that column under
+		/// the new column's alias, which an enclosing projection or sort names; the collected columns
+		/// that no new one names follow.
 		/// </summary>
 		public static SqlCollection<SqlColumn> MergeColumns(SqlCollection<SqlColumn> current, List<SqlColumn> added)
 		{
@@ -163,11 +164,12 @@ namespace DataAccess.SqlGeneration
 				{
 					if (string.Equals(existing.GetAlias(), column.GetColumnName(), StringComparison.OrdinalIgnoreCase))
 					{
-						known = existing;
+						known = (SqlColumn)existing.Clone();
+						known.SetAlias(column.GetAlias());
+						rest.Remove(existing);
 					}
 				}
 				merged.Add(known);
-				rest.Remove(known);
 			}
 			merged.AddAll(rest);
 			return merged;
