@@ -172,13 +172,15 @@ namespace Tests
 				Assert.Equal(3, context.Members.Where(m => context.Members.Any(x => x.GroupName == "Gold")).ToList().Count);
 				Assert.Equal(new[] { "1001 4", "1002 6" }, (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId
 					select new { o.OrderNumber, L = m.JoinDate.Value.Month }).ToList().Select(r => r.OrderNumber + " " + r.L).OrderBy(text => text));
-				// A join's aggregates, group keys and sort keys read the sides they name.
+				// A join's aggregates, group keys and sort keys (of Skip too) read the sides they name.
 				Assert.Equal(2, (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId select o).Count());
 				Assert.Equal("Taro Yamada", (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId select m.MemberName).Max());
 				Assert.Equal(new[] { "Gold 1", "Regular 1" }, (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId
 					group o by m.GroupName into g select new { g.Key, N = g.Count() }).ToList().Select(g => g.Key + " " + g.N).OrderBy(text => text));
 				Assert.Equal(new[] { "1002", "1001" }, (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId
 					orderby o.OrderNumber descending select new { o.OrderNumber, m.MemberName }).ToList().Select(r => r.OrderNumber));
+				Assert.Equal(new[] { "1001" }, (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId
+					orderby m.MemberName select o.OrderNumber).Skip(1).ToList());
 			}
 		}
 

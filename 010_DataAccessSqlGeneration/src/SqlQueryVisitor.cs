@@ -392,8 +392,12 @@ namespace DataAccess.SqlGeneration
                 ExpressionHelper.ThrowNotSupported(expression);
             }
 
-            // This ordering is added before the input is visited, so these entries come ahead of
-            // any ordering collected from sorts further down the tree.
+            // The input is visited after the offset is recorded, so the tables it binds can qualify
+            // the keys below. Any fields it sets, such as the table, therefore come from the input.
+            expression.Input.Expression.Accept(this);
+
+            // This ordering is put ahead of any ordering collected from sorts further down the tree.
+            int position = 0;
             foreach (DbSortClause clausex in expression.SortOrder)
             {
                 SortOrder order = (clausex.Ascending ? SortOrder.Asc : SortOrder.Desc);
@@ -405,20 +409,16 @@ namespace DataAccess.SqlGeneration
                 }
 
                 // A property read through a variable is ordered by bare column name. Any other
-                // instance is qualified with a table named after the property's declaring type.
+                // instance (a side of a join) is qualified with the table bound to its type.
                 if (property.Instance is DbVariableReferenceExpression)
                 {
-                    this.orderBy.Add(new SqlOrderSpec(new SqlGeneralColumn(property.Property.Name), order, (order == SortOrder.Desc), false));
+                    this.orderBy.Add(position++, new SqlOrderSpec(new SqlGeneralColumn(property.Property.Name), order, (order == SortOrder.Desc), false));
                 }
                 else
                 {
-                    this.orderBy.Add(new SqlOrderSpec(new SqlGeneralColumn(new SqlTable(property.Property.DeclaringType.Name), property.Property.Name), order, (order == SortOrder.Desc), false));
+                    this.orderBy.Add(position++, new SqlOrderSpec(ExpressionHelper.CreateColumn(property, null, tables), order, (order == SortOrder.Desc), false));
                 }
             }
-
-            // The input is visited after offset and ordering are recorded. Any fields it sets,
-            // such as the table, therefore come from the input.
-            expression.Input.Expression.Accept(this);
         }
 
         /// <summary>
