@@ -29,12 +29,18 @@ namespace Tests
 		}
 	}
 
-	// EF's queries run behind the beta-expiry check (see Shop.cs): EF reads the provider's reader for each.
+	// EF's queries run behind the beta-expiry check (see Shop.cs): EF reads the provider's reader for each, and
+	// SaveChanges runs each INSERT, UPDATE and DELETE as Shop.NonQuery does.
 	public class ShopReaderInterceptor : DbCommandInterceptor
 	{
 		public override void ReaderExecuting(DbCommand command, DbCommandInterceptionContext<DbDataReader> interceptionContext)
 		{
 			interceptionContext.Result = Shop.Read((GMOMakeShopCommand)command);
+		}
+
+		public override void NonQueryExecuting(DbCommand command, DbCommandInterceptionContext<int> interceptionContext)
+		{
+			interceptionContext.Result = Shop.NonQuery((GMOMakeShopCommand)command);
 		}
 	}
 
@@ -54,6 +60,38 @@ namespace Tests
 		[System.ComponentModel.DataAnnotations.Key]
 		public string OrderNumber { get; set; }
 		public string BuyerId { get; set; }
+	}
+
+	// A member as the shop takes a new one (the columns an insert needs).
+	[Table("Members")]
+	public class ShopMemberEntry
+	{
+		[System.ComponentModel.DataAnnotations.Key]
+		public string MemberId { get; set; }
+		public string MemberName { get; set; }
+		public string MemberNameKana { get; set; }
+		public string MemberPassword { get; set; }
+		public string Email { get; set; }
+		public string HomePost { get; set; }
+		public string HomePhone { get; set; }
+		public string HomeAddress1 { get; set; }
+		public string HomePrefecture { get; set; }
+		public string HomePrefectureCode { get; set; }
+		public string Memo { get; set; }
+	}
+
+	public class ShopEntryContext : DbContext
+	{
+		static ShopEntryContext()
+		{
+			Database.SetInitializer<ShopEntryContext>(null);
+		}
+
+		public ShopEntryContext(DbConnection connection) : base(connection, false)
+		{
+		}
+
+		public DbSet<ShopMemberEntry> Members { get; set; }
 	}
 
 	public class ShopContext : DbContext
@@ -172,7 +210,7 @@ namespace Tests
 				Assert.Equal(3, context.Members.Where(m => context.Members.Any(x => x.GroupName == "Gold")).ToList().Count);
 				Assert.Equal(new[] { "1001 4", "1002 6" }, (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId
 					select new { o.OrderNumber, L = m.JoinDate.Value.Month }).ToList().Select(r => r.OrderNumber + " " + r.L).OrderBy(text => text));
-				// A join's aggregates, group keys and sort keys (of Skip too) read the sides they name.
+				// A join's aggregates, group keys and sort keys (of Skip too) read the side they name.
 				Assert.Equal(2, (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId select o).Count());
 				Assert.Equal("Taro Yamada", (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId select m.MemberName).Max());
 				Assert.Equal(new[] { "Gold 1", "Regular 1" }, (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId
@@ -181,6 +219,27 @@ namespace Tests
 					orderby o.OrderNumber descending select new { o.OrderNumber, m.MemberName }).ToList().Select(r => r.OrderNumber));
 				Assert.Equal(new[] { "1001" }, (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId
 					orderby m.MemberName select o.OrderNumber).Skip(1).ToList());
+			}
+		}
+
+		// SaveChanges adds, changes and deletes members on the shop.
+		[Fact]
+		public void SaveChangesWritesMembers()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				using (var context = new ShopEntryContext(connection))
+				{
+					context.Members.Add(new ShopMemberEntry { MemberId = "saburo", MemberName = "Saburo Ito", MemberNameKana = "ITO SABURO",
+						MemberPassword = "saburo-pass", Email = "saburo@example.com", HomePost = "1000001", HomePhone = "0300000000",
+						HomeAddress1 = "1-1 Chiyoda", HomePrefecture = "Tokyo", HomePrefectureCode = "13", Memo = "New" });
+					context.Members.Single(m => m.MemberId == "hanako").Memo = "VIP";
+					context.Members.Remove(context.Members.Single(m => m.MemberId == "jiro"));
+					Assert.Equal(3, context.SaveChanges());
+				}
+				Assert.Equal(new[] { "hanako VIP", "saburo New", "taro Prefers morning delivery" }, Shop.Table(new GMOMakeShopCommand(
+					"SELECT MemberId, Memo FROM Members", connection)).Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]).OrderBy(text => text));
 			}
 		}
 
