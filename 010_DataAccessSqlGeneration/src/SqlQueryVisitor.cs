@@ -247,7 +247,19 @@ namespace DataAccess.SqlGeneration
                     ExpressionHelper.ThrowNotSupported(clausex.Expression);
                 }
 
-                this.orderBy.Add(new SqlOrderSpec(ExpressionHelper.CreateColumn(property, null, tables), order, (order == SortOrder.Desc), false));
+                // A key that names a column of a projection below is that column: the projection's
+                // row is bound to the table of its input, which for a join is the join's first table.
+                SqlExpression key = ExpressionHelper.CreateColumn(property, null, tables);
+                foreach (SqlColumn column in this.columns)
+                {
+                    if (string.Equals(column.GetAlias(), property.Property.Name, StringComparison.OrdinalIgnoreCase))
+                    {
+                        key = column;
+                        break;
+                    }
+                }
+
+                this.orderBy.Add(new SqlOrderSpec(key, order, (order == SortOrder.Desc), false));
             }
         }
 
@@ -275,12 +287,12 @@ namespace DataAccess.SqlGeneration
                     }
 
                     // A key that names an alias from an earlier projection is mapped back to that
-                    // projection's underlying column name.
-                    var alias = this.ResolveColumnName(property.Property.Name);
-                    this.groupBy.Add(new SqlGeneralColumn(alias));
+                    // projection's underlying column.
+                    var column = this.ResolveColumn(property);
+                    this.groupBy.Add(column);
                     // The key is selected under its row-type name, as the aggregates below are, so the
                     // projection's reference to that name is the key column itself.
-                    this.columns.Add(new SqlGeneralColumn(alias, member.Name));
+                    this.columns.Add(new SqlGeneralColumn(column.GetTable(), column.GetColumnName(), member.Name));
 
                     enumerator.MoveNext();
                 }
@@ -312,8 +324,7 @@ namespace DataAccess.SqlGeneration
                             ExpressionHelper.ThrowNotSupported(aggregate.Arguments[0]);
                         }
 
-                        var alias = this.ResolveColumnName(property.Property.Name);
-                        argument = new SqlGeneralColumn(alias);
+                        argument = this.ResolveColumn(property);
                     }
                     else if (aggregate.Arguments[0] is DbConstantExpression)
                     {
@@ -345,21 +356,23 @@ namespace DataAccess.SqlGeneration
         }
 
         /// <summary>
-        /// Compares aliases without regard to case and returns the column name of the first match.
-        /// A name with no matching alias is returned unchanged.
+        /// Compares aliases with the property's name without regard to case and returns the column
+        /// of the first match. A name with no matching alias is the property's own column, qualified
+        /// by the table its instance is bound to, as every other column is (a join's columns
+        /// unqualified are ambiguous to the engine).
         /// </summary>
-        private string ResolveColumnName(String pm)
+        private SqlGeneralColumn ResolveColumn(DbPropertyExpression property)
         {
             for (var num = 0; num < this.columns.Count(); num++)
             {
                 var column = this.columns.Get(num);
-                if (column.GetAlias().ToLower() == pm.ToLower())
+                if (column.GetAlias().ToLower() == property.Property.Name.ToLower())
                 {
-                    return column.GetColumnName();
+                    return new SqlGeneralColumn(column.GetTable(), column.GetColumnName());
                 }
             }
 
-            return pm;
+            return (SqlGeneralColumn)ExpressionHelper.CreateColumn(property, null, tables);
         }
 
         public override void Visit(DbSkipExpression expression)
@@ -379,8 +392,12 @@ namespace DataAccess.SqlGeneration
                 ExpressionHelper.ThrowNotSupported(expression);
             }
 
-            // This ordering is added before the input is visited, so these entries come ahead of
-            // any ordering collected from sorts further down the tree.
+            // The input is visited after the offset is recorded, so the tables it binds can qualify
+            // the keys below. Any fields it sets, such as the table, therefore come from the input.
+            expression.Input.Expression.Accept(this);
+
+            // This ordering is put ahead of any ordering collected from sorts further down the tree.
+            int position = 0;
             foreach (DbSortClause clausex in expression.SortOrder)
             {
                 SortOrder order = (clausex.Ascending ? SortOrder.Asc : SortOrder.Desc);
@@ -392,20 +409,16 @@ namespace DataAccess.SqlGeneration
                 }
 
                 // A property read through a variable is ordered by bare column name. Any other
-                // instance is qualified with a table named after the property's declaring type.
+                // instance (a side of a join) is qualified with the table bound to its type.
                 if (property.Instance is DbVariableReferenceExpression)
                 {
-                    this.orderBy.Add(new SqlOrderSpec(new SqlGeneralColumn(property.Property.Name), order, (order == SortOrder.Desc), false));
+                    this.orderBy.Add(position++, new SqlOrderSpec(new SqlGeneralColumn(property.Property.Name), order, (order == SortOrder.Desc), false));
                 }
                 else
                 {
-                    this.orderBy.Add(new SqlOrderSpec(new SqlGeneralColumn(new SqlTable(property.Property.DeclaringType.Name), property.Property.Name), order, (order == SortOrder.Desc), false));
+                    this.orderBy.Add(position++, new SqlOrderSpec(ExpressionHelper.CreateColumn(property, null, tables), order, (order == SortOrder.Desc), false));
                 }
             }
-
-            // The input is visited after offset and ordering are recorded. Any fields it sets,
-            // such as the table, therefore come from the input.
-            expression.Input.Expression.Accept(this);
         }
 
         /// <summary>
@@ -648,11 +661,11 @@ namespace DataAccess.SqlGeneration
 
         private void VisitGroupInput(DbGroupExpressionBinding expression)
         {
-            if (expression.Expression is DbJoinExpression || expression.Expression is DbScanExpression)
+            if (expression.Expression is DbScanExpression)
             {
                 expression.Expression.Accept(this);
-                // Join and scan inputs are both re-aliased to the group variable name, and the
-                // same duplicate-key rule as VisitInput applies.
+                // A scan input is re-aliased to the group variable name, as VisitInput does (a join
+                // keeps the aliases its sides' columns name), and the same duplicate-key rule applies.
                 this.table = new SqlTable(this.table.GetCatalog(), this.table.GetSchema(), this.table.GetName(), expression.VariableName, this.table.GetJoin(), this.table.GetNestedJoin(), this.table.GetQuery(), this.table.GetTableValueFunction());
                 HideOuterTable(expression.VariableType.EdmType.FullName);
                 this.tables.Add(expression.VariableType.EdmType.FullName, this.table);
