@@ -33,6 +33,19 @@ namespace Tests
 				Assert.Equal(new[] { "001", "001001", "002", "001" }, Column(all, "CategoryCode"));
 				DataTable one = Shop.Table(new GMOMakeShopCommand("SELECT * FROM ProductSelectOptions WHERE BrandCode = '000000000001'", connection));
 				Assert.Equal(new[] { "1_1", "2_1", "3_2" }, Column(one, "OptionId"));
+
+				// An outer join keeps the products without options, while the options are still searched per brand code.
+				StringWriter log = new StringWriter();
+				shop.Server.Log = log;
+				DataTable left = Shop.Table(new GMOMakeShopCommand("SELECT p.BrandCode, s.OptionId FROM Products p LEFT JOIN ProductSelectOptions s ON s.BrandCode = p.BrandCode", connection));
+				Assert.Equal(new[] { "000000000001", "000000000001", "000000000001", "000000000002", "000000000003" }, Column(left, "BrandCode"));
+				Assert.Equal(new[] { "1_1", "2_1", "3_2", "", "" }, Column(left, "OptionId"));
+				Assert.Equal(5, Searches(log));
+				DataTable right = Shop.Table(new GMOMakeShopCommand("SELECT p.BrandCode, s.OptionId FROM ProductSelectOptions s RIGHT JOIN Products p ON s.BrandCode = p.BrandCode", connection));
+				Assert.Equal(new[] { "1_1", "2_1", "3_2", "", "" }, Column(right, "OptionId"));
+				DataTable members = Shop.Table(new GMOMakeShopCommand("SELECT m.MemberId, s.OptionId FROM Members m LEFT JOIN ProductSelectOptions s ON s.OptionStock = m.MemberPoint", connection));
+				Assert.Equal(new[] { "taro", "hanako", "jiro" }, Column(members, "MemberId"));
+				Assert.Equal(new[] { "", "", "" }, Column(members, "OptionId"));
 			}
 		}
 

@@ -678,8 +678,9 @@ namespace App.Messaging
                 {
                     JoinRequirement first = requirements.Get(0);
                     // By default the key must appear in a sub-select of the source table, e.g.
-                    // "a.id IN (SELECT s.id FROM s ...)" with the suffix appended.
-                    string sql = "Select * From Dummy WHERE {0}.{1} IN (SELECT {2}.{3} FROM {2} {4})";
+                    // "a.id IN (SELECT s.id FROM s ...)" with the suffix appended. A NULL key, the row an
+                    // outer join fills with NULLs, passes too.
+                    string sql = "Select * From Dummy WHERE ({0}.{1} IN (SELECT {2}.{3} FROM {2} {4}) OR {0}.{1} IS NULL)";
                     if (!StringUtil.IsNullOrEmpty(first.PropertyName))
                     {
                         string value = connection.GetConnectionProperty(first.PropertyName);
