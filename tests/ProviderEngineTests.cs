@@ -117,6 +117,38 @@ namespace Tests
 			}
 		}
 
+		// SELECT * and t.* over a derived table give its columns, in their own types, and its rows:
+		// plain, computed and joined columns, and the derived table joined with a table.
+		[Fact]
+		public void ExpandsStarOverADerivedTable()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				foreach (string query in new[] { "SELECT MemberId, GroupName FROM Members", "SELECT MemberId, MemberPoint * 2 AS X FROM Members",
+					"SELECT o.BuyerId AS MemberId, m.GroupId AS G FROM Members m JOIN Orders o ON o.BuyerId = m.MemberId" })
+				{
+					DataTable expected = Shop.Table(new GMOMakeShopCommand(query + " ORDER BY MemberId", connection));
+					foreach (string star in new[] { "*", "t.*" })
+					{
+						DataTable table = Shop.Table(new GMOMakeShopCommand("SELECT " + star + " FROM (" + query + ") t ORDER BY MemberId", connection));
+						Assert.Equal(expected.Columns.Count, table.Columns.Count);
+						foreach (DataColumn column in expected.Columns)
+						{
+							Assert.Equal(column.DataType, table.Columns[column.Ordinal].DataType);
+							Assert.Equal(Column(expected, column.ColumnName), Column(table, column.ColumnName));
+						}
+					}
+				}
+				foreach (string columns in new[] { "*", "t.*, o.OrderNumber" })
+				{
+					DataTable table = Shop.Table(new GMOMakeShopCommand("SELECT " + columns + " FROM (SELECT MemberId FROM Members) t JOIN Orders o ON o.BuyerId = t.MemberId ORDER BY t.MemberId", connection));
+					Assert.Equal(new[] { "hanako", "taro" }, Column(table, "MemberId"));
+					Assert.Equal(new[] { "1002", "1001" }, Column(table, "OrderNumber"));
+				}
+			}
+		}
+
 		[Fact]
 		public void PlusJoinsStringsAndAddsNumbers()
 		{

@@ -493,10 +493,11 @@ namespace App.Messaging
 
 		public void Bind(int index, ColumnInfo qn)
 		{
-			// A wildcard column takes its real name and alias from the bound column metadata.
+			// A wildcard column takes its name and alias from the bound column's alias, by which a
+			// derived table's column is known outside it.
 			if (IdentifierComparison.EqualsIgnoreCase(GetColumnName(), "*"))
 			{
-				columnName = qn.GetColumnName();
+				columnName = qn.GetColumnAlias();
 				columnAlias = qn.GetColumnAlias();
 			}
 			this.index = index;
@@ -511,7 +512,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				hl = GetTable().GetName();
+				hl = GetTable().GetValidName();
 				acc = GetTableAlias();
 			}
 			columnInfo = MetaInfo.CreateFrom(qn.GetOrdinal(), hl, acc, GetName2(), GetColumnAlias(), qn);

@@ -583,9 +583,9 @@ namespace App.Messaging {
 									// empty.
 									if (i == num) {
 										if (wildcard.GetTable() != null) {
-											isPseudoColumn = NamesEqual(wildcard.GetTable().GetName(), resultTable);
+											isPseudoColumn = NamesEqual(wildcard.GetTable().GetValidName(), resultTable);
 
-											if (!StringUtil.oc(wildcard.GetTable().GetName(), sqlTable) && !isPseudoColumn) {
+											if (!StringUtil.oc(wildcard.GetTable().GetValidName(), sqlTable) && !isPseudoColumn) {
 												break;
 											}
 										}
