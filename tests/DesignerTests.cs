@@ -131,7 +131,7 @@ namespace Tests
 			// Server Explorer's connections, as the host offers them.
 			var connections = new ConnectionStringSettingsCollection();
 			connections.Add( new ConnectionStringSettings( "Other provider", "Data Source=x", "System.Data.SqlClient" ) );
-			connections.Add( new ConnectionStringSettings( "My shop", "Shop Id=saved;Members Access Code=savedcode", "System.Data.CData.GMOMakeShop" ) );
+			connections.Add( new ConnectionStringSettings( "My shop", "Shop Id=saved;Members Access Code=savedcode;HideConnectionStringInLog=true", "System.Data.CData.GMOMakeShop" ) );
 			var services = new ServiceContainer();
 			services.AddService( typeof( ConnectionStringSettingsCollection ), connections );
 			using ( var surface = new DesignSurface( services, typeof( UserControl ) ) )
@@ -156,6 +156,7 @@ namespace Tests
 				var settings = new GMOMakeShopConnectionStringBuilder( connection.ConnectionString );
 				Assert.Equal( "saved", settings.ShopId );
 				Assert.Equal( "savedcode", settings.MembersAccessCode );
+				Assert.Contains( "hideconnectionstringinlog=true", connection.ConnectionString );
 			}
 		}
 
@@ -165,11 +166,13 @@ namespace Tests
 			using ( var shop = new ShopServer() )
 			{
 				shop.Start( 0 );
+				// HideConnectionStringInLog is a hidden setting: the tested connection keeps it, as the editor's string does.
+				string log = System.IO.Path.GetTempFileName();
 				var editor = new GMOMakeShopConnectionStringEditor( Services() );
 				editor.ConnectionStringBuilder = new GMOMakeShopConnectionStringBuilder( "Shop Id=" + ShopServer.ShopId
 					+ ";Members Access Code=" + ShopServer.MembersAccessCode + ";Orders Access Code=" + ShopServer.OrdersAccessCode
 					+ ";Products Access Code=" + ShopServer.ProductsAccessCode + ";Member Authentication Code=" + ShopServer.MemberAuthenticationCode
-					+ ";Other=\"BaseURL=" + shop.BaseUrl + "\"" );
+					+ ";Other=\"BaseURL=" + shop.BaseUrl + "\";Logfile=" + log + ";Verbosity=2;HideConnectionStringInLog=true" );
 				string message = null;
 
 				ShowDialog( editor, () =>
@@ -196,6 +199,10 @@ namespace Tests
 				} );
 
 				Assert.Contains( "テスト接続に成功しました。", message );
+				string[] logged = System.IO.File.ReadAllLines( log ).Where( l => l.Contains( "Connection String:" ) ).ToArray();
+				System.IO.File.Delete( log );
+				Assert.NotEmpty( logged );
+				Assert.All( logged, l => Assert.EndsWith( "Connection String: ***connection string masked***", l ) );
 			}
 		}
 

@@ -74,7 +74,7 @@ namespace System.Data.CData.DrabeDex {
         // The form is disabled while the connection opens and is tested, which blocks further
         // input. The finally block re-enables it even when Open or the test throws.
         this.Enabled = false;
-        GMOMakeShopConnection cnn = new GMOMakeShopConnection(builder.ToString());
+        GMOMakeShopConnection cnn = new GMOMakeShopConnection(builder.ConnectionString);
         cnn.Open();
         cnn.TestConnection();
         MessageBox.Show("テスト接続に成功しました。");

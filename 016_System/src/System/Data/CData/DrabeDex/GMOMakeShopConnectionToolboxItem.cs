@@ -35,7 +35,7 @@ namespace System.Data.CData.DrabeDex {
       IComponent[] components = base.CreateComponentsCore(host, defaultValues);
 
       if (dlg.ShowDialog() == DialogResult.OK) {
-        ((GMOMakeShopConnection)components[0]).ConnectionString = dlg.ConnectionStringBuilder.ToString();
+        ((GMOMakeShopConnection)components[0]).ConnectionString = dlg.ConnectionStringBuilder.ConnectionString;
       }
 
       return components;
