@@ -149,6 +149,26 @@ namespace Tests
 			}
 		}
 
+		// ORDER BY 2 counts the columns of * and t.* (of a table, a derived table and a union) as
+		// the select list has them, also beside another column.
+		[Fact]
+		public void OrdersByPositionsOverAStar()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				Assert.Equal(new[] { "hanako", "jiro", "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT * FROM Members ORDER BY 1", connection)), "MemberId"));
+				Assert.Equal(new[] { "taro", "jiro", "hanako" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT m.* FROM Members m ORDER BY 2 DESC", connection)), "MemberId"));
+				Assert.Equal(new[] { "taro", "jiro", "hanako" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberPoint AS P, * FROM Members ORDER BY 2 DESC", connection)), "MemberId"));
+				Assert.Equal(new[] { "hanako", "jiro", "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT *, MemberPoint AS P FROM Members ORDER BY 2", connection)), "MemberId"));
+				Assert.Equal(new[] { "hanako", "jiro", "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT * FROM Members UNION SELECT * FROM Members ORDER BY 1", connection)), "MemberId"));
+				DataTable table = Shop.Table(new GMOMakeShopCommand("SELECT t.* FROM (SELECT MemberId, MemberPoint * 2 AS X FROM Members) t ORDER BY 2 DESC", connection));
+				Assert.Equal(new[] { "hanako", "taro", "jiro" }, Column(table, "MemberId"));
+				table = Shop.Table(new GMOMakeShopCommand("SELECT * FROM (SELECT MemberId, GroupName FROM Members) t ORDER BY 2 DESC, 1", connection));
+				Assert.Equal(new[] { "jiro", "taro", "hanako" }, Column(table, "MemberId"));
+			}
+		}
+
 		[Fact]
 		public void PlusJoinsStringsAndAddsNumbers()
 		{

@@ -249,6 +249,10 @@ namespace App.Messaging
             }
             SqlStatement statement = base.Query.GetStatement();
             this.NormalizeQuery(base.Query);
+            if (!this.Connection.GetTransportFlag() && base.Query.GetSelect() != null && base.Query.GetSelect().IsAsteriskQuery() && base.Query.GetSelect().GetOrderBy().Size() > 0)
+            {
+                ExpressionParser.ResolveOrderPositions(base.Query.GetSelect(), SqlWildcardResolver.ResolveWithSchema(base.Query, this).GetSelect().GetColumns());
+            }
             if (!this.Connection.GetTransportFlag() && DataAccessRegistry.AppConfig.GetConfigAsBoolean(DbOptions.ExpandAsteriskColumn, false) && this.Table != null && !StringUtil.jz(this.Table.GetName()))
             {
                 SqlParser sqlParser = SqlWildcardResolver.ResolveWithSchema(base.Query, this);

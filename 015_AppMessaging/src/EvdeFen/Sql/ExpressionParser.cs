@@ -895,18 +895,23 @@ namespace EvdeFen.Sql
 
 		/// <summary>
 		/// ORDER BY 2 sorts by the second column of the select list (of the left query of a
-		/// union): by its alias, or by the column itself when it has none.
+		/// union): by its alias, or by the column itself when it has none. A position at or past
+		/// a * waits for the list with the * expanded (SelectExecutor.RewriteQuery).
 		/// </summary>
-		private static void ResolveOrderPositions(SqlQueryStatement query)
+		internal static void ResolveOrderPositions(SqlQueryStatement query, SqlCollection<SqlColumn> columns)
 		{
 			SqlCollection<SqlOrderSpec> specs = query.GetOrderBy();
-			SqlCollection<SqlColumn> columns = query.GetColumns();
+			int known = 0;
+			while (columns != null && known < columns.Size() && !(columns.Get(known) is SqlWildcardColumn))
+			{
+				known++;
+			}
 			for (int i = 0; specs != null && columns != null && i < specs.Size(); i++)
 			{
 				SqlValueExpression position = specs.Get(i).GetExpr() as SqlValueExpression;
 				int n;
 				if (position != null && !position.IsParameter() && position.GetValueType() == SqlValueType.NUMBER && int.TryParse(position.GetValueAsString(), out n)
-					&& n >= 1 && n <= columns.Size() && !(columns.Get(n - 1) is SqlWildcardColumn))
+					&& n >= 1 && n <= known)
 				{
 					SqlColumn column = columns.Get(n - 1);
 					SqlExpression target = column.HasAlias() ? new SqlGeneralColumn(column.GetAlias()) : (SqlExpression)column.Clone();
@@ -1335,7 +1340,7 @@ namespace EvdeFen.Sql
 					ParseLimitClause(left, tokenizer);
 				}
 			}
-			ResolveOrderPositions(left);
+			ResolveOrderPositions(left, left.GetColumns());
 			return left;
 		}
 
