@@ -62,6 +62,10 @@ namespace Tests
 					DataTable members = Shop.Table(new GMOMakeShopCommand("SELECT MemberId, MemberName FROM Members WHERE MemberId <> 'taro' ORDER BY MemberId", connection));
 					Assert.Equal(new[] { "hanako", "jiro" }, Column(members, "MemberId"));
 					Assert.Equal(new[] { "Hanako Sato", "Jiro Suzuki" }, Column(members, "MemberName"));
+					// The cache table keeps the shop's integer columns as integers: they compare and sort as numbers.
+					DataTable points = Shop.Table(new GMOMakeShopCommand("SELECT MemberId, MemberPoint FROM Members WHERE MemberPoint > 99 ORDER BY MemberPoint DESC", connection));
+					Assert.Equal(new[] { "hanako", "taro" }, Column(points, "MemberId"));
+					Assert.Equal(typeof(int), points.Columns["MemberPoint"].DataType);
 					Assert.Equal(new[] { "3" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT COUNT(*) AS N FROM Members", connection)), "N"));
 					// A table that was never cached has no schema there.
 					Exception error = Assert.ThrowsAny<Exception>(() => Shop.Table(new GMOMakeShopCommand("SELECT * FROM Products", connection)));

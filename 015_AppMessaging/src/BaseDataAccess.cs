@@ -1815,7 +1815,7 @@ namespace App.Messaging
 			{
 				return 10;
 			}
-			if (StringUtil.oc(typeName, "INTEGER"))
+			if (StringUtil.oc(typeName, "INTEGER") || StringUtil.oc(typeName, "INT"))
 			{
 				return 11;
 			}
