@@ -78,6 +78,45 @@ namespace Tests
 			}
 		}
 
+		// CACHE ... WITH DROPEXISTING sets the cached table aside and makes it anew with the query's columns, and
+		// CACHE RENAME renames a cached table: both rename tables in the cache database (ALTER TABLE ... RENAME TO).
+		[Fact]
+		public void RecreatesAndRenamesCachedTables()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "cache-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			string cache = ";Cache Location=" + folder;
+			try
+			{
+				string connectionString;
+				using (var shop = new Shop())
+				{
+					connectionString = shop.ConnectionString;
+					using (GMOMakeShopConnection connection = new GMOMakeShopConnection(connectionString + cache))
+					{
+						connection.Open();
+						Shop.Table(new GMOMakeShopCommand("CACHE Picked SELECT MemberId FROM Members WHERE MemberId = 'taro'", connection));
+						DataTable result = Shop.Table(new GMOMakeShopCommand("CACHE Picked WITH DROPEXISTING SELECT MemberId, JoinDate FROM Members WHERE MemberId = 'hanako'", connection));
+						Assert.Equal(new[] { "1" }, Column(result, "AFFECTED_ROWS"));
+						Shop.NonQuery(new GMOMakeShopCommand("CACHE RENAME Picked TO Renamed", connection));
+					}
+				}
+				using (GMOMakeShopConnection connection = new GMOMakeShopConnection(connectionString + cache + ";Offline=true"))
+				{
+					connection.Open();
+					DataRow row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT MemberId, JoinDate FROM Renamed", connection)).Rows);
+					Assert.Equal("hanako", row["MemberId"]);
+					Assert.Equal(new DateTime(2021, 6, 15), row["JoinDate"]);
+					Exception error = Assert.ThrowsAny<Exception>(() => Shop.Table(new GMOMakeShopCommand("SELECT * FROM Picked", connection)));
+					Assert.Contains("Unable to get schema", error.Message);
+				}
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
 		// CACHE and REPLICATE pass the rows they cache through the connection's SyncTransformSchema and
 		// SyncTransformRow handlers: what the row handler drops (the member hanako, and her order 1002) is not cached.
 		// The shop's default order search leaves out the canceled 1003, so Orders gives two rows.

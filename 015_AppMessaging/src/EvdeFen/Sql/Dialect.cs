@@ -165,13 +165,22 @@ namespace EvdeFen.Sql
 					}
 					break;
 				case SqlAlterOptions.RENAME_COLUMN:
-					if (columns.Size() == 2)
+					if (tableAction is ReNameColumnAction)
+					{
+						ReNameColumnAction rename = (ReNameColumnAction)tableAction;
+						text.Append(" RENAME COLUMN ").Append(Quote(rename.GetSrcColumn().GetColumnName())).Append(" TO ").Append(Quote(rename.GetNameToColumn().GetColumnName()));
+					}
+					else if (columns.Size() == 2)
 					{
 						text.Append(" RENAME COLUMN ").Append(Quote(columns.Get(0).ColumnName)).Append(" TO ").Append(Quote(columns.Get(1).ColumnName));
 					}
 					break;
 				case SqlAlterOptions.RENAME_TABLE:
-					if (columns.Size() == 1)
+					if (tableAction is ReNameTableAction)
+					{
+						text.Append(" RENAME TO ").Append(Quote(((ReNameTableAction)tableAction).GetNameToTable().GetName()));
+					}
+					else if (columns.Size() == 1)
 					{
 						text.Append(" RENAME TO ").Append(Quote(columns.Get(0).ColumnName));
 					}
