@@ -81,11 +81,14 @@ namespace Tests
 
 		// Date ranges go to the search as its from/to fields in the column's date format: one page of
 		// one match each shows the shop did the filtering. Shop times are Japan time (the mug was
-		// modified 2024-01-15 18:00 there), reported and compared in UTC.
+		// modified 2024-01-15 18:00 there), reported and compared in UTC. A value written before the
+		// column bounds the other side.
 		[Theory]
 		[InlineData("SELECT MemberId FROM Members WHERE JoinDate BETWEEN '2020-01-01' AND '2021-12-31'", "taro,hanako")]
 		[InlineData("SELECT BrandCode FROM Products WHERE ModifiedDate >= '2024-01-01'", "000000000001,000000000002")]
 		[InlineData("SELECT BrandCode FROM Products WHERE ModifiedDate <= '2024-01-15 09:00:00'", "000000000002,000000000003")]
+		[InlineData("SELECT MemberId FROM Members WHERE '2021-01-01' <= JoinDate", "hanako,jiro")]
+		[InlineData("SELECT BrandCode FROM Products WHERE '2024-01-01' > ModifiedDate", "000000000003")]
 		public void SendsDateRangeFilters(string sql, string expected)
 		{
 			using (var shop = new Shop())

@@ -347,7 +347,7 @@ namespace App.Messaging
             ColumnDescriptor right = new ColumnDescriptor();
             // A leaf whose metadata cannot be resolved is rejected before CollectFilter is
             // reached.
-            return ProviderHelper.ApplyCriteriaMetadata(sqlCriteria, left, right, schema, comparison, "other:internalname")
+            return ProviderHelper.ApplyCriteriaMetadata(sqlCriteria, left, right, schema, ref comparison, "other:internalname")
                 && CollectFilter(comparison, left, right, negated);
         }
 

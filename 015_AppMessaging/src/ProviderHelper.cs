@@ -1889,7 +1889,7 @@ namespace App.Messaging
 		/// op column". It returns false when either descriptor was never given a kind. Descriptors
 		/// must start out as ValueKind.None for that test to mean anything.
 		/// </summary>
-		public static bool ApplyCriteriaMetadata(SqlCriteria criteria, IColumnDescriptor column, IColumnDescriptor value, ColumnInfoCollection columns, ComparisonType comparison, string extraInfoName)
+		public static bool ApplyCriteriaMetadata(SqlCriteria criteria, IColumnDescriptor column, IColumnDescriptor value, ColumnInfoCollection columns, ref ComparisonType comparison, string extraInfoName)
 		{
 			if (criteria.GetLeft() is SqlGeneralColumn && criteria.GetRight() is SqlValueExpression)
 			{
@@ -1905,9 +1905,8 @@ namespace App.Messaging
 			{
 				ApplyColumnMetadata((SqlGeneralColumn)criteria.GetRight(), column, columns, extraInfoName);
 				ApplyValueMetadata((SqlValueExpression)criteria.GetLeft(), value);
-				// The comparison is passed by value, so this call does not change the caller's
-				// operator.
-				InvertComparison(comparison);
+				// The value is on the left: the caller's operator is turned to read column first.
+				InvertComparison(ref comparison);
 			}
 			if (column.GetView() == ValueKind.None || value.GetView() == ValueKind.None)
 			{
@@ -1977,21 +1976,21 @@ namespace App.Messaging
 		    }
 		}
 
-		public static void InvertComparison(ComparisonType comparison)
+		public static void InvertComparison(ref ComparisonType comparison)
 		{
 			if (comparison == ComparisonType.BIGGER)
 			{
 				comparison = ComparisonType.SMALLER;
 			}
-			if (comparison == ComparisonType.SMALLER)
+			else if (comparison == ComparisonType.SMALLER)
 			{
 				comparison = ComparisonType.BIGGER;
 			}
-			if (comparison == ComparisonType.BIGGER_EQUAL)
+			else if (comparison == ComparisonType.BIGGER_EQUAL)
 			{
 				comparison = ComparisonType.SMALLER_EQUAL;
 			}
-			if (comparison == ComparisonType.SMALLER_EQUAL)
+			else if (comparison == ComparisonType.SMALLER_EQUAL)
 			{
 				comparison = ComparisonType.BIGGER_EQUAL;
 			}
@@ -2260,7 +2259,7 @@ namespace App.Messaging
 				ColumnDescriptor column = new ColumnDescriptor();
 				ColumnDescriptor value = new ColumnDescriptor();
 				ComparisonType @operator = sqlCriteria.GetOperator();
-				if (!ApplyCriteriaMetadata(sqlCriteria, column, value, columns, @operator, ""))
+				if (!ApplyCriteriaMetadata(sqlCriteria, column, value, columns, ref @operator, ""))
 				{
 					return "";
 				}
