@@ -79,6 +79,22 @@ namespace Tests
 			}
 		}
 
+		// A join reads pages of two searches by turns; after the other table's search the next page
+		// is asked for again under a new access url, still by its display_page.
+		[Fact]
+		public void FetchesEveryPageBetweenAnotherTablesPages()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				shop.Server.PageSize = 1;
+				Assert.Equal(new[] { "taro", "hanako", "jiro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT m.MemberId, s.OptionId FROM Members m LEFT JOIN ProductSelectOptions s ON s.OptionStock = m.MemberPoint", connection)), "MemberId"));
+				DataTable pairs = Shop.Table(new GMOMakeShopCommand("SELECT m.MemberId, p.BrandCode FROM Members m CROSS JOIN Products p", connection));
+				Assert.Equal(new[] { "hanako", "jiro", "taro" }, Column(pairs, "MemberId").Distinct().OrderBy(id => id));
+				Assert.Equal(9, pairs.Rows.Count);
+			}
+		}
+
 		// Date ranges go to the search as its from/to fields in the column's date format: one page of
 		// one match each shows the shop did the filtering. Shop times are Japan time (the mug was
 		// modified 2024-01-15 18:00 there), reported and compared in UTC. A value written before the

@@ -81,9 +81,9 @@ namespace App.Messaging {
     private string GetAcessURL(String code, String process, KeyValueMap<string, FilterCriterion> args) {
       String newNodeConstant = GetRestriction(base.query.GetStatementType());
       String tokenValidity   = process + newNodeConstant;
+      String displayPage = StringUtil.DefaultIfEmpty(input.GetValue(DisplayPageKey), "1");
+      args.Add(DisplayPageKey, new FilterCriterion("", displayPage, ComparisonType.EQUAL, null));
       if (IsValidToken(tokenValidity)) {
-        String displayPage = StringUtil.DefaultIfEmpty(input.GetValue(DisplayPageKey), "1");
-        args.Add(DisplayPageKey, new FilterCriterion("", displayPage, ComparisonType.EQUAL, null));
         return connection.GetConnectionProperty(TokenUrlKey);
       }
       String repeatelementxpath = input.GetValue("repeatelementxpath");
