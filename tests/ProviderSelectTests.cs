@@ -79,13 +79,32 @@ namespace Tests
 			}
 		}
 
+		// A join reads pages of two searches by turns; after the other table's search the next page
+		// is asked for again under a new access url, still by its display_page.
+		[Fact]
+		public void FetchesEveryPageBetweenAnotherTablesPages()
+		{
+			using (var shop = new Shop())
+			using (GMOMakeShopConnection connection = shop.Open())
+			{
+				shop.Server.PageSize = 1;
+				Assert.Equal(new[] { "taro", "hanako", "jiro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT m.MemberId, s.OptionId FROM Members m LEFT JOIN ProductSelectOptions s ON s.OptionStock = m.MemberPoint", connection)), "MemberId"));
+				DataTable pairs = Shop.Table(new GMOMakeShopCommand("SELECT m.MemberId, p.BrandCode FROM Members m CROSS JOIN Products p", connection));
+				Assert.Equal(new[] { "hanako", "jiro", "taro" }, Column(pairs, "MemberId").Distinct().OrderBy(id => id));
+				Assert.Equal(9, pairs.Rows.Count);
+			}
+		}
+
 		// Date ranges go to the search as its from/to fields in the column's date format: one page of
 		// one match each shows the shop did the filtering. Shop times are Japan time (the mug was
-		// modified 2024-01-15 18:00 there), reported and compared in UTC.
+		// modified 2024-01-15 18:00 there), reported and compared in UTC. A value written before the
+		// column bounds the other side.
 		[Theory]
 		[InlineData("SELECT MemberId FROM Members WHERE JoinDate BETWEEN '2020-01-01' AND '2021-12-31'", "taro,hanako")]
 		[InlineData("SELECT BrandCode FROM Products WHERE ModifiedDate >= '2024-01-01'", "000000000001,000000000002")]
 		[InlineData("SELECT BrandCode FROM Products WHERE ModifiedDate <= '2024-01-15 09:00:00'", "000000000002,000000000003")]
+		[InlineData("SELECT MemberId FROM Members WHERE '2021-01-01' <= JoinDate", "hanako,jiro")]
+		[InlineData("SELECT BrandCode FROM Products WHERE '2024-01-01' > ModifiedDate", "000000000003")]
 		public void SendsDateRangeFilters(string sql, string expected)
 		{
 			using (var shop = new Shop())
