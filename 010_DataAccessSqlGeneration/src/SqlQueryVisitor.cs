@@ -249,15 +249,7 @@ namespace DataAccess.SqlGeneration
 
                 // A key that names a column of a projection below is that column: the projection's
                 // row is bound to the table of its input, which for a join is the join's first table.
-                SqlExpression key = ExpressionHelper.CreateColumn(property, null, tables);
-                foreach (SqlColumn column in this.columns)
-                {
-                    if (string.Equals(column.GetAlias(), property.Property.Name, StringComparison.OrdinalIgnoreCase))
-                    {
-                        key = column;
-                        break;
-                    }
-                }
+                SqlExpression key = (SqlExpression)this.FindColumn(property.Property.Name) ?? ExpressionHelper.CreateColumn(property, null, tables);
 
                 this.orderBy.Add(new SqlOrderSpec(key, order, (order == SortOrder.Desc), false));
             }
@@ -363,16 +355,29 @@ namespace DataAccess.SqlGeneration
         /// </summary>
         private SqlGeneralColumn ResolveColumn(DbPropertyExpression property)
         {
-            for (var num = 0; num < this.columns.Count(); num++)
+            var column = this.FindColumn(property.Property.Name);
+            if (column != null)
             {
-                var column = this.columns.Get(num);
-                if (column.GetAlias().ToLower() == property.Property.Name.ToLower())
-                {
-                    return new SqlGeneralColumn(column.GetTable(), column.GetColumnName());
-                }
+                return new SqlGeneralColumn(column.GetTable(), column.GetColumnName());
             }
 
             return (SqlGeneralColumn)ExpressionHelper.CreateColumn(property, null, tables);
+        }
+
+        /// <summary>
+        /// The first collected column whose alias is the name, without regard to case; null when none.
+        /// </summary>
+        private SqlColumn FindColumn(string name)
+        {
+            foreach (SqlColumn column in this.columns)
+            {
+                if (string.Equals(column.GetAlias(), name, StringComparison.OrdinalIgnoreCase))
+                {
+                    return column;
+                }
+            }
+
+            return null;
         }
 
         public override void Visit(DbSkipExpression expression)
