@@ -11,12 +11,16 @@ namespace Aggregates
         private byte[] buffer4;
 
         /// <summary>
-        /// All 32 random bits are used, so the result can be negative.
+        /// The low 31 random bits are used, so the result is in [0, int.MaxValue).
         /// </summary>
         public override int Next() {
-            this.NextBytes(this.buffer4);
+            int value;
+            do {
+                this.NextBytes(this.buffer4);
+                value = BitConverter.ToInt32(this.buffer4, 0) & int.MaxValue;
+            } while (value == int.MaxValue);
 
-            return BitConverter.ToInt32(this.buffer4, 0);
+            return value;
         }
 
         public override int Next(int maxValue) {
