@@ -27,11 +27,11 @@ namespace Aggregates {
             // An empty list prints as "[]". The first item is written before the loop so commas go
             // only between items.
             if (items.e() > 0) {
-                builder.Append(items.i(0).ToString());
+                builder.Append(GetItemText(0));
                 i = 1;
                 while (i < items.e()) {
                     builder.Append(",");
-                    builder.Append(items.i(i).ToString());
+                    builder.Append(GetItemText(i));
                     i++;
                 }
             }
