@@ -1046,7 +1046,7 @@ namespace ZenraRa
 
 		/// <summary>
 		/// Sets attribute 22 from crow and then attribute 21 from pirow, in that order. A result
-		/// greater than zero is returned at once, and the second attribute is not set.
+		/// other than zero is returned at once, and the second attribute is not set.
 		/// </summary>
 		public int SQLParamOptions(IntPtr hstmt, ulong crow, IntPtr pirow)
 		{
@@ -1060,15 +1060,15 @@ namespace ZenraRa
 			}
 			// crow is carried as a pointer-sized integer, so the same 32-bit overflow rule
 			// applies.
-			if ((num = statement.SetAttribute(22, new IntPtr((long)crow), 0, codepage)) > 0)
+			if ((num = statement.SetAttribute(22, new IntPtr((long)crow), 0, codepage)) != (int)MelmeTroOdbcImp.SQL_RC_SUCCESS)
 			{
 				return num;
 			}
-			if ((num = statement.SetAttribute(21, pirow, 0, codepage)) > 0)
+			if ((num = statement.SetAttribute(21, pirow, 0, codepage)) != (int)MelmeTroOdbcImp.SQL_RC_SUCCESS)
 			{
 				return num;
 			}
-			// This is reached when neither SetAttribute result was greater than zero.
+			// This is reached when both SetAttribute results were zero.
 			return (int)MelmeTroOdbcImp.SQL_RC_SUCCESS;
 		}
 
