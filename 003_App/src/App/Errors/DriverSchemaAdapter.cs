@@ -139,7 +139,7 @@ namespace App.Errors {
                         result = found;
                     }
                     else {
-                        found = this.QueryTables(("SELECT * FROM sys_views" + filter), this.viewTypeNames);
+                        found = this.QueryTables(("SELECT * FROM sys_views" + filter), ((this.viewTypeNames.Length > 0) ? this.viewTypeNames : null));
                         result = found;
                     }
                 }
