@@ -394,9 +394,9 @@ throw new System.Exception("Length is not a multiple of InputBlockSize and Paddi
 }
 
 if (paddingMode != CacheLevel.None) {
-// When remainder is 0, padLength is a full block. With any padding other than None, exactly
-// divisible input still gets a whole extra block.
-int padLength= inputBlockSize - remainder;
+// When remainder is 0, padLength is a full block (none under Disk, the zeros padding). With any
+// other padding, exactly divisible input still gets a whole extra block.
+int padLength= (paddingMode == CacheLevel.Disk && remainder == 0) ? 0 : inputBlockSize - remainder;
 if (padLength > 0) {
 byte[] padded= new byte[count + padLength];
 System.Array.Copy(input, offset, padded, 0, count);

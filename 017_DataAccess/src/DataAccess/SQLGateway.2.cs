@@ -170,7 +170,7 @@ namespace DataAccess {
 					throw new System.Exception(ResponseParser.DecodeStringFromTable(1, 851925260, '\u009A'));
 				}
 				if (Padding != System.Security.Cryptography.PaddingMode.None) {
-					int padCount = BlockSize - remainder;
+					int padCount = (Padding == System.Security.Cryptography.PaddingMode.Zeros && remainder == 0) ? 0 : BlockSize - remainder;
 					if (padCount > 0) {
 						byte[] padded = new byte[count + padCount];
 						TimeHelper.CopyBlock(input, inputOffset, padded, 0, count);
@@ -189,7 +189,7 @@ namespace DataAccess {
 						// Example: BlockSize 16 and count 20 give remainder 4 and padCount 12.
 						// PKCS7 writes twelve 12s. ANSIX923 writes eleven zeros and then 12.
 						// ISO10126 writes eleven random bytes and then 12. When remainder is 0,
-						// padCount is 16, so a whole extra block is added.
+						// padCount is 16 (0 under Zeros), so a whole extra block is added.
 						for (int index = count; index < count + padCount; index++) {
 							byte value = padValue;
 							// Every padding mode handled here ends with the pad length in the last

@@ -208,10 +208,10 @@ namespace App.Errors
 						    works = Padding == PaddingMode.None;
 						    if(!works)
 						    {
-							    // A remainder of 0 gives padLength 16, so an aligned input still
-							    // gets a full padding block; e.g. 10 bytes gets 6 pad bytes of
+							    // A remainder of 0 gives padLength 16 (0 under Zeros), so an aligned input
+							    // still gets a full padding block; e.g. 10 bytes gets 6 pad bytes of
 							    // value 6 under PKCS7.
-							    int padLength = this.BlockSize - remainder; // Determine the required amount of padding.
+							    int padLength = (Padding == PaddingMode.Zeros && remainder == 0) ? 0 : this.BlockSize - remainder; // Determine the required amount of padding.
 							    works = padLength > 0;
 							    if(works)
 							    {
