@@ -452,7 +452,7 @@ namespace App.Messaging {
             {
                 return new CountFunction(!noTable);
             }
-            if (StringHelper.k(name, "BIG_COUNT"))
+            if (StringHelper.k(name, "COUNT_BIG"))
             {
                 return new CountBigFunction(!noTable);
             }

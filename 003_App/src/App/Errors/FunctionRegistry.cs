@@ -748,7 +748,7 @@ namespace App.Errors
                         }
                         else
                         {
-                            flag = TextUtil.W(name, "BIG_COUNT");
+                            flag = TextUtil.W(name, "COUNT_BIG");
                             if (flag)
                             {
                                 result = new CountBigFunction(!withoutTable);
