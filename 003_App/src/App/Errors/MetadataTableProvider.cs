@@ -1734,6 +1734,7 @@ namespace App.Errors {
 					connector = connector.pF();
 				}
 				catch(Exception) {
+					connector = null;
 				}
 			}
 			return flag;
