@@ -63,6 +63,10 @@ namespace App.Errors
                         Dispatch(connectionWrapper);
 
                         transientRetries++;
+                        attempt = 0;
+                        delay = RetryConfig.GetDelay(Logger);
+                        flag = true;
+                        break;
                     }
                     else
                     {
@@ -93,6 +97,8 @@ namespace App.Errors
 
             if (!flag)
             {
+                attempt = 0;
+                delay = RetryConfig.GetDelay(Logger);
                 if (lastError != null)
                 {
                     // Raised only when every attempt failed. Without any recorded error, Execute
