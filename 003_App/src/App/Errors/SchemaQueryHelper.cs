@@ -92,7 +92,8 @@ namespace App.Errors
                 ']',
                 '(',
                 ')',
-                '?'
+                '?',
+                '\\'
             };
 
             bool isEscapeChar = false;
