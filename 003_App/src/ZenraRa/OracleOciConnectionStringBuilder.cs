@@ -801,6 +801,7 @@ namespace ZenraRa {
             // Setting the field to null rather than clearing it means the next access to
             // UndocumentedProperties starts with a new, empty dictionary.
             _undocumentedProperties = null;
+            base.Clear();
         }
 
         /// <summary>

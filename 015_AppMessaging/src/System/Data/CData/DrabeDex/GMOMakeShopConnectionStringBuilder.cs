@@ -569,7 +569,8 @@ namespace System.Data.CData.DrabeDex {
     }
 
     /// <summary>
-    /// This resets only the typed backing fields and the hidden-settings map. The literals here are
+    /// This resets the typed backing fields, the hidden-settings map and the base dictionary, so no
+    /// keyword stays marked for ConnectionString. The literals here are
     /// the single source of defaults used by the getters, so they must stay in step with the
     /// DefaultValue attributes and with Remove.
     /// </summary>
@@ -622,6 +623,7 @@ namespace System.Data.CData.DrabeDex {
       // Setting this to null drops every hidden setting. The UndocumentedProperties getter
       // recreates an empty map on the next access.
       _undocumentedProperties = null;
+      base.Clear();
     }
 
     /// <summary>
