@@ -15,7 +15,7 @@ namespace App.Aggregates
         public override int Next()
         {
             this.NextBytes(buffer);
-            int value = BitConverter.ToInt32(this.buffer, 0);
+            int value = (int)(BitConverter.ToUInt32(this.buffer, 0) % int.MaxValue);
             return value;
 
         }
@@ -39,11 +39,11 @@ namespace App.Aggregates
             {
                 throw new ArgumentOutOfRangeException("minValue is greater than maxValue.");
             }
-            // Shifts the scaled value down by half a unit, rounds away from zero, then clamps to
-            // [minValue, maxValue]. For 0 and 10, a draw of 0.96 gives 9.6 - 0.5 = 9.1, which
-            // rounds to 9. A draw near 1 gives 9.5, which rounds to 10, so maxValue itself can be
-            // returned.
-            int result = (int)Math.Min(Math.Max(Math.Round((double)minValue + this.NextDouble() * (double)(maxValue - minValue) - 0.5, 0, MidpointRounding.AwayFromZero), (double)minValue), (double)maxValue);
+            // Scales the draw over the range, takes the floor, then clamps to
+            // [minValue, maxValue - 1]. For 0 and 10, a draw of 0.96 gives 9.6, which
+            // floors to 9. A draw near 1 stays below 10, so maxValue itself is never
+            // returned unless it equals minValue.
+            int result = (int)Math.Max(Math.Min(Math.Floor((double)minValue + this.NextDouble() * ((double)maxValue - (double)minValue)), (double)maxValue - 1.0), (double)minValue);
             return result;
         }
 
