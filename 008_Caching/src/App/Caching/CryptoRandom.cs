@@ -13,8 +13,8 @@ namespace App.Caching {
     
         public override int Next() {
             this.NextBytes(buffer);
-            int result = BitConverter.ToInt32(buffer, 0);
-            return result;
+            int result = BitConverter.ToInt32(buffer, 0) & 0x7FFFFFFF;
+            return result == int.MaxValue ? Next() : result;
         }
     
         public override int Next(int maxValue) {
