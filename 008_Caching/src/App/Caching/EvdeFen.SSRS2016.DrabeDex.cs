@@ -4,7 +4,7 @@ internal class ResourceHolder : IReleasable
  {
  	public void Release( )
 	{
-		Resource.Free();
+		if (Resource != null) Resource.Free();
 		// Cleared so a later Release cannot free the same resource twice.
 		Resource = null;                
 	}
