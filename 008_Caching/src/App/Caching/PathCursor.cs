@@ -79,6 +79,12 @@ namespace App.Caching
                 switch (c)
                 {
                     case '.':
+                        // A dot inside an open bracket belongs to the key text.
+                        if (start < iIndex && path[start] == '[')
+                        {
+                            break;
+                        }
+
                         // A second dot in a row becomes a ".." parent step instead of an empty
                         // name.
                         if (chBefore == '.')
