@@ -55,9 +55,9 @@ namespace App.ConnectionSettings {
                 this.cnb.eQ("other:aggregate", def.GetAggregateName());
                 this.cnb.eQ("Description", def.GetDescription());
                 this.cnb.eQ("Value", def.GetValue());
-                // Assumes extraInfo was set; it has no default.
-                KeyEnumerator ir = def.GetExtraInfo().j();
-                for (; ir.NP(); ) {
+                // Extra fields are written only when extraInfo was set; it has no default.
+                KeyEnumerator ir = def.GetExtraInfo() != null ? def.GetExtraInfo().j() : null;
+                for (; ir != null && ir.NP(); ) {
                     string key = ((string)(ir.UZ()));
                     this.cnb.eQ(key, ((string)(def.GetExtraInfo().Y(key))));
                 }
