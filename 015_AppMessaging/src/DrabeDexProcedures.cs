@@ -352,13 +352,13 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// Only columns marked "other:filterable" true are recorded. A missing or unparsable flag
-        /// rejects the filter.
+        /// Only columns marked "other:filterable" true are recorded, and never a negated condition.
+        /// A missing or unparsable flag rejects the filter.
         /// </summary>
         public virtual bool CollectFilter(EvdeFen.Sql.ComparisonType comparison, ColumnDescriptor left, ColumnDescriptor right, bool negated)
         {
             bool valid = true;
-            if (!StringUtil.ParseBool(left.ColumnInfo.GetExtraInfo("other:filterable"), false))
+            if (negated || !StringUtil.ParseBool(left.ColumnInfo.GetExtraInfo("other:filterable"), false))
             {
                 valid = false;
             }

@@ -657,7 +657,10 @@ namespace App.ConnectionSettings {
                 EvdeFen.Sql.SqlCondition condition=(EvdeFen.Sql.SqlCondition) expr;
                 EvdeFen.Sql.SqlLogicalOperator logicOp=condition.GetLogicOp();
                 ItemList<QueryFilterCondition> _param_left=new ItemList<QueryFilterCondition>();
-                bool hasLogicalLeft=BuildCriteria(condition.GetLeft(), _param_left, isNegated);
+                bool hasLogicalLeft=false;
+                if(logicOp==EvdeFen.Sql.SqlLogicalOperator.And || AllowPartialFilters) {
+                    hasLogicalLeft=BuildCriteria(condition.GetLeft(), _param_left, isNegated);
+                }
                 bool hasLogicalRight=false;
                 // The right side is translated only for AND, or for OR when the left side fully
                 // translated and partial filters are allowed; otherwise the right-hand conditions
@@ -669,8 +672,8 @@ namespace App.ConnectionSettings {
                 // the caller that some of this condition must still be applied after the API call.
                 return hasLogicalRight && hasLogicalLeft;
             } else if(expr is EvdeFen.Sql.SqlConditionNot) {
-                // NOT is passed down as a flag only; a nested NOT still yields true, so double
-                // negation is not undone.
+                // NOT is passed down as a flag only; a nested NOT is still treated as negated, so
+                // double negation is not undone.
                 return BuildCriteria(((EvdeFen.Sql.SqlConditionNot) expr).GetCondition(), args, true);
             } else {
                 EvdeFen.Sql.SqlCriteria criteria=(EvdeFen.Sql.SqlCriteria) expr;
@@ -685,9 +688,9 @@ namespace App.ConnectionSettings {
         }
         public virtual bool AddFilter(EvdeFen.Sql.ComparisonType op, ValueHolder leftValue, ValueHolder rightValue, bool isNegated) {
             bool flag=true;
-            // Columns without the "other:filterable" extra info are never sent; returning false
-            // marks the condition as not pushed to the API.
-            if(!StringHelper.tr(leftValue.x.GetExtraInfo("other:filterable"), false)) {
+            // Negated conditions and columns without the "other:filterable" extra info are never
+            // sent; returning false marks the condition as not pushed to the API.
+            if(isNegated || !StringHelper.tr(leftValue.x.GetExtraInfo("other:filterable"), false)) {
                 flag=false;
             } else {
                 // Keyed by lower-cased column name, so a second condition on the same column
