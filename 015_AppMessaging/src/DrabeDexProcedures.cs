@@ -718,7 +718,8 @@ namespace App.Messaging
             {
                 if (expression is EvdeFen.Sql.SqlConditionNot)
                 {
-                    return CollectFilters(((EvdeFen.Sql.SqlConditionNot)expression).GetCondition(), alias);
+                    // A negated condition does not filter the column, so it is not collected.
+                    return false;
                 }
                 // EXISTS and other non-criteria conditions name no filter column.
                 EvdeFen.Sql.SqlCriteria criterion = expression as EvdeFen.Sql.SqlCriteria;

@@ -143,8 +143,8 @@ namespace App.ConnectionSettings
 			{
 				if (expression is EvdeFen.Sql.SqlConditionNot)
 				{
-					// A negated condition is collected as if it were not negated.
-					return this.CollectColumnFilters(((EvdeFen.Sql.SqlConditionNot)expression).GetCondition(), alias);
+					// A negated condition does not filter the column, so it is not collected.
+					return false;
 				}
 				EvdeFen.Sql.SqlCriteria sqlCriteria = (EvdeFen.Sql.SqlCriteria)expression;
 				EvdeFen.Sql.ComparisonType cOperator = sqlCriteria.GetOperator();
