@@ -209,7 +209,7 @@ namespace App.Messaging
 				// part.
 				string[] parts = StringUtil.Split(indexedColumns.Get(name), ";");
 				string column = parts[0];
-				int index = StringUtil.ToInt(parts[1], -1);
+				int index = parts.Length > 1 ? StringUtil.ToInt(parts[1], -1) : -1;
 				// Copies the indexed occurrence only when it is non-empty; an unparsable index gives
 				// -1 and is skipped.
 				if (index > -1 && !StringUtil.IsNullOrEmpty(row.GetValueAt(column, index)))

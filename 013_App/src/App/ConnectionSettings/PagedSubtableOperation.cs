@@ -190,7 +190,7 @@ namespace App.ConnectionSettings  {
                 // part.
                 string[] aggParts = StringHelper.ts(this.indexedColumns.j(colname), ";");
                 string col = aggParts[0];
-                int index = StringHelper.tK(aggParts[1], -1);
+                int index = ((aggParts.Length > 1) ? StringHelper.tK(aggParts[1], -1) : -1);
                 // Copies the indexed occurrence only when it is non-empty; an unparsable index
                 // gives -1 and is skipped.
                 if (((index > -1) 
