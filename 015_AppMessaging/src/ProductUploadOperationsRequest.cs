@@ -46,7 +46,7 @@ namespace App.Messaging
 			ApiResponseRequest executor = new ApiResponseRequest(context, new ResponseBodyWriter(context));
 			executor.requestSender = sender;
 			executor.requestOptions = options;
-			sender.SetRequestBody("id=" + item.GetValue("shopid") + "&pw=" + password);
+			sender.SetRequestBody("id=" + Uri.EscapeDataString(item.GetValue("shopid") ?? "") + "&pw=" + Uri.EscapeDataString(password));
 			string text = executor.ExecuteAsString("post");
 			// A successful login response must contain "http"; anything else is treated as an
 			// authentication failure and its text is put into the error.
@@ -61,8 +61,8 @@ namespace App.Messaging
 			{
 				lines = StringUtil.Split(text, "\r\n");
 			}
-			url = lines[0];
-			string key = lines[1];
+			url = lines[0].TrimEnd('\r');
+			string key = lines[1].TrimEnd('\r');
 			// The boundary must not occur in the file bytes; a generated value makes a clash
 			// unlikely.
 			string boundary = "----" + Guid.NewGuid().ToString("N");

@@ -43,7 +43,7 @@ namespace App.ConnectionSettings  {
             ResponseParsingExecutor accessibleRequest = new ResponseParsingExecutor(this.request, new ResponseTextWriter(a));
             accessibleRequest.Client = httpOutputgWriter;
             accessibleRequest.RequestBuilder = httpsConnection;
-            httpOutputgWriter.F(("id=" + (this.settings.UJ("shopid") + ("&pw=" + password))));
+            httpOutputgWriter.F(("id=" + (Uri.EscapeDataString(this.settings.UJ("shopid") ?? "") + ("&pw=" + Uri.EscapeDataString(password)))));
             string text = accessibleRequest.ExecuteUtf8("post");
             // A successful login response must contain "http"; anything else is treated as an
             // authentication failure and its text is put into the error.
@@ -56,8 +56,8 @@ namespace App.ConnectionSettings  {
             if ((text2.Length == 1)) {
                 text2 = StringHelper.ts(text, "\r\n");
             }
-            url = text2[0];
-            string key = text2[1];
+            url = text2[0].TrimEnd('\r');
+            string key = text2[1].TrimEnd('\r');
             Has has = new Has();
             // The boundary must not occur in the file bytes; a generated value makes a clash
             // unlikely.
