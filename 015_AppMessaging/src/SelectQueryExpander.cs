@@ -63,8 +63,8 @@ namespace App.Messaging
 						ItemList<string> values = new ItemList<string>();
 						foreach (string column in SplitColumns.Get(TableName))
 						{
-							// The values list is shared across columns, so values collected for an
-							// earlier split column are still in it for later ones.
+							// Each split column starts with an empty values list.
+							values = new ItemList<string>();
 							ProviderHelper.CollectInValues(select.GetCriteria() as SqlExpression, values, column);
 							if (values.Count() > 0)
 							{
@@ -93,7 +93,8 @@ namespace App.Messaging
 		}
 		/// <summary>
 		/// Flattens a condition tree into SQL text, with suffix appended after every comparison. IN
-		/// comparisons add nothing to the text and only record their left column name.
+		/// comparisons record their left column name and add only the text after an AND that joins
+		/// them.
 		/// </summary>
 		protected string BuildCriteria(SqlExpression expression, string suffix)
 		{
@@ -139,6 +140,9 @@ namespace App.Messaging
 				else if (comparison == ComparisonType.IN)
 				{
 					LeftColumnName = criteria.GetResolvedLeftName();
+					// The IN adds no text of its own, but when it is joined by AND, the conditions
+					// that follow it, carried in the suffix after that operator, are kept.
+					return suffix.StartsWith("And ", StringComparison.OrdinalIgnoreCase) ? suffix.Substring(4) : "";
 				}
 			}
 			// Any expression that is neither a condition nor a usable comparison adds nothing to

@@ -62,6 +62,7 @@ namespace App.ConnectionSettings
 						for (int i = 0; i < requiredColumns.Length; i++)
 						{
 							string columnName = requiredColumns[i];
+							values = new ItemList<string>();
 							SqlHelper.k(select.GetCriteria(), values, columnName);
 							if (values.T() > 0)
 							{
@@ -152,12 +153,13 @@ namespace App.ConnectionSettings
 				}
 				else
 				{
-					// IN conditions are dropped from the text; only their column is recorded.
+					// IN conditions are dropped from the text and their column is recorded; the
+					// conditions after an AND that joins them are kept.
 					if (oper == EvdeFen.Sql.ComparisonType.IN)
 					{
 						this.inColumnName = sqlCriteria.GetResolvedLeftName();
 					}
-					result = "";
+					result = suffix.StartsWith("And ", StringComparison.OrdinalIgnoreCase) ? suffix.Substring(4) : "";
 				}
 			}
 			else
