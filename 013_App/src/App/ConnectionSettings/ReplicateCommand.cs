@@ -597,9 +597,9 @@ namespace App.ConnectionSettings {
             }
 
             protected override TableDescriptor GetMetadata(SqlTable sqltable) {
-                // The key is the lower-case name, matching the lower-case valid names used by
-                // GetTableDescriptors. Aliases whose valid name differs may not match.
-                var s = sqltable.GetName().ToLower();
+                // The key is the lower-case valid name, matching the keys used by
+                // GetTableDescriptors.
+                var s = sqltable.GetValidName().ToLower();
                 if (tableMetadata.ContainsKey(s)) {
                     return tableMetadata.j(s);
                 }
