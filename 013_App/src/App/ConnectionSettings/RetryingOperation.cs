@@ -87,7 +87,9 @@ namespace App.ConnectionSettings
                     RecordFailure(error);
                     // Re-runs the inner operation before the next fetch attempt, so the records
                     // are produced again. An exception thrown here is not retried.
-                    ExecuteInner();
+                    if (!RetriesExhausted()) {
+                        ExecuteInner();
+                    }
                 }
             }
             if (succeeded) {
