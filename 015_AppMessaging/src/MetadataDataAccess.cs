@@ -1650,7 +1650,7 @@ namespace App.Messaging {
         /// <summary>
         /// Walks the chain of data access layers through GetNext and reports true if any layer is
         /// an ExecutionModel. The walk ends when GetNext returns something that is not an
-        /// IDataAccess.
+        /// IDataAccess, or throws.
         /// </summary>
         private static bool SupportsEnhancedSql(ConnectionBase l) {
             bool enhanced = false;
@@ -1664,7 +1664,7 @@ namespace App.Messaging {
                 try {
                     db = db.GetNext();
                 } catch (Exception) {
-
+                    db = null;
                 }
             }
 

@@ -1598,7 +1598,7 @@ namespace App.ConnectionSettings {
         }
         try {
           access = access.GetNext();
-        } catch (Exception) {  }
+        } catch (Exception) { access = null; }
       }
       return enhanced;
     }
