@@ -38,11 +38,13 @@ namespace App.ConnectionSettings  {
                 this.cnb.eQ("SchemaName", table.GetSchemaName());
                 this.cnb.eQ("TableName", table.GetTableName());
                 this.cnb.eQ("Description", table.GetDescription());
-                // Assumes extra fields were set; they start as null.
-                KeyEnumerator ir = table.GetExtraFields().j();
-                for (; ir.NP(); ) {
-                    string key = ((string)(ir.UZ()));
-                    this.cnb.eQ(key, ((string)(table.GetExtraFields().Y(key))));
+                // Extra fields are written only when set; they start as null.
+                if (table.GetExtraFields() != null) {
+                    KeyEnumerator ir = table.GetExtraFields().j();
+                    for (; ir.NP(); ) {
+                        string key = ((string)(ir.UZ()));
+                        this.cnb.eQ(key, ((string)(table.GetExtraFields().Y(key))));
+                    }
                 }
                 this.cnb.Ub();
             }
