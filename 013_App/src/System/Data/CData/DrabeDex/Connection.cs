@@ -625,8 +625,9 @@ namespace System.Data.CData.DrabeDex {
     /// <param name="schemaDefinition">a schema definition object providing database and table information</param>
     public void SetSchemaDefinition(ISchemaDefinition schemaDefinition) {
       // Passing null removes any schema provider from the engine. Otherwise the definition is
-      // wrapped so the engine sees it as a SchemaProvider. Q is used directly, so the engine must
-      // already exist.
+      // wrapped so the engine sees it as a SchemaProvider. The engine is created first if needed.
+      if (Q == null)
+        Initialize();
       if (schemaDefinition == null) {
         Q.f((SchemaProvider)null);
         return;
