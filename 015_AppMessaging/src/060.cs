@@ -740,6 +740,9 @@ namespace App.Messaging
 			case 7:
 				element = new OctetStringElement();
 				break;
+			default:
+				element = new AlgorithmParams();
+				break;
 			}
 			// The stored tag keeps only the low four bits of the peeked tag and forces the
 			// context-specific class bit. For example, a peeked 0xA0 becomes 0x80 and a peeked
@@ -1050,8 +1053,8 @@ namespace App.Messaging
 			Coefficient.Write(writer);
 			if (OtherPrimeInfos.IsPresent())
 			{
-				// On write the optional list is retagged as [0], whatever tag it was decoded with.
-				OtherPrimeInfos.SetTag(160);
+				// On write the optional list is retagged as SEQUENCE, whatever tag it was decoded with.
+				OtherPrimeInfos.SetTag(48);
 				OtherPrimeInfos.Write(writer);
 			}
 			writer.SetExplicitTag(base.Tag);

@@ -43,10 +43,8 @@ namespace App.Messaging
             Coefficient.Encode(f);
             if (OtherPrimeInfos.IsPresent())
             {
-                // On encode the optional block is given tag 160, while Decode only accepts it
-                // under tag 48, so an encoded key with other primes does not read back into the
-                // same form.
-                OtherPrimeInfos.SetExpectedTag(160); // context specific
+                // On encode the optional block is given tag 48, the SEQUENCE tag Decode accepts.
+                OtherPrimeInfos.SetExpectedTag(48); // SEQUENCE
                 OtherPrimeInfos.Encode(f);
             }
             f.SetEncodingTag(ExpectedTag);
