@@ -141,7 +141,7 @@ namespace App.Messaging
 
         /// <summary>
         /// Walks each range in its step size; e.g. 96 to 128 by 8 accepts 96, 104, 112, 120, 128. A
-        /// step of 0 with min below max would never end.
+        /// step of 0 checks only the minimum.
         /// </summary>
         private bool IsValidTagLength(int length)
         {
@@ -153,6 +153,10 @@ namespace App.Messaging
                     if (size == length)
                     {
                         return true;
+                    }
+                    if (range.SkipSize == 0)
+                    {
+                        break;
                     }
                 }
             }

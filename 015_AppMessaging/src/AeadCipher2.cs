@@ -269,6 +269,9 @@ namespace App.Messaging {
                     if (size == length) {
                         return true;
                     }
+                    if (sizes.b == 0) {
+                        break;
+                    }
                 }
             }
             return false;
