@@ -101,7 +101,6 @@ namespace App.Messaging
 			// if the last 10 bytes must have been the authentic code.
 			if(EndOfData) {
 				if(available > 0) {
-					BufferPosition += available;
 					return available;
 				}
 				else {
