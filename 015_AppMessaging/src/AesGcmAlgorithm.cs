@@ -203,6 +203,11 @@ namespace App.Messaging
                 {
                     throw new MailException("Tag must be specified.");
                 }
+                // Tags shorter than the 96-bit minimum are not accepted.
+                if (this.tag.Length < 96 / 8)
+                {
+                    throw new MailException(2001, "Failed to decrypt: invalid cipher/tag.");
+                }
                 byte[] result;
                 byte[] block = new byte[count];
                 Clock.y(buffer, offset, block, 0, count);

@@ -174,6 +174,11 @@ namespace App.Messaging
 				{
 					throw new CodedException("Tag must be specified.");
 				}
+				// Tags shorter than the 96-bit minimum are not accepted.
+				if (tag.Length < 96 / 8)
+				{
+					throw new CodedException(2001, "Failed to decrypt: invalid cipher/tag.");
+				}
 				byte[] data = new byte[count];
 				System.Array.Copy(input, offset, data, 0, count);
 				byte[] result = Decrypt(data);
