@@ -311,7 +311,7 @@ namespace App.Messaging
     {
      case cAUDIO:  // AUDIO has additional attachment info
                    CalDavClient.WriteValueProperty(temp, "ACTION", "AUDIO");
-                   CalDavClient.WritePropertyWithParams(temp, "ATTACHMENT", GetAttachment(), tempParam);
+                   CalDavClient.WritePropertyWithParams(temp, "ATTACH", GetAttachment(), tempParam);
                    break;
      case cDISPLAY: // DISPLAY has additional description
                 CalDavClient.WriteValueProperty(temp, "ACTION", "DISPLAY");
@@ -322,7 +322,7 @@ namespace App.Messaging
                    CalDavClient.WriteValueProperty(temp, "SUMMARY", GetSummary());
                    CalDavClient.WriteValueProperty(temp, "DESCRIPTION", GetDescription());
                    CalDavClient.WriteValueProperty(temp, "ATTENDEE", GetAttendee());
-                   CalDavClient.WritePropertyWithParams(temp, "ATTACHMENT", GetAttachment(), tempParam);
+                   CalDavClient.WritePropertyWithParams(temp, "ATTACH", GetAttachment(), tempParam);
                    break;
      default:
                    // Reached only if mAction holds a value outside the known cases, since cNONE
