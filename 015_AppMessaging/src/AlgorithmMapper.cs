@@ -95,7 +95,7 @@ namespace App.Messaging {
             new AlgorithmMapper("DES","1.3.14.3.2.7"),
             new AlgorithmMapper("3DES","1.2.840.113549.3.7"),
             new AlgorithmMapper("DESCBC","1.3.14.3.2.7"),
-            new AlgorithmMapper("3DESCBC","1.3.14.3.2.7"),
+            new AlgorithmMapper("3DESCBC","1.2.840.113549.3.7"),
             new AlgorithmMapper("DES_EDE3_CBC","1.2.840.113549.3.7"),
             new AlgorithmMapper("AES","2.16.840.1.101.3.4.1.2"),
             new AlgorithmMapper("AESCBC128","2.16.840.1.101.3.4.1.2"),
