@@ -1158,13 +1158,13 @@ break;
 case ActionExtended:
 {
 this.AppendOperation("extendedReq", this.messageId - 1, trace);
-operation.aF(ExtendedRequestTag);
 operation.r(this.extendedName, 128);
 // The request value is optional and is left out when empty.
 if ((this.extendedValue != null) && (this.extendedValue.Length != 0))
 {
-operation.r(this.extendedValue, 128);
+operation.r(this.extendedValue, ContextTag1);
 }
+operation.aF(ExtendedRequestTag);
 break;
 }
 }
@@ -1643,6 +1643,12 @@ else if (c == '"')
 inQuotes = true;
 rdn += c.ToString();
 }
+else if (c == '\\' && i + 1 < dn.Length)
+{
+rdn += c.ToString();
+i += 1;
+rdn += dn[i].ToString();
+}
 else if (c == ',')
 {
 inName = true;
@@ -2093,6 +2099,10 @@ while(i < oids.F())
 {
 codec.u((byte[]) values.i(i));
 codec.Ow(2);
+if (i > 0)
+{
+text.Ka(' ');
+}
 text.Ka(StringUtil2.kM((byte[]) oids.i(i)));
 text.Ka(' ');
 byte[] encoded = codec.L();
@@ -2553,7 +2563,7 @@ this.friendlySid = value;
  // current message is finished, stops processing of the buffer.
  if (this.ignoreUnidentifiedPackets && ((BaseCodec)this).S != null)
  {
- if ((((BaseCodec)this).S.v != id) || ((BaseCodec)this).S.y)
+ if (((((BaseCodec)this).S.v != id) && (id != this.messageId - 1)) || ((BaseCodec)this).S.y)
  {
  return;
  }
@@ -2692,7 +2702,9 @@ break;
  }
  else if (this.currentAction == ActionListComputers)
  {
- this.NotifyComputerEntry(this.SetTargetFile("name"), this.SetTargetFile("operatingSystem"), this.SetTargetFile("lastLogon"), int.Parse(this.SetTargetFile("logonCount")), this.SetTargetFile("distinguishedName"));
+ int logonCount;
+ int.TryParse(this.SetTargetFile("logonCount"), out logonCount);
+ this.NotifyComputerEntry(this.SetTargetFile("name"), this.SetTargetFile("operatingSystem"), this.SetTargetFile("lastLogon"), logonCount, this.SetTargetFile("distinguishedName"));
  }
  else if (!this.listingUserGroups)
  {
@@ -2821,6 +2833,8 @@ break;
  this.continuingPage = false;
  }
  }
+ this.pageCookie = AuthenticatorSettings.f;
+ this.BuildPagingControl();
  if (((BaseCodec)this).S != null)
  {
  ((BaseCodec)this).S.y = true;
