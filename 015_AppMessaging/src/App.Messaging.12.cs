@@ -47,7 +47,7 @@ namespace App.Messaging {
                         if ((value != null)) {
                             OutputBuffer.RCa((FeedWriterBase.Indent2 + ("<" 
                                         + (name + ">"))));
-                            OutputBuffer.RCa(value);
+                            OutputBuffer.RCa(System.Security.SecurityElement.Escape(value));
                             OutputBuffer.RCa(("</" 
                                         + (name + ">\r\n")));
                         }
@@ -65,7 +65,7 @@ namespace App.Messaging {
                     if ((value != null)) {
                         OutputBuffer.RCa((FeedWriterBase.Indent2 + ("<" 
                                     + (alias + ">"))));
-                        OutputBuffer.RCa(value);
+                        OutputBuffer.RCa(System.Security.SecurityElement.Escape(value));
                         OutputBuffer.RCa(("</" 
                                     + (alias + ">\r\n")));
                     }
