@@ -852,12 +852,12 @@ namespace App.Messaging {
 			RSAParameters parameters = new RSAParameters();
 			parameters.Modulus = modulus.Rw();
 			parameters.Exponent = CryptoHelper.ToUnsignedBytes(exponent);
-			parameters.P = CryptoHelper.ToUnsignedBytes(primeP);
-			parameters.Q = CryptoHelper.ToUnsignedBytes(primeQ);
-			parameters.DP = CryptoHelper.ToUnsignedBytes(exponentP);
-			parameters.DQ = CryptoHelper.ToUnsignedBytes(exponentQ);
-			parameters.InverseQ = CryptoHelper.ToUnsignedBytes(inverseQ);
 			if (includePrivateParameters) {
+				parameters.P = CryptoHelper.ToUnsignedBytes(primeP);
+				parameters.Q = CryptoHelper.ToUnsignedBytes(primeQ);
+				parameters.DP = CryptoHelper.ToUnsignedBytes(exponentP);
+				parameters.DQ = CryptoHelper.ToUnsignedBytes(exponentQ);
+				parameters.InverseQ = CryptoHelper.ToUnsignedBytes(inverseQ);
 				parameters.D = CryptoHelper.ToUnsignedBytes(privateExponent);
 			}
 			return parameters;
@@ -897,6 +897,11 @@ namespace App.Messaging {
 			modulus = newModulus;
 			exponent = newExponent;
 			privateExponent = newPrivateExponent;
+			primeP = null;
+			primeQ = null;
+			exponentP = null;
+			exponentQ = null;
+			inverseQ = null;
 			if (((parameters.P != null) 
 						&& (parameters.P.Length != 0))) {
 				primeP = new BigNumber(1, parameters.P);

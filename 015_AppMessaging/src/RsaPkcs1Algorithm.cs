@@ -449,12 +449,12 @@ namespace App.Messaging {
             parameters = new RSAParameters();
             parameters.Modulus = modulus.ToByteArray();
             parameters.Exponent = CryptographyHelper.ToUnsignedBytes(publicExponent);
-            parameters.P = CryptographyHelper.ToUnsignedBytes(primeP);
-            parameters.Q = CryptographyHelper.ToUnsignedBytes(primeQ);
-            parameters.DP = CryptographyHelper.ToUnsignedBytes(dp);
-            parameters.DQ = CryptographyHelper.ToUnsignedBytes(dq);
-            parameters.InverseQ = CryptographyHelper.ToUnsignedBytes(inverseQ);
             if (includePrivateParameters) {
+                parameters.P = CryptographyHelper.ToUnsignedBytes(primeP);
+                parameters.Q = CryptographyHelper.ToUnsignedBytes(primeQ);
+                parameters.DP = CryptographyHelper.ToUnsignedBytes(dp);
+                parameters.DQ = CryptographyHelper.ToUnsignedBytes(dq);
+                parameters.InverseQ = CryptographyHelper.ToUnsignedBytes(inverseQ);
                 parameters.D = CryptographyHelper.ToUnsignedBytes(privateExponent);
             }
             return parameters;
@@ -488,6 +488,11 @@ namespace App.Messaging {
             modulus = newModulus;
             publicExponent = exponent;
             privateExponent = d;
+            primeP = null;
+            primeQ = null;
+            dp = null;
+            dq = null;
+            inverseQ = null;
             if (!((parameters.P == null) || (parameters.P.Length == 0))) {
                 primeP = new BigNumber2(1, parameters.P);
             }
