@@ -659,8 +659,8 @@ FieldMath.ToHolder(ref holder, point);
 FieldMath.CopyWords(ref denominators[1], holder.Extra);
 FieldMath.CopyTriple(ref table[1], holder.Triple);
 index = 2;
-// The bound is 1 << (exponent - 1), because shift binds looser than subtraction.
-for (; index <= 1 << exponent - 1; index++) {
+// The bound is (1 << exponent) - 1, the last slot of the table.
+for (; index <= (1 << exponent) - 1; index++) {
 FieldMath.AddPoint(ref point, doubled);
 FieldMath.ToHolder(ref holder, point);
 FieldMath.CopyWords(ref denominators[index], holder.Extra);
@@ -669,7 +669,7 @@ FieldMath.CopyTriple(ref table[index], holder.Triple);
 }
 FieldMath.BatchInvert(ref inverses, denominators, 1 << exponent);
 index = 0;
-for (; index <= 1 << exponent - 1; index++) {
+for (; index <= (1 << exponent) - 1; index++) {
 FieldMath.Multiply(ref scratch, table[index].Left, inverses[index]);
 FieldMath.Normalize(ref scratch);
 FieldMath.CopyWords(ref table[index].Left, scratch);
@@ -1433,6 +1433,7 @@ protected override byte[] HashFinal()
 {
 innerHash.Process(block, 0, blockPosition);
 blockPosition = 0;
+hashing = false;
 byte[] innerDigest = CryptographyHelper.GetHashDigestBytes(innerHash);
 outerHash.Initialize();
 outerHash.Transform(outerKeyPad, 0, blockLength, outerKeyPad, 0);
