@@ -523,7 +523,7 @@ namespace App.Messaging {
                     target.state[i][j] = state[i][j];
                 }
             }
-            // Copies the whole 144-byte buffer, so bytes past bufferLength are copied as well.
+            // Copies the whole 168-byte buffer, so bytes past bufferLength are copied as well.
             Array.Copy(InputBuffer, 0, target.InputBuffer, 0, InputBuffer.Length);
             target.bufferLength = bufferLength;
             target.RateBytes = RateBytes;
@@ -597,9 +597,9 @@ namespace App.Messaging {
                 state[i] = new ulong[5];
                 i++;
             }
-            // Sized 144 because that is the largest rate used here (Sha3224); a larger RateBytes
+            // Sized 168 because that is the largest rate used here (Shake128); a larger RateBytes
             // would overflow this buffer.
-            InputBuffer = new byte[144];
+            InputBuffer = new byte[168];
         }
         private byte[] ApplyPadding(byte[] data, int length) {
             // Always appends between 1 and RateBytes bytes; example: RateBytes 136, length 136
@@ -608,10 +608,9 @@ namespace App.Messaging {
             byte[] padded = new byte[paddedLength];
             Array.Copy(data, 0, padded, 0, length);
             // When just one byte of the block is left, domain bits and the final 0x80 share it:
-            // 0x01 | 0x80 = 129. This branch always writes the Keccak value, whatever Version is
-            // set.
+            // 0x01 | 0x80 = 129 for Keccak. This branch writes the domain value chosen by Version.
             if (length % RateBytes > RateBytes - 2) {
-                padded[length] = 129;
+                padded[length] = (byte)((Version == 2 ? Sha3Padding : KeccakPadding) | 128);
             } else {
                 if (Version == 2) {
                     padded[length] = Sha3Padding;
@@ -994,6 +993,12 @@ namespace App.Messaging {
         /// </summary>
         public void SetOutputLength(int bits) {
             DigestSize = bits;
+        }
+        public override object Clone() {
+            ShakeDigest digest = (ShakeDigest)Activator.CreateInstance(GetType());
+            CopyStateTo(digest);
+            digest.SecurityBits = SecurityBits;
+            return digest;
         }
         protected override byte[] HashFinal() {
             // Padding is absorbed once; each later pass absorbs an all-zero block, which only

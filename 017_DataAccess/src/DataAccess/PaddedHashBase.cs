@@ -23,6 +23,14 @@ namespace DataAccess
 			HashSizeValue = number;
 		}
 
+		public override object CloneState()
+		{
+			PaddedHashBase result = (PaddedHashBase)Activator.CreateInstance(GetType());
+			CopyStateTo(result);
+			result.blockSize = blockSize;
+			return result;
+		}
+
 		/// <summary>
 		/// Squeezes output: each pass absorbs a block, then copies lanes below the rate
 		/// little-endian. Later passes absorb an all-zero block.

@@ -101,7 +101,7 @@ namespace DataAccess
 					target.Lanes[i][j] = this.Lanes[i][j];
 				}
 			}
-			// InputBuffer is 144 bytes in every instance, so copying the source length into the
+			// InputBuffer is 168 bytes in every instance, so copying the source length into the
 			// target always fits.
 			TimeHelper.CopyBlock(this.InputBuffer, 0, target.InputBuffer, 0, this.InputBuffer.Length);
 			target.BufferedLength = this.BufferedLength;
@@ -197,7 +197,7 @@ namespace DataAccess
 			{
 				this.Lanes[i] = new ulong[5];
 			}
-			this.InputBuffer = new byte[144];
+			this.InputBuffer = new byte[168];
 		}
 
 		private byte[] Pad(byte[] A_0, int A_1)
@@ -208,7 +208,7 @@ namespace DataAccess
 			byte[] array = new byte[num];
 			TimeHelper.CopyBlock(A_0, 0, array, 0, A_1);
 			// When at least two padding bytes fit, the start marker and the final 0x80 go in
-			// separate bytes; with exactly one byte left they merge into 129.
+			// separate bytes; with exactly one byte left they merge into one byte.
 			if (A_1 % this.RateBytes <= this.RateBytes - 2)
 			{
 				if (this.PaddingMode == 2)
@@ -222,7 +222,7 @@ namespace DataAccess
 				array[num - 1] = 128;
 				return array;
 			}
-			array[A_1] = 129;
+			array[A_1] = (byte)((this.PaddingMode == 2 ? 6 : 1) | 128);
 			return array;
 		}
 
