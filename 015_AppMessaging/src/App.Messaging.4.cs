@@ -186,6 +186,10 @@ if (StringUtil2.fL(certificateData, GetCertificateData(entry.Certificate)))
 found = entry;
 }
 }
+if (found == null)
+{
+return "";
+}
 return PemKeyStore.GetPublicKeyOid(found.Certificate);
 }
 /// <summary>
@@ -1143,7 +1147,10 @@ return;
 break;
 }
 }
+if (state != 3 && state != 4)
+{
 FlushData();
+}
 }
 public void RaiseCommand(int command)
 {

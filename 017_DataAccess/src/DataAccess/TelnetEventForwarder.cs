@@ -234,9 +234,10 @@ namespace DataAccess {
             }
 
             // Trailing plain data is delivered at the end of each read rather than held back. An
-            // unfinished sub-option also sits in the buffer, so a sub-option split across reads
-            // may be flushed as data here.
-            FlushData();
+            // unfinished sub-option stays in the buffer until its IAC SE arrives.
+            if (state.Index != 3 && state.Index != 4) {
+                FlushData();
+            }
         }
 
         public void FormatNumber(int command) {
