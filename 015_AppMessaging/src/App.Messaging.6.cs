@@ -1169,7 +1169,7 @@ internal class PublicKeyPacket : PgpPacket {
         ValidateVersion(version);
         PgpPacket.WriteNumber(output, this.version, 1);
         PgpPacket.WriteTimestamp(output, this.creationTime);
-        if (version == 3) {
+        if (version == 2 || version == 3) {
             PgpPacket.WriteNumber(output, expirationDays, 2);
         }
         PgpPacket.WriteNumber(output, publicKeyAlgorithm, 1);
