@@ -433,7 +433,7 @@ namespace App.Messaging
 				output.AppendBuffer(this.prefixData);
 				output.AppendBytes(codec.Process(MarkNeedsParse(), offset, GetDecryptedLength() - offset));
 				// Update SHA-1
-				PgpHelper.FinishHash(IntegrityHash, output.GetBytes(), output.GetLength() - 20);
+				PgpHelper.HashBytes(IntegrityHash, output.GetBytes(), output.GetLength() - 22);
 				// Copy MDC field.
 				boundaryData.SetBytes(output.GetBytesFrom(output.GetLength() - 22), 22);
 				output.SetLength(output.GetLength() - 22);
@@ -742,6 +742,7 @@ namespace App.Messaging
 
 		public byte GetSymmetricAlgorithm()
 		{
+			EnsureParsed();
 			return symmetricAlgorithm;
 		}
 
