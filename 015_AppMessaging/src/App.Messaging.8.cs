@@ -416,7 +416,9 @@ if(this.downstream != null) {
 try {
 this.downstream.Write(data, offset, count);
 }
-catch (System.Exception) { }
+catch (System.Exception) {
+throw;
+}
 }
 totalBytes += count;
 }

@@ -239,16 +239,10 @@ namespace DataAccess
         {
             if (this.sink != null)
             {
-                try
-                {
-                    this.sink.Write(buffer, offset, count);
-                }
-                catch (System.Exception)
-                {
-                }
+                this.sink.Write(buffer, offset, count);
             }
-            // The byte count grows even when no sink is chained or the sink throws, so TotalRead
-            // tracks everything produced.
+            // The byte count grows even when no sink is chained, so TotalRead tracks everything
+            // produced.
             this.TotalRead += count;
         }
         static DecoderStream()
