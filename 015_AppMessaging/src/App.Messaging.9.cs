@@ -483,16 +483,16 @@ namespace App.Messaging {
                 return null;
             }
             // Entries that are null or empty are skipped. When nothing is selected, the result is
-            // double.MinValue as formatted by StringUtil.jr, not null.
+            // null.
             ObjectList3 arrayList = JsonSumFunction.SelectValues(args);
-            double maxValue = double.MinValue;
+            double? maxValue = null;
             foreach (object current in arrayList) {
                 string text = (string)current;
                 bool hasText = !StringUtil.jz(text);
                 if (hasText) {
                     try {
                         double number = StringUtil.yB(text, 0.0);
-                        bool isGreater = number > maxValue;
+                        bool isGreater = maxValue == null || number > maxValue;
                         if (isGreater) {
                             maxValue = number;
                         }
@@ -501,7 +501,7 @@ namespace App.Messaging {
                     }
                 }
             }
-            return StringUtil.jr(maxValue);
+            return maxValue == null ? null : StringUtil.jr(maxValue.Value);
         }
     }
     internal class JsonMinFunction : SqlFunction, ElementFormatterBase {
@@ -520,16 +520,16 @@ namespace App.Messaging {
                 return null;
             }
             // Entries that are null or empty are skipped. When nothing is selected, the result is
-            // double.MaxValue as formatted by StringUtil.jr, not null.
+            // null.
             ObjectList3 arrayList = JsonSumFunction.SelectValues(args);
-            double minValue = double.MaxValue;
+            double? minValue = null;
             foreach (object current in arrayList) {
                 string text = (string)current;
                 bool hasText = !StringUtil.jz(text);
                 if (hasText) {
                     try {
                         double number = StringUtil.yB(text, 0.0);
-                        bool isLess = number < minValue;
+                        bool isLess = minValue == null || number < minValue;
                         if (isLess) {
                             minValue = number;
                         }
@@ -538,7 +538,7 @@ namespace App.Messaging {
                     }
                 }
             }
-            return StringUtil.jr(minValue);
+            return minValue == null ? null : StringUtil.jr(minValue.Value);
         }
     }
     internal class JsonSumFunction : SqlFunction, ElementFormatterBase {
@@ -606,7 +606,7 @@ namespace App.Messaging {
                 // range "1..3".
                 bool hasRange = open != -1 && close != -1;
                 if (hasRange) {
-                    string head = StringHelper.r(path, 0, open).Replace('.', '/');
+                    string head = StringHelper.r(path, 0, open).Replace('.', '/').TrimStart('/');
                     prefix.RCa(head);
                     bool needsSlash = !head.EndsWith("/") && head.Length > 0;
                     if (needsSlash) {
@@ -881,7 +881,7 @@ namespace App.Messaging {
 
         /// <summary>
         /// Only "%" at the start, the end, or both is supported. A pattern with neither returns
-        /// "0". The pattern text is not escaped, so regex metacharacters in it act as regex syntax.
+        /// "0". Other characters in the pattern are matched literally.
         /// </summary>
         public override string Evaluate(string[] args) {
             bool noPattern = args[0] == null || args[0].Length <= 0;
@@ -903,15 +903,15 @@ namespace App.Messaging {
             if (bothWildcards) {
                 // "%ab%" searches anywhere. "%ab" is anchored to the end with "$", and "ab%" to
                 // the start with "^".
-                text = StringHelper.r(text, 1, text.Length - 1);
+                text = Regex.Escape(StringHelper.r(text, 1, text.Length - 1));
             } else {
                 bool leadingOnly = flag && !flag2;
                 if (leadingOnly) {
-                    text = StringHelper.i(text, 1) + "$";
+                    text = Regex.Escape(StringHelper.i(text, 1)) + "$";
                 } else {
                     bool trailingOnly = !flag && flag2;
                     if (trailingOnly) {
-                        text = "^" + StringHelper.r(text, 0, text.Length - 1);
+                        text = "^" + Regex.Escape(StringHelper.r(text, 0, text.Length - 1));
                     } else {
                         return "0";
                     }
@@ -922,9 +922,9 @@ namespace App.Messaging {
                 char c = text[i];
                 bool isWildcard = c == '_';
                 if (isWildcard) {
-                    // Each "_" becomes ".+", matching one or more characters. For example "%ab_"
-                    // becomes the regex "ab.+$".
-                    stringBuilder.Append(value: ".+");
+                    // Each "_" becomes ".", matching exactly one character. For example "%ab_"
+                    // becomes the regex "ab.$".
+                    stringBuilder.Append(value: ".");
                 } else {
                     stringBuilder.Append(value: c);
                 }

@@ -133,7 +133,7 @@ namespace App.Messaging
         // is used and every element is selected.
         if(ileft != -1 && iright != -1)
         {
-          string jpath = StringHelper.r(jsonPath, 0, ileft).Replace('.', '/');
+          string jpath = StringHelper.r(jsonPath, 0, ileft).Replace('.', '/').TrimStart('/');
           JPath.RCa(jpath);
           if(!jpath.EndsWith("/") && jpath.Length > 0)
           {
@@ -671,28 +671,28 @@ namespace App.Messaging
       // of the text, and a trailing "%" only anchors it to the start.
       if(beginWith & endWith)
       {
-        expr = StringHelper.r(expr, 1, expr.Length - 1);
+        expr = System.Text.RegularExpressions.Regex.Escape(StringHelper.r(expr, 1, expr.Length - 1));
       }
       else if(beginWith && !endWith)
       {
-        expr = StringHelper.i(expr, 1) + "$";
+        expr = System.Text.RegularExpressions.Regex.Escape(StringHelper.i(expr, 1)) + "$";
       }
       else if(!beginWith & endWith)
       {
-        expr = "^" + StringHelper.r(expr, 0, expr.Length - 1);
+        expr = "^" + System.Text.RegularExpressions.Regex.Escape(StringHelper.r(expr, 0, expr.Length - 1));
       }
       else
       {
         return 0;
       }
       TextBuilder convertExpr = new TextBuilder();
-      // "_" becomes ".+". All other characters go into the regular expression as they stand.
+      // "_" becomes ".", matching exactly one character. All other characters are matched literally.
       for(int i = 0; i < expr.Length; i++)
       {
         char c = expr[i];
         if(c == '_')
         {
-          convertExpr.RCa(".+");
+          convertExpr.RCa(".");
         }
         else
         {
