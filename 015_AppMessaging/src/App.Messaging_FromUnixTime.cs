@@ -11,6 +11,10 @@ namespace App.Messaging
 		public override object Evaluate(object[] arguments)
 		{
 			CheckArgumentCount(arguments);
+			if (IsNullValue(arguments[0]))
+			{
+				return null;
+			}
 			long unix = Converter.g(arguments[0], -1);
 			bool ms = true;
 			if (arguments.Length > 1)
