@@ -20,8 +20,8 @@ namespace App.Messaging
 				j[i] = Converter.i(v, "");
 			}
 
-			// Fewer than two arguments returns null before any JSON is read.
-			if (j.Length < 2) return null;
+			// No arguments returns null before any JSON is read.
+			if (j.Length < 1) return null;
 			if (j[0] == null) return null;
 
 			IEnumerable vs = SumFunction2.ReadJsonValues(j);
