@@ -107,6 +107,7 @@ namespace App.Messaging
 										{
 											newXPath.RCa(mark);
 										}
+										markTemp.s(0);
 									}
 									else
 									{
