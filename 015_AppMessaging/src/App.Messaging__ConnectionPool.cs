@@ -120,11 +120,18 @@ ClearPool(key)          ;
 }
 public void ClearPool(string key){
 if(key == null) return;
-lock(pools){
+lock(syncRoot){
 if(pools.ContainsKey(key)){    ConnectionPool2 pool = pools.r(key);
 // The pool is shut down before its removal so no new connection is handed out, then its idle
 // connections are closed.
-pool.Shutdown();               pools.k(key);             pool.DrainIdleConnections();
+pool.Shutdown();
+KeyValueMap<string,ConnectionPool2> copy = new KeyValueMap<string,ConnectionPool2>();
+IReadable keys = pools.F();
+while(keys.HasValue()) {
+string existing = ((string)keys.GetValueObject());
+if(!existing.Equals(key)) copy.A(existing,pools.r(existing));
+}
+pools = copy;             pool.DrainIdleConnections();
 }
 }
 }
