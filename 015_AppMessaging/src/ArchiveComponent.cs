@@ -37,7 +37,7 @@ namespace App.Messaging
 		/// </summary>
 		public void Write(byte[] value, int offset, int getLengthReturned)
 		{
-			ReportProgress(value, getLengthReturned, ArchiveFileName, BytesProcessed);
+			ReportProgress(offset == 0 ? value : StringUtilities.CopyRange(value, offset, getLengthReturned), getLengthReturned, ArchiveFileName, BytesProcessed);
 		}
 
 		public void SetStartingOffset(long startingOffset)

@@ -98,7 +98,7 @@ namespace App.Messaging
 
         public void Write(byte[] buffer, int offset, int count)
         {
-            O(buffer, count, fle, base.R);
+            O(offset == 0 ? buffer : StringUtilities.CopyRange(buffer, offset, count), count, fle, base.R);
         }
 
         /// <summary>

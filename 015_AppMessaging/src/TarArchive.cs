@@ -73,7 +73,7 @@ namespace App.Messaging
 
         public void Write(byte[] buffer, int offset, int count)
         {
-            O(buffer, count, fle, base.R);
+            O(offset == 0 ? buffer : StringUtilities.CopyRange(buffer, offset, count), count, fle, base.R);
         }
 
         private string ReadNullTerminatedString()
@@ -1564,7 +1564,7 @@ namespace App.Messaging
 
         public void Write(byte[] buffer, int offset, int count)
         {
-            O(buffer, count, fle, base.R);
+            O(offset == 0 ? buffer : StringUtilities.CopyRange(buffer, offset, count), count, fle, base.R);
         }
 
         public string GetArchivePath()

@@ -35,7 +35,7 @@ namespace App.Messaging
 		{
 			// Sink callback from a streaming writer: only the count is forwarded with the archive
 			// name and running total; the bytes themselves are not passed on.
-			O(buffer, count, fle, base.R);
+			O(offset == 0 ? buffer : StringUtilities.CopyRange(buffer, offset, count), count, fle, base.R);
 		}
 		public void SetStartingOffset(long value)
 		{

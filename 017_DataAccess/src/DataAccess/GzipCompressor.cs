@@ -51,7 +51,7 @@ namespace DataAccess
 
 		public void Write(byte[] buffer, int offset, int count)
 		{
-			this.WriteChunk(buffer, count, this.CurrentFile, this.BytesTransferred);
+			this.WriteChunk(offset == 0 ? buffer : App.Messaging.StringUtilities.CopyRange(buffer, offset, count), count, this.CurrentFile, this.BytesTransferred);
 		}
 
 		public string IsInitialized()

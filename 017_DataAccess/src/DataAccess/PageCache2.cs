@@ -208,7 +208,7 @@ namespace DataAccess
 
 		public void Write(byte[] buffer, int offset, int length)
 		{
-			this.WriteChunk(buffer, length, CurrentFile, BytesTransferred);
+			this.WriteChunk(offset == 0 ? buffer : App.Messaging.StringUtilities.CopyRange(buffer, offset, length), length, CurrentFile, BytesTransferred);
 		}
 
 		/// <summary>
