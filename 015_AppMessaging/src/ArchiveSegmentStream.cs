@@ -57,7 +57,7 @@ namespace App.Messaging
       int read = Reader.Read(buffer, offset, count);
       if (read > 0)
       {
-        CurrentOffset += count;
+        CurrentOffset += read;
       }
       return read;
     }

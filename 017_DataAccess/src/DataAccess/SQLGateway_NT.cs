@@ -143,7 +143,7 @@ namespace DataAccess
 			Source.Seek(Position);
 			int read = Source.Read(buffer, offset, count);
 			if (read > 0)
-				Position += count;
+				Position += read;
 			return read;
 		}
 
