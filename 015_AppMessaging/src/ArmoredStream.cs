@@ -116,6 +116,7 @@ namespace App.Messaging {
                 line.y (StringUtil2.E (source,  start,  end));
                 PgpHelper.TrimLineEndings (line);
                 decoded.u ( );
+                int  previous = state;
                 ParseLine (line,  decoded);
                 {
                     // The state is checked after ParseLine, so the line that moves the parser into
@@ -140,6 +141,10 @@ namespace App.Messaging {
                         if  (!checksum.wd (decoded.B ( )))  {
                             throw new CodedException (103,  PgpHelper.GetPgpPacketError (103));
                         }
+                    }
+                    else if (current == 5 && previous == 3)
+                    {
+                        payload.M ( );
                     }
                 }
                 end++;
@@ -241,7 +246,9 @@ namespace App.Messaging {
                     // that IsOldFormatHeader rejects, switches to pass-through (kind 99). The
                     // peeked byte is kept in dataBuffer, so the next read returns it.
                     if  (count < 1 || !PgpHelper.IsOldFormatHeader ((byte) (first[0] & 0xff)))  {
-                        dataBuffer[dataLength++] = (byte) (first[0] & 0xff);
+                        if  (count > 0)  {
+                            dataBuffer[dataLength++] = (byte) (first[0] & 0xff);
+                        }
                         blockKind = 99;
                         return;
                     }
@@ -722,6 +729,10 @@ namespace App.Messaging {
                     if  (line.wl (ArmoredStream.ChecksumPrefix) && line.w ( ) == 5)  {
                         decoded.y (line.wb (1),  4);
                         state = 4;
+                    }
+                    else if  (line.wl (ArmoredStream.EndPrefix))  {
+                        state = 4;
+                        ParseLine (line,  decoded);
                     }
                     else  {
                         decoded.y (line.F ( ),  line.w ( ));

@@ -162,6 +162,7 @@ namespace DataAccess
                 line.SetText(StringDecoder.Substring(text, start, end));
                 CryptoHelpers2.WriteCommandBlock(line);
                 data.Clear();
+                int previous = state;
                 ParseLine(line, data);
                 switch (state)
                 {
@@ -173,12 +174,16 @@ namespace DataAccess
                         break;
                     case 4:
                         ByteBuffer6 expected = new ByteBuffer6();
-                        // The body is base64-decoded in place only once the checksum line arrives.
+                        // The body is base64-decoded in place once the checksum line (or, without one, the end marker) arrives.
                         // After this point ReadBlob returns the decoded bytes.
                         body.DecodeBase64();
                         ComputeChecksum(body, expected);
                         if (!expected.TextEquals(data.GetText()))
                             throw new AppException(103, CryptoHelpers2.LookupTypeName(103));
+                        break;
+                    case 5:
+                        if (previous == 3)
+                            body.DecodeBase64();
                         break;
                 }
                 // end moves past the separator. When it goes beyond the length, the loop stops
@@ -284,7 +289,8 @@ namespace DataAccess
                 // dataBuffer so it is not lost.
                 if (read < 1 || !CryptoHelpers2.IsSevenBitByte((byte)(first[0] & 255)))
                 {
-                    dataBuffer[dataLength++] = (byte)(first[0] & 255);
+                    if (read > 0)
+                        dataBuffer[dataLength++] = (byte)(first[0] & 255);
                     armorType = 99;
                     return;
                 }
@@ -789,6 +795,11 @@ namespace DataAccess
                     {
                         b.AppendBytes(a.GetBytesFrom(1), 4);
                         state = 4;
+                    }
+                    else if (a.StartsWith(MelmeTro.core.MIMEPart.DecodeString(null, 0, 'b', 278925447)))
+                    {
+                        state = 4;
+                        ParseLine(a, b);
                     }
                     else
                     {
