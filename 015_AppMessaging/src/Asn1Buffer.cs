@@ -243,7 +243,7 @@ namespace App.Messaging {
 
         internal Asn1Buffer ReadNestedOptional(int index) {
             SkipToElement(index);
-            if (Position >= Buffer.Length) {
+            if (Position >= Limit) {
                 return null;
             }
 
@@ -270,7 +270,7 @@ namespace App.Messaging {
 
             value = (PeekByte() & Asn1Buffer.LongFormFlag) != 0 ? AllBitsMask : FormPrimitive;
 
-            for (int read = 0; read < ContentLength; read++) {
+            for (int read = Math.Max(ContentLength - MaxLengthOctets, 0); read < ContentLength; read++) {
                 value = (value << BitsPerByte | ReadByte());
             }
 
@@ -547,6 +547,7 @@ namespace App.Messaging {
                 }
             }
             else {
+                IsIndefinite = false;
                 ContentLength = length;
             }
 

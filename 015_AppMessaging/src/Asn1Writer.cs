@@ -385,7 +385,7 @@ internal sealed class Asn1Writer
 	{
 		SeekElement(tlv);
 		//if there is anything to read
-		if (Position >= Buffer.Length)
+		if (Position >= Limit)
 		{
 			return null;
 		}
@@ -417,7 +417,7 @@ internal sealed class Asn1Writer
 		}
 		// Sign-extends: a first octet of 0x80 or above starts from -1. Example: FF 7F gives -129.
 		int ret = (PeekByte() & 128) != 0 ? -1 : 0;
-		for (int i = 0; i < ContentLength; i++)
+		for (int i = Math.Max(ContentLength - 4, 0); i < ContentLength; i++)
 		{
 			ret = ret << 8 | ReadByte();
 		}
@@ -807,6 +807,7 @@ internal sealed class Asn1Writer
 		else
 		{
 			//short form
+			IsIndefinite = false;
 			ContentLength = first;
 		}
 		if (ContentLength < 0)
