@@ -20,7 +20,7 @@ namespace App.Messaging {
         /// </summary>
         /// <returns>An instance of an asymmetric cryptographic algorithm.</returns>
         public static AsymmetricAlgorithmBase CreateDefault() {
-            return CreateByName("AsymmetricAlgorithm");
+            return CreateByName("RSA");
         }
 
         /// <summary>
