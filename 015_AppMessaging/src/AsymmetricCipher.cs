@@ -15,8 +15,8 @@ namespace App.Messaging
         // Methods
         public static AsymmetricCipher CreateDefault()
         {
-            // No name matches this string, so this always throws.
-            return Create("AsymmetricAlgorithm");
+            // Defaults to RSA.
+            return Create("RSA");
         }
 
         public static AsymmetricCipher Create(string name)
