@@ -39,12 +39,12 @@ namespace App.Messaging
 
             public override int EndRead(IAsyncResult asyncResult)
             {
-                return requestStream.EndRead(asyncResult);
+                return base.EndRead(asyncResult);
             }
 
             public override void EndWrite(IAsyncResult asyncResult)
             {
-                requestStream.EndWrite(asyncResult);
+                base.EndWrite(asyncResult);
             }
 
             public override void Flush()

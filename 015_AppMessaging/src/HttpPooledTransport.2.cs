@@ -35,12 +35,12 @@ namespace App.Messaging
 
             public override int EndRead(IAsyncResult asyncResult)
             {
-                return stream.EndRead(asyncResult);
+                return base.EndRead(asyncResult);
             }
 
             public override void EndWrite(IAsyncResult asyncResult)
             {
-                stream.EndWrite(asyncResult);
+                base.EndWrite(asyncResult);
             }
 
             public override void Flush()

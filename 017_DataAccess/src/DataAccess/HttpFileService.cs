@@ -555,12 +555,12 @@ namespace DataAccess
 
 			public override int EndRead(IAsyncResult asyncResult)
 			{
-				return inner.EndRead(asyncResult);
+				return base.EndRead(asyncResult);
 			}
 
 			public override void EndWrite(IAsyncResult asyncResult)
 			{
-				inner.EndWrite(asyncResult);
+				base.EndWrite(asyncResult);
 			}
 
 			public override void Flush()

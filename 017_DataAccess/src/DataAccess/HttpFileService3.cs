@@ -170,14 +170,14 @@ namespace DataAccess
             public override int EndRead(IAsyncResult asyncResult)
             {
                 int b;
-                b = stream.EndRead(asyncResult);
+                b = base.EndRead(asyncResult);
                 return b;
             }
 
             /// <see cref="Stream.EndWrite"/>
             public override void EndWrite(IAsyncResult asyncResult)
             {
-                stream.EndWrite(asyncResult);
+                base.EndWrite(asyncResult);
             }
 
             /// <see cref="Stream.Flush"/>
