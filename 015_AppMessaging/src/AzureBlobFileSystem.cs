@@ -60,7 +60,7 @@ namespace App.Messaging {
 		/// Copies one file to another local or remote file
 		/// </summary>
 		public void Move(String source, String target) {
-            // Copies in 4096-byte chunks and leaves the source blob in place.
+            // Copies in 4096-byte chunks, then deletes the source blob.
             var sourceLocation = ToBlobLocation(source);
             var targetLocation = ToBlobLocation(target);
 
@@ -74,6 +74,7 @@ namespace App.Messaging {
                     }
                 }
             }
+            new AzureBlobRequest(sourceLocation).Delete();
 		}
 
 
@@ -89,7 +90,7 @@ namespace App.Messaging {
 		}
         public void CreateDirectory(string name) {
             var request = new AzureBlobRequest(ToBlobLocation(name));
-            // The container is created with the public-access header set to "true".
+            // The container is created with the public-access header set to "false".
             request.CreateContainer();
         }
 
@@ -104,7 +105,10 @@ namespace App.Messaging {
 		/// </summary>
 		public long GetFileSize(String name) {
             var request = new AzureBlobRequest(ToBlobLocation(name));
-            var dt = request.Head().LastModified;
+            DateTime dt;
+            using (var resp = request.Head()) {
+                dt = resp.LastModified;
+            }
             // Converted to local time first, so the result depends on the machine's time zone.
             dt = dt.ToLocalTime();
             return (FlagConverter.c(dt.Ticks));
@@ -149,6 +153,7 @@ namespace App.Messaging {
         /// The SharedKey query parameter is required.
         /// </summary>
         internal sealed class AzureBlobLocation {
+            private String scheme;
             private String host;
             private int port;
             private String account;
@@ -165,6 +170,7 @@ namespace App.Messaging {
             public AzureBlobLocation(String url) {
                 var uri = new Uri(url);
                 // host must be set before SetPath, which reads it to find the account.
+                scheme = uri.Scheme;
                 host = uri.Host;
                 port = uri.Port;
                 SetPath(uri.AbsolutePath);
@@ -222,6 +228,7 @@ namespace App.Messaging {
                 parent.port = port;
                 parent.sharedKey = sharedKey;
                 parent.host = host;
+                parent.scheme = scheme;
                 int n = path.LastIndexOf('/');
                 if (n > 0) {
                     parent.path = path.Substring(0, (n) - (0));
@@ -234,7 +241,7 @@ namespace App.Messaging {
 
 
             public Uri ToUri() {
-                return new UriBuilder() { Host = host, Port = port, Path = path, Query = BuildQuery() }.Uri;
+                return new UriBuilder() { Scheme = scheme, Host = host, Port = port, Path = path, Query = BuildQuery() }.Uri;
             }
 
             /// <summary>
@@ -339,12 +346,14 @@ namespace App.Messaging {
             public void Delete() {
                 request.Method = "DELETE";
                 Send();
+                response.Close();
             }
             public void CreateContainer() {
                 request.Method = "PUT";
-                request.Headers[PublicAccessHeader] = "true";
+                request.Headers[PublicAccessHeader] = "false";
                 request.ContentLength = 0;
                 Send();
+                response.Close();
             }
 
             public void Send() { 
@@ -356,6 +365,9 @@ namespace App.Messaging {
                     response = (HttpWebResponse) request.GetResponse();
                 }
                 catch (WebException e) {
+                    if (e.Response == null || request.Method == "HEAD") {
+                        throw;
+                    }
                     throw this.ParseError(e.Response);
                 }
             }

@@ -32,7 +32,7 @@ namespace App.Messaging {
             // Mode is validated before the URL, so mode errors come before missing-key errors.
             ValidateMode(mode);
             var location = ParseLocation(name);
-            // With 'f', a public-read ACL PUT is sent to the parent location first, and any
+            // With 'f', a private ACL PUT is sent to the parent location first, and any
             // failure is ignored.
             if (mode.IndexOf('f') >= 0) {
                 this.TryDeleteObject(location.GetParent());
@@ -55,7 +55,7 @@ namespace App.Messaging {
 		/// Copies one file to another local or remote file
 		/// </summary>
 		public void Move(String source, String target) {
-            // Copies in 4096-byte chunks and does not remove the source object.
+            // Copies in 4096-byte chunks, then deletes the source object.
             var sourceLocation = ParseLocation(source);
             var targetLocation = ParseLocation(target);
 
@@ -69,6 +69,7 @@ namespace App.Messaging {
                     }
                 }
             }
+            new PooledSession(sourceLocation).Delete();
 		}
 
 		/// <summary>
@@ -85,7 +86,7 @@ namespace App.Messaging {
 
         public void CreateDirectory(string name) {
             var session = new PooledSession(ParseLocation(name));
-            // Sends a public-read ACL PUT with an empty body for this location.
+            // Sends a private ACL PUT with an empty body for this location.
             session.MakePublic();
         }
 
@@ -100,7 +101,10 @@ namespace App.Messaging {
 		/// </summary>
 		public long GetFileSize(String name) {
             var session = new PooledSession(ParseLocation(name));
-            var dt = session.Head().LastModified;
+            DateTime dt;
+            using (var resp = session.Head()) {
+                dt = resp.LastModified;
+            }
             // Converted to local time before the conversion to milliseconds, so the result depends on the host's
             // time zone.
             dt = dt.ToLocalTime();
@@ -108,7 +112,7 @@ namespace App.Messaging {
 		}
 
         /// <summary>
-        /// Sends a public-read ACL PUT and swallows every exception.
+        /// Sends a private ACL PUT and swallows every exception.
         /// </summary>
         private void TryDeleteObject(PooledRequestInfo query) {
             try {
@@ -146,6 +150,7 @@ namespace App.Messaging {
         /// <code>s3://s3.amazonaws.com/mybucket/optionalprefix/optionalfilename?AccessKey=blah&amp;SecretKey=blab</code>
         /// </summary>
         internal sealed class PooledRequestInfo {
+            private String scheme;
             private String bucketHost;
             private int port;
             private String bucket;
@@ -164,6 +169,7 @@ namespace App.Messaging {
             public PooledRequestInfo(string url) {
                 var uri = new Uri(url);
                 // The host must be set before SetPath, which reads it to detect the bucket.
+                this.scheme = uri.Scheme;
                 this.bucketHost = uri.Host;
                 this.port = uri.Port;
                 SetPath(uri.AbsolutePath);
@@ -217,6 +223,7 @@ namespace App.Messaging {
             /// </summary>
             public PooledRequestInfo GetParent() {
                 var parent = new PooledRequestInfo();
+                parent.scheme = this.scheme;
                 parent.bucketHost = this.bucketHost;
                 parent.bucket = this.bucket;
                 parent.port = this.port;
@@ -228,6 +235,7 @@ namespace App.Messaging {
 
             public Uri ToUri() {
                 return new UriBuilder() { 
+                    Scheme = this.scheme, 
                     Host = this.bucketHost, 
                     Port = this.port, 
                     Path = this.path, 
@@ -339,12 +347,14 @@ namespace App.Messaging {
             public void Delete() {
                 request.Method = "DELETE";
                 this.Send();
+                response.Close();
             }
             public void MakePublic() {
                 request.Method = "PUT";
-                request.Headers[AclHeader] = "public-read";
+                request.Headers[AclHeader] = "private";
                 request.ContentLength = 0;
                 this.Send();
+                response.Close();
             }
 
 
@@ -356,6 +366,9 @@ namespace App.Messaging {
                     response = (HttpWebResponse) request.GetResponse();
                 }
                 catch (WebException e) {
+                    if (e.Response == null || request.Method == "HEAD") {
+                        throw;
+                    }
                     throw ParseError(e.Response);
                 }
             }
