@@ -34,8 +34,14 @@ namespace App.Messaging {
 
         public void Write(byte[] data,int offset,int count) {
             try {
-                this.deflater.EmitBytes(data, count);
+                byte[] chunk = data;
+                if (offset != 0) {
+                    chunk = new byte[count];
+                    System.Array.Copy(data, offset, chunk, 0, count);
+                }
+                this.deflater.EmitBytes(chunk, count);
             } catch (System.IO.IOException) {
+                throw;
             }
         }
     }
