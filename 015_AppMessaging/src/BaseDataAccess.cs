@@ -638,7 +638,7 @@ namespace App.Messaging
 							continue;
 						}
 						position++;
-						AddProcedureParameter(command, queryParameter2, procedureParameters[i], position);
+						AddProcedureParameter(command, queryParameter2, (i < procedureParameters.Length) ? procedureParameters[i] : null, position);
 						i++;
 					}
 				}
@@ -1401,7 +1401,7 @@ namespace App.Messaging
 				break;
 			case 7:
 			case 8:
-				if (!(value is double))
+				if (!(value is double) && !(dataType == 7 && value is decimal))
 				{
 					string doubleText = parameter.GetValueAsString();
 					value = (StringUtil.jz(doubleText) ? null : ((object)StringUtil.yB(doubleText, 0d)));
