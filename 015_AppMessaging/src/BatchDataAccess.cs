@@ -522,7 +522,7 @@ namespace App.Messaging
 				SqlCriteria sqlCriteria = (SqlCriteria)expression;
 				if (sqlCriteria.GetLeft() is SqlFormulaColumn || sqlCriteria.GetRight() is SqlFormulaColumn)
 				{
-					ErrorFactory2.Create("", "This query expression is not supported.", new object[0]);
+					throw ErrorFactory2.Create("", "This query expression is not supported.", new object[0]);
 				}
 				string expected;
 				try
