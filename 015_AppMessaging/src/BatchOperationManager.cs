@@ -126,11 +126,6 @@ namespace App.Messaging
 				this.groups.Put(key, group);
 			}
 			BatchItem item = new BatchItem(insertParser, parameters);
-			// The item goes into its group and into the flat list. The flat list keeps AddBatch
-			// order, which is the index used by the GetBatch accessors and by the array
-			// ExecuteBatch returns.
-			group.AddItem(item);
-			this.items.Add(item);
 			StatementBase statement = new TableStatementHandler();
 			statement.SetConnection(this.connection);
 			statement.SetQuery(insertParser);
@@ -153,9 +148,14 @@ namespace App.Messaging
 					resultSet.Close();
 				}
 				// Reset runs whether or not the staging insert failed. On failure the error is
-				// rethrown, and the item is already in its group and in the list.
+				// rethrown before the item is added to its group or to the list.
 				statement.Reset();
 			}
+			// The item goes into its group and into the flat list. The flat list keeps AddBatch
+			// order, which is the index used by the GetBatch accessors and by the array
+			// ExecuteBatch returns.
+			group.AddItem(item);
+			this.items.Add(item);
 			group.IncrementExecutionCount();
 			// The group's bulk statement selects exactly these columns from the staging table, in
 			// the order they were first seen.
@@ -183,7 +183,13 @@ namespace App.Messaging
 						BatchGroup group = this.groups.Get(key);
 						if (group != null && group.GetSourceName() != null)
 						{
-							bulkTable.DropTable(group.GetSourceName());
+							try
+							{
+								bulkTable.DropTable(group.GetSourceName());
+							}
+							catch (Exception)
+							{
+							}
 						}
 					}
 				}
@@ -252,9 +258,12 @@ namespace App.Messaging
 			}
 			catch (Exception batchError)
 			{
-				// Any failure rolls back and leaves the batch marked as not run, so ExecuteBatch
-				// can be called again.
-				this.connection.RollbackTransaction();
+				// A failure rolls back only when this call turned auto-commit off, and leaves the
+				// batch marked as not run, so ExecuteBatch can be called again.
+				if (autoCommitChanged)
+				{
+					this.connection.RollbackTransaction();
+				}
 				throw new MirorelException("Batch", MailException.GetMessage(batchError));
 			}
 			finally
