@@ -262,7 +262,14 @@ namespace App.Messaging
 				// batch marked as not run, so ExecuteBatch can be called again.
 				if (autoCommitChanged)
 				{
-					this.connection.RollbackTransaction();
+					try
+					{
+						this.connection.RollbackTransaction();
+					}
+					catch (Exception rollbackError)
+					{
+						this.connection.WriteLog(rollbackError.Message, 2);
+					}
 				}
 				throw new MirorelException("Batch", MailException.GetMessage(batchError));
 			}

@@ -71,8 +71,18 @@ namespace App.Messaging {
             }
             catch (Exception ex)
             {
-                // A rollback is issued even when auto-commit was never turned off.
-                this.connection.RollbackTransaction();
+                // A rollback is issued only when this method turned auto-commit off.
+                if (autoCommitDisabled)
+                {
+                    try
+                    {
+                        this.connection.RollbackTransaction();
+                    }
+                    catch (Exception rollbackEx)
+                    {
+                        this.connection.WriteLog(rollbackEx.Message, 2);
+                    }
+                }
                 throw new MirorelException("Batch", MailException.GetMessage(ex));
             }
             finally
