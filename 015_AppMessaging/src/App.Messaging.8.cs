@@ -438,6 +438,7 @@ this.growThreshold = 33048;
 public void Clear() {
 readPos = 0;
 writePos = 0;
+this.bitBuf = 0;
 bitCount = 0;
 }
 public void Grow() {

@@ -30,6 +30,7 @@ namespace App.Messaging
 		{
 			readPos = 0;
 			writePos = 0;
+			bitValue = 0;
 			bitCount = 0;
 		}
 
