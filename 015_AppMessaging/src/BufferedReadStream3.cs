@@ -48,7 +48,7 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// The first byte goes through ReadSingleByte, so at end of data this returns -1, not 0.
+        /// The first byte goes through ReadSingleByte, and at end of data this returns 0.
         /// After that, bytes are copied in blocks, and a read stops short when a refill yields
         /// nothing. With _count 10 and 4 bytes left in the array, those 4 are copied, then a refill
         /// supplies the other 6.
@@ -56,7 +56,7 @@ namespace App.Messaging
         public override int Read(byte[] _buffer, int _offset, int _count)
         {
             int ch = ReadSingleByte();
-            if (ch == -1) return ch;
+            if (ch == -1) return 0;
             _buffer[_offset] = (byte)ch;
             int ret = 1; _count--;
             int amt;

@@ -56,12 +56,11 @@ namespace DataAccess
         /// </summary>
         public override int Read(byte[] buffer, int offset, int count)
         {
-            // Returns -1 at end of input, not 0 as Stream.Read callers normally expect, so a zero
-            // result never signals end here.
+            // Returns 0 at end of input, as Stream.Read callers expect.
             int value = this.ReadNextByte();
             if (value == -1)
             {
-                return value;
+                return 0;
             }
             buffer[offset] = (byte)value;
             int total = 1;
