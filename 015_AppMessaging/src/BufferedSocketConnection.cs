@@ -771,7 +771,11 @@ namespace App.Messaging
 				}
 				RequestPumpForced();
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				LastError = ex as MailException ?? new MailException(ErrorSocketFault, ex.Message);
+				HandleFailure(LastError);
+			}
 		}
 
 
