@@ -384,7 +384,7 @@ namespace App.Messaging {
 
 		public ColumnInfo[] GetColumns(string catalog, string schema, string table) {
 			BulkRowsTable.TableContext info = ResolveTable(new SqlTable(catalog, schema, table));
-			return info.DataAccess.GetColumns(catalog, schema, table);
+			return info.DataAccess.GetColumns(info.Table.GetCatalog(), info.Table.GetSchema(), info.Table.GetName());
 		}
 
 		public void Close2() {
