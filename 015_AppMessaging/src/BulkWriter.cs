@@ -258,6 +258,10 @@ namespace App.Messaging
 					// Commits every aa rows. The next row then opens a fresh transaction.
 					if (options.hib && num2 > 0 && num3 % num2 == 0)
 					{
+						if (options.R)
+						{
+							result.t(this.FlushBatch(dbDataAdapter, table));
+						}
 						CommitTransaction(ref dbTransaction);
 						if (Logger != null)
 						{

@@ -234,10 +234,11 @@ namespace App.ConnectionSettings
           // Staged rows are flushed every batchSize rows; e.g. batch 50 flushes at rows 50, 100,
           // 150 and the remainder after the loop.
           if (option.bco && 0 < batchSize && rowNumber % batchSize == 0) { result.k(FlushRows(adapter, dataTable)); }
-          // Commits must follow the flush on the same row so the flushed batch is included; with
-          // commit 500 and batch 50 every tenth flush is committed.
+          // Staged rows still cached are flushed before each commit, so they land in the
+          // transaction being committed.
           if (option.v && 0 < commitSize && rowNumber % commitSize == 0)
           {
+            if (option.bco) { result.k(FlushRows(adapter, dataTable)); }
             CommitTransaction(ref transaction);
             if (Logger != null)
             {
