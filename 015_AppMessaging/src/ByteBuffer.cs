@@ -108,7 +108,7 @@ namespace App.Messaging
         {
             if (length != 0)
             {
-                return AppendRange(data, offset, count);
+                return AppendRange(data, offset, offset + count);
             }
             return SetRange(data, offset, count);
         }
