@@ -112,7 +112,7 @@ namespace App.Messaging
     {
       if (length != 0)
       {
-        return this.AppendRange(data, offset, count);
+        return this.AppendRange(data, offset, offset + count);
       }
       return Assign(data, offset, count);
     }
