@@ -64,8 +64,8 @@ namespace App.Messaging
             if (offset < 0 || count < 0 || count > buffer.Length - offset) throw new IndexOutOfRangeException();
             if (count == 0) return 0;
             int i = ReadNextByte();
-            // End of data at the first byte returns -1 here, not 0.
-            if (i == -1) return -1;
+            // End of data at the first byte returns 0.
+            if (i == -1) return 0;
             buffer[offset] = (byte)i; int num = 1;
             // An IOException after the first byte ends the read with the bytes gathered so far.
             // One on the first byte reaches the caller.
