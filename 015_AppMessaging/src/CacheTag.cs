@@ -65,7 +65,7 @@ namespace App.Messaging
 				} else if (name.Equals ("priority")) {
 					value = value.ToLower ();
 					// The value is lowercased before comparison, so any casing is accepted.
-					if (!value.Equals ("low") && !value.Equals ("belownormal") && !value.Equals ("normal") && !value.Equals ("abovenormal") && !value.Equals ("high") && !value.Equals ("notremoveable")) {
+					if (!value.Equals ("low") && !value.Equals ("belownormal") && !value.Equals ("normal") && !value.Equals ("abovenormal") && !value.Equals ("high") && !value.Equals ("notremovable") && !value.Equals ("notremoveable")) {
 						throw new ScriptException (tagName, "Cache priority must be one of the following: Low, BelowNormal, Normal, AboveNormal, High, NotRemovable.", element);
 					}
 					priority = value;
@@ -295,21 +295,23 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// Feeds the cached file through the RSS reader in 2048-byte chunks. Each chunk is decoded
-		/// on its own.
+		/// Reads the cached file in 2048-byte chunks and feeds it through the RSS reader. The
+		/// content is decoded as a whole.
 		/// </summary>
 		private void ReplayCachedFeed (RequestContext context, FileService fileService)
 		{
 			ByteStream2 stream = null;
 			RssFeedReader reader = new RssFeedReader (context);
+			System.IO.MemoryStream content = new System.IO.MemoryStream ();
 			try {
 				byte[] buffer = new byte[2048];
 				stream = (ByteStream2)fileService.OpenRead (cacheFile, "r", false);
 				int read = 0;
 				while ((read = stream.RUY (buffer)) != -1) {
-					string text = StringUtilities.DQ (buffer, 0, read);
-					reader.ParseText (text);
+					content.Write (buffer, 0, read);
 				}
+				byte[] bytes = content.ToArray ();
+				reader.ParseText (StringUtilities.DQ (bytes, 0, bytes.Length));
 				completed = true;
 			} catch (Exception) {
 				// ignored
@@ -409,7 +411,7 @@ namespace App.Messaging
 				builder.CommentFormatted (element).NewLine ();
 			}
 			// Argument order must match the parameter order of the second constructor.
-			string variable = builder.DeclareVariable ("MIRORELCacheKeyWord", new object[] { ToText (), this.Duration, fileName, key, priority, dependency, this.format, table, this.update, "getFileBeingParsed()" });
+			string variable = builder.DeclareVariable ("MIRORELCacheKeyWord", new object[] { this.Duration, fileName, key, priority, dependency, this.format, table, this.update, "getFileBeingParsed()" });
 			builder.EndStatement ();
 			return variable;
 		}
