@@ -214,6 +214,7 @@ internal class CachedRowCursor {
             }
             index++;
         }
+        ColumnInfo[] keyColumns = new ColumnInfo[resultColumns.Length];
         int keyIndex = 0;
         while (keyIndex < tableColumns.Length) {
             int resultIndex;
@@ -223,9 +224,14 @@ internal class CachedRowCursor {
                 if (resultIndex == -1) {
                     throw ErrorFactory2.E("", ErrorFactory2.j("The Result Set is not updatable. The result must be created with ResultSet.CONCUR_UPDATABLE. The primary keys are required and the query must contains only one table without functions and must select all primary keys from that table.", new object[]{}), new object[]{});
                 }
-                parameters.Add(new QueryParameter(string.Concat("@", parameterNumber++), tableColumn.GetDataType(), this.GetValue(resultIndex, -99)));
+                keyColumns[resultIndex] = tableColumn;
             }
             keyIndex++;
+        }
+        for (int resultIndex = 0; resultIndex < keyColumns.Length; resultIndex++) {
+            if (keyColumns[resultIndex] != null) {
+                parameters.Add(new QueryParameter(string.Concat("@", parameterNumber++), keyColumns[resultIndex].GetDataType(), this.GetValue(resultIndex, -99)));
+            }
         }
         return parameters;
     }
@@ -234,6 +240,8 @@ internal class CachedRowCursor {
         QueryParameterCollection parameters = new QueryParameterCollection();
         int parameterNumber = 1;
         int index = 0;
+        ColumnInfo[] keyColumns = new ColumnInfo[resultColumns.Length];
+        object[] keyValues = new object[resultColumns.Length];
         while (index < tableColumns.Length) {
             int resultIndex;
             object value;
@@ -250,16 +258,22 @@ internal class CachedRowCursor {
                 } else {
                     value = this.GetValue(resultIndex, -99);
                 }
-                parameters.Add(new QueryParameter(string.Concat("@", parameterNumber++), tableColumn.GetDataType(), value));
+                keyColumns[resultIndex] = tableColumn;
+                keyValues[resultIndex] = value;
             }
             index++;
+        }
+        for (int resultIndex = 0; resultIndex < keyColumns.Length; resultIndex++) {
+            if (keyColumns[resultIndex] != null) {
+                parameters.Add(new QueryParameter(string.Concat("@", parameterNumber++), keyColumns[resultIndex].GetDataType(), keyValues[resultIndex]));
+            }
         }
         return parameters;
     }
 
     /// <summary>
     /// Placeholders are written as "?"; their order must match BuildUpdateParameters. Keys come
-    /// from the result metadata here, but the parameters come from table metadata.
+    /// in result order here, and the key parameters are put in the same order.
     /// </summary>
     private static string BuildUpdateSql(string tableName, ColumnInfo[] columns, CachedRow row) {
         RebuildOptions options = GetRebuildOptions();
