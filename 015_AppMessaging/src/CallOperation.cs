@@ -1381,7 +1381,7 @@ namespace App.Messaging
 				writer.Write(writer.CurrentContextVariable()).Write(".Call(\"").Write(opParam.Evaluate(null)).Write(("\", " + debug.ToString()).ToLower()).Write(")").EndStatement();
 				return;
 			}
-			writer.Write(writer.CurrentContextVariable()).Write(".Call(").Write(writer.CurrentContextVariable()).Write("Eval(").Write(opParam.ToString()).Write(("), " + debug.ToString()).ToLower()).Write(")").EndStatement();
+			writer.Write(writer.CurrentContextVariable()).Write(".Call(").Write(writer.CurrentContextVariable()).Write(".Eval(").Write(opParam.ToString()).Write(("), " + debug.ToString()).ToLower()).Write(")").EndStatement();
 		}
 		private void AppendJsp(JspCodeBuilder writer)
 		{
@@ -1390,7 +1390,7 @@ namespace App.Messaging
 				writer.Write(writer.CurrentContextVariable()).Write(".call(\"").Write(opParam.Evaluate(null)).Write(("\", " + debug.ToString()).ToLower()).Write(")").EndStatement();
 				return;
 			}
-			writer.Write(writer.CurrentContextVariable()).Write(".call(").Write(writer.CurrentContextVariable()).Write("eval(").Write(opParam.ToString()).Write(("), " + debug.ToString()).ToLower()).Write(")").EndStatement();
+			writer.Write(writer.CurrentContextVariable()).Write(".call(").Write(writer.CurrentContextVariable()).Write(".eval(").Write(opParam.ToString()).Write(("), " + debug.ToString()).ToLower()).Write(")").EndStatement();
 		}
 		/// <summary>
 		/// Keyword descriptor shared by both constructors; GetNodeName resolves the element's tag
