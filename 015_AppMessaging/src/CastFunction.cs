@@ -150,7 +150,7 @@ namespace App.Messaging
     public static int ResolveDataType(Object[] args)
     {
       // Names are matched in lower case. A null type argument throws here before any match.
-      String str1 = ((string)args[1]).ToLower();
+      String str1 = ((string)args[1]).ToLowerInvariant();
       String str2;
 
       if ((str1.Equals("varchar")) || (str1.Equals("string")) || (str1.Equals("nvarchar")) || (str1.Equals("nchar")) || (str1.Equals("char")))
