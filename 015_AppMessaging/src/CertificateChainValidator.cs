@@ -48,6 +48,7 @@ namespace App.Messaging
 
         public int Validate(CertificateHolder pCertificate, string pStore)
         {
+            trusted = false;
             CertificateProvider processor = new CertificateProvider(this, this, true);
             processor.SetCaBundlePaths(pStore);
             processor.SetCertificate(pCertificate);
@@ -74,6 +75,7 @@ namespace App.Messaging
                 processor.ResetState();
                 processor.SetStoreBytes(StringUtil2.ToAsciiBytes("Root"));
                 processor.SetStoreType(0);
+                processor.ExportStoreAsText();
             }
             var certs = new ObjectList();
             IEnumerator e = Platform.GetKeysEnumerator(roots);

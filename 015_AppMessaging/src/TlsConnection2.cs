@@ -4204,6 +4204,7 @@ namespace App.Messaging
                     handler.Clear();
                     handler.SetStoreData(StringUtilities.mF("Root"));
                     handler.SetStoreType(0);
+                    handler.ExportStoreText();
                 }
                 ObjectList3 result = new ObjectList3();
                 IEnumerator enumerator = PlatformUtils.GetDictionaryEnumerator(this.rootCertificates);
