@@ -38,7 +38,7 @@ namespace App.Messaging
 		}
 		public override void GenerateIV()
 		{
-			this.SetIV(CryptoHelper.GenerateRandomBytes(this.feedbackSize / 8));
+			this.SetIV(CryptoHelper.GenerateRandomBytes(12));
 		}
 		public override IBlockCodec CreateDecryptor(byte[] key, byte[] nonce)
 		{
@@ -300,7 +300,8 @@ namespace App.Messaging
 			try
 			{
 				ChaCha20Core.XorKeystream(context.Keystream, context.ChaChaState, context.ChaChaWork, new byte[64], 0);
-				AeadHelper.mac.SetKey(context.Keystream);
+				context.Mac.SetKey(context.Keystream);
+				context.DataLength = 0;
 				context.Phase = 0;
 			}
 			catch (CipherException)
@@ -312,11 +313,11 @@ namespace App.Messaging
 		{
 			int remainder = aad.Length % 16;
 			context.Aad = aad;
-			AeadHelper.mac.Update(aad, 0, aad.Length);
+			context.Mac.Update(aad, 0, aad.Length);
 			if (remainder > 0)
 			{
 				byte[] padding = new byte[16 - remainder];
-				AeadHelper.mac.Update(padding, 0, padding.Length);
+				context.Mac.Update(padding, 0, padding.Length);
 			}
 			context.Phase = 1;
 		}
@@ -339,10 +340,10 @@ namespace App.Messaging
 			if (encrypt)
 			{
 				ChaCha20Core.XorKeystream(data, context.ChaChaState, context.ChaChaWork, context.Keystream, 0);
-				AeadHelper.mac.Update(data, 0, data.Length);
+				context.Mac.Update(data, 0, data.Length);
 				return;
 			}
-			AeadHelper.mac.Update(data, 0, data.Length);
+			context.Mac.Update(data, 0, data.Length);
 			ChaCha20Core.XorKeystream(data, context.ChaChaState, context.ChaChaWork, context.Keystream, 0);
 		}
 
@@ -357,15 +358,15 @@ namespace App.Messaging
 			if (remainder > 0)
 			{
 				byte[] padding = new byte[16 - remainder];
-				AeadHelper.mac.Update(padding, 0, padding.Length);
+				context.Mac.Update(padding, 0, padding.Length);
 			}
 			AeadHelper.WriteUInt64LE(lengthBytes, (ulong)((long)context.Aad.Length));
-			AeadHelper.mac.Update(lengthBytes, 0, lengthBytes.Length);
+			context.Mac.Update(lengthBytes, 0, lengthBytes.Length);
 			AeadHelper.WriteUInt64LE(lengthBytes, context.DataLength);
-			AeadHelper.mac.FinalBlock(lengthBytes, 0, lengthBytes.Length);
+			context.Mac.FinalBlock(lengthBytes, 0, lengthBytes.Length);
 			if (encrypt)
 			{
-				Clock.Copy(AeadHelper.mac.GetTag(), 0, tag, 0, AeadHelper.mac.GetKeySize() / 8);
+				Clock.Copy(context.Mac.GetTag(), 0, tag, 0, context.Mac.GetKeySize() / 8);
 			}
 			else
 			{
@@ -373,7 +374,7 @@ namespace App.Messaging
 				{
 					throw new CipherException("tag not exists.");
 				}
-				if (!StringUtilities.AreEqual(tag, AeadHelper.mac.GetTag()))
+				if (!StringUtilities.AreEqual(tag, context.Mac.GetTag()))
 				{
 					throw new MailException(AeadHelper.IntegrityErrorCode, "Failed to decrypt: invalid cipher/tag.");
 				}
@@ -416,6 +417,7 @@ namespace App.Messaging
 		public uint[] ChaChaState = new uint[16];
 		public uint[] ChaChaWork = new uint[16];
 		public byte[] Keystream = new byte[64];
+		public Poly1305Mac Mac = new Poly1305Mac();
 	}
 	sealed class ChaCha20Core : ChaCha20Algorithm
 	{
