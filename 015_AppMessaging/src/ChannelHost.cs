@@ -2563,8 +2563,8 @@ namespace App.Messaging
 				case 2:
 					line = buffer.GetEncodedString();
 					// A blank line ends the headers. Without chunking, the body is read raw so
-					// that Content-Length bytes can be counted. The blank line still passes
-					// through the header parse below.
+					// that Content-Length bytes can be counted. Unless Content-Length is 0, the
+					// blank line still passes through the header parse below.
 					if (line.Length == 0)
 					{
 						if (chunked)
@@ -2575,6 +2575,11 @@ namespace App.Messaging
 						firewallState = 3;
 						connection.SetAppendMode(false);
 						connection.SetPendingBytes(AuthenticatorSettings.EmptyBytes);
+						if (contentLength == 0)
+						{
+							firewallState = 4;
+							goto case 4;
+						}
 					}
 					string name = HeaderParser.ExtractName(line);
 					string value = HeaderParser.ExtractValue(line);

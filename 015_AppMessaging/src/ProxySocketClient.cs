@@ -2628,6 +2628,11 @@ namespace App.Messaging
 					this.proxyState = 3;
 					connectionImpl.SetFlagSeven(false);
 					connectionImpl.SetPayload(PlatformInfo.iir);
+					if (this.contentLength == 0)
+					{
+						this.proxyState = 4;
+						goto case 4;
+					}
 				}
 				headerName = HeaderParser2.ParseName(line);
 				headerValue = HeaderParser2.ParseValue(line);
