@@ -69,9 +69,9 @@ namespace App.Messaging
                 md5.Transform(secret, 0, secret.Length, secret, 0);
                 md5.ProcessBlock(sha1Hash, 0, sha1Hash.Length);
                 byte[] md5Hash = CryptoHelper.s(md5);
-                // Copies a whole 16-byte hash each pass, so length must be a multiple of 16 or the
-                // last copy overruns output.
-                Clock.y(md5Hash, 0, output, offset, md5Hash.Length);
+                // Copies up to 16 bytes of the hash each pass; the last pass copies only what
+                // remains of output.
+                Clock.y(md5Hash, 0, output, offset, Math.Min(md5Hash.Length, remaining));
                 remaining -= md5Hash.Length;
                 offset += md5Hash.Length;
 
