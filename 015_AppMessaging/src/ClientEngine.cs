@@ -1339,10 +1339,10 @@ namespace App.Messaging
                 return;
             }
 
-            // The parser is chosen by the response content type. Only an exact "application/json"
-            // goes to the JSON parser; every other type, including a JSON type with parameters,
-            // goes to the XML parser.
-            if (this.GetResponseContentType().Equals("application/json"))
+            // The parser is chosen by the response content type. "application/json", with or
+            // without parameters, goes to the JSON parser; every other type goes to the XML
+            // parser.
+            if (this.GetResponseContentType().StartsWith("application/json", StringComparison.OrdinalIgnoreCase))
             {
                 // The metadata level is read from the Content-Type entry of requestHeaders, not
                 // from the response content type checked above.
@@ -1568,6 +1568,7 @@ namespace App.Messaging
                         // count never stops the feed from being parsed.
                         try
                         {
+                            this.xmlParser.ValidateXPath("/feed/count");
                             this.entryCount = StringUtil2.ParseInt(this.xmlParser.GetCurrentNodeName());
                         }
                         catch (Exception)
@@ -1949,8 +1950,8 @@ namespace App.Messaging
             int n2;
             int n3;
 
-            // For Atom entries the property path is whatever follows the entry part of the xPath.
-            // Paths without an entry part are returned as given.
+            // For JSON entries (IsAtom returns isJson) the property path is whatever follows the
+            // entry part of the xPath. Paths without an entry part are returned as given.
             if (entry != null && entry.IsAtom())
             {
                 n2 = xPath.IndexOf("entry[");
@@ -2197,6 +2198,7 @@ namespace App.Messaging
             method = method.ToUpper();
 
             int index = 1;
+            bool overridden = false;
             if (EqualsIgnoreCase(method, "GET"))
             {
                 index = 1;
@@ -2220,14 +2222,26 @@ namespace App.Messaging
             else if (EqualsIgnoreCase(method, "MERGE"))
             {
                 this.SetOverrideMethod(method);
+                overridden = true;
                 index = 5;
             }
             else
             {
                 this.SetOverrideMethod(method);
+                overridden = true;
             }
 
-            this.SendText(index, resource, body);
+            try
+            {
+                this.SendText(index, resource, body);
+            }
+            finally
+            {
+                if (overridden)
+                {
+                    this.SetOverrideMethod("");
+                }
+            }
         }
 
         /// <summary>
