@@ -148,23 +148,23 @@ catch(MirorelException failure){error = this.FindValidationError(failure);if(err
 if(error!=null){if(error.GetIndex()>0){this.waitMs = error.GetIndex();}
 System.Threading.Thread.Sleep(this.waitMs);this.RecordRetry(error);}
 }
-if(succeeded){this.errors.Clear();}
+this.attempts = 0;this.waitMs = this.GetRetryWaitTime();if(succeeded){this.errors.Clear();}
 }
 public void ExecuteInner( ){this.inner.Flush();}
 /// <summary>
 /// A success resets the attempt count and the wait, so the next call gets the full retry budget
 /// again.
 /// </summary>
-public ItemList<DataRow2> FetchRetrying( ){bool succeeded = false;ItemList<DataRow2> rows = null;while(!this.IsExhausted()){ValidationException error = null;try{rows = this.inner.FetchRetrying();succeeded = true;this.attempts = 0;this.waitMs = this.GetRetryWaitTime();break;}
+public ItemList<DataRow2> FetchRetrying( ){bool succeeded = false;bool reexecute = false;ItemList<DataRow2> rows = null;while(!this.IsExhausted()){ValidationException error = null;try{if(reexecute){this.ExecuteInner();}rows = this.inner.FetchRetrying();succeeded = true;this.attempts = 0;this.waitMs = this.GetRetryWaitTime();break;}
 catch(ValidationException validationError){error = validationError;}
 catch(MirorelException failure){error = this.FindValidationError(failure);if(error==null){throw failure;}
 }
 if(error!=null){if(error.GetIndex()>0){this.waitMs = error.GetIndex();}
 // A failed fetch re-runs the inner request before the next attempt, so each retry fetches from a
 // fresh execution.
-System.Threading.Thread.Sleep(this.waitMs);this.RecordRetry(error);this.ExecuteInner();}
+System.Threading.Thread.Sleep(this.waitMs);this.RecordRetry(error);reexecute = true;}
 }
-if(succeeded){this.errors.Clear();}
+this.attempts = 0;this.waitMs = this.GetRetryWaitTime();if(succeeded){this.errors.Clear();}
 return rows;}
 public ItemList<ValidationException> GetErrors( ){return this.errors;}
 private bool IsExhausted( ){return this.attempts>=this.maxRetries;}
@@ -231,15 +231,17 @@ public IteratorPageRequest( RequestContext2 executor,RequestContext3 connection,
 else{this.queryId = "";}
 }
 /// <summary>
-/// The slot is acquired before the name is resolved. It is given back only in the finally block of
-/// FetchRetrying, so every Flush must be followed by a FetchRetrying call.
+/// The slot is acquired before the name is resolved. It is given back in the finally block of
+/// FetchRetrying, or at once if Flush fails, so every successful Flush must be followed by a FetchRetrying call.
 /// </summary>
-public override  void  Flush(   ){this.slot = AcquireSlot(this.log,this.queryId);ResolvedObjectName name = this.executor.ResolveObjectName((string)this.source);if(name!=null){PropertyMap options = this.parameters;if(options==null){options = new PropertyMap( );}
+public override  void  Flush(   ){this.slot = AcquireSlot(this.log,this.queryId);try{ResolvedObjectName name = this.executor.ResolveObjectName((string)this.source);if(name!=null){PropertyMap options = this.parameters;if(options==null){options = new PropertyMap( );}
 // When parameters were supplied, the slot key is written into the caller's own map, not into a
 // copy.
 options.L("iterator@key",System.Convert.ToString(this.slot));this.iterator = this.executor.BuildResult(this.connection,name,options,this.eventTarget);}
 if(this.iterator!=null){this.iterator.SetOverflowPolicy(1);this.iterator.SetTimeoutSeconds(-1);if(this.eventTarget is ISizeLimited){this.iterator.SetStateListener((ISizeLimited)this.eventTarget);}
 }
+}
+catch{ReleaseSlot((EvdeFen.Sql.IDataConnection)this.log,this.queryId,this.slot);throw;}
 }
 public override  ItemList<DataRow2>  FetchRetrying(   ){try{ItemList<DataRow2> rows = new ItemList<DataRow2>( );if(this.iterator==null){return rows;}
 while(!this.iterator.IsFinished()&&this.iterator.WaitForItem(-1)){rows.Add(this.iterator.Next());}
