@@ -304,7 +304,7 @@ namespace App.Messaging
 		/// </summary>
 		private void FillWindow()
 		{
-			if (this.E + base.N - this.jup >= g)
+			if (this.E + base.N - this.jup >= g && this.juo > 32768)
 			{
 				int offset = this.juo - 32768;
 				Clock.y(base.o, offset, base.o, 0, this.E - offset);
@@ -312,7 +312,7 @@ namespace App.Messaging
 				this.juo -= offset;
 				this.E -= offset;
 			}
-			int count = System.Math.Min(g - this.juo, base.N - this.jup);
+			int count = System.Math.Min(g - this.E, base.N - this.jup);
 			Clock.y(base.A, this.jup, base.o, this.E, count);
 			this.E += count;
 			this.jup += count;

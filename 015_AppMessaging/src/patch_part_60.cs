@@ -1499,7 +1499,7 @@ namespace App.Messaging {
         private void FillWindow() {
             // Before the buffer would overflow, the data is slid down so that only 32768 bytes
             // stay behind phase, which is the largest distance a match can use.
-            if (blockIndex + inputEnd - inputPos >= MaxStoredBlock) {
+            if (blockIndex + inputEnd - inputPos >= MaxStoredBlock && phase > 32768) {
                 // Slide the window
                 int shift = phase - 32768;
                 ArrayUtil.u(outputBuffer, shift, outputBuffer, 0, blockIndex - shift);
@@ -1508,7 +1508,7 @@ namespace App.Messaging {
                 blockIndex -= shift;
             }
             int count;
-            count = System.Math.Min(MaxStoredBlock - phase, inputEnd - inputPos);
+            count = System.Math.Min(MaxStoredBlock - blockIndex, inputEnd - inputPos);
             ArrayUtil.u(inputArray, inputPos, outputBuffer, blockIndex, count);
             blockIndex += count;
             inputPos += count;

@@ -306,7 +306,7 @@ namespace DataAccess
         private void FillWindow()
         {
             int shift;
-            if (Step + InputEnd - InputPos >= 65535)
+            if (Step + InputEnd - InputPos >= 65535 && Mode > 32768)
             {
                 // Keeps the last 32768 bytes before the current position as history, e.g. Mode
                 // 40000 gives shift 7232 and the copy starts there.
@@ -319,7 +319,7 @@ namespace DataAccess
                 Step -= shift;
             }
 
-            int count = TableBuilder.ComputeSlot(65535 - Mode, InputEnd - InputPos, 23, 'v');
+            int count = TableBuilder.ComputeSlot(65535 - Step, InputEnd - InputPos, 23, 'v');
             TimeHelper.CopyBlock(Input, InputPos, Buffer, Step, count);
             Step += count;
             InputPos += count;
