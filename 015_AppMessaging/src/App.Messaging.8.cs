@@ -150,6 +150,9 @@ byte[] chunk;
 // Header bytes are fed to the header decoder until it reports complete; input that arrives while
 // the header is still incomplete is thrown away.
 if(!this.headerDecoder.IsComplete()) {
+if(pendingInput == null) {
+return;
+}
 int consumed = this.headerDecoder.Process(pendingInput, 0, pendingInput.Length);
 if(this.headerDecoder.IsComplete()) {
 // After the header, only the bytes past the consumed count go into the buffer the decoder reads.

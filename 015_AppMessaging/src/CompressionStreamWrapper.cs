@@ -223,6 +223,10 @@ namespace App.Messaging
 				}
                 if (!headerDecoder.IsComplete())
                 {
+                    if (_Data == null)
+                    {
+                        return;
+                    }
                     int x0 = headerDecoder.Decode(_Data, 0, _Data.Length);
 					if (headerDecoder.IsComplete())
 					{
