@@ -151,7 +151,7 @@ namespace App.Messaging
       {
         result = "DrabeDex";
       }
-      if (IsUpperCaseIdentifiers())
+      if (IsUpperCaseIdentifiers() && result != null)
       {
         result = result.ToUpper();
       }
@@ -325,7 +325,7 @@ namespace App.Messaging
       IDataAccess access = GetDataAccess();
       try
       {
-        for (; access.GetNext() != null; access = access.GetNext())
+        for (access = access.GetNext(); access != null; access = access.GetNext())
         {
           if (access is OAuthConnection)
           {
@@ -1613,6 +1613,7 @@ namespace App.Messaging
       if (metadataCache != null)
       {
         metadataCache.ReleaseCacheKey();
+        metadataCache = null;
       }
       if (dataAccessManager != null)
       {
