@@ -219,8 +219,9 @@ namespace App.Messaging {
 
     /// <summary>
     /// Builds the comma-separated option list. True booleans appear as bare keys, which ParsePairs
-    /// reads back as "true". The first four defaults-to-true options are written as "Key=False"
-    /// when false and as a bare key otherwise. Numeric options are skipped when they equal -1.
+    /// reads back as "true". The first four defaults-to-true options and ContinueOnError are
+    /// written as "Key=False" when false and as a bare key otherwise. Numeric options are skipped
+    /// when they equal -1.
     /// </summary>
     public string ToConnectionString() {
       TextBuilder csb = new TextBuilder();
@@ -245,6 +246,9 @@ namespace App.Messaging {
       }
       if (ContinueOnError) {
         csb.RCa(CONTINUE_ON_ERROR).RCa(OPTION_DELIMITER);
+      }
+      else {
+        csb.RCa(CONTINUE_ON_ERROR).RCa("=False").RCa(OPTION_DELIMITER);
       }
       if (ReplaceInvalidDatesWithNull) {
         csb.RCa(REPLACE_INVALID_DATES_WITH_NULL).RCa(OPTION_DELIMITER);
