@@ -118,11 +118,11 @@ namespace App.Messaging {
                 // reform the join statement within a nested select
                 SqlJoin j = null;
                 // Rebuilds the chain in reverse, so each join nests the one collected after it;
-                // every rebuilt join is INNER.
+                // every rebuilt join keeps its original join type.
                 for(int i = joins.Size() - 1; i >= 0; i--) {
                     SqlTable table = applyJoin(joins.Get(i).GetTable(), j);
                     SqlConditionNode joinCriteria = totalCrits.DT(i);
-                    j = new SqlJoin(JoinType.INNER, table, joinCriteria);
+                    j = new SqlJoin(joins.Get(i).GetJoinType(), table, joinCriteria);
                 }
                 // combine with My Select table so the nested select will contain all
                 // columns and crits from this select
