@@ -397,11 +397,11 @@ namespace App.Messaging
 
 		private void UpdateAuthorizationHeader()
 		{
-			// Does not return here, so for scheme 0 the header is still built from the empty user
-			// name or password.
+			// Returns here, so no header is built from an empty user name or password.
 			if (userName.Length == 0 || password.Length == 0)
 			{
 				AuthorizationHeader = "";
+				return;
 			}
 			switch (scheme)
 			{
