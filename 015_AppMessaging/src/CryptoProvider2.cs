@@ -538,7 +538,7 @@ namespace App.Messaging
             {
                 return new AesKeySchedule();
             }
-            else if (i.Equals("aes-gcm"))
+            else if (i.Equals("aes-gcm") || i.Equals("aesgcm"))
             {
                 return new AesGcmEngine();
             }

@@ -21,9 +21,8 @@ namespace App.Messaging
 		public DefaultCryptoProvider()
 		{
 			// These lists feed the Supports* checks only. The Create* methods accept more names
-			// than listed, such as "sha-1", "sha3-256", "twofish" and "chacha20", and the list has
-			// "aesgcm" while CreateSymmetric expects "aes-gcm". Check both places when adding a
-			// name.
+			// than listed, such as "sha-1", "sha3-256", "twofish" and "chacha20". Check both
+			// places when adding a name.
 			asymmetricNames.Add("rsa");
 			asymmetricNames.Add("dsa");
 			asymmetricNames.Add("elgamal");
@@ -139,7 +138,7 @@ namespace App.Messaging
 			if (g.Equals("xtea") || g.Equals("blocktea")) { return new XteaAlgorithm(); }
 			if (g.Equals("xxtea") || g.Equals("correctedblocktea")) { return new XxteaAlgorithm(); }
 			if (g.Equals("rijndael")) { return new Cipher256Algorithm(); }
-			if (g.Equals("aes-gcm")) { return new GcmCore(); }
+			if (g.Equals("aes-gcm") || g.Equals("aesgcm")) { return new GcmCore(); }
 			if (g.Equals("chacha20")) { return new ChaCha20Core(); }
 			throw new CipherException("Could not create symmetric algorithm: \"" + e + "\" not supported.");
 		}
