@@ -159,15 +159,15 @@ namespace App.Messaging
 			{
 				byte[] ae = new byte[l * 3];
 				e.GetBytes(ae);
+				o = 0;
 				// n is kept across rounds, so a new round resumes at the first zero still
 				// unfilled.
 				for (; n < i.Length; n++)
 				{
 					if (i[n] == 0)
 					{
-						// o is also kept across rounds but is not reset when a new buffer is
-						// drawn. A later round only reads indexes past those used in the earlier
-						// round.
+						// o starts again at 0 for each new buffer, so no random byte fills two
+						// slots within one buffer.
 						for (; o < ae.Length; o++)
 						{
 							if (ae[o] != 0)
@@ -337,7 +337,7 @@ namespace App.Messaging
 			for (int l = 0; l < e.Length; l++)
 			{
 				KeySizeRange n = e[l];
-				if ((i >= GetKeySizeMin(n)) && (i <= GetKeySizeMax(n)) && ((i - GetKeySizeMin(n)) % GetKeySizeStep(n) == 0))
+				if ((i >= GetKeySizeMin(n)) && (i <= GetKeySizeMax(n)) && (GetKeySizeStep(n) == 0 ? i == GetKeySizeMin(n) : (i - GetKeySizeMin(n)) % GetKeySizeStep(n) == 0))
 				{
 					return true;
 				}
@@ -427,7 +427,7 @@ namespace App.Messaging
 				{
 					ao = System.Math.Min(ap, z.Length);
 				}
-				Clock.y(o, ap - ao, z, 0, ao);
+				Clock.y(o, ak + ap - ao, z, 0, ao);
 				ap -= ao;
 				ae = true;
 				an = e.Transform(o, ak, ap, o, 0);

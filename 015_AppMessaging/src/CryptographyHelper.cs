@@ -452,12 +452,13 @@ namespace App.Messaging
             n = 0;
             o = 0;
 
-            // If a round runs out of non-zero draws, the outer loop draws a new batch. Positions n
-            // and o carry over, so earlier replacements are kept.
+            // If a round runs out of non-zero draws, the outer loop draws a new batch. Position n
+            // carries over, so earlier replacements are kept.
             while (l > 0)
             {
                 byte[] z = new byte[l * 3];
                 e.GetBytes(z);
+                o = 0;
 
                 // Scanning resumes from n, the first slot not yet confirmed non-zero.
                 for (; n < i.Length; n++)
@@ -680,9 +681,15 @@ namespace App.Messaging
                 }
                 else if (e is DsaPublicKey)
                 {
-                    // Every DsaPublicKey is verified through the "ECDSA" algorithm name here, with
-                    // no separate EdDSA branch.
-                    EcdsaCng2 al = (EcdsaCng2) CreateAsymmetricAlgorithm("ECDSA");
+                    // EdDSA curves are verified as prehashed EdDSA, matching SignDataCore. Other
+                    // keys use ECDSA.
+                    bool ap = EcdsaCng2.IsEdDsaCurveId((DsaPublicKey) e);
+                    EcdsaCng2 al = (EcdsaCng2) CreateAsymmetricAlgorithm(ap ? "EdDSA" : "ECDSA");
+
+                    if (ap)
+                    {
+                        al.SetPrehashed(true);
+                    }
 
                     al.ImportParameters((DsaPublicKey) e);
 
@@ -887,7 +894,7 @@ namespace App.Messaging
             {
                 KeySizes n = e[l];
         
-                if (i >= GetKeySizeMin(n) && i <= GetKeySizeMax(n) && (i - GetKeySizeMin(n)) % GetKeySizeStep(n) == 0)
+                if (i >= GetKeySizeMin(n) && i <= GetKeySizeMax(n) && (GetKeySizeStep(n) == 0 ? i == GetKeySizeMin(n) : (i - GetKeySizeMin(n)) % GetKeySizeStep(n) == 0))
                 {
                     return true;
                 }
@@ -999,7 +1006,7 @@ namespace App.Messaging
                     an = Math.Min(ao, r.Length);
                 }
 
-                Array.Copy(o, ao - an, r, 0, an);
+                Array.Copy(o, ag + ao - an, r, 0, an);
                 ao -= an;
                 z = true;
 
@@ -1055,7 +1062,7 @@ namespace App.Messaging
             // and are odd.
             if (n.TestBit(0))
             {
-                return FindPrimeInRange(e, i, BigNumber2.One.Subtract(l).Multiply(n).Mod(r).Add(l), n.Multiply(r));
+                return FindPrimeInRange(e, i, BigNumber2.One.Subtract(l).Mod(r).Multiply(n).Add(l), n.Multiply(r));
             }
             else
             {

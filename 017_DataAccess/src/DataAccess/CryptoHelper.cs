@@ -194,7 +194,7 @@ namespace DataAccess
 			// An odd modulus is doubled, with the residue moved to the odd one of its two lifts.
 			if (modulus.TestBit(0))
 			{
-				return SearchPrime(min, max, BigNumber4.One.Subtract(residue).ႠႤ(modulus).Mod(two).Add(residue), modulus.ႠႤ(two));
+				return SearchPrime(min, max, BigNumber4.One.Subtract(residue).Mod(two).ႠႤ(modulus).Add(residue), modulus.ႠႤ(two));
 			}
 			min = residue.Subtract(min).Mod(modulus).Add(min);
 			if (min.CompareTo(max) == 1)

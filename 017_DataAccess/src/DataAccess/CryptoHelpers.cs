@@ -617,7 +617,7 @@ namespace DataAccess
 			// An odd modulus is doubled, with the residue moved to the odd one of its two lifts.
 			if (modulus.TestBit(0))
 			{
-				return SearchPrime(min, max, BigNumber.dhe.ႠႥ(residue).ႠႤ(modulus).ႠႼ(two).ႠႠ(residue), modulus.ႠႤ(two));
+				return SearchPrime(min, max, BigNumber.dhe.ႠႥ(residue).ႠႼ(two).ႠႤ(modulus).ႠႠ(residue), modulus.ႠႤ(two));
 			}
 			min = residue.ႠႥ(min).ႠႼ(modulus).ႠႠ(min);
 			if (min.ႭႭႭ(max) == 1)
