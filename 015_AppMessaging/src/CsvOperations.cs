@@ -39,7 +39,7 @@ namespace App.Messaging
 		public const string RequireHeaderInputDescriptor = "<input name=requireheader desc='The boolean value that indicates whether the first row of data was treated as column header. If FALSE, use generic column names (i.e. c1, c2, etc).' values='TRUE,FALSE' default='TRUE' />"; 
 		public const string OutputDescriptor = "<output name=* desc='Output varies based upon the cols parameter and table definition.' />"; 
 		private const string FileServiceName = "file.service"; 
-		private static readonly Encoding FileEncoding = Encoding.ASCII;
+		private static readonly Encoding FileEncoding = new UTF8Encoding(false);
 		public static string ReplaceText(string text, string oldValue, string newValue) {
 			return text.Replace(oldValue, newValue);
 		}
@@ -67,6 +67,7 @@ namespace App.Messaging
 			if (IsEmpty(path)) {
 				throw new WrappedException2("The data and file should not be both empty.");
 			}
+			path = context.ResolvePath(path);
 			StreamReader rdr;
 			rdr = new StreamReader(GetFileService(context).OpenRead(path, "r", false), FileEncoding);
 			try {
@@ -283,7 +284,7 @@ namespace App.Messaging
             bool bQuoted = false;
             for (int i = 0; i < delims.Length; i++) {
                 String delim = delims[i];
-                if (StringUtil.jz(val) || val.IndexOf(delim) < 0) {
+                if (StringUtil.jz(val) || (val.IndexOf(delim) < 0 && value.IndexOf('"') < 0 && value.IndexOf('\n') < 0 && value.IndexOf('\r') < 0)) {
                     if ("".Equals(val)) {
                         val = "\"\"";
                     }
