@@ -122,7 +122,7 @@ namespace App.Messaging
 			} else {
 				result.c(rows);
 			}
-			if (result.v() > 2 && sortCriteria.v() > 0) {
+			if (result.v() - GetHeaderRowCount() > 1 && sortCriteria.v() > 0) {
 				for (int row = result.v(), start = GetHeaderRowCount(); start <= row - 1 - GetHeaderRowCount(); start++) {
 					for (int i = row - 1; i > start; i--) {
 						for (int j = 0; j < sortCriteria.v(); j++) {
