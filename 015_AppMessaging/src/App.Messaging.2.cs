@@ -1276,7 +1276,7 @@ private int blockPosition;
 
 public static HashAlgorithmBase CreateDefault()
 {
-return Create("HMAC");
+return Create("HMACSHA1");
 }
 public static HashAlgorithmBase Create(string name)
 {

@@ -103,7 +103,7 @@ namespace App.Messaging
 
         if (parameters.PublicValue != null) { this.publicValue = new BigNumber ( 1, parameters.PublicValue ); }
         // The private value is optional, and without it this instance can only encrypt.
-        if (parameters.PrivateValue != null) { this.privateValue = new BigNumber ( 1, parameters.PrivateValue ); }
+        this.privateValue = parameters.PrivateValue != null ? new BigNumber ( 1, parameters.PrivateValue ) : null;
     }
 
     public override string GetName() { return null; }
@@ -543,7 +543,7 @@ namespace App.Messaging
     private int bufferLength;
 
     public static DigestBase CreateDefaultHmac() {
-      return CreateHmacByName("HMAC");
+      return CreateHmacByName("HMACSHA1");
     }
     public static DigestBase CreateHmacByName(string name) {
       if (StringUtilities.Vj(name, "HMACSHA1"))
@@ -700,6 +700,7 @@ namespace App.Messaging
       // pad followed by the inner result.
       innerHash.ProcessBlock(buffer, 0, bufferLength);
       bufferLength = 0;
+      hashing = false;
       byte[] innerResult = CryptoHelper.s(innerHash);
       outerHash.Reset();
       outerHash.Transform(outerPad, 0, blockSize, outerPad, 0);
