@@ -737,7 +737,7 @@ namespace App.Messaging
       {
         Single a = (Single)x.GetRawValue();
         Single b = ((bool)y.GetRawValue()) ? 1f : 0f;
-        return (int)(a - b);
+        return a.CompareTo(b);
       }
 
       public override IValue Convert(IValue x, int scale)
@@ -775,7 +775,7 @@ namespace App.Messaging
       {
         Double a = (Double)x.GetRawValue();
         Double b = ((bool)y.GetRawValue()) ? 1d : 0d;
-        return (int)(a - b);
+        return a.CompareTo(b);
       }
 
       public override IValue Convert(IValue x, int scale)
@@ -874,7 +874,7 @@ namespace App.Messaging
       {
         decimal a = (decimal)x.GetRawValue();
         decimal b = ((bool)y.GetRawValue()) ? new decimal(1) : new decimal(0);
-        return (int)(a - b);
+        return a.CompareTo(b);
       }
 
       public override IValue Convert(IValue x, int scale)
@@ -1544,7 +1544,7 @@ namespace App.Messaging
 
       public override object Subtract(IValue x, IValue y)
       {
-        return -(Int16)base.Subtract(y, x);
+        return (Int16)(-(Int16)base.Subtract(y, x));
       }
 
       public override IValue Convert(IValue x, int scale)
