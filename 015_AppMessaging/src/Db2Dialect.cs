@@ -80,8 +80,7 @@ namespace App.Messaging {
 
     /// <summary>
     /// Looks ahead at the keyword and consumes tokens only for forms it recognises. An ALTER that
-    /// is not followed by SET DATA TYPE falls through to the base parser after tokens have already
-    /// been consumed.
+    /// is not followed by SET DATA TYPE goes back to its start and falls through to the base parser.
     /// </summary>
     public override AlterAction ParseAlterAction(SqlTokenizer st) {
       SqlToken tok = st.LookaheadToken2();
@@ -93,6 +92,7 @@ namespace App.Messaging {
       }
       if (tok.Equals("ALTER")) {
         SqlCollection<SqlColumnDefinition> coln = new SqlCollection<SqlColumnDefinition>();
+        int start = st.CurrentPosition();
         st.NextToken();
         tok = st.NextToken();
         SqlColumnDefinition coldef = new SqlColumnDefinition();
@@ -106,14 +106,18 @@ namespace App.Messaging {
             st.EnsureNextToken("TYPE");
             DataTypeDefinition dtd = DialectUtilities.ParseDataType(st, dataType2);
             coldef.DataType = dtd.GetDataType();
-            // Only the size factor is kept here. Unlike ParseColumnDefinition, scale is dropped.
+            // Size and scale factors are kept, as in ParseColumnDefinition.
             if (dtd.GetFactors().Length >= 1) {
               coldef.ColumnSize = dtd.GetFactors()[0];
+            }
+            if (dtd.GetFactors().Length >= 2) {
+              coldef.Scale = dtd.GetFactors()[1];
             }
             coln.Add(coldef);
             return new AlterColumnAction(coln);
           }
         }
+        st.Backtrack(start);
       }
       else if (tok.Equals("DROP")) {
         SqlCollection<SqlColumnDefinition> coln = new SqlCollection<SqlColumnDefinition>();
@@ -213,8 +217,7 @@ namespace App.Messaging {
         newcol.Scale = dtd.GetFactors()[1];
       }
 
-      // PRIMARY KEY is accepted only before NOT NULL. In the reverse order, PRIMARY KEY is left
-      // unconsumed.
+      // PRIMARY KEY is accepted before or after NOT NULL.
       tok = st.LookaheadToken2();
       if (tok.Equals("PRIMARY")) {
         st.NextToken();
@@ -226,6 +229,12 @@ namespace App.Messaging {
         st.NextToken();
         st.EnsureNextToken("NULL");
         newcol.IsNullable = false;
+      }
+      tok = st.LookaheadToken2();
+      if (!newcol.IsKey && tok.Equals("PRIMARY")) {
+        st.NextToken();
+        st.EnsureNextToken("KEY");
+        newcol.IsKey = true;
       }
 
       return newcol;
