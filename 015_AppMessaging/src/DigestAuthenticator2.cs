@@ -197,7 +197,7 @@ namespace App.Messaging {
 
 		/// <summary>
 		/// Returns the value after "name=", with an opening quote skipped; without a comma outside
-		/// quotes, the value runs to one short of the string's end.
+		/// quotes, the value runs to the string's end, less a closing quote.
 		/// </summary>
 		private static string GetParameter(string challenge, string name)
 		{
@@ -240,7 +240,11 @@ namespace App.Messaging {
 			}
 			if (end == -1)
 			{
-				end = challenge.Length - 1;
+				end = challenge.Length;
+				if (end > start && challenge[end - 1] == '"')
+				{
+					end--;
+				}
 			}
 			return StringHelper.r(challenge, start, end);
 		}

@@ -232,9 +232,13 @@ namespace App.Messaging
             }
             if (end == -1)
             {
-                // With no closing comma the value runs to the end of the header; the final
-                // character is excluded, which drops a trailing quote.
-                end = header.Length - 1;
+                // With no closing comma the value runs to the end of the header, less a closing
+                // quote.
+                end = header.Length;
+                if (end > start && header [end - 1] == '"')
+                {
+                    end--;
+                }
             }
             return StringUtil2.E(header, start, end);
         }
