@@ -58,6 +58,7 @@ namespace App.Messaging {
 				// Only references not already marked as computed are checked; those marked before
 				// the walk are skipped.
 				if (reference.IsDigestComputed() == false) {
+					expected= new ByteBuffer2();
 					expected.y(this.expectedDigests.u(refIndex));
 
 					if (expected.wd(reference.GetDigestValue()) == false) {	// Do we have to check the digest?
