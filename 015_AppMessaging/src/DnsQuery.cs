@@ -236,6 +236,7 @@ namespace App.Messaging {
 					}
 					string bestServer = "";
 					int bestPreference = 65535;
+					bool foundMailServer = false;
 					for (int index = 0; index < answerCount; index++) {
 						TextBuffer2 recordName = new TextBuffer2();
 						offset = this.ReadDomainName(packet, offset, recordName);
@@ -252,6 +253,7 @@ namespace App.Messaging {
 						offset += 2;
 						if (recordType == 15 && recordClass == 1 && offset + 2 <= packet.Length) {
 							int preference = StringUtil2.p(packet, offset, 2);
+							foundMailServer = true;
 							recordName = new TextBuffer2();
 							this.ReadDomainName(packet, offset + 2, recordName);
 							if (preference < bestPreference) {
@@ -261,6 +263,11 @@ namespace App.Messaging {
 							this.OnResult(id, question.i(), recordName.i(), preference, timeToLive, responseCode, "OK", authoritative);
 						}
 						offset += dataLength;
+					}
+					if (!foundMailServer) {
+						this.statusText = "No mail servers were found.";
+						this.OnResult(id, question.i(), "", 0, 0, 100, this.statusText, authoritative);
+						return;
 					}
 					this.mailServer = bestServer;
 					this.statusText = "OK";
