@@ -339,8 +339,8 @@ namespace App.Messaging
                 packet.AppendByte((byte)0);
                 packet.AppendByte((byte)0);
 
-                byte position = 0;
-                byte start;
+                int position = 0;
+                int start;
                 byte[] nameBytes = StringUtil2.kd(queryName);
                 while (position < nameBytes.Length)
                 {
