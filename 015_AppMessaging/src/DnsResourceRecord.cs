@@ -189,6 +189,7 @@ namespace App.Messaging
             {
                 if (StringUtil2.CompareString(fieldName, fields[i]))
                 {
+                    SetFieldIndex(i);
                     return FormatField(i);
                 }
             }
@@ -398,7 +399,7 @@ namespace App.Messaging
 
                                 byte bits = 128;
                                 int number = 0;
-                                for (; pos < data.Length; ++pos)
+                                for (; pos < position + dataLength && pos < data.Length; ++pos)
                                 {
                                     for (int i = 0; i < 8; ++i)
                                     {
@@ -448,13 +449,19 @@ namespace App.Messaging
                             pos += 2;
                             if (index != 1)
                             {
-                                pos = ReadDomainName(data, pos, buffer);
+                                buffer.Reset();
+                                buffer.Append(StringUtil2.SubArray(data, pos + 1, data[pos] & 255));
+                                pos += (data[pos] & 255) + 1;
                                 if (index != 2)
                                 {
-                                    pos = ReadDomainName(data, pos, buffer);
+                                    buffer.Reset();
+                                    buffer.Append(StringUtil2.SubArray(data, pos + 1, data[pos] & 255));
+                                    pos += (data[pos] & 255) + 1;
                                     if (index != 3)
                                     {
-                                        pos = ReadDomainName(data, pos, buffer);
+                                        buffer.Reset();
+                                        buffer.Append(StringUtil2.SubArray(data, pos + 1, data[pos] & 255));
+                                        pos += (data[pos] & 255) + 1;
                                         if (index != 4)
                                         {
                                             pos = ReadDomainName(data, pos, buffer);
@@ -498,7 +505,7 @@ namespace App.Messaging
                             buffer.Append(StringUtil2.ToNls(StringUtil2.GetIPv6(data, pos, 16 - off) ?? ""));
                             if (index != 1)
                             {
-                                ReadDomainName(data, 16, buffer);
+                                ReadDomainName(data, pos + (128 - off + 7) / 8, buffer);
                             }
                         }
                         break;
