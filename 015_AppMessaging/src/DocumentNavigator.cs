@@ -24,9 +24,8 @@ namespace App.Messaging
 			// Create a new connection using the response from an APIConnection.
 
 			byte[] bytes = StringUtil.ReadBytes(context, source);
-			// ASCIIEncoding maps every byte above 0x7F to '?', so only the ASCII part of the
-			// response survives decoding.
-			String content = (new ASCIIEncoding()).GetString(bytes);
+			// The response bytes are decoded as UTF-8.
+			String content = (new UTF8Encoding()).GetString(bytes);
 			DocumentNavigator navigator = new DocumentNavigator(context, content);
 			// Every navigator built from a response emits all attributes by default. Setting an
 			// attribute filter later still switches this off, because ShouldOutputAll also
@@ -977,7 +976,7 @@ namespace App.Messaging
 
 			if (columnPath.IndexOf('@') == - 1)
 			{
-				columnPath = columnPath.StartsWith("/") ? "" : "/" + columnPath;
+				columnPath = columnPath.StartsWith("/") ? columnPath : "/" + columnPath;
 			}
 
 			MoveTo(parentPath);
@@ -1110,7 +1109,7 @@ namespace App.Messaging
 
 				if (parentPath.EndsWith("/"))
 				{
-					parentPath = StringHelper.Substring(parentPath, 0, parentPath.Length - 2);
+					parentPath = StringHelper.Substring(parentPath, 0, parentPath.Length - 1);
 				}
 
 				if (path.StartsWith("/"))
