@@ -53,14 +53,14 @@ namespace App.Messaging
 				// next pass.
 				if (pending[position] == Dot && atLineStart)
 				{
-					b[count++] = Dot;
+					b[off + count++] = Dot;
 					atLineStart = false;
 				}
 				else
 				{
 					// Only a line feed marks a line start.
 					atLineStart = (pending[position] == LineFeed);
-					b[count++] = pending[position++];
+					b[off + count++] = pending[position++];
 				}
 			}
 			available = end - position;
