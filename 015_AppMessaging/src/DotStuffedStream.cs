@@ -67,14 +67,14 @@ namespace App.Messaging
 				// the next pass with atLineStart now false.
 				if (pending[position] == Dot && atLineStart)
 				{
-					buffer[count++] = Dot;
+					buffer[offset + count++] = Dot;
 					atLineStart = false;
 				}
 				else
 				{
 					// Only a line feed starts a new line; a bare carriage return does not.
 					atLineStart = (pending[position] == LineFeed);
-					buffer[count++] = pending[position++];
+					buffer[offset + count++] = pending[position++];
 				}
 			}
 			available = end - position;
