@@ -51,13 +51,13 @@ internal sealed class DotUnstuffingFileStream : StreamSource
             // it again through the else branch, since atLineStart is then false.
             if (this.buffer[this.position] == Dot && this.atLineStart)
             {
-                destination[written++] = (byte) ('.');
+                destination[offset + written++] = (byte) ('.');
                 this.atLineStart = false;
             }
             else
             {
                 this.atLineStart = (this.buffer[this.position] == Newline);
-                destination[written++] = this.buffer[this.position++];
+                destination[offset + written++] = this.buffer[this.position++];
             }
         }
         this.available = end - this.position;
