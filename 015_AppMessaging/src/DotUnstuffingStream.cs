@@ -64,13 +64,13 @@ internal sealed class DotUnstuffingStream : ByteStream
             // reached, so output is at most count bytes.
             if (this.buffer[this.position] == Dot && this.atLineStart)
             {
-                destination[written++] = (byte) ('.');
+                destination[offset + written++] = (byte) ('.');
                 this.atLineStart = false;
             }
             else
             {
                 this.atLineStart = (this.buffer[this.position] == Newline);
-                destination[written++] = this.buffer[this.position++];
+                destination[offset + written++] = this.buffer[this.position++];
             }
         }
         this.available = end - this.position;
