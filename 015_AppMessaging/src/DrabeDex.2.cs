@@ -1007,6 +1007,8 @@ internal sealed class LocalFileService : IStorage, FileService
         {
           overwrite = false;
         }
+        path = this.ResolvePath(path);
+        target = this.ResolvePath(target);
         // If the target is a directory, the copy keeps the source file name inside it.
         if (System.IO.Directory.Exists(target))
           target = System.IO.Path.Combine(target, System.IO.Path.GetFileName(path));
@@ -1159,7 +1161,7 @@ internal sealed class LocalFileService : IStorage, FileService
         // For a file this gives its full directory path. Any other path is returned unchanged and
         // unresolved.
         if(file.Ds()){
-          path = System.IO.Path.GetDirectoryName(path);
+          path = System.IO.Path.GetDirectoryName(this.ResolvePath(path));
           path = System.IO.Path.GetFullPath(path);  
         }
         return path;
