@@ -413,7 +413,11 @@ sealed partial class MetaResultSet: EvdeFen.Sql.IResultSet {
     return true;
   }
   public bool Absolute( int row) {
-    return row >= 0 && row < position;
+    if (row < 0 || row >= rows.Size()) {
+      return false;
+    }
+    position = row;
+    return true;
   }
   public void Close() {
     position = -1;
@@ -442,7 +446,7 @@ sealed partial class MetaResultSet: EvdeFen.Sql.IResultSet {
     return value;
   }
   public int GetColumnCount() {
-    return rows.GetAt(position).Count();
+    return metadata.Length;
   }
   public int GetRowsAffected() {
     return - 1;
@@ -587,7 +591,9 @@ class MultipleResultSet: EvdeFen.Sql.IResultSet, EvdeFen.Sql.IMultipleResultSet 
   /// </summary>
   public void SetBuffered( bool value) {
     convertTypes = value;
-    this.current.SetTypeConversion(convertTypes);
+    if (this.current != null) {
+      this.current.SetTypeConversion(convertTypes);
+    }
   }
   public bool Previous() {
     try {

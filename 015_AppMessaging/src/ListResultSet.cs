@@ -41,8 +41,11 @@ internal partial class ListResultSet : IResultSet {
     }
 
     public bool Absolute(int row) {
-        // Only checks that the row is before the current position. It never moves the cursor.
-        return row >= 0 && row < rowIndex;
+        if (row < 0 || row >= rows.E()) {
+            return false;
+        }
+        rowIndex = row;
+        return true;
     }
 
     public void Close() {
@@ -73,8 +76,7 @@ internal partial class ListResultSet : IResultSet {
     }
 
     public int GetColumnCount() {
-        // Column count comes from the current row, so it needs a positioned cursor.
-        return rows.DT(rowIndex).v();
+        return columns.Length;
     }
 
     public int GetRowsAffected() {
