@@ -349,10 +349,9 @@ namespace App.Messaging
 
         public override void Finish()
         {
-            recordCount = this.xmlWriter.CountRecords();
-
             if (xmlWriter != null)
             {
+                recordCount = this.xmlWriter.CountRecords();
                 this.xmlWriter.FlushPending();
             }
         }
@@ -447,10 +446,9 @@ namespace App.Messaging
 
         public override void Finish()
         {
-            recordCount = resultWriter.GetRecordCount();
-
             if (resultWriter != null)
             {
+                recordCount = resultWriter.GetRecordCount();
                 resultWriter.FlushPending();
             }
         }
@@ -510,11 +508,11 @@ namespace App.Messaging
 
         /// <summary>
         /// The value must be an IRowSink and is then used as an ItemConsumer; an object that is
-        /// only an IRowSink fails the cast.
+        /// only an IRowSink is ignored.
         /// </summary>
         public override void WriteValue(object record)
         {
-            if (record != null && record is IRowSink)
+            if (record != null && record is IRowSink && record is ItemConsumer)
             {
                 this.JsonWriter.SetConsumer((ItemConsumer)record);
             }
@@ -686,7 +684,7 @@ namespace App.Messaging
 
         protected void ReadRequiredProperty(string attrName)
         {
-            ReadProperty(attrName, false);
+            ReadProperty(attrName, true);
         }
 
         protected void ReadPropertyWithPrefix(string attrName, string key)
