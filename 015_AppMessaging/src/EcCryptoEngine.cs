@@ -1100,6 +1100,7 @@ namespace App.Messaging
 			// Encryption needs only the recipient public key. Decryption loads the sender key,
 			// which must hold a private part.
 			recipientKeys.ExportParams(ref candidate);
+			SetCurveIndex(recipientKeys.GetCurveId());
 			try
 			{
 				cryptoEngine.ImportParameters(candidate);
