@@ -1167,10 +1167,14 @@ namespace App.Messaging {
                 Clock.y(rBytes, 0, signature, 0, rBytes.Length);
                 Clock.y(sBytes, 0, signature, rBytes.Length, sBytes.Length);
             } else {
-                signature = new byte[rBytes.Length + sBytes.Length + 6];
+                int sequenceLength = rBytes.Length + sBytes.Length + 4;
+                signature = new byte[sequenceLength + (sequenceLength > 127 ? 3 : 2)];
                 int pos = 0;
                 signature[pos++] = 0x30;
-                signature[pos++] = (byte)((rBytes.Length + sBytes.Length + 4) & 0xFF);
+                if (sequenceLength > 127) {
+                    signature[pos++] = 0x81;
+                }
+                signature[pos++] = (byte)(sequenceLength & 0xFF);
                 signature[pos++] = 0x02;
                 signature[pos++] = (byte)(rBytes.Length & 0xFF);
                 Clock.y(rBytes, 0, signature, pos, rBytes.Length);
@@ -1192,8 +1196,8 @@ namespace App.Messaging {
             LargeInteger2 digest, gx, gy, coefA, coefB, order, prime, qx, qy, r, s, sInverse, x1, y1, x2, y2, u1, u2, temp;
             int coordinateLength;
             if (isDer) {
-                int totalLength = signature[1];
-                int pos = 3;
+                int pos = signature[1] == 0x81 ? 4 : 3;
+                int totalLength = signature[pos - 2];
                 rBytes = new byte[signature[pos++]];
                 Clock.y(signature, pos, rBytes, 0, rBytes.Length);
                 pos += rBytes.Length + 1;
@@ -1207,14 +1211,15 @@ namespace App.Messaging {
                     return false;
                 }
             } else {
-                rBytes = new byte[hash.Length];
-                Clock.y(signature, 0, rBytes, 0, hash.Length);
-                int sLength = signature.Length - hash.Length;
+                int half = GetCoordinateSize(curveIndex);
+                rBytes = new byte[half];
+                Clock.y(signature, 0, rBytes, 0, half);
+                int sLength = signature.Length - half;
                 if (sLength <= 0) {
                     return false;
                 }
                 sBytes = new byte[sLength];
-                Clock.y(signature, hash.Length, sBytes, 0, signature.Length - hash.Length);
+                Clock.y(signature, half, sBytes, 0, signature.Length - half);
             }
             orderBytes = curve.E;
             primeBytes = curve.hye;
@@ -1263,7 +1268,7 @@ namespace App.Messaging {
             LargeInteger2.FromBytes(hash, 0, hash.Length, digest);
             LargeInteger2.FromBytes(rBytes, 0, rBytes.Length, r);
             LargeInteger2.FromBytes(sBytes, 0, sBytes.Length, s);
-            if (!isDer) {
+            if (!isDer && (hash.Length << 3) <= LargeInteger2.BitLength(order)) {
                 if (LargeInteger2.IsGreater(order, digest)) {
                     LargeInteger2.Remainder(digest, order, ref temp);
                     LargeInteger2.CopyFrom(ref digest, temp);
@@ -1313,6 +1318,8 @@ namespace App.Messaging {
                 if ((hashId >= HmacSha1Id) && (hashId <= HmacMd5Id)) {
                     ((KeyedHashBase)digest).Capacity = hmacKey;
                 }
+                if (secretPrepend == null) secretPrepend = EmptyBytes;
+                if (secretAppend == null) secretAppend = EmptyBytes;
                 digest.Transform(secretPrepend, 0, secretPrepend.Length, secretPrepend, 0);
                 digest.Transform(secret, 0, secret.Length, secret, 0);
                 digest.ProcessBlock(secretAppend, 0, secretAppend.Length);
@@ -1840,7 +1847,7 @@ namespace App.Messaging {
                 digest.ProcessBlock(otherInfo, 0, otherInfo.Length);
                 byte[] block = CryptoHelper.s(digest);
                 if (counter == lastCounter) {
-                    Clock.y(block, 0, output, position, length % hashLength);
+                    Clock.y(block, 0, output, position, length - position);
                 } else {
                     Clock.y(block, 0, output, position, hashLength);
                 }
