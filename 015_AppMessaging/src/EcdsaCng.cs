@@ -475,6 +475,8 @@ namespace App.Messaging {
                 privateKey = new byte[parameters.I.Length];
                 Clock.y(parameters.I, 0, privateKey, 0, privateKey.Length);
                 // private key.
+            } else {
+                privateKey = null;
             }
             curveIndex = parameters.A;
             curve = parameters.p;

@@ -556,6 +556,10 @@ namespace App.Messaging
 				privateKey = new byte[parameters.b.Length];
 				System.Array.Copy(parameters.b, 0, privateKey, 0, privateKey.Length);
 			}
+			else
+			{
+				privateKey = null;
+			}
 			curveId = parameters.o;
 			curveParams = parameters.avx;
 		}
@@ -643,6 +647,10 @@ namespace App.Messaging
 
 		public bool VerifyData(byte[] data, byte[] signature, HashAlgorithmBase hash)
 		{
+			if(this.IsEdDsaCurve())
+			{
+				return this.VerifyEdDsaMessage(data, signature);
+			}
 			return VerifyHash(hash.ComputeHash(data), signature);
 		}
 
@@ -1011,9 +1019,9 @@ namespace App.Messaging
 			}
 			finally
 			{
-				this.FreeHandle(ref algorithmIdPointer);
-				this.FreeHandle(ref partyUPointer);
-				this.FreeHandle(ref partyVPointer);
+				Marshal.FreeHGlobal(algorithmIdPointer);
+				Marshal.FreeHGlobal(partyUPointer);
+				Marshal.FreeHGlobal(partyVPointer);
 				if(suppPubPointer != System.IntPtr.Zero)
 				{
 					Marshal.FreeHGlobal(suppPubPointer);
@@ -1677,6 +1685,8 @@ namespace App.Messaging
 				{
 					((SecretKey)(object)hash).h = hmacKey;
 				}
+				labelOrPrepend = labelOrPrepend ?? EmptyBytes;
+				seedOrAppend = seedOrAppend ?? EmptyBytes;
 				hash.Transform(labelOrPrepend, 0, labelOrPrepend.Length, labelOrPrepend, 0);
 				hash.Transform(secret, 0, secret.Length, secret, 0);
 				hash.Process(seedOrAppend, 0, seedOrAppend.Length);
