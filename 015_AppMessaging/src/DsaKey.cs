@@ -352,13 +352,27 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// A memberwise clone shares the same buffer objects, so a setter called on the clone also
-		/// changes the original.
+		/// Each buffer is copied, so a setter called on the clone leaves the original unchanged.
 		/// </summary>
 		public override object Clone()
 		{
-			return MemberwiseClone();
+			DsaKey copy = (DsaKey)MemberwiseClone();
+			copy.prime = CopyBuffer(prime);
+			copy.subprime = CopyBuffer(subprime);
+			copy.generator = CopyBuffer(generator);
+			copy.publicKey = CopyBuffer(publicKey);
+			copy.privateKey = CopyBuffer(privateKey);
+			copy.publicKeyText = CopyBuffer(publicKeyText);
+			copy.privateKeyText = CopyBuffer(privateKeyText);
+			return copy;
 		 }
+
+		private static ByteBuffer2 CopyBuffer(ByteBuffer2 source)
+		{
+			ByteBuffer2 result = new ByteBuffer2();
+			result.p(source.F(), source.w());
+			return result;
+		}
 
 		private byte[] GetKeyValue(ByteBuffer2 src)
 		{

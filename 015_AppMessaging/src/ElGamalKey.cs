@@ -198,8 +198,22 @@ namespace App.Messaging
 
         public override object Clone()
         {
-            // This is a shallow copy, so the clone shares its buffers with the original.
-            return this.MemberwiseClone();
+            // Each buffer is copied, so the clone shares no buffers with the original.
+            ElGamalKey copy = (ElGamalKey)this.MemberwiseClone();
+            copy.modulus = CopyBuffer(this.modulus);
+            copy.generator = CopyBuffer(this.generator);
+            copy.publicValue = CopyBuffer(this.publicValue);
+            copy.privateValue = CopyBuffer(this.privateValue);
+            copy.publicPem = CopyBuffer(this.publicPem);
+            copy.privatePem = CopyBuffer(this.privatePem);
+            return copy;
+        }
+
+        private static ByteBuffer2 CopyBuffer(ByteBuffer2 source)
+        {
+            ByteBuffer2 result = new ByteBuffer2();
+            result.p(source.F(), source.w());
+            return result;
         }
 
         //Private and Protected methods

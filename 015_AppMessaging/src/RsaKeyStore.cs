@@ -364,9 +364,24 @@ public static RSAParameters DecodeParameters(string key) {
 return (RSAParameters)KeyCodec.N(new CertificateHolder(7, key, "", "*"));
 }
 public override object Clone() {
-// Shallow copy: the clone shares the same buffer objects, so changing a part through either
-// instance affects both.
-return MemberwiseClone();
+// Each buffer is copied, so changing a part through either instance leaves the other unchanged.
+RsaKeyStore copy = (RsaKeyStore)MemberwiseClone();
+copy.exponent = CopyBuffer(exponent);
+copy.modulus = CopyBuffer(modulus);
+copy.primeP = CopyBuffer(primeP);
+copy.primeQ = CopyBuffer(primeQ);
+copy.exponentP = CopyBuffer(exponentP);
+copy.exponentQ = CopyBuffer(exponentQ);
+copy.coefficient = CopyBuffer(coefficient);
+copy.privateExponent = CopyBuffer(privateExponent);
+copy.publicKeyText = CopyBuffer(publicKeyText);
+copy.privateKeyText = CopyBuffer(privateKeyText);
+return copy;
+}
+private static ByteBuffer2 CopyBuffer(ByteBuffer2 source) {
+ByteBuffer2 result = new ByteBuffer2();
+result.p(source.F(), source.w());
+return result;
 }
 }
 }
