@@ -302,11 +302,11 @@ namespace App.Messaging
         {
             int keyLength = 0;
 
-            if (XmlAlgorithmMapper.MatchesPattern(algorithm, XmlAlgorithmMapper.TripleDesName) || XmlAlgorithmMapper.MatchesPattern(algorithm, XmlAlgorithmMapper.Aes128Name))
+            if (XmlAlgorithmMapper.MatchesPattern(algorithm, XmlAlgorithmMapper.Aes128Name))
                 keyLength = 128;
             else if (XmlAlgorithmMapper.MatchesPattern(algorithm, DesName))
                 keyLength = 64;
-            else if (XmlAlgorithmMapper.MatchesPattern(algorithm, XmlAlgorithmMapper.Aes192Name))
+            else if (XmlAlgorithmMapper.MatchesPattern(algorithm, XmlAlgorithmMapper.TripleDesName) || XmlAlgorithmMapper.MatchesPattern(algorithm, XmlAlgorithmMapper.Aes192Name))
                 keyLength = 192;
             else
                 keyLength = 256;
