@@ -39,11 +39,13 @@ namespace App.Messaging
             Base64Decoder decoder = null;
             bool detectEncoding = true;
             int read = 0;
-            byte[] buffer = new byte[4096];
+            byte[] readBuffer = new byte[4096];
+            byte[] buffer = readBuffer;
             try
             {
-                while ((read = input.lK(buffer)) > 0)
+                while ((read = input.lK(readBuffer)) > 0)
                 {
+                    buffer = readBuffer;
                     if (sniffing)
                     {
                         sniffBuffer.AppendRange(buffer, 0, read);
@@ -85,6 +87,7 @@ namespace App.Messaging
                                 throw new CodedException(10000,
                                     "Invalid PEM data.");
                             }
+                            read = 0;
                         }
                         else
                         {
