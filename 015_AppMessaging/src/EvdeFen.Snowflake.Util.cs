@@ -195,10 +195,10 @@ internal sealed class SqlStatementHelper {
             // Key columns form the ON clause; the non-key conditions are used only when no column
             // is flagged as a key.
             if (column.GetIsKey()) {
-                // A comma goes before every entry except the first, once the builder already holds
+                // An AND goes before every entry except the first, once the builder already holds
                 // text.
                 if (keyConditions.I > 0) {
-                    keyConditions.RCa(", ");
+                    keyConditions.RCa(" AND ");
                 }
 
                 keyConditions.RCa(targetAlias).RCa(".").RCa(targetColumn);
@@ -206,7 +206,7 @@ internal sealed class SqlStatementHelper {
                 keyConditions.RCa(sourceAlias).RCa(".").RCa(sourceColumn);
             } else {
                 if (otherConditions.I > 0) {
-                    otherConditions.RCa(", ");
+                    otherConditions.RCa(" AND ");
                 }
 
                 otherConditions.RCa(targetAlias).RCa(".").RCa(targetColumn);
