@@ -318,28 +318,32 @@ using EvdeFen.Sql;
 				SqlFormulaColumn aggregate = (SqlFormulaColumn) column;
 				if (1 == aggregate.GetParameters().Size() && aggregate.GetParameters().Get(0) is SqlFormulaColumn) {
 					SqlFormulaColumn negate = (SqlFormulaColumn) aggregate.GetParameters().Get(0);
-					if (StringUtil.oc("NEGATE", negate.GetColumnName())) {
+					if (StringUtil.oc("NEGATE", negate.GetColumnName()) && (StringUtil.oc("MIN", aggregate.GetColumnName()) || StringUtil.oc("MAX", aggregate.GetColumnName()) || StringUtil.oc("SUM", aggregate.GetColumnName()) || StringUtil.oc("AVG", aggregate.GetColumnName()))) {
 						SqlExpression operand = negate.GetParameters().Get(0);
+						string alias = aggregate.GetAlias();
 						// MIN(-x) equals -MAX(x), and MAX(-x) equals -MIN(x). Other aggregates
 						// such as SUM(-x) become -SUM(x) with the same function.
 						if (StringUtil.oc("MIN", aggregate.GetColumnName())) {
 							// The new aggregate takes the same parameter collection, so the Set on
 							// the next line also changes the original aggregate's parameters.
-							aggregate = new SqlFormulaColumn("MAX", aggregate.GetAlias(), aggregate.GetParameters());
+							aggregate = new SqlFormulaColumn("MAX", aggregate.GetParameters(), aggregate.GetOverClause());
 							aggregate.GetParameters().Set(0, operand);
 						} else if (StringUtil.oc("MAX", aggregate.GetColumnName())) {
-							aggregate = new SqlFormulaColumn("MIN", aggregate.GetAlias(), aggregate.GetParameters());
+							aggregate = new SqlFormulaColumn("MIN", aggregate.GetParameters(), aggregate.GetOverClause());
 							aggregate.GetParameters().Set(0, operand);
 						} else {
+							SqlFormulaColumn unaliased = new SqlFormulaColumn(aggregate.GetColumnName(), aggregate.GetParameters(), aggregate.GetOverClause());
+							unaliased.SetDistinct(aggregate.IsDistinct());
+							aggregate = unaliased;
 							aggregate.GetParameters().Set(0, operand);
 						}
 						// The negate's parameter list is reused. Its single slot now holds the
 						// aggregate, and the alias moves onto the outer NEGATE.
 						negate.GetParameters().Set(0, aggregate);
-						negate = new SqlFormulaColumn("NEGATE", aggregate.GetAlias(), negate.GetParameters());
+						negate = new SqlFormulaColumn("NEGATE", alias, negate.GetParameters());
 						return negate;
 					}
-					// For a single-formula argument that is not NEGATE, the base visit still runs.
+					// For a single-formula argument not rewritten above, the base visit still runs.
 					// Other aggregates are not visited further.
 					return base.Visit(column);
 				}
@@ -399,11 +403,11 @@ using EvdeFen.Sql;
 			}
 			SqlGeneralColumn general = (SqlGeneralColumn) column;
 			SqlGeneralColumn selected = (SqlGeneralColumn) column;
-			// Looks for a select column whose alias matches this column's alias. Formula columns
+			// Looks for a select column whose alias matches this column's alias. Non-general columns
 			// are skipped because they cannot be cast to SqlGeneralColumn. If none matches, the
 			// column itself is used.
 			foreach (SqlColumn candidate in this.selectColumns) {
-				if (candidate is SqlFormulaColumn) {
+				if (!(candidate is SqlGeneralColumn)) {
 					continue;
 				}
 				if (!StringUtil.oc(candidate.GetAlias(), column.GetAlias())) {
@@ -430,10 +434,14 @@ using EvdeFen.Sql;
 						} else if (_clause == SqlModifier.CLAUSE_TYPE.CRITERIA || _clause == SqlModifier.CLAUSE_TYPE.HAVING) {
 							column = new SqlGeneralColumn(source.GetTable(), source.GetColumnName());
 						} else {
-							// Outside the column list, WHERE and HAVING, the column is reduced to
-							// its alias alone, for example a GROUP BY item that names the select
+							// Outside the column list, WHERE and HAVING, an aliased column is reduced
+							// to its alias alone, for example a GROUP BY item that names the select
 							// alias.
-							column = new SqlGeneralColumn(general.GetAlias());
+							if (general.HasAlias()) {
+								column = new SqlGeneralColumn(general.GetAlias());
+							} else {
+								column = new SqlGeneralColumn(source.GetTable(), source.GetColumnName());
+							}
 						}
 					}
 				}
