@@ -181,8 +181,8 @@ namespace App.Messaging {
                 statement = new ProcedureStatement();
                 // Text in the form {call ...} has its braces removed and is then parsed. Any other
                 // text is kept as a raw stored-procedure name.
-                if ((commandText == null ? false : commandText.Length > 2) && commandText.Trim().StartsWith("{") && commandText.EndsWith("}")) {
-                    parser = SqlParser.Parse(StringHelper.r(commandText, 1, commandText.Length - 1).Trim(),dialect);
+                if ((commandText == null ? false : commandText.Trim().Length > 2) && commandText.Trim().StartsWith("{") && commandText.Trim().EndsWith("}")) {
+                    parser = SqlParser.Parse(StringHelper.r(commandText.Trim(), 1, commandText.Trim().Length - 1).Trim(),dialect);
                 }
                 else
                 {

@@ -47,9 +47,9 @@ namespace MelmeTro.core
 				statement = new StoredProcedureStatement();
 				// Text in the form {call ...} has its braces removed and is then parsed. Any other
 				// text is kept as a raw stored-procedure name.
-				if (sql != null && sql.Length > 2 && sql.Trim().StartsWith("{") && sql.EndsWith("}"))
+				if (sql != null && sql.Trim().Length > 2 && sql.Trim().StartsWith("{") && sql.Trim().EndsWith("}"))
 				{
-					parser = SqlParser.Parse(sql.Substring(1, sql.Length - 2).Trim(), dialect);
+					parser = SqlParser.Parse(sql.Trim().Substring(1, sql.Trim().Length - 2).Trim(), dialect);
 				}
 				else
 				{
