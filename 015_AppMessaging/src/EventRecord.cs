@@ -94,7 +94,7 @@ namespace App.Messaging
 
 		public void SetEventType(int value)
 		{
-			if (value < 0 || value >= 5)
+			if (value < 0 || value > EventOnlyPublish)
 			{
 				throw new CodedException(222, "Invalid EventType enumeration.");
 			}
