@@ -39,6 +39,10 @@ namespace App.Messaging
             if (sqlParser == null)
             {
                 sqlParser = (EvdeFen.Sql.SqlParser)ccVar.GetContextAttribute(QueryKey);
+                if (sqlParser == null)
+                {
+                    return;
+                }
                 parameterCollection = (EvdeFen.Sql.QueryParameterCollection)ccVar.GetContextAttribute("parameters");
                 string queryId = (string)ccVar.GetContextAttribute("queryid");
                 sQLQuery = new EvdeFen.Sql.SQLQuery(sqlParser, (sqlParser.GetStatement() == null) ? 4 : 1, queryId);
