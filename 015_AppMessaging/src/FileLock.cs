@@ -48,7 +48,7 @@ namespace App.Messaging
                     lockCount++;
                     return;
                 }
-                // Retries every 20 milliseconds until the timeout; the in-process lock stays held
+                // Retries every 20 milliseconds until the timeout; the in-process lock is released
                 // if this then throws.
                 long endTime = Clock.j() + (long)timeout;
                 while (endTime > Clock.j())
@@ -66,13 +66,14 @@ namespace App.Messaging
                         break;
                     }
                 }
+                if (lockFileStream == null)
+                {
+                    rwLock.ReleaseReaderLock();
+                    throw new MirorelException("ProcessReaderWriterLock", "This operation returned because the timeout period expired.");
+                }
+                // Counts the first reader after the file handle has been opened.
+                lockCount++;
             }
-            if (lockFileStream == null)
-            {
-                throw new MirorelException("ProcessReaderWriterLock", "This operation returned because the timeout period expired.");
-            }
-            // Counts the first reader after the file handle has been opened.
-            lockCount++;
         }
 
         public void ReleaseReader()
@@ -122,6 +123,7 @@ namespace App.Messaging
             }
             if (lockFileStream == null)
             {
+                rwLock.ReleaseWriterLock();
                 throw new MirorelException("ProcessReaderWriterLock", "This operation returned because the timeout period expired.");
             }
         }
