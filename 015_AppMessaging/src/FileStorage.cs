@@ -121,6 +121,10 @@ namespace App.Messaging {
 
                 DataRow2 record = entries.Get(key);
 
+                if (record == null) {
+					continue;
+				}
+
                 foreach (string name in record.GetNames()) {
 					string value = record.GetValue(name);
 
