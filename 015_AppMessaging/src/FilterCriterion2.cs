@@ -54,8 +54,8 @@ namespace App.Messaging
 				if (r == null) {
 					r = "";
 				}
-				string val = CsvOperations.ReplaceText(value, WildcardAny, AnyCharsPattern);
-				val = CsvOperations.ReplaceText(val, WildcardSingle, AnyCharPattern);
+				string val = CsvOperations.ReplaceText(Regex.Escape(value), WildcardAny, AnyCharsPattern);
+				val = CsvOperations.ReplaceText(val, Regex.Escape(WildcardSingle), AnyCharPattern);
 				Regex patt = new Regex(RegexStart + val + RegexEnd, RegexOptions.Multiline);
 				return patt.Match(r).Success;
 			} else {
