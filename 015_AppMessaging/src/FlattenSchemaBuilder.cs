@@ -194,9 +194,9 @@ namespace App.Messaging
             }
             try
             {
-                if (StringUtil.yt(flattenArrayOption, -1) == -1)
+                if (StringUtil.yt(flattenArrayOption, -1) != -1)
                 {
-                    return null;
+                    return o;
                 }
             }
             catch (Exception)
@@ -204,7 +204,11 @@ namespace App.Messaging
             }
             try
             {
-                if (!StringUtil.yG(flattenArrayOption, false))
+                if (StringUtil.yG(flattenArrayOption, false))
+                {
+                    return o;
+                }
+                if (!StringUtil.yG(flattenArrayOption, true))
                 {
                     return null;
                 }
