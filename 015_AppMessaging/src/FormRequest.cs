@@ -142,8 +142,13 @@ namespace App.Messaging
           Perform(2);
           return;
         case 2:
-          SetUrl(this.GetUrl() + "?" + BuildQueryString());
-          Perform(1);
+          string baseUrl = this.GetUrl();
+          SetUrl(baseUrl + (baseUrl != null && baseUrl.IndexOf('?') >= 0 ? "&" : "?") + BuildQueryString());
+          try {
+            Perform(1);
+          } finally {
+            SetUrl(baseUrl);
+          }
           return;
         }
       } finally {
