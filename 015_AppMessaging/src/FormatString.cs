@@ -159,6 +159,7 @@ namespace App.Messaging {
                                 }
                                 string attrName = buffer.ToString().Trim();
                                 node.nameTemplate = new FormatString(attrName, element, false);
+                                node.evaluators.Append(new ValueFormatter(element, text));
                                 buffer.SetLength(0);
                                 state = StateFormatter;
                                 continue;
