@@ -9,11 +9,13 @@ namespace App.Messaging
     internal class FormatterRegistry
     {
         private static KeyValueMap<String, System.Type> formatterTypes;
+        private static readonly object formatterTypesLock = new object();
 
         public static System.Type ResolveFormatterType(String className)
         {
-            // The table is built lazily on first call. The null check and fill are not
-            // synchronized, so concurrent first calls may each build it.
+            // The table is built lazily on first call. The null check and fill are
+            // synchronized, so only one caller builds it and others wait until it is complete.
+            lock (formatterTypesLock)
             if (formatterTypes == null)
             {
                 formatterTypes = new KeyValueMap<String, System.Type>();

@@ -14,13 +14,16 @@ namespace App.Messaging
 		// Cache for the formatters
         
 		private static KeyValueMap<string, Type> formatters;
+		private static readonly object formattersLock = new object();
 
 
 		// Retrieves the formatter type registered under 'name'
 		public static Type GetFormatterType(string name)
 		{
-			// The table is built on the first call rather than up front. Every later call skips
-			// this block and only reads from the map.
+			// The table is built on the first call rather than up front, under a lock so that no
+			// caller sees it partly filled. Every later call skips this block and only reads from
+			// the map.
+			lock (formattersLock)
 			if (formatters == null)
 			{
 				// Every key has the form MELMETRO.FORMATTERS.<NAME> in upper case. A caller must
