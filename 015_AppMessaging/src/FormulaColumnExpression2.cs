@@ -79,33 +79,32 @@ namespace App.Messaging {
         
         public override void Resolve(QueryContext2 ctx)
         {
-            // The array holds one slot per child, but it is filled once per path element, so a
-            // child whose path has more than one element would overflow it.
+            // One argument per child, in the same positions as the row values that EvaluateValue
+            // and GetRowValue pass. A child whose path has more than one element is described by
+            // the child node itself.
             EvdeFen.Sql.IFunctionArg[] args = new EvdeFen.Sql.IFunctionArg[this.GetChildren().E()];
             int cnt = 0;
             using (ItemEnumerator2<ExpressionBase> iterator11 = this.GetChildren().N()) {
                 while (iterator11.MoveNext()) {
                     ExpressionBase condition = iterator11.s;
                     condition.Resolve(ctx);
-                    int cnt2 = 0;
-                    foreach (ExpressionNode part in condition.GetPath()) {
-                        EvdeFen.Sql.ColumnInfo columnInfo = null;
-                        EvdeFen.Sql.SqlValue value = null;
-                        if ((part is ColumnNode)) {
-                            EvdeFen.Sql.SqlExpression expr = ((ColumnNode)(part)).GetValueExpression();
-                            if (((expr != null) 
-                                        && expr.IsEvaluatable())) {
-                                value = expr.Evaluate();
-                            }
+                    ExpressionNode[] path = condition.GetPath();
+                    ExpressionNode part = path.Length == 1 ? path[0] : (ExpressionNode)condition;
+                    EvdeFen.Sql.ColumnInfo columnInfo = null;
+                    EvdeFen.Sql.SqlValue value = null;
+                    if ((part is ColumnNode)) {
+                        EvdeFen.Sql.SqlExpression expr = ((ColumnNode)(part)).GetValueExpression();
+                        if (((expr != null) 
+                                    && expr.IsEvaluatable())) {
+                            value = expr.Evaluate();
                         }
-                        // A part that can be evaluated now is passed as its value; otherwise only
-                        // its column metadata is passed.
-                        if ((value == null)) {
-                            columnInfo = part.GetColumnInfo(-1, cnt2);
-                        }
-                        cnt2 = (cnt2 + 1);
-                        args[cnt++] = new FunctionArgument(columnInfo, value);
                     }
+                    // A part that can be evaluated now is passed as its value; otherwise only
+                    // its column metadata is passed.
+                    if ((value == null)) {
+                        columnInfo = part.GetColumnInfo(-1, path.Length == 1 ? 0 : -1);
+                    }
+                    args[cnt++] = new FunctionArgument(columnInfo, value);
                 }
             }
             EvdeFen.Sql.IFunctionArg resultArg = this.function.Prepare(args);
