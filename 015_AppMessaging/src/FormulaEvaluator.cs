@@ -371,8 +371,8 @@ namespace App.Messaging
 
                         right = operation.GetRight();
 
-                        // The right operand is always wrapped as a string whatever its runtime
-                        // type, unlike the left operand, which keeps its type.
+                        // The right operand is wrapped the same way as the left operand, so it
+                        // keeps its type.
                         if (right is SqlColumn || right is SqlOperationExpression)
                         {
                               object rightValue = EvaluateExpression(operation.GetRight(), evaluator, source, columns);
@@ -381,9 +381,17 @@ namespace App.Messaging
                               {
                                     right = new SqlValueExpression(SqlValue.GetNullValueInstance());
                               }
-                              else
+                              else if (rightValue is string)
                               {
                                     right = new SqlValueExpression(SqlValueType.STRING, rightValue.ToString());
+                              }
+                              else if (rightValue is bool)
+                              {
+                                    right = new SqlValueExpression(SqlValueType.BOOLEAN, rightValue.ToString());
+                              }
+                              else
+                              {
+                                    right = new SqlValueExpression(SqlValueType.NUMBER, rightValue.ToString());
                               }
                         }
 
