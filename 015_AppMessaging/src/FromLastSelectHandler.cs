@@ -28,7 +28,7 @@ namespace App.Messaging {
 				{
 					DataRow2 firstRow = (DataRow2)lastRows.GetAt(0);
 
-					if (tableColumns != null && Query.GetSelect().GetColumns().Size() > 0)
+					if (tableColumns != null)
 					{
 						foreach (EvdeFen.Sql.SqlColumn column in Query.GetSelect().GetColumns())
 						{
@@ -39,9 +39,15 @@ namespace App.Messaging {
 							}
 						}
 						
+						EvdeFen.Sql.SqlParser keyQuery = null;
 						if (this.requeryByKeys)
 						{
-							var keyQuery = BuildKeyQuery(tableName, tableColumns, firstRow);
+							keyQuery = BuildKeyQuery(tableName, tableColumns, firstRow);
+							this.requeryByKeys = keyQuery != null;
+						}
+
+						if (this.requeryByKeys)
+						{
 							select.SetFromLast(false);
 
 							EvdeFen.Sql.SqlBuilder builder = EvdeFen.Sql.SqlBuilder.CreateBuilder();
@@ -130,6 +136,9 @@ namespace App.Messaging {
 					first = false;
 				}
 			}
+
+			if (first)
+				return null;
 
 			return EvdeFen.Sql.SqlParser.Parse(sql.ToString());
 		}
