@@ -477,8 +477,8 @@ namespace App.Messaging {
             int[] result = new int[count];
             Clock.y(ids, 0, result, 0, count);
             subId = result[1];
-            result[FormPrimitive] = subId / 40;
-            result[1] = subId % 40;
+            result[FormPrimitive] = subId < 80 ? subId / 40 : 2;
+            result[1] = subId < 80 ? subId % 40 : subId - 80;
 
             return result;
         }

@@ -704,8 +704,8 @@ internal sealed class Asn1Writer
 		ArrayUtil.u(temp, 0, octets, 0, count);
 		// Example: a first octet of 43 (0x2B) gives arcs 1 and 3.
 		cur = octets[1];
-		octets[0] = cur / 40;
-		octets[1] = cur % 40;
+		octets[0] = cur < 80 ? cur / 40 : 2;
+		octets[1] = cur < 80 ? cur % 40 : cur - 80;
 		return octets;
 	}
 

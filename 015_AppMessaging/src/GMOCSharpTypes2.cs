@@ -68,8 +68,8 @@ namespace App.Messaging
 			// stored at index 1 so index 0 stays free to receive the split. Example: 42 becomes
 			// 1.2.
 			int num6 = array2[1];
-			array2[0] = num6 / 40;
-			array2[1] = num6 % 40;
+			array2[0] = num6 < 80 ? num6 / 40 : 2;
+			array2[1] = num6 < 80 ? num6 % 40 : num6 - 80;
 			return array2;
 		}
 

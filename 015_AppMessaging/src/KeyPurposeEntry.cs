@@ -56,7 +56,7 @@ namespace App.Messaging
 			}
 			int[] result = new int[count];
 			Clock.y(arcs, 0, result, 0, count);
-			arc=result[1]; result[0]=arc/40; result[1]=arc%40;
+			arc=result[1]; result[0]=arc<80 ? arc/40 : 2; result[1]=arc<80 ? arc%40 : arc-80;
 			return result;
 		}
 		

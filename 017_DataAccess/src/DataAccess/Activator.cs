@@ -65,10 +65,10 @@ namespace DataAccess
             int[] result = new int[count];
             TimeHelper.CopyBlock(components, 0, result, 0, count);
             // The first encoded component packs the first two arcs as first*40 + second; for
-            // example 84 becomes 2 and 4. Values of 80 or more yield a leading arc above 2.
+            // example 84 becomes 2 and 4. Values of 80 or more all go to leading arc 2.
             int first = result[1];
-            result[0] = first / 40;
-            result[1] = first % 40;
+            result[0] = first < 80 ? first / 40 : 2;
+            result[1] = first < 80 ? first % 40 : first - 80;
             return result;
         }
 
