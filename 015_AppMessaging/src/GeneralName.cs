@@ -59,8 +59,7 @@ namespace App.Messaging
             AsnElement k = null;
             int l = (y(e, i) & 0x0F);
             TagNumber = l;
-            // Kinds other than 0, 1, 2, 6 and 7 leave k null, and the call just after the switch
-            // then throws.
+            // Kinds other than 0, 1, 2, 6 and 7 are read as raw content.
             switch (l)
             {
                 case 0:
@@ -76,6 +75,9 @@ namespace App.Messaging
                     k = new OctetStringElement();
                     break;
                 case 7:
+                    k = new NullElement();
+                    break;
+                default:
                     k = new NullElement();
                     break;
             }
