@@ -64,6 +64,10 @@ namespace App.Messaging {
 		
 		// constructor that sets the hash algorithm to use
         public HashEngine(string algorithm){
+			// do not allow weak MD algorithms if the module is in FIPS compliant mode
+			if ((AuthenticatorSettings.FipsMode) && (algorithm != null) && (algorithm.ToUpper().StartsWith("MD"))){
+                throw new CryptoException(("Hash algorithm \"" + algorithm.ToUpper() + "\" is not supported in FIPS compliance mode."));
+			}
             this.Engine = CryptographyHelper.CreateHashAlgorithm(algorithm);
 			this.Reset();
         }
@@ -88,7 +92,7 @@ namespace App.Messaging {
         }
         public void Update(byte[] data, int offset, int count){
             try {
-                this.Engine.Transform(data,offset,count,data,0);
+                this.Engine.Transform(data,offset,count,data,offset);
             }
             catch (CryptoException ex){
                 throw new CodedException(ex);
