@@ -102,7 +102,7 @@ namespace DataAccess
 			// and block[15] takes the bits shifted out plus the carries in state.rounds times 8.
 			// For example, 100 bytes gives block[14] = 800 and block[15] = 0.
 			block[14] = (uint)((int)count << 3);
-			block[15] = (uint)((int)count >> 29 | state.rounds << 3);
+			block[15] = (uint)((uint)count >> 29 | (uint)state.rounds << 3);
 			Compress(block);
 			// HashSizeValue is 160, so the digest is 20 bytes: five words, each written least
 			// significant byte first.
