@@ -158,10 +158,13 @@ internal sealed class HeaderParser
                 }
                 String value = StringUtil2.SubstringFrom(line, colon).Trim();
                 // A line that starts with a colon appends its value to the previous header; as the
-                // first line this would cast a missing element.
+                // first line it is skipped.
                 if (name.Length == 0)
                 {
-                    ((CertificateEntry2) headers.LastElement()).AppendValue(value);
+                    if (headers.Size() > 0)
+                    {
+                        ((CertificateEntry2) headers.LastElement()).AppendValue(value);
+                    }
                 }
                 else
                 {

@@ -174,13 +174,13 @@ namespace DataAccess
                         index++;
                     }
                     string value = MelmeTro.core.j2cs.Converter.GetSubstring(line, index).Trim();
-                    // An empty name adds the value to the previous entry, which assumes an entry
-                    // was already added.
+                    // An empty name adds the value to the previous entry; with no entry yet the
+                    // line is skipped.
                     if (name.Length != 0)
                     {
                         headers.AddElement(new KeyValueEntry(name, value));
                     }
-                    else
+                    else if (headers.Size() > 0)
                     {
                         ((KeyValueEntry) headers.LastElement()).AppendValue(value);
                     }
