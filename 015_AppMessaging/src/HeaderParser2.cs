@@ -186,9 +186,9 @@ namespace App.Messaging
 						string value = StringHelper.i(h, idx).Trim();
 
 						// An empty name, as in ":value", passes the value to the last header
-						// already in the list; with an empty list that call has nothing to work
-						// on.
-						if (name.Length == 0)
+						// already in the list; with an empty list it is kept as a header with
+						// an empty name.
+						if (name.Length == 0 && targetVector.v() > 0)
 						{
 							((HeaderEntry2) targetVector.B()).j(value);
 						}
