@@ -349,6 +349,12 @@ namespace App.Messaging
 					table.Add(name, value);
 
 				}
+				else if ((first & 0xE0) == 0x20)
+				{
+					//Dynamic Table Size Update, refer rfc7541 6.3.
+					DecodeInteger(reader, 5);
+					continue;
+				}
 				else if ((first & 0x10) == 0x10)
 				{
 
