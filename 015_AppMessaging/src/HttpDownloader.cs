@@ -877,7 +877,7 @@ namespace App.Messaging {
                         request.Headers.Referrer = new Uri(header.GetValue());
                         continue;
                     case "User-Agent":
-                        request.Headers.Add(header.GetName(), DefaultUserAgent);
+                        request.Headers.Add(header.GetName(), header.GetValue());
                         continue;
                     case "Connection":
                     case "Host":
@@ -943,7 +943,9 @@ namespace App.Messaging {
                     if (contentType != null && contentType != "") {
                         content.Headers.Add("Content-Type", contentType);
                     }
-                    content.Headers.Add("Content-Length", contentLength.ToString());
+                    if (!useChunkedEncoding) {
+                        content.Headers.Add("Content-Length", contentLength.ToString());
+                    }
                     request.Content = content;
                 }
                 try {
@@ -991,7 +993,7 @@ namespace App.Messaging {
                                         bytesTransferred += read;
                                         if (outputMode == 1) {
                                             if (maxTransferredData > 0L) {
-                                                read = Math.Min(read, (int)(maxTransferredData - bytesTransferred));
+                                                read = (int)Math.Min((long)read, Math.Max(0L, maxTransferredData - (bytesTransferred - read)));
                                             }
                                             if (read > 0) {
                                                 transferredData.Append(buffer, 0, read);

@@ -1430,7 +1430,7 @@ namespace App.Messaging
                             request.Headers.Referrer = new System.Uri(field.y());
                             break;
                         case "User-Agent":
-                            request.Headers.Add(field.H(), DefaultUserAgent);
+                            request.Headers.Add(field.H(), field.y());
                             break;
                         case "Connection":
                         case "Host":
@@ -1516,7 +1516,10 @@ namespace App.Messaging
                     {
                         content.Headers.Add("Content-Type", contentType);
                     }
-                    content.Headers.Add("Content-Length", contentLength.ToString());
+                    if (!useChunked)
+                    {
+                        content.Headers.Add("Content-Length", contentLength.ToString());
+                    }
                     request.Content = content;
                 }
 
