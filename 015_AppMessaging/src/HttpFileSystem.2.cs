@@ -32,7 +32,7 @@ namespace App.Messaging
                 if (disposing && requestStream != null)
                 {
                     requestStream.Dispose();
-                    request.GetResponse();
+                    request.GetResponse().Close();
                     requestStream = null;
                 }
             }
