@@ -262,12 +262,19 @@ namespace App.Messaging {
 			this.requestBody = requestBody;
 
 			if (!StringUtil.jz(requestBody) && requestBody.StartsWith("file://")) {
+				FileContentStream fileStream = null;
 				try {
-					SetBodyBytes(StringUtil.y((ByteStream2)new FileContentStream(StringHelper.i(requestBody, "file://".Length))));
+					fileStream = new FileContentStream(StringHelper.i(requestBody, "file://".Length));
+					SetBodyBytes(StringUtil.y((ByteStream2)fileStream));
 				} catch (Exception e) {
 					throw new WrappedException2(e);
 				} finally {
 					this.requestBody = "";
+					try {
+						if (fileStream != null)
+							fileStream.YI();
+					} catch (Exception) {
+					}
 				}
 			}
 		}
@@ -386,7 +393,7 @@ namespace App.Messaging {
 
 			// Every configured option has already been passed through above; this adds a
 			// keep-alive setting when the platform client option is present.
-			if (Values.u().Contains("UsePlatformHTTPClient=true")) {
+			if (Values.u() != null && Values.u().Contains("UsePlatformHTTPClient=true")) {
 				http.Lp("KeepAlive=True");
 			}
 		}
@@ -910,10 +917,10 @@ namespace App.Messaging {
 						}
 
 						foreach (string lineValue in lineValues) {
-							if (lineValue.ToLower().StartsWith("nextdata=")) {
+							if (lineValue.Trim().ToLower().StartsWith("nextdata=")) {
 								// NextData holds a 1-based line number, so one is subtracted to
 								// get the index into lines.
-								i = StringUtil.jf(StringHelper.i(lineValue, 9)) - 1;
+								i = StringUtil.jf(StringHelper.i(lineValue.Trim(), 9)) - 1;
 								j++;
 								break;
 							}
@@ -1139,7 +1146,7 @@ namespace App.Messaging {
 
 					// A byte body is turned into text so the XML and URL comparisons below have a
 					// string to work on.
-					if (requestBody == null && requestBodyBytes != null) {
+					if (StringUtil.jz(requestBody) && requestBodyBytes != null) {
 						requestBody = StringUtil.vb(requestBodyBytes);
 					}
 
@@ -1589,7 +1596,7 @@ namespace App.Messaging {
 							pendingError = errorParser.GetStatusError(statusCode);
 						}
 					} catch (MirorelException e) {
-						if (!StringUtil.jz(config.gz())) {
+						if (!StringUtil.jz(config.gz()) && config.GetVerbosity() >= 3) {
 							AppendLog(responseLog, BuildExceptionLog(e));
 						}
 					}

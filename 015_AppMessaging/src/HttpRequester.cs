@@ -470,13 +470,21 @@ namespace App.Messaging {
 		{
 			this.postData = data;
 			if (!StringUtil.jz(data) && data.StartsWith("file://")) {
+				FileContentStream stream = null;
 				try {
-					this.SetPostDataBytes(StringUtil.y((ByteStream2)new FileContentStream(StringHelper.i(data, "file://".Length))));
+					stream = new FileContentStream(StringHelper.i(data, "file://".Length));
+					this.SetPostDataBytes(StringUtil.y((ByteStream2)stream));
 					return;
 				} catch (System.Exception ex) {
 					throw new WrappedException2(ex);
 				} finally {
 					this.postData = "";
+					try {
+						if (stream != null) {
+							stream.YI();
+						}
+					} catch (System.Exception) {
+					}
 				}
 			}
 		}
@@ -1776,8 +1784,8 @@ namespace App.Messaging {
 							break;
 						}
 						foreach (string part in parts) {
-							if (part.ToLower().StartsWith("nextdata=")) {
-								lineIndex = StringUtil.jf(StringHelper.i(part, 9)) - 1;
+							if (part.Trim().ToLower().StartsWith("nextdata=")) {
+								lineIndex = StringUtil.jf(StringHelper.i(part.Trim(), 9)) - 1;
 								jumps++;
 								break;
 							}
@@ -1993,7 +2001,7 @@ namespace App.Messaging {
 					if (StringUtil.jz(this.postData) && this.postDataBytes == null) {
 						throw new WrappedException2("Component failed to submit postdata when postdata was expected.");
 					}
-					if (this.postData == null && this.postDataBytes != null) {
+					if (StringUtil.jz(this.postData) && this.postDataBytes != null) {
 						this.postData = StringUtil.vb(this.postDataBytes);
 					}
 					if (requestType.ToLower().Equals("url")) {
