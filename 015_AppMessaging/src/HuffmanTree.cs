@@ -114,7 +114,7 @@ namespace App.Messaging
                 }
             }
             // Rejects length sets that leave gaps in the code space or oversubscribe it.
-            if ((code & 32767) != 0)
+            if ((code & 32767) != 0 || code > 65536)
             {
                 throw new MailException(101, "Code lengths don't add up ");
             }

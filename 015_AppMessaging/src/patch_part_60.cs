@@ -562,8 +562,9 @@ namespace App.Messaging {
             }
 
             // The left-aligned total must be a multiple of 1 << 15, so a set of lengths that
-            // leaves unused or overlapping code space in the lower bits is rejected.
-            if ((code & 32767) != 0) {
+            // leaves unused or overlapping code space in the lower bits is rejected, and so is a
+            // total past 1 << 16 (oversubscribed).
+            if ((code & 32767) != 0 || code > 65536) {
                 throw new CodedException(101, "Code lengths don't add up ");
             }
 
