@@ -356,7 +356,7 @@ public void MarkDone() {
 state = 3;
 }
 internal int ReadByte() {
-if(!this.IsInputConsumed()) {
+if(inputPos < inputEnd) {
 return inputArray[inputPos++] & 255;
 }
 return -1;

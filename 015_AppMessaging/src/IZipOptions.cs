@@ -116,7 +116,7 @@ namespace App.Messaging
 
 		internal int ReadInputByte()
 		{
-			if (!IsInputConsumed())
+			if (inputPos < inputEnd)
 			{
 				// Masking keeps bytes 0 to 255 apart from the -1 that means no input.
 				return inputBuffer[inputPos++] & 255;
