@@ -52,8 +52,15 @@ namespace App.Messaging {
 
             if (args[0].GetStaticBinding().GetValueType() == SqlValueType.NULL && args.Length > 1)
             {
-              // This reads the static binding of the second argument without a null check.
-              dataType = args[1].GetStaticBinding().GetDataType();
+              // Use the second argument's dynamic binding, else its static binding.
+              if (args[1].GetDynamicBinding() != null)
+              {
+                dataType = args[1].GetDynamicBinding().GetDataType();
+              }
+              else if (args[1].GetStaticBinding() != null)
+              {
+                dataType = args[1].GetStaticBinding().GetDataType();
+              }
             }
             else
             {
