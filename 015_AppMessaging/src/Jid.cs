@@ -133,10 +133,10 @@ namespace App.Messaging {
 		}
 		
 		/// <summary>
-		/// Hashing is by reference, so two equal addresses need not share a hash code.
+		/// Hashing is by the bare form ignoring case, so two equal addresses share a hash code.
 		/// </summary>
 		public override int GetHashCode(){
-			return base.GetHashCode();
+			return StringComparer.OrdinalIgnoreCase.GetHashCode(Bare);
 		} 
 	}
 }
