@@ -607,9 +607,8 @@ namespace App.Messaging {
                     entered = true;
                 }
                 this.table.AddColumnWithPrefix(path + "[nameElement]", (string)this.nameElementMap.c(path), name);
-                // This reads columnMap directly, so a name-element map without a column map relies
-                // on columnMap having been set.
-                if (this.columnMap.ContainsKey(path))
+                // The mapped value is added only when a column map has been set.
+                if (this.columnMap != null && this.columnMap.ContainsKey(path))
                 {
                     this.table.AddColumnWithPrefix(path, (string)this.columnMap.c(path), this.valueIsNull ? null : this.valueBuffer.ToString());
                 }
