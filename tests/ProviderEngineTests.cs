@@ -96,6 +96,10 @@ namespace Tests
 				// A query without a table is answered locally.
 				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT UPPER('abc') AS U", connection)).Rows);
 				Assert.Equal("ABC", row["U"]);
+				// JSON_COUNT with only the document counts its values; PATINDEX reads "." in the pattern as itself.
+				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT JSON_COUNT('[1,2,3]') AS J, PATINDEX('%a.b%', 'axb a.b') AS P", connection)).Rows);
+				Assert.Equal(3, System.Convert.ToInt32(row["J"]));
+				Assert.Equal(5, System.Convert.ToInt32(row["P"]));
 				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT SUM(GroupId * 2) AS S FROM Members", connection)).Rows);
 				Assert.Equal(8, System.Convert.ToInt32(row["S"]));
 
