@@ -30,6 +30,9 @@ namespace Tests
 				// ISNULL's second value comes in the first one's type.
 				DataRow row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT ISNULL(Birthday, '2000-05-05') AS B FROM Members WHERE MemberId = 'jiro'", connection)).Rows);
 				Assert.Equal(new System.DateTime(2000, 5, 5), row["B"]);
+				// ISNULL(NULL, column) takes the column's type from its dynamic binding.
+				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT ISNULL(NULL, MemberName) AS N FROM Members WHERE MemberId = 'jiro'", connection)).Rows);
+				Assert.Equal("Jiro Suzuki", row["N"]);
 			}
 		}
 
