@@ -30,6 +30,9 @@ namespace Tests
 				// ISNULL's second value comes in the first one's type.
 				DataRow row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT ISNULL(Birthday, '2000-05-05') AS B FROM Members WHERE MemberId = 'jiro'", connection)).Rows);
 				Assert.Equal(new System.DateTime(2000, 5, 5), row["B"]);
+				// ISNULL(NULL, column) takes the column's type from its dynamic binding.
+				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT ISNULL(NULL, MemberName) AS N FROM Members WHERE MemberId = 'jiro'", connection)).Rows);
+				Assert.Equal("Jiro Suzuki", row["N"]);
 			}
 		}
 
@@ -96,6 +99,10 @@ namespace Tests
 				// A query without a table is answered locally.
 				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT UPPER('abc') AS U", connection)).Rows);
 				Assert.Equal("ABC", row["U"]);
+				// JSON_COUNT with only the document counts its values; PATINDEX reads "." in the pattern as itself.
+				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT JSON_COUNT('[1,2,3]') AS J, PATINDEX('%a.b%', 'axb a.b') AS P", connection)).Rows);
+				Assert.Equal(3, System.Convert.ToInt32(row["J"]));
+				Assert.Equal(5, System.Convert.ToInt32(row["P"]));
 				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT SUM(GroupId * 2) AS S FROM Members", connection)).Rows);
 				Assert.Equal(8, System.Convert.ToInt32(row["S"]));
 

@@ -150,6 +150,9 @@ byte[] chunk;
 // Header bytes are fed to the header decoder until it reports complete; input that arrives while
 // the header is still incomplete is thrown away.
 if(!this.headerDecoder.IsComplete()) {
+if(pendingInput == null) {
+return;
+}
 int consumed = this.headerDecoder.Process(pendingInput, 0, pendingInput.Length);
 if(this.headerDecoder.IsComplete()) {
 // After the header, only the bytes past the consumed count go into the buffer the decoder reads.
@@ -353,7 +356,7 @@ public void MarkDone() {
 state = 3;
 }
 internal int ReadByte() {
-if(!this.IsInputConsumed()) {
+if(inputPos < inputEnd) {
 return inputArray[inputPos++] & 255;
 }
 return -1;
@@ -416,7 +419,9 @@ if(this.downstream != null) {
 try {
 this.downstream.Write(data, offset, count);
 }
-catch (System.Exception) { }
+catch (System.Exception) {
+throw;
+}
 }
 totalBytes += count;
 }
@@ -436,6 +441,7 @@ this.growThreshold = 33048;
 public void Clear() {
 readPos = 0;
 writePos = 0;
+this.bitBuf = 0;
 bitCount = 0;
 }
 public void Grow() {

@@ -243,7 +243,7 @@ namespace App.Messaging {
 
         internal Asn1Buffer ReadNestedOptional(int index) {
             SkipToElement(index);
-            if (Position >= Buffer.Length) {
+            if (Position >= Limit) {
                 return null;
             }
 
@@ -270,7 +270,7 @@ namespace App.Messaging {
 
             value = (PeekByte() & Asn1Buffer.LongFormFlag) != 0 ? AllBitsMask : FormPrimitive;
 
-            for (int read = 0; read < ContentLength; read++) {
+            for (int read = Math.Max(ContentLength - MaxLengthOctets, 0); read < ContentLength; read++) {
                 value = (value << BitsPerByte | ReadByte());
             }
 
@@ -477,8 +477,8 @@ namespace App.Messaging {
             int[] result = new int[count];
             Clock.y(ids, 0, result, 0, count);
             subId = result[1];
-            result[FormPrimitive] = subId / 40;
-            result[1] = subId % 40;
+            result[FormPrimitive] = subId < 80 ? subId / 40 : 2;
+            result[1] = subId < 80 ? subId % 40 : subId - 80;
 
             return result;
         }
@@ -547,6 +547,7 @@ namespace App.Messaging {
                 }
             }
             else {
+                IsIndefinite = false;
                 ContentLength = length;
             }
 

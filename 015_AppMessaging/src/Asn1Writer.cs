@@ -385,7 +385,7 @@ internal sealed class Asn1Writer
 	{
 		SeekElement(tlv);
 		//if there is anything to read
-		if (Position >= Buffer.Length)
+		if (Position >= Limit)
 		{
 			return null;
 		}
@@ -417,7 +417,7 @@ internal sealed class Asn1Writer
 		}
 		// Sign-extends: a first octet of 0x80 or above starts from -1. Example: FF 7F gives -129.
 		int ret = (PeekByte() & 128) != 0 ? -1 : 0;
-		for (int i = 0; i < ContentLength; i++)
+		for (int i = Math.Max(ContentLength - 4, 0); i < ContentLength; i++)
 		{
 			ret = ret << 8 | ReadByte();
 		}
@@ -704,8 +704,8 @@ internal sealed class Asn1Writer
 		ArrayUtil.u(temp, 0, octets, 0, count);
 		// Example: a first octet of 43 (0x2B) gives arcs 1 and 3.
 		cur = octets[1];
-		octets[0] = cur / 40;
-		octets[1] = cur % 40;
+		octets[0] = cur < 80 ? cur / 40 : 2;
+		octets[1] = cur < 80 ? cur % 40 : cur - 80;
 		return octets;
 	}
 
@@ -807,6 +807,7 @@ internal sealed class Asn1Writer
 		else
 		{
 			//short form
+			IsIndefinite = false;
 			ContentLength = first;
 		}
 		if (ContentLength < 0)

@@ -352,13 +352,13 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// Only columns marked "other:filterable" true are recorded. A missing or unparsable flag
-        /// rejects the filter.
+        /// Only columns marked "other:filterable" true are recorded, and never a negated condition.
+        /// A missing or unparsable flag rejects the filter.
         /// </summary>
         public virtual bool CollectFilter(EvdeFen.Sql.ComparisonType comparison, ColumnDescriptor left, ColumnDescriptor right, bool negated)
         {
             bool valid = true;
-            if (!StringUtil.ParseBool(left.ColumnInfo.GetExtraInfo("other:filterable"), false))
+            if (negated || !StringUtil.ParseBool(left.ColumnInfo.GetExtraInfo("other:filterable"), false))
             {
                 valid = false;
             }
@@ -718,7 +718,8 @@ namespace App.Messaging
             {
                 if (expression is EvdeFen.Sql.SqlConditionNot)
                 {
-                    return CollectFilters(((EvdeFen.Sql.SqlConditionNot)expression).GetCondition(), alias);
+                    // A negated condition does not filter the column, so it is not collected.
+                    return false;
                 }
                 // EXISTS and other non-criteria conditions name no filter column.
                 EvdeFen.Sql.SqlCriteria criterion = expression as EvdeFen.Sql.SqlCriteria;

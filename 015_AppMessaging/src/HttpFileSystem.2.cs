@@ -32,19 +32,19 @@ namespace App.Messaging
                 if (disposing && requestStream != null)
                 {
                     requestStream.Dispose();
-                    request.GetResponse();
+                    request.GetResponse().Close();
                     requestStream = null;
                 }
             }
 
             public override int EndRead(IAsyncResult asyncResult)
             {
-                return requestStream.EndRead(asyncResult);
+                return base.EndRead(asyncResult);
             }
 
             public override void EndWrite(IAsyncResult asyncResult)
             {
-                requestStream.EndWrite(asyncResult);
+                base.EndWrite(asyncResult);
             }
 
             public override void Flush()

@@ -562,8 +562,9 @@ namespace App.Messaging {
             }
 
             // The left-aligned total must be a multiple of 1 << 15, so a set of lengths that
-            // leaves unused or overlapping code space in the lower bits is rejected.
-            if ((code & 32767) != 0) {
+            // leaves unused or overlapping code space in the lower bits is rejected, and so is a
+            // total past 1 << 16 (oversubscribed).
+            if ((code & 32767) != 0 || code > 65536) {
                 throw new CodedException(101, "Code lengths don't add up ");
             }
 
@@ -1499,7 +1500,7 @@ namespace App.Messaging {
         private void FillWindow() {
             // Before the buffer would overflow, the data is slid down so that only 32768 bytes
             // stay behind phase, which is the largest distance a match can use.
-            if (blockIndex + inputEnd - inputPos >= MaxStoredBlock) {
+            if (blockIndex + inputEnd - inputPos >= MaxStoredBlock && phase > 32768) {
                 // Slide the window
                 int shift = phase - 32768;
                 ArrayUtil.u(outputBuffer, shift, outputBuffer, 0, blockIndex - shift);
@@ -1508,7 +1509,7 @@ namespace App.Messaging {
                 blockIndex -= shift;
             }
             int count;
-            count = System.Math.Min(MaxStoredBlock - phase, inputEnd - inputPos);
+            count = System.Math.Min(MaxStoredBlock - blockIndex, inputEnd - inputPos);
             ArrayUtil.u(inputArray, inputPos, outputBuffer, blockIndex, count);
             blockIndex += count;
             inputPos += count;
