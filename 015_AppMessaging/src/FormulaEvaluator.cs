@@ -307,6 +307,37 @@ namespace App.Messaging
             }
 
             /// <summary>
+            /// A column or nested-operation operand is evaluated and wrapped as a value: strings and
+            /// booleans keep their type and anything else is passed as a number. Other operands are
+            /// returned as they are.
+            /// </summary>
+            private static SqlExpression WrapOperand(SqlExpression operand, FormulaEvaluator evaluator, object source, ColumnInfoCollection columns)
+            {
+                  if (!(operand is SqlColumn || operand is SqlOperationExpression))
+                  {
+                        return operand;
+                  }
+                  object value = EvaluateExpression(operand, evaluator, source, columns);
+
+                  if (value == null)
+                  {
+                        return new SqlValueExpression(SqlValue.GetNullValueInstance());
+                  }
+                  else if (value is string)
+                  {
+                        return new SqlValueExpression(SqlValueType.STRING, value.ToString());
+                  }
+                  else if (value is bool)
+                  {
+                        return new SqlValueExpression(SqlValueType.BOOLEAN, value.ToString());
+                  }
+                  else
+                  {
+                        return new SqlValueExpression(SqlValueType.NUMBER, value.ToString());
+                  }
+            }
+
+            /// <summary>
             /// Recursively turns one formula argument into a plain value. A nested formula builds a
             /// fresh evaluator each call, so it is validated again and gets its own index cache.
             /// </summary>
@@ -341,59 +372,10 @@ namespace App.Messaging
                   if (expression is SqlOperationExpression)
                   {
                         SqlOperationExpression operation = (SqlOperationExpression)expression;
-                        SqlExpression left = operation.GetLeft();
-                        SqlExpression right;
-
                         // Column and nested-operation operands are evaluated first and wrapped
-                        // back into value expressions, so the operator sees literals only. Strings
-                        // and booleans keep their type and anything else is passed as a number.
-                        if (left is SqlColumn || left is SqlOperationExpression)
-                        {
-                              object leftValue = EvaluateExpression(operation.GetLeft(), evaluator, source, columns);
-
-                              if (leftValue == null)
-                              {
-                                    left = new SqlValueExpression(SqlValue.GetNullValueInstance());
-                              }
-                              else if (leftValue is string)
-                              {
-                                    left = new SqlValueExpression(SqlValueType.STRING, leftValue.ToString());
-                              }
-                              else if (leftValue is bool)
-                              {
-                                    left = new SqlValueExpression(SqlValueType.BOOLEAN, leftValue.ToString());
-                              }
-                              else
-                              {
-                                    left = new SqlValueExpression(SqlValueType.NUMBER, leftValue.ToString());
-                              }
-                        }
-
-                        right = operation.GetRight();
-
-                        // The right operand is wrapped the same way as the left operand, so it
-                        // keeps its type.
-                        if (right is SqlColumn || right is SqlOperationExpression)
-                        {
-                              object rightValue = EvaluateExpression(operation.GetRight(), evaluator, source, columns);
-
-                              if (rightValue == null)
-                              {
-                                    right = new SqlValueExpression(SqlValue.GetNullValueInstance());
-                              }
-                              else if (rightValue is string)
-                              {
-                                    right = new SqlValueExpression(SqlValueType.STRING, rightValue.ToString());
-                              }
-                              else if (rightValue is bool)
-                              {
-                                    right = new SqlValueExpression(SqlValueType.BOOLEAN, rightValue.ToString());
-                              }
-                              else
-                              {
-                                    right = new SqlValueExpression(SqlValueType.NUMBER, rightValue.ToString());
-                              }
-                        }
+                        // back into value expressions, so the operator sees literals only.
+                        SqlExpression left = WrapOperand(operation.GetLeft(), evaluator, source, columns);
+                        SqlExpression right = WrapOperand(operation.GetRight(), evaluator, source, columns);
 
                         try
                         {
