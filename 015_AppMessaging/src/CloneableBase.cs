@@ -14,6 +14,16 @@ namespace App.Messaging
 		}
 
 		/// <summary>
+		/// A new buffer holding a copy of the source's bytes, for subclasses that copy deeper.
+		/// </summary>
+		protected static ByteBuffer2 CopyBuffer(ByteBuffer2 source)
+		{
+			ByteBuffer2 copy = new ByteBuffer2();
+			copy.CopyFrom(source);
+			return copy;
+		}
+
+		/// <summary>
 		/// The encoding for text held as octet strings; subclasses that know better override it.
 		/// </summary>
 		public virtual string GetEncodingName()

@@ -367,13 +367,6 @@ namespace App.Messaging
 			return copy;
 		 }
 
-		private static ByteBuffer2 CopyBuffer(ByteBuffer2 source)
-		{
-			ByteBuffer2 result = new ByteBuffer2();
-			result.p(source.F(), source.w());
-			return result;
-		}
-
 		private byte[] GetKeyValue(ByteBuffer2 src)
 		{
 			return src.F();

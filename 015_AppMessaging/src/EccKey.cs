@@ -462,12 +462,9 @@ namespace App.Messaging
             // MemberwiseClone copies the buffer references, so each ByteBuffer2 is replaced with
             // a new one holding a copy of the original's contents.
             EccKey copy = (EccKey)this.MemberwiseClone();
-            copy.privateKey = new ByteBuffer2();
-            copy.privateKey.p(this.privateKey.F(), this.privateKey.w());
-            copy.pointX = new ByteBuffer2();
-            copy.pointX.p(this.pointX.F(), this.pointX.w());
-            copy.pointY = new ByteBuffer2();
-            copy.pointY.p(this.pointY.F(), this.pointY.w());
+            copy.privateKey = CopyBuffer(this.privateKey);
+            copy.pointX = CopyBuffer(this.pointX);
+            copy.pointY = CopyBuffer(this.pointY);
             copy.publicPem = new ByteBuffer2();
             copy.privatePem = new ByteBuffer2();
             return copy;

@@ -209,13 +209,6 @@ namespace App.Messaging
             return copy;
         }
 
-        private static ByteBuffer2 CopyBuffer(ByteBuffer2 source)
-        {
-            ByteBuffer2 result = new ByteBuffer2();
-            result.p(source.F(), source.w());
-            return result;
-        }
-
         //Private and Protected methods
         private byte[] GetBytes(ByteBuffer2 buffer)
         {

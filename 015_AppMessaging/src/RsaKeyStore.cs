@@ -378,10 +378,5 @@ copy.publicKeyText = CopyBuffer(publicKeyText);
 copy.privateKeyText = CopyBuffer(privateKeyText);
 return copy;
 }
-private static ByteBuffer2 CopyBuffer(ByteBuffer2 source) {
-ByteBuffer2 result = new ByteBuffer2();
-result.p(source.F(), source.w());
-return result;
-}
 }
 }
