@@ -59,12 +59,7 @@ PoolOptions options = ParsePoolOptions(settings);
 // When pooling is disabled no pool is registered, and each call opens a fresh connection below.
 if(options.EnablePooling) {
 pool=new ConnectionPool2(name,key,connectionString,settings,options);
-KeyValueMap<string,ConnectionPool2> copy = new KeyValueMap<string,ConnectionPool2>();
-IReadable keys = pools.F();
-while(keys.HasValue()) {
-string existing = ((string)keys.GetValueObject());
-copy.A(existing,pools.r(existing));
-}
+KeyValueMap<string,ConnectionPool2> copy = CopyPools(null);
 copy.A(key,pool);
 pools = copy;
 }
@@ -125,15 +120,21 @@ if(pools.ContainsKey(key)){    ConnectionPool2 pool = pools.r(key);
 // The pool is shut down before its removal so no new connection is handed out, then its idle
 // connections are closed.
 pool.Shutdown();
+pools = CopyPools(key);             pool.DrainIdleConnections();
+}
+}
+}
+/// <summary>
+/// A full copy of the pool map without the pool under skipKey, for the writers to swap in.
+/// </summary>
+private static KeyValueMap<string,ConnectionPool2> CopyPools(string skipKey){
 KeyValueMap<string,ConnectionPool2> copy = new KeyValueMap<string,ConnectionPool2>();
 IReadable keys = pools.F();
 while(keys.HasValue()) {
 string existing = ((string)keys.GetValueObject());
-if(!existing.Equals(key)) copy.A(existing,pools.r(existing));
+if(!existing.Equals(skipKey)) copy.A(existing,pools.r(existing));
 }
-pools = copy;             pool.DrainIdleConnections();
-}
-}
+return copy;
 }
 public void SetProviderTypes(ProviderTypePair value){providerTypes=value;}
 public static void CleanupIdlePools(object state){
