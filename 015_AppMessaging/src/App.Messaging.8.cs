@@ -416,12 +416,7 @@ this.downstream = sink;
 }
 public void Write(byte[] data, int offset, int count) {
 if(this.downstream != null) {
-try {
 this.downstream.Write(data, offset, count);
-}
-catch (System.Exception) {
-throw;
-}
 }
 totalBytes += count;
 }

@@ -33,16 +33,7 @@ namespace App.Messaging {
         }
 
         public void Write(byte[] data,int offset,int count) {
-            try {
-                byte[] chunk = data;
-                if (offset != 0) {
-                    chunk = new byte[count];
-                    System.Array.Copy(data, offset, chunk, 0, count);
-                }
-                this.deflater.EmitBytes(chunk, count);
-            } catch (System.IO.IOException) {
-                throw;
-            }
+            this.deflater.EmitBytes(offset == 0 ? data : StringUtilities.CopyRange(data, offset, count), count);
         }
     }
 }
