@@ -181,8 +181,9 @@ namespace App.Messaging {
                 statement = new ProcedureStatement();
                 // Text in the form {call ...} has its braces removed and is then parsed. Any other
                 // text is kept as a raw stored-procedure name.
-                if ((commandText == null ? false : commandText.Trim().Length > 2) && commandText.Trim().StartsWith("{") && commandText.Trim().EndsWith("}")) {
-                    parser = SqlParser.Parse(StringHelper.r(commandText.Trim(), 1, commandText.Trim().Length - 1).Trim(),dialect);
+                string trimmed = commandText == null ? null : commandText.Trim();
+                if ((trimmed == null ? false : trimmed.Length > 2) && trimmed.StartsWith("{") && trimmed.EndsWith("}")) {
+                    parser = SqlParser.Parse(StringHelper.r(trimmed, 1, trimmed.Length - 1).Trim(),dialect);
                 }
                 else
                 {

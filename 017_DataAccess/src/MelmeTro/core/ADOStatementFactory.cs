@@ -47,9 +47,10 @@ namespace MelmeTro.core
 				statement = new StoredProcedureStatement();
 				// Text in the form {call ...} has its braces removed and is then parsed. Any other
 				// text is kept as a raw stored-procedure name.
-				if (sql != null && sql.Trim().Length > 2 && sql.Trim().StartsWith("{") && sql.Trim().EndsWith("}"))
+				string trimmed = sql == null ? null : sql.Trim();
+				if (trimmed != null && trimmed.Length > 2 && trimmed.StartsWith("{") && trimmed.EndsWith("}"))
 				{
-					parser = SqlParser.Parse(sql.Trim().Substring(1, sql.Trim().Length - 2).Trim(), dialect);
+					parser = SqlParser.Parse(trimmed.Substring(1, trimmed.Length - 2).Trim(), dialect);
 				}
 				else
 				{
