@@ -16,6 +16,21 @@ namespace Tests
 			return table.Rows.Cast<DataRow>().Select(row => Convert.ToString(row[name])).ToArray();
 		}
 
+		// Runs body with a new temporary folder for the cache database, deleted afterwards.
+		private static void WithCacheFolder(Action<string> body)
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "cache-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				body(folder);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
 		// The shop has no join or grouping: both tables are read and joined, grouped and summed here.
 		[Fact]
 		public void JoinsAndAggregatesOrdersWithTheirLineItems()
@@ -38,11 +53,9 @@ namespace Tests
 		[InlineData("Cache Provider=System.Data.SQLite;Cache Connection=\"Data Source={0}/shop.db\"", "shop.db")]
 		public void CachesMembersAndAnswersOffline(string setting, string file)
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "cache-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			string cache = ";" + string.Format(setting, folder);
-			try
+			WithCacheFolder(folder =>
 			{
+				string cache = ";" + string.Format(setting, folder);
 				string connectionString;
 				using (var shop = new Shop())
 				{
@@ -71,11 +84,7 @@ namespace Tests
 					Exception error = Assert.ThrowsAny<Exception>(() => Shop.Table(new GMOMakeShopCommand("SELECT * FROM Products", connection)));
 					Assert.Contains("Unable to get schema", error.Message);
 				}
-			}
-			finally
-			{
-				Directory.Delete(folder, true);
-			}
+			});
 		}
 
 		// CACHE ... WITH DROPEXISTING sets the cached table aside and makes it anew with the query's columns, and
@@ -83,11 +92,9 @@ namespace Tests
 		[Fact]
 		public void RecreatesAndRenamesCachedTables()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "cache-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			string cache = ";Cache Location=" + folder;
-			try
+			WithCacheFolder(folder =>
 			{
+				string cache = ";Cache Location=" + folder;
 				string connectionString;
 				using (var shop = new Shop())
 				{
@@ -110,11 +117,7 @@ namespace Tests
 					Exception error = Assert.ThrowsAny<Exception>(() => Shop.Table(new GMOMakeShopCommand("SELECT * FROM Picked", connection)));
 					Assert.Contains("Unable to get schema", error.Message);
 				}
-			}
-			finally
-			{
-				Directory.Delete(folder, true);
-			}
+			});
 		}
 
 		// CACHE and REPLICATE pass the rows they cache through the connection's SyncTransformSchema and
@@ -123,11 +126,9 @@ namespace Tests
 		[Fact]
 		public void CacheAndReplicateRaiseTheSyncTransformEvents()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "cache-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(folder);
-			string cache = ";Cache Location=" + folder;
-			try
+			WithCacheFolder(folder =>
 			{
+				string cache = ";Cache Location=" + folder;
 				string connectionString;
 				int schemas = 0, rows = 0;
 				using (var shop = new Shop())
@@ -156,11 +157,7 @@ namespace Tests
 					Assert.Equal(new[] { "jiro", "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members ORDER BY MemberId", connection)), "MemberId"));
 					Assert.Equal(new[] { "1001" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT OrderNumber FROM Orders ORDER BY OrderNumber", connection)), "OrderNumber"));
 				}
-			}
-			finally
-			{
-				Directory.Delete(folder, true);
-			}
+			});
 		}
 	}
 }
