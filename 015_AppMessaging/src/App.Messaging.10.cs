@@ -477,7 +477,7 @@ namespace App.Messaging
             {
                 path = "/" + path;
             }
-            if (!path.ToLower().StartsWith("/json"))
+            if (!(path.ToLower() + "/").StartsWith("/json/") && !path.ToLower().StartsWith("/json["))
             {
                 path = "/json" + path;
             }

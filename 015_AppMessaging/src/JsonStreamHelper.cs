@@ -147,7 +147,7 @@ namespace App.Messaging {
                 path = "/" + path;
             }
             // The "/json" prefix is checked without regard to case, and a trailing "/" is removed.
-            if (!path.ToLower().StartsWith("/json"))
+            if (!(path.ToLower() + "/").StartsWith("/json/") && !path.ToLower().StartsWith("/json["))
             {
                 path = "/json" + path;
             }
