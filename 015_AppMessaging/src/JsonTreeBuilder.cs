@@ -208,7 +208,6 @@ namespace App.Messaging
 							}
 							if (indexes[0] >= 0)
 							{
-								currentNode.u(NodeKinds<JsonNode>.J);
 								AddIndexedNodes(indexes, isLast, nodeType, nodeValue, valueType);
 							}
 							else if (isLast)
@@ -284,13 +283,16 @@ namespace App.Messaging
 						}
 					}
 				}
-				// Cleared so the next path starts again from the roots.
-				currentNode = null;
 			}
 			catch (MirorelException ex)
 			{
 				// Only MirorelException is wrapped here; other exceptions pass through unchanged.
 				throw new WrappedException2("Error adding XPath: " + ex.N());
+			}
+			finally
+			{
+				// Cleared so the next path starts again from the roots.
+				currentNode = null;
 			}
 		}
 
@@ -369,18 +371,18 @@ namespace App.Messaging
 							return;
 						}
 						node = node.t(foundIndex);
-						if (indexes[0] >= 0)
+					}
+					if (indexes[0] >= 0)
+					{
+						for (int level = 0; level < indexes.Length; level++)
 						{
-							for (int level = 0; level < indexes.Length; level++)
+							if (indexes[level] < node.w().k())
 							{
-								if (indexes[level] < node.w().k())
-								{
-									node = node.t(indexes[level]);
-								}
-								else
-								{
-									return;
-								}
+								node = node.t(indexes[level]);
+							}
+							else
+							{
+								return;
 							}
 						}
 					}

@@ -1227,10 +1227,11 @@ namespace App.Messaging {
 						}
 					}
 				}
-				// Reset so the next path starts again from the root nodes.
-				currentNode = null;
 			} catch (MirorelException e) {
 				throw new WrappedException2 ("Error adding XPath: " + e.N ());
+			} finally {
+				// Reset so the next path starts again from the root nodes.
+				currentNode = null;
 			}
 		}
 
