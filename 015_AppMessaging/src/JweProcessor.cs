@@ -110,12 +110,12 @@ namespace App.Messaging
 
 		public byte[] GetEncryptedKey()
 		{
-			return jwe.o.GetPartyVInfoBytes();
+			return jwe.s.F();
 		}
 
 		public void SetEncryptedKey(byte[] value)
 		{
-			jwe.o.SetPartyVInfoBytes(value);
+			jwe.s.E(value);
 		}
 
 		public int GetContentEncryptionAlgorithm()
