@@ -1352,10 +1352,9 @@ internal sealed class TreeFileWriter
 			return;
 		}
 
-		// The prefix holds the char count, not the byte count; the reader reads that many bytes.
-		// The two match only when every char encodes to one byte.
-		WriteInt(InputWriter, text.Length);
+		// The prefix holds the byte count; the reader reads that many bytes.
 		byte [] mab = StringUtil2.kd(text);
+		WriteInt(InputWriter, mab.Length);
 		InputWriter.TC(mab,0,mab.Length);
 	}
 
