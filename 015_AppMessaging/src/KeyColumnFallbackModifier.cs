@@ -52,14 +52,10 @@ namespace App.Messaging {
             }
             SqlTable table = this._statement.GetTable();
             // Without a connection, column metadata cannot be read, so a constant column is used.
-            // With a connection but no table, an empty list is returned.
-            if (this.Connection == null)
+            // With a connection but no table, a constant column is also used.
+            if (this.Connection == null || table == null)
             {
                 sqlCollection.Add((T)(object)new SqlConstantColumn("COLUMN0", new SqlValueExpression(SqlValueType.NUMBER, "1")));
-                return sqlCollection;
-            }
-            if (table == null)
-            {
                 return sqlCollection;
             }
             ColumnInfo[] columns = this.Connection.GetColumns(table.GetCatalog(), table.GetSchema(), table.GetName());
