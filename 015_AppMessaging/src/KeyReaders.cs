@@ -1110,6 +1110,7 @@ namespace App.Messaging {
 			try {
 				string[] fileName = new string[1];
 				fileName[0] = this.ArchiveFileName;
+				this.CreateParentDirectories(this.ArchiveFileName);
 				bool overwrite = this.CheckOutputFile(fileName, 0, false);
 				this.ArchiveFileName = fileName[0];
 				if (overwrite) {
