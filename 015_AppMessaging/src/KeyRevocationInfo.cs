@@ -81,7 +81,7 @@ namespace App.Messaging
             if (PacketCodec.IsBodyEmpty(this.revocationSignature))
             {
                 // This fallback applies only when no revocation signature is present.
-                return 0x1f;
+                return 0x20;
             }
             return this.revocationSignature.H();
         }
