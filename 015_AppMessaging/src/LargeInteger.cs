@@ -364,8 +364,8 @@ namespace App.Messaging {
 
             int words = bits >> 5;
             int remainder = bits & 31;
-            // Shifting out more words than the value holds leaves zero.
-            if (words > value.Length) {
+            // Shifting out as many words as the value holds, or more, leaves zero.
+            if (words >= value.Length) {
                 value.Length = 1;
                 value.Digits[0] = 0;
                 return;
@@ -393,8 +393,9 @@ namespace App.Messaging {
                 // The top result digit has no digit above it, so it only gets the shifted old top
                 // digit.
                 value.Digits[value.Length - words - 1] = value.Digits[value.Length - 1] >> remainder;
-                // If that digit came out zero, the value is one digit shorter.
-                if (value.Digits[value.Length - words - 1] == 0) {
+                // If that digit came out zero, the value is one digit shorter, unless it is the
+                // only digit left.
+                if (value.Digits[value.Length - words - 1] == 0 && value.Length - words > 1) {
                     value.Length = (value.Length - words) - 1;
                 }
                 else {
@@ -436,6 +437,9 @@ namespace App.Messaging {
                 if (index < value.Length) {
                     sum.Digits[index] = value.Digits[index] + 1;
                     index++;
+                    for (; index < value.Length; index++) {
+                        sum.Digits[index] = value.Digits[index];
+                    }
                 }
                 else {
                     // The carry went past the top digit, so one more digit is needed.
@@ -501,6 +505,7 @@ namespace App.Messaging {
 
                     int carry = 0;
                     long total = 0;
+                    bool bothNegative = !x.IsPositive && !y.IsPositive;
                     result.IsPositive = true;
                     int index = 0;
                     while (index < y.Length) {
@@ -548,7 +553,7 @@ namespace App.Messaging {
                     }
 
                     // Two negative inputs give a negative sum of the magnitudes.
-                    if (!x.IsPositive && !y.IsPositive) {
+                    if (bothNegative) {
                         result.IsPositive = false;
                     }
                 }
