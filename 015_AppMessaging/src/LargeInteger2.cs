@@ -332,7 +332,7 @@ namespace App.Messaging
 			int wordShift = bits >> 5;
 			int bitShift = bits & 0x1f;
 			// A shift past every word leaves zero.
-			if (wordShift > value.WordCount)
+			if (wordShift >= value.WordCount)
 			{
 				value.WordCount = 1;
 				value.Words[0] = 0u;
@@ -357,7 +357,7 @@ namespace App.Messaging
 				index++;
 			}
 			value.Words[value.WordCount - wordShift - 1] = value.Words[value.WordCount - 1] >> bitShift;
-			if (value.Words[value.WordCount - wordShift - 1] == 0u)
+			if (value.Words[value.WordCount - wordShift - 1] == 0u && value.WordCount - wordShift > 1)
 			{
 				value.WordCount = value.WordCount - wordShift - 1;
 			}
@@ -393,6 +393,11 @@ namespace App.Messaging
 				{
 					result.Words[index] = value.Words[index] + 1u;
 					index++;
+					while (index < value.WordCount)
+					{
+						result.Words[index] = value.Words[index];
+						index++;
+					}
 				}
 				else
 				{
@@ -454,6 +459,7 @@ namespace App.Messaging
 					return;
 				}
 				int carry = 0;
+				bool bothNegative = !left.IsMontgomeryForm && !right.IsMontgomeryForm;
 				target.IsMontgomeryForm = true;
 				int index = 0;
 				while (index < right.WordCount)
@@ -502,7 +508,7 @@ namespace App.Messaging
 				{
 					target.WordCount = left.WordCount;
 				}
-				if (!left.IsMontgomeryForm && !right.IsMontgomeryForm)
+				if (bothNegative)
 				{
 					target.IsMontgomeryForm = false;
 				}

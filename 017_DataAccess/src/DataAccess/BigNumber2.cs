@@ -245,8 +245,8 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// Example: bits = 40 gives wordShift 1 and bitShift 8. Any wordShift beyond Length yields
-		/// zero.
+		/// Example: bits = 40 gives wordShift 1 and bitShift 8. Any wordShift of Length or more
+		/// yields zero.
 		/// </summary>
 		public static void ShiftRightBits(BigNumber2 number, int bits)
 		{
@@ -260,7 +260,7 @@ namespace DataAccess
 			}
 			int wordShift = bits >> 5;
 			int bitShift = bits & 31;
-			if (wordShift > number.Length)
+			if (wordShift >= number.Length)
 			{
 				number.Length = 1;
 				number.Words[0] = 0u;
@@ -282,7 +282,7 @@ namespace DataAccess
 				number.Words[index] = number.Words[index + wordShift + 1] << 32 - bitShift | number.Words[index + wordShift] >> bitShift;
 			}
 			number.Words[number.Length - wordShift - 1] = number.Words[number.Length - 1] >> bitShift;
-			if (number.Words[number.Length - wordShift - 1] != 0u)
+			if (number.Words[number.Length - wordShift - 1] != 0u || number.Length - wordShift == 1)
 			{
 				number.Length -= wordShift;
 			}
@@ -325,11 +325,14 @@ namespace DataAccess
 				result.Words[position] = 0u;
 				position++;
 			}
-			// When the carry stops inside the number, higher result words are not copied. This
-			// branch is only complete when result is the same object as number.
+			// When the carry stops inside the number, the higher words are copied unchanged.
 			if (position < number.Length)
 			{
 				result.Words[position] = number.Words[position] + 1u;
+				for (position++; position < number.Length; position++)
+				{
+					result.Words[position] = number.Words[position];
+				}
 				return;
 			}
 			if (result.Length >= MaxLength)
@@ -379,6 +382,7 @@ namespace DataAccess
 			}
 			int carry = 0;
 			long sum = 0L;
+			bool bothNegative = !left.IsPositive && !right.IsPositive;
 			result.IsPositive = true;
 			int index;
 			for (index = 0; index < right.Length; index++)
@@ -423,7 +427,7 @@ namespace DataAccess
 			{
 				result.Length = left.Length;
 			}
-			if (!left.IsPositive && !right.IsPositive)
+			if (bothNegative)
 			{
 				result.IsPositive = false;
 			}
