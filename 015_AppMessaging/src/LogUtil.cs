@@ -824,6 +824,7 @@ namespace App.Messaging
 								// later on an empty stack.
 								while ((top = PopInt(operators)) > PrefixLevel)
 								{
+									lastOperator = top;
 									Reduce(operands, top, compileMode);
 								}
 							}
@@ -937,9 +938,9 @@ namespace App.Messaging
 			{
 				// Minus is unary when it does not follow an operand and the previous operator is a
 				// real operator (code 10 or more), or at the start, where the sentinel is current.
-				// After "(" (code 1), minus is read as Subtract. After ")" (code 2) it is read as
-				// Subtract as well.
-				if (previousType != Tokenizer.OperandToken && previousOperator >= PrefixLevel)
+				// After "(" (code 1), minus is unary as well. After ")" (code 2) it is read as
+				// Subtract.
+				if (previousType != Tokenizer.OperandToken && (previousOperator >= PrefixLevel || previousOperator == OpenParen))
 				{
 					return UnaryNegate;
 				}
