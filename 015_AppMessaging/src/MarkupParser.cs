@@ -947,8 +947,6 @@ namespace App.Messaging
 
         protected internal bool IsNameChar( char c )
         {
-            // Characters added through AddNameStartChars are accepted only as name characters
-            // after the first one, not as start characters.
             return ( IsNameStartChar( c ) || c == '-' || c == '.' || ( c >= '0' && c <= '9' ) || c == 183 || ( c >= 768 && c <= 879 ) || ( c >= 8255 && c <= 8256 ) || nameStartChars.IndexOf( c ) != -1 );
         }
 
@@ -958,7 +956,7 @@ namespace App.Messaging
         /// </summary>
         protected internal bool IsNameStartChar( char c )
         {
-            return ( c == ':' || ( c >= 'A' && c <= 'Z' ) || c == '_' || ( c >= 'a' && c <= 'z' ) || ( c >= 192 && c <= 214 ) || ( c >= 216 && c <= 246 ) || ( c >= 248 && c <= 767 ) || ( c >= 880 && c <= 893 ) || ( c >= 895 && c <= 8191 ) || ( c >= 8204 && c <= 8205 ) || ( c >= 8304 && c <= 8591 ) || ( c >= 11264 && c <= 12271 ) || ( c >= 12289 && c <= 55295 ) || ( c >= 63744 && c <= 64975 ) || ( c >= 65008 && c <= 65533 ) );
+            return ( c == ':' || ( c >= 'A' && c <= 'Z' ) || c == '_' || ( c >= 'a' && c <= 'z' ) || ( c >= 192 && c <= 214 ) || ( c >= 216 && c <= 246 ) || ( c >= 248 && c <= 767 ) || ( c >= 880 && c <= 893 ) || ( c >= 895 && c <= 8191 ) || ( c >= 8204 && c <= 8205 ) || ( c >= 8304 && c <= 8591 ) || ( c >= 11264 && c <= 12271 ) || ( c >= 12289 && c <= 55295 ) || ( c >= 63744 && c <= 64975 ) || ( c >= 65008 && c <= 65533 ) || nameStartChars.IndexOf( c ) != -1 );
         }
 
         // private methods
@@ -1273,9 +1271,9 @@ namespace App.Messaging
                     }
             }
             PopNamespaceScope();  // pop namespace set
-            // If no outer scope declares the empty prefix, defaultNamespace becomes null here, and
-            // is not reset to the empty entry.
-            defaultNamespace = FindNamespace( "" );
+            // If no outer scope declares the empty prefix, defaultNamespace is reset to the empty
+            // entry here.
+            defaultNamespace = FindNamespace( "" ) ?? emptyNamespace;
             token.s( 0 );
         }
 
@@ -1892,13 +1890,14 @@ namespace App.Messaging
                         entity.RCa( c );  // collect all entity data
                         break;
                     }
-                    // While capturing, entities in text are not decoded. The name and the
-                    // character that ended it go back into the text. The '&' itself has not been
-                    // put back here.
+                    // While capturing, entities in text are not decoded. The '&', the name and a
+                    // closing ';' go back into the text.
                     if ( IsCapturing() )
                     {
+                        AppendDataChar( '&' );
                         AppendDataText( entity.ToString() );
-                        AppendDataChar( c );
+                        if ( c == ';' )
+                            AppendDataChar( c );
                         entity.s( 0 );
                     }
                     else
