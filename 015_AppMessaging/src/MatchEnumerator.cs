@@ -43,7 +43,7 @@ namespace App.Messaging
 		}
 		
 		public bool HasCurrent() {
-			return found;
+			return current != null;
 		}
 		
 		public bool IsGroupEmpty(int group) {
