@@ -166,7 +166,10 @@ namespace App.Messaging
             {
                 throw new CodedException(166, "Busy performing current action.");
             }
-            multipart.RemovePartAt(1);
+            while (multipart.GetParts().Size() > 1)
+            {
+                multipart.RemovePartAt(1);
+            }
             ObjectList list = multipart.GetParts();
             for (int i = 0; i < GetAttachmentCount(); i++)
             {
