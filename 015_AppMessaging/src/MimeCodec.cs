@@ -199,6 +199,8 @@ namespace App.Messaging
             lineLength += word.Length;
             if (lineLength > maxLength) {
                 int breakAt = Math.Max(buffer.LastIndexOfAll(EmptyArrays.G), buffer.LastIndexOfAll(EmptyArrays.cxm));
+                if (breakAt < 0)
+                    return lineLength;
                 // Looks back over whitespace before the break; if it reaches CR or LF the line
                 // already ends there, so no fold is added.
                 for (int pos = breakAt - 1; pos > 0; pos--) {
@@ -300,7 +302,7 @@ namespace App.Messaging
                     position = end;
                     encoded.AssignAll(EmptyArrays.G);
                 }
-                catch (Exception) {}
+                catch (Exception) { break; }
             }
         }
 
@@ -409,7 +411,7 @@ namespace App.Messaging
             Base64Codec codec = new Base64Codec(null, new object());
             for (;;) {
                 // Each loop handles one encoded-word "=?charset?enc?data?="; text before it is
-                // copied, trimmed except at the start.
+                // copied, except whitespace alone between two encoded-words.
                 start = text.IndexOf("=?", position);
                 if (start == -1) {
                     break;
@@ -419,7 +421,7 @@ namespace App.Messaging
                     break;
                 }
                 string plain = StringUtil2.E(text, position, start - 2);
-                result += result.Length > 0 ? plain.Trim() : plain;
+                result += (result.Length > 0 && plain.Trim().Length == 0) ? "" : plain;
                 charsetEnd = text.IndexOf("?", start);
                 if (charsetEnd == -1) {
                     break;
@@ -452,8 +454,8 @@ namespace App.Messaging
                     result += StringUtil2.pY(codec.u(), charset);
                 } catch (Exception) {}
                 position += 2;
-                // One space after an encoded-word is skipped, joining adjacent words.
-                if (text.IndexOf(" ", position) == position)
+                // One space between two encoded-words is skipped, joining adjacent words.
+                if (text.IndexOf(" ", position) == position && text.IndexOf("=?", position) == position + 1)
                     position++;
             }
             result += StringUtil2.po(text, position);

@@ -74,6 +74,11 @@ namespace App.Messaging
             if (lineLength > maxLength)
             {
                 int breakIndex = System.Math.Max(buffer.DQ(ByteConstants.ikw), buffer.DQ(ByteConstants.x));
+                if (breakIndex < 0)
+                {
+                    return lineLength;
+                }
+
                 int index;
                 // Walks back over tabs and spaces before the break; reaching CR or LF means the
                 // line already ends there, so nothing is folded.
@@ -309,8 +314,8 @@ namespace App.Messaging
 
         /// <summary>
         /// Replaces each =?charset?enc?payload?= with its decoded text. "B" selects Base64 and
-        /// anything else selects Q, where '_' becomes a space. Literal text between encoded words
-        /// is trimmed once output exists, then any ISO-2022-style escape runs are decoded with
+        /// anything else selects Q, where '_' becomes a space. Whitespace alone between encoded
+        /// words is dropped, then any ISO-2022-style escape runs are decoded with
         /// StringUtilities.f.
         /// </summary>
         public static string DecodeWords(string text)
@@ -334,7 +339,7 @@ namespace App.Messaging
                 }
 
                 string literal = StringHelper.r(text, position, start - 2);
-                decoded += decoded.Length > 0 ? literal.Trim() : literal;
+                decoded += (decoded.Length > 0 && literal.Trim().Length == 0) ? "" : literal;
                 int charsetEnd = text.IndexOf("?", start);
                 if (charsetEnd == -1)
                 {
@@ -378,9 +383,9 @@ namespace App.Messaging
                 }
 
                 position += 2;
-                // One space right after an encoded word is dropped, since it only separated
+                // One space between two encoded words is dropped, since it only separated
                 // adjacent words.
-                if (text.IndexOf(" ", position) == position)
+                if (text.IndexOf(" ", position) == position && text.IndexOf("=?", position) == position + 1)
                 {
                     position++;
                 }
