@@ -542,9 +542,7 @@ namespace App.Messaging
                 result.Append(dot).Append(dot);
                 position = 1;
             }
-            // Searches only match at positions above zero; a leading dot is handled before the
-            // loop.
-            while ((found = source.IndexOfFrom(lineDot, position)) > 0) {
+            while ((found = source.IndexOfFrom(lineDot, position)) >= 0) {
                 result.Append(source.GetRange(position, found)).Append(lineDot).Append(dot);
                 position = found + 2;
             }

@@ -219,6 +219,7 @@ namespace App.Messaging
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
         }
@@ -409,6 +410,7 @@ namespace App.Messaging
                     break;
                 }
 
+                result += StringHelper.r(decoded, escapeEnd, escapeStart);
                 escapeEnd = decoded.IndexOf("\u001B(B", escapeStart);
                 if (escapeEnd == -1)
                 {
@@ -417,6 +419,7 @@ namespace App.Messaging
 
                 if (escapeEnd == -1)
                 {
+                    escapeEnd = escapeStart;
                     break;
                 }
 
@@ -455,7 +458,7 @@ namespace App.Messaging
             }
 
             int found;
-            while ((found = body.E(lineDot, position)) > 0)
+            while ((found = body.E(lineDot, position)) >= 0)
             {
                 result.E(body.M(position, found)).E(lineDot).E(dot);
                 position = found + 2;
