@@ -9,12 +9,12 @@ namespace App.Messaging {
 		bool encoded;
 		static MimePart() {
 			Platform.SetValue(MimeTypes, "avi", new string[] { "video/avi", EncodingNames[2] });
-			Platform.SetValue(MimeTypes, "bmp", new string[] { "image/bmp", EncodingNames[1] });
+			Platform.SetValue(MimeTypes, "bmp", new string[] { "image/bmp", EncodingNames[2] });
 			Platform.SetValue(MimeTypes, "com", new string[] { "application/octet-stream", EncodingNames[2] });
 			Platform.SetValue(MimeTypes, "css", new string[] { "text/css", EncodingNames[1] });
 			Platform.SetValue(MimeTypes, "doc", new string[] { "application/msword", EncodingNames[2] });
 			Platform.SetValue(MimeTypes, "exe", new string[] { "application/octet-stream", EncodingNames[2] });
-			Platform.SetValue(MimeTypes, "gif", new string[] { "image/gif", EncodingNames[1] });
+			Platform.SetValue(MimeTypes, "gif", new string[] { "image/gif", EncodingNames[2] });
 			Platform.SetValue(MimeTypes, "htm", new string[] { "text/html", EncodingNames[1] });
 			Platform.SetValue(MimeTypes, "html", new string[] { "text/html", EncodingNames[1] });
 			Platform.SetValue(MimeTypes, "jpg", new string[] { "image/jpeg", EncodingNames[2] });
