@@ -394,9 +394,8 @@ namespace App.Messaging {
                               prefixMatches = true;
                          }
                          // When the flag is on, a Scheme of "*" lets names with any prefix match.
-                         // This reads Scheme before the null check below, so Scheme must not be
-                         // null here.
-                         if(FeatureFlags.IsEnabled(5) && options.Scheme.Equals("*")) {
+                         // A null Scheme does not match here.
+                         if(FeatureFlags.IsEnabled(5) && "*".Equals(options.Scheme)) {
                               prefixMatches = true;
                          }
                     }
@@ -485,9 +484,8 @@ namespace App.Messaging {
                // needed in that case.
                int index = FindIndexCase(name, caseSensitive == false);
                if(index == -1) {
-                    // New names take the next index, which equals the current name count. This
-                    // relies on names never having been removed; RemoveNames breaks that.
-                    index = nameIndex.u();
+                    // New names take the next index, past every slot and every index in use.
+                    index = NextIndex();
                     nameIndex.L(name, index);
                     this.SetValueAt(value, index);
                     // Store even the null values, so the item can restore its requested attributes to null.
@@ -600,7 +598,7 @@ namespace App.Messaging {
                }
                int index = FindIndex(name);
                if(index == -1) {
-                    index = nameIndex.u();
+                    index = NextIndex();
                     nameIndex.L(name, index);
                }
                SetValueAt(value, index);
@@ -629,12 +627,24 @@ namespace App.Messaging {
                }
           }
 
+          private int NextIndex() {
+               int next = this.values.v();
+               IReadable keys = MirorelHelpers.GetBasicResult(nameIndex);
+               while(keys.HasValue()) {
+                    int used = (int) nameIndex.c(keys.GetValueObject()) + 1;
+                    if(used > next) {
+                         next = used;
+                    }
+               }
+               return next;
+          }
+
           public override string ToString() {
                TextBuilder builder = new TextBuilder();
                for(int i = 0; i < this.values.v(); i++) {
-                    // The cast assumes every slot is a string or null; a multi-valued slot would
-                    // throw here.
-                    string value = (string) this.values.E(i);
+                    // A multi-valued slot is written through the list's own ToString.
+                    object slot = this.values.E(i);
+                    string value = slot is ObjectList3 ? slot.ToString() : (string) slot;
                     builder.RCa("[").RCa(i).RCa("]").RCa("=");
                     builder.RCa(value);
                     builder.RCa("\r\n");
