@@ -21,7 +21,7 @@ namespace App.Messaging
 
 		public override DataRecord WithFilter(string filter, bool flag)
 		{
-			return new MirorelItem(context) { NameFilter = filter };
+			return new MirorelItem(context) { NameFilter = filter, DefaultUser = this.DefaultUser };
 		}
 		public override string GetAttr(string name, bool flag)
 		{
