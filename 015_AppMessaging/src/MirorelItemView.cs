@@ -114,7 +114,7 @@ namespace App.Messaging
                 throw new MirorelException("mirorel:item", "The item specified to copy the values from is not an MelmeTro item.");
             }
             DataRecord sourceData = view.GetData();
-            if(sourceData.N() ^ source.IsIndexed()) {
+            if(sourceData.N() ^ this.IsIndexed()) {
                 throw new MirorelException("mirorel:item", "You can only copy from similar items.");
             }
 
