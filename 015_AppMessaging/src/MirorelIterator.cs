@@ -343,7 +343,10 @@ namespace App.Messaging {
                     }
                }
                catch(MirorelException error) {
-                    Abort(error);
+                    if(state == StateRunning) {
+                         SetAbortException(error);
+                         SetState(StateQuit);
+                    }
                }
           }
 
@@ -354,7 +357,7 @@ namespace App.Messaging {
                }
 
                lock(syncRoot) {
-                    if(workerThread == null) {
+                    if(workerThread == null && state == StateInitial) {
                          workerThread = new System.Threading.Thread(new System.Threading.ThreadStart(RunCall));
                          workerThread.IsBackground = true;
                          SetState(StateRunning);
@@ -440,6 +443,9 @@ namespace App.Messaging {
                if(!error.Equals(this.abortException)) {
                     this.Enqueue(error);
                }
+          }
+          catch(Exception error) {
+               this.Enqueue(new MirorelException("mirorel:iterator", error.Message));
           }
           finally {
                SetState(StateDone
