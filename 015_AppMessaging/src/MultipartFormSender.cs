@@ -302,11 +302,10 @@ internal sealed class MultipartFormSender : HttpRequester2
 		{
 			switch(iAction)
 			{
-			// Processing the form query clears the form list; the file list is left as it is,
-			// since SetFileVariableCount never shrinks.
+			// Processing the form query clears the form list and the file list.
 			case kActionProcessFormQuery:
 				SetFormVariableCount(0);
-				SetFileVariableCount(0);
+				m_fileVars.r(0);
 				Perform(4);
 				return;
 			case MultipartAction:
