@@ -1023,7 +1023,7 @@ namespace App.Messaging
 				hdrCopy.A(ctd.DecodeHeader(hdrCopy.y()));
 			}
 			
-			int bodyNum = this.parts.F() - 1;
+			int bodyNum = this.parts.F();
 			if (ReferenceEquals(part, this.rootPart))
 			{
 				bodyNum = -1;
