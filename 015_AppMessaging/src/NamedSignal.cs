@@ -54,10 +54,15 @@ namespace App.Messaging
                     return;
                 }
             }
-            // The monitor is taken outside the map lock, so a Signal that arrives between the two
-            // locks is missed and the wait runs until its timeout.
+            // The monitor is taken outside the map lock, so the flag is checked again under it
+            // and a Signal that arrives between the two locks still ends the wait.
             lock (state)
             {
+                if (state.Signaled)
+                {
+                    state.Signaled = false;
+                    return;
+                }
                 try
                 {
                     // A timeout returns quietly because Monitor.Wait returns false. Only an
