@@ -423,11 +423,12 @@ namespace App.Messaging {
                         }
                     }
                 }
-
-                prevNode = null;
             }
             catch (MirorelException rse) {
                 throw new WrappedException2("Error adding XPath: " + rse.N());
+            }
+            finally {
+                prevNode = null;
             }
         }
 
