@@ -156,11 +156,11 @@ namespace App.Messaging {
 						expr = new SqlConditionNot(criteria);
 						break;
 
-					// Whether the custom operator is negated depends entirely on the
-					// custom-operator overload of SqlCriteria.
+					// A custom operator has no known complement, so the NOT wrapper is kept
+					// around the rebuilt criteria.
 					case ComparisonType.CUSTOM:
 						// Rebuild the criteria with its custom operator
-						expr = new SqlCriteria(criteria.GetLeft(), criteria.GetCustomOp(), criteria.GetRight());
+						expr = new SqlConditionNot(new SqlCriteria(criteria.GetLeft(), criteria.GetCustomOp(), criteria.GetRight()));
 						break;
 				}
 			}

@@ -135,12 +135,10 @@ namespace DataAccess
 					case EvdeFen.Sql.ComparisonType.IS_NOT:
 						value = new EvdeFen.Sql.SqlCriteria(crit.GetLeft(), EvdeFen.Sql.ComparisonType.IS, crit.GetRight());
 						break;
-					// LIKE has no inverted operator here, so it stays wrapped in NOT.
+					// LIKE and custom operators have no inverted operator here, so they stay wrapped in NOT.
 					case EvdeFen.Sql.ComparisonType.LIKE:
-						value = new EvdeFen.Sql.SqlConditionNot(crit);
-						break;
 					case EvdeFen.Sql.ComparisonType.CUSTOM:
-						value = new EvdeFen.Sql.SqlCriteria(crit.GetLeft(), crit.GetCustomOp(), crit.GetRight());
+						value = new EvdeFen.Sql.SqlConditionNot(crit);
 						break;
 					default:
 						break;
