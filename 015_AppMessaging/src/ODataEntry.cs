@@ -411,12 +411,18 @@ namespace App.Messaging
 
 		/// <summary>
 		/// Clears the cached property and link lists so that they are rebuilt from the new content.
+		/// A JSON entry keeps its ETag and edit link, which come from its JSON node, not the text.
 		/// </summary>
 		public override void ResetCachedState(string text)
 		{
 			base.ResetCachedState(text);
 			properties = null;
 			links = null;
+			if (!isJson)
+			{
+				etag = null;
+				editLink = null;
+			}
 		}
 
 		/// <summary>
