@@ -90,7 +90,7 @@ namespace App.Messaging {
         }
 
         public override int GetHashCode() {
-            return base.GetHashCode();
+            return (location == null ? 0 : location.GetHashCode()) * 31 + this.scope;
         }
 
         public override object Clone()
