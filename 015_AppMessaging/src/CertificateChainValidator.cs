@@ -29,7 +29,7 @@ namespace App.Messaging
         public const string UserIdOid = "0.9.2342.19200300.100.1.1";
         public const string RfcMailboxOid = "0.9.2342.19200300.100.1.3";
         public const string EmailAddressOid = "1.2.840.113549.1.9.1";
-        public const string DomainComponentOid = "0.9.2342.19200300.100.1.2.25";
+        public const string DomainComponentOid = "0.9.2342.19200300.100.1.25";
         public const string UnstructuredNameOid = "1.2.840.113549.1.9.2";
         public const string UnstructuredAddressOid = "1.2.840.113549.1.9.8";
 
@@ -250,7 +250,7 @@ namespace App.Messaging
             {
                 return 19;
             }
-            if (pKey.Equals(EmailAddressOid) || pKey.Equals("0.9.2342.19200300.100.1.2.25") || pKey.Equals(RfcMailboxOid) || pKey.Equals("1.2.840.113549.1.9.2"))
+            if (pKey.Equals(EmailAddressOid) || pKey.Equals("0.9.2342.19200300.100.1.25") || pKey.Equals(RfcMailboxOid) || pKey.Equals("1.2.840.113549.1.9.2"))
             {
                 return 22;
             }
@@ -261,7 +261,7 @@ namespace App.Messaging
         {
             oidMap = new CloneableDictionary();
             Platform.SetValue(oidMap, "E", EmailAddressOid);
-            Platform.SetValue(oidMap, "DC", "0.9.2342.19200300.100.1.2.25");
+            Platform.SetValue(oidMap, "DC", "0.9.2342.19200300.100.1.25");
             Platform.SetValue(oidMap, "CN", "2.5.4.3");
             Platform.SetValue(oidMap, "C", CountryOid);
             Platform.SetValue(oidMap, "L", LocalityOid);

@@ -407,7 +407,7 @@ namespace App.Messaging
 		/// <summary>IA5String for the mail and domain attributes, PrintableString for the rest.</summary>
 		private static int GetStringTag(string oid)
 		{
-			if (oid.Equals("1.2.840.113549.1.9.1") || oid.Equals("0.9.2342.19200300.100.1.2.25") || oid.Equals("0.9.2342.19200300.100.1.3") || oid.Equals("1.2.840.113549.1.9.2"))
+			if (oid.Equals("1.2.840.113549.1.9.1") || oid.Equals("0.9.2342.19200300.100.1.25") || oid.Equals("0.9.2342.19200300.100.1.3") || oid.Equals("1.2.840.113549.1.9.2"))
 			{
 				return 22;
 			}

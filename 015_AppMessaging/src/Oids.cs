@@ -69,7 +69,7 @@ namespace App.Messaging {
 
         public const string SmimeCapabilitiesAttr = "1.2.840.113549.1.9.15";
 
-        public const string SmimeSigningCertAttr = "1.2.840.113549.1.9.16.1.9";
+        public const string SmimeSigningCertAttr = "1.2.840.113549.1.9.16.2.12";
 
         public const string SmimeCompressionAttr = "1.2.840.113549.1.9.16.3.8";
 
@@ -169,7 +169,7 @@ namespace App.Messaging {
 
         public const string EmailAddressAttr = "1.2.840.113549.1.9.1";
 
-        public const string DomainComponentAttr = "0.9.2342.19200300.100.1.2.25";
+        public const string DomainComponentAttr = "0.9.2342.19200300.100.1.25";
 
         public const string SubjectKeyIdExt = "2.5.29.14";
 

@@ -4170,7 +4170,7 @@ namespace App.Messaging
 
             public const string OidEmail = "1.2.840.113549.1.9.1";
 
-            public const string OidDomainComponent = "0.9.2342.19200300.100.1.2.25";
+            public const string OidDomainComponent = "0.9.2342.19200300.100.1.25";
 
             public const string OidUnstructuredName = "1.2.840.113549.1.9.2";
 
