@@ -35,7 +35,7 @@ namespace App.Messaging
         /// </summary>
         public void DiscardConsumed()
         {
-            if (readIndex >= 0 && bytes.GetLength() > 0) { bytes.RemoveRange(0, readIndex); readIndex = -1; }
+            if (readIndex >= 0 && bytes.GetLength() > 0) { bytes.RemoveRange(0, readIndex + 1); readIndex = -1; }
         }
 
         /// <summary>
