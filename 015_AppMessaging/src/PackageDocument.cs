@@ -303,6 +303,10 @@ namespace App.Messaging
                 if (partName.Length > 0)
                 {
                     stream = this.OpenPartStream(partName);
+                    if (stream == null)
+                    {
+                        throw new CodedException(PartNotFoundCode, "Part \"" + partName + "\" was not found or it's stored in interleaved format.");
+                    }
                     xmlParser.ReadFromStream(stream);
                 }
             }
@@ -615,7 +619,20 @@ namespace App.Messaging
             for (int index = 0; index < found.F(); index++)
             {
                 PackageRelationship relationship = (PackageRelationship)found.s(index);
+                bool seen = false;
+                for (int prior = 0; prior < result.F(); prior++)
+                {
+                    if (relationship.GetTarget().Equals(((PackageRelationship)result.s(prior)).GetTarget()))
+                    {
+                        seen = true;
+                        break;
+                    }
+                }
                 result.Add(relationship);
+                if (seen)
+                {
+                    continue;
+                }
                 string directory = this.GetDirectoryName(relationship.GetTarget());
                 string fileName = this.GetFileName(relationship.GetTarget());
                 CollectRelationships(directory + "/_rels/" + fileName + ".rels", result);
