@@ -268,7 +268,7 @@ namespace App.Messaging {
             names.Add(key);
           }
         }
-      } else {
+      } else if (rs != null) {
         // With no key table, every row is walked so that columns seen only in later rows are still
         // added.
         using (ItemEnumerator2<DataRow2> rowEnum = rs.N()) {
@@ -437,6 +437,9 @@ namespace App.Messaging {
       int slot = readIndex % this.slots.Length;
       WorkerSlot block = this.slots[slot];
       while(block.slotState != Busy) {
+        if (closed) {
+          return false;
+        }
         lock (block) {
           PlatformUtils.WaitWithTimeout(block, 20);
         }
