@@ -923,6 +923,7 @@ namespace App.Messaging
             {
                 PagedResultSet.CachedPage bg = (PagedResultSet.CachedPage)((object)this.pageCache.GetPage(this.pageNumber));
                 this.columnBindings = bg.Columns;
+                this.rowOffset += (this.L == null) ? 0 : this.L.E();
                 this.L = bg.v;
                 this.RowIndex = 0;
                 return true;
@@ -948,8 +949,10 @@ namespace App.Messaging
             }
             if (page.E() == 0)
             {
-                // Empty pages are skipped by recursion. rowOffset is not advanced at that point,
-                // because the previous count is added only once a non-empty page arrives.
+                // Empty pages are skipped by recursion. The previous count is added here and the
+                // empty page becomes current, so the recursion adds nothing for it.
+                this.rowOffset += previousCount;
+                this.L = page;
                 return this.LoadNextPage();
             }
             this.rowOffset += previousCount;
