@@ -269,13 +269,15 @@ class PagedResultWrapper : ResultSetBase, IPageResult {
             } else {
                 value = meta.SqlConstant.GetValueAsString(null);
                 ColumnInfo constantInfo = meta.GetInfo();
-                // A constant is always converted, even without a requested type, using the
+                // A constant with column info is converted, even without a requested type, using the
                 // column's metadata type.
-                if (dataType == -99) {
-                    dataType = constantInfo.GetDataType();
+                if (constantInfo != null) {
+                    if (dataType == -99) {
+                        dataType = constantInfo.GetDataType();
+                    }
+                    int constantScale = constantInfo.GetScale();
+                    value = converter.ConvertValue((string)value, dataType, constantScale);
                 }
-                int constantScale = constantInfo.GetScale();
-                value = converter.ConvertValue((string)value, dataType, constantScale);
             }
         }
         return value;
@@ -353,9 +355,9 @@ class PagedResultWrapper : ResultSetBase, IPageResult {
                     if (meta != null && meta.EvaluateFormula && meta.Formula != null) {
                         found = null;
                     } else {
-                        // With useAliases the lookup uses the select alias, which must then match
-                        // the alias the source reports.
-                        string lookupName = useAliases ? column.GetAlias() : column.GetColumnName();
+                        // With useAliases the lookup uses the select alias when one exists, which
+                        // must then match the alias the source reports.
+                        string lookupName = useAliases && column.GetAlias() != null ? column.GetAlias() : column.GetColumnName();
                         if (isJoin) {
                             SqlTable columnTable = column.GetTable();
                             if (columnTable == null) {
