@@ -129,14 +129,13 @@ namespace App.Messaging
 
 		public byte[] GetKey()
 		{
-			// When EncodeKey is set, the raw derived bytes are replaced by their encoded form
-			// before they are returned.
+			// When EncodeKey is set, the encoded form of the derived bytes is returned instead
+			// of the raw bytes.
 			if (encodeKey)
 			{
 				ByteBuffer2 encoded = new ByteBuffer2();
-				encoded.Append(key.GetBytes(), key.Length());
-				key.Clear();
-				SignatureHelpers.ComputeHashBytes(encoded.GetBytes(), encoded.Length(), key);
+				SignatureHelpers.ComputeHashBytes(key.GetBytes(), key.Length(), encoded);
+				return encoded.GetBytes();
 			}
 			return key.GetBytes();
 		}
