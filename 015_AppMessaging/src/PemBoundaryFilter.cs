@@ -102,7 +102,7 @@ namespace App.Messaging
                     }
                     else
                     {
-                        buffer.AppendRange(data, offset + needed, length - needed);
+                        buffer.AppendRange(data, offset + needed, offset + length);
                         blockData = buffer.ToArray();
                         blockOffset = 0;
                         blockLength = blockData.Length;
