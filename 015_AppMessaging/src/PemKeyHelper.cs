@@ -1308,7 +1308,7 @@ namespace App.Messaging
 				RSAParameters parameters = (RSAParameters)PemKeyHelper.ExtractRsaKey(issuer);
 				RsaCipher2 rsa = new RsaCipher2();
 				rsa.ImportKeyParameters(parameters);
-				result = rsa.VerifyData(certificate.TbsCertificate.Encode(), PemKeyHelper.CreateRsaSignatureDigest(certificate.SignatureAlgorithmField.Oid.Value), certificate.SignatureValueField.Data);
+				result = rsa.VerifyData(certificate.TbsCertificate.Encode(), PemKeyHelper.CreateRsaSignatureDigest(certificate.SignatureAlgorithmField.Oid.Value), TextEncoder.CopyRange(certificate.SignatureValueField.Data, 1, certificate.SignatureValueField.Data.Length - 1));
 			}
 			else if (issuer.GetKeyType() == 2)
 			{
