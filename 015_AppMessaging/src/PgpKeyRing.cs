@@ -629,9 +629,7 @@ namespace App.Messaging {
             KeyRevocationInfo sourceRevocation = ((KeyRevocationInfo) (source.revocations.s(index)));
             KeyRevocationInfo revocation = null;
             revocation = new KeyRevocationInfo();
-            // The entry is added before Initialize, so a failure below leaves an uninitialized
-            // entry in the list.
-            this.revocations.Add(revocation);
+            // The entry is added to the list only after Initialize and the check succeed.
             // For a secret key a public packet copy is built from the same body, and the
             // revocation is bound to it.
             if (this.HasSecretKey()) {
@@ -643,6 +641,7 @@ namespace App.Messaging {
                 revocation.Initialize(this.primaryKey, sourceRevocation.GetRevocationSignature());
             }
             revocation.CheckRevocation(this.primaryKey);
+            this.revocations.Add(revocation);
         }
 
         /// <summary>
@@ -841,7 +840,7 @@ namespace App.Messaging {
                 return;
             }
             UserIdentity newest = null;
-            for (int i = 1; i < this.userIds.F(); i++) {
+            for (int i = 0; i < this.userIds.F(); i++) {
                 identity = ((UserIdentity) (this.userIds.s(i)));
                 if ((newest == null) || identity.IsNewerThan(newest)) {
                     newest = identity;
