@@ -80,7 +80,7 @@ namespace App.Messaging
 			if (encodeMac || sizeMismatch)
 			{
 				ByteBuffer2 current = new ByteBuffer2();
-				current.AppendText(mac.GetText(), mac.Length());
+				current.SetRange(mac.GetBytes(), mac.Length());
 				// With encoding on and a raw 16-byte tag, the encoded form is returned. With
 				// encoding off and a non-16-byte value, the text is decoded from hex back to raw
 				// bytes.
@@ -185,7 +185,7 @@ namespace App.Messaging
 					{
 						authenticator.UpdateBytes(data, length);
 						authenticator.ComputeTag();
-						mac.SetRange(authenticator.GetTag(), 128);
+						mac.SetRange(authenticator.GetTag(), GetMacSize() / 8);
 						state = 2;
 					}
 				}

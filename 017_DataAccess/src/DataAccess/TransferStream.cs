@@ -86,7 +86,7 @@ namespace DataAccess {
             // the copy while it writes back into Binding.
             if (this.paused || !isRawLength) {
                 copy = new ByteBuffer6();
-                copy.SetText(context.Binding.GetText(), context.Binding.GetLength());
+                copy.SetBytes(context.Binding.GetBytes(), context.Binding.GetLength());
             }
 
             // When paused is true, a raw 16-byte tag is re-encoded in place; the copy made above
@@ -201,9 +201,9 @@ namespace DataAccess {
                     if (macState == 1) {
                         context.Endpoint.Update(data, length);
                         context.Endpoint.Finish();
-                        // The tag is appended as 128 bits, the same block size that ComputeResult
-                        // uses to tell raw output from encoded output.
-                        context.Binding.Append(context.Endpoint.GetTag(), 128);
+                        // The tag is appended as its 128 / 8 = 16 bytes, the length that
+                        // ComputeResult uses to tell raw output from encoded output.
+                        context.Binding.Append(context.Endpoint.GetTag(), this.GetBlockSize() / 8);
                         macState = 2;
                     }
                 } catch (System.Exception ex) {
