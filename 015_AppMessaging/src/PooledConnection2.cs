@@ -245,6 +245,8 @@ namespace App.Messaging
                     string text = (string)enumerator.GetValueObject();
                     this.properties.L(text, this.session.properties.r(text));
                 }
+                ConnectionPool.GetInstance().ReleaseConn(this.session);
+                this.session = null;
             }
             this.session = (PooledConnection)ConnectionPool.GetInstance().Acquire(ProviderConfig.ProviderDescription, this.connectionKey, this.properties);
             if (this.InfoMessage != null)
