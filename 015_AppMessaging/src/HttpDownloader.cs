@@ -165,6 +165,7 @@ namespace App.Messaging {
         protected internal CredentialSettings proxy = new CredentialSettings();
         private int maxHttpCookies = -1;
         private int maxHeaders = -1;
+        private bool headerDropped;
         protected internal ObjectList3 parsedHeaders = new ObjectList3();
         private int compressionFormat = -1;
         private byte[] inflateBuffer = PlatformInfo.EmptyBytes;
@@ -3219,10 +3220,16 @@ namespace App.Messaging {
         }
 
         public void AddResponseHeader(string name, string value) {
-            if (name.Length == 0 && (maxHeaders == -1 || parsedHeaders.GetCount() <= maxHeaders)) {
-                ((HeaderEntry2)parsedHeaders.GetLast()).AppendValue(value);
-            } else if (maxHeaders == -1 || parsedHeaders.GetCount() < maxHeaders) {
-                parsedHeaders.Append(new HeaderEntry2(name, value));
+            // A continuation is dropped with its header when that header was past the limit.
+            if (name.Length == 0) {
+                if (!headerDropped && (maxHeaders == -1 || parsedHeaders.GetCount() <= maxHeaders)) {
+                    ((HeaderEntry2)parsedHeaders.GetLast()).AppendValue(value);
+                }
+            } else {
+                headerDropped = maxHeaders != -1 && parsedHeaders.GetCount() >= maxHeaders;
+                if (!headerDropped) {
+                    parsedHeaders.Append(new HeaderEntry2(name, value));
+                }
             }
             RaiseHeader(name, value);
         }

@@ -352,6 +352,8 @@ namespace App.Messaging
 
         private int maxHeaders = -1;
 
+        private bool headerDropped;
+
         protected internal ObjectList requestHeaders = new ObjectList();
 
         private int compressionFormat = -1;
@@ -5318,17 +5320,18 @@ namespace App.Messaging
         public void AddResponseHeader(string name, string value)
         {
             // A header with no name continues the previous one, so its value is added to the last
-            // entry. MaxHeaders -1 means no limit.
+            // entry, unless that header was dropped at the limit. MaxHeaders -1 means no limit.
             if (name.Length == 0)
 			{
-                if (maxHeaders == -1 || requestHeaders.F() <= maxHeaders)
+                if (!headerDropped && (maxHeaders == -1 || requestHeaders.F() <= maxHeaders))
 				{
                     ((CertificateEntry2)requestHeaders.x()).N(value);
 				}
 			}
 			else
 			{
-                if (maxHeaders == -1 || requestHeaders.F() < maxHeaders)
+                headerDropped = maxHeaders != -1 && requestHeaders.F() >= maxHeaders;
+                if (!headerDropped)
 				{
                     requestHeaders.k((object)new CertificateEntry2(name, value));
 				}

@@ -1229,7 +1229,7 @@ namespace App.Messaging {
 			if(name.Length==0) {
 				// Continuations use <= while new headers use <, so a header at the limit can still
 				// gain its folded lines while no further header is added.
-				if(maxHeaders==-1 || headers.F()<=maxHeaders) {
+				if(lastHeaderIndex>-1 && (maxHeaders==-1 || headers.F()<=maxHeaders)) {
 					CertificateEntry2 header=(CertificateEntry2)headers.x();
 					originalFieldStr=originalFieldStr.Trim();
 					// Two adjacent encoded words are joined without the folding whitespace between
@@ -1247,6 +1247,9 @@ namespace App.Messaging {
 				if(maxHeaders==-1 || headers.F()<maxHeaders) {
 					headers.k(new CertificateEntry2(name,fieldStr));
 					lastHeaderIndex=headers.F()-1;
+				}
+				else {
+					lastHeaderIndex=-1;
 				}
 			}
 

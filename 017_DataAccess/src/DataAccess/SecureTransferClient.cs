@@ -1306,7 +1306,7 @@ namespace DataAccess
             // An empty name means a continuation of the last header. The limit check uses <=, so
             // the last allowed header can still be continued once the limit is reached. New
             // headers use < below. A maxHeaders of -1 means no limit.
-            if (execmodel.ExistsExecutor.Evaluate<string>(a, '̷', '̃') == 0 && (this.maxHeaders == -1 || this.session.encoder.CountItems() <= this.maxHeaders))
+            if (execmodel.ExistsExecutor.Evaluate<string>(a, '̷', '̃') == 0 && this.session.messageNumber > -1 && (this.maxHeaders == -1 || this.session.encoder.CountItems() <= this.maxHeaders))
             {
                 KeyValueEntry header = (KeyValueEntry) this.session.encoder.PeekLast();
                 c = EvdeFen.Functions.UPPER.Transform<string>(c, 299, 363);
@@ -1323,12 +1323,17 @@ namespace DataAccess
                     header.AppendValue(b);
                 }
             }
-            else if (this.maxHeaders == -1 || this.session.encoder.CountItems() < this.maxHeaders)
+            else if (execmodel.ExistsExecutor.Evaluate<string>(a, '̷', '̃') != 0 && (this.maxHeaders == -1 || this.session.encoder.CountItems() < this.maxHeaders))
             {
                 this.session.encoder.AppendItem(new KeyValueEntry(a, b));
                 // messageNumber is the index of the header just added. Continuation handling in
                 // OnDataIn reads it, and CompleteTransfer resets it to -1.
                 this.session.messageNumber = this.session.encoder.CountItems() - 1;
+            }
+            else
+            {
+                // A header past the limit is dropped, and so are its continuation lines.
+                this.session.messageNumber = -1;
             }
             // The uppercased raw line is kept so the next call can compare against it.
             this.lastHeaderLine = c;
