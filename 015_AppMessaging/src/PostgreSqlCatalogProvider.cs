@@ -539,7 +539,7 @@ namespace App.Messaging
       private string BuildUpdateThenInsertSql(EvdeFen.Sql.SqlTable ae, EvdeFen.Sql.SqlTable ag)
       {
 			// The UPDATE runs before the INSERT in one batch, so rows updated from the temp table
-			// already exist when the INSERT's NOT IN check skips them.
+			// already exist when the INSERT's NOT EXISTS check skips them.
 			EvdeFen.Sql.ColumnInfo[] ak = this.GetColumns(ag.GetCatalog(), ag.GetSchema(), ag.GetName());
 			string  an = this.BuildUpdateSql(ak, ae, ag);
 			string  al = this.BuildInsertSql(ak, ae, ag);
@@ -602,14 +602,13 @@ namespace App.Messaging
 					{
 						ao.RCa(" AND ");
 					}
-					// A row is inserted only when each key value is absent from the target. With
-					// several keys, each key is checked on its own, not as a combined tuple.
-					ao.RCa(this.QuoteIdentifierWithDot(aw)).RCa(" NOT IN ");
-					ao.RCa(" (SELECT ").RCa(this.QuoteIdentifierWithDot(aw)).RCa(" FROM ").RCa(this.BuildTableName(ak)).RCa(")");
+					// A row is inserted only when no target row matches all key values together.
+					ao.RCa("T.").RCa(this.QuoteIdentifierWithDot(aw)).RCa("=");
+					ao.RCa("S.").RCa(this.QuoteIdentifierWithDot(aw));
 				}
 			}
-			an.RCa(" FROM ").RCa(this.BuildTableName(ag));
-			an.RCa(" WHERE ").RCa(ao.ToString());
+			an.RCa(" FROM ").RCa(this.BuildTableName(ag)).RCa(" AS S");
+			an.RCa(" WHERE NOT EXISTS (SELECT 1 FROM ").RCa(this.BuildTableName(ak)).RCa(" AS T WHERE ").RCa(ao.ToString()).RCa(")");
 			al.RCa(") ");
 			al.RCa(an.ToString());
 			return al.ToString();
