@@ -2022,7 +2022,7 @@ namespace App.Messaging
 			TextBuilder script = new TextBuilder(columns.Length * 200);
 			TextBuilder pseudoColumns = new TextBuilder();
 			script.Append("<api:script xmlns:api=\"http://apiscript.com/ns?v1\" xmlns:xs=\"http://www.evdefen.com/ns/rsbscript/2\" xmlns:other=\"http://apiscript.com/ns?v1\">\r\n");
-			script.Append("  <api:info title=\"" + title + "\" description=\"" + table.GetRemark() + "\"" + otherAttributes.ToString() + ">\r\n");
+			script.Append("  <api:info title=\"" + title + "\" description=\"" + StringUtil.XmlEncode(StringUtil.IfEmpty(table.GetRemark(), "")) + "\"" + otherAttributes.ToString() + ">\r\n");
 			ColumnInfo[] array = columns;
 			foreach (ColumnInfo columnInfo in array)
 			{
@@ -2929,6 +2929,11 @@ namespace App.Messaging
 					if (parts.Length == 1)
 					{
 						entryTable = parts[0];
+					}
+					else if (parts.Length == 2)
+					{
+						entrySchema = parts[0];
+						entryTable = parts[1];
 					}
 					else
 					{
