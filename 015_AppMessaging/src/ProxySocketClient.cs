@@ -339,6 +339,10 @@ namespace App.Messaging
 
 		public string GetKerberosLog()
 		{
+			if (negotiateAuth == null)
+			{
+				return "";
+			}
 			return negotiateAuth.O();
 		}
 
@@ -2422,7 +2426,7 @@ namespace App.Messaging
 						{
 							this.OnTunnelEstablished();
 						}
-						else if (statusLine[9] == '4')
+						else
 						{
 							throw new MailException(ErrorFirewall, "Firewall error. " + StringUtilities.VN(statusLine, httpErrorEncoding) + ".");
 						}
