@@ -219,8 +219,9 @@ namespace App.Messaging
                 {
                     String name = e.Current;
                     // StripCurrency reads value.Length, so a currency column missing from a row is
-                    // passed straight into it.
-                    row.SetAttributeValue(name, ConnectionHelper.StripCurrency(row.GetValue(name)));
+                    // left as it is.
+                    if (row.GetValue(name) != null)
+                        row.SetAttributeValue(name, ConnectionHelper.StripCurrency(row.GetValue(name)));
                 }
             }
         }
@@ -456,11 +457,11 @@ namespace App.Messaging
             return isEmpty && !showEmptyRows;
         }
         /// <summary>
-        /// Non-empty rows, or any row when showemptyrows is on, count as progress.
+        /// Dropped rows count as progress, so they are not pushed.
         /// </summary>
         public override bool SignalsProgress()
         {
-            return !CanProcess();
+            return CanProcess();
         }
 
     }
@@ -773,14 +774,14 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// The map stores the value, not the original name, under the lower-case key. A later Get
-        /// of that name looks up an attribute named after the value.
+        /// The map stores the original name under the lower-case key, so a later Get of that name
+        /// finds the attribute.
         /// </summary>
         public void SetWithIndex(String name, String value, int index)
         {
             if (name != null)
             {
-                this.nameMap.Put(name.ToLower(), value);
+                this.nameMap.Put(name.ToLower(), name);
                 this.row.SetValueAtName(name, value, index);
             }
         }
@@ -806,11 +807,11 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// Unlike GetAt, the name is not lower-cased before the lookup.
+        /// Like GetAt, the name is lower-cased before the lookup.
         /// </summary>
         public int GetCountByName(string name)
         {
-            return row.GetCount(nameMap.Get(name));
+            return row.GetCount(nameMap.Get(name.ToLower()));
         }
 
         public int GetCountByIndex(int index)

@@ -843,7 +843,8 @@ namespace App.ConnectionSettings
                 while (enumerator.MoveNext())
                 {
                     string column = enumerator.get_Current();
-                    record.De(column, RecordTransforms.RemoveCurrencySymbols(record.UJ(column)));
+                    if (record.UJ(column) != null)
+                        record.De(column, RecordTransforms.RemoveCurrencySymbols(record.UJ(column)));
                 }
             }
             finally
@@ -1059,7 +1060,7 @@ namespace App.ConnectionSettings
 
         public override bool RequiresRows()
         {
-            return !ShouldProcess();
+            return ShouldProcess();
         }
     }
 
