@@ -9,9 +9,9 @@ namespace App.Messaging
 	internal sealed class PushPromiseFrame : Frame
 	{
 
-		public const int PaddedFlag = 4;
+		public const int PaddedFlag = 8;
 
-		public const int EndHeadersFlag = 8;
+		public const int EndHeadersFlag = 4;
 
 		private int padLength;
 
@@ -23,7 +23,7 @@ namespace App.Messaging
 
 		public new void SetFrameType(int value)
 		{
-			this.padLength = value;
+			base.SetFrameType(value);
 		}
 
 		public new void SetFlags(int value)
@@ -43,7 +43,7 @@ namespace App.Messaging
 
 		public bool HasEndHeaders()
 		{
-			return (GetFlags() & PushPromiseFrame.PaddedFlag) == PushPromiseFrame.PaddedFlag;
+			return (GetFlags() & PushPromiseFrame.EndHeadersFlag) == PushPromiseFrame.EndHeadersFlag;
 		}
 
 		private ObjectList3 headers = new ObjectList3();
