@@ -141,8 +141,8 @@ namespace App.Messaging
 
             while (resultSet.Next())
             {
-                values = new ObjectList3(columnIndexes.Size());
-                values.SetSize(columnIndexes.Size());
+                values = new ObjectList3(columnInfo.Length);
+                values.SetSize(columnInfo.Length);
                 row.SetHashtable(columnIndexes);
 
                 for (int i = 0; i < columnInfo.Length; i++)
