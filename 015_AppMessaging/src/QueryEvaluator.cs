@@ -124,7 +124,7 @@ internal partial class QueryEvaluator : IQueryEvaluation
         if (statement is SqlSelectStatement)
         {
             SqlCollection<SqlTable> tables = ((SqlSelectStatement)statement).GetTables();
-            if (tables != null && tables.Size() > 1 && supportsCommaJoins)
+            if (tables != null && tables.Size() > 1 && !supportsCommaJoins)
             {
                 result.SetResultInfo(ResultInfo.Partial);
             }
