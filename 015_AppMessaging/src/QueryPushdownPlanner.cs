@@ -118,6 +118,9 @@ namespace App.Messaging {
                                             reduced = false;
                                         }
                                     }
+                                    else {
+                                        reduced = false;
+                                    }
                                 }
                             }
                         }
@@ -282,7 +285,9 @@ namespace App.Messaging {
                 using (ItemEnumerator2<ExpressionBase> iterator4 = condition.GetChildren().N()) {
                     while (iterator4.MoveNext()) {
                         ExpressionNode innerCond = iterator4.s;
-                        this.CollectJoinConditions(innerCond, tables, independent);
+                        if (!this.CollectJoinConditions(innerCond, tables, independent)) {
+                            return false;
+                        }
                     }
                 }
                 return true;
@@ -411,6 +416,7 @@ namespace App.Messaging {
         {
             KeyValueMap<EvdeFen.Sql.SqlTable, string> orderByMap = new KeyValueMap<EvdeFen.Sql.SqlTable, string>();
             this.conditionMap.Clear();
+            this.tableParameters.Clear();
             this.CollectConditions(criteria, tables, this.conditionMap, orderByMap);
             System.Text.StringBuilder subAndWhere = new System.Text.StringBuilder();
             using (ItemEnumerator2<EvdeFen.Sql.SqlTable> iterator9 = tables.N()) {
