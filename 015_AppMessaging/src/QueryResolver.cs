@@ -79,7 +79,7 @@ namespace App.Messaging {
 					string columnName = column.GetColumnName();
 					string tableName = column.GetTable().GetName();
 					if (columnName.Equals("*")) {
-						int i;
+						int i = column.GetOrdinal();
 						foreach (QueryResolver.ColumnMap.ColumnEntry ctx in src.Values) {
 							// A child entry holding more than one non-correlated node cannot be
 							// mapped onto a single parent column, so the star expansion is
@@ -87,10 +87,8 @@ namespace App.Messaging {
 							if (ctx.HasMultipleNodes()) {
 								ThrowAmbiguousColumn(column.GetColumnName(), column.GetTable());
 							}
-							// The ordinal is re-read from the star column for each child entry, so
-							// every entry's column starts numbering again at the star's ordinal
-							// and does not carry on from the last one.
-							i = column.GetOrdinal();
+							// The ordinal is read once from the star column, so each entry's
+							// column carries on numbering from the last one.
 							dest.RemoveEntry(column);
 							ItemEnumerator2<ColumnNode> iterator4 = ctx.GetNodes().N();
 							try {
@@ -112,8 +110,8 @@ namespace App.Messaging {
 					} else {
 						// The key takes the form "table.column", the same form
 						// ColumnMap.BuildColumnId builds, so the lookup in src finds entries added
-						// under that table name.
-						string columnId = tableName + "." + columnName;
+						// under that table alias and column alias.
+						string columnId = ((ExpressionNode)column).GetTableAlias() + "." + column.GetColumnAlias();
 						if (src.ContainsKey(columnId)) {
 							QueryResolver.ColumnMap.ColumnEntry ctx = src.y(columnId);
 							if (ctx.HasMultipleNodes()) {
@@ -525,8 +523,8 @@ namespace App.Messaging {
 				int columnIndex = -1;
 				if (jNode.IsOrdered()) {
 					// In an ordered clause a purely numeric name such as "2" is taken as a
-					// select-list position. It is used as a zero-based index, so "2" selects the
-					// third column.
+					// select-list position. It is one-based, so "2" selects the
+					// second column.
 					columnIndex = this.ParsePosition(jNode.GetColumnAlias());
 				}
 				if (columnIndex < 0 && (jNode.IsOrdered() || node.IsAggregate() || node.IsDistinct())) {
@@ -709,13 +707,12 @@ namespace App.Messaging {
 		}
 		private int ParsePosition(string number) {
 			// Only plain digits count as a position, so "-1", "1a" and "" give -1. A digit string
-			// too large for int fails TryParse and leaves 0, so it reads as the first column.
+			// too large for int fails TryParse and also gives -1.
 			if (number == null || !Regex.IsMatch(number, "^\\d+$")) {
 				return -1;
 			}
 			int position = -1;
-			int.TryParse(number, out position);
-			return position;
+			return int.TryParse(number, out position) ? position - 1 : -1;
 		}
 		private void ResolveCondition(SqlConditionNode condition, ItemList<SqlTable> from, SqlJoin join, bool subselect, SqlCollection<SqlColumn> preferableColumns) {
 			if (condition != null) {
