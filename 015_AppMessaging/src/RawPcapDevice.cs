@@ -106,6 +106,7 @@ namespace App.Messaging
 			try {
 				input = new BufferedInput(new FileInputStream(path));
 				this.pendingData = new ByteBuffer4();
+				parseState = 0;
 				byte[] chunk = new byte[10000];
 				int readCount = 0;
 				while ((readCount = input.Read(chunk, 0, chunk.Length)) > 0) {
@@ -166,7 +167,7 @@ namespace App.Messaging
 							return;
 						}
 						headerReader.SetBuffer(data.GetRange(offset, offset + RecordHeaderSize));
-						headerReader.SetReadOffset(12);
+						headerReader.SetReadOffset(8);
 						recordLength = headerReader.ReadInt32Next();
 						offset += RecordHeaderSize;
 						remaining -= RecordHeaderSize;
