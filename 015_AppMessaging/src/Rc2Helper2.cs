@@ -65,7 +65,7 @@ namespace App.Messaging
             // Each pass fills inBuffer from where read stopped. Only a full buffer goes through
             // Transform, and read returns to 0 after it. A short read ends the loop, and
             // ProcessBlock pads what remains.
-            for (; (read = read + input.Read(inBuffer, read, inBuffer.Length - read)) > 0; read = 0)
+            for (; (read = read + Math.Max(0, input.Read(inBuffer, read, inBuffer.Length - read))) > 0; read = 0)
             {
                 if (read != inBuffer.Length)
                 {
@@ -81,7 +81,7 @@ namespace App.Messaging
                 }
                 output.fU(outBuffer, 0, written);
             }
-            // A read of -1 means the input ended with nothing buffered, so an empty final block is
+            // An input that ended with nothing buffered leaves read at 0, so an empty final block is
             // processed.
             output.Wb(transform.ProcessBlock(inBuffer, 0, read == -1 ? 0 : read));
             for (int index = 0; index < digests.Length; index++)
