@@ -831,10 +831,10 @@ namespace App.Messaging {
 						rule.SetValue(settings.GetValueAt("errorretrypath", i));
 						rule.SetSubject(settings.GetValueAt("errorretryvalue", i));
 						if (settings.GetCount("errormaxreqretries") > i) {
-							rule.SetCode(StringUtil.yt(settings.GetValue("errormaxreqretries"), -1));
+							rule.SetCode(StringUtil.yt(settings.GetValueAt("errormaxreqretries", i), -1));
 						}
 						if (settings.GetCount("errorretrywaittime") > i) {
-							rule.SetIndex(StringUtil.yt(settings.GetValue("errorretrywaittime"), -1));
+							rule.SetIndex(StringUtil.yt(settings.GetValueAt("errorretrywaittime", i), -1));
 						}
 						rule.SetOperator(match);
 						this.retryRules.Add(rule);

@@ -40,8 +40,8 @@ namespace App.Messaging {
 					errorCode = errorCodes.u(0);
 					for (int count = errorMessages.k() > errorCodes.k() ? errorMessages.k() : errorCodes.k(), index = 0; index < count; index++)
 					{
-						string code = errorCodes.u(index);
-						string message = errorMessages.u(index);
+						string code = index < errorCodes.k() ? errorCodes.u(index) : DefaultErrorCode;
+						string message = index < errorMessages.k() ? errorMessages.u(index) : "";
 						// Each entry ends with a period and a space. For example, code "42" with
 						// message "Bad" gives "[42] Bad. ", and "Bad." gives "[42] Bad. ".
 						sb.RCa("[" + code + "] " + message + (message.EndsWith(".") ? " " : ". "));
@@ -113,7 +113,7 @@ namespace App.Messaging {
 			// Empty values are neither codes nor messages.
 			if (value.I > 0)
 			{
-				if (ErrorCodePaths.Contains(path))
+				if (ErrorCodePaths != null && ErrorCodePaths.Contains(path))
 				{
 					if (errorCodes == null)
 					{
@@ -121,7 +121,7 @@ namespace App.Messaging {
 					}
 					errorCodes.Add(StringUtil.Pc(value.ToString()));
 				}
-				if (ErrorMessagePaths.Contains(path))
+				if (ErrorMessagePaths != null && ErrorMessagePaths.Contains(path))
 				{
 					if (errorMessages == null)
 					{
@@ -156,10 +156,13 @@ namespace App.Messaging {
 
 			// Message and code paths share one root path, the longest common prefix of both lists,
 			// so only elements under that root are examined.
-			if ((ErrorMessagePaths.k() > 0 && ErrorCodePaths.k() > 0) || ErrorMessagePaths.k() > 0)
+			if (ErrorMessagePaths != null && ErrorMessagePaths.k() > 0)
 			{
 				rootPath = CommonPrefix(null, ErrorMessagePaths);
-				rootPath = CommonPrefix(rootPath, ErrorCodePaths);
+				if (ErrorCodePaths != null)
+				{
+					rootPath = CommonPrefix(rootPath, ErrorCodePaths);
+				}
 			}
 
 			// Retry rules are built only when the path and value counts are equal.
@@ -182,12 +185,12 @@ namespace App.Messaging {
 					rule.SetSubject(input.GetValueAt("errorretryvalue", index));
 					if (input.GetCount("errormaxreqretries") > index)
 					{
-						rule.SetCode(StringUtil.yt(input.GetValue("errormaxreqretries"), -1));
+						rule.SetCode(StringUtil.yt(input.GetValueAt("errormaxreqretries", index), -1));
 					}
 
 					if (input.GetCount("errorretrywaittime") > index)
 					{
-						rule.SetIndex(StringUtil.yt(input.GetValue("errorretrywaittime"), -1));
+						rule.SetIndex(StringUtil.yt(input.GetValueAt("errorretrywaittime", index), -1));
 					}
 
 					rule.SetOperator(match);
