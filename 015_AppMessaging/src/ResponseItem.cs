@@ -163,8 +163,8 @@ namespace App.Messaging
 							{
 								if (recordView != null)
 								{
-									// The value is passed as UTF-8 bytes.
-									byte[] bytes = MirorelHelpers.GetUtf8Bytes(value);
+									// The value is decoded from base64 into bytes.
+									byte[] bytes = Convert.FromBase64String(value);
 									try
 									{
 										recordView.GetWriter().y(bytes, 0, bytes.Length);
