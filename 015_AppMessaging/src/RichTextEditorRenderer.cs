@@ -20,7 +20,7 @@ namespace App.Messaging
         string u = "";
         string v = "";
         string w = ".";
-            if(g.Length > 0)
+            if(g.Length > 0 && !StringUtil.jz(g[0]))
 		   {
 				k = g[0];
 			}

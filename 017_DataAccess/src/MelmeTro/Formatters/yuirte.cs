@@ -43,14 +43,11 @@ namespace MelmeTro.Formatters
             string header = ResponseParser.DecodeStringAlternate(4, 333513046, '¿');
 
 
-            // Slot 0 replaces this default whenever it exists, even if it is empty. So an explicit
-            // empty id gives empty element ids and empty widget names below.
+            // Slot 0 replaces this default when it is neither null nor empty, as slots 1 to 6 do.
             id = TDS_Token.DecodeCachedString(typeof(MetadataIntFormula), 7, 1094130832);
 
 
-            // Unlike slots 1 to 6, there is no IsNullOrEmpty check here, so null or empty values
-            // pass straight through.
-            if (param.Length > 0)
+            if (param.Length > 0 && !MelmeTro.core.Utilities.IsNullOrEmpty(param[0]))
                 id = param[0];
 
 
