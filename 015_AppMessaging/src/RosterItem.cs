@@ -58,7 +58,7 @@ namespace App.Messaging {
             }
         }
         public override int GetHashCode(){
-            return base.GetHashCode();
+            return (object)this.Address == null ? 0 : this.Address.GetHashCode();
         } 
         public string GetStatus() {
             return this.Status;
