@@ -157,13 +157,12 @@ namespace App.Messaging
                 leftPrimary = new int[count];
                 leftSecondary = new int[count];
                 for (int i = 0; i < count; i++) {
-                    // Codes read from the lookup key go to the left arrays, which BuildStoreKey
-                    // applies. Codes from the store key go to the right arrays, which
-                    // BuildLookupKey applies.
-                    IValue lookupValue = lookupKey.DT(i);
-                    leftPrimary[i] = lookupValue.GetTypeCode();
-                    leftSecondary[i] = lookupValue.GetFormatCode();
+                    // Codes read from the store key go to both the left arrays, which BuildStoreKey
+                    // applies, and the right arrays, which BuildLookupKey applies, so both keys
+                    // end up with the same types.
                     IValue storeValue = storeKey.DT(i);
+                    leftPrimary[i] = storeValue.GetTypeCode();
+                    leftSecondary[i] = storeValue.GetFormatCode();
                     rightPrimary[i] = storeValue.GetTypeCode();
                     rightSecondary[i] = storeValue.GetFormatCode();
                 }
