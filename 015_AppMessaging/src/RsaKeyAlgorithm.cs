@@ -64,7 +64,7 @@ public byte[] GetBytes() {
     return result.GetEncodedBytes();
 }
 public override int GetHashCode() {
-    return base.GetHashCode();
+    return modulus.GetHashCode() ^ exponent.GetHashCode();
 }
 public override bool Equals(Object other) {
     if ( (Object)other is RsaPublicKey2 == false ) {
@@ -94,7 +94,7 @@ public byte[] GetBytes() {
 return null;
 }
 public override int GetHashCode() {
-    return base.GetHashCode();
+    return modulus.GetHashCode() ^ exponent.GetHashCode();
 }
 public override bool Equals(Object other) {
     if ( (Object)other is ICompositeSource == false ) {
@@ -157,7 +157,8 @@ public byte[] GetBytes() {
     algorithm.WriteNullValue();
     byte[] algorithmBytes = algorithm.GetEncodedBytes();
     Asn1Buffer key = new Asn1Buffer();
-    // Field order follows RSAPrivateKey: version, n, d, e, p, q, dP, dQ, qInv.
+    // Field order follows RSAPrivateKey: version, n, e, d, p, q, dP, dQ, qInv. Callers hand
+    // RsaFullPrivateInput the public exponent second, so privateExponent holds e and exponent d.
     key.WriteInteger( 0x0 );
     key.WriteBytes( modulus.ToByteArray(), 0x2 );
     key.WriteBytes( privateExponent.ToByteArray(), 0x2 );
@@ -177,7 +178,7 @@ public byte[] GetBytes() {
     return result.GetEncodedBytes();
 }
 public override int GetHashCode() {
-    return base.GetHashCode();
+    return modulus.GetHashCode() ^ exponent.GetHashCode();
 }
 /// <summary>
 /// Equal only when all eight values match.
