@@ -89,9 +89,9 @@ namespace App.Messaging
                             DataRow2 source = enumerator.s;
                             ObjectList3 values = new ObjectList3();
                             DataRow2 row = RecordFactory.CreateEmptyRecord();
-                            // Rows are case-sensitive, so lookups must match the stored names
-                            // exactly.
-                            row.SetItemCaseSensitive(true);
+                            // Rows are case-insensitive, so lookups match the lower-cased stored
+                            // names.
+                            row.SetItemCaseSensitive(false);
                             foreach (SqlColumn column in Query.GetSelect().GetColumns())
                             {
                                 string columnName = column.GetColumnName();
