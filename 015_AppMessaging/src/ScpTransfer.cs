@@ -297,6 +297,14 @@ internal sealed class ScpTransfer : SocketSession
                     {
                         this.SetPendingError(new CodedException(304, "Cannot write to local file."));
                     }
+                    try
+                    {
+                        this.outputFile.Close();
+                    }
+                    catch (System.IO.IOException )
+                    {
+                    }
+                    this.outputFile = null;
                 }
                 // The pending error is read before the channel is closed, and currentAction is
                 // cleared before it is thrown, so a failed transfer never leaves the object busy.
@@ -347,9 +355,19 @@ internal sealed class ScpTransfer : SocketSession
             base.ProcessBytes(data, last);
             return;
         }
+        int count = Math.Min(data.Length, this.remainingBytes);
         try
         {
-            this.outputFile.Write(data);
+            if (this.outputFile != null)
+            {
+                byte[] chunk = data;
+                if (count < data.Length)
+                {
+                    chunk = new byte[count];
+                    Array.Copy(data, chunk, count);
+                }
+                this.outputFile.Write(chunk);
+            }
         }
         catch (System.IO.IOException )
         {
@@ -363,7 +381,7 @@ internal sealed class ScpTransfer : SocketSession
             }
             return;
         }
-        this.remainingBytes -= data.Length;
+        this.remainingBytes -= count;
         // Once the announced size is reached, the final acknowledgement is sent and the transfer
         // ended; errors here are swallowed because the data is already written.
         if (this.remainingBytes <= 0)
