@@ -341,7 +341,7 @@ namespace App.Messaging {
                         }
                         positions.Set(indexName, position);
                         PropertyMap extra = new PropertyMap();
-                        indexes.Add(new EvdeFen.Sql.IndexInfo(GetCatalogOrDefault(rowCatalog), GetSchemaOrDefault(rowSchema), table, indexName, columnName, isUnique, isKey, indexType, "A", position = (position + 1), extra));
+                        indexes.Add(new EvdeFen.Sql.IndexInfo(GetCatalogOrDefault(rowCatalog), GetSchemaOrDefault(rowSchema), table, indexName, columnName, isUnique, isKey, indexType, "A", position, extra));
                     }
                 }
                 return indexes.ToArray(typeof(EvdeFen.Sql.IndexInfo));
@@ -676,11 +676,8 @@ namespace App.Messaging {
                     }
                     // The tableName parameter is overwritten in the same way. Rows without a
                     // TableName inherit the last table name seen.
-                    if (row.GetValue("TableName") != null) {
+                    if ((multipleSchemas | multipleCatalogs) && row.GetValue("TableName") != null) {
                         tableName = row.GetValue("TableName");
-                    }
-                    if (row.GetValue("ColumnName") != null) {
-                        columnName = row.GetValue("ColumnName");
                     }
                     int position;
                     if (!isHidden) {
@@ -694,10 +691,10 @@ namespace App.Messaging {
                     EnsureKnownColumnAttributes();
                     ItemList<string> extra = GetExtraInfo(row, knownColumnAttributes);
                     if (!isHidden) {
-                        EvdeFen.Sql.ColumnInfo column = new EvdeFen.Sql.ColumnInfo(position++, catalog, schema, tableName, columnName, typeCode, binaryType, columnSize, precision, numericScale, isDbGenerated, isOwnedByDb, isHidden, isNullable, isReadOnly, isKey, isAutoIncrement, description, references, extra);
+                        EvdeFen.Sql.ColumnInfo column = new EvdeFen.Sql.ColumnInfo(position++, catalog, schema, rowTableName, columnName, typeCode, binaryType, columnSize, precision, numericScale, isDbGenerated, isOwnedByDb, isHidden, isNullable, isReadOnly, isKey, isAutoIncrement, description, references, extra);
                         columns.Add(column);
                     } else {
-                        EvdeFen.Sql.ColumnInfo hiddenColumn = new EvdeFen.Sql.ColumnInfo(0, catalog, schema, tableName, columnName, typeCode, binaryType, columnSize, precision, numericScale, isDbGenerated, isOwnedByDb, isHidden, isNullable, isReadOnly, isKey, isAutoIncrement, description, references, extra);
+                        EvdeFen.Sql.ColumnInfo hiddenColumn = new EvdeFen.Sql.ColumnInfo(0, catalog, schema, rowTableName, columnName, typeCode, binaryType, columnSize, precision, numericScale, isDbGenerated, isOwnedByDb, isHidden, isNullable, isReadOnly, isKey, isAutoIncrement, description, references, extra);
                         hiddenColumns.Add(hiddenColumn);
                     }
                 }
