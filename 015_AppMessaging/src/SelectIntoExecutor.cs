@@ -98,9 +98,10 @@ namespace App.Messaging
             {
                 return resultSet;
             }
+            IDataAccess dataAccess = null;
             try
             {
-                IDataAccess dataAccess = SelectIntoExecutor.CreateExportDataAccess(this.targetServerType, this.targetConnectionString);
+                dataAccess = SelectIntoExecutor.CreateExportDataAccess(this.targetServerType, this.targetConnectionString);
                 dataAccess.Connect();
                 ColumnInfo[] metadata = resultSet.GetMetadata();
                 // The target table is created first from the result's column metadata, and the
@@ -125,13 +126,22 @@ namespace App.Messaging
                     num += resultSet2.GetRowsAffected();
                     resultSet2.Close();
                 }
-                dataAccess.Disconnect();
                 return new AffectedRowsResultSet(num);
             }
             finally
             {
-                // The source result is closed whether the export succeeds or throws.
-                resultSet.Close();
+                // The source result is closed and the export connection released whether the export succeeds or throws.
+                try
+                {
+                    resultSet.Close();
+                }
+                finally
+                {
+                    if (dataAccess != null)
+                    {
+                        dataAccess.Disconnect();
+                    }
+                }
             }
         }
 

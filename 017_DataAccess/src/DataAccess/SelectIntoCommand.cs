@@ -108,10 +108,11 @@ internal sealed class SelectIntoCommand : QueryCommand5
 		if (!MelmeTro.core.Utilities.IsNullOrEmpty(Schema))
 		{
 			IResultSet result;
+			IDataAccess target = null;
 			try
 			{
 				// Use driver for output
-				IDataAccess target = CreateTargetAccess(Schema, Alias);
+				target = CreateTargetAccess(Schema, Alias);
 				target.Connect();
 
 				// Create target table and prepare insert query
@@ -140,13 +141,16 @@ internal sealed class SelectIntoCommand : QueryCommand5
 					insertResult.Close();
 				}
 				while (((IResultSet)source).Next());
-				target.Disconnect();
 
 				result = new MelmeTro.core.UpdateResultSet(rowsAffected);
 			}
 			finally
 			{
 				((IResultSet)source).Close();
+				if (target != null)
+				{
+					target.Disconnect();
+				}
 			}
 			return result;
 		}
