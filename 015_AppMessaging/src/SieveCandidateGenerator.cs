@@ -75,6 +75,7 @@ namespace App.Messaging
 					this.position = i;
 					break;
 				}
+				this.position = i + 1;
 			}
 			// Position equal to the length means no unmarked slot is left, so the window moves on
 			// by length*step.
