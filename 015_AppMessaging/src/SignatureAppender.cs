@@ -136,6 +136,8 @@ namespace App.Messaging {
 							base.DispatchBase(iType, strName, strURI, strQName, strAttrs);
 
 							ForwardEvent(0, this.signatureInfo.signatureXml.B());
+						} else {
+							base.DispatchBase(iType, strName, strURI, strQName, strAttrs);
 						}
 						// The return keeps the event from going to the base class a second time
 						// below.
