@@ -652,6 +652,8 @@ namespace App.Messaging {
 				// computer when not empty.
 				if (signedData.i() > 0) {
 					raw.p(signedData.u());
+				} else {
+					throw new CodedException(604, "Failed to verify signature.");
 				}
 
 				raw.O();
