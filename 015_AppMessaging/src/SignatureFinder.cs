@@ -120,6 +120,7 @@ namespace App.Messaging {
 			StringList values= new StringList();
 			StringList frameNames= new StringList();
 			StringList frameValues= new StringList();
+			StringList keptFrameNames= new StringList();
 
 			NamespaceScope scope= this.GetTopFrame();
 			scope.CopyExtraNamespaces(extraNames);
@@ -129,7 +130,10 @@ namespace App.Messaging {
 			// Each frame prefix is resolved through the frames, so the value kept is the one in
 			// scope at this element.
 			for (int frameIndex= 0; frameIndex < frameNames.j(); frameIndex++) {
-				frameValues.y(FindNamespaceInFrames(frameNames.u(frameIndex), false));
+				if (names.H(frameNames.u(frameIndex)) < 0) {
+					keptFrameNames.y(frameNames.u(frameIndex));
+					frameValues.y(FindNamespaceInFrames(frameNames.u(frameIndex), false));
+				}
 			}
 
 			ByteBuffer2 value= new ByteBuffer2();
@@ -160,7 +164,7 @@ namespace App.Messaging {
 
 			CopyAttributes(names, values, strElement);
 
-			CopyAttributes(frameNames, frameValues, strElement);
+			CopyAttributes(keptFrameNames, frameValues, strElement);
 
 			CopyAttributes(extraNames, extraValues, strElement);
 
