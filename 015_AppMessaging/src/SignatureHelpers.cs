@@ -241,7 +241,7 @@ namespace App.Messaging {
 		/// <param name="key">The key.</param>
 		/// <param name="output">The buffer receiving the result.</param>
 		public static void ComputeMac(byte[] data, int length, string key, ByteBuffer2 output) {
-			output.d(StringUtil2.fp(data, key));
+			output.d(StringUtil2.fp(StringUtil2.CopyRange(data, 0, length), key));
 		}
 
 		/// <summary>
