@@ -323,11 +323,9 @@ namespace App.Messaging
 
 			symmetricAlgorithm = StringUtil2.k(encryptionAlgorithm);
 
-			if (symmetricAlgorithm.Equals("RC2CBC40") ||
-				symmetricAlgorithm.Equals("1.2.840.113549.3.2"))
+			if (symmetricAlgorithm.Equals("RC2CBC40"))
 				keyLength = 40;
-			else if(symmetricAlgorithm.Equals("RC2CBC64") ||
-				symmetricAlgorithm.Equals("1.2.840.113549.3.2"))
+			else if(symmetricAlgorithm.Equals("RC2CBC64"))
 				keyLength = 64;
 			else if(symmetricAlgorithm.Equals("RC2CBC128") ||
 				symmetricAlgorithm.Equals("1.2.840.113549.3.2"))
