@@ -1543,7 +1543,7 @@ namespace App.Messaging
 			decoder.SetRecipientCertFile(this.RecipientCertFile);
 			decoder.SetVerifierCerts(GetVerifierCertificates());
 			
-            decoder.ProcessMessage(FormatHeaders(this.OutputHeaders), inputStream);
+            decoder.ProcessMessage(FormatHeaders(InputHeaders), inputStream);
 
 			this.SetOutputHeaderText(decoder.GetContentKeyAlias());
 			ResultCertificate = decoder.GetVerifierCertificate();
@@ -1782,7 +1782,10 @@ namespace App.Messaging
 					}
 
 					result.Close();
-					outputStream.Close();
+					if (OwnsOutputStream || closeOutputStream)
+					{
+						outputStream.Close();
+					}
 					SetOutputHeaderText(encoder.GetContentHeaders());
 				}
 				catch (System.IO.IOException ex)
