@@ -477,7 +477,7 @@ namespace App.Messaging
 								try
 								{
 									holder.ReloadEntry(issuer, serialText);
-									continue;
+									break;
 								}
 								catch (Exception)
 								{
@@ -658,7 +658,7 @@ namespace App.Messaging
 				else
 				{
 					object key = null;
-					if (KeyCodec.SignatureAlgorithmName(certificate.SignatureAlgorithm.AlgorithmOid.Value).Contains("ECDSA"))
+					if (!(publicKey is RsaPublicKey))
 					{
 						DsaPublicKey ecKey = new DsaPublicKey();
 						ecKey.o = EcdsaCng2.GetCurveIdFromOid(((ObjectIdentifierElement)certificate.TbsCertificate.c.y.Parameters).Value);
