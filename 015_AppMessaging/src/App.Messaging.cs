@@ -1218,8 +1218,9 @@ namespace App.Messaging
   }
     /// <summary>
     /// SOUNDEX keeps the first character and maps the consonants that follow to digits. Vowels and
-    /// other characters add nothing. The code is cut or padded to 4 characters, so "ROBERT" gives
-    /// "R163". Null or empty input gives "0000".
+    /// other characters add nothing, and neighbours with the same code (the first letter counts,
+    /// an H or W between them does not part them) give one digit. The code is cut or padded to 4
+    /// characters, so "ROBERT" gives "R163" and "PFISTER" "P236". Null or empty input gives "0000".
     /// </summary>
     public override object Evaluate(object[] args)
     {
@@ -1235,8 +1236,10 @@ namespace App.Messaging
       string str = SqlFunctionBase.Converter.i(args[0], null);
       str = str.ToUpper();
       string result = "" + str[0];
-      for(int i = 1; i < str.Length && result.Length < 4; i++)
+      char prev = '\0';
+      for(int i = 0; i < str.Length && result.Length < 4; i++)
       {
+        int before = result.Length;
         switch(str[i])
         {
           case 'B':
@@ -1270,6 +1273,19 @@ namespace App.Messaging
           case 'R':
             result += 6;
             break;
+        }
+        if(result.Length > before)
+        {
+          char d = result[result.Length - 1];
+          if(i == 0 || d == prev)
+          {
+            result = result.Substring(0, before);
+          }
+          prev = d;
+        }
+        else if("AEIOUY".IndexOf(str[i]) >= 0)
+        {
+          prev = '0';
         }
       }
       while(result.Length < 4)

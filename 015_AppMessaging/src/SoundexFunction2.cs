@@ -35,9 +35,11 @@ namespace App.Messaging
             char first = args[0][0];
             code = first.ToString();
             // Vowels, H, W, Y and non-letters add no digit and are skipped. Adjacent letters with
-            // the same code are not merged, so "BB" yields "B1".
-            for (int i = 1; i < args[0].Length && code.Length < 4; i++)
+            // the same code are merged, also across H and W, so "BB" yields "B000".
+            char prev = '\0';
+            for (int i = 0; i < args[0].Length && code.Length < 4; i++)
             {
+                int before = code.Length;
                 switch (args[0][i])
                 {
                     case 'B':
@@ -70,6 +72,19 @@ namespace App.Messaging
                     case 'R':
                         code = string.Concat(code, 6);
                         break;
+                }
+                if (code.Length > before)
+                {
+                    char d = code[code.Length - 1];
+                    if (i == 0 || d == prev)
+                    {
+                        code = code.Substring(0, before);
+                    }
+                    prev = d;
+                }
+                else if ("AEIOUY".IndexOf(args[0][i]) >= 0)
+                {
+                    prev = '0';
                 }
             }
             // Short codes are padded with zeros. Example: "Lee" gives "L000".
