@@ -20,7 +20,7 @@ namespace App.Messaging
     internal string NextToken()
     {
       // end starts at -1, so the first token begins at index 0.
-      start = end + 1;
+      start = end < 0 ? 0 : end + (this.separator.Length > 0 ? this.separator.Length : 1);
       if (start < text.Length)
       {
         // With an empty separator, IndexOf returns start, so each call yields an empty token and
