@@ -51,7 +51,7 @@ namespace App.Messaging {
                 int totalAffected = 0;
                 SqlTable table = group.GetItems()[0].GetParser().GetStatement().GetTable();
                 // Falls back to "Id" when no primary key name is returned.
-                string keyName = MetadataDataAccess.GetPrimaryKeyName(null, connection);
+                string keyName = MetadataDataAccess.GetPrimaryKeyName(table, connection);
                 keyName = !StringUtil.IsNullOrEmpty(keyName) ? keyName : "Id";
                 ItemList<bool> successes = new ItemList<bool>();
                 ItemList<MirorelException> errors = new ItemList<MirorelException>();
@@ -72,10 +72,10 @@ namespace App.Messaging {
                         results = statement.Execute(item.GetParameters());
                         QueryState lastState = connection.GetMetadataLoader();
                         affected = results.GetRowsAffected();
-                        successes.Add(true);
                         // The key of the row just written is taken from the first row of the
                         // connection's last results.
                         keys.Add(lastState.GetResults().Get(0).GetValue(keyName));
+                        successes.Add(true);
                         error = null;
                         errors.Add(null);
                     } catch (System.Exception ex) {
