@@ -778,9 +778,9 @@ namespace App.Messaging
   	// Check for presence of other pseudo-columns (which can't be supported just by name)
   	public static bool IsPseudoColumnVisible(ItemList<PseudoColumnOption> pseudoCols, string columnName) {
 		foreach (PseudoColumnOption col in pseudoCols) {
-			// Any entry whose kind is not Outer makes every column visible. Outer entries make
-			// visible only the column they name.
-			if (StringUtil.EqualsIgnoreCase(col.PseudoColumnName, columnName) || col.PseudoColumnKindValue != JoinKind.Outer || col.PseudoColumnKindValue == JoinKind.Cross) {
+			// A "*" entry (kind Cross) makes every column visible. Other entries make visible
+			// only the column they name.
+			if (StringUtil.EqualsIgnoreCase(col.PseudoColumnName, columnName) || col.PseudoColumnKindValue == JoinKind.Cross) {
 				return true;
 			}
 		}
