@@ -283,12 +283,15 @@ namespace App.Messaging {
             else if (c is SqlSubQueryColumn) {
                 SqlSubQueryExpression e = (SqlSubQueryExpression)((SqlSubQueryColumn)c).GetExpr();
                 if (e != null) {
+                    SqlStatement outerStatement = this.statement;
                     try {
-                        // The subquery is visited with this same visitor, so this.statement points
-                        // at the subquery afterwards.
+                        // The subquery is visited with this same visitor, so this.statement is
+                        // restored to the outer statement afterwards.
                         e.GetQuery().Accept(this);
                     } catch (System.Exception ex) {
                         throw new MirorelException("", MailException.GetMessage(ex));
+                    } finally {
+                        this.statement = outerStatement;
                     }
                 }
 
@@ -340,7 +343,7 @@ namespace App.Messaging {
 
             // Internal names apply only when enabled, with a connection, and never to tables
             // starting with "sys_".
-            if (this.connection != null && !StringUtil.IsNullOrEmpty(tableName) && DataAccessRegistry.AppConfig.GetConfigAsBoolean(DbOptions.UseInternalName) && !tableName.ToLower().StartsWith("sys_") && schema.ContainsKey(meta.OriginalName)) {
+            if (this.connection != null && !StringUtil.IsNullOrEmpty(tableName) && DataAccessRegistry.AppConfig.GetConfigAsBoolean(DbOptions.UseInternalName) && !tableName.ToLower().StartsWith("sys_") && schema != null && schema.ContainsKey(meta.OriginalName)) {
                 string internalColumnName = schema.GetExtraInfo2(meta.OriginalName, "internalcolumnname");
                 
                 if (!StringUtil.IsNullOrEmpty(internalColumnName)) {
@@ -410,14 +413,16 @@ namespace App.Messaging {
         /// </summary>
         private void ResolveJoinColumn(int number, SqlColumn column, KeyValueMap<String, ColumnInfoCollection> schemaMap) {
             string tableAlias = column.GetTable() != null ? column.GetTable().GetAlias() : null;
+            if (StringUtil.IsNullOrEmpty(tableAlias)) {
+                tableAlias = this.tableName;
+            }
             SqlTable s = this.statement.GetResolvedTable(tableAlias);
             
             if (s != null) {
                 tableAlias = s.GetValidName();
             }
 
-            // A column with no table and no resolved table leaves tableAlias null, so ToLower
-            // throws here.
+            // A column with no table falls back to the visitor's own table name, as in Visit.
             String tableName = tableAlias.ToLower();
             string resolvedTableAlias = null;
             SqlTable c2 = column.GetTable();
