@@ -443,6 +443,10 @@ namespace App.Messaging
             {
                 result = inner.ExecuteQuery(query, parameters, behavior);
             }
+            else
+            {
+                return null;
+            }
 
             try
             {
