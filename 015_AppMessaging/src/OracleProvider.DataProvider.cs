@@ -84,7 +84,7 @@ namespace App.Messaging
 
         /// <summary>
         /// VARCHAR2 lengths are counted in characters. Non-key columns longer than 4000 become
-        /// CLOB.
+        /// CLOB; keys stay VARCHAR2, capped at 4000.
         /// </summary>
         public override string GetStringTypeName(bool isKey, int length)
         {
@@ -92,7 +92,7 @@ namespace App.Messaging
             {
                 return "CLOB";
             }
-            return "VARCHAR2(" + length + " CHAR)";
+            return "VARCHAR2(" + Math.Min(length, 4000) + " CHAR)";
         }
 
         public override string GetParameterFormat()

@@ -74,7 +74,7 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// Keys stay length-bounded even above 4000 so the column can be indexed. Other columns
+        /// Keys stay length-bounded, capped at 4000, so the column can be indexed. Other columns
         /// longer than 4000 become nvarchar(max).
         /// </summary>
         public override string GetStringTypeName(bool isKey, int length)
@@ -83,7 +83,7 @@ namespace App.Messaging
             {
                 return "nvarchar(max)";
             }
-            return "nvarchar(" + length + ")";
+            return "nvarchar(" + Math.Min(length, 4000) + ")";
         }
 
         public override string GetAutoIncrementClause()
