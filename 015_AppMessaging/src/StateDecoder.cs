@@ -39,7 +39,7 @@ namespace App.Messaging
 		public int Process(byte[] data, int offset, int count)
 		{
 			int consumed = offset;
-			this.buffer.y(data, count);
+			this.buffer.y(StringUtil2.CopyRange(data, offset, count), count);
 			while (remaining > 0 && count > 0)
 			{
 				int available = this.buffer.w() - position;
