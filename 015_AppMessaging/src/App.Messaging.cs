@@ -1432,7 +1432,7 @@ namespace App.Messaging
         number = System.Math.Abs(number);
         length--;
       }
-      long wholePart = ToLong(System.Math.Floor(number));
+      long wholePart = ToLong(count > 0 ? System.Math.Floor(number) : System.Math.Round(number, System.MidpointRounding.AwayFromZero));
       string str2 = "";
       // When the whole part alone does not fit, the result is length asterisks, in the manner of
       // SQL Server's STR.
@@ -1459,15 +1459,15 @@ namespace App.Messaging
           return str1 + str2;
         }
         length--;
-        str2 += ".";
-        double fractional = number % 1;
-        fractional = RoundDecimals(count, fractional);
         int remaining = System.Math.Min(length, count);
+        double rounded = RoundDecimals(remaining, number);
+        str2 = ToText(ToLong(System.Math.Floor(rounded))) + ".";
+        double fractional = rounded % 1;
         // Adding 1 before scaling keeps leading zeros in the fraction, and Substring(1) then
         // removes the added digit. For example, .05 with 2 places gives 105, then "05". A worked
-        // case: STR(-3.75, 6, 1) gives length 5, whole part "3", length 3, fraction Round(.75, 1)
-        // = .8, then 18, then "8", so the result is "-3.8".
-        return str1 + str2 + ToText(ToLong((fractional + 1) * System.Math.Pow(10, remaining))).Substring(1);
+        // case: STR(-3.75, 6, 1) gives length 5, whole part "3", length 3, Round(3.75, 1) = 3.8,
+        // fraction .8, then 18, then "8", so the result is "-3.8".
+        return str1 + str2 + ToText(ToLong(System.Math.Round((fractional + 1) * System.Math.Pow(10, remaining)))).Substring(1);
       }
     }
     private static long ToLong(double d)
@@ -1480,7 +1480,7 @@ namespace App.Messaging
     }
     private static double RoundDecimals(int a, double v)
     {
-      return System.Math.Round(v, a);
+      return System.Math.Round(v, a, System.MidpointRounding.AwayFromZero);
     }
   }
   internal class StringToDateFunction : SqlFunctionBase

@@ -82,7 +82,7 @@ namespace App.Messaging
                 // The minus sign takes up one position of the width.
                 length--;
             }
-            long integerPart = ToLong(Math.Floor(number));
+            long integerPart = ToLong(decimals > 0 ? Math.Floor(number) : Math.Round(number, MidpointRounding.AwayFromZero));
             string digits = "";
             // If the integer digits do not fit, the result is a run of '*' filling the remaining
             // width. Example: 12345 with width 3 gives "***".
@@ -107,13 +107,13 @@ namespace App.Messaging
                 return sign + digits;
             }
             length--;
-            digits += ".";
-            double fraction = number % 1.0;
-            fraction = RoundTo(decimals, fraction);
             int places = Math.Min(length, decimals);
+            double rounded = RoundTo(places, number);
+            digits = ToText(ToLong(Math.Floor(rounded))) + ".";
+            double fraction = rounded % 1.0;
             // Adding 1 before scaling keeps leading zeros, and Substring(1) removes that 1 again.
             // Example: 0.05 at 2 places gives 105, then "05".
-            return sign + digits + ToText(ToLong((fraction + 1.0) * Math.Pow(10.0, (double)places))).Substring(1);
+            return sign + digits + ToText(ToLong(Math.Round((fraction + 1.0) * Math.Pow(10.0, (double)places)))).Substring(1);
         }
 
         private static long ToLong(double value)
@@ -128,7 +128,7 @@ namespace App.Messaging
 
         private static double RoundTo(int digits, double value)
         {
-            return Math.Round(value, digits);
+            return Math.Round(value, digits, MidpointRounding.AwayFromZero);
         }
     }
 }
