@@ -80,8 +80,10 @@ internal class StreamSource {
     public virtual string ReadLine() {
         ByteBuffer4 b = new ByteBuffer4();
         int ch = -1;
+        bool anyRead = false;
 
         while ((ch = stream.ReadByte()) != -1) {
+            anyRead = true;
             // A lone '\r' also ends a line. The byte after it is pushed back by stepping Position
             // back one, so the stream must be seekable.
             if (ch == '\r') { 
@@ -97,6 +99,9 @@ internal class StreamSource {
                 break;
             }
             b.AppendByte((byte)ch);
+        }
+        if (!anyRead) {
+            return null;
         }
         return StringUtil2.DecodeBytes(b.ToArray());
     }
