@@ -1036,8 +1036,8 @@ namespace App.Messaging
 					deriver.SetHashName(hashName.GetText());
 					deriver.SetPassword(this.keyPassword.GetText());
 					deriver.FillBytesWithIterations(iterations, derivedKey, derivedIv);
-					this.ivInput.Append(derivedIv, ivSize);
-					this.keyBytes.Append(derivedKey, keyLength);
+					this.ivInput.SetBytes(derivedIv);
+					this.keyBytes.SetBytes(derivedKey);
 				}
 				if (isGcm && encrypt && this.ivCurrent.ContentEquals(this.ivInput.GetBytes(), this.ivInput.GetLength()) && this.lastKey.ContentEquals(this.keyBytes.GetBytes(), this.keyBytes.GetLength()))
 				{
@@ -1171,7 +1171,7 @@ namespace App.Messaging
 					this.state = 0;
 				}
 			}
-			if (!encrypt && this.state == 1)
+			if (encrypt && this.state == 1)
 			{
 				this.state = 0;
 			}
@@ -1269,6 +1269,7 @@ namespace App.Messaging
 				if (isAead && encrypt)
 				{
 					this.authTag.Clear();
+					this.authTagText.Clear();
 					byte[] tag = ((IBufferedCodec)this.transform).GetBuffer();
 					if (this.authTagIncluded)
 					{
