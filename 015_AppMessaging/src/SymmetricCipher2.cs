@@ -271,7 +271,7 @@ namespace App.Messaging
 		/// </summary>
 		public static SymmetricCipher2 Create(string name)
 		{
-			if (name.Equals("AES"))
+			if (name.Equals("AES") || name.Equals("Rijndael"))
 			{
 				return new AesAlgorithm2();
 			}
