@@ -558,7 +558,7 @@ namespace App.Messaging
                 ThrowNullValue();
             }
 
-            return (char)value;
+            return Convert.ToChar(value);
         }
 
         public override DateTime GetDateTime(int ordinal)
@@ -1064,6 +1064,8 @@ namespace App.Messaging
 
             ParameterDbType = DbType.Object;
 
+            DbTypeExplicit = false;
+
             ParameterName = null;
 
             SourceColumn = null;
@@ -1113,8 +1115,8 @@ namespace App.Messaging
                 byte[] array = (byte[])value;
                 // Byte arrays are cut down to SizeValue when longer, and kept as they are when
                 // shorter. For example, a 10-byte array with Size 4 becomes 4 bytes, and with Size
-                // 0 it becomes empty.
-                if (((array.Length != SizeValue) ? true : false))
+                // 0 it is kept whole.
+                if (((SizeValue > 0 && array.Length != SizeValue) ? true : false))
                 {
                     int num = ((SizeValue < array.Length) ? SizeValue : array.Length);
 
