@@ -31,7 +31,7 @@ namespace System.Data.CData.DrabeDex
 		private NonQueryEventHandler _nonQueryEvent;
 		private ReaderQueryEventHandler _readerQueryEvent;
 		/// <summary>
-		/// This is a parser cache keyed by lower-cased command text, filled by GetSqlParser.
+		/// This is a parser cache keyed by the exact command text, filled by GetSqlParser.
 		/// </summary>
 		private KeyValueMap<string, global::EvdeFen.Sql.SqlParser> _sqlParsers;
 		private delegate int NonQueryEventHandler(CommandBehavior behavior);
@@ -410,8 +410,8 @@ namespace System.Data.CData.DrabeDex
 			// The batched update reaches the command only here: it stops at the beta expiry check too.
 			VerifyConnectionPresentAndOpen();
 
-			// The cache key ignores case, so texts differing only in case share one parser.
-			string key = commandText.ToLower();
+			// The cache key is the exact command text, so texts differing in case get their own parser.
+			string key = commandText;
 			if(_sqlParsers.ContainsKey(key)) return _sqlParsers.Get(key);
 
 			_sqlParsers.Add(key, global::EvdeFen.Sql.SqlParser.Parse(commandText));
