@@ -281,7 +281,7 @@ namespace App.Messaging
 					candidate = NormalizePath(GetCurrentPath().Substring(slash + 1), pathSeparator) + pathSeparator + columnName;
 					if (this.lowerCaseNames)
 					{
-						columnName = columnName.ToLower();
+						candidate = candidate.ToLower();
 					}
 				}
 				columnName = candidate;
@@ -351,12 +351,18 @@ namespace App.Messaging
 			if (columnIndexes.ContainsKey(path))
 			{
 				int column = columnIndexes.r(path);
-				currentNode.GetValues().i(null, column);
+				if (column < currentNode.GetValues().v())
+				{
+					currentNode.GetValues().i(null, column);
+				}
 				if (!IsInNestedNode())
 				{
 					for (int index = 0; index < rootRows.k(); index++)
 					{
-						rootRows.u(index).i(null, column);
+						if (column < rootRows.u(index).v())
+						{
+							rootRows.u(index).i(null, column);
+						}
 					}
 				}
 			}
@@ -634,6 +640,8 @@ namespace App.Messaging
 			rootRows.Clear();
 			nodeColumns.Clear();
 			currentColumns.Clear();
+			nullColumnIndexes.Clear();
+			hasPendingNulls = false;
 			currentNode.Reset();
 			currentNode = new PathNode();
 
