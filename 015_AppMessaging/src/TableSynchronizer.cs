@@ -87,13 +87,18 @@ namespace App.Messaging {
     		ResultTable result = new ResultTable();
     		// Column sync runs only when options.p(1) is set. Without it, State.CachedColumns
     		// keeps its earlier value, and TransferRows needs that value to be non-null.
-    		if (options.p(1)) {
-    			State.CachedColumns = this.SyncColumns(State, table, resultSet.GetMetadata(), options);
-    		}
-    		// Rows move only when options.n is above 1. Otherwise an empty ResultTable is returned
-    		// after any schema work.
-    		if (options.n > 1) {
-    			result = TransferRows(resultSet, table, options);
+    		try {
+    			if (options.p(1)) {
+    				State.CachedColumns = this.SyncColumns(State, table, resultSet.GetMetadata(), options);
+    			}
+    			// Rows move only when options.n is above 1. Otherwise an empty ResultTable is returned
+    			// after any schema work.
+    			if (options.n > 1) {
+    				result = TransferRows(resultSet, table, options);
+    			}
+    		} catch (System.Exception) {
+    			State = null;
+    			throw;
     		}
     		// When the transfer is not continued (W false), the backup is dropped and the state is
     		// discarded. The backup is therefore kept only across calls that share one run.
@@ -121,10 +126,10 @@ namespace App.Messaging {
 			// already existed before this run, since a freshly created table is already empty.
 			int mode = DefaultMode;
 			int effectiveMode = options.P == 0 ? mode : options.P;
-			if (4 != effectiveMode && options.j(1) && State.TableExists && !State.TableCreated) {
-				PrepareTable(State, table, options);
-			}
 			try {
+				if (4 != effectiveMode && options.j(1) && State.TableExists && !State.TableCreated) {
+					PrepareTable(State, table, options);
+				}
 				// Mode optimization applies only to the bulk-write action and only when no
 				// explicit mode was given in options.P.
 				if (options.p(2) && options.P == 0) {
@@ -529,8 +534,8 @@ namespace App.Messaging {
     				}
     			}
     		}
-    		// Only columns with H(4) set are dropped. Dropping does not set "changed", so no
-    		// re-read of the columns follows it.
+    		// Only columns with H(4) set are dropped. Dropping sets "changed", so a re-read of
+    		// the columns follows it.
     		foreach (ColumnInfo column in match.DroppedColumns) {
     			if (Logger != null) {
     				Logger.Log(BaseDataAccess.LogLevel, "", "Column [{0}] in the cache can't be found from the schema.", new string[] {
@@ -546,6 +551,7 @@ namespace App.Messaging {
     			} else {
     				try {
     					this.DropColumn(table, column);
+    					changed = true;
     					if (Logger != null) {
     						Logger.Log(BaseDataAccess.LogLevel, "", "The column [{0}] has been drop from the schema.", new string[] {
     							column.GetColumnAlias()
@@ -768,7 +774,7 @@ namespace App.Messaging {
 			// The rename flag is set only when the source's real name matches the cache column but
 			// its alias does not. For example, source name "id" with alias "order_id" against
 			// cache column "id" gives flag 4.
-			if (!SqlStatementHelper.StringEquals(alias, otherName, ignoreCase) && SqlStatementHelper.StringEquals(name, otherName, ignoreCase)) {
+			if (alias != null && !SqlStatementHelper.StringEquals(alias, otherName, ignoreCase) && SqlStatementHelper.StringEquals(name, otherName, ignoreCase)) {
 				flags |= 4;
 			}
 			flags |= this.CompareDataType(current, other);
