@@ -83,9 +83,8 @@ remoteResolveToken = new object();
 try {
 Host.BeginWait();
 System.Threading.Tasks.Task.Run(() => ResolveRemoteHostTask( ) );
-// This loop ends only when the resolver sets remoteAddress; it does not check PendingError, so a
-// failed lookup keeps it pumping.
-while ( remoteAddress == null  ) {
+// This loop ends when the resolver sets remoteAddress or stores a failure in PendingError.
+while ( remoteAddress == null && ((PlatformInfo)Host).PendingError == null  ) {
 Host.DoEvents();
 }
 } finally {
