@@ -17,6 +17,7 @@ namespace App.Messaging
 			ResultTable result = null;
 			DbCommand dbCommand = null;
 			SqlTable sqlTable = null;
+			lock (Connection.GetNativeConnection())
 			try
 			{
 				if (Logger != null)
