@@ -101,6 +101,7 @@ namespace App.Messaging
       rolloverNumber = 0;
       this.sendRollover = false;
       transferMode = 0;
+      blockSize = DefaultBlockSize;
       // Initialize restores every option to its default, so a reset also discards any file,
       // stream, block size or rollover setting.
       OnLock(60);
@@ -553,6 +554,7 @@ namespace App.Messaging
       {
         // Streams opened here are always closed. Caller-supplied streams are closed only when
         // closeStreamAfterTransfer is set.
+        CodedException closeError = null;
         if (outputStream == null || closeStreamAfterTransfer)
         {
           if (output != null)
@@ -564,7 +566,7 @@ namespace App.Messaging
             catch (IOException ex)
             {
               string message = "Cannot write to local file: " + CodedException.GetMessage(ex);
-              throw new CodedException(128, message);
+              closeError = new CodedException(128, message);
             }
           }
         }
@@ -589,6 +591,10 @@ namespace App.Messaging
         {
           activeAction = 0;
           GetLevel();
+        }
+        if (closeError != null)
+        {
+          throw closeError;
         }
       }
     }
