@@ -887,8 +887,16 @@ namespace App.Messaging
                         this.Fail(47, "Unsupported extension: EXT_HEARTBEAT");
                         continue;
                     case 16:
-                        this.Fail(47, "Unsupported extension: EXT_ALPN");
+                    {
+                        if (StringUtil2.PG(this.applicationProtocols))
+                        {
+                            this.Fail(47, "Unsupported extension: EXT_ALPN");
+                        }
+                        PacketBuffer alpnBuffer = new PacketBuffer((byte[])values.s(i));
+                        alpnBuffer.ReadInt16Next();
+                        this.selectedApplicationProtocol = StringUtil2.kM(alpnBuffer.ReadExactBytes((int)alpnBuffer.ReadByte()));
                         continue;
+                    }
                     case 19:
                         this.Fail(47, "Unsupported extension: EXT_CLIENT_CERTIFICATE_TYPE");
                         continue;
@@ -4054,6 +4062,8 @@ namespace App.Messaging
             catch (Exception ex)
             {
                 this.ReportStatus(280, "Error verifying certificate chain: " + ex);
+                status = TlsConstants.TlsSecpFlagB;
+                message = "Error verifying certificate chain: " + ex.Message;
             }
             if (this.clientMode)
             {
@@ -4427,6 +4437,8 @@ namespace App.Messaging
                 {
                     string hashName = parts[0].Trim().ToLower();
                     string signName = parts[1].Trim().ToLower();
+                    hashMatched = false;
+                    signMatched = false;
                     if (!hashMatched)
                     {
                         if (hashName.Equals("none") && hashName.Equals(hash))

@@ -998,8 +998,16 @@ namespace App.Messaging
                         this.FailWithAlert(47, "Not supported extension: EXT_HEARTBEAT");
                         break;
                     case 16:
-                        this.FailWithAlert(47, "Not supported extension: EXT_ALPN");
-                        break;
+                        {
+                            if (StringUtilities.mZ(this.alpnProtocols))
+                            {
+                                this.FailWithAlert(47, "Not supported extension: EXT_ALPN");
+                            }
+                            ByteReader alpnReader = new ByteReader((byte[])values.v(i));
+                            alpnReader.M();
+                            this.negotiatedAlpn = StringUtilities.Tr(alpnReader.bt((int)alpnReader.p()));
+                            break;
+                        }
                     case 19:
                         this.FailWithAlert(47, "Not supported extension: EXT_CLIENT_CERTIFICATE_TYPE");
                         break;
@@ -3940,6 +3948,8 @@ namespace App.Messaging
                 {
                     string hashName = parts[0].Trim().ToLower();
                     string signatureName = parts[1].Trim().ToLower();
+                    hashFound = false;
+                    signatureFound = false;
                     if (!hashFound)
                     {
                         if (hashName.Equals("none") && hashName.Equals(hash))
