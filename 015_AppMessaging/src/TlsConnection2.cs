@@ -603,7 +603,7 @@ namespace App.Messaging
 
         private void WaitForHandshake()
         {
-            if (this.connectionEvents != null)
+            if (this.recordHandler != null)
             {
                 this.recordHandler.SS();
             }
@@ -684,10 +684,10 @@ namespace App.Messaging
         private void SendHandshake(ByteReader message)
         {
             this.SetHandshakeLength(message);
-            this.handshakeMessages.F(message.w());
+            this.handshakeMessages.F(message.y());
             if (this.bufferHandshake && this.handshakeBuffer != null)
             {
-                this.handshakeBuffer.F(message.w());
+                this.handshakeBuffer.F(message.y());
                 return;
             }
             this.SendRecord(22, this.handshakeContext.ProtocolVersion, message);
@@ -2255,7 +2255,7 @@ namespace App.Messaging
                             break;
                         }
                     }
-                    if (index == 0)
+                    if (index < 0)
                     {
                         this.FailWithAlert(47, attackMessage);
                     }
