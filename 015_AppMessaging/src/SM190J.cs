@@ -1274,11 +1274,15 @@ namespace App.Messaging {
             }
         }
         /// <summary>
-        /// Returns -1 when current exceeds total. A total of 0 with current 0 divides by zero.
+        /// Returns -1 when current exceeds total. A total of 0 with current 0 counts as complete and
+        /// gives 100.
         /// </summary>
         internal static int ComputePercent(long current, long total) {
             if (current > total) {
                 return -1;
+            }
+            if (total == 0L) {
+                return 100;
             }
             return (int)(current * 100L / total);
         }

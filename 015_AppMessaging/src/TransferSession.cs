@@ -640,14 +640,18 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// Returns -1 when done exceeds total. A total of 0 with done at 0 divides by zero. For
-		/// example, done 50 and total 200 gives 25.
+		/// Returns -1 when done exceeds total. A total of 0 with done at 0 counts as complete and
+		/// gives 100. For example, done 50 and total 200 gives 25.
 		/// </summary>
 		internal static int CalculatePercent(long done, long total)
 		{
 			if (done > total)
 			{
 				return -1;
+			}
+			if (total == 0L)
+			{
+				return 100;
 			}
 			return (int)(done * 100L / total);
 		}
