@@ -49,9 +49,8 @@ namespace App.Messaging
           return;
         }
         if (this.stages.Size() > 0) {
-          // Only the first stage receives the per-row event, and it receives it through OnStart,
-          // not OnEnd.
-          this.stages.Get(0).OnStart(args);
+          // Only the first stage receives the per-row event, and it receives it through OnEnd.
+          this.stages.Get(0).OnEnd(args);
         }
       }
     }
