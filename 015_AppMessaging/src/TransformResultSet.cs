@@ -24,7 +24,7 @@ namespace App.Messaging
         this.query = query;
         this.transform = transform;
         this.inner = rs;
-        // The event args object is reused for every row, so its Row and TransformedRows carry over
+        // The event args object is reused for every row, so its Row carries over
         // between calls to Next.
         this.eventArgs = new TransformEventArgs(this.query, this.inner.GetMetadata());
         // One buffer sized to the inner column count is refilled for every row, so a row kept by
@@ -54,7 +54,7 @@ namespace App.Messaging
           this.transformedRows = null;
           this.rowIndex = -1;
         }
-        if (this.inner.Next())
+        while (this.inner.Next())
         {
           if (this.eventArgs.Row == null)
           {
@@ -64,17 +64,17 @@ namespace App.Messaging
           {
             this.eventArgs.Row.Values = ReadValues();
           }
+          this.eventArgs.TransformedRows = null;
           this.transform.OnEnd(this.eventArgs);
           if (this.eventArgs.TransformedRows == null)
           {
             this.current = this.eventArgs.Row;
             return true;
           }
-          // An empty array drops the inner row. Each dropped row adds one level of recursion, so a
-          // long run of dropped rows deepens the stack.
+          // An empty array drops the inner row, and the loop moves on to the next inner row.
           if (this.eventArgs.TransformedRows.Length == 0)
           {
-            return Next();
+            continue;
           }
           this.transformedRows = this.eventArgs.TransformedRows;
           this.rowIndex = 0;

@@ -48,38 +48,38 @@ namespace DataAccess
 				pendingRows = null;
 				state.Index = -1;
 			}
-			if (!state.Results.Next())
+			while (state.Results.Next())
 			{
-				return false;
-			}
-			// One argument object and one values array are reused for every row, so a handler that
-			// keeps a row must copy its values before the next call.
-			if (eventArgs.Row == null)
-			{
-				eventArgs.Row = new TransformRow(ReadValues());
-			}
-			else
-			{
-				eventArgs.Row.Values = ReadValues();
-			}
-			state.Events.FireTransformRows(eventArgs);
-			// A null result means the handlers left the row as it was, so the raw row is returned
-			// unchanged.
-			if (eventArgs.TransformedRows == null)
-			{
-				currentRow = eventArgs.Row;
+				// One argument object and one values array are reused for every row, so a handler that
+				// keeps a row must copy its values before the next call.
+				if (eventArgs.Row == null)
+				{
+					eventArgs.Row = new TransformRow(ReadValues());
+				}
+				else
+				{
+					eventArgs.Row.Values = ReadValues();
+				}
+				eventArgs.TransformedRows = null;
+				state.Events.FireTransformRows(eventArgs);
+				// A null result means the handlers left the row as it was, so the raw row is returned
+				// unchanged.
+				if (eventArgs.TransformedRows == null)
+				{
+					currentRow = eventArgs.Row;
+					return true;
+				}
+				// An empty array drops this source row, and the loop moves on to the next one.
+				if (eventArgs.TransformedRows.Length == 0)
+				{
+					continue;
+				}
+				pendingRows = eventArgs.TransformedRows;
+				state.Index = 0;
+				currentRow = pendingRows[0];
 				return true;
 			}
-			// An empty array drops this source row, so the call recurses to the next one; a long
-			// run of dropped rows deepens the stack by one frame per row.
-			if (eventArgs.TransformedRows.Length == 0)
-			{
-				return Next();
-			}
-			pendingRows = eventArgs.TransformedRows;
-			state.Index = 0;
-			currentRow = pendingRows[0];
-			return true;
+			return false;
 		}
 
 		public bool Absolute(int position)
