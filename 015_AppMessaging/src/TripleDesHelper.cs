@@ -60,7 +60,7 @@ namespace App.Messaging {
 			}
 			
 			// do the encryption
-			while ((count = count + input.ReadInto(inBuffer,count,inBuffer.Length - count)) > 0){
+			while ((count = count + Math.Max(0, input.ReadInto(inBuffer,count,inBuffer.Length - count))) > 0){
 				if (count != inBuffer.Length) {
 					break;
 				}
@@ -110,6 +110,7 @@ namespace App.Messaging {
 					
 					int written = codec.Transform(inBuffer,0,count,outBuffer,0);
 					output.WriteRange(outBuffer,0,written);
+					count = 0;
 				}
 			}
 			catch (System.Exception ex){
