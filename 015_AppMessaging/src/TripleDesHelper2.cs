@@ -54,7 +54,7 @@ namespace App.Messaging
             }
             // Only a full buffer goes through Transform, and read returns to 0 after it. A short
             // read ends the loop, and ProcessBlock pads what remains.
-            for (; (read = read + input.Read(inBuffer, read, inBuffer.Length - read)) > 0; read = 0)
+            for (; (read = read + Math.Max(0, input.Read(inBuffer, read, inBuffer.Length - read))) > 0; read = 0)
             {
                 if (read != inBuffer.Length)
                 {
