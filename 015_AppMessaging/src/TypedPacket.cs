@@ -299,12 +299,12 @@ internal sealed class RevocationKeySubpacket : PgpPacket
 
 	public bool IsSensitive()
 	{
-		return this.IsNewFormat() == SensitiveClass;
+		return (this.IsNewFormat() & SensitiveClass) != 0;
 	}
 
 	public void SetSensitive(bool value)
 	{
-		SetClass(value ? SensitiveClass : RevocationKeySubpacket.NormalClass);
+		SetClass(value ? (RevocationKeySubpacket.NormalClass | SensitiveClass) : RevocationKeySubpacket.NormalClass);
 	}
 
 	public int GetTag()
