@@ -23,18 +23,6 @@ namespace App.Messaging
         // ----------
 
         /// <summary>
-        /// Hashed prefix and suffix keys.
-        /// </summary>
-        private static int[] hashKeys = new int[HashTableSize];
-
-        /// <summary>
-        /// Codes assigned to the hashed keys.
-        /// </summary>
-        private static int[] hashCodes = new int[HashTableSize];
-
-        // ----------
-
-        /// <summary>
         /// Compress {@code input} into {@code output}.
         /// </summary>
         /// <param name="input">     raw input </param>
@@ -44,6 +32,9 @@ namespace App.Messaging
             output.XW(31); // magic number
             output.XW(157);
             output.XW(144); // maxcode | HEADER[2] & BLOCK_MODE
+
+            int[] hashKeys = new int[HashTableSize]; // hashed prefix and suffix keys
+            int[] hashCodes = new int[HashTableSize]; // codes assigned to the hashed keys
 
             for (int index = 0; index < HashTableSize; index++)
             {
