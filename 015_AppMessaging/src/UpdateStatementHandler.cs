@@ -234,6 +234,7 @@ namespace App.Messaging {
 				{
 					int keyCount = 0;
 					bool allKeysFound = true;
+					ItemList<EvdeFen.Sql.SqlColumn> criteriaColumns = ColumnCollector.CollectColumns(statement.GetCriteria());
 
 					for (int index = 0; index < tableColumns.GetCount(); index++)
 					{
@@ -241,7 +242,7 @@ namespace App.Messaging {
 						{
 							keyCount++;
 							string columnName = tableColumns.ColumnNameAt(index);
-							if (!tableColumns.ContainsColumn(columnName))
+							if (!CriteriaContainsColumn(criteriaColumns, columnName))
 							{
 								allKeysFound = false;
 								break;
@@ -254,6 +255,18 @@ namespace App.Messaging {
 				}
 				throw ErrorMessages3.CreateException(405);
 			}
+		}
+
+		private static bool CriteriaContainsColumn(ItemList<EvdeFen.Sql.SqlColumn> criteriaColumns, string columnName)
+		{
+			if (criteriaColumns == null)
+				return false;
+
+			for (int index = 0; index < criteriaColumns.GetCount(); index++)
+				if (StringHelper.EqualsIgnoreCase(criteriaColumns.GetAt(index).GetColumnName(), columnName))
+					return true;
+
+			return false;
 		}
 
 		private static void CheckReadOnlyColumns(ConnectionBase connection, EvdeFen.Sql.SqlUpdateStatement update, KeyValueMap<string, ColumnInfoCollection> columnMap)

@@ -372,9 +372,9 @@ namespace DataAccess
         }
 
         /// <summary>
-        /// Throws error 405 unless an UPDATE or DELETE without a SELECT has criteria and its table
-        /// has at least one key column. Statements with a SELECT, and other statement types, return
-        /// without checks.
+        /// Throws error 405 unless an UPDATE or DELETE without a SELECT has criteria that name every
+        /// key column of its table, which has at least one. Statements with a SELECT, and other
+        /// statement types, return without checks.
         /// </summary>
         private static void ValidateStatementCriteria(SqlStatement p_stmt, JavaHashtable<string, ColumnCollection> ic)
         {
@@ -415,15 +415,14 @@ namespace DataAccess
             }
             int num = 0;
             bool flag3 = true;
-            // The name is looked up in the same collection it came from, so only the num == 0 case
-            // can fail here.
+            JavaArrayList<SqlColumn> criteriaColumns = ColumnCollector.CollectColumns(p_stmt.GetCriteria());
             for (int j = 0; j < mQ.GetCount(); j++)
             {
                 if (mQ.GetIsKey(j))
                 {
                     num++;
                     object obj2 = mQ.GetColumnName(j);
-                    if (!mQ.Exists(obj2 as string))
+                    if (!criteriaColumns.Exists(column => string.Equals(column.GetColumnName(), obj2 as string, StringComparison.OrdinalIgnoreCase)))
                     {
                         flag3 = false;
                         break;
