@@ -50,7 +50,7 @@ namespace App.Messaging
 							BatchStatement batch = batches.DT(j);
 							// Each batch fills a "<table>#Temp" table, which is dropped after the
 							// final statement.
-							string text = block.GetBlock(j).tableName + "#Temp";
+							string text = batch.targetTable + "#Temp";
 							for (int k = 0; k < batch.parameterSets.E(); k++)
 							{
 								ItemList<NameValuePair2> arguments = batch.parameterSets.DT(k);
