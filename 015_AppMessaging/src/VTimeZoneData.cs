@@ -85,6 +85,7 @@ namespace App.Messaging
 			CalDavClient.WriteValueProperty(buffer, "BEGIN", "VTIMEZONE");
 			CalDavClient.WriteValueProperty(buffer, "TZID", tzid);
 			CalDavClient.WriteValueProperty(buffer, "LAST-MODIFIED", lastModified);
+			CalDavClient.WriteValueProperty(buffer, "URL", tzUrl);
 
 			// The STANDARD sub-block is emitted only when at least one of its five fields is
 			// non-empty. Once emitted, all five properties are written in a fixed order.
