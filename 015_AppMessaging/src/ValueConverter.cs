@@ -410,7 +410,7 @@ namespace App.Messaging
 					if (double.TryParse(value, System.Globalization.NumberStyles.Number, culture, out d) && d % 1 == 0) {
 						return Convert.ToInt32(d);
 					}
-					if (conversionMode == ValueConverter.ConversionMode.Floor) {
+					if (conversionMode == ValueConverter.ConversionMode.Floor && double.TryParse(value, System.Globalization.NumberStyles.Number, culture, out d)) {
 						return Convert.ToInt32(Math.Floor(d));
 					}
 					throw e;
@@ -750,7 +750,9 @@ namespace App.Messaging
 				lvDT.AddDays(fullHour / 24);
 				if (!StringUtil.IsNullOrEmpty(remainingString)) {
 					if (StringUtil.EqualsIgnoreCase("pm", remainingString))
-						lvDT.AddHours(0xc);
+						lvDT.AddHours(fullHour == 12 ? 0 : 0xc);
+					else if (StringUtil.EqualsIgnoreCase("am", remainingString) && fullHour == 12)
+						lvDT.AddHours(-0xc);
 					else if (!StringUtil.EqualsIgnoreCase("am", remainingString)) {
 						// Hour and min must always be 4 long, so check the offset and pad if needed.
 						if (StringUtil.EqualsIgnoreCase("z", remainingString))
@@ -792,8 +794,10 @@ namespace App.Messaging
 			int minutes = interval[5];
 			int seconds = interval[6];
 			int millis = interval[7];
-			DateValue dt = new DateValue((hours % 24) * 10000000L * 3600L + minutes * 10000000L * 60L + seconds * 10000000L + millis * 10000L + gmtOffset, false);
-			dt.AddDays(hours / 24);
+			int days = interval[3];
+			int factor = interval[0] == 1 ? -1 : 1;
+			DateValue dt = new DateValue(factor * ((hours % 24) * 10000000L * 3600L + minutes * 10000000L * 60L + seconds * 10000000L + millis * 10000L) + gmtOffset, false);
+			dt.AddDays(factor * (days + hours / 24));
 			return dt;
 		}
 
