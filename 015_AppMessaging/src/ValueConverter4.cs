@@ -215,7 +215,7 @@ namespace App.Messaging
             }
             if (value is string)
             {
-                return (sbyte)GetConverter().ConvertValue(value.ToString(), 2, 0);
+                return (sbyte)GetConverter().ConvertValue(value.ToString(), 14, 0);
             }
             if (value is DateValue)
             {
