@@ -23,9 +23,12 @@ namespace App.Messaging {
         }
          
         public void AddValue(IValue value) {
-            // Duplicates are skipped. In string mode the lookup uses a formatted copy while the
-            // original value is the one stored.
-            if(!ContainsValue(value)) {
+            // Duplicates are skipped. In string mode a formatted copy is both looked up and
+            // stored.
+            if(compareAsStrings && !value.IsNull()) {
+                value = new RankedValue((object)ParameterContext.GetSettings(false).FormatValue(value.GetRawValue()));
+            }
+            if(!ContainsKey(value)) {
                 c(value, marker);
             }
         }
