@@ -446,11 +446,14 @@ namespace App.Messaging
       if (outgoing == null) {
         return;
       }
-      while (sending) {
+      while (true) {
+        lock (((AuthenticatorSettings)this).SyncRoot) {
+          if (!sending) {
+            sending = true;
+            break;
+          }
+        }
         DoEvents();
-      }
-      lock (((AuthenticatorSettings)this).SyncRoot) {
-        sending = true;
       }
       try {
         lock (((AuthenticatorSettings)this).SyncRoot) {
