@@ -157,7 +157,7 @@ namespace App.Messaging
     }
 
     public void SetOpcode(int value){
-      protocolVersion = value;
+      opcode = value;
     }
 
     public byte[] GetFullPayload(){
@@ -267,12 +267,15 @@ namespace App.Messaging
             if (payloadLength > int.MaxValue) {
               throw new CodedException(4003, "Invalid data packet.");
             }
+            if (!IsBitSet(current, 7)) {
+              break;
+            }
             if (position < data.Length) {
               current = data[position++];
             } else {
               return offset;
             }
-          } while (IsBitSet(current, 7));
+          } while (true);
           offset = position;
         }
         parseState = 4;
@@ -284,6 +287,9 @@ namespace App.Messaging
           }
           payload = StringUtil2.CopyRange(data, offset, (int)payloadLength);
           offset += (int)payloadLength;
+          parseState = 6;
+        } else if (!isFinal) {
+          opcode = 8;
           parseState = 6;
         } else {
           ByteBuffer4 buffer = new ByteBuffer4();
