@@ -362,7 +362,7 @@ internal partial class QueryEvaluator : IQueryEvaluation
 
     /// <summary>
     /// An operand is supported if it is a column or literal, a registered non-aggregate function
-    /// whose parameters all pass EvaluateExpression, or a subquery when subqueries are enabled.
+    /// whose nested functions pass this check too, or a subquery when subqueries are enabled.
     /// </summary>
     protected internal virtual bool CanHandleCriteriaOperand(SqlExpression expression)
     {
@@ -391,7 +391,7 @@ internal partial class QueryEvaluator : IQueryEvaluation
             }
             foreach (SqlExpression parameter in formula.GetParameters())
             {
-                if (expression is SqlFormulaColumn && !EvaluateExpression(parameter))
+                if (parameter is SqlFormulaColumn && !CanHandleCriteriaOperand(parameter))
                 {
                     return false;
                 }

@@ -130,7 +130,7 @@ internal partial class WhereSentinel : IQueryEvaluation
         if (statement is SqlSelectStatement)
         {
             SqlCollection<SqlTable> tables = ((SqlSelectStatement)statement).GetTables();
-            if (tables != null && tables.Size() > 1 && supportsCommaJoins)
+            if (tables != null && tables.Size() > 1 && !supportsCommaJoins)
             {
                 result.SetResultInfo(ResultInfo.None);
                 AddUnsupportedOperation(tables, OperationRank.Join);
@@ -379,7 +379,7 @@ internal partial class WhereSentinel : IQueryEvaluation
             }
             foreach (SqlExpression parameter in formula.GetParameters())
             {
-                if (expression is SqlFormulaColumn && !EvaluateExpression(parameter))
+                if (parameter is SqlFormulaColumn && !CanHandleCriteriaOperand(parameter))
                 {
                     return false;
                 }
@@ -505,6 +505,7 @@ internal partial class WhereSentinel : IQueryEvaluation
         query = sqlQuery;
         result = new QueryEvaluationResult(ResultInfo.Complete);
         unsupportedElements = null;
+        unsupportedOperations = new KeyValueMap<OperationRank, ItemList<object>>();
         if (sqlQuery.GetCommandType() == 1)
         {
             SqlParser parser = sqlQuery.GetQuery();
@@ -569,7 +570,7 @@ internal partial class WhereSentinel : IQueryEvaluation
 
     public WhereSentinel()
     {
-        // The operations map is created only here. Evaluate does not recreate it, so entries
+        // The operations map is created here and recreated by Evaluate, so entries do not
         // persist across calls on the same instance.
         unsupportedOperations = new KeyValueMap<OperationRank, ItemList<object>>();
     }
