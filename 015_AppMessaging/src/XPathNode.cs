@@ -164,6 +164,11 @@ namespace App.Messaging {
             if (!hasChildren && StringUtil.jz(this.GetName()))
             {
                 builder.RCa(indent);
+                if (this.GetNodeType() == XPathNode.TypeString && !StringUtil.jz(this.GetValue()))
+                {
+                    builder.RCa(this.GetFormattedValue());
+                    return;
+                }
                 if (this.GetNodeType() == XPathNode.TypeString)
                 {
                     builder.RCa("\"");
