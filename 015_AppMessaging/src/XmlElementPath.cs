@@ -172,6 +172,7 @@ namespace App.Messaging {
 			path = "";
 			localName = "";
 			values.Clear();
+			ClearAttributes();
 			currentValues.Clear();
 			parent = null;
 			childrenCount.Clear();
