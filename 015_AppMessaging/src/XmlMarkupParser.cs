@@ -1071,7 +1071,7 @@ namespace App.Messaging {
     }
 
     protected internal bool IsNameStartChar(char value) {
-      return (charFlags[value] & CharWhitespace) != 0;
+      return (charFlags[value] & CharNameStart) != 0;
     }
 
     protected internal bool IsExtendedNameChar(char value) {
@@ -2188,6 +2188,11 @@ namespace App.Messaging {
             while (true) {
               bool isEnd = ch == '>';
               if (ch == '&') {
+                if (!valueBuffered) {
+                  valueBuffered = true;
+                  valueBuffer.B(0);
+                }
+                tokenEnd = position - 1;
                 state = StateUnquotedEntity;
                 entityStart = position;
                 break;
