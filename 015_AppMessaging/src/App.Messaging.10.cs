@@ -1127,9 +1127,9 @@ namespace App.Messaging
             }
             try
             {
-                // A full batch is emitted before the next token starts, so no batch grows past
-                // batchSize records.
-                if (this.batchSize > 0 && this.CompletedRecords.v() == this.batchSize)
+                // A full batch is emitted before the next token starts; nested rows can push it
+                // past batchSize, so the check is not for equality.
+                if (this.batchSize > 0 && this.CompletedRecords.v() >= this.batchSize)
                 {
                     this.EmitRecords();
                 }

@@ -462,6 +462,8 @@ namespace App.Messaging {
             columnMap = BuildMapCore(columns, (PropertyMap)null, true);
             // With no path, or with "/", the whole document is one row list. In that case
             // InRepeatList is true from the start.
+            this.repeatPaths = new ObjectList2();
+            this.wildcardPaths = new ObjectList2();
             if (paths.E() == 0 || paths.DT(0).Equals("/")) {
                 // Use default pathing.
                 this.repeatPaths.Add("/");
@@ -483,6 +485,8 @@ namespace App.Messaging {
             // Clearing gmg makes GetRecords rebuild its items after a new parse.
             Records.Clear();
             PendingRecords.Clear();
+            RepeatedValues.Clear();
+            TypedValues.Clear();
             gmg = null;
             fixedValuesApplied = false;
             hasCollapsePaths = collapsePaths.y() > 0;
@@ -650,7 +654,7 @@ namespace App.Messaging {
         }
 
         public void SetCollapseMap(PropertyMap map) {
-            collapseMap = map;
+            collapseMap = this.BuildMap(map);
         }
 
         public void SetTypeMap(PropertyMap map) {
@@ -1259,7 +1263,9 @@ namespace App.Messaging {
                         CollectionStack.Add(fragmentPath.I);
                         fragmentPath.RCa("/").RCa(UsePrefix ? CurrentPrefix + ":" : "").RCa(localName);
                         // Support element depth indexing for fragments only
-                        TrackElementIndex(localName);
+                        if (!trackIndexes) {
+                            TrackElementIndex(localName);
+                        }
                         if (mode == XmlMode) {
                             if (fragmentBuilder == null) {
                                 fragmentBuilder = new XmlDocumentBuilder();
@@ -1271,6 +1277,7 @@ namespace App.Messaging {
                     }
                 }
 
+                attributeFilter = "";
                 for (int index = 0; index < AttributeCount; index++) {
                     string column = null;
                     // The indexed, plain and joined-value keys are built for each attribute,
@@ -1549,9 +1556,9 @@ namespace App.Messaging {
                         }
                     }
                     // Once a batch is full, the rows are emitted and Records is cleared inside
-                    // EmitRecords. The check is for equality, so it only fires when a row closes
-                    // and the count reaches the size exactly.
-                    if (batchSize > 0 && this.Records.v() == batchSize) {
+                    // EmitRecords. The check fires when a row closes and the count reaches or
+                    // passes the size.
+                    if (batchSize > 0 && this.Records.v() >= batchSize) {
                         EmitRecords();
                     }
                     // A new list is created instead of clearing the old one, because Records may
