@@ -76,8 +76,9 @@ namespace App.Messaging {
 			String currentElement = pathBuffer.ToString();
 
 			foreach (String str in elementsToSearch) {
-				if (StringHelper.k(str, currentElement)) {
+				if (!capturing && StringHelper.k(str, currentElement)) {
 					capturing = true;
+					capturePath = currentElement;
 					return;
 				}
 			}
@@ -86,7 +87,7 @@ namespace App.Messaging {
 		public virtual void OnElementEnd(String _ns, String _local, String _title, bool _empty) {
 			_local = StripPrefix(_local);
 
-			if (capturing) {
+			if (capturing && String.Equals(pathBuffer.ToString(), capturePath)) {
 				try {
 					String currentElement = pathBuffer.ToString();
 
@@ -169,6 +170,7 @@ namespace App.Messaging {
 		private ItemList2<String> elementsToSearch = new ItemList2<String>();
 		private KeyValueMap<String, ItemList2<String>> attributes = new KeyValueMap<String, ItemList2<String>>();
 		private String parserEncoding = "utf-8";
+		private String capturePath;
 
 		public XmlStreamHandler() {
 		}
