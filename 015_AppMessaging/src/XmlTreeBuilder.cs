@@ -230,8 +230,8 @@ namespace App.Messaging {
 			xpathHits.Clear();
 		}
 		/// <summary>
-		/// Searches from the newest element back, descending into an element whose path is a prefix
-		/// of the one sought.
+		/// Searches from the newest element back, descending into an element whose path is an
+		/// ancestor of the one sought.
 		/// </summary>
 		private bool containsParsedBean(ItemList2<XmlElementPath> beans, String elementPath) {
 			for (int i = beans.k() - 1; i >= 0; i--) {
@@ -252,7 +252,7 @@ namespace App.Messaging {
 					return true;
 				}
 
-				if (elementPath.StartsWith(bean.GetName())) {
+				if (elementPath.StartsWith(bean.GetName() + "/")) {
 					return containsParsedBean(bean.GetChildren(), elementPath);
 				}
 			}
