@@ -77,7 +77,7 @@ namespace App.Messaging
 			getHtmlString.Append("});\r\n");
 			if (!StringUtil.IsNullOrEmpty(linkClickCallbackHandler))
 			{
-				getHtmlString.Append(buttonId + "Button.on('click', '" + linkClickCallbackHandler + "');\r\n");
+				getHtmlString.Append(buttonId + "Button.on('click', " + linkClickCallbackHandler + ");\r\n");
 			}
 			getHtmlString.Append("});\r\n");
 			getHtmlString.Append("</script>\r\n");
