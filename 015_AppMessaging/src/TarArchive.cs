@@ -1379,7 +1379,7 @@ namespace App.Messaging
             string altSeparator = Path.AltDirectorySeparatorChar.ToString();
             bool baseIsEmpty = string.IsNullOrEmpty(baseDirectory);
             string root = Path.GetFullPath(baseIsEmpty ? "." : baseDirectory);
-            if ((baseIsEmpty || baseDirectory.EndsWith(separator) || baseDirectory.EndsWith(altSeparator)) && !root.EndsWith(separator) && !root.EndsWith(altSeparator))
+            if (!root.EndsWith(separator) && !root.EndsWith(altSeparator))
             {
                 root += separator;
             }

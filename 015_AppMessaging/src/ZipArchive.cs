@@ -941,9 +941,9 @@ namespace App.Messaging
 					{
 						((ZipUpdateFile)Reader).SetUseZip64(true);
 					}
-					// The count doubles the new entry total as an estimate of the entries in the
-					// archive after appending.
-					if (fkb.F() + fkb.F() > 65534)
+					// The existing entries plus the new ones give the entries in the archive after
+					// appending.
+					if (Reader.EntryCount + count > 65534)
 					{
 						((ZipUpdateFile)Reader).SetUseZip64(true);
 					}
@@ -1481,9 +1481,9 @@ namespace App.Messaging
 			}
 			string baseDirectory = string.IsNullOrEmpty(fka) ? "" : fka;
 			string root = Path.GetFullPath(baseDirectory.Length == 0 ? "." : baseDirectory);
-			if (baseDirectory.Length == 0 && !root.EndsWith(Path.DirectorySeparatorChar.ToString()) && !root.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
+			if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()) && !root.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
 			{
-				// A separator is appended to the current-directory root, so a sibling such as
+				// A separator is appended to the root, so a sibling such as
 				// "/data2" does not match the root "/data".
 				root += Path.DirectorySeparatorChar;
 			}
