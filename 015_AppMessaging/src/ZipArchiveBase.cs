@@ -924,7 +924,7 @@ namespace App.Messaging
 				Reader.y(headerStart + 28);
 				int nameLength = ReadUInt16();
 				Reader.y(headerStart + 32); // file comment
-				ReadUInt16();
+				int commentLength = ReadUInt16();
 				Reader.y(headerStart + 30); // file extra
 				int extraLength = ReadUInt16();
 				Reader.y(headerStart + 42);
@@ -944,6 +944,7 @@ namespace App.Messaging
 				}
 				writer.Wb(Entries[i].ad());
 				Reader.H(extraLength);
+				Reader.H(commentLength);
 				writer.Wb(commentBytes);
 				directorySize += 46 + nameBytes.Length + commentBytes.Length + Entries[i].ad().Length + zip64Length;
 			}
