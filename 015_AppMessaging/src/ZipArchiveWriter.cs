@@ -370,6 +370,10 @@ namespace App.Messaging
 
             if (currentEntry.H() || !restored)
             { // Write a data descriptor after the data
+                if (restored)
+                {
+                    juu.Rewind();
+                }
                 F(134695760);
                 F((int)currentEntry.d()); // CRC
                 if (this.useZip64)
