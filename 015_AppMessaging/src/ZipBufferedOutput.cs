@@ -93,7 +93,7 @@ namespace App.Messaging
         { // Records a named position in the output
             // Marks are not recorded when a checksum sink is present, because a rollback would
             // leave the sink's data out of step.
-            if (output != null && checksumSink == null)
+            if (output != null && checksumSink == null && output.E.CanSeek)
             {
                 Write(null, 0, 0);
                 markNames.Add(name);
