@@ -99,6 +99,10 @@ namespace Tests
 				// A query without a table is answered locally.
 				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT UPPER('abc') AS U", connection)).Rows);
 				Assert.Equal("ABC", row["U"]);
+				// EXPR reads a comparison in parentheses as true/false, and a minus after "(" as a sign.
+				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT EXPR('(2 > 1)') AS C, EXPR('(-2) + 5') AS M", connection)).Rows);
+				Assert.Equal("true", System.Convert.ToString(row["C"]));
+				Assert.Equal(3, System.Convert.ToInt32(row["M"]));
 				// JSON_COUNT with only the document counts its values; PATINDEX reads "." in the pattern as itself.
 				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT JSON_COUNT('[1,2,3]') AS J, PATINDEX('%a.b%', 'axb a.b') AS P", connection)).Rows);
 				Assert.Equal(3, System.Convert.ToInt32(row["J"]));
