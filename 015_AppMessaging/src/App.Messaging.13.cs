@@ -616,7 +616,7 @@ namespace App.Messaging {
 					labelHash = hash.ComputeHash(label);
 				}
 				else {
-					labelHash = emptyLabelHashSha1;
+					labelHash = CryptoHelper.CreateHashAlgorithm("SHA1").ComputeHash(label);
 				}
 			}
 			i = 0;
@@ -747,7 +747,7 @@ namespace App.Messaging {
 					labelHash = hash.ComputeHash(label);
 				}
 				else {
-					labelHash = emptyLabelHashSha1;
+					labelHash = CryptoHelper.CreateHashAlgorithm("SHA1").ComputeHash(label);
 				}
 			}
 			int offset = 0;
@@ -850,7 +850,7 @@ namespace App.Messaging {
 				GenerateKeyPair();
 			}
 			RSAParameters parameters = new RSAParameters();
-			parameters.Modulus = modulus.Rw();
+			parameters.Modulus = CryptoHelper.ToUnsignedBytes(modulus);
 			parameters.Exponent = CryptoHelper.ToUnsignedBytes(exponent);
 			if (includePrivateParameters) {
 				parameters.P = CryptoHelper.ToUnsignedBytes(primeP);

@@ -226,7 +226,7 @@ namespace App.Messaging {
                 if (hash != null)
                     labelHash = hash.ComputeHash(label);
                 else
-                    labelHash = emptySha1Hash;
+                    labelHash = CryptographyHelper.CreateHashAlgorithm("SHA1").ComputeHash(label);
 
             for (int i = 0; i < hashLength; i++)
                 check |= db[i] ^ labelHash[i];
@@ -336,7 +336,7 @@ namespace App.Messaging {
             } else if (hash != null)
                 labelHash = hash.ComputeHash(label);
             else
-                labelHash = emptySha1Hash;
+                labelHash = CryptographyHelper.CreateHashAlgorithm("SHA1").ComputeHash(label);
 
             int offset = 0;
             Array.Copy(labelHash, 0, db, offset, labelHash.Length);
@@ -447,7 +447,7 @@ namespace App.Messaging {
                 GenerateKeyPair();
             RSAParameters parameters;
             parameters = new RSAParameters();
-            parameters.Modulus = modulus.ToByteArray();
+            parameters.Modulus = CryptographyHelper.ToUnsignedBytes(modulus);
             parameters.Exponent = CryptographyHelper.ToUnsignedBytes(publicExponent);
             if (includePrivateParameters) {
                 parameters.P = CryptographyHelper.ToUnsignedBytes(primeP);
