@@ -823,6 +823,10 @@ namespace App.Messaging
                                     break;
                                 }
                             }
+                            if (node == null)
+                            {
+                                return null;
+                            }
                             node.index = ParseNumber(predicate);
                         }
                         else if (position != 1)
@@ -860,6 +864,10 @@ namespace App.Messaging
                                 }
                                 closing--;
                             }
+                        }
+                        if (node == null)
+                        {
+                            return null;
                         }
                         node.index = lastIndex;
                     }
@@ -940,6 +948,10 @@ namespace App.Messaging
                                 break;
                             }
                         }
+                        if (node == null)
+                        {
+                            return null;
+                        }
                         node.index = ParseNumber(predicate);
                     }
                     else if (predicate.StartsWith("last()"))
@@ -970,6 +982,10 @@ namespace App.Messaging
                                 }
                                 closing--;
                             }
+                        }
+                        if (node == null)
+                        {
+                            return null;
                         }
                         node.index = lastIndex;
                     }
@@ -1077,7 +1093,10 @@ namespace App.Messaging
         public void RemoveByName(string path)
         {
             JsonPathNode node = FindChild(path);
-            RemoveNode(node);
+            if (node != null)
+            {
+                RemoveNode(node);
+            }
         }
 
         public void RemoveNode(JsonPathNode child)

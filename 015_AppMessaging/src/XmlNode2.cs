@@ -546,7 +546,8 @@ namespace App.Messaging
 		public void RemoveByPath(string path)
 		{
 			XmlNode2 node = SelectPath(path);
-			RemoveChild(node);
+			if (node != null)
+				RemoveChild(node);
 		}
 
 		// Childrenのノードを削除
