@@ -99,10 +99,13 @@ namespace Tests
 				// A query without a table is answered locally.
 				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT UPPER('abc') AS U", connection)).Rows);
 				Assert.Equal("ABC", row["U"]);
-				// EXPR reads a comparison in parentheses as true/false, and a minus after "(" as a sign.
-				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT EXPR('(2 > 1)') AS C, EXPR('(-2) + 5') AS M", connection)).Rows);
+				// EXPR reads a comparison in parentheses as true/false, and a minus after "(" as a sign; STR rounds to
+				// the places it shows: 123.6 with no decimals gives 124, and 123.96 at one place carries into the whole part.
+				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT EXPR('(2 > 1)') AS C, EXPR('(-2) + 5') AS M, STR(123.6) AS S, STR(123.96, 6, 1) AS T", connection)).Rows);
 				Assert.Equal("true", System.Convert.ToString(row["C"]));
 				Assert.Equal(3, System.Convert.ToInt32(row["M"]));
+				Assert.Equal("124", row["S"]);
+				Assert.Equal("124.0", row["T"]);
 				// JSON_COUNT with only the document counts its values; PATINDEX reads "." in the pattern as itself.
 				row = (DataRow)Assert.Single(Shop.Table(new GMOMakeShopCommand("SELECT JSON_COUNT('[1,2,3]') AS J, PATINDEX('%a.b%', 'axb a.b') AS P", connection)).Rows);
 				Assert.Equal(3, System.Convert.ToInt32(row["J"]));
