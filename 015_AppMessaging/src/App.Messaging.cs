@@ -1218,8 +1218,9 @@ namespace App.Messaging
   }
     /// <summary>
     /// SOUNDEX keeps the first character and maps the consonants that follow to digits. Vowels and
-    /// other characters add nothing. The code is cut or padded to 4 characters, so "ROBERT" gives
-    /// "R163". Null or empty input gives "0000".
+    /// other characters add nothing, and neighbours with the same code (the first letter counts,
+    /// an H or W between them does not part them) give one digit. The code is cut or padded to 4
+    /// characters, so "ROBERT" gives "R163" and "PFISTER" "P236". Null or empty input gives "0000".
     /// </summary>
     public override object Evaluate(object[] args)
     {
@@ -1235,8 +1236,10 @@ namespace App.Messaging
       string str = SqlFunctionBase.Converter.i(args[0], null);
       str = str.ToUpper();
       string result = "" + str[0];
-      for(int i = 1; i < str.Length && result.Length < 4; i++)
+      char prev = '\0';
+      for(int i = 0; i < str.Length && result.Length < 4; i++)
       {
+        int before = result.Length;
         switch(str[i])
         {
           case 'B':
@@ -1270,6 +1273,19 @@ namespace App.Messaging
           case 'R':
             result += 6;
             break;
+        }
+        if(result.Length > before)
+        {
+          char d = result[result.Length - 1];
+          if(i == 0 || d == prev)
+          {
+            result = result.Substring(0, before);
+          }
+          prev = d;
+        }
+        else if("AEIOUY".IndexOf(str[i]) >= 0)
+        {
+          prev = '0';
         }
       }
       while(result.Length < 4)
@@ -1416,7 +1432,7 @@ namespace App.Messaging
         number = System.Math.Abs(number);
         length--;
       }
-      long wholePart = ToLong(System.Math.Floor(number));
+      long wholePart = ToLong(count > 0 ? System.Math.Floor(number) : System.Math.Round(number, System.MidpointRounding.AwayFromZero));
       string str2 = "";
       // When the whole part alone does not fit, the result is length asterisks, in the manner of
       // SQL Server's STR.
@@ -1443,15 +1459,15 @@ namespace App.Messaging
           return str1 + str2;
         }
         length--;
-        str2 += ".";
-        double fractional = number % 1;
-        fractional = RoundDecimals(count, fractional);
         int remaining = System.Math.Min(length, count);
+        double rounded = RoundDecimals(remaining, number);
+        str2 = ToText(ToLong(System.Math.Floor(rounded))) + ".";
+        double fractional = rounded % 1;
         // Adding 1 before scaling keeps leading zeros in the fraction, and Substring(1) then
         // removes the added digit. For example, .05 with 2 places gives 105, then "05". A worked
-        // case: STR(-3.75, 6, 1) gives length 5, whole part "3", length 3, fraction Round(.75, 1)
-        // = .8, then 18, then "8", so the result is "-3.8".
-        return str1 + str2 + ToText(ToLong((fractional + 1) * System.Math.Pow(10, remaining))).Substring(1);
+        // case: STR(-3.75, 6, 1) gives length 5, whole part "3", length 3, Round(3.75, 1) = 3.8,
+        // fraction .8, then 18, then "8", so the result is "-3.8".
+        return str1 + str2 + ToText(ToLong(System.Math.Round((fractional + 1) * System.Math.Pow(10, remaining)))).Substring(1);
       }
     }
     private static long ToLong(double d)
@@ -1464,7 +1480,7 @@ namespace App.Messaging
     }
     private static double RoundDecimals(int a, double v)
     {
-      return System.Math.Round(v, a);
+      return System.Math.Round(v, a, System.MidpointRounding.AwayFromZero);
     }
   }
   internal class StringToDateFunction : SqlFunctionBase

@@ -74,6 +74,11 @@ namespace App.Messaging
             if (lineLength > maxLength)
             {
                 int breakIndex = System.Math.Max(buffer.DQ(ByteConstants.ikw), buffer.DQ(ByteConstants.x));
+                if (breakIndex < 0)
+                {
+                    return lineLength;
+                }
+
                 int index;
                 // Walks back over tabs and spaces before the break; reaching CR or LF means the
                 // line already ends there, so nothing is folded.
@@ -214,6 +219,7 @@ namespace App.Messaging
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
         }
@@ -309,8 +315,8 @@ namespace App.Messaging
 
         /// <summary>
         /// Replaces each =?charset?enc?payload?= with its decoded text. "B" selects Base64 and
-        /// anything else selects Q, where '_' becomes a space. Literal text between encoded words
-        /// is trimmed once output exists, then any ISO-2022-style escape runs are decoded with
+        /// anything else selects Q, where '_' becomes a space. Whitespace alone between encoded
+        /// words is dropped, then any ISO-2022-style escape runs are decoded with
         /// StringUtilities.f.
         /// </summary>
         public static string DecodeWords(string text)
@@ -334,7 +340,7 @@ namespace App.Messaging
                 }
 
                 string literal = StringHelper.r(text, position, start - 2);
-                decoded += decoded.Length > 0 ? literal.Trim() : literal;
+                decoded += (decoded.Length > 0 && literal.Trim().Length == 0) ? "" : literal;
                 int charsetEnd = text.IndexOf("?", start);
                 if (charsetEnd == -1)
                 {
@@ -378,9 +384,9 @@ namespace App.Messaging
                 }
 
                 position += 2;
-                // One space right after an encoded word is dropped, since it only separated
+                // One space between two encoded words is dropped, since it only separated
                 // adjacent words.
-                if (text.IndexOf(" ", position) == position)
+                if (text.IndexOf(" ", position) == position && text.IndexOf("=?", position) == position + 1)
                 {
                     position++;
                 }
@@ -404,6 +410,7 @@ namespace App.Messaging
                     break;
                 }
 
+                result += StringHelper.r(decoded, escapeEnd, escapeStart);
                 escapeEnd = decoded.IndexOf("\u001B(B", escapeStart);
                 if (escapeEnd == -1)
                 {
@@ -412,6 +419,7 @@ namespace App.Messaging
 
                 if (escapeEnd == -1)
                 {
+                    escapeEnd = escapeStart;
                     break;
                 }
 
@@ -450,7 +458,7 @@ namespace App.Messaging
             }
 
             int found;
-            while ((found = body.E(lineDot, position)) > 0)
+            while ((found = body.E(lineDot, position)) >= 0)
             {
                 result.E(body.M(position, found)).E(lineDot).E(dot);
                 position = found + 2;

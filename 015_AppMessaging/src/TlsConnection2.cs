@@ -603,7 +603,7 @@ namespace App.Messaging
 
         private void WaitForHandshake()
         {
-            if (this.connectionEvents != null)
+            if (this.recordHandler != null)
             {
                 this.recordHandler.SS();
             }
@@ -684,10 +684,10 @@ namespace App.Messaging
         private void SendHandshake(ByteReader message)
         {
             this.SetHandshakeLength(message);
-            this.handshakeMessages.F(message.w());
+            this.handshakeMessages.F(message.y());
             if (this.bufferHandshake && this.handshakeBuffer != null)
             {
-                this.handshakeBuffer.F(message.w());
+                this.handshakeBuffer.F(message.y());
                 return;
             }
             this.SendRecord(22, this.handshakeContext.ProtocolVersion, message);
@@ -998,8 +998,16 @@ namespace App.Messaging
                         this.FailWithAlert(47, "Not supported extension: EXT_HEARTBEAT");
                         break;
                     case 16:
-                        this.FailWithAlert(47, "Not supported extension: EXT_ALPN");
-                        break;
+                        {
+                            if (StringUtilities.mZ(this.alpnProtocols))
+                            {
+                                this.FailWithAlert(47, "Not supported extension: EXT_ALPN");
+                            }
+                            ByteReader alpnReader = new ByteReader((byte[])values.v(i));
+                            alpnReader.M();
+                            this.negotiatedAlpn = StringUtilities.Tr(alpnReader.bt((int)alpnReader.p()));
+                            break;
+                        }
                     case 19:
                         this.FailWithAlert(47, "Not supported extension: EXT_CLIENT_CERTIFICATE_TYPE");
                         break;
@@ -2247,7 +2255,7 @@ namespace App.Messaging
                             break;
                         }
                     }
-                    if (index == 0)
+                    if (index < 0)
                     {
                         this.FailWithAlert(47, attackMessage);
                     }
@@ -3940,6 +3948,8 @@ namespace App.Messaging
                 {
                     string hashName = parts[0].Trim().ToLower();
                     string signatureName = parts[1].Trim().ToLower();
+                    hashFound = false;
+                    signatureFound = false;
                     if (!hashFound)
                     {
                         if (hashName.Equals("none") && hashName.Equals(hash))
@@ -4170,7 +4180,7 @@ namespace App.Messaging
 
             public const string OidEmail = "1.2.840.113549.1.9.1";
 
-            public const string OidDomainComponent = "0.9.2342.19200300.100.1.2.25";
+            public const string OidDomainComponent = "0.9.2342.19200300.100.1.25";
 
             public const string OidUnstructuredName = "1.2.840.113549.1.9.2";
 
