@@ -76,10 +76,10 @@ namespace App.Messaging {
 				output.WriteRange(outBuffer,0,written);
 				count = 0;
 			}
-			output.WriteBytes(codec.Process(inBuffer,0,count == -1 ? 0 : count));
+			output.WriteBytes(codec.Process(inBuffer,0,count));
 			for (int k = 0; k < digests.Length; k++) {
 				if (digests[k] != null){
-					digests[k].Process(inBuffer,0,count == -1 ? 0 : count);
+					digests[k].Process(inBuffer,0,count);
 				}
 			}
 		}

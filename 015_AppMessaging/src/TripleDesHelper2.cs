@@ -70,14 +70,14 @@ namespace App.Messaging
                 }
                 output.fU(outBuffer, 0, written);
             }
-            // A read of -1 means the input ended with nothing buffered, so an empty final block is
+            // An input that ended with nothing buffered leaves read at 0, so an empty final block is
             // processed.
-            output.Wb(transform.ProcessBlock(inBuffer, 0, read == -1 ? 0 : read));
+            output.Wb(transform.ProcessBlock(inBuffer, 0, read));
             for (int index = 0; index < digests.Length; index++)
             {
                 if (digests[index] != null)
                 {
-                    digests[index].ProcessBlock(inBuffer, 0, read == -1 ? 0 : read);
+                    digests[index].ProcessBlock(inBuffer, 0, read);
                 }
             }
         }
