@@ -242,7 +242,7 @@ namespace App.Messaging {
 						{
 							keyCount++;
 							string columnName = tableColumns.ColumnNameAt(index);
-							if (!CriteriaContainsColumn(criteriaColumns, columnName))
+							if (!criteriaColumns.Exists(column => StringHelper.EqualsIgnoreCase(column.GetColumnName(), columnName)))
 							{
 								allKeysFound = false;
 								break;
@@ -255,18 +255,6 @@ namespace App.Messaging {
 				}
 				throw ErrorMessages3.CreateException(405);
 			}
-		}
-
-		private static bool CriteriaContainsColumn(ItemList<EvdeFen.Sql.SqlColumn> criteriaColumns, string columnName)
-		{
-			if (criteriaColumns == null)
-				return false;
-
-			for (int index = 0; index < criteriaColumns.GetCount(); index++)
-				if (StringHelper.EqualsIgnoreCase(criteriaColumns.GetAt(index).GetColumnName(), columnName))
-					return true;
-
-			return false;
 		}
 
 		private static void CheckReadOnlyColumns(ConnectionBase connection, EvdeFen.Sql.SqlUpdateStatement update, KeyValueMap<string, ColumnInfoCollection> columnMap)
