@@ -1234,65 +1234,7 @@ namespace App.Messaging
         return "0000";
       }
       string str = SqlFunctionBase.Converter.i(args[0], null);
-      str = str.ToUpper();
-      string result = "" + str[0];
-      char prev = '\0';
-      for(int i = 0; i < str.Length && result.Length < 4; i++)
-      {
-        int before = result.Length;
-        switch(str[i])
-        {
-          case 'B':
-          case 'F':
-          case 'P':
-          case 'V':
-            result += "1";
-            break;
-          case 'C':
-          case 'G':
-          case 'J':
-          case 'K':
-          case 'Q':
-          case 'S':
-          case 'X':
-          case 'Z':
-            result += "2";
-            break;
-          case 'D':
-          case 'T':
-            // Adding an int to a string appends its digit, the same as the quoted forms above.
-            result += 3;
-            break;
-          case 'L':
-            result += 4;
-            break;
-          case 'M':
-          case 'N':
-            result += 5;
-            break;
-          case 'R':
-            result += 6;
-            break;
-        }
-        if(result.Length > before)
-        {
-          char d = result[result.Length - 1];
-          if(i == 0 || d == prev)
-          {
-            result = result.Substring(0, before);
-          }
-          prev = d;
-        }
-        else if("AEIOUY".IndexOf(str[i]) >= 0)
-        {
-          prev = '0';
-        }
-      }
-      while(result.Length < 4)
-      {
-        result += "0";
-      }
-      return result;
+      return new SoundexFunction2().Evaluate(new string[] { str });
     }
   }
   internal class SpaceFunction : SqlFunctionBase
