@@ -140,7 +140,8 @@ namespace Tests
 						connection.SyncTransformRow += (sender, e) =>
 						{
 							rows++;
-							e.TransformedRows = Array.IndexOf(e.Row.Values, "hanako") >= 0 ? new EvdeFen.Sql.TransformRow[0] : null;
+							if (Array.IndexOf(e.Row.Values, "hanako") >= 0)
+								e.TransformedRows = new EvdeFen.Sql.TransformRow[0];
 						};
 						connection.Open();
 						Shop.Table(new GMOMakeShopCommand("CACHE SELECT * FROM Members", connection));
@@ -156,35 +157,6 @@ namespace Tests
 					connection.Open();
 					Assert.Equal(new[] { "jiro", "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members ORDER BY MemberId", connection)), "MemberId"));
 					Assert.Equal(new[] { "1001" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT OrderNumber FROM Orders ORDER BY OrderNumber", connection)), "OrderNumber"));
-				}
-			});
-		}
-
-		// A row handler that only drops a row (and leaves TransformedRows alone for the others) drops that row alone.
-		[Fact]
-		public void SyncTransformRowDropsOnlyTheRowItDrops()
-		{
-			WithCacheFolder(folder =>
-			{
-				string connectionString;
-				using (var shop = new Shop())
-				{
-					connectionString = shop.ConnectionString + ";Cache Location=" + folder;
-					using (GMOMakeShopConnection connection = new GMOMakeShopConnection(connectionString))
-					{
-						connection.SyncTransformRow += (sender, e) =>
-						{
-							if (Array.IndexOf(e.Row.Values, "hanako") >= 0)
-								e.TransformedRows = new EvdeFen.Sql.TransformRow[0];
-						};
-						connection.Open();
-						Shop.Table(new GMOMakeShopCommand("CACHE SELECT * FROM Members", connection));
-					}
-				}
-				using (GMOMakeShopConnection connection = new GMOMakeShopConnection(connectionString + ";Offline=true"))
-				{
-					connection.Open();
-					Assert.Equal(new[] { "jiro", "taro" }, Column(Shop.Table(new GMOMakeShopCommand("SELECT MemberId FROM Members ORDER BY MemberId", connection)), "MemberId"));
 				}
 			});
 		}
