@@ -107,10 +107,7 @@ namespace App.Messaging
 			// After draining, the alignment marker is added so the output so far ends on a byte
 			// boundary.
 			int length = codec.Flush(buffer, 0, buffer.Length);
-			if (length > 0)
-			{
-				output.Write(buffer, 0, length);
-			}
+			WriteOutput(buffer, length);
 			output.Flush();
 		}
 
