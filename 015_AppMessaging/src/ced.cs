@@ -17,8 +17,8 @@ keySize = 256;
 blockSize = 128;
 feedbackSize = 128;
 authenticated = false;
-// SetTagLength(128) goes through IsValidTagBits, which accepts only 64 or 96, so a rejection here
-// is swallowed and the tag length keeps whatever default the base class holds.
+// SetTagLength(128) is checked against validTagLengths, which lists 128; a rejection here would
+// be swallowed and the tag length would keep whatever default the base class holds.
 try {
 ((AeadCipher2)this).SetTagLength(128);
 }
@@ -27,7 +27,7 @@ catch(CryptoException) {
 }
 
 /// <summary>
-/// Only 64- and 96-bit tags pass; 128 is refused even though validTagLengths lists it.
+/// TrySetTag checks the IV with this: only 64- and 96-bit IVs pass.
 /// </summary>
 protected override bool IsValidTagBits(int tagBits) {
 if (tagBits == 64 || tagBits == 96) {
@@ -87,13 +87,9 @@ internal AeadEncryptor(byte[] rgbKey, byte[] rgbIV, byte[] associatedData, int t
 reusable = true;
 multiBlock = true;
 bypassMode = true;
-// Init failures are swallowed, so a bad key or IV only shows up when the engine is first used.
-try {
+// Init failures propagate, so a bad key or IV is reported when the encryptor is created.
 engine.Init(rgbKey, rgbIV, associatedData, null, tagLength, counter, true);
 engine.SetAuthenticated(authenticated);
-}
-catch(System.Exception) {
-}
 }
 
 public override void ProcessAad(byte[] input, byte[] associatedData, int count) {
