@@ -178,6 +178,10 @@ namespace App.Messaging {
 												string str = wildcard.GetTable().GetValidName().ToLower();
 												// The key is lower-cased to match how
 												// BuildWildcardMap stores entries.
+												if (!asteriskInfo.ContainsKey(str)) {
+													continue;
+												}
+
 												ColumnInfoCollection columnList = asteriskInfo.r(str);
 
 												if (columnList.p() != 0) {
