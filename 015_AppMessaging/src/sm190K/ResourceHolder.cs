@@ -4,7 +4,7 @@ namespace sm190K
     {
         public void Release()
         {
-            this.Resource.Close();
+            this.Resource?.Close();
             // Clearing after Close stops a second Release closing the same resource again.
             this.Resource = null;
         }
