@@ -109,11 +109,14 @@ namespace sm190K
           this.K.xs("TableName", descript.L());
           this.K.xs("Description", descript.m());
           // Extra properties are written as extra columns named by their keys.
-          frO itr = descript.t().m();
-          while (itr.nD())
+          if (descript.t() != null)
           {
-            string s = (string)itr.Jz();
-            this.K.xs(s, (string)descript.t().E(s));
+            frO itr = descript.t().m();
+            while (itr.nD())
+            {
+              string s = (string)itr.Jz();
+              this.K.xs(s, (string)descript.t().E(s));
+            }
           }
 
           this.K.JK();
