@@ -157,8 +157,8 @@ namespace sm190K
            base.K.xs("Value", con.f());
            
            // Extra column properties become extra output columns named by their keys.
-           itr = con.j().m();
-           while (itr.nD())
+           itr = con.j() != null ? con.j().m() : null;
+           while (itr != null && itr.nD())
            {
              string s = (string)itr.Jz();
              base.K.xs(s, (string)con.j().E(s));
