@@ -467,12 +467,12 @@ namespace sm190K
             }
             else
             {
-                // The reply is split on "\n", with "\r\n" as a second try; line 0 is the upload
+                // The reply is split on "\r\n", with "\n" as a second try; line 0 is the upload
                 // URL and line 1 the upload key.
-                string[] lines = vO.qp(response, "\n");
+                string[] lines = vO.qp(response, "\r\n");
                 if (lines.Length == 1)
                 {
-                    lines = vO.qp(response, "\r\n");
+                    lines = vO.qp(response, "\n");
                 }
                 url = lines[0];
                 // A reply with only one line makes this index out of range.
