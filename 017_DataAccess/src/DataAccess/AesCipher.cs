@@ -169,9 +169,9 @@ namespace DataAccess
                 {
                     throw new Exception(DaemonDataSourceFactory.ResolveName('`', 6, 1485170722, typeof(execmodel.Statement<>)));
                 }
-                // An empty expected tag is refused, so decryption cannot finish without a tag to
-                // compare against.
-                if (this.expectedTag.Ⴅ.Length <= 0)
+                // An expected tag outside the legal 96 to 128 bits (12 to 16 bytes) is refused, so
+                // decryption cannot finish without a tag of legal size to compare against.
+                if (this.expectedTag.Ⴅ.Length < 12 || this.expectedTag.Ⴅ.Length > 16)
                 {
                     throw new ProtocolException(StringResolver.DecodeString(7L, null, 994140023, 3));
                 }
@@ -182,14 +182,16 @@ namespace DataAccess
                 // bytes is checked on 12 bytes whatever size this cipher is set to.
                 byte[] tag = new byte[this.expectedTag.Ⴅ.Length];
                 GcmEngine.ComputeTag(this.Workspace, tag);
-                // On the first differing byte it throws, so no plaintext is returned from a
-                // segment whose tag fails.
+                // All bytes are compared before it throws on any difference, so no plaintext is
+                // returned from a segment whose tag fails.
+                int diff = 0;
                 for (int i = 0; i < this.expectedTag.Ⴅ.Length; i++)
                 {
-                    if (tag[i] != this.expectedTag.Ⴅ[i])
-                    {
-                        throw new ProtocolException(2001, MelmeTro.core.MIMEPart.Ⴃ(null, 6, 'ÿ', 278921224));
-                    }
+                    diff |= tag[i] ^ this.expectedTag.Ⴅ[i];
+                }
+                if (diff != 0)
+                {
+                    throw new ProtocolException(2001, MelmeTro.core.MIMEPart.Ⴃ(null, 6, 'ÿ', 278921224));
                 }
                 return result;
             }
