@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using App.Messaging;
 
@@ -47,9 +48,11 @@ namespace DataAccess
 				string name = entity.ToText();
 				if (name.StartsWith(ReturnValueCommand.DecodeTableEntry(1079453610, 28, 8, 2L), StringComparison.Ordinal))
 				{
-					// The entity text after its first character is parsed as a decimal number, so
-					// a non-numeric remainder makes int.Parse throw FormatException.
-					int codePoint = int.Parse(StringDecoder.SubstringFrom(name, 1));
+					// The entity text after its first character is parsed as a decimal number, or as
+					// a hexadecimal number when it starts with 'x'; another non-numeric remainder
+					// makes int.Parse throw FormatException.
+					string digits = StringDecoder.SubstringFrom(name, 1);
+					int codePoint = digits.StartsWith("x", StringComparison.OrdinalIgnoreCase) ? int.Parse(digits.Substring(1), NumberStyles.HexNumber) : int.Parse(digits);
 					output.Append(ToText(codePoint));
 				}
 				else if (StringDecoder.EqualsIgnoreCase(name, StringResolver.DecodeString(6L, null, 994162526, 5)))
