@@ -57,7 +57,8 @@ namespace DataAccess {
                 if (column is SqlSubQueryColumn)
                 {
                     SqlSubQueryExpression subQuery = (SqlSubQueryExpression)column.GetExpr();
-                    NormalizeSelect((SqlSelectStatement)subQuery.GetQuery(), columns, io_metadata);
+                    if (((SqlSelectStatement)subQuery.GetQuery()).GetTable() != null)
+                        NormalizeSelect((SqlSelectStatement)subQuery.GetQuery(), columns, io_metadata);
                     newColumns.Add(column);
                 }
                 else
