@@ -99,9 +99,9 @@ namespace DataAccess {
                     state.length = 0;
                 }
             }
-            // Padding is written only once the block has fewer than three bytes in total, so
-            // leftover bytes wait until the source yields no more full groups.
-            if(total < 3 && remainder.Length > 0) {
+            // Padding is written only once the source yields no more bytes, so leftover bytes
+            // wait until the end of the stream.
+            if(read <= 0 && remainder.Length > 0) {
                 byte[] payload = state.payload;
                 if(remainder.Length == 1) {
                     payload[available++] = (byte)alphabet[remainder[0] >> 2 & 63];
@@ -122,6 +122,10 @@ namespace DataAccess {
                     payload[available++] = DataChannelBase.LfBytes[0];
                     state.length = 0;
                 }
+            }
+            // Bytes were read but none completed a group, so read again before reporting output.
+            if(available == 0 && read > 0) {
+                EncodeNextBlock();
             }
         }
     }
