@@ -39,7 +39,10 @@ namespace DataAccess {
 						if(tcmd.StartsWith(ReturnValueCommand.DecodeTableEntry(1079453610, 19, 8, 13L), StringComparison.Ordinal)){
 							// Parse throws on a non-numeric body after the prefix, so a malformed
 							// numeric reference aborts the whole write.
-							int code = int.Parse(Converter.GetSubstring(tcmd, 1), CultureInfo.InvariantCulture);
+							string num = Converter.GetSubstring(tcmd, 1);
+							int code = num.StartsWith("x", StringComparison.OrdinalIgnoreCase)
+								? int.Parse(num.Substring(1), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture)
+								: int.Parse(num, CultureInfo.InvariantCulture);
 							sb.Append(DecodeCharacter(code));
 						}else if(Converter.GetEqualsIgnoreCase(tcmd, StringResolver.DecodeString(11L, null, 994162526, 5))){
 							sb.Append('<');
@@ -89,11 +92,10 @@ namespace DataAccess {
 			ByteBuffer sb = new ByteBuffer(cmd.Length);
 			for(int i = 0; i < cmd.Length; i++){
 				char c = cmd[i];
-				// Control characters other than CR and LF are copied through, so tab is kept and
-				// CR/LF are removed.
+				// Only tab, CR and LF are copied through among control characters; others are removed.
 				if(c <= 127){
 					if(c < ' '){
-						if(c == '\t' || (c != '\n' && c != '\r')){
+						if(c == '\t' || c == '\n' || c == '\r'){
 							sb.Append(c);
 						}
 						continue;
@@ -142,11 +144,16 @@ namespace DataAccess {
 		private void TranscodeStream(){
 			byte[] b = new byte[2048];
 			int bytes;
-			// Each chunk is converted on its own, so a multi-byte character split across a
-			// 2048-byte boundary is converted in two separate pieces.
+			// The whole input is collected before converting, so a multi-byte character is never
+			// split across chunk boundaries.
+			ByteBuffer2 ms = new ByteBuffer2();
 			while((bytes = inputStream.Read(b, 0, b.Length)) > 0){
 				ReportProgress();
-				byte[] converted = (byte[])ByteBuffer7.ConvertEncoding<Encoding, Encoding>(PacketCipher.GetEncoding(595, 549), ByteConverter.ႭႨ(), b, 0, bytes, 550, 560);
+				ms.WriteRange(b, 0, bytes);
+			}
+			byte[] all = ms.ToArray();
+			if(all.Length > 0){
+				byte[] converted = (byte[])ByteBuffer7.ConvertEncoding<Encoding, Encoding>(PacketCipher.GetEncoding(595, 549), ByteConverter.ႭႨ(), all, 0, all.Length, 550, 560);
 				outputStream.Write(converted, 0, converted.Length);
 			}
 		}
