@@ -107,6 +107,7 @@ namespace DataAccess
         public void ClearBatch()
         {
             batchTable.Clear();
+            batchTable.Columns.Clear();
             // Resetting the command text and parameters makes the next AddBatch rebuild them from
             // its own statement.
             adapter.InsertCommand.CommandText = null;
