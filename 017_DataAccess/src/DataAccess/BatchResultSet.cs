@@ -112,9 +112,9 @@ namespace DataAccess
 
 			for (BatchCursor cursor = this.head; cursor != null; cursor = cursor.GetNext())
 			{
-				// Each batch overwrites the count, so the result is the row count of the last
-				// batch. Batches already advanced past have had their rows cleared.
-				count = cursor.GetRowCount();
+				// Each batch adds its count, so the result is the total across batches.
+				// Batches already advanced past have had their rows cleared.
+				count += cursor.GetRowCount();
 			} ////for
 			return count;
 		} ////GetRowsAffected
