@@ -338,7 +338,7 @@ namespace DataAccess
             // it is applied. Otherwise the entries are applied directly.
             if (SessionHelper.IsKnownCode(41))
             {
-                for (int index = 0; index < entries.Length; index++)
+                for (int index = 0; index < taken; index++)
                 {
                     ConfigNode settings = target.PopOperation();
                     settings.CopyFrom(entries[index], false);
@@ -347,7 +347,7 @@ namespace DataAccess
             }
             else
             {
-                for (int index = 0; index < entries.Length; index++)
+                for (int index = 0; index < taken; index++)
                     target.ApplySettings(entries[index]);
             }
             return taken;
