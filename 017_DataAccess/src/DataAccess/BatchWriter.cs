@@ -83,15 +83,15 @@ namespace DataAccess {
 				++matchedCount;
 			}
 
-			// If no key passed the filter, every sorted key becomes a column. The handler is cast
-			// unchecked here, so a key with no handler cannot be handled by this fallback.
+			// If no key passed the filter, every sorted key becomes a column. A key with no
+			// handler uses the key itself as its header.
 			if (matchedCount == 0) {
 				for (int i = 0; i < keys.Length; ++i) {
 					string key = keys[i];
-					Object handler = ConfigParser.FindHandler(key);
+					ConnectionState2 handler = ConfigParser.FindHandler(key) as ConnectionState2;
 
 					columnNames.Add(key);
-					this.state.Ⴓ = this.state.Ⴓ + this.FormatValue(((ConnectionState2)handler).Prefix);
+					this.state.Ⴓ = this.state.Ⴓ + this.FormatValue(handler != null ? handler.Prefix : key);
 					this.state.Ⴀ = this.state.Ⴀ + this.FormatValue(JoinValues(a.FindNodes(key, true)));
 
 					++matchedCount;
