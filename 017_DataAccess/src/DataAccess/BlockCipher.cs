@@ -189,12 +189,16 @@ internal abstract class BlockCipher : SymmetricCipherBase
 		for (int i = 0; i < LegalKeySizes.Length; i++)
 		{
 			KeySizes keySizes = LegalKeySizes[i];
-			// A SkipSize of zero with MinSize not above MaxSize never advances.
+			// A SkipSize of zero allows only MinSize.
 			for (int size = keySizes.MinSize; size <= keySizes.MaxSize; size += keySizes.SkipSize)
 			{
 				if (size == bitLength)
 				{
 					return true;
+				}
+				if (keySizes.SkipSize == 0)
+				{
+					break;
 				}
 			}
 		}
