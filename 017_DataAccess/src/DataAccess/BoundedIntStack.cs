@@ -95,6 +95,12 @@ namespace DataAccess
         internal int SetWindowSize(int value)
         {
             this.capacity = value;
+            if (value > state.Items.Length)
+            {
+                int[] grown = new int[value];
+                Array.Copy(state.Items, grown, state.Count);
+                state.Items = grown;
+            }
             int b = 0;
             return b;
         }
