@@ -18,16 +18,12 @@ namespace DataAccess
 		{
 			checked
 			{
-				// Grows the buffer to exactly count + position bytes, keeping the old contents at
-				// their indexes.
-				if (count + this.position > this.buffer.Length)
-				{
-					byte[] array = new byte[this.buffer.Length];
-					Array.Copy(this.buffer, 0, array, 0, this.buffer.Length);
-					this.buffer = new byte[count + this.position];
-					Array.Copy(array, 0, this.buffer, 0, array.Length);
-				}
-				Array.Copy(data, offset, this.buffer, this.position, count);
+				// Appends after the bytes held, growing the buffer to exactly their count plus count,
+				// so bytes not yet read are kept and read first.
+				byte[] array = new byte[this.buffer.Length + count];
+				Array.Copy(this.buffer, 0, array, 0, this.buffer.Length);
+				Array.Copy(data, offset, array, this.buffer.Length, count);
+				this.buffer = array;
 			}
 		}
 
