@@ -65,7 +65,7 @@ namespace DataAccess
 				if (base.Completed || i == -1)
 					break;
 
-				if (segment.Data.Length <= i + boundary.Length)
+				if (tail <= i + boundary.Length)
 					break;
 
 				// A match counts as a marker only when followed by '-', CR, LF, space or tab;
