@@ -57,13 +57,13 @@ namespace DataAccess
 				// on the next pass, so it comes out doubled.
 				if (this.data[position] == 46 && atLineStart)
 				{
-					buffer[written++] = 46;
+					buffer[offset + written++] = 46;
 					atLineStart = false;
 					continue;
 				}
 				// Only a line feed starts a new line; a lone carriage return does not.
 				atLineStart = this.data[position] == 10;
-				buffer[written++] = this.data[position++];
+				buffer[offset + written++] = this.data[position++];
 			}
 			available.Value = end - position;
 			return written;
