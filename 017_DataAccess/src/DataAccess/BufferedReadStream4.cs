@@ -190,7 +190,12 @@ namespace DataAccess
                 }
                 // Without SetEnded(true), an empty refill just loops again and asks the window
                 // once more.
-                if (FillBuffer() == 0 && singleByte.IsValid)
+                int filled = FillBuffer();
+                if (filled < 0)
+                {
+                    throw new EndOfStreamException();
+                }
+                if (filled == 0 && singleByte.IsValid)
                 {
                     return 0;
                 }
@@ -203,11 +208,15 @@ namespace DataAccess
         /// </summary>
         public override long Seek(long count)
         {
+            if (count <= 0L)
+            {
+                return 0L;
+            }
             byte[] buffer = new byte[1000];
             long requested = count;
             while (true)
             {
-                // A count of zero or less asks Read for zero or fewer bytes on the first pass.
+                // Each pass asks Read for at most 1000 bytes.
                 int read = Read(buffer, 0, (int)(count > 1000L ? 1000L : count));
                 if (read <= 0)
                 {
