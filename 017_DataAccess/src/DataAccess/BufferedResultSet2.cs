@@ -30,7 +30,7 @@ internal sealed partial class BufferedResultSet2 : IResultSet
 	public bool Previous()
 	{
 		// Previous refuses to move once the cursor is on row 0.
-		bool canMove = buffer.RowCount != 0;
+		bool canMove = buffer.RowCount > 0;
 		if (!canMove)
 		{
 			return false;
@@ -62,7 +62,13 @@ internal sealed partial class BufferedResultSet2 : IResultSet
 			return false;
 		}
 
-		return position < buffer.RowCount;
+		bool valid = position < buffer.Rows.Size();
+		if (valid)
+		{
+			buffer.RowCount = position;
+		}
+
+		return valid;
 	}
 
 	public void Close()
@@ -105,8 +111,8 @@ internal sealed partial class BufferedResultSet2 : IResultSet
 
 	public int GetColumnCount()
 	{
-		// The count comes from the current row's length, so the cursor must be on a row.
-		return buffer.Rows.Get(buffer.RowCount).Length;
+		// The count comes from the column metadata, so it does not depend on the cursor.
+		return buffer.Columns.Length;
 	}
 
 	public int GetRowsAffected()
