@@ -234,6 +234,15 @@ namespace DataAccess
                     DaemonDataSourceFactory.ResolveName('D', 8, 1485138182, typeof(CipherEngine2)));
                 for (var index = 0; index < ((string[]) findReq).Length; ++index)
                 {
+                    if (index == 0 && this.pendingPrefix != null)
+                    {
+                        ((string[]) findReq)[index] = QueryPreparationStatement.ConcatenateValues<string, string>(this.pendingPrefix,
+                                                                                       ((string[]) findReq)[index],
+                                                                                       286, 264);
+
+                        this.pendingPrefix = null;
+                    }
+
                     // Only the final piece can be incomplete; it is kept as the pending prefix
                     // instead of being dispatched.
                     if (index == ((string[]) findReq).Length - 1 &&
@@ -243,15 +252,6 @@ namespace DataAccess
                     {
                         this.pendingPrefix = ((string[]) findReq)[index];
                         continue;
-                    }
-
-                    if (index == 0 && this.pendingPrefix != null)
-                    {
-                        ((string[]) findReq)[index] = QueryPreparationStatement.ConcatenateValues<string, string>(this.pendingPrefix,
-                                                                                       ((string[]) findReq)[index],
-                                                                                       286, 264);
-
-                        this.pendingPrefix = null;
                     }
 
                     context.Owner.ProcessReply(((string[]) findReq)[index], direction);
@@ -357,8 +357,8 @@ namespace DataAccess
                                 // The compressed output can differ in length from headerLen, so
                                 // the whole returned array is written, while Position still counts
                                 // uncompressed input bytes.
-                                header = context.Status.CompressRange(header, 0, headerLen);
-                                this.WriteBlock(header, 0, header.Length, 3);
+                                byte[] packed = context.Status.CompressRange(header, 0, headerLen);
+                                this.WriteBlock(packed, 0, packed.Length, 3);
                             }
                             else
                             {
