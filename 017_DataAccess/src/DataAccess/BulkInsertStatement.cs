@@ -374,13 +374,10 @@ namespace DataAccess
 					JavaVector item = new JavaVector();
 					for (int i2 = 0; i2 < array.Length; i2++)
 					{
-						// Only literal values are copied into the staged row. Other expression
-						// kinds add no entry for that row.
-						if (array[i2] is SqlValueExpression)
-						{
-							object converted = ((CoreTypeConverter)clientTypeConverter).ConvertToString(((SqlValueExpression)array[i2]).Evaluate().GetOriginalValue());
-							ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(item, converted as string, 462, 511);
-						}
+						// Every value expression, literal or not, is evaluated and copied into the
+						// staged row at its own position.
+						object converted = ((CoreTypeConverter)clientTypeConverter).ConvertToString(array[i2].Evaluate().GetOriginalValue());
+						ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(item, converted as string, 462, 511);
 					}
 					object row = MelmeTro.core.MelmeTroUtil.GetEmptyItem();
 					(row as MelmeTro.MIRORELItem).UseVectorItem(true);
