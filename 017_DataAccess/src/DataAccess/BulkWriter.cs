@@ -100,7 +100,7 @@ internal sealed class BulkWriter : BulkWriterBase2 {
                             }
                             rs = DataAccess.ExecuteQuery((SQLQuery) sqlQuery, ((QueryParameterCollection)(object)parameters),
                                 0);
-                            ((BulkTransferResult) result).AffectedRows += (result as BulkTransferResult).AffectedRows;
+                            ((BulkTransferResult) result).AffectedRows += ((IResultSet) rs).GetRowsAffected();
                         }
                         catch (Exception ex) {
                             if (Logger != null) {
