@@ -95,7 +95,7 @@ namespace DataAccess
 		{
 			if (count == 0)
 			{
-				return AppendRange(bytes, start, end);
+				return AppendRange(bytes, start, end - start);
 			}
 			return WriteRange(bytes, start, end);
 		}
