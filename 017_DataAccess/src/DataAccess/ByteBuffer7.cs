@@ -150,7 +150,7 @@ namespace DataAccess
             {
                 return WriteBytes(buffer, index, count);
             }
-            return InsertBytes(buffer, index, count);
+            return InsertBytes(buffer, index, index + count);
         }
 
         internal ByteBuffer7 WriteText(string s)
