@@ -33,7 +33,7 @@ namespace DataAccess
             {
                 object key = keys[i];
                 object watcher = cache.GetWatcher(key as string);
-                if ((watcher as MelmeTro.core.CacheWatcher).HasExpired())
+                if (watcher != null && (watcher as MelmeTro.core.CacheWatcher).HasExpired())
                 {
                     cache.Invalidate(key as string);
                 }
