@@ -47,7 +47,7 @@ o.ႠႰ(MelmeTro.core.MIMEPart.Ⴃ(null, 2, '\u008B', 279026370));
 o.ႠႥ(CryptoHelpers2.LookupMnemonic(i));
 this.WriteStageOne(o.ႠႣ());
 j = 0;
-// Second pass over the same packets; i keeps the algorithm from the first pass.
+// Second pass over the same packets; a key found here sets i to its algorithm.
 while (h.ႠႭ() <= 0 && j < b.CountItems()) {
 Envelope2 k = (Envelope2)b.GetValueAt(j);
 if (k.GetMode() == 1) {
@@ -59,6 +59,7 @@ if (m != null) {
 ((Session)(object)m).SetListener(this);
 ((Session)(object)m).CopyRecordTo(l);
 h.ႠႳ(l.Process(), l.BeginWrite());
+i = l.BeginRead();
 }
 }
 j++;
