@@ -419,7 +419,7 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
     } else {
       // Once both leading characters pass IsIdentifierChar, the outcome depends only on
       // IsStrictlyValid, which is given the whole stored string.
-      encode = CryptoHelpers2.IsStrictlyValid(this.buffer.GetString());
+      encode = !CryptoHelpers2.IsStrictlyValid(this.buffer.GetString());
     }
     if (encode) {
       // Clearing first keeps the raw text from staying in front of the encoded form. Encoding
