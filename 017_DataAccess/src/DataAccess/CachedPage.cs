@@ -101,9 +101,11 @@ namespace DataAccess
                 catch (MIRORELException ex)
                 {
                     // A failure raised while writing is reported through the writer, if it exists,
-                    // rather than rethrown; an IOException is instead wrapped and rethrown.
+                    // and rethrown otherwise; an IOException is instead wrapped and rethrown.
                     if (writer != null)
                         writer.WriteError(null, ex);
+                    else
+                        throw;
                 }
             }
             finally
