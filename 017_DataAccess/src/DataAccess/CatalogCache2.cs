@@ -77,10 +77,10 @@ namespace DataAccess {
 				
 				return;
 			}
-			// FindEntry returns null for an unknown catalog, and the call below is made on that
-			// result without a check.
+			// FindEntry returns null for an unknown catalog, and then there is nothing to update.
 			object obj1 = FindEntry(catalog);
-			(obj1 as CatalogCache).UpdateNode(nodeType, schema, name);
+			if (obj1 != null)
+				(obj1 as CatalogCache).UpdateNode(nodeType, schema, name);
 		}
 
 		public CatalogCache FindEntry(string catalog)
