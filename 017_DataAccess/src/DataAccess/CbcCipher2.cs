@@ -10,7 +10,7 @@ namespace DataAccess
             LegalKeySizesValue = new KeySizes[] { new KeySizes( 128, 256, 64 ) };
             LegalBlockSizesValue = new KeySizes[] { new KeySizes( 128, 256, 64 ) };
             BlockSizeValue = 128;
-            // Feedback equals the block size, so GenerateIV yields one full block: 16 bytes at the
+            // Feedback starts equal to the block size; GenerateIV yields one full block: 16 bytes at the
             // default 128-bit block.
             FeedbackSizeValue = BlockSizeValue;
             KeySizeValue = 256;
@@ -27,7 +27,7 @@ namespace DataAccess
 
         public override void GenerateIV()
         {
-            ApplyIvBytes( CryptoHelper.CreateRandomBytes( FeedbackSizeValue / 8 ) );
+            ApplyIvBytes( CryptoHelper.CreateRandomBytes( BlockSizeValue / 8 ) );
         }
 
         public override ICryptoTransform CreateDecryptor( byte[] rgbKey, byte[] rgbIV )
