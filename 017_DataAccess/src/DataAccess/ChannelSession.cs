@@ -487,7 +487,7 @@ namespace DataAccess
     {
       if (((MessageBase2) a).ႠႠ() == 0)
         throw new ProtocolException(1, MelmeTro.core.ConnectionOption.DecodeString(12, 1116049729, 5));
-      if (!((this.state.Depth == 1 || this.state.Depth == 5) && (this.state.Depth != 6 || !this.streamReset)))
+      if (!((this.state.Depth == 1 || this.state.Depth == 5 || this.state.Depth == 6) && (this.state.Depth != 6 || !this.streamReset)))
         throw new ProtocolException(1, nsoftware.IPWorks.ECertMgr.Ⴍ(2, 4, 675232358));
       this.connection.ProcessRequest(2, (object) a.GetBuffer());
       if (a.IsFlagSet())
