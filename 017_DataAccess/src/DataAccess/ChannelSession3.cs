@@ -868,13 +868,13 @@ namespace DataAccess
                 }
                 else if (name.TextEquals(MelmeTro.Formatters.toitalic.DecodeString(991508953, 'ß', 3)))
                 {
-                    // The first certificate of the chain, when present, replaces pendingRequest,
-                    // so a header-supplied certificate overrides one set by the caller for
+                    // The first certificate of the chain, when present, is used only when no
+                    // certificate has been set by the caller, so a caller-set one is kept for
                     // verification.
                     header.WriteBody(json, state.IsComplete, blockSize);
                     header.AppendText(value);
                     string first = ((ObjectFormatter)((DocumentWriterBase)header).GetItems()).FormatValue(0);
-                    if (GetValueLength(first) > 0)
+                    if (GetValueLength(first) > 0 && pendingRequest == null)
                     {
                         pendingRequest = new ConnectionDescriptor(7, first, ResponseParser.DecodeStringAlternate(3, 333513041, '\u001A'), ResponseParser.DecodeStringFromTable(4, 851956684, 'K'));
                     }
