@@ -231,6 +231,10 @@ namespace DataAccess
 		internal void LogHexDump(string label, byte[] data)
 		{
 			object[] parts = null;
+			if (!IsPending)
+			{
+				return;
+			}
 			if (IsPending)
 			{
 				parts = new object[5]
