@@ -63,7 +63,7 @@ namespace DataAccess {
 				Channel.FlushBuffer();
 		}
 		private void FlushChannel() {
-			if (context.Kind != null)
+			if (context.Kind != null && Channel != null)
 				Channel.ResetBuffer();
 		}
 		private void AllocateBuffer() {
@@ -129,12 +129,12 @@ namespace DataAccess {
 			ConsumeBuffer(a);
 			// The message is added to outputBuffer before any send or queueing, so it is recorded
 			// even when it is only queued.
-			outputBuffer.WriteAll(a.GetBuffer());
+			outputBuffer.WriteRange(a.GetBuffer(), 0, a.GetLength());
 
 			// While a state buffer is held, the message is queued there instead of being sent; it
 			// goes out later as a single type-22 record.
 			if (IsDirty && context.State != null) {
-				context.State.WriteAll(a.GetBuffer());
+				context.State.WriteRange(a.GetBuffer(), 0, a.GetLength());
 				return;
 			}
 			SendBuffer(22, context.Transform.Version, a);
