@@ -97,9 +97,13 @@ namespace DataAccess
                         if (ScriptBuilder.HandlesDiffer(ActiveSession.GetHandleValue(), IntPtr.Zero, 166, 'Ç'))
                         {
                             // The handle-based signature replaces the earlier one only when the
-                            // session holds a non-zero handle; otherwise signature stays null and
-                            // the length computation further down throws.
+                            // session holds a non-zero handle; otherwise the original fault is
+                            // rethrown.
                             signature = ByteArrayBridge.CopyToBytes(data, ActiveSession.GetHandleValue(), 32772);
+                        }
+                        else
+                        {
+                            throw fault;
                         }
                     }
                     catch
