@@ -120,7 +120,7 @@ namespace DataAccess
                     {
                         // Otherwise the bytes held from earlier blocks are joined with the rest of
                         // this one and passed on as a single copy.
-                        state.Cipher.InsertBytes(data, offset + needed, count - needed);
+                        state.Cipher.InsertBytes(data, offset + needed, offset + count);
                         state.Buffer = state.Cipher.ToArray();
                         state.Offset = 0;
                         state.Length = state.Buffer.Length;
