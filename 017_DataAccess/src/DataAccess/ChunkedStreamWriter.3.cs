@@ -104,9 +104,9 @@ namespace DataAccess
 					Slots[0].Ⴓ = g;
 					Position = 0L;
 				}
-				// A body is streamed only in chunked mode or when a pending source stream is
-				// attached; otherwise only the disabled flag can raise progress.
-				f = IsOpen3 || base.Next != null;
+				// A body is streamed in chunked mode, when a pending source stream is attached, or
+				// when buffered data or a file path is present; otherwise only the disabled flag can raise progress.
+				f = IsOpen3 || base.Next != null || buffer.Length != 0 || (FilePath != null && execmodel.ExistsExecutor.Ⴈ<string>(FilePath, 'ǯ', 'Ǜ') > 0);
 				if (f)
 				{
 					if (execmodel.ExistsExecutor.Ⴈ<string>(Command, 'K', '\u007F') == 0 || isDisabled)
