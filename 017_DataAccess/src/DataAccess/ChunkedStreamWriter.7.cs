@@ -40,9 +40,9 @@ namespace DataAccess
                 }
 
                 int flags = header[position++];
-                // Mask 208 covers flag bits 4, 6 and 7, which are reserved in the gzip format; a
+                // Mask 224 covers flag bits 5, 6 and 7, which are reserved in the gzip format; a
                 // set reserved bit is treated as an error.
-                if ((flags & 208) != 0)
+                if ((flags & 224) != 0)
                 {
                     throw new AppException(102, StringResolver.DecodeString(3L, null, 994091244, 5));
                 }
