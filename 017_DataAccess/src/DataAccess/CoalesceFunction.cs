@@ -32,7 +32,12 @@ namespace DataAccess {
       dataType=args[0].GetStaticBinding().GetDataType();
      }
      else if(args.Length>1) {
-      dataType=args[1].GetStaticBinding().GetDataType();
+      if(args[1].GetDynamicBinding()!=null) {
+       dataType=args[1].GetDynamicBinding().GetDataType();
+      }
+      else if(args[1].GetStaticBinding()!=null) {
+       dataType=args[1].GetStaticBinding().GetDataType();
+      }
      }
     }
    }
