@@ -329,9 +329,9 @@ namespace DataAccess
         public static JavaVector BuildResultColumns(TDSFieldInfo[] fields, SqlQueryStatement query)
         {
             var rows = new JavaVector();
-            // A null query means no column list was given, so the whole layout is returned.
-            // Because of this, query is only dereferenced after this check.
-            bool returnAll = query == null;
+            // A null query, or a query with a null column list, means no column list was given,
+            // so the whole layout is returned. query is only dereferenced once known non-null.
+            bool returnAll = query == null || query.GetColumns() == null;
             if (!returnAll && query.GetColumns() != null && query.GetColumns().Size() == 1)
             {
                 // Only the single-column case is tested against the marker. A query that lists the
@@ -353,8 +353,8 @@ namespace DataAccess
                 return rows;
             }
 
-            // Requires a non-null column list here. A query without one reaches this line with
-            // returnAll still false.
+            // Requires a non-null column list here. A query without one has already returned
+            // through the return-all path.
             for (int i = 0; i < query.GetColumns().Size(); i++)
             {
                 SqlExpression column = query.GetColumns().Get(i);
