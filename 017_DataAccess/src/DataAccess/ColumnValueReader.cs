@@ -21,6 +21,7 @@ namespace DataAccess
 			this.columnIndex = columnIndex;
 			this.crossApply = sqlCrossApply;
 			this.values = null;
+			this.position = -1;
 		}
 		/// <summary>
 		/// Always rewinds to before the first value; true also discards the values so the column is
