@@ -127,8 +127,8 @@ namespace DataAccess
                 return ByteConverter.SubstringRange(element as string, start + 1, end);
             }
 
-            // If end is -1 here, the substring call gets a negative length.
-            return ByteConverter.SubstringRange(element as string, 0, end);
+            // If end is -1 here, the whole element is returned.
+            return end > -1 ? ByteConverter.SubstringRange(element as string, 0, end) : element as string;
         }
 
         /// <summary>
