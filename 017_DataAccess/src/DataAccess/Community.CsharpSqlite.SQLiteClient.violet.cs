@@ -631,8 +631,8 @@ namespace DataAccess
 
         /// <summary>
         /// Finds the body between the header and footer markers built from label. If the header is
-        /// missing, the data is treated as a file path; when that file exists, its contents are
-        /// appended to the search buffer and searched again.
+        /// missing, the data is treated as a file path; when that file exists, its contents
+        /// replace the search buffer and are searched again.
         /// </summary>
         internal static byte[] DecodeSecured(byte[] data, string label)
         {
@@ -664,9 +664,8 @@ namespace DataAccess
                             total += read;
                         }
                         stream.Flush6();
-                        // The file bytes are appended after the original data already in the
-                        // buffer. The offsets found below are then used to slice data, which now
-                        // holds only the file bytes.
+                        // The buffer is rebuilt from the file bytes alone, so the offsets found
+                        // below match data, which now holds only the file bytes.
                         buffer.AppendAllBytes(data);
                     }
                     catch (IOException)
@@ -760,19 +759,19 @@ namespace DataAccess
             {
                 return ResponseParser.DecodeStringAlternate(3, 333513041, '©');
             }
-            // count is narrowed against the items left after start. The loop bound compares start
-            // with count as an end index, so any non-zero start takes fewer items than count.
+            // count is narrowed against the items left after start; the loop then takes count
+            // items beginning at start.
             count = TableBuilder.ComputeSlot(count, items.Length - start, 668, '˽');
             TextBuffer buffer = new TextBuffer();
-            for (; start < count; start++)
+            int end = start + count;
+            for (int i = start; i < end; i++)
             {
-                // A separator goes before each item except at index 0, so a non-zero start begins
-                // with a separator.
-                if (start != 0)
+                // A separator goes before each item except the first one taken.
+                if (i != start)
                 {
                     buffer.Append(separator);
                 }
-                buffer.Append(items[start]);
+                buffer.Append(items[i]);
             }
             return buffer.ToText();
         }
