@@ -207,6 +207,7 @@ namespace DataAccess
 							if (state.Connection.GetDbOptionAsBoolean(DbOptions.SourceResolvesAliases))
 							{
 								names.SetElementAt(column.GetAlias(), h);
+								name = column.GetAlias();
 							}
 							found = true;
 							break;
@@ -242,7 +243,9 @@ namespace DataAccess
 			// is skipped.
 			for (; i < r.Size() && i < state.Step / 2; i++)
 			{
+				int before = r.Size();
 				ClearDuplicatesInternal(r, i, tempHash);
+				if (r.Size() < before) i--;
 			}
 
 			i = state.Step / 2;
@@ -250,7 +253,9 @@ namespace DataAccess
 			{
 				for (i = r.Size() - i; i < r.Size(); i++)
 				{
+					int before = r.Size();
 					ClearDuplicatesInternal(r, i, tempHash);
+					if (r.Size() < before) i--;
 				}
 			}
 
