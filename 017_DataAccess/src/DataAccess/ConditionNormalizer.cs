@@ -49,7 +49,7 @@ namespace DataAccess
 				// nested conditions go through the base rewrite.
 				if (!(condition as SqlExpression is SqlConditionNode))
 				{
-					SqlValue sqlValue = new SqlValue(SqlValueType.BOOLEAN, "0");
+					SqlValue sqlValue = SqlValue.GetTrueValueInstance();
 					result = new SqlConditionNot(new SqlCriteria(condition as SqlExpression, ComparisonType.IS, "2", new SqlValueExpression(sqlValue as SqlValue)));
 				}
 				else
