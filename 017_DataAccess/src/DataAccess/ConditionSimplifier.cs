@@ -160,14 +160,7 @@ namespace DataAccess
                     {
                         return new SqlCondition(simplifiedLeft, SqlLogicalOperator.Or, simplifiedRight);
                     }
-                    if (simplifiedLeft != null)
-                    {
-                        return simplifiedLeft;
-                    }
-                    if (simplifiedRight != null)
-                    {
-                        return simplifiedRight;
-                    }
+                    // Because null means "true", an OR with either side dropped is always true.
                     return null;
                 }
                 // Other logical operators pass through unchanged.
