@@ -57,8 +57,8 @@ namespace DataAccess
             {
                 byte current = bytes[index++];
                 // A '%' consumes the next two bytes as a hex pair; the index moves past them
-                // without checking that both exist.
-                if (current == '%')
+                // only when both exist, otherwise the '%' is kept as is.
+                if (current == '%' && index + 1 < bytes.Length)
                 {
                     current = ArchiveReader2.ReadHexByte(bytes, index);
                     index += 2;
