@@ -238,7 +238,7 @@ namespace DataAccess
                 }
                 else
                 {
-                    node.SetValue(Name, GetValue(key, useDotNet));
+                    node.SetValue(key, GetValue(key, useDotNet));
                 }
             }
 
