@@ -145,12 +145,11 @@ namespace DataAccess
         }
 
         /// <summary>
-        /// The hash comes from the base class rather than from Key and Value, so entries that
-        /// compare equal can hash differently in dictionaries or sets.
+        /// The hash comes from Key and Value, the same fields that Equals compares.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (Key == null ? 0 : Key.GetHashCode()) ^ (Value == null ? 0 : Value.GetHashCode());
         }
 
         /// <summary>
