@@ -203,7 +203,11 @@ namespace DataAccess
 
 		private PooledHTTPS OpenConnection()
 		{
-			Interlocked.Increment(ref state.DataCodec);
+			if (Interlocked.Increment(ref state.DataCodec) > state.Position)
+			{
+				Interlocked.Decrement(ref state.DataCodec);
+				return null;
+			}
 			return new PooledHTTPS(GetUrl(), HttpConnectionPool.GetNewConnectionId());
 		}
 
