@@ -198,7 +198,7 @@ namespace DataAccess
       bool flag = Utilities.IsNullOrEmpty(this.name);
       if (!flag)
       {
-        buffer.Append("[FILE DSN]").Append(this.name).Append('\n');
+        buffer.Append('[').Append(this.name).Append(']');
         buffer.Append(Utilities.SYS_LINESEPARATOR);
       }
       for (int i = 0; i < this.entries.Size(); i++)
@@ -212,7 +212,7 @@ namespace DataAccess
           if (!flag)
           {
             // property
-            buffer.Append("DATABASE").Append('=');
+            buffer.Append('=');
             buffer.Append(ReturnValueCommand.DecodeTableEntry(1079453775, 1, 8, 13L)).Append(IniFile.IniEscape(entry.Value));
           }
         }
