@@ -116,12 +116,11 @@ namespace DataAccess
             return RESULT;
         }
         /// <summary>
-        /// The hash comes from the base object, not from Name3 or Value, so two settings that
-        /// compare equal can still hash differently.
+        /// The hash comes from Name3 and Value, the fields that Equals compares.
         /// </summary>
         public override int GetHashCode()
         {
-            int RESULT = base.GetHashCode();
+            int RESULT = (Name3 == null ? 0 : Name3.GetHashCode()) ^ (Value == null ? 0 : Value.GetHashCode());
             return RESULT;
         }
         /// <summary>
