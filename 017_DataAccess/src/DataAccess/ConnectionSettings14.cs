@@ -151,9 +151,14 @@ namespace DataAccess {
         /// </summary>
         /// <param name="value">Путь к базе данных</param>
         public void SetDataSource(String value) {
-            // AppendText adds to what the buffer already holds, so a second call extends the
-            // location text instead of replacing it.
             entry.Owner.AppendText(value);
+        }
+
+        private static ByteBuffer7 CreateBuffer(String text) {
+            ByteBuffer7 buffer = new ByteBuffer7();
+            buffer.SetEncoding(DaemonDataSourceFactory.ResolveName('v', 8, 1485140399, typeof(DaemonDataSourceProvider)));
+            buffer.AppendText(text);
+            return buffer;
         }
 
 
@@ -176,10 +181,12 @@ namespace DataAccess {
         /// Отдельный экземпляр класса
         /// </summary>
         public override Object Clone() {
-            // MemberwiseClone is shallow: the copy shares the same entry and its ByteBuffer7, so
-            // SetFileName or SetDataSource on either instance changes both; only providerType is
-            // held separately.
-            object cloned = MemberwiseClone();
+            // The copy gets its own entry and ByteBuffer7, so changes to either instance stay
+            // separate.
+            ConnectionSettings14 cloned = (ConnectionSettings14)MemberwiseClone();
+            cloned.entry = new FileChecker.FileEntry();
+            cloned.entry.Owner = CreateBuffer(GetQuoteString());
+            cloned.entry.Path = entry.Path;
 
             return (cloned);
         }
