@@ -24,7 +24,7 @@ namespace DataAccess
 				{
 					String entrySource = GetSourceName(entry.ActiveSession);
 					String entryDescription = GetDescriptionText(entry.ActiveSession);
-					if (!SmpSessionTable.KeysEqual<string, string>(entrySource, sourceName, 'Ώ', 'ϡ')
+					if (SmpSessionTable.KeysEqual<string, string>(entrySource, sourceName, 'Ώ', 'ϡ')
 						&& SmpSessionTable.KeysEqual<string, string>(MelmeTro.core.InfoConsts.Normalize<string>(entryDescription, 196, 'ý'), MelmeTro.core.InfoConsts.Normalize<string>(description, 341, 'Ŭ'), 'ü', '\u0092'))
 					{
 						match = entry;
