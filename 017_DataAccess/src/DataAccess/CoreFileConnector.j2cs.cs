@@ -326,6 +326,7 @@ namespace DataAccess
             {
                 string[] paths = new string[1];
                 paths[0] = TargetPath;
+                ProcessEntry(paths[0]);
                 bool opened = OpenSource(paths, 0, false);
                 TargetPath = paths[0];
                 if (opened)
