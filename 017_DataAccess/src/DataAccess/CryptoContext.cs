@@ -341,12 +341,12 @@ namespace DataAccess {
 			if (this.holder.Length < 0 || this.holder.Length > 79) { return false; }
 			if (State != 24577 && State != 24578) { return false; }
 			if (Stage < 24832 || Stage > 24842) { return false; }
-			if (Prefix.Length == 0) { return false; }
-			if (Suffix.Length == 0) { return false; }
-			if (Data.Length == 0) { return false; }
-			if (Tag.Length == 0) { return false; }
-			if (Salt.Length == 0) { return false; }
-			if (Nonce.Length == 0) { return false; }
+			if (Prefix == null || Prefix.Length == 0) { return false; }
+			if (Suffix == null || Suffix.Length == 0) { return false; }
+			if (Data == null || Data.Length == 0) { return false; }
+			if (Tag == null || Tag.Length == 0) { return false; }
+			if (Salt == null || Salt.Length == 0) { return false; }
+			if (Nonce == null || Nonce.Length == 0) { return false; }
 			return true;
 		}
 
