@@ -13,7 +13,7 @@ namespace DataAccess
 			// keyCode stays -1 unless the connection status is 3, since only then is there
 			// certificate data to read it from.
 			int keyCode = -1;
-			if (connection.GetStatus() == 3)
+			if (connection != null && connection.GetStatus() == 3)
 			{
 				keyCode = BlobSessionStore.GetFieldSize(((CipherTransform2)KeyExporter.BuildCertificateData(connection)).Position);
 			}
