@@ -84,9 +84,9 @@ namespace DataAccess
                 execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(outerHash, innerDigest, 0, innerDigest.Length, 777, 790);
                 byte[] outerDigest = (byte[])CryptoHelpers.ComputeHashBytes(outerHash);
 
-                // Copies a full digest, so length must be a multiple of the digest size or the
-                // last copy runs past output.
-                ByteArrayBridge.CopyBytes<Array, Array>(outerDigest, 0, output, offset, outerDigest.Length, 826, 893);
+                // Copies a full digest, except that the last copy is cut to the bytes still
+                // needed.
+                ByteArrayBridge.CopyBytes<Array, Array>(outerDigest, 0, output, offset, Math.Min(outerDigest.Length, remaining), 826, 893);
                 remaining -= outerDigest.Length;
                 offset += outerDigest.Length;
                 prefixLength++;
