@@ -165,6 +165,7 @@ namespace DataAccess
 			MelmeTro.core.j2cs.ByteBuffer script = new MelmeTro.core.j2cs.ByteBuffer();
 			script.Append(ResponseParser.DecodeStringAlternate(1, 333554112, 'ú')).Append(table).Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(TreeNode5), 7, 1094136176));
 			MelmeTro.core.j2cs.ByteBuffer keys = new MelmeTro.core.j2cs.ByteBuffer();
+			int headerLength = script.Length;
 			string indent = DaemonDataSourceFactory.ResolveName('1', 0, 1485138568, typeof(execmodel.VariableBoundary.EqualGreaterOrEqual));
 			string quote = ResponseParser.DecodeStringAlternate(6, 333518266, '\u009F');
 			foreach (EvdeFen.Sql.ColumnInfo columnInfo in arrayofColumnInfo)
@@ -194,10 +195,9 @@ namespace DataAccess
 				// The default value is set to a fixed string here and never changes inside the
 				// loop, so whether the default clause appears is the same for every column.
 				string defaultValue = ResponseParser.DecodeStringAlternate(3, 333513041, '(');
-				// A separator goes in before each column whenever the buffer already has text.
-				// Because the header is appended first, the buffer is never empty at this point,
-				// so the separator is written even before the first column.
-				if (script.Length > 0)
+				// A separator goes in before each column whenever a column clause has already been
+				// written after the header, so the first column gets no separator.
+				if (script.Length > headerLength)
 				{
 					script.Append(nsoftware.IPWorks.ECertMgr.DecodeString(6, 0, 675265674));
 				}
