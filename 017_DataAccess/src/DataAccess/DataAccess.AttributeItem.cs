@@ -82,7 +82,13 @@ namespace DataAccess
 		/// <returns>number of attributes.</returns>
 		public int GetAttrCount(string name)
 		{
-			return attributes.Size();
+			name = StringConverter2.NormalizeName<string>(name, 'Ɓ', 'ƛ');
+			if (!ShellChannel.ContainsKeyOf<Hashtable, object>(attributes, name, 610, 624))
+			{
+				return 0;
+			}
+			object obj = attributes.Get(name);
+			return (obj is JavaVector<string>) ? ((JavaVector<string>)obj).Size() : 0;
 		}
 
 		/// <summary>
