@@ -19,7 +19,7 @@ namespace DataAccess
         public static bool MatchesPattern(string pattern, string value)
         {
             ByteBuffer byteBuffer = new ByteBuffer();
-            byteBuffer.Append("[");
+            byteBuffer.Append("^");
             // A backslash marks the next character as literal, so an escaped % or _ is kept as
             // text instead of becoming a wildcard. A trailing lone backslash is dropped.
             bool escapeNext = false;
@@ -61,7 +61,7 @@ namespace DataAccess
                 }
                 byteBuffer.Append(ch);
             }
-            byteBuffer.Append("]");
+            byteBuffer.Append("$");
             try
             {
                 return new Regex(byteBuffer.ToString(), RegexOptions.IgnoreCase).IsMatch(value);
