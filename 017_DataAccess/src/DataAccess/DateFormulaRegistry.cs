@@ -32,36 +32,37 @@ namespace DataAccess
                         // stays null and date keywords are never recognised.
                         if (Formulas == null && MelmeTro.core.Utilities.EqualIgnoreCase(MelmeTro.Formatters.toitalic.Ⴃ(991527363, '\u008C', 5), allowDateLiterals))
                         {
-                            // The list is assigned before it is filled, so a thread passing the
-                            // outer null test may see it only partly filled.
-                            Formulas = new MelmeTro.core.j2cs.JavaArrayList<DateFormula>();
-                            Formulas.Add(new YesterdayFormula(connection));
-                            Formulas.Add(new TodayFormula(connection));
-                            Formulas.Add(new TomorrowFormula(connection));
-                            Formulas.Add(new WeekStartFormula(connection));
-                            Formulas.Add(new WeekStartRange2(connection));
-                            Formulas.Add(new WeekEndRange(connection));
-                            Formulas.Add(new PreviousMonthRange2(connection));
-                            Formulas.Add(new NextMonthRange2(connection));
-                            Formulas.Add(new TwoMonthsAheadRange(connection));
-                            Formulas.Add(new QuarterStartRange(connection));
-                            Formulas.Add(new QuarterBoundsRange(connection));
-                            Formulas.Add(new NextQuarterRange(connection));
-                            Formulas.Add(new PreviousYearRange(connection));
-                            Formulas.Add(new NextYearRange(connection));
-                            Formulas.Add(new YearAfterNextRange(connection));
-                            Formulas.Add(new Last90DaysRange(connection));
-                            Formulas.Add(new Next90DaysRange(connection));
-                            Formulas.Add(new DaysAgoRange(connection));
-                            Formulas.Add(new DaysOffsetRange(connection));
-                            Formulas.Add(new WeekStartRange(connection));
-                            Formulas.Add(new WeekEndRange2(connection));
-                            Formulas.Add(new PreviousMonthRange(connection));
-                            Formulas.Add(new NextMonthRange(connection));
-                            Formulas.Add(new PreviousQuarterRange(connection));
-                            Formulas.Add(new QuarterRange(connection));
-                            Formulas.Add(new PreviousYearRange2(connection));
-                            Formulas.Add(new YearRange(connection));
+                            // The list is filled before it is assigned, so a thread passing the
+                            // outer null test sees it only when complete.
+                            MelmeTro.core.j2cs.JavaArrayList<DateFormula> list = new MelmeTro.core.j2cs.JavaArrayList<DateFormula>();
+                            list.Add(new YesterdayFormula(connection));
+                            list.Add(new TodayFormula(connection));
+                            list.Add(new TomorrowFormula(connection));
+                            list.Add(new WeekStartFormula(connection));
+                            list.Add(new WeekStartRange2(connection));
+                            list.Add(new WeekEndRange(connection));
+                            list.Add(new PreviousMonthRange2(connection));
+                            list.Add(new NextMonthRange2(connection));
+                            list.Add(new TwoMonthsAheadRange(connection));
+                            list.Add(new QuarterStartRange(connection));
+                            list.Add(new QuarterBoundsRange(connection));
+                            list.Add(new NextQuarterRange(connection));
+                            list.Add(new PreviousYearRange(connection));
+                            list.Add(new NextYearRange(connection));
+                            list.Add(new YearAfterNextRange(connection));
+                            list.Add(new Last90DaysRange(connection));
+                            list.Add(new Next90DaysRange(connection));
+                            list.Add(new DaysAgoRange(connection));
+                            list.Add(new DaysOffsetRange(connection));
+                            list.Add(new WeekStartRange(connection));
+                            list.Add(new WeekEndRange2(connection));
+                            list.Add(new PreviousMonthRange(connection));
+                            list.Add(new NextMonthRange(connection));
+                            list.Add(new PreviousQuarterRange(connection));
+                            list.Add(new QuarterRange(connection));
+                            list.Add(new PreviousYearRange2(connection));
+                            list.Add(new YearRange(connection));
+                            System.Threading.Volatile.Write(ref Formulas, list);
                         }
                     }
                 }
