@@ -67,7 +67,7 @@ null,994154709,0),-99,1,255) {
      }
     }
     else if(result.GetDynamicBinding()!=null) {
-     dataType=result.GetDynamicBinding().GetDataType();
+     dataType=MergeDataType(dataType,result.GetDynamicBinding().GetDataType());
     }
     // With a default, the step after the last pair is 1, so the default itself gets merged. For
     // example, with 4 args the loop visits args[2], then args[3], then stops at index 3.
