@@ -353,6 +353,10 @@ namespace DataAccess
             if (parameters.X != null)
             {
                 Ⴐ = new BigNumber(1, parameters.X);
+                if (parameters.Y == null)
+                {
+                    publicKey = domain.Secondary.ႣႠႨ(Ⴐ, domain.Primary);
+                }
             }
         }
 
@@ -451,17 +455,18 @@ namespace DataAccess
             }
             else
             {
-                // In raw form r is assumed to be as long as the hash, and the rest of the
-                // signature is s.
-                rBytes = new byte[hash.Length];
-                ByteArrayBridge.Ⴐ<Array, Array>(signature, 0, rBytes, 0, hash.Length, 32, 103);
-                int sLength = signature.Length - hash.Length;
+                // In raw form r is assumed to be as long as the subprime in bytes, and the rest of
+                // the signature is s.
+                int rLength = subprime.ႠႭ() / 8;
+                rBytes = new byte[rLength];
+                ByteArrayBridge.Ⴐ<Array, Array>(signature, 0, rBytes, 0, rLength, 32, 103);
+                int sLength = signature.Length - rLength;
                 if (sLength <= 0)
                 {
                     return false;
                 }
                 sBytes = new byte[sLength];
-                ByteArrayBridge.Ⴐ<Array, Array>(signature, hash.Length, sBytes, 0, signature.Length - hash.Length, 245, 178);
+                ByteArrayBridge.Ⴐ<Array, Array>(signature, rLength, sBytes, 0, signature.Length - rLength, 245, 178);
             }
 
             BigNumber r = new BigNumber(1, rBytes);
