@@ -219,9 +219,24 @@ namespace DataAccess {
 		}
 
 		public override object Clone() {
-			// MemberwiseClone copies the field references, so the clone and the original share all
-			// seven buffers.
-			return MemberwiseClone();
+			// Each key component is copied into its own buffer and the text buffers start empty,
+			// so the clone and the original share no buffers.
+			DsaKeyStore clone = (DsaKeyStore)MemberwiseClone();
+			clone.m_kP = CopyBuffer(m_kP);
+			clone.m_kQ = CopyBuffer(m_kQ);
+			clone.m_kG = CopyBuffer(m_kG);
+			clone.m_kY = CopyBuffer(m_kY);
+			clone.m_kX = CopyBuffer(m_kX);
+			clone.m_kPublicText = new ByteBuffer6();
+			clone.m_kPrivateText = new ByteBuffer6();
+			return clone;
+		}
+
+		private ByteBuffer6 CopyBuffer(ByteBuffer6 source) {
+			ByteBuffer6 copy = new ByteBuffer6();
+			byte[] data = source.GetBytes();
+			SetBuffer(copy, data, 0, data == null ? 0 : data.Length);
+			return copy;
 		}
 
 		private byte[] ReadBuffer(ByteBuffer6 buffer) {
