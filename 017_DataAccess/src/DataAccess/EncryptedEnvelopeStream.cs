@@ -369,6 +369,11 @@ namespace DataAccess
                 int kept = remainder != 0 ? remainder : this.state.Transform.InputBlockSize;
                 this.length -= kept;
                 this.state.Iv = StringDecoder.SliceBytes(input, this.length, kept);
+                if (this.length == 0)
+                {
+                    this.FillBuffer();
+                    return;
+                }
                 output = new byte[this.length];
                 try
                 {
