@@ -107,11 +107,11 @@ namespace DataAccess
 				}
 			}
 			int count;
-			// After the drain loop, leftover bytes are written straight to the sink without
-			// passing through the cipher.
+			// After the drain loop, leftover bytes pass through the cipher before reaching
+			// the sink.
 			while ((count = innerStream.ႣႣ(buffer, 0, buffer.Length)) > 0)
 			{
-				sink.WriteSegment(buffer, 0, count);
+				WriteEncrypted(buffer, count);
 			}
 			sink.BeginWrite();
 		}
