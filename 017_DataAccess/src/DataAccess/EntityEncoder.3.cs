@@ -247,7 +247,7 @@ namespace DataAccess
 			if (entry as QualifiedName != null)
 			{
 				string uri = this.ResolveValue(((QualifiedName)entry).Prefix) as string;
-				if (LineDecodingStream.TryMatch<string, string>(uri, ((QualifiedName)entry).NamespaceUri, 25, 49))
+				if (!LineDecodingStream.TryMatch<string, string>(uri, ((QualifiedName)entry).NamespaceUri, 25, 49))
 				{
 					entry = GetOrCreateEntry(name, ((QualifiedName)entry).Prefix, ((QualifiedName)entry).LocalName, uri);
 				}
