@@ -148,7 +148,7 @@ namespace DataAccess
                     leading = false;
                     // When the zeros run into '.' or an exponent, the index steps back one so a
                     // single zero stays. "-00.5" becomes "-0.5", and "0e3" stays "0e3".
-                    if (ch == '.' || ch == 'e' || ch == 'E')
+                    if ((ch == '.' || ch == 'e' || ch == 'E') && index > 0 && buffer.CharAt(index - 1) == '0')
                     {
                         index--;
                         if (index < 0)
