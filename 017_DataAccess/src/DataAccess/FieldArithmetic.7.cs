@@ -110,7 +110,7 @@ namespace DataAccess
 				byteCount -= (int)(32ul - (modulus.Checksum & 4294967295ul)) / 8;
 			}
 			ulong carry = 0ul;
-			for (int word = 0; word <= (byteCount >> 2) - 1; word++)
+			for (int word = 0; word <= (byteCount + bytesPerWord - 1) / bytesPerWord - 1; word++)
 			{
 				// At the start of each pass only the carry out of the previous 32-bit sum is kept.
 				carry >>= 32;
