@@ -59,7 +59,7 @@ namespace DataAccess
 			}
 			// Only the very first file must exist; a missing later file falls through to the open
 			// attempt and ends the series there.
-			if (!new FileLocator(fileName).HasFile() && this.sequenceNumber == 0)
+			if (!new FileLocator(fileName).HasFile() && this.sequenceNumber == (this.isSequenced ? 1 : 0))
 			{
 				throw new AppException(4, ConditionNormalizer2.ConcatOrReplace<string, string, string>(MelmeTro.core.MIMEPart.DecodeString(null, 5, 'ð', 278925346), fileName, DaemonDataSourceFactory.ResolveName('\u000F', 3, 1485112060, typeof(ConnectionEntry2)), 'Ŀ', 341));
 			}
@@ -69,7 +69,7 @@ namespace DataAccess
 			}
 			catch (IOException)
 			{
-				if (this.sequenceNumber <= 0)
+				if (this.sequenceNumber <= (this.isSequenced ? 1 : 0))
 				{
 					throw new AppException(4, string.Concat(DaemonDataSourceFactory.ResolveName('l', 7, 1485111957, typeof(Subsystem.Entry)), fileName, ResponseParser.DecodeStringAlternate(5, 333540812, '¢') as string));
 				}
