@@ -175,6 +175,7 @@ f.TryDelete();}}}
 if (!d || c) return d;
 try {
 // Opening and closing the target checks that it can be written before any data is read.
+GetValueLength(a[0]);
 FileInputStream i = new FileInputStream(a[0]);
 i.Flush6();}
 catch (IOException j)
