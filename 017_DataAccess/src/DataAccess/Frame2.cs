@@ -601,16 +601,21 @@ namespace DataAccess
 						// gives 1 * 128 + 0 = 128.
 						frame.Expires = frame.Expires * 128 + (b & 0x7f);
 
+						if (!IsBitSet(b, 7))
+						{
+							break;
+						}
+
 						// Running out of bytes here returns the old index while state is still 2,
 						// so the length is read again from the start when more data arrives.
 						if (n >= p_package.Length)
 						{
-							return i;
+							return i - 1;
 						}
 
 						b = p_package[n++];
 					}
-					while (IsBitSet(b, 7));
+					while (true);
 
 					i = n;
 				}
@@ -641,7 +646,10 @@ namespace DataAccess
 					}
 
 					frame.Value = text.ToArray();
-					frame.Expires = text.GetPosition();
+					if (state == 6)
+					{
+						frame.Expires = text.GetPosition();
+					}
 				}
 				else
 				{
