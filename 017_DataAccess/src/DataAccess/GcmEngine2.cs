@@ -365,7 +365,13 @@ namespace DataAccess {
             }
 
             // This returns to position 0, so a further message needs a new nonce. The hash buffers
-            // are not reset here.
+            // and counters are reset here for it.
+            state.Buffer1 = new byte[16];
+            state.Buffer4 = new byte[16];
+            state.Checksum = 0u;
+            state.totalBits = 0ul;
+            state.processedBits = 0ul;
+            state.isFinal = true;
             state.position = 0;
         }
 
