@@ -70,12 +70,12 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// Before the header is read, this reports the size of the file at the output path, or -1
-		/// when that file does not exist; afterwards it returns the reader's checksum.
+		/// Before the header is read, or when no reader is open, this reports the size of the file at
+		/// the output path, or -1 when that file does not exist; otherwise it returns the reader's checksum.
 		/// </summary>
 		public long IsFlagSet()
 		{
-			bool flag = !this.transferInfo.Completed;
+			bool flag = !this.transferInfo.Completed || this.reader == null;
 			if (flag)
 			{
 				FileLocator locator = new FileLocator(this.IsInitialized());
