@@ -19,6 +19,8 @@ namespace DataAccess
     /// </summary>
     [System.Runtime.InteropServices.DllImportAttribute("coredll.dll", EntryPoint="RasDial", CharSet=System.Runtime.InteropServices.CharSet.Auto)]
     internal extern static int RasDial(System.IntPtr p0, string p1, System.IntPtr p2, int p3, System.IntPtr p4, ref System.IntPtr p5);
+    [System.Runtime.InteropServices.DllImportAttribute("rasapi32.dll", EntryPoint="RasDial", CharSet=System.Runtime.InteropServices.CharSet.Auto)]
+    internal extern static int RasDial2(System.IntPtr p0, string p1, System.IntPtr p2, int p3, System.IntPtr p4, ref System.IntPtr p5);
     [System.Runtime.InteropServices.DllImportAttribute("rasapi32.dll", EntryPoint="RasHangUp", CharSet=System.Runtime.InteropServices.CharSet.Auto)]
     internal extern static int RasHangUp2(System.IntPtr p0);
     [System.Runtime.InteropServices.DllImportAttribute("coredll.dll", EntryPoint="RasHangUp", CharSet=System.Runtime.InteropServices.CharSet.Auto)]
@@ -122,12 +124,16 @@ namespace DataAccess
     }
     /// <summary>
     /// Chosen when the notifier is a window or event handle boxed as IntPtr; unboxing any other
-    /// type throws InvalidCastException. This calls the IntPtr overload, which binds to
-    /// coredll.dll.
+    /// type throws InvalidCastException. This calls the IntPtr overload bound to coredll.dll on
+    /// Windows CE and the one bound to rasapi32.dll elsewhere.
     /// </summary>
     internal static int RasDialHandle(System.IntPtr extensions, string phonebook, System.IntPtr dialParams, int notifierType, object notifier, ref System.IntPtr connection)
     {
-      return RasDial(extensions, phonebook, dialParams, notifierType, (System.IntPtr)notifier, ref connection);
+      if (System.Environment.OSVersion.Platform == System.PlatformID.WinCE)
+      {
+        return RasDial(extensions, phonebook, dialParams, notifierType, (System.IntPtr)notifier, ref connection);
+      }
+      return RasDial2(extensions, phonebook, dialParams, notifierType, (System.IntPtr)notifier, ref connection);
     }
   }
 }
