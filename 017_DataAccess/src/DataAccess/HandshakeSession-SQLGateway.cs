@@ -33,7 +33,7 @@ namespace DataAccess
                 keyContext = state.ReadCipher.Inner as CryptoContext2;
             }
 
-            return context.FirstSegment.DecryptKeyBlock(masterSecret, label, seed, keyContext.GetPosition()) as byte[];
+            return state.DecryptKeyBlock(masterSecret, label, seed, keyContext.GetPosition()) as byte[];
         }
 
         /// <summary>
