@@ -44,6 +44,7 @@ namespace DataAccess
 				string[] groups = StringDecoder.SplitString(this.certificateFile, nsoftware.IPWorks.ECertMgr.Ⴍ(5, 5, 675265679), true, false);
 				NextMonthRange2.ClearList<ArrayList>(this.context.ExpiresAt, 'Ż', 266);
 				NextMonthRange2.ClearList<ArrayList>(this.outputStream, '˒', 675);
+				bool shareSent = false;
 				// Every configured group goes into supported groups (10), but a key share (51) is
 				// built only for selected groups.
 				for (int f = 0; f < groups.Length; f++)
@@ -58,7 +59,7 @@ namespace DataAccess
 						// When the previous segment is flagged, only the group whose code equals
 						// its HandshakeMessageCount gets a key share, so the hello answers the
 						// server's request for one group.
-						selected = code == this.context.LastSegment.HandshakeMessageCount;
+						selected = !shareSent && code == this.context.LastSegment.HandshakeMessageCount;
 					}
 					if (!selected)
 					{
@@ -85,12 +86,11 @@ namespace DataAccess
 					// The hex dump only logs the public share already written above; it does not
 					// change the message.
 					this.WriteHexDump(ResponseParser.DecodeStringFromTable(0, 851909694, '\u0098'), keyData);
-					// In that flagged case exactly one share is sent, so the loop stops after the
-					// first selected group; groups after it are also left out of the
-					// supported-groups list.
+					// In that flagged case exactly one share is sent, so no further group gets a
+					// share; groups after it are still kept in the supported-groups list.
 					if (this.context.LastSegment.IsExtendedMasterSecret)
 					{
-						break;
+						shareSent = true;
 					}
 				}
 				this.WriteBytes(a, 10, c.ToArray(), 2);
