@@ -120,7 +120,7 @@ namespace DataAccess
 
 		private void ResetSink()
 		{
-			if (sslEvents != null)
+			if (sslEvents != null && decoder != null)
 			{
 				decoder.FinishCodec();
 			}
