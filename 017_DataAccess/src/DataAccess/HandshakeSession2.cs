@@ -628,12 +628,12 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// The unhashed list is searched first, so an item present in both lists is found there.
+		/// The hashed list is searched first, so an item present in both lists is found there.
 		/// Returns null when neither list has a match.
 		/// </summary>
 		private Envelope2 FindItem(int a)
 		{
-			ItemList items = this.BeginRead();
+			ItemList items = GetMode();
 			for (int i = 0; i < items.CountItems(); i++)
 			{
 				Envelope2 item = (Envelope2)items.GetValueAt(i);
@@ -642,7 +642,7 @@ namespace DataAccess
 					return item;
 				}
 			}
-			items = GetMode();
+			items = this.BeginRead();
 			for (int i = 0; i < items.CountItems(); i++)
 			{
 				Envelope2 item = (Envelope2)items.GetValueAt(i);
