@@ -48,6 +48,7 @@ namespace DataAccess{
                     }
                 }
             }
+            Delete(SvcName);
         }
         public void Delete(string SvcName)
         {
@@ -72,9 +73,11 @@ namespace DataAccess{
         {
             ResourceLocator b = GetLocator(SvcName);
             HttpRequestHandler agent = new HttpRequestHandler(b);
-            HttpWebResponse resp = agent.GetResponse();
-            DateTime lastModified = resp.LastModified.ToLocalTime();
-            return TimeConversions.ToUnixMilliseconds(lastModified.Ticks);
+            using (HttpWebResponse resp = agent.GetResponse())
+            {
+                DateTime lastModified = resp.LastModified.ToLocalTime();
+                return TimeConversions.ToUnixMilliseconds(lastModified.Ticks);
+            }
         }
 
         #endregion
