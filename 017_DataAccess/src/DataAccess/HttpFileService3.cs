@@ -113,7 +113,7 @@ namespace DataAccess
         public Stream OpenWrite(string location, string mode, bool option)
         {
             Stream d = null;
-            d = Open(location, string.Concat(mode, "w+c"), option) as Stream;
+            d = Open(location, string.Concat(mode, "wc"), option) as Stream;
             return d;
         }
 
@@ -142,6 +142,7 @@ namespace DataAccess
                 // Headers must be set before GetRequestStream. Once the body stream is open,
                 // changing them throws.
                 request.UserAgent = "IPWorksSSH HTTP Client";
+                request.Method = "POST";
                 stream = webRequest.GetRequestStream() as Stream;
             }
 
