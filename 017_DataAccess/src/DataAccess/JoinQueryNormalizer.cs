@@ -72,7 +72,9 @@ namespace DataAccess
 			    dataSource = new SqlTable(targetTable.GetQuery(), targetTable.GetAlias());
 			else
 			    dataSource = new SqlTable(targetTable.GetCatalog(), targetTable.GetSchema(), 
-                    targetTable.GetName(), targetTable.GetAlias());
+                    targetTable.GetName(), targetTable.GetAlias(), (SqlJoin)null,
+                    targetTable.GetNestedJoin(), targetTable.GetQuery(),
+                    targetTable.GetTableValueFunction(), targetTable.GetCrossApply());
 
 			SqlJoin sqlJoin = targetTable.GetJoin();
 			do
@@ -122,7 +124,7 @@ namespace DataAccess
 			bool result = false;
 			if (fromTable != null)
 			{
-				if (fromTable.HasJoin())
+				if (fromTable.HasJoin() || fromTable.IsNestedJoinTable())
 				{
 					if (fromTable.IsNestedJoinTable())
 					{
