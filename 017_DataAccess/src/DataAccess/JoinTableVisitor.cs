@@ -38,6 +38,8 @@ namespace DataAccess {
 				SqlCollection<SqlTable> joinedTables = new SqlCollection<SqlTable>();
 				TableCollectingVisitor joinCollector = new TableCollectingVisitor(joinedTables, new NonJoinTableMatch());
 
+				JoinConditionVisitor.ExpandNestedTables(((SqlJoin) join).GetTable());
+
 				try {
 					((SqlJoin) join).GetTable().Accept(joinCollector);
 				} catch (Exception ex) {
@@ -56,8 +58,6 @@ namespace DataAccess {
 				// Advances to the joined table so the next loop pass reads its join, ending when a
 				// table has no further join.
 				table = ((SqlJoin) join).GetTable();
-
-				JoinConditionVisitor.ExpandNestedTables(table);
 
 				tables.AddAll(joinedTables);
 			}
