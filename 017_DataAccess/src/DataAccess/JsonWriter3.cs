@@ -90,7 +90,7 @@ namespace DataAccess
 			{
 				this.state.Buffer.AppendChar('"');
 			}
-			this.state.Buffer.AppendText(value);
+			this.state.Buffer.AppendText(quote && value != null ? value.Replace("\\", "\\\\").Replace("\"", "\\\"") : value);
 			if (quote)
 			{
 				this.state.Buffer.AppendChar('"');
