@@ -35,7 +35,7 @@ namespace DataAccess
                 T item = first.Get(index);
                 for (int other = 0; other < second.Size(); other++)
                 {
-                    T candidate = second.Get(index);
+                    T candidate = second.Get(other);
                     // A null item in the first list throws NullReferenceException here.
                     if (item.Equals((object)candidate))
                     {
