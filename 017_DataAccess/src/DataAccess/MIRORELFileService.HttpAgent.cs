@@ -53,12 +53,14 @@ namespace DataAccess{
             {
                 Req_.Method = "DELETE";
                 FetchResponse();
+                Resp_.Close();
             }
             public void PrepareEmptyRequest()
             {
                 Req_.Method = "POST";
                 Req_.ContentLength = 0;
                 FetchResponse();
+                Resp_.Close();
             }
             public void FetchResponse()
             {
