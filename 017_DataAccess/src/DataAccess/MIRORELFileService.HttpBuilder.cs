@@ -101,6 +101,10 @@ namespace DataAccess{
                 {
                     this.bucket = value.Substring(0, idx);
                 }
+                else if (idx < 0 && value.Length > 0)
+                {
+                    this.bucket = value;
+                }
             }
             private bool IsVirtualHost()
             {
