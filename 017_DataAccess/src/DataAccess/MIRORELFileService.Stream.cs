@@ -44,6 +44,7 @@ namespace DataAccess{
             public override void Write(byte[] buffer, int offset, int count) { this.R_.Write(buffer, offset, count); }
             public override void WriteByte(byte value) { this.R_.WriteByte(value); }
             public override int ReadByte() { return this.R_.ReadByte(); }
+            public override IAsyncResult BeginWrite(byte[] buffer, int offset, int count, AsyncCallback callback, object state) { return this.R_.BeginWrite(buffer, offset, count, callback, state); }
             public override void EndWrite(IAsyncResult result) { this.R_.EndWrite(result); }
             public override int EndRead(IAsyncResult result) { return this.R_.EndRead(result); }
         }
