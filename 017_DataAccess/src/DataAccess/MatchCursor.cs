@@ -102,13 +102,16 @@ namespace DataAccess
         {
             // Resetting first makes the output independent of any earlier partial walk.
             this.ResetState();
-            buffer.Append(this.FormatSegment());
 
-            do
+            if (state.IsMatch)
             {
-                this.WriteGroup(buffer, replacement);
+                do
+                {
+                    buffer.Append(this.FormatSegment());
+                    this.WriteGroup(buffer, replacement);
+                }
+                while (this.AdvanceMatch());
             }
-            while (this.AdvanceMatch());
 
             // Index still holds the value from the last successful advance, because a failed
             // advance does not change it.
