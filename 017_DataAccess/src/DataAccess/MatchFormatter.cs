@@ -114,6 +114,7 @@ namespace DataAccess
         {
             this.ResetState();
 
+            if (this.hasMatch)
             do
             {
                 SqlData.Append(this.GetSegment());
