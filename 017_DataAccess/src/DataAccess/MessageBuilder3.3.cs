@@ -274,7 +274,7 @@ namespace DataAccess
 			// The private value is drawn with as many random bytes as the prime has whole bytes; a
 			// 2048-bit modulus gives 256 bytes. Bits beyond a multiple of eight are dropped by the
 			// division.
-			this.SendKeyExchange(new BigNumber(CryptoHelpers.CreateRandomBytes(num / 8)));
+			this.SendKeyExchange(new BigNumber(1, CryptoHelpers.CreateRandomBytes(num / 8)));
 			this.Log(SqlExpression2.JoinStrings<object, object, object>(MelmeTro.core.MIMEPart.DecodeText(null, 4, 'ú', 279020014), num, MelmeTro.Formatters.toitalic.DecodeText(991508747, '\n', 1), 763, 748));
 			ByteBuffer3 byteBuffer = ChannelStream.CreatePacket(32);
 			byteBuffer.WriteBlob(this.ClientCookie.ToByteArray());
