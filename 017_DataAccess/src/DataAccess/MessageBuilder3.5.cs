@@ -324,7 +324,7 @@ namespace DataAccess
 
         protected internal override void Configure(string channelId, string service, byte[] requestData, bool[] accept)
         {
-            if (context.EventSink != null)
+            if (clientEvents != null)
             {
                 clientEvents.FireSSHChannelOpenRequest(channelId, service, requestData, accept);
             }
