@@ -378,7 +378,10 @@ namespace DataAccess
 				{
 					context.UseCache = true;
 					this.ConnectCore();
-					reconnectCount = 0;
+					if (this.ႭႤႤ())
+					{
+						reconnectCount = 0;
+					}
 				}
 				catch (Exception ex)
 				{
