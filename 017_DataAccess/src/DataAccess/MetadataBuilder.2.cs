@@ -81,15 +81,14 @@ namespace DataAccess
 					for (int i = 0; i < schemas.Length; i++)
 					{
 						SchemaInfo schema = schemas[i];
-						// A non-empty schemaPattern is used as the row's schema name for every
-						// schema, even though the null branch still queries by each schema's own
-						// name.
+						// A non-empty schemaPattern is queried once and used as the row's schema
+						// name; otherwise each schema is queried by its own name.
 						String schemaName = schemaPattern;
 						if (Utilities.IsNullOrEmpty(schemaName))
 							schemaName = schema.GetSchemaName();
 						try
 						{
-							TableCollection tableinfos = new TableCollection(dataSource.GetTables(null, schema.GetSchemaName()));
+							TableCollection tableinfos = new TableCollection(dataSource.GetTables(null, schemaName));
 							if (tableParts.Position != 0)
 								tableinfos.Filter(tableParts.Position, tableParts.Text);
 							vs1.AddAll(BuildTableInfoVector(tableinfos, cat, schemaName, d));
@@ -98,12 +97,14 @@ namespace DataAccess
 
 						try
 						{
-							TableCollection viewinfos = new TableCollection(dataSource.GetViews(null, schema.GetSchemaName()));
+							TableCollection viewinfos = new TableCollection(dataSource.GetViews(null, schemaName));
 							if (tableParts.Position != 0)
 								viewinfos.Filter(tableParts.Position, tableParts.Text);
 							vs2.AddAll(BuildTableInfoVector(viewinfos, cat, schemaName, d));
 						}
 						catch (Exception){}
+						if (!Utilities.IsNullOrEmpty(schemaPattern))
+							break;
 					}
 				}
 				else if (Converter.GetEqualsIgnoreCase(ds, ResponseParser.DecodeStringAlternate(6, 333521332, '4')))
@@ -124,6 +125,8 @@ namespace DataAccess
 							vs1.AddAll(BuildTableInfoVector(tableinfos, cat, schemaName, d));
 						}
 						catch (Exception){}
+						if (!Utilities.IsNullOrEmpty(schemaPattern))
+							break;
 					}
 				}
 				else if (Converter.GetEqualsIgnoreCase(ds, TDS_Token.DecodeCachedString(typeof(DoubleNegation), 4, 1094124475)))
@@ -142,6 +145,8 @@ namespace DataAccess
 							vs2.AddAll(BuildTableInfoVector(viewinfos, cat, schemaName, d));
 						}
 						catch (Exception){}
+						if (!Utilities.IsNullOrEmpty(schemaPattern))
+							break;
 					}
 				}
 			
