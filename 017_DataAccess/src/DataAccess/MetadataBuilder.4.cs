@@ -56,7 +56,7 @@ namespace DataAccess
 				}
 			}
 
-			// Only the table name is required; a null key table name still reaches LoadKeyColumns.
+			// Only the table name is required; it is the name passed to LoadKeyColumns.
 			if (MelmeTro.core.Utilities.IsNullOrEmpty(tableName))
 			{
 				throw new TDS.Core.TDSProtocolException(20, TDS.Core.TDSErrors.GetErrExpectParameterMissed(ConfigText18, ConfigText20));
@@ -66,9 +66,8 @@ namespace DataAccess
 			{
 				System.Collections.ArrayList columns = ColumnCatalog.BuildResultColumns(ColumnCatalog.ColumnSetThree, null);
 				MelmeTro.core.j2cs.JavaVector rows = new MelmeTro.core.j2cs.JavaVector();
-				// Key columns are loaded by keyTableName, not by tableName, so tableName is
-				// checked but not used for the lookup.
-				MelmeTro.core.KeyColumnCollection keyColumns = (MelmeTro.core.KeyColumnCollection)MetadataBuilder.ColumnCollectionFactory.LoadKeyColumns(dataSource, keyTableName);
+				// Key columns are loaded by the validated tableName.
+				MelmeTro.core.KeyColumnCollection keyColumns = (MelmeTro.core.KeyColumnCollection)MetadataBuilder.ColumnCollectionFactory.LoadKeyColumns(dataSource, tableName);
 
 				for (int n = 0; n < keyColumns.GetCount(); n++)
 				{
