@@ -54,6 +54,10 @@ namespace DataAccess
 
             BuildMetadata();
 
+            context.LastRow = -1;
+
+            base.rowValues = null;
+
 
 
             position = -1;
