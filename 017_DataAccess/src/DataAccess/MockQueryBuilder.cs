@@ -160,7 +160,7 @@ internal sealed class MockQueryBuilder : MockingQueryBase
                     condition = criteria.Get(0);
                     while (index < criteria.Size())
                     {
-                        condition = new SqlCriteria(((SqlExpression)condition), ComparisonType.EQUAL, criteria.Get(index));
+                        condition = new SqlCondition(((SqlConditionNode)condition), SqlLogicalOperator.And, criteria.Get(index));
                         index++;
                     }
                 }
