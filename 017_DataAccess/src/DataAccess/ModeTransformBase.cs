@@ -219,7 +219,7 @@ namespace DataAccess {
             switch (paddingMode) {
                 case PaddingMode.PKCS7:
                 case PaddingMode.ISO10126:
-                    num = output[output.Length - 1];
+                    num = output.Length > 0 ? output[output.Length - 1] : 0;
                     break;
                 case PaddingMode.Zeros:
                     // Zero padding counts trailing zero bytes, so plaintext that really ends in
@@ -229,7 +229,7 @@ namespace DataAccess {
                     }
                     break;
                 case PaddingMode.ANSIX923:
-                    num = output[output.Length - 1];
+                    num = output.Length > 0 ? output[output.Length - 1] : 0;
                     break;
             }
 
