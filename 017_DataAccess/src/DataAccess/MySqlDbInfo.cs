@@ -106,8 +106,7 @@ namespace DataAccess
 				descriptor.Store(MelmeTro.core.Privileges.Select_priv, PrivilegeValue.Y);
 			}
 
-			// Bit 16 grants the two show privileges, but the flag check for 16 reads Select_priv
-			// instead.
+			// Bit 16 grants the two show privileges.
 			if ((16 & flags) > 0)
 			{
 				descriptor.Store(MelmeTro.core.Privileges.Show_db_priv, PrivilegeValue.Y);
@@ -160,7 +159,7 @@ namespace DataAccess
 			}
 			else if (16 == flags)
 			{
-				access = descriptor.Fetch(MelmeTro.core.Privileges.Select_priv);
+				access = descriptor.Fetch(MelmeTro.core.Privileges.Show_view_priv);
 			}
 			else if (32 == flags)
 			{
