@@ -333,7 +333,7 @@ namespace DataAccess
                             writer.Write1Byte(mySQL_Date.GetHour());
                             writer.Write1Byte(mySQL_Date.GetMinute());
                             writer.Write1Byte(mySQL_Date.GetSecond());
-                            writer.Write4Bytes_LE(mySQL_Date.GetMillisecond());
+                            writer.Write4Bytes_LE(mySQL_Date.GetMillisecond() * 1000);
                             break;
                         }
                     case 11:
@@ -349,7 +349,7 @@ namespace DataAccess
                             writer.Write1Byte(mySQL_Date.GetHour());
                             writer.Write1Byte(mySQL_Date.GetMinute());
                             writer.Write1Byte(mySQL_Date.GetSecond());
-                            writer.Write4Bytes_LE(mySQL_Date.GetMillisecond());
+                            writer.Write4Bytes_LE(mySQL_Date.GetMillisecond() * 1000);
                             break;
                         }
                     case 15:
@@ -405,15 +405,22 @@ namespace DataAccess
                         }
                     case 11:
                         {
-                            // Skips the length byte, then the sign byte and the four-byte day
+                            // Reads the length byte, then skips the sign byte and the four-byte day
                             // count. Any day part of the TIME value is therefore dropped, and only
                             // hour, minute and second survive.
-                            reader.Read1Byte();
-                            reader.ReadBytes(5);
-                            int hour = reader.Read1Byte();
-                            int minute = reader.Read1Byte();
-                            int second = reader.Read1Byte();
-                            reader.Read4Bytes_LE();
+                            int length = reader.Read1Byte();
+                            int hour = 0, minute = 0, second = 0;
+                            if (length >= 8)
+                            {
+                                reader.ReadBytes(5);
+                                hour = reader.Read1Byte();
+                                minute = reader.Read1Byte();
+                                second = reader.Read1Byte();
+                            }
+                            if (length >= 12)
+                            {
+                                reader.Read4Bytes_LE();
+                            }
                             // A TIME value has no date, so it is anchored to 1970-01-01, the same
                             // date as UnixEpoch. A time read back this way formats the same as a
                             // parsed time that fell back to the default.
@@ -422,19 +429,28 @@ namespace DataAccess
                     case 7:
                     case 12:
                         {
-                            // The length byte is discarded, so every DATETIME must arrive in the
-                            // full 11-byte form. A shorter form would leave the reader out of step
-                            // with the packet.
-                            reader.Read1Byte();
-                            int year = reader.Read2Bytes_LE();
-                            int month = reader.Read1Byte();
-                            int day = reader.Read1Byte();
-                            int hour = reader.Read1Byte();
-                            int minute = reader.Read1Byte();
-                            int second = reader.Read1Byte();
+                            // The length byte decides which fields follow, so the shorter
+                            // DATETIME forms keep the reader in step with the packet.
+                            int length = reader.Read1Byte();
+                            int year = 0, month = 0, day = 0, hour = 0, minute = 0, second = 0;
+                            if (length >= 4)
+                            {
+                                year = reader.Read2Bytes_LE();
+                                month = reader.Read1Byte();
+                                day = reader.Read1Byte();
+                            }
+                            if (length >= 7)
+                            {
+                                hour = reader.Read1Byte();
+                                minute = reader.Read1Byte();
+                                second = reader.Read1Byte();
+                            }
                             // The fractional part is consumed only to keep the reader aligned.
                             // Sub-second precision is not kept in the result.
-                            reader.Read4Bytes_LE();
+                            if (length >= 11)
+                            {
+                                reader.Read4Bytes_LE();
+                            }
                             return new MySQL.Core.MySqlDateTime(year, month, day, hour, minute, second);
                         }
                     default:
