@@ -39,6 +39,7 @@ namespace DataAccess
             IntPtr labelIntPtr = IntPtr.Zero;
             IntPtr seedIntPtr = IntPtr.Zero;
             IntPtr prefixIntPtr = IntPtr.Zero;
+            IntPtr hashNameIntPtr = IntPtr.Zero;
             GCHandle pinningHandle = new GCHandle();
             int cbResult;
 
@@ -73,7 +74,8 @@ namespace DataAccess
                     // Length in bytes of the UTF-16 name, including its two-byte terminator. For
                     // example, a 6-character name gives (6 + 1) * 2 = 14.
                     buffersArray[count].Version = (hashAlgorithmName.Length + 1) * 2;
-                    buffersArray[count].Handle = Marshal.StringToCoTaskMemUni(hashAlgorithmName);
+                    hashNameIntPtr = Marshal.StringToCoTaskMemUni(hashAlgorithmName);
+                    buffersArray[count].Handle = hashNameIntPtr;
                     count++;
                 }
 
@@ -166,6 +168,11 @@ namespace DataAccess
                 if (prefixIntPtr != IntPtr.Zero)
                 {
                     Marshal.FreeHGlobal(prefixIntPtr);
+                }
+
+                if (hashNameIntPtr != IntPtr.Zero)
+                {
+                    Marshal.FreeCoTaskMem(hashNameIntPtr);
                 }
 
                 // If a failure happens before pinning, the handle is still default and must not be
