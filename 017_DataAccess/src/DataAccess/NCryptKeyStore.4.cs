@@ -132,9 +132,9 @@ namespace DataAccess
 			}
 			finally
 			{
-				this.FreeHandle(ref firstBuffer);
-				this.FreeHandle(ref secondBuffer);
-				this.FreeHandle(ref thirdBuffer);
+				Marshal.FreeHGlobal(firstBuffer);
+				Marshal.FreeHGlobal(secondBuffer);
+				Marshal.FreeHGlobal(thirdBuffer);
 				if (ScriptBuilder.HandlesDiffer(optionalFirstBuffer, IntPtr.Zero, 133, 'ä'))
 				{
 					MelmeTro.Formatters.tobool.FreeBuffer(optionalFirstBuffer, 73, 40);
