@@ -50,10 +50,16 @@ namespace DataAccess
         private static extern int GetLastErrorCe();
 
         [DllImport("kernel32.dll", EntryPoint = "FormatMessage", CharSet = CharSet.Auto)]
-        private static extern int FormatMessage(int flags, IntPtr source, int messageId, int languageId, ref string buffer, int size, IntPtr arguments);
+        private static extern int FormatMessage(int flags, IntPtr source, int messageId, int languageId, ref IntPtr buffer, int size, IntPtr arguments);
 
         [DllImport("coredll.dll", EntryPoint = "FormatMessage", CharSet = CharSet.Auto)]
-        private static extern int FormatMessageCe(int flags, IntPtr source, int messageId, int languageId, ref string buffer, int size, IntPtr arguments);
+        private static extern int FormatMessageCe(int flags, IntPtr source, int messageId, int languageId, ref IntPtr buffer, int size, IntPtr arguments);
+
+        [DllImport("kernel32.dll", EntryPoint = "LocalFree")]
+        private static extern IntPtr LocalFree(IntPtr memory);
+
+        [DllImport("coredll.dll", EntryPoint = "LocalFree")]
+        private static extern IntPtr LocalFreeCe(IntPtr memory);
 
         [DllImport("kernel32.dll", EntryPoint = "GetVersionEx")]
         internal static extern bool GetVersionEx(ref OsVersionInfoEx versionInfo);
@@ -166,7 +172,7 @@ namespace DataAccess
             return GetLastErrorCe();
         }
 
-        private static int FormatSystemMessage(int flags, IntPtr source, int messageId, int languageId, ref string buffer, int size, IntPtr arguments)
+        private static int FormatSystemMessage(int flags, IntPtr source, int messageId, int languageId, ref IntPtr buffer, int size, IntPtr arguments)
         {
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
@@ -188,7 +194,20 @@ namespace DataAccess
             string text = ResponseParser.DecodeStringAlternate(0, 333513042, '\u0098');
             // The returned length is ignored. If formatting fails, the text keeps the value
             // assigned above.
-            FormatSystemMessage(flags, IntPtr.Zero, GetLastErrorCode(), 0, ref text, 0, IntPtr.Zero);
+            IntPtr buffer = IntPtr.Zero;
+            FormatSystemMessage(flags, IntPtr.Zero, GetLastErrorCode(), 0, ref buffer, 0, IntPtr.Zero);
+            if (buffer != IntPtr.Zero)
+            {
+                text = Marshal.PtrToStringAuto(buffer);
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                {
+                    LocalFree(buffer);
+                }
+                else
+                {
+                    LocalFreeCe(buffer);
+                }
+            }
             return text;
         }
 
