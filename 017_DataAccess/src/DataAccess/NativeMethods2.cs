@@ -60,7 +60,7 @@ namespace DataAccess
 		extern static private bool QOSCloseHandle(IntPtr qosHandle);
 
 		[DllImport("qwave.dll", EntryPoint = "QOSSetFlow", CharSet = CharSet.Auto)]
-		extern static private bool QOSSetFlow(IntPtr qosHandle, int flowId, int operation, Int64 size, byte[] buffer, int flags, IntPtr overlapped);
+		extern static private bool QOSSetFlow(IntPtr qosHandle, int flowId, int operation, int size, byte[] buffer, int flags, IntPtr overlapped);
 
 		[DllImport("qwave.dll", EntryPoint = "QOSAddSocketToFlow", CharSet = CharSet.Auto)]
 		extern static private bool QOSAddSocketToFlow(IntPtr qosHandle, IntPtr socket, byte[] destination, Int16 trafficType, int flags, ref int flowId);
