@@ -15,8 +15,8 @@ namespace DataAccess
 		public override TdsPacketWriter Execute(EvdeFen.Sql.SqlParser parser, object[] parameters)
 		{
 			MelmeTro.core.DaemonDataSource dataSource = (MelmeTro.core.DaemonDataSource)this.DataSource;
-			// A failed execute is logged and leaves the count at 0, which is still reported to the
-			// client.
+			// A failed execute is logged and sent to the client as an error, and no success packet
+			// follows it.
 			System.Array affected = new int[1];
 			try
 			{
@@ -25,6 +25,7 @@ namespace DataAccess
 			catch (Exception ex)
 			{
 				this.LogException(ex, this.state.Ⴃ);
+				return (TdsPacketWriter)this.Connection;
 			}
 			// The affected-row count is passed as the last argument of the packet.
 			this.Connection.BeginPacket(16, 0, ((int[])affected)[0]);
