@@ -51,11 +51,10 @@ namespace DataAccess
 			}
 			// Walks the join chain, visiting each joined table in order so its nested queries are
 			// normalized too.
-			while (sqlTable.HasJoin())
+			if (sqlTable.HasJoin())
 			{
 				SqlJoin joinTable = (SqlJoin)sqlTable.GetJoin();
 				Visit(joinTable.GetTable());
-				sqlTable = joinTable.GetTable();
 			}
 		}
 
