@@ -190,7 +190,7 @@ namespace DataAccess
 
 			// The inner query numbers rows with ROWNUM before any filter is applied, and the outer
 			// WHERE then picks the page, so {0} keeps its own ORDER BY intact.
-			string sql = "SELECT * FROM (SELECT B.*, RownumField__ FROM (SELECT A.*, ROWNUM RownumField__ FROM ({0}) A) B) WHERE {1}";
+			string sql = "SELECT * FROM (SELECT B.* FROM (SELECT A.*, ROWNUM RownumField__ FROM ({0}) A) B) WHERE {1}";
 			string offset;
 			
             // A non-query statement, or a query with neither limit nor offset above zero, is built
