@@ -85,7 +85,7 @@ sealed class OrderedOperator : execmodel.BaseOperator, IOperand, IOperator, exec
 		int[] _a = null;
 		int[] _p = null;
 
-		if (IsOrderBy()) {
+		if (orderSpecs != null) {
 			_a = new int[orderSpecs.Size()];
 			_p = new int[orderSpecs.Size()];
 
