@@ -160,6 +160,15 @@ namespace DataAccess
             // every value is length-prefixed, and a null is the single byte 0xFB.
             if (binary)
             {
+                for (int index = 0; index < columnCount; index++)
+                {
+                    if (cursor.GetValueText(-1, index) == null)
+                    {
+                        // Column i maps to bit i + 2, so column 0 is bit 2 of byte 0 and column 6
+                        // is bit 0 of byte 1.
+                        nullBitmap[(index + bitmapOffset) / 8] |= (byte) (1 << ((index + bitmapOffset) % 8));
+                    }
+                }
                 writer.Write1Byte(0);
                 writer.WriteBytes(nullBitmap);
             }
@@ -172,12 +181,6 @@ namespace DataAccess
                     if (value != null)
                     {
                         MySqlValueConverter.WriteParameterValue(column.GetScale(), writer, encoding, value);
-                    }
-                    else
-                    {
-                        // Column i maps to bit i + 2, so column 0 is bit 2 of byte 0 and column 6
-                        // is bit 0 of byte 1.
-                        nullBitmap[(index + bitmapOffset) / 8] |= (byte) (1 << ((index + bitmapOffset) % 8));
                     }
                 }
                 else
@@ -383,15 +386,19 @@ namespace DataAccess
 
         /// <summary>
         /// The reverse of WriteLengthEncodedInteger. The prefixes 0xFC, 0xFD and 0xFE select a 2-,
-        /// 3- or 8-byte little-endian value, and a first byte up to 0xFB is itself the value. Any
-        /// other first byte yields 0.
+        /// 3- or 8-byte little-endian value, a first byte below 0xFB is itself the value, and 0xFB
+        /// (the null marker) yields -1. Any other first byte yields 0.
         /// </summary>
         public static long ReadLengthEncodedInteger(CoreReader reader)
         {
             int first = reader.Read1Byte();
-            if (first <= 0xfb)
+            if (first < 0xfb)
             {
                 return first;
+            }
+            if (first == 0xfb)
+            {
+                return -1L;
             }
             if (first == 0xfc)
             {
@@ -430,7 +437,11 @@ namespace DataAccess
                     if (next != 0)
                     {
                         terminated = false;
-                        buffer.Write(value);
+                        for (int k = 0; k < zeros; k++)
+                        {
+                            buffer.Write(0);
+                        }
+                        value = next;
                         break;
                     }
                 }
