@@ -195,13 +195,13 @@ namespace DataAccess
 			if (SmpSessionTable.KeysEqual<string, string>(Header.Text, ResponseParser.DecodeStringFromTable(1, 851920447, '¾'), 'Ɉ', 'Ȧ'))
 			{
 				offset = Items.ReadInto(data, offset, new DbCommandFactory());
-				if (!Header.IsDone)
+				if (!Items.IsDone)
 					return offset;
 			}
 			else if (SmpSessionTable.KeysEqual<string, string>(Header.Text, ResponseParser.DecodeStringAlternate(3, 333547749, '¼'), 'ú', '\u0094'))
 			{
 				offset = Items.ReadInto(data, offset, new TextDecodingFilter());
-				if (!Header.IsDone)
+				if (!Items.IsDone)
 					return offset;
 			}
 			else
