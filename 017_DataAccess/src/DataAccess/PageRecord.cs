@@ -156,9 +156,9 @@ namespace DataAccess {
 
         public void Advance(int count)
         {
-            // Moves only Key; the CellRef keeps its old position, so reads and writes still hit
-            // the earlier cell.
+            // Moves Key and retargets the CellRef, so reads and writes hit the new cell.
             this.Key += count * CellSize;
+            this.cell.cellIndex = this.Key;
         }
 
         public PageRecord Clone()
