@@ -17,8 +17,8 @@ namespace DataAccess
 		this.connection = connection;
 		state.Parameters = parameters;
 		state.Columns = new JavaArrayList<String>();
-		// With no incoming parameters the name list starts empty, and the parameters added later
-		// go to a null collection.
+		// With no incoming parameters the name list starts empty, and literals are left in the
+		// query as they are.
 		if(state.Parameters != null) {
 			for(int n = 0; n < parameters.Size(); n++) {
 				state.Columns.Add(parameters.Get(n).GetName());
@@ -45,7 +45,7 @@ namespace DataAccess
 
     protected override SqlColumn Visit(SqlColumn column){
       Object columnCollection = null;
-      if(this._clause == CLAUSE_TYPE.COLUMNS){
+      if(this._clause == CLAUSE_TYPE.COLUMNS && state.Parameters != null){
         if(column is SqlGeneralColumn && !column.IsValueParameter())
         {
           SqlValue columnValue = (SqlValue)column.EvaluateValue();
