@@ -85,7 +85,7 @@ namespace DataAccess
                         }
                         // A '-' as the last char before ']' is not a range end, since the range
                         // needs a char after it.
-                        if (pattern[patternIndex + 1] == '-' && pattern.Length > patternIndex + 2)
+                        if (pattern[patternIndex + 1] == '-' && pattern.Length > patternIndex + 2 && pattern[patternIndex + 2] != ']')
                         {
                             char first = pattern[patternIndex];
                             char last = pattern[patternIndex + 2];
