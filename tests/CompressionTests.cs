@@ -112,6 +112,12 @@ namespace Tests
 			Assert.Equal(first, ReadAll(reader));
 			input.Write(secondOut, 0, secondOut.Length);
 			Assert.Equal(second, ReadAll(reader));
+			// Two writes before a read: the second lands after the first.
+			byte[] third = Encoding.ASCII.GetBytes(text.ToString().Replace('x', 'y'));
+			byte[] thirdOut = codec.Compress(third);
+			input.Write(thirdOut, 0, thirdOut.Length / 2);
+			input.Write(thirdOut, thirdOut.Length / 2, thirdOut.Length - thirdOut.Length / 2);
+			Assert.Equal(third, ReadAll(reader));
 		}
 	}
 }
