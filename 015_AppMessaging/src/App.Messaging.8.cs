@@ -564,9 +564,7 @@ throw new CodedException(199, "Unable to deflate all input.");
 }
 }
 int remaining = this.codec.FlushRemaining(buffer, 0, buffer.Length);
-if(remaining > 0) {
-output.Tb(buffer, 0, remaining);
-}
+this.EmitBytes(buffer, remaining);
 output.Xa();
 }
 public virtual void FlushOutput() {
