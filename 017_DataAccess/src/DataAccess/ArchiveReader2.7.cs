@@ -178,12 +178,18 @@ namespace DataAccess
 		{
 			byte[] chunk = new byte[2048];
 			int count;
-			// This loop stops when Read returns 0 or less, unlike the -1 test above; each chunk is
-			// converted and written independently.
+			// This loop stops when Read returns 0 or less, unlike the -1 test above; the whole input
+			// is collected before converting, so a multi-byte character is never split across chunks.
+			ByteBuffer7 data = new ByteBuffer7();
 			while ((count = Source.Read(chunk, 0, chunk.Length)) > 0)
 			{
 				ReleaseBuffer();
-				byte[] converted = (byte[])ByteBuffer7.ConvertEncoding<Encoding, Encoding>(PacketCipher.GetEncoding(980, 930), StringDecoder.GetHeaderSeparator(), chunk, 0, count, 580, 594);
+				data.InsertBytes(chunk, 0, count);
+			}
+			byte[] all = data.ToArray();
+			if (all.Length > 0)
+			{
+				byte[] converted = (byte[])ByteBuffer7.ConvertEncoding<Encoding, Encoding>(PacketCipher.GetEncoding(980, 930), StringDecoder.GetHeaderSeparator(), all, 0, all.Length, 580, 594);
 				Target.Write(converted, 0, converted.Length);
 			}
 		}
