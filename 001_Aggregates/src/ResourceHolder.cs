@@ -24,8 +24,8 @@ namespace Aggregates
         {
 
             //Method
-            Resource.cR();
-            // Cleared after the release call, so a later ReleaseResource call throws on null.
+            Resource?.cR();
+            // Cleared after the release call, so a later ReleaseResource call does nothing.
             Resource = null;
 
         }

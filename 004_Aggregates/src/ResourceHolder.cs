@@ -4,8 +4,8 @@ namespace Aggregates
     {
         public void Release()
         {
-            // Resource must be non-null here; a second Release throws.
-            Resource.Dispose();
+            // A second Release finds Resource null and does nothing.
+            Resource?.Dispose();
             Resource = null;
         }
 

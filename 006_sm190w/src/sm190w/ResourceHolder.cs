@@ -16,8 +16,8 @@ namespace sm190w
 
         public void Release()
         {
-            // Throws if Resource is null, so a second Release call fails.
-            Resource.RX(); Resource = null;
+            // A second Release call finds Resource null and does nothing.
+            Resource?.RX(); Resource = null;
         }
     }
 }

@@ -5,8 +5,8 @@ namespace App.ConnectionSettings
         public ManagedResource Resource = null;
         public void Release()
         {
-            // Resource must be set; calling Release again before reassigning throws.
-            Resource.Free();
+            // Calling Release again before reassigning finds Resource null and does nothing.
+            Resource?.Free();
             Resource = null;
         }
     }
