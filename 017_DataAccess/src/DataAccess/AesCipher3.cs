@@ -201,12 +201,14 @@ namespace DataAccess {
                 byte[] output = DecryptBlocks(block);
                 byte[] tag = new byte[parameters.Tag.Length];
                 GcmEngine2.WriteTag(Engine, tag);
-                // Every byte of the computed tag is compared with the expected one. Any mismatch
-                // throws, so the caller never receives the output of tampered input.
+                // Every byte of the computed tag is compared with the expected one before any
+                // mismatch throws, so the caller never receives the output of tampered input.
+                int diff = 0;
                 for (int i = 0; i < parameters.Tag.Length; i++) {
-                    if (tag[i] != parameters.Tag[i]) {
-                        throw new AppException(2001, message);
-                    }
+                    diff |= tag[i] ^ parameters.Tag[i];
+                }
+                if (diff != 0) {
+                    throw new AppException(2001, message);
                 }
                 return output;
             }
