@@ -53,9 +53,9 @@ namespace DataAccess
 		while (index < bytes.Length)
 		{
 			byte current = bytes[index++];
-			// Each '%' takes the next two bytes as one hex byte; other bytes pass through as they
-			// are.
-			if (current == '%')
+			// Each '%' takes the next two bytes as one hex byte when both exist; other bytes pass
+			// through as they are.
+			if (current == '%' && index + 1 < bytes.Length)
 			{
 				current = ArchiveReader2.ReadHexByte(bytes, index);
 				index += 2;
