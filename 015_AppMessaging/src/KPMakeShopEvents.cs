@@ -1214,12 +1214,11 @@ internal sealed class XmlAttribute2 : CloneableBase
 	}
 		
 	/// <summary>
-	/// Uses the base hash, so two attributes that are Equals may hash differently; that breaks
-	/// hash-based collections.
+	/// The hash comes from the value and local name, the fields that Equals compares.
 	/// </summary>
 	public override int GetHashCode()
 	{
-		return base.GetHashCode();
+		return (value == null ? 0 : value.GetHashCode()) ^ (name == null ? 0 : name.GetHashCode());
 	}
 
 	public override string ToString()
