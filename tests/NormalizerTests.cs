@@ -21,5 +21,15 @@ namespace Tests
 			Assert.Equal("Orders", select.GetColumns().Get(0).GetTable().GetName());
 			Assert.Equal("Orders", select.GetColumns().Get(1).GetTable().GetName());
 		}
+
+		// MinimizeCriteria drops a filter that is always true: an OR one of whose sides reduces to
+		// true (here the inner OR with 1 = 1) is itself always true, so no WHERE is left.
+		[Fact]
+		public void MinimizeCriteriaDropsAnOrWhoseSideIsAlwaysTrue()
+		{
+			SqlParser parser = SqlParser.Parse("SELECT * FROM Orders WHERE (Name = 'a' OR 1 = 1) OR Id = 5");
+			parser.Normalize(NormalizationOption.BuildNormalizationOption(new[] { "MinimizeCriteria" }), null);
+			Assert.Equal("SELECT * FROM [Orders]", SqlBuilder.CreateBuilder().Build(parser.GetStatement()));
+		}
 	}
 }
