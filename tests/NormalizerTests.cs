@@ -31,5 +31,16 @@ namespace Tests
 			parser.Normalize(NormalizationOption.BuildNormalizationOption(new[] { "MinimizeCriteria" }), null);
 			Assert.Equal("SELECT * FROM [Orders]", SqlBuilder.CreateBuilder().Build(parser.GetStatement()));
 		}
+
+		// PredictTrue wraps a bare NOT operand as "operand IS TRUE" inside the NOT, so the
+		// condition still means "not true".
+		[Fact]
+		public void PredictTrueKeepsTheMeaningOfNotOverABareOperand()
+		{
+			SqlParser parser = SqlParser.Parse("SELECT * FROM Orders");
+			((SqlSelectStatement)parser.GetStatement()).SetCriteria(new SqlConditionNot(new SqlGeneralColumn("Active")));
+			parser.Normalize(NormalizationOption.BuildNormalizationOption(new[] { "PredictTrue" }), null);
+			Assert.Equal("SELECT * FROM [Orders] WHERE NOT ([Active] IS TRUE)", SqlBuilder.CreateBuilder().Build(parser.GetStatement()));
+		}
 	}
 }
