@@ -373,7 +373,11 @@ namespace App.Messaging
 
 		private PooledConnection3 CreateConnection()
 		{
-			Interlocked.Increment(ref allCount);
+			if (Interlocked.Increment(ref allCount) > maxIdle)
+			{
+				Interlocked.Decrement(ref allCount);
+				return null;
+			}
 			return new PooledConnection3(GetKey(), ConnectionPoolManager.NextConnectionId());
 		}
 	}
