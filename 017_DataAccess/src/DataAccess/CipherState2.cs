@@ -96,15 +96,15 @@ namespace DataAccess
 			{
 				return false;
 			}
-			if (Key.Length == 0 || this.Iv.Length == 0)
+			if (Key == null || Key.Length == 0 || this.Iv == null || this.Iv.Length == 0)
 			{
 				return false;
 			}
-			if (Header.Length == 0 || Checksum.Length == 0)
+			if (Header == null || Header.Length == 0 || Checksum == null || Checksum.Length == 0)
 			{
 				return false;
 			}
-			if (this.Footer.Length == 0 || Tag.Length == 0)
+			if (this.Footer == null || this.Footer.Length == 0 || Tag == null || Tag.Length == 0)
 			{
 				return false;
 			}
