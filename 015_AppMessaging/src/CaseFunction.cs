@@ -107,9 +107,7 @@ namespace App.Messaging {
           }
           else if (args[i + 1].GetDynamicBinding() != null)
           {
-            // A dynamic binding replaces the accumulated type outright instead of being merged
-            // with it.
-            dataType = args[i + 1].GetDynamicBinding().GetDataType();
+            dataType = FindTypeHierarchy(dataType, args[i + 1].GetDynamicBinding().GetDataType());
           }
 
           // On the last step of an even-count call this moves to the index just before the ELSE,
