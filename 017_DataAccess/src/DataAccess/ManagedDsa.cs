@@ -56,7 +56,7 @@ namespace DataAccess {
                 rBytes = CryptoHelper.GetUnsignedBytes(r);
                 sBytes = CryptoHelper.GetUnsignedBytes(s);
                 // Keeps looping until both r and s fill exactly length bytes, so the raw format is
-                // always two equal halves that VerifySignature can split at hash.Length. With a
+                // always two equal halves that VerifySignature can split at q's width. With a
                 // 160-bit q, length is 20 and a raw signature is 40 bytes.
                 if (rBytes.Length == length && sBytes.Length == length) {
                     break;
@@ -179,13 +179,16 @@ namespace DataAccess {
             p = prime;
             q = subprime;
             g = new BigNumber4(1, parameters.G);
-            // Y and X are each replaced only when supplied, so an earlier value stays when one is
-            // left out.
+            // Y and X are each replaced only when supplied; a Y left out is derived from a
+            // supplied X.
             if (parameters.Y != null) {
                 Y = new BigNumber4(1, parameters.Y);
             }
             if (parameters.X != null) {
                 x = new BigNumber4(1, parameters.X);
+                if (parameters.Y == null) {
+                    Y = g.ModPow(x, p);
+                }
             }
         }
 
@@ -268,7 +271,7 @@ namespace DataAccess {
             byte[] rBytes;
             byte[] sBytes;
             // Both formats come in on the same input; a DER-shaped signature is parsed by its
-            // tags, anything else is split at hash.Length as raw r followed by s.
+            // tags, anything else is split at q's width as raw r followed by s.
             if (IsDerSignature(signature)) {
                 int totalLength = signature[1];
                 int index = 3;
@@ -287,17 +290,17 @@ namespace DataAccess {
                     return false;
                 }
             } else {
-                // The raw form is taken as r in the first hash.Length bytes and s in the rest, so
-                // this only matches raw signatures from CreateSignature when the hash and q are
-                // the same width.
-                rBytes = new byte[hash.Length];
-                TimeHelper.CopyBlock(signature, 0, rBytes, 0, hash.Length);
-                int sLength = signature.Length - hash.Length;
+                // The raw form is taken as r in the first q-width bytes and s in the rest, as
+                // CreateSignature writes them.
+                int rLength = q.BitLength() / 8;
+                rBytes = new byte[rLength];
+                TimeHelper.CopyBlock(signature, 0, rBytes, 0, rLength);
+                int sLength = signature.Length - rLength;
                 if (sLength <= 0) {
                     return false;
                 }
                 sBytes = new byte[sLength];
-                TimeHelper.CopyBlock(signature, hash.Length, sBytes, 0, signature.Length - hash.Length);
+                TimeHelper.CopyBlock(signature, rLength, sBytes, 0, signature.Length - rLength);
             }
             BigNumber4 r = new BigNumber4(1, rBytes);
             BigNumber4 s = new BigNumber4(1, sBytes);
