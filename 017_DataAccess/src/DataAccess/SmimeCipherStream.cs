@@ -729,7 +729,8 @@ namespace DataAccess
 			pendingLength = cipherBuffer.GetPosition() % decryptor.InputBlockSize;
 			pendingLength = pendingLength > 0 ? pendingLength : decryptor.InputBlockSize;
 			// Only whole blocks ahead of the held-back tail go through TransformBlock. Their count
-			// may be zero, for example when exactly one block is buffered.
+			// may be zero, for example when exactly one block is buffered; the transform is then
+			// skipped.
 			int length = cipherBuffer.GetPosition() - pendingLength;
 			// The held-back tail is saved before the transform. The next call prepends it, and
 			// FlushDecryption finishes it.
@@ -739,7 +740,10 @@ namespace DataAccess
 			int written = 0;
 			try
 			{
-				written = decryptor.TransformBlock(cipherBuffer.ToArray(), 0, length, output, 0);
+				if (length > 0)
+				{
+					written = decryptor.TransformBlock(cipherBuffer.ToArray(), 0, length, output, 0);
+				}
 			}
 			catch (Exception error)
 			{
