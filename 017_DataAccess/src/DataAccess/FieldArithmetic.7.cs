@@ -203,10 +203,10 @@ namespace DataAccess
 		public static void UnpackWordsToBytes(ref byte[] result, uint[] words, int length)
 		{
 			int bytesPerWord = 4;
-			// Only whole words are written; with length 6, only the first 4 bytes are filled.
-			for (int word = 0; word <= (length >> 2) - 1; word++)
+			// The last partial word is written too; with length 6, all 6 bytes are filled.
+			for (int word = 0; word <= (length + bytesPerWord - 1) / bytesPerWord - 1; word++)
 			{
-				for (int part = 0; part <= bytesPerWord - 1; part++)
+				for (int part = 0; part <= bytesPerWord - 1 && bytesPerWord * word + part < length; part++)
 				{
 					result[bytesPerWord * word + part] = (byte)(words[word] >> 8 * part);
 				}
