@@ -273,7 +273,7 @@ namespace App.Messaging
             if (position < data.Length) {
               current = data[position++];
             } else {
-              return offset;
+              return offset - 1;
             }
           } while (true);
           offset = position;
@@ -302,7 +302,9 @@ namespace App.Messaging
             }
           }
           payload = buffer.ToArray();
-          payloadLength = buffer.GetLength();
+          if (parseState == 6) {
+            payloadLength = buffer.GetLength();
+          }
         }
       }
       return offset;
