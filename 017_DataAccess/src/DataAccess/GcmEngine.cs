@@ -353,7 +353,13 @@ namespace DataAccess
         RijndaelCipher.EncryptBlock(state.Scratch, state.RoundKeys, state.Round);
         for (int index = 0; index < 16 && index < tag.Length; ++index)
           tag[index] = (byte) (state.Scratch[index] ^ state.Buffer[index]);
-        // Only the phase is reset here. Buffers and counters keep their values.
+        // The phase, the hash buffers and the counters are reset here for a further message.
+        state.Buffer = new byte[16];
+        state.Scratch = new byte[16];
+        state.Counter = 0U;
+        state.TotalBits = 0UL;
+        state.ProcessedBits = 0UL;
+        state.IsFirst = true;
         state.Position = 0;
       }
 
