@@ -392,6 +392,13 @@ namespace App.Messaging
             {
                 tag[i] = (byte)(state.Residual[i] ^ state.Buffer[i]);
             }
+            // The hash buffers and counters are reset with the phase for a further message.
+            state.Buffer = new byte[16];
+            state.Residual = new byte[16];
+            state.LowWordCount = 0U;
+            state.BitCount = 0UL;
+            state.BitCountHigh = 0UL;
+            state.NeedsPadding = true;
             state.BufferLength = 0;
         }
 
