@@ -3212,6 +3212,7 @@ namespace App.Messaging
                 string[] groups = StringUtil2.L(this.supportedNamedGroups, ",", true, false);
                 this.keyShareAgreements.Clear();
                 this.offeredGroupIds.Clear();
+                bool shareSent = false;
                 for (int i = 0; i < groups.Length; i++)
                 {
                     string groupName = groups[i];
@@ -3221,7 +3222,7 @@ namespace App.Messaging
                     bool sendShare = this.keyShareGroups.Contains(groupName);
                     if (this.handshakeContext.IsResumed)
                     {
-                        sendShare = (groupId == this.handshakeContext.KeyLength);
+                        sendShare = !shareSent && (groupId == this.handshakeContext.KeyLength);
                     }
                     if (sendShare)
                     {
@@ -3246,7 +3247,7 @@ namespace App.Messaging
                         this.TraceBytes("send keyshare pbk", publicValue);
                         if (this.handshakeContext.IsResumed)
                         {
-                            break;
+                            shareSent = true;
                         }
                     }
                 }
