@@ -53,6 +53,7 @@ namespace DataAccess
                 // or key exchanges from an earlier attempt.
                 NextMonthRange2.ClearList<ArrayList>(this.context.ThirdList, '\u0384', 1013);
                 NextMonthRange2.ClearList<ArrayList>(this.context.FourthList, 'n', 31);
+                bool shareSent = false;
                 for (int index = 0; index < groupNames.Length; index++)
                 {
                     string groupName = groupNames[index];
@@ -66,10 +67,10 @@ namespace DataAccess
                     if (this.context.Transform.IsAuthenticated)
                     {
                         // Once the transform is authenticated, only the group matching its
-                        // HeaderLength gets a key share, and the loop stops after writing that one
-                        // share. Otherwise every group accepted by the Token check gets its own
-                        // share.
-                        selected = group == this.context.Transform.HeaderLength;
+                        // HeaderLength gets a key share, and no group after that one share gets
+                        // another; every group is still offered. Otherwise every group accepted by
+                        // the Token check gets its own share.
+                        selected = !shareSent && group == this.context.Transform.HeaderLength;
                     }
                     if (!selected)
                     {
@@ -87,7 +88,7 @@ namespace DataAccess
                     keyShares.WriteAll(publicKey);
                     if (this.context.Transform.IsAuthenticated)
                     {
-                        break;
+                        shareSent = true;
                     }
                 }
                 WriteRecordHeader(extensions, 10, groups.ToArray(), 2);
