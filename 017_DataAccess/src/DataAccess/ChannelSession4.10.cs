@@ -85,7 +85,7 @@ namespace DataAccess
 			CacheEntry cipherEntry = (CacheEntry)keyStore.ReadCipher.Entry;
 			if (cipherEntry == null)
 				cipherEntry = (CacheEntry)keyStore.WriteCipher.Entry;
-			return session.DecryptRsaPayload(sessionKey, label, handshakeHash, cipherEntry.GetSize());
+			return keyStore.DecryptRsaPayload(sessionKey, label, handshakeHash, cipherEntry.GetSize());
 		}
 
 		private byte[] ComputeSsl3Hash(byte[] sender, byte[] secret, byte[] messages)
