@@ -3870,7 +3870,7 @@ namespace App.Messaging
                 suite = context.ClientCipherState.c;
             }
             int verifyLength = suite.AH();
-            return this.activeContext.PrfWithSeed(masterSecret, extra, digest, verifyLength);
+            return context.PrfWithSeed(masterSecret, extra, digest, verifyLength);
         }
 
         private byte[] Ssl3FinishedHash(byte[] extra, byte[] masterSecret, byte[] data)
