@@ -61,5 +61,17 @@ namespace Tests
 			Assert.Equal("1", ((SqlCriteria)found.Get(0)).GetRight().Evaluate().GetOriginalValue().ToString());
 			Assert.Equal(ComparisonType.BIGGER, ((SqlCriteria)found.Get(1)).GetOperator());
 		}
+
+		// The catalogue listings filter names by a LIKE criteria (StringMatcher2): the whole name must match the pattern.
+		[Fact]
+		public void CatalogueNamesAreFilteredByTheWholeLikePattern()
+		{
+			SqlConditionNode where = ((SqlSelectStatement)SqlParser.Parse("SELECT * FROM T WHERE Name LIKE 'Ord_r%'").GetStatement()).GetCriteria();
+			MelmeTro.core.j2cs.JavaVector found = new MelmeTro.core.j2cs.JavaVector();
+			StringMatcher2.CollectMatchingNames(new[] { "Orders", "Customers", "orderItems", "Ord" }, where, found);
+			Assert.Equal(2, found.Size());
+			Assert.Equal("Orders", found.Get(0));
+			Assert.Equal("orderItems", found.Get(1));
+		}
 	}
 }
