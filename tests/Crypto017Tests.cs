@@ -85,6 +85,26 @@ namespace Tests
 			Assert.Equal(CryptoCoreTests.Hex("84983E441C3BD26EBAAE4AA1F95129E5E54670F1"), new Sha1Hasher2().ComputeHash(twoBlocks));
 		}
 
+		// DSA as DsaKeyAdapter signs and verifies with DsaKeyOperations: a key given without its
+		// public part (P, Q, G and X only) signs a SHA-256 digest in the raw r||s form, and the
+		// signature verifies.
+		[Fact]
+		public void DsaKeyOperationsVerifyTheirOwnRawSignatureOfALongerDigest()
+		{
+			DSAParameters parameters;
+			using (DSACryptoServiceProvider provider = new DSACryptoServiceProvider(1024))
+			{
+				parameters = provider.ExportParameters(true);
+			}
+			parameters.Y = null;
+			DsaKeyOperations dsa = new DsaKeyOperations();
+			dsa.ႳႳႼ(parameters);
+			byte[] hash = SHA256.Create().ComputeHash(Encoding.ASCII.GetBytes("abc"));
+			byte[] signature = dsa.ႳႳႥ(hash);
+			Assert.Equal(40, signature.Length);
+			Assert.True(dsa.ႼႨ(hash, signature));
+		}
+
 		// SHA-224, OpenPGP's hash 11, as the signature packet (HandshakeSession2) and the S2K
 		// specifier take it from CryptoHelpers2: 017's Sha224 over its Sha256, each instance fresh;
 		// FIPS 180's one-block and two-block messages.
