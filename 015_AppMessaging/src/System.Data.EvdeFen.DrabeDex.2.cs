@@ -518,7 +518,7 @@ namespace App.Messaging
                 else if (current != '0')
                 {
                     allZero = false;
-                    if (current == '.' || current == 'e' || current == 'E')
+                    if ((current == '.' || current == 'e' || current == 'E') && position > 0 && buffer.wG(position - 1) == '0')
                     {
                         // Steps back one place so the zero just before "." or "e" is kept.
                         position--;
