@@ -42,8 +42,8 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// Copies the source to the destination through a 4096-byte buffer. The source is not
-		/// deleted, and the upload completes when the output stream is disposed.
+		/// Copies the source to the destination through a 4096-byte buffer, then deletes the
+		/// source; the upload completes when the output stream is disposed.
 		/// </summary>
 		public void Move(string source, string destination)
 		{
@@ -62,6 +62,7 @@ namespace DataAccess
 					}
 				}
 			}
+			Delete(source);
 		}
 
 		public void Delete(string path)
@@ -92,10 +93,12 @@ namespace DataAccess
 		{
 			HttpPath target = ParsePath(path);
 			HttpRequestHandler handler = new HttpRequestHandler(target);
-			HttpWebResponse response = handler.GetResponse();
-			DateTime modified = response.LastModified;
-			modified = modified.ToLocalTime();
-			return TimeConversions.ToUnixMilliseconds(modified.Ticks);
+			using (HttpWebResponse response = handler.GetResponse())
+			{
+				DateTime modified = response.LastModified;
+				modified = modified.ToLocalTime();
+				return TimeConversions.ToUnixMilliseconds(modified.Ticks);
+			}
 		}
 
 		private void EnsureDirectory(HttpPath path)
