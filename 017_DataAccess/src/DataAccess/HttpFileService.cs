@@ -365,6 +365,7 @@ namespace DataAccess
 			{
 				exchange.Request.Method = ResponseParser.DecodeStringFromTable(2, 851953395, 'ù');
 				GetResponseFromServer();
+				exchange.Response.Close();
 			}
 
 			public void ExecuteMkCol()
@@ -374,6 +375,7 @@ namespace DataAccess
 				// The request is sent with an empty body, so ContentLength is set to 0.
 				exchange.Request.ContentLength = 0L;
 				GetResponseFromServer();
+				exchange.Response.Close();
 			}
 
 			/// <summary>
