@@ -245,7 +245,7 @@ namespace App.Messaging {
 
             /// <summary>
             /// The field keeps the full path. Path-style "/mybucket/f" sets bucket "mybucket",
-            /// while "/f" alone leaves it null.
+            /// and "/mybucket" alone sets it too.
             /// </summary>
             private void SetPath(String path) {
                 isBucketHost = this.DetectBucketFromHost();
@@ -257,6 +257,9 @@ namespace App.Messaging {
                     int i = path.IndexOf('/');
                     if (i > 0) {
                         bucket = path.Substring(0, (i) - (0));
+                    }
+                    else if (i < 0 && path.Length > 0) {
+                        bucket = path;
                     }
                 }
             }

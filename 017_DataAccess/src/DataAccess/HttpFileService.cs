@@ -244,8 +244,8 @@ namespace DataAccess
 
 			/// <summary>
 			/// The server name comes from the host when ParseHost succeeds. Otherwise it is the
-			/// first path segment, after dropping a leading prefix, and server stays null when the
-			/// path has no further slash.
+			/// first path segment, after dropping a leading prefix; a path with no further slash is
+			/// the server name itself.
 			/// </summary>
 			private void SetPath(string value)
 			{
@@ -263,6 +263,10 @@ namespace DataAccess
 				if (index > 0)
 				{
 					server = value.Substring(0, index);
+				}
+				else if (index < 0 && value.Length > 0)
+				{
+					server = value;
 				}
 			}
 
