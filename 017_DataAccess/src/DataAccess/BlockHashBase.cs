@@ -90,7 +90,7 @@ namespace DataAccess
 		{
 			// The random value is bits / 8 bytes long, so a BitLength that is not a multiple of 8
 			// loses its remainder.
-			this.ProcessBlock(new BigNumber(CryptoHelpers.CreateRandomBytes(bits / 8)));
+			this.ProcessBlock(new BigNumber(1, CryptoHelpers.CreateRandomBytes(bits / 8)));
 		}
 
 		public void ProcessBlock(BigNumber value)

@@ -60,7 +60,7 @@ namespace DataAccess
             // The private exponent has as many random bytes as the group size in bits divided by
             // eight, e.g. 2048 bits gives 256 bytes. If no branch matched, keySize stays 0 and no
             // group values are set before the send.
-            this.SendKeyExchange(new BigNumber(CryptoHelpers.CreateRandomBytes(keySize / 8)));
+            this.SendKeyExchange(new BigNumber(1, CryptoHelpers.CreateRandomBytes(keySize / 8)));
         }
 
         public void SendKeyExchange(BigNumber secret)

@@ -441,7 +441,7 @@ namespace DataAccess
 				{
 					ExchangeHash = CryptoHelpers.CreateHash(ReturnValueCommand.DecodeTableEntry(1079448485, 14, 6, 5L));
 				}
-				SendKeyExchange(new BigNumber(CryptoHelpers.CreateRandomBytes(c / 8)));
+				SendKeyExchange(new BigNumber(1, CryptoHelpers.CreateRandomBytes(c / 8)));
 			}
 			catch (CryptographicException ex)
 			{
