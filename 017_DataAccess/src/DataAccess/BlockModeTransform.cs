@@ -209,7 +209,7 @@ namespace DataAccess
 				case PaddingMode.ISO10126:
 					// These paddings all store the pad length in the final byte; e.g. a last byte
 					// of 4 drops four bytes.
-					padding = output [output.Length - 1];
+					padding = output.Length > 0 ? output [output.Length - 1] : 0;
 					break;
 				case PaddingMode.Zeros:
 					while (padding < output.Length && output [output.Length - (1 + padding)] == 0) {

@@ -224,7 +224,7 @@ namespace App.Errors
 						    case PaddingMode.ISO10126:
 							    // The last byte gives the pad length; its contents are not
 							    // checked, and a value beyond the output length throws.
-							    padLength = output[output.Length-1];
+							    padLength = output.Length > 0 ? output[output.Length-1] : 0;
 							    break;
 						    case PaddingMode.Zeros:
 							    // Zeros padding strips every trailing zero byte, so plaintext that
