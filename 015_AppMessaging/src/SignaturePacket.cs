@@ -607,7 +607,7 @@ internal sealed class SignaturePacket : PgpPacket
 
 	private PgpPacket FindSubpacket(int type)
 	{
-		ObjectList list = this.IsNewFormat();
+		ObjectList list = this.GetHashedSubpackets();
 		for (int i = 0; i < list.GetCount(); i++)
 		{
 			PgpPacket subpacket = (PgpPacket)list.Get(i);
@@ -616,7 +616,7 @@ internal sealed class SignaturePacket : PgpPacket
 				return subpacket;
 			}
 		}
-		list = this.GetHashedSubpackets();
+		list = this.IsNewFormat();
 		for (int j = 0; j < list.GetCount(); j++)
 		{
 			PgpPacket subpacket = (PgpPacket)list.Get(j);
