@@ -71,5 +71,49 @@ namespace Tests
 				System.IO.Directory.Delete(folder, true);
 			}
 		}
+
+		[Fact]
+		public void TheFileServiceAScriptOperationAsksForWritesAnHttpFile()
+		{
+			// An http address goes to 017's HTTP file service: what is written reaches the server
+			// as the body of one POST when the stream is closed.
+			System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			string url = "http://127.0.0.1:" + port + "/upload/";
+			System.Net.HttpListener server = new System.Net.HttpListener();
+			server.Prefixes.Add(url);
+			server.Start();
+			try
+			{
+				string method = null;
+				string body = null;
+				System.Threading.Thread answer = new System.Threading.Thread(() =>
+				{
+					System.Net.HttpListenerContext context = server.GetContext();
+					method = context.Request.HttpMethod;
+					body = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
+					context.Response.Close();
+				});
+				answer.IsBackground = true;
+				answer.Start();
+				PooledConnection connection = new PooledConnection(null);
+				CallFacade call = (CallFacade)new RequestContext2(connection, connection.GetDataAccess()).CreateRequest(null, new RowBatch());
+				MelmeTro.MIRORELFileService files = (MelmeTro.MIRORELFileService)((MelmeTro.MIRORELContext)call).GetService("file");
+				using (System.IO.Stream stream = files.OpenWrite(url + "file.txt", "", false))
+				{
+					byte[] data = System.Text.Encoding.ASCII.GetBytes("hello");
+					stream.Write(data, 0, data.Length);
+				}
+				Assert.True(answer.Join(10000));
+				Assert.Equal("POST", method);
+				Assert.Equal("hello", body);
+			}
+			finally
+			{
+				server.Close();
+			}
+		}
 	}
 }
