@@ -77,14 +77,8 @@ namespace Tests
 		{
 			// An http address goes to 017's HTTP file service: what is written reaches the server
 			// as the body of one POST when the stream is closed.
-			System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			string url = "http://127.0.0.1:" + port + "/upload/";
-			System.Net.HttpListener server = new System.Net.HttpListener();
-			server.Prefixes.Add(url);
-			server.Start();
+			string url;
+			System.Net.HttpListener server = StartServer("upload", out url);
 			try
 			{
 				string method = null;
@@ -114,6 +108,64 @@ namespace Tests
 			{
 				server.Close();
 			}
+		}
+
+		[Fact]
+		public void TheStorageFileServiceMovesAFileByCopyingAndDeletingIt()
+		{
+			// 017's storage file service (HttpFileService2) reads the source, uploads it to the
+			// destination and then deletes the source.
+			string url;
+			System.Net.HttpListener server = StartServer("bucket", out url);
+			try
+			{
+				System.Collections.Generic.List<string> requests = new System.Collections.Generic.List<string>();
+				System.Threading.Thread answer = new System.Threading.Thread(() =>
+				{
+					while (true)
+					{
+						System.Net.HttpListenerContext context = server.GetContext();
+						string body = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
+						lock (requests)
+						{
+							requests.Add(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + body);
+						}
+						if (context.Request.HttpMethod == "GET")
+						{
+							byte[] data = System.Text.Encoding.ASCII.GetBytes("hello");
+							context.Response.OutputStream.Write(data, 0, data.Length);
+						}
+						context.Response.Close();
+					}
+				});
+				answer.IsBackground = true;
+				answer.Start();
+				// The query's first name keeps its '?', so the keys come after another pair.
+				string keys = "?Region=1&SecretKey=secret&AccessKey=access";
+				new DataAccess.HttpFileService2().Move(url + "a.txt" + keys, url + "b.txt" + keys);
+				lock (requests)
+				{
+					Assert.Equal(new[] { "GET /bucket/a.txt ", "POST /bucket/b.txt hello", "DELETE /bucket/a.txt " }, requests.ToArray());
+				}
+			}
+			finally
+			{
+				server.Close();
+			}
+		}
+
+		/// <summary>A listener on a free loopback port for the addresses below the folder.</summary>
+		private static System.Net.HttpListener StartServer(string folder, out string url)
+		{
+			System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			url = "http://127.0.0.1:" + port + "/" + folder + "/";
+			System.Net.HttpListener server = new System.Net.HttpListener();
+			server.Prefixes.Add(url);
+			server.Start();
+			return server;
 		}
 	}
 }
