@@ -50,12 +50,11 @@ namespace DataAccess
             }
 
             // Walks the join chain one table at a time; each joined table is visited fully,
-            // including its own nested queries.
-            while (table.HasJoin())
+            // including its own nested queries and the rest of the chain.
+            if (table.HasJoin())
             {
                 SqlJoin join = table.GetJoin();
                 Visit(join.GetTable());
-                table = join.GetTable();
             }
         }
 
