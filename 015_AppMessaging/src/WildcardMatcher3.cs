@@ -60,7 +60,7 @@ namespace App.Messaging
 					while(true) {
 						if(pattern[patternIndex]==']' || pattern.Length==patternIndex) return false;
 						if(pattern[patternIndex]==value[valueIndex]) break;
-						if(pattern[patternIndex+1]=='-') {
+						if(pattern[patternIndex+1]=='-' && (pattern.Length<=patternIndex+2 || pattern[patternIndex+2]!=']')) {
 							if(pattern.Length<=patternIndex+2) return false;
 							char rangeEnd = pattern[patternIndex+2];
 							// A range matches in either direction, so "[z-a]" matches the same
