@@ -85,7 +85,7 @@ namespace App.Messaging
                             break;
                         }
 
-                        if (nIdx1 + 1 < wildCardPtn.Length && wildCardPtn[nIdx1 + 1] == '-')
+                        if (nIdx1 + 1 < wildCardPtn.Length && wildCardPtn[nIdx1 + 1] == '-' && (wildCardPtn.Length <= nIdx1 + 2 || wildCardPtn[nIdx1 + 2] != WildcardMatcher.ClassClose))
                         {
                             if (wildCardPtn.Length <= nIdx1 + 2)
                             {
