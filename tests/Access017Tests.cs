@@ -43,6 +43,9 @@ namespace Tests
 			// A flag check takes one bit at a time: a combined mask is refused.
 			Assert.True(shop.Authorized("admin", 4));
 			Assert.False(shop.Authorized("admin", 5));
+			// Bit 16 is the show privilege it grants, not select.
+			Assert.True(shop.Authorized("admin", 16));
+			Assert.False(shop.Authorized("reader", 16));
 		}
 	}
 }
