@@ -20,6 +20,12 @@ namespace Tests
 			Assert.Equal( "COM_STMT_EXECUTE", MySqlCommandPacket.GetCommandName( command.GetCommand() ) );
 			Assert.Equal( 0x01020304L, command.GetNArg1() );
 			Assert.Equal( new byte[] { 0, 1, 0, 0, 0 }, command.GetRaw() );
+			// Its parameters: a DATETIME sent without fraction (length 7) leaves the reader at the next one.
+			Remote.Common.BytesReader values = new Remote.Common.BytesReader( new byte[] { 7, 0xE8, 0x07, 5, 17, 10, 30, 15, 42, 0, 0, 0 } );
+			MySqlDateTime when = (MySqlDateTime)MySqlValueConverter.ReadFieldValue( 12, values, Encoding.ASCII );
+			Assert.Equal( 2024, when.GetYear() );
+			Assert.Equal( 15, when.GetSecond() );
+			Assert.Equal( 42, MySqlValueConverter.ReadFieldValue( 3, values, Encoding.ASCII ) );
 
 			MySqlCharset sjis = MySqlCharset.FindCharset( 13 );
 			Assert.Equal( "sjis", sjis.GetCharsetName() );
