@@ -234,11 +234,14 @@ namespace DataAccess
 				do
 				{
 					base.State = 3;
+					record.Name = savedName as string;
+					targetName = BuildTargetName();
+					record.Name = targetName;
 					bool[] skip = new bool[1];
 					string previousName = record.Name;
 					this.NotifyBeginFile(record.Length, skip);
-					// A listener may rename the entry during NotifyBeginFile; only then is the
-					// target name rebuilt, so a case-only change keeps the old name.
+					// A listener may rename the entry during NotifyBeginFile; the target name is
+					// then rebuilt again, but a case-only change keeps the old name.
 					if (!StringDecoder.EqualsIgnoreCase(record.Name, previousName))
 					{
 						targetName = BuildTargetName();
