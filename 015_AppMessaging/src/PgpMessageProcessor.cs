@@ -1467,6 +1467,7 @@ namespace App.Messaging
 					key.SetPassphraseProvider(this);
 					key.AddRevocationSignature(sessionKeyPacket);
 					sessionKey.p(sessionKeyPacket.GetSessionKey(), sessionKeyPacket.GetSessionKeyLength());
+					algorithm = sessionKeyPacket.GetSymmetricAlgorithm();
 				}
 			}
 			if (sessionKey.w() <= 0)
@@ -2118,6 +2119,7 @@ namespace App.Messaging
 					key.SetPassphraseProvider(this);
 					key.AddRevocationSignature(sessionKeyPacket);
 					sessionKey.p(sessionKeyPacket.GetSessionKey(), sessionKeyPacket.GetSessionKeyLength());
+					algorithm = sessionKeyPacket.GetSymmetricAlgorithm();
 				}
 			}
 			if (sessionKey.w() <= 0)

@@ -206,7 +206,7 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// When ReadCloneText is empty, one EncryptedPayload record is used. Otherwise the key
+		/// When ReadCloneText gives a value, one EncryptedPayload record is used. Otherwise the key
 		/// length in bytes (the count divided by 8) leads keyBuffer, and each session with an
 		/// active context or a dispatch gets a record. If no session gets one, it fails with 123.
 		/// </summary>
