@@ -1748,7 +1748,7 @@ namespace App.Messaging {
                         return data;
                     }
                     int flags = header[offset++];
-                    if ((flags & 208) != 0) {
+                    if ((flags & 224) != 0) {
                         throw new MailException(102, "The GZIP header is invalid.");
                     }
                     offset += 4;

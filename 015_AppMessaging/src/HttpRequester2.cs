@@ -2830,7 +2830,7 @@ namespace App.Messaging
 					if (pos + 7 > header.Length) return -1;
                     int flags = header[pos++];
 					// Verify the header does not specify any reserved fields
-					if ((flags & 0xD0) != 0) {
+					if ((flags & 0xE0) != 0) {
 						throw new CodedException(102, "The GZIP header is invalid.");
                     }
 					// Skip over MTIME, XFL, and OS fields

@@ -55,8 +55,8 @@ namespace DataAccess
                 }
 
                 int flags = header[pos++];
-                // Any flag bit in 208 causes the whole stream to be rejected.
-                if ((flags & 208) != 0)
+                // Any reserved flag bit (5, 6 or 7, mask 224) causes the whole stream to be rejected.
+                if ((flags & 224) != 0)
                 {
                     throw new ProtocolException(102, StringResolver.DecodeString(6L, null, 994091245, 4));
                 }
