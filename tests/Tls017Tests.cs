@@ -32,6 +32,15 @@ namespace Tests
 			Assert.NotNull(cache.Find(new byte[] { 5 }));
 		}
 
+		// The TLS client dumps its keys and each AEAD record's nonce and data as it sends them; with
+		// logging off (as a new session is) the dump writes nothing and the send goes on.
+		[Fact]
+		public void AHexDumpWithLoggingOffWritesNothingAndDoesNotThrow()
+		{
+			ChannelSession4 session = new ChannelSession4(false, 0);
+			session.LogHexDump("nonce", new byte[] { 1, 2, 3 });
+		}
+
 		// The MySQL gateway's TLS read side (MySqlSession over SecureStreamWrapper): what the TLS
 		// handler decrypts is cut into whole MySQL packets (3-byte little-endian length, sequence
 		// id, body), handed on with their header; a packet still arriving waits, and the bytes
