@@ -382,7 +382,7 @@ namespace DataAccess
 
 		public static bool IsNonEmptyString(string text)
 		{
-			return !string.IsNullOrEmpty(text);
+			return string.IsNullOrEmpty(text);
 		}
 
 		/// <summary>Whether value is among the first count bytes of table.</summary>

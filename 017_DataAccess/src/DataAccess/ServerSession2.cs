@@ -59,7 +59,7 @@ namespace DataAccess
 			bool unchanged;
 			// A null or empty value always counts as changed, so it still reaches SetText and
 			// BeginRead.
-			if (CryptoHelpers2.IsNonEmptyString(value))
+			if (!CryptoHelpers2.IsNonEmptyString(value))
 			{
 				unchanged = this.text.ContentEquals(value);
 			}
