@@ -21,5 +21,26 @@ namespace Tests
 			Assert.Equal("Orders", select.GetColumns().Get(0).GetTable().GetName());
 			Assert.Equal("Orders", select.GetColumns().Get(1).GetTable().GetName());
 		}
+
+		// MinimizeCriteria drops a filter that is always true: an OR one of whose sides reduces to
+		// true (here the inner OR with 1 = 1) is itself always true, so no WHERE is left.
+		[Fact]
+		public void MinimizeCriteriaDropsAnOrWhoseSideIsAlwaysTrue()
+		{
+			SqlParser parser = SqlParser.Parse("SELECT * FROM Orders WHERE (Name = 'a' OR 1 = 1) OR Id = 5");
+			parser.Normalize(NormalizationOption.BuildNormalizationOption(new[] { "MinimizeCriteria" }), null);
+			Assert.Equal("SELECT * FROM [Orders]", SqlBuilder.CreateBuilder().Build(parser.GetStatement()));
+		}
+
+		// PredictTrue wraps a bare NOT operand as "operand IS TRUE" inside the NOT, so the
+		// condition still means "not true".
+		[Fact]
+		public void PredictTrueKeepsTheMeaningOfNotOverABareOperand()
+		{
+			SqlParser parser = SqlParser.Parse("SELECT * FROM Orders");
+			((SqlSelectStatement)parser.GetStatement()).SetCriteria(new SqlConditionNot(new SqlGeneralColumn("Active")));
+			parser.Normalize(NormalizationOption.BuildNormalizationOption(new[] { "PredictTrue" }), null);
+			Assert.Equal("SELECT * FROM [Orders] WHERE NOT ([Active] IS TRUE)", SqlBuilder.CreateBuilder().Build(parser.GetStatement()));
+		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using App.Messaging;
 
@@ -47,9 +48,11 @@ namespace DataAccess
 				string name = entity.ToText();
 				if (name.StartsWith(ReturnValueCommand.DecodeTableEntry(1079453610, 28, 8, 2L), StringComparison.Ordinal))
 				{
-					// The entity text after its first character is parsed as a decimal number, so
-					// a non-numeric remainder makes int.Parse throw FormatException.
-					int codePoint = int.Parse(StringDecoder.SubstringFrom(name, 1));
+					// The entity text after its first character is parsed as a decimal number, or as
+					// a hexadecimal number when it starts with 'x'; another non-numeric remainder
+					// makes int.Parse throw FormatException.
+					string digits = StringDecoder.SubstringFrom(name, 1);
+					int codePoint = digits.StartsWith("x", StringComparison.OrdinalIgnoreCase) ? int.Parse(digits.Substring(1), NumberStyles.HexNumber) : int.Parse(digits);
 					output.Append(ToText(codePoint));
 				}
 				else if (StringDecoder.EqualsIgnoreCase(name, StringResolver.DecodeString(6L, null, 994162526, 5)))
@@ -175,12 +178,18 @@ namespace DataAccess
 		{
 			byte[] chunk = new byte[2048];
 			int count;
-			// This loop stops when Read returns 0 or less, unlike the -1 test above; each chunk is
-			// converted and written independently.
+			// This loop stops when Read returns 0 or less, unlike the -1 test above; the whole input
+			// is collected before converting, so a multi-byte character is never split across chunks.
+			ByteBuffer7 data = new ByteBuffer7();
 			while ((count = Source.Read(chunk, 0, chunk.Length)) > 0)
 			{
 				ReleaseBuffer();
-				byte[] converted = (byte[])ByteBuffer7.ConvertEncoding<Encoding, Encoding>(PacketCipher.GetEncoding(980, 930), StringDecoder.GetHeaderSeparator(), chunk, 0, count, 580, 594);
+				data.InsertBytes(chunk, 0, count);
+			}
+			byte[] all = data.ToArray();
+			if (all.Length > 0)
+			{
+				byte[] converted = (byte[])ByteBuffer7.ConvertEncoding<Encoding, Encoding>(PacketCipher.GetEncoding(980, 930), StringDecoder.GetHeaderSeparator(), all, 0, all.Length, 580, 594);
 				Target.Write(converted, 0, converted.Length);
 			}
 		}

@@ -42,8 +42,8 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// Copies the source to the destination through a 4096-byte buffer. The source is not
-		/// deleted, and the upload completes when the output stream is disposed.
+		/// Copies the source to the destination through a 4096-byte buffer, then deletes the
+		/// source; the upload completes when the output stream is disposed.
 		/// </summary>
 		public void Move(string source, string destination)
 		{
@@ -62,6 +62,7 @@ namespace DataAccess
 					}
 				}
 			}
+			Delete(source);
 		}
 
 		public void Delete(string path)
@@ -92,10 +93,12 @@ namespace DataAccess
 		{
 			HttpPath target = ParsePath(path);
 			HttpRequestHandler handler = new HttpRequestHandler(target);
-			HttpWebResponse response = handler.GetResponse();
-			DateTime modified = response.LastModified;
-			modified = modified.ToLocalTime();
-			return TimeConversions.ToUnixMilliseconds(modified.Ticks);
+			using (HttpWebResponse response = handler.GetResponse())
+			{
+				DateTime modified = response.LastModified;
+				modified = modified.ToLocalTime();
+				return TimeConversions.ToUnixMilliseconds(modified.Ticks);
+			}
 		}
 
 		private void EnsureDirectory(HttpPath path)
@@ -241,8 +244,8 @@ namespace DataAccess
 
 			/// <summary>
 			/// The server name comes from the host when ParseHost succeeds. Otherwise it is the
-			/// first path segment, after dropping a leading prefix, and server stays null when the
-			/// path has no further slash.
+			/// first path segment, after dropping a leading prefix; a path with no further slash is
+			/// the server name itself.
 			/// </summary>
 			private void SetPath(string value)
 			{
@@ -260,6 +263,10 @@ namespace DataAccess
 				if (index > 0)
 				{
 					server = value.Substring(0, index);
+				}
+				else if (index < 0 && value.Length > 0)
+				{
+					server = value;
 				}
 			}
 
@@ -362,6 +369,7 @@ namespace DataAccess
 			{
 				exchange.Request.Method = ResponseParser.DecodeStringFromTable(2, 851953395, 'ù');
 				GetResponseFromServer();
+				exchange.Response.Close();
 			}
 
 			public void ExecuteMkCol()
@@ -371,6 +379,7 @@ namespace DataAccess
 				// The request is sent with an empty body, so ContentLength is set to 0.
 				exchange.Request.ContentLength = 0L;
 				GetResponseFromServer();
+				exchange.Response.Close();
 			}
 
 			/// <summary>
