@@ -42,7 +42,7 @@ namespace DataAccess
 
 		internal static int MeasureCapture<T0>(T0 capture, char key1, int key2) where T0 : class
 		{
-			return ((System.Text.RegularExpressions.Capture)(object)capture).Index;
+			return ((System.Text.RegularExpressions.Capture)(object)capture).Length;
 		}
 	}
 }

@@ -4,7 +4,7 @@ namespace EvdeFen.Sql
 	{
 		internal static int Ⴐ<T0>(T0 capture, int key1, char key2) where T0 : class
 		{
-			return ((System.Text.RegularExpressions.Capture)(object)capture).Length;
+			return ((System.Text.RegularExpressions.Capture)(object)capture).Index;
 		}
 	}
 }
