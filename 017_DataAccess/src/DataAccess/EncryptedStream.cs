@@ -127,9 +127,9 @@ namespace DataAccess
 				int num = this.prefix.ႠႭ() + this.blockSize + 2;
 				buf.ႤႥႷ(this.prefix);
 				buf.ႠႤ(this.Transform.TransformFinalBlock(this.Reset(), num, this.GetOsMajorVersion() - num));
-				// The hash takes everything except the last 22 bytes; the 0xD3 0x14 marker is
-				// hashed by IsMarked before the SHA-1 digest is compared.
-				CryptoHelpers2.HashBytesInto(this.checksum, buf.ႠႰ(), buf.ႠႭ() - 22);
+				// The hash takes everything except the last 22 bytes and stays open; the 0xD3 0x14
+				// marker is hashed by IsMarked, which closes it before the SHA-1 digest is compared.
+				CryptoHelpers2.ComputeHashChunk(this.checksum, buf.ႠႰ(), buf.ႠႭ() - 22);
 				// The final 22 bytes (2-byte MDC header plus 20-byte digest) are moved aside for
 				// IsMarked and dropped from the payload.
 				this.SpareBuffer.ႠႳ(buf.ႤႤႨ(buf.ႠႭ() - 22), 22);
