@@ -578,7 +578,6 @@ namespace DataAccess {
                     state.Writer.AdvanceCursor();
                 }
                 state.Writer.PushState(1);
-                state.Writer.SetCurrentValue(3);
                 break;
             case 3:
                 state.Writer.UnwindStates();
