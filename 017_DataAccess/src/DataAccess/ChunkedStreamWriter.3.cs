@@ -105,8 +105,8 @@ namespace DataAccess
 					Position = 0L;
 				}
 				// A body is streamed in chunked mode, when a pending source stream is attached, or
-				// when buffered data or a file path is present; otherwise only the disabled flag can raise progress.
-				f = IsOpen3 || base.Next != null || buffer.Length != 0 || (FilePath != null && execmodel.ExistsExecutor.Ⴈ<string>(FilePath, 'ǯ', 'Ǜ') > 0);
+				// when a length was announced; otherwise only the disabled flag can raise progress.
+				f = IsOpen3 || base.Next != null || g > 0L;
 				if (f)
 				{
 					if (execmodel.ExistsExecutor.Ⴈ<string>(Command, 'K', '\u007F') == 0 || isDisabled)
