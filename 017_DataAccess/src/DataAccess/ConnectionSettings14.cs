@@ -44,17 +44,9 @@ namespace DataAccess {
         {
             entry = new FileChecker.FileEntry();
 
-            object buffer = new ByteBuffer7();
-
-            // The owner is created locally just above, so this cast never yields null.
-            entry.Owner = buffer as ByteBuffer7;
+            entry.Owner = CreateBuffer(path);
 
             entry.Path = name;
-
-            // The encoding is set before the first AppendText so the path text is stored with it.
-            entry.Owner.SetEncoding(DaemonDataSourceFactory.ResolveName('v', 8, 1485140399, typeof(DaemonDataSourceProvider)));
-
-            entry.Owner.AppendText(path);
 
             providerType = strProvider;
         }
@@ -156,6 +148,7 @@ namespace DataAccess {
 
         private static ByteBuffer7 CreateBuffer(String text) {
             ByteBuffer7 buffer = new ByteBuffer7();
+            // The encoding is set before the first AppendText so the text is stored with it.
             buffer.SetEncoding(DaemonDataSourceFactory.ResolveName('v', 8, 1485140399, typeof(DaemonDataSourceProvider)));
             buffer.AppendText(text);
             return buffer;
