@@ -184,12 +184,7 @@ namespace DataAccess
                 GcmEngine.ComputeTag(this.Workspace, tag);
                 // All bytes are compared before it throws on any difference, so no plaintext is
                 // returned from a segment whose tag fails.
-                int diff = 0;
-                for (int i = 0; i < this.expectedTag.Ⴅ.Length; i++)
-                {
-                    diff |= tag[i] ^ this.expectedTag.Ⴅ[i];
-                }
-                if (diff != 0)
+                if (!NCryptKeyStore.MacMatchesAt(this.expectedTag.Ⴅ, tag, 0))
                 {
                     throw new ProtocolException(2001, MelmeTro.core.MIMEPart.Ⴃ(null, 6, 'ÿ', 278921224));
                 }

@@ -203,11 +203,7 @@ namespace DataAccess {
                 GcmEngine2.WriteTag(Engine, tag);
                 // Every byte of the computed tag is compared with the expected one before any
                 // mismatch throws, so the caller never receives the output of tampered input.
-                int diff = 0;
-                for (int i = 0; i < parameters.Tag.Length; i++) {
-                    diff |= tag[i] ^ parameters.Tag[i];
-                }
-                if (diff != 0) {
+                if (!NCryptKeyStore.MacMatchesAt(parameters.Tag, tag, 0)) {
                     throw new AppException(2001, message);
                 }
                 return output;

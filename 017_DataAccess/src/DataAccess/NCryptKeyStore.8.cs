@@ -61,7 +61,7 @@ namespace DataAccess
 		}
 
 		//Compare the expected code with the stored one in time independent of their contents
-		private static bool MacMatchesAt(byte[] expected, byte[] buffer, int offset)
+		internal static bool MacMatchesAt(byte[] expected, byte[] buffer, int offset)
 		{
 			// A negative offset or a buffer too short for the expected code counts as a mismatch
 			// instead of reading out of range.
