@@ -127,7 +127,7 @@ namespace DataAccess
                     // Replacement underscores count toward the length, but the limit is only
                     // tested after a kept character. A run of rejected characters can therefore
                     // push the result past maxLength.
-                    if (byteBuffer.Length >= this.maxLength.Value)
+                    if (this.maxLength.Value >= 0 && byteBuffer.Length >= this.maxLength.Value)
                     {
                         break;
                     }
