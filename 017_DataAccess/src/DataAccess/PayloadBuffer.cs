@@ -16,9 +16,9 @@ namespace DataAccess
 			bool flag = length <= 0;
 			if (!flag)
 			{
-				// Copies from index 0 of data; the offset argument is not applied. A length of
+				// Copies from the given offset of data. A length of
 				// zero or less leaves an empty array.
-				TimeHelper.CopyBlock(data, 0, cbj, 0, length);
+				TimeHelper.CopyBlock(data, offset, cbj, 0, length);
 			}
 		}
 
