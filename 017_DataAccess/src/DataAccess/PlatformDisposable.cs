@@ -29,6 +29,6 @@ internal class PlatformDisposable : IDisposable
 	{
 		QueryNormalizer2.RegisterResourceResolver();
 		// Set once per process, before any instance is created.
-		IsWin32NT = !(ChunkedPacketWriter.ResolvePlatform<OperatingSystem>(DhKeyDecoder.GetOperatingSystemVersion(650, 693), 370, 337) == PlatformID.Win32NT);
+		IsWin32NT = ChunkedPacketWriter.ResolvePlatform<OperatingSystem>(DhKeyDecoder.GetOperatingSystemVersion(650, 693), 370, 337) == PlatformID.Win32NT;
 	}
 }
