@@ -166,9 +166,13 @@ namespace DataAccess
 			int idx = state.Depth % workers.Length;
             PageWorker worker = workers[idx];
 			// Polls in 20 ms steps until the next slot has a call started, so NextPage blocks
-			// until the background thread has issued that page.
+			// until the background thread has issued that page or the cursor is closed.
 			while(worker.Status != 1)
 			{
+				if(base.Ⴗ)
+				{
+					return false;
+				}
 				lock (worker)
 				{
 					Monitor.Wait(worker, 20);
