@@ -111,7 +111,10 @@ namespace DataAccess
                 values.SetAttr("Out", "true");
 
             if (pInfo.GetParamType() == 2)
+            {
                 values.SetAttr("In", "true");
+                values.SetAttr("Out", "true");
+            }
             #endregion
 
             #region DataType
