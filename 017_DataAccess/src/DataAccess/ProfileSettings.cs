@@ -73,9 +73,9 @@ namespace DataAccess {
 			Flags = buffer.ReadInt32();
 			if (version >= 4) {
 				Mode = buffer.ReadByte();
-				// From version 4 on, the directory state comes from bit 2 of the type byte. Below
+				// From version 4 on, the directory state comes from a type byte equal to 2. Below
 				// version 4 it comes from Size instead.
-				IsFlagged = (Mode & 2) == 2;
+				IsFlagged = Mode == 2;
 			}
 			if ((Flags & 1) == 1) {
 				Offset = buffer.ReadInt64();
