@@ -91,8 +91,12 @@ namespace DataAccess
                     // Keeps the text between the first character and the last double quote. The
                     // PathName value is expected to begin with a quoted executable path, so a path
                     // of the form "C:\dir\svc.exe" -run becomes C:\dir\svc.exe. If there is no
-                    // quote, the last-quote index is -1 and the length passed is -2.
-                    name = QueryFormatter.ExtractSegment<string>(name, 1, MelmeTro.Formatters.lessthan.FindLastCharIndex<string>(name, '"', 926, 925) - 1, 313, 256);
+                    // such quote, the path is kept as it is.
+                    int quoteIndex = MelmeTro.Formatters.lessthan.FindLastCharIndex<string>(name, '"', 926, 925);
+                    if (quoteIndex > 0)
+                    {
+                        name = QueryFormatter.ExtractSegment<string>(name, 1, quoteIndex - 1, 313, 256);
+                    }
                     // If config is empty, the default config file name (formatted with config) is
                     // used in the executable's directory. Otherwise config itself is appended to
                     // that directory.
