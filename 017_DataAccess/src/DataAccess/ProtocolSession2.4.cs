@@ -450,10 +450,10 @@ namespace DataAccess
 				{
 					// RawData holds the proxy's first reply line; byte 9 is the first digit of the
 					// status code after the protocol version and space. A digit 50 ('2') brings
-					// the tunnel up; 52 ('4') raises an error carrying the reply text.
+					// the tunnel up; any other digit raises an error carrying the reply text.
 					if (RawData[9] == 50)
 						this.EnsureConnected();
-					else if (RawData[9] == 52)
+					else
 						throw new AppException(118, ConditionNormalizer2.ConcatOrReplace<string, string, string>(nsoftware.IPWorks.ECertMgr.DecodeString(12, 0, 675233519), StringDecoder.BytesToText(RawData, base.SourcePath), TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.CALL_TYPE), 8, 1094158630), 'ͅ', 815));
 				}
 				catch (Exception)
