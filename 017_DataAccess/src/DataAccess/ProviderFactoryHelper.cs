@@ -145,6 +145,14 @@ namespace DataAccess
                     break;
                 }
             }
+            while (firstIndex < firstLength && TDS_ENVCHANGE.ClassifyCharacter(SqlMergeUpdateSpec.GetCharAt<string>(first, firstIndex, 'ď', 353), 779, '̚'))
+            {
+                firstIndex++;
+            }
+            while (secondIndex < secondLength && TDS_ENVCHANGE.ClassifyCharacter(SqlMergeUpdateSpec.GetCharAt<string>(second, secondIndex, 'Ǌ', 420), 370, 'ţ'))
+            {
+                secondIndex++;
+            }
             // An early break leaves at least one index short of its length, so a partial match
             // counts as no match; two strings made only of skipped characters match each other.
             return firstIndex == firstLength && secondIndex == secondLength;
