@@ -276,6 +276,7 @@ namespace DataAccess {
 				opened = true;
 			}
 			try {
+				this.PendingError = null;
 				this.ChangeState(1);
 				this.ExecuteScript(command);
 			} finally {
