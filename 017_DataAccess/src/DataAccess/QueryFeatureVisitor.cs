@@ -62,9 +62,11 @@ namespace DataAccess
         {
             if (stmt is SqlQueryStatement)
             {
-                // Overwritten by every statement visited, so the last query statement seen decides
-                // the DISTINCT flag.
-                m_isDistinct = ((SqlQueryStatement)stmt).IsDistinct();
+                // Any query statement visited that is DISTINCT sets the DISTINCT flag.
+                if (((SqlQueryStatement)stmt).IsDistinct())
+                {
+                    m_isDistinct = true;
+                }
             }
         }
 
