@@ -126,7 +126,7 @@ namespace DataAccess {
             clauses.Criteria = (SqlConditionNode) QueryRewriter.RewriteExpression(clauses.Criteria, null, outerRewriter);
             clauses.Criteria = (SqlConditionNode) QueryRewriter.CombineConditions(clauses.Criteria, QueryRewriter.RewriteExpression(subquery.GetCriteria(), null, innerRewriter));
             clauses.HavingClause = (SqlConditionNode) QueryRewriter.RewriteExpression(clauses.HavingClause, null, outerRewriter);
-            clauses.HavingClause = (SqlConditionNode) QueryRewriter.CombineConditions(clauses.HavingClause, ((SqlSelectStatement) subquery).GetHavingClause());
+            clauses.HavingClause = (SqlConditionNode) QueryRewriter.CombineConditions(clauses.HavingClause, QueryRewriter.RewriteExpression(((SqlSelectStatement) subquery).GetHavingClause(), null, innerRewriter));
 
             for (int i = 0; i < clauses.OrderBy.Size(); i++) {
                 SqlOrderSpec spec = clauses.OrderBy.Get(i);
