@@ -186,10 +186,10 @@ namespace DataAccess{
 			if (tableHeirarchy.Size() > 0) {
 				// build up joins again
 				
-				thatNode = (SqlTable) tableHeirarchy.Get(0);
+				thatNode = (SqlTable) tableHeirarchy.Get(tableHeirarchy.Size() - 1);
 				
 				for (int count = tableHeirarchy.Size() - 1; count >= 1; count--) {
-					SqlTable subHeirarchy = (SqlTable) tableHeirarchy.Get(count);
+					SqlTable subHeirarchy = (SqlTable) thatNode;
 					SqlTable subSubHeirarchy = (SqlTable) tableHeirarchy.Get(count - 1);
 					
 					Object tmp = ((SqlTable) subSubHeirarchy).GetJoin();
@@ -227,7 +227,7 @@ namespace DataAccess{
 			
 			// For an AND or OR node, each side that is not general is split recursively. A side
 			// that is already general keeps its node in its own slot.
-			if (node is SqlCondition) {
+			if (node is SqlCondition && ((SqlCondition) node).GetLogicOp() != SqlLogicalOperator.Or) {
 				SqlCondition condition = (SqlCondition) subsetCondition[0];
 				
 				SqlExpression condLeft = (SqlConditionNode) ((SqlCondition) condition).GetLeft();
@@ -269,16 +269,16 @@ namespace DataAccess{
 					}
 					criteriaNode = subCriteria[0];
 				}
-			} else if (node is SqlCriteria) {
-				SqlCriteria sqlCriteria = (SqlCriteria) node;
+			} else if (node is SqlCriteria || node is SqlCondition) {
+				SqlConditionNode sqlCriteria = (SqlConditionNode) node;
 				
-				if (!QueryRewriter.HasOnlyGeneralColumns((SqlCriteria) sqlCriteria)) {
+				if (!QueryRewriter.HasOnlyGeneralColumns((SqlConditionNode) sqlCriteria)) {
 					subnode = null;
 					
 					if (criteriaNode == null) {
-						criteriaNode = (SqlCriteria) sqlCriteria;
+						criteriaNode = sqlCriteria;
 					} else {
-						criteriaNode = new SqlCondition((SqlConditionNode) subNode, SqlLogicalOperator.And, (SqlCriteria) sqlCriteria);
+						criteriaNode = new SqlCondition((SqlConditionNode) subNode, SqlLogicalOperator.And, sqlCriteria);
 					}
 				}
 			}
