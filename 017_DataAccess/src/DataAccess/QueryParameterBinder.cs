@@ -76,7 +76,7 @@ namespace DataAccess {
                         value = null;
                         // A column without a value expression or with a NULL value gets a null
                         // parameter value.
-                        if (val.GetValueType() != SqlValueType.NULL) {
+                        if (val != null && val.GetValueType() != SqlValueType.NULL) {
                             value = val.GetOriginalValue();
                         }
 
