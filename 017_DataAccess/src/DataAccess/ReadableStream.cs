@@ -81,7 +81,7 @@ namespace DataAccess
 
             int value = this.ReadNext();
             if (value == -1)
-                return -1;
+                return 0;
 
             buffer[offset] = (byte)value;
             int read = 1;
