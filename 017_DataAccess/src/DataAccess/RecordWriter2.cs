@@ -559,7 +559,7 @@ namespace DataAccess
 				// becomes the directory length written at the end.
 				num += 46 + array2.Length + num3 + array3.Length + array4.Length;
 			}
-			if (this.state.Initialized)
+			if (this.state.Initialized || this.payloadLength > Limits.MaxOffset)
 			{
 				this.WriteOffsets(this.entries.Size(), num);
 			}
