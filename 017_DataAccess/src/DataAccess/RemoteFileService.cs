@@ -44,12 +44,16 @@ namespace DataAccess
 				// '+' appends rather than writing from the start.
 				fileMode = FileMode.Append;
 			}
-			// The 'f' flag creates the parent directory before opening. CreateDir throws when
-			// Mkdirs returns false, which may include a parent that already exists.
+			// The 'f' flag creates the parent directory before opening. A parent that already
+			// exists is accepted, and a failed Mkdirs throws.
 			if (Sha256Variant.IndexOfChar<string>(mode, 'f', 432, 454) >= 0)
 			{
 				string parent = new JavaFile(ToLocalPath(virtualFileName)).GetParent() as string;
-				CreateDir(parent);
+				JavaFile parentDirectory = new JavaFile(parent);
+				if (!parentDirectory.IsDirectory() && !parentDirectory.Mkdirs())
+				{
+					throw new MIRORELException(ReturnValueCommand.DecodeTableEntry(1079494390, 3, 1, 7L), DaemonDataSourceFactory.ResolveName('\u0011', 0, 1485127607, typeof(MultiPartExpression)));
+				}
 			}
 
 			Stream stream = EvdeFen.Functions.EXPR.OpenFile<string>(ToLocalPath(virtualFileName), fileMode, access, share, 417, 475) as Stream;
