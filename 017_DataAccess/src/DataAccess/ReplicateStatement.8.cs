@@ -108,6 +108,8 @@ namespace DataAccess
                             // later tables can still overwrite KeyColumn.
                             String[] timeCheckColumns = App.Messaging.ProviderHelper.GetReplicationCheckColumns((IDataConnection) Owner._dataConnection, table, Logger);
                             ColumnCollection columns = GetColumns2(table);
+                            if (columns == null)
+                                continue;
                             foreach (String timeCheckColumn in timeCheckColumns)
                             {
                                 if (columns.Exists(timeCheckColumn))
@@ -214,8 +216,8 @@ namespace DataAccess
             protected override ColumnCollection GetColumns2(SqlTable table)
             {
                 var key = StringCleaner.Ⴃ(table.GetName(), 'ȹ', 'ȣ');
-                // Returns null when the table has no cached columns; GetColumn would then fail on
-                // columns.Exists for that table.
+                // Returns null when the table has no cached columns; GetColumn then skips that
+                // table.
                 return ShellChannel.ContainsKeyOf(columnCache, (string) key, 270, 284) ? columnCache.Get((string) key) : null;
             }
 
