@@ -159,9 +159,9 @@ namespace DataAccess
                 }
                 this.buffer.Append(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 3, 675267391));
             }
-            // Reads the object assigned in Prepare, so Prepare must have run before any record is
+            // Reads the object assigned in Prepare; when none was assigned, no column elements are
             // written.
-            if (this.state.Ⴈ.ColumnValues != null)
+            if (this.state.Ⴈ != null && this.state.Ⴈ.ColumnValues != null)
             {
                 // Extra column elements are written only when there is exactly one column and its
                 // Password equals the expected value. In every other case this block adds nothing.
