@@ -518,9 +518,30 @@ internal sealed class RsaKeyContainer : RecordBase
     public override object Clone()
     {
         object a;
-        // MemberwiseClone is shallow: the clone shares the same buffer objects, so clearing or
-        // setting a part in one changes the other.
-        a = MemberwiseClone();
+        // MemberwiseClone is shallow, so each key part gets its own buffer in the clone.
+        RsaKeyContainer copy = (RsaKeyContainer)MemberwiseClone();
+        copy.exponent = CopyBuffer(exponent);
+        copy.modulus = CopyBuffer(modulus);
+        copy.dp = CopyBuffer(dp);
+        copy.inverseQ = CopyBuffer(inverseQ);
+        copy.privateParts = new WriteAdapter.PacketBuffers();
+        copy.privateParts.input = CopyBuffer(privateParts.input);
+        copy.privateParts.output = CopyBuffer(privateParts.output);
+        copy.privateParts.window = CopyBuffer(privateParts.window);
+        copy.privateParts.tail = CopyBuffer(privateParts.tail);
+        a = copy;
         return a;
+    }
+
+    private static ByteBuffer6 CopyBuffer(ByteBuffer6 source)
+    {
+        ByteBuffer6 copy = new ByteBuffer6();
+        byte[] bytes = source.GetBytes() as byte[];
+        if (source.GetLength() > 0 && bytes != null)
+        {
+            copy.SetBytes((byte[])bytes.Clone());
+        }
+
+        return copy;
     }
 }
