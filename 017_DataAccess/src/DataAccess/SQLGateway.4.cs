@@ -88,11 +88,11 @@ namespace DataAccess
 			{
 				this.Bits.WriteBits(0, 3);
 				this.Bits.Flush();
+				// Length 0 followed by its ones' complement 65535 makes an empty uncompressed
+				// deflate block, which carries no data.
+				this.Bits.WriteBits(0, 16);
+				this.Bits.WriteBits(65535, 16);
 			}
-			// Length 0 followed by its ones' complement 65535 makes an empty uncompressed deflate
-			// block, which carries no data.
-			this.Bits.WriteBits(0, 16);
-			this.Bits.WriteBits(65535, 16);
 			int d = this.Bits.DrainTo(a, b, c);
 			return d;
 		}
@@ -114,7 +114,7 @@ namespace DataAccess
 		internal int ReadByte()
 		{
 			int result;
-			if (this.CanRead())
+			if (this.Position >= this.Limit)
 			{
 				result = -1;
 			}
