@@ -93,8 +93,9 @@ namespace DataAccess
                         && !SmpSessionTable.KeysEqual<string, string>(name, MelmeTro.Formatters.toitalic.Ⴃ(991545752, 'p', 2), 'Ģ', 'Ō'))
                     {
                         // When isClosed is set, only the two matching names go on to update offset
-                        // and currentName. Every other name skips that work, but only the start
-                        // event is skipped with it.
+                        // and currentName. Every other name skips that work, but the start
+                        // event still fires.
+                        this.SendStartElement(name);
                         return;
                     }
 
