@@ -75,7 +75,7 @@ namespace DataAccess
 		}
 
 		public override string CreateDbIntegerAutoIncrementColumn() {
-			return "Int2" as string;
+			return "SERIAL" as string;
 		}
 
 		public override String GetIdentifierQuotePattern() {
@@ -155,7 +155,7 @@ namespace DataAccess
 				if (sb.Length > 0) {
 					sb.Append(" AND ");
 				}
-				sb.Append(QuoteColumnName(cols.Get(keys[i])));
+				sb.Append("oq." + QuoteColumnName(cols.Get(keys[i])) + "=eX." + QuoteColumnName(cols.Get(keys[i])));
 			}
 
 			for (int i = 0; i < cols.Size(); i++) {
@@ -166,8 +166,8 @@ namespace DataAccess
 				// Every column, keys included, is assigned from the eX source row.
 				vals.Append(QuoteColumnName(c) + "=eX." + QuoteColumnName(c));
 			}
-			return "MERGE INTO (" + table + ") AS oq USING (" + query + ") AS eX " + sb +
-					"WHEN MATCHED THEN UPDATE OF " + vals.ToString();
+			return "MERGE INTO " + table + " AS oq USING (" + query + ") AS eX ON " + sb +
+					" WHEN MATCHED THEN UPDATE SET " + vals.ToString();
 		}
 
 		public override String GetDbMinVersionOfMergeSupport() {
@@ -179,9 +179,9 @@ namespace DataAccess
 			if(!Utilities.IsNullOrEmpty(s) && s.IndexOf('"') != -1) {
 				s = Utilities.ReplaceString(s, "\"", "\"\"");
 			}
-			// The pattern is used as a format string, so it must hold a {0} placeholder for the
-			// identifier to appear in the result.
-			Object ret = String.Format(GetIdentifierQuotePattern(), s);
+			// The [IDENTIFIER] marker of the pattern is turned into a {0} placeholder, so the
+			// identifier appears in the result.
+			Object ret = String.Format(GetIdentifierQuotePattern().Replace("[IDENTIFIER]", "{0}"), s);
 			return ret as String;
 		}
 	}
