@@ -79,10 +79,10 @@ namespace DataAccess
 			public override bool HasValue(int a) 
 			{
 				// With no current row (before the first Next or on an empty table) this reports
-				// true, unlike ListIterator which reports false.
+				// false, as ListIterator does.
 				if ((this.currentItem == null))
 				{
-					return true;
+					return false;
 				}
 				string f = this.currentItem.GetAttr(a);
 				if (TrailerFilter.MatchesCode<object, object>(CRSBEngine.NULL_VALUE, f, 'ˈ', 699))
