@@ -72,7 +72,7 @@ namespace DataAccess
 			{
 				SqlAssignment single = new SqlAssignment();
 				single.ColumnName = MelmeTro.core.MIMEPart.Ⴃ(null, 5, '/', 278965952);
-				token = tokenizer.NextToken();
+				token = tokenizer.LookaheadToken2();
 				// This token is optional and is skipped only when it matches.
 				if (MelmeTro.core.Utilities.StringEquals((SqlToken)token, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 6, 675265712)))
 				{
@@ -319,6 +319,7 @@ namespace DataAccess
 		public override object Clone()
 		{
 			SqlInsertStatement2 clone = new SqlInsertStatement2();
+			clone.options.Items = (SqlCollection<SqlAssignment>)((SqlCollection<SqlAssignment>)options.Items).Clone();
 			clone.Keywords = Keywords;
 			clone.Reference = Reference;
 			clone.Source = Source;
