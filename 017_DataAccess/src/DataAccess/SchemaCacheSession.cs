@@ -304,11 +304,12 @@ namespace DataAccess
 				schema = defaultSchema;
 			}
 			string key = BuildCacheKey(catalog, schema, tables);
+			JavaHashtable<string, ConnectionHelpers> readers = state.readers;
 			if (tables != null)
 			{
-				if (state.readers.ContainsKey(key))
+				if (readers.ContainsKey(key))
 				{
-					return (ColumnInfo[])((ConnectionHelpers)state.readers.Get(key)).Payload;
+					return (ColumnInfo[])((ConnectionHelpers)readers.Get(key)).Payload;
 				}
 				return null;
 			}
@@ -334,7 +335,7 @@ namespace DataAccess
 			}
 			// Keys are walked with no lock. This depends on LoadCache replacing the readers table
 			// with a copy rather than removing keys from the live one.
-			JavaEnumeration enumer = (JavaEnumeration)state.readers.Keys();
+			JavaEnumeration enumer = (JavaEnumeration)readers.Keys();
 			while (enumer.HasMoreElements())
 			{
 				var k = (string)enumer.NextElement();
@@ -346,7 +347,7 @@ namespace DataAccess
 				{
 					res = new JavaArrayList<ColumnInfo>();
 				}
-				ColumnInfo[] columns = (ColumnInfo[])state.readers.Get(k).Payload;
+				ColumnInfo[] columns = (ColumnInfo[])readers.Get(k).Payload;
 				for (int i = 0; i < columns.Length; i++)
 				{
 					res.Add(columns[i]);
