@@ -421,7 +421,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 					options.ႨႣ.WriteCodec(options.ႭႥ, 0, length, 1, count);
 					if (d == 2)
 					{
-						byte[] buffer = new byte[c];
+						byte[] buffer = new byte[count];
 						ByteArrayBridge.Ⴐ<Array, Array>(a, b, buffer, 0, count, 842, 781);
 						options.ႨႣ.WriteCodecBytes(buffer);
 					}
