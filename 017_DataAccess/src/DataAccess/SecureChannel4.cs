@@ -292,9 +292,9 @@ namespace DataAccess
 					SymmetricAlgorithm cryptoAlgorithm = CryptoHelper.CreateSymmetricAlgorithm(StringResolver.DecodeString(10L, null, 994136164, 0)) as SymmetricAlgorithm;
 					CryptoHelper.SetPaddingMode(cryptoAlgorithm, PaddingMode.PKCS7);
 					CryptoHelper.SetCipherMode(cryptoAlgorithm, CipherMode.CBC);
-					// Block size is set from keyBits, so this branch assumes the key length equals
-					// a valid block size for the created algorithm.
-					CryptoHelper.SetBlockSize(cryptoAlgorithm, keyBits);
+					// Key size is set from keyBits, so the derived key length matches the
+					// algorithm's configured key size.
+					cryptoAlgorithm.KeySize = keyBits;
 					ICryptoTransform decryptor = cryptoAlgorithm.CreateDecryptor(key, iv);
 					return decryptor.TransformFinalBlock(data, 0, data.Length);
 				}
