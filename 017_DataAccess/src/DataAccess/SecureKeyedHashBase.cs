@@ -208,6 +208,7 @@ namespace DataAccess
 			// Flushes the partly filled block, which may be empty, then finishes the inner hash.
 			execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(innerHash, context.Digest, 0, bufferCount, 818, 813);
 			bufferCount = 0;
+			hashing = false;
 			byte[] innerDigest = (byte[])CryptoHelpers.ComputeHashBytes(innerHash);
 			// Outer hash = H(outer pad || inner digest), computed on a hash separate from the
 			// inner one.
