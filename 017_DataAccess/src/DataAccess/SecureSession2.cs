@@ -398,8 +398,8 @@ namespace DataAccess{
 				}
 				// This goes through SetKeyBits, so a size other than 256, 384, 520 or 521 throws
 				// and is rejected.
+				this.SetKeyBits(query.GetCharCount());
 				this.keyBits = query.GetCharCount();
-				this.SetKeyBits(this.keyBits);
 			}
 			else if (query.ContainsValue(ReturnValueCommand.DecodeTableEntry(1079315336, 13, 7, 4L)))
 			{
