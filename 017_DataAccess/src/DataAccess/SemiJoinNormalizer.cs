@@ -104,11 +104,14 @@ namespace DataAccess {
 			if (criteria is SqlCondition) {
 				SqlCondition c = (SqlCondition) criteria;
 				ISqlCloneable left = c.GetLeft(), right = c.GetRight();
-				// The operator of the condition is not checked, so an INNER result from either
-				// branch makes the whole condition INNER.
+				// Under AND one INNER branch already limits each outer row to one match; under OR
+				// both branches must yield INNER for the whole condition to be INNER.
+				bool isAnd = c.GetLogicOp() == SqlLogicalOperator.And;
 				JoinType l = ResolveJoinType((SqlExpression) left, metadata, t1, t2, oldJoinType);
-				if (l == JoinType.INNER)
+				if (l == JoinType.INNER && isAnd)
 					return JoinType.INNER;
+				if (l != JoinType.INNER && !isAnd)
+					return oldJoinType;
 				JoinType r = ResolveJoinType((SqlExpression) right, metadata, t1, t2, oldJoinType);
 				return r == JoinType.INNER ? JoinType.INNER : oldJoinType;
 			}
@@ -219,7 +222,7 @@ namespace DataAccess {
 				// contributes its alternative, so callers should restrict join rewriting to
 				// conjunctive filters.
 				if(! ReferenceEquals(args1[0], left) || ! ReferenceEquals(args2[0], right)) {
-					if (args1[0] != null && args2[0] == null)
+					if (args2[0] == null)
 						criteria[0] = args1[0];
 					else if (args1[0] == null && args2[0] != null)
 						criteria[0] = args2[0];
