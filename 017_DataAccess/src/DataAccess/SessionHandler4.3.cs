@@ -222,7 +222,7 @@ namespace DataAccess
 
         public void AddAttribute(string a, string b)
         {
-            NetworkUtilities.SetDictionaryValue(this.state.Properties, a, new CacheSlot(a, this.state.Section.Ⴃ));
+            NetworkUtilities.SetDictionaryValue(this.state.Properties, a, new CacheSlot(a, b));
         }
     }
 }
