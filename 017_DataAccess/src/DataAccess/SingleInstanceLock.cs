@@ -106,7 +106,15 @@ namespace DataAccess
 			if (entry.IsReady)
 			{
 				Wait(nameMutex, timeout);
-				Wait(entry.Signal, timeout);
+				try
+				{
+					Wait(entry.Signal, timeout);
+				}
+				catch
+				{
+					nameMutex.ReleaseMutex();
+					throw;
+				}
 			}
 		}
 
