@@ -458,6 +458,7 @@ namespace DataAccess
                 ((SessionHandler3)Items.GetItem(Items.CountItems() - 1)).SetPath(localPath);
                 int flags = ComputeFlags(locator, isDirectory);
                 ((SessionHandler3)Items.GetItem(Items.CountItems() - 1)).SetAttributeText(new PathResolver(flags).FormatFlags());
+                fullNames.Add(fullName);
             }
             if (!isDirectory || !recursive)
                 return;
@@ -582,6 +583,7 @@ namespace DataAccess
             this.SetStateFlags(0);
             SetSkipExisting(false);
             base.SetTextMode(false);
+            this.SetTextMode(false);
             GetValueLength(ResponseParser.Encode(2, 333513040, '¾'));
             BuildPath(ResponseParser.Encode(6, 333513044, 'G'));
             this.SetReady(true);
