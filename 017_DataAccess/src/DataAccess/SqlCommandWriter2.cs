@@ -26,9 +26,12 @@ namespace DataAccess {
             // stay null and the decoded default name is kept.
             if (a.ResultState.Ⴅ.ႠႷ() <= 0)
             {
-                name = this.state.Ⴃ.TryGetValue(DaemonDataSourceFactory.ResolveName('û', 6, 1485127329, typeof(NullFunction)), false);
-                if (name != null)
+                string key = this.state.Ⴃ.TryGetValue(DaemonDataSourceFactory.ResolveName('û', 6, 1485127329, typeof(NullFunction)), false);
+                if (key != null)
+                {
+                    name = key;
                     query = (QueryBuilder)a.ResultState.avp.Get(name);
+                }
             }
             else
             {
@@ -286,11 +289,13 @@ namespace DataAccess {
                 {
                     for (int index = 0; index < a.Size(); index++)
                     {
-                        // With two or more items the text starts from the separator argument, so
-                        // it also prefixes the result. For items x and y the result is b, then x,
-                        // then the joiner, then y.
+                        // With two or more items the text starts empty, so the separator argument
+                        // is not part of the result. For items x and y the result is x, then the
+                        // joiner, then y.
                         if (index != 0)
                             text = QueryPreparationStatement.ConcatenateValues<string, string>(text, nsoftware.IPWorks.ECertMgr.Ⴍ(2, 3, 675269208), 903, 913);
+                        else
+                            text = string.Empty;
                         text = QueryPreparationStatement.ConcatenateValues<string, string>(text, c ? ConfigParser.EscapeText((string)a.ElementAt(index)) : (string)a.ElementAt(index), 638, 616);
                     }
                 }
