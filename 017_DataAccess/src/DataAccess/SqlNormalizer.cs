@@ -45,13 +45,14 @@ namespace DataAccess
         }
 
         /// <summary>
-        /// Each option adds its step again on every call, and steps run in the order they were
-        /// added. Steps added by earlier calls on this instance run before the current ones.
+        /// The step list is rebuilt from the options on every call, and steps run in the order
+        /// they were added. Steps from earlier calls on this instance are not kept.
         /// </summary>
         public void Normalize(EvdeFen.Sql.SqlStatement statement)
         {
             // The steps are built from the options before anything runs, so options changed after
             // construction still take effect.
+            normalizers = new MelmeTro.core.j2cs.JavaArrayList<StatementNormalizerBase>();
             BuildNormalizers(this.Context.Options);
 
             // When tracing is on, a header and the statement as it arrived are written before any
