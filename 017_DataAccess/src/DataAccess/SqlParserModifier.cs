@@ -63,18 +63,15 @@ namespace DataAccess
 				string pattern = criteria.GetRight().Evaluate().GetValueAsString(ResponseParser.DecodeStringAlternate(4, 333513046, '\u0094'));
 				bool escaped = false;
 				bool noWildcards = true;
-				// Once the escape character is seen, it covers the next wildcard, even if other
-				// characters come between them. For example, "a!%" with escape '!' counts as
+				// The escape character covers only the character right after it. For example,
+				// "a!%" with escape '!' counts as
 				// having no wildcards.
 				for (int i = 0; i < pattern.Length; i++)
 				{
 					char ch = pattern[i];
 					if (wildcards.IndexOf(ch) == -1)
 					{
-						if (ch == escape)
-						{
-							escaped = true;
-						}
+						escaped = !escaped && ch == escape;
 					}
 					else if (escaped)
 					{
