@@ -156,9 +156,9 @@ namespace DataAccess
                     args.Add((EvdeFen.Sql.SqlExpression)clsParam);
                 }
 
-                // The rebuilt formula keeps only the alias and the new arguments, so any over
-                // clause on the source formula is not carried into the copy.
-                clone = new EvdeFen.Sql.SqlFormulaColumn(((EvdeFen.Sql.SqlFormulaColumn)formula).GetAlias(),
+                // The rebuilt formula keeps only the function name and the new arguments, so any
+                // over clause on the source formula is not carried into the copy.
+                clone = new EvdeFen.Sql.SqlFormulaColumn(((EvdeFen.Sql.SqlFormulaColumn)formula).GetColumnName(),
                 args);
             }
             else
@@ -232,14 +232,16 @@ namespace DataAccess
                     ((EvdeFen.Sql.SqlGeneralColumn)exprB).GetColumnName()
                 );
 
-            // Formula parameters are compared by position. The formula name and alias are not
-            // compared, so two different functions with equal arguments compare as equivalent.
+            // Formula names are compared ignoring case, and parameters are compared by position.
+            // The alias is not compared.
             if ((exprA is EvdeFen.Sql.SqlFormulaColumn) && (exprB is EvdeFen.Sql.SqlFormulaColumn))
             {
                 EvdeFen.Sql.SqlFormulaColumn formulaA =
                 (EvdeFen.Sql.SqlFormulaColumn)exprA;
                 EvdeFen.Sql.SqlFormulaColumn formulaB =
                 (EvdeFen.Sql.SqlFormulaColumn)exprB;
+                if (!MelmeTro.core.Utilities.EqualsIgnoreCase__(formulaA.GetColumnName(), formulaB.GetColumnName()))
+                    return false;
                 EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlExpression> formulaParamsA = formulaA.GetParameters();
                 EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlExpression> formulaParamsB = formulaB.GetParameters();
                 if (formulaParamsA.Size() != formulaParamsB.Size())
