@@ -111,11 +111,11 @@ namespace DataAccess
 			rewriter.SetColumns2(aliasedColumns);
 			sqlSelectStatement.SetColumns(columns);
 			SqlTable sqlTable = sqlSelectStatement.GetTable() as SqlTable;
-			if (sqlTable.IsNestedJoinTable())
+			if (sqlTable != null && sqlTable.IsNestedJoinTable())
 			{
 				sqlTable = this.NormalizeNestedJoin(sqlTable, metadata);
 			}
-			SqlJoin sqlJoin = sqlTable.GetJoin() as SqlJoin;
+			SqlJoin sqlJoin = sqlTable == null ? null : sqlTable.GetJoin() as SqlJoin;
 			while (sqlJoin != null)
 			{
 				SqlTable joinTable = sqlJoin.GetTable() as SqlTable;
