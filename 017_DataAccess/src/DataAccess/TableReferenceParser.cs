@@ -20,7 +20,7 @@ internal sealed class TableReferenceParser
 		// part.
 		if (parts[1] != null)
 		{
-			info = new SqlTableReference(parts[1], parts[2]);
+			info = new SqlTableReference(parts[2], parts[1]);
 		}
 		else
 		{
