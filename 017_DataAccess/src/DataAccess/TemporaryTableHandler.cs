@@ -10,6 +10,8 @@ namespace DataAccess
 	/// </summary>
 	internal sealed class TemporaryTableHandler : BulkWriterBase
 	{
+		private SqlTable savedTable;
+
 		public TemporaryTableHandler(prirolor.RealDbDataAccess parent, ILogger logger)
 			: base(parent, logger)
 		{ }
@@ -42,6 +44,7 @@ namespace DataAccess
 				TableOperations.CopyTableData(DataAccess, table, clone);
 				// SwappedMode is set only once every row is saved, so the original table is never
 				// cleared without a copy.
+				savedTable = clone;
 				CurrentFlags = SwappedMode;
 			}
 			catch (Exception ex)
@@ -74,7 +77,7 @@ namespace DataAccess
 				}
 				throw;
 			}
-			SqlTable clone = (SqlTable)CloneTable(table);
+			SqlTable clone = savedTable;
 			try
 			{
 				TableOperations.CopyTableData(DataAccess, clone, table);
