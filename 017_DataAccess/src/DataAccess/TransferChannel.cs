@@ -451,10 +451,13 @@ namespace DataAccess
 			}
 
 			// Consumes the line plus its terminator from the front of the buffer. When no
-			// terminator is found, index is -1 and length may be 0, so the count is -1. When the
+			// terminator is found, index is -1 and nothing is removed. When the
 			// terminator is empty, index stays -1 and length stays 0, so nothing is found and true
 			// is never returned.
-			ReceiveBuffer.RemoveRange(0, index + length);
+			if (index != -1)
+			{
+				ReceiveBuffer.RemoveRange(0, index + length);
+			}
 
 			return index != -1;
 		}
