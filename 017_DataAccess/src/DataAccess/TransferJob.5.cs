@@ -197,7 +197,7 @@ namespace DataAccess
 								// A read of zero or less means end of file. Passing the deadline
 								// also ends the transfer, but it is treated as finished, not as an
 								// error.
-								if (count <= 0 || (hasData && session.ႠႼ().CompareTo(DateValue.Create()) > 0))
+								if (count <= 0 || (hasData && session.ႠႼ().CompareTo(DateValue.Create()) < 0))
 								{
 									finished = true;
 								}
