@@ -567,7 +567,7 @@ namespace DataAccess
 								finished = true;
 							}
 							// Errors are rethrown only in a single-file run. Otherwise they are
-							// reported and the loop continues with the same error value.
+							// reported and cleared, and the loop continues.
 							if (error != null)
 							{
 								if (rethrowErrors)
@@ -575,6 +575,7 @@ namespace DataAccess
 									throw error;
 								}
 								this.NotifyError(error.GetCode(), error.GetDescription(), session.GetLocalPath(), session.GetRemotePath());
+								error = null;
 							}
 							else if (finished)
 							{
