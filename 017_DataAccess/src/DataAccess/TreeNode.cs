@@ -264,6 +264,10 @@ namespace DataAccess
                         name = MelmeTro.core.j2cs.Converter.GetSubstring(predicate, 1, equals).Trim();
                         int first = equals + 1;
                         int last = predicate.Length - 1;
+                        while (first < last && char.IsWhiteSpace(predicate[first]))
+                        {
+                            first++;
+                        }
                         char quote = predicate[last];
                         // Quotes are only stripped when the predicate ends with one, and runs of
                         // the same quote are trimmed from both ends, so ["x"] and [''x''] both
