@@ -134,7 +134,7 @@ namespace DataAccess {
                 // below.
                 MIRORELDateTime leftDate = converter.GetValueAsMIRORELDateTime(left, null) as MIRORELDateTime;
                 MIRORELDateTime rightDate = converter.GetValueAsMIRORELDateTime(right, null) as MIRORELDateTime;
-                if (rightDate == null) {
+                if (leftDate == null || rightDate == null) {
                     return false;
                 }
                 return leftDate.GetTicks() == rightDate.GetTicks();
@@ -176,7 +176,7 @@ namespace DataAccess {
             if (kind == KindDate) {
                 MIRORELDateTime leftDate = converter.GetValueAsMIRORELDateTime(left, null) as MIRORELDateTime;
                 MIRORELDateTime rightDate = converter.GetValueAsMIRORELDateTime(right, null) as MIRORELDateTime;
-                if (rightDate == null) {
+                if (leftDate == null || rightDate == null) {
                     return false;
                 }
                 long leftTicks = leftDate.GetTicks();
@@ -218,7 +218,7 @@ namespace DataAccess {
             if (kind == KindDate) {
                 MIRORELDateTime leftDate = converter.GetValueAsMIRORELDateTime(left, null) as MIRORELDateTime;
                 MIRORELDateTime rightDate = converter.GetValueAsMIRORELDateTime(right, null) as MIRORELDateTime;
-                if (rightDate == null) {
+                if (leftDate == null || rightDate == null) {
                     return false;
                 }
                 long leftTicks = leftDate.GetTicks();
