@@ -278,10 +278,10 @@ namespace DataAccess {
                     this.Run(2);
                 } else if (mode == 2) {
                     // Mode 2 empties fileParams, since TrimFrom(0) drops every entry.
-                    // EnsureParts(0) adds nothing, so the entries in uploadState.Kind stay as they
-                    // are.
+                    // The entries in uploadState.Kind are dropped the same way.
                     TrimRecords(0);
                     EnsureParts(0);
+                    ((ItemList)uploadState.Kind).TrimFrom(0);
                     this.Run(4);
                 }
             } finally {
