@@ -349,6 +349,11 @@ namespace DataAccess
 					}
 					value = ReadString(buffer);
 				}
+				else
+				{
+					DecodeLength(buffer, 5);
+					continue;
+				}
 				items.Add(new ConnectionAlias(name, value));
 			}
 			return items;
