@@ -54,12 +54,8 @@ namespace DataAccess
       // When no combination remains, the next source row is loaded and its first combination is
       // taken within this same call.
       this.Ⴐ = !found;
-      if (!found)
-      {
-        found = this.FetchNextRow();
-        if (found)
-          this.AdvanceCombination();
-      }
+      while (!found && this.FetchNextRow())
+        found = this.AdvanceCombination();
       // rowIndex counts output rows, so it starts at -1 and becomes 0 on the first successful
       // Next.
       if (found)
