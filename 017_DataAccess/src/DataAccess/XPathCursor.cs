@@ -169,7 +169,7 @@ namespace DataAccess
             {
                 // Puts the parser back on the current row whether or not the child lookup
                 // succeeded, so later reads still see this row's attributes.
-                state.writer.SetXPath(BuildPath(path, state.index));
+                state.writer.SetXPath(path);
             }
 
             return text;
