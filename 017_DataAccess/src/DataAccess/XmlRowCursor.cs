@@ -42,8 +42,8 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// First call only parses and positions on element 0, returning true even when the array is
-		/// empty; later calls advance and report whether a row remains.
+		/// First call parses and positions on element 0, reporting whether that element exists;
+		/// later calls advance and report whether a row remains.
 		/// </summary>
 		public bool IsNullable()
 		{
@@ -51,7 +51,7 @@ namespace DataAccess
 			if (!this.started)
 			{
 				this.Load();
-				result = true;
+				result = (this.context.RowIndex < this.context.ColumnIndex);
 			}
 			else
 			{
