@@ -166,7 +166,18 @@ namespace DataAccess
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = HashPart(name);
+                hash = hash * 31 + HashPart((string)details.Ⴗ);
+                hash = hash * 31 + HashPart((string)details.Ⴍ);
+                return hash;
+            }
+        }
+
+        private static int HashPart(string s)
+        {
+            return s == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(s);
         }
 
         /**
