@@ -116,8 +116,14 @@ namespace DataAccess
 			if (!(preparedStmt is PreparedStatement))
 				throw new MIRORELException(Resources.Daemon.ConnectionOption.GetString(15), MySqlExceptions.LocalizedMessage(MySql.Constants.MsgNeedStorageDataSource));
 
-			paramIndex = (int)cmdPkt.GetNArg1();
 			raw = cmdPkt.GetRaw();
+
+			if (!(raw is byte[]) || ((byte[])raw).Length < 2)
+				return new IdleTask();
+
+			BytesReader rawReader = new BytesReader((byte[])raw);
+			paramIndex = rawReader.Read2Bytes_LE();
+			raw = rawReader.ReadBytes(((byte[])raw).Length - 2);
 
 			if ((paramIndex < 0) || (paramIndex >= ((PreparedStatement)preparedStmt).Parameters.Length))
 				return new IdleTask();
