@@ -63,7 +63,7 @@ namespace DataAccess {
 
             // Checked again after the payload decoder, and any incomplete step ends parsing at the
             // offset reached so far.
-            if (!Pool.IsDone)
+            if (!Buffer8.IsDone)
             {
                 return offset;
             }
