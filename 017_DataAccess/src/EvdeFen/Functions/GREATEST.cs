@@ -33,9 +33,9 @@ namespace EvdeFen.Functions
             {
                 return parameters[0];
             }
-            // Nulls are not filtered before the type is chosen, so every argument takes part in
+            // Nulls are filtered before the type is chosen, so only non-null arguments take part in
             // picking the comparison type.
-            int type = GetMeasureType(parameters);
+            int type = GetMeasureType(Array.FindAll(parameters, p => !IsNullParameter(p)));
             object result = null;
 
             // Find the maximum value
@@ -51,7 +51,7 @@ namespace EvdeFen.Functions
                         continue;
                     }
 
-                    // Example: for (3, null, 7.5L, 2) the type is chosen from all four values, and
+                    // Example: for (3, null, 7.5L, 2) the type is chosen from the three non-null values, and
                     // the winner is converted to that type.
                     result = MeasureMax(result, parameters[i], type);
                 }
@@ -89,8 +89,8 @@ namespace EvdeFen.Functions
 
         /// <summary>
         /// The order of the loops sets the precedence. Any DECIMAL wins over DOUBLE, then FLOAT,
-        /// LONG and INT. For example, {INT, LONG, FLOAT} gives FLOAT. If every argument is SHORT,
-        /// none of these loops match, so the type drops through to the checks below.
+        /// LONG, INT and SHORT. For example, {INT, LONG, FLOAT} gives FLOAT. If every argument is SHORT,
+        /// only the last loop matches, so the type is SHORT.
         /// </summary>
         static int GetMeasureType(int[] args)
         {
@@ -114,6 +114,9 @@ namespace EvdeFen.Functions
                 foreach (int t in args)
                     if (t == (int)MeasureType.INT)
                         return (int)MeasureType.INT;
+                foreach (int t in args)
+                    if (t == (int)MeasureType.SHORT)
+                        return (int)MeasureType.SHORT;
             }
 
             // DATETIME, BOOL and TIME are used only when every argument has that same type. Any
@@ -163,7 +166,7 @@ namespace EvdeFen.Functions
 
         /// <summary>
         /// This is the runtime counterpart of the int[] overload, based on the CLR types of the
-        /// values. It has no BOOL or TIME branch, so all-boolean arguments are compared as text.
+        /// values. It has no TIME branch; all-boolean arguments give BOOL.
         /// </summary>
         static int GetMeasureType(object[] args)
         {
@@ -196,6 +199,10 @@ namespace EvdeFen.Functions
             {
                 return (int)MeasureType.DATETIME;
             }
+            else if (IsBoolParams(args))
+            {
+                return (int)MeasureType.BOOL;
+            }
             else
             {
                 foreach (var arg in args)
@@ -220,6 +227,16 @@ namespace EvdeFen.Functions
             foreach (var arg in args)
             {
                 if (!(arg is MIRORELDateTime))
+                    return false;
+            }
+            return true;
+        }
+
+        static bool IsBoolParams(object[] args)
+        {
+            foreach (var arg in args)
+            {
+                if (!(arg is bool))
                     return false;
             }
             return true;
@@ -332,7 +349,29 @@ namespace EvdeFen.Functions
 
                     }
                     break;
-                // Types without a case here, such as BOOL, TIME and SHORT, keep the running value,
+                case (int)MeasureType.SHORT:
+                    {
+                        var arg0Value = (short)Converter.GetValueAsInt(arg0, 0);
+                        var arg1Value = (short)Converter.GetValueAsInt(arg1, 0);
+
+                        if (arg0Value < arg1Value)
+                            obj2 = arg1Value;
+                        else
+                            obj2 = arg0Value;
+                    }
+                    break;
+                case (int)MeasureType.BOOL:
+                    {
+                        var arg0Value = (bool)arg0;
+                        var arg1Value = (bool)arg1;
+
+                        if (!arg0Value && arg1Value)
+                            obj2 = arg1Value;
+                        else
+                            obj2 = arg0Value;
+                    }
+                    break;
+                // Types without a case here, such as TIME, keep the running value,
                 // so the first non-null argument is the result.
                 default:
                     obj2 = arg0;
