@@ -181,6 +181,12 @@ namespace EvdeFen.Functions
 					if (t == TypeInteger)
 						return TypeInteger;
 				}
+
+				foreach (int t in a)
+				{
+					if (t == TypeShort)
+						return TypeShort;
+				}
 			}
 			else if (TypeCheck(a, TypeDateTime) == true)
 			{
@@ -335,6 +341,16 @@ namespace EvdeFen.Functions
 					return xi;
 				else
 					return yi;
+			}
+			else if (type == TypeShort)
+			{
+				short xs = (short)DbFunction.Converter.GetValueAsInt(x, 0);
+				short ys = (short)DbFunction.Converter.GetValueAsInt(y, 0);
+
+				if (xs <= ys)
+					return xs;
+				else
+					return ys;
 			}
 			else if (type == TypeByte)
 			{
