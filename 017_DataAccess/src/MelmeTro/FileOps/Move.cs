@@ -86,6 +86,10 @@ namespace MelmeTro.FileOps
             }
 
             try {
+                // A folder can't be moved into a path inside itself.
+                if (info2.StartsWith(info1 + JavaFile.separator, StringComparison.Ordinal)) {
+                    StringHelpers.ThrowError("Do NOT support moving a directory into itself.");
+                }
                 // A folder can't be moved onto an existing target that reads as "file".
                 if (fileService.ReadFileText(info2, "default") == "file" && fileService.FileExists(info2, "default") == true) {
                     StringHelpers.ThrowError("Do NOT support moving a directory to a file.");
