@@ -107,11 +107,13 @@ namespace MelmeTro.Formatters {
 		html.Append("		} catch (e) {}");
 		html.Append("	};");
 		html.Append("	YAHOO.util.Event.addListener(document, 'keyup', function(e) { if (e.keyCode == 27) injectKeyUp(e.target.id, e); });");
-		html.Append("	YAHOO.util.Event.addListener(document, 'change', function(e) { injectDate(e.target.id, e.target.value); });");
+		html.Append("	YAHOO.util.Event.addListener(document, 'change', function(e) { if (e.target.id == '"+id+"') injectDate(e.target.id, e.target.value); });");
+		if (!Utilities.IsNullOrEmpty(start))
+			html.Append("	$('"+id+"').yahooCal.cfg.setProperty('mindate', '"+JsString(start)+"', false);");
 		if (end == "" || end == null)
-			html.Append("	$('"+id+"').yahooCal.cfg.setProperty('maxdate', null, false);");
+			html.Append("	$('"+id+"').yahooCal.cfg.setProperty('maxdate', null, false); $('"+id+"').yahooCal.render();");
 		else
-			html.Append("	$('"+id+"').yahooCal.render();");
+			html.Append("	$('"+id+"').yahooCal.cfg.setProperty('maxdate', '"+end+"', false); $('"+id+"').yahooCal.render();");
 		html.Append("});");
 		html.Append("");
 		html.Append("(function() {");
