@@ -22,9 +22,9 @@ public partial class ADOUtil {
     ByteBuffer resultsetBuffer = new ByteBuffer(columns.Length * 200); //200 characters per column
 
     resultsetBuffer.Append("<resultset>");
-    // The schema and catalog attributes are always written empty; tableName and remark go in
-    // without XML encoding.
-    resultsetBuffer.Append("<result schema=\"\" catalog=\"\" tableName=\"" + tableName + "\" remark=\"" + tableinfo.GetRemark() + "\" filename=\"" + buffer.ToString() + ".#\">");
+    // The schema and catalog attributes are always written empty; tableName goes in
+    // without XML encoding, while remark is XML encoded.
+    resultsetBuffer.Append("<result schema=\"\" catalog=\"\" tableName=\"" + tableName + "\" remark=\"" + Utilities.XmlEncode(Utilities.GetValueAsString(tableinfo.GetRemark(), "")) + "\" filename=\"" + buffer.ToString() + ".#\">");
 
     //Create Key Metadata
     JavaHashtable<String, int> ordinals = new JavaHashtable<String, int>();
