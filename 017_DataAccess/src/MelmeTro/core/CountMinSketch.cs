@@ -34,7 +34,7 @@ namespace MelmeTro.core
         public void Add(string key)
         {
             // A non-negative x keeps the row hash's modulo from going negative.
-            int keyHash = Math.Abs(hash(key));
+            int keyHash = hash(key) & int.MaxValue;
 
             // for each hash function/table
             for (int i = 0; i < numHashes; i++)
@@ -51,7 +51,7 @@ namespace MelmeTro.core
         public int Get(string key)
         {
             int minVal = int.MaxValue;
-            int keyHash = Math.Abs(hash(key));
+            int keyHash = hash(key) & int.MaxValue;
 
             // loop over hash functions/tables
             for (int i = 0; i < numHashes; i++)
