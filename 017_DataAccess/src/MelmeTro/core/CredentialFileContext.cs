@@ -697,9 +697,8 @@ namespace MelmeTro.core
 
 					while (valueLine != null)
 					{
-						// Lines are upper-cased before splitting, so both names and values are
-						// stored in upper case.
-						String setting = valueLine.ToUpper();
+						// Lines are split as read, so both names and values keep their case.
+						String setting = valueLine;
 						int eq = setting.IndexOf(CredentialsException.NAME_DELIMITER);
 						if (eq != -1)
 						{
@@ -806,10 +805,10 @@ namespace MelmeTro.core
 			int pos = 0;
 			int index = 0;
 			// Only entries followed by a key delimiter are read, so text after the last delimiter
-			// is ignored. Entries without '=' are skipped, and keys and values are upper-cased.
+			// is ignored. Entries without '=' are skipped, and keys and values keep their case.
 			while ((index = str.IndexOf(CRKEY, pos, StringComparison.Ordinal)) != -1)
 			{
-				string data = str.Substring(pos, index - pos).ToUpper();
+				string data = str.Substring(pos, index - pos);
 				int eq = data.IndexOf("=", StringComparison.Ordinal);
 				if (eq != -1)
 				{
