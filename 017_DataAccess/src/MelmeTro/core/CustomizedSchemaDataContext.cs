@@ -193,7 +193,7 @@ namespace MelmeTro.core
 
 			protected override SqlTable Visit(SqlTable table)
 			{
-				if (!table.IsNestedJoinTable() || !table.IsNestedQueryTable())
+				if (!table.IsNestedJoinTable() && !table.IsNestedQueryTable())
 				{
 					ISqlElement val = table;
 					// Each provider receives the previous provider's result, so the AddProxy order
