@@ -20,7 +20,7 @@ namespace MelmeTro.core
 		public static readonly string Tables = "Tables";
 		public static readonly string Columns = "Columns";
 		public static readonly string Views = "Views";
-		public static readonly string ViewColumns = "Columns";
+		public static readonly string ViewColumns = "ViewColumns";
 		public static readonly string Procedures = "Procedures";
 		public static readonly string ProcedureParameters = "ProcedureParameters";
 		public static readonly string Indexes = "Indexes";
