@@ -108,33 +108,47 @@ namespace MelmeTro.core
 				{
 					if (context.UseCache)
 					{
+						byte[] masked = null;
 						try
 						{
-							p_rData = Utilities.GetBytes(BuildMaskedRequest(p_nType, Utilities.GetString(p_rData, p_nOffset, p_nLen), true));
+							masked = Utilities.GetBytes(BuildMaskedRequest(p_nType, Utilities.GetString(p_rData, p_nOffset, p_nLen), true));
 						}
 						catch (MIRORELException e)
 						{
 							WriteAll(firstBuffer, BuildErrorBytes(e));
 						}
-						p_nLen = p_rData.Length;
+						if (masked != null)
+						{
+							WriteChunk(firstBuffer, masked, 0, masked.Length);
+						}
 					}
-					WriteChunk(firstBuffer, p_rData, p_nOffset, p_nLen);
+					else
+					{
+						WriteChunk(firstBuffer, p_rData, p_nOffset, p_nLen);
+					}
 				}
 				else if (p_nType == 1 && (!useSsl.HasValue || useSsl.Value == false))
 				{
 					if (headersSent)
 					{
+						byte[] masked = null;
 						try
 						{
-							p_rData = Utilities.GetBytes(BuildMaskedRequest(p_nType, Utilities.GetString(p_rData, p_nOffset, p_nLen), true));
+							masked = Utilities.GetBytes(BuildMaskedRequest(p_nType, Utilities.GetString(p_rData, p_nOffset, p_nLen), true));
 						}
 						catch (MIRORELException e)
 						{
 							WriteAll(secondBuffer, BuildErrorBytes(e));
 						}
-						p_nLen = p_rData.Length;
+						if (masked != null)
+						{
+							WriteChunk(secondBuffer, masked, 0, masked.Length);
+						}
 					}
-					WriteChunk(secondBuffer, p_rData, p_nOffset, p_nLen);
+					else
+					{
+						WriteChunk(secondBuffer, p_rData, p_nOffset, p_nLen);
+					}
 				}
 			}
 			if (p_nType == 1 && context.IsRetryable && context.RetryError == null)
