@@ -179,11 +179,12 @@ namespace MelmeTro.core {
             SqlTable qualifyingTable = ((SqlColumn) columnExpression).GetTable();
 
             if (qualifyingTable != null) {
-              if (tables.ContainsKey(qualifyingTable.GetName())) {
+              String qualifiedName = sql.GetResolvedTableName(qualifyingTable.GetName());
+              if (tables.ContainsKey(qualifiedName)) {
                 // A wildcard replaces collFields with that table's collection, so columns gathered
                 // before it are discarded and later columns are added to the shared collection
                 // from the hash.
-                collFields = tables.Get(qualifyingTable.GetName());
+                collFields = tables.Get(qualifiedName);
               }
             } else {
               String tableName = sql.GetTableName();
