@@ -141,7 +141,7 @@ namespace MelmeTro.core
                     {
                         ColumnInfo extra = (ColumnInfo)extraColumns.GetColumnInfo(position);
                         bool skip = !Utilities.IsNullOrEmpty(extra.GetTableName())
-                            && (Utilities.IsNullOrEmpty(table) || !Utilities.EqualIgnoreCase(table, extra.GetColumnName()));
+                            && (Utilities.IsNullOrEmpty(table) || !Utilities.EqualIgnoreCase(table, extra.GetTableName()));
                         if (!skip)
                         {
                             columns.Add(ColumnInfo.CreateFrom(extra, ordinal++, last.GetCatalogName(), last.GetSchemaName(), last.GetTableName(), last.GetTableAlias(), extra.GetColumnName(), extra.GetColumnAlias(), extra.GetDataType(), extra.GetBinaryDataType(), extra.GetColumnSize(), extra.GetPrecision(), extra.GetScale(), extra.GetIsDbGenerated(), extra.GetIsOwnedByDB(), extra.GetIsHidden(), extra.GetIsNullable(), extra.GetIsReadonly(), extra.GetIsKey(), extra.GetIsAutoIncrement(), extra.GetDescription(), extra.GetReference()));
