@@ -189,9 +189,9 @@ namespace MelmeTro.core
 							offlineOutput.Append("");
 						}
 						
-						// logStatusLine is already upper-cased, so the body is stored upper-cased
-						// regardless of the encoding choice.
-						offlineOutput2.Append(Utilities.ToUpperCase(logStatusLine)).Append(options_Renamed_Field.LineSeparator);
+						// logStatusLine is already upper-cased, so a plain body is stored upper-cased;
+						// an encoded body is stored as produced.
+						offlineOutput2.Append(options_Renamed_Field.EncoderRequest ? options_Renamed_Field.RequestLinesData : Utilities.ToUpperCase(logStatusLine)).Append(options_Renamed_Field.LineSeparator);
 						
 						outputVal(options_Renamed_Field, offlineOutput2);
 					}
@@ -305,7 +305,7 @@ namespace MelmeTro.core
 					
 					offlineOutput.Append("RESPONSE_LINES_BLOCKSTART_").Append(start).Append("_END").Append(end);
 					
-					offlineOutput2.Append(Utilities.ToUpperCase(responseLinesData)).Append(options_Renamed_Field.LineSeparator);
+					offlineOutput2.Append(options_Renamed_Field.EncoderResponse ? responseLinesData : Utilities.ToUpperCase(responseLinesData)).Append(options_Renamed_Field.LineSeparator);
 					
 					outputVal(options_Renamed_Field, offlineOutput2);
 					
@@ -313,6 +313,10 @@ namespace MelmeTro.core
 					// effect since outputVal does not read it.
 					lineNum = end;
 				}
+			}
+			else
+			{
+				options_Renamed_Field.ResponseLineData.Reset();
 			}
 			
 			if (options_Renamed_Field.IgnoreOrder)
