@@ -76,6 +76,10 @@ namespace MelmeTro.core
 								object existing = row.Get(i);
 								if (existing is core.j2cs.JavaVector)
 								{
+									core.j2cs.JavaVector copy = new core.j2cs.JavaVector();
+									copy.AddAll((core.j2cs.JavaVector) existing);
+									existing = copy;
+									row.SetElementAt(copy, i);
 									if (subRow.Get(i) is core.j2cs.JavaVector)
 									{
 										((core.j2cs.JavaVector) existing).AddAll((core.j2cs.JavaVector) subRow.Get(i));
