@@ -69,6 +69,8 @@ namespace MelmeTro.core
 						// without going through the retry loop.
 						this.Execute(callArguments);
 						this.authRetryCount++;
+						flag = true;
+						break;
 					}
 					else
 					{
