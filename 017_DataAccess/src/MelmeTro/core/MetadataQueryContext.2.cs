@@ -98,6 +98,7 @@ namespace MelmeTro.core
 								dynamic catalogCol = ((ColumnCollection)columns).IndexOf(MelmeTro.core.Constants.SCHEMA_NAME, null);
 								dynamic descCol = ((ColumnCollection)columns).IndexOf(MelmeTro.core.Constants.DESCRIPTION, null);
 								dynamic updateCol = ((ColumnCollection)columns).IndexOf(MelmeTro.core.Constants.Update, null);
+								dynamic nonRefreshableCol = ((ColumnCollection)columns).IndexOf(MelmeTro.core.Constants.NonRefreshableColumns, null);
 
 								// -1 means no key column, either because no key name is known or
 								// because the result set lacks that column; such rows get
@@ -119,8 +120,8 @@ namespace MelmeTro.core
 									attr_update = (bool)((IResultSet)resultSet).GetValue(updateCol, 3);
 									
 									// The non-refreshable column list is read from the column
-									// found under SCHEMA_NAME.
-									dynamic NonRefreshableColumnsValue = (dynamic)resultSet.GetValue(catalogCol, 16);
+									// found under NonRefreshableColumns.
+									dynamic NonRefreshableColumnsValue = (dynamic)resultSet.GetValue(nonRefreshableCol, 16);
 									
 									dynamic ErrorColumnValue = (dynamic)resultSet.GetValue(descCol, 16);
 
