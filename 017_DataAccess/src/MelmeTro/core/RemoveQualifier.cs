@@ -51,25 +51,27 @@ namespace MelmeTro.core
                 SqlSelectStatement select = (SqlSelectStatement)qry;
                 for (int i = 0; i < select.GetTables().Size(); i ++)
                 {
-                    EvdeFen.Sql.SqlTable table = RemoveQualifiers((EvdeFen.Sql.SqlTable)select.GetTables().Get(i));
+                    EvdeFen.Sql.SqlTable original = (EvdeFen.Sql.SqlTable)select.GetTables().Get(i);
+                    EvdeFen.Sql.SqlTable table = RemoveQualifiers(original);
 
                     // The stripped copy is built with no nested join, so the nested join is read
                     // from the table before stripping.
-                    if ((removeCatalog || removeSchema) && table.GetNestedJoin() != null)
+                    if ((removeCatalog || removeSchema) && original.GetNestedJoin() != null)
                     {
                         // There's a query nested in 'table':
                         SqlSelectStatement nested = new SqlSelectStatement(null);
-                        nested.SetTable(table.GetNestedJoin());
+                        nested.SetTable(original.GetNestedJoin());
                         nested.SetColumns(new SqlCollection<SqlColumn>());
                         // A nested join is normalized by wrapping it in a throwaway select with no
                         // columns and recursing.
                         Normalize(nested, null);
 
                         // Reference comparison: a new table is built only when the recursion
-                        // actually replaced the nested join.
-                        if ((object)table.GetNestedJoin() != (object)nested.GetTable())
+                        // actually replaced the nested join or the table itself was stripped.
+                        if ((object)original.GetNestedJoin() != (object)nested.GetTable() || (object)table != (object)original)
                         {
-                            table = new EvdeFen.Sql.SqlTable(null, null, table.GetName(), table.GetAlias(), table.GetJoin(),
+                            table = new EvdeFen.Sql.SqlTable(removeCatalog ? null : table.GetCatalog(),
+                                removeSchema ? null : table.GetSchema(), table.GetName(), table.GetAlias(), table.GetJoin(),
                                 nested.GetTable(), null, null, table.GetCrossApply());
                         }
                     }
@@ -106,7 +108,8 @@ namespace MelmeTro.core
 
                             if ((object)targetTable.GetNestedJoin() != (object)nested.GetTable())
                             {
-                                EvdeFen.Sql.SqlTable rewritten = new EvdeFen.Sql.SqlTable(null, null, targetTable.GetName(),
+                                EvdeFen.Sql.SqlTable rewritten = new EvdeFen.Sql.SqlTable(removeCatalog ? null : targetTable.GetCatalog(),
+                                    removeSchema ? null : targetTable.GetSchema(), targetTable.GetName(),
                                     targetTable.GetAlias(), targetTable.GetJoin(),
                                     nested.GetTable(), null, null, targetTable.GetCrossApply());
                                 EvdeFen.Sql.SqlJoin newJoin = new EvdeFen.Sql.SqlJoin(join.GetJoinType(), rewritten,
