@@ -265,6 +265,7 @@ namespace DataAccess{
 				 	case 2:
 				 		tables.Add(name);
 				 		schema.Add(schemaData);
+				 		schemaData = null;
 				 		break;
 				 	case 3:
 						if(Utilities.EqualIgnoreCase("content", name)){
