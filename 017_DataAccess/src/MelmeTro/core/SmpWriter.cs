@@ -61,6 +61,10 @@ namespace MelmeTro.core
                 // write, rather than in two separate writes.
                 if (csc)
                 {
+                    if (this.buf.Length < hdrbuf.Length + len)
+                    {
+                        this.buf = new byte[hdrbuf.Length + len];
+                    }
                     Array.Copy(hdrbuf, 0, this.buf, 0, hdrbuf.Length);
                     Array.Copy(buf, offset, this.buf, hdrbuf.Length, len);
                     socketWriter.Write(this.buf, 0, hdrbuf.Length + len);
