@@ -188,8 +188,9 @@ public class TDSGeneralResult : ITDSResult
                     }
                     catch (Exception ex)
                     {
-                        // A failure on any column aborts the whole build; Fields is left partly
-                        // filled and non-null, so later calls skip the rebuild.
+                        // A failure on any column aborts the whole build; Fields is reset to null,
+                        // so later calls rebuild it.
+                        columnSet.Fields = null;
                         throw new TDSProtocolException(20, DataAccess.ProtocolException.ႨႳ(ex), ex);
                     }
                     columnSet.Fields[i] = field;
