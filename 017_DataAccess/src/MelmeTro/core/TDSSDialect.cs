@@ -146,11 +146,11 @@ namespace MelmeTro.core
           for (int i = 0; i < identifier.Length; i++)
           {
             char c = identifier[i];
-            // Every occurrence of either quote character gets a backslash before it; e.g. a]b
-            // becomes a\]b.
-            if (c == openChar || c == closeChar)
+            // Every occurrence of the closing quote character is doubled; e.g. a]b
+            // becomes a]]b.
+            if (c == closeChar)
             {
-              sb.Append('\\');
+              sb.Append(closeChar);
             }
 
             sb.Append(c);
