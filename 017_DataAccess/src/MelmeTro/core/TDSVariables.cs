@@ -24,7 +24,7 @@ namespace MelmeTro.core
 		{
 			_variables = new MelmeTro.core.j2cs.JavaArrayList<TDSVariable>();
 
-			Declare(TDSVariables.VERSION_STRING, TDS.Core.TDS_TYPE_INFO.INT2TYPE);
+			Declare(TDSVariables.VERSION_STRING, TDS.Core.TDS_TYPE_INFO.NVARCHARTYPE);
 			Declare(nsoftware.IPWorks.ECertMgr.DecodeString(6, 7, 675243686), TDS.Core.TDS_TYPE_INFO.NVARCHARTYPE);
             Declare(REQUIRE_SSL_BOOLEAN, TDS.Core.TDS_TYPE_INFO.BITNTYPE);
             Declare("@@ENABLE_ESP", TDS.Core.TDS_TYPE_INFO.BITNTYPE);
