@@ -232,6 +232,10 @@ namespace MelmeTro.core
 					_job = _executor.GetNextJob(this);
 				}
 
+				lock (_executor._threadPoolMonitor) {
+					_executor._threadPool.Remove(this);
+					_executor._currThreadCount--;
+				}
 				SafeTerminate();
 
 				if(_isDebug ){
