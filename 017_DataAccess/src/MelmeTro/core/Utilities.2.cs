@@ -53,7 +53,7 @@ public partial class Utilities {
           aliases.Put("CSHTMLLATIN2", "ISO-8859-2");
           aliases.Put("CSHTMLLATIN5", "ISO-8859-5");
           aliases.Put("CSHTMLLATIN7", "ISO-8859-7");
-          aliases.Put("CSHTMLLATIN9", "BS_4730");
+          aliases.Put("CSHTMLLATIN9", "ISO-8859-15");
           aliases.Put("CSHTMLLATINGREEK", "ISO-8859-7");
           aliases.Put("CSHTMLLATINHEBREW", "ISO-8859-8");
           aliases.Put("CSHTMLLATINKORREAN", "EUC-KR");
