@@ -115,7 +115,7 @@ namespace MelmeTro.core
 			}
 
 			// The text ended inside a placeholder, for example "select ${id".
-			if (num == 2 || num == 3)
+			if (num == 1 || num == 2 || num == 3)
 			{
 				throw new MIRORELException(MIMEPart.DecodeString(null, 7, 'V', 278983814), DataAccess.ResponseParser.DecodeStringAlternate(1, 333532335, 'å'));
 			}
@@ -171,8 +171,7 @@ namespace MelmeTro.core
 					return result as string;
 				}
 				path = ReflectionMapPath(location);
-				// A non-null result here may be the unchanged location, because ReflectionMapPath
-				// returns it when the built type name does not resolve.
+				// A null result here means no web mapping was made, so the folder lookups follow.
 				if (path != null)
 				{
 					result = path;
@@ -238,7 +237,7 @@ namespace MelmeTro.core
 				Type type = Type.GetType(typeName);
 				if (type == null)
 				{
-					return location;
+					return null;
 				}
 				PropertyInfo prop = type.GetProperty("AppDomainId");
 				object obj = prop.GetValue(null, null);
