@@ -147,7 +147,7 @@ namespace MelmeTro.core
 			ByteBuffer temp = new ByteBuffer();
 
 			string url = null;
-			int index = a.IndexOf("\\?");
+			int index = a.IndexOf("?");
 
 			if(index > -1){
 				url = MelmeTro.core.j2cs.Converter.GetSubstring(a, index + 1);
@@ -175,7 +175,7 @@ namespace MelmeTro.core
 					continue;
 				}
 
-				temp.Append(MelmeTro.core.j2cs.Converter.GetSubstring(currPattern, 2, currPattern.Length - 1)
+				temp.Append(MelmeTro.core.j2cs.Converter.GetSubstring(currPattern, 1, currPattern.Length - 1)
 						+ '=' + vals[index1] + ';');
 			}
 
@@ -218,7 +218,7 @@ namespace MelmeTro.core
 			String first = "", second = "", third = "";
 			String[] ret = new String[3];
 
-			int index = a.IndexOf(":");
+			int index = a.LastIndexOf(":");
 			if(index > -1){
 				third = MelmeTro.core.j2cs.Converter.GetSubstring(a, index + 1).ToUpper();
 				a = MelmeTro.core.j2cs.Converter.GetSubstring(a, 0, index);
