@@ -81,7 +81,7 @@ namespace MelmeTro.core
 
             // A leaf holding the wildcard is not a column itself, so the name steps up to its
             // parent element. Only one level is stepped; a wildcard in the parent remains.
-            if (hasWildcardPaths && column.Contains(wildcardChar))
+            if (hasWildcardPaths && index >= 0 && column.Contains(wildcardChar))
             {
                 xpath = xpath.Substring(0, index);
                 index = xpath.LastIndexOf('/');
