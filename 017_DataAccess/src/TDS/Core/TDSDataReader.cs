@@ -665,6 +665,7 @@ namespace TDS.Core
 
                 switch( size )
                 {
+                    case -2:
                     case 0:
                         break;
                     case 6:
@@ -774,8 +775,14 @@ namespace TDS.Core
                         return null;
                     }
 
+                    BytesWriter writer = new BytesWriter();
                     len = Read4Bytes_LE();
-                    return ReadBytes( len);
+                    while( len != 0 )
+                    {
+                        writer.WriteBytes( ReadBytes( len));
+                        len = Read4Bytes_LE();
+                    }
+                    return writer.GetBytes();
                 }
 
                 len = Read2Bytes_LE();
@@ -1071,7 +1078,7 @@ namespace TDS.Core
                                         dt = BinaryToDateTime4( dt as byte[], column.start, tdsVersion);
                                     }
                                     else {
-                                        dt = BinaryToDateTime8( dt as byte[], column.start, tdsVersion);
+                                        dt = BinaryToDate( dt as byte[], column.start);
                                     }
                                 }
                                 return dt;
@@ -1131,7 +1138,7 @@ namespace TDS.Core
                                 dt = ReadDATETIMEOFFSETNTYPE(column, length - 1 - 1 - 1, (short)propByte);
                                 if( dt != null )
                                 {
-                                    dt = BinaryToDatetime2( dt as byte[], column.start, column.TypeInfo.Scale, Remote.Common.CoreReader._2Bytes2Int_LE( dt as byte[], column.end - 2 ));
+                                    dt = BinaryToDatetime2( dt as byte[], column.start, (short)propByte, Remote.Common.CoreReader._2Bytes2Int_LE( dt as byte[], column.end - 2 ));
                                 }
                                 return dt;
                         }
