@@ -449,7 +449,7 @@ namespace TDS.Core
         public const byte OPTION_FLAGS_3_HAS_EXTENSION_FIELDS = 0x10;
         #endregion
 
-        public const short DONE_FINAL = 0x01;
+        public const short DONE_FINAL = 0x00;
         public const short DONE_MORE = 0x01;
         public const short DONE_ERROR = 0x02;
         public const short DONE_INXACT = 0x04;
