@@ -8,7 +8,7 @@ namespace TDS.Core
 		public readonly ColumnData[] Columns;
 		public readonly int ColumnCount;
 
-		public TDS_COLMETADATA(ColumnData[] columns) : base(0xAD)
+		public TDS_COLMETADATA(ColumnData[] columns) : base(0x81)
 		{
 			Columns = columns;
 			// ColumnCount is fixed from the array length at construction; a null array throws

@@ -5,7 +5,7 @@ namespace TDS.Core
 		public readonly ColumnData[] Columns;
 
 		/// <summary>
-		/// Token code 0x81 differs from the 0xAD used by TDS_COLMETADATA.
+		/// Token code 0x81, as TDS_COLMETADATA.
 		/// </summary>
 		public TDS_ColMetaToken(ColumnData[] columns) : base(0x81)
 		{
