@@ -86,9 +86,17 @@ namespace execmodel {
 			return HashCode;
 		}		
 		public override bool Equals(Object obj) {
-			// Equality compares only hash codes. Two variables on the same alias and column are
-			// equal; for static values the hash stays -1, so any two constants compare equal here.
-			return (this == obj) || ((this.GetHashCode() == obj.GetHashCode()));
+			// Two variables on the same alias and column are equal; any two constants compare
+			// equal here.
+			if(this == obj)
+				return true;
+			Variable other = obj as Variable;
+			if(other == null)
+				return false;
+			if(IsStaticValue() || other.IsStaticValue())
+				return IsStaticValue() && other.IsStaticValue();
+			return string.Equals(GetOperator().SourceTable().GetAlias(), other.GetOperator().SourceTable().GetAlias())
+				&& string.Equals(GetOperator().SourcColumn(), other.GetOperator().SourcColumn());
 		}
 
 		public class VariableComparator : IComparer<Variable> {
