@@ -17,13 +17,13 @@ namespace execmodel {
                     variableSet = set;
                 }
             }
-            // An unknown reference starts a group holding only variable, not referenceVariable;
-            // CleanUp drops it unless it later gains a second member.
+            // An unknown reference starts a group holding referenceVariable; variable then joins
+            // it below, bringing along any group it already belongs to.
             if (variableSet == null) {
                 HashSet<Variable> newVariableSet = new HashSet<Variable>();
-                newVariableSet.Add(variable);
+                newVariableSet.Add(referenceVariable);
                 Add(newVariableSet);
-                return;
+                variableSet = newVariableSet;
             }
             HashSet<Variable> concreteVariableSet = null;
             foreach (HashSet<Variable> set in this) {
