@@ -265,12 +265,11 @@ namespace execmodel {
                 SqlConditionNode andCondtion=null;
                 foreach (VariableBoundary boundaryObject in boundarylCheckPredicated) {
                     SqlExpression valueExpression = boundaryObject.BuildStaticExpression();
-                    // A bound without a static value clears criteria. If it is the last bound of
-                    // its alternative, the loop breaks below and null is returned instead of a
-                    // partial filter.
+                    // A bound without a static value clears criteria. The loop then breaks below
+                    // and null is returned instead of a partial filter.
                     if (valueExpression==null) {
                         criteria = null;
-                        continue;
+                        break;
                     }
 
                     criteria = new SqlCriteria(primitieObject,
