@@ -198,7 +198,7 @@ namespace prirolor
 
         protected internal override ColumnInfo GetColumnInfo(SafeResultSet rs, JavaArrayList<String> pKeys, string catalog, string schema, string table)
 		{
-			String columnName = rs.GetString("COLUMN_NAME", catalog);
+			String columnName = rs.GetString("TABLE_QUALIFIER", catalog);
 			String tableSchema = rs.GetString("TABLE_OWNER", schema);
 			String tableName = rs.GetString("TABLE_NAME", table);
 			String name = rs.GetString("COLUMN_NAME");
