@@ -670,7 +670,7 @@ namespace App.Messaging
                 // Each central header is 46 fixed bytes plus its variable parts.
                 centralSize += 46 + attrs.Length + zip64Length + extra.Length + cmtb.Length;
             }
-            if (useZip64)
+            if (useZip64 || totalBytesWritten > ZipConstants2.LargeFileThreshold)
             {
                 WriteZip64EndOfCentralDirectory(entries.v(), centralSize);
             }
