@@ -190,9 +190,25 @@ namespace DataAccess
 
 		public override object Clone()
 		{
-			// Shallow copy: the clone shares the same buffer objects, so writing through one
-			// instance changes the other.
-			return base.MemberwiseClone();
+			// Each buffer is copied into its own, and the text buffers start empty, so the clone
+			// and this instance share no buffers.
+			BufferHolder copy = (BufferHolder)base.MemberwiseClone();
+			copy.firstBuffer = this.CopyBuffer(this.firstBuffer);
+			copy.range = new PageCursor.CursorRange();
+			copy.range.Start = this.CopyBuffer(this.range.Start);
+			copy.range.End = new ByteBuffer6();
+			copy.thirdBuffer = this.CopyBuffer(this.thirdBuffer);
+			copy.fourthBuffer = this.CopyBuffer(this.fourthBuffer);
+			copy.textBuffer = new ByteBuffer6();
+			return copy;
+		}
+
+		private ByteBuffer6 CopyBuffer(ByteBuffer6 A_0)
+		{
+			ByteBuffer6 copy = new ByteBuffer6();
+			byte[] data = this.GetBufferBytes(A_0);
+			this.SetBuffer(copy, data, 0, (data == null) ? 0 : data.Length);
+			return copy;
 		}
 
 		private byte[] GetBufferBytes(ByteBuffer6 A_0)
