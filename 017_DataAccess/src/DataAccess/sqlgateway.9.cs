@@ -159,7 +159,7 @@ namespace DataAccess
         }
         internal int ReadSingleByte()
         {
-            if (this.InputEmpty())
+            if (this.InputPos >= this.InputEnd)
                 return -1;
             return this.Input[this.InputPos++] & 255;
         }
