@@ -162,6 +162,11 @@ namespace DataAccess
                     if (!SmpSessionTable.KeysEqual<string, string>(name, StringResolver.DecodeString(0L, null, 994157578, 7), '̼', '͒')
                         && !SmpSessionTable.KeysEqual<string, string>(name, ResponseParser.DecodeStringAlternate(7, 333518271, '\u000E'), 'ȥ', 'ɋ'))
                     {
+                        // The end event still fires for every other name.
+                        if (!this.PreserveTimestamps)
+                        {
+                            this.SendEndElement(name);
+                        }
                         return;
                     }
 
