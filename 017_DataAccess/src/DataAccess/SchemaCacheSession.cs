@@ -370,11 +370,12 @@ namespace DataAccess
 			}
 
 			string key = BuildCacheKey(catalog, schema, procs);
-			if (!state.writers.ContainsKey(key))
+			JavaHashtable<string, ConnectionHelpers> writers = state.writers;
+			if (!writers.ContainsKey(key))
 			{
 				return null;
 			}
-			return ((ConnectionHelpers)state.writers.Get(key)).Payload as SpParameterInfo[];
+			return ((ConnectionHelpers)writers.Get(key)).Payload as SpParameterInfo[];
 		}
 
 		public IndexInfo[] GetIndexes(string catalog, string schema, string indexes)
@@ -389,11 +390,12 @@ namespace DataAccess
 			}
 
 			string key = BuildCacheKey(catalog, schema, indexes);
-			if (!indexCache.ContainsKey(key))
+			JavaHashtable<string, ConnectionHelpers> indexTable = indexCache;
+			if (!indexTable.ContainsKey(key))
 			{
 				return null;
 			}
-			return ((ConnectionHelpers)indexCache.Get(key)).Payload as IndexInfo[];
+			return ((ConnectionHelpers)indexTable.Get(key)).Payload as IndexInfo[];
 		}
 
 		/// <summary>
