@@ -229,6 +229,7 @@ namespace DataAccess
 		{
 			execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(state.Ⴍ, block, 0, state.fjs, 1021, 994);
 			state.fjs = 0;
+			hashing = false;
 			byte[] innerHash = CryptoHelper.ComputeHash(state.Ⴍ);
 			MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(state.Ⴈ, 122, '~');
 			PushPatternMocker.TransformHashBlock<HashAlgorithm>(state.Ⴈ, state.Ⴄ, 0, state.Ⴗ, state.Ⴄ, 0, 'Ĵ', 266);
