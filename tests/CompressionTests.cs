@@ -119,5 +119,39 @@ namespace Tests
 			input.Write(thirdOut, thirdOut.Length / 2, thirdOut.Length - thirdOut.Length / 2);
 			Assert.Equal(third, ReadAll(reader));
 		}
+
+		// A deflater's input ends at its limit also while compressed bytes wait in its bit writer:
+		// the next read gives -1, not the byte after the limit.
+		[Fact]
+		public void DeflaterInputEndsAtItsLimitWhileOutputIsPending()
+		{
+			InputStub stream = new InputStub();
+			stream.SetInput(new byte[] { 1, 2, 3 }, 0, 2);
+			stream.Bits.WriteBits(0, 16);
+			Assert.Equal(1, stream.ReadByte());
+			Assert.Equal(2, stream.ReadByte());
+			Assert.Equal(-1, stream.ReadByte());
+
+			DataAccess.DecoderStream codec = new DataAccess.DecoderStream(6);
+			codec.SetInput(new byte[] { 1, 2, 3 }, 0, 2);
+			codec.Bits.WriteBits(0, 16);
+			Assert.Equal(1, codec.ReadSingleByte());
+			Assert.Equal(2, codec.ReadSingleByte());
+			Assert.Equal(-1, codec.ReadSingleByte());
+		}
+
+		// ByteStreamBase's own subclasses are left out of the build.
+		internal sealed class InputStub : ByteStreamBase
+		{
+			public InputStub()
+			{
+				this.Bits = new DataAccess.BitWriter();
+			}
+
+			public override int ReadBytes(byte[] buffer, int offset, int count)
+			{
+				return 0;
+			}
+		}
 	}
 }
