@@ -401,6 +401,8 @@ namespace App.Messaging
 						attributeName = predicate.Substring(1, equals - 1).Trim();
 						int first = equals + 1;
 						int last = predicate.Length - 1;
+						while (first < last && char.IsWhiteSpace(predicate[first]))
+							first++;
 						char quote = predicate[last];
 						if (quote == '"' || quote == '\'')
 						{
