@@ -129,6 +129,10 @@ namespace EvdeFen.Functions
 			{
 				return TypeDateTime;
 			}
+			else if (Array.TrueForAll(a, o => o is bool))
+			{
+				return 5;
+			}
 			else
 			{
 				foreach (object o in a)
@@ -351,6 +355,10 @@ namespace EvdeFen.Functions
 					return xs;
 				else
 					return ys;
+			}
+			else if (type == 5)
+			{
+				return ((bool)x && !(bool)y) ? y : x;
 			}
 			else if (type == TypeByte)
 			{
