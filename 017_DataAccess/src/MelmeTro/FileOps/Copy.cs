@@ -129,6 +129,11 @@ namespace MelmeTro.FileOps
             {
                 try
                 {
+                    // Subfolders are descended into with CreateFolders, so a target inside the source never ends.
+                    if (CreateFolders && destPath.StartsWith(SourcePath + JavaFile.separator, StringComparison.Ordinal))
+                    {
+                        StringHelpers.ThrowError("Do NOT support copying a directory into itself.");
+                    }
                     if (string.Equals(Files.ReadFileText(destPath, ""), "") && Files.FileExists(destPath, ""))
                     {
                         StringHelpers.ThrowError("");
