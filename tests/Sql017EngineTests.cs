@@ -43,6 +43,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void GreatestAndLeastCompareInTheirArgumentsTypeBesideNullsShortsAndBooleans()
+		{
+			// A null among numbers is skipped without turning the comparison into text, where "9" beats "10".
+			Assert.Equal(10, new GREATEST().Evaluate(new object[] { 9, null, 10 }));
+			Assert.Equal((short)7, new GREATEST().Evaluate(new object[] { (short)3, (short)7 }));
+			Assert.Equal((short)3, new LEAST().Evaluate(new object[] { (short)7, (short)3 }));
+			// All-boolean arguments come back as the boolean their column is declared as, not as text.
+			Assert.Equal(true, new GREATEST().Evaluate(new object[] { false, true }));
+			Assert.Equal(false, new LEAST().Evaluate(new object[] { true, false }));
+		}
+
+		[Fact]
 		public void PeriodTableNamesReadIntoThreeParts()
 		{
 			Assert.Equal(new[] { "c", "s", "t" }, MelmeTro.core.ParserCore.ParsePeriodTableName(new SqlTokenizer("c.s.t")));
