@@ -2177,9 +2177,9 @@ namespace App.Messaging
               result = tableColumns.Get(tableName.ToLower());
             }
           }
-          else if (tableColumns.ContainsKey(table.GetName().ToLower()))
+          else if (tableColumns.ContainsKey(statement.GetResolvedTableName(table.GetName()).ToLower()))
           {
-            result = tableColumns.Get(table.GetName().ToLower());
+            result = tableColumns.Get(statement.GetResolvedTableName(table.GetName()).ToLower());
           }
         }
         else
