@@ -85,5 +85,31 @@ namespace Tests
 			Assert.Equal("Orders", found.Get(0));
 			Assert.Equal("orderItems", found.Get(1));
 		}
+
+		// A schema proxy that answers the view "v" with the table "real" and passes every other table through.
+		private sealed class ViewRenamingProxy : MelmeTro.core.SchemaProxy
+		{
+			public override string[] GetNames(string type) { return new[] { "v" }; }
+			public override ColumnInfo[] GetSchema(string name) { return null; }
+			public override SqlTable GetTable(SqlTable t)
+			{
+				return t.GetName() != "v" ? t : new SqlTable(t.GetCatalog(), t.GetSchema(), "real", t.GetAlias(), t.GetJoin(), t.GetNestedJoin(), t.GetQuery(), t.GetTableValueFunction(), t.GetCrossApply());
+			}
+		}
+
+		// The customized-schema context's rewrite hands plain tables to the proxies and walks into a nested join
+		// ("(v JOIN b ...)"), so a view inside the parentheses is rewritten as well.
+		[Fact]
+		public void SchemaProxiesRewriteATableInsideANestedJoin()
+		{
+			SqlParser parser = SqlParser.Parse("SELECT * FROM (v JOIN b ON v.x = b.x)");
+			MelmeTro.core.j2cs.JavaArrayList<MelmeTro.core.SchemaProxy> proxies = new MelmeTro.core.j2cs.JavaArrayList<MelmeTro.core.SchemaProxy>();
+			proxies.Add(new ViewRenamingProxy());
+			new MelmeTro.core.CustomizedSchemaDataContext.ProxySqlModifier().ModifyWithProxies(proxies, parser);
+			SqlTable nested = ((SqlSelectStatement)parser.GetStatement()).GetTables().Get(0).GetNestedJoin();
+			Assert.NotNull(nested);
+			Assert.Equal("real", nested.GetName());
+			Assert.Equal("b", nested.GetJoin().GetTable().GetName());
+		}
 	}
 }
