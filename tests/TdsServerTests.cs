@@ -75,6 +75,35 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AnRpcReadsANullDatetimeoffsetAVariantDateAndAChunkedVarbinary()
+		{
+			MemoryStream body = new MemoryStream();
+			BinaryWriter w = new BinaryWriter(body);
+			// An empty ALL_HEADERS, sp_executesql by id, no option flags.
+			w.Write(4); w.Write((ushort)0xFFFF); w.Write((short)10); w.Write((short)0);
+			// @t datetimeoffset(7) = NULL (length 0).
+			w.Write((byte)2); w.Write(Encoding.Unicode.GetBytes("@t")); w.Write((byte)0);
+			w.Write(TDSProtocol.TYPE_DATETIMEOFFSETNTYPE); w.Write((byte)7); w.Write((byte)0);
+			// @d sql_variant holding a date (type 0x28, no property bytes, 3-byte day count).
+			int days = (int)(new System.DateTime(2024, 1, 2).Ticks / System.TimeSpan.TicksPerDay);
+			w.Write((byte)2); w.Write(Encoding.Unicode.GetBytes("@d")); w.Write((byte)0);
+			w.Write(TDSProtocol.TYPE_SSVARIANTTYPE); w.Write(8016);
+			w.Write(5); w.Write((byte)0x28); w.Write((byte)0); w.Write((byte)days); w.Write((byte)(days >> 8)); w.Write((byte)(days >> 16));
+
+			TDS_RPCBatch rpc = TDSProtocol.ParseRPC(new TDSReader(body.ToArray()), TDSProtocol.TDS_VERSION_SQLSVR_2012);
+			Assert.Null(rpc.Parameters[0].Value);
+			Assert.Equal(new System.DateTime(2024, 1, 2), rpc.Parameters[1].Value);
+
+			// varbinary(max): the total length, chunks of 2 and 1 bytes, then the zero-length end.
+			MemoryStream plp = new MemoryStream();
+			BinaryWriter p = new BinaryWriter(plp);
+			p.Write(3L); p.Write(2); p.Write(new byte[] { 1, 2 }); p.Write(1); p.Write((byte)3); p.Write(0); p.Write((byte)9);
+			TDSReader reader = new TDSReader(plp.ToArray());
+			Assert.Equal(new byte[] { 1, 2, 3 }, reader.ReadBIGVARBINTYPE(TDSProtocol.TDS_VERSION_SQLSVR_2012, 0xFFFF));
+			Assert.Equal(9, reader.Read1Byte());
+		}
+
+		[Fact]
 		public void TheGatewaysSetAndDeclareStatementsKeepTheOptionTheVariableAndItsType()
 		{
 			TDSSetStatement option = new TDSSetStatement(new SqlTokenizer("SET TRANSACTION ISOLATION LEVEL READ UNCOMMITTED"), null);
