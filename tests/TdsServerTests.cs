@@ -104,6 +104,14 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TheServersDialectDoublesAClosingBracketInAnIdentifier()
+		{
+			string quoted = "[" + new MelmeTro.core.TDSSDialect().EncodeIdentifier("a]b", null, null) + "]";
+			Assert.Equal("[a]]b]", quoted);
+			Assert.Equal("a]b", new SqlTokenizer(quoted).NextToken().Value);
+		}
+
+		[Fact]
 		public void TheGatewaysSetAndDeclareStatementsKeepTheOptionTheVariableAndItsType()
 		{
 			TDSSetStatement option = new TDSSetStatement(new SqlTokenizer("SET TRANSACTION ISOLATION LEVEL READ UNCOMMITTED"), null);
