@@ -5,7 +5,7 @@ namespace DataAccess
 		/// <summary>
 		/// BufferHolder's range start and end buffers.
 		/// </summary>
-		internal sealed class CursorRange
+		internal struct CursorRange
 		{
 			internal ByteBuffer6 Start;
 
