@@ -39,11 +39,16 @@ namespace DataAccess
 		{
 			try
 			{
-				writer.DecryptBuffer(a, c);
+				writer.DecryptBuffer(b == 0 ? a : App.Messaging.StringUtilities.CopyRange(a, b, c), c);
 			}
 			catch (IOException)
 			{
 			}
+		}
+
+		void App.Messaging.IArchiveSink.Write(byte[] a, int b, int c)
+		{
+			WriteIgnoringErrors(a, b, c);
 		}
 	}
 }
