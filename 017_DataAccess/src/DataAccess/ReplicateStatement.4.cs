@@ -30,8 +30,8 @@ namespace DataAccess
 				JavaHashtable variables = new JavaHashtable();
 				// The query text may use Table and Columns variables, filled here with the built
 				// SQL for this step's table and the single date column.
-				variables.Put("Table", builder.BuildTable(step.GetTable3()));
-				variables.Put("Columns", builder.BuildColumns(columns));
+				variables.Put("table", builder.BuildTable(step.GetTable3()));
+				variables.Put("columns", builder.BuildColumns(columns));
 
 				query = Utilities.ReplaceVariables((string)query, variables);
 
