@@ -111,5 +111,14 @@ namespace Tests
 			Assert.Equal("real", nested.GetName());
 			Assert.Equal("b", nested.GetJoin().GetTable().GetName());
 		}
+
+		// A renaming pattern (PatternParser, SchemaColumnRenamer) without a {min,max} part sets no
+		// length limit: rejected characters become '_' when the class allows it, the rest is kept.
+		[Fact]
+		public void ColumnRenamingPatternWithoutALengthKeepsTheWholeName()
+		{
+			Assert.Equal("order_id", new PatternParser("[a-z_]").Translate("order id"));
+			Assert.Equal("ord", new PatternParser("[a-z_]{1,3}").Translate("order id"));
+		}
 	}
 }
