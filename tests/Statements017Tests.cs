@@ -53,5 +53,16 @@ namespace Tests
 			// UPDATE, DELETE, EXEC and REPLICATE stop at the hidden names their statements' static
 			// constructors read (SqlQueryExecutor, StoredProcedureStatement, ReplicateStatement).
 		}
+
+		[Fact]
+		public void TheCriteriaInJoinRewriteMovesAnOrToTheFilterWhole()
+		{
+			// A non-column side of an ON goes to WHERE; an OR goes there whole, since moving one side
+			// alone would AND it with the other and drop the rows only that side matched.
+			SqlParser query = SqlParser.Parse("SELECT * FROM a INNER JOIN b ON a.x = b.x OR b.y = 5");
+			new QueryNormalizer4(null, new System.Collections.Generic.List<System.Exception>()).Normalize(query.GetStatement(), null);
+			Assert.Equal("SELECT [a].* FROM [a] INNER JOIN [b] WHERE [a].[x] = [b].[x] OR [b].[y] = 5",
+				SqlBuilder.CreateBuilder().Build(query.GetStatement()));
+		}
 	}
 }
