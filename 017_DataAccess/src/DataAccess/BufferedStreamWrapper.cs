@@ -199,9 +199,9 @@ namespace DataAccess
 			MelmeTro.Formatters.mathround.WriteSegment<System.IO.Stream>(this.state.Stream, a, b, c, 'Β', 1005);
 		}
 
-		public override void Close()
+		public override void Flush6()
 		{
-			base.Close();
+			base.Flush6();
 			if (this.state.Stream != null)
 			{
 				MelmeTro.core.PreEvalModifier.CloseStream<System.IO.Stream>(this.state.Stream, 465, 'ǀ');
