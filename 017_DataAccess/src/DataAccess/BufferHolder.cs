@@ -194,7 +194,6 @@ namespace DataAccess
 			// and this instance share no buffers.
 			BufferHolder copy = (BufferHolder)base.MemberwiseClone();
 			copy.firstBuffer = this.CopyBuffer(this.firstBuffer);
-			copy.range = new PageCursor.CursorRange();
 			copy.range.Start = this.CopyBuffer(this.range.Start);
 			copy.range.End = new ByteBuffer6();
 			copy.thirdBuffer = this.CopyBuffer(this.thirdBuffer);
