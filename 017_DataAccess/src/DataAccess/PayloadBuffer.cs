@@ -16,8 +16,8 @@ namespace DataAccess
 			bool flag = length <= 0;
 			if (!flag)
 			{
-				// Copies from the given offset of data. A length of
-				// zero or less leaves an empty array.
+				// Copies from the given offset of data. A length of zero or less leaves an empty
+				// array.
 				TimeHelper.CopyBlock(data, offset, cbj, 0, length);
 			}
 		}
