@@ -225,8 +225,9 @@ namespace DataAccess{
 			Object subNode = subCriteria[0];
 			ISqlElement criteriaNode = subCriteria[0];
 			
-			// For an AND or OR node, each side that is not general is split recursively. A side
-			// that is already general keeps its node in its own slot.
+			// For an AND node, each side that is not general is split recursively. A side that is
+			// already general keeps its node in its own slot. An OR node is not split: moving one
+			// side would AND it, so a non-general OR moves whole in the branch below.
 			if (node is SqlCondition && ((SqlCondition) node).GetLogicOp() != SqlLogicalOperator.Or) {
 				SqlCondition condition = (SqlCondition) subsetCondition[0];
 				
