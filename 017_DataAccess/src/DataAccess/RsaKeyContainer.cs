@@ -535,13 +535,9 @@ internal sealed class RsaKeyContainer : RecordBase
 
     private static ByteBuffer6 CopyBuffer(ByteBuffer6 source)
     {
+        // GetBytes already returns a copy of the content, so the clone's buffer shares nothing.
         ByteBuffer6 copy = new ByteBuffer6();
-        byte[] bytes = source.GetBytes() as byte[];
-        if (source.GetLength() > 0 && bytes != null)
-        {
-            copy.SetBytes((byte[])bytes.Clone());
-        }
-
+        copy.SetBytes(source.GetBytes());
         return copy;
     }
 }
