@@ -319,7 +319,7 @@ namespace DataAccess
 		public override object Clone()
 		{
 			SqlInsertStatement2 clone = new SqlInsertStatement2();
-			clone.options.Items = (SqlCollection<SqlAssignment>)((SqlCollection<SqlAssignment>)options.Items).Clone();
+			clone.options.Items = (SqlCollection<SqlAssignment>)options.Items.Clone();
 			clone.Keywords = Keywords;
 			clone.Reference = Reference;
 			clone.Source = Source;
