@@ -224,7 +224,7 @@ namespace DataAccess {
 				if(! ReferenceEquals(args1[0], left) || ! ReferenceEquals(args2[0], right)) {
 					if (args2[0] == null)
 						criteria[0] = args1[0];
-					else if (args1[0] == null && args2[0] != null)
+					else if (args1[0] == null)
 						criteria[0] = args2[0];
 					else
 						criteria[0] = new SqlCondition(args1[0], c.GetLogicOp(), args2[0]);
