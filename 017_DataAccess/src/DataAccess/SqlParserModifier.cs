@@ -64,8 +64,7 @@ namespace DataAccess
 				bool escaped = false;
 				bool noWildcards = true;
 				// The escape character covers only the character right after it. For example,
-				// "a!%" with escape '!' counts as
-				// having no wildcards.
+				// "a!%" with escape '!' counts as having no wildcards.
 				for (int i = 0; i < pattern.Length; i++)
 				{
 					char ch = pattern[i];

@@ -451,9 +451,9 @@ namespace DataAccess
 			}
 
 			// Consumes the line plus its terminator from the front of the buffer. When no
-			// terminator is found, index is -1 and nothing is removed. When the
-			// terminator is empty, index stays -1 and length stays 0, so nothing is found and true
-			// is never returned.
+			// terminator is found, index is -1 and nothing is removed. When the terminator is
+			// empty, index stays -1 and length stays 0, so nothing is found and true is never
+			// returned.
 			if (index != -1)
 			{
 				ReceiveBuffer.RemoveRange(0, index + length);
