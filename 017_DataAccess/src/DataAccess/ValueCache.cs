@@ -715,10 +715,10 @@ namespace DataAccess
             ByteBuffer buffer = new ByteBuffer();
             for (int i = 0; i < this.values.Size(); i++)
             {
-                // A slot holds a string, null, or a sequence; a sequence is written through its own
-                // ToString.
+                // A slot holds a string, null, or a sequence of strings; a sequence is written as
+                // its items joined by ", ", since JavaVector has no ToString of its own.
                 object slot = this.values.ElementAt(i);
-                string value = (slot is JavaVector) ? slot.ToString() : (string) slot;
+                string value = (slot is JavaVector) ? string.Join(", ", (string[]) ((JavaVector) slot).ToArray(typeof(string))) : (string) slot;
                 buffer.Append(MelmeTro.Formatters.toitalic.Ⴃ(991545755, 'â', 1)).Append((object) i).Append(StringResolver.DecodeString(1L, null, 994157573, 8)).Append(ResponseParser.DecodeStringAlternate(0, 333513747, '\u0090'));
                 buffer.Append(value);
                 buffer.Append(DaemonDataSourceFactory.ResolveName('ä', 5, 1485138187, typeof(SessionHandler5)));
