@@ -130,8 +130,7 @@ namespace DataAccess {
                 if (right == null) {
                     return false;
                 }
-                // The converter default is null, so a right value that is not a date gives false
-                // below.
+                // The converter default is null, so a side that is not a date gives false below.
                 MIRORELDateTime leftDate = converter.GetValueAsMIRORELDateTime(left, null) as MIRORELDateTime;
                 MIRORELDateTime rightDate = converter.GetValueAsMIRORELDateTime(right, null) as MIRORELDateTime;
                 if (leftDate == null || rightDate == null) {
