@@ -170,14 +170,16 @@ namespace DataAccess {
                 throw new AppException(202, ConnectionOption.DecodeString(2, 1116072769, 4));
 	    } 
 
-	    // Pads the list with empty DataConnection entries up to idx. For example, with 2 entries
-	    // and idx 5, it adds entries at 2, 3 and 4.
+	    // Pads the list with empty DataConnection entries up to idx, or drops the entries from
+	    // idx on. For example, with 2 entries and idx 5, it adds entries at 2, 3 and 4.
 	    if (idx > uploadState.Kind.CountItems()) {
 		  //add empty ones.
 		  for (int i = uploadState.Kind.CountItems(); i < idx; i++) {
 			ValueResultSet.AddTo<object, ArrayList>(uploadState.Kind, new DataConnection(), 954, 907);
 		  }
-	    }	    
+	    } else {
+		  uploadState.Kind.TrimFrom(idx);
+	    }
 	    
         }
 	  
@@ -277,11 +279,10 @@ namespace DataAccess {
                     }
                     this.Run(2);
                 } else if (mode == 2) {
-                    // Mode 2 empties fileParams, since TrimFrom(0) drops every entry.
-                    // The entries in uploadState.Kind are dropped the same way.
+                    // Mode 2 empties fileParams and uploadState.Kind, since TrimFrom(0) drops
+                    // every entry.
                     TrimRecords(0);
                     EnsureParts(0);
-                    ((ItemList)uploadState.Kind).TrimFrom(0);
                     this.Run(4);
                 }
             } finally {
