@@ -335,6 +335,12 @@ namespace DataAccess
 					value = ReadString(buffer);
 					A_4.AddEntry(62, name, value);
 				}
+				else if ((first & 32) == 32)
+				{
+					// A table size update carries no header; its 5-bit prefixed size is skipped.
+					DecodeLength(buffer, 5);
+					continue;
+				}
 				else if ((first & 16) == 16 || (first & 15) == first)
 				{
 					if (first == 16 || first == 0)
@@ -348,11 +354,6 @@ namespace DataAccess
 						name = A_4.GetEntry(index).GetLabel();
 					}
 					value = ReadString(buffer);
-				}
-				else
-				{
-					DecodeLength(buffer, 5);
-					continue;
 				}
 				items.Add(new ConnectionAlias(name, value));
 			}
