@@ -43,7 +43,8 @@ namespace DataAccess
 
 		/// <summary>
 		/// First call parses and positions on element 0, reporting whether that element exists;
-		/// later calls advance and report whether a row remains.
+		/// later calls advance and report whether a row remains. A column that is empty or holds
+		/// no object or array has no rows.
 		/// </summary>
 		public bool IsNullable()
 		{
@@ -51,7 +52,7 @@ namespace DataAccess
 			if (!this.started)
 			{
 				this.Load();
-				result = (this.context.RowIndex < this.context.ColumnIndex);
+				result = this.context.IsComplete && (this.context.RowIndex < this.context.ColumnIndex);
 			}
 			else
 			{
