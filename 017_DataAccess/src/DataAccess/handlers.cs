@@ -128,9 +128,6 @@ namespace DataAccess
 			if ((paramIndex < 0) || (paramIndex >= ((PreparedStatement)preparedStmt).Parameters.Length))
 				return new IdleTask();
 
-			if (!(raw is byte[]))
-				return new IdleTask();
-
 			TruncatingStream result = new TruncatingStream();
 			try
 			{
