@@ -33,8 +33,8 @@ namespace EvdeFen.Functions
             {
                 return parameters[0];
             }
-            // Nulls are filtered before the type is chosen, so only non-null arguments take part in
-            // picking the comparison type.
+            // Nulls are filtered before the type is chosen, so only non-null arguments take part
+            // in picking the comparison type.
             int type = GetMeasureType(Array.FindAll(parameters, p => !IsNullParameter(p)));
             object result = null;
 
@@ -51,8 +51,8 @@ namespace EvdeFen.Functions
                         continue;
                     }
 
-                    // Example: for (3, null, 7.5L, 2) the type is chosen from the three non-null values, and
-                    // the winner is converted to that type.
+                    // Example: for (3, null, 7.5L, 2) the type is chosen from the three non-null
+                    // values, and the winner is converted to that type.
                     result = MeasureMax(result, parameters[i], type);
                 }
             }
@@ -89,8 +89,8 @@ namespace EvdeFen.Functions
 
         /// <summary>
         /// The order of the loops sets the precedence. Any DECIMAL wins over DOUBLE, then FLOAT,
-        /// LONG, INT and SHORT. For example, {INT, LONG, FLOAT} gives FLOAT. If every argument is SHORT,
-        /// only the last loop matches, so the type is SHORT.
+        /// LONG, INT and SHORT. For example, {INT, LONG, FLOAT} gives FLOAT. If every argument is
+        /// SHORT, only the last loop matches, so the type is SHORT.
         /// </summary>
         static int GetMeasureType(int[] args)
         {
@@ -98,7 +98,7 @@ namespace EvdeFen.Functions
 
             if (IsValidMeasureParams(args))
             {
-                //the widest numeric type wins: Decimal > Double > Float > Long > Int
+                //the widest numeric type wins: Decimal > Double > Float > Long > Int > Short
                 foreach (int t in args)
                     if (t == (int)MeasureType.DECIMAL)
                         return (int)MeasureType.DECIMAL;
@@ -173,7 +173,7 @@ namespace EvdeFen.Functions
             var type = 16; //string
 
             // Each argument must be one of the six numeric CLR types. Anything else, including a
-            // null, sends the whole call to the date or string path.
+            // null, sends the whole call to the date, boolean or string path.
             if (IsNumericParams(args))
             {
                 foreach (var arg in args)
@@ -371,8 +371,8 @@ namespace EvdeFen.Functions
                             obj2 = arg0Value;
                     }
                     break;
-                // Types without a case here, such as TIME, keep the running value,
-                // so the first non-null argument is the result.
+                // Types without a case here, such as TIME, keep the running value, so the first
+                // non-null argument is the result.
                 default:
                     obj2 = arg0;
                     break;
