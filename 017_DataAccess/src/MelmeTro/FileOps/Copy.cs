@@ -129,7 +129,8 @@ namespace MelmeTro.FileOps
             {
                 try
                 {
-                    // Subfolders are descended into with CreateFolders, so a target inside the source never ends.
+                    // Subfolders are descended into with CreateFolders, so a copy into a target
+                    // inside the source would never end.
                     if (CreateFolders && destPath.StartsWith(SourcePath + JavaFile.separator, StringComparison.Ordinal))
                     {
                         StringHelpers.ThrowError("Do NOT support copying a directory into itself.");
