@@ -95,7 +95,6 @@ namespace MelmeTro.core
 							bool attr_update = false;
 							ColumnCollection columns = new ColumnCollection((dynamic)resultSet.GetMetadata());
 							{
-								dynamic catalogCol = ((ColumnCollection)columns).IndexOf(MelmeTro.core.Constants.SCHEMA_NAME, null);
 								dynamic descCol = ((ColumnCollection)columns).IndexOf(MelmeTro.core.Constants.DESCRIPTION, null);
 								dynamic updateCol = ((ColumnCollection)columns).IndexOf(MelmeTro.core.Constants.Update, null);
 								dynamic nonRefreshableCol = ((ColumnCollection)columns).IndexOf(MelmeTro.core.Constants.NonRefreshableColumns, null);
