@@ -70,8 +70,7 @@ namespace MelmeTro.core
                         // actually replaced the nested join or the table itself was stripped.
                         if ((object)original.GetNestedJoin() != (object)nested.GetTable() || (object)table != (object)original)
                         {
-                            table = new EvdeFen.Sql.SqlTable(removeCatalog ? null : table.GetCatalog(),
-                                removeSchema ? null : table.GetSchema(), table.GetName(), table.GetAlias(), table.GetJoin(),
+                            table = new EvdeFen.Sql.SqlTable(table.GetCatalog(), table.GetSchema(), table.GetName(), table.GetAlias(), table.GetJoin(),
                                 nested.GetTable(), null, null, table.GetCrossApply());
                         }
                     }
