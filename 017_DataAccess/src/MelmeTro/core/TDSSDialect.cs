@@ -140,7 +140,7 @@ namespace MelmeTro.core
             closeQuote = "]";
           }
 
-          char openChar = openQuote[0], closeChar = closeQuote[0];
+          char closeChar = closeQuote[0];
           core.j2cs.ByteBuffer sb = new core.j2cs.ByteBuffer();
 
           for (int i = 0; i < identifier.Length; i++)
