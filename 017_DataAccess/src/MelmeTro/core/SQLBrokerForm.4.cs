@@ -113,8 +113,8 @@ namespace MelmeTro.core {
 				SQLBrokerPrivilegeInfo sQLBrokerPrivilegeInfo = servicePrivileges[i];
 				for (int j = 0; j < userPrivileges.Length; j++) {
 					SQLBrokerPrivilegeInfo sQLBrokerPrivilegeInfo2 = userPrivileges[j];
-					if (string.Equals(userInfo.Username, sQLBrokerPrivilegeInfo2.Username, StringComparison.CurrentCultureIgnoreCase)
-						&& string.Equals(sQLBrokerPrivilegeInfo.ServiceName, sQLBrokerPrivilegeInfo2.ServiceName, StringComparison.CurrentCultureIgnoreCase)) {
+					// userPrivileges hold only this user's entries, so the service name alone matches.
+					if (string.Equals(sQLBrokerPrivilegeInfo.ServiceName, sQLBrokerPrivilegeInfo2.ServiceName, StringComparison.CurrentCultureIgnoreCase)) {
 						sQLBrokerPrivilegeInfo.Privileges = sQLBrokerPrivilegeInfo2.Privileges;
 					}
 				}
