@@ -198,7 +198,7 @@ namespace prirolor
 
         protected internal override ColumnInfo GetColumnInfo(SafeResultSet rs, JavaArrayList<String> pKeys, string catalog, string schema, string table)
 		{
-			String columnName = rs.GetString("TABLE_QUALIFIER", catalog);
+			String tableCatalog = rs.GetString("TABLE_QUALIFIER", catalog);
 			String tableSchema = rs.GetString("TABLE_OWNER", schema);
 			String tableName = rs.GetString("TABLE_NAME", table);
 			String name = rs.GetString("COLUMN_NAME");
@@ -225,7 +225,7 @@ namespace prirolor
 			
             // A column counts as a key only when its name appears exactly in pKeys. NULLABLE falls
             // back to false when it can't be read as a bool.
-            return new ColumnInfo(rs.GetInt("POSITION"), (String)columnName, (String)tableSchema, tableName, name, dbType, 0, length, MetadataUtilExt.FixPrecision(dbType, length), rs.GetInt("SCALE"), false, true, false, Utilities.GetValueAsBool(rs.GetString("NULLABLE"), false), rs.GetBool("READONLY"), pKeys.Contains(name), autoIncrement, null, null, p);
+            return new ColumnInfo(rs.GetInt("POSITION"), (String)tableCatalog, (String)tableSchema, tableName, name, dbType, 0, length, MetadataUtilExt.FixPrecision(dbType, length), rs.GetInt("SCALE"), false, true, false, Utilities.GetValueAsBool(rs.GetString("NULLABLE"), false), rs.GetBool("READONLY"), pKeys.Contains(name), autoIncrement, null, null, p);
 		}
 		
 		protected internal override JavaVector GetDataTypes()
