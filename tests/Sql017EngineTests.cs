@@ -43,6 +43,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void GreatestAndLeastCompareInTheirArgumentsTypeBesideNullsShortsAndBooleans()
+		{
+			// A null among numbers is skipped without turning the comparison into text, where "9" beats "10".
+			Assert.Equal(10, new GREATEST().Evaluate(new object[] { 9, null, 10 }));
+			Assert.Equal((short)7, new GREATEST().Evaluate(new object[] { (short)3, (short)7 }));
+			Assert.Equal((short)3, new LEAST().Evaluate(new object[] { (short)7, (short)3 }));
+			// All-boolean arguments come back as the boolean their column is declared as, not as text.
+			Assert.Equal(true, new GREATEST().Evaluate(new object[] { false, true }));
+			Assert.Equal(false, new LEAST().Evaluate(new object[] { true, false }));
+		}
+
+		[Fact]
 		public void PeriodTableNamesReadIntoThreeParts()
 		{
 			Assert.Equal(new[] { "c", "s", "t" }, MelmeTro.core.ParserCore.ParsePeriodTableName(new SqlTokenizer("c.s.t")));
@@ -72,6 +84,41 @@ namespace Tests
 			Assert.Equal(2, found.Size());
 			Assert.Equal("Orders", found.Get(0));
 			Assert.Equal("orderItems", found.Get(1));
+		}
+
+		// A schema proxy that answers the view "v" with the table "real" and passes every other table through.
+		private sealed class ViewRenamingProxy : MelmeTro.core.SchemaProxy
+		{
+			public override string[] GetNames(string type) { return new[] { "v" }; }
+			public override ColumnInfo[] GetSchema(string name) { return null; }
+			public override SqlTable GetTable(SqlTable t)
+			{
+				return t.GetName() != "v" ? t : new SqlTable(t.GetCatalog(), t.GetSchema(), "real", t.GetAlias(), t.GetJoin(), t.GetNestedJoin(), t.GetQuery(), t.GetTableValueFunction(), t.GetCrossApply());
+			}
+		}
+
+		// The customized-schema context's rewrite hands plain tables to the proxies and walks into a nested join
+		// ("(v JOIN b ...)"), so a view inside the parentheses is rewritten as well.
+		[Fact]
+		public void SchemaProxiesRewriteATableInsideANestedJoin()
+		{
+			SqlParser parser = SqlParser.Parse("SELECT * FROM (v JOIN b ON v.x = b.x)");
+			MelmeTro.core.j2cs.JavaArrayList<MelmeTro.core.SchemaProxy> proxies = new MelmeTro.core.j2cs.JavaArrayList<MelmeTro.core.SchemaProxy>();
+			proxies.Add(new ViewRenamingProxy());
+			new MelmeTro.core.CustomizedSchemaDataContext.ProxySqlModifier().ModifyWithProxies(proxies, parser);
+			SqlTable nested = ((SqlSelectStatement)parser.GetStatement()).GetTables().Get(0).GetNestedJoin();
+			Assert.NotNull(nested);
+			Assert.Equal("real", nested.GetName());
+			Assert.Equal("b", nested.GetJoin().GetTable().GetName());
+		}
+
+		// A renaming pattern (PatternParser, SchemaColumnRenamer) without a {min,max} part sets no
+		// length limit: rejected characters become '_' when the class allows it, the rest is kept.
+		[Fact]
+		public void ColumnRenamingPatternWithoutALengthKeepsTheWholeName()
+		{
+			Assert.Equal("order_id", new PatternParser("[a-z_]").Translate("order id"));
+			Assert.Equal("ord", new PatternParser("[a-z_]{1,3}").Translate("order id"));
 		}
 	}
 }

@@ -186,10 +186,10 @@ namespace DataAccess{
 			if (tableHeirarchy.Size() > 0) {
 				// build up joins again
 				
-				thatNode = (SqlTable) tableHeirarchy.Get(0);
+				thatNode = (SqlTable) tableHeirarchy.Get(tableHeirarchy.Size() - 1);
 				
 				for (int count = tableHeirarchy.Size() - 1; count >= 1; count--) {
-					SqlTable subHeirarchy = (SqlTable) tableHeirarchy.Get(count);
+					SqlTable subHeirarchy = (SqlTable) thatNode;
 					SqlTable subSubHeirarchy = (SqlTable) tableHeirarchy.Get(count - 1);
 					
 					Object tmp = ((SqlTable) subSubHeirarchy).GetJoin();
@@ -225,9 +225,10 @@ namespace DataAccess{
 			Object subNode = subCriteria[0];
 			ISqlElement criteriaNode = subCriteria[0];
 			
-			// For an AND or OR node, each side that is not general is split recursively. A side
-			// that is already general keeps its node in its own slot.
-			if (node is SqlCondition) {
+			// For an AND node, each side that is not general is split recursively. A side that is
+			// already general keeps its node in its own slot. An OR node is not split: moving one
+			// side would AND it, so a non-general OR moves whole in the branch below.
+			if (node is SqlCondition && ((SqlCondition) node).GetLogicOp() != SqlLogicalOperator.Or) {
 				SqlCondition condition = (SqlCondition) subsetCondition[0];
 				
 				SqlExpression condLeft = (SqlConditionNode) ((SqlCondition) condition).GetLeft();
@@ -269,16 +270,16 @@ namespace DataAccess{
 					}
 					criteriaNode = subCriteria[0];
 				}
-			} else if (node is SqlCriteria) {
-				SqlCriteria sqlCriteria = (SqlCriteria) node;
+			} else if (node is SqlCriteria || node is SqlCondition) {
+				SqlConditionNode sqlCriteria = (SqlConditionNode) node;
 				
-				if (!QueryRewriter.HasOnlyGeneralColumns((SqlCriteria) sqlCriteria)) {
+				if (!QueryRewriter.HasOnlyGeneralColumns((SqlConditionNode) sqlCriteria)) {
 					subnode = null;
 					
 					if (criteriaNode == null) {
-						criteriaNode = (SqlCriteria) sqlCriteria;
+						criteriaNode = sqlCriteria;
 					} else {
-						criteriaNode = new SqlCondition((SqlConditionNode) subNode, SqlLogicalOperator.And, (SqlCriteria) sqlCriteria);
+						criteriaNode = new SqlCondition((SqlConditionNode) subNode, SqlLogicalOperator.And, sqlCriteria);
 					}
 				}
 			}

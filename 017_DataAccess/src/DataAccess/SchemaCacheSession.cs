@@ -304,11 +304,12 @@ namespace DataAccess
 				schema = defaultSchema;
 			}
 			string key = BuildCacheKey(catalog, schema, tables);
+			JavaHashtable<string, ConnectionHelpers> readers = state.readers;
 			if (tables != null)
 			{
-				if (state.readers.ContainsKey(key))
+				if (readers.ContainsKey(key))
 				{
-					return (ColumnInfo[])((ConnectionHelpers)state.readers.Get(key)).Payload;
+					return (ColumnInfo[])((ConnectionHelpers)readers.Get(key)).Payload;
 				}
 				return null;
 			}
@@ -334,7 +335,7 @@ namespace DataAccess
 			}
 			// Keys are walked with no lock. This depends on LoadCache replacing the readers table
 			// with a copy rather than removing keys from the live one.
-			JavaEnumeration enumer = (JavaEnumeration)state.readers.Keys();
+			JavaEnumeration enumer = (JavaEnumeration)readers.Keys();
 			while (enumer.HasMoreElements())
 			{
 				var k = (string)enumer.NextElement();
@@ -346,7 +347,7 @@ namespace DataAccess
 				{
 					res = new JavaArrayList<ColumnInfo>();
 				}
-				ColumnInfo[] columns = (ColumnInfo[])state.readers.Get(k).Payload;
+				ColumnInfo[] columns = (ColumnInfo[])readers.Get(k).Payload;
 				for (int i = 0; i < columns.Length; i++)
 				{
 					res.Add(columns[i]);
@@ -369,11 +370,12 @@ namespace DataAccess
 			}
 
 			string key = BuildCacheKey(catalog, schema, procs);
-			if (!state.writers.ContainsKey(key))
+			JavaHashtable<string, ConnectionHelpers> writers = state.writers;
+			if (!writers.ContainsKey(key))
 			{
 				return null;
 			}
-			return ((ConnectionHelpers)state.writers.Get(key)).Payload as SpParameterInfo[];
+			return ((ConnectionHelpers)writers.Get(key)).Payload as SpParameterInfo[];
 		}
 
 		public IndexInfo[] GetIndexes(string catalog, string schema, string indexes)
@@ -388,11 +390,12 @@ namespace DataAccess
 			}
 
 			string key = BuildCacheKey(catalog, schema, indexes);
-			if (!indexCache.ContainsKey(key))
+			JavaHashtable<string, ConnectionHelpers> indexTable = indexCache;
+			if (!indexTable.ContainsKey(key))
 			{
 				return null;
 			}
-			return ((ConnectionHelpers)indexCache.Get(key)).Payload as IndexInfo[];
+			return ((ConnectionHelpers)indexTable.Get(key)).Payload as IndexInfo[];
 		}
 
 		/// <summary>

@@ -130,11 +130,10 @@ namespace DataAccess {
                 if (right == null) {
                     return false;
                 }
-                // The converter default is null, so a right value that is not a date gives false
-                // below.
+                // The converter default is null, so a side that is not a date gives false below.
                 MIRORELDateTime leftDate = converter.GetValueAsMIRORELDateTime(left, null) as MIRORELDateTime;
                 MIRORELDateTime rightDate = converter.GetValueAsMIRORELDateTime(right, null) as MIRORELDateTime;
-                if (rightDate == null) {
+                if (leftDate == null || rightDate == null) {
                     return false;
                 }
                 return leftDate.GetTicks() == rightDate.GetTicks();
@@ -176,7 +175,7 @@ namespace DataAccess {
             if (kind == KindDate) {
                 MIRORELDateTime leftDate = converter.GetValueAsMIRORELDateTime(left, null) as MIRORELDateTime;
                 MIRORELDateTime rightDate = converter.GetValueAsMIRORELDateTime(right, null) as MIRORELDateTime;
-                if (rightDate == null) {
+                if (leftDate == null || rightDate == null) {
                     return false;
                 }
                 long leftTicks = leftDate.GetTicks();
@@ -218,7 +217,7 @@ namespace DataAccess {
             if (kind == KindDate) {
                 MIRORELDateTime leftDate = converter.GetValueAsMIRORELDateTime(left, null) as MIRORELDateTime;
                 MIRORELDateTime rightDate = converter.GetValueAsMIRORELDateTime(right, null) as MIRORELDateTime;
-                if (rightDate == null) {
+                if (leftDate == null || rightDate == null) {
                     return false;
                 }
                 long leftTicks = leftDate.GetTicks();

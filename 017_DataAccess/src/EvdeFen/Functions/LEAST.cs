@@ -129,6 +129,10 @@ namespace EvdeFen.Functions
 			{
 				return TypeDateTime;
 			}
+			else if (Array.TrueForAll(a, o => o is bool))
+			{
+				return 5;
+			}
 			else
 			{
 				foreach (object o in a)
@@ -180,6 +184,12 @@ namespace EvdeFen.Functions
 				{
 					if (t == TypeInteger)
 						return TypeInteger;
+				}
+
+				foreach (int t in a)
+				{
+					if (t == TypeShort)
+						return TypeShort;
 				}
 			}
 			else if (TypeCheck(a, TypeDateTime) == true)
@@ -335,6 +345,20 @@ namespace EvdeFen.Functions
 					return xi;
 				else
 					return yi;
+			}
+			else if (type == TypeShort)
+			{
+				short xs = (short)DbFunction.Converter.GetValueAsInt(x, 0);
+				short ys = (short)DbFunction.Converter.GetValueAsInt(y, 0);
+
+				if (xs <= ys)
+					return xs;
+				else
+					return ys;
+			}
+			else if (type == 5)
+			{
+				return ((bool)x && !(bool)y) ? y : x;
 			}
 			else if (type == TypeByte)
 			{

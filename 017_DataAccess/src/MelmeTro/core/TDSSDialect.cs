@@ -140,17 +140,17 @@ namespace MelmeTro.core
             closeQuote = "]";
           }
 
-          char openChar = openQuote[0], closeChar = closeQuote[0];
+          char closeChar = closeQuote[0];
           core.j2cs.ByteBuffer sb = new core.j2cs.ByteBuffer();
 
           for (int i = 0; i < identifier.Length; i++)
           {
             char c = identifier[i];
-            // Every occurrence of either quote character gets a backslash before it; e.g. a]b
-            // becomes a\]b.
-            if (c == openChar || c == closeChar)
+            // Every occurrence of the closing quote character is doubled; e.g. a]b
+            // becomes a]]b.
+            if (c == closeChar)
             {
-              sb.Append('\\');
+              sb.Append(closeChar);
             }
 
             sb.Append(c);
