@@ -947,16 +947,14 @@ namespace App.Messaging
                 this.RowIndex = 0;
                 return false;
             }
-            if (page.E() == 0)
-            {
-                // Empty pages are skipped by recursion. The previous count is added here and the
-                // empty page becomes current, so the recursion adds nothing for it.
-                this.rowOffset += previousCount;
-                this.L = page;
-                return this.LoadNextPage();
-            }
             this.rowOffset += previousCount;
             this.L = page;
+            if (page.E() == 0)
+            {
+                // Empty pages are skipped by recursion. The previous count is already added and the
+                // empty page is current, so the recursion adds nothing for it.
+                return this.LoadNextPage();
+            }
             // Each fetched page may differ in its indexing, so the bindings are rebuilt per page.
             this.BuildColumnBindings();
             this.RowIndex = 0;
