@@ -171,56 +171,49 @@ namespace App.Messaging
             maxLength = (maxLength - 4 - overhead) * 3 / 4;
             while (position < text.Length)
             {
-                try
+                int available = maxLength - lineLength;
+                // With less than 16 bytes of room, the room is measured from the last break
+                // position instead; if it is still short, a nearly full line is assumed.
+                if (available < 16)
                 {
-                    int available = maxLength - lineLength;
-                    // With less than 16 bytes of room, the room is measured from the last break
-                    // position instead; if it is still short, a nearly full line is assumed.
-                    if (available < 16)
-                    {
-                        int breakIndex = System.Math.Max(buffer.DQ(ByteConstants.ikw), buffer.DQ(ByteConstants.x));
-                        available = maxLength - (buffer.F() - breakIndex);
-                    }
-
-                    if (available < 16)
-                    {
-                        available = maxLength - 1;
-                    }
-
-                    // Takes available*3/8 characters as a cautious guess for multibyte text, then
-                    // backs off 2 more when text remains; with available 45 that is 16, then 14
-                    // characters.
-                    int end = position + (available * 3 / 4 / 2);
-                    if (end > text.Length)
-                    {
-                        end = text.Length;
-                    }
-                    else
-                    {
-                        end -= 2;
-                    }
-
-                    encoder.s(Vt(StringHelper.r(text, position, end), charset));
-                    encoder.p();
-                    byte[] chunk = encoder.d();
-                    encoded.j(prefix, 0, prefix.Length);
-                    encoded.j(chunk, 0, chunk.Length);
-                    encoded.j(suffix, 0, suffix.Length);
-                    // Each encoded word except the last ends with ByteConstants.R, so later words
-                    // begin on new lines.
-                    if (end < text.Length)
-                    {
-                        encoded.j(ByteConstants.R, 0, ByteConstants.R.Length);
-                    }
-
-                    lineLength = AppendFolded(buffer, encoded.B(), lineLength, maxLength);
-                    position = end;
-                    encoded.Q(ByteConstants.ikw);
+                    int breakIndex = System.Math.Max(buffer.DQ(ByteConstants.ikw), buffer.DQ(ByteConstants.x));
+                    available = maxLength - (buffer.F() - breakIndex);
                 }
-                catch (Exception)
+
+                if (available < 16)
                 {
-                    throw;
+                    available = maxLength - 1;
                 }
+
+                // Takes available*3/8 characters as a cautious guess for multibyte text, then
+                // backs off 2 more when text remains; with available 45 that is 16, then 14
+                // characters.
+                int end = position + (available * 3 / 4 / 2);
+                if (end > text.Length)
+                {
+                    end = text.Length;
+                }
+                else
+                {
+                    end -= 2;
+                }
+
+                encoder.s(Vt(StringHelper.r(text, position, end), charset));
+                encoder.p();
+                byte[] chunk = encoder.d();
+                encoded.j(prefix, 0, prefix.Length);
+                encoded.j(chunk, 0, chunk.Length);
+                encoded.j(suffix, 0, suffix.Length);
+                // Each encoded word except the last ends with ByteConstants.R, so later words
+                // begin on new lines.
+                if (end < text.Length)
+                {
+                    encoded.j(ByteConstants.R, 0, ByteConstants.R.Length);
+                }
+
+                lineLength = AppendFolded(buffer, encoded.B(), lineLength, maxLength);
+                position = end;
+                encoded.Q(ByteConstants.ikw);
             }
         }
 
