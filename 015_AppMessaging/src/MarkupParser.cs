@@ -947,7 +947,8 @@ namespace App.Messaging
 
         protected internal bool IsNameChar( char c )
         {
-            return ( IsNameStartChar( c ) || c == '-' || c == '.' || ( c >= '0' && c <= '9' ) || c == 183 || ( c >= 768 && c <= 879 ) || ( c >= 8255 && c <= 8256 ) || nameStartChars.IndexOf( c ) != -1 );
+            // Characters added through AddNameStartChars are taken in by IsNameStartChar.
+            return ( IsNameStartChar( c ) || c == '-' || c == '.' || ( c >= '0' && c <= '9' ) || c == 183 || ( c >= 768 && c <= 879 ) || ( c >= 8255 && c <= 8256 ) );
         }
 
         /// <summary>
