@@ -116,10 +116,9 @@ namespace App.Messaging
         private sealed class HashedRowIndex : KeyValueMap<int, RowSet>, IBatchCollection {
             private ItemList<ColumnNode> tables;
             private GroupedColumns<ColumnNode, FlaggedList> tableMap;
-            private int[] rightPrimary;
-            private int[] rightSecondary;
-            private int[] leftPrimary;
-            private int[] leftSecondary;
+            // Type and format codes per key position, applied to both the probe and the store key.
+            private int[] keyTypeCodes;
+            private int[] keyFormatCodes;
             /// <summary>
             /// Number of rows added, not of buckets.
             /// </summary>
@@ -152,19 +151,14 @@ namespace App.Messaging
                 // expression adds nothing to the lookup key and makes the counts differ.
                 Guard.Assert(lookupKey.Count == storeKey.Count);
                 int count = lookupKey.Count;
-                rightPrimary = new int[count];
-                rightSecondary = new int[count];
-                leftPrimary = new int[count];
-                leftSecondary = new int[count];
+                keyTypeCodes = new int[count];
+                keyFormatCodes = new int[count];
                 for (int i = 0; i < count; i++) {
-                    // Codes read from the store key go to both the left arrays, which BuildStoreKey
-                    // applies, and the right arrays, which BuildLookupKey applies, so both keys
-                    // end up with the same types.
+                    // Codes read from the store key are applied by both BuildStoreKey and
+                    // BuildLookupKey, so both keys end up with the same types.
                     IValue storeValue = storeKey.DT(i);
-                    leftPrimary[i] = storeValue.GetTypeCode();
-                    leftSecondary[i] = storeValue.GetFormatCode();
-                    rightPrimary[i] = storeValue.GetTypeCode();
-                    rightSecondary[i] = storeValue.GetFormatCode();
+                    keyTypeCodes[i] = storeValue.GetTypeCode();
+                    keyFormatCodes[i] = storeValue.GetFormatCode();
                 }
             }
             private IEvaluationContext CreateSampleRow(ColumnInfo[] columns) {
@@ -188,8 +182,8 @@ namespace App.Messaging
                         using (ItemEnumerator2<ExpressionNode> nodes = tableMap.y(column).N()) {
                             while (nodes.MoveNext()) {
                                 IValue value = nodes.s.GetValueForRow(row);
-                                if (rightPrimary != null) {
-                                    value = DataValue.Convert(value, rightPrimary[ordinal], rightSecondary[ordinal]);
+                                if (keyTypeCodes != null) {
+                                    value = DataValue.Convert(value, keyTypeCodes[ordinal], keyFormatCodes[ordinal]);
                                     ordinal++;
                                 }
                                 key.AddValue(value);
@@ -210,8 +204,8 @@ namespace App.Messaging
                 using (ItemEnumerator2<ColumnNode> columns = tables.N()) {
                     while (columns.MoveNext()) {
                         IValue value = columns.s.GetValueForRow(row);
-                        if (leftPrimary != null) {
-                            value = DataValue.Convert(value, leftPrimary[ordinal], leftSecondary[ordinal]);
+                        if (keyTypeCodes != null) {
+                            value = DataValue.Convert(value, keyTypeCodes[ordinal], keyFormatCodes[ordinal]);
                             ordinal++;
                         }
                         key.AddValue(value);
