@@ -166,7 +166,9 @@ namespace App.Messaging
             {
                 throw new CodedException(166, "Busy performing current action.");
             }
-            while (multipart.GetParts().Size() > 1)
+            // RemovePartAt(1) cuts the part list to its first part, so one call drops every old
+            // attachment.
+            if (multipart.GetParts().Size() > 1)
             {
                 multipart.RemovePartAt(1);
             }
