@@ -68,14 +68,10 @@ namespace App.Messaging
 
 		public BigNumber Next()
 		{
-			for (int i = this.position; i < this.sieve.Length; i++)
+			// Position moves to the first unmarked slot from where it stands, or to the length.
+			while (this.position < this.sieve.Length && this.sieve[this.position])
 			{
-				if (!this.sieve[i])
-				{
-					this.position = i;
-					break;
-				}
-				this.position = i + 1;
+				this.position++;
 			}
 			// Position equal to the length means no unmarked slot is left, so the window moves on
 			// by length*step.
