@@ -4429,8 +4429,6 @@ namespace App.Messaging
         internal static bool SupportsSignatureAlgorithm(string signatureWhiteList, string hash, string sign)
         {
             string[] entries = StringUtil2.L(signatureWhiteList, ",", true, true);
-            bool hashMatched = false;
-            bool signMatched = false;
             for (int i = 0; i < entries.Length; i++)
             {
                 string[] parts = StringUtil2.L(entries[i], "-", true, true);
@@ -4438,73 +4436,67 @@ namespace App.Messaging
                 {
                     string hashName = parts[0].Trim().ToLower();
                     string signName = parts[1].Trim().ToLower();
-                    hashMatched = false;
-                    signMatched = false;
-                    if (!hashMatched)
+                    bool hashMatched = false;
+                    if (hashName.Equals("none") && hashName.Equals(hash))
                     {
-                        if (hashName.Equals("none") && hashName.Equals(hash))
-                        {
-                            hashMatched = true;
-                        }
-                        else if (hashName.Equals("md5") && hashName.Equals(hash))
-                        {
-                            hashMatched = true;
-                        }
-                        else if (hashName.Equals("sha1") && hashName.Equals(hash))
-                        {
-                            hashMatched = true;
-                        }
-                        else if (hashName.Equals("sha224") && hashName.Equals(hash))
-                        {
-                            hashMatched = true;
-                        }
-                        else if (hashName.Equals("sha256") && hashName.Equals(hash))
-                        {
-                            hashMatched = true;
-                        }
-                        else if (hashName.Equals("sha384") && hashName.Equals(hash))
-                        {
-                            hashMatched = true;
-                        }
-                        else if (hashName.Equals("sha512") && hashName.Equals(hash))
-                        {
-                            hashMatched = true;
-                        }
-                        else if (hashName.Equals("all"))
-                        {
-                            hashMatched = true;
-                        }
+                        hashMatched = true;
                     }
-                    if (!signMatched)
+                    else if (hashName.Equals("md5") && hashName.Equals(hash))
                     {
-                        if (signName.Equals("anonymous") && signName.Equals(sign))
-                        {
-                            signMatched = true;
-                        }
-                        else if (signName.Equals("rsa") && signName.Equals(sign))
-                        {
-                            signMatched = true;
-                        }
-                        else if (signName.Equals("dsa") && signName.Equals(sign))
-                        {
-                            signMatched = true;
-                        }
-                        else if (signName.Equals("ecdsa") && signName.Equals(sign))
-                        {
-                            signMatched = true;
-                        }
-                        else if (signName.Equals("all"))
-                        {
-                            signMatched = true;
-                        }
+                        hashMatched = true;
+                    }
+                    else if (hashName.Equals("sha1") && hashName.Equals(hash))
+                    {
+                        hashMatched = true;
+                    }
+                    else if (hashName.Equals("sha224") && hashName.Equals(hash))
+                    {
+                        hashMatched = true;
+                    }
+                    else if (hashName.Equals("sha256") && hashName.Equals(hash))
+                    {
+                        hashMatched = true;
+                    }
+                    else if (hashName.Equals("sha384") && hashName.Equals(hash))
+                    {
+                        hashMatched = true;
+                    }
+                    else if (hashName.Equals("sha512") && hashName.Equals(hash))
+                    {
+                        hashMatched = true;
+                    }
+                    else if (hashName.Equals("all"))
+                    {
+                        hashMatched = true;
+                    }
+                    bool signMatched = false;
+                    if (signName.Equals("anonymous") && signName.Equals(sign))
+                    {
+                        signMatched = true;
+                    }
+                    else if (signName.Equals("rsa") && signName.Equals(sign))
+                    {
+                        signMatched = true;
+                    }
+                    else if (signName.Equals("dsa") && signName.Equals(sign))
+                    {
+                        signMatched = true;
+                    }
+                    else if (signName.Equals("ecdsa") && signName.Equals(sign))
+                    {
+                        signMatched = true;
+                    }
+                    else if (signName.Equals("all"))
+                    {
+                        signMatched = true;
                     }
                     if (hashMatched && signMatched)
                     {
-                        break;
+                        return true;
                     }
                 }
             }
-            return hashMatched && signMatched;
+            return false;
         }
 
         internal static string DescribeCipherSuites(int[] suites)
