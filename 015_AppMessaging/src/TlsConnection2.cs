@@ -3938,8 +3938,6 @@ namespace App.Messaging
         internal static bool HasSignatureAlgorithm(string algorithms, string hash, string signature)
         {
             string[] entries = StringUtilities.w(algorithms, ",", true, true);
-            bool hashFound = false;
-            bool signatureFound = false;
             string[] list = entries;
             for (int i = 0; i < list.Length; i++)
             {
@@ -3948,73 +3946,67 @@ namespace App.Messaging
                 {
                     string hashName = parts[0].Trim().ToLower();
                     string signatureName = parts[1].Trim().ToLower();
-                    hashFound = false;
-                    signatureFound = false;
-                    if (!hashFound)
+                    bool hashFound = false;
+                    if (hashName.Equals("none") && hashName.Equals(hash))
                     {
-                        if (hashName.Equals("none") && hashName.Equals(hash))
-                        {
-                            hashFound = true;
-                        }
-                        else if (hashName.Equals("md5") && hashName.Equals(hash))
-                        {
-                            hashFound = true;
-                        }
-                        else if (hashName.Equals("sha1") && hashName.Equals(hash))
-                        {
-                            hashFound = true;
-                        }
-                        else if (hashName.Equals("sha224") && hashName.Equals(hash))
-                        {
-                            hashFound = true;
-                        }
-                        else if (hashName.Equals("sha256") && hashName.Equals(hash))
-                        {
-                            hashFound = true;
-                        }
-                        else if (hashName.Equals("sha384") && hashName.Equals(hash))
-                        {
-                            hashFound = true;
-                        }
-                        else if (hashName.Equals("sha512") && hashName.Equals(hash))
-                        {
-                            hashFound = true;
-                        }
-                        else if (hashName.Equals("all"))
-                        {
-                            hashFound = true;
-                        }
+                        hashFound = true;
                     }
-                    if (!signatureFound)
+                    else if (hashName.Equals("md5") && hashName.Equals(hash))
                     {
-                        if (signatureName.Equals("anonymous") && signatureName.Equals(signature))
-                        {
-                            signatureFound = true;
-                        }
-                        else if (signatureName.Equals("rsa") && signatureName.Equals(signature))
-                        {
-                            signatureFound = true;
-                        }
-                        else if (signatureName.Equals("dsa") && signatureName.Equals(signature))
-                        {
-                            signatureFound = true;
-                        }
-                        else if (signatureName.Equals("ecdsa") && signatureName.Equals(signature))
-                        {
-                            signatureFound = true;
-                        }
-                        else if (signatureName.Equals("all"))
-                        {
-                            signatureFound = true;
-                        }
+                        hashFound = true;
+                    }
+                    else if (hashName.Equals("sha1") && hashName.Equals(hash))
+                    {
+                        hashFound = true;
+                    }
+                    else if (hashName.Equals("sha224") && hashName.Equals(hash))
+                    {
+                        hashFound = true;
+                    }
+                    else if (hashName.Equals("sha256") && hashName.Equals(hash))
+                    {
+                        hashFound = true;
+                    }
+                    else if (hashName.Equals("sha384") && hashName.Equals(hash))
+                    {
+                        hashFound = true;
+                    }
+                    else if (hashName.Equals("sha512") && hashName.Equals(hash))
+                    {
+                        hashFound = true;
+                    }
+                    else if (hashName.Equals("all"))
+                    {
+                        hashFound = true;
+                    }
+                    bool signatureFound = false;
+                    if (signatureName.Equals("anonymous") && signatureName.Equals(signature))
+                    {
+                        signatureFound = true;
+                    }
+                    else if (signatureName.Equals("rsa") && signatureName.Equals(signature))
+                    {
+                        signatureFound = true;
+                    }
+                    else if (signatureName.Equals("dsa") && signatureName.Equals(signature))
+                    {
+                        signatureFound = true;
+                    }
+                    else if (signatureName.Equals("ecdsa") && signatureName.Equals(signature))
+                    {
+                        signatureFound = true;
+                    }
+                    else if (signatureName.Equals("all"))
+                    {
+                        signatureFound = true;
                     }
                     if (hashFound && signatureFound)
                     {
-                        break;
+                        return true;
                     }
                 }
             }
-            return hashFound && signatureFound;
+            return false;
         }
 
         internal static string FormatCipherSuites(int[] suites)
