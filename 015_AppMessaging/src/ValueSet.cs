@@ -25,19 +25,25 @@ namespace App.Messaging {
         public void AddValue(IValue value) {
             // Duplicates are skipped. In string mode a formatted copy is both looked up and
             // stored.
-            if(compareAsStrings && !value.IsNull()) {
-                value = new RankedValue((object)ParameterContext.GetSettings(false).FormatValue(value.GetRawValue()));
-            }
+            value = ToKey(value);
             if(!ContainsKey(value)) {
                 c(value, marker);
             }
         }
 
         public bool ContainsValue(IValue value) {
+            return ContainsKey(ToKey(value));
+        }
+
+        /// <summary>
+        /// The key a value is stored and looked up under: in string mode a formatted copy of a
+        /// non-null value, otherwise the value itself.
+        /// </summary>
+        private IValue ToKey(IValue value) {
             if(compareAsStrings && !value.IsNull()) {
-                value = new RankedValue((object)ParameterContext.GetSettings(false).FormatValue(value.GetRawValue()));
+                return new RankedValue((object)ParameterContext.GetSettings(false).FormatValue(value.GetRawValue()));
             }
-            return ContainsKey(value);
+            return value;
         }
 
         public object GetRawValue() {
