@@ -406,11 +406,12 @@ namespace App.Messaging
 					return (int)uint.Parse(value, System.Globalization.NumberStyles.Integer, culture);
 				} catch (Exception e) {
 					double d;
+					bool isNumber = double.TryParse(value, System.Globalization.NumberStyles.Number, culture, out d);
 					// Some drivers might pass back a string in format "#.0" - just an artifact of calculations
-					if (double.TryParse(value, System.Globalization.NumberStyles.Number, culture, out d) && d % 1 == 0) {
+					if (isNumber && d % 1 == 0) {
 						return Convert.ToInt32(d);
 					}
-					if (conversionMode == ValueConverter.ConversionMode.Floor && double.TryParse(value, System.Globalization.NumberStyles.Number, culture, out d)) {
+					if (conversionMode == ValueConverter.ConversionMode.Floor && isNumber) {
 						return Convert.ToInt32(Math.Floor(d));
 					}
 					throw e;
