@@ -212,20 +212,9 @@ namespace App.Messaging {
 		}
 
 		private bool IsValidBlockSize(int size) {
-			for (int i = 0; i < this.legalBlockSizes.Length; i++) {
-				KeySizes algo = this.legalBlockSizes[i];
-                // Unlike the key check, this loop stops on passing the maximum, and a step of 0
-                // checks only the minimum.
-                for (int j = algo.x(); j <= algo.F(); j += algo.i()) {
-                    if (j == size)
-					{
-						return true;
-					}
-					if (algo.i() == 0)
-						break;
-				}
-			}
-			return false;
+			// Unlike the key check, this stops on passing the maximum, and a step of 0 checks only
+			// the minimum.
+			return CryptographyHelper.IsKeySizeValid(this.legalBlockSizes, size);
 		}
 	}
 }
