@@ -186,23 +186,8 @@ internal abstract class BlockCipher : SymmetricCipherBase
 	/// </summary>
 	private bool IsLegalKeySize(int bitLength)
 	{
-		for (int i = 0; i < LegalKeySizes.Length; i++)
-		{
-			KeySizes keySizes = LegalKeySizes[i];
-			// A SkipSize of zero allows only MinSize.
-			for (int size = keySizes.MinSize; size <= keySizes.MaxSize; size += keySizes.SkipSize)
-			{
-				if (size == bitLength)
-				{
-					return true;
-				}
-				if (keySizes.SkipSize == 0)
-				{
-					break;
-				}
-			}
-		}
-		return false;
+		// A SkipSize of zero allows only MinSize.
+		return CryptoHelpers.IsValidKeySize(LegalKeySizes, bitLength);
 	}
 
 	protected virtual bool IsValidBitLength(int bitLength)
