@@ -230,22 +230,18 @@ namespace DataAccess
 
 		internal void LogHexDump(string label, byte[] data)
 		{
-			object[] parts = null;
 			if (!IsPending)
 			{
 				return;
 			}
-			if (IsPending)
+			object[] parts = new object[5]
 			{
-				parts = new object[5]
-				{
-					StringResolver.CreateValue(1L, null, 994161685, 3),
-					label,
-					ResponseParser.GetString2(4, 851932821, 'p'),
-					data.Length,
-					MelmeTro.core.MIMEPart.DecodeText(null, 0, '½', 278936994)
-				};
-			}
+				StringResolver.CreateValue(1L, null, 994161685, 3),
+				label,
+				ResponseParser.GetString2(4, 851932821, 'p'),
+				data.Length,
+				MelmeTro.core.MIMEPart.DecodeText(null, 0, '½', 278936994)
+			};
 			string text = (string)ArrayJoiner.JoinValues(parts, 'Ο', 'ϵ');
 			string hexDigits = (string)ResponseParser.Encode(6, 333551969, 'Ý');
 			string printable = (string)ResponseParser.Encode(4, 333513046, 'Ò');
