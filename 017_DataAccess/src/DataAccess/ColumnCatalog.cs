@@ -332,7 +332,7 @@ namespace DataAccess
             // A null query, or a query with a null column list, means no column list was given,
             // so the whole layout is returned. query is only dereferenced once known non-null.
             bool returnAll = query == null || query.GetColumns() == null;
-            if (!returnAll && query.GetColumns() != null && query.GetColumns().Size() == 1)
+            if (!returnAll && query.GetColumns().Size() == 1)
             {
                 // Only the single-column case is tested against the marker. A query that lists the
                 // marker among other columns goes through the per-column path.
