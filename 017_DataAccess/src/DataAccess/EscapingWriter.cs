@@ -151,10 +151,6 @@ namespace DataAccess
                     if ((ch == '.' || ch == 'e' || ch == 'E') && index > 0 && buffer.CharAt(index - 1) == '0')
                     {
                         index--;
-                        if (index < 0)
-                        {
-                            index = 0;
-                        }
                     }
                 }
             }
