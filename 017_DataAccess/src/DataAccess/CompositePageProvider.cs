@@ -206,7 +206,6 @@ namespace DataAccess
 						{
 							if (state.Connection.GetDbOptionAsBoolean(DbOptions.SourceResolvesAliases))
 							{
-								names.SetElementAt(column.GetAlias(), h);
 								name = column.GetAlias();
 							}
 							found = true;
