@@ -157,12 +157,16 @@ namespace DataAccess
             // bytes. For 7 columns, (7 + 7 + 2) / 8 = 2 bytes.
             byte[] nullBitmap = new byte[(columnCount + 7 + bitmapOffset) / 8];
             // In binary form the row starts with a 0 byte and then the null bitmap. In text form
-            // every value is length-prefixed, and a null is the single byte 0xFB.
+            // every value is length-prefixed, and a null is the single byte 0xFB. The bitmap
+            // needs every binary value before any is written, so each is read once here.
+            string[] binaryValues = null;
             if (binary)
             {
+                binaryValues = new string[columnCount];
                 for (int index = 0; index < columnCount; index++)
                 {
-                    if (cursor.GetValueText(-1, index) == null)
+                    binaryValues[index] = cursor.GetValueText(-1, index);
+                    if (binaryValues[index] == null)
                     {
                         // Column i maps to bit i + 2, so column 0 is bit 2 of byte 0 and column 6
                         // is bit 0 of byte 1.
@@ -176,7 +180,7 @@ namespace DataAccess
             {
                 if (binary)
                 {
-                    string value = cursor.GetValueText(-1, index) as string;
+                    string value = binaryValues[index];
                     ColumnDefinition column = (ColumnDefinition) cursor.GetColumn(index);
                     if (value != null)
                     {
