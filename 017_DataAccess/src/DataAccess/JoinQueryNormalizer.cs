@@ -124,24 +124,21 @@ namespace DataAccess
 			bool result = false;
 			if (fromTable != null)
 			{
-				if (fromTable.HasJoin() || fromTable.IsNestedJoinTable())
+				if (fromTable.IsNestedJoinTable())
 				{
-					if (fromTable.IsNestedJoinTable())
-					{
-						result = HasRightJoin(fromTable.GetNestedJoin());
-					}
+					result = HasRightJoin(fromTable.GetNestedJoin());
+				}
 
-					if (!result && fromTable.HasJoin())
+				if (!result && fromTable.HasJoin())
+				{
+					object joinTable = fromTable.GetJoin();
+					if ((joinTable as SqlJoin).GetJoinType() == JoinType.RIGHT)
 					{
-						object joinTable = fromTable.GetJoin();
-						if ((joinTable as SqlJoin).GetJoinType() == JoinType.RIGHT)
-						{
-							result = true;
-						}
-						else
-						{
-							result = HasRightJoin((joinTable as SqlJoin).GetTable());
-						}
+						result = true;
+					}
+					else
+					{
+						result = HasRightJoin((joinTable as SqlJoin).GetTable());
 					}
 				}
 			}
