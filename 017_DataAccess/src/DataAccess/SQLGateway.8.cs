@@ -87,18 +87,12 @@ namespace DataAccess
                     this.header.Source.ႠႠ(SmpSessionTable.KeysEqual<string, string>(name, MelmeTro.Formatters.toitalic.Ⴃ(991545755, ';', 1), 'j', '\u0004') ? -1 : 0);
                 }
 
-                if (this.isClosed)
+                // When isClosed is set, only the two matching names update offset and
+                // currentName. Every other name skips that work, but the start event still fires.
+                if (this.isClosed
+                    && (SmpSessionTable.KeysEqual<string, string>(name, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 3, 675264718), 'ɀ', 'Ȯ')
+                        || SmpSessionTable.KeysEqual<string, string>(name, MelmeTro.Formatters.toitalic.Ⴃ(991545752, 'p', 2), 'Ģ', 'Ō')))
                 {
-                    if (!SmpSessionTable.KeysEqual<string, string>(name, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 3, 675264718), 'ɀ', 'Ȯ')
-                        && !SmpSessionTable.KeysEqual<string, string>(name, MelmeTro.Formatters.toitalic.Ⴃ(991545752, 'p', 2), 'Ģ', 'Ō'))
-                    {
-                        // When isClosed is set, only the two matching names go on to update offset
-                        // and currentName. Every other name skips that work, but the start
-                        // event still fires.
-                        this.SendStartElement(name);
-                        return;
-                    }
-
                     this.offset = SmpSessionTable.KeysEqual<string, string>(name, MelmeTro.Formatters.toitalic.Ⴃ(991545754, 'Ô', 0), '\u008D', 'ã') ? 1 : 0;
                     this.header.Source.ႠႭ(this.offset);
                     // Reads the entry two below the count, which is the element that encloses the
@@ -157,19 +151,12 @@ namespace DataAccess
                     this.header.Source.ႠႥ();
                 }
 
-                if (this.isClosed)
+                // When isClosed is set, only the two matching names update offset and
+                // currentName. The end event still fires for every other name.
+                if (this.isClosed
+                    && (SmpSessionTable.KeysEqual<string, string>(name, StringResolver.DecodeString(0L, null, 994157578, 7), '̼', '͒')
+                        || SmpSessionTable.KeysEqual<string, string>(name, ResponseParser.DecodeStringAlternate(7, 333518271, '\u000E'), 'ȥ', 'ɋ')))
                 {
-                    if (!SmpSessionTable.KeysEqual<string, string>(name, StringResolver.DecodeString(0L, null, 994157578, 7), '̼', '͒')
-                        && !SmpSessionTable.KeysEqual<string, string>(name, ResponseParser.DecodeStringAlternate(7, 333518271, '\u000E'), 'ȥ', 'ɋ'))
-                    {
-                        // The end event still fires for every other name.
-                        if (!this.PreserveTimestamps)
-                        {
-                            this.SendEndElement(name);
-                        }
-                        return;
-                    }
-
                     this.offset = SmpSessionTable.KeysEqual<string, string>(name, StringResolver.DecodeString(8L, null, 994157579, 6), 'n', '\0') ? 1 : 0;
                     this.header.Source.ႠႭ(this.offset);
                     string current = this.header.Source.ႠႷ() as string;
