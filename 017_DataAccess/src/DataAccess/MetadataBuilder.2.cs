@@ -73,16 +73,20 @@ namespace DataAccess
 				JavaVector vs2 = new JavaVector();
 				SchemaInfo[] schemas = (SchemaInfo[])dataSource.GetSchemas(null);
 				NameParts tableParts = NameParts.Parse(tableNamePattern);
+				// A non-empty schemaPattern is queried once, and used as the row's schema name;
+				// otherwise each schema is queried by its own name. With no schemas nothing is
+				// queried either way.
+				int schemaCount = schemas.Length;
+				if (!Utilities.IsNullOrEmpty(schemaPattern) && schemaCount > 1)
+					schemaCount = 1;
 
 				// With no type given, a failure on one schema's tables or views is swallowed so
 				// the other schemas still contribute rows.
 				if (ds == null)
 				{
-					for (int i = 0; i < schemas.Length; i++)
+					for (int i = 0; i < schemaCount; i++)
 					{
 						SchemaInfo schema = schemas[i];
-						// A non-empty schemaPattern is queried once and used as the row's schema
-						// name; otherwise each schema is queried by its own name.
 						String schemaName = schemaPattern;
 						if (Utilities.IsNullOrEmpty(schemaName))
 							schemaName = schema.GetSchemaName();
@@ -103,13 +107,11 @@ namespace DataAccess
 							vs2.AddAll(BuildTableInfoVector(viewinfos, cat, schemaName, d));
 						}
 						catch (Exception){}
-						if (!Utilities.IsNullOrEmpty(schemaPattern))
-							break;
 					}
 				}
 				else if (Converter.GetEqualsIgnoreCase(ds, ResponseParser.DecodeStringAlternate(6, 333521332, '4')))
 				{
-					for (int i = 0; i < schemas.Length; i++)
+					for (int i = 0; i < schemaCount; i++)
 					{
 						SchemaInfo schema = schemas[i];
 						String schemaName = schemaPattern;
@@ -125,13 +127,11 @@ namespace DataAccess
 							vs1.AddAll(BuildTableInfoVector(tableinfos, cat, schemaName, d));
 						}
 						catch (Exception){}
-						if (!Utilities.IsNullOrEmpty(schemaPattern))
-							break;
 					}
 				}
 				else if (Converter.GetEqualsIgnoreCase(ds, TDS_Token.DecodeCachedString(typeof(DoubleNegation), 4, 1094124475)))
 				{
-					for (int i = 0; i < schemas.Length; i++)
+					for (int i = 0; i < schemaCount; i++)
 					{
 						SchemaInfo schema = schemas[i];
 						String schemaName = schemaPattern;
@@ -145,8 +145,6 @@ namespace DataAccess
 							vs2.AddAll(BuildTableInfoVector(viewinfos, cat, schemaName, d));
 						}
 						catch (Exception){}
-						if (!Utilities.IsNullOrEmpty(schemaPattern))
-							break;
 					}
 				}
 			
