@@ -95,7 +95,7 @@ namespace execmodel {
 				return false;
 			if(IsStaticValue() || other.IsStaticValue())
 				return IsStaticValue() && other.IsStaticValue();
-			return string.Equals(GetOperator().SourceTable().GetAlias(), other.GetOperator().SourceTable().GetAlias())
+			return string.Equals(GetSourceAlias(), other.GetSourceAlias())
 				&& string.Equals(GetOperator().SourcColumn(), other.GetOperator().SourcColumn());
 		}
 
