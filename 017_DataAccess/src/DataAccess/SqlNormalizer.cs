@@ -34,7 +34,6 @@ namespace DataAccess
         public SqlNormalizer(EvdeFen.Sql.NormalizationOption options, EvdeFen.Sql.IDataMetadata metadata,
             System.Collections.Generic.IList<System.Exception> exceptions)
         {
-            normalizers = new MelmeTro.core.j2cs.JavaArrayList<StatementNormalizerBase>();
             // A null options value leaves the context options null, and the first Normalize call
             // then fails when it reads them.
             this.Context.Options = options as EvdeFen.Sql.NormalizationOption;
