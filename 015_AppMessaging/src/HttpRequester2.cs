@@ -4612,7 +4612,7 @@ namespace App.Messaging
 			parser.SetBuildDom(true);
 
 			contentType = " application/soap+xml; charset=utf-8";
-            LoggerBase kerberosClient = new LoggerBase(null, new object());
+            KerberosClient kerberosClient = new KerberosClient(null, new object());
 			string spn = this.GetKerberosSpn();
             if (StringUtil2.PG(spn))
             {

@@ -1,6 +1,6 @@
 namespace App.Messaging
 {
-	internal sealed class KerberosLogAdapter : LoggerBase
+	internal sealed class KerberosLogAdapter : KerberosClient
 	{
 		private HttpRequester2 requester;
 

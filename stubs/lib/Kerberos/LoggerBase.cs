@@ -1,10 +1,10 @@
 // Stand-in for the Kerberos client component of the nsoftware library that the HTTP component
 // (HttpRequester2) uses for Negotiate authentication with UseInternalKerberos. The component is not
-// part of this tree (015 knows it as LoggerBase; 017 wraps it as nsoftware.Sys.Internal.Public.Kerberos).
+// part of this tree (017 wraps it as nsoftware.Sys.Internal.Public.Kerberos).
 // It keeps the settings it is given; getting a ticket fails with an error saying Kerberos is not available.
 namespace App.Messaging
 {
-	internal class LoggerBase : AuthenticatorSettings
+	internal class KerberosClient : AuthenticatorSettings
 	{
 		private string keytabFile = "";
 		private string encryptionTypes = "";
@@ -15,7 +15,7 @@ namespace App.Messaging
 		private bool mutual;
 		private byte[] token = new byte[0];
 
-		public LoggerBase(object host, object context) : base(context)
+		public KerberosClient(object host, object context) : base(context)
 		{
 		}
 
