@@ -16,7 +16,7 @@ namespace DataAccess
 					this.state.HasValue = true;
 					ChannelBase2 channel;
 					ChannelSession4 session = null;
-					CommandTargetBase command = null;
+					SChannelSession command = null;
 					if (fastPath)
 					{
 						session = new ChannelSession4(this.state.IsDeclared, this.GetCertLimit());
@@ -37,7 +37,7 @@ namespace DataAccess
 					}
 					else
 					{
-						command = new CommandTargetBase(this.state.IsDeclared, this.state.IsStandalone, this.GetCertPort(), this.GetCertName(), this.GetCertLimit(), this.IsSecure, this.RetryCount, this.AllowRedirect);
+						command = new SChannelSession(this.state.IsDeclared, this.state.IsStandalone, this.GetCertPort(), this.GetCertName(), this.GetCertLimit(), this.IsSecure, this.RetryCount, this.AllowRedirect);
 						command.SetLabel(this.SessionToken);
 						if (this.PendingRequest != null && !(this.PendingRequest is SessionHandle))
 						{

@@ -32,7 +32,7 @@ namespace DataAccess
 				// The sealed flag is forced on only around GetException and is put back in the
 				// finally block, even if GetException throws.
 				bool wasSealed = IsSealed;
-				if (!CommandTargetBase.AllowUnsealed)
+				if (!SChannelSession.AllowUnsealed)
 				{
 					((DeferredResult)this).SetSealed(true);
 				}

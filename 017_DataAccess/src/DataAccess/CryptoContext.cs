@@ -1126,7 +1126,7 @@ namespace DataAccess {
 					target.SetPayload(ParseHex(DaemonDataSourceFactory.ResolveName('\u0096', 4, 1485173148, typeof(nsoftware.IPWorks.IENetCodeEvents)), false, 0));
 					target.Prefix = ParseHex(DaemonDataSourceFactory.ResolveName('^', 2, 1485173209, typeof(RecordEncoder)), false, target.Data.Length);
 					target.Suffix = ParseHex(TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.trim2), 0, 1094138813), false, target.Data.Length);
-					target.Tag = ParseHex(DaemonDataSourceFactory.ResolveName('Ñ', 7, 1485172753, typeof(CommandTargetBase)), false, 0);
+					target.Tag = ParseHex(DaemonDataSourceFactory.ResolveName('Ñ', 7, 1485172753, typeof(SChannelSession)), false, 0);
 					target.Kind = 8;
 					target.Salt = ParseHex(MelmeTro.core.ConnectionOption.DecodeString(curve, 1116059185, 6), false, target.Data.Length);
 					target.Nonce = ParseHex(ReturnValueCommand.DecodeTableEntry(1079434924, 21, 5, 11L), false, target.Data.Length);

@@ -4,12 +4,12 @@
 // settings it is handed are not used.
 namespace DataAccess
 {
-	internal sealed class CommandTargetBase : ChannelBase2
+	internal sealed class SChannelSession : ChannelBase2
 	{
 		private object owner;
 		private ProtocolException exception;
 
-		public CommandTargetBase(bool isDeclared, bool isStandalone, int certPort, string certName, int certLimit, bool isSecure, int retryCount, bool allowRedirect)
+		public SChannelSession(bool isDeclared, bool isStandalone, int certPort, string certName, int certLimit, bool isSecure, int retryCount, bool allowRedirect)
 		{
 		}
 

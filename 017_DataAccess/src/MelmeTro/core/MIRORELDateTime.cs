@@ -90,7 +90,7 @@ namespace MelmeTro.core
 				TDS_Token.DecodeCachedString(typeof(CoreEngineContext), 5, 1094164890), DaemonDataSourceFactory.ResolveName('E', 3, 1485140590, typeof(Pkcs1Padder)),
 				TDS_Token.DecodeCachedString(typeof(GeneralDialectProcessor), 2, 1094164915), DaemonDataSourceFactory.ResolveName('y', 0, 1485140554, typeof(SecureStreamWrapper)),
 				TDS_Token.DecodeCachedString(typeof(EvdeFen.Functions.CONCAT), 7, 1094164818), DaemonDataSourceFactory.ResolveName('õ', 0, 1485140645, typeof(IDataBlockReader)),
-				TDS_Token.DecodeCachedString(typeof(CommandTargetBase), 5, 1094164846), DaemonDataSourceFactory.ResolveName('\t', 6, 1485140608, typeof(TextCodec)),
+				TDS_Token.DecodeCachedString(typeof(SChannelSession), 5, 1094164846), DaemonDataSourceFactory.ResolveName('\t', 6, 1485140608, typeof(TextCodec)),
 				TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.WhereLevel._u.__in), 0, 1094164746), DaemonDataSourceFactory.ResolveName('\u0011', 7, 1485140705, typeof(Community.CsharpSqlite.SQLiteClient.SqliteDataReader)),
 				TDS_Token.DecodeCachedString(typeof(ByteBuffer7), 4, 1094164783), DaemonDataSourceFactory.ResolveName('1', 4, 1485141305, typeof(StatusHolder)),
 				TDS_Token.DecodeCachedString(typeof(BatchOperation), 3, 1094165198), DaemonDataSourceFactory.ResolveName('x', 1, 1485141275, typeof(SqlBrokerServiceManager.ServiceEntry)),
