@@ -326,7 +326,7 @@ namespace DataAccess
 			target.WriteFrame(decoder.GetStopRequested());
 		}
 
-		public static long ParseInt64(string path)
+		public static long GetFileSize(string path)
 		{
 			FileLocator locator = new FileLocator(path);
 			return locator.Size();

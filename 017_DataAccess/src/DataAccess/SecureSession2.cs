@@ -821,7 +821,7 @@ namespace DataAccess{
 			{
 				if (fromFile)
 				{
-					this.totalBytes = RecordWriter6.ParseInt64(this.inputFile.GetText());
+					this.totalBytes = RecordWriter6.GetFileSize(this.inputFile.GetText());
 				}
 				else
 				{

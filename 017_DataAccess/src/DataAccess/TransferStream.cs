@@ -307,7 +307,7 @@ namespace DataAccess {
                 if (fromFile) {
                     // If the total length cannot be read, -1 disables percentage reporting, and
                     // progress is then sent with a percent of -1.
-                    totalLength = RecordWriter6.ParseInt64(NameBuffer.GetText());
+                    totalLength = RecordWriter6.GetFileSize(NameBuffer.GetText());
                 } else {
                     totalLength = Output.Available();
                 }
