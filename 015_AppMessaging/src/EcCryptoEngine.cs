@@ -949,7 +949,7 @@ namespace App.Messaging
 			{
 				if (fromFile) 
 				{
-					totalBytes = SignatureHelpers.ParseLength(inputFileName.B());
+					totalBytes = SignatureHelpers.GetFileSize(inputFileName.B());
 				}
 				else 
 				{

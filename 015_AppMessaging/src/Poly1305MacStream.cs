@@ -295,7 +295,7 @@ namespace App.Messaging
 			{
 				if (flag)
 				{
-					totalBytes = SignatureHelpers.ParseLength(inputBuffer.GetText());
+					totalBytes = SignatureHelpers.GetFileSize(inputBuffer.GetText());
 				}
 				else
 				{

@@ -520,11 +520,11 @@ namespace App.Messaging {
 		}
 
 		/// <summary>
-		/// Returns the value read for the specified string.
+		/// Returns the length in bytes of the file at the specified path (0 for a directory or a missing file).
 		/// </summary>
-		/// <param name="text">The string.</param>
-		/// <returns>The value.</returns>
-		public static long ParseLength(string text) {
+		/// <param name="text">The file path.</param>
+		/// <returns>The file size.</returns>
+		public static long GetFileSize(string text) {
 			FileHandle handle;
 			handle= new FileHandle(text);
 			return handle.a;

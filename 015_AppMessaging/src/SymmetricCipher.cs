@@ -894,7 +894,7 @@ namespace App.Messaging
 			{
 				if (fromFile)
 				{
-					this.totalBytes = SignatureHelpers.ParseLength(this.inputFile.GetText());
+					this.totalBytes = SignatureHelpers.GetFileSize(this.inputFile.GetText());
 				}
 				else
 				{
