@@ -595,7 +595,7 @@ namespace DataAccess
 		/// Returns true only when some column's Password equals the fixed key; a null builder or an
 		/// empty list gives false.
 		/// </summary>
-		public static bool HasAnyEntries2(QueryBuilder a)
+		public static bool HasWildcardSelect(QueryBuilder a)
 		{
 
 			int i;

@@ -68,7 +68,7 @@ namespace DataAccess
 			this.OutputBuffer.Append(EvdeFen.Functions.MINUTE.JoinParts<string, string, string, string>(ProtocolHandlerBase.FieldNameH, TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Sql.ReNameColumnAction), 5, 1094187241), header, MelmeTro.core.ConnectionOption.DecodeString(15, 1116025318, 8), 'ʶ', 'ʪ'));
 			// Field names come either from the record's own value list, minus names that match one
 			// excluded pattern, or from the current entry's items in their stored order.
-			if (ProtocolHandlerBase.HasAnyEntries2(this.CurrentEntry))
+			if (ProtocolHandlerBase.HasWildcardSelect(this.CurrentEntry))
 			{
 				MelmeTro.core.j2cs.JavaVector values = (MelmeTro.core.j2cs.JavaVector)A_0.BuildValueList(ResponseParser.DecodeStringFromTable(3, 851956683, '\u0083'), false);
 				for (int i = 0; i < values.Size(); i++)

@@ -145,7 +145,7 @@ namespace DataAccess {
 			// IsEmpty is true only when no headers are configured and the current entry has any
 			// entries. In that case the binding table is not built, and BuildRecord enumerates the
 			// node's own values instead.
-			IsEmpty = Headers.Size() <= 0 && ProtocolHandlerBase.HasAnyEntries2(CurrentEntry);
+			IsEmpty = Headers.Size() <= 0 && ProtocolHandlerBase.HasWildcardSelect(CurrentEntry);
 			if (CurrentEntry != null && !IsEmpty) {
 				for (int i = 0; i < CurrentEntry.Entries.Size(); i++) {
 					SessionOptions option = (SessionOptions)CurrentEntry.Entries.Get(i);
