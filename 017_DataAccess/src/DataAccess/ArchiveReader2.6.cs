@@ -209,7 +209,7 @@ namespace DataAccess
 				// Flush errors are ignored so they cannot mask the result or an earlier exception.
 				try
 				{
-					output.Flush6();
+					output.CloseStream();
 				}
 				catch (IOException)
 				{

@@ -670,11 +670,11 @@ namespace DataAccess
         {
             if (isReady && Source != null)
             {
-                Source.Flush6();
+                Source.CloseStream();
             }
             if (settings.IsOpen && Target != null)
             {
-                Target.Flush6();
+                Target.CloseStream();
             }
             Source = null;
             Target = null;

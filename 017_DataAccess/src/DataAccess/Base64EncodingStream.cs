@@ -64,8 +64,8 @@ namespace DataAccess {
                 }
             }
         }
-        public override void Flush6() {
-            state.source.Flush6();
+        public override void CloseStream() {
+            state.source.CloseStream();
         }
         private void EncodeNextBlock() {
             // 196608 is a multiple of 3 (65536 groups), so a full block leaves no remainder apart

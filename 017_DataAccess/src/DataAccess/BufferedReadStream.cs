@@ -9,7 +9,7 @@ namespace DataAccess
 	{
 		#region Attributes
 		/// <summary>
-		/// Stream the bytes are pulled from; only Fill and Grow read it, and Flush6 forwards to it.
+		/// Stream the bytes are pulled from; only Fill and Grow read it, and CloseStream forwards to it.
 		/// </summary>
 		private ByteStream source;
 		
@@ -320,9 +320,9 @@ namespace DataAccess
 			return num == -2;
 		}
 		
-		public override void Flush6()
+		public override void CloseStream()
 		{
-			this.source.Flush6();
+			this.source.CloseStream();
 		}
 
 		#endregion Buffer Members

@@ -69,9 +69,9 @@ namespace DataAccess
 			return written;
 		}
 
-		public override void Flush6()
+		public override void CloseStream()
 		{
-			InnerStream.Flush6();
+			InnerStream.CloseStream();
 		}
 	}
 }

@@ -89,7 +89,7 @@ namespace DataAccess
             return Window.IsFinished() ? 0 : 1;
         }
 
-        public override void Flush6()
+        public override void CloseStream()
         {
             if (IsClosed)
             {
@@ -107,7 +107,7 @@ namespace DataAccess
             {
                 OnClosing();
             }
-            Inner.Flush6();
+            Inner.CloseStream();
             IsClosed = true;
         }
 

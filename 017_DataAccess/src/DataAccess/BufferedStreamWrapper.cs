@@ -199,9 +199,9 @@ namespace DataAccess
 			MelmeTro.Formatters.mathround.WriteSegment<System.IO.Stream>(this.state.Stream, a, b, c, 'Β', 1005);
 		}
 
-		public override void Flush6()
+		public override void CloseStream()
 		{
-			base.Flush6();
+			base.CloseStream();
 			if (this.state.Stream != null)
 			{
 				MelmeTro.core.PreEvalModifier.CloseStream<System.IO.Stream>(this.state.Stream, 465, 'ǀ');

@@ -5,7 +5,7 @@ namespace DataAccess
 {
     /// <summary>
     /// A Java-style input/output stream over a .NET stream. Read returns -1 at the end of input,
-    /// Seek(long) skips like java.io.InputStream.skip, and Flush6 closes the stream.
+    /// Seek(long) skips like java.io.InputStream.skip, and CloseStream closes the stream.
     /// </summary>
     public class ByteStream : Stream
     {
@@ -155,7 +155,7 @@ namespace DataAccess
         /// <summary>
         /// Closes the stream; subclasses finish their output and close what they wrap.
         /// </summary>
-        public virtual void Flush6()
+        public virtual void CloseStream()
         {
             if (stream != null)
             {
@@ -165,7 +165,7 @@ namespace DataAccess
 
         public override void Close()
         {
-            Flush6();
+            CloseStream();
             base.Close();
         }
 

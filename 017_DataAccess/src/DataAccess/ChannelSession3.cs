@@ -488,7 +488,7 @@ namespace DataAccess
 
         /// <summary>
         /// Releases only the streams marked as owned. The in-memory output must be copied into
-        /// FirstToken before Flush6, or GetOutputBytes would return nothing.
+        /// FirstToken before CloseStream, or GetOutputBytes would return nothing.
         /// </summary>
         private void CloseStreams()
         {
@@ -496,7 +496,7 @@ namespace DataAccess
             {
                 if (closeInputStream && state.LeftOperand != null)
                 {
-                    state.LeftOperand.Flush6();
+                    state.LeftOperand.CloseStream();
                     // Clearing the field makes the next OpenStreams create a fresh stream instead
                     // of reusing a closed one.
                     state.LeftOperand = null;
@@ -507,7 +507,7 @@ namespace DataAccess
                     {
                         state.FirstToken.SetBytes(((MemoryBuffer)state.RightOperand).ToArray());
                     }
-                    state.RightOperand.Flush6();
+                    state.RightOperand.CloseStream();
                     state.RightOperand = null;
                 }
             }

@@ -77,7 +77,7 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// Rejects writes after Flush6 has closed the stream and offsets that overrun the array.
+		/// Rejects writes after CloseStream has closed the stream and offsets that overrun the array.
 		/// </summary>
 		public override void Write(byte[] a, int b, int c)
 		{
@@ -102,7 +102,7 @@ namespace DataAccess
 		/// Closes the stream: drains the writer, runs OnAfterFinish, then flushes and resets the
 		/// compressor; a second call does nothing.
 		/// </summary>
-		public override void Flush6()
+		public override void CloseStream()
 		{
 			if (IsClosed)
 			{

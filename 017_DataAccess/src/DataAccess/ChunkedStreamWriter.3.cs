@@ -245,7 +245,7 @@ namespace DataAccess
 				{
 					try
 					{
-						a.Flush6();
+						a.CloseStream();
 					}
 					catch (IOException)
 					{

@@ -44,7 +44,7 @@ namespace DataAccess
 				// cannot hide an exception from the try block.
 				if (c)
 					try
-					{ a.Flush6(); }
+					{ a.CloseStream(); }
 					catch (System.IO.IOException) { }
 			}
 		}

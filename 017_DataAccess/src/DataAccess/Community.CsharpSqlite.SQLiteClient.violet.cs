@@ -663,7 +663,7 @@ namespace DataAccess
                         {
                             total += read;
                         }
-                        stream.Flush6();
+                        stream.CloseStream();
                         // The buffer is rebuilt from the file bytes alone, so the offsets found
                         // below match data, which now holds only the file bytes.
                         buffer.AppendAllBytes(data);

@@ -402,7 +402,7 @@ namespace DataAccess {
             } finally {
                 if (stream != null) {
                     try {
-                        stream.Flush6();
+                        stream.CloseStream();
                     } catch (IOException) {
                     }
                 }

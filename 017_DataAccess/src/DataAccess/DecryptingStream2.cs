@@ -91,8 +91,8 @@ namespace DataAccess {
             return available > 0 ? available : 0;
         }
 
-        public override void Flush6() {
-            source.Flush6();
+        public override void CloseStream() {
+            source.CloseStream();
         }
 
         private void FillBuffer() {

@@ -115,11 +115,11 @@ namespace DataAccess
 			{
 				if (this.compressor != null)
 				{
-					this.compressor.Flush6();
+					this.compressor.CloseStream();
 				}
 				if (this.decompression.Body != null)
 				{
-					this.decompression.Body.Flush6();
+					this.decompression.Body.CloseStream();
 				}
 			}
 			catch (IOException exception)

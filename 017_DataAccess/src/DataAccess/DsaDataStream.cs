@@ -406,7 +406,7 @@ internal sealed class DsaDataStream : DataChannelBase {
     try {
       // Channels not owned here are left open for the caller, and the reference is kept.
       if (ownsChannel && channel != null) {
-        channel.Flush6();
+        channel.CloseStream();
         channel = null;
       }
     } catch (IOException) {

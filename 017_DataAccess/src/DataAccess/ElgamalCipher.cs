@@ -460,14 +460,14 @@ namespace DataAccess
         // attached again through SetHandler.
         if (state.HasAttributes && inputStream != null)
         {
-          inputStream.Flush6();
+          inputStream.CloseStream();
           inputStream = null;
         }
         if (state.IsEmpty && outputStream != null)
         {
           if (outputStream is MemoryBuffer)
             state.CurrentKey.SetBytes(((MemoryBuffer)outputStream).ToArray());
-          outputStream.Flush6();
+          outputStream.CloseStream();
           outputStream = null;
         }
       }

@@ -309,9 +309,9 @@ namespace DataAccess
             return result;
         }
 
-        public override void Flush6()
+        public override void CloseStream()
         {
-            this.source.Flush6();
+            this.source.CloseStream();
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace DataAccess
                     {
                         // The stream is flushed but never closed here; an IOException from the
                         // flush is swallowed so it cannot hide the exception being rethrown.
-                        stream.Flush6();
+                        stream.CloseStream();
                     }
                     catch (IOException)
                     {

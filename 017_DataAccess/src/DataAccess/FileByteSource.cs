@@ -27,7 +27,7 @@ namespace DataAccess
 			{
 				if (this.stream != null)
 				{
-					this.stream.Flush6();
+					this.stream.CloseStream();
 				}
 			}
 			catch (IOException)
@@ -170,11 +170,11 @@ namespace DataAccess
 			return result;
 		}
 
-		public override void Flush6()
+		public override void CloseStream()
 		{
 			if (this.stream != null)
 			{
-				this.stream.Flush6();
+				this.stream.CloseStream();
 			}
 		}
 

@@ -79,7 +79,7 @@ namespace DataAccess
 				{
 					try
 					{
-						stream.Flush6();
+						stream.CloseStream();
 					}
 					catch (Exception)
 					{

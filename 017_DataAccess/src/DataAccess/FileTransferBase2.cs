@@ -177,7 +177,7 @@ try {
 // Opening and closing the target checks that it can be written before any data is read.
 GetValueLength(a[0]);
 FileInputStream i = new FileInputStream(a[0]);
-i.Flush6();}
+i.CloseStream();}
 catch (IOException j)
 {RaiseError(QueryPreparationStatement.ConcatenateValues<string, string>(StringResolver.DecodeString(1L, null, 994137525, 6), AppException.GetMessage(j), 72, 94), 112, b, a[0]); return false;}
 return d;}
@@ -268,23 +268,23 @@ catch (Exception o)
 {
 // The output is closed on failure so the partial file is not left open, then the error is
 // rethrown.
-try {if (g != null) g.Flush6();}
+try {if (g != null) g.CloseStream();}
 catch (Exception) {}
 RethrowError(o);}
 try
 {
 // These two stream types are not flushed here.
-if (!(c is GzipEntryReader) && !(c is PageConnection)) c.Flush6();}
+if (!(c is GzipEntryReader) && !(c is PageConnection)) c.CloseStream();}
 catch (AppException q)
 {
-try {if (g != null) g.Flush6();}
+try {if (g != null) g.CloseStream();}
 catch (Exception) {}
 // Only error 127 is tolerated, and only reported when the transfer was not cancelled.
 if (q.GetCode() != 127) throw;
 if (!IsCancelled) RaiseError(nsoftware.IPWorks.ECertMgr.Ⴍ(0, 6, 675232880), 127, e, a);}
 if (SmpSessionTable.KeysEqual<string, string>(a, ResponseParser.DecodeStringAlternate(3, 333513041, 'q'), 'ŕ', 'Ļ') || !AllowResume)
 return true;
-g.Flush6();
+g.CloseStream();
 // A cancelled transfer removes the partial file when AllowOverwrite2 is set.
 if (IsCancelled && AllowOverwrite2)
 {

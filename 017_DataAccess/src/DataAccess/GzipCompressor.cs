@@ -127,7 +127,7 @@ namespace DataAccess
 				{
 					if (this.reader != null)
 					{
-						this.reader.Flush6();
+						this.reader.CloseStream();
 					}
 				}
 				catch (System.IO.IOException)
@@ -215,7 +215,7 @@ namespace DataAccess
 			{
 				try
 				{
-					this.reader.Flush6();
+					this.reader.CloseStream();
 				}
 				catch (System.IO.IOException ex)
 				{
@@ -320,7 +320,7 @@ namespace DataAccess
 					{
 						if (this.reader != null)
 						{
-							this.reader.Flush6();
+							this.reader.CloseStream();
 						}
 					}
 					catch (Exception)
@@ -418,7 +418,7 @@ namespace DataAccess
 				{
 					if (this.reader != null)
 					{
-						this.reader.Flush6();
+						this.reader.CloseStream();
 					}
 				}
 				catch (System.IO.IOException)
@@ -544,11 +544,11 @@ namespace DataAccess
 				{
 					if (closeInput && input != null)
 					{
-						input.Flush6();
+						input.CloseStream();
 					}
 					if (output != null)
 					{
-						output.Flush6();
+						output.CloseStream();
 					}
 				}
 				catch (System.IO.IOException)
@@ -565,7 +565,7 @@ namespace DataAccess
 			{
 				try
 				{
-					this.reader.Flush6();
+					this.reader.CloseStream();
 				}
 				catch (Exception ex)
 				{

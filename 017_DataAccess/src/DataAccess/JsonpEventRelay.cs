@@ -236,7 +236,7 @@ namespace DataAccess {
                     // next Finish needs a new stream or file.
                     if (closeInput && state.InputStream != null) {
                         try {
-                            state.InputStream.Flush6();
+                            state.InputStream.CloseStream();
                         } catch (System.IO.IOException) {
                         }
                         state.InputStream = null;
@@ -743,7 +743,7 @@ namespace DataAccess {
             }
             if (state.CloseOutput && state.OutputStream != null) {
                 try {
-                    state.OutputStream.Flush6();
+                    state.OutputStream.CloseStream();
                 } catch (System.IO.IOException) {
                 }
                 state.OutputStream = null;

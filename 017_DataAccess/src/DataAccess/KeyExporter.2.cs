@@ -271,7 +271,7 @@ namespace DataAccess
 				// exception already being thrown.
 				try
 				{
-					file.Flush6();
+					file.CloseStream();
 				}
 				catch (IOException)
 				{

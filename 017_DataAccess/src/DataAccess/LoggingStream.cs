@@ -61,9 +61,9 @@ namespace DataAccess
 			return count;
 		}
 
-		public override void Flush6()
+		public override void CloseStream()
 		{
-			inner.Flush6();
+			inner.CloseStream();
 		}
 
 		private void WriteHeader(string header)

@@ -71,11 +71,11 @@ namespace DataAccess
             }
         }
 
-        public override void Flush6()
+        public override void CloseStream()
         {
             if (inner.Context != null)
             {
-                inner.Context.Flush6();
+                inner.Context.CloseStream();
             }
         }
 

@@ -28,7 +28,7 @@ namespace DataAccess
                     FileBuffer reader = new FileBuffer(file);
                     while ((read = reader.Read(chunk)) > 0)
                         content.InsertBytes(chunk, 0, read);
-                    reader.Flush6();
+                    reader.CloseStream();
                 }
                 catch (Exception)
                 {

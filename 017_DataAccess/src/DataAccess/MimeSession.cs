@@ -452,13 +452,13 @@ namespace DataAccess {
         // A caller-supplied stream (action 6) is left open. Only streams opened here are flushed.
         if (codec.Source != null && lastAction != 6) {
           try {
-            codec.Source.Flush6();
+            codec.Source.CloseStream();
           } catch (IOException) {
           }
         }
         if (codec.Target != null) {
           try {
-            codec.Target.Flush6();
+            codec.Target.CloseStream();
           } catch (IOException) {
           }
         }
@@ -756,7 +756,7 @@ namespace DataAccess {
       } finally {
         if (codec.Source != null) {
           try {
-            codec.Source.Flush6();
+            codec.Source.CloseStream();
           } catch (IOException) {
           }
         }
@@ -905,13 +905,13 @@ namespace DataAccess {
         // The caller's stream (action 6) is not flushed here.
         if (input != null && a != 6) {
           try {
-            input.Flush6();
+            input.CloseStream();
           } catch (IOException) {
           }
         }
         if (output != null) {
           try {
-            output.Flush6();
+            output.CloseStream();
           } catch (IOException) {
           }
         }

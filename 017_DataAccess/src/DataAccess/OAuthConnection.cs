@@ -338,7 +338,7 @@ namespace DataAccess
 				{
 					try
 					{
-						stream.Flush6();
+						stream.CloseStream();
 					}
 					catch (Exception)
 					{

@@ -710,7 +710,7 @@ namespace DataAccess
 					{
 						// Errors from the final flush are ignored so that they do not hide the
 						// read result or an earlier error.
-						stream.Flush6();
+						stream.CloseStream();
 					}
 					catch (System.IO.IOException)
 					{
@@ -750,7 +750,7 @@ namespace DataAccess
 				{
 					try
 					{
-						stream.Flush6();
+						stream.CloseStream();
 					}
 					catch (System.IO.IOException)
 					{

@@ -228,7 +228,7 @@ namespace DataAccess
 				{
 					if (b && a != null)
 					{
-						a.Flush6();
+						a.CloseStream();
 					}
 				}
 				catch (global::System.IO.IOException)

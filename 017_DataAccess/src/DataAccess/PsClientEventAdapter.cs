@@ -83,14 +83,14 @@ namespace DataAccess {
 			this.context.Ⴍ = ((SettingsStore) null);
 			if (this.context.Ⴅ != null) {
 				try {
-					this.context.Ⴅ.Flush6();
+					this.context.Ⴅ.CloseStream();
 				} catch (System.IO.IOException) {
 				}
 			}
 			this.context.Ⴅ = null;
 			if (this.context.Ⴗ != null) {
 				try {
-					this.context.Ⴗ.Flush6();
+					this.context.Ⴗ.CloseStream();
 				} catch (System.IO.IOException) {
 				}
 			}

@@ -179,7 +179,7 @@ namespace DataAccess
 
 		public void Close()
 		{
-			// Close never throws an IOException. Flush and Flush6 failures are swallowed so that
+			// Close never throws an IOException. Flush and CloseStream failures are swallowed so that
 			// both streams are always released and closed is always set.
 			if (chunk.Head != null)
 			{
@@ -190,13 +190,13 @@ namespace DataAccess
 				catch (IOException)
 				{
 				}
-				// Flush6 is called only when this instance owns the streams. Streams handed over
+				// CloseStream is called only when this instance owns the streams. Streams handed over
 				// with ownsStreams false are flushed but otherwise left to the caller.
 				if (chunk.IsComplete)
 				{
 					try
 					{
-						chunk.Head.Flush6();
+						chunk.Head.CloseStream();
 					}
 					catch (IOException)
 					{
@@ -212,7 +212,7 @@ namespace DataAccess
 				{
 					try
 					{
-						chunk.Tail.Flush6();
+						chunk.Tail.CloseStream();
 					}
 					catch (IOException)
 					{
@@ -299,7 +299,7 @@ namespace DataAccess
 		{
 			closed = false;
 			chunk.Head = stream;
-			// ownsStreams decides whether Close calls Flush6 on the attached streams.
+			// ownsStreams decides whether Close calls CloseStream on the attached streams.
 			chunk.IsComplete = ownsStreams;
 		}
 

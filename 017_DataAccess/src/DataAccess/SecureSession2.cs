@@ -841,7 +841,7 @@ namespace DataAccess{
 				// stay open is kept for the next hash.
 				if (this.closeInput && this.Output != null)
 				{
-					this.Output.Flush6();
+					this.Output.CloseStream();
 					this.Output = null;
 				}
 			}

@@ -160,7 +160,7 @@ namespace DataAccess
             }
 
             // A caller-supplied target takes precedence over a file. Without a target or a folder,
-            // the content goes to an in-memory buffer that Flush6 copies into Contents.
+            // the content goes to an in-memory buffer that CloseStream copies into Contents.
             if (target != null)
             {
                 Destination = target;
@@ -202,7 +202,7 @@ namespace DataAccess
                 // error.
                 try
                 {
-                    Destination.Flush6();
+                    Destination.CloseStream();
                 }
                 catch (System.IO.IOException)
                 {
@@ -324,7 +324,7 @@ namespace DataAccess
         /// <summary>
         /// Clean up the stream
         /// </summary>
-        public override void Flush6()
+        public override void CloseStream()
         {
             // Errors while flushing are ignored so that the streams are still closed.
             try
@@ -344,9 +344,9 @@ namespace DataAccess
 
             if (State.header != null)
             {
-                State.header.Flush6();
+                State.header.CloseStream();
             }
-            Destination.Flush6();
+            Destination.CloseStream();
         }
 
         private string GetFileName(string header)

@@ -483,7 +483,7 @@ namespace DataAccess
             {
                 try
                 {
-                    Stream.Flush6();
+                    Stream.CloseStream();
                 }
                 catch (IOException)
                 {
@@ -551,7 +551,7 @@ namespace DataAccess
             {
                 try
                 {
-                    source.Flush6();
+                    source.CloseStream();
                 }
                 catch (Exception)
                 {
@@ -573,7 +573,7 @@ namespace DataAccess
                 {
                     try
                     {
-                        source.Flush6();
+                        source.CloseStream();
                     }
                     catch (Exception)
                     {

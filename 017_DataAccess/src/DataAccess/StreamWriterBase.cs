@@ -74,7 +74,7 @@ namespace DataAccess
 			{
 				try
 				{
-					Input.Flush6();
+					Input.CloseStream();
 				}
 				catch (IOException)
 				{
@@ -85,7 +85,7 @@ namespace DataAccess
 			{
 				try
 				{
-					Output.Flush6();
+					Output.CloseStream();
 				}
 				catch (IOException)
 				{
@@ -96,7 +96,7 @@ namespace DataAccess
 			{
 				try
 				{
-					Spool.Flush6();
+					Spool.CloseStream();
 				}
 				catch (IOException)
 				{
@@ -277,7 +277,7 @@ namespace DataAccess
 				{
 					try
 					{
-						((FileBuffer)file).Flush6();
+						((FileBuffer)file).CloseStream();
 					}
 					catch (Exception)
 					{

@@ -78,9 +78,9 @@ namespace DataAccess
             return result;
         }
 
-        public override void Flush6()
+        public override void CloseStream()
         {
-            this.Ⴄ.Context.Flush6();
+            this.Ⴄ.Context.CloseStream();
         }
     }
 }

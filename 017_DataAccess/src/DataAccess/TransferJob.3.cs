@@ -55,7 +55,7 @@ namespace DataAccess
 								{
 									try
 									{
-										((ByteStream)stream).Flush6();
+										((ByteStream)stream).CloseStream();
 									}
 									catch (IOException)
 									{

@@ -49,7 +49,7 @@ namespace DataAccess
 						{
 							try
 							{
-								remoteStream.Flush6();
+								remoteStream.CloseStream();
 							}
 							catch (IOException)
 							{
@@ -71,7 +71,7 @@ namespace DataAccess
 						{
 							try
 							{
-								remoteStream.Flush6();
+								remoteStream.CloseStream();
 							}
 							catch (IOException)
 							{
@@ -81,7 +81,7 @@ namespace DataAccess
 						{
 							try
 							{
-								this.state2.Ⴄ.Flush6();
+								this.state2.Ⴄ.CloseStream();
 							}
 							catch (IOException)
 							{

@@ -202,7 +202,7 @@ namespace DataAccess {
             {
                 try
                 {
-                    this.state2.Material.Flush6();
+                    this.state2.Material.CloseStream();
                 }
                 catch (IOException)
                 {
@@ -215,7 +215,7 @@ namespace DataAccess {
             {
                 try
                 {
-                    this.state2.Peer.Flush6();
+                    this.state2.Peer.CloseStream();
                 }
                 catch (IOException)
                 {

@@ -42,7 +42,7 @@ namespace DataAccess
 						{
 							try
 							{
-								stream.Flush6();
+								stream.CloseStream();
 							}
 							catch (System.IO.IOException)
 							{
@@ -189,7 +189,7 @@ namespace DataAccess
 										{
 											try
 											{
-												stream.Flush6();
+												stream.CloseStream();
 											}
 											catch (System.IO.IOException)
 											{
@@ -475,7 +475,7 @@ namespace DataAccess
 												{
 													try
 													{
-														session.GetLocalStream().Flush6();
+														session.GetLocalStream().CloseStream();
 													}
 													catch (System.IO.IOException)
 													{

@@ -319,7 +319,7 @@ namespace DataAccess {
         private void CloseOutput() {
             try {
                 if (context.UseSsl && Output != null) {
-                    Output.Flush6();
+                    Output.CloseStream();
 
                     Output = null;
                 }

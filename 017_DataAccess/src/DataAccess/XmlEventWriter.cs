@@ -530,7 +530,7 @@ namespace DataAccess {
             if ((this.state.IsOpen 
                         && (this.output != null))) {
                 try {
-                    this.output.Flush6();
+                    this.output.CloseStream();
                 }
                 catch (IOException) {
                 }

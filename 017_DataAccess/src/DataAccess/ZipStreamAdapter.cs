@@ -53,10 +53,10 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// Close only forwards to Flush6 on the inner stream, while Flush forwards to Flush.
+		/// Close only forwards to CloseStream on the inner stream, while Flush forwards to Flush.
 		/// </summary>
 		public override void Close()
-			=> innerStream.Flush6();
+			=> innerStream.CloseStream();
 
 		public override void Flush()
 			=> innerStream.Flush();

@@ -129,7 +129,7 @@ namespace DataAccess
                 if (a)
                 {
                     this.writer.Flush();
-                    this.writer.Flush6();
+                    this.writer.CloseStream();
                     this.writer = null;
                 }
                 // The bytes are raised before the buffer is cleared or dropped, so listeners

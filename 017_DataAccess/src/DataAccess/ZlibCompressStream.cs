@@ -100,7 +100,7 @@ namespace DataAccess
 			if (this.output != null && this.streamFlag)
 			{
 				// Only runs when the stream flag is set; the buffer is drained in either case.
-				this.output.Flush6();
+				this.output.CloseStream();
 			}
 		}
 
