@@ -13,7 +13,7 @@ namespace App.Messaging
     /// The components override the configuration, error and dispose hooks under several names.
     /// Each name is declared here; the default of one name passes the call on to the next, and the
     /// last does the root's own work. So the override of any one name is reached through Config,
-    /// CC and Dispose6, and a component that passes on to its base ends at the root.
+    /// CC and Dispose, and a component that passes on to its base ends at the root.
     /// </remarks>
     internal class AuthenticatorSettings : IDisposable
     {
@@ -450,11 +450,11 @@ namespace App.Messaging
 
         public void Dispose()
         {
-            Dispose6(true);
+            Dispose(true);
             GC.SuppressFinalize(this);
         }
 
-        public virtual void Dispose6(bool disposing)
+        public virtual void Dispose(bool disposing)
         {
             ResetBase(disposing);
         }

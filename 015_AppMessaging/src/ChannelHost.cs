@@ -326,7 +326,7 @@ namespace App.Messaging
 		/// The disconnect is attempted only when disposing, and its errors are ignored. The
 		/// connection and session objects are disposed in both cases.
 		/// </summary>
-		public override void Dispose6(bool disposing)
+		public override void Dispose(bool disposing)
 		{
 			if (disposing && !disposed)
 			{
@@ -346,7 +346,7 @@ namespace App.Messaging
 			{
 				((IDisposable)sessionObject).Dispose();
 			}
-			base.Dispose6(disposing);
+			base.Dispose(disposing);
 		}
 
 		public void SetParseFlags(bool value)

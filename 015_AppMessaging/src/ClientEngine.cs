@@ -305,7 +305,7 @@ namespace App.Messaging
         /// parser を破棄します。
         /// </summary>
         /// <param name="disposing">明示破棄の場合は true、暗黙破棄の場合は false。</param>
-        public override void Dispose6(bool disposing)
+        public override void Dispose(bool disposing)
         {
             if (this.xmlParser != null)
             {
@@ -318,7 +318,7 @@ namespace App.Messaging
             }
 
             // The parsers are disposed before the base class, so the base disposal runs last.
-            base.Dispose6(disposing);
+            base.Dispose(disposing);
         }
 
         /// <summary>

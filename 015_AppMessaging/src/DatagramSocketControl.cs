@@ -142,9 +142,9 @@ namespace App.Messaging
             capturePacketInfo = false;
         }
 
-        public override void Dispose6(bool disposing)
+        public override void Dispose(bool disposing)
         {
-            base.Dispose6(disposing);
+            base.Dispose(disposing);
         }
 
         protected internal override string GetContentText(ConfigRequest request)

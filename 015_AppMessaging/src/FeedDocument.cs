@@ -4,12 +4,12 @@ using System.Text;
 
 namespace App.Messaging {
 internal sealed class FeedDocument:HttpRequester2 {
-public override void Dispose6(bool disposing)
+public override void Dispose(bool disposing)
 {
 	if (PrimaryDocument!=null) PrimaryDocument.Dispose();
 	if (PrimaryDocument!=null) SecondaryDocument.Dispose();
-	base.Dispose6(disposing);
-} // Dispose6
+	base.Dispose(disposing);
+} // Dispose
 public override void Reinitialize()
 {
 	metadata=new FeedMetadata();

@@ -21,11 +21,11 @@ namespace App.Messaging
       multipart.SetMaxParts(-1);
     }
 
-    public override void Dispose6(bool disposing){
+    public override void Dispose(bool disposing){
       if (multipart != null) {
         multipart.Dispose();
       }
-      base.Dispose6(disposing);
+      base.Dispose(disposing);
     }
 
     public void AddVariable(string name, string value){

@@ -65,11 +65,11 @@ namespace App.Messaging {
             SetTransferLimit(0L);
             parser = new DavMultiStatusParser(this, ag);
         }
-        public override void Dispose6(Boolean ae) {
+        public override void Dispose(Boolean ae) {
             if (parser != null) {
                 parser.Dispose();
             }
-            base.Dispose6(ae);
+            base.Dispose(ae);
         }
         public void SetUrl2(String ae) {
             url = StringUtil2.F(ae);

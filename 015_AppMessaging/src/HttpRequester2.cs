@@ -499,11 +499,11 @@ namespace App.Messaging
 		/// <summary>
 		///   Releases the URL encoder and the base resources.
 		/// </summary>
-		public override void Dispose6(bool disposing)
+		public override void Dispose(bool disposing)
 		{
 			if (urlEncoder != null)
 				urlEncoder.Dispose();
-			base.Dispose6(disposing);
+			base.Dispose(disposing);
 		}
 
         /// <summary>

@@ -603,13 +603,13 @@ namespace App.Messaging
             return "";
         }
 
-        public override void Dispose6(bool disposing)
+        public override void Dispose(bool disposing)
         {
             if (parser != null)
             {
                 parser.Dispose();
             }
-            base.Dispose6(disposing);
+            base.Dispose(disposing);
         }
 
         public override void CC(int code, string message)

@@ -52,13 +52,13 @@ namespace App.Messaging
             Initialize();
         }
 
-        public override void Dispose6(bool pDisposing)
+        public override void Dispose(bool pDisposing)
         {
             if (multipart != null)
             {
                 multipart.Dispose();
             }
-            base.Dispose6(pDisposing);
+            base.Dispose(pDisposing);
         }
 
         protected internal override string GetContentText(ConfigRequest pConfig)

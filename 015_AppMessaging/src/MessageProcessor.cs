@@ -39,7 +39,7 @@ internal sealed class MessageProcessor : HttpRequester2, IHtmlEventSink, IRespon
         }
     }
 
-    public override void Dispose6(bool disposing)
+    public override void Dispose(bool disposing)
     {
         if (this.xmlCache != null)
         {
@@ -49,7 +49,7 @@ internal sealed class MessageProcessor : HttpRequester2, IHtmlEventSink, IRespon
         {
             this.jsonParser.Dispose();
         }
-        base.Dispose6(disposing);
+        base.Dispose(disposing);
     }
 
     /// <summary>

@@ -44,12 +44,12 @@ internal sealed class MultipartFormSender : HttpRequester2
 		messageWriter.SetMaxParts(-1);
 	}
 
-	public override void Dispose6(bool disposing)
+	public override void Dispose(bool disposing)
 	{
 		if(messageWriter != null)
 			messageWriter.Dispose();
 
-		base.Dispose6(disposing);
+		base.Dispose(disposing);
 	}
 
     /// <summary>

@@ -38,10 +38,10 @@ namespace App.Messaging
         /// <param name="forceCollect">
         /// Passed on to the base class.
         /// </param>
-        public override void Dispose6(bool forceCollect) {
+        public override void Dispose(bool forceCollect) {
             if (parser != null)
                 parser.Dispose();
-            base.Dispose6 (forceCollect);
+            base.Dispose (forceCollect);
         }
 
         /// <summary>

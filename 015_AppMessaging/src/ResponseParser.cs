@@ -30,12 +30,12 @@ namespace App.Messaging {
             }
         }
 
-        public override void Dispose6(bool ae) {
+        public override void Dispose(bool ae) {
             // The parser is disposed before the base, and a null parser is tolerated.
             if (parser != null) {
                 parser.Dispose();
             }
-            base.Dispose6(ae);
+            base.Dispose(ae);
         }
 
 		#region IResponseHandler Members

@@ -407,7 +407,7 @@ namespace App.Messaging
     }
 
 
-    public override void Dispose6(bool disposing)
+    public override void Dispose(bool disposing)
     {
         if (parser != null)
         {
@@ -419,7 +419,7 @@ namespace App.Messaging
             reader.Dispose();
         }
 
-        base.Dispose6(disposing);
+        base.Dispose(disposing);
     }
 
     public void ParseString(string text)

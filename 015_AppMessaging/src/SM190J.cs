@@ -306,11 +306,11 @@ namespace App.Messaging {
             this.useDefaultAddress = false;
             base.useAnyAddressFallback = true;
         }
-        public override void Dispose6(bool disposing) {
+        public override void Dispose(bool disposing) {
             if (disposing && !base.disposed) {
                 this.GetState();
             }
-            base.Dispose6(disposing);
+            base.Dispose(disposing);
         }
         public void SendString(object connectionId, string text) {
             this.GetConnection(connectionId).SetHttpVersion(text);

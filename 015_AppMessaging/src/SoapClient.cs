@@ -85,14 +85,14 @@ namespace App.Messaging
             this.SetAuthenticateAfterHeader(false);
         }
 
-        public override void Dispose6(bool disposing)
+        public override void Dispose(bool disposing)
         {
             if (this.parser != null)
             {
                 this.parser.Dispose();
             }
 
-            base.Dispose6(disposing);
+            base.Dispose(disposing);
         }
 
         public string IsOaepEnabled()

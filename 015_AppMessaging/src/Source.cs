@@ -345,7 +345,7 @@ namespace App.Messaging
 			}
 		}
 
-		public override void Dispose6(bool disposing)
+		public override void Dispose(bool disposing)
 		{
 			if (disposing && !disposed)
 			{
