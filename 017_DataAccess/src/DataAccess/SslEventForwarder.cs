@@ -146,7 +146,7 @@ namespace DataAccess {
         /// The session must be fully configured before this object is attached as its stream codec,
         /// because the attach may begin using those settings right away.
         /// </summary>
-        public void Dispose3() {
+        public void StartNegotiation() {
             ConfigureSession();
             session.AttachStreamCodec(this);
         }

@@ -989,7 +989,7 @@ namespace nsoftware.IPWorks {
 			try {
 				// Starts negotiation using whatever certificate, protocol, cipher and group
 				// settings are in place at this moment, so configure them before calling.
-				handlers.filter.Dispose3();
+				handlers.filter.StartNegotiation();
 			}
 			catch (AppException ex) {
 				throw new IPWorksException(ex);
