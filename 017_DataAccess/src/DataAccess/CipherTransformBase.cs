@@ -102,7 +102,7 @@ namespace DataAccess
 		/// <summary>
 		/// Only sets the flag, so repeated calls from Dispose and the finalizer do nothing further.
 		/// </summary>
-		protected virtual void Dispose2(bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (!disposed)
 			{
@@ -111,11 +111,11 @@ namespace DataAccess
 		}
 		~CipherTransformBase()
 		{
-			Dispose2(false);
+			Dispose(false);
 		}
 		public void Dispose()
 		{
-			Dispose2(true);
+			Dispose(true);
 		}
 		public int TransformBlock(byte[] inputBuffer, int inputOffset, int inputCount, byte[] outputBuffer, int outputOffset)
 		{
