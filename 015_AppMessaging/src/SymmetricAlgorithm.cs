@@ -131,22 +131,22 @@ namespace App.Messaging {
 
 		private bool disposed;
 
-		protected virtual void Dispose2(bool disposing) {
+		protected virtual void Dispose(bool disposing) {
 			if (!this.disposed) {
 				this.disposed = true;
 			}
 		}
 
 		~SymmetricAlgorithm() {
-			Dispose2(false);
+			Dispose(false);
 		}
 
 		public void Clear() {
-			this.Dispose2(true);
+			this.Dispose(true);
 		}
 
 		public void Dispose() {
-			this.Dispose2(true);
+			this.Dispose(true);
 		}
 
 		public virtual IStreamCodec CreateEncryptor() {
