@@ -643,7 +643,7 @@ namespace App.Messaging
 				return this.GetOutputBlockBytes();
 			}
 		}
-		protected virtual void Dispose3(bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (this.disposed)
 			{
@@ -653,11 +653,11 @@ namespace App.Messaging
 		}
 		~CipherTransformBase()
 		{
-			this.Dispose3(false);
+			this.Dispose(false);
 		}
 		public void Dispose()
 		{
-			this.Dispose3(true);
+			this.Dispose(true);
 		}
 		public int Transform(byte[] data, int offset, int length, byte[] output, int outputOffset)
 		{
