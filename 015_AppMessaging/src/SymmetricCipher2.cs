@@ -215,7 +215,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Only sets the flag; a second call returns early.
 		/// </summary>
-		protected virtual void Dispose5(bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (this.disposed)
 			{
@@ -226,17 +226,17 @@ namespace App.Messaging
 
 		~SymmetricCipher2()
 		{
-			this.Dispose5(false);
+			this.Dispose(false);
 		}
 
 		public void Clear()
 		{
-			this.Dispose5(true);
+			this.Dispose(true);
 		}
 
 		public void Dispose()
 		{
-			this.Dispose5(true);
+			this.Dispose(true);
 		}
 
 		public virtual IBlockCodec CreateEncryptorWithDefaults()
