@@ -104,7 +104,7 @@ namespace App.Messaging
             }
         }
 
-        public void Dispose4()
+        public void Dispose()
         {
             ((IDisposable)this).Dispose();
         }
