@@ -102,7 +102,7 @@ PooledConnection pooled = (PooledConnection)connection;
 if(pooled==null) return;
 ConnectionPool2 pool = pooled.GetPool();
 if(pool!=null) pool.ReturnConnection(pooled);//poolconnection 에 추가
-else if(pooled.GetState()!=PooledConnection.StateClosed) pooled.Close3();
+else if(pooled.GetState()!=PooledConnection.StateClosed) pooled.CloseAndReset();
 }
 public void ClearAll(){
 lock(pools){

@@ -48,12 +48,12 @@ PropertyWatcher.RefreshFingerprint(false);
 }
 internal void SetPool(ConnectionPool2 value){ pool=value;}
 public void Close(){ 
-// Closes the underlying connection only once; a second Close does not call Close3 again.
-if(state!=StateClosed)Close3();
-// Close3 sets the state to Closed first, so this Released transition is not reached after the call
+// Closes the underlying connection only once; a second Close does not call CloseAndReset again.
+if(state!=StateClosed)CloseAndReset();
+// CloseAndReset sets the state to Closed first, so this Released transition is not reached after the call
 // above.
 if(pool!=null && state==StateIdle) state=StateReleased;
 }
-public override void Close3(){ state=StateClosed;base.Close3();}
+public override void CloseAndReset(){ state=StateClosed;base.CloseAndReset();}
 }
 }

@@ -266,7 +266,7 @@ namespace App.Messaging
     /// <summary>
     /// Closes this connection.
     /// </summary>
-    public virtual void Close3()
+    public virtual void CloseAndReset()
     {
       CloseReader();
       try

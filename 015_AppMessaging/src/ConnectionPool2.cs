@@ -212,7 +212,7 @@ namespace App.Messaging
 			openCount--;
 			if (connection.GetState() != PooledConnection.StateClosed)
 			{
-				connection.Close3();
+				connection.CloseAndReset();
 			}
 		}
 	}
