@@ -387,12 +387,12 @@ namespace App.Messaging {
 			return info.DataAccess.GetColumns(info.Table.GetCatalog(), info.Table.GetSchema(), info.Table.GetName());
 		}
 
-		public void Close2() {
+		public void Close() {
 		}
 
 		// 017's metadata context disposes of the manager it asks for (using).
 		public void Dispose() {
-			Close2();
+			Close();
 		}
 
 

@@ -451,7 +451,7 @@ namespace App.Messaging {
 			}
 			finally
 			{
-				rowsTable.Close2();
+				rowsTable.Close();
 			}
 		}
 

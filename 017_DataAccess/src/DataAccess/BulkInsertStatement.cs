@@ -398,7 +398,7 @@ namespace DataAccess
 				if (bulkRowsManager as App.Messaging.BulkRowsTable != null)
 				{
 					(bulkRowsManager as App.Messaging.BulkRowsTable).DropTable(table as SqlTable);
-					(bulkRowsManager as App.Messaging.BulkRowsTable).Close2();
+					(bulkRowsManager as App.Messaging.BulkRowsTable).Close();
 				}
 			}
 		}

@@ -709,7 +709,7 @@ namespace DataAccess
             finally
             {
                 ((App.Messaging.BulkRowsTable)bulk).DropTable(_table);
-                ((App.Messaging.BulkRowsTable)bulk).Close2();
+                ((App.Messaging.BulkRowsTable)bulk).Close();
             }
             return (IResultSet)resultSet;
         }
