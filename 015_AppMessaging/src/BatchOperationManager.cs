@@ -176,7 +176,7 @@ namespace App.Messaging
 				if (this.groups != null)
 				{
 					IReadable keys = this.groups.GetKeys();
-					BulkRowsTable bulkTable = this.connection.GetPropertyReader();
+					BulkRowsTable bulkTable = this.connection.GetBulkRowsTable();
 					while (keys.HasValue())
 					{
 						string key = (string)keys.GetValueObject();
@@ -352,7 +352,7 @@ namespace App.Messaging
 						statement.Reset();
 					}
 				}
-				BulkRowsTable bulkTable = this.connection.GetPropertyReader();
+				BulkRowsTable bulkTable = this.connection.GetBulkRowsTable();
 				DataRow2[] results;
 				if (bulkTable.TableExists("LastResultInfo"))
 				{

@@ -630,7 +630,7 @@ namespace App.Messaging
     /// <summary>
     /// When no table is stored, a new one is returned on each call and not kept.
     /// </summary>
-    public BulkRowsTable GetPropertyReader()
+    public BulkRowsTable GetBulkRowsTable()
     {
       if (bulkRowsTable == null)
       {

@@ -490,7 +490,7 @@ namespace App.Messaging
             }
             else if (ProviderHelper.HasSelectSubquery(z.GetStatement()))
             {
-                IResultSet bq = ConnectionHandle.GetPropertyReader().QueryRows("LastResultInfo");
+                IResultSet bq = ConnectionHandle.GetBulkRowsTable().QueryRows("LastResultInfo");
                 int or = new ColumnInfoCollection(bq.GetMetadata()).FindColumnIndex("Success", null);
                 int os = 0;
                 while (bq.Next())
@@ -687,7 +687,7 @@ namespace App.Messaging
         {
             if (ProviderHelper.HasSelectSubquery(g))
             {
-                IResultSet z = ConnectionHandle.GetPropertyReader().QueryRows("LastResultInfo");
+                IResultSet z = ConnectionHandle.GetBulkRowsTable().QueryRows("LastResultInfo");
                 int ae = new ColumnInfoCollection(z.GetMetadata()).FindColumnIndex("Success", null);
                 int ag = 0;
                 while (z.Next())

@@ -39,7 +39,7 @@ namespace App.Messaging
             if (query.GetDelete().GetSelect() != null)
             {
                 tableName2 = query.GetDelete().GetSelect().GetTableName();
-                deleteSchema = connection.GetPropertyReader();
+                deleteSchema = connection.GetBulkRowsTable();
                 DataRow2[] rows;
                 try
                 {

@@ -35,7 +35,7 @@ namespace App.Messaging
 			{
 				//TableInfo
 				TableName = statement.GetTableName();
-				MetadataProvider = connection.GetPropertyReader();
+				MetadataProvider = connection.GetBulkRowsTable();
 				DataRow2[] rows;
 				try
 				{

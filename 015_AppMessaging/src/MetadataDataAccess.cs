@@ -490,7 +490,7 @@ namespace App.Messaging {
                     }
                 }
                 else {
-                    BulkRowsTable bulkTable = connection.GetPropertyReader();
+                    BulkRowsTable bulkTable = connection.GetBulkRowsTable();
                     IResultSet rs1 ;
                     ColumnInfoCollection rowMeta ;
 

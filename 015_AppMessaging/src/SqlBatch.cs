@@ -107,7 +107,7 @@ namespace App.Messaging {
                 }
                 // Results from an earlier run are dropped, then a "LastResultInfo" table is
                 // rebuilt with one row per item.
-                resultsTable = connection.GetPropertyReader();
+                resultsTable = connection.GetBulkRowsTable();
                 if (resultsTable != null) {
                     if (resultsTable.TableExists("LastResultInfo")) {
                         resultsTable.DropTable("LastResultInfo");

@@ -29,7 +29,7 @@ namespace App.Messaging {
 
 				if (StringUtil.EqualsIgnoreCase("LastResultInfo", tableName))
 				{
-					BulkRowsTable rowsTable = Connection.GetPropertyReader();
+					BulkRowsTable rowsTable = Connection.GetBulkRowsTable();
 					if (!rowsTable.TableExists("LastResultInfo"))
 						rowsTable.CreateResultsTable();
 				}

@@ -32,7 +32,7 @@ namespace App.Messaging
 			if (query.GetUpdate().GetSelect() != null)
 			{
 				TableName = query.GetUpdate().GetSelect().GetTableName();
-				MetadataProvider = connection.GetPropertyReader();
+				MetadataProvider = connection.GetBulkRowsTable();
 				DataRow2[] rows;
 				try
 				{

@@ -405,7 +405,7 @@ namespace App.Messaging {
 
 		private EvdeFen.Sql.IResultSet ExecuteBulk(EvdeFen.Sql.IResultSet keys)
 		{
-			BulkRowsTable rowsTable = Connection.GetPropertyReader();
+			BulkRowsTable rowsTable = Connection.GetBulkRowsTable();
 
 			try
 			{

@@ -1137,7 +1137,7 @@ namespace App.Messaging
             // are not stored.
             if (_results != null) return _results;
 
-            BulkRowsTable wrtDict = _conn.GetPropertyReader();
+            BulkRowsTable wrtDict = _conn.GetBulkRowsTable();
             if (wrtDict.TableExists("LastResultInfo"))
             {
                 DataRow2[] llr = wrtDict.SelectRows("LastResultInfo");

@@ -35,7 +35,7 @@ namespace DataAccess
 		{
 			if (HasInsertSource() && _dropMemoryTable)
 			{
-				object bulkRowsManager = _dataConnection.GetPropertyReader();
+				object bulkRowsManager = _dataConnection.GetBulkRowsTable();
 
 				SqlTable table = GetInsertTable();
 				if (table != null && (bulkRowsManager as App.Messaging.BulkRowsTable).TableExists(table))
@@ -323,7 +323,7 @@ namespace DataAccess
 		/// </summary>
 		protected internal void PrepareLastResults(bool clearTable)
 		{
-			object bulkRowsManager = _dataConnection.GetPropertyReader();
+			object bulkRowsManager = _dataConnection.GetBulkRowsTable();
 			if ((bulkRowsManager as App.Messaging.BulkRowsTable).TableExists(App.Messaging.BulkRowsTable.ResultInfoTableName))
 			{
 				(bulkRowsManager as App.Messaging.BulkRowsTable).ClearRows(App.Messaging.BulkRowsTable.ResultInfoTableName);
@@ -339,7 +339,7 @@ namespace DataAccess
 			object insert = _query.GetInsert();
 			object table = _table;
 			object columns = (insert as SqlInsertStatement).GetColumns();
-			object bulkRowsManager = _dataConnection.GetPropertyReader();
+			object bulkRowsManager = _dataConnection.GetBulkRowsTable();
 			object clientTypeConverter = _dataConnection.GetClientTypeConverter();
 			try
 			{

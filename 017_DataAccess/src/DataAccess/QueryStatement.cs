@@ -51,7 +51,7 @@ namespace DataAccess
 			
 			if (Utilities.EqualIgnoreCase("system_tables", tableName))
 			{
-				App.Messaging.BulkRowsTable bulkRowsManager = this._dataConnection.GetPropertyReader();
+				App.Messaging.BulkRowsTable bulkRowsManager = this._dataConnection.GetBulkRowsTable();
 
 				if (!bulkRowsManager.TableExists(MelmeTro.Formatters.toitalic.Ⴃ(991557866, 'õ', 7)))
 				{

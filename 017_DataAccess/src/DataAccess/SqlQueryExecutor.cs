@@ -651,7 +651,7 @@ namespace DataAccess
         private IResultSet UpdateInBulk(IResultSet rowsToInsert)
         {
             object resultSet;
-            object bulk = _dataConnection.GetPropertyReader();
+            object bulk = _dataConnection.GetBulkRowsTable();
             try
             {
                 ColumnInfo[] tableCols = (ColumnInfo[])rowsToInsert.GetMetadata();

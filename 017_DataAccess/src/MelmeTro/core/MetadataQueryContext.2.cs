@@ -88,7 +88,7 @@ namespace MelmeTro.core
 					// Reached when the updated-row list is null or empty; the bulk manager and
 					// result set are disposed when the loop ends.
 					dynamic description = "Committed";
-					using (dynamic databulkManager = _db.GetPropertyReader())
+					using (dynamic databulkManager = _db.GetBulkRowsTable())
 					{
 						using (dynamic resultSet = ((App.Messaging.BulkRowsTable)databulkManager).QueryRows(Constants.Default))
 						{
