@@ -145,7 +145,7 @@ namespace DataAccess
 		private void StartSession2()
 		{
 			this.ready = true;
-			this.Flush5();
+			this.OnReadyToSend();
 		}
 
 		public void SendMessage(string message, ProtocolException error)
@@ -254,7 +254,7 @@ namespace DataAccess
 			}
 		}
 
-		public virtual void Flush5()
+		public virtual void OnReadyToSend()
 		{
 			if (this.connectionObserver != null)
 			{

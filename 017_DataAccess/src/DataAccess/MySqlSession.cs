@@ -80,7 +80,7 @@ namespace DataAccess
 			((AbstractDaemon)this.tunnel).IsValidName(base.RemoteAddress);
 		}
 
-		public override void Flush5()
+		public override void OnReadyToSend()
 		{
 			base.Sink = new ClientSession2(this.GetText2(), this.GetCursor(), base.UpdateTimeout(), this.Context, (AbstractDaemon)this.tunnel);
 			base.Sink.SetMetrics(((DaemonSession)this.tunnel).GetMetrics());

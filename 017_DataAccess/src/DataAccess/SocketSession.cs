@@ -77,7 +77,7 @@ namespace DataAccess
 			context.Ⴃ.UpdateSession(RemoteAddress, code, text);
 		}
 
-		public override void Flush5()
+		public override void OnReadyToSend()
 		{
 			context.Ⴃ.HandleKey(RemoteAddress);
 		}
