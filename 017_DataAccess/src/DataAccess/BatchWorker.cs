@@ -151,7 +151,7 @@ namespace DataAccess
             try
             {
                 this.capacity = size;
-                NetworkHelper.Close(this.state.Payload);
+                NetworkHelper.PulseAll(this.state.Payload);
             }
             finally
             {
@@ -190,7 +190,7 @@ namespace DataAccess
             try
             {
                 this.concurrency = mode;
-                NetworkHelper.Close(this.state.Payload);
+                NetworkHelper.PulseAll(this.state.Payload);
             }
             finally
             {
@@ -487,7 +487,7 @@ namespace DataAccess
                 }
                 // A successful take counts as activity and restarts the idle timeout.
                 this.TouchTimestamp();
-                NetworkHelper.Close(this.state.Payload);
+                NetworkHelper.PulseAll(this.state.Payload);
             }
             finally
             {
@@ -511,7 +511,7 @@ namespace DataAccess
                     throw new MIRORELException(ResponseParser.DecodeStringFromTable(7, 851936054, '5'), ResponseParser.DecodeStringAlternate(3, 333537726, 'Â'));
                 next = MelmeTro.Formatters.mathround.PeekQueueItem<Queue>(this.state.Pending, 895, 791);
                 this.TouchTimestamp();
-                NetworkHelper.Close(this.state.Payload);
+                NetworkHelper.PulseAll(this.state.Payload);
             }
             finally
             {
@@ -537,7 +537,7 @@ namespace DataAccess
                     if (NestedJoinNormalizer2.CountItems<Queue>(this.state.Pending, 336, 329) < this.capacity || item is MIRORELException)
                     {
                         XmlParserComponent.EnqueueItem<Queue, object>(this.state.Pending, item, 616, 589);
-                        NetworkHelper.Close(this.state.Payload);
+                        NetworkHelper.PulseAll(this.state.Payload);
                     }
                     else
                     {
@@ -556,7 +556,7 @@ namespace DataAccess
                                 }
                                 while (NestedJoinNormalizer2.CountItems<Queue>(this.state.Pending, 385, 408) >= this.capacity && this.state.Attempts != 2);
                                 XmlParserComponent.EnqueueItem<Queue, object>(this.state.Pending, item, 535, 562);
-                                NetworkHelper.Close(this.state.Payload);
+                                NetworkHelper.PulseAll(this.state.Payload);
                                 break;
                             default:
                                 throw new MIRORELException(ResponseParser.DecodeStringFromTable(3, 851936050, '7'), TDS.Core.TDS_Token.DecodeCachedString(typeof(prirolor.PostgreSQLDataAccess), 8, 1094186472));
@@ -640,7 +640,7 @@ namespace DataAccess
             try
             {
                 this.state.Attempts = status;
-                NetworkHelper.Close(this.state.Payload);
+                NetworkHelper.PulseAll(this.state.Payload);
                 if (this.state.Log != null)
                     this.state.Log.SetPosition(this.state.Attempts);
             }

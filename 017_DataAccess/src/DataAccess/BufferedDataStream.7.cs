@@ -157,7 +157,7 @@ namespace DataAccess
 				case 3:
 					break;
 				default:
-					NetworkHelper.Close(this.CurrentValue);
+					NetworkHelper.PulseAll(this.CurrentValue);
 					break;
 				}
 				// Cases 3 and default leave succeeded true, so they still flush and report.
@@ -186,7 +186,7 @@ namespace DataAccess
 
 		internal void Flush3()
 		{
-			NetworkHelper.Close(this.CurrentValue);
+			NetworkHelper.PulseAll(this.CurrentValue);
 			// Polls in steps of 20 until the callbacks are idle or an exception is pending.
 			while (this.PendingException == null && !this.callbacks.IsIdle())
 			{

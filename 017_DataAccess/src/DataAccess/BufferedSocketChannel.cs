@@ -586,7 +586,7 @@ namespace DataAccess
         {
             if (closeMode == 0)
             {
-                NetworkHelper.Close(CurrentValue);
+                NetworkHelper.PulseAll(CurrentValue);
                 Owner.CheckTimeout(0);
                 this.AttachSink(null);
             }
@@ -607,7 +607,7 @@ namespace DataAccess
 
             this.AttachSink(a);
 
-            NetworkHelper.Close(CurrentValue);
+            NetworkHelper.PulseAll(CurrentValue);
         }
         /// <summary>
         /// Blocks the sender until the measured rate drops to the limit in throttle.Timestamp,
@@ -705,7 +705,7 @@ namespace DataAccess
             // and a nested pass would read the same ReadPosition twice.
             if (processing == true || !(Owner.Worker == null || (object)EvdeFen.Sql.SqlConditionNot.Ⴗ(134, 220) == (object)Owner.Worker))
             {
-                NetworkHelper.Close(CurrentValue);
+                NetworkHelper.PulseAll(CurrentValue);
                 return;
             }
             this.processing = true;
@@ -918,7 +918,7 @@ namespace DataAccess
                 this.Aborted = true;
                 this.Draining = false;
                 ActiveRequest = null;
-                NetworkHelper.Close(CurrentValue);
+                NetworkHelper.PulseAll(CurrentValue);
             }
 
             if (a == true && verified == true)

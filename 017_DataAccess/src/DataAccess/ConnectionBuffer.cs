@@ -234,7 +234,7 @@ namespace DataAccess {
       // the new Position at once.
       lock (CurrentValue) {
         Position = value;
-        NetworkHelper.Close(CurrentValue);
+        NetworkHelper.PulseAll(CurrentValue);
       }
     }
 
@@ -293,7 +293,7 @@ namespace DataAccess {
     internal virtual void FinishFlush() {
       lock (CurrentValue) {
         CaptureException(new ProtocolException(301, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.ValueComparer), 2, 1094123769)));
-        NetworkHelper.Close(CurrentValue);
+        NetworkHelper.PulseAll(CurrentValue);
       }
     }
 

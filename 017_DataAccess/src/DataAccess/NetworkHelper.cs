@@ -19,7 +19,7 @@ namespace DataAccess
 			return Thread.CurrentThread;
 		}
 
-		public static void Close(object a)
+		public static void PulseAll(object a)
 		{
 			SignalWaitFilter.SignalWaiters<object>(a, 512, 'ș');
 		}

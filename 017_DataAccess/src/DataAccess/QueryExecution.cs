@@ -94,7 +94,7 @@ namespace DataAccess
 						owner.ReportFailure(error);
 						break;
 				}
-				NetworkHelper.Close(owner.CurrentValue);
+				NetworkHelper.PulseAll(owner.CurrentValue);
 			}
 		}
 

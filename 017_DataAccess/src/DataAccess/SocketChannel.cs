@@ -251,7 +251,7 @@ namespace DataAccess
 					HandleError(LastError);
 					LastError = null;
 				}
-				NetworkHelper.Close(CurrentValue);
+				NetworkHelper.PulseAll(CurrentValue);
 			}
 		}
 

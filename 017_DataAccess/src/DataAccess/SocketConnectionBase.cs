@@ -311,7 +311,7 @@ namespace DataAccess {
 				catch (System.IO.IOException) {} //do nothing 
 			}
 
-			NetworkHelper.Close(CurrentValue);
+			NetworkHelper.PulseAll(CurrentValue);
 			// With force, waits until the worker thread has finished its cleanup.
 			if (force) {
 				while (WorkerThread != null)
@@ -389,7 +389,7 @@ namespace DataAccess {
 
 			lock (this.CurrentValue) {
 				this.listenSocket = null;
-				NetworkHelper.Close(this.CurrentValue);
+				NetworkHelper.PulseAll(this.CurrentValue);
 			}
 			// Cleared last, after the lock, because a forced SetLegacyMode spins until it sees
 			// null.
