@@ -371,7 +371,7 @@ namespace DataAccess
                 long started = TimeHelper.GetUnixTimeMilliseconds();
                 while (this.state.Attempts != 3)
                 {
-                    NetworkHelper.CloseAfter(this.state.Payload, 20);
+                    NetworkHelper.Wait(this.state.Payload, 20);
                     if (TimeHelper.GetUnixTimeMilliseconds() - started > 2000L)
                     {
                         ExpressionParser.Ⴗ<Thread>(this.workerThread, 839, 894);
@@ -551,7 +551,7 @@ namespace DataAccess
                             case 1:
                                 do
                                 {
-                                    NetworkHelper.CloseAfter(this.state.Payload, 20);
+                                    NetworkHelper.Wait(this.state.Payload, 20);
                                     this.CheckTimeout();
                                 }
                                 while (NestedJoinNormalizer2.CountItems<Queue>(this.state.Pending, 385, 408) >= this.capacity && this.state.Attempts != 2);
@@ -606,7 +606,7 @@ namespace DataAccess
                     && (deadline == 0L || deadline > TimeHelper.GetUnixTimeMilliseconds()))
                 {
                     this.CheckTimeout();
-                    NetworkHelper.CloseAfter(this.state.Payload, 20);
+                    NetworkHelper.Wait(this.state.Payload, 20);
                 }
             }
             finally

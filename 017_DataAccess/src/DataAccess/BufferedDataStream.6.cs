@@ -100,7 +100,7 @@ namespace DataAccess
                     // 3; a new tag or Position 3 ends the wait and drops the chunk.
                     while (tag == transport.GetTag() && this.state.Position != 3)
                     {
-                        NetworkHelper.CloseAfter(CurrentValue, 100);
+                        NetworkHelper.Wait(CurrentValue, 100);
                         if (this.state.Position == 2)
                         {
                             // Once Position becomes 2, the chunk goes through the state 2 path

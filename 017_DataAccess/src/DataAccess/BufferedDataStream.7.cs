@@ -190,7 +190,7 @@ namespace DataAccess
 			// Polls in steps of 20 until the callbacks are idle or an exception is pending.
 			while (this.PendingException == null && !this.callbacks.IsIdle())
 			{
-				NetworkHelper.CloseAfter(this.CurrentValue, 20);
+				NetworkHelper.Wait(this.CurrentValue, 20);
 			}
 		}
 

@@ -401,7 +401,7 @@ namespace DataAccess {
         if (timeout > 0) {
           // Each call waits on CurrentValue for at most 20 ms, so callers that loop get back
           // control often enough to recheck pending errors.
-          NetworkHelper.CloseAfter(CurrentValue, timeout > 20 ? 20 : timeout);
+          NetworkHelper.Wait(CurrentValue, timeout > 20 ? 20 : timeout);
         }
 
         base.ThrowPending();

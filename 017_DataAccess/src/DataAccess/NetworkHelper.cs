@@ -24,7 +24,7 @@ namespace DataAccess
 			SignalWaitFilter.SignalWaiters<object>(a, 512, 'ș');
 		}
 
-		public static void CloseAfter(object a, int b)
+		public static void Wait(object a, int b)
 		{
 			MelmeTro.core.PageProvider.Ⴀ<object>(a, b, 665, 'ʈ');
 		}

@@ -65,7 +65,7 @@ namespace MelmeTro.core
 				{
 					// Waits for up to 20 on the shared lock object between polls of the buffer,
 					// while still holding that lock.
-					NetworkHelper.CloseAfter(this.jobState.Tag, 20);
+					NetworkHelper.Wait(this.jobState.Tag, 20);
 				}
 				this.results = this.pageBuffer.ReadPage(startTime);
 			}
