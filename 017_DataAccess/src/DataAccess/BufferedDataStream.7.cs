@@ -184,7 +184,7 @@ namespace DataAccess
 			}
 		}
 
-		internal void Flush3()
+		internal void WaitForCallbacks()
 		{
 			NetworkHelper.PulseAll(this.CurrentValue);
 			// Polls in steps of 20 until the callbacks are idle or an exception is pending.
@@ -273,7 +273,7 @@ namespace DataAccess
 			else
 			{
 				this.callbacks.SetName(a);
-				this.Flush3();
+				this.WaitForCallbacks();
 			}
 		}
 

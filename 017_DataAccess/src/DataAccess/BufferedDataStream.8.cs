@@ -9,7 +9,7 @@ namespace DataAccess
 			if (Worker != null && NetworkHelper.GetThread() != Worker)
 			{
 				this.callbacks.SetRequestData(certEncoded, fingerprint, issuer, status, accept);
-				this.Flush3();
+				this.WaitForCallbacks();
 				return;
 			}
 			Certificate expected = this.GetServerCertificate() as Certificate;
@@ -61,7 +61,7 @@ namespace DataAccess
 			if (Worker != null && NetworkHelper.GetThread() != Worker)
 			{
 				this.callbacks.Reset(error);
-				this.Flush3();
+				this.WaitForCallbacks();
 				return;
 			}
 			if (error == null)
@@ -155,7 +155,7 @@ namespace DataAccess
 				if (Worker != null && NetworkHelper.GetThread() != Worker)
 				{
 					this.callbacks.SetKeyAndResult(message, error);
-					this.Flush3();
+					this.WaitForCallbacks();
 					return;
 				}
 				if (error != null)
@@ -172,7 +172,7 @@ namespace DataAccess
 			if (Worker != null && NetworkHelper.GetThread() != Worker)
 			{
 				this.callbacks.SetResult(error);
-				this.Flush3();
+				this.WaitForCallbacks();
 				return;
 			}
 			int disconnectReasonCode = (error == null) ? 2 : 0;
@@ -198,7 +198,7 @@ namespace DataAccess
 			if (Worker != null && NetworkHelper.GetThread() != Worker)
 			{
 				this.callbacks.SetFault(error);
-				this.Flush3();
+				this.WaitForCallbacks();
 				return;
 			}
 			this.State = 0;
