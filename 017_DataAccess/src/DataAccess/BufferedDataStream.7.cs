@@ -163,7 +163,7 @@ namespace DataAccess
 				// Cases 3 and default leave succeeded true, so they still flush and report.
 				if (succeeded)
 				{
-					this.Flush2();
+					this.ApplyLineSettings();
 					this.ProcessResult(null);
 					this.transport.SetReload(this.state.IsComplete);
 				}

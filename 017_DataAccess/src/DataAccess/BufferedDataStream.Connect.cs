@@ -9,7 +9,7 @@ namespace DataAccess
 		/// <summary>
 		/// The socket connected (error null) or failed to. Without a proxy the connection is set up
 		/// at once (Initialize); through a proxy the handshake of its type starts, with the
-		/// caller's line settings kept for Flush2. As 015's ChannelHost.OnSocketConnected.
+		/// caller's line settings kept for ApplyLineSettings. As 015's ChannelHost.OnSocketConnected.
 		/// </summary>
 		internal void ProcessRequest(ProtocolException error)
 		{

@@ -2,7 +2,7 @@ namespace DataAccess
 {
 	/// <summary>
 	/// The connection's line and socket options, which a listener (SecureSession) copies to every
-	/// connection it accepts: the line settings are kept here for Flush2, the socket options go to
+	/// connection it accepts: the line settings are kept here for ApplyLineSettings, the socket options go to
 	/// the socket (015's ChannelHost accessors of the same options).
 	/// </summary>
 	internal partial class BufferedDataStream : ConnectionBuffer, ICertificateHolder, IMessageSender

@@ -20,7 +20,7 @@ namespace DataAccess
 		/// Gives the socket the connection's line terminator, maximum line length and single-line
 		/// mode once the connection is set up, replacing those the proxy handshake used.
 		/// </summary>
-		private void Flush2()
+		private void ApplyLineSettings()
 		{
 			transport.SetKeyBytes(buffer);
 			transport.SetBufferSize(RowCount);
