@@ -258,7 +258,7 @@ namespace DataAccess {
         /// Completes writing. It throws 10232 unless nothing has been written yet or the document
         /// reached state 4, so an unclosed container is reported here.
         /// </summary>
-        public void FlushPending3() {
+        public void Flush() {
             state.Parser.CheckHeaderState();
             if (!state.Writer.IsCursorAtStart() && state.Writer.GetCurrentValue() != 4) {
                 throw new AppException(10232, MelmeTro.Formatters.toitalic.DecodeString(991504932, '\u0005', 6));
