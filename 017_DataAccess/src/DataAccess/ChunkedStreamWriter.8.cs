@@ -136,12 +136,12 @@ namespace DataAccess
             {
                 this.reader.Align.Reset();
             }
-            // ResetState4 runs last, so it also clears the reader's escape, delimiter list and
+            // ResetState runs last, so it also clears the reader's escape, delimiter list and
             // output stream after the fields above are reset.
-            this.ResetState4();
+            this.ResetState();
         }
 
-        private void ResetState4()
+        private void ResetState()
         {
             this.reader.Escape = null;
             // -1 in MaxRetries marks the retry limit as not yet set.
