@@ -1,7 +1,7 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// RSA keys: a public key from mhW, a private key from mhO, or with CRT values from
+	/// RSA keys: a public key from RsaPublicKeySpec, a private key from mhO, or with CRT values from
 	/// global::RsaKeyParameters.
 	/// </summary>
 	internal sealed class RsaKeyFactory : KeyFactory
@@ -10,11 +10,11 @@ namespace App.Messaging
 
 		public override CertificateObject lC(KeyParameters spec)
 		{
-			if (!(spec is mhW))
+			if (!(spec is RsaPublicKeySpec))
 			{
 				throw new CodedException("KeySpec must be an RSA public key spec.");
 			}
-			return new PublicKey((mhW)spec);
+			return new PublicKey((RsaPublicKeySpec)spec);
 		}
 
 		public override IPrivateKey lI(KeyParameters spec)
@@ -44,9 +44,9 @@ namespace App.Messaging
 
 		private sealed class PublicKey : RsaKey
 		{
-			private readonly mhW values;
+			private readonly RsaPublicKeySpec values;
 
-			internal PublicKey(mhW values)
+			internal PublicKey(RsaPublicKeySpec values)
 			{
 				this.values = values;
 			}

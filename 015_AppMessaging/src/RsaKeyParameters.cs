@@ -45,7 +45,7 @@ namespace App.Messaging
                 KeyFactory kpg = CreateEngine("RSA", provider);
                 if (PublicExponent != null)
 				{
-                    PublicKey = kpg.lC(new mhW(Modulus, PublicExponent));
+                    PublicKey = kpg.lC(new RsaPublicKeySpec(Modulus, PublicExponent));
 				}
                 if (PrivateExponent != null)
 				{

@@ -10,7 +10,7 @@ namespace DataAccess
 	}
 
 	/// <summary>
-	/// The values of an RSA public key: modulus and public exponent (015's mhW).
+	/// The values of an RSA public key: modulus and public exponent (015's RsaPublicKeySpec).
 	/// </summary>
 	internal sealed class PairNode : ITypedNode
 	{
@@ -25,7 +25,7 @@ namespace DataAccess
 
 		public App.Messaging.KeyParameters GetSpec()
 		{
-			return new App.Messaging.mhW(ExpressionNode.ToValue(modulus), ExpressionNode.ToValue(exponent));
+			return new App.Messaging.RsaPublicKeySpec(ExpressionNode.ToValue(modulus), ExpressionNode.ToValue(exponent));
 		}
 	}
 
