@@ -1,7 +1,7 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// Builds public keys (lC) and private keys (lI) from their values: RSA from RsaPublicKeySpec, mhO or the
+	/// Builds public keys (lC) and private keys (lI) from their values: RSA from RsaPublicKeySpec, RsaPrivateKeySpec or the
 	/// CRT values of global::RsaKeyParameters, DSA from mhE or DsaKeyParameters2.
 	/// </summary>
 	internal abstract class KeyFactory

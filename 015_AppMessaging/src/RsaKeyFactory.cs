@@ -1,7 +1,7 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// RSA keys: a public key from RsaPublicKeySpec, a private key from mhO, or with CRT values from
+	/// RSA keys: a public key from RsaPublicKeySpec, a private key from RsaPrivateKeySpec, or with CRT values from
 	/// global::RsaKeyParameters.
 	/// </summary>
 	internal sealed class RsaKeyFactory : KeyFactory
@@ -23,11 +23,11 @@ namespace App.Messaging
 			{
 				return new CrtPrivateKey((global::RsaKeyParameters)spec);
 			}
-			if (!(spec is mhO))
+			if (!(spec is RsaPrivateKeySpec))
 			{
 				throw new CodedException("KeySpec must be an RSA private key spec.");
 			}
-			return new PrivateKey((mhO)spec);
+			return new PrivateKey((RsaPrivateKeySpec)spec);
 		}
 
 		/// <summary>
@@ -86,9 +86,9 @@ namespace App.Messaging
 		/// </summary>
 		private sealed class PrivateKey : RsaPrivateKeyStructure
 		{
-			private readonly mhO values;
+			private readonly RsaPrivateKeySpec values;
 
-			internal PrivateKey(mhO values)
+			internal PrivateKey(RsaPrivateKeySpec values)
 			{
 				this.values = values;
 			}

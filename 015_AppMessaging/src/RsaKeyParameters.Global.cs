@@ -4,7 +4,7 @@ using App.Messaging;
 /// The values of an RSA private key with its CRT values, in the order of PKCS#1's RSAPrivateKey:
 /// n, e, d, p, q, d mod (p-1), d mod (q-1), q^-1 mod p.
 /// </summary>
-internal sealed class RsaKeyParameters : mhO
+internal sealed class RsaKeyParameters : RsaPrivateKeySpec
 {
 	public readonly BigNumber2 PublicExponent;
 	public readonly BigNumber2 Prime1;

@@ -72,7 +72,7 @@ namespace App.Messaging
 					}
 					else
 					{
-                        PrivateKey = kpg.lI(new mhO(Modulus, PrivateExponent));
+                        PrivateKey = kpg.lI(new RsaPrivateKeySpec(Modulus, PrivateExponent));
 					}
 				}
 			}

@@ -30,7 +30,7 @@ namespace DataAccess
 	}
 
 	/// <summary>
-	/// The values of an RSA private key: modulus and private exponent (015's mhO).
+	/// The values of an RSA private key: modulus and private exponent (015's RsaPrivateKeySpec).
 	/// </summary>
 	internal sealed partial class TupleNode : ITypedNode
 	{
@@ -45,7 +45,7 @@ namespace DataAccess
 
 		public App.Messaging.KeyParameters GetSpec()
 		{
-			return new App.Messaging.mhO(ExpressionNode.ToValue(modulus), ExpressionNode.ToValue(exponent));
+			return new App.Messaging.RsaPrivateKeySpec(ExpressionNode.ToValue(modulus), ExpressionNode.ToValue(exponent));
 		}
 	}
 
