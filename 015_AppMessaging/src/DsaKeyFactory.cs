@@ -1,7 +1,7 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// DSA keys: a public key from mhE, a private key from DsaKeyParameters2.
+	/// DSA keys: a public key from DsaPublicKeySpec, a private key from DsaKeyParameters2.
 	/// </summary>
 	internal sealed class DsaKeyFactory : KeyFactory
 	{
@@ -9,11 +9,11 @@ namespace App.Messaging
 
 		public override CertificateObject lC(KeyParameters spec)
 		{
-			if (!(spec is mhE))
+			if (!(spec is DsaPublicKeySpec))
 			{
 				throw new CodedException("KeySpec must be a DSA public key spec.");
 			}
-			return new PublicKey((mhE)spec);
+			return new PublicKey((DsaPublicKeySpec)spec);
 		}
 
 		public override IPrivateKey lI(KeyParameters spec)
@@ -39,9 +39,9 @@ namespace App.Messaging
 
 		private sealed class PublicKey : DsaKey2
 		{
-			private readonly mhE values;
+			private readonly DsaPublicKeySpec values;
 
-			internal PublicKey(mhE values)
+			internal PublicKey(DsaPublicKeySpec values)
 			{
 				this.values = values;
 			}

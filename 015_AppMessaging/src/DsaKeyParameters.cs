@@ -45,7 +45,7 @@ namespace App.Messaging
                 KeyFactory kpg = CreateEngine("DSA", provider);
                 if (this.PublicValue != null)
 				{
-                    this.PublicKey = kpg.lC(new mhE(this.PublicValue, PrimeP, PrimeQ, this.GeneratorG));
+                    this.PublicKey = kpg.lC(new DsaPublicKeySpec(this.PublicValue, PrimeP, PrimeQ, this.GeneratorG));
 				}
 
                 if (PrivateValue != null)

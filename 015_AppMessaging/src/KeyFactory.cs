@@ -2,7 +2,7 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// Builds public keys (lC) and private keys (lI) from their values: RSA from RsaPublicKeySpec, RsaPrivateKeySpec or the
-	/// CRT values of global::RsaKeyParameters, DSA from mhE or DsaKeyParameters2.
+	/// CRT values of global::RsaKeyParameters, DSA from DsaPublicKeySpec or DsaKeyParameters2.
 	/// </summary>
 	internal abstract class KeyFactory
 	{

@@ -74,7 +74,7 @@ namespace DataAccess
 	}
 
 	/// <summary>
-	/// The values of a DSA public key: y, p, q, g (015's mhE).
+	/// The values of a DSA public key: y, p, q, g (015's DsaPublicKeySpec).
 	/// </summary>
 	internal sealed partial class CommandContext : ITypedNode
 	{
@@ -90,7 +90,7 @@ namespace DataAccess
 
 		public App.Messaging.KeyParameters GetSpec()
 		{
-			return new App.Messaging.mhE(ExpressionNode.ToValue(y), ExpressionNode.ToValue(p), ExpressionNode.ToValue(q), ExpressionNode.ToValue(g));
+			return new App.Messaging.DsaPublicKeySpec(ExpressionNode.ToValue(y), ExpressionNode.ToValue(p), ExpressionNode.ToValue(q), ExpressionNode.ToValue(g));
 		}
 	}
 
