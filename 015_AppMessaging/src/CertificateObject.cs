@@ -3,7 +3,7 @@ namespace App.Messaging
 	/// <summary>
 	/// A public key; GetEncoded gives its X.509 SubjectPublicKeyInfo.
 	/// </summary>
-	internal interface CertificateObject : mhh
+	internal interface CertificateObject : IKey
 	{
 	}
 }

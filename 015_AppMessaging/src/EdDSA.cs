@@ -1,6 +1,6 @@
 namespace App.Messaging
 {
-	internal sealed class EdDsaEncodedPublicKey : CertificateObject, mhh
+	internal sealed class EdDsaEncodedPublicKey : CertificateObject, IKey
 	{
 		private byte[] keyBytes;
 		private EdDsaCurve curve;
@@ -58,7 +58,7 @@ namespace App.Messaging
 		}
 	}
 
-	internal sealed class EdDsaEncodedPrivateKey : IPrivateKey, mhh
+	internal sealed class EdDsaEncodedPrivateKey : IPrivateKey, IKey
 	{
 		private byte[] publicBytes;
 		private byte[] privateBytes;

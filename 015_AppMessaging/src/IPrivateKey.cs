@@ -3,7 +3,7 @@ namespace App.Messaging
 	/// <summary>
 	/// A private key.
 	/// </summary>
-	internal interface IPrivateKey : mhh
+	internal interface IPrivateKey : IKey
 	{
 	}
 }
