@@ -3,7 +3,7 @@ namespace App.Messaging
 	/// <summary>
 	/// An elliptic curve public key.
 	/// </summary>
-	internal interface EcKey : CertificateObject, mhd
+	internal interface EcKey : CertificateObject, IEcKey
 	{
 		EcCurve GetPublicPoint();
 	}

@@ -588,7 +588,7 @@ namespace App.Messaging
 		}
 	}
 
-	internal sealed class EcEncodedPublicKey : EcKey, CertificateObject, IKey, mhd
+	internal sealed class EcEncodedPublicKey : EcKey, CertificateObject, IKey, IEcKey
 	{
 		private EcCurve point;
 		private mhG domainParameters;
@@ -644,7 +644,7 @@ namespace App.Messaging
     /// <summary>
     /// ValueX is the private scalar, and ValueY and ValueZ are the public coordinates.
     /// </summary>
-    internal sealed class EcEncodedPrivateKey : global::EcKeyParameters, IPrivateKey, IKey, mhd
+    internal sealed class EcEncodedPrivateKey : global::EcKeyParameters, IPrivateKey, IKey, IEcKey
 	{
 		protected internal BigNumber2 ValueX;
 		protected internal BigNumber2 ValueY;

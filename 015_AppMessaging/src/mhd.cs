@@ -3,7 +3,7 @@ namespace App.Messaging
 	/// <summary>
 	/// An elliptic curve key, with the domain parameters of its curve.
 	/// </summary>
-	internal interface mhd
+	internal interface IEcKey
 	{
 		mhG GetParameters();
 	}
