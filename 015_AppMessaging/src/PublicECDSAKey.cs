@@ -146,7 +146,7 @@ namespace App.Messaging
 				throw new CodedException(280, msg);
 			}
 
-			return new mhG(new mmm(new mmP(new BigNumber2(1, curve.h)), new BigNumber2(1, curve.T), new BigNumber2(1, curve.X), null),
+			return new mhG(new mmm(new EcPrimeField(new BigNumber2(1, curve.h)), new BigNumber2(1, curve.T), new BigNumber2(1, curve.X), null),
 				new EcCurve(new BigNumber2(1, curve.d), new BigNumber2(1, curve.i)),
 				new BigNumber2(1, curve.K),
 				curve.a);
@@ -213,7 +213,7 @@ namespace App.Messaging
 
 			// Rebuilds a parameter record from explicit domain values so that the curve id can be
 			// looked up from the values themselves.
-			CurveParams2 curve = new CurveParams2(ToBytesOrNull(((mmP) bF.k().w()).y()), ToBytesOrNull(bF.k().j()), ToBytesOrNull(bF.k().Q()), ToBytesOrNull(bF.c().y()), ToBytesOrNull(bF.c().H()), ToBytesOrNull(bF.u()), bF.k().O());
+			CurveParams2 curve = new CurveParams2(ToBytesOrNull(((EcPrimeField) bF.k().w()).y()), ToBytesOrNull(bF.k().j()), ToBytesOrNull(bF.k().Q()), ToBytesOrNull(bF.c().y()), ToBytesOrNull(bF.c().H()), ToBytesOrNull(bF.u()), bF.k().O());
 			return curve.y();
 		}
 
@@ -252,7 +252,7 @@ namespace App.Messaging
             // Decode the params.
             Asn1Writer varz = new Asn1Writer(parser.ReadContentBytes());
             varz.ReadOid();
-			mmP ap = new mmP(new BigNumber2(1, varz.ReadContentBytes()));
+			EcPrimeField ap = new EcPrimeField(new BigNumber2(1, varz.ReadContentBytes()));
 
             // Decode the curve coefficients.
             varz = new Asn1Writer(parser.ReadContentBytes());

@@ -3,11 +3,11 @@ namespace App.Messaging
 	/// <summary>
 	/// The prime field of an elliptic curve; y() is its prime.
 	/// </summary>
-	internal sealed class mmP
+	internal sealed class EcPrimeField
 	{
 		private readonly BigNumber2 prime;
 
-		public mmP(BigNumber2 prime)
+		public EcPrimeField(BigNumber2 prime)
 		{
 			this.prime = prime;
 		}

@@ -6,12 +6,12 @@ namespace App.Messaging
 	/// </summary>
 	internal sealed class mmm
 	{
-		private readonly mmP field;
+		private readonly EcPrimeField field;
 		private readonly BigNumber2 a;
 		private readonly BigNumber2 b;
 		private readonly byte[] seed;
 
-		public mmm(mmP field, BigNumber2 a, BigNumber2 b, byte[] seed)
+		public mmm(EcPrimeField field, BigNumber2 a, BigNumber2 b, byte[] seed)
 		{
 			this.field = field;
 			this.a = a;
@@ -19,7 +19,7 @@ namespace App.Messaging
 			this.seed = seed;
 		}
 
-		public mmP w()
+		public EcPrimeField w()
 		{
 			return field;
 		}
