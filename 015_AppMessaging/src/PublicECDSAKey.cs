@@ -146,7 +146,7 @@ namespace App.Messaging
 				throw new CodedException(280, msg);
 			}
 
-			return new mhG(new mmm(new EcPrimeField(new BigNumber2(1, curve.h)), new BigNumber2(1, curve.T), new BigNumber2(1, curve.X), null),
+			return new mhG(new EllipticCurve(new EcPrimeField(new BigNumber2(1, curve.h)), new BigNumber2(1, curve.T), new BigNumber2(1, curve.X), null),
 				new EcCurve(new BigNumber2(1, curve.d), new BigNumber2(1, curve.i)),
 				new BigNumber2(1, curve.K),
 				curve.a);
@@ -264,7 +264,7 @@ namespace App.Messaging
                 abc_XON = varz.ReadBitString();
 			}
 
-			mmm avm_var_cs = new mmm(ap, order, G, abc_XON);
+			EllipticCurve avm_var_cs = new EllipticCurve(ap, order, G, abc_XON);
 
 			// Construct the point on the curve.
             byte[] q = parser.ReadContentBytes();

@@ -6,12 +6,12 @@ namespace App.Messaging
 	/// </summary>
 	internal sealed class mhG
 	{
-		private readonly mmm curve;
+		private readonly EllipticCurve curve;
 		private readonly EcCurve generator;
 		private readonly BigNumber2 order;
 		private readonly int cofactor;
 
-		public mhG(mmm curve, EcCurve generator, BigNumber2 order, int cofactor)
+		public mhG(EllipticCurve curve, EcCurve generator, BigNumber2 order, int cofactor)
 		{
 			this.curve = curve;
 			this.generator = generator;
@@ -19,7 +19,7 @@ namespace App.Messaging
 			this.cofactor = cofactor;
 		}
 
-		public mmm k()
+		public EllipticCurve k()
 		{
 			return curve;
 		}

@@ -4,14 +4,14 @@ namespace App.Messaging
 	/// An elliptic curve y^2 = x^3 + ax + b over a prime field: w() the field, j() a, Q() b, O()
 	/// the field size in bits; the seed it was generated from may be null.
 	/// </summary>
-	internal sealed class mmm
+	internal sealed class EllipticCurve
 	{
 		private readonly EcPrimeField field;
 		private readonly BigNumber2 a;
 		private readonly BigNumber2 b;
 		private readonly byte[] seed;
 
-		public mmm(EcPrimeField field, BigNumber2 a, BigNumber2 b, byte[] seed)
+		public EllipticCurve(EcPrimeField field, BigNumber2 a, BigNumber2 b, byte[] seed)
 		{
 			this.field = field;
 			this.a = a;
