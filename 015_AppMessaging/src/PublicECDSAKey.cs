@@ -48,7 +48,7 @@ namespace App.Messaging
 			try
 			{
 				string curveOid = EcdsaCng2.GetCurveOid(CurveId);
-				mhG domainParameters = GetCurveParameters(CurveId);
+				EcParameterSpec domainParameters = GetCurveParameters(CurveId);
 				if (this.PointX != null && this.PointY != null)
 				{
 					this.PublicKey = new EcEncodedPublicKey(PointX, PointY, domainParameters, curveOid);
@@ -136,7 +136,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Throws code 280 for any curve id that has no stored parameters.
 		/// </summary>
-		public static mhG GetCurveParameters(int e)
+		public static EcParameterSpec GetCurveParameters(int e)
 		{
 			CurveParams2 curve = CurveParams2.y(e);
 				
@@ -146,7 +146,7 @@ namespace App.Messaging
 				throw new CodedException(280, msg);
 			}
 
-			return new mhG(new EllipticCurve(new EcPrimeField(new BigNumber2(1, curve.h)), new BigNumber2(1, curve.T), new BigNumber2(1, curve.X), null),
+			return new EcParameterSpec(new EllipticCurve(new EcPrimeField(new BigNumber2(1, curve.h)), new BigNumber2(1, curve.T), new BigNumber2(1, curve.X), null),
 				new EcCurve(new BigNumber2(1, curve.d), new BigNumber2(1, curve.i)),
 				new BigNumber2(1, curve.K),
 				curve.a);
@@ -204,7 +204,7 @@ namespace App.Messaging
 			return tw;
 		}
 
-		public static int GetCurveId(mhG bF)
+		public static int GetCurveId(EcParameterSpec bF)
 		{
 			if (bF == null)
 			{
@@ -243,7 +243,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Parses explicitly encoded curve parameters. The version is read first and is not kept.
 		/// </summary>
-		protected internal static mhG ReadKeyParameters(byte[] H)
+		protected internal static EcParameterSpec ReadKeyParameters(byte[] H)
 		{
             Asn1Writer parser = new Asn1Writer(H);
 
@@ -284,7 +284,7 @@ namespace App.Messaging
                 asn1_version = parser.ReadInteger();
 			}
 
-            return new mhG(avm_var_cs, ECPoint, var_D, asn1_version);
+            return new EcParameterSpec(avm_var_cs, ECPoint, var_D, asn1_version);
 		}
 
 		/// <summary>
@@ -591,10 +591,10 @@ namespace App.Messaging
 	internal sealed class EcEncodedPublicKey : EcKey, CertificateObject, IKey, IEcKey
 	{
 		private EcCurve point;
-		private mhG domainParameters;
+		private EcParameterSpec domainParameters;
 		private string curveOid;
 
-        public EcEncodedPublicKey(BigNumber2 X509x, BigNumber2 X509y, mhG d, string c)
+        public EcEncodedPublicKey(BigNumber2 X509x, BigNumber2 X509y, EcParameterSpec d, string c)
 		{
             this.point = new EcCurve(X509x, X509y);
             domainParameters = d;
@@ -623,7 +623,7 @@ namespace App.Messaging
 			return new TypedStringValue(){Text = this.curveOid, Data = bufx}.GetEncodedBytes();
 		}
 
-		public mhG GetParameters()
+		public EcParameterSpec GetParameters()
 		{
 			return domainParameters;
 		}
@@ -649,10 +649,10 @@ namespace App.Messaging
 		protected internal BigNumber2 ValueX;
 		protected internal BigNumber2 ValueY;
 		protected internal BigNumber2 ValueZ;
-		private mhG domainParameters;
+		private EcParameterSpec domainParameters;
 		private string curveOid;
 
-        public EcEncodedPrivateKey(BigNumber2 value, BigNumber2 X509x, BigNumber2 X509y, mhG d, string c)
+        public EcEncodedPrivateKey(BigNumber2 value, BigNumber2 X509x, BigNumber2 X509y, EcParameterSpec d, string c)
 		{
             this.ValueX = value;
             ValueY = X509x;
@@ -693,7 +693,7 @@ namespace App.Messaging
             return encoded.GetEncodedBytes();
 		}
 
-        public mhG GetParameters()
+        public EcParameterSpec GetParameters()
 		{
             return domainParameters;
 		}

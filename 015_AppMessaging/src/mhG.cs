@@ -4,14 +4,14 @@ namespace App.Messaging
 	/// Elliptic curve domain parameters: k() the curve, c() the base point, u() its order; the
 	/// cofactor is kept beside them.
 	/// </summary>
-	internal sealed class mhG
+	internal sealed class EcParameterSpec
 	{
 		private readonly EllipticCurve curve;
 		private readonly EcCurve generator;
 		private readonly BigNumber2 order;
 		private readonly int cofactor;
 
-		public mhG(EllipticCurve curve, EcCurve generator, BigNumber2 order, int cofactor)
+		public EcParameterSpec(EllipticCurve curve, EcCurve generator, BigNumber2 order, int cofactor)
 		{
 			this.curve = curve;
 			this.generator = generator;

@@ -5,6 +5,6 @@ namespace App.Messaging
 	/// </summary>
 	internal interface IEcKey
 	{
-		mhG GetParameters();
+		EcParameterSpec GetParameters();
 	}
 }
