@@ -6,10 +6,10 @@ using System.IO;
 namespace App.Messaging
 {
 	/// <summary>
-	/// Keyed MD5 helper: the key is fed through mvh.u once at construction, and every later hash
+	/// Keyed MD5 helper: the key is fed through HmacCalculator.u once at construction, and every later hash
 	/// reuses that stored result.
 	/// </summary>
-	internal sealed class Md5Digest : mvh
+	internal sealed class Md5Digest : HmacCalculator
 	{
                 internal byte[] Hash;
                 internal HashAlgorithmBase Algorithm;
@@ -27,12 +27,12 @@ namespace App.Messaging
 				throw new CodedException(e);
 			}
 
-			Hash = mvh.u(Algorithm, key);
+			Hash = HmacCalculator.u(Algorithm, key);
 		}
 
         public byte[] ComputeHash(byte[] data)
 		{
-                    return mvh.u(Algorithm, Hash, data);
+                    return HmacCalculator.u(Algorithm, Hash, data);
 		}
 	}
 }

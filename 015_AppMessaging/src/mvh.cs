@@ -6,7 +6,7 @@ namespace App.Messaging
 	/// HMAC (RFC 2104) over a hash of 64-byte blocks: u(hash, key) readies the key once (a key
 	/// longer than a block is hashed), u(hash, key, data) is the MAC of data under the readied key.
 	/// </summary>
-	internal abstract class mvh
+	internal abstract class HmacCalculator
 	{
 		private const int BlockLength = 64;
 
