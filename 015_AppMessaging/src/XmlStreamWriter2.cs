@@ -37,7 +37,7 @@ namespace App.Messaging
 		
 		private ByteBuffer5 buffer = new ByteBuffer5();
 		
-		private qqh elementStack = new qqh();
+		private XmlElementStack elementStack = new XmlElementStack();
 		
 		private char quoteChar = '"';
 		

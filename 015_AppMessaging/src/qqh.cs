@@ -3,7 +3,7 @@ namespace App.Messaging
 	/// <summary>
 	/// The stack of elements an XML writer has open; index 0 is the outermost.
 	/// </summary>
-	internal sealed class qqh
+	internal sealed class XmlElementStack
 	{
 		private readonly ObjectList3 items = new ObjectList3();
 
