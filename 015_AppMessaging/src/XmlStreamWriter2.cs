@@ -227,7 +227,7 @@ namespace App.Messaging
 			// The transition runs before the push, so a pending start tag belongs to the parent
 			// element and is closed with ">" and not " />".
 			Transition(1);
-			qqm element = new qqm(prefix[0], localName[0], namespaceUri);
+			XmlOpenElement element = new XmlOpenElement(prefix[0], localName[0], namespaceUri);
 			// The first element on an empty stack gets a default namespace entry for the empty
 			// prefix and URI, marked as already written.
 			if(elementStack.t()) {
@@ -274,7 +274,7 @@ namespace App.Messaging
 			}
 			else if(IsNamespaceDeclaration(prefix, localName)) {
 				if(FindNamespace(localName[0], value, true)==null) {
-					((qqm)elementStack.M()).j(localName[0], value);
+					((XmlOpenElement)elementStack.M()).j(localName[0], value);
 				}
 				else {
 					// This attribute is mapping the same namespace so skip it.
@@ -288,10 +288,10 @@ namespace App.Messaging
 				// prefix already bound to another URI on this element throws.
 				if(!this.IsNullOrEmpty(prefix[0]) || !this.IsNullOrEmpty(namespaceUri)) {
 					if(IsNullOrEmpty(prefix[0])) {
-						prefix[0] = ((qqm)elementStack.M()).T;
+						prefix[0] = ((XmlOpenElement)elementStack.M()).T;
 					}
 					if(FindNamespace(prefix[0], namespaceUri, false)==null) {
-						((qqm)elementStack.M()).j(prefix[0], namespaceUri);
+						((XmlOpenElement)elementStack.M()).j(prefix[0], namespaceUri);
 					}
 				}
 			}
@@ -443,7 +443,7 @@ namespace App.Messaging
 		/// </summary>
 		private void Transition(int action)
 		{
-			qqm current;
+			XmlOpenElement current;
 			
 			//*******************************************
 			// Start out by checking the output target diversion.
@@ -472,7 +472,7 @@ namespace App.Messaging
 				current = null;
 			}
 			else {
-				current = (qqm) elementStack.M();
+				current = (XmlOpenElement) elementStack.M();
 			}
 			
 			//*******************************************
@@ -554,11 +554,11 @@ namespace App.Messaging
 		/// </summary>
 		private void CloseStartTag(bool empty)
 		{
-			qqm element;
+			XmlOpenElement element;
 			int index;
 			NamespaceEntry entry;
 			
-			element = (qqm) elementStack.M();
+			element = (XmlOpenElement) elementStack.M();
 			for(index=0; index<element.f.v(); index++) {
 				entry = (NamespaceEntry) element.f.v(index);
 				if(!entry.E()) {
@@ -582,11 +582,11 @@ namespace App.Messaging
 		private NamespaceEntry FindNamespace(String prefix, String namespaceUri, bool allowRemap)
 		{
 			int index;
-			qqm element;
+			XmlOpenElement element;
 			NamespaceEntry entry;
 			
 			for(index=0; index<elementStack.Q(); index++) {
-				element = (qqm) elementStack.H(index);
+				element = (XmlOpenElement) elementStack.H(index);
 				entry = element.B(prefix);
 				if(entry!=null) {
 					if(entry.d(namespaceUri)) {
@@ -609,7 +609,7 @@ namespace App.Messaging
 		{
 			if(!hasOutput) return;
 			
-			if(!elementStack.t() && ((qqm) elementStack.M()).A) {
+			if(!elementStack.t() && ((XmlOpenElement) elementStack.M()).A) {
 				return;
 			}
 			

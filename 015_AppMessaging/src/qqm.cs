@@ -4,7 +4,7 @@ namespace App.Messaging
 	/// An element an XML writer has open: its prefix (T), local name and namespace, the namespace
 	/// declarations made on it (f, NamespaceEntry), and whether it holds text (A).
 	/// </summary>
-	internal sealed class qqm
+	internal sealed class XmlOpenElement
 	{
 		internal string T;
 		internal bool A;
@@ -12,7 +12,7 @@ namespace App.Messaging
 		private readonly string localName;
 		private readonly string namespaceUri;
 
-		public qqm(string prefix, string localName, string namespaceUri)
+		public XmlOpenElement(string prefix, string localName, string namespaceUri)
 		{
 			T = prefix ?? "";
 			this.localName = localName ?? "";
