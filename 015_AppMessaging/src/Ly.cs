@@ -12,7 +12,7 @@ namespace App.Messaging
 	/// its MD5 (KI) and SHA-1 (KD) thumbprints as hex, its RSA public key as PEM (Dp) and its
 	/// encoded bytes (x).
 	/// </summary>
-	internal sealed class Ly
+	internal sealed class SslCertificate
 	{
 		private X509Certificate2 certificate;
 

@@ -73,7 +73,7 @@ namespace App.Messaging
 			{
 				if (this.subject == null)
 				{
-					Ly certificate = new Ly();
+					SslCertificate certificate = new SslCertificate();
 					certificate.t(this.ResultBytes);
 					this.effectiveDate = certificate.j();
 					this.issuer = certificate.N();
@@ -165,7 +165,7 @@ namespace App.Messaging
 					ResultBase.LogCertAccepted(logFile, text, certificate, true);
 					return true;
 				}
-				Ly ly = new Ly();
+				SslCertificate ly = new SslCertificate();
 				ly.t(certificate);
 				string text2 = "";
 				text2 = text.Replace(" ", "").Replace(":", "");
@@ -222,7 +222,7 @@ namespace App.Messaging
 				else
 				{
 					flag = true;
-					ly = new Ly();
+					ly = new SslCertificate();
 					ly.j(text);
 					if (ly.x().Length != certificate.Length)
 					{
