@@ -88,7 +88,7 @@ namespace DataAccess
 			{
 				output.Append(entity.ToText());
 			}
-			Target.Write(StringUtil.ႠႠ(output.ToText()));
+			Target.Write(StringUtil.vE(output.ToText()));
 		}
 
 		private void WriteEscapedChars()
@@ -101,7 +101,7 @@ namespace DataAccess
 				ReleaseBuffer();
 				data.InsertBytes(chunk, 0, count);
 			}
-			string text = StringUtil.ႠႣ(data.ToArray());
+			string text = StringUtil.GetString(data.ToArray());
 			// If the bytes give no text, nothing is written to Target.
 			if (text == null)
 			{

@@ -114,7 +114,7 @@ namespace DataAccess {
                     ReleaseBuffer();
                     input.InsertBytes(chunk, 0, count);
                 }
-                text = StringUtil.ႠႣ(input.ToArray());
+                text = StringUtil.GetString(input.ToArray());
                 toTarget = true;
             }
             else {
