@@ -271,7 +271,7 @@ namespace App.Messaging
 					}
 				}
 			AuxiliaryText = responseText;
-			base.ResponseBytes = StringUtil.vE(responseText);
+			base.ResponseBytes = StringUtil.GetUtf8Bytes(responseText);
 			if (eventSink != null)
 				{
 				int start = 0;

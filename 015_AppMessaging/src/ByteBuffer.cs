@@ -26,7 +26,7 @@ namespace App.Messaging
             initialCapacity = -1;
         }
 
-        public ByteBuffer(string text) : this(StringUtil.vE(text))
+        public ByteBuffer(string text) : this(StringUtil.GetUtf8Bytes(text))
         {
         }
 

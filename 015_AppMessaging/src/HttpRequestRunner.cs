@@ -349,7 +349,7 @@ namespace App.Messaging {
 				http.Lp("LogLevel=" + ToLogLevel(Values.GetVerbosity()));
 
 				if (redactedNotice == null) {
-					redactedNotice = StringUtil.vE("Request may contain sensitive data and has been redacted.");
+					redactedNotice = StringUtil.GetUtf8Bytes("Request may contain sensitive data and has been redacted.");
 				}
 
 				hideRequest = Values.GetHidingRequest();
@@ -374,12 +374,12 @@ namespace App.Messaging {
 
 					val3.Append(val2).Append("[Request: ").Append(requestId).Append("] ");
 
-					requestLog.prefixBytes = StringUtil.vE(val3.ToString());
+					requestLog.prefixBytes = StringUtil.GetUtf8Bytes(val3.ToString());
 
 					StringBuilder val4 = new StringBuilder();
 
 					val4.Append(val2).Append("[Response: ").Append(requestId).Append("] ");
-					responseLog.prefixBytes = StringUtil.vE(val4.ToString());
+					responseLog.prefixBytes = StringUtil.GetUtf8Bytes(val4.ToString());
 				}
 			}
 		}
@@ -1221,7 +1221,7 @@ namespace App.Messaging {
 				if (encodeResponse) {
 					buffer = StringUtil.vv(responseString);
 				} else {
-					buffer = StringUtil.vE(responseString);
+					buffer = StringUtil.GetUtf8Bytes(responseString);
 				}
 
 				int intPosition = 0;
@@ -1656,7 +1656,7 @@ namespace App.Messaging {
 						if (redactRequest) {
 							string maskedText = MaskText(StringUtil.vb(message), true);
 							try {
-								AppendLog(requestLog, StringUtil.vE(maskedText));
+								AppendLog(requestLog, StringUtil.GetUtf8Bytes(maskedText));
 							} catch (MirorelException e) {
 								AppendLog(requestLog, BuildExceptionLog(e));
 							}
@@ -1914,7 +1914,7 @@ namespace App.Messaging {
 			byte[] bytes = new byte[0];
 
 			try {
-				bytes = StringUtil.vE(b);
+				bytes = StringUtil.GetUtf8Bytes(b);
 			} catch (MirorelException) {
 			}
 

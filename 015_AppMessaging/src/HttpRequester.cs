@@ -2050,7 +2050,7 @@ namespace App.Messaging {
 				if (encodeResponse) {
 					this.responseBytes = StringUtil.vv(this.responseText);
 				} else {
-					this.responseBytes = StringUtil.vE(this.responseText);
+					this.responseBytes = StringUtil.GetUtf8Bytes(this.responseText);
 				}
 				if (this.listener != null) {
 					if (!StringUtil.jz(expectedStatus)) {

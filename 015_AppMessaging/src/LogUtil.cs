@@ -557,9 +557,9 @@ namespace App.Messaging
 				RotateIfNeeded();
 
 				writer.WriteLine(entry);
-				// pendingBytes counts the bytes of the text from StringUtil.vE, not the line
+				// pendingBytes counts the bytes of the text from StringUtil.GetUtf8Bytes, not the line
 				// terminator, so the size estimate between flushes runs slightly low.
-				pendingBytes += StringUtil.vE(entry).Length;
+				pendingBytes += StringUtil.GetUtf8Bytes(entry).Length;
 
 				if (last || pendingBytes > FlushThreshold)
 				{

@@ -616,11 +616,11 @@ namespace App.Messaging {
             if (signatureMethod == SignaturePlaintext) {
                 AddParameterIfMissing("oauth_signature", (GetConsumerSecret() + "&" + encodedSecret));
             } else {
-                byte[] baseBytes = StringUtil.vE(BuildSignatureBaseString(method, url));
+                byte[] baseBytes = StringUtil.GetUtf8Bytes(BuildSignatureBaseString(method, url));
                 if (signatureMethod == SignatureHmacSha1) {
                     // HMAC-SHA1 key is "consumerSecret&secret". With an empty secret, the key ends
                     // in a bare "&".
-                    byte[] keyBytes = StringUtil.vE(GetConsumerSecret() + "&" + encodedSecret);
+                    byte[] keyBytes = StringUtil.GetUtf8Bytes(GetConsumerSecret() + "&" + encodedSecret);
                     try {
                        AddParameterIfMissing("oauth_signature", StringUtil.qd(HmacHelper.ComputeHmac(System.Security.Cryptography.HashAlgorithm.Create("SHA1"),HmacHelper.NormalizeKey(System.Security.Cryptography.HashAlgorithm.Create("SHA1"), keyBytes), baseBytes)));
                     } catch (Exception e) {

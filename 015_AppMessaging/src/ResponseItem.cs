@@ -192,7 +192,7 @@ namespace App.Messaging
 									{
 										if (recordView != null)
 										{
-											byte[] data = StringUtil.vE(value);
+											byte[] data = StringUtil.GetUtf8Bytes(value);
 											try
 											{
 												recordView.GetWriter().y(data, 0, data.Length);

@@ -126,7 +126,7 @@ namespace App.Messaging
             }
             if (value is string)
             {
-                return vE((string)value);
+                return GetUtf8Bytes((string)value);
             }
             return File.ReadAllBytes(context.ResolvePath(source));
         }

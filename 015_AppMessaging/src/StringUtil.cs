@@ -1186,7 +1186,7 @@ namespace App.Messaging
             return GetBytes(text, encoding);
         }
 
-        public static byte[] vE(string text)
+        public static byte[] GetUtf8Bytes(string text)
         {
             return GetBytes(text, "utf-8");
         }
@@ -1254,7 +1254,7 @@ namespace App.Messaging
 
         public static string Base64Encode(string text)
         {
-            return ToBase64(vE(text));
+            return ToBase64(GetUtf8Bytes(text));
         }
 
         // ---- URL, XML, JSON, HTML ----

@@ -88,7 +88,7 @@ namespace DataAccess
 			{
 				output.Append(entity.ToText());
 			}
-			Target.Write(StringUtil.vE(output.ToText()));
+			Target.Write(StringUtil.GetUtf8Bytes(output.ToText()));
 		}
 
 		private void WriteEscapedChars()
