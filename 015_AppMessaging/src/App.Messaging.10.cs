@@ -750,7 +750,7 @@ namespace App.Messaging
                 }
                 // A prefix is added only to names that do not already carry a ":" qualifier. This
                 // keeps names such as "json:repeatElementOrder" unprefixed.
-                if (!StringUtil.jz(this.namePrefix) && name.IndexOf(':') < 0)
+                if (!StringUtil.IsNullOrEmpty(this.namePrefix) && name.IndexOf(':') < 0)
                 {
                     name = this.namePrefix + ":" + name;
                 }
@@ -1482,7 +1482,7 @@ namespace App.Messaging
                         {
                             // When an array closes in delimited mode, the joined values are
                             // written under one name.
-                            if (this.pushMode == JsonRecordReader.PushModeDelimited && StringUtil.jz(this.lastToken))
+                            if (this.pushMode == JsonRecordReader.PushModeDelimited && StringUtil.IsNullOrEmpty(this.lastToken))
                             {
                                 try
                                 {
@@ -1582,8 +1582,8 @@ namespace App.Messaging
             }
             // An empty end name belongs to an array value. The name is then taken from the stack,
             // and "[" marks the value as an array item.
-            string elementName = StringUtil.jz(name) ? this.Parser.BR(level) : name;
-            bool isArrayValue = StringUtil.jz(name) && elementName.Equals("[");
+            string elementName = StringUtil.IsNullOrEmpty(name) ? this.Parser.BR(level) : name;
+            bool isArrayValue = StringUtil.IsNullOrEmpty(name) && elementName.Equals("[");
             string localPath = this.LocalPath.ToString();
             string fullPath = this.UseIndexedPaths ? this.FullPath.ToString() : localPath;
             string orderName = "";
@@ -1611,7 +1611,7 @@ namespace App.Messaging
                 {
                     // In delimited mode, array items mapped by the column map are not written one
                     // by one. They are written together when the array closes.
-                    if (this.pushMode != JsonRecordReader.PushModeDelimited || !StringUtil.jz(name))
+                    if (this.pushMode != JsonRecordReader.PushModeDelimited || !StringUtil.IsNullOrEmpty(name))
                     {
                         columnName = this.CollectOrResolve(this.columnMap, fullPath, isArrayValue);
                         if (this.emitElementOrder)
@@ -1633,16 +1633,16 @@ namespace App.Messaging
                         }
                     }
                 }
-                else if (this.hasArrayAliases && (this.arrayAliases.ContainsKey((object)this.currentAliasPath) || (this.arrayAliases.ContainsKey((object)localPath) && !this.indexedAliasPaths.ContainsKey((object)localPath) || !StringUtil.jz(this.RepeatMatchedPath) && this.arrayAliases.ContainsKey((object)this.RepeatPathBuffer.ToString()))))
+                else if (this.hasArrayAliases && (this.arrayAliases.ContainsKey((object)this.currentAliasPath) || (this.arrayAliases.ContainsKey((object)localPath) && !this.indexedAliasPaths.ContainsKey((object)localPath) || !StringUtil.IsNullOrEmpty(this.RepeatMatchedPath) && this.arrayAliases.ContainsKey((object)this.RepeatPathBuffer.ToString()))))
                 {
                     if (this.lastLevel != level || !this.lastName.Equals(name) || (this.pushMode == JsonRecordReader.PushModeDelimited && this.lastToken.Equals("]")))
                     {
                         string aliasKey = this.currentAliasPath;
-                        if (!StringUtil.jz(this.RepeatMatchedPath) && this.arrayAliases.ContainsKey((object)this.RepeatPathBuffer.ToString()))
+                        if (!StringUtil.IsNullOrEmpty(this.RepeatMatchedPath) && this.arrayAliases.ContainsKey((object)this.RepeatPathBuffer.ToString()))
                         {
                             aliasKey = (string)this.arrayAliases.c((object)this.RepeatPathBuffer.ToString());
                         }
-                        else if (StringUtil.jz((string)this.arrayAliases.c((object)this.currentAliasPath)))
+                        else if (StringUtil.IsNullOrEmpty((string)this.arrayAliases.c((object)this.currentAliasPath)))
                         {
                             aliasKey = localPath;
                         }
@@ -1705,7 +1705,7 @@ namespace App.Messaging
                         orderName = (string)this.columnMap.c((object)localPath);
                     }
                 }
-                else if (this.InRecord && this.hasColumnMap && !StringUtil.jz(this.RepeatMatchedPath) && this.columnMap.ContainsKey((object)this.RepeatPathBuffer.ToString()))
+                else if (this.InRecord && this.hasColumnMap && !StringUtil.IsNullOrEmpty(this.RepeatMatchedPath) && this.columnMap.ContainsKey((object)this.RepeatPathBuffer.ToString()))
                 {
                     columnName = this.RepeatPathBuffer.ToString();
                     if (this.emitElementOrder)
@@ -1796,14 +1796,14 @@ namespace App.Messaging
                 {
                     this.CaptureNodeValue(name, isArrayValue);
                 }
-                else if (!StringUtil.jz(columnName))
+                else if (!StringUtil.IsNullOrEmpty(columnName))
                 {
                     if (this.pushMode == JsonRecordReader.PushModeDelimited)
                     {
                         // Delimited mode writes named members only. A null that repeats the last
                         // array item, and the null that closes the filter object itself, are not
                         // written.
-                        if (!StringUtil.jz(name) && (!this.ValueIsNull || this.lastLevel != level || !this.lastName.Equals(name) || !this.lastToken.Equals("]")) && (!this.InSingleObject || !this.ValueIsNull || !localPath.Equals(this.SinglePath) || !localPath.EndsWith(name)))
+                        if (!StringUtil.IsNullOrEmpty(name) && (!this.ValueIsNull || this.lastLevel != level || !this.lastName.Equals(name) || !this.lastToken.Equals("]")) && (!this.InSingleObject || !this.ValueIsNull || !localPath.Equals(this.SinglePath) || !localPath.EndsWith(name)))
                         {
                             this.AddValue(columnName, this.ValueIsNull ? null : this.CurrentValue.ToString());
                             if (this.emitElementOrder)
@@ -2089,7 +2089,7 @@ namespace App.Messaging
                 }
                 // InRecord ends only when the closing token's name ends the record path. Array
                 // elements of a record array keep the record open.
-                if (localPath.EndsWith(name) && !StringUtil.jz(name))
+                if (localPath.EndsWith(name) && !StringUtil.IsNullOrEmpty(name))
                 {
                     this.InRecord = false;
                 }
@@ -2159,7 +2159,7 @@ namespace App.Messaging
                 {
                     if (this.InRecord || this.CurrentRecord.v() > 0 || name.Equals("]"))
                     {
-                        if (StringUtil.jz(this.RepeatMatchedPath) || !(this.RecordPath + "/*").Equals(this.RepeatMatchedPath))
+                        if (StringUtil.IsNullOrEmpty(this.RepeatMatchedPath) || !(this.RecordPath + "/*").Equals(this.RepeatMatchedPath))
                         {
                             this.CurrentRecord.k(this.ColumnIndexes.u());
                             if (this.emitRepeatName)
@@ -2236,7 +2236,7 @@ namespace App.Messaging
                             else
                             {
                                 this.RowPathBuilder.RCa("/");
-                                if (StringUtil.jz(this.Parser.BR(depth)))
+                                if (StringUtil.IsNullOrEmpty(this.Parser.BR(depth)))
                                 {
                                     this.RowPathBuilder.RCa("~empty~");
                                 }

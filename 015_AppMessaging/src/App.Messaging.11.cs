@@ -328,10 +328,10 @@ namespace App.Messaging
                 request.SL(current.ConnectionMode);
                 // Manual proxy settings apply only when auto-detect is not "true" and a proxy
                 // server is named; otherwise all proxy options are skipped.
-                if (!StringUtil.oc(current.ProxyAutoDetect, "true") && !StringUtil.jz(current.ProxyServer))
+                if (!StringUtil.oc(current.ProxyAutoDetect, "true") && !StringUtil.IsNullOrEmpty(current.ProxyServer))
                 {
                     request.g(current.ProxyServer, current.ProxyPort);
-                    if (!StringUtil.jz(current.ProxyAuthScheme))
+                    if (!StringUtil.IsNullOrEmpty(current.ProxyAuthScheme))
                     {
                         // Scheme names map to fixed codes 0 to 5. An unrecognised name sets
                         // nothing and leaves the request's own default.
@@ -362,17 +362,17 @@ namespace App.Messaging
 
                     }
 
-                    if (!StringUtil.jz(current.ProxyUser))
+                    if (!StringUtil.IsNullOrEmpty(current.ProxyUser))
                     {
                         request.Sy(current.ProxyUser);
                     }
 
-                    if (!StringUtil.jz(current.ProxyPassword))
+                    if (!StringUtil.IsNullOrEmpty(current.ProxyPassword))
                     {
                         request.Sg(current.ProxyPassword);
                     }
 
-                    if (!StringUtil.jz(current.ProxySslType))
+                    if (!StringUtil.IsNullOrEmpty(current.ProxySslType))
                     {
                         if (StringUtil.oc(current.ProxySslType, "auto"))
                         {
@@ -393,24 +393,24 @@ namespace App.Messaging
 
                     }
 
-                    if (!StringUtil.jz(current.ProxyExceptions))
+                    if (!StringUtil.IsNullOrEmpty(current.ProxyExceptions))
                     {
                         request.Lp("ProxyExceptionsList=" + current.ProxyExceptions);
                     }
 
                 }
 
-                if (!StringUtil.jz(current.FirewallServer))
+                if (!StringUtil.IsNullOrEmpty(current.FirewallServer))
                 {
                     request.ID();
                     request.Sp(current.FirewallServer);
                     request.SQ(current.FirewallPort);
-                    if (!StringUtil.jz(current.FirewallUser))
+                    if (!StringUtil.IsNullOrEmpty(current.FirewallUser))
                     {
                         request.SN(current.FirewallUser);
                     }
 
-                    if (!StringUtil.jz(current.FirewallPassword))
+                    if (!StringUtil.IsNullOrEmpty(current.FirewallPassword))
                     {
                         request.SS(current.FirewallPassword);
                     }
@@ -463,7 +463,7 @@ namespace App.Messaging
                     oemKey = connection.GetConnectionProperty("OEMKey");
                     // An empty OEM key becomes null so that SerializeFields leaves that field out
                     // entirely. An empty runtime key is still written, with length 0.
-                    if (StringUtil.jz(oemKey))
+                    if (StringUtil.IsNullOrEmpty(oemKey))
                     {
                         oemKey = null;
                     }

@@ -104,7 +104,7 @@ namespace App.Messaging {
                     QueryOptions option = ((QueryOptions)(this.CurrentResourceType.Outputs.v(i)));
                     string key = option.Alias;
                     string name = option.Hint;
-                    if (StringUtil.jz(name)) {
+                    if (StringUtil.IsNullOrEmpty(name)) {
                         name = option.Alias;
                     }
                     string type = option.Schema;
@@ -198,7 +198,7 @@ namespace App.Messaging {
                     countText = (("\"@odata.count\":" 
                                 + (((returnCount == null) ? "0" : returnCount) + ",")));
                 }
-                if (StringUtil.jz(countText) == false) {
+                if (StringUtil.IsNullOrEmpty(countText) == false) {
                     OutputBuffer.RCa(countText);
                 }
                 OutputBuffer.RCa("\"value\":[");
@@ -278,7 +278,7 @@ namespace App.Messaging {
                         OutputBuffer.RCa("{");
                         if ((ProtocolVersion < FeedWriterBase.Version3)) {
                             string key = record.E((prefix + "_key"), (row + 1));
-                            if ((StringUtil.jz(key) == false)) {
+                            if ((StringUtil.IsNullOrEmpty(key) == false)) {
                                 if (StringUtil.oc(record.E((prefix + "_key_type"), (row + 1)), "string")) {
                                     key = ("\'" + (key + "\'"));
                                 }
@@ -408,7 +408,7 @@ namespace App.Messaging {
                         + (MetadataKey + "\": {")) 
                         + "\r\n"));
             if ((uri != null)) {
-                if (StringUtil.jz(key)) {
+                if (StringUtil.IsNullOrEmpty(key)) {
                     key = this.KeyBuffer.ToString();
                 }
                 OutputBuffer.RCa((("\"" 
@@ -439,7 +439,7 @@ namespace App.Messaging {
                 this.BeginService(context);
             }
             if (((record != null) 
-                        && (StringUtil.jz(record.y("odata:name")) == false)) 
+                        && (StringUtil.IsNullOrEmpty(record.y("odata:name")) == false)) 
                         && (MirorelHelpers.EqualsIgnoreCase(record.y("odata:kind"), "FunctionImport") == false)) {
                 if ((this.collectionCount > 0)) {
                     OutputBuffer.RCa(",");

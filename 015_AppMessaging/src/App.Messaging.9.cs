@@ -257,7 +257,7 @@ namespace App.Messaging {
         /// Any bad or out-of-range index throws MirorelException.
         /// </summary>
         private JsonNode SelectIndex(JsonNode node, string indexText) {
-            bool noIndex = StringUtil.jz(indexText) || indexText.Equals("*");
+            bool noIndex = StringUtil.IsNullOrEmpty(indexText) || indexText.Equals("*");
             if (noIndex) {
                 return node;
             }
@@ -366,7 +366,7 @@ namespace App.Messaging {
             try {
                 // An empty token ends an array element, so a nameless leaf holding the pending
                 // value is added to the current node.
-                if (StringUtil.jz(token)) {
+                if (StringUtil.IsNullOrEmpty(token)) {
                     this.currentNode.AddChild(new JsonNode(NodeKinds<JsonNode>.ValueNode, "", this.currentValue, this.valueKind));
                 } else if (token.Equals("}")) {
                     // "}" only climbs when the parent has the kind set on "[". That returns from
@@ -488,7 +488,7 @@ namespace App.Messaging {
             double? maxValue = null;
             foreach (object current in arrayList) {
                 string text = (string)current;
-                bool hasText = !StringUtil.jz(text);
+                bool hasText = !StringUtil.IsNullOrEmpty(text);
                 if (hasText) {
                     try {
                         double number = StringUtil.yB(text, 0.0);
@@ -525,7 +525,7 @@ namespace App.Messaging {
             double? minValue = null;
             foreach (object current in arrayList) {
                 string text = (string)current;
-                bool hasText = !StringUtil.jz(text);
+                bool hasText = !StringUtil.IsNullOrEmpty(text);
                 if (hasText) {
                     try {
                         double number = StringUtil.yB(text, 0.0);

@@ -7,7 +7,7 @@ namespace App.Messaging
   {
   }
     /// <summary>
-    /// Smallest number selected by JSON_MIN(json [, path]). Entries that StringUtil.jz rejects are
+    /// Smallest number selected by JSON_MIN(json [, path]). Entries that StringUtil.IsNullOrEmpty rejects are
     /// skipped, and null is returned when nothing is left to compare.
     /// </summary>
     public override object Evaluate(object[] args)
@@ -23,7 +23,7 @@ namespace App.Messaging
       object min = null;
       foreach(string val in values)
       {
-        if(!StringUtil.jz(val))
+        if(!StringUtil.IsNullOrEmpty(val))
         {
           try
           {
@@ -99,7 +99,7 @@ namespace App.Messaging
       try
       {
         string jsonText = args[0];
-        if(StringUtil.jz(jsonText))
+        if(StringUtil.IsNullOrEmpty(jsonText))
         {
           return new ObjectList3();
         }
@@ -378,13 +378,13 @@ namespace App.Messaging
   {
   }
     /// <summary>
-    /// Text that StringUtil.jz rejects counts as 0 rather than null.
+    /// Text that StringUtil.IsNullOrEmpty rejects counts as 0 rather than null.
     /// </summary>
     public override object Evaluate(object[] args)
     {
       CheckArgumentCount(args);
       string v = SqlFunctionBase.Converter.i(args[0], null);
-      if(StringUtil.jz(v))
+      if(StringUtil.IsNullOrEmpty(v))
       {
         return 0;
       }
@@ -891,7 +891,7 @@ namespace App.Messaging
   {
   }
     /// <summary>
-    /// REPLACE(text, search, replacement): any null argument, or text that StringUtil.jz rejects,
+    /// REPLACE(text, search, replacement): any null argument, or text that StringUtil.IsNullOrEmpty rejects,
     /// gives null. An empty search string returns the replacement itself.
     /// </summary>
     public override object Evaluate(object[] args)
@@ -902,7 +902,7 @@ namespace App.Messaging
         return null;
       }
       string str = SqlFunctionBase.Converter.i(args[0], null);
-      if(StringUtil.jz(str))
+      if(StringUtil.IsNullOrEmpty(str))
       {
         return null;
       }

@@ -267,8 +267,8 @@ namespace App.Messaging
 			if (languageCode.Equals(Localizer.AlternateLanguage))
 			{
 				string temp = messages.r(message);
-				// A table result that the jz check rejects leaves the original message in place.
-				if (!StringUtil.jz(temp))
+				// A table result that the IsNullOrEmpty check rejects leaves the original message in place.
+				if (!StringUtil.IsNullOrEmpty(temp))
 				{
 					result = temp;
 				}

@@ -125,7 +125,7 @@ namespace App.Messaging
 				if (arguments[0] is string)
 				{
 					string expr = (string) arguments[0];
-					if (StringUtil.jz(expr))
+					if (StringUtil.IsNullOrEmpty(expr))
 					{
 						return expr;
 					}

@@ -14,7 +14,7 @@ namespace App.Messaging
 
 			string url = Converter.i(arguments[0], null);
 
-			if (StringUtil.jz(url))
+			if (StringUtil.IsNullOrEmpty(url))
 			{
 				// An empty location is reported with an empty string rather than the raw argument.
 				throw ErrorMessages.CreateException("Function", ErrorMessages.InvalidUri, new object[] { "" });

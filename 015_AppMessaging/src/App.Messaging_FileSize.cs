@@ -14,7 +14,7 @@ namespace App.Messaging
 
 			string url = Converter.i(arguments[0], null);
 
-			if (StringUtil.jz(url))
+			if (StringUtil.IsNullOrEmpty(url))
 			{
 				throw ErrorMessages.CreateException("Function", ErrorMessages.InvalidUri, new object[] { "" });
 			}

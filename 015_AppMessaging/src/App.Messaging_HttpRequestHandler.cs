@@ -238,7 +238,7 @@ namespace App.Messaging
 				}
 			if (validateRequest)
 				{
-				if (StringUtil.jz(base.PostData))
+				if (StringUtil.IsNullOrEmpty(base.PostData))
 					{
 					throw new WrappedException2("Component failed to submit postdata when postdata was expected.");
 					}
@@ -351,7 +351,7 @@ namespace App.Messaging
 		protected internal override void Execute()
 			{
 			// When a test file is configured no network connection is made at all.
-			if (!StringUtil.jz(this.Settings.GetValue("__httptestfile")))
+			if (!StringUtil.IsNullOrEmpty(this.Settings.GetValue("__httptestfile")))
 				{
 				GetProxyAutoDetect();
 				return;
@@ -371,12 +371,12 @@ namespace App.Messaging
 				}
 			connection.N(true);
 			connection.Lp("UserAgent=" + GetUserAgent());
-			if (!StringUtil.jz(RecordToFile))
+			if (!StringUtil.IsNullOrEmpty(RecordToFile))
 				{
 				connection.Lp("RecordToFile=\"" + RecordToFile + "\"");
 				}
 
-			if (!StringUtil.jz(CustomTag))
+			if (!StringUtil.IsNullOrEmpty(CustomTag))
 				{
 				connection.Lp("Authorization=\"" + CustomTag + "\"");
 				}
@@ -394,7 +394,7 @@ namespace App.Messaging
 			this.Attachments = new PropertyMap();
 			base.Parameters = new PropertyMap();
 			connection.Ny(Url);
-			if (!StringUtil.jz(base.Payload))
+			if (!StringUtil.IsNullOrEmpty(base.Payload))
 				{
 				if (StringHelper.k(base.Payload, "basic"))
 					{
@@ -417,13 +417,13 @@ namespace App.Messaging
 					connection.B(5);
 					}
 				}
-			if (!StringUtil.jz(base.KerberosSpn))
+			if (!StringUtil.IsNullOrEmpty(base.KerberosSpn))
 				{
 				connection.Lp("KerberosSPN=\"" + base.KerberosSpn + "\"");
 				}
 			// A POST with querystring encoding is turned into a GET with the form fields appended
 			// to the URL.
-			if (StringHelper.k(base.HttpMethod, "post") && !StringUtil.jz(EncType) && StringHelper.k(EncType, "querystring"))
+			if (StringHelper.k(base.HttpMethod, "post") && !StringUtil.IsNullOrEmpty(EncType) && StringHelper.k(EncType, "querystring"))
 				{
 				base.HttpMethod = "get";
 				connection.Ny(Url + "?" + BuildQueryString(base.FormFields));
@@ -469,7 +469,7 @@ namespace App.Messaging
 					string headerValue = (string)Headers.c(headerName);
 					headerBuilder.RCa(headerName);
 					headerBuilder.RCa(": ");
-					if (StringUtil.jz(headerValue))
+					if (StringUtil.IsNullOrEmpty(headerValue))
 						{
 						headerBuilder.RCa("\"\"");
 						}
@@ -483,21 +483,21 @@ namespace App.Messaging
 				// are sent as "" rather than dropped.
 				connection.Sk(headerBuilder.ToString().Substring(0, headerBuilder.I - 2));
 				}
-			if (!StringUtil.jz(base.IfModifiedSince))
+			if (!StringUtil.IsNullOrEmpty(base.IfModifiedSince))
 				{
 				connection.Sm(base.IfModifiedSince);
 				}
 			connection.NH(Timeout);
-			if (!StringUtil.jz(Referer))
+			if (!StringUtil.IsNullOrEmpty(Referer))
 				{
 				connection.QN(Referer);
 				}
 
-			if (!StringUtil.jz(UserName))
+			if (!StringUtil.IsNullOrEmpty(UserName))
 				{
 				connection.NZ(UserName);
 				}
-			if (!StringUtil.jz(Password))
+			if (!StringUtil.IsNullOrEmpty(Password))
 				{
 				connection.SJ(Password);
 				}
@@ -507,11 +507,11 @@ namespace App.Messaging
 				connection.Su(true);
 				}
 			// An explicit proxy server is ignored while proxy auto-detection is on.
-			if (!StringUtil.jz(ProxyServer) && !base.ProxyAutoDetect.Equals("true"))
+			if (!StringUtil.IsNullOrEmpty(ProxyServer) && !base.ProxyAutoDetect.Equals("true"))
 				{
 				connection.g(ProxyServer, ProxyPort);
 				string proxyAuthScheme = GetProxyDomain();
-				if (!StringUtil.jz(proxyAuthScheme))
+				if (!StringUtil.IsNullOrEmpty(proxyAuthScheme))
 					{
 					if (StringHelper.k(proxyAuthScheme, "basic"))
 						{
@@ -538,18 +538,18 @@ namespace App.Messaging
 						connection.SW(5);
 						}
 					}
-				if (!StringUtil.jz(ProxyUser))
+				if (!StringUtil.IsNullOrEmpty(ProxyUser))
 					{
 					connection.QS(ProxyUser);
 					}
 
-				if (!StringUtil.jz(ProxyPassword))
+				if (!StringUtil.IsNullOrEmpty(ProxyPassword))
 					{
 					connection.Sg(ProxyPassword);
 					}
 
 				string proxyAuthToken = GetProxyAuthToken();
-				if (!StringUtil.jz(proxyAuthToken))
+				if (!StringUtil.IsNullOrEmpty(proxyAuthToken))
 					{
 					connection.Lp("ProxyAuthorization=" + proxyAuthToken);
 					}
@@ -572,7 +572,7 @@ namespace App.Messaging
 					connection.SZ(3);
 					}
 				}
-			if (!StringUtil.jz(GetFirewallServer()))
+			if (!StringUtil.IsNullOrEmpty(GetFirewallServer()))
 				{
 				// Firewall settings are cleared before the new ones are applied.
 				connection.ID();
@@ -580,7 +580,7 @@ namespace App.Messaging
 				connection.SQ(GetFirewallPort());
 
 				string firewallUser = GetFirewallUser();
-				if (!StringUtil.jz(firewallUser))
+				if (!StringUtil.IsNullOrEmpty(firewallUser))
 					{
 					connection.SN(firewallUser);
 					connection.SS(GetFirewallPassword());
@@ -629,7 +629,7 @@ namespace App.Messaging
 					}
 				else if (StringHelper.k(EncType, "multipartformdata"))
 					{
-					if (StringUtil.jz(ResponseText))
+					if (StringUtil.IsNullOrEmpty(ResponseText))
 						{
 						CreateBoundary();
 						}
@@ -658,7 +658,7 @@ namespace App.Messaging
 						}
 					// A caller-supplied content type is kept; the form-urlencoded type is set only
 					// when none is present.
-					if (StringUtil.jz(connection.CS()))
+					if (StringUtil.IsNullOrEmpty(connection.CS()))
 						{
 						connection.d("application/x-www-form-urlencoded");
 						}
@@ -675,7 +675,7 @@ namespace App.Messaging
 				}
 			else if (StringHelper.k(base.HttpMethod, "upload"))
 				{
-				if (StringUtil.jz(ResponseText))
+				if (StringUtil.IsNullOrEmpty(ResponseText))
 					{
 					CreateBoundary();
 					}
@@ -706,7 +706,7 @@ namespace App.Messaging
 			try
 				{
 				connection.NW(0L);
-				if (!StringUtil.jz(LogFile))
+				if (!StringUtil.IsNullOrEmpty(LogFile))
 					{
 					Logger.Get(LogFile).LogFormat(2, "[Request] {0} {1}", new string[]{base.HttpMethod.ToUpper(), connection.fP()});
 					}
@@ -747,7 +747,7 @@ namespace App.Messaging
 				// The response is decoded with the charset from Content-Type when present, falling
 				// back to the configured Charset if that name cannot be used.
 				string charset = SetAuthentication(ReadBodyString());
-				if (!StringUtil.jz(charset))
+				if (!StringUtil.IsNullOrEmpty(charset))
 					{
 					try
 						{
@@ -772,11 +772,11 @@ namespace App.Messaging
 				}
 			finally
 				{
-				if (!StringUtil.jz(LogFile))
+				if (!StringUtil.IsNullOrEmpty(LogFile))
 					{
 					Logger.Get(LogFile).LogFormat(2, "[Response] {0}", new string[]{connection.fG()});
 					TextBuilder log = new TextBuilder();
-					if (!StringUtil.jz(ConnectionId))
+					if (!StringUtil.IsNullOrEmpty(ConnectionId))
 						{
 						log.RCa("\t[Connection: ").RCa(ConnectionId).RCa("]\t");
 						}
@@ -786,7 +786,7 @@ namespace App.Messaging
 					// Every character of the password is replaced by an asterisk before it is
 					// logged.
 					log.RCa("\r\nPassword: ").RCa(StringUtil.fh(connection.IP(), ".", "*")).RCa("\r\n");
-					if (connection.CY() == 4 && StringUtil.jz(connection.VU()) && StringUtil.jz(connection.IP()))
+					if (connection.CY() == 4 && StringUtil.IsNullOrEmpty(connection.VU()) && StringUtil.IsNullOrEmpty(connection.IP()))
 						{
 						log.RCa("NTLM: User and password were not specified, using credentials from the credential cache.\r\n");
 						if (statusCode == 401)
@@ -808,7 +808,7 @@ namespace App.Messaging
 					// Resetting the length lets the same builder be reused for the response log
 					// entry.
 					log.I = 0;
-					if (!StringUtil.jz(ConnectionId))
+					if (!StringUtil.IsNullOrEmpty(ConnectionId))
 						{
 						log.RCa("\t[Connection: " + ConnectionId + "]\t");
 						}
@@ -943,7 +943,7 @@ namespace App.Messaging
 				{
 				string name = (string)iterator.GetValueObject();
 				string header = "Content-Disposition: form-data; name=\"" + name + "\"\n\n";
-				if (StringUtil.jz(ResponseText))
+				if (StringUtil.IsNullOrEmpty(ResponseText))
 					{
 					CreateBoundary();
 					}
@@ -966,7 +966,7 @@ namespace App.Messaging
 			string fieldName = name;
 			string header = "Content-Disposition: form-data; name=\"" + fieldName + "\"; filename=\"" + file + "\"\nContent-Type: application/octet-stream\n\n";
 			int offset = RequestBytes.Length;
-			if (StringUtil.jz(ResponseText))
+			if (StringUtil.IsNullOrEmpty(ResponseText))
 				{
 				CreateBoundary();
 				}
@@ -1070,15 +1070,15 @@ namespace App.Messaging
 				eventSink.OnCookieSet(name, value, expires, domain, path, secure);
 				}
 			string cookie = value;
-			if (!StringUtil.jz(expires))
+			if (!StringUtil.IsNullOrEmpty(expires))
 				{
 				cookie = cookie + "; expires=" + expires;
 				}
-			if (!StringUtil.jz(domain))
+			if (!StringUtil.IsNullOrEmpty(domain))
 				{
 				cookie = cookie + "; domain=" + domain;
 				}
-			if (!StringUtil.jz(path))
+			if (!StringUtil.IsNullOrEmpty(path))
 				{
 				cookie = cookie + "; path=" + path;
 				}

@@ -285,7 +285,7 @@ namespace App.Messaging
 
 		private JsonNode GetRoute(JsonNode route, string position)
 		{
-			if (StringUtil.jz(position) || position.Equals("*"))
+			if (StringUtil.IsNullOrEmpty(position) || position.Equals("*"))
 			{
 				return route;
 			}
@@ -425,7 +425,7 @@ namespace App.Messaging
 			try
 			{
 				// An empty end token appends an unnamed ghw node holding the last value.
-				if (StringUtil.jz(n))
+				if (StringUtil.IsNullOrEmpty(n))
 				{//null
 					currentTag.AddChild(new JsonNode(NodeKinds<JsonNode>.ValueNode, "", tempValue, tempValueType));
 				}

@@ -26,7 +26,7 @@ namespace App.Messaging
 			// "7" first.
 			foreach (string v in vs)
 			{
-				if (!StringUtil.jz(v))
+				if (!StringUtil.IsNullOrEmpty(v))
 				{
 					try
 					{
@@ -46,7 +46,7 @@ namespace App.Messaging
 					}
 				}
 			}
-			// Null when no value passes the jz check; otherwise the maximum as a boxed double.
+			// Null when no value passes the IsNullOrEmpty check; otherwise the maximum as a boxed double.
 			return x;
 		}
 	}

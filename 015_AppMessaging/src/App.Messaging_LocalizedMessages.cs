@@ -22,7 +22,7 @@ namespace App.Messaging
 			if (language.Equals(Localizer.AlternateLanguage))
 				{
 				string translated = translations.r(text);
-				if (!StringUtil.jz(translated))
+				if (!StringUtil.IsNullOrEmpty(translated))
 					{
 					result = translated;
 					}

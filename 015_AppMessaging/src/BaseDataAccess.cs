@@ -276,7 +276,7 @@ namespace App.Messaging
 			object value = ConvertValueForDbType(parameter, parameter.GetDataType());
 			string name = parameter.GetName();
 			// An unnamed parameter gets the positional name p plus its 1-based index, e.g. p3.
-			if (StringUtil.jz(name))
+			if (StringUtil.IsNullOrEmpty(name))
 			{
 				name = "p" + index;
 			}
@@ -287,17 +287,17 @@ namespace App.Messaging
 		{
 			Log(StringUtil.Vj("Invoking addSPParam. Name:{0}, Value:{1}", new string[] { parameter.GetName(), parameter.GetValueAsString() }), LogLevel);
 			string name = parameter.GetName();
-			if (StringUtil.jz(name) && parameterInfo != null)
+			if (StringUtil.IsNullOrEmpty(name) && parameterInfo != null)
 			{
 				name = parameterInfo.GetParameterName();
 			}
-			if (StringUtil.jz(name))
+			if (StringUtil.IsNullOrEmpty(name))
 			{
 				name = "p" + index;
 			}
 			// The resolved name is written back onto an unnamed parameter, so later lookups by
 			// name, such as in the result set, find it.
-			if (StringUtil.jz(parameter.GetName()))
+			if (StringUtil.IsNullOrEmpty(parameter.GetName()))
 			{
 				parameter.SetName(name);
 			}
@@ -350,12 +350,12 @@ namespace App.Messaging
 			string providerName = Connection.GetConnectionProperty("providername");
 			// The cache-prefixed properties act as fallbacks when the direct provider or
 			// connection string is empty.
-			if (StringUtil.jz(providerName))
+			if (StringUtil.IsNullOrEmpty(providerName))
 			{
 				providerName = Connection.GetConnectionProperty("cacheprovider");
 			}
 			string connectionString = Connection.GetConnectionProperty("connectionstring");
-			if (StringUtil.jz(connectionString))
+			if (StringUtil.IsNullOrEmpty(connectionString))
 			{
 				connectionString = Connection.GetConnectionProperty("cacheconnection");
 			}
@@ -553,7 +553,7 @@ namespace App.Messaging
 			string sql = null;
 			// This checks the raw text before the passthrough decision, so an empty query always
 			// fails.
-			if (StringUtil.jz(query.GetQuery().GetOriginal()))
+			if (StringUtil.IsNullOrEmpty(query.GetQuery().GetOriginal()))
 			{
 				throw ErrorMessages6.CreateException(GetProviderName(), "The query string is empty.", new object[0]);
 			}
@@ -1396,7 +1396,7 @@ namespace App.Messaging
 					string floatText = parameter.GetValueAsString();
 					// Empty text becomes null. Other text goes through StringUtil.yK with a
 					// fallback of 0.
-					value = (StringUtil.jz(floatText) ? null : ((object)StringUtil.yK(floatText, 0f)));
+					value = (StringUtil.IsNullOrEmpty(floatText) ? null : ((object)StringUtil.yK(floatText, 0f)));
 				}
 				break;
 			case 7:
@@ -1404,7 +1404,7 @@ namespace App.Messaging
 				if (!(value is double) && !(dataType == 7 && value is decimal))
 				{
 					string doubleText = parameter.GetValueAsString();
-					value = (StringUtil.jz(doubleText) ? null : ((object)StringUtil.yB(doubleText, 0d)));
+					value = (StringUtil.IsNullOrEmpty(doubleText) ? null : ((object)StringUtil.yB(doubleText, 0d)));
 				}
 				break;
 			case 11:
@@ -1417,7 +1417,7 @@ namespace App.Messaging
 						break;
 					}
 					string intText = parameter.GetValueAsString();
-					value = (StringUtil.jz(intText) ? null : ((object)StringUtil.yt(intText, 0)));
+					value = (StringUtil.IsNullOrEmpty(intText) ? null : ((object)StringUtil.yt(intText, 0)));
 				}
 				break;
 			case 12:
@@ -1426,7 +1426,7 @@ namespace App.Messaging
 					string longText = parameter.GetValueAsString();
 					// long.Parse throws on text that is not a valid 64-bit integer, unlike the int
 					// and short branches, which fall back to 0.
-					value = (StringUtil.jz(longText) ? null : ((object)long.Parse(longText)));
+					value = (StringUtil.IsNullOrEmpty(longText) ? null : ((object)long.Parse(longText)));
 				}
 				break;
 			case 2:
@@ -1434,7 +1434,7 @@ namespace App.Messaging
 				if (!(value is short))
 				{
 					string shortText = parameter.GetValueAsString();
-					value = (StringUtil.jz(shortText) ? null : ((object)StringUtil.yt(shortText, 0)));
+					value = (StringUtil.IsNullOrEmpty(shortText) ? null : ((object)StringUtil.yt(shortText, 0)));
 				}
 				break;
 			case 16:
@@ -1472,11 +1472,11 @@ namespace App.Messaging
 							break;
 						}
 					}
-					if (!StringUtil.jz(identityColumn))
+					if (!StringUtil.IsNullOrEmpty(identityColumn))
 					{
 						string sqlString = GetIdentityValueSql(identityColumn, table.GetCatalog(), table.GetSchema(), table.GetName());
 						Log("getIdentityValueSql: " + sqlString, LogLevel);
-						if (!StringUtil.jz(sqlString))
+						if (!StringUtil.IsNullOrEmpty(sqlString))
 						{
 							return ExecuteQuery(new SQLQuery(SqlParser.Parse(sqlString), 1), null, 0);
 						}
@@ -1558,7 +1558,7 @@ namespace App.Messaging
 			{
 				foreach (QueryParameter item in parameters)
 				{
-					if (!StringUtil.jz(item.GetName()))
+					if (!StringUtil.IsNullOrEmpty(item.GetName()))
 					{
 						byPosition = false;
 						break;
@@ -1676,7 +1676,7 @@ namespace App.Messaging
 			{
 				bool hasPrecision = false;
 				bool hasScale = false;
-				if (!StringUtil.jz(typeInfo.o) && typeInfo.o.Contains("precision"))
+				if (!StringUtil.IsNullOrEmpty(typeInfo.o) && typeInfo.o.Contains("precision"))
 				{
 					hasPrecision = true;
 					if (typeInfo.o.Contains("scale"))
@@ -1733,7 +1733,7 @@ namespace App.Messaging
 			{
 				bool hasLength = false;
 				bool hasMaxLength = false;
-				if (!StringUtil.jz(typeInfo.o))
+				if (!StringUtil.IsNullOrEmpty(typeInfo.o))
 				{
 					if (typeInfo.o.Contains("max length"))
 					{
@@ -1935,7 +1935,7 @@ namespace App.Messaging
 			// three give catalog, schema and name.
 			if (query.GetCommandType() == 4)
 			{
-				if (StringUtil.jz(sql))
+				if (StringUtil.IsNullOrEmpty(sql))
 				{
 					sql = parser.GetOriginal();
 				}
@@ -1979,7 +1979,7 @@ namespace App.Messaging
 		/// </summary>
 		protected internal string NormalizeIdentifier(string identifier)
 		{
-			if (!StringUtil.jz(identifier))
+			if (!StringUtil.IsNullOrEmpty(identifier))
 			{
 				if (RebuildSettings.GetStoresUpperCaseIdentifiers())
 				{
@@ -2010,7 +2010,7 @@ namespace App.Messaging
 				while (reader.MoveNext())
 				{
 					string catalogName = GetCatalogName2(reader);
-					if (!StringUtil.jz(catalogName) && !catalogs.Contains(catalogName))
+					if (!StringUtil.IsNullOrEmpty(catalogName) && !catalogs.Contains(catalogName))
 					{
 						Log(StringUtil.Vj("CatalogInfo Catalog:{0}", new string[] { catalogName }), LogLevel);
 						catalogs.Add(catalogName);
@@ -2150,7 +2150,7 @@ namespace App.Messaging
 				while (reader.MoveNext())
 				{
 					string columnName = GetPrimaryKeyColumn(reader, catalog, schema, table);
-					if (!StringUtil.jz(columnName))
+					if (!StringUtil.IsNullOrEmpty(columnName))
 					{
 						Log("PrimaryKey: " + columnName, LogLevel);
 						primaryKeys.Add(columnName);
@@ -2186,7 +2186,7 @@ namespace App.Messaging
 		/// </summary>
 		protected internal bool IsServerVersionCompatible()
 		{
-			if (StringUtil.jz(QueryProcessor.BuildMergeStatement("dummy", "dummy", new ItemList<string>(), new int[0])))
+			if (StringUtil.IsNullOrEmpty(QueryProcessor.BuildMergeStatement("dummy", "dummy", new ItemList<string>(), new int[0])))
 			{
 				return false;
 			}

@@ -16,7 +16,7 @@ namespace App.Messaging
 		/// </summary>
 		public static bool IsSupportedProvider(string name)
 		{
-			return !StringUtil.jz(name) && (StringUtil.oy(name, "access") || StringUtil.oy(name, "Microsoft.ACE.OLEDB.12.0") || StringUtil.oy(name, "Microsoft.Jet.OLEDB.4.0"));
+			return !StringUtil.IsNullOrEmpty(name) && (StringUtil.oy(name, "access") || StringUtil.oy(name, "Microsoft.ACE.OLEDB.12.0") || StringUtil.oy(name, "Microsoft.Jet.OLEDB.4.0"));
 		}
 
 		protected internal override string GetProviderName()

@@ -278,11 +278,11 @@ namespace App.Messaging
             string text2 = e.GetValue("Success");
             string text3 = e.GetValue("ErrorMessage");
             string text4 = e.GetValue("ErrorStatusCode");
-            if (StringUtil.oc("false", text2) || !StringUtil.jz(text3))
+            if (StringUtil.oc("false", text2) || !StringUtil.IsNullOrEmpty(text3))
             {
                 // Reports a failure when Success is "false" or an error message exists; without a
                 // status code the status is just "FAILED". A success gives an empty string.
-                text = (StringUtil.jz(text4) ? "FAILED" : (text4 + ":" + text3));
+                text = (StringUtil.IsNullOrEmpty(text4) ? "FAILED" : (text4 + ":" + text3));
             }
             return text;
         }

@@ -123,7 +123,7 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
     if (Connection != null) {
       //Get name from provider name
       string providerName = Connection.GetConnectionProperty("providername");
-      if (!StringUtil.jz(providerName)) {
+      if (!StringUtil.IsNullOrEmpty(providerName)) {
         return providerName;
       }
     }
@@ -270,7 +270,7 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
     try {
       // All failures, including these checks, are wrapped in one create-table exception naming the
       // temp table.
-      if (originalTable == null || StringUtil.jz(originalTable.GetName()) || temporaryTable == null || StringUtil.jz(temporaryTable.GetName())) {
+      if (originalTable == null || StringUtil.IsNullOrEmpty(originalTable.GetName()) || temporaryTable == null || StringUtil.IsNullOrEmpty(temporaryTable.GetName())) {
         throw new System.Exception("Lack of the original table name or temp table name.");
       }
 
@@ -289,7 +289,7 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
   }
 
   public override void MergeTempTable(SqlTable tempTable, SqlTable table) {
-    if (tempTable == null || StringUtil.jz(tempTable.GetName()) || table == null || StringUtil.jz(table.GetName())) {
+    if (tempTable == null || StringUtil.IsNullOrEmpty(tempTable.GetName()) || table == null || StringUtil.IsNullOrEmpty(table.GetName())) {
       throw ErrorMessages6.CreateException(GetProviderName(), "Failed to merge temp table '{0}' to table '{1}'. Error message: [{2}].", new object[]{"UNKNOWN", "UNKNOWN", "Both the source table name and the temp table name are required."});
     }
 

@@ -90,7 +90,7 @@ namespace App.Messaging {
 				}
 				// rewirte catalogs
 				if (!_keepSchema) {
-					if (!StringUtil.jz(table.GetCatalog()) || !StringUtil.jz(table.GetSchema()) || !StringUtil.oc(newTableName, table.GetName())) {
+					if (!StringUtil.IsNullOrEmpty(table.GetCatalog()) || !StringUtil.IsNullOrEmpty(table.GetSchema()) || !StringUtil.oc(newTableName, table.GetName())) {
 						EvdeFen.Sql.SqlJoin join = table.GetJoin();
 						if (join != null) {
 							EvdeFen.Sql.SqlTable joinTable = Visit(join.GetTable());
@@ -123,7 +123,7 @@ namespace App.Messaging {
 			if (column is EvdeFen.Sql.SqlGeneralColumn && !(column is EvdeFen.Sql.SqlWildcardColumn)) {
 				string columnName = (column.HasAlias() && _keepSchema) ? column.GetAlias() : column.GetColumnName();
 				string tableName = StringUtil.js(column.GetTableName());
-				if (StringUtil.jz(tableName)) {
+				if (StringUtil.IsNullOrEmpty(tableName)) {
 					tableName = _statement.GetTableName().ToLower();
 				}
 
@@ -204,7 +204,7 @@ namespace App.Messaging {
 				EvdeFen.Sql.SqlColumn column = columns2.Get(j);
 				if (column is EvdeFen.Sql.SqlGeneralColumn && !(column is EvdeFen.Sql.SqlWildcardColumn)) {
 					string tableName = column.GetTableName();
-					if (StringUtil.jz(tableName)) {
+					if (StringUtil.IsNullOrEmpty(tableName)) {
 						tableName = statement.GetTableName().ToLower();
 					} else {
 						tableName = tableName.ToLower();

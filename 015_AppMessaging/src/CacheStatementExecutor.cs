@@ -148,7 +148,7 @@ namespace App.Messaging {
 
     // auto create cache manager if the statement has none
     if (!cacheStatement.IsTransactionStatement()) {
-      if (StringUtil.jz(transactionId)) {
+      if (StringUtil.IsNullOrEmpty(transactionId)) {
         if (cacheManager == null && secondCache == null) {
           EvdeFen.Sql.IDataAccess cache = Connection.GetDataAccessFor(true);
           secondCache = (IRowTransformer)cache;
@@ -303,7 +303,7 @@ namespace App.Messaging {
       ExecutionSettings.A = !schema.ColumnNameIncludeVowels;
       ExecutionSettings.aI = schema.ColumnNameMaxSize;
 
-      ExecutionSettings.hib = StringUtil.jz(cacheStatement.GetTransactionId());
+      ExecutionSettings.hib = StringUtil.IsNullOrEmpty(cacheStatement.GetTransactionId());
       ExecutionSettings.ag = schema.DisableBackup ? 0 : 1;
       ExecutionSettings.aE = schema.LongTextSize;
     }
@@ -352,7 +352,7 @@ namespace App.Messaging {
     </exception>
   */
   private EvdeFen.Sql.IResultSet OpenTransaction(string transactionId) {
-    if (StringUtil.jz(transactionId)) {
+    if (StringUtil.IsNullOrEmpty(transactionId)) {
       throw ErrorFactory2.E("ExecutionException", "Transaction Id was missing.", new object[0]);
     }
     lock (OpenTransactions) {
@@ -393,7 +393,7 @@ namespace App.Messaging {
     </exception>
   */
   private EvdeFen.Sql.IResultSet CommitTransaction(string transactionId) {
-    if (StringUtil.jz(transactionId)) {
+    if (StringUtil.IsNullOrEmpty(transactionId)) {
       throw ErrorFactory2.E("ExecutionException", "Transaction Id was missing.", new object[0]);
     }
     lock (OpenTransactions) {
@@ -436,7 +436,7 @@ namespace App.Messaging {
     </exception>
   */
   private EvdeFen.Sql.IResultSet RollbackTransaction(string transactionId) {
-    if (StringUtil.jz(transactionId)) {
+    if (StringUtil.IsNullOrEmpty(transactionId)) {
       throw ErrorFactory2.E("ExecutionException", "Transaction Id was missing.", new object[0]);
     }
     lock (OpenTransactions) {
@@ -480,7 +480,7 @@ namespace App.Messaging {
   */
   private EvdeFen.Sql.IResultSet Rename(EvdeFen.Sql.SqlTable table, string newTable) {
     // create a query
-    if (table == null || StringUtil.jz(table.GetName()) || StringUtil.jz(newTable)) {
+    if (table == null || StringUtil.IsNullOrEmpty(table.GetName()) || StringUtil.IsNullOrEmpty(newTable)) {
       throw new Exception("Cannot rename table without original name and new name");
     }
 
@@ -654,7 +654,7 @@ namespace App.Messaging {
     }
   }
   private string RegisterStatement() {
-    if (StringUtil.jz(ExecutionSettings.hia)) {
+    if (StringUtil.IsNullOrEmpty(ExecutionSettings.hia)) {
       string key = StatementRegistry.GetOrCreate(this, DateValue.Now());
       StatementRegistry.SetPinned(key, true);
       ExecutionSettings.hia = key;
@@ -663,7 +663,7 @@ namespace App.Messaging {
     return null;
   }
   private void UnregisterStatement(string key) {
-    if (!StringUtil.jz(key)) {
+    if (!StringUtil.IsNullOrEmpty(key)) {
       StatementRegistry.Remove(key);
     }
   }
@@ -692,7 +692,7 @@ namespace App.Messaging {
     }
   }
   private EvdeFen.Sql.IDataAccess GetTransactionDataAccess(string transactionId) {
-    if (!StringUtil.jz(transactionId)) {
+    if (!StringUtil.IsNullOrEmpty(transactionId)) {
       string key = StringUtil.jK(transactionId);
       lock (OpenTransactions) {
         if (OpenTransactions.ContainsKey(key)) {
@@ -735,7 +735,7 @@ namespace App.Messaging {
           }catch(Exception) { }
         }
 
-        if (!StringUtil.jz(pattern)) {
+        if (!StringUtil.IsNullOrEmpty(pattern)) {
           identifierNormalizer.SetPattern(pattern);
         }
       }

@@ -54,7 +54,7 @@ namespace App.Messaging
             {
                 QueryParameterCollection parameter = new QueryParameterCollection();
                 builder.RCa("DELETE FROM [").RCa(tableName).RCa("]");
-                if (!StringUtil.jz(keyColumn) && !StringUtil.jz(keyValue))
+                if (!StringUtil.IsNullOrEmpty(keyColumn) && !StringUtil.IsNullOrEmpty(keyValue))
                 {
                     builder.RCa(" WHERE ").RCa("[").RCa(keyColumn).RCa("] = @p1");
                     // The key value is passed as a parameter, not written into the SQL text.

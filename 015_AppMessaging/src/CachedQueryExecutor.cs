@@ -348,7 +348,7 @@ namespace App.Messaging {
 		}
 
 		private static SqlParser RewriteSchema(SqlParser parser, string schema) {
-			if (!StringUtil.jz(schema)) {
+			if (!StringUtil.IsNullOrEmpty(schema)) {
 				parser = (SqlParser) parser.Clone();
 
 				TableNameRewriter qsa = new TableNameRewriter();

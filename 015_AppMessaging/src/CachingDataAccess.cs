@@ -817,7 +817,7 @@ namespace App.Messaging
 			// The duration is in seconds, defaulting to 3600 (one hour); a value that cannot be
 			// parsed is logged and the default used.
 			string connectionProperty = this.connection.GetConnectionProperty("schemacacheduration");
-			if (!StringUtil.jz(connectionProperty))
+			if (!StringUtil.IsNullOrEmpty(connectionProperty))
 			{
 				try
 				{
@@ -854,7 +854,7 @@ namespace App.Messaging
 		{
 			// The key is recomputed only when empty, so it stays fixed until RefreshCacheKey
 			// changes it.
-			if (StringUtil.jz(this.cacheKey))
+			if (StringUtil.IsNullOrEmpty(this.cacheKey))
 			{
 				this.cacheKey = this.ComputeCacheKey();
 			}

@@ -80,7 +80,7 @@ return entry.Id;}
 /// the registry as it is.
 /// </summary>
 public static RegistryEntry[] FindEntries( string signature,string id)
-{lock(entries){ItemList<RegistryEntry> found = new ItemList<RegistryEntry>( );if(!StringUtil.jz(id)){RegistryEntry entry = GetEntry(id);if(entry!=null&&(signature==null||StringUtil.oc(entry.Signature,signature))){found.Add(entry.Clone());}
+{lock(entries){ItemList<RegistryEntry> found = new ItemList<RegistryEntry>( );if(!StringUtil.IsNullOrEmpty(id)){RegistryEntry entry = GetEntry(id);if(entry!=null&&(signature==null||StringUtil.oc(entry.Signature,signature))){found.Add(entry.Clone());}
 }else{IReadable keys = entries.F();while(keys.HasValue()){RegistryEntry candidate = entries.r((string)keys.GetValueObject());if(signature==null||StringUtil.oc(signature,candidate.Signature)){if(id==null||StringUtil.oc(id,candidate.Id)){found.Add(candidate.Clone());}
 }
 }
@@ -249,7 +249,7 @@ return rows;}
 finally{ReleaseSlot((EvdeFen.Sql.IDataConnection)this.log,this.queryId,this.slot);}
 }
 public static ItemList<string> ListIteratorKeys( EvdeFen.Sql.IDataConnection connection)
-{string userConnection = connection.GetConnectionProperty("_userconnection");if(StringUtil.jz(userConnection)){throw ErrorFactory2.E("CoreException","Unknown connection: _userconnection is not defined");}
+{string userConnection = connection.GetConnectionProperty("_userconnection");if(StringUtil.IsNullOrEmpty(userConnection)){throw ErrorFactory2.E("CoreException","Unknown connection: _userconnection is not defined");}
 lock(slotPools){if(slotPools.ContainsKey(userConnection)){return slotPools.r(userConnection).TakeReleased();}
 }
 return new ItemList<string>( );}
@@ -261,7 +261,7 @@ private static int GetMaxThreads( EvdeFen.Sql.IDataConnection connection)
 catch(MirorelException error){maxThreads = 5;}
 return maxThreads;}
 private static int AcquireSlot( EvdeFen.Sql.IDataConnection connection,string queryId)
-{Semaphore semaphore = null;string userConnection = connection.GetConnectionProperty("_userconnection");if(StringUtil.jz(userConnection)){throw ErrorFactory2.E("mirorel:pageresult:acquire page","Unknown connection: _userconnection is not defined");}
+{Semaphore semaphore = null;string userConnection = connection.GetConnectionProperty("_userconnection");if(StringUtil.IsNullOrEmpty(userConnection)){throw ErrorFactory2.E("mirorel:pageresult:acquire page","Unknown connection: _userconnection is not defined");}
 // One semaphore exists per user connection and query id, sized by MaxThreads (default 5). Its size
 // is fixed when it is first created.
 string key = userConnection + ":" + queryId;IteratorSlotPool pool;lock(semaphores){if(!semaphores.ContainsKey(key)){int maxThreads = GetMaxThreads(connection);semaphore = new Semaphore(maxThreads,maxThreads);semaphores.A(key,semaphore);}

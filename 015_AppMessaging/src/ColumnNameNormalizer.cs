@@ -199,7 +199,7 @@ namespace App.Messaging {
   */
 		private static string ResolveConflict(KeyValueMap<string, string> conflictedColumnList, SqlTable table, string newColumnName, int maxColumnSize) {
 			// Can not trim a empty column name
-			if (StringUtil.jz(newColumnName)) {
+			if (StringUtil.IsNullOrEmpty(newColumnName)) {
 				return null;
 			}
 

@@ -165,7 +165,7 @@ namespace App.Messaging
 			if (i.expressionRef != null)
 			{
 				string o = i.expressionRef.Evaluate(l);
-				if (!(StringUtil.jz(o)))
+				if (!(StringUtil.IsNullOrEmpty(o)))
 				{
 					if (expressionCache.Contains(o))
 					{
@@ -199,7 +199,7 @@ namespace App.Messaging
 							}
 							catch (WrappedException2)
 							{
-								n = !(StringUtil.jz(w));
+								n = !(StringUtil.IsNullOrEmpty(w));
 							}
 							expressionCache.Put(o, n);
 						}

@@ -658,7 +658,7 @@ namespace App.Messaging
       ConnectionOptions2 options = ParseConnectionString();
       String providerName = options.CacheProvider;
       String connectionString = options.CacheConnection;
-      if (StringUtil.jz(providerName))
+      if (StringUtil.IsNullOrEmpty(providerName))
       {
         String location = ResolveLocation(options.CacheLocation);
         if (Directory.Exists(location))

@@ -162,7 +162,7 @@ namespace App.Messaging {
       // CacheProvider/Driver
       config.CacheProvider = GetString(options, "cacheprovider", null);
       // cachedriver is consulted only when cacheprovider is absent or empty.
-      if (StringUtil.jz(config.CacheProvider)) {
+      if (StringUtil.IsNullOrEmpty(config.CacheProvider)) {
         config.CacheProvider = GetString(options, "cachedriver", null);
       }
       config.CacheConnection = GetString(options, "cacheconnection", null);
@@ -209,8 +209,8 @@ namespace App.Messaging {
 
       // These flags record whether the key was given at all, so an explicit "False" can be told
       // apart from the default.
-      config.UpperCaseIdentifierSpecified = !StringUtil.jz(GetString(map, new string[] { STORES_UPPER_CASE_IDENTIFIERS, STORE_UPPER_CASE_IDENTIFIERS }, null));
-      config.LowerCaseIdentifierSpecified = !StringUtil.jz(GetString(map, new string[] { STORES_LOWER_CASE_IDENTIFIERS, STORE_LOWER_CASE_IDENTIFIERS }, null));
+      config.UpperCaseIdentifierSpecified = !StringUtil.IsNullOrEmpty(GetString(map, new string[] { STORES_UPPER_CASE_IDENTIFIERS, STORE_UPPER_CASE_IDENTIFIERS }, null));
+      config.LowerCaseIdentifierSpecified = !StringUtil.IsNullOrEmpty(GetString(map, new string[] { STORES_LOWER_CASE_IDENTIFIERS, STORE_LOWER_CASE_IDENTIFIERS }, null));
       // TransactionSize and BatchSize are read twice with different defaults. The Default* fields,
       // not TransactionSize and BatchSize, are the values written back by ToConnectionString.
       config.DefaultTransactionSize = GetInt(map, TRANSACTION_SIZE, 50000);
@@ -270,7 +270,7 @@ namespace App.Messaging {
       if (ReplicateInterval != -1) {
         csb.RCa(REPLICATE_INTERVAL).RCa("=").RCa(ReplicateInterval).RCa(OPTION_DELIMITER);
       }
-      if (!StringUtil.jz(IntervalUnit)) {
+      if (!StringUtil.IsNullOrEmpty(IntervalUnit)) {
         csb.RCa(REPLICATE_INTERVAL_UNIT).RCa("=").RCa(IntervalUnit).RCa(OPTION_DELIMITER);
       }
       if (DefaultTransactionSize != -1) {
@@ -285,10 +285,10 @@ namespace App.Messaging {
       if (ConvertDateToDateTime) {
         csb.RCa(CONVERT_DATE_TO_DATETIME).RCa(OPTION_DELIMITER);
       }
-      if (!StringUtil.jz(ReplicateStartDate)) {
+      if (!StringUtil.IsNullOrEmpty(ReplicateStartDate)) {
         csb.RCa(REPLICATE_START_DATE).RCa("=").RCa(ReplicateStartDate).RCa(OPTION_DELIMITER);
       }
-      if (!StringUtil.jz(ReplicateEndDate)) {
+      if (!StringUtil.IsNullOrEmpty(ReplicateEndDate)) {
         csb.RCa(REPLICATE_END_DATE).RCa("=").RCa(ReplicateEndDate).RCa(OPTION_DELIMITER);
       }
       if (StoreGmtDateTime) {

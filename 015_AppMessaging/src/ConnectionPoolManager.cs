@@ -406,7 +406,7 @@ namespace App.Messaging
 
 		public ErrorResponseParser(string contentType, HttpRequestConfig optionConfig)
 		{
-			if (!StringUtil.jz(contentType))
+			if (!StringUtil.IsNullOrEmpty(contentType))
 			{
 				string[] vals = StringUtil.fY(contentType, true, ";");
 				string ds = null;
@@ -422,7 +422,7 @@ namespace App.Messaging
 					}
 				}
 
-				if (!StringUtil.jz(ds))
+				if (!StringUtil.IsNullOrEmpty(ds))
 				{
 					charset = ds;
 				}
@@ -556,7 +556,7 @@ namespace App.Messaging
 				{
 					jsonParser.BL(xpath);
 					String boxedData = jsonParser.Bq() == 5 ? null : StringUtil.oG(jsonParser.BT(), true);
-					if (!StringUtil.jz(boxedData))
+					if (!StringUtil.IsNullOrEmpty(boxedData))
 					{
 						if (dumpBuf.I > 0)
 						{
@@ -579,12 +579,12 @@ namespace App.Messaging
 				{
 					jsonParser.BL(xpath);
 					String res = StringUtil.oG(jsonParser.BT(), true);
-					if (StringUtil.jz(res))
+					if (StringUtil.IsNullOrEmpty(res))
 					{
 						res = useFullElementPath ? getFullNodeContent(jsonParser) : getNodeContent(jsonParser);
 					}
 
-					if ((!StringUtil.jz(res) && !SeenMessages.Contains(res)))
+					if ((!StringUtil.IsNullOrEmpty(res) && !SeenMessages.Contains(res)))
 					{
 						dumpBuf.RCa(res + (res.EndsWith(".") ? " " : ". "));
 						SeenMessages.Add(res);
@@ -602,7 +602,7 @@ namespace App.Messaging
 			for (int i = 0; i < jsonParser.i(); i++)
 			{
 				jsonParser.BL(path + "/[" + (i + 1) + "]");
-				if (!StringUtil.jz(jsonParser.BT()))
+				if (!StringUtil.IsNullOrEmpty(jsonParser.BT()))
 				{
 					ans = jsonParser.BT();
 				}
@@ -611,7 +611,7 @@ namespace App.Messaging
 					ans = getNodeContent(jsonParser);
 				}
 
-				if (!StringUtil.jz(ans))
+				if (!StringUtil.IsNullOrEmpty(ans))
 				{
 					break;
 				}
@@ -629,7 +629,7 @@ namespace App.Messaging
 			for (int i = 0; i < count; i++)
 			{
 				jsonParser.BL(path + "/[" + (i + 1) + "]");
-				if (!StringUtil.jz(jsonParser.BT()))
+				if (!StringUtil.IsNullOrEmpty(jsonParser.BT()))
 				{
 					buff.RCa(jsonParser.BT()).RCa(" ");
 				}
@@ -696,7 +696,7 @@ namespace App.Messaging
 						boxedData = StringUtil.PE(xmlParser.xx());
 					}
 
-					if (!StringUtil.jz(boxedData))
+					if (!StringUtil.IsNullOrEmpty(boxedData))
 					{
 						if (dumpBuf.I > 0)
 						{
@@ -738,7 +738,7 @@ namespace App.Messaging
 							res = StringUtil.PE(xmlParser.xx());
 						}
 
-						if ((!StringUtil.jz(res) && !SeenMessages.Contains(res)))
+						if ((!StringUtil.IsNullOrEmpty(res) && !SeenMessages.Contains(res)))
 						{
 							dumpBuf.RCa(res + (res.EndsWith(".") ? " " : ". "));
 							SeenMessages.Add(res);
@@ -828,7 +828,7 @@ namespace App.Messaging
 
 		public string GetOrSetText(string encoding)
 		{
-			if (StringUtil.jz(encoding))
+			if (StringUtil.IsNullOrEmpty(encoding))
 				return Buffer.TakeLastChar();
 
 			Buffer.SetEncoding(encoding);

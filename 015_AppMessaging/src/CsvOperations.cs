@@ -284,7 +284,7 @@ namespace App.Messaging
             bool bQuoted = false;
             for (int i = 0; i < delims.Length; i++) {
                 String delim = delims[i];
-                if (StringUtil.jz(val) || (val.IndexOf(delim) < 0 && value.IndexOf('"') < 0 && value.IndexOf('\n') < 0 && value.IndexOf('\r') < 0)) {
+                if (StringUtil.IsNullOrEmpty(val) || (val.IndexOf(delim) < 0 && value.IndexOf('"') < 0 && value.IndexOf('\n') < 0 && value.IndexOf('\r') < 0)) {
                     if ("".Equals(val)) {
                         val = "\"\"";
                     }

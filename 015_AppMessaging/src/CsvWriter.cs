@@ -7,7 +7,7 @@ namespace App.Messaging
 		private string BuildHeader(DataRecord session)
 		{
 			TextBuilder builder = new TextBuilder();
-			bool flag = !StringUtil.jz(session.y("_directquerycolumns"));
+			bool flag = !StringUtil.IsNullOrEmpty(session.y("_directquerycolumns"));
 			if (flag)
 			{
 				this.columnNames = new ObjectList3(StringUtil.vs(StringUtil.oE(session.y("_directquerycolumns"), " ")));
@@ -303,7 +303,7 @@ namespace App.Messaging
 				this.delimiter = '\t';
 			}
 			string text5 = context.Sq().y("prov:columnnames");
-			bool flag10 = StringUtil.jz(text5) && MirorelHelpers.TraceContains("columnnames", context.responseState);
+			bool flag10 = StringUtil.IsNullOrEmpty(text5) && MirorelHelpers.TraceContains("columnnames", context.responseState);
 			if (flag10)
 			{
 				string e2 = context.responseState.e;
@@ -319,7 +319,7 @@ namespace App.Messaging
 					text5 = StringHelper.i(e2, num3);
 				}
 			}
-			bool flag12 = !StringUtil.jz(text5);
+			bool flag12 = !StringUtil.IsNullOrEmpty(text5);
 			if (flag12)
 			{
 				this.columnNames = new ObjectList3();

@@ -233,7 +233,7 @@ namespace App.Messaging
                 else
                 {
                     g = ConnectionHandle.GetSchemaName();
-                    if (StringUtil.jz(g))
+                    if (StringUtil.IsNullOrEmpty(g))
                     {
                         g = "DrabeDex";
                     }
@@ -377,7 +377,7 @@ namespace App.Messaging
                 ItemList<DataRow2> be = p.GetSchemaRows();
                 // The schema mode from the options only applies when schema rows actually came
                 // back, and a procedure call with schema rows always switches to FullSchema.
-                if (!StringUtil.jz(ak) || an)
+                if (!StringUtil.IsNullOrEmpty(ak) || an)
                 {
                     if (be == null)
                     {
@@ -390,7 +390,7 @@ namespace App.Messaging
                 }
                 // With no schema mode, column metadata is derived from the statement itself or
                 // from the procedure's current columns.
-                if (StringUtil.jz(ak))
+                if (StringUtil.IsNullOrEmpty(ak))
                 {
                     KeyValueMap<string, ColumnInfoCollection> bn;
                     if (ao)
@@ -422,7 +422,7 @@ namespace App.Messaging
                             if (al.E() > 0)
                             {
                                 string bx = al.DT(0).GetValue("DELETEBY");
-                                if (!StringUtil.jz(bx))
+                                if (!StringUtil.IsNullOrEmpty(bx))
                                 {
                                     string[] ck = StringUtil.fP(bx, true, ',');
                                     for (int cl = 0; cl < ck.Length; cl++)
@@ -563,7 +563,7 @@ namespace App.Messaging
             if (ak != null && ak.E() > 0)
             {
                 string n3 = ak.DT(0).GetValue("@affectedrows");
-                if (!StringUtil.jz(n3))
+                if (!StringUtil.IsNullOrEmpty(n3))
                 {
                     ag = StringUtil.yt(n3, -1);
                     ak.RemoveAt(0);
@@ -601,7 +601,7 @@ namespace App.Messaging
                     if (ak.E() > 0)
                     {
                         string bo = ak.DT(0).GetValue("DELETEBY");
-                        if (!StringUtil.jz(bo))
+                        if (!StringUtil.IsNullOrEmpty(bo))
                         {
                             string[] bn = StringUtil.fP(bo, true, ',');
                             for (int bu = 0; bu < bn.Length; bu++)
@@ -764,7 +764,7 @@ namespace App.Messaging
                 // Finding the driver folder is best effort. Any failure leaves the mode null and
                 // the engine is built without it.
                 string jdbcUrl = StringUtil.jh(g.GetLocation());
-                if (!StringUtil.jz(jdbcUrl))
+                if (!StringUtil.IsNullOrEmpty(jdbcUrl))
                 {
                     string path = StringUtil.E(jdbcUrl, "bin");
                     // DLLs directly in the location are preferred over a "bin" subfolder.
@@ -821,7 +821,7 @@ namespace App.Messaging
             {
                 return g + n;
             }
-            else if (!StringUtil.jz(g))
+            else if (!StringUtil.IsNullOrEmpty(g))
             {
                 return g + "/" + n;
             }
@@ -854,7 +854,7 @@ namespace App.Messaging
         /// </summary>
         protected internal static void UpsertPair(ItemList<string> p, string n, string z)
         {
-            if (StringUtil.jz(n) || StringUtil.jz(z))
+            if (StringUtil.IsNullOrEmpty(n) || StringUtil.IsNullOrEmpty(z))
             {
                 return;
             }

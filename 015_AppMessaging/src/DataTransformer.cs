@@ -31,13 +31,13 @@ namespace App.Messaging
             ep.A("GUIAvailable=false");
             if (mode == DataTransformer.ModeHmac)
             {
-                if (!StringUtil.jz(hmacKey))
+                if (!StringUtil.IsNullOrEmpty(hmacKey))
                 {
                     ep.A("HMACKey=" + hmacKey);
                 }
-                if (!StringUtil.jz(hmacAlgorithm))
+                if (!StringUtil.IsNullOrEmpty(hmacAlgorithm))
                 {
-                    if (StringUtil.jz(hmacVariant))
+                    if (StringUtil.IsNullOrEmpty(hmacVariant))
                     {
                         ep.A("HMACAlgorithm=" + hmacAlgorithm);
                     }
@@ -47,7 +47,7 @@ namespace App.Messaging
                     }
                 }
             }
-            if (!StringUtil.jz(setting))
+            if (!StringUtil.IsNullOrEmpty(setting))
             {
                 ep.x(setting);
                 ep.v(true);
@@ -98,11 +98,11 @@ namespace App.Messaging
             {
                 writer.yU("IncludeHeaders=true");
             }
-            if (!StringUtil.jz(setting))
+            if (!StringUtil.IsNullOrEmpty(setting))
             {
                 writer.y(setting);
             }
-            if (!StringUtil.jz(password))
+            if (!StringUtil.IsNullOrEmpty(password))
             {
                 writer.A(password);
             }
@@ -115,35 +115,35 @@ namespace App.Messaging
                 {
                     writer.Q(j, field.GetData());
                 }
-                if (!StringUtil.jz(field.GetFilePath()))
+                if (!StringUtil.IsNullOrEmpty(field.GetFilePath()))
                 {
                     writer.L(j, field.GetFilePath());
                 }
-                if (!StringUtil.jz(field.GetCaption()))
+                if (!StringUtil.IsNullOrEmpty(field.GetCaption()))
                 {
                     writer.H(j, field.GetCaption());
                 }
-                if (!StringUtil.jz(field.GetHint()))
+                if (!StringUtil.IsNullOrEmpty(field.GetHint()))
                 {
                     writer.k(j, field.GetHint());
                 }
-                if (!StringUtil.jz(field.GetLabel()))
+                if (!StringUtil.IsNullOrEmpty(field.GetLabel()))
                 {
                     writer.OO(j, field.GetLabel());
                 }
-                if (!StringUtil.jz(field.GetStyle()))
+                if (!StringUtil.IsNullOrEmpty(field.GetStyle()))
                 {
                     writer.Z(j, field.GetStyle());
                 }
-                if (!StringUtil.jz(field.GetFormat()))
+                if (!StringUtil.IsNullOrEmpty(field.GetFormat()))
                 {
                     writer.c(j, field.GetFormat());
                 }
-                if (!StringUtil.jz(field.GetName()))
+                if (!StringUtil.IsNullOrEmpty(field.GetName()))
                 {
                     writer.N(j, field.GetName());
                 }
-                if (!StringUtil.jz(field.GetComment()))
+                if (!StringUtil.IsNullOrEmpty(field.GetComment()))
                 {
                     writer.Ou(j, field.GetComment());
                 }
@@ -196,15 +196,15 @@ namespace App.Messaging
             TransformResult decodeResult = new TransformResult();
             SpreadsheetWriter writer = new SpreadsheetWriter();
             writer.yU("GUIAvailable=false");
-            if (!StringUtil.jz(name))
+            if (!StringUtil.IsNullOrEmpty(name))
             {
                 writer.x(name);
             }
-            if (!StringUtil.jz(charSet))
+            if (!StringUtil.IsNullOrEmpty(charSet))
             {
                 writer.yU("CharSet=" + charSet);
             }
-            if (!StringUtil.jz(store))
+            if (!StringUtil.IsNullOrEmpty(store))
             {
                 writer.yU("TempFilePath=" + store);
             }
@@ -222,7 +222,7 @@ namespace App.Messaging
                 p.SetStyle(writer.yP(j));
                 p.SetFormat(writer.yy(j));
                 p.SetComment(writer.yq(j));
-                if (!StringUtil.jz(store))
+                if (!StringUtil.IsNullOrEmpty(store))
                 {
                     p.SetFilePath(writer.yj(j));
                 }
@@ -359,7 +359,7 @@ namespace App.Messaging
         }
         public byte[] GetData()
         {
-            if (this.data == null && !StringUtil.jz(filePath) && StringUtil.mv(filePath))
+            if (this.data == null && !StringUtil.IsNullOrEmpty(filePath) && StringUtil.mv(filePath))
             {
                 try
                 {

@@ -17,7 +17,7 @@ namespace App.Messaging
 				return null;
 			}
 			string pattern = Converter.i(args[1], null);
-			if (StringUtil.jz(pattern))
+			if (StringUtil.IsNullOrEmpty(pattern))
 			{
 				return null;
 			}

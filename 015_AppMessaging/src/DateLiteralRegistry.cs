@@ -36,7 +36,7 @@ namespace App.Messaging
 			// An empty option value turns date literals off, and any value other than "All" leaves
 			// the list null as well; in both cases FindHandler returns null, and the check is
 			// repeated on every later call.
-			if (StringUtil.jz(allowDateLiterals))
+			if (StringUtil.IsNullOrEmpty(allowDateLiterals))
 			{
 				return;
 			}

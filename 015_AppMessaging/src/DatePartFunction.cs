@@ -84,7 +84,7 @@ namespace App.Messaging
 				throw ErrorMessages.CreateException("Function", ErrorMessages.Format("The date part cannot be null.", new object[0] { }), new object[0] { });
 			}
 			string dateText = Converter.i(args[1], null);
-			if (StringUtil.jz(dateText))
+			if (StringUtil.IsNullOrEmpty(dateText))
 			{
 				return null;
 			}

@@ -1256,7 +1256,7 @@ internal sealed class ProfileStore
           {
             profile = new PropertyMap();
             // With no path set, or with no file at the path, an empty profile is returned.
-            if (!StringUtil.jz(profilePath) && new CommandDetector(profilePath).y())
+            if (!StringUtil.IsNullOrEmpty(profilePath) && new CommandDetector(profilePath).y())
             {             
               MarkupParser parser = new MarkupParser(this, this);
               parser.SetBuildDom(true);
@@ -1653,7 +1653,7 @@ internal sealed class JsonFeedParser
 
           // Names are lowercased unless case is to be kept, and null or empty names are left
           // alone.
-          if( !MesPreserveCaseInNodeNames && !StringUtil.jz(MesCurrNodeName)){
+          if( !MesPreserveCaseInNodeNames && !StringUtil.IsNullOrEmpty(MesCurrNodeName)){
             MesCurrNodeName = MesCurrNodeName.ToLower();
           }
 

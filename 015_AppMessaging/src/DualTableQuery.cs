@@ -26,7 +26,7 @@ namespace App.Messaging
             m_cfv = new FormulaFactory(Connection);
             m_cfv.Build(Query, ColumnInfoMap);
 
-            if (!StringUtil.jz(Table2.GetName()) && Query.GetSelect() != null)
+            if (!StringUtil.IsNullOrEmpty(Table2.GetName()) && Query.GetSelect() != null)
             {
                 ReplaceQuery(SqlWildcardResolver.ResolveWithSchema(Query, this));
             }

@@ -47,7 +47,7 @@ using EvdeFen.Sql;
  			if (language.Equals(Localizer.AlternateLanguage))
  			{
  				string translated = this.translations.r(message);
- 				if (!StringUtil.jz(translated))
+ 				if (!StringUtil.IsNullOrEmpty(translated))
  				{
  					result = translated;
  				}

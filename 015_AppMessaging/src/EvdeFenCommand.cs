@@ -27,7 +27,7 @@ namespace App.Messaging {
             // When the stored name carries a suffix, a stripped copy of the table is returned. An
             // alias that only repeated the full name is replaced by the stripped name, so
             // references through the alias still match.
-            if (!StringUtil.jz(name)) {
+            if (!StringUtil.IsNullOrEmpty(name)) {
                 string stripped = SqlMetadataHelper.StripTableSuffix(name);
                 if (!StringUtil.oc(name, stripped)) {
                     string alias = table.GetAlias();
@@ -353,7 +353,7 @@ namespace App.Messaging {
         private static bool IsSystemTableQuery(ConnectionBase connection, SqlParser parser) {
             if (parser.GetSelect() != null) {
                 string tableName = parser.GetSelect().GetTableName();
-                if (!StringUtil.jz(tableName)) {
+                if (!StringUtil.IsNullOrEmpty(tableName)) {
                     tableName = tableName.ToLower();
                     // Only names starting with sys_ are checked against the exact list of system
                     // tables. The match is case-insensitive, because the name is lowered first.

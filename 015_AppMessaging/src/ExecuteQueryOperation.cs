@@ -186,7 +186,7 @@ namespace App.Messaging
         private static EvdeFen.Sql.SqlParser ParseQuery(DataRow2 cgVar, EvdeFen.Sql.QueryParameterCollection QueryParameterCollection)
         {
             string str = cgVar.GetValue(QueryKey);
-            if (StringUtil.jz(str))
+            if (StringUtil.IsNullOrEmpty(str))
             {
                 return null;
             }
@@ -206,7 +206,7 @@ namespace App.Messaging
                     name = StringHelper.i(parameterName, 1);
                 }
                 text2 = cgVar.GetValue(name);
-                if (StringUtil.jz(text2))
+                if (StringUtil.IsNullOrEmpty(text2))
                 {
                     text2 = cgVar.GetValueAt(ParamKey, i);
                 }

@@ -18,7 +18,7 @@ namespace App.Messaging {
 		public bool IsFresh(string key) {
 			// A key counts as fresh when it has no expiry or its expiry has already passed. A
 			// future expiry returns false. An empty key is always fresh.
-			if (!StringUtil.jz(key) && expirations != null && expirations.ContainsKey(key) && (long) expirations.c(key) > Clock.j()) {
+			if (!StringUtil.IsNullOrEmpty(key) && expirations != null && expirations.ContainsKey(key) && (long) expirations.c(key) > Clock.j()) {
 				return false;
 			}
 			return true;
@@ -26,7 +26,7 @@ namespace App.Messaging {
 
 
 		public void SetExpiry(string key, int duration) {
-			if (!StringUtil.jz(key)) {
+			if (!StringUtil.IsNullOrEmpty(key)) {
 				if (expirations == null) {
 					expirations = new PropertyMap();
 				}
@@ -41,7 +41,7 @@ namespace App.Messaging {
 		 * Remove a single key 
 		 */
 		public void Invalidate(string key) {
-			if (!StringUtil.jz(key) && expirations != null) {
+			if (!StringUtil.IsNullOrEmpty(key) && expirations != null) {
 				expirations.Remove(key);
 			}
 		}

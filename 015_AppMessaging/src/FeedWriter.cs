@@ -60,7 +60,7 @@ namespace App.Messaging
 					BaseUri = StringHelper.r(BaseUri, 0, index + 4) + "/";
 				}
 				string contextName = PageOperation.GetPathAuthToken(ContextProvider.GetDefaultContext());
-				if (!StringUtil.jz(contextName))
+				if (!StringUtil.IsNullOrEmpty(contextName))
 				{
 					BaseUri = BaseUri + "@" + contextName + "/";
 				}
@@ -97,7 +97,7 @@ namespace App.Messaging
 					QueryOptions attribute = (QueryOptions)base.CurrentResourceType.Attributes.v(index);
 					string alias = attribute.Alias;
 					string hint = attribute.Hint;
-					if (StringUtil.jz(hint))
+					if (StringUtil.IsNullOrEmpty(hint))
 					{
 						hint = alias;
 					}
@@ -414,7 +414,7 @@ namespace App.Messaging
 			{
 				countElement = "<m:count>" + (returnCount == null ? "0" : MirorelHelpers.XmlEncode(returnCount)) + "</m:count>";
 			}
-			if (!StringUtil.jz(countElement))
+			if (!StringUtil.IsNullOrEmpty(countElement))
 			{
 				OutputBuffer.RCa(FeedWriterBase.Indent + countElement);
 			}
@@ -468,7 +468,7 @@ namespace App.Messaging
 			if (StringUtil.yG(context.g().KS("prov:usepagingtoken", true), false))
 			{
 				string skipToken = context.g().KS("prov:skiptoken", true);
-				if (StringUtil.jz(skipToken))
+				if (StringUtil.IsNullOrEmpty(skipToken))
 				{
 					return null;
 				}
@@ -624,7 +624,7 @@ namespace App.Messaging
 					{
 						string key = record.E(prefix + "_key", row + 1);
 						string keyPredicate = "";
-						if (!StringUtil.jz(key))
+						if (!StringUtil.IsNullOrEmpty(key))
 						{
 							keyPredicate = MirorelHelpers.XmlEncode(key);
 							if (StringUtil.oc(record.E(prefix + "_key_type", row + 1), "string"))

@@ -188,7 +188,7 @@ namespace App.Messaging
 
 
             KeyValueMap<string, int> o = new KeyValueMap<string, int>();
-            if (StringUtil.jz(flattenArrayOption))
+            if (StringUtil.IsNullOrEmpty(flattenArrayOption))
             {
                 return o;
             }

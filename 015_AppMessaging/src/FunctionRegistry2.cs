@@ -87,7 +87,7 @@ namespace App.Messaging {
         public static void RegisterGlobal(IFunction function)
         {
             string text = (function == null) ? null : function.GetName();
-            if (StringUtil.jz(text))
+            if (StringUtil.IsNullOrEmpty(text))
             {
                 return;
             }
@@ -103,7 +103,7 @@ namespace App.Messaging {
         public void RegisterContextual(IFunction function)
         {
             string text = (function == null) ? null : function.GetName();
-            if (StringUtil.jz(text))
+            if (StringUtil.IsNullOrEmpty(text))
             {
                 return;
             }
@@ -152,7 +152,7 @@ namespace App.Messaging {
         public void Register(IFunction function)
         {
             string text = (function == null) ? null : function.GetName();
-            if (StringUtil.jz(text))
+            if (StringUtil.IsNullOrEmpty(text))
             {
                 return;
             }
@@ -185,7 +185,7 @@ namespace App.Messaging {
         {
             string columnName = formula.GetColumnName();
             bool supportNoTableQuery = DataAccessRegistry.AppConfig.GetConfigAsBoolean(DbOptions.SupportNoTableQuery, false);
-            bool noTable = StringUtil.jz(tableName);
+            bool noTable = StringUtil.IsNullOrEmpty(tableName);
             IFunction result = null;
             if (mode != null && StringHelper.k(mode, "Disable"))
             {
@@ -254,7 +254,7 @@ namespace App.Messaging {
 
         private IFunction FindFunction(string name, int kind)
         {
-            if (StringUtil.jz(name))
+            if (StringUtil.IsNullOrEmpty(name))
             {
                 throw new MirorelException("Functions", ErrorFactory2.j("Unknown function: {0}", new object[] { "" }));
             }

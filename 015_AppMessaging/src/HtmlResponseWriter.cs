@@ -18,7 +18,7 @@ namespace App.Messaging
 		{
 			StringBuilder ae = new StringBuilder();
 			ae.Append("<tr>");
-			if (!StringUtil.jz(u.y("_directquerycolumns")))
+			if (!StringUtil.IsNullOrEmpty(u.y("_directquerycolumns")))
 			{
 				allColumns = new ObjectList3(StringUtil.vs(StringUtil.oE(u.y("_directquerycolumns"), " ")));
 			}

@@ -229,14 +229,14 @@ namespace App.Messaging
 				}
 			}
 
-			if (!StringUtil.jz(c.GetValue("timeout")))
+			if (!StringUtil.IsNullOrEmpty(c.GetValue("timeout")))
 			{
 				Timeout = StringUtil.fU(c, "timeout", "http");
 			}
 
 			this.ProxyServer = c.GetValue("proxy_server");
 			this.ProxyAutoDetect = c.GetValue("proxy_auto");
-			if (StringUtil.jz(this.ProxyAutoDetect))
+			if (StringUtil.IsNullOrEmpty(this.ProxyAutoDetect))
 			{
 				this.ProxyAutoDetect = "false";
 			}
@@ -245,7 +245,7 @@ namespace App.Messaging
 				this.ProxyAutoDetect = this.ProxyAutoDetect.ToLower();
 			}
 
-			if (!StringUtil.jz(ProxyServer) && !this.ProxyAutoDetect.Equals("true"))
+			if (!StringUtil.IsNullOrEmpty(ProxyServer) && !this.ProxyAutoDetect.Equals("true"))
 			{
 				this.ProxyPort = StringUtil.fU(c, "proxy_port", "http");
 				this.ProxyUser = c.GetValue("proxy_user");
@@ -261,7 +261,7 @@ namespace App.Messaging
 
 			var firewallServer = c.GetValue("firewall_server");
 			this.SetFirewallServer(firewallServer);
-			if (!StringUtil.jz(firewallServer))
+			if (!StringUtil.IsNullOrEmpty(firewallServer))
 			{
 				this.SetFirewallPort(StringUtil.fU(c, "firewall_port", "http"));
 				var userName = c.GetValue("firewall_user");
@@ -273,7 +273,7 @@ namespace App.Messaging
 			}
 
 			this.HttpMethod = c.GetValue("method");
-			if (StringUtil.jz(c.GetValue("followredirects")))
+			if (StringUtil.IsNullOrEmpty(c.GetValue("followredirects")))
 			{
 				this.FollowRedirects = true;
 			}
@@ -287,24 +287,24 @@ namespace App.Messaging
 			this.SetData(c.GetValue("data"));
 			SetHttpVersion(c.GetValue(""));
 			this.EncType = c.GetValue("enctype");
-			if (StringUtil.jz(EncType))
+			if (StringUtil.IsNullOrEmpty(EncType))
 			{
 				EncType = "URL";
 			}
 
 			var referer = c.GetValue("referer");
-			if (!StringUtil.jz(referer))
+			if (!StringUtil.IsNullOrEmpty(referer))
 			{
 				this.Referer = referer;
 			}
 
 			var charset = c.GetValue("charset");
-			if (!StringUtil.jz(charset))
+			if (!StringUtil.IsNullOrEmpty(charset))
 			{
 				this.Charset = charset;
 			}
 
-			if (!StringUtil.jz(c.GetValue("verbosity")))
+			if (!StringUtil.IsNullOrEmpty(c.GetValue("verbosity")))
 			{
 				this.LogFile = c.GetValue("logfile");
 				this.LogVerbosity = StringUtil.yt(c.GetValue("verbosity"), 1);
@@ -795,7 +795,7 @@ namespace App.Messaging
 
 		public void SetData(string data)
 		{
-			if (!StringUtil.jz(data))
+			if (!StringUtil.IsNullOrEmpty(data))
 			{
 				if (data.StartsWith("file://", StringComparison.Ordinal))
 				{

@@ -218,9 +218,9 @@ namespace App.Messaging
 			this.SetLocalHost(row.GetValue("localhost"));
 			this.SetSslClientCert(row.GetValue("SSLClientCert"));
 			this.SetSslClientCertPassword(row.GetValue("SSLClientCertPassword"));
-			this.SetSslClientCertSubject((!StringUtil.jz(row.GetValue("SSLClientCertSubject"))) ? row.GetValue("SSLClientCertSubject") : "*");
+			this.SetSslClientCertSubject((!StringUtil.IsNullOrEmpty(row.GetValue("SSLClientCertSubject"))) ? row.GetValue("SSLClientCertSubject") : "*");
 			this.SetSslClientCertType(row.GetValue("SSLClientCertType"));
-			if (!StringUtil.jz(row.GetValue("contenttype")))
+			if (!StringUtil.IsNullOrEmpty(row.GetValue("contenttype")))
 			{
 				this.SetContentType(row.GetValue("contenttype"));
 			}
@@ -250,7 +250,7 @@ namespace App.Messaging
 
 		private void ReadLogging(DataRow2 row)
 		{
-			if (!StringUtil.jz("verbosity"))
+			if (!StringUtil.IsNullOrEmpty("verbosity"))
 			{
 				this.SetLogFile(row.GetValue("logfile"));
 				this.SetVerbosity(row.GetValue("verbosity"));
@@ -258,7 +258,7 @@ namespace App.Messaging
 				this.SetHidingResponse(StringUtil.yG(row.GetValue("hidingreponse"), false));
 				this.SetConnectionId(row.GetValue("connectionid"));
 				string text = row.GetValue("sensitiveurlparams");
-				if (!StringUtil.jz(text))
+				if (!StringUtil.IsNullOrEmpty(text))
 				{
 					this.SetSensitiveParams(text);
 					if (this.authScheme != null && StringUtil.oc(this.authScheme, "basic"))
@@ -271,21 +271,21 @@ namespace App.Messaging
 
 		private void ReadOptions(DataRow2 row)
 		{
-			if (!StringUtil.jz(row.GetValue("attachfile")))
+			if (!StringUtil.IsNullOrEmpty(row.GetValue("attachfile")))
 			{
 				this.SetAttachFile(row.GetValue("attachfile"));
 			}
-			if (!StringUtil.jz(row.GetValue("charset")))
+			if (!StringUtil.IsNullOrEmpty(row.GetValue("charset")))
 			{
 				this.SetCharset(row.GetValue("charset"));
 			}
-			if (!StringUtil.jz(row.GetValue("retryoncommonerror")))
+			if (!StringUtil.IsNullOrEmpty(row.GetValue("retryoncommonerror")))
 			{
 				this.SetRetryOnCommonError(StringUtil.yG(row.GetValue("retryoncommonerror"), true));
 			}
 			string source;
 			string checks;
-			if (!StringUtil.jz(row.GetValue("platformerrors")))
+			if (!StringUtil.IsNullOrEmpty(row.GetValue("platformerrors")))
 			{
 				string[] array = StringUtil.oz(row.GetValue("platformerrors"), true);
 				this.platformErrors = new string[array.Length];
@@ -295,7 +295,7 @@ namespace App.Messaging
 				}
 			}
 			this.ReadErrorHandling(row);
-			if (!StringUtil.jz(row.GetValue("encodingsensitivepostdata")))
+			if (!StringUtil.IsNullOrEmpty(row.GetValue("encodingsensitivepostdata")))
 			{
 				this.SetEncodeSensitivePostData(StringUtil.yG(row.GetValue("encodingsensitivepostdata"), false));
 			}
@@ -303,7 +303,7 @@ namespace App.Messaging
 			this.postDataIsBytes = StringUtil.yG(row.GetValue("__httpTestFileIsByteData"), this.postDataIsBytes);
 			source = row.GetValue("");
 			checks = row.GetValue("");
-			if (!StringUtil.jz(source))
+			if (!StringUtil.IsNullOrEmpty(source))
 			{
 				this.expectedValidation = HttpRequestConfig.ParseValidation(source, checks);
 			}
@@ -323,7 +323,7 @@ namespace App.Messaging
 			{
 				options.LineEnding = "\n";
 			}
-			if (!StringUtil.jz(text))
+			if (!StringUtil.IsNullOrEmpty(text))
 			{
 				int lineCount = StringUtil.oE(text, options.LineEnding).Length;
 				options.ExpectedLineCount = lineCount + 3;
@@ -333,7 +333,7 @@ namespace App.Messaging
 				options.ExpectedLineCount = 1;
 			}
 			options.ExpectedSource = source;
-			if (StringUtil.jz(checks))
+			if (StringUtil.IsNullOrEmpty(checks))
 			{
 				options.RequestLinesCheck = true;
 				options.ResponseLinesCheck = true;
@@ -425,7 +425,7 @@ namespace App.Messaging
 				}
 			}
 			string text = row.GetValue("recordtofile");
-			if (!StringUtil.jz(text))
+			if (!StringUtil.IsNullOrEmpty(text))
 			{
 				this.AddExtraLine("RecordToFile=\"" + text + "\"");
 			}
@@ -441,7 +441,7 @@ namespace App.Messaging
 			{
 				this.AddExtraLine("UsePlatformHTTPClient=true");
 			}
-			if (!StringUtil.jz(row.GetValue("SSLEnabledProtocols")))
+			if (!StringUtil.IsNullOrEmpty(row.GetValue("SSLEnabledProtocols")))
 			{
 				this.AddExtraLine("SSLEnabledProtocols=" + row.GetValue("SSLEnabledProtocols"));
 			}
@@ -449,7 +449,7 @@ namespace App.Messaging
 			{
 				this.AddExtraLine("PreAuthenticate=true");
 			}
-			if (!StringUtil.jz(row.GetValue("PostDataAfterNegotiate")))
+			if (!StringUtil.IsNullOrEmpty(row.GetValue("PostDataAfterNegotiate")))
 			{
 				this.AddExtraLine("PostDataAfterNegotiate=" + StringUtil.yG(row.GetValue("PostDataAfterNegotiate"), true).ToString());
 			}
@@ -593,7 +593,7 @@ namespace App.Messaging
 
 		public void ReadErrorHandling(DataRow2 row)
 		{
-			if (!StringUtil.jz(row.GetValue("retrystatuscodes")))
+			if (!StringUtil.IsNullOrEmpty(row.GetValue("retrystatuscodes")))
 			{
 				string[] array = StringUtil.oz(row.GetValue("retrystatuscodes"), true);
 				this.retryStatusCodes = new int[array.Length];
@@ -602,7 +602,7 @@ namespace App.Messaging
 					this.retryStatusCodes[i] = StringUtil.jf(array[i]);
 				}
 			}
-			if (!StringUtil.jz(row.GetValue("errormessageencoding")))
+			if (!StringUtil.IsNullOrEmpty(row.GetValue("errormessageencoding")))
 			{
 				this.SetErrorMessageEncoding(row.GetValue("errormessageencoding"));
 			}
@@ -628,7 +628,7 @@ namespace App.Messaging
 				return;
 			}
 			string match = "EQUALS";
-			if (!StringUtil.jz(row.GetValue("retrymatch")) && StringUtil.oc(row.GetValue("retrymatch"), "CONTAINS"))
+			if (!StringUtil.IsNullOrEmpty(row.GetValue("retrymatch")) && StringUtil.oc(row.GetValue("retrymatch"), "CONTAINS"))
 			{
 				match = "CONTAINS";
 			}
@@ -796,7 +796,7 @@ namespace App.Messaging
 
 		public void SetHttpVersion(string value)
 		{
-			if (!StringUtil.jz(value))
+			if (!StringUtil.IsNullOrEmpty(value))
 			{
 				string version = value;
 				if (version.Equals("1.0") || version.Equals("1"))

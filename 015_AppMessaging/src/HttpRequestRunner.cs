@@ -138,7 +138,7 @@ namespace App.Messaging {
 			int prevSize = fileParts.Length;
 
 			// The boundary must exist before boundaryBytes is used at the end of the part.
-			if (StringUtil.jz(boundary)) {
+			if (StringUtil.IsNullOrEmpty(boundary)) {
 				CreateBoundary();
 			}
 
@@ -261,7 +261,7 @@ namespace App.Messaging {
 		public void SetRequestBody(string requestBody) {
 			this.requestBody = requestBody;
 
-			if (!StringUtil.jz(requestBody) && requestBody.StartsWith("file://")) {
+			if (!StringUtil.IsNullOrEmpty(requestBody) && requestBody.StartsWith("file://")) {
 				FileContentStream fileStream = null;
 				try {
 					fileStream = new FileContentStream(StringHelper.i(requestBody, "file://".Length));
@@ -300,7 +300,7 @@ namespace App.Messaging {
 		#region Private Methods
 
 		private void SetAuthProperties(HttpRequestConfig Values) {
-			if (!StringUtil.jz(Values.t())) {
+			if (!StringUtil.IsNullOrEmpty(Values.t())) {
 				if (StringUtil.oc(Values.t(), "basic")) {
 					http.B(0);
 				} else if (StringUtil.oc(Values.t(), "digest")) {
@@ -312,29 +312,29 @@ namespace App.Messaging {
 				} else if (StringUtil.oc(Values.t(), "negotiate")) {
 					http.B(5);
 
-					if (!StringUtil.jz(Values.gu())) {
+					if (!StringUtil.IsNullOrEmpty(Values.gu())) {
 						http.Lp("KerberosKDC=" + Values.gu());
 					}
 				}
 			}
 
-			if (!StringUtil.jz(Values.gx())) {
+			if (!StringUtil.IsNullOrEmpty(Values.gx())) {
 				http.Lp("KerberosSPN=\"" + Values.gx() + "\"");
 			}
 
-			if (!StringUtil.jz(Values.gc())) {
+			if (!StringUtil.IsNullOrEmpty(Values.gc())) {
 				http.Lp("KerberosToken=\"" + Values.gc() + "\"");
 			}
 
-			if (!StringUtil.jz(Values.gA())) {
+			if (!StringUtil.IsNullOrEmpty(Values.gA())) {
 				http.Lp("KerberosKeytabFile=\"" + Values.gA() + "\"");
 			}
 
-			if (!StringUtil.jz(Values.GetUserName())) {
+			if (!StringUtil.IsNullOrEmpty(Values.GetUserName())) {
 				http.NZ(Values.GetUserName());
 			}
 
-			if (!StringUtil.jz(Values.hg())) {
+			if (!StringUtil.IsNullOrEmpty(Values.hg())) {
 				http.SJ(Values.hg());
 			}
 		}
@@ -365,7 +365,7 @@ namespace App.Messaging {
 
 					StringBuilder val = new StringBuilder();
 
-					if (!StringUtil.jz(connectionId)) {
+					if (!StringUtil.IsNullOrEmpty(connectionId)) {
 						val.Append("[Connection: ").Append(connectionId).Append("]\t");
 					}
 
@@ -424,16 +424,16 @@ namespace App.Messaging {
 
 			// An empty value counts as "false". The proxy settings below are applied only when a
 			// proxy server is given and this value is not "true", compared in lower case.
-			if (StringUtil.jz(tempString)) {
+			if (StringUtil.IsNullOrEmpty(tempString)) {
 				tempString = "false";
 			} else {
 				tempString = tempString.ToLower();
 			}
 
-			if (!StringUtil.jz(Values.ht()) && !tempString.Equals("true")) {
+			if (!StringUtil.IsNullOrEmpty(Values.ht()) && !tempString.Equals("true")) {
 				http.g(Values.ht(), Values.hS());
 
-				if (!StringUtil.jz(Values.hb())) {
+				if (!StringUtil.IsNullOrEmpty(Values.hb())) {
 					if (StringUtil.oc(Values.hb(), "basic")) {
 						http.SW(0);
 					} else if (StringUtil.oc(Values.hb(), "digest")) {
@@ -449,15 +449,15 @@ namespace App.Messaging {
 					}
 				}
 
-				if (!StringUtil.jz(Values.ho())) {
+				if (!StringUtil.IsNullOrEmpty(Values.ho())) {
 					http.QS(Values.ho());
 				}
 
-				if (!StringUtil.jz(Values.hD())) {
+				if (!StringUtil.IsNullOrEmpty(Values.hD())) {
 					http.Sg(Values.hD());
 				}
 
-				if (!StringUtil.jz(Values.hn())) {
+				if (!StringUtil.IsNullOrEmpty(Values.hn())) {
 					http.Lp("ProxyAuthorization=" + Values.hn());
 				}
 
@@ -471,19 +471,19 @@ namespace App.Messaging {
 					http.SZ(3);
 				}
 
-				if (!StringUtil.jz(Values.hj())) {
+				if (!StringUtil.IsNullOrEmpty(Values.hj())) {
 					http.Lp("ProxyExceptionsList=" + Values.hj());
 				}
 			}
 		}
 
 		private void SetFirewallProperties(HttpRequestConfig Values) {
-			if (!StringUtil.jz(Values.gS())) {
+			if (!StringUtil.IsNullOrEmpty(Values.gS())) {
 				http.ID();
 				http.Sp(Values.gS());
 				http.SQ(Values.gD());
 
-				if (!StringUtil.jz(Values.gI())) {
+				if (!StringUtil.IsNullOrEmpty(Values.gI())) {
 					http.SN(Values.gI());
 					http.SS(Values.gj());
 				}
@@ -501,7 +501,7 @@ namespace App.Messaging {
 		}
 
 		private void SetCommonProperties(HttpRequestConfig Values) {
-			if (!StringUtil.jz(Values.gW())) {
+			if (!StringUtil.IsNullOrEmpty(Values.gW())) {
 				// A different test file resets the NextData position so its replay starts at the
 				// first record.
 				if (!Values.gW().Equals(lastTestPath)) {
@@ -519,12 +519,12 @@ namespace App.Messaging {
 				http.Sd(Values.gv());
 			}
 
-			if (!StringUtil.jz(Values.hx())) {
+			if (!StringUtil.IsNullOrEmpty(Values.hx())) {
 				int intCertType = StringUtil.NE(Values.hc());
 				string certStoreName = Values.hx();
-				string certStorePassword = StringUtil.jz(Values.hl()) ? "" : Values.hl();
+				string certStorePassword = StringUtil.IsNullOrEmpty(Values.hl()) ? "" : Values.hl();
 				// An empty subject falls back to "*" and an empty password to "".
-				string certSubject = StringUtil.jz(Values.hu()) ? "*" : Values.hu();
+				string certSubject = StringUtil.IsNullOrEmpty(Values.hu()) ? "*" : Values.hu();
 
 				// Checked after the defaults are filled in; an unknown certificate type maps to -1
 				// and is rejected with the raw value in the message.
@@ -548,7 +548,7 @@ namespace App.Messaging {
 
 			// A pooled runner must have a pool key. Without one, acquisition fails with a 500
 			// error before the pool is touched.
-			if (pooled && StringUtil.jz(poolKey)) {
+			if (pooled && StringUtil.IsNullOrEmpty(poolKey)) {
 				throw new MirorelException("500", "Unable to retrieve a connection from the pool. The connection pool key is not set.");
 			}
 
@@ -562,7 +562,7 @@ namespace App.Messaging {
 			http.Lp("SSLIncludeCertChain=True");
 			http.Lp("SeparateHTTPErrors=True");
 
-			if (StringUtil.jz(Values.GetUserAgent()))
+			if (StringUtil.IsNullOrEmpty(Values.GetUserAgent()))
 				http.Lp("UserAgent=EvdeFen Data Provider Engine - www.provider.example - Accepts: gzip");
 			else
 				http.Lp("UserAgent=" + Values.GetUserAgent());
@@ -613,7 +613,7 @@ namespace App.Messaging {
 
 				InitValues(config);
 
-				if (!StringUtil.jz(configCharset)) {
+				if (!StringUtil.IsNullOrEmpty(configCharset)) {
 					charset = configCharset;
 				}
 
@@ -637,8 +637,8 @@ namespace App.Messaging {
 
 				long lngRequestEnd = Clock.j();
 
-				if (!StringUtil.jz(config.gz())) {
-					if (!StringUtil.jz(connectionId)) {
+				if (!StringUtil.IsNullOrEmpty(config.gz())) {
+					if (!StringUtil.IsNullOrEmpty(connectionId)) {
 						Logger.Get(config.gz()).LogFormat(2, "[Connection: {0}]\t[Response: {1}] Request completed in {2} ms.", new string[] { connectionId, requestId, "" + (lngRequestEnd - lngRequestStart) });
 					} else {
 						Logger.Get(config.gz()).LogFormat(2, "[Response: {0}] Request completed in {1} ms.", new string[] { requestId, "" + (lngRequestEnd - lngRequestStart) });
@@ -653,7 +653,7 @@ namespace App.Messaging {
 		}
 
 		private void SendRequest(string method) {
-			if (!StringUtil.jz(config.gW())) {
+			if (!StringUtil.IsNullOrEmpty(config.gW())) {
 				string testPath = config.gW();
 				// In test mode the values are set up again on every call, whether or not a
 				// connection is already held.
@@ -667,7 +667,7 @@ namespace App.Messaging {
 					throw pendingError;
 				}
 
-				if (!StringUtil.jz(errorText)) {
+				if (!StringUtil.IsNullOrEmpty(errorText)) {
 					ThrowRequestError(new MirorelException("CoreException", errorText));
 				}
 			} else {
@@ -684,7 +684,7 @@ namespace App.Messaging {
 				http.SO(config.gP());
 				http.NW(config.GetBufferLimit());
 
-				if (!StringUtil.jz(config.gq())) {
+				if (!StringUtil.IsNullOrEmpty(config.gq())) {
 					http.Sm(config.gq());
 				}
 				if (config.GetRequestBody() != null) {
@@ -697,19 +697,19 @@ namespace App.Messaging {
 					http.SL(0);
 				}
 
-				if (!StringUtil.jz(config.r())) {
+				if (!StringUtil.IsNullOrEmpty(config.r())) {
 					http.A(config.r());
 				}
 
-				if (!StringUtil.jz(config.hr())) {
+				if (!StringUtil.IsNullOrEmpty(config.hr())) {
 					http.QN(config.hr());
 				}
 
-				if (!StringUtil.jz(config.GetMethod())) {
+				if (!StringUtil.IsNullOrEmpty(config.GetMethod())) {
 					http.Q(config.GetMethod());
 				}
 
-				if (!StringUtil.jz(config.ge())) {
+				if (!StringUtil.IsNullOrEmpty(config.ge())) {
 					http.d(config.ge());
 				}
 
@@ -739,7 +739,7 @@ namespace App.Messaging {
 					http.SB(method.ToUpper());
 					http.Sc(body);
 				} else if (StringUtil.oc(method, "get")) {
-					if (!StringUtil.jz(config.gf())) {
+					if (!StringUtil.IsNullOrEmpty(config.gf())) {
 						http.St(config.gf());
 					}
 
@@ -790,10 +790,10 @@ namespace App.Messaging {
 
 					// The failure is logged here only when the request-started event never logged
 					// the request line.
-					if (!requestLogged && !StringUtil.jz(config.gz())) {
+					if (!requestLogged && !StringUtil.IsNullOrEmpty(config.gz())) {
 						string loggingRequestText = MaskRequestText(http.fP());
 
-						if (!StringUtil.jz(connectionId)) {
+						if (!StringUtil.IsNullOrEmpty(connectionId)) {
 							Logger.Get(config.gz()).LogFormat(2, "[Connection: {0}]\t[Request: {1}] {2} {3}. Error: {4}", new string[] { connectionId, requestId, http.IX().ToUpper(), loggingRequestText, StringUtil.vU(j) });
 						} else {
 							Logger.Get(config.gz()).LogFormat(2, "[Request: {0}] {1} {2}. Error: {3}", new string[] { requestId, http.IX().ToUpper(), loggingRequestText, StringUtil.vU(j) });
@@ -818,7 +818,7 @@ namespace App.Messaging {
 				} finally {
 					// When the response produced error text, this throw replaces any exception
 					// already propagating from the block above.
-					if (!StringUtil.jz(errorText)) {
+					if (!StringUtil.IsNullOrEmpty(errorText)) {
 						throw new MirorelException("CoreException", errorText);
 					}
 				}
@@ -991,7 +991,7 @@ namespace App.Messaging {
 				StringBuilder sbResponse = new StringBuilder();
 				bool doValidateRequest = false;
 
-				if (!StringUtil.jz(validateURL)) {
+				if (!StringUtil.IsNullOrEmpty(validateURL)) {
 					ItemList2<string> submittedPairs = new ItemList2<string>();
 					ItemList2<string> expectedPairs = new ItemList2<string>();
 					string url = validateURL;
@@ -1001,7 +1001,7 @@ namespace App.Messaging {
 						expectedPairs = StringUtil.vs(StringUtil.oE(StringHelper.i(validateURL, validateURL.IndexOf('?') + 1), "&"));
 
 						for (int l = 0; l < expectedPairs.k(); l++) {
-							if (!StringUtil.jz(expectedPairs.u(l))) {
+							if (!StringUtil.IsNullOrEmpty(expectedPairs.u(l))) {
 								expectedPairs.B(StringUtil.Pv((string)expectedPairs[l]), l);
 							} else {
 								expectedPairs.r(l);
@@ -1014,7 +1014,7 @@ namespace App.Messaging {
 						submittedPairs = StringUtil.vs(StringUtil.oE(StringHelper.i(messageURL, messageURL.IndexOf('?') + 1), "&"));
 
 						for (int l = 0; l < submittedPairs.k(); l++) {
-							if (!StringUtil.jz(submittedPairs.u(l))) {
+							if (!StringUtil.IsNullOrEmpty(submittedPairs.u(l))) {
 								submittedPairs.B(StringUtil.Pv((string)submittedPairs[l]), l);
 							} else {
 								submittedPairs.r(l);
@@ -1044,7 +1044,7 @@ namespace App.Messaging {
 					}
 				}
 
-				if (!StringUtil.jz(validateHTTPMethod) && !StringHelper.k(validateHTTPMethod, method)) {
+				if (!StringUtil.IsNullOrEmpty(validateHTTPMethod) && !StringHelper.k(validateHTTPMethod, method)) {
 					throw new WrappedException2("The submitted method does not match the expected method. Submitted " + method + ". Expected " + validateHTTPMethod + ".\r\nLines: " + requestStart + "-" + responseStart);
 				}
 
@@ -1112,7 +1112,7 @@ namespace App.Messaging {
 					}
 				}
 
-				if (!StringUtil.jz(testStatusCode)) {
+				if (!StringUtil.IsNullOrEmpty(testStatusCode)) {
 					// A status code that cannot be parsed falls back to 200.
 					statusCode = StringUtil.yt(testStatusCode, 200);
 
@@ -1140,13 +1140,13 @@ namespace App.Messaging {
 				if (doValidateRequest) {
 					// A test that expects request lines fails when neither a string body nor a
 					// byte body was set.
-					if (StringUtil.jz(requestBody) && requestBodyBytes == null) {
+					if (StringUtil.IsNullOrEmpty(requestBody) && requestBodyBytes == null) {
 						throw new WrappedException2("Component failed to submit postdata when postdata was expected.");
 					}
 
 					// A byte body is turned into text so the XML and URL comparisons below have a
 					// string to work on.
-					if (StringUtil.jz(requestBody) && requestBodyBytes != null) {
+					if (StringUtil.IsNullOrEmpty(requestBody) && requestBodyBytes != null) {
 						requestBody = StringUtil.vb(requestBodyBytes);
 					}
 
@@ -1193,7 +1193,7 @@ namespace App.Messaging {
 							// trimmed string body is used.
 							messageBody = StringUtil.Vs(requestBodyBytes, charset);
 
-							if (StringUtil.jz(messageBody)) {
+							if (StringUtil.IsNullOrEmpty(messageBody)) {
 								messageBody = requestBody.Trim();
 							}
 						}
@@ -1353,7 +1353,7 @@ namespace App.Messaging {
 				// sent as they are.
 				string temp1 = "Content-Disposition: form-data; name=\"" + sDataLocation + "\"\r\n" + (objValue is byte[] ? "Content-Transfer-Encoding: base64\r\n" : "") + "\r\n";
 
-				if (StringUtil.jz(boundary)) {
+				if (StringUtil.IsNullOrEmpty(boundary)) {
 					CreateBoundary();
 				}
 
@@ -1372,7 +1372,7 @@ namespace App.Messaging {
 
 			if (StringUtil.oc(encodedType, "multipartformdata")) {
 				// in multipart form data, the properties are not encoded.
-				if (StringUtil.jz(boundary)) {
+				if (StringUtil.IsNullOrEmpty(boundary)) {
 					CreateBoundary();
 				}
 				// Body layout: the opening boundary, then each field part ending in a boundary,
@@ -1398,7 +1398,7 @@ namespace App.Messaging {
 				// in x-www-form-urlencoded, the properties ARE encoded.
 				val = StringUtil.VL(UrlEncode(formFields), charset);
 				// The form content type is set only when none was set before.
-				if (StringUtil.jz(http.CS()))
+				if (StringUtil.IsNullOrEmpty(http.CS()))
 					http.d("application/x-www-form-urlencoded");
 			}
 
@@ -1406,7 +1406,7 @@ namespace App.Messaging {
 		}
 
 		private byte[] BuildUploadBody() {
-			if (StringUtil.jz(boundary)) {
+			if (StringUtil.IsNullOrEmpty(boundary)) {
 				CreateBoundary();
 			}
 			http.d("multipart/form-data; boundary=\"" + boundary + "\"");
@@ -1448,7 +1448,7 @@ namespace App.Messaging {
 				sb.Append(": ");
 
 				// An empty header value is sent as two double quotes, so the line keeps a value.
-				if (StringUtil.jz(headerValue)) {
+				if (StringUtil.IsNullOrEmpty(headerValue)) {
 					sb.Append("\"\"");
 				} else {
 					sb.Append(headerValue);
@@ -1514,11 +1514,11 @@ namespace App.Messaging {
 				}
 			}
 
-			if (!StringUtil.jz(config.gz())) {
+			if (!StringUtil.IsNullOrEmpty(config.gz())) {
 				if (direction == 0) {
 					string loggingRequestText = MaskRequestText(http.fP());
 
-					if (!StringUtil.jz(connectionId)) {
+					if (!StringUtil.IsNullOrEmpty(connectionId)) {
 						Logger.Get(config.gz()).LogFormat(2, "[Connection: {0}]\t[Request: {1}] {2} {3}", new string[] { connectionId, requestId, http.IX().ToUpper(), loggingRequestText });
 					} else {
 						Logger.Get(config.gz()).LogFormat(2, "[Request: {0}] {1} {2}", new string[] { requestId, http.IX().ToUpper(), loggingRequestText });
@@ -1529,7 +1529,7 @@ namespace App.Messaging {
 					StringBuilder sbDebug = new StringBuilder();
 
 					if (direction == 0) {
-						if (!StringUtil.jz(connectionId)) {
+						if (!StringUtil.IsNullOrEmpty(connectionId)) {
 							sbDebug.Append("[Connection: ").Append(connectionId).Append("]\t");
 						}
 
@@ -1538,7 +1538,7 @@ namespace App.Messaging {
 						sbDebug.Append("\r\nUser: ").Append(http.VU());
 						sbDebug.Append("\r\nPassword: ").Append(StringUtil.fh(http.IP(), ".", "*")).Append("\r\n");
 
-						if (http.CY() == 4 && StringUtil.jz(http.VU()) && StringUtil.jz(http.IP())) {
+						if (http.CY() == 4 && StringUtil.IsNullOrEmpty(http.VU()) && StringUtil.IsNullOrEmpty(http.IP())) {
 							sbDebug.Append("NTLM: User and password were not specified, using credentials from the credential cache.\r\n");
 
 							if (statusCode == 401) {
@@ -1555,7 +1555,7 @@ namespace App.Messaging {
 
 						Logger.Get(config.gz()).Log(config.GetVerbosity(), sbDebug.ToString());
 					} else {
-						if (!StringUtil.jz(connectionId)) {
+						if (!StringUtil.IsNullOrEmpty(connectionId)) {
 							sbDebug.Append("[Connection: ").Append(connectionId).Append("]\t");
 						}
 
@@ -1582,7 +1582,7 @@ namespace App.Messaging {
 					try {
 						string errorSource = null;
 
-						if (!StringUtil.jz(config.gb())) {
+						if (!StringUtil.IsNullOrEmpty(config.gb())) {
 							errorSource = config.gb();
 						} else {
 							errorSource = GetContentTypeHeader();
@@ -1596,7 +1596,7 @@ namespace App.Messaging {
 							pendingError = errorParser.GetStatusError(statusCode);
 						}
 					} catch (MirorelException e) {
-						if (!StringUtil.jz(config.gz()) && config.GetVerbosity() >= 3) {
+						if (!StringUtil.IsNullOrEmpty(config.gz()) && config.GetVerbosity() >= 3) {
 							AppendLog(responseLog, BuildExceptionLog(e));
 						}
 					}
@@ -1613,7 +1613,7 @@ namespace App.Messaging {
 				WriteValidationRecord();
 			}
 
-			if (!StringUtil.jz(config.gz())) {
+			if (!StringUtil.IsNullOrEmpty(config.gz())) {
 				if (direction == 0) {
 					if (config.GetVerbosity() >= 3 && requestLog.writePosition > 0) {
 						requestLog.Flush(config.GetVerbosity(), config.gz());
@@ -1623,7 +1623,7 @@ namespace App.Messaging {
 						responseLog.Flush(config.GetVerbosity(), config.gz());
 					}
 
-					if (!StringUtil.jz(connectionId)) {
+					if (!StringUtil.IsNullOrEmpty(connectionId)) {
 						Logger.Get(config.gz()).LogFormat(2, "[Connection: {0}]\t[Response: {1}] {2}, {3} Bytes Transferred", new string[] { connectionId, requestId, http.fG(), http.Lp("BytesTransferred") });
 					} else {
 						Logger.Get(config.gz()).LogFormat(2, "[Response: {0}] {1}, {2} Bytes Transferred", new string[] { requestId, http.fG(), http.Lp("BytesTransferred") });
@@ -1649,7 +1649,7 @@ namespace App.Messaging {
 				}
 			}
 
-			if (!StringUtil.jz(config.gz()) && config.GetVerbosity() >= 3) {
+			if (!StringUtil.IsNullOrEmpty(config.gz()) && config.GetVerbosity() >= 3) {
 				if (direction == 0) {
 					// A null hiding flag counts as not hidden.
 					if (hideRequest != true) {
@@ -1679,7 +1679,7 @@ namespace App.Messaging {
 		}
 
 		private void AddRedirectionLog(string newLocation, bool[] bDisableFollow) {
-			if (!StringUtil.jz(config.gz()) && config.GetVerbosity() >= 2)
+			if (!StringUtil.IsNullOrEmpty(config.gz()) && config.GetVerbosity() >= 2)
 				Logger.Get(config.gz()).LogFormat(2, "[Connection: {0}]\t[Request: {1}] Redirecting to {2}", new string[] { connectionId, requestId, newLocation });
 		}
 
@@ -1721,7 +1721,7 @@ namespace App.Messaging {
 			}
 
 			bool requestLinesWritten = false;
-			if (config.GetExpectedValidation().m && !StringUtil.jz(config.GetExpectedValidation().U)) {
+			if (config.GetExpectedValidation().m && !StringUtil.IsNullOrEmpty(config.GetExpectedValidation().U)) {
 				if (hideRequest != true) {
 					// 2 extra lines for \r\n added to delimit the sections.
 					intCurrentLine += 2;
@@ -1905,7 +1905,7 @@ namespace App.Messaging {
 		private byte[] BuildExceptionLog(MirorelException e) {
 			string b;
 
-			if (!StringUtil.jz(connectionId)) {
+			if (!StringUtil.IsNullOrEmpty(connectionId)) {
 				b = StringUtil.Vj("[Connection: {0}] [Request: {1}] Exception: {2}", new string[] { connectionId, requestId, StringUtil.vU(e) });
 			} else {
 				b = StringUtil.Vj("[Request: {0}] Exception: {1}", new string[] { requestId, StringUtil.vU(e) });
@@ -1928,7 +1928,7 @@ namespace App.Messaging {
 				message = errorParser.GetErrorText();
 			}
 
-			if (StringUtil.jz(message)) {
+			if (StringUtil.IsNullOrEmpty(message)) {
 				message = StringUtil.vU(e);
 			}
 
@@ -1937,23 +1937,23 @@ namespace App.Messaging {
 			// retried.
 			if (config.hm()) {
 				if (message.Equals("Action impossible while not connected.")) {
-					throw new ValidationException("" + statusCode, !StringUtil.jz(message) ? message : statusText);
+					throw new ValidationException("" + statusCode, !StringUtil.IsNullOrEmpty(message) ? message : statusText);
 				}
 
 				if (message.StartsWith("Connection failed: A connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond")) {
-					throw new ValidationException("" + statusCode, !StringUtil.jz(message) ? message : statusText);
+					throw new ValidationException("" + statusCode, !StringUtil.IsNullOrEmpty(message) ? message : statusText);
 				}
 
 				if (message.StartsWith("Connection failed: An existing connection was forcibly closed") || message.StartsWith("Connection failed: Connection reset by peer")) {
-					throw new ValidationException("" + statusCode, !StringUtil.jz(message) ? message : statusText);
+					throw new ValidationException("" + statusCode, !StringUtil.IsNullOrEmpty(message) ? message : statusText);
 				}
 
 				if (message.StartsWith("Connection Closed")) {
-					throw new ValidationException("" + statusCode, !StringUtil.jz(message) ? message : statusText);
+					throw new ValidationException("" + statusCode, !StringUtil.IsNullOrEmpty(message) ? message : statusText);
 				}
 
 				if (statusCode == 504) {
-					throw new ValidationException("" + statusCode, !StringUtil.jz(message) ? message : statusText);
+					throw new ValidationException("" + statusCode, !StringUtil.IsNullOrEmpty(message) ? message : statusText);
 				}
 
 				if (e != null && e is AdapterException) {
@@ -1964,10 +1964,10 @@ namespace App.Messaging {
 					adapterError.p() == 10054 || adapterError.p() == 10060 || adapterError.p() == 32000) {
 						string msg = message;
 
-						if (StringUtil.jz(msg))
+						if (StringUtil.IsNullOrEmpty(msg))
 							msg = statusText;
 
-						if (StringUtil.jz(msg))
+						if (StringUtil.IsNullOrEmpty(msg))
 							msg = StringUtil.vU(e);
 
 						throw new ValidationException("" + statusCode, msg);
@@ -1986,21 +1986,21 @@ namespace App.Messaging {
 			// errorText is kept so later checks in this request see that an error happened.
 			errorText = message;
 
-			throw new WrappedException2(!StringUtil.jz(errorText) ? errorText : message);
+			throw new WrappedException2(!StringUtil.IsNullOrEmpty(errorText) ? errorText : message);
 		}
 
 		private void AddCookie(string key, string value, string expires, string domain, string path, bool secure) {
 			string temp = value;
 
-			if (!StringUtil.jz(expires)) {
+			if (!StringUtil.IsNullOrEmpty(expires)) {
 				temp = temp + "; expires=" + expires;
 			}
 
-			if (!StringUtil.jz(domain)) {
+			if (!StringUtil.IsNullOrEmpty(domain)) {
 				temp = temp + "; domain=" + domain;
 			}
 
-			if (!StringUtil.jz(path)) {
+			if (!StringUtil.IsNullOrEmpty(path)) {
 				temp = temp + "; path=" + path;
 			}
 
@@ -2278,10 +2278,10 @@ namespace App.Messaging {
 			}
 
 			public void OnAuthLog(int level, string logText, string msgType) {
-				if (!StringUtil.jz(this.owner.config.gz())
+				if (!StringUtil.IsNullOrEmpty(this.owner.config.gz())
 					&& msgType != null
 					&& StringHelper.k(msgType, "Kerberos")) {
-					if (!StringUtil.jz(this.owner.connectionId)) {
+					if (!StringUtil.IsNullOrEmpty(this.owner.connectionId)) {
 						Logger.Get(this.owner.config.gz()).LogFormat(ToLoggerLevel(level), "[Connection: {0}]\t{1}", new string[] { this.owner.connectionId, logText });
 					} else {
 						Logger.Get(this.owner.config.gz()).Log(ToLoggerLevel(level), logText);

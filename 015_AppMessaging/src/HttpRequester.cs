@@ -89,7 +89,7 @@ namespace App.Messaging {
 			}
 			this.eventForwarder = new HttpRequester.ConnectionEventForwarder(this);
 			string key = null;
-			if (!StringUtil.jz(connectionKey)) {
+			if (!StringUtil.IsNullOrEmpty(connectionKey)) {
 				if (iteratorKey != null) {
 					key = StringUtil.Vj("{0}:{1}", new string[] {
 						connectionKey,
@@ -101,7 +101,7 @@ namespace App.Messaging {
 					});
 				}
 			}
-			if (StringUtil.jz(key)) {
+			if (StringUtil.IsNullOrEmpty(key)) {
 				this.connected = false;
 				this.cacheKey = null;
 				this.connection = new HttpConnection((IHttpEventSink)this.eventForwarder);
@@ -263,7 +263,7 @@ namespace App.Messaging {
 			string fieldName = name;
 			string partHeader = "Content-Disposition: form-data; name=\"" + fieldName + "\"; filename=\"" + fileName + "\"\r\nContent-Type: application/octet-stream\r\n\r\n";
 			int offset = this.fileParts.Length;
-			if (StringUtil.jz(this.boundary)) {
+			if (StringUtil.IsNullOrEmpty(this.boundary)) {
 				this.CreateBoundary();
 			}
 			byte[] headerBytes = StringUtil.VL(partHeader, this.textEncoding);
@@ -342,7 +342,7 @@ namespace App.Messaging {
 		{
 			if (this.responseText == null && this.responseBytes != null) {
 				string charset = HttpRequester.GetCharsetFromContentType(this.GetResponseCharset());
-				if (!StringUtil.jz(charset)) {
+				if (!StringUtil.IsNullOrEmpty(charset)) {
 					try {
 						this.responseText = StringUtil.Vs(this.responseBytes, charset);
 						return this.responseText;
@@ -469,7 +469,7 @@ namespace App.Messaging {
 		public void SetPostDataFromFile(string data)
 		{
 			this.postData = data;
-			if (!StringUtil.jz(data) && data.StartsWith("file://")) {
+			if (!StringUtil.IsNullOrEmpty(data) && data.StartsWith("file://")) {
 				FileContentStream stream = null;
 				try {
 					stream = new FileContentStream(StringHelper.i(data, "file://".Length));
@@ -506,7 +506,7 @@ namespace App.Messaging {
 		}
 		public void SetUserAgent(string agent)
 		{
-			if (!StringUtil.jz(agent)) {
+			if (!StringUtil.IsNullOrEmpty(agent)) {
 				this.userAgent = agent;
 				return;
 			}
@@ -553,7 +553,7 @@ namespace App.Messaging {
 		public void SetPostMode(string mode)
 		{
 			this.postMode = mode;
-			if (StringUtil.jz(this.postMode)) {
+			if (StringUtil.IsNullOrEmpty(this.postMode)) {
 				this.postMode = "URL";
 			}
 		}
@@ -698,7 +698,7 @@ namespace App.Messaging {
 			string kerberosKdc = settings.GetValue("kerberoskdc");
 			string kerberosToken = settings.GetValue("kerberostoken");
 			string keytabFile = settings.GetValue("kerberosKeytabFile");
-			if (!StringUtil.jz(authScheme)) {
+			if (!StringUtil.IsNullOrEmpty(authScheme)) {
 				if (StringHelper.k(authScheme, "basic")) {
 					this.connection.B(0);
 				} else {
@@ -713,7 +713,7 @@ namespace App.Messaging {
 							} else {
 								if (StringHelper.k(authScheme, "negotiate")) {
 									this.connection.B(5);
-									if (!StringUtil.jz(kerberosKdc)) {
+									if (!StringUtil.IsNullOrEmpty(kerberosKdc)) {
 										this.connection.Lp("KerberosKDC=" + kerberosKdc);
 									}
 								}
@@ -722,25 +722,25 @@ namespace App.Messaging {
 					}
 				}
 			}
-			if (!StringUtil.jz(kerberosSpn)) {
+			if (!StringUtil.IsNullOrEmpty(kerberosSpn)) {
 				this.connection.Lp("KerberosSPN=\"" + kerberosSpn + "\"");
 			}
-			if (!StringUtil.jz(kerberosToken)) {
+			if (!StringUtil.IsNullOrEmpty(kerberosToken)) {
 				this.connection.Lp("KerberosToken=\"" + kerberosToken + "\"");
 			}
-			if (!StringUtil.jz(keytabFile)) {
+			if (!StringUtil.IsNullOrEmpty(keytabFile)) {
 				this.connection.Lp("KerberosKeytabFile=\"" + keytabFile + "\"");
 			}
-			if (!StringUtil.jz(user)) {
+			if (!StringUtil.IsNullOrEmpty(user)) {
 				this.connection.NZ(user);
 			}
-			if (!StringUtil.jz(password)) {
+			if (!StringUtil.IsNullOrEmpty(password)) {
 				this.connection.SJ(password);
 			}
 		}
 		private void ApplyLogging(DataRow2 settings)
 		{
-			if (!StringUtil.jz(settings.GetValue("verbosity"))) {
+			if (!StringUtil.IsNullOrEmpty(settings.GetValue("verbosity"))) {
 				this.logFile = settings.GetValue("logfile");
 				this.logVerbosity = StringUtil.yt(settings.GetValue("verbosity"), 1);
 				this.hideRequestFromLog = StringUtil.yG(settings.GetValue("hiderequestfromlogfile"), false);
@@ -752,7 +752,7 @@ namespace App.Messaging {
 				}
 				string sensitiveParams = settings.GetValue("sensitiveurlparams");
 				string authScheme = settings.GetValue("");
-				if (!StringUtil.jz(sensitiveParams)) {
+				if (!StringUtil.IsNullOrEmpty(sensitiveParams)) {
 					this.gay = new ItemList<string>();
 					this.gay.y(StringUtil.oz(sensitiveParams, true));
 					if (authScheme != null) {
@@ -772,7 +772,7 @@ namespace App.Messaging {
 				}
 			}
 			string recordFile = settings.GetValue("recordtofile");
-			if (!StringUtil.jz(recordFile)) {
+			if (!StringUtil.IsNullOrEmpty(recordFile)) {
 				this.connection.Lp("RecordToFile=\"" + recordFile + "\"");
 			}
 			if (StringUtil.yG(settings.GetValue("UseInternalSecurityAPI"), false)) {
@@ -786,20 +786,20 @@ namespace App.Messaging {
 				this.connection.Lp("UsePlatformHTTPClient=true");
 				this.connection.Lp("KeepAlive=True");
 			}
-			if (!StringUtil.jz(settings.GetValue("SSLEnabledProtocols"))) {
+			if (!StringUtil.IsNullOrEmpty(settings.GetValue("SSLEnabledProtocols"))) {
 				this.connection.Lp("SSLEnabledProtocols=" + settings.GetValue("SSLEnabledProtocols"));
 			}
 			if (StringUtil.yG(settings.GetValue("PreAuthenticate"), false)) {
 				this.connection.Lp("PreAuthenticate=true");
 			}
-			if (!StringUtil.jz(settings.GetValue("PostDataAfterNegotiate"))) {
+			if (!StringUtil.IsNullOrEmpty(settings.GetValue("PostDataAfterNegotiate"))) {
 				this.connection.Lp("PostDataAfterNegotiate=" + StringUtil.yG(settings.GetValue("PostDataAfterNegotiate"), true).ToString());
 			}
 		}
 		private void ApplyErrorHandling(DataRow2 settings)
 		{
 			if (settings != null) {
-				if (!StringUtil.jz(settings.GetValue("retrystatuscodes"))) {
+				if (!StringUtil.IsNullOrEmpty(settings.GetValue("retrystatuscodes"))) {
 					string[] codes = StringUtil.oz(settings.GetValue("retrystatuscodes"), true);
 					this.retryStatusCodes = new int[codes.Length];
 					for (int i = 0; i < codes.Length; i++) {
@@ -820,7 +820,7 @@ namespace App.Messaging {
 				}
 				if (settings.GetCount("errorretrypath") > 0 && settings.GetCount("errorretryvalue") > 0 && settings.GetCount("errorretrypath") == settings.GetCount("errorretryvalue")) {
 					string match = "EQUALS";
-					if (!StringUtil.jz(settings.GetValue("retrymatch"))) {
+					if (!StringUtil.IsNullOrEmpty(settings.GetValue("retrymatch"))) {
 						if (StringUtil.oc(settings.GetValue("retrymatch"), "CONTAINS")) {
 							match = "CONTAINS";
 						}
@@ -840,7 +840,7 @@ namespace App.Messaging {
 						this.retryRules.Add(rule);
 					}
 				}
-				if (!StringUtil.jz(settings.GetValue("errormessageencoding"))) {
+				if (!StringUtil.IsNullOrEmpty(settings.GetValue("errormessageencoding"))) {
 					this.errorMessageEncoding = settings.GetValue("errormessageencoding");
 				}
 			}
@@ -873,12 +873,12 @@ namespace App.Messaging {
 			string exceptions = null;
 			server = settings.GetValue("proxy_server");
 			auto = settings.GetValue("proxy_auto");
-			if (StringUtil.jz(auto)) {
+			if (StringUtil.IsNullOrEmpty(auto)) {
 				auto = "false";
 			} else {
 				auto = auto.ToLower();
 			}
-			if (!StringUtil.jz(server) && !auto.Equals("true")) {
+			if (!StringUtil.IsNullOrEmpty(server) && !auto.Equals("true")) {
 				port = StringUtil.yt(settings.GetValue("proxy_port"), 0);
 				user = settings.GetValue("proxy_user");
 				password = settings.GetValue("proxy_password");
@@ -890,9 +890,9 @@ namespace App.Messaging {
 					sslType = configuredSslType;
 				}
 			}
-			if (!StringUtil.jz(server) && !auto.Equals("true")) {
+			if (!StringUtil.IsNullOrEmpty(server) && !auto.Equals("true")) {
 				this.connection.g(server, port);
-				if (!StringUtil.jz(authScheme)) {
+				if (!StringUtil.IsNullOrEmpty(authScheme)) {
 					if (StringHelper.k(authScheme, "basic")) {
 						this.connection.SW(0);
 					} else {
@@ -917,13 +917,13 @@ namespace App.Messaging {
 						}
 					}
 				}
-				if (!StringUtil.jz(user)) {
+				if (!StringUtil.IsNullOrEmpty(user)) {
 					this.connection.QS(user);
 				}
-				if (!StringUtil.jz(password)) {
+				if (!StringUtil.IsNullOrEmpty(password)) {
 					this.connection.Sg(password);
 				}
-				if (!StringUtil.jz(authToken)) {
+				if (!StringUtil.IsNullOrEmpty(authToken)) {
 					this.connection.Lp("ProxyAuthorization=" + authToken);
 				}
 				if (StringHelper.k(sslType, "auto")) {
@@ -941,7 +941,7 @@ namespace App.Messaging {
 						}
 					}
 				}
-				if (!StringUtil.jz(exceptions)) {
+				if (!StringUtil.IsNullOrEmpty(exceptions)) {
 					this.connection.Lp("ProxyExceptionsList=" + exceptions);
 				}
 			}
@@ -949,7 +949,7 @@ namespace App.Messaging {
 		private void ApplyFirewall(DataRow2 settings)
 		{
 			string server = settings.GetValue("firewall_server");
-			if (!StringUtil.jz(server)) {
+			if (!StringUtil.IsNullOrEmpty(server)) {
 				int port = StringUtil.yt(settings.GetValue("firewall_port"), 0);
 				string user = settings.GetValue("firewall_user");
 				string password = settings.GetValue("firewall_password");
@@ -957,7 +957,7 @@ namespace App.Messaging {
 				this.connection.ID();
 				this.connection.Sp(server);
 				this.connection.SQ(port);
-				if (!StringUtil.jz(user)) {
+				if (!StringUtil.IsNullOrEmpty(user)) {
 					this.connection.SN(user);
 					this.connection.SS(password);
 				}
@@ -981,14 +981,14 @@ namespace App.Messaging {
 		private void ApplySslAndTestSettings(DataRow2 settings)
 		{
 			string charset = settings.GetValue("charset");
-			if (!StringUtil.jz(charset)) {
+			if (!StringUtil.IsNullOrEmpty(charset)) {
 				this.textEncoding = charset;
 			}
 			if (this.gay == null) {
 				this.gay = new ItemList<string>();
 			}
 			this.testFile = settings.GetValue("");
-			if (!StringUtil.jz(this.testFile)) {
+			if (!StringUtil.IsNullOrEmpty(this.testFile)) {
 				if (!this.testFile.Equals(HttpRequester.lastTestFile)) {
 					HttpRequester.ResetNextDataCounter();
 				}
@@ -998,14 +998,14 @@ namespace App.Messaging {
 			this.generateTestFile = settings.GetValue("");
 			this.generateTestFileParams = settings.GetValue("");
 			this.sslServerCert = settings.GetValue("sslcert");
-			if (!StringUtil.jz(settings.GetValue("localhost"))) {
+			if (!StringUtil.IsNullOrEmpty(settings.GetValue("localhost"))) {
 				this.connection.Sd(settings.GetValue("localhost"));
 			}
-			if (!StringUtil.jz(settings.GetValue("SSLClientCert"))) {
+			if (!StringUtil.IsNullOrEmpty(settings.GetValue("SSLClientCert"))) {
 				int certType = StringUtil.NE(settings.GetValue("SSLClientCertType"));
 				string cert = settings.GetValue("SSLClientCert");
-				string certPassword = StringUtil.jz(settings.GetValue("SSLClientCertPassword")) ? "" : settings.GetValue("SSLClientCertPassword");
-				string certSubject = StringUtil.jz(settings.GetValue("SSLClientCertSubject")) ? "*" : settings.GetValue("SSLClientCertSubject");
+				string certPassword = StringUtil.IsNullOrEmpty(settings.GetValue("SSLClientCertPassword")) ? "" : settings.GetValue("SSLClientCertPassword");
+				string certSubject = StringUtil.IsNullOrEmpty(settings.GetValue("SSLClientCertSubject")) ? "*" : settings.GetValue("SSLClientCertSubject");
 				if (certType == -1) {
 					throw new WrappedException2("The SSLClientCertType value '" + settings.GetValue("SSLClientCertType") + "' is invalid.");
 				}
@@ -1019,7 +1019,7 @@ namespace App.Messaging {
 			this.connection.Lp("OutBufferSize=0x10100");
 			this.connection.Lp("InBufferSize=0x10100");
 			this.connection.Lp("SSLIncludeCertChain=True");
-			if (StringUtil.jz(settings.GetValue("useragent"))) {
+			if (StringUtil.IsNullOrEmpty(settings.GetValue("useragent"))) {
 				this.connection.Lp("UserAgent=" + DefaultUserAgent);
 			} else {
 				this.connection.Lp("UserAgent=" + settings.GetValue("useragent"));
@@ -1065,8 +1065,8 @@ namespace App.Messaging {
 		{
 			if (this.connected) {
 				if (this.config != null) {
-					if (!StringUtil.jz(this.url)) {
-						if (!StringUtil.jz(this.connection.fP())) {
+					if (!StringUtil.IsNullOrEmpty(this.url)) {
+						if (!StringUtil.IsNullOrEmpty(this.connection.fP())) {
 							if (!this.connection.fP().StartsWith("/")) {
 								bool sameHost = true;
 								try {
@@ -1086,7 +1086,7 @@ namespace App.Messaging {
 									this.connection.Lp("KeepAlive=True");
 									this.Configure(this.config);
 									this.url = savedUrl;
-									if (!StringUtil.jz(savedEncoding)) {
+									if (!StringUtil.IsNullOrEmpty(savedEncoding)) {
 										this.textEncoding = savedEncoding;
 									}
 									this.hideRequestFromLog = savedHideRequest;
@@ -1100,7 +1100,7 @@ namespace App.Messaging {
 		}
 		private void Execute(string method)
 		{
-			if (!StringUtil.jz(this.testFile)) {
+			if (!StringUtil.IsNullOrEmpty(this.testFile)) {
 				this.ReplayTestFile(method);
 				return;
 			}
@@ -1110,7 +1110,7 @@ namespace App.Messaging {
 				this.responseHeaders = new PropertyMap();
 				this.ResetIfUrlChanged();
 				this.connection.Ny(this.url);
-				if (!StringUtil.jz(this.bodyOverride)) {
+				if (!StringUtil.IsNullOrEmpty(this.bodyOverride)) {
 					this.connection.Sm(this.bodyOverride);
 				}
 				if (this.requestStream != null) {
@@ -1119,19 +1119,19 @@ namespace App.Messaging {
 				if (this.followRedirects != -1) {
 					this.connection.SL(this.followRedirects);
 				}
-				if (!StringUtil.jz(this.userAgent)) {
+				if (!StringUtil.IsNullOrEmpty(this.userAgent)) {
 					this.connection.A(this.userAgent);
 				}
-				if (!StringUtil.jz(this.httpVersion)) {
+				if (!StringUtil.IsNullOrEmpty(this.httpVersion)) {
 					this.connection.SO(this.httpVersion);
 				}
-				if (!StringUtil.jz(this.contentEncoding)) {
+				if (!StringUtil.IsNullOrEmpty(this.contentEncoding)) {
 					this.connection.QN(this.contentEncoding);
 				}
-				if (!StringUtil.jz(this.acceptHeader)) {
+				if (!StringUtil.IsNullOrEmpty(this.acceptHeader)) {
 					this.connection.Q(this.acceptHeader);
 				}
-				if (!StringUtil.jz(this.contentType)) {
+				if (!StringUtil.IsNullOrEmpty(this.contentType)) {
 					this.connection.d(this.contentType);
 				}
 				IReadable cookieNames = this.cookies.F();
@@ -1144,7 +1144,7 @@ namespace App.Messaging {
 				}
 				if (StringHelper.k(method, "post")) {
 					string mode = this.postMode;
-					if (!StringUtil.jz(mode)) {
+					if (!StringUtil.IsNullOrEmpty(mode)) {
 						if (StringHelper.k(mode, "querystring")) {
 							method = "get";
 							this.connection.Ny(this.url + "?" + HttpRequester.BuildQueryString(this.formFields));
@@ -1158,7 +1158,7 @@ namespace App.Messaging {
 						string headerName = (string)headerNames.GetValueObject();
 						string headerValue = (string)this.headers.c(headerName);
 						_ = headerText.RCa(headerName).RCa(": ");
-						_ = StringUtil.jz(headerValue) ? headerText.RCa("\"\"") : headerText.RCa(headerValue);
+						_ = StringUtil.IsNullOrEmpty(headerValue) ? headerText.RCa("\"\"") : headerText.RCa(headerValue);
 						_ = headerText.RCa("\r\n");
 					}
 					this.connection.Sk(headerText.ToString().Substring(0, headerText.I - 2));
@@ -1184,7 +1184,7 @@ namespace App.Messaging {
 								this.connection.SB("GET");
 							} else {
 								if (StringHelper.k(mode, "multipartformdata")) {
-									if (StringUtil.jz(this.boundary)) {
+									if (StringUtil.IsNullOrEmpty(this.boundary)) {
 										this.CreateBoundary();
 									}
 									this.connection.SB("POST");
@@ -1211,7 +1211,7 @@ namespace App.Messaging {
 									if (body == null || body.Length == 0) {
 										body = StringUtil.VL(HttpRequester.BuildQueryString(this.formFields), this.textEncoding);
 									}
-									if (StringUtil.jz(this.connection.CS())) {
+									if (StringUtil.IsNullOrEmpty(this.connection.CS())) {
 										this.connection.d("application/x-www-form-urlencoded");
 									}
 									this.connection.Sc(body);
@@ -1228,7 +1228,7 @@ namespace App.Messaging {
 									this.connection.Sc(body);
 								} else {
 									if (StringHelper.k(method, "upload")) {
-										if (StringUtil.jz(this.boundary)) {
+										if (StringUtil.IsNullOrEmpty(this.boundary)) {
 											this.CreateBoundary();
 										}
 										this.connection.SB("POST");
@@ -1265,10 +1265,10 @@ namespace App.Messaging {
 				string loggedUrl = this.connection.fP();
 				try {
 					this.connection.NW(this.transferLimit);
-					if (!StringUtil.jz(this.logFile)) {
+					if (!StringUtil.IsNullOrEmpty(this.logFile)) {
 						loggedUrl = this.connection.fP();
 						loggedUrl = this.Redact(loggedUrl);
-						if (!StringUtil.jz(this.connectionId)) {
+						if (!StringUtil.IsNullOrEmpty(this.connectionId)) {
 							Logger.Get(this.logFile).LogFormat(2, "[Connection: {0}]\t[Request] {1} {2}", new string[] {
 								this.connectionId,
 								method.ToUpper(),
@@ -1301,8 +1301,8 @@ namespace App.Messaging {
 					failed = true;
 					this.ThrowError(message, true, ex);
 				} finally {
-					if (!StringUtil.jz(this.logFile)) {
-						if (!StringUtil.jz(this.connectionId)) {
+					if (!StringUtil.IsNullOrEmpty(this.logFile)) {
+						if (!StringUtil.IsNullOrEmpty(this.connectionId)) {
 							Logger.Get(this.logFile).LogFormat(2, "[Connection: {0}]\t[Response] {1}, {2} Bytes Transferred", new string[] {
 								this.connectionId,
 								this.connection.fG(),
@@ -1316,15 +1316,15 @@ namespace App.Messaging {
 						}
 						if (this.logVerbosity >= 3) {
 							TextBuilder log = new TextBuilder();
-							if (!StringUtil.jz(this.connectionId)) {
+							if (!StringUtil.IsNullOrEmpty(this.connectionId)) {
 								_ = log.RCa("[Connection: ").RCa(this.connectionId).RCa("]\t");
 							}
 							_ = log.RCa("[Request]\r\n[HTTP Headers]\r\n");
 							_ = log.RCa("HTTP Auth Scheme: ").RCa(this.connection.CY());
 							_ = log.RCa("\r\nUser: ").RCa(this.connection.VU());
 							_ = log.RCa("\r\nPassword: ").RCa(StringUtil.fh(this.connection.IP(), ".", "*")).RCa("\r\n");
-							if (this.connection.CY() == 4 && StringUtil.jz(this.connection.VU())) {
-								if (StringUtil.jz(this.connection.IP())) {
+							if (this.connection.CY() == 4 && StringUtil.IsNullOrEmpty(this.connection.VU())) {
+								if (StringUtil.IsNullOrEmpty(this.connection.IP())) {
 									_ = log.RCa("NTLM: User and password were not specified, using credentials from the credential cache.\r\n");
 									if (this.statusCode == 401) {
 										_ = log.RCa("NTLM: The server requested authentication but credentials were not specified and none were found in credential cache.\r\n");
@@ -1346,7 +1346,7 @@ namespace App.Messaging {
 							_ = log.RCa("\r\n");
 							Logger.Get(this.logFile).Log(3, log.ToString());
 							log.I = 0;
-							if (!StringUtil.jz(this.connectionId)) {
+							if (!StringUtil.IsNullOrEmpty(this.connectionId)) {
 								log.RCa("[Connection: " + this.connectionId + "]\t");
 							}
 							_ = log.RCa("[Response]\r\n[HTTP Headers]\r\n").RCa(this.connection.fG()).RCa("\r\n").RCa(this.connection.fY());
@@ -1359,7 +1359,7 @@ namespace App.Messaging {
 							Logger.Get(this.logFile).Log(3, log.ToString());
 						}
 					}
-					if (!StringUtil.jz(this.generateTestFile)) {
+					if (!StringUtil.IsNullOrEmpty(this.generateTestFile)) {
 						this.WriteTestFile(this.connection, method);
 					}
 					if (failed) {
@@ -1375,43 +1375,43 @@ namespace App.Messaging {
 			if (readBody) {
 				this.responseText = StringUtil.Vs(this.connection.fK(), this.textEncoding);
 			}
-			string detail = DocumentNavigator.ExtractDescription(this.responseText, !StringUtil.jz(this.errorMessageEncoding) ? this.errorMessageEncoding : this.GetResponseCharset(), (this.statusCode > 0) ? (this.statusCode + "") : "500", "", this.errorMessagePaths, this.errorCodePaths, this.retryRules);
+			string detail = DocumentNavigator.ExtractDescription(this.responseText, !StringUtil.IsNullOrEmpty(this.errorMessageEncoding) ? this.errorMessageEncoding : this.GetResponseCharset(), (this.statusCode > 0) ? (this.statusCode + "") : "500", "", this.errorMessagePaths, this.errorCodePaths, this.retryRules);
 			if (this.throwOnError) {
 				if (this.statusCode == 429) {
-					throw new ValidationException("429", (!StringUtil.jz(detail)) ? detail : message);
+					throw new ValidationException("429", (!StringUtil.IsNullOrEmpty(detail)) ? detail : message);
 				}
 				if (this.statusCode == 502) {
-					throw new ValidationException("502", (!StringUtil.jz(detail)) ? detail : "Bad Gateway");
+					throw new ValidationException("502", (!StringUtil.IsNullOrEmpty(detail)) ? detail : "Bad Gateway");
 				}
 				if (this.statusCode == 503) {
-					throw new ValidationException("503", (!StringUtil.jz(detail)) ? detail : "Service Unavailable");
+					throw new ValidationException("503", (!StringUtil.IsNullOrEmpty(detail)) ? detail : "Service Unavailable");
 				}
 				if (this.statusCode == 504) {
-					throw new ValidationException("504", (!StringUtil.jz(detail)) ? detail : "Gateway Timeout");
+					throw new ValidationException("504", (!StringUtil.IsNullOrEmpty(detail)) ? detail : "Gateway Timeout");
 				}
 				if (this.statusCode == 524) {
-					throw new ValidationException("524", (!StringUtil.jz(detail)) ? detail : "A Timeout Occurred");
+					throw new ValidationException("524", (!StringUtil.IsNullOrEmpty(detail)) ? detail : "A Timeout Occurred");
 				}
 				if (message.Equals("Action impossible while not connected.") && this.statusText.Equals("Could not establish connection.") && this.statusCode == 32000) {
-					throw new ValidationException((this.statusCode + ""), (!StringUtil.jz(detail)) ? detail : this.statusText);
+					throw new ValidationException((this.statusCode + ""), (!StringUtil.IsNullOrEmpty(detail)) ? detail : this.statusText);
 				}
 				if (message.StartsWith("Connection failed: A connection attempt failed because the connected party did not properly respond after a period of time, or established connection failed because connected host has failed to respond")) {
-					throw new ValidationException((this.statusCode + ""), (!StringUtil.jz(detail)) ? detail : this.statusText);
+					throw new ValidationException((this.statusCode + ""), (!StringUtil.IsNullOrEmpty(detail)) ? detail : this.statusText);
 				}
 				if (message.StartsWith("Connection failed: An existing connection was forcibly closed") || message.StartsWith("Connection failed: Connection reset by peer")) {
-					throw new ValidationException((this.statusCode + ""), (!StringUtil.jz(detail)) ? detail : this.statusText);
+					throw new ValidationException((this.statusCode + ""), (!StringUtil.IsNullOrEmpty(detail)) ? detail : this.statusText);
 				}
 				if (message.StartsWith("Connection Closed:")) {
-					throw new ValidationException((this.statusCode + ""), (!StringUtil.jz(detail)) ? detail : this.statusText);
+					throw new ValidationException((this.statusCode + ""), (!StringUtil.IsNullOrEmpty(detail)) ? detail : this.statusText);
 				}
 				if (error != null && error is AdapterException) {
 					AdapterException adapterError = (AdapterException)error;
 					if (adapterError.p() == 10035 || adapterError.p() == 10052 || adapterError.p() == 10054 || adapterError.p() == 10060 || adapterError.p() == 32000) {
 						string text = detail;
-						if (StringUtil.jz(text)) {
+						if (StringUtil.IsNullOrEmpty(text)) {
 							text = this.statusText;
 						}
-						if (StringUtil.jz(text)) {
+						if (StringUtil.IsNullOrEmpty(text)) {
 							text = StringUtil.vU(error);
 						}
 						throw new ValidationException((this.statusCode + ""), text);
@@ -1421,7 +1421,7 @@ namespace App.Messaging {
 				for (int i = 0; i < codes.Length; i++) {
 					int code = codes[i];
 					if (code == this.statusCode) {
-						throw new ValidationException((this.statusCode + ""), (!StringUtil.jz(detail)) ? detail : this.statusText);
+						throw new ValidationException((this.statusCode + ""), (!StringUtil.IsNullOrEmpty(detail)) ? detail : this.statusText);
 					}
 				}
 			}
@@ -1429,15 +1429,15 @@ namespace App.Messaging {
 			for (int j = 0; j < patterns.Length; j++) {
 				string pattern = patterns[j];
 				if (message.Contains(pattern)) {
-					throw new ValidationException((this.statusCode + ""), (!StringUtil.jz(detail)) ? detail : message);
+					throw new ValidationException((this.statusCode + ""), (!StringUtil.IsNullOrEmpty(detail)) ? detail : message);
 				}
 			}
-			throw new WrappedException2((!StringUtil.jz(detail)) ? detail : message);
+			throw new WrappedException2((!StringUtil.IsNullOrEmpty(detail)) ? detail : message);
 		}
 		private void ParseResponseHeaders()
 		{
 			if (this.responseHeaders.u() == 0) {
-				if (!StringUtil.jz(this.connection.fY())) {
+				if (!StringUtil.IsNullOrEmpty(this.connection.fY())) {
 					string[] lines = StringUtil.oE(this.connection.fY(), "\r\n");
 					for (int i = 0; i < lines.Length; i++) {
 						string line = lines[i];
@@ -1526,7 +1526,7 @@ namespace App.Messaging {
 			bool encodeRequest = false;
 			bool encodeResponse = false;
 			string[] options = new string[0];
-			if (!StringUtil.jz(this.generateTestFileParams)) {
+			if (!StringUtil.IsNullOrEmpty(this.generateTestFileParams)) {
 				options = StringUtil.oE(this.generateTestFileParams.ToLower(), ",");
 			}
 			if (options.Length == 0) {
@@ -1569,7 +1569,7 @@ namespace App.Messaging {
 														if (option.Equals("encoderesponse")) {
 															encodeResponse = true;
 														} else {
-															if (!StringUtil.jz(option)) {
+															if (!StringUtil.IsNullOrEmpty(option)) {
 																throw new WrappedException2("Unknown GenerateHTTPTestFileParam: " + option);
 															}
 														}
@@ -1598,13 +1598,13 @@ namespace App.Messaging {
 			if (includeRequestHeaders) {
 				if (!this.hideRequestFromLog) {
 					TextBuilder requestHeaders = new TextBuilder();
-					if (!StringUtil.jz(http.Ce())) {
+					if (!StringUtil.IsNullOrEmpty(http.Ce())) {
 						_ = requestHeaders.RCa("Accept: ").RCa(http.Ce()).RCa(newline);
 					}
-					if (!StringUtil.jz(http.CS())) {
+					if (!StringUtil.IsNullOrEmpty(http.CS())) {
 						_ = requestHeaders.RCa("Content-Type: ").RCa(http.CS()).RCa(newline);
 					}
-					if (!StringUtil.jz(http.Ih())) {
+					if (!StringUtil.IsNullOrEmpty(http.Ih())) {
 						_ = requestHeaders.RCa(http.Ih());
 					}
 					if (requestHeaders.I > 0) {
@@ -1629,7 +1629,7 @@ namespace App.Messaging {
 					}
 				} else {
 					requestText = StringUtil.Vs(this.postDataBytes, this.textEncoding);
-					if (StringUtil.jz(requestText)) {
+					if (StringUtil.IsNullOrEmpty(requestText)) {
 						requestText = this.postData;
 					}
 				}
@@ -1866,7 +1866,7 @@ namespace App.Messaging {
 				TextBuilder expectedRequest = new TextBuilder();
 				TextBuilder responseContent = new TextBuilder();
 				bool hasRequestLines = false;
-				if (!StringUtil.jz(expectedUrl)) {
+				if (!StringUtil.IsNullOrEmpty(expectedUrl)) {
 					ItemList2<string> submittedParams = new ItemList2<string>();
 					ItemList2<string> expectedParams = new ItemList2<string>();
 					string expectedBase = expectedUrl;
@@ -1874,7 +1874,7 @@ namespace App.Messaging {
 					if (expectedUrl.IndexOf('?') > 0 && expectedUrl.Length > expectedUrl.IndexOf('?')) {
 						expectedParams = StringUtil.vs(StringUtil.oE(StringHelper.i(expectedUrl, expectedUrl.IndexOf('?') + 1), "&"));
 						for (int i = 0; i < expectedParams.k(); i++) {
-							if (!StringUtil.jz(expectedParams.u(i))) {
+							if (!StringUtil.IsNullOrEmpty(expectedParams.u(i))) {
 								expectedParams.B(StringUtil.Pv((string)expectedParams[i]), i);
 							} else {
 								expectedParams.r(i);
@@ -1885,7 +1885,7 @@ namespace App.Messaging {
 					if (this.url.IndexOf('?') > 0 && this.url.Length > this.url.IndexOf('?')) {
 						submittedParams = StringUtil.vs(StringUtil.oE(StringHelper.i(this.url, this.url.IndexOf('?') + 1), "&"));
 						for (int i = 0; i < submittedParams.k(); i++) {
-							if (!StringUtil.jz(submittedParams.u(i))) {
+							if (!StringUtil.IsNullOrEmpty(submittedParams.u(i))) {
 								submittedParams.B(StringUtil.Pv((string)submittedParams[i]), i);
 							} else {
 								submittedParams.r(i);
@@ -1919,7 +1919,7 @@ namespace App.Messaging {
 						throw new WrappedException2("The submitted parameters do not match the expected parameters.\r\nMissing parameters include " + missing.ToString() + ".");
 					}
 				}
-				if (!StringUtil.jz(expectedMethod)) {
+				if (!StringUtil.IsNullOrEmpty(expectedMethod)) {
 					if (!StringHelper.k(expectedMethod, method)) {
 						throw new WrappedException2("The submitted method does not match the expected method. Submitted " + method + ". Expected " + expectedMethod + ".");
 					}
@@ -1927,10 +1927,10 @@ namespace App.Messaging {
 				if (requestHeadersEnd > -1 || requestHeadersStart > -1) {
 					if (requestHeadersEnd > requestHeadersEnd - 1 && requestHeadersEnd - 1 > -1 && requestHeadersEnd <= lines.Length) {
 						KeyValueMap<string, string> actualHeaders = new KeyValueMap<string, string>();
-						if (!StringUtil.jz(this.acceptHeader)) {
+						if (!StringUtil.IsNullOrEmpty(this.acceptHeader)) {
 							actualHeaders.A("Accept", this.acceptHeader);
 						}
-						if (!StringUtil.jz(this.contentType)) {
+						if (!StringUtil.IsNullOrEmpty(this.contentType)) {
 							actualHeaders.A("Content-Type", this.contentType);
 						}
 						IReadable headerNames = this.headers.y();
@@ -1998,10 +1998,10 @@ namespace App.Messaging {
 				}
 				string expected = expectedRequest.ToString();
 				if (hasRequestLines) {
-					if (StringUtil.jz(this.postData) && this.postDataBytes == null) {
+					if (StringUtil.IsNullOrEmpty(this.postData) && this.postDataBytes == null) {
 						throw new WrappedException2("Component failed to submit postdata when postdata was expected.");
 					}
-					if (StringUtil.jz(this.postData) && this.postDataBytes != null) {
+					if (StringUtil.IsNullOrEmpty(this.postData) && this.postDataBytes != null) {
 						this.postData = StringUtil.vb(this.postDataBytes);
 					}
 					if (requestType.ToLower().Equals("url")) {
@@ -2030,7 +2030,7 @@ namespace App.Messaging {
 								}
 							} else {
 								submitted = StringUtil.Vs(this.postDataBytes, this.textEncoding);
-								if (StringUtil.jz(submitted)) {
+								if (StringUtil.IsNullOrEmpty(submitted)) {
 									submitted = this.postData.Trim();
 								}
 							}
@@ -2053,7 +2053,7 @@ namespace App.Messaging {
 					this.responseBytes = StringUtil.GetUtf8Bytes(this.responseText);
 				}
 				if (this.listener != null) {
-					if (!StringUtil.jz(expectedStatus)) {
+					if (!StringUtil.IsNullOrEmpty(expectedStatus)) {
 						this.listener.OnResponseStatus(this.responseHttpVersion, StringUtil.yt(expectedStatus, 200), "");
 					}
 					int start = 0;
@@ -2069,7 +2069,7 @@ namespace App.Messaging {
 					}
 					this.listener.OnRequestComplete(1);
 				}
-				if (!StringUtil.jz(expectedStatus)) {
+				if (!StringUtil.IsNullOrEmpty(expectedStatus)) {
 					this.statusCode = StringUtil.yt(expectedStatus, 200);
 					if (!expectedStatus.StartsWith("2")) {
 						string message = "HTTP protocol error: " + expectedStatus;
@@ -2143,7 +2143,7 @@ namespace App.Messaging {
 				string name = (string)names.GetValueObject();
 				object value = fields.c(name);
 				string partHeader = "Content-Disposition: form-data; name=\"" + name + "\"\r\n" + ((value is byte[]) ? "Content-Transfer-Encoding: base64\r\n" : "") + "\r\n";
-				if (StringUtil.jz(this.boundary)) {
+				if (StringUtil.IsNullOrEmpty(this.boundary)) {
 					this.CreateBoundary();
 				}
 				_ = builder.RCa("\r\n");
@@ -2329,13 +2329,13 @@ namespace App.Messaging {
 					this.owner.listener.OnCookieSet(name, value, expires, domain, path, secure);
 				}
 				string cookie = value;
-				if (!StringUtil.jz(expires)) {
+				if (!StringUtil.IsNullOrEmpty(expires)) {
 					cookie = cookie + "; expires=" + expires;
 				}
-				if (!StringUtil.jz(domain)) {
+				if (!StringUtil.IsNullOrEmpty(domain)) {
 					cookie = cookie + "; domain=" + domain;
 				}
-				if (!StringUtil.jz(path)) {
+				if (!StringUtil.IsNullOrEmpty(path)) {
 					cookie = cookie + "; path=" + path;
 				}
 				if (secure) {
@@ -2406,10 +2406,10 @@ namespace App.Messaging {
 			}
 			public void OnAuthLog(int level, string message, string logType)
 			{
-				if (!StringUtil.jz(this.owner.logFile)) {
+				if (!StringUtil.IsNullOrEmpty(this.owner.logFile)) {
 					if (logType != null) {
 						if (StringHelper.k(logType, "Kerberos")) {
-							if (!StringUtil.jz(this.owner.connectionId)) {
+							if (!StringUtil.IsNullOrEmpty(this.owner.connectionId)) {
 								Logger.Get(this.owner.logFile).LogFormat(HttpRequester.ToLoggerLevel(level), "[Connection: {0}]\t{1}", new string[] {
 									this.owner.connectionId,
 									message

@@ -175,7 +175,7 @@ namespace App.Messaging {
                             this.writer.EndScope();
                         }
                     }
-                    else if (StringUtil.jz(token) || (this.reader.Bq() != 0 && this.reader.Bq() != 1))
+                    else if (StringUtil.IsNullOrEmpty(token) || (this.reader.Bq() != 0 && this.reader.Bq() != 1))
                     {
                         // A scalar inside a capture is recorded as a property. valueCaptured stops
                         // OnEmitValue from also writing it as a plain column.
@@ -207,7 +207,7 @@ namespace App.Messaging {
         {
             // A captured array element may still fill an indexed column such as "key[2]", built
             // from the key buffer and the reader's count at this depth.
-            if (this.valueCaptured && StringUtil.jz(name))
+            if (this.valueCaptured && StringUtil.IsNullOrEmpty(name))
             {
                 if (this.HasArrayKeys)
                 {

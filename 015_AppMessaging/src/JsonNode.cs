@@ -61,7 +61,7 @@ namespace App.Messaging {
             }
             // A nameless value node is an array element: it is written as a bare value with no
             // key.
-            if (this.GetNodeType() == JsonNode.ValueNode && StringUtil.jz(this.GetName()))
+            if (this.GetNodeType() == JsonNode.ValueNode && StringUtil.IsNullOrEmpty(this.GetName()))
             {
                 builder.RCa(indent);
                 builder.RCa(this.GetJsonValue());
@@ -105,13 +105,13 @@ namespace App.Messaging {
                 {
                     builder.RCa(this.GetJsonValue());
                 }
-                if (this.GetNodeType() == JsonNode.ArrayNode && StringUtil.jz(this.GetValue()))
+                if (this.GetNodeType() == JsonNode.ArrayNode && StringUtil.IsNullOrEmpty(this.GetValue()))
                 {
                     builder.RCa("]");
                     return;
                 }
                 // Preformed object text that already ends in "}" supplies its own closing brace.
-                if (this.GetNodeType() == JsonNode.ObjectNode && (StringUtil.jz(this.GetValue()) || this.GetValue().LastIndexOf('}') != this.GetValue().Length - 1))
+                if (this.GetNodeType() == JsonNode.ObjectNode && (StringUtil.IsNullOrEmpty(this.GetValue()) || this.GetValue().LastIndexOf('}') != this.GetValue().Length - 1))
                 {
                     builder.RCa("}");
                     return;

@@ -512,7 +512,7 @@ namespace App.Messaging {
                 }
                 return;
             }
-            if (StringUtil.jz(token))
+            if (StringUtil.IsNullOrEmpty(token))
             {
                 isValueEnd = true;
             }

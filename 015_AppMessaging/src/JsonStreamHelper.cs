@@ -274,7 +274,7 @@ namespace App.Messaging {
         /// </summary>
         public static string SetColumnPrefix(string value)
         {
-            if (!StringUtil.jz(value) && value[0] == '"')
+            if (!StringUtil.IsNullOrEmpty(value) && value[0] == '"')
             {
                 int last = value.Length - 1;
                 if (value[last] == '"')

@@ -171,7 +171,7 @@ namespace App.Messaging
 						string nodeValue = "";
 						if (isLast)
 						{
-							if (!StringUtil.jz(value) && value.Trim().Length > 0)
+							if (!StringUtil.IsNullOrEmpty(value) && value.Trim().Length > 0)
 							{
 								if (value.Trim()[0] == '[' || value.Trim()[0] == '{')
 								{

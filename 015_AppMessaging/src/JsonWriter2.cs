@@ -12,7 +12,7 @@ namespace App.Messaging
         private void WriteRecord(DataRecord e)
         {
             bool g = false;
-            if (!StringUtil.jz(e.y("_directquerycolumns")))
+            if (!StringUtil.IsNullOrEmpty(e.y("_directquerycolumns")))
             {
                 this.keys = new ObjectList3(StringUtil.vs(StringUtil.oE(e.y("_directquerycolumns"), " ")));
                 g = true;

@@ -62,7 +62,7 @@ namespace App.Messaging
 
             ColumnInfo[] columns = this.GetDataAccess().GetColumns(dropSchema, dropCatalog, tableName);
             KeyValueMap<string, ColumnInfoCollection> colMaps = new KeyValueMap<string, ColumnInfoCollection>();
-            if (!StringUtil.jz(tableName))
+            if (!StringUtil.IsNullOrEmpty(tableName))
             {
                 colMaps.A(tableName.ToLower(), new ColumnInfoCollection(columns));
             }

@@ -20,7 +20,7 @@ namespace App.Messaging {
         private static string FormatMessage(string format, object[] args)
         {
             string formattedMessage = "";
-            if (!StringUtil.jz(format))
+            if (!StringUtil.IsNullOrEmpty(format))
             {
                 formattedMessage = string.Format(format, args);
             }

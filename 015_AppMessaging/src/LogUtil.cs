@@ -149,7 +149,7 @@ namespace App.Messaging
 		/// </summary>
 		public static void Release(String name)
 		{ lock (instances) {
-			if (!StringUtil.jz(name) && instances.ContainsKey(name))
+			if (!StringUtil.IsNullOrEmpty(name) && instances.ContainsKey(name))
 			{
 				Logger logger = (Logger)instances.c(name);
 				logger.refCount--;
@@ -192,7 +192,7 @@ namespace App.Messaging
 
 		public void Write(int level, String message, String[] args, bool addHeader)
 		{
-			if (StringUtil.jz(path) || message == null)
+			if (StringUtil.IsNullOrEmpty(path) || message == null)
 			{
 				return;
 			}
@@ -211,7 +211,7 @@ namespace App.Messaging
 			}
 
 			TextBuilder line = new TextBuilder();
-			if (!StringUtil.jz(tag))
+			if (!StringUtil.IsNullOrEmpty(tag))
 			{
 				line.RCa(tag);
 			}
@@ -372,7 +372,7 @@ namespace App.Messaging
 		public void Run()
 		{
 			stopped = false;
-			if (StringUtil.jz(target))
+			if (StringUtil.IsNullOrEmpty(target))
 			{
 				stopped = true;
 				return;
@@ -758,7 +758,7 @@ namespace App.Messaging
 		/// </summary>
 		public static Expression Compile(String text, int compileMode)
 		{
-			if (StringUtil.jz(text))
+			if (StringUtil.IsNullOrEmpty(text))
 			{
 				return null;
 			}
@@ -1166,7 +1166,7 @@ namespace App.Messaging
 						{
 							// An argument is parsed as a number unless string mode is set or it is
 							// quoted. If parsing throws, it falls back to the unquoted text.
-							if (!StringUtil.jz(arg) && !IsStringMode() && !IsQuoted(arg))
+							if (!StringUtil.IsNullOrEmpty(arg) && !IsStringMode() && !IsQuoted(arg))
 							{
 								return StringUtil.yR(arg, 0d);
 							}
@@ -1198,7 +1198,7 @@ namespace App.Messaging
 
 		private static bool IsQuoted(String value)
 		{
-			return !StringUtil.jz(value) && ((value.StartsWith("'") && value.EndsWith("'") && value.Length >= 2) || (value.StartsWith("\"") && value.EndsWith("\"") && value.Length >= 2));
+			return !StringUtil.IsNullOrEmpty(value) && ((value.StartsWith("'") && value.EndsWith("'") && value.Length >= 2) || (value.StartsWith("\"") && value.EndsWith("\"") && value.Length >= 2));
 		}
 		
 		private static String Unquote(string value)
@@ -1384,7 +1384,7 @@ namespace App.Messaging
 					catch (Exception)
 					{
 						int bothSet;
-						if (StringUtil.jz(leftText) || StringUtil.jz(rightText))
+						if (StringUtil.IsNullOrEmpty(leftText) || StringUtil.IsNullOrEmpty(rightText))
 						{
 							bothSet = 0;
 						}
@@ -1412,7 +1412,7 @@ namespace App.Messaging
 					catch (Exception)
 					{
 						int eitherSet;
-						if (StringUtil.jz(leftText) && StringUtil.jz(rightText))
+						if (StringUtil.IsNullOrEmpty(leftText) && StringUtil.IsNullOrEmpty(rightText))
 						{
 							eitherSet = 0;
 						}
@@ -1569,7 +1569,7 @@ namespace App.Messaging
 		*/
 		public bool HasMore()
 		{
-			return (!StringUtil.jz(expression) && position < expression.Length);
+			return (!StringUtil.IsNullOrEmpty(expression) && position < expression.Length);
 		}
 
 		/**
@@ -1814,7 +1814,7 @@ namespace App.Messaging
 			try
 			{
 				String token;
-				while (!StringUtil.jz(token = tokenizer.NextToken()))
+				while (!StringUtil.IsNullOrEmpty(token = tokenizer.NextToken()))
 				{
 					Console.WriteLine(token);
 				}

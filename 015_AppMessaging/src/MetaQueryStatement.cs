@@ -68,8 +68,8 @@ internal  sealed class MetaQueryStatement : StatementBase
     // build can mix with new ones.
     this.RecreateMetaTables(dataAccess);
 
-    StringUtil.jz(Connection.GetCatalogName());
-    StringUtil.jz(Connection.GetSchemaName());
+    StringUtil.IsNullOrEmpty(Connection.GetCatalogName());
+    StringUtil.IsNullOrEmpty(Connection.GetSchemaName());
     // Null filters ask for every table in every catalog and schema.
     TableInfoList tablesResultSet = Connection.FindTables(null, null, null);
     for (int i = 0; i < tablesResultSet.Count(); i++)
@@ -499,7 +499,7 @@ internal  sealed class MetaQueryStatement : StatementBase
     System.Text.StringBuilder key = new System.Text.StringBuilder();
     for (int i = 0; i < parts.Length; i++)
     {
-      if (!(StringUtil.jz(parts[i])))
+      if (!(StringUtil.IsNullOrEmpty(parts[i])))
       {
         key.Append("[").Append(parts[i]).Append("]");
       }

@@ -128,7 +128,7 @@ namespace App.Messaging {
         /// Doubles embedded backticks, e.g. a`b becomes `a``b`.
         /// </summary>
         public override string FormatQuoted(string name) {
-            if (!StringUtil.jz(name) && name.IndexOf('`') != -1) {
+            if (!StringUtil.IsNullOrEmpty(name) && name.IndexOf('`') != -1) {
                 name = StringUtil.VI(name, "`", "``");
             }
             return string.Format(QuoteFormat(), name);

@@ -32,7 +32,7 @@ namespace App.Messaging {
                 this.attributeNames = new ObjectList3();
                 this.attributeValues = new ObjectList3();
             }
-            if (!StringUtil.jz(attributeName)) {
+            if (!StringUtil.IsNullOrEmpty(attributeName)) {
                 this.attributeNames.Add(attributeName);
                 this.attributeValues.Add(content);
                 SetText("");
@@ -59,7 +59,7 @@ namespace App.Messaging {
         /// An empty name is refused at once because the written tag would have no name.
         /// </summary>
         public void SetName(String elementName) {
-            if (StringUtil.jz(elementName)) {
+            if (StringUtil.IsNullOrEmpty(elementName)) {
                 throw new MirorelException("XmlNode Error", "You must specify an element name.");
             }
 
@@ -69,7 +69,7 @@ namespace App.Messaging {
             return content;
         }
         public String GetEncodedText() {
-            if (StringUtil.jz(content)) {
+            if (StringUtil.IsNullOrEmpty(content)) {
                 return content;
             }
 
@@ -80,7 +80,7 @@ namespace App.Messaging {
         /// construction.
         /// </summary>
         public void SetText(String content) {
-            if (StringUtil.jz(content)) {
+            if (StringUtil.IsNullOrEmpty(content)) {
                 this.content = "";
                 return;
             }
@@ -119,7 +119,7 @@ namespace App.Messaging {
         /// nameless entry.
         /// </summary>
         public void AddAttribute(String name, String value) {
-            if (!StringUtil.jz(name)) {
+            if (!StringUtil.IsNullOrEmpty(name)) {
                 attributeNames.Add(name);
                 attributeValues.Add(value);
             }
@@ -162,7 +162,7 @@ namespace App.Messaging {
 
                 // Attribute values are always escaped with StringUtil.PL, whatever the node's own
                 // text setting.
-                if (!StringUtil.jz(attributeValue)) {
+                if (!StringUtil.IsNullOrEmpty(attributeValue)) {
                     attributeValue = StringUtil.PL(attributeValue);
                 }
 
@@ -307,7 +307,7 @@ namespace App.Messaging {
                             elements.Add(prevNode);
                         }
                         else {
-                            if (!StringUtil.jz(attributeName)) {
+                            if (!StringUtil.IsNullOrEmpty(attributeName)) {
                                 prevNode.AddAttribute(attributeName, nodeValue);
                             }
                             else {
@@ -361,8 +361,8 @@ namespace App.Messaging {
 
                             // The value goes either into the text or into the attribute, never
                             // both.
-                            XmlNode node1 = new XmlNode(nodeName, (StringUtil.jz(attributeName)) ? nodeValue : "", null, null, nodeValueIsEvdeFen);
-                            node1.AddAttribute(attributeName, (!StringUtil.jz(attributeName)) ? nodeValue : "");
+                            XmlNode node1 = new XmlNode(nodeName, (StringUtil.IsNullOrEmpty(attributeName)) ? nodeValue : "", null, null, nodeValueIsEvdeFen);
+                            node1.AddAttribute(attributeName, (!StringUtil.IsNullOrEmpty(attributeName)) ? nodeValue : "");
                             prevNode.AddChild(node1);
                             prevNode = node1;
                         }
@@ -372,7 +372,7 @@ namespace App.Messaging {
                             if (i == xpathNodes.Length - 1) {
                                 prevNode = prevNode.GetChild(prevNodeIndex);
 
-                                if (!StringUtil.jz(attributeName)) {
+                                if (!StringUtil.IsNullOrEmpty(attributeName)) {
                                     prevNode.AddAttribute(attributeName, nodeValue);
                                 }
                                 else {

@@ -122,7 +122,7 @@ namespace App.Messaging {
         public void SetName(string name)
         {
             // Null or empty names are stored as "", so GetName never returns null.
-            if (StringUtil.jz(name))
+            if (StringUtil.IsNullOrEmpty(name))
             {
                 this.name = "";
                 return;
@@ -146,7 +146,7 @@ namespace App.Messaging {
             {
                 return "null";
             }
-            if (this.valueType == NodeKinds<TNode>.StringValue && !StringUtil.jz(this.value))
+            if (this.valueType == NodeKinds<TNode>.StringValue && !StringUtil.IsNullOrEmpty(this.value))
             {
                 return StringUtil.Pd(this.value);
             }

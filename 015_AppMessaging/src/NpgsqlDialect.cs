@@ -185,7 +185,7 @@ namespace App.Messaging
 		}
 		public override string FormatQuoted(string name)
 		{
-			if (!StringUtil.jz(name) && name.IndexOf('"') != -1)
+			if (!StringUtil.IsNullOrEmpty(name) && name.IndexOf('"') != -1)
 			{
 				name = StringUtil.VI(name, "\"", "\"\"");
 			}

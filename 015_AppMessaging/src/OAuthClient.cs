@@ -425,7 +425,7 @@ namespace App.Messaging {
         /// Never adds an empty value and never replaces an existing enabled entry.
         /// </summary>
         private void AddParameterIfMissing(string name, string value) {
-            if ((FindParameter(name, true) < 0) && !(StringUtil.jz(value))) {
+            if ((FindParameter(name, true) < 0) && !(StringUtil.IsNullOrEmpty(value))) {
                 parameters.Add(new NamedSetting(name, value));
             }
         }
@@ -559,7 +559,7 @@ namespace App.Messaging {
             }
             // A form-encoded body takes part in the signature like query parameters. Other body
             // types are not signed.
-            if ((!(StringUtil.jz(requestBody)) && !(StringUtil.jz(requestContentType))) && requestContentType.ToLower().Equals("application/x-www-form-urlencoded")) {
+            if ((!(StringUtil.IsNullOrEmpty(requestBody)) && !(StringUtil.IsNullOrEmpty(requestContentType))) && requestContentType.ToLower().Equals("application/x-www-form-urlencoded")) {
                 if (query.Length > 0) {
                     query += "&";
                 }
@@ -703,7 +703,7 @@ namespace App.Messaging {
         }
 
         private string TrimQuotes(string value) {
-            if (!(StringUtil.jz(value)) && value.StartsWith("\"") && value.EndsWith("\"")) {
+            if (!(StringUtil.IsNullOrEmpty(value)) && value.StartsWith("\"") && value.EndsWith("\"")) {
                 return StringHelper.r(value, 1, ((value.Length) - 1));
             }
             return value;
@@ -717,7 +717,7 @@ namespace App.Messaging {
         /// body to parse.
         /// </summary>
         private void ParseResponse(MirorelException error, string response) {
-            if ((error != null) && (StringUtil.jz(response))) {
+            if ((error != null) && (StringUtil.IsNullOrEmpty(response))) {
                 throw error;
             }
             parameters.Clear();
@@ -762,7 +762,7 @@ namespace App.Messaging {
                         string value = StringHelper.i(pair, ((pair.IndexOf("=")) + 1));
                         keyValue.Add(name);
                         keyValue.Add(value);
-                    } else if (!(StringUtil.jz(pair))) {
+                    } else if (!(StringUtil.IsNullOrEmpty(pair))) {
                         keyValue.Add(pair);
                         keyValue.Add("");
                     } else {
@@ -839,7 +839,7 @@ namespace App.Messaging {
                 grantType = GrantClient;
             }
             runner.SetEventListener(new NullWebEvents());
-            if (!(StringUtil.jz(requestBody))) {
+            if (!(StringUtil.IsNullOrEmpty(requestBody))) {
                 runner.SetRequestBody(requestBody);
                 requestConfig.EM(requestContentType);
             }
@@ -850,17 +850,17 @@ namespace App.Messaging {
                     requestConfig.x(key, headers.c(key).ToString());
                 }
             }
-            if (StringUtil.jz(url)) {
+            if (StringUtil.IsNullOrEmpty(url)) {
                 throw OAuthErrorMessages.CreateOAuthException("OAuthException", "No access token URL specified.", Array.Empty<object>());
             }
             if (oauthVersion == OAuthVersion1) {
-                if (!(StringUtil.jz(code))) {
+                if (!(StringUtil.IsNullOrEmpty(code))) {
                     AddParameterIfMissing("oauth_verifier", code);
                 }
-                if (StringUtil.jz(consumerKey)) {
+                if (StringUtil.IsNullOrEmpty(consumerKey)) {
                     throw OAuthErrorMessages.CreateOAuthException("OAuthException", "No client Id specified in ClientId property.", Array.Empty<object>());
                 }
-                if (StringUtil.jz(consumerSecret)) {
+                if (StringUtil.IsNullOrEmpty(consumerSecret)) {
                     throw OAuthErrorMessages.CreateOAuthException("OAuthException", "No client secret specified in ClientSecret property.", Array.Empty<object>());
                 }
             } else if (oauthVersion == OAuthVersion2) {
@@ -876,7 +876,7 @@ namespace App.Messaging {
                     if (grantType == GrantImplicit) {
                         throw OAuthErrorMessages.CreateOAuthException("OAuthException", "Invalid authorization grant type.", Array.Empty<object>());
                     }
-                    if ((grantType == GrantCode) && (StringUtil.jz(code))) {
+                    if ((grantType == GrantCode) && (StringUtil.IsNullOrEmpty(code))) {
                         throw OAuthErrorMessages.CreateOAuthException("OAuthException", "No AuthorizationCode specified.", Array.Empty<object>());
                     }
                     if (!useBasicAuth) {
@@ -893,13 +893,13 @@ namespace App.Messaging {
                         if (grantType != GrantRefresh) {
                             AddParameterIfMissing("code", code);
                             // With no redirect URI, the out-of-band URN is sent.
-                            if (StringUtil.jz(redirectUri)) {
+                            if (StringUtil.IsNullOrEmpty(redirectUri)) {
                                 AddParameterIfMissing("redirect_uri", "urn:ietf:wg:oauth:2.0:oob");
                             } else {
                                 AddParameterIfMissing("redirect_uri", redirectUri);
                             }
                         } else if (grantType == GrantRefresh) {
-                            if (StringUtil.jz(refreshToken)) {
+                            if (StringUtil.IsNullOrEmpty(refreshToken)) {
                                 throw OAuthErrorMessages.CreateOAuthException("OAuthException", "RefreshToken is required to refresh the access token.", Array.Empty<object>());
                             }
                             AddParameterIfMissing("refresh_token", refreshToken);
@@ -985,7 +985,7 @@ namespace App.Messaging {
         /// </summary>
         public string GetAuthorizationValue(string method, string url) {
             TextBuilder builder = new TextBuilder();
-            if ((parameterPlacement == PlacementUrl) && !(StringUtil.jz(url))) {
+            if ((parameterPlacement == PlacementUrl) && !(StringUtil.IsNullOrEmpty(url))) {
                 builder.RCa(url);
                 builder.RCa(((url.IndexOf("?")) < (0)) ? "?" : "&");
             }
@@ -1009,16 +1009,16 @@ namespace App.Messaging {
         }
 
         public void RequestRequestToken(string url) {
-            if (StringUtil.jz(consumerKey)) {
+            if (StringUtil.IsNullOrEmpty(consumerKey)) {
                 throw OAuthErrorMessages.CreateOAuthException("OAuthException", "No client Id specified in ClientId property.", Array.Empty<object>());
             }
-            if (StringUtil.jz(consumerSecret)) {
+            if (StringUtil.IsNullOrEmpty(consumerSecret)) {
                 throw OAuthErrorMessages.CreateOAuthException("OAuthException", "No client secret specified in ClientSecret property.", Array.Empty<object>());
             }
-            if (StringUtil.jz(url)) {
+            if (StringUtil.IsNullOrEmpty(url)) {
                 throw OAuthErrorMessages.CreateOAuthException("OAuthException", "No request token URL specified.", Array.Empty<object>());
             }
-            if (StringUtil.jz(redirectUri)) {
+            if (StringUtil.IsNullOrEmpty(redirectUri)) {
                 AddParameterIfMissing("oauth_callback", "oob");
             } else {
                 AddParameterIfMissing("oauth_callback", redirectUri);
@@ -1040,7 +1040,7 @@ namespace App.Messaging {
         /// from the version defaults. query must not be null.
         /// </summary>
         public string GetAuthorizationUrl(string url, PropertyMap query) {
-            if (StringUtil.jz(url)) {
+            if (StringUtil.IsNullOrEmpty(url)) {
                 throw OAuthErrorMessages.CreateOAuthException("OAuthException", "No authorization URL specified.", Array.Empty<object>());
             }
             TextBuilder builder = new TextBuilder();
@@ -1061,13 +1061,13 @@ namespace App.Messaging {
                     builder.RCa("&");
                 }
             } else if (oauthVersion == OAuthVersion1) {
-                if (StringUtil.jz(accessToken)) {
+                if (StringUtil.IsNullOrEmpty(accessToken)) {
                     throw OAuthErrorMessages.CreateOAuthException("OAuthException", "No token specified in Token property.", Array.Empty<object>());
                 }
                 builder.RCa("oauth_token=");
                 builder.RCa(UrlEncoder.t(accessToken));
             } else if (oauthVersion == OAuthVersion2) {
-                if (StringUtil.jz(consumerKey)) {
+                if (StringUtil.IsNullOrEmpty(consumerKey)) {
                     throw OAuthErrorMessages.CreateOAuthException("OAuthException", "No client Id specified in ClientId property.", Array.Empty<object>());
                 }
                 // Only code, implicit and web_server have a front-channel authorization step.
@@ -1077,7 +1077,7 @@ namespace App.Messaging {
                 AddParameterIfMissing("client_id", consumerKey);
                 // Every grant other than code asks for "token".
                 AddParameterIfMissing("response_type", ((grantType == GrantCode) ? "code" : "token"));
-                if (StringUtil.jz(redirectUri)) {
+                if (StringUtil.IsNullOrEmpty(redirectUri)) {
                     AddParameterIfMissing("redirect_uri", "urn:ietf:wg:oauth:2.0:oob");
                 } else {
                     AddParameterIfMissing("redirect_uri", redirectUri);
@@ -1110,7 +1110,7 @@ namespace App.Messaging {
             HttpRequestConfig requestConfig = CreateRequestConfig(config);
             HttpRequestRunner runner = new HttpRequestRunner(requestConfig);
             TextBuilder body = new TextBuilder();
-            body.RCa("grant_type=password&username=" + StringUtil.Pj(username) + "&password=" + StringUtil.Pj(password) + (StringUtil.jz(scopeValue) ? "" : ("&scope=" + StringUtil.Pj(scopeValue))));
+            body.RCa("grant_type=password&username=" + StringUtil.Pj(username) + "&password=" + StringUtil.Pj(password) + (StringUtil.IsNullOrEmpty(scopeValue) ? "" : ("&scope=" + StringUtil.Pj(scopeValue))));
             if (useBasicAuth) {
                 requestConfig.Q("Basic " + StringUtil.qr(consumerKey + ":" + consumerSecret));
             }

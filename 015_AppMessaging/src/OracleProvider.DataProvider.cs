@@ -264,7 +264,7 @@ namespace App.Messaging
 
         public override string FormatQuoted(string name)
         {
-            if (!StringUtil.jz(name))
+            if (!StringUtil.IsNullOrEmpty(name))
             {
                 name = StringUtil.jK(name);
             }

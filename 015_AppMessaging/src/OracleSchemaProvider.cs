@@ -19,7 +19,7 @@ namespace App.Messaging
 		/// </summary>
 		public static bool IsOracleProvider(string name)
 		{
-			return !StringUtil.jz(name) && (StringUtil.oy(name, "oracle") || StringUtil.oy(name, "Oracle.DataAccess.Client") || StringUtil.oy(name, "System.Data.OracleClient"));
+			return !StringUtil.IsNullOrEmpty(name) && (StringUtil.oy(name, "oracle") || StringUtil.oy(name, "Oracle.DataAccess.Client") || StringUtil.oy(name, "System.Data.OracleClient"));
 		}
 
 		protected internal override string GetProviderName()

@@ -411,7 +411,7 @@ namespace App.Messaging {
           block.slotState = 2;
           throw ex;
         } finally {
-          if (!StringUtil.jz(block.token)) {
+          if (!StringUtil.IsNullOrEmpty(block.token)) {
             ReleaseToken(block.token);
           }
           // The slot goes back to cooldown even on failure, so StartPage can reuse it.
@@ -460,12 +460,12 @@ namespace App.Messaging {
       CloseResultSets();
     }
     public override void Post(string tokenValue) {
-      if (StringUtil.jz(tokenValue)) {
+      if (StringUtil.IsNullOrEmpty(tokenValue)) {
         return;
       }
       // A token equal to the last one queued is dropped, so the same page is not fetched twice in
       // a row.
-      if (!StringUtil.jz(lastToken) && lastToken.Equals(tokenValue)) {
+      if (!StringUtil.IsNullOrEmpty(lastToken) && lastToken.Equals(tokenValue)) {
         return;
       }
       EnqueueToken(tokenValue);
@@ -545,10 +545,10 @@ namespace App.Messaging {
         return;
       }
       string nextPage = record.KX("rows@next", false);
-      if (StringUtil.jz(nextPage) || closed) {
+      if (StringUtil.IsNullOrEmpty(nextPage) || closed) {
         return;
       } else {
-        if (!StringUtil.jz(lastToken) && lastToken.Equals(nextPage)) {
+        if (!StringUtil.IsNullOrEmpty(lastToken) && lastToken.Equals(nextPage)) {
           return;
         }
         if (slot.nextToken != null && slot.nextToken.Equals(nextPage)) {
@@ -560,7 +560,7 @@ namespace App.Messaging {
       }
     }
     private void StartPage(string tokenValue) {
-      if (StringUtil.jz(tokenValue)) {
+      if (StringUtil.IsNullOrEmpty(tokenValue)) {
         return;
       }
       try {
@@ -605,7 +605,7 @@ namespace App.Messaging {
     private void LogPage(WorkerSlot slot) {
       // An empty next token marks the last page, which also logs the whole query with the running
       // row total.
-      if(StringUtil.jz(slot.nextToken) && logThreshold > 0) {
+      if(StringUtil.IsNullOrEmpty(slot.nextToken) && logThreshold > 0) {
         LogPageSuccess(base.connection, slot);
         LogQueryExecuted(base.connection, this.query.GetQuery(), 0, slot, rowCount);
       } else {
@@ -693,7 +693,7 @@ namespace App.Messaging {
       if (pendingTokens.Count > 0) {
         nextToken = pendingTokens.Dequeue();
       }
-      if (!StringUtil.jz(nextToken)) {
+      if (!StringUtil.IsNullOrEmpty(nextToken)) {
         args = PageProviderBase.CopyParameters(parameters);
         args.L(PageProviderBase.NextRowsKey, nextToken);
         lastToken = nextToken;
@@ -711,10 +711,10 @@ namespace App.Messaging {
       if (hem.E() > 0) {
         // The next-page token is read from the last row of the page.
         nextToken = hem.DT(hem.E() - 1).GetValue(NextRowsKey);
-        if (!StringUtil.jz(nextToken)) {
+        if (!StringUtil.IsNullOrEmpty(nextToken)) {
           // A token equal to the one just used is not queued again, so paging cannot repeat one
           // page forever.
-          if (StringUtil.jz(lastToken) || !lastToken.Equals(nextToken)) {
+          if (StringUtil.IsNullOrEmpty(lastToken) || !lastToken.Equals(nextToken)) {
             pendingTokens.Enqueue(nextToken);
           }
         }
@@ -769,17 +769,17 @@ namespace App.Messaging {
       }
     }
     public override void Post(string tokenValue) {
-      if (StringUtil.jz(tokenValue)) {
+      if (StringUtil.IsNullOrEmpty(tokenValue)) {
         return;
       }
-      if (!StringUtil.jz(lastToken) && lastToken.Equals(tokenValue)) {
+      if (!StringUtil.IsNullOrEmpty(lastToken) && lastToken.Equals(tokenValue)) {
         return;
       }
       pendingTokens.Enqueue(tokenValue);
       lastToken = tokenValue;
     }
     private void LogPage(string nextPage, int rows) {
-      if (StringUtil.jz(nextPage) && logThreshold > 0) {
+      if (StringUtil.IsNullOrEmpty(nextPage) && logThreshold > 0) {
         ProviderHelper.LogPageSuccess(this.connection, nextPage, rows, lastTimestamp);
         ProviderHelper.LogQueryExecuted(this.connection, this.query.GetQuery(), 0, rowCount + rows, logThreshold);
       } else {
@@ -895,10 +895,10 @@ namespace App.Messaging {
           return SequentialMode;
         }
         // Both HTTP test-file settings force sequential paging.
-        if(!StringUtil.jz(conn.GetConnectionProperty("HTTPTestFile"))) {
+        if(!StringUtil.IsNullOrEmpty(conn.GetConnectionProperty("HTTPTestFile"))) {
           return SequentialMode;
         }
-        if(!StringUtil.jz(conn.GetConnectionProperty("GenerateHTTPTestFile"))) {
+        if(!StringUtil.IsNullOrEmpty(conn.GetConnectionProperty("GenerateHTTPTestFile"))) {
           return SequentialMode;
         }
         // Only SELECT and GETDELETED statements are paged in parallel.

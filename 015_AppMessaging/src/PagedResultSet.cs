@@ -168,7 +168,7 @@ namespace App.Messaging
                     this.pageCache.AddPage(new PagedResultSet.CachedPage(this.columnBindings, this.L));
                 }
                 // Verbosity 5 or more and a non-empty log file turn on the per-row trace in Next.
-                this.traceEnabled = connection.GetVerbosity() >= 5 && !StringUtil.jz(connection.GetLogFile());
+                this.traceEnabled = connection.GetVerbosity() >= 5 && !StringUtil.IsNullOrEmpty(connection.GetLogFile());
             }
         }
 

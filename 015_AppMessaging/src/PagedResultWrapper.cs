@@ -318,11 +318,11 @@ class PagedResultWrapper : ResultSetBase, IPageResult {
                             // A source column without a table alias borrows the statement's main
                             // table alias, so unqualified join columns still match qualified
                             // lookups.
-                            if (StringUtil.jz(tableAlias)) {
+                            if (StringUtil.IsNullOrEmpty(tableAlias)) {
                                 SqlTable statementTable = statement.GetTable();
                                 tableAlias = statementTable != null ? statementTable.GetAlias() : null;
                             }
-                            if (StringUtil.jz(tableAlias)) {
+                            if (StringUtil.IsNullOrEmpty(tableAlias)) {
                                 qualifiedKey = columnKey;
                             } else {
                                 qualifiedKey = tableAlias.ToLower() + "." + columnKey;
@@ -365,7 +365,7 @@ class PagedResultWrapper : ResultSetBase, IPageResult {
                             }
                             if (columnTable != null) {
                                 string columnTableAlias = columnTable.GetAlias();
-                                if (!StringUtil.jz(columnTableAlias)) {
+                                if (!StringUtil.IsNullOrEmpty(columnTableAlias)) {
                                     lookupName = columnTableAlias.ToLower() + "." + lookupName;
                                 }
                             }
@@ -388,7 +388,7 @@ class PagedResultWrapper : ResultSetBase, IPageResult {
                         string formulaAlias = column.GetAlias();
                         if (isJoin && mainTable != null) {
                             string mainAlias = mainTable.GetAlias();
-                            if (!StringUtil.jz(mainAlias)) {
+                            if (!StringUtil.IsNullOrEmpty(mainAlias)) {
                                 formulaAlias = mainAlias.ToLower() + "." + formulaAlias;
                             }
                         }

@@ -15,7 +15,7 @@ namespace App.Messaging
         /// </summary>
         public static string ResolvePath(string path)
         {
-            if (StringUtil.jz(path))
+            if (StringUtil.IsNullOrEmpty(path))
             {
                 return path;
             }
@@ -64,7 +64,7 @@ namespace App.Messaging
                             rest = StringHelper.i(rest, 1);
                         }
                         string target = alias.Target;
-                        if (StringUtil.jz(target))
+                        if (StringUtil.IsNullOrEmpty(target))
                         {
                             return path;
                         }

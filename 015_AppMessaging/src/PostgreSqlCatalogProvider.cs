@@ -85,12 +85,12 @@ namespace App.Messaging
 			// Parameters are limited to the connected database. A null database name would match
 			// no rows.
 			an.Add(new EvdeFen.Sql.QueryParameter("catalog", this.databaseName));
-			if (!StringUtil.jz(ag))
+			if (!StringUtil.IsNullOrEmpty(ag))
 			{
 				al += " AND information_schema.PARAMETERS.specific_schema LIKE @schema ";
 				an.Add(new EvdeFen.Sql.QueryParameter("schema", ag));
 			}
-			if (!StringUtil.jz(ak))
+			if (!StringUtil.IsNullOrEmpty(ak))
 			{
 				al += " AND information_schema.routines.routine_name LIKE @procedure ";
 				an.Add(new EvdeFen.Sql.QueryParameter("procedure", ak));
@@ -174,7 +174,7 @@ namespace App.Messaging
 			// The database is read after the base connection opens. An empty name fails the
 			// connection, because catalogs and parameter queries depend on it.
 			databaseName = NativeConnection.Database;
-			if (StringUtil.jz(databaseName))
+			if (StringUtil.IsNullOrEmpty(databaseName))
 			{
 				throw this.CreateException("The database name is empty.");
 			}
@@ -302,7 +302,7 @@ namespace App.Messaging
 
        public static bool IsPostgresProvider(string ae)
        {
-			return !StringUtil.jz(ae) && (StringUtil.oy(ae, "postgresql") || StringUtil.oy(ae, "System.Data.CData.PostgreSQL"));
+			return !StringUtil.IsNullOrEmpty(ae) && (StringUtil.oy(ae, "postgresql") || StringUtil.oy(ae, "System.Data.CData.PostgreSQL"));
        }
       /// <summary>
       /// Names are matched in this order before falling back to the base mapping; keep the

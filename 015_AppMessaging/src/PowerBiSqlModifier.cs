@@ -71,7 +71,7 @@ namespace App.Messaging
 
 				// An empty rename means nothing matched, and the original column goes on to
 				// base.Visit unchanged.
-				if (!StringUtil.jz(rename))
+				if (!StringUtil.IsNullOrEmpty(rename))
 				{
 					// Alias and over clause are carried across so the renamed function keeps its
 					// output name and window.
@@ -380,7 +380,7 @@ namespace App.Messaging
 					newIntervalType = "year";
 				}
 
-				if (!StringUtil.jz(newIntervalType))
+				if (!StringUtil.IsNullOrEmpty(newIntervalType))
 				{
 					// The keyword is replaced by a string literal, such as SQL_TSI_DAY becoming
 					// 'day', in the caller's shared list.

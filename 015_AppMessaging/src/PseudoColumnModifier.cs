@@ -100,7 +100,7 @@ namespace App.Messaging {
     {
         string tableName = sqlGeneralColumn.GetTableName();
         // An unqualified column falls back to the statement's main table.
-        if( StringUtil.jz( tableName ) )
+        if( StringUtil.IsNullOrEmpty( tableName ) )
         {
           tableName = _statement.GetTableName();
         }
@@ -159,7 +159,7 @@ namespace App.Messaging {
               string pseudoColTableName = pseudoCol.GetTableName();
               // An entry without a table, or a column without a table, matches on the column name
               // alone.
-              if (StringUtil.jz(pseudoColTableName) || StringUtil.jz(tableName) || StringUtil.oc(tableName, pseudoColTableName))
+              if (StringUtil.IsNullOrEmpty(pseudoColTableName) || StringUtil.IsNullOrEmpty(tableName) || StringUtil.oc(tableName, pseudoColTableName))
               {
                 if (StringUtil.oc(columnName, pseudoCol.GetColumnName()))
                 {

@@ -59,7 +59,7 @@ namespace App.Messaging {
 		public void RefreshFingerprint(bool force) {
 			// Unless forced, the fingerprint is rebuilt only when it is already non-empty. Since
 			// it starts as "", the first build needs force.
-			if (force || !StringUtil.jz(fingerprint)) {
+			if (force || !StringUtil.IsNullOrEmpty(fingerprint)) {
 				string newKey = connection.BuildConnectionString(true);
 				using (ItemEnumerator2<string> var = connection.ListConnectionPropertyNames().N()) {
 					while (var.MoveNext()) {
@@ -90,7 +90,7 @@ namespace App.Messaging {
 				string fileName = connection.GetConnectionProperty("QueryCacheLocation");
 				// With no QueryCacheLocation set, the cache lives in memory and is lost once the
 				// connection is disconnected.
-				if (StringUtil.jz(fileName)) {
+				if (StringUtil.IsNullOrEmpty(fileName)) {
 					fileName = ":memory:";
 				} else {
 					fileName = "//" + fileName;

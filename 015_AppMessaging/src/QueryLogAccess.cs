@@ -28,7 +28,7 @@ namespace App.Messaging
             int end = target == null ? -1 : target.IndexOf(';');
             fileName = (end < 0 ? target : target.Substring(0, end)).Trim();
             delimiter = connection.GetConnectionProperty("delimiter");
-            if (StringUtil.jz(delimiter) || StringUtil.oc(delimiter, CsvTable.CommaKeyword))
+            if (StringUtil.IsNullOrEmpty(delimiter) || StringUtil.oc(delimiter, CsvTable.CommaKeyword))
             {
                 delimiter = CsvTable.CommaSeparator;
             }

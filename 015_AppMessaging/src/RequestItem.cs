@@ -229,7 +229,7 @@ namespace App.Messaging
 
 		private ObjectList3 GetFormValues(string name)
 		{
-			if (this.recordView == null || this.recordView.GetSource() == null || StringUtil.jz(name))
+			if (this.recordView == null || this.recordView.GetSource() == null || StringUtil.IsNullOrEmpty(name))
 			{
 				return null;
 			}

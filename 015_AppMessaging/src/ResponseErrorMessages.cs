@@ -36,7 +36,7 @@ namespace App.Messaging
 			if (language.Equals(Localizer.AlternateLanguage))
 			{
 				string translated = translations.r(message);
-				if (!StringUtil.jz(translated))
+				if (!StringUtil.IsNullOrEmpty(translated))
 				{
 					result = translated;
 				}

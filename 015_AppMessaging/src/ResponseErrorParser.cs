@@ -171,7 +171,7 @@ namespace App.Messaging {
 				// A single match mode applies to all rules. It is EQUALS unless retrymatch says
 				// CONTAINS.
 				string match = "EQUALS";
-				if (!StringUtil.jz(input.GetValue("retrymatch")) && StringUtil.oc(input.GetValue("retrymatch"), "CONTAINS"))
+				if (!StringUtil.IsNullOrEmpty(input.GetValue("retrymatch")) && StringUtil.oc(input.GetValue("retrymatch"), "CONTAINS"))
 				{
 					match = "CONTAINS";
 				}

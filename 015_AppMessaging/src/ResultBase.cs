@@ -87,7 +87,7 @@ namespace App.Messaging
 				this.ResultWriter.SetField("ssl:subject", this.subject);
 				this.ResultWriter.SetField("ssl:serialnum", this.serialNumber);
 			}
-			if (!StringUtil.jz(this.ResultWriter.GetValue("")) && ValueConverter3.ParseBool(this.ResultWriter.GetValue("")) && this.sslStatusMessages != null)
+			if (!StringUtil.IsNullOrEmpty(this.ResultWriter.GetValue("")) && ValueConverter3.ParseBool(this.ResultWriter.GetValue("")) && this.sslStatusMessages != null)
 			{
 				for (int i = 0; i < this.sslStatusMessages.v(); i++)
 				{
@@ -122,7 +122,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				if (!StringUtil.jz(logFile))
+				if (!StringUtil.IsNullOrEmpty(logFile))
 				{
 					Logger logger = Logger.Get(logFile);
 					if (logger != null)
@@ -261,7 +261,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				if (!StringUtil.jz(this.ResultWriter.GetValue("showlog")) && ValueConverter3.ParseBool(this.ResultWriter.GetValue("showlog")))
+				if (!StringUtil.IsNullOrEmpty(this.ResultWriter.GetValue("showlog")) && ValueConverter3.ParseBool(this.ResultWriter.GetValue("showlog")))
 				{
 					this.ResultWriter.SetField("log#", message);
 				}
@@ -314,10 +314,10 @@ namespace App.Messaging
 			try
 			{
 				string text = this.ResultWriter.GetValue("logfile");
-				if (!StringUtil.jz(text))
+				if (!StringUtil.IsNullOrEmpty(text))
 				{
 					Logger logger = Logger.Get(text);
-					if (!StringUtil.jz(this.ResultWriter.GetValue("connectionid")))
+					if (!StringUtil.IsNullOrEmpty(this.ResultWriter.GetValue("connectionid")))
 					{
 						logger.LogFormat(5, "[Connection {0}] [SSLStatus]: {1}", new string[] { this.ResultWriter.GetValue("connectionid"), message });
 					}
@@ -337,7 +337,7 @@ namespace App.Messaging
 			string text = context.GetValue("logfile");
 			int level = StringUtil.yt(context.GetValue("verbosity"), 1);
 			Logger logger = null;
-			if (level > 1 && !StringUtil.jz(text))
+			if (level > 1 && !StringUtil.IsNullOrEmpty(text))
 			{
 				logger = Logger.GetOrCreate(text, level, null);
 			}

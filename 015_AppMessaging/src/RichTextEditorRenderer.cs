@@ -20,32 +20,32 @@ namespace App.Messaging
         string u = "";
         string v = "";
         string w = ".";
-            if(g.Length > 0 && !StringUtil.jz(g[0]))
+            if(g.Length > 0 && !StringUtil.IsNullOrEmpty(g[0]))
 		   {
 				k = g[0];
 			}
         v = "js" + k;         
-			if(g.Length > 1 && !StringUtil.jz(g[1]))
+			if(g.Length > 1 && !StringUtil.IsNullOrEmpty(g[1]))
 		   {            
 				l = g[1];			   
         }
-			if(g.Length > 2 && !StringUtil.jz(g[2]))
+			if(g.Length > 2 && !StringUtil.IsNullOrEmpty(g[2]))
 		   {
 				n = g[2];			   
         }
-			if(g.Length > 3 && !StringUtil.jz(g[3]))
+			if(g.Length > 3 && !StringUtil.IsNullOrEmpty(g[3]))
 		   {
 				o = g[3];			   
         }
-			if(g.Length > 4 && !StringUtil.jz(g[4]))
+			if(g.Length > 4 && !StringUtil.IsNullOrEmpty(g[4]))
 		   {
 				p = g[4];			   
         }
-			if(g.Length > 5 && !StringUtil.jz(g[5]))
+			if(g.Length > 5 && !StringUtil.IsNullOrEmpty(g[5]))
 		   {
 				r = g[5];			   
         }
-			if(g.Length > 6 && !StringUtil.jz(g[6]))
+			if(g.Length > 6 && !StringUtil.IsNullOrEmpty(g[6]))
 		   {
 				u = g[6];			   
         }

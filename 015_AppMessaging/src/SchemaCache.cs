@@ -68,15 +68,15 @@ namespace App.Messaging
 		{
 			StringBuilder br = new StringBuilder();
 
-			if (!StringUtil.jz(strCatalog))
+			if (!StringUtil.IsNullOrEmpty(strCatalog))
 				br.Append(strCatalog);
 			br.Append('\0');
 
-			if (!StringUtil.jz(strSchema))
+			if (!StringUtil.IsNullOrEmpty(strSchema))
 				br.Append(strSchema);
 			br.Append('\0');
 
-			if (!StringUtil.jz(strTable))
+			if (!StringUtil.IsNullOrEmpty(strTable))
 				br.Append(strTable);
 			br.Append('\0');
 
@@ -1013,12 +1013,12 @@ namespace App.Messaging
 
 			// Null or empty option falls back to the base value, then to the cache's own catalog,
 			// so the result is empty only if all three are.
-			if (StringUtil.jz(strCatalogOption))
+			if (StringUtil.IsNullOrEmpty(strCatalogOption))
 			{
 				strCatalog = strCatalogBase;
 			}
 
-			if (StringUtil.jz(strCatalog))
+			if (StringUtil.IsNullOrEmpty(strCatalog))
 			{
 				strCatalog = m_strCatalog;
 			}
@@ -1033,12 +1033,12 @@ namespace App.Messaging
 		{
 			string strSchema = strSchemaOption;
 
-			if (StringUtil.jz(strSchemaOption))
+			if (StringUtil.IsNullOrEmpty(strSchemaOption))
 			{
 				strSchema = strSchemaBase;
 			}
 
-			if (StringUtil.jz(strSchema))
+			if (StringUtil.IsNullOrEmpty(strSchema))
 			{
 				strSchema = m_strSchema;
 			}

@@ -159,7 +159,7 @@ namespace App.Messaging {
 			String generateSchemaFiles = ConnectionHandle.GetConnectionProperty("GenerateSchemaFiles");
 			Boolean ignoreGenerate = ConnectionHandle.w("_ignore_generateschemafiles", false);
 			// An empty setting or the _ignore_generateschemafiles flag both mean no generation.
-			if (StringUtil.jz(generateSchemaFiles) || ignoreGenerate) {
+			if (StringUtil.IsNullOrEmpty(generateSchemaFiles) || ignoreGenerate) {
 				generateSchemaFiles = "Never";
 			}
 			Boolean generating = false;
@@ -307,7 +307,7 @@ namespace App.Messaging {
 								if (procedure != null && !StringUtil.oc(procedure, procedureName)) {
 									include = false;
 								}
-								description = StringUtil.jz(operation.Description) ? null : operation.Description;
+								description = StringUtil.IsNullOrEmpty(operation.Description) ? null : operation.Description;
 								// One entry is added per visible schema, so two schemas give two
 								// rows for the same script.
 								foreach (SchemaInfo schemaInfo in schemas) {
@@ -403,10 +403,10 @@ namespace App.Messaging {
 								// Catalog and schema fall back to the connection defaults when
 								// empty or when multiple catalogs or schemas are unsupported; the
 								// reassigned values also reach the underlying layer below.
-								if (StringUtil.jz(catalog) || !DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleCatalogs, false)) {
+								if (StringUtil.IsNullOrEmpty(catalog) || !DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleCatalogs, false)) {
 									catalog = ConnectionHandle.GetCatalogName();
 								}
-								if (StringUtil.jz(schema) || !DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleSchemas, false)) {
+								if (StringUtil.IsNullOrEmpty(schema) || !DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleSchemas, false)) {
 									schema = ConnectionHandle.GetSchemaName();
 								}
 								// The ordinal counts only emitted parameters, starting at 0.
@@ -445,7 +445,7 @@ namespace App.Messaging {
 				bool runScript = true;
 				// A table script with no methods runs nothing here: its set: values are copied
 				// into the query settings and the query goes to the underlying layer.
-				if (StringUtil.oc("rsd", scriptType) && StringUtil.jz(scriptInfo.GetValue("mirorel:methods"))) {
+				if (StringUtil.oc("rsd", scriptType) && StringUtil.IsNullOrEmpty(scriptInfo.GetValue("mirorel:methods"))) {
 					try {
 						KeyValueMap<string, object> settings = query.GetSettings();
 						String[] setNames = scriptInfo.GetNamesWithPrefix("set:*");
@@ -624,7 +624,7 @@ namespace App.Messaging {
 						// Untyped columns default to "string" before mapping.
 						dataType = MapColumnType(dataType);
 						String references = row.GetValue("info:references");
-						bool hasReferences = !StringUtil.jz(references);
+						bool hasReferences = !StringUtil.IsNullOrEmpty(references);
 						bool isKey = StringUtil.yG(row.GetValue("info:iskey"), false);
 						bool isReadOnly = StringUtil.yG(row.GetValue("info:isreadonly"), false);
 						// Nullability defaults to the opposite of iskey, so keys are non-nullable
@@ -645,7 +645,7 @@ namespace App.Messaging {
 							String normalized = row.GetValue("info:normalized");
 							// With Normalizeschema on, rows whose info:normalized parses as false
 							// are dropped; empty values are kept.
-							if (!StringUtil.jz(normalized) && !StringUtil.yG(normalized, true)) {
+							if (!StringUtil.IsNullOrEmpty(normalized) && !StringUtil.yG(normalized, true)) {
 								// Skipping here after sizes were computed does not consume an
 								// ordinal.
 								continue;
@@ -733,13 +733,13 @@ namespace App.Messaging {
 			}
 			String location = ConnectionHandle.jG();
 			directory = "";
-			if (!StringUtil.jz(location)) {
+			if (!StringUtil.IsNullOrEmpty(location)) {
 				// A set location selects one directory source, otherwise another is used.
 				directory = StringUtil.jh(ConnectionHandle.jI());
 			} else {
 				directory = StringUtil.jh(ConnectionHandle.jV());
 			}
-			if (!StringUtil.jz(directory)) {
+			if (!StringUtil.IsNullOrEmpty(directory)) {
 				DirectoryInfo directoryInfo = new DirectoryInfo(directory);
 				if (directoryInfo.Exists) {
 					FileInfo[] directoryFiles = directoryInfo.GetFiles("*.*");
@@ -814,8 +814,8 @@ namespace App.Messaging {
 								if (table != null && !StringUtil.oc(table, tableName)) {
 									include = false;
 								}
-								String properties = StringUtil.jz(operation.Properties) ? null : operation.Properties;
-								String description = StringUtil.jz(operation.Description) ? "" : operation.Description;
+								String properties = StringUtil.IsNullOrEmpty(operation.Properties) ? null : operation.Properties;
+								String description = StringUtil.IsNullOrEmpty(operation.Description) ? "" : operation.Description;
 								SchemaInfo[] tableSchemas = schemas;
 								foreach (SchemaInfo schemaInfo in tableSchemas) {
 									String catalogName = schemaInfo.GetCatalogName();
@@ -858,10 +858,10 @@ namespace App.Messaging {
 
 		private static String GetTableKey(TableInfo tableInfo) {
 			TextBuilder key = new TextBuilder();
-			if (!StringUtil.jz(tableInfo.GetCatalogName())) {
+			if (!StringUtil.IsNullOrEmpty(tableInfo.GetCatalogName())) {
 				key.RCa(tableInfo.GetCatalogName() + ".");
 			}
-			if (!StringUtil.jz(tableInfo.GetSchemaName())) {
+			if (!StringUtil.IsNullOrEmpty(tableInfo.GetSchemaName())) {
 				key.RCa(tableInfo.GetSchemaName() + ".");
 			}
 			// InternalTableName, when present, wins over the shown name, e.g. catalog "C", schema
@@ -967,7 +967,7 @@ namespace App.Messaging {
 										}
 									}
 								}
-								if (!StringUtil.jz(attributeName) && attributeValue != null) {
+								if (!StringUtil.IsNullOrEmpty(attributeName) && attributeValue != null) {
 									scriptInfo.SetAttributeValue("set:" + attributeName, attributeValue);
 								}
 							}

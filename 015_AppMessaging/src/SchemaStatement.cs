@@ -35,11 +35,11 @@ namespace App.Messaging
             string text = "";
             // Catalog and schema prefixes are added only when the options allow them and the
             // values are present.
-            if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleCatalogs, false) && !StringUtil.jz(state.GetTable().GetCatalog()))
+            if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleCatalogs, false) && !StringUtil.IsNullOrEmpty(state.GetTable().GetCatalog()))
             {
                 text = "[" + state.GetTable().GetCatalog() + "]";
             }
-            if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleSchemas, false) && !StringUtil.jz(state.GetTable().GetSchema()))
+            if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleSchemas, false) && !StringUtil.IsNullOrEmpty(state.GetTable().GetSchema()))
             {
                 if (text.Length > 0)
                 {
@@ -48,7 +48,7 @@ namespace App.Messaging
                 text = text + "[" + state.GetTable().GetSchema() + "].";
             }
             text = text + "[" + state.GetTableName() + "]";
-            if (!StringUtil.jz(state.GetTableName()))
+            if (!StringUtil.IsNullOrEmpty(state.GetTableName()))
             {
                 SqlParser sqlParser = SqlParser.Parse("SELECT * FROM " + text);
                 // Column lookup is keyed by the lower-cased table name.

@@ -265,7 +265,7 @@ namespace App.Messaging
                 }
             }
 
-            if (StringUtil.jz(block.info.GetMethods()))
+            if (StringUtil.IsNullOrEmpty(block.info.GetMethods()))
             {
                 string st = "";
 
@@ -840,7 +840,7 @@ namespace App.Messaging
 
         private void WriteCSharp(AspxCodeBuilder writer)
         {
-            if (!StringUtil.jz(this.methods))
+            if (!StringUtil.IsNullOrEmpty(this.methods))
             {
                 string[] sts = StringHelper.N(this.methods, ",");
 
@@ -863,7 +863,7 @@ namespace App.Messaging
             }
 
             WriteCSharpExecute(writer, true);
-            if (!StringUtil.jz(this.methods))
+            if (!StringUtil.IsNullOrEmpty(this.methods))
             {
                 writer.IndentOut().Write("}").NewLine();
             }
@@ -871,7 +871,7 @@ namespace App.Messaging
 
         private void WriteJava(JspCodeBuilder writer)
         {
-            if (!StringUtil.jz(this.methods))
+            if (!StringUtil.IsNullOrEmpty(this.methods))
             {
                 string[] sts = StringHelper.N(this.methods, ",");
 
@@ -894,7 +894,7 @@ namespace App.Messaging
             }
 
             WriteJavaExecute(writer, true);
-            if (!StringUtil.jz(this.methods))
+            if (!StringUtil.IsNullOrEmpty(this.methods))
             {
                 writer.IndentOut().Write("}").NewLine();
             }

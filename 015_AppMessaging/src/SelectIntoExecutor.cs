@@ -40,15 +40,15 @@ namespace App.Messaging
             SqlTable sqlTable = this.targetTable;
             // The export target is taken from the first non-empty value among the database,
             // catalog, schema and table name.
-            if (StringUtil.jz(text))
+            if (StringUtil.IsNullOrEmpty(text))
             {
                 text = sqlTable.GetCatalog();
             }
-            if (StringUtil.jz(text))
+            if (StringUtil.IsNullOrEmpty(text))
             {
                 text = sqlTable.GetSchema();
             }
-            if (StringUtil.jz(text))
+            if (StringUtil.IsNullOrEmpty(text))
             {
                 text = sqlTable.GetName();
             }
@@ -62,7 +62,7 @@ namespace App.Messaging
             }
             // For export, the select part is rebuilt as standalone SQL in the configured dialect,
             // or in Sqlite when none is set, and replaces the query.
-            if (!StringUtil.jz(this.targetServerType))
+            if (!StringUtil.IsNullOrEmpty(this.targetServerType))
             {
                 object configAsObject = DataAccessRegistry.AppConfig.GetConfigAsObject(DbOptions.Dialect);
                 if (configAsObject == null)
@@ -94,7 +94,7 @@ namespace App.Messaging
         {
             IResultSet resultSet = base.ExecuteCore();
             // Without an export target, the select result is returned unchanged.
-            if (StringUtil.jz(this.targetServerType))
+            if (StringUtil.IsNullOrEmpty(this.targetServerType))
             {
                 return resultSet;
             }

@@ -21,9 +21,9 @@ namespace App.Messaging
 			}
 			if (record != null)
 			{
-				if (!StringUtil.jz(record.y("odata:kind")))
+				if (!StringUtil.IsNullOrEmpty(record.y("odata:kind")))
 				{
-					if (!StringUtil.jz(record.y("odata:name")))
+					if (!StringUtil.IsNullOrEmpty(record.y("odata:name")))
 					{
 						if (record.y("odata:kind").ToLower().Equals("entityset"))
 						{
@@ -108,7 +108,7 @@ namespace App.Messaging
 						ServiceUri = StringHelper.r(ServiceUri, 0, index + 4) + "/";
 					}
 					string contextName = PageOperation.GetPathAuthToken(ContextProvider.GetDefaultContext());
-					if (!StringUtil.jz(contextName))
+					if (!StringUtil.IsNullOrEmpty(contextName))
 					{
 						ServiceUri = ServiceUri + "@" + contextName + "/";
 					}

@@ -88,7 +88,7 @@ namespace App.Messaging
 				{
 
 					string o = l[n];
-					if (!StringUtil.jz(o))
+					if (!StringUtil.IsNullOrEmpty(o))
 					{
 						int iEq = o.IndexOf('=');
 						if (iEq <= 0)

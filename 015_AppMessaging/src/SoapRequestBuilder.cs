@@ -43,7 +43,7 @@ namespace App.Messaging
             bodyValues.Add(val);
         }
         public void AddElementWithAttributes(string key, PropertyMap data, string path, bool values) {
-            if (StringUtil.jz(path)) {
+            if (StringUtil.IsNullOrEmpty(path)) {
                 path = "/Envelope";
             }
             ParseStringCore(key, data, path, values);

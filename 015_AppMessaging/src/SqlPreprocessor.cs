@@ -125,7 +125,7 @@ namespace App.Messaging
 
                         // Table metadata is fetched once per lower-cased table name and shared
                         // through tableColumns with the caller and nested calls.
-                        if (!StringUtil.jz(tableName))
+                        if (!StringUtil.IsNullOrEmpty(tableName))
                         {
                             string key = tableName.ToLower();
 
@@ -178,7 +178,7 @@ namespace App.Messaging
                                 alias = column.GetAlias();
                             }
 
-                            if (!StringUtil.jz(alias))
+                            if (!StringUtil.IsNullOrEmpty(alias))
                             {
                                 formula = new SqlFormulaColumn("EXPR", alias, parameters);
                             }
@@ -478,7 +478,7 @@ namespace App.Messaging
                         string key;
                         ColumnInfoCollection columns;
 
-                        if (StringUtil.jz(tableAlias))
+                        if (StringUtil.IsNullOrEmpty(tableAlias))
                         {
                             tableAlias = table.GetValidName();
                         }
@@ -504,7 +504,7 @@ namespace App.Messaging
                             tableColumns.A(key, columns);
                             string internalName = info.GetExtraInfo("InternalTableName");
 
-                            if (!StringUtil.jz(internalName))
+                            if (!StringUtil.IsNullOrEmpty(internalName))
                             {
                                 string internalKey = internalName.ToLower();
                                 tableColumns.A(internalKey, columns);

@@ -217,7 +217,7 @@ namespace App.Messaging
             SqlExpression expr2 = new SqlValueExpression(SqlValueType.NUMBER, limit + "");
             select.SetLimitExpr(expr2);
             string str = "";
-            if (!StringUtil.jz(sqlBuilder.BuildCriteria(select.GetCriteria())))
+            if (!StringUtil.IsNullOrEmpty(sqlBuilder.BuildCriteria(select.GetCriteria())))
             {
                 str = " WHERE " + sqlBuilder.BuildCriteria(select.GetCriteria());
             }
@@ -309,7 +309,7 @@ namespace App.Messaging
         /// </summary>
         public override string FormatQuoted(string name)
         {
-            if (!StringUtil.jz(name) && name.IndexOf(']') != -1)
+            if (!StringUtil.IsNullOrEmpty(name) && name.IndexOf(']') != -1)
             {
                 name = StringUtil.VI(name, "]", "]]");
             }

@@ -107,7 +107,7 @@ namespace App.Messaging {
       // Any failure in this block, including the two guard exceptions, is rethrown as one provider
       // error that names the temp table.
       try {
-        if (src == null || StringUtil.jz(src.GetName()) || tempTableDef == null || StringUtil.jz(tempTableDef.GetName())) {
+        if (src == null || StringUtil.IsNullOrEmpty(src.GetName()) || tempTableDef == null || StringUtil.IsNullOrEmpty(tempTableDef.GetName())) {
           throw new Exception("Lack of the original table name or temp table name.");
         }
         
@@ -133,8 +133,8 @@ namespace App.Messaging {
     /// otherwise no database call is made.
     /// </summary>
     public override void MergeTempTable(SqlTable src, SqlTable tempTableDef) {
-      if (src == null || StringUtil.jz(src.GetName())
-          || tempTableDef == null || StringUtil.jz(tempTableDef.GetName())) {
+      if (src == null || StringUtil.IsNullOrEmpty(src.GetName())
+          || tempTableDef == null || StringUtil.IsNullOrEmpty(tempTableDef.GetName())) {
         throw ErrorMessages6.CreateException(GetProviderName(), "Failed to merge temp table '{0}' to table '{1}'. Error message: [{2}].", new object[]{"UNKNOWN", "UNKNOWN", "Both the source table name and the temp table name are required."});
       }
       
@@ -170,7 +170,7 @@ namespace App.Messaging {
     /// </summary>
     protected internal override string GetProviderName() {
       string providerName = GetConnectionProperty("providername");
-      return StringUtil.jz(providerName) ? "SQLStandardDriver" : providerName;
+      return StringUtil.IsNullOrEmpty(providerName) ? "SQLStandardDriver" : providerName;
     }
 
     /// <summary>
@@ -221,7 +221,7 @@ namespace App.Messaging {
     /// length stays the same.
     /// </summary>
     private string ReplaceParentheses(string s) {
-      if (StringUtil.jz(s)) {
+      if (StringUtil.IsNullOrEmpty(s)) {
         return s;
       }
       

@@ -229,7 +229,7 @@ namespace App.Messaging
 		}
 		public override string FormatQuoted(string name)
 		{
-			if (!StringUtil.jz(name))
+			if (!StringUtil.IsNullOrEmpty(name))
 			{
 				if (name.IndexOf('[') != -1 || name.IndexOf(']') != -1)
 				{

@@ -342,7 +342,7 @@ internal class SqliteProvider : BaseDataAccess {
     // means no prefix.
     if (parameterPrefix == null) {
       string format = QueryProcessor.GetParameterFormat();
-      if (!StringUtil.jz(format)) {
+      if (!StringUtil.IsNullOrEmpty(format)) {
         parameterPrefix = format.Substring(0, 1);
       } else {
         parameterPrefix = "";
@@ -388,7 +388,7 @@ internal class SqliteProvider : BaseDataAccess {
   public static new bool QuoteIdentifierWithDot(string typeName) {
     // Despite its name, this only checks whether the type name contains "sqlite" or names the
     // SQLite connection type.
-    return !StringUtil.jz(typeName) && (StringUtil.oy(typeName, "sqlite") || StringUtil.oy(typeName, SqliteConnectionType));
+    return !StringUtil.IsNullOrEmpty(typeName) && (StringUtil.oy(typeName, "sqlite") || StringUtil.oy(typeName, SqliteConnectionType));
   }
 }
 }

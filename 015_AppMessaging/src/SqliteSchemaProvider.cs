@@ -375,7 +375,7 @@ namespace App.Messaging
     public static bool QuoteIdentifierWithDot(string name)
     {
       // An empty name is always false; otherwise the name must match either provider name.
-      return !StringUtil.jz(name) && (StringUtil.oy(name, "sqlite") || StringUtil.oy(name, "System.Data.SQLite"));
+      return !StringUtil.IsNullOrEmpty(name) && (StringUtil.oy(name, "sqlite") || StringUtil.oy(name, "System.Data.SQLite"));
     }
   }
 }

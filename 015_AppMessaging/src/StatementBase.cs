@@ -332,7 +332,7 @@ namespace App.Messaging
         /// </summary>
         public void SetContextValue(string name, object value)
         {
-            if (StringUtil.jz(name))
+            if (StringUtil.IsNullOrEmpty(name))
             {
                 return;
             }
@@ -360,7 +360,7 @@ namespace App.Messaging
 
         public object GetContextValue(string name)
         {
-            if (!StringUtil.jz(name) && contextValues != null)
+            if (!StringUtil.IsNullOrEmpty(name) && contextValues != null)
             {
                 string key = name.ToLower();
                 if (contextValues.ContainsKey(key))

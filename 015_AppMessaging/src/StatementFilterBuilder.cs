@@ -93,7 +93,7 @@ using System;
  			
  			if (column.GetDataType() == 5 || column.GetDataType() == 6)
  			{
- 				if (!StringUtil.jz(value))
+ 				if (!StringUtil.IsNullOrEmpty(value))
  					date = MakeShopOAuthConnection.ParseDateString(value);
  				
  				// "other:rangefilters" holds "from;to" field names; a value without ";" means the
@@ -202,7 +202,7 @@ using System;
  					string columnName = orderSpec.GetResolvedColumnName();
  					string orders = schema.y(columnName).GetExtraInfo("other:orders");
  
- 					if (!StringUtil.jz(orders))
+ 					if (!StringUtil.IsNullOrEmpty(orders))
  					{
  						string[] orderValues = StringUtil.oE(orders, ";");
  						// "other:orders" holds "ascending;descending" API values; order 0 picks
@@ -324,7 +324,7 @@ using System;
  			string str = TableRegistry.j(this.tableName, statementName);
  
  			// An empty statement name means this table does not support that statement type.
- 			if (StringUtil.jz(str))
+ 			if (StringUtil.IsNullOrEmpty(str))
  			{
  				throw ErrorMessages4.CreateWithArgs("500", "'{0}' is not supported by this table", new object[] { statementName });
  			}
@@ -343,10 +343,10 @@ using System;
  		/// </summary>
  		public static string GetFilterName(ColumnInfo column)
  		{
- 			if (!StringUtil.jz(column.GetExtraInfo("other:filtername")))
+ 			if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:filtername")))
  				return column.GetExtraInfo("other:filtername");
  				
- 			if (!StringUtil.jz(column.GetExtraInfo("other:internalname")))
+ 			if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:internalname")))
  				return column.GetExtraInfo("other:internalname");
  
  			return StringUtil.js(column.GetColumnName());

@@ -29,11 +29,6 @@ namespace App.Messaging
             return value == null || value.Length == 0;
         }
 
-        public static bool jz(string value)
-        {
-            return IsNullOrEmpty(value);
-        }
-
         public static bool jq(string value)
         {
             return IsNullOrEmpty(value);

@@ -254,11 +254,11 @@ namespace App.Messaging
 			int column = -1;
 			if (!columnIndexes.ContainsKey(path))
 			{
-				if (StringUtil.jz(columnName))
+				if (StringUtil.IsNullOrEmpty(columnName))
 				{
 					columnName = StringUtil.Pc(ResolveColumnName(path));
 				}
-				if (!StringUtil.jz(prefix))
+				if (!StringUtil.IsNullOrEmpty(prefix))
 				{
 					columnName = prefix + columnName;
 				}
@@ -537,7 +537,7 @@ namespace App.Messaging
 					rows.Add(node.GetValues());
 				}
 			}
-			else if (node.GetValues().v() > 0 || (node.GetParent() != null && !StringUtil.jz(node.GetParent().GetName()) && node.GetParent().GetValues().v() > 0))
+			else if (node.GetValues().v() > 0 || (node.GetParent() != null && !StringUtil.IsNullOrEmpty(node.GetParent().GetName()) && node.GetParent().GetValues().v() > 0))
 			{
 				rows.Add(node.GetValues());
 			}

@@ -700,7 +700,7 @@ namespace App.Messaging {
 			// column is dereferenced before the null checks, so a null column throws a
 			// NullReferenceException instead of the message below.
 			string columnName = column.GetColumnName();
-			if (table == null || StringUtil.jz(columnName)) {
+			if (table == null || StringUtil.IsNullOrEmpty(columnName)) {
 				throw new System.Exception("Lack of the table name or the column name for dropping column.");
 			}
 			SqlColumnDefinition definition = new SqlColumnDefinition();
@@ -842,7 +842,7 @@ namespace App.Messaging {
 					query.GetOriginal()
 				}));
 				string args = FormatParameters(parameters);
-				if (!StringUtil.jz(args)) {
+				if (!StringUtil.IsNullOrEmpty(args)) {
     				builder.RCa(" ").RCa(ResourceMessages.Format("Args: [{0}].", new object[] {
     					args
     				}));

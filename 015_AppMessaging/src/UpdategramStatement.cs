@@ -150,7 +150,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					if (!StringUtil.jz(tempTable))
+					if (!StringUtil.IsNullOrEmpty(tempTable))
 					{
 						ExecuteSql("DROP TABLE " + tempTable, parameters);
 					}

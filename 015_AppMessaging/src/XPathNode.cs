@@ -50,7 +50,7 @@ namespace App.Messaging {
             }
             // A nameless node may not carry children, because WriteTo treats a nameless childless
             // node as a bare value.
-            if (StringUtil.jz(name) && children.v() > 0)
+            if (StringUtil.IsNullOrEmpty(name) && children.v() > 0)
             {
                 throw new MirorelException("JsonElement Error", "You must specify an element name.");
             }
@@ -66,11 +66,11 @@ namespace App.Messaging {
         {
             // Once children exist the name can no longer be cleared; during construction children
             // is still null, so an empty name is allowed there.
-            if (this.children != null && StringUtil.jz(name))
+            if (this.children != null && StringUtil.IsNullOrEmpty(name))
             {
                 throw new MirorelException("JsonElement Error", "You must specify an element name.");
             }
-            if (StringUtil.jz(name))
+            if (StringUtil.IsNullOrEmpty(name))
             {
                 this.name = "";
                 return;
@@ -87,7 +87,7 @@ namespace App.Messaging {
         {
             // Non-empty strings are passed through StringUtil.Pd; an empty string or raw value
             // becomes a literal pair of quotes so the output stays valid JSON.
-            if (this.nodeType == XPathNode.TypeString && !StringUtil.jz(this.value))
+            if (this.nodeType == XPathNode.TypeString && !StringUtil.IsNullOrEmpty(this.value))
             {
                 return StringUtil.Pd(this.value);
             }
@@ -133,7 +133,7 @@ namespace App.Messaging {
 
         public void AddChild(XPathNode child)
         {
-            if (StringUtil.jz(this.name))
+            if (StringUtil.IsNullOrEmpty(this.name))
             {
                 throw new MirorelException("JsonElement Error", "You must specify an element name when adding children.");
             }
@@ -161,10 +161,10 @@ namespace App.Messaging {
             }
             // A nameless leaf is written as a bare value (an array element), quoted only for
             // string type; raw values are written exactly as stored.
-            if (!hasChildren && StringUtil.jz(this.GetName()))
+            if (!hasChildren && StringUtil.IsNullOrEmpty(this.GetName()))
             {
                 builder.RCa(indent);
-                if (this.GetNodeType() == XPathNode.TypeString && !StringUtil.jz(this.GetValue()))
+                if (this.GetNodeType() == XPathNode.TypeString && !StringUtil.IsNullOrEmpty(this.GetValue()))
                 {
                     builder.RCa(this.GetFormattedValue());
                     return;
@@ -222,11 +222,11 @@ namespace App.Messaging {
                 // An array with no raw value, or a non-object whose children are Rows, opens with
                 // "[". An object opens with "{" unless its value already starts with "{", and so
                 // does any node that has children.
-                if (this.GetNodeType() == XPathNode.TypeArray && StringUtil.jz(this.value) || this.GetNodeType() != XPathNode.TypeObject && hasChildren != false && this.GetChild(0).GetName().Equals("Row"))
+                if (this.GetNodeType() == XPathNode.TypeArray && StringUtil.IsNullOrEmpty(this.value) || this.GetNodeType() != XPathNode.TypeObject && hasChildren != false && this.GetChild(0).GetName().Equals("Row"))
                 {
                     builder.RCa("[");
                 }
-                else if ((this.GetNodeType() == XPathNode.TypeObject && (StringUtil.jz(this.GetValue()) || this.GetValue().IndexOf('{') != 0)) | hasChildren)
+                else if ((this.GetNodeType() == XPathNode.TypeObject && (StringUtil.IsNullOrEmpty(this.GetValue()) || this.GetValue().IndexOf('{') != 0)) | hasChildren)
                 {
                     builder.RCa("{");
                 }
@@ -237,14 +237,14 @@ namespace App.Messaging {
                 {
                     builder.RCa(this.GetFormattedValue());
                 }
-                if (this.GetNodeType() == XPathNode.TypeArray && StringUtil.jz(this.value))
+                if (this.GetNodeType() == XPathNode.TypeArray && StringUtil.IsNullOrEmpty(this.value))
                 {
                     builder.RCa("]");
                     return;
                 }
                 // A brace is closed only when the raw value does not already end with "}", so an
                 // object holding preformed JSON text keeps its own brackets.
-                if (this.GetNodeType() == XPathNode.TypeObject && (StringUtil.jz(this.GetValue()) || this.GetValue().LastIndexOf('}') != this.GetValue().Length - 1))
+                if (this.GetNodeType() == XPathNode.TypeObject && (StringUtil.IsNullOrEmpty(this.GetValue()) || this.GetValue().LastIndexOf('}') != this.GetValue().Length - 1))
                 {
                     builder.RCa("}");
                     return;
@@ -286,7 +286,7 @@ namespace App.Messaging {
                 }
                 else
                 {
-                    if (this.GetNodeType() == XPathNode.TypeArray && StringUtil.jz(this.value) || this.GetNodeType() != XPathNode.TypeObject && hasChildren != false && this.GetChild(0).GetName().Equals("Row"))
+                    if (this.GetNodeType() == XPathNode.TypeArray && StringUtil.IsNullOrEmpty(this.value) || this.GetNodeType() != XPathNode.TypeObject && hasChildren != false && this.GetChild(0).GetName().Equals("Row"))
                     {
                         builder.RCa(newLine).RCa(indent).RCa("]");
                         return;

@@ -731,7 +731,7 @@ namespace App.Messaging {
             parts = StringUtil.oE(path, "/");
             path = "";
             for (int index = 0; index < parts.Length; index++) {
-                if (StringUtil.jz(parts[index])) {
+                if (StringUtil.IsNullOrEmpty(parts[index])) {
                     continue;
                 }
 
@@ -857,7 +857,7 @@ namespace App.Messaging {
                         name = StringUtil.PN(name);
                     }
                 }
-                if (!StringUtil.jz(defaultNamespace) && name.IndexOf(':') < 0) {
+                if (!StringUtil.IsNullOrEmpty(defaultNamespace) && name.IndexOf(':') < 0) {
                     name = defaultNamespace + ":" + name;
                 }
                 if (lowerCaseNames && IsRawMode()) {
@@ -1304,7 +1304,7 @@ namespace App.Messaging {
                         column = typedKey;
                         // When the joined-value mapping has an empty name, the plain key is used
                         // as the column, so that indexed siblings join into one column.
-                        if (StringUtil.jz((string)typeMap.c(typedKey))) {
+                        if (StringUtil.IsNullOrEmpty((string)typeMap.c(typedKey))) {
                             column = plainKey;
                         }
                         if (InCollapse) {
@@ -1329,7 +1329,7 @@ namespace App.Messaging {
                         column = null;
                     } else if ((includeAllColumns || inFragment) && InRepeatList) {
                         column = BuildColumnName("/") + "@" + Parser.RQ(index);
-                        if (UsePrefix && !StringUtil.jz(CurrentPrefix)) {
+                        if (UsePrefix && !StringUtil.IsNullOrEmpty(CurrentPrefix)) {
                             column = this.CurrentPrefix + ":" + column;
                         }
                     }
@@ -1405,7 +1405,7 @@ namespace App.Messaging {
                     }
                 } else if (hasTypeMap && (typeMap.ContainsKey(typedPath) || (typeMap.ContainsKey(plainPath) && !indexedKeyMap.ContainsKey(plainPath)))) {
                     column = typedPath;
-                    if (StringUtil.jz((string)typeMap.c(typedPath))) {
+                    if (StringUtil.IsNullOrEmpty((string)typeMap.c(typedPath))) {
                         column = plainPath;
                     }
                     if (InCollapse) {
@@ -1433,7 +1433,7 @@ namespace App.Messaging {
                     if (captureOrder) {
                         orderPath = (string)columnMap.c(plainPath);
                     }
-                } else if (hasColumnMap && InRepeatList && !StringUtil.jz(RepeatPattern) && columnMap.ContainsKey(AttributePath.ToString())) {
+                } else if (hasColumnMap && InRepeatList && !StringUtil.IsNullOrEmpty(RepeatPattern) && columnMap.ContainsKey(AttributePath.ToString())) {
                     column = AttributePath.ToString();
                     if (captureOrder) {
                         orderPath = (string)columnMap.c(AttributePath.ToString());
@@ -1465,7 +1465,7 @@ namespace App.Messaging {
                                 column = StringHelper.r(column, 0, column.Length - suffix.Length);
                             }
                         }
-                        if (UsePrefix && !StringUtil.jz(CurrentPrefix)) {
+                        if (UsePrefix && !StringUtil.IsNullOrEmpty(CurrentPrefix)) {
                             column = CurrentPrefix + ":" + column;
                         }
                         if (captureOrder) {
@@ -1546,7 +1546,7 @@ namespace App.Messaging {
                         // A row element selected by a wildcard pattern is not added on its own
                         // when the element is the wildcard parent itself, so the parent does not
                         // become an extra row.
-                        if (StringUtil.jz(this.RepeatPattern)
+                        if (StringUtil.IsNullOrEmpty(this.RepeatPattern)
                                 || !(this.ListRootPath + "/*").Equals(this.RepeatPattern)) {
                             this.CurrentRecord.k(AttributeIndex.u());
                             if (this.emitRepeatName) {
@@ -1566,7 +1566,7 @@ namespace App.Messaging {
                     this.CurrentRecord = new ObjectList3();
                     this.PendingIndexes.Clear();
                     this.HasPendingIndexes = false;
-                    if (!StringUtil.jz(this.RepeatPattern)) {
+                    if (!StringUtil.IsNullOrEmpty(this.RepeatPattern)) {
                         ListRootPath = StringHelper.r(this.RepeatPattern, 0, (this.RepeatPattern.Length - 2));
                     }
                 } else if (this.InCollapse && plainPath.Equals(this.CollapseRootPath)) {

@@ -1330,7 +1330,7 @@ namespace App.Messaging
             for (int index = 0; index < parts.Length; index++)
             {
                 // Empty segments from "//" are skipped.
-                if (!StringUtil.jz(parts[index]))
+                if (!StringUtil.IsNullOrEmpty(parts[index]))
                 {
                     int colon = parts[index].IndexOf(':');
                     string part = parts[index];

@@ -253,7 +253,7 @@ namespace App.Messaging
             {
                 ExpressionParser.ResolveOrderPositions(base.Query.GetSelect(), SqlWildcardResolver.ResolveWithSchema(base.Query, this).GetSelect().GetColumns());
             }
-            if (!this.Connection.GetTransportFlag() && DataAccessRegistry.AppConfig.GetConfigAsBoolean(DbOptions.ExpandAsteriskColumn, false) && this.Table != null && !StringUtil.jz(this.Table.GetName()))
+            if (!this.Connection.GetTransportFlag() && DataAccessRegistry.AppConfig.GetConfigAsBoolean(DbOptions.ExpandAsteriskColumn, false) && this.Table != null && !StringUtil.IsNullOrEmpty(this.Table.GetName()))
             {
                 SqlParser sqlParser = SqlWildcardResolver.ResolveWithSchema(base.Query, this);
                 if (!sqlParser.Equals(base.Query))

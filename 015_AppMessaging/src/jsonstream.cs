@@ -150,7 +150,7 @@ namespace App.Messaging {
 		public override void OnEndToken(string value) {
 			try {
 				// An empty token marks a scalar value end rather than a bracket or name.
-				bool flag = StringUtil.jz (value);
+				bool flag = StringUtil.IsNullOrEmpty (value);
 				if (!NameStack.IsRoot ()) {
 					if (value.Equals ("]")) {
 						NameStack.EndArrayAll ();
@@ -330,7 +330,7 @@ namespace App.Messaging {
 			try {
 				base.OnEndToken (value);
 				// Scalar ends push no key segment, so only container and name ends pop one.
-				if (!StringUtil.jz (value)) {
+				if (!StringUtil.IsNullOrEmpty (value)) {
 					PopKey ();
 				}
 			} catch (Exception e) {
@@ -342,7 +342,7 @@ namespace App.Messaging {
 			string xpath;
 			// For array scalars the member index is appended before the lookup, e.g. key "/x" and
 			// member 1 look up "/x[1]".
-			if (HasArrayKeys && StringUtil.jz (value)) {
+			if (HasArrayKeys && StringUtil.IsNullOrEmpty (value)) {
 				int id = reader.BV () - 1;
 				xpath = KeyBuffer.ToString () + "[" + reader.Bi (id) + "]";
 				if (columnMap.ContainsKey (xpath)) {
@@ -476,14 +476,14 @@ namespace App.Messaging {
 			Reader.By ("Charset=" + charset);
 			// Without a repeat element, fixed column names are required; with one and no name
 			// element, the repeat element supplies the names.
-			if (StringUtil.jz (ColumnRepeatElement)) {
+			if (StringUtil.IsNullOrEmpty (ColumnRepeatElement)) {
 				if (ColumnNames.k () == 0) {
 					throw new MirorelException ("JsonStreamRow", "Either a ColumnRepeatElement or the Column Name Vector must be specified.");
 				}
-			} else if (StringUtil.jz (ColumnNameElement)) {
+			} else if (StringUtil.IsNullOrEmpty (ColumnNameElement)) {
 				ColumnNameElement = ColumnRepeatElement;
 			}
-			if (StringUtil.jz (RowPath)) {
+			if (StringUtil.IsNullOrEmpty (RowPath)) {
 				RowPath = "/json";
 			}
 			ObjectStack.Reset();
@@ -703,7 +703,7 @@ namespace App.Messaging {
 							nameStack.EndScope ();
 							return;
 						}
-					} else if (StringUtil.jz (value) || Reader.Bq () != 0 && Reader.Bq () != 1) {
+					} else if (StringUtil.IsNullOrEmpty (value) || Reader.Bq () != 0 && Reader.Bq () != 1) {
 						if (!nameStack.IsCurrentEmpty ()) {
 							nameStack.AddPropertyAll (value, nameBuffer.ToString ());
 						}
@@ -725,7 +725,7 @@ namespace App.Messaging {
 						FlushPendingRows ();
 						// When names come from the repeat element itself, finishing the block
 						// means the columns are complete.
-						if (StringUtil.jz (ColumnNameElement) || ColumnNameElement.Equals(ColumnRepeatElement)) {
+						if (StringUtil.IsNullOrEmpty (ColumnNameElement) || ColumnNameElement.Equals(ColumnRepeatElement)) {
 							HasColumns = true;
 						}
 					} catch (Exception e) {
@@ -757,7 +757,7 @@ namespace App.Messaging {
 					}
 				}
 				return;
-			} else if (StringUtil.jz(value)) {
+			} else if (StringUtil.IsNullOrEmpty(value)) {
 				isValue = true;
 				// Identify columns, based on the first row being sent.
 				if (ObjectStack.IsInNestedNode () && PathBuffer.ToString().Equals (ObjectStack.GetCurrentPath())) {
@@ -832,7 +832,7 @@ namespace App.Messaging {
 					String nodeName = ValueBuffer.ToString();
 					if (HasColumnLookup && ColumnLookup.ContainsKey((Object) nodeName)) {
 						nodeName = (String) ColumnLookup.c(nodeName);
-					} else if (!StringUtil.jz(columnPrefix)) {
+					} else if (!StringUtil.IsNullOrEmpty(columnPrefix)) {
 						nodeName = columnPrefix + ":" + nodeName;
 					}
 					ColumnNames.Add((Object) nodeName);
@@ -976,7 +976,7 @@ namespace App.Messaging {
 			try {
 				String[] nameSteps = StringUtil.fP (xpath, false, '/');
 				String valueToUse = value;
-				if (!StringUtil.jz(valueToUse)) {
+				if (!StringUtil.IsNullOrEmpty(valueToUse)) {
 					if (flag == XPathNode.TypeRaw) {
 						valueToUse = EncodeValue (value);
 					} else if (flag == XPathNode.TypeObject) {
@@ -1137,7 +1137,7 @@ namespace App.Messaging {
 								if (lastNamestep && flag == XPathNode.TypeArray && valueToUse != null) {
 									currentNode.SetNodeType (XPathNode.TypeObject);
 									// Add the attribute value as $ which the Stored procedure adapter will strip off.
-									if (enc || StringUtil.jz (valueToUse)) {
+									if (enc || StringUtil.IsNullOrEmpty (valueToUse)) {
 										addMe = new XPathNode (stripped, "", flag);
 										XPathNode valueNode = new XPathNode ("", valueToUse);
 										addMe.AddChild (valueNode);

@@ -795,7 +795,7 @@ namespace App.Messaging
             this.rootPath = CrossApplyRewriter.GetRootPath(crossApply);
             this.crossApply = crossApply;
 
-            if (StringUtil.jz(this.rootPath))
+            if (StringUtil.IsNullOrEmpty(this.rootPath))
             {
                 // With no root path given, the document root is used.
                 this.rootPath = "$";
@@ -918,7 +918,7 @@ namespace App.Messaging
 
             System.String content = (System.String)this.resultSet.GetValue(ordinal);
 
-            if (!StringUtil.jz(content))
+            if (!StringUtil.IsNullOrEmpty(content))
             {
 
                 reader = new JsonReader();
@@ -998,7 +998,7 @@ namespace App.Messaging
             this.crossApply = crossApply;
             this.mode = CrossApplyRewriter.GetFlags(crossApply);
 
-            if (StringUtil.jz(rootPath))
+            if (StringUtil.IsNullOrEmpty(rootPath))
             {
                 // With no root path given, the reader iterates over the child elements of the
                 // document element.
@@ -1062,7 +1062,7 @@ namespace App.Messaging
 
                 // In mode 0, an attribute that is missing or empty falls back to a child element
                 // of the same name.
-                if (StringUtil.jz(value) && ReadsElements())
+                if (StringUtil.IsNullOrEmpty(value) && ReadsElements())
                 {
                     value = FindElement(key);
                 }
@@ -1152,7 +1152,7 @@ namespace App.Messaging
 
             System.String content = (System.String)this.resultSet.GetValue(ordinal);
 
-            if (StringUtil.jz(content))
+            if (StringUtil.IsNullOrEmpty(content))
             {
                 return;
             }
@@ -1263,7 +1263,7 @@ namespace App.Messaging
         {
 
             System.String delimiter = CrossApplyRewriter.GetRootPath(this.crossApply);
-            if (StringUtil.jz(delimiter))
+            if (StringUtil.IsNullOrEmpty(delimiter))
             {
                 // With no delimiter argument, a comma is used.
                 return ",";
@@ -1284,7 +1284,7 @@ namespace App.Messaging
             // reading a null buffer.
             this.buffer = new DelimitedRowBuffer();
 
-            if (!StringUtil.jz(content))
+            if (!StringUtil.IsNullOrEmpty(content))
             {
 
                 CsvParser parser = new CsvParser(this.buffer, this.GetDelimiter(), true);
@@ -1492,7 +1492,7 @@ namespace App.Messaging
         {
 
             System.String delimiter = CrossApplyRewriter.GetRootPath(this.crossApply);
-            if (StringUtil.jz(delimiter))
+            if (StringUtil.IsNullOrEmpty(delimiter))
             {
                 return ",";
             }
@@ -1505,7 +1505,7 @@ namespace App.Messaging
         {
 
             System.String content = (System.String)this.resultSet.GetValue(this.ordinal);
-            if (StringUtil.jz(content))
+            if (StringUtil.IsNullOrEmpty(content))
             {
                 // Empty content yields an empty list, so IsDistinct reports no rows instead of
                 // reparsing.

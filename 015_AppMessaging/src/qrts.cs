@@ -345,7 +345,7 @@ namespace App.Messaging {
 						string str3 = columnInfos.GetExtraInfo3(i, "InternalTableName");
 
 						if (!StringUtil.oc(columnInfos.GetExtraInfo3(i, "IsPseudoColumn"), "true")) {
-							if (StringUtil.jz(str3)) {
+							if (StringUtil.IsNullOrEmpty(str3)) {
 								str3 = columnInfos.TableNameAt(i);
 							}
 
@@ -626,7 +626,7 @@ namespace App.Messaging {
 
 							// Only the first run for a given table is stored, so a table that
 							// appears twice keeps its earlier columns.
-							if (!StringUtil.jz(tableName)) {
+							if (!StringUtil.IsNullOrEmpty(tableName)) {
 								string str3 = tableName.ToLower();
 
 								if (!result.ContainsKey(str3)) {

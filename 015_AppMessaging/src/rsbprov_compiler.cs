@@ -226,7 +226,7 @@ namespace App.Messaging
         public string GetNodeName(ElementNode e)
         {
             string i = "mirorel";
-            if (e != null && !StringUtil.jz(e.i()))
+            if (e != null && !StringUtil.IsNullOrEmpty(e.i()))
             {
                 i = e.i();
             }
@@ -243,7 +243,7 @@ namespace App.Messaging
             {
                 l = i + ":" + this.name;
             }
-            if (StringUtil.jz(l))
+            if (StringUtil.IsNullOrEmpty(l))
             {
                 l = i + ":" + (e == null ? this.name : e.L());
             }
@@ -295,7 +295,7 @@ namespace App.Messaging
         public static string GetPrefix(string e)
         {
             string i = "mirorel";
-            if (!StringUtil.jz(e))
+            if (!StringUtil.IsNullOrEmpty(e))
             {
                 int l = e.IndexOf(':');
                 if (l > 0)
@@ -313,7 +313,7 @@ namespace App.Messaging
 
         public static string Qualify(string e, string i)
         {
-            if (StringUtil.jz(i))
+            if (StringUtil.IsNullOrEmpty(i))
             {
                 return i;
             }

@@ -26,18 +26,18 @@ namespace DataAccess
 		public string BuildQueryText(TreeNode node)
 		{
 			string prefix = KeywordMatcher.GetPrefix(null);
-			if (node != null && !StringUtil.jz(node.GetItemsText()))
+			if (node != null && !StringUtil.IsNullOrEmpty(node.GetItemsText()))
 			{
 				prefix = node.GetItemsText();
 			}
 			for (int i = 0; i < qualifiedNames.Length; i++)
 			{
-				if (!StringUtil.jz(qualifiedNames[i]) && prefix.Equals(KeywordMatcher.GetPrefix(qualifiedNames[i])))
+				if (!StringUtil.IsNullOrEmpty(qualifiedNames[i]) && prefix.Equals(KeywordMatcher.GetPrefix(qualifiedNames[i])))
 				{
 					return qualifiedNames[i];
 				}
 			}
-			return prefix + ":" + (StringUtil.jz(name) && node != null ? node.GetKeyText() : name);
+			return prefix + ":" + (StringUtil.IsNullOrEmpty(name) && node != null ? node.GetKeyText() : name);
 		}
 
 		/// <summary>
@@ -49,7 +49,7 @@ namespace DataAccess
 			string prefix = KeywordMatcher.GetPrefix(qualifiedName);
 			for (int i = 0; i < qualifiedNames.Length; i++)
 			{
-				if (!StringUtil.jz(qualifiedNames[i]) && prefix.Equals(KeywordMatcher.GetPrefix(qualifiedNames[i])))
+				if (!StringUtil.IsNullOrEmpty(qualifiedNames[i]) && prefix.Equals(KeywordMatcher.GetPrefix(qualifiedNames[i])))
 				{
 					return qualifiedNames[i];
 				}
