@@ -45,7 +45,7 @@ namespace App.Messaging {
             retType = args[0].GetDynamicBinding().GetDataType();
           }
 
-          if (StringUtil.oc("SUM", GetName()))
+          if (StringUtil.EqualsIgnoreCase("SUM", GetName()))
           {
             // SUM widens its input type: 2 becomes 11, while 10 and 11 become 12, so the total has
             // room to grow.
@@ -61,7 +61,7 @@ namespace App.Messaging {
                 break;
             }
           }
-          else if (StringUtil.oc("AVG", GetName()) || StringUtil.oc("MEDIAN", GetName()))
+          else if (StringUtil.EqualsIgnoreCase("AVG", GetName()) || StringUtil.EqualsIgnoreCase("MEDIAN", GetName()))
           {
             // AVG and MEDIAN keep types 5, 6, 7 and 17; every other input type becomes 8.
             switch (retType)
@@ -77,7 +77,7 @@ namespace App.Messaging {
                 break;
             }
           }
-          else if (StringUtil.oc("COUNT", GetName()))
+          else if (StringUtil.EqualsIgnoreCase("COUNT", GetName()))
           {
             retType = 11;
           }

@@ -86,7 +86,7 @@ namespace App.Messaging {
                 {
                     foreach (SqlFormulaColumn formulaColumn in FormulaColumns)
                     {
-                        if (formulaColumn.HasAlias() && StringUtil.oc(formulaColumn.GetAlias(), column.GetColumnName()))
+                        if (formulaColumn.HasAlias() && StringUtil.EqualsIgnoreCase(formulaColumn.GetAlias(), column.GetColumnName()))
                         {
                             found = true;
                             sqlFormulaColumn = formulaColumn;

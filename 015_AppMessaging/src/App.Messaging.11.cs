@@ -328,34 +328,34 @@ namespace App.Messaging
                 request.SL(current.ConnectionMode);
                 // Manual proxy settings apply only when auto-detect is not "true" and a proxy
                 // server is named; otherwise all proxy options are skipped.
-                if (!StringUtil.oc(current.ProxyAutoDetect, "true") && !StringUtil.IsNullOrEmpty(current.ProxyServer))
+                if (!StringUtil.EqualsIgnoreCase(current.ProxyAutoDetect, "true") && !StringUtil.IsNullOrEmpty(current.ProxyServer))
                 {
                     request.g(current.ProxyServer, current.ProxyPort);
                     if (!StringUtil.IsNullOrEmpty(current.ProxyAuthScheme))
                     {
                         // Scheme names map to fixed codes 0 to 5. An unrecognised name sets
                         // nothing and leaves the request's own default.
-                        if (StringUtil.oc(current.ProxyAuthScheme, "basic"))
+                        if (StringUtil.EqualsIgnoreCase(current.ProxyAuthScheme, "basic"))
                         {
                             request.SW(0);
                         }
-                        else if (StringUtil.oc(current.ProxyAuthScheme, "digest"))
+                        else if (StringUtil.EqualsIgnoreCase(current.ProxyAuthScheme, "digest"))
                         {
                             request.SW(1);
                         }
-                        else if (StringUtil.oc(current.ProxyAuthScheme, "proprietary"))
+                        else if (StringUtil.EqualsIgnoreCase(current.ProxyAuthScheme, "proprietary"))
                         {
                             request.SW(2);
                         }
-                        else if (StringUtil.oc(current.ProxyAuthScheme, "none"))
+                        else if (StringUtil.EqualsIgnoreCase(current.ProxyAuthScheme, "none"))
                         {
                             request.SW(3);
                         }
-                        else if (StringUtil.oc(current.ProxyAuthScheme, "ntlm"))
+                        else if (StringUtil.EqualsIgnoreCase(current.ProxyAuthScheme, "ntlm"))
                         {
                             request.SW(4);
                         }
-                        else if (StringUtil.oc(current.ProxyAuthScheme, "negotiate"))
+                        else if (StringUtil.EqualsIgnoreCase(current.ProxyAuthScheme, "negotiate"))
                         {
                             request.SW(5);
                         }
@@ -374,19 +374,19 @@ namespace App.Messaging
 
                     if (!StringUtil.IsNullOrEmpty(current.ProxySslType))
                     {
-                        if (StringUtil.oc(current.ProxySslType, "auto"))
+                        if (StringUtil.EqualsIgnoreCase(current.ProxySslType, "auto"))
                         {
                             request.SZ(0);
                         }
-                        else if (StringUtil.oc(current.ProxySslType, "always"))
+                        else if (StringUtil.EqualsIgnoreCase(current.ProxySslType, "always"))
                         {
                             request.SZ(1);
                         }
-                        else if (StringUtil.oc(current.ProxySslType, "never"))
+                        else if (StringUtil.EqualsIgnoreCase(current.ProxySslType, "never"))
                         {
                             request.SZ(2);
                         }
-                        else if (StringUtil.oc(current.ProxySslType, "tunnel"))
+                        else if (StringUtil.EqualsIgnoreCase(current.ProxySslType, "tunnel"))
                         {
                             request.SZ(3);
                         }
@@ -415,19 +415,19 @@ namespace App.Messaging
                         request.SS(current.FirewallPassword);
                     }
 
-                    if (StringUtil.oc(current.FirewallType, "none"))
+                    if (StringUtil.EqualsIgnoreCase(current.FirewallType, "none"))
                     {
                         request.v(0);
                     }
-                    else if (StringUtil.oc(current.FirewallType, "tunnel"))
+                    else if (StringUtil.EqualsIgnoreCase(current.FirewallType, "tunnel"))
                     {
                         request.v(1);
                     }
-                    else if (StringUtil.oc(current.FirewallType, "socks4"))
+                    else if (StringUtil.EqualsIgnoreCase(current.FirewallType, "socks4"))
                     {
                         request.v(2);
                     }
-                    else if (StringUtil.oc(current.FirewallType, "socks5"))
+                    else if (StringUtil.EqualsIgnoreCase(current.FirewallType, "socks5"))
                     {
                         request.v(3);
                     }
@@ -939,7 +939,7 @@ namespace App.Messaging
                     {
                         try
                         {
-                            if (StringUtil.oc(this.parser.GetAttributeName(index), SyncXmlHandler.IsUpsertAttribute) && StringUtil.yG(StringUtil.PE(this.parser.GetAttributeValue(index)), false))
+                            if (StringUtil.EqualsIgnoreCase(this.parser.GetAttributeName(index), SyncXmlHandler.IsUpsertAttribute) && StringUtil.yG(StringUtil.PE(this.parser.GetAttributeValue(index)), false))
                             {
                                 this.currentChange.currentBlock.isUpsert = true;
                                 break;
@@ -1398,9 +1398,9 @@ namespace App.Messaging
                 return false;
             }
 
-            // Table names are compared with StringUtil.oc, the same helper used elsewhere for
+            // Table names are compared with StringUtil.EqualsIgnoreCase, the same helper used elsewhere for
             // case-insensitive option names.
-            if (this.kind == builderKind && !StringUtil.oc(this.targetTable, builder.tableName))
+            if (this.kind == builderKind && !StringUtil.EqualsIgnoreCase(this.targetTable, builder.tableName))
             {
                 return false;
             }
@@ -1664,9 +1664,9 @@ namespace App.Messaging
 
                 string leftText = ComparisonEvaluator.converter.i(left, "");
                 string rightText = ComparisonEvaluator.converter.i(right, "");
-                // Strings are compared with StringUtil.oy, not with CompareTo as the ordering
+                // Strings are compared with StringUtil.EqualsIgnoreCase, not with CompareTo as the ordering
                 // operators are.
-                return StringUtil.oy(leftText, rightText);
+                return StringUtil.EqualsIgnoreCase(leftText, rightText);
             }
             else if (type == ComparisonEvaluator.TypeLong)
             {

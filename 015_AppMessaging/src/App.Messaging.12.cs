@@ -189,7 +189,7 @@ namespace App.Messaging {
                 string countText = "";
                 string returnCount = this.Entity.KS("odata:return_count", true);
                 if ((ProtocolVersion < FeedWriterBase.Version4)) {
-                    if (StringUtil.oy(this.Entity.KS("odata:inlinecount", true), "allpages")) {
+                    if (StringUtil.EqualsIgnoreCase(this.Entity.KS("odata:inlinecount", true), "allpages")) {
                         countText = (("\"odata.count\":" 
                                     + (((returnCount == null) ? "0" : returnCount) + ",")));
                     }
@@ -279,7 +279,7 @@ namespace App.Messaging {
                         if ((ProtocolVersion < FeedWriterBase.Version3)) {
                             string key = record.E((prefix + "_key"), (row + 1));
                             if ((StringUtil.IsNullOrEmpty(key) == false)) {
-                                if (StringUtil.oc(record.E((prefix + "_key_type"), (row + 1)), "string")) {
+                                if (StringUtil.EqualsIgnoreCase(record.E((prefix + "_key_type"), (row + 1)), "string")) {
                                     key = ("\'" + (key + "\'"));
                                 }
                                 key = ("(" + (key + ")"));

@@ -19,11 +19,11 @@ if(args.Length!=1) throw ErrorMessages.CreateException("Function",ErrorMessages.
 if(args[0].GetStaticBinding() !=null)  dataType= args[0].GetStaticBinding().GetDataType();
 else if(args[0].GetDynamicBinding()!=null)  dataType= args[0].GetDynamicBinding().GetDataType()  ;
                                                                         
-if(StringUtil.oc("SUM",GetName())) {
+if(StringUtil.EqualsIgnoreCase("SUM",GetName())) {
 // SUM widens: code 2 becomes 11, and 10 or 11 become 12.
 if( dataType==2)dataType=11 ;else if( dataType==10 || dataType==11)dataType=12;
-}else if(StringUtil.oc("AVG",GetName()) || StringUtil.oc("MEDIAN",GetName())){ if((dataType<5 || dataType>7) && dataType!=17)dataType=8;
-}else if(StringUtil.oc("COUNT",GetName())) {
+}else if(StringUtil.EqualsIgnoreCase("AVG",GetName()) || StringUtil.EqualsIgnoreCase("MEDIAN",GetName())){ if((dataType<5 || dataType>7) && dataType!=17)dataType=8;
+}else if(StringUtil.EqualsIgnoreCase("COUNT",GetName())) {
 // COUNT always returns 11, whatever the argument type.
 dataType=11;
 }

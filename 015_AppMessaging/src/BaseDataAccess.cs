@@ -42,19 +42,19 @@ namespace App.Messaging
 
 		protected internal virtual int ToTypeCode(string typeName)
 		{
-			if (StringUtil.oy(typeName, "bigint"))
+			if (StringUtil.EqualsIgnoreCase(typeName, "bigint"))
 			{
 				return 12;
 			}
-			if (StringUtil.oy(typeName, "smallint"))
+			if (StringUtil.EqualsIgnoreCase(typeName, "smallint"))
 			{
 				return 10;
 			}
-			if (StringUtil.oy(typeName, "tinyint"))
+			if (StringUtil.EqualsIgnoreCase(typeName, "tinyint"))
 			{
 				return 2;
 			}
-			if (StringUtil.oy(typeName, "number") || StringUtil.oy(typeName, "numeric"))
+			if (StringUtil.EqualsIgnoreCase(typeName, "number") || StringUtil.EqualsIgnoreCase(typeName, "numeric"))
 			{
 				return 7;
 			}
@@ -176,15 +176,15 @@ namespace App.Messaging
 
 		protected internal virtual int ParseParameterDirection(string mode)
 		{
-			if (StringUtil.oy("IN", mode))
+			if (StringUtil.EqualsIgnoreCase("IN", mode))
 			{
 				return 1;
 			}
-			if (StringUtil.oy("OUT", mode))
+			if (StringUtil.EqualsIgnoreCase("OUT", mode))
 			{
 				return 4;
 			}
-			if (StringUtil.oy("INOUT", mode) || StringUtil.oy("IN/OUT", mode))
+			if (StringUtil.EqualsIgnoreCase("INOUT", mode) || StringUtil.EqualsIgnoreCase("IN/OUT", mode))
 			{
 				return 2;
 			}
@@ -197,7 +197,7 @@ namespace App.Messaging
 			string schemaName = GetSchemaName2(reader);
 			// A null catalog accepts every row. Otherwise rows from other catalogs give null and
 			// are skipped by GetSchemas2.
-			if (catalog == null || StringUtil.oc(catalog, catalogName))
+			if (catalog == null || StringUtil.EqualsIgnoreCase(catalog, catalogName))
 			{
 				return new SchemaInfo(catalogName, schemaName, (PropertyMap)null);
 			}
@@ -222,7 +222,7 @@ namespace App.Messaging
 			string schemaName = reader.GetStringOrDefault("table_schema", schema);
 			string tableName = reader.GetStringOrDefault("table_name", table);
 			string columnName = reader.GetString("column_name");
-			// The type is read by name with StringUtil.oy, and a few integer and numeric names are
+			// The type is read by name with StringUtil.EqualsIgnoreCase, and a few integer and numeric names are
 			// overridden before the shared mapper.
 			int dataType = ToTypeCode(reader.GetString("data_type"));
 			bool autoIncrement = reader.GetIntOrDefault("is_identity", 0) > 0;
@@ -370,10 +370,10 @@ namespace App.Messaging
 			}
 			if (NativeConnection == null)
 			{
-				// The ODBC provider name, compared by StringUtil.oc, bypasses the query
+				// The ODBC provider name, compared by StringUtil.EqualsIgnoreCase, bypasses the query
 				// processor's own connection factory and sets UseOdbc. That flag changes schema
 				// lookups and the parameter pattern.
-				if (StringUtil.oc(OdbcProviderName, providerName))
+				if (StringUtil.EqualsIgnoreCase(OdbcProviderName, providerName))
 				{
 					NativeConnection = ProviderBase.CreateProvider(OdbcProviderName).OpenConnection(connectionString);
 					UseOdbc = true;
@@ -1243,7 +1243,7 @@ namespace App.Messaging
 			{
 				throw ErrorMessages6.CreateException(GetProviderName(), "The '{0}' metadata query does not support. Such as SELECT * FROM sys_datatypes.", new object[] { parser.GetOriginal() });
 			}
-			if (StringUtil.oc(table.GetName(), "sys_datatypes"))
+			if (StringUtil.EqualsIgnoreCase(table.GetName(), "sys_datatypes"))
 			{
 				return BuildTypeInfoResultSet(dataTypes);
 			}
@@ -1570,7 +1570,7 @@ namespace App.Messaging
 			bool hasReturnValue = false;
 			if (procedureParameters.Length != 0)
 			{
-				hasReturnValue = StringUtil.oc(procedureParameters[0].GetParameterName(), "RETURN_VALUE") && procedureParameters[0].GetParamType() == 5;
+				hasReturnValue = StringUtil.EqualsIgnoreCase(procedureParameters[0].GetParameterName(), "RETURN_VALUE") && procedureParameters[0].GetParamType() == 5;
 			}
 			QueryParameterCollection queryParameterCollection = new QueryParameterCollection();
 			for (int i = 0; i < procedureParameters.Length; i++)
@@ -1615,7 +1615,7 @@ namespace App.Messaging
 			for (int i = 0; parameters != null && i < parameters.Size(); i++)
 			{
 				QueryParameter queryParameter = parameters.Get(i);
-				if (StringUtil.oc(queryParameter.GetName(), name))
+				if (StringUtil.EqualsIgnoreCase(queryParameter.GetName(), name))
 				{
 					return queryParameter;
 				}
@@ -1781,54 +1781,54 @@ namespace App.Messaging
 
 		protected internal static int GetTypeCodeByName(string typeName)
 		{
-			if (StringUtil.oc(typeName, "BINARY"))
+			if (StringUtil.EqualsIgnoreCase(typeName, "BINARY"))
 			{
 				return 1;
 			}
-			if (StringUtil.oc(typeName, "BIT"))
+			if (StringUtil.EqualsIgnoreCase(typeName, "BIT"))
 			{
 				return 3;
 			}
 			// DATE and TIMESTAMP are checked before TIME. The comparison goes through
-			// StringUtil.oc, so the order keeps each name on its own branch.
-			if (StringUtil.oc(typeName, "DATE"))
+			// StringUtil.EqualsIgnoreCase, so the order keeps each name on its own branch.
+			if (StringUtil.EqualsIgnoreCase(typeName, "DATE"))
 			{
 				return 5;
 			}
-			if (StringUtil.oc(typeName, "TIMESTAMP"))
+			if (StringUtil.EqualsIgnoreCase(typeName, "TIMESTAMP"))
 			{
 				return 6;
 			}
-			if (StringUtil.oc(typeName, "TIME"))
+			if (StringUtil.EqualsIgnoreCase(typeName, "TIME"))
 			{
 				return 17;
 			}
-			if (StringUtil.oc(typeName, "DECIMAL"))
+			if (StringUtil.EqualsIgnoreCase(typeName, "DECIMAL"))
 			{
 				return 7;
 			}
-			if (StringUtil.oc(typeName, "DOUBLE"))
+			if (StringUtil.EqualsIgnoreCase(typeName, "DOUBLE"))
 			{
 				return 8;
 			}
-			if (StringUtil.oc(typeName, "SMALLINT"))
+			if (StringUtil.EqualsIgnoreCase(typeName, "SMALLINT"))
 			{
 				return 10;
 			}
-			if (StringUtil.oc(typeName, "INTEGER") || StringUtil.oc(typeName, "INT"))
+			if (StringUtil.EqualsIgnoreCase(typeName, "INTEGER") || StringUtil.EqualsIgnoreCase(typeName, "INT"))
 			{
 				return 11;
 			}
-			if (StringUtil.oc(typeName, "BIGINT"))
+			if (StringUtil.EqualsIgnoreCase(typeName, "BIGINT"))
 			{
 				return 12;
 			}
-			if (StringUtil.oc(typeName, "FLOAT"))
+			if (StringUtil.EqualsIgnoreCase(typeName, "FLOAT"))
 			{
 				return 15;
 			}
 			// Any name not matched above, including VARCHAR, maps to 16.
-			StringUtil.oc(typeName, "VARCHAR");
+			StringUtil.EqualsIgnoreCase(typeName, "VARCHAR");
 			return 16;
 		}
 
@@ -2036,7 +2036,7 @@ namespace App.Messaging
 						for (int i = 0; i < schemas.E(); i++)
 						{
 							SchemaInfo existing = schemas.DT(i);
-							if (StringUtil.oc(schemaInfo.GetCatalogName(), existing.GetCatalogName()) && StringUtil.oc(schemaInfo.GetSchemaName(), existing.GetSchemaName()))
+							if (StringUtil.EqualsIgnoreCase(schemaInfo.GetCatalogName(), existing.GetCatalogName()) && StringUtil.EqualsIgnoreCase(schemaInfo.GetSchemaName(), existing.GetSchemaName()))
 							{
 								Log(StringUtil.Vj("SchemaInfo Catalog:{0}, Schema:{1}", new string[] { schemaInfo.GetCatalogName(), schemaInfo.GetSchemaName() }), LogLevel);
 								exists = true;
@@ -2164,15 +2164,15 @@ namespace App.Messaging
 
 		protected internal int ParseParameterMode(string mode)
 		{
-			if (StringUtil.oy("IN", mode))
+			if (StringUtil.EqualsIgnoreCase("IN", mode))
 			{
 				return 1;
 			}
-			if (StringUtil.oy("OUT", mode))
+			if (StringUtil.EqualsIgnoreCase("OUT", mode))
 			{
 				return 4;
 			}
-			if (StringUtil.oy("INOUT", mode) || StringUtil.oy("IN/OUT", mode))
+			if (StringUtil.EqualsIgnoreCase("INOUT", mode) || StringUtil.EqualsIgnoreCase("IN/OUT", mode))
 			{
 				return 2;
 			}
@@ -2240,7 +2240,7 @@ namespace App.Messaging
 
 		protected internal virtual bool IsSysDataTypesTable(string tableName)
 		{
-			return StringUtil.oc(tableName, "sys_datatypes");
+			return StringUtil.EqualsIgnoreCase(tableName, "sys_datatypes");
 		}
 
 		/// <summary>

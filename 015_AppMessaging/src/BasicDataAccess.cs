@@ -16,7 +16,7 @@ namespace App.Messaging
 		/// </summary>
 		public static bool IsSupportedProvider(string name)
 		{
-			return !StringUtil.IsNullOrEmpty(name) && (StringUtil.oy(name, "access") || StringUtil.oy(name, "Microsoft.ACE.OLEDB.12.0") || StringUtil.oy(name, "Microsoft.Jet.OLEDB.4.0"));
+			return !StringUtil.IsNullOrEmpty(name) && (StringUtil.EqualsIgnoreCase(name, "access") || StringUtil.EqualsIgnoreCase(name, "Microsoft.ACE.OLEDB.12.0") || StringUtil.EqualsIgnoreCase(name, "Microsoft.Jet.OLEDB.4.0"));
 		}
 
 		protected internal override string GetProviderName()
@@ -26,7 +26,7 @@ namespace App.Messaging
 
 		protected internal override ProviderBase CreateQueryProcessor(string providerName, string connectionString, KeyValueMap<string, string> properties)
 		{
-			return ProviderBase.CreateProvider(StringUtil.oy(providerName, "access") ? "Microsoft.ACE.OLEDB.12.0" : providerName);
+			return ProviderBase.CreateProvider(StringUtil.EqualsIgnoreCase(providerName, "access") ? "Microsoft.ACE.OLEDB.12.0" : providerName);
 		}
 
 		protected internal override DdlTypeModifier CreateSqlModifier()

@@ -278,7 +278,7 @@ namespace App.Messaging
             string text2 = e.GetValue("Success");
             string text3 = e.GetValue("ErrorMessage");
             string text4 = e.GetValue("ErrorStatusCode");
-            if (StringUtil.oc("false", text2) || !StringUtil.IsNullOrEmpty(text3))
+            if (StringUtil.EqualsIgnoreCase("false", text2) || !StringUtil.IsNullOrEmpty(text3))
             {
                 // Reports a failure when Success is "false" or an error message exists; without a
                 // status code the status is just "FAILED". A success gives an empty string.

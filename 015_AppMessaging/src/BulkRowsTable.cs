@@ -215,7 +215,7 @@ namespace App.Messaging {
 					// are numbered in column order. If nothing matches, the SET list is empty.
 					for (int j = 0; j < vector.GetNames().Length; j++) {
 						string k = vector.GetNames()[j];
-						if (StringUtil.oc(columnMeta[i].GetColumnName(), k)) {
+						if (StringUtil.EqualsIgnoreCase(columnMeta[i].GetColumnName(), k)) {
 							if (columns.I > 0) {
 								columns.RCa(", ");
 							}

@@ -87,16 +87,16 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
           string value = (string) resultSet.GetValue(valueIndex, 16);
           // Rows with a null value are skipped and leave the earlier setting in place.
           if (value != null) {
-            if (StringUtil.oc("ddl_capabilities", name)) {
+            if (StringUtil.EqualsIgnoreCase("ddl_capabilities", name)) {
               //Split capabilities from string, use , as split separator
               option.DDLCapabilities = StringUtil.fP(value, true, ',');
-            } else if (StringUtil.oc("dml_capabilities", name)) {
+            } else if (StringUtil.EqualsIgnoreCase("dml_capabilities", name)) {
               //Split capabilities from string, use , as split separator
               option.DMLCapabilities = StringUtil.fP(value, true, ',');
-            } else if (StringUtil.oc("support_transaction", name)) {
+            } else if (StringUtil.EqualsIgnoreCase("support_transaction", name)) {
               //Transactions are supported when the value is YES.
-              option.SupportTransaction = StringUtil.oc(value, "YES");
-            } else if (StringUtil.oc("sql_cap", name)) {
+              option.SupportTransaction = StringUtil.EqualsIgnoreCase(value, "YES");
+            } else if (StringUtil.EqualsIgnoreCase("sql_cap", name)) {
               //Split capabilities from string, use , as split separator
               option.SqlCap = StringUtil.fP(value, true, ',');
             }
@@ -232,7 +232,7 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
 
         // Any write mode other than 0 falls back to 0 unless the provider name is
         // System.Data.CData.Snowflake.
-        if (settings.P != 0 && !StringUtil.oc("System.Data.CData.Snowflake", GetProviderName())) {
+        if (settings.P != 0 && !StringUtil.EqualsIgnoreCase("System.Data.CData.Snowflake", GetProviderName())) {
           this.LogMessage(BaseDataAccess.LogLevel, "", "The write mode [{0}] is disabled and changed to default write mode because the {1} provider only supports 'INSERT' mode.", new string[]{"" + settings.P, GetProviderName()});
           settings.P = 0;
         }

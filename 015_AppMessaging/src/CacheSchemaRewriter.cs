@@ -76,7 +76,7 @@ namespace App.Messaging {
 				string newTableName;
 				if (_standardTableNull) {
 					newTableName = NormalizeName(table.GetName());
-					if (!StringUtil.oc(newTableName, table.GetName()))
+					if (!StringUtil.EqualsIgnoreCase(newTableName, table.GetName()))
 					{
 
 						string key = table.GetName().ToLower();
@@ -90,7 +90,7 @@ namespace App.Messaging {
 				}
 				// rewirte catalogs
 				if (!_keepSchema) {
-					if (!StringUtil.IsNullOrEmpty(table.GetCatalog()) || !StringUtil.IsNullOrEmpty(table.GetSchema()) || !StringUtil.oc(newTableName, table.GetName())) {
+					if (!StringUtil.IsNullOrEmpty(table.GetCatalog()) || !StringUtil.IsNullOrEmpty(table.GetSchema()) || !StringUtil.EqualsIgnoreCase(newTableName, table.GetName())) {
 						EvdeFen.Sql.SqlJoin join = table.GetJoin();
 						if (join != null) {
 							EvdeFen.Sql.SqlTable joinTable = Visit(join.GetTable());
@@ -135,7 +135,7 @@ namespace App.Messaging {
 				}
 
 				if (_keepSchema) {
-					if (StringUtil.oc(column.GetAlias(), columnName)) {
+					if (StringUtil.EqualsIgnoreCase(column.GetAlias(), columnName)) {
 						return column;
 					} else if (_clause == EvdeFen.Sql.SqlModifier.CLAUSE_TYPE.COLUMNS && !_inExpression) {
 						return new EvdeFen.Sql.SqlGeneralColumn(column.GetTable(), column.GetColumnName(), columnName, column.GetValueExpr());
@@ -260,7 +260,7 @@ namespace App.Messaging {
 				
 				string newTableName = NormalizeName(table.GetName());
 
-				if (!StringUtil.oc(newTableName, table.GetName())) {
+				if (!StringUtil.EqualsIgnoreCase(newTableName, table.GetName())) {
 					if(table.HasAlias()) {
 						newTable = new EvdeFen.Sql.SqlTable(table.GetCatalog(), table.GetSchema(), newTableName, table.GetAlias(), table.GetJoin(), table.GetNestedJoin(), table.GetQuery(), table.GetTableValueFunction());
 					}else {
@@ -303,7 +303,7 @@ namespace App.Messaging {
 		}
 		private static bool IsConflict(List<string> conflictedColumns, string newColumnName) {
 			for (int i = 0; i < conflictedColumns.Count; i++) {
-				if (StringUtil.oc(newColumnName, conflictedColumns[i])) {
+				if (StringUtil.EqualsIgnoreCase(newColumnName, conflictedColumns[i])) {
 					return true;
 				}
 			}

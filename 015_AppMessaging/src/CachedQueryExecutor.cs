@@ -29,7 +29,7 @@ namespace App.Messaging {
 			/// </summary>
 			public bool IsServerSideFunction(string catalog, SqlFormulaColumn oFormula) {
 				for (int i = 0; i < JsonFunctions.Length; i++) {
-					if (StringUtil.oc(oFormula.GetColumnName(), JsonFunctions[i])) {
+					if (StringUtil.EqualsIgnoreCase(oFormula.GetColumnName(), JsonFunctions[i])) {
 						return false;
 					}
 				}
@@ -285,7 +285,7 @@ namespace App.Messaging {
 						SqlFormulaColumn aFormulas = (SqlFormulaColumn) columns.Get(i);
 						string name = aFormulas.GetColumnName();
 						for (int j = 0; j < JsonFunctions.Length; j++) {
-							if (StringUtil.oc(name, JsonFunctions[j])) {
+							if (StringUtil.EqualsIgnoreCase(name, JsonFunctions[j])) {
 								string alias = StringUtil.js(aFormulas.GetAlias());
 								FormulaEvaluator fx = FormulaEvaluator.Create(connection, s, aFormulas, s.GetTableName(), null, null);
 								formulas.A(alias, fx);

@@ -501,8 +501,8 @@ namespace App.Messaging
 										schemaCache.StoreColumns(tableColumns.DT(0).GetCatalogName(), tableColumns.DT(0).GetSchemaName(), tableColumns.DT(0).GetTableName(), tableColumns.F(typeof(EvdeFen.Sql.ColumnInfo)));
 										// A null catalog, schema or table acts as a wildcard;
 										// named parts must match the column's own names via
-										// StringUtil.oc.
-										if ((catalog == null || StringUtil.oc(tableColumns.DT(0).GetCatalogName(), catalog)) && (schema == null || StringUtil.oc(tableColumns.DT(0).GetSchemaName(), schema)) && (table == null || StringUtil.oc(tableColumns.DT(0).GetTableName(), table)))
+										// StringUtil.EqualsIgnoreCase.
+										if ((catalog == null || StringUtil.EqualsIgnoreCase(tableColumns.DT(0).GetCatalogName(), catalog)) && (schema == null || StringUtil.EqualsIgnoreCase(tableColumns.DT(0).GetSchemaName(), schema)) && (table == null || StringUtil.EqualsIgnoreCase(tableColumns.DT(0).GetTableName(), table)))
 										{
 											result.y(tableColumns);
 										}

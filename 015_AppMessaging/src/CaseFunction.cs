@@ -146,7 +146,7 @@ namespace App.Messaging {
           return l_metadata.GetInfo().GetDataType();
         }
 
-        if (StringUtil.oc(CaseName, sqlFormulaColumn.GetColumnName()))
+        if (StringUtil.EqualsIgnoreCase(CaseName, sqlFormulaColumn.GetColumnName()))
         {
           SqlCollection<SqlExpression> auxItems = sqlFormulaColumn.GetParameters();
           bool isSearchedCase = (auxItems.Size() % 2 == 0);

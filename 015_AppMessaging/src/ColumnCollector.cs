@@ -55,7 +55,7 @@ foreach( EvdeFen.Sql.SqlColumn leftColumn in leftColumns )
 {string name = leftColumn.GetColumnName().ToLower();if(!matchedByName.ContainsKey(name)){columns.Add(leftColumn);}
 }
 }else if(node is EvdeFen.Sql.SqlConditionNot){EvdeFen.Sql.SqlConditionNot notCondition = (EvdeFen.Sql.SqlConditionNot)node;CollectFromExpression(columns,notCondition.GetCondition());}else if(node is EvdeFen.Sql.SqlConditionExists){EvdeFen.Sql.SqlConditionExists exists = (EvdeFen.Sql.SqlConditionExists)node;CollectFromQuery(columns,exists.GetSubQuery());}else if(node is EvdeFen.Sql.SqlConditionInSelect){EvdeFen.Sql.SqlConditionInSelect inSelect = (EvdeFen.Sql.SqlConditionInSelect)node;CollectFromExpression(columns,inSelect.GetLeft());EvdeFen.Sql.SqlExpression right = inSelect.GetRight();if(right!=null){CollectFromQuery(columns,((EvdeFen.Sql.SqlSubQueryExpression)right).GetQuery());}
-}else if(node is EvdeFen.Sql.SqlCriteria){EvdeFen.Sql.SqlCriteria criteria = (EvdeFen.Sql.SqlCriteria)node;if(criteria.GetLeft()!=null){CollectFromExpression(columns,criteria.GetLeft());if(!StringUtil.oc("PREDICT TRUE",criteria.GetCustomOp())){CollectFromExpression(columns,criteria.GetRight());}
+}else if(node is EvdeFen.Sql.SqlCriteria){EvdeFen.Sql.SqlCriteria criteria = (EvdeFen.Sql.SqlCriteria)node;if(criteria.GetLeft()!=null){CollectFromExpression(columns,criteria.GetLeft());if(!StringUtil.EqualsIgnoreCase("PREDICT TRUE",criteria.GetCustomOp())){CollectFromExpression(columns,criteria.GetRight());}
 }
 CollectFromExpression(columns,criteria.GetEscape());}
 }
@@ -80,8 +80,8 @@ return entry.Id;}
 /// the registry as it is.
 /// </summary>
 public static RegistryEntry[] FindEntries( string signature,string id)
-{lock(entries){ItemList<RegistryEntry> found = new ItemList<RegistryEntry>( );if(!StringUtil.IsNullOrEmpty(id)){RegistryEntry entry = GetEntry(id);if(entry!=null&&(signature==null||StringUtil.oc(entry.Signature,signature))){found.Add(entry.Clone());}
-}else{IReadable keys = entries.F();while(keys.HasValue()){RegistryEntry candidate = entries.r((string)keys.GetValueObject());if(signature==null||StringUtil.oc(signature,candidate.Signature)){if(id==null||StringUtil.oc(id,candidate.Id)){found.Add(candidate.Clone());}
+{lock(entries){ItemList<RegistryEntry> found = new ItemList<RegistryEntry>( );if(!StringUtil.IsNullOrEmpty(id)){RegistryEntry entry = GetEntry(id);if(entry!=null&&(signature==null||StringUtil.EqualsIgnoreCase(entry.Signature,signature))){found.Add(entry.Clone());}
+}else{IReadable keys = entries.F();while(keys.HasValue()){RegistryEntry candidate = entries.r((string)keys.GetValueObject());if(signature==null||StringUtil.EqualsIgnoreCase(signature,candidate.Signature)){if(id==null||StringUtil.EqualsIgnoreCase(id,candidate.Id)){found.Add(candidate.Clone());}
 }
 }
 }

@@ -161,9 +161,9 @@ namespace App.Messaging {
 				IReadable it = conflictedColumnList.F();
 				while (it.HasValue()) {
 					string key = (string)it.GetValueObject();
-					if (StringUtil.oc(newColumnName, conflictedColumnList.r(key)) && key.Length > tablePrefix.Length) {
+					if (StringUtil.EqualsIgnoreCase(newColumnName, conflictedColumnList.r(key)) && key.Length > tablePrefix.Length) {
 						string tablePrefixInKey = key.Substring(0, tablePrefix.Length);
-						if (StringUtil.oc(tablePrefix, tablePrefixInKey)) {
+						if (StringUtil.EqualsIgnoreCase(tablePrefix, tablePrefixInKey)) {
 							return true;
 						}
 					}

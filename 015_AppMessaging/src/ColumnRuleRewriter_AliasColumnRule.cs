@@ -32,7 +32,7 @@ namespace App.Messaging {
             protected internal override bool Matches(int kind, string catalog, string schema, string table, string column) {
                 // Only kind 1 (select list) matches; a null filter field, column included, matches
                 // anything.
-                bool flag = kind != 1 || ((this.catalog != null && !StringUtil.oc(catalog, this.catalog)) || (this.schema != null && !StringUtil.oc(schema, this.schema)) || (this.table != null && !StringUtil.oc(table, this.table)) || (this.column != null && !StringUtil.oc(column, this.column)));
+                bool flag = kind != 1 || ((this.catalog != null && !StringUtil.EqualsIgnoreCase(catalog, this.catalog)) || (this.schema != null && !StringUtil.EqualsIgnoreCase(schema, this.schema)) || (this.table != null && !StringUtil.EqualsIgnoreCase(table, this.table)) || (this.column != null && !StringUtil.EqualsIgnoreCase(column, this.column)));
                 return !flag;
             }
         }

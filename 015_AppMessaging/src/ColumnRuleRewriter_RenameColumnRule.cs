@@ -24,7 +24,7 @@ namespace App.Messaging {
             protected internal override bool Matches(int kind, string catalog, string schema, string table, string column) {
                 // A null catalog, schema or table in the rule matches anything, but the column
                 // name must always match.
-                bool flag = (this.catalog != null && !StringUtil.oc(catalog, this.catalog)) || (this.schema != null && !StringUtil.oc(schema, this.schema)) || (this.table != null && !StringUtil.oc(table, this.table)) || !StringUtil.oc(column, this.column);
+                bool flag = (this.catalog != null && !StringUtil.EqualsIgnoreCase(catalog, this.catalog)) || (this.schema != null && !StringUtil.EqualsIgnoreCase(schema, this.schema)) || (this.table != null && !StringUtil.EqualsIgnoreCase(table, this.table)) || !StringUtil.EqualsIgnoreCase(column, this.column);
                 return !flag;
             }
 

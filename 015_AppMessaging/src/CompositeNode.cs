@@ -215,7 +215,7 @@ namespace App.Messaging
 
         public bool IsSameAs(ExpressionNode other)
         {
-            if (!StringUtil.oc(GetName2(), other.GetName2()))
+            if (!StringUtil.EqualsIgnoreCase(GetName2(), other.GetName2()))
             {
                 return false;
             }

@@ -530,7 +530,7 @@ namespace App.Messaging
 				{
 					jsonParser.BL(err.GetValue());
 					String tagValue = StringUtil.oG(jsonParser.BT(), true);
-					if (StringUtil.oc(err.GetOperator(), "CONTAINS"))
+					if (StringUtil.EqualsIgnoreCase(err.GetOperator(), "CONTAINS"))
 					{
 						if (!tagValue.Contains(err.GetSubject()))
 						{
@@ -653,7 +653,7 @@ namespace App.Messaging
 				{
 					xmlParser.jX(err.GetValue());
 					String tagValue = StringUtil.oG(xmlParser.xx(), true);
-					if (StringUtil.oc(err.GetOperator(), "CONTAINS"))
+					if (StringUtil.EqualsIgnoreCase(err.GetOperator(), "CONTAINS"))
 					{
 						if (!tagValue.Contains(err.GetSubject()))
 						{

@@ -926,7 +926,7 @@ namespace App.Messaging
             {
                 while (p.MoveNext())
                 {
-                    if (StringUtil.oc(p.s, n))
+                    if (StringUtil.EqualsIgnoreCase(p.s, n))
                     {
                         return true;
                     }
@@ -1060,7 +1060,7 @@ namespace App.Messaging
                                 }
                                 // The "rows@next" paging token is never exposed as a column, and
                                 // names are added only once.
-                                if (!StringUtil.oc(co, "rows@next") && !ContainsName(addedNames, co))
+                                if (!StringUtil.EqualsIgnoreCase(co, "rows@next") && !ContainsName(addedNames, co))
                                 {
                                     ag.Add(SqlMetadataHelper.CreateColumnInfoFull(catalog, schema, p, co, "2000", ag2++, "string", false, true, null, "", "", "", false, null, false));
                                     addedNames.Add(co);

@@ -51,7 +51,7 @@ namespace App.Messaging
 					// LAST_N_* and NEXT_N_* handlers read a count that FindHandler sets per
 					// lookup. The handler instances are shared, so concurrent queries can
 					// overwrite each other's count.
-					if (StringUtil.oc("All", allowDateLiterals))
+					if (StringUtil.EqualsIgnoreCase("All", allowDateLiterals))
 					{
 						hfa = new ItemList<DateLiteralHandler>();
 						hfa.Add(new YesterdayLiteral(connection));
@@ -105,7 +105,7 @@ namespace App.Messaging
 						DateLiteralHandler exp = hfa.DT(i);
 						// Matching is against the formula's function name; the first handler whose
 						// keyword matches wins, so list order matters if keywords ever overlap.
-						if (StringUtil.oc(expression.GetColumnName(), exp.Keyword()))
+						if (StringUtil.EqualsIgnoreCase(expression.GetColumnName(), exp.Keyword()))
 						{
 							SqlCollection<SqlExpression> parameters = expression.GetParameters();
 							// Without parameters the handler is returned with whatever DayCount it

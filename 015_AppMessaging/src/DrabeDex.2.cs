@@ -1676,7 +1676,7 @@ internal sealed class JsonFeedParser
 
                 // A plain name whose raw value is null is also flagged as "null:name" = "true" in
                 // the data type record, so null can be told apart from the text "null".
-                if((MesCurrNodeName.IndexOf(":") < 0) && StringUtil.oy("null",MesCurrChildNode.jj())) {
+                if((MesCurrNodeName.IndexOf(":") < 0) && StringUtil.EqualsIgnoreCase("null",MesCurrChildNode.jj())) {
                     MesDataTypes.KY("null:" + MesCurrNodeName, "true");
                 }
             } 

@@ -174,7 +174,7 @@ class DataAccessManager {
     }
     // System.Data.SQLite (the default cache database) has its own backend; any other SQLite name
     // is the csharp-sqlite one.
-    else if (StringUtil.oc(providerName, "System.Data.SQLite")) {
+    else if (StringUtil.EqualsIgnoreCase(providerName, "System.Data.SQLite")) {
       access = new SqliteSchemaProvider(connection);
     }
     else if (SqliteProvider.QuoteIdentifierWithDot(providerName)) {

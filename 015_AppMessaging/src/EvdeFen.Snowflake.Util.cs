@@ -12,7 +12,7 @@ using System;
 internal sealed class SqlStatementHelper {
     /// <summary>
     /// With case sensitivity on, two nulls compare equal and a null never equals a non-null string;
-    /// otherwise the comparison goes to StringUtil.oc.
+    /// otherwise the comparison goes to StringUtil.EqualsIgnoreCase.
     /// </summary>
     public static bool StringEquals(string first, string second, bool caseSensitive) {
         if (caseSensitive) {
@@ -23,7 +23,7 @@ internal sealed class SqlStatementHelper {
             return second == null;
         }
 
-        return StringUtil.oc(first, second);
+        return StringUtil.EqualsIgnoreCase(first, second);
     }
 
     /// <summary>

@@ -92,7 +92,7 @@ using EvdeFen.Sql;
 					continue;
 				}
 				foreach (ColumnInfo info in columns) {
-					if (!StringUtil.oc(info.GetColumnName(), general.GetColumnName())) {
+					if (!StringUtil.EqualsIgnoreCase(info.GetColumnName(), general.GetColumnName())) {
 						continue;
 					}
 					matches.Add(table);
@@ -299,7 +299,7 @@ using EvdeFen.Sql;
 				rewriter.TryRewrite(column);
 				return (SqlColumn) rewriter.GetRewritten();
 			}
-			if (column is SqlFormulaColumn && StringUtil.oc("IF", column.GetColumnName())) {
+			if (column is SqlFormulaColumn && StringUtil.EqualsIgnoreCase("IF", column.GetColumnName())) {
 				SqlFormulaColumn formula = (SqlFormulaColumn) column;
 				SqlCollection<SqlExpression> parameters;
 				parameters = new SqlCollection<SqlExpression>();
@@ -318,17 +318,17 @@ using EvdeFen.Sql;
 				SqlFormulaColumn aggregate = (SqlFormulaColumn) column;
 				if (1 == aggregate.GetParameters().Size() && aggregate.GetParameters().Get(0) is SqlFormulaColumn) {
 					SqlFormulaColumn negate = (SqlFormulaColumn) aggregate.GetParameters().Get(0);
-					if (StringUtil.oc("NEGATE", negate.GetColumnName()) && (StringUtil.oc("MIN", aggregate.GetColumnName()) || StringUtil.oc("MAX", aggregate.GetColumnName()) || StringUtil.oc("SUM", aggregate.GetColumnName()) || StringUtil.oc("AVG", aggregate.GetColumnName()))) {
+					if (StringUtil.EqualsIgnoreCase("NEGATE", negate.GetColumnName()) && (StringUtil.EqualsIgnoreCase("MIN", aggregate.GetColumnName()) || StringUtil.EqualsIgnoreCase("MAX", aggregate.GetColumnName()) || StringUtil.EqualsIgnoreCase("SUM", aggregate.GetColumnName()) || StringUtil.EqualsIgnoreCase("AVG", aggregate.GetColumnName()))) {
 						SqlExpression operand = negate.GetParameters().Get(0);
 						string alias = aggregate.GetAlias();
 						// MIN(-x) equals -MAX(x), and MAX(-x) equals -MIN(x). Other aggregates
 						// such as SUM(-x) become -SUM(x) with the same function.
-						if (StringUtil.oc("MIN", aggregate.GetColumnName())) {
+						if (StringUtil.EqualsIgnoreCase("MIN", aggregate.GetColumnName())) {
 							// The new aggregate takes the same parameter collection, so the Set on
 							// the next line also changes the original aggregate's parameters.
 							aggregate = new SqlFormulaColumn("MAX", aggregate.GetParameters(), aggregate.GetOverClause());
 							aggregate.GetParameters().Set(0, operand);
-						} else if (StringUtil.oc("MAX", aggregate.GetColumnName())) {
+						} else if (StringUtil.EqualsIgnoreCase("MAX", aggregate.GetColumnName())) {
 							aggregate = new SqlFormulaColumn("MIN", aggregate.GetParameters(), aggregate.GetOverClause());
 							aggregate.GetParameters().Set(0, operand);
 						} else {
@@ -410,7 +410,7 @@ using EvdeFen.Sql;
 				if (!(candidate is SqlGeneralColumn)) {
 					continue;
 				}
-				if (!StringUtil.oc(candidate.GetAlias(), column.GetAlias())) {
+				if (!StringUtil.EqualsIgnoreCase(candidate.GetAlias(), column.GetAlias())) {
 					continue;
 				}
 				selected = (SqlGeneralColumn) candidate;
@@ -463,7 +463,7 @@ using EvdeFen.Sql;
 			foreach (SqlColumn candidate in columns) {
 				// This compares the selected column's name with a candidate's alias, not name with
 				// name.
-				if (StringUtil.oy(column.GetColumnName(), candidate.GetAlias())) {
+				if (StringUtil.EqualsIgnoreCase(column.GetColumnName(), candidate.GetAlias())) {
 					found = candidate;
 					break;
 				}
@@ -758,7 +758,7 @@ using EvdeFen.Sql;
 									SqlTable referenceTable = reference.GetTable();
 									// When the source comes from a different table than the
 									// wildcard's qualifier, it keeps its own table.
-									if (!StringUtil.oc(sourceTable.GetValidName(), referenceTable.GetValidName())) {
+									if (!StringUtil.EqualsIgnoreCase(sourceTable.GetValidName(), referenceTable.GetValidName())) {
 										targetTable = source.GetTable();
 									}
 								}

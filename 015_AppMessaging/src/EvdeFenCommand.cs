@@ -29,9 +29,9 @@ namespace App.Messaging {
             // references through the alias still match.
             if (!StringUtil.IsNullOrEmpty(name)) {
                 string stripped = SqlMetadataHelper.StripTableSuffix(name);
-                if (!StringUtil.oc(name, stripped)) {
+                if (!StringUtil.EqualsIgnoreCase(name, stripped)) {
                     string alias = table.GetAlias();
-                    if (StringUtil.oc(name, alias)) {
+                    if (StringUtil.EqualsIgnoreCase(name, alias)) {
                         alias = stripped;
                     }
                     return new SqlTable(table.GetCatalog(), table.GetSchema(), stripped, alias, table.GetJoin(), table.GetNestedJoin(), table.GetQuery(), table.GetTableValueFunction());

@@ -319,7 +319,7 @@ namespace App.Messaging
 					return;
 				}
 			}
-			else if (StringUtil.oy(httpMethod, "post"))
+			else if (StringUtil.EqualsIgnoreCase(httpMethod, "post"))
 			{
 				if (context.r("") != null)
 				{
@@ -331,7 +331,7 @@ namespace App.Messaging
 					return;
 				}
 			}
-			else if (StringUtil.oy(httpMethod, "put") || StringUtil.oy(httpMethod, "patch") || StringUtil.oy(httpMethod, "merge"))
+			else if (StringUtil.EqualsIgnoreCase(httpMethod, "put") || StringUtil.EqualsIgnoreCase(httpMethod, "patch") || StringUtil.EqualsIgnoreCase(httpMethod, "merge"))
 			{
 				if (context.r("") != null)
 				{
@@ -347,7 +347,7 @@ namespace App.Messaging
 					}
 				}
 			}
-			else if (StringUtil.oy(httpMethod, "delete"))
+			else if (StringUtil.EqualsIgnoreCase(httpMethod, "delete"))
 			{
 				if (context.r("") != null)
 				{
@@ -405,7 +405,7 @@ namespace App.Messaging
 			string returnCount = Entity.KS("odata:return_count", true);
 			if (ProtocolVersion < Version4)
 			{
-				if (StringUtil.oy(Entity.KS("odata:inlinecount", true), "allpages"))
+				if (StringUtil.EqualsIgnoreCase(Entity.KS("odata:inlinecount", true), "allpages"))
 				{
 					countElement = "<m:count>" + (returnCount == null ? "0" : MirorelHelpers.XmlEncode(returnCount)) + "</m:count>";
 				}
@@ -627,7 +627,7 @@ namespace App.Messaging
 						if (!StringUtil.IsNullOrEmpty(key))
 						{
 							keyPredicate = MirorelHelpers.XmlEncode(key);
-							if (StringUtil.oc(record.E(prefix + "_key_type", row + 1), "string"))
+							if (StringUtil.EqualsIgnoreCase(record.E(prefix + "_key_type", row + 1), "string"))
 							{
 								keyPredicate = "'" + keyPredicate + "'";
 							}
@@ -653,7 +653,7 @@ namespace App.Messaging
 						{
 							string otherName = record.E("relationship:name", other);
 							string otherTable = record.E("relationship:table", other);
-							if (!StringUtil.oc(otherName, prefix))
+							if (!StringUtil.EqualsIgnoreCase(otherName, prefix))
 							{
 								entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent + "<link rel=\"http://schemas.microsoft.com/ado/2007/08/dataservices/related/").RCa(otherTable).RCa("\" type=\"application/atom+xml;type=entry\" ");
 								entryBuffer.RCa("title=\"").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa("\" href=\"").RCa(relationTable + keyPredicate).RCa("/").RCa(otherTable).RCa("\"/>\n");

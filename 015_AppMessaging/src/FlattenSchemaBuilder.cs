@@ -19,19 +19,19 @@ namespace App.Messaging
 
         public void ApplySetting(string propName, string propValue)
         {
-            if (StringUtil.oc("PeriodsSeparator", propName))
+            if (StringUtil.EqualsIgnoreCase("PeriodsSeparator", propName))
             {
                 m_settings.Separator = StringUtil.yH(propValue, ".");
             }
-            else if (StringUtil.oc("FlattenObjects", propName))
+            else if (StringUtil.EqualsIgnoreCase("FlattenObjects", propName))
             {
                 m_settings.FlattenObjects = StringUtil.yG(propValue, false);
             }
-            else if (StringUtil.oc("FlattenArrays", propName))
+            else if (StringUtil.EqualsIgnoreCase("FlattenArrays", propName))
             {
                 m_settings.FlattenArrays = ParseFlattenArrays(propValue);
             }
-            else if (StringUtil.oc("FullNameSyntax", propName))
+            else if (StringUtil.EqualsIgnoreCase("FullNameSyntax", propName))
             {
                 m_settings.PeriodName = StringUtil.yH(propValue, "Period");
             }

@@ -201,7 +201,7 @@ namespace App.Messaging
         /// </summary>
         public bool IsSameAs(ExpressionNode other)
         {
-            if (!StringUtil.oc(GetName2(), other.GetName2()))
+            if (!StringUtil.EqualsIgnoreCase(GetName2(), other.GetName2()))
             {
                 return false;
             }

@@ -261,7 +261,7 @@ namespace App.Messaging
 				if (!StringUtil.IsNullOrEmpty(text))
 				{
 					this.SetSensitiveParams(text);
-					if (this.authScheme != null && StringUtil.oc(this.authScheme, "basic"))
+					if (this.authScheme != null && StringUtil.EqualsIgnoreCase(this.authScheme, "basic"))
 					{
 						this.I.Add("Authorization");
 					}
@@ -342,47 +342,47 @@ namespace App.Messaging
 			string[] array = StringUtil.oE(checks, ",");
 			for (int i = 0; i < array.Length; i++)
 			{
-				if (StringUtil.oc(array[i], "statuscode"))
+				if (StringUtil.EqualsIgnoreCase(array[i], "statuscode"))
 				{
 					options.StatusCodeCheck = true;
 				}
-				else if (StringUtil.oc(array[i], "requestheaders"))
+				else if (StringUtil.EqualsIgnoreCase(array[i], "requestheaders"))
 				{
 					options.RequestHeadersCheck = true;
 				}
-				else if (StringUtil.oc(array[i], "responseheaders"))
+				else if (StringUtil.EqualsIgnoreCase(array[i], "responseheaders"))
 				{
 					options.ResponseHeadersCheck = true;
 				}
-				else if (StringUtil.oc(array[i], "requestlines"))
+				else if (StringUtil.EqualsIgnoreCase(array[i], "requestlines"))
 				{
 					options.RequestLinesCheck = true;
 				}
-				else if (StringUtil.oc(array[i], "responselines"))
+				else if (StringUtil.EqualsIgnoreCase(array[i], "responselines"))
 				{
 					options.ResponseLinesCheck = true;
 				}
-				else if (StringUtil.oc(array[i], "validateurl"))
+				else if (StringUtil.EqualsIgnoreCase(array[i], "validateurl"))
 				{
 					options.ValidateUrl = true;
 				}
-				else if (StringUtil.oc(array[i], "validatehttpmethod"))
+				else if (StringUtil.EqualsIgnoreCase(array[i], "validatehttpmethod"))
 				{
 					options.ValidateHttpMethod = true;
 				}
-				else if (StringUtil.oc(array[i], "ignoreorder"))
+				else if (StringUtil.EqualsIgnoreCase(array[i], "ignoreorder"))
 				{
 					options.IgnoreOrder = true;
 				}
-				else if (StringUtil.oc(array[i], "caseinsensitive"))
+				else if (StringUtil.EqualsIgnoreCase(array[i], "caseinsensitive"))
 				{
 					options.CaseInsensitive = true;
 				}
-				else if (StringUtil.oc(array[i], "encoderequest"))
+				else if (StringUtil.EqualsIgnoreCase(array[i], "encoderequest"))
 				{
 					options.EncodeRequest = true;
 				}
-				else if (StringUtil.oc(array[i], "encoderesponse"))
+				else if (StringUtil.EqualsIgnoreCase(array[i], "encoderesponse"))
 				{
 					options.EncodeResponse = true;
 				}
@@ -628,7 +628,7 @@ namespace App.Messaging
 				return;
 			}
 			string match = "EQUALS";
-			if (!StringUtil.IsNullOrEmpty(row.GetValue("retrymatch")) && StringUtil.oc(row.GetValue("retrymatch"), "CONTAINS"))
+			if (!StringUtil.IsNullOrEmpty(row.GetValue("retrymatch")) && StringUtil.EqualsIgnoreCase(row.GetValue("retrymatch"), "CONTAINS"))
 			{
 				match = "CONTAINS";
 			}

@@ -301,15 +301,15 @@ namespace App.Messaging {
 
 		private void SetAuthProperties(HttpRequestConfig Values) {
 			if (!StringUtil.IsNullOrEmpty(Values.t())) {
-				if (StringUtil.oc(Values.t(), "basic")) {
+				if (StringUtil.EqualsIgnoreCase(Values.t(), "basic")) {
 					http.B(0);
-				} else if (StringUtil.oc(Values.t(), "digest")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.t(), "digest")) {
 					http.B(1);
-				} else if (StringUtil.oc(Values.t(), "none")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.t(), "none")) {
 					http.B(3);
-				} else if (StringUtil.oc(Values.t(), "ntlm")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.t(), "ntlm")) {
 					http.B(4);
-				} else if (StringUtil.oc(Values.t(), "negotiate")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.t(), "negotiate")) {
 					http.B(5);
 
 					if (!StringUtil.IsNullOrEmpty(Values.gu())) {
@@ -434,17 +434,17 @@ namespace App.Messaging {
 				http.g(Values.ht(), Values.hS());
 
 				if (!StringUtil.IsNullOrEmpty(Values.hb())) {
-					if (StringUtil.oc(Values.hb(), "basic")) {
+					if (StringUtil.EqualsIgnoreCase(Values.hb(), "basic")) {
 						http.SW(0);
-					} else if (StringUtil.oc(Values.hb(), "digest")) {
+					} else if (StringUtil.EqualsIgnoreCase(Values.hb(), "digest")) {
 						http.SW(1);
-					} else if (StringUtil.oc(Values.hb(), "proprietary")) {
+					} else if (StringUtil.EqualsIgnoreCase(Values.hb(), "proprietary")) {
 						http.SW(2);
-					} else if (StringUtil.oc(Values.hb(), "none")) {
+					} else if (StringUtil.EqualsIgnoreCase(Values.hb(), "none")) {
 						http.SW(3);
-					} else if (StringUtil.oc(Values.hb(), "ntlm")) {
+					} else if (StringUtil.EqualsIgnoreCase(Values.hb(), "ntlm")) {
 						http.SW(4);
-					} else if (StringUtil.oc(Values.hb(), "negotiate")) {
+					} else if (StringUtil.EqualsIgnoreCase(Values.hb(), "negotiate")) {
 						http.SW(5);
 					}
 				}
@@ -461,13 +461,13 @@ namespace App.Messaging {
 					http.Lp("ProxyAuthorization=" + Values.hn());
 				}
 
-				if (StringUtil.oc(Values.hI(), "auto")) {
+				if (StringUtil.EqualsIgnoreCase(Values.hI(), "auto")) {
 					http.SZ(0);
-				} else if (StringUtil.oc(Values.hI(), "always")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.hI(), "always")) {
 					http.SZ(1);
-				} else if (StringUtil.oc(Values.hI(), "never")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.hI(), "never")) {
 					http.SZ(2);
-				} else if (StringUtil.oc(Values.hI(), "tunnel")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.hI(), "tunnel")) {
 					http.SZ(3);
 				}
 
@@ -488,13 +488,13 @@ namespace App.Messaging {
 					http.SS(Values.gj());
 				}
 
-				if (StringUtil.oc(Values.gt(), "none")) {
+				if (StringUtil.EqualsIgnoreCase(Values.gt(), "none")) {
 					http.v(0);
-				} else if (StringUtil.oc(Values.gt(), "tunnel")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.gt(), "tunnel")) {
 					http.v(1);
-				} else if (StringUtil.oc(Values.gt(), "socks4")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.gt(), "socks4")) {
 					http.v(2);
-				} else if (StringUtil.oc(Values.gt(), "socks5")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.gt(), "socks5")) {
 					http.v(3);
 				}
 			}
@@ -735,10 +735,10 @@ namespace App.Messaging {
 					body = StringUtil.VL(requestBody, charset);
 				}
 
-				if (StringUtil.oc(method, "patch") || StringUtil.oc(method, "put") || StringUtil.oc(method, "delete")) {
+				if (StringUtil.EqualsIgnoreCase(method, "patch") || StringUtil.EqualsIgnoreCase(method, "put") || StringUtil.EqualsIgnoreCase(method, "delete")) {
 					http.SB(method.ToUpper());
 					http.Sc(body);
-				} else if (StringUtil.oc(method, "get")) {
+				} else if (StringUtil.EqualsIgnoreCase(method, "get")) {
 					if (!StringUtil.IsNullOrEmpty(config.gf())) {
 						http.St(config.gf());
 					}
@@ -1095,7 +1095,7 @@ namespace App.Messaging {
 								string key = StringHelper.r(line, 0, line.IndexOf(": "));
 								string value = StringHelper.i(line, line.IndexOf(": ") + 2);
 
-								if (StringUtil.oc(key, "Set-Cookie")) {
+								if (StringUtil.EqualsIgnoreCase(key, "Set-Cookie")) {
 									int equals = value.IndexOf("=");
 									string cookieName = StringHelper.r(value, 0, equals);
 
@@ -1207,7 +1207,7 @@ namespace App.Messaging {
 						}
 
 						if (!(caseSensitive && requestStringTrimmed.Equals(messageBody)
-							|| !caseSensitive && StringUtil.oc(requestStringTrimmed, messageBody))) {
+							|| !caseSensitive && StringUtil.EqualsIgnoreCase(requestStringTrimmed, messageBody))) {
 							throw new WrappedException2("The submitted request text does not match the expected request text.\r\nSubmitted: " + messageBody + ".\r\nExpected: " + requestString.Trim());
 						}
 					} else {
@@ -1317,12 +1317,12 @@ namespace App.Messaging {
 
 				// With IgnoreOrder, a child whose name differs at the same position is searched
 				// for among all submitted siblings, and the first match by name is used.
-				if (ignoreOrder && !StringUtil.oc(systemData.L(), testData.L())) {
+				if (ignoreOrder && !StringUtil.EqualsIgnoreCase(systemData.L(), testData.L())) {
 					bool found = false;
 					for (int s = 0; s < intSystemCount; s++) {
 						systemData.jX(strSystemOriginal + "/[" + (s + 1) + "]");
 
-						if (StringUtil.oc(systemData.L(), testData.L())) {
+						if (StringUtil.EqualsIgnoreCase(systemData.L(), testData.L())) {
 							found = true;
 							break;
 						}
@@ -1370,7 +1370,7 @@ namespace App.Messaging {
 		private byte[] BuildPostBody(string encodedType) {
 			byte[] val = null;
 
-			if (StringUtil.oc(encodedType, "multipartformdata")) {
+			if (StringUtil.EqualsIgnoreCase(encodedType, "multipartformdata")) {
 				// in multipart form data, the properties are not encoded.
 				if (StringUtil.IsNullOrEmpty(boundary)) {
 					CreateBoundary();
@@ -2130,9 +2130,9 @@ namespace App.Messaging {
 		}
 
 		private static bool IsCompressed(string s) {
-			if (StringUtil.oc(s, "gzip")
-				|| StringUtil.oc(s, "compress")
-				|| StringUtil.oc(s, "deflate")) {
+			if (StringUtil.EqualsIgnoreCase(s, "gzip")
+				|| StringUtil.EqualsIgnoreCase(s, "compress")
+				|| StringUtil.EqualsIgnoreCase(s, "deflate")) {
 				return true;
 			}
 
@@ -2189,7 +2189,7 @@ namespace App.Messaging {
 
 				// Set-Cookie is left out here because cookies arrive through OnCookieSet. Other
 				// repeated headers are joined: "a" then "b" gives "a,b" under the lower-case name.
-				if (!StringUtil.oc(key, "Set-Cookie")) {
+				if (!StringUtil.EqualsIgnoreCase(key, "Set-Cookie")) {
 					if (this.owner.responseHeaders.ContainsKey(key.ToLower())) {
 						value = this.owner.responseHeaders.c(key.ToLower()) + "," + value;
 					}
@@ -2300,7 +2300,7 @@ namespace App.Messaging {
 				StringBuilder sbuffer = new StringBuilder();
 				sbuffer.Append(StringUtil.vb(prefixBytes));
 
-				if (StringUtil.oc(encodingMode, "BinaryHex")) {
+				if (StringUtil.EqualsIgnoreCase(encodingMode, "BinaryHex")) {
 					sbuffer.Append(ToHex(dataBuffer, writePosition));
 				} else {
 					sbuffer.Append(StringUtil.Vq(dataBuffer, 0, writePosition));
@@ -2312,7 +2312,7 @@ namespace App.Messaging {
 			public void FlushBytes(int level, string logFile, byte[] buf) {
 				StringBuilder sbuffer = new StringBuilder();
 
-				if (StringUtil.oc(encodingMode, "BinaryHex")) {
+				if (StringUtil.EqualsIgnoreCase(encodingMode, "BinaryHex")) {
 					sbuffer.Append(ToHex(buf, buf.Length));
 				} else {
 					sbuffer.Append(StringUtil.Vq(buf, 0, buf.Length));

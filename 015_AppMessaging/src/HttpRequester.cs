@@ -308,11 +308,11 @@ namespace App.Messaging {
 		}
 		public string GetOption(string option)
 		{
-			if (StringUtil.oc(option, "SpnegoSecurityData")) {
+			if (StringUtil.EqualsIgnoreCase(option, "SpnegoSecurityData")) {
 				this.connection.Ny(this.url);
 				this.connection.d(this.contentType);
 			} else {
-				if (StringUtil.oc(option, "SpnegoSecurityData=Kerberos")) {
+				if (StringUtil.EqualsIgnoreCase(option, "SpnegoSecurityData=Kerberos")) {
 					this.connection.Ny(this.url);
 					this.connection.d(this.contentType);
 				}
@@ -821,7 +821,7 @@ namespace App.Messaging {
 				if (settings.GetCount("errorretrypath") > 0 && settings.GetCount("errorretryvalue") > 0 && settings.GetCount("errorretrypath") == settings.GetCount("errorretryvalue")) {
 					string match = "EQUALS";
 					if (!StringUtil.IsNullOrEmpty(settings.GetValue("retrymatch"))) {
-						if (StringUtil.oc(settings.GetValue("retrymatch"), "CONTAINS")) {
+						if (StringUtil.EqualsIgnoreCase(settings.GetValue("retrymatch"), "CONTAINS")) {
 							match = "CONTAINS";
 						}
 					}
@@ -1070,7 +1070,7 @@ namespace App.Messaging {
 							if (!this.connection.fP().StartsWith("/")) {
 								bool sameHost = true;
 								try {
-									sameHost = StringUtil.oc(StringUtil.mL(this.url), StringUtil.mL(this.connection.fP()));
+									sameHost = StringUtil.EqualsIgnoreCase(StringUtil.mL(this.url), StringUtil.mL(this.connection.fP()));
 								} catch (System.Exception) {
 									sameHost = this.url.Equals(this.connection.fP());
 								}
@@ -2117,11 +2117,11 @@ namespace App.Messaging {
 				expected.jX(expectedPath + "/[" + (i + 1) + "]");
 				int childCount = submitted.A();
 				submitted.jX(submittedPath + "/[" + (i + 1) + "]");
-				if (ignoreOrder && !StringUtil.oc(submitted.L(), expected.L())) {
+				if (ignoreOrder && !StringUtil.EqualsIgnoreCase(submitted.L(), expected.L())) {
 					bool found = false;
 					for (int j = 0; j < childCount; j++) {
 						submitted.jX(submittedPath + "/[" + (j + 1) + "]");
-						if (StringUtil.oc(submitted.L(), expected.L())) {
+						if (StringUtil.EqualsIgnoreCase(submitted.L(), expected.L())) {
 							found = true;
 							break;
 						}

@@ -193,11 +193,11 @@ namespace App.Messaging
             /// Retrieves column information by column name.
             private ColumnInfo FindColumn(string name)
             {
-                // The first column whose name satisfies StringUtil.oc wins; null means no column
+                // The first column whose name satisfies StringUtil.EqualsIgnoreCase wins; null means no column
                 // matched.
                 foreach (ColumnInfo info in columns)
                 {
-                    if (StringUtil.oc(name, info.GetColumnName()))
+                    if (StringUtil.EqualsIgnoreCase(name, info.GetColumnName()))
                     {
                         return info;
                     }

@@ -613,7 +613,7 @@ namespace App.Messaging {
         String licVids = licenseString.Substring(expLen, vidLen);
         // The first matching code wins, so earlier pairs take priority over later duplicates.
         for (int i = 0; i < licenseVids.Length; i += 2) {
-          if (StringUtil.oc(licenseVids[i], licVids)) {
+          if (StringUtil.EqualsIgnoreCase(licenseVids[i], licVids)) {
             return licenseVids[i + 1];
           }
         }

@@ -44,11 +44,11 @@ namespace App.Messaging
         {
             if (base.Query.GetStatement() is SqlSelectStatement)
             {
-                if (StringUtil.oc("sys_sqlinfo", base.Query.GetSelect().GetTableName()) || StringUtil.oc("sys_information", base.Query.GetSelect().GetTableName()))
+                if (StringUtil.EqualsIgnoreCase("sys_sqlinfo", base.Query.GetSelect().GetTableName()) || StringUtil.EqualsIgnoreCase("sys_information", base.Query.GetSelect().GetTableName()))
                 {
                     return 0;
                 }
-                else if (StringUtil.oc("sys_connection_properties", base.Query.GetSelect().GetTableName()) || StringUtil.oc("sys_connection_props", base.Query.GetSelect().GetTableName()))
+                else if (StringUtil.EqualsIgnoreCase("sys_connection_properties", base.Query.GetSelect().GetTableName()) || StringUtil.EqualsIgnoreCase("sys_connection_props", base.Query.GetSelect().GetTableName()))
                 {
                     return 1;
                 }

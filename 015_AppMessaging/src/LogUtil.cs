@@ -1266,11 +1266,11 @@ namespace App.Messaging
 			}
 			else if (op == LogicalNot && IsNumericMode() && value != null)
 			{
-				if (StringUtil.oy((String)value, "true"))
+				if (StringUtil.EqualsIgnoreCase((String)value, "true"))
 				{
 				    return false;
 				}
-				else if (StringUtil.oy((String)value, "false"))
+				else if (StringUtil.EqualsIgnoreCase((String)value, "false"))
 				{
 				    return true;
 				}

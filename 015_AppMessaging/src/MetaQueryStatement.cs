@@ -32,9 +32,9 @@ internal  sealed class MetaQueryStatement : StatementBase
     // enough to pass.
     for (int i = 0; i < MetaQueryStatement.SupportedMetaTables.Length; i++)
     {
-      // Matching goes through StringUtil.oc, the same comparison used for the result column names
+      // Matching goes through StringUtil.EqualsIgnoreCase, the same comparison used for the result column names
       // further down.
-      if (StringUtil.oc(tableName, MetaQueryStatement.SupportedMetaTables[i]))
+      if (StringUtil.EqualsIgnoreCase(tableName, MetaQueryStatement.SupportedMetaTables[i]))
       {
         metaQueryTableExists = true;
       }
@@ -366,31 +366,31 @@ internal  sealed class MetaQueryStatement : StatementBase
         {
           EvdeFen.Sql.ColumnInfo fkMetadataColumn = fkMetadata[i];
 
-          if (StringUtil.oc("CatalogName", fkMetadataColumn.GetColumnName()))
+          if (StringUtil.EqualsIgnoreCase("CatalogName", fkMetadataColumn.GetColumnName()))
           {
             catalogNameIdx = i;
-          } else if (StringUtil.oc("SchemaName", fkMetadataColumn.GetColumnName()))
+          } else if (StringUtil.EqualsIgnoreCase("SchemaName", fkMetadataColumn.GetColumnName()))
           {
             schemaNameIdx = i;
-          } else if (StringUtil.oc("TableName", fkMetadataColumn.GetColumnName()))
+          } else if (StringUtil.EqualsIgnoreCase("TableName", fkMetadataColumn.GetColumnName()))
           {
             tableNameIdx = i;
-          } else if (StringUtil.oc("ColumnName", fkMetadataColumn.GetColumnName()))
+          } else if (StringUtil.EqualsIgnoreCase("ColumnName", fkMetadataColumn.GetColumnName()))
           {
             columnNameIdx = i;
-          } else if (StringUtil.oc("ReferencedCatalogName", fkMetadataColumn.GetColumnName()))
+          } else if (StringUtil.EqualsIgnoreCase("ReferencedCatalogName", fkMetadataColumn.GetColumnName()))
           {
             foreignCatalogNameIdx = i;
-          } else if (StringUtil.oc("ReferencedSchemaName", fkMetadataColumn.GetColumnName()))
+          } else if (StringUtil.EqualsIgnoreCase("ReferencedSchemaName", fkMetadataColumn.GetColumnName()))
           {
             foreignSchemaNameIdx = i;
-          } else if (StringUtil.oc("ReferencedTableName", fkMetadataColumn.GetColumnName()))
+          } else if (StringUtil.EqualsIgnoreCase("ReferencedTableName", fkMetadataColumn.GetColumnName()))
           {
             foreignTableNameIdx = i;
-          } else if (StringUtil.oc("ReferencedColumnName", fkMetadataColumn.GetColumnName()))
+          } else if (StringUtil.EqualsIgnoreCase("ReferencedColumnName", fkMetadataColumn.GetColumnName()))
           {
             foreignColunNameIdx = i;
-          } else if (StringUtil.oc("ForeignKeyName", fkMetadataColumn.GetColumnName()))
+          } else if (StringUtil.EqualsIgnoreCase("ForeignKeyName", fkMetadataColumn.GetColumnName()))
           {
             foreignKeyNameIdx = i;
           }

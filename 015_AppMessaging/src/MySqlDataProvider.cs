@@ -16,7 +16,7 @@ namespace App.Messaging
 		/// </summary>
 		public static bool ParseParameterDirection(string name)
 		{
-			return !StringUtil.IsNullOrEmpty(name) && (StringUtil.oy(name, "mysql") || StringUtil.oy(name, "MySql.Data.MySqlClient"));
+			return !StringUtil.IsNullOrEmpty(name) && (StringUtil.EqualsIgnoreCase(name, "mysql") || StringUtil.EqualsIgnoreCase(name, "MySql.Data.MySqlClient"));
 		}
 
 		protected internal override string GetProviderName()

@@ -730,7 +730,7 @@ namespace App.Messaging {
                 for (int i = 0; i < (jsonReader.i()); ++i) {
                     jsonReader.BL((((((string)(jsonReader.Bf()))) + "/" + ((string)(jsonReader.c(i))))));
                     // JSON null values are skipped rather than stored as text.
-                    if (!(StringUtil.oc(jsonReader.BO(), "NULL"))) {
+                    if (!(StringUtil.EqualsIgnoreCase(jsonReader.BO(), "NULL"))) {
                         string name = TrimQuotes((string)(jsonReader.BP()));
                         string value = TrimQuotes((string)(jsonReader.BT()));
                         parameters.Add(new NamedSetting(name, value, false));

@@ -19,7 +19,7 @@ namespace App.Messaging
 		/// </summary>
 		public static bool IsOracleProvider(string name)
 		{
-			return !StringUtil.IsNullOrEmpty(name) && (StringUtil.oy(name, "oracle") || StringUtil.oy(name, "Oracle.DataAccess.Client") || StringUtil.oy(name, "System.Data.OracleClient"));
+			return !StringUtil.IsNullOrEmpty(name) && (StringUtil.EqualsIgnoreCase(name, "oracle") || StringUtil.EqualsIgnoreCase(name, "Oracle.DataAccess.Client") || StringUtil.EqualsIgnoreCase(name, "System.Data.OracleClient"));
 		}
 
 		protected internal override string GetProviderName()
@@ -29,7 +29,7 @@ namespace App.Messaging
 
 		protected internal override ProviderBase CreateQueryProcessor(string providerName, string connectionString, KeyValueMap<string, string> properties)
 		{
-			return ProviderBase.CreateProvider(StringUtil.oy(driverName, "oracle") ? OracleProvider.OracleDataAccessName : driverName);
+			return ProviderBase.CreateProvider(StringUtil.EqualsIgnoreCase(driverName, "oracle") ? OracleProvider.OracleDataAccessName : driverName);
 		}
 
 		protected internal override DdlTypeModifier CreateSqlModifier()

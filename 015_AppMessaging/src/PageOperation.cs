@@ -342,16 +342,16 @@ namespace App.Messaging {
 			if (authorized == false && view != null) {
 				DataRecord headers = context.r("");
 				string schemes = (this.authScheme == null ? "Basic" : this.authScheme.Evaluate(context));
-				if (StringUtil.oy(schemes, "Basic") == true) {
+				if (StringUtil.EqualsIgnoreCase(schemes, "Basic") == true) {
 					headers.KY("WWW-Authenticate", "Basic realm=\"EvdeFen Web Server\"");
 				}
-				if (StringUtil.oy(schemes, "NTLM") == true) {
+				if (StringUtil.EqualsIgnoreCase(schemes, "NTLM") == true) {
 					headers.KY("WWW-Authenticate", "NTLM");
 				}
-				if (StringUtil.oy(schemes, "Negotiate") == true) {
+				if (StringUtil.EqualsIgnoreCase(schemes, "Negotiate") == true) {
 					headers.KY("WWW-Authenticate", "Negotiate");
 				}
-				if (StringUtil.oy(schemes, "Digest") == true) {
+				if (StringUtil.EqualsIgnoreCase(schemes, "Digest") == true) {
 					headers.KY("WWW-Authenticate", "Digest");
 				}
 

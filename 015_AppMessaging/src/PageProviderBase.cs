@@ -300,7 +300,7 @@ namespace App.Messaging {
                   key = name;
                 }
                 // The next-page token column is left out of the schema.
-                if (!StringUtil.oc(key, NextRowsKey)) {
+                if (!StringUtil.EqualsIgnoreCase(key, NextRowsKey)) {
                   if (!ContainsName(names, key)) {
                     pos.Add(SqlMetadataHelper.CreateColumnInfoFull(queryCatalog, querySchema, table, key, "2000", queryOrdinal++, "string", false, true, null, "", "", "", false, null, false));
                     names.Add(key);
@@ -316,7 +316,7 @@ namespace App.Messaging {
     private bool ContainsName(ItemList<string> names, string name) {
       using (ItemEnumerator2<string> nameEnum = names.N()) {
         while (nameEnum.MoveNext()) {
-          if (StringUtil.oc(nameEnum.s, name)) {
+          if (StringUtil.EqualsIgnoreCase(nameEnum.s, name)) {
             return true;
           }
         }

@@ -140,65 +140,65 @@ namespace App.Messaging
             }
             try
             {
-                if (StringUtil.oc(collectionName, SchemaCollectionNames.L))
+                if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.L))
                 {
                     resultSet = this.GetColumns(restrictionValues);
                 }
-                else if (StringUtil.oc(collectionName, SchemaCollectionNames.D))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.D))
                 {
                     resultSet = this.GetConnectionProperties(restrictionValues);
                 }
-                else if (StringUtil.oc(collectionName, SchemaCollectionNames.x))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.x))
                 {
                     // This collection is built directly as a DataTable and skips the result-set
                     // conversion.
                     return this.GetDataSourceInformation();
                 }
-                else if (StringUtil.oc(collectionName, SchemaCollectionNames.f))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.f))
                 {
                     resultSet = this.GetDataTypes();
                 }
-                else if (StringUtil.oc(collectionName, SchemaCollectionNames.q))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.q))
                 {
                     resultSet = this.GetForeignKeys(restrictionValues);
                 }
-                else if (StringUtil.oc(collectionName, SchemaCollectionNames.S))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.S))
                 {
                     resultSet = this.GetIndexColumns(restrictionValues);
                 }
-                else if (StringUtil.oc(collectionName, SchemaCollectionNames.T))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.T))
                 {
                     resultSet = this.GetIndexes(restrictionValues);
                 }
-                else if (StringUtil.oc(collectionName, SchemaCollectionNames.p))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.p))
                 {
                     resultSet = this.GetMetadataCollections();
                 }
-                else if (StringUtil.oc(collectionName, SchemaCollectionNames.G))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.G))
                 {
                     resultSet = this.GetProcedureParameters(restrictionValues);
                 }
-                else if (StringUtil.oc(collectionName, SchemaCollectionNames.K))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.K))
                 {
                     resultSet = this.GetProcedures(restrictionValues);
                 }
-                else if (StringUtil.oc(collectionName, SchemaCollectionNames.i))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.i))
                 {
                     resultSet = this.GetReservedWords();
                 }
-                else if (StringUtil.oc(collectionName, SchemaCollectionNames.w))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.w))
                 {
                     resultSet = this.GetTables(restrictionValues);
                 }
-                else if (StringUtil.oc(collectionName, SchemaCollectionNames.Y))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.Y))
                 {
                     resultSet = this.GetViewColumns(restrictionValues);
                 }
-                else if (StringUtil.oc(collectionName, SchemaCollectionNames.M))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.M))
                 {
                     resultSet = this.GetViews(restrictionValues);
                 }
-                else if (StringUtil.oc(collectionName, SchemaCollectionNames.o))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.o))
                 {
                     resultSet = this.GetRestrictions();
                 }
@@ -557,7 +557,7 @@ namespace App.Messaging
                         string text5 = (string)resultSet.GetValue(fieldID3, 16);
                         ObjectList3 existing = (ObjectList3)hashtable[key];
                         string text6 = (string)existing.v(fieldID3);
-                        if ((StringUtil.oc(text5, "IN") && StringUtil.oc(text6, "OUT")) || (StringUtil.oc(text5, "OUT") && StringUtil.oc(text6, "IN")))
+                        if ((StringUtil.EqualsIgnoreCase(text5, "IN") && StringUtil.EqualsIgnoreCase(text6, "OUT")) || (StringUtil.EqualsIgnoreCase(text5, "OUT") && StringUtil.EqualsIgnoreCase(text6, "IN")))
                         {
                             existing.B(fieldID3, "INOUT");
                         }
@@ -685,7 +685,7 @@ namespace App.Messaging
             int num = -1;
             foreach (KeyDefinition current in PooledConnection2.collections)
             {
-                if (StringUtil.oc(current.Name, collectionName))
+                if (StringUtil.EqualsIgnoreCase(current.Name, collectionName))
                 {
                     flag = true;
                     num = current.Columns.Length;
@@ -1173,7 +1173,7 @@ namespace App.Messaging
                 array[i] = -1;
                 for (int j = 0; j < fields.Length; j++)
                 {
-                    if (StringUtil.oc(columnNames[i], fields[j].Name))
+                    if (StringUtil.EqualsIgnoreCase(columnNames[i], fields[j].Name))
                     {
                         array[i] = j;
                     }

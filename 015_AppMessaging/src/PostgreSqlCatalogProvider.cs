@@ -302,7 +302,7 @@ namespace App.Messaging
 
        public static bool IsPostgresProvider(string ae)
        {
-			return !StringUtil.IsNullOrEmpty(ae) && (StringUtil.oy(ae, "postgresql") || StringUtil.oy(ae, "System.Data.CData.PostgreSQL"));
+			return !StringUtil.IsNullOrEmpty(ae) && (StringUtil.EqualsIgnoreCase(ae, "postgresql") || StringUtil.EqualsIgnoreCase(ae, "System.Data.CData.PostgreSQL"));
        }
       /// <summary>
       /// Names are matched in this order before falling back to the base mapping; keep the
@@ -310,27 +310,27 @@ namespace App.Messaging
       /// </summary>
       protected internal override int ToTypeCode(string ae)
       {
-			if (StringUtil.oy(ae, "int2"))
+			if (StringUtil.EqualsIgnoreCase(ae, "int2"))
 			{
 				return 10;
 			}
-			if (StringUtil.oy(ae, "int4"))
+			if (StringUtil.EqualsIgnoreCase(ae, "int4"))
 			{
 				return 11;
 			}
-			if (StringUtil.oy(ae, "int8"))
+			if (StringUtil.EqualsIgnoreCase(ae, "int8"))
 			{
 				return 12;
 			}
-			if (StringUtil.oy(ae, "float4"))
+			if (StringUtil.EqualsIgnoreCase(ae, "float4"))
 			{
 				return 15;
 			}
-			if (StringUtil.oy(ae, "float8"))
+			if (StringUtil.EqualsIgnoreCase(ae, "float8"))
 			{
 				return 8;
 			}
-			if (StringUtil.oy(ae, "bytea"))
+			if (StringUtil.EqualsIgnoreCase(ae, "bytea"))
 			{
 				return 1;
 			}

@@ -47,22 +47,22 @@ namespace App.Messaging
 					// Strips the four-character "fn " prefix, so "fn UCASE" leaves "UCASE" before
 					// the renames below are checked.
 					rename = StringHelper.r(colName, "fn ".Length, colName.Length);
-					if (StringUtil.oc("UCASE", rename))
+					if (StringUtil.EqualsIgnoreCase("UCASE", rename))
 					{
 						rename = "UPPER";
 					}
-					if (StringUtil.oc("LCASE", rename))
+					if (StringUtil.EqualsIgnoreCase("LCASE", rename))
 					{
 						rename = "LOWER";
 					}
 					// The interval keyword in the first parameter is rewritten in place, so the
 					// new column built below shares the changed parameter list.
-					if (StringUtil.oc("TIMESTAMPADD", rename))
+					if (StringUtil.EqualsIgnoreCase("TIMESTAMPADD", rename))
 					{
 						rename = "DATEADD";
 						ConvertIntervalParameter(parameters);
 					}
-					if (StringUtil.oc("TIMESTAMPDIFF", rename))
+					if (StringUtil.EqualsIgnoreCase("TIMESTAMPDIFF", rename))
 					{
 						rename = "DATEDIFF";
 						ConvertIntervalParameter(parameters);
@@ -272,7 +272,7 @@ namespace App.Messaging
 			SqlExpression left = critNode.GetLeft();
 			SqlExpression right = critNode.GetRight();
 
-			if (left is SqlFormulaColumn && StringUtil.oc("CAST", ((SqlFormulaColumn)left).GetColumnName()))
+			if (left is SqlFormulaColumn && StringUtil.EqualsIgnoreCase("CAST", ((SqlFormulaColumn)left).GetColumnName()))
 			{
 				if (right is SqlValueExpression || right is SqlExpressionList)
 				{
@@ -343,39 +343,39 @@ namespace App.Messaging
 			{
 				string intervalType = ((SqlGeneralColumn)parameters.Get(0)).GetColumnName();
 				string newIntervalType = "";
-				if (StringUtil.oc(intervalType, "SQL_TSI_FRAC_SECOND"))
+				if (StringUtil.EqualsIgnoreCase(intervalType, "SQL_TSI_FRAC_SECOND"))
 				{
 					newIntervalType = "millisecond";
 				}
-				else if (StringUtil.oc(intervalType, "SQL_TSI_SECOND"))
+				else if (StringUtil.EqualsIgnoreCase(intervalType, "SQL_TSI_SECOND"))
 				{
 					newIntervalType = "second";
 				}
-				else if (StringUtil.oc(intervalType, "SQL_TSI_MINUTE"))
+				else if (StringUtil.EqualsIgnoreCase(intervalType, "SQL_TSI_MINUTE"))
 				{
 					newIntervalType = "minute";
 				}
-				else if (StringUtil.oc(intervalType, "SQL_TSI_HOUR"))
+				else if (StringUtil.EqualsIgnoreCase(intervalType, "SQL_TSI_HOUR"))
 				{
 					newIntervalType = "hour";
 				}
-				else if (StringUtil.oc(intervalType, "SQL_TSI_DAY"))
+				else if (StringUtil.EqualsIgnoreCase(intervalType, "SQL_TSI_DAY"))
 				{
 					newIntervalType = "day";
 				}
-				else if (StringUtil.oc(intervalType, "SQL_TSI_WEEK"))
+				else if (StringUtil.EqualsIgnoreCase(intervalType, "SQL_TSI_WEEK"))
 				{
 					newIntervalType = "week";
 				}
-				else if (StringUtil.oc(intervalType, "SQL_TSI_MONTH"))
+				else if (StringUtil.EqualsIgnoreCase(intervalType, "SQL_TSI_MONTH"))
 				{
 					newIntervalType = "month";
 				}
-				else if (StringUtil.oc(intervalType, "SQL_TSI_QUARTER"))
+				else if (StringUtil.EqualsIgnoreCase(intervalType, "SQL_TSI_QUARTER"))
 				{
 					newIntervalType = "quarter";
 				}
-				else if (StringUtil.oc(intervalType, "SQL_TSI_YEAR"))
+				else if (StringUtil.EqualsIgnoreCase(intervalType, "SQL_TSI_YEAR"))
 				{
 					newIntervalType = "year";
 				}

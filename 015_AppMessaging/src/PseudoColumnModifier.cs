@@ -159,9 +159,9 @@ namespace App.Messaging {
               string pseudoColTableName = pseudoCol.GetTableName();
               // An entry without a table, or a column without a table, matches on the column name
               // alone.
-              if (StringUtil.IsNullOrEmpty(pseudoColTableName) || StringUtil.IsNullOrEmpty(tableName) || StringUtil.oc(tableName, pseudoColTableName))
+              if (StringUtil.IsNullOrEmpty(pseudoColTableName) || StringUtil.IsNullOrEmpty(tableName) || StringUtil.EqualsIgnoreCase(tableName, pseudoColTableName))
               {
-                if (StringUtil.oc(columnName, pseudoCol.GetColumnName()))
+                if (StringUtil.EqualsIgnoreCase(columnName, pseudoCol.GetColumnName()))
                 {
                   return true;
                 }
@@ -200,9 +200,9 @@ namespace App.Messaging {
         {
             for (int i = 0; i < pseudoFunctions.Length; i++)
             {
-                // Matching is by StringUtil.oc against the formula's name only; arguments are
+                // Matching is by StringUtil.EqualsIgnoreCase against the formula's name only; arguments are
                 // ignored.
-                if (StringUtil.oc(pseudoFunctions[i], calcColumnName))
+                if (StringUtil.EqualsIgnoreCase(pseudoFunctions[i], calcColumnName))
                 {
                     return true;
                 }

@@ -66,24 +66,24 @@ namespace App.Messaging
 
       if (l_stmt != null)
       {
-        // Names are compared through StringUtil.oc. Unknown names, a statement of the wrong kind
+        // Names are compared through StringUtil.EqualsIgnoreCase. Unknown names, a statement of the wrong kind
         // and a null statement all end at the empty string at the bottom.
-        if (StringUtil.oc( QueryItem , itemName))
+        if (StringUtil.EqualsIgnoreCase( QueryItem , itemName))
         {
           if (parser != null)
           {
             return parser.GetOriginal();
           }
         }
-        else if (StringUtil.oc( SelectColumnsItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( SelectColumnsItem , itemName))
         {
           return l_builder.BuildColumns( l_stmt.GetColumns() );
         }
-        else if (StringUtil.oc( TableItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( TableItem , itemName))
         {
           return l_builder.BuildTable( l_stmt.GetTable());
         }
-        else if (StringUtil.oc( IsJoinItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( IsJoinItem , itemName))
         {
           // GetTable() is not null-checked before HasJoin().
           if (l_stmt.GetTable().HasJoin())
@@ -92,7 +92,7 @@ namespace App.Messaging
           }
           return "False";
         }
-        else if (StringUtil.oc( JoinTableItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( JoinTableItem , itemName))
         {
           SqlTable l_table = l_stmt.GetTable();
           if (l_table.HasJoin() && l_table.GetJoin() != null)
@@ -100,43 +100,43 @@ namespace App.Messaging
             return l_builder.BuildTable( l_table.GetJoin().GetTable() );
           }
         }
-        else if (StringUtil.oc( CriteriaItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( CriteriaItem , itemName))
         {
           return l_builder.BuildCriteria( l_stmt.GetCriteria() );
         }
-        else if (StringUtil.oc( ResolvedCriteriaItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( ResolvedCriteriaItem , itemName))
         {
           return l_b.BuildCriteria( l_stmt.GetCriteria() );
         }
-        else if (StringUtil.oc( OrderByItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( OrderByItem , itemName))
         {
           if (l_stmt is SqlSelectStatement)
           {
             return l_builder.BuildOrderBy( ((SqlSelectStatement)l_stmt).GetOrderBy() );
           }
         }
-        else if (StringUtil.oc( GroupByItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( GroupByItem , itemName))
         {
           if (l_stmt is SqlSelectStatement)
           {
             return l_builder.BuildGroupBy( ((SqlSelectStatement)l_stmt).GetGroupBy() );
           }
         }
-        else if (StringUtil.oc( LimitItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( LimitItem , itemName))
         {
           if (l_stmt is SqlQueryStatement)
           {
             return l_builder.BuildExpr( ((SqlQueryStatement)l_stmt).GetLimitExpr() );
           }
         }
-        else if (StringUtil.oc( OffsetItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( OffsetItem , itemName))
         {
           if (l_stmt is SqlQueryStatement)
           {
             return l_builder.BuildExpr( ((SqlQueryStatement)l_stmt).GetOffsetExpr());
           }
         }
-        else if (StringUtil.oc( InsertSelectItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( InsertSelectItem , itemName))
         {
           if (l_stmt is SqlInsertStatement)
             if (((SqlInsertStatement)l_stmt).GetSelect() != null)
@@ -144,7 +144,7 @@ namespace App.Messaging
               return l_builder.Build( l_stmt );
             }
         }
-        else if (StringUtil.oc( UpdateSelectItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( UpdateSelectItem , itemName))
         {
           if (l_stmt is SqlUpdateStatement)
             if (((SqlUpdateStatement)l_stmt).GetSelect() != null)
@@ -152,7 +152,7 @@ namespace App.Messaging
               return l_builder.Build( l_stmt );
             }
         }
-        else if (StringUtil.oc( UpsertSelectItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( UpsertSelectItem , itemName))
         {
           if (l_stmt is SqlUpsertStatement)
             if (((SqlUpsertStatement)l_stmt).GetSelect() != null)
@@ -160,7 +160,7 @@ namespace App.Messaging
               return l_builder.Build( l_stmt );
             }
         }
-        else if (StringUtil.oc( DeleteSelectItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( DeleteSelectItem , itemName))
         {
           if (l_stmt is SqlDeleteStatement)
             if (((SqlDeleteStatement)l_stmt).GetSelect() != null)
@@ -168,7 +168,7 @@ namespace App.Messaging
               return l_builder.Build( l_stmt );
             }
         }
-        else if (StringUtil.oc( BulkOperationColumnsItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( BulkOperationColumnsItem , itemName))
         {
           if (l_stmt is SqlInsertStatement)
           {
@@ -201,7 +201,7 @@ namespace App.Messaging
             }
           }
         }
-        else if (StringUtil.oc( TempTableColumnsItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( TempTableColumnsItem , itemName))
         {
           if (l_stmt is SqlInsertStatement)
           {
@@ -232,12 +232,12 @@ namespace App.Messaging
             }
           }
         }
-        else if (StringUtil.oc( NullUpdatesItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( NullUpdatesItem , itemName))
         {
           var myvisi = new SqlTextBuilder();
           return myvisi.GetNullUpdateColumns( l_stmt );
         }          
-        else if (StringUtil.oc( IsSchemaOnlyItem , itemName))
+        else if (StringUtil.EqualsIgnoreCase( IsSchemaOnlyItem , itemName))
         {
           // Only ioType 2 counts as schema-only.
           return ioType == 2 ? "True" : "False";

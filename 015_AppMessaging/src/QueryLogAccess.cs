@@ -28,11 +28,11 @@ namespace App.Messaging
             int end = target == null ? -1 : target.IndexOf(';');
             fileName = (end < 0 ? target : target.Substring(0, end)).Trim();
             delimiter = connection.GetConnectionProperty("delimiter");
-            if (StringUtil.IsNullOrEmpty(delimiter) || StringUtil.oc(delimiter, CsvTable.CommaKeyword))
+            if (StringUtil.IsNullOrEmpty(delimiter) || StringUtil.EqualsIgnoreCase(delimiter, CsvTable.CommaKeyword))
             {
                 delimiter = CsvTable.CommaSeparator;
             }
-            else if (StringUtil.oc(delimiter, CsvTable.TabKeyword))
+            else if (StringUtil.EqualsIgnoreCase(delimiter, CsvTable.TabKeyword))
             {
                 delimiter = CsvTable.TabSeparator;
             }

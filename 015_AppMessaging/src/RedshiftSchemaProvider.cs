@@ -16,7 +16,7 @@ namespace App.Messaging
 		/// </summary>
 		public static bool EnsureConnected(string name)
 		{
-			return !StringUtil.IsNullOrEmpty(name) && (StringUtil.oy(name, "redshift") || StringUtil.oy(name, "System.Data.CData.Redshift"));
+			return !StringUtil.IsNullOrEmpty(name) && (StringUtil.EqualsIgnoreCase(name, "redshift") || StringUtil.EqualsIgnoreCase(name, "System.Data.CData.Redshift"));
 		}
 
 		protected internal override string GetProviderName()

@@ -239,7 +239,7 @@ namespace App.Messaging
 			{
 				// Returns the values of the first form key that matches. A key with no values is
 				// skipped and the search continues.
-				if (StringUtil.oy(name, formKeys[i]))
+				if (StringUtil.EqualsIgnoreCase(name, formKeys[i]))
 				{
 					string[] keyValues = source.SplitKeys(formKeys[i]);
 					if (keyValues != null && keyValues.Length != 0)

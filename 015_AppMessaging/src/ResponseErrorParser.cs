@@ -94,7 +94,7 @@ namespace App.Messaging {
 			if (RetryMatchPaths != null && RetryMatchPaths.Contains(path))
 			{
 				ValidationException rule = RetryRules.u(RetryMatchPaths.IndexOf(path));
-				if (StringUtil.oc(rule.GetOperator(), "CONTAINS"))
+				if (StringUtil.EqualsIgnoreCase(rule.GetOperator(), "CONTAINS"))
 				{
 					if (value.w(rule.GetSubject()) > -1)
 					{
@@ -171,7 +171,7 @@ namespace App.Messaging {
 				// A single match mode applies to all rules. It is EQUALS unless retrymatch says
 				// CONTAINS.
 				string match = "EQUALS";
-				if (!StringUtil.IsNullOrEmpty(input.GetValue("retrymatch")) && StringUtil.oc(input.GetValue("retrymatch"), "CONTAINS"))
+				if (!StringUtil.IsNullOrEmpty(input.GetValue("retrymatch")) && StringUtil.EqualsIgnoreCase(input.GetValue("retrymatch"), "CONTAINS"))
 				{
 					match = "CONTAINS";
 				}

@@ -163,7 +163,7 @@ namespace App.Messaging {
 				generateSchemaFiles = "Never";
 			}
 			Boolean generating = false;
-			if (!StringUtil.oy("Never", generateSchemaFiles)) {
+			if (!StringUtil.EqualsIgnoreCase("Never", generateSchemaFiles)) {
 				generating = true;
 				// x() is paired with B() in the finally block, so it must stay inside the same
 				// guard as generating.
@@ -295,7 +295,7 @@ namespace App.Messaging {
 									while (keys.HasValue()) {
 										String key = (String)keys.GetValueObject();
 										String value = (String)operation.OtherValues.c(key);
-										if (StringUtil.oc("IsHidden", key)) {
+										if (StringUtil.EqualsIgnoreCase("IsHidden", key)) {
 											isHidden = StringUtil.yG(value, false);
 										}
 									}
@@ -304,7 +304,7 @@ namespace App.Messaging {
 								include = true;
 								// The procedure filter compares against the derived name, not the
 								// file name.
-								if (procedure != null && !StringUtil.oc(procedure, procedureName)) {
+								if (procedure != null && !StringUtil.EqualsIgnoreCase(procedure, procedureName)) {
 									include = false;
 								}
 								description = StringUtil.IsNullOrEmpty(operation.Description) ? null : operation.Description;
@@ -445,7 +445,7 @@ namespace App.Messaging {
 				bool runScript = true;
 				// A table script with no methods runs nothing here: its set: values are copied
 				// into the query settings and the query goes to the underlying layer.
-				if (StringUtil.oc("rsd", scriptType) && StringUtil.IsNullOrEmpty(scriptInfo.GetValue("mirorel:methods"))) {
+				if (StringUtil.EqualsIgnoreCase("rsd", scriptType) && StringUtil.IsNullOrEmpty(scriptInfo.GetValue("mirorel:methods"))) {
 					try {
 						KeyValueMap<string, object> settings = query.GetSettings();
 						String[] setNames = scriptInfo.GetNamesWithPrefix("set:*");
@@ -586,7 +586,7 @@ namespace App.Messaging {
 				String methods = scriptInfo.GetValue("mirorel:methods");
 				// Scripts allowing only "get" are views and reject insert, upsert, update and
 				// delete.
-				if (StringUtil.oc("get", methods)) {
+				if (StringUtil.EqualsIgnoreCase("get", methods)) {
 					throw ErrorFactory2.E("ExecutionException", "Views cannot be updated.");
 				}
 			}
@@ -800,7 +800,7 @@ namespace App.Messaging {
 									while (keys.HasValue()) {
 										String key = (String)keys.GetValueObject();
 										String value = (String)operation.OtherValues.c(key);
-										if (StringUtil.oc("IsHidden", key)) {
+										if (StringUtil.EqualsIgnoreCase("IsHidden", key)) {
 											isHidden = StringUtil.yG(value, false);
 										}
 										DataAccessBase.UpsertPair(extra, "other:" + key, value);
@@ -811,7 +811,7 @@ namespace App.Messaging {
 								// underlying tables with the same key are hidden regardless of the
 								// filter.
 								bool include = tableKind == kind;
-								if (table != null && !StringUtil.oc(table, tableName)) {
+								if (table != null && !StringUtil.EqualsIgnoreCase(table, tableName)) {
 									include = false;
 								}
 								String properties = StringUtil.IsNullOrEmpty(operation.Properties) ? null : operation.Properties;
@@ -917,7 +917,7 @@ namespace App.Messaging {
 
 		private static bool IsBuiltInInfoKey(String name) {
 			for (int i = 0; i < builtInInfoKeys.Length; i++) {
-				if (StringUtil.oc(builtInInfoKeys[i], name)) {
+				if (StringUtil.EqualsIgnoreCase(builtInInfoKeys[i], name)) {
 					return true;
 				}
 			}
@@ -960,9 +960,9 @@ namespace App.Messaging {
 								foreach (object item in childNode.ilr) {
 									if (item is AttributeNode) {
 										AttributeNode attribute = (AttributeNode)item;
-										if (StringUtil.oc("attr", attribute.r())) {
+										if (StringUtil.EqualsIgnoreCase("attr", attribute.r())) {
 											attributeName = attribute.g();
-										} else if (StringUtil.oc("value", attribute.r())) {
+										} else if (StringUtil.EqualsIgnoreCase("value", attribute.r())) {
 											attributeValue = attribute.g();
 										}
 									}
@@ -1003,14 +1003,14 @@ namespace App.Messaging {
 					String catalogName = null;
 					if (catalogList != null) {
 						catalogName = catalogList[i];
-						if (catalog != null && !StringUtil.oc(catalog, catalogName)) {
+						if (catalog != null && !StringUtil.EqualsIgnoreCase(catalog, catalogName)) {
 							continue;
 						}
 					}
 					SchemaInfo[] catalogSchemas = ConnectionHandle.O(catalogName);
 					for (int j = 0; catalogSchemas != null && j < catalogSchemas.Length; j++) {
 						SchemaInfo schemaInfo = catalogSchemas[j];
-						if (schema == null || StringUtil.oc(schema, schemaInfo.GetSchemaName())) {
+						if (schema == null || StringUtil.EqualsIgnoreCase(schema, schemaInfo.GetSchemaName())) {
 							if (schemaInfo.GetCatalogName() == null) {
 								schemaInfo = SchemaInfo.CreateFrom(schemaInfo, catalogName, schemaInfo.GetSchemaName());
 							}
@@ -1022,8 +1022,8 @@ namespace App.Messaging {
 				catalogNames = ConnectionHandle.E();
 				if (catalogNames != null && catalogNames.Length > 0) {
 					foreach (String catalogName in catalogNames) {
-						if (catalog == null || StringUtil.oc(catalog, catalogName)) {
-							if (schema == null || StringUtil.oc(schema, defaultSchema)) {
+						if (catalog == null || StringUtil.EqualsIgnoreCase(catalog, catalogName)) {
+							if (schema == null || StringUtil.EqualsIgnoreCase(schema, defaultSchema)) {
 								schemas.Add(new SchemaInfo(catalogName, defaultSchema, null));
 							}
 						}
@@ -1033,17 +1033,17 @@ namespace App.Messaging {
 				SchemaInfo[] catalogSchemas = ConnectionHandle.O(defaultCatalog);
 				for (int i = 0; catalogSchemas != null && i < catalogSchemas.Length; i++) {
 					SchemaInfo schemaInfo = catalogSchemas[i];
-					if (catalog == null || StringUtil.oc(catalog, defaultCatalog)) {
+					if (catalog == null || StringUtil.EqualsIgnoreCase(catalog, defaultCatalog)) {
 						if (schemaInfo.GetCatalogName() == null) {
 							schemaInfo = SchemaInfo.CreateFrom(schemaInfo, defaultCatalog, schemaInfo.GetSchemaName());
 						}
-						if (schema == null || StringUtil.oc(schema, schemaInfo.GetSchemaName())) {
+						if (schema == null || StringUtil.EqualsIgnoreCase(schema, schemaInfo.GetSchemaName())) {
 							schemas.Add(schemaInfo);
 						}
 					}
 				}
-			} else if (catalog == null || StringUtil.oc(catalog, defaultCatalog)) {
-				if (schema == null || StringUtil.oc(schema, defaultSchema)) {
+			} else if (catalog == null || StringUtil.EqualsIgnoreCase(catalog, defaultCatalog)) {
+				if (schema == null || StringUtil.EqualsIgnoreCase(schema, defaultSchema)) {
 					schemas.Add(new SchemaInfo(defaultCatalog, defaultSchema, null));
 				}
 			}

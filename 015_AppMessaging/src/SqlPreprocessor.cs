@@ -150,7 +150,7 @@ namespace App.Messaging
 
                                 // Nested function arguments, except DISTINCT, are registered too
                                 // by wrapping each one in a one-column select over the same table.
-                                if ((object)parameter is SqlFormulaColumn && !StringUtil.oc(((SqlFormulaColumn)(object)parameter).GetColumnName(), "DISTINCT"))
+                                if ((object)parameter is SqlFormulaColumn && !StringUtil.EqualsIgnoreCase(((SqlFormulaColumn)(object)parameter).GetColumnName(), "DISTINCT"))
                                 {
                                     SqlSelectStatement nested = new SqlSelectStatement((Dialect)null);
                                     SqlCollection<SqlColumn> nestedColumns = new SqlCollection<SqlColumn>();

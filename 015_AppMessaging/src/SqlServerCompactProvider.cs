@@ -344,7 +344,7 @@ namespace App.Messaging
                 if (column is SqlFormulaColumn)
                 {
                     SqlFormulaColumn formula = (SqlFormulaColumn)column;
-                    if (StringUtil.oy(formula.GetColumnName(), "charindex"))
+                    if (StringUtil.EqualsIgnoreCase(formula.GetColumnName(), "charindex"))
                     {
                         SqlCollection<SqlExpression> parameters = formula.GetParameters();
                         // Assumes at least two parameters, and an index that is out of range fails
@@ -398,7 +398,7 @@ namespace App.Messaging
 
             private SqlFormulaColumn RewriteSearch(SqlFormulaColumn formula)
             {
-                if (StringUtil.oy(formula.GetColumnName(), "search"))
+                if (StringUtil.EqualsIgnoreCase(formula.GetColumnName(), "search"))
                 {
                     if (formula.HasAlias())
                     {

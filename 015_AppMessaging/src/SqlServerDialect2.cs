@@ -16,7 +16,7 @@ namespace App.Messaging
 		/// </summary>
 		public static bool IsSqlServerProvider(string name)
 		{
-			return !StringUtil.IsNullOrEmpty(name) && (StringUtil.oy(name, "sqlserver") || StringUtil.oy(name, "System.Data.SqlClient"));
+			return !StringUtil.IsNullOrEmpty(name) && (StringUtil.EqualsIgnoreCase(name, "sqlserver") || StringUtil.EqualsIgnoreCase(name, "System.Data.SqlClient"));
 		}
 
 		protected internal override string GetProviderName()

@@ -100,7 +100,7 @@ internal class SqliteProvider : BaseDataAccess {
     EnsureOpen();
     O(StringUtil.Vj("Invoking getSchemas({0})", new string[]{catalog}), BaseDataAccess.LogLevel);
     // A null catalog is treated as CData; any other name returns no schemas.
-    if (catalog != null && !StringUtil.oc(catalog, "CData")) {
+    if (catalog != null && !StringUtil.EqualsIgnoreCase(catalog, "CData")) {
       return new EvdeFen.Sql.SchemaInfo[0];
     }
 
@@ -388,7 +388,7 @@ internal class SqliteProvider : BaseDataAccess {
   public static new bool QuoteIdentifierWithDot(string typeName) {
     // Despite its name, this only checks whether the type name contains "sqlite" or names the
     // SQLite connection type.
-    return !StringUtil.IsNullOrEmpty(typeName) && (StringUtil.oy(typeName, "sqlite") || StringUtil.oy(typeName, SqliteConnectionType));
+    return !StringUtil.IsNullOrEmpty(typeName) && (StringUtil.EqualsIgnoreCase(typeName, "sqlite") || StringUtil.EqualsIgnoreCase(typeName, SqliteConnectionType));
   }
 }
 }

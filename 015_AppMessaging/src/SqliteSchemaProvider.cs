@@ -43,7 +43,7 @@ namespace App.Messaging
       EnsureOpen();
       O(StringUtil.Vj("Invoking getSchemas({0})", new string[] { catalog }), BaseDataAccess.LogLevel);
 
-      if (catalog != null && !StringUtil.oc(catalog, "EvdeFen"))
+      if (catalog != null && !StringUtil.EqualsIgnoreCase(catalog, "EvdeFen"))
       {
         return new SchemaInfo[0];
       }
@@ -363,9 +363,9 @@ namespace App.Messaging
 
     protected internal override int ToTypeCode(string typeName)
     {
-      // Any type name matched as blob by oy maps to code 1, the same code as BINARY in the type
+      // Any type name matched as blob by EqualsIgnoreCase maps to code 1, the same code as BINARY in the type
       // list; other names go to the base mapping.
-      if (StringUtil.oy(typeName, "blob"))
+      if (StringUtil.EqualsIgnoreCase(typeName, "blob"))
       {
         return 1;
       }
@@ -375,7 +375,7 @@ namespace App.Messaging
     public static bool QuoteIdentifierWithDot(string name)
     {
       // An empty name is always false; otherwise the name must match either provider name.
-      return !StringUtil.IsNullOrEmpty(name) && (StringUtil.oy(name, "sqlite") || StringUtil.oy(name, "System.Data.SQLite"));
+      return !StringUtil.IsNullOrEmpty(name) && (StringUtil.EqualsIgnoreCase(name, "sqlite") || StringUtil.EqualsIgnoreCase(name, "System.Data.SQLite"));
     }
   }
 }

@@ -225,7 +225,7 @@ using System;
  		{
  			// Order SELECTs always send cmd=get and, when no start, end or order number filter is
  			// given, start six months before now.
- 			if (StringUtil.oc(resolvedStatement, TableRegistry.h.r("orders").r("SELECT")))
+ 			if (StringUtil.EqualsIgnoreCase(resolvedStatement, TableRegistry.h.r("orders").r("SELECT")))
  			{
  				filters.A("cmd", new FilterCriterion("cmd", "get", ComparisonType.EQUAL, (ColumnInfo)null));
  				if(!filters.ContainsKey("start") && !filters.ContainsKey("end") && !filters.ContainsKey("ordernum"))
@@ -269,7 +269,7 @@ using System;
  			while (keys.HasValue())
  			{
  				string key = (string)keys.GetValueObject();
- 				if (StringUtil.oc(filters.r(key).GetColumnName(), columnName))
+ 				if (StringUtil.EqualsIgnoreCase(filters.r(key).GetColumnName(), columnName))
  					return true;
  			}
  			return false;

@@ -81,16 +81,6 @@ namespace App.Messaging
             return EqualsIgnoreCase(first, second);
         }
 
-        public static bool oc(string first, string second)
-        {
-            return EqualsIgnoreCase(first, second);
-        }
-
-        public static bool oy(string first, string second)
-        {
-            return EqualsIgnoreCase(first, second);
-        }
-
         public static bool MatchesIgnoreCase(string first, string second)
         {
             return EqualsIgnoreCase(first, second);

@@ -191,7 +191,7 @@ namespace App.Messaging
 
             // BatchOperationMode "General" takes precedence. Bulk mode is used only when it is not
             // set, and SqlBatch is the default.
-            bool flag = StringUtil.oc("General", DataAccessRegistry.AppConfig.GetConfigAsString(DbOptions.BatchOperationMode, null));
+            bool flag = StringUtil.EqualsIgnoreCase("General", DataAccessRegistry.AppConfig.GetConfigAsString(DbOptions.BatchOperationMode, null));
 
             bool configAsBoolean = DataAccessRegistry.AppConfig.GetConfigAsBoolean(DbOptions.IsBulkModeSupport, false);
 

@@ -71,9 +71,9 @@ namespace App.Messaging {
                 }
                 // A new table is built only when some part changed, so untouched references keep
                 // their original object.
-                bool flag7 = !StringUtil.oc(catalog, text)
-                                || !StringUtil.oc(schema, text2)
-                                || !StringUtil.oc(name, text3);
+                bool flag7 = !StringUtil.EqualsIgnoreCase(catalog, text)
+                                || !StringUtil.EqualsIgnoreCase(schema, text2)
+                                || !StringUtil.EqualsIgnoreCase(name, text3);
                 if(flag7) {
                     // With no alias, the old name becomes the alias, so columns qualified by the
                     // untruncated name still resolve.

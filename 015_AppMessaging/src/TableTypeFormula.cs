@@ -10,7 +10,7 @@ namespace App.Messaging
         public object Evaluate(object e) {
             string text = (string)SchemaSupport.GetNamedValue(e, "TableType", 16);
             // Only a TABLE value is renamed; every other type, and a null, is returned unchanged.
-            return StringUtil.oc(text, "TABLE") ? "BASE TABLE" : text;
+            return StringUtil.EqualsIgnoreCase(text, "TABLE") ? "BASE TABLE" : text;
         }
 
         public SqlFormulaColumn GetColumn() {

@@ -134,7 +134,7 @@ namespace App.Messaging
 
                     // A client column that is not proxied is matched to the rewritten query by
                     // alias. If nothing matches, it becomes a constant column.
-                    if (StringUtil.oc(clientColumn.GetAlias(), returningColumn.GetAlias()))
+                    if (StringUtil.EqualsIgnoreCase(clientColumn.GetAlias(), returningColumn.GetAlias()))
                     {
                         outputColumns[c] = new ColumnSource(clientColumn, r, null);
                         break;
@@ -231,22 +231,22 @@ namespace App.Messaging
                     throw ErrorFactory2.E("SqlException", "Table-valued function requires '{0}' at least 1 column definition in the WITH clause.", new Object[] { func });
                 }
 
-                if (StringUtil.oc("JSONTABLE", func))
+                if (StringUtil.EqualsIgnoreCase("JSONTABLE", func))
                 {
                     proxyColumns.Add(new JsonTableReader(returningReader, returningOrdinal, crossApply));
                 }
 
-                else if (StringUtil.oc("XMLTABLE", func))
+                else if (StringUtil.EqualsIgnoreCase("XMLTABLE", func))
                 {
                     proxyColumns.Add(new XmlTableReader(returningReader, returningOrdinal, crossApply));
                 }
 
-                else if (StringUtil.oc("CSVTABLE", func))
+                else if (StringUtil.EqualsIgnoreCase("CSVTABLE", func))
                 {
                     proxyColumns.Add(new DelimitedTableReader(returningReader, returningOrdinal, crossApply));
                 }
 
-                else if (StringUtil.oc("DELIMITEDTABLE", func))
+                else if (StringUtil.EqualsIgnoreCase("DELIMITEDTABLE", func))
                 {
                     // CsvTableReader exposes one value per row, so it can serve only one column
                     // definition.
@@ -1100,7 +1100,7 @@ namespace App.Messaging
 
             for (int r = 0; r < navigator.GetAttributeCount(); r++)
             {
-                if (StringUtil.oy(key, navigator.GetAttributeName(r)))
+                if (StringUtil.EqualsIgnoreCase(key, navigator.GetAttributeName(r)))
                 {
                     return navigator.GetAttributeValue(r);
                 }

@@ -344,12 +344,12 @@ namespace App.Messaging {
 						// table name. Pseudo columns are never emitted.
 						string str3 = columnInfos.GetExtraInfo3(i, "InternalTableName");
 
-						if (!StringUtil.oc(columnInfos.GetExtraInfo3(i, "IsPseudoColumn"), "true")) {
+						if (!StringUtil.EqualsIgnoreCase(columnInfos.GetExtraInfo3(i, "IsPseudoColumn"), "true")) {
 							if (StringUtil.IsNullOrEmpty(str3)) {
 								str3 = columnInfos.TableNameAt(i);
 							}
 
-							if (!StringUtil.oc(str3, str2)) {
+							if (!StringUtil.EqualsIgnoreCase(str3, str2)) {
 								str3 = source.GetName();
 							}
 
@@ -589,7 +589,7 @@ namespace App.Messaging {
 										if (wildcard.GetTable() != null) {
 											isPseudoColumn = NamesEqual(wildcard.GetTable().GetValidName(), resultTable);
 
-											if (!StringUtil.oc(wildcard.GetTable().GetValidName(), sqlTable) && !isPseudoColumn) {
+											if (!StringUtil.EqualsIgnoreCase(wildcard.GetTable().GetValidName(), sqlTable) && !isPseudoColumn) {
 												break;
 											}
 										}

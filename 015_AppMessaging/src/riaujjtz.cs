@@ -46,7 +46,7 @@ namespace App.Messaging {
                 if (item == null) {
                     return -1;
                 }
-                if (StringUtil.oc(alias, item.GetAlias())) {
+                if (StringUtil.EqualsIgnoreCase(alias, item.GetAlias())) {
                     return 0;
                 }
                 if (item is SqlWildcardColumn) {

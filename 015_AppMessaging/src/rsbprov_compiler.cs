@@ -275,7 +275,7 @@ namespace App.Messaging
             {
                 return false;
             }
-            if (StringUtil.oy(e, this.name))
+            if (StringUtil.EqualsIgnoreCase(e, this.name))
             {
                 return true;
             }
@@ -283,7 +283,7 @@ namespace App.Messaging
             {
                 for (int i = 0; i < this.aliases.Length; i++)
                 {
-                    if (StringUtil.oy(e, this.aliases[i]))
+                    if (StringUtil.EqualsIgnoreCase(e, this.aliases[i]))
                     {
                         return true;
                     }

@@ -520,7 +520,7 @@ namespace App.Messaging
 				}
 				new_ctx= mctx.NewChildContext(thisObj,null,keys);
 			}
-			else if (thisObj.renderTo!=null || (thisObj.onError!=null && StringUtil.oy(thisObj.onError,"clear")))
+			else if (thisObj.renderTo!=null || (thisObj.onError!=null && StringUtil.EqualsIgnoreCase(thisObj.onError,"clear")))
 			{
 				keys= new MemoryStreamBuffer();
 				new_ctx= mctx.NewChildContext(thisObj,null,keys);
