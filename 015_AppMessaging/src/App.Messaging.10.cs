@@ -261,11 +261,11 @@ namespace App.Messaging
             {
                 // Parser errors whose message mentions invalid JSON are rewrapped with a hint that
                 // the response was not JSON. Every other error keeps its message under code 500.
-                if (StringUtil.vU(ex).Contains("Invalid JSON"))
+                if (StringUtil.GetExceptionMessage(ex).Contains("Invalid JSON"))
                 {
-                    throw ResponseErrorMessages.CreateException("500", "{0} Expected json, but could not parse the response.", new object[] { StringUtil.vU(ex) });
+                    throw ResponseErrorMessages.CreateException("500", "{0} Expected json, but could not parse the response.", new object[] { StringUtil.GetExceptionMessage(ex) });
                 }
-                throw new MirorelException("500", StringUtil.vU(ex));
+                throw new MirorelException("500", StringUtil.GetExceptionMessage(ex));
             }
         }
 
@@ -282,11 +282,11 @@ namespace App.Messaging
             }
             catch (System.Exception ex)
             {
-                if (StringUtil.vU(ex).Contains("Invalid JSON"))
+                if (StringUtil.GetExceptionMessage(ex).Contains("Invalid JSON"))
                 {
-                    throw ResponseErrorMessages.CreateException("500", "{0} Expected json, but could not parse the response.", new object[] { StringUtil.vU(ex) });
+                    throw ResponseErrorMessages.CreateException("500", "{0} Expected json, but could not parse the response.", new object[] { StringUtil.GetExceptionMessage(ex) });
                 }
-                throw new MirorelException("500", StringUtil.vU(ex));
+                throw new MirorelException("500", StringUtil.GetExceptionMessage(ex));
             }
         }
 
@@ -703,7 +703,7 @@ namespace App.Messaging
                 {
                     throw (MirorelException)this.PendingException;
                 }
-                throw new MirorelException("JSON parsing error.", StringUtil.vU(this.PendingException));
+                throw new MirorelException("JSON parsing error.", StringUtil.GetExceptionMessage(this.PendingException));
             }
         }
 

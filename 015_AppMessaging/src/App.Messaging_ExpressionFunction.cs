@@ -175,7 +175,7 @@ namespace App.Messaging
 				{
 					// Any mapping failure is rewrapped as MirorelException with an empty first
 					// argument.
-					throw new MirorelException("", StringUtil.vU(e));
+					throw new MirorelException("", StringUtil.GetExceptionMessage(e));
 				}
 
 				// Result type: CONCAT always gets 16. PLUS gets 16 when either operand has type 16

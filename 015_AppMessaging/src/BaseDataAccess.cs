@@ -483,8 +483,8 @@ namespace App.Messaging
 				// EnsureOpen, surfaces as WrappedException2.
 				if (error != null)
 				{
-					Log("Error testConnection. ERROR:" + StringUtil.vU(error), LogLevel);
-					throw new WrappedException2("Test Connection: " + StringUtil.vU(error));
+					Log("Error testConnection. ERROR:" + StringUtil.GetExceptionMessage(error), LogLevel);
+					throw new WrappedException2("Test Connection: " + StringUtil.GetExceptionMessage(error));
 				}
 			}
 		}
@@ -664,7 +664,7 @@ namespace App.Messaging
 				}
 				catch (Exception ex)
 				{
-					Log(StringUtil.Vj("Failed to execute {0}, {1}.", new string[] { sql, StringUtil.vU(ex) }), PrimaryStatus);
+					Log(StringUtil.Vj("Failed to execute {0}, {1}.", new string[] { sql, StringUtil.GetExceptionMessage(ex) }), PrimaryStatus);
 					// throw ex resets the stack trace to this method.
 					throw ex;
 				}
@@ -678,7 +678,7 @@ namespace App.Messaging
 						}
 						catch (Exception ex2)
 						{
-							Log(StringUtil.Vj("Failed to close statement {0}, {1}.", new string[] { sql, StringUtil.vU(ex2) }), PrimaryStatus);
+							Log(StringUtil.Vj("Failed to close statement {0}, {1}.", new string[] { sql, StringUtil.GetExceptionMessage(ex2) }), PrimaryStatus);
 						}
 						command = null;
 					}
@@ -1504,7 +1504,7 @@ namespace App.Messaging
 			}
 			catch (Exception ex)
 			{
-				LogMessage(4, "[Update LastResultSet]", "Getting \"{0}\" LastResultSet is failed. Error:{1}", new string[] { table.GetFullName(), StringUtil.vU(ex) });
+				LogMessage(4, "[Update LastResultSet]", "Getting \"{0}\" LastResultSet is failed. Error:{1}", new string[] { table.GetFullName(), StringUtil.GetExceptionMessage(ex) });
 			}
 			return null;
 		}
@@ -1641,7 +1641,7 @@ namespace App.Messaging
 			}
 			catch (Exception ex)
 			{
-				LogMessage(LogLevel, "", "It's failure to get the driver information. " + StringUtil.vU(ex), null);
+				LogMessage(LogLevel, "", "It's failure to get the driver information. " + StringUtil.GetExceptionMessage(ex), null);
 			}
 		}
 

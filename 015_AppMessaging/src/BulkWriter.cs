@@ -214,7 +214,7 @@ namespace App.Messaging
 						{
 							if (Logger != null)
 							{
-								Logger.Log(BaseDataAccess.LogLevel, "", StringUtil.vU(ex));
+								Logger.Log(BaseDataAccess.LogLevel, "", StringUtil.GetExceptionMessage(ex));
 							}
 						}
 						DateValue dateValue = null;
@@ -284,7 +284,7 @@ namespace App.Messaging
 			{
 				TextBuilder errorText = new TextBuilder();
 				errorText.RCa("Failed to cache row [").RCa(num3).RCa("] ")
-					.RCa(StringUtil.vU(ex2))
+					.RCa(StringUtil.GetExceptionMessage(ex2))
 					.RCa(Environment.NewLine);
 				// The message carries the count of rows read so far, which includes the failing
 				// row.
@@ -297,7 +297,7 @@ namespace App.Messaging
 					}
 					catch (Exception ex3)
 					{
-						errorText.RCa("Failed to rollback transaction ").RCa(StringUtil.vU(ex3))
+						errorText.RCa("Failed to rollback transaction ").RCa(StringUtil.GetExceptionMessage(ex3))
 							.RCa(Environment.NewLine);
 					}
 				}

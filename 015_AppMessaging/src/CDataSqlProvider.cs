@@ -263,7 +263,7 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
         // as a create failure.
         ExecuteAndClose(new EvdeFen.Sql.SQLQuery(dropTableParser, QueryType.UnKnown), null, 0);
       } catch (Exception x) {
-        LogWithProvider(BaseDataAccess.TertiaryStatus, "Unable to drop the temp table[{0}], error: {1}", new string[]{tempTableFullName, StringUtil.vU(x)});
+        LogWithProvider(BaseDataAccess.TertiaryStatus, "Unable to drop the temp table[{0}], error: {1}", new string[]{tempTableFullName, StringUtil.GetExceptionMessage(x)});
       }
     }
 
@@ -282,7 +282,7 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
 
       SqlStatementHelper.CreateTempTable(this, temporaryTable, oriColumns);
     } catch (System.Exception x) {
-      throw ErrorMessages6.CreateException(GetProviderName(), "Failed to create the temp table '{0}'. Error message: [{1}].", new object[]{temporaryTable == null ? "" : temporaryTable.GetFullName(), StringUtil.vU(x)});
+      throw ErrorMessages6.CreateException(GetProviderName(), "Failed to create the temp table '{0}'. Error message: [{1}].", new object[]{temporaryTable == null ? "" : temporaryTable.GetFullName(), StringUtil.GetExceptionMessage(x)});
     }
 
     return temporaryTable;
@@ -306,14 +306,14 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
       // the first error, or a fixed hint when the lookup returned nothing.
       if (oriColumns == null || oriColumns.Length == 0) {
         string errHint = "Failed to retrieve the source table schema";
-        throw ErrorMessages6.CreateException(GetProviderName(), "Failed to merge temp table '{0}' to table '{1}'. Error message: [{2}].", new object[]{tempTable.GetFullName(), BuildTableName(targetTable), getOriColumnsException != null ? StringUtil.vU(getOriColumnsException) : errHint});
+        throw ErrorMessages6.CreateException(GetProviderName(), "Failed to merge temp table '{0}' to table '{1}'. Error message: [{2}].", new object[]{tempTable.GetFullName(), BuildTableName(targetTable), getOriColumnsException != null ? StringUtil.GetExceptionMessage(getOriColumnsException) : errHint});
       }
     }
 
     try {
       SqlStatementHelper.MergeIntoTable(this, tempTable, oriColumns, targetTable);
     } catch (System.Exception x) {
-      throw ErrorMessages6.CreateException(GetProviderName(), "Failed to merge temp table '{0}' to table '{1}'. Error message: [{2}].", new object[]{tempTable.GetFullName(), BuildTableName(targetTable), StringUtil.vU(x)});
+      throw ErrorMessages6.CreateException(GetProviderName(), "Failed to merge temp table '{0}' to table '{1}'. Error message: [{2}].", new object[]{tempTable.GetFullName(), BuildTableName(targetTable), StringUtil.GetExceptionMessage(x)});
     }
   }
 

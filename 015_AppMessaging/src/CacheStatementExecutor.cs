@@ -506,7 +506,7 @@ namespace App.Messaging {
       return result;
     }catch(Exception e) {
       if (Logger != null) {
-        Logger.Log(1, "", "Error: " + StringUtil.vU(e));
+        Logger.Log(1, "", "Error: " + StringUtil.GetExceptionMessage(e));
       }
       throw e;
     }
@@ -604,7 +604,7 @@ namespace App.Messaging {
       return CreateResult(cache.Transform(expandedResult, cacheStatement.GetTable(), ExecutionSettings), Connection);
     }catch(Exception e) {
       if (Logger != null) {
-        Logger.Log(0, "", "Cache failed: " + StringUtil.vU(e));
+        Logger.Log(0, "", "Cache failed: " + StringUtil.GetExceptionMessage(e));
       }
       throw e;
     } finally {
@@ -642,7 +642,7 @@ namespace App.Messaging {
       return CreateResult(finalCachePart.Transform(deleted, cacheStatement.GetTable(), ExecutionSettings), Connection);
     } catch (Exception e) {
       if (Logger != null) {
-        Logger.Log(0, "", "Delete from Cache failed: " + StringUtil.vU(e));
+        Logger.Log(0, "", "Delete from Cache failed: " + StringUtil.GetExceptionMessage(e));
       }
       throw e;
     } finally {
@@ -727,7 +727,7 @@ namespace App.Messaging {
           }
         }catch(Exception e) {
           if (Logger != null) {
-            Logger.Log(3, "", "Unable to get the identifier pattern to normalize the column name, error: {0}", new string[] { StringUtil.vU(e) });
+            Logger.Log(3, "", "Unable to get the identifier pattern to normalize the column name, error: {0}", new string[] { StringUtil.GetExceptionMessage(e) });
           }
         }finally {
           try {
@@ -786,7 +786,7 @@ namespace App.Messaging {
 
     if (statistics.e != null) {
       row.SetAttributeValue(LastErrorCodeColumn, "");
-      row.SetAttributeValue(LastErrorMessageColumn, StringUtil.vU(statistics.e));
+      row.SetAttributeValue(LastErrorMessageColumn, StringUtil.GetExceptionMessage(statistics.e));
     }
 
     dataSet.Add(row);

@@ -70,7 +70,7 @@ namespace App.Messaging
             {
                 if (logger != null)
                 {
-                    logger.Log(1, "", "[Connection: {0}]\tUnable to delete rows from the cache table '{1}'. Query:'{2}', Error: '{3}'", connection.GetConnectionId(), tableName, builder.ToString(), StringUtil.vU(ex));
+                    logger.Log(1, "", "[Connection: {0}]\tUnable to delete rows from the cache table '{1}'. Query:'{2}', Error: '{3}'", connection.GetConnectionId(), tableName, builder.ToString(), StringUtil.GetExceptionMessage(ex));
                 }
             }
             finally
@@ -113,7 +113,7 @@ namespace App.Messaging
             {
                 if (logger != null)
                 {
-                    logger.Log(1, "", "[Connection: {0}]\tUnable to drop the cache table '{1}'. Query:'{2}', Error: '{3}'", connection.GetConnectionId(), tableName, builder.ToString(), StringUtil.vU(ex));
+                    logger.Log(1, "", "[Connection: {0}]\tUnable to drop the cache table '{1}'. Query:'{2}', Error: '{3}'", connection.GetConnectionId(), tableName, builder.ToString(), StringUtil.GetExceptionMessage(ex));
                 }
             }
             finally

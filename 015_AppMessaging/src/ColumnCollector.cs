@@ -173,7 +173,7 @@ private bool IsExhausted( ){return this.attempts>=this.maxRetries;}
 /// 2000, 4000 and 8000 ms.
 /// </summary>
 private void RecordRetry( ValidationException error){this.attempts++;if(error.GetIndex()<0){this.waitMs*=2;}
-this.errors.Add(error);if(this.connection is ConnectionBase){((ConnectionBase)this.connection).WriteLog(ResourceMessages.Format("Retrying the request attempt number [{0}] after finding error: {1}",new object[]{this.attempts,StringUtil.vU(error)}),2);}
+this.errors.Add(error);if(this.connection is ConnectionBase){((ConnectionBase)this.connection).WriteLog(ResourceMessages.Format("Retrying the request attempt number [{0}] after finding error: {1}",new object[]{this.attempts,StringUtil.GetExceptionMessage(error)}),2);}
 }
 /// <summary>
 /// The connection property "RetryWaitTime" wins, then the global option, then 2000 ms. A property

@@ -180,7 +180,7 @@ namespace App.Messaging
 						}
 						catch (ExpressionException u)
 						{
-							throw new ScriptException(i.ToText(), "Cannot parse expression: " + o + ". Error: " + StringUtil.vU(u), i.sourceNode);
+							throw new ScriptException(i.ToText(), "Cannot parse expression: " + o + ". Error: " + StringUtil.GetExceptionMessage(u), i.sourceNode);
 						}
 						if (p != null)
 						{
@@ -191,7 +191,7 @@ namespace App.Messaging
 							}
 							catch (ExpressionException y)
 							{
-								throw new ScriptException(i.ToText(), "Failed to eval expression: " + o + ". Error: " + StringUtil.vU(y), i.sourceNode);
+								throw new ScriptException(i.ToText(), "Failed to eval expression: " + o + ". Error: " + StringUtil.GetExceptionMessage(y), i.sourceNode);
 							}
 							try
 							{

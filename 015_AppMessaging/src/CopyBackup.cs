@@ -30,7 +30,7 @@ namespace App.Messaging
 					Logger.Log(2, "", "Unable to create the backup table of the '{0}' for backup. Error: {1}", new string[2]
 					{
 						table.GetFullName(),
-						StringUtil.vU(ex)
+						StringUtil.GetExceptionMessage(ex)
 					});
 				}
 				throw ex;
@@ -47,7 +47,7 @@ namespace App.Messaging
 					Logger.Log(2, "", "Unable to merge the original table '{0}' to the backup table for backup. Error: {1}", new string[2]
 					{
 						table.GetFullName(),
-						StringUtil.vU(ex2)
+						StringUtil.GetExceptionMessage(ex2)
 					});
 				}
 				throw ex2;
@@ -71,7 +71,7 @@ namespace App.Messaging
 					Logger.Log(2, "", "Unable to clear rows of the original table '{0}'. Error: {1}", new string[2]
 					{
 						table.GetFullName(),
-						StringUtil.vU(ex)
+						StringUtil.GetExceptionMessage(ex)
 					});
 				}
 				throw ex;
@@ -92,7 +92,7 @@ namespace App.Messaging
 					Logger.Log(2, "", "Unable to merge the backup table back to the original table '{0}' for restoration. Error: {1}", new string[2]
 					{
 						table.GetFullName(),
-						StringUtil.vU(ex2)
+						StringUtil.GetExceptionMessage(ex2)
 					});
 				}
 				throw ex2;

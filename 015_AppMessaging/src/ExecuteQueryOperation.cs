@@ -111,7 +111,7 @@ namespace App.Messaging
                     {
                     }
                 }
-                throw new MirorelException("ExecOperation", StringUtil.vU(ex3));
+                throw new MirorelException("ExecOperation", StringUtil.GetExceptionMessage(ex3));
             }
         }
 
@@ -193,7 +193,7 @@ namespace App.Messaging
             EvdeFen.Sql.SqlParser sqlParser = EvdeFen.Sql.SqlParser.Parse(str);
             if (sqlParser.GetStatement() == null && sqlParser.GetFailedParseException() != null)
             {
-                throw new MirorelException("", StringUtil.vU(sqlParser.GetFailedParseException()));
+                throw new MirorelException("", StringUtil.GetExceptionMessage(sqlParser.GetFailedParseException()));
             }
             EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlValueExpression> parameters = sqlParser.GetStatement().GetParameterList();
             for (int i = 0; i < parameters.Size(); i++)
@@ -219,7 +219,7 @@ namespace App.Messaging
             }
             catch (Exception ex2)
             {
-                throw new MirorelException("ExecOperation", StringUtil.vU(ex2));
+                throw new MirorelException("ExecOperation", StringUtil.GetExceptionMessage(ex2));
             }
             return sqlParser;
         }

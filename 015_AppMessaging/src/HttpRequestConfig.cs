@@ -185,7 +185,7 @@ namespace App.Messaging
 			}
 			catch (Exception ex)
 			{
-				throw new WrappedException2(StringUtil.vU(ex));
+				throw new WrappedException2(StringUtil.GetExceptionMessage(ex));
 			}
 		}
 

@@ -598,7 +598,7 @@ namespace App.Messaging {
 			} catch (Exception e) {
 				// Any setup failure, including the pool key check, comes out as a
 				// WrappedException2 carrying the message text.
-				throw new WrappedException2(StringUtil.vU(e));
+				throw new WrappedException2(StringUtil.GetExceptionMessage(e));
 			}
 		}
 
@@ -794,9 +794,9 @@ namespace App.Messaging {
 						string loggingRequestText = MaskRequestText(http.fP());
 
 						if (!StringUtil.IsNullOrEmpty(connectionId)) {
-							Logger.Get(config.gz()).LogFormat(2, "[Connection: {0}]\t[Request: {1}] {2} {3}. Error: {4}", new string[] { connectionId, requestId, http.IX().ToUpper(), loggingRequestText, StringUtil.vU(j) });
+							Logger.Get(config.gz()).LogFormat(2, "[Connection: {0}]\t[Request: {1}] {2} {3}. Error: {4}", new string[] { connectionId, requestId, http.IX().ToUpper(), loggingRequestText, StringUtil.GetExceptionMessage(j) });
 						} else {
-							Logger.Get(config.gz()).LogFormat(2, "[Request: {0}] {1} {2}. Error: {3}", new string[] { requestId, http.IX().ToUpper(), loggingRequestText, StringUtil.vU(j) });
+							Logger.Get(config.gz()).LogFormat(2, "[Request: {0}] {1} {2}. Error: {3}", new string[] { requestId, http.IX().ToUpper(), loggingRequestText, StringUtil.GetExceptionMessage(j) });
 						}
 					}
 
@@ -1906,9 +1906,9 @@ namespace App.Messaging {
 			string b;
 
 			if (!StringUtil.IsNullOrEmpty(connectionId)) {
-				b = StringUtil.Vj("[Connection: {0}] [Request: {1}] Exception: {2}", new string[] { connectionId, requestId, StringUtil.vU(e) });
+				b = StringUtil.Vj("[Connection: {0}] [Request: {1}] Exception: {2}", new string[] { connectionId, requestId, StringUtil.GetExceptionMessage(e) });
 			} else {
-				b = StringUtil.Vj("[Request: {0}] Exception: {1}", new string[] { requestId, StringUtil.vU(e) });
+				b = StringUtil.Vj("[Request: {0}] Exception: {1}", new string[] { requestId, StringUtil.GetExceptionMessage(e) });
 			}
 
 			byte[] bytes = new byte[0];
@@ -1929,7 +1929,7 @@ namespace App.Messaging {
 			}
 
 			if (StringUtil.IsNullOrEmpty(message)) {
-				message = StringUtil.vU(e);
+				message = StringUtil.GetExceptionMessage(e);
 			}
 
 			// When this option is on, the connection and timeout failures listed below, a 504
@@ -1968,7 +1968,7 @@ namespace App.Messaging {
 							msg = statusText;
 
 						if (StringUtil.IsNullOrEmpty(msg))
-							msg = StringUtil.vU(e);
+							msg = StringUtil.GetExceptionMessage(e);
 
 						throw new ValidationException("" + statusCode, msg);
 					}

@@ -1297,7 +1297,7 @@ namespace App.Messaging {
 					this.responseBytes = this.connection.fK();
 					this.ParseResponseHeaders();
 				} catch (System.Exception ex) {
-					string message = StringUtil.vU(ex);
+					string message = StringUtil.GetExceptionMessage(ex);
 					failed = true;
 					this.ThrowError(message, true, ex);
 				} finally {
@@ -1412,7 +1412,7 @@ namespace App.Messaging {
 							text = this.statusText;
 						}
 						if (StringUtil.IsNullOrEmpty(text)) {
-							text = StringUtil.vU(error);
+							text = StringUtil.GetExceptionMessage(error);
 						}
 						throw new ValidationException((this.statusCode + ""), text);
 					}

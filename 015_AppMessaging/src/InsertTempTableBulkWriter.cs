@@ -77,7 +77,7 @@ namespace App.Messaging
 								{
 									sqlTable.GetFullName('['
 									, ']'),
-									StringUtil.vU(ex)
+									StringUtil.GetExceptionMessage(ex)
 								});
 							}
 						}
@@ -88,7 +88,7 @@ namespace App.Messaging
 			{
 				if (Logger != null)
 				{
-					Logger.Log(BaseDataAccess.LogLevel, "[Insert Temporary Table Mode] ", "Unable to transfer rows. " + StringUtil.vU(ex2));
+					Logger.Log(BaseDataAccess.LogLevel, "[Insert Temporary Table Mode] ", "Unable to transfer rows. " + StringUtil.GetExceptionMessage(ex2));
 				}
 				throw ex2;
 			}

@@ -167,14 +167,14 @@ namespace App.Messaging {
             {
                 // Reader messages containing "Invalid JSON" are wrapped in the response error
                 // format; any other failure is rethrown as a plain 500.
-                if (StringUtil.vU(ex).Contains("Invalid JSON"))
+                if (StringUtil.GetExceptionMessage(ex).Contains("Invalid JSON"))
                 {
                     throw ResponseErrorMessages.CreateException("500", "{0} Expected json, but could not parse the response.", new object[]
                     {
-                        StringUtil.vU(ex)
+                        StringUtil.GetExceptionMessage(ex)
                     });
                 }
-                throw new MirorelException("500", StringUtil.vU(ex));
+                throw new MirorelException("500", StringUtil.GetExceptionMessage(ex));
             }
         }
 
@@ -191,14 +191,14 @@ namespace App.Messaging {
             }
             catch (System.Exception ex)
             {
-                if (StringUtil.vU(ex).Contains("Invalid JSON"))
+                if (StringUtil.GetExceptionMessage(ex).Contains("Invalid JSON"))
                 {
                     throw ResponseErrorMessages.CreateException("500", "{0} Expected json, but could not parse the response.", new object[]
                     {
-                        StringUtil.vU(ex)
+                        StringUtil.GetExceptionMessage(ex)
                     });
                 }
-                throw new MirorelException("500", StringUtil.vU(ex));
+                throw new MirorelException("500", StringUtil.GetExceptionMessage(ex));
             }
         }
 

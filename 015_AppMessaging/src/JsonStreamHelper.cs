@@ -24,7 +24,7 @@ namespace App.Messaging {
                 {
                     throw (MirorelException)this.LastError;
                 }
-                throw new MirorelException("JSON parsing error.", StringUtil.vU(this.LastError));
+                throw new MirorelException("JSON parsing error.", StringUtil.GetExceptionMessage(this.LastError));
             }
         }
 

@@ -612,7 +612,7 @@ namespace App.Messaging
 	    public LogException(String message, String detail) : base(message, detail)
 	    {}
 
-	    public LogException(String message, Exception cause) : this(message, StringUtil.vU(cause))
+	    public LogException(String message, Exception cause) : this(message, StringUtil.GetExceptionMessage(cause))
 	    {}
 	}
 
@@ -855,7 +855,7 @@ namespace App.Messaging
 			}
 			catch (Exception ex)
 			{
-				throw new ExpressionException(tokenizer.GetPosition(), StringUtil.vU(ex));
+				throw new ExpressionException(tokenizer.GetPosition(), StringUtil.GetExceptionMessage(ex));
 			}
 
 			if (operands.p() != 1)
@@ -1821,7 +1821,7 @@ namespace App.Messaging
 			}
 			catch (ExpressionException ex)
 			{
-				Console.WriteLine(StringUtil.vU(ex));
+				Console.WriteLine(StringUtil.GetExceptionMessage(ex));
 			}
 		}
 	}

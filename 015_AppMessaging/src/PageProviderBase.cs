@@ -600,7 +600,7 @@ namespace App.Messaging {
       }
     }
     private void LogError(Exception th) {
-      base.connection.WriteLog("Error: " + StringUtil.vU(th), 0);
+      base.connection.WriteLog("Error: " + StringUtil.GetExceptionMessage(th), 0);
     }
     private void LogPage(WorkerSlot slot) {
       // An empty next token marks the last page, which also logs the whole query with the running

@@ -989,7 +989,7 @@ namespace App.Messaging
             catch (Exception e)
             {
                 // The error is logged before it is rethrown.
-                this.connection.WriteLog("Error: " + StringUtil.vU(e), 0);
+                this.connection.WriteLog("Error: " + StringUtil.GetExceptionMessage(e), 0);
                 throw new MirorelException("", MailException.GetMessage(e));
             }
         }

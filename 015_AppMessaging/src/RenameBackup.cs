@@ -31,7 +31,7 @@ namespace App.Messaging
 					Logger.Log(5, "", "Unable to drop the table '{0}' for backup. Error: {1}", new string[2]
 					{
 						table.GetFullName(),
-						StringUtil.vU(ex)
+						StringUtil.GetExceptionMessage(ex)
 					});
 				}
 			}
@@ -49,7 +49,7 @@ namespace App.Messaging
 					Logger.Log(2, "", "Unable to rename the table '{0}' for backup. Error: {1}", new string[2]
 					{
 						table.GetFullName(),
-						StringUtil.vU(ex2)
+						StringUtil.GetExceptionMessage(ex2)
 					});
 				}
 				throw ex2;
@@ -74,7 +74,7 @@ namespace App.Messaging
 					Logger.Log(5, "", "Unable to drop the table '{0}' for restoration. Error: {1}", new string[2]
 					{
 						table.GetFullName(),
-						StringUtil.vU(ex)
+						StringUtil.GetExceptionMessage(ex)
 					});
 				}
 				throw ex;
@@ -92,7 +92,7 @@ namespace App.Messaging
 					Logger.Log(2, "", "Unable to rename the backup table back to the table '{0}' for restoration. Error: {1}", new string[2]
 					{
 						table.GetFullName(),
-						StringUtil.vU(ex2)
+						StringUtil.GetExceptionMessage(ex2)
 					});
 				}
 				throw ex2;

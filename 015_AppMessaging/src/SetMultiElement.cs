@@ -73,7 +73,7 @@ namespace App.Messaging
 			}
 			catch (MirorelException x)
 			{
-				throw new ScriptException(e.ToText(), "Failed to execute set code: \"" + e.code + "\". Error: " + StringUtil.vU(x), e.element);
+				throw new ScriptException(e.ToText(), "Failed to execute set code: \"" + e.code + "\". Error: " + StringUtil.GetExceptionMessage(x), e.element);
 			}
 		}
 

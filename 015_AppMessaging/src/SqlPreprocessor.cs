@@ -636,7 +636,7 @@ namespace App.Messaging
             }
             catch (System.Exception ex)
             {
-                throw new MirorelException("FuncAliasContext", StringUtil.vU(ex));
+                throw new MirorelException("FuncAliasContext", StringUtil.GetExceptionMessage(ex));
             }
         }
 

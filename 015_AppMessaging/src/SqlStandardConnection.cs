@@ -100,7 +100,7 @@ namespace App.Messaging {
         try {
           ExecuteAndClose(new SQLQuery(dropTablePaser, 1), null, 0);
         } catch (Exception ex) {
-          LogWithProvider(BaseDataAccess.TertiaryStatus, "Unable to drop the temp table[{0}], error: {1}", new string[]{tempTableName, StringUtil.vU(ex)});
+          LogWithProvider(BaseDataAccess.TertiaryStatus, "Unable to drop the temp table[{0}], error: {1}", new string[]{tempTableName, StringUtil.GetExceptionMessage(ex)});
         }
       }
       
@@ -122,7 +122,7 @@ namespace App.Messaging {
       } catch (Exception ex) {
         throw ErrorMessages6.CreateException(GetProviderName(), "Failed to create the temp table '{0}'. Error message: [{1}].",
                 new object[]{(tempTableDef == null) ? "" : tempTableDef.GetFullName(),
-                StringUtil.vU(ex)});
+                StringUtil.GetExceptionMessage(ex)});
       }
       
       return tempTableDef;
@@ -154,14 +154,14 @@ namespace App.Messaging {
         // NullMessage text is used as the reason.
         if (srcCols == null || srcCols.Length == 0) {
           string NullMessage = "Failed to retrieve the source table schema";
-          throw ErrorMessages6.CreateException(GetProviderName(), "Failed to merge temp table '{0}' to table '{1}'. Error message: [{2}].", new object[]{src.GetFullName(), BuildTableName(destTabDef), ( err != null ? StringUtil.vU(err) : NullMessage )});
+          throw ErrorMessages6.CreateException(GetProviderName(), "Failed to merge temp table '{0}' to table '{1}'. Error message: [{2}].", new object[]{src.GetFullName(), BuildTableName(destTabDef), ( err != null ? StringUtil.GetExceptionMessage(err) : NullMessage )});
         }
       }
       
       try {
         SqlStatementHelper.MergeIntoTable(this, src, srcCols, destTabDef);
       } catch (Exception ex) {
-        throw ErrorMessages6.CreateException(GetProviderName(), "Failed to merge temp table '{0}' to table '{1}'. Error message: [{2}].", new object[]{src.GetFullName(), BuildTableName(destTabDef), StringUtil.vU(ex)});
+        throw ErrorMessages6.CreateException(GetProviderName(), "Failed to merge temp table '{0}' to table '{1}'. Error message: [{2}].", new object[]{src.GetFullName(), BuildTableName(destTabDef), StringUtil.GetExceptionMessage(ex)});
       }
     }
     

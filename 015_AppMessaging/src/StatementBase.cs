@@ -644,7 +644,7 @@ namespace App.Messaging
             }
             catch (Exception ex)
             {
-                throw new MirorelException("preEvaluate", StringUtil.vU(ex));
+                throw new MirorelException("preEvaluate", StringUtil.GetExceptionMessage(ex));
             }
         }
     }

@@ -1105,11 +1105,6 @@ namespace App.Messaging
             return GetExceptionMessage(error);
         }
 
-        public static string vU(Exception error)
-        {
-            return GetExceptionMessage(error);
-        }
-
         public static string vG(Exception error)
         {
             return GetExceptionMessage(error);

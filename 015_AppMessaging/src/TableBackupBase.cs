@@ -51,7 +51,7 @@ namespace App.Messaging
 					Logger.Log(2, "", "Unable to drop the backup table of '{0}'. Error: {1}", new string[2]
 					{
 						table.GetFullName(),
-						StringUtil.vU(ex)
+						StringUtil.GetExceptionMessage(ex)
 					});
 				}
 			}

@@ -419,7 +419,7 @@ namespace App.Messaging {
     				if (Logger != null) {
     					Logger.Log(BaseDataAccess.PrimaryStatus, "", "Unable to add the column [{0}] to the schema. {1}", new string[] {
     						column.GetColumnAlias(),
-    						StringUtil.vU(ex)
+    						StringUtil.GetExceptionMessage(ex)
     					});
     				}
     				throw ex;
@@ -458,7 +458,7 @@ namespace App.Messaging {
     					if (Logger != null) {
     						Logger.Log(BaseDataAccess.PrimaryStatus, "", "Unable to modify the column [{0}] from the schema. {1}", new string[] {
     							diff.Source.GetColumnAlias(),
-    							StringUtil.vU(ex)
+    							StringUtil.GetExceptionMessage(ex)
     						});
     					}
     					throw ex;
@@ -493,7 +493,7 @@ namespace App.Messaging {
     						if (Logger != null) {
     							Logger.Log(BaseDataAccess.PrimaryStatus, "", "Unable to modify the column [{0}] data type from the schema. {1}", new string[] {
     								diff.Source.GetColumnAlias(),
-    								StringUtil.vU(ex)
+    								StringUtil.GetExceptionMessage(ex)
     							});
     						}
     						throw ex;
@@ -526,7 +526,7 @@ namespace App.Messaging {
     						if (Logger != null) {
     							Logger.Log(BaseDataAccess.PrimaryStatus, "", "Unable to modify the column [{0}] size from the schema. {1}", new string[] {
     								diff.Source.GetColumnAlias(),
-    								StringUtil.vU(ex)
+    								StringUtil.GetExceptionMessage(ex)
     							});
     						}
     						throw ex;
@@ -561,7 +561,7 @@ namespace App.Messaging {
     					if (Logger != null) {
     						Logger.Log(BaseDataAccess.PrimaryStatus, "", "Unable to drop the column [{0}] from the schema. {1}", new string[] {
     							column.GetColumnAlias(),
-    							StringUtil.vU(ex)
+    							StringUtil.GetExceptionMessage(ex)
     						});
     					}
     					throw ex;

@@ -81,7 +81,7 @@ namespace App.Messaging
 			{
 				if (Logger != null)
 				{
-					Logger.Log(BaseDataAccess.LogLevel, "[Temporary Table Mode] ", "Unable to transfer rows. " + StringUtil.vU(ex));
+					Logger.Log(BaseDataAccess.LogLevel, "[Temporary Table Mode] ", "Unable to transfer rows. " + StringUtil.GetExceptionMessage(ex));
 				}
 				throw ex;
 			}
@@ -108,7 +108,7 @@ namespace App.Messaging
 							{
 								sqlTable.GetFullName('['
 								, ']'),
-								StringUtil.vU(ex2)
+								StringUtil.GetExceptionMessage(ex2)
 							});
 						}
 					}
@@ -168,7 +168,7 @@ namespace App.Messaging
 					{
 						if (Logger != null)
 						{
-							Logger.Log(BaseDataAccess.PrimaryStatus, "", "Unable to rollback transaction. Error: " + StringUtil.vU(ex2));
+							Logger.Log(BaseDataAccess.PrimaryStatus, "", "Unable to rollback transaction. Error: " + StringUtil.GetExceptionMessage(ex2));
 						}
 					}
 				}

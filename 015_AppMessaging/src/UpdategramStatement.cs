@@ -116,7 +116,7 @@ namespace App.Messaging
 					{
 						errors.RCa(Environment.NewLine);
 					}
-					errors.RCa("Sync[").RCa(num.ToString()).RCa("]: ") .RCa(StringUtil.vU(ex));
+					errors.RCa("Sync[").RCa(num.ToString()).RCa("]: ") .RCa(StringUtil.GetExceptionMessage(ex));
 				}
 				num++;
 			}

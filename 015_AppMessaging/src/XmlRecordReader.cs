@@ -513,11 +513,11 @@ namespace App.Messaging {
             } catch (System.Exception ex) {
                 // Parser errors that mention invalid XML are given a fixed message. All other
                 // errors are wrapped unchanged.
-                if (StringUtil.vU(ex).Contains("Invalid XML")) {
+                if (StringUtil.GetExceptionMessage(ex).Contains("Invalid XML")) {
                     throw ResponseErrorMessages.CreateException("500",
-                            "{0} Expected xml, but could not parse the response.", new object[] { StringUtil.vU(ex) });
+                            "{0} Expected xml, but could not parse the response.", new object[] { StringUtil.GetExceptionMessage(ex) });
                 }
-                throw new MirorelException("500", StringUtil.vU(ex));
+                throw new MirorelException("500", StringUtil.GetExceptionMessage(ex));
             }
         }
 
@@ -534,11 +534,11 @@ namespace App.Messaging {
             try {
                 Parser.jQ(xml);
             } catch (System.Exception ex) {
-                if (StringUtil.vU(ex).Contains("Invalid XML")) {
+                if (StringUtil.GetExceptionMessage(ex).Contains("Invalid XML")) {
                     throw ResponseErrorMessages.CreateException("500",
-                            "{0} Expected xml, but could not parse the response.", new object[] { StringUtil.vU(ex) });
+                            "{0} Expected xml, but could not parse the response.", new object[] { StringUtil.GetExceptionMessage(ex) });
                 }
-                throw new MirorelException("500", StringUtil.vU(ex));
+                throw new MirorelException("500", StringUtil.GetExceptionMessage(ex));
             }
         }
 
@@ -814,7 +814,7 @@ namespace App.Messaging {
                 if ((object)PendingError is MirorelException) {
                     throw (MirorelException)(object)PendingError;
                 }
-                throw new MirorelException("XML parsing error.", StringUtil.vU(PendingError));
+                throw new MirorelException("XML parsing error.", StringUtil.GetExceptionMessage(PendingError));
             }
         }
 

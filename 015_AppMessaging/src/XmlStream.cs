@@ -178,11 +178,11 @@ namespace App.Messaging
             }
             catch (Exception ex)
             {
-                if (StringUtil.vU(ex).Contains("Invalid XML"))
+                if (StringUtil.GetExceptionMessage(ex).Contains("Invalid XML"))
                 {
-                    throw ResponseErrorMessages.CreateException("500", "{0} Expected xml, but could not parse the response.", new object[] { StringUtil.vU(ex) });
+                    throw ResponseErrorMessages.CreateException("500", "{0} Expected xml, but could not parse the response.", new object[] { StringUtil.GetExceptionMessage(ex) });
                 }
-                throw new MirorelException("500", StringUtil.vU(ex));
+                throw new MirorelException("500", StringUtil.GetExceptionMessage(ex));
             }
         }
 
@@ -199,11 +199,11 @@ namespace App.Messaging
             }
             catch (Exception ex)
             {
-                if (StringUtil.vU(ex).Contains("Invalid XML"))
+                if (StringUtil.GetExceptionMessage(ex).Contains("Invalid XML"))
                 {
-                    throw ResponseErrorMessages.CreateException("500", "{0} Expected xml, but could not parse the response.", new object[] { StringUtil.vU(ex) });
+                    throw ResponseErrorMessages.CreateException("500", "{0} Expected xml, but could not parse the response.", new object[] { StringUtil.GetExceptionMessage(ex) });
                 }
-                throw new MirorelException("500", StringUtil.vU(ex));
+                throw new MirorelException("500", StringUtil.GetExceptionMessage(ex));
             }
         }
 
@@ -1289,7 +1289,7 @@ namespace App.Messaging
                 {
                     throw (MirorelException)Error;
                 }
-                throw new MirorelException("JSON parsing error.", StringUtil.vU(Error));
+                throw new MirorelException("JSON parsing error.", StringUtil.GetExceptionMessage(Error));
             }
         }
 

@@ -119,7 +119,7 @@ namespace App.Messaging {
 					captureBuffer.RCa(StringUtil.PE(_content));
 				}
 				catch (Exception anye) {
-					errorBuffer.RCa(StringUtil.vU(anye));
+					errorBuffer.RCa(StringUtil.GetExceptionMessage(anye));
 				}
 			}
 		}
@@ -130,7 +130,7 @@ namespace App.Messaging {
 					captureBuffer.RCa(StringUtil.PE(StringUtil.Vs(_content, parserEncoding)));
 				}
 				catch (Exception anye) {
-					errorBuffer.RCa(StringUtil.vU(anye));
+					errorBuffer.RCa(StringUtil.GetExceptionMessage(anye));
 				}
 			}
 		}

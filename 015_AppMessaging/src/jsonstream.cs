@@ -504,10 +504,10 @@ namespace App.Messaging {
 			} catch (Exception e) {
 				// Parse failures become status "500" errors; messages holding "Invalid JSON" get a
 				// parse-failure text instead of the bare message.
-				if (StringUtil.vU(e).Contains("Invalid JSON")) {
-					throw ResponseErrorMessages.CreateException("500", "{0} Expected json, but could not parse the response.", new Object[] {StringUtil.vU(e)});
+				if (StringUtil.GetExceptionMessage(e).Contains("Invalid JSON")) {
+					throw ResponseErrorMessages.CreateException("500", "{0} Expected json, but could not parse the response.", new Object[] {StringUtil.GetExceptionMessage(e)});
 				} else {
-					throw new MirorelException("500", StringUtil.vU(e));
+					throw new MirorelException("500", StringUtil.GetExceptionMessage(e));
 				}
 			}
 		}
@@ -517,10 +517,10 @@ namespace App.Messaging {
 			try {
 				Reader.L (x, off, len);
 			} catch (Exception e) {
-				if (StringUtil.vU(e).Contains("Invalid JSON")) {
-					throw ResponseErrorMessages.CreateException("500", "{0} Expected json, but could not parse the response.", new Object[] { StringUtil.vU(e) });
+				if (StringUtil.GetExceptionMessage(e).Contains("Invalid JSON")) {
+					throw ResponseErrorMessages.CreateException("500", "{0} Expected json, but could not parse the response.", new Object[] { StringUtil.GetExceptionMessage(e) });
 				} else {
-					throw new MirorelException("500", StringUtil.vU(e));
+					throw new MirorelException("500", StringUtil.GetExceptionMessage(e));
 				}
 			}
 		}
