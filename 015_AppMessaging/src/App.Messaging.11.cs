@@ -569,7 +569,7 @@ namespace App.Messaging
 
             try
             {
-                result.ProxyPort = StringUtil.yt(connection.GetConnectionProperty("ProxyPort"), -1);
+                result.ProxyPort = StringUtil.ParseInt(connection.GetConnectionProperty("ProxyPort"), -1);
             }
             catch (Exception)
             {
@@ -625,7 +625,7 @@ namespace App.Messaging
 
             try
             {
-                result.FirewallPort = StringUtil.yt(connection.GetConnectionProperty("FirewallPort"), -1);
+                result.FirewallPort = StringUtil.ParseInt(connection.GetConnectionProperty("FirewallPort"), -1);
             }
             catch (Exception)
             {

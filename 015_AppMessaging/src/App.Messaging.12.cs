@@ -254,7 +254,7 @@ namespace App.Messaging {
                 string relationType = record.E("relationship:type", i);
                 ObjectList3 columns = parameters.p((prefix + ":*"));
                 if ((columns.v() > 0)) {
-                    int count = StringUtil.yt(record.y((prefix + "_count")), 0);
+                    int count = StringUtil.ParseInt(record.y((prefix + "_count")), 0);
                     if ((StringUtil.jf(relationType) == 1)) {
                         count = 1;
                     }

@@ -631,12 +631,12 @@ namespace App.Messaging {
                             isInterval = true;
                             // A missing bound parses to -1. For "[..8]" the lower bound -1 admits
                             // every position, and for "[2..]" an upper bound of -1 means no limit.
-                            from = StringUtil.yt(StringHelper.r(range, 0, dots), -1);
-                            to = StringUtil.yt(StringHelper.i(range, dots + 2), -1);
+                            from = StringUtil.ParseInt(StringHelper.r(range, 0, dots), -1);
+                            to = StringUtil.ParseInt(StringHelper.i(range, dots + 2), -1);
                         } else if (StringHelper.k(range, "x")) {
                             selectAll = true;
                         } else {
-                            from = StringUtil.yt(range, -1);
+                            from = StringUtil.ParseInt(range, -1);
                         }
                     } else {
                         // Without brackets every position is taken. The prefix stays "/json/", so

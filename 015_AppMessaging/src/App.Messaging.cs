@@ -161,8 +161,8 @@ namespace App.Messaging
             if(i > -1)
             {
               selectedRange = true;
-              start = StringUtil.yt(StringHelper.r(expr, 0, i), -1);
-              end = StringUtil.yt(StringHelper.i(expr, i + 2), -1);
+              start = StringUtil.ParseInt(StringHelper.r(expr, 0, i), -1);
+              end = StringUtil.ParseInt(StringHelper.i(expr, i + 2), -1);
             }
             else if(StringHelper.k(expr, "x"))
             {
@@ -172,7 +172,7 @@ namespace App.Messaging
             {
               // A single number selects one position. A value that does not convert leaves start
               // at -1, which matches no position.
-              start = StringUtil.yt(expr, -1);
+              start = StringUtil.ParseInt(expr, -1);
             }
           }
           else

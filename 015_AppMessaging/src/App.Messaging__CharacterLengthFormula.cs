@@ -6,7 +6,7 @@ namespace App.Messaging{
 /// </summary>
 internal sealed class CharacterLengthFormula : IFormula{
 public object Evaluate(object info){
-int length=StringUtil.yt((string)SchemaSupport.GetNamedValue(info,"Length",16),-1),dataType=StringUtil.yt((string)SchemaSupport.GetNamedValue(info,"DataType",16),-1);
+int length=StringUtil.ParseInt((string)SchemaSupport.GetNamedValue(info,"Length",16),-1),dataType=StringUtil.ParseInt((string)SchemaSupport.GetNamedValue(info,"DataType",16),-1);
 switch(dataType) {
 case 1:
 case 16: return length;

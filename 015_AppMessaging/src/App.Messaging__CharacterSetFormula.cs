@@ -6,7 +6,7 @@ namespace App.Messaging{
 /// </summary>
 internal sealed class CharacterSetFormula : IFormula{
 public object Evaluate(object info){
-int dataType=StringUtil.yt((string)SchemaSupport.GetNamedValue(info,"DataType",16),-1); 
+int dataType=StringUtil.ParseInt((string)SchemaSupport.GetNamedValue(info,"DataType",16),-1); 
 switch(dataType) {
 case 16: return "UNICODE";
 default: return null;

@@ -155,11 +155,11 @@ internal static PoolOptions ParsePoolOptions(PropertyMap settings){
 if(!StringUtil.yG((string)settings.c(UseConnectionPoolingKey),false)) return new PoolOptions(1,1,0,0,0,false);
 // Times are given in seconds and stored as milliseconds, e.g. poolwaittime 60 becomes 60000; min
 // defaults to 1, max to 100.
-int minSize=StringUtil.yt( (string)settings.c(PoolMinSizeKey),1),
-maxSize=StringUtil.yt( (string)settings.c(PoolMaxSizeKey),100),
-lifetime=StringUtil.yt( (string)settings.c(ConnectionLifetimeKey) ,0)*1000,
-idleTimeout=StringUtil.yt( (string)settings.c(PoolIdleTimeoutKey),0)*1000,
-waitTime=StringUtil.yt( (string)settings.c(PoolWaitTimeKey),60)*1000;
+int minSize=StringUtil.ParseInt( (string)settings.c(PoolMinSizeKey),1),
+maxSize=StringUtil.ParseInt( (string)settings.c(PoolMaxSizeKey),100),
+lifetime=StringUtil.ParseInt( (string)settings.c(ConnectionLifetimeKey) ,0)*1000,
+idleTimeout=StringUtil.ParseInt( (string)settings.c(PoolIdleTimeoutKey),0)*1000,
+waitTime=StringUtil.ParseInt( (string)settings.c(PoolWaitTimeKey),60)*1000;
 // Keeps min no larger than max, e.g. min 10 and max 5 gives 5 and 5.
 if(minSize>maxSize) minSize = maxSize;
 return new PoolOptions(minSize,maxSize,idleTimeout,lifetime,waitTime,true);

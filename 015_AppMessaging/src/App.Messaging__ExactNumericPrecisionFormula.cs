@@ -7,7 +7,7 @@ namespace App.Messaging{
 /// </summary>
 internal sealed class ExactNumericPrecisionFormula : IFormula{
 public object Evaluate(object info){
-int precision=StringUtil.yt((string)SchemaSupport.GetNamedValue(info,"NumericPrecision",16),-1),dataType=StringUtil.yt((string)SchemaSupport.GetNamedValue(info,"DataType",16),-1);
+int precision=StringUtil.ParseInt((string)SchemaSupport.GetNamedValue(info,"NumericPrecision",16),-1),dataType=StringUtil.ParseInt((string)SchemaSupport.GetNamedValue(info,"DataType",16),-1);
 if(precision<=-1)return null;
 switch(dataType){
 case 2:

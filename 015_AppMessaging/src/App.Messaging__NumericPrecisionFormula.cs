@@ -9,7 +9,7 @@ internal sealed class NumericPrecisionFormula : IFormula{
 public object Evaluate(object info){
 // Both values arrive as strings and fall back to -1 when absent or unparsable, so -1 means "not
 // known".
-int precision=StringUtil.yt((string)SchemaSupport.GetNamedValue(info,"NumericPrecision",16),-1),dataType=StringUtil.yt((string)SchemaSupport.GetNamedValue(info,"DataType",16),-1);
+int precision=StringUtil.ParseInt((string)SchemaSupport.GetNamedValue(info,"NumericPrecision",16),-1),dataType=StringUtil.ParseInt((string)SchemaSupport.GetNamedValue(info,"DataType",16),-1);
 if(precision<=-1)return null;
 switch(dataType){
 case 2:

@@ -7,7 +7,7 @@ namespace App.Messaging{
 /// </summary>
 internal sealed class NumericScaleFormula : IFormula{
 public object Evaluate(object info){
-int scale=StringUtil.yt((string)SchemaSupport.GetNamedValue(info,"NumericScale",16),-1),dataType=StringUtil.yt((string)SchemaSupport.GetNamedValue(info,"DataType",16),-1);
+int scale=StringUtil.ParseInt((string)SchemaSupport.GetNamedValue(info,"NumericScale",16),-1),dataType=StringUtil.ParseInt((string)SchemaSupport.GetNamedValue(info,"DataType",16),-1);
 if(scale<=-1)return null;
 switch(dataType) {
 case 2:

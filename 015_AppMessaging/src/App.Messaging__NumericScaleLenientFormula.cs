@@ -6,7 +6,7 @@ namespace App.Messaging{
 /// </summary>
 internal sealed class NumericScaleLenientFormula : IFormula{
 public object Evaluate(object info){
-int scale=StringUtil.yt((string)SchemaSupport.GetNamedValue(info,"NumbericScale",16),-1),dataType=StringUtil.yt((string)SchemaSupport.GetNamedValue(info,"DataType",16),-1);
+int scale=StringUtil.ParseInt((string)SchemaSupport.GetNamedValue(info,"NumbericScale",16),-1),dataType=StringUtil.ParseInt((string)SchemaSupport.GetNamedValue(info,"DataType",16),-1);
 if(scale<=-1)return null;
 switch(dataType) {
 case 2:

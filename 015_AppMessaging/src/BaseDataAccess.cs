@@ -346,7 +346,7 @@ namespace App.Messaging
 			}
 			// The command timeout defaults to 30 seconds when the property is missing or not a
 			// number.
-			commandTimeout = StringUtil.yt(Connection.GetConnectionProperty("commandtimeout"), 30);
+			commandTimeout = StringUtil.ParseInt(Connection.GetConnectionProperty("commandtimeout"), 30);
 			string providerName = Connection.GetConnectionProperty("providername");
 			// The cache-prefixed properties act as fallbacks when the direct provider or
 			// connection string is empty.
@@ -1417,7 +1417,7 @@ namespace App.Messaging
 						break;
 					}
 					string intText = parameter.GetValueAsString();
-					value = (StringUtil.IsNullOrEmpty(intText) ? null : ((object)StringUtil.yt(intText, 0)));
+					value = (StringUtil.IsNullOrEmpty(intText) ? null : ((object)StringUtil.ParseInt(intText, 0)));
 				}
 				break;
 			case 12:
@@ -1434,7 +1434,7 @@ namespace App.Messaging
 				if (!(value is short))
 				{
 					string shortText = parameter.GetValueAsString();
-					value = (StringUtil.IsNullOrEmpty(shortText) ? null : ((object)StringUtil.yt(shortText, 0)));
+					value = (StringUtil.IsNullOrEmpty(shortText) ? null : ((object)StringUtil.ParseInt(shortText, 0)));
 				}
 				break;
 			case 16:
@@ -1687,9 +1687,9 @@ namespace App.Messaging
 				// For numeric types the w field holds the maximum precision, e.g. 38 for DECIMAL,
 				// and E holds the maximum scale as text, e.g. "38".
 				int maxPrecision = typeInfo.w;
-				int maxScale = StringUtil.yt(typeInfo.E, -1);
-				int precisionValue = StringUtil.yt(precision, -1);
-				int scaleValue = StringUtil.yt(scale, -1);
+				int maxScale = StringUtil.ParseInt(typeInfo.E, -1);
+				int precisionValue = StringUtil.ParseInt(precision, -1);
+				int scaleValue = StringUtil.ParseInt(scale, -1);
 				// When h is set, the caller's precision and scale are ignored and the type's
 				// maxima are used instead.
 				if (typeInfo.h)
@@ -1757,7 +1757,7 @@ namespace App.Messaging
 				}
 				else if (hasLength)
 				{
-					int length = StringUtil.yt(precision, -1);
+					int length = StringUtil.ParseInt(precision, -1);
 					if (length < 1)
 					{
 						parts = new string[1] { string.Concat(typeInfo.w) };

@@ -195,7 +195,7 @@ namespace App.Messaging
                             // A row marked @isnonquery supplies the count from its affectedrows
                             // value, defaulting to 1. When several rows are marked, the last one
                             // wins.
-                            num = StringUtil.yt(current.GetValue("affectedrows"), 1);
+                            num = StringUtil.ParseInt(current.GetValue("affectedrows"), 1);
                         }
                         rows.Add(current);
                     }

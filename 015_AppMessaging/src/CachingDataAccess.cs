@@ -821,7 +821,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					return StringUtil.yt(connectionProperty, defaultSeconds);
+					return StringUtil.ParseInt(connectionProperty, defaultSeconds);
 				}
 				catch (MirorelException)
 				{

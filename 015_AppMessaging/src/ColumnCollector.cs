@@ -179,13 +179,13 @@ this.errors.Add(error);if(this.connection is ConnectionBase){((ConnectionBase)th
 /// The connection property "RetryWaitTime" wins, then the global option, then 2000 ms. A property
 /// that cannot be read counts as unset (-1).
 /// </summary>
-private int GetRetryWaitTime( ){int waitTime;int configured = 0;try{configured = StringUtil.yt(this.connection.GetConnectionProperty("RetryWaitTime"),-1);}
+private int GetRetryWaitTime( ){int waitTime;int configured = 0;try{configured = StringUtil.ParseInt(this.connection.GetConnectionProperty("RetryWaitTime"),-1);}
 catch(MirorelException error){configured = -1;}
 if(configured>-1){waitTime = configured;}
 else if(DataAccessRegistry.OptionBuilder.GetConfigAsInteger(EvdeFen.Sql.DbOptions.RetryWaitTime)>-1){waitTime = DataAccessRegistry.OptionBuilder.GetConfigAsInteger(EvdeFen.Sql.DbOptions.RetryWaitTime);}
 else{waitTime = 2000;}
 return waitTime;}
-private int GetMaxRetries( ){int retries;int configured = 0;try{configured = StringUtil.yt(this.connection.GetConnectionProperty("MaximumRequestRetries"),-1);}
+private int GetMaxRetries( ){int retries;int configured = 0;try{configured = StringUtil.ParseInt(this.connection.GetConnectionProperty("MaximumRequestRetries"),-1);}
 catch(MirorelException error){configured = -1;}
 if(configured>-1){retries = configured;}
 else if(DataAccessRegistry.OptionBuilder.GetConfigAsInteger(EvdeFen.Sql.DbOptions.MaximumRequestRetries)>-1){retries = DataAccessRegistry.OptionBuilder.GetConfigAsInteger(EvdeFen.Sql.DbOptions.MaximumRequestRetries);}
@@ -257,7 +257,7 @@ return new ItemList<string>( );}
 /// A missing or unreadable MaxThreads value falls back to 5.
 /// </summary>
 private static int GetMaxThreads( EvdeFen.Sql.IDataConnection connection)
-{int maxThreads = 5;string configured = connection.GetConnectionProperty("MaxThreads");try{maxThreads = StringUtil.yt(configured,5);}
+{int maxThreads = 5;string configured = connection.GetConnectionProperty("MaxThreads");try{maxThreads = StringUtil.ParseInt(configured,5);}
 catch(MirorelException error){maxThreads = 5;}
 return maxThreads;}
 private static int AcquireSlot( EvdeFen.Sql.IDataConnection connection,string queryId)

@@ -384,7 +384,7 @@ namespace App.Messaging {
     private static int GetInt(KeyValueMap<string, string> map, string name, int def) {
       string value = GetString(map, name, null);
       if (value != null) {
-        return StringUtil.yt(value, def);
+        return StringUtil.ParseInt(value, def);
       }
       return def;
     }
@@ -393,7 +393,7 @@ namespace App.Messaging {
       foreach (string name in names) {
         string value = GetString(map, name, null);
         if (value != null) {
-          return StringUtil.yt(value, def);
+          return StringUtil.ParseInt(value, def);
         }
       }
       return def;

@@ -565,7 +565,7 @@ namespace App.Messaging
                 string n3 = ak.DT(0).GetValue("@affectedrows");
                 if (!StringUtil.IsNullOrEmpty(n3))
                 {
-                    ag = StringUtil.yt(n3, -1);
+                    ag = StringUtil.ParseInt(n3, -1);
                     ak.RemoveAt(0);
                 }
             }

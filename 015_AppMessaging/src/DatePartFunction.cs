@@ -152,9 +152,9 @@ namespace App.Messaging
 				case MillisecondPart:
 					return date.GetMillisecond();
 				case MicrosecondPart:
-					return StringUtil.yt(date.Format("ffffff"), 0);
+					return StringUtil.ParseInt(date.Format("ffffff"), 0);
 				case NanosecondPart:
-					return StringUtil.yt(date.Format("fffffff"), 0) * 100;
+					return StringUtil.ParseInt(date.Format("fffffff"), 0) * 100;
 				case TzOffsetPart:
 					throw ErrorMessages.CreateException("Function", ErrorMessages.Format("TZoffset is not yet supported.", new object[0] { }), new object[0] { });
 				case IsoWeekPart:

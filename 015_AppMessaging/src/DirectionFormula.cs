@@ -10,7 +10,7 @@ namespace App.Messaging
         public object Evaluate(object e) {
             // A missing or unreadable Direction is passed as -1, which falls to the default and
             // reads as "IN".
-            switch (StringUtil.yt((string)SchemaSupport.GetNamedValue(e, "Direction", 16), -1)) {
+            switch (StringUtil.ParseInt((string)SchemaSupport.GetNamedValue(e, "Direction", 16), -1)) {
                 // Codes 0 and 2 both read as INOUT, and 3 to 5 all read as OUT.
                 case 0:
                     return "INOUT";

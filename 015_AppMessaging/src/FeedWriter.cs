@@ -126,7 +126,7 @@ namespace App.Messaging
 				}
 			}
 
-			TopLimit = StringUtil.yt(Entity.y("odata:top"), -1);
+			TopLimit = StringUtil.ParseInt(Entity.y("odata:top"), -1);
 		}
 
 		public override void Handle(RequestContext context, DataRecord record)
@@ -474,11 +474,11 @@ namespace App.Messaging
 				}
 				return BuildPageLink("$skiptoken", skipToken);
 			}
-			int pageSize = StringUtil.yt(context.g().KS("odata:serverpagingsize", true), 0);
+			int pageSize = StringUtil.ParseInt(context.g().KS("odata:serverpagingsize", true), 0);
 			if (pageSize > 0)
 			{
-				int skip = StringUtil.yt(context.g().KS("odata:skip", true), 0);
-				int count = StringUtil.yt(context.g().KS("prov:count", true), 0);
+				int skip = StringUtil.ParseInt(context.g().KS("odata:skip", true), 0);
+				int count = StringUtil.ParseInt(context.g().KS("prov:count", true), 0);
 				if (count >= pageSize)
 				{
 					return BuildPageLink("$skip", string.Concat(skip + count));
@@ -615,7 +615,7 @@ namespace App.Messaging
 				ObjectList3 columns = settings.p(prefix + ":*");
 				if (columns.v() > 0)
 				{
-					int count = StringUtil.yt(record.y(prefix + "_count"), 0);
+					int count = StringUtil.ParseInt(record.y(prefix + "_count"), 0);
 					if (StringUtil.jf(relationType) == 1)
 					{
 						count = 1;

@@ -194,7 +194,7 @@ namespace App.Messaging
             }
             try
             {
-                if (StringUtil.yt(flattenArrayOption, -1) != -1)
+                if (StringUtil.ParseInt(flattenArrayOption, -1) != -1)
                 {
                     return o;
                 }
@@ -232,7 +232,7 @@ namespace App.Messaging
                 {
                     string path = property[0].Trim().ToLower();
                     string limitTxt = property[1].Trim();
-                    o.A(path, StringUtil.yt(limitTxt, 0));
+                    o.A(path, StringUtil.ParseInt(limitTxt, 0));
                 }
                 catch (Exception)
                 {

@@ -307,7 +307,7 @@ namespace App.Messaging
 			if (!StringUtil.IsNullOrEmpty(c.GetValue("verbosity")))
 			{
 				this.LogFile = c.GetValue("logfile");
-				this.LogVerbosity = StringUtil.yt(c.GetValue("verbosity"), 1);
+				this.LogVerbosity = StringUtil.ParseInt(c.GetValue("verbosity"), 1);
 				this.ConnectionId = c.GetValue("connectionid");
 			}
 

@@ -178,7 +178,7 @@ namespace App.Messaging
 				this.ReadAuthentication(row);
 				this.ReadLogging(row);
 				this.ReadOptions(row);
-				this.SetTimeout(StringUtil.yt(row.GetValue("timeout"), this.timeout));
+				this.SetTimeout(StringUtil.ParseInt(row.GetValue("timeout"), this.timeout));
 				this.ReadProxy(row);
 				this.ReadFirewall(row);
 				this.ReadInternalConfig(row);
@@ -232,7 +232,7 @@ namespace App.Messaging
 			this.SetReferer(row.GetValue("referer"));
 			this.SetLocalFile(row.GetValue("localfile"));
 			this.SetContentEncoding(row.GetValue("contentencoding"));
-			this.SetResponseBufferSize(StringUtil.yt(row.GetValue("HttpInBufferSize"), this.responseBufferSize));
+			this.SetResponseBufferSize(StringUtil.ParseInt(row.GetValue("HttpInBufferSize"), this.responseBufferSize));
 		}
 
 		private void ReadAuthentication(DataRow2 row)
@@ -394,7 +394,7 @@ namespace App.Messaging
 		{
 			this.proxyServer = row.GetValue("proxy_server");
 			this.proxyAuto = row.GetValue("proxy_auto");
-			this.proxyPort = StringUtil.yt(row.GetValue("proxy_port"), 0);
+			this.proxyPort = StringUtil.ParseInt(row.GetValue("proxy_port"), 0);
 			this.proxyUser = row.GetValue("proxy_user");
 			this.proxyPassword = row.GetValue("proxy_password");
 			if (row.GetValue("proxy_ssltype") != null)
@@ -409,7 +409,7 @@ namespace App.Messaging
 		private void ReadFirewall(DataRow2 row)
 		{
 			this.firewallServer = row.GetValue("firewall_server");
-			this.firewallPort = StringUtil.yt(row.GetValue("firewall_port"), 0);
+			this.firewallPort = StringUtil.ParseInt(row.GetValue("firewall_port"), 0);
 			this.firewallUser = row.GetValue("firewall_user");
 			this.firewallPassword = row.GetValue("firewall_password");
 			this.firewallType = StringUtil.yH(row.GetValue("firewall_type"), "");
@@ -639,11 +639,11 @@ namespace App.Messaging
 				rule.SetSubject(row.GetValueAt("errorretryvalue", i));
 				if (row.GetCount("errormaxreqretries") > i)
 				{
-					rule.SetCode(StringUtil.yt(row.GetValueAt("errormaxreqretries", i), -1));
+					rule.SetCode(StringUtil.ParseInt(row.GetValueAt("errormaxreqretries", i), -1));
 				}
 				if (row.GetCount("errorretrywaittime") > i)
 				{
-					rule.SetIndex(StringUtil.yt(row.GetValueAt("errorretrywaittime", i), -1));
+					rule.SetIndex(StringUtil.ParseInt(row.GetValueAt("errorretrywaittime", i), -1));
 				}
 				rule.SetOperator(match);
 				this.errorRetryRules.Add(rule);
@@ -1129,7 +1129,7 @@ namespace App.Messaging
 
 		public void SetTransferDataLimit(string value)
 		{
-			this.SetBufferLimit(StringUtil.yt(value, this.bufferLimit));
+			this.SetBufferLimit(StringUtil.ParseInt(value, this.bufferLimit));
 		}
 
 		public void SetBufferLimit(int value)
@@ -1204,7 +1204,7 @@ namespace App.Messaging
 
 		public void SetVerbosity(string value)
 		{
-			this.verbosity = StringUtil.yt(value, 1);
+			this.verbosity = StringUtil.ParseInt(value, 1);
 		}
 
 		private string ReadUrl(DataRow2 row)

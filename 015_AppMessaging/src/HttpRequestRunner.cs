@@ -1114,7 +1114,7 @@ namespace App.Messaging {
 
 				if (!StringUtil.IsNullOrEmpty(testStatusCode)) {
 					// A status code that cannot be parsed falls back to 200.
-					statusCode = StringUtil.yt(testStatusCode, 200);
+					statusCode = StringUtil.ParseInt(testStatusCode, 200);
 
 					// The request-started handling for direction 1 runs only when a status code is
 					// recorded. Retry and error parsing for 400 and above happen there.

@@ -742,7 +742,7 @@ namespace App.Messaging {
 		{
 			if (!StringUtil.IsNullOrEmpty(settings.GetValue("verbosity"))) {
 				this.logFile = settings.GetValue("logfile");
-				this.logVerbosity = StringUtil.yt(settings.GetValue("verbosity"), 1);
+				this.logVerbosity = StringUtil.ParseInt(settings.GetValue("verbosity"), 1);
 				this.hideRequestFromLog = StringUtil.yG(settings.GetValue("hiderequestfromlogfile"), false);
 				this.hideResponseFromLog = StringUtil.yG(settings.GetValue("hideresponsefromlogfile"), false);
 				this.connectionId = settings.GetValue("connectionid");
@@ -831,10 +831,10 @@ namespace App.Messaging {
 						rule.SetValue(settings.GetValueAt("errorretrypath", i));
 						rule.SetSubject(settings.GetValueAt("errorretryvalue", i));
 						if (settings.GetCount("errormaxreqretries") > i) {
-							rule.SetCode(StringUtil.yt(settings.GetValueAt("errormaxreqretries", i), -1));
+							rule.SetCode(StringUtil.ParseInt(settings.GetValueAt("errormaxreqretries", i), -1));
 						}
 						if (settings.GetCount("errorretrywaittime") > i) {
-							rule.SetIndex(StringUtil.yt(settings.GetValueAt("errorretrywaittime", i), -1));
+							rule.SetIndex(StringUtil.ParseInt(settings.GetValueAt("errorretrywaittime", i), -1));
 						}
 						rule.SetOperator(match);
 						this.retryRules.Add(rule);
@@ -879,7 +879,7 @@ namespace App.Messaging {
 				auto = auto.ToLower();
 			}
 			if (!StringUtil.IsNullOrEmpty(server) && !auto.Equals("true")) {
-				port = StringUtil.yt(settings.GetValue("proxy_port"), 0);
+				port = StringUtil.ParseInt(settings.GetValue("proxy_port"), 0);
 				user = settings.GetValue("proxy_user");
 				password = settings.GetValue("proxy_password");
 				authToken = settings.GetValue("proxy_authtoken");
@@ -950,7 +950,7 @@ namespace App.Messaging {
 		{
 			string server = settings.GetValue("firewall_server");
 			if (!StringUtil.IsNullOrEmpty(server)) {
-				int port = StringUtil.yt(settings.GetValue("firewall_port"), 0);
+				int port = StringUtil.ParseInt(settings.GetValue("firewall_port"), 0);
 				string user = settings.GetValue("firewall_user");
 				string password = settings.GetValue("firewall_password");
 				string type = StringUtil.yH(settings.GetValue("firewall_type"), "");
@@ -1042,7 +1042,7 @@ namespace App.Messaging {
 				this.cookies.A(settings.GetValueAt("cookiename", i), settings.GetValueAt("cookievalue", i));
 			}
 			this.ApplyHeaders(settings);
-			this.connection.NH(StringUtil.yt(settings.GetValue("timeout"), 60));
+			this.connection.NH(StringUtil.ParseInt(settings.GetValue("timeout"), 60));
 			this.ApplyProxy(settings);
 			this.ApplyFirewall(settings);
 			this.ApplyInternalSettings(settings);
@@ -2054,7 +2054,7 @@ namespace App.Messaging {
 				}
 				if (this.listener != null) {
 					if (!StringUtil.IsNullOrEmpty(expectedStatus)) {
-						this.listener.OnResponseStatus(this.responseHttpVersion, StringUtil.yt(expectedStatus, 200), "");
+						this.listener.OnResponseStatus(this.responseHttpVersion, StringUtil.ParseInt(expectedStatus, 200), "");
 					}
 					int start = 0;
 					int end = 0;
@@ -2070,7 +2070,7 @@ namespace App.Messaging {
 					this.listener.OnRequestComplete(1);
 				}
 				if (!StringUtil.IsNullOrEmpty(expectedStatus)) {
-					this.statusCode = StringUtil.yt(expectedStatus, 200);
+					this.statusCode = StringUtil.ParseInt(expectedStatus, 200);
 					if (!expectedStatus.StartsWith("2")) {
 						string message = "HTTP protocol error: " + expectedStatus;
 						this.ThrowError(message, false, null);

@@ -637,7 +637,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					int codePage = StringUtil.yt(name, -1);
+					int codePage = StringUtil.ParseInt(name, -1);
 					encoding = Encoding.GetEncoding(codePage);
 				}
 				catch (Exception)
@@ -1158,7 +1158,7 @@ namespace App.Messaging
 				{
 					// "@p1" refers to args[0]. A non-number or out-of-range index falls through
 					// and evaluates the text itself.
-					int index = StringUtil.yt(StringHelper.i(text, 2), -1) - 1;
+					int index = StringUtil.ParseInt(StringHelper.i(text, 2), -1) - 1;
 					if (args != null && args.Length > index && index > -1)
 					{
 						String arg = args[index];

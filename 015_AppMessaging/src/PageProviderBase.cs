@@ -914,7 +914,7 @@ namespace App.Messaging {
     }
     protected internal static int ParseIntOrDefault(string s, int i){
       try {
-        return StringUtil.yt(s, i);
+        return StringUtil.ParseInt(s, i);
       } catch (Exception) {
         return i;
       }

@@ -116,7 +116,7 @@ namespace App.Messaging {
         /// </summary>
         private static int GetIntProperty(IDataConnection connection, string name) {
             try {
-                int value = StringUtil.yt(connection.GetConnectionProperty(name), 0);
+                int value = StringUtil.ParseInt(connection.GetConnectionProperty(name), 0);
                 return value;
             } catch(Exception) {
                 return 0;

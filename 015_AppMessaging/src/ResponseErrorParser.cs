@@ -185,12 +185,12 @@ namespace App.Messaging {
 					rule.SetSubject(input.GetValueAt("errorretryvalue", index));
 					if (input.GetCount("errormaxreqretries") > index)
 					{
-						rule.SetCode(StringUtil.yt(input.GetValueAt("errormaxreqretries", index), -1));
+						rule.SetCode(StringUtil.ParseInt(input.GetValueAt("errormaxreqretries", index), -1));
 					}
 
 					if (input.GetCount("errorretrywaittime") > index)
 					{
-						rule.SetIndex(StringUtil.yt(input.GetValueAt("errorretrywaittime", index), -1));
+						rule.SetIndex(StringUtil.ParseInt(input.GetValueAt("errorretrywaittime", index), -1));
 					}
 
 					rule.SetOperator(match);

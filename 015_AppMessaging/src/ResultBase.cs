@@ -335,7 +335,7 @@ namespace App.Messaging
 		public void ProcessResult(RequestContext3 context)
 		{
 			string text = context.GetValue("logfile");
-			int level = StringUtil.yt(context.GetValue("verbosity"), 1);
+			int level = StringUtil.ParseInt(context.GetValue("verbosity"), 1);
 			Logger logger = null;
 			if (level > 1 && !StringUtil.IsNullOrEmpty(text))
 			{

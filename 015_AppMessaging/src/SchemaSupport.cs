@@ -600,7 +600,7 @@ namespace App.Messaging
                 row[SchemaSupport.AllowDbNullField] = column.GetIsNullable();
                 // The provider type comes from the column's extra info; the column's own data type
                 // code is passed as the second argument.
-                int provtype = StringUtil.yt(column.GetExtraInfo(ProviderTypeField), column.GetDataType());
+                int provtype = StringUtil.ParseInt(column.GetExtraInfo(ProviderTypeField), column.GetDataType());
                 row[SchemaSupport.ProviderTypeField] = provtype;
                 row[SchemaSupport.NumericScaleField] = column.GetScale();
                 row[SchemaSupport.NumericPrecisionField] = column.GetPrecision();

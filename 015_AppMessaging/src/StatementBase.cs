@@ -552,7 +552,7 @@ namespace App.Messaging
                 }
             }
             // Missing MaxRows gives -1, turning the limit off; 0 is accepted and added as LIMIT 0.
-            int maxRows = StringUtil.yt(Connection.GetConnectionProperty("MaxRows"), -1);
+            int maxRows = StringUtil.ParseInt(Connection.GetConnectionProperty("MaxRows"), -1);
             // Only plain SELECTs without their own limit, procedures, cached limit or transport
             // mode get the MaxRows cap.
             if (Behavior == 0 && !Query.IsStoredProcedure() && !Connection.IsCachedProperty("limit") && !Connection.GetTransportFlag() && Query.GetStatementType() == StatementType.SELECT && maxRows >= 0 && Query.GetSelect().GetLimit() <= 0)

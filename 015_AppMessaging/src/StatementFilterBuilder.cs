@@ -148,7 +148,7 @@ using System;
  					filterName = fromField;
  					// Strict bounds become inclusive integer bounds, e.g. "> 10" is sent as from =
  					// 11; a value that does not parse counts as 0.
- 					value = (StringUtil.yt(value, 0) + 1).ToString();
+ 					value = (StringUtil.ParseInt(value, 0) + 1).ToString();
  				}
  				else if (comparison == ComparisonType.BIGGER_EQUAL)
  					filterName = fromField;
@@ -156,7 +156,7 @@ using System;
  				{
  					filterName = toField;
  					// "< 10" is sent as to = 9.
- 					value = (StringUtil.yt(value, 0) - 1).ToString();
+ 					value = (StringUtil.ParseInt(value, 0) - 1).ToString();
  				}
  				else if (comparison == ComparisonType.SMALLER_EQUAL)
  					filterName = toField;

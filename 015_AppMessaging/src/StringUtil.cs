@@ -842,11 +842,6 @@ namespace App.Messaging
             return ParseInt(value, defaultValue);
         }
 
-        public static int yt(string value, int defaultValue)
-        {
-            return ParseInt(value, defaultValue);
-        }
-
         /// <summary>Parses an integer and throws when the text is not one.</summary>
         public static int jf(string value)
         {
