@@ -293,7 +293,7 @@ namespace App.Messaging
                 {
                     // Telemetry stays on when the property is missing, unparsable or throws; only
                     // a value that parses as true turns it off.
-                    return !StringUtil.yG(connection.GetConnectionProperty("DisableTelemetry"), false);
+                    return !StringUtil.ParseBool(connection.GetConnectionProperty("DisableTelemetry"), false);
                 }
                 catch (Exception)
                 {
@@ -939,7 +939,7 @@ namespace App.Messaging
                     {
                         try
                         {
-                            if (StringUtil.EqualsIgnoreCase(this.parser.GetAttributeName(index), SyncXmlHandler.IsUpsertAttribute) && StringUtil.yG(StringUtil.PE(this.parser.GetAttributeValue(index)), false))
+                            if (StringUtil.EqualsIgnoreCase(this.parser.GetAttributeName(index), SyncXmlHandler.IsUpsertAttribute) && StringUtil.ParseBool(StringUtil.PE(this.parser.GetAttributeValue(index)), false))
                             {
                                 this.currentChange.currentBlock.isUpsert = true;
                                 break;

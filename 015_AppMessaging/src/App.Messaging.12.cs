@@ -194,7 +194,7 @@ namespace App.Messaging {
                                     + (((returnCount == null) ? "0" : returnCount) + ",")));
                     }
                 }
-                else if (StringUtil.yG(this.Entity.KS("odata:count", true), false)) {
+                else if (StringUtil.ParseBool(this.Entity.KS("odata:count", true), false)) {
                     countText = (("\"@odata.count\":" 
                                 + (((returnCount == null) ? "0" : returnCount) + ",")));
                 }

@@ -361,7 +361,7 @@ namespace App.Messaging
 			connection.Lp("InBufferSize=0x10100");
 			connection.Lp("SynchronizeEvents=false");
 			connection.Lp("SSLIncludeCertChain=True");
-			if (StringUtil.yG(this.Settings.GetValue("UsePlatformHTTP"), false))
+			if (StringUtil.ParseBool(this.Settings.GetValue("UsePlatformHTTP"), false))
 				{
 				connection.Lp("UsePlatformHTTPClient=true");
 				}

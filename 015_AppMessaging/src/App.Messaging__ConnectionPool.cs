@@ -152,7 +152,7 @@ foreach (object item in pools.Values)
 internal static string BuildPoolKey(string connectionString,PropertyMap extra){ if(extra==null || extra.u()==0) return connectionString; KeyBuilder builder=new KeyBuilder(); IReadable keys = extra.y(); while(keys.HasValue()) { string key = (string)keys.GetValueObject(); object value = extra.c(key); if( value!=null && !"".Equals(value)) { if(value is string) { builder.Append(key); builder.Append((string)value); } else { builder.Append(key); builder.Append(""+value.GetHashCode());} } } return connectionString+builder.Finish(); }
 internal static PoolOptions ParsePoolOptions(PropertyMap settings){
 // Without useconnectionpooling=true, a pool of size 1 with pooling disabled is returned.
-if(!StringUtil.yG((string)settings.c(UseConnectionPoolingKey),false)) return new PoolOptions(1,1,0,0,0,false);
+if(!StringUtil.ParseBool((string)settings.c(UseConnectionPoolingKey),false)) return new PoolOptions(1,1,0,0,0,false);
 // Times are given in seconds and stored as milliseconds, e.g. poolwaittime 60 becomes 60000; min
 // defaults to 1, max to 100.
 int minSize=StringUtil.ParseInt( (string)settings.c(PoolMinSizeKey),1),

@@ -27,7 +27,7 @@ bool valid=false;
 if(info!=null){ 
 // A column counts as filterable if it is a key or its IsValidInWhere extra info parses as true; an
 // unknown column is not filterable.
-if(info.GetIsKey() || StringUtil.yG(info.GetExtraInfo("IsValidInWhere"),false) ) valid=true;
+if(info.GetIsKey() || StringUtil.ParseBool(info.GetExtraInfo("IsValidInWhere"),false) ) valid=true;
 }
 // When removal is off, unfilterable columns are kept and the query is sent unchanged.
 if(!valid && removeUnfilterable)return null;

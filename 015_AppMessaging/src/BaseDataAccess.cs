@@ -239,7 +239,7 @@ namespace App.Messaging
 			{
 				columnSize = 1;
 			}
-			return new ColumnInfo(reader.GetInt("ordinal_position"), catalogName, schemaName, tableName, columnName, dataType, 0, columnSize, SchemaSupport.GetAdjustedLength(dataType, columnSize), reader.GetInt("numeric_scale"), false, true, false, StringUtil.yG(reader.GetString("is_nullable"), false), reader.GetBool("ISREADONLY"), primaryKeys.Contains(columnName), autoIncrement, (string)null, (string)null, extraInfo);
+			return new ColumnInfo(reader.GetInt("ordinal_position"), catalogName, schemaName, tableName, columnName, dataType, 0, columnSize, SchemaSupport.GetAdjustedLength(dataType, columnSize), reader.GetInt("numeric_scale"), false, true, false, StringUtil.ParseBool(reader.GetString("is_nullable"), false), reader.GetBool("ISREADONLY"), primaryKeys.Contains(columnName), autoIncrement, (string)null, (string)null, extraInfo);
 		}
 
 		protected internal virtual SpInfo GetProcedureInfo(RowReader reader, string catalog, string schema)
@@ -409,7 +409,7 @@ namespace App.Messaging
 			// FlagHolder.
 			SqlCache = Create();
 			dataTypes = BuildTypeInfoList();
-			StoreGmtDateTime = StringUtil.yG(GetConnectionProperty("storegmtdatetime"), false);
+			StoreGmtDateTime = StringUtil.ParseBool(GetConnectionProperty("storegmtdatetime"), false);
 		}
 
 		/// <summary>
@@ -559,7 +559,7 @@ namespace App.Messaging
 			}
 			// In passthrough mode the original text is sent unchanged, and procedure parameters
 			// are not resolved against metadata.
-			if (StringUtil.yG(Connection.GetConnectionProperty(ConnectionKeys.DefaultQueryPassthroughName), false))
+			if (StringUtil.ParseBool(Connection.GetConnectionProperty(ConnectionKeys.DefaultQueryPassthroughName), false))
 			{
 				sql = query.GetQuery().GetOriginal();
 			}
@@ -687,7 +687,7 @@ namespace App.Messaging
 				// After a DML statement in auto-commit mode with no open transaction, this tries
 				// to return the affected rows, such as the new identity or the updated rows,
 				// unless ignorequeryafterupdate is true.
-				if (query.GetQuery().GetStatement() != null && AutoCommit && transaction == null && !StringUtil.yG(GetConnectionProperty("ignorequeryafterupdate"), false))
+				if (query.GetQuery().GetStatement() != null && AutoCommit && transaction == null && !StringUtil.ParseBool(GetConnectionProperty("ignorequeryafterupdate"), false))
 				{
 					resultSet = UpdateLastResultSet(query, parameters);
 				}
@@ -1084,8 +1084,8 @@ namespace App.Messaging
 		protected internal virtual RebuildOptions CreateRebuildSettings()
 		{
 			RebuildOptions options = QueryProcessor.GetRebuildOptions();
-			options.SetStoresLowercaseIdentifiers(StringUtil.yG(GetConnectionProperty("StoresLowerCaseIdentifiers"), false));
-			options.SetStoresUpperCaseIdentifiers(StringUtil.yG(GetConnectionProperty("StoresUpperCaseIdentifiers"), false));
+			options.SetStoresLowercaseIdentifiers(StringUtil.ParseBool(GetConnectionProperty("StoresLowerCaseIdentifiers"), false));
+			options.SetStoresUpperCaseIdentifiers(StringUtil.ParseBool(GetConnectionProperty("StoresUpperCaseIdentifiers"), false));
 			if (UseOdbc)
 			{
 				options.SetParaNamePattern("?");
@@ -1357,7 +1357,7 @@ namespace App.Messaging
 			int options = 0;
 			// Tells the provider conversion to null out invalid dates when the connection asks for
 			// it.
-			if (StringUtil.yG(GetConnectionProperty("ReplaceInvalidDatesWithNull"), false))
+			if (StringUtil.ParseBool(GetConnectionProperty("ReplaceInvalidDatesWithNull"), false))
 			{
 				options = NullDateValue;
 			}
@@ -1367,7 +1367,7 @@ namespace App.Messaging
 			case 3:
 				if (!(value is bool))
 				{
-					value = StringUtil.yG(parameter.GetValueAsString(), false);
+					value = StringUtil.ParseBool(parameter.GetValueAsString(), false);
 				}
 				break;
 			case 1:

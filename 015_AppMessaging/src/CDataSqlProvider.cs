@@ -174,7 +174,7 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
     if (dataType == 3) {
       precision = 1;
     }
-    return new ColumnInfo(reader.GetInt("ordinal_position"), catalogName, schemaName, tableName, columnName, dataType, 0, precision, SchemaSupport.GetAdjustedLength(dataType, precision), reader.GetInt("numeric_scale"), false, true, false, StringUtil.yG(reader.GetString("is_nullable"), false), reader.GetBool("IS_READONLY"), reader.GetBool("IS_KEY"), isIdentity, null, null, extraInfo);
+    return new ColumnInfo(reader.GetInt("ordinal_position"), catalogName, schemaName, tableName, columnName, dataType, 0, precision, SchemaSupport.GetAdjustedLength(dataType, precision), reader.GetInt("numeric_scale"), false, true, false, StringUtil.ParseBool(reader.GetString("is_nullable"), false), reader.GetBool("IS_READONLY"), reader.GetBool("IS_KEY"), isIdentity, null, null, extraInfo);
   }
 
   /// <summary>Gets the SQL type modifier.</summary>

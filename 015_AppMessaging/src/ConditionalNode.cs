@@ -195,7 +195,7 @@ namespace App.Messaging
 							}
 							try
 							{
-								n = StringUtil.yG(w, false);
+								n = StringUtil.ParseBool(w, false);
 							}
 							catch (WrappedException2)
 							{

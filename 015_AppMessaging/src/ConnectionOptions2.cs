@@ -366,7 +366,7 @@ namespace App.Messaging {
     internal static bool GetBool(KeyValueMap<string, string> map, string name, bool def) {
       string value = GetString(map, name, null);
       if (value != null) {
-        return StringUtil.yG(value, def);
+        return StringUtil.ParseBool(value, def);
       }
       return def;
     }
@@ -375,7 +375,7 @@ namespace App.Messaging {
       foreach (string name in names) {
         string value = GetString(map, name, null);
         if (value != null) {
-          return StringUtil.yG(value, def);
+          return StringUtil.ParseBool(value, def);
         }
       }
       return def;

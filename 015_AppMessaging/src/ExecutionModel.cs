@@ -365,7 +365,7 @@ namespace App.Messaging
             }
             else
             {
-                passthrough = connection != null && StringUtil.yG(connection.GetConnectionProperty(ConnectionKeys.DefaultQueryPassthroughName), false);
+                passthrough = connection != null && StringUtil.ParseBool(connection.GetConnectionProperty(ConnectionKeys.DefaultQueryPassthroughName), false);
             }
 
             if (passthrough)

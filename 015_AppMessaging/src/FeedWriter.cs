@@ -410,7 +410,7 @@ namespace App.Messaging
 					countElement = "<m:count>" + (returnCount == null ? "0" : MirorelHelpers.XmlEncode(returnCount)) + "</m:count>";
 				}
 			}
-			else if (StringUtil.yG(Entity.KS("odata:count", true), false))
+			else if (StringUtil.ParseBool(Entity.KS("odata:count", true), false))
 			{
 				countElement = "<m:count>" + (returnCount == null ? "0" : MirorelHelpers.XmlEncode(returnCount)) + "</m:count>";
 			}
@@ -465,7 +465,7 @@ namespace App.Messaging
 
 		protected internal string GetNextPageLink(RequestContext context)
 		{
-			if (StringUtil.yG(context.g().KS("prov:usepagingtoken", true), false))
+			if (StringUtil.ParseBool(context.g().KS("prov:usepagingtoken", true), false))
 			{
 				string skipToken = context.g().KS("prov:skiptoken", true);
 				if (StringUtil.IsNullOrEmpty(skipToken))
@@ -801,7 +801,7 @@ namespace App.Messaging
 			}
 			else if (type.Equals((version < Version4) ? EdmBoolean : BooleanTypeName))
 			{
-				value = StringUtil.yG(value, false) ? "true" : "false";
+				value = StringUtil.ParseBool(value, false) ? "true" : "false";
 			}
 			return value;
 		}

@@ -25,7 +25,7 @@ namespace App.Messaging
             }
             else if (StringUtil.EqualsIgnoreCase("FlattenObjects", propName))
             {
-                m_settings.FlattenObjects = StringUtil.yG(propValue, false);
+                m_settings.FlattenObjects = StringUtil.ParseBool(propValue, false);
             }
             else if (StringUtil.EqualsIgnoreCase("FlattenArrays", propName))
             {
@@ -204,11 +204,11 @@ namespace App.Messaging
             }
             try
             {
-                if (StringUtil.yG(flattenArrayOption, false))
+                if (StringUtil.ParseBool(flattenArrayOption, false))
                 {
                     return o;
                 }
-                if (!StringUtil.yG(flattenArrayOption, true))
+                if (!StringUtil.ParseBool(flattenArrayOption, true))
                 {
                     return null;
                 }

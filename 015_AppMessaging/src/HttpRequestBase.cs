@@ -311,7 +311,7 @@ namespace App.Messaging
 				this.ConnectionId = c.GetValue("connectionid");
 			}
 
-			this.UseManagedSecurityApi = StringUtil.yG(c.GetValue("UseManagedSecurityAPI"), false);
+			this.UseManagedSecurityApi = StringUtil.ParseBool(c.GetValue("UseManagedSecurityAPI"), false);
 		}
 
 		public void SetKeepAlive(bool keepalive)

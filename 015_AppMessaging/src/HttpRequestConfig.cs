@@ -165,7 +165,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				this.verifyCertificates = StringUtil.yG(row.GetValue(""), true);
+				this.verifyCertificates = StringUtil.ParseBool(row.GetValue(""), true);
 				string text = this.ReadUrl(row);
 				if (text != null && text.Length > 0)
 				{
@@ -227,7 +227,7 @@ namespace App.Messaging
 			this.SetHttpVersion(row.GetValue(""));
 			this.SetTransferDataLimit(row.GetValue("TransferDataLimit"));
 			this.SetIfModifiedSince(row.GetValue("ifmodifiedsince"));
-			this.SetFollowRedirects(StringUtil.yG(row.GetValue("followredirects"), this.followRedirects));
+			this.SetFollowRedirects(StringUtil.ParseBool(row.GetValue("followredirects"), this.followRedirects));
 			this.SetMethod(row.GetValue("accept"));
 			this.SetReferer(row.GetValue("referer"));
 			this.SetLocalFile(row.GetValue("localfile"));
@@ -254,8 +254,8 @@ namespace App.Messaging
 			{
 				this.SetLogFile(row.GetValue("logfile"));
 				this.SetVerbosity(row.GetValue("verbosity"));
-				this.SetHidingRequest(StringUtil.yG(row.GetValue("hidingrequest"), false));
-				this.SetHidingResponse(StringUtil.yG(row.GetValue("hidingreponse"), false));
+				this.SetHidingRequest(StringUtil.ParseBool(row.GetValue("hidingrequest"), false));
+				this.SetHidingResponse(StringUtil.ParseBool(row.GetValue("hidingreponse"), false));
 				this.SetConnectionId(row.GetValue("connectionid"));
 				string text = row.GetValue("sensitiveurlparams");
 				if (!StringUtil.IsNullOrEmpty(text))
@@ -281,7 +281,7 @@ namespace App.Messaging
 			}
 			if (!StringUtil.IsNullOrEmpty(row.GetValue("retryoncommonerror")))
 			{
-				this.SetRetryOnCommonError(StringUtil.yG(row.GetValue("retryoncommonerror"), true));
+				this.SetRetryOnCommonError(StringUtil.ParseBool(row.GetValue("retryoncommonerror"), true));
 			}
 			string source;
 			string checks;
@@ -297,10 +297,10 @@ namespace App.Messaging
 			this.ReadErrorHandling(row);
 			if (!StringUtil.IsNullOrEmpty(row.GetValue("encodingsensitivepostdata")))
 			{
-				this.SetEncodeSensitivePostData(StringUtil.yG(row.GetValue("encodingsensitivepostdata"), false));
+				this.SetEncodeSensitivePostData(StringUtil.ParseBool(row.GetValue("encodingsensitivepostdata"), false));
 			}
 			this.postData = row.GetValue("");
-			this.postDataIsBytes = StringUtil.yG(row.GetValue("__httpTestFileIsByteData"), this.postDataIsBytes);
+			this.postDataIsBytes = StringUtil.ParseBool(row.GetValue("__httpTestFileIsByteData"), this.postDataIsBytes);
 			source = row.GetValue("");
 			checks = row.GetValue("");
 			if (!StringUtil.IsNullOrEmpty(source))
@@ -429,15 +429,15 @@ namespace App.Messaging
 			{
 				this.AddExtraLine("RecordToFile=\"" + text + "\"");
 			}
-			if (StringUtil.yG(row.GetValue("UseInternalSecurityAPI"), false))
+			if (StringUtil.ParseBool(row.GetValue("UseInternalSecurityAPI"), false))
 			{
 				this.AddExtraLine("UseInternalSecurityAPI=true");
 			}
-			else if (StringUtil.yG(row.GetValue("UseManagedSecurityAPI"), false))
+			else if (StringUtil.ParseBool(row.GetValue("UseManagedSecurityAPI"), false))
 			{
 				this.AddExtraLine("UseManagedSecurityAPI=true");
 			}
-			if (StringUtil.yG(row.GetValue("UsePlatformHTTP"), false))
+			if (StringUtil.ParseBool(row.GetValue("UsePlatformHTTP"), false))
 			{
 				this.AddExtraLine("UsePlatformHTTPClient=true");
 			}
@@ -445,15 +445,15 @@ namespace App.Messaging
 			{
 				this.AddExtraLine("SSLEnabledProtocols=" + row.GetValue("SSLEnabledProtocols"));
 			}
-			if (StringUtil.yG(row.GetValue("PreAuthenticate"), false))
+			if (StringUtil.ParseBool(row.GetValue("PreAuthenticate"), false))
 			{
 				this.AddExtraLine("PreAuthenticate=true");
 			}
 			if (!StringUtil.IsNullOrEmpty(row.GetValue("PostDataAfterNegotiate")))
 			{
-				this.AddExtraLine("PostDataAfterNegotiate=" + StringUtil.yG(row.GetValue("PostDataAfterNegotiate"), true).ToString());
+				this.AddExtraLine("PostDataAfterNegotiate=" + StringUtil.ParseBool(row.GetValue("PostDataAfterNegotiate"), true).ToString());
 			}
-			this.AddExtraLine("AlwaysFireStartTransfer=" + StringUtil.yG(row.GetValue("AlwaysFireStartTransfer"), true).ToString());
+			this.AddExtraLine("AlwaysFireStartTransfer=" + StringUtil.ParseBool(row.GetValue("AlwaysFireStartTransfer"), true).ToString());
 		}
 
 		public string GetMethod()

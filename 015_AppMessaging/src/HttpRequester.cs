@@ -430,7 +430,7 @@ namespace App.Messaging {
 		{
 			bool result;
 			try {
-				result = StringUtil.yG(this.connection.Lp("KeepAlive"), false);
+				result = StringUtil.ParseBool(this.connection.Lp("KeepAlive"), false);
 			} catch (MirorelException) {
 				result = false;
 			}
@@ -672,7 +672,7 @@ namespace App.Messaging {
 		protected internal static string GetConnectionId(DataRow2 settings)
 		{
 			string result = null;
-			if (settings != null && StringUtil.yG(settings.GetValue(""), false)) {
+			if (settings != null && StringUtil.ParseBool(settings.GetValue(""), false)) {
 				result = settings.GetValue("connectionid");
 			}
 			return result;
@@ -743,8 +743,8 @@ namespace App.Messaging {
 			if (!StringUtil.IsNullOrEmpty(settings.GetValue("verbosity"))) {
 				this.logFile = settings.GetValue("logfile");
 				this.logVerbosity = StringUtil.ParseInt(settings.GetValue("verbosity"), 1);
-				this.hideRequestFromLog = StringUtil.yG(settings.GetValue("hiderequestfromlogfile"), false);
-				this.hideResponseFromLog = StringUtil.yG(settings.GetValue("hideresponsefromlogfile"), false);
+				this.hideRequestFromLog = StringUtil.ParseBool(settings.GetValue("hiderequestfromlogfile"), false);
+				this.hideResponseFromLog = StringUtil.ParseBool(settings.GetValue("hideresponsefromlogfile"), false);
 				this.connectionId = settings.GetValue("connectionid");
 				try {
 					this.connection.Lp("LogLevel=" + HttpRequester.ToLogLevel(this.logVerbosity));
@@ -775,25 +775,25 @@ namespace App.Messaging {
 			if (!StringUtil.IsNullOrEmpty(recordFile)) {
 				this.connection.Lp("RecordToFile=\"" + recordFile + "\"");
 			}
-			if (StringUtil.yG(settings.GetValue("UseInternalSecurityAPI"), false)) {
+			if (StringUtil.ParseBool(settings.GetValue("UseInternalSecurityAPI"), false)) {
 				this.connection.Lp("UseInternalSecurityAPI=true");
 			} else {
-				if (StringUtil.yG(settings.GetValue("UseManagedSecurityAPI"), false)) {
+				if (StringUtil.ParseBool(settings.GetValue("UseManagedSecurityAPI"), false)) {
 					this.connection.Lp("UseManagedSecurityAPI=true");
 				}
 			}
-			if (StringUtil.yG(settings.GetValue("UsePlatformHTTP"), false)) {
+			if (StringUtil.ParseBool(settings.GetValue("UsePlatformHTTP"), false)) {
 				this.connection.Lp("UsePlatformHTTPClient=true");
 				this.connection.Lp("KeepAlive=True");
 			}
 			if (!StringUtil.IsNullOrEmpty(settings.GetValue("SSLEnabledProtocols"))) {
 				this.connection.Lp("SSLEnabledProtocols=" + settings.GetValue("SSLEnabledProtocols"));
 			}
-			if (StringUtil.yG(settings.GetValue("PreAuthenticate"), false)) {
+			if (StringUtil.ParseBool(settings.GetValue("PreAuthenticate"), false)) {
 				this.connection.Lp("PreAuthenticate=true");
 			}
 			if (!StringUtil.IsNullOrEmpty(settings.GetValue("PostDataAfterNegotiate"))) {
-				this.connection.Lp("PostDataAfterNegotiate=" + StringUtil.yG(settings.GetValue("PostDataAfterNegotiate"), true).ToString());
+				this.connection.Lp("PostDataAfterNegotiate=" + StringUtil.ParseBool(settings.GetValue("PostDataAfterNegotiate"), true).ToString());
 			}
 		}
 		private void ApplyErrorHandling(DataRow2 settings)
@@ -994,7 +994,7 @@ namespace App.Messaging {
 				}
 				HttpRequester.lastTestFile = this.testFile;
 			}
-			this.testFileIsByteData = StringUtil.yG(settings.GetValue("__httpTestFileIsByteData"), this.testFileIsByteData);
+			this.testFileIsByteData = StringUtil.ParseBool(settings.GetValue("__httpTestFileIsByteData"), this.testFileIsByteData);
 			this.generateTestFile = settings.GetValue("");
 			this.generateTestFileParams = settings.GetValue("");
 			this.sslServerCert = settings.GetValue("sslcert");

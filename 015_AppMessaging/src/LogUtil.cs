@@ -1371,7 +1371,7 @@ namespace App.Messaging
 						int both;
 						// Both sides are read as booleans. If either fails to parse, the fallback
 						// treats any non-empty text as true.
-						if (!StringUtil.yG(leftText, false) || !StringUtil.yG(rightText, false))
+						if (!StringUtil.ParseBool(leftText, false) || !StringUtil.ParseBool(rightText, false))
 						{
 							both = 0;
 						}
@@ -1399,7 +1399,7 @@ namespace App.Messaging
 					try
 					{
 						int either;
-						if (!StringUtil.yG(leftText, false) && !StringUtil.yG(rightText, false))
+						if (!StringUtil.ParseBool(leftText, false) && !StringUtil.ParseBool(rightText, false))
 						{
 							either = 0;
 						}

@@ -367,7 +367,7 @@ namespace App.Messaging {
         }
         public bool GetHideRequestFromLog() {
             try {
-                return StringUtil.yG(config.GetValue("hiderequestfromlogfile"), false);
+                return StringUtil.ParseBool(config.GetValue("hiderequestfromlogfile"), false);
             } catch (Exception e) {
                 return false;
             }

@@ -921,7 +921,7 @@ namespace App.Messaging {
     }
     protected internal static bool ParseBoolOrDefault(string s, bool b){
       try {
-        return StringUtil.yG(s, b);
+        return StringUtil.ParseBool(s, b);
       } catch (Exception) {
         return b;
       }

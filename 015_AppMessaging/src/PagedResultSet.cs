@@ -666,7 +666,7 @@ namespace App.Messaging
                         {
                             // The useIndependentTime extra info selects the conversion overload
                             // that is passed false.
-                            if (StringUtil.yG(info.GetExtraInfo("useIndependentTime"), false))
+                            if (StringUtil.ParseBool(info.GetExtraInfo("useIndependentTime"), false))
                             {
                                 DateValue o = (DateValue)this.fallbackConverter.N(text, dataType, l, false);
                                 return this.converter.Yj(o);
@@ -735,7 +735,7 @@ namespace App.Messaging
                             bool useIndependentTime = false;
                             if (dataType2 == 6)
                             {
-                                useIndependentTime = StringUtil.yG(info.GetExtraInfo("useIndependentTime"), false);
+                                useIndependentTime = StringUtil.ParseBool(info.GetExtraInfo("useIndependentTime"), false);
                             }
                             if (useIndependentTime)
                             {

@@ -104,7 +104,7 @@ namespace App.Messaging {
         /// </summary>
         private static bool GetBoolProperty(IDataConnection connection, String name) {
             try {
-                bool value = StringUtil.yG(connection.GetConnectionProperty(name), false);
+                bool value = StringUtil.ParseBool(connection.GetConnectionProperty(name), false);
                 return value;
             } catch(Exception) {
                 return false;

@@ -1062,7 +1062,7 @@ namespace App.Messaging
         {
             this.Log("ADOConnectionImpl.GetConnectionProperties(" + this.FormatArguments(restrictions) + ")", 5);
             string text = (restrictions.Length >= 1) ? restrictions[0] : null;
-            bool flag = restrictions.Length >= 2 && StringUtil.yG(restrictions[1], false);
+            bool flag = restrictions.Length >= 2 && StringUtil.ParseBool(restrictions[1], false);
             if (string.IsNullOrEmpty(text))
             {
                 return this.QuerySystemTable("sys_connection_props", null, null, SchemaSupport.ConfigurationSchemaFields);

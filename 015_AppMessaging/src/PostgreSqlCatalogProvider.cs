@@ -261,7 +261,7 @@ namespace App.Messaging
 			bl.Add(bk); 
 
 
-			return new EvdeFen.Sql.ColumnInfo(ae.GetInt("ordinal_position"), ao, ap, au, aw, ax, 0, bg, SchemaSupport.GetAdjustedLength(ax, bg), ae.GetInt("numeric_scale"), false, true, false, StringUtil.yG(ae.GetString("is_nullable"), false), ae.GetBool("IS_READONLY"), ae.GetBool("IS_KEY"), be, (string) null, (string) null, bl);
+			return new EvdeFen.Sql.ColumnInfo(ae.GetInt("ordinal_position"), ao, ap, au, aw, ax, 0, bg, SchemaSupport.GetAdjustedLength(ax, bg), ae.GetInt("numeric_scale"), false, true, false, StringUtil.ParseBool(ae.GetString("is_nullable"), false), ae.GetBool("IS_READONLY"), ae.GetBool("IS_KEY"), be, (string) null, (string) null, bl);
        }
        protected internal override string GetIdentityValueSql(string ae, string ag, string ak, string al)
        {

@@ -180,7 +180,7 @@ namespace App.Messaging {
         try
         {
           if (columnInfos.ContainsKey(columnName) &&
-              StringUtil.yG( columnInfos.GetExtraInfo2(columnName, "IsPseudoColumn" ), false ) )
+              StringUtil.ParseBool( columnInfos.GetExtraInfo2(columnName, "IsPseudoColumn" ), false ) )
           {
             return true;
           }

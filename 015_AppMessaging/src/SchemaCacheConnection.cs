@@ -296,7 +296,7 @@ namespace App.Messaging {
 										String key = (String)keys.GetValueObject();
 										String value = (String)operation.OtherValues.c(key);
 										if (StringUtil.EqualsIgnoreCase("IsHidden", key)) {
-											isHidden = StringUtil.yG(value, false);
+											isHidden = StringUtil.ParseBool(value, false);
 										}
 									}
 								}
@@ -372,7 +372,7 @@ namespace App.Messaging {
 							String name = row.GetValue("info:name");
 							String dataType = row.GetValue("info:datatype");
 							String description = row.GetValue("info:description");
-							bool required = StringUtil.yG(row.GetValue("info:required"), false);
+							bool required = StringUtil.ParseBool(row.GetValue("info:required"), false);
 							// "*" rows are wildcards and yield no parameter; a trailing "#" marks
 							// a list and is stripped from the name.
 							if (!name.Equals("*")) {
@@ -529,7 +529,7 @@ namespace App.Messaging {
 			DataRow2 scriptInfo = GetScriptInfo(query);
 			if (scriptInfo != null) {
 				String pseudoTable = scriptInfo.GetValue("other:ispseudotable");
-				Boolean isPseudoTable = StringUtil.yG(pseudoTable, false);
+				Boolean isPseudoTable = StringUtil.ParseBool(pseudoTable, false);
 				// Pseudo tables report ResultInfo.None instead of the base evaluation.
 				if (isPseudoTable) {
 					return new QueryEvaluationResult(ResultInfo.None);
@@ -625,11 +625,11 @@ namespace App.Messaging {
 						dataType = MapColumnType(dataType);
 						String references = row.GetValue("info:references");
 						bool hasReferences = !StringUtil.IsNullOrEmpty(references);
-						bool isKey = StringUtil.yG(row.GetValue("info:iskey"), false);
-						bool isReadOnly = StringUtil.yG(row.GetValue("info:isreadonly"), false);
+						bool isKey = StringUtil.ParseBool(row.GetValue("info:iskey"), false);
+						bool isReadOnly = StringUtil.ParseBool(row.GetValue("info:isreadonly"), false);
 						// Nullability defaults to the opposite of iskey, so keys are non-nullable
 						// unless stated.
-						bool isNullable = StringUtil.yG(row.GetValue("info:isnullable"), !isKey);
+						bool isNullable = StringUtil.ParseBool(row.GetValue("info:isnullable"), !isKey);
 						String description = row.GetValue("info:description");
 						if (description == null || description.Length <= 0) {
 							description = name;
@@ -645,7 +645,7 @@ namespace App.Messaging {
 							String normalized = row.GetValue("info:normalized");
 							// With Normalizeschema on, rows whose info:normalized parses as false
 							// are dropped; empty values are kept.
-							if (!StringUtil.IsNullOrEmpty(normalized) && !StringUtil.yG(normalized, true)) {
+							if (!StringUtil.IsNullOrEmpty(normalized) && !StringUtil.ParseBool(normalized, true)) {
 								// Skipping here after sizes were computed does not consume an
 								// ordinal.
 								continue;
@@ -801,7 +801,7 @@ namespace App.Messaging {
 										String key = (String)keys.GetValueObject();
 										String value = (String)operation.OtherValues.c(key);
 										if (StringUtil.EqualsIgnoreCase("IsHidden", key)) {
-											isHidden = StringUtil.yG(value, false);
+											isHidden = StringUtil.ParseBool(value, false);
 										}
 										DataAccessBase.UpsertPair(extra, "other:" + key, value);
 									}

@@ -210,8 +210,8 @@ namespace App.Messaging {
       string asColNames = GetConnectionProperty("StoresUpperCaseIdentifiers");
       
       // Each property defaults to false when it is missing or cannot be read as a boolean.
-      options.SetStoresLowercaseIdentifiers(StringUtil.yG(collateNoCase, false));
-      options.SetStoresUpperCaseIdentifiers(StringUtil.yG(asColNames, false));
+      options.SetStoresLowercaseIdentifiers(StringUtil.ParseBool(collateNoCase, false));
+      options.SetStoresUpperCaseIdentifiers(StringUtil.ParseBool(asColNames, false));
       
       return options;
     }

@@ -168,7 +168,7 @@ namespace App.Messaging
                 IDataAccess dataAccess = Connection.GetDataAccess();
                 IResultSet iResultSet = null;
                 PreparedQuery = null;
-                if (StringUtil.yG(Connection.GetConnectionProperty("AllowPreparedStatement"), false))
+                if (StringUtil.ParseBool(Connection.GetConnectionProperty("AllowPreparedStatement"), false))
                 {
                     OnPrepare();
                     OnPreExecute();

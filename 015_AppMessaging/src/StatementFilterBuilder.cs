@@ -76,7 +76,7 @@ using System;
  			// can still identify the target row.
  			if ((this.statementType == EvdeFen.Sql.StatementType.SELECT || !column.GetIsKey()))
  			{
- 				if (!StringUtil.yG(left.ColumnInfo.GetExtraInfo("other:filterable"), false) || !this.IsSupportedComparison(comparison, allowedOperators))
+ 				if (!StringUtil.ParseBool(left.ColumnInfo.GetExtraInfo("other:filterable"), false) || !this.IsSupportedComparison(comparison, allowedOperators))
  				{
  					return false;
  				}

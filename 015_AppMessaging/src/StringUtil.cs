@@ -812,11 +812,6 @@ namespace App.Messaging
             return ParseBool(value, defaultValue);
         }
 
-        public static bool yG(string value, bool defaultValue)
-        {
-            return ParseBool(value, defaultValue);
-        }
-
         public static int ParseInt(string value, int defaultValue)
         {
             int result;

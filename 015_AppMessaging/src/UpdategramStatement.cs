@@ -168,7 +168,7 @@ namespace App.Messaging
 			bool flag = true;
 			if (configValueFromName != null && configValueFromName.Length > 0)
 			{
-				flag = StringUtil.yG(configValueFromName, false);
+				flag = StringUtil.ParseBool(configValueFromName, false);
 			}
 			return flag;
 		}
