@@ -261,7 +261,7 @@ namespace App.Messaging
 			}
 			int paramType = ParseParameterDirection(reader.GetString("parameter_mode"));
 			// The qualified form is [catalog].[schema].[procedure].[@name].
-			return new SpParameterInfo(reader.GetInt("ordinal_position"), StringUtil.Vj("[{0}].[{1}].[{2}].[@{3}]", new string[] { catalog, schemaName, procedureName, parameterName }), catalog, schemaName, procedureName, parameterName, paramType, dataType, columnSize, SchemaSupport.GetAdjustedLength(dataType, columnSize), reader.GetInt("numeric_scale"), false, false, GetTypeNameForCode(dataType), null, null);
+			return new SpParameterInfo(reader.GetInt("ordinal_position"), StringUtil.Format("[{0}].[{1}].[{2}].[@{3}]", new string[] { catalog, schemaName, procedureName, parameterName }), catalog, schemaName, procedureName, parameterName, paramType, dataType, columnSize, SchemaSupport.GetAdjustedLength(dataType, columnSize), reader.GetInt("numeric_scale"), false, false, GetTypeNameForCode(dataType), null, null);
 		}
 
 		protected internal virtual string GetIdentityValueSql(string columnName, string catalogName, string schemaName, string tableName)
@@ -271,7 +271,7 @@ namespace App.Messaging
 
 		protected internal void AddQueryParameter(DbCommand cmd, QueryParameter parameter, int index)
 		{
-			Log(StringUtil.Vj("Invoking addQueryParam. Name:{0}, Value:{1}", new string[] { parameter.GetName(), parameter.GetValueAsString() }), LogLevel);
+			Log(StringUtil.Format("Invoking addQueryParam. Name:{0}, Value:{1}", new string[] { parameter.GetName(), parameter.GetValueAsString() }), LogLevel);
 			DbType dbType = MapDbType((DbType)parameter.GetDataType());
 			object value = ConvertValueForDbType(parameter, parameter.GetDataType());
 			string name = parameter.GetName();
@@ -285,7 +285,7 @@ namespace App.Messaging
 
 		protected internal virtual void AddProcedureParameter(DbCommand cmd, QueryParameter parameter, SpParameterInfo parameterInfo, int index)
 		{
-			Log(StringUtil.Vj("Invoking addSPParam. Name:{0}, Value:{1}", new string[] { parameter.GetName(), parameter.GetValueAsString() }), LogLevel);
+			Log(StringUtil.Format("Invoking addSPParam. Name:{0}, Value:{1}", new string[] { parameter.GetName(), parameter.GetValueAsString() }), LogLevel);
 			string name = parameter.GetName();
 			if (StringUtil.IsNullOrEmpty(name) && parameterInfo != null)
 			{
@@ -394,7 +394,7 @@ namespace App.Messaging
 						{
 							// Only the message of the original exception is kept. Its type and
 							// stack are not passed on.
-							throw new MirorelException("EnsureConnection", StringUtil.Vj("Connection open failed: {0}", new string[] { ex.Message }));
+							throw new MirorelException("EnsureConnection", StringUtil.Format("Connection open failed: {0}", new string[] { ex.Message }));
 						}
 					}
 					LogConnectionInfo();
@@ -502,21 +502,21 @@ namespace App.Messaging
 		public TableInfo[] GetTables(string catalog, string schema, string table)
 		{
 			EnsureOpen();
-			Log(StringUtil.Vj("Invoking getTables({0}, {1})", new string[] { catalog, schema }), LogLevel);
+			Log(StringUtil.Format("Invoking getTables({0}, {1})", new string[] { catalog, schema }), LogLevel);
 			return GetTables(catalog, schema, true);
 		}
 
 		public TableInfo[] GetViews(string catalog, string schema, string table)
 		{
 			EnsureOpen();
-			Log(StringUtil.Vj("Invoking getViews({0}, {1})", new string[] { catalog, schema }), LogLevel);
+			Log(StringUtil.Format("Invoking getViews({0}, {1})", new string[] { catalog, schema }), LogLevel);
 			return GetTables(catalog, schema, false);
 		}
 
 		public virtual ColumnInfo[] GetColumns(string catalog, string schema, string table)
 		{
 			EnsureOpen();
-			Log(StringUtil.Vj("Invoking getColumns({0}, {1}, {2})", new string[] { catalog, schema, table }), LogLevel);
+			Log(StringUtil.Format("Invoking getColumns({0}, {1}, {2})", new string[] { catalog, schema, table }), LogLevel);
 			ItemList<string> primaryKeys = GetColumnNames(catalog, schema, table);
 			// Column metadata comes from ADO.NET GetSchema("Columns") with restrictions catalog,
 			// schema and table. A null restriction does not filter.
@@ -532,7 +532,7 @@ namespace App.Messaging
 		public virtual SpInfo[] GetProcedures(string catalog, string schema, string procedure)
 		{
 			EnsureOpen();
-			Log(StringUtil.Vj("Invoking getProcedures({0}, {1})", new string[] { catalog, schema }), LogLevel);
+			Log(StringUtil.Format("Invoking getProcedures({0}, {1})", new string[] { catalog, schema }), LogLevel);
 			// Only catalog and schema restrict here, so the procedure argument does not narrow the
 			// result.
 			RowReader reader = new RowReader(NativeConnection.GetSchema("Procedures", new string[] { catalog, schema }));
@@ -542,7 +542,7 @@ namespace App.Messaging
 		public virtual SpParameterInfo[] GetProcedureParameters(string catalog, string schema, string procedure)
 		{
 			EnsureOpen();
-			Log(StringUtil.Vj("Invoking getProcedureParameters({0}, {1}, {2})", new string[] { catalog, schema, procedure }), LogLevel);
+			Log(StringUtil.Format("Invoking getProcedureParameters({0}, {1}, {2})", new string[] { catalog, schema, procedure }), LogLevel);
 			RowReader reader = new RowReader(NativeConnection.GetSchema("ProcedureParameters", new string[] { catalog, schema, procedure }));
 			return GetProcedureParameterList(reader, catalog, schema, procedure);
 		}
@@ -664,7 +664,7 @@ namespace App.Messaging
 				}
 				catch (Exception ex)
 				{
-					Log(StringUtil.Vj("Failed to execute {0}, {1}.", new string[] { sql, StringUtil.GetExceptionMessage(ex) }), PrimaryStatus);
+					Log(StringUtil.Format("Failed to execute {0}, {1}.", new string[] { sql, StringUtil.GetExceptionMessage(ex) }), PrimaryStatus);
 					// throw ex resets the stack trace to this method.
 					throw ex;
 				}
@@ -678,7 +678,7 @@ namespace App.Messaging
 						}
 						catch (Exception ex2)
 						{
-							Log(StringUtil.Vj("Failed to close statement {0}, {1}.", new string[] { sql, StringUtil.GetExceptionMessage(ex2) }), PrimaryStatus);
+							Log(StringUtil.Format("Failed to close statement {0}, {1}.", new string[] { sql, StringUtil.GetExceptionMessage(ex2) }), PrimaryStatus);
 						}
 						command = null;
 					}
@@ -691,7 +691,7 @@ namespace App.Messaging
 				{
 					resultSet = UpdateLastResultSet(query, parameters);
 				}
-				Log(StringUtil.Vj("Succeed to execute {0}, RowsAffected: {1}.", new string[] { sql, rowsAffected.ToString() ?? "" }), LogLevel);
+				Log(StringUtil.Format("Succeed to execute {0}, RowsAffected: {1}.", new string[] { sql, rowsAffected.ToString() ?? "" }), LogLevel);
 				if (resultSet != null)
 				{
 					return resultSet;
@@ -705,7 +705,7 @@ namespace App.Messaging
 			{
 				return new EmptyResultSet(-1);
 			}
-			Log(StringUtil.Vj("Succeed to execute {0}.", new string[] { sql }), LogLevel);
+			Log(StringUtil.Format("Succeed to execute {0}.", new string[] { sql }), LogLevel);
 			// The command stays alive for the result set to use and dispose.
 			return new SingleResultSet(command, dataReader, query.GetQuery().GetStatement(), -1, this);
 		}
@@ -2012,7 +2012,7 @@ namespace App.Messaging
 					string catalogName = GetCatalogName2(reader);
 					if (!StringUtil.IsNullOrEmpty(catalogName) && !catalogs.Contains(catalogName))
 					{
-						Log(StringUtil.Vj("CatalogInfo Catalog:{0}", new string[] { catalogName }), LogLevel);
+						Log(StringUtil.Format("CatalogInfo Catalog:{0}", new string[] { catalogName }), LogLevel);
 						catalogs.Add(catalogName);
 					}
 				}
@@ -2038,7 +2038,7 @@ namespace App.Messaging
 							SchemaInfo existing = schemas.DT(i);
 							if (StringUtil.EqualsIgnoreCase(schemaInfo.GetCatalogName(), existing.GetCatalogName()) && StringUtil.EqualsIgnoreCase(schemaInfo.GetSchemaName(), existing.GetSchemaName()))
 							{
-								Log(StringUtil.Vj("SchemaInfo Catalog:{0}, Schema:{1}", new string[] { schemaInfo.GetCatalogName(), schemaInfo.GetSchemaName() }), LogLevel);
+								Log(StringUtil.Format("SchemaInfo Catalog:{0}, Schema:{1}", new string[] { schemaInfo.GetCatalogName(), schemaInfo.GetSchemaName() }), LogLevel);
 								exists = true;
 							}
 						}
@@ -2056,7 +2056,7 @@ namespace App.Messaging
 
 		protected internal TableInfo[] GetTableList(RowReader reader, string catalog, string schema, bool isTable)
 		{
-			Log(StringUtil.Vj("Invoking getTables({0}, {1}, {2})", new string[] { catalog, schema, isTable.ToString() ?? "" }), LogLevel);
+			Log(StringUtil.Format("Invoking getTables({0}, {1}, {2})", new string[] { catalog, schema, isTable.ToString() ?? "" }), LogLevel);
 			ItemList<TableInfo> tables = new ItemList<TableInfo>();
 			if (reader != null)
 			{
@@ -2067,7 +2067,7 @@ namespace App.Messaging
 					TableInfo tableInfo = GetTableInfo(reader, catalogName, schemaName, isTable);
 					if (tableInfo != null)
 					{
-						Log(StringUtil.Vj("TableInfo Catalog:{0}, Schema:{1}, Name:{2}", new string[] { tableInfo.GetCatalogName(), tableInfo.GetSchemaName(), tableInfo.GetTableName() }), LogLevel);
+						Log(StringUtil.Format("TableInfo Catalog:{0}, Schema:{1}, Name:{2}", new string[] { tableInfo.GetCatalogName(), tableInfo.GetSchemaName(), tableInfo.GetTableName() }), LogLevel);
 						tables.Add(tableInfo);
 					}
 				}
@@ -2089,7 +2089,7 @@ namespace App.Messaging
 					ColumnInfo columnInfo = GetColumnInfo(reader, primaryKeys, catalogName, schemaName, table);
 					if (columnInfo != null)
 					{
-						Log(StringUtil.Vj("ColumnInfo Name:{0}, TypeCode:{1}", new string[] { columnInfo.GetColumnName(), string.Concat(columnInfo.GetDataType()) }), LogLevel);
+						Log(StringUtil.Format("ColumnInfo Name:{0}, TypeCode:{1}", new string[] { columnInfo.GetColumnName(), string.Concat(columnInfo.GetDataType()) }), LogLevel);
 						columns.Add(columnInfo);
 					}
 				}
@@ -2111,7 +2111,7 @@ namespace App.Messaging
 					SpInfo spInfo = GetProcedureInfo(reader, catalog, schema);
 					if (spInfo != null)
 					{
-						Log(StringUtil.Vj("SpInfo Catalog:{0}, Schema:{1}, Name:{2}", new string[] { spInfo.GetCatalogName(), spInfo.GetSchemaName(), spInfo.GetProcedureName() }), LogLevel);
+						Log(StringUtil.Format("SpInfo Catalog:{0}, Schema:{1}, Name:{2}", new string[] { spInfo.GetCatalogName(), spInfo.GetSchemaName(), spInfo.GetProcedureName() }), LogLevel);
 						procedures.Add(spInfo);
 					}
 				}
@@ -2132,7 +2132,7 @@ namespace App.Messaging
 					SpParameterInfo spParameterInfo = GetProcedureParameterInfo(reader, catalog, schema, procedure);
 					if (spParameterInfo != null)
 					{
-						Log(StringUtil.Vj("SpParameterInfo SpName:{0}, Name:{1}, TypeName:{2}, TypeCode:{3}", new string[] { spParameterInfo.GetProcedureName(), spParameterInfo.GetParameterName(), spParameterInfo.GetDataTypeName(), string.Concat(spParameterInfo.GetDataType()) }), LogLevel);
+						Log(StringUtil.Format("SpParameterInfo SpName:{0}, Name:{1}, TypeName:{2}, TypeCode:{3}", new string[] { spParameterInfo.GetProcedureName(), spParameterInfo.GetParameterName(), spParameterInfo.GetDataTypeName(), string.Concat(spParameterInfo.GetDataType()) }), LogLevel);
 						procedureParameters.Add(spParameterInfo);
 					}
 				}

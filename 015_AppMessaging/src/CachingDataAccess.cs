@@ -186,7 +186,7 @@ namespace App.Messaging
 			{
 				if (CachingDataAccess.traceQueries)
 				{
-					System.Console.Out.WriteLine(StringUtil.Vj("MetadataQuery: calling next getSchemas({0})", new string[]
+					System.Console.Out.WriteLine(StringUtil.Format("MetadataQuery: calling next getSchemas({0})", new string[]
 					{
 						catalog
 					}));
@@ -207,7 +207,7 @@ namespace App.Messaging
 						{
 							if (CachingDataAccess.traceQueries)
 							{
-								System.Console.Out.WriteLine(StringUtil.Vj("MetadataQuery: calling next getSchemas({0})", new string[]
+								System.Console.Out.WriteLine(StringUtil.Format("MetadataQuery: calling next getSchemas({0})", new string[]
 								{
 									catalog
 								}));
@@ -247,7 +247,7 @@ namespace App.Messaging
 			{
 				if (CachingDataAccess.traceQueries)
 				{
-					System.Console.Out.WriteLine(StringUtil.Vj("MetadataQuery: calling next getTables({0}, {1}, {2})", new string[]
+					System.Console.Out.WriteLine(StringUtil.Format("MetadataQuery: calling next getTables({0}, {1}, {2})", new string[]
 					{
 						catalog,
 						schema,
@@ -273,7 +273,7 @@ namespace App.Messaging
 						{
 							if (CachingDataAccess.traceQueries)
 							{
-								System.Console.Out.WriteLine(StringUtil.Vj("MetadataQuery: calling next getTables({0}, {1}, {2})", new string[]
+								System.Console.Out.WriteLine(StringUtil.Format("MetadataQuery: calling next getTables({0}, {1}, {2})", new string[]
 								{
 									catalog,
 									schema,
@@ -329,7 +329,7 @@ namespace App.Messaging
 			{
 				if (CachingDataAccess.traceQueries)
 				{
-					System.Console.Out.WriteLine(StringUtil.Vj("MetadataQuery: calling next getViews({0}, {1}, {2})", new string[]
+					System.Console.Out.WriteLine(StringUtil.Format("MetadataQuery: calling next getViews({0}, {1}, {2})", new string[]
 					{
 						catalog,
 						schema,
@@ -354,7 +354,7 @@ namespace App.Messaging
 						{
 							if (CachingDataAccess.traceQueries)
 							{
-								System.Console.Out.WriteLine(StringUtil.Vj("MetadataQuery: calling next getViews({0}, {1}, {2})", new string[]
+								System.Console.Out.WriteLine(StringUtil.Format("MetadataQuery: calling next getViews({0}, {1}, {2})", new string[]
 								{
 									catalog,
 									schema,
@@ -393,7 +393,7 @@ namespace App.Messaging
 			{
 				if (CachingDataAccess.traceQueries)
 				{
-					System.Console.Out.WriteLine(StringUtil.Vj("MetadataQuery: calling next getProcedures({0}, {1}, {2})", new string[]
+					System.Console.Out.WriteLine(StringUtil.Format("MetadataQuery: calling next getProcedures({0}, {1}, {2})", new string[]
 					{
 						catalog,
 						schema,
@@ -416,7 +416,7 @@ namespace App.Messaging
 						{
 							if (CachingDataAccess.traceQueries)
 							{
-								System.Console.Out.WriteLine(StringUtil.Vj("MetadataQuery: calling next getProcedures({0}, {1}, {2})", new string[]
+								System.Console.Out.WriteLine(StringUtil.Format("MetadataQuery: calling next getProcedures({0}, {1}, {2})", new string[]
 								{
 									catalog,
 									schema,
@@ -450,7 +450,7 @@ namespace App.Messaging
 			{
 				if (CachingDataAccess.traceQueries)
 				{
-					System.Console.Out.WriteLine(StringUtil.Vj("MetadataQuery: calling next getColumns({0}, {1}, {2})", new string[]
+					System.Console.Out.WriteLine(StringUtil.Format("MetadataQuery: calling next getColumns({0}, {1}, {2})", new string[]
 					{
 						catalog,
 						schema,
@@ -473,7 +473,7 @@ namespace App.Messaging
 						{
 							if (CachingDataAccess.traceQueries)
 							{
-								System.Console.Out.WriteLine(StringUtil.Vj("MetadataQuery: calling next getColumns({0}, {1}, {2})", new string[]
+								System.Console.Out.WriteLine(StringUtil.Format("MetadataQuery: calling next getColumns({0}, {1}, {2})", new string[]
 								{
 									catalog,
 									schema,
@@ -532,7 +532,7 @@ namespace App.Messaging
 			{
 				if (CachingDataAccess.traceQueries)
 				{
-					System.Console.Out.WriteLine(StringUtil.Vj("MetadataQuery: calling next getIndexes({0}, {1}, {2})", new string[]
+					System.Console.Out.WriteLine(StringUtil.Format("MetadataQuery: calling next getIndexes({0}, {1}, {2})", new string[]
 					{
 						catalog,
 						schema,
@@ -555,7 +555,7 @@ namespace App.Messaging
 						{
 							if (CachingDataAccess.traceQueries)
 							{
-								System.Console.Out.WriteLine(StringUtil.Vj("MetadataQuery: calling next getIndexes({0}, {1}, {2})", new string[]
+								System.Console.Out.WriteLine(StringUtil.Format("MetadataQuery: calling next getIndexes({0}, {1}, {2})", new string[]
 								{
 									catalog,
 									schema,
@@ -585,7 +585,7 @@ namespace App.Messaging
 			{
 				if (CachingDataAccess.traceQueries)
 				{
-					System.Console.Out.WriteLine(StringUtil.Vj("MetadataQuery: calling next getProcedureParameters({0}, {1}, {2})", new string[]
+					System.Console.Out.WriteLine(StringUtil.Format("MetadataQuery: calling next getProcedureParameters({0}, {1}, {2})", new string[]
 					{
 						catalog,
 						schema,
@@ -608,7 +608,7 @@ namespace App.Messaging
 						{
 							if (CachingDataAccess.traceQueries)
 							{
-								System.Console.Out.WriteLine(StringUtil.Vj("MetadataQuery: calling next getProcedureParameters({0}, {1}, {2})", new string[]
+								System.Console.Out.WriteLine(StringUtil.Format("MetadataQuery: calling next getProcedureParameters({0}, {1}, {2})", new string[]
 								{
 									catalog,
 									schema,

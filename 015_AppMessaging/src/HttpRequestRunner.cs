@@ -1906,9 +1906,9 @@ namespace App.Messaging {
 			string b;
 
 			if (!StringUtil.IsNullOrEmpty(connectionId)) {
-				b = StringUtil.Vj("[Connection: {0}] [Request: {1}] Exception: {2}", new string[] { connectionId, requestId, StringUtil.GetExceptionMessage(e) });
+				b = StringUtil.Format("[Connection: {0}] [Request: {1}] Exception: {2}", new string[] { connectionId, requestId, StringUtil.GetExceptionMessage(e) });
 			} else {
-				b = StringUtil.Vj("[Request: {0}] Exception: {1}", new string[] { requestId, StringUtil.GetExceptionMessage(e) });
+				b = StringUtil.Format("[Request: {0}] Exception: {1}", new string[] { requestId, StringUtil.GetExceptionMessage(e) });
 			}
 
 			byte[] bytes = new byte[0];

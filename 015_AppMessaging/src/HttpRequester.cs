@@ -91,12 +91,12 @@ namespace App.Messaging {
 			string key = null;
 			if (!StringUtil.IsNullOrEmpty(connectionKey)) {
 				if (iteratorKey != null) {
-					key = StringUtil.Vj("{0}:{1}", new string[] {
+					key = StringUtil.Format("{0}:{1}", new string[] {
 						connectionKey,
 						iteratorKey
 					});
 				} else {
-					key = StringUtil.Vj("{0}:", new string[] {
+					key = StringUtil.Format("{0}:", new string[] {
 						connectionKey
 					});
 				}

@@ -207,7 +207,7 @@ namespace App.Messaging
 			String text = message;
 			if (args != null && args.Length != 0)
 			{
-				text = StringUtil.Vj(message, args);
+				text = StringUtil.Format(message, args);
 			}
 
 			TextBuilder line = new TextBuilder();

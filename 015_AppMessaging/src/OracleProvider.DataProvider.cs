@@ -179,7 +179,7 @@ namespace App.Messaging
                 if (_select.GetLimit() > 0 && _select.GetOffset() > 0)
                 {
                     string where = "> " + _select.GetOffset() + " and row_number <= " + (_select.GetLimit() + _select.GetOffset());
-                    sql = StringUtil.Vj(sql, new string[] { _sqlBuilder.Build(parser.GetStatement()), where });
+                    sql = StringUtil.Format(sql, new string[] { _sqlBuilder.Build(parser.GetStatement()), where });
                     return sql;
                 }
                 else if (_select.GetLimit() > 0 || _select.GetOffset() > 0)
@@ -187,13 +187,13 @@ namespace App.Messaging
                     if (_select.GetOffset() > 0)
                     {
                         string where = "> " + _select.GetOffset() + "";
-                        sql = StringUtil.Vj(sql, new string[] { _sqlBuilder.Build(parser.GetStatement()), where });
+                        sql = StringUtil.Format(sql, new string[] { _sqlBuilder.Build(parser.GetStatement()), where });
                         return sql;
                     }
                     else if (_select.GetLimit() > 0)
                     {
                         string where = "<= " + _select.GetLimit() + "";
-                        sql = StringUtil.Vj(sql, new string[] { _sqlBuilder.Build(parser.GetStatement()), where });
+                        sql = StringUtil.Format(sql, new string[] { _sqlBuilder.Build(parser.GetStatement()), where });
                     }
                     return sql;
                 }

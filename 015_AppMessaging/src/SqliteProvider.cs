@@ -98,13 +98,13 @@ internal class SqliteProvider : BaseDataAccess {
   /// <param name="catalog">The catalog.</param>
   public override EvdeFen.Sql.SchemaInfo[] GetSchemas(string catalog) {
     EnsureOpen();
-    O(StringUtil.Vj("Invoking getSchemas({0})", new string[]{catalog}), BaseDataAccess.LogLevel);
+    O(StringUtil.Format("Invoking getSchemas({0})", new string[]{catalog}), BaseDataAccess.LogLevel);
     // A null catalog is treated as CData; any other name returns no schemas.
     if (catalog != null && !StringUtil.EqualsIgnoreCase(catalog, "CData")) {
       return new EvdeFen.Sql.SchemaInfo[0];
     }
 
-    O(StringUtil.Vj("Single Schema. Catalog:{0}, Schema:{1}", new string[]{"CData", GetProviderName()}), BaseDataAccess.LogLevel);
+    O(StringUtil.Format("Single Schema. Catalog:{0}, Schema:{1}", new string[]{"CData", GetProviderName()}), BaseDataAccess.LogLevel);
     return new EvdeFen.Sql.SchemaInfo[]{new EvdeFen.Sql.SchemaInfo("CData", GetProviderName(), (PropertyMap) null)};
   }
 
@@ -114,7 +114,7 @@ internal class SqliteProvider : BaseDataAccess {
   /// <param name="isTable">Whether the object is a table.</param>
   protected internal override EvdeFen.Sql.TableInfo[] GetTables(string catalog, string schema, bool isTable) {
     EnsureOpen();
-    O(StringUtil.Vj("Invoking getTables({0}, {1})", new string[]{catalog, schema}), BaseDataAccess.LogLevel);
+    O(StringUtil.Format("Invoking getTables({0}, {1})", new string[]{catalog, schema}), BaseDataAccess.LogLevel);
     // The restrictions hold one null entry, so every table or view is returned and the list is
     // filtered afterwards.
     RowReader reader = new RowReader(NativeConnection.GetSchema(isTable ? "Tables" : "Views", new string[1]));
@@ -128,7 +128,7 @@ internal class SqliteProvider : BaseDataAccess {
   /// <param name="table">The table name.</param>
   public override EvdeFen.Sql.ColumnInfo[] GetColumns(string catalog, string schema, string table) {
     EnsureOpen();
-    O(StringUtil.Vj("Invoking getColumns({0}, {1}, {2})", new string[]{catalog, schema, table}), BaseDataAccess.LogLevel);
+    O(StringUtil.Format("Invoking getColumns({0}, {1}, {2})", new string[]{catalog, schema, table}), BaseDataAccess.LogLevel);
     // Only the table name is passed; SQLite has no catalog or schema to restrict on.
     RowReader reader = new RowReader(NativeConnection.GetSchema("Columns", new string[]{table}));
     return ReadColumnInfos(reader, new ItemList<string>(), catalog, schema, table);
@@ -141,7 +141,7 @@ internal class SqliteProvider : BaseDataAccess {
   /// <param name="procedure">The procedure name.</param>
   public override EvdeFen.Sql.SpInfo[] GetProcedures(string catalog, string schema, string procedure) {
     EnsureOpen();
-    O(StringUtil.Vj("Invoking getProcedures({0}, {1})", new string[]{catalog, schema}), BaseDataAccess.LogLevel);
+    O(StringUtil.Format("Invoking getProcedures({0}, {1})", new string[]{catalog, schema}), BaseDataAccess.LogLevel);
     return new EvdeFen.Sql.SpInfo[0];
   }
 
@@ -152,7 +152,7 @@ internal class SqliteProvider : BaseDataAccess {
   /// <param name="procedure">The procedure name.</param>
   public override EvdeFen.Sql.SpParameterInfo[] GetProcedureParameters(string catalog, string schema, string procedure) {
     EnsureOpen();
-    O(StringUtil.Vj("Invoking getProcedureParameters({0}, {1}, {2})", new string[]{catalog, schema, procedure}), BaseDataAccess.LogLevel);
+    O(StringUtil.Format("Invoking getProcedureParameters({0}, {1}, {2})", new string[]{catalog, schema, procedure}), BaseDataAccess.LogLevel);
     return new EvdeFen.Sql.SpParameterInfo[0];
   }
 
@@ -251,7 +251,7 @@ internal class SqliteProvider : BaseDataAccess {
         extraInfo.Add(GetTypeNameForCode(dataType));
         EvdeFen.Sql.ColumnInfo column = new EvdeFen.Sql.ColumnInfo(reader.GetInt("cid"), catalogName, schemaName, table, name, dataType, 0, size, 0, 0, false, true, false, !reader.GetBool("notnull"), false, reader.GetBool("pk"), false, null, null, extraInfo);
         if (column != null) {
-          O(StringUtil.Vj("GetColumnInfosFromResultSet Name:{0}, Type:{1}, TypeCode:{2}", new string[]{column.GetColumnName(), column.GetDataTypeName(), "" + column.GetDataType()}), BaseDataAccess.LogLevel);
+          O(StringUtil.Format("GetColumnInfosFromResultSet Name:{0}, Type:{1}, TypeCode:{2}", new string[]{column.GetColumnName(), column.GetDataTypeName(), "" + column.GetDataType()}), BaseDataAccess.LogLevel);
           columns.Add(column);
         }
       }
@@ -324,7 +324,7 @@ internal class SqliteProvider : BaseDataAccess {
   /// <param name="table">The table.</param>
   protected internal override string GetIdentityValueSql(string column, string catalog, string schema, string table) {
     // The column name is used as its own alias and is not quoted here.
-    return StringUtil.Vj("SELECT MAX({0}) AS {1} FROM {2}", new string[]{column, column, BuildTableName(new EvdeFen.Sql.SqlTable(catalog, schema, table))});
+    return StringUtil.Format("SELECT MAX({0}) AS {1} FROM {2}", new string[]{column, column, BuildTableName(new EvdeFen.Sql.SqlTable(catalog, schema, table))});
   }
 
   protected internal override IRowTransformer CreateProcessorFactory() {

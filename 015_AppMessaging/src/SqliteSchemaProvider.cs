@@ -41,14 +41,14 @@ namespace App.Messaging
     public override SchemaInfo[] GetSchemas(string catalog)
     {
       EnsureOpen();
-      O(StringUtil.Vj("Invoking getSchemas({0})", new string[] { catalog }), BaseDataAccess.LogLevel);
+      O(StringUtil.Format("Invoking getSchemas({0})", new string[] { catalog }), BaseDataAccess.LogLevel);
 
       if (catalog != null && !StringUtil.EqualsIgnoreCase(catalog, "EvdeFen"))
       {
         return new SchemaInfo[0];
       }
 
-      O(StringUtil.Vj("Single Schema. Catalog:{0}, Schema:{1}", new string[] { "EvdeFen", GetProviderName() }), BaseDataAccess.LogLevel);
+      O(StringUtil.Format("Single Schema. Catalog:{0}, Schema:{1}", new string[] { "EvdeFen", GetProviderName() }), BaseDataAccess.LogLevel);
       return new SchemaInfo[] { new SchemaInfo("EvdeFen", GetProviderName(), (PropertyMap)null) };
     }
 
@@ -139,11 +139,11 @@ namespace App.Messaging
       // Without the drop, CREATE TABLE fails when a table of that name already exists.
       if (dropExisting)
       {
-        string dropSql = StringUtil.Vj("DROP TABLE IF EXISTS {0};\n", new string[] { tempTableName });
+        string dropSql = StringUtil.Format("DROP TABLE IF EXISTS {0};\n", new string[] { tempTableName });
         ExecuteAndClose(new SQLQuery(new SqlParser(dropSql, null, StatementType.UNKNOWN), 1), null, 0);
       }
       // CREATE TABLE AS SELECT copies the columns and rows of the source.
-      string createSql = StringUtil.Vj("CREATE TABLE {0} AS SELECT * FROM {1};", new string[] { tempTableName, sourceTableName });
+      string createSql = StringUtil.Format("CREATE TABLE {0} AS SELECT * FROM {1};", new string[] { tempTableName, sourceTableName });
       ExecuteAndClose(new SQLQuery(new SqlParser(createSql, null, StatementType.UNKNOWN), 1), null, 0);
       return tempTable;
     }
@@ -151,7 +151,7 @@ namespace App.Messaging
     protected internal override TableInfo[] GetTables(string catalog, string schema, bool tables)
     {
       EnsureOpen();
-      O(StringUtil.Vj("Invoking getTables({0}, {1})", new string[] { catalog, schema }), BaseDataAccess.LogLevel);
+      O(StringUtil.Format("Invoking getTables({0}, {1})", new string[] { catalog, schema }), BaseDataAccess.LogLevel);
       RowReader reader;
       if (tables)
       {
@@ -168,7 +168,7 @@ namespace App.Messaging
     public override ColumnInfo[] GetColumns(string catalog, string schema, string table)
     {
       EnsureOpen();
-      O(StringUtil.Vj("Invoking getColumns({0}, {1}, {2})", new string[] { catalog, schema, table }), BaseDataAccess.LogLevel);
+      O(StringUtil.Format("Invoking getColumns({0}, {1}, {2})", new string[] { catalog, schema, table }), BaseDataAccess.LogLevel);
 
       // Columns are filtered by table name only; catalog and schema are passed on to
       // GetColumnList, not to the query.
@@ -179,7 +179,7 @@ namespace App.Messaging
     public override SpInfo[] GetProcedures(string catalog, string schema, string procedure)
     {
       EnsureOpen();
-      O(StringUtil.Vj("Invoking getProcedures({0}, {1})", new string[] { catalog, schema }), BaseDataAccess.LogLevel);
+      O(StringUtil.Format("Invoking getProcedures({0}, {1})", new string[] { catalog, schema }), BaseDataAccess.LogLevel);
 
       return new SpInfo[0];
     }
@@ -187,7 +187,7 @@ namespace App.Messaging
     public override SpParameterInfo[] GetProcedureParameters(string catalog, string schema, string procedure)
     {
       EnsureOpen();
-      O(StringUtil.Vj("Invoking getProcedureParameters({0}, {1}, {2})", new string[] { catalog, schema, procedure }), BaseDataAccess.LogLevel);
+      O(StringUtil.Format("Invoking getProcedureParameters({0}, {1}, {2})", new string[] { catalog, schema, procedure }), BaseDataAccess.LogLevel);
 
       return new SpParameterInfo[0];
     }
@@ -269,7 +269,7 @@ namespace App.Messaging
     {
       // The identity value is taken as the current largest value in the column rather than as a
       // per-connection last-insert id.
-      return StringUtil.Vj("SELECT MAX({0}) AS {1} FROM {2}", new string[] { column, column, BuildTableName(new SqlTable(catalog, schema, table)) });
+      return StringUtil.Format("SELECT MAX({0}) AS {1} FROM {2}", new string[] { column, column, BuildTableName(new SqlTable(catalog, schema, table)) });
     }
 
     protected internal override System.Data.DbType MapDbType(System.Data.DbType dbType)

@@ -707,11 +707,6 @@ namespace App.Messaging
             return builder.ToString();
         }
 
-        public static string Vj(string format, string[] args)
-        {
-            return Format(format, args);
-        }
-
         public static string Vw(string format, string arg)
         {
             return Format(format, new string[] { arg });

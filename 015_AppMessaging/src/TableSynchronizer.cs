@@ -251,7 +251,7 @@ namespace App.Messaging {
     			}
     			// Example: table "Orders" on a provider named "Sqlite" gives "Unable to retrieve
     			// the column information of 'Orders' table from 'Sqlite' cache provider."
-    			throw new System.Exception(StringUtil.Vj("Unable to retrieve the column information of '{0}' table from '{1}' cache provider.", new string[] {
+    			throw new System.Exception(StringUtil.Format("Unable to retrieve the column information of '{0}' table from '{1}' cache provider.", new string[] {
     				table.GetName(),
     				Context.GetProviderName()
     			}));
