@@ -1417,8 +1417,8 @@ namespace App.Messaging
             while (beforeIndex < beforeCount)
             {
                 // Column lists are unions across the batch in first-seen order, after
-                // StringUtil.js. A column missing from some rows still appears once.
-                string column = StringUtil.js(builder.beforeValues.DT(beforeIndex).ColumnName);
+                // StringUtil.ToLower. A column missing from some rows still appears once.
+                string column = StringUtil.ToLower(builder.beforeValues.DT(beforeIndex).ColumnName);
                 if (!this.beforeColumns.Contains(column))
                 {
                     this.beforeColumns.Add(column);
@@ -1431,7 +1431,7 @@ namespace App.Messaging
             int afterCount = builder.afterValues.E();
             while (afterIndex < afterCount)
             {
-                string column = StringUtil.js(builder.afterValues.DT(afterIndex).ColumnName);
+                string column = StringUtil.ToLower(builder.afterValues.DT(afterIndex).ColumnName);
                 if (!this.afterColumns.Contains(column))
                 {
                     this.afterColumns.Add(column);

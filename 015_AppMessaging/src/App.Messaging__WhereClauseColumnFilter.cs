@@ -19,7 +19,7 @@ protected override SqlColumn Visit(SqlColumn column){
 // Only plain columns inside the criteria clause are checked; everything else passes through
 // untouched.
 if(!_clause.Equals(CLAUSE_TYPE.CRITERIA)||!(column is SqlGeneralColumn))return base.Visit(column);
-string tableName=StringUtil.js(table.GetName());
+string tableName=StringUtil.ToLower(table.GetName());
 // Tables without column metadata are left alone, so their columns are never removed.
 if(tableColumns.ContainsKey(tableName)){
 ColumnInfo info=tableColumns.r(tableName).ColumnByName( column.GetColumnName() );

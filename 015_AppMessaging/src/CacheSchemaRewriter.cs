@@ -122,7 +122,7 @@ namespace App.Messaging {
 		protected override EvdeFen.Sql.SqlColumn Visit(EvdeFen.Sql.SqlColumn column) {
 			if (column is EvdeFen.Sql.SqlGeneralColumn && !(column is EvdeFen.Sql.SqlWildcardColumn)) {
 				string columnName = (column.HasAlias() && _keepSchema) ? column.GetAlias() : column.GetColumnName();
-				string tableName = StringUtil.js(column.GetTableName());
+				string tableName = StringUtil.ToLower(column.GetTableName());
 				if (StringUtil.IsNullOrEmpty(tableName)) {
 					tableName = _statement.GetTableName().ToLower();
 				}

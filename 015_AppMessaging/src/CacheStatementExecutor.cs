@@ -576,7 +576,7 @@ namespace App.Messaging {
     bool filterColumns = ExecutionSettings.p(1);
     if (filterColumns) {
       EvdeFen.Sql.SqlTable table = queryStatement.GetTable();
-      string key = StringUtil.js(table.GetFullName());
+      string key = StringUtil.ToLower(table.GetFullName());
       if (!tableColumns.ContainsKey(key)) {
         tableColumns.A(key, new ColumnInfoCollection(Connection.GetColumns(table.GetCatalog(), table.GetSchema(), table.GetName())));
       }

@@ -286,7 +286,7 @@ namespace App.Messaging {
 						string name = aFormulas.GetColumnName();
 						for (int j = 0; j < JsonFunctions.Length; j++) {
 							if (StringUtil.EqualsIgnoreCase(name, JsonFunctions[j])) {
-								string alias = StringUtil.js(aFormulas.GetAlias());
+								string alias = StringUtil.ToLower(aFormulas.GetAlias());
 								FormulaEvaluator fx = FormulaEvaluator.Create(connection, s, aFormulas, s.GetTableName(), null, null);
 								formulas.A(alias, fx);
 							}
@@ -296,7 +296,7 @@ namespace App.Messaging {
 			}
 
 			public IFormula CreateFormula(string aName) {
-				string alias = StringUtil.js(aName);
+				string alias = StringUtil.ToLower(aName);
 
 				if (formulas.ContainsKey(alias)) {
 					return formulas.r(alias);

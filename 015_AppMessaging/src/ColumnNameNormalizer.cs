@@ -50,7 +50,7 @@ namespace App.Messaging {
 				SqlTable actualTable = _statement.GetResolvedTable(table == null ? null : table.GetName());
 
 				string originalColName = column.GetColumnName();
-				string key = StringUtil.js(actualTable.GetFullName() + "[" + originalColName + "]");
+				string key = StringUtil.ToLower(actualTable.GetFullName() + "[" + originalColName + "]");
 				string newColName;
 				if (_conflictedColumnList.ContainsKey(key)) {
 					newColName = _conflictedColumnList.r(key);
@@ -157,7 +157,7 @@ namespace App.Messaging {
   */
 		private static bool IsConflict(KeyValueMap<string, string> conflictedColumnList, SqlTable table, string newColumnName) {
 			if (conflictedColumnList != null) {
-				string tablePrefix = StringUtil.js(table.GetFullName() + "[");
+				string tablePrefix = StringUtil.ToLower(table.GetFullName() + "[");
 				IReadable it = conflictedColumnList.F();
 				while (it.HasValue()) {
 					string key = (string)it.GetValueObject();

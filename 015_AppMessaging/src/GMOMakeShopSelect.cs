@@ -84,7 +84,7 @@ namespace App.Messaging
 			{
 				for (int i = 0; i < schema.Count(); i++)
 				{
-					string name = StringUtil.js(schema.ColumnAt(i).GetColumnName());
+					string name = StringUtil.ToLower(schema.ColumnAt(i).GetColumnName());
 					// Only single-valued columns are decoded; repeated values are left as they are.
 					if (row.GetCount(name) == 1 && !StringUtil.IsNullOrEmpty(row.GetValue(name)))
 					{
@@ -151,19 +151,19 @@ namespace App.Messaging
 					// set one already.
 					if (StringUtil.IsNullOrEmpty(keyColumn) && column.GetIsKey() && StringUtil.IsNullOrEmpty(column.GetReference()))
 					{
-						keyColumn = StringUtil.js(column.GetColumnName());
+						keyColumn = StringUtil.ToLower(column.GetColumnName());
 					}
 					if (column.GetDataType() == 6)
 					{
-						dateColumns.Add(StringUtil.js(column.GetColumnName()));
+						dateColumns.Add(StringUtil.ToLower(column.GetColumnName()));
 					}
 					if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo(IndexInternalNameKey)))
 					{
-						indexedColumns.Put(StringUtil.js(column.GetColumnName()), column.GetExtraInfo(IndexInternalNameKey));
+						indexedColumns.Put(StringUtil.ToLower(column.GetColumnName()), column.GetExtraInfo(IndexInternalNameKey));
 					}
 					if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo(AggregateAttribute)))
 					{
-						aggregateColumns.Add(StringUtil.js(column.GetColumnName()));
+						aggregateColumns.Add(StringUtil.ToLower(column.GetColumnName()));
 					}
 				}
 			}

@@ -334,7 +334,7 @@ namespace App.Messaging
             }
             else
             {
-                string text = StringUtil.js(property.j());
+                string text = StringUtil.ToLower(property.j());
                 if (this.extraProperties.ContainsKey(text))
                 {
                     // A read of a key never set falls through to return "", and nothing is added.

@@ -53,7 +53,7 @@ using System;
  					if (colInfo.GetDataType() == 5 || colInfo.GetDataType() == 6)
  						st.ColumnName = MakeShopOAuthConnection.FormatDateString(st.ColumnName, colInfo);
  					else if (colInfo.GetDataType() == 3)
- 						st.ColumnName = StringUtil.js(st.ColumnName);
+ 						st.ColumnName = StringUtil.ToLower(st.ColumnName);
  						
  					this.filters.A(GetFilterName(colInfo), new FilterCriterion(colInfo.GetColumnName(), st.ColumnName, ComparisonType.EQUAL, colInfo));
  				}
@@ -162,7 +162,7 @@ using System;
  					filterName = toField;
  			}
  			else if (column.GetDataType() == 3)
- 				value = StringUtil.js(value);
+ 				value = StringUtil.ToLower(value);
  			
  			// Dates are formatted last, so any one-second shift above is included.
  			if (date != null)
@@ -316,7 +316,7 @@ using System;
 		public string ResolveTableStatement(string statementName)
  		{
  			// The table must be registered before its statement can be looked up.
- 			if (!TableRegistry.h.ContainsKey(StringUtil.js(this.tableName)))
+ 			if (!TableRegistry.h.ContainsKey(StringUtil.ToLower(this.tableName)))
  			{
  				throw ErrorMessages5.CreateError("", "Unable to retrieve columns for table [{0}].", this.tableName);
  			}
@@ -349,7 +349,7 @@ using System;
  			if (!StringUtil.IsNullOrEmpty(column.GetExtraInfo("other:internalname")))
  				return column.GetExtraInfo("other:internalname");
  
- 			return StringUtil.js(column.GetColumnName());
+ 			return StringUtil.ToLower(column.GetColumnName());
  		}
 		 
 		 #endregion

@@ -205,11 +205,6 @@ namespace App.Messaging
             return ToLower(value);
         }
 
-        public static string js(string value)
-        {
-            return ToLower(value);
-        }
-
         public static string jy(string value)
         {
             return ToLower(value);

@@ -78,7 +78,7 @@ namespace App.Messaging
 
 		public static string GetEndpoint(string tableName, string operation)
 		{
-			tableName = StringUtil.js(tableName);
+			tableName = StringUtil.ToLower(tableName);
 			string result;
 			if (TableRegistry.TableSettings.ContainsKey(tableName) && TableRegistry.TableSettings.r(tableName).ContainsKey(operation))
 			{

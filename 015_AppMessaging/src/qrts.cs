@@ -157,7 +157,7 @@ namespace App.Messaging {
 									// A qualified table.* is looked up by its table's valid name,
 									// and the columns are emitted under their column aliases. If
 									// the key is absent the wildcard is dropped.
-									string key = StringUtil.js(ownerTable.GetValidName());
+									string key = StringUtil.ToLower(ownerTable.GetValidName());
 
 									if (asteriskInfo.ContainsKey(key)) {
 										ColumnInfoCollection actualColumnList = asteriskInfo.r(key);
@@ -311,7 +311,7 @@ namespace App.Messaging {
 			if (source.IsNestedQueryTable()) {
 				EvdeFen.Sql.SqlQueryStatement select = source.GetQuery();
 				select = ExpandStatement(select, columnMap, statement);
-				string str = StringUtil.js(source.GetAlias());
+				string str = StringUtil.ToLower(source.GetAlias());
 				EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> column = new EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn>();
 
 				// A subquery's columns are exposed to the outer query as alias.columnAlias of that
@@ -329,7 +329,7 @@ namespace App.Messaging {
 			} else if (source.IsNestedJoinTable()) {
 				ExpandTable(source.GetNestedJoin(), columnMap, statement, tableColumns, aliases);
 			} else {
-				string str2 = StringUtil.js(source.GetName());
+				string str2 = StringUtil.ToLower(source.GetName());
 
 				if (columnMap == null && statement != null) {
 					columnMap = statement.GetColumnMap();
@@ -364,8 +364,8 @@ namespace App.Messaging {
 						}
 					}
 
-					aliases.Add(StringUtil.js(source.GetAlias()));
-					tableColumns.A(StringUtil.js(source.GetAlias()), sqlCollection);
+					aliases.Add(StringUtil.ToLower(source.GetAlias()));
+					tableColumns.A(StringUtil.ToLower(source.GetAlias()), sqlCollection);
 					// Cross-apply columns are registered after the base table, so they follow its
 					// columns in a bare * expansion.
 					AddCrossApplyColumns(source, tableColumns, aliases);
@@ -419,8 +419,8 @@ namespace App.Messaging {
 				columns.Add(item);
 			}
 
-			aliases.Add(StringUtil.js(crossApply.GetAlias()));
-			tableColumns.A(StringUtil.js(crossApply.GetAlias()), columns);
+			aliases.Add(StringUtil.ToLower(crossApply.GetAlias()));
+			tableColumns.A(StringUtil.ToLower(crossApply.GetAlias()), columns);
 		}
 
 		private static EvdeFen.Sql.SqlQueryStatement ExpandStatement(EvdeFen.Sql.SqlQueryStatement statement, KeyValueMap<string, ColumnInfoCollection> columnMap, StatementBase owner) {
@@ -465,12 +465,12 @@ namespace App.Messaging {
 							EvdeFen.Sql.SqlTable table = c.GetTable();
 
 							if (table != null) {
-								string key = StringUtil.js(table.GetAlias());
+								string key = StringUtil.ToLower(table.GetAlias());
 
 								// An alias not found directly is resolved through the statement,
 								// for example when table.* names the table rather than its alias.
 								if (!tableColumns.ContainsKey(key)) {
-									key = StringUtil.js(statement.GetResolvedTable(key).GetAlias());
+									key = StringUtil.ToLower(statement.GetResolvedTable(key).GetAlias());
 								}
 
 								if (tableColumns.ContainsKey(key)) {
