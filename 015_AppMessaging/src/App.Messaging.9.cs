@@ -161,7 +161,7 @@ namespace App.Messaging {
                         if (isLast) {
                             // Spaces are removed so "last() - 1" becomes "last()-1". After
                             // "last()", only a "-" offset is accepted.
-                            indexText = StringUtil.VI(indexText, " ", "");
+                            indexText = StringUtil.Replace(indexText, " ", "");
                             bool badOffset = indexText.Length > 6 && indexText[6] != '-';
                             if (badOffset) {
                                 throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");

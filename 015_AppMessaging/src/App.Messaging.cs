@@ -911,7 +911,7 @@ namespace App.Messaging
       {
         return SqlFunctionBase.Converter.i(args[2], null);
       }
-      str = StringUtil.VI(str, replace, SqlFunctionBase.Converter.i(args[2], null));
+      str = StringUtil.Replace(str, replace, SqlFunctionBase.Converter.i(args[2], null));
       return str;
     }
   }

@@ -184,7 +184,7 @@ namespace App.Messaging
 					{
 						// After last() only a minus may follow, as in "last() - 1", whose spaces
 						// are removed here.
-						position = StringUtil.VI(position, " ", "");
+						position = StringUtil.Replace(position, " ", "");
 						if (position.Length > 6 && position[6] != '-')
 						{
 							throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");

@@ -416,14 +416,14 @@ namespace App.Messaging {
     }
 
     /// <summary>
-    /// Unlike the other multi-key getters, this one passes the value found through StringUtil.yH
+    /// Unlike the other multi-key getters, this one passes the value found through StringUtil.DefaultIfEmpty
     /// with the default.
     /// </summary>
     private static string GetString(KeyValueMap<string, string> map, string[] names, string def) {
       foreach (string name in names) {
         string value = GetString(map, name, null);
         if (value != null) {
-          return StringUtil.yH(value, def);
+          return StringUtil.DefaultIfEmpty(value, def);
         }
       }
       return def;

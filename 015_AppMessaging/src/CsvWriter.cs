@@ -46,7 +46,7 @@ namespace App.Messaging
 						bool flag7 = !this.UseRawNames;
 						if (flag7)
 						{
-							text2 = StringUtil.yH(this.GetMappedName(option.Scheme), text2);
+							text2 = StringUtil.DefaultIfEmpty(this.GetMappedName(option.Scheme), text2);
 						}
 						bool flag8 = i == 0;
 						if (flag8)

@@ -21,7 +21,7 @@ namespace App.Messaging
         {
             if (StringUtil.EqualsIgnoreCase("PeriodsSeparator", propName))
             {
-                m_settings.Separator = StringUtil.yH(propValue, ".");
+                m_settings.Separator = StringUtil.DefaultIfEmpty(propValue, ".");
             }
             else if (StringUtil.EqualsIgnoreCase("FlattenObjects", propName))
             {
@@ -33,7 +33,7 @@ namespace App.Messaging
             }
             else if (StringUtil.EqualsIgnoreCase("FullNameSyntax", propName))
             {
-                m_settings.PeriodName = StringUtil.yH(propValue, "Period");
+                m_settings.PeriodName = StringUtil.DefaultIfEmpty(propValue, "Period");
             }
         }
 

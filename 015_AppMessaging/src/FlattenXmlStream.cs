@@ -61,7 +61,7 @@ namespace App.Messaging
 						if (key.IndexOf("[0]") < key.Length - 3)
 						{
 							HasFirstIndexAlias = true;
-							string alias = StringUtil.VI(key, "[0]", "");
+							string alias = StringUtil.Replace(key, "[0]", "");
 							if (key.EndsWith("[0]"))
 							{
 								key = StringHelper.r(key, 0, key.Length - 3);

@@ -42,7 +42,7 @@ namespace App.Messaging
 						string an = ak;
 						if (!(UseRawNames))
 						{
-							an = StringUtil.yH(GetMappedName(al.Scheme), an);
+							an = StringUtil.DefaultIfEmpty(GetMappedName(al.Scheme), an);
 						}
 						ae.Append("<th>").Append(StringUtil.qy(an)).Append("</th>");
 					}

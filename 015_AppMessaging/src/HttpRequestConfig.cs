@@ -412,7 +412,7 @@ namespace App.Messaging
 			this.firewallPort = StringUtil.ParseInt(row.GetValue("firewall_port"), 0);
 			this.firewallUser = row.GetValue("firewall_user");
 			this.firewallPassword = row.GetValue("firewall_password");
-			this.firewallType = StringUtil.yH(row.GetValue("firewall_type"), "");
+			this.firewallType = StringUtil.DefaultIfEmpty(row.GetValue("firewall_type"), "");
 		}
 
 		private void ReadInternalConfig(DataRow2 row)

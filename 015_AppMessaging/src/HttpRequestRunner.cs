@@ -746,7 +746,7 @@ namespace App.Messaging {
 					http.SB("GET");
 					http.Sc(body);
 				} else if (StringHelper.k(method, "post")) {
-					string encodedType = StringUtil.yH(config.v(), "URL");
+					string encodedType = StringUtil.DefaultIfEmpty(config.v(), "URL");
 
 					// The querystring encoding sends the form fields on the URL as a GET with no
 					// body.
@@ -906,7 +906,7 @@ namespace App.Messaging {
 						for (int k = 0; k < lineValues.Length; k++) {
 							// Restores '|' characters that were escaped as %7C when the record was
 							// written.
-							lineValues[k] = StringUtil.VI(lineValues[k], "%7C", "|");
+							lineValues[k] = StringUtil.Replace(lineValues[k], "%7C", "|");
 						}
 
 						// Follows the NextData chain from the first record. It stops after
@@ -1494,8 +1494,8 @@ namespace App.Messaging {
 				string sentHeaders = http.Lp("SentHeaders");
 				string receivedHeaders = http.fY();
 				if (!config.GetExpectedValidation().b.Equals("\r\n")) {
-					sentHeaders = StringUtil.VI(sentHeaders, "\r\n", config.GetExpectedValidation().b);
-					receivedHeaders = StringUtil.VI(receivedHeaders, "\r\n", config.GetExpectedValidation().b);
+					sentHeaders = StringUtil.Replace(sentHeaders, "\r\n", config.GetExpectedValidation().b);
+					receivedHeaders = StringUtil.Replace(receivedHeaders, "\r\n", config.GetExpectedValidation().b);
 				}
 
 				config.GetExpectedValidation().j = sentHeaders.Trim();
@@ -1825,9 +1825,9 @@ namespace App.Messaging {
 
 						// Line endings are first reduced to \n and then widened to \r\n. This
 						// gives uniform \r\n endings without doubling ones that were already \r\n.
-						strResponseBody = StringUtil.VI(strResponseBody, "\r\n", "\n");
+						strResponseBody = StringUtil.Replace(strResponseBody, "\r\n", "\n");
 
-						strResponseBody = StringUtil.VI(strResponseBody, "\n", "\r\n");
+						strResponseBody = StringUtil.Replace(strResponseBody, "\n", "\r\n");
 
 						intCount = StringUtil.oE(strResponseBody, config.GetExpectedValidation().b).Length;
 
@@ -1875,7 +1875,7 @@ namespace App.Messaging {
 
 				// A literal '|' in the URL is stored as %7C because '|' separates fields on the
 				// header line. Replay turns %7C back into '|'.
-				sbHeader.Append("ValidateURL=").Append(StringUtil.VI(http.fP(), "|", "%7C"));
+				sbHeader.Append("ValidateURL=").Append(StringUtil.Replace(http.fP(), "|", "%7C"));
 			}
 
 			if (sbHeader.Length > 0) {

@@ -953,7 +953,7 @@ namespace App.Messaging {
 				int port = StringUtil.ParseInt(settings.GetValue("firewall_port"), 0);
 				string user = settings.GetValue("firewall_user");
 				string password = settings.GetValue("firewall_password");
-				string type = StringUtil.yH(settings.GetValue("firewall_type"), "");
+				string type = StringUtil.DefaultIfEmpty(settings.GetValue("firewall_type"), "");
 				this.connection.ID();
 				this.connection.Sp(server);
 				this.connection.SQ(port);
@@ -1633,20 +1633,20 @@ namespace App.Messaging {
 						requestText = this.postData;
 					}
 				}
-				if (StringUtil.yH(requestText, "").Trim().Length > 0 && !this.hideRequestFromLog) {
+				if (StringUtil.DefaultIfEmpty(requestText, "").Trim().Length > 0 && !this.hideRequestFromLog) {
 					lineNumber += 2;
 					if (settingsLine.I > 0) {
 						_ = settingsLine.RCa(" | ");
 					}
-					int requestLineCount = StringUtil.x(StringUtil.yH(requestText, ""), false, newline, false).Length - 1;
+					int requestLineCount = StringUtil.x(StringUtil.DefaultIfEmpty(requestText, ""), false, newline, false).Length - 1;
 					_ = settingsLine.RCa("RequestLines=").RCa(lineNumber).RCa(",").RCa(lineNumber + requestLineCount);
-					_ = content.RCa(newline + newline).RCa(StringUtil.yH(requestText, ""));
+					_ = content.RCa(newline + newline).RCa(StringUtil.DefaultIfEmpty(requestText, ""));
 					lineNumber += requestLineCount;
 					string requestType = "TEXT";
-					if (StringUtil.yH(requestText, "").Trim().StartsWith("<")) {
+					if (StringUtil.DefaultIfEmpty(requestText, "").Trim().StartsWith("<")) {
 						requestType = "XML";
 					} else {
-						if (StringUtil.yH(requestText, "").Trim().StartsWith("{") || StringUtil.yH(requestText, "").Trim().StartsWith("[")) {
+						if (StringUtil.DefaultIfEmpty(requestText, "").Trim().StartsWith("{") || StringUtil.DefaultIfEmpty(requestText, "").Trim().StartsWith("[")) {
 							requestType = "JSON";
 						}
 					}
@@ -1699,8 +1699,8 @@ namespace App.Messaging {
 					} else {
 						responseBody = StringUtil.vb(http.fK());
 					}
-					responseBody = StringUtil.VI(responseBody, "\r\n", "\n");
-					responseBody = StringUtil.VI(responseBody, "\n", "\r\n");
+					responseBody = StringUtil.Replace(responseBody, "\r\n", "\n");
+					responseBody = StringUtil.Replace(responseBody, "\n", "\r\n");
 					int responseLineCount = StringUtil.oE(responseBody, newline).Length - 1;
 					_ = settingsLine.RCa("ResponseLines=").RCa(lineNumber).RCa(",").RCa(lineNumber + responseLineCount);
 					if (encodeResponse) {
@@ -1727,7 +1727,7 @@ namespace App.Messaging {
 				if (settingsLine.I > 0) {
 					_ = settingsLine.RCa(" | ");
 				}
-				_ = settingsLine.RCa("ValidateURL=").RCa(StringUtil.VI(http.fP(), "|", "%7C"));
+				_ = settingsLine.RCa("ValidateURL=").RCa(StringUtil.Replace(http.fP(), "|", "%7C"));
 			}
 			if (fileExists) {
 				_ = output.RCa(newline + newline);
@@ -1778,7 +1778,7 @@ namespace App.Messaging {
 						}
 						parts = StringUtil.oE(lines[lineIndex], "|");
 						for (int p = 0; p < parts.Length; p++) {
-							parts[p] = StringUtil.VI(parts[p], "%7C", "|");
+							parts[p] = StringUtil.Replace(parts[p], "%7C", "|");
 						}
 						if (HttpRequester.nextDataCounter <= 0 || jumps == HttpRequester.nextDataCounter || !lines[lineIndex].ToLower().Contains("nextdata=")) {
 							break;

@@ -57,7 +57,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					AddPathValue(StringUtil.yH((string) paths.v(index), ""), StringUtil.yH((string) values.v(index), ""));
+					AddPathValue(StringUtil.DefaultIfEmpty((string) paths.v(index), ""), StringUtil.DefaultIfEmpty((string) values.v(index), ""));
 				}
 				catch (System.Exception)
 				{
@@ -133,8 +133,8 @@ namespace App.Messaging
 				{
 					// With rowArrayMode, "a/Row[2]/b" becomes "a[2]/b", and a bare "/Row" becomes
 					// index [0].
-					path = StringUtil.VI(path, "/Row[", "[");
-					path = StringUtil.VI(path, "/Row", "[0]");
+					path = StringUtil.Replace(path, "/Row[", "[");
+					path = StringUtil.Replace(path, "/Row", "[0]");
 				}
 				string[] steps = StringUtil.i(path, false, '/', true);
 				for (int stepIndex = 0; stepIndex < steps.Length; stepIndex++)
@@ -317,8 +317,8 @@ namespace App.Messaging
 			path = JsonRecordReader.NormalizePath(path);
 			if (rowArrayMode)
 			{
-				path = StringUtil.VI(path, "/Row[", "[");
-				path = StringUtil.VI(path, "/Row", "[0]");
+				path = StringUtil.Replace(path, "/Row[", "[");
+				path = StringUtil.Replace(path, "/Row", "[0]");
 			}
 			string[] steps = StringUtil.i(path, false, '/', true);
 			JsonNode node = null;

@@ -642,7 +642,7 @@ namespace App.Messaging
 				}
 				catch (Exception)
 				{
-					encoding = System.Text.Encoding.GetEncoding(StringUtil.yH(name, "UTF-8"));
+					encoding = System.Text.Encoding.GetEncoding(StringUtil.DefaultIfEmpty(name, "UTF-8"));
 				}
 			}
 			catch (Exception)

@@ -129,7 +129,7 @@ namespace App.Messaging {
         /// </summary>
         public override string FormatQuoted(string name) {
             if (!StringUtil.IsNullOrEmpty(name) && name.IndexOf('`') != -1) {
-                name = StringUtil.VI(name, "`", "``");
+                name = StringUtil.Replace(name, "`", "``");
             }
             return string.Format(QuoteFormat(), name);
         }

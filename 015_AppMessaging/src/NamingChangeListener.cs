@@ -241,7 +241,7 @@ namespace App.Messaging {
 
             for (int i = 0; i < xpaths.v(); i++) {
                 try {
-                    AddValue(StringUtil.yH((String)xpaths.v(i), ""), StringUtil.yH((String)values.v(i), ""));
+                    AddValue(StringUtil.DefaultIfEmpty((String)xpaths.v(i), ""), StringUtil.DefaultIfEmpty((String)values.v(i), ""));
                 }
                 catch (Exception) {
                 }

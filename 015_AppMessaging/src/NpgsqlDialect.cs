@@ -187,7 +187,7 @@ namespace App.Messaging
 		{
 			if (!StringUtil.IsNullOrEmpty(name) && name.IndexOf('"') != -1)
 			{
-				name = StringUtil.VI(name, "\"", "\"\"");
+				name = StringUtil.Replace(name, "\"", "\"\"");
 			}
 			return string.Format(QuoteFormat(), name);
 		}

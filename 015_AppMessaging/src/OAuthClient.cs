@@ -585,7 +585,7 @@ namespace App.Messaging {
                 for (int i = 0; i < (pairs.v()); ++i) {
                     // Form encoding uses "+" for space, but the signature needs "%20", so the sign
                     // is replaced before the outer encoding.
-                    normalized.RCa(StringUtil.VI((string)(pairs.v(i)), "+", "%20"));
+                    normalized.RCa(StringUtil.Replace((string)(pairs.v(i)), "+", "%20"));
                     if (i != ((pairs.v()) - 1)) {
                         normalized.RCa("&");
                     }
@@ -637,7 +637,7 @@ namespace App.Messaging {
                         signer.E(GetRsaKeyId());
                         signer.SS(GetTokenSecret());
                         signer.r(GetSigningSecret());
-                        signer.Sy(StringUtil.yH(GetScope(), "*"));
+                        signer.Sy(StringUtil.DefaultIfEmpty(GetScope(), "*"));
                         signer.AI();
                         SetRsaKey(signer.hf());
                     }

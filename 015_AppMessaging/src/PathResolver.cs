@@ -35,11 +35,11 @@ namespace App.Messaging
             {
                 if (CommandDetector.e_.Equals("\\"))
                 {
-                    path = StringUtil.VI(path, "/", "\\");
+                    path = StringUtil.Replace(path, "/", "\\");
                 }
                 else if (CommandDetector.e_.Equals("/"))
                 {
-                    path = StringUtil.VI(path, "\\", "/");
+                    path = StringUtil.Replace(path, "\\", "/");
                 }
             }
             // Matching is case-insensitive via upper-casing, while the remainder is cut from the

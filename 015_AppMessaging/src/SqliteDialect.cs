@@ -233,7 +233,7 @@ namespace App.Messaging
 			{
 				if (name.IndexOf('[') != -1 || name.IndexOf(']') != -1)
 				{
-					name = StringUtil.VI(name, "\"", "\"\"");
+					name = StringUtil.Replace(name, "\"", "\"\"");
 					return '"' + name + '"';
 				}
 			}

@@ -70,7 +70,7 @@ using System;
  
  			// Non-SELECT statements only ever allow "=", while SELECT uses the column's
  			// "other:filters" list (comma separated), defaulting to "=".
- 			String[] allowedOperators = StringUtil.oE((this.statementType != EvdeFen.Sql.StatementType.SELECT) ? "=" : StringUtil.yH(left.ColumnInfo.GetExtraInfo("other:filters"), "="), ",");
+ 			String[] allowedOperators = StringUtil.oE((this.statementType != EvdeFen.Sql.StatementType.SELECT) ? "=" : StringUtil.DefaultIfEmpty(left.ColumnInfo.GetExtraInfo("other:filters"), "="), ",");
  
  			// Key columns of non-SELECT statements skip the filterable and operator checks so they
  			// can still identify the target row.
@@ -89,7 +89,7 @@ using System;
  				return false;
  			}
  			
- 			string rangeFilters = StringUtil.yH(column.GetExtraInfo("other:rangefilters"), "");
+ 			string rangeFilters = StringUtil.DefaultIfEmpty(column.GetExtraInfo("other:rangefilters"), "");
  			
  			if (column.GetDataType() == 5 || column.GetDataType() == 6)
  			{

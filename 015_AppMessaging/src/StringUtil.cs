@@ -64,11 +64,6 @@ namespace App.Messaging
             return DefaultIfEmpty(value, defaultValue);
         }
 
-        public static string yH(string value, string defaultValue)
-        {
-            return DefaultIfEmpty(value, defaultValue);
-        }
-
         // ---- comparisons ----
 
         public static bool EqualsIgnoreCase(string first, string second)
@@ -449,11 +444,6 @@ namespace App.Messaging
         }
 
         public static string ReplaceAll(string text, string oldValue, string newValue)
-        {
-            return Replace(text, oldValue, newValue);
-        }
-
-        public static string VI(string text, string oldValue, string newValue)
         {
             return Replace(text, oldValue, newValue);
         }

@@ -707,7 +707,7 @@ namespace App.Messaging
 			}
 			if (outputMode == AttributeOutputMode && result.IndexOf('@') > 0)
 			{
-				result = StringUtil.VI(result, "@", pathSeparator + "");
+				result = StringUtil.Replace(result, "@", pathSeparator + "");
 			}
 			return NormalizePath(result, pathSeparator);
 		}

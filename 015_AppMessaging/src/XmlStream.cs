@@ -615,7 +615,7 @@ namespace App.Messaging
                     {
                         alias = name;
                     }
-                    path = StringUtil.VI(path, "*", "");
+                    path = StringUtil.Replace(path, "*", "");
                 }
                 Writer.AddColumnWithPrefix(path, alias, value);
             }
@@ -805,7 +805,7 @@ namespace App.Messaging
                         if (path.IndexOf("[0]") < path.Length - 3)
                         {
                             hasZeroIndex = true;
-                            string plainPath = StringUtil.VI(path, "[0]", "");
+                            string plainPath = StringUtil.Replace(path, "[0]", "");
                             if (path.EndsWith("[0]"))
                             {
                                 path = StringHelper.r(path, 0, path.Length - 3);

@@ -942,7 +942,7 @@ namespace App.Messaging {
 				return;
 			for (int i = 0; i < names.v(); i++) {
 				try {
-					AddPathValue(StringUtil.yH((String) names.v(i), ""), StringUtil.yH((String) values.v(i), ""));
+					AddPathValue(StringUtil.DefaultIfEmpty((String) names.v(i), ""), StringUtil.DefaultIfEmpty((String) values.v(i), ""));
 				} catch (Exception e) {
 				}
 			}
