@@ -40,7 +40,7 @@ namespace App.Messaging
         // Use the generated key to encrypt plain text
         public override string Encrypt(string i)
         {
-            byte[] abyInputData = StringUtil.VL(i, "utf-8");
+            byte[] abyInputData = StringUtil.GetBytes(i, "utf-8");
 
             byte[] encrypt = m_block_cipher.Encrypt(m_abyKey, abyInputData);
             string str = StringUtil.qd(encrypt);

@@ -50,7 +50,7 @@ namespace App.Messaging
         // Use the generated key and IV to encrypt plain text
         public override string Encrypt(string i)
         {
-            byte[] abyInputData = StringUtil.VL(i, "utf-8");
+            byte[] abyInputData = StringUtil.GetBytes(i, "utf-8");
 
             if (m_encryptor == null) m_encryptor = m_block_cipher.CreateEncryptor(m_abyKey, m_abyInitVector);
 

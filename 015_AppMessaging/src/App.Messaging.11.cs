@@ -48,7 +48,7 @@ namespace App.Messaging
                 byte[] raw;
                 try
                 {
-                    raw = StringUtil.VL(password, "utf-8");
+                    raw = StringUtil.GetBytes(password, "utf-8");
                     Clock.y(raw, 0, keyBytes, 0, raw.Length < 16 ? raw.Length : 16);
                 }
                 catch (Exception)
@@ -673,7 +673,7 @@ namespace App.Messaging
                 string field = fields.DT(index);
                 if (field != null)
                 {
-                    byte[] bytes = StringUtil.VL(field, "utf-8");
+                    byte[] bytes = StringUtil.GetBytes(field, "utf-8");
                     // The position is cast to a byte, so it only round-trips for fewer than 256
                     // fields; this list has eight.
                     buffer.AppendByte((byte) index);

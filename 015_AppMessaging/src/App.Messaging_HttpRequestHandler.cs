@@ -40,7 +40,7 @@ namespace App.Messaging
 		private void CreateBoundary()
 			{
 			ResponseText = "####MelmeTro.IHttpService." + Convert.ToString(DateTime.Now.Ticks) + ".MelmeTro.IHttpService####";
-			ResponseData = StringUtil.VL("--" + ResponseText, Charset);
+			ResponseData = StringUtil.GetBytes("--" + ResponseText, Charset);
 			}
 
 		public static void ResetTestRuns()
@@ -606,7 +606,7 @@ namespace App.Messaging
 
 			// Post data is encoded up front; POST without a body falls back to the url-encoded
 			// form fields.
-			payload = StringUtil.VL(base.PostData, Charset);
+			payload = StringUtil.GetBytes(base.PostData, Charset);
 			if (StringHelper.k(base.HttpMethod, "patch"))
 				{
 				connection.SB("PATCH");
@@ -643,7 +643,7 @@ namespace App.Messaging
 					payload = CopyResized(payload, payload.Length + ResponseData.Length + 1);
 					this.CopyInto(ResponseData, payload, offset);
 					payload[payload.Length - 1] = 10;
-					byte[] fields = StringUtil.VL(this.BuildMultipartFields(base.FormFields), Charset);
+					byte[] fields = StringUtil.GetBytes(this.BuildMultipartFields(base.FormFields), Charset);
 					offset = payload.Length;
 					payload = CopyResized(payload, payload.Length + fields.Length);
 					this.CopyInto(fields, payload, offset);
@@ -654,7 +654,7 @@ namespace App.Messaging
 					connection.SB("POST");
 					if (payload == null || payload.Length == 0)
 						{
-						payload = StringUtil.VL(BuildQueryString(base.FormFields), Charset);
+						payload = StringUtil.GetBytes(BuildQueryString(base.FormFields), Charset);
 						}
 					// A caller-supplied content type is kept; the form-urlencoded type is set only
 					// when none is present.
@@ -690,7 +690,7 @@ namespace App.Messaging
 				if (ExtraBytes != null && ExtraBytes.Length != 0)
 					{
 					int offset = upload.Length;
-					byte[] fields = StringUtil.VL(this.BuildMultipartFields(base.FormFields), Charset);
+					byte[] fields = StringUtil.GetBytes(this.BuildMultipartFields(base.FormFields), Charset);
 					upload = CopyResized(upload, upload.Length + fields.Length);
 					this.CopyInto(fields, upload, offset);
 					}
@@ -919,7 +919,7 @@ namespace App.Messaging
 			{
 			if (AuxiliaryText != null)
 				{
-				return new MemoryStream(StringUtil.VL(AuxiliaryText, Charset));
+				return new MemoryStream(StringUtil.GetBytes(AuxiliaryText, Charset));
 				}
 
 			return null;
@@ -970,7 +970,7 @@ namespace App.Messaging
 				{
 				CreateBoundary();
 				}
-			byte[] headerBytes = StringUtil.VL(header, Charset);
+			byte[] headerBytes = StringUtil.GetBytes(header, Charset);
 			RequestBytes = CopyResized(RequestBytes, RequestBytes.Length + headerBytes.Length);
 			this.CopyInto(headerBytes, RequestBytes, offset);
 			byte[] content = new byte[0];

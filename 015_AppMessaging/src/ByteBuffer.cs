@@ -92,7 +92,7 @@ namespace App.Messaging
 
         public ByteBuffer SetString(string text)
         {
-            return SetArray(StringUtil.VL(text, encoding));
+            return SetArray(StringUtil.GetBytes(text, encoding));
         }
 
         public ByteBuffer AddOrSet(byte[] data)
@@ -121,7 +121,7 @@ namespace App.Messaging
 
         public ByteBuffer AppendString(string text)
         {
-            return Append(StringUtil.VL(text, encoding));
+            return Append(StringUtil.GetBytes(text, encoding));
         }
 
         public ByteBuffer Append(byte[] data)

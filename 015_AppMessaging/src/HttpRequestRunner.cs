@@ -142,7 +142,7 @@ namespace App.Messaging {
 				CreateBoundary();
 			}
 
-			byte[] temp1 = StringUtil.VL(temp, charset);
+			byte[] temp1 = StringUtil.GetBytes(temp, charset);
 
 			fileParts = Resize(fileParts, fileParts.Length + temp1.Length + 2);
 			fileParts[prevSize] = 13; // '\r'
@@ -732,7 +732,7 @@ namespace App.Messaging {
 
 				byte[] body = requestBodyBytes;
 				if (body == null) {
-					body = StringUtil.VL(requestBody, charset);
+					body = StringUtil.GetBytes(requestBody, charset);
 				}
 
 				if (StringUtil.EqualsIgnoreCase(method, "patch") || StringUtil.EqualsIgnoreCase(method, "put") || StringUtil.EqualsIgnoreCase(method, "delete")) {
@@ -850,7 +850,7 @@ namespace App.Messaging {
 		/// </summary>
 		private void CreateBoundary() {
 			boundary = "####MelmeTro.IHttpService." + Convert.ToString(DateTime.Now.Ticks) + ".MelmeTro.IHttpService####";
-			boundaryBytes = StringUtil.VL("--" + boundary, charset);
+			boundaryBytes = StringUtil.GetBytes("--" + boundary, charset);
 		}
 
 		private void RunTestCase(string method, string testPath) {
@@ -1383,7 +1383,7 @@ namespace App.Messaging {
 				CopyInto(boundaryBytes, val, 0);
 				if (formFields != null && formFields.u() > 0) {
 					// add other parameters.
-					byte[] temp = StringUtil.VL(BuildMultipartFields(formFields), charset);
+					byte[] temp = StringUtil.GetBytes(BuildMultipartFields(formFields), charset);
 					prevSize = val.Length;
 					val = Resize(val, val.Length + temp.Length);
 					CopyInto(temp, val, prevSize);
@@ -1396,7 +1396,7 @@ namespace App.Messaging {
 				http.d("multipart/form-data; boundary=\"" + boundary + "\"");
 			} else {
 				// in x-www-form-urlencoded, the properties ARE encoded.
-				val = StringUtil.VL(UrlEncode(formFields), charset);
+				val = StringUtil.GetBytes(UrlEncode(formFields), charset);
 				// The form content type is set only when none was set before.
 				if (StringUtil.IsNullOrEmpty(http.CS()))
 					http.d("application/x-www-form-urlencoded");
@@ -1416,7 +1416,7 @@ namespace App.Messaging {
 			CopyInto(boundaryBytes, val, 0);
 			if (formFields != null && formFields.u() > 0) {
 				// add other parameters.
-				byte[] temp = StringUtil.VL(BuildMultipartFields(formFields), charset);
+				byte[] temp = StringUtil.GetBytes(BuildMultipartFields(formFields), charset);
 				prevSize = val.Length;
 				val = Resize(val, val.Length + temp.Length);
 				CopyInto(temp, val, prevSize);

@@ -266,7 +266,7 @@ namespace App.Messaging {
 			if (StringUtil.IsNullOrEmpty(this.boundary)) {
 				this.CreateBoundary();
 			}
-			byte[] headerBytes = StringUtil.VL(partHeader, this.textEncoding);
+			byte[] headerBytes = StringUtil.GetBytes(partHeader, this.textEncoding);
 			this.fileParts = this.Resize(this.fileParts, this.fileParts.Length + headerBytes.Length + 2);
 			this.fileParts[offset] = 13;
 			this.fileParts[offset + 1] = 10;
@@ -1167,7 +1167,7 @@ namespace App.Messaging {
 				}
 				byte[] body = this.postDataBytes;
 				if (body == null) {
-					body = StringUtil.VL(this.postData, this.textEncoding);
+					body = StringUtil.GetBytes(this.postData, this.textEncoding);
 				}
 				if (StringHelper.k(method, "patch")) {
 					this.connection.SB("PATCH");
@@ -1194,7 +1194,7 @@ namespace App.Messaging {
 									body = this.Resize(body, offset);
 									this.CopyInto(this.boundaryBytes, body, 0);
 									if (this.formFields != null && this.formFields.u() > 0) {
-										byte[] fieldBytes = StringUtil.VL(this.BuildMultipartFields(this.formFields), this.textEncoding);
+										byte[] fieldBytes = StringUtil.GetBytes(this.BuildMultipartFields(this.formFields), this.textEncoding);
 										offset = body.Length;
 										body = this.Resize(body, body.Length + fieldBytes.Length);
 										this.CopyInto(fieldBytes, body, offset);
@@ -1209,7 +1209,7 @@ namespace App.Messaging {
 								} else {
 									this.connection.SB("POST");
 									if (body == null || body.Length == 0) {
-										body = StringUtil.VL(HttpRequester.BuildQueryString(this.formFields), this.textEncoding);
+										body = StringUtil.GetBytes(HttpRequester.BuildQueryString(this.formFields), this.textEncoding);
 									}
 									if (StringUtil.IsNullOrEmpty(this.connection.CS())) {
 										this.connection.d("application/x-www-form-urlencoded");
@@ -1238,7 +1238,7 @@ namespace App.Messaging {
 										parts = this.Resize(parts, offset);
 										this.CopyInto(this.boundaryBytes, parts, 0);
 										if (this.formFields != null && this.formFields.u() > 0) {
-											byte[] fieldBytes = StringUtil.VL(this.BuildMultipartFields(this.formFields), this.textEncoding);
+											byte[] fieldBytes = StringUtil.GetBytes(this.BuildMultipartFields(this.formFields), this.textEncoding);
 											offset = parts.Length;
 											parts = this.Resize(parts, parts.Length + fieldBytes.Length);
 											this.CopyInto(fieldBytes, parts, offset);
@@ -1469,7 +1469,7 @@ namespace App.Messaging {
 		private void CreateBoundary()
 		{
 			this.boundary = "####MelmeTro.IHttpService." + System.Convert.ToString(System.DateTime.Now.Ticks) + ".MelmeTro.IHttpService####";
-			this.boundaryBytes = StringUtil.VL("--" + this.boundary, this.textEncoding);
+			this.boundaryBytes = StringUtil.GetBytes("--" + this.boundary, this.textEncoding);
 		}
 		private void WriteTestFile(HttpConnection http, string method)
 		{

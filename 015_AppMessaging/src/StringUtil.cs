@@ -1131,11 +1131,6 @@ namespace App.Messaging
             return GetEncoding(encoding).GetBytes(text ?? "");
         }
 
-        public static byte[] VL(string text, string encoding)
-        {
-            return GetBytes(text, encoding);
-        }
-
         public static byte[] GetUtf8Bytes(string text)
         {
             return GetBytes(text, "utf-8");
