@@ -249,7 +249,7 @@ namespace App.Messaging {
             for (int i = 1; (i 
                         <= record.Q("relationship:name")); i++) {
                 string relationName = record.E("relationship:name", i);
-                string prefix = StringUtil.jy(relationName);
+                string prefix = StringUtil.ToLower(relationName);
                 string table = record.E("relationship:table", i);
                 string relationType = record.E("relationship:type", i);
                 ObjectList3 columns = parameters.p((prefix + ":*"));
@@ -319,7 +319,7 @@ namespace App.Messaging {
             while (fields.HasValue()) {
                 string field = ((string)(fields.GetValueObject()));
                 FeedWriter.FieldMapping mapping = this.GetFieldMapping(field);
-                string fieldKey = StringUtil.jy(mapping.Name);
+                string fieldKey = StringUtil.ToLower(mapping.Name);
                 if (this.SelectMap.u() > 0) {
                     if ((this.SelectMap.ContainsKey("*") == false)) {
                         if ((this.SelectMap.ContainsKey(fieldKey) == false)) {

@@ -481,7 +481,7 @@ namespace App.Messaging
     public override object Evaluate(object[] args)
     {
       CheckArgumentCount(args);
-      return StringUtil.vW(SqlFunctionBase.Converter.i(args[0], null));
+      return StringUtil.TrimStart(SqlFunctionBase.Converter.i(args[0], null));
     }
   }
   internal class MinuteFunction : SqlFunctionBase
@@ -1094,7 +1094,7 @@ namespace App.Messaging
     public override object Evaluate(object[] args)
     {
       CheckArgumentCount(args);
-      return StringUtil.vf(SqlFunctionBase.Converter.i(args[0], null));
+      return StringUtil.TrimEnd(SqlFunctionBase.Converter.i(args[0], null));
     }
   }
   internal class SecondFunction : SqlFunctionBase

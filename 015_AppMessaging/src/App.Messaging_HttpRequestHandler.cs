@@ -785,7 +785,7 @@ namespace App.Messaging
 					log.RCa("\r\nUser: ").RCa(connection.VU());
 					// Every character of the password is replaced by an asterisk before it is
 					// logged.
-					log.RCa("\r\nPassword: ").RCa(StringUtil.fh(connection.IP(), ".", "*")).RCa("\r\n");
+					log.RCa("\r\nPassword: ").RCa(StringUtil.RegexReplace(connection.IP(), ".", "*")).RCa("\r\n");
 					if (connection.CY() == 4 && StringUtil.IsNullOrEmpty(connection.VU()) && StringUtil.IsNullOrEmpty(connection.IP()))
 						{
 						log.RCa("NTLM: User and password were not specified, using credentials from the credential cache.\r\n");

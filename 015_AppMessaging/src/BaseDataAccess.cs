@@ -2394,7 +2394,7 @@ namespace App.Messaging
 				{
 					string name = names.s;
 					string value = connection.GetConnectionProperty(name);
-					properties.A(StringUtil.jy(name), value);
+					properties.A(StringUtil.ToLower(name), value);
 				}
 			}
 			connectionString = BuildConnectionString(properties);

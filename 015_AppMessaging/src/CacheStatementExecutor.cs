@@ -356,7 +356,7 @@ namespace App.Messaging {
       throw ErrorFactory2.E("ExecutionException", "Transaction Id was missing.", new object[0]);
     }
     lock (OpenTransactions) {
-      string key = StringUtil.jK(transactionId);
+      string key = StringUtil.ToUpperCase(transactionId);
       if (OpenTransactions.ContainsKey(key)) {
         throw ErrorFactory2.E("ExecutionException", "Transaction [{0}] is already open.", new object[] { transactionId });
       }
@@ -398,7 +398,7 @@ namespace App.Messaging {
     }
     lock (OpenTransactions) {
       EvdeFen.Sql.IDataAccess transaction;
-      string key = StringUtil.jK(transactionId);
+      string key = StringUtil.ToUpperCase(transactionId);
       if (OpenTransactions.ContainsKey(key)) {
         transaction = OpenTransactions.r(key);
       } else {
@@ -441,7 +441,7 @@ namespace App.Messaging {
     }
     lock (OpenTransactions) {
       EvdeFen.Sql.IDataAccess transaction;
-      string key = StringUtil.jK(transactionId);
+      string key = StringUtil.ToUpperCase(transactionId);
       if (OpenTransactions.ContainsKey(key)) {
         transaction = OpenTransactions.r(key);
       } else {
@@ -693,7 +693,7 @@ namespace App.Messaging {
   }
   private EvdeFen.Sql.IDataAccess GetTransactionDataAccess(string transactionId) {
     if (!StringUtil.IsNullOrEmpty(transactionId)) {
-      string key = StringUtil.jK(transactionId);
+      string key = StringUtil.ToUpperCase(transactionId);
       lock (OpenTransactions) {
         if (OpenTransactions.ContainsKey(key)) {
           return OpenTransactions.r(key);

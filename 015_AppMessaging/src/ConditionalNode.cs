@@ -102,7 +102,7 @@ namespace App.Messaging
 				}
 				else if (StringHelper.k(o, "operator"))
 				{
-					operatorName = StringUtil.jy(p);
+					operatorName = StringUtil.ToLower(p);
 				}
 				else if (StringHelper.k(o, "exp"))
 				{

@@ -300,7 +300,7 @@ namespace App.Messaging
 			try
 			{
 				String connKey = ConnectionPoolManager.BuildPoolKey(key, null, null, null);
-				if (!StringUtil.fV(poolName, connKey, true))
+				if (!StringUtil.StartsWith(poolName, connKey, true))
 				{
 					bl = false;
 				}

@@ -532,7 +532,7 @@ namespace App.Messaging
 
       public override IValue Convert(IValue x, int scale)
       {
-        return new RankedValue((object)StringUtil.vf(
+        return new RankedValue((object)StringUtil.TrimEnd(
           System.Convert.ToString(x.GetRawValue()).ToLower()));
       }
 

@@ -20,7 +20,7 @@ namespace App.Messaging {
       if (tok.WasQuoted) {
         return tok.Value;
       }
-      return StringUtil.jK(tok.Value);
+      return StringUtil.ToUpperCase(tok.Value);
     }
 
     /// <summary>

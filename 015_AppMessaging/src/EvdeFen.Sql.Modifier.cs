@@ -419,7 +419,7 @@ using EvdeFen.Sql;
 			if (general.GetTable() != null) {
 				// The key is the normalized alias of the column's table, the same form used for
 				// the keys of the tableColumns map.
-				string tableKey = StringUtil.jK(general.GetTable().GetAlias());
+				string tableKey = StringUtil.ToUpperCase(general.GetTable().GetAlias());
 				if (this.tableColumns.ContainsKey(tableKey)) {
 					SqlColumn source = this.FindByAlias(selected, this.tableColumns.r(tableKey));
 					// Sources without a table are left alone, because a qualified column could not

@@ -591,7 +591,7 @@ namespace App.Messaging
 			for (int relation = 1; relation <= record.Q("relationship:name"); relation++)
 			{
 				string relationName = record.E("relationship:name", relation);
-				string prefix = StringUtil.jy(relationName);
+				string prefix = StringUtil.ToLower(relationName);
 				string relationTable = record.E("relationship:table", relation);
 				string relationType = record.E("relationship:type", relation);
 				entryBuffer.RCa(FeedWriterBase.Indent2 + "<link rel=\"http://schemas.microsoft.com/ado/2007/08/dataservices/related/").RCa(relationName).RCa("\" type=\"application/atom+xml;type=feed\" ");

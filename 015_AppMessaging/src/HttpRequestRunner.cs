@@ -1536,7 +1536,7 @@ namespace App.Messaging {
 						sbDebug.Append("[Request: ").Append(requestId).Append("]\r\n[HTTP Headers]\r\n");
 						sbDebug.Append("HTTP Auth Scheme: ").Append(http.CY());
 						sbDebug.Append("\r\nUser: ").Append(http.VU());
-						sbDebug.Append("\r\nPassword: ").Append(StringUtil.fh(http.IP(), ".", "*")).Append("\r\n");
+						sbDebug.Append("\r\nPassword: ").Append(StringUtil.RegexReplace(http.IP(), ".", "*")).Append("\r\n");
 
 						if (http.CY() == 4 && StringUtil.IsNullOrEmpty(http.VU()) && StringUtil.IsNullOrEmpty(http.IP())) {
 							sbDebug.Append("NTLM: User and password were not specified, using credentials from the credential cache.\r\n");
@@ -1550,7 +1550,7 @@ namespace App.Messaging {
 							sbDebug.Append("\r\nKerberos: ").Append(http.Lp("KerberosLog")).Append("\r\n");
 						}
 
-						sbDebug.Append(MaskRequestText(StringUtil.vf(http.Lp("SentHeaders"))));
+						sbDebug.Append(MaskRequestText(StringUtil.TrimEnd(http.Lp("SentHeaders"))));
 						sbDebug.Append("\r\n");
 
 						Logger.Get(config.gz()).Log(config.GetVerbosity(), sbDebug.ToString());

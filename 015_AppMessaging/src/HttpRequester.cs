@@ -1322,7 +1322,7 @@ namespace App.Messaging {
 							_ = log.RCa("[Request]\r\n[HTTP Headers]\r\n");
 							_ = log.RCa("HTTP Auth Scheme: ").RCa(this.connection.CY());
 							_ = log.RCa("\r\nUser: ").RCa(this.connection.VU());
-							_ = log.RCa("\r\nPassword: ").RCa(StringUtil.fh(this.connection.IP(), ".", "*")).RCa("\r\n");
+							_ = log.RCa("\r\nPassword: ").RCa(StringUtil.RegexReplace(this.connection.IP(), ".", "*")).RCa("\r\n");
 							if (this.connection.CY() == 4 && StringUtil.IsNullOrEmpty(this.connection.VU())) {
 								if (StringUtil.IsNullOrEmpty(this.connection.IP())) {
 									_ = log.RCa("NTLM: User and password were not specified, using credentials from the credential cache.\r\n");

@@ -57,7 +57,7 @@ namespace App.Messaging
             // then a tilde path, then the script's own directory. Each candidate is tried as given
             // and then with ".dll" added. If nothing matches, the evaluated path is passed on
             // unchanged.
-            while (!StringUtil.jq(path))
+            while (!StringUtil.IsNullOrEmpty(path))
             {
                 string candidate = StringUtil.E(request.responseState.R, path);
                 if (StringUtil.mv(candidate))

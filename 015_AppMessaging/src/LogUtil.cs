@@ -328,11 +328,11 @@ namespace App.Messaging
 		/// </summary>
 		internal static int GetKind(String name)
 		{
-			if (StringUtil.fV(name, SinkEventPrefix, true))
+			if (StringUtil.StartsWith(name, SinkEventPrefix, true))
 			{
 				return SinkEventKind;
 			}
-			else if (StringUtil.fV(name, ConsolePrefix, true))
+			else if (StringUtil.StartsWith(name, ConsolePrefix, true))
 			{
 				return ConsoleKind;
 			}

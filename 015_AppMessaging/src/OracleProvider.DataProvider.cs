@@ -266,7 +266,7 @@ namespace App.Messaging
         {
             if (!StringUtil.IsNullOrEmpty(name))
             {
-                name = StringUtil.jK(name);
+                name = StringUtil.ToUpperCase(name);
             }
             return string.Format(QuoteFormat(), name);
         }

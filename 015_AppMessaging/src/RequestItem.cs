@@ -139,7 +139,7 @@ namespace App.Messaging
 		}
 		public override ObjectList3 GetAttrValues(string name, bool flag)
 		{
-			if (recordView != null && recordView.GetSource() != null && name != null && StringUtil.jy(name).StartsWith("form:"))
+			if (recordView != null && recordView.GetSource() != null && name != null && StringUtil.ToLower(name).StartsWith("form:"))
 			{
 				return this.GetFormValues(StringHelper.i(name, 5));
 			}

@@ -227,7 +227,7 @@ namespace App.Messaging {
 				}
 			}
 
-			if (StringUtil.fa(prefix, "/", true))
+			if (StringUtil.EndsWith(prefix, "/", true))
 			{
 				prefix = StringHelper.r(prefix, 0, prefix.Length - 1);
 			}

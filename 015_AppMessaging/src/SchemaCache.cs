@@ -365,7 +365,7 @@ namespace App.Messaging
 				{
 					String key2 = (String)myEnumerator.GetValueObject();
 
-					if (StringUtil.fV(key2, strExpression, false) == true)
+					if (StringUtil.StartsWith(key2, strExpression, false) == true)
 					{
 						if (resultList == null)
 						{

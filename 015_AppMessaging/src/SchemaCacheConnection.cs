@@ -184,7 +184,7 @@ namespace App.Messaging {
 						using (ItemEnumerator2<DataRow2> fileEnumerator = files.N()) {
 							while (fileEnumerator.MoveNext()) {
 								String fileName = fileEnumerator.s.GetValue("mirorel:filename");
-								if (StringUtil.fa(fileName, ".rsd", true)) {
+								if (StringUtil.EndsWith(fileName, ".rsd", true)) {
 									ResolvedObjectName objectName = context.ResolveObjectName(fileName);
 									if (objectName != null) {
 										ItemList<DataRow2> objectInfo = context.GetObjectInfo(objectName);
@@ -269,7 +269,7 @@ namespace App.Messaging {
 			using (ItemEnumerator2<DataRow2> fileEnumerator = files.N()) {
 				while (fileEnumerator.MoveNext()) {
 					String fileName = fileEnumerator.s.GetValue("mirorel:filename");
-					if (StringUtil.fa(fileName, ".mirorel", true)) {
+					if (StringUtil.EndsWith(fileName, ".mirorel", true)) {
 						ResolvedObjectName objectName = context.ResolveObjectName(fileName);
 						if (objectName != null) {
 							// Unlike GetObjectInfo, CreateDescriptor's result is dereferenced
@@ -782,7 +782,7 @@ namespace App.Messaging {
 			using (ItemEnumerator2<DataRow2> fileEnumerator = files.N()) {
 				while (fileEnumerator.MoveNext()) {
 					String fileName = fileEnumerator.s.GetValue("mirorel:filename");
-					if (StringUtil.fa(fileName, ".rsd", true)) {
+					if (StringUtil.EndsWith(fileName, ".rsd", true)) {
 						ResolvedObjectName objectName = context.ResolveObjectName(fileName);
 						if (objectName != null) {
 							OperationInfo operation = context.CreateDescriptor(objectName).rootElement.GetInfo();
@@ -979,7 +979,7 @@ namespace App.Messaging {
 		}
 
 		private static bool IsScriptFile(String fileName) {
-			if (!StringUtil.fa(fileName, ".rsd", true) && !StringUtil.fa(fileName, ".mirorel", true)) {
+			if (!StringUtil.EndsWith(fileName, ".rsd", true) && !StringUtil.EndsWith(fileName, ".mirorel", true)) {
 				return false;
 			}
 			// System table names are excluded even with a script extension.

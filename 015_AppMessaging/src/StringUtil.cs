@@ -29,11 +29,6 @@ namespace App.Messaging
             return value == null || value.Length == 0;
         }
 
-        public static bool jq(string value)
-        {
-            return IsNullOrEmpty(value);
-        }
-
         public static bool IsEmpty(string value)
         {
             return IsNullOrEmpty(value);
@@ -110,11 +105,6 @@ namespace App.Messaging
             return text.StartsWith(prefix, ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
         }
 
-        public static bool fV(string text, string prefix, bool ignoreCase)
-        {
-            return StartsWith(text, prefix, ignoreCase);
-        }
-
         public static bool EndsWith(string text, string suffix, bool ignoreCase)
         {
             if (text == null || suffix == null)
@@ -122,11 +112,6 @@ namespace App.Messaging
                 return false;
             }
             return text.EndsWith(suffix, ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
-        }
-
-        public static bool fa(string text, string suffix, bool ignoreCase)
-        {
-            return EndsWith(text, suffix, ignoreCase);
         }
 
         public static bool Contains(string text, string part, bool ignoreCase)
@@ -200,11 +185,6 @@ namespace App.Messaging
             return ToLower(value);
         }
 
-        public static string jy(string value)
-        {
-            return ToLower(value);
-        }
-
         public static string NormalizeKey(string value)
         {
             return ToLower(value);
@@ -218,11 +198,6 @@ namespace App.Messaging
         public static string ToUpperCase(string value)
         {
             return value == null ? null : value.ToUpperInvariant();
-        }
-
-        public static string jK(string value)
-        {
-            return ToUpperCase(value);
         }
 
         public static string Normalize(string value)
@@ -419,16 +394,6 @@ namespace App.Messaging
             return value == null ? null : value.TrimEnd();
         }
 
-        public static string vW(string value)
-        {
-            return TrimStart(value);
-        }
-
-        public static string vf(string value)
-        {
-            return TrimEnd(value);
-        }
-
         public static string Pt(string value)
         {
             return value == null ? "" : value.Trim();
@@ -451,11 +416,6 @@ namespace App.Messaging
         public static string RegexReplace(string text, string pattern, string replacement)
         {
             return text == null ? null : Regex.Replace(text, pattern, replacement ?? "");
-        }
-
-        public static string fh(string text, string pattern, string replacement)
-        {
-            return RegexReplace(text, pattern, replacement);
         }
 
         public static string StripExtension(string fileName)

@@ -745,7 +745,7 @@ namespace App.Messaging {
 
                     int bracket = parts[index].IndexOf("[");
                     path += "/" + StringHelper.r(part, (colon + 1), bracket);
-                    string filter = StringUtil.fh(StringHelper.i(part, bracket), "\\s+|&quot;", "");
+                    string filter = StringUtil.RegexReplace(StringHelper.i(part, bracket), "\\s+|&quot;", "");
                     path += filter;
                 } else {
                     path += "/" + StringHelper.r(part, (colon + 1), part.Length);

@@ -1341,7 +1341,7 @@ namespace App.Messaging
                         int bracket = parts[index].IndexOf('[');
                         // colon + 1 is 0 when there is no prefix, so the whole name is kept.
                         path = path + "/" + StringHelper.r(part, colon + 1, bracket);
-                        string condition = StringUtil.fh(StringHelper.i(part, bracket), "\\s+|&quot;", "");
+                        string condition = StringUtil.RegexReplace(StringHelper.i(part, bracket), "\\s+|&quot;", "");
                         path += condition;
                     }
                     else

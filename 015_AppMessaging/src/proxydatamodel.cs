@@ -1349,7 +1349,7 @@ namespace App.Messaging
 
                 ItemList2<System.String> row = rows.u(this.position);
 
-                name = StringUtil.jy(name);
+                name = StringUtil.ToLower(name);
 
                 if (this.headerIndexes.ContainsKey(name))
                 {
@@ -1371,10 +1371,10 @@ namespace App.Messaging
             {
                 // The first record is the header. Each field name maps to its position, for
                 // example "a,b" maps a to 0 and b to 1. Lookups normalize names the same way
-                // through StringUtil.jy.
+                // through StringUtil.ToLower.
                 if (this.headerRead == false)
                 {
-                    this.headerIndexes.L(StringUtil.jy(value), this.headerIndexes.u());
+                    this.headerIndexes.L(StringUtil.ToLower(value), this.headerIndexes.u());
                     return;
                 }
 

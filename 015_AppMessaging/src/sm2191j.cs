@@ -543,7 +543,7 @@ namespace App.Messaging
 			newrenderItem.zn(thisObj.inputItem);
 			if (thisObj.input!=null)
 			{
-				ObjectList3 queryFor= MirorelHelpers.SplitTokens(StringUtil.jy(thisObj.input.Evaluate(mctx)),null);
+				ObjectList3 queryFor= MirorelHelpers.SplitTokens(StringUtil.ToLower(thisObj.input.Evaluate(mctx)),null);
 
 				for (int i= 0; i<queryFor.v(); i++)
 				{
@@ -557,7 +557,7 @@ namespace App.Messaging
 			}
 			if (thisObj.output!=null)
 			{
-				ObjectList3 queryFor= MirorelHelpers.SplitTokens(StringUtil.jy(thisObj.output.Evaluate(mctx)),null);
+				ObjectList3 queryFor= MirorelHelpers.SplitTokens(StringUtil.ToLower(thisObj.output.Evaluate(mctx)),null);
 
 				for (int i= 0; i<queryFor.v(); i++)
 				{
