@@ -444,7 +444,7 @@ namespace App.Messaging
                     {
                         this.pathBuilder.RCa(this.segmentBuilder.ToString());
                     }
-                    else if (StringUtil.jv(this.segmentBuilder.ToString()) || this.segmentBuilder.ToString().ToLower().Equals("i"))
+                    else if (StringUtil.IsNumeric(this.segmentBuilder.ToString()) || this.segmentBuilder.ToString().ToLower().Equals("i"))
                     {
                         this.pathBuilder.RCa("[").RCa(this.segmentBuilder.ToString()).RCa("]");
                     }

@@ -1879,9 +1879,9 @@ namespace App.Messaging
             {
                 string text = ComparisonEvaluator.converter.i(left, "");
                 string pattern = ComparisonEvaluator.converter.i(right, "");
-                // The right side is passed through StringUtil.jO before wildcard matching, which
+                // The right side is passed through StringUtil.LikeToWildcard before wildcard matching, which
                 // ignores case.
-                return WildcardMatcher.MatchIgnoreCase(text, StringUtil.jO(pattern));
+                return WildcardMatcher.MatchIgnoreCase(text, StringUtil.LikeToWildcard(pattern));
             }
 
             return false;

@@ -76,7 +76,7 @@ namespace App.Messaging {
                                     // text is appended bare as part of the segment.
                                     if (previous == '\'') {
                                         normalized.RCa(content);
-                                    } else if (StringUtil.Nq(content) || content.StartsWith("last()") || content.StartsWith("@") || content.Equals("*")) {
+                                    } else if (StringUtil.IsNumeric(content) || content.StartsWith("last()") || content.StartsWith("@") || content.Equals("*")) {
                                         normalized.RCa("[").RCa(bracket).RCa("]");
                                     } else {
                                         normalized.RCa(content);
@@ -491,7 +491,7 @@ namespace App.Messaging {
                 bool hasText = !StringUtil.IsNullOrEmpty(text);
                 if (hasText) {
                     try {
-                        double number = StringUtil.yB(text, 0.0);
+                        double number = StringUtil.ParseDouble(text, 0.0);
                         bool isGreater = maxValue == null || number > maxValue;
                         if (isGreater) {
                             maxValue = number;
@@ -501,7 +501,7 @@ namespace App.Messaging {
                     }
                 }
             }
-            return maxValue == null ? null : StringUtil.jr(maxValue.Value);
+            return maxValue == null ? null : StringUtil.FormatDouble(maxValue.Value);
         }
     }
     internal class JsonMinFunction : SqlFunction, ElementFormatterBase {
@@ -528,7 +528,7 @@ namespace App.Messaging {
                 bool hasText = !StringUtil.IsNullOrEmpty(text);
                 if (hasText) {
                     try {
-                        double number = StringUtil.yB(text, 0.0);
+                        double number = StringUtil.ParseDouble(text, 0.0);
                         bool isLess = minValue == null || number < minValue;
                         if (isLess) {
                             minValue = number;
@@ -538,7 +538,7 @@ namespace App.Messaging {
                     }
                 }
             }
-            return minValue == null ? null : StringUtil.jr(minValue.Value);
+            return minValue == null ? null : StringUtil.FormatDouble(minValue.Value);
         }
     }
     internal class JsonSumFunction : SqlFunction, ElementFormatterBase {
@@ -557,19 +557,19 @@ namespace App.Messaging {
                 return null;
             }
             // Unlike JSON_MAX and JSON_MIN, null entries are not skipped here. They go to
-            // StringUtil.yB with the 0.0 default.
+            // StringUtil.ParseDouble with the 0.0 default.
             ObjectList3 arrayList = JsonSumFunction.SelectValues(args);
             double sum = 0.0;
             foreach (object current in arrayList) {
                 string value = (string)current;
                 try {
-                    double number = StringUtil.yB(value, 0.0);
+                    double number = StringUtil.ParseDouble(value, 0.0);
                     sum += number;
                 } catch (Exception) {
                     throw new WrappedException2("The value " + current + " is not a numeric.");
                 }
             }
-            return StringUtil.jr(sum);
+            return StringUtil.FormatDouble(sum);
         }
 
         /// <summary>

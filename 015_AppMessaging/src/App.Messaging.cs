@@ -77,7 +77,7 @@ namespace App.Messaging
           string tempVal = (string)(val);
           try
           {
-            s += StringUtil.yB(tempVal, 0);
+            s += StringUtil.ParseDouble(tempVal, 0);
           }
           catch(System.Exception)
           {

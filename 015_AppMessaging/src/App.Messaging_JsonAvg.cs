@@ -31,7 +31,7 @@ namespace App.Messaging
 					cnt++;
 					try
 					{
-						x += StringUtil.yB(v, 0d);
+						x += StringUtil.ParseDouble(v, 0d);
 					}
 					catch (Exception e)
 					{

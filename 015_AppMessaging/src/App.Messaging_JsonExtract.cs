@@ -99,7 +99,7 @@ namespace App.Messaging
 										{
 											newXPath.RCa(mark);
 										}
-										else if (StringUtil.Nq(mark) || mark.StartsWith("last()") || mark.StartsWith("@") || mark.Equals("*"))
+										else if (StringUtil.IsNumeric(mark) || mark.StartsWith("last()") || mark.StartsWith("@") || mark.Equals("*"))
 										{
 											newXPath.RCa("[").RCa(markTemp).RCa("]");
 										}

@@ -1404,7 +1404,7 @@ namespace App.Messaging
 				if (!(value is double) && !(dataType == 7 && value is decimal))
 				{
 					string doubleText = parameter.GetValueAsString();
-					value = (StringUtil.IsNullOrEmpty(doubleText) ? null : ((object)StringUtil.yB(doubleText, 0d)));
+					value = (StringUtil.IsNullOrEmpty(doubleText) ? null : ((object)StringUtil.ParseDouble(doubleText, 0d)));
 				}
 				break;
 			case 11:

@@ -313,7 +313,7 @@ public IteratorSlotPool( ){this.syncRoot = new object();this.slots = new ItemLis
 /// not return them again until ReleaseReserved runs.
 /// </summary>
 public ItemList<string>  TakeReleased(   )
-{ItemList<string> keys = new ItemList<string>( );lock(this.syncRoot){for(int index = 0;index<this.slots.E();index++){if(this.slots.DT(index)==IteratorSlotPool.StateReleased){keys.Add(StringUtil.ja(index));this.slots.u(index,IteratorSlotPool.StateReserved);}
+{ItemList<string> keys = new ItemList<string>( );lock(this.syncRoot){for(int index = 0;index<this.slots.E();index++){if(this.slots.DT(index)==IteratorSlotPool.StateReleased){keys.Add(StringUtil.IntToString(index));this.slots.u(index,IteratorSlotPool.StateReserved);}
 }
 }
 return keys;}

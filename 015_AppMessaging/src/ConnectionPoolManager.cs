@@ -138,8 +138,8 @@ namespace App.Messaging
 		{
 			KeyValueMap<string, string> statistics = new KeyValueMap<string, string>();
 			ConnectionBucket pool = GetHttpClientPool(poolName);
-			statistics.A("idlecount", StringUtil.ja(pool.GetIdleCount()));
-			statistics.A("totalcount", StringUtil.ja(pool.GetTotalCount()));
+			statistics.A("idlecount", StringUtil.IntToString(pool.GetIdleCount()));
+			statistics.A("totalcount", StringUtil.IntToString(pool.GetTotalCount()));
 			return statistics;
 		}
 

@@ -1052,7 +1052,7 @@ namespace App.Messaging
                                 string co;
                                 if (count > 1)
                                 {
-                                    co = cm + "#" + StringUtil.ja(cn + 1);
+                                    co = cm + "#" + StringUtil.IntToString(cn + 1);
                                 }
                                 else
                                 {

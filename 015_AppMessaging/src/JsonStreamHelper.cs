@@ -113,7 +113,7 @@ namespace App.Messaging {
                         {
                             result.RCa(segment.ToString());
                         }
-                        else if (StringUtil.Nq(segment.ToString()) || segment.ToString().ToLower().Equals("i"))
+                        else if (StringUtil.IsNumeric(segment.ToString()) || segment.ToString().ToLower().Equals("i"))
                         {
                             result.RCa("[").RCa(segment.ToString()).RCa("]");
                         }

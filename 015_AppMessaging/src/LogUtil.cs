@@ -904,7 +904,7 @@ namespace App.Messaging
 					return "true";
 				}
 			}
-			return StringUtil.jr(number);
+			return StringUtil.FormatDouble(number);
 		}
 
 		protected internal abstract object Evaluate(String[] args);
@@ -1168,7 +1168,7 @@ namespace App.Messaging
 							// quoted. If parsing throws, it falls back to the unquoted text.
 							if (!StringUtil.IsNullOrEmpty(arg) && !IsStringMode() && !IsQuoted(arg))
 							{
-								return StringUtil.yR(arg, 0d);
+								return StringUtil.ParseDouble(arg, 0d);
 							}
 						}
 						catch (Exception)
@@ -1182,7 +1182,7 @@ namespace App.Messaging
 				{
 					return text;
 				}
-				return StringUtil.yB(text, 0d);
+				return StringUtil.ParseDouble(text, 0d);
 			}
 			catch (Exception ex)
 			{
@@ -1312,12 +1312,12 @@ namespace App.Messaging
 			if (!IsNumber(rightValue) || !IsNumber(leftValue))
 			{
 				// Mixed or string operands are only allowed in numeric mode. Numbers are first
-				// formatted with StringUtil.jr so they can be compared or concatenated as text.
+				// formatted with StringUtil.FormatDouble so they can be compared or concatenated as text.
 				if (!IsNumericMode())
 				{
 					return ErrorMarker;
 				}
-				return ApplyToStrings(IsNumber(rightValue) ? StringUtil.jr(Expression.ToNumber(rightValue)) : rightValue.ToString(), IsNumber(leftValue) ? StringUtil.jr(Expression.ToNumber(leftValue)) : leftValue.ToString());
+				return ApplyToStrings(IsNumber(rightValue) ? StringUtil.FormatDouble(Expression.ToNumber(rightValue)) : rightValue.ToString(), IsNumber(leftValue) ? StringUtil.FormatDouble(Expression.ToNumber(leftValue)) : leftValue.ToString());
 			}
 			return ApplyToNumbers(Expression.ToNumber(rightValue), Expression.ToNumber(leftValue));
 		}

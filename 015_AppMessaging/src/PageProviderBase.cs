@@ -295,7 +295,7 @@ namespace App.Messaging {
               for (int i = 0; i < size; i++) {
                 string key;
                 if (size > 1) {
-                  key = name + "#" + StringUtil.ja(i + 1);
+                  key = name + "#" + StringUtil.IntToString(i + 1);
                 } else {
                   key = name;
                 }

@@ -310,7 +310,7 @@ namespace App.Messaging
             {
                 if (property.A())
                 {
-                    return StringUtil.ja(this.session.GetTimeoutSeconds());
+                    return StringUtil.IntToString(this.session.GetTimeoutSeconds());
                 }
                 // Set as a session property: SetConnectionProperty ignores it once the session
                 // is open, and Config only runs on one.

@@ -662,29 +662,14 @@ namespace App.Messaging
             return value.ToString(CultureInfo.InvariantCulture);
         }
 
-        public static string ja(int value)
-        {
-            return IntToString(value);
-        }
-
         public static string BoolToString(bool value)
         {
             return value ? "true" : "false";
         }
 
-        public static string jL(bool value)
-        {
-            return BoolToString(value);
-        }
-
         public static string FormatDouble(double value)
         {
             return value.ToString("R", CultureInfo.InvariantCulture);
-        }
-
-        public static string jr(double value)
-        {
-            return FormatDouble(value);
         }
 
         public static string jW(object value)
@@ -793,16 +778,6 @@ namespace App.Messaging
             return defaultValue;
         }
 
-        public static double yB(string value, double defaultValue)
-        {
-            return ParseDouble(value, defaultValue);
-        }
-
-        public static double yR(string value, double defaultValue)
-        {
-            return ParseDouble(value, defaultValue);
-        }
-
         public static double ToDouble(string value, double defaultValue, CultureInfo culture)
         {
             double result;
@@ -837,16 +812,6 @@ namespace App.Messaging
                 }
             }
             return true;
-        }
-
-        public static bool jv(string value)
-        {
-            return IsNumeric(value);
-        }
-
-        public static bool Nq(string value)
-        {
-            return IsNumeric(value);
         }
 
         /// <summary>A size such as 100MB, 10KB, 1GB or a plain byte count.</summary>
@@ -955,11 +920,6 @@ namespace App.Messaging
             return pattern.Replace('%', '*').Replace('_', '?');
         }
 
-        public static string jO(string pattern)
-        {
-            return LikeToWildcard(pattern);
-        }
-
         // ---- masking ----
 
         /// <summary>Replaces the values of password-like keys in a connection string with stars.</summary>
@@ -1031,11 +991,6 @@ namespace App.Messaging
         }
 
         public static string ExceptionToString(Exception error)
-        {
-            return GetExceptionMessage(error);
-        }
-
-        public static string vG(Exception error)
         {
             return GetExceptionMessage(error);
         }

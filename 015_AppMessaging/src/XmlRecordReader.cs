@@ -1460,7 +1460,7 @@ namespace App.Messaging {
                         // example, "tag_2" becomes "tag". Inside a nested row the name comes from
                         // the plain path, which has no "_n" to cut.
                         if (CurrentText.I > 0) {
-                            string suffix = "_" + StringUtil.ja(CurrentIndex);
+                            string suffix = "_" + StringUtil.IntToString(CurrentIndex);
                             if (CurrentIndex > 0 && !InCollapse) {
                                 column = StringHelper.r(column, 0, column.Length - suffix.Length);
                             }
