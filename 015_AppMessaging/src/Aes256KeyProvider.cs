@@ -43,7 +43,7 @@ namespace App.Messaging
             byte[] abyInputData = StringUtil.GetBytes(i, "utf-8");
 
             byte[] encrypt = m_block_cipher.Encrypt(m_abyKey, abyInputData);
-            string str = StringUtil.qd(encrypt);
+            string str = StringUtil.ToBase64(encrypt);
 
             // Return the encrypted text
             return str;
@@ -52,7 +52,7 @@ namespace App.Messaging
         // Use the generated key to decrypt encrypted text
         public override string Decrypt(string ehstr)
         {
-            byte[] inputs = StringUtil.vv(ehstr);
+            byte[] inputs = StringUtil.FromBase64(ehstr);
             byte[] abyInputData = m_block_cipher.Decrypt(m_abyKey, inputs);
             string str = StringUtil.Vs(abyInputData, "utf-8");
 

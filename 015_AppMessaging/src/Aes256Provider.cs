@@ -55,7 +55,7 @@ namespace App.Messaging
             if (m_encryptor == null) m_encryptor = m_block_cipher.CreateEncryptor(m_abyKey, m_abyInitVector);
 
             byte[] encrypt = Encrypt(abyInputData, m_encryptor);
-            string str = StringUtil.qd(encrypt);
+            string str = StringUtil.ToBase64(encrypt);
 
             // Return the encrypted text
             return str;
@@ -64,7 +64,7 @@ namespace App.Messaging
         // Use the generated key and IV to decrypt encrypted text
         public override string Decrypt(string ehstr)
         {
-            byte[] inputs = StringUtil.vv(ehstr);
+            byte[] inputs = StringUtil.FromBase64(ehstr);
             if (m_decryptor == null) m_decryptor = m_block_cipher.CreateDecryptor(m_abyKey, m_abyInitVector);
             byte[] abyInputData = Decrypt(inputs, m_decryptor);
             string str = StringUtil.Vs(abyInputData, "utf-8");

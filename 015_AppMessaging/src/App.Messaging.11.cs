@@ -529,7 +529,7 @@ namespace App.Messaging
             {
                 try
                 {
-                    result = StringUtil.qE(payload);
+                    result = StringUtil.ToBase64(payload);
                 }
                 catch (Exception)
                 {
@@ -821,7 +821,7 @@ namespace App.Messaging
         {
             if (this.state == SyncXmlHandler.StateValue)
             {
-                this.currentValue = StringUtil.PE(text);
+                this.currentValue = StringUtil.XmlDecode(text);
             }
 
         }
@@ -939,7 +939,7 @@ namespace App.Messaging
                     {
                         try
                         {
-                            if (StringUtil.EqualsIgnoreCase(this.parser.GetAttributeName(index), SyncXmlHandler.IsUpsertAttribute) && StringUtil.ParseBool(StringUtil.PE(this.parser.GetAttributeValue(index)), false))
+                            if (StringUtil.EqualsIgnoreCase(this.parser.GetAttributeName(index), SyncXmlHandler.IsUpsertAttribute) && StringUtil.ParseBool(StringUtil.XmlDecode(this.parser.GetAttributeValue(index)), false))
                             {
                                 this.currentChange.currentBlock.isUpsert = true;
                                 break;
@@ -998,7 +998,7 @@ namespace App.Messaging
                 {
                     // Attributes on the row element become column values directly; child elements
                     // are handled in the value state.
-                    this.currentPairs.Add(new NameValuePair2(this.parser.GetAttributeName(index), StringUtil.PE(this.parser.GetAttributeValue(index))));
+                    this.currentPairs.Add(new NameValuePair2(this.parser.GetAttributeName(index), StringUtil.XmlDecode(this.parser.GetAttributeValue(index))));
                     index++;
                 }
 

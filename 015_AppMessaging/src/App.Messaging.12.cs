@@ -185,7 +185,7 @@ namespace App.Messaging {
                 else {
                     OutputBuffer.RCa("{\"odata.metadata\":\"");
                 }
-                OutputBuffer.RCa(this.BaseUri).RCa("$metadata#").RCa(StringUtil.Pj(this.ResourceName)).RCa("\",");
+                OutputBuffer.RCa(this.BaseUri).RCa("$metadata#").RCa(StringUtil.UrlEncode(this.ResourceName)).RCa("\",");
                 string countText = "";
                 string returnCount = this.Entity.KS("odata:return_count", true);
                 if ((ProtocolVersion < FeedWriterBase.Version4)) {
@@ -231,10 +231,10 @@ namespace App.Messaging {
             if (this.FormatAsEntry) {
                 if ((ProtocolVersion >= FeedWriterBase.Version3)) {
                     if ((ProtocolVersion >= FeedWriterBase.Version4)) {
-                        OutputBuffer.RCa("\"@odata.context\":\"").RCa(this.BaseUri).RCa("$metadata#").RCa(StringUtil.Pj(this.ResourceName)).RCa("/$entity\"");
+                        OutputBuffer.RCa("\"@odata.context\":\"").RCa(this.BaseUri).RCa("$metadata#").RCa(StringUtil.UrlEncode(this.ResourceName)).RCa("/$entity\"");
                     }
                     else {
-                        OutputBuffer.RCa("\"odata.metadata\":\"").RCa(this.BaseUri).RCa("$metadata#").RCa(StringUtil.Pj(this.ResourceName)).RCa("/@Element\"");
+                        OutputBuffer.RCa("\"odata.metadata\":\"").RCa(this.BaseUri).RCa("$metadata#").RCa(StringUtil.UrlEncode(this.ResourceName)).RCa("/@Element\"");
                     }
                     this.WriteSeparator();
                 }
@@ -448,16 +448,16 @@ namespace App.Messaging {
                     OutputBuffer.RCa(("{\"name\":\"" 
                                 + (StringEscaper.Escape(record.y("odata:name")) + ("\",\"kind\":\"" 
                                 + (StringEscaper.Escape(record.y("odata:kind")) + ("\",\"url\":\"" 
-                                + (StringEscaper.Escape(StringUtil.Pj(record.y("odata:name"))) + "\"}")))))));
+                                + (StringEscaper.Escape(StringUtil.UrlEncode(record.y("odata:name"))) + "\"}")))))));
                 }
                 else if ((ProtocolVersion > FeedWriterBase.Version2)) {
                     OutputBuffer.RCa(("{\"name\":\"" 
                                 + (StringEscaper.Escape(record.y("odata:name")) + ("\",\"url\":\"" 
-                                + (StringEscaper.Escape(StringUtil.Pj(record.y("odata:name"))) + "\"}")))));
+                                + (StringEscaper.Escape(StringUtil.UrlEncode(record.y("odata:name"))) + "\"}")))));
                 }
                 else {
                     OutputBuffer.RCa(("\"" 
-                                + (StringEscaper.Escape(StringUtil.Pj(record.y("odata:name"))) + "\"")));
+                                + (StringEscaper.Escape(StringUtil.UrlEncode(record.y("odata:name"))) + "\"")));
                 }
                 this.collectionCount = (this.collectionCount + 1);
             }

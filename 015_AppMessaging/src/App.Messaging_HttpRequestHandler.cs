@@ -948,7 +948,7 @@ namespace App.Messaging
 					CreateBoundary();
 					}
 				builder.RCa(header);
-				builder.RCa(StringUtil.Pj((string)fields.c(name)));
+				builder.RCa(StringUtil.UrlEncode((string)fields.c(name)));
 				builder.RCa('\n');
 				builder.RCa(StringUtil.Vs(ResponseData, Charset));
 				builder.RCa('\n');

@@ -689,11 +689,11 @@ namespace App.Messaging
 					var boxedData = "";
 					if (staggedPath != null)
 					{
-						boxedData = StringUtil.PE(xmlParser.jH(staggedPath));
+						boxedData = StringUtil.XmlDecode(xmlParser.jH(staggedPath));
 					}
 					else
 					{
-						boxedData = StringUtil.PE(xmlParser.xx());
+						boxedData = StringUtil.XmlDecode(xmlParser.xx());
 					}
 
 					if (!StringUtil.IsNullOrEmpty(boxedData))
@@ -731,11 +731,11 @@ namespace App.Messaging
 						var res = "";
 						if (staggedPath != null)
 						{
-							res = StringUtil.PE(xmlParser.jH(staggedPath));
+							res = StringUtil.XmlDecode(xmlParser.jH(staggedPath));
 						}
 						else
 						{
-							res = StringUtil.PE(xmlParser.xx());
+							res = StringUtil.XmlDecode(xmlParser.xx());
 						}
 
 						if ((!StringUtil.IsNullOrEmpty(res) && !SeenMessages.Contains(res)))

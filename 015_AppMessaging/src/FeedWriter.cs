@@ -572,7 +572,7 @@ namespace App.Messaging
 				entryBuffer.RCa(FeedWriterBase.Indent + "<entry>\n");
 			}
 
-			entryBuffer.RCa(FeedWriterBase.Indent2 + "<title>").RCa(StringUtil.PL(KeyValues)).RCa("</title>\n");
+			entryBuffer.RCa(FeedWriterBase.Indent2 + "<title>").RCa(StringUtil.XmlEncode(KeyValues)).RCa("</title>\n");
 			entryBuffer.RCa(FeedWriterBase.Indent2 + "<id>").RCa(MirorelHelpers.XmlEncode(BaseUri) + MirorelHelpers.XmlEncode(ResourceName) + KeyBuffer.ToString()).RCa("</id>\n");
 			if (ContainerName != null && ContainerName.Length > 0)
 			{

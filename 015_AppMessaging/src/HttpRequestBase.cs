@@ -166,7 +166,7 @@ namespace App.Messaging
 
 				buf.RCa(key);
 				buf.RCa("=");
-				buf.RCa(StringUtil.Pj((string)data.c(key)));
+				buf.RCa(StringUtil.UrlEncode((string)data.c(key)));
 			}
 
 			return buf.ToString();

@@ -1002,7 +1002,7 @@ namespace App.Messaging {
 
 						for (int l = 0; l < expectedPairs.k(); l++) {
 							if (!StringUtil.IsNullOrEmpty(expectedPairs.u(l))) {
-								expectedPairs.B(StringUtil.Pv((string)expectedPairs[l]), l);
+								expectedPairs.B(StringUtil.UrlDecode((string)expectedPairs[l]), l);
 							} else {
 								expectedPairs.r(l);
 							}
@@ -1015,7 +1015,7 @@ namespace App.Messaging {
 
 						for (int l = 0; l < submittedPairs.k(); l++) {
 							if (!StringUtil.IsNullOrEmpty(submittedPairs.u(l))) {
-								submittedPairs.B(StringUtil.Pv((string)submittedPairs[l]), l);
+								submittedPairs.B(StringUtil.UrlDecode((string)submittedPairs[l]), l);
 							} else {
 								submittedPairs.r(l);
 							}
@@ -1024,7 +1024,7 @@ namespace App.Messaging {
 						messageURL = StringHelper.r(messageURL, 0, messageURL.IndexOf('?'));
 					}
 
-					if (!StringUtil.Pv(messageURL).Equals(StringUtil.Pv(url))) {
+					if (!StringUtil.UrlDecode(messageURL).Equals(StringUtil.UrlDecode(url))) {
 						throw new WrappedException2("The submitted url does not match the expected url.\r\nSubmitted " + config.GetUrl() + ".\r\nExpected " + validateURL + ".\r\nLines: " + requestStart + "-" + responseStart);
 					}
 
@@ -1152,8 +1152,8 @@ namespace App.Messaging {
 
 					// URL validation decodes both sides and then compares them as plain text.
 					if (validateRequest.ToLower().Equals("url")) {
-						requestString = StringUtil.Pv(requestString.Trim());
-						requestBody = StringUtil.Pv(requestBody.Trim());
+						requestString = StringUtil.UrlDecode(requestString.Trim());
+						requestBody = StringUtil.UrlDecode(requestBody.Trim());
 						validateRequest = "text";
 					}
 
@@ -1184,9 +1184,9 @@ namespace App.Messaging {
 
 						if (encodeRequest) {
 							if (requestBodyBytes != null) {
-								messageBody = StringUtil.qd(requestBodyBytes);
+								messageBody = StringUtil.ToBase64(requestBodyBytes);
 							} else {
-								messageBody = StringUtil.qr(requestBody.Trim());
+								messageBody = StringUtil.UrlDecode(requestBody.Trim());
 							}
 						} else {
 							// Only the byte body is decoded here. When that gives nothing, the
@@ -1219,7 +1219,7 @@ namespace App.Messaging {
 
 				byte[] buffer;
 				if (encodeResponse) {
-					buffer = StringUtil.vv(responseString);
+					buffer = StringUtil.FromBase64(responseString);
 				} else {
 					buffer = StringUtil.GetUtf8Bytes(responseString);
 				}
@@ -1359,7 +1359,7 @@ namespace App.Messaging {
 
 				sb.Append("\r\n");
 				sb.Append(temp1);
-				sb.Append(objValue is byte[] ? StringUtil.qd((byte[])objValue) : (string)objValue);
+				sb.Append(objValue is byte[] ? StringUtil.ToBase64((byte[])objValue) : (string)objValue);
 				sb.Append("\r\n");
 				sb.Append(StringUtil.Vs(boundaryBytes, charset));
 			}
@@ -1503,10 +1503,10 @@ namespace App.Messaging {
 
 				try {
 					if (config.GetExpectedValidation().L) {
-						// Encoded capture stores the sent body as base64-style text via qd;
+						// Encoded capture stores the sent body as base64-style text via ToBase64;
 						// otherwise it is decoded with the request charset. Failures leave the
 						// body unset.
-						config.GetExpectedValidation().U = StringUtil.qd(http.Ib());
+						config.GetExpectedValidation().U = StringUtil.ToBase64(http.Ib());
 					} else {
 						config.GetExpectedValidation().U = StringUtil.Vs(http.Ib(), charset);
 					}
@@ -1810,7 +1810,7 @@ namespace App.Messaging {
 					string strResponseBody = "";
 					if (config.GetExpectedValidation().w) {
 						try {
-							strResponseBody = StringUtil.qd(config.GetExpectedValidation().o.u());
+							strResponseBody = StringUtil.ToBase64(config.GetExpectedValidation().o.u());
 						} catch (MirorelException) {
 						}
 					} else {
@@ -2042,9 +2042,9 @@ namespace App.Messaging {
 				sb.Append("=");
 
 				try {
-					// byte[] values are encoded with qd and strings with Pj. An encoding failure
+					// byte[] values are encoded with ToBase64 and strings with UrlEncode. An encoding failure
 					// leaves "key=" with an empty value.
-					sb.Append(value is byte[] ? StringUtil.qd((byte[])value) : StringUtil.Pj((string)value));
+					sb.Append(value is byte[] ? StringUtil.ToBase64((byte[])value) : StringUtil.UrlEncode((string)value));
 				} catch (WrappedException2) { }
 			}
 

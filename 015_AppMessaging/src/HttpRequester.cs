@@ -1623,9 +1623,9 @@ namespace App.Messaging {
 				string requestText = null;
 				if (encodeRequest) {
 					if (this.postDataBytes != null) {
-						requestText = StringUtil.qd(this.postDataBytes);
+						requestText = StringUtil.ToBase64(this.postDataBytes);
 					} else {
-						requestText = StringUtil.qr(this.postData);
+						requestText = StringUtil.UrlDecode(this.postData);
 					}
 				} else {
 					requestText = StringUtil.Vs(this.postDataBytes, this.textEncoding);
@@ -1695,7 +1695,7 @@ namespace App.Messaging {
 					}
 					string responseBody = "";
 					if (encodeResponse) {
-						responseBody = StringUtil.qd(http.fK());
+						responseBody = StringUtil.ToBase64(http.fK());
 					} else {
 						responseBody = StringUtil.vb(http.fK());
 					}
@@ -1875,7 +1875,7 @@ namespace App.Messaging {
 						expectedParams = StringUtil.vs(StringUtil.oE(StringHelper.i(expectedUrl, expectedUrl.IndexOf('?') + 1), "&"));
 						for (int i = 0; i < expectedParams.k(); i++) {
 							if (!StringUtil.IsNullOrEmpty(expectedParams.u(i))) {
-								expectedParams.B(StringUtil.Pv((string)expectedParams[i]), i);
+								expectedParams.B(StringUtil.UrlDecode((string)expectedParams[i]), i);
 							} else {
 								expectedParams.r(i);
 							}
@@ -1886,14 +1886,14 @@ namespace App.Messaging {
 						submittedParams = StringUtil.vs(StringUtil.oE(StringHelper.i(this.url, this.url.IndexOf('?') + 1), "&"));
 						for (int i = 0; i < submittedParams.k(); i++) {
 							if (!StringUtil.IsNullOrEmpty(submittedParams.u(i))) {
-								submittedParams.B(StringUtil.Pv((string)submittedParams[i]), i);
+								submittedParams.B(StringUtil.UrlDecode((string)submittedParams[i]), i);
 							} else {
 								submittedParams.r(i);
 							}
 						}
 						submittedBase = StringHelper.r(this.url, 0, this.url.IndexOf('?'));
 					}
-					if (!StringUtil.Pv(submittedBase).Equals(StringUtil.Pv(expectedBase))) {
+					if (!StringUtil.UrlDecode(submittedBase).Equals(StringUtil.UrlDecode(expectedBase))) {
 						throw new WrappedException2(string.Concat(new object[] {
 							"The submitted url does not match the expected url.\r\nSubmitted ",
 							this.url,
@@ -2005,8 +2005,8 @@ namespace App.Messaging {
 						this.postData = StringUtil.vb(this.postDataBytes);
 					}
 					if (requestType.ToLower().Equals("url")) {
-						expected = StringUtil.Pv(expected.Trim());
-						this.postData = StringUtil.Pv(this.postData.Trim());
+						expected = StringUtil.UrlDecode(expected.Trim());
+						this.postData = StringUtil.UrlDecode(this.postData.Trim());
 						requestType = "text";
 					}
 					if (requestType.ToLower().Equals("xml")) {
@@ -2024,9 +2024,9 @@ namespace App.Messaging {
 							string submitted = null;
 							if (encodeRequest) {
 								if (this.postDataBytes != null) {
-									submitted = StringUtil.qd(this.postDataBytes);
+									submitted = StringUtil.ToBase64(this.postDataBytes);
 								} else {
-									submitted = StringUtil.qr(this.postData.Trim());
+									submitted = StringUtil.UrlDecode(this.postData.Trim());
 								}
 							} else {
 								submitted = StringUtil.Vs(this.postDataBytes, this.textEncoding);
@@ -2048,7 +2048,7 @@ namespace App.Messaging {
 				}
 				this.responseText = responseContent.ToString();
 				if (encodeResponse) {
-					this.responseBytes = StringUtil.vv(this.responseText);
+					this.responseBytes = StringUtil.FromBase64(this.responseText);
 				} else {
 					this.responseBytes = StringUtil.GetUtf8Bytes(this.responseText);
 				}
@@ -2148,7 +2148,7 @@ namespace App.Messaging {
 				}
 				_ = builder.RCa("\r\n");
 				_ = builder.RCa(partHeader);
-				_ = builder.RCa((value is byte[]) ? StringUtil.qd((byte[])value) : ((string)value));
+				_ = builder.RCa((value is byte[]) ? StringUtil.ToBase64((byte[])value) : ((string)value));
 				_ = builder.RCa("\r\n");
 				_ = builder.RCa(StringUtil.Vs(this.boundaryBytes, this.textEncoding));
 			}
@@ -2195,7 +2195,7 @@ namespace App.Messaging {
 				_ = builder.RCa(name);
 				_ = builder.RCa("=");
 				try {
-					_ = builder.RCa((value is byte[]) ? StringUtil.qd((byte[])value) : StringUtil.Pj((string)value));
+					_ = builder.RCa((value is byte[]) ? StringUtil.ToBase64((byte[])value) : StringUtil.UrlEncode((string)value));
 				} catch (WrappedException2) {
 				}
 			}

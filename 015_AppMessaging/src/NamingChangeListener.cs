@@ -73,7 +73,7 @@ namespace App.Messaging {
                 return content;
             }
 
-            return StringUtil.PL(content);
+            return StringUtil.XmlEncode(content);
         }
         /// <summary>
         /// Null and empty text are both stored as "", so GetText never returns null after
@@ -160,10 +160,10 @@ namespace App.Messaging {
                 String attributeName = (String)attributeNames.v(i);
                 String attributeValue = (String)attributeValues.v(i);
 
-                // Attribute values are always escaped with StringUtil.PL, whatever the node's own
+                // Attribute values are always escaped with StringUtil.XmlEncode, whatever the node's own
                 // text setting.
                 if (!StringUtil.IsNullOrEmpty(attributeValue)) {
-                    attributeValue = StringUtil.PL(attributeValue);
+                    attributeValue = StringUtil.XmlEncode(attributeValue);
                 }
 
                 writer.RCa(" ").RCa(attributeName).RCa("=");

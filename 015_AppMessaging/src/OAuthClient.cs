@@ -611,7 +611,7 @@ namespace App.Messaging {
             // The second half of the signing key is the encoded form of the value returned by
             // GetRequestUrl, which ParseResponse fills from oauth_token_secret. "+" is first
             // pre-escaped to %2B so the decoding step does not turn it into a space.
-            string encodedSecret = StringUtil.oP(StringUtil.Pv(GetRequestUrl().Replace("+", "%2B")), true);
+            string encodedSecret = StringUtil.oP(StringUtil.UrlDecode(GetRequestUrl().Replace("+", "%2B")), true);
             // PLAINTEXT sends the key itself, "consumerSecret&secret", as the signature.
             if (signatureMethod == SignaturePlaintext) {
                 AddParameterIfMissing("oauth_signature", (GetConsumerSecret() + "&" + encodedSecret));
@@ -622,7 +622,7 @@ namespace App.Messaging {
                     // in a bare "&".
                     byte[] keyBytes = StringUtil.GetUtf8Bytes(GetConsumerSecret() + "&" + encodedSecret);
                     try {
-                       AddParameterIfMissing("oauth_signature", StringUtil.qd(HmacHelper.ComputeHmac(System.Security.Cryptography.HashAlgorithm.Create("SHA1"),HmacHelper.NormalizeKey(System.Security.Cryptography.HashAlgorithm.Create("SHA1"), keyBytes), baseBytes)));
+                       AddParameterIfMissing("oauth_signature", StringUtil.ToBase64(HmacHelper.ComputeHmac(System.Security.Cryptography.HashAlgorithm.Create("SHA1"),HmacHelper.NormalizeKey(System.Security.Cryptography.HashAlgorithm.Create("SHA1"), keyBytes), baseBytes)));
                     } catch (Exception e) {
                         throw OAuthErrorMessages.CreateOAuthException("OAuthException", "Cryptographic packages not available, unable to compute HMAC.", Array.Empty<object>());
                     }
@@ -642,7 +642,7 @@ namespace App.Messaging {
                         SetRsaKey(signer.hf());
                     }
                     try {
-                       AddParameterIfMissing("oauth_signature", StringUtil.qd(GetRsaKey()));
+                       AddParameterIfMissing("oauth_signature", StringUtil.ToBase64(GetRsaKey()));
                     } catch (Exception e) {
                         throw OAuthErrorMessages.CreateOAuthException("OAuthException", "Unable to set the oauth signature.", Array.Empty<object>());
                     }
@@ -748,7 +748,7 @@ namespace App.Messaging {
                     parameters.Add(new NamedSetting(name, value, false));
                 }
             } else {
-                response = StringUtil.Pv(response);
+                response = StringUtil.UrlDecode(response);
                 ObjectList3 pairs = new ObjectList3();
                 SplitInto(response, "&", pairs);
                 ObjectList3 keyValue = new ObjectList3();
@@ -835,7 +835,7 @@ namespace App.Messaging {
             if (useBasicAuth) {
                 // Basic client authentication also forces the client-credentials grant, which
                 // leaves out client_id, client_secret and the code from the body.
-                requestConfig.Q(("Basic " + StringUtil.qr((consumerKey + ":" + consumerSecret))));
+                requestConfig.Q(("Basic " + StringUtil.UrlDecode((consumerKey + ":" + consumerSecret))));
                 grantType = GrantClient;
             }
             runner.SetEventListener(new NullWebEvents());
@@ -1101,7 +1101,7 @@ namespace App.Messaging {
 
         /// <summary>
         /// The user and password settings are cleared first, so the connection config does not add
-        /// its own credentials. Values are encoded with StringUtil.Pj, and extra keys are added
+        /// its own credentials. Values are encoded with StringUtil.UrlEncode, and extra keys are added
         /// without encoding.
         /// </summary>
         public void RequestPasswordToken(string url, string username, string password, string scopeValue, PropertyMap extraParameters, bool useBasicAuth) {
@@ -1110,14 +1110,14 @@ namespace App.Messaging {
             HttpRequestConfig requestConfig = CreateRequestConfig(config);
             HttpRequestRunner runner = new HttpRequestRunner(requestConfig);
             TextBuilder body = new TextBuilder();
-            body.RCa("grant_type=password&username=" + StringUtil.Pj(username) + "&password=" + StringUtil.Pj(password) + (StringUtil.IsNullOrEmpty(scopeValue) ? "" : ("&scope=" + StringUtil.Pj(scopeValue))));
+            body.RCa("grant_type=password&username=" + StringUtil.UrlEncode(username) + "&password=" + StringUtil.UrlEncode(password) + (StringUtil.IsNullOrEmpty(scopeValue) ? "" : ("&scope=" + StringUtil.UrlEncode(scopeValue))));
             if (useBasicAuth) {
-                requestConfig.Q("Basic " + StringUtil.qr(consumerKey + ":" + consumerSecret));
+                requestConfig.Q("Basic " + StringUtil.UrlDecode(consumerKey + ":" + consumerSecret));
             }
             IReadable keys = extraParameters.y();
             while (keys.HasValue()) {
                 string key = (string)(keys.GetValueObject());
-                body.RCa("&" + key + "=" + StringUtil.Pj((string)(extraParameters.c(key))));
+                body.RCa("&" + key + "=" + StringUtil.UrlEncode((string)(extraParameters.c(key))));
             }
             runner.SetRequestBody(body.ToString());
             requestConfig.EM("application/x-www-form-urlencoded");

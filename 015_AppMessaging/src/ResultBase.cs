@@ -127,7 +127,7 @@ namespace App.Messaging
 					Logger logger = Logger.Get(logFile);
 					if (logger != null)
 					{
-						logger.LogFormat(4, "User Authorized SSL Cert: [{0}] Server Cert: [{1}] Accepted: {2}", new string[] { expected, StringUtil.qd(certificate), StringUtil.BoolToString(accepted) });
+						logger.LogFormat(4, "User Authorized SSL Cert: [{0}] Server Cert: [{1}] Accepted: {2}", new string[] { expected, StringUtil.ToBase64(certificate), StringUtil.BoolToString(accepted) });
 					}
 				}
 			}

@@ -1092,24 +1092,9 @@ namespace App.Messaging
             return Convert.ToBase64String(data ?? new byte[0]);
         }
 
-        public static string qd(byte[] data)
-        {
-            return ToBase64(data);
-        }
-
-        public static string qE(byte[] data)
-        {
-            return ToBase64(data);
-        }
-
         public static byte[] FromBase64(string text)
         {
             return Convert.FromBase64String(text ?? "");
-        }
-
-        public static byte[] vv(string text)
-        {
-            return FromBase64(text);
         }
 
         public static string Base64Encode(string text)
@@ -1123,11 +1108,6 @@ namespace App.Messaging
         public static string UrlEncode(string text)
         {
             return text == null ? null : Uri.EscapeDataString(text);
-        }
-
-        public static string Pj(string text)
-        {
-            return UrlEncode(text);
         }
 
         public static string ToUrlStringUTF8(string text)
@@ -1149,16 +1129,6 @@ namespace App.Messaging
         public static string UrlDecode(string text)
         {
             return text == null ? null : Uri.UnescapeDataString(text.Replace('+', ' '));
-        }
-
-        public static string Pv(string text)
-        {
-            return UrlDecode(text);
-        }
-
-        public static string qr(string text)
-        {
-            return UrlDecode(text);
         }
 
         public static string XmlEncode(string text)
@@ -1205,19 +1175,9 @@ namespace App.Messaging
             return text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
         }
 
-        public static string PL(string text)
-        {
-            return XmlEncode(text);
-        }
-
         public static string XmlDecode(string text)
         {
             return text == null ? null : System.Net.WebUtility.HtmlDecode(text);
-        }
-
-        public static string PE(string text)
-        {
-            return XmlDecode(text);
         }
 
         public static string Unescape(string text)

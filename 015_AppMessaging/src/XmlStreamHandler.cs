@@ -116,7 +116,7 @@ namespace App.Messaging {
 		public void OnText(String _content) {
 			if (capturing) {
 				try {
-					captureBuffer.RCa(StringUtil.PE(_content));
+					captureBuffer.RCa(StringUtil.XmlDecode(_content));
 				}
 				catch (Exception anye) {
 					errorBuffer.RCa(StringUtil.GetExceptionMessage(anye));
@@ -127,7 +127,7 @@ namespace App.Messaging {
 		public void OnBinaryData(byte[] _content) {
 			if (capturing) {
 				try {
-					captureBuffer.RCa(StringUtil.PE(StringUtil.Vs(_content, parserEncoding)));
+					captureBuffer.RCa(StringUtil.XmlDecode(StringUtil.Vs(_content, parserEncoding)));
 				}
 				catch (Exception anye) {
 					errorBuffer.RCa(StringUtil.GetExceptionMessage(anye));
