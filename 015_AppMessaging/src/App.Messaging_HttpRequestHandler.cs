@@ -52,7 +52,7 @@ namespace App.Messaging
 			{
 			// Test playback mode: the file holds a directive line per run plus the request, header
 			// and response lines those directives point to by 1-based line number.
-			string testFile = StringUtil.r(this.Settings.GetValue("__httptestfile"));
+			string testFile = StringUtil.ReadFile(this.Settings.GetValue("__httptestfile"));
 			string lineBreak = "\r\n";
 			// The line break is detected from the file itself so files saved with either CRLF or
 			// LF split the same way; with neither, the whole file is one line and no directives

@@ -766,13 +766,13 @@ namespace App.Messaging
                 string jdbcUrl = StringUtil.jh(g.GetLocation());
                 if (!StringUtil.IsNullOrEmpty(jdbcUrl))
                 {
-                    string path = StringUtil.E(jdbcUrl, "bin");
+                    string path = StringUtil.CombinePath(jdbcUrl, "bin");
                     // DLLs directly in the location are preferred over a "bin" subfolder.
-                    if (StringUtil.yj(jdbcUrl, "*.dll").Length != 0)
+                    if (StringUtil.GetFiles(jdbcUrl, "*.dll").Length != 0)
                     {
                         mode = jdbcUrl;
                     }
-                    else if (StringUtil.mc(path) && StringUtil.yj(path, "*.dll").Length != 0)
+                    else if (StringUtil.DirectoryExists(path) && StringUtil.GetFiles(path, "*.dll").Length != 0)
                     {
                         mode = path;
                     }

@@ -359,13 +359,13 @@ namespace App.Messaging
         }
         public byte[] GetData()
         {
-            if (this.data == null && !StringUtil.IsNullOrEmpty(filePath) && StringUtil.mv(filePath))
+            if (this.data == null && !StringUtil.IsNullOrEmpty(filePath) && StringUtil.FileExists(filePath))
             {
                 try
                 {
                     ByteStream2 bis;
                     bis = new FileContentStream(filePath);
-                    this.data = StringUtil.y(bis);
+                    this.data = StringUtil.ReadAll(bis);
                 }
                 catch (Exception)
                 {

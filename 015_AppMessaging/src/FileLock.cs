@@ -25,10 +25,10 @@ namespace App.Messaging
             else
             {
                 // A relative path is placed under the system temporary folder.
-                this.requestLockFilePath = StringUtil.E(System.IO.Path.GetTempPath(), requestLockFilePath);
+                this.requestLockFilePath = StringUtil.CombinePath(System.IO.Path.GetTempPath(), requestLockFilePath);
             }
             rwLock = new System.Threading.ReaderWriterLock();
-            if (!StringUtil.mv(this.requestLockFilePath))
+            if (!StringUtil.FileExists(this.requestLockFilePath))
             {
                 // The file is created empty if it does not exist, so later opens with
                 // FileMode.Open can succeed.

@@ -799,7 +799,7 @@ namespace App.Messaging
 			{
 				if (data.StartsWith("file://", StringComparison.Ordinal))
 				{
-					PostData = StringUtil.r(StringHelper.i(data, "file://".Length));
+					PostData = StringUtil.ReadFile(StringHelper.i(data, "file://".Length));
 				}
 				else
 				{

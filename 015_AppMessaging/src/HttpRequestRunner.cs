@@ -111,7 +111,7 @@ namespace App.Messaging {
 
 			try {
 				stream = new FileContentStream(filePath);
-				byte[] buffer = StringUtil.y((ByteStream2)stream);
+				byte[] buffer = StringUtil.ReadAll((ByteStream2)stream);
 
 				AppendFilePart(paramName, filePath, buffer);
 			} catch (Exception) {
@@ -265,7 +265,7 @@ namespace App.Messaging {
 				FileContentStream fileStream = null;
 				try {
 					fileStream = new FileContentStream(StringHelper.i(requestBody, "file://".Length));
-					SetBodyBytes(StringUtil.y((ByteStream2)fileStream));
+					SetBodyBytes(StringUtil.ReadAll((ByteStream2)fileStream));
 				} catch (Exception e) {
 					throw new WrappedException2(e);
 				} finally {

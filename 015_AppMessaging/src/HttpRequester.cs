@@ -244,7 +244,7 @@ namespace App.Messaging {
 			FileContentStream stream = null;
 			try {
 				stream = new FileContentStream(fileName);
-				byte[] data = StringUtil.y((ByteStream2)stream);
+				byte[] data = StringUtil.ReadAll((ByteStream2)stream);
 				this.AddFilePart(name, fileName, data);
 				return;
 			} catch (System.Exception) {
@@ -473,7 +473,7 @@ namespace App.Messaging {
 				FileContentStream stream = null;
 				try {
 					stream = new FileContentStream(StringHelper.i(data, "file://".Length));
-					this.SetPostDataBytes(StringUtil.y((ByteStream2)stream));
+					this.SetPostDataBytes(StringUtil.ReadAll((ByteStream2)stream));
 					return;
 				} catch (System.Exception ex) {
 					throw new WrappedException2(ex);
@@ -1733,7 +1733,7 @@ namespace App.Messaging {
 				_ = output.RCa(newline + newline);
 			}
 			_ = output.RCa(settingsLine.ToString()).RCa(content.ToString());
-			StringUtil.mr(this.generateTestFile);
+			StringUtil.DeleteFile(this.generateTestFile);
 			StringUtil.t(output.ToString(), this.generateTestFile);
 		}
 		private void ReplayTestFile(string method)

@@ -59,13 +59,13 @@ namespace App.Messaging
             // unchanged.
             while (!StringUtil.IsNullOrEmpty(path))
             {
-                string candidate = StringUtil.E(request.responseState.R, path);
-                if (StringUtil.mv(candidate))
+                string candidate = StringUtil.CombinePath(request.responseState.R, path);
+                if (StringUtil.FileExists(candidate))
                 {
                     path = candidate;
                     break;
                 }
-                if (StringUtil.mv(candidate + ".dll"))
+                if (StringUtil.FileExists(candidate + ".dll"))
                 {
                     path = candidate + ".dll";
                     break;
@@ -73,24 +73,24 @@ namespace App.Messaging
                 if (path.IndexOf('~') != -1)
                 {
                     candidate = MirorelHelpers.ResolveFilePath(request, path);
-                    if (StringUtil.mv(candidate))
+                    if (StringUtil.FileExists(candidate))
                     {
                         path = candidate;
                         break;
                     }
-                    if (StringUtil.mv(candidate + ".dll"))
+                    if (StringUtil.FileExists(candidate + ".dll"))
                     {
                         path = candidate + ".dll";
                         break;
                     }
                 }
-                candidate = StringUtil.E(baseDirectory, path);
-                if (StringUtil.mv(candidate))
+                candidate = StringUtil.CombinePath(baseDirectory, path);
+                if (StringUtil.FileExists(candidate))
                 {
                     path = candidate;
                     break;
                 }
-                if (StringUtil.mv(candidate + ".dll"))
+                if (StringUtil.FileExists(candidate + ".dll"))
                 {
                     path = candidate + ".dll";
                 }

@@ -63,7 +63,7 @@ namespace App.Messaging {
             xmlNavigator = new XmlNavigator2();
             if (context != null) {
                 config = context.CreateItem();
-                StringUtil.Vo(context.GetInputItem(), config, false);
+                StringUtil.CopyAttributes(context.GetInputItem(), config, false);
             }
             ResetDefaults();
         }

@@ -38,11 +38,6 @@ namespace App.Messaging
             CopyAttributes(source, target, overwrite);
         }
 
-        public static void Vo(DataRow2 source, DataRow2 target, bool overwrite)
-        {
-            CopyAttributes(source, target, overwrite);
-        }
-
         /// <summary>Stores the error and response settings of a procedure on its properties, one value per index.</summary>
         public static void ApplyErrorSettings(DataRow2 properties, string[] errorMessagePaths, string[] errorCodePaths, string[] aggregatePaths, string[] delimitedPaths, string errorSuffix, string[] filterPaths, string[] arrayPaths, string text)
         {
@@ -197,11 +192,6 @@ namespace App.Messaging
                 output.Write(buffer, 0, read);
             }
             return output.ToArray();
-        }
-
-        public static byte[] y(ByteStream2 stream)
-        {
-            return ReadAll(stream);
         }
 
         /// <summary>

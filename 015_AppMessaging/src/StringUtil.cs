@@ -1352,11 +1352,6 @@ namespace App.Messaging
             return Path.Combine(directory, path);
         }
 
-        public static string E(string directory, string path)
-        {
-            return CombinePath(directory, path);
-        }
-
         /// <summary>The folder of a schema below the location; a rooted schema path stands alone.</summary>
         public static string CombineSchemaPath(string location, string schema, bool create)
         {
@@ -1433,22 +1428,12 @@ namespace App.Messaging
             return !IsNullOrEmpty(path) && File.Exists(path);
         }
 
-        public static bool mv(string path)
-        {
-            return FileExists(path);
-        }
-
         public static bool DirectoryExists(string path)
         {
             return !IsNullOrEmpty(path) && Directory.Exists(path);
         }
 
         public static bool IsDirectory(string path)
-        {
-            return DirectoryExists(path);
-        }
-
-        public static bool mc(string path)
         {
             return DirectoryExists(path);
         }
@@ -1466,11 +1451,6 @@ namespace App.Messaging
         public static string[] GetFiles(string directory, string pattern)
         {
             return Directory.Exists(directory) ? Directory.GetFiles(directory, pattern) : new string[0];
-        }
-
-        public static string[] yj(string directory, string pattern)
-        {
-            return GetFiles(directory, pattern);
         }
 
         /// <summary>Milliseconds since 1970 of the last write, 0 when the file is missing.</summary>
@@ -1491,19 +1471,9 @@ namespace App.Messaging
             }
         }
 
-        public static void mr(string path)
-        {
-            DeleteFile(path);
-        }
-
         public static string ReadFile(string path)
         {
             return File.ReadAllText(path);
-        }
-
-        public static string r(string path)
-        {
-            return ReadFile(path);
         }
 
         public static string B(string path, string encoding)

@@ -85,7 +85,7 @@ namespace App.Messaging {
             System.Uri baseURI;
             // A path judged by this check goes up one level with ".."; otherwise "." gives the
             // containing folder.
-            if (StringUtil.mc(A.AbsolutePath)) {
+            if (StringUtil.DirectoryExists(A.AbsolutePath)) {
                 baseURI = new System.Uri(A, "..");
             } else {
                 baseURI = new System.Uri(A, ".");
