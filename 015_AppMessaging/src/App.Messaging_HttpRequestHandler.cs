@@ -76,7 +76,7 @@ namespace App.Messaging
 			int responseStart = -1;
 			int responseEnd = -1;
 			bool caseSensitive = true;
-			string[] lines = StringUtil.oE(testFile, lineBreak);
+			string[] lines = StringUtil.Split(testFile, lineBreak);
 			string expectedRequest;
 			string responseText;
 			bool validateRequest;
@@ -95,7 +95,7 @@ namespace App.Messaging
 						throw new WrappedException2("The working line: " + lineIndex + " is greater than file lines.");
 						}
 					int nextLine = -1;
-					string[] parts = StringUtil.oH(lines[lineIndex], '|');
+					string[] parts = StringUtil.Split(lines[lineIndex], '|');
 					for (int i = 0; i < parts.Length; i++)
 						{
 						parts[i] = parts[i].Trim();
@@ -730,7 +730,7 @@ namespace App.Messaging
 				// Response headers are stored with lowercase names so ReadBodyString can find
 				// "content-type"; Set-Cookie lines are skipped because OnCookieSet collects
 				// cookies.
-				string[] lines = StringUtil.oE(connection.fY(), "\r\n");
+				string[] lines = StringUtil.Split(connection.fY(), "\r\n");
 				for (int i = 0; i < lines.Length; i++)
 					{
 					string line = lines[i];

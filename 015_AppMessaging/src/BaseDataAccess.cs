@@ -365,7 +365,7 @@ namespace App.Messaging
 			string altProcessors = DataAccessRegistry.OptionBuilder.GetConfigAsString(EvdeFen.Sql.DbOptions.AltQueryProcessor);
 			if (altProcessors.Length > 0)
 			{
-				string[] providers = StringUtil.fP(altProcessors, true, ';');
+				string[] providers = StringUtil.Split(altProcessors, true, ';');
 				QueryProcessor.SetFallbackProviders(providers);
 			}
 			if (NativeConnection == null)

@@ -89,16 +89,16 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
           if (value != null) {
             if (StringUtil.EqualsIgnoreCase("ddl_capabilities", name)) {
               //Split capabilities from string, use , as split separator
-              option.DDLCapabilities = StringUtil.fP(value, true, ',');
+              option.DDLCapabilities = StringUtil.Split(value, true, ',');
             } else if (StringUtil.EqualsIgnoreCase("dml_capabilities", name)) {
               //Split capabilities from string, use , as split separator
-              option.DMLCapabilities = StringUtil.fP(value, true, ',');
+              option.DMLCapabilities = StringUtil.Split(value, true, ',');
             } else if (StringUtil.EqualsIgnoreCase("support_transaction", name)) {
               //Transactions are supported when the value is YES.
               option.SupportTransaction = StringUtil.EqualsIgnoreCase(value, "YES");
             } else if (StringUtil.EqualsIgnoreCase("sql_cap", name)) {
               //Split capabilities from string, use , as split separator
-              option.SqlCap = StringUtil.fP(value, true, ',');
+              option.SqlCap = StringUtil.Split(value, true, ',');
             }
           }
         }

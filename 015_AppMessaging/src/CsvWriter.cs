@@ -10,7 +10,7 @@ namespace App.Messaging
 			bool flag = !StringUtil.IsNullOrEmpty(session.y("_directquerycolumns"));
 			if (flag)
 			{
-				this.columnNames = new ObjectList3(StringUtil.vs(StringUtil.oE(session.y("_directquerycolumns"), " ")));
+				this.columnNames = new ObjectList3(StringUtil.vs(StringUtil.Split(session.y("_directquerycolumns"), " ")));
 			}
 			else
 			{
@@ -323,7 +323,7 @@ namespace App.Messaging
 			if (flag12)
 			{
 				this.columnNames = new ObjectList3();
-				foreach (string text6 in StringUtil.fP(text5, true, ','))
+				foreach (string text6 in StringUtil.Split(text5, true, ','))
 				{
 					this.columnNames.Add(text6.ToLower());
 				}

@@ -195,7 +195,7 @@ namespace App.Messaging
                     p = p.ToLower();
                     try
                     {
-                        string[] z = StringUtil.oH(p, ',');
+                        string[] z = StringUtil.Split(p, ',');
                         for (int ae = 0; ae < z.Length; ae++)
                         {
                             ignoredTypes.Add(z[ae]);
@@ -424,7 +424,7 @@ namespace App.Messaging
                                 string bx = al.DT(0).GetValue("DELETEBY");
                                 if (!StringUtil.IsNullOrEmpty(bx))
                                 {
-                                    string[] ck = StringUtil.fP(bx, true, ',');
+                                    string[] ck = StringUtil.Split(bx, true, ',');
                                     for (int cl = 0; cl < ck.Length; cl++)
                                     {
                                         if (bu.I > 0)
@@ -603,7 +603,7 @@ namespace App.Messaging
                         string bo = ak.DT(0).GetValue("DELETEBY");
                         if (!StringUtil.IsNullOrEmpty(bo))
                         {
-                            string[] bn = StringUtil.fP(bo, true, ',');
+                            string[] bn = StringUtil.Split(bo, true, ',');
                             for (int bu = 0; bu < bn.Length; bu++)
                             {
                                 if (bl.I > 0)

@@ -216,7 +216,7 @@ namespace App.Messaging
             catch (Exception)
             {
             }
-            string[] items = StringUtil.oE(flattenArrayOption, ",");
+            string[] items = StringUtil.Split(flattenArrayOption, ",");
             if (items.Length == 0)
             {
                 throw ErrorFactory2.E("FlattenSchemaBuilder", "The value of the Flatten Array connection property is invalid");

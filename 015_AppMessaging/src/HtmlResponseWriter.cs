@@ -20,7 +20,7 @@ namespace App.Messaging
 			ae.Append("<tr>");
 			if (!StringUtil.IsNullOrEmpty(u.y("_directquerycolumns")))
 			{
-				allColumns = new ObjectList3(StringUtil.vs(StringUtil.oE(u.y("_directquerycolumns"), " ")));
+				allColumns = new ObjectList3(StringUtil.vs(StringUtil.Split(u.y("_directquerycolumns"), " ")));
 			}
 			else
 			{

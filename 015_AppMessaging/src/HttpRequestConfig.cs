@@ -325,7 +325,7 @@ namespace App.Messaging
 			}
 			if (!StringUtil.IsNullOrEmpty(text))
 			{
-				int lineCount = StringUtil.oE(text, options.LineEnding).Length;
+				int lineCount = StringUtil.Split(text, options.LineEnding).Length;
 				options.ExpectedLineCount = lineCount + 3;
 			}
 			else
@@ -339,7 +339,7 @@ namespace App.Messaging
 				options.ResponseLinesCheck = true;
 				return options;
 			}
-			string[] array = StringUtil.oE(checks, ",");
+			string[] array = StringUtil.Split(checks, ",");
 			for (int i = 0; i < array.Length; i++)
 			{
 				if (StringUtil.EqualsIgnoreCase(array[i], "statuscode"))

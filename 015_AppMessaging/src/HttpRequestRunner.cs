@@ -885,7 +885,7 @@ namespace App.Messaging {
 			bool encodeResponse = false;
 
 			// lines is indexed with the 1-based line numbers from the test header, minus one.
-			string[] lines = StringUtil.x(testCaseResult, false, testNL, false);
+			string[] lines = StringUtil.Split(testCaseResult, false, testNL, false);
 
 			try {
 				if (testNL.Length > 0) {
@@ -901,7 +901,7 @@ namespace App.Messaging {
 							throw new WrappedException2("The working line: " + i + " is greater than file lines.");
 						}
 
-						lineValues = StringUtil.oE(lines[i], "|");
+						lineValues = StringUtil.Split(lines[i], "|");
 
 						for (int k = 0; k < lineValues.Length; k++) {
 							// Restores '|' characters that were escaped as %7C when the record was
@@ -998,7 +998,7 @@ namespace App.Messaging {
 					string messageURL = config.GetUrl();
 
 					if (validateURL.IndexOf('?') > 0 && validateURL.Length > validateURL.IndexOf('?')) {
-						expectedPairs = StringUtil.vs(StringUtil.oE(StringHelper.i(validateURL, validateURL.IndexOf('?') + 1), "&"));
+						expectedPairs = StringUtil.vs(StringUtil.Split(StringHelper.i(validateURL, validateURL.IndexOf('?') + 1), "&"));
 
 						for (int l = 0; l < expectedPairs.k(); l++) {
 							if (!StringUtil.IsNullOrEmpty(expectedPairs.u(l))) {
@@ -1011,7 +1011,7 @@ namespace App.Messaging {
 						url = StringHelper.r(validateURL, 0, validateURL.IndexOf('?'));
 					}
 					if (messageURL.IndexOf('?') > 0 && messageURL.Length > messageURL.IndexOf('?')) {
-						submittedPairs = StringUtil.vs(StringUtil.oE(StringHelper.i(messageURL, messageURL.IndexOf('?') + 1), "&"));
+						submittedPairs = StringUtil.vs(StringUtil.Split(StringHelper.i(messageURL, messageURL.IndexOf('?') + 1), "&"));
 
 						for (int l = 0; l < submittedPairs.k(); l++) {
 							if (!StringUtil.IsNullOrEmpty(submittedPairs.u(l))) {
@@ -1702,7 +1702,7 @@ namespace App.Messaging {
 					// The number of lines in a section is the count of pieces split on the
 					// configured line separator. A section of 4 lines starting at line 7 is
 					// recorded as 7,10.
-					intCount = StringUtil.oE(config.GetExpectedValidation().j, config.GetExpectedValidation().b).Length;
+					intCount = StringUtil.Split(config.GetExpectedValidation().j, config.GetExpectedValidation().b).Length;
 
 					if (sbHeader.Length > 0) {
 						sbHeader.Append(" | ");
@@ -1726,7 +1726,7 @@ namespace App.Messaging {
 					// 2 extra lines for \r\n added to delimit the sections.
 					intCurrentLine += 2;
 
-					intCount = StringUtil.oE(config.GetExpectedValidation().U, config.GetExpectedValidation().b).Length;
+					intCount = StringUtil.Split(config.GetExpectedValidation().U, config.GetExpectedValidation().b).Length;
 
 					if (sbHeader.Length > 0) {
 						sbHeader.Append(" | ");
@@ -1787,7 +1787,7 @@ namespace App.Messaging {
 					// 2 extra lines for \r\n added to delimit the sections.
 					intCurrentLine += 2;
 
-					intCount = StringUtil.oE(config.GetExpectedValidation().X, config.GetExpectedValidation().b).Length;
+					intCount = StringUtil.Split(config.GetExpectedValidation().X, config.GetExpectedValidation().b).Length;
 
 					if (sbHeader.Length > 0) {
 						sbHeader.Append(" | ");
@@ -1829,7 +1829,7 @@ namespace App.Messaging {
 
 						strResponseBody = StringUtil.Replace(strResponseBody, "\n", "\r\n");
 
-						intCount = StringUtil.oE(strResponseBody, config.GetExpectedValidation().b).Length;
+						intCount = StringUtil.Split(strResponseBody, config.GetExpectedValidation().b).Length;
 
 						if (sbHeader.Length > 0) {
 							sbHeader.Append(" | ");

@@ -1438,7 +1438,7 @@ namespace App.Messaging {
 		{
 			if (this.responseHeaders.u() == 0) {
 				if (!StringUtil.IsNullOrEmpty(this.connection.fY())) {
-					string[] lines = StringUtil.oE(this.connection.fY(), "\r\n");
+					string[] lines = StringUtil.Split(this.connection.fY(), "\r\n");
 					for (int i = 0; i < lines.Length; i++) {
 						string line = lines[i];
 						string name = line;
@@ -1492,14 +1492,14 @@ namespace App.Messaging {
 			int nextDataLine = 1;
 			string[] lines = new string[0];
 			if (fileExists) {
-				lines = StringUtil.oE(existing, newline);
+				lines = StringUtil.Split(existing, newline);
 			}
 			TextBuilder output = new TextBuilder();
 			string[] array = lines;
 			for (int i = 0; i < array.Length; i++) {
 				string line = array[i];
 				if (lineNumber == nextDataLine) {
-					string[] parts = StringUtil.oE(line, "|");
+					string[] parts = StringUtil.Split(line, "|");
 					for (int j = 0; j < parts.Length; j++) {
 						string part = parts[j];
 						if (part.ToLower().StartsWith("nextdata=")) {
@@ -1527,7 +1527,7 @@ namespace App.Messaging {
 			bool encodeResponse = false;
 			string[] options = new string[0];
 			if (!StringUtil.IsNullOrEmpty(this.generateTestFileParams)) {
-				options = StringUtil.oE(this.generateTestFileParams.ToLower(), ",");
+				options = StringUtil.Split(this.generateTestFileParams.ToLower(), ",");
 			}
 			if (options.Length == 0) {
 				includeRequestLines = true;
@@ -1612,7 +1612,7 @@ namespace App.Messaging {
 						if (settingsLine.I > 0) {
 							_ = settingsLine.RCa(" | ");
 						}
-						int headerLines = StringUtil.x(requestHeaders.ToString().Trim(), false, newline, false).Length - 1;
+						int headerLines = StringUtil.Split(requestHeaders.ToString().Trim(), false, newline, false).Length - 1;
 						_ = settingsLine.RCa("RequestHeaders=").RCa(lineNumber).RCa(",").RCa(lineNumber + headerLines);
 						_ = content.RCa(newline + newline).RCa(requestHeaders.ToString().Trim());
 						lineNumber += headerLines;
@@ -1638,7 +1638,7 @@ namespace App.Messaging {
 					if (settingsLine.I > 0) {
 						_ = settingsLine.RCa(" | ");
 					}
-					int requestLineCount = StringUtil.x(StringUtil.DefaultIfEmpty(requestText, ""), false, newline, false).Length - 1;
+					int requestLineCount = StringUtil.Split(StringUtil.DefaultIfEmpty(requestText, ""), false, newline, false).Length - 1;
 					_ = settingsLine.RCa("RequestLines=").RCa(lineNumber).RCa(",").RCa(lineNumber + requestLineCount);
 					_ = content.RCa(newline + newline).RCa(StringUtil.DefaultIfEmpty(requestText, ""));
 					lineNumber += requestLineCount;
@@ -1681,7 +1681,7 @@ namespace App.Messaging {
 						_ = settingsLine.RCa(" | ");
 					}
 					string headerText = http.fY().Trim();
-					int headerLineCount = StringUtil.oE(headerText, newline).Length - 1;
+					int headerLineCount = StringUtil.Split(headerText, newline).Length - 1;
 					_ = settingsLine.RCa("ResponseHeaders=").RCa(lineNumber).RCa(",").RCa(lineNumber + headerLineCount);
 					_ = content.RCa(newline + newline).RCa(headerText);
 					lineNumber += headerLineCount;
@@ -1701,7 +1701,7 @@ namespace App.Messaging {
 					}
 					responseBody = StringUtil.Replace(responseBody, "\r\n", "\n");
 					responseBody = StringUtil.Replace(responseBody, "\n", "\r\n");
-					int responseLineCount = StringUtil.oE(responseBody, newline).Length - 1;
+					int responseLineCount = StringUtil.Split(responseBody, newline).Length - 1;
 					_ = settingsLine.RCa("ResponseLines=").RCa(lineNumber).RCa(",").RCa(lineNumber + responseLineCount);
 					if (encodeResponse) {
 						_ = settingsLine.RCa(" | ");
@@ -1766,7 +1766,7 @@ namespace App.Messaging {
 			bool ignoreOrder = false;
 			bool encodeRequest = false;
 			bool encodeResponse = false;
-			string[] lines = StringUtil.x(text, false, newline, false);
+			string[] lines = StringUtil.Split(text, false, newline, false);
 			try {
 				if (newline.Length > 0) {
 					int lineIndex = 0;
@@ -1776,7 +1776,7 @@ namespace App.Messaging {
 						if (lineIndex >= lines.Length) {
 							throw new WrappedException2("The working line: " + lineIndex + " is greater than file lines.");
 						}
-						parts = StringUtil.oE(lines[lineIndex], "|");
+						parts = StringUtil.Split(lines[lineIndex], "|");
 						for (int p = 0; p < parts.Length; p++) {
 							parts[p] = StringUtil.Replace(parts[p], "%7C", "|");
 						}
@@ -1872,7 +1872,7 @@ namespace App.Messaging {
 					string expectedBase = expectedUrl;
 					string submittedBase = this.url;
 					if (expectedUrl.IndexOf('?') > 0 && expectedUrl.Length > expectedUrl.IndexOf('?')) {
-						expectedParams = StringUtil.vs(StringUtil.oE(StringHelper.i(expectedUrl, expectedUrl.IndexOf('?') + 1), "&"));
+						expectedParams = StringUtil.vs(StringUtil.Split(StringHelper.i(expectedUrl, expectedUrl.IndexOf('?') + 1), "&"));
 						for (int i = 0; i < expectedParams.k(); i++) {
 							if (!StringUtil.IsNullOrEmpty(expectedParams.u(i))) {
 								expectedParams.B(StringUtil.UrlDecode((string)expectedParams[i]), i);
@@ -1883,7 +1883,7 @@ namespace App.Messaging {
 						expectedBase = StringHelper.r(expectedUrl, 0, expectedUrl.IndexOf('?'));
 					}
 					if (this.url.IndexOf('?') > 0 && this.url.Length > this.url.IndexOf('?')) {
-						submittedParams = StringUtil.vs(StringUtil.oE(StringHelper.i(this.url, this.url.IndexOf('?') + 1), "&"));
+						submittedParams = StringUtil.vs(StringUtil.Split(StringHelper.i(this.url, this.url.IndexOf('?') + 1), "&"));
 						for (int i = 0; i < submittedParams.k(); i++) {
 							if (!StringUtil.IsNullOrEmpty(submittedParams.u(i))) {
 								submittedParams.B(StringUtil.UrlDecode((string)submittedParams[i]), i);

@@ -136,7 +136,7 @@ namespace App.Messaging
 					path = StringUtil.Replace(path, "/Row[", "[");
 					path = StringUtil.Replace(path, "/Row", "[0]");
 				}
-				string[] steps = StringUtil.i(path, false, '/', true);
+				string[] steps = StringUtil.Split(path, false, '/', true);
 				for (int stepIndex = 0; stepIndex < steps.Length; stepIndex++)
 				{
 					string step = steps[stepIndex];
@@ -320,7 +320,7 @@ namespace App.Messaging
 				path = StringUtil.Replace(path, "/Row[", "[");
 				path = StringUtil.Replace(path, "/Row", "[0]");
 			}
-			string[] steps = StringUtil.i(path, false, '/', true);
+			string[] steps = StringUtil.Split(path, false, '/', true);
 			JsonNode node = null;
 			for (int stepIndex = 0; stepIndex < steps.Length; stepIndex++)
 			{
@@ -563,7 +563,7 @@ namespace App.Messaging
 			int[] indexes;
 			if (step.IndexOf(']') > 0)
 			{
-				string[] parts = StringUtil.fP(step, true, ']');
+				string[] parts = StringUtil.Split(step, true, ']');
 				indexes = new int[parts.Length];
 				for (int index = 0; index < parts.Length; index++)
 				{

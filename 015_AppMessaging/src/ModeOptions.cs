@@ -158,7 +158,7 @@ namespace App.Messaging
 
 		public void ParseModes(string value)
 		{
-			string[] array = StringUtil.fP(value, true, ',');
+			string[] array = StringUtil.Split(value, true, ',');
 			string[] array2 = array;
 			foreach (string mode in array2)
 			{

@@ -259,7 +259,7 @@ namespace App.Messaging {
         /// </summary>
         public void AddPathValue(String xpath, String nodeValue, bool nodeValueIsEvdeFen) {
             try {
-                String[] xpathNodes = StringUtil.fP(xpath, false, '/');
+                String[] xpathNodes = StringUtil.Split(xpath, false, '/');
 
                 for (int i = 0; i < xpathNodes.Length; i++) {
                     String xpathNode = xpathNodes[i];

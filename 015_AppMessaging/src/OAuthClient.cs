@@ -484,7 +484,7 @@ namespace App.Messaging {
         }
 
         private void SplitInto(string text, string separator, ObjectList3 target) {
-            string[] parts = StringUtil.oE(text, separator);
+            string[] parts = StringUtil.Split(text, separator);
             if (parts != null) {
                 for (int i = 0; i < (parts.Length); ++i) {
                     target.Add(parts[i]);

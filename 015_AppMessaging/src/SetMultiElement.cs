@@ -81,7 +81,7 @@ namespace App.Messaging
 		{
 			ObjectList3 g = new ObjectList3();
 			string i = "\n";
-			string[] l = StringUtil.oE(e.code, i);
+			string[] l = StringUtil.Split(e.code, i);
 			if (l != null)
 			{
 				for (int n = 0; n < l.Length; n++)

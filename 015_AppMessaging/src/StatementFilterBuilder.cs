@@ -70,7 +70,7 @@ using System;
  
  			// Non-SELECT statements only ever allow "=", while SELECT uses the column's
  			// "other:filters" list (comma separated), defaulting to "=".
- 			String[] allowedOperators = StringUtil.oE((this.statementType != EvdeFen.Sql.StatementType.SELECT) ? "=" : StringUtil.DefaultIfEmpty(left.ColumnInfo.GetExtraInfo("other:filters"), "="), ",");
+ 			String[] allowedOperators = StringUtil.Split((this.statementType != EvdeFen.Sql.StatementType.SELECT) ? "=" : StringUtil.DefaultIfEmpty(left.ColumnInfo.GetExtraInfo("other:filters"), "="), ",");
  
  			// Key columns of non-SELECT statements skip the filterable and operator checks so they
  			// can still identify the target row.
@@ -100,7 +100,7 @@ using System;
  				// column has no range pair.
  				if (rangeFilters.Contains(";"))
  				{
-                     var arr = StringUtil.oE(rangeFilters, ";");
+                     var arr = StringUtil.Split(rangeFilters, ";");
                      var fromField = arr[0];
                      var toField = arr[1];
                      // Equality is sent as a range of one value: the same date goes into both the
@@ -134,7 +134,7 @@ using System;
  			else if (rangeFilters.Contains(";"))
  			{
 
-                 var arr = StringUtil.oE(rangeFilters, ";");
+                 var arr = StringUtil.Split(rangeFilters, ";");
                  var fromField = arr[0];
                  var toField = arr[1];
 
@@ -204,7 +204,7 @@ using System;
  
  					if (!StringUtil.IsNullOrEmpty(orders))
  					{
- 						string[] orderValues = StringUtil.oE(orders, ";");
+ 						string[] orderValues = StringUtil.Split(orders, ";");
  						// "other:orders" holds "ascending;descending" API values; order 0 picks
  						// the first.
  						string sortOrder = (int)orderSpec.GetOrder() == 0 ? orderValues[0] : orderValues[1];

@@ -586,37 +586,12 @@ namespace App.Messaging
             return Split(text, true, separator, false);
         }
 
-        public static string[] fP(string text, bool trim, char separator)
-        {
-            return Split(text, trim, separator, false);
-        }
-
         /// <summary>
         /// Tokens between separators; empty tokens are dropped, so "/a/b" gives "a", "b".
         /// </summary>
         public static string[] fY(string text, bool trim, string separator)
         {
             return Split(text, trim, separator, true);
-        }
-
-        public static string[] i(string text, bool trim, char separator, bool removeEmpty)
-        {
-            return Split(text, trim, separator, removeEmpty);
-        }
-
-        public static string[] x(string text, bool trim, string separator, bool removeEmpty)
-        {
-            return Split(text, trim, separator, removeEmpty);
-        }
-
-        public static string[] oE(string text, string separator)
-        {
-            return Split(text, false, separator, false);
-        }
-
-        public static string[] oH(string text, char separator)
-        {
-            return Split(text, false, separator, false);
         }
 
         /// <summary>A comma-separated list.</summary>

@@ -728,7 +728,7 @@ namespace App.Messaging {
             }
             // "[0]" is removed everywhere, so an explicit first index matches unindexed paths.
             path = path.Replace("[0]", "");
-            parts = StringUtil.oE(path, "/");
+            parts = StringUtil.Split(path, "/");
             path = "";
             for (int index = 0; index < parts.Length; index++) {
                 if (StringUtil.IsNullOrEmpty(parts[index])) {
@@ -843,7 +843,7 @@ namespace App.Messaging {
                 // markers are kept.
                 if (!IsRawMode()) {
                     if (name.IndexOf("@") > 0) {
-                        string[] parts = StringUtil.oE(name, "@");
+                        string[] parts = StringUtil.Split(name, "@");
                         TextBuilder builder = new TextBuilder();
                         for (int index = 0; index < parts.Length; index++) {
                             builder.RCa(StringUtil.PN(parts[index]));

@@ -1325,7 +1325,7 @@ namespace App.Messaging
             {
                 path = path.Replace("[0]", "");
             }
-            string[] parts = StringUtil.oE(path, "/");
+            string[] parts = StringUtil.Split(path, "/");
             path = "";
             for (int index = 0; index < parts.Length; index++)
             {

@@ -974,7 +974,7 @@ namespace App.Messaging {
 
 		public void AddXPath(String xpath, String value, int flag, bool enc) {
 			try {
-				String[] nameSteps = StringUtil.fP (xpath, false, '/');
+				String[] nameSteps = StringUtil.Split (xpath, false, '/');
 				String valueToUse = value;
 				if (!StringUtil.IsNullOrEmpty(valueToUse)) {
 					if (flag == XPathNode.TypeRaw) {
