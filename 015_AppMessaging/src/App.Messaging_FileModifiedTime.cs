@@ -20,7 +20,7 @@ namespace App.Messaging
 				throw ErrorMessages.CreateException("Function", ErrorMessages.InvalidUri, new object[] { "" });
 			}
 
-			url = StringUtil.O(url);
+			url = StringUtil.FromFileUri(url);
 			CommandDetector uri = null;
 			try
 			{

@@ -19,7 +19,7 @@ namespace App.Messaging
 				throw ErrorMessages.CreateException("Function", ErrorMessages.InvalidUri, new object[] { "" });
 			}
 
-			url = StringUtil.O(url);
+			url = StringUtil.FromFileUri(url);
 			CommandDetector uri = null;
 			try
 			{
@@ -28,7 +28,7 @@ namespace App.Messaging
 			catch (Exception e)
 			{
 				// Any constructor failure becomes InvalidUri quoting the url as rewritten by
-				// StringUtil.O.
+				// StringUtil.FromFileUri.
 				throw ErrorMessages.CreateException("Function", ErrorMessages.InvalidUri, new object[] { url });
 			}
 

@@ -20,7 +20,7 @@ value = Connection.GetConnectionProperty("Location");
 // returned.
 if(value==null || value.Length==0){
 try{value=new CommandDetector(Connection.GetDefaultLocation()).p();}catch(Exception){}
-} else if(value.StartsWith("file://")){ value=StringUtil.O(value);}
+} else if(value.StartsWith("file://")){ value=StringUtil.FromFileUri(value);}
 } else value=Connection.GetConnectionProperty(name);
 return value;
 }

@@ -131,8 +131,8 @@ namespace App.Messaging {
 
 			string allowedUsers = (this.users == null ? null : this.users.Evaluate(context));
 			string allowedRoles = (this.roles == null ? null : this.roles.Evaluate(context));
-			string[] roleList = (MirorelHelpers.IsEmpty(allowedRoles) ? null : StringUtil.O(allowedRoles, true, new char[]{',', ';', ' ', '\t', '\n'}, true, true));
-			string[] tokenList = (this.authTokens == null ? null : StringUtil.O(this.authTokens.Evaluate(context), true, new char[]{',', ';', ' ', '\t', '\n'}, true, true));
+			string[] roleList = (MirorelHelpers.IsEmpty(allowedRoles) ? null : StringUtil.SplitAny(allowedRoles, true, new char[]{',', ';', ' ', '\t', '\n'}, true, true));
+			string[] tokenList = (this.authTokens == null ? null : StringUtil.SplitAny(this.authTokens.Evaluate(context), true, new char[]{',', ';', ' ', '\t', '\n'}, true, true));
 			
 			IRecordView view = ContextProvider.GetDefaultContext();
 			
@@ -167,7 +167,7 @@ namespace App.Messaging {
 			
 			// Is this user one we allow?
 			if (allowedUsers != null && !MirorelHelpers.IsEmpty(user)) {
-				authorized = StringUtil.os(user, StringUtil.O(allowedUsers, true, new char[]{',', ';', ' ', '\t', '\n'}, true, true));
+				authorized = StringUtil.os(user, StringUtil.SplitAny(allowedUsers, true, new char[]{',', ';', ' ', '\t', '\n'}, true, true));
 			}
 			
 			// Is this user in a role we allow?

@@ -576,11 +576,6 @@ namespace App.Messaging
             return SplitAny(text, trim, new char[] { separator }, removeEmpty, quoted);
         }
 
-        public static string[] O(string text, bool trim, char[] separators, bool removeEmpty, bool quoted)
-        {
-            return SplitAny(text, trim, separators, removeEmpty, quoted);
-        }
-
         public static string[] SplitAndTrim(string text, char separator)
         {
             return Split(text, true, separator, false);
@@ -1379,11 +1374,6 @@ namespace App.Messaging
                 }
             }
             return location;
-        }
-
-        public static string O(string url)
-        {
-            return FromFileUri(url);
         }
 
         /// <summary>Expands environment variables such as %APPDATA% in a path.</summary>
