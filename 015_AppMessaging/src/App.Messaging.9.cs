@@ -341,7 +341,7 @@ namespace App.Messaging {
         }
 
         public void WriteBytes(byte[] data) {
-            this.OnValue(StringUtil.vb(data));
+            this.OnValue(StringUtil.GetString(data));
         }
 
         public void OnValue(string value) {

@@ -800,7 +800,7 @@ namespace App.Messaging
 						byte[] sent = connection.Ib();
 						if (sent != null)
 							{
-							log.RCa(StringUtil.vb(sent));
+							log.RCa(StringUtil.GetString(sent));
 							}
 						}
 					log.RCa("\r\n");
@@ -818,7 +818,7 @@ namespace App.Messaging
 						byte[] received = connection.fK();
 						if (received != null)
 							{
-							log.RCa(StringUtil.vb(received));
+							log.RCa(StringUtil.GetString(received));
 							}
 						}
 

@@ -400,7 +400,7 @@ namespace App.Messaging
 
 		public void ParseBytes(byte[] C)
 		{
-			OnValue(StringUtil.vb(C));
+			OnValue(StringUtil.GetString(C));
 		}
 
 		public void OnValue(string n)

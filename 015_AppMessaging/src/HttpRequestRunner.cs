@@ -1147,7 +1147,7 @@ namespace App.Messaging {
 					// A byte body is turned into text so the XML and URL comparisons below have a
 					// string to work on.
 					if (StringUtil.IsNullOrEmpty(requestBody) && requestBodyBytes != null) {
-						requestBody = StringUtil.vb(requestBodyBytes);
+						requestBody = StringUtil.GetString(requestBodyBytes);
 					}
 
 					// URL validation decodes both sides and then compares them as plain text.
@@ -1654,7 +1654,7 @@ namespace App.Messaging {
 					// A null hiding flag counts as not hidden.
 					if (hideRequest != true) {
 						if (redactRequest) {
-							string maskedText = MaskText(StringUtil.vb(message), true);
+							string maskedText = MaskText(StringUtil.GetString(message), true);
 							try {
 								AppendLog(requestLog, StringUtil.GetUtf8Bytes(maskedText));
 							} catch (MirorelException e) {
@@ -1814,7 +1814,7 @@ namespace App.Messaging {
 						} catch (MirorelException) {
 						}
 					} else {
-						strResponseBody = StringUtil.vb(config.GetExpectedValidation().o.u());
+						strResponseBody = StringUtil.GetString(config.GetExpectedValidation().o.u());
 					}
 
 					// An empty or whitespace-only body is recorded as ResponseLines=-1,-1 and uses
@@ -2298,7 +2298,7 @@ namespace App.Messaging {
 
 			public void Flush(int level, string logFile) {
 				StringBuilder sbuffer = new StringBuilder();
-				sbuffer.Append(StringUtil.vb(prefixBytes));
+				sbuffer.Append(StringUtil.GetString(prefixBytes));
 
 				if (StringUtil.EqualsIgnoreCase(encodingMode, "BinaryHex")) {
 					sbuffer.Append(ToHex(dataBuffer, writePosition));

@@ -1340,7 +1340,7 @@ namespace App.Messaging {
 								if (this.hideRequestFromLog) {
 									_ = log.RCa("Request may contain sensitive data and has been redacted.");
 								} else {
-									_ = log.RCa(this.encodeLog ? this.RedactSensitive(StringUtil.vb(data), true) : StringUtil.vb(data));
+									_ = log.RCa(this.encodeLog ? this.RedactSensitive(StringUtil.GetString(data), true) : StringUtil.GetString(data));
 								}
 							}
 							_ = log.RCa("\r\n");
@@ -1353,7 +1353,7 @@ namespace App.Messaging {
 							if (!this.hideResponseFromLog) {
 								data = this.connection.fK();
 								if (data != null) {
-									_ = log.RCa(this.Redact(StringUtil.vb(data)));
+									_ = log.RCa(this.Redact(StringUtil.GetString(data)));
 								}
 							}
 							Logger.Get(this.logFile).Log(3, log.ToString());
@@ -1697,7 +1697,7 @@ namespace App.Messaging {
 					if (encodeResponse) {
 						responseBody = StringUtil.ToBase64(http.fK());
 					} else {
-						responseBody = StringUtil.vb(http.fK());
+						responseBody = StringUtil.GetString(http.fK());
 					}
 					responseBody = StringUtil.Replace(responseBody, "\r\n", "\n");
 					responseBody = StringUtil.Replace(responseBody, "\n", "\r\n");
@@ -2002,7 +2002,7 @@ namespace App.Messaging {
 						throw new WrappedException2("Component failed to submit postdata when postdata was expected.");
 					}
 					if (StringUtil.IsNullOrEmpty(this.postData) && this.postDataBytes != null) {
-						this.postData = StringUtil.vb(this.postDataBytes);
+						this.postData = StringUtil.GetString(this.postDataBytes);
 					}
 					if (requestType.ToLower().Equals("url")) {
 						expected = StringUtil.UrlDecode(expected.Trim());

@@ -201,7 +201,7 @@ namespace App.Messaging
 				else if (text.StartsWith("-----BEGIN CERTIFICATE-----"))
 				{
 					byte[] bytes = new ASCIIEncoding().GetBytes(text.Replace(" ", "").Replace("\r\n", ""));
-					byte[] bytes2 = new ASCIIEncoding().GetBytes(StringUtil.vb(certificate).Replace(" ", "").Replace("\r\n", ""));
+					byte[] bytes2 = new ASCIIEncoding().GetBytes(StringUtil.GetString(certificate).Replace(" ", "").Replace("\r\n", ""));
 					flag = true;
 					if (bytes.Length != bytes2.Length)
 					{

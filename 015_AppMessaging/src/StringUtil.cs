@@ -1041,11 +1041,6 @@ namespace App.Messaging
             return Vs(data, "utf-8");
         }
 
-        public static string vb(byte[] data)
-        {
-            return Vs(data, "utf-8");
-        }
-
         public static string ToText(byte[] data)
         {
             return Vs(data, "utf-8");
