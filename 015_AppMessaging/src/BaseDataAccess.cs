@@ -730,11 +730,11 @@ namespace App.Messaging
 			// A null capability string allows both.
 			if (options.p(4))
 			{
-				options.R = dbOption.SqlCap == null || StringUtil.oV(dbOption.SqlCap, "bulkdelete") > -1;
+				options.R = dbOption.SqlCap == null || StringUtil.IndexOfIgnoreCase(dbOption.SqlCap, "bulkdelete") > -1;
 			}
 			else
 			{
-				options.R = dbOption.SqlCap == null || StringUtil.oV(dbOption.SqlCap, "bulkinsert") > -1;
+				options.R = dbOption.SqlCap == null || StringUtil.IndexOfIgnoreCase(dbOption.SqlCap, "bulkinsert") > -1;
 			}
 			ValidateTransferMode(((TableSynchronizer)rowTransformer).DefaultMode, options);
 			return rowTransformer.Transform(results, table, options);
@@ -890,19 +890,19 @@ namespace App.Messaging
 			{
 				if ((flags & 1) > 0)
 				{
-					supported = StringUtil.oV(dbOption.DDLCapabilities, "CREATE") > -1;
+					supported = StringUtil.IndexOfIgnoreCase(dbOption.DDLCapabilities, "CREATE") > -1;
 					flags &= -2;
 					continue;
 				}
 				if ((flags & 2) > 0)
 				{
-					supported = StringUtil.oV(dbOption.DDLCapabilities, "ALTER") > -1;
+					supported = StringUtil.IndexOfIgnoreCase(dbOption.DDLCapabilities, "ALTER") > -1;
 					flags &= -3;
 					continue;
 				}
 				if ((flags & 4) > 0)
 				{
-					supported = StringUtil.oV(dbOption.DDLCapabilities, "DROP") > -1;
+					supported = StringUtil.IndexOfIgnoreCase(dbOption.DDLCapabilities, "DROP") > -1;
 					flags &= -5;
 					continue;
 				}
@@ -927,31 +927,31 @@ namespace App.Messaging
 			{
 				if ((flags & 1) > 0)
 				{
-					supported = StringUtil.oV(dbOption.DMLCapabilities, "INSERT") > -1;
+					supported = StringUtil.IndexOfIgnoreCase(dbOption.DMLCapabilities, "INSERT") > -1;
 					flags &= -2;
 					continue;
 				}
 				if ((flags & 2) > 0)
 				{
-					supported = StringUtil.oV(dbOption.DMLCapabilities, "UPDATE") > -1;
+					supported = StringUtil.IndexOfIgnoreCase(dbOption.DMLCapabilities, "UPDATE") > -1;
 					flags &= -3;
 					continue;
 				}
 				if ((flags & 4) > 0)
 				{
-					supported = StringUtil.oV(dbOption.DMLCapabilities, "DELETE") > -1;
+					supported = StringUtil.IndexOfIgnoreCase(dbOption.DMLCapabilities, "DELETE") > -1;
 					flags &= -5;
 					continue;
 				}
 				if ((flags & 8) > 0)
 				{
-					supported = StringUtil.oV(dbOption.DMLCapabilities, "UPSERT") > -1;
+					supported = StringUtil.IndexOfIgnoreCase(dbOption.DMLCapabilities, "UPSERT") > -1;
 					flags &= -9;
 					continue;
 				}
 				if ((flags & 0x10) > 0)
 				{
-					supported = StringUtil.oV(dbOption.DMLCapabilities, "MERGE") > -1;
+					supported = StringUtil.IndexOfIgnoreCase(dbOption.DMLCapabilities, "MERGE") > -1;
 					flags &= -17;
 					continue;
 				}

@@ -289,7 +289,7 @@ namespace App.Messaging
 									// When the configured full-metadata list names "Tables", a
 									// table listing implies every catalog and schema has been
 									// seen, so both are marked complete across the board.
-									if (StringUtil.oV(DataAccessRegistry.AppConfig.GetConfigAsStringArray(EvdeFen.Sql.DbOptions.QueryFullMetadata, null), "Tables") > -1)
+									if (StringUtil.IndexOfIgnoreCase(DataAccessRegistry.AppConfig.GetConfigAsStringArray(EvdeFen.Sql.DbOptions.QueryFullMetadata, null), "Tables") > -1)
 									{
 										schemaCache.SetStateFor(CachingDataAccess.MetadataKind.Catalogs, null, null, CachingDataAccess.CacheState.Complete);
 										schemaCache.SetStateFor(CachingDataAccess.MetadataKind.Schemas, null, null, CachingDataAccess.CacheState.Complete);
@@ -367,7 +367,7 @@ namespace App.Messaging
 								if (views.Length != 0)
 								{
 									schemaCache.StoreTables(catalog, schema, views);
-									if (StringUtil.oV(DataAccessRegistry.AppConfig.GetConfigAsStringArray(EvdeFen.Sql.DbOptions.QueryFullMetadata, null), "Views") > -1)
+									if (StringUtil.IndexOfIgnoreCase(DataAccessRegistry.AppConfig.GetConfigAsStringArray(EvdeFen.Sql.DbOptions.QueryFullMetadata, null), "Views") > -1)
 									{
 										schemaCache.SetStateFor(CachingDataAccess.MetadataKind.Catalogs, null, null, CachingDataAccess.CacheState.Complete);
 										schemaCache.SetStateFor(CachingDataAccess.MetadataKind.Schemas, null, null, CachingDataAccess.CacheState.Complete);

@@ -177,7 +177,7 @@ namespace App.Messaging {
 				// layer answers.
 				if (table == null) {
 					string[] fullMetadata = DataAccessRegistry.OptionBuilder.GetConfigAsStringArray(DbOptions.QueryFullMetadata, null);
-					if (StringUtil.oo(fullMetadata, "Columns") > -1) {
+					if (StringUtil.IndexOfIgnoreCase(fullMetadata, "Columns") > -1) {
 						scriptColumns = new ItemList<ColumnInfo>();
 						ItemList<DataRow2> files = GetScriptFiles();
 						RequestContext2 context = GetQueryExecutor();

@@ -134,7 +134,7 @@ namespace App.Messaging
         }
 
         /// <summary>Index of the value in the array, ignoring case; -1 when it is not there.</summary>
-        public static int oV(string[] values, string value)
+        public static int IndexOfIgnoreCase(string[] values, string value)
         {
             if (values == null)
             {
@@ -150,15 +150,10 @@ namespace App.Messaging
             return -1;
         }
 
-        public static int oo(string[] values, string value)
-        {
-            return oV(values, value);
-        }
-
         /// <summary>Whether the value is one of the list, ignoring case.</summary>
         public static bool os(string value, string[] values)
         {
-            return oV(values, value) > -1;
+            return IndexOfIgnoreCase(values, value) > -1;
         }
 
         public static string[] Sort(string[] values)
