@@ -60,7 +60,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 		isSupportedPlatform = false;
 		isInitialized = false;
 		IComparable<Version> comparable = ChecksumWriterBase.Ⴓ<OperatingSystem>(DhKeyDecoder.GetOperatingSystemVersion(485, 474), 756, 645);
-		isSupportedPlatform = EvdeFen.Sql.TransformEventArgs.Ⴓ<Version>(comparable as Version, '±', 'Ç') == 5 && ႠႳႭ.Ⴍ<Version>((Version)comparable, 476, 490) == 1;
+		isSupportedPlatform = EvdeFen.Sql.TransformEventArgs.Ⴓ<Version>(comparable as Version, '±', 'Ç') == 5 && VersionReader.GetMinor<Version>((Version)comparable, 476, 490) == 1;
 		try
 		{
 			int version = ႭႳႭႭ.ႳႨႰ();

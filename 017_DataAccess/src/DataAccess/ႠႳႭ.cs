@@ -1,8 +1,8 @@
 namespace DataAccess
 {
-	internal static class ႠႳႭ
+	internal static class VersionReader
 	{
-		internal static int Ⴍ<T0>(T0 version, int key1, int key2) where T0 : class
+		internal static int GetMinor<T0>(T0 version, int key1, int key2) where T0 : class
 		{
 			return ((System.Version)(object)version).Minor;
 		}
