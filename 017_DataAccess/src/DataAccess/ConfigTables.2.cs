@@ -58,7 +58,7 @@ namespace DataAccess
 
 		public static string[] SplitTokens(string text)
 		{
-			ႣႠႣ parts = new ႣႠႣ();
+			TextList parts = new TextList();
 			int start = 0;
 			int index = 0;
 			while ((index = FormulaAliasRewriter.IndexOfFrom<string, string>(text, nsoftware.IPWorks.ECertMgr.Ⴍ(1, 3, 675263263), index, 264, 373)) >= 0)
@@ -67,16 +67,16 @@ namespace DataAccess
 				// leading separator because start moves to the separator's index.
 				if (index > start)
 				{
-					parts.ႨႥ(MelmeTro.core.j2cs.Converter.GetSubstring(text, start, index));
+					parts.Add(MelmeTro.core.j2cs.Converter.GetSubstring(text, start, index));
 					start = index;
 				}
 				index++;
 			}
 			if (start >= 0)
 			{
-				parts.ႨႥ(MelmeTro.core.j2cs.Converter.GetSubstring(text, start));
+				parts.Add(MelmeTro.core.j2cs.Converter.GetSubstring(text, start));
 			}
-			return (string[])(object)parts.ႭႣ();
+			return (string[])(object)parts.ToArray();
 		}
 
 		public static string FormatDate(DateTime date)

@@ -1,19 +1,19 @@
 namespace DataAccess
 {
 	/// <summary>
-	/// The growing list of texts ConfigTables.SplitTokens collects: ႨႥ appends one, ႭႣ hands them
+	/// The growing list of texts ConfigTables.SplitTokens collects: Add appends one, ToArray hands them
 	/// out as a string array.
 	/// </summary>
-	internal sealed class ႣႠႣ
+	internal sealed class TextList
 	{
 		private readonly System.Collections.Generic.List<string> items = new System.Collections.Generic.List<string>();
 
-		internal void ႨႥ(string text)
+		internal void Add(string text)
 		{
 			items.Add(text);
 		}
 
-		internal object ႭႣ()
+		internal object ToArray()
 		{
 			return items.ToArray();
 		}
