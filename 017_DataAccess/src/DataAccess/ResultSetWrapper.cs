@@ -95,7 +95,7 @@ namespace DataAccess
                         break;
 
                     case 2:
-                        r = ႣႼႠ.Ⴄ<DbDataReader>(this.reader, n, '˔', 766);
+                        r = DataReaderProxies.GetByte<DbDataReader>(this.reader, n, '˔', 766);
                         break;
 
                     case 3:

@@ -37,7 +37,7 @@ namespace DataAccess
       this.Ⴓ = new j2cs.JavaStack<IColumnResolver>();
       this.rowIndex = -1;
       this._columnInfo = this.BuildColumnInfo();
-      this.convertOption = connection.GetConnectionPropertyAsBoolean(TDS_Token.DecodeCachedString(typeof (ႣႼႠ), 3, 1094168910), false);
+      this.convertOption = connection.GetConnectionPropertyAsBoolean(TDS_Token.DecodeCachedString(typeof (DataReaderProxies), 3, 1094168910), false);
     }
 
     public override bool Previous()
