@@ -17,7 +17,7 @@ internal sealed class CommandContext2 : IDaemonHost
 
 	private JavaHashtable<int, RecordEntry> recordEntries;
 
-	private ႭႠႳႳ.Ⴓ state;
+	private CommandContextHolders.State state;
 
 	/// <summary>
 	/// Ids start at 1, so NextId never hands out 0 on a fresh context.
@@ -25,38 +25,38 @@ internal sealed class CommandContext2 : IDaemonHost
 	public CommandContext2(TdsSession a)
 	{
 		state = new();
-		state.Ⴄ = 1;
-		state.Ⴈ = new JavaHashtable<int, BatchRequest>() as JavaHashtable<int, BatchRequest>;
+		state.NextId = 1;
+		state.Batches = new JavaHashtable<int, BatchRequest>() as JavaHashtable<int, BatchRequest>;
 		recordEntries = new JavaHashtable<int, RecordEntry>();
-		state.Ⴅ = a as TdsSession;
+		state.Session = a as TdsSession;
 		// The writer starts as whatever the session returns here and can be replaced later through
 		// SetWriter.
-		state.Ⴀ = (ISocketWriter)a.UpdateTimeout();
+		state.Writer = (ISocketWriter)a.UpdateTimeout();
 	}
 
 	public long GetUptime()
 	{
-		long c = state.Ⴅ.GetException().Uptime;
+		long c = state.Session.GetException().Uptime;
 		return c;
 	}
 
 	public TDS_COLLATION GetCollation()
 	{
 		object c;
-		c = state.Ⴅ.GetException().Collation;
+		c = state.Session.GetException().Collation;
 		return (TDS_COLLATION)c;
 	}
 
 	public DaemonDataSource GetDataSource(string a)
 	{
 		object c;
-		c = state.Ⴅ.GetDataSource2(a);
+		c = state.Session.GetDataSource2(a);
 		return c as DaemonDataSource;
 	}
 
 	public string Describe(SqlParser a, bool b)
 	{
-		IEnumerable c = state.Ⴅ.GetTableCatalog(a, b);
+		IEnumerable c = state.Session.GetTableCatalog(a, b);
 		string e = (string)(object)c;
 		return e;
 	}
@@ -64,14 +64,14 @@ internal sealed class CommandContext2 : IDaemonHost
 	public ConnectionInfo GetSettings()
 	{
 		object obj = default(object);
-		obj = state.Ⴅ.GetException();
+		obj = state.Session.GetException();
 		return obj as ConnectionInfo;
 	}
 
 	public IDaemonMetrics GetMetrics()
 	{
 		object a;
-		a = state.Ⴅ.CloseFile();
+		a = state.Session.CloseFile();
 		return (IDaemonMetrics)a;
 	}
 
@@ -81,7 +81,7 @@ internal sealed class CommandContext2 : IDaemonHost
 	public BatchRequest GetSessionA(int a)
 	{
 		object c;
-		c = state.Ⴈ.Get(a);
+		c = state.Batches.Get(a);
 		return c as BatchRequest;
 	}
 
@@ -90,12 +90,12 @@ internal sealed class CommandContext2 : IDaemonHost
 	/// </summary>
 	public void SetSessionA(int id, BatchRequest request)
 	{
-		state.Ⴈ.Put(id, request);
+		state.Batches.Put(id, request);
 	}
 
 	public void CloseSession(int a)
 	{
-		state.Ⴈ.Remove(a);
+		state.Batches.Remove(a);
 	}
 
 	public RecordEntry GetSessionB(int a)
@@ -119,13 +119,13 @@ internal sealed class CommandContext2 : IDaemonHost
 
 	public ISocketWriter GetWriter()
 	{
-		object c = state.Ⴀ;
+		object c = state.Writer;
 		return c as ISocketWriter;
 	}
 
 	public void SetWriter(ISocketWriter writer)
 	{
-		state.Ⴀ = writer as ISocketWriter;
+		state.Writer = writer as ISocketWriter;
 	}
 
 	public void SetError(Exception error)
@@ -145,8 +145,8 @@ internal sealed class CommandContext2 : IDaemonHost
 	/// </summary>
 	public int NextId()
 	{
-		int current = state.Ⴄ;
-		state.Ⴄ = current + 1;
+		int current = state.NextId;
+		state.NextId = current + 1;
 		return current;
 	}
 

@@ -6,21 +6,21 @@ namespace DataAccess
 	/// <summary>
 	/// Outer type of a holder the obfuscator moved here; nothing else of it exists.
 	/// </summary>
-	internal partial class ႭႠႳႳ
+	internal partial class CommandContextHolders
 	{
 		/// <summary>
 		/// CommandContext2's state: the next id it hands out, the batches by id, its TDS session
 		/// and the writer replies go to.
 		/// </summary>
-		internal sealed class Ⴓ
+		internal sealed class State
 		{
-			internal int Ⴄ;
+			internal int NextId;
 
-			internal JavaHashtable<int, BatchRequest> Ⴈ;
+			internal JavaHashtable<int, BatchRequest> Batches;
 
-			internal TdsSession Ⴅ;
+			internal TdsSession Session;
 
-			internal ISocketWriter Ⴀ;
+			internal ISocketWriter Writer;
 		}
 	}
 }
