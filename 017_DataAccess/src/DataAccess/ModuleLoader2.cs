@@ -51,7 +51,7 @@ namespace DataAccess
 
 				// -2146893802 is 0x80090016 (NTE_BAD_KEYSET), meaning no key set exists yet. Any
 				// other failure skips the retry and throws.
-				flag = !(ႭႳႭႭ.ႳႨႳ() == -2146893802);
+				flag = !(RuntimeProxies.GetLastWin32Error() == -2146893802);
 				if (!flag)
 				{
 					// 8 is the new-keyset flag, so the retry creates the key set and then opens

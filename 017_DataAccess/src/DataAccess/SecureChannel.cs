@@ -63,7 +63,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 		isSupportedPlatform = EvdeFen.Sql.TransformEventArgs.Ⴓ<Version>(comparable as Version, '±', 'Ç') == 5 && VersionReader.GetMinor<Version>((Version)comparable, 476, 490) == 1;
 		try
 		{
-			int version = ႭႳႭႭ.ႳႨႰ();
+			int version = RuntimeProxies.ႳႨႰ();
 			// The packed version keeps the major number in the high 16 bits and the minor in the
 			// low 16 bits. For example, 0x00060003 gives major 6 and minor 3, which passes the 6.3
 			// threshold.
