@@ -57,7 +57,7 @@ namespace DataAccess
             return null;
         }
 
-        internal static System.Text.StringBuilder Ⴄ<T0>(T0 builder, int startIndex, int length, char key1, int key2) where T0 : class
+        internal static System.Text.StringBuilder Remove<T0>(T0 builder, int startIndex, int length, char key1, int key2) where T0 : class
         {
             return ((System.Text.StringBuilder)(object)builder).Remove(startIndex, length);
         }

@@ -40,7 +40,7 @@ namespace DataAccess {
 			// the text before that column is removed, and consumed is cut back to it so the shifts
 			// below move positions by the removed amount.
 			if(Level==0 && columnNumber<consumed){
-				ArrayListSerializer.Ⴄ(buffer,0,columnNumber,'Ξ',996);
+				ArrayListSerializer.Remove(buffer,0,columnNumber,'Ξ',996);
 				consumed=columnNumber;
 				// Depth accumulates the total of removed characters, so positions stay
 				// reconstructable after the buffer shrinks.
@@ -53,7 +53,7 @@ namespace DataAccess {
 				if(consumed<MelmeTro.Formatters.stuff.Ⴐ(buffer,736,651)) count=consumed;
 				else count=MelmeTro.Formatters.stuff.Ⴐ(buffer,196,175);
 
-				ArrayListSerializer.Ⴄ(buffer,0,count,'\u0091',235);
+				ArrayListSerializer.Remove(buffer,0,count,'\u0091',235);
 				context.Depth+=count;
 			}
 
