@@ -91,8 +91,8 @@ namespace DataAccess
             if (base.Ⴄ == 0)
             {
                 signature = new byte[rBytes.Length + sBytes.Length];
-                ByteArrayBridge.Ⴐ<Array, Array>(rBytes, 0, signature, 0, rBytes.Length, 1, 70);
-                ByteArrayBridge.Ⴐ<Array, Array>(sBytes, 0, signature, rBytes.Length, sBytes.Length, 891, 828);
+                ByteArrayBridge.CopyArray<Array, Array>(rBytes, 0, signature, 0, rBytes.Length, 1, 70);
+                ByteArrayBridge.CopyArray<Array, Array>(sBytes, 0, signature, rBytes.Length, sBytes.Length, 891, 828);
             }
             else if (base.Ⴄ == 1)
             {
@@ -108,11 +108,11 @@ namespace DataAccess
                 signature[offset++] = (byte)(rBytes.Length + sBytes.Length + 4 & 255);
                 signature[offset++] = 2;
                 signature[offset++] = (byte)(rBytes.Length & 255);
-                ByteArrayBridge.Ⴐ<Array, Array>(rBytes, 0, signature, offset, rBytes.Length, 1, 70);
+                ByteArrayBridge.CopyArray<Array, Array>(rBytes, 0, signature, offset, rBytes.Length, 1, 70);
                 offset += rBytes.Length;
                 signature[offset++] = 2;
                 signature[offset++] = (byte)(sBytes.Length & 255);
-                ByteArrayBridge.Ⴐ<Array, Array>(sBytes, 0, signature, offset, sBytes.Length, 45, 106);
+                ByteArrayBridge.CopyArray<Array, Array>(sBytes, 0, signature, offset, sBytes.Length, 45, 106);
             }
             else
             {
@@ -439,7 +439,7 @@ namespace DataAccess
                 int declaredLength = signature[1];
                 int offset = 3;
                 rBytes = new byte[(int)signature[offset++]];
-                ByteArrayBridge.Ⴐ<Array, Array>(signature, offset, rBytes, 0, rBytes.Length, 896, 967);
+                ByteArrayBridge.CopyArray<Array, Array>(signature, offset, rBytes, 0, rBytes.Length, 896, 967);
                 offset += rBytes.Length + 1;
                 int sLength = signature[offset++];
                 if (sLength <= 0)
@@ -447,7 +447,7 @@ namespace DataAccess
                     return false;
                 }
                 sBytes = new byte[sLength];
-                ByteArrayBridge.Ⴐ<Array, Array>(signature, offset, sBytes, 0, sBytes.Length, 230, 161);
+                ByteArrayBridge.CopyArray<Array, Array>(signature, offset, sBytes, 0, sBytes.Length, 230, 161);
                 if (declaredLength != sBytes.Length + rBytes.Length + 4)
                 {
                     return false;
@@ -459,14 +459,14 @@ namespace DataAccess
                 // the signature is s.
                 int rLength = subprime.ႠႭ() / 8;
                 rBytes = new byte[rLength];
-                ByteArrayBridge.Ⴐ<Array, Array>(signature, 0, rBytes, 0, rLength, 32, 103);
+                ByteArrayBridge.CopyArray<Array, Array>(signature, 0, rBytes, 0, rLength, 32, 103);
                 int sLength = signature.Length - rLength;
                 if (sLength <= 0)
                 {
                     return false;
                 }
                 sBytes = new byte[sLength];
-                ByteArrayBridge.Ⴐ<Array, Array>(signature, rLength, sBytes, 0, signature.Length - rLength, 245, 178);
+                ByteArrayBridge.CopyArray<Array, Array>(signature, rLength, sBytes, 0, signature.Length - rLength, 245, 178);
             }
 
             BigNumber r = new BigNumber(1, rBytes);

@@ -24,7 +24,7 @@ namespace DataAccess
 				// point comes from the block size and s gets the remaining bytes.
 				int split = GetSeparatorCode(BlockSize);
 				parts.Key = new byte[split];
-				ByteArrayBridge.Ⴐ<Array, Array>(signature, 0, parts.Key, 0, split, 596, 531);
+				ByteArrayBridge.CopyArray<Array, Array>(signature, 0, parts.Key, 0, split, 596, 531);
 				int rest = signature.Length - split;
 				// If nothing is left for s, the signature is rejected instead of reading an empty
 				// value.
@@ -33,7 +33,7 @@ namespace DataAccess
 					return false;
 				}
 				parts.Iv = new byte[rest];
-				ByteArrayBridge.Ⴐ<Array, Array>(signature, split, parts.Iv, 0, rest, 379, 316);
+				ByteArrayBridge.CopyArray<Array, Array>(signature, split, parts.Iv, 0, rest, 379, 316);
 			}
 			byte[] checksum = this.state.Checksum as byte[];
 			byte[] header = this.state.Header as byte[];

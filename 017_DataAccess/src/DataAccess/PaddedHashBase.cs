@@ -70,7 +70,7 @@ namespace DataAccess
 			// Rounds up to the next multiple of RateBytes. An exact multiple still gains a whole block,
 			// for example 136 -> 272.
 			byte[] array2 = new byte[cbInput + RateBytes - cbInput % RateBytes];
-			ByteArrayBridge.Ⴐ<Array, Array>(rgb, 0, array2, 0, cbInput, 181, 242);
+			ByteArrayBridge.CopyArray<Array, Array>(rgb, 0, array2, 0, cbInput, 181, 242);
 			// Marks the message end; cbInput is always inside the array.
 			array2[cbInput] = 31;
 			array2[RateBytes - 1] ^= 128;

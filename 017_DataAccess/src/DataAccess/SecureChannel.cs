@@ -276,10 +276,10 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 		{
 			c = TableBuilder.ComputeSlot(bufferedCount, c, 996, '΅');
 		}
-		ByteArrayBridge.Ⴐ<Array, Array>(receiveBuffer, 0, a, b, c, 433, 502);
+		ByteArrayBridge.CopyArray<Array, Array>(receiveBuffer, 0, a, b, c, 433, 502);
 		// Shifts the unread remainder to the front of receiveBuffer to keep the data starting at
 		// index 0.
-		ByteArrayBridge.Ⴐ<Array, Array>(receiveBuffer, c, receiveBuffer, 0, bufferedCount - c, 553, 622);
+		ByteArrayBridge.CopyArray<Array, Array>(receiveBuffer, c, receiveBuffer, 0, bufferedCount - c, 553, 622);
 		bufferedCount -= c;
 		if (isEstablished)
 		{
@@ -308,10 +308,10 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 			if (c > receiveBuffer.Length - bufferedCount)
 			{
 				byte[] array = new byte[bufferedCount + c + 1];
-				ByteArrayBridge.Ⴐ<Array, Array>(receiveBuffer, 0, array, 0, receiveBuffer.Length, 878, 809);
+				ByteArrayBridge.CopyArray<Array, Array>(receiveBuffer, 0, array, 0, receiveBuffer.Length, 878, 809);
 				receiveBuffer = array;
 			}
-			ByteArrayBridge.Ⴐ<Array, Array>(a, b, receiveBuffer, bufferedCount, c, 1020, 955);
+			ByteArrayBridge.CopyArray<Array, Array>(a, b, receiveBuffer, bufferedCount, c, 1020, 955);
 			ProcessIncoming(c);
 		}
 	}
@@ -377,7 +377,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 				options.Ⴓ -= count;
 			}
 			bufferedCount -= count;
-			ByteArrayBridge.Ⴐ<Array, Array>(receiveBuffer, count, receiveBuffer, 0, bufferedCount, 316, 379);
+			ByteArrayBridge.CopyArray<Array, Array>(receiveBuffer, count, receiveBuffer, 0, bufferedCount, 316, 379);
 			if (isEndOfStream && bufferedCount == 0)
 			{
 				options.ႨႣ.SetCodecFlag(true);
@@ -408,7 +408,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 					int count = TableBuilder.ComputeSlot(c, maxMessageSize, 733, 'ʼ');
 					// Plaintext is placed after the header space so that the encryption can work
 					// in place in options.ႭႥ.
-					ByteArrayBridge.Ⴐ<Array, Array>(a, b, options.ႭႥ, headerSize, count, 509, 442);
+					ByteArrayBridge.CopyArray<Array, Array>(a, b, options.ႭႥ, headerSize, count, 509, 442);
 					int length = 0;
 					try
 					{
@@ -422,7 +422,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 					if (d == 2)
 					{
 						byte[] buffer = new byte[count];
-						ByteArrayBridge.Ⴐ<Array, Array>(a, b, buffer, 0, count, 842, 781);
+						ByteArrayBridge.CopyArray<Array, Array>(a, b, buffer, 0, count, 842, 781);
 						options.ႨႣ.WriteCodecBytes(buffer);
 					}
 					else if (d == 3)

@@ -143,7 +143,7 @@ namespace DataAccess
 				// then continues with the rest of the input.
 				if (cbSize >= buffer.Length - state.keyWords)
 				{
-					ByteArrayBridge.Ⴐ<Array, Array>(array, ibStart, buffer, state.keyWords, buffer.Length - state.keyWords, 538, 605);
+					ByteArrayBridge.CopyArray<Array, Array>(array, ibStart, buffer, state.keyWords, buffer.Length - state.keyWords, 538, 605);
 					ProcessBuffer();
 					// These two lines use state.keyWords before it is reset on line 120, so they
 					// must stay above the reset or the offsets would be off by the old fill.
@@ -155,7 +155,7 @@ namespace DataAccess
 				{
 					// Here the remaining input is shorter than the free space, so it only waits in
 					// buffer for a later call or for HashFinal.
-					ByteArrayBridge.Ⴐ<Array, Array>(array, ibStart, buffer, state.keyWords, cbSize, 996, 931);
+					ByteArrayBridge.CopyArray<Array, Array>(array, ibStart, buffer, state.keyWords, cbSize, 996, 931);
 					state.keyWords = state.keyWords + cbSize;
 					return;
 				}

@@ -58,8 +58,8 @@ namespace DataAccess
             // current 8-byte block, transformed together in one call.
             byte[] block = new byte[16];
             int blockCount = inputCount / 8;
-            ByteArrayBridge.Ⴐ<Array, Array>(iv, 0, output, 0, 8, 397, 458);
-            ByteArrayBridge.Ⴐ<Array, Array>(input, inputOffset, output, 8, inputCount, 403, 468);
+            ByteArrayBridge.CopyArray<Array, Array>(iv, 0, output, 0, 8, 397, 458);
+            ByteArrayBridge.CopyArray<Array, Array>(input, inputOffset, output, 8, inputCount, 403, 468);
 
             // The six rounds must match the six rounds in ProcessBlocksReverse, or wrapped data
             // will not unwrap.
@@ -67,8 +67,8 @@ namespace DataAccess
             {
                 for (int index = 1; index <= blockCount; index++)
                 {
-                    ByteArrayBridge.Ⴐ<Array, Array>(output, 0, block, 0, 8, 33, 102);
-                    ByteArrayBridge.Ⴐ<Array, Array>(output, index * 8, block, 8, 8, 103, 32);
+                    ByteArrayBridge.CopyArray<Array, Array>(output, 0, block, 0, 8, 33, 102);
+                    ByteArrayBridge.CopyArray<Array, Array>(output, index * 8, block, 8, 8, 103, 32);
                     encryptor.TransformBlock(block, 0, block.Length, block, 0);
                     // The counter is index + blockCount * round, so it never repeats within one
                     // wrap. For example, with blockCount 3, round 1 and index 2 it is 5, written
@@ -78,7 +78,7 @@ namespace DataAccess
                     {
                         output[position] ^= block[position];
                     }
-                    ByteArrayBridge.Ⴐ<Array, Array>(block, 8, output, index * 8, 8, 875, 812);
+                    ByteArrayBridge.CopyArray<Array, Array>(block, 8, output, index * 8, 8, 875, 812);
                 }
             }
 
@@ -116,8 +116,8 @@ namespace DataAccess
             // The first 8 input bytes are the check value, so only the remaining blocks are
             // counted. For 24 bytes that is 2.
             int blockCount = inputCount / 8 - 1;
-            ByteArrayBridge.Ⴐ<Array, Array>(input, inputOffset, register, 0, 8, 469, 402);
-            ByteArrayBridge.Ⴐ<Array, Array>(input, inputOffset + 8, output, 0, output.Length, 17, 86);
+            ByteArrayBridge.CopyArray<Array, Array>(input, inputOffset, register, 0, 8, 469, 402);
+            ByteArrayBridge.CopyArray<Array, Array>(input, inputOffset + 8, output, 0, output.Length, 17, 86);
 
             for (int round = 5; round >= 0; round--)
             {
@@ -131,12 +131,12 @@ namespace DataAccess
                     {
                         block[position] ^= register[position];
                     }
-                    ByteArrayBridge.Ⴐ<Array, Array>(output, (index - 1) * 8, block, 8, 8, 528, 599);
+                    ByteArrayBridge.CopyArray<Array, Array>(output, (index - 1) * 8, block, 8, 8, 528, 599);
                     decryptor.TransformBlock(block, 0, block.Length, block, 0);
                     // The register carries the running 8-byte value from one step to the next.
                     // After the last step it should equal iv.
-                    ByteArrayBridge.Ⴐ<Array, Array>(block, 0, register, 0, 8, 335, 264);
-                    ByteArrayBridge.Ⴐ<Array, Array>(block, 8, output, (index - 1) * 8, 8, 227, 164);
+                    ByteArrayBridge.CopyArray<Array, Array>(block, 0, register, 0, 8, 335, 264);
+                    ByteArrayBridge.CopyArray<Array, Array>(block, 8, output, (index - 1) * 8, 8, 227, 164);
                 }
             }
 

@@ -207,7 +207,7 @@ namespace DataAccess
 			// keeps BufferedCount + inputCount within that size.
 			if (processed <= 0)
 			{
-				ByteArrayBridge.Ⴐ<System.Array, System.Array>(inputBuffer, inputOffset, OutputBuffer, BufferedCount, inputCount, 184, 255);
+				ByteArrayBridge.CopyArray<System.Array, System.Array>(inputBuffer, inputOffset, OutputBuffer, BufferedCount, inputCount, 184, 255);
 				BufferedCount += inputCount;
 			}
 			else
@@ -215,13 +215,13 @@ namespace DataAccess
 				// Held bytes come first in the combined array so the blocks reach the cipher in
 				// their original order.
 				combined = new byte[BufferedCount + inputCount];
-				ByteArrayBridge.Ⴐ<System.Array, System.Array>(OutputBuffer, 0, combined, 0, BufferedCount, 982, 913);
-				ByteArrayBridge.Ⴐ<System.Array, System.Array>(inputBuffer, inputOffset, combined, BufferedCount, inputCount, 206, 137);
+				ByteArrayBridge.CopyArray<System.Array, System.Array>(OutputBuffer, 0, combined, 0, BufferedCount, 982, 913);
+				ByteArrayBridge.CopyArray<System.Array, System.Array>(inputBuffer, inputOffset, combined, BufferedCount, inputCount, 206, 137);
 				ProcessCbcBlock(combined, 0, processed, outputBuffer, outputOffset);
 				// The remainder is moved back to the start of OutputBuffer, so BufferedCount also
 				// serves as the write offset for the next append.
 				BufferedCount = combined.Length-processed;
-				ByteArrayBridge.Ⴐ<System.Array, System.Array>(combined, processed, OutputBuffer, 0, BufferedCount, 561, 630);
+				ByteArrayBridge.CopyArray<System.Array, System.Array>(combined, processed, OutputBuffer, 0, BufferedCount, 561, 630);
 			}
 			return processed;
 		}

@@ -16,7 +16,7 @@ namespace DataAccess
 
 		internal static void CopyBlock(Array source, int sourceIndex, Array destination, int destinationIndex, int length)
 		{
-			ByteArrayBridge.Ⴐ<Array, Array>(source, sourceIndex, destination, destinationIndex, length, 299, 364);
+			ByteArrayBridge.CopyArray<Array, Array>(source, sourceIndex, destination, destinationIndex, length, 299, 364);
 		}
 
 		/// <summary>
