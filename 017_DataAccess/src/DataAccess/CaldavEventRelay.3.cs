@@ -80,14 +80,14 @@ namespace DataAccess
 				Tokens = new CustomerRecord();
 			}
 			SetFormattedName(StringResolver.DecodeString(5L, null, 994088987, 8));
-			ႭႷ(A_0, DaemonDataSourceFactory.ResolveName('¦', 4, 1485120495, typeof(SpInfoRowMapper)), nsoftware.IPWorks.ECertMgr.Ⴍ(10, 7, 675247422));
-			ႭႷ(A_0, StringResolver.DecodeString(1L, null, 994089091, 1), GetCounter());
-			ႭႷ(A_0, TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Functions.GETUTCDATE), 4, 1094127480), Payload4);
+			WriteProperty(A_0, DaemonDataSourceFactory.ResolveName('¦', 4, 1485120495, typeof(SpInfoRowMapper)), nsoftware.IPWorks.ECertMgr.Ⴍ(10, 7, 675247422));
+			WriteProperty(A_0, StringResolver.DecodeString(1L, null, 994089091, 1), GetCounter());
+			WriteProperty(A_0, TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Functions.GETUTCDATE), 4, 1094127480), Payload4);
 			// The extra clause is emitted only when requested. GetCommandText always passes false,
 			// so it never includes this clause.
 			if (A_1)
 			{
-				ႭႷ(A_0, ReturnValueCommand.DecodeTableEntry(1079322302, 18, 8, 2L), ConnectionOption.DecodeString(4, 1116069083, 5));
+				WriteProperty(A_0, ReturnValueCommand.DecodeTableEntry(1079322302, 18, 8, 2L), ConnectionOption.DecodeString(4, 1116069083, 5));
 			}
 			if (Store != null)
 			{
@@ -114,33 +114,33 @@ namespace DataAccess
 			case 3:
 				throw new AppException(222, DaemonDataSourceFactory.ResolveName('§', 7, 1485164716, typeof(ResultExporter)));
 			}
-			ႭႷ(A_0, DaemonDataSourceFactory.ResolveName('ü', 0, 1485120491, typeof(SequenceLabelProvider)), obj as string);
-			ႭႷ(A_0, StringResolver.DecodeString(12L, null, 994084177, 4), GetRawDataSource());
-			ႭႷ(A_0, ReturnValueCommand.DecodeTableEntry(1079322299, 24, 4, 11L), GetAlarm());
-			ႭႷ(A_0, ResponseParser.DecodeStringAlternate(6, 333556970, '\u0002'), GetStart());
-			ႭႷ(A_0, ResponseParser.DecodeStringFromTable(5, 851934465, '\u0087'), GetEnd());
-			ႭႷ(A_0, ReturnValueCommand.DecodeTableEntry(1079322349, 28, 4, 10L), GetAccept());
-			ႭႷ(A_0, MelmeTro.Formatters.toitalic.Ⴃ(991498695, '\u009E', 5), GetEtag());
-			ႭႷ(A_0, nsoftware.IPWorks.ECertMgr.Ⴍ(13, 8, 675248809), GetUid());
-			ႭႷ(A_0, DaemonDataSourceFactory.ResolveName('r', 3, 1485164677, typeof(DaemonCommand)), GetSummary());
-			ႭႷ(A_0, nsoftware.IPWorks.ECertMgr.Ⴍ(12, 1, 675247106), GetDescription());
+			WriteProperty(A_0, DaemonDataSourceFactory.ResolveName('ü', 0, 1485120491, typeof(SequenceLabelProvider)), obj as string);
+			WriteProperty(A_0, StringResolver.DecodeString(12L, null, 994084177, 4), GetRawDataSource());
+			WriteProperty(A_0, ReturnValueCommand.DecodeTableEntry(1079322299, 24, 4, 11L), GetAlarm());
+			WriteProperty(A_0, ResponseParser.DecodeStringAlternate(6, 333556970, '\u0002'), GetStart());
+			WriteProperty(A_0, ResponseParser.DecodeStringFromTable(5, 851934465, '\u0087'), GetEnd());
+			WriteProperty(A_0, ReturnValueCommand.DecodeTableEntry(1079322349, 28, 4, 10L), GetAccept());
+			WriteProperty(A_0, MelmeTro.Formatters.toitalic.Ⴃ(991498695, '\u009E', 5), GetEtag());
+			WriteProperty(A_0, nsoftware.IPWorks.ECertMgr.Ⴍ(13, 8, 675248809), GetUid());
+			WriteProperty(A_0, DaemonDataSourceFactory.ResolveName('r', 3, 1485164677, typeof(DaemonCommand)), GetSummary());
+			WriteProperty(A_0, nsoftware.IPWorks.ECertMgr.Ⴍ(12, 1, 675247106), GetDescription());
 			ႭႭ(A_0, ReturnValueCommand.DecodeTableEntry(1079322343, 13, 8, 6L), GetOffset2());
-			ႭႷ(A_0, MelmeTro.Formatters.toitalic.Ⴃ(991498717, 'i', 7), Tokens.GetDetailsValue());
+			WriteProperty(A_0, MelmeTro.Formatters.toitalic.Ⴃ(991498717, 'i', 7), Tokens.GetDetailsValue());
 			AppendSplitClause(A_0, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.timefromparts), 7, 1094140638), Tokens.GetFirstName(), Tokens.GetTagList());
-			ႭႷ(A_0, ReturnValueCommand.DecodeTableEntry(1079322395, 24, 1, 5L), Tokens.GetLastName());
-			ႭႷ(A_0, MelmeTro.core.MIMEPart.Ⴃ(null, 0, 'å', 278951042), Tokens.GetEmail());
-			ႭႷ(A_0, ResponseParser.DecodeStringAlternate(7, 333556893, '\u0094'), Tokens.GetPhone());
+			WriteProperty(A_0, ReturnValueCommand.DecodeTableEntry(1079322395, 24, 1, 5L), Tokens.GetLastName());
+			WriteProperty(A_0, MelmeTro.core.MIMEPart.Ⴃ(null, 0, 'å', 278951042), Tokens.GetEmail());
+			WriteProperty(A_0, ResponseParser.DecodeStringAlternate(7, 333556893, '\u0094'), Tokens.GetPhone());
 			ႭႭ(A_0, TDS.Core.TDS_Token.DecodeCachedString(typeof(SettingsStore), 3, 1094140627), GetLimit3());
 			AppendNamedClause(A_0, ResponseParser.DecodeStringAlternate(2, 333556948, '¶'), GetPassword());
-			ႭႷ(A_0, nsoftware.IPWorks.ECertMgr.Ⴍ(1, 0, 675247134), GetHost());
-			ႭႷ(A_0, ReturnValueCommand.DecodeTableEntry(1079322286, 18, 7, 1L), GetPort());
-			ႭႷ(A_0, MelmeTro.Formatters.toitalic.Ⴃ(991498642, 'â', 1), GetTimeZone());
-			ႭႷ(A_0, MelmeTro.core.MIMEPart.Ⴃ(null, 0, 'Ñ', 278938288), GetLocation());
-			ႭႷ(A_0, MelmeTro.core.MIMEPart.Ⴃ(null, 2, '\u000E', 278970259), GetCalendarName());
-			ႭႷ(A_0, ConnectionOption.DecodeString(13, 1116069881, 5), GetContentType());
-			ႭႷ(A_0, DaemonDataSourceFactory.ResolveName('î', 6, 1485135312, typeof(EvdeFen.SQLBroker.ServiceOperations)), GetRecurrence());
-			ႭႷ(A_0, MelmeTro.core.MIMEPart.Ⴃ(null, 6, 'M', 278951060), GetTimeZoneName());
-			ႭႷ(A_0, DaemonDataSourceFactory.ResolveName('\u001F', 5, 1485143398, typeof(EvdeFen.Sql.SqlExecStatement)), sessionState.Recipient);
+			WriteProperty(A_0, nsoftware.IPWorks.ECertMgr.Ⴍ(1, 0, 675247134), GetHost());
+			WriteProperty(A_0, ReturnValueCommand.DecodeTableEntry(1079322286, 18, 7, 1L), GetPort());
+			WriteProperty(A_0, MelmeTro.Formatters.toitalic.Ⴃ(991498642, 'â', 1), GetTimeZone());
+			WriteProperty(A_0, MelmeTro.core.MIMEPart.Ⴃ(null, 0, 'Ñ', 278938288), GetLocation());
+			WriteProperty(A_0, MelmeTro.core.MIMEPart.Ⴃ(null, 2, '\u000E', 278970259), GetCalendarName());
+			WriteProperty(A_0, ConnectionOption.DecodeString(13, 1116069881, 5), GetContentType());
+			WriteProperty(A_0, DaemonDataSourceFactory.ResolveName('î', 6, 1485135312, typeof(EvdeFen.SQLBroker.ServiceOperations)), GetRecurrence());
+			WriteProperty(A_0, MelmeTro.core.MIMEPart.Ⴃ(null, 6, 'M', 278951060), GetTimeZoneName());
+			WriteProperty(A_0, DaemonDataSourceFactory.ResolveName('\u001F', 5, 1485143398, typeof(EvdeFen.Sql.SqlExecStatement)), sessionState.Recipient);
 			// Both lists are created on demand so the loops below can count items without null
 			// checks. Cache entries are written before inputStore triples, and that order is kept
 			// in the output.
@@ -164,12 +164,12 @@ namespace DataAccess
 			}
 			// The value chosen by the count switch is written again after all queued parameters,
 			// so it appears both first and last in the header section.
-			ႭႷ(A_0, ResponseParser.DecodeStringAlternate(1, 333530284, '\u0017'), obj as string);
+			WriteProperty(A_0, ResponseParser.DecodeStringAlternate(1, 333530284, '\u0017'), obj as string);
 		}
 
 		private void AppendTerminator(ByteBuffer6 A_0)
 		{
-			ႭႷ(A_0, ResponseParser.DecodeStringAlternate(4, 333530281, 'G'), nsoftware.IPWorks.ECertMgr.Ⴍ(7, 5, 675247420));
+			WriteProperty(A_0, ResponseParser.DecodeStringAlternate(4, 333530281, 'G'), nsoftware.IPWorks.ECertMgr.Ⴍ(7, 5, 675247420));
 		}
 
 		/// <summary>

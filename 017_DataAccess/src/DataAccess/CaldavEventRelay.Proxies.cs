@@ -6,7 +6,7 @@ namespace DataAccess
 		/// One iCalendar property line, name:value (015's CalDavClient.WriteValueProperty); a
 		/// property without a value is left out.
 		/// </summary>
-		internal static void ႭႷ(ByteBuffer6 builder, string name, string value)
+		internal static void WriteProperty(ByteBuffer6 builder, string name, string value)
 		{
 			if (value != null && value.Length > 0)
 			{

@@ -92,22 +92,22 @@ namespace DataAccess
                 return ResponseParser.DecodeStringAlternate(7, 333513045, 'Ã');
             }
             ByteBuffer6 builder = new ByteBuffer6();
-            CaldavEventRelay.ႭႷ(builder, DaemonDataSourceFactory.ResolveName('1', 8, 1485120483, typeof(CommandScriptRunner)), TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.BaseValue.ByteOperand), 5, 1094140010));
-            CaldavEventRelay.ႭႷ(builder, DaemonDataSourceFactory.ResolveName('}', 7, 1485165045, typeof(MelmeTro.core.UpdateResultSet)), this.server);
-            CaldavEventRelay.ႭႷ(builder, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 4, 675248805), this.values.alias);
+            CaldavEventRelay.WriteProperty(builder, DaemonDataSourceFactory.ResolveName('1', 8, 1485120483, typeof(CommandScriptRunner)), TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.BaseValue.ByteOperand), 5, 1094140010));
+            CaldavEventRelay.WriteProperty(builder, DaemonDataSourceFactory.ResolveName('}', 7, 1485165045, typeof(MelmeTro.core.UpdateResultSet)), this.server);
+            CaldavEventRelay.WriteProperty(builder, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 4, 675248805), this.values.alias);
             if (execmodel.ExistsExecutor.Ⴈ<string>(this.values.label, 'ĺ', 'Ď') > 0
                 || execmodel.ExistsExecutor.Ⴈ<string>(this.values.dataType, '͔', '͠') > 0
                 || execmodel.ExistsExecutor.Ⴈ<string>(this.port, 'ɡ', 'ɕ') > 0
                 || execmodel.ExistsExecutor.Ⴈ<string>(this.values.owner, '\u0095', '¡') > 0
                 || execmodel.ExistsExecutor.Ⴈ<string>(this.values.source, 'Ñ', 'å') > 0)
             {
-                CaldavEventRelay.ႭႷ(builder, DaemonDataSourceFactory.ResolveName('x', 8, 1485120483, typeof(PhonebookEntry)), ResponseParser.DecodeStringFromTable(6, 851930723, '8'));
-                CaldavEventRelay.ႭႷ(builder, ResponseParser.DecodeStringAlternate(5, 333556969, 'Q'), this.values.label);
-                CaldavEventRelay.ႭႷ(builder, ResponseParser.DecodeStringAlternate(2, 333556888, 'I'), this.values.dataType);
-                CaldavEventRelay.ႭႷ(builder, ResponseParser.DecodeStringAlternate(7, 333556869, '½'), this.port);
-                CaldavEventRelay.ႭႷ(builder, DaemonDataSourceFactory.ResolveName('Ë', 1, 1485165032, typeof(execmodel.BaseValue.ShortOperations)), this.values.owner);
-                CaldavEventRelay.ႭႷ(builder, DaemonDataSourceFactory.ResolveName('\u0092', 6, 1485165016, typeof(ConnectionPair2)), this.values.source);
-                CaldavEventRelay.ႭႷ(builder, ResponseParser.DecodeStringAlternate(2, 333530287, '/'), ResponseParser.DecodeStringFromTable(3, 851930726, '§'));
+                CaldavEventRelay.WriteProperty(builder, DaemonDataSourceFactory.ResolveName('x', 8, 1485120483, typeof(PhonebookEntry)), ResponseParser.DecodeStringFromTable(6, 851930723, '8'));
+                CaldavEventRelay.WriteProperty(builder, ResponseParser.DecodeStringAlternate(5, 333556969, 'Q'), this.values.label);
+                CaldavEventRelay.WriteProperty(builder, ResponseParser.DecodeStringAlternate(2, 333556888, 'I'), this.values.dataType);
+                CaldavEventRelay.WriteProperty(builder, ResponseParser.DecodeStringAlternate(7, 333556869, '½'), this.port);
+                CaldavEventRelay.WriteProperty(builder, DaemonDataSourceFactory.ResolveName('Ë', 1, 1485165032, typeof(execmodel.BaseValue.ShortOperations)), this.values.owner);
+                CaldavEventRelay.WriteProperty(builder, DaemonDataSourceFactory.ResolveName('\u0092', 6, 1485165016, typeof(ConnectionPair2)), this.values.source);
+                CaldavEventRelay.WriteProperty(builder, ResponseParser.DecodeStringAlternate(2, 333530287, '/'), ResponseParser.DecodeStringFromTable(3, 851930726, '§'));
             }
             if (execmodel.ExistsExecutor.Ⴈ<string>(this.values.target, 'ƻ', 'Ə') > 0
                 || execmodel.ExistsExecutor.Ⴈ<string>(this.values.path, 'Õ', 'á') > 0
@@ -115,15 +115,15 @@ namespace DataAccess
                 || execmodel.ExistsExecutor.Ⴈ<string>(this.values.comment, 'ŝ', 'ũ') > 0
                 || execmodel.ExistsExecutor.Ⴈ<string>(this.values.tag, 'ɵ', 'Ɂ') > 0)
             {
-                CaldavEventRelay.ႭႷ(builder, DaemonDataSourceFactory.ResolveName('Å', 1, 1485120490, typeof(execmodel.SqlSlicedStatement)), nsoftware.IPWorks.ECertMgr.Ⴍ(1, 2, 675248851));
-                CaldavEventRelay.ႭႷ(builder, ResponseParser.DecodeStringAlternate(3, 333556975, 'O'), this.values.target);
-                CaldavEventRelay.ႭႷ(builder, ResponseParser.DecodeStringAlternate(5, 333556895, 'Ú'), this.values.path);
-                CaldavEventRelay.ႭႷ(builder, ResponseParser.DecodeStringAlternate(7, 333556869, '\u001C'), this.values.mode);
-                CaldavEventRelay.ႭႷ(builder, DaemonDataSourceFactory.ResolveName('\u00A0', 6, 1485165039, typeof(TDS.Core.TDS_ControlToken)), this.values.comment);
-                CaldavEventRelay.ႭႷ(builder, DaemonDataSourceFactory.ResolveName('\u0099', 2, 1485165020, typeof(NameParts)), this.values.tag);
-                CaldavEventRelay.ႭႷ(builder, ResponseParser.DecodeStringAlternate(5, 333530280, 'q'), nsoftware.IPWorks.ECertMgr.Ⴍ(15, 1, 675248848));
+                CaldavEventRelay.WriteProperty(builder, DaemonDataSourceFactory.ResolveName('Å', 1, 1485120490, typeof(execmodel.SqlSlicedStatement)), nsoftware.IPWorks.ECertMgr.Ⴍ(1, 2, 675248851));
+                CaldavEventRelay.WriteProperty(builder, ResponseParser.DecodeStringAlternate(3, 333556975, 'O'), this.values.target);
+                CaldavEventRelay.WriteProperty(builder, ResponseParser.DecodeStringAlternate(5, 333556895, 'Ú'), this.values.path);
+                CaldavEventRelay.WriteProperty(builder, ResponseParser.DecodeStringAlternate(7, 333556869, '\u001C'), this.values.mode);
+                CaldavEventRelay.WriteProperty(builder, DaemonDataSourceFactory.ResolveName('\u00A0', 6, 1485165039, typeof(TDS.Core.TDS_ControlToken)), this.values.comment);
+                CaldavEventRelay.WriteProperty(builder, DaemonDataSourceFactory.ResolveName('\u0099', 2, 1485165020, typeof(NameParts)), this.values.tag);
+                CaldavEventRelay.WriteProperty(builder, ResponseParser.DecodeStringAlternate(5, 333530280, 'q'), nsoftware.IPWorks.ECertMgr.Ⴍ(15, 1, 675248848));
             }
-            CaldavEventRelay.ႭႷ(builder, ResponseParser.DecodeStringAlternate(0, 333530285, 'ù'), TDS.Core.TDS_Token.DecodeCachedString(typeof(SyncSession), 0, 1094140015));
+            CaldavEventRelay.WriteProperty(builder, ResponseParser.DecodeStringAlternate(0, 333530285, 'ù'), TDS.Core.TDS_Token.DecodeCachedString(typeof(SyncSession), 0, 1094140015));
             return builder.ႠႣ();
         }
 
