@@ -7,11 +7,6 @@ namespace DataAccess
     /// </summary>
     internal sealed class ChunkedPacketWriter
     {
-        internal static System.PlatformID Ⴗ<T0>(T0 os, int key1, int key2) where T0 : class
-        {
-            return ((System.OperatingSystem)(object)os).Platform;
-        }
-
         internal static System.PlatformID GetPlatform<T0>(T0 os, int key1, int key2) where T0 : class
         {
             return ((System.OperatingSystem)(object)os).Platform;

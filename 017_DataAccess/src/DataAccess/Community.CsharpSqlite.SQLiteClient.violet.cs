@@ -1128,7 +1128,7 @@ namespace DataAccess
         {
             // The charset depends on the platform: WinCE uses a different one. The first decode
             // also passes offset into the name lookup.
-            if (ChunkedPacketWriter.Ⴗ<OperatingSystem>(DhKeyDecoder.GetOperatingSystemVersion(663, 680), 217, 250) != PlatformID.WinCE)
+            if (ChunkedPacketWriter.GetPlatform<OperatingSystem>(DhKeyDecoder.GetOperatingSystemVersion(663, 680), 217, 250) != PlatformID.WinCE)
             {
                 return DecodeChecked(bytes, offset, length, MelmeTro.core.ConnectionOption.DecodeString(offset, 1116021800, 2));
             }
@@ -1192,7 +1192,7 @@ namespace DataAccess
         internal static byte[] EncodeDefault(string text)
         {
             // Platform-dependent charset, matching DecodePlatform so the two stay symmetric.
-            if (ChunkedPacketWriter.Ⴗ<OperatingSystem>(DhKeyDecoder.GetOperatingSystemVersion(819, 780), 569, 538) != PlatformID.WinCE)
+            if (ChunkedPacketWriter.GetPlatform<OperatingSystem>(DhKeyDecoder.GetOperatingSystemVersion(819, 780), 569, 538) != PlatformID.WinCE)
             {
                 return EncodeWithCharset(text, MelmeTro.core.ConnectionOption.DecodeString(3, 1116021804, 6));
             }

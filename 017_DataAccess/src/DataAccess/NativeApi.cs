@@ -25,7 +25,7 @@ namespace DataAccess
         static unsafe NativeApi()
         {
             QueryNormalizer2.RegisterResourceResolver();
-            PlatformID platform = ChunkedPacketWriter.Ⴗ<OperatingSystem>(DhKeyDecoder.GetOperatingSystemVersion(847, 880), 264, 299);
+            PlatformID platform = ChunkedPacketWriter.GetPlatform<OperatingSystem>(DhKeyDecoder.GetOperatingSystemVersion(847, 880), 264, 299);
             switch (platform)
             {
                 // Win32Windows covers the Windows 9x family.
@@ -52,7 +52,7 @@ namespace DataAccess
             }
             // The platform is read again here, so this second set is chosen on its own and does
             // not depend on the switch above.
-            platform = ChunkedPacketWriter.Ⴗ<OperatingSystem>(DhKeyDecoder.GetOperatingSystemVersion(746, 725), 927, 956);
+            platform = ChunkedPacketWriter.GetPlatform<OperatingSystem>(DhKeyDecoder.GetOperatingSystemVersion(746, 725), 927, 956);
             if (platform == PlatformID.WinCE)
             {
                 // The WinCE branch never sets DisposeHandle or FinalizeCursor, so both stay null
