@@ -407,7 +407,7 @@ namespace DataAccess {
                 object decrypted;
                 if (rsa is RSACryptoServiceProvider) {
                     encrypted = MelmeTro.Formatters.quotename.Ⴃ<RSACryptoServiceProvider>((RSACryptoServiceProvider)rsa, sample.ႠႰ(), false, 195, 199);
-                    decrypted = StringResolver.Ⴍ<RSACryptoServiceProvider>((RSACryptoServiceProvider)rsa, encrypted as byte[], false, 499, 'ǔ');
+                    decrypted = StringResolver.DecryptRsa<RSACryptoServiceProvider>((RSACryptoServiceProvider)rsa, encrypted as byte[], false, 499, 'ǔ');
                 } else {
                     encrypted = nsoftware.IPWorks.DefaultENetCodeEvents.EncryptData<RSA>(rsa, sample.ႠႰ(), '8', 24);
                     decrypted = KeyDecryptor.DecryptKey<RSA>(rsa, encrypted as byte[], 400, 431);
