@@ -196,7 +196,7 @@ namespace DataAccess
             {
                 identifier = MelmeTro.core.Utilities.ReplaceString(identifier, TDS.Core.TDS_Token.DecodeCachedString(typeof(NextYearRange), 0, 1094183776), nsoftware.IPWorks.ECertMgr.Ⴍ(9, 2, 675281106));
             }
-            return ValueConverter.Ⴗ<object, string>(GetIdentifierQuotePattern(), identifier, 254, '³') as string;
+            return ValueConverter.Format<object, string>(GetIdentifierQuotePattern(), identifier, 254, '³') as string;
         }
     }
 

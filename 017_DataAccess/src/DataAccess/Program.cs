@@ -18,8 +18,8 @@ namespace DataAccess
         /// </summary>
         public static void SyncService(string flag, string config)
         {
-            string serviceName = ValueConverter.Ⴗ<object, string>(ServicePrefix, config, 550, 'ɫ');
-            string sslServiceName = ValueConverter.Ⴗ<object, string>(SslServicePrefix, config, 724, 'ʙ');
+            string serviceName = ValueConverter.Format<object, string>(ServicePrefix, config, 550, 'ɫ');
+            string sslServiceName = ValueConverter.Format<object, string>(SslServicePrefix, config, 724, 'ʙ');
             // If the INI file is missing, this logs a critical message and returns before anything
             // is written or any service is touched.
             if (!MelmeTro.core.Utilities.IsExists(flag))
@@ -74,7 +74,7 @@ namespace DataAccess
         private static System.Collections.Generic.IList<ServiceEntry> FindInstalledServices(string flag, string config)
         {
             System.Collections.Generic.IList<SqlBrokerServiceManager.ServiceEntry> temps = new System.Collections.Generic.List<SqlBrokerServiceManager.ServiceEntry>();
-            System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(VariancePopFunction.FormatMessage<object, object, string>(ServiceQueryFormat, ValueConverter.Ⴗ<object, string>(SslServicePrefix, flag, 398, 'ǃ'), ValueConverter.Ⴗ<object, string>(ServicePrefix, flag, 265, 'ń'), 'k', 76));
+            System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(VariancePopFunction.FormatMessage<object, object, string>(ServiceQueryFormat, ValueConverter.Format<object, string>(SslServicePrefix, flag, 398, 'ǃ'), ValueConverter.Format<object, string>(ServicePrefix, flag, 265, 'ń'), 'k', 76));
             var results = nsoftware.IPWorks.DefaultEMXEvents.ExecuteSearch<System.Management.ManagementObjectSearcher>(searcher, '¶', 228);
             System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = (System.Management.ManagementObjectCollection.ManagementObjectEnumerator)(object)UnionWriter.Ⴍ<System.Management.ManagementObjectCollection>((System.Management.ManagementObjectCollection)(object)results, 274, 350);
             try
@@ -102,7 +102,7 @@ namespace DataAccess
                     // that directory.
                     if (CipherAlgorithm.IsKeyEmpty<string>(config, 794, 830))
                     {
-                        struct2.ExecutablePath = string.Concat((object)VersionedData.SelectPathPart<string>(name, 'ʑ', '˖'), (object)System.IO.Path.DirectorySeparatorChar, (object)ValueConverter.Ⴗ<object, string>(DefaultConfigFileName, config, 1000, 'Υ'));
+                        struct2.ExecutablePath = string.Concat((object)VersionedData.SelectPathPart<string>(name, 'ʑ', '˖'), (object)System.IO.Path.DirectorySeparatorChar, (object)ValueConverter.Format<object, string>(DefaultConfigFileName, config, 1000, 'Υ'));
                     }
                     else
                     {
@@ -208,7 +208,7 @@ namespace DataAccess
                     (struct2 as MelmeTro.core.SQLBrokerServiceInfo).Privileges = new MelmeTro.core.j2cs.JavaArrayList<MelmeTro.core.SQLBrokerPrivilegeInfo>();
                     (struct2 as MelmeTro.core.SQLBrokerServiceInfo).Logs = new MelmeTro.core.SQLBrokerLogInfo();
                     (struct2 as MelmeTro.core.SQLBrokerServiceInfo).Logs.Enabled = true;
-                    ((MelmeTro.core.SQLBrokerServiceInfo)struct2).Name = ValueConverter.Ⴗ<object, string>(SqlBrokerServiceManager.ServicePrefix, settings.SectionName, 717, 'ʀ');
+                    ((MelmeTro.core.SQLBrokerServiceInfo)struct2).Name = ValueConverter.Format<object, string>(SqlBrokerServiceManager.ServicePrefix, settings.SectionName, 717, 'ʀ');
                     ((MelmeTro.core.SQLBrokerServiceInfo)struct2).LocalHost = MelmeTro.core.MIMEPart.Ⴃ(null, 1, '/', 278955652);
                     ((MelmeTro.core.SQLBrokerServiceInfo)struct2).ServiceType = ReturnValueCommand.DecodeTableEntry(1079454775, 18, 5, 15L);
                     ((MelmeTro.core.SQLBrokerServiceInfo)struct2).StartupType = 1;
@@ -230,7 +230,7 @@ namespace DataAccess
                     (struct3 as MelmeTro.core.SQLBrokerServiceInfo).Privileges = new MelmeTro.core.j2cs.JavaArrayList<MelmeTro.core.SQLBrokerPrivilegeInfo>();
                     (struct3 as MelmeTro.core.SQLBrokerServiceInfo).Logs = new MelmeTro.core.SQLBrokerLogInfo();
                     (struct3 as MelmeTro.core.SQLBrokerServiceInfo).Logs.Enabled = true;
-                    ((MelmeTro.core.SQLBrokerServiceInfo)struct3).Name = ValueConverter.Ⴗ<object, string>(SqlBrokerServiceManager.SslServicePrefix, settings.SectionName, 142, 'Ã');
+                    ((MelmeTro.core.SQLBrokerServiceInfo)struct3).Name = ValueConverter.Format<object, string>(SqlBrokerServiceManager.SslServicePrefix, settings.SectionName, 142, 'Ã');
                     ((MelmeTro.core.SQLBrokerServiceInfo)struct3).LocalHost = MelmeTro.core.MIMEPart.Ⴃ(null, 6, '\u0006', 278955651);
                     ((MelmeTro.core.SQLBrokerServiceInfo)struct3).ServiceType = ResponseParser.DecodeStringAlternate(0, 333516963, '\u0082');
                     ((MelmeTro.core.SQLBrokerServiceInfo)struct3).StartupType = 1;

@@ -555,7 +555,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 		}
 		if (status < 0)
 		{
-			string message = ValueConverter.Ⴗ<object, string>(ReturnValueCommand.DecodeTableEntry(1079431301, 9, 6, 2L), NativeSocketMethods.ႠႨ(status), 224, '\u00AD');
+			string message = ValueConverter.Format<object, string>(ReturnValueCommand.DecodeTableEntry(1079431301, 9, 6, 2L), NativeSocketMethods.ႠႨ(status), 224, '\u00AD');
 			options.Ⴃ = false;
 			NotifyHandshakeResult(new AppException(276, message));
 			CloseChannel();
@@ -972,7 +972,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 		int status = ႭႳႭႠ.Ⴅ(ref buffer, options.ႭႳ.GetSession(), securityContext, flags, !isClient, a, (uint)b);
 		if (status < 0)
 		{
-			throw new AppException(ValueConverter.Ⴗ<object, string>(TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.sqlite3_mutex_methods), 0, 1094139601), NativeSocketMethods.ႠႨ(status), 228, '©'));
+			throw new AppException(ValueConverter.Format<object, string>(TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.sqlite3_mutex_methods), 0, 1094139601), NativeSocketMethods.ႠႨ(status), 228, '©'));
 		}
 		if (!ScriptBuilder.HandlesDiffer(ႭႳႭႠ.ႠႣ(buffer), IntPtr.Zero, 232, '\u0089') || buffer.Ⴄ == 0)
 		{

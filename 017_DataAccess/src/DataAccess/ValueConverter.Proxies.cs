@@ -7,11 +7,6 @@ namespace DataAccess
 			return value.ToString();
 		}
 
-		internal static string Ⴗ<T0, T1>(T1 format, T0 arg, int key1, char key2) where T0 : class where T1 : class
-		{
-			return string.Format((string)(object)format, arg);
-		}
-
 		internal static string FormatPattern<T0, T1>(T1 format, T0 arg, int key1, char key2) where T0 : class where T1 : class
 		{
 			return string.Format((string)(object)format, arg);
