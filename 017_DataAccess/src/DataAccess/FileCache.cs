@@ -205,7 +205,7 @@ namespace DataAccess
 				AesManagedCipher.SeekPosition(stream, 0L, SeekOrigin.Begin, 296, 312);
 				// Truncates to zero length after seeking to the start, so a shorter new content
 				// leaves none of the old tail behind.
-				SharedState.Ⴐ(stream, 0L, 313, 'ŕ');
+				SharedState.SetStreamLength(stream, 0L, 313, 'ŕ');
 				byte[] array = (byte[])DefaultEXMLEvents.EncodeStringBytes(PacketCipher.GetEncoding(449, 439), data, 59, '~');
 				mathround.WriteSegment(stream, array, 0, array.Length, '̀', 831);
 				ProfileSettings2.FlushStream(stream, 163, 236);

@@ -153,7 +153,7 @@ internal sealed class FileHandle
 
     public void SetLength(long length)
     {
-        SharedState.Ⴐ<Stream>(stream, length, 915, 'Ͽ');
+        SharedState.SetStreamLength<Stream>(stream, length, 915, 'Ͽ');
     }
 
     public void WriteByte(int value)
