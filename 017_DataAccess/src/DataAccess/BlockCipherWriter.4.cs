@@ -25,7 +25,7 @@ namespace DataAccess
 				{
 					String option = null;
 					String token = (String)cursor.ReadToken();
-					bool prefixed = StringMatcher3.Ⴀ<String, String>(token, MelmeTro.core.ConnectionOption.DecodeString(3, 1116017350, 5), '\u02EF', '\u028F');
+					bool prefixed = StringMatcher3.Matches<String, String>(token, MelmeTro.core.ConnectionOption.DecodeString(3, 1116017350, 5), '\u02EF', '\u028F');
 					// A matched leading marker is stripped, and the fact that it was present is
 					// kept as the flag written with tag 129.
 					if (prefixed)

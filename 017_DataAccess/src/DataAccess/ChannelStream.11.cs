@@ -239,7 +239,7 @@ namespace DataAccess
 			{
 				return;
 			}
-			if (!StringMatcher3.Ⴀ<string, string>(a, DaemonDataSourceFactory.ResolveName('²', 2, 1485138188, typeof(ResultExporter)), 'R', '3'))
+			if (!StringMatcher3.Matches<string, string>(a, DaemonDataSourceFactory.ResolveName('²', 2, 1485138188, typeof(ResultExporter)), 'R', '3'))
 			{
 				a = QueryPreparationStatement.ConcatenateValues<string, string>(a, DaemonDataSourceFactory.ResolveName('ò', 0, 1485138190, typeof(EvdeFen.Functions.PATINDEX)), 156, 138);
 			}

@@ -168,7 +168,7 @@ namespace DataAccess
 			IDisposable disposable2 = null;
 			bool flag = false;
 			Array array = d;
-			if (StringMatcher3.Ⴀ<string, string>(a, ResponseParser.DecodeStringFromTable(6, 851916872, 'Ü'), 'ʪ', 'ˋ') && StringMatcher3.Ⴀ<string, string>(a, MelmeTro.Formatters.toitalic.Ⴃ(991527724, '·', 5), 'Ŧ', 'Ć'))
+			if (StringMatcher3.Matches<string, string>(a, ResponseParser.DecodeStringFromTable(6, 851916872, 'Ü'), 'ʪ', 'ˋ') && StringMatcher3.Matches<string, string>(a, MelmeTro.Formatters.toitalic.Ⴃ(991527724, '·', 5), 'Ŧ', 'Ć'))
 			{
 				// These packet ciphers are refused outright when the cached flag is set.
 				if (DataChannelBase.CachedValue)
@@ -203,7 +203,7 @@ namespace DataAccess
 				}
 				return new PacketCipher(c, (array as byte[]), 128, b != 0, true);
 			}
-			if (StringMatcher3.Ⴀ<string, string>(a, ResponseParser.DecodeStringFromTable(5, 851916919, 'b'), 'ͮ', '̏'))
+			if (StringMatcher3.Matches<string, string>(a, ResponseParser.DecodeStringFromTable(5, 851916919, 'b'), 'ͮ', '̏'))
 			{
 				// The four-character mode suffix is stripped to get the base algorithm name. The
 				// cipher then runs in ECB, with counter handling done by the ESExec wrapper over

@@ -474,7 +474,7 @@ namespace DataAccess
 			for (int index = 0; index < tokens.CountItems(); index++)
 			{
 				string token = (string)StringConverter2.Ⴃ<string>((string)tokens.GetValueAt(index), 'μ', 'Φ');
-				if (StringMatcher3.Ⴀ<string, string>(token, ResponseParser.DecodeStringAlternate(1, 333550390, 'â'), 'Ɛ', 'ǰ'))
+				if (StringMatcher3.Matches<string, string>(token, ResponseParser.DecodeStringAlternate(1, 333550390, 'â'), 'Ɛ', 'ǰ'))
 				{
 					// The offset of 3 must equal the length of the prefix tested above. Changing
 					// one without the other shifts the pattern.
@@ -498,12 +498,12 @@ namespace DataAccess
 			for (int index = 0; index < tokens.CountItems(); index++)
 			{
 				string token = (string)StringConverter2.Ⴃ<string>((string)tokens.GetValueAt(index), 'ˣ', '˹');
-				if (StringMatcher3.Ⴀ<string, string>(token, DaemonDataSourceFactory.ResolveName('\u008F', 8, 1485170386, typeof(Endpoint)), 'Ŭ', 'Č')
+				if (StringMatcher3.Matches<string, string>(token, DaemonDataSourceFactory.ResolveName('\u008F', 8, 1485170386, typeof(Endpoint)), 'Ŭ', 'Č')
 					&& App.Messaging.WildcardMatcher3.IsMatchWithCase(b, StringDecoder.SubstringFrom(token, 4), true))
 				{
 					return true;
 				}
-				if (StringMatcher3.Ⴀ<string, string>(token, StringResolver.DecodeString(7L, null, 994094651, 5), 'ϵ', 'Ε')
+				if (StringMatcher3.Matches<string, string>(token, StringResolver.DecodeString(7L, null, 994094651, 5), 'ϵ', 'Ε')
 					&& App.Messaging.WildcardMatcher3.IsMatchWithCase(b, StringDecoder.SubstringFrom(token, 3), true))
 				{
 					return true;

@@ -12,13 +12,13 @@ namespace DataAccess
 		{
 			SqlArgumentParser parser = new SqlArgumentParser(a, true);
 			string clause = parser.ParseClause(false);
-			if (StringMatcher3.Ⴀ<string, string>(clause, ReturnValueCommand.DecodeTableEntry(1079457832, 12, 5, 5L), '\u0010', 'p'))
+			if (StringMatcher3.Matches<string, string>(clause, ReturnValueCommand.DecodeTableEntry(1079457832, 12, 5, 5L), '\u0010', 'p'))
 			{
 				string subtype = this.ReadValue(a);
 				int index = 1;
 				// A nested list opens a multipart body: each child is parsed in turn and numbered
 				// from 1 under the current prefix.
-				while (StringMatcher3.Ⴀ<string, string>(clause, ReturnValueCommand.DecodeTableEntry(1079457836, 29, 1, 7L), 'ʌ', 'ˬ'))
+				while (StringMatcher3.Matches<string, string>(clause, ReturnValueCommand.DecodeTableEntry(1079457836, 29, 1, 7L), 'ʌ', 'ˬ'))
 				{
 					// An empty prefix yields top-level numbers without a separator; otherwise the
 					// separator is appended before the index.
@@ -90,7 +90,7 @@ namespace DataAccess
 			}
 			// This content type has one more field, which is skipped so the disposition lands in
 			// the right place.
-			if (StringMatcher3.Ⴀ<string, string>(contentType, MelmeTro.core.MIMEPart.Ⴃ(null, 7, 'Ä', 278953161), 'ʊ', '˪'))
+			if (StringMatcher3.Matches<string, string>(contentType, MelmeTro.core.MIMEPart.Ⴃ(null, 7, 'Ä', 278953161), 'ʊ', '˪'))
 			{
 				parser.ReadText();
 			}

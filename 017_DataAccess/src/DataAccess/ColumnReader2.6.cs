@@ -14,7 +14,7 @@ namespace DataAccess
             int literalLength = -1;
             int bytesRead = 0;
 
-            if (StringMatcher3.Ⴀ<string, string>(base.DecodedText, ResponseParser.DecodeStringAlternate(2, 333518266, 'O'), 'ˀ', 'ʡ'))
+            if (StringMatcher3.Matches<string, string>(base.DecodedText, ResponseParser.DecodeStringAlternate(2, 333518266, 'O'), 'ˀ', 'ʡ'))
             {
                 literalLength = execmodel.ExistsExecutor.Ⴈ<string>(StringDecoder.Substring(base.DecodedText, BufferEncoder.FindLastIndex<string, string>(base.DecodedText, nsoftware.IPWorks.ECertMgr.Ⴍ(13, 6, 675264715), 789, 822) + 1, execmodel.ExistsExecutor.Ⴈ<string>(base.DecodedText, 'G', 's') - 1), 'Ǧ', 'Ǔ');
             }
@@ -159,7 +159,7 @@ namespace DataAccess
 
             // Only checked when the caller asks; a reply that does not match the expected tag for
             // this command fails with error 311 and includes the server text.
-            if (includeSquareParens && !StringMatcher3.Ⴀ<string, string>(base.DecodedText, MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(this.state.Retries, MelmeTro.core.MIMEPart.Ⴃ(null, 1, '³', 278953182), 'ϛ', 905), '\u008D', 'í'))
+            if (includeSquareParens && !StringMatcher3.Matches<string, string>(base.DecodedText, MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(this.state.Retries, MelmeTro.core.MIMEPart.Ⴃ(null, 1, '³', 278953182), 'ϛ', 905), '\u008D', 'í'))
             {
                 throw new AppException(311, ResponseParser.DecodeStringFromTable(8, 851909510, ')') + base.DecodedText + TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.DefaultESSLFilterEvents), 5, 1094158635));
             }

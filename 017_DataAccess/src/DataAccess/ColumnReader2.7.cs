@@ -70,7 +70,7 @@ namespace DataAccess
         private string Normalize(string a)
         {
             System.IEquatable<string> result;
-            if (StringMatcher3.Ⴀ<string, string>(a, ReturnValueCommand.DecodeTableEntry(1079457838, 16, 3, 13L), 'c', '\u0003'))
+            if (StringMatcher3.Matches<string, string>(a, ReturnValueCommand.DecodeTableEntry(1079457838, 16, 3, 13L), 'c', '\u0003'))
             {
                 // A value that already passes the match is returned unchanged, so normalizing
                 // twice gives the same result.
@@ -95,7 +95,7 @@ namespace DataAccess
                 return Url;
             }
             key = Url;
-            if (StringMatcher3.Ⴀ<string, string>(key, MelmeTro.core.ConnectionOption.DecodeString(6, 1116023039, 5), 'ʬ', 'ˍ'))
+            if (StringMatcher3.Matches<string, string>(key, MelmeTro.core.ConnectionOption.DecodeString(6, 1116023039, 5), 'ʬ', 'ˍ'))
             {
                 // The cut keeps only the text before the position returned for the key, so one
                 // trailing character before that position is dropped too.

@@ -74,11 +74,11 @@ namespace DataAccess
 			}
 			Alias2 = ResponseParser.DecodeStringAlternate(4, 333513046, '\u0010');
 
-			string prefix = StringMatcher3.Ⴀ<string, string>(GetVersion(), ReturnValueCommand.DecodeTableEntry(1079457829, 15, 8, 4L), 'ϝ', 'ν')
+			string prefix = StringMatcher3.Matches<string, string>(GetVersion(), ReturnValueCommand.DecodeTableEntry(1079457829, 15, 8, 4L), 'ϝ', 'ν')
 				? ResponseParser.DecodeStringAlternate(1, 333513043, '-')
 				: ReturnValueCommand.DecodeTableEntry(1079457836, 16, 1, 5L);
 			string location = ConditionNormalizer2.ConcatOrReplace<string, string, string>(prefix, state.Path,
-				StringMatcher3.Ⴀ<string, string>(GetVersion(), MelmeTro.core.ConnectionOption.DecodeString(1, 1116023026, 8), 'Q', '0')
+				StringMatcher3.Matches<string, string>(GetVersion(), MelmeTro.core.ConnectionOption.DecodeString(1, 1116023026, 8), 'Q', '0')
 					? ResponseParser.DecodeStringAlternate(5, 333513047, 'Ð')
 					: MelmeTro.core.ConnectionOption.DecodeString(2, 1116023032, 2),
 				'̷', 861);

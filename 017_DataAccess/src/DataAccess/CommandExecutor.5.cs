@@ -24,7 +24,7 @@ internal sealed partial class CommandExecutor : SocketTransfer
 		// A line matching any configured alias is dropped without raising a listing event.
 		for (int c = 0; c < session.Aliases.Length; c++)
 		{
-			if (StringMatcher3.Ⴀ<string, string>(StringConverter2.Ⴃ<string>(a, 'ʤ', 'ʾ'), StringConverter2.Ⴃ<string>(session.Aliases[c], '\u008A', '\u0090'), 'Ɏ', 'Ȯ'))
+			if (StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(a, 'ʤ', 'ʾ'), StringConverter2.Ⴃ<string>(session.Aliases[c], '\u008A', '\u0090'), 'Ɏ', 'Ȯ'))
 			{
 				return;
 			}
@@ -33,7 +33,7 @@ internal sealed partial class CommandExecutor : SocketTransfer
 		// with size 0 and no folder flag.
 		try
 		{
-			if (StringMatcher3.Ⴀ<string, string>(StringConverter2.Ⴃ<string>(a, 'Ņ', 'ş'), ResponseParser.DecodeStringFromTable(0, 851946956, '\u0012'), 'ʲ', '˒') && isCanceled)
+			if (StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(a, 'Ņ', 'ş'), ResponseParser.DecodeStringFromTable(0, 851946956, '\u0012'), 'ʲ', '˒') && isCanceled)
 			{
 				return;
 			}

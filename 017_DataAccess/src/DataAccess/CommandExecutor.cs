@@ -224,12 +224,12 @@ namespace DataAccess
 			try
 			{
 				text = EvdeFen.Functions.UPPER.Ⴈ<string>(text, 719, 655);
-				if (StringMatcher3.Ⴀ<string, string>(text, DaemonDataSourceFactory.ResolveName('\u009C', 1, 1485165700, typeof(PipelineBase)), '\u0010', 'p'))
+				if (StringMatcher3.Matches<string, string>(text, DaemonDataSourceFactory.ResolveName('\u009C', 1, 1485165700, typeof(PipelineBase)), '\u0010', 'p'))
 				{
 					text = StringDecoder.SubstringFrom(text, execmodel.ExistsExecutor.Ⴈ<string>(DaemonDataSourceFactory.ResolveName('\u0012', 4, 1485165697, typeof(MelmeTro.core.CCmdBehavior)), 'ϩ', 'ϝ'));
 					port = 21;
 				}
-				else if (StringMatcher3.Ⴀ<string, string>(text, MelmeTro.core.ConnectionOption.DecodeString(0, 1116068039, 8), 'œ', 'ĳ'))
+				else if (StringMatcher3.Matches<string, string>(text, MelmeTro.core.ConnectionOption.DecodeString(0, 1116068039, 8), 'œ', 'ĳ'))
 				{
 					text = StringDecoder.SubstringFrom(text, execmodel.ExistsExecutor.Ⴈ<string>(MelmeTro.core.ConnectionOption.DecodeString(4, 1116068047, 0), 'ď', 'Ļ'));
 					implicitMode = true;
@@ -293,8 +293,8 @@ namespace DataAccess
 				}
 
 				hostPart = EvdeFen.Functions.UPPER.Ⴈ<string>(hostPart, 280, 344);
-				if (StringMatcher3.Ⴀ<string, string>(hostPart, MelmeTro.Formatters.toitalic.Ⴃ(991545746, '#', 8), '\u0098', 'ø')
-					&& StringMatcher3.Ⴀ<string, string>(hostPart, StringResolver.DecodeString(2L, null, 994157578, 7), 'ͺ', '̛'))
+				if (StringMatcher3.Matches<string, string>(hostPart, MelmeTro.Formatters.toitalic.Ⴃ(991545746, '#', 8), '\u0098', 'ø')
+					&& StringMatcher3.Matches<string, string>(hostPart, StringResolver.DecodeString(2L, null, 994157578, 7), 'ͺ', '̛'))
 				{
 					// The brackets are stripped, so the stored host is the bare address.
 					host = StringDecoder.Substring(hostPart, 1, execmodel.ExistsExecutor.Ⴈ<string>(hostPart, 'Ȟ', 'Ȫ') - 1);
@@ -310,7 +310,7 @@ namespace DataAccess
 					index = BufferEncoder.FindLastIndex<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453878, 31, 7, 0L), 120, 91);
 					mode = EvdeFen.Functions.UPPER.Ⴈ<string>(StringDecoder.SubstringFrom(text, index + 1), 432, 496);
 					text = EvdeFen.Functions.UPPER.Ⴈ<string>(StringDecoder.Substring(text, 0, index), 1020, 956);
-					if (!StringMatcher3.Ⴀ<string, string>(mode, TDS.Core.TDS_Token.DecodeCachedString(typeof(ProtocolHandler), 1, 1094170406), '͛', '̻'))
+					if (!StringMatcher3.Matches<string, string>(mode, TDS.Core.TDS_Token.DecodeCachedString(typeof(ProtocolHandler), 1, 1094170406), '͛', '̻'))
 					{
 						return false;
 					}
@@ -318,7 +318,7 @@ namespace DataAccess
 					// Drops a four-character prefix of the type suffix. The next check requires a
 					// fixed separator, and then one more character is dropped.
 					mode = EvdeFen.Functions.UPPER.Ⴈ<string>(StringDecoder.SubstringFrom(mode, 4), 768, 832);
-					if (!StringMatcher3.Ⴀ<string, string>(mode, ResponseParser.DecodeStringAlternate(7, 333513748, '\n'), '͋', '̫'))
+					if (!StringMatcher3.Matches<string, string>(mode, ResponseParser.DecodeStringAlternate(7, 333513748, '\n'), '͋', '̫'))
 					{
 						return false;
 					}

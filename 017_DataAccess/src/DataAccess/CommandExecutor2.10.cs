@@ -11,7 +11,7 @@ namespace DataAccess
 			if (index > -1)
 			{
 				string prefix = EvdeFen.Functions.UPPER.Ⴈ<string>(MelmeTro.core.j2cs.Converter.GetSubstring(url, 0, index), 172, 236);
-				bool keepAsIs = !StringMatcher3.Ⴀ<string, string>(prefix, MelmeTro.core.MIMEPart.Ⴃ(null, 0, 'i', 278958139), 'Ž', 'Ĝ')
+				bool keepAsIs = !StringMatcher3.Matches<string, string>(prefix, MelmeTro.core.MIMEPart.Ⴃ(null, 0, 'i', 278958139), 'Ž', 'Ĝ')
 					&& execmodel.ExistsExecutor.Ⴈ<string>(prefix, 'ͭ', '͙') != 0;
 				if (!keepAsIs)
 				{

@@ -37,9 +37,9 @@ namespace DataAccess
 				{
 					bool proceed = true;
 					if (execmodel.ExistsExecutor.Ⴈ<string>(this.AccountId, 'Ȃ', 'ȶ') != 0
-						&& StringMatcher3.Ⴀ<string, string>(this.ReadNextValue(this.AccountId), ResponseParser.DecodeStringFromTable(8, 851953113, '}'), 'ʴ', '˔'))
+						&& StringMatcher3.Matches<string, string>(this.ReadNextValue(this.AccountId), ResponseParser.DecodeStringFromTable(8, 851953113, '}'), 'ʴ', '˔'))
 					{
-						proceed = StringMatcher3.Ⴀ<string, string>(this.ReadNextValue(this.AccountId), StringResolver.DecodeString(11L, null, 994095048, 0), 'P', '0');
+						proceed = StringMatcher3.Matches<string, string>(this.ReadNextValue(this.AccountId), StringResolver.DecodeString(11L, null, 994095048, 0), 'P', '0');
 					}
 					if (!proceed)
 					{

@@ -117,12 +117,12 @@ namespace DataAccess
                 return ByteConverter.SubstringRange(element as string, 0, end);
             }
 
-            if (end > -1 && StringMatcher3.Ⴀ<string, string>(element as string, QueryPreparationStatement.ConcatenateValues<string, string>(a, ResponseParser.DecodeStringAlternate(5, 333513750, 'l'), 197, 211), 'Ğ', 'ž'))
+            if (end > -1 && StringMatcher3.Matches<string, string>(element as string, QueryPreparationStatement.ConcatenateValues<string, string>(a, ResponseParser.DecodeStringAlternate(5, 333513750, 'l'), 197, 211), 'Ğ', 'ž'))
             {
                 return ByteConverter.SubstringRange(element as string, start + 1, end);
             }
 
-            if (end > 0 && StringMatcher3.Ⴀ<string, string>(element as string, QueryPreparationStatement.ConcatenateValues<string, string>(a, MelmeTro.core.MIMEPart.Ⴃ(null, 6, '@', 278958141), 769, 791), 'Ʌ', 'ȥ'))
+            if (end > 0 && StringMatcher3.Matches<string, string>(element as string, QueryPreparationStatement.ConcatenateValues<string, string>(a, MelmeTro.core.MIMEPart.Ⴃ(null, 6, '@', 278958141), 769, 791), 'Ʌ', 'ȥ'))
             {
                 return ByteConverter.SubstringRange(element as string, start + 1, end);
             }
@@ -155,7 +155,7 @@ namespace DataAccess
                 }
 
                 if ((start >= 0 || SmpSessionTable.KeysEqual<string, string>(a, ReturnValueCommand.DecodeTableEntry(1079440935, 23, 2, 8L), 'Æ', '¨'))
-                    && !StringMatcher3.Ⴀ<string, string>(element as string, QueryPreparationStatement.ConcatenateValues<string, string>(a, ResponseParser.DecodeStringAlternate(3, 333513744, 'º'), 451, 469), 'Ǒ', 'Ʊ'))
+                    && !StringMatcher3.Matches<string, string>(element as string, QueryPreparationStatement.ConcatenateValues<string, string>(a, ResponseParser.DecodeStringAlternate(3, 333513744, 'º'), 451, 469), 'Ǒ', 'Ʊ'))
                 {
                     continue;
                 }

@@ -558,7 +558,7 @@ namespace DataAccess
             }
             // A non-empty lineBreak that fails the check below has a suffix appended to it.
             if (execmodel.ExistsExecutor.Ⴈ<string>(lineBreak, '͐', 'ͤ') > 0
-                && !StringMatcher3.Ⴀ<string, string>(lineBreak, DaemonDataSourceFactory.ResolveName('l', 2, 1485138188, typeof(EvdeFen.Functions.ACOS)), 'Ê', '«'))
+                && !StringMatcher3.Matches<string, string>(lineBreak, DaemonDataSourceFactory.ResolveName('l', 2, 1485138188, typeof(EvdeFen.Functions.ACOS)), 'Ê', '«'))
             {
                 lineBreak = QueryPreparationStatement.ConcatenateValues<string, string>(lineBreak, DaemonDataSourceFactory.ResolveName('+', 2, 1485138188, typeof(Community.CsharpSqlite.Sqlite3.Btree)), 524, 538);
             }

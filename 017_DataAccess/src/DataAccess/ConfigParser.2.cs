@@ -95,7 +95,7 @@ namespace DataAccess
 		public static string NormalizeName2 (string xpath)
 		{
 			object context = NullFactory.CreateNullValue ();
-			if ((context is IProviderContext) && StringMatcher3.Ⴀ<string, string> (xpath, ResponseParser.DecodeStringFromTable (2, 851952782, 'a'), ',', 'L'))
+			if ((context is IProviderContext) && StringMatcher3.Matches<string, string> (xpath, ResponseParser.DecodeStringFromTable (2, 851952782, 'a'), ',', 'L'))
 				xpath = (context as IProviderContext).GetOption (xpath);
 			xpath = VersionedData.SelectPathPart<string> (xpath, 'h', ' ');
 			return xpath;
@@ -121,7 +121,7 @@ namespace DataAccess
 			String s = NormalizeName2 (xpath);
 			if (s != null)
 			{
-				if (StringMatcher3.Ⴀ<string, string> (s, MelmeTro.core.ConnectionOption.DecodeString (4, 1116032859, 4), 'Ȑ', 'ɱ'))
+				if (StringMatcher3.Matches<string, string> (s, MelmeTro.core.ConnectionOption.DecodeString (4, 1116032859, 4), 'Ȑ', 'ɱ'))
 				{
 					// The last four characters are removed before the token is combined, so the
 					// result is null unless the normalised name matches the check.

@@ -95,14 +95,14 @@ namespace DataAccess
                 return value;
             }
             text = EvdeFen.Functions.UPPER.Ⴈ<string>(value, 350, 286);
-            if (StringMatcher3.Ⴀ<string, string>(text, MelmeTro.core.ConnectionOption.DecodeString(2, 1116023036, 6), 'Ď', 'ů'))
+            if (StringMatcher3.Matches<string, string>(text, MelmeTro.core.ConnectionOption.DecodeString(2, 1116023036, 6), 'Ď', 'ů'))
             {
                 prefix = ReturnValueCommand.DecodeTableEntry(1079457838, 8, 3, 1L);
                 suffix = MelmeTro.core.ConnectionOption.DecodeString(2, 1116023036, 6);
             }
             // Both marker pairs are tested in turn; if both match, the second pair replaces the
             // first.
-            if (StringMatcher3.Ⴀ<string, string>(text, ResponseParser.DecodeStringAlternate(6, 333518270, '\u0096'), 'φ', 'Χ'))
+            if (StringMatcher3.Matches<string, string>(text, ResponseParser.DecodeStringAlternate(6, 333518270, '\u0096'), 'φ', 'Χ'))
             {
                 prefix = nsoftware.IPWorks.ECertMgr.Ⴍ(13, 8, 675264709);
                 suffix = ResponseParser.DecodeStringAlternate(7, 333518271, 'è');

@@ -138,7 +138,7 @@ namespace DataAccess
 				previous = entry;
 				entry.SetName(StringDecoder.Substring(currentName, 0, marker));
 			}
-			if (StringMatcher3.Ⴀ<string, string>(currentName, ResponseParser.DecodeStringFromTable(2, 851956682, separator), 'ˑ', 'ʰ'))
+			if (StringMatcher3.Matches<string, string>(currentName, ResponseParser.DecodeStringFromTable(2, 851956682, separator), 'ˑ', 'ʰ'))
 			{
 				if (marker < 0)
 				{
@@ -163,7 +163,7 @@ namespace DataAccess
 			}
 			if (previous != null && marker < 0)
 			{
-				if (StringMatcher3.Ⴀ<string, string>(currentName, prefix, 'Ϭ', 'Ό'))
+				if (StringMatcher3.Matches<string, string>(currentName, prefix, 'Ϭ', 'Ό'))
 				{
 					// A continuation part is appended to the first part and removed, so the index
 					// steps back to avoid skipping the next entry.

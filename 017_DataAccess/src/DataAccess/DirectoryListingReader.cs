@@ -401,7 +401,7 @@ namespace DataAccess
             {
                 output.Append(StringResolver.DecodeString(11L, null, 994163249, 7));
             }
-            else if (StringMatcher3.Ⴀ<string, string>(entityName, ReturnValueCommand.DecodeTableEntry(1079453601, 17, 3, 7L), '\u0019', 'y'))
+            else if (StringMatcher3.Matches<string, string>(entityName, ReturnValueCommand.DecodeTableEntry(1079453601, 17, 3, 7L), '\u0019', 'y'))
             {
                 try
                 {

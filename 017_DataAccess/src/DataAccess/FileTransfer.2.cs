@@ -231,7 +231,7 @@ namespace DataAccess
 			string text = StringDecoder.DecodeWithEncoding(header.ToArray(), fieldValue) as string;
 			// The whole buffer is decoded again after each added byte until the text matches or
 			// the stream runs dry, so the cost grows with the square of the header length.
-			while (!StringMatcher3.Ⴀ<string, string>(text, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.tolink), 7, 1094168028), '˘', 'ʹ') && stream.Available() > 0)
+			while (!StringMatcher3.Matches<string, string>(text, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.tolink), 7, 1094168028), '˘', 'ʹ') && stream.Available() > 0)
 			{
 				header.WriteByte((byte)(stream.ReadByte() & 255));
 				text = StringDecoder.DecodeWithEncoding(header.ToArray(), fieldValue) as string;

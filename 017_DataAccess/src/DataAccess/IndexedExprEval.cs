@@ -24,7 +24,7 @@ namespace DataAccess
 			string obj;
 			try
 			{
-				flag = !StringMatcher3.Ⴀ<string, string>(zc, ResponseParser.DecodeStringAlternate(6, 333518377, '\u009F'), 'N', '.');
+				flag = !StringMatcher3.Matches<string, string>(zc, ResponseParser.DecodeStringAlternate(6, 333518377, '\u009F'), 'N', '.');
 				if (!flag)
 				{
 					obj = MelmeTro.core.j2cs.Converter.GetSubstring(zc, 2);
@@ -88,16 +88,16 @@ namespace DataAccess
 			{
 				result = false;
 			}
-			else if (StringMatcher3.Ⴀ<string, string>(expr, StringResolver.DecodeString(5L, null, 994161534, 6), 'ʤ', '˄')
-				&& StringMatcher3.Ⴀ<string, string>(expr, StringResolver.DecodeString(7L, null, 994161520, 8), 'ʡ', 'ˀ')
+			else if (StringMatcher3.Matches<string, string>(expr, StringResolver.DecodeString(5L, null, 994161534, 6), 'ʤ', '˄')
+				&& StringMatcher3.Matches<string, string>(expr, StringResolver.DecodeString(7L, null, 994161520, 8), 'ʡ', 'ˀ')
 				&& execmodel.ExistsExecutor.Ⴈ<string>(expr, '\u0091', '¥') >= 2)
 			{
 				result = true;
 			}
 			else
 			{
-				result = StringMatcher3.Ⴀ<string, string>(expr, StringResolver.DecodeString(13L, null, 994163252, 2), 'ł', 'Ģ')
-					&& StringMatcher3.Ⴀ<string, string>(expr, StringResolver.DecodeString(15L, null, 994163252, 2), 'ɤ', 'ȅ')
+				result = StringMatcher3.Matches<string, string>(expr, StringResolver.DecodeString(13L, null, 994163252, 2), 'ł', 'Ģ')
+					&& StringMatcher3.Matches<string, string>(expr, StringResolver.DecodeString(15L, null, 994163252, 2), 'ɤ', 'ȅ')
 					&& expr.Length >= 2;
 			}
 			return result;

@@ -162,7 +162,7 @@ namespace DataAccess
             {
                 FieldReader reader = new FieldReader();
                 reader.Load(a);
-                useCurrent = StringMatcher3.Ⴀ<string, string>(a, ResponseParser.DecodeStringAlternate(1, 333518712, '%'), 'ɹ', 'ș') || this.PendingNode == null;
+                useCurrent = StringMatcher3.Matches<string, string>(a, ResponseParser.DecodeStringAlternate(1, 333518712, '%'), 'ɹ', 'ș') || this.PendingNode == null;
                 if (useCurrent)
                     obj1 = this.CurrentNode;
                 // Resolution only runs when there is at least one path element and the start
@@ -172,7 +172,7 @@ namespace DataAccess
             }
             else
             {
-                useCurrent = StringMatcher3.Ⴀ<string, string>(a, ResponseParser.DecodeStringAlternate(8, 333515560, 'z'), 'ʎ', 'ˮ') || this.PendingNode == null;
+                useCurrent = StringMatcher3.Matches<string, string>(a, ResponseParser.DecodeStringAlternate(8, 333515560, 'z'), 'ʎ', 'ˮ') || this.PendingNode == null;
                 StringEnumeration elements = new StringEnumeration(a, ResponseParser.DecodeStringAlternate(5, 333515557, '\u0085'));
                 if (useCurrent)
                     obj1 = this.CurrentNode;

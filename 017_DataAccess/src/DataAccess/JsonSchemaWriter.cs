@@ -88,7 +88,7 @@ namespace DataAccess
                         }
                         // When the check passes, the text is cut one character before the position
                         // the helper returns.
-                        if (StringMatcher3.Ⴀ<string, string>(schema, ResponseParser.DecodeStringAlternate(0, 333515552, '\u0014'), 'Ǖ', 'ƴ'))
+                        if (StringMatcher3.Matches<string, string>(schema, ResponseParser.DecodeStringAlternate(0, 333515552, '\u0014'), 'Ǖ', 'ƴ'))
                         {
                             schema = MelmeTro.core.j2cs.Converter.GetSubstring(schema, 0, execmodel.ExistsExecutor.Ⴈ<string>(schema, '$', '\u0010') - 1);
                         }

@@ -76,7 +76,7 @@ namespace DataAccess
 			}
 			// The mode is CFB only when the algorithm name matches this string. Every other
 			// accepted name uses CBC.
-			CryptoHelpers.ApplyCipherMode(cipher, StringMatcher3.Ⴀ<string, string>(algorithm, DaemonDataSourceFactory.ResolveName('\u001D', 4, 1485168958, typeof(TypeMarkerThree)), '̒', 'ͳ') ? CipherMode.CFB : CipherMode.CBC);
+			CryptoHelpers.ApplyCipherMode(cipher, StringMatcher3.Matches<string, string>(algorithm, DaemonDataSourceFactory.ResolveName('\u001D', 4, 1485168958, typeof(TypeMarkerThree)), '̒', 'ͳ') ? CipherMode.CFB : CipherMode.CBC);
 			// No padding is removed here, so the input length must be a whole number of cipher
 			// blocks, and the output keeps any trailing fill bytes.
 			CryptoHelpers.ApplyPaddingMode(cipher, PaddingMode.None);
@@ -171,7 +171,7 @@ namespace DataAccess
 			{
 				throw new AppException(271, AppException.GetMessage(ex));
 			}
-			CryptoHelpers.ApplyCipherMode(cipher, StringMatcher3.Ⴀ<string, string>(algorithm, DaemonDataSourceFactory.ResolveName('s', 7, 1485168957, typeof(Community.CsharpSqlite.Sqlite3.Walker)), '˰', 'ʑ') ? CipherMode.CFB : CipherMode.CBC);
+			CryptoHelpers.ApplyCipherMode(cipher, StringMatcher3.Matches<string, string>(algorithm, DaemonDataSourceFactory.ResolveName('s', 7, 1485168957, typeof(Community.CsharpSqlite.Sqlite3.Walker)), '˰', 'ʑ') ? CipherMode.CFB : CipherMode.CBC);
 			// PKCS7 padding is stripped on output. Wrong key, wrong IV or wrong padding surfaces
 			// as an exception, which is rewrapped below as error 271 without the inner exception.
 			CryptoHelpers.ApplyPaddingMode(cipher, PaddingMode.PKCS7);

@@ -78,9 +78,9 @@ namespace DataAccess
 			}
 			// Text is appended to the header only when neither check matches, so a matching header
 			// is logged unchanged.
-			if (!StringMatcher3.Ⴀ<string, string>(header, ReturnValueCommand.CreateSized(1079440682, 16, 7, 12L), 'Ŝ', 'Ľ'))
+			if (!StringMatcher3.Matches<string, string>(header, ReturnValueCommand.CreateSized(1079440682, 16, 7, 12L), 'Ŝ', 'Ľ'))
 			{
-				if (!StringMatcher3.Ⴀ<string, string>(header, DaemonDataSourceFactory.ResolveName(')', 5, 1485138187, typeof(DoubleOperandBase)), 'ɤ', 'ȅ'))
+				if (!StringMatcher3.Matches<string, string>(header, DaemonDataSourceFactory.ResolveName(')', 5, 1485138187, typeof(DoubleOperandBase)), 'ɤ', 'ȅ'))
 				{
 					header = QueryPreparationStatement.ConcatenateValues<string, string>(header, ReturnValueCommand.CreateSized(1079440687, 3, 2, 1L), 221, 203);
 				}

@@ -169,17 +169,17 @@ namespace DataAccess {
 				// A filter that is only the match-all pattern also matches every name. Its text is
 				// kept as given, but it has no effect for kind 0.
 				position = 0;
-			} else if (StringMatcher3.Ⴀ<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453427, 13, 6, 8L), '\u0270', '\u0210')
-				&& StringMatcher3.Ⴀ<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453424, 24, 5, 2L), '\u0146', '\u0127')) {
+			} else if (StringMatcher3.Matches<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453427, 13, 6, 8L), '\u0270', '\u0210')
+				&& StringMatcher3.Matches<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453424, 24, 5, 2L), '\u0146', '\u0127')) {
 				position = 4;
 				// Contains: drops the leading character and cuts off before the trailing wildcard,
 				// so only the inner text is left.
 				text = Converter.GetSubstring(text, 1, ExistsExecutor.Ⴈ<string>(text, '\u0013', '\'') - 1);
-			} else if (StringMatcher3.Ⴀ<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453424, 21, 5, 13L), '\u02D0', '\u02B1')) {
+			} else if (StringMatcher3.Matches<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453424, 21, 5, 13L), '\u02D0', '\u02B1')) {
 				position = 2;
 				// Starts with: keeps the text from the start and cuts off the trailing wildcard.
 				text = Converter.GetSubstring(text, 0, ExistsExecutor.Ⴈ<string>(text, '\u0241', '\u0275') - 1);
-			} else if (StringMatcher3.Ⴀ<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453426, 24, 7, 11L), '\u00EB', '\u008B')) {
+			} else if (StringMatcher3.Matches<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453426, 24, 7, 11L), '\u00EB', '\u008B')) {
 				position = 3;
 				// Ends with: drops only the leading wildcard.
 				text = Converter.GetSubstring(text, 1);

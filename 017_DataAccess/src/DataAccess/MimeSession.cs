@@ -699,7 +699,7 @@ namespace DataAccess {
           && EvdeFen.Functions.ACOS.Ⴈ<string, string>(StringConverter2.Ⴃ<string>(state.CacheKey, 'å', 'ÿ'), QueryPreparationStatement.ConcatenateValues<string, string>(StringConverter2.Ⴃ<string>(a.ႤႳ, 'Ť', 'ž'), ResponseParser.DecodeStringFromTable(5, 851956691, '\u0017'), 242, 228), 'è', 156)) {
         string[] entries = StringDecoder.SplitStringNoEmpty(state.CacheKey, ReturnValueCommand.DecodeTableEntry(1079453872, 17, 1, 5L), true);
         for (int i = 0; i < entries.Length; i++) {
-          if (StringMatcher3.Ⴀ<string, string>(StringConverter2.Ⴃ<string>(entries[i], '͚', '̀'), QueryPreparationStatement.ConcatenateValues<string, string>(StringConverter2.Ⴃ<string>(a.ႤႳ, '˩', '˳'), ResponseParser.DecodeStringFromTable(4, 851956690, '#'), 546, 564), 'ʷ', '˗')) {
+          if (StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(entries[i], '͚', '̀'), QueryPreparationStatement.ConcatenateValues<string, string>(StringConverter2.Ⴃ<string>(a.ႤႳ, '˩', '˳'), ResponseParser.DecodeStringFromTable(4, 851956690, '#'), 546, 564), 'ʷ', '˗')) {
             a.ႤႳ = entries[i].Substring(a.ႤႳ.Length + 1);
             break;
           }

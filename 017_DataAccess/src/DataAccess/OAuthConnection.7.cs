@@ -151,11 +151,11 @@ namespace DataAccess {
                                 // when that piece is not already present, so a full reply supplied
                                 // by the host passes through without duplicates.
                                 string response = headers[0];
-                                if (!StringMatcher3.Ⴀ<string, string>(response, MelmeTro.Formatters.toitalic.Ⴃ(991545171, '\u000F', 0), '̮', '͎'))
+                                if (!StringMatcher3.Matches<string, string>(response, MelmeTro.Formatters.toitalic.Ⴃ(991545171, '\u000F', 0), '̮', '͎'))
                                 {
                                         response = QueryPreparationStatement.ConcatenateValues<string, string>(TDS.Core.TDS_Token.DecodeCachedString(typeof(ItemMarker), 0, 1094147729), response, 343, 321);
                                 }
-                                if (!StringMatcher3.Ⴀ<string, string>(response, DaemonDataSourceFactory.ResolveName('/', 0, 1485138190, typeof(Community.CsharpSqlite.Sqlite3.dxFreeAux)), 'ŀ', 'ġ'))
+                                if (!StringMatcher3.Matches<string, string>(response, DaemonDataSourceFactory.ResolveName('/', 0, 1485138190, typeof(Community.CsharpSqlite.Sqlite3.dxFreeAux)), 'ŀ', 'ġ'))
                                 {
                                         response = QueryPreparationStatement.ConcatenateValues<string, string>(response, DaemonDataSourceFactory.ResolveName('\u0014', 0, 1485138190, typeof(StreamPipeline)), 337, 327);
                                 }

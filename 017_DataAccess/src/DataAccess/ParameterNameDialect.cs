@@ -19,7 +19,7 @@ namespace DataAccess
 					SqlValueExpression sqlValueExpression = (SqlValueExpression)(sqlConstantColumn as SqlConstantColumn).GetExpr();
 					if (sqlValueExpression.IsParameter())
 					{
-						if (StringMatcher3.Ⴀ<string, string>(sqlValueExpression.GetParameterName(), "Number", 'ν', 'ϝ'))
+						if (StringMatcher3.Matches<string, string>(sqlValueExpression.GetParameterName(), "Number", 'ν', 'ϝ'))
 						{
 							result = sqlValueExpression.GetParameterName();
 						}

@@ -55,7 +55,7 @@ namespace DataAccess
 				string line = cursor.ReadToken() as string;
 				int start = IndexEncoder.IndexOfSequence<string, string>(line, ResponseParser.DecodeStringAlternate(6, 333513749, '&'), 642, 669);
 				int end = IndexEncoder.IndexOfSequence<string, string>(line, ResponseParser.DecodeStringFromTable(1, 851956695, '-'), 288, 319);
-				if (start > -1 && end > -1 && StringMatcher3.Ⴀ<string, string>(line, ResponseParser.DecodeStringAlternate(4, 333548239, ' '), '}', '\u001D'))
+				if (start > -1 && end > -1 && StringMatcher3.Matches<string, string>(line, ResponseParser.DecodeStringAlternate(4, 333548239, ' '), '}', '\u001D'))
 				{
 					// The host is the text between the two markers. The port is whatever follows
 					// the second marker.

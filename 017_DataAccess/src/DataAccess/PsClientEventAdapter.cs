@@ -570,7 +570,7 @@ namespace DataAccess {
 							// Seeing the end marker in a decoded chunk ends the wait loop in
 							// ExecuteScript. Text before the marker has already gone to the XML
 							// reader.
-							if (StringMatcher3.Ⴀ<string, string>(text, "%ENDDATACAP", 'ɉ', 'Ȩ')) {
+							if (StringMatcher3.Matches<string, string>(text, "%ENDDATACAP", 'ɉ', 'Ȩ')) {
 								this.isDone = true;
 							}
 						}

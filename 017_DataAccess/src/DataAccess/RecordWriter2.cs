@@ -520,7 +520,7 @@ namespace DataAccess
 				this.WriteInt16(obj.GetIsDirty() ? 1 : 0);
 				// A label matching the compared value is rejected unless bit 0x10 of its depth is
 				// set.
-				if (StringMatcher3.Ⴀ<string, string>(obj.GetLabel(), ResponseParser.DecodeStringAlternate(3, 333515555, '!'), 'Ŀ', 'Ş') && (obj.GetDepth() & 0x10) == 0)
+				if (StringMatcher3.Matches<string, string>(obj.GetLabel(), ResponseParser.DecodeStringAlternate(3, 333515555, '!'), 'Ŀ', 'Ş') && (obj.GetDepth() & 0x10) == 0)
 				{
 					throw new IOException(nsoftware.IPWorks.ECertMgr.Ⴍ(1, 1, 675221737));
 				}

@@ -46,17 +46,17 @@ namespace DataAccess
                 // Each option matches at most one branch and the first match wins, so reordering
                 // these tests changes which variable takes a value. If a name repeats, the later
                 // element's value replaces the earlier one.
-                if (StringMatcher3.Ⴀ<string, string>(name, MelmeTro.core.ConnectionOption.DecodeString(3, 1116044071, 4), '\u034C', '\u032C')) {
+                if (StringMatcher3.Matches<string, string>(name, MelmeTro.core.ConnectionOption.DecodeString(3, 1116044071, 4), '\u034C', '\u032C')) {
                     jdldbName = value;
-                } else if (StringMatcher3.Ⴀ<string, string>(name, DaemonDataSourceFactory.ResolveName('\u0083', 2, 1485114255, typeof(NativeApi.ReadBufferDelegate)), 'Ǡ', 'ƀ')) {
+                } else if (StringMatcher3.Matches<string, string>(name, DaemonDataSourceFactory.ResolveName('\u0083', 2, 1485114255, typeof(NativeApi.ReadBufferDelegate)), 'Ǡ', 'ƀ')) {
                     jdldbSchema = value;
-                } else if (StringMatcher3.Ⴀ<string, string>(name, TDS.Core.TDS_Token.DecodeCachedString(typeof(ChaCha20Algorithm), 3, 1094166568), 'ɡ', 'ȁ')) {
+                } else if (StringMatcher3.Matches<string, string>(name, TDS.Core.TDS_Token.DecodeCachedString(typeof(ChaCha20Algorithm), 3, 1094166568), 'ɡ', 'ȁ')) {
                     jdltableName = value;
                 } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(name, 'ʇ', 'ʝ'), StringResolver.DecodeString(8L, null, 994172510, 3), 'ʻ', '˕')) {
                     jdldbAlias = value;
                 } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(name, 'ē', 'ĉ'), ResponseParser.DecodeStringFromTable(7, 851950800, 'S'), 'ǡ', 'Ə')) {
                     jdlvalue1 = value;
-                } else if (StringMatcher3.Ⴀ<string, string>(StringConverter2.Ⴃ<string>(name, '\u000F', '\u0015'), MelmeTro.core.ConnectionOption.DecodeString(12, 1116044073, 3), 'Ö', '¶')) {
+                } else if (StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(name, '\u000F', '\u0015'), MelmeTro.core.ConnectionOption.DecodeString(12, 1116044073, 3), 'Ö', '¶')) {
                     jdlvalue2 = value;
                 } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(name, '\u008B', '\u0091'), TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.dxMutexLeave), 6, 1094186047), 'ώ', 'Π')) {
                     jdlflag = SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(value, 'ɐ', 'Ɋ'), ReturnValueCommand.DecodeTableEntry(1079452922, 28, 3, 0L), '\u034B', '\u0325') ? 1 : 0;

@@ -238,7 +238,7 @@ namespace DataAccess
 						this.GetWorkerThread();
 						// The line ending is added only when the command does not already end with
 						// it, so it is never doubled.
-						bool flag3 = StringMatcher3.Ⴀ<string, string>(command, this.GetStopRequested(), 'ɔ', 'ȵ');
+						bool flag3 = StringMatcher3.Matches<string, string>(command, this.GetStopRequested(), 'ɔ', 'ȵ');
 						if (!flag3)
 						{
 							command = QueryPreparationStatement.ConcatenateValues<string, string>(command, this.GetStopRequested(), 958, 936);
@@ -344,7 +344,7 @@ namespace DataAccess
 		private byte[] AppendLineEnding(byte[] data)
 		{
 			string text = StringDecoder.DecodeDefault(data);
-			bool flag = StringMatcher3.Ⴀ<string, string>(text, this.GetStopRequested(), 'Ɂ', 'Ƞ');
+			bool flag = StringMatcher3.Matches<string, string>(text, this.GetStopRequested(), 'Ɂ', 'Ƞ');
 			if (!flag)
 			{
 				text = QueryPreparationStatement.ConcatenateValues<string, string>(text, this.GetStopRequested(), 653, 667);

@@ -66,7 +66,7 @@ namespace DataAccess
 			}
 			// Only the first header field gets this extra treatment, when its value matches either
 			// of the two checked texts.
-			if (index == 0 && (SmpSessionTable.KeysEqual<string, string>(value, DaemonDataSourceFactory.ResolveName('\r', 7, 1485128312, typeof(MelmeTro.core.CacheQueryStatement.ႳႣ)), 'ɺ', 'Ȕ') || StringMatcher3.Ⴀ<string, string>(value, StringResolver.DecodeString(12L, null, 994166756, 5), 'k', '\u000B')))
+			if (index == 0 && (SmpSessionTable.KeysEqual<string, string>(value, DaemonDataSourceFactory.ResolveName('\r', 7, 1485128312, typeof(MelmeTro.core.CacheQueryStatement.ႳႣ)), 'ɺ', 'Ȕ') || StringMatcher3.Matches<string, string>(value, StringResolver.DecodeString(12L, null, 994166756, 5), 'k', '\u000B')))
 			{
 				value = StringConverter2.Ⴃ<string>(value, 'ė', 'č');
 			}

@@ -117,8 +117,8 @@ namespace DataAccess {
                 string value = JoinList(b.FindNodes(name, true), !SmpSessionTable.KeysEqual<string, string>(column.Target, MelmeTro.Formatters.toitalic.Ⴃ(991548583, '\r', 6), 'Ą', 'Ū'));
                 // The value is written once when it matches neither decoded string in lowercase
                 // form. Otherwise it is written twice, wrapped in the other decoded pieces.
-                if (!StringMatcher3.Ⴀ<string, string>(StringConverter2.Ⴃ<string>(value, 'À', 'Ú'), ResponseParser.DecodeStringFromTable(7, 851953132, '¶'), 'Ϊ', 'ϊ')
-                    && !StringMatcher3.Ⴀ<string, string>(StringConverter2.Ⴃ<string>(value, '͚', '̀'), DaemonDataSourceFactory.ResolveName('<', 0, 1485143125, typeof(MelmeTro.core.DaemonDSManager)), 'ɒ', 'Ȳ'))
+                if (!StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(value, 'À', 'Ú'), ResponseParser.DecodeStringFromTable(7, 851953132, '¶'), 'Ϊ', 'ϊ')
+                    && !StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(value, '͚', '̀'), DaemonDataSourceFactory.ResolveName('<', 0, 1485143125, typeof(MelmeTro.core.DaemonDSManager)), 'ɒ', 'Ȳ'))
                     buffer.Append(value).Append(DaemonDataSourceFactory.ResolveName('\u008B', 4, 1485138572, typeof(CursorStateHolder)));
                 else
                     buffer.Append(MelmeTro.core.MIMEPart.Ⴃ(null, 4, 'ä', 278980546)).Append(value).Append(nsoftware.IPWorks.ECertMgr.Ⴍ(1, 1, 675267796)).Append(value).Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.core.IIdeaEvents), 2, 1094186826));

@@ -217,7 +217,7 @@ namespace DataAccess
                             object[] xxx = { oi };
                             throw MelmeTro.core.CoreProviderExceptions.Exception(nsoftware.IPWorks.ECertMgr.Ⴍ(11, 2, 675257362), ResponseParser.DecodeStringFromTable(5, 851942464, '§'), xxx);
                         }
-                        if (StringMatcher3.Ⴀ<string, string>(oi, nsoftware.IPWorks.ECertMgr.Ⴍ(7, 7, 675265713), 'ȓ', 'ɳ'))
+                        if (StringMatcher3.Matches<string, string>(oi, nsoftware.IPWorks.ECertMgr.Ⴍ(7, 7, 675265713), 'ȓ', 'ɳ'))
                         {
                             oi = MelmeTro.core.j2cs.Converter.GetSubstring(oi, 1);
                         }

@@ -2,15 +2,6 @@ namespace DataAccess
 {
 	partial class StringMatcher3
 	{
-		internal static bool Ⴀ<T0, T1>(T0 text, T1 value, int key1, int key2) where T0 : class where T1 : class
-		{
-			if ((key1 ^ key2) == 97)
-			{
-				return ((string)(object)text).EndsWith((string)(object)value);
-			}
-			return ((string)(object)text).StartsWith((string)(object)value);
-		}
-
 		internal static bool Matches<T0, T1>(T0 text, T1 value, int key1, int key2) where T0 : class where T1 : class
 		{
 			if ((key1 ^ key2) == 97)

@@ -690,7 +690,7 @@ namespace DataAccess {
 								if (allowed != null && !JavaVectorQuery.Ⴓ<object, ArrayList>(allowed, columnName, 245, 177)) {
 									continue;
 								}
-								if (!StringMatcher3.Ⴀ<string, string>(columnName, QueryPreparationStatement.ConcatenateValues<string, string>(key, ResponseParser.DecodeStringFromTable(0, 851956694, '5'), 990, 968), 'à', '\u0080')) {
+								if (!StringMatcher3.Matches<string, string>(columnName, QueryPreparationStatement.ConcatenateValues<string, string>(key, ResponseParser.DecodeStringFromTable(0, 851956694, '5'), 990, 968), 'à', '\u0080')) {
 									continue;
 								}
 								string title = root.GetString(columnName);

@@ -224,7 +224,7 @@ namespace DataAccess
 				return ResponseParser.DecodeStringAlternate(3, 333513041, '\u0019');
 			}
 
-			if (StringMatcher3.Ⴀ<string, string>(path, ReturnValueCommand.DecodeTableEntry(1079443482, 4, 1, 3L), 'ϳ', 'Β'))
+			if (StringMatcher3.Matches<string, string>(path, ReturnValueCommand.DecodeTableEntry(1079443482, 4, 1, 3L), 'ϳ', 'Β'))
 			{
 				combined = QueryPreparationStatement.ConcatenateValues<string, string>(path, ResponseParser.DecodeStringFromTable(3, 851921595, '\u0017'), 281, 271);
 			}

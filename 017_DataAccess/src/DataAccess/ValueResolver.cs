@@ -49,7 +49,7 @@ namespace DataAccess
                     // be a ConfigNode or the query fails, citing node.
                     if (Secondary != null)
                     {
-                        if (StringMatcher3.Ⴀ<string, string>(Secondary.ReadSegment(context), ResponseParser.DecodeStringAlternate(5, 333518612, 'W'), 'ư', 'ǐ'))
+                        if (StringMatcher3.Matches<string, string>(Secondary.ReadSegment(context), ResponseParser.DecodeStringAlternate(5, 333518612, 'W'), 'ư', 'ǐ'))
                         {
                             isRoot = true;
                         }

@@ -33,7 +33,7 @@ namespace MelmeTro.core
 					global::DataAccess.ResultSetResponse.ClearTable<System.Collections.Hashtable>(this.subElementBuffers, 'ɕ', 'ȹ');
 				}
 
-				bool closing = global::DataAccess.StringMatcher3.Ⴀ<string, string>(xPath as string, key, 'Ʌ', 'Ȥ') && !Utilities.IsNullOrEmpty(key);
+				bool closing = global::DataAccess.StringMatcher3.Matches<string, string>(xPath as string, key, 'Ʌ', 'Ȥ') && !Utilities.IsNullOrEmpty(key);
 				if (closing)
 				{
 					this.inJsonRepeatElement = false;
@@ -169,7 +169,7 @@ namespace MelmeTro.core
 			}
 
 			// When the sub-repeat element itself closes, sub-repeat tracking ends.
-			if (global::DataAccess.StringMatcher3.Ⴀ<string, string>(xPath as string, key, 'ϛ', 'κ'))
+			if (global::DataAccess.StringMatcher3.Matches<string, string>(xPath as string, key, 'ϛ', 'κ'))
 			{
 				this.inJsonSubRepeatElement = false;
 				this.jsonSubRepeatElement = global::DataAccess.ResponseParser.DecodeStringAlternate(8, 333513050, 'E');
