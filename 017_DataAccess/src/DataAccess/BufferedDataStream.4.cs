@@ -103,7 +103,7 @@ namespace DataAccess
                     }
                     else if (MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase(name, StringResolver.DecodeString(8L, null, 994093544, 6)))
                     {
-                        if (StringMatcher3.Matches<string, string>(EvdeFen.Functions.UPPER.Ⴈ<string>(StringConverter2.Ⴃ<string>(value, '϶', 'Ϭ'), 221, 157), StringResolver.DecodeString(6L, null, 994164156, 8), '͵', '̕'))
+                        if (StringMatcher3.Matches<string, string>(EvdeFen.Functions.UPPER.Ⴈ<string>(StringConverter2.ToLowerOrFullPath<string>(value, '϶', 'Ϭ'), 221, 157), StringResolver.DecodeString(6L, null, 994164156, 8), '͵', '̕'))
                         {
                             outbox.ParseChallenge(value);
                         }

@@ -356,7 +356,7 @@ namespace DataAccess
 					while ((enumerator as SqlCollectionEnum<SqlColumn>).MoveNext())
 					{
 						SqlColumn sqlColumn = (enumerator as SqlCollectionEnum<SqlColumn>).Current;
-						(hashtable as JavaHashtable).Put(StringConverter2.Ⴃ<string>(sqlColumn.GetColumnName(), '̝', '̇'), columnIndex++);
+						(hashtable as JavaHashtable).Put(StringConverter2.ToLowerOrFullPath<string>(sqlColumn.GetColumnName(), '̝', '̇'), columnIndex++);
 					}
 				}
 				finally

@@ -185,7 +185,7 @@ namespace DataAccess
 				}
 				return new PacketCipher(c, (array as byte[]), 128, b != 0, false);
 			}
-			if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(a, '^', 'D'), MelmeTro.core.MIMEPart.Ⴃ(null, 3, '\\', 279019602), 'Ò', '¼'))
+			if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(a, '^', 'D'), MelmeTro.core.MIMEPart.Ⴃ(null, 3, '\\', 279019602), 'Ò', '¼'))
 			{
 				if (DataChannelBase.CachedValue)
 				{

@@ -473,7 +473,7 @@ namespace DataAccess
 			ItemList tokens = SplitTokens(a);
 			for (int index = 0; index < tokens.CountItems(); index++)
 			{
-				string token = (string)StringConverter2.Ⴃ<string>((string)tokens.GetValueAt(index), 'μ', 'Φ');
+				string token = (string)StringConverter2.ToLowerOrFullPath<string>((string)tokens.GetValueAt(index), 'μ', 'Φ');
 				if (StringMatcher3.Matches<string, string>(token, ResponseParser.DecodeStringAlternate(1, 333550390, 'â'), 'Ɛ', 'ǰ'))
 				{
 					// The offset of 3 must equal the length of the prefix tested above. Changing
@@ -497,7 +497,7 @@ namespace DataAccess
 			ItemList tokens = SplitTokens(a);
 			for (int index = 0; index < tokens.CountItems(); index++)
 			{
-				string token = (string)StringConverter2.Ⴃ<string>((string)tokens.GetValueAt(index), 'ˣ', '˹');
+				string token = (string)StringConverter2.ToLowerOrFullPath<string>((string)tokens.GetValueAt(index), 'ˣ', '˹');
 				if (StringMatcher3.Matches<string, string>(token, DaemonDataSourceFactory.ResolveName('\u008F', 8, 1485170386, typeof(Endpoint)), 'Ŭ', 'Č')
 					&& App.Messaging.WildcardMatcher3.IsMatchWithCase(b, StringDecoder.SubstringFrom(token, 4), true))
 				{

@@ -33,7 +33,7 @@ namespace DataAccess
 				return;
 			}
 			// The content type is joined from the type and subtype tokens with '/'.
-			string contentType = SqlExpression2.JoinStrings<object, object, object>(StringConverter2.Ⴃ<string>(clause, '¢', '¸'), '/', StringConverter2.Ⴃ<string>(parser.ReadText(), 'Ġ', 'ĺ'), 763, 748) as string;
+			string contentType = SqlExpression2.JoinStrings<object, object, object>(StringConverter2.ToLowerOrFullPath<string>(clause, '¢', '¸'), '/', StringConverter2.ToLowerOrFullPath<string>(parser.ReadText(), 'Ġ', 'ĺ'), 763, 748) as string;
 			string parameters = parser.ReadText();
 			string id = this.NormalizeText(parser.ReadText());
 			// This token is read only to keep the parser aligned with the fields that follow.

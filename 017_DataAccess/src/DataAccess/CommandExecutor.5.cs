@@ -24,7 +24,7 @@ internal sealed partial class CommandExecutor : SocketTransfer
 		// A line matching any configured alias is dropped without raising a listing event.
 		for (int c = 0; c < session.Aliases.Length; c++)
 		{
-			if (StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(a, 'ʤ', 'ʾ'), StringConverter2.Ⴃ<string>(session.Aliases[c], '\u008A', '\u0090'), 'Ɏ', 'Ȯ'))
+			if (StringMatcher3.Matches<string, string>(StringConverter2.ToLowerOrFullPath<string>(a, 'ʤ', 'ʾ'), StringConverter2.ToLowerOrFullPath<string>(session.Aliases[c], '\u008A', '\u0090'), 'Ɏ', 'Ȯ'))
 			{
 				return;
 			}
@@ -33,7 +33,7 @@ internal sealed partial class CommandExecutor : SocketTransfer
 		// with size 0 and no folder flag.
 		try
 		{
-			if (StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(a, 'Ņ', 'ş'), ResponseParser.DecodeStringFromTable(0, 851946956, '\u0012'), 'ʲ', '˒') && isCanceled)
+			if (StringMatcher3.Matches<string, string>(StringConverter2.ToLowerOrFullPath<string>(a, 'Ņ', 'ş'), ResponseParser.DecodeStringFromTable(0, 851946956, '\u0012'), 'ʲ', '˒') && isCanceled)
 			{
 				return;
 			}
@@ -70,8 +70,8 @@ internal sealed partial class CommandExecutor : SocketTransfer
 					{
 						string m = StringDecoder.Substring(k, 0, l);
 						string n = StringDecoder.SubstringFrom(k, l + 1);
-						m = StringConverter2.Ⴃ<string>(m, 'u', 'o');
-						n = StringConverter2.Ⴃ<string>(n, 'Ĩ', 'Ĳ');
+						m = StringConverter2.ToLowerOrFullPath<string>(m, 'u', 'o');
+						n = StringConverter2.ToLowerOrFullPath<string>(n, 'Ĩ', 'Ĳ');
 						if (SmpSessionTable.KeysEqual<string, string>(m, TDS.Core.TDS_Token.DecodeCachedString(typeof(StdevAggregate), 0, 1094170407), 'ǀ', 'Ʈ'))
 						{
 							g = SmpSessionTable.KeysEqual<string, string>(n, MelmeTro.core.ConnectionOption.DecodeString(10, 1116040187, 1), 'ɛ', 'ȵ');

@@ -331,7 +331,7 @@ namespace DataAccess
 						mode = StringDecoder.Substring(mode, 0, index);
 					}
 
-					mode = StringConverter2.Ⴃ<string>(mode, 'ȷ', 'ȭ');
+					mode = StringConverter2.ToLowerOrFullPath<string>(mode, 'ȷ', 'ȭ');
 				}
 
 				index = BufferEncoder.FindLastIndex<string, string>(text, ResponseParser.DecodeStringAlternate(6, 333515558, 'C'), 458, 489);

@@ -1022,7 +1022,7 @@ namespace DataAccess
             {
                 return name;
             }
-            string key = StringConverter2.Ⴃ<string>(name, '˕', 'ˏ');
+            string key = StringConverter2.ToLowerOrFullPath<string>(name, '˕', 'ˏ');
             if (SmpSessionTable.KeysEqual<string, string>(key, MelmeTro.core.ConnectionOption.DecodeString(10, 1116041442, 5), 'ʝ', '˳'))
             {
                 return DaemonDataSourceFactory.ResolveName('ì', 2, 1485140389, typeof(execmodel.StatementVisitor<,>));

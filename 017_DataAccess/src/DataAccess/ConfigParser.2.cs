@@ -101,7 +101,7 @@ namespace DataAccess
 			return xpath;
 		}
 
-		public static string CanonicalizeText (string xpath) { return StringConverter2.Ⴃ<string> (xpath, 'ƒ', 'Ǝ'); }
+		public static string CanonicalizeText (string xpath) { return StringConverter2.ToLowerOrFullPath<string> (xpath, 'ƒ', 'Ǝ'); }
 
 		internal static int SafeIndexOf (string xpath)
 		{

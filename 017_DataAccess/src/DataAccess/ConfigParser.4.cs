@@ -208,7 +208,7 @@ namespace DataAccess
 						int num4 = Sha256Variant.IndexOfChar<string>(parts[i], '=', 247, 129);
 						if (num4 != -1)
 						{
-							b.AppendValue(StringConverter2.Ⴃ<string>(QueryFormatter.ExtractSegment<string>(parts[i], 0, num4, 300, 277), 'K', 'Q'), ManagedRsa.DecodeConstant<string>(parts[i], num4 + 1, 893, '\u034F'));
+							b.AppendValue(StringConverter2.ToLowerOrFullPath<string>(QueryFormatter.ExtractSegment<string>(parts[i], 0, num4, 300, 277), 'K', 'Q'), ManagedRsa.DecodeConstant<string>(parts[i], num4 + 1, 893, '\u034F'));
 						}
 						else
 						{

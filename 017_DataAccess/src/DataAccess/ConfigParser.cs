@@ -180,11 +180,11 @@ namespace DataAccess {
 
                     return false;
                 }
-                object text = StringConverter2.Ⴃ<string>(b.Schema, 'Ɲ', 'Ƈ');
+                object text = StringConverter2.ToLowerOrFullPath<string>(b.Schema, 'Ɲ', 'Ƈ');
 
                 // This is a substring search, so a value that only appears as part of a longer
                 // entry also counts as present.
-                if (IndexEncoder.IndexOfSequence<string, string>(text as string, StringConverter2.Ⴃ<string>(a, 'ò', 'è'), 244, 235) == -1) {
+                if (IndexEncoder.IndexOfSequence<string, string>(text as string, StringConverter2.ToLowerOrFullPath<string>(a, 'ò', 'è'), 244, 235) == -1) {
                     return false;
                 }
                 return true;

@@ -94,7 +94,7 @@ internal sealed class CryptoAlgorithmFactory2 : CryptoFactory {
   /// Create method so lookups stay consistent.
   /// </summary>
   public override System.Security.Cryptography.AsymmetricAlgorithm CreateAsymmetric(string algorithmName) {
-    string key = StringConverter2.Ⴃ<string>(algorithmName, 'ɤ', 'ɾ');
+    string key = StringConverter2.ToLowerOrFullPath<string>(algorithmName, 'ɤ', 'ɾ');
     if (SmpSessionTable.KeysEqual<string, string>(key, ResponseParser.DecodeStringFromTable(6, 851927039, 'h'), 'ϰ', 'Ξ'))
     {
       return new System.Security.Cryptography.RSACryptoServiceProvider();
@@ -107,7 +107,7 @@ internal sealed class CryptoAlgorithmFactory2 : CryptoFactory {
   }
 
   public override System.Security.Cryptography.HashAlgorithm CreateHash(string algorithmName) {
-    string key = StringConverter2.Ⴃ<string>(algorithmName, 'ǈ', 'ǒ');
+    string key = StringConverter2.ToLowerOrFullPath<string>(algorithmName, 'ǈ', 'ǒ');
     if (SmpSessionTable.KeysEqual<string, string>(key, TDS.Core.TDS_Token.DecodeCachedString(typeof(prirolor.RealDbDataAccess.BatchOperation2), 0, 1094184770), 'ƚ', 'Ǵ'))
     {
       return new System.Security.Cryptography.SHA1CryptoServiceProvider();
@@ -146,7 +146,7 @@ internal sealed class CryptoAlgorithmFactory2 : CryptoFactory {
   /// CreateHash, so any hash name is also a valid digest name.
   /// </summary>
   public override System.Security.Cryptography.HashAlgorithm CreateDigest(string algorithmName) {
-    string key = StringConverter2.Ⴃ<string>(algorithmName, '͍', '͗');
+    string key = StringConverter2.ToLowerOrFullPath<string>(algorithmName, '͍', '͗');
     if (SmpSessionTable.KeysEqual<string, string>(key, StringResolver.DecodeString(15L, null, 994177129, 7), 'ϝ', 'γ'))
     {
       return new Md5Hasher2();
@@ -164,7 +164,7 @@ internal sealed class CryptoAlgorithmFactory2 : CryptoFactory {
   /// from the platform, so callers must set Key before hashing data that needs a shared secret.
   /// </summary>
   public override System.Security.Cryptography.KeyedHashAlgorithm CreateKeyedHash(string algorithmName) {
-    string key = StringConverter2.Ⴃ<string>(algorithmName, 'ǒ', 'ǈ');
+    string key = StringConverter2.ToLowerOrFullPath<string>(algorithmName, 'ǒ', 'ǈ');
     if (SmpSessionTable.KeysEqual<string, string>(key, StringResolver.DecodeString(8L, null, 994140112, 6), 'τ', 'Ϊ'))
     {
       return new System.Security.Cryptography.HMACSHA1();
@@ -180,7 +180,7 @@ internal sealed class CryptoAlgorithmFactory2 : CryptoFactory {
   /// A single generator name is accepted and mapped to the platform's cryptographic generator.
   /// </summary>
   public override System.Security.Cryptography.RandomNumberGenerator CreateRandomGenerator(string algorithmName) {
-    string key = StringConverter2.Ⴃ<string>(algorithmName, '\u038D', 'Η');
+    string key = StringConverter2.ToLowerOrFullPath<string>(algorithmName, '\u038D', 'Η');
     if (SmpSessionTable.KeysEqual<string, string>(key, StringResolver.DecodeString(10L, null, 994136126, 1), 'Ȗ', 'ɸ'))
     {
       return new System.Security.Cryptography.RNGCryptoServiceProvider();
@@ -189,7 +189,7 @@ internal sealed class CryptoAlgorithmFactory2 : CryptoFactory {
   }
 
   public override System.Security.Cryptography.SymmetricAlgorithm CreateSymmetric(string algorithmName) {
-    string key = StringConverter2.Ⴃ<string>(algorithmName, 'đ', 'ċ');
+    string key = StringConverter2.ToLowerOrFullPath<string>(algorithmName, 'đ', 'ċ');
     if (SmpSessionTable.KeysEqual<string, string>(key, MelmeTro.Formatters.toitalic.Ⴃ(991527726, '\u0019', 7), 'ɞ', 'Ȱ'))
     {
       // The name can match even when the optional type was not resolved on this platform, so this

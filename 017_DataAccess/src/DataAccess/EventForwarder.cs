@@ -99,7 +99,7 @@ namespace DataAccess
 					{
 						QueryParser3.Release<object>(syncRoot, 150, 179);
 					}
-					if (!SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(defaultServer, 'ơ', 'ƻ'), MelmeTro.core.ConnectionOption.DecodeString(0, 1116072830, 3), 'ɀ', 'Ȯ'))
+					if (!SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(defaultServer, 'ơ', 'ƻ'), MelmeTro.core.ConnectionOption.DecodeString(0, 1116072830, 3), 'ɀ', 'Ȯ'))
 					{
 						WriteBytes3(StringDecoder.ႭႭႳ(ConditionNormalizer2.ConcatOrReplace<string, string, string>(ResponseParser.DecodeStringFromTable(3, 851903354, 'ø'), a, DaemonDataSourceFactory.ResolveName('\u0097', 4, 1485138186, typeof(EvdeFen.Sql.ForeignKeyTypes)), 'ɨ', 514)));
 					}
@@ -115,13 +115,13 @@ namespace DataAccess
 					{
 						FinishSend();
 						start = -1;
-						if (!SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(defaultServer, 'Ǥ', 'Ǿ'), MelmeTro.core.ConnectionOption.DecodeString(0, 1116072829, 0), '\t', 'g'))
+						if (!SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(defaultServer, 'Ǥ', 'Ǿ'), MelmeTro.core.ConnectionOption.DecodeString(0, 1116072829, 0), '\t', 'g'))
 						{
-							start = IndexEncoder.IndexOfSequence<string, string>(StringConverter2.Ⴃ<string>(DecodedText, 'ʂ', 'ʘ'), MelmeTro.Formatters.toitalic.Ⴃ(991504157, 'û', 2), 544, 575);
+							start = IndexEncoder.IndexOfSequence<string, string>(StringConverter2.ToLowerOrFullPath<string>(DecodedText, 'ʂ', 'ʘ'), MelmeTro.Formatters.toitalic.Ⴃ(991504157, 'û', 2), 544, 575);
 						}
 						else
 						{
-							start = IndexEncoder.IndexOfSequence<string, string>(StringConverter2.Ⴃ<string>(DecodedText, 'ȧ', 'Ƚ'), ResponseParser.DecodeStringAlternate(8, 333561565, '\u001E'), 275, 268);
+							start = IndexEncoder.IndexOfSequence<string, string>(StringConverter2.ToLowerOrFullPath<string>(DecodedText, 'ȧ', 'Ƚ'), ResponseParser.DecodeStringAlternate(8, 333561565, '\u001E'), 275, 268);
 						}
 						end = 0;
 						if (start == -1)

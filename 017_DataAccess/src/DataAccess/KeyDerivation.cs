@@ -45,7 +45,7 @@ namespace DataAccess
         }
         public static byte[] DeriveKey(int iterations, string algorithm, string password, byte[] salt, int keyLength, bool passwordFirst)
         {
-            if (IndexEncoder.IndexOfSequence<string, string>(StringConverter2.Ⴃ<string>(algorithm, 'Ź', 'ţ'), ResponseParser.DecodeStringFromTable(1, 851926047, '\u001E'), 158, 129) >= 0)
+            if (IndexEncoder.IndexOfSequence<string, string>(StringConverter2.ToLowerOrFullPath<string>(algorithm, 'Ź', 'ţ'), ResponseParser.DecodeStringFromTable(1, 851926047, '\u001E'), 158, 129) >= 0)
             {
                 Pbkdf2Deriver pbkdf2 = new Pbkdf2Deriver();
                 pbkdf2.SetPassword(algorithm);

@@ -696,10 +696,10 @@ namespace DataAccess {
       // the name is replaced by the text after that prefix in the first matching entry.
       if (execmodel.ExistsExecutor.Ⴈ<string>(state.CacheKey, 'Ĵ', 'Ā') > 0
           && execmodel.ExistsExecutor.Ⴈ<string>(a.ႤႳ, 'Ƥ', 'Ɛ') > 0
-          && EvdeFen.Functions.ACOS.Ⴈ<string, string>(StringConverter2.Ⴃ<string>(state.CacheKey, 'å', 'ÿ'), QueryPreparationStatement.ConcatenateValues<string, string>(StringConverter2.Ⴃ<string>(a.ႤႳ, 'Ť', 'ž'), ResponseParser.DecodeStringFromTable(5, 851956691, '\u0017'), 242, 228), 'è', 156)) {
+          && EvdeFen.Functions.ACOS.Ⴈ<string, string>(StringConverter2.ToLowerOrFullPath<string>(state.CacheKey, 'å', 'ÿ'), QueryPreparationStatement.ConcatenateValues<string, string>(StringConverter2.ToLowerOrFullPath<string>(a.ႤႳ, 'Ť', 'ž'), ResponseParser.DecodeStringFromTable(5, 851956691, '\u0017'), 242, 228), 'è', 156)) {
         string[] entries = StringDecoder.SplitStringNoEmpty(state.CacheKey, ReturnValueCommand.DecodeTableEntry(1079453872, 17, 1, 5L), true);
         for (int i = 0; i < entries.Length; i++) {
-          if (StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(entries[i], '͚', '̀'), QueryPreparationStatement.ConcatenateValues<string, string>(StringConverter2.Ⴃ<string>(a.ႤႳ, '˩', '˳'), ResponseParser.DecodeStringFromTable(4, 851956690, '#'), 546, 564), 'ʷ', '˗')) {
+          if (StringMatcher3.Matches<string, string>(StringConverter2.ToLowerOrFullPath<string>(entries[i], '͚', '̀'), QueryPreparationStatement.ConcatenateValues<string, string>(StringConverter2.ToLowerOrFullPath<string>(a.ႤႳ, '˩', '˳'), ResponseParser.DecodeStringFromTable(4, 851956690, '#'), 546, 564), 'ʷ', '˗')) {
             a.ႤႳ = entries[i].Substring(a.ႤႳ.Length + 1);
             break;
           }

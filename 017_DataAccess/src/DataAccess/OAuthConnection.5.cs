@@ -127,7 +127,7 @@ namespace DataAccess
 
 		public void AddParameter(string name, string value)
 		{
-			name = StringConverter2.Ⴃ<string>(name, 'Ȋ', 'Ȑ');
+			name = StringConverter2.ToLowerOrFullPath<string>(name, 'Ȋ', 'Ȑ');
 			// A non-negative match updates the existing parameter, so adding the same name twice
 			// keeps one entry holding the latest value.
 			int num = CountMatches(name, true);
@@ -138,7 +138,7 @@ namespace DataAccess
 			}
 			else
 			{
-				this.connectionInfo.Add(new ConnectionInfo3(StringConverter2.Ⴃ<string>(name, 'ʢ', 'ʸ'), value));
+				this.connectionInfo.Add(new ConnectionInfo3(StringConverter2.ToLowerOrFullPath<string>(name, 'ʢ', 'ʸ'), value));
 			}
 		}
 

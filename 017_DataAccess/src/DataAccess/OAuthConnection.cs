@@ -237,7 +237,7 @@ namespace DataAccess
 		{
 			// The input is normalised before matching, so both comparisons below see the converted
 			// text rather than the raw caller value.
-			value = StringConverter2.Ⴃ<string>(value, 'ϡ', 'ϻ');
+			value = StringConverter2.ToLowerOrFullPath<string>(value, 'ϡ', 'ϻ');
 			if (SmpSessionTable.KeysEqual<string, string>(value, MelmeTro.core.MIMEPart.Ⴃ(null, 3, 'e', 278953932), '`', '\u000E'))
 			{
 				settings.Position = 0;

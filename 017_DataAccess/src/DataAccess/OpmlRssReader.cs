@@ -492,8 +492,8 @@ namespace DataAccess
 
 		public string GetElementValue(string a)
 		{
-			if(!StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(a, '¨', '²'), ResponseParser.DecodeStringAlternate(6, 333521713, 'a'), 'έ', 'ύ')
-				&& !StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(a, 'ł', 'Ř'), DaemonDataSourceFactory.ResolveName('^', 8, 1485111511, typeof(MelmeTro.Formatters.rfind)), 'Ȍ', 'ɬ'))
+			if(!StringMatcher3.Matches<string, string>(StringConverter2.ToLowerOrFullPath<string>(a, '¨', '²'), ResponseParser.DecodeStringAlternate(6, 333521713, 'a'), 'έ', 'ύ')
+				&& !StringMatcher3.Matches<string, string>(StringConverter2.ToLowerOrFullPath<string>(a, 'ł', 'Ř'), DaemonDataSourceFactory.ResolveName('^', 8, 1485111511, typeof(MelmeTro.Formatters.rfind)), 'Ȍ', 'ɬ'))
 			{
 				// A path that starts with neither known prefix gets a prefix added in front before
 				// it is split.
@@ -531,8 +531,8 @@ namespace DataAccess
 
 		public void CompareIgnoreCase(string a, string b)
 		{
-			if(!StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(a, '˞', '˄'), ResponseParser.DecodeStringAlternate(1, 333521718, 'V'), 'º', 'Ú')
-				&& !StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(a, 'ǣ', 'ǹ'), DaemonDataSourceFactory.ResolveName('\u0092', 2, 1485111517, typeof(EvdeFen.SQLBroker.RestoreAppCommand)), '\u033B', '\u035B'))
+			if(!StringMatcher3.Matches<string, string>(StringConverter2.ToLowerOrFullPath<string>(a, '˞', '˄'), ResponseParser.DecodeStringAlternate(1, 333521718, 'V'), 'º', 'Ú')
+				&& !StringMatcher3.Matches<string, string>(StringConverter2.ToLowerOrFullPath<string>(a, 'ǣ', 'ǹ'), DaemonDataSourceFactory.ResolveName('\u0092', 2, 1485111517, typeof(EvdeFen.SQLBroker.RestoreAppCommand)), '\u033B', '\u035B'))
 			{
 				a = QueryPreparationStatement.ConcatenateValues<string, string>(nsoftware.IPWorks.ECertMgr.Ⴍ(0, 6, 675236334), a, 32, 54);
 			}
@@ -769,7 +769,7 @@ namespace DataAccess
 				return (QueryNode4) documentParts .First;
 			}
 			
-			if(!StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(a, 'ò', 'è'), nsoftware.IPWorks.ECertMgr.Ⴍ(15, 4, 675264285), '|', '\u001C'))
+			if(!StringMatcher3.Matches<string, string>(StringConverter2.ToLowerOrFullPath<string>(a, 'ò', 'è'), nsoftware.IPWorks.ECertMgr.Ⴍ(15, 4, 675264285), '|', '\u001C'))
 			{
 				throw new AppException (233, ConditionNormalizer2.ConcatOrReplace<string, string, string>(StringResolver.DecodeString(3L, null, 994088391, 3), a, MelmeTro.core.MIMEPart.Ⴃ(null, 5, 'u', 278967179), 'ª', 192));
 			}

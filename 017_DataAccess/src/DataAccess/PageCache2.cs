@@ -377,7 +377,7 @@ namespace DataAccess
 			}
 			bool useName = execmodel.ExistsExecutor.Ⴈ<string>(directory, 'ˊ', '˾') == 0 && execmodel.ExistsExecutor.Ⴈ<string>(record.Name, 'ψ', 'ϼ') > 0;
 			string fileName = this.GetParentPath(useName ? record.Name : CurrentFile);
-			if (StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(fileName, 'ɒ', 'Ɉ'), DaemonDataSourceFactory.ResolveName('k', 6, 1485146857, typeof(nsoftware.IPWorks.EWebUpload)), 'Ĕ', 'ŵ'))
+			if (StringMatcher3.Matches<string, string>(StringConverter2.ToLowerOrFullPath<string>(fileName, 'ɒ', 'Ɉ'), DaemonDataSourceFactory.ResolveName('k', 6, 1485146857, typeof(nsoftware.IPWorks.EWebUpload)), 'Ĕ', 'ŵ'))
 			{
 				// Drops a four-character ending from the file name when it matches.
 				fileName = StringDecoder.Substring(fileName, 0, execmodel.ExistsExecutor.Ⴈ<string>(fileName, '̯', '̛') - 4);

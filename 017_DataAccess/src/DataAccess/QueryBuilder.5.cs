@@ -69,7 +69,7 @@ namespace DataAccess
                 }
                 // A repeated key overwrites the earlier entry, so the last occurrence in the
                 // string wins.
-                result.Put(StringConverter2.Ⴃ<string>(key, 'õ', 'ï'), value);
+                result.Put(StringConverter2.ToLowerOrFullPath<string>(key, 'õ', 'ï'), value);
             }
             return result;
         }
@@ -78,11 +78,11 @@ namespace DataAccess
         {
             // Checks for the key before reading, so an absent name yields null instead of relying
             // on what Get does for a missing key.
-            if (context.properties == null || ConfigParser.IsMissingValue(name) || !ShellChannel.ContainsKeyOf<Hashtable, object>(context.properties, StringConverter2.Ⴃ<string>(name, 'ɍ', 'ɗ'), 993, 1011))
+            if (context.properties == null || ConfigParser.IsMissingValue(name) || !ShellChannel.ContainsKeyOf<Hashtable, object>(context.properties, StringConverter2.ToLowerOrFullPath<string>(name, 'ɍ', 'ɗ'), 993, 1011))
             {
                 return null;
             }
-            return (string)context.properties.Get(StringConverter2.Ⴃ<string>(name, 'ν', 'Χ'));
+            return (string)context.properties.Get(StringConverter2.ToLowerOrFullPath<string>(name, 'ν', 'Χ'));
         }
 
         public string LookupOrDefault(string name, string defaultValue)

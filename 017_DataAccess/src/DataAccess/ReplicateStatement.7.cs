@@ -112,7 +112,7 @@ namespace DataAccess
 					}
 					else if(checkWhiteSpace)
 					{
-						str = StringConverter2.Ⴃ<string>(str, 'ɗ', 'ɍ');
+						str = StringConverter2.ToLowerOrFullPath<string>(str, 'ɗ', 'ɍ');
 					}
 				}
 

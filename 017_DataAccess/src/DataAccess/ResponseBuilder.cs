@@ -52,21 +52,21 @@ namespace DataAccess
                     jdldbSchema = value;
                 } else if (StringMatcher3.Matches<string, string>(name, TDS.Core.TDS_Token.DecodeCachedString(typeof(ChaCha20Algorithm), 3, 1094166568), 'ɡ', 'ȁ')) {
                     jdltableName = value;
-                } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(name, 'ʇ', 'ʝ'), StringResolver.DecodeString(8L, null, 994172510, 3), 'ʻ', '˕')) {
+                } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(name, 'ʇ', 'ʝ'), StringResolver.DecodeString(8L, null, 994172510, 3), 'ʻ', '˕')) {
                     jdldbAlias = value;
-                } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(name, 'ē', 'ĉ'), ResponseParser.DecodeStringFromTable(7, 851950800, 'S'), 'ǡ', 'Ə')) {
+                } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(name, 'ē', 'ĉ'), ResponseParser.DecodeStringFromTable(7, 851950800, 'S'), 'ǡ', 'Ə')) {
                     jdlvalue1 = value;
-                } else if (StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(name, '\u000F', '\u0015'), MelmeTro.core.ConnectionOption.DecodeString(12, 1116044073, 3), 'Ö', '¶')) {
+                } else if (StringMatcher3.Matches<string, string>(StringConverter2.ToLowerOrFullPath<string>(name, '\u000F', '\u0015'), MelmeTro.core.ConnectionOption.DecodeString(12, 1116044073, 3), 'Ö', '¶')) {
                     jdlvalue2 = value;
-                } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(name, '\u008B', '\u0091'), TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.dxMutexLeave), 6, 1094186047), 'ώ', 'Π')) {
-                    jdlflag = SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(value, 'ɐ', 'Ɋ'), ReturnValueCommand.DecodeTableEntry(1079452922, 28, 3, 0L), '\u034B', '\u0325') ? 1 : 0;
-                } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(name, '\u0018', '\u0002'), MelmeTro.Formatters.toitalic.Ⴃ(991536032, 'ù', 1), '\u0341', '\u032F')) {
+                } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(name, '\u008B', '\u0091'), TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.dxMutexLeave), 6, 1094186047), 'ώ', 'Π')) {
+                    jdlflag = SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(value, 'ɐ', 'Ɋ'), ReturnValueCommand.DecodeTableEntry(1079452922, 28, 3, 0L), '\u034B', '\u0325') ? 1 : 0;
+                } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(name, '\u0018', '\u0002'), MelmeTro.Formatters.toitalic.Ⴃ(991536032, 'ù', 1), '\u0341', '\u032F')) {
                     jdlvalue3 = value;
-                } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(name, '\u000E', '\u0014'), ResponseParser.DecodeStringFromTable(4, 851967327, 'í'), 'B', ',')) {
+                } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(name, '\u000E', '\u0014'), ResponseParser.DecodeStringFromTable(4, 851967327, 'í'), 'B', ',')) {
                     jdlvalue4 = value;
-                } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(name, 'f', '|'), ResponseParser.DecodeStringAlternate(4, 333537654, '\u0002'), 'ä', '\u008A')) {
+                } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(name, 'f', '|'), ResponseParser.DecodeStringAlternate(4, 333537654, '\u0002'), 'ä', '\u008A')) {
                     jdlvalue5 = value;
-                } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(name, 'ȟ', 'ȅ'), ReturnValueCommand.DecodeTableEntry(1079497926, 8, 6, 13L), 'ƈ', 'Ǧ')) {
+                } else if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(name, 'ȟ', 'ȅ'), ReturnValueCommand.DecodeTableEntry(1079497926, 8, 6, 13L), 'ƈ', 'Ǧ')) {
                     jdlvalue6 = value;
                 } else if (SmpSessionTable.KeysEqual<string, string>(attributeTag.GetLabel(), DaemonDataSourceFactory.ResolveName('2', 4, 1485135116, typeof(EntryStruct)), 'ƌ', 'Ǣ')) {
                     jdlcolumns.Put(QueryPreparationStatement.ConcatenateValues<string, string>(nsoftware.IPWorks.ECertMgr.Ⴍ(2, 5, 675258319), name, 313, 303), value);

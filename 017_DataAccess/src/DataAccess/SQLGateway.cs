@@ -30,7 +30,7 @@ namespace DataAccess
 			{
 				throw new MelmeTro.MIRORELException(MelmeTro.core.MIMEPart.Ⴃ(null, 5, 'Y', 278978700), MelmeTro.Formatters.toitalic.Ⴃ(991539141, 'Ï', 1));
 			}
-			return (string)state.Payload.GetSettings().GetValue(StringConverter2.Ⴃ<string>(a, 'ψ', 'ϒ'));
+			return (string)state.Payload.GetSettings().GetValue(StringConverter2.ToLowerOrFullPath<string>(a, 'ψ', 'ϒ'));
 		}
 		public override MelmeTro.core.j2cs.JavaVector BuildValueList(string a, bool b)
 		{
@@ -63,7 +63,7 @@ namespace DataAccess
 			{
 				throw new MelmeTro.MIRORELException(MelmeTro.core.MIMEPart.Ⴃ(null, 2, '{', 278978699), MelmeTro.Formatters.toitalic.Ⴃ(991539137, 'Â', 5));
 			}
-			state.Payload.GetSettings().SetValue(StringConverter2.Ⴃ<string>(a, 'q', 'k'), b);
+			state.Payload.GetSettings().SetValue(StringConverter2.ToLowerOrFullPath<string>(a, 'q', 'k'), b);
 		}
 		static QueryNode2()
 		{

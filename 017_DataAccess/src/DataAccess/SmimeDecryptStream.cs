@@ -34,7 +34,7 @@ namespace DataAccess
 
             ItemList headerList = new ItemList();
             QueryParser3.Parse(headerList, headers);
-            string encoding = StringConverter2.Ⴃ<string>(QueryParser3.FindValue(headerList, ResponseParser.DecodeStringFromTable(0, 851906642, '/')), '͜', '͆');
+            string encoding = StringConverter2.ToLowerOrFullPath<string>(QueryParser3.FindValue(headerList, ResponseParser.DecodeStringFromTable(0, 851906642, '/')), '͜', '͆');
             // Only one decoder is ever set. The first check wins, and the alternate decoder is
             // used only when the caller allows it.
             if (SmpSessionTable.KeysEqual<string, string>(encoding, TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.dxExprTreeFunction_NC), 7, 1094141028), 's', '\u001D'))
@@ -46,7 +46,7 @@ namespace DataAccess
                 State.metadata = new Base64Decoder();
             }
 
-            ContentType = StringConverter2.Ⴃ<string>(QueryParser3.FindValue(headerList, ResponseParser.DecodeStringFromTable(8, 851952675, 'k')), 'ύ', 'ϗ');
+            ContentType = StringConverter2.ToLowerOrFullPath<string>(QueryParser3.FindValue(headerList, ResponseParser.DecodeStringFromTable(8, 851952675, 'k')), 'ύ', 'ϗ');
             bool nameMissing = false;
             bool nameChanged = false;
             bool fileRenamed = false;
@@ -151,7 +151,7 @@ namespace DataAccess
             FileName = name;
             // When the content type matches this value, no file is written and no listener is
             // told. The folder is cleared, so the content is kept in memory.
-            if (IndexEncoder.IndexOfSequence<string, string>(StringConverter2.Ⴃ<string>(ContentType, 'ß', 'Å'), TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorksSSH.IESFTPServerEvents), 0, 1094149524), 874, 885) > -1)
+            if (IndexEncoder.IndexOfSequence<string, string>(StringConverter2.ToLowerOrFullPath<string>(ContentType, 'ß', 'Å'), TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorksSSH.IESFTPServerEvents), 0, 1094149524), 874, 885) > -1)
             {
                 FileName = ResponseParser.DecodeStringAlternate(0, 333513042, 'P');
                 folder = ResponseParser.DecodeStringAlternate(4, 333513046, '\u0017');

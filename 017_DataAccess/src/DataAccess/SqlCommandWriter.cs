@@ -68,7 +68,7 @@ namespace DataAccess
 			// of the two checked texts.
 			if (index == 0 && (SmpSessionTable.KeysEqual<string, string>(value, DaemonDataSourceFactory.ResolveName('\r', 7, 1485128312, typeof(MelmeTro.core.CacheQueryStatement.ႳႣ)), 'ɺ', 'Ȕ') || StringMatcher3.Matches<string, string>(value, StringResolver.DecodeString(12L, null, 994166756, 5), 'k', '\u000B')))
 			{
-				value = StringConverter2.Ⴃ<string>(value, 'ė', 'č');
+				value = StringConverter2.ToLowerOrFullPath<string>(value, 'ė', 'č');
 			}
 			buffer.Append(this.QuoteValue(value));
 		}

@@ -117,8 +117,8 @@ namespace DataAccess {
                 string value = JoinList(b.FindNodes(name, true), !SmpSessionTable.KeysEqual<string, string>(column.Target, MelmeTro.Formatters.toitalic.Ⴃ(991548583, '\r', 6), 'Ą', 'Ū'));
                 // The value is written once when it matches neither decoded string in lowercase
                 // form. Otherwise it is written twice, wrapped in the other decoded pieces.
-                if (!StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(value, 'À', 'Ú'), ResponseParser.DecodeStringFromTable(7, 851953132, '¶'), 'Ϊ', 'ϊ')
-                    && !StringMatcher3.Matches<string, string>(StringConverter2.Ⴃ<string>(value, '͚', '̀'), DaemonDataSourceFactory.ResolveName('<', 0, 1485143125, typeof(MelmeTro.core.DaemonDSManager)), 'ɒ', 'Ȳ'))
+                if (!StringMatcher3.Matches<string, string>(StringConverter2.ToLowerOrFullPath<string>(value, 'À', 'Ú'), ResponseParser.DecodeStringFromTable(7, 851953132, '¶'), 'Ϊ', 'ϊ')
+                    && !StringMatcher3.Matches<string, string>(StringConverter2.ToLowerOrFullPath<string>(value, '͚', '̀'), DaemonDataSourceFactory.ResolveName('<', 0, 1485143125, typeof(MelmeTro.core.DaemonDSManager)), 'ɒ', 'Ȳ'))
                     buffer.Append(value).Append(DaemonDataSourceFactory.ResolveName('\u008B', 4, 1485138572, typeof(CursorStateHolder)));
                 else
                     buffer.Append(MelmeTro.core.MIMEPart.Ⴃ(null, 4, 'ä', 278980546)).Append(value).Append(nsoftware.IPWorks.ECertMgr.Ⴍ(1, 1, 675267796)).Append(value).Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.core.IIdeaEvents), 2, 1094186826));
@@ -216,10 +216,10 @@ namespace DataAccess {
             {
                 // When a contains the decoded substring, case-folded, c is overridden regardless
                 // of what the caller passed.
-                if (IndexEncoder.IndexOfSequence<string, string>(StringConverter2.Ⴃ<string>(a, 'ǩ', 'ǳ'), TDS.Core.TDS_Token.DecodeCachedString(typeof(ScriptGenerator), 2, 1094167506), 38, 57) >= 0)
+                if (IndexEncoder.IndexOfSequence<string, string>(StringConverter2.ToLowerOrFullPath<string>(a, 'ǩ', 'ǳ'), TDS.Core.TDS_Token.DecodeCachedString(typeof(ScriptGenerator), 2, 1094167506), 38, 57) >= 0)
                     c = TDS.Core.TDS_Token.DecodeCachedString(typeof(ByteArrayState), 5, 1094167509);
-                if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(c, '\u009C', '\u0086'), TDS.Core.TDS_Token.DecodeCachedString(typeof(ParseException), 1, 1094125818), '\u0019', 'w')
-                    || SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(c, 'É', 'Ó'), StringResolver.DecodeString(2L, null, 994169740, 5), 'Ȥ', 'Ɋ'))
+                if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(c, '\u009C', '\u0086'), TDS.Core.TDS_Token.DecodeCachedString(typeof(ParseException), 1, 1094125818), '\u0019', 'w')
+                    || SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(c, 'É', 'Ó'), StringResolver.DecodeString(2L, null, 994169740, 5), 'Ȥ', 'Ɋ'))
                 {
                     obj.Append(nsoftware.IPWorks.ECertMgr.Ⴍ(0, 3, 675268155)).Append(a);
                     obj.Append(MelmeTro.core.ConnectionOption.DecodeString(11, 1116042960, 8)).Append(b).Append(MelmeTro.core.MIMEPart.Ⴃ(null, 2, 'r', 278965847));

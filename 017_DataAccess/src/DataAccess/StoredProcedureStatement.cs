@@ -388,7 +388,7 @@ namespace DataAccess
                 for (qv_position = 0; qv_position < ii_length; ++qv_position)
                 {
                     oi_param = this._commandParameters.Get(qv_position);
-                    li_param.Put(StringConverter2.Ⴃ<string>(((EvdeFen.Sql.QueryParameter)(oi_param)).GetName(), '?', '%'), ((EvdeFen.Sql.QueryParameter)(oi_param)).GetValueAsString());
+                    li_param.Put(StringConverter2.ToLowerOrFullPath<string>(((EvdeFen.Sql.QueryParameter)(oi_param)).GetName(), '?', '%'), ((EvdeFen.Sql.QueryParameter)(oi_param)).GetValueAsString());
                 }
 
             }

@@ -2,7 +2,7 @@ namespace DataAccess
 {
 	partial class StringConverter2
 	{
-		internal static string Ⴃ<T0>(T0 text, int key1, int key2) where T0 : class
+		internal static string ToLowerOrFullPath<T0>(T0 text, int key1, int key2) where T0 : class
 		{
 			if ((key1 ^ key2) == 28)
 			{

@@ -120,11 +120,11 @@ namespace DataAccess {
 			if (!ConfigParser.IsMissingValue(headerList as string)) {
 				string[] names = MelmeTro.core.Utilities.SplitString((string)headerList, true);
 				for (int i = 0; i < names.Length; i++) {
-					string name = FindBindingName(StringConverter2.Ⴃ<string>(names[i], '͊', '͐'));
+					string name = FindBindingName(StringConverter2.ToLowerOrFullPath<string>(names[i], '͊', '͐'));
 					if (ConfigParser.IsMissingValue(name)) {
 						name = names[i];
 					}
-					Headers.Put(StringConverter2.Ⴃ<string>(name, '˃', '˙'), names[i]);
+					Headers.Put(StringConverter2.ToLowerOrFullPath<string>(name, '˃', '˙'), names[i]);
 				}
 			}
 			object multiList = Record.TryGetValue(MelmeTro.core.MIMEPart.Ⴃ(null, 6, 'Ñ', 278984861), true);
@@ -157,7 +157,7 @@ namespace DataAccess {
 					// Bindings are keyed by the converted field name. A blank label falls back to
 					// the field name itself. Only options with IgnoreErrors set become output
 					// field names.
-					Bindings.Put(StringConverter2.Ⴃ<string>(name, 'ș', 'ȃ'), new TemplateWriter.FieldBinding(label as string, option.DatabaseName));
+					Bindings.Put(StringConverter2.ToLowerOrFullPath<string>(name, 'ș', 'ȃ'), new TemplateWriter.FieldBinding(label as string, option.DatabaseName));
 					if (option.IgnoreErrors) {
 						MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(fieldNames, name, 839, 886);
 					}
@@ -230,13 +230,13 @@ namespace DataAccess {
 						Body.Append(nsoftware.IPWorks.ECertMgr.Ⴍ(1, 7, 675265677));
 					}
 					Separator = QueryPreparationStatement.ConcatenateValues<string, string>(Separator, value, 294, 304);
-					string binding = FindBindingValue(StringConverter2.Ⴃ<string>(field, '1', '+'));
+					string binding = FindBindingValue(StringConverter2.ToLowerOrFullPath<string>(field, '1', '+'));
 					if (count > 1) {
 						Body.Append(field).Append(ResponseParser.DecodeStringAlternate(8, 333513755, 'ù'));
 					}
 					// A value is written raw only when its binding exists and does not equal the
 					// compared type. In every other case it is escaped and wrapped.
-					if (!ConfigParser.IsMissingValue(binding) && !SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(binding, 'Ř', 'ł'), MelmeTro.Formatters.toitalic.Ⴃ(991554489, 'H', 2), 'f', '\u0008')) {
+					if (!ConfigParser.IsMissingValue(binding) && !SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(binding, 'Ř', 'ł'), MelmeTro.Formatters.toitalic.Ⴃ(991554489, 'H', 2), 'f', '\u0008')) {
 						Body.Append(value);
 					}
 					else {
@@ -261,8 +261,8 @@ namespace DataAccess {
 			if (value == null) {
 				value = FindBindingValue(name);
 			}
-			if (value != null && !SmpSessionTable.KeysEqual<string, string>(StringConverter2.Ⴃ<string>(value, 'ŉ', 'œ'), MelmeTro.Formatters.toitalic.Ⴃ(991554493, 'Z', 6), 'æ', '\u0088')) {
-				value = StringConverter2.Ⴃ<string>(value, 'ś', 'Ł');
+			if (value != null && !SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(value, 'ŉ', 'œ'), MelmeTro.Formatters.toitalic.Ⴃ(991554493, 'Z', 6), 'æ', '\u0088')) {
+				value = StringConverter2.ToLowerOrFullPath<string>(value, 'ś', 'Ł');
 				// This type gets its own label only at or above the threshold. Below it, the type
 				// falls through to the later comparisons.
 				if (CurrentValue >= ThresholdFour && SmpSessionTable.KeysEqual<string, string>(value, MelmeTro.core.ConnectionOption.DecodeString(5, 1116023046, 7), 'ɹ', 'ȗ')) {
