@@ -20,7 +20,7 @@ namespace DataAccess
 		public static long ToUnixMilliseconds(long ticks)
 		{
 			DateTime time = new DateTime(ticks);
-			time = DateTimeAdjuster.Ⴗ(ref time, 105, 106);
+			time = DateTimeAdjuster.ToUniversalTime(ref time, 105, 106);
 			return MelmeTro.Formatters.urldecode.Ⴓ(ref time, 76, 88) / 10000L - epochOffsetMilliseconds;
 		}
 
