@@ -595,7 +595,7 @@ namespace DataAccess
                     MetadataNameFormula.Ⴅ<Thread>(this.workerThread, true, 923, 961);
                     this.SetStatus(1);
                     this.TouchTimestamp();
-                    FrameCodec.Ⴐ<Thread>(this.workerThread, 177, 'Ã');
+                    FrameCodec.StartThread<Thread>(this.workerThread, 177, 'Ã');
                 }
                 if (timeout == 0)
                     return;
