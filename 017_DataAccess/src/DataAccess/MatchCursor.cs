@@ -68,7 +68,7 @@ namespace DataAccess
 
         public string GetGroupValue(int index)
         {
-            return nsoftware.IPWorksEncrypt.DefaultEDSAEvents.GetGroupAt<GroupCollection>(RsaSession.Ⴜ<Match>(currentMatch, 233, 134), index, 634, 526).Value as string;
+            return nsoftware.IPWorksEncrypt.DefaultEDSAEvents.GetGroupAt<GroupCollection>(RsaSession.GetGroups<Match>(currentMatch, 233, 134), index, 634, 526).Value as string;
         }
 
         public void ResetState()
