@@ -33,7 +33,7 @@ namespace DataAccess
             ReadOffset = 0;
             WriteOffset = 0;
             // The cursor is cleared at the start so that framing begins with nothing pending.
-            state.Cursor.ႠႠ();
+            state.Cursor.Clear();
         }
 
         public override bool IsTerminal()
@@ -217,15 +217,15 @@ namespace DataAccess
             // On a flush with framing, the bytes left in the cursor go out as one last chunk whose
             // varint prefix has the flag false, which ends the sequence of continued chunks
             // written by WriteData.
-            if (state.Cursor.ႠႭ() > 0)
+            if (state.Cursor.GetLength() > 0)
             {
                 ByteBuffer6 header = new ByteBuffer6();
-                Envelope2.WriteVarInt(header, state.Cursor.ႠႭ(), false);
-                sink.WriteBlock(header.ႠႰ(), header.ႠႭ());
-                sink.WriteBlock(state.Cursor.ႠႰ(), state.Cursor.ႠႭ());
+                Envelope2.WriteVarInt(header, state.Cursor.GetLength(), false);
+                sink.WriteBlock(header.GetBytes(), header.GetLength());
+                sink.WriteBlock(state.Cursor.GetBytes(), state.Cursor.GetLength());
             }
 
-            state.Cursor.ႠႠ();
+            state.Cursor.Clear();
             if (value)
             {
                 sink.FlushBuffer(value);
@@ -276,12 +276,12 @@ namespace DataAccess
             {
                 ByteBuffer6 header = new ByteBuffer6();
                 this.WriteHeader(header);
-                sink.WriteBlock(header.ႠႰ(), header.ႠႭ());
+                sink.WriteBlock(header.GetBytes(), header.GetLength());
 
-                state.Cursor.ႠႠ();
+                state.Cursor.Clear();
                 if (base.GetCrLf())
                 {
-                    state.Cursor.ႠႭ(base.GetHeaderSeparator(), base.GetQuoteString());
+                    state.Cursor.Append(base.GetHeaderSeparator(), base.GetQuoteString());
                 }
                 else
                 {
@@ -292,19 +292,19 @@ namespace DataAccess
 
             if (base.GetCrLf())
             {
-                state.Cursor.ႠႭ(data, length);
+                state.Cursor.Append(data, length);
                 // While more than 131072 bytes are pending, send them out as full 131072-byte
                 // chunks, each preceded by a varint prefix written with the flag set to true;
                 // whatever is left stays in the cursor until a flush.
-                while (state.Cursor.ႠႭ() > 131072)
+                while (state.Cursor.GetLength() > 131072)
                 {
                     ByteBuffer6 prefix = new ByteBuffer6();
                     Envelope2.WriteVarInt(prefix, 131072, true);
-                    sink.WriteBlock(prefix.ႠႰ(), prefix.ႠႭ());
-                    sink.WriteBlock(state.Cursor.ႠႰ(), 131072);
+                    sink.WriteBlock(prefix.GetBytes(), prefix.GetLength());
+                    sink.WriteBlock(state.Cursor.GetBytes(), 131072);
                     // This drops the 131072 bytes just sent from the front of the cursor, so the
                     // next pass of the loop starts at the first byte still unsent.
-                    state.Cursor.ႤႤႣ(131072);
+                    state.Cursor.Remove(131072);
                 }
             }
             else
@@ -361,13 +361,13 @@ namespace DataAccess
             {
                 header |= 64;
                 header |= this.GetMode() & 63;
-                buffer.ႠႷ((byte)(header & 255));
+                buffer.AppendByte((byte)(header & 255));
             }
             else
             {
                 header |= (this.GetMode() & 15) << 2;
                 header |= 3;
-                buffer.ႠႷ((byte)(header & 255));
+                buffer.AppendByte((byte)(header & 255));
             }
         }
     }

@@ -26,11 +26,6 @@ namespace DataAccess
             return count;
         }
 
-        public int ႠႭ()
-        {
-            return count;
-        }
-
         public byte[] GetBytes()
         {
             return CopyFrom(0);
@@ -56,11 +51,6 @@ namespace DataAccess
             return CopyFrom(0);
         }
 
-        public byte[] ႠႰ()
-        {
-            return CopyFrom(0);
-        }
-
         public byte[] GetBytesFrom(int index)
         {
             return CopyFrom(index);
@@ -71,27 +61,12 @@ namespace DataAccess
             return CopyFrom(index);
         }
 
-        public byte[] ႤႤႨ(int index)
-        {
-            return CopyFrom(index);
-        }
-
-        public byte[] ႤႤႤ(int index)
-        {
-            return CopyFrom(index);
-        }
-
         public byte GetByte(int index)
         {
             return ByteAt(index);
         }
 
-        public byte ႤႤႠ(int index)
-        {
-            return ByteAt(index);
-        }
-
-        public void ႠႰ(int index, byte value)
+        public void SetByte(int index, byte value)
         {
             if (index < 0 || index >= count)
             {
@@ -125,11 +100,6 @@ namespace DataAccess
             return GetText();
         }
 
-        public string ႠႣ()
-        {
-            return GetText();
-        }
-
         public override string ToString()
         {
             return GetText();
@@ -155,11 +125,6 @@ namespace DataAccess
         #region clearing and setting
 
         public void Clear()
-        {
-            count = 0;
-        }
-
-        public void ႠႠ()
         {
             count = 0;
         }
@@ -209,27 +174,17 @@ namespace DataAccess
             Set(bytes, bytes.Length);
         }
 
-        public void ႠႳ(byte[] bytes, int length)
-        {
-            Set(bytes, length);
-        }
-
-        public void ႠႥ(byte[] bytes, int length)
-        {
-            Set(bytes, length);
-        }
-
         /// <summary>
         /// Makes this buffer a copy of the other.
         /// </summary>
-        public void ႤႥႷ(ByteBuffer6 other)
+        public void Assign(ByteBuffer6 other)
         {
             Set(other.data, other.count);
         }
 
         public void AssignFrom(ByteBuffer6 other)
         {
-            ႤႥႷ(other);
+            Assign(other);
         }
 
         public void SetText(string text)
@@ -316,21 +271,6 @@ namespace DataAccess
             return Add(bytes, 0, length);
         }
 
-        public ByteBuffer6 ႠႭ(byte[] bytes, int length)
-        {
-            return Add(bytes, 0, length);
-        }
-
-        public ByteBuffer6 ႠႣ(byte[] bytes)
-        {
-            return Add(bytes, 0, bytes.Length);
-        }
-
-        public ByteBuffer6 ႠႤ(byte[] bytes)
-        {
-            return Add(bytes, 0, bytes.Length);
-        }
-
         public ByteBuffer6 AppendBuffer(ByteBuffer6 other)
         {
             return Add(other.data, 0, other.count);
@@ -348,15 +288,10 @@ namespace DataAccess
             return AppendByte(value);
         }
 
-        public ByteBuffer6 ႠႷ(byte value)
-        {
-            return AppendByte(value);
-        }
-
         /// <summary>
         /// Appends the two bytes of value, high byte first.
         /// </summary>
-        public ByteBuffer6 ႠႷ(short value)
+        public ByteBuffer6 AppendInt16(short value)
         {
             AppendByte((byte)(value >> 8));
             return AppendByte((byte)value);
@@ -405,21 +340,6 @@ namespace DataAccess
             return AppendText(text);
         }
 
-        public ByteBuffer6 ႠႰ(string text)
-        {
-            return AppendText(text);
-        }
-
-        public ByteBuffer6 ႠႥ(string text)
-        {
-            return AppendText(text);
-        }
-
-        public ByteBuffer6 ႠႣ(string text, int length)
-        {
-            return AppendText(text, length);
-        }
-
         /// <summary>
         /// Appends at most the first length characters of the text.
         /// </summary>
@@ -431,11 +351,6 @@ namespace DataAccess
         public ByteBuffer6 AppendChar(char value)
         {
             return AppendText(value.ToString());
-        }
-
-        public ByteBuffer6 ႠႭ(char value)
-        {
-            return AppendChar(value);
         }
 
         public ByteBuffer6 AppendRepeated(int times, char value)
@@ -456,11 +371,6 @@ namespace DataAccess
             return AppendText(Uri.EscapeDataString(text));
         }
 
-        public ByteBuffer6 ႤႤႭ(string text)
-        {
-            return AppendEncoded(text);
-        }
-
         public ByteBuffer6 AppendNumber(long value)
         {
             return AppendText(value.ToString());
@@ -471,15 +381,10 @@ namespace DataAccess
             return AppendText(value.ToString());
         }
 
-        public ByteBuffer6 ႠႨ(int value)
-        {
-            return AppendText(value.ToString());
-        }
-
         /// <summary>
         /// Appends a hex dump of the bytes: two hex digits per byte, sixteen bytes to a line.
         /// </summary>
-        public ByteBuffer6 ႤႤႷ(byte[] bytes)
+        public ByteBuffer6 AppendHexDump(byte[] bytes)
         {
             StringBuilder dump = new StringBuilder();
             for (int i = 0; i < bytes.Length; i++)
@@ -503,16 +408,6 @@ namespace DataAccess
         public ByteBuffer6 AppendLineFormat(string format, object[] args)
         {
             return AppendText(string.Format(format, args) + Environment.NewLine);
-        }
-
-        public ByteBuffer6 ႠႠ(string format, object[] args)
-        {
-            return AppendFormat(format, args);
-        }
-
-        public ByteBuffer6 ႠႷ(string format, object[] args)
-        {
-            return AppendFormat(format, args);
         }
 
         #endregion
@@ -549,12 +444,7 @@ namespace DataAccess
             RemoveFront(length);
         }
 
-        public void ႠႳ(int length)
-        {
-            RemoveFront(length);
-        }
-
-        public void ႤႤႣ(long length)
+        public void Remove(long length)
         {
             RemoveFront((int)Math.Min(length, int.MaxValue));
         }
@@ -562,7 +452,7 @@ namespace DataAccess
         /// <summary>
         /// Keeps only the first length bytes.
         /// </summary>
-        public void ႤႤႰ(int length)
+        public void SetLength(int length)
         {
             if (length < 0 || length > count)
             {
@@ -597,11 +487,6 @@ namespace DataAccess
         public void ToLowerCase()
         {
             SetText(GetText().ToLowerInvariant());
-        }
-
-        public void ႠႤ()
-        {
-            Trim();
         }
 
         public void TrimStart()
@@ -661,17 +546,7 @@ namespace DataAccess
             return GetText().IndexOf(text, startIndex, StringComparison.Ordinal);
         }
 
-        public int ႤႥႰ(string text)
-        {
-            return IndexOf(text);
-        }
-
-        public int ႭႣႣ(string text, int startIndex)
-        {
-            return IndexOf(text, startIndex);
-        }
-
-        public int ႤႥႭ(char value)
+        public int LastIndexOf(char value)
         {
             return GetText().LastIndexOf(value);
         }
@@ -720,12 +595,7 @@ namespace DataAccess
             return true;
         }
 
-        public bool ႠႼ(byte[] bytes, int length)
-        {
-            return ContentEquals(bytes, length);
-        }
-
-        public bool ႤႥႠ(byte[] bytes)
+        public bool ContentEquals(byte[] bytes)
         {
             return ContentEquals(bytes, bytes.Length);
         }
@@ -734,7 +604,7 @@ namespace DataAccess
         /// True when the text matches the pattern, where * stands for any run of characters and ?
         /// for one character.
         /// </summary>
-        public bool ႠႼ(string pattern)
+        public bool MatchesWildcard(string pattern)
         {
             string regex = "^" + Regex.Escape(pattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
             return Regex.IsMatch(GetText(), regex, RegexOptions.Singleline);
@@ -754,11 +624,6 @@ namespace DataAccess
             ReplaceToken(name, value);
         }
 
-        public void ႭႣႭ(string oldValue, string newValue)
-        {
-            ReplaceToken(oldValue, newValue);
-        }
-
         /// <summary>
         /// Replaces the content with the bytes its text encodes in base64.
         /// </summary>
@@ -776,7 +641,7 @@ namespace DataAccess
         /// <summary>
         /// Replaces the text with its percent-decoded form.
         /// </summary>
-        public void ႠႣႣ()
+        public void UrlDecode()
         {
             SetText(Uri.UnescapeDataString(GetText()));
         }

@@ -18,9 +18,9 @@ namespace DataAccess
 			this._cacheRowSet.Ⴅ = new ByteBuffer6();
 			this._cacheRowSet.Ⴈ = new ByteBuffer6();
 			this._position = position;
-			this._cacheRowSet.Ⴀ.ႠႰ(text);
-			this._cacheRowSet.Ⴅ.ႠႰ(name);
-			this._cacheRowSet.Ⴈ.ႠႰ(suffix);
+			this._cacheRowSet.Ⴀ.AppendText(text);
+			this._cacheRowSet.Ⴅ.AppendText(name);
+			this._cacheRowSet.Ⴈ.AppendText(suffix);
 		}
 
 		public CacheStatement2()
@@ -37,9 +37,9 @@ namespace DataAccess
 		public void Reset()
 		{
 			this._position = 0;
-			this._cacheRowSet.Ⴀ.ႠႰ(ResponseParser.DecodeStringAlternate(0, 333515552, '\n'));
-			this._cacheRowSet.Ⴅ.ႠႠ();
-			this._cacheRowSet.Ⴈ.ႠႠ();
+			this._cacheRowSet.Ⴀ.AppendText(ResponseParser.DecodeStringAlternate(0, 333515552, '\n'));
+			this._cacheRowSet.Ⴅ.Clear();
+			this._cacheRowSet.Ⴈ.Clear();
 		}
 
 		public int GetPosition()
@@ -51,7 +51,7 @@ namespace DataAccess
 		{
 			// The "as" cast yields null when the buffer holds a non-string, while GetName's direct
 			// cast throws instead.
-			return this._cacheRowSet.Ⴀ.ႠႣ() as string;
+			return this._cacheRowSet.Ⴀ.GetText() as string;
 		}
 
 		public void SetPosition(int position)
@@ -61,27 +61,27 @@ namespace DataAccess
 
 		public void SetText(string text)
 		{
-			this._cacheRowSet.Ⴀ.ႠႰ(text);
+			this._cacheRowSet.Ⴀ.AppendText(text);
 		}
 
 		public string GetName()
 		{
-			return (string)this._cacheRowSet.Ⴅ.ႠႣ();
+			return (string)this._cacheRowSet.Ⴅ.GetText();
 		}
 
 		public void SetName(string name)
 		{
-			this._cacheRowSet.Ⴅ.ႠႰ(name);
+			this._cacheRowSet.Ⴅ.AppendText(name);
 		}
 
 		public string GetSuffix()
 		{
-			return this._cacheRowSet.Ⴈ.ႠႣ() as string;
+			return this._cacheRowSet.Ⴈ.GetText() as string;
 		}
 
 		public void SetSuffix(string suffix)
 		{
-			this._cacheRowSet.Ⴈ.ႠႰ(suffix);
+			this._cacheRowSet.Ⴈ.AppendText(suffix);
 		}
 
 		public object Clone()
@@ -89,10 +89,10 @@ namespace DataAccess
 			// Rebuilds through the four-argument constructor, so the copy gets three new buffers
 			// instead of sharing this instance's ones; only the stored values carry over.
 			return new CacheStatement2(
-				this._cacheRowSet.Ⴅ.ႠႣ(),
-				this._cacheRowSet.Ⴀ.ႠႣ(),
+				this._cacheRowSet.Ⴅ.GetText(),
+				this._cacheRowSet.Ⴀ.GetText(),
 				this._position,
-				this._cacheRowSet.Ⴈ.ႠႣ()
+				this._cacheRowSet.Ⴈ.GetText()
 			);
 		}
 

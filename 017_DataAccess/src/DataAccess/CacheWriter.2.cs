@@ -17,18 +17,18 @@ ByteBuffer6 h = new ByteBuffer6();
 byte i = 0;
 int j = 0;
 // Stops at the first packet that yields a session key; j walks b in order.
-while (h.ႠႭ() <= 0 && j < b.CountItems()) {
+while (h.GetLength() <= 0 && j < b.CountItems()) {
 Envelope2 k = (Envelope2)b.GetValueAt(j);
 if (k.GetMode() == 1) {
 l = (SecureChannel2)(object)k;
-g.ႠႠ();
+g.Clear();
 CryptoHelpers2.WriteEncodedBlock(l.GetQuoteString(), 8, g);
 // This pass looks keys up with false; the second pass with true is tried only if no key was found.
-m = FindEntry(g.ႠႣ(), false);
+m = FindEntry(g.GetText(), false);
 if (m != null) {
 ((Session)(object)m).SetListener(this);
 ((Session)(object)m).CopyRecordTo(l);
-h.ႠႳ(l.Process(), l.BeginWrite());
+h.SetBytes(l.Process(), l.BeginWrite());
 i = l.BeginRead();
 }
 }
@@ -43,48 +43,48 @@ i = n.GetCrLf();
 j++;
 }
 ByteBuffer6 o = new ByteBuffer6();
-o.ႠႰ(MelmeTro.core.MIMEPart.Ⴃ(null, 2, '\u008B', 279026370));
-o.ႠႥ(CryptoHelpers2.LookupMnemonic(i));
-this.WriteStageOne(o.ႠႣ());
+o.AppendText(MelmeTro.core.MIMEPart.Ⴃ(null, 2, '\u008B', 279026370));
+o.AppendText(CryptoHelpers2.LookupMnemonic(i));
+this.WriteStageOne(o.GetText());
 j = 0;
 // Second pass over the same packets; a key found here sets i to its algorithm.
-while (h.ႠႭ() <= 0 && j < b.CountItems()) {
+while (h.GetLength() <= 0 && j < b.CountItems()) {
 Envelope2 k = (Envelope2)b.GetValueAt(j);
 if (k.GetMode() == 1) {
 l = (SecureChannel2)(object)k;
-g.ႠႠ();
+g.Clear();
 CryptoHelpers2.WriteEncodedBlock(l.GetQuoteString(), 8, g);
-m = FindEntry(g.ႠႣ(), true);
+m = FindEntry(g.GetText(), true);
 if (m != null) {
 ((Session)(object)m).SetListener(this);
 ((Session)(object)m).CopyRecordTo(l);
-h.ႠႳ(l.Process(), l.BeginWrite());
+h.SetBytes(l.Process(), l.BeginWrite());
 i = l.BeginRead();
 }
 }
 j++;
 }
 // With no session key after both passes the message cannot be decrypted.
-if (h.ႠႭ() <= 0) {
+if (h.GetLength() <= 0) {
 throw new AppException(130, TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorksEncrypt.ERSA), 0, 1094149149));
 }
 // The algorithm byte must be one of the 8 entries of WideTable, else the error names it.
 if (!CryptoHelpers2.ContainsByte(LookupTables2.WideTable, 8, i)) {
 ByteBuffer6 p = new ByteBuffer6();
-p.ႠႰ(ResponseParser.DecodeStringFromTable(4, 851906412, '¾'));
-p.ႠႥ(CryptoHelpers2.LookupMnemonic(i));
-p.ႠႥ(TDS.Core.TDS_Token.DecodeCachedString(typeof(ProgressRelay), 3, 1094158637));
-throw new AppException(125, p.ႠႣ());
+p.AppendText(ResponseParser.DecodeStringFromTable(4, 851906412, '¾'));
+p.AppendText(CryptoHelpers2.LookupMnemonic(i));
+p.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(ProgressRelay), 3, 1094158637));
+throw new AppException(125, p.GetText());
 }
 this.WriteStageTwo(MelmeTro.Formatters.toitalic.Ⴃ(991506537, 'Ó', 7));
 if (a.GetMode() == 9) {
 CfbStream q = (CfbStream)(object)a;
-q.DecryptRecord(h.ႠႰ(), h.ႠႭ(), i);
+q.DecryptRecord(h.GetBytes(), h.GetLength(), i);
 this.WriteEntries(q, c, d, e, f);
 }
 else if (a.GetMode() == 18) {
 EncryptedStream r = (EncryptedStream)(object)a;
-r.InitializeDecryption(h.ႠႰ(), h.ႠႭ(), i);
+r.InitializeDecryption(h.GetBytes(), h.GetLength(), i);
 this.WriteEntries(r, c, d, e, f);
 r.IsMarked();
 }
@@ -99,34 +99,34 @@ private void HashStream(PagedStreamBuffer a) {
 object i;
 ByteBuffer6 b = new ByteBuffer6();
 ByteBuffer6 c = new ByteBuffer6();
-c.ႠႰ(a.ReadName());
+c.AppendText(a.ReadName());
 ItemList d = new ItemList();
 ByteBuffer6 e = new ByteBuffer6();
-if (c.ႠႭ() > 0) {
+if (c.GetLength() > 0) {
 int f = 0, g = 0;
 ByteBuffer6 h = new ByteBuffer6();
 // Splits the name list on the separator; an absent separator takes the rest, and f++ past the end
 // stops the loop.
 do {
 g = f;
-f = c.ႭႣႣ(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 6, 675265676), g);
+f = c.IndexOf(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 6, 675265676), g);
 if (f < 0) {
-f = c.ႠႭ();
+f = c.GetLength();
 }
-h.ႠႥ(c.ႤႤႤ(g), f - g);
-h.ႠႤ();
-e.ႠႷ(CryptoHelpers2.ParseStatusCode(h.ႠႣ()));
-i = CryptoHelpers2.CreateHashAlgorithm((int)CryptoHelpers2.ParseStatusCode(h.ႠႣ()));
+h.SetBytes(c.GetBytesFrom(g), f - g);
+h.Trim();
+e.AppendByte(CryptoHelpers2.ParseStatusCode(h.GetText()));
+i = CryptoHelpers2.CreateHashAlgorithm((int)CryptoHelpers2.ParseStatusCode(h.GetText()));
 MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(d, i as HashAlgorithm, 318, 271);
 f++;
-} while (f <= c.ႠႭ());
+} while (f <= c.GetLength());
 }
 // The 7 ShortTable algorithms are always hashed as well as any named ones.
 for (
 int j = 0;
 j<7;
 j++) {
-e.ႠႷ(LookupTables2.ShortTable[j]);
+e.AppendByte(LookupTables2.ShortTable[j]);
 i = CryptoHelpers2.CreateHashAlgorithm((int)LookupTables2.ShortTable[j]);
 MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(d, (HashAlgorithm)i, 728, 745);
 }
@@ -139,14 +139,14 @@ do {
 try {
 n = a.ReadCore(k, 0x20000, true);
 if (n > 0) {
-l.ႠႠ();
+l.Clear();
 CryptoHelpers2.SplitBufferSections(k, n, false, l, m);
 for (
 int j = 0;
 j<d.CountItems();
 j++) {
 i = d.GetValueAt(j);
-CryptoHelpers2.ComputeHashRange(i as HashAlgorithm, l.ႠႰ(), 0, l.ႠႭ());
+CryptoHelpers2.ComputeHashRange(i as HashAlgorithm, l.GetBytes(), 0, l.GetLength());
 }
 state.Ⴅ.ႤႣ(k, 0, n);
 }
@@ -154,7 +154,7 @@ else {
 ByteBuffer6 o = new ByteBuffer6();
 while (true) {
 CryptoHelpers2.CopyBuffer(m, o);
-if (o.ႠႭ() <= 0) {
+if (o.GetLength() <= 0) {
 break;
 }
 for (
@@ -162,7 +162,7 @@ int j = 0;
 j<d.CountItems();
 j++) {
 i = d.GetValueAt(j);
-CryptoHelpers2.ComputeHashChunk(i as HashAlgorithm, o.ႠႰ(), o.ႠႭ());
+CryptoHelpers2.ComputeHashChunk(i as HashAlgorithm, o.GetBytes(), o.GetLength());
 }
 }
 }
@@ -175,13 +175,13 @@ throw new AppException(CryptoEx);
 ByteBuffer6 r = new ByteBuffer6();
 // Whatever follows the content holds the trailing packets.
 while ((n = a.ReadCore(k, 0x20000, false)) > 0) {
-r.ႠႭ(k, n);
+r.Append(k, n);
 }
 ItemList s = new ItemList();
-PayloadCodec.WriteBuffer(s, r.ႠႰ(), r.ႠႭ());
-b.ႠႰ(MelmeTro.core.MIMEPart.Ⴃ(null, 4, '\u009A', 279026475));
-b.ႠႨ(s.CountItems());
-this.WriteStageTwo(b.ႠႣ());
+PayloadCodec.WriteBuffer(s, r.GetBytes(), r.GetLength());
+b.AppendText(MelmeTro.core.MIMEPart.Ⴃ(null, 4, '\u009A', 279026475));
+b.AppendInt(s.CountItems());
+this.WriteStageTwo(b.GetText());
 this.WriteEntries(s);
 for (
 int j = 0;
@@ -197,14 +197,14 @@ ComputeDigests(u, e, d);
 private void HashPart(HandshakeSession2 a, HashAlgorithm b) {
 ByteBuffer6 c = new ByteBuffer6();
 CryptoHelpers2.WriteEncodedBlock(a.GetKeyBytes(), 8, c);
-AppendTriple(c.ႠႣ(), CryptoHelpers2.GetCodeName(a.Process()), CryptoHelpers2.LookupCharName(a.GetHeaderSeparator()));
+AppendTriple(c.GetText(), CryptoHelpers2.GetCodeName(a.Process()), CryptoHelpers2.LookupCharName(a.GetHeaderSeparator()));
 // 2 means no key found, 1 means mismatch, 0 means verified.
 int d = 2;
 object e = null;
-e = this.ႭႭႠ(c.ႠႣ());
+e = this.ႭႭႠ(c.GetText());
 if (e as Session != null) {
 bool f = false;
-f = (e as Session).VerifyHash(a, c.ႠႣ(), b);
+f = (e as Session).VerifyHash(a, c.GetText(), b);
 d = f == true ? 0 : 1;
 }
 // Only when IsVerified is set do a missing key or a mismatch throw; otherwise the result is just
@@ -217,6 +217,6 @@ if (d == 1) {
 throw new AppException(119, ResponseParser.DecodeStringFromTable(6, 851905800, '%'));
 }
 }
-this.AppendIntValue(c.ႠႣ(), d);
+this.AppendIntValue(c.GetText(), d);
 }
 }}

@@ -17,9 +17,9 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
 		ItemList items = new ItemList();
 		ByteBuffer6 header = new ByteBuffer6();
 		PayloadCodec.WriteBuffer(items, a, b);
-		header.ႠႰ(MelmeTro.Formatters.toitalic.Ⴃ(991506544, '¤', 5));
-		header.ႠႨ(items.CountItems());
-		this.WriteStageTwo(header.ႠႣ());
+		header.AppendText(MelmeTro.Formatters.toitalic.Ⴃ(991506544, '¤', 5));
+		header.AppendInt(items.CountItems());
+		this.WriteStageTwo(header.GetText());
 		this.WriteEntries(items);
 		// Hashes are added in the same order as the mode-2 entries, so the final loop can pair
 		// them by a running index.
@@ -98,36 +98,36 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
 			if (CryptoHelpers2.IsStrictlyValid(this.buffer.ႠႣ()))
 			{
 				ByteBuffer6 header = new ByteBuffer6();
-				header.ႠႰ(MelmeTro.Formatters.toitalic.Ⴃ(991507177, '\u0012', 7));
-				header.ႠႣ(this.buffer.ႠႣ(), this.buffer.ႠႭ());
-				header.ႠႥ(StringResolver.DecodeString(14L, null, 994163251, 5));
-				this.WriteStageOne(header.ႠႣ());
-				header.ႠႠ();
+				header.AppendText(MelmeTro.Formatters.toitalic.Ⴃ(991507177, '\u0012', 7));
+				header.AppendText(this.buffer.ႠႣ(), this.buffer.ႠႭ());
+				header.AppendText(StringResolver.DecodeString(14L, null, 994163251, 5));
+				this.WriteStageOne(header.GetText());
+				header.Clear();
 				CryptoHelpers2.CopyStreamToBuffer(this.buffer.ႠႣ(), header);
 				this.buffer.ႤႥႷ(header);
 			}
-			data.ႤႥႷ(this.buffer);
+			data.Assign(this.buffer);
 			this.buffer.ႠႠ();
 		}
 		else
 		{
 			CopyStream(Certificate, data);
-			if (!autoFlush && data.ႠႭ() <= 0)
+			if (!autoFlush && data.GetLength() <= 0)
 			{
 				throw new AppException(141, CryptoHelpers2.LookupTypeName(141));
 			}
 		}
-		if (data.ႠႭ() > 0)
+		if (data.GetLength() > 0)
 		{
 			NextMonthRange2.ClearList<ArrayList>(deletedRecords, '\u0352', 803);
 			// A first byte that passes the seven-bit check is treated as armored text; any other
 			// first byte is parsed as binary packets.
-			if (CryptoHelpers2.IsSevenBitByte(data.ႠႰ()[0]))
+			if (CryptoHelpers2.IsSevenBitByte(data.GetBytes()[0]))
 			{
 				PagedStreamBuffer armor = new PagedStreamBuffer();
 				this.WriteStageOne(DaemonDataSourceFactory.ResolveName('\u0007', 8, 1485156401, typeof(BufferedStreamWrapper)));
 				armor.WriteRecord(data, false);
-				data.ႠႳ(armor.ReadBlob(), armor.ReadLength());
+				data.SetBytes(armor.ReadBlob(), armor.ReadLength());
 				for (int i = 0; i < armor.GetLength(); i++)
 				{
 					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(deletedRecords, new KeyValueEntry(armor.ReadKey(i), armor.ReadValue(i)), 845, 892);
@@ -143,8 +143,8 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
 						for (int i = 0; i < count; i++)
 						{
 							ByteBuffer6 value = new ByteBuffer6();
-							value.ႠႰ(armor.ReadValue(i));
-							if (value.ႤႥႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(13, 5, 675240517)) >= 0)
+							value.AppendText(armor.ReadValue(i));
+							if (value.IndexOf(nsoftware.IPWorks.ECertMgr.Ⴍ(13, 5, 675240517)) >= 0)
 							{
 								this.IsDirty = true;
 								this.WriteStageTwo(ReturnValueCommand.DecodeTableEntry(1079314062, 3, 3, 0L));
@@ -161,12 +161,12 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
 			}
 			else if (!flag)
 			{
-				HashSegments(data.ႠႰ(), data.ႠႭ());
+				HashSegments(data.GetBytes(), data.GetLength());
 			}
 			else
 			{
 				ItemList entries = new ItemList();
-				PayloadCodec.WriteBuffer(entries, data.ႠႰ(), data.ႠႭ());
+				PayloadCodec.WriteBuffer(entries, data.GetBytes(), data.GetLength());
 				this.WriteStageOne(nsoftware.IPWorks.ECertMgr.Ⴍ(7, 1, 675239128));
 				this.WriteEntries(entries);
 				this.ProcessEntries(entries, state.Ⴜ == 8, state.Ⴜ == 5 || state.Ⴜ == 7, state.Ⴜ == 6 || state.Ⴜ == 7);

@@ -19,19 +19,19 @@ namespace DataAccess
 
 			ServerSession2 session = new ServerSession2();
 			CopyStream(Certificate, source);
-			CryptoHelpers2.WriteLinesWithCr(source.ႠႰ(), source.ႠႭ(), scratch);
+			CryptoHelpers2.WriteLinesWithCr(source.GetBytes(), source.GetLength(), scratch);
 
 			CryptoHelpers2.CopyBuffer(scratch, encoded);
 			// An empty encoded certificate is allowed only when autoFlush is set; otherwise it
 			// fails with error 141.
-			if (autoFlush || encoded.ႠႭ() > 0)
+			if (autoFlush || encoded.GetLength() > 0)
 			{ }
 			else
 			{
 				throw new AppException(141, CryptoHelpers2.LookupTypeName(141));
 			}
 
-			session.WriteBytes(encoded.ႠႰ(), encoded.ႠႭ());
+			session.WriteBytes(encoded.GetBytes(), encoded.GetLength());
 			session.SetMode(116);
 
 			ItemList selected = new ItemList();
@@ -58,28 +58,28 @@ namespace DataAccess
 			// sections, so those sections follow the fields in this order.
 			writer.SetPosition(6);
 
-			CryptoHelpers2.WriteSlice(fSegList, source.ႠႰ(), 0, source.ႠႭ());
+			CryptoHelpers2.WriteSlice(fSegList, source.GetBytes(), 0, source.GetLength());
 
-			writer.WriteText(fSegList.ႠႣ());
+			writer.WriteText(fSegList.GetText());
 			writer.WriteName(this.ReadCompositeText());
 
 			// scratch is reused here, so it is cleared first; without this the blob would still
 			// start with the earlier line-converted certificate bytes.
-			scratch.ႠႠ();
+			scratch.Clear();
 			PayloadCodec.CopyAll(selected, scratch);
-			writer.WriteBlob(scratch.ႠႰ(), scratch.ႠႭ());
+			writer.WriteBlob(scratch.GetBytes(), scratch.GetLength());
 
 			writer.SerializeRecord(allSeg);
 			try
 			{
-				state.Ⴅ.ႤႣ(allSeg.ႠႰ(), 0, allSeg.ႠႭ());
+				state.Ⴅ.ႤႣ(allSeg.GetBytes(), 0, allSeg.GetLength());
 			}
 			catch (IOException ex)
 			{
 				ByteBuffer6 message = new ByteBuffer6();
-				message.ႠႰ(MelmeTro.core.MIMEPart.Ⴃ(null, 5, '¿', 279023683));
-				message.ႠႥ(AppException.GetMessage(ex));
-				throw new AppException(ex, 116, message.ႠႣ());
+				message.AppendText(MelmeTro.core.MIMEPart.Ⴃ(null, 5, '¿', 279023683));
+				message.AppendText(AppException.GetMessage(ex));
+				throw new AppException(ex, 116, message.GetText());
 			}
 		}
 
@@ -95,10 +95,10 @@ namespace DataAccess
 			if (!CryptoHelpers2.ContainsByte(LookupTables2.ShortTable, 7, fSegType))
 			{
 				ByteBuffer6 error = new ByteBuffer6();
-				error.ႠႰ(ReturnValueCommand.DecodeTableEntry(1079314346, 0, 6, 1L));
-				error.ႠႥ(this.ReadCompositeText());
-				error.ႠႥ(TDS.Core.TDS_Token.DecodeCachedString(typeof(Sha1KeyedHash), 3, 1094158637));
-				throw new AppException(126, error.ႠႣ());
+				error.AppendText(ReturnValueCommand.DecodeTableEntry(1079314346, 0, 6, 1L));
+				error.AppendText(this.ReadCompositeText());
+				error.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(Sha1KeyedHash), 3, 1094158637));
+				throw new AppException(126, error.GetText());
 			}
 
 			ItemList sessions = (ItemList)state.Ⴀ;
@@ -174,10 +174,10 @@ namespace DataAccess
 			if (!CryptoHelpers2.ContainsByte(LookupTables2.WideTable, 8, tmpFEncType))
 			{
 				ByteBuffer6 error = new ByteBuffer6();
-				error.ႠႰ(ResponseParser.DecodeStringFromTable(7, 851906415, 'Ý'));
-				error.ႠႥ(this.ReadLinkedText());
-				error.ႠႥ(TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.SelectStatement.SourceMap.SourceNode), 8, 1094158630));
-				throw new AppException(125, error.ႠႣ());
+				error.AppendText(ResponseParser.DecodeStringFromTable(7, 851906415, 'Ý'));
+				error.AppendText(this.ReadLinkedText());
+				error.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.SelectStatement.SourceMap.SourceNode), 8, 1094158630));
+				throw new AppException(125, error.GetText());
 			}
 
 			// The entries are serialized into the body before the list is cleared, so the cipher
@@ -192,14 +192,14 @@ namespace DataAccess
 			if (this.isClosed)
 			{
 				EncryptedStream dc = new EncryptedStream();
-				dc.WriteHeaderAndData(buf.ႠႰ(), buf.ႠႭ(), tmpFEncType, segBody.ႠႰ(), segBody.ႠႭ());
+				dc.WriteHeaderAndData(buf.GetBytes(), buf.GetLength(), tmpFEncType, segBody.GetBytes(), segBody.GetLength());
 
 				MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(entries, dc, 913, 928);
 			}
 			else
 			{
 				CfbStream f = new CfbStream();
-				f.EncryptFinal(buf.ႠႰ(), buf.ႠႭ(), tmpFEncType, segBody.ႠႰ(), segBody.ႠႭ());
+				f.EncryptFinal(buf.GetBytes(), buf.GetLength(), tmpFEncType, segBody.GetBytes(), segBody.GetLength());
 
 				entries.Add(f);
 			}
@@ -224,7 +224,7 @@ namespace DataAccess
 			}
 
 			int keyLength = CryptoHelpers2.GetUtf8ByteCount(keyType) / 8;
-			keyBuffer.ႠႠ();
+			keyBuffer.Clear();
 			CryptoHelpers2.WriteInt32Value(keyBuffer, keyLength);
 
 			ItemList sessions = items;
@@ -237,7 +237,7 @@ namespace DataAccess
 					recordCount++;
 					SecureChannel2 channel = new SecureChannel2();
 					channel.SetSelector(keyType);
-					channel.WriteTertiaryBytes(keyBuffer.ႠႰ(), keyBuffer.ႠႭ());
+					channel.WriteTertiaryBytes(keyBuffer.GetBytes(), keyBuffer.GetLength());
 					f.WriteRecordField(channel, HashAlgorithm);
 					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(entries, channel, 952, 905);
 				}
@@ -271,8 +271,8 @@ namespace DataAccess
 			for (int x = 0; x < keys.CountItems(); x++)
 			{
 				Session temp = (Session)keys.GetValueAt(x);
-				buf.ႠႰ(temp.GetOsMajorVersion());
-				if (!buf.ႠႼ(ResponseParser.DecodeStringFromTable(4, 851956684, 'ª')))
+				buf.AppendText(temp.GetOsMajorVersion());
+				if (!buf.MatchesWildcard(ResponseParser.DecodeStringFromTable(4, 851956684, 'ª')))
 				{
 					continue;
 				}

@@ -219,7 +219,7 @@ namespace DataAccess
 			{
 				Stream2 = new ByteBuffer6();
 			}
-			Stream2.ႠႠ();
+			Stream2.Clear();
 			this.ႭႰႰ(0L);
 		}
 

@@ -10,8 +10,8 @@ namespace DataAccess
 		{
 			object obj = new ByteBuffer6();
 			IConvertible convertible = ReadColumnText();
-			((ByteBuffer6)obj).ႠႥ(ConnectionOption.DecodeString(7, 1116023790, 2));
-			((ByteBuffer6)obj).ႠႥ(nsoftware.IPWorksSSH.ESExec.Ⴃ(new string[5]
+			((ByteBuffer6)obj).AppendText(ConnectionOption.DecodeString(7, 1116023790, 2));
+			((ByteBuffer6)obj).AppendText(nsoftware.IPWorksSSH.ESExec.Ⴃ(new string[5]
 			{
 				ReturnValueCommand.DecodeTableEntry(1079322052, 20, 7, 9L),
 				(string)convertible,
@@ -23,7 +23,7 @@ namespace DataAccess
 			// the named-value writes, so all three refer to one value.
 			WriteNamedValue((ByteBuffer6)obj, (string)convertible, nsoftware.IPWorks.ECertMgr.Ⴍ(12, 8, 675247592), sessionState.Output.ႠႣ(), sessionState.Output.ႠႭ());
 			ႭႰ((ByteBuffer6)obj, (string)convertible, StringResolver.DecodeString(12L, null, 994089224, 7));
-			return ((ByteBuffer6)obj).ႠႣ() as string;
+			return ((ByteBuffer6)obj).GetText() as string;
 		}
 
 		protected internal override void PopulateHeaders()
@@ -68,7 +68,7 @@ namespace DataAccess
 			AppendSelectClauses((ByteBuffer6)obj, A_0);
 			AppendHeader((ByteBuffer6)obj);
 			AppendTerminator((ByteBuffer6)obj);
-			return (string)((ByteBuffer6)obj).ႠႣ();
+			return (string)((ByteBuffer6)obj).GetText();
 		}
 
 		private void AppendSelectClauses(ByteBuffer6 A_0, bool A_1)
@@ -91,7 +91,7 @@ namespace DataAccess
 			}
 			if (Store != null)
 			{
-				A_0.ႠႥ(Store.BuildConnectionString());
+				A_0.AppendText(Store.BuildConnectionString());
 			}
 		}
 
@@ -155,7 +155,7 @@ namespace DataAccess
 			for (int i = 0; i < Cache.CountItems(); i++)
 			{
 				object obj2 = (ResultHandler)Cache.GetItem(i);
-				A_0.ႠႥ(((ResultHandler)obj2).ႷႰႰ());
+				A_0.AppendText(((ResultHandler)obj2).ႷႰႰ());
 			}
 			for (int j = 0; j < inputStore.CountItems(); j++)
 			{

@@ -58,11 +58,11 @@ namespace DataAccess
 				ByteBuffer6 decrypted = new ByteBuffer6();
 				byte[] array = new byte[length];
 				cipherState.Ⴍ.TransformBlock(data, 0, length, array, 0);
-				decrypted.ႠႣ(array);
+				decrypted.AppendBytes(array);
 				// The prefix must end by repeating two bytes: the last two decrypted prefix bytes
 				// equal the two just before them, so a wrong key or algorithm is rejected before
 				// any payload is produced.
-				if (decrypted.ႤႤႠ(prefixLength - 3) != decrypted.ႤႤႠ(prefixLength - 1) || decrypted.ႤႤႠ(prefixLength - 4) != decrypted.ႤႤႠ(prefixLength - 2))
+				if (decrypted.GetByte(prefixLength - 3) != decrypted.GetByte(prefixLength - 1) || decrypted.GetByte(prefixLength - 4) != decrypted.GetByte(prefixLength - 2))
 				{
 					throw new AppException(130, ResponseParser.DecodeStringAlternate(4, 333564876, '\u0012'));
 				}
@@ -90,7 +90,7 @@ namespace DataAccess
 				DecryptRecord(key, keyLength, algorithmId);
 				// The payload starts after the blockSize + 2 prefix bytes; the length passed is
 				// the remaining byte count.
-				output.ႠႣ(cipherState.Ⴍ.TransformFinalBlock(((Envelope2)this).GetHeaderSeparator(), blockSize + 2, ((Envelope2)this).GetQuoteString() - blockSize - 2));
+				output.AppendBytes(cipherState.Ⴍ.TransformFinalBlock(((Envelope2)this).GetHeaderSeparator(), blockSize + 2, ((Envelope2)this).GetQuoteString() - blockSize - 2));
 			}
 			catch (Exception exObj)
 			{
@@ -110,8 +110,8 @@ namespace DataAccess
 				// The prefix is built from a block-plus-two-byte buffer whose final two bytes copy
 				// the two before them, matching the check made in DecryptRecord.
 				CryptoHelpers2.WriteInt32Value(prefix, blockSize + 2);
-				prefix.ႠႰ(prefix.ႠႭ() - 1, prefix.ႤႤႠ(prefix.ႠႭ() - 3));
-				prefix.ႠႰ(prefix.ႠႭ() - 2, prefix.ႤႤႠ(prefix.ႠႭ() - 4));
+				prefix.SetByte(prefix.GetLength() - 1, prefix.GetByte(prefix.GetLength() - 3));
+				prefix.SetByte(prefix.GetLength() - 2, prefix.GetByte(prefix.GetLength() - 4));
 				cipherState.Ⴃ.ႤႥႷ(prefix);
 				cipherState.Ⴍ = nsoftware.IPWorksSSH.ESExec.Ⴍ<SymmetricAlgorithm>(algorithm, key, new byte[blockSize], 492, 'ǲ') as ICryptoTransform;
 				cipherState.Ⴐ.ႠႣ(cipherState.Ⴍ.TransformFinalBlock(cipherState.Ⴃ.ႠႰ(), 0, cipherState.Ⴃ.ႠႭ()));
@@ -169,10 +169,10 @@ namespace DataAccess
 				// waits for another pass.
 				if (isFinal && length + WriteOffset < 131072)
 				{
-					transformed.ႠႣ(cipherState.Ⴍ.TransformFinalBlock(cipherState.Ⴗ.ႠႰ(), 0, cipherState.Ⴗ.ႠႭ()));
+					transformed.AppendBytes(cipherState.Ⴍ.TransformFinalBlock(cipherState.Ⴗ.ႠႰ(), 0, cipherState.Ⴗ.ႠႭ()));
 					cipherState.Ⴗ.ႠႠ();
-					CryptoHelpers2.CopyBytes(transformed.ႠႰ(), 0, Buffer, WriteOffset, transformed.ႠႭ());
-					WriteOffset += transformed.ႠႭ();
+					CryptoHelpers2.CopyBytes(transformed.GetBytes(), 0, Buffer, WriteOffset, transformed.GetLength());
+					WriteOffset += transformed.GetLength();
 				}
 				else
 				{
@@ -222,15 +222,15 @@ namespace DataAccess
 				// zero bytes.
 				if (WriteOffset > 0)
 				{
-					pending.ႠႭ(Buffer, WriteOffset);
-					transformed.ႠႣ(cipherState.Ⴍ.TransformFinalBlock(pending.ႠႰ(), 0, pending.ႠႭ()));
+					pending.Append(Buffer, WriteOffset);
+					transformed.AppendBytes(cipherState.Ⴍ.TransformFinalBlock(pending.GetBytes(), 0, pending.GetLength()));
 				}
 			}
 			catch (Exception exObj)
 			{
 				throw new AppException(exObj, 123, CryptoHelpers2.LookupTypeName(123));
 			}
-			WriteData(transformed.ႠႰ(), transformed.ႠႭ());
+			WriteData(transformed.GetBytes(), transformed.GetLength());
 		}
 
 		protected internal override void OnBufferReady(ByteBuffer6 output)
@@ -241,7 +241,7 @@ namespace DataAccess
 			{
 				throw new AppException(113, CryptoHelpers2.LookupTypeName(113));
 			}
-			output.ႠႭ(cipherState.Ⴐ.ႠႰ(), cipherState.Ⴐ.ႠႭ());
+			output.Append(cipherState.Ⴐ.ႠႰ(), cipherState.Ⴐ.ႠႭ());
 		}
 
 		protected internal override void OnStart()

@@ -24,7 +24,7 @@ namespace DataAccess
 
         public void Reset()
         {
-            this.buffer.ႠႠ();
+            this.buffer.Clear();
             this.offset = 0;
             this.state.Value = 0;
         }
@@ -41,10 +41,10 @@ namespace DataAccess
         public int ReadChunk(byte[] data, int start, int count)
         {
             int position = start;
-            this.buffer.ႠႭ(data, count);
+            this.buffer.Append(data, count);
             while ((this.state.Value > 0) && (count > 0))
             {
-                int available = this.buffer.ႠႭ() - this.offset;
+                int available = this.buffer.GetLength() - this.offset;
                 // The field is not complete yet. All input is reported as used, and the rest
                 // arrives on the next call.
                 if (this.state.Value > available)
@@ -55,13 +55,13 @@ namespace DataAccess
                 }
                 // This is the part of this call's input that completes the field. With an empty
                 // buffer, count 10 and state 3: 10 + 3 + 0 - 10 = 3.
-                int consumed = count + this.state.Value + this.offset - this.buffer.ႠႭ();
+                int consumed = count + this.state.Value + this.offset - this.buffer.GetLength();
                 position += consumed;
                 count -= consumed;
                 // State is read before ProcessChunk, because ProcessChunk sets the size of the
                 // following field.
                 int length = this.state.Value;
-                this.ProcessChunk(this.buffer.ႠႰ(), this.offset, length);
+                this.ProcessChunk(this.buffer.GetBytes(), this.offset, length);
                 this.offset += length;
             }
             return (position - start);

@@ -83,7 +83,7 @@ namespace DataAccess
             buffer = new StringBuilder();
             CurrentBinder = null;
             BoundValue = null;
-            header.Credentials.ႠႠ();
+            header.Credentials.Clear();
             SetServerName(ResponseParser.DecodeStringFromTable(1, 851957641, 'Z'));
         }
 

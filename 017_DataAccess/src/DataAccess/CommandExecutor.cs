@@ -192,9 +192,9 @@ namespace DataAccess
 			else
 			{
 				buffer = new ByteBuffer6();
-				(buffer as ByteBuffer6).ႠႰ(value);
-				(buffer as ByteBuffer6).ႠႣႣ();
-				result = ((ByteBuffer6)buffer).ႠႣ();
+				(buffer as ByteBuffer6).AppendText(value);
+				(buffer as ByteBuffer6).UrlDecode();
+				result = ((ByteBuffer6)buffer).GetText();
 			}
 
 			return (result as string);

@@ -124,7 +124,7 @@ namespace DataAccess
                 CaldavEventRelay.WriteProperty(builder, ResponseParser.DecodeStringAlternate(5, 333530280, 'q'), nsoftware.IPWorks.ECertMgr.Ⴍ(15, 1, 675248848));
             }
             CaldavEventRelay.WriteProperty(builder, ResponseParser.DecodeStringAlternate(0, 333530285, 'ù'), TDS.Core.TDS_Token.DecodeCachedString(typeof(SyncSession), 0, 1094140015));
-            return builder.ႠႣ();
+            return builder.GetText();
         }
 
         public void ReadFromRecord(FileTransfer record)

@@ -39,14 +39,14 @@ namespace DataAccess
 		public byte[] Reset()
 		{
 			((Envelope2)this).Process();
-			object obj = base.PendingBuffer.ႠႰ();
+			object obj = base.PendingBuffer.GetBytes();
 			return (byte[])obj;
 		}
 
 		public int GetOsMajorVersion()
 		{
 			((Envelope2)this).Process();
-			int num = base.PendingBuffer.ႠႭ();
+			int num = base.PendingBuffer.GetLength();
 			return num;
 		}
 
@@ -89,28 +89,28 @@ namespace DataAccess
 				}
 				byte[] decrypted = new byte[num1];
 				this.Transform.TransformBlock(encrypted, 0, num1, decrypted, 0);
-				header.ႠႣ(decrypted);
+				header.AppendBytes(decrypted);
 				// Decrypted prefix is blockSize random bytes followed by a 2-byte quick-check that
 				// repeats the last two random bytes. With a 16-byte block num is 18, so byte 15
 				// must equal byte 17 and byte 14 must equal byte 16.
-				if (header.ႤႤႠ(num - 3) != header.ႤႤႠ(num - 1) || header.ႤႤႠ(num - 4) != header.ႤႤႠ(num - 2))
+				if (header.GetByte(num - 3) != header.GetByte(num - 1) || header.GetByte(num - 4) != header.GetByte(num - 2))
 				{
 					throw new AppException(130, ResponseParser.DecodeStringAlternate(4, 333564876, 'ß'));
 				}
 				this.checksum = CryptoHelpers2.CreateHashAlgorithm(2);
 				// The MDC hash covers the decrypted prefix first, so it must be fed before any
 				// payload bytes.
-				CryptoHelpers2.ComputeHashChunk(this.checksum, header.ႠႰ(), num);
+				CryptoHelpers2.ComputeHashChunk(this.checksum, header.GetBytes(), num);
 				// Bytes decrypted past the prefix are plaintext payload; they are kept so they are
 				// not lost once streaming starts.
-				this.prefix.ႤႥႷ(header);
-				this.prefix.ႤႤႣ(num);
+				this.prefix.Assign(header);
+				this.prefix.Remove(num);
 				if (base.GetOsMajorVersion())
 				{
 					// In streaming mode the leftover plaintext moves to SpareBuffer, where
 					// ProcessBlock holds back the trailing MDC bytes.
-					this.SpareBuffer.ႤႥႷ(this.prefix);
-					this.prefix.ႠႠ();
+					this.SpareBuffer.Assign(this.prefix);
+					this.prefix.Clear();
 				}
 			}
 			catch (Exception exception)
@@ -124,16 +124,16 @@ namespace DataAccess
 			try
 			{
 				this.InitializeDecryption(data, off, len);
-				int num = this.prefix.ႠႭ() + this.blockSize + 2;
-				buf.ႤႥႷ(this.prefix);
-				buf.ႠႤ(this.Transform.TransformFinalBlock(this.Reset(), num, this.GetOsMajorVersion() - num));
+				int num = this.prefix.GetLength() + this.blockSize + 2;
+				buf.Assign(this.prefix);
+				buf.AppendBytes(this.Transform.TransformFinalBlock(this.Reset(), num, this.GetOsMajorVersion() - num));
 				// The hash takes everything except the last 22 bytes and stays open; the 0xD3 0x14
 				// marker is hashed by IsMarked, which closes it before the SHA-1 digest is compared.
-				CryptoHelpers2.ComputeHashChunk(this.checksum, buf.ႠႰ(), buf.ႠႭ() - 22);
+				CryptoHelpers2.ComputeHashChunk(this.checksum, buf.GetBytes(), buf.GetLength() - 22);
 				// The final 22 bytes (2-byte MDC header plus 20-byte digest) are moved aside for
 				// IsMarked and dropped from the payload.
-				this.SpareBuffer.ႠႳ(buf.ႤႤႨ(buf.ႠႭ() - 22), 22);
-				buf.ႤႤႰ(buf.ႠႭ() - 22);
+				this.SpareBuffer.SetBytes(buf.GetBytesFrom(buf.GetLength() - 22), 22);
+				buf.SetLength(buf.GetLength() - 22);
 			}
 			catch (Exception exception)
 			{
@@ -153,9 +153,9 @@ namespace DataAccess
 				CryptoHelpers2.WriteInt32Value(header, this.blockSize + 2);
 				// Copy the last two random bytes into the two trailing check positions so the
 				// reader's quick-check passes.
-				header.ႠႰ(header.ႠႭ() - 1, header.ႤႤႠ(header.ႠႭ() - 3));
-				header.ႠႰ(header.ႠႭ() - 2, header.ႤႤႠ(header.ႠႭ() - 4));
-				this.prefix.ႤႥႷ(header);
+				header.SetByte(header.GetLength() - 1, header.GetByte(header.GetLength() - 3));
+				header.SetByte(header.GetLength() - 2, header.GetByte(header.GetLength() - 4));
+				this.prefix.Assign(header);
 				this.Transform = nsoftware.IPWorksSSH.ESExec.Ⴍ<SymmetricAlgorithm>(algorithm, data, new byte[this.blockSize], 684, 'ʲ');
 				this.checksum = CryptoHelpers2.CreateHashAlgorithm(2);
 			}
@@ -172,17 +172,17 @@ namespace DataAccess
 				this.InitializeEncryption(data, off, len);
 				// MDC order must match the reader: prefix, then payload, then the 0xD3 0x14
 				// header, then the digest.
-				CryptoHelpers2.ComputeHashChunk(this.checksum, this.prefix.ႠႰ(), this.prefix.ႠႭ());
+				CryptoHelpers2.ComputeHashChunk(this.checksum, this.prefix.GetBytes(), this.prefix.GetLength());
 				CryptoHelpers2.ComputeHashChunk(this.checksum, hmac, hmacOffset);
 				// MDC packet header: tag byte followed by length 20, the SHA-1 digest size.
 				byte[] numArray = new byte[] { 211, 20 };
 				CryptoHelpers2.HashBytesInto(this.checksum, numArray, 2);
 				ByteBuffer6 packet = new ByteBuffer6();
-				packet.ႠႭ(this.prefix.ႠႰ(), this.prefix.ႠႭ());
-				packet.ႠႭ(hmac, hmacOffset);
-				packet.ႠႭ(numArray, 2);
+				packet.Append(this.prefix.GetBytes(), this.prefix.GetLength());
+				packet.Append(hmac, hmacOffset);
+				packet.Append(numArray, 2);
 				CryptoHelpers2.WriteHashResult(this.checksum, packet);
-				base.PendingBuffer.ႠႣ(this.Transform.TransformFinalBlock(packet.ႠႰ(), 0, packet.ႠႭ()));
+				base.PendingBuffer.AppendBytes(this.Transform.TransformFinalBlock(packet.GetBytes(), 0, packet.GetLength()));
 			}
 			catch (Exception exception)
 			{
@@ -197,13 +197,13 @@ namespace DataAccess
 		public void IsMarked()
 		{
 			bool failed = true;
-			bool invalid = this.SpareBuffer.ႠႭ() != 22 || this.SpareBuffer.ႤႤႠ(0) != 211 || this.SpareBuffer.ႤႤႠ(1) != 20;
+			bool invalid = this.SpareBuffer.GetLength() != 22 || this.SpareBuffer.GetByte(0) != 211 || this.SpareBuffer.GetByte(1) != 20;
 			if (!invalid)
 			{
 				try
 				{
 					// The two header bytes go into the hash before the stored digest is compared.
-					CryptoHelpers2.HashBytesInto(this.checksum, this.SpareBuffer.ႠႰ(), this.SpareBuffer.ႠႭ() - 20);
+					CryptoHelpers2.HashBytesInto(this.checksum, this.SpareBuffer.GetBytes(), this.SpareBuffer.GetLength() - 20);
 				}
 				catch (Exception exception)
 				{
@@ -211,25 +211,25 @@ namespace DataAccess
 				}
 				// Drop the 2 header bytes so only the 20-byte stored digest remains for
 				// comparison.
-				this.SpareBuffer.ႤႤႣ(2);
+				this.SpareBuffer.Remove(2);
 				ByteBuffer6 digest = new ByteBuffer6();
 				CryptoHelpers2.WriteHashResult(this.checksum, digest);
-				failed = !digest.ႠႼ(this.SpareBuffer.ႠႰ(), this.SpareBuffer.ႠႭ());
+				failed = !digest.ContentEquals(this.SpareBuffer.GetBytes(), this.SpareBuffer.GetLength());
 			}
 			if (failed)
 			{
 				throw new AppException(123, MelmeTro.core.MIMEPart.Ⴃ(null, 7, '\r', 279026294));
 			}
-			this.SpareBuffer.ႠႠ();
+			this.SpareBuffer.Clear();
 		}
 
 		protected internal override void OnBufferReady(ByteBuffer6 buf)
 		{
 			// Version byte is written first, ahead of the encrypted body.
 			Envelope2.WriteInt(buf, this.version, 1);
-			if (this.Process() || base.PendingBuffer.ႠႭ() > 0)
+			if (this.Process() || base.PendingBuffer.GetLength() > 0)
 			{
-				buf.ႠႭ(base.PendingBuffer.ႠႰ(), base.PendingBuffer.ႠႭ());
+				buf.Append(base.PendingBuffer.GetBytes(), base.PendingBuffer.GetLength());
 				return;
 			}
 			throw new AppException(113, CryptoHelpers2.LookupTypeName(113));
@@ -241,15 +241,15 @@ namespace DataAccess
 			// Only version 1 is accepted; any other value is reported in the exception text.
 			if (this.version == 1)
 			{
-				base.PendingBuffer.ႠႠ();
+				base.PendingBuffer.Clear();
 				this.CopyTo(base.PendingBuffer, -1);
 				return;
 			}
 			ByteBuffer6 str = new ByteBuffer6();
-			str.ႠႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(13, 1, 675238963));
-			str.ႠႨ(this.version);
-			str.ႠႥ(ResponseParser.DecodeStringFromTable(7, 851905958, '½'));
-			throw new AppException(108, str.ႠႣ());
+			str.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(13, 1, 675238963));
+			str.AppendInt(this.version);
+			str.AppendText(ResponseParser.DecodeStringFromTable(7, 851905958, '½'));
+			throw new AppException(108, str.GetText());
 		}
 
 		protected internal override void ProcessBlock()
@@ -281,7 +281,7 @@ namespace DataAccess
 					{
 						byte[] output = new byte[num2];
 						this.Transform.TransformBlock(this.inputBuffer, 0, num2, output, 0);
-						this.SpareBuffer.ႠႭ(output, num2);
+						this.SpareBuffer.Append(output, num2);
 						if (num2 < this.inputLength)
 						{
 							CryptoHelpers2.CopyBytes(this.inputBuffer, num2, this.inputBuffer, 0, this.inputLength - num2);
@@ -294,7 +294,7 @@ namespace DataAccess
 					}
 					else
 					{
-						this.SpareBuffer.ႠႤ(this.Transform.TransformFinalBlock(this.inputBuffer, 0, this.inputLength));
+						this.SpareBuffer.AppendBytes(this.Transform.TransformFinalBlock(this.inputBuffer, 0, this.inputLength));
 						this.inputLength = 0;
 					}
 				}
@@ -305,19 +305,19 @@ namespace DataAccess
 			}
 			// Always hold back the last 22 bytes, since they may be the MDC; only bytes before
 			// them are released and hashed.
-			if (this.SpareBuffer.ႠႭ() > 22)
+			if (this.SpareBuffer.GetLength() > 22)
 			{
-				CryptoHelpers2.CopyBytes(this.SpareBuffer.ႠႰ(), 0, base.Buffer, this.WriteOffset, this.SpareBuffer.ႠႭ() - 22);
-				this.WriteOffset = this.WriteOffset + this.SpareBuffer.ႠႭ() - 22;
+				CryptoHelpers2.CopyBytes(this.SpareBuffer.GetBytes(), 0, base.Buffer, this.WriteOffset, this.SpareBuffer.GetLength() - 22);
+				this.WriteOffset = this.WriteOffset + this.SpareBuffer.GetLength() - 22;
 				try
 				{
-					CryptoHelpers2.ComputeHashChunk(this.checksum, this.SpareBuffer.ႠႰ(), this.SpareBuffer.ႠႭ() - 22);
+					CryptoHelpers2.ComputeHashChunk(this.checksum, this.SpareBuffer.GetBytes(), this.SpareBuffer.GetLength() - 22);
 				}
 				catch (CryptographicException cryptographicException)
 				{
 					throw new AppException(cryptographicException, 130, CryptoHelpers2.LookupTypeName(130));
 				}
-				this.SpareBuffer.ႤႤႣ(this.SpareBuffer.ႠႭ() - 22);
+				this.SpareBuffer.Remove(this.SpareBuffer.GetLength() - 22);
 			}
 		}
 
@@ -328,13 +328,13 @@ namespace DataAccess
 			int length = this.WriteOffset;
 			// On the first write the prefix is put in front of the data so it is hashed and
 			// encrypted with the first block.
-			if (this.prefix.ႠႭ() > 0)
+			if (this.prefix.GetLength() > 0)
 			{
-				combined.ႠႭ(this.prefix.ႠႰ(), this.prefix.ႠႭ());
-				this.prefix.ႠႠ();
-				combined.ႠႭ(base.Buffer, this.WriteOffset);
-				data = combined.ႠႰ();
-				length = combined.ႠႭ();
+				combined.Append(this.prefix.GetBytes(), this.prefix.GetLength());
+				this.prefix.Clear();
+				combined.Append(base.Buffer, this.WriteOffset);
+				data = combined.GetBytes();
+				length = combined.GetLength();
 			}
 			// Encrypt whole blocks only; the tail is copied back to the start of Buffer for the
 			// next call.
@@ -369,20 +369,20 @@ namespace DataAccess
 				ByteBuffer6 array = new ByteBuffer6();
 				if (this.WriteOffset > 0)
 				{
-					array.ႠႭ(base.Buffer, this.WriteOffset);
+					array.Append(base.Buffer, this.WriteOffset);
 					CryptoHelpers2.ComputeHashChunk(this.checksum, base.Buffer, this.WriteOffset);
 				}
 				byte[] numArray = new byte[] { 211, 20 };
 				CryptoHelpers2.HashBytesInto(this.checksum, numArray, 2);
-				array.ႠႭ(numArray, 2);
+				array.Append(numArray, 2);
 				CryptoHelpers2.WriteHashResult(this.checksum, array);
-				buf.ႠႣ(this.Transform.TransformFinalBlock(array.ႠႰ(), 0, array.ႠႭ()));
+				buf.AppendBytes(this.Transform.TransformFinalBlock(array.GetBytes(), 0, array.GetLength()));
 			}
 			catch (Exception exception)
 			{
 				throw new AppException(exception, 123, CryptoHelpers2.LookupTypeName(123));
 			}
-			this.WriteData(buf.ႠႰ(), buf.ႠႭ());
+			this.WriteData(buf.GetBytes(), buf.GetLength());
 		}
 
 		public override String ToString()

@@ -161,48 +161,48 @@ namespace DataAccess
 				switch (handshakeType)
 				{
 					case 0:
-						description.ႠႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(13, 8, 675234991));
+						description.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(13, 8, 675234991));
 						break;
 					case 1:
-						description.ႠႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(2, 2, 675235151));
+						description.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(2, 2, 675235151));
 						break;
 					case 2:
-						description.ႠႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(12, 6, 675235182));
+						description.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(12, 6, 675235182));
 						break;
 					case 4:
-						description.ႠႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(0, 1, 675235048));
+						description.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(0, 1, 675235048));
 						break;
 					case 6:
-						description.ႠႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(7, 4, 675235015));
+						description.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(7, 4, 675235015));
 						break;
 					case 8:
-						description.ႠႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(4, 7, 675235641));
+						description.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(4, 7, 675235641));
 						break;
 					case 11:
-						description.ႠႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(5, 3, 675235252));
+						description.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(5, 3, 675235252));
 						break;
 					case 12:
-						description.ႠႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(12, 2, 675235287));
+						description.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(12, 2, 675235287));
 						break;
 					case 13:
-						description.ႠႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 5, 675235326));
+						description.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 5, 675235326));
 						break;
 					case 14:
-						description.ႠႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 2, 675234900));
+						description.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 2, 675234900));
 						break;
 					case 15:
-						description.ႠႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 1, 675234816));
+						description.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 1, 675234816));
 						break;
 					case 16:
-						description.ႠႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(8, 3, 675234951));
+						description.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(8, 3, 675234951));
 						break;
 					case 20:
-						description.ႠႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(13, 7, 675234937));
+						description.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(13, 7, 675234937));
 						break;
 					// Unknown handshake types are still logged with their number, so a trace never
 					// loses a message.
 					default:
-						description.ႠႠ(nsoftware.IPWorks.ECertMgr.Ⴍ(15, 0, 675235653), new object[]
+						description.AppendFormat(nsoftware.IPWorks.ECertMgr.Ⴍ(15, 0, 675235653), new object[]
 						{
 							handshakeType
 						});
@@ -211,43 +211,43 @@ namespace DataAccess
 			}
 			else if (contentType == 20)
 			{
-				description.ႠႰ(ReturnValueCommand.DecodeTableEntry(1079326502, 24, 5, 8L));
+				description.AppendText(ReturnValueCommand.DecodeTableEntry(1079326502, 24, 5, 8L));
 			}
 			else if (contentType == 21)
 			{
-				description.ႠႰ(StringResolver.DecodeString(15L, null, 994110343, 8));
+				description.AppendText(StringResolver.DecodeString(15L, null, 994110343, 8));
 			}
 			else if (contentType == 23)
 			{
-				description.ႠႰ(DaemonDataSourceFactory.ResolveName('Å', 8, 1485153190, typeof(TdsSession2)));
+				description.AppendText(DaemonDataSourceFactory.ResolveName('Å', 8, 1485153190, typeof(TdsSession2)));
 			}
 			else
 			{
-				description.ႠႠ(DaemonDataSourceFactory.ResolveName('\u0095', 2, 1485153278, typeof(UpsertQueryHandler)), new object[]
+				description.AppendFormat(DaemonDataSourceFactory.ResolveName('\u0095', 2, 1485153278, typeof(UpsertQueryHandler)), new object[]
 				{
 					contentType
 				});
 			}
 			// The size shown is the payload length when one is given and not empty. Otherwise it
 			// is the whole record length.
-			output.ႠႠ(MelmeTro.Formatters.toitalic.Ⴃ(991502426, 'G', 1), new object[]
+			output.AppendFormat(MelmeTro.Formatters.toitalic.Ⴃ(991502426, 'G', 1), new object[]
 			{
 				c ? StringResolver.DecodeString(6L, null, 994110386, 8) : StringResolver.DecodeString(4L, null, 994110341, 2),
-				description.ႠႣ(),
+				description.GetText(),
 				(payload.Length > 0) ? payload.Length : record.Length
 			});
 			// When a payload is given it is dumped first, followed by the record length and then
 			// the record itself.
 			if (b != null)
 			{
-				output.ႤႤႷ(payload);
-				output.ႠႷ(ResponseParser.DecodeStringFromTable(7, 851903443, '\u001A'), new object[]
+				output.AppendHexDump(payload);
+				output.AppendFormat(ResponseParser.DecodeStringFromTable(7, 851903443, '\u001A'), new object[]
 				{
 					record.Length
 				});
 			}
-			output.ႤႤႷ(record);
-			this.FireStatus(output.ႠႣ());
+			output.AppendHexDump(record);
+			this.FireStatus(output.GetText());
 		}
 
 		/// <summary>

@@ -225,10 +225,10 @@ namespace DataAccess
 				return (string)result;
 			}
 			ByteBuffer6 buffer = new ByteBuffer6();
-			buffer.ႠႰ(this.settings.Label);
+			buffer.AppendText(this.settings.Label);
 			// Appends '?' when the label holds no query marker yet, otherwise '&', so the extra
 			// pairs extend an address that already carries parameters.
-			buffer.ႠႭ(IndexEncoder.IndexOfSequence<string, string>(this.settings.Label, ReturnValueCommand.DecodeTableEntry(1079453051, 26, 0, 7L), 410, 389) < 0 ? '?' : '&');
+			buffer.Append(IndexEncoder.IndexOfSequence<string, string>(this.settings.Label, ReturnValueCommand.DecodeTableEntry(1079453051, 26, 0, 7L), 410, 389) < 0 ? '?' : '&');
 			this.RegisterValue(ResponseParser.DecodeStringAlternate(2, 333560693, 'v'), this.accessToken);
 			// States equal to 4, or a permitted redirect, pick the first response value; all
 			// others pick the second.
@@ -240,16 +240,16 @@ namespace DataAccess
 				ConnectionInfo3 item = (ConnectionInfo3)this.connectionInfo.GetValueAt(i);
 				if (item.IsEnabled8())
 				{
-					buffer.ႤႤႭ(item.GetQuoteString());
-					buffer.ႠႭ('=');
-					buffer.ႤႤႭ(item.GetLabel());
-					buffer.ႠႭ('&');
+					buffer.AppendEncoded(item.GetQuoteString());
+					buffer.AppendChar('=');
+					buffer.AppendEncoded(item.GetLabel());
+					buffer.AppendChar('&');
 				}
 			}
 			// Every enabled pair ends with '&', so cutting the last character removes the trailing
 			// separator; with no pairs it removes the '?' or '&' added after the label.
-			buffer.ႤႤႰ(buffer.ႠႭ() - 1);
-			return (string)(object)buffer.ႠႣ();
+			buffer.SetLength(buffer.GetLength() - 1);
+			return (string)(object)buffer.GetText();
 		}
 
 		public void SaveState()

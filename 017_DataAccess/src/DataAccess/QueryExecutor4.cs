@@ -46,7 +46,7 @@ namespace DataAccess
 
         public string GetBaseText()
         {
-            return state.Ⴗ.ႠႣ() as string;
+            return state.Ⴗ.GetText() as string;
         }
 
         /// <summary>
@@ -78,12 +78,12 @@ namespace DataAccess
 
         public string ForwardOptionOne(string name)
         {
-            Keys.ႠႠ();
+            Keys.Clear();
             if (frames.CountItems() > 0)
             {
                 GetNameText().TryAppendColumn(name, Keys);
             }
-            return Keys.ႠႣ() as string;
+            return Keys.GetText() as string;
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace DataAccess
         /// </summary>
         public string WriteText(string name, bool includeLast)
         {
-            Keys.ႠႠ();
+            Keys.Clear();
             for (int i = frames.CountItems() - (includeLast ? 1 : 2); i >= 0; i--)
             {
                 if (((QueryExecutor3)frames.GetValueAt(i)).TryMatchFirst(name, Keys))
@@ -101,7 +101,7 @@ namespace DataAccess
                     break;
                 }
             }
-            return Keys.ႠႣ() as string;
+            return Keys.GetText() as string;
         }
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace DataAccess
         /// </summary>
         public string FindValue(string name, int start)
         {
-            Keys.ႠႠ();
+            Keys.Clear();
             for (int i = start; i >= 0; i--)
             {
                 if (((QueryExecutor3)frames.GetValueAt(i)).TryMatchFirst(name, Keys))
@@ -118,7 +118,7 @@ namespace DataAccess
                     break;
                 }
             }
-            return Keys.ႠႣ() as string;
+            return Keys.GetText() as string;
         }
 
         /// <summary>
@@ -166,17 +166,17 @@ namespace DataAccess
             ByteBuffer6 fileName = new ByteBuffer6();
             ByteBuffer6 directory = new ByteBuffer6();
             ApplyPair(path, directory, fileName);
-            if (directory.ႠႭ() > 0)
+            if (directory.GetLength() > 0)
             {
-                combined.ႠႰ(ResponseParser.DecodeStringAlternate(4, 333533635, '\u0097'));
+                combined.AppendText(ResponseParser.DecodeStringAlternate(4, 333533635, '\u0097'));
             }
-            combined.ႠႥ(directory.ႠႣ());
-            combined.ႠႰ(ResponseParser.DecodeStringFromTable(8, 851946165, 'l'));
-            if (!fileName.ႠႼ(pattern))
+            combined.AppendText(directory.GetText());
+            combined.AppendText(ResponseParser.DecodeStringFromTable(8, 851946165, 'l'));
+            if (!fileName.MatchesWildcard(pattern))
             {
                 return false;
             }
-            return MatchTextOption(WriteText(combined.ႠႣ(), true), value);
+            return MatchTextOption(WriteText(combined.GetText(), true), value);
         }
 
         public override void ResetState()
@@ -199,15 +199,15 @@ namespace DataAccess
                 string prefix = entry.GetQuoteString() as string;
                 string localName = entry.GetCrLf() as string;
                 string entryValue = entry.GetOsMajorVersion() as string;
-                name.ႠႰ(prefix);
+                name.AppendText(prefix);
                 // The separator is added only when a prefix is present, so unprefixed names stay
                 // bare.
-                if (name.ႠႭ() > 0)
+                if (name.GetLength() > 0)
                 {
-                    name.ႠႥ(ResponseParser.DecodeStringFromTable(8, 851956702, 'm'));
+                    name.AppendText(ResponseParser.DecodeStringFromTable(8, 851956702, 'm'));
                 }
-                name.ႠႥ(localName);
-                names.WriteName(name.ႠႣ());
+                name.AppendText(localName);
+                names.WriteName(name.GetText());
                 values.WriteName(entryValue);
             }
         }
@@ -249,7 +249,7 @@ namespace DataAccess
 
             // Only one value is held at a time. While one is held, no deeper element can start a
             // new match, so nested matches are ignored until the holding element closes.
-            if (state.Ⴗ.ႠႭ() > 0)
+            if (state.Ⴗ.GetLength() > 0)
             {
                 return false;
             }
@@ -261,7 +261,7 @@ namespace DataAccess
                 QueryEngine engine = (QueryEngine)state.Ⴅ.GetValueAt(i);
                 if (engine.TryMatch(frame))
                 {
-                    state.Ⴗ.ႠႰ(engine.ReadValue());
+                    state.Ⴗ.AppendText(engine.ReadValue());
                     return true;
                 }
             }
@@ -283,9 +283,9 @@ namespace DataAccess
             switch (state.Ⴓ)
             {
                 case 0:
-                    return state.Ⴗ.ႠႭ() == 0;
+                    return state.Ⴗ.GetLength() == 0;
                 case 1:
-                    return state.Ⴗ.ႠႭ() > 0;
+                    return state.Ⴗ.GetLength() > 0;
                 default:
                     return false;
             }
@@ -323,7 +323,7 @@ namespace DataAccess
                 // elements inside the match leave it held until the matching element ends.
                 if (frame.IsFinished())
                 {
-                    state.Ⴗ.ႠႠ();
+                    state.Ⴗ.Clear();
                 }
                 // Assumes every end event follows a matching start. An end with no open frame
                 // would make GetNameText return null.

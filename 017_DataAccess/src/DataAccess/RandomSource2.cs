@@ -179,7 +179,7 @@ namespace DataAccess
       {
         ByteBuffer6 a1 = new ByteBuffer6();
         this.WriteGeneratorState(a1);
-        comparable = a1.ႠႣ() ?? (IComparable) ResponseParser.DecodeStringAlternate(0, 333513042, '<');
+        comparable = a1.GetText() ?? (IComparable) ResponseParser.DecodeStringAlternate(0, 333513042, '<');
       }
       else
       {

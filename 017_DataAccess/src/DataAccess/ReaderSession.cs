@@ -97,11 +97,11 @@ namespace DataAccess
     {
       // The shared output buffer is cleared first so earlier text does not carry over into this
       // result.
-      this.layout.First.ႠႠ();
+      this.layout.First.Clear();
       ByteBuffer6 buffer = new ByteBuffer6();
-      buffer.ႠႣ(this.layout.Header.GetBlobBytes());
-      CryptoHelpers2.WriteEncodedBlock(buffer.ႠႰ(), buffer.ႠႭ(), this.layout.First);
-      return this.layout.First.ႠႣ() as string;
+      buffer.AppendBytes(this.layout.Header.GetBlobBytes());
+      CryptoHelpers2.WriteEncodedBlock(buffer.GetBytes(), buffer.GetLength(), this.layout.First);
+      return this.layout.First.GetText() as string;
     }
 
     public int GetState()
@@ -116,10 +116,10 @@ namespace DataAccess
 
     public string ReadString()
     {
-      this.layout.Second.ႠႠ();
+      this.layout.Second.Clear();
       // Encodes just the first 8 key bytes, the same span ExecuteCommand compares.
       CryptoHelpers2.WriteEncodedBlock(this.layout.Header.GetKeyBytes(), 8, this.layout.Second);
-      return this.layout.Second.ႠႣ() as string;
+      return this.layout.Second.GetText() as string;
     }
 
     public int GetRowCount()
@@ -129,7 +129,7 @@ namespace DataAccess
 
     public void FillRecord(ByteBuffer6 target)
     {
-      target.ႠႥ(this.layout.Header.GetStringValue());
+      target.AppendText(this.layout.Header.GetStringValue());
     }
 
     public bool IsLengthExceeded(long limit)
@@ -152,7 +152,7 @@ namespace DataAccess
       codec.WriteStateTo(keyBuffer);
       // Only the first 8 key bytes are compared; a mismatch sets state 0 without throwing, unlike
       // a failed signature.
-      if (!keyBuffer.ႠႼ(this.layout.Header.GetKeyBytes(), 8))
+      if (!keyBuffer.ContentEquals(this.layout.Header.GetKeyBytes(), 8))
       {
         this.state = 0;
         return;

@@ -59,7 +59,7 @@ namespace DataAccess
 			cache.ႠႥ(this.GetTarget());
 			cache.AddEntry(entryValue, StringResolver.DecodeString(13L, null, 994108713, 7), firstFlag, secondFlag, ResponseParser.DecodeStringAlternate(5, 333513047, 'Ë'));
 			cache.UpdateEntry(entryKey, true);
-			buffer.ႠႰ(cache.GetKey());
+			buffer.AppendText(cache.GetKey());
 
 			// Exactly one branch sets kind: 0 for the two RSA variants, which differ only in key
 			// length, 1 for DSA, 2 for hash. An unmatched algorithm throws error 602 before any
@@ -90,21 +90,21 @@ namespace DataAccess
 
 			// The bytes come from the cache key placed in the buffer above, so the cache entry
 			// must be fully built before this line.
-			byte[] bytes = StringDecoder.EncodeToBytesRaw(buffer.ႠႣ());
+			byte[] bytes = StringDecoder.EncodeToBytesRaw(buffer.GetText());
 			if (kind == 0)
 			{
 				rsa.SetKeyHandle(descriptor);
 				rsa.SetMessage(bytes);
 				rsa.Sign();
 				// Each branch converts its raw output the same way before storing it in result.
-				result.ႠႰ(StringDecoder.DecodeAll(StringDecoder.TransformBytes(rsa.ReadPayload(), false)));
+				result.AppendText(StringDecoder.DecodeAll(StringDecoder.TransformBytes(rsa.ReadPayload(), false)));
 			}
 			else if (kind == 1)
 			{
 				dsa.SetLocalKey(descriptor);
 				dsa.StoreReceivedBytes(bytes);
 				dsa.BeginSession();
-				result.ႠႰ(StringDecoder.DecodeAll(StringDecoder.TransformBytes(dsa.GetDataBytes(), false)));
+				result.AppendText(StringDecoder.DecodeAll(StringDecoder.TransformBytes(dsa.GetDataBytes(), false)));
 			}
 			else if (kind == 2)
 			{
@@ -118,11 +118,11 @@ namespace DataAccess
 					hash.SetScratch(data.ReadBytes());
 				}
 				hash.ProcessStream();
-				result.ႠႰ(StringDecoder.DecodeAll(StringDecoder.TransformBytes(hash.ComputeHash(), false)));
+				result.AppendText(StringDecoder.DecodeAll(StringDecoder.TransformBytes(hash.ComputeHash(), false)));
 			}
 
 			// Runs after every branch, so it always forwards the finished result.
-			this.ForwardOptionTwo(this.ReadStringOption(ResponseParser.DecodeStringAlternate(2, 333563723, 'Ø'), result.ႠႣ()));
+			this.ForwardOptionTwo(this.ReadStringOption(ResponseParser.DecodeStringAlternate(2, 333563723, 'Ø'), result.GetText()));
 		}
 
 		static RecordWriter5()

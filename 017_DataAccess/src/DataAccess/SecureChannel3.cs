@@ -51,46 +51,46 @@ namespace DataAccess {
 
         public byte[] IsMarked() {
             ((Envelope2)this).Process();
-            return this.state.Owner.ႠႰ();
+            return this.state.Owner.GetBytes();
         }
 
         public int GetQuoteString() {
             ((Envelope2)this).Process();
-            return this.state.Owner.ႠႭ();
+            return this.state.Owner.GetLength();
         }
 
         public void WriteBuffer(byte[] a, int b) {
-            this.state.Owner.ႠႳ(a, b);
+            this.state.Owner.SetBytes(a, b);
             ((Envelope2)this).BeginRead();
         }
 
         public byte[] Process() {
             ((Envelope2)this).Process();
-            return coefficient.ႠႰ();
+            return coefficient.GetBytes();
         }
 
         public int Reset() {
             ((Envelope2)this).Process();
-            return coefficient.ႠႭ();
+            return coefficient.GetLength();
         }
 
         public void AppendBytes2(byte[] a, int b) {
-            coefficient.ႠႳ(a, b);
+            coefficient.SetBytes(a, b);
             ((Envelope2)this).BeginRead();
         }
 
         public byte[] GetMode() {
             ((Envelope2)this).Process();
-            return Scratch2.ႠႰ();
+            return Scratch2.GetBytes();
         }
 
         public int GetHeaderSeparator() {
             ((Envelope2)this).Process();
-            return Scratch2.ႠႭ();
+            return Scratch2.GetLength();
         }
 
         public void AppendModulus(byte[] a, int b) {
-            Scratch2.ႠႳ(a, b);
+            Scratch2.SetBytes(a, b);
             ((Envelope2)this).BeginRead();
         }
 
@@ -130,9 +130,9 @@ namespace DataAccess {
                 return dsa;
             default:
                 ByteBuffer6 message = new ByteBuffer6();
-                message.ႠႰ(MelmeTro.core.ConnectionOption.DecodeString(5, 1116077100, 7));
-                message.ႠႥ(CryptoHelpers2.LookupCharName(base.Process()));
-                throw new AppException(109, message.ႠႣ());
+                message.AppendText(MelmeTro.core.ConnectionOption.DecodeString(5, 1116077100, 7));
+                message.AppendText(CryptoHelpers2.LookupCharName(base.Process()));
+                throw new AppException(109, message.GetText());
             }
         }
 
@@ -144,8 +144,8 @@ namespace DataAccess {
                 AppendPrimeP(rsa.P, rsa.P.Length);
                 AppendPrimeQ(rsa.Q, rsa.Q.Length);
                 ByteBuffer6 derived = new ByteBuffer6();
-                derived.ႠႣ(CryptoHelpers2.ExportAsymmetricKey(new BigNumber(1, base.BeginWrite()).ႭႰႭ(new BigNumber(1, this.GetPrimeQ()))));
-                AppendBytes2(derived.ႠႰ(), derived.ႠႭ());
+                derived.AppendBytes(CryptoHelpers2.ExportAsymmetricKey(new BigNumber(1, base.BeginWrite()).ႭႰႭ(new BigNumber(1, this.GetPrimeQ()))));
+                AppendBytes2(derived.GetBytes(), derived.GetLength());
                 this.SetFlags(1);
             } else if (a is DSAParameters) {
                 DSAParameters dsa = (DSAParameters)a;
@@ -157,9 +157,9 @@ namespace DataAccess {
                 this.SetFlags(16);
             } else {
                 ByteBuffer6 message = new ByteBuffer6();
-                message.ႠႰ(MelmeTro.core.ConnectionOption.DecodeString(0, 1116077096, 3));
-                message.ႠႥ(CryptoHelpers2.LookupCharName(base.Process()));
-                throw new AppException(109, message.ႠႣ());
+                message.AppendText(MelmeTro.core.ConnectionOption.DecodeString(0, 1116077096, 3));
+                message.AppendText(CryptoHelpers2.LookupCharName(base.Process()));
+                throw new AppException(109, message.GetText());
             }
         }
 
@@ -192,16 +192,16 @@ namespace DataAccess {
                     break;
                 default:
                     ByteBuffer6 message = new ByteBuffer6();
-                    message.ႠႰ(MelmeTro.core.ConnectionOption.DecodeString(3, 1116077098, 1));
-                    message.ႠႥ(CryptoHelpers2.LookupCharName(base.Process()));
-                    throw new AppException(109, message.ႠႣ());
+                    message.AppendText(MelmeTro.core.ConnectionOption.DecodeString(3, 1116077098, 1));
+                    message.AppendText(CryptoHelpers2.LookupCharName(base.Process()));
+                    throw new AppException(109, message.GetText());
                 }
                 if (this.GetOsMajorVersion() == 254) {
                     HashAlgorithm hash = CryptoHelpers2.CreateHashAlgorithm(2) as HashAlgorithm;
-                    CryptoHelpers2.HashBytesInto(hash, plain.ႠႰ(), plain.ႠႭ());
+                    CryptoHelpers2.HashBytesInto(hash, plain.GetBytes(), plain.GetLength());
                     CryptoHelpers2.WriteHashResult(hash, plain);
                 } else {
-                    CryptoHelpers2.WriteRollingChecksum(plain.ႠႰ(), plain.ႠႭ(), plain);
+                    CryptoHelpers2.WriteRollingChecksum(plain.GetBytes(), plain.GetLength(), plain);
                 }
                 if (this.GetOsMajorVersion() != 0) {
                     SymmetricAlgorithm cipher = CryptoHelpers2.CreateSymmetricAlgorithm(BeginRead()) as SymmetricAlgorithm;
@@ -212,21 +212,21 @@ namespace DataAccess {
                         ByteBuffer6 passphrase = new ByteBuffer6();
                         CryptoHelpers2.WriteStringBytes(passphrase, a);
                         HashAlgorithm hash = CryptoHelpers2.CreateHashAlgorithm(1) as HashAlgorithm;
-                        CryptoHelpers2.HashBytesInto(hash, passphrase.ႠႰ(), passphrase.ႠႭ());
+                        CryptoHelpers2.HashBytesInto(hash, passphrase.GetBytes(), passphrase.GetLength());
                         CryptoHelpers2.WriteHashResult(hash, key);
                     }
                     CryptoHelpers2.SetCipherMode(cipher, CipherMode.CFB);
                     CryptoHelpers2.SetPaddingMode(cipher, PaddingMode.None);
                     ByteBuffer6 iv = new ByteBuffer6();
                     CryptoHelpers2.WriteInt32Value(iv, CryptoHelpers2.GetBlockSize(cipher) / 8);
-                    object transform = nsoftware.IPWorksSSH.ESExec.Ⴍ<SymmetricAlgorithm>(cipher, key.ႠႰ(), iv.ႠႰ(), 723, 'ˍ');
+                    object transform = nsoftware.IPWorksSSH.ESExec.Ⴍ<SymmetricAlgorithm>(cipher, key.GetBytes(), iv.GetBytes(), 723, 'ˍ');
                     ByteBuffer6 encrypted = new ByteBuffer6();
-                    encrypted.ႠႣ((transform as ICryptoTransform).TransformFinalBlock(plain.ႠႰ(), 0, plain.ႠႭ()));
-                    plain.ႠႠ();
-                    plain.ႠႭ(iv.ႠႰ(), iv.ႠႭ());
-                    plain.ႠႭ(encrypted.ႠႰ(), encrypted.ႠႭ());
+                    encrypted.AppendBytes((transform as ICryptoTransform).TransformFinalBlock(plain.GetBytes(), 0, plain.GetLength()));
+                    plain.Clear();
+                    plain.Append(iv.GetBytes(), iv.GetLength());
+                    plain.Append(encrypted.GetBytes(), encrypted.GetLength());
                 }
-                encryptedData.ႠႳ(plain.ႠႰ(), plain.ႠႭ());
+                encryptedData.SetBytes(plain.GetBytes(), plain.GetLength());
                 ((Envelope2)this).BeginRead();
             } catch (System.Exception ex) {
                 throw new AppException(ex, 123, CryptoHelpers2.LookupTypeName(123));
@@ -235,7 +235,7 @@ namespace DataAccess {
 
         public void ProcessData(string a) {
             ValidateVersion(base.BeginRead());
-            if (encryptedData.ႠႭ() <= 0) {
+            if (encryptedData.GetLength() <= 0) {
                 throw new AppException(508, ResponseParser.DecodeStringAlternate(0, 333564039, '\u0095'));
             }
             if (CryptoHelpers2.IsNonEmptyString(a) && this.GetOsMajorVersion() != 0) {
@@ -249,8 +249,8 @@ namespace DataAccess {
             ByteBuffer6 plain = new ByteBuffer6();
             try {
                 if (this.GetOsMajorVersion() == 0) {
-                    plain.ႠႳ(encryptedData.ႠႰ(), encryptedData.ႠႭ() - 2);
-                    checksum.ႠႳ(encryptedData.ႤႤႨ(encryptedData.ႠႭ() - 2), 2);
+                    plain.SetBytes(encryptedData.GetBytes(), encryptedData.GetLength() - 2);
+                    checksum.SetBytes(encryptedData.GetBytesFrom(encryptedData.GetLength() - 2), 2);
                 } else {
                     SymmetricAlgorithm cipher = CryptoHelpers2.CreateSymmetricAlgorithm(BeginRead()) as SymmetricAlgorithm;
                     ByteBuffer6 key = new ByteBuffer6();
@@ -260,41 +260,41 @@ namespace DataAccess {
                         ByteBuffer6 passphrase = new ByteBuffer6();
                         CryptoHelpers2.WriteStringBytes(passphrase, a);
                         HashAlgorithm hash = CryptoHelpers2.CreateHashAlgorithm(1) as HashAlgorithm;
-                        CryptoHelpers2.HashBytesInto(hash, passphrase.ႠႰ(), passphrase.ႠႭ());
+                        CryptoHelpers2.HashBytesInto(hash, passphrase.GetBytes(), passphrase.GetLength());
                         CryptoHelpers2.WriteHashResult(hash, key);
                     }
                     CryptoHelpers2.SetCipherMode(cipher, CipherMode.CFB);
                     CryptoHelpers2.SetPaddingMode(cipher, PaddingMode.None);
-                    object transform = EncryptorEventHandler.CreateDecryptor<SymmetricAlgorithm>(cipher, key.ႠႰ(), StringDecoder.SliceBytes(encryptedData.ႠႰ(), 0, CryptoHelpers2.GetBlockSize(cipher) / 8), 428, 389);
-                    plain.ႠႣ(((ICryptoTransform)transform).TransformFinalBlock(encryptedData.ႠႰ(), CryptoHelpers2.GetBlockSize(cipher) / 8, encryptedData.ႠႭ() - CryptoHelpers2.GetBlockSize(cipher) / 8));
-                    checksum.ႠႳ(plain.ႤႤႨ(plain.ႠႭ() - (this.GetOsMajorVersion() == 254 ? 20 : 2)), this.GetOsMajorVersion() == 254 ? 20 : 2);
-                    plain.ႤႤႰ(plain.ႠႭ() - checksum.ႠႭ());
+                    object transform = EncryptorEventHandler.CreateDecryptor<SymmetricAlgorithm>(cipher, key.GetBytes(), StringDecoder.SliceBytes(encryptedData.GetBytes(), 0, CryptoHelpers2.GetBlockSize(cipher) / 8), 428, 389);
+                    plain.AppendBytes(((ICryptoTransform)transform).TransformFinalBlock(encryptedData.GetBytes(), CryptoHelpers2.GetBlockSize(cipher) / 8, encryptedData.GetLength() - CryptoHelpers2.GetBlockSize(cipher) / 8));
+                    checksum.SetBytes(plain.GetBytesFrom(plain.GetLength() - (this.GetOsMajorVersion() == 254 ? 20 : 2)), this.GetOsMajorVersion() == 254 ? 20 : 2);
+                    plain.SetLength(plain.GetLength() - checksum.GetLength());
                 }
-                if (checksum.ႠႭ() == 2) {
+                if (checksum.GetLength() == 2) {
                     ByteBuffer6 expected = new ByteBuffer6();
-                    CryptoHelpers2.WriteRollingChecksum(plain.ႠႰ(), plain.ႠႭ(), expected);
-                    if (!checksum.ႠႼ(expected.ႠႰ(), expected.ႠႭ())) {
+                    CryptoHelpers2.WriteRollingChecksum(plain.GetBytes(), plain.GetLength(), expected);
+                    if (!checksum.ContentEquals(expected.GetBytes(), expected.GetLength())) {
                         throw new AppException(122, CryptoHelpers2.LookupTypeName(122));
                     }
                 } else {
                     HashAlgorithm hash = CryptoHelpers2.CreateHashAlgorithm(2) as HashAlgorithm;
-                    CryptoHelpers2.HashBytesInto(hash, plain.ႠႰ(), plain.ႠႭ());
+                    CryptoHelpers2.HashBytesInto(hash, plain.GetBytes(), plain.GetLength());
                     ByteBuffer6 expected = new ByteBuffer6();
                     CryptoHelpers2.WriteHashResult(hash, expected);
-                    if (!expected.ႠႼ(checksum.ႠႰ(), checksum.ႠႭ())) {
+                    if (!expected.ContentEquals(checksum.GetBytes(), checksum.GetLength())) {
                         throw new AppException(122, CryptoHelpers2.LookupTypeName(122));
                     }
                 }
                 Envelope2 reader = new Envelope2();
-                reader.AppendBytes2(plain.ႠႰ(), plain.ႠႭ());
+                reader.AppendBytes2(plain.GetBytes(), plain.GetLength());
                 switch (base.Process()) {
                 case 1:
                 case 2:
                 case 3:
-                    this.state.Owner.ႠႠ();
-                    PrimePBuffer.ႠႠ();
-                    PrimeQBuffer.ႠႠ();
-                    coefficient.ႠႠ();
+                    this.state.Owner.Clear();
+                    PrimePBuffer.Clear();
+                    PrimeQBuffer.Clear();
+                    coefficient.Clear();
                     reader.WriteTo(this.state.Owner);
                     reader.WriteTo(PrimePBuffer);
                     reader.WriteTo(PrimeQBuffer);
@@ -302,14 +302,14 @@ namespace DataAccess {
                     break;
                 case 16:
                 case 17:
-                    Scratch2.ႠႠ();
+                    Scratch2.Clear();
                     reader.WriteTo(Scratch2);
                     break;
                 default:
                     ByteBuffer6 message = new ByteBuffer6();
-                    message.ႠႰ(MelmeTro.core.ConnectionOption.DecodeString(5, 1116077100, 7));
-                    message.ႠႥ(CryptoHelpers2.LookupCharName(base.Process()));
-                    throw new AppException(109, message.ႠႣ());
+                    message.AppendText(MelmeTro.core.ConnectionOption.DecodeString(5, 1116077100, 7));
+                    message.AppendText(CryptoHelpers2.LookupCharName(base.Process()));
+                    throw new AppException(109, message.GetText());
                 }
             } catch (System.Exception ex) {
                 throw new AppException(ex, 122, CryptoHelpers2.LookupTypeName(122));
@@ -325,11 +325,11 @@ namespace DataAccess {
                 ByteBuffer6 iv = new ByteBuffer6();
                 ByteBuffer6 body = new ByteBuffer6();
                 ByteBuffer6 checksum = new ByteBuffer6();
-                iv.ႠႳ(encryptedData.ႠႰ(), CryptoHelpers2.GetBlockSize(cipher) / 8);
-                body.ႠႳ(encryptedData.ႤႤႨ(iv.ႠႭ()), encryptedData.ႠႭ() - iv.ႠႭ() - 2);
-                checksum.ႠႳ(encryptedData.ႤႤႨ(iv.ႠႭ() + body.ႠႭ()), 2);
+                iv.SetBytes(encryptedData.GetBytes(), CryptoHelpers2.GetBlockSize(cipher) / 8);
+                body.SetBytes(encryptedData.GetBytesFrom(iv.GetLength()), encryptedData.GetLength() - iv.GetLength() - 2);
+                checksum.SetBytes(encryptedData.GetBytesFrom(iv.GetLength() + body.GetLength()), 2);
                 Envelope2 reader = new Envelope2();
-                reader.AppendBytes2(body.ႠႰ(), body.ႠႭ());
+                reader.AppendBytes2(body.GetBytes(), body.GetLength());
                 ByteBuffer6 privateExponent = new ByteBuffer6();
                 ByteBuffer6 primeP = new ByteBuffer6();
                 ByteBuffer6 primeQ = new ByteBuffer6();
@@ -343,50 +343,50 @@ namespace DataAccess {
                 ByteBuffer6 passphrase = new ByteBuffer6();
                 CryptoHelpers2.WriteStringBytes(passphrase, a);
                 HashAlgorithm hash = CryptoHelpers2.CreateHashAlgorithm(1) as HashAlgorithm;
-                CryptoHelpers2.HashBytesInto(hash, passphrase.ႠႰ(), passphrase.ႠႭ());
+                CryptoHelpers2.HashBytesInto(hash, passphrase.GetBytes(), passphrase.GetLength());
                 CryptoHelpers2.WriteHashResult(hash, key);
                 CryptoHelpers2.SetCipherMode(cipher, CipherMode.CFB);
                 CryptoHelpers2.SetPaddingMode(cipher, PaddingMode.None);
-                CryptoHelpers2.SetSymmetricKey(cipher, key.ႠႰ(), key.ႠႭ());
-                CryptoHelpers2.SetSymmetricIV(cipher, iv.ႠႰ(), iv.ႠႭ());
+                CryptoHelpers2.SetSymmetricKey(cipher, key.GetBytes(), key.GetLength());
+                CryptoHelpers2.SetSymmetricIV(cipher, iv.GetBytes(), iv.GetLength());
                 object transform = MelmeTro.core.ServiceForm.ႭႣ<SymmetricAlgorithm>(cipher, 'Ǝ', 465);
-                output.ႠႠ();
-                output.ႠႣ((transform as ICryptoTransform).TransformFinalBlock(privateExponent.ႠႰ(), 0, privateExponent.ႠႭ()));
-                CryptoHelpers2.SetSymmetricIV(cipher, privateExponent.ႤႤႨ(privateExponent.ႠႭ() - iv.ႠႭ()), iv.ႠႭ());
-                privateExponent.ႤႥႷ(output);
+                output.Clear();
+                output.AppendBytes((transform as ICryptoTransform).TransformFinalBlock(privateExponent.GetBytes(), 0, privateExponent.GetLength()));
+                CryptoHelpers2.SetSymmetricIV(cipher, privateExponent.GetBytesFrom(privateExponent.GetLength() - iv.GetLength()), iv.GetLength());
+                privateExponent.Assign(output);
                 transform = MelmeTro.core.ServiceForm.ႭႣ<SymmetricAlgorithm>(cipher, '͘', 775);
-                output.ႠႠ();
-                output.ႠႣ((transform as ICryptoTransform).TransformFinalBlock(primeP.ႠႰ(), 0, primeP.ႠႭ()));
-                CryptoHelpers2.SetSymmetricIV(cipher, primeP.ႤႤႨ(primeP.ႠႭ() - iv.ႠႭ()), iv.ႠႭ());
-                primeP.ႤႥႷ(output);
+                output.Clear();
+                output.AppendBytes((transform as ICryptoTransform).TransformFinalBlock(primeP.GetBytes(), 0, primeP.GetLength()));
+                CryptoHelpers2.SetSymmetricIV(cipher, primeP.GetBytesFrom(primeP.GetLength() - iv.GetLength()), iv.GetLength());
+                primeP.Assign(output);
                 transform = MelmeTro.core.ServiceForm.ႭႣ<SymmetricAlgorithm>(cipher, 'ƪ', 501);
-                output.ႠႠ();
-                output.ႠႣ((transform as ICryptoTransform).TransformFinalBlock(primeQ.ႠႰ(), 0, primeQ.ႠႭ()));
-                CryptoHelpers2.SetSymmetricIV(cipher, primeQ.ႤႤႨ(primeQ.ႠႭ() - iv.ႠႭ()), iv.ႠႭ());
-                primeQ.ႤႥႷ(output);
+                output.Clear();
+                output.AppendBytes((transform as ICryptoTransform).TransformFinalBlock(primeQ.GetBytes(), 0, primeQ.GetLength()));
+                CryptoHelpers2.SetSymmetricIV(cipher, primeQ.GetBytesFrom(primeQ.GetLength() - iv.GetLength()), iv.GetLength());
+                primeQ.Assign(output);
                 transform = MelmeTro.core.ServiceForm.ႭႣ<SymmetricAlgorithm>(cipher, 'ʦ', 761);
-                output.ႠႠ();
-                output.ႠႣ((transform as ICryptoTransform).TransformFinalBlock(coefficientPart.ႠႰ(), 0, coefficientPart.ႠႭ()));
-                coefficientPart.ႤႥႷ(output);
-                body.ႠႠ();
-                Envelope2.WritePaddedBits(body, privateExponent.ႠႰ(), privateExponent.ႠႭ());
-                Envelope2.WritePaddedBits(body, primeP.ႠႰ(), primeP.ႠႭ());
-                Envelope2.WritePaddedBits(body, primeQ.ႠႰ(), primeQ.ႠႭ());
-                Envelope2.WritePaddedBits(body, coefficientPart.ႠႰ(), coefficientPart.ႠႭ());
+                output.Clear();
+                output.AppendBytes((transform as ICryptoTransform).TransformFinalBlock(coefficientPart.GetBytes(), 0, coefficientPart.GetLength()));
+                coefficientPart.Assign(output);
+                body.Clear();
+                Envelope2.WritePaddedBits(body, privateExponent.GetBytes(), privateExponent.GetLength());
+                Envelope2.WritePaddedBits(body, primeP.GetBytes(), primeP.GetLength());
+                Envelope2.WritePaddedBits(body, primeQ.GetBytes(), primeQ.GetLength());
+                Envelope2.WritePaddedBits(body, coefficientPart.GetBytes(), coefficientPart.GetLength());
                 ByteBuffer6 expected = new ByteBuffer6();
-                CryptoHelpers2.WriteRollingChecksum(body.ႠႰ(), body.ႠႭ(), expected);
-                if (!checksum.ႠႼ(expected.ႠႰ(), expected.ႠႭ())) {
-                    if (privateExponent.ႠႭ() % 8 != 0 || !this.VerifyPrivateExponent(privateExponent.ႠႰ())) {
+                CryptoHelpers2.WriteRollingChecksum(body.GetBytes(), body.GetLength(), expected);
+                if (!checksum.ContentEquals(expected.GetBytes(), expected.GetLength())) {
+                    if (privateExponent.GetLength() % 8 != 0 || !this.VerifyPrivateExponent(privateExponent.GetBytes())) {
                         throw new AppException(122, CryptoHelpers2.LookupTypeName(122));
                     }
-                    primeP.ႠႠ();
-                    primeQ.ႠႠ();
-                    coefficientPart.ႠႠ();
+                    primeP.Clear();
+                    primeQ.Clear();
+                    coefficientPart.Clear();
                 }
-                PrimePBuffer.ႤႥႷ(primeP);
-                PrimeQBuffer.ႤႥႷ(primeQ);
-                coefficient.ႤႥႷ(coefficientPart);
-                this.state.Owner.ႤႥႷ(privateExponent);
+                PrimePBuffer.Assign(primeP);
+                PrimeQBuffer.Assign(primeQ);
+                coefficient.Assign(coefficientPart);
+                this.state.Owner.Assign(privateExponent);
             } catch (System.Exception ex) {
                 throw new AppException(ex, 122, CryptoHelpers2.LookupTypeName(122));
             }
@@ -402,17 +402,17 @@ namespace DataAccess {
                 parameters.Modulus = base.IsMarked();
                 EvdeFen.Functions.TAN.Ⴃ<RSA>(rsa, parameters, 440, 474);
                 ByteBuffer6 sample = new ByteBuffer6();
-                sample.ႠႰ(ResponseParser.DecodeStringAlternate(7, 333564075, 'Y'));
+                sample.AppendText(ResponseParser.DecodeStringAlternate(7, 333564075, 'Y'));
                 object encrypted;
                 object decrypted;
                 if (rsa is RSACryptoServiceProvider) {
-                    encrypted = MelmeTro.Formatters.quotename.Ⴃ<RSACryptoServiceProvider>((RSACryptoServiceProvider)rsa, sample.ႠႰ(), false, 195, 199);
+                    encrypted = MelmeTro.Formatters.quotename.Ⴃ<RSACryptoServiceProvider>((RSACryptoServiceProvider)rsa, sample.GetBytes(), false, 195, 199);
                     decrypted = StringResolver.DecryptRsa<RSACryptoServiceProvider>((RSACryptoServiceProvider)rsa, encrypted as byte[], false, 499, 'ǔ');
                 } else {
-                    encrypted = nsoftware.IPWorks.DefaultENetCodeEvents.EncryptData<RSA>(rsa, sample.ႠႰ(), '8', 24);
+                    encrypted = nsoftware.IPWorks.DefaultENetCodeEvents.EncryptData<RSA>(rsa, sample.GetBytes(), '8', 24);
                     decrypted = KeyDecryptor.DecryptKey<RSA>(rsa, encrypted as byte[], 400, 431);
                 }
-                result = sample.ႤႥႠ(decrypted as byte[]);
+                result = sample.ContentEquals(decrypted as byte[]);
             } catch (CryptographicException) {
                 result = false;
             }
@@ -429,46 +429,46 @@ namespace DataAccess {
                 ByteBuffer6 passphrase = new ByteBuffer6();
                 CryptoHelpers2.WriteStringBytes(passphrase, a);
                 HashAlgorithm hash = CryptoHelpers2.CreateHashAlgorithm(1) as HashAlgorithm;
-                CryptoHelpers2.HashBytesInto(hash, passphrase.ႠႰ(), passphrase.ႠႭ());
+                CryptoHelpers2.HashBytesInto(hash, passphrase.GetBytes(), passphrase.GetLength());
                 CryptoHelpers2.WriteHashResult(hash, key);
                 ByteBuffer6 iv = new ByteBuffer6();
                 SymmetricAlgorithm cipher = CryptoHelpers2.CreateSymmetricAlgorithm(BeginRead()) as SymmetricAlgorithm;
                 CryptoHelpers2.WriteInt32Value(iv, CryptoHelpers2.GetBlockSize(cipher) / 8);
                 CryptoHelpers2.SetCipherMode(cipher, CipherMode.CFB);
                 CryptoHelpers2.SetPaddingMode(cipher, PaddingMode.None);
-                CryptoHelpers2.SetSymmetricKey(cipher, key.ႠႰ(), key.ႠႭ());
-                CryptoHelpers2.SetSymmetricIV(cipher, iv.ႠႰ(), iv.ႠႭ());
+                CryptoHelpers2.SetSymmetricKey(cipher, key.GetBytes(), key.GetLength());
+                CryptoHelpers2.SetSymmetricIV(cipher, iv.GetBytes(), iv.GetLength());
                 ByteBuffer6 encryptedExponent = new ByteBuffer6();
                 object transform = EncryptorFactory.CreateEncryptor<SymmetricAlgorithm>(cipher, 'Ͼ', '\u0383');
-                encryptedExponent.ႠႣ((transform as ICryptoTransform).TransformFinalBlock(IsMarked(), 0, this.GetQuoteString()));
-                CryptoHelpers2.SetSymmetricIV(cipher, encryptedExponent.ႤႤႨ(encryptedExponent.ႠႭ() - iv.ႠႭ()), iv.ႠႭ());
+                encryptedExponent.AppendBytes((transform as ICryptoTransform).TransformFinalBlock(IsMarked(), 0, this.GetQuoteString()));
+                CryptoHelpers2.SetSymmetricIV(cipher, encryptedExponent.GetBytesFrom(encryptedExponent.GetLength() - iv.GetLength()), iv.GetLength());
                 ByteBuffer6 encryptedP = new ByteBuffer6();
                 transform = EncryptorFactory.CreateEncryptor<SymmetricAlgorithm>(cipher, 'ƫ', 'ǖ');
-                encryptedP.ႠႣ((transform as ICryptoTransform).TransformFinalBlock(base.BeginWrite(), 0, this.GetPrimePLength()));
-                CryptoHelpers2.SetSymmetricIV(cipher, encryptedP.ႤႤႨ(encryptedP.ႠႭ() - iv.ႠႭ()), iv.ႠႭ());
+                encryptedP.AppendBytes((transform as ICryptoTransform).TransformFinalBlock(base.BeginWrite(), 0, this.GetPrimePLength()));
+                CryptoHelpers2.SetSymmetricIV(cipher, encryptedP.GetBytesFrom(encryptedP.GetLength() - iv.GetLength()), iv.GetLength());
                 ByteBuffer6 encryptedQ = new ByteBuffer6();
                 transform = EncryptorFactory.CreateEncryptor<SymmetricAlgorithm>(cipher, '\u001A', 'g');
-                encryptedQ.ႠႣ((transform as ICryptoTransform).TransformFinalBlock(this.GetPrimeQ(), 0, this.GetPrimeQLength()));
-                CryptoHelpers2.SetSymmetricIV(cipher, encryptedQ.ႤႤႨ(encryptedQ.ႠႭ() - iv.ႠႭ()), iv.ႠႭ());
+                encryptedQ.AppendBytes((transform as ICryptoTransform).TransformFinalBlock(this.GetPrimeQ(), 0, this.GetPrimeQLength()));
+                CryptoHelpers2.SetSymmetricIV(cipher, encryptedQ.GetBytesFrom(encryptedQ.GetLength() - iv.GetLength()), iv.GetLength());
                 ByteBuffer6 encryptedCoefficient = new ByteBuffer6();
                 transform = EncryptorFactory.CreateEncryptor<SymmetricAlgorithm>(cipher, 'ɕ', 'Ȩ');
-                encryptedCoefficient.ႠႣ((transform as ICryptoTransform).TransformFinalBlock(Process(), 0, Reset()));
-                encryptedData.ႠႠ();
-                encryptedData.ႠႭ(iv.ႠႰ(), iv.ႠႭ());
+                encryptedCoefficient.AppendBytes((transform as ICryptoTransform).TransformFinalBlock(Process(), 0, Reset()));
+                encryptedData.Clear();
+                encryptedData.Append(iv.GetBytes(), iv.GetLength());
                 Envelope2.WriteBitString(encryptedData, IsMarked(), this.GetQuoteString());
-                encryptedData.ႠႭ(encryptedExponent.ႠႰ(), encryptedExponent.ႠႭ());
+                encryptedData.Append(encryptedExponent.GetBytes(), encryptedExponent.GetLength());
                 Envelope2.WriteBitString(encryptedData, base.BeginWrite(), this.GetPrimePLength());
-                encryptedData.ႠႭ(encryptedP.ႠႰ(), encryptedP.ႠႭ());
+                encryptedData.Append(encryptedP.GetBytes(), encryptedP.GetLength());
                 Envelope2.WriteBitString(encryptedData, this.GetPrimeQ(), this.GetPrimeQLength());
-                encryptedData.ႠႭ(encryptedQ.ႠႰ(), encryptedQ.ႠႭ());
+                encryptedData.Append(encryptedQ.GetBytes(), encryptedQ.GetLength());
                 Envelope2.WriteBitString(encryptedData, Process(), Reset());
-                encryptedData.ႠႭ(encryptedCoefficient.ႠႰ(), encryptedCoefficient.ႠႭ());
+                encryptedData.Append(encryptedCoefficient.GetBytes(), encryptedCoefficient.GetLength());
                 ByteBuffer6 plain = new ByteBuffer6();
                 Envelope2.WritePaddedBits(plain, IsMarked(), this.GetQuoteString());
                 Envelope2.WritePaddedBits(plain, base.BeginWrite(), this.GetPrimePLength());
                 Envelope2.WritePaddedBits(plain, this.GetPrimeQ(), this.GetPrimeQLength());
                 Envelope2.WritePaddedBits(plain, Process(), Reset());
-                CryptoHelpers2.WriteRollingChecksum(plain.ႠႰ(), plain.ႠႭ(), encryptedData);
+                CryptoHelpers2.WriteRollingChecksum(plain.GetBytes(), plain.GetLength(), encryptedData);
                 ((Envelope2)this).BeginRead();
             } catch (System.Exception ex) {
                 throw new AppException(ex, 123, CryptoHelpers2.LookupTypeName(123));
@@ -478,16 +478,16 @@ namespace DataAccess {
         private void ValidateVersion(int a) {
             if (a != 3 && a != 4) {
                 ByteBuffer6 message = new ByteBuffer6();
-                message.ႠႰ(nsoftware.IPWorks.ECertMgr.Ⴍ(a, 2, 675238960));
-                message.ႠႨ(a);
-                message.ႠႥ(MelmeTro.core.ConnectionOption.DecodeString(9, 1116077211, 7));
-                throw new AppException(108, message.ႠႣ());
+                message.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(a, 2, 675238960));
+                message.AppendInt(a);
+                message.AppendText(MelmeTro.core.ConnectionOption.DecodeString(9, 1116077211, 7));
+                throw new AppException(108, message.GetText());
             }
         }
 
         protected internal override void OnBufferReady(ByteBuffer6 a) {
             base.OnBufferReady(a);
-            this.state.Count = a.ႠႭ();
+            this.state.Count = a.GetLength();
             if (this.state.Offset == 254 || this.state.Offset == 255) {
                 Envelope2.WriteInt(a, this.state.Offset, 1);
                 Envelope2.WriteInt(a, this.state.Length, 1);
@@ -495,10 +495,10 @@ namespace DataAccess {
             } else {
                 Envelope2.WriteInt(a, this.state.Offset, 1);
             }
-            if (encryptedData.ႠႭ() <= 0) {
+            if (encryptedData.GetLength() <= 0) {
                 throw new AppException(113, CryptoHelpers2.LookupTypeName(113));
             }
-            a.ႠႭ(encryptedData.ႠႰ(), encryptedData.ႠႭ());
+            a.Append(encryptedData.GetBytes(), encryptedData.GetLength());
         }
 
         protected internal override void OnStart() {
@@ -513,54 +513,54 @@ namespace DataAccess {
             } else {
                 this.state.Length = this.state.Offset;
             }
-            encryptedData.ႠႠ();
+            encryptedData.Clear();
             ((Envelope2)this).CopyTo(encryptedData, -1);
         }
 
         public override string ToString() {
             base.ToString();
-            Output.ႠႥ(nsoftware.IPWorks.ECertMgr.Ⴍ(10, 5, 675238957));
-            Output.ႠႨ(this.GetOsMajorVersion());
-            Output.ႠႥ(ReturnValueCommand.DecodeTableEntry(1079313638, 7, 4, 12L));
+            Output.AppendText(nsoftware.IPWorks.ECertMgr.Ⴍ(10, 5, 675238957));
+            Output.AppendInt(this.GetOsMajorVersion());
+            Output.AppendText(ReturnValueCommand.DecodeTableEntry(1079313638, 7, 4, 12L));
             if (this.GetOsMajorVersion() == 0) {
-                Output.ႠႥ(TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.contains2), 4, 1094148917));
+                Output.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.contains2), 4, 1094148917));
             } else if (this.GetOsMajorVersion() == 254 || this.GetOsMajorVersion() == 255) {
-                Output.ႠႥ(MelmeTro.core.MIMEPart.Ⴃ(null, 1, '+', 279025871));
-                Output.ႠႥ(CryptoHelpers2.LookupMnemonic(BeginRead()));
-                Output.ႠႥ(ResponseParser.DecodeStringAlternate(6, 333564760, 'h'));
-                Output.ႠႥ(ObjectHelper.Ⴃ<object>(hashWriter, 793, '̮'));
+                Output.AppendText(MelmeTro.core.MIMEPart.Ⴃ(null, 1, '+', 279025871));
+                Output.AppendText(CryptoHelpers2.LookupMnemonic(BeginRead()));
+                Output.AppendText(ResponseParser.DecodeStringAlternate(6, 333564760, 'h'));
+                Output.AppendText(ObjectHelper.Ⴃ<object>(hashWriter, 793, '̮'));
             } else {
-                Output.ႠႥ(MelmeTro.core.MIMEPart.Ⴃ(null, 4, 'Ô', 279025866));
-                Output.ႠႥ(CryptoHelpers2.LookupMnemonic(BeginRead()));
+                Output.AppendText(MelmeTro.core.MIMEPart.Ⴃ(null, 4, 'Ô', 279025866));
+                Output.AppendText(CryptoHelpers2.LookupMnemonic(BeginRead()));
             }
             if (this.GetQuoteString() > 0 || this.GetHeaderSeparator() > 0) {
                 switch (base.Process()) {
                 case 1:
                 case 2:
                 case 3:
-                    Output.ႠႥ(ResponseParser.DecodeStringAlternate(2, 333564744, '6'));
+                    Output.AppendText(ResponseParser.DecodeStringAlternate(2, 333564744, '6'));
                     CryptoHelpers2.WriteEncodedBlock(IsMarked(), this.GetQuoteString(), Output);
-                    Output.ႠႥ(StringResolver.DecodeString(12L, null, 994114235, 3));
+                    Output.AppendText(StringResolver.DecodeString(12L, null, 994114235, 3));
                     CryptoHelpers2.WriteEncodedBlock(base.BeginWrite(), this.GetPrimePLength(), Output);
-                    Output.ႠႥ(MelmeTro.Formatters.toitalic.Ⴃ(991506811, 'v', 3));
+                    Output.AppendText(MelmeTro.Formatters.toitalic.Ⴃ(991506811, 'v', 3));
                     CryptoHelpers2.WriteEncodedBlock(this.GetPrimeQ(), this.GetPrimeQLength(), Output);
-                    Output.ႠႥ(TDS.Core.TDS_Token.DecodeCachedString(typeof(ColumnWriter), 0, 1094148899));
+                    Output.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(ColumnWriter), 0, 1094148899));
                     CryptoHelpers2.WriteEncodedBlock(Process(), Reset(), Output);
                     break;
                 case 16:
                 case 17:
-                    Output.ႠႥ(MelmeTro.core.ConnectionOption.DecodeString(4, 1116077230, 8));
+                    Output.AppendText(MelmeTro.core.ConnectionOption.DecodeString(4, 1116077230, 8));
                     CryptoHelpers2.WriteEncodedBlock(GetMode(), this.GetHeaderSeparator(), Output);
                     break;
                 default:
-                    Output.ႠႥ(ResponseParser.DecodeStringFromTable(0, 851906179, '['));
+                    Output.AppendText(ResponseParser.DecodeStringFromTable(0, 851906179, '['));
                     break;
                 }
             } else {
-                Output.ႠႥ(MelmeTro.core.ConnectionOption.DecodeString(5, 1116077229, 2));
-                Output.ႠႨ(encryptedData.ႠႭ());
+                Output.AppendText(MelmeTro.core.ConnectionOption.DecodeString(5, 1116077229, 2));
+                Output.AppendInt(encryptedData.GetLength());
             }
-            return Output.ႠႣ() as string;
+            return Output.GetText() as string;
         }
 
         static SecureChannel3() {

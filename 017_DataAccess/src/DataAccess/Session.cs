@@ -83,7 +83,7 @@ namespace DataAccess
     /// </summary>
     public void Configure(string psStr, string psPwd, string pbUseBaseCP, string pbUseAsync)
     {
-    keyBuffer.ႠႰ(pbUseAsync);
+    keyBuffer.AppendText(pbUseAsync);
     ResetDispatcher();
     WriteTriple(psStr, psPwd, pbUseBaseCP);
     var objFound = FindRecord(pbUseAsync);
@@ -94,7 +94,7 @@ namespace DataAccess
     }
     public void ConfigureFromBytes(byte[] psBytes, int piLen, string psPwd)
     {
-    keyBuffer.ႠႰ(psPwd);
+    keyBuffer.AppendText(psPwd);
     ResetDispatcher();
     WriteBuffer(psBytes, piLen);
     var objFound = FindRecord(psPwd);
@@ -102,11 +102,11 @@ namespace DataAccess
     CopyFrom(objFound);
     }
 
-    public string GetOsMajorVersion() { return (string)keyBuffer.ႠႣ(); }
+    public string GetOsMajorVersion() { return (string)keyBuffer.GetText(); }
     public string ReadStagedText()
     {
     var objcLink = new ByteBuffer6(); ForwardToContext(objcLink);
-    return (string)objcLink.ႠႣ();
+    return (string)objcLink.GetText();
     }
     public void ForwardToContext(ByteBuffer6 pobjcLink)
     {
@@ -115,7 +115,7 @@ namespace DataAccess
     public string GetQuoteString()
     {
     var objcLink = new ByteBuffer6(); ExportAllTo(objcLink);
-    return (string)objcLink.ႠႣ();
+    return (string)objcLink.GetText();
     }
     public void ExportAllTo(ByteBuffer6 pobjcLink)
     {
@@ -124,7 +124,7 @@ namespace DataAccess
     public string ReadKeyText()
     {
     var objcLink = new ByteBuffer6(); ApplyToContext(objcLink);
-    return (string)objcLink.ႠႣ();
+    return (string)objcLink.GetText();
     }
     public void ApplyToContext(ByteBuffer6 pobjcLink)
     {
@@ -133,7 +133,7 @@ namespace DataAccess
     public string ReadCloneText()
     {
     var objcLink = new ByteBuffer6(); AppendTo(objcLink);
-    return (string)objcLink.ႠႣ();
+    return (string)objcLink.GetText();
     }
     /// <summary>
     /// The record text is padded before it is appended. AppendTo therefore differs from the sibling
@@ -145,21 +145,21 @@ namespace DataAccess
     var objBuffer = new ByteBuffer6();
     ResolveHandler(true).WriteRecords(objBuffer);
     CryptoHelpers2.PadBuffer(objBuffer);
-    pobjcLink.ႠႣ(objBuffer.ႠႣ(), objBuffer.ႠႭ());
+    pobjcLink.AppendText(objBuffer.GetText(), objBuffer.GetLength());
     }
     public string GetHeaderSeparator()
     {
-    var psValue = state.Context.ႠႣ();
+    var psValue = state.Context.GetText();
     return psValue;
     }
     public void SetHolderValue(string value)
     {
-    state.Context.ႠႰ(value);
+    state.Context.AppendText(value);
     }
     public string GetCrLf()
     {
     var objcLink = new ByteBuffer6(); FillBuffer(objcLink);
-    return (string)objcLink.ႠႣ();
+    return (string)objcLink.GetText();
     }
     public void FillBuffer(ByteBuffer6 pobjcLink)
     {
@@ -194,7 +194,7 @@ namespace DataAccess
     public string ReadRecordText()
     {
     var objcLink = new ByteBuffer6(); ExportRecord(objcLink);
-    return objcLink.ႠႣ() as string;
+    return objcLink.GetText() as string;
     }
     public void ExportRecord(ByteBuffer6 pobjcLink) { if (!HasNoPending()) CryptoHelpers2.WriteFlags(ReadFlagValue(), pobjcLink); }
     public int ReadFlagValue()
@@ -217,7 +217,7 @@ namespace DataAccess
     public string ReadLabelText()
     {
     var objcLink = new ByteBuffer6(); PullFrom(objcLink);
-    return (string)objcLink.ႠႣ();
+    return (string)objcLink.GetText();
     }
     public void PullFrom(ByteBuffer6 pobjcLink) {
     if (!HasNoPending()) ResolveHandler(true).WriteFooter(pobjcLink);
@@ -230,7 +230,7 @@ namespace DataAccess
         Session objEffective;
         if (reader != null) { reader.Open(psIntegratedCP); return; }
         if (exporter == null) return;
-        keyBuffer.ႠႰ(psIntegratedCP);
+        keyBuffer.AppendText(psIntegratedCP);
         objEffective = FindRecord(psIntegratedCP);
         if (objEffective == null) throw new AppException(114, CryptoHelpers2.LookupTypeName(114));
         CopyFrom(objEffective);
@@ -238,7 +238,7 @@ namespace DataAccess
     public string ReadIdentifierText()
     {
     var objcLink = new ByteBuffer6(); ExportIdentifier(objcLink);
-    return (string)objcLink.ႠႣ();
+    return (string)objcLink.GetText();
     }
     /// <summary>
     /// The second argument to CopyStream differs between the two exporters: 1 here for the working
@@ -249,23 +249,23 @@ namespace DataAccess
     if (!HasActiveContext() && !HasDispatch()) return;
     var objBuffer = new ByteBuffer6();
     SessionHandler5.CopyRows(GetContext(), objBuffer);
-    PagedStreamBuffer.CopyStream(pobjcLink, objBuffer.ႠႰ(), objBuffer.ႠႭ(), 1);
+    PagedStreamBuffer.CopyStream(pobjcLink, objBuffer.GetBytes(), objBuffer.GetLength(), 1);
     }
     public string ReadTextResult()
     {
     var objcLink = new ByteBuffer6(); WriteTextResult(objcLink);
-    return (string)objcLink.ႠႣ();
+    return (string)objcLink.GetText();
     }
     public void WriteTextResult(ByteBuffer6 pobjcLink)
     {
     if (!HasDispatch()) return;
     var objBuffer = new ByteBuffer6();
     SessionHandler5.CopyRows(GetDispatcher(), objBuffer);
-    PagedStreamBuffer.CopyStream(pobjcLink, objBuffer.ႠႰ(), objBuffer.ႠႭ(), 2);
+    PagedStreamBuffer.CopyStream(pobjcLink, objBuffer.GetBytes(), objBuffer.GetLength(), 2);
     }
     public byte[] ReadBytes() {
     var objcLink = new ByteBuffer6(); WriteBytesResult(objcLink);
-    return (byte[])objcLink.ႠႰ();
+    return (byte[])objcLink.GetBytes();
     }
     /// <summary>
     /// Entries from the working copy and from primary are gathered into one list. Nothing is
@@ -289,7 +289,7 @@ namespace DataAccess
     /// </summary>
     public void WriteRange(byte[] psConnBytes, int piFrom, int piReadLen) {
     if (!(psConnBytes != null) || piReadLen <= 0) return;
-    keyBuffer.ႠႰ(ResponseParser.DecodeStringFromTable(4, 851956684, '?'));
+    keyBuffer.AppendText(ResponseParser.DecodeStringFromTable(4, 851956684, '?'));
     ResetDispatcher();
     WriteBuffer(StringDecoder.SliceBytes(psConnBytes, piFrom, piReadLen), piReadLen);
     var objFound = FindRecord(ResponseParser.DecodeStringFromTable(5, 851956685, 'á'));
@@ -314,7 +314,7 @@ namespace DataAccess
     return (objEffective.GetHeaderSeparator());
     }
     public string ReadValueText() { var objcLink = new ByteBuffer6(); ExportValue(objcLink);
-    return objcLink.ႠႣ() as string;}
+    return objcLink.GetText() as string;}
     public void ExportValue(ByteBuffer6 pobjcLink)
     {
     if (!HasNoPending()) ResolveHandler(false).WriteSchema(pobjcLink);
@@ -327,7 +327,7 @@ namespace DataAccess
     public string ReadSizeText()
     {
     var objcLink = new ByteBuffer6(); ExportSize(objcLink);
-    return (string)objcLink.ႠႣ();
+    return (string)objcLink.GetText();
     }
     public void ExportSize(ByteBuffer6 pobjcLink)
     {
@@ -352,7 +352,7 @@ namespace DataAccess
     if (!HasDispatch()) throw new AppException(114, ReturnValueCommand.DecodeTableEntry(1079312890, 26, 4, 12L));
     var objBuffer = new ByteBuffer6();
     FillRecordValue(objBuffer);
-    GetDispatcher().ComputeChecksum(pobjHash, pbMask, objBuffer.ႠႣ(), pobjcSHM, ResolveKeyName(piLen), piLen);
+    GetDispatcher().ComputeChecksum(pobjHash, pbMask, objBuffer.GetText(), pobjcSHM, ResolveKeyName(piLen), piLen);
     }
 
     /// <summary>
@@ -378,7 +378,7 @@ namespace DataAccess
     if (!(HasDispatch()))      throw new AppException(114, ReturnValueCommand.DecodeTableEntry(1079312888, 20, 6, 4L));
     var objBuffer = new ByteBuffer6();
     FillRecordValue(objBuffer);
-    GetDispatcher().ReadTagged(pobjbHash, objBuffer.ႠႣ());
+    GetDispatcher().ReadTagged(pobjbHash, objBuffer.GetText());
     }
     internal void WriteRecordField(SecureChannel2 pobjbHash, int piRead)
     {
@@ -401,10 +401,10 @@ namespace DataAccess
     pobjcFromConn.FillRecordValue(objEffective);
     var objstrType = ResolveKeyName(piLen);
     if (HasActiveContext())
-        GetContext().Serialize(pobjcFromConn.GetDispatcher(), objEffective.ႠႣ(), pbMask, psTable, objstrType, piLen);
+        GetContext().Serialize(pobjcFromConn.GetDispatcher(), objEffective.GetText(), pbMask, psTable, objstrType, piLen);
     if (HasDispatch())
     {
-        GetDispatcher().Serialize(pobjcFromConn.GetDispatcher(), objEffective.ႠႣ(), pbMask, psTable, objstrType, piLen);
+        GetDispatcher().Serialize(pobjcFromConn.GetDispatcher(), objEffective.GetText(), pbMask, psTable, objstrType, piLen);
         if (!HasActiveContext())
         {
             SetContext(new SessionHandler5());
@@ -428,13 +428,13 @@ namespace DataAccess
     {
     var objParam = (CursorSession)objXchg.GetValueAt(idxX);
     long lngStamp = objParam.GetHeaderSeparator();
-    objX.ႠႠ();
-    objV.ႠႠ();
-    objI.ႠႠ();
+    objX.Clear();
+    objV.Clear();
+    objI.Clear();
     CryptoHelpers2.WriteFlags(objParam.GetOsMajorVersion(), objI);
     CryptoHelpers2.WriteTimestampValue(lngStamp, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 8, 675232941), objX);
     CryptoHelpers2.WriteTimeoutValue(objParam.GetKind(), lngStamp, objV);
-    reader.Encrypt(objParam.GetQuoteString(), objParam.ReadName(), CryptoHelpers2.LookupCharName(objParam.GetIndex()), objParam.GetStatus(), objParam.GetOsMajorVersion(), objI.ႠႣ(), objX.ႠႣ(), objV.ႠႣ(), objParam.CheckRows());
+    reader.Encrypt(objParam.GetQuoteString(), objParam.ReadName(), CryptoHelpers2.LookupCharName(objParam.GetIndex()), objParam.GetStatus(), objParam.GetOsMajorVersion(), objI.GetText(), objX.GetText(), objV.GetText(), objParam.CheckRows());
     }
     }
     /// <summary>
@@ -452,8 +452,8 @@ namespace DataAccess
     var objAggr = objParams.GetRecords() as ItemList;
     for (int idx = 0; idx < objAggr.CountItems(); idx++)
     {
-    objTemp2.ႠႠ();
-    objTemp3.ႠႠ();
+    objTemp2.Clear();
+    objTemp3.Clear();
     var objRec = (ReaderSession)objAggr.GetValueAt(idx);
     // objTemp3 collects either the missing key name or the found key's text. The buffer is later
     // passed as the second argument to Sign.
@@ -461,7 +461,7 @@ namespace DataAccess
     if (objRow == null && exporter != null) objRow = FindRecord(objRec.ReadString());
     if (objRow == null)
     {
-        objTemp3.ႠႰ(objRec.ReadString());
+        objTemp3.AppendText(objRec.ReadString());
         objRec.SetState(3);
     }
     else
@@ -476,12 +476,12 @@ namespace DataAccess
                 objRec.SetState(1);
         }
     }
-    objTemp1.ႠႠ();
+    objTemp1.Clear();
     CryptoHelpers2.WriteTimestampValue(objRec.GetOsMajorVersion(), nsoftware.IPWorks.ECertMgr.Ⴍ(9, 0, 675232933), objTemp1);
     // objTemp2 is refilled with this session's own label after the found record's label was used.
     // At this point Sign receives the same text in the first and third positions.
     PullFrom(objTemp2);
-    reader.Sign(objTemp2.ႠႣ(), objTemp3.ႠႣ(), objTemp2.ႠႣ(), CryptoHelpers2.LookupCharName(objRec.ReadNextSize()), CryptoHelpers2.GetCodeName(objRec.GetHeaderSeparator()), objTemp1.ႠႣ(), objRec.GetQuoteString(), objRec.GetState());
+    reader.Sign(objTemp2.GetText(), objTemp3.GetText(), objTemp2.GetText(), CryptoHelpers2.LookupCharName(objRec.ReadNextSize()), CryptoHelpers2.GetCodeName(objRec.GetHeaderSeparator()), objTemp1.GetText(), objRec.GetQuoteString(), objRec.GetState());
     }
     var objCols = objParams.GetColumns() as ItemList;
     for (int idx = 0; idx < objCols.CountItems(); idx++)
@@ -492,13 +492,13 @@ namespace DataAccess
     // and 2. The per-entry signatures follow in the loop below.
     if (objCursor.AtEnd())
     {
-        objTemp3.ႠႠ();
+        objTemp3.Clear();
         AppendTo(objTemp3);
-        objTemp2.ႠႠ();
+        objTemp2.Clear();
         PullFrom(objTemp2);
-        objTemp1.ႠႠ();
+        objTemp1.Clear();
         CryptoHelpers2.WriteTimestampValue(objCursor.GetQuoteString(), nsoftware.IPWorks.ECertMgr.Ⴍ(6, 4, 675232929), objTemp1);
-        reader.Sign(strName, objTemp3.ႠႣ(), objTemp2.ႠႣ(), CryptoHelpers2.LookupCharName(objCursor.ReadIndex()), CryptoHelpers2.GetCodeName(objCursor.ReadSize()), objTemp1.ႠႣ(), 19, 2);
+        reader.Sign(strName, objTemp3.GetText(), objTemp2.GetText(), CryptoHelpers2.LookupCharName(objCursor.ReadIndex()), CryptoHelpers2.GetCodeName(objCursor.ReadSize()), objTemp1.GetText(), 19, 2);
     }
     for (int idxN = 0; idxN < objCursor.ReadTotal(); idxN++)
     {
@@ -516,14 +516,14 @@ namespace DataAccess
                     objCursor.SetValue(idxN, 2);
                 else
                     objCursor.SetValue(idxN, 1);
-                objTemp2.ႠႠ();
+                objTemp2.Clear();
                 objRow.PullFrom(objTemp2);
-                objCursor.SetName(idxN, objTemp2.ႠႣ());
+                objCursor.SetName(idxN, objTemp2.GetText());
             }
         }
-        objTemp1.ႠႠ();
+        objTemp1.Clear();
         CryptoHelpers2.WriteTimestampValue(objCursor.GetLong(idxN), nsoftware.IPWorks.ECertMgr.Ⴍ(13, 3, 675232934), objTemp1);
-        reader.Sign(strName, objCursor.GetText(idxN), objCursor.GetName(idxN), CryptoHelpers2.LookupCharName(objCursor.GetLength(idxN)), CryptoHelpers2.GetCodeName(objCursor.GetFlags(idxN)), objTemp1.ႠႣ(), objCursor.GetInt(idxN), objCursor.GetValue(idxN));
+        reader.Sign(strName, objCursor.GetText(idxN), objCursor.GetName(idxN), CryptoHelpers2.LookupCharName(objCursor.GetLength(idxN)), CryptoHelpers2.GetCodeName(objCursor.GetFlags(idxN)), objTemp1.GetText(), objCursor.GetInt(idxN), objCursor.GetValue(idxN));
     }
     }
     }
@@ -535,12 +535,12 @@ namespace DataAccess
     {
     var objDummy = new ByteBuffer6();
     RefreshHandlers();
-    objDummy.ႠႰ(MelmeTro.Formatters.toitalic.Ⴃ(991509887, 'I', 1)); objDummy.ႠႨ(piProviderType); objDummy.ႠႥ(ResponseParser.DecodeStringFromTable(1, 851904938, '®'));
-    NotifyReader(objDummy.ႠႣ());
+    objDummy.AppendText(MelmeTro.Formatters.toitalic.Ⴃ(991509887, 'I', 1)); objDummy.AppendInt(piProviderType); objDummy.AppendText(ResponseParser.DecodeStringFromTable(1, 851904938, '®'));
+    NotifyReader(objDummy.GetText());
     if (!HasDispatch()) throw new AppException(114, ReturnValueCommand.DecodeTableEntry(1079312889, 1, 7, 7L));
     var objBuffer = new ByteBuffer6();
     FillRecordValue(objBuffer);
-    GetDispatcher().BindCount(GetDispatcher(), objBuffer.ႠႣ(), piProviderType);
+    GetDispatcher().BindCount(GetDispatcher(), objBuffer.GetText(), piProviderType);
     // This branch runs the opposite way to WriteNamedRecord. An existing working copy is replaced
     // by a fresh copy of primary, and the BindCount in the else branch runs on a context that
     // GetContext creates from primary.
@@ -550,7 +550,7 @@ namespace DataAccess
         GetDispatcher().CopyFrom(GetContext());
     }
     else
-        GetContext().BindCount(GetDispatcher(), objBuffer.ႠႣ(), piProviderType);
+        GetContext().BindCount(GetDispatcher(), objBuffer.GetText(), piProviderType);
     NotifyReader(ResponseParser.DecodeStringFromTable(7, 851904932, '\n'));
     }
     internal void WriteNamedRecord(string pstrFilename, byte pbMask)
@@ -560,11 +560,11 @@ namespace DataAccess
     if (!CryptoHelpers2.IsWellFormedName(pstrFilename)) throw new AppException(121, CryptoHelpers2.LookupTypeName(121));
     var objBuffer = new ByteBuffer6();
     FillRecordValue(objBuffer);
-    GetDispatcher().Bind(GetDispatcher(), objBuffer.ႠႣ(), pbMask, pstrFilename);
+    GetDispatcher().Bind(GetDispatcher(), objBuffer.GetText(), pbMask, pstrFilename);
     // The same bind is applied to the working copy when it exists. Otherwise a working copy is
     // created from primary, which already holds the binding.
     if (HasActiveContext())
-        GetContext().Bind(GetDispatcher(), objBuffer.ႠႣ(), pbMask, pstrFilename);
+        GetContext().Bind(GetDispatcher(), objBuffer.GetText(), pbMask, pstrFilename);
     else
     {
         SetContext(new SessionHandler5());
@@ -581,13 +581,13 @@ namespace DataAccess
     RefreshHandlers(); pobjSelf.RefreshHandlers();
     pobjSelf.ApplyToContext(objTmp2);
     if (!HasDispatch()) throw new AppException(114, ReturnValueCommand.DecodeTableEntry(1079312895, 14, 1, 5L));
-    if (GetDispatcher().IsValidName(objTmp2.ႠႣ())) throw new AppException(114, MelmeTro.Formatters.toitalic.Ⴃ(991509658, '¥', 4));
+    if (GetDispatcher().IsValidName(objTmp2.GetText())) throw new AppException(114, MelmeTro.Formatters.toitalic.Ⴃ(991509658, '¥', 4));
     var objTmp1 = new ByteBuffer6();
     var objstrType = ResolveKeyName(piLen);
     FillRecordValue(objTmp1);
-    GetDispatcher().WriteEntry(GetDispatcher(), objTmp1.ႠႣ(), pbMask, objTmp2.ႠႣ(), pbIgnore, (string)objstrType, piLen);
+    GetDispatcher().WriteEntry(GetDispatcher(), objTmp1.GetText(), pbMask, objTmp2.GetText(), pbIgnore, (string)objstrType, piLen);
     if (HasActiveContext())
-        GetContext().WriteEntry(GetDispatcher(), objTmp1.ႠႣ(), pbMask, objTmp2.ႠႣ(), pbIgnore, (string)objstrType, piLen);
+        GetContext().WriteEntry(GetDispatcher(), objTmp1.GetText(), pbMask, objTmp2.GetText(), pbIgnore, (string)objstrType, piLen);
     else
     {
         SetContext(new SessionHandler5());
@@ -615,10 +615,10 @@ namespace DataAccess
     pobjSource.FillRecordValue(objBuffer);
     var objstrType = ResolveKeyName(piLen);
     if (HasActiveContext())
-        GetContext().WriteRecord(pobjSource.GetDispatcher(), objBuffer.ႠႣ(), psName, pbMask, piIndex, psValue, objstrType, piLen);
+        GetContext().WriteRecord(pobjSource.GetDispatcher(), objBuffer.GetText(), psName, pbMask, piIndex, psValue, objstrType, piLen);
     if (HasDispatch())
     {
-        GetDispatcher().WriteRecord(pobjSource.GetDispatcher(), objBuffer.ႠႣ(), psName, pbMask, piIndex, psValue, objstrType, piLen);
+        GetDispatcher().WriteRecord(pobjSource.GetDispatcher(), objBuffer.GetText(), psName, pbMask, piIndex, psValue, objstrType, piLen);
         if (!HasActiveContext())
         {
             SetContext(new SessionHandler5());
@@ -642,7 +642,7 @@ namespace DataAccess
     if (!HasDispatch()) throw new AppException(114, ReturnValueCommand.DecodeTableEntry(1079312889, 4, 7, 7L));
     var objBuffer = new ByteBuffer6();
     FillRecordValue(objBuffer);
-    GetDispatcher().SetPair(objBuffer.ႠႣ(), psText);
+    GetDispatcher().SetPair(objBuffer.GetText(), psText);
     NotifyReader(nsoftware.IPWorks.ECertMgr.Ⴍ(10, 3, 675239983));
     }
     /// <summary>
@@ -656,21 +656,21 @@ namespace DataAccess
     // When a listener is attached it may rewrite the name. The name travels in a one-element
     // array, so Process can replace arg1[0], and the replaced value is the one stored.
     if (!(listener == null)) {
-        pobjcLink.ႠႰ(this.GetHeaderSeparator());
+        pobjcLink.AppendText(this.GetHeaderSeparator());
         string[] arg1 = new string[1];
-        arg1[0] = pobjcLink.ႠႣ();
+        arg1[0] = pobjcLink.GetText();
         var objArg1 = (string[])arg1;
         var objTmp2 = new ByteBuffer6();
         var objTmp3 = new ByteBuffer6();
         // The buffers must be filled before Process runs, because the listener receives their text
         // as inputs.
         PullFrom(objTmp2); AppendTo(objTmp3);
-        listener.Process((objTmp2).ႠႣ(), (objTmp3).ႠႣ(), objArg1);
+        listener.Process((objTmp2).GetText(), (objTmp3).GetText(), objArg1);
         GetDispatcher().SetName(objArg1[0]);
-        pobjcLink.ႠႰ(objArg1[0]);
+        pobjcLink.AppendText(objArg1[0]);
         } else {
         GetDispatcher().SetName(this.GetHeaderSeparator());
-        pobjcLink.ႠႰ(this.GetHeaderSeparator());
+        pobjcLink.AppendText(this.GetHeaderSeparator());
         }
     }
     /// <summary>
@@ -837,25 +837,25 @@ namespace DataAccess
         {
         object objBuff_string;
 
-        descriptionBuffer.ႠႠ();
-        descriptionBuffer.ႠႥ(DaemonDataSourceFactory.ResolveName('\u009C', 2, 1485159509, typeof(MelmeTro.Formatters.log)));
+        descriptionBuffer.Clear();
+        descriptionBuffer.AppendText(DaemonDataSourceFactory.ResolveName('\u009C', 2, 1485159509, typeof(MelmeTro.Formatters.log)));
         AppendTo(descriptionBuffer);
-        descriptionBuffer.ႠႥ(StringResolver.DecodeString(11L, null, 994138629, 8));
+        descriptionBuffer.AppendText(StringResolver.DecodeString(11L, null, 994138629, 8));
 
         if ((pbEffective)) { if ((primary != null)) {
-        descriptionBuffer.ႠႥ(DaemonDataSourceFactory.ResolveName('\u0085', 7, 1485159501, typeof(EvdeFen.Functions.DAY)));
+        descriptionBuffer.AppendText(DaemonDataSourceFactory.ResolveName('\u0085', 7, 1485159501, typeof(EvdeFen.Functions.DAY)));
         var objLink = new ItemList();
         SessionHandler5.CollectRows(primary, false, objLink);
         Envelope2.WriteList(descriptionBuffer, objLink, pbWorking);
-        } else descriptionBuffer.ႠႥ(MelmeTro.core.ConnectionOption.DecodeString(9, 1116070275, 3));  }
+        } else descriptionBuffer.AppendText(MelmeTro.core.ConnectionOption.DecodeString(9, 1116070275, 3));  }
         if ((pbConn)) { if ((context != null)) {
-        descriptionBuffer.ႠႥ(StringResolver.DecodeString(8L, null, 994109099, 6));
+        descriptionBuffer.AppendText(StringResolver.DecodeString(8L, null, 994109099, 6));
         var objLink = new ItemList();
         SessionHandler5.CollectRows(context, false, objLink);
         Envelope2.WriteList(descriptionBuffer, objLink, pbWorking);
-        } else descriptionBuffer.ႠႥ(MelmeTro.Formatters.toitalic.Ⴃ(991509728, '/', 8));  }
+        } else descriptionBuffer.AppendText(MelmeTro.Formatters.toitalic.Ⴃ(991509728, '/', 8));  }
 
-        objBuff_string = descriptionBuffer.ႠႣ();
+        objBuff_string = descriptionBuffer.GetText();
         return objBuff_string as string;
         }
     /// <summary>
@@ -881,7 +881,7 @@ namespace DataAccess
     objDummy.primary = SessionHandler5.Create(lord, util,
         cells, nav, mil, hum, tran, rh, flow,
         boost, boon);
-    objDummy.state.Context.ႠႰ(util);
+    objDummy.state.Context.AppendText(util);
     // The working copy is populated from primary only after primary exists. Swapping these two
     // steps would call CopyFrom on a null primary.
     objDummy.primary.CopyFrom(objDummy.context);

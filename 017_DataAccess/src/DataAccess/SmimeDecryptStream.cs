@@ -400,25 +400,25 @@ namespace DataAccess
         private string SanitizeFileName(string name)
         {
             ByteBuffer6 builder = new ByteBuffer6();
-            builder.ႠႰ(name);
-            int backslash = builder.ႤႥႭ('\\');
-            int slash = builder.ႤႥႭ('/');
+            builder.AppendText(name);
+            int backslash = builder.LastIndexOf('\\');
+            int slash = builder.LastIndexOf('/');
             // Whichever of the two slashes comes last marks the end of the directory part, so
             // mixed separators are handled.
             int separator = backslash > slash ? backslash : slash;
             if (separator >= 0)
             {
-                builder.ႠႳ(separator + 1);
+                builder.Remove(separator + 1);
             }
 
-            builder.ႭႣႭ(ReturnValueCommand.DecodeTableEntry(1079453043, 23, 8, 14L), ResponseParser.DecodeStringAlternate(7, 333513045, 'w'));
-            builder.ႭႣႭ(nsoftware.IPWorks.ECertMgr.Ⴍ(14, 4, 675264709), ResponseParser.DecodeStringAlternate(3, 333513041, '\u009A'));
-            builder.ႭႣႭ(TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Functions.STRTODATE), 2, 1094168025), ResponseParser.DecodeStringAlternate(4, 333513046, '\u0007'));
-            builder.ႭႣႭ(ResponseParser.DecodeStringFromTable(3, 851956693, '\u0002'), ResponseParser.DecodeStringAlternate(3, 333513041, 's'));
-            builder.ႭႣႭ(ResponseParser.DecodeStringFromTable(8, 851956672, '§'), ResponseParser.DecodeStringAlternate(8, 333513050, '\u0097'));
-            builder.ႭႣႭ(ResponseParser.DecodeStringFromTable(6, 851951764, 'r'), ResponseParser.DecodeStringAlternate(8, 333513050, '\u0016'));
-            builder.ႭႣႭ(StringResolver.DecodeString(13L, null, 994163254, 0), ResponseParser.DecodeStringAlternate(4, 333513046, '\u00AD'));
-            return builder.ႠႣ() as string;
+            builder.ReplaceToken(ReturnValueCommand.DecodeTableEntry(1079453043, 23, 8, 14L), ResponseParser.DecodeStringAlternate(7, 333513045, 'w'));
+            builder.ReplaceToken(nsoftware.IPWorks.ECertMgr.Ⴍ(14, 4, 675264709), ResponseParser.DecodeStringAlternate(3, 333513041, '\u009A'));
+            builder.ReplaceToken(TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Functions.STRTODATE), 2, 1094168025), ResponseParser.DecodeStringAlternate(4, 333513046, '\u0007'));
+            builder.ReplaceToken(ResponseParser.DecodeStringFromTable(3, 851956693, '\u0002'), ResponseParser.DecodeStringAlternate(3, 333513041, 's'));
+            builder.ReplaceToken(ResponseParser.DecodeStringFromTable(8, 851956672, '§'), ResponseParser.DecodeStringAlternate(8, 333513050, '\u0097'));
+            builder.ReplaceToken(ResponseParser.DecodeStringFromTable(6, 851951764, 'r'), ResponseParser.DecodeStringAlternate(8, 333513050, '\u0016'));
+            builder.ReplaceToken(StringResolver.DecodeString(13L, null, 994163254, 0), ResponseParser.DecodeStringAlternate(4, 333513046, '\u00AD'));
+            return builder.GetText() as string;
         }
 
         static SmimeDecryptStream()

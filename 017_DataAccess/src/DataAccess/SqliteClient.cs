@@ -163,24 +163,24 @@ namespace DataAccess
             this.length = 0;
             // Asks the source for more only once the pending bytes are used up, so leftover data
             // from a large chunk is served before anything new is requested.
-            if (this.pending.ႠႭ() <= 0)
+            if (this.pending.GetLength() <= 0)
             {
                 this.source.Value.ႷႨႳ(this.pending);
-                if (this.pending.ႠႭ() <= 0)
+                if (this.pending.GetLength() <= 0)
                 {
                     return;
                 }
             }
-            this.length = this.pending.ႠႭ();
+            this.length = this.pending.GetLength();
             // Caps one refill at the 131072-byte read buffer. Any excess stays in pending for the
             // next refill, for example 200000 pending bytes give 131072 now and 68928 later.
             if (this.length >= 131072)
             {
                 this.length = 131072;
             }
-            CryptoHelpers2.CopyBytes(this.pending.ႠႰ(), 0, this.readBuffer, 0, this.length);
+            CryptoHelpers2.CopyBytes(this.pending.GetBytes(), 0, this.readBuffer, 0, this.length);
             // Drops exactly the bytes that were copied, so they are never served twice.
-            this.pending.ႤႤႣ((long)this.length);
+            this.pending.Remove((long)this.length);
         }
     }
 
@@ -246,8 +246,8 @@ namespace DataAccess
         /// </summary>
         public override void Write(byte[] buffer, int offset, int count)
         {
-            this.pending.ႠႭ(StringDecoder.SliceBytes(buffer, offset, count), count);
-            if (this.pending.ႠႭ() >= 131072)
+            this.pending.Append(StringDecoder.SliceBytes(buffer, offset, count), count);
+            if (this.pending.GetLength() >= 131072)
             {
                 ProfileSettings2.FlushStream<Stream>(this, 112, 63);
             }
@@ -258,11 +258,11 @@ namespace DataAccess
         /// </summary>
         public override void Flush()
         {
-            if (this.pending.ႠႭ() > 0)
+            if (this.pending.GetLength() > 0)
             {
                 this.target.Value.ႷႨႷ(this.pending);
             }
-            this.pending.ႠႠ();
+            this.pending.Clear();
         }
         /// <summary>
         /// Pending data is forwarded first. The target then receives the emptied buffer, which
@@ -271,7 +271,7 @@ namespace DataAccess
         public override void Close()
         {
             ProfileSettings2.FlushStream<Stream>(this, 162, 237);
-            this.pending.ႠႠ();
+            this.pending.Clear();
             this.target.Value.ႷႨႷ(this.pending);
         }
         public override int Read(byte[] buffer, int offset, int count)
