@@ -42,25 +42,25 @@ namespace DataAccess
 						token = StringDecoder.Substring(token, 0, separator);
 					}
 					ByteBuffer4 entry = new ByteBuffer4();
-					entry.ႠႣႠ(StringUtil.ႠႠ(token));
+					entry.WriteOctetString(StringUtil.ႠႠ(token));
 					// The tag 128 field is written only when a separator was found; a token
 					// without one carries just its name and flag.
 					if (option != null)
 					{
-						entry.ႠႤ(StringUtil.ႠႠ(option), 128);
+						entry.WriteTagged(StringUtil.ႠႠ(option), 128);
 					}
-					entry.ႠႨ(prefixed, 129);
-					entry.ႭႭႤ();
-					entries.ႠႣႼ(entry);
+					entry.WriteBoolean(prefixed, 129);
+					entry.WrapSequence();
+					entries.Append(entry);
 				}
 				while (cursor.Advance());
-				entries.ႭႭႤ();
+				entries.WrapSequence();
 				// Block layout: cached bytes, a false flag, then the encoded entry list.
 				// SuffixBlock in FlushOutput follows the same layout with keyBytes.
-				PrefixBlock.ႠႣႠ(CachedBytes);
-				PrefixBlock.ႠႣႤ(false);
-				PrefixBlock.ႠႣႠ(entries.ႭႭႥ());
-				PrefixBlock.ႭႭႤ();
+				PrefixBlock.WriteOctetString(CachedBytes);
+				PrefixBlock.WriteBoolean(false);
+				PrefixBlock.WriteOctetString(entries.ToArray());
+				PrefixBlock.WrapSequence();
 			}
 		}
 
@@ -72,13 +72,13 @@ namespace DataAccess
 			if (resultSet.ႭႥ != 0)
 			{
 				ByteBuffer4 entry = new ByteBuffer4();
-				entry.ႠႣႭ(resultSet.ႭႥ);
-				entry.ႠႣႠ(resultSet.ႭႤ);
-				entry.ႭႭႤ();
-				SuffixBlock.ႠႣႠ(keyBytes);
-				SuffixBlock.ႠႣႤ(false);
-				SuffixBlock.ႠႣႠ(entry.ႭႭႥ());
-				SuffixBlock.ႭႭႤ();
+				entry.WriteInteger(resultSet.ႭႥ);
+				entry.WriteOctetString(resultSet.ႭႤ);
+				entry.WrapSequence();
+				SuffixBlock.WriteOctetString(keyBytes);
+				SuffixBlock.WriteBoolean(false);
+				SuffixBlock.WriteOctetString(entry.ToArray());
+				SuffixBlock.WrapSequence();
 			}
 		}
 
@@ -150,14 +150,14 @@ namespace DataAccess
 				byte[] data;
 				try
 				{
-					ByteBuffer4 record = (ByteBuffer4)records.ႠႠ(recordIndex);
-					name = record.ႠႤ(0);
+					ByteBuffer4 record = (ByteBuffer4)records.GetChild(recordIndex);
+					name = record.GetChildContent(0);
 					int fieldIndex = 1;
 					// Field 1 is optional. value is not reset between records, so a record lacking
 					// field 1 sees the previous record's value.
 					try
 					{
-						value = record.ႠႠ(fieldIndex);
+						value = record.GetChild(fieldIndex);
 					}
 					catch (AppException)
 					{
@@ -168,13 +168,13 @@ namespace DataAccess
 					{
 						try
 						{
-							value = record.ႠႠ(fieldIndex = fieldIndex + 1);
+							value = record.GetChild(fieldIndex = fieldIndex + 1);
 						}
 						catch (AppException)
 						{
 						}
 					}
-					data = (value is ByteBuffer4) ? record.ႠႤ(fieldIndex) : DataChannelBase.EmptyBytes;
+					data = (value is ByteBuffer4) ? record.GetChildContent(fieldIndex) : DataChannelBase.EmptyBytes;
 				}
 				catch (AppException)
 				{
@@ -185,10 +185,10 @@ namespace DataAccess
 					if (ByteBuffer7.ContentEquals(name, keyBytes))
 					{
 						((ByteBuffer4)value).ႠႥ();
-						resultSet.ႭႤ = (value as ByteBuffer4).ႠႤ(1);
+						resultSet.ႭႤ = (value as ByteBuffer4).GetChildContent(1);
 						// The key record only updates the result bytes while a suffix block is
 						// pending; otherwise it is also listed like any other record.
-						if (SuffixBlock.ႠႭ() != 0)
+						if (SuffixBlock.GetLength() != 0)
 						{
 							continue;
 						}
@@ -212,7 +212,7 @@ namespace DataAccess
 				// rows gathered so far from being lost.
 				for (int index = 0; ; index++)
 				{
-					String text = this.DecodeText(values.ႠႤ(index));
+					String text = this.DecodeText(values.GetChildContent(index));
 					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(resultSet.Ⴄ, new Identifier(text), 511, 462);
 					// Only message type 115 is relayed, and the second relay also needs the
 					// resultSet flag set.

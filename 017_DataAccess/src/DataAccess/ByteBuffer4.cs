@@ -63,17 +63,12 @@ namespace DataAccess
 			return currentTag;
 		}
 
-		public int ႠႷ()
-		{
-			return currentTag;
-		}
-
 		public int GetContentLength()
 		{
 			return contentLength;
 		}
 
-		public int ႠႭ()
+		public int GetLength()
 		{
 			return limit - start;
 		}
@@ -87,7 +82,7 @@ namespace DataAccess
 		/// Reads the header of the next element and keeps its tag and lengths; the position is left
 		/// at its content.
 		/// </summary>
-		public void ႭႷႰ()
+		public void ReadElementHeader()
 		{
 			int headerStart = position;
 			currentTag = ReadByte();
@@ -130,18 +125,13 @@ namespace DataAccess
 		/// </summary>
 		public void ReadHeader()
 		{
-			ႭႷႰ();
+			ReadElementHeader();
 			if (!isIndefinite && position + contentLength < limit)
 			{
 				limit = position + contentLength;
 			}
 			start = elementStart = position;
 			elementIndex = 0;
-		}
-
-		public void ႠႥ()
-		{
-			ReadHeader();
 		}
 
 		public void Decode()
@@ -155,7 +145,7 @@ namespace DataAccess
 		/// </summary>
 		public byte[] ReadBytes()
 		{
-			ႭႷႰ();
+			ReadElementHeader();
 			if (!isIndefinite)
 			{
 				if (position + contentLength > limit)
@@ -177,11 +167,6 @@ namespace DataAccess
 			return collected.ToArray();
 		}
 
-		public byte[] ႭႰႠ()
-		{
-			return ReadBytes();
-		}
-
 		public byte[] GetOctets()
 		{
 			return ReadBytes();
@@ -192,7 +177,7 @@ namespace DataAccess
 			ReadBytes();
 		}
 
-		public void ႭႰႣ()
+		public void ReadNull()
 		{
 			ReadBytes();
 			if (contentLength != 0)
@@ -243,11 +228,6 @@ namespace DataAccess
 			return value;
 		}
 
-		public int ႭႰႭ()
-		{
-			return ReadInteger();
-		}
-
 		public int GetInt32()
 		{
 			return ReadInteger();
@@ -261,11 +241,6 @@ namespace DataAccess
 		{
 			byte[] content = ReadBytes();
 			return currentTag == 6 ? FormatObjectId(content) : Encoding.UTF8.GetString(content);
-		}
-
-		public string ႭႰႨ()
-		{
-			return ReadString();
 		}
 
 		public string GetOidText()
@@ -286,13 +261,13 @@ namespace DataAccess
 
 		public bool IsAtEnd()
 		{
-			return !ႠႤ();
+			return !HasNext();
 		}
 
 		/// <summary>
 		/// True while another element follows the position.
 		/// </summary>
-		public bool ႠႤ()
+		public bool HasNext()
 		{
 			return position < limit && !(data[position] == 0 && position + 1 < limit && data[position + 1] == 0);
 		}
@@ -318,17 +293,7 @@ namespace DataAccess
 			return ReadSequence();
 		}
 
-		public ByteBuffer4 ႠႠ(int index)
-		{
-			return GetChild(index);
-		}
-
-		public ByteBuffer4 ႠႰႠ(int index)
-		{
-			return GetChild(index);
-		}
-
-		public byte[] ႠႤ(int index)
+		public byte[] GetChildContent(int index)
 		{
 			return GetChild(index).Content;
 		}
@@ -336,7 +301,7 @@ namespace DataAccess
 		public ByteBuffer4 GetLastChild()
 		{
 			ByteBuffer4 last = GetChild(0);
-			for (int index = 1; ႠႤ(); index++)
+			for (int index = 1; HasNext(); index++)
 			{
 				last = GetChild(index);
 			}
@@ -354,7 +319,7 @@ namespace DataAccess
 				while (reader.position < reader.limit)
 				{
 					int elementAt = reader.position;
-					reader.ႭႷႰ();
+					reader.ReadElementHeader();
 					bool constructed = (reader.currentTag & 32) == 32;
 					if (reader.isIndefinite && !constructed)
 					{
@@ -413,16 +378,6 @@ namespace DataAccess
 			return encoded.Slice(0, encoded.limit);
 		}
 
-		public byte[] ႭႭႣ()
-		{
-			return ToArray();
-		}
-
-		public byte[] ႭႭႥ()
-		{
-			return ToArray();
-		}
-
 		public byte[] GetEncoded()
 		{
 			return ToArray();
@@ -453,22 +408,12 @@ namespace DataAccess
 			Append(other.ToArray());
 		}
 
-		public void ႠႣႣ(byte[] bytes)
-		{
-			Append(bytes);
-		}
-
 		public void WriteNested(ByteBuffer4 other)
 		{
 			Append(other.ToArray());
 		}
 
 		public void WriteBuffer(ByteBuffer4 other)
-		{
-			Append(other.ToArray());
-		}
-
-		public void ႠႣႼ(ByteBuffer4 other)
 		{
 			Append(other.ToArray());
 		}
@@ -507,11 +452,6 @@ namespace DataAccess
 			WrapAs(tag);
 		}
 
-		public void ႠႼ(int tag)
-		{
-			WrapAs(tag);
-		}
-
 		public void Finish()
 		{
 			WrapAs(48);
@@ -523,11 +463,6 @@ namespace DataAccess
 		}
 
 		public void WrapAsSequence()
-		{
-			WrapAs(48);
-		}
-
-		public void ႭႭႤ()
 		{
 			WrapAs(48);
 		}
@@ -552,22 +487,12 @@ namespace DataAccess
 			WriteTagged(bytes, tag);
 		}
 
-		public void ႠႤ(byte[] bytes, int tag)
-		{
-			WriteTagged(bytes, tag);
-		}
-
 		public void WriteBytes(byte[] bytes)
 		{
 			WriteTagged(bytes, 4);
 		}
 
 		public void WriteOctetString(byte[] bytes)
-		{
-			WriteTagged(bytes, 4);
-		}
-
-		public void ႠႣႠ(byte[] bytes)
 		{
 			WriteTagged(bytes, 4);
 		}
@@ -624,11 +549,6 @@ namespace DataAccess
 			WriteInteger(value, 2);
 		}
 
-		public void ႠႣႭ(int value)
-		{
-			WriteInteger(value, 2);
-		}
-
 		/// <summary>
 		/// An unsigned big-endian magnitude as a positive integer: leading zeros go, and a zero
 		/// octet is put in front when the top bit is set.
@@ -669,12 +589,7 @@ namespace DataAccess
 			WriteTagged(new byte[] { value ? (byte)255 : (byte)0 }, tag);
 		}
 
-		public void ႠႨ(bool value, int tag)
-		{
-			WriteBoolean(value, tag);
-		}
-
-		public void ႠႣႤ(bool value)
+		public void WriteBoolean(bool value)
 		{
 			WriteBoolean(value, 1);
 		}
@@ -746,7 +661,7 @@ namespace DataAccess
 
 		public void ValidateLength()
 		{
-			ႭႰႣ();
+			ReadNull();
 		}
 
 		public ByteBuffer4 Slice(int index)
@@ -787,11 +702,6 @@ namespace DataAccess
 			SetFinal(value);
 		}
 
-		public void ႠႰ(int tag)
-		{
-			WrapAs(tag);
-		}
-
 		public void SetType(int tag)
 		{
 			WrapAs(tag);
@@ -805,11 +715,6 @@ namespace DataAccess
 		public byte[] Serialize()
 		{
 			return ToArray();
-		}
-
-		public void ႠႨ(byte[] bytes)
-		{
-			Append(bytes);
 		}
 
 		public void AppendBytes(byte[] bytes)
@@ -843,11 +748,6 @@ namespace DataAccess
 		}
 
 		public void WriteString(string text, int tag)
-		{
-			WriteIdentifier(text, tag);
-		}
-
-		public void ႠႳ(string text, int tag)
 		{
 			WriteIdentifier(text, tag);
 		}

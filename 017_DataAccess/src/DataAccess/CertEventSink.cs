@@ -233,7 +233,7 @@ namespace DataAccess
                 if (flush)
                 {
                     ByteBuffer4 attribute = this.BuildAttribute(key.ToText(), value.ToText());
-                    sequence.ႠႣႼ(this.WrapInSet(attribute));
+                    sequence.Append(this.WrapInSet(attribute));
                     // Both buffers are cleared after a flush so the next attribute starts empty.
                     value.Truncate(0);
                     key.Truncate(0);
@@ -243,8 +243,8 @@ namespace DataAccess
 
             // Tag 48 (0x30, SEQUENCE) wraps all the RDN SETs in input order. For example, "CN=a,
             // O=b" becomes SEQUENCE { SET { CN a }, SET { O b } }.
-            sequence.ႠႼ(48);
-            return sequence.ႭႭႥ();
+            sequence.WrapAs(48);
+            return sequence.ToArray();
         }
 
         private ByteBuffer4 WrapInSet(ByteBuffer4 A_0)
@@ -252,8 +252,8 @@ namespace DataAccess
             ByteBuffer4 set = new ByteBuffer4();
             // Tag 49 (0x31, SET) holds exactly one attribute. Multi-valued RDNs are never produced
             // here.
-            set.ႠႼ(49);
-            set.ႠႣႼ(A_0);
+            set.WrapAs(49);
+            set.Append(A_0);
             return set;
         }
 
@@ -263,9 +263,9 @@ namespace DataAccess
             string name = this.ResolveAlias(A_0);
             // Tag 6 is the OBJECT IDENTIFIER for the attribute type, built from the resolved
             // alias.
-            attribute.ႠႳ(name, 6);
-            attribute.ႠႤ(StringDecoder.EncodeToBytesRaw(A_1), this.GetValueTag(name));
-            attribute.ႭႭႤ();
+            attribute.WriteIdentifier(name, 6);
+            attribute.WriteTagged(StringDecoder.EncodeToBytesRaw(A_1), this.GetValueTag(name));
+            attribute.WrapSequence();
             return attribute;
         }
 

@@ -27,15 +27,15 @@ namespace DataAccess
 					buffer = new ByteBuffer4(data);
 					// The encrypted payload is taken before the scheme fields are read, so data
 					// holds ciphertext until DecryptData replaces it.
-					data = buffer.ႠႠ(0).ႠႤ(1);
-					string outerScheme = buffer.ႠႠ(0).ႠႠ(0).ႭႰႨ() as string;
-					string kdfScheme = buffer.ႠႠ(0).ႠႠ(0).ႠႠ(1).ႠႠ(0).ႭႰႨ() as string;
-					ByteBuffer4 kdfParams = buffer.ႠႠ(0).ႠႠ(0).ႠႠ(1).ႠႠ(0).ႠႠ(1) as ByteBuffer4;
-					byte[] salt = kdfParams.ႭႰႠ() as byte[];
-					int iterations = kdfParams.ႭႰႭ();
-					ByteBuffer4 cipherParams = buffer.ႠႠ(0).ႠႠ(0).ႠႠ(1).ႠႠ(1) as ByteBuffer4;
-					string cipherScheme = cipherParams.ႭႰႨ() as string;
-					byte[] iv = cipherParams.ႭႰႠ() as byte[];
+					data = buffer.GetChild(0).GetChildContent(1);
+					string outerScheme = buffer.GetChild(0).GetChild(0).ReadString() as string;
+					string kdfScheme = buffer.GetChild(0).GetChild(0).GetChild(1).GetChild(0).ReadString() as string;
+					ByteBuffer4 kdfParams = buffer.GetChild(0).GetChild(0).GetChild(1).GetChild(0).GetChild(1) as ByteBuffer4;
+					byte[] salt = kdfParams.ReadBytes() as byte[];
+					int iterations = kdfParams.ReadInteger();
+					ByteBuffer4 cipherParams = buffer.GetChild(0).GetChild(0).GetChild(1).GetChild(1) as ByteBuffer4;
+					string cipherScheme = cipherParams.ReadString() as string;
+					byte[] iv = cipherParams.ReadBytes() as byte[];
 					// Both the outer scheme and the key derivation scheme must match before
 					// decryption is tried; any other combination is rejected.
 					if (!(SmpSessionTable.KeysEqual<string, string>(kdfScheme, ResponseParser.DecodeStringAlternate(2, 333550909, 'Â'), '̽', '͓') && SmpSessionTable.KeysEqual<string, string>(outerScheme, StringResolver.DecodeString(1L, null, 994091117, 0), 'ź', 'Ĕ')))
@@ -51,10 +51,10 @@ namespace DataAccess
 					data = KeyExporter.DecryptData(data, password, StringResolver.DecodeString(2L, null, 994137796, 3), salt, false, StringResolver.DecodeString(6L, null, 994140114, 4), iterations, iv);
 				}
 				buffer = new ByteBuffer4(data);
-				buffer.ႠႥ();
+				buffer.ReadHeader();
 				// After decryption the type identifier is read from child 1, while CreateReader
 				// reads it from child 0.
-				string keyType = buffer.ႠႠ(1).ႭႰႨ() as string;
+				string keyType = buffer.GetChild(1).ReadString() as string;
 				if (SmpSessionTable.KeysEqual<string, string>(keyType, ResponseParser.DecodeStringFromTable(8, 851920409, '2'), 'ɦ', 'Ȉ'))
 				{
 					result = new EncryptedSession(data, keyName);
@@ -104,8 +104,8 @@ namespace DataAccess
 			try
 			{
 				ByteBuffer4 buffer = new ByteBuffer4(data);
-				buffer.ႠႥ();
-				string keyType = buffer.ႠႠ(0).ႭႰႨ() as string;
+				buffer.ReadHeader();
+				string keyType = buffer.GetChild(0).ReadString() as string;
 				if (SmpSessionTable.KeysEqual<string, string>(keyType, ResponseParser.DecodeStringFromTable(3, 851920402, '\u009B'), '±', 'ß'))
 				{
 					result = new RsaKeyLoader(data, keyName);

@@ -33,8 +33,8 @@ namespace DataAccess
 			obj = new ByteBuffer4();
 			this.Primary.WriteTo((ByteBuffer4)obj);
 			this.Secondary.WriteTo(obj as ByteBuffer4);
-			((ByteBuffer4)obj).ႭႭႤ();
-			a.ႠႣႣ(((ByteBuffer4)obj).ႭႭႣ());
+			((ByteBuffer4)obj).WrapSequence();
+			a.Append(((ByteBuffer4)obj).ToArray());
 		}
 
 		/// <summary>

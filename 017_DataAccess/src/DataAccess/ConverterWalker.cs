@@ -32,8 +32,8 @@ namespace DataAccess
 			}
 			// Items are written first and then framed with this message's type code before copying
 			// into the output.
-			buffer.ႠႼ(this.Length);
-			a.ႠႣႣ(buffer.ႭႭႣ());
+			buffer.WrapAs(this.Length);
+			a.Append(buffer.ToArray());
 		}
 
 		/// <summary>

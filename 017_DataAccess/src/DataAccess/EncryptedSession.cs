@@ -12,33 +12,33 @@ namespace DataAccess
 			ByteBuffer4 reader = new ByteBuffer4(data);
 			try
 			{
-				reader.ႠႥ();
-				reader.ႭႰႭ();
+				reader.ReadHeader();
+				reader.ReadInteger();
 			}
 			catch (Exception)
 			{
 				throw new AppException(280, MelmeTro.Formatters.toitalic.Ⴃ(991517203, '\u0093', 6));
 			}
-			byte[] array = reader.ႭႰႠ();
+			byte[] array = reader.ReadBytes();
 			// Flag 16 marks a wrapped layer; flag 4 inside it marks one more level that must be
 			// opened the same way.
-			if ((reader.ႠႷ() & 16) == 16)
+			if ((reader.GetTag() & 16) == 16)
 			{
 				ByteBuffer4 inner = new ByteBuffer4(array);
-				inner.ႭႰႨ();
-				inner.ႭႰႣ();
-				array = reader.ႭႰႠ();
-				if ((reader.ႠႷ() & 4) == 4)
+				inner.ReadString();
+				inner.ReadNull();
+				array = reader.ReadBytes();
+				if ((reader.GetTag() & 4) == 4)
 				{
 					reader = new ByteBuffer4(array);
-					reader.ႠႥ();
-					reader.ႭႰႭ();
-					array = reader.ႭႰႠ();
+					reader.ReadHeader();
+					reader.ReadInteger();
+					array = reader.ReadBytes();
 				}
 			}
 			// Only flag 2 input carries the key part sequence read below; anything else is
 			// rejected.
-			if ((reader.ႠႷ() & 2) != 2)
+			if ((reader.GetTag() & 2) != 2)
 			{
 				throw new AppException(280, ReturnValueCommand.DecodeTableEntry(1079439457, 25, 3, 6L));
 			}
@@ -47,13 +47,13 @@ namespace DataAccess
 				// Parts are read in a fixed order, Key through Checksum; the leading 1 makes each
 				// one non-negative.
 				Key = new BigNumber(1, array);
-				Salt = new BigNumber(1, reader.ႭႰႠ());
-				Nonce = new BigNumber(1, reader.ႭႰႠ());
-				Tag = new BigNumber(1, reader.ႭႰႠ());
-				Token = new BigNumber(1, reader.ႭႰႠ());
-				Digest = new BigNumber(1, reader.ႭႰႠ());
-				Signature = new BigNumber(1, reader.ႭႰႠ());
-				Checksum = new BigNumber(1, reader.ႭႰႠ());
+				Salt = new BigNumber(1, reader.ReadBytes());
+				Nonce = new BigNumber(1, reader.ReadBytes());
+				Tag = new BigNumber(1, reader.ReadBytes());
+				Token = new BigNumber(1, reader.ReadBytes());
+				Digest = new BigNumber(1, reader.ReadBytes());
+				Signature = new BigNumber(1, reader.ReadBytes());
+				Checksum = new BigNumber(1, reader.ReadBytes());
 			}
 			catch (Exception)
 			{

@@ -65,8 +65,8 @@ namespace DataAccess
 				this.CipherTransport.SetLevel(161);
 				this.CipherTransport.Accept(buffer as ByteBuffer4);
 			}
-			(buffer as ByteBuffer4).ႠႰ(base.Level);
-			output.ႠႨ(((ByteBuffer4)buffer).Serialize());
+			(buffer as ByteBuffer4).WrapAs(base.Level);
+			output.Append(((ByteBuffer4)buffer).Serialize());
 		}
 		
 		/// <summary>

@@ -24,8 +24,8 @@ namespace DataAccess
 				}
 				((FrameParser)base.Items.Get(i)).Accept(buffer);
 			}
-			(buffer as ByteBuffer4).ႠႰ(base.Level);
-			output.ႠႨ((buffer as ByteBuffer4).Serialize());
+			(buffer as ByteBuffer4).WrapAs(base.Level);
+			output.Append((buffer as ByteBuffer4).Serialize());
 		}
 		
 		/// <summary>

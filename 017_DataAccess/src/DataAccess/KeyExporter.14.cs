@@ -207,10 +207,10 @@ namespace DataAccess
 				ByteBuffer4 buffer = new ByteBuffer4(str);
 				// These calls run in a fixed order and advance the buffer, so the string is read
 				// from the position they leave.
-				buffer.ႠႥ();
-				buffer.ႭႰႭ();
-				buffer.ႠႥ();
-				result = (string)buffer.ႭႰႨ();
+				buffer.ReadHeader();
+				buffer.ReadInteger();
+				buffer.ReadHeader();
+				result = (string)buffer.ReadString();
 			}
 			catch (Exception)
 			{

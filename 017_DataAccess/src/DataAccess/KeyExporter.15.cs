@@ -11,8 +11,8 @@ namespace DataAccess
 			try
 			{
 				ByteBuffer4 reader = new ByteBuffer4(data);
-				reader.ႭႷႰ();
-				result = reader.ႠႰႠ(0).ႠႰႠ(0).ႭႰႨ();
+				reader.ReadElementHeader();
+				result = reader.GetChild(0).GetChild(0).ReadString();
 			}
 			catch (Exception)
 			{

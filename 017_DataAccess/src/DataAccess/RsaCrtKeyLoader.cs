@@ -20,8 +20,8 @@ namespace DataAccess
 				System.Array value = null;
 				try
 				{
-					((ByteBuffer4)reader).ႠႥ();
-					value = ((ByteBuffer4)reader).ႭႰႠ();
+					((ByteBuffer4)reader).ReadHeader();
+					value = ((ByteBuffer4)reader).ReadBytes();
 				}
 				catch (Exception)
 				{
@@ -31,30 +31,30 @@ namespace DataAccess
 				}
 				// Tag bit 16 marks an algorithm wrapper. Its identifier is read, and then P,
 				// InverseQ and D are read from the sequence nested inside it.
-				if ((((ByteBuffer4)reader).ႠႷ() & 16) == 16)
+				if ((((ByteBuffer4)reader).GetTag() & 16) == 16)
 				{
 					ByteBuffer4 inner = new ByteBuffer4((byte[])value);
-					string header = ((ByteBuffer4)inner).ႭႰႨ();
-					sequence = new ByteBuffer4(((ByteBuffer4)inner).ႭႰႠ());
-					value = ((ByteBuffer4)sequence).ႭႰႠ();
+					string header = ((ByteBuffer4)inner).ReadString();
+					sequence = new ByteBuffer4(((ByteBuffer4)inner).ReadBytes());
+					value = ((ByteBuffer4)sequence).ReadBytes();
 				}
-				if ((((ByteBuffer4)sequence).ႠႷ() & 2) != 2)
+				if ((((ByteBuffer4)sequence).GetTag() & 2) != 2)
 				{
 					throw new AppException(280, TDS.Core.TDS_Token.DecodeCachedString(typeof(ColumnPushOptimizer), 8, 1094134989));
 				}
 				this.P = new BigNumber(1, (byte[])value);
-				this.InverseQ = new BigNumber(1, ((ByteBuffer4)sequence).ႭႰႠ());
-				this.D = new BigNumber(1, ((ByteBuffer4)sequence).ႭႰႠ());
-				value = ((ByteBuffer4)reader).ႭႰႠ();
+				this.InverseQ = new BigNumber(1, ((ByteBuffer4)sequence).ReadBytes());
+				this.D = new BigNumber(1, ((ByteBuffer4)sequence).ReadBytes());
+				value = ((ByteBuffer4)reader).ReadBytes();
 				// The public value may sit inside a bit string. Its first byte, the unused-bit
 				// count, is dropped before the remaining bytes are parsed.
-				if ((((ByteBuffer4)reader).ႠႷ() & 3) == 3)
+				if ((((ByteBuffer4)reader).GetTag() & 3) == 3)
 				{
 					int unusedBits = ((byte[])value)[0];
 					reader = new ByteBuffer4(StringDecoder.SliceBytes((byte[])value, 1, ((byte[])value).Length - 1));
-					value = ((ByteBuffer4)reader).ႭႰႠ();
+					value = ((ByteBuffer4)reader).ReadBytes();
 				}
-				if ((((ByteBuffer4)reader).ႠႷ() & 2) != 2)
+				if ((((ByteBuffer4)reader).GetTag() & 2) != 2)
 				{
 					throw new AppException(280, TDS.Core.TDS_Token.DecodeCachedString(typeof(QueryNormalizer3), 3, 1094134982));
 				}

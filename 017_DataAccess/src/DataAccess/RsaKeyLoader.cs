@@ -27,8 +27,8 @@ namespace DataAccess
 			System.Array value = null;
 			try
 			{
-				((ByteBuffer4)reader).ႠႥ();
-				value = ((ByteBuffer4)reader).ႭႰႠ();
+				((ByteBuffer4)reader).ReadHeader();
+				value = ((ByteBuffer4)reader).ReadBytes();
 			}
 			catch (Exception)
 			{
@@ -36,24 +36,24 @@ namespace DataAccess
 			}
 			// Tag bit 16 means the first element is an algorithm wrapper, so its contents are
 			// skipped and the next element is read as the key.
-			if ((((ByteBuffer4)reader).ႠႷ() & 16) == 16)
+			if ((((ByteBuffer4)reader).GetTag() & 16) == 16)
 			{
 				ByteBuffer4 inner = new ByteBuffer4((byte[])value);
-				string header = ((ByteBuffer4)inner).ႭႰႨ();
-				((ByteBuffer4)inner).ႭႰႣ();
-				value = ((ByteBuffer4)reader).ႭႰႠ();
+				string header = ((ByteBuffer4)inner).ReadString();
+				((ByteBuffer4)inner).ReadNull();
+				value = ((ByteBuffer4)reader).ReadBytes();
 			}
 			// Tag bits 3 mean a bit-string wrapper. Its first byte is the unused-bit count, so the
 			// rest is parsed again as a nested sequence.
-			if ((((ByteBuffer4)reader).ႠႷ() & 3) == 3)
+			if ((((ByteBuffer4)reader).GetTag() & 3) == 3)
 			{
 				int unusedBits = ((byte[])value)[0];
 				reader = new ByteBuffer4(StringDecoder.SliceBytes((byte[])value, 1, ((byte[])value).Length - 1));
-				((ByteBuffer4)reader).ႠႥ();
-				value = ((ByteBuffer4)reader).ႭႰႠ();
+				((ByteBuffer4)reader).ReadHeader();
+				value = ((ByteBuffer4)reader).ReadBytes();
 			}
 			// Only an integer tag is accepted here.
-			if ((((ByteBuffer4)reader).ႠႷ() & 2) != 2)
+			if ((((ByteBuffer4)reader).GetTag() & 2) != 2)
 			{
 				throw new AppException(280, ReturnValueCommand.DecodeTableEntry(1079439460, 17, 6, 0L));
 			}
@@ -62,7 +62,7 @@ namespace DataAccess
 				// Sign 1 keeps a leading byte with its high bit set as positive, so 0x80 reads as
 				// 128.
 				this.Key = new BigNumber(1, value as byte[]);
-				this.Salt = new BigNumber(1, ((ByteBuffer4)reader).ႭႰႠ());
+				this.Salt = new BigNumber(1, ((ByteBuffer4)reader).ReadBytes());
 			}
 			catch (Exception)
 			{

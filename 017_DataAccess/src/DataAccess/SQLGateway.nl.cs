@@ -27,8 +27,8 @@ namespace DataAccess
 			{
 				object obj = new ByteBuffer4();
 				((ByteBuffer4)obj).SetEnabled(false);
-				((ByteBuffer4)obj).ႠႰ(base.Level | 32);
-				A_0.ႠႨ((obj as ByteBuffer4).Serialize());
+				((ByteBuffer4)obj).WrapAs(base.Level | 32);
+				A_0.Append((obj as ByteBuffer4).Serialize());
 			}
 			base.Accept(A_0);
 		}
@@ -72,8 +72,8 @@ namespace DataAccess
 			{
 				Secondary.Accept(obj as ByteBuffer4);
 			}
-			((ByteBuffer4)obj).ႠႰ(base.Level);
-			A_0.ႠႨ((obj as ByteBuffer4).Serialize());
+			((ByteBuffer4)obj).WrapAs(base.Level);
+			A_0.Append((obj as ByteBuffer4).Serialize());
 		}
 
 		/// <summary>
@@ -169,8 +169,8 @@ namespace DataAccess
 			object obj = new ByteBuffer4();
 			Primary.Accept(obj as ByteBuffer4);
 			Secondary.Accept(obj as ByteBuffer4);
-			((ByteBuffer4)obj).ႠႰ(base.Level);
-			A_0.ႠႨ((obj as ByteBuffer4).Serialize());
+			((ByteBuffer4)obj).WrapAs(base.Level);
+			A_0.Append((obj as ByteBuffer4).Serialize());
 		}
 
 		/// <summary>

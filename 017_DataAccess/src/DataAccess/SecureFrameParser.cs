@@ -84,8 +84,8 @@ namespace DataAccess
 				this.CipherStage.Accept(buffer as ByteBuffer4);
 			}
 			this.AuthStage.Accept(buffer as ByteBuffer4);
-			(buffer as ByteBuffer4).ႠႰ(base.Level);
-			output.ႠႨ(((ByteBuffer4)buffer).Serialize());
+			(buffer as ByteBuffer4).WrapAs(base.Level);
+			output.Append(((ByteBuffer4)buffer).Serialize());
 		}
 		
 		protected internal override int ReadTail(byte[] data, int offset)
