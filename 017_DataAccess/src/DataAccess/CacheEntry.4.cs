@@ -159,11 +159,11 @@ namespace DataAccess
                 }
                 // Only certificate types 1 and 2 are handled here; with any other value, an entry
                 // that reaches this point is not added.
-                if (certificate.ႣႨႼ() == 1 && entry.IsValidKeySize())
+                if (certificate.GetKeyType() == 1 && entry.IsValidKeySize())
                 {
                     MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(matches, entry, 930, 915);
                 }
-                else if (certificate.ႣႨႼ() == 2 && entry.IsNumericType())
+                else if (certificate.GetKeyType() == 2 && entry.IsNumericType())
                 {
                     MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(matches, entry, 827, 778);
                 }

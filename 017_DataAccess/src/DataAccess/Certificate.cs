@@ -41,107 +41,10 @@ namespace DataAccess
 			return GetNotAfter();
 		}
 
-		// The four parts in the order ESSLFilter.SetSSLCert and the tunnel's SetSSHCert take them:
-		// store type, store, store password, subject.
-		public int ႠႷ()
-		{
-			return GetStoreType();
-		}
-
-		public byte[] ႠႠ()
-		{
-			return GetStoreBytes();
-		}
-
-		public string ႠႤ()
-		{
-			return GetPassword();
-		}
-
-		public string ႣႨႣ()
-		{
-			return GetSubjectName();
-		}
-
-		// Accessors under the names the chain builder (ConfigTables), the key readers and the TLS
-		// engine's certificate check call them, as ConnectionDescriptor's for the same holder.
-		public string ႣႨႭ()
-		{
-			return GetIssuerName();
-		}
-
-		public byte[] ႼႳ()
-		{
-			return GetRawCertBytes();
-		}
-
-		public object ႣႣႠ()
-		{
-			return GetPrivateKey();
-		}
-
-		public object ႣႣႤ()
-		{
-			return GetAsymmetricKey();
-		}
-
-		public string ႣႨႠ()
-		{
-			return GetStoreDataText();
-		}
-
-		public bool ႣႨႳ()
-		{
-			return HasPrivateKey();
-		}
-
-		public int ႣႨႼ()
-		{
-			return GetKeyType();
-		}
-
-		public int ႣႨႨ()
-		{
-			return GetValidityState();
-		}
-
-		public string ႼႥ()
-		{
-			return GetSubjectAltNameText();
-		}
-
-		public string ႣႣႣ()
-		{
-			return GetSerialNumber();
-		}
-
-		public string ႣႣႭ()
-		{
-			return GetSignatureAlgorithm();
-		}
-
-		// The certificate chooser (MainForm) matches list entries by ႣႣႳ (the SHA-1 thumbprint,
-		// hex), shows ႣႨႥ (the serial number, as ConnectionDescriptor's ႣႨႥ over the same holder)
-		// and the encoded certificate ႼႨ.
-		public string ႣႣႳ()
-		{
-			return GetPublicKeyText();
-		}
-
-		public string ႣႨႥ()
-		{
-			return GetKeyParams();
-		}
-
-		public byte[] ႼႨ()
-		{
-			return GetEncoded();
-		}
-
 		/// <summary>
 		/// The chain, each entry as a Certificate (the TLS engine sends them in order).
 		/// </summary>
-		public Certificate[] ႠႼ()
+		public Certificate[] GetCertificateChain()
 		{
 			App.Messaging.CertificateHolder[] chain = GetChain();
 			if (chain == null)

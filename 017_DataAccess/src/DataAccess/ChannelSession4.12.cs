@@ -7,7 +7,7 @@ namespace DataAccess {
             object message = ReturnValueCommand.DecodeTableEntry(1079453174, 13, 5, 15L);
             // A non-zero value from ႣႨႨ on the certificate replaces the default message and sets
             // the high seed as the starting status.
-            if (certificate.ႣႨႨ() != 0) {
+            if (certificate.GetValidityState() != 0) {
                 message = MelmeTro.core.MIMEPart.Ⴃ(null, 5, 'J', 278936774);
                 status = ResourceTables.HashSeedHigh;
             }
@@ -31,7 +31,7 @@ namespace DataAccess {
                 // the chain has more than one entry and the subject text is non-empty. A single
                 // certificate is evaluated as it stands.
                 if (chain.Size() > 1 && execmodel.ExistsExecutor.Ⴈ<string>((string)subjects, '\u008C', '¸') > 0) {
-                    target = new Certificate(9, subjects as string, ResponseParser.DecodeStringAlternate(1, 333513043, '×'), certificate.ႣႨႣ());
+                    target = new Certificate(9, subjects as string, ResponseParser.DecodeStringAlternate(1, 333513043, '×'), certificate.GetSubjectName());
                 }
 
                 int result = evaluator.Authenticate((Certificate)target, Query);
@@ -53,15 +53,15 @@ namespace DataAccess {
                             // A candidate counts only when two split-field values and the ႣႣႣ
                             // value all match ordinal-ignore-case. The first full match ends the
                             // search and clears the result.
-                            if (!ByteConverter.EqualsOrdinalIgnoreCase(ConfigTables.SplitFields(candidate.ႣႨႣ()), ConfigTables.SplitFields((last as Certificate).ႣႨႣ()))) {
+                            if (!ByteConverter.EqualsOrdinalIgnoreCase(ConfigTables.SplitFields(candidate.GetSubjectName()), ConfigTables.SplitFields((last as Certificate).GetSubjectName()))) {
                                 continue;
                             }
 
-                            if (!ByteConverter.EqualsOrdinalIgnoreCase(ConfigTables.SplitFields(candidate.ႣႨႭ()), ConfigTables.SplitFields(((Certificate)last).ႣႨႭ()))) {
+                            if (!ByteConverter.EqualsOrdinalIgnoreCase(ConfigTables.SplitFields(candidate.GetIssuerName()), ConfigTables.SplitFields(((Certificate)last).GetIssuerName()))) {
                                 continue;
                             }
 
-                            bool differs = !ByteConverter.EqualsOrdinalIgnoreCase(candidate.ႣႣႣ(), ((Certificate)last).ႣႣႣ());
+                            bool differs = !ByteConverter.EqualsOrdinalIgnoreCase(candidate.GetSerialNumber(), ((Certificate)last).GetSerialNumber());
                             if (!differs) {
                                 trusted = true;
                                 break;
@@ -88,15 +88,15 @@ namespace DataAccess {
                 // The host-name check runs only while bit 31 of the offset is clear. The host must
                 // match either the certificate's token list or its token sequence, otherwise
                 // status becomes 275.
-                if ((context.Offset & 2147483648L) == 0L && !ResourceTables.MatchesTokenList(certificate.ႣႨႣ(), Host) && !ResourceTables.ContainsTokenSequence(certificate.ႼႥ(), Host)) {
+                if ((context.Offset & 2147483648L) == 0L && !ResourceTables.MatchesTokenList(certificate.GetSubjectName(), Host) && !ResourceTables.ContainsTokenSequence(certificate.GetSubjectAltNameText(), Host)) {
                     status = 275u;
                     message = ResponseParser.DecodeStringFromTable(2, 851933125, '\u008F');
                 }
 
                 // Key usage is checked only when a label is set, the transform allows it and the
                 // certificate carries a usage value. The usage is upper-cased before comparison.
-                if (!ByteConverter.IsNullOrEmptyText(context.Label) && context.Transform.IsVersion771() && certificate != null && certificate.ႣႣႭ() != null) {
-                    object usage = EvdeFen.Functions.UPPER.Ⴈ<string>(certificate.ႣႣႭ(), 525, 589);
+                if (!ByteConverter.IsNullOrEmptyText(context.Label) && context.Transform.IsVersion771() && certificate != null && certificate.GetSignatureAlgorithm() != null) {
+                    object usage = EvdeFen.Functions.UPPER.Ⴈ<string>(certificate.GetSignatureAlgorithm(), 525, 589);
                     bool allowed = true;
                     if (MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase((string)usage, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 0, 675233744))) {
                         allowed = MatchesTypeSpec(context.Label, TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.sqlite3_index_constraint), 3, 1094184769), ResponseParser.DecodeStringFromTable(8, 851927025, 'â'));

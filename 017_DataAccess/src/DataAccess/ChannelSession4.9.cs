@@ -56,7 +56,7 @@ namespace DataAccess
 				Certificate[] certificates;
 				try
 				{
-					certificates = (Certificate[])this.context.Options.ႠႼ();
+					certificates = (Certificate[])this.context.Options.GetCertificateChain();
 				}
 				catch (ProtocolException)
 				{
@@ -75,7 +75,7 @@ namespace DataAccess
 					{
 						continue;
 					}
-					byte[] encoded = certificates[num].ႼႳ() as byte[];
+					byte[] encoded = certificates[num].GetRawCertBytes() as byte[];
 					// Null or empty encodings are skipped, so they add no zero-length entries to
 					// the chain.
 					if (encoded == null || encoded.Length <= 0)

@@ -25,7 +25,7 @@ namespace DataAccess
 			// empty.
 			while (true)
 			{
-				var issuer = SplitFields(current.ႣႨႭ());
+				var issuer = SplitFields(current.GetIssuerName());
 				int index = 0;
 				for (; index < candidates.Size(); index++)
 				{
@@ -34,7 +34,7 @@ namespace DataAccess
 					{
 						// A candidate is accepted only when its subject fields equal the current
 						// certificate's issuer fields and it verifies the current signature.
-						if (!SmpSessionTable.KeysEqual<string, string>(SplitFields(candidate.ႣႨႣ()), (string)(object)issuer, '̄', 'ͪ') || !KeyExporter.VerifySignature(current.ႼႳ(), candidate.ႼႳ()))
+						if (!SmpSessionTable.KeysEqual<string, string>(SplitFields(candidate.GetSubjectName()), (string)(object)issuer, '̄', 'ͪ') || !KeyExporter.VerifySignature(current.GetRawCertBytes(), candidate.GetRawCertBytes()))
 						{
 							continue;
 						}
@@ -93,13 +93,13 @@ namespace DataAccess
 
 		public static object ExtractRsaKey(Certificate certificate)
 		{
-			IChildLinked privateKey = (IChildLinked)(object)certificate.ႣႣႠ();
-			INodeLinked publicKey = (INodeLinked)(object)certificate.ႣႣႤ();
-			if (!(execmodel.ExistsExecutor.Ⴈ<string>(certificate.ႣႨႠ(), 'ǩ', 'ǝ') > 0))
+			IChildLinked privateKey = (IChildLinked)(object)certificate.GetPrivateKey();
+			INodeLinked publicKey = (INodeLinked)(object)certificate.GetAsymmetricKey();
+			if (!(execmodel.ExistsExecutor.Ⴈ<string>(certificate.GetStoreDataText(), 'ǩ', 'ǝ') > 0))
 			{
 				publicKey = null;
 			}
-			if (!certificate.ႣႨႳ())
+			if (!certificate.HasPrivateKey())
 			{
 				privateKey = null;
 			}
@@ -143,13 +143,13 @@ namespace DataAccess
 
 		public static object ExtractDsaKey(Certificate certificate)
 		{
-			IComposite privateKey = (IComposite)(object)certificate.ႣႣႠ();
-			ICompositeWriter publicKey = (ICompositeWriter)(object)certificate.ႣႣႤ();
-			if (!(execmodel.ExistsExecutor.Ⴈ<string>(certificate.ႣႨႠ(), 'Ο', 'Ϋ') > 0))
+			IComposite privateKey = (IComposite)(object)certificate.GetPrivateKey();
+			ICompositeWriter publicKey = (ICompositeWriter)(object)certificate.GetAsymmetricKey();
+			if (!(execmodel.ExistsExecutor.Ⴈ<string>(certificate.GetStoreDataText(), 'Ο', 'Ϋ') > 0))
 			{
 				publicKey = null;
 			}
-			if (!certificate.ႣႨႳ())
+			if (!certificate.HasPrivateKey())
 			{
 				privateKey = null;
 			}

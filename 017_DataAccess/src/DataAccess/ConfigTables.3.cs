@@ -59,7 +59,7 @@ namespace DataAccess
 			{
 				return ResponseParser.DecodeStringAlternate(2, 333513040, ';') as string;
 			}
-			if (certificate.ႣႨႼ() == 1)
+			if (certificate.GetKeyType() == 1)
 			{
 				object rsaKey = ExtractRsaKey(certificate);
 				if (rsaKey == null)
@@ -68,7 +68,7 @@ namespace DataAccess
 				}
 				return ExportRsaParameters((RSAParameters)rsaKey, includePrivate);
 			}
-			if (certificate.ႣႨႼ() == 2)
+			if (certificate.GetKeyType() == 2)
 			{
 				object dsaKey = ExtractDsaKey(certificate);
 				if (dsaKey == null)

@@ -461,7 +461,7 @@ namespace DataAccess
                 // The certificate is set only when one is present and AuthMode is neither 2 nor 5.
                 if (sshInfo.ClientCertificate != null && sshInfo.AuthMode != 2 && sshInfo.AuthMode != 5)
                 {
-                    tunnel.SetSSHCert(sshInfo.ClientCertificate.ႠႷ(), sshInfo.ClientCertificate.ႠႠ(), sshInfo.ClientCertificate.ႠႤ(), sshInfo.ClientCertificate.ႣႨႣ());
+                    tunnel.SetSSHCert(sshInfo.ClientCertificate.GetStoreType(), sshInfo.ClientCertificate.GetStoreBytes(), sshInfo.ClientCertificate.GetPassword(), sshInfo.ClientCertificate.GetSubjectName());
                 }
                 // The server fingerprint is always set, whatever the authentication mode.
                 tunnel.SetIdentity(sshInfo.SSHServerFingerprint);

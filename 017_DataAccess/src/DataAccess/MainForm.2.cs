@@ -37,7 +37,7 @@ namespace DataAccess
                 Certificate entry = (Certificate)item.Tag;
                 // Entries match by case-insensitive ordinal comparison of ႣႣႳ(). If several match,
                 // the last one becomes current.
-                if (ByteConverter.EqualsOrdinalIgnoreCase(certificate.ႣႣႳ(), entry.ႣႣႳ()))
+                if (ByteConverter.EqualsOrdinalIgnoreCase(certificate.GetPublicKeyText(), entry.GetPublicKeyText()))
                 {
                     MelmeTro.Formatters.tobool.Ⴈ<ListViewItem>(item, true, '^', 27);
                     MelmeTro.Formatters.getfilesize.Ⴗ<ListViewItem>(item, true, 40, 'W');
@@ -94,10 +94,10 @@ namespace DataAccess
 
         private void DisplayItem(Certificate item)
         {
-            this.passwordTextBox.Text = ByteConverter.ႠႣ(item.ႠႠ());
-            this.controls.ႨႨ.Text = item.ႠႤ();
-            this.controls.ႰႨ.Text = item.ႣႨႥ();
-            string extra = ByteConverter.ႠႣ(item.ႼႨ());
+            this.passwordTextBox.Text = ByteConverter.ႠႣ(item.GetStoreBytes());
+            this.controls.ႨႨ.Text = item.GetPassword();
+            this.controls.ႰႨ.Text = item.GetKeyParams();
+            string extra = ByteConverter.ႠႣ(item.GetEncoded());
             // The ႼႨ() part is added to the box only when it is not empty.
             if (extra.Length > 0)
             {
@@ -110,10 +110,10 @@ namespace DataAccess
 
         private void DisplayDetails(Certificate item)
         {
-            this.hostTextBox2.Text = ByteConverter.ႠႣ(item.ႠႠ());
-            this.controls.ႨႼ.Text = item.ႠႤ();
-            this.controls.ႰႳ.Text = item.ႣႨႥ();
-            string extra = ByteConverter.ႠႣ(item.ႼႨ());
+            this.hostTextBox2.Text = ByteConverter.ႠႣ(item.GetStoreBytes());
+            this.controls.ႨႼ.Text = item.GetPassword();
+            this.controls.ႰႳ.Text = item.GetKeyParams();
+            string extra = ByteConverter.ႠႣ(item.GetEncoded());
             if (extra.Length > 0)
             {
                 TextBox box = this.controls.ႰႳ;
@@ -165,15 +165,15 @@ namespace DataAccess
             {
                 // Entries whose ႠႷ() is 8 fill both boxes from their own data; any other kind
                 // shows a fixed label in ႰႼ and puts ႠႠ() in the password box.
-                if (item.ႠႷ() == 8)
+                if (item.GetStoreType() == 8)
                 {
-                    this.controls.ႰႼ.Text = ByteConverter.ႠႣ(item.ႠႠ());
-                    this.passwordBox.Text = ByteConverter.ႠႣ(item.ႼႨ());
+                    this.controls.ႰႼ.Text = ByteConverter.ႠႣ(item.GetStoreBytes());
+                    this.passwordBox.Text = ByteConverter.ႠႣ(item.GetEncoded());
                 }
                 else
                 {
                     this.controls.ႰႼ.Text = ResponseParser.DecodeStringAlternate(3, 333513041, 'Ø');
-                    this.passwordBox.Text = ByteConverter.ႠႣ(item.ႠႠ());
+                    this.passwordBox.Text = ByteConverter.ႠႣ(item.GetStoreBytes());
                 }
                 this.actionButton.Enabled = this.controls.Ⴍ.Enabled = this.controls.Ⴗ.Enabled = true;
             }
@@ -219,7 +219,7 @@ namespace DataAccess
             }
             else
             {
-                this.controls.ႭႰ.Text = ByteConverter.ႠႣ(item.ႼႨ());
+                this.controls.ႭႰ.Text = ByteConverter.ႠႣ(item.GetEncoded());
                 this.actionButton.Enabled = this.controls.Ⴍ.Enabled = this.controls.Ⴗ.Enabled = true;
             }
             // Cleared after the text is rewritten, so only a later user edit lets Save build a new

@@ -41,7 +41,7 @@ namespace DataAccess
 			// filter gets none here.
 			if (obj as Certificate != null)
 			{
-				filter.SetSSLCert(((Certificate)obj).ႠႷ(), (obj as Certificate).ႠႠ(), (obj as Certificate).ႠႤ(), ((Certificate)obj).ႣႨႣ());
+				filter.SetSSLCert(((Certificate)obj).GetStoreType(), (obj as Certificate).GetStoreBytes(), (obj as Certificate).GetPassword(), ((Certificate)obj).GetSubjectName());
 			}
 			filter.SetSSLEnabledProtocols(daemon.ThrowPending());
 			filter.SetSSLEnabledCipherSuites(daemon.OpenFile());

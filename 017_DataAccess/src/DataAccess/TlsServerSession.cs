@@ -23,7 +23,7 @@ namespace DataAccess
 			Certificate sslCert = sos.GetSSLCert() as Certificate;
 			if (sslCert != null)
 			{
-				this.filter.Ⴗ.SetSSLCert(sslCert.ႠႷ(), sslCert.ႠႠ(), sslCert.ႠႤ(), sslCert.ႣႨႣ());
+				this.filter.Ⴗ.SetSSLCert(sslCert.GetStoreType(), sslCert.GetStoreBytes(), sslCert.GetPassword(), sslCert.GetSubjectName());
 			}
 			if (AbstractDaemon.IsEnabled3)
 			{

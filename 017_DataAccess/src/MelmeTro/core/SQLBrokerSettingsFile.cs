@@ -221,8 +221,8 @@ namespace MelmeTro.core
 		{
 			if (certificate != null)
 			{
-				WriteValues(text, name + "StoreType", certificate.ႠႷ(), name + "Store", Encoding.UTF8.GetString(certificate.ႠႠ()), name + "Password", certificate.ႠႤ(),
-					name + "Subject", certificate.ႣႨႣ());
+				WriteValues(text, name + "StoreType", certificate.GetStoreType(), name + "Store", Encoding.UTF8.GetString(certificate.GetStoreBytes()), name + "Password", certificate.GetPassword(),
+					name + "Subject", certificate.GetSubjectName());
 			}
 		}
 
