@@ -12,16 +12,16 @@ using EvdeFen.Sql;
 
 namespace DataAccess {
 	internal sealed class SemiJoinNormalizer : QryNormalizePipeLine {
-		private MelmeTro.core.MultipleStatement.aw joinSettings;
+		private MelmeTro.core.MultipleStatement.SemiJoinSettings joinSettings;
 		private readonly TableAliasRewriter aliasRewriter = new TableAliasRewriter();
 
 		public SemiJoinNormalizer(NormalizationOptions option, QryNormalizePipeLine link, IList<Exception> exceptions) : base(link, exceptions) {
 			if (option == NormalizationOptions.SemiAntiJoinIN || option == NormalizationOptions.SemiAntiJoinEXISTS) {
-				this.joinSettings.Ⴐ = JoinType.LEFT_SEMI;
+				this.joinSettings.Join = JoinType.LEFT_SEMI;
 			} else {
-				this.joinSettings.Ⴐ = JoinType.INNER;
+				this.joinSettings.Join = JoinType.INNER;
 			}
-			this.joinSettings.Ⴍ = option;
+			this.joinSettings.Option = option;
 		}
 
 		public override void Normalize(SqlStatement stmt, IDataMetadata cols) {
@@ -41,7 +41,7 @@ namespace DataAccess {
 				SqlTable[] tempTables = new SqlTable[] {t1};
 				SqlConditionNode[] arCriteria = new SqlConditionNode[] {criteria};
 				SqlExpression[] expressions = new SqlExpression[2];
-				RewriteCriteria(columns, tempTables, arCriteria, this.joinSettings.Ⴐ, expressions, cols);
+				RewriteCriteria(columns, tempTables, arCriteria, this.joinSettings.Join, expressions, cols);
 				t1 = tempTables[0];
 				criteria = arCriteria[0];
 
@@ -145,7 +145,7 @@ namespace DataAccess {
 		/// </summary>
 		private void RewriteCriteria(SqlCollection<SqlColumn> columns, SqlTable[] tables, SqlConditionNode[] criteria, JoinType joinType, SqlExpression[] expressions, IDataMetadata cols) {
 			ISqlElement cond = criteria[0];
-			if ((cond is SqlConditionInSelect || cond is SqlCriteria) && ((SqlCriteria) cond).GetRight() is SqlSubQueryExpression && (joinSettings.Ⴍ == NormalizationOptions.SemiAntiJoinIN || joinSettings.Ⴍ == NormalizationOptions.CriteriaWithSubQuery)) {
+			if ((cond is SqlConditionInSelect || cond is SqlCriteria) && ((SqlCriteria) cond).GetRight() is SqlSubQueryExpression && (joinSettings.Option == NormalizationOptions.SemiAntiJoinIN || joinSettings.Option == NormalizationOptions.CriteriaWithSubQuery)) {
 				SqlTable t1 = tables[0];
 				SqlCriteria c = (SqlCriteria) cond;
 				SqlSubQueryExpression exp = (SqlSubQueryExpression) c.GetRight();
@@ -185,7 +185,7 @@ namespace DataAccess {
 					SqlColumn o = columns.Get(i); SqlColumn col; if(ReferenceEquals(col = (SqlColumn) QueryRewriter.RewriteExpression(o, null, aliasRewriter.WithTable(t2_)), o)) continue;
 					columns.Set(i, col);
 				}
-			} else if (cond is SqlConditionExists && (joinSettings.Ⴍ == NormalizationOptions.SemiAntiJoinEXISTS || joinSettings.Ⴍ == NormalizationOptions.CriteriaWithSubQuery)) {
+			} else if (cond is SqlConditionExists && (joinSettings.Option == NormalizationOptions.SemiAntiJoinEXISTS || joinSettings.Option == NormalizationOptions.CriteriaWithSubQuery)) {
 				SqlConditionExists exists = (SqlConditionExists) cond;
 				SqlQueryStatement subSelect = (SqlQueryStatement) exists.GetSubQuery();
 				SqlCollection<SqlTable> rightTables = new SqlCollection<SqlTable>();

@@ -7,11 +7,11 @@ namespace MelmeTro.core
 		/// <summary>
 		/// The join a semi-join rewrite builds and the option it was asked for.
 		/// </summary>
-		internal struct aw
+		internal struct SemiJoinSettings
 		{
-			internal JoinType Ⴐ;
+			internal JoinType Join;
 
-			internal NormalizationOptions Ⴍ;
+			internal NormalizationOptions Option;
 		}
 	}
 }
