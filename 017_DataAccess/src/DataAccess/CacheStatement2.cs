@@ -7,28 +7,28 @@ namespace DataAccess
 	{
 		private int _position;
 
-		private EvdeFen.Sql.SqlCacheStatement.bk _cacheRowSet;
+		private EvdeFen.Sql.SqlCacheStatement.CacheStatementParts _cacheRowSet;
 
 		public CacheStatement2(string name, string text, int position, string suffix)
 		{
 			// All three buffers are created before anything is stored, because every getter and
 			// setter reads them without a null check.
-			this._cacheRowSet = new EvdeFen.Sql.SqlCacheStatement.bk();
-			this._cacheRowSet.Ⴀ = new ByteBuffer6();
-			this._cacheRowSet.Ⴅ = new ByteBuffer6();
-			this._cacheRowSet.Ⴈ = new ByteBuffer6();
+			this._cacheRowSet = new EvdeFen.Sql.SqlCacheStatement.CacheStatementParts();
+			this._cacheRowSet.Text = new ByteBuffer6();
+			this._cacheRowSet.Name = new ByteBuffer6();
+			this._cacheRowSet.Suffix = new ByteBuffer6();
 			this._position = position;
-			this._cacheRowSet.Ⴀ.AppendText(text);
-			this._cacheRowSet.Ⴅ.AppendText(name);
-			this._cacheRowSet.Ⴈ.AppendText(suffix);
+			this._cacheRowSet.Text.AppendText(text);
+			this._cacheRowSet.Name.AppendText(name);
+			this._cacheRowSet.Suffix.AppendText(suffix);
 		}
 
 		public CacheStatement2()
 		{
-			this._cacheRowSet = new EvdeFen.Sql.SqlCacheStatement.bk();
-			this._cacheRowSet.Ⴀ = new ByteBuffer6();
-			this._cacheRowSet.Ⴅ = new ByteBuffer6();
-			this._cacheRowSet.Ⴈ = new ByteBuffer6();
+			this._cacheRowSet = new EvdeFen.Sql.SqlCacheStatement.CacheStatementParts();
+			this._cacheRowSet.Text = new ByteBuffer6();
+			this._cacheRowSet.Name = new ByteBuffer6();
+			this._cacheRowSet.Suffix = new ByteBuffer6();
 			// Reset sets position to zero, fills the text buffer with a fixed value and empties
 			// the name and suffix buffers.
 			this.Reset();
@@ -37,9 +37,9 @@ namespace DataAccess
 		public void Reset()
 		{
 			this._position = 0;
-			this._cacheRowSet.Ⴀ.AppendText(ResponseParser.DecodeStringAlternate(0, 333515552, '\n'));
-			this._cacheRowSet.Ⴅ.Clear();
-			this._cacheRowSet.Ⴈ.Clear();
+			this._cacheRowSet.Text.AppendText(ResponseParser.DecodeStringAlternate(0, 333515552, '\n'));
+			this._cacheRowSet.Name.Clear();
+			this._cacheRowSet.Suffix.Clear();
 		}
 
 		public int GetPosition()
@@ -51,7 +51,7 @@ namespace DataAccess
 		{
 			// The "as" cast yields null when the buffer holds a non-string, while GetName's direct
 			// cast throws instead.
-			return this._cacheRowSet.Ⴀ.GetText() as string;
+			return this._cacheRowSet.Text.GetText() as string;
 		}
 
 		public void SetPosition(int position)
@@ -61,27 +61,27 @@ namespace DataAccess
 
 		public void SetText(string text)
 		{
-			this._cacheRowSet.Ⴀ.AppendText(text);
+			this._cacheRowSet.Text.AppendText(text);
 		}
 
 		public string GetName()
 		{
-			return (string)this._cacheRowSet.Ⴅ.GetText();
+			return (string)this._cacheRowSet.Name.GetText();
 		}
 
 		public void SetName(string name)
 		{
-			this._cacheRowSet.Ⴅ.AppendText(name);
+			this._cacheRowSet.Name.AppendText(name);
 		}
 
 		public string GetSuffix()
 		{
-			return this._cacheRowSet.Ⴈ.GetText() as string;
+			return this._cacheRowSet.Suffix.GetText() as string;
 		}
 
 		public void SetSuffix(string suffix)
 		{
-			this._cacheRowSet.Ⴈ.AppendText(suffix);
+			this._cacheRowSet.Suffix.AppendText(suffix);
 		}
 
 		public object Clone()
@@ -89,10 +89,10 @@ namespace DataAccess
 			// Rebuilds through the four-argument constructor, so the copy gets three new buffers
 			// instead of sharing this instance's ones; only the stored values carry over.
 			return new CacheStatement2(
-				this._cacheRowSet.Ⴅ.GetText(),
-				this._cacheRowSet.Ⴀ.GetText(),
+				this._cacheRowSet.Name.GetText(),
+				this._cacheRowSet.Text.GetText(),
 				this._position,
-				this._cacheRowSet.Ⴈ.GetText()
+				this._cacheRowSet.Suffix.GetText()
 			);
 		}
 

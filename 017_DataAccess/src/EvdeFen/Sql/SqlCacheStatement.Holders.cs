@@ -5,11 +5,11 @@ namespace EvdeFen.Sql
 		/// <summary>
 		/// 017's CacheStatement2: its text, name and suffix.
 		/// </summary>
-		internal sealed class bk
+		internal sealed class CacheStatementParts
 		{
-			internal DataAccess.ByteBuffer6 Ⴀ;
-			internal DataAccess.ByteBuffer6 Ⴅ;
-			internal DataAccess.ByteBuffer6 Ⴈ;
+			internal DataAccess.ByteBuffer6 Text;
+			internal DataAccess.ByteBuffer6 Name;
+			internal DataAccess.ByteBuffer6 Suffix;
 		}
 	}
 }
