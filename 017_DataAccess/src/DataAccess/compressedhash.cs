@@ -63,10 +63,10 @@ namespace DataAccess
          
         }
 
-        EvdeFen.Sql.SqlMergeStatement.br details = new EvdeFen.Sql.SqlMergeStatement.br();
+        EvdeFen.Sql.SqlMergeStatement.DefinitionDetails details = new EvdeFen.Sql.SqlMergeStatement.DefinitionDetails();
         public ConnectionSettings9(string name, string type, string values, string value, string extendedProperties, bool _required, bool isHidden)
         {
-            this.name = name; this.type = type; this.values = values; this.details.Ⴗ = value; this.details.Ⴍ = extendedProperties; this.details.Ⴀ = _required; this.details.Ⴐ = isHidden;
+            this.name = name; this.type = type; this.values = values; this.details.Value = value; this.details.ExtendedProperties = extendedProperties; this.details.Required = _required; this.details.Hidden = isHidden;
         }
         /// <summary>
         /// Gets the Name portion of the ConnectionSettings9 definition.
@@ -93,11 +93,11 @@ namespace DataAccess
         }
         public string GetPassword()
         {
-            return (string)details.Ⴗ;
+            return (string)details.Value;
         }
         public string GetOsMajorVersion()
         {
-            return (string)details.Ⴍ;
+            return (string)details.ExtendedProperties;
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace DataAccess
         /// </summary>
         public bool GetFlag()
         {
-            return details.Ⴀ;
+            return details.Required;
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace DataAccess
         /// </summary>
         public bool GetOtherFlag()
         {
-            return details.Ⴐ;
+            return details.Hidden;
         }
 
         /**
@@ -154,8 +154,8 @@ namespace DataAccess
                 // the Required and hidden flags play no part, so entries that differ only in those
                 // count as equal.
                 return String.Equals(this.name, other.name, StringComparison.OrdinalIgnoreCase) && 
-                    String.Equals(details.Ⴗ, other.details.Ⴗ, StringComparison.OrdinalIgnoreCase)
-                    && String.Equals(details.Ⴍ, other.details.Ⴍ, StringComparison.OrdinalIgnoreCase);
+                    String.Equals(details.Value, other.details.Value, StringComparison.OrdinalIgnoreCase)
+                    && String.Equals(details.ExtendedProperties, other.details.ExtendedProperties, StringComparison.OrdinalIgnoreCase);
  
             }
             else
@@ -169,8 +169,8 @@ namespace DataAccess
             unchecked
             {
                 int hash = HashPart(name);
-                hash = hash * 31 + HashPart((string)details.Ⴗ);
-                hash = hash * 31 + HashPart((string)details.Ⴍ);
+                hash = hash * 31 + HashPart((string)details.Value);
+                hash = hash * 31 + HashPart((string)details.ExtendedProperties);
                 return hash;
             }
         }

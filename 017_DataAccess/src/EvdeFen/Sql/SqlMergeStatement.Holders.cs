@@ -5,15 +5,15 @@ namespace EvdeFen.Sql
 		/// <summary>
 		/// ConnectionSettings9's definition parts: value, extended properties, required and hidden.
 		/// </summary>
-		internal sealed class br
+		internal sealed class DefinitionDetails
 		{
-			internal string Ⴗ;
+			internal string Value;
 
-			internal string Ⴍ;
+			internal string ExtendedProperties;
 
-			internal bool Ⴀ;
+			internal bool Required;
 
-			internal bool Ⴐ;
+			internal bool Hidden;
 		}
 	}
 }
