@@ -8,15 +8,15 @@ namespace DataAccess
     {
         private string label;
 
-        private readonly EvdeFen.Functions.JSON_MAX.dj inner =
-            new EvdeFen.Functions.JSON_MAX.dj();
+        private readonly EvdeFen.Functions.JSON_MAX.UserProxyState inner =
+            new EvdeFen.Functions.JSON_MAX.UserProxyState();
 
         /// <summary>
         /// The base password is always null; only the name and target are kept.
         /// </summary>
         public UserProxy(string name, MelmeTro.core.UserInfoBase target) : base(name, null)
         {
-            inner.Ⴓ = target;
+            inner.Target = target;
         }
 
         public void SetLabel(string value)
@@ -38,13 +38,13 @@ namespace DataAccess
 
         public override bool Authorized(int access)
         {
-            var result = inner.Ⴓ.Authorized(access);
+            var result = inner.Target.Authorized(access);
             return result;
         }
 
         public override bool Authorized(MelmeTro.core.Privileges privilege)
         {
-            var result = inner.Ⴓ.Authorized(privilege);
+            var result = inner.Target.Authorized(privilege);
             return result;
         }
 

@@ -21,9 +21,9 @@ namespace EvdeFen.Functions
 		/// <summary>
 		/// UserProxy's state: the user it hands every check to.
 		/// </summary>
-		internal sealed class dj
+		internal sealed class UserProxyState
 		{
-			internal MelmeTro.core.UserInfoBase Ⴓ;
+			internal MelmeTro.core.UserInfoBase Target;
 		}
 	}
 }
