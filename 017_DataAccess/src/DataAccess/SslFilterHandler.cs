@@ -25,14 +25,14 @@ namespace DataAccess
 
 		private readonly ESSLFilter filter;
 
-		private EvdeFen.Functions.JSON_MAX.JsonSessionState cra = new EvdeFen.Functions.JSON_MAX.JsonSessionState
+		private EvdeFen.Functions.JSON_MAX.SslFilterState cra = new EvdeFen.Functions.JSON_MAX.SslFilterState
 		{
-			Ⴈ = SslPhase.None
+			Phase = SslPhase.None
 		};
 
 		public SslFilterHandler(MySqlSession session, AbstractDaemon daemon)
 		{
-			cra.aqk = session;
+			cra.Session = session;
 			filter = new ESSLFilter(this, this);
 			// Acts as the server and does not ask clients for certificates.
 			filter.SetIsClient(false);
@@ -50,8 +50,8 @@ namespace DataAccess
 			{
 				filter.Config(ECertMgr.Ⴍ(15, 2, 675244355));
 			}
-			cra.Ⴄ = (AbstractDaemon)daemon;
-			cra.Ⴈ = SslPhase.None;
+			cra.Daemon = (AbstractDaemon)daemon;
+			cra.Phase = SslPhase.None;
 		}
 
 		static SslFilterHandler()
@@ -62,7 +62,7 @@ namespace DataAccess
 		public void StartSSL()
 		{
 			filter.StartSSL();
-			cra.Ⴈ = SslPhase.Started;
+			cra.Phase = SslPhase.Started;
 		}
 
 		public void SetPlainData(byte[] data, int offset, int length)
@@ -70,58 +70,58 @@ namespace DataAccess
 			// Outgoing plain data is sent through the filter only once the handshake is done and
 			// is written straight to the session before StartSSL. During the handshake it is
 			// dropped.
-			if (cra.Ⴈ == SslPhase.Established)
+			if (cra.Phase == SslPhase.Established)
 			{
 				filter.SendData(data, offset, length, 1);
 			}
-			else if (cra.Ⴈ == SslPhase.None)
+			else if (cra.Phase == SslPhase.None)
 			{
-				cra.aqk.WriteWithBuffer(data, offset, length, 1);
+				cra.Session.WriteWithBuffer(data, offset, length, 1);
 			}
 		}
 
 		public void SetEncryptData(byte[] data, int offset, int length)
 		{
-			if (cra.Ⴈ == SslPhase.Started)
+			if (cra.Phase == SslPhase.Started)
 			{
 				// Each handshake call is wrapped in a transitional phase, so callbacks raised
 				// inside SSLDataIn see that phase. Exactly two incoming chunks move Started to
 				// Established.
-				cra.Ⴈ = SslPhase.ReadingHello;
+				cra.Phase = SslPhase.ReadingHello;
 				filter.SSLDataIn(data, offset, length);
-				cra.Ⴈ = SslPhase.HelloRead;
+				cra.Phase = SslPhase.HelloRead;
 			}
-			else if (cra.Ⴈ == SslPhase.HelloRead)
+			else if (cra.Phase == SslPhase.HelloRead)
 			{
-				cra.Ⴈ = SslPhase.ReadingFinished;
+				cra.Phase = SslPhase.ReadingFinished;
 				filter.SSLDataIn(data, offset, length);
-				cra.Ⴈ = SslPhase.Established;
+				cra.Phase = SslPhase.Established;
 			}
-			else if (cra.Ⴈ == SslPhase.Established)
+			else if (cra.Phase == SslPhase.Established)
 			{
 				filter.SSLDataIn(data, offset, length);
 			}
-			else if (cra.Ⴈ == SslPhase.None)
+			else if (cra.Phase == SslPhase.None)
 			{
 				// Before StartSSL, incoming bytes go to the decrypt receiver unchanged, so
 				// SetDecryptReceiver must be called first.
-				cra.Ⴓ.Write(data, offset, length);
+				cra.Receiver.Write(data, offset, length);
 			}
 		}
 
 		public void SetDecryptReceiver(ITlsDecryptReceiver oDecryptRecevier)
 		{
-			cra.Ⴓ = oDecryptRecevier;
+			cra.Receiver = oDecryptRecevier;
 		}
 
 		public void FireDataIn(byte[] dataInB, int dataInI, int dataInL)
 		{
-			cra.Ⴓ.Write(dataInB, dataInI, dataInL);
+			cra.Receiver.Write(dataInB, dataInI, dataInL);
 		}
 
 		public void FireError(int errorCode, string description)
 		{
-			cra.Ⴄ.ForwardRequest(((SocketSession)cra.aqk).UpdateTimeout(), errorCode, description);
+			cra.Daemon.ForwardRequest(((SocketSession)cra.Session).UpdateTimeout(), errorCode, description);
 		}
 
 		public void FireSSLClientAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
@@ -137,7 +137,7 @@ namespace DataAccess
 			try
 			{
 				// Encrypted output from the filter goes straight onto the session socket.
-				cra.aqk.WriteWithBuffer(dataOutB, dataOutI, dataOutL, 1);
+				cra.Session.WriteWithBuffer(dataOutB, dataOutI, dataOutL, 1);
 			}
 			catch (Exception)
 			{
@@ -155,7 +155,7 @@ namespace DataAccess
 
 		public void FireSSLStatus(string statusMessage)
 		{
-			cra.Ⴄ.ForwardMessage(((SocketSession)cra.aqk).UpdateTimeout(), statusMessage);
+			cra.Daemon.ForwardMessage(((SocketSession)cra.Session).UpdateTimeout(), statusMessage);
 		}
 
 		internal static bool AreDecimalsEqual(decimal current, decimal val, short flag, int shift)

@@ -7,15 +7,15 @@ namespace EvdeFen.Functions
 		/// that hears its errors and status, and the receiver of the decrypted bytes.
 		/// </summary>
 		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
-		internal struct JsonSessionState
+		internal struct SslFilterState
 		{
-			internal DataAccess.SslPhase Ⴈ;
+			internal DataAccess.SslPhase Phase;
 
-			internal DataAccess.MySqlSession aqk;
+			internal DataAccess.MySqlSession Session;
 
-			internal DataAccess.AbstractDaemon Ⴄ;
+			internal DataAccess.AbstractDaemon Daemon;
 
-			internal MelmeTro.core.ITlsDecryptReceiver Ⴓ;
+			internal MelmeTro.core.ITlsDecryptReceiver Receiver;
 		}
 
 		/// <summary>
