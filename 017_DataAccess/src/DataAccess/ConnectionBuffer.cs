@@ -23,7 +23,7 @@ namespace DataAccess {
     private string filePath;
     protected internal ByteBuffer2 Writer;
     private string tag;
-    private MelmeTro.Formatters.capitalizeall.fx state = new MelmeTro.Formatters.capitalizeall.fx();
+    private MelmeTro.Formatters.capitalizeall.ConnectionBufferState state = new MelmeTro.Formatters.capitalizeall.ConnectionBufferState();
     internal int Offset;
     internal int Limit;
     internal bool Paused;
@@ -53,13 +53,13 @@ namespace DataAccess {
       Index = 0;
       Start2 = 0L;
       Worker = null;
-      state.Ⴈ = new MelmeTro.core.j2cs.JavaVector();
+      state.Workers = new MelmeTro.core.j2cs.JavaVector();
       IsBusy = false;
       active = true;
-      state.Ⴃ = false;
-      state.Ⴗ = true;
+      state.StateValue = false;
+      state.Flag = true;
       filePath = ResponseParser.DecodeStringAlternate(1, 333513043, '\u0091');
-      state.Ⴐ = null;
+      state.LogStream = null;
       Writer = null;
       tag = ResponseParser.DecodeStringAlternate(1, 333513043, 'ý');
       CachedText = ResponseParser.DecodeStringAlternate(4, 333513046, 'Î');
@@ -108,7 +108,7 @@ namespace DataAccess {
     /// </summary>
     internal void SwitchThread(System.Threading.Thread thread) {
       if (Worker != thread) {
-        state.Ⴈ.AddElement(Worker);
+        state.Workers.AddElement(Worker);
         Worker = thread;
       }
     }
@@ -118,9 +118,9 @@ namespace DataAccess {
     /// than failing.
     /// </summary>
     internal void PopThread() {
-      if (state.Ⴈ.Size() > 0) {
-        Worker = (System.Threading.Thread)state.Ⴈ.ElementAt(state.Ⴈ.Size() - 1);
-        state.Ⴈ.ႠႰ(state.Ⴈ.Size() - 1);
+      if (state.Workers.Size() > 0) {
+        Worker = (System.Threading.Thread)state.Workers.ElementAt(state.Workers.Size() - 1);
+        state.Workers.ႠႰ(state.Workers.Size() - 1);
       } else {
         Worker = null;
       }
@@ -252,11 +252,11 @@ namespace DataAccess {
     }
 
     public bool IsFlagSet() {
-      return state.Ⴗ;
+      return state.Flag;
     }
 
     public void SetFlag(bool value) {
-      state.Ⴗ = value;
+      state.Flag = value;
     }
 
     internal void Stop() {
@@ -347,15 +347,15 @@ namespace DataAccess {
     /// </summary>
     public override void OnStateChanged(bool value) {
       lock (CurrentValue) {
-        state.Ⴃ = value;
+        state.StateValue = value;
         if (value) {
-          state.Ⴃ = TryGetStaticPropertyValue() == null;
+          state.StateValue = TryGetStaticPropertyValue() == null;
         }
       }
     }
 
     public override bool IsEndOfData() {
-      return state.Ⴃ;
+      return state.StateValue;
     }
 
     /// <summary>
@@ -394,7 +394,7 @@ namespace DataAccess {
         base.ThrowPending();
         // Messages are pumped only when the state flag is set and a message loop is running, which
         // keeps a UI thread responsive while it waits.
-        if (state.Ⴃ && BufferEncoder.IsMessageLoopActive('ǰ', 428)) {
+        if (state.StateValue && BufferEncoder.IsMessageLoopActive('ǰ', 428)) {
           RasException.PumpMessages('Ͻ', 963);
         }
 
@@ -416,7 +416,7 @@ namespace DataAccess {
       CloseFile();
       if (execmodel.ExistsExecutor.Ⴈ<string>(filePath, 'Ϣ', 'ϖ') > 0) {
         try {
-          state.Ⴐ = new FileWriteStream(filePath, true, System.IO.FileShare.ReadWrite);
+          state.LogStream = new FileWriteStream(filePath, true, System.IO.FileShare.ReadWrite);
         } catch (System.IO.IOException) {
           throw new ProtocolException(303, ResponseParser.DecodeStringFromTable(3, 851946388, '\u0019'));
         }
@@ -432,15 +432,15 @@ namespace DataAccess {
     /// fresh.
     /// </summary>
     internal void CloseFile() {
-      if (state.Ⴐ == null) {
+      if (state.LogStream == null) {
         return;
       }
 
       try {
-        state.Ⴐ.Close();
+        state.LogStream.Close();
       } catch (System.IO.IOException) {
       } finally {
-        state.Ⴐ = null;
+        state.LogStream = null;
       }
     }
 
@@ -449,9 +449,9 @@ namespace DataAccess {
     /// ProtocolException and the memory buffer is then skipped.
     /// </summary>
     internal void WriteBytes(byte[] data) {
-      if (state.Ⴐ != null) {
+      if (state.LogStream != null) {
         try {
-          state.Ⴐ.Write(data);
+          state.LogStream.Write(data);
         } catch (System.IO.IOException) {
           throw new ProtocolException(304, ResponseParser.DecodeStringFromTable(6, 851946417, 'þ'));
         }
@@ -472,7 +472,7 @@ namespace DataAccess {
     /// direction writes no prefix at all.
     /// </summary>
     internal void SendFormatted(int direction, byte[] buffer, int offset, int count, string label) {
-      if (state.Ⴐ == null && Writer == null) {
+      if (state.LogStream == null && Writer == null) {
         return;
       }
 

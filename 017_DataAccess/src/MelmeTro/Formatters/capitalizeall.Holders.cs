@@ -5,12 +5,12 @@ namespace MelmeTro.Formatters
 		/// <summary>
 		/// The workers, flags and file stream of a connection buffer.
 		/// </summary>
-		internal sealed class fx
+		internal sealed class ConnectionBufferState
 		{
-			internal MelmeTro.core.j2cs.JavaVector Ⴈ;
-			internal bool Ⴃ;
-			internal bool Ⴗ;
-			internal global::DataAccess.FileWriteStream Ⴐ;
+			internal MelmeTro.core.j2cs.JavaVector Workers;
+			internal bool StateValue;
+			internal bool Flag;
+			internal global::DataAccess.FileWriteStream LogStream;
 		}
 	}
 }
