@@ -13,15 +13,15 @@ namespace DataAccess
 		private const int Reported = 2;
 		private const int Free = 3;
 
-		private MelmeTro.Formatters.htmldecode.gg state;
+		private MelmeTro.Formatters.htmldecode.ItemListState state;
 
 		public ItemList2()
 		{
-			state = new MelmeTro.Formatters.htmldecode.gg();
+			state = new MelmeTro.Formatters.htmldecode.ItemListState();
 			object syncRoot = new object();
-			state.Ⴐ = syncRoot;
+			state.SyncRoot = syncRoot;
 			object slots = new JavaArrayList<int>();
-			state.Ⴗ = slots as JavaArrayList<int>;
+			state.Slots = slots as JavaArrayList<int>;
 		}
 
 		// Returns the free slots and marks them as reported.
@@ -29,15 +29,15 @@ namespace DataAccess
 		{
 			// Listing also marks each free slot Reported, so a slot is listed once and stays out
 			// of FindOrAppend until ClearAll.
-			lock (state.Ⴐ)
+			lock (state.SyncRoot)
 			{
 				JavaArrayList<string> result = new JavaArrayList<string>();
-				for (int i = 0; i < state.Ⴗ.Size(); i++)
+				for (int i = 0; i < state.Slots.Size(); i++)
 				{
-					if (state.Ⴗ.Get(i) == Free)
+					if (state.Slots.Get(i) == Free)
 					{
 						result.Add(MelmeTro.core.Utilities.ToString(i));
-						state.Ⴗ.Set(i, Reported);
+						state.Slots.Set(i, Reported);
 					}
 				}
 				return result;
@@ -47,12 +47,12 @@ namespace DataAccess
 		// Takes the first free slot, or appends a new one.
 		public int FindOrAppend()
 		{
-			lock (state.Ⴐ)
+			lock (state.SyncRoot)
 			{
 				int index = -1;
-				for (int j = 0; j < state.Ⴗ.Size(); j++)
+				for (int j = 0; j < state.Slots.Size(); j++)
 				{
-					if (state.Ⴗ.Get(j) == Free)
+					if (state.Slots.Get(j) == Free)
 					{
 						index = j;
 						break;
@@ -62,12 +62,12 @@ namespace DataAccess
 				// so indexes stay dense from 0.
 				if (index < 0)
 				{
-					state.Ⴗ.Add(InUse);
-					index = state.Ⴗ.Size() - 1;
+					state.Slots.Add(InUse);
+					index = state.Slots.Size() - 1;
 				}
 				else
 				{
-					state.Ⴗ.Set(index, InUse);
+					state.Slots.Set(index, InUse);
 				}
 
 				return index;
@@ -76,30 +76,30 @@ namespace DataAccess
 
 		public void ClearAt(int index)
 		{
-			lock (state.Ⴐ)
+			lock (state.SyncRoot)
 			{
 				// Any index outside the current list throws rather than extending it; this
 				// includes every index after Reset.
-				if (index < 0 || index >= state.Ⴗ.Size())
+				if (index < 0 || index >= state.Slots.Size())
 				{
 					throw new MelmeTro.MIRORELException(MelmeTro.Formatters.toitalic.Ⴃ(991528270, '$', 4),
 							MelmeTro.core.MIMEPart.Ⴃ(null, 7, '»', 278973806));
 				}
 				// Clearing sets the slot Free whatever its state, so clearing twice is harmless.
-				state.Ⴗ.Set(index, Free);
+				state.Slots.Set(index, Free);
 			}
 		}
 
 		// Makes all reported slots free again.
 		public void ClearAll()
 		{
-			lock (state.Ⴐ)
+			lock (state.SyncRoot)
 			{
-				for (int i = 0; i < state.Ⴗ.Size(); i++)
+				for (int i = 0; i < state.Slots.Size(); i++)
 				{
-					if (state.Ⴗ.Get(i) == Reported)
+					if (state.Slots.Get(i) == Reported)
 					{
-						state.Ⴗ.Set(i, Free);
+						state.Slots.Set(i, Free);
 					}
 				}
 			}
@@ -107,10 +107,10 @@ namespace DataAccess
 
 		public void Reset()
 		{
-			lock (state.Ⴐ)
+			lock (state.SyncRoot)
 			{
 				// Drops every slot, including ones in use; later indexes restart at 0.
-				state.Ⴗ = new JavaArrayList<int>();
+				state.Slots = new JavaArrayList<int>();
 			}
 		}
 	}

@@ -13,10 +13,10 @@ namespace MelmeTro.Formatters
 		/// <summary>
 		/// The lock and slot list of an item list.
 		/// </summary>
-		internal sealed class gg
+		internal sealed class ItemListState
 		{
-			internal object Ⴐ;
-			internal MelmeTro.core.j2cs.JavaArrayList<int> Ⴗ;
+			internal object SyncRoot;
+			internal MelmeTro.core.j2cs.JavaArrayList<int> Slots;
 		}
 	}
 }
