@@ -26,30 +26,30 @@ namespace DataAccess
 
 		public abstract MelmeTro.core.IDaemonMetrics GetDaemonMetrics();
 
-		private MelmeTro.Formatters.left.eh sessionState = new MelmeTro.Formatters.left.eh();
+		private MelmeTro.Formatters.left.SessionConnectorState sessionState = new MelmeTro.Formatters.left.SessionConnectorState();
 
 		protected SessionConnectorBase(string name, string host, int port, string stateText)
 			: base(name, host, port)
 		{
-			sessionState.Ⴓ = stateText;
+			sessionState.StateText = stateText;
 		}
 
 		public byte ReadStatusCode()
 		{
 			// Pre-increments and returns the new value; the byte cast wraps 255 around to 0.
-			byte b = (byte)(sessionState.Ⴈ + 1);
-			sessionState.Ⴈ = b;
-			return sessionState.Ⴈ;
+			byte b = (byte)(sessionState.StatusCode + 1);
+			sessionState.StatusCode = b;
+			return sessionState.StatusCode;
 		}
 
 		public void WriteStatusCode(byte value)
 		{
-			sessionState.Ⴈ = value;
+			sessionState.StatusCode = value;
 		}
 
 		public string ReadStateText()
 		{
-			return sessionState.Ⴓ as string;
+			return sessionState.StateText as string;
 		}
 	}
 }

@@ -13,10 +13,10 @@ namespace MelmeTro.Formatters
 		/// <summary>
 		/// The state text and status counter of a session connector.
 		/// </summary>
-		internal sealed class eh
+		internal sealed class SessionConnectorState
 		{
-			internal string Ⴓ;
-			internal byte Ⴈ;
+			internal string StateText;
+			internal byte StatusCode;
 		}
 	}
 }
