@@ -15,7 +15,7 @@ namespace DataAccess
 
 		private nsoftware.core.INetclockEvents events;
 
-		private MelmeTro.Formatters.percentage.gm state;
+		private MelmeTro.Formatters.percentage.DataConnectionState state;
 
 		protected internal int StatusCode = 0;
 
@@ -26,14 +26,14 @@ namespace DataAccess
 
 		public DataConnection2(object owner, object context) : base(owner, context)
 		{
-			state = new MelmeTro.Formatters.percentage.gm();
+			state = new MelmeTro.Formatters.percentage.DataConnectionState();
 			StatusCode = 0;
-			state.Ⴃ = 0;
-			state.Ⴅ = ResponseParser.DecodeStringAlternate(5, 333513047, 'É');
+			state.Mode = 0;
+			state.ActiveText = ResponseParser.DecodeStringAlternate(5, 333513047, 'É');
 			localTime = ResponseParser.DecodeStringAlternate(4, 333513046, ':');
-			state.Ⴈ = 37;
+			state.RemotePort = 37;
 			server = MelmeTro.core.ConnectionOption.DecodeString(6, 1116066771, 1);
-			state.Ⴀ = false;
+			state.Validated = false;
 			events = null;
 			// Errors go to the owner only when it implements INetclockEvents. Otherwise FireError
 			// drops them.
@@ -52,12 +52,12 @@ namespace DataAccess
 		private void ResetFields()
 		{
 			StatusCode = 0;
-			state.Ⴃ = 0;
-			state.Ⴅ = ResponseParser.DecodeStringAlternate(7, 333513045, 'C');
+			state.Mode = 0;
+			state.ActiveText = ResponseParser.DecodeStringAlternate(7, 333513045, 'C');
 			localTime = ResponseParser.DecodeStringAlternate(4, 333513046, '±');
-			state.Ⴈ = 37;
+			state.RemotePort = 37;
 			server = MelmeTro.core.ConnectionOption.DecodeString(7, 1116066771, 1);
-			state.Ⴀ = false;
+			state.Validated = false;
 		}
 
 		public void GetStopRequested()
@@ -76,9 +76,9 @@ namespace DataAccess
 			{
 				if (query.HasNoSeparator())
 				{
-					return (string)SubExpressionWrapper.ToText<object>(state.Ⴀ, '͝', 798);
+					return (string)SubExpressionWrapper.ToText<object>(state.Validated, '͝', 798);
 				}
-				state.Ⴀ = query.ValidateTokens();
+				state.Validated = query.ValidateTokens();
 				return ResponseParser.DecodeStringAlternate(6, 333513044, '%');
 			}
 			return base.ReadValue(query);
@@ -88,7 +88,7 @@ namespace DataAccess
 		{
 			string text;
 			localTime = (text = ResponseParser.DecodeStringAlternate(6, 333513044, '\u0096'));
-			state.Ⴅ = text;
+			state.ActiveText = text;
 			this.Shutdown();
 		}
 
@@ -101,7 +101,7 @@ namespace DataAccess
 			{
 				base.FlushPending();
 				localTime = (text = ResponseParser.DecodeStringAlternate(8, 333513050, 'Ú'));
-				state.Ⴅ = text;
+				state.ActiveText = text;
 				NetworkUtilities.DisposeObject(Payload);
 			}
 		}
@@ -111,7 +111,7 @@ namespace DataAccess
 		/// </summary>
 		public bool GetStatusMessage()
 		{
-			if (state.Ⴃ != 0)
+			if (state.Mode != 0)
 			{
 				return false;
 			}
@@ -135,14 +135,14 @@ namespace DataAccess
 			{
 				// Only one request may be in flight. The mode field goes back to 0 in the finally
 				// block below, so a failed send still frees the next call.
-				if (state.Ⴃ != 0)
+				if (state.Mode != 0)
 				{
 					throw new AppException(1000, MelmeTro.core.MIMEPart.Ⴃ(null, 7, 'è', 278953676));
 				}
 				GetStatusDetail();
-				state.Ⴃ = mode;
+				state.Mode = mode;
 			}
-			this.SetRemotePort(state.Ⴈ);
+			this.SetRemotePort(state.RemotePort);
 			this.Bind(server);
 			ByteBuffer7 packet = new ByteBuffer7();
 			try
@@ -165,7 +165,7 @@ namespace DataAccess
 				SendChecked(packet.ToArray());
 				lock (Payload)
 				{
-					if (execmodel.ExistsExecutor.Ⴈ<string>(state.Ⴅ, 'ó', 'Ç') == 0)
+					if (execmodel.ExistsExecutor.Ⴈ<string>(state.ActiveText, 'ó', 'Ç') == 0)
 					{
 						this.ScheduleCheck();
 					}
@@ -173,7 +173,7 @@ namespace DataAccess
 			}
 			finally
 			{
-				state.Ⴃ = 0;
+				state.Mode = 0;
 				SetStatusBit(false);
 			}
 		}
@@ -185,17 +185,17 @@ namespace DataAccess
 
 		public string GetActive()
 		{
-			return this.state.Ⴅ;
+			return this.state.ActiveText;
 		}
 
 		public int PumpWorker()
 		{
-			return this.state.Ⴈ;
+			return this.state.RemotePort;
 		}
 
 		public void SetTimeout(int port)
 		{
-			this.state.Ⴈ = port;
+			this.state.RemotePort = port;
 		}
 
 		public string StopThreads()
@@ -288,7 +288,7 @@ namespace DataAccess
 			try
 			{
 				// The machine clock is set only for mode 2, which GetStopRequested starts.
-				if (state.Ⴃ == 2)
+				if (state.Mode == 2)
 				{
 					SystemClock.SetDate(localValue);
 				}
@@ -297,10 +297,10 @@ namespace DataAccess
 			{
 				this.ReportException(new AppException(700, QueryPreparationStatement.ConcatenateValues<string, string>(ResponseParser.DecodeStringAlternate(6, 333560205, '\u0010'), AppException.GetMessage(ex), 875, 893) as string));
 			}
-			state.Ⴅ = (string)MelmeTro.core.BasicCSVEvents.Ⴍ<string>(ref dateTime, DaemonDataSourceFactory.ResolveName('0', 2, 1485140357, typeof(ChunkMessage)), 566, 639);
-			if (state.Ⴀ)
+			state.ActiveText = (string)MelmeTro.core.BasicCSVEvents.Ⴍ<string>(ref dateTime, DaemonDataSourceFactory.ResolveName('0', 2, 1485140357, typeof(ChunkMessage)), 566, 639);
+			if (state.Validated)
 			{
-				state.Ⴅ = (string)ConditionNormalizer2.ConcatOrReplace<string, string, string>(state.Ⴅ, TDS.Core.TDS_Token.DecodeCachedString(typeof(TimeConversions), 3, 1094158637), BitWriter.Ⴅ<string>(ref fraction, ReturnValueCommand.DecodeTableEntry(1079324700, 9, 8, 3L), 813, '\u034F'), '˙', 691);
+				state.ActiveText = (string)ConditionNormalizer2.ConcatOrReplace<string, string, string>(state.ActiveText, TDS.Core.TDS_Token.DecodeCachedString(typeof(TimeConversions), 3, 1094158637), BitWriter.Ⴅ<string>(ref fraction, ReturnValueCommand.DecodeTableEntry(1079324700, 9, 8, 3L), 813, '\u034F'), '˙', 691);
 			}
 			this.localTime = localValue.ToString(DaemonDataSourceFactory.ResolveName('F', 2, 1485140357, typeof(MelmeTro.core.SQLStandardDialect)));
 		}

@@ -13,12 +13,12 @@ namespace MelmeTro.Formatters
 		/// <summary>
 		/// The mode, text, port and validation flag of a data connection.
 		/// </summary>
-		internal sealed class gm
+		internal sealed class DataConnectionState
 		{
-			internal int Ⴃ;
-			internal string Ⴅ;
-			internal int Ⴈ;
-			internal bool Ⴀ;
+			internal int Mode;
+			internal string ActiveText;
+			internal int RemotePort;
+			internal bool Validated;
 		}
 	}
 }
