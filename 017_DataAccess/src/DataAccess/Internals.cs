@@ -48,34 +48,34 @@ namespace DataAccess
         private int newPosition = -1;
         private string text;
         private bool returnDelimiters;
-        private MelmeTro.Formatters.round2.ej state = new MelmeTro.Formatters.round2.ej();
+        private MelmeTro.Formatters.round2.TokenizerState state = new MelmeTro.Formatters.round2.TokenizerState();
         private void SetMaxDelimiter()
         {
             // With no delimiter set, the maximum is the zero character, and SkipDelimiters then
             // throws on the null set.
-            if (state.Ⴀ == null)
+            if (state.Delimiters == null)
             {
-                state.Ⴍ = (char)0;
+                state.MaxDelimiter = (char)0;
                 return;
             }
             char max = (char)0;
-            for (int i = 0; i < execmodel.ExistsExecutor.Ⴈ<string>(state.Ⴀ, 'ɧ', 'ɓ'); i++)
+            for (int i = 0; i < execmodel.ExistsExecutor.Ⴈ<string>(state.Delimiters, 'ɧ', 'ɓ'); i++)
             {
-                char c = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(state.Ⴀ, i, 'ɔ', 570);
+                char c = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(state.Delimiters, i, 'ɔ', 570);
                 if (max < c)
                     max = c;
             }
-            state.Ⴍ = max;
+            state.MaxDelimiter = max;
         }
         internal StringResultCursor(string source, string delimiters, bool returnDelims)
         {
-            state.Ⴃ = false;
+            state.DelimitersChanged = false;
             if (source == null) source = ResponseParser.DecodeStringAlternate(2, 333513040, 'ª');
             text = source;
             // Total is fixed from the text length here; the scan loops treat it as the end of the
             // text.
             base.Total = execmodel.ExistsExecutor.Ⴈ<string>(source, 't', '@');
-            state.Ⴀ = delimiters;
+            state.Delimiters = delimiters;
             returnDelimiters = returnDelims;
             // Must run after the delimiter set is stored, because the scans compare each character
             // against this maximum.
@@ -87,7 +87,7 @@ namespace DataAccess
         {
             int position;
             char c;
-            if (state.Ⴀ == null)
+            if (state.Delimiters == null)
                 throw new System.NullReferenceException();
             // When delimiters are returned as tokens nothing is skipped, so the loop body never
             // runs and the start position comes back unchanged.
@@ -95,8 +95,8 @@ namespace DataAccess
             {
                 c = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(text, position, 'ȁ', 623);
                 // Any character above the largest delimiter cannot be a delimiter, so the
-                // comparison with state.Ⴍ skips the list search for most text characters.
-                if (c > state.Ⴍ || Sha256Variant.IndexOfChar<string>(state.Ⴀ, c, 666, 748) < 0) break;
+                // comparison with state.MaxDelimiter skips the list search for most text characters.
+                if (c > state.MaxDelimiter || Sha256Variant.IndexOfChar<string>(state.Delimiters, c, 666, 748) < 0) break;
             }
             return position;
         }
@@ -107,7 +107,7 @@ namespace DataAccess
             for (position = startPosition; position < base.Total; position++)
             {
                 c = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(text, position, 'Ρ', 975);
-                if (c <= state.Ⴍ && Sha256Variant.IndexOfChar<string>(state.Ⴀ, c, 843, 829) >= 0) break;
+                if (c <= state.MaxDelimiter && Sha256Variant.IndexOfChar<string>(state.Delimiters, c, 843, 829) >= 0) break;
             }
             // An empty scan means the token starts on a delimiter; with delimiters returned as
             // tokens, that single character becomes the token, so a delimiter token is always one
@@ -117,7 +117,7 @@ namespace DataAccess
                 // This reads at the start position, so it relies on the caller having checked that
                 // the start is below Total.
                 c = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(text, position, 'Ξ', 1008);
-                if (c <= state.Ⴍ && Sha256Variant.IndexOfChar<string>(state.Ⴀ, c, 161, 215) >= 0) position++;
+                if (c <= state.MaxDelimiter && Sha256Variant.IndexOfChar<string>(state.Delimiters, c, 161, 215) >= 0) position++;
             }
             return position;
         }
@@ -131,8 +131,8 @@ namespace DataAccess
             int start;
             // A position saved by Advance is reused so HasNext followed by ReadNext scans the
             // delimiters only once; otherwise delimiters are skipped here.
-            currentPosition = (newPosition >= 0 && !state.Ⴃ) ? newPosition : SkipDelimiters(currentPosition);
-            state.Ⴃ = false;
+            currentPosition = (newPosition >= 0 && !state.DelimitersChanged) ? newPosition : SkipDelimiters(currentPosition);
+            state.DelimitersChanged = false;
             // Resetting to -1 means the saved position serves one read only, and the next read
             // scans again from the end of this token.
             newPosition = -1;

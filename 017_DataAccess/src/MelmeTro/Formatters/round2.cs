@@ -13,11 +13,11 @@ namespace MelmeTro.Formatters
 		/// <summary>
 		/// The delimiters, their highest character and the skip flag of a tokenizer.
 		/// </summary>
-		internal sealed class ej
+		internal sealed class TokenizerState
 		{
-			internal string Ⴀ;
-			internal char Ⴍ;
-			internal bool Ⴃ;
+			internal string Delimiters;
+			internal char MaxDelimiter;
+			internal bool DelimitersChanged;
 		}
 	}
 }
