@@ -16,7 +16,7 @@ namespace DataAccess
 
         private SqlReplicateStatement replicateStatement;
 
-        private SqlConditionNot.Ⴄ negatedCondition;
+        private SqlConditionNot.UpgradeStepHolder negatedCondition;
 
         public ExpressionContext(
             ColumnInfo[] columns,
@@ -43,7 +43,7 @@ namespace DataAccess
             object step = upgradeStep;
             // The field lives inside a struct, so it is assigned in place; the "as" cast leaves it
             // null for a null step.
-            context.negatedCondition.Ⴀ = step as UpgradeStep;
+            context.negatedCondition.Step = step as UpgradeStep;
         }
 
         public object ResolveValue(string fieldName)
@@ -52,7 +52,7 @@ namespace DataAccess
             char[] chars = CharTable.Chars;
             // Throws NullReferenceException unless SetNegatedCondition was called first with a
             // non-null step.
-            value = negatedCondition.Ⴀ.ReadField(fieldName, this);
+            value = negatedCondition.Step.ReadField(fieldName, this);
             return value;
         }
 

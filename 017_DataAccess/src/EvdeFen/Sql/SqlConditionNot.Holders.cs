@@ -6,9 +6,9 @@ namespace EvdeFen.Sql
 		/// The status-table upgrade step whose fields an ExpressionContext reads.
 		/// </summary>
 		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
-		internal struct Ⴄ
+		internal struct UpgradeStepHolder
 		{
-			internal global::DataAccess.UpgradeStep Ⴀ;
+			internal global::DataAccess.UpgradeStep Step;
 		}
 	}
 }
