@@ -10,11 +10,11 @@ internal sealed partial class JoinClauseParser
 	/// <summary>
 	/// Holds the tokenizer for this parser.
 	/// </summary>
-	private SqlCriteria.Ⴅ state = new SqlCriteria.Ⴅ();
+	private SqlCriteria.JoinClauseSource state = new SqlCriteria.JoinClauseSource();
 
 	public JoinClauseParser(SqlTokenizer tokenizer, JavaArrayList<string> list)
 	{
-		state.apg = tokenizer;
+		state.Tokenizer = tokenizer;
 		names = list;
 	}
 
@@ -25,13 +25,13 @@ internal sealed partial class JoinClauseParser
 	{
 		while (true)
 		{
-			names.Add(state.apg.NextToken().Value);
-			object token = state.apg.LookaheadToken2();
+			names.Add(state.Tokenizer.NextToken().Value);
+			object token = state.Tokenizer.LookaheadToken2();
 			if (!MelmeTro.core.Utilities.StringEquals((SqlToken)token, nsoftware.IPWorks.ECertMgr.Ⴍ(6, 2, 675265672)))
 			{
 				break;
 			}
-			state.apg.NextToken();
+			state.Tokenizer.NextToken();
 		}
 	}
 

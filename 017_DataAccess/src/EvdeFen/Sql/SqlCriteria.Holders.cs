@@ -5,9 +5,9 @@ namespace EvdeFen.Sql
 		/// <summary>
 		/// The tokenizer a JoinClauseParser reads from.
 		/// </summary>
-		internal sealed class Ⴅ
+		internal sealed class JoinClauseSource
 		{
-			internal SqlTokenizer apg;
+			internal SqlTokenizer Tokenizer;
 		}
 	}
 }
