@@ -5,9 +5,9 @@ namespace EvdeFen.Sql
 		/// <summary>
 		/// 017's LangRegistry: its table of translated messages.
 		/// </summary>
-		internal sealed class Ⴍ
+		internal sealed class LangTable
 		{
-			internal MelmeTro.core.j2cs.JavaHashtable<string, string> Ⴓ;
+			internal MelmeTro.core.j2cs.JavaHashtable<string, string> Messages;
 		}
 	}
 }
