@@ -11,11 +11,11 @@ namespace DataAccess
 	{
 		public DaemonDataSource2(DataSourceRegistry registry, string name, IDaemonLogger logger) : base(ResponseParser.DecodeStringAlternate(1, 333516962, 'Ò'), ResponseParser.DecodeStringAlternate(3, 333553987, '-'))
 		{
-			this.state.Ⴗ = registry;
-			this.state.Ⴍ = logger;
+			this.state.Registry = registry;
+			this.state.Logger = logger;
 			this.name = name;
 			DaemonDataConnection dconn = new DaemonDataConnection(ResponseParser.DecodeStringAlternate(6, 333516965, '\u009A'));
-			this.session = new DataAccessSession(this.state.Ⴗ, logger, dconn, this.name);
+			this.session = new DataAccessSession(this.state.Registry, logger, dconn, this.name);
 			dconn.SetDataAccessChain(this.session);
 			dconn.SetConnectionProperty(MelmeTro.Formatters.toitalic.Ⴃ(991551877, 'Å', 5), ResponseParser.DecodeStringAlternate(2, 333516961, '®'));
 			dconn.SetConnectionProperty(TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.StatementVisitor<,>), 7, 1094176057), MelmeTro.Formatters.toitalic.Ⴃ(991559091, 'f', 4));
@@ -28,18 +28,18 @@ namespace DataAccess
 			// The ExecModel is created only to be wrapped. The field is replaced with the
 			// DataStatement two lines below, so all queries run through the statement.
 			this.dataAccess = new execmodel.ExecModel(this.connection, this.session);
-			this.state.boz = new DataStatement(this.connection, this.dataAccess);
-			this.dataAccess = this.state.boz;
+			this.state.Statement = new DataStatement(this.connection, this.dataAccess);
+			this.dataAccess = this.state.Statement;
 		}
 
 		public void Register(string gateway, DaemonDataSource ss)
 		{
-			this.state.Ⴗ.Register(gateway, ss);
+			this.state.Registry.Register(gateway, ss);
 		}
 
 		public void Unregister(string User)
 		{
-			this.state.Ⴗ.Unregister(User);
+			this.state.Registry.Unregister(User);
 		}
 
 		public override void TestConnection()
@@ -103,11 +103,11 @@ namespace DataAccess
 			// The query is rewritten in place before binding, so the statement stores and runs the
 			// normalized form.
 			QueryTransformerBase transformer = new NormalizingTransformer(new SelectStatementRewriter(null));
-			transformer.SetLogger(this.state.Ⴍ);
+			transformer.SetLogger(this.state.Logger);
 			transformer.Transform(query);
 			// Bind must come before ExecuteQuery. The data access object is this same statement
 			// and reads the query, parameters and behavior from it.
-			this.state.boz.Bind(query, parameters, behavior);
+			this.state.Statement.Bind(query, parameters, behavior);
 			return this.dataAccess.ExecuteQuery(new SQLQuery(query, 1), parameters, behavior);
 		}
 
@@ -157,7 +157,7 @@ namespace DataAccess
 
 		private readonly MIRORELInfoContext infoContext;
 
-		private MelmeTro.Formatters.filectime.Ⴀ state = new MelmeTro.Formatters.filectime.Ⴀ();
+		private MelmeTro.Formatters.filectime.DaemonDataSourceState state = new MelmeTro.Formatters.filectime.DaemonDataSourceState();
 
 		private readonly string name;
 

@@ -5,11 +5,11 @@ namespace MelmeTro.Formatters
 		/// <summary>
 		/// The registry, logger and statement of a daemon data source.
 		/// </summary>
-		internal sealed class Ⴀ
+		internal sealed class DaemonDataSourceState
 		{
-			internal global::DataAccess.DataSourceRegistry Ⴗ;
-			internal MelmeTro.core.IDaemonLogger Ⴍ;
-			internal global::DataAccess.DataStatement boz;
+			internal global::DataAccess.DataSourceRegistry Registry;
+			internal MelmeTro.core.IDaemonLogger Logger;
+			internal global::DataAccess.DataStatement Statement;
 		}
 	}
 }
