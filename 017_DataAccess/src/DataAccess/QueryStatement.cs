@@ -13,7 +13,7 @@ namespace DataAccess
 	/// </summary>
 	internal sealed class QueryStatement : MelmeTro.core.EvdeFenStatement
 	{
-		private MelmeTro.Formatters.startswith.Ⴀ insertState = new MelmeTro.Formatters.startswith.Ⴀ();
+		private MelmeTro.Formatters.startswith.MemoryInsertState insertState = new MelmeTro.Formatters.startswith.MemoryInsertState();
 		
 		public override EvdeFen.Sql.IResultSet Prepare()
 		{
@@ -76,16 +76,16 @@ namespace DataAccess
 			
 			// One slot per inserted column, indexed by column position; a slot stays null when no
 			// conversion applies.
-			this.insertState.Ⴗ = new ColumnConverter[length];
+			this.insertState.Converters = new ColumnConverter[length];
 
 			// Fetched once here and reused by every later InsertRow call.
-			this.insertState.Ⴐ = this._dataConnection.GetPropertySynchronizer().GetMemoryCache().GetTable(this._table, true);
+			this.insertState.Table = this._dataConnection.GetPropertySynchronizer().GetMemoryCache().GetTable(this._table, true);
 			
 			for (int i = 0; i < length; i++)
 			{
 				SqlColumn valueExpr = columns.Get(i);
 				
-				this.insertState.Ⴐ.AddColumnIfNotExist(valueExpr);
+				this.insertState.Table.AddColumnIfNotExist(valueExpr);
 				
 				// Only string literals are converted; bound parameters and non-string literals
 				// keep their own formatting.
@@ -116,7 +116,7 @@ namespace DataAccess
 		        5 == dataType )
 		        {
 					int scale = columnInfo.GetScale();
-					this.insertState.Ⴗ[i] = new ColumnConverter(this._dataConnection.GetServerTypeConverter(), this._dataConnection.GetClientTypeConverter(), dataType, scale);
+					this.insertState.Converters[i] = new ColumnConverter(this._dataConnection.GetServerTypeConverter(), this._dataConnection.GetClientTypeConverter(), dataType, scale);
 		        }
 			}
 		}
@@ -129,7 +129,7 @@ namespace DataAccess
 
 			if (statement is EvdeFen.Sql.SqlInsertStatement)
 			{
-				resultSet = this.InsertRow((EvdeFen.Sql.SqlInsertStatement)statement, this.insertState.Ⴐ);
+				resultSet = this.InsertRow((EvdeFen.Sql.SqlInsertStatement)statement, this.insertState.Table);
 			}
 			else if (statement is EvdeFen.Sql.SqlCreateTableStatement)
 			{
@@ -158,7 +158,7 @@ namespace DataAccess
 		{
 			// Without a prepared target table the insert still reports one affected row, but
 			// nothing is written.
-			if (this.insertState.Ⴐ == null)
+			if (this.insertState.Table == null)
 			{
 				return new UpdateResultSet(1);
 			}
@@ -249,9 +249,9 @@ namespace DataAccess
 			{
 				strValue = null;
 			}
-			else if (value is string && insertState.Ⴗ[index] != null)
+			else if (value is string && insertState.Converters[index] != null)
 			{
-				strValue = insertState.Ⴗ[index].ConvertValue((string) value);
+				strValue = insertState.Converters[index].ConvertValue((string) value);
 			}
 			else
 			{

@@ -5,10 +5,10 @@ namespace MelmeTro.Formatters
 		/// <summary>
 		/// The column converters and memory table of an insert into the memory cache.
 		/// </summary>
-		internal sealed class Ⴀ
+		internal sealed class MemoryInsertState
 		{
-			internal global::DataAccess.ColumnConverter[] Ⴗ;
-			internal MelmeTro.core.MemoryTable Ⴐ;
+			internal global::DataAccess.ColumnConverter[] Converters;
+			internal MelmeTro.core.MemoryTable Table;
 		}
 	}
 }
