@@ -216,7 +216,7 @@ namespace DataAccess
 		internal sealed class TableReplicateItem : JoinStep
 		{
 			private SqlSelectStatement selectStatement;
-			private truncate.Ⴐ columnHolder = new truncate.Ⴐ();
+			private truncate.ReplicateColumns columnHolder = new truncate.ReplicateColumns();
 
 			public TableReplicateItem(ReplicateStatement outer_EvdeFenStatement, SqlTable tar_dbTable) : base(outer_EvdeFenStatement, tar_dbTable)
 			{
@@ -231,11 +231,11 @@ namespace DataAccess
 				IExtraInfo columnInfo;
 				// Columns are reloaded on every reset, so the column list and select statement
 				// always reflect the current source table.
-				this.columnHolder.Ⴄ = (ColumnCollection) this.Owner.GetTableColumns(this.SourceTable);
+				this.columnHolder.Columns = (ColumnCollection) this.Owner.GetTableColumns(this.SourceTable);
 				this.TargetTable = this.QualifyTable(this.SourceTable);
 				this.ColumnList = new SqlCollection<SqlColumn>();
 
-				object objarr = this.columnHolder.Ⴄ.ToArray();
+				object objarr = this.columnHolder.Columns.ToArray();
 				for(int i = 0; i < (objarr as ColumnInfo[]).Length; i++)
 				{
 					columnInfo = (objarr as ColumnInfo[])[i];
@@ -308,7 +308,7 @@ namespace DataAccess
 			protected override ColumnCollection GetColumns2(SqlTable tableName)
 			{
 				// same collection as the replication columns.
-				return (ColumnCollection) columnHolder.Ⴄ;
+				return (ColumnCollection) columnHolder.Columns;
 			}
 
 			private SqlColumn FindColumn(string colName)

@@ -9,9 +9,9 @@ namespace MelmeTro.Formatters
 		/// <summary>
 		/// The source table's columns a REPLICATE table step reloads on every reset.
 		/// </summary>
-		internal sealed class Ⴐ
+		internal sealed class ReplicateColumns
 		{
-			internal MelmeTro.core.ColumnCollection Ⴄ;
+			internal MelmeTro.core.ColumnCollection Columns;
 		}
 	}
 }
