@@ -337,14 +337,14 @@ namespace DataAccess
 		{
 			private readonly SqlStatement statement;
 
-			private SQLBrokerAdvancedInfo.Ⴅ scope;
+			private SQLBrokerAdvancedInfo.StatementTables scope;
 
 			private Exception error = null;
 
 			public ColumnExpander(SqlQueryStatement statement, IDataMetadata metadata)
 			{
-				this.scope.Ⴄ = SqlUtilities.GetTables(statement, new TableMatcher()) as SqlCollection<SqlTable>;
-				this.scope.Ⴗ = metadata;
+				this.scope.Tables = SqlUtilities.GetTables(statement, new TableMatcher()) as SqlCollection<SqlTable>;
+				this.scope.Metadata = metadata;
 				this.statement = statement;
 			}
 
@@ -376,14 +376,14 @@ namespace DataAccess
 				SqlGeneralColumn generalColumn = (SqlGeneralColumn)column;
 				// Without metadata, no table lookup is possible, so the column stays bare and no
 				// error is recorded.
-				if (this.scope.Ⴗ == null)
+				if (this.scope.Metadata == null)
 				{
 					return generalColumn;
 				}
 				SqlCollection<SqlTable> candidates = new SqlCollection<SqlTable>();
-				foreach (SqlTable table in this.scope.Ⴄ)
+				foreach (SqlTable table in this.scope.Tables)
 				{
-					ColumnInfo[] columnInfos = this.scope.Ⴗ.GetTableMetadata(table.GetCatalog(), table.GetSchema(), table.GetName()) as ColumnInfo[];
+					ColumnInfo[] columnInfos = this.scope.Metadata.GetTableMetadata(table.GetCatalog(), table.GetSchema(), table.GetName()) as ColumnInfo[];
 					// Tables with no column metadata can never be candidates. A column found only
 					// in such tables counts as unmatched.
 					if (columnInfos == null || columnInfos.Length == 0)

@@ -7,11 +7,11 @@ namespace MelmeTro.core
 		/// <summary>
 		/// The tables of a statement and the metadata their columns are looked up in.
 		/// </summary>
-		internal struct Ⴅ
+		internal struct StatementTables
 		{
-			internal SqlCollection<SqlTable> Ⴄ;
+			internal SqlCollection<SqlTable> Tables;
 
-			internal IDataMetadata Ⴗ;
+			internal IDataMetadata Metadata;
 		}
 	}
 }
