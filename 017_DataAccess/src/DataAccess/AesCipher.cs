@@ -117,7 +117,7 @@ namespace DataAccess
             /// The expected tag to check against; it is set from the constructor and can be
             /// replaced through Reinitialize or SetInitVector.
             /// </summary>
-            private MelmeTro.core.XmlStreamIndexed.Ⴜ expectedTag;
+            private MelmeTro.core.XmlStreamIndexed.GcmTag expectedTag;
             static AesDecryptor()
             {
                 QueryNormalizer2.RegisterResourceResolver();
@@ -127,21 +127,21 @@ namespace DataAccess
                 this.Workspace = new StreamEncoderState();
                 this.Iv2 = null;
                 this.associatedData = null;
-                this.expectedTag.Ⴅ = (byte[])null;
+                this.expectedTag.Tag = (byte[])null;
                 this.IsReusable = true;
                 this.AllowsMultipleBlocks = true;
                 this.IsPrimed = true;
                 this.Workspace.RoundKeys = new uint[64];
                 this.Iv2 = b;
                 this.associatedData = c;
-                this.expectedTag.Ⴅ = d;
+                this.expectedTag.Tag = d;
                 this.Workspace.Round = RijndaelCipher.ExpandKey(a, this.Workspace.RoundKeys, new uint[64]);
             }
             public void Reinitialize(byte[] a, byte[] b, byte[] c)
             {
                 this.Iv2 = a;
                 this.associatedData = b;
-                this.expectedTag.Ⴅ = c;
+                this.expectedTag.Tag = c;
             }
             protected override void ProcessBlock()
             {
@@ -171,7 +171,7 @@ namespace DataAccess
                 }
                 // An expected tag outside the legal 96 to 128 bits (12 to 16 bytes) is refused, so
                 // decryption cannot finish without a tag of legal size to compare against.
-                if (this.expectedTag.Ⴅ.Length < 12 || this.expectedTag.Ⴅ.Length > 16)
+                if (this.expectedTag.Tag.Length < 12 || this.expectedTag.Tag.Length > 16)
                 {
                     throw new ProtocolException(StringResolver.DecodeString(7L, null, 994140023, 3));
                 }
@@ -180,11 +180,11 @@ namespace DataAccess
                 byte[] result = this.DecryptBlocks(input);
                 // The computed tag has the same length as the expected one, so a tag sent at 12
                 // bytes is checked on 12 bytes whatever size this cipher is set to.
-                byte[] tag = new byte[this.expectedTag.Ⴅ.Length];
+                byte[] tag = new byte[this.expectedTag.Tag.Length];
                 GcmEngine.ComputeTag(this.Workspace, tag);
                 // All bytes are compared before it throws on any difference, so no plaintext is
                 // returned from a segment whose tag fails.
-                if (!NCryptKeyStore.MacMatchesAt(this.expectedTag.Ⴅ, tag, 0))
+                if (!NCryptKeyStore.MacMatchesAt(this.expectedTag.Tag, tag, 0))
                 {
                     throw new ProtocolException(2001, MelmeTro.core.MIMEPart.Ⴃ(null, 6, 'ÿ', 278921224));
                 }
@@ -197,11 +197,11 @@ namespace DataAccess
             }
             public byte[] GetOutputBlock()
             {
-                return this.expectedTag.Ⴅ;
+                return this.expectedTag.Tag;
             }
             public void SetInitVector(byte[] a)
             {
-                this.expectedTag.Ⴅ = a;
+                this.expectedTag.Tag = a;
             }
         }
         static AesCipher()

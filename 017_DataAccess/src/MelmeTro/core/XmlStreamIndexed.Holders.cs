@@ -5,9 +5,9 @@ namespace MelmeTro.core
 		/// <summary>
 		/// The tag AesCipher's GCM decryptor checks the computed tag against (assigned in place).
 		/// </summary>
-		internal struct Ⴜ
+		internal struct GcmTag
 		{
-			internal byte[] Ⴅ;
+			internal byte[] Tag;
 		}
 	}
 }
