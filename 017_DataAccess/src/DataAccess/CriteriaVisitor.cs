@@ -16,15 +16,15 @@ namespace DataAccess
 		private string criteriaValue;
 
 		/// <summary>
-		/// Holds the value passed to the constructor in Ⴓ. The condition visit compares Ⴓ
-		/// case-insensitively to choose which columns it accepts. Ⴍ receives the value returned by
+		/// Holds the value passed to the constructor in target.Name. The condition visit compares it
+		/// case-insensitively to choose which columns it accepts. target.Value receives the value returned by
 		/// GetStoredValue.
 		/// </summary>
-		private nsoftware.IPWorks.EHTTP.Ⴅ target = new nsoftware.IPWorks.EHTTP.Ⴅ();
+		private nsoftware.IPWorks.EHTTP.RequestParts target = new nsoftware.IPWorks.EHTTP.RequestParts();
 
 		public CriteriaVisitor()
 		{
-			this.target.Ⴓ = ResponseParser.DecodeStringAlternate(0, 333513042, '~');
+			this.target.Name = ResponseParser.DecodeStringAlternate(0, 333513042, '~');
 		}
 
 		/// <summary>
@@ -33,7 +33,7 @@ namespace DataAccess
 		/// </summary>
 		public CriteriaVisitor(string text)
 		{
-			this.target.Ⴓ = text;
+			this.target.Name = text;
 		}
 
 		public void Visit(EvdeFen.Sql.SqlTable sqlTable)
@@ -73,7 +73,7 @@ namespace DataAccess
 				case 2:
 					// The flag is negated here, so true means the name did not match and this
 					// branch is not taken.
-					flag = !MelmeTro.core.Utilities.EqualIgnoreCase(this.target.Ⴓ, ResponseParser.DecodeStringFromTable(7, 851934384, '\b'));
+					flag = !MelmeTro.core.Utilities.EqualIgnoreCase(this.target.Name, ResponseParser.DecodeStringFromTable(7, 851934384, '\b'));
 					state = 6;
 					break;
 				case 3:
@@ -112,9 +112,9 @@ namespace DataAccess
 					state = MelmeTro.core.ConnectionStringPrps.Codes[223] - 39498;
 					break;
 				case 13:
-					// Ⴍ is written only after the left side is a plain column, the right side is
+					// target.Value is written only after the left side is a plain column, the right side is
 					// evaluatable with a STRING type, and the resolved column name matches.
-					this.target.Ⴍ = criteria.GetRight().Evaluate().GetValueAsString(ResponseParser.DecodeStringAlternate(5, 333513047, '¥'));
+					this.target.Value = criteria.GetRight().Evaluate().GetValueAsString(ResponseParser.DecodeStringAlternate(5, 333513047, '¥'));
 					state = SessionConnectorBase.CharTable[54] - 61746;
 					break;
 				case 14:
@@ -136,7 +136,7 @@ namespace DataAccess
 					state = (criteria.GetLeft() is EvdeFen.Sql.SqlGeneralColumn) ? RollingFileLogger.lookupTable[294] - 1876 : KeyComparer.OffsetTable[106] - 56883;
 					break;
 				case 19:
-					this.target.Ⴍ = criteria.GetRight().Evaluate().GetValueAsString(ResponseParser.DecodeStringAlternate(5, 333513047, 'ð'));
+					this.target.Value = criteria.GetRight().Evaluate().GetValueAsString(ResponseParser.DecodeStringAlternate(5, 333513047, 'ð'));
 					state = nsoftware.IPWorksSSH.DefaultESShellEvents.CharBuffer[124] - 32090;
 					break;
 				case 20:
@@ -234,13 +234,13 @@ namespace DataAccess
 					state = (criteria.GetLeft() is EvdeFen.Sql.SqlGeneralColumn) ? 20 : QueryExecutor2.delimiters[20] - 43509;
 					break;
 				case 51:
-					// Column names and Ⴓ are compared with EqualIgnoreCase, so a difference only
+					// Column names and target.Name are compared with EqualIgnoreCase, so a difference only
 					// in letter case still counts as a match.
-					flag = !MelmeTro.core.Utilities.EqualIgnoreCase(this.target.Ⴓ, ReturnValueCommand.DecodeTableEntry(1079432825, 19, 2, 3L));
+					flag = !MelmeTro.core.Utilities.EqualIgnoreCase(this.target.Name, ReturnValueCommand.DecodeTableEntry(1079432825, 19, 2, 3L));
 					state = ConditionCollector.Lookup[271] - 45309;
 					break;
 				case 52:
-					this.target.Ⴍ = criteria.GetRight().Evaluate().GetValueAsString(ResponseParser.DecodeStringAlternate(8, 333513050, '\u000B'));
+					this.target.Value = criteria.GetRight().Evaluate().GetValueAsString(ResponseParser.DecodeStringAlternate(8, 333513050, '\u000B'));
 					state = EvdeFen.Sql.SqlJoin.ႰႠ[80];
 					break;
 				case 53:
@@ -294,11 +294,11 @@ namespace DataAccess
 					state = criteria.GetRight().IsEvaluatable() ? 37 : MelmeTro.core.ADOValuesModifier.Numbers[5] - 3781;
 					break;
 				case 66:
-					flag = !MelmeTro.core.Utilities.EqualIgnoreCase(this.target.Ⴓ, TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.dxMutexAlloc), 8, 1094136350));
+					flag = !MelmeTro.core.Utilities.EqualIgnoreCase(this.target.Name, TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.dxMutexAlloc), 8, 1094136350));
 					state = 68;
 					break;
 				case 67:
-					flag = !MelmeTro.core.Utilities.EqualIgnoreCase(this.target.Ⴓ, MelmeTro.core.ConnectionOption.DecodeString(12, 1116065642, 6));
+					flag = !MelmeTro.core.Utilities.EqualIgnoreCase(this.target.Name, MelmeTro.core.ConnectionOption.DecodeString(12, 1116065642, 6));
 					state = 32;
 					break;
 				case 68:
@@ -340,12 +340,12 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// Returns whatever Ⴍ holds. It may be the value set in the constructor path or the last
+		/// Returns whatever target.Value holds. It may be the value set in the constructor path or the last
 		/// accepted condition value.
 		/// </summary>
 		public string GetStoredValue()
 		{
-			return this.target.Ⴍ;
+			return this.target.Value;
 		}
 
 		/// <summary>

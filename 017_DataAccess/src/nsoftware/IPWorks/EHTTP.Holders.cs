@@ -10,10 +10,10 @@ namespace nsoftware.IPWorks
 		/// A request's target and method, as RequestTokenReader reads them (method GET by default) and
 		/// CriteriaVisitor matches its criteria against.
 		/// </summary>
-		internal sealed class Ⴅ
+		internal sealed class RequestParts
 		{
-			internal string Ⴍ;
-			internal string Ⴓ;
+			internal string Value;
+			internal string Name;
 		}
 
 		/// <summary>
