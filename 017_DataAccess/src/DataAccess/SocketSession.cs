@@ -11,7 +11,7 @@ namespace DataAccess
 
 		protected internal string RemoteAddress;
 
-		private nsoftware.IPWorks.EWhois.Ⴅ context;
+		private nsoftware.IPWorks.EWhois.SocketSessionContext context;
 
 		internal ClientSession2 Sink;
 
@@ -30,15 +30,15 @@ namespace DataAccess
 
 		protected internal SocketSession(SecureSession owner, Socket socket, object state, string remoteAddress) : base(null, socket, state)
 		{
-			this.context = new nsoftware.IPWorks.EWhois.Ⴅ();
-			context.Ⴃ = null;
+			this.context = new nsoftware.IPWorks.EWhois.SocketSessionContext();
+			context.Listener = null;
 			this.expectedHandshake = 0;
 			this.AuthenticateClients = false;
 			this.RemoteAddress = null;
-			context.fkj = DeferredResult.EmptyBytes;
+			context.Pending = DeferredResult.EmptyBytes;
 			// The owner receives every forwarded event tagged with RemoteAddress, so it must be
 			// set before any read begins.
-			context.Ⴃ = owner;
+			context.Listener = owner;
 			this.RemoteAddress = remoteAddress;
 		}
 
@@ -74,12 +74,12 @@ namespace DataAccess
 
 		public override void StoreValue(int code, string text)
 		{
-			context.Ⴃ.UpdateSession(RemoteAddress, code, text);
+			context.Listener.UpdateSession(RemoteAddress, code, text);
 		}
 
 		public override void OnReadyToSend()
 		{
-			context.Ⴃ.HandleKey(RemoteAddress);
+			context.Listener.HandleKey(RemoteAddress);
 		}
 
 		public override void WriteBlock(byte[] data, bool udp)
@@ -94,28 +94,28 @@ namespace DataAccess
 			else
 			{
 				expectedHandshake = 0;
-				context.Ⴃ.HandleData(RemoteAddress, data, udp);
+				context.Listener.HandleData(RemoteAddress, data, udp);
 			}
 		}
 
 		public override void WriteSection(int code, string text)
 		{
-			context.Ⴃ.RegisterSession(RemoteAddress, code, text);
+			context.Listener.RegisterSession(RemoteAddress, code, text);
 		}
 
 		public override void OnError(int code, string text)
 		{
-			context.Ⴃ.HandleRequest(RemoteAddress, code, text);
+			context.Listener.HandleRequest(RemoteAddress, code, text);
 		}
 
 		public override void SendMessage(byte[] data, string first, string second, string third, bool[] flags)
 		{
-			context.Ⴃ.ForwardAuthenticate(RemoteAddress, data, first, second, third, flags);
+			context.Listener.ForwardAuthenticate(RemoteAddress, data, first, second, third, flags);
 		}
 
 		public override void SendName(string name)
 		{
-			context.Ⴃ.ForwardMessage(RemoteAddress, name);
+			context.Listener.ForwardMessage(RemoteAddress, name);
 		}
 
 		public object Clone()

@@ -5,10 +5,10 @@ namespace nsoftware.IPWorks
 		/// <summary>
 		/// SocketSession's context: the listener it forwards its events to and its pending bytes.
 		/// </summary>
-		internal sealed class Ⴅ
+		internal sealed class SocketSessionContext
 		{
-			internal DataAccess.SecureSession Ⴃ;
-			internal byte[] fkj;
+			internal DataAccess.SecureSession Listener;
+			internal byte[] Pending;
 		}
 	}
 }
