@@ -14,18 +14,18 @@ namespace DataAccess
 		private bool hashing;
 		private byte[] innerPad;
 		private byte[] block;
-		private ERC4.Ⴅ state;
+		private ERC4.KeyedHashState state;
 		protected KeyedHashAlgorithmBase(string a, byte[] b)
 		{
-			state = new ERC4.Ⴅ();
+			state = new ERC4.KeyedHashState();
 			hashing = false;
-			state.Ⴍ = null;
-			state.Ⴈ = null;
+			state.InnerHash = null;
+			state.OuterHash = null;
 			block = null;
-			state.fjs = 0;
+			state.BufferedCount = 0;
 			// Default pad block of 64 bytes; ValidateKey replaces it from the algorithm name
 			// before any pad is allocated.
-			state.Ⴗ = 64;
+			state.BlockSize = 64;
 			// Order matters: the block size must be known before pads are sized and before
 			// SetKeyInternal hashes or copies the key.
 			ValidateKey(a);
@@ -39,7 +39,7 @@ namespace DataAccess
 				ByteConverter.EqualsOrdinalIgnoreCase(a, ReturnValueCommand.DecodeTableEntry(1079448486, 3, 5, 8L))
 			)
 			{
-				state.Ⴗ = 64;
+				state.BlockSize = 64;
 			}
 			else
 			{
@@ -47,7 +47,7 @@ namespace DataAccess
 					ByteConverter.EqualsOrdinalIgnoreCase(a, DaemonDataSourceFactory.ResolveName('è', 6, 1485170888, typeof(ParseState2)))
 				)
 				{
-					state.Ⴗ = 64;
+					state.BlockSize = 64;
 				}
 				else
 				{
@@ -55,7 +55,7 @@ namespace DataAccess
 						ByteConverter.EqualsOrdinalIgnoreCase(a, ResponseParser.DecodeStringAlternate(8, 333546381, '5'))
 					)
 					{
-						state.Ⴗ = 64;
+						state.BlockSize = 64;
 					}
 					else
 					{
@@ -63,7 +63,7 @@ namespace DataAccess
 							ByteConverter.EqualsOrdinalIgnoreCase(a, nsoftware.IPWorks.ECertMgr.Ⴍ(8, 7, 675225977))
 						)
 						{
-							state.Ⴗ = 128;
+							state.BlockSize = 128;
 						}
 						else
 						{
@@ -71,7 +71,7 @@ namespace DataAccess
 								ByteConverter.EqualsOrdinalIgnoreCase(a, MelmeTro.Formatters.toitalic.Ⴃ(991511229, 'I', 7))
 							)
 							{
-								state.Ⴗ = 128;
+								state.BlockSize = 128;
 							}
 							else
 							{
@@ -79,7 +79,7 @@ namespace DataAccess
 									ByteConverter.EqualsOrdinalIgnoreCase(a, ReturnValueCommand.DecodeTableEntry(1079458862, 7, 3, 14L))
 								)
 								{
-									state.Ⴗ = 64;
+									state.BlockSize = 64;
 								}
 								else
 								{
@@ -87,7 +87,7 @@ namespace DataAccess
 										ByteConverter.EqualsOrdinalIgnoreCase(a, StringResolver.DecodeString(5L, null, 994126759, 8))
 									)
 									{
-										state.Ⴗ = 64;
+										state.BlockSize = 64;
 									}
 									else
 									{
@@ -102,8 +102,8 @@ namespace DataAccess
 				}
 			}
 			// Both pads are sized to the block, e.g. 128 bytes for the names that select 128.
-			innerPad = new byte[state.Ⴗ];
-			state.Ⴄ = new byte[state.Ⴗ];
+			innerPad = new byte[state.BlockSize];
+			state.OuterPad = new byte[state.BlockSize];
 		}
 
 		/// <summary>
@@ -112,11 +112,11 @@ namespace DataAccess
 		/// </summary>
 		public void InitializeHashAlgorithms(string a)
 		{
-			state.Ⴓ = a;
-			state.Ⴍ = CreateHashAlgorithm(state.Ⴓ);
-			state.Ⴈ = CreateHashAlgorithm(state.Ⴓ);
+			state.HashName = a;
+			state.InnerHash = CreateHashAlgorithm(state.HashName);
+			state.OuterHash = CreateHashAlgorithm(state.HashName);
 			hashing = false;
-			HashSizeValue = CryptoHelper.GetHashSize(state.Ⴈ);
+			HashSizeValue = CryptoHelper.GetHashSize(state.OuterHash);
 			// HashValue holds the digest size in bytes, e.g. 256 bits gives 32 bytes.
 			HashValue = new byte[HashSizeValue / 8];
 		}
@@ -153,28 +153,28 @@ namespace DataAccess
 			{
 				KeyValue = new byte[0];
 			}
-			else if (a.Length <= state.Ⴗ)
+			else if (a.Length <= state.BlockSize)
 			{
 				KeyValue = (byte[])BlockEncoder.Combine<Array>(a, 353, 291);
 			}
 			else
 			{
 				// Keys longer than the block are first hashed down with the inner digest instance.
-				KeyValue = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(state.Ⴍ, a, 705, 657);
+				KeyValue = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(state.InnerHash, a, 705, 657);
 			}
 			// Pads are zeroed first so a shorter new key leaves no bytes from an earlier key.
-			for (int num = 0; num < state.Ⴗ; num++)
+			for (int num = 0; num < state.BlockSize; num++)
 			{
 				innerPad[num] = 0;
-				state.Ⴄ[num] = 0;
+				state.OuterPad[num] = 0;
 			}
 			int count = KeyValue.Length;
 			TimeHelper.CopyBlock(KeyValue, 0, innerPad, 0, count);
-			TimeHelper.CopyBlock(KeyValue, 0, state.Ⴄ, 0, count);
-			for (int num = 0; num < state.Ⴗ; num++)
+			TimeHelper.CopyBlock(KeyValue, 0, state.OuterPad, 0, count);
+			for (int num = 0; num < state.BlockSize; num++)
 			{
 				innerPad[num] ^= 54;
-				state.Ⴄ[num] ^= 92;
+				state.OuterPad[num] ^= 92;
 			}
 		}
 
@@ -186,9 +186,9 @@ namespace DataAccess
 		public override void Initialize()
 		{
 			hashing = false;
-			state.fjs = 0;
-			MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(state.Ⴍ, 132, '\u0080');
-			state.Ⴈ.Initialize();
+			state.BufferedCount = 0;
+			MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(state.InnerHash, 132, '\u0080');
+			state.OuterHash.Initialize();
 		}
 
 		/// <summary>
@@ -200,23 +200,23 @@ namespace DataAccess
 			int num = 0;
 			if (!hashing)
 			{
-				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(state.Ⴍ, 1007, '\u03EB');
-				PushPatternMocker.TransformHashBlock<HashAlgorithm>(state.Ⴍ, innerPad, 0, state.Ⴗ, innerPad, 0, 'è', 214);
-				block = new byte[state.Ⴗ];
+				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(state.InnerHash, 1007, '\u03EB');
+				PushPatternMocker.TransformHashBlock<HashAlgorithm>(state.InnerHash, innerPad, 0, state.BlockSize, innerPad, 0, 'è', 214);
+				block = new byte[state.BlockSize];
 				hashing = true;
 			}
 			while (num < c)
 			{
 				// Copies at most what fills the current block or what input remains, whichever is
 				// smaller.
-				int num2 = TableBuilder.ComputeSlot(block.Length - state.fjs, c - num, 662, '\u02F7');
-				TimeHelper.CopyBlock(a, b + num, block, state.fjs, num2);
-				state.fjs += num2;
+				int num2 = TableBuilder.ComputeSlot(block.Length - state.BufferedCount, c - num, 662, '\u02F7');
+				TimeHelper.CopyBlock(a, b + num, block, state.BufferedCount, num2);
+				state.BufferedCount += num2;
 				num += num2;
-				if (state.fjs == block.Length)
+				if (state.BufferedCount == block.Length)
 				{
-					PushPatternMocker.TransformHashBlock<HashAlgorithm>(state.Ⴍ, block, 0, block.Length, block, 0, '\u0357', 873);
-					state.fjs = 0;
+					PushPatternMocker.TransformHashBlock<HashAlgorithm>(state.InnerHash, block, 0, block.Length, block, 0, '\u0357', 873);
+					state.BufferedCount = 0;
 				}
 			}
 		}
@@ -227,14 +227,14 @@ namespace DataAccess
 		/// </summary>
 		protected override byte[] HashFinal()
 		{
-			execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(state.Ⴍ, block, 0, state.fjs, 1021, 994);
-			state.fjs = 0;
+			execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(state.InnerHash, block, 0, state.BufferedCount, 1021, 994);
+			state.BufferedCount = 0;
 			hashing = false;
-			byte[] innerHash = CryptoHelper.ComputeHash(state.Ⴍ);
-			MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(state.Ⴈ, 122, '~');
-			PushPatternMocker.TransformHashBlock<HashAlgorithm>(state.Ⴈ, state.Ⴄ, 0, state.Ⴗ, state.Ⴄ, 0, 'Ĵ', 266);
-			execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(state.Ⴈ, innerHash, 0, innerHash.Length, 1005, 1010);
-			TimeHelper.CopyBlock(CryptoHelper.ComputeHash(state.Ⴈ), 0, HashValue, 0, HashSizeValue / 8);
+			byte[] innerHash = CryptoHelper.ComputeHash(state.InnerHash);
+			MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(state.OuterHash, 122, '~');
+			PushPatternMocker.TransformHashBlock<HashAlgorithm>(state.OuterHash, state.OuterPad, 0, state.BlockSize, state.OuterPad, 0, 'Ĵ', 266);
+			execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(state.OuterHash, innerHash, 0, innerHash.Length, 1005, 1010);
+			TimeHelper.CopyBlock(CryptoHelper.ComputeHash(state.OuterHash), 0, HashValue, 0, HashSizeValue / 8);
 			return HashValue;
 		}
 

@@ -6,14 +6,14 @@ namespace nsoftware.IPWorksEncrypt
 		/// KeyedHashAlgorithmBase's state: the inner and outer hash, the hash name, the pad block
 		/// size, the outer pad and the count of bytes waiting in the block.
 		/// </summary>
-		internal struct Ⴅ
+		internal struct KeyedHashState
 		{
-			internal System.Security.Cryptography.HashAlgorithm Ⴍ;
-			internal System.Security.Cryptography.HashAlgorithm Ⴈ;
-			internal string Ⴓ;
-			internal int Ⴗ;
-			internal byte[] Ⴄ;
-			internal int fjs;
+			internal System.Security.Cryptography.HashAlgorithm InnerHash;
+			internal System.Security.Cryptography.HashAlgorithm OuterHash;
+			internal string HashName;
+			internal int BlockSize;
+			internal byte[] OuterPad;
+			internal int BufferedCount;
 		}
 	}
 }
