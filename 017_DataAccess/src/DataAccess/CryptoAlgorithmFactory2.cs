@@ -19,13 +19,13 @@ internal sealed class CryptoAlgorithmFactory2 : CryptoFactory {
 
   private ArrayList brk;
 
-  private prirolor.DriverInfo.Ⴅ cipherNames;
+  private prirolor.DriverInfo.CipherNameList cipherNames;
 
   public CryptoAlgorithmFactory2() {
-    this.cipherNames = new prirolor.DriverInfo.Ⴅ();
+    this.cipherNames = new prirolor.DriverInfo.CipherNameList();
     this.CachedSymmetric = new ArrayList();
     this.CachedHashes = new ArrayList();
-    this.cipherNames.acy = new ArrayList();
+    this.cipherNames.Names = new ArrayList();
     this.CachedKeyed = new ArrayList();
     this.CachedRandom = new ArrayList();
     brk = new ArrayList();
@@ -52,9 +52,9 @@ internal sealed class CryptoAlgorithmFactory2 : CryptoFactory {
     this.brk.Add(StringResolver.DecodeString(1L, null, 994136102, 5));
     // Cipher names start as a copy of the hash names taken at this point; entries added to the
     // hash list after this line would not appear here.
-    this.cipherNames.acy.AddRange(this.CachedHashes);
-    this.cipherNames.acy.Add(StringResolver.DecodeString(9L, null, 994177135, 1));
-    this.cipherNames.acy.Add(StringResolver.DecodeString(15L, null, 994140120, 4));
+    this.cipherNames.Names.AddRange(this.CachedHashes);
+    this.cipherNames.Names.Add(StringResolver.DecodeString(9L, null, 994177135, 1));
+    this.cipherNames.Names.Add(StringResolver.DecodeString(15L, null, 994140120, 4));
   }
 
   public override string GetProviderName() {
@@ -74,7 +74,7 @@ internal sealed class CryptoAlgorithmFactory2 : CryptoFactory {
   }
 
   public override IList GetCipherNames() {
-    return (IList)this.cipherNames.acy;
+    return (IList)this.cipherNames.Names;
   }
 
   public override IList GetKeyedHashNames() {

@@ -8,9 +8,9 @@ namespace prirolor
 		/// <summary>
 		/// The cipher names CryptoAlgorithmFactory2 lists (GetCipherNames).
 		/// </summary>
-		internal sealed class Ⴅ
+		internal sealed class CipherNameList
 		{
-			internal System.Collections.ArrayList acy;
+			internal System.Collections.ArrayList Names;
 		}
 	}
 }
