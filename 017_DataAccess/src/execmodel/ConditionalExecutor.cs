@@ -20,9 +20,9 @@ namespace execmodel
 
 		public ConditionalExecutor(SqlCondition wrappedNode, IOperator parentOperator, SqlJoin join, bool having): base(global::DataAccess.ResponseParser.DecodeStringFromTable(6, 851938955, '±'), parentOperator, wrappedNode)
 		{
-			this.Ⴅ = wrappedNode.GetLogicOp();
+			this.LogicOp = wrappedNode.GetLogicOp();
 			this.joinHolder.Join = join as SqlJoin;
-			base.Ⴃ = having;
+			base.Having = having;
 		}
 
 		public override SqlJoin GetSqlJoin()
@@ -32,14 +32,14 @@ namespace execmodel
 
 		public SqlLogicalOperator GetLogicalOperator()
 		{
-			return this.Ⴅ;
+			return this.LogicOp;
 		}
 
 		public override void Prepare(ICompilationResult queryCompilationResult)
 		{
 			base.Prepare(queryCompilationResult);
-			var leftResult = this.ႤႰ().GetForcedServerResult();
-			var rightResult = this.ႤႤ().GetForcedServerResult();
+			var leftResult = this.GetLeft().GetForcedServerResult();
+			var rightResult = this.GetRight().GetForcedServerResult();
 			// Neither side folds to a constant, so nothing can be decided while preparing.
 			if (leftResult == null && rightResult == null)
 			{
@@ -88,7 +88,7 @@ namespace execmodel
 			else
 			{
 				// Only AND and OR are expected; any other operator yields a null boolean.
-				System.Diagnostics.Debug.Assert(false, MelmeTro.core.ConnectionOption.DecodeString(11, 1116040430, 0) + this.Ⴅ);
+				System.Diagnostics.Debug.Assert(false, MelmeTro.core.ConnectionOption.DecodeString(11, 1116040430, 0) + this.LogicOp);
 				result = BooleanValue.NullBoolean;
 			}
 
@@ -104,7 +104,7 @@ namespace execmodel
 		{
 			// A node counts as HAVING criteria if the base says so or it was built with the having
 			// flag.
-			return base.IsHavingCriteria() ? true : base.Ⴃ;
+			return base.IsHavingCriteria() ? true : base.Having;
 		}
 
 		public override bool IsCriteria()

@@ -4,9 +4,9 @@ using MelmeTro.core.j2cs;
 namespace execmodel
 {
 	/// <summary>
-	/// A condition of two operands (the left one is ႤႰ, the right one ႤႤ) over the SQL node it
+	/// A condition of two operands (the left one is GetLeft, the right one GetRight) over the SQL node it
 	/// wraps: Exec combines the operands' values with CalcFunction, Finalize their final values with
-	/// CalcFinalizeFunction. Ⴅ is the node's AND/OR, Ⴃ whether it was built for HAVING. A
+	/// CalcFinalizeFunction. LogicOp is the node's AND/OR, Having whether it was built for HAVING. A
 	/// condition is HAVING or join criteria when the condition it belongs to is.
 	/// </summary>
 	public abstract class LogicalOperator : BaseOperator, IConditionOperator
@@ -17,9 +17,9 @@ namespace execmodel
 
 		private BaseOperator right;
 
-		protected internal SqlLogicalOperator Ⴅ;
+		protected internal SqlLogicalOperator LogicOp;
 
-		protected internal bool Ⴃ;
+		protected internal bool Having;
 
 		protected LogicalOperator(string name, IOperator parent, SqlConditionNode node) : base(name, parent)
 		{
@@ -47,12 +47,12 @@ namespace execmodel
 			right = (BaseOperator)operand;
 		}
 
-		public BaseOperator ႤႰ()
+		public BaseOperator GetLeft()
 		{
 			return left;
 		}
 
-		public BaseOperator ႤႤ()
+		public BaseOperator GetRight()
 		{
 			return right;
 		}
