@@ -557,7 +557,7 @@ namespace DataAccess
 		{
 			if (resultSet as QueryResultSet != null)
 			{
-				return (JavaArrayList<MIRORELItem>)(object)((QueryResultSet)(object)resultSet).ႥႥ();
+				return (JavaArrayList<MIRORELItem>)(object)((QueryResultSet)(object)resultSet).GetRows();
 			}
 			if (resultSet as UpdateResultSet != null)
 			{

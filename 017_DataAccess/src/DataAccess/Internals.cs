@@ -199,9 +199,9 @@ namespace DataAccess
             IPHostEntry entry = Converter2.Ⴐ<string>(host, 'ǐ', 'ǿ') as IPHostEntry;
             // A lookup that yields no addresses raises ResolveException instead of indexing an
             // empty list below.
-            if (MelmeTro.core.QueryResultSet.ႼႭ.Ⴗ<IPHostEntry>(entry, 1018, 937).Length <= 0)
+            if (MelmeTro.core.QueryResultSet.HostProxies.GetAddressList<IPHostEntry>(entry, 1018, 937).Length <= 0)
                 throw new ResolveException();
-            foreach (IPAddress candidate in MelmeTro.core.QueryResultSet.ႼႭ.Ⴗ<IPHostEntry>(entry, 86, 5))
+            foreach (IPAddress candidate in MelmeTro.core.QueryResultSet.HostProxies.GetAddressList<IPHostEntry>(entry, 86, 5))
             {
                 if (EvdeFen.Functions.LOG10.Ⴀ<IPAddress>(candidate, 'ū', 330) != (preferIPv6 ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork))
                     continue;

@@ -347,7 +347,7 @@ namespace DataAccess
                 selectColumns.Add(column);
                 select.SetColumns(selectColumns);
                 QueryResultSet resultSet = new QueryResultSet(select, (ICoreConnection)_dataConnection, (EvdeFenStatement)null);
-                resultSet.ႭႣ(data);
+                resultSet.SetRows(data);
                 resultSet.Initialize();
                 return resultSet;
             }

@@ -29,7 +29,7 @@ namespace MelmeTro.core
 		{
 			SetTable(table);
 			QueryResultSet rows = result as QueryResultSet;
-			lastResult = rows != null ? rows.ႥႥ() : new JavaArrayList<MIRORELItem>();
+			lastResult = rows != null ? rows.GetRows() : new JavaArrayList<MIRORELItem>();
 		}
 
 		public void SetUpdateResult(SqlTable table, string invokeType, JavaArrayList<MIRORELItem> items, int rowsAffected)

@@ -38,7 +38,7 @@ namespace MelmeTro.core
 		/// <summary>
 		/// Sets the rows.
 		/// </summary>
-		public void ႭႣ(JavaArrayList<MIRORELItem> data)
+		public void SetRows(JavaArrayList<MIRORELItem> data)
 		{
 			rows = data;
 		}
@@ -91,14 +91,14 @@ namespace MelmeTro.core
 		/// <summary>
 		/// The rows.
 		/// </summary>
-		public JavaArrayList<MIRORELItem> ႥႥ()
+		public JavaArrayList<MIRORELItem> GetRows()
 		{
 			return rows;
 		}
 
-		internal static class ႼႭ
+		internal static class HostProxies
 		{
-			internal static IPAddress[] Ⴗ<T0>(T0 entry, int key1, int key2) where T0 : IPHostEntry
+			internal static IPAddress[] GetAddressList<T0>(T0 entry, int key1, int key2) where T0 : IPHostEntry
 			{
 				return entry.AddressList;
 			}
