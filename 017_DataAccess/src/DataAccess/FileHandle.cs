@@ -45,7 +45,7 @@ internal sealed class FileHandle
 
     internal FileHandle(MelmeTro.core.j2cs.JavaFile file, string mode)
     {
-        Open(file.ႥႳ(), mode);
+        Open(file.GetFilePath(), mode);
     }
 
     internal FileHandle(string path, string mode)

@@ -44,7 +44,7 @@ namespace MelmeTro.core.j2cs
             return path;
         }
 
-        public string ႥႳ()
+        public string GetFilePath()
         {
             return path;
         }
@@ -79,7 +79,7 @@ namespace MelmeTro.core.j2cs
             return Exists();
         }
 
-        public bool ႤႨ()
+        public bool FileExists()
         {
             return Exists();
         }
@@ -112,7 +112,7 @@ namespace MelmeTro.core.j2cs
             return Length();
         }
 
-        public long ႥႰ()
+        public long FileLength()
         {
             return Length();
         }
@@ -125,7 +125,7 @@ namespace MelmeTro.core.j2cs
             return Exists() ? File.GetLastWriteTime(path).Ticks : 0L;
         }
 
-        public long ႥႷ()
+        public long GetLastModified()
         {
             return LastModified();
         }
@@ -197,7 +197,7 @@ namespace MelmeTro.core.j2cs
             return Delete();
         }
 
-        public bool ႤႼ()
+        public bool DeleteFile()
         {
             return Delete();
         }
