@@ -130,7 +130,7 @@ internal sealed class FileHandle
             line.WriteByte((byte)value);
         }
 
-        return MelmeTro.core.j2cs.Converter.ႥႥ(line.ToArray()) as string;
+        return MelmeTro.core.j2cs.Converter.ToDefaultString(line.ToArray()) as string;
     }
 
     public byte ReadByte()

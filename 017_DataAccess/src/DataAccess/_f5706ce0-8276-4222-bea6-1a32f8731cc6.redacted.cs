@@ -26,7 +26,7 @@ namespace DataAccess
         internal ByteAccumulator()
         {
 
-            this.encodingName = SessionWriter.GetWebName(Converter.ႣႰ(), 776, 816);
+            this.encodingName = SessionWriter.GetWebName(Converter.DefaultEncoding(), 776, 816);
 
             this.state.IsActive = false;
 

@@ -73,7 +73,7 @@ namespace MelmeTro.core.j2cs
         /// <summary>
         /// The platform's default encoding.
         /// </summary>
-        public static Encoding ႣႰ()
+        public static Encoding DefaultEncoding()
         {
             return Encoding.Default;
         }
@@ -81,7 +81,7 @@ namespace MelmeTro.core.j2cs
         /// <summary>
         /// Text from bytes in the platform's default encoding, as new String(byte[]).
         /// </summary>
-        public static string ႥႥ(byte[] bytes)
+        public static string ToDefaultString(byte[] bytes)
         {
             return Encoding.Default.GetString(bytes);
         }
