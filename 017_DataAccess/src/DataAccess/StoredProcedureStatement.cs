@@ -108,7 +108,7 @@ namespace DataAccess
               
                 try
                 {
-                    rs = this._dataConnection.Ⴄ(((EvdeFen.Sql.SqlTable)oi_tbl).GetCatalog(), ((EvdeFen.Sql.SqlTable)oi_tbl).GetSchema(), ((EvdeFen.Sql.SqlTable)oi_tbl).GetName(), true);
+                    rs = this._dataConnection.GetProcedureCollection(((EvdeFen.Sql.SqlTable)oi_tbl).GetCatalog(), ((EvdeFen.Sql.SqlTable)oi_tbl).GetSchema(), ((EvdeFen.Sql.SqlTable)oi_tbl).GetName(), true);
                 }
                 catch (Exception)
                 {

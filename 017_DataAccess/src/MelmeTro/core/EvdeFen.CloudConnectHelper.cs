@@ -110,15 +110,15 @@ internal abstract partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql
 				}
 			}
 		}
-		if (ႭႷ(catalogFilter))
+		if (NeedsClientFilter(catalogFilter))
 		{
 			filters.Add(catalogFilter);
 		}
-		if (ႭႷ(schemaFilter))
+		if (NeedsClientFilter(schemaFilter))
 		{
 			filters.Add(schemaFilter);
 		}
-		if (ႭႷ(tableFilter))
+		if (NeedsClientFilter(tableFilter))
 		{
 			filters.Add(tableFilter);
 		}

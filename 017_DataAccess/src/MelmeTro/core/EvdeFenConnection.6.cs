@@ -23,7 +23,7 @@ namespace MelmeTro.core {
 					bool returnSchema = connection._properties.ReturnSchema;
 					// Full metadata is on when the QueryFullMetadata option list contains the
 					// given entry, meaning the search result is not -1.
-					bool fullMetadata = EvdeFenConnection.Ⴈ((string[])connection.GetDbOption(EvdeFen.Sql.DbOptions.QueryFullMetadata), MIMEPart.Ⴃ(null, 1, '@', 278969215)) > -1;
+					bool fullMetadata = EvdeFenConnection.IndexOfValueIgnoreCase((string[])connection.GetDbOption(EvdeFen.Sql.DbOptions.QueryFullMetadata), MIMEPart.Ⴃ(null, 1, '@', 278969215)) > -1;
 
 					// When nothing needs adjusting, the array from the next source is returned as
 					// is. A null result would fail at columns.Length here only when some
