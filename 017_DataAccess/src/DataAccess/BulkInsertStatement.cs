@@ -561,7 +561,7 @@ namespace DataAccess
 			}
 			if (resultSet as UpdateResultSet != null)
 			{
-				return (JavaArrayList<MIRORELItem>)(object)((UpdateResultSet)(object)resultSet).ႥႣ();
+				return (JavaArrayList<MIRORELItem>)(object)((UpdateResultSet)(object)resultSet).GetRows();
 			}
 			JavaArrayList<MIRORELItem> rows = new JavaArrayList<MIRORELItem>();
 			do

@@ -43,7 +43,7 @@ namespace MelmeTro.core
 		/// <summary>
 		/// The rows the statement gave back.
 		/// </summary>
-		public JavaArrayList<MIRORELItem> ႥႣ()
+		public JavaArrayList<MIRORELItem> GetRows()
 		{
 			return rows;
 		}
