@@ -93,7 +93,7 @@ namespace DataAccess
           }
           mirorelItem.SetValue("location", this._dataConnection.GetLocation());
           context.Execute(mirorelContext, script);
-            MelmeTro.core.j2cs.JavaArrayList<MelmeTro.MIRORELItem> results = mirorelResults.Ⴅ();
+            MelmeTro.core.j2cs.JavaArrayList<MelmeTro.MIRORELItem> results = mirorelResults.GetItems();
           int count = 0;
           // The script's first result row carries "count"; no rows or a non-integer value leave it
           // at 0.

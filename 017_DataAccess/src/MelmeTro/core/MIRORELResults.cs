@@ -17,7 +17,7 @@ namespace MelmeTro.core
 		/// <summary>
 		/// The items pushed so far.
 		/// </summary>
-		public JavaArrayList<MIRORELItem> Ⴅ()
+		public JavaArrayList<MIRORELItem> GetItems()
 		{
 			return items;
 		}
