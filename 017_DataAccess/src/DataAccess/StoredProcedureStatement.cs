@@ -301,7 +301,7 @@ namespace DataAccess
             MelmeTro.core.j2cs.JavaArrayList<string> li;
             int index;
             object oi3;
-            oi = (MelmeTro.core.j2cs.JavaArrayList<EvdeFen.Sql.SpParameterInfo>)procParams.Ⴍ();
+            oi = (MelmeTro.core.j2cs.JavaArrayList<EvdeFen.Sql.SpParameterInfo>)procParams.ToJavaArrayList();
             li = new MelmeTro.core.j2cs.JavaArrayList<string>();
             for (index = 0; index < oi.Size(); ++index)
             {

@@ -51,7 +51,7 @@ namespace MelmeTro.core
 		/// <summary>
 		/// The parameters in list order, in a list of their own.
 		/// </summary>
-		public JavaArrayList<SpParameterInfo> Ⴍ()
+		public JavaArrayList<SpParameterInfo> ToJavaArrayList()
 		{
 			JavaArrayList<SpParameterInfo> parameters = new JavaArrayList<SpParameterInfo>();
 			parameters.AddAll(ToArray());
