@@ -92,11 +92,11 @@ namespace DataAccess
                 // entries with count below 772 are dropped as well.
                 if (entry.Descriptor.count > maxVersion)
                 {
-                    list.ႠႰ(i);
+                    list.RemoveIndex(i);
                 }
                 else if (mode == 12288 && entry.Descriptor.count < 772)
                 {
-                    list.ႠႰ(i);
+                    list.RemoveIndex(i);
                 }
             }
 

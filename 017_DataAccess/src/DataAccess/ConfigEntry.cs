@@ -176,7 +176,7 @@ namespace DataAccess
                     if (StringMatcher2.Ⴀ<string, string>(name, prefix, 'Υ', 'υ'))
                     {
                         previous.SetValue(QueryPreparationStatement.ConcatenateValues<string, string>(previous.GetValue(), content, 970, 988));
-                        entries.ႠႰ(position);
+                        entries.RemoveIndex(position);
                         // Stepping back after a removal makes the next pass read the entry that
                         // slid into this position.
                         position--;

@@ -52,7 +52,7 @@ namespace DataAccess
 				{
 					return;
 				}
-				candidates.ႠႰ(index);
+				candidates.RemoveIndex(index);
 			}
 		}
 

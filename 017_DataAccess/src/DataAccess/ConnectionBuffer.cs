@@ -120,7 +120,7 @@ namespace DataAccess {
     internal void PopThread() {
       if (state.Workers.Size() > 0) {
         Worker = (System.Threading.Thread)state.Workers.ElementAt(state.Workers.Size() - 1);
-        state.Workers.ႠႰ(state.Workers.Size() - 1);
+        state.Workers.RemoveIndex(state.Workers.Size() - 1);
       } else {
         Worker = null;
       }

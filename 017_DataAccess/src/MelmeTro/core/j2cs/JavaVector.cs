@@ -80,7 +80,7 @@ namespace MelmeTro.core.j2cs
             RemoveAt(index);
         }
 
-        public void ႠႰ(int index)
+        public void RemoveIndex(int index)
         {
             RemoveAt(index);
         }
