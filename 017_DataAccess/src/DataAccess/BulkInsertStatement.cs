@@ -143,7 +143,7 @@ namespace DataAccess
 				// and not from a VALUES list.
 				if (!HasInsertSource())
 				{
-					BatchState = GetInsertRowMode(Ⴈ(), _query.GetStatement());
+					BatchState = GetInsertRowMode(CreateMetadata(), _query.GetStatement());
 				}
 			}
 		}
@@ -343,7 +343,7 @@ namespace DataAccess
 			object clientTypeConverter = _dataConnection.GetClientTypeConverter();
 			try
 			{
-				(bulkRowsManager as App.Messaging.BulkRowsTable).CreateTable(table as SqlTable, MatchColumns((insert as SqlInsertStatement).GetColumns(), LoadColumnInfo(Ⴈ())));
+				(bulkRowsManager as App.Messaging.BulkRowsTable).CreateTable(table as SqlTable, MatchColumns((insert as SqlInsertStatement).GetColumns(), LoadColumnInfo(CreateMetadata())));
 				// Maps each target column name to its position in the INSERT column list. For
 				// columns (A, B, C) the map is A→0, B→1, C→2. Every staged row uses this map as
 				// its key index.
@@ -407,7 +407,7 @@ namespace DataAccess
 		{
 			object insert = _query.GetInsert();
 			object columns = (insert as SqlInsertStatement).GetColumns();
-			object columnInfos = MatchColumns(columns as SqlCollection<SqlColumn>, LoadColumnInfo(Ⴈ()));
+			object columnInfos = MatchColumns(columns as SqlCollection<SqlColumn>, LoadColumnInfo(CreateMetadata()));
 			object values = (insert as SqlInsertStatement).GetValues();
 			MelmeTro.core.j2cs.ByteBuffer byteBuffer = new MelmeTro.core.j2cs.ByteBuffer();
 			// The statement text is built once and reused for every row. Only the parameter

@@ -84,7 +84,7 @@ namespace DataAccess
             bool flag = _dataConnection.GetConnectionPropertyAsBoolean(ResponseParser.DecodeStringAlternate(4, 333528016, 'Ì'), true);
             if (flag)
             {
-                BatchState = GetInsertRowMode(Ⴈ(), _query.GetStatement());
+                BatchState = GetInsertRowMode(CreateMetadata(), _query.GetStatement());
                 return;
             }
             if (null == _preparedSchemas)
@@ -297,7 +297,7 @@ namespace DataAccess
         {
             ItemCollectionBase<ColumnInfo> mQ;
             mQ = new ColumnCollection();
-            object columns = LoadColumnInfo(Ⴈ());
+            object columns = LoadColumnInfo(CreateMetadata());
             foreach (ColumnInfo info in (ColumnInfo[])columns)
             {
                 if (info.GetIsKey())
@@ -358,7 +358,7 @@ namespace DataAccess
         {
             object str;
             object cols = new SqlCollection<SqlColumn>();
-            object columns = LoadColumnInfo(Ⴈ());
+            object columns = LoadColumnInfo(CreateMetadata());
             foreach (ColumnInfo info2 in (ColumnInfo[])columns)
             {
                 object s = info2.GetColumnName();

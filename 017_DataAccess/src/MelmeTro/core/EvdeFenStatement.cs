@@ -232,7 +232,7 @@ namespace MelmeTro.core
 		/// <summary>
 		/// The table metadata the statement's column lookups read: the connection's columns.
 		/// </summary>
-		protected internal IDataMetadata Ⴈ()
+		protected internal IDataMetadata CreateMetadata()
 		{
 			return new DataAccess.MetadataProvider(_dataConnection);
 		}
