@@ -14,10 +14,10 @@ namespace DataAccess
     {
         public object Evaluate(object input)
         {
-            string valueText = (string)global::MelmeTro.core.MetadataUtilExt.ႠႣ(input, global::MelmeTro.Formatters.toitalic.Ⴃ(991551690, '(', 1), 16);
+            string valueText = (string)global::MelmeTro.core.MetadataUtilExt.GetNamedValue(input, global::MelmeTro.Formatters.toitalic.Ⴃ(991551690, '(', 1), 16);
             int value = MelmeTro.core.Utilities.GetValueAsInt(valueText, -1);
 
-            string typeText = (string)global::MelmeTro.core.MetadataUtilExt.ႠႣ(input, ReturnValueCommand.DecodeTableEntry(1079456146, 28, 7, 12L), 16);
+            string typeText = (string)global::MelmeTro.core.MetadataUtilExt.GetNamedValue(input, ReturnValueCommand.DecodeTableEntry(1079456146, 28, 7, 12L), 16);
             int typeCode = MelmeTro.core.Utilities.GetValueAsInt(typeText, -1);
 
             switch (typeCode)
@@ -74,10 +74,10 @@ namespace DataAccess
     {
         public object Evaluate(object input)
         {
-            string valueText = (string)global::MelmeTro.core.MetadataUtilExt.ႠႣ(input, global::nsoftware.IPWorks.ECertMgr.Ⴍ(5, 6, 675277510), 16);
+            string valueText = (string)global::MelmeTro.core.MetadataUtilExt.GetNamedValue(input, global::nsoftware.IPWorks.ECertMgr.Ⴍ(5, 6, 675277510), 16);
             int value = MelmeTro.core.Utilities.GetValueAsInt(valueText, -1);
 
-            string typeText = (string)global::MelmeTro.core.MetadataUtilExt.ႠႣ(input, ReturnValueCommand.DecodeTableEntry(1079456151, 4, 2, 5L), 16);
+            string typeText = (string)global::MelmeTro.core.MetadataUtilExt.GetNamedValue(input, ReturnValueCommand.DecodeTableEntry(1079456151, 4, 2, 5L), 16);
             int typeCode = MelmeTro.core.Utilities.GetValueAsInt(typeText, -1);
 
             // A missing or negative value yields null before the type is looked at, even for types
@@ -129,10 +129,10 @@ namespace DataAccess
     {
         public object Evaluate(object input)
         {
-            string valueText = (string)global::MelmeTro.core.MetadataUtilExt.ႠႣ(input, ResponseParser.DecodeStringAlternate(5, 333521671, '\u001F'), 16);
+            string valueText = (string)global::MelmeTro.core.MetadataUtilExt.GetNamedValue(input, ResponseParser.DecodeStringAlternate(5, 333521671, '\u001F'), 16);
             int value = MelmeTro.core.Utilities.GetValueAsInt(valueText, -1);
 
-            string typeText = (string)global::MelmeTro.core.MetadataUtilExt.ႠႣ(input, ReturnValueCommand.DecodeTableEntry(1079456150, 1, 3, 10L), 16);
+            string typeText = (string)global::MelmeTro.core.MetadataUtilExt.GetNamedValue(input, ReturnValueCommand.DecodeTableEntry(1079456150, 1, 3, 10L), 16);
             int typeCode = MelmeTro.core.Utilities.GetValueAsInt(typeText, -1);
 
             // The value is returned only for type 16, and unlike the other formulas it is passed
@@ -164,7 +164,7 @@ namespace DataAccess
     {
         public object Evaluate(object input)
         {
-            string typeText = (string)global::MelmeTro.core.MetadataUtilExt.ႠႣ(input, ReturnValueCommand.DecodeTableEntry(1079456147, 2, 6, 3L), 16);
+            string typeText = (string)global::MelmeTro.core.MetadataUtilExt.GetNamedValue(input, ReturnValueCommand.DecodeTableEntry(1079456147, 2, 6, 3L), 16);
             int typeCode = MelmeTro.core.Utilities.GetValueAsInt(typeText, -1);
 
             // Type 16 is the only type given this fixed name. Every other type gets null, whatever

@@ -35,7 +35,7 @@ namespace MelmeTro.core
 			return App.Messaging.SchemaSupport.GetDefaultSize(dataType);
 		}
 
-		internal static object ႠႣ(object input, string columnName, int columnType)
+		internal static object GetNamedValue(object input, string columnName, int columnType)
 		{
 			return App.Messaging.SchemaSupport.GetNamedValue(input, columnName, columnType);
 		}
