@@ -17,7 +17,7 @@ namespace DataAccess
         private EvdeFen.Functions.FDMONTH.AttributeStore store;
         public AttributeCollector(string[] attributeFilter)
         {
-            store.Ⴅ = attributeFilter;
+            store.Names = attributeFilter;
         }
 
         static AttributeCollector()
@@ -38,13 +38,13 @@ namespace DataAccess
         {
             // The result list is reused across calls and cleared first, so no values carry over
             // from the last item.
-            if (store.Ⴃ == null)
+            if (store.Items == null)
             {
-                store.Ⴃ = new JavaArrayList<string>(30);
+                store.Items = new JavaArrayList<string>(30);
             }
             else
             {
-                store.Ⴃ.Clear();
+                store.Items.Clear();
             }
 
             if (mirorelItem.IsVectorItem())
@@ -53,20 +53,20 @@ namespace DataAccess
                 // attribute list.
                 foreach (string id in MelmeTro.core.AsteriskResolver.Ⴀ<Hashtable>(mirorelItem.GetKeyIndex() as Hashtable, 712, '˨'))
                 {
-                    AddAttribute((JavaArrayList<string>)store.Ⴃ, mirorelItem, id, store.Ⴅ);
+                    AddAttribute((JavaArrayList<string>)store.Items, mirorelItem, id, store.Names);
                 }
             } else
             {
                 String[] attrList = mirorelItem.ListAttrs();
                 for (int i = 0; i < attrList.Length; i++)
                 {
-                    AddAttribute((JavaArrayList<string>)store.Ⴃ, mirorelItem, attrList[i], store.Ⴅ);
+                    AddAttribute((JavaArrayList<string>)store.Items, mirorelItem, attrList[i], store.Names);
                 }
             }
 
             // A copy is returned, so later calls that clear the shared list do not change it. An
             // empty result gives null, not an empty list.
-            List<String> retArray = ((store.Ⴃ.Count > 0) ? new List<string>(store.Ⴃ) : null);
+            List<String> retArray = ((store.Items.Count > 0) ? new List<string>(store.Items) : null);
 
             return retArray;
         }

@@ -3,14 +3,14 @@ namespace EvdeFen.Functions
 	internal partial class FDMONTH
 	{
 		/// <summary>
-		/// AttributeCollector's state: the attribute names to list (Ⴅ) and the list it fills and
-		/// reuses for each item (Ⴃ).
+		/// AttributeCollector's state: the attribute names to list (Names) and the list it fills and
+		/// reuses for each item (Items).
 		/// </summary>
 		internal struct AttributeStore
 		{
-			internal string[] Ⴅ;
+			internal string[] Names;
 
-			internal System.Collections.Generic.List<string> Ⴃ;
+			internal System.Collections.Generic.List<string> Items;
 		}
 	}
 }
