@@ -122,9 +122,9 @@ namespace DataAccess
 			{
 				throw new CryptographicException("ECDsa private key is not set.");
 			}
-			// options.Ⴀ selects between ProcessKeyBlock and SignHash; VerifySignature, WrapKey and
+			// options.Native selects between ProcessKeyBlock and SignHash; VerifySignature, WrapKey and
 			// ImportKeyBlob branch on the same flag.
-			if (!this.options.Ⴀ)
+			if (!this.options.Native)
 			{
 				return this.ProcessKeyBlock(hash);
 			}
@@ -149,7 +149,7 @@ namespace DataAccess
 			{
 				throw new CryptographicException("Can't sign a message without private key.");
 			}
-			if (!this.options.Ⴀ)
+			if (!this.options.Native)
 			{
 				return this.DecryptAndVerify(hash, signature);
 			}
@@ -158,7 +158,7 @@ namespace DataAccess
 
 		public byte[] WrapKey(CipherTransform2 envelope, int algorithmId, byte[] data1, byte[] data2, byte[] data3)
 		{
-			if (!this.options.Ⴀ)
+			if (!this.options.Native)
 			{
 				return (byte[])this.DeriveSecret(envelope, algorithmId, data1, data2, data3);
 			}
@@ -182,7 +182,7 @@ namespace DataAccess
 
 		public byte[] ImportKeyBlob(CipherTransform2 envelope, string hashAlgorithm, byte[] data1, byte[] data2, byte[] data3, byte[] data4, byte[] data5)
 		{
-			if (!this.options.Ⴀ)
+			if (!this.options.Native)
 			{
 				return (byte[])this.DeriveKeyMaterial(envelope, data1, data2, data3, data4, data5);
 			}

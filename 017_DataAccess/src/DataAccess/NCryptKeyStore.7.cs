@@ -149,7 +149,7 @@ namespace DataAccess
 			Buffer.BlockCopy(array2, 0, array, num4, array2.Length);
 			num4 += array2.Length;
 			Padding.TransformBlock(array2, 0, array2.Length, array2, 0);
-			byte[] array3 = ComputePbkdfBlock(Padding, SessionKey, options.Ⴈ);
+			byte[] array3 = ComputePbkdfBlock(Padding, SessionKey, options.LengthInMac);
 			Buffer.BlockCopy(array3, 0, array, num4, array3.Length);
 			// Clearing the transform and hash makes the next ProcessBlocks call initialize a fresh
 			// transform.

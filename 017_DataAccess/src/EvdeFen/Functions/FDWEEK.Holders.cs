@@ -3,15 +3,15 @@ namespace EvdeFen.Functions
 	internal partial class FDWEEK
 	{
 		/// <summary>
-		/// NCryptKeyStore's options: the native (Ⴀ) and length-in-MAC (Ⴈ, UsePrefix) switches, the cipher kind,
+		/// NCryptKeyStore's options: the native (Native) and length-in-MAC (LengthInMac, UsePrefix) switches, the cipher kind,
 		/// key size and IV of its encryption, the verify-only and locked states, the machine key and transform
 		/// flags. A struct, as the store reads it without creating it.
 		/// </summary>
 		internal struct KeyParameters
 		{
-			internal bool Ⴀ;
+			internal bool Native;
 
-			internal bool Ⴈ;
+			internal bool LengthInMac;
 
 			internal int CipherKind;
 
