@@ -273,15 +273,15 @@ namespace DataAccess
             : base(iv, 8, 8, mode, padding, feedbackSize)
         {
             subkeys = new EvdeFen.Functions.FILEMODIFIEDTIME.SubkeyTable();
-            subkeys.Ⴃ = new uint[18];
+            subkeys.PArray = new uint[18];
             this.InverseKeys = new uint[256];
             Workspace = new uint[256];
             substitutionBox = new uint[256];
-            subkeys.Ⴍ = new uint[256];
+            subkeys.SBox = new uint[256];
 
             // This uses the same key schedule as EncryptionTransform, so both directions derive
             // identical tables from the same key.
-            CipherHelper.Ⴗ(key, subkeys.Ⴃ, this.InverseKeys, Workspace, substitutionBox, subkeys.Ⴍ);
+            CipherHelper.Ⴗ(key, subkeys.PArray, this.InverseKeys, Workspace, substitutionBox, subkeys.SBox);
 
             ReuseEnabled = true;
             MultiBlockEnabled = true;
@@ -295,11 +295,11 @@ namespace DataAccess
             {
                 if ((Mode != CipherMode.OFB))
                 {
-                    CipherHelper.Ⴈ(InputBuffer, subkeys.Ⴃ, this.InverseKeys, Workspace, substitutionBox, subkeys.Ⴍ);
+                    CipherHelper.Ⴈ(InputBuffer, subkeys.PArray, this.InverseKeys, Workspace, substitutionBox, subkeys.SBox);
                     return;
                 }
             }
-            CipherHelper.Ⴃ(InputBuffer, subkeys.Ⴃ, this.InverseKeys, Workspace, substitutionBox, subkeys.Ⴍ);
+            CipherHelper.Ⴃ(InputBuffer, subkeys.PArray, this.InverseKeys, Workspace, substitutionBox, subkeys.SBox);
         }
     }
 }

@@ -1,13 +1,13 @@
 namespace EvdeFen.Functions
 {
-	// Only the holder DecryptionTransform keeps its Blowfish P-array (Ⴃ) and one S-box (Ⴍ) in;
+	// Only the holder DecryptionTransform keeps its Blowfish P-array (PArray) and one S-box (SBox) in;
 	// the FILEMODIFIEDTIME function itself is 015's FileModifiedTime.
 	internal class FILEMODIFIEDTIME
 	{
 		internal struct SubkeyTable
 		{
-			internal uint[] Ⴃ;
-			internal uint[] Ⴍ;
+			internal uint[] PArray;
+			internal uint[] SBox;
 		}
 	}
 }
