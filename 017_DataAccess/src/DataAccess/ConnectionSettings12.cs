@@ -22,32 +22,32 @@ namespace DataAccess
 
         public string GetHeaderSeparator()
         {
-            return state.Ⴀ as string;
+            return state.Catalog as string;
         }
 
         public void SetTitle(string value)
         {
-            state.Ⴀ = value as string;
+            state.Catalog = value as string;
         }
 
         public int EnsureData()
         {
-            return state.Ⴐ;
+            return state.NameLimit;
         }
 
         public void SetPriority(int value)
         {
-            state.Ⴐ = value;
+            state.NameLimit = value;
         }
 
         public string GetQuoteString()
         {
-            return state.Ⴅ as string;
+            return state.Schema as string;
         }
 
         public void SetAlias(string value)
         {
-            state.Ⴅ = value as string;
+            state.Schema = value as string;
         }
 
         public int GetBlockSize()
@@ -72,12 +72,12 @@ namespace DataAccess
 
         public int GetOsMajorVersion()
         {
-            return state.Ⴍ;
+            return state.Flags;
         }
 
         public void SetCount(int value)
         {
-            state.Ⴍ = value;
+            state.Flags = value;
         }
         /// <summary>
         /// Registers the resource resolver before any instance exists, since the constructor
@@ -98,12 +98,12 @@ namespace DataAccess
         /// </summary>
         internal ConnectionSettings12(ChannelStream a, string b, string c) : base(a, b, c)
         {
-            this.state.Ⴀ = ResponseParser.DecodeStringAlternate(4, 333513046, 'b');
-            this.state.Ⴐ = 0;
-            this.state.Ⴅ = ResponseParser.DecodeStringAlternate(6, 333513044, '\u009D');
+            this.state.Catalog = ResponseParser.DecodeStringAlternate(4, 333513046, 'b');
+            this.state.NameLimit = 0;
+            this.state.Schema = ResponseParser.DecodeStringAlternate(6, 333513044, '\u009D');
             mode = 0;
             label2 = ResponseParser.DecodeStringAlternate(0, 333513042, 'I');
-            this.state.Ⴍ = 0;
+            this.state.Flags = 0;
         }
     }
 }

@@ -9,26 +9,26 @@ namespace DataAccess
 
         public SqlCatalogModifier()
         {
-            _state.Ⴐ = -1;
+            _state.NameLimit = -1;
             // Default 7 sets flags 1, 2 and 4, so catalog and schema are both kept.
-            _state.Ⴍ = 7;
-            _state.Ⴀ = null;
-            _state.Ⴅ = null;
+            _state.Flags = 7;
+            _state.Catalog = null;
+            _state.Schema = null;
         }
 
         public void SetFlags(int flags)
         {
-            _state.Ⴍ = flags;
+            _state.Flags = flags;
         }
 
         public void SetCatalog(string catalog)
         {
-            _state.Ⴀ = catalog;
+            _state.Catalog = catalog;
         }
 
         public void SetSchema(string schema)
         {
-            _state.Ⴅ = schema;
+            _state.Schema = schema;
         }
 
         override protected SqlTable Visit(SqlTable expr)
@@ -41,23 +41,23 @@ namespace DataAccess
             {
                 // When flag 4 is clear, catalog stays null, so the rebuilt table drops any catalog
                 // it had. Flag 2 does the same for the schema below.
-                if ((_state.Ⴍ & 4) > 0)
+                if ((_state.Flags & 4) > 0)
                 {
                     catalog = expr.GetCatalog() as string;
                     // The configured default fills in only when the query names no catalog, so an
                     // explicit catalog always wins.
                     if (catalog == null)
                     {
-                        catalog = _state.Ⴀ;
+                        catalog = _state.Catalog;
                     }
                 }
 
-                if ((_state.Ⴍ & 2) > 0)
+                if ((_state.Flags & 2) > 0)
                 {
                     schema = expr.GetSchema() as string;
                     if (schema == null)
                     {
-                        schema = _state.Ⴅ;
+                        schema = _state.Schema;
                     }
                 }
 
@@ -69,9 +69,9 @@ namespace DataAccess
                 // Truncation applies only when the limit is positive; the constructor sets -1,
                 // which leaves names untouched. With a limit of 8, "CUSTOMER_ORDERS" becomes
                 // "CUSTOMER".
-                if (_state.Ⴐ > 0 && table != null && table.Length > _state.Ⴐ)
+                if (_state.NameLimit > 0 && table != null && table.Length > _state.NameLimit)
                 {
-                    table = MelmeTro.core.j2cs.Converter.GetSubstring(table, 0, _state.Ⴐ);
+                    table = MelmeTro.core.j2cs.Converter.GetSubstring(table, 0, _state.NameLimit);
                 }
 
                 bool changed = false;
