@@ -136,7 +136,7 @@ namespace DataAccess
 
     public TableExpressionNormalizer(IDataMetadata metadata, IList<Exception> exceptions) : base(NormalizationOptions.TableExprWithQuery, metadata)
     {
-      this.context.Ⴈ = exceptions;
+      this.context.Errors = exceptions;
     }
 
     protected internal override void ApplyNormalization(SqlStatement stmt)
@@ -148,10 +148,10 @@ namespace DataAccess
         // The stages are built innermost first: QueryNormalizer3 ends the chain,
         // WildcardExpandingNormalizer wraps it and QueryNormalizer2 is the outer stage called
         // below. All three share the same exception list.
-        PipelineBase joinType_udtOp = new QueryNormalizer3(null, context.Ⴈ);
-        PipelineBase sarg = new WildcardExpandingNormalizer(joinType_udtOp as QryNormalizePipeLine, context.Ⴈ);
+        PipelineBase joinType_udtOp = new QueryNormalizer3(null, context.Errors);
+        PipelineBase sarg = new WildcardExpandingNormalizer(joinType_udtOp as QryNormalizePipeLine, context.Errors);
 
-        master = new QueryNormalizer2(sarg as QryNormalizePipeLine, context.Ⴈ);
+        master = new QueryNormalizer2(sarg as QryNormalizePipeLine, context.Errors);
       }
 
       master.Do_normalize((SqlQueryStatement)stmt, Metadata);

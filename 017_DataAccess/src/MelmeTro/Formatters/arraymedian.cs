@@ -10,7 +10,7 @@ namespace MelmeTro.Formatters
 		/// </summary>
 		internal sealed class PipelineContext
 		{
-			internal IList<Exception> Ⴈ;
+			internal IList<Exception> Errors;
 		}
 	}
 }
