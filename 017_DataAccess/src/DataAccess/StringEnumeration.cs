@@ -11,14 +11,14 @@ namespace DataAccess
 		{
 			Ⴐ = 0;
 			newPosition = -1;
-			state.bow = false;
+			state.DelimitersChanged = false;
 			if (@string == null)
 			{
 				@string = ResponseParser.DecodeStringAlternate(1, 333513043, '\u00E9');
 			}
-			state.Ⴅ = @string;
-			state.Ⴃ = @string.Length;
-			state.Ⴄ = delim;
+			state.Text = @string;
+			state.MaxPosition = @string.Length;
+			state.Delimiters = delim;
 			base.Ⴍ = returnDelims;
 			setMaxDelimCodePoint();
 		}
@@ -42,15 +42,15 @@ namespace DataAccess
 		/// </summary>
 		private void setMaxDelimCodePoint()
 		{
-			if (state.Ⴄ == null)
+			if (state.Delimiters == null)
 			{
 				Ⴀ = '\0';
 				return;
 			}
 			char maxc = '\0';
-			for (int i = 0; i < state.Ⴄ.Length; i++)
+			for (int i = 0; i < state.Delimiters.Length; i++)
 			{
-				char c = state.Ⴄ[i];
+				char c = state.Delimiters[i];
 				if (maxc < c)
 				{
 					maxc = c;
@@ -64,25 +64,25 @@ namespace DataAccess
 			// Caches the scanned position so a following ReadNextElement can start there without
 			// skipping delimiters again.
 			newPosition = skipDelimiters(Ⴐ);
-			return newPosition < state.Ⴃ;
+			return newPosition < state.MaxPosition;
 		}
 
 		private int skipDelimiters(int startPos)
 		{
 			// A null delimiter set fails on the first skip rather than being treated as empty.
-			if (state.Ⴄ == null)
+			if (state.Delimiters == null)
 			{
 				throw new NullReferenceException();
 			}
 			int position = startPos;
 			// When delimiters are returned as tokens nothing is skipped; each delimiter comes back
 			// as its own one-character token.
-			while (!base.Ⴍ && position < state.Ⴃ)
+			while (!base.Ⴍ && position < state.MaxPosition)
 			{
-				char c = state.Ⴅ[position];
+				char c = state.Text[position];
 				// Characters above the largest delimiter cannot be delimiters, so the IndexOf
 				// lookup is skipped for them.
-				if (c > Ⴀ || state.Ⴄ.IndexOf(c) < 0)
+				if (c > Ⴀ || state.Delimiters.IndexOf(c) < 0)
 				{
 					break;
 				}
@@ -94,10 +94,10 @@ namespace DataAccess
 		private int scanToken(int startPos)
 		{
 			int position = startPos;
-			while (position < state.Ⴃ)
+			while (position < state.MaxPosition)
 			{
-				char c = state.Ⴅ[position];
-				if (c <= Ⴀ && state.Ⴄ.IndexOf(c) >= 0)
+				char c = state.Text[position];
+				if (c <= Ⴀ && state.Delimiters.IndexOf(c) >= 0)
 				{
 					break;
 				}
@@ -107,8 +107,8 @@ namespace DataAccess
 			// of an empty string.
 			if (base.Ⴍ && startPos == position)
 			{
-				char c = state.Ⴅ[position];
-				if (c <= Ⴀ && state.Ⴄ.IndexOf(c) >= 0)
+				char c = state.Text[position];
+				if (c <= Ⴀ && state.Delimiters.IndexOf(c) >= 0)
 				{
 					position++;
 				}
@@ -118,19 +118,19 @@ namespace DataAccess
 
 		internal string ReadNextElement()
 		{
-			// The cached position is reused only when set (not -1) and state.bow is false;
+			// The cached position is reused only when set (not -1) and state.DelimitersChanged is false;
 			// otherwise delimiters are skipped again from Ⴐ.
-			Ⴐ = (newPosition >= 0 && !state.bow) ? newPosition : skipDelimiters(Ⴐ);
-			state.bow = false;
+			Ⴐ = (newPosition >= 0 && !state.DelimitersChanged) ? newPosition : skipDelimiters(Ⴐ);
+			state.DelimitersChanged = false;
 			newPosition = -1;
 			// Reading past the last token throws instead of returning an empty string.
-			if (Ⴐ >= state.Ⴃ)
+			if (Ⴐ >= state.MaxPosition)
 			{
 				throw new Exception();
 			}
 			int start = Ⴐ;
 			Ⴐ = scanToken(Ⴐ);
-			return state.Ⴅ.Substring(start, Ⴐ - start);
+			return state.Text.Substring(start, Ⴐ - start);
 		}
 
 		public override bool HasMoreElements()

@@ -15,10 +15,10 @@ namespace MelmeTro.Formatters
 		/// </summary>
 		internal sealed class ReaderState
 		{
-			internal bool bow;
-			internal string Ⴅ;
-			internal int Ⴃ;
-			internal string Ⴄ;
+			internal bool DelimitersChanged;
+			internal string Text;
+			internal int MaxPosition;
+			internal string Delimiters;
 		}
 	}
 }
