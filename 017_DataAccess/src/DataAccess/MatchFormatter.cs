@@ -27,10 +27,10 @@ namespace DataAccess
 
             this.matches = null;
 
-            this.state.bpc = 0;
+            this.state.MatchIndex = 0;
             currentMatch = null;
-            this.state.Ⴓ = 0;
-            this.state.Ⴐ = 0;
+            this.state.MatchStart = 0;
+            this.state.MatchEnd = 0;
 
             lastEnd = 0;
             hasMatch = false;
@@ -51,14 +51,14 @@ namespace DataAccess
             bool found = false;
 
             if (this.matches != null)
-                if (state.bpc < this.matches.Count)
+                if (state.MatchIndex < this.matches.Count)
                 {
-                    this.currentMatch = this.matches[this.state.bpc++];
-                    // The previous match's end is saved before Ⴐ is overwritten, so GetSegment can
+                    this.currentMatch = this.matches[this.state.MatchIndex++];
+                    // The previous match's end is saved before MatchEnd is overwritten, so GetSegment can
                     // take the gap between the two matches.
-                    this.lastEnd = this.state.Ⴐ;
-                    this.state.Ⴓ = this.currentMatch.Index;
-                    this.state.Ⴐ = this.state.Ⴓ + this.currentMatch.Length;
+                    this.lastEnd = this.state.MatchEnd;
+                    this.state.MatchStart = this.currentMatch.Index;
+                    this.state.MatchEnd = this.state.MatchStart + this.currentMatch.Length;
 
                     found = true;
                 }
@@ -75,10 +75,10 @@ namespace DataAccess
         
         public void ResetState()
         {
-            this.state.bpc = 0;
+            this.state.MatchIndex = 0;
             this.currentMatch = null;
-            this.state.Ⴓ = 0;
-            this.state.Ⴐ = 0;
+            this.state.MatchStart = 0;
+            this.state.MatchEnd = 0;
 
             this.lastEnd = 0;
 
@@ -91,14 +91,14 @@ namespace DataAccess
             // Takes the text between the previous match's end and the current match's start, so
             // matches must be in ascending, non-overlapping order or the length goes negative and
             // Substring throws.
-            return this.buffer.Substring(this.lastEnd, this.state.Ⴓ - this.lastEnd);
+            return this.buffer.Substring(this.lastEnd, this.state.MatchStart - this.lastEnd);
         }
         
         public string GetRemainder()
         {
-            // When TryMatchNext returns false it leaves Ⴐ unchanged, so this is the text after the
+            // When TryMatchNext returns false it leaves MatchEnd unchanged, so this is the text after the
             // last match.
-            return this.buffer.Substring(this.state.Ⴐ);            
+            return this.buffer.Substring(this.state.MatchEnd);            
         }
 
         public void AppendMatch(MelmeTro.core.j2cs.ByteBuffer SqlData, string eq)

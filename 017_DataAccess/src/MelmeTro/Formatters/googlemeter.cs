@@ -15,9 +15,9 @@ namespace MelmeTro.Formatters
 		/// </summary>
 		internal sealed class ScanState
 		{
-			internal int bpc;
-			internal int Ⴐ;
-			internal int Ⴓ;
+			internal int MatchIndex;
+			internal int MatchEnd;
+			internal int MatchStart;
 			internal int Algorithm;
 			internal int Iterations;
 			internal int Mode;
