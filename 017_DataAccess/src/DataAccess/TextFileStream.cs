@@ -32,9 +32,9 @@ namespace DataAccess
 		{
 			try
 			{
-				if (handle.Ⴈ != null)
+				if (handle.Stream != null)
 				{
-					handle.Ⴈ.Close();
+					handle.Stream.Close();
 				}
 			}
 			catch (System.IO.IOException)
@@ -78,7 +78,7 @@ namespace DataAccess
 			}
 			try
 			{
-				handle.Ⴈ = new FileReadStream(fileName) as MelmeTro.core.j2cs.CoreStream;
+				handle.Stream = new FileReadStream(fileName) as MelmeTro.core.j2cs.CoreStream;
 			}
 			catch (System.IO.IOException)
 			{
@@ -89,7 +89,7 @@ namespace DataAccess
 				{
 					throw new ProtocolException(4, DaemonDataSourceFactory.ResolveName('i', 4, 1485111958, typeof(ReplicationTable)) + fileName + ResponseParser.DecodeStringAlternate(7, 333540814, '«'));
 				}
-				handle.Ⴈ = null;
+				handle.Stream = null;
 				multiPart = false;
 				ayb--;
 			}
@@ -102,11 +102,11 @@ namespace DataAccess
 			{
 				this.OpenPart(Ⴈ);
 			}
-			if (handle.Ⴈ == null)
+			if (handle.Stream == null)
 			{
 				return -1;
 			}
-			return handle.Ⴈ.Read();
+			return handle.Stream.Read();
 		}
 
 		public override int Read(byte[] buffer)
@@ -160,34 +160,34 @@ namespace DataAccess
 
 		public override long Skip(long count)
 		{
-			long skipped = handle.Ⴈ.Skip(count);
+			long skipped = handle.Stream.Skip(count);
 			return skipped;
 		}
 
 		public override int Available()
 		{
-			if (multiPart && handle.Ⴈ.Available() == 0)
+			if (multiPart && handle.Stream.Available() == 0)
 			{
 				this.OpenPart(Ⴈ);
 			}
-			if (handle.Ⴈ == null)
+			if (handle.Stream == null)
 			{
 				return 0;
 			}
-			return handle.Ⴈ.Available();
+			return handle.Stream.Available();
 		}
 
 		public override void Close()
 		{
-			if (handle.Ⴈ != null)
+			if (handle.Stream != null)
 			{
-				handle.Ⴈ.Close();
+				handle.Stream.Close();
 			}
 		}
 
 		public override bool MarkSupported()
 		{
-			bool supported = handle.Ⴈ.MarkSupported();
+			bool supported = handle.Stream.MarkSupported();
 			return supported;
 		}
 

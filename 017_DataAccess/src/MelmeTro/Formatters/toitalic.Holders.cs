@@ -18,7 +18,7 @@ namespace MelmeTro.Formatters
 		/// </summary>
 		internal sealed class StreamHandle
 		{
-			internal CoreStream Ⴈ;
+			internal CoreStream Stream;
 		}
 	}
 }
