@@ -36,7 +36,7 @@ namespace MelmeTro.core {
       /// until Invalidate clears the flag.
       /// </summary>
       public void Initialize(EvdeFenConnection conn) {
-        if (!this.innerSettings.Ⴐ) {
+        if (!this.innerSettings.ValuesRead) {
           DefaultStringColumnSize = this.ParseIntProperty(conn, DataAccess.DaemonDataSourceFactory.ResolveName('\u000E', 4, 1485133895, typeof(MelmeTro.Formatters.charindex)));
           DefaultDecimalPrecision = this.ParseIntProperty(conn, MIMEPart.Ⴃ(null, 0, 'ã', 278963964));
           DefaultDecimalScale = this.ParseIntProperty(conn, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 3, 675257565));
@@ -69,7 +69,7 @@ namespace MelmeTro.core {
           UserDefinedViews = conn.GetConnectionProperty(DataAccess.StringResolver.DecodeString(5L, null, 994155197, 7));
           // Set last, so a throw partway through leaves the flag clear and the next call reads
           // everything again.
-          this.innerSettings.Ⴐ = true;
+          this.innerSettings.ValuesRead = true;
         }
       }
 
@@ -77,7 +77,7 @@ namespace MelmeTro.core {
       /// Forces the next Initialize to read every setting from the connection again.
       /// </summary>
       public void Invalidate() {
-        this.innerSettings.Ⴐ = false;
+        this.innerSettings.ValuesRead = false;
       }
 
       /// <summary>
