@@ -15,7 +15,7 @@ namespace DataAccess
 
 		public NodeTreeWalker(IAckReader[] _writers)
 		{
-			readers.Ⴀ = _writers;
+			readers.Writers = _writers;
 			ackTotal = 0;
 		}
 
@@ -25,7 +25,7 @@ namespace DataAccess
 		/// </summary>
 		public void Acknowledge()
 		{
-			foreach (IAckReader writer in readers.Ⴀ)
+			foreach (IAckReader writer in readers.Writers)
 			{
 				writer.Acknowledge();
 				ackTotal += writer.GetAckId();

@@ -7,7 +7,7 @@ namespace MelmeTro.core
 		/// </summary>
 		internal sealed class SchemaHolder
 		{
-			internal DataAccess.IAckReader[] Ⴀ;
+			internal DataAccess.IAckReader[] Writers;
 		}
 	}
 }
