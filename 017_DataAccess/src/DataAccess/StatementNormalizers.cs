@@ -168,7 +168,7 @@ namespace DataAccess
     private MelmeTro.core.KeyNotFoundException.SubQueryContext context = new MelmeTro.core.KeyNotFoundException.SubQueryContext();
     public SubQueryCriteriaNormalizer(IDataMetadata metadata, IList<Exception> exceptions) : base(NormalizationOptions.CriteriaWithSubQuery, metadata)
     {
-      this.context.Ⴓ = exceptions;
+      this.context.Errors = exceptions;
     }
 
     protected internal override void ApplyNormalization(SqlStatement stmt)
@@ -179,7 +179,7 @@ namespace DataAccess
       {
         // Unlike the other normalizers, this one passes CriteriaWithSubQuery into the pipe as
         // well, keeping the pipe's mode in line with this normalizer's Options.
-        pipe = new SemiJoinNormalizer(NormalizationOptions.CriteriaWithSubQuery, null, context.Ⴓ);
+        pipe = new SemiJoinNormalizer(NormalizationOptions.CriteriaWithSubQuery, null, context.Errors);
         ((SemiJoinNormalizer)pipe).Do_normalize((SqlQueryStatement)stmt, Metadata);
       }
     }

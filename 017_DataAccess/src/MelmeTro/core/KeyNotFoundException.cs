@@ -13,7 +13,7 @@ namespace MelmeTro.core
 		/// </summary>
 		internal sealed class SubQueryContext
 		{
-			internal IList<Exception> Ⴓ;
+			internal IList<Exception> Errors;
 		}
 	}
 }
