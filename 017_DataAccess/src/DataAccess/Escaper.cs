@@ -24,7 +24,7 @@ namespace DataAccess
 		public Escaper()
 		{
 			sequence = new MelmeTro.core.j2cs.JavaCollectionEnumeration.ByteSink();
-			sequence.Ⴀ = new ByteBuffer7();
+			sequence.Buffer = new ByteBuffer7();
 			inSequence = false;
 			segmentStart = 0;
 			inQuotes = false;
@@ -41,7 +41,7 @@ namespace DataAccess
 			{
 				if (inSequence)
 				{
-					sequence.Ⴀ.WriteByte(a[index]);
+					sequence.Buffer.WriteByte(a[index]);
 					if (ProcessSequenceByte(a[index]))
 					{
 						// The text that follows a finished sequence starts at the byte after its
@@ -302,7 +302,7 @@ namespace DataAccess
 			// always receives a value.
 			if (execmodel.ExistsExecutor.Ⴈ<string>(description, 'ʣ', 'ʗ') == 0)
 			{
-				description = (string)ConditionNormalizer2.ConcatOrReplace<string, string, string>(ResponseParser.DecodeStringFromTable(2, 851917872, 'L'), sequence.Ⴀ.GetAllText(), StringResolver.DecodeString(15L, null, 994161533, 5), 'Ü', 182);
+				description = (string)ConditionNormalizer2.ConcatOrReplace<string, string, string>(ResponseParser.DecodeStringFromTable(2, 851917872, 'L'), sequence.Buffer.GetAllText(), StringResolver.DecodeString(15L, null, 994161533, 5), 'Ü', 182);
 			}
 			Trace(description);
 			return true;
@@ -314,7 +314,7 @@ namespace DataAccess
 		/// </summary>
 		private bool IsControlSequence()
 		{
-			byte[] data = sequence.Ⴀ.ToArray();
+			byte[] data = sequence.Buffer.ToArray();
 			// At least one byte is always buffered here, since this runs only after the current
 			// byte has been written.
 			if (data[0] != 91)
@@ -335,12 +335,12 @@ namespace DataAccess
 		/// </summary>
 		private bool SequenceEquals(string a)
 		{
-			if (sequence.Ⴀ.GetPosition() != execmodel.ExistsExecutor.Ⴈ<string>(a, 'ƒ', 'Ʀ'))
+			if (sequence.Buffer.GetPosition() != execmodel.ExistsExecutor.Ⴈ<string>(a, 'ƒ', 'Ʀ'))
 			{
 				return false;
 			}
 			byte[] expected = StringDecoder.EncodeDefault(a);
-			return StringDecoder.BytesEqualLength(sequence.Ⴀ.ToArray(), expected);
+			return StringDecoder.BytesEqualLength(sequence.Buffer.ToArray(), expected);
 		}
 
 		/// <summary>
@@ -349,7 +349,7 @@ namespace DataAccess
 		/// </summary>
 		private void SetInSequence(bool a)
 		{
-			sequence.Ⴀ.Trim();
+			sequence.Buffer.Trim();
 			inSequence = a;
 			inQuotes = false;
 		}

@@ -4,7 +4,7 @@ namespace MelmeTro.core.j2cs
     {
         internal sealed class ByteSink
         {
-            internal DataAccess.ByteBuffer7 Ⴀ;
+            internal DataAccess.ByteBuffer7 Buffer;
         }
     }
 }
