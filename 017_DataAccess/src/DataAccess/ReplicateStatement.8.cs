@@ -121,7 +121,7 @@ namespace DataAccess
                                         // as true; a missing or unparsable value falls back to
                                         // false, and a thrown error is logged and treated as not
                                         // flagged.
-                                        isFlagged = Utilities.GetValueAsBool(columns.GetExtraInfo(timeCheckColumn, JsonConstants.Ⴗ), false);
+                                        isFlagged = Utilities.GetValueAsBool(columns.GetExtraInfo(timeCheckColumn, JsonConstants.ExtraInfoKey), false);
                                     }
                                     catch (Exception ex)
                                     {

@@ -10,6 +10,6 @@ namespace MelmeTro.core
 		public const int NODETYPE_ARRAY = 2;
 		public const int NODETYPE_VALUE = 0;
 
-		internal static string Ⴗ;
+		internal static string ExtraInfoKey;
 	}
 }
