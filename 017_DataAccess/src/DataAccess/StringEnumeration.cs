@@ -9,7 +9,7 @@ namespace DataAccess
 
 		internal StringEnumeration(string @string, string delim, bool returnDelims)
 		{
-			Ⴐ = 0;
+			CurrentPosition = 0;
 			newPosition = -1;
 			state.DelimitersChanged = false;
 			if (@string == null)
@@ -19,7 +19,7 @@ namespace DataAccess
 			state.Text = @string;
 			state.MaxPosition = @string.Length;
 			state.Delimiters = delim;
-			base.Ⴍ = returnDelims;
+			base.ReturnDelimiters = returnDelims;
 			setMaxDelimCodePoint();
 		}
 
@@ -44,7 +44,7 @@ namespace DataAccess
 		{
 			if (state.Delimiters == null)
 			{
-				Ⴀ = '\0';
+				MaxDelimiter = '\0';
 				return;
 			}
 			char maxc = '\0';
@@ -56,14 +56,14 @@ namespace DataAccess
 					maxc = c;
 				}
 			}
-			Ⴀ = maxc;
+			MaxDelimiter = maxc;
 		}
 
 		internal bool HasPendingElement()
 		{
 			// Caches the scanned position so a following ReadNextElement can start there without
 			// skipping delimiters again.
-			newPosition = skipDelimiters(Ⴐ);
+			newPosition = skipDelimiters(CurrentPosition);
 			return newPosition < state.MaxPosition;
 		}
 
@@ -77,12 +77,12 @@ namespace DataAccess
 			int position = startPos;
 			// When delimiters are returned as tokens nothing is skipped; each delimiter comes back
 			// as its own one-character token.
-			while (!base.Ⴍ && position < state.MaxPosition)
+			while (!base.ReturnDelimiters && position < state.MaxPosition)
 			{
 				char c = state.Text[position];
 				// Characters above the largest delimiter cannot be delimiters, so the IndexOf
 				// lookup is skipped for them.
-				if (c > Ⴀ || state.Delimiters.IndexOf(c) < 0)
+				if (c > MaxDelimiter || state.Delimiters.IndexOf(c) < 0)
 				{
 					break;
 				}
@@ -97,7 +97,7 @@ namespace DataAccess
 			while (position < state.MaxPosition)
 			{
 				char c = state.Text[position];
-				if (c <= Ⴀ && state.Delimiters.IndexOf(c) >= 0)
+				if (c <= MaxDelimiter && state.Delimiters.IndexOf(c) >= 0)
 				{
 					break;
 				}
@@ -105,10 +105,10 @@ namespace DataAccess
 			}
 			// A zero-length scan at a delimiter yields that single delimiter as the token instead
 			// of an empty string.
-			if (base.Ⴍ && startPos == position)
+			if (base.ReturnDelimiters && startPos == position)
 			{
 				char c = state.Text[position];
-				if (c <= Ⴀ && state.Delimiters.IndexOf(c) >= 0)
+				if (c <= MaxDelimiter && state.Delimiters.IndexOf(c) >= 0)
 				{
 					position++;
 				}
@@ -119,18 +119,18 @@ namespace DataAccess
 		internal string ReadNextElement()
 		{
 			// The cached position is reused only when set (not -1) and state.DelimitersChanged is false;
-			// otherwise delimiters are skipped again from Ⴐ.
-			Ⴐ = (newPosition >= 0 && !state.DelimitersChanged) ? newPosition : skipDelimiters(Ⴐ);
+			// otherwise delimiters are skipped again from CurrentPosition.
+			CurrentPosition = (newPosition >= 0 && !state.DelimitersChanged) ? newPosition : skipDelimiters(CurrentPosition);
 			state.DelimitersChanged = false;
 			newPosition = -1;
 			// Reading past the last token throws instead of returning an empty string.
-			if (Ⴐ >= state.MaxPosition)
+			if (CurrentPosition >= state.MaxPosition)
 			{
 				throw new Exception();
 			}
-			int start = Ⴐ;
-			Ⴐ = scanToken(Ⴐ);
-			return state.Text.Substring(start, Ⴐ - start);
+			int start = CurrentPosition;
+			CurrentPosition = scanToken(CurrentPosition);
+			return state.Text.Substring(start, CurrentPosition - start);
 		}
 
 		public override bool HasMoreElements()

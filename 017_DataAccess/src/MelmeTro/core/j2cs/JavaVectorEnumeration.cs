@@ -4,14 +4,14 @@ using System.Collections;
 namespace MelmeTro.core.j2cs
 {
     /// <summary>
-    /// Enumerates a list from the front. Ⴐ is the position of the next element; subclasses that
-    /// tokenize text keep their scan state in Ⴐ, Ⴀ (highest delimiter) and Ⴍ (return delimiters).
+    /// Enumerates a list from the front. CurrentPosition is the position of the next element; subclasses that
+    /// tokenize text keep their scan state in CurrentPosition, MaxDelimiter (highest delimiter) and ReturnDelimiters (return delimiters).
     /// </summary>
     public class JavaVectorEnumeration : JavaEnumeration
     {
-        protected internal int Ⴐ;
-        protected internal char Ⴀ;
-        protected internal bool Ⴍ;
+        protected internal int CurrentPosition;
+        protected internal char MaxDelimiter;
+        protected internal bool ReturnDelimiters;
         private readonly IList list;
 
         protected JavaVectorEnumeration()
@@ -25,7 +25,7 @@ namespace MelmeTro.core.j2cs
 
         public virtual bool HasMoreElements()
         {
-            return list != null && Ⴐ < list.Count;
+            return list != null && CurrentPosition < list.Count;
         }
 
         public virtual object NextElement()
@@ -34,7 +34,7 @@ namespace MelmeTro.core.j2cs
             {
                 throw new InvalidOperationException();
             }
-            return list[Ⴐ++];
+            return list[CurrentPosition++];
         }
     }
 }
