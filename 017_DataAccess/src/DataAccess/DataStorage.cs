@@ -158,7 +158,7 @@ namespace DataAccess
 				}
 				// Marked entries are decoded only after joining, in the loop below, so the percent
 				// escapes of all parts are decoded together.
-				entry.settings.Ⴓ = true;
+				entry.settings.Flag = true;
 				entry.SetValue(currentValue);
 			}
 			if (previous != null && marker < 0)
@@ -185,7 +185,7 @@ namespace DataAccess
 		for (int i = 0; i < list.CountItems(); i++)
 		{
 			NameValueEntry entry = (NameValueEntry)list.GetItem(i);
-			if (entry.settings.Ⴓ)
+			if (entry.settings.Flag)
 			{
 				entry.DecodeValue();
 			}
@@ -226,10 +226,10 @@ namespace DataAccess
 	public NameValueEntry(string a, string b) {
 		settings = new Remote.Common.CoreReader.ReaderSettings();
 		name = ResponseParser.DecodeStringAlternate(2, 333513040, 'ã');
-		settings.Ⴄ = ResponseParser.DecodeStringAlternate(3, 333513041, 'H');
-		settings.Ⴓ = false;
+		settings.Text = ResponseParser.DecodeStringAlternate(3, 333513041, 'H');
+		settings.Flag = false;
 		name = a;
-		settings.Ⴄ = b;
+		settings.Text = b;
 	}
 
 	public void SetName(string a) {
@@ -241,11 +241,11 @@ namespace DataAccess
 	}
 
 	public void SetValue(string a) {
-		settings.Ⴄ = a;
+		settings.Text = a;
 	}
 
 	public string GetValue() {
-		return settings.Ⴄ;
+		return settings.Text;
 	}
 
 	public bool MatchesName(string a) {
@@ -253,13 +253,13 @@ namespace DataAccess
 	}
 
 	public override string ToString() {
-		return EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(name, ResponseParser.DecodeStringFromTable(0, 851954674, '`'), settings.Ⴄ, StringResolver.DecodeString(13L, null, 994163253, 3), '*', '6');
+		return EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(name, ResponseParser.DecodeStringFromTable(0, 851954674, '`'), settings.Text, StringResolver.DecodeString(13L, null, 994163253, 3), '*', '6');
 	}
 
 	private void DecodeValue() {
-		if (settings.Ⴓ)
+		if (settings.Flag)
 		{
-			settings.Ⴄ = PercentDecode(settings.Ⴄ, charset, language);
+			settings.Text = PercentDecode(settings.Text, charset, language);
 		}
 	}
 

@@ -34,10 +34,10 @@ namespace DataAccess
             // -1 means no position is pending from Step, so ReadToken must skip delimiters itself.
             Current = -1;
             _isBatch = false;
-            _reader.Ⴄ = text;
+            _reader.Text = text;
             _count = execmodel.ExistsExecutor.Ⴈ<string>(text, '͉', 'ͽ');
             this._connectionString = delimiters;
-            _reader.Ⴓ = returnDelimiters;
+            _reader.Flag = returnDelimiters;
             UpdateMaxDelimiter();
             Finished = true;
         }
@@ -51,13 +51,13 @@ namespace DataAccess
         // Resets the reader to its default text and delimiters.
         public void Initialize()
         {
-            _reader.Ⴄ = ResponseParser.DecodeStringAlternate(1, 333513043, '\u0093');
+            _reader.Text = ResponseParser.DecodeStringAlternate(1, 333513043, '\u0093');
             _idx = 0;
             Current = -1;
             _isBatch = false;
             _count = 0;
             this._connectionString = ReturnValueCommand.DecodeTableEntry(1079389107, 12, 3, 9L);
-            _reader.Ⴓ = false;
+            _reader.Flag = false;
             Finished = true;
         }
 
@@ -67,10 +67,10 @@ namespace DataAccess
             _idx = 0;
             Current = -1;
             _isBatch = false;
-            _reader.Ⴄ = literal;
-            _count = execmodel.ExistsExecutor.Ⴈ<string>(_reader.Ⴄ, 'ƥ', 'Ƒ');
+            _reader.Text = literal;
+            _count = execmodel.ExistsExecutor.Ⴈ<string>(_reader.Text, 'ƥ', 'Ƒ');
             this._connectionString = separator;
-            _reader.Ⴓ = false;
+            _reader.Flag = false;
             UpdateMaxDelimiter();
         }
 
@@ -114,9 +114,9 @@ namespace DataAccess
             {
                 // When delimiters are returned as tokens, nothing is skipped, so each delimiter
                 // reaches ScanToken.
-                while (!_reader.Ⴓ && position < _count)
+                while (!_reader.Flag && position < _count)
                 {
-                    char cur = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(_reader.Ⴄ, position, 'ϸ', 918);
+                    char cur = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(_reader.Text, position, 'ϸ', 918);
                     // The range test comes first so most characters avoid the linear search of the
                     // delimiter set.
                     if (cur > _lastChar || Sha256Variant.IndexOfChar<string>(this._connectionString, cur, 1020, 906) < 0)
@@ -133,7 +133,7 @@ namespace DataAccess
             int position = pos;
             while (position < _count)
             {
-                char cur = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(_reader.Ⴄ, position, '\u0013', 125);
+                char cur = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(_reader.Text, position, '\u0013', 125);
                 if (cur <= _lastChar && Sha256Variant.IndexOfChar<string>(this._connectionString, cur, 867, 789) >= 0)
                     break;
                 position++;
@@ -142,9 +142,9 @@ namespace DataAccess
             // An empty scan means pos sits on a delimiter. In return-delimiters mode that single
             // character becomes the token. pos is below _count because ReadToken checks this
             // first.
-            if (_reader.Ⴓ && pos == position)
+            if (_reader.Flag && pos == position)
             {
-                char cur = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(_reader.Ⴄ, position, 'ɍ', 547);
+                char cur = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(_reader.Text, position, 'ɍ', 547);
                 if (cur <= _lastChar && Sha256Variant.IndexOfChar<string>(this._connectionString, cur, 87, 33) >= 0)
                     position++;
             }
@@ -178,12 +178,12 @@ namespace DataAccess
             int start = _idx;
             _idx = ScanToken(_idx);
             if (Finished)
-                return StringDecoder.Substring(_reader.Ⴄ, start, _idx);
+                return StringDecoder.Substring(_reader.Text, start, _idx);
 
             // Steps past the single delimiter that ended the token, so adjacent delimiters yield
             // empty tokens. For "a,,b" with "," the tokens are "a", "" and "b".
             _idx++;
-            return StringDecoder.Substring(_reader.Ⴄ, start, _idx - 1);
+            return StringDecoder.Substring(_reader.Text, start, _idx - 1);
         }
 
         public override bool HasNext()

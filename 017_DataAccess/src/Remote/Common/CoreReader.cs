@@ -163,8 +163,8 @@ namespace Remote.Common
 		/// </summary>
 		internal sealed class ReaderSettings
 		{
-			internal string Ⴄ;
-			internal bool Ⴓ;
+			internal string Text;
+			internal bool Flag;
 		}
 	}
 }
