@@ -18,11 +18,11 @@ namespace DataAccess
 		public BufferedByteWriter(int _maxSize, SessionConnectorBase _sbl)
 		{
 			record = new OpenpgpComponentBase.KeyRecord();
-			Ⴃ = 0;
+			Position = 0;
 			chunkLength = 0;
 			record.Index = 0;
-			base.Ⴀ = TableBuilder.ComputeSlot(_maxSize, maxPacketSize, 782, '\u036F');
-			Ⴃ = 0;
+			base.ChunkSize = TableBuilder.ComputeSlot(_maxSize, maxPacketSize, 782, '\u036F');
+			Position = 0;
 
 			// Four extra bytes leave room for the packet header: a 3-byte length plus one sequence
 			// byte.
@@ -32,25 +32,25 @@ namespace DataAccess
 
 		public void WriteHeader(int vc)
 		{
-			int left = buffer.Length - Ⴃ;
-			if (left < base.Ⴀ)
+			int left = buffer.Length - Position;
+			if (left < base.ChunkSize)
 			{
 				byte[] data = new byte[buffer.Length * 2];
-				Array.Copy(buffer, 0, data, 0, Ⴃ);
+				Array.Copy(buffer, 0, data, 0, Position);
 				buffer = data;
 			}
 
 			// The length bytes start at zero and are filled in by WriteChunkLength once payload is
 			// written; record.Index remembers where they are.
-			buffer[Ⴃ] = 0;
-			buffer[Ⴃ + 1] = 0;
-			buffer[Ⴃ + 2] = 0;
-			buffer[Ⴃ + 3] = (byte)(vc & 255);
+			buffer[Position] = 0;
+			buffer[Position + 1] = 0;
+			buffer[Position + 2] = 0;
+			buffer[Position + 3] = (byte)(vc & 255);
 
-			uint ouint = (uint)Ⴃ;
+			uint ouint = (uint)Position;
 			record.Index = (int)ouint;
 			chunkLength = 0;
-			Ⴃ += 4;
+			Position += 4;
 		}
 
 		private void WriteChunkLength(int vc)
@@ -69,27 +69,27 @@ namespace DataAccess
 
 				while (i2 > 0)
 				{
-					ouint = base.Ⴀ - chunkLength;
+					ouint = base.ChunkSize - chunkLength;
 
 					if (i2 <= ouint)
 					{
-						Array.Copy(b, i, buffer, Ⴃ, i2);
+						Array.Copy(b, i, buffer, Position, i2);
 						chunkLength += i2;
 						WriteChunkLength(chunkLength);
-						Ⴃ += i2;
+						Position += i2;
 						break;
 					}
 
 					// A full packet of 16777215 bytes is closed and a new header is started with
 					// the next status code, which splits a large payload across several packets.
-					if (base.Ⴀ == maxPacketSize)
+					if (base.ChunkSize == maxPacketSize)
 					{
-						Array.Copy(b, i, buffer, Ⴃ, ouint);
+						Array.Copy(b, i, buffer, Position, ouint);
 						WriteChunkLength(maxPacketSize);
 
 						i2 -= ouint;
 						i += ouint;
-						Ⴃ += ouint;
+						Position += ouint;
 
 						WriteHeader(record.Signature.ReadStatusCode());
 					}
@@ -97,9 +97,9 @@ namespace DataAccess
 					{
 						// The buffer grows to the full packet size before the copy is retried on
 						// the next pass of the loop.
-						base.Ⴀ = maxPacketSize;
-						byte[] data = new byte[base.Ⴀ + 4];
-						Array.Copy(buffer, 0, data, 0, Ⴃ);
+						base.ChunkSize = maxPacketSize;
+						byte[] data = new byte[base.ChunkSize + 4];
+						Array.Copy(buffer, 0, data, 0, Position);
 						buffer = data;
 					}
 				}
@@ -108,7 +108,7 @@ namespace DataAccess
 
 		public override int GetLength()
 		{
-			int ouint = Ⴃ;
+			int ouint = Position;
 			return ouint;
 		}
 
@@ -120,7 +120,7 @@ namespace DataAccess
 		public override void Reset()
 		{
 			// Only the write position is rewound; the buffer keeps its current size.
-			Ⴃ = 0;
+			Position = 0;
 		}
 	}
 }

@@ -13,8 +13,8 @@ namespace Remote.Common
 		/// <summary>
 		/// The write position and the size of a chunk, kept by the subclasses that use them.
 		/// </summary>
-		protected int Ⴃ;
-		protected int Ⴀ;
+		protected int Position;
+		protected int ChunkSize;
 
 		public abstract void WriteBytes(byte[] val, int offset, int length);
 
