@@ -8,7 +8,7 @@ namespace execmodel
 	/// <summary>
 	/// An ordered list of values or operands, itself an operator: executed on a row it gives a
 	/// grouping key with the value of each entry in order, and keys compare entry by entry under
-	/// the ascending mask (1 or -1 a position) and the nulls-first mask (1 puts nulls first). Ⴈ
+	/// the ascending mask (1 or -1 a position) and the nulls-first mask (1 puts nulls first). Partitioning
 	/// marks a list that partitions (GroupKey sets it for window pointers).
 	/// </summary>
 	public class ColumnList : BaseOperator, IList<IValue>
@@ -25,7 +25,7 @@ namespace execmodel
 
 		private int[] nullsFirstMask;
 
-		protected internal bool Ⴈ;
+		protected internal bool Partitioning;
 
 		public ColumnList(string name, IOperator parent) : this(name, parent, false, null, null)
 		{

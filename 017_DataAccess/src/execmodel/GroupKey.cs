@@ -61,7 +61,7 @@ namespace execmodel
             // values leave both untouched.
             if (value is IWindowPointer)
             {
-                Ⴈ = true;
+                Partitioning = true;
                 c = ((IWindowPointer)value).GetOverlappedDimension();
                 // maxDimension only grows, so it holds the largest overlapped dimension of all
                 // appended pointers.
@@ -84,7 +84,7 @@ namespace execmodel
 
             // The flag is sticky: once set, replacing the window function with a plain operand
             // does not clear it.
-            Ⴈ = Ⴈ || (newChild is WindowingFunc);
+            Partitioning = Partitioning || (newChild is WindowingFunc);
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace execmodel
         /// <returns>True, if this key is a partitioning grouping key.</returns>
         public override bool IsPartitioning()
         {
-            bool a = Ⴈ;
+            bool a = Partitioning;
             return a;
         }
 
