@@ -4,7 +4,7 @@ using execmodel;
 namespace DataAccess
 {
     /// <summary>
-    /// Counter kept in the inherited field Ⴐ; it starts at zero on construction and grows by one
+    /// Counter kept in the inherited field Counter; it starts at zero on construction and grows by one
     /// per Increment call.
     /// </summary>
     internal class CountedValue : execmodel.Value
@@ -21,18 +21,18 @@ namespace DataAccess
         public CountedValue(object a) : base(a, -99)
         {
             // Reset so ReadCounter returns 0 before any Increment.
-            Ⴐ = 0L;
+            Counter = 0L;
         }
         
         public void Increment()
         {
-            Ⴐ = Ⴐ + 1;
+            Counter = Counter + 1;
         }
         
         public long ReadCounter()
         {
             long result;
-            result = Ⴐ;
+            result = Counter;
             return result;
         }
     }

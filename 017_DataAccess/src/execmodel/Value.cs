@@ -23,7 +23,7 @@ namespace execmodel
 
 		private int dataType;
 
-		protected internal long Ⴐ;
+		protected internal long Counter;
 
 		/// <summary>
 		/// An empty value of any type, as a window pointer starts.
