@@ -586,7 +586,7 @@ namespace DataAccess
 
         public void ParseHex(string a)
         {
-            if (a == null || execmodel.ExistsExecutor.Ⴈ<string>(a, 'ǁ', 'ǵ') == 0)
+            if (a == null || execmodel.ExistsExecutor.ParseOrLength<string>(a, 'ǁ', 'ǵ') == 0)
             {
                 buffer = DataChannelBase.EmptyBytes;
                 return;

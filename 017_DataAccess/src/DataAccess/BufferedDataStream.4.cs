@@ -35,7 +35,7 @@ namespace DataAccess
                     second = FormulaAliasRewriter.IndexOfFrom<string, string>(line, ReturnValueCommand.DecodeTableEntry(1079453775, 21, 8, 2L), first + 1, 686, 723);
                     code = MelmeTro.core.j2cs.Converter.GetSubstring(line, first + 1, second);
                     reason = MelmeTro.core.j2cs.Converter.GetSubstring(line, second + 1);
-                    int status = execmodel.ExistsExecutor.Ⴈ<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(code, 1010, 946), '\t', '<');
+                    int status = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(code, 1010, 946), '\t', '<');
                     // Only 401, 407 or a 2xx code may go on; anything else ends the handshake with
                     // error 118 and the proxy's own status and reason in the message.
                     if (status != 401 && status != 407 && EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(code, 0, 'ˍ', 675) != '2')
@@ -74,7 +74,7 @@ namespace DataAccess
                 case 2:
                     line = TokenReader.ToEncodedText();
                     // A value of zero from this call marks the blank line that ends the headers.
-                    if (execmodel.ExistsExecutor.Ⴈ<string>(line, '\u0080', '´') == 0)
+                    if (execmodel.ExistsExecutor.ParseOrLength<string>(line, '\u0080', '´') == 0)
                     {
                         // With a fixed length the body is counted off in stage 3; when IsClosed is
                         // set the chunked path in stage 7 is taken instead.
@@ -97,7 +97,7 @@ namespace DataAccess
                     {
                         // A length header sets the byte count to skip and clears IsClosed, so the
                         // body is counted off as fixed-length.
-                        ExpectedLength = execmodel.ExistsExecutor.Ⴈ<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(value, 614, 550), 'ƃ', 'ƶ');
+                        ExpectedLength = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(value, 614, 550), 'ƃ', 'ƶ');
                         BytesRead = 0;
                         this.state.IsClosed = false;
                     }
@@ -112,7 +112,7 @@ namespace DataAccess
                     {
                         // IsClosed is set only for a non-empty value that matches the expected
                         // token, which selects chunked bodies.
-                        if (execmodel.ExistsExecutor.Ⴈ<string>(value, 'ɜ', 'ɨ') > 0
+                        if (execmodel.ExistsExecutor.ParseOrLength<string>(value, 'ɜ', 'ɨ') > 0
                             && MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase(value, StringResolver.DecodeString(8L, null, 994093595, 0)))
                         {
                             this.state.IsClosed = true;

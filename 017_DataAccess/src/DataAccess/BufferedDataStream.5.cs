@@ -30,7 +30,7 @@ namespace DataAccess
             second = FormulaAliasRewriter.IndexOfFrom<string, string> (line, ReturnValueCommand.DecodeTableEntry (1079453765, 6, 2, 10L), first + 1, 672, 733);
             code = MelmeTro.core.j2cs.Converter.GetSubstring (line, first + 1, second);
             reason = MelmeTro.core.j2cs.Converter.GetSubstring (line, second + 1);
-            status = execmodel.ExistsExecutor.Ⴈ<string> (EvdeFen.Functions.UPPER.Ⴈ<string> (code, 998, 934), 'Ϟ', 'ϫ');
+            status = execmodel.ExistsExecutor.ParseOrLength<string> (EvdeFen.Functions.UPPER.Ⴈ<string> (code, 998, 934), 'Ϟ', 'ϫ');
             // A 401 or 407 challenge and any 2xx status are both accepted here. 2xx skips straight
             // to draining headers (stage 5), while a challenge collects headers so the body can be
             // skipped before resending.
@@ -53,15 +53,15 @@ namespace DataAccess
             name = HeaderParser2.ExtractHeaderName (line);
             value = HeaderParser2.ExtractHeaderValue (line);
             if (MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase (name, MelmeTro.core.ConnectionOption.DecodeString (10, 1116050810, 1))) {
-              this.ExpectedLength = execmodel.ExistsExecutor.Ⴈ<string> (EvdeFen.Functions.UPPER.Ⴈ<string> (value, 743, 679), 'y', 'L');
+              this.ExpectedLength = execmodel.ExistsExecutor.ParseOrLength<string> (EvdeFen.Functions.UPPER.Ⴈ<string> (value, 743, 679), 'y', 'L');
               this.BytesRead = 0;
             } else if (MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase (name, StringResolver.DecodeString (10L, null, 994093549, 3))) {
               scheme = this.GetServerName ();
-              if (execmodel.ExistsExecutor.Ⴈ<string> (value, 'ɳ', 'ɇ') > execmodel.ExistsExecutor.Ⴈ<string> (scheme, 'ĳ', 'ć') + 1) {
-                this.state.CurrentToken.SetText (MelmeTro.core.j2cs.Converter.GetSubstring (value, execmodel.ExistsExecutor.Ⴈ<string> (scheme, 'ė', 'ģ') + 1));
+              if (execmodel.ExistsExecutor.ParseOrLength<string> (value, 'ɳ', 'ɇ') > execmodel.ExistsExecutor.ParseOrLength<string> (scheme, 'ĳ', 'ć') + 1) {
+                this.state.CurrentToken.SetText (MelmeTro.core.j2cs.Converter.GetSubstring (value, execmodel.ExistsExecutor.ParseOrLength<string> (scheme, 'ė', 'ģ') + 1));
               }
             } else if (MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase (name, TDS.Core.TDS_Token.DecodeCachedString (typeof (execmodel.NotExecutor), 8, 1094134802))) {
-              if (execmodel.ExistsExecutor.Ⴈ<string> (value, 'ͭ', '͙') > 0 && MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase (value, StringResolver.DecodeString (13L, null, 994093587, 8))) {
+              if (execmodel.ExistsExecutor.ParseOrLength<string> (value, 'ͭ', '͙') > 0 && MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase (value, StringResolver.DecodeString (13L, null, 994093587, 8))) {
                 this.state.IsClosed = true;
               }
             }

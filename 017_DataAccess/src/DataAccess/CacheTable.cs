@@ -116,7 +116,7 @@ namespace DataAccess {
 				// the marker starts, and the number is read from just past the marker's full
 				// length.
 				if ((startIndex > -1)) {
-					string cacheOption = MelmeTro.core.j2cs.Converter.GetSubstring(options, (startIndex + execmodel.ExistsExecutor.Ⴈ<string>((cacheOptionString as string), 'Ȩ', 'Ȝ')));
+					string cacheOption = MelmeTro.core.j2cs.Converter.GetSubstring(options, (startIndex + execmodel.ExistsExecutor.ParseOrLength<string>((cacheOptionString as string), 'Ȩ', 'Ȝ')));
 					// Text after the marker that does not parse as an integer falls back to 0, the
 					// same result as a null option string or a missing marker.
 					cacheOptionIndex = MelmeTro.core.Utilities.GetValueAsInt((cacheOption as string), 0);

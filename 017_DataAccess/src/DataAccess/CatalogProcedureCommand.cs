@@ -30,7 +30,7 @@ namespace DataAccess
 			// When the call names no catalog, or the check on the catalog text fails, the
 			// session's default catalog replaces it while keeping schema and procedure name, so
 			// later matching and data-source lookup use that catalog.
-			if (table.GetCatalog() == null || execmodel.ExistsExecutor.Ⴈ<string>(table.GetCatalog(), 'Í', 'ù') <= 0)
+			if (table.GetCatalog() == null || execmodel.ExistsExecutor.ParseOrLength<string>(table.GetCatalog(), 'Í', 'ù') <= 0)
 			{
 				table = new SqlTable(Session.GetSettings().DatabaseName, table.GetSchema(), table.GetName());
 			}

@@ -180,7 +180,7 @@ namespace DataAccess
 		public string BuildPath()
 		{
 			string path = BasePath;
-			if (!(execmodel.ExistsExecutor.Ⴈ<string>(this.Suffix, '\u000E', ':') <= 0 || StringMatcher3.Matches<string, string>(this.Suffix, ResponseParser.DecodeStringAlternate(6, 333515558, 'i'), '΄', 'ϥ')))
+			if (!(execmodel.ExistsExecutor.ParseOrLength<string>(this.Suffix, '\u000E', ':') <= 0 || StringMatcher3.Matches<string, string>(this.Suffix, ResponseParser.DecodeStringAlternate(6, 333515558, 'i'), '΄', 'ϥ')))
 			{
 				path = QueryPreparationStatement.ConcatenateValues<string, string>(ResponseParser.DecodeStringAlternate(4, 333515556, 'õ'), path, 72, 94);
 			}
@@ -193,7 +193,7 @@ namespace DataAccess
 			Location = fullXPath;
 			// When the check on Location gives zero or less, FullPath is just BasePath. Otherwise
 			// it combines Location and BasePath.
-			if (execmodel.ExistsExecutor.Ⴈ<string>(Location, 'º', '\u008E') <= 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(Location, 'º', '\u008E') <= 0)
 			{
 				FullPath = BasePath;
 			}

@@ -173,7 +173,7 @@ namespace DataAccess
             bool inKey = true;
             bool inQuotes = false;
             bool flush = false;
-            for (int index = 0; index < execmodel.ExistsExecutor.Ⴈ<string>(A_0, '\u00EB', '\u00DF'); index++)
+            for (int index = 0; index < execmodel.ExistsExecutor.ParseOrLength<string>(A_0, '\u00EB', '\u00DF'); index++)
             {
                 char ch = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(A_0, index, '\u037D', 787);
                 if (inKey)
@@ -225,7 +225,7 @@ namespace DataAccess
 
                 // The last character forces a flush, so the final attribute is written without a
                 // trailing comma. An empty name produces no attributes, only an empty SEQUENCE.
-                if (index == execmodel.ExistsExecutor.Ⴈ<string>(A_0, '\u013D', '\u0109') - 1)
+                if (index == execmodel.ExistsExecutor.ParseOrLength<string>(A_0, '\u013D', '\u0109') - 1)
                 {
                     flush = true;
                 }

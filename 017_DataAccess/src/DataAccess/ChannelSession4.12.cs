@@ -17,7 +17,7 @@ namespace DataAccess {
             // only once the text is non-empty, so the first entry gets none.
             for (int index = 0; index < chain.Size(); index++) {
                 byte[] entry = (byte[])chain.Get(index);
-                if (execmodel.ExistsExecutor.Ⴈ<string>((string)subjects, 'ċ', 'Ŀ') > 0) {
+                if (execmodel.ExistsExecutor.ParseOrLength<string>((string)subjects, 'ċ', 'Ŀ') > 0) {
                     subjects = QueryPreparationStatement.ConcatenateValues<string, string>(subjects as string, DaemonDataSourceFactory.ResolveName('U', 5, 1485138187, typeof(PlainQueryStatement)), 853, 835);
                 }
 
@@ -30,7 +30,7 @@ namespace DataAccess {
                 // A substitute certificate built from the collected subjects is checked only when
                 // the chain has more than one entry and the subject text is non-empty. A single
                 // certificate is evaluated as it stands.
-                if (chain.Size() > 1 && execmodel.ExistsExecutor.Ⴈ<string>((string)subjects, '\u008C', '¸') > 0) {
+                if (chain.Size() > 1 && execmodel.ExistsExecutor.ParseOrLength<string>((string)subjects, '\u008C', '¸') > 0) {
                     target = new Certificate(9, subjects as string, ResponseParser.DecodeStringAlternate(1, 333513043, '×'), certificate.GetSubjectName());
                 }
 

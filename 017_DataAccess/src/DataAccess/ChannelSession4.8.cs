@@ -150,9 +150,9 @@ namespace DataAccess
                     {
                         // Each protocol name carries a one-byte length prefix, so names longer
                         // than 255 bytes are dropped rather than truncated.
-                        if (execmodel.ExistsExecutor.Ⴈ<string>(protocols[index], 'Ý', 'é') <= 255)
+                        if (execmodel.ExistsExecutor.ParseOrLength<string>(protocols[index], 'Ý', 'é') <= 255)
                         {
-                            protocolList.WriteByte((byte)(execmodel.ExistsExecutor.Ⴈ<string>(protocols[index], '\u03C2', '\u03F6') & 255));
+                            protocolList.WriteByte((byte)(execmodel.ExistsExecutor.ParseOrLength<string>(protocols[index], '\u03C2', '\u03F6') & 255));
                             protocolList.WriteAll(ByteConverter.LoadDefaultBytes(protocols[index]));
                         }
                     }

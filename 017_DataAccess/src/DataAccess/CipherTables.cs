@@ -422,7 +422,7 @@ namespace DataAccess
 						token = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(token as string, (object)ch, 'Ā', 338);
 						escaped = false;
 					}
-					else if (execmodel.ExistsExecutor.Ⴈ<string>(hex as string, 'ʃ', 'ʷ') == 0)
+					else if (execmodel.ExistsExecutor.ParseOrLength<string>(hex as string, 'ʃ', 'ʷ') == 0)
 					{
 						hex = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>((string)hex, (object)ch, 'î', 188);
 					}

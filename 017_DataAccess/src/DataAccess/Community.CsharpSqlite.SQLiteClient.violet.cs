@@ -139,13 +139,13 @@ namespace DataAccess
         internal static string EncodeLabel(string text)
         {
             // Null or empty text gets the fixed result below rather than a trailing line break.
-            if (text == null || execmodel.ExistsExecutor.Ⴈ<string>(text, 'Ͷ', '͂') == 0)
+            if (text == null || execmodel.ExistsExecutor.ParseOrLength<string>(text, 'Ͷ', '͂') == 0)
             {
                 return ResponseParser.DecodeStringAlternate(1, 333513043, '¥');
             }
             // Scans from the end for the last CR or LF; everything after it is dropped and NewLine
             // is appended to the kept prefix.
-            for (int i = execmodel.ExistsExecutor.Ⴈ<string>(text, 'Χ', 'Γ') - 1; i >= 0; i--)
+            for (int i = execmodel.ExistsExecutor.ParseOrLength<string>(text, 'Χ', 'Γ') - 1; i >= 0; i--)
             {
                 if (EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(text, i, 'U', 59) == '\r'
                     || EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(text, i, '̾', 848) == '\n')
@@ -390,7 +390,7 @@ namespace DataAccess
             string message = ConditionNormalizer2.ConcatOrReplace<string, string, string>(MelmeTro.Formatters.toitalic.Ⴃ(991505719, '}', 6), text, TDS.Core.TDS_Token.DecodeCachedString(typeof(ConnectionHelpers2), 2, 1094186479), '\u00A0', 202);
             try
             {
-                int value = execmodel.ExistsExecutor.Ⴈ<string>(text, '\u00A0', '\u0095');
+                int value = execmodel.ExistsExecutor.ParseOrLength<string>(text, '\u00A0', '\u0095');
                 if (value >= 0)
                 {
                     return value;
@@ -409,7 +409,7 @@ namespace DataAccess
         {
             try
             {
-                return execmodel.ExistsExecutor.Ⴈ<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(text, 605, 541), '¤', '\u0091');
+                return execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(text, 605, 541), '¤', '\u0091');
             }
             catch (Exception ex)
             {
@@ -479,11 +479,11 @@ namespace DataAccess
                 string text = MelmeTro.core.InfoConsts.Ⴈ<string>(IntToLabel(value), 639, 'Ɇ');
                 // Text longer than 2 characters is returned unchanged, text of exactly 2 is cut to
                 // its first 2, and shorter text gets a prefix added.
-                if (execmodel.ExistsExecutor.Ⴈ<string>(text, 'Δ', 'Π') > 2)
+                if (execmodel.ExistsExecutor.ParseOrLength<string>(text, 'Δ', 'Π') > 2)
                 {
                     return text;
                 }
-                if (execmodel.ExistsExecutor.Ⴈ<string>(text, 'ƥ', 'Ƒ') >= 2)
+                if (execmodel.ExistsExecutor.ParseOrLength<string>(text, 'ƥ', 'Ƒ') >= 2)
                 {
                     return Substring(text, 0, 2);
                 }
@@ -557,7 +557,7 @@ namespace DataAccess
                 lineBreak = ResponseParser.DecodeStringAlternate(8, 333513050, '\u007F');
             }
             // A non-empty lineBreak that fails the check below has a suffix appended to it.
-            if (execmodel.ExistsExecutor.Ⴈ<string>(lineBreak, '͐', 'ͤ') > 0
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(lineBreak, '͐', 'ͤ') > 0
                 && !StringMatcher3.Matches<string, string>(lineBreak, DaemonDataSourceFactory.ResolveName('l', 2, 1485138188, typeof(EvdeFen.Functions.ACOS)), 'Ê', '«'))
             {
                 lineBreak = QueryPreparationStatement.ConcatenateValues<string, string>(lineBreak, DaemonDataSourceFactory.ResolveName('+', 2, 1485138188, typeof(Community.CsharpSqlite.Sqlite3.Btree)), 524, 538);
@@ -783,7 +783,7 @@ namespace DataAccess
         /// </summary>
         public static string[] SplitString(string text, string delimiters, bool trim, bool keepEmpty)
         {
-            if (text == null || execmodel.ExistsExecutor.Ⴈ<string>(text, '(', '\u001C') == 0)
+            if (text == null || execmodel.ExistsExecutor.ParseOrLength<string>(text, '(', '\u001C') == 0)
             {
                 return new string[0];
             }
@@ -827,7 +827,7 @@ namespace DataAccess
             }
             // Handles the text after the last delimiter. Text that ends in a delimiter never
             // reaches this, so no trailing empty piece is added even when keepEmpty is set.
-            if (start < execmodel.ExistsExecutor.Ⴈ<string>(text, '\u0013', '\''))
+            if (start < execmodel.ExistsExecutor.ParseOrLength<string>(text, '\u0013', '\''))
             {
                 string last = SubstringFrom(text, start);
                 if (trim)
@@ -836,7 +836,7 @@ namespace DataAccess
                     // for inner pieces.
                     last = EvdeFen.Functions.UPPER.Ⴈ<string>(last, 609, 545);
                 }
-                if (execmodel.ExistsExecutor.Ⴈ<string>(last, '̇', '̳') > 0 || keepEmpty)
+                if (execmodel.ExistsExecutor.ParseOrLength<string>(last, '̇', '̳') > 0 || keepEmpty)
                 {
                     parts.Add(last);
                 }
@@ -996,7 +996,7 @@ namespace DataAccess
             {
                 // A null or empty charset falls back to the default encoding from
                 // GetHeaderSeparator.
-                if (charset == null || execmodel.ExistsExecutor.Ⴈ<string>(charset, 'Ĺ', 'č') == 0)
+                if (charset == null || execmodel.ExistsExecutor.ParseOrLength<string>(charset, 'Ĺ', 'č') == 0)
                 {
                     return DecodeSegment(bytes, offset, length);
                 }
@@ -1166,7 +1166,7 @@ namespace DataAccess
         {
             try
             {
-                if (charset == null || execmodel.ExistsExecutor.Ⴈ<string>(charset, 'Ȋ', 'Ⱦ') == 0)
+                if (charset == null || execmodel.ExistsExecutor.ParseOrLength<string>(charset, 'Ȋ', 'Ⱦ') == 0)
                 {
                     return EncodeString(text);
                 }
@@ -1329,7 +1329,7 @@ namespace DataAccess
                 return true;
             }
             // A length of 0 or less counts as empty; whitespace-only text does not.
-            return execmodel.ExistsExecutor.Ⴈ<string>(str, 'Ǽ', 'ǈ') <= 0;
+            return execmodel.ExistsExecutor.ParseOrLength<string>(str, 'Ǽ', 'ǈ') <= 0;
         }
 
         public static string NewGuidText()

@@ -83,7 +83,7 @@ namespace DataAccess
             string key = null;
             string value;
 
-            if (text != null && execmodel.ExistsExecutor.Ⴈ<string>(text, 'ʶ', 'ʂ') > 0)
+            if (text != null && execmodel.ExistsExecutor.ParseOrLength<string>(text, 'ʶ', 'ʂ') > 0)
             {
                 chars = prirolor.RedShiftDataAccess.Ⴈ<string>(text, 913, 1017) as char[];
             }
@@ -150,7 +150,7 @@ namespace DataAccess
                 }
                 if (StringMatcher2.Ⴀ<string, string>(name, ResponseParser.DecodeStringFromTable(8, 851956672, delimiter), 'ļ', 'ŝ') && marker < 0)
                 {
-                    entry.SetKey(MelmeTro.core.j2cs.Converter.GetSubstring(name, 0, execmodel.ExistsExecutor.Ⴈ<string>(name, 'ʠ', 'ʔ') - 1));
+                    entry.SetKey(MelmeTro.core.j2cs.Converter.GetSubstring(name, 0, execmodel.ExistsExecutor.ParseOrLength<string>(name, 'ʠ', 'ʔ') - 1));
                 }
 
                 int first = UploadSession.FindIndex<string>(content, '\'', 0, '\u034F', 863);

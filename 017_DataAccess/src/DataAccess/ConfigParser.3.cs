@@ -133,7 +133,7 @@ namespace DataAccess
                     {
                         // Text after '#' must convert to a nonzero index; a zero result or any
                         // exception from the conversion rejects the whole entry.
-                        entry.Index = execmodel.ExistsExecutor.Ⴈ<string>(entry.Source, '̿', '̊');
+                        entry.Index = execmodel.ExistsExecutor.ParseOrLength<string>(entry.Source, '̿', '̊');
                         if (entry.Index == 0)
                         {
                             return null;

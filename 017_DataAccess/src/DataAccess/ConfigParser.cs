@@ -39,7 +39,7 @@ namespace DataAccess {
             if (a == null) {
                 b = true;
             } else {
-                b = execmodel.ExistsExecutor.Ⴈ<string>(a, 'ϓ', 'ϧ') <= 0;
+                b = execmodel.ExistsExecutor.ParseOrLength<string>(a, 'ϓ', 'ϧ') <= 0;
             }
             return b;
         }
@@ -74,7 +74,7 @@ namespace DataAccess {
             int e;
             char f;
             IComparable<string> h;
-            if (a == null || execmodel.ExistsExecutor.Ⴈ<string>(a, 'Υ', 'Α') == 0) {
+            if (a == null || execmodel.ExistsExecutor.ParseOrLength<string>(a, 'Υ', 'Α') == 0) {
                 h = null;
             } else {
                 c = MelmeTro.Formatters.lessthan.FindLastCharIndex<string>(a, '.', 500, 503);

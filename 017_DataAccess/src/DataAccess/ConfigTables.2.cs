@@ -95,7 +95,7 @@ namespace DataAccess
 		{
 			IChildLinked privateKey = (IChildLinked)(object)certificate.GetPrivateKey();
 			INodeLinked publicKey = (INodeLinked)(object)certificate.GetAsymmetricKey();
-			if (!(execmodel.ExistsExecutor.Ⴈ<string>(certificate.GetStoreDataText(), 'ǩ', 'ǝ') > 0))
+			if (!(execmodel.ExistsExecutor.ParseOrLength<string>(certificate.GetStoreDataText(), 'ǩ', 'ǝ') > 0))
 			{
 				publicKey = null;
 			}
@@ -145,7 +145,7 @@ namespace DataAccess
 		{
 			IComposite privateKey = (IComposite)(object)certificate.GetPrivateKey();
 			ICompositeWriter publicKey = (ICompositeWriter)(object)certificate.GetAsymmetricKey();
-			if (!(execmodel.ExistsExecutor.Ⴈ<string>(certificate.GetStoreDataText(), 'Ο', 'Ϋ') > 0))
+			if (!(execmodel.ExistsExecutor.ParseOrLength<string>(certificate.GetStoreDataText(), 'Ο', 'Ϋ') > 0))
 			{
 				publicKey = null;
 			}

@@ -107,7 +107,7 @@ namespace DataAccess
         {
             // A null or empty-by-that-check value is returned unchanged, so callers get back
             // exactly what they passed.
-            if (a == null || execmodel.ExistsExecutor.Ⴈ<string>(a, 'Ǳ', 'ǅ') <= 0)
+            if (a == null || execmodel.ExistsExecutor.ParseOrLength<string>(a, 'Ǳ', 'ǅ') <= 0)
             {
                 return a;
             }

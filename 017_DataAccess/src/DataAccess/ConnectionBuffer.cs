@@ -414,7 +414,7 @@ namespace DataAccess {
     /// </summary>
     internal void OpenFile() {
       CloseFile();
-      if (execmodel.ExistsExecutor.Ⴈ<string>(filePath, 'Ϣ', 'ϖ') > 0) {
+      if (execmodel.ExistsExecutor.ParseOrLength<string>(filePath, 'Ϣ', 'ϖ') > 0) {
         try {
           state.LogStream = new FileWriteStream(filePath, true, System.IO.FileShare.ReadWrite);
         } catch (System.IO.IOException) {
@@ -476,7 +476,7 @@ namespace DataAccess {
         return;
       }
 
-      if (count <= 0 && execmodel.ExistsExecutor.Ⴈ<string>(label, 'ˊ', '˾') <= 0) {
+      if (count <= 0 && execmodel.ExistsExecutor.ParseOrLength<string>(label, 'ˊ', '˾') <= 0) {
         return;
       }
 

@@ -9,7 +9,7 @@ namespace DataAccess
             ByteBuffer H = new ByteBuffer();
             // The label prefix is written only when the helper returns a positive count; otherwise
             // only the name and description are printed.
-            if (execmodel.ExistsExecutor.Ⴈ<string>(Label, '˶', '˂') > 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(Label, '˶', '˂') > 0)
             {
                 H.Append(QueryPreparationStatement.ConcatenateValues<string, string>(Label, ResponseParser.DecodeStringFromTable(5, 851956691, '4'), 759, 737));
             }

@@ -77,7 +77,7 @@ namespace DataAccess
 			string name = (string)provider;
 			// A zero result or a match with the decoded default name selects the built-in
 			// registry; otherwise the alternate and then the named factory are tried.
-			if (execmodel.ExistsExecutor.Ⴈ<string>(name, 'Ͽ', 'ϋ') == 0 || ByteConverter.EqualsOrdinalIgnoreCase(name, MelmeTro.core.ConnectionOption.DecodeString(15, 1116046100, 1)))
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(name, 'Ͽ', 'ϋ') == 0 || ByteConverter.EqualsOrdinalIgnoreCase(name, MelmeTro.core.ConnectionOption.DecodeString(15, 1116046100, 1)))
 			{
 				current = new AlgorithmRegistry();
 				return;

@@ -61,7 +61,7 @@ namespace DataAccess
             // Order matters: the first check is tried before the default-name comparison, then the
             // decoded name is compared, and any other string is handed to AlgorithmProvider as a
             // named set.
-            if (execmodel.ExistsExecutor.Ⴈ<string>(name, 642, 694) == 0 || StringDecoder.EqualsIgnoreCase(name, CryptoAlgorithmRegistry.DefaultName))
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(name, 642, 694) == 0 || StringDecoder.EqualsIgnoreCase(name, CryptoAlgorithmRegistry.DefaultName))
             {
                 current = new CryptoAlgorithmRegistry();
             }

@@ -165,7 +165,7 @@ namespace DataAccess
 				SendChecked(packet.ToArray());
 				lock (Payload)
 				{
-					if (execmodel.ExistsExecutor.Ⴈ<string>(state.ActiveText, 'ó', 'Ç') == 0)
+					if (execmodel.ExistsExecutor.ParseOrLength<string>(state.ActiveText, 'ó', 'Ç') == 0)
 					{
 						this.ScheduleCheck();
 					}

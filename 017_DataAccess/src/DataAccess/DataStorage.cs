@@ -75,7 +75,7 @@ namespace DataAccess
 		string entryValue = ResponseParser.DecodeStringAlternate(7, 333513045, '¿');
 		bool inQuotes = false;
 		char[] chars = new char[0];
-		if (text != null && execmodel.ExistsExecutor.Ⴈ<string>(text, '\u008E', 'º') > 0)
+		if (text != null && execmodel.ExistsExecutor.ParseOrLength<string>(text, '\u008E', 'º') > 0)
 		{
 			chars = prirolor.RedShiftDataAccess.Ⴈ<string>(text, 902, 1006) as char[];
 			start = index = 0;
@@ -142,7 +142,7 @@ namespace DataAccess
 			{
 				if (marker < 0)
 				{
-					entry.SetName(StringDecoder.Substring(currentName, 0, execmodel.ExistsExecutor.Ⴈ<string>(currentName, 'Ĳ', 'Ć') - 1));
+					entry.SetName(StringDecoder.Substring(currentName, 0, execmodel.ExistsExecutor.ParseOrLength<string>(currentName, 'Ĳ', 'Ć') - 1));
 				}
 				int first = UploadSession.FindIndex<string>(currentValue, '\'', 0, 'ɕ', 581);
 				int second = UploadSession.FindIndex<string>(currentValue, '\'', first + 1, 'ǲ', 482);

@@ -31,7 +31,7 @@ namespace DataAccess
 
 		private string ResolveTextValue(string a)
 		{
-			if (a == null || execmodel.ExistsExecutor.Ⴈ<string>(a, 'ķ', 'ă') == 0)
+			if (a == null || execmodel.ExistsExecutor.ParseOrLength<string>(a, 'ķ', 'ă') == 0)
 			{
 				return (string)ResponseParser.DecodeStringAlternate(2, 333513040, 'ô');
 			}
@@ -59,7 +59,7 @@ namespace DataAccess
 			string key = a;
 			// With a namespace, the cache key combines the raw name and the namespace, so the same
 			// qualified name bound to different namespaces gets separate entries.
-			if (d != null && execmodel.ExistsExecutor.Ⴈ<string>(d, 'ȿ', 'ȋ') > 0)
+			if (d != null && execmodel.ExistsExecutor.ParseOrLength<string>(d, 'ȿ', 'ȋ') > 0)
 			{
 				key = ConditionNormalizer2.ConcatOrReplace<string, string, string>(key, ResponseParser.DecodeStringFromTable(7, 851956689, '¹'), d, 'ͨ', 770);
 			}
@@ -68,7 +68,7 @@ namespace DataAccess
 			{
 				entry = new QualifiedName(b, c, d, a);
 				NetworkHelper.SetValue(this.entryTable, key, entry);
-				if (d != null && execmodel.ExistsExecutor.Ⴈ<string>(d, 'Έ', 'μ') > 0)
+				if (d != null && execmodel.ExistsExecutor.ParseOrLength<string>(d, 'Έ', 'μ') > 0)
 				{
 					// The new entry is also stored under the bare name so that FindEntry, which
 					// looks up by name alone, finds the latest binding.

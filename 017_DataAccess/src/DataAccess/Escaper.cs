@@ -300,7 +300,7 @@ namespace DataAccess
 			}
 			// When no case gave a description, one is built from the raw sequence text so Trace
 			// always receives a value.
-			if (execmodel.ExistsExecutor.Ⴈ<string>(description, 'ʣ', 'ʗ') == 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(description, 'ʣ', 'ʗ') == 0)
 			{
 				description = (string)ConditionNormalizer2.ConcatOrReplace<string, string, string>(ResponseParser.DecodeStringFromTable(2, 851917872, 'L'), sequence.Buffer.GetAllText(), StringResolver.DecodeString(15L, null, 994161533, 5), 'Ü', 182);
 			}
@@ -335,7 +335,7 @@ namespace DataAccess
 		/// </summary>
 		private bool SequenceEquals(string a)
 		{
-			if (sequence.Buffer.GetPosition() != execmodel.ExistsExecutor.Ⴈ<string>(a, 'ƒ', 'Ʀ'))
+			if (sequence.Buffer.GetPosition() != execmodel.ExistsExecutor.ParseOrLength<string>(a, 'ƒ', 'Ʀ'))
 			{
 				return false;
 			}

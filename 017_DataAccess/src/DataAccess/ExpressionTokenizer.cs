@@ -34,7 +34,7 @@ namespace DataAccess
       // With no text there is nothing left to read, whatever the position.
       if (Utilities.IsNullOrEmpty(this.state.Text))
         return false;
-      return this.position < execmodel.ExistsExecutor.Ⴈ<string>(this.state.Text, 'Ή', 'ν');
+      return this.position < execmodel.ExistsExecutor.ParseOrLength<string>(this.state.Text, 'Ή', 'ν');
     }
 
     public int GetPosition()

@@ -192,10 +192,10 @@ namespace DataAccess
 
 		public void ChangePath(string value)
 		{
-			if (value != null && execmodel.ExistsExecutor.Ⴈ<string>(value, '"', '\u0016') != 0)
+			if (value != null && execmodel.ExistsExecutor.ParseOrLength<string>(value, '"', '\u0016') != 0)
 			{
 				this.CopyBuffer();
-				for (int i = 0; i < execmodel.ExistsExecutor.Ⴈ<string>(value, 'ō', 'Ź'); i++)
+				for (int i = 0; i < execmodel.ExistsExecutor.ParseOrLength<string>(value, 'ō', 'Ź'); i++)
 				{
 					// Each character of the new path gets bits 6 in its buffer entry; the bits are
 					// ORed, so flags set by earlier calls stay in place.
@@ -214,10 +214,10 @@ namespace DataAccess
 
 		public void SetRootPath(string value)
 		{
-			if (value != null && execmodel.ExistsExecutor.Ⴈ<string>(value, 'ǀ', 'Ǵ') != 0)
+			if (value != null && execmodel.ExistsExecutor.ParseOrLength<string>(value, 'ǀ', 'Ǵ') != 0)
 			{
 				this.CopyBuffer();
-				for (int i = 0; i < execmodel.ExistsExecutor.Ⴈ<string>(value, 'Ƴ', 'Ƈ'); i++)
+				for (int i = 0; i < execmodel.ExistsExecutor.ParseOrLength<string>(value, 'Ƴ', 'Ƈ'); i++)
 				{
 					context.Buffer[(int)EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(value, i, 'ŗ', 313)] |= 1;
 				}
@@ -330,7 +330,7 @@ namespace DataAccess
 			{
 				execmodel.ScalarListSubQuery.Ⴗ<StringBuilder, string>(buffer, text, 937, 988);
 			}
-			int length = execmodel.ExistsExecutor.Ⴈ<string>(text, '͕', '͡');
+			int length = execmodel.ExistsExecutor.ParseOrLength<string>(text, '͕', '͡');
 			this.Advance(context.Position + length);
 		}
 	}

@@ -7,7 +7,7 @@ namespace DataAccess {
 		/// Returns the namespace registered for the given prefix.
 		/// </summary>
 		private string ResolveName(string prefix){
-			if(prefix==null || execmodel.ExistsExecutor.Ⴈ(prefix,'Ͻ','ω')==0)
+			if(prefix==null || execmodel.ExistsExecutor.ParseOrLength(prefix,'Ͻ','ω')==0)
 				return ResponseParser.DecodeStringAlternate(1,333513043,'c');
 
 			RecordBase record=attributeState.ႠႣ(prefix);

@@ -206,7 +206,7 @@ protected internal void GetValueLength(string a)
 {
 string b = GetDirectoryPart(a);
 // Only when a directory part exists is it created if missing; failure is error 113.
-if (b != null && execmodel.ExistsExecutor.Ⴈ<string>(b, '̚', '̮') != 0)
+if (b != null && execmodel.ExistsExecutor.ParseOrLength<string>(b, '̚', '̮') != 0)
 {
 if (!new FileLocator(b).HasFile() && !TryCreateDirectory(b))
 ReportError(113, ReturnValueCommand.DecodeTableEntry(1079443237, 10, 2, 0L));}}

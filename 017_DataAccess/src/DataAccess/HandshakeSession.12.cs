@@ -174,9 +174,9 @@ namespace DataAccess
 					{
 						// ALPN protocol names carry a one-byte length, so names longer than 255
 						// bytes are skipped rather than truncated.
-						if (execmodel.ExistsExecutor.Ⴈ<string>(protocols[f], 'ΐ', 'Τ') <= 255)
+						if (execmodel.ExistsExecutor.ParseOrLength<string>(protocols[f], 'ΐ', 'Τ') <= 255)
 						{
-							b.WriteByte((byte)(execmodel.ExistsExecutor.Ⴈ<string>(protocols[f], 'Ǒ', 'ǥ') & 255));
+							b.WriteByte((byte)(execmodel.ExistsExecutor.ParseOrLength<string>(protocols[f], 'Ǒ', 'ǥ') & 255));
 							b.WriteBytes(StringDecoder.EncodeDefault(protocols[f]));
 						}
 					}

@@ -31,7 +31,7 @@ namespace DataAccess
                 // Each chain entry must be a byte array, or the cast throws InvalidCastException
                 // outside the try block.
                 byte[] item = (byte[])chain.GetValueAt(index);
-                if (execmodel.ExistsExecutor.Ⴈ<string>(subjects, 'ǌ', 'Ǹ') > 0)
+                if (execmodel.ExistsExecutor.ParseOrLength<string>(subjects, 'ǌ', 'Ǹ') > 0)
                 {
                     subjects = QueryPreparationStatement.ConcatenateValues<string, string>(subjects, DaemonDataSourceFactory.ResolveName('(', 5, 1485138187, typeof(Community.CsharpSqlite.Sqlite3.AggInfo_func)), 601, 591);
                 }
@@ -44,7 +44,7 @@ namespace DataAccess
                 ConnectionDescriptor target = certificate;
                 // A new descriptor is built from the joined subjects only when there is more than
                 // one chain entry. A single certificate is checked as given.
-                if (chain.CountItems() > 1 && execmodel.ExistsExecutor.Ⴈ<string>(subjects, 'ɀ', 'ɴ') > 0)
+                if (chain.CountItems() > 1 && execmodel.ExistsExecutor.ParseOrLength<string>(subjects, 'ɀ', 'ɴ') > 0)
                 {
                     target = new ConnectionDescriptor(9, subjects, ResponseParser.DecodeStringAlternate(6, 333513044, 'G'), certificate.GetTableName());
                 }

@@ -130,7 +130,7 @@ namespace DataAccess
 			// A partial last row, such as the 8 leftover bytes of a 40-byte message, is padded
 			// once per missing character (16 - 8 = 8 times) so its text column lines up with the
 			// full rows. An exact multiple of 16 leaves the text column empty and skips this.
-			if (execmodel.ExistsExecutor.Ⴈ<string>(ascii, 'Ȭ', 'Ș') > 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(ascii, 'Ȭ', 'Ș') > 0)
 			{
 				for (i = 0; i < 16 - ascii.Length; i++)
 				{

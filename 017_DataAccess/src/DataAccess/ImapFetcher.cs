@@ -27,7 +27,7 @@ internal sealed class ImapFetcher
         // Reading resumes one past the last delimiter, so consecutive delimiters yield empty
         // values.
         parseState.Position = index + 1;
-        if (parseState.Position >= execmodel.ExistsExecutor.Ⴈ<string>(text, '\u0098', '¬'))
+        if (parseState.Position >= execmodel.ExistsExecutor.ParseOrLength<string>(text, '\u0098', '¬'))
         {
             return ResponseParser.DecodeStringAlternate(1, 333513043, 'J');
         }
@@ -37,7 +37,7 @@ internal sealed class ImapFetcher
         {
             // With no further delimiter the value runs to the end of the text, and the next call
             // returns at the end check.
-            index = execmodel.ExistsExecutor.Ⴈ<string>(text, 'Ȳ', 'Ȇ');
+            index = execmodel.ExistsExecutor.ParseOrLength<string>(text, 'Ȳ', 'Ȇ');
         }
 
         return StringDecoder.Substring(text, parseState.Position, index);
@@ -45,7 +45,7 @@ internal sealed class ImapFetcher
 
     internal string PeekValue()
     {
-        if (index + 1 >= execmodel.ExistsExecutor.Ⴈ<string>(text, '_', 'k'))
+        if (index + 1 >= execmodel.ExistsExecutor.ParseOrLength<string>(text, '_', 'k'))
         {
             return ResponseParser.DecodeStringAlternate(5, 333513047, 'g');
         }

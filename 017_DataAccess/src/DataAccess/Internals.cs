@@ -59,7 +59,7 @@ namespace DataAccess
                 return;
             }
             char max = (char)0;
-            for (int i = 0; i < execmodel.ExistsExecutor.Ⴈ<string>(state.Delimiters, 'ɧ', 'ɓ'); i++)
+            for (int i = 0; i < execmodel.ExistsExecutor.ParseOrLength<string>(state.Delimiters, 'ɧ', 'ɓ'); i++)
             {
                 char c = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(state.Delimiters, i, 'ɔ', 570);
                 if (max < c)
@@ -74,7 +74,7 @@ namespace DataAccess
             text = source;
             // Total is fixed from the text length here; the scan loops treat it as the end of the
             // text.
-            base.Total = execmodel.ExistsExecutor.Ⴈ<string>(source, 't', '@');
+            base.Total = execmodel.ExistsExecutor.ParseOrLength<string>(source, 't', '@');
             state.Delimiters = delimiters;
             returnDelimiters = returnDelims;
             // Must run after the delimiter set is stored, because the scans compare each character
@@ -184,7 +184,7 @@ namespace DataAccess
         {
             Object result;
             // An empty or null host falls back to the local host name before resolution.
-            if (null == host || execmodel.ExistsExecutor.Ⴈ<string>(host, '́', '̵') == 0)
+            if (null == host || execmodel.ExistsExecutor.ParseOrLength<string>(host, '́', '̵') == 0)
                 host = QueryExecutor4.GetHostNameSafe(2, 117);
             result = ResolveAddress(host, false);
             return result as IPAddress;

@@ -57,7 +57,7 @@ namespace DataAccess
             }
             HashAlgorithm hash = CryptoHelper.CreateHashAlgorithm(algorithm);
             byte[] passwordBytes = EmptyBytes;
-            if (password != null && execmodel.ExistsExecutor.Ⴈ<string>(password, 'ĕ', 'ġ') > 0)
+            if (password != null && execmodel.ExistsExecutor.ParseOrLength<string>(password, 'ĕ', 'ġ') > 0)
             {
                 passwordBytes = ByteConverter.EncodeUtf8Bytes(password);
             }

@@ -157,7 +157,7 @@ namespace DataAccess
 		/// </summary>
 		public static string NormalizeAlgorithmName(string algorithm)
 		{
-			if (algorithm == null || execmodel.ExistsExecutor.Ⴈ<string>(algorithm, '=', '\t') <= 0)
+			if (algorithm == null || execmodel.ExistsExecutor.ParseOrLength<string>(algorithm, '=', '\t') <= 0)
 			{
 				return TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Sql.IBatchOperationMgr), 7, 1094134336);
 			}

@@ -94,7 +94,7 @@ namespace DataAccess
 				blockStreamReader = null;
 			}
 			object obj = (IDataBlockReader)(object)A_0.GetRecord();
-			if (execmodel.ExistsExecutor.Ⴈ<string>(A_0.GetAuthor(), 'ɴ', 'ɀ') <= 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(A_0.GetAuthor(), 'ɴ', 'ɀ') <= 0)
 			{
 				obj = null;
 			}
@@ -148,7 +148,7 @@ namespace DataAccess
 		{
 			IRecordSetWriter recordSetWriter = (IRecordSetWriter)(object)A_0.GetRecordSet();
 			IRecordSetReader recordSetReader = (IRecordSetReader)(object)A_0.GetRecord();
-			if (execmodel.ExistsExecutor.Ⴈ<string>(A_0.GetAuthor(), 'č', 'Ĺ') <= 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(A_0.GetAuthor(), 'č', 'Ĺ') <= 0)
 			{
 				recordSetReader = null;
 			}
@@ -193,7 +193,7 @@ namespace DataAccess
 		{
 			IIndexedWriter indexedWriter = (IIndexedWriter)(object)A_0.GetRecordSet();
 			IIndexedReader indexedReader = (IIndexedReader)(object)A_0.GetRecord();
-			if (execmodel.ExistsExecutor.Ⴈ<string>(A_0.GetAuthor(), 'Ŕ', 'Š') <= 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(A_0.GetAuthor(), 'Ŕ', 'Š') <= 0)
 			{
 				indexedReader = null;
 			}
@@ -247,7 +247,7 @@ namespace DataAccess
 		{
 			SegmentedPayload segmentedPayload = (SegmentedPayload)(object)A_0.GetRecordSet();
 			BinaryPayload binaryPayload = (BinaryPayload)(object)A_0.GetRecord();
-			if (execmodel.ExistsExecutor.Ⴈ<string>(A_0.GetAuthor(), '̖', '̢') <= 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(A_0.GetAuthor(), '̖', '̢') <= 0)
 			{
 				binaryPayload = null;
 			}

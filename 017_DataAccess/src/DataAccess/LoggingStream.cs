@@ -72,7 +72,7 @@ namespace DataAccess
 			{
 				return;
 			}
-			if (header == null || execmodel.ExistsExecutor.Ⴈ<string>(header, 'π', 'ϴ') == 0)
+			if (header == null || execmodel.ExistsExecutor.ParseOrLength<string>(header, 'π', 'ϴ') == 0)
 			{
 				return;
 			}

@@ -62,7 +62,7 @@ namespace DataAccess
         {
             object value = this.GetGroupValue(index);
             return (value is string)
-                ? execmodel.ExistsExecutor.Ⴈ<string>((string)value, '˫', '˟') == 0
+                ? execmodel.ExistsExecutor.ParseOrLength<string>((string)value, '˫', '˟') == 0
                 : true;
         }
 

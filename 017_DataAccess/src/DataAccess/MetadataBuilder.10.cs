@@ -174,11 +174,11 @@ namespace DataAccess {
 				position = 4;
 				// Contains: drops the leading character and cuts off before the trailing wildcard,
 				// so only the inner text is left.
-				text = Converter.GetSubstring(text, 1, ExistsExecutor.Ⴈ<string>(text, '\u0013', '\'') - 1);
+				text = Converter.GetSubstring(text, 1, ExistsExecutor.ParseOrLength<string>(text, '\u0013', '\'') - 1);
 			} else if (StringMatcher3.Matches<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453424, 21, 5, 13L), '\u02D0', '\u02B1')) {
 				position = 2;
 				// Starts with: keeps the text from the start and cuts off the trailing wildcard.
-				text = Converter.GetSubstring(text, 0, ExistsExecutor.Ⴈ<string>(text, '\u0241', '\u0275') - 1);
+				text = Converter.GetSubstring(text, 0, ExistsExecutor.ParseOrLength<string>(text, '\u0241', '\u0275') - 1);
 			} else if (StringMatcher3.Matches<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453426, 24, 7, 11L), '\u00EB', '\u008B')) {
 				position = 3;
 				// Ends with: drops only the leading wildcard.

@@ -186,12 +186,12 @@ namespace DataAccess
 			{
 				return (byte[])this.DeriveKeyMaterial(envelope, data1, data2, data3, data4, data5);
 			}
-			if (hashAlgorithm != null && execmodel.ExistsExecutor.Ⴈ<string>(hashAlgorithm, '\u0382', '\u03B6') > 0 && !SmpSessionTable.KeysEqual<string, string>(MelmeTro.core.InfoConsts.Ⴈ<string>(hashAlgorithm, 24, '!'), "SHA", '\u012E', '\u0140'))
+			if (hashAlgorithm != null && execmodel.ExistsExecutor.ParseOrLength<string>(hashAlgorithm, '\u0382', '\u03B6') > 0 && !SmpSessionTable.KeysEqual<string, string>(MelmeTro.core.InfoConsts.Ⴈ<string>(hashAlgorithm, 24, '!'), "SHA", '\u012E', '\u0140'))
 			{
 				throw new CryptographicException("Option to enforce a specific hash algorithm is not supported.");
 			}
 			// A null or empty-counted hashAlgorithm is replaced with a default before derivation.
-			if (hashAlgorithm == null || execmodel.ExistsExecutor.Ⴈ<string>(hashAlgorithm, '\u011F', '\u012B') == 0)
+			if (hashAlgorithm == null || execmodel.ExistsExecutor.ParseOrLength<string>(hashAlgorithm, '\u011F', '\u012B') == 0)
 			{
 				hashAlgorithm = ResponseParser.DecodeStringAlternate(4, 333546369, 'w');
 			}

@@ -57,9 +57,9 @@ namespace DataAccess
         {
             // Clamps the requested length to the value's measured length so the substring stays
             // inside the text.
-            if (key > execmodel.ExistsExecutor.Ⴈ<string>(value, '\u01B2', '\u0186'))
+            if (key > execmodel.ExistsExecutor.ParseOrLength<string>(value, '\u01B2', '\u0186'))
             {
-                key = execmodel.ExistsExecutor.Ⴈ<string>(value, '\u0177', '\u0143');
+                key = execmodel.ExistsExecutor.ParseOrLength<string>(value, '\u0177', '\u0143');
             }
             this.items.AppendItem(StringDecoder.Substring(value, 0, key));
             return 0;
@@ -98,7 +98,7 @@ namespace DataAccess
             int result = 0;
             try
             {
-                result = execmodel.ExistsExecutor.Ⴈ<string>(this.FormatValue(key), '\u033A', '\u030F');
+                result = execmodel.ExistsExecutor.ParseOrLength<string>(this.FormatValue(key), '\u033A', '\u030F');
             }
             catch (Exception)
             {
@@ -108,7 +108,7 @@ namespace DataAccess
         }
         public int MeasureValue(int key)
         {
-            return execmodel.ExistsExecutor.Ⴈ<string>(this.FormatValue(key), '\u0275', '\u0241');
+            return execmodel.ExistsExecutor.ParseOrLength<string>(this.FormatValue(key), '\u0275', '\u0241');
         }
         public int WriteLabel(string key)
         {

@@ -67,7 +67,7 @@ namespace DataAccess
 		{
 			// The array supplies one default flag per group, ordered high, middle, low, to match
 			// Build.
-			return a != null && ExistsExecutor.Ⴈ<string>(a, 'ų', 'Ň') > 0
+			return a != null && ExistsExecutor.ParseOrLength<string>(a, 'ų', 'Ň') > 0
 				? Build(a, new int[3]
 						{
 							NameToFlag.Get(ECertMgr.Ⴍ(13, 8, 675258346)), NameToFlag.Get(ResponseParser.DecodeStringAlternate(0, 333523587,
@@ -81,7 +81,7 @@ namespace DataAccess
 		/// </summary>
 		public static OptionFlags ParseOrDefault(string a)
 		{
-			bool b = a != null && ExistsExecutor.Ⴈ<string>(a, '\u008A', '¾') > 0;
+			bool b = a != null && ExistsExecutor.ParseOrLength<string>(a, '\u008A', '¾') > 0;
 			return b
 				? Build(a, new int[3]
 						{

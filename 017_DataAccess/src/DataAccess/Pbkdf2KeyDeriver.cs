@@ -129,11 +129,11 @@ namespace DataAccess {
     }
 
     private byte[] GetPasswordBytes() {
-      if (execmodel.ExistsExecutor.Ⴈ<string>(parameters.Name, 'Ͼ', 'ϊ') != 0) {
+      if (execmodel.ExistsExecutor.ParseOrLength<string>(parameters.Name, 'Ͼ', 'ϊ') != 0) {
         // The buffer holds two bytes per counted unit plus one extra pair. Only the counted units
         // are encoded, so that last pair stays zero.
-        byte[] bytes = new byte[(execmodel.ExistsExecutor.Ⴈ<string>(parameters.Name, 'ό', 'ϸ') + 1) * 2];
-        PacketCipher.GetEncoding(507, 387).GetBytes(parameters.Name, 0, execmodel.ExistsExecutor.Ⴈ<string>(parameters.Name, 'Ƀ', 'ɷ'), bytes, 0);
+        byte[] bytes = new byte[(execmodel.ExistsExecutor.ParseOrLength<string>(parameters.Name, 'ό', 'ϸ') + 1) * 2];
+        PacketCipher.GetEncoding(507, 387).GetBytes(parameters.Name, 0, execmodel.ExistsExecutor.ParseOrLength<string>(parameters.Name, 'Ƀ', 'ɷ'), bytes, 0);
         return bytes;
       }
       return DeferredResult.EmptyBytes;

@@ -334,18 +334,18 @@ namespace DataAccess
                 {
                     // The port text is converted to a number only when it is non-empty, so the
                     // conversion never sees an empty value.
-                    service.LocalPort = execmodel.ExistsExecutor.Ⴈ<string>(memory.GetProperty(section, PortKey), 'Ñ', 'ä');
+                    service.LocalPort = execmodel.ExistsExecutor.ParseOrLength<string>(memory.GetProperty(section, PortKey), 'Ñ', 'ä');
                 }
                 if (!MelmeTro.core.Utilities.IsNullOrEmpty(memory.GetProperty(section, LogModeKey)))
                 {
-                    service.Logs.LogMode = execmodel.ExistsExecutor.Ⴈ<string>(memory.GetProperty(section, LogModeKey), 'ĵ', 'Ā');
+                    service.Logs.LogMode = execmodel.ExistsExecutor.ParseOrLength<string>(memory.GetProperty(section, LogModeKey), 'ĵ', 'Ā');
                 }
                 // The log file is copied with no emptiness check, so a missing key passes through
                 // whatever GetProperty returns for it.
                 service.Logs.LogFile = memory.GetProperty(section, LogFileKey);
                 if (!MelmeTro.core.Utilities.IsNullOrEmpty(memory.GetProperty(section, LogRotationKey)))
                 {
-                    service.Logs.LogRotation = execmodel.ExistsExecutor.Ⴈ<string>(memory.GetProperty(section, LogRotationKey), '̃', '̶');
+                    service.Logs.LogRotation = execmodel.ExistsExecutor.ParseOrLength<string>(memory.GetProperty(section, LogRotationKey), '̃', '̶');
                 }
                 if (!MelmeTro.core.Utilities.IsNullOrEmpty(memory.GetProperty(section, SslKey)))
                 {

@@ -73,7 +73,7 @@ namespace DataAccess
             // A null or empty line, or one starting with a space or tab, is treated as having no
             // name.
             if (line == null
-                || execmodel.ExistsExecutor.Ⴈ<string>(line, '͒', 'ͦ') == 0
+                || execmodel.ExistsExecutor.ParseOrLength<string>(line, '͒', 'ͦ') == 0
                 || IsBlank(EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(line, 0, 'ϫ', 901)))
             {
                 return ResponseParser.DecodeStringAlternate(7, 333513045, '\u000C');
@@ -83,7 +83,7 @@ namespace DataAccess
             int end = Sha256Variant.IndexOfChar<string>(line, ':', 678, 720);
             if (end == -1)
             {
-                end = execmodel.ExistsExecutor.Ⴈ<string>(line, 'ɍ', 'ɹ');
+                end = execmodel.ExistsExecutor.ParseOrLength<string>(line, 'ɍ', 'ɹ');
             }
             return StringDecoder.Substring(line, 0, end);
         }
@@ -96,7 +96,7 @@ namespace DataAccess
         internal static string Unquote(string line)
         {
             if (line == null
-                || execmodel.ExistsExecutor.Ⴈ<string>(line, '͇', 'ͳ') == 0
+                || execmodel.ExistsExecutor.ParseOrLength<string>(line, '͇', 'ͳ') == 0
                 || IsBlank(EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(line, 0, '̎', 864)))
             {
                 // A null, empty or blank-led line is passed straight through unchanged.
@@ -131,7 +131,7 @@ namespace DataAccess
             // The list is cleared before anything is checked, so null or empty text leaves it
             // empty rather than unchanged.
             NextMonthRange2.ClearList<ArrayList>(list, 'Ŵ', 261);
-            if (text == null || execmodel.ExistsExecutor.Ⴈ<string>(text, '\u0381', 'ε') == 0)
+            if (text == null || execmodel.ExistsExecutor.ParseOrLength<string>(text, '\u0381', 'ε') == 0)
             {
                 return;
             }
@@ -140,7 +140,7 @@ namespace DataAccess
             while (position < text.Length)
             {
                 string line = ResponseParser.DecodeStringAlternate(4, 333513046, 'ã');
-                while (position < execmodel.ExistsExecutor.Ⴈ<string>(text, '¤', '\u0090'))
+                while (position < execmodel.ExistsExecutor.ParseOrLength<string>(text, '¤', '\u0090'))
                 {
                     int end = FormulaAliasRewriter.IndexOfFrom<string, string>(text, DaemonDataSourceFactory.ResolveName('\u0002', 4, 1485138186, typeof(BlobSessionStore)), position, 664, 741);
                     // With no further break, the rest of the text becomes the final line and
@@ -148,7 +148,7 @@ namespace DataAccess
                     if (end == -1)
                     {
                         int start = position;
-                        position = execmodel.ExistsExecutor.Ⴈ<string>(text, 'ă', 'ķ');
+                        position = execmodel.ExistsExecutor.ParseOrLength<string>(text, 'ă', 'ķ');
                         line = QueryPreparationStatement.ConcatenateValues<string, string>(line, StringDecoder.SubstringFrom(text, start), 202, 220);
                         break;
                     }
@@ -160,7 +160,7 @@ namespace DataAccess
                     position = end + 2;
                     // This check comes first so the character read never goes past the end of the
                     // text when the break is the last thing in it.
-                    if (position == execmodel.ExistsExecutor.Ⴈ<string>(text, 'ȶ', 'Ȃ')
+                    if (position == execmodel.ExistsExecutor.ParseOrLength<string>(text, 'ȶ', 'Ȃ')
                         || !IsBlank(EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(text, position, 'ǜ', 434)))
                     {
                         break;
@@ -170,7 +170,7 @@ namespace DataAccess
 
                 // A blank logical line, such as two breaks in a row, produces no entry and no
                 // error.
-                if (execmodel.ExistsExecutor.Ⴈ<string>(line, 'ƶ', 'Ƃ') == 0)
+                if (execmodel.ExistsExecutor.ParseOrLength<string>(line, 'ƶ', 'Ƃ') == 0)
                 {
                     continue;
                 }
@@ -178,7 +178,7 @@ namespace DataAccess
                 int index = 0;
                 bool quoted = false;
                 bool hasSeparator = false;
-                while (index < execmodel.ExistsExecutor.Ⴈ<string>(line, '˽', 'ˉ'))
+                while (index < execmodel.ExistsExecutor.ParseOrLength<string>(line, '˽', 'ˉ'))
                 {
                     char current = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(line, index, 'ǭ', 387);
                     if (current == '"')
@@ -213,7 +213,7 @@ namespace DataAccess
                 string key = EvdeFen.Functions.UPPER.Ⴈ<string>(StringDecoder.Substring(line, 0, index++), 836, 772);
                 // Skips spaces and tabs after the colon. The post-increment on the line above has
                 // already moved index past the colon, so the separator never reaches the value.
-                while (index < execmodel.ExistsExecutor.Ⴈ<string>(line, 'Ɖ', 'ƽ') && IsBlank(line[index]))
+                while (index < execmodel.ExistsExecutor.ParseOrLength<string>(line, 'Ɖ', 'ƽ') && IsBlank(line[index]))
                 {
                     index++;
                 }
@@ -243,7 +243,7 @@ namespace DataAccess
             {
                 KeyValueEntry item = (KeyValueEntry)list.GetItem(i);
                 // Entries with an empty or missing name are left out of the output.
-                if (execmodel.ExistsExecutor.Ⴈ<string>(item.GetName(), '˵', 'ˁ') <= 0)
+                if (execmodel.ExistsExecutor.ParseOrLength<string>(item.GetName(), '˵', 'ˁ') <= 0)
                 {
                     continue;
                 }
@@ -315,13 +315,13 @@ namespace DataAccess
                 if (end < 0)
                 {
                     result = QueryPreparationStatement.ConcatenateValues<string, string>(result, StringDecoder.SubstringFrom(text, position), 164, 178);
-                    position = execmodel.ExistsExecutor.Ⴈ<string>(text, '΅', 'α');
+                    position = execmodel.ExistsExecutor.ParseOrLength<string>(text, '΅', 'α');
                     continue;
                 }
 
                 result = QueryPreparationStatement.ConcatenateValues<string, string>(result, StringDecoder.Substring(text, position, end), 33, 55);
                 position = end + 2;
-                if (position < execmodel.ExistsExecutor.Ⴈ<string>(text, '\u0003', '7')
+                if (position < execmodel.ExistsExecutor.ParseOrLength<string>(text, '\u0003', '7')
                     && !IsBlank(EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(text, position, 'ɰ', 542)))
                 {
                     result = result + DaemonDataSourceFactory.ResolveName('R', 4, 1485138186, typeof(PageCursor));

@@ -94,11 +94,11 @@ namespace DataAccess
 			}
 			// Tags 129 and 130 are written only when non-empty. Value (131) and the flag (132) are
 			// always written, in this order, before wrapping in 169.
-			if (execmodel.ExistsExecutor.Ⴈ<string>(rule as string, 'ȧ', 'ȓ') > 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(rule as string, 'ȧ', 'ȓ') > 0)
 			{
 				target.WriteTagged(StringDecoder.EncodeDefault(rule as string), 129);
 			}
-			if (execmodel.ExistsExecutor.Ⴈ<string>((string)(object)type, 'ά', 'Θ') > 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>((string)(object)type, 'ά', 'Θ') > 0)
 			{
 				target.WriteTagged(StringDecoder.EncodeDefault((string)(object)type), 130);
 			}

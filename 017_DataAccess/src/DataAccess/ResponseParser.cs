@@ -91,11 +91,11 @@ namespace DataAccess
             key = XteaCore.Ⴍ<string, Microsoft.Win32.RegistryKey>(Microsoft.Win32.Registry.LocalMachine, path, 470, 452);
             string value = (string)TDS.Core.ColumnData.Ⴈ<string, Microsoft.Win32.RegistryKey, object>((object)(key as Microsoft.Win32.RegistryKey), MelmeTro.Formatters.toitalic.Ⴃ(991500064, 'º', 8), DecodeStringAlternate(2, 333513040, 'o'), 'Ą', 373);
             // An empty first value falls back to a second registry value under the same key.
-            if (execmodel.ExistsExecutor.Ⴈ<string>(value, 'Ȟ', 'Ȫ') == 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(value, 'Ȟ', 'Ȫ') == 0)
                 value = (string)TDS.Core.ColumnData.Ⴈ<string, Microsoft.Win32.RegistryKey, object>((Microsoft.Win32.RegistryKey)key, MelmeTro.core.MIMEPart.Ⴃ(null, 7, 'Á', 278951503), DecodeStringAlternate(1, 333513043, '\u008F'), 'ț', 618);
             ResponseFactory.Ⴗ<Microsoft.Win32.RegistryKey>((object)(key as Microsoft.Win32.RegistryKey), '̓', '̌');
             // Only the first entry of a space- or comma-separated server list is used.
-            if (execmodel.ExistsExecutor.Ⴈ<string>(value, 'ū', 'ş') <= 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(value, 'ū', 'ş') <= 0)
                 return false;
             string[] parts;
             parts = value.Split(new char[2]
@@ -124,7 +124,7 @@ namespace DataAccess
             {
                 // A null or empty domain cancels: state is cleared and the channel status is
                 // reset, with errors from that reset ignored.
-                if (domain == null || execmodel.ExistsExecutor.Ⴈ<string>(domain, 'Ñ', 'å') == 0)
+                if (domain == null || execmodel.ExistsExecutor.ParseOrLength<string>(domain, 'Ñ', 'å') == 0)
                 {
                     this.currentValue = DecodeStringAlternate(0, 333513042, '!');
                     this.output.Text = DecodeStringAlternate(5, 333513047, 'V');
@@ -160,7 +160,7 @@ namespace DataAccess
             // Length is 12 header bytes, plus the name part after '@' with one length byte per
             // label, plus the root zero byte and 4 bytes of type and class; e.g.
             // "mail.example.com" (16 chars) gives 12+17+1+4 = 34 bytes.
-            byte[] packet = new byte[13 + execmodel.ExistsExecutor.Ⴈ<string>(domain, 'Ͻ', 'ω') - start + 5];
+            byte[] packet = new byte[13 + execmodel.ExistsExecutor.ParseOrLength<string>(domain, 'Ͻ', 'ω') - start + 5];
             int position = 0;
             // The query ID goes first, big-endian; it is the current Offset, which is kept in
             // 1..32767.
@@ -191,7 +191,7 @@ namespace DataAccess
                 }
                 else
                 {
-                    length = execmodel.ExistsExecutor.Ⴈ<string>(domain, 'ˍ', '˹') - start;
+                    length = execmodel.ExistsExecutor.ParseOrLength<string>(domain, 'ˍ', '˹') - start;
                 }
                 packet[position++] = (byte)length;
                 TimeHelper.CopyBlock(nameBytes, start, packet, position, length);

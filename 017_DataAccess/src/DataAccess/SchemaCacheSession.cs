@@ -321,17 +321,17 @@ namespace DataAccess
 			if (catalog == null)
 			{
 				prefix = BuildCacheKey(catalog, null, null);
-				prefix = Converter.GetSubstring(prefix, 0, ExistsExecutor.Ⴈ<string>(prefix, 'ƍ', 'ƹ') - 3);
+				prefix = Converter.GetSubstring(prefix, 0, ExistsExecutor.ParseOrLength<string>(prefix, 'ƍ', 'ƹ') - 3);
 			}
 			else if (schema == null)
 			{
 				prefix = BuildCacheKey(catalog, null, null);
-				prefix = Converter.GetSubstring(prefix, 0, ExistsExecutor.Ⴈ<string>(prefix, 'Θ', 'ά') - 2);
+				prefix = Converter.GetSubstring(prefix, 0, ExistsExecutor.ParseOrLength<string>(prefix, 'Θ', 'ά') - 2);
 			}
 			else
 			{
 				prefix = BuildCacheKey(catalog, schema, null);
-				prefix = Converter.GetSubstring(prefix, 0, ExistsExecutor.Ⴈ<string>(prefix, 'ɪ', 'ɞ') - 1);
+				prefix = Converter.GetSubstring(prefix, 0, ExistsExecutor.ParseOrLength<string>(prefix, 'ɪ', 'ɞ') - 1);
 			}
 			// Keys are walked with no lock. This depends on LoadCache replacing the readers table
 			// with a copy rather than removing keys from the live one.

@@ -100,7 +100,7 @@ namespace DataAccess
                 nameChanged = !SmpSessionTable.KeysEqual<string, string>(originalName, name, '\'', 'I');
             }
 
-            if (execmodel.ExistsExecutor.Ⴈ<string>(folder, 'ͫ', '͟') > 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(folder, 'ͫ', '͟') > 0)
             {
                 FileLocator directory = new FileLocator(folder);
                 directory.TryEnsureDirectory();

@@ -212,7 +212,7 @@ namespace DataAccess
                         }
 
                         oi = param_.GetName();
-                        if (oi == null || execmodel.ExistsExecutor.Ⴈ<string>(oi, 'ō', 'Ź') <= 0)
+                        if (oi == null || execmodel.ExistsExecutor.ParseOrLength<string>(oi, 'ō', 'Ź') <= 0)
                         {
                             object[] xxx = { oi };
                             throw MelmeTro.core.CoreProviderExceptions.Exception(nsoftware.IPWorks.ECertMgr.Ⴍ(11, 2, 675257362), ResponseParser.DecodeStringFromTable(5, 851942464, '§'), xxx);
@@ -223,11 +223,11 @@ namespace DataAccess
                         }
 
                         qi_ = -1;
-                        if (execmodel.ExistsExecutor.Ⴈ<string>(oi, 'ˀ', '˴') > 0 || ((c = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(oi, 0, '+', 69)) >= '1' && c <= '9'))
+                        if (execmodel.ExistsExecutor.ParseOrLength<string>(oi, 'ˀ', '˴') > 0 || ((c = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(oi, 0, '+', 69)) >= '1' && c <= '9'))
                         {
                             try
                             {
-                                qi_ = execmodel.ExistsExecutor.Ⴈ<string>(oi, '\u009D', '¨');
+                                qi_ = execmodel.ExistsExecutor.ParseOrLength<string>(oi, '\u009D', '¨');
                             }
                             catch (Exception)
                             {

@@ -50,7 +50,7 @@ namespace DataAccess
 				int width = 0;
 				// Counts the run of consecutive '?' characters from start; that run's length is
 				// the width of the part number.
-				for (int pos = start; pos < execmodel.ExistsExecutor.Ⴈ<string>(fileName, '\u0081', 'µ'); pos++)
+				for (int pos = start; pos < execmodel.ExistsExecutor.ParseOrLength<string>(fileName, '\u0081', 'µ'); pos++)
 				{
 					if (EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(fileName, pos, '̔', 890) != '?')
 					{
@@ -61,7 +61,7 @@ namespace DataAccess
 				string number = SubExpressionWrapper.ToText<object>((object)ayb, '˟', 668) as string;
 				// Pads the number on the left up to the run width, e.g. width 3 and ayb 7 give
 				// "007". A number wider than the run is kept whole, not cut.
-				while (width > execmodel.ExistsExecutor.Ⴈ<string>(number, 'Ř', 'Ŭ'))
+				while (width > execmodel.ExistsExecutor.ParseOrLength<string>(number, 'Ř', 'Ŭ'))
 				{
 					number = QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.ConnectionOption.DecodeString(14, 1116023728, 0), number, 702, 680) as string;
 				}

@@ -23,9 +23,9 @@ namespace DataAccess
             // The two-character prefix is tested before the one-character one, so a name matching
             // both loses two characters, not one.
             if (StringMatcher3.Matches<string, string>(a, DaemonDataSourceFactory.ResolveName('Õ', 7, 1485143888, typeof(MelmeTro.Formatters.atn2)), '˱', 'ʑ'))
-                return Converter.GetSubstring(a, 2, execmodel.ExistsExecutor.Ⴈ<string>(a, '̬', '̘'));
+                return Converter.GetSubstring(a, 2, execmodel.ExistsExecutor.ParseOrLength<string>(a, '̬', '̘'));
             if (StringMatcher3.Matches<string, string>(a, ConnectionOption.DecodeString(15, 1116017350, 5), 'Ǽ', 'Ɯ'))
-                return Converter.GetSubstring(a, 1, execmodel.ExistsExecutor.Ⴈ<string>(a, '¤', '\u0090'));
+                return Converter.GetSubstring(a, 1, execmodel.ExistsExecutor.ParseOrLength<string>(a, '¤', '\u0090'));
             return a;
         }
 
@@ -36,11 +36,11 @@ namespace DataAccess
             // The leading and trailing checks are independent. A name can lose a character at
             // either end, at both ends, or at neither.
             if (StringMatcher3.Matches<string, string>(a, StringResolver.DecodeString(4L, null, 994163262, 8), '̖', 'Ͷ'))
-                a = Converter.GetSubstring(a, 1, execmodel.ExistsExecutor.Ⴈ<string>(a, 'ǭ', 'Ǚ'));
+                a = Converter.GetSubstring(a, 1, execmodel.ExistsExecutor.ParseOrLength<string>(a, 'ǭ', 'Ǚ'));
             // This runs on the value already trimmed at the front, so the end check sees the
             // shortened string.
             if (StringMatcher3.Matches<string, string>(a, StringResolver.DecodeString(8L, null, 994163253, 3), 'Û', 'º'))
-                a = Converter.GetSubstring(a, 0, execmodel.ExistsExecutor.Ⴈ<string>(a, '\u001A', '.') - 1);
+                a = Converter.GetSubstring(a, 0, execmodel.ExistsExecutor.ParseOrLength<string>(a, '\u001A', '.') - 1);
             return a;
         }
 

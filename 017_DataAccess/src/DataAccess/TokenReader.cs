@@ -35,7 +35,7 @@ namespace DataAccess
             Current = -1;
             _isBatch = false;
             _reader.Text = text;
-            _count = execmodel.ExistsExecutor.Ⴈ<string>(text, '͉', 'ͽ');
+            _count = execmodel.ExistsExecutor.ParseOrLength<string>(text, '͉', 'ͽ');
             this._connectionString = delimiters;
             _reader.Flag = returnDelimiters;
             UpdateMaxDelimiter();
@@ -68,7 +68,7 @@ namespace DataAccess
             Current = -1;
             _isBatch = false;
             _reader.Text = literal;
-            _count = execmodel.ExistsExecutor.Ⴈ<string>(_reader.Text, 'ƥ', 'Ƒ');
+            _count = execmodel.ExistsExecutor.ParseOrLength<string>(_reader.Text, 'ƥ', 'Ƒ');
             this._connectionString = separator;
             _reader.Flag = false;
             UpdateMaxDelimiter();
@@ -90,7 +90,7 @@ namespace DataAccess
             }
 
             char max = '\0';
-            for (int i = 0; i < execmodel.ExistsExecutor.Ⴈ<string>(this._connectionString, '\u038D', 'ι'); i++)
+            for (int i = 0; i < execmodel.ExistsExecutor.ParseOrLength<string>(this._connectionString, '\u038D', 'ι'); i++)
             {
                 char cur = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(this._connectionString, i, 'ǈ', 422);
                 // Keeps the largest code unit, e.g. ",;" gives ';'. Characters above it can never

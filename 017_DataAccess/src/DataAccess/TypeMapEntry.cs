@@ -79,7 +79,7 @@ namespace DataAccess
 		{
 			// Null and inputs that fail the length-style check skip the scan and are returned as
 			// given.
-			if (name != null && execmodel.ExistsExecutor.Ⴈ<string>(name, '͜', 'ͨ') > 0)
+			if (name != null && execmodel.ExistsExecutor.ParseOrLength<string>(name, '͜', 'ͨ') > 0)
 			{
 				// A linear scan is enough for a table this small, and no lookup index is kept.
 				for (int index = 0; index < Entries.Length; index++)

@@ -302,7 +302,7 @@ namespace execmodel
             {
                 try
                 {
-                    int result = ExistsExecutor.Ⴈ<string>(DataAccess.ObjectHelper.Ⴃ<object>(a.GetValue(), 762, 'ˍ'), 'Ë', 'þ');
+                    int result = ExistsExecutor.ParseOrLength<string>(DataAccess.ObjectHelper.Ⴃ<object>(a.GetValue(), 762, 'ˍ'), 'Ë', 'þ');
                     a.FixConstant(result);
                     return result;
                 }

@@ -2,7 +2,7 @@ namespace execmodel
 {
 	partial class ExistsExecutor
 	{
-		internal static int Ⴈ<T0>(T0 text, int key1, int key2) where T0 : class
+		internal static int ParseOrLength<T0>(T0 text, int key1, int key2) where T0 : class
 		{
 			if ((key1 ^ key2) == 53)
 			{

@@ -87,7 +87,7 @@ namespace MelmeTro.core {
       private string ResolveLogFilePath(EvdeFenConnection conn) {
         Object logFile;
         logFile = conn.GetConnectionProperty(DataAccess.ResponseParser.DecodeStringAlternate(7, 333519502, '°'));
-        if (logFile != null && execmodel.ExistsExecutor.Ⴈ<string>((logFile as string), 'å', 'Ñ') > 0
+        if (logFile != null && execmodel.ExistsExecutor.ParseOrLength<string>((logFile as string), 'å', 'Ñ') > 0
             && !Utilities.IsPathRooted((logFile as string))
             && DataAccess.IndexEncoder.IndexOfSequence<string, string>((logFile as string), MIMEPart.Ⴃ(null, 5, '\u000C', 278958142), 385, 414) < 0) {
           // If the location cannot be resolved, the path is kept as given rather than failing the
