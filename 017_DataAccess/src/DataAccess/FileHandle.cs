@@ -23,7 +23,7 @@ internal sealed class FileHandle
             {
                 // This mode creates the file when it is absent and lets other handles read and
                 // write it at the same time.
-                stream = EvdeFen.Functions.EXPR.Ⴐ<string>(path, FileMode.OpenOrCreate, FileAccess.ReadWrite,
+                stream = EvdeFen.Functions.EXPR.OpenFileStream<string>(path, FileMode.OpenOrCreate, FileAccess.ReadWrite,
                     FileShare.ReadWrite, 843, 817);
             }
             else
