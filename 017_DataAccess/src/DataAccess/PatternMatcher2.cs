@@ -40,7 +40,7 @@ namespace DataAccess
 
 		public MatchFormatter Match(string a)
 		{
-			return new MatchFormatter(a, EvdeFen.Functions.GETUTCDATE.Ⴃ<string, string>(a, pattern.Text, options, 466, 393));
+			return new MatchFormatter(a, EvdeFen.Functions.GETUTCDATE.RegexMatches<string, string>(a, pattern.Text, options, 466, 393));
 		}
 
 		public static string Replace(string a, string b, string c)
