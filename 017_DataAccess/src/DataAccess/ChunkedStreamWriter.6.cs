@@ -1,6 +1,0 @@
-namespace DataAccess
-{
-	internal partial class ChunkedStreamWriter : SocketTransfer
-	{
-	}
-}
