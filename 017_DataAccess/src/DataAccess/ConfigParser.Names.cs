@@ -3,7 +3,7 @@ using System;
 namespace DataAccess
 {
 	// The name rules of ConfigParser that ConfigNode and ScriptGenerator call, apart from the script file
-	// readers of ConfigParser.2.cs, which only the left-out script engine uses (README).
+	// readers of ConfigParser.Text.cs, which only the left-out script engine uses (README).
 	internal sealed partial class ConfigParser
 	{
 		public static string ParseIdentifier (string input)
