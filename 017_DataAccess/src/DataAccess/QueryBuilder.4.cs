@@ -1,6 +1,0 @@
-namespace DataAccess
-{
-	internal sealed partial class QueryBuilder : CommandBase2
-	{
-	}
-}

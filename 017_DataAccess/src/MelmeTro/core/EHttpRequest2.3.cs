@@ -1,6 +1,0 @@
-namespace MelmeTro.core
-{
-	public partial class EHttpRequest2
-	{
-	}
-}
