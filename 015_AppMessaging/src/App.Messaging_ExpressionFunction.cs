@@ -99,7 +99,7 @@ namespace App.Messaging
 				else
 				{
 					// Operands are passed as text, typed STRING when they are strings and NUMBER otherwise.
-					leftValue = new SqlValue(arguments[1] is string ? SqlValueType.STRING : SqlValueType.NUMBER, string.Format("{0}", (object) arguments[1]));
+					leftValue = new SqlValue(arguments[1] is string ? SqlValueType.STRING : SqlValueType.NUMBER, string.Format("{0}", arguments[1]));
 				}
 				SqlValue rightValue;
 				if (IsNullValue(arguments[2]))
@@ -108,7 +108,7 @@ namespace App.Messaging
 				}
 				else
 				{
-					rightValue = new SqlValue(arguments[2] is string ? SqlValueType.STRING : SqlValueType.NUMBER, string.Format("{0}", (object) arguments[2]));
+					rightValue = new SqlValue(arguments[2] is string ? SqlValueType.STRING : SqlValueType.NUMBER, string.Format("{0}", arguments[2]));
 				}
 				SqlValue operatedValue = new SqlOperationExpression(operationType, new SqlValueExpression(leftValue), new SqlValueExpression(rightValue)).Evaluate();
 				// A NULL result is returned as plain null rather than as a SqlValue.
