@@ -1512,7 +1512,7 @@ internal sealed class Asn1Writer
 
 		for (int i = cnt; i > 0; i--)
 		{
-			message.XW((int)((length >> 8 * i - 8) & MaxByteValue));
+			message.XW((length >> 8 * i - 8) & MaxByteValue);
 		}
 	}
 
