@@ -556,7 +556,7 @@ namespace App.Messaging
 			key = encryptionKey ?? AuthenticatorSettings.f;
 			if (!AR())
 			{
-				System.Security.Cryptography.SymmetricAlgorithm algorithm = cipher == TripleDesCbc ? (System.Security.Cryptography.SymmetricAlgorithm)TripleDES.Create() : Aes.Create();
+				System.Security.Cryptography.SymmetricAlgorithm algorithm = cipher == TripleDesCbc ? TripleDES.Create() : Aes.Create();
 				algorithm.Mode = CipherMode.CBC;
 				algorithm.Padding = PaddingMode.None;
 				encryptor = algorithm.CreateEncryptor(key, iv);
