@@ -241,7 +241,7 @@ options.L("iterator@key",System.Convert.ToString(this.slot));this.iterator = thi
 if(this.iterator!=null){this.iterator.SetOverflowPolicy(1);this.iterator.SetTimeoutSeconds(-1);if(this.eventTarget is ISizeLimited){this.iterator.SetStateListener((ISizeLimited)this.eventTarget);}
 }
 }
-catch{ReleaseSlot((EvdeFen.Sql.IDataConnection)this.log,this.queryId,this.slot);throw;}
+catch{ReleaseSlot(this.log,this.queryId,this.slot);throw;}
 }
 public override  ItemList<DataRow2>  FetchRetrying(   ){try{ItemList<DataRow2> rows = new ItemList<DataRow2>( );if(this.iterator==null){return rows;}
 while(!this.iterator.IsFinished()&&this.iterator.WaitForItem(-1)){rows.Add(this.iterator.Next());}
