@@ -50,7 +50,7 @@ namespace App.Messaging
     public override void Close()
     {
       Source.Close();
-      if (Crc != null && (long)(uint)ExpectedCrc != Crc.qb())
+      if (Crc != null && (uint)ExpectedCrc != Crc.qb())
       {
         throw new CodedException(127, "The CRC checksum is incorrect.");
       }
