@@ -830,7 +830,7 @@ namespace App.Messaging
 		public void k(string prefix)
 		{
 			ObjectList3 prefixes = attrs.GetPrefixes();
-			prefixes.Remove((object)prefix);
+			prefixes.Remove(prefix);
 			prefixes.Insert(0, prefix);
 		}
 
