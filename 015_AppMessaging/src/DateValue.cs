@@ -16,7 +16,7 @@ namespace App.Messaging {
 
         internal static object TryParseDate(string text) {
             try {
-                return System.DateTime.ParseExact(text, Formats, (System.IFormatProvider) formatInfo, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
+                return System.DateTime.ParseExact(text, Formats, formatInfo, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
             } catch {
                 return null;
             }
@@ -44,7 +44,7 @@ namespace App.Messaging {
 
         internal static System.DateTime ParseDateWithFormats(string text, string[] formats, bool lenient) {
             try {
-                return System.DateTime.ParseExact(text, formats, (System.IFormatProvider) formatInfo, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
+                return System.DateTime.ParseExact(text, formats, formatInfo, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
             } catch (Exception) {
             }
 
@@ -54,7 +54,7 @@ namespace App.Messaging {
         // This returns a string formatted by user-specified format.
         internal static string FormatDateWithOffset(System.DateTime date, string format) {
             try {
-                return RegexPattern.Replace(date.ToString(format, (System.IFormatProvider) formatInfo), "([+-]\\d\\d):(\\d\\d)", "$1$2");
+                return RegexPattern.Replace(date.ToString(format, formatInfo), "([+-]\\d\\d):(\\d\\d)", "$1$2");
             } catch (Exception) {
             }
 
