@@ -1734,7 +1734,7 @@ namespace EvdeFen.Sql
 					}
 					else
 					{
-						arguments.Add(new SqlGeneralColumn((string)null, ParseOr(tokenizer, statement)));
+						arguments.Add(new SqlGeneralColumn(null, ParseOr(tokenizer, statement)));
 					}
 				}
 				while (tokenizer.LookaheadToken2().Equals(","));
