@@ -18,7 +18,7 @@ namespace EvdeFen.Sql
 			tokenizer.NextToken(); // GETDELETED
 			tokenizer.EnsureNextToken("FROM");
 			ParseTableName(tokenizer);
-			this.condition = ExpressionParser.ParseConditionalExpression(tokenizer, (SqlStatement)this);
+			this.condition = ExpressionParser.ParseConditionalExpression(tokenizer, this);
 			// A temporary select statement lets the shared ORDER BY and LIMIT parsers be reused;
 			// its results are copied out below.
 			SqlSelectStatement sqlSelectStatement = new SqlSelectStatement(GetDialectProcessor());
