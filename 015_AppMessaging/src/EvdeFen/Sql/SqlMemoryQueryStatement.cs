@@ -23,7 +23,7 @@ namespace EvdeFen.Sql
 			tableName = tokenizer.NextIdentifier().Value;
 			table = new SqlTable(tableName);
 			Query = tokenizer.NextToken().Value;
-			ExpressionParser.ParseLocalClauses((SqlStatement)this, tokenizer);
+			ExpressionParser.ParseLocalClauses(this, tokenizer);
 		}
 
 		private SqlMemoryQueryStatement(Dialect dialectProcessor) : base(dialectProcessor)
