@@ -27,7 +27,7 @@ namespace EvdeFen.Sql
 		{
 		}
 
-		public SqlValue(SqlValueType type, string value) : this(type, value, (CultureInfo)null)
+		public SqlValue(SqlValueType type, string value) : this(type, value, null)
 		{
 		}
 
