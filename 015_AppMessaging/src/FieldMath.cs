@@ -776,7 +776,7 @@ namespace App.Messaging
 			for (int index = 0; index < aWords; index++)
 			{
 				ulong addend = index < cWords ? (c[cOffset + index] & (uint)mask) : 0u;
-				carry += (ulong)a[index] + addend;
+				carry += a[index] + addend;
 				sum[index] = (uint)carry;
 				carry >>= 32;
 			}
