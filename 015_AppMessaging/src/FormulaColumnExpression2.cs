@@ -89,7 +89,7 @@ namespace App.Messaging {
                     ExpressionBase condition = iterator11.s;
                     condition.Resolve(ctx);
                     ExpressionNode[] path = condition.GetPath();
-                    ExpressionNode part = path.Length == 1 ? path[0] : (ExpressionNode)condition;
+                    ExpressionNode part = path.Length == 1 ? path[0] : condition;
                     EvdeFen.Sql.ColumnInfo columnInfo = null;
                     EvdeFen.Sql.SqlValue value = null;
                     if ((part is ColumnNode)) {
