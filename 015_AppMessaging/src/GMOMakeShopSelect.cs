@@ -39,7 +39,7 @@ namespace App.Messaging
 					requestItem.SetAttributeValue("postdata", BuildQueryString(pagingFields));
 					CachedRecord = null;
 					RowCount = 0;
-					request.CallWithCallback((CachedQuery)responder, requestItem, this);
+					request.CallWithCallback(responder, requestItem, this);
 				}
 			}
 		}
