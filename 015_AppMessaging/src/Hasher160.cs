@@ -83,7 +83,7 @@ namespace App.Messaging {
 			block[14] = (uint) (((int) byteCount) << 3);
 			// High word of the bit length. It holds the top 3 bits of byteCount plus 8 for each
 			// wrap, because every 2^32 bytes is 2^35 bits.
-			block[15] = (uint) ((((uint) byteCount) >> 29) | (((uint) overflowCount) << 3));
+			block[15] = (((uint) byteCount) >> 29) | (((uint) overflowCount) << 3);
 			Compress(block);
 			//The chain variables are written out in little-endian order.
 			HashBytes = new byte[(HashSizeBits / 8)];
