@@ -265,7 +265,7 @@ namespace App.Messaging {
 				FileContentStream fileStream = null;
 				try {
 					fileStream = new FileContentStream(StringHelper.i(requestBody, "file://".Length));
-					SetBodyBytes(StringUtil.ReadAll((ByteStream2)fileStream));
+					SetBodyBytes(StringUtil.ReadAll(fileStream));
 				} catch (Exception e) {
 					throw new WrappedException2(e);
 				} finally {
