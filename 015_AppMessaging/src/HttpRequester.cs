@@ -244,7 +244,7 @@ namespace App.Messaging {
 			FileContentStream stream = null;
 			try {
 				stream = new FileContentStream(fileName);
-				byte[] data = StringUtil.ReadAll((ByteStream2)stream);
+				byte[] data = StringUtil.ReadAll(stream);
 				this.AddFilePart(name, fileName, data);
 				return;
 			} catch (System.Exception) {
@@ -473,7 +473,7 @@ namespace App.Messaging {
 				FileContentStream stream = null;
 				try {
 					stream = new FileContentStream(StringHelper.i(data, "file://".Length));
-					this.SetPostDataBytes(StringUtil.ReadAll((ByteStream2)stream));
+					this.SetPostDataBytes(StringUtil.ReadAll(stream));
 					return;
 				} catch (System.Exception ex) {
 					throw new WrappedException2(ex);
