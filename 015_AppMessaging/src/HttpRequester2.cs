@@ -1355,7 +1355,7 @@ namespace App.Messaging
         {
             // The timeout is the product of two BaseCodec values, passed to HttpClient in
             // milliseconds.
-            int timeout = ((BaseCodec)this).IsFinished() * ((BaseCodec)this).timeoutUnit;
+            int timeout = ((BaseCodec)this).IsFinished() * this.timeoutUnit;
             string requestUrl = scheme + "://" + host + ":" + port + path;
             System.Net.Http.HttpClientHandler handler = new System.Net.Http.HttpClientHandler();
             System.Net.Http.HttpClient client = new System.Net.Http.HttpClient(handler);
@@ -2152,7 +2152,7 @@ namespace App.Messaging
                 while (GetSourceAddress() && responseState == StateStatus)
                 {
                     LogDetail("Response Received", LogInfoLevel);
-                    statusLine = ((ChannelHost)this).ReadResponse(0, this.GetErrorEncoding()); // text of status line
+                    statusLine = this.ReadResponse(0, this.GetErrorEncoding()); // text of status line
                     try
                     {
                         string code = ParseStatusCode(statusLine);
@@ -4483,7 +4483,7 @@ namespace App.Messaging
             }
             if (cookies.i(index) == null)
             {
-                cookies.k((object)new HttpCookieEntry(), index);
+                cookies.k(new HttpCookieEntry(), index);
             }
         }
 
