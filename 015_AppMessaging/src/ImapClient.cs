@@ -273,7 +273,7 @@ namespace App.Messaging {
         public override void XX(int mode) {
             base.XX(mode);
             if (mode == 0) {
-                ArticleFormatter.SetCharset((String) null);
+                ArticleFormatter.SetCharset(null);
             } else if (mode == 1) {
                 ArticleFormatter.SetCharset("ISO-2022-JP");
             }
