@@ -2007,7 +2007,7 @@ namespace App.Messaging
 				}
 				position++;
 				SkipSpace(text, ref position);
-				object value = text[position] == '"' ? (object)ReadJsonString(text, ref position) : new JsonRaw(ReadJsonValue(text, ref position));
+				object value = text[position] == '"' ? ReadJsonString(text, ref position) : new JsonRaw(ReadJsonValue(text, ref position));
 				members[name] = value;
 				order.Add(name);
 				SkipSpace(text, ref position);
