@@ -35,10 +35,10 @@ namespace App.Messaging
 			// The map keys are the posted form names; the criterion names are the connection property
 			// names they came from.
 			KeyValueMap<string, FilterCriterion> fields = new KeyValueMap<string, FilterCriterion>();
-			fields.Add("shop_id", new FilterCriterion("shopid", item.GetValue("shopid"), ComparisonType.EQUAL, (ColumnInfo)null));
-			fields.Add("token", new FilterCriterion("token", authenticationCode, ComparisonType.EQUAL, (ColumnInfo)null));
-			fields.Add("member_id", new FilterCriterion("MemberId", item.GetValue("MemberId"), ComparisonType.EQUAL, (ColumnInfo)null));
-			fields.Add("password", new FilterCriterion("MemberPassword", item.GetValue("MemberPassword"), ComparisonType.EQUAL, (ColumnInfo)null));
+			fields.Add("shop_id", new FilterCriterion("shopid", item.GetValue("shopid"), ComparisonType.EQUAL, null));
+			fields.Add("token", new FilterCriterion("token", authenticationCode, ComparisonType.EQUAL, null));
+			fields.Add("member_id", new FilterCriterion("MemberId", item.GetValue("MemberId"), ComparisonType.EQUAL, null));
+			fields.Add("password", new FilterCriterion("MemberPassword", item.GetValue("MemberPassword"), ComparisonType.EQUAL, null));
 			string postData = MakeShopOAuthConnection.BuildQueryString(fields);
 			ApiResponseRequest executor = new ApiResponseRequest();
 			item.SetAttributeValue("callingoperation", "memberauthenticationconfirm");
