@@ -332,7 +332,7 @@ namespace App.Messaging {
             // here and no error.
             ItemList<DataRow2> rowArrayList = rows == null ? new ItemList<DataRow2>() : rows;
 
-            PagedResultSet resultSet = new PagedResultSet(rowArrayList, (SqlStatement)select, connection, null);
+            PagedResultSet resultSet = new PagedResultSet(rowArrayList, select, connection, null);
             // -1 is passed so the row cap works the same way for every metadata table.
             resultSet.SetTrialLimit(-1);
             return resultSet;
