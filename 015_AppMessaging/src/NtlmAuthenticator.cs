@@ -1165,7 +1165,7 @@ namespace App.Messaging
                         }
                         else
                         {
-                            log.Append("Unknown token type (").Append((object)node.GetExplicitTag()).Append(").").Append("\r\n");
+                            log.Append("Unknown token type (").Append(node.GetExplicitTag()).Append(").").Append("\r\n");
                         }
                     }
                     else
@@ -1230,7 +1230,7 @@ namespace App.Messaging
             token = token.ReadChild();
             token.ReadHeader();
             Asn1Writer element = token.ReadChild();
-            log.Append(indent).Append("Pvno : ").Append((object)element.ReadInteger()).Append("\r\n");
+            log.Append(indent).Append("Pvno : ").Append(element.ReadInteger()).Append("\r\n");
             element = token.ReadChild();
             int messageType = element.ReadInteger();
             log.Append(indent).Append("NSG Type : ");
@@ -1255,12 +1255,12 @@ namespace App.Messaging
                 ticket.ReadHeader();
                 element = ticket.ReadChild();
                 log.Append(indent).Append("Ticket: ").Append("\r\n");
-                log.Append(indent).Append("\tTkt-vno: ").Append((object)element.ReadInteger()).Append("\r\n");
+                log.Append(indent).Append("\tTkt-vno: ").Append(element.ReadInteger()).Append("\r\n");
                 element = ticket.ReadChild();
                 log.Append(indent).Append("\tRealm: ").Append(StringUtil2.ToText(element.ReadContentBytes())).Append("\r\n");
                 element = ticket.ReadChild();
                 element.ReadHeader();
-                log.Append(indent).Append("\tPrincipal Name: type(").Append((object)element.ReadChild().ReadInteger()).Append(")").Append("\r\n");
+                log.Append(indent).Append("\tPrincipal Name: type(").Append(element.ReadChild().ReadInteger()).Append(")").Append("\r\n");
                 element = element.ReadChild();
                 element.ReadHeader();
                 while (!element.IsAtEnd())
@@ -1270,7 +1270,7 @@ namespace App.Messaging
                 element = token.ReadChild();
                 element = element.ReadChild();
                 element.ReadHeader();
-                log.Append(indent).Append("Authenticator Encryption Type: ").Append((object)element.ReadInteger()).Append("\r\n");
+                log.Append(indent).Append("Authenticator Encryption Type: ").Append(element.ReadInteger()).Append("\r\n");
             }
             else if (messageType == 30)
             {
