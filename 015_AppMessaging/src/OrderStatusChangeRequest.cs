@@ -31,21 +31,21 @@ namespace App.Messaging
 				throw ErrorMessages4.CreateWithArgs("500", "{0} connection property is required.", new object[] { StringUtil.FormatPropertyName("ordersaccesscode") });
 			}
 			KeyValueMap<string, FilterCriterion> fields = new KeyValueMap<string, FilterCriterion>();
-			fields.Add("shopid", new FilterCriterion("shopid", item.GetValue("shopid"), ComparisonType.EQUAL, (ColumnInfo)null));
-			fields.Add("token", new FilterCriterion("token", ordersAccessCode, ComparisonType.EQUAL, (ColumnInfo)null));
-			fields.Add("cmd", new FilterCriterion("cmd", item.GetValue("cmd"), ComparisonType.EQUAL, (ColumnInfo)null));
+			fields.Add("shopid", new FilterCriterion("shopid", item.GetValue("shopid"), ComparisonType.EQUAL, null));
+			fields.Add("token", new FilterCriterion("token", ordersAccessCode, ComparisonType.EQUAL, null));
+			fields.Add("cmd", new FilterCriterion("cmd", item.GetValue("cmd"), ComparisonType.EQUAL, null));
 			// The status is always sent as "0", whatever the caller passes.
-			fields.Add("status", new FilterCriterion("OrderStatus", "0", ComparisonType.EQUAL, (ColumnInfo)null));
-			fields.Add("ordernum", new FilterCriterion("OrderNumber", item.GetValue("OrderNumber"), ComparisonType.EQUAL, (ColumnInfo)null));
+			fields.Add("status", new FilterCriterion("OrderStatus", "0", ComparisonType.EQUAL, null));
+			fields.Add("ordernum", new FilterCriterion("OrderNumber", item.GetValue("OrderNumber"), ComparisonType.EQUAL, null));
 			// The cancel reason and delivery id are sent only when they are non-empty; the reason is
 			// posted under the form name "result".
 			if (!StringUtil.IsNullOrEmpty(item.GetValue("CancelReason")))
 			{
-				fields.Add("result", new FilterCriterion("CancelReason", item.GetValue("CancelReason"), ComparisonType.EQUAL, (ColumnInfo)null));
+				fields.Add("result", new FilterCriterion("CancelReason", item.GetValue("CancelReason"), ComparisonType.EQUAL, null));
 			}
 			if (!StringUtil.IsNullOrEmpty(item.GetValue("DeliveryId")))
 			{
-				fields.Add("deliveryid", new FilterCriterion("DeliveryId", item.GetValue("DeliveryId"), ComparisonType.EQUAL, (ColumnInfo)null));
+				fields.Add("deliveryid", new FilterCriterion("DeliveryId", item.GetValue("DeliveryId"), ComparisonType.EQUAL, null));
 			}
 			string postData = MakeShopOAuthConnection.BuildQueryString(fields);
 			ApiResponseRequest executor = new ApiResponseRequest();
