@@ -111,7 +111,7 @@ namespace App.Messaging {
 						// The key takes the form "table.column", the same form
 						// ColumnMap.BuildColumnId builds, so the lookup in src finds entries added
 						// under that table alias and column alias.
-						string columnId = ((ExpressionNode)column).GetTableAlias() + "." + column.GetColumnAlias();
+						string columnId = column.GetTableAlias() + "." + column.GetColumnAlias();
 						if (src.ContainsKey(columnId)) {
 							QueryResolver.ColumnMap.ColumnEntry ctx = src.y(columnId);
 							if (ctx.HasMultipleNodes()) {
@@ -275,8 +275,8 @@ namespace App.Messaging {
 						// The parser marks F(DISTINCT x) on the formula; the engine counts the
 						// arguments through a DISTINCT node under the aggregate.
 						aggregate = node;
-						node = new DistinctFormula(formula, (ExpressionNode)aggregate);
-						((ExpressionNode)aggregate).SetChildren(null, node);
+						node = new DistinctFormula(formula, aggregate);
+						aggregate.SetChildren(null, node);
 					}
 				} else if (IdentifierComparison.EqualsIgnoreCase(name, "DISTINCT")) {
 					node = new DistinctFormula(formula, parent);
@@ -326,7 +326,7 @@ namespace App.Messaging {
 					((ExpressionNode)node).SetChildren((ExpressionBase)null, arg);
 					i++;
 				}
-				return aggregate != null ? aggregate : (ExpressionBase)node;
+				return aggregate != null ? aggregate : node;
 			}
 			origExpr = column.GetExpr();
 			if (origExpr != null && origExpr != column) {
