@@ -561,7 +561,7 @@ namespace App.Messaging {
                 connection.XX(this.O());
                 connection.k(this.qK());
                 ((BaseCodec)connection).SetRecipientCertPath(((BaseCodec)this).GetLevel());
-                ((BaseCodec)connection).ReadText(((BaseCodec)this).IsOaepEnabled());
+                connection.ReadText(((BaseCodec)this).IsOaepEnabled());
                 connection.SetBindAsTransmitter(base.GetResponse());
                 connection.u(this.bD);
                 // XG is called here and again below with the same value.
