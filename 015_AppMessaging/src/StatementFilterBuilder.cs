@@ -23,7 +23,7 @@ using System;
  			if (sqlStatement.GetCriteria() != null)
  			{
  				// Criteria are walked only when present; with no WHERE clause the flag stays true.
- 				this.criteriaValid = CollectCriteria((EvdeFen.Sql.SqlExpression)sqlStatement.GetCriteria(), new ItemList<FilterCriterion>(), false);
+ 				this.criteriaValid = CollectCriteria(sqlStatement.GetCriteria(), new ItemList<FilterCriterion>(), false);
  			}
  
  			// The query is resolved after criteria are collected, because validation checks which
