@@ -113,7 +113,7 @@ namespace App.Messaging
             double fraction = rounded % 1.0;
             // Adding 1 before scaling keeps leading zeros, and Substring(1) removes that 1 again.
             // Example: 0.05 at 2 places gives 105, then "05".
-            return sign + digits + ToText(ToLong(Math.Round((fraction + 1.0) * Math.Pow(10.0, (double)places)))).Substring(1);
+            return sign + digits + ToText(ToLong(Math.Round((fraction + 1.0) * Math.Pow(10.0, places)))).Substring(1);
         }
 
         private static long ToLong(double value)
