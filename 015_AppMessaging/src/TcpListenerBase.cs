@@ -174,7 +174,7 @@ namespace App.Messaging {
                         string x = "A valid certificate is required before the server can be activated.";
                         throw new CodedException(282, x);
                     }
-                    ChannelHost.ValidateCipherSuites(((AuthenticatorSettings)this).w(), GetMessageInSourceNpi());
+                    ChannelHost.ValidateCipherSuites(this.w(), GetMessageInSourceNpi());
                 }
 
                 System.Net.IPAddress address = null;
