@@ -894,7 +894,7 @@ namespace App.Messaging
                         }
                         PacketBuffer alpnBuffer = new PacketBuffer((byte[])values.s(i));
                         alpnBuffer.ReadInt16Next();
-                        this.selectedApplicationProtocol = StringUtil2.kM(alpnBuffer.ReadExactBytes((int)alpnBuffer.ReadByte()));
+                        this.selectedApplicationProtocol = StringUtil2.kM(alpnBuffer.ReadExactBytes(alpnBuffer.ReadByte()));
                         continue;
                     }
                     case 19:
