@@ -41,7 +41,7 @@ namespace App.Messaging {
         /// </summary>
         private IValue ToKey(IValue value) {
             if(compareAsStrings && !value.IsNull()) {
-                return new RankedValue((object)ParameterContext.GetSettings(false).FormatValue(value.GetRawValue()));
+                return new RankedValue(ParameterContext.GetSettings(false).FormatValue(value.GetRawValue()));
             }
             return value;
         }
