@@ -1681,7 +1681,7 @@ namespace App.Messaging
 
         public ColumnInfo GetInfo()
         {
-            int[] p = SchemaSupport.GetSizes(this.columnDef.GetDataTypeAsMIRORELType(), this.columnDef.ColumnSize, (System.String)null);
+            int[] p = SchemaSupport.GetSizes(this.columnDef.GetDataTypeAsMIRORELType(), this.columnDef.ColumnSize, null);
             return new MetaInfo(this.ordinal, "", "", "", "", this.columnDef.ColumnName, this.columnDef.ColumnName, this.columnDef.GetDataTypeAsMIRORELType(), 0, p[0], p[1], p[2], false, false, false, true, true, false, false, null, null, null);
         }
 
