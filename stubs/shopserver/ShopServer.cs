@@ -159,7 +159,7 @@ namespace ShopStub
 				catch (Exception e)
 				{
 					int status = e is ShopError ? ((ShopError)e).Status : 500;
-					reply = Xml(orders ? (Node)new Node("response", ShopData.F("code", status), ShopData.F("message", e.Message))
+					reply = Xml(orders ? new Node("response", ShopData.F("code", status), ShopData.F("message", e.Message))
 						: new Node("result_data", ShopData.F("status_code", status), ShopData.F("error_message", e.Message)));
 					reply.Status = status;
 				}
