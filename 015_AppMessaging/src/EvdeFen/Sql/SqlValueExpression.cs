@@ -138,8 +138,7 @@ namespace EvdeFen.Sql
 
 		public override object Clone()
 		{
-			SqlValueExpression copy = new SqlValueExpression(_parameterName, _value);
-			return copy;
+			return new SqlValueExpression(_parameterName, _value);
 		}
 
 		protected override void Copy(SqlExpression obj)
