@@ -697,7 +697,7 @@ namespace App.Messaging
             }
             switch (kind)
             {
-                case 0:
+                case KindStartObject:
                     // A nested container counts as one item of its parent before its own frame is
                     // pushed.
                     if (writerState.HasFrame())
@@ -707,38 +707,38 @@ namespace App.Messaging
                     writerState.Push(0);
                     writerState.SetState(1);
                     break;
-                case 1:
+                case KindEndObject:
                     writerState.Pop();
                     break;
-                case 2:
+                case KindStartArray:
                     if (writerState.HasFrame())
                     {
                         writerState.IncrementCount();
                     }
                     writerState.Push(1);
                     break;
-                case 3:
+                case KindEndArray:
                     writerState.Pop();
                     break;
-                case 4:
+                case KindProperty:
                     text = "\"" + writerState.EscapeString(text) + "\":";
                     break;
-                case 5:
+                case KindString:
                     text = "\"" + writerState.EscapeString(text) + "\"";
                     break;
-                case 6:
+                case KindNumber:
                     text = writerState.FormatNumber(text);
                     break;
-                case 7:
+                case KindBool:
                     if (!text.Equals("true") && !text.Equals("false"))
                     {
                         throw new CodedException(10232, "Bool values must be either 'true' or 'false'.");
                     }
                     break;
-                case 8:
+                case KindNull:
                     text = "null";
                     break;
-                case 9:
+                case KindRaw:
                     break;
             }
             WriteOutput(text);
@@ -781,25 +781,25 @@ namespace App.Messaging
             switch (state)
             {
                 case KindStartObject:
-                    if (kind == 1 || kind == 3 || kind == KindProperty)
+                    if (kind == KindEndObject || kind == KindEndArray || kind == KindProperty)
                     {
                         throw new CodedException(10232, "Invalid Action: EndObject, EndArray and Property operations are not permitted in the current state.");
                     }
                     break;
                 case KindEndObject:
-                    if (kind != KindProperty && kind != 1)
+                    if (kind != KindProperty && kind != KindEndObject)
                     {
                         throw new CodedException(10232, "Invalid Action: Only properties may be written in the current state.");
                     }
                     break;
                 case KindStartArray:
-                    if (kind == 1 || kind == 3 || kind == KindProperty)
+                    if (kind == KindEndObject || kind == KindEndArray || kind == KindProperty)
                     {
                         throw new CodedException(10232, "Invalid Action: EndObject, EndArray and Property operations are not allowed in the current state.");
                     }
                     break;
                 case KindEndArray:
-                    if (kind == 1 || kind == KindProperty)
+                    if (kind == KindEndObject || kind == KindProperty)
                     {
                         throw new CodedException(10232, "Invalid Action: EndObject and Property operations are not allowed in the current state.");
                     }
