@@ -566,7 +566,7 @@ namespace App.Messaging
             catch (IOException ex)
             {
               string message = "Cannot write to local file: " + CodedException.GetMessage(ex);
-              closeError = new CodedException(128, message);
+              closeError = new CodedException(LocalWriteFailedCode, message);
             }
           }
         }
