@@ -2201,7 +2201,7 @@ namespace App.Messaging {
         }
 
         internal override void ComputeMode() {
-            effectiveSslMode = 3;
+            effectiveSslMode = SslNone;
         }
 
         private void StartAction(int action) {
