@@ -1422,7 +1422,7 @@ internal sealed class Asn1Writer
 						mask = 266338304;
 					}
 					//write the group with the high bit set
-					baos.XW((int)((firstInteger & mask) >> shift | 128));
+					baos.XW((int)((firstInteger & mask) >> shift | HighBitMask));
 					mask >>= 7;
 					shift -= 7;
 				}
