@@ -167,7 +167,7 @@ namespace App.Messaging {
 			
 			// Is this user one we allow?
 			if (allowedUsers != null && !MirorelHelpers.IsEmpty(user)) {
-				authorized = StringUtil.os(user, StringUtil.SplitAny(allowedUsers, true, new char[]{',', ';', ' ', '\t', '\n'}, true, true));
+				authorized = StringUtil.ContainsIgnoreCase(user, StringUtil.SplitAny(allowedUsers, true, new char[]{',', ';', ' ', '\t', '\n'}, true, true));
 			}
 			
 			// Is this user in a role we allow?

@@ -151,7 +151,7 @@ namespace App.Messaging
         }
 
         /// <summary>Whether the value is one of the list, ignoring case.</summary>
-        public static bool os(string value, string[] values)
+        public static bool ContainsIgnoreCase(string value, string[] values)
         {
             return IndexOfIgnoreCase(values, value) > -1;
         }
