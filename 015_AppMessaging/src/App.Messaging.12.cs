@@ -255,7 +255,7 @@ namespace App.Messaging {
                 ObjectList3 columns = parameters.p((prefix + ":*"));
                 if ((columns.v() > 0)) {
                     int count = StringUtil.ParseInt(record.y((prefix + "_count")), 0);
-                    if ((StringUtil.jf(relationType) == 1)) {
+                    if ((StringUtil.ParseInt(relationType) == 1)) {
                         count = 1;
                     }
                     if ((ProtocolVersion < FeedWriterBase.Version3)) {

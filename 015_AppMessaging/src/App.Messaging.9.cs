@@ -271,14 +271,14 @@ namespace App.Messaging {
                 if (hasOffset) {
                     try {
                         // Skips the seven characters "last()-" and parses the rest as the offset.
-                        position -= StringUtil.jf(StringHelper.i(indexText, 7));
+                        position -= StringUtil.ParseInt(StringHelper.i(indexText, 7));
                     } catch (Exception) {
                         throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");
                     }
                 }
             } else {
                 try {
-                    position = StringUtil.jf(indexText);
+                    position = StringUtil.ParseInt(indexText);
                 } catch (Exception) {
                     throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");
                 }

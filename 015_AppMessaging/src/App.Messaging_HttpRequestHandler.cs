@@ -106,8 +106,8 @@ namespace App.Messaging
 							// leaves both bounds at -1.
 							if (parts[i].IndexOf(",") > 0 && parts[i].IndexOf(",") < parts[i].Length)
 								{
-								requestStart = StringUtil.jf(parts[i].Substring(0, parts[i].IndexOf(",")));
-								requestEnd = StringUtil.jf(parts[i].Substring(parts[i].IndexOf(",") + 1));
+								requestStart = StringUtil.ParseInt(parts[i].Substring(0, parts[i].IndexOf(",")));
+								requestEnd = StringUtil.ParseInt(parts[i].Substring(parts[i].IndexOf(",") + 1));
 								}
 							}
 						else if (parts[i].ToLower().StartsWith("responselines="))
@@ -115,8 +115,8 @@ namespace App.Messaging
 							parts[i] = parts[i].Substring(14);
 							if (parts[i].IndexOf(",") > 0 && parts[i].IndexOf(",") < parts[i].Length)
 								{
-								responseStart = StringUtil.jf(parts[i].Substring(0, parts[i].IndexOf(",")));
-								responseEnd = StringUtil.jf(parts[i].Substring(parts[i].IndexOf(",") + 1));
+								responseStart = StringUtil.ParseInt(parts[i].Substring(0, parts[i].IndexOf(",")));
+								responseEnd = StringUtil.ParseInt(parts[i].Substring(parts[i].IndexOf(",") + 1));
 								}
 							}
 						else if (parts[i].ToLower().StartsWith("responseheaders="))
@@ -124,8 +124,8 @@ namespace App.Messaging
 							parts[i] = parts[i].Substring(16);
 							if (parts[i].IndexOf(",") > 0 && parts[i].IndexOf(",") < parts[i].Length)
 								{
-								headerStart = StringUtil.jf(parts[i].Substring(0, parts[i].IndexOf(",")));
-								headerEnd = StringUtil.jf(parts[i].Substring(parts[i].IndexOf(",") + 1));
+								headerStart = StringUtil.ParseInt(parts[i].Substring(0, parts[i].IndexOf(",")));
+								headerEnd = StringUtil.ParseInt(parts[i].Substring(parts[i].IndexOf(",") + 1));
 								}
 							}
 						else if (parts[i].ToLower().StartsWith("validaterequest="))
@@ -138,7 +138,7 @@ namespace App.Messaging
 							}
 						else if (parts[i].ToLower().StartsWith("nextdata="))
 							{
-							nextLine = StringUtil.jf(parts[i].Substring(9));
+							nextLine = StringUtil.ParseInt(parts[i].Substring(9));
 							}
 						else if (parts[i].ToLower().StartsWith("validateurl="))
 							{

@@ -301,7 +301,7 @@ namespace App.Messaging
 					{
 						try
 						{
-							index = index - StringUtil.jf(StringHelper.i(position, 7));
+							index = index - StringUtil.ParseInt(StringHelper.i(position, 7));
 						}
 						catch (Exception e)
 						{
@@ -313,7 +313,7 @@ namespace App.Messaging
 				{
 					try
 					{
-						index = StringUtil.jf(position);
+						index = StringUtil.ParseInt(position);
 					}
 					catch (Exception e)
 					{

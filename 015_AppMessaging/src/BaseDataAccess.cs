@@ -2199,15 +2199,15 @@ namespace App.Messaging
 				}
 				string[] serverParts = StringUtil.fY(NativeConnection.ServerVersion, true, ".");
 				string[] requiredParts = StringUtil.fY(requiredVersion, true, ".");
-				int serverMajor = StringUtil.jf(serverParts[0]);
-				int requiredMajor = StringUtil.jf(requiredParts[0]);
+				int serverMajor = StringUtil.ParseInt(serverParts[0]);
+				int requiredMajor = StringUtil.ParseInt(requiredParts[0]);
 				if (serverMajor > requiredMajor)
 				{
 					return true;
 				}
 				if (serverMajor == requiredMajor)
 				{
-					if (StringUtil.jf(serverParts[1]) >= StringUtil.jf(requiredParts[1]))
+					if (StringUtil.ParseInt(serverParts[1]) >= StringUtil.ParseInt(requiredParts[1]))
 					{
 						return true;
 					}

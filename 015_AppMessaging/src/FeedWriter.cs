@@ -616,7 +616,7 @@ namespace App.Messaging
 				if (columns.v() > 0)
 				{
 					int count = StringUtil.ParseInt(record.y(prefix + "_count"), 0);
-					if (StringUtil.jf(relationType) == 1)
+					if (StringUtil.ParseInt(relationType) == 1)
 					{
 						count = 1;
 					}

@@ -599,7 +599,7 @@ namespace App.Messaging
 				this.retryStatusCodes = new int[array.Length];
 				for (int i = 0; i < array.Length; i++)
 				{
-					this.retryStatusCodes[i] = StringUtil.jf(array[i]);
+					this.retryStatusCodes[i] = StringUtil.ParseInt(array[i]);
 				}
 			}
 			if (!StringUtil.IsNullOrEmpty(row.GetValue("errormessageencoding")))

@@ -920,7 +920,7 @@ namespace App.Messaging {
 							if (lineValue.Trim().ToLower().StartsWith("nextdata=")) {
 								// NextData holds a 1-based line number, so one is subtracted to
 								// get the index into lines.
-								i = StringUtil.jf(StringHelper.i(lineValue.Trim(), 9)) - 1;
+								i = StringUtil.ParseInt(StringHelper.i(lineValue.Trim(), 9)) - 1;
 								j++;
 								break;
 							}
@@ -943,29 +943,29 @@ namespace App.Messaging {
 							lineValues[m] = lineValues[m].Substring(15);
 
 							if (lineValues[m].IndexOf(",") > 0 && lineValues[m].IndexOf(",") < lineValues[m].Length) {
-								headersStart = StringUtil.jf(lineValues[m].Substring(0, lineValues[m].IndexOf(",")));
-								headersEnd = StringUtil.jf(lineValues[m].Substring(lineValues[m].IndexOf(",") + 1));
+								headersStart = StringUtil.ParseInt(lineValues[m].Substring(0, lineValues[m].IndexOf(",")));
+								headersEnd = StringUtil.ParseInt(lineValues[m].Substring(lineValues[m].IndexOf(",") + 1));
 							}
 						} else if (lineValues[m].ToLower().StartsWith("requestlines=")) {
 							lineValues[m] = lineValues[m].Substring(13);
 
 							if (lineValues[m].IndexOf(",") > 0 && lineValues[m].IndexOf(",") < lineValues[m].Length) {
-								requestStart = StringUtil.jf(lineValues[m].Substring(0, lineValues[m].IndexOf(",")));
-								requestEnd = StringUtil.jf(lineValues[m].Substring(lineValues[m].IndexOf(",") + 1));
+								requestStart = StringUtil.ParseInt(lineValues[m].Substring(0, lineValues[m].IndexOf(",")));
+								requestEnd = StringUtil.ParseInt(lineValues[m].Substring(lineValues[m].IndexOf(",") + 1));
 							}
 						} else if (lineValues[m].ToLower().StartsWith("responselines=")) {
 							lineValues[m] = lineValues[m].Substring(14);
 
 							if (lineValues[m].IndexOf(",") > 0 && lineValues[m].IndexOf(",") < lineValues[m].Length) {
-								responseStart = StringUtil.jf(lineValues[m].Substring(0, lineValues[m].IndexOf(",")));
-								responseEnd = StringUtil.jf(lineValues[m].Substring(lineValues[m].IndexOf(",") + 1));
+								responseStart = StringUtil.ParseInt(lineValues[m].Substring(0, lineValues[m].IndexOf(",")));
+								responseEnd = StringUtil.ParseInt(lineValues[m].Substring(lineValues[m].IndexOf(",") + 1));
 							}
 						} else if (lineValues[m].ToLower().StartsWith("responseheaders=")) {
 							lineValues[m] = lineValues[m].Substring(16);
 
 							if (lineValues[m].IndexOf(",") > 0 && lineValues[m].IndexOf(",") < lineValues[m].Length) {
-								responseHeadersStart = StringUtil.jf(lineValues[m].Substring(0, lineValues[m].IndexOf(",")));
-								responseHeadersEnd = StringUtil.jf(lineValues[m].Substring(lineValues[m].IndexOf(",") + 1));
+								responseHeadersStart = StringUtil.ParseInt(lineValues[m].Substring(0, lineValues[m].IndexOf(",")));
+								responseHeadersEnd = StringUtil.ParseInt(lineValues[m].Substring(lineValues[m].IndexOf(",") + 1));
 							}
 						} else if (lineValues[m].ToLower().StartsWith("validaterequest=")) {
 							validateRequest = lineValues[m].Substring(16);

@@ -803,7 +803,7 @@ namespace App.Messaging {
 					string[] codes = StringUtil.oz(settings.GetValue("retrystatuscodes"), true);
 					this.retryStatusCodes = new int[codes.Length];
 					for (int i = 0; i < codes.Length; i++) {
-						this.retryStatusCodes[i] = StringUtil.jf(codes[i]);
+						this.retryStatusCodes[i] = StringUtil.ParseInt(codes[i]);
 					}
 				}
 				if (settings.GetCount("errormessagepath") > 0) {
@@ -1503,7 +1503,7 @@ namespace App.Messaging {
 					for (int j = 0; j < parts.Length; j++) {
 						string part = parts[j];
 						if (part.ToLower().StartsWith("nextdata=")) {
-							nextDataLine = StringUtil.jf(StringHelper.i(part, 9));
+							nextDataLine = StringUtil.ParseInt(StringHelper.i(part, 9));
 						}
 					}
 				}
@@ -1785,7 +1785,7 @@ namespace App.Messaging {
 						}
 						foreach (string part in parts) {
 							if (part.Trim().ToLower().StartsWith("nextdata=")) {
-								lineIndex = StringUtil.jf(StringHelper.i(part.Trim(), 9)) - 1;
+								lineIndex = StringUtil.ParseInt(StringHelper.i(part.Trim(), 9)) - 1;
 								jumps++;
 								break;
 							}
@@ -1801,29 +1801,29 @@ namespace App.Messaging {
 						if (parts[n].ToLower().StartsWith("requestheaders=")) {
 							parts[n] = parts[n].Substring(15);
 							if (parts[n].IndexOf(",") > 0 && parts[n].IndexOf(",") < parts[n].Length) {
-								requestHeadersStart = StringUtil.jf(parts[n].Substring(0, parts[n].IndexOf(",")));
-								requestHeadersEnd = StringUtil.jf(parts[n].Substring(parts[n].IndexOf(",") + 1));
+								requestHeadersStart = StringUtil.ParseInt(parts[n].Substring(0, parts[n].IndexOf(",")));
+								requestHeadersEnd = StringUtil.ParseInt(parts[n].Substring(parts[n].IndexOf(",") + 1));
 							}
 						} else {
 							if (parts[n].ToLower().StartsWith("requestlines=")) {
 								parts[n] = parts[n].Substring(13);
 								if (parts[n].IndexOf(",") > 0 && parts[n].IndexOf(",") < parts[n].Length) {
-									requestLinesStart = StringUtil.jf(parts[n].Substring(0, parts[n].IndexOf(",")));
-									requestLinesEnd = StringUtil.jf(parts[n].Substring(parts[n].IndexOf(",") + 1));
+									requestLinesStart = StringUtil.ParseInt(parts[n].Substring(0, parts[n].IndexOf(",")));
+									requestLinesEnd = StringUtil.ParseInt(parts[n].Substring(parts[n].IndexOf(",") + 1));
 								}
 							} else {
 								if (parts[n].ToLower().StartsWith("responselines=")) {
 									parts[n] = parts[n].Substring(14);
 									if (parts[n].IndexOf(",") > 0 && parts[n].IndexOf(",") < parts[n].Length) {
-										responseLinesStart = StringUtil.jf(parts[n].Substring(0, parts[n].IndexOf(",")));
-										responseLinesEnd = StringUtil.jf(parts[n].Substring(parts[n].IndexOf(",") + 1));
+										responseLinesStart = StringUtil.ParseInt(parts[n].Substring(0, parts[n].IndexOf(",")));
+										responseLinesEnd = StringUtil.ParseInt(parts[n].Substring(parts[n].IndexOf(",") + 1));
 									}
 								} else {
 									if (parts[n].ToLower().StartsWith("responseheaders=")) {
 										parts[n] = parts[n].Substring(16);
 										if (parts[n].IndexOf(",") > 0 && parts[n].IndexOf(",") < parts[n].Length) {
-											responseHeadersStart = StringUtil.jf(parts[n].Substring(0, parts[n].IndexOf(",")));
-											responseHeadersEnd = StringUtil.jf(parts[n].Substring(parts[n].IndexOf(",") + 1));
+											responseHeadersStart = StringUtil.ParseInt(parts[n].Substring(0, parts[n].IndexOf(",")));
+											responseHeadersEnd = StringUtil.ParseInt(parts[n].Substring(parts[n].IndexOf(",") + 1));
 										}
 									} else {
 										if (parts[n].ToLower().StartsWith("validaterequest=")) {

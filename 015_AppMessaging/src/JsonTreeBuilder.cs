@@ -570,7 +570,7 @@ namespace App.Messaging
 					try
 					{
 						int bracket = parts[index].IndexOf('[');
-						indexes[index] = StringUtil.jf(parts[index].Substring(bracket + 1));
+						indexes[index] = StringUtil.ParseInt(parts[index].Substring(bracket + 1));
 					}
 					catch (System.Exception)
 					{

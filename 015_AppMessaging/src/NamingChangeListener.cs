@@ -463,7 +463,7 @@ namespace App.Messaging {
             }
 
             try {
-                return StringUtil.jf(indexValue);
+                return StringUtil.ParseInt(indexValue);
             }
             catch (Exception) {
                 throw new MirorelException("MIRORELXmlWriter Error", "Illegal XPath, predicate only supports indicies. XPath=" + node);

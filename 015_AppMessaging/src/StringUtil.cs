@@ -728,7 +728,7 @@ namespace App.Messaging
         }
 
         /// <summary>Parses an integer and throws when the text is not one.</summary>
-        public static int jf(string value)
+        public static int ParseInt(string value)
         {
             return int.Parse(value.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture);
         }

@@ -1245,7 +1245,7 @@ namespace App.Messaging {
 				indexStr = StringHelper.r (nameStep, indexStart + 1, indexEnd);
 			}
 			try {
-				return StringUtil.jf (indexStr);
+				return StringUtil.ParseInt (indexStr);
 			} catch (Exception e) {
 				throw new MirorelException ("JsonWriter Error", "Illegal XPath, predicate only supports indicies. XPath=" + nameStep);
 			}
