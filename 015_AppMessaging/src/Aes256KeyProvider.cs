@@ -54,7 +54,7 @@ namespace App.Messaging
         {
             byte[] inputs = StringUtil.FromBase64(ehstr);
             byte[] abyInputData = m_block_cipher.Decrypt(m_abyKey, inputs);
-            string str = StringUtil.Vs(abyInputData, "utf-8");
+            string str = StringUtil.GetString(abyInputData, "utf-8");
 
             // Return the plain text
             return str;

@@ -67,7 +67,7 @@ namespace App.Messaging
             byte[] inputs = StringUtil.FromBase64(ehstr);
             if (m_decryptor == null) m_decryptor = m_block_cipher.CreateDecryptor(m_abyKey, m_abyInitVector);
             byte[] abyInputData = Decrypt(inputs, m_decryptor);
-            string str = StringUtil.Vs(abyInputData, "utf-8");
+            string str = StringUtil.GetString(abyInputData, "utf-8");
 
             // Return the plain text
             return str;

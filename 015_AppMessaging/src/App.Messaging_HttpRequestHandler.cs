@@ -751,23 +751,23 @@ namespace App.Messaging
 					{
 					try
 						{
-						AuxiliaryText = StringUtil.Vs(base.ResponseBytes, charset);
+						AuxiliaryText = StringUtil.GetString(base.ResponseBytes, charset);
 						}
 					catch (Exception)
 						{
-						AuxiliaryText = StringUtil.Vs(base.ResponseBytes, Charset);
+						AuxiliaryText = StringUtil.GetString(base.ResponseBytes, Charset);
 						}
 					}
 				else
 					{
-					AuxiliaryText = StringUtil.Vs(base.ResponseBytes, Charset);
+					AuxiliaryText = StringUtil.GetString(base.ResponseBytes, Charset);
 					}
 				}
 			catch (Exception ex)
 				{
 				// On failure whatever bytes were received are still decoded before the error is
 				// rethrown.
-				AuxiliaryText = StringUtil.Vs(connection.fK(), Charset);
+				AuxiliaryText = StringUtil.GetString(connection.fK(), Charset);
 				throw new WrappedException2(ex);
 				}
 			finally
@@ -950,7 +950,7 @@ namespace App.Messaging
 				builder.RCa(header);
 				builder.RCa(StringUtil.UrlEncode((string)fields.c(name)));
 				builder.RCa('\n');
-				builder.RCa(StringUtil.Vs(ResponseData, Charset));
+				builder.RCa(StringUtil.GetString(ResponseData, Charset));
 				builder.RCa('\n');
 				}
 			return builder.ToString();

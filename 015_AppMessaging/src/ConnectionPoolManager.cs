@@ -455,7 +455,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				string dataAsString = (StringUtil.Vs(buffc, charset));
+				string dataAsString = (StringUtil.GetString(buffc, charset));
 				if (jsonParser != null)
 				{
 					jsonParser.j((dataAsString));

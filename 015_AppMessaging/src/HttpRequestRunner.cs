@@ -1191,7 +1191,7 @@ namespace App.Messaging {
 						} else {
 							// Only the byte body is decoded here. When that gives nothing, the
 							// trimmed string body is used.
-							messageBody = StringUtil.Vs(requestBodyBytes, charset);
+							messageBody = StringUtil.GetString(requestBodyBytes, charset);
 
 							if (StringUtil.IsNullOrEmpty(messageBody)) {
 								messageBody = requestBody.Trim();
@@ -1361,7 +1361,7 @@ namespace App.Messaging {
 				sb.Append(temp1);
 				sb.Append(objValue is byte[] ? StringUtil.ToBase64((byte[])objValue) : (string)objValue);
 				sb.Append("\r\n");
-				sb.Append(StringUtil.Vs(boundaryBytes, charset));
+				sb.Append(StringUtil.GetString(boundaryBytes, charset));
 			}
 
 			return sb.ToString();
@@ -1508,7 +1508,7 @@ namespace App.Messaging {
 						// body unset.
 						config.GetExpectedValidation().U = StringUtil.ToBase64(http.Ib());
 					} else {
-						config.GetExpectedValidation().U = StringUtil.Vs(http.Ib(), charset);
+						config.GetExpectedValidation().U = StringUtil.GetString(http.Ib(), charset);
 					}
 				} catch (MirorelException) {
 				}

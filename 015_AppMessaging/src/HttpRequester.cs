@@ -344,14 +344,14 @@ namespace App.Messaging {
 				string charset = HttpRequester.GetCharsetFromContentType(this.GetResponseCharset());
 				if (!StringUtil.IsNullOrEmpty(charset)) {
 					try {
-						this.responseText = StringUtil.Vs(this.responseBytes, charset);
+						this.responseText = StringUtil.GetString(this.responseBytes, charset);
 						return this.responseText;
 					} catch (System.Exception) {
-						this.responseText = StringUtil.Vs(this.responseBytes, this.textEncoding);
+						this.responseText = StringUtil.GetString(this.responseBytes, this.textEncoding);
 						return this.responseText;
 					}
 				}
-				this.responseText = StringUtil.Vs(this.responseBytes, this.textEncoding);
+				this.responseText = StringUtil.GetString(this.responseBytes, this.textEncoding);
 			}
 			return this.responseText;
 		}
@@ -1373,7 +1373,7 @@ namespace App.Messaging {
 		private void ThrowError(string message, bool readBody, System.Exception error)
 		{
 			if (readBody) {
-				this.responseText = StringUtil.Vs(this.connection.fK(), this.textEncoding);
+				this.responseText = StringUtil.GetString(this.connection.fK(), this.textEncoding);
 			}
 			string detail = DocumentNavigator.ExtractDescription(this.responseText, !StringUtil.IsNullOrEmpty(this.errorMessageEncoding) ? this.errorMessageEncoding : this.GetResponseCharset(), (this.statusCode > 0) ? (this.statusCode + "") : "500", "", this.errorMessagePaths, this.errorCodePaths, this.retryRules);
 			if (this.throwOnError) {
@@ -1628,7 +1628,7 @@ namespace App.Messaging {
 						requestText = StringUtil.UrlDecode(this.postData);
 					}
 				} else {
-					requestText = StringUtil.Vs(this.postDataBytes, this.textEncoding);
+					requestText = StringUtil.GetString(this.postDataBytes, this.textEncoding);
 					if (StringUtil.IsNullOrEmpty(requestText)) {
 						requestText = this.postData;
 					}
@@ -2029,7 +2029,7 @@ namespace App.Messaging {
 									submitted = StringUtil.UrlDecode(this.postData.Trim());
 								}
 							} else {
-								submitted = StringUtil.Vs(this.postDataBytes, this.textEncoding);
+								submitted = StringUtil.GetString(this.postDataBytes, this.textEncoding);
 								if (StringUtil.IsNullOrEmpty(submitted)) {
 									submitted = this.postData.Trim();
 								}
@@ -2150,7 +2150,7 @@ namespace App.Messaging {
 				_ = builder.RCa(partHeader);
 				_ = builder.RCa((value is byte[]) ? StringUtil.ToBase64((byte[])value) : ((string)value));
 				_ = builder.RCa("\r\n");
-				_ = builder.RCa(StringUtil.Vs(this.boundaryBytes, this.textEncoding));
+				_ = builder.RCa(StringUtil.GetString(this.boundaryBytes, this.textEncoding));
 			}
 			return builder.ToString();
 		}

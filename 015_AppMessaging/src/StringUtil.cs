@@ -1016,7 +1016,7 @@ namespace App.Messaging
             return GetBytes(text, "utf-8");
         }
 
-        public static string Vs(byte[] data, string encoding)
+        public static string GetString(byte[] data, string encoding)
         {
             return data == null ? null : GetEncoding(encoding).GetString(data);
         }
@@ -1028,17 +1028,17 @@ namespace App.Messaging
 
         public static string GetString(byte[] data)
         {
-            return Vs(data, "utf-8");
+            return GetString(data, "utf-8");
         }
 
         public static string BytesToString(byte[] data)
         {
-            return Vs(data, "utf-8");
+            return GetString(data, "utf-8");
         }
 
         public static string ToText(byte[] data)
         {
-            return Vs(data, "utf-8");
+            return GetString(data, "utf-8");
         }
 
         /// <summary>Bytes as text, one character per byte.</summary>

@@ -127,7 +127,7 @@ namespace App.Messaging {
 		public void OnBinaryData(byte[] _content) {
 			if (capturing) {
 				try {
-					captureBuffer.RCa(StringUtil.XmlDecode(StringUtil.Vs(_content, parserEncoding)));
+					captureBuffer.RCa(StringUtil.XmlDecode(StringUtil.GetString(_content, parserEncoding)));
 				}
 				catch (Exception anye) {
 					errorBuffer.RCa(StringUtil.GetExceptionMessage(anye));

@@ -406,7 +406,7 @@ namespace MelmeTro.core
 
 		public static string GetString(byte[] data, string encoding)
 		{
-			return StringUtil.Vs(data, encoding);
+			return StringUtil.GetString(data, encoding);
 		}
 
 		public static string GetPlatformString(string text)
