@@ -734,7 +734,7 @@ namespace App.Messaging {
         public override string Evaluate(string[] args) {
             bool wrongCount = args.Length != 1;
             if (wrongCount) {
-                throw ErrorMessages2.CreateException(StringUtil.Na(this), "You must set one parameter.");
+                throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "You must set one parameter.");
             }
             return formatter.Format(args[0], new string[0]);
         }
@@ -821,7 +821,7 @@ namespace App.Messaging {
         public override string Evaluate(string[] args) {
             bool wrongCount = args.Length != 1;
             if (wrongCount) {
-                throw ErrorMessages2.CreateException(StringUtil.Na(this), "You must set one parameter.");
+                throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "You must set one parameter.");
             }
             return trimmer.Format(args[0], new string[0]);
         }
@@ -851,7 +851,7 @@ namespace App.Messaging {
         public override string Evaluate(string[] args) {
             bool wrongCount = args.Length != 1;
             if (wrongCount) {
-                throw ErrorMessages2.CreateException(StringUtil.Na(this), "You must set one parameter.");
+                throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "You must set one parameter.");
             }
             bool noCode = args[0] == null;
             if (noCode) {
@@ -989,11 +989,11 @@ namespace App.Messaging {
         public override string Evaluate(string[] args) {
             bool missingArgs = args.Length < 1;
             if (missingArgs) {
-                throw ErrorMessages2.CreateException(StringUtil.Na(this), "At least one parameter is required.");
+                throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "At least one parameter is required.");
             }
             bool tooManyArgs = args.Length > 2;
             if (tooManyArgs) {
-                throw ErrorMessages2.CreateException(StringUtil.Na(this), "You must set two parameters.");
+                throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "You must set two parameters.");
             }
             // Empty names and names longer than 128 characters return null instead of raising an
             // error.
@@ -1087,7 +1087,7 @@ namespace App.Messaging {
         public override string Evaluate(string[] args) {
             bool wrongCount = args == null || args.Length != 3;
             if (wrongCount) {
-                throw ErrorMessages2.CreateException(StringUtil.Na(this), "You must set three parameters.");
+                throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "You must set three parameters.");
             }
             // A null in any of the three arguments makes the result null.
             bool hasNull = args[0] == null || args[1] == null || args[2] == null;
@@ -1107,7 +1107,7 @@ namespace App.Messaging {
         public override string Evaluate(string[] args) {
             bool wrongCount = args.Length != 2;
             if (wrongCount) {
-                throw ErrorMessages2.CreateException(StringUtil.Na(this), "You must set two parameters.");
+                throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "You must set two parameters.");
             }
             bool noText = args[0] == null;
             if (noText) {

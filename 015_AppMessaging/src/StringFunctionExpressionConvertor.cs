@@ -16,12 +16,12 @@ namespace App.Messaging
 		{
 			if (args.Length < 2)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "You must set at least two parameters.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "You must set at least two parameters.");
 			}
 
 			if (args.Length > 3)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "You can set at most three parameters.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "You can set at most three parameters.");
 			}
 
 			if (args.Length == 2)
@@ -64,7 +64,7 @@ namespace App.Messaging
 		{
 			if (args.Length != 2)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "Two parameters are required.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "Two parameters are required.");
 			}
 
 			return evaluator.Format(args[0], new string[] { args[1], "1", "0" });
@@ -161,7 +161,7 @@ namespace App.Messaging
 		{
 			if (args.Length != 0)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "No parameters are accepted.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "No parameters are accepted.");
 			}
 
 			return evaluator.Format("", new string[0]);
@@ -249,12 +249,12 @@ namespace App.Messaging
 		{
 			if (args.Length < 3)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "You must set one parameter.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "You must set one parameter.");
 			}
 
 			if (args.Length > 4)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "You must set one parameter.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "You must set one parameter.");
 			}
 
 			int amount = 0;
@@ -264,7 +264,7 @@ namespace App.Messaging
 			}
 			catch (Exception)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "You must provide an integer. Provided [{0}].", args[1]);
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "You must provide an integer. Provided [{0}].", args[1]);
 			}
 
 			DateValue date;
@@ -275,7 +275,7 @@ namespace App.Messaging
 			}
 			catch (Exception)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "The value is not a valid datetime. Provided [{0}].", args[2]);
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "The value is not a valid datetime. Provided [{0}].", args[2]);
 			}
 
 			string outputFormat = null;
@@ -419,7 +419,7 @@ namespace App.Messaging
 		{
 			if (args.Length != 3)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "You must set three parameters.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "You must set three parameters.");
 			}
 
 			DateValue startDate;
@@ -429,7 +429,7 @@ namespace App.Messaging
 			}
 			catch (Exception)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "The value is not a valid datetime. Provided [{0}].", args[1]);
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "The value is not a valid datetime. Provided [{0}].", args[1]);
 			}
 
 			DateValue endDate;
@@ -439,7 +439,7 @@ namespace App.Messaging
 			}
 			catch (Exception)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "The value is not a valid datetime. Provided [{0}].", args[2]);
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "The value is not a valid datetime. Provided [{0}].", args[2]);
 			}
 
 			string datePart = ((args[0] != null) ? args[0].ToLower() : "");
@@ -495,7 +495,7 @@ namespace App.Messaging
 		{
 			if (args.Length != 3)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "You must set three parameters.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "You must set three parameters.");
 			}
 
 			int year;
@@ -505,7 +505,7 @@ namespace App.Messaging
 			}
 			catch (Exception)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "Year is not a valid value.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "Year is not a valid value.");
 			}
 
 			int month;
@@ -515,7 +515,7 @@ namespace App.Messaging
 			}
 			catch (Exception)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "Month is not a valid value.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "Month is not a valid value.");
 			}
 
 			int day;
@@ -525,7 +525,7 @@ namespace App.Messaging
 			}
 			catch (Exception)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "Day is not a valid value.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "Day is not a valid value.");
 			}
 
 			return new DateValue(year, month, day).ToShortDateString();
@@ -614,12 +614,12 @@ namespace App.Messaging
 		{
 			if (args.Length != 2)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "Two parameters are required.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "Two parameters are required.");
 			}
 
 			if (args[0] == null || args[0].Length <= 0)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "The date part cannot be null.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "The date part cannot be null.");
 			}
 
 			string dateText = args[1];
@@ -631,7 +631,7 @@ namespace App.Messaging
 			}
 			catch (Exception)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "Invalid date-time string.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "Invalid date-time string.");
 			}
 
 			int partCode = -1;
@@ -669,7 +669,7 @@ namespace App.Messaging
 				case 12:
 					return date.Format("");
 				case 13:
-					throw ErrorMessages2.CreateException(StringUtil.Na(this), "TZoffset is not yet supported.");
+					throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "TZoffset is not yet supported.");
 				default:
 					throw new WrappedException2(ErrorMessages2.Format("Invalid date-part string."));
 			}
@@ -763,17 +763,17 @@ namespace App.Messaging
 		{
 			if (args.Length < 2)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "You must set at least two parameters.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "You must set at least two parameters.");
 			}
 
 			if (args.Length > 3)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "You can set at most three parameters.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "You can set at most three parameters.");
 			}
 
 			if (args[0] == null || args[0].Length <= 0)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "The date part cannot be null.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "The date part cannot be null.");
 			}
 
 			string dateText = args[1];
@@ -791,7 +791,7 @@ namespace App.Messaging
 			}
 			catch (Exception)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "Invalid date-time string.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "Invalid date-time string.");
 			}
 
 			int dateFirst = 7;
@@ -815,7 +815,7 @@ namespace App.Messaging
 
 			if (!valid)
 			{
-				throw ErrorMessages2.CreateException(StringUtil.Na(this), "The datefirst parameter must be an integer from 1 to 7.");
+				throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "The datefirst parameter must be an integer from 1 to 7.");
 			}
 
 			dateFirst = dateFirst % 7 + 1;
@@ -860,7 +860,7 @@ namespace App.Messaging
 				case 12:
 					return date.Format("");
 				case 13:
-					throw ErrorMessages2.CreateException(StringUtil.Na(this), "TZoffset is not yet supported.");
+					throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "TZoffset is not yet supported.");
 				case 14:
 					return string.Concat(CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(date.GetDateTime(), CalendarWeekRule.FirstDay, (DayOfWeek)(dateFirst - 1)));
 				default:

@@ -367,7 +367,7 @@ namespace App.Messaging
             return BaseName(owner).ToLowerInvariant();
         }
 
-        public static string Na(object owner)
+        public static string GetUpperName(object owner)
         {
             return BaseName(owner).ToUpperInvariant();
         }
