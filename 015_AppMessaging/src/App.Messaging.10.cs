@@ -1092,7 +1092,7 @@ namespace App.Messaging
                         }
                         else
                         {
-                            value = this.UnquoteValue(StringUtil.Pc(text));
+                            value = this.UnquoteValue(StringUtil.UnescapeJson(text));
                         }
                         this.ValueIsNull = false;
                     }

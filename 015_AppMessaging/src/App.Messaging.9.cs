@@ -355,7 +355,7 @@ namespace App.Messaging {
                 this.valueKind = NodeKinds<JsonNode>.RawValue;
             }
             // The value and its kind are kept until OnEndToken attaches them to a node.
-            this.currentValue = StringUtil.Pc(value);
+            this.currentValue = StringUtil.UnescapeJson(value);
         }
 
         /// <summary>

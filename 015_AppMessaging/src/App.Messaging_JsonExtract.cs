@@ -417,7 +417,7 @@ namespace App.Messaging
 				tempValueType = NodeKinds<JsonNode>.RawValue;
 			}
 
-			tempValue = StringUtil.Pc(n);
+			tempValue = StringUtil.UnescapeJson(n);
 		}
 
 		public void OnEndToken(string n)

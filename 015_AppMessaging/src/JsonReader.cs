@@ -603,7 +603,7 @@ namespace App.Messaging
 						at = end + 1;
 						Frame frame = Top();
 						if (frame != null && frame.IsObject && (frame.State == 0 || frame.State == 4))
-							StartMember(frame, StringUtil.Pc(token.Substring(1, token.Length - 2)));
+							StartMember(frame, StringUtil.UnescapeJson(token.Substring(1, token.Length - 2)));
 						else
 							Scalar(token, TypeString);
 					}
@@ -799,7 +799,7 @@ namespace App.Messaging
 		{
 			string name = BeginValue();
 			valueType = kind;
-			string decoded = kind == TypeString ? StringUtil.Pc(token.Substring(1, token.Length - 2)) : token;
+			string decoded = kind == TypeString ? StringUtil.UnescapeJson(token.Substring(1, token.Length - 2)) : token;
 			if (buildDom)
 			{
 				int nodeValueType = kind == TypeString ? JsonNode.StringValue

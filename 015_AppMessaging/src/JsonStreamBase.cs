@@ -319,7 +319,7 @@ namespace App.Messaging {
                 }
                 else
                 {
-                    this.valueBuffer.RCa(this.rawValues ? value : JsonStreamHelper.SetColumnPrefix(StringUtil.Pc(value)));
+                    this.valueBuffer.RCa(this.rawValues ? value : JsonStreamHelper.SetColumnPrefix(StringUtil.UnescapeJson(value)));
                     this.valueIsNull = false;
                 }
                 this.pendingArrayValue = false;

@@ -137,7 +137,7 @@ namespace App.Messaging {
         
         /// <summary>
         /// Renders the stored value as JSON text. A null kind or a null value gives "null";
-        /// non-empty strings go through StringUtil.Pd; an empty string, or an empty value on a
+        /// non-empty strings go through StringUtil.QuoteJson; an empty string, or an empty value on a
         /// value node, gives quotes; booleans are lower-cased, so "True" becomes true.
         /// </summary>
         public string GetJsonValue()
@@ -148,7 +148,7 @@ namespace App.Messaging {
             }
             if (this.valueType == NodeKinds<TNode>.StringValue && !StringUtil.IsNullOrEmpty(this.value))
             {
-                return StringUtil.Pd(this.value);
+                return StringUtil.QuoteJson(this.value);
             }
             if (this.valueType == NodeKinds<TNode>.StringValue || this.nodeType == NodeKinds<TNode>.ValueNode)
             {

@@ -119,7 +119,7 @@ namespace App.Messaging {
 					{
 						errorCodes = new ItemList2<string>();
 					}
-					errorCodes.Add(StringUtil.Pc(value.ToString()));
+					errorCodes.Add(StringUtil.UnescapeJson(value.ToString()));
 				}
 				if (ErrorMessagePaths != null && ErrorMessagePaths.Contains(path))
 				{
@@ -127,7 +127,7 @@ namespace App.Messaging {
 					{
 						errorMessages = new ItemList2<string>();
 					}
-					errorMessages.Add(StringUtil.Pc(value.ToString()));
+					errorMessages.Add(StringUtil.UnescapeJson(value.ToString()));
 				}
 			}
 		}

@@ -1151,7 +1151,7 @@ namespace App.Messaging
         }
 
         /// <summary>The text as a quoted JSON string.</summary>
-        public static string Pd(string text)
+        public static string QuoteJson(string text)
         {
             if (text == null)
             {
@@ -1201,7 +1201,7 @@ namespace App.Messaging
         }
 
         /// <summary>Resolves the backslash escapes of a JSON string body.</summary>
-        public static string Pc(string text)
+        public static string UnescapeJson(string text)
         {
             if (text == null || text.IndexOf('\\') < 0)
             {
@@ -1263,7 +1263,7 @@ namespace App.Messaging
             if (token.Length >= 2 && token[0] == '"' && token[token.Length - 1] == '"')
             {
                 token = token.Substring(1, token.Length - 2);
-                return unescape ? Pc(token) : token;
+                return unescape ? UnescapeJson(token) : token;
             }
             return token;
         }

@@ -256,7 +256,7 @@ namespace App.Messaging
 			{
 				if (StringUtil.IsNullOrEmpty(columnName))
 				{
-					columnName = StringUtil.Pc(ResolveColumnName(path));
+					columnName = StringUtil.UnescapeJson(ResolveColumnName(path));
 				}
 				if (!StringUtil.IsNullOrEmpty(prefix))
 				{

@@ -85,11 +85,11 @@ namespace App.Messaging {
 
         public string GetFormattedValue()
         {
-            // Non-empty strings are passed through StringUtil.Pd; an empty string or raw value
+            // Non-empty strings are passed through StringUtil.QuoteJson; an empty string or raw value
             // becomes a literal pair of quotes so the output stays valid JSON.
             if (this.nodeType == XPathNode.TypeString && !StringUtil.IsNullOrEmpty(this.value))
             {
-                return StringUtil.Pd(this.value);
+                return StringUtil.QuoteJson(this.value);
             }
             if (this.nodeType == XPathNode.TypeString || this.nodeType == XPathNode.TypeRaw)
             {

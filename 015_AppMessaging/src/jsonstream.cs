@@ -603,7 +603,7 @@ namespace App.Messaging {
 				if (Reader.Bq() == 5) { // null
 					ValueAvailable = true; // Ensure we add the key.
 				} else {
-					ValueBuffer.RCa(JsonStreamHelper.SetColumnPrefix(StringUtil.Pc(name)));
+					ValueBuffer.RCa(JsonStreamHelper.SetColumnPrefix(StringUtil.UnescapeJson(name)));
 					ValueAvailable = false;
 				}
 				if (!nameStack.IsRoot()) {
@@ -1255,7 +1255,7 @@ namespace App.Messaging {
 			if (val == null)
 				return val;
 			if (EncodeValues) {
-				return StringUtil.Pd(val);
+				return StringUtil.QuoteJson(val);
 			} else {
 				return val;
 			}
