@@ -746,7 +746,7 @@ namespace App.Messaging
                 }
                 if (!this.GetNormalizeNames())
                 {
-                    name = StringUtil.PN(name);
+                    name = StringUtil.EncodeXmlName(name);
                 }
                 // A prefix is added only to names that do not already carry a ":" qualifier. This
                 // keeps names such as "json:repeatElementOrder" unprefixed.
@@ -1747,7 +1747,7 @@ namespace App.Messaging
                             }
                             if (!this.GetNormalizeNames())
                             {
-                                generatedName = StringUtil.PN(generatedName);
+                                generatedName = StringUtil.EncodeXmlName(generatedName);
                             }
                             if (isArrayValue && this.pushMode == JsonRecordReader.PushModeIndexed)
                             {
@@ -1765,7 +1765,7 @@ namespace App.Messaging
                             orderName = this.GetRelativeName();
                             if (!this.GetNormalizeNames())
                             {
-                                orderName = StringUtil.PN(orderName);
+                                orderName = StringUtil.EncodeXmlName(orderName);
                             }
                         }
                     }
@@ -1784,7 +1784,7 @@ namespace App.Messaging
                         }
                         if (!this.GetNormalizeNames())
                         {
-                            columnName = StringUtil.PN(columnName);
+                            columnName = StringUtil.EncodeXmlName(columnName);
                         }
                         if (this.emitElementOrder)
                         {

@@ -257,7 +257,7 @@ namespace App.Messaging
                             // string.
                             text = value + "";
                         }
-                        row.SetAttributeValue(StringUtil.PN(columnName), text);
+                        row.SetAttributeValue(StringUtil.EncodeXmlName(columnName), text);
                     }
                 }
                 rows.Add(row);

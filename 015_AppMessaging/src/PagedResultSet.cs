@@ -884,7 +884,7 @@ namespace App.Messaging
                     }
                     if (fieldName != null)
                     {
-                        fieldName = StringUtil.oM(fieldName, true);
+                        fieldName = StringUtil.DecodeXmlName(fieldName, true);
                         if (metadata != null)
                         {
                             bc.Mapping = MirorelHelpers.ParseMirorelName(fieldName);
@@ -892,7 +892,7 @@ namespace App.Messaging
                             // on the shared metadata and parsed again.
                             if (bc.Mapping == null)
                             {
-                                metadata.OriginalName = StringUtil.PN(metadata.OriginalName);
+                                metadata.OriginalName = StringUtil.EncodeXmlName(metadata.OriginalName);
                                 bc.Mapping = MirorelHelpers.ParseMirorelName(metadata.OriginalName);
                             }
                         }

@@ -322,13 +322,13 @@ namespace App.Messaging
         }
 
         /// <summary>Encodes characters not allowed in an XML name as _xHHHH_.</summary>
-        public static string PN(string name)
+        public static string EncodeXmlName(string name)
         {
             return IsNullOrEmpty(name) ? name : System.Xml.XmlConvert.EncodeName(name);
         }
 
-        /// <summary>Reverses PN; the flag trims the name first.</summary>
-        public static string oM(string name, bool trim)
+        /// <summary>Reverses EncodeXmlName; the flag trims the name first.</summary>
+        public static string DecodeXmlName(string name, bool trim)
         {
             if (name == null)
             {

@@ -846,7 +846,7 @@ namespace App.Messaging {
                         string[] parts = StringUtil.Split(name, "@");
                         TextBuilder builder = new TextBuilder();
                         for (int index = 0; index < parts.Length; index++) {
-                            builder.RCa(StringUtil.PN(parts[index]));
+                            builder.RCa(StringUtil.EncodeXmlName(parts[index]));
                             if (index < (parts.Length - 1)) {
                                 // No separator after the last part
                                 builder.RCa("@");
@@ -854,7 +854,7 @@ namespace App.Messaging {
                         }
                         name = builder.ToString();
                     } else {
-                        name = StringUtil.PN(name);
+                        name = StringUtil.EncodeXmlName(name);
                     }
                 }
                 if (!StringUtil.IsNullOrEmpty(defaultNamespace) && name.IndexOf(':') < 0) {
