@@ -153,7 +153,7 @@ namespace App.Messaging
 
 			// Steps are lowercased to match OnStartToken, which lowercases member names, so
 			// matching ignores case.
-			string[] paths = StringUtil.fY(xpathCache.r(pathExpression).ToLower(), true, "/");
+			string[] paths = StringUtil.SplitNonEmpty(xpathCache.r(pathExpression).ToLower(), true, "/");
 			string result = null;
 			try
 			{

@@ -2197,8 +2197,8 @@ namespace App.Messaging
 				{
 					return false;
 				}
-				string[] serverParts = StringUtil.fY(NativeConnection.ServerVersion, true, ".");
-				string[] requiredParts = StringUtil.fY(requiredVersion, true, ".");
+				string[] serverParts = StringUtil.SplitNonEmpty(NativeConnection.ServerVersion, true, ".");
+				string[] requiredParts = StringUtil.SplitNonEmpty(requiredVersion, true, ".");
 				int serverMajor = StringUtil.ParseInt(serverParts[0]);
 				int requiredMajor = StringUtil.ParseInt(requiredParts[0]);
 				if (serverMajor > requiredMajor)

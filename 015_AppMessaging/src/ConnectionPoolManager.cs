@@ -408,13 +408,13 @@ namespace App.Messaging
 		{
 			if (!StringUtil.IsNullOrEmpty(contentType))
 			{
-				string[] vals = StringUtil.fY(contentType, true, ";");
+				string[] vals = StringUtil.SplitNonEmpty(contentType, true, ";");
 				string ds = null;
 				for (int i = 0; i < vals.Length; i++)
 				{
 					if (vals[i].StartsWith("charset", StringComparison.Ordinal))
 					{
-						String[] s = StringUtil.fY(vals[i], true, "=");
+						String[] s = StringUtil.SplitNonEmpty(vals[i], true, "=");
 						if (s.Length == 2)
 						{
 							ds = s[1];

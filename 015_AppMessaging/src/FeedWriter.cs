@@ -77,7 +77,7 @@ namespace App.Messaging
 			string select = Entity.KS("odata:select", true);
 			if (!MirorelHelpers.IsEmpty(select))
 			{
-				string[] columns = StringUtil.oz(select, true);
+				string[] columns = StringUtil.SplitCommaList(select, true);
 				for (int index = 0; index < columns.Length; index++)
 				{
 					string mapped = GetMappedName(columns[index].ToLower());

@@ -287,7 +287,7 @@ namespace App.Messaging
 			string checks;
 			if (!StringUtil.IsNullOrEmpty(row.GetValue("platformerrors")))
 			{
-				string[] array = StringUtil.oz(row.GetValue("platformerrors"), true);
+				string[] array = StringUtil.SplitCommaList(row.GetValue("platformerrors"), true);
 				this.platformErrors = new string[array.Length];
 				for (int i = 0; i < this.platformErrors.Length; i++)
 				{
@@ -595,7 +595,7 @@ namespace App.Messaging
 		{
 			if (!StringUtil.IsNullOrEmpty(row.GetValue("retrystatuscodes")))
 			{
-				string[] array = StringUtil.oz(row.GetValue("retrystatuscodes"), true);
+				string[] array = StringUtil.SplitCommaList(row.GetValue("retrystatuscodes"), true);
 				this.retryStatusCodes = new int[array.Length];
 				for (int i = 0; i < array.Length; i++)
 				{
@@ -1064,7 +1064,7 @@ namespace App.Messaging
 
 		public void SetSensitiveParams(string value)
 		{
-			this.I = StringUtil.vK(StringUtil.oz(value, true));
+			this.I = StringUtil.vK(StringUtil.SplitCommaList(value, true));
 		}
 
 		public ItemList<string> GetHiddenHeaderNames()

@@ -1773,7 +1773,7 @@ namespace App.Messaging {
 			}
 
 			if (config.GetExpectedValidation().J) {
-				string[] tempArgs = StringUtil.fY(http.fG(), true, " ");
+				string[] tempArgs = StringUtil.SplitNonEmpty(http.fG(), true, " ");
 				if (tempArgs.Length >= 2) {
 					if (sbHeader.Length > 0) {
 						sbHeader.Append(" | ");

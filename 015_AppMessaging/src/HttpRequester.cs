@@ -754,7 +754,7 @@ namespace App.Messaging {
 				string authScheme = settings.GetValue("");
 				if (!StringUtil.IsNullOrEmpty(sensitiveParams)) {
 					this.gay = new ItemList<string>();
-					this.gay.y(StringUtil.oz(sensitiveParams, true));
+					this.gay.y(StringUtil.SplitCommaList(sensitiveParams, true));
 					if (authScheme != null) {
 						if (StringHelper.k(authScheme, "basic")) {
 							this.gay.Add("Authorization");
@@ -800,7 +800,7 @@ namespace App.Messaging {
 		{
 			if (settings != null) {
 				if (!StringUtil.IsNullOrEmpty(settings.GetValue("retrystatuscodes"))) {
-					string[] codes = StringUtil.oz(settings.GetValue("retrystatuscodes"), true);
+					string[] codes = StringUtil.SplitCommaList(settings.GetValue("retrystatuscodes"), true);
 					this.retryStatusCodes = new int[codes.Length];
 					for (int i = 0; i < codes.Length; i++) {
 						this.retryStatusCodes[i] = StringUtil.ParseInt(codes[i]);
@@ -1666,7 +1666,7 @@ namespace App.Messaging {
 				}
 			}
 			if (includeStatusCode) {
-				string[] statusParts = StringUtil.fY(http.fG(), true, " ");
+				string[] statusParts = StringUtil.SplitNonEmpty(http.fG(), true, " ");
 				if (statusParts.Length >= 2) {
 					if (settingsLine.I > 0) {
 						_ = settingsLine.RCa(" | ");

@@ -891,7 +891,7 @@ namespace App.Messaging {
 			bool hasMerge = false;
 			bool hasDelete = false;
 			// Split on commas and spaces; GETDELETED is recognised but changes nothing.
-			String[] methodNames = StringUtil.fY(methods, true, ", ");
+			String[] methodNames = StringUtil.SplitNonEmpty(methods, true, ", ");
 			foreach (String method in methodNames) {
 				if (StringHelper.k(method, "GET")) {
 					hasGet = true;

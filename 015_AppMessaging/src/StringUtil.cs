@@ -579,13 +579,13 @@ namespace App.Messaging
         /// <summary>
         /// Tokens between separators; empty tokens are dropped, so "/a/b" gives "a", "b".
         /// </summary>
-        public static string[] fY(string text, bool trim, string separator)
+        public static string[] SplitNonEmpty(string text, bool trim, string separator)
         {
             return Split(text, trim, separator, true);
         }
 
         /// <summary>A comma-separated list.</summary>
-        public static string[] oz(string text, bool trim)
+        public static string[] SplitCommaList(string text, bool trim)
         {
             return Split(text, trim, ',', false);
         }
