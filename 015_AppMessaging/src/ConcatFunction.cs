@@ -19,7 +19,7 @@ namespace App.Messaging
 				object value = args[i];
 				array[i] = Converter.i(value, "");
 			}
-			return StringUtil.ny("", array);
+			return StringUtil.Join("", array);
 		}
 	}
 }

@@ -156,7 +156,7 @@ namespace App.Messaging {
           column = coln[0];
         }
         else {
-          throw new MirorelException("DB2Dialect", "Invalid column name : " + StringUtil.ny(",", coln));
+          throw new MirorelException("DB2Dialect", "Invalid column name : " + StringUtil.Join(",", coln));
         }
         st.EnsureNextToken("TO");
         tok = st.NextToken();

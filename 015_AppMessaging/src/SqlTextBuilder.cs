@@ -298,7 +298,7 @@ namespace App.Messaging
 				QueryParameter parameter = parameters.Get(index);
 				values[index] = parameter.GetValueAsString();
 			}
-			result = StringUtil.fb(",", values, true);
+			result = StringUtil.Join(",", values, true);
 			return result;
 		}
 

@@ -45,7 +45,7 @@ namespace App.Messaging
 
 		public override string Evaluate(string[] args)
 		{
-			return StringUtil.ny("", args);
+			return StringUtil.Join("", args);
 		}
 		#endregion
 	}

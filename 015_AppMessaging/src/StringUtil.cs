@@ -450,16 +450,6 @@ namespace App.Messaging
             return builder.ToString();
         }
 
-        public static string ny(string separator, string[] values)
-        {
-            return Join(separator, values, false);
-        }
-
-        public static string fb(string separator, string[] values, bool skipNull)
-        {
-            return Join(separator, values, skipNull);
-        }
-
         /// <summary>
         /// Splits at any of the separators. trim trims each part, removeEmpty drops empty parts and
         /// quoted keeps separators inside double quotes (the quotes are removed).
