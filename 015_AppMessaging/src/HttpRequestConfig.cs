@@ -316,7 +316,7 @@ namespace App.Messaging
 			bool flag = new CommandDetector(source).y();
 			if (flag)
 			{
-				text = StringUtil.B(source, "utf-8");
+				text = StringUtil.ReadFile(source, "utf-8");
 			}
 			options.LineEnding = "\r\n";
 			if (flag && text.IndexOf("\r\n") <= -1 && text.IndexOf("\n") > -1)

@@ -854,7 +854,7 @@ namespace App.Messaging {
 		}
 
 		private void RunTestCase(string method, string testPath) {
-			string testCaseResult = StringUtil.B(testPath, "utf-8");
+			string testCaseResult = StringUtil.ReadFile(testPath, "utf-8");
 			string testNL = "\r\n";
 
 			// Line separator detection: \r\n is preferred, then \n. A file with neither is not
@@ -1889,8 +1889,8 @@ namespace App.Messaging {
 			sbHeader.Append(config.GetExpectedValidation().b);
 
 			try {
-				StringUtil.qo(sbHeader.ToString(), config.GetExpectedValidation().R, true);
-				StringUtil.qo(sbStore.ToString(), config.GetExpectedValidation().R, true);
+				StringUtil.WriteToFile(sbHeader.ToString(), config.GetExpectedValidation().R, true);
+				StringUtil.WriteToFile(sbStore.ToString(), config.GetExpectedValidation().R, true);
 
 				// The running line counter moves on only after both writes succeed. A failed write
 				// leaves it unchanged.

@@ -1476,7 +1476,7 @@ namespace App.Messaging {
 			string existing = "";
 			bool fileExists = new CommandDetector(this.generateTestFile).y();
 			if (fileExists) {
-				existing = StringUtil.B(this.generateTestFile, "utf-8");
+				existing = StringUtil.ReadFile(this.generateTestFile, "utf-8");
 			}
 			string newline = "\r\n";
 			if (existing.IndexOf("\r\n") <= -1) {
@@ -1734,11 +1734,11 @@ namespace App.Messaging {
 			}
 			_ = output.RCa(settingsLine.ToString()).RCa(content.ToString());
 			StringUtil.DeleteFile(this.generateTestFile);
-			StringUtil.t(output.ToString(), this.generateTestFile);
+			StringUtil.WriteToFile(output.ToString(), this.generateTestFile);
 		}
 		private void ReplayTestFile(string method)
 		{
-			string text = StringUtil.B(this.testFile, "utf-8");
+			string text = StringUtil.ReadFile(this.testFile, "utf-8");
 			string newline = "\r\n";
 			if (!this.testFileIsByteData) {
 				if (text.IndexOf("\r\n") <= -1) {

@@ -599,9 +599,9 @@ namespace App.Messaging
 			if (pendingBytes + fileSize >= maxFileSize)
 			{
 				Close();
-				// The writer is closed before StringUtil.t is called on the path, so the file is
+				// The writer is closed before StringUtil.MoveFileAside is called on the path, so the file is
 				// no longer held open. Open then appends to a new file at the same path.
-				StringUtil.t(target);
+				StringUtil.MoveFileAside(target);
 				Open();
 			}
 		}

@@ -128,7 +128,7 @@ namespace App.Messaging
 
         public static void WriteFile(RequestContext3 context, string text, string file, bool append)
         {
-            qo(text, context.ResolvePath(file), append);
+            WriteToFile(text, context.ResolvePath(file), append);
         }
 
         public static IReadable GetKeys(KeyValueMap<string, FormatString> map)

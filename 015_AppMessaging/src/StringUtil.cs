@@ -1421,7 +1421,7 @@ namespace App.Messaging
             return File.ReadAllText(path);
         }
 
-        public static string B(string path, string encoding)
+        public static string ReadFile(string path, string encoding)
         {
             return File.ReadAllText(path, GetEncoding(encoding));
         }
@@ -1431,13 +1431,8 @@ namespace App.Messaging
             File.WriteAllText(path, text ?? "");
         }
 
-        public static void t(string text, string path)
-        {
-            WriteToFile(text, path);
-        }
-
         /// <summary>Writes the text to the file, appended when append is set.</summary>
-        public static void qo(string text, string path, bool append)
+        public static void WriteToFile(string text, string path, bool append)
         {
             if (append)
             {
@@ -1461,11 +1456,11 @@ namespace App.Messaging
             {
                 return;
             }
-            t(path);
+            MoveFileAside(path);
         }
 
         /// <summary>Moves the file aside under its name with the date and time added, so a new file can start at the path.</summary>
-        public static void t(string path)
+        public static void MoveFileAside(string path)
         {
             if (!File.Exists(path))
             {

@@ -625,7 +625,7 @@ namespace MelmeTro.core
 
 		public static string ReadFromFile(string path, string encoding)
 		{
-			return StringUtil.B(path, encoding);
+			return StringUtil.ReadFile(path, encoding);
 		}
 
 		public static void WriteToFile(object text, string path)
@@ -638,7 +638,7 @@ namespace MelmeTro.core
 		/// </summary>
 		public static void DivideLogFile(string path)
 		{
-			StringUtil.t(path);
+			StringUtil.MoveFileAside(path);
 		}
 
 		/// <summary>
