@@ -546,7 +546,7 @@ namespace App.Messaging
             // With heldBack 0 this decodes the whole buffer and RemoveRange then empties it. If
             // every byte is a continuation byte, the loop ends without finding a lead byte and
             // heldBack stays 0.
-            string text = StringUtil.BP(buffer, 0, length - heldBack, "utf-8");
+            string text = StringUtil.GetString(buffer, 0, length - heldBack, "utf-8");
             RemoveRange(0, length - heldBack);
             return text;
         }
@@ -560,12 +560,12 @@ namespace App.Messaging
 
         public string GetStringRange(int start, int end)
         {
-            return StringUtil.BP(buffer, start, end - start, encoding);
+            return StringUtil.GetString(buffer, start, end - start, encoding);
         }
 
         public string GetString2()
         {
-            return StringUtil.BP(buffer, 0, length, encoding);
+            return StringUtil.GetString(buffer, 0, length, encoding);
         }
 
         private static void PrintBits(byte value)

@@ -2303,7 +2303,7 @@ namespace App.Messaging {
 				if (StringUtil.EqualsIgnoreCase(encodingMode, "BinaryHex")) {
 					sbuffer.Append(ToHex(dataBuffer, writePosition));
 				} else {
-					sbuffer.Append(StringUtil.Vq(dataBuffer, 0, writePosition));
+					sbuffer.Append(StringUtil.GetLatin1String(dataBuffer, 0, writePosition));
 				}
 
 				Logger.Get(logFile).Log(level, sbuffer.ToString());
@@ -2315,7 +2315,7 @@ namespace App.Messaging {
 				if (StringUtil.EqualsIgnoreCase(encodingMode, "BinaryHex")) {
 					sbuffer.Append(ToHex(buf, buf.Length));
 				} else {
-					sbuffer.Append(StringUtil.Vq(buf, 0, buf.Length));
+					sbuffer.Append(StringUtil.GetLatin1String(buf, 0, buf.Length));
 				}
 
 				Logger.Get(logFile).Log(level, sbuffer.ToString());

@@ -1011,7 +1011,7 @@ namespace App.Messaging
             return data == null ? null : GetEncoding(encoding).GetString(data);
         }
 
-        public static string BP(byte[] data, int offset, int count, string encoding)
+        public static string GetString(byte[] data, int offset, int count, string encoding)
         {
             return GetEncoding(encoding).GetString(data, offset, count);
         }
@@ -1032,7 +1032,7 @@ namespace App.Messaging
         }
 
         /// <summary>Bytes as text, one character per byte.</summary>
-        public static string Vq(byte[] data, int offset, int count)
+        public static string GetLatin1String(byte[] data, int offset, int count)
         {
             return Encoding.GetEncoding("iso-8859-1").GetString(data, offset, count);
         }
