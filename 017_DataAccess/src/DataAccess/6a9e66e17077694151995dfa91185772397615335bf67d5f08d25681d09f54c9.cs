@@ -62,8 +62,8 @@ namespace DataAccess
             // next segment is sieved, until start passes end, which returns null.
             if (index == tables.FlagTable.Length)
             {
-                tables.PrimaryHandle = tables.PrimaryHandle.ႠႠ(step.ႠႤ(BigNumber.ႠႰ((long)tables.FlagTable.Length)));
-                if (tables.PrimaryHandle.ႭႭႭ(tables.SecondaryHandle) <= 0)
+                tables.PrimaryHandle = tables.PrimaryHandle.Add(step.Multiply(BigNumber.ValueOf((long)tables.FlagTable.Length)));
+                if (tables.PrimaryHandle.CompareTo(tables.SecondaryHandle) <= 0)
                 {
                     index = 0;
                     Sieve();
@@ -74,7 +74,7 @@ namespace DataAccess
             index++;
             // Index was already advanced, so index - 1 is the slot of the candidate being
             // returned.
-            return tables.PrimaryHandle.ႠႠ(step.ႠႤ(BigNumber.ႠႰ((long)(index - 1))));
+            return tables.PrimaryHandle.Add(step.Multiply(BigNumber.ValueOf((long)(index - 1))));
         }
 
         private void Sieve()
@@ -85,12 +85,12 @@ namespace DataAccess
             }
             // Window size is (end - start) / step + 1 candidates, capped at 32768 flags per
             // segment.
-            int count = tables.SecondaryHandle.ႠႥ(tables.PrimaryHandle).ႠႣ(step).ႠႠ(BigNumber.dhe).ႠႳ();
+            int count = tables.SecondaryHandle.Subtract(tables.PrimaryHandle).Divide(step).Add(BigNumber.One).IntValue();
             tables.FlagTable = new bool[count < 32768 ? count : 32768];
             for (int i = 0; i < 3511; i++)
             {
-                BigNumber inverse = step.ႭႰႭ(BigNumber.ႠႰ((long)tables.IndexTable[i])) as BigNumber;
-                MarkMultiples(tables.FlagTable, tables.IndexTable[i], tables.PrimaryHandle, step, inverse.ႠႳ());
+                BigNumber inverse = step.ModInverse(BigNumber.ValueOf((long)tables.IndexTable[i])) as BigNumber;
+                MarkMultiples(tables.FlagTable, tables.IndexTable[i], tables.PrimaryHandle, step, inverse.IntValue());
             }
         }
 
@@ -100,14 +100,14 @@ namespace DataAccess
             {
                 return;
             }
-            BigNumber remainder = start.ႠႼ(BigNumber.ႠႰ((long)prime)) as BigNumber;
+            BigNumber remainder = start.Mod(BigNumber.ValueOf((long)prime)) as BigNumber;
             // Offset is the first index k where start + k*step is divisible by prime: (prime -
             // start mod prime) * step^-1 mod prime. For example prime 3, start 10, step 2, inverse
             // 2 gives offset (3-1)*2%3 = 1, and 10+2 = 12 is divisible by 3.
-            int offset = (prime - remainder.ႠႳ()) * inverse % prime;
+            int offset = (prime - remainder.IntValue()) * inverse % prime;
             // When start fits in one 32-bit word, the candidate at offset may equal the prime
             // itself, so that index is skipped rather than marking a real prime as composite.
-            if ((start.ႠႭ() + 31) / 32 <= 1 && start.ႠႠ(increment.ႠႤ(BigNumber.ႠႰ((long)offset))).ႠႳ() == prime)
+            if ((start.BitLength() + 31) / 32 <= 1 && start.Add(increment.Multiply(BigNumber.ValueOf((long)offset))).IntValue() == prime)
             {
                 offset += prime;
             }

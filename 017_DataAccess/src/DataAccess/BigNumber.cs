@@ -5,16 +5,12 @@ namespace DataAccess
 {
 	/// <summary>
 	/// An immutable integer of any size in the manner of java.math.BigInteger, over 015's
-	/// App.Messaging.BigNumber2. The short names are the ones the DSA, prime-sieve and key code
-	/// calls: ႠႠ Add, ႠႥ Subtract, ႠႤ Multiply, ႠႣ Divide, ႠႼ Mod, ႭႰႭ ModInverse, ႣႠႨ ModPow,
-	/// ႠႨ Pow, ႭႭႭ CompareTo, ႭႭႰ IsProbablePrime, ႠႭ BitLength, ႠႳ IntValue, ႠႷ ToByteArray,
-	/// ႭႭႠ ToString(radix); ႠႰ is ValueOf, Ⴗ Zero and dhe One.
+	/// App.Messaging.BigNumber2.
 	/// </summary>
 	internal sealed class BigNumber
 	{
-		public static readonly BigNumber Ⴗ = new BigNumber(App.Messaging.BigNumber2.Zero);
-		public static readonly BigNumber dhe = new BigNumber(App.Messaging.BigNumber2.One);
-		public static readonly BigNumber One = dhe;
+		public static readonly BigNumber Zero = new BigNumber(App.Messaging.BigNumber2.Zero);
+		public static readonly BigNumber One = new BigNumber(App.Messaging.BigNumber2.One);
 
 		private readonly App.Messaging.BigNumber2 value;
 
@@ -104,19 +100,14 @@ namespace DataAccess
 			return new App.Messaging.BigNumber2(number.Sign, little);
 		}
 
-		public static BigNumber ႠႰ(long number)
+		public static BigNumber ValueOf(long number)
 		{
 			return new BigNumber(App.Messaging.BigNumber2.ValueOf(number));
 		}
 
-		public BigNumber ႠႠ(BigNumber other)
+		public BigNumber Add(BigNumber other)
 		{
 			return new BigNumber(value.Add(other.value));
-		}
-
-		public BigNumber ႠႥ(BigNumber other)
-		{
-			return Subtract(other);
 		}
 
 		public BigNumber Subtract(BigNumber other)
@@ -124,27 +115,14 @@ namespace DataAccess
 			return new BigNumber(value.Subtract(other.value));
 		}
 
-		public BigNumber ႠႤ(BigNumber other)
-		{
-			return Multiply(other);
-		}
-
 		public BigNumber Multiply(BigNumber other)
 		{
 			return new BigNumber(value.Multiply(other.value));
 		}
 
-		public BigNumber ႠႣ(BigNumber other)
+		public BigNumber Divide(BigNumber other)
 		{
 			return new BigNumber(value.c(other.value));
-		}
-
-		/// <summary>
-		/// The remainder from 0 to modulus - 1.
-		/// </summary>
-		public BigNumber ႠႼ(BigNumber modulus)
-		{
-			return Mod(modulus);
 		}
 
 		public BigNumber Mod(BigNumber modulus)
@@ -152,14 +130,9 @@ namespace DataAccess
 			return new BigNumber(value.Mod(modulus.value));
 		}
 
-		public BigNumber ႭႰႭ(BigNumber modulus)
+		public BigNumber ModInverse(BigNumber modulus)
 		{
 			return new BigNumber(value.ModInverse(modulus.value));
-		}
-
-		public BigNumber ႣႠႨ(BigNumber exponent, BigNumber modulus)
-		{
-			return ModPow(exponent, modulus);
 		}
 
 		public BigNumber ModPow(BigNumber exponent, BigNumber modulus)
@@ -167,7 +140,7 @@ namespace DataAccess
 			return new BigNumber(value.ModPow(exponent.value, modulus.value));
 		}
 
-		public BigNumber ႠႨ(int exponent)
+		public BigNumber Pow(int exponent)
 		{
 			return new BigNumber(value.Pow(exponent));
 		}
@@ -182,27 +155,14 @@ namespace DataAccess
 			return value.TestBit(bit);
 		}
 
-		public int ႭႭႭ(BigNumber other)
-		{
-			return CompareTo(other);
-		}
-
 		public int CompareTo(BigNumber other)
 		{
 			return value.CompareTo(other.value);
 		}
 
-		public bool ႭႭႰ(int certainty)
+		public bool IsProbablePrime(int certainty)
 		{
 			return value.IsProbablePrime(certainty);
-		}
-
-		/// <summary>
-		/// The bits of the number without its sign.
-		/// </summary>
-		public int ႠႭ()
-		{
-			return value.BitLength();
 		}
 
 		public int BitLength()
@@ -220,14 +180,6 @@ namespace DataAccess
 			return value.BitLength();
 		}
 
-		/// <summary>
-		/// The low 32 bits.
-		/// </summary>
-		public int ႠႳ()
-		{
-			return value.IntValue();
-		}
-
 		public int IntValue()
 		{
 			return value.IntValue();
@@ -243,14 +195,6 @@ namespace DataAccess
 			return value.Signum();
 		}
 
-		/// <summary>
-		/// Two's complement, big-endian, as few bytes as hold the sign.
-		/// </summary>
-		public byte[] ႠႷ()
-		{
-			return value.ToByteArray();
-		}
-
 		public byte[] ToByteArray()
 		{
 			return value.ToByteArray();
@@ -263,11 +207,6 @@ namespace DataAccess
 		public byte[] GetBytes()
 		{
 			return value.L();
-		}
-
-		public string ႭႭႠ(int radix)
-		{
-			return value.Gy(radix);
 		}
 
 		public string ToRadixString(int radix)

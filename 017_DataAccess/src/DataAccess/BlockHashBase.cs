@@ -59,7 +59,7 @@ namespace DataAccess
 
 		public byte[] GetInputBytes()
 		{
-			object obj = Input.ႠႷ();
+			object obj = Input.ToByteArray();
 			return obj as byte[];
 		}
 
@@ -70,7 +70,7 @@ namespace DataAccess
 
 		public byte[] GetBufferBytes()
 		{
-			object obj = Buffer.ႠႷ();
+			object obj = Buffer.ToByteArray();
 			return obj as byte[];
 		}
 
@@ -98,7 +98,7 @@ namespace DataAccess
 			Current = value;
 			// Current must be set before this call, because the same value is reused later by
 			// ComputeResult.
-			this.WriteForward(Input.ႣႠႨ(this.Current, this.Buffer));
+			this.WriteForward(Input.ModPow(this.Current, this.Buffer));
 		}
 
 		public virtual void FeedBytes(byte[] data)
@@ -157,7 +157,7 @@ namespace DataAccess
 			{
 				this.ComputeResult();
 			}
-			System.Array array = Result.ႠႷ();
+			System.Array array = Result.ToByteArray();
 			return (byte[])array;
 		}
 
@@ -241,7 +241,7 @@ namespace DataAccess
 		{
 			public override byte[] ReadForward()
 			{
-				object obj = ForwardState.ႠႷ();
+				object obj = ForwardState.ToByteArray();
 				return (byte[])obj;
 			}
 
@@ -257,7 +257,7 @@ namespace DataAccess
 
 			public override void ComputeResult()
 			{
-				Result = ReverseState.ႣႠႨ(Current, Buffer);
+				Result = ReverseState.ModPow(Current, Buffer);
 			}
 
 			static ForwardDigest()
@@ -274,7 +274,7 @@ namespace DataAccess
 		{
 			public override byte[] ReadForward()
 			{
-				System.Array result = this.ReverseState.ႠႷ();
+				System.Array result = this.ReverseState.ToByteArray();
 				return result as byte[];
 			}
 
@@ -290,7 +290,7 @@ namespace DataAccess
 
 			public override void ComputeResult()
 			{
-				Result = ForwardState.ႣႠႨ(Current, Buffer);
+				Result = ForwardState.ModPow(Current, Buffer);
 			}
 
 			static ReverseDigest()

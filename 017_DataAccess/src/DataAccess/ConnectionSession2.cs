@@ -47,15 +47,15 @@ namespace DataAccess
 						// input are kept as they are.
 						if (Digest == null)
 						{
-							Digest = Nonce.ႠႼ(Tag.ႠႥ(BigNumber.dhe));
+							Digest = Nonce.Mod(Tag.Subtract(BigNumber.One));
 						}
 						if (Signature == null)
 						{
-							Signature = Nonce.ႠႼ(Token.ႠႥ(BigNumber.dhe));
+							Signature = Nonce.Mod(Token.Subtract(BigNumber.One));
 						}
 						if (Checksum == null)
 						{
-							Checksum = Token.ႭႰႭ(Tag);
+							Checksum = Token.ModInverse(Tag);
 						}
 						base.Header = node.ConvertToTuple(new RecordNode(Key, Salt, Nonce, Tag, Token, Digest, Signature, Checksum));
 					}
@@ -73,7 +73,7 @@ namespace DataAccess
 		public override int GetLevel()
 		{
 			// Zero when no Key is set.
-			return (Key != null) ? Key.ႠႭ() : 0;
+			return (Key != null) ? Key.BitLength() : 0;
 		}
 		static ConnectionSession2()
 		{

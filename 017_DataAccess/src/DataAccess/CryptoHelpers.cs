@@ -492,7 +492,7 @@ namespace DataAccess
 		/// </summary>
 		public static byte[] GetBytesFromBigInt(BigNumber value)
 		{
-			return NormalizeBigInt(value.ႠႷ());
+			return NormalizeBigInt(value.ToByteArray());
 		}
 
 		/// <summary>
@@ -588,15 +588,15 @@ namespace DataAccess
 						return candidate;
 					}
 				}
-				BigNumber span = max.ႠႥ(min);
+				BigNumber span = max.Subtract(min);
 				do
 				{
-					candidate = new BigNumber(span.ႠႭ(), random);
+					candidate = new BigNumber(span.BitLength(), random);
 				}
-				while (candidate.ႭႭႭ(span) > 0);
-				candidate = candidate.ႠႠ(min);
-				BigNumber limit = candidate.ႠႠ(modulus.ႠႤ(BigNumber.ႠႰ(max.ႠႭ())));
-				if (limit.ႭႭႭ(max) > 0)
+				while (candidate.CompareTo(span) > 0);
+				candidate = candidate.Add(min);
+				BigNumber limit = candidate.Add(modulus.Multiply(BigNumber.ValueOf(max.BitLength())));
+				if (limit.CompareTo(max) > 0)
 				{
 					limit = max;
 				}
@@ -609,25 +609,25 @@ namespace DataAccess
 		private static BigNumber SearchPrime(BigNumber min, BigNumber max, BigNumber residue, BigNumber modulus)
 		{
 			BigNumber divisor = residue.Gcd(modulus);
-			BigNumber two = BigNumber.ႠႰ(2L);
-			if (!divisor.Equals(BigNumber.dhe))
+			BigNumber two = BigNumber.ValueOf(2L);
+			if (!divisor.Equals(BigNumber.One))
 			{
-				return min.ႭႭႭ(divisor) <= 0 && divisor.ႭႭႭ(max) <= 0 ? divisor : null;
+				return min.CompareTo(divisor) <= 0 && divisor.CompareTo(max) <= 0 ? divisor : null;
 			}
 			// An odd modulus is doubled, with the residue moved to the odd one of its two lifts.
 			if (modulus.TestBit(0))
 			{
-				return SearchPrime(min, max, BigNumber.dhe.ႠႥ(residue).ႠႼ(two).ႠႤ(modulus).ႠႠ(residue), modulus.ႠႤ(two));
+				return SearchPrime(min, max, BigNumber.One.Subtract(residue).Mod(two).Multiply(modulus).Add(residue), modulus.Multiply(two));
 			}
-			min = residue.ႠႥ(min).ႠႼ(modulus).ႠႠ(min);
-			if (min.ႭႭႭ(max) == 1)
+			min = residue.Subtract(min).Mod(modulus).Add(min);
+			if (min.CompareTo(max) == 1)
 			{
 				return null;
 			}
 			PrimeGenerator generator = new PrimeGenerator(min, max, modulus);
 			for (BigNumber candidate = generator.NextPrime(); candidate != null; candidate = generator.NextPrime())
 			{
-				if (candidate.ႭႭႰ(20))
+				if (candidate.IsProbablePrime(20))
 				{
 					return candidate;
 				}

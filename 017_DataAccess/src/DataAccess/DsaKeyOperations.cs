@@ -64,22 +64,22 @@ namespace DataAccess
             {
                 // Byte length of the subprime, e.g. 160 bits gives 20; k is drawn with this many
                 // random bytes.
-                length = subprime.ႠႭ() / 8;
+                length = subprime.BitLength() / 8;
                 BigNumber k;
                 do
                 {
                     k = new BigNumber(1, CryptoHelpers.CreateRandomBytes(length) as byte[]);
                 }
-                while (CbcCipher.ObjectsEqual<object, object>(k, BigNumber.Ⴗ, 545, 523) || k.ႭႭႭ(subprime) >= 0);
+                while (CbcCipher.ObjectsEqual<object, object>(k, BigNumber.Zero, 545, 523) || k.CompareTo(subprime) >= 0);
 
                 BigNumber hashValue = new BigNumber(1, hash);
                 // r = (g^k mod p) mod q.
-                BigNumber r = domain.Secondary.ႣႠႨ(k, domain.Primary).ႠႼ(subprime);
-                BigNumber inverse = k.ႭႰႭ(subprime);
-                BigNumber sum = hashValue.ႠႠ(Ⴐ.ႠႤ(r));
+                BigNumber r = domain.Secondary.ModPow(k, domain.Primary).Mod(subprime);
+                BigNumber inverse = k.ModInverse(subprime);
+                BigNumber sum = hashValue.Add(Ⴐ.Multiply(r));
                 // s = k^-1 * (H + x*r) mod q, with the hash read as an unsigned big-endian
                 // integer.
-                BigNumber s = inverse.ႠႤ(sum).ႠႼ(subprime);
+                BigNumber s = inverse.Multiply(sum).Mod(subprime);
                 rBytes = CryptoHelpers.GetBytesFromBigInt(r);
                 sBytes = CryptoHelpers.GetBytesFromBigInt(s);
             }
@@ -143,38 +143,38 @@ namespace DataAccess
 
             // Bounds fix the exact bit length: 2^(n-1) .. 2^n - 1, so a 160-bit subprime lies
             // between 2^159 and 2^160 - 1.
-            BigNumber subprimeMin = two.ႠႨ(subprimeBits - 1);
-            BigNumber subprimeMax = two.ႠႨ(subprimeBits).ႠႥ(BigNumber.dhe);
-            BigNumber primeMin = two.ႠႨ(KeySizeValue - 1);
-            BigNumber primeMax = two.ႠႨ(KeySizeValue).ႠႥ(BigNumber.dhe);
+            BigNumber subprimeMin = two.Pow(subprimeBits - 1);
+            BigNumber subprimeMax = two.Pow(subprimeBits).Subtract(BigNumber.One);
+            BigNumber primeMin = two.Pow(KeySizeValue - 1);
+            BigNumber primeMax = two.Pow(KeySizeValue).Subtract(BigNumber.One);
             do
             {
-                subprime = CryptoHelpers.GenerateKeyPart(subprimeMin, subprimeMax, BigNumber.Ⴗ, BigNumber.dhe, random);
-                domain.Primary = CryptoHelpers.GenerateKeyPart(primeMin, primeMax, BigNumber.dhe, subprime, random);
+                subprime = CryptoHelpers.GenerateKeyPart(subprimeMin, subprimeMax, BigNumber.Zero, BigNumber.One, random);
+                domain.Primary = CryptoHelpers.GenerateKeyPart(primeMin, primeMax, BigNumber.One, subprime, random);
             }
             while (domain.Primary == null);
 
             BigNumber generator = two;
             // Exponent (p-1)/q, so any h^((p-1)/q) mod p that is not 1 is a generator of the
             // order-q subgroup.
-            BigNumber exponent = domain.Primary.ႠႥ(BigNumber.dhe).ႠႣ(subprime);
-            while (generator.ႭႭႭ(domain.Primary.ႠႥ(BigNumber.dhe)) < 0)
+            BigNumber exponent = domain.Primary.Subtract(BigNumber.One).Divide(subprime);
+            while (generator.CompareTo(domain.Primary.Subtract(BigNumber.One)) < 0)
             {
-                domain.Secondary = generator.ႣႠႨ(exponent, domain.Primary);
+                domain.Secondary = generator.ModPow(exponent, domain.Primary);
                 // A result of 1 is rejected and the next candidate h tried, up to p-2.
-                if (domain.Secondary.ႭႭႭ(BigNumber.dhe) > 0)
+                if (domain.Secondary.CompareTo(BigNumber.One) > 0)
                 {
                     break;
                 }
-                generator = generator.ႠႠ(BigNumber.dhe);
+                generator = generator.Add(BigNumber.One);
             }
 
             do
             {
                 Ⴐ = new BigNumber(subprimeBits, random);
             }
-            while (Ⴐ.ႭႭႭ(BigNumber.Ⴗ) <= 0 || Ⴐ.ႭႭႭ(subprime) >= 0);
-            publicKey = domain.Secondary.ႣႠႨ(Ⴐ, domain.Primary);
+            while (Ⴐ.CompareTo(BigNumber.Zero) <= 0 || Ⴐ.CompareTo(subprime) >= 0);
+            publicKey = domain.Secondary.ModPow(Ⴐ, domain.Primary);
         }
 
         private void GenerateParametersFips()
@@ -189,7 +189,7 @@ namespace DataAccess
                 base.Ⴍ = new BigNumber(1, seed);
                 // Seed + 1 taken mod 2^160, so the value wraps to a fixed 160-bit range before
                 // hashing.
-                byte[] nextSeed = CryptoHelpers.GetBytesFromBigInt(base.Ⴍ.ႠႠ(BigNumber.dhe).ႠႼ(twoPow160));
+                byte[] nextSeed = CryptoHelpers.GetBytesFromBigInt(base.Ⴍ.Add(BigNumber.One).Mod(twoPow160));
                 byte[] seedHash = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(domain.Hasher, seed, 58, 106);
                 byte[] nextHash = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(domain.Hasher, nextSeed, 321, 273);
                 byte[] candidate = new byte[20];
@@ -203,7 +203,7 @@ namespace DataAccess
                 candidate[19] |= 1;
                 subprime = new BigNumber(1, candidate);
                 // A composite candidate discards the seed and restarts with a new one.
-                if (!subprime.ႭႭႰ(20))
+                if (!subprime.IsProbablePrime(20))
                 {
                     continue;
                 }
@@ -223,7 +223,7 @@ namespace DataAccess
                     {
                         // Each block hashes (seed + offset + block) mod 2^160, so consecutive
                         // counters consume fresh, non-overlapping inputs.
-                        byte[] blockSeed = CryptoHelpers.GetBytesFromBigInt(base.Ⴍ.ႠႠ(BigNumber.ႠႰ((long)offset)).ႠႠ(BigNumber.ႠႰ((long)block)).ႠႼ(twoPow160));
+                        byte[] blockSeed = CryptoHelpers.GetBytesFromBigInt(base.Ⴍ.Add(BigNumber.ValueOf((long)offset)).Add(BigNumber.ValueOf((long)block)).Mod(twoPow160));
                         BigNumber blockValue = new BigNumber(1, MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(domain.Hasher, blockSeed, 396, 476));
                         if (block == 0)
                         {
@@ -231,24 +231,24 @@ namespace DataAccess
                         }
                         else if (block != blockCount)
                         {
-                            value = value.ႠႠ(blockValue.ႠႤ(two.ႠႨ(block * 160)));
+                            value = value.Add(blockValue.Multiply(two.Pow(block * 160)));
                         }
                         else
                         {
                             // The last block is cut to remainderBits bits so the sum stays below
                             // 2^(L-1) before the top bit is added.
-                            value = value.ႠႠ(blockValue.ႠႼ(two.ႠႨ(remainderBits)).ႠႤ(two.ႠႨ(block * 160)));
+                            value = value.Add(blockValue.Mod(two.Pow(remainderBits)).Multiply(two.Pow(block * 160)));
                         }
                     }
 
                     // Adding 2^(L-1) forces the candidate to the full L-bit length.
-                    BigNumber x = value.ႠႠ(two.ႠႨ(KeySizeValue - 1));
-                    BigNumber c = x.ႠႼ(two.ႠႤ(subprime));
+                    BigNumber x = value.Add(two.Pow(KeySizeValue - 1));
+                    BigNumber c = x.Mod(two.Multiply(subprime));
                     // p = X - (X mod 2q - 1), which makes p ≡ 1 (mod 2q) so q divides p - 1.
-                    domain.Primary = x.ႠႥ(c.ႠႥ(BigNumber.dhe));
+                    domain.Primary = x.Subtract(c.Subtract(BigNumber.One));
                     // The rounding can push p below 2^(L-1); such candidates and composites move
                     // on to the next counter.
-                    if (domain.Primary.ႭႭႭ(two.ႠႨ(KeySizeValue - 1)) >= 0 && domain.Primary.ႭႭႰ(10))
+                    if (domain.Primary.CompareTo(two.Pow(KeySizeValue - 1)) >= 0 && domain.Primary.IsProbablePrime(10))
                     {
                         found = true;
                         break;
@@ -260,17 +260,17 @@ namespace DataAccess
             }
 
             BigNumber generator = two;
-            BigNumber exponent = domain.Primary.ႠႥ(BigNumber.dhe).ႠႣ(subprime);
+            BigNumber exponent = domain.Primary.Subtract(BigNumber.One).Divide(subprime);
             do
             {
-                domain.Secondary = generator.ႣႠႨ(exponent, domain.Primary);
-                if (domain.Secondary.ႭႭႭ(BigNumber.dhe) > 0)
+                domain.Secondary = generator.ModPow(exponent, domain.Primary);
+                if (domain.Secondary.CompareTo(BigNumber.One) > 0)
                 {
                     break;
                 }
-                generator = generator.ႠႠ(BigNumber.dhe);
+                generator = generator.Add(BigNumber.One);
             }
-            while (generator.ႭႭႭ(domain.Primary.ႠႥ(BigNumber.dhe)) < 0);
+            while (generator.CompareTo(domain.Primary.Subtract(BigNumber.One)) < 0);
 
             do
             {
@@ -278,8 +278,8 @@ namespace DataAccess
                 // x < q.
                 Ⴐ = new BigNumber(160, random);
             }
-            while (Ⴐ.ႭႭႭ(BigNumber.Ⴗ) <= 0 || Ⴐ.ႭႭႭ(subprime) >= 0);
-            publicKey = domain.Secondary.ႣႠႨ(Ⴐ, domain.Primary);
+            while (Ⴐ.CompareTo(BigNumber.Zero) <= 0 || Ⴐ.CompareTo(subprime) >= 0);
+            publicKey = domain.Secondary.ModPow(Ⴐ, domain.Primary);
         }
 
         public override DSAParameters ႳႳႨ(bool includePrivateParameters)
@@ -329,20 +329,20 @@ namespace DataAccess
             }
             // P and Q must be non-zero and G present, plus at least one of Y or X; a public-only
             // or private-only import is accepted.
-            bool complete = prime != null && prime.ႠႳ() != 0
-                && sub != null && sub.ႠႳ() != 0
+            bool complete = prime != null && prime.IntValue() != 0
+                && sub != null && sub.IntValue() != 0
                 && parameters.G != null
                 && (parameters.Y != null || parameters.X != null);
             if (!complete)
             {
                 throw new CryptographicException(DaemonDataSourceFactory.ResolveName('ì', 5, 1485170931, typeof(execmodel.BaseValue.NegatedDouble)));
             }
-            if (base.Ⴈ && !CryptoHelpers.IsValidKeySize(LegalKeySizesValue, prime.ႠႭ()))
+            if (base.Ⴈ && !CryptoHelpers.IsValidKeySize(LegalKeySizesValue, prime.BitLength()))
             {
                 CryptoHelpers.ValidateKeySizes(LegalKeySizesValue);
             }
             // The key size is taken from the imported prime's bit length.
-            KeySizeValue = prime.ႠႭ();
+            KeySizeValue = prime.BitLength();
             domain.Primary = prime;
             subprime = sub;
             domain.Secondary = new BigNumber(1, parameters.G);
@@ -355,7 +355,7 @@ namespace DataAccess
                 Ⴐ = new BigNumber(1, parameters.X);
                 if (parameters.Y == null)
                 {
-                    publicKey = domain.Secondary.ႣႠႨ(Ⴐ, domain.Primary);
+                    publicKey = domain.Secondary.ModPow(Ⴐ, domain.Primary);
                 }
             }
         }
@@ -457,7 +457,7 @@ namespace DataAccess
             {
                 // In raw form r is assumed to be as long as the subprime in bytes, and the rest of
                 // the signature is s.
-                int rLength = subprime.ႠႭ() / 8;
+                int rLength = subprime.BitLength() / 8;
                 rBytes = new byte[rLength];
                 ByteArrayBridge.CopyArray<Array, Array>(signature, 0, rBytes, 0, rLength, 32, 103);
                 int sLength = signature.Length - rLength;
@@ -473,23 +473,23 @@ namespace DataAccess
             BigNumber s = new BigNumber(1, sBytes);
             // Both r and s must lie strictly between 0 and q; anything else fails without
             // computing.
-            if (BigNumber.Ⴗ.ႭႭႭ(r) >= 0 || subprime.ႭႭႭ(r) <= 0)
+            if (BigNumber.Zero.CompareTo(r) >= 0 || subprime.CompareTo(r) <= 0)
             {
                 return false;
             }
-            if (BigNumber.Ⴗ.ႭႭႭ(s) >= 0 || subprime.ႭႭႭ(s) <= 0)
+            if (BigNumber.Zero.CompareTo(s) >= 0 || subprime.CompareTo(s) <= 0)
             {
                 return false;
             }
             BigNumber hashValue = new BigNumber(1, hash);
-            BigNumber inverse = s.ႭႰႭ(subprime);
-            BigNumber first = hashValue.ႠႤ(inverse).ႠႼ(subprime);
-            BigNumber second = r.ႠႤ(inverse).ႠႼ(subprime);
-            BigNumber left = domain.Secondary.ႣႠႨ(first, domain.Primary);
-            BigNumber right = publicKey.ႣႠႨ(second, domain.Primary);
+            BigNumber inverse = s.ModInverse(subprime);
+            BigNumber first = hashValue.Multiply(inverse).Mod(subprime);
+            BigNumber second = r.Multiply(inverse).Mod(subprime);
+            BigNumber left = domain.Secondary.ModPow(first, domain.Primary);
+            BigNumber right = publicKey.ModPow(second, domain.Primary);
             // Verification computes ((g^u1 * y^u2) mod p) mod q with u1 = H*w and u2 = r*w mod q,
             // and w = s^-1 mod q; the signature holds when this equals r.
-            BigNumber check = left.ႠႤ(right).ႠႼ(domain.Primary).ႠႼ(subprime);
+            BigNumber check = left.Multiply(right).Mod(domain.Primary).Mod(subprime);
             return check.Equals((object)r);
         }
 
@@ -568,8 +568,8 @@ namespace DataAccess
         static DsaKeyOperations()
         {
             QueryNormalizer2.RegisterResourceResolver();
-            two = BigNumber.ႠႰ(2L);
-            twoPow160 = two.ႠႨ(160);
+            two = BigNumber.ValueOf(2L);
+            twoPow160 = two.Pow(160);
         }
 
         private sealed class CryptoRandom : Random

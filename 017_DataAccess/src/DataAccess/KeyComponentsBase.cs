@@ -42,7 +42,7 @@ namespace DataAccess
 			// null.
 			if (this.Exponent == null)
 			{
-				this.Exponent = this.D.ႣႠႨ(this.Q, this.P);
+				this.Exponent = this.D.ModPow(this.Q, this.P);
 			}
 
 			// Footer is built from the Exponent, and Header is built only when Q is present.
@@ -73,7 +73,7 @@ namespace DataAccess
 
 			if (this.P != null)
 			{
-				level = this.P.ႠႭ();
+				level = this.P.BitLength();
 			}
 			else
 			{

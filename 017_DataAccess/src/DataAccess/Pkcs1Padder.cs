@@ -14,14 +14,14 @@ namespace DataAccess
 
         private static byte[] DecryptAndUnpad(byte[] data, BigNumber modulus, BigNumber exponent)
         {
-            int num = (modulus.ႠႭ() + 7) / 8;
+            int num = (modulus.BitLength() + 7) / 8;
             BigNumber input = new BigNumber(1, data);
-            if (input.ႭႭႭ(modulus) != -1)
+            if (input.CompareTo(modulus) != -1)
             {
                 throw new AppException(220, StringResolver.DecodeString(6L, null, 994111568, 1));
             }
-            BigNumber decrypted = input.ႣႠႨ(exponent, modulus);
-            byte[] block = decrypted.ႠႷ();
+            BigNumber decrypted = input.ModPow(exponent, modulus);
+            byte[] block = decrypted.ToByteArray();
             if (block.Length != num - 1)
             {
                 if (block.Length <= num - 11)
@@ -67,7 +67,7 @@ namespace DataAccess
 
         private static byte[] PadAndApply(byte[] data, BigNumber modulus, BigNumber exponent, bool forSignature)
         {
-            int num = (modulus.ႠႭ() + 7) / 8;
+            int num = (modulus.BitLength() + 7) / 8;
             int num2 = num - 3 - data.Length;
             if (num2 < 8)
             {
@@ -95,8 +95,8 @@ namespace DataAccess
             array[2 + num2] = 0;
             TimeHelper.CopyBlock(data, 0, array, 3 + num2, data.Length);
             BigNumber padded = new BigNumber(1, array);
-            BigNumber encrypted = padded.ႣႠႨ(exponent, modulus);
-            byte[] result = encrypted.ႠႷ();
+            BigNumber encrypted = padded.ModPow(exponent, modulus);
+            byte[] result = encrypted.ToByteArray();
             if (result.Length == num + 1)
             {
                 if (result[0] != 0)

@@ -144,7 +144,7 @@ namespace DataAccess {
                 AppendPrimeP(rsa.P, rsa.P.Length);
                 AppendPrimeQ(rsa.Q, rsa.Q.Length);
                 ByteBuffer6 derived = new ByteBuffer6();
-                derived.AppendBytes(CryptoHelpers2.ExportAsymmetricKey(new BigNumber(1, base.BeginWrite()).ႭႰႭ(new BigNumber(1, this.GetPrimeQ()))));
+                derived.AppendBytes(CryptoHelpers2.ExportAsymmetricKey(new BigNumber(1, base.BeginWrite()).ModInverse(new BigNumber(1, this.GetPrimeQ()))));
                 AppendBytes2(derived.GetBytes(), derived.GetLength());
                 this.SetFlags(1);
             } else if (a is DSAParameters) {
