@@ -4,17 +4,12 @@ namespace DataAccess
 {
 	/// <summary>
 	/// An immutable integer of any size in the manner of java.math.BigInteger, over 015's
-	/// App.Messaging.BigNumber2, under the short names of the RSA, ElGamal, DH and prime-sieve code
-	/// (other than BigNumber's): ႠႠ Add, with two arguments ModPow and without any BitLength; ႠႰ
-	/// Subtract, ႠႥ Divide and without arguments Signum, ႠႤ Multiply and without arguments
-	/// BitLength, ႠႼ Mod and without arguments IntValue, ႭႭႭ CompareTo, ႭႷႭ ModInverse, ႠႷ
-	/// ToByteArray; static ႠႷ is ValueOf and Ⴐ One.
+	/// App.Messaging.BigNumber2.
 	/// </summary>
 	internal sealed class BigNumber4
 	{
 		public static readonly BigNumber4 Zero = new BigNumber4(App.Messaging.BigNumber2.Zero);
-		public static readonly BigNumber4 Ⴐ = new BigNumber4(App.Messaging.BigNumber2.One);
-		public static readonly BigNumber4 One = Ⴐ;
+		public static readonly BigNumber4 One = new BigNumber4(App.Messaging.BigNumber2.One);
 
 		private readonly App.Messaging.BigNumber2 value;
 
@@ -60,19 +55,9 @@ namespace DataAccess
 			value = new App.Messaging.BigNumber2(bits, certainty, random);
 		}
 
-		public static BigNumber4 ႠႷ(long number)
-		{
-			return ValueOf(number);
-		}
-
 		public static BigNumber4 ValueOf(long number)
 		{
 			return new BigNumber4(App.Messaging.BigNumber2.ValueOf(number));
-		}
-
-		public BigNumber4 ႠႠ(BigNumber4 other)
-		{
-			return Add(other);
 		}
 
 		public BigNumber4 Add(BigNumber4 other)
@@ -80,29 +65,14 @@ namespace DataAccess
 			return new BigNumber4(value.Add(other.value));
 		}
 
-		public BigNumber4 ႠႰ(BigNumber4 other)
-		{
-			return Subtract(other);
-		}
-
 		public BigNumber4 Subtract(BigNumber4 other)
 		{
 			return new BigNumber4(value.Subtract(other.value));
 		}
 
-		public BigNumber4 ႠႤ(BigNumber4 other)
-		{
-			return Multiply(other);
-		}
-
 		public BigNumber4 Multiply(BigNumber4 other)
 		{
 			return new BigNumber4(value.Multiply(other.value));
-		}
-
-		public BigNumber4 ႠႥ(BigNumber4 other)
-		{
-			return Divide(other);
 		}
 
 		public BigNumber4 Divide(BigNumber4 other)
@@ -113,29 +83,14 @@ namespace DataAccess
 		/// <summary>
 		/// The remainder from 0 to modulus - 1.
 		/// </summary>
-		public BigNumber4 ႠႼ(BigNumber4 modulus)
-		{
-			return Mod(modulus);
-		}
-
 		public BigNumber4 Mod(BigNumber4 modulus)
 		{
 			return new BigNumber4(value.Mod(modulus.value));
 		}
 
-		public BigNumber4 ႭႷႭ(BigNumber4 modulus)
-		{
-			return ModInverse(modulus);
-		}
-
 		public BigNumber4 ModInverse(BigNumber4 modulus)
 		{
 			return new BigNumber4(value.ModInverse(modulus.value));
-		}
-
-		public BigNumber4 ႠႠ(BigNumber4 exponent, BigNumber4 modulus)
-		{
-			return ModPow(exponent, modulus);
 		}
 
 		public BigNumber4 ModPow(BigNumber4 exponent, BigNumber4 modulus)
@@ -163,11 +118,6 @@ namespace DataAccess
 			return value.IsProbablePrime(certainty);
 		}
 
-		public int ႭႭႭ(BigNumber4 other)
-		{
-			return CompareTo(other);
-		}
-
 		public int CompareTo(BigNumber4 other)
 		{
 			return value.CompareTo(other.value);
@@ -176,16 +126,6 @@ namespace DataAccess
 		/// <summary>
 		/// The bits of the number without its sign.
 		/// </summary>
-		public int ႠႠ()
-		{
-			return value.BitLength();
-		}
-
-		public int ႠႤ()
-		{
-			return value.BitLength();
-		}
-
 		public int BitLength()
 		{
 			return value.BitLength();
@@ -201,11 +141,6 @@ namespace DataAccess
 			return value.BitLength();
 		}
 
-		public int ႠႥ()
-		{
-			return value.Signum();
-		}
-
 		public int Signum()
 		{
 			return value.Signum();
@@ -219,7 +154,7 @@ namespace DataAccess
 		/// <summary>
 		/// The low 32 bits.
 		/// </summary>
-		public int ႠႼ()
+		public int IntValue()
 		{
 			return value.IntValue();
 		}
@@ -227,11 +162,6 @@ namespace DataAccess
 		/// <summary>
 		/// Two's complement, big-endian, as few bytes as hold the sign.
 		/// </summary>
-		public byte[] ႠႷ()
-		{
-			return value.ToByteArray();
-		}
-
 		public byte[] ToByteArray()
 		{
 			return value.ToByteArray();

@@ -69,7 +69,7 @@ namespace DataAccess
 				object obj = buffer.GetPayload();
 				buffer = new ByteBuffer4();
 				buffer.WriteBytesChecked(obj as byte[], 48);
-				buffer.WriteBytesChecked(CertificateHandler.Combine(this.state.Ⴐ.GetLeft().ႠႷ(), this.state.Ⴐ.GetRight().ႠႷ(), difference), 3);
+				buffer.WriteBytesChecked(CertificateHandler.Combine(this.state.Ⴐ.GetLeft().ToByteArray(), this.state.Ⴐ.GetRight().ToByteArray(), difference), 3);
 				buffer.ResetKind();
 				object obj2 = buffer.GetPayload();
 				return obj2 as byte[];

@@ -41,7 +41,7 @@ namespace DataAccess
 
         public byte[] GetOutputArray()
         {
-            System.Array output = Output.ႠႷ();
+            System.Array output = Output.ToByteArray();
             return output as byte[];
         }
 
@@ -52,7 +52,7 @@ namespace DataAccess
 
         public byte[] GetInput()
         {
-            object value = Input.ႠႷ();
+            object value = Input.ToByteArray();
             return value as byte[];
         }
 
@@ -81,7 +81,7 @@ namespace DataAccess
         public void TransformBlocks(BigNumber4 value)
         {
             Block = value;
-            SetBuffer(Output.ႠႠ(Block, Input));
+            SetBuffer(Output.ModPow(Block, Input));
         }
 
         public void SetCarryFromBytes(byte[] value)
@@ -152,7 +152,7 @@ namespace DataAccess
             {
                 ProcessBlock();
             }
-            object value = Result.ႠႷ();
+            object value = Result.ToByteArray();
             return value as byte[];
         }
 
@@ -160,7 +160,7 @@ namespace DataAccess
         {
             // Result.ႠႤ() is doubled and rounded up to whole bytes, then divided by 8 again. For
             // example, 512 becomes 1024 bits, then 128 bytes, then 16.
-            int bits = Result.ႠႤ() * 2;
+            int bits = Result.BitLength() * 2;
             int bytes = bits / 8 + ((bits & 7) == 0 ? 0 : 1);
             return bytes / 8;
         }
@@ -294,7 +294,7 @@ namespace DataAccess
         {
             public override byte[] GetOutputBytes()
             {
-                object value = Buffer.ႠႷ();
+                object value = Buffer.ToByteArray();
                 return value as byte[];
             }
 
@@ -310,7 +310,7 @@ namespace DataAccess
 
             public override void ProcessBlock()
             {
-                Result = Carry.ႠႠ(Block, Input);
+                Result = Carry.ModPow(Block, Input);
             }
         }
 
@@ -322,7 +322,7 @@ namespace DataAccess
         {
             public override byte[] GetOutputBytes()
             {
-                object value = Carry.ႠႷ();
+                object value = Carry.ToByteArray();
                 return value as byte[];
             }
 
@@ -338,7 +338,7 @@ namespace DataAccess
 
             public override void ProcessBlock()
             {
-                Result = Buffer.ႠႠ(Block, Input);
+                Result = Buffer.ModPow(Block, Input);
             }
         }
     }

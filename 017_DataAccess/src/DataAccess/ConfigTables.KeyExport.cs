@@ -144,7 +144,7 @@ namespace DataAccess
 			{
 				return null;
 			}
-			Array bytes = number.ႠႷ();
+			Array bytes = number.ToByteArray();
 			return bytes as byte[];
 		}
 

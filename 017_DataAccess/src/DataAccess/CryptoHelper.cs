@@ -172,7 +172,7 @@ namespace DataAccess
 				}
 				while (candidate.CompareTo(span) > 0);
 				candidate = candidate.Add(min);
-				BigNumber4 limit = candidate.Add(modulus.ႠႤ(BigNumber4.ႠႷ(max.BitLength())));
+				BigNumber4 limit = candidate.Add(modulus.Multiply(BigNumber4.ValueOf(max.BitLength())));
 				if (limit.CompareTo(max) > 0)
 				{
 					limit = max;
@@ -186,7 +186,7 @@ namespace DataAccess
 		private static BigNumber4 SearchPrime(BigNumber4 min, BigNumber4 max, BigNumber4 residue, BigNumber4 modulus)
 		{
 			BigNumber4 divisor = residue.Gcd(modulus);
-			BigNumber4 two = BigNumber4.ႠႷ(2L);
+			BigNumber4 two = BigNumber4.ValueOf(2L);
 			if (!divisor.Equals(BigNumber4.One))
 			{
 				return min.CompareTo(divisor) <= 0 && divisor.CompareTo(max) <= 0 ? divisor : null;
@@ -194,7 +194,7 @@ namespace DataAccess
 			// An odd modulus is doubled, with the residue moved to the odd one of its two lifts.
 			if (modulus.TestBit(0))
 			{
-				return SearchPrime(min, max, BigNumber4.One.Subtract(residue).Mod(two).ႠႤ(modulus).Add(residue), modulus.ႠႤ(two));
+				return SearchPrime(min, max, BigNumber4.One.Subtract(residue).Mod(two).Multiply(modulus).Add(residue), modulus.Multiply(two));
 			}
 			min = residue.Subtract(min).Mod(modulus).Add(min);
 			if (min.CompareTo(max) == 1)

@@ -11,7 +11,7 @@ namespace DataAccess
 			{
 				throw new NullReferenceException(MelmeTro.core.ConnectionOption.DecodeString(1, 1116059002, 5));
 			}
-			flag = endpoint.ႠႥ() != 1;
+			flag = endpoint.Signum() != 1;
 			if (flag)
 			{
 				throw new ArgumentException(MelmeTro.core.MIMEPart.Ⴃ(null, 8, '\u001F', 278944218));
@@ -21,7 +21,7 @@ namespace DataAccess
 
 		public int GetCount()
 		{
-			return this.endpoint.ႠႠ();
+			return this.endpoint.BitLength();
 		}
 
 		public BigNumber4 GetEndpoint()

@@ -61,17 +61,17 @@ namespace DataAccess
 			}
 			// Key, Iv and Salt are all required, and a zero modulus is refused. Nonce is optional,
 			// and without it only encryption works.
-			bool valid = modulus != null && modulus.ႠႼ() != 0 && parameters.Iv != null && parameters.Salt != null;
+			bool valid = modulus != null && modulus.IntValue() != 0 && parameters.Iv != null && parameters.Salt != null;
 			if (!valid)
 			{
 				throw new CryptographicException(MelmeTro.core.ConnectionOption.DecodeString(1, 1116052531, 0));
 			}
-			if (isLocked && !CryptoHelper.IsValidKeySize(LegalKeySizesValue, modulus.ႠႠ()))
+			if (isLocked && !CryptoHelper.IsValidKeySize(LegalKeySizesValue, modulus.BitLength()))
 			{
 				CryptoHelper.ValidateKeySizes(LegalKeySizesValue);
 			}
 			// The key size is taken from the imported modulus, not from the earlier setting.
-			KeySizeValue = modulus.ႠႠ();
+			KeySizeValue = modulus.BitLength();
 			workState = modulus;
 			keyPair.First = new BigNumber4(1, parameters.Iv);
 			if (parameters.Salt != null)
@@ -128,12 +128,12 @@ namespace DataAccess
 				throw new CryptographicException(nsoftware.IPWorks.ECertMgr.Ⴍ(12, 4, 675225779));
 			}
 			// Bits are rounded up to whole bytes, so 1023 bits gives 128 bytes.
-			int blockLength = (workState.ႠႠ() + 7) / 8;
+			int blockLength = (workState.BitLength() + 7) / 8;
 			BigNumber4 first = new BigNumber4(1, blocks[0]);
 			BigNumber4 second = new BigNumber4(1, blocks[1]);
-			BigNumber4 value = first.ႠႠ(workState.ႠႰ(BigNumber4.Ⴐ).ႠႰ(keyPair.Second), workState);
-			value = value.ႠႤ(second).ႠႼ(workState);
-			byte[] decoded = value.ႠႷ();
+			BigNumber4 value = first.ModPow(workState.Subtract(BigNumber4.One).Subtract(keyPair.Second), workState);
+			value = value.Multiply(second).Mod(workState);
+			byte[] decoded = value.ToByteArray();
 			if (decoded.Length > blockLength)
 			{
 				throw new CryptographicException(ResponseParser.DecodeStringFromTable(3, 851926208, '\u0091'));
@@ -178,7 +178,7 @@ namespace DataAccess
 			{
 				throw new CryptographicException(nsoftware.IPWorks.ECertMgr.Ⴍ(13, 7, 675225746));
 			}
-			int blockLength = (workState.ႠႠ() + 7) / 8;
+			int blockLength = (workState.BitLength() + 7) / 8;
 			// Eleven bytes of overhead: a leading zero, the type byte 2, at least eight random
 			// bytes and a zero separator. A 1024-bit modulus gives 128-byte blocks and at most 117
 			// message bytes.
@@ -208,14 +208,14 @@ namespace DataAccess
 			BigNumber4 ephemeral = new BigNumber4(1, CryptoHelper.CreateRandomBytes(KeySizeValue - 1));
 			// Draws again until the value is within the bound, instead of reducing it, so the draw
 			// stays uniform.
-			while (ephemeral.ႭႭႭ(workState.ႠႰ(BigNumber4.Ⴐ)) > 0)
+			while (ephemeral.CompareTo(workState.Subtract(BigNumber4.One)) > 0)
 			{
 				ephemeral = new BigNumber4(1, CryptoHelper.CreateRandomBytes(KeySizeValue - 1));
 			}
 			byte[][] result = new byte[2][];
-			result[0] = keyPair.First.ႠႠ(ephemeral, workState).ႠႷ();
-			BigNumber4 shared = publicValue.ႠႠ(ephemeral, workState);
-			result[1] = message.ႠႤ(shared).ႠႼ(workState).ႠႷ();
+			result[0] = keyPair.First.ModPow(ephemeral, workState).ToByteArray();
+			BigNumber4 shared = publicValue.ModPow(ephemeral, workState);
+			result[1] = message.Multiply(shared).Mod(workState).ToByteArray();
 			return result;
 		}
 
@@ -235,9 +235,9 @@ namespace DataAccess
 			do
 			{
 				keyPair.First = new BigNumber4(KeySizeValue / 2, random);
-				BigNumber4 square = keyPair.First.ႠႠ(new BigNumber4(2, random), workState);
-				BigNumber4 power = keyPair.First.ႠႠ(order, workState);
-				weak = square.ႠႼ() == 1 || power.ႠႼ() == 1;
+				BigNumber4 square = keyPair.First.ModPow(new BigNumber4(2, random), workState);
+				BigNumber4 power = keyPair.First.ModPow(order, workState);
+				weak = square.IntValue() == 1 || power.IntValue() == 1;
 			}
 			while (weak);
 			// Redrawn until it is below the bound derived from workState.
@@ -245,8 +245,8 @@ namespace DataAccess
 			{
 				keyPair.Second = new BigNumber4(KeySizeValue, random);
 			}
-			while (keyPair.Second.ႭႭႭ(workState.ႠႰ(BigNumber4.Ⴐ)) >= 0);
-			publicValue = keyPair.First.ႠႠ(keyPair.Second, workState);
+			while (keyPair.Second.CompareTo(workState.Subtract(BigNumber4.One)) >= 0);
+			publicValue = keyPair.First.ModPow(keyPair.Second, workState);
 		}
 
 		/// <summary>

@@ -63,8 +63,8 @@ namespace DataAccess
       {
         // Advances the window start by sieve.Length steps, so indices in the new window again
         // count from zero.
-        this.holder.Context = this.holder.Context.ႠႠ(this.step.ႠႤ(BigNumber4.ႠႷ((long) this.sieve.Length))) as BigNumber4;
-        if (this.holder.Context.ႭႭႭ(this.limit) > 0)
+        this.holder.Context = this.holder.Context.Add(this.step.Multiply(BigNumber4.ValueOf((long) this.sieve.Length))) as BigNumber4;
+        if (this.holder.Context.CompareTo(this.limit) > 0)
           return null;
         this.position = 0;
         this.BuildSieve();
@@ -72,7 +72,7 @@ namespace DataAccess
       }
       ++this.position;
       // The returned value is start + (position - 1) * step, so position 5 gives start + 4*step.
-      return this.holder.Context.ႠႠ(this.step.ႠႤ(BigNumber4.ႠႷ((long) (this.position - 1)))) as BigNumber4;
+      return this.holder.Context.Add(this.step.Multiply(BigNumber4.ValueOf((long) (this.position - 1)))) as BigNumber4;
     }
 
     private void BuildSieve()
@@ -80,7 +80,7 @@ namespace DataAccess
       if (CbcCipher.ObjectsEqual<object, object>(this.step, 0, 776, 802))
         throw new CryptographicException(ResponseParser.DecodeStringAlternate(3, 333547354, 'ç'));
       // Window length is (limit - start) / step + 1 candidates, capped below at 32768 entries.
-      int length = this.limit.ႠႰ(this.holder.Context).ႠႥ(this.step).ႠႠ(BigNumber4.Ⴐ).ႠႼ();
+      int length = this.limit.Subtract(this.holder.Context).Divide(this.step).Add(BigNumber4.One).IntValue();
       if (length >= 32768)
         length = 32768;
       this.sieve = new bool[length];
@@ -88,8 +88,8 @@ namespace DataAccess
       {
         // A zero inverse means this prime divides step, so no candidate in the window is marked
         // for it.
-        object inverse = this.step.ႭႷႭ(BigNumber4.ႠႷ((long) this.smallPrimes[index]));
-        this.MarkMultiples(this.sieve, this.smallPrimes[index], this.holder.Context, this.step, ((BigNumber4) inverse).ႠႼ());
+        object inverse = this.step.ModInverse(BigNumber4.ValueOf((long) this.smallPrimes[index]));
+        this.MarkMultiples(this.sieve, this.smallPrimes[index], this.holder.Context, this.step, ((BigNumber4) inverse).IntValue());
       }
     }
 
@@ -99,10 +99,10 @@ namespace DataAccess
         return;
       // Offset solves start + offset*step ≡ 0 (mod prime), giving the first candidate divisible by
       // this prime.
-      int offset = (prime - ((BigNumber4) start.ႠႼ(BigNumber4.ႠႷ((long) prime))).ႠႼ()) * inverse % prime;
+      int offset = (prime - ((BigNumber4) start.Mod(BigNumber4.ValueOf((long) prime))).IntValue()) * inverse % prime;
       // A single-word candidate equal to the prime itself must stay unmarked, so marking begins
       // one period later.
-      bool mark = (start.ႠႠ() + 31) / 32 > 1 || start.ႠႠ(step.ႠႤ(BigNumber4.ႠႷ((long) offset))).ႠႼ() != prime;
+      bool mark = (start.BitLength() + 31) / 32 > 1 || start.Add(step.Multiply(BigNumber4.ValueOf((long) offset))).IntValue() != prime;
       if (!mark)
         offset += prime;
       while (offset < this.sieve.Length)

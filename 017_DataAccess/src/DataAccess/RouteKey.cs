@@ -114,13 +114,13 @@ namespace DataAccess
 			if (flag)
 			{
 				BigNumber4 endpoint = ((EndpointWrapper)channel).GetEndpoint();
-				bool flag2 = endpoint.ႭႭႭ(value) != 1;
+				bool flag2 = endpoint.CompareTo(value) != 1;
 				if (flag2)
 				{
 					throw new ArgumentException(QueryPreparationStatement.ConcatenateValues<string, string>(name, StringResolver.DecodeString(15L, null, 994098432, 5), 626, 612));
 				}
 			}
-			bool flag3 = value.ႠႥ() < 0;
+			bool flag3 = value.Signum() < 0;
 			if (flag3)
 			{
 				throw new ArgumentException(QueryPreparationStatement.ConcatenateValues<string, string>(name, MelmeTro.Formatters.toitalic.Ⴃ(991496830, '\u0019', 8), 781, 795));
