@@ -125,6 +125,9 @@ namespace DataAccess
 			return new BigNumber(value.c(other.value));
 		}
 
+		/// <summary>
+		/// The remainder from 0 to modulus - 1.
+		/// </summary>
 		public BigNumber Mod(BigNumber modulus)
 		{
 			return new BigNumber(value.Mod(modulus.value));
@@ -165,6 +168,9 @@ namespace DataAccess
 			return value.IsProbablePrime(certainty);
 		}
 
+		/// <summary>
+		/// The bits of the number without its sign.
+		/// </summary>
 		public int BitLength()
 		{
 			return value.BitLength();
@@ -180,6 +186,9 @@ namespace DataAccess
 			return value.BitLength();
 		}
 
+		/// <summary>
+		/// The low 32 bits.
+		/// </summary>
 		public int IntValue()
 		{
 			return value.IntValue();
@@ -195,6 +204,9 @@ namespace DataAccess
 			return value.Signum();
 		}
 
+		/// <summary>
+		/// Two's complement, big-endian, as few bytes as hold the sign.
+		/// </summary>
 		public byte[] ToByteArray()
 		{
 			return value.ToByteArray();
