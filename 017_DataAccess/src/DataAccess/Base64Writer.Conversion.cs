@@ -72,7 +72,7 @@ namespace DataAccess
 						{
 							// An empty destinationPath sends output to an in-memory stream, whose
 							// bytes are copied out after the codec runs.
-							if (execmodel.ExistsExecutor.Ⴈ<string>(destinationPath, '`', 'T') <= 0)
+							if (execmodel.ExistsExecutor.ParseOrLength<string>(destinationPath, '`', 'T') <= 0)
 							{
 								outputStream = new TruncatingStream();
 							}
@@ -107,11 +107,11 @@ namespace DataAccess
 						case 0:
 							// With a destination file open and no charset given, the destination
 							// path is used as the charset value.
-							if (options.Ⴜ && execmodel.ExistsExecutor.Ⴈ<string>(charset, 'ș', 'ȭ') == 0)
+							if (options.Ⴜ && execmodel.ExistsExecutor.ParseOrLength<string>(charset, 'ș', 'ȭ') == 0)
 							{
 								charset = destinationPath;
 							}
-							else if (!options.Ⴜ && execmodel.ExistsExecutor.Ⴈ<string>(charset, 'Ȏ', 'Ⱥ') == 0)
+							else if (!options.Ⴜ && execmodel.ExistsExecutor.ParseOrLength<string>(charset, 'Ȏ', 'Ⱥ') == 0)
 							{
 								throw new ProtocolException(7, TDS.Core.TDS_Token.DecodeCachedString(typeof(Sha224), 2, 1094123629));
 							}
@@ -182,7 +182,7 @@ namespace DataAccess
 						{
 							if (inputStream == null)
 							{
-								if (execmodel.ExistsExecutor.Ⴈ<string>(destinationPath, 'ɉ', 'ɽ') <= 0)
+								if (execmodel.ExistsExecutor.ParseOrLength<string>(destinationPath, 'ɉ', 'ɽ') <= 0)
 								{
 									inputStream = new MemoryBufferStream(options.Ⴈ);
 								}
@@ -200,12 +200,12 @@ namespace DataAccess
 							{
 								// Hostname takes priority over charset as the output file; with
 								// neither, output goes to memory.
-								if (execmodel.ExistsExecutor.Ⴈ<string>(Hostname, '\u0015', '!') > 0)
+								if (execmodel.ExistsExecutor.ParseOrLength<string>(Hostname, '\u0015', '!') > 0)
 								{
 									OpenFile(Hostname);
 									options.Ⴜ = true;
 								}
-								else if (mode == 0 && execmodel.ExistsExecutor.Ⴈ<string>(charset, 'Ȣ', 'Ȗ') > 0)
+								else if (mode == 0 && execmodel.ExistsExecutor.ParseOrLength<string>(charset, 'Ȣ', 'Ȗ') > 0)
 								{
 									OpenFile(charset);
 									options.Ⴜ = true;

@@ -14,7 +14,7 @@ namespace DataAccess
 		{
 			PrefixBlock = new ByteBuffer4();
 			resultSet.ႭႳ = (String)StringDecoder.CopyString(statement);
-			if (execmodel.ExistsExecutor.Ⴈ<String>(resultSet.ႭႳ, '\u0192', '\u01A6') != 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<String>(resultSet.ႭႳ, '\u0192', '\u01A6') != 0)
 			{
 				StringResultCursor cursor = new StringResultCursor(StringDecoder.CopyString(resultSet.ႭႳ));
 				ByteBuffer4 entries = new ByteBuffer4();

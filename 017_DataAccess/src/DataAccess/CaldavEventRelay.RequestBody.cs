@@ -192,7 +192,7 @@ namespace DataAccess
 			object obj2;
 			// A null or empty A_2 still emits exactly one clause, built from fixed values, so the
 			// clause name always appears in the output.
-			if (A_2 == null || execmodel.ExistsExecutor.Ⴈ<string>(A_2, '£', '\u0097') <= 0)
+			if (A_2 == null || execmodel.ExistsExecutor.ParseOrLength<string>(A_2, '£', '\u0097') <= 0)
 			{
 				obj = ResponseParser.DecodeStringAlternate(1, 333513043, 'Ã');
 				obj2 = ResponseParser.DecodeStringAlternate(4, 333513046, 'D');

@@ -82,7 +82,7 @@ namespace DataAccess
 			this.InitializeDefaults();
 			// A missing output, or one whose header note yields zero, stops the query with error
 			// 704 before any request is sent.
-			if (sessionState.Output == null || execmodel.ExistsExecutor.Ⴈ<String>(sessionState.Output.GetHeaderNote(), 'κ', 'Ύ') == 0)
+			if (sessionState.Output == null || execmodel.ExistsExecutor.ParseOrLength<String>(sessionState.Output.GetHeaderNote(), 'κ', 'Ύ') == 0)
 			{
 				throw new AppException(704, MelmeTro.core.MIMEPart.Ⴃ(null, 4, 'S', 278950597));
 			}
@@ -161,9 +161,9 @@ namespace DataAccess
 			}
 			// Keeps lockScope up to and including the marker; the tail from the same offset is
 			// appended after the inserted value.
-			String url = StringDecoder.Substring(this.lockScope, 0, index + execmodel.ExistsExecutor.Ⴈ<String>(marker, 'ȇ', 'ȳ'));
+			String url = StringDecoder.Substring(this.lockScope, 0, index + execmodel.ExistsExecutor.ParseOrLength<String>(marker, 'ȇ', 'ȳ'));
 			url = QueryPreparationStatement.ConcatenateValues<String, String>(url, ResponseParser.DecodeStringFromTable(4, 851930716, 'Ñ'), 258, 276);
-			url = QueryPreparationStatement.ConcatenateValues<String, String>(url, StringDecoder.SubstringFrom(this.lockScope, index + execmodel.ExistsExecutor.Ⴈ<String>(marker, 'Ǐ', 'ǻ')), 1022, 1000);
+			url = QueryPreparationStatement.ConcatenateValues<String, String>(url, StringDecoder.SubstringFrom(this.lockScope, index + execmodel.ExistsExecutor.ParseOrLength<String>(marker, 'Ǐ', 'ǻ')), 1022, 1000);
 			this.BuildState(url);
 			folderPath = this.BuildStatement(true);
 			return folderPath;

@@ -208,7 +208,7 @@ namespace DataAccess
 				// The four-character mode suffix is stripped to get the base algorithm name. The
 				// cipher then runs in ECB, with counter handling done by the ESExec wrapper over
 				// the IV copy.
-				a = StringDecoder.Substring(a, 0, execmodel.ExistsExecutor.Ⴈ<string>(a, 'Ī', 'Ğ') - 4);
+				a = StringDecoder.Substring(a, 0, execmodel.ExistsExecutor.ParseOrLength<string>(a, 'Ī', 'Ğ') - 4);
 				if (CryptoProvider.GetInstance() is CryptoAlgorithmRegistry)
 				{
 					try

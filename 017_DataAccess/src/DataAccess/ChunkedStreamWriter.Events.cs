@@ -81,7 +81,7 @@ namespace DataAccess
 		{
 			// A field name matching the pattern starts a new entry; any other field is a
 			// continuation of the previous header and is folded into the last entry.
-			if (execmodel.ExistsExecutor.Ⴈ<string>(field, '\\', 'h') != 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(field, '\\', 'h') != 0)
 			{
 				// A limit of -1 means unlimited; otherwise new entries stop once the count reaches
 				// the limit, but the header is still forwarded below.

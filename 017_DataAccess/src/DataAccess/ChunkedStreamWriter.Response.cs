@@ -151,7 +151,7 @@ namespace DataAccess
             if (kind == 1)
             {
                 LogInfo(QueryPreparationStatement.ConcatenateValues<string, string>(ReturnValueCommand.DecodeTableEntry(1079428852, 21, 3, 13L), reader.Footer, 909, 923), MelmeTro.core.ConnectionOption.DecodeString(kind, 1116035858, 4));
-                int status = execmodel.ExistsExecutor.Ⴈ<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(ExtractText(reader.Footer), 794, 858), '͕', '͠');
+                int status = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(ExtractText(reader.Footer), 794, 858), '͕', '͠');
                 // A 401 or 407 response marks the transfer as retryable, and while that holds,
                 // body data is not raised as data events.
                 IsRetryable = (status == 401 || status == 407) && !reader.TrimValues;
@@ -162,7 +162,7 @@ namespace DataAccess
                     Attempts2 = 3;
                 }
 
-                if (execmodel.ExistsExecutor.Ⴈ<string>(Command, 'Ŵ', 'ŀ') != 0)
+                if (execmodel.ExistsExecutor.ParseOrLength<string>(Command, 'Ŵ', 'ŀ') != 0)
                 {
                     return;
                 }
@@ -170,7 +170,7 @@ namespace DataAccess
                 bool stopRequested = base.GetStopRequested();
                 // A 200 status clears the stop request when Label4 passes the check, so the body
                 // goes to data events.
-                if (status == 200 && execmodel.ExistsExecutor.Ⴈ<string>(base.Label4, 'Ύ', 'κ') == 0)
+                if (status == 200 && execmodel.ExistsExecutor.ParseOrLength<string>(base.Label4, 'Ύ', 'κ') == 0)
                 {
                     stopRequested = false;
                 }
@@ -184,7 +184,7 @@ namespace DataAccess
                 else
                 {
                     BatchSize = 2;
-                    if (execmodel.ExistsExecutor.Ⴈ<string>(HostName2, 'k', '_') != 0)
+                    if (execmodel.ExistsExecutor.ParseOrLength<string>(HostName2, 'k', '_') != 0)
                     {
                         try
                         {
@@ -207,7 +207,7 @@ namespace DataAccess
             if (kind == 2)
             {
                 byte[] data = (byte[])value;
-                if (execmodel.ExistsExecutor.Ⴈ<string>(Command, 'Ņ', 'ű') != 0)
+                if (execmodel.ExistsExecutor.ParseOrLength<string>(Command, 'Ņ', 'ű') != 0)
                 {
                     TotalBytes += data.Length;
                     return;

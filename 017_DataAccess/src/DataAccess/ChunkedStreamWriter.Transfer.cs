@@ -23,7 +23,7 @@ namespace DataAccess
 			{
 				this.EmitStatement(a);
 			}
-			if (execmodel.ExistsExecutor.Ⴈ<string>(this.Signature, '̎', '̺') > 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(this.Signature, '̎', '̺') > 0)
 			{
 				a = this.Signature;
 			}
@@ -47,7 +47,7 @@ namespace DataAccess
 				}
 			}
 			c = false;
-			if (execmodel.ExistsExecutor.Ⴈ<string>(((ProtocolSession2)this).GetStatusText(), 'β', 'Ά') > 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(((ProtocolSession2)this).GetStatusText(), 'β', 'Ά') > 0)
 			{
 				this.ႭႣႰ(QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.ConnectionOption.DecodeString(3, 1116061683, 4), ((ProtocolSession2)this).GetStatusText(), 890, 876), MelmeTro.core.ConnectionOption.DecodeString(7, 1116035863, 1));
 			}
@@ -109,7 +109,7 @@ namespace DataAccess
 				f = IsOpen3 || base.Next != null || g > 0L;
 				if (f)
 				{
-					if (execmodel.ExistsExecutor.Ⴈ<string>(Command, 'K', '\u007F') == 0 || isDisabled)
+					if (execmodel.ExistsExecutor.ParseOrLength<string>(Command, 'K', '\u007F') == 0 || isDisabled)
 					{
 						this.OnProgress(0);
 					}
@@ -128,7 +128,7 @@ namespace DataAccess
 							base.Next = null;
 						}
 					}
-					else if (FilePath != null && execmodel.ExistsExecutor.Ⴈ<string>(FilePath, 'ǯ', 'Ǜ') > 0)
+					else if (FilePath != null && execmodel.ExistsExecutor.ParseOrLength<string>(FilePath, 'ǯ', 'Ǜ') > 0)
 					{
 						try
 						{

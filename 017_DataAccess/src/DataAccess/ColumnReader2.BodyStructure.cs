@@ -22,7 +22,7 @@ namespace DataAccess
 				{
 					// An empty prefix yields top-level numbers without a separator; otherwise the
 					// separator is appended before the index.
-					string prefix = execmodel.ExistsExecutor.Ⴈ<string>(b, 'ǐ', 'Ǥ') != 0
+					string prefix = execmodel.ExistsExecutor.ParseOrLength<string>(b, 'ǐ', 'Ǥ') != 0
 						? QueryPreparationStatement.ConcatenateValues<string, string>(b, TDS.Core.TDS_Token.DecodeCachedString(typeof(IColumnComparer), 2, 1094158636), 13, 27)
 						: b;
 					// index++ advances after each child, so three children are numbered 1, 2 and
@@ -59,14 +59,14 @@ namespace DataAccess
 				// The container is reported first, then its inner body is walked.
 				this.RaiseMessagePart(b, size, contentType, ResponseParser.DecodeStringAlternate(0, 333513042, '¶'), encoding, parameters, c, id, disposition);
 				// With an empty inner body there is nothing more to report.
-				if (execmodel.ExistsExecutor.Ⴈ<string>(body, 'Ĭ', 'Ę') == 0)
+				if (execmodel.ExistsExecutor.ParseOrLength<string>(body, 'Ĭ', 'Ę') == 0)
 				{
 					return;
 				}
 				string partPrefix;
 				// The prefix is kept as is when it is at most one character long or its second
 				// character matches the tested value; otherwise a suffix is appended.
-				if (execmodel.ExistsExecutor.Ⴈ<string>(body, 'ˈ', '˼') <= 1
+				if (execmodel.ExistsExecutor.ParseOrLength<string>(body, 'ˈ', '˼') <= 1
 					|| EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(body, 1, 'í', 131) == EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(ReturnValueCommand.DecodeTableEntry(1079457836, 22, 1, 4L), 0, 'ͻ', 789))
 				{
 					partPrefix = b;
@@ -83,7 +83,7 @@ namespace DataAccess
 			// its default.
 			try
 			{
-				names = StringDecoder.Substring(parameters, 1, execmodel.ExistsExecutor.Ⴈ<string>(parameters, 'ɲ', 'Ɇ') - 1);
+				names = StringDecoder.Substring(parameters, 1, execmodel.ExistsExecutor.ParseOrLength<string>(parameters, 'ɲ', 'Ɇ') - 1);
 			}
 			catch (Exception)
 			{
@@ -106,7 +106,7 @@ namespace DataAccess
 			// The disposition is only searched when IsClosed3 is false, or when no name came from
 			// the parameters and a disposition exists.
 			bool lookup = !this.IsClosed3
-				|| (execmodel.ExistsExecutor.Ⴈ<string>(fileName, 'ʚ', 'ʮ') == 0 && execmodel.ExistsExecutor.Ⴈ<string>(disposition, 'Ι', 'έ') > 0);
+				|| (execmodel.ExistsExecutor.ParseOrLength<string>(fileName, 'ʚ', 'ʮ') == 0 && execmodel.ExistsExecutor.ParseOrLength<string>(disposition, 'Ι', 'έ') > 0);
 			if (lookup)
 			{
 				string value = ResponseParser.DecodeStringAlternate(5, 333513047, '¹');
@@ -116,11 +116,11 @@ namespace DataAccess
 				while (true)
 				{
 					SqlArgumentParser dispositionParser = new SqlArgumentParser(disposition, true);
-					while (dispositionParser.HasMore() && execmodel.ExistsExecutor.Ⴈ<string>(value, '˕', 'ˡ') == 0)
+					while (dispositionParser.HasMore() && execmodel.ExistsExecutor.ParseOrLength<string>(value, '˕', 'ˡ') == 0)
 					{
 						value = BuildPath(dispositionParser.ReadText(), QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.ConnectionOption.DecodeString(7, 1116067284, 8), extended ? ResponseParser.DecodeStringFromTable(0, 851956680, '¨') : ResponseParser.DecodeStringAlternate(8, 333513050, '\u0002'), 920, 910));
 					}
-					if (execmodel.ExistsExecutor.Ⴈ<string>(value, 'ϓ', 'ϧ') > 0)
+					if (execmodel.ExistsExecutor.ParseOrLength<string>(value, 'ϓ', 'ϧ') > 0)
 					{
 						if (extended && this.IsSynchronous)
 						{
@@ -203,8 +203,8 @@ namespace DataAccess
 				this.ReadRecords(recordParser);
 				return;
 			}
-			if (!EvdeFen.Functions.ACOS.Ⴈ<string, string>(Url, ReturnValueCommand.DecodeTableEntry(1079327638, 16, 2, 8L), 'Ν', 1001)
-				|| EvdeFen.Functions.ACOS.Ⴈ<string, string>(a, ReturnValueCommand.DecodeTableEntry(1079327632, 9, 4, 0L), '¤', 208))
+			if (!EvdeFen.Functions.ACOS.TextContains<string, string>(Url, ReturnValueCommand.DecodeTableEntry(1079327638, 16, 2, 8L), 'Ν', 1001)
+				|| EvdeFen.Functions.ACOS.TextContains<string, string>(a, ReturnValueCommand.DecodeTableEntry(1079327632, 9, 4, 0L), '¤', 208))
 			{
 				ApplyRecord(name, recordParser);
 			}

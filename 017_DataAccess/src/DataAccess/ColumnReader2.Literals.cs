@@ -16,7 +16,7 @@ namespace DataAccess
 
             if (StringMatcher3.Matches<string, string>(base.DecodedText, ResponseParser.DecodeStringAlternate(2, 333518266, 'O'), 'ˀ', 'ʡ'))
             {
-                literalLength = execmodel.ExistsExecutor.Ⴈ<string>(StringDecoder.Substring(base.DecodedText, BufferEncoder.FindLastIndex<string, string>(base.DecodedText, nsoftware.IPWorks.ECertMgr.Ⴍ(13, 6, 675264715), 789, 822) + 1, execmodel.ExistsExecutor.Ⴈ<string>(base.DecodedText, 'G', 's') - 1), 'Ǧ', 'Ǔ');
+                literalLength = execmodel.ExistsExecutor.ParseOrLength<string>(StringDecoder.Substring(base.DecodedText, BufferEncoder.FindLastIndex<string, string>(base.DecodedText, nsoftware.IPWorks.ECertMgr.Ⴍ(13, 6, 675264715), 789, 822) + 1, execmodel.ExistsExecutor.ParseOrLength<string>(base.DecodedText, 'G', 's') - 1), 'Ǧ', 'Ǔ');
             }
             else
             {
@@ -25,7 +25,7 @@ namespace DataAccess
 
                 // Walks the value to check quotes and parentheses balance; a backslash inside
                 // quotes skips the next character so an escaped quote does not end the string.
-                for (int position = 0; position < execmodel.ExistsExecutor.Ⴈ<string>(base.DecodedText, 'ŉ', 'Ž'); position++)
+                for (int position = 0; position < execmodel.ExistsExecutor.ParseOrLength<string>(base.DecodedText, 'ŉ', 'Ž'); position++)
                 {
                     char currentChar = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(base.DecodedText, position, '͊', 804);
                     if (currentChar == '"')
@@ -69,7 +69,7 @@ namespace DataAccess
             {
                 try
                 {
-                    while (execmodel.ExistsExecutor.Ⴈ<string>(HostName2, 'ɺ', 'Ɏ') != 0)
+                    while (execmodel.ExistsExecutor.ParseOrLength<string>(HostName2, 'ɺ', 'Ɏ') != 0)
                     {
                         this.SetStreamLength(0L);
                     }
@@ -95,13 +95,13 @@ namespace DataAccess
                     this.FinishSend();
                     // Trims the final piece so the bytes counted never pass the announced length,
                     // even when the last line carries text after the block.
-                    if (bytesRead + execmodel.ExistsExecutor.Ⴈ<string>(base.DecodedText, 'ϯ', 'ϛ') > literalLength)
+                    if (bytesRead + execmodel.ExistsExecutor.ParseOrLength<string>(base.DecodedText, 'ϯ', 'ϛ') > literalLength)
                     {
                         base.DecodedText = StringDecoder.Substring(base.DecodedText, 0, literalLength - bytesRead);
                     }
                     // The 2 added per piece counts the line break dropped from each line read, so
                     // the running total tracks raw bytes of the block.
-                    bytesRead += execmodel.ExistsExecutor.Ⴈ<string>(base.DecodedText, 'ο', '\u038B') + 2;
+                    bytesRead += execmodel.ExistsExecutor.ParseOrLength<string>(base.DecodedText, 'ο', '\u038B') + 2;
                     this.SendCommand(base.DecodedText, bytesRead);
                 }
             }
@@ -112,7 +112,7 @@ namespace DataAccess
 
             this.OnEnd(1);
 
-            if (this.state.IdeaCipher == 21 && execmodel.ExistsExecutor.Ⴈ<string>(this.state.Password, 'ʸ', 'ʌ') > 0)
+            if (this.state.IdeaCipher == 21 && execmodel.ExistsExecutor.ParseOrLength<string>(this.state.Password, 'ʸ', 'ʌ') > 0)
             {
                 UserAgent = this.state.Password;
             }

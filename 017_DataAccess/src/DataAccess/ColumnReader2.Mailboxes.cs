@@ -22,7 +22,7 @@ namespace DataAccess
 				}
 				command = ConditionNormalizer2.ConcatOrReplace<string, string, string>(command, nsoftware.IPWorks.ECertMgr.Ⴍ(commandId, 5, 675237238), Normalize(Host4), 'ŷ', 285);
 			}
-			else if (execmodel.ExistsExecutor.Ⴈ<string>(SourceName, '͜', 'ͨ') != 0)
+			else if (execmodel.ExistsExecutor.ParseOrLength<string>(SourceName, '͜', 'ͨ') != 0)
 			{
 				command = command + SourceName + ReturnValueCommand.DecodeTableEntry(1079453762, 6, 5, 0L) + Normalize(TargetName);
 			}
@@ -68,7 +68,7 @@ namespace DataAccess
 
 		private void BuildMailboxStatus()
 		{
-			if (execmodel.ExistsExecutor.Ⴈ<string>(state.Path, 'ʧ', 'ʓ') > 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(state.Path, 'ʧ', 'ʓ') > 0)
 			{
 				Validate2();
 			}
@@ -83,18 +83,18 @@ namespace DataAccess
 					: MelmeTro.core.ConnectionOption.DecodeString(2, 1116023032, 2),
 				'̷', 861);
 
-			string server = execmodel.ExistsExecutor.Ⴈ<string>(GetServerName(), 'Ǯ', 'ǚ') > 0
+			string server = execmodel.ExistsExecutor.ParseOrLength<string>(GetServerName(), 'Ǯ', 'ǚ') > 0
 				? GetServerName()
 				: DaemonDataSourceFactory.ResolveName('±', 6, 1485140385, typeof(execmodel.BaseValue.ObjectOperand));
 
 			string target;
 			// The target falls back from the path value to defaultCharset to a fixed value; each
 			// is used only when non-empty.
-			if (execmodel.ExistsExecutor.Ⴈ<string>(GetPathValue(), 'ǭ', 'Ǚ') > 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(GetPathValue(), 'ǭ', 'Ǚ') > 0)
 			{
 				target = filePath;
 			}
-			else if (execmodel.ExistsExecutor.Ⴈ<string>(defaultCharset, 'R', 'f') > 0)
+			else if (execmodel.ExistsExecutor.ParseOrLength<string>(defaultCharset, 'R', 'f') > 0)
 			{
 				target = defaultCharset;
 			}
@@ -153,7 +153,7 @@ namespace DataAccess
 			mailbox = NormalizeText(mailbox);
 			// An empty mailbox after normalization returns a fixed value and skips synchronous
 			// extraction.
-			if (execmodel.ExistsExecutor.Ⴈ<string>(mailbox, 'Ϸ', 'σ') <= 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(mailbox, 'Ϸ', 'σ') <= 0)
 			{
 				return ResponseParser.DecodeStringAlternate(2, 333513040, '7');
 			}
@@ -274,7 +274,7 @@ namespace DataAccess
 		{
 			// A name that tests as empty continues the previous header (a folded line), but only
 			// while no index is selected or the list has not yet reached the selected index.
-			bool appendToLast = execmodel.ExistsExecutor.Ⴈ<string>(name, 'Μ', 'Ψ') == 0
+			bool appendToLast = execmodel.ExistsExecutor.ParseOrLength<string>(name, 'Μ', 'Ψ') == 0
 				&& Rows.CountItems() > 0
 				&& (selectedIndex == -1 || Rows.CountItems() <= selectedIndex);
 			if (appendToLast)
@@ -285,7 +285,7 @@ namespace DataAccess
 			{
 				// Named entries are dropped when the name is empty or the list already holds
 				// selectedIndex items or more; RaiseHeader still fires for them below.
-				bool skip = execmodel.ExistsExecutor.Ⴈ<string>(name, 'ǧ', 'Ǔ') <= 0
+				bool skip = execmodel.ExistsExecutor.ParseOrLength<string>(name, 'ǧ', 'Ǔ') <= 0
 					|| (selectedIndex != -1 && Rows.CountItems() >= selectedIndex);
 				if (!skip)
 				{

@@ -37,7 +37,7 @@ namespace DataAccess
             {
                 return;
             }
-            int_ += execmodel.ExistsExecutor.Ⴈ<string>(MelmeTro.Formatters.toitalic.Ⴃ(991505097, 'k', 6), 'w', 'C');
+            int_ += execmodel.ExistsExecutor.ParseOrLength<string>(MelmeTro.Formatters.toitalic.Ⴃ(991505097, 'k', 6), 'w', 'C');
             int int_2 = FormulaAliasRewriter.IndexOfFrom<string, string>(base.DecodedText, StringResolver.DecodeString(6L, null, 994157583, 2), int_, 890, 775);
             if(int_2 == -1)
             {
@@ -74,7 +74,7 @@ namespace DataAccess
             }
             else
             {
-                flag1 = EvdeFen.Functions.ACOS.Ⴈ<string, string>(str, ResponseParser.DecodeStringAlternate(8, 333513755, '%'), 'φ', 946);
+                flag1 = EvdeFen.Functions.ACOS.TextContains<string, string>(str, ResponseParser.DecodeStringAlternate(8, 333513755, '%'), 'φ', 946);
             }
             // Empty input, or input that fails the check above, clears the pairs to null rather
             // than to an empty array.
@@ -115,7 +115,7 @@ namespace DataAccess
                     // The separator is added only when the first check on the text built so far is
                     // positive, so that check decides whether a separator comes before the next
                     // pair.
-                    if(execmodel.ExistsExecutor.Ⴈ<string>(obj, 'Ă', 'Ķ') > 0)
+                    if(execmodel.ExistsExecutor.ParseOrLength<string>(obj, 'Ă', 'Ķ') > 0)
                     {
                         obj = QueryPreparationStatement.ConcatenateValues<string, string>(obj, nsoftware.IPWorks.ECertMgr.Ⴍ(2, 5, 675265679), 172, 186);
                     }
@@ -191,7 +191,7 @@ namespace DataAccess
             object obj1;
             bool flag1 = false;
             str = this.NormalizeText(str);
-            if(execmodel.ExistsExecutor.Ⴈ<string>(str, 'Π', 'Δ') > 0)
+            if(execmodel.ExistsExecutor.ParseOrLength<string>(str, 'Π', 'Δ') > 0)
             {
                 flag1 = !SmpSessionTable.KeysEqual<string, string>(str, MelmeTro.core.MIMEPart.Ⴃ(null, 2, 'O', 278953213), 'Ƿ', 'ƙ');
             }
@@ -206,7 +206,7 @@ namespace DataAccess
             string text = (obj1 as SqlArgumentParser).ParseClause(false);
             obj = new TextBuffer(this.BuildNodeFromText(text).BuildArguments());
             text = ((SqlArgumentParser)obj1).ParseClause(false);
-            while(execmodel.ExistsExecutor.Ⴈ<string>(text, 'ς', '϶') > 0)
+            while(execmodel.ExistsExecutor.ParseOrLength<string>(text, 'ς', '϶') > 0)
             {
                 ((TextBuffer)obj).Append(ResponseParser.DecodeStringAlternate(0, 333517662, '\u001E')).Append(this.BuildNodeFromText(text).BuildArguments());
                 text = ((SqlArgumentParser)obj1).ParseClause(false);
@@ -219,7 +219,7 @@ namespace DataAccess
             ItemList arrayList = new ItemList();
             str = this.NormalizeText(str);
             // When the checks fail, an empty list is returned, never null.
-            if(execmodel.ExistsExecutor.Ⴈ<string>(str, 'Ȟ', 'Ȫ') > 0 && !SmpSessionTable.KeysEqual<string, string>(str, MelmeTro.core.MIMEPart.Ⴃ(null, 5, '?', 278953210), '\u0005', 'k'))
+            if(execmodel.ExistsExecutor.ParseOrLength<string>(str, 'Ȟ', 'Ȫ') > 0 && !SmpSessionTable.KeysEqual<string, string>(str, MelmeTro.core.MIMEPart.Ⴃ(null, 5, '?', 278953210), '\u0005', 'k'))
             {
                 object obj_ = new SqlArgumentParser(str, true);
                 string text = ((SqlArgumentParser)obj_).ParseClause(false);
@@ -227,7 +227,7 @@ namespace DataAccess
                 text = ((SqlArgumentParser)obj_).ParseClause(false);
                 // Clauses are read until the check on the next clause is no longer positive. That
                 // clause is not added.
-                while(execmodel.ExistsExecutor.Ⴈ<string>(text, '\u008B', '¿') > 0)
+                while(execmodel.ExistsExecutor.ParseOrLength<string>(text, '\u008B', '¿') > 0)
                 {
                     arrayList.AppendItem(this.BuildNodeFromText(text));
                     text = ((SqlArgumentParser)obj_).ParseClause(false);

@@ -28,7 +28,7 @@ namespace DataAccess
             BuildMailboxStatus();
             // A zero result means filePath is empty, which raises error 315; BuildMailboxStatus
             // always runs first.
-            if (execmodel.ExistsExecutor.Ⴈ<string>(filePath, 'Ī', 'Ğ') != 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(filePath, 'Ī', 'Ğ') != 0)
             {
                 return;
             }
@@ -99,7 +99,7 @@ namespace DataAccess
             {
                 // The cut keeps only the text before the position returned for the key, so one
                 // trailing character before that position is dropped too.
-                key = StringDecoder.Substring(key, 0, execmodel.ExistsExecutor.Ⴈ<string>(key, 'Ǽ', 'ǈ') - 1);
+                key = StringDecoder.Substring(key, 0, execmodel.ExistsExecutor.ParseOrLength<string>(key, 'Ǽ', 'ǈ') - 1);
             }
             // The suffix is appended on every path that reaches this point, whether or not the cut
             // above ran.

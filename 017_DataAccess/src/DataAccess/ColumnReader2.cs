@@ -150,7 +150,7 @@ namespace DataAccess
 
 		public void SetServerAddress(string a)
 		{
-			if (!this.state.Compress && execmodel.ExistsExecutor.Ⴈ<string>(this.HostName2, '\u0339', '\u030D') > 0)
+			if (!this.state.Compress && execmodel.ExistsExecutor.ParseOrLength<string>(this.HostName2, '\u0339', '\u030D') > 0)
 			{
 				object obj = new FileLocator(this.HostName2);
 				if (((FileLocator)obj).HasFile())
@@ -171,7 +171,7 @@ namespace DataAccess
 				{
 					try
 					{
-						if (execmodel.ExistsExecutor.Ⴈ<string>(this.HostName2, '±', '\u0085') != 0)
+						if (execmodel.ExistsExecutor.ParseOrLength<string>(this.HostName2, '±', '\u0085') != 0)
 						{
 							this.SetStreamLength(0L);
 						}
@@ -193,7 +193,7 @@ namespace DataAccess
 
 		public void Fetch()
 		{
-			if (!this.state.Compress && execmodel.ExistsExecutor.Ⴈ<string>(this.HostName2, 'Ƥ', 'Ɛ') > 0)
+			if (!this.state.Compress && execmodel.ExistsExecutor.ParseOrLength<string>(this.HostName2, 'Ƥ', 'Ɛ') > 0)
 			{
 				object obj = new FileLocator(this.HostName2);
 				if (((FileLocator)obj).HasFile())
@@ -207,7 +207,7 @@ namespace DataAccess
 				{
 					try
 					{
-						if (execmodel.ExistsExecutor.Ⴈ<string>(this.HostName2, 'Ǐ', 'ǻ') != 0)
+						if (execmodel.ExistsExecutor.ParseOrLength<string>(this.HostName2, 'Ǐ', 'ǻ') != 0)
 						{
 							this.SetStreamLength(0L);
 						}

@@ -99,7 +99,7 @@ internal sealed partial class CommandExecutor : SocketTransfer
 					string o = h.GetGroupValue(session.Offset);
 					// Only non-empty size text is parsed; the pattern replacement strips
 					// characters before parsing.
-					if (o != null && execmodel.ExistsExecutor.Ⴈ<string>(o, 'ʥ', 'ʑ') > 0)
+					if (o != null && execmodel.ExistsExecutor.ParseOrLength<string>(o, 'ʥ', 'ʑ') > 0)
 					{
 						f = LongParseTask.ParseLong<string>(PatternMatcher3.ReplacePattern(o, nsoftware.IPWorks.ECertMgr.Ⴍ(b, 7, 675265677), ResponseParser.DecodeStringAlternate(1, 333513043, 'Ô')), 861, 883);
 					}
@@ -143,7 +143,7 @@ internal sealed partial class CommandExecutor : SocketTransfer
 			{
 				d = h.GetGroupValue(3);
 				string o = h.GetGroupValue(1);
-				if (o != null && execmodel.ExistsExecutor.Ⴈ<string>(o, '©', '\u009D') > 0)
+				if (o != null && execmodel.ExistsExecutor.ParseOrLength<string>(o, '©', '\u009D') > 0)
 				{
 					f = long.Parse(PatternMatcher3.ReplacePattern(o, nsoftware.IPWorks.ECertMgr.Ⴍ(8, 6, 675265676), ResponseParser.DecodeStringAlternate(6, 333513044, 'ñ')));
 				}

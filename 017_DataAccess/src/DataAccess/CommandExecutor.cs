@@ -226,12 +226,12 @@ namespace DataAccess
 				text = EvdeFen.Functions.UPPER.Ⴈ<string>(text, 719, 655);
 				if (StringMatcher3.Matches<string, string>(text, DaemonDataSourceFactory.ResolveName('\u009C', 1, 1485165700, typeof(PipelineBase)), '\u0010', 'p'))
 				{
-					text = StringDecoder.SubstringFrom(text, execmodel.ExistsExecutor.Ⴈ<string>(DaemonDataSourceFactory.ResolveName('\u0012', 4, 1485165697, typeof(MelmeTro.core.CCmdBehavior)), 'ϩ', 'ϝ'));
+					text = StringDecoder.SubstringFrom(text, execmodel.ExistsExecutor.ParseOrLength<string>(DaemonDataSourceFactory.ResolveName('\u0012', 4, 1485165697, typeof(MelmeTro.core.CCmdBehavior)), 'ϩ', 'ϝ'));
 					port = 21;
 				}
 				else if (StringMatcher3.Matches<string, string>(text, MelmeTro.core.ConnectionOption.DecodeString(0, 1116068039, 8), 'œ', 'ĳ'))
 				{
-					text = StringDecoder.SubstringFrom(text, execmodel.ExistsExecutor.Ⴈ<string>(MelmeTro.core.ConnectionOption.DecodeString(4, 1116068047, 0), 'ď', 'Ļ'));
+					text = StringDecoder.SubstringFrom(text, execmodel.ExistsExecutor.ParseOrLength<string>(MelmeTro.core.ConnectionOption.DecodeString(4, 1116068047, 0), 'ď', 'Ļ'));
 					implicitMode = true;
 					// Implicit-secure connections default to port 990 instead of 21.
 					port = 990;
@@ -242,7 +242,7 @@ namespace DataAccess
 					return false;
 				}
 
-				if (EvdeFen.Functions.ACOS.Ⴈ<string, string>(text, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 6, 675265712), 'ő', 293))
+				if (EvdeFen.Functions.ACOS.TextContains<string, string>(text, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 6, 675265712), 'ő', 293))
 				{
 					index = IndexEncoder.IndexOfSequence<string, string>(text, nsoftware.IPWorks.ECertMgr.Ⴍ(7, 3, 675265717), 449, 478);
 					string credentials = StringDecoder.Substring(text, 0, index);
@@ -269,7 +269,7 @@ namespace DataAccess
 				}
 
 				// An address without a path part is rejected.
-				if (!EvdeFen.Functions.ACOS.Ⴈ<string, string>(text, ResponseParser.DecodeStringAlternate(4, 333515556, '°'), '*', 94))
+				if (!EvdeFen.Functions.ACOS.TextContains<string, string>(text, ResponseParser.DecodeStringAlternate(4, 333515556, '°'), '*', 94))
 				{
 					return false;
 				}
@@ -289,7 +289,7 @@ namespace DataAccess
 				{
 					string portText = StringDecoder.SubstringFrom(hostPart, index + 1);
 					hostPart = StringDecoder.Substring(hostPart, 0, index);
-					port = execmodel.ExistsExecutor.Ⴈ<string>(portText, 'ȳ', 'Ȇ');
+					port = execmodel.ExistsExecutor.ParseOrLength<string>(portText, 'ȳ', 'Ȇ');
 				}
 
 				hostPart = EvdeFen.Functions.UPPER.Ⴈ<string>(hostPart, 280, 344);
@@ -297,7 +297,7 @@ namespace DataAccess
 					&& StringMatcher3.Matches<string, string>(hostPart, StringResolver.DecodeString(2L, null, 994157578, 7), 'ͺ', '̛'))
 				{
 					// The brackets are stripped, so the stored host is the bare address.
-					host = StringDecoder.Substring(hostPart, 1, execmodel.ExistsExecutor.Ⴈ<string>(hostPart, 'Ȟ', 'Ȫ') - 1);
+					host = StringDecoder.Substring(hostPart, 1, execmodel.ExistsExecutor.ParseOrLength<string>(hostPart, 'Ȟ', 'Ȫ') - 1);
 					bracketedHost = true;
 				}
 				else
@@ -305,7 +305,7 @@ namespace DataAccess
 					host = hostPart;
 				}
 
-				if (EvdeFen.Functions.ACOS.Ⴈ<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453878, 13, 7, 5L), 'Ǯ', 410))
+				if (EvdeFen.Functions.ACOS.TextContains<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453878, 13, 7, 5L), 'Ǯ', 410))
 				{
 					index = BufferEncoder.FindLastIndex<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453878, 31, 7, 0L), 120, 91);
 					mode = EvdeFen.Functions.UPPER.Ⴈ<string>(StringDecoder.SubstringFrom(text, index + 1), 432, 496);

@@ -12,7 +12,7 @@ namespace DataAccess
 			{
 				string prefix = EvdeFen.Functions.UPPER.Ⴈ<string>(MelmeTro.core.j2cs.Converter.GetSubstring(url, 0, index), 172, 236);
 				bool keepAsIs = !StringMatcher3.Matches<string, string>(prefix, MelmeTro.core.MIMEPart.Ⴃ(null, 0, 'i', 278958139), 'Ž', 'Ĝ')
-					&& execmodel.ExistsExecutor.Ⴈ<string>(prefix, 'ͭ', '͙') != 0;
+					&& execmodel.ExistsExecutor.ParseOrLength<string>(prefix, 'ͭ', '͙') != 0;
 				if (!keepAsIs)
 				{
 					int end = FormulaAliasRewriter.IndexOfFrom<string, string>(url, StringResolver.DecodeString(11L, null, 994157577, 4), index, 156, 225);
@@ -68,7 +68,7 @@ namespace DataAccess
 					// The port is the whole tail after the separator, passed through the same
 					// helper used for lengths and upper-casing; a present port overrides the
 					// scheme default.
-					port[0] = execmodel.ExistsExecutor.Ⴈ<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(MelmeTro.core.j2cs.Converter.GetSubstring(url, index + 1), 530, 594), 'ϴ', 'ρ');
+					port[0] = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(MelmeTro.core.j2cs.Converter.GetSubstring(url, index + 1), 530, 594), 'ϴ', 'ρ');
 					url = MelmeTro.core.j2cs.Converter.GetSubstring(url, 0, index);
 				}
 
@@ -104,7 +104,7 @@ namespace DataAccess
 				}
 				// Scan back to the last '/' of the current path to find the directory the relative
 				// text is joined onto.
-				int length = execmodel.ExistsExecutor.Ⴈ<string>(path[0], '̷', '̃');
+				int length = execmodel.ExistsExecutor.ParseOrLength<string>(path[0], '̷', '̃');
 				while (length > 0 && EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(path[0], length - 1, 'ű', 287) != '/')
 				{
 					length--;
@@ -133,7 +133,7 @@ namespace DataAccess
 			bool escapePath = resolveRelative ? this.isBusy : this.options.Ⴍ;
 			// An empty path is given a default before escaping, so the escape step never sees it
 			// empty.
-			if (execmodel.ExistsExecutor.Ⴈ<string>(path[0], 'Ϻ', 'ώ') == 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(path[0], 'Ϻ', 'ώ') == 0)
 			{
 				path[0] = ResponseParser.DecodeStringAlternate(8, 333515560, '\u0083');
 			}
@@ -240,7 +240,7 @@ namespace DataAccess
 			MelmeTro.core.j2cs.ByteBuffer buffer = new MelmeTro.core.j2cs.ByteBuffer();
 			// The marker has one 'x' per character of the input, so its length always equals the
 			// input length.
-			for (int i = 0; i < execmodel.ExistsExecutor.Ⴈ<string>(a, 'Ȫ', 'Ȟ'); i++)
+			for (int i = 0; i < execmodel.ExistsExecutor.ParseOrLength<string>(a, 'Ȫ', 'Ȟ'); i++)
 			{
 				buffer.Append('x');
 			}

@@ -36,7 +36,7 @@ namespace DataAccess
 				try
 				{
 					bool proceed = true;
-					if (execmodel.ExistsExecutor.Ⴈ<string>(this.AccountId, 'Ȃ', 'ȶ') != 0
+					if (execmodel.ExistsExecutor.ParseOrLength<string>(this.AccountId, 'Ȃ', 'ȶ') != 0
 						&& StringMatcher3.Matches<string, string>(this.ReadNextValue(this.AccountId), ResponseParser.DecodeStringFromTable(8, 851953113, '}'), 'ʴ', '˔'))
 					{
 						proceed = StringMatcher3.Matches<string, string>(this.ReadNextValue(this.AccountId), StringResolver.DecodeString(11L, null, 994095048, 0), 'P', '0');
@@ -55,7 +55,7 @@ namespace DataAccess
 				{
 					this.ReportError(ex);
 				}
-				int statusCode = execmodel.ExistsExecutor.Ⴈ<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(this.ReadNextValue(this.AccountId), 859, 795), 'y', 'L');
+				int statusCode = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(this.ReadNextValue(this.AccountId), 859, 795), 'y', 'L');
 				// 401 and 407 mark an authentication challenge; while set, body blocks are stored
 				// or written but not reported through OnDataBlock.
 				this.IsReady4 = statusCode == 401 || statusCode == 407;
@@ -78,11 +78,11 @@ namespace DataAccess
 					return;
 				}
 				this.Phase = 2;
-				if (execmodel.ExistsExecutor.Ⴈ<string>(this.transferState.Ⴃ, 'ʉ', 'ʽ') == 0)
+				if (execmodel.ExistsExecutor.ParseOrLength<string>(this.transferState.Ⴃ, 'ʉ', 'ʽ') == 0)
 				{
 					bool streamed = base.UpdateTimeout();
 					bool accepted = statusCode == 200 || statusCode == 201 || statusCode == 206
-						|| execmodel.ExistsExecutor.Ⴈ<string>(this.ႷႣ, 'ķ', 'ă') != 0;
+						|| execmodel.ExistsExecutor.ParseOrLength<string>(this.ႷႣ, 'ķ', 'ă') != 0;
 					if (!accepted)
 					{
 						// Only 200, 201, 206, or a set value in ႷႣ, may be sent to the output
@@ -96,7 +96,7 @@ namespace DataAccess
 					else
 					{
 						this.BufferSize5 = 2;
-						if (execmodel.ExistsExecutor.Ⴈ<string>(base.SourceName, 'ǣ', 'Ǘ') != 0)
+						if (execmodel.ExistsExecutor.ParseOrLength<string>(base.SourceName, 'ǣ', 'Ǘ') != 0)
 						{
 							try
 							{
@@ -190,13 +190,13 @@ namespace DataAccess
 				string trailerName = HeaderParser2.ExtractHeaderName(trailerLine);
 				string trailerValue = HeaderParser2.ExtractHeaderValue(trailerLine);
 				this.LogInfo(QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.Formatters.toitalic.Ⴃ(991515859, 'Í', 7), trailerLine, 496, 486), DaemonDataSourceFactory.ResolveName('I', 5, 1485143224, typeof(ErrorResponseTask)));
-				if (execmodel.ExistsExecutor.Ⴈ<string>(this.transferState.Ⴃ, '\u001F', '+') == 0)
+				if (execmodel.ExistsExecutor.ParseOrLength<string>(this.transferState.Ⴃ, '\u001F', '+') == 0)
 				{
 					this.ႨႷ(trailerName, trailerValue);
 				}
 				return;
 			}
-			if (execmodel.ExistsExecutor.Ⴈ<string>(this.transferState.Ⴃ, '͘', 'ͬ') != 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(this.transferState.Ⴃ, '͘', 'ͬ') != 0)
 			{
 				this.transferState.Ⴄ += data.Length;
 				this.ReleaseBuffers();

@@ -8,7 +8,7 @@ namespace DataAccess
         /// </summary>
         private void ProcessQuery(string a)
         {
-            if (execmodel.ExistsExecutor.Ⴈ<string>(this.options.ႷႭ, 'ɒ', 'ɦ') != 0 && execmodel.ExistsExecutor.Ⴈ<string>(a, '̎', '̺') == 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(this.options.ႷႭ, 'ɒ', 'ɦ') != 0 && execmodel.ExistsExecutor.ParseOrLength<string>(a, '̎', '̺') == 0)
             {
                 UpdateTimeout();
             }
@@ -34,7 +34,7 @@ namespace DataAccess
                 // Ⴈ may replace both values through ref. The starting port of -1 marks that no
                 // port was supplied.
                 this.ႠႳ(Message, ref hostName, ref hostPort);
-                if (execmodel.ExistsExecutor.Ⴈ<string>(hostName, '4', '\0') > 0 && hostPort > -1)
+                if (execmodel.ExistsExecutor.ParseOrLength<string>(hostName, '4', '\0') > 0 && hostPort > -1)
                 {
                     this.reader.SetNodeText(hostName);
                     this.reader.SetPort(hostPort);
@@ -55,7 +55,7 @@ namespace DataAccess
 
             // A host that fails the Ⴈ check, or a port of zero, always forces mode zero, whatever
             // the key is.
-            if (execmodel.ExistsExecutor.Ⴈ<string>(nodeText as string, '˯', '˛') == 0 || nodePort == 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(nodeText as string, '˯', '˛') == 0 || nodePort == 0)
             {
                 reader.UpdatePort(0);
             }

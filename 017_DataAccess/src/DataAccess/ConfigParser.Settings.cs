@@ -88,7 +88,7 @@ namespace DataAccess
 		public static string UnquoteValue(string a)
 		{
 			object result;
-			if (a != null && (execmodel.ExistsExecutor.Ⴈ<string>(a, 'Ȃ', 'ȶ') > 0))
+			if (a != null && (execmodel.ExistsExecutor.ParseOrLength<string>(a, 'Ȃ', 'ȶ') > 0))
 			{
 				result = ByteConverter.UnscrambleTextWithKey(3, a);
 			}
@@ -104,7 +104,7 @@ namespace DataAccess
 		public static string NormalizeValue(string a)
 		{
 			object result;
-			if (a != null && (execmodel.ExistsExecutor.Ⴈ<string>(a, '¹', '\u008D') > 0))
+			if (a != null && (execmodel.ExistsExecutor.ParseOrLength<string>(a, '¹', '\u008D') > 0))
 			{
 				result = ByteConverter.ReadKeyedText(3, a);
 			}
@@ -159,7 +159,7 @@ namespace DataAccess
 					bool flag = false;
 					char c = '\'';
 					int num3 = 0;
-					while (num3 < execmodel.ExistsExecutor.Ⴈ<string>(a, 'ʢ', 'ʖ'))
+					while (num3 < execmodel.ExistsExecutor.ParseOrLength<string>(a, 'ʢ', 'ʖ'))
 					{
 						char c2 = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(a, num3, 'k', 5);
 						if (flag)

@@ -30,43 +30,43 @@ namespace DataAccess
 
         internal bool HasAnyValue()
         {
-            if (execmodel.ExistsExecutor.Ⴈ<string>(this.server, 'Ī', 'Ğ') > 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(this.server, 'Ī', 'Ğ') > 0)
             {
                 return true;
             }
-            if (execmodel.ExistsExecutor.Ⴈ<string>(this.values.alias, 'ȁ', 'ȵ') > 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(this.values.alias, 'ȁ', 'ȵ') > 0)
             {
                 return true;
             }
-            if (execmodel.ExistsExecutor.Ⴈ<string>(this.database, 'ʭ', 'ʙ') > 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(this.database, 'ʭ', 'ʙ') > 0)
             {
                 return true;
             }
-            if (execmodel.ExistsExecutor.Ⴈ<string>(this.dsp, 'Ŭ', 'Ř') > 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(this.dsp, 'Ŭ', 'Ř') > 0)
             {
                 return true;
             }
-            if (execmodel.ExistsExecutor.Ⴈ<string>(this.values.label, 'Ȃ', 'ȶ') > 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(this.values.label, 'Ȃ', 'ȶ') > 0)
             {
                 return true;
             }
-            if (execmodel.ExistsExecutor.Ⴈ<string>(this.values.dataType, 'Χ', 'Γ') > 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(this.values.dataType, 'Χ', 'Γ') > 0)
             {
                 return true;
             }
-            if (execmodel.ExistsExecutor.Ⴈ<string>(this.port, 'ȯ', 'ț') > 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(this.port, 'ȯ', 'ț') > 0)
             {
                 return true;
             }
-            if (execmodel.ExistsExecutor.Ⴈ<string>(this.values.owner, 'ɂ', 'ɶ') > 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(this.values.owner, 'ɂ', 'ɶ') > 0)
             {
                 return true;
             }
-            if (execmodel.ExistsExecutor.Ⴈ<string>(this.values.source, '\u0099', '\u00AD') > 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(this.values.source, '\u0099', '\u00AD') > 0)
             {
                 return true;
             }
-            if (execmodel.ExistsExecutor.Ⴈ<string>(this.values.target, 'ɼ', 'Ɉ') > 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(this.values.target, 'ɼ', 'Ɉ') > 0)
             {
                 return true;
             }
@@ -95,11 +95,11 @@ namespace DataAccess
             CaldavEventRelay.WriteProperty(builder, DaemonDataSourceFactory.ResolveName('1', 8, 1485120483, typeof(CommandScriptRunner)), TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.BaseValue.ByteOperand), 5, 1094140010));
             CaldavEventRelay.WriteProperty(builder, DaemonDataSourceFactory.ResolveName('}', 7, 1485165045, typeof(MelmeTro.core.UpdateResultSet)), this.server);
             CaldavEventRelay.WriteProperty(builder, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 4, 675248805), this.values.alias);
-            if (execmodel.ExistsExecutor.Ⴈ<string>(this.values.label, 'ĺ', 'Ď') > 0
-                || execmodel.ExistsExecutor.Ⴈ<string>(this.values.dataType, '͔', '͠') > 0
-                || execmodel.ExistsExecutor.Ⴈ<string>(this.port, 'ɡ', 'ɕ') > 0
-                || execmodel.ExistsExecutor.Ⴈ<string>(this.values.owner, '\u0095', '¡') > 0
-                || execmodel.ExistsExecutor.Ⴈ<string>(this.values.source, 'Ñ', 'å') > 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(this.values.label, 'ĺ', 'Ď') > 0
+                || execmodel.ExistsExecutor.ParseOrLength<string>(this.values.dataType, '͔', '͠') > 0
+                || execmodel.ExistsExecutor.ParseOrLength<string>(this.port, 'ɡ', 'ɕ') > 0
+                || execmodel.ExistsExecutor.ParseOrLength<string>(this.values.owner, '\u0095', '¡') > 0
+                || execmodel.ExistsExecutor.ParseOrLength<string>(this.values.source, 'Ñ', 'å') > 0)
             {
                 CaldavEventRelay.WriteProperty(builder, DaemonDataSourceFactory.ResolveName('x', 8, 1485120483, typeof(PhonebookEntry)), ResponseParser.DecodeStringFromTable(6, 851930723, '8'));
                 CaldavEventRelay.WriteProperty(builder, ResponseParser.DecodeStringAlternate(5, 333556969, 'Q'), this.values.label);
@@ -109,11 +109,11 @@ namespace DataAccess
                 CaldavEventRelay.WriteProperty(builder, DaemonDataSourceFactory.ResolveName('\u0092', 6, 1485165016, typeof(ConnectionPair2)), this.values.source);
                 CaldavEventRelay.WriteProperty(builder, ResponseParser.DecodeStringAlternate(2, 333530287, '/'), ResponseParser.DecodeStringFromTable(3, 851930726, '§'));
             }
-            if (execmodel.ExistsExecutor.Ⴈ<string>(this.values.target, 'ƻ', 'Ə') > 0
-                || execmodel.ExistsExecutor.Ⴈ<string>(this.values.path, 'Õ', 'á') > 0
-                || execmodel.ExistsExecutor.Ⴈ<string>(this.values.mode, '{', 'O') > 0
-                || execmodel.ExistsExecutor.Ⴈ<string>(this.values.comment, 'ŝ', 'ũ') > 0
-                || execmodel.ExistsExecutor.Ⴈ<string>(this.values.tag, 'ɵ', 'Ɂ') > 0)
+            if (execmodel.ExistsExecutor.ParseOrLength<string>(this.values.target, 'ƻ', 'Ə') > 0
+                || execmodel.ExistsExecutor.ParseOrLength<string>(this.values.path, 'Õ', 'á') > 0
+                || execmodel.ExistsExecutor.ParseOrLength<string>(this.values.mode, '{', 'O') > 0
+                || execmodel.ExistsExecutor.ParseOrLength<string>(this.values.comment, 'ŝ', 'ũ') > 0
+                || execmodel.ExistsExecutor.ParseOrLength<string>(this.values.tag, 'ɵ', 'Ɂ') > 0)
             {
                 CaldavEventRelay.WriteProperty(builder, DaemonDataSourceFactory.ResolveName('Å', 1, 1485120490, typeof(execmodel.SqlSlicedStatement)), nsoftware.IPWorks.ECertMgr.Ⴍ(1, 2, 675248851));
                 CaldavEventRelay.WriteProperty(builder, ResponseParser.DecodeStringAlternate(3, 333556975, 'O'), this.values.target);

@@ -52,7 +52,7 @@ namespace DataAccess
         {
             // Null or empty input is ignored. Every other character is copied into both capture
             // streams, when they exist, before being passed on one character at a time.
-            if (data == null || execmodel.ExistsExecutor.Ⴈ<string>(data, 'š', 'ŕ') == 0)
+            if (data == null || execmodel.ExistsExecutor.ParseOrLength<string>(data, 'š', 'ŕ') == 0)
                 return;
 
             for (int pos = 0; pos < data.Length; pos++)
@@ -405,7 +405,7 @@ namespace DataAccess
             {
                 try
                 {
-                    char ch = (char)execmodel.ExistsExecutor.Ⴈ<string>(StringDecoder.SubstringFrom(entityName, 1), 'ǩ', 'ǜ');
+                    char ch = (char)execmodel.ExistsExecutor.ParseOrLength<string>(StringDecoder.SubstringFrom(entityName, 1), 'ǩ', 'ǜ');
                     output.Append(ch);
                 }
                 catch (Exception)
@@ -463,7 +463,7 @@ namespace DataAccess
                 StringResultCursor cursor = new StringResultCursor(statusLine);
                 cursor.ReadToken();
                 string code = cursor.ReadToken();
-                int start = IndexEncoder.IndexOfSequence<string, string>(statusLine, code, 656, 655) + execmodel.ExistsExecutor.Ⴈ<string>(code, 'ʧ', 'ʓ');
+                int start = IndexEncoder.IndexOfSequence<string, string>(statusLine, code, 656, 655) + execmodel.ExistsExecutor.ParseOrLength<string>(code, 'ʧ', 'ʓ');
                 result = StringDecoder.SubstringFrom(statusLine, start + 1);
             }
             catch (Exception)

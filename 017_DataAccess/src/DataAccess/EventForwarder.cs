@@ -61,7 +61,7 @@ namespace DataAccess
 		public void GetValueLength(string a)
 		{
 			// A null or empty query sends nothing and only flushes pending data.
-			if (a == null || execmodel.ExistsExecutor.Ⴈ<string>(a, 'ϛ', 'ϯ') == 0)
+			if (a == null || execmodel.ExistsExecutor.ParseOrLength<string>(a, 'ϛ', 'ϯ') == 0)
 			{
 				FlushPending();
 				return;
@@ -87,7 +87,7 @@ namespace DataAccess
 			{
 				// With no server set, the default server is asked first and its reply is scanned
 				// until it names a server.
-				if (execmodel.ExistsExecutor.Ⴈ<string>(server, 'ȕ', 'ȡ') == 0)
+				if (execmodel.ExistsExecutor.ParseOrLength<string>(server, 'ȕ', 'ȡ') == 0)
 				{
 					OpenTarget(defaultServer);
 					QueryParser3.Release<object>(syncRoot = Payload, 523, 559);
@@ -111,7 +111,7 @@ namespace DataAccess
 					int end;
 					// Reads lines until one yields a server name; lines without the marker are
 					// skipped by continue.
-					while (execmodel.ExistsExecutor.Ⴈ<string>(server, '»', '\u008F') == 0)
+					while (execmodel.ExistsExecutor.ParseOrLength<string>(server, '»', '\u008F') == 0)
 					{
 						FinishSend();
 						start = -1;
@@ -134,7 +134,7 @@ namespace DataAccess
 						{
 							// Skips past the marker text and then any spaces or tabs that follow
 							// it.
-							start += execmodel.ExistsExecutor.Ⴈ<string>(MelmeTro.Formatters.toitalic.Ⴃ(991504151, 'B', 8), '\u0097', '£');
+							start += execmodel.ExistsExecutor.ParseOrLength<string>(MelmeTro.Formatters.toitalic.Ⴃ(991504151, 'B', 8), '\u0097', '£');
 							while (EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(DecodedText, start, 'ɉ', 551) == ' ' || EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(DecodedText, start, 'Ǐ', 417) == '\t')
 							{
 								start++;

@@ -40,7 +40,7 @@ namespace DataAccess
 				}
 				// OpenOrCreate with ReadWrite sharing: a missing file starts out empty, and other
 				// handles may still open the same file.
-				stream = EvdeFen.Functions.EXPR.Ⴐ(path.Text, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite, 872, 786);
+				stream = EvdeFen.Functions.EXPR.OpenFileStream(path.Text, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite, 872, 786);
 			}
 			catch (IOException ex)
 			{

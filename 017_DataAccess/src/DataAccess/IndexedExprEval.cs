@@ -90,7 +90,7 @@ namespace DataAccess
 			}
 			else if (StringMatcher3.Matches<string, string>(expr, StringResolver.DecodeString(5L, null, 994161534, 6), 'ʤ', '˄')
 				&& StringMatcher3.Matches<string, string>(expr, StringResolver.DecodeString(7L, null, 994161520, 8), 'ʡ', 'ˀ')
-				&& execmodel.ExistsExecutor.Ⴈ<string>(expr, '\u0091', '¥') >= 2)
+				&& execmodel.ExistsExecutor.ParseOrLength<string>(expr, '\u0091', '¥') >= 2)
 			{
 				result = true;
 			}
@@ -108,7 +108,7 @@ namespace DataAccess
 			if (IsQuoted(expVal))
 			{
 				// Drops the first and last character, keeping the text between the quotes.
-				value = MelmeTro.core.j2cs.Converter.GetSubstring(expVal, 1, execmodel.ExistsExecutor.Ⴈ<string>(expVal, '«', '\u009F') - 1);
+				value = MelmeTro.core.j2cs.Converter.GetSubstring(expVal, 1, execmodel.ExistsExecutor.ParseOrLength<string>(expVal, '«', '\u009F') - 1);
 			}
 			else
 			{

@@ -90,7 +90,7 @@ namespace DataAccess
                         // the helper returns.
                         if (StringMatcher3.Matches<string, string>(schema, ResponseParser.DecodeStringAlternate(0, 333515552, '\u0014'), 'Ǖ', 'ƴ'))
                         {
-                            schema = MelmeTro.core.j2cs.Converter.GetSubstring(schema, 0, execmodel.ExistsExecutor.Ⴈ<string>(schema, '$', '\u0010') - 1);
+                            schema = MelmeTro.core.j2cs.Converter.GetSubstring(schema, 0, execmodel.ExistsExecutor.ParseOrLength<string>(schema, '$', '\u0010') - 1);
                         }
                         string prefix;
                         // The prefix depends on a case-insensitive comparison of the configured
@@ -587,7 +587,7 @@ namespace DataAccess
             // The last character before the position the helper returns is dropped, which removes
             // the piece appended after the final key, and then the closing text is appended.
             // Changing the separators in the loop requires matching this trim.
-            keyPath = QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.j2cs.Converter.GetSubstring(keyPath, 0, execmodel.ExistsExecutor.Ⴈ<string>(keyPath, 'Ͷ', '͂') - 1), ConnectionOption.DecodeString(2, 1116023032, 2), 773, 787);
+            keyPath = QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.j2cs.Converter.GetSubstring(keyPath, 0, execmodel.ExistsExecutor.ParseOrLength<string>(keyPath, 'Ͷ', '͂') - 1), ConnectionOption.DecodeString(2, 1116023032, 2), 773, 787);
 
             // result is reused for the key-based pass and starts from a fresh root object.
             result.Reset().ObjS();

@@ -380,7 +380,7 @@ namespace DataAccess {
           case 1: {
             try {
               string path;
-              if (execmodel.ExistsExecutor.Ⴈ<string>(Cursor.ႠႷ(), 'X', 'l') <= 0) {
+              if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.ႠႷ(), 'X', 'l') <= 0) {
                 path = StringDecoder.DecodeDefault(state.RowBuffer);
               } else {
                 path = StringDecoder.ႨႨႠ(state.RowBuffer, Cursor.ႠႷ());
@@ -548,7 +548,7 @@ namespace DataAccess {
       state.Options.dvg = reader.GetPosition();
       // With an empty boundary the message is a single part. Its body runs from the header end to
       // the total length b, and the message itself is added to the part list.
-      if (execmodel.ExistsExecutor.Ⴈ<string>(GetCurrentName(), 'ƫ', 'Ɵ') == 0) {
+      if (execmodel.ExistsExecutor.ParseOrLength<string>(GetCurrentName(), 'ƫ', 'Ɵ') == 0) {
         state.Options.dvh = b - state.Options.dvg;
         MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(parts, state.Options, 90, 107);
       } else {
@@ -557,11 +557,11 @@ namespace DataAccess {
         reader.ReadString(Cursor);
         // Subtracts the boundary length plus 2, so the preamble length dvh ends before the first
         // delimiter line.
-        state.Options.dvh = reader.GetPosition() - state.Options.dvg - (execmodel.ExistsExecutor.Ⴈ<string>(GetCurrentName(), 'ō', 'Ź') + 2);
+        state.Options.dvh = reader.GetPosition() - state.Options.dvg - (execmodel.ExistsExecutor.ParseOrLength<string>(GetCurrentName(), 'ō', 'Ź') + 2);
         string delimiter = QueryPreparationStatement.ConcatenateValues<string, string>(DaemonDataSourceFactory.ResolveName('ë', 7, 1485143888, typeof(Community.CsharpSqlite.Sqlite3.dxStep)), GetCurrentName(), 653, 667);
         // The delimiter length plus 2 is removed from each part's length to exclude the delimiter
         // and its line break.
-        int delimiterLength = execmodel.ExistsExecutor.Ⴈ<string>(delimiter, 'χ', 'ϳ') + 2;
+        int delimiterLength = execmodel.ExistsExecutor.ParseOrLength<string>(delimiter, 'χ', 'ϳ') + 2;
         while (true) {
           reader.SetCompleted(false);
           reader.SetInputBuffer(DataChannelBase.DoubleCrLf);
@@ -642,7 +642,7 @@ namespace DataAccess {
     private string BuildHeaderText(ConnectionBase a) {
       // The top-level message gets a generated boundary, made of the prefix and a random value,
       // when none is set yet.
-      if (a == state.Options && execmodel.ExistsExecutor.Ⴈ<string>(GetCurrentName(), '͋', 'Ϳ') == 0) {
+      if (a == state.Options && execmodel.ExistsExecutor.ParseOrLength<string>(GetCurrentName(), '͋', 'Ϳ') == 0) {
         ReadText(QueryPreparationStatement.ConcatenateValues<string, string>(state.ConnectionString, StringDecoder.DecodeAll(StringDecoder.EncryptBytes(1, StringDecoder.Int32ToBytes(TableWriter.NextValue<Random>(random, 338, 292)))), 777, 799));
       }
       if (a == state.Options && !SmpSessionTable.KeysEqual<string, string>(a.ႠႠ(), ResponseParser.DecodeStringAlternate(7, 333513045, '\u0081'), 'ƺ', 'ǔ')) {
@@ -694,9 +694,9 @@ namespace DataAccess {
       a.ႤႼ(headers, true, a == state.Options);
       // If the settings string is non-empty and lists the part's name followed by the separator,
       // the name is replaced by the text after that prefix in the first matching entry.
-      if (execmodel.ExistsExecutor.Ⴈ<string>(state.CacheKey, 'Ĵ', 'Ā') > 0
-          && execmodel.ExistsExecutor.Ⴈ<string>(a.ႤႳ, 'Ƥ', 'Ɛ') > 0
-          && EvdeFen.Functions.ACOS.Ⴈ<string, string>(StringConverter2.ToLowerOrFullPath<string>(state.CacheKey, 'å', 'ÿ'), QueryPreparationStatement.ConcatenateValues<string, string>(StringConverter2.ToLowerOrFullPath<string>(a.ႤႳ, 'Ť', 'ž'), ResponseParser.DecodeStringFromTable(5, 851956691, '\u0017'), 242, 228), 'è', 156)) {
+      if (execmodel.ExistsExecutor.ParseOrLength<string>(state.CacheKey, 'Ĵ', 'Ā') > 0
+          && execmodel.ExistsExecutor.ParseOrLength<string>(a.ႤႳ, 'Ƥ', 'Ɛ') > 0
+          && EvdeFen.Functions.ACOS.TextContains<string, string>(StringConverter2.ToLowerOrFullPath<string>(state.CacheKey, 'å', 'ÿ'), QueryPreparationStatement.ConcatenateValues<string, string>(StringConverter2.ToLowerOrFullPath<string>(a.ႤႳ, 'Ť', 'ž'), ResponseParser.DecodeStringFromTable(5, 851956691, '\u0017'), 242, 228), 'è', 156)) {
         string[] entries = StringDecoder.SplitStringNoEmpty(state.CacheKey, ReturnValueCommand.DecodeTableEntry(1079453872, 17, 1, 5L), true);
         for (int i = 0; i < entries.Length; i++) {
           if (StringMatcher3.Matches<string, string>(StringConverter2.ToLowerOrFullPath<string>(entries[i], '͚', '̀'), QueryPreparationStatement.ConcatenateValues<string, string>(StringConverter2.ToLowerOrFullPath<string>(a.ႤႳ, '˩', '˳'), ResponseParser.DecodeStringFromTable(4, 851956690, '#'), 546, 564), 'ʷ', '˗')) {
@@ -716,7 +716,7 @@ namespace DataAccess {
         ByteStream source;
         if (b.ႭႣႤ() != null) {
           source = b.ႭႣႤ();
-        } else if (execmodel.ExistsExecutor.Ⴈ<string>(b.ႭႣႥ(), 'ư', 'Ƅ') <= 0) {
+        } else if (execmodel.ExistsExecutor.ParseOrLength<string>(b.ႭႣႥ(), 'ư', 'Ƅ') <= 0) {
           source = new MemoryWrapper(b.dvc);
         } else {
           try {
@@ -844,7 +844,7 @@ namespace DataAccess {
               // the reference is then copied back to the new Options.
               state.RowBuffer = state.Options.dvc;
               string path;
-              if (execmodel.ExistsExecutor.Ⴈ<string>(Cursor.ႠႷ(), 'u', 'A') <= 0) {
+              if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.ႠႷ(), 'u', 'A') <= 0) {
                 headerBytes = StringDecoder.ႭႭႳ(GetPartText());
                 path = StringDecoder.DecodeDefault(state.RowBuffer);
               } else {
@@ -859,7 +859,7 @@ namespace DataAccess {
             }
             case 2:
               state.RowBuffer = state.Options.dvc;
-              if (execmodel.ExistsExecutor.Ⴈ<string>(Cursor.ႠႷ(), '{', 'O') <= 0) {
+              if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.ႠႷ(), '{', 'O') <= 0) {
                 headerBytes = StringDecoder.ႭႭႳ(GetPartText());
               } else {
                 headerBytes = StringDecoder.ႨႳႭ(GetPartText(), Cursor.ႠႷ());
@@ -883,7 +883,7 @@ namespace DataAccess {
               break;
             case 6:
               state.RowBuffer = state.Options.dvc;
-              if (execmodel.ExistsExecutor.Ⴈ<string>(Cursor.ႠႷ(), 'ɛ', 'ɯ') <= 0) {
+              if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.ႠႷ(), 'ɛ', 'ɯ') <= 0) {
                 headerBytes = StringDecoder.ႭႭႳ(GetPartText());
               } else {
                 headerBytes = StringDecoder.ႨႳႭ(GetPartText(), Cursor.ႠႷ());

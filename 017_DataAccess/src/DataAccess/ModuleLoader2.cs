@@ -38,7 +38,7 @@ namespace DataAccess
 			// Called before the field is first assigned, so the handle is still zero and this does
 			// nothing.
 			ReleaseHandle();
-			bool flag = (name != null && execmodel.ExistsExecutor.Ⴈ<string>(name, 'ǉ', 'ǽ') != 0);
+			bool flag = (name != null && execmodel.ExistsExecutor.ParseOrLength<string>(name, 'ǉ', 'ǽ') != 0);
 			if (flag)
 			{
 				// First attempt passes the caller's flags unchanged; success leaves the opened
@@ -72,7 +72,7 @@ namespace DataAccess
 		/// </summary>
 		public static uint ResolveFlags(ref string name)
 		{
-			if (name == null || execmodel.ExistsExecutor.Ⴈ<string>(name, 'Ȋ', 'Ⱦ') == 0)
+			if (name == null || execmodel.ExistsExecutor.ParseOrLength<string>(name, 'Ȋ', 'Ⱦ') == 0)
 			{
 				return 1u;
 			}

@@ -168,7 +168,7 @@ namespace DataAccess {
                                         {
                                                 response,
                                                 DaemonDataSourceFactory.ResolveName('Ì', 8, 1485170064, typeof(EvdeFen.Sql.ITableMatch)),
-                                                execmodel.ExistsExecutor.Ⴈ<string>(body[0], '̬', '̘'),
+                                                execmodel.ExistsExecutor.ParseOrLength<string>(body[0], '̬', '̘'),
                                                 DaemonDataSourceFactory.ResolveName('µ', 3, 1485138189, typeof(TlsHandshakePump.HandshakeState))
                                         }, '϶', 'Μ');
                                 }

@@ -312,7 +312,7 @@ namespace DataAccess
 				string detail = ReadConfigValue(reader, MelmeTro.core.MIMEPart.Ⴃ(null, 8, 'E', 278953932));
 				// Detail and its dependent values are replaced only when the option is present and
 				// non-empty. maxRedirects becomes 7 only in that case.
-				if (execmodel.ExistsExecutor.Ⴈ<string>(detail, '̭', '̙') > 0)
+				if (execmodel.ExistsExecutor.ParseOrLength<string>(detail, '̭', '̙') > 0)
 				{
 					Detail = detail;
 					maxRedirects = 7;
@@ -322,7 +322,7 @@ namespace DataAccess
 				string source = ReadConfigValue(reader, MelmeTro.Formatters.toitalic.Ⴃ(991506423, '*', 7));
 				// Source is overwritten only by a non-empty value, so a missing option keeps the
 				// default set in InitializeDefaults.
-				if (execmodel.ExistsExecutor.Ⴈ<string>(source, 'ő', 'ť') > 0)
+				if (execmodel.ExistsExecutor.ParseOrLength<string>(source, 'ő', 'ť') > 0)
 				{
 					settings.Source = source;
 				}
@@ -402,7 +402,7 @@ namespace DataAccess
 		/// </summary>
 		private static bool IsEmptyValue(string value)
 		{
-			return value == null || execmodel.ExistsExecutor.Ⴈ<string>(value, 'ʵ', 'ʁ') <= 0;
+			return value == null || execmodel.ExistsExecutor.ParseOrLength<string>(value, 'ʵ', 'ʁ') <= 0;
 		}
 
 		/// <summary>

@@ -513,7 +513,7 @@ namespace DataAccess
 			
 			// An empty third part reads the child's stored value; otherwise the named text of the
 			// child is read, and a missing one raises error 233.
-			if(execmodel.ExistsExecutor.Ⴈ<string>(parts[2], 'º', '\u008E') <= 0)
+			if(execmodel.ExistsExecutor.ParseOrLength<string>(parts[2], 'º', '\u008E') <= 0)
 			{
 				return (string)(object) child.GetStoredValue();
 			}
@@ -550,7 +550,7 @@ namespace DataAccess
 			
 			// The same rule as GetElementValue: a third part sets named text, and without one the
 			// stored value is replaced.
-			if(execmodel.ExistsExecutor.Ⴈ<string>(parts[2], 'ÿ', 'Ë') > 0)
+			if(execmodel.ExistsExecutor.ParseOrLength<string>(parts[2], 'ÿ', 'Ë') > 0)
 			{
 				child.SetNode(parts[2], b);
 			}
@@ -778,7 +778,7 @@ namespace DataAccess
 			
 			// Position 4 must hold '['; the text after it, up to the closing marker, is the
 			// number.
-			if(execmodel.ExistsExecutor.Ⴈ<string>(a, 'ĩ', 'ĝ') > 4)
+			if(execmodel.ExistsExecutor.ParseOrLength<string>(a, 'ĩ', 'ĝ') > 4)
 			{
 				if(EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(a, 4, '˄', 682) != '[')
 				{
@@ -794,7 +794,7 @@ namespace DataAccess
 			}
 			
 			// The number is 1-based: a bracketed 1 selects outline item 0.
-			index  = execmodel.ExistsExecutor.Ⴈ<string>(StringDecoder.Substring(a, 5, index), 'O', 'z') - 1;
+			index  = execmodel.ExistsExecutor.ParseOrLength<string>(StringDecoder.Substring(a, 5, index), 'O', 'z') - 1;
 			
 			return (QueryNode4) outlines.GetItem(index);
 		}
@@ -824,7 +824,7 @@ namespace DataAccess
 			
 			// The prolog is written only when it is not empty, and a fixed ending is added when
 			// the prolog does not already end with it.
-			if(prolog  != null && execmodel.ExistsExecutor.Ⴈ<string>(prolog, 'Ϩ', 'Ϝ') > 0)
+			if(prolog  != null && execmodel.ExistsExecutor.ParseOrLength<string>(prolog, 'Ϩ', 'Ϝ') > 0)
 			{
 				buffer.Append(prolog );
 				
@@ -845,7 +845,7 @@ namespace DataAccess
 				buffer.Append(MelmeTro.Formatters.toitalic.Ⴃ(991499158, 'Ù', 3));
 				
 				// The namespace prefix is written only when it is not empty.
-				if(execmodel.ExistsExecutor.Ⴈ<string>(entry.ႥႠႥ(), 'ĕ', 'ġ') > 0)
+				if(execmodel.ExistsExecutor.ParseOrLength<string>(entry.ႥႠႥ(), 'ĕ', 'ġ') > 0)
 				{
 					buffer.Append(ResponseParser.DecodeStringFromTable(1, 851956695, '\r'));
 					
@@ -931,11 +931,11 @@ namespace DataAccess
 			content  = saved;
 			
 			// Empty text leaves the reader in its reset state and only clears the dirty flag.
-			if(text  != null && execmodel.ExistsExecutor.Ⴈ<string>(text, 'ì', 'Ø') > 0)
+			if(text  != null && execmodel.ExistsExecutor.ParseOrLength<string>(text, 'ì', 'Ø') > 0)
 			{
 				if(StringMatcher3.Matches<string, string>(text, ResponseParser.DecodeStringFromTable(3, 851910337, '\u0090'), 'ɑ', 'ȱ'))
 				{
-					text  = StringDecoder.SubstringFrom(text, execmodel.ExistsExecutor.Ⴈ<string>(ResponseParser.DecodeStringFromTable(7, 851910341, '\u0001'), '\u009B', '¯'));
+					text  = StringDecoder.SubstringFrom(text, execmodel.ExistsExecutor.ParseOrLength<string>(ResponseParser.DecodeStringFromTable(7, 851910341, '\u0001'), '\u009B', '¯'));
 				}
 				
 				parser .WriteText(text);

@@ -328,7 +328,7 @@ namespace DataAccess
 					pageStream = new PageConnection(base.ResponseBuffer);
 					pageStream.ႥႠႥ(CreateDirectories);
 				}
-				else if (execmodel.ExistsExecutor.Ⴈ<string>(CurrentFile, 'Υ', 'Α') > 0)
+				else if (execmodel.ExistsExecutor.ParseOrLength<string>(CurrentFile, 'Υ', 'Α') > 0)
 				{
 					object locator = new FileLocator(CurrentFile);
 					pageStream = new PageConnection((ByteStream)new FileBuffer(CurrentFile), (locator as FileLocator).Size());
@@ -360,27 +360,27 @@ namespace DataAccess
 		/// </summary>
 		private string BuildTargetName()
 		{
-			if (execmodel.ExistsExecutor.Ⴈ<string>(record.Label, 'Ɍ', 'ɸ') == 0 && execmodel.ExistsExecutor.Ⴈ<string>(record.Name, 'Ʌ', 'ɱ') == 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(record.Label, 'Ɍ', 'ɸ') == 0 && execmodel.ExistsExecutor.ParseOrLength<string>(record.Name, 'Ʌ', 'ɱ') == 0)
 			{
 				return ResponseParser.DecodeStringAlternate(4, 333513046, 'þ');
 			}
 			string path = ResponseParser.DecodeStringAlternate(3, 333513041, '¸');
-			if (execmodel.ExistsExecutor.Ⴈ<string>(record.Label, 'Ĵ', 'Ā') > 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(record.Label, 'Ĵ', 'Ā') > 0)
 			{
 				GetValueLength(record.Label);
 				path = record.Label;
 			}
 			string directory = this.GetDirectoryPart(record.Name);
-			if (execmodel.ExistsExecutor.Ⴈ<string>(record.Label, 'Å', 'ñ') == 0 && execmodel.ExistsExecutor.Ⴈ<string>(record.Name, 'ʏ', 'ʻ') > 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(record.Label, 'Å', 'ñ') == 0 && execmodel.ExistsExecutor.ParseOrLength<string>(record.Name, 'ʏ', 'ʻ') > 0)
 			{
 				path = QueryPreparationStatement.ConcatenateValues<string, string>(path, record.Name, 744, 766);
 			}
-			bool useName = execmodel.ExistsExecutor.Ⴈ<string>(directory, 'ˊ', '˾') == 0 && execmodel.ExistsExecutor.Ⴈ<string>(record.Name, 'ψ', 'ϼ') > 0;
+			bool useName = execmodel.ExistsExecutor.ParseOrLength<string>(directory, 'ˊ', '˾') == 0 && execmodel.ExistsExecutor.ParseOrLength<string>(record.Name, 'ψ', 'ϼ') > 0;
 			string fileName = this.GetParentPath(useName ? record.Name : CurrentFile);
 			if (StringMatcher3.Matches<string, string>(StringConverter2.ToLowerOrFullPath<string>(fileName, 'ɒ', 'Ɉ'), DaemonDataSourceFactory.ResolveName('k', 6, 1485146857, typeof(nsoftware.IPWorks.EWebUpload)), 'Ĕ', 'ŵ'))
 			{
 				// Drops a four-character ending from the file name when it matches.
-				fileName = StringDecoder.Substring(fileName, 0, execmodel.ExistsExecutor.Ⴈ<string>(fileName, '̯', '̛') - 4);
+				fileName = StringDecoder.Substring(fileName, 0, execmodel.ExistsExecutor.ParseOrLength<string>(fileName, '̯', '̛') - 4);
 			}
 			if (record.Length > 0 || !(useName || record.IsCompressed))
 			{

@@ -46,7 +46,7 @@ namespace DataAccess
 				if (provider != null)
 				{
 					System.Object version = provider.GetVersion();
-					if (version is string && execmodel.ExistsExecutor.Ⴈ<string>((string) version, '͐', 'ͤ') > 0)
+					if (version is string && execmodel.ExistsExecutor.ParseOrLength<string>((string) version, '͐', 'ͤ') > 0)
 					{
 						return (System.String) version;
 					}
@@ -75,12 +75,12 @@ namespace DataAccess
 						// Equal lengths leave the full folder unchanged, so an empty relative path
 						// is never produced.
 						if (IndexEncoder.IndexOfSequence<string, string>(folder, root, 496, 495) != -1 &&
-							execmodel.ExistsExecutor.Ⴈ<string>(root, '˾', 'ˊ') < execmodel.ExistsExecutor.Ⴈ<string>(folder, '^', 'j'))
+							execmodel.ExistsExecutor.ParseOrLength<string>(root, '˾', 'ˊ') < execmodel.ExistsExecutor.ParseOrLength<string>(folder, '^', 'j'))
 						{
 							// Drops the first root-length characters and puts a prefix in front.
 							// For example, a 10-character root and a 25-character folder keep the
 							// last 15 characters.
-							result = QueryPreparationStatement.ConcatenateValues<string, string>(ResponseParser.DecodeStringFromTable(8, 851948330, '\u001F'), MelmeTro.core.j2cs.Converter.GetSubstring(folder, execmodel.ExistsExecutor.Ⴈ<string>(root, '½', '\u0089')), 441, 431);
+							result = QueryPreparationStatement.ConcatenateValues<string, string>(ResponseParser.DecodeStringFromTable(8, 851948330, '\u001F'), MelmeTro.core.j2cs.Converter.GetSubstring(folder, execmodel.ExistsExecutor.ParseOrLength<string>(root, '½', '\u0089')), 441, 431);
 						}
 					}
 				}

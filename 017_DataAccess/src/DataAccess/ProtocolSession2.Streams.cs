@@ -18,7 +18,7 @@ namespace DataAccess
 				// The port starts at -1 so that "not found" fails the port > -1 test below.
 				port = -1;
 				InvokeNative(QueryPreparationStatement.ConcatenateValues<string, string>(DaemonDataSourceFactory.ResolveName('\u009C', 0, 1485143125, typeof(MelmeTro.core.FlattenSchemaBuilder)), hostName, 385, 407), ref host, ref port);
-				if (execmodel.ExistsExecutor.Ⴈ<string>(host, '˩', '˝') > 0 && port > -1)
+				if (execmodel.ExistsExecutor.ParseOrLength<string>(host, '˩', '˝') > 0 && port > -1)
 				{
 					Context.SetDatabase(host);
 					Context.SetTimeout(port);
@@ -33,7 +33,7 @@ namespace DataAccess
 				parts[2] = ResponseParser.DecodeStringFromTable(0, 851956694, '^');
 				parts[3] = this.state.position;
 				InvokeNative(ArrayJoiner.JoinValues(parts, '1', '['), ref host, ref port);
-				if (execmodel.ExistsExecutor.Ⴈ<string>(host, '͇', 'ͳ') > 0 && port > -1)
+				if (execmodel.ExistsExecutor.ParseOrLength<string>(host, '͇', 'ͳ') > 0 && port > -1)
 				{
 					Context.SetDatabase(host);
 					Context.SetTimeout(port);
@@ -60,11 +60,11 @@ namespace DataAccess
 					// The host is the text between the two markers. The port is whatever follows
 					// the second marker.
 					foundHost = StringDecoder.Substring(line, start + 1, end);
-					foundPort = execmodel.ExistsExecutor.Ⴈ<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(StringDecoder.SubstringFrom(line, end + 1), 44, 108), '˾', 'ˋ');
+					foundPort = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(StringDecoder.SubstringFrom(line, end + 1), 44, 108), '˾', 'ˋ');
 					break;
 				}
 			}
-			if (execmodel.ExistsExecutor.Ⴈ<string>(foundHost, '̃', '̷') > 0 && foundPort > -1)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(foundHost, '̃', '̷') > 0 && foundPort > -1)
 			{
 				Context.SetDatabase(foundHost);
 				Context.SetTimeout(foundPort);

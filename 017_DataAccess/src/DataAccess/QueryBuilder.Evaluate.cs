@@ -191,7 +191,7 @@ namespace DataAccess {
 			output.AppendValue(DaemonDataSourceFactory.ResolveName('\u000B', 2, 1485127333, typeof(OutputStream)), BuildHeader());
 			// A non-empty Prefix is used when present. Otherwise the built header text is set
 			// instead.
-			if (execmodel.ExistsExecutor.Ⴈ<string>(Prefix, 'n', 'Z') > 0) {
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(Prefix, 'n', 'Z') > 0) {
 				output.SetValue(ResponseParser.DecodeStringAlternate(8, 333518772, 'd'), Prefix);
 			} else {
 				output.SetValue(ResponseParser.DecodeStringAlternate(6, 333518778, 'Ä'), BuildHeader());
@@ -201,7 +201,7 @@ namespace DataAccess {
 			// The link setting is filled in only when output has no child of that name yet.
 			// Prefix2 is preferred over the built URL.
 			if (output.CountChildren(DaemonDataSourceFactory.ResolveName('o', 8, 1485123972, typeof(IndexBlock))) == 0) {
-				if (execmodel.ExistsExecutor.Ⴈ<string>(Prefix2, 'Ǣ', 'ǖ') > 0) {
+				if (execmodel.ExistsExecutor.ParseOrLength<string>(Prefix2, 'Ǣ', 'ǖ') > 0) {
 					output.SetValue(DaemonDataSourceFactory.ResolveName('²', 7, 1485123979, typeof(execmodel.BaseValue)), Prefix2);
 				} else {
 					string url = string.Concat(ConfigParser.FormatUrl(), MelmeTro.Formatters.toitalic.Ⴃ(991535873, '²', 0));

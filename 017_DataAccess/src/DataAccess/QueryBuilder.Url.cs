@@ -61,7 +61,7 @@ namespace DataAccess
                 key = EvdeFen.Functions.UPPER.Ⴈ<string>(MelmeTro.core.j2cs.Converter.GetSubstring(part, 0, separator), 368, 304);
                 // Only reads a value when at least one character follows the '='; for "A=" the
                 // separator is at 1 and the length is 2, so the value keeps its fallback.
-                if (separator + 1 < execmodel.ExistsExecutor.Ⴈ<string>(part, 'Ͱ', '\u0344'))
+                if (separator + 1 < execmodel.ExistsExecutor.ParseOrLength<string>(part, 'Ͱ', '\u0344'))
                 {
                     // Values are upper-cased as well, so the original case of an option value
                     // never survives parsing.
@@ -149,14 +149,14 @@ namespace DataAccess
         private static bool IsValidName(string name)
         {
             // Null and names shorter than seven characters pass without the prefix check.
-            if (name == null || execmodel.ExistsExecutor.Ⴈ<string>(name, 'Ȯ', 'Ț') < 7)
+            if (name == null || execmodel.ExistsExecutor.ParseOrLength<string>(name, 'Ȯ', 'Ț') < 7)
             {
                 return true;
             }
             name = ConfigParser.ToLowerInvariant(name);
             // After lower-casing, a name is rejected if either reserved string matches.
-            return !EvdeFen.Functions.ACOS.Ⴈ<string, string>(name, TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.VariableBoundary.GreaterThanGreaterThan), 7, 1094126764), '˥', 657)
-                && !EvdeFen.Functions.ACOS.Ⴈ<string, string>(name, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 5, 675267191), '͘', 812);
+            return !EvdeFen.Functions.ACOS.TextContains<string, string>(name, TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.VariableBoundary.GreaterThanGreaterThan), 7, 1094126764), '˥', 657)
+                && !EvdeFen.Functions.ACOS.TextContains<string, string>(name, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 5, 675267191), '͘', 812);
         }
     }
 

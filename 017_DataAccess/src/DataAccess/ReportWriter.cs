@@ -173,7 +173,7 @@ namespace DataAccess
                         string columnName = column.TraceLevel;
                         // The TraceLevel name is used unless it is null or the helper returns 0
                         // for it, in which case Password serves as the column name.
-                        if (columnName == null || execmodel.ExistsExecutor.Ⴈ<string>(columnName, '\u0361', '\u0355') == 0)
+                        if (columnName == null || execmodel.ExistsExecutor.ParseOrLength<string>(columnName, '\u0361', '\u0355') == 0)
                         {
                             columnName = column.Password;
                         }
@@ -181,7 +181,7 @@ namespace DataAccess
                         {
                             // When the matcher accepts the name, it is cut to end one position
                             // before the value the helper returns.
-                            columnName = MelmeTro.core.j2cs.Converter.GetSubstring(columnName, 0, execmodel.ExistsExecutor.Ⴈ<string>(columnName, '\u018B', '\u01BF') - 1);
+                            columnName = MelmeTro.core.j2cs.Converter.GetSubstring(columnName, 0, execmodel.ExistsExecutor.ParseOrLength<string>(columnName, '\u018B', '\u01BF') - 1);
                         }
                         for (int i = 1; i <= node.CountChildren(StringCleaner.Ⴃ<string>(columnName, '\u02AC', '\u02B6')); i++)
                         {

@@ -176,7 +176,7 @@ namespace DataAccess
 				string value = b.GetString(name);
 				// Each name is cut to a substring before it is stored, so table keys differ from
 				// the raw names in the event.
-				name = MelmeTro.core.j2cs.Converter.GetSubstring(name, execmodel.ExistsExecutor.Ⴈ<string>(ResponseParser.DecodeStringFromTable(6, 851949850, 'Ç'), '̭', '̙'));
+				name = MelmeTro.core.j2cs.Converter.GetSubstring(name, execmodel.ExistsExecutor.ParseOrLength<string>(ResponseParser.DecodeStringFromTable(6, 851949850, 'Ç'), '̭', '̙'));
 				values.table.Put(name, value);
 			}
 		}

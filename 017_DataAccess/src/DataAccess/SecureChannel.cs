@@ -808,7 +808,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 					for (int j = 0; j < elementCount && CipherState3.ႠႥ(element) != IntPtr.Zero; j++)
 					{
 						nint certificate = CipherState3.ႠႥ(element);
-						if (execmodel.ExistsExecutor.Ⴈ<string>(g, '\u008A', '¾') > 0)
+						if (execmodel.ExistsExecutor.ParseOrLength<string>(g, '\u008A', '¾') > 0)
 						{
 							g = QueryPreparationStatement.ConcatenateValues<string, string>(g, DaemonDataSourceFactory.ResolveName('$', 3, 1485138189, typeof(ႷႣႰ)), 519, 529);
 						}
@@ -1170,9 +1170,9 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 		PlainByteBuffer list = new PlainByteBuffer();
 		for (int i = 0; i < names.Length; i++)
 		{
-			if (execmodel.ExistsExecutor.Ⴈ<string>(names[i], 'ˬ', '˘') <= 255)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(names[i], 'ˬ', '˘') <= 255)
 			{
-				list.WriteByte((byte)(execmodel.ExistsExecutor.Ⴈ<string>(names[i], '̧', '̓') & 255));
+				list.WriteByte((byte)(execmodel.ExistsExecutor.ParseOrLength<string>(names[i], '̧', '̓') & 255));
 				list.WriteBytes(StringDecoder.EncodeDefault(names[i]));
 			}
 		}
@@ -1229,7 +1229,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 					while (listLength > 0)
 					{
 						int nameLength = reader.ReadByte();
-						if (execmodel.ExistsExecutor.Ⴈ<string>(options.ႭႷ, 'ƿ', 'Ƌ') > 0)
+						if (execmodel.ExistsExecutor.ParseOrLength<string>(options.ႭႷ, 'ƿ', 'Ƌ') > 0)
 						{
 							options.ႭႷ = QueryPreparationStatement.ConcatenateValues<string, string>(options.ႭႷ, nsoftware.IPWorks.ECertMgr.Ⴍ(11, 0, 675265674), 589, 603);
 						}

@@ -171,7 +171,7 @@ namespace DataAccess
                 string message = QueryPreparationStatement.ConcatenateValues<string, string>(StringResolver.DecodeString(12L, null, 994110726, 7), this.GenerateSessionId(), 113, 103);
                 // The extra segment is appended only when Title is non-null and the check on it
                 // returns a positive value.
-                if (!(this.state.Title == null || execmodel.ExistsExecutor.Ⴈ<string>(this.state.Title, '÷', 'Ã') <= 0))
+                if (!(this.state.Title == null || execmodel.ExistsExecutor.ParseOrLength<string>(this.state.Title, '÷', 'Ã') <= 0))
                 {
                     message = ConditionNormalizer2.ConcatOrReplace<string, string, string>(message, nsoftware.IPWorks.ECertMgr.Ⴍ(2, 1, 675235520), this.GetStatusMessage(), 'Ĥ', 334);
                 }

@@ -71,7 +71,7 @@ namespace DataAccess
 				bool valid;
 				// A null or empty alias skips the access check and is treated as valid; only a
 				// non-empty alias goes through CheckAccess.
-				if (this.state.Alias == null || execmodel.ExistsExecutor.Ⴈ<string>(this.state.Alias, 'ƿ', 'Ƌ') <= 0)
+				if (this.state.Alias == null || execmodel.ExistsExecutor.ParseOrLength<string>(this.state.Alias, 'ƿ', 'Ƌ') <= 0)
 				{
 					valid = true;
 				}
@@ -464,7 +464,7 @@ namespace DataAccess
 				this.OnStatus(a, ConditionNormalizer2.ConcatOrReplace<string, string, string>(ReturnValueCommand.DecodeTableEntry(1079316758, 2, 3, 15L), subsystem, TDS.Core.TDS_Token.DecodeCachedString(typeof(ScalarFunctionBase), 0, 1094158638), 'ǵ', 415));
 				// Accepted only for one subsystem name, and only while the session's worker-thread
 				// value is empty, so a second request on the same session is refused.
-				if (StringDecoder.EqualsIgnoreCase(subsystem, MelmeTro.core.ConnectionOption.DecodeString(14, 1116074344, 7)) && execmodel.ExistsExecutor.Ⴈ<string>(session.GetWorkerThread(), '¶', '\u0082') == 0)
+				if (StringDecoder.EqualsIgnoreCase(subsystem, MelmeTro.core.ConnectionOption.DecodeString(14, 1116074344, 7)) && execmodel.ExistsExecutor.ParseOrLength<string>(session.GetWorkerThread(), '¶', '\u0082') == 0)
 				{
 					session.SetChannelId(b);
 					e[0] = true;

@@ -196,7 +196,7 @@ namespace DataAccess
 					{
 						this.SendAttachment(this.Sink, ReturnValueCommand.DecodeTableEntry(1079319952, 18, 4, 0L), null);
 					}
-					if (this.shellPrompt.Length > 0 || (promptPattern != null && execmodel.ExistsExecutor.Ⴈ<string>(promptPattern, 'ʩ', 'ʝ') > 0))
+					if (this.shellPrompt.Length > 0 || (promptPattern != null && execmodel.ExistsExecutor.ParseOrLength<string>(promptPattern, 'ʩ', 'ʝ') > 0))
 					{
 						while (!this.IsFinished)
 						{
@@ -224,7 +224,7 @@ namespace DataAccess
 				{
 					// Null or empty commands are skipped entirely, but the session is still reset
 					// in the finally block.
-					bool flag = command != null && execmodel.ExistsExecutor.Ⴈ<string>(command, 'ϯ', 'ϛ') > 0;
+					bool flag = command != null && execmodel.ExistsExecutor.ParseOrLength<string>(command, 'ϯ', 'ϛ') > 0;
 					if (flag)
 					{
 						bool flag2 = !this.IsStateComplete();
@@ -247,7 +247,7 @@ namespace DataAccess
 						this.Sink.ႭႠႼ(StringDecoder.ႭႭႳ(base.Target));
 						// This wait runs only when prompt detection is configured. Otherwise the
 						// call returns right after sending, without waiting for output.
-						if (this.shellPrompt.Length > 0 || (promptPattern != null && execmodel.ExistsExecutor.Ⴈ<string>(promptPattern, '˷', '˃') > 0))
+						if (this.shellPrompt.Length > 0 || (promptPattern != null && execmodel.ExistsExecutor.ParseOrLength<string>(promptPattern, '˷', '˃') > 0))
 						{
 							while (!this.IsFinished)
 							{
@@ -312,7 +312,7 @@ namespace DataAccess
 			}
 			// Prompt tracking happens only when a shell prompt or a non-empty pattern is set.
 			// Otherwise output is only forwarded and IsFinished is never set here.
-			if (this.shellPrompt.Length > 0 || (promptPattern != null && execmodel.ExistsExecutor.Ⴈ<string>(promptPattern, 'ǃ', 'Ƿ') > 0))
+			if (this.shellPrompt.Length > 0 || (promptPattern != null && execmodel.ExistsExecutor.ParseOrLength<string>(promptPattern, 'ǃ', 'Ƿ') > 0))
 			{
 				outputBuffer.WriteBuffer(data);
 				// Checked before the second prompt, so when output ends with both prompts the
@@ -386,7 +386,7 @@ namespace DataAccess
 		private bool MatchesPattern(byte[] data, string pattern)
 		{
 			bool result = false;
-			bool flag = pattern != null && execmodel.ExistsExecutor.Ⴈ<string>(pattern, 'ǒ', 'Ǧ') > 0;
+			bool flag = pattern != null && execmodel.ExistsExecutor.ParseOrLength<string>(pattern, 'ǒ', 'Ǧ') > 0;
 			if (flag)
 			{
 				PatternMatcher3 matcher = new PatternMatcher3(pattern, 2);

@@ -203,7 +203,7 @@ namespace DataAccess
 
                     // An odd-length hex serial gets a prefix, so a leading nibble is padded out to
                     // whole bytes.
-                    if (execmodel.ExistsExecutor.Ⴈ<string>(serial, 'R', 'f') % 2 == 1)
+                    if (execmodel.ExistsExecutor.ParseOrLength<string>(serial, 'R', 'f') % 2 == 1)
                     {
                         serial = QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.ConnectionOption.DecodeString(8, 1116023728, 0), serial, 850, 836);
                     }
@@ -240,7 +240,7 @@ namespace DataAccess
                             }
 
                             issuer = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(key, ResponseParser.DecodeStringAlternate(4, 333513751, '\u001A'), value,
-                                execmodel.ExistsExecutor.Ⴈ<string>(issuer, 'Ź', 'ō') > 0
+                                execmodel.ExistsExecutor.ParseOrLength<string>(issuer, 'Ź', 'ō') > 0
                                     ? QueryPreparationStatement.ConcatenateValues<string, string>(DaemonDataSourceFactory.ResolveName('n', 6, 1485138184, typeof(MelmeTro.core.GeneralFunctionResolverExtension)), issuer, 785, 775)
                                     : issuer,
                                 'ɶ', 'ɪ');

@@ -121,7 +121,7 @@ namespace DataAccess
 			{
 				result = QueryPreparationStatement.ConcatenateValues<string, string>(result, StringResolver.DecodeString(11L, null, 994163252, 2), 585, 607);
 			}
-			for (int index = 0; index < execmodel.ExistsExecutor.Ⴈ<string>(value, 'Ǫ', 'Ǟ'); index++)
+			for (int index = 0; index < execmodel.ExistsExecutor.ParseOrLength<string>(value, 'Ǫ', 'Ǟ'); index++)
 			{
 				char ch = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(value, index, 'ɩ', 519);
 				// Each embedded quote is written as an escaped form, and carriage returns and line
@@ -303,7 +303,7 @@ namespace DataAccess
 				string source = context.ResultState.avs;
 				// Here the offset is computed from the marker's own length plus one separator
 				// character, unlike the fixed offset used for the type value above.
-				int start = IndexEncoder.IndexOfSequence<string, string>(source, StringResolver.DecodeString(8L, null, 994170906, 5), 67, 92) + execmodel.ExistsExecutor.Ⴈ<string>(StringResolver.DecodeString(12L, null, 994170906, 5), 'Õ', 'á') + 1;
+				int start = IndexEncoder.IndexOfSequence<string, string>(source, StringResolver.DecodeString(8L, null, 994170906, 5), 67, 92) + execmodel.ExistsExecutor.ParseOrLength<string>(StringResolver.DecodeString(12L, null, 994170906, 5), 'Õ', 'á') + 1;
 				int end = UploadSession.FindIndex<string>(source, '\t', start, '̽', 813);
 				if (end <= start)
 				{

@@ -177,7 +177,7 @@ namespace DataAccess
 					break;
 				}
 				buffer.WriteByte(b);
-				buffer.WriteInt32(execmodel.ExistsExecutor.Ⴈ(array2[1], '\u0341', '\u0374'));
+				buffer.WriteInt32(execmodel.ExistsExecutor.ParseOrLength(array2[1], '\u0341', '\u0374'));
 			}
 			buffer.WriteInt8(0);
 			Buffer = buffer.ToArray();

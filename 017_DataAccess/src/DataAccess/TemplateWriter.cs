@@ -579,7 +579,7 @@ namespace DataAccess {
 				content.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameI, ReturnValueCommand.DecodeTableEntry(1079498880, 4, 5, 0L), 471, 449)).Append(MelmeTro.core.Utilities.XmlEncode(Separator)).Append(MelmeTro.core.ConnectionOption.DecodeString(1, 1116039307, 5));
 				content.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameI, ResponseParser.DecodeStringFromTable(3, 851947729, 'Y'), 693, 675)).Append(ConditionNormalizer2.ConcatOrReplace<string, string, string>(ConfigParser.EscapeText(Sender), ConfigParser.EscapeText(Recipient), ObjectHelper.Ⴃ<object>(Body, 79, 'x'), '̸', 850)).Append(nsoftware.IPWorks.ECertMgr.Ⴍ(0, 7, 675278995));
 			}
-			if (DefaultLabel != null && execmodel.ExistsExecutor.Ⴈ<string>(DefaultLabel, 'ƪ', 'ƞ') > 0) {
+			if (DefaultLabel != null && execmodel.ExistsExecutor.ParseOrLength<string>(DefaultLabel, 'ƪ', 'ƞ') > 0) {
 				string[] parts = new string[6];
 				parts[0] = FieldNameI;
 				parts[1] = ReturnValueCommand.DecodeTableEntry(1079498940, 29, 8, 0L);
@@ -670,7 +670,7 @@ namespace DataAccess {
 								items.Append(ConditionNormalizer2.ConcatOrReplace<string, string, string>(FieldNameL, FieldNameH, MelmeTro.core.ConnectionOption.DecodeString(0, 1116038767, 1), '΅', 1007)).Append(otherLink).Append(MelmeTro.Formatters.toitalic.Ⴃ(991537896, 'ì', 2));
 								items.Append(MelmeTro.core.MIMEPart.Ⴃ(null, 2, 'æ', 278985633)).Append(Recipient).Append(ReturnValueCommand.DecodeTableEntry(1079494538, 30, 2, 4L)).Append(QueryPreparationStatement.ConcatenateValues<string, string>(link, rowText, 690, 676)).Append(ResponseParser.DecodeStringAlternate(5, 333515557, 'u')).Append(otherLink).Append(DaemonDataSourceFactory.ResolveName('å', 6, 1485123661, typeof(MelmeTro.core.SpParameterCollection)));
 							}
-							if (DefaultLabel != null && execmodel.ExistsExecutor.Ⴈ<string>(DefaultLabel, 'ŷ', 'Ń') > 0) {
+							if (DefaultLabel != null && execmodel.ExistsExecutor.ParseOrLength<string>(DefaultLabel, 'ŷ', 'Ń') > 0) {
 								ByteBuffer target = items.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameL, FieldNameH, 1006, 1016));
 								string[] parts = new string[5];
 								parts[0] = ReturnValueCommand.DecodeTableEntry(1079498930, 8, 6, 1L);
@@ -695,7 +695,7 @@ namespace DataAccess {
 								}
 								string title = root.GetString(columnName);
 								string columnValue = node.GetString(SqlExpression2.JoinStrings<object, object, object>(columnName, ResponseParser.DecodeStringAlternate(7, 333518614, '\''), (object)row, 32, 55));
-								string shortName = MelmeTro.core.j2cs.Converter.GetSubstring(columnName, execmodel.ExistsExecutor.Ⴈ<string>(key, '̬', '̘') + 1);
+								string shortName = MelmeTro.core.j2cs.Converter.GetSubstring(columnName, execmodel.ExistsExecutor.ParseOrLength<string>(key, '̬', '̘') + 1);
 								string type = root.GetString(EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(key, ResponseParser.DecodeStringAlternate(7, 333518614, 'à'), shortName, ResponseParser.DecodeStringFromTable(5, 851949043, '²'), 'ĝ', 'ā'));
 								type = this.ResolveValue(shortName, type);
 								items.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameL, FieldNameJ, 331, 349)).Append(MelmeTro.core.MIMEPart.Ⴃ(null, 0, '\u000C', 278986661)).Append(title);

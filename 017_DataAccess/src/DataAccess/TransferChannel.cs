@@ -126,7 +126,7 @@ namespace DataAccess
 		{
 			SourceName = ByteConverter.EnsureText(value);
 
-			if (execmodel.ExistsExecutor.Ⴈ<string>(SourceName, 'b', 'V') != 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(SourceName, 'b', 'V') != 0)
 			{
 				OutputStream = null;
 			}
@@ -219,7 +219,7 @@ namespace DataAccess
 			string combined;
 			int index;
 
-			if (path == null || execmodel.ExistsExecutor.Ⴈ<string>(path, 'Ǝ', 'ƺ') == 0)
+			if (path == null || execmodel.ExistsExecutor.ParseOrLength<string>(path, 'Ǝ', 'ƺ') == 0)
 			{
 				return ResponseParser.DecodeStringAlternate(3, 333513041, '\u0019');
 			}
@@ -246,7 +246,7 @@ namespace DataAccess
 
 			if (OutputStream == null)
 			{
-				temp_bool = execmodel.ExistsExecutor.Ⴈ<string>(SourceName, 'ʢ', 'ʖ') != 0;
+				temp_bool = execmodel.ExistsExecutor.ParseOrLength<string>(SourceName, 'ʢ', 'ʖ') != 0;
 			}
 
 			return temp_bool;
@@ -281,7 +281,7 @@ namespace DataAccess
 			{
 				// With no input stream, the size of the file at LocalPath is used. A missing file
 				// raises error 303, and an empty path gives 0.
-				if ((LocalPath != null) && (execmodel.ExistsExecutor.Ⴈ<string>(LocalPath, 'Ώ', 'λ') > 0))
+				if ((LocalPath != null) && (execmodel.ExistsExecutor.ParseOrLength<string>(LocalPath, 'Ώ', 'λ') > 0))
 				{
 					var localFile = new MelmeTro.core.j2cs.JavaFile(LocalPath);
 

@@ -78,7 +78,7 @@ namespace DataAccess
                         // A non-empty path whose first character is '@' switches to kind 4 and a
                         // fixed context entry instead of the popped one.
                         if (path is string
-                            && execmodel.ExistsExecutor.Ⴈ<string>(path, '˰', '˄') > 0
+                            && execmodel.ExistsExecutor.ParseOrLength<string>(path, '˰', '˄') > 0
                             && EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(path, 0, 'ɶ', 536) == '@')
                         {
                             kind = 4;

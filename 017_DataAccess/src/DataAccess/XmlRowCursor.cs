@@ -110,9 +110,9 @@ namespace DataAccess
 		private string Unquote(string value)
 		{
 			string result;
-			if (value != null && execmodel.ExistsExecutor.Ⴈ<string>(value, '©', '\u009D') != 0)
+			if (value != null && execmodel.ExistsExecutor.ParseOrLength<string>(value, '©', '\u009D') != 0)
 			{
-				result = MelmeTro.core.j2cs.Converter.GetSubstring(value, 1, execmodel.ExistsExecutor.Ⴈ<string>(value, 'ϥ', 'ϑ') - 1);
+				result = MelmeTro.core.j2cs.Converter.GetSubstring(value, 1, execmodel.ExistsExecutor.ParseOrLength<string>(value, 'ϥ', 'ϑ') - 1);
 			}
 			else
 			{
