@@ -982,7 +982,7 @@ namespace DataAccess
                 // Any failure, such as an unknown charset, returns the fixed string below instead
                 // of throwing.
                 Encoding encoding = (Encoding)StreamAdapter.GetEncodingByName<string>(GetEncodingByName(charset), 291, 304);
-                return (string)EvdeFen.Functions.LEFT.Ⴗ<Encoding>(encoding, bytes, 0, bytes.Length, 988, '\u03A2');
+                return (string)EvdeFen.Functions.LEFT.GetEncodedString<Encoding>(encoding, bytes, 0, bytes.Length, 988, '\u03A2');
             }
             catch (Exception)
             {
@@ -1001,7 +1001,7 @@ namespace DataAccess
                     return DecodeSegment(bytes, offset, length);
                 }
                 Encoding encoding = (Encoding)StreamAdapter.GetEncodingByName<string>(GetEncodingByName(charset), 714, 729);
-                return (string)EvdeFen.Functions.LEFT.Ⴗ<Encoding>(encoding, bytes, offset, length, 396, 'ǲ');
+                return (string)EvdeFen.Functions.LEFT.GetEncodedString<Encoding>(encoding, bytes, offset, length, 396, 'ǲ');
             }
             catch (Exception ex)
             {
@@ -1116,7 +1116,7 @@ namespace DataAccess
 
         internal static string DecodeSegment(byte[] bytes, int offset, int length)
         {
-            return (string)EvdeFen.Functions.LEFT.Ⴗ<Encoding>(GetHeaderSeparator(), bytes, offset, length, 667, '˥');
+            return (string)EvdeFen.Functions.LEFT.GetEncodedString<Encoding>(GetHeaderSeparator(), bytes, offset, length, 667, '˥');
         }
 
         internal static string DecodeAll(byte[] bytes)
@@ -1159,7 +1159,7 @@ namespace DataAccess
 
         internal static string DecodeRange(byte[] bytes, int offset, int length)
         {
-            return (string)EvdeFen.Functions.LEFT.Ⴗ<Encoding>((Encoding)PacketCipher.GetEncoding(757, 643), bytes, offset, length, 153, 'ç');
+            return (string)EvdeFen.Functions.LEFT.GetEncodedString<Encoding>((Encoding)PacketCipher.GetEncoding(757, 643), bytes, offset, length, 153, 'ç');
         }
 
         internal static byte[] EncodeWithCharset(string text, string charset)
