@@ -203,7 +203,7 @@ namespace DataAccess
                 throw new ResolveException();
             foreach (IPAddress candidate in MelmeTro.core.QueryResultSet.HostProxies.GetAddressList<IPHostEntry>(entry, 86, 5))
             {
-                if (EvdeFen.Functions.LOG10.Ⴀ<IPAddress>(candidate, 'ū', 330) != (preferIPv6 ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork))
+                if (EvdeFen.Functions.LOG10.GetAddressFamily<IPAddress>(candidate, 'ū', 330) != (preferIPv6 ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork))
                     continue;
 
                 return candidate;
