@@ -179,7 +179,7 @@ namespace DataAccess
 
         public override String ToString()
         {
-            object text = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(this.Descriptor.password, MelmeTro.core.MIMEPart.Ⴃ(null, 7, 'J', 278943619), ByteConverter.FormatLongWithFlag(Handle, 2, false), MelmeTro.core.ConnectionOption.DecodeString(1, 1116023037, 7), 'ņ', 'Ś');
+            object text = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(this.Descriptor.password, MelmeTro.core.MIMEPart.Ⴃ(null, 7, 'J', 278943619), ByteConverter.FormatLongWithFlag(Handle, 2, false), MelmeTro.core.ConnectionOption.DecodeString(1, 1116023037, 7), 'ņ', 'Ś');
             return text as string;
         }
 

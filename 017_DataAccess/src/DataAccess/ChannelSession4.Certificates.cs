@@ -127,7 +127,7 @@ namespace DataAccess {
                     // A recognised usage that the label's type spec rejects is logged and throws
                     // the same protocol error code, 280.
                     if (!allowed) {
-                        message = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 1, 675222846), (string)usage, MelmeTro.core.ConnectionOption.DecodeString(14, 1116059673, 8), context.Label, 'Ϧ', 'Ϻ');
+                        message = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 1, 675222846), (string)usage, MelmeTro.core.ConnectionOption.DecodeString(14, 1116059673, 8), context.Label, 'Ϧ', 'Ϻ');
                         this.WriteLine((string)message);
                         throw new ProtocolException(280, (string)message);
                     }

@@ -233,7 +233,7 @@ namespace DataAccess
 				}
 				catch (Exception ex)
 				{
-					object message = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(MelmeTro.Formatters.toitalic.Ⴃ(991514917, 'ý', 8), b, MelmeTro.core.MIMEPart.Ⴃ(null, 5, '<', 278957399), AppException.GetMessage(ex), 'ρ', 'ϝ');
+					object message = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(MelmeTro.Formatters.toitalic.Ⴃ(991514917, 'ý', 8), b, MelmeTro.core.MIMEPart.Ⴃ(null, 5, '<', 278957399), AppException.GetMessage(ex), 'ρ', 'ϝ');
 					throw new AppException(ex, 151, message as string);
 				}
 			}

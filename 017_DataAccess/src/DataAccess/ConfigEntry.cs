@@ -269,7 +269,7 @@ namespace DataAccess
 
         public override string ToString()
         {
-            return EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(values.Ⴈ, ResponseParser.DecodeStringFromTable(1, 851954675, '\u000E'), values.Ⴍ, StringResolver.DecodeString(5L, null, 994163252, 2), 'ʷ', 'ʫ') as string;
+            return EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(values.Ⴈ, ResponseParser.DecodeStringFromTable(1, 851954675, '\u000E'), values.Ⴍ, StringResolver.DecodeString(5L, null, 994163252, 2), 'ʷ', 'ʫ') as string;
         }
 
         /// <summary>

@@ -184,14 +184,14 @@ internal class ConnectionSettings : IResultTarget, IChannelBinder {
             // compile.
             includesEval = App.Messaging.Expression.Compile(cacheKey, 1);
           } catch (App.Messaging.ExpressionException e) {
-            throw new QueryException(instance.GetResultText(), EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(MelmeTro.core.MIMEPart.Ⴃ(null, 6, 'Ü', 278986166), cacheKey, ReturnValueCommand.DecodeTableEntry(1079453613, 12, 7, 2L), MelmeTro.core.Utilities.GetExceptionMessage(e), '̎', '̒'), instance.Node);
+            throw new QueryException(instance.GetResultText(), EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(MelmeTro.core.MIMEPart.Ⴃ(null, 6, 'Ü', 278986166), cacheKey, ReturnValueCommand.DecodeTableEntry(1079453613, 12, 7, 2L), MelmeTro.core.Utilities.GetExceptionMessage(e), '̎', '̒'), instance.Node);
           }
           if (includesEval != null) {
             object retValue;
             try {
               retValue = includesEval.Calculate(null);
             } catch (App.Messaging.ExpressionException e) {
-              throw new QueryException(instance.GetResultText(), EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(MelmeTro.Formatters.toitalic.Ⴃ(991532394, '´', 1), cacheKey, ReturnValueCommand.DecodeTableEntry(1079453610, 15, 0, 12L), MelmeTro.core.Utilities.GetExceptionMessage(e), 'ˇ', '˛'), instance.Node);
+              throw new QueryException(instance.GetResultText(), EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(MelmeTro.Formatters.toitalic.Ⴃ(991532394, '´', 1), cacheKey, ReturnValueCommand.DecodeTableEntry(1079453610, 15, 0, 12L), MelmeTro.core.Utilities.GetExceptionMessage(e), 'ˇ', '˛'), instance.Node);
             }
             // A result that does not read as a boolean still counts: any non-empty string matches
             // and an empty or null one does not.

@@ -253,7 +253,7 @@ namespace DataAccess
 	}
 
 	public override string ToString() {
-		return EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(name, ResponseParser.DecodeStringFromTable(0, 851954674, '`'), settings.Text, StringResolver.DecodeString(13L, null, 994163253, 3), '*', '6');
+		return EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(name, ResponseParser.DecodeStringFromTable(0, 851954674, '`'), settings.Text, StringResolver.DecodeString(13L, null, 994163253, 3), '*', '6');
 	}
 
 	private void DecodeValue() {

@@ -72,7 +72,7 @@ namespace DataAccess
             {
                 // An IOException during open or read becomes a service error whose message
                 // includes the path.
-                throw new MelmeTro.MIRORELException(MelmeTro.core.ConnectionOption.DecodeString(14, 1116040002, 1), EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(MelmeTro.core.MIMEPart.Ⴃ(null, 1, 'P', 278979348), path, ResponseParser.DecodeStringAlternate(3, 333537135, '\u0006'), ProtocolException.FormatException(ex), '̭', '̱'));
+                throw new MelmeTro.MIRORELException(MelmeTro.core.ConnectionOption.DecodeString(14, 1116040002, 1), EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(MelmeTro.core.MIMEPart.Ⴃ(null, 1, 'P', 278979348), path, ResponseParser.DecodeStringAlternate(3, 333537135, '\u0006'), ProtocolException.FormatException(ex), '̭', '̱'));
             }
             finally
             {

@@ -19,7 +19,7 @@ namespace DataAccess
 
 		public static string JoinStrings(string first, string second)
 		{
-			object result = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(StringResolver.DecodeString(14L, null, 994086247, 1), first, ResponseParser.DecodeStringAlternate(3, 333518610, 'Ú'), second, '˰', 'ˬ');
+			object result = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(StringResolver.DecodeString(14L, null, 994086247, 1), first, ResponseParser.DecodeStringAlternate(3, 333518610, 'Ú'), second, '˰', 'ˬ');
 			return result as string;
 		}
 

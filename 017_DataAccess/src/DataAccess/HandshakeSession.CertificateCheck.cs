@@ -171,7 +171,7 @@ namespace DataAccess
                 // both the algorithm and the title.
                 if (!accepted)
                 {
-                    message = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(nsoftware.IPWorks.ECertMgr.Ⴍ(4, 5, 675222842), algorithm, MelmeTro.core.ConnectionOption.DecodeString(6, 1116059665, 0), context.Title, 'ϐ', 'ό');
+                    message = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(nsoftware.IPWorks.ECertMgr.Ⴍ(4, 5, 675222842), algorithm, MelmeTro.core.ConnectionOption.DecodeString(6, 1116059665, 0), context.Title, 'ϐ', 'ό');
                     FireStatus(message);
                     throw new AppException(280, message);
                 }

@@ -123,7 +123,7 @@ namespace DataAccess
 				// over.
 				if ((i + 1) % 16 == 0)
 				{
-					text = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(text, ResponseParser.DecodeStringFromTable(5, 851932842, 'u'), ascii, DaemonDataSourceFactory.ResolveName('-', 3, 1485138189, typeof(MelmeTro.Formatters.yuirte)), 'τ', 'Ϙ');
+					text = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(text, ResponseParser.DecodeStringFromTable(5, 851932842, 'u'), ascii, DaemonDataSourceFactory.ResolveName('-', 3, 1485138189, typeof(MelmeTro.Formatters.yuirte)), 'τ', 'Ϙ');
 					ascii = ResponseParser.DecodeStringAlternate(8, 333513050, '-');
 				}
 			}

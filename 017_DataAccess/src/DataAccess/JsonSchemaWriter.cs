@@ -103,7 +103,7 @@ namespace DataAccess
                         {
                             prefix = ConnectionOption.DecodeString(6, 1116032135, 2);
                         }
-                        location = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(prefix, MIMEPart.Ⴃ(null, 7, '¾', 278958140), config.GetSetting(StringResolver.DecodeString(10L, null, 994152264, 7)), schema, 'ǝ', 'ǁ');
+                        location = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(prefix, MIMEPart.Ⴃ(null, 7, '¾', 278958140), config.GetSetting(StringResolver.DecodeString(10L, null, 994152264, 7)), schema, 'ǝ', 'ǁ');
                     }
                     // Written as an array holding a single object with one property, even when
                     // location is still empty.
@@ -581,7 +581,7 @@ namespace DataAccess
                 }
                 else
                 {
-                    keyPath = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(keyPath, StringResolver.DecodeString(13L, null, 994125956, 5), keyColumn, ResponseParser.DecodeStringAlternate(3, 333539574, 'ô'), '͂', '͞');
+                    keyPath = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(keyPath, StringResolver.DecodeString(13L, null, 994125956, 5), keyColumn, ResponseParser.DecodeStringAlternate(3, 333539574, 'ô'), '͂', '͞');
                 }
             }
             // The last character before the position the helper returns is dropped, which removes

@@ -94,7 +94,7 @@ namespace DataAccess
 					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, nsoftware.IPWorks.ECertMgr.Ⴍ(5, 5, 675271350), 742, 727);
 					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 1, 675271346), 579, 626);
 
-					string constraintName = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(StringResolver.DecodeString(0L, null, 994086254, 8), column.GetExtraInfo(ConfigText57), ResponseParser.DecodeStringAlternate(2, 333518611, '÷'), column.GetExtraInfo(ConfigText58), '\u038D', 'Α') as string;
+					string constraintName = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(StringResolver.DecodeString(0L, null, 994086254, 8), column.GetExtraInfo(ConfigText57), ResponseParser.DecodeStringAlternate(2, 333518611, '÷'), column.GetExtraInfo(ConfigText58), '\u038D', 'Α') as string;
 
 					string[] nameParts = new string[6];
 					nameParts[0] = ResponseParser.DecodeStringFromTable(1, 851927069, 'T');

@@ -1190,7 +1190,7 @@ namespace DataAccess
 		{
 			// Each processing instruction is added to the prolog, so BuildDocument writes it
 			// again.
-			prolog  = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(prolog, ResponseParser.DecodeStringFromTable(3, 851951247, '\u008E'), a, MelmeTro.core.MIMEPart.Ⴃ(null, 1, 'Ê', 278946306), 'đ', 'č');
+			prolog  = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(prolog, ResponseParser.DecodeStringFromTable(3, 851951247, '\u008E'), a, MelmeTro.core.MIMEPart.Ⴃ(null, 1, 'Ê', 278946306), 'đ', 'č');
 		}
 
 

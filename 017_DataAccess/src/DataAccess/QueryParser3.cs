@@ -248,7 +248,7 @@ namespace DataAccess
                     continue;
                 }
                 result = ConditionNormalizer2.ConcatOrReplace<string, string, string>(result, item.GetName(), ResponseParser.DecodeStringFromTable(8, 851956702, '¤'), 'è', 130);
-                result = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(result, ReturnValueCommand.DecodeTableEntry(1079453762, 30, 5, 3L), item.GetValue(), DaemonDataSourceFactory.ResolveName('¯', 1, 1485138191, typeof(IRecordSetWriter)), 'ĕ', 'ĉ');
+                result = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(result, ReturnValueCommand.DecodeTableEntry(1079453762, 30, 5, 3L), item.GetValue(), DaemonDataSourceFactory.ResolveName('¯', 1, 1485138191, typeof(IRecordSetWriter)), 'ĕ', 'ĉ');
             }
             return result;
         }

@@ -156,7 +156,7 @@ namespace DataAccess
                     // earlier names are taken into account.
                     var normalizedColumnName = ColumnNameNormalizer.TrimIdentityName(aliasMapping, sourceTable0, ((ColumnInfo)ci).GetColumnName(), cacheOptions.ColumnNameMaxSize, !cacheOptions.ColumnNameIncludeVowels);
 
-                    string literalTableNameString = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(sourceTable0.GetFullName(), MelmeTro.Formatters.toitalic.Ⴃ(991545756, '9', 6), ((ColumnInfo)ci).GetColumnName(), StringResolver.DecodeString(9L, null, 994157583, 2), 'J', 'V');
+                    string literalTableNameString = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(sourceTable0.GetFullName(), MelmeTro.Formatters.toitalic.Ⴃ(991545756, '9', 6), ((ColumnInfo)ci).GetColumnName(), StringResolver.DecodeString(9L, null, 994157583, 2), 'J', 'V');
 
                     string lowerCaseLit = Utilities.ToLower(literalTableNameString);
 

@@ -68,7 +68,7 @@ namespace DataAccess
 					// Each trimmed name is recorded in the shared table so that later columns in
 					// the same schema can be deduplicated against it.
 					name = ColumnNameNormalizer.TrimIdentityName(names, table, name, settings.Position, enabled);
-					names.Put(EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(table.GetFullName(), MelmeTro.Formatters.toitalic.Ⴃ(991545759, '\u001B', 5), MelmeTro.core.Utilities.ToLower(name), StringResolver.DecodeString(12L, null, 994157583, 2), 'Ư', 'Ƴ'), name);
+					names.Put(EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(table.GetFullName(), MelmeTro.Formatters.toitalic.Ⴃ(991545759, '\u001B', 5), MelmeTro.core.Utilities.ToLower(name), StringResolver.DecodeString(12L, null, 994157583, 2), 'Ư', 'Ƴ'), name);
 				}
 				if (hasPattern)
 				{

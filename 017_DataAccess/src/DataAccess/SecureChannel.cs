@@ -581,7 +581,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 					string message;
 					if (result != 0)
 					{
-						message = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(ResponseParser.DecodeStringAlternate(4, 333553021, '\u00AD'), role, TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.core.ITeaEvents), 0, 1094138929), EvdeFen.Functions.TIMEFROMPARTS.Ⴃ<string>(ref result, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 4, 675222160), 885, 860), 'ˬ', '˰');
+						message = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(ResponseParser.DecodeStringAlternate(4, 333553021, '\u00AD'), role, TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.core.ITeaEvents), 0, 1094138929), EvdeFen.Functions.TIMEFROMPARTS.Ⴃ<string>(ref result, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 4, 675222160), 885, 860), 'ˬ', '˰');
 						events.FireSSLStatus(message);
 						ReportFailure(new AppException(280, message));
 					}
@@ -590,7 +590,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 						result = VerifyCertificate(certificate, isServer ? ResponseParser.DecodeStringAlternate(4, 333513046, '÷') : options.ႭႨ, (uint)(isServer ? 1 : 2), ref statusText, ref subject, ref issuer, ref chainNames);
 						if (result != 0)
 						{
-							message = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(DaemonDataSourceFactory.ResolveName('³', 0, 1485176829, typeof(MelmeTro.Formatters.isalpha)), role, StringResolver.DecodeString(9L, null, 994092095, 7), EvdeFen.Functions.TIMEFROMPARTS.Ⴃ<string>(ref result, nsoftware.IPWorks.ECertMgr.Ⴍ(7, 0, 675222164), 227, 202), 'ʴ', 'ʨ');
+							message = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(DaemonDataSourceFactory.ResolveName('³', 0, 1485176829, typeof(MelmeTro.Formatters.isalpha)), role, StringResolver.DecodeString(9L, null, 994092095, 7), EvdeFen.Functions.TIMEFROMPARTS.Ⴃ<string>(ref result, nsoftware.IPWorks.ECertMgr.Ⴍ(7, 0, 675222164), 227, 202), 'ʴ', 'ʨ');
 							events.FireSSLStatus(message);
 							ReportFailure(new AppException(280, message));
 						}
@@ -739,7 +739,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 			// The raw policy error is kept as the result, so that any non-zero value fails the
 			// handshake.
 			code = (int)policyStatus.Ⴄ;
-			d = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(b, StringResolver.DecodeString(3L, null, 994165368, 3), ConnectionEntry2.FormatUnsigned<string>(ref policyStatus.Ⴄ, nsoftware.IPWorks.ECertMgr.Ⴍ(5, 2, 675222166), 248, '\u0094'), ResponseParser.DecodeStringFromTable(5, 851957583, 'f'), ':', '&');
+			d = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(b, StringResolver.DecodeString(3L, null, 994165368, 3), ConnectionEntry2.FormatUnsigned<string>(ref policyStatus.Ⴄ, nsoftware.IPWorks.ECertMgr.Ⴍ(5, 2, 675222166), 248, '\u0094'), ResponseParser.DecodeStringFromTable(5, 851957583, 'f'), ':', '&');
 			switch (policyStatus.Ⴄ)
 			{
 			case 0u:

@@ -239,7 +239,7 @@ namespace DataAccess
                                 key = (string)NetworkUtilities.GetDictionaryValue(HeaderTable, key);
                             }
 
-                            issuer = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(key, ResponseParser.DecodeStringAlternate(4, 333513751, '\u001A'), value,
+                            issuer = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(key, ResponseParser.DecodeStringAlternate(4, 333513751, '\u001A'), value,
                                 execmodel.ExistsExecutor.ParseOrLength<string>(issuer, 'Ź', 'ō') > 0
                                     ? QueryPreparationStatement.ConcatenateValues<string, string>(DaemonDataSourceFactory.ResolveName('n', 6, 1485138184, typeof(MelmeTro.core.GeneralFunctionResolverExtension)), issuer, 785, 775)
                                     : issuer,

@@ -22,7 +22,7 @@ internal sealed class StatementRunner : IResultTarget
     ExpressionParser.Parse(this.state.Context.GetParent());
     bool allowed = FeedParser.Defaults.IsExcludedName(this.state.Context.GetParent().GetKeyText()) || SessionHandler.DefaultContext.IsExcludedName(this.state.Context.GetParent().GetKeyText()) || HeaderParser.DefaultOptions.IsExcludedName(this.state.Context.GetParent().GetKeyText()) || PageNode.ConnectionDefaults.IsExcludedName(this.state.Context.GetParent().GetKeyText());
     if (!allowed)
-      throw new QueryException(this.GetResultText(), EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(this.GetResultText(), MelmeTro.core.MIMEPart.Ⴃ(null, 2, 'v', 278985743), this.state.Context.GetParent().GetLabel(), TDS.Core.TDS_Token.DecodeCachedString(typeof (EvdeFen.Sql.IDataStatement), 3, 1094158637), '̴', '̨'), this.state.Context);
+      throw new QueryException(this.GetResultText(), EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(this.GetResultText(), MelmeTro.core.MIMEPart.Ⴃ(null, 2, 'v', 278985743), this.state.Context.GetParent().GetLabel(), TDS.Core.TDS_Token.DecodeCachedString(typeof (EvdeFen.Sql.IDataStatement), 3, 1094158637), '̴', '̨'), this.state.Context);
     this.state.Detail = new PathTokenizer(ResponseParser.DecodeStringFromTable(2, 851956682, '÷'), this.state.Context);
     JavaEnumeration settings = (JavaEnumeration) this.state.Context.values.Elements();
     while (settings.HasMoreElements())
@@ -161,7 +161,7 @@ internal sealed class StatementRunner : IResultTarget
       text = QueryPreparationStatement.ConcatenateValues<string, string>(text, nsoftware.IPWorksEncrypt.DefaultEHashEvents.BuildRandomToken(993, 1019), 560, 550) as string;
       text = QueryPreparationStatement.ConcatenateValues<string, string>(text, ConfigParser.GetExceptionText(inner), 227, 245) as string;
     }
-    text = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(text, MelmeTro.core.ConnectionOption.DecodeString(10, 1116039143, 5), prirolor.FileMakerDataAccess.Ⴈ<Exception>(inner, 'ƶ', 447), nsoftware.IPWorksEncrypt.DefaultEHashEvents.BuildRandomToken(568, 546), '\n', '\u0016') as string;
+    text = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(text, MelmeTro.core.ConnectionOption.DecodeString(10, 1116039143, 5), prirolor.FileMakerDataAccess.Ⴈ<Exception>(inner, 'ƶ', 447), nsoftware.IPWorksEncrypt.DefaultEHashEvents.BuildRandomToken(568, 546), '\n', '\u0016') as string;
     object entry = c.PopEntry();
     if (a.errorNode == null || a.errorNodeName == null)
     {

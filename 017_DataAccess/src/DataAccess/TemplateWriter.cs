@@ -104,7 +104,7 @@ namespace DataAccess {
 			}
 			string query = FeedBuilder.ParseKeyValue(NullFactory.CreateNullValue());
 			if (!MelmeTro.core.Utilities.IsNullOrEmpty(query)) {
-				Sender = EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(Sender, nsoftware.IPWorks.ECertMgr.Ⴍ(14, 1, 675265719), query, ResponseParser.DecodeStringAlternate(3, 333515555, '\u0017'), 'º', '¦');
+				Sender = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(Sender, nsoftware.IPWorks.ECertMgr.Ⴍ(14, 1, 675265719), query, ResponseParser.DecodeStringAlternate(3, 333515555, '\u0017'), 'º', '¦');
 			}
 			if (IsFinished && this.mailer.Ⴗ != null) {
 				this.mailer.Ⴗ.Append(ResponseParser.DecodeStringFromTable(7, 851947796, 'j')).Append(GetLabel()).Append(StringResolver.DecodeString(8L, null, 994163248, 6));
@@ -696,7 +696,7 @@ namespace DataAccess {
 								string title = root.GetString(columnName);
 								string columnValue = node.GetString(SqlExpression2.JoinStrings<object, object, object>(columnName, ResponseParser.DecodeStringAlternate(7, 333518614, '\''), (object)row, 32, 55));
 								string shortName = MelmeTro.core.j2cs.Converter.GetSubstring(columnName, execmodel.ExistsExecutor.ParseOrLength<string>(key, '̬', '̘') + 1);
-								string type = root.GetString(EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(key, ResponseParser.DecodeStringAlternate(7, 333518614, 'à'), shortName, ResponseParser.DecodeStringFromTable(5, 851949043, '²'), 'ĝ', 'ā'));
+								string type = root.GetString(EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(key, ResponseParser.DecodeStringAlternate(7, 333518614, 'à'), shortName, ResponseParser.DecodeStringFromTable(5, 851949043, '²'), 'ĝ', 'ā'));
 								type = this.ResolveValue(shortName, type);
 								items.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameL, FieldNameJ, 331, 349)).Append(MelmeTro.core.MIMEPart.Ⴃ(null, 0, '\u000C', 278986661)).Append(title);
 								if (!ConfigParser.IsMissingValue(type)) {

@@ -309,8 +309,8 @@ namespace DataAccess
 						}
 						string value = GetAttr(array[i], j);
 						text = QueryPreparationStatement.ConcatenateValues(text, ResponseParser.DecodeStringFromTable(3, 851951401, '\u001f'), 919, 897);
-						text = (string)EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(text, ResponseParser.DecodeStringFromTable(5, 851951331, 'Ä'), itemName, TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.ECertMgr), 5, 1094185831), '+', '7');
-						text = (string)EvdeFen.Functions.MINUTE.Ⴗ<string, string, string, string>(text, ResponseParser.DecodeStringFromTable(2, 851951332, 'v'), value, TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.IValue), 3, 1094185825), 'ϒ', 'ώ');
+						text = (string)EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(text, ResponseParser.DecodeStringFromTable(5, 851951331, 'Ä'), itemName, TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.ECertMgr), 5, 1094185831), '+', '7');
+						text = (string)EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(text, ResponseParser.DecodeStringFromTable(2, 851951332, 'v'), value, TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.IValue), 3, 1094185825), 'ϒ', 'ώ');
 						text = QueryPreparationStatement.ConcatenateValues(text, StringResolver.DecodeString(11L, null, 994172792, 1), 534, 512);
 					}
 				}

@@ -2,7 +2,7 @@ namespace EvdeFen.Functions
 {
 	partial class MINUTE
 	{
-		internal static string Ⴗ<T0, T1, T2, T3>(T0 a, T1 b, T2 c, T3 d, char key1, char key2) where T0 : class where T1 : class where T2 : class where T3 : class
+		internal static string Concat4<T0, T1, T2, T3>(T0 a, T1 b, T2 c, T3 d, char key1, char key2) where T0 : class where T1 : class where T2 : class where T3 : class
 		{
 			return string.Concat((string)(object)a, (string)(object)b, (string)(object)c, (string)(object)d);
 		}
