@@ -187,7 +187,7 @@ namespace DataAccess
 			// kdf values 7 to 11 are keyed. The key is set before any data is hashed.
 			if (kdf >= 7 && kdf <= 11)
 			{
-				EvdeFen.Functions.MOD.Ⴈ<KeyedHashAlgorithm>((KeyedHashAlgorithm)transform, hmacKey, 997, 999);
+				EvdeFen.Functions.MOD.SetHashKey<KeyedHashAlgorithm>((KeyedHashAlgorithm)transform, hmacKey, 997, 999);
 			}
 			HashAlgorithm hasher = (HashAlgorithm)transform;
 			// Data is fed in the order label, secret, seed. Changing that order changes the
