@@ -1356,7 +1356,7 @@ namespace DataAccess
             // Throws FormatException when the text is not a GUID; null and empty are handled
             // above.
             Guid guid = new Guid(value);
-            return (byte[])EvdeFen.Functions.NCHAR.Ⴄ(ref guid, 585, 633);
+            return (byte[])EvdeFen.Functions.NCHAR.GuidToBytes(ref guid, 585, 633);
         }
 
         public static byte[] ConcatBytes(byte[] left, byte[] right)

@@ -2,7 +2,7 @@ namespace EvdeFen.Functions
 {
 	partial class NCHAR
 	{
-		internal static byte[] Ⴄ(ref System.Guid guid, int key1, int key2)
+		internal static byte[] GuidToBytes(ref System.Guid guid, int key1, int key2)
 		{
 			return guid.ToByteArray();
 		}
