@@ -267,7 +267,7 @@ namespace DataAccess
 			{
 				end = (MelmeTro.core.MIRORELDateTime)args[1];
 			}
-			TimeSpan difference = EvdeFen.Functions.OCTET_LENGTH.Ⴈ(start.GetDateTime(), end.GetDateTime(), 958, 977);
+			TimeSpan difference = EvdeFen.Functions.OCTET_LENGTH.SubtractDates(start.GetDateTime(), end.GetDateTime(), 958, 977);
 			// PickTimeSpanUnit and ComputeTimeSpanCode take the difference by ref, so they are
 			// evaluated left to right and may change it before difference.Seconds is read;
 			// reordering these arguments can change the output.

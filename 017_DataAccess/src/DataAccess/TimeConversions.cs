@@ -12,7 +12,7 @@ namespace DataAccess
 			// Both dates are unspecified-kind, so the offset is a pure calendar distance.
 			DateTime epoch = new DateTime(1970, 1, 1);
 			DateTime start = new DateTime(1, 1, 1);
-			TimeSpan span = EvdeFen.Functions.OCTET_LENGTH.Ⴈ(epoch, start, 486, 393);
+			TimeSpan span = EvdeFen.Functions.OCTET_LENGTH.SubtractDates(epoch, start, 486, 393);
 			// The offset is 62135596800000 milliseconds, the span from 0001-01-01 to 1970-01-01.
 			epochOffsetMilliseconds = WrapperEntity.ComputeTickKey(ref span, '˃', 687) / 10000L;
 		}

@@ -26,7 +26,7 @@ namespace MelmeTro.core
 			public bool IsExpired()
 			{
 				bool expired = default;
-				TimeSpan span = EvdeFen.Functions.OCTET_LENGTH.Ⴈ(global::DataAccess.DateParameterHelper.GetCurrentDate(920, 916), timeRecord.Time, 156, 243);
+				TimeSpan span = EvdeFen.Functions.OCTET_LENGTH.SubtractDates(global::DataAccess.DateParameterHelper.GetCurrentDate(920, 916), timeRecord.Time, 156, 243);
 				if (global::DataAccess.NotCriteriaNormalizer.TimeSpanToDouble(ref span, 11, 72) > thresholdTicks)
 				{
 					expired = true;
