@@ -140,7 +140,7 @@ namespace DataAccess
 
         private byte[] ComputeHmac(byte[] key, byte[] data)
         {
-            byte[] hmac = (byte[])EvdeFen.Functions.RAND.Ⴄ<HashAlgorithm>(new KeyedHashVariantC(key), data, 'ͦ', '͔');
+            byte[] hmac = (byte[])EvdeFen.Functions.RAND.ComputeHash<HashAlgorithm>(new KeyedHashVariantC(key), data, 'ͦ', '͔');
             return hmac;
         }
 
