@@ -1206,7 +1206,7 @@ namespace DataAccess
 
         internal static string IntToLabel(int value)
         {
-            return EvdeFen.Functions.TIMEFROMPARTS.Ⴃ<string>(ref value, DaemonDataSourceFactory.ResolveName('\u0007', 2, 1485131877, typeof(MelmeTro.core.ServiceStatus)), 260, 301) as string;
+            return EvdeFen.Functions.TIMEFROMPARTS.FormatInt<string>(ref value, DaemonDataSourceFactory.ResolveName('\u0007', 2, 1485131877, typeof(MelmeTro.core.ServiceStatus)), 260, 301) as string;
         }
 
         internal static long ParseHexLong(string value)

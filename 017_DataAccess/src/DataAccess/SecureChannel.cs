@@ -581,7 +581,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 					string message;
 					if (result != 0)
 					{
-						message = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(ResponseParser.DecodeStringAlternate(4, 333553021, '\u00AD'), role, TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.core.ITeaEvents), 0, 1094138929), EvdeFen.Functions.TIMEFROMPARTS.Ⴃ<string>(ref result, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 4, 675222160), 885, 860), 'ˬ', '˰');
+						message = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(ResponseParser.DecodeStringAlternate(4, 333553021, '\u00AD'), role, TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.core.ITeaEvents), 0, 1094138929), EvdeFen.Functions.TIMEFROMPARTS.FormatInt<string>(ref result, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 4, 675222160), 885, 860), 'ˬ', '˰');
 						events.FireSSLStatus(message);
 						ReportFailure(new AppException(280, message));
 					}
@@ -590,7 +590,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 						result = VerifyCertificate(certificate, isServer ? ResponseParser.DecodeStringAlternate(4, 333513046, '÷') : options.ႭႨ, (uint)(isServer ? 1 : 2), ref statusText, ref subject, ref issuer, ref chainNames);
 						if (result != 0)
 						{
-							message = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(DaemonDataSourceFactory.ResolveName('³', 0, 1485176829, typeof(MelmeTro.Formatters.isalpha)), role, StringResolver.DecodeString(9L, null, 994092095, 7), EvdeFen.Functions.TIMEFROMPARTS.Ⴃ<string>(ref result, nsoftware.IPWorks.ECertMgr.Ⴍ(7, 0, 675222164), 227, 202), 'ʴ', 'ʨ');
+							message = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(DaemonDataSourceFactory.ResolveName('³', 0, 1485176829, typeof(MelmeTro.Formatters.isalpha)), role, StringResolver.DecodeString(9L, null, 994092095, 7), EvdeFen.Functions.TIMEFROMPARTS.FormatInt<string>(ref result, nsoftware.IPWorks.ECertMgr.Ⴍ(7, 0, 675222164), 227, 202), 'ʴ', 'ʨ');
 							events.FireSSLStatus(message);
 							ReportFailure(new AppException(280, message));
 						}
@@ -844,7 +844,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 		int status = ႭႳႭႠ.ႠႨ(securityContext, ref sizes);
 		if (status != 0)
 		{
-			ThrowError(new SystemException(QueryPreparationStatement.ConcatenateValues<string, string>(ResponseParser.DecodeStringAlternate(5, 333553006, 'E'), EvdeFen.Functions.TIMEFROMPARTS.Ⴃ<string>(ref status, nsoftware.IPWorks.ECertMgr.Ⴍ(12, 6, 675263090), 628, 605), 103, 113)));
+			ThrowError(new SystemException(QueryPreparationStatement.ConcatenateValues<string, string>(ResponseParser.DecodeStringAlternate(5, 333553006, 'E'), EvdeFen.Functions.TIMEFROMPARTS.FormatInt<string>(ref status, nsoftware.IPWorks.ECertMgr.Ⴍ(12, 6, 675263090), 628, 605), 103, 113)));
 			return;
 		}
 		headerSize = sizes.Ⴗ;
