@@ -83,7 +83,7 @@ namespace DataAccess
 
         private void BrowseIntoTextBox(TextBox target, string title)
         {
-            EvdeFen.Sql.SqlColumn.Ⴅ<string, FileDialog>(this.fileDialog, title + TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.IndexSample), 5, 1094143133), 724, 703);
+            EvdeFen.Sql.SqlColumn.SetDialogTitle<string, FileDialog>(this.fileDialog, title + TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.IndexSample), 5, 1094143133), 724, 703);
             // The text box is changed only when the dialog is confirmed. Cancelling leaves its
             // current text as it was.
             if (this.fileDialog.ShowDialog() == DialogResult.OK)
