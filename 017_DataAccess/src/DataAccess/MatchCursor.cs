@@ -42,7 +42,7 @@ namespace DataAccess
                     // past the current one, so the text between two matches can be sliced from
                     // Count. On the first match it is 0, the start of the input.
                     state.Count = state.Index;
-                    state.Length = EvdeFen.Sql.SqlLoadMemoryQueryStatement.Ⴐ<Capture>(currentMatch, 534, 'ɚ');
+                    state.Length = EvdeFen.Sql.SqlLoadMemoryQueryStatement.GetCaptureIndex<Capture>(currentMatch, 534, 'ɚ');
                     // Index is set to Length plus the measured size of the current match, and
                     // ReadCapture uses it as the start of the trailing text.
                     state.Index = state.Length + CachedResultStatement.MeasureCapture<Capture>(currentMatch, '(', 122);
