@@ -18,7 +18,7 @@ namespace DataAccess
         /// </summary>
         public virtual int GetBlockBits()
         {
-            int num2 = MelmeTro.Formatters.def.Ⴗ<SymmetricAlgorithm>(this, 0x11d, 'Ĉ');
+            int num2 = MelmeTro.Formatters.def.GetKeySize<SymmetricAlgorithm>(this, 0x11d, 'Ĉ');
             return num2;
         }
 

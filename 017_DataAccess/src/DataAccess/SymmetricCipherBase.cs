@@ -17,7 +17,7 @@ namespace DataAccess
 
         public virtual int GetRoundCount()
         {
-return MelmeTro.Formatters.def.Ⴗ<SymmetricAlgorithm>(this, 355, 'Ŷ'); 
+return MelmeTro.Formatters.def.GetKeySize<SymmetricAlgorithm>(this, 355, 'Ŷ'); 
         }
         public virtual void SetRoundCount(int value)
         {
