@@ -136,7 +136,7 @@ namespace DataAccess
 
 		public static string GetExceptionText (Exception ex)
 		{
-			String realType = MelmeTro.Formatters.fromfiletime.Ⴃ<Exception> (ex, 894, 885) as String;
+			String realType = MelmeTro.Formatters.fromfiletime.GetExceptionMessage<Exception> (ex, 894, 885) as String;
 			return realType;
 		}
 
