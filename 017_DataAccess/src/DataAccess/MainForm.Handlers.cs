@@ -40,7 +40,7 @@ namespace DataAccess
                 if (ByteConverter.EqualsOrdinalIgnoreCase(certificate.GetPublicKeyText(), entry.GetPublicKeyText()))
                 {
                     MelmeTro.Formatters.tobool.Ⴈ<ListViewItem>(item, true, '^', 27);
-                    MelmeTro.Formatters.getfilesize.Ⴗ<ListViewItem>(item, true, 40, 'W');
+                    MelmeTro.Formatters.getfilesize.SetItemFocused<ListViewItem>(item, true, 40, 'W');
                     this.currentRow = entry;
                     this.actionButton.Enabled = this.controls.Ⴍ.Enabled = this.controls.Ⴗ.Enabled = true;
                 }
