@@ -13,7 +13,7 @@ internal sealed class FileHandle
         {
             if (SmpSessionTable.KeysEqual<string, string>(mode, MelmeTro.Formatters.toitalic.Ⴃ(991548643, '.', 2), '¶', 'Ø'))
             {
-                stream = MelmeTro.Formatters.nchar.Ⴈ<string>(path, 'Ͷ', 829);
+                stream = MelmeTro.Formatters.nchar.OpenRead<string>(path, 'Ͷ', 829);
             }
             else if (SmpSessionTable.KeysEqual<string, string>(mode, ReturnValueCommand.DecodeTableEntry(1079453603, 16, 5, 4L), 'Ϭ', '\u0382'))
             {
