@@ -406,7 +406,7 @@ namespace DataAccess {
                 object encrypted;
                 object decrypted;
                 if (rsa is RSACryptoServiceProvider) {
-                    encrypted = MelmeTro.Formatters.quotename.Ⴃ<RSACryptoServiceProvider>((RSACryptoServiceProvider)rsa, sample.GetBytes(), false, 195, 199);
+                    encrypted = MelmeTro.Formatters.quotename.RsaEncrypt<RSACryptoServiceProvider>((RSACryptoServiceProvider)rsa, sample.GetBytes(), false, 195, 199);
                     decrypted = StringResolver.DecryptRsa<RSACryptoServiceProvider>((RSACryptoServiceProvider)rsa, encrypted as byte[], false, 499, 'ǔ');
                 } else {
                     encrypted = nsoftware.IPWorks.DefaultENetCodeEvents.EncryptData<RSA>(rsa, sample.GetBytes(), '8', 24);
