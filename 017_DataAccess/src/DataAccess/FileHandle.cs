@@ -17,7 +17,7 @@ internal sealed class FileHandle
             }
             else if (SmpSessionTable.KeysEqual<string, string>(mode, ReturnValueCommand.DecodeTableEntry(1079453603, 16, 5, 4L), 'Ϭ', '\u0382'))
             {
-                stream = MelmeTro.Formatters.rfind.Ⴃ<string>(path, 'ɛ', 'ɼ');
+                stream = MelmeTro.Formatters.rfind.CreateFile<string>(path, 'ɛ', 'ɼ');
             }
             else if (SmpSessionTable.KeysEqual<string, string>(mode, ReturnValueCommand.DecodeTableEntry(1079389153, 22, 4, 9L), 'ǅ', 'ƫ'))
             {
