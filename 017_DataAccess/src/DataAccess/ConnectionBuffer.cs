@@ -311,7 +311,7 @@ namespace DataAccess {
         return null;
       }
 
-      System.Reflection.PropertyInfo property = MelmeTro.Formatters.rsubstring.Ⴀ<string, System.Type>(type, MelmeTro.Formatters.toitalic.Ⴃ(991552925, '|', 8), 'Š', 'ĝ') as System.Reflection.PropertyInfo;
+      System.Reflection.PropertyInfo property = MelmeTro.Formatters.rsubstring.GetPropertyInfo<string, System.Type>(type, MelmeTro.Formatters.toitalic.Ⴃ(991552925, '|', 8), 'Š', 'ĝ') as System.Reflection.PropertyInfo;
       if (property == null) {
         return null;
       }

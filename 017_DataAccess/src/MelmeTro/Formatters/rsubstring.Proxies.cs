@@ -2,7 +2,7 @@ namespace MelmeTro.Formatters
 {
 	partial class rsubstring
 	{
-		internal static System.Reflection.PropertyInfo Ⴀ<T0, T1>(T1 type, T0 name, char key1, char key2) where T0 : class where T1 : System.Type
+		internal static System.Reflection.PropertyInfo GetPropertyInfo<T0, T1>(T1 type, T0 name, char key1, char key2) where T0 : class where T1 : System.Type
 		{
 			return type.GetProperty((string)(object)name);
 		}
