@@ -80,7 +80,7 @@ namespace DataAccess
 
             }
 
-            sha1hash.Ⴅ('\u0080', 228);
+            sha1hash.CollectGarbage('\u0080', 228);
 
         }
 

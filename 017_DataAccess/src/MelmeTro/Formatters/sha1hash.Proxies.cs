@@ -2,7 +2,7 @@ namespace MelmeTro.Formatters
 {
 	partial class sha1hash
 	{
-		internal static void Ⴅ(char key1, int key2)
+		internal static void CollectGarbage(char key1, int key2)
 		{
 			System.GC.Collect();
 		}
