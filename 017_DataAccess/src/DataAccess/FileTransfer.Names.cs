@@ -50,8 +50,8 @@ namespace DataAccess {
 				int count;
 				// At most the buffer's current length is removed, so a consumed count past its end
 				// cannot overrun it.
-				if(consumed<MelmeTro.Formatters.stuff.Ⴐ(buffer,736,651)) count=consumed;
-				else count=MelmeTro.Formatters.stuff.Ⴐ(buffer,196,175);
+				if(consumed<MelmeTro.Formatters.stuff.GetBuilderLength(buffer,736,651)) count=consumed;
+				else count=MelmeTro.Formatters.stuff.GetBuilderLength(buffer,196,175);
 
 				ArrayListSerializer.Remove(buffer,0,count,'\u0091',235);
 				context.Depth+=count;
