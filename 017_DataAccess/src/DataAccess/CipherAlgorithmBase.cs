@@ -40,7 +40,7 @@ namespace DataAccess
 
         public virtual int GetPadSize()
         {
-            int num2 = MelmeTro.Formatters.toalphanum.Ⴐ<SymmetricAlgorithm>(this, 0x27b, 0x230);
+            int num2 = MelmeTro.Formatters.toalphanum.GetFeedbackSize<SymmetricAlgorithm>(this, 0x27b, 0x230);
             return num2;
         }
 

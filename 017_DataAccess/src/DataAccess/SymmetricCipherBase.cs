@@ -57,7 +57,7 @@ DataRowWriter.ConfigureCipher<SymmetricAlgorithm>(this, value, 468, 507);
 
         public virtual int GetIterationCount()
         {
-return MelmeTro.Formatters.toalphanum.Ⴐ<SymmetricAlgorithm>(this, 649, 706); 
+return MelmeTro.Formatters.toalphanum.GetFeedbackSize<SymmetricAlgorithm>(this, 649, 706); 
         }
 
         public virtual void SetIterationCount(int value)
