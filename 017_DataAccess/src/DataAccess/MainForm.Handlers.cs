@@ -39,7 +39,7 @@ namespace DataAccess
                 // the last one becomes current.
                 if (ByteConverter.EqualsOrdinalIgnoreCase(certificate.GetPublicKeyText(), entry.GetPublicKeyText()))
                 {
-                    MelmeTro.Formatters.tobool.Ⴈ<ListViewItem>(item, true, '^', 27);
+                    MelmeTro.Formatters.tobool.SetItemSelected<ListViewItem>(item, true, '^', 27);
                     MelmeTro.Formatters.getfilesize.SetItemFocused<ListViewItem>(item, true, 40, 'W');
                     this.currentRow = entry;
                     this.actionButton.Enabled = this.controls.Ⴍ.Enabled = this.controls.Ⴗ.Enabled = true;

@@ -105,7 +105,7 @@ namespace DataAccess
                     case 5:
                     case 6:
                     case 17:
-                        r = MelmeTro.Formatters.tobool.Ⴅ<DbDataReader>(this.reader, n, 704, 'ˣ');
+                        r = MelmeTro.Formatters.tobool.GetDateTime<DbDataReader>(this.reader, n, 704, 'ˣ');
                         break;
 
                     case 7:
