@@ -26,7 +26,7 @@ namespace DataAccess {
                     }
                 }
                 System.Type targetType = TypeRouter.ResolveType<object>(target, 204, 240);
-                System.Reflection.MethodBase method = MelmeTro.Formatters.xmldecode.Ⴈ<string, System.Type>(targetType, methodName, argumentTypes, 2, ')');
+                System.Reflection.MethodBase method = MelmeTro.Formatters.xmldecode.GetMethodInfo<string, System.Type>(targetType, methodName, argumentTypes, 2, ')');
                 result = RuntimeProxies.Invoke<object, System.Reflection.MethodBase>((System.Reflection.MethodInfo)method, target, args, 890, 790);
             } catch (System.Exception) {
                 // Every failure during lookup or invocation, including a missing method or a bad
