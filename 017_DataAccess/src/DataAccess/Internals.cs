@@ -241,7 +241,7 @@ namespace DataAccess
 
             for (var i = 0; i < count; i++)
             {
-                IntPtr socketAddress = MelmeTro.Formatters.xmlencode.Ⴍ(new IntPtr(ClientBase.PointerToLong(ref buffer, '˞', 'ʼ') + offset), 191, 165);
+                IntPtr socketAddress = MelmeTro.Formatters.xmlencode.ReadIntPtr(new IntPtr(ClientBase.PointerToLong(ref buffer, '˞', 'ʼ') + offset), 191, 165);
                 if (useIPv6)
                 {
                     Byte[] bytes = new byte[16];
