@@ -249,7 +249,7 @@ namespace DataAccess
                         bytes[j] = UnmanagedKeyLoader.ReadUnmanagedByte(socketAddress, 8 + j, '̺', 881);
 
                     var address = new IPAddress(bytes);
-                    MelmeTro.Formatters.yuibutton.Ⴐ<System.Net.IPAddress>(address, JweEncrypter.ReadInt32At(socketAddress, 24, 753, 'ʃ'), 14, 78);
+                    MelmeTro.Formatters.yuibutton.SetScopeId<System.Net.IPAddress>(address, JweEncrypter.ReadInt32At(socketAddress, 24, 753, 'ʃ'), 14, 78);
                     addresses.Add(address);
                 }
                 else
