@@ -32,7 +32,7 @@ namespace DataAccess
         {
             list.SelectedItems.Clear();
             nsoftware.IPWorks.EXMLp.Ⴅ<Control>(list, 'ɦ', 'ȷ');
-            foreach (ListViewItem item in MelmeTro.MIRORELException.Ⴈ<ListView>(list, 945, 'Ϭ'))
+            foreach (ListViewItem item in MelmeTro.MIRORELException.GetListItems<ListView>(list, 945, 'Ϭ'))
             {
                 Certificate entry = (Certificate)item.Tag;
                 // Entries match by case-insensitive ordinal comparison of ႣႣႳ(). If several match,
