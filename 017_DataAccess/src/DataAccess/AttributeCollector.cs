@@ -51,7 +51,7 @@ namespace DataAccess
             {
                 // For a vector item, the ids come from the item's key index instead of its
                 // attribute list.
-                foreach (string id in MelmeTro.core.AsteriskResolver.Ⴀ<Hashtable>(mirorelItem.GetKeyIndex() as Hashtable, 712, '˨'))
+                foreach (string id in MelmeTro.core.AsteriskResolver.GetKeys<Hashtable>(mirorelItem.GetKeyIndex() as Hashtable, 712, '˨'))
                 {
                     AddAttribute((JavaArrayList<string>)store.Items, mirorelItem, id, store.Names);
                 }
