@@ -81,8 +81,8 @@ namespace DataAccess
 
 		public static string FormatDate(DateTime date)
 		{
-			var utcTime = QueryPreparationStatement.ConcatenateValues<string, string>(date.ToString(StringResolver.DecodeString(13L, null, 994137703, 6), (IFormatProvider)MelmeTro.core.BulkTransferResult.Ⴅ('΅', 'δ')), ResponseParser.DecodeStringAlternate(8, 333518480, ')'), 173, 187);
-			var generalizedTime = QueryPreparationStatement.ConcatenateValues<string, string>(date.ToString(MelmeTro.Formatters.toitalic.Ⴃ(991517537, 'Ï', 5), (IFormatProvider)MelmeTro.core.BulkTransferResult.Ⴅ('ǯ', 'Ǟ')), ResponseParser.DecodeStringAlternate(1, 333518489, 'î'), 294, 304);
+			var utcTime = QueryPreparationStatement.ConcatenateValues<string, string>(date.ToString(StringResolver.DecodeString(13L, null, 994137703, 6), (IFormatProvider)MelmeTro.core.BulkTransferResult.GetInvariantCulture('΅', 'δ')), ResponseParser.DecodeStringAlternate(8, 333518480, ')'), 173, 187);
+			var generalizedTime = QueryPreparationStatement.ConcatenateValues<string, string>(date.ToString(MelmeTro.Formatters.toitalic.Ⴃ(991517537, 'Ï', 5), (IFormatProvider)MelmeTro.core.BulkTransferResult.GetInvariantCulture('ǯ', 'Ǟ')), ResponseParser.DecodeStringAlternate(1, 333518489, 'î'), 294, 304);
 			// From 2050 on the generalized form is returned, otherwise the UTC form.
 			if (ValueConverter3.DateDigitSum(ref date, 374, 'Ų') >= 2050)
 			{

@@ -58,8 +58,8 @@ namespace DataAccess
 
 		public static string FormatTimestamp(DateTime A_0)
 		{
-			string text = (string)(object)QueryPreparationStatement.ConcatenateValues<string, string>(A_0.ToString(StringResolver.DecodeString(0L, null, 994137701, 4), (IFormatProvider)MelmeTro.core.BulkTransferResult.Ⴅ('2', '\u0003')), ResponseParser.DecodeStringAlternate(8, 333518480, '1'), 349, 331);
-			string text2 = (object)QueryPreparationStatement.ConcatenateValues<string, string>(A_0.ToString(MelmeTro.Formatters.toitalic.Ⴃ(991517538, 'ü', 6), (IFormatProvider)MelmeTro.core.BulkTransferResult.Ⴅ('ō', 'ż')), ResponseParser.DecodeStringAlternate(3, 333518491, 'Ö'), 257, 279) as string;
+			string text = (string)(object)QueryPreparationStatement.ConcatenateValues<string, string>(A_0.ToString(StringResolver.DecodeString(0L, null, 994137701, 4), (IFormatProvider)MelmeTro.core.BulkTransferResult.GetInvariantCulture('2', '\u0003')), ResponseParser.DecodeStringAlternate(8, 333518480, '1'), 349, 331);
+			string text2 = (object)QueryPreparationStatement.ConcatenateValues<string, string>(A_0.ToString(MelmeTro.Formatters.toitalic.Ⴃ(991517538, 'ü', 6), (IFormatProvider)MelmeTro.core.BulkTransferResult.GetInvariantCulture('ō', 'ż')), ResponseParser.DecodeStringAlternate(3, 333518491, 'Ö'), 257, 279) as string;
 			string result;
 			// The choice between the two formatted strings depends on whether the digit sum from
 			// DateDigitSum reaches 2050.
