@@ -47,7 +47,7 @@ namespace DataAccess
 
 		public override void GetBytes(byte[] data)
 		{
-			MelmeTro.core.CBaseResultSet.Ⴍ<RandomNumberGenerator>(this, data, 'Ⱥ', 565);
+			MelmeTro.core.CBaseResultSet.GetNonZeroBytes<RandomNumberGenerator>(this, data, 'Ⱥ', 565);
 		}
 
 		public override void GetNonZeroBytes(byte[] data)
