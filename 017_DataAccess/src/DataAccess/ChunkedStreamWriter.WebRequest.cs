@@ -53,7 +53,7 @@ namespace DataAccess
 		{
 			if (this.KeepAlive)
 			{
-				MelmeTro.core.ComboResultSet.Ⴃ<WebRequest>(request, 639, 573);
+				MelmeTro.core.ComboResultSet.AbortRequest<WebRequest>(request, 639, 573);
 				((DataChannelBase)this).ThrowPendingError();
 			}
 		}

@@ -2,7 +2,7 @@ namespace MelmeTro.core
 {
 	internal static class ComboResultSet
 	{
-		internal static void Ⴃ<T0>(T0 request, int key1, int key2) where T0 : System.Net.WebRequest
+		internal static void AbortRequest<T0>(T0 request, int key1, int key2) where T0 : System.Net.WebRequest
 		{
 			request.Abort();
 		}
