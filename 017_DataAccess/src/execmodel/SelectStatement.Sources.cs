@@ -143,7 +143,7 @@ namespace execmodel
 			else
 			{
 				int pos = -1;
-				DataConnectionOptions.Ⴓ<string>(text, ref pos, 'ŀ', 'ě');
+				DataConnectionOptions.TryParseInt<string>(text, ref pos, 'ŀ', 'ě');
 				return pos;
 			}
 		}
