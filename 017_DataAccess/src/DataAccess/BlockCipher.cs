@@ -200,7 +200,7 @@ internal abstract class BlockCipher : SymmetricCipherBase
 	/// </summary>
 	public static int ParseCipherId(string name)
 	{
-		name = MelmeTro.core.InfoConsts.Ⴈ<string>(name, 57, '\0');
+		name = MelmeTro.core.InfoConsts.ToUpperText<string>(name, 57, '\0');
 		if (SmpSessionTable.KeysEqual<string, string>(Prefix, name, 'T', ':'))
 		{
 			return 0;

@@ -19,7 +19,7 @@ namespace DataAccess
 
         public Boolean MatchesName(string name)
         {
-            return IndexEncoder.IndexOfSequence<string, string>(name, MelmeTro.core.InfoConsts.Ⴈ<string>(this.Descriptor.password, 74, 's'), 1014, 1001) >= 0;
+            return IndexEncoder.IndexOfSequence<string, string>(name, MelmeTro.core.InfoConsts.ToUpperText<string>(this.Descriptor.password, 74, 's'), 1014, 1001) >= 0;
         }
 
         public Int32 ShouldHandleMessage(Int32 version)

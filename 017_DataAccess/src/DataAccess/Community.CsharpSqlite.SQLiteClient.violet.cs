@@ -476,7 +476,7 @@ namespace DataAccess
         {
             try
             {
-                string text = MelmeTro.core.InfoConsts.Ⴈ<string>(IntToLabel(value), 639, 'Ɇ');
+                string text = MelmeTro.core.InfoConsts.ToUpperText<string>(IntToLabel(value), 639, 'Ɇ');
                 // Text longer than 2 characters is returned unchanged, text of exactly 2 is cut to
                 // its first 2, and shorter text gets a prefix added.
                 if (execmodel.ExistsExecutor.ParseOrLength<string>(text, 'Δ', 'Π') > 2)
@@ -580,7 +580,7 @@ namespace DataAccess
                 dashes,
                 padding,
                 StringResolver.DecodeString(9L, null, 994126794, 4),
-                MelmeTro.core.InfoConsts.Ⴈ<string>(label, 665, 'ʠ'),
+                MelmeTro.core.InfoConsts.ToUpperText<string>(label, 665, 'ʠ'),
                 padding,
                 dashes,
                 DaemonDataSourceFactory.ResolveName('h', 2, 1485138188, typeof(WeekEndRange))
@@ -590,7 +590,7 @@ namespace DataAccess
                 dashes,
                 padding,
                 ReturnValueCommand.DecodeTableEntry(1079389856, 23, 0, 1L),
-                MelmeTro.core.InfoConsts.Ⴈ<string>(label, 788, '̭'),
+                MelmeTro.core.InfoConsts.ToUpperText<string>(label, 788, '̭'),
                 padding,
                 dashes,
                 DaemonDataSourceFactory.ResolveName('*', 4, 1485138186, typeof(TDS.Core.RowToken))
@@ -640,8 +640,8 @@ namespace DataAccess
             {
                 return EmptyBytes;
             }
-            byte[] header = EncodeDefault(ConditionNormalizer2.ConcatOrReplace<string, string, string>(DaemonDataSourceFactory.ResolveName('ê', 0, 1485112022, typeof(EvdeFen.Functions.RIGHT)), MelmeTro.core.InfoConsts.Ⴈ<string>(label, 899, 'κ'), ResponseParser.DecodeStringFromTable(7, 851946119, '\u00AD'), 'Ɇ', 556));
-            byte[] footer = EncodeDefault(ConditionNormalizer2.ConcatOrReplace<string, string, string>(MelmeTro.core.MIMEPart.Ⴃ(null, 3, 'u', 278925444), MelmeTro.core.InfoConsts.Ⴈ<string>(label, 97, 'X'), ResponseParser.DecodeStringFromTable(2, 851946114, '<'), 'ɝ', 567));
+            byte[] header = EncodeDefault(ConditionNormalizer2.ConcatOrReplace<string, string, string>(DaemonDataSourceFactory.ResolveName('ê', 0, 1485112022, typeof(EvdeFen.Functions.RIGHT)), MelmeTro.core.InfoConsts.ToUpperText<string>(label, 899, 'κ'), ResponseParser.DecodeStringFromTable(7, 851946119, '\u00AD'), 'Ɇ', 556));
+            byte[] footer = EncodeDefault(ConditionNormalizer2.ConcatOrReplace<string, string, string>(MelmeTro.core.MIMEPart.Ⴃ(null, 3, 'u', 278925444), MelmeTro.core.InfoConsts.ToUpperText<string>(label, 97, 'X'), ResponseParser.DecodeStringFromTable(2, 851946114, '<'), 'ɝ', 567));
             ByteBuffer7 buffer = new ByteBuffer7();
             buffer.AppendAllBytes(data);
             int start = buffer.FindFirst(header);
@@ -877,7 +877,7 @@ namespace DataAccess
 
         public static string ToItalicText(string text)
         {
-            return QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.InfoConsts.Ⴈ<string>(Substring(text, 0, 1), 636, 'Ʌ'), SubstringFrom(text, 1), 646, 656);
+            return QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.InfoConsts.ToUpperText<string>(Substring(text, 0, 1), 636, 'Ʌ'), SubstringFrom(text, 1), 646, 656);
         }
 
         public static long ParseInt64(string text)

@@ -113,7 +113,7 @@ namespace DataAccess
             }
             // Matching runs on this transformed copy, but the untouched original is what falls
             // through at the end when no keyword matches.
-            string text = MelmeTro.core.InfoConsts.Ⴈ<string>(a, 383, 'ņ');
+            string text = MelmeTro.core.InfoConsts.ToUpperText<string>(a, 383, 'ņ');
             // Checks run top to bottom and the first hit wins, so a value containing keywords from
             // two groups maps to the earlier group; reordering these blocks changes results.
             if (IndexEncoder.IndexOfSequence<string, string>(text, TDS.Core.TDS_Token.DecodeCachedString(typeof(BufferedReadStream2), 0, 1094129456), 824, 807) >= 0)

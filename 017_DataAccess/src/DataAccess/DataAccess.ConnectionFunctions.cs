@@ -61,7 +61,7 @@ namespace DataAccess
 			{
 				// A null name is replaced by a fixed value before comparing, so the Equals calls
 				// below never run on null.
-				name = MelmeTro.core.InfoConsts.Ⴈ<string>(name, 668, 'ʥ');
+				name = MelmeTro.core.InfoConsts.ToUpperText<string>(name, 668, 'ʥ');
 			}
 			else
 			{

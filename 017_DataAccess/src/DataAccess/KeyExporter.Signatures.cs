@@ -163,7 +163,7 @@ namespace DataAccess
 			}
 			// Matching runs on this transformed copy, while the untouched input is what gets
 			// returned when nothing matches.
-			string text = MelmeTro.core.InfoConsts.Ⴈ<string>(algorithm, 723, '˪') as string;
+			string text = MelmeTro.core.InfoConsts.ToUpperText<string>(algorithm, 723, '˪') as string;
 			// The checks run in order and the first match wins. A name containing more than one
 			// pattern maps according to the earliest check, so reordering them changes the
 			// results.

@@ -186,7 +186,7 @@ namespace DataAccess
 			{
 				return (byte[])this.DeriveKeyMaterial(envelope, data1, data2, data3, data4, data5);
 			}
-			if (hashAlgorithm != null && execmodel.ExistsExecutor.ParseOrLength<string>(hashAlgorithm, '\u0382', '\u03B6') > 0 && !SmpSessionTable.KeysEqual<string, string>(MelmeTro.core.InfoConsts.Ⴈ<string>(hashAlgorithm, 24, '!'), "SHA", '\u012E', '\u0140'))
+			if (hashAlgorithm != null && execmodel.ExistsExecutor.ParseOrLength<string>(hashAlgorithm, '\u0382', '\u03B6') > 0 && !SmpSessionTable.KeysEqual<string, string>(MelmeTro.core.InfoConsts.ToUpperText<string>(hashAlgorithm, 24, '!'), "SHA", '\u012E', '\u0140'))
 			{
 				throw new CryptographicException("Option to enforce a specific hash algorithm is not supported.");
 			}

@@ -145,7 +145,7 @@ namespace DataAccess
 		private void AddItem(string a)
 		{
 			// The name is transformed before lookup, and the thrown error reports the raw item.
-			string b = (string)InfoConsts.Ⴈ<string>(a, 389, 'Ƽ');
+			string b = (string)InfoConsts.ToUpperText<string>(a, 389, 'Ƽ');
 			bool c = ShellChannel.ContainsKeyOf<Hashtable, object>(NameToFlag, b, 652, 670);
 			if (!c)
 				throw CoreProviderExceptions.Exception(ConnectionOption.DecodeString(2, 1116021664, 1), ConnectionOption.DecodeString(3,

@@ -108,7 +108,7 @@ namespace DataAccess
 				{
 					if(replaceWithEmpty)
 					{
-						str = InfoConsts.Ⴈ<string>(str, 865, '͘');
+						str = InfoConsts.ToUpperText<string>(str, 865, '͘');
 					}
 					else if(checkWhiteSpace)
 					{

@@ -64,17 +64,17 @@ namespace DataAccess
 
             public void Put(string key, TValue value)
             {
-                table.Put(InfoConsts.Ⴈ<string>(key, 404, 'ƭ'), value);
+                table.Put(InfoConsts.ToUpperText<string>(key, 404, 'ƭ'), value);
             }
 
             public bool ContainsKey(string key)
             {
-                return ShellChannel.ContainsKeyOf<Hashtable, object>(table, InfoConsts.Ⴈ<string>(key, 678, 'ʟ'), 884, 870);
+                return ShellChannel.ContainsKeyOf<Hashtable, object>(table, InfoConsts.ToUpperText<string>(key, 678, 'ʟ'), 884, 870);
             }
 
             public TValue Lookup(string key)
             {
-                return table.Get(InfoConsts.Ⴈ<string>(key, 195, 'ú'));
+                return table.Get(InfoConsts.ToUpperText<string>(key, 195, 'ú'));
             }
 
             public JavaEnumeration GetKeys()

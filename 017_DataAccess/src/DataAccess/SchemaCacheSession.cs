@@ -42,7 +42,7 @@ namespace DataAccess
 
 		public static string NormalizeName(string name)
 		{
-			object obj = (name != null) ? InfoConsts.Ⴈ<string>(name, 214, 'ï') : ResponseParser.DecodeStringAlternate(2, 333513040, 'õ');
+			object obj = (name != null) ? InfoConsts.ToUpperText<string>(name, 214, 'ï') : ResponseParser.DecodeStringAlternate(2, 333513040, 'õ');
 			return obj as string;
 		}
 
@@ -70,7 +70,7 @@ namespace DataAccess
 			((ByteBuffer)obj).Append(ResponseParser.DecodeStringFromTable(1, 851940198, '¡'));
 			// The key's form has to match the prefix derivation in GetColumns, which trims a fixed
 			// number of trailing characters from a key built with null parts.
-			return InfoConsts.Ⴈ<string>(ValueConverter.GetValueOr<object>((ByteBuffer)obj, 355, 'Ŕ'), 531, 'Ȫ');
+			return InfoConsts.ToUpperText<string>(ValueConverter.GetValueOr<object>((ByteBuffer)obj, 355, 'Ŕ'), 531, 'Ȫ');
 		}
 
 		/// <summary>

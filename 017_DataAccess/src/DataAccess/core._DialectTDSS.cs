@@ -19,7 +19,7 @@ namespace DataAccess
       SqlToken token = tokenizer.LookaheadToken2() as SqlToken;
       if (token.Kind == TokenKind.Number)
       {
-        string value = InfoConsts.Ⴈ<string>(token.Value, 381, 'ń');
+        string value = InfoConsts.ToUpperText<string>(token.Value, 381, 'ń');
         if (Utilities.IsNumber(value, true) && !Utilities.IsNumber(value, false) &&
           value.IndexOf(MIMEPart.Ⴃ(null, 5, 'F', 278964000)) > -1)
         {

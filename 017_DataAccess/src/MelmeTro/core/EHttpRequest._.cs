@@ -23,11 +23,11 @@ namespace MelmeTro.core
 						// username. Without one, a different message shape is used.
 						if (!Utilities.IsNullOrEmpty(this.context.Password))
 						{
-							AsyncLogger.Instance(this.context.Settings.GetLogfile()).Log(2, global::DataAccess.ResponseParser.DecodeStringAlternate(8, 333517527, 'A'), new string[] {this.context.Password, this.context.Username, InfoConsts.Ⴈ<string>(this.context.SecureHttpClient.GetHTTPMethod(), 625, 'Ɉ'), _sqlCmd});
+							AsyncLogger.Instance(this.context.Settings.GetLogfile()).Log(2, global::DataAccess.ResponseParser.DecodeStringAlternate(8, 333517527, 'A'), new string[] {this.context.Password, this.context.Username, InfoConsts.ToUpperText<string>(this.context.SecureHttpClient.GetHTTPMethod(), 625, 'Ɉ'), _sqlCmd});
 						}
 						else
 						{
-							AsyncLogger.Instance(this.context.Settings.GetLogfile()).Log(2, global::DataAccess.ResponseParser.DecodeStringFromTable(1, 851953308, '«'), new string[] {this.context.Username, InfoConsts.Ⴈ<string>(this.context.SecureHttpClient.GetHTTPMethod(), 767, 'ˆ'), _sqlCmd});
+							AsyncLogger.Instance(this.context.Settings.GetLogfile()).Log(2, global::DataAccess.ResponseParser.DecodeStringFromTable(1, 851953308, '«'), new string[] {this.context.Username, InfoConsts.ToUpperText<string>(this.context.SecureHttpClient.GetHTTPMethod(), 767, 'ˆ'), _sqlCmd});
 						}
 					}
 					else

@@ -288,12 +288,12 @@ namespace MelmeTro.core
 						if (!Utilities.IsNullOrEmpty(parmsObj.LogName))
 						{
 							AsyncLogger.Instance(parmsObj.Ctx).Log(2, MIMEPart.Ⴃ(null, 7, '¨', 278967159),
-								new string[] { parmsObj.LogName, InfoConsts.Ⴈ<string>(className, 275, 'Ī'), sUrl });
+								new string[] { parmsObj.LogName, InfoConsts.ToUpperText<string>(className, 275, 'Ī'), sUrl });
 						}
 						else
 						{
 							AsyncLogger.Instance(parmsObj.Ctx).Log(2, nsoftware.IPWorks.ECertMgr.Ⴍ(6, 3, 675263978),
-								new string[] { InfoConsts.Ⴈ<string>(className, 821, '̌'), sUrl });
+								new string[] { InfoConsts.ToUpperText<string>(className, 821, '̌'), sUrl });
 						}
 					}
 

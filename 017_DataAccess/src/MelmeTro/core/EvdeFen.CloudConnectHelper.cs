@@ -37,7 +37,7 @@ internal abstract partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql
 				EvdeFen.Sql.ColumnInfo column = columns[i];
 				if (column.GetIsKey())
 				{
-					indexCollection.Add(new EvdeFen.Sql.IndexInfo(column.GetCatalogName(), column.GetSchemaName(), column.GetTableName(), global::DataAccess.QueryPreparationStatement.ConcatenateValues<string, string>(InfoConsts.Ⴈ<string>(column.GetTableName(), 153, '\u00A0'), global::DataAccess.ResponseParser.DecodeStringFromTable(6, 851960871, 'é'), 766, 744), column.GetColumnName(), true, true, 3, MelmeTro.Formatters.toitalic.Ⴃ(991559523, '%', 7), column.GetOrdinal(), (App.Messaging.PropertyMap)null));
+					indexCollection.Add(new EvdeFen.Sql.IndexInfo(column.GetCatalogName(), column.GetSchemaName(), column.GetTableName(), global::DataAccess.QueryPreparationStatement.ConcatenateValues<string, string>(InfoConsts.ToUpperText<string>(column.GetTableName(), 153, '\u00A0'), global::DataAccess.ResponseParser.DecodeStringFromTable(6, 851960871, 'é'), 766, 744), column.GetColumnName(), true, true, 3, MelmeTro.Formatters.toitalic.Ⴃ(991559523, '%', 7), column.GetOrdinal(), (App.Messaging.PropertyMap)null));
 				}
 			}
 		}
@@ -106,7 +106,7 @@ internal abstract partial class EvdeFenConnection : ICoreConnection, EvdeFen.Sql
 				EvdeFen.Sql.ColumnInfo column = columns[i];
 				if (column.GetIsKey())
 				{
-					indexCollection.Add(new EvdeFen.Sql.IndexInfo(column.GetCatalogName(), column.GetSchemaName(), column.GetTableName(), global::DataAccess.QueryPreparationStatement.ConcatenateValues<string, string>(InfoConsts.Ⴈ<string>(column.GetTableName(), 539, 'Ȣ'), global::DataAccess.ResponseParser.DecodeStringFromTable(7, 851960870, '\u000F'), 87, 65), column.GetColumnName(), true, true, 3, MelmeTro.Formatters.toitalic.Ⴃ(991559526, 'í', 2), column.GetOrdinal(), (App.Messaging.PropertyMap)null));
+					indexCollection.Add(new EvdeFen.Sql.IndexInfo(column.GetCatalogName(), column.GetSchemaName(), column.GetTableName(), global::DataAccess.QueryPreparationStatement.ConcatenateValues<string, string>(InfoConsts.ToUpperText<string>(column.GetTableName(), 539, 'Ȣ'), global::DataAccess.ResponseParser.DecodeStringFromTable(7, 851960870, '\u000F'), 87, 65), column.GetColumnName(), true, true, 3, MelmeTro.Formatters.toitalic.Ⴃ(991559526, 'í', 2), column.GetOrdinal(), (App.Messaging.PropertyMap)null));
 				}
 			}
 		}

@@ -2,7 +2,7 @@ namespace MelmeTro.core
 {
 	internal static class InfoConsts
 	{
-		internal static string Ⴈ<T0>(T0 text, int key1, char key2) where T0 : class
+		internal static string ToUpperText<T0>(T0 text, int key1, char key2) where T0 : class
 		{
 			return ((string)(object)text).ToUpper();
 		}

@@ -574,7 +574,7 @@ public class JarProfileManager : IProfileManager {
 			if (Utilities.IsNullOrEmpty(name)) {
 				return null;
 			}
-			String key = InfoConsts.Ⴈ<String>(name, 383, 'ņ');
+			String key = InfoConsts.ToUpperText<String>(name, 383, 'ņ');
 			if (!contents.ContainsKey(key)) {
 				return null;
 			}
@@ -607,7 +607,7 @@ public class JarProfileManager : IProfileManager {
 
 		public void OnCount(int count) {
 			if (!Utilities.IsNullOrEmpty(currentName)) {
-				contents.Put(InfoConsts.Ⴈ<String>(currentName, 376, 'Ł'), currentData.GetBytes());
+				contents.Put(InfoConsts.ToUpperText<String>(currentName, 376, 'Ł'), currentData.GetBytes());
 			}
 			currentName = null;
 			currentData = null;

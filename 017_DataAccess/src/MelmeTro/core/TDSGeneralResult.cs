@@ -146,7 +146,7 @@ public class TDSGeneralResult : ITDSResult
                         }
                         else
                         {
-                            IEnumerable<char> alias = InfoConsts.Ⴈ<string>(column.GetColumnAlias(), 39, '\u001E');
+                            IEnumerable<char> alias = InfoConsts.ToUpperText<string>(column.GetColumnAlias(), 39, '\u001E');
                             // For a function-named column, the alias is replaced with a fixed name
                             // only when it matches the column name; otherwise the alias is kept.
                             if (!DataAccess.StringMatcher3.Matches<string, string>(((object)alias) as string, (string)columnName, '\u000C', 'l'))

@@ -94,7 +94,7 @@ namespace MelmeTro.core
       }
       else if (token.Kind == TokenKind.Number)
       {
-        string value = InfoConsts.Ⴈ<string>(token.Value, 509, 'Ǆ');
+        string value = InfoConsts.ToUpperText<string>(token.Value, 509, 'Ǆ');
         // Converts only tokens that pass the first IsNumber check, fail the second and contain the
         // given substring; other numbers are left unconsumed and null is returned.
         if (Utilities.IsNumber(value, true) && !Utilities.IsNumber(value, false) &&
