@@ -26,7 +26,7 @@ namespace DataAccess
 
 		public static void Wait(object a, int b)
 		{
-			MelmeTro.core.PageProvider.Ⴀ<object>(a, b, 665, 'ʈ');
+			MelmeTro.core.PageProvider.MonitorWait<object>(a, b, 665, 'ʈ');
 		}
 
 		public static string GetString()
