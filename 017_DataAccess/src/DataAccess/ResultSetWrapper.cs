@@ -125,7 +125,7 @@ namespace DataAccess
                         break;
 
                     case 12:
-                        r = MelmeTro.core.RowSortInfo.Ⴀ<DbDataReader>(this.reader, n, 309, 324);
+                        r = MelmeTro.core.RowSortInfo.GetInt64<DbDataReader>(this.reader, n, 309, 324);
                         break;
 
                     case 18:
