@@ -414,7 +414,7 @@ namespace DataAccess
 			{
 				// Both sides are lower-cased with culture objects before Equals, so the comparison
 				// depends on the casing rules of those cultures.
-				return SharedState.ToLower<CultureInfo, string>(left, MelmeTro.core.SQLBrokerLogInfo.Ⴃ(671, 651), 651, 684).Equals(right.ToLower(MelmeTro.core.SQLBrokerLogInfo.Ⴃ(212, 192)));
+				return SharedState.ToLower<CultureInfo, string>(left, MelmeTro.core.SQLBrokerLogInfo.GetInvariantCulture(671, 651), 651, 684).Equals(right.ToLower(MelmeTro.core.SQLBrokerLogInfo.GetInvariantCulture(212, 192)));
 			}
 			return false;
 		}

@@ -822,7 +822,7 @@ namespace DataAccess {
 		/// </summary>
 		public static string FormatDate(string value, string type, double level, string format) {
 			if (SmpSessionTable.KeysEqual<string, string>(type, level < ThresholdFour ? ReplyPrefixB : CommandVerbD, '΄', 'Ϫ') || SmpSessionTable.KeysEqual<string, string>(type, FieldNameA, 'ĺ', 'Ŕ')) {
-				MelmeTro.core.MIRORELDateTime date = MelmeTro.core.MIRORELDateTime.Parse(value, false, MelmeTro.core.SQLBrokerLogInfo.Ⴃ(600, 588));
+				MelmeTro.core.MIRORELDateTime date = MelmeTro.core.MIRORELDateTime.Parse(value, false, MelmeTro.core.SQLBrokerLogInfo.GetInvariantCulture(600, 588));
 				value = date.ToString(SmpSessionTable.KeysEqual<string, string>(type, FieldNameA, 'ʿ', 'ˑ') ? DaemonDataSourceFactory.ResolveName('§', 1, 1485140736, typeof(ConnectionPhase)) : format);
 			}
 			else if (SmpSessionTable.KeysEqual<string, string>(type, level < ThresholdFour ? ReplyPrefixD : FieldNameC, 'Ï', '¡')) {
