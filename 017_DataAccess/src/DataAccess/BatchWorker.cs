@@ -480,7 +480,7 @@ namespace DataAccess
                     else if (next is MIRORELException)
                         error = (MIRORELException)next;
                     else
-                        error = new MIRORELException(ResponseParser.DecodeStringFromTable(4, 851936053, 'I'), MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(StringResolver.DecodeString(15L, null, 994172663, 3), next, 'Χ', 1013));
+                        error = new MIRORELException(ResponseParser.DecodeStringFromTable(4, 851936053, 'I'), MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(StringResolver.DecodeString(15L, null, 994172663, 3), next, 'Χ', 1013));
                     PacketChannel.DrainQueue<Queue>(this.state.Pending, 521, 612);
                     if (NestedJoinNormalizer2.CountItems<Queue>(this.state.Pending, 512, 537) <= 0 || count <= taken || error != null)
                         break;

@@ -187,7 +187,7 @@ namespace DataAccess
         // into the catch and is reported by its number alone.
         reason = SqlExpression2.JoinStrings<object, object, object> ((object) a [1], MelmeTro.core.MIMEPart.Ⴃ (null, 6, 'ñ', 278957396), BufferedDataStream.FullNames[a [1] - 90], 437, 418);
       } catch (Exception) {
-        reason = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object> ((object) a [1], MelmeTro.core.MIMEPart.Ⴃ (null, 6, 'l', 278923761), '©', 251);
+        reason = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object> ((object) a [1], MelmeTro.core.MIMEPart.Ⴃ (null, 6, 'l', 278923761), '©', 251);
       }
       throw new ProtocolException (118, nsoftware.IPWorks.ECertMgr.Ⴍ (0, 6, 675233513) + (reason as string) + TDS.Core.TDS_Token.DecodeCachedString (typeof (Community.CsharpSqlite.SQLiteClient.SqliteCommand), 4, 1094158634));
     }

@@ -81,7 +81,7 @@ namespace DataAccess {
                     message = DaemonDataSourceFactory.ResolveName('\u0085', 4, 1485176607, typeof(ColumnCatalog2));
                 }
             } catch (Exception ex) {
-                ReportError(280, MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(DaemonDataSourceFactory.ResolveName('À', 7, 1485176736, typeof(EvdeFen.Sql.SortOrder)), ex as Exception, '̵', 871));
+                ReportError(280, MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(DaemonDataSourceFactory.ResolveName('À', 7, 1485176736, typeof(EvdeFen.Sql.SortOrder)), ex as Exception, '̵', 871));
             }
 
             if (context.IsOpen) {

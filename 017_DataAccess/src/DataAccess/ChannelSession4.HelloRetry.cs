@@ -46,7 +46,7 @@ namespace DataAccess {
             }
          }
          if (!k) {
-            ThrowError(50, MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(ResponseParser.DecodeStringFromTable(5, 851931591, '®'), g, 'ʹ', 806));
+            ThrowError(50, MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(ResponseParser.DecodeStringFromTable(5, 851931591, '®'), g, 'ʹ', 806));
          }
          // Recorded only after the value matched one in the supported list.
          context.Transform.HeaderLength = g;

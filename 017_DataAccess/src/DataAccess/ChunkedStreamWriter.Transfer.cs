@@ -98,7 +98,7 @@ namespace DataAccess
 				reader.Align.ႠႤ(h as ItemList, g == 0L);
 				if (g > 0L)
 				{
-					this.ႭႣႰ(MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(ReturnValueCommand.DecodeTableEntry(1079428822, 14, 7, 2L), (object)g, 'ʈ', 730), MelmeTro.core.ConnectionOption.DecodeString(8, 1116035863, 1));
+					this.ႭႣႰ(MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(ReturnValueCommand.DecodeTableEntry(1079428822, 14, 7, 2L), (object)g, 'ʈ', 730), MelmeTro.core.ConnectionOption.DecodeString(8, 1116035863, 1));
 					// The computed length is stored in the first slot and the position restarts at
 					// zero, so progress is counted against this body alone.
 					Slots[0].Ⴓ = g;

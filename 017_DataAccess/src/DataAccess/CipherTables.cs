@@ -399,7 +399,7 @@ namespace DataAccess
 				{
 					if (escaped)
 					{
-						token = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>((string)token, (object)ch, 'Ϳ', 813);
+						token = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>((string)token, (object)ch, 'Ϳ', 813);
 						escaped = false;
 					}
 					else if (ch == '\\')
@@ -412,27 +412,27 @@ namespace DataAccess
 					}
 					else
 					{
-						token = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(token as string, (object)ch, 'ʟ', 717);
+						token = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(token as string, (object)ch, 'ʟ', 717);
 					}
 				}
 				else if (escaped)
 				{
 					if (IsSpecialChar(ch))
 					{
-						token = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(token as string, (object)ch, 'Ā', 338);
+						token = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(token as string, (object)ch, 'Ā', 338);
 						escaped = false;
 					}
 					else if (execmodel.ExistsExecutor.ParseOrLength<string>(hex as string, 'ʃ', 'ʷ') == 0)
 					{
-						hex = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>((string)hex, (object)ch, 'î', 188);
+						hex = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>((string)hex, (object)ch, 'î', 188);
 					}
 					else
 					{
 						// The second digit completes the pair and appends the decoded char. For
 						// example, a backslash followed by 2C appends a comma that does not split
 						// the token.
-						hex = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(hex as string, (object)ch, 'Ύ', 988);
-						token = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>((string)token, (object)(char)ParseIntValue((string)hex), 'ɺ', 552);
+						hex = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(hex as string, (object)ch, 'Ύ', 988);
+						token = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>((string)token, (object)(char)ParseIntValue((string)hex), 'ɺ', 552);
 						escaped = false;
 					}
 				}
@@ -452,7 +452,7 @@ namespace DataAccess
 				}
 				else
 				{
-					token = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(token as string, (object)ch, '¨', 250);
+					token = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(token as string, (object)ch, '¨', 250);
 				}
 			}
 			// Only the last token gets the length check, and it is trimmed before it is stored.
@@ -638,7 +638,7 @@ namespace DataAccess
 				name = MelmeTro.Formatters.toitalic.Ⴃ(991511224, 'A', 2);
 				break;
 			default:
-				throw new AppException(MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(StringResolver.DecodeString(6L, null, 994094688, 1), (object)a, '\u008C', 222));
+				throw new AppException(MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(StringResolver.DecodeString(6L, null, 994094688, 1), (object)a, '\u008C', 222));
 			}
 			return name as string;
 		}
@@ -732,7 +732,7 @@ namespace DataAccess
 				description = ResponseParser.DecodeStringAlternate(6, 333550466, 'Y');
 				break;
 			default:
-				description = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(ReturnValueCommand.DecodeTableEntry(1079428416, 22, 1, 11L), (object)a, 'ʠ', 754);
+				description = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(ReturnValueCommand.DecodeTableEntry(1079428416, 22, 1, 11L), (object)a, 'ʠ', 754);
 				break;
 			}
 			return (string)description;
@@ -764,7 +764,7 @@ namespace DataAccess
 			case 25:
 				return 521;
 			default:
-				throw new AppException(MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(MelmeTro.Formatters.toitalic.Ⴃ(991516595, 'Ô', 6), (object)a, '\u0092', 192));
+				throw new AppException(MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(MelmeTro.Formatters.toitalic.Ⴃ(991516595, 'Ô', 6), (object)a, '\u0092', 192));
 			}
 		}
 

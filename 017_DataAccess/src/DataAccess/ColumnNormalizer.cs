@@ -60,7 +60,7 @@ namespace DataAccess
 						// With a single occurrence the alias is kept as it is.
 						if (duplicates > 0)
 						{
-							string text = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(alias, duplicates, '\b', 90) as string;
+							string text = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(alias, duplicates, '\b', 90) as string;
 							if (column is SqlGeneralColumn)
 							{
 								// The column is rebuilt rather than changed, keeping table, name

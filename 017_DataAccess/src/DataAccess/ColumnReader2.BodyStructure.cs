@@ -27,7 +27,7 @@ namespace DataAccess
 						: b;
 					// index++ advances after each child, so three children are numbered 1, 2 and
 					// 3.
-					this.ExecuteCommand(clause, MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(prefix, index++, 'Ʊ', 483), subtype);
+					this.ExecuteCommand(clause, MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(prefix, index++, 'Ʊ', 483), subtype);
 					clause = parser.ParseClause(false);
 				}
 				return;

@@ -159,7 +159,7 @@ namespace DataAccess
 
             // Only checked when the caller asks; a reply that does not match the expected tag for
             // this command fails with error 311 and includes the server text.
-            if (includeSquareParens && !StringMatcher3.Matches<string, string>(base.DecodedText, MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(this.state.Retries, MelmeTro.core.MIMEPart.Ⴃ(null, 1, '³', 278953182), 'ϛ', 905), '\u008D', 'í'))
+            if (includeSquareParens && !StringMatcher3.Matches<string, string>(base.DecodedText, MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(this.state.Retries, MelmeTro.core.MIMEPart.Ⴃ(null, 1, '³', 278953182), 'ϛ', 905), '\u008D', 'í'))
             {
                 throw new AppException(311, ResponseParser.DecodeStringFromTable(8, 851909510, ')') + base.DecodedText + TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.DefaultESSLFilterEvents), 5, 1094158635));
             }

@@ -569,11 +569,11 @@ namespace DataAccess
             // gives no padding.
             for (int i = 0; i < dashCount; i++)
             {
-                dashes = (string)MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(dashes, '-', 'ǒ', 384);
+                dashes = (string)MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(dashes, '-', 'ǒ', 384);
             }
             for (int i = dashCount; i < 5; i++)
             {
-                padding = (string)MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(padding, ' ', '\u0019', 75);
+                padding = (string)MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(padding, ' ', '\u0019', 75);
             }
             byte[] header = EncodeDefault(nsoftware.IPWorksSSH.ESExec.Ⴃ(new string[]
             {

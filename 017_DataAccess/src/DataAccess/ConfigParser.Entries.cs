@@ -120,7 +120,7 @@ namespace DataAccess
                     {
                         return null;
                     }
-                    entry.Prefix = SQLBrokerSettingsBuilder.Ⴍ<object, object>('@', handler.Prefix, '.', 124);
+                    entry.Prefix = SQLBrokerSettingsBuilder.Concat2<object, object>('@', handler.Prefix, '.', 124);
                 }
                 else if (state != StateOne)
                 {

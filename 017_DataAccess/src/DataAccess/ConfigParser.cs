@@ -204,20 +204,20 @@ namespace DataAccess {
             for (e = 0; e < a.Length; e++) {
                 f = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(a, e, 'ċ', 357);
                 if (f == c) {
-                    d = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(d, c, 'ɏ', 541);
+                    d = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(d, c, 'ɏ', 541);
                 } else {
                     // Only the first matching delimiter adds an escape, so each character gets at
                     // most one escape.
                     for (g = 0; g < b.Length; g++) {
                         if (f == b[g]) {
-                            d = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(d, c, 'Ů', 316);
+                            d = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(d, c, 'Ů', 316);
                             break;
                         }
                     }
                 }
                 // Every input character is copied after any escape, so the output length is the
                 // input length plus one per escaped character.
-                d = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(d, f, 'ğ', 333);
+                d = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(d, f, 'ğ', 333);
             }
             return d as string;
         }

@@ -80,7 +80,7 @@ namespace DataAccess {
                 if (newColExpression as EvdeFen.Sql.SqlExpression == null) {
                     throw ErrorMessages.CreateException(nsoftware.IPWorks.ECertMgr.Ⴍ(8, 3, 675258101), MelmeTro.Formatters.toitalic.Ⴃ(991555707, '[', 1), new object[0]);
                 }
-                object newCol = CreateAliasedColumn(newColExpression as EvdeFen.Sql.SqlExpression, MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(ResponseParser.DecodeStringFromTable(5, 851961148, '\u0089'), index, '̓', 833));
+                object newCol = CreateAliasedColumn(newColExpression as EvdeFen.Sql.SqlExpression, MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(ResponseParser.DecodeStringFromTable(5, 851961148, '\u0089'), index, '̓', 833));
                 ((object) columns as EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn>).Add(newCol as EvdeFen.Sql.SqlColumn);
                 newQueryColumns = ((EvdeFen.Sql.SqlCrossApply) newQueryColumns).GetCrossApply();
             }

@@ -454,8 +454,8 @@ namespace DataAccess
                 {
                     tunnel.Config(ResponseParser.DecodeStringAlternate(2, 333554891, '3'));
                     tunnel.Config(ReturnValueCommand.DecodeTableEntry(1079323685, 6, 3, 15L));
-                    tunnel.Config(SQLBrokerSettingsBuilder.Ⴍ<object, object>(DaemonDataSourceFactory.ResolveName('h', 2, 1485161551, typeof(DefaultFormatter)), (object)sshInfo.ReconnectCount, '˃', 657));
-                    tunnel.Config(SQLBrokerSettingsBuilder.Ⴍ<object, object>(ReturnValueCommand.DecodeTableEntry(1079323743, 25, 7, 14L), (object)sshInfo.ReconnectInterval, 'ͳ', 801));
+                    tunnel.Config(SQLBrokerSettingsBuilder.Concat2<object, object>(DaemonDataSourceFactory.ResolveName('h', 2, 1485161551, typeof(DefaultFormatter)), (object)sshInfo.ReconnectCount, '˃', 657));
+                    tunnel.Config(SQLBrokerSettingsBuilder.Concat2<object, object>(ReturnValueCommand.DecodeTableEntry(1079323743, 25, 7, 14L), (object)sshInfo.ReconnectInterval, 'ͳ', 801));
                 }
                 tunnel.Config(DaemonDataSourceFactory.ResolveName('Í', 8, 1485161654, typeof(CloseCommand)));
                 // The certificate is set only when one is present and AuthMode is neither 2 nor 5.

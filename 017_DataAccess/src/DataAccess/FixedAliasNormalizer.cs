@@ -138,7 +138,7 @@ namespace DataAccess
                 {
                     continue;
                 }
-                object newAlias = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(alias, duplicates, '\u02EC', 702);
+                object newAlias = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(alias, duplicates, '\u02EC', 702);
                 SqlColumn renamed = column;
                 // Only general and formula columns are rebuilt; any other kind is put back
                 // unchanged under its old alias.

@@ -78,7 +78,7 @@ namespace DataAccess
             }
             catch (Exception ex)
             {
-                RaiseError(280, MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(DaemonDataSourceFactory.ResolveName('B', 3, 1485176740, typeof(MelmeTro.core.InternalWinAdminTaskExecutor)), ex, 'Ǯ', 444));
+                RaiseError(280, MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(DaemonDataSourceFactory.ResolveName('B', 3, 1485176740, typeof(MelmeTro.core.InternalWinAdminTaskExecutor)), ex, 'Ǯ', 444));
             }
 
             // The host name check runs only when the context is active and bit 31 of the revision

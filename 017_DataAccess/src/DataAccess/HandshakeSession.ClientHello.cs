@@ -198,7 +198,7 @@ namespace DataAccess {
 				throw new AppException(278, StringResolver.DecodeString(13L, null, 994091676, 1));
 			}
 			FireStatus(TranslateCode(version));
-			FireStatus(MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(MelmeTro.core.ConnectionOption.DecodeString(stringKey, 1116060180, 4), cipher, 'Ɩ', 452));
+			FireStatus(MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(MelmeTro.core.ConnectionOption.DecodeString(stringKey, 1116060180, 4), cipher, 'Ɩ', 452));
 
 			// For TLS 1.2 (771) and 1.1 (770), when a 1.3 server negotiates lower, a fixed marker
 			// overwrites the tail of PreMasterSecret.

@@ -95,7 +95,7 @@ namespace DataAccess
 			}
 			if (!found)
 			{
-				this.ThrowProtocolError(50, MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(ResponseParser.DecodeStringAlternate(4, 333561707, '\r'), (object)group, 'ʏ', 733));
+				this.ThrowProtocolError(50, MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(ResponseParser.DecodeStringAlternate(4, 333561707, '\r'), (object)group, 'ʏ', 733));
 			}
 			this.context.LastSegment.NamedGroup = group;
 			this.WriteResponse();

@@ -126,7 +126,7 @@ namespace DataAccess
 				throw new AppException(278, StringResolver.DecodeString(6L, null, 994091675, 6));
 			}
 			this.FireStatus(TranslateCode(version));
-			this.FireStatus(MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(MelmeTro.core.ConnectionOption.DecodeString(1, 1116060182, 6), cipher, '\u032A', 888));
+			this.FireStatus(MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(MelmeTro.core.ConnectionOption.DecodeString(1, 1116060182, 6), cipher, '\u032A', 888));
 			// The peer's session id is read only to advance the buffer; a freshly generated value
 			// replaces it.
 			a.ReadByteArray(sessionIdLength);

@@ -112,11 +112,11 @@ namespace DataAccess
 				// other byte shows as '.', so control bytes cannot break the trace line.
 				if (b[i] >= 32 && b[i] <= 126)
 				{
-					ascii = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(ascii, (char)b[i], 'ɝ', 527);
+					ascii = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(ascii, (char)b[i], 'ɝ', 527);
 				}
 				else
 				{
-					ascii = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(ascii, '.', 'ʉ', 731);
+					ascii = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(ascii, '.', 'ʉ', 731);
 				}
 				// After every 16th byte the hex row is closed with its text column and the text
 				// column starts again. A 40-byte message gives two full rows plus 8 bytes left

@@ -167,7 +167,7 @@ namespace DataAccess {
 			// With exactly one IgnoreErrors name that got no value, the value from the parsed
 			// key/value pairs goes into output under a derived name.
 			if (requiredNames.Size() == 1 && parameters.GetString((string)requiredNames.ElementAt(0)) == null && parsed.TryGetValue(ResponseParser.DecodeStringAlternate(8, 333533299, 'q'), false) != null) {
-				output.AppendValue(MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(MelmeTro.core.ConnectionOption.DecodeString(4, 1116043508, 0), requiredNames.ElementAt(0), 'Ĺ', 363), parsed.TryGetValue(ResponseParser.DecodeStringAlternate(0, 333533307, 'ñ'), false));
+				output.AppendValue(MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(MelmeTro.core.ConnectionOption.DecodeString(4, 1116043508, 0), requiredNames.ElementAt(0), 'Ĺ', 363), parsed.TryGetValue(ResponseParser.DecodeStringAlternate(0, 333533307, 'ñ'), false));
 			}
 
 			ProcessRecord(b, parameters, a, null);

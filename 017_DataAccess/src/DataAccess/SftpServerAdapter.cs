@@ -368,9 +368,9 @@ namespace DataAccess
 			(@object as SftpSessionHandler).SetEndpoint(this.GetServerIdentity());
 			(@object as SftpSessionHandler).SetLogLevel(this.GetLogLevel());
 			(@object as SftpSessionHandler).SetStatusDetail(this.GetUserName());
-			(@object as SftpSessionHandler).ApplyConfig(MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(ResponseParser.DecodeStringAlternate(5, 333567163, '\u000F'), (object)this.GetWindowSetting(), 'ˆ', 660));
-			(@object as SftpSessionHandler).ApplyConfig(MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(MelmeTro.core.ConnectionOption.DecodeString(15, 1116062523, 7), (object)this.GetPacketSetting(), 'ͨ', 826));
-			(@object as SftpSessionHandler).ApplyConfig(MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(nsoftware.IPWorks.ECertMgr.Ⴍ(0, 0, 675196473), (object)this.GetChannelSetting(), 'Ƀ', 529));
+			(@object as SftpSessionHandler).ApplyConfig(MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(ResponseParser.DecodeStringAlternate(5, 333567163, '\u000F'), (object)this.GetWindowSetting(), 'ˆ', 660));
+			(@object as SftpSessionHandler).ApplyConfig(MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(MelmeTro.core.ConnectionOption.DecodeString(15, 1116062523, 7), (object)this.GetPacketSetting(), 'ͨ', 826));
+			(@object as SftpSessionHandler).ApplyConfig(MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(nsoftware.IPWorks.ECertMgr.Ⴍ(0, 0, 675196473), (object)this.GetChannelSetting(), 'Ƀ', 529));
 			(@object as SftpSessionHandler).SetDatabase(this.GetDatabaseName());
 			(@object as SftpSessionHandler).SetSequence(this.GetSequenceStart());
 			(@object as SftpSessionHandler).SetTimeout(this.GetTimeout());

@@ -101,7 +101,7 @@ namespace DataAccess
                 // Each parameter is numbered from the loop position (i + 1), not the key's column
                 // index, so numbers can skip where -1 entries occur.
                 SqlExpression column = new SqlGeneralColumn(columns[keyIndexes[i]].GetColumnName());
-                SqlExpression value = new SqlValueExpression(MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(
+                SqlExpression value = new SqlValueExpression(MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(
                     ResponseParser.DecodeStringAlternate(3, 333518380, 'ë'), (object)(i + 1), 'x', 42));
 
                 // The first criterion stands alone; each later one is joined to the running

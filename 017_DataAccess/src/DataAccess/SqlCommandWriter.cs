@@ -132,7 +132,7 @@ namespace DataAccess
 				}
 				else if (ch != '\r' && ch != '\n')
 				{
-					result = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(result, ch, '\u000C', 94);
+					result = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(result, ch, '\u000C', 94);
 				}
 			}
 			if (hasDelimiter || hasQuote)

@@ -57,7 +57,7 @@ namespace DataAccess {
             // Each event gets its own table name from the counter, which starts at 1 and rises by
             // one per call. The first event gets 1 and the second gets 2, so names within one
             // writer never repeat.
-            string table = MelmeTro.core.SQLBrokerSettingsBuilder.Ⴍ<object, object>(nsoftware.IPWorks.ECertMgr.Ⴍ(7, 5, 675264284), (object)tableCounter++, 'ʆ', 724) as string;
+            string table = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(nsoftware.IPWorks.ECertMgr.Ⴍ(7, 5, 675264284), (object)tableCounter++, 'ʆ', 724) as string;
             string columns = Join(b.FindNodes(ResponseParser.DecodeStringAlternate(4, 333518776, 'S'), true), QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.MIMEPart.Ⴃ(null, 7, '8', 278980535), table, 547, 565), true);
             output.Append(nsoftware.IPWorks.ECertMgr.Ⴍ(5, 4, 675267751));
             string target = JoinQuoted(b.FindNodes(StringResolver.DecodeString(7L, null, 994169155, 7), true));

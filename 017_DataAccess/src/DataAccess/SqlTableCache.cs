@@ -123,8 +123,8 @@ namespace DataAccess {
             // just the column order.
             for (int i = 0; i < Columns.Length; i++) {
                 ColumnInfo column = Columns[i];
-                columns.Add(new SqlGeneralColumn(column.GetColumnName(), new SqlValueExpression(SQLBrokerSettingsBuilder.Ⴍ<object, object>(ResponseParser.DecodeStringAlternate(7, 333518376, '/'), i + 1, 'ǜ', 398))));
-                parameters.Add(new QueryParameter(SQLBrokerSettingsBuilder.Ⴍ<object, object>(ResponseParser.DecodeStringFromTable(5, 851964414, '\u0091'), i + 1, '͛', 777), column.GetDataType(), data.ResolveValue(column.GetColumnName())));
+                columns.Add(new SqlGeneralColumn(column.GetColumnName(), new SqlValueExpression(SQLBrokerSettingsBuilder.Concat2<object, object>(ResponseParser.DecodeStringAlternate(7, 333518376, '/'), i + 1, 'ǜ', 398))));
+                parameters.Add(new QueryParameter(SQLBrokerSettingsBuilder.Concat2<object, object>(ResponseParser.DecodeStringFromTable(5, 851964414, '\u0091'), i + 1, '͛', 777), column.GetDataType(), data.ResolveValue(column.GetColumnName())));
             }
 
             SqlBuilder builder = SqlBuilder.CreateBuilder();
@@ -165,8 +165,8 @@ namespace DataAccess {
             // SET values stay in column order.
             for (int i = 0; i < Columns.Length; i++) {
                 ColumnInfo column = Columns[i];
-                columns.Add(new SqlGeneralColumn(column.GetColumnName(), new SqlValueExpression(SQLBrokerSettingsBuilder.Ⴍ<object, object>(ResponseParser.DecodeStringAlternate(5, 333518378, '\u0089'), i + 1, 'Ǆ', 406))));
-                parameters.Add(new QueryParameter(SQLBrokerSettingsBuilder.Ⴍ<object, object>(ResponseParser.DecodeStringFromTable(6, 851964413, '¹'), i + 1, 'ǩ', 443), column.GetDataType(), data.ResolveValue(column.GetColumnName())));
+                columns.Add(new SqlGeneralColumn(column.GetColumnName(), new SqlValueExpression(SQLBrokerSettingsBuilder.Concat2<object, object>(ResponseParser.DecodeStringAlternate(5, 333518378, '\u0089'), i + 1, 'Ǆ', 406))));
+                parameters.Add(new QueryParameter(SQLBrokerSettingsBuilder.Concat2<object, object>(ResponseParser.DecodeStringFromTable(6, 851964413, '¹'), i + 1, 'ǩ', 443), column.GetDataType(), data.ResolveValue(column.GetColumnName())));
             }
 
             // The key column is Columns[0], so the WHERE clause matches the row on the first
@@ -175,11 +175,11 @@ namespace DataAccess {
             // The key placeholder number is taken before the key parameter is added: with 11
             // columns the SET placeholders are 1 to 11, so the key becomes 12 and lines up with
             // the parameter added next.
-            SqlCriteria criteria = new SqlCriteria(new SqlGeneralColumn(keyColumn.GetColumnName()), ComparisonType.EQUAL, new SqlValueExpression(SQLBrokerSettingsBuilder.Ⴍ<object, object>(ResponseParser.DecodeStringAlternate(0, 333518383, '\u0001'), parameters.Size() + 1, '÷', 165)));
+            SqlCriteria criteria = new SqlCriteria(new SqlGeneralColumn(keyColumn.GetColumnName()), ComparisonType.EQUAL, new SqlValueExpression(SQLBrokerSettingsBuilder.Concat2<object, object>(ResponseParser.DecodeStringAlternate(0, 333518383, '\u0001'), parameters.Size() + 1, '÷', 165)));
             // Size() now still returns the column count, so this parameter's number equals the one
             // used in the criteria above. Adding it before building the criteria would shift both
             // numbers out of step.
-            parameters.Add(new QueryParameter(SQLBrokerSettingsBuilder.Ⴍ<object, object>(ResponseParser.DecodeStringFromTable(1, 851964410, 'ó'), parameters.Size() + 1, '\u001F', 77), keyColumn.GetDataType(), data.ResolveValue(keyColumn.GetColumnName())));
+            parameters.Add(new QueryParameter(SQLBrokerSettingsBuilder.Concat2<object, object>(ResponseParser.DecodeStringFromTable(1, 851964410, 'ó'), parameters.Size() + 1, '\u001F', 77), keyColumn.GetDataType(), data.ResolveValue(keyColumn.GetColumnName())));
 
             SqlBuilder builder = SqlBuilder.CreateBuilder();
             builder.SetBuildOptions(RebuildOptions.SQLite);

@@ -211,7 +211,7 @@ namespace DataAccess
             // SetValueAt ignores it without an error.
             if ((requestedPosition < 0) || (requestedPosition > 4096))
             {
-                throw new MIRORELException(nsoftware.IPWorks.ECertMgr.Ⴍ(10, 6, 675253685), SQLBrokerSettingsBuilder.Ⴍ<object, object>(DaemonDataSourceFactory.ResolveName('i', 0, 1485114337, typeof(JsonStream)), requestedPosition, '>', 108));
+                throw new MIRORELException(nsoftware.IPWorks.ECertMgr.Ⴍ(10, 6, 675253685), SQLBrokerSettingsBuilder.Concat2<object, object>(DaemonDataSourceFactory.ResolveName('i', 0, 1485114337, typeof(JsonStream)), requestedPosition, '>', 108));
             }
             this.SetValueAt(value, requestedPosition);
         }
@@ -220,7 +220,7 @@ namespace DataAccess
         {
             if ((requestedPosition < 0) || (requestedPosition > 4096))
             {
-                throw new MIRORELException(nsoftware.IPWorks.ECertMgr.Ⴍ(14, 3, 675253680), SQLBrokerSettingsBuilder.Ⴍ<object, object>(DaemonDataSourceFactory.ResolveName(' ', 7, 1485114342, typeof(CellReader)), requestedPosition, 'ķ', 357));
+                throw new MIRORELException(nsoftware.IPWorks.ECertMgr.Ⴍ(14, 3, 675253680), SQLBrokerSettingsBuilder.Concat2<object, object>(DaemonDataSourceFactory.ResolveName(' ', 7, 1485114342, typeof(CellReader)), requestedPosition, 'ķ', 357));
             }
             // Unlike SetValueAt, this reads the slot directly, so the position must already exist
             // in the value list.

@@ -2,7 +2,7 @@ namespace MelmeTro.core
 {
 	partial class SQLBrokerSettingsBuilder
 	{
-		internal static string Ⴍ<T0, T1>(T0 a, T1 b, char key1, int key2) where T0 : class where T1 : class
+		internal static string Concat2<T0, T1>(T0 a, T1 b, char key1, int key2) where T0 : class where T1 : class
 		{
 			return string.Concat(a, b);
 		}
