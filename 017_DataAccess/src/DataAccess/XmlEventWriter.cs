@@ -298,7 +298,7 @@ namespace DataAccess {
                 if (c == '\u00B7') {
                     continue;
                 }
-                if (MelmeTro.core.SyncBlock.Ⴄ(c, 798, '̺')) {
+                if (MelmeTro.core.SyncBlock.IsLetter(c, 798, '̺')) {
                     continue;
                 }
                 return false;

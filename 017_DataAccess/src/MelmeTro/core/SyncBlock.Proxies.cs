@@ -2,7 +2,7 @@ namespace MelmeTro.core
 {
 	partial class SyncBlock
 	{
-		internal static bool Ⴄ(char c, int key1, char key2)
+		internal static bool IsLetter(char c, int key1, char key2)
 		{
 			return char.IsLetter(c);
 		}
