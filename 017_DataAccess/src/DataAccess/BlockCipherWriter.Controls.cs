@@ -213,7 +213,7 @@ namespace DataAccess
 				for (int index = 0; ; index++)
 				{
 					String text = this.DecodeText(values.GetChildContent(index));
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(resultSet.Ⴄ, new Identifier(text), 511, 462);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(resultSet.Ⴄ, new Identifier(text), 511, 462);
 					// Only message type 115 is relayed, and the second relay also needs the
 					// resultSet flag set.
 					if (messageType == 115)

@@ -377,7 +377,7 @@ namespace DataAccess
 						// Every value expression, literal or not, is evaluated and copied into the
 						// staged row at its own position.
 						object converted = ((CoreTypeConverter)clientTypeConverter).ConvertToString(array[i2].Evaluate().GetOriginalValue());
-						ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(item, converted as string, 462, 511);
+						ValueResultSet.AddToList<object, System.Collections.ArrayList>(item, converted as string, 462, 511);
 					}
 					object row = MelmeTro.core.MelmeTroUtil.GetEmptyItem();
 					(row as MelmeTro.MIRORELItem).UseVectorItem(true);

@@ -48,7 +48,7 @@ namespace DataAccess
             MelmeTro.core.j2cs.JavaVector list = new MelmeTro.core.j2cs.JavaVector();
             for (int i = 0; i < Entries.Size(); i++)
             {
-                MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(list, Entries.Get(i), 352, 337);
+                MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(list, Entries.Get(i), 352, 337);
             }
 
             // The full Entries list stands only when the result of this search is not -1;
@@ -63,7 +63,7 @@ namespace DataAccess
                     CacheEntry entry = FindByName(parts[i]);
                     if (entry != null)
                     {
-                        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(list, entry, 517, 564);
+                        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(list, entry, 517, 564);
                     }
                 }
             }
@@ -78,7 +78,7 @@ namespace DataAccess
                     CacheEntry entry = (CacheEntry)source.Get(i);
                     if (!entry.IsTextType())
                     {
-                        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(list, entry, 360, 345);
+                        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(list, entry, 360, 345);
                     }
                 }
             }
@@ -147,25 +147,25 @@ namespace DataAccess
                 // without any key-type check.
                 if ((entry.IsAeadMode() && !checkAead) || certificate == null)
                 {
-                    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(matches, entry, 196, 245);
+                    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(matches, entry, 196, 245);
                     continue;
                 }
                 // When allowLatest is set, entries with count 772 are accepted before the
                 // certificate key-type test.
                 if (allowLatest && entry.Descriptor.count == 772)
                 {
-                    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(matches, entry, 414, 431);
+                    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(matches, entry, 414, 431);
                     continue;
                 }
                 // Only certificate types 1 and 2 are handled here; with any other value, an entry
                 // that reaches this point is not added.
                 if (certificate.GetKeyType() == 1 && entry.IsValidKeySize())
                 {
-                    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(matches, entry, 930, 915);
+                    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(matches, entry, 930, 915);
                 }
                 else if (certificate.GetKeyType() == 2 && entry.IsNumericType())
                 {
-                    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(matches, entry, 827, 778);
+                    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(matches, entry, 827, 778);
                 }
             }
             // Returns the first accepted entry in the order of ids, so the caller's order sets the

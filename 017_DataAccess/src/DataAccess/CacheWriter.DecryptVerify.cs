@@ -117,7 +117,7 @@ h.SetBytes(c.GetBytesFrom(g), f - g);
 h.Trim();
 e.AppendByte(CryptoHelpers2.ParseStatusCode(h.GetText()));
 i = CryptoHelpers2.CreateHashAlgorithm((int)CryptoHelpers2.ParseStatusCode(h.GetText()));
-MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(d, i as HashAlgorithm, 318, 271);
+MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(d, i as HashAlgorithm, 318, 271);
 f++;
 } while (f <= c.GetLength());
 }
@@ -128,7 +128,7 @@ j<7;
 j++) {
 e.AppendByte(LookupTables2.ShortTable[j]);
 i = CryptoHelpers2.CreateHashAlgorithm((int)LookupTables2.ShortTable[j]);
-MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(d, (HashAlgorithm)i, 728, 745);
+MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(d, (HashAlgorithm)i, 728, 745);
 }
 var k = new byte[0x20000];
 ByteBuffer6 l = new ByteBuffer6();

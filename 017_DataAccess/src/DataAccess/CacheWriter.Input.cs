@@ -31,7 +31,7 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
 			{
 				HandshakeSession2 session = (HandshakeSession2)entry;
 				HashAlgorithm hashAlgorithm = (HashAlgorithm)CryptoHelpers2.CreateHashAlgorithm(session.Process());
-				MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(hashes, hashAlgorithm, 786, 803);
+				MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(hashes, hashAlgorithm, 786, 803);
 			}
 		}
 		try
@@ -130,7 +130,7 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
 				data.SetBytes(armor.ReadBlob(), armor.ReadLength());
 				for (int i = 0; i < armor.GetLength(); i++)
 				{
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(deletedRecords, new KeyValueEntry(armor.ReadKey(i), armor.ReadValue(i)), 845, 892);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(deletedRecords, new KeyValueEntry(armor.ReadKey(i), armor.ReadValue(i)), 845, 892);
 				}
 				// Armor kind 6 goes to WriteRecord, kind 5 is skipped, and any other kind is
 				// hashed.

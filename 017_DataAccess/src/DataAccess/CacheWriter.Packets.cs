@@ -45,7 +45,7 @@ namespace DataAccess
 				Envelope2 envelope = (Envelope2)envelopes.GetValueAt(i);
 				if (envelope.GetMode() == 2)
 				{
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(selected, envelope, 469, 484);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(selected, envelope, 469, 484);
 				}
 			}
 
@@ -103,7 +103,7 @@ namespace DataAccess
 
 			ItemList sessions = (ItemList)state.Ⴀ;
 			int digestCount = 0;
-			MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(envelopes, message, 166, 151);
+			MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(envelopes, message, 166, 151);
 
 			for (int pos = 0; pos < sessions.CountItems(); pos++)
 			{
@@ -194,7 +194,7 @@ namespace DataAccess
 				EncryptedStream dc = new EncryptedStream();
 				dc.WriteHeaderAndData(buf.GetBytes(), buf.GetLength(), tmpFEncType, segBody.GetBytes(), segBody.GetLength());
 
-				MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(entries, dc, 913, 928);
+				MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(entries, dc, 913, 928);
 			}
 			else
 			{
@@ -219,7 +219,7 @@ namespace DataAccess
 				EncryptedPayload payload = new EncryptedPayload();
 				payload.SetFlags(keyType);
 				payload.EncryptInto(this.ReadCloneText(), keyBuffer);
-				MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(entries, payload, 612, 597);
+				MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(entries, payload, 612, 597);
 				return;
 			}
 
@@ -239,7 +239,7 @@ namespace DataAccess
 					channel.SetSelector(keyType);
 					channel.WriteTertiaryBytes(keyBuffer.GetBytes(), keyBuffer.GetLength());
 					f.WriteRecordField(channel, HashAlgorithm);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(entries, channel, 952, 905);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(entries, channel, 952, 905);
 				}
 			}
 

@@ -264,7 +264,7 @@ namespace DataAccess
                     // neither could not be matched later.
                     if (!foundMatch)
                     {
-                        ValueResultSet.Ⴀ<object, ArrayList>(items, previous, 189, 140);
+                        ValueResultSet.AddToList<object, ArrayList>(items, previous, 189, 140);
                         ConfigNode removed = new ConfigNode();
                         bool hasValues = false;
                         if (previous.GetString(ResponseParser.Encode(4, 333537098, 'I')) != null)
@@ -278,7 +278,7 @@ namespace DataAccess
                             hasValues = true;
                         }
                         if (hasValues)
-                            ValueResultSet.Ⴀ<object, ArrayList>(updated, removed, 734, 751);
+                            ValueResultSet.AddToList<object, ArrayList>(updated, removed, 734, 751);
                     }
                 }
             }

@@ -46,7 +46,7 @@ namespace DataAccess
 			}
 			if (!flag)
 			{
-				MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(headers, new CellReader(MelmeTro.core.MIMEPart.Ⴃ(null, 5, 'ô', 278950603), ResponseParser.DecodeStringAlternate(7, 333518491, 'R')), 865, 848);
+				MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(headers, new CellReader(MelmeTro.core.MIMEPart.Ⴃ(null, 5, 'ô', 278950603), ResponseParser.DecodeStringAlternate(7, 333518491, 'R')), 865, 848);
 			}
 			if (!flag2)
 			{

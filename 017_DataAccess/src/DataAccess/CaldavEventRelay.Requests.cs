@@ -187,7 +187,7 @@ namespace DataAccess
 			{
 				inputStore = new ItemList();
 			}
-			MelmeTro.core.ValueResultSet.Ⴀ<Object, System.Collections.ArrayList>(inputStore, new StringRecord(name, value), 399, 446);
+			MelmeTro.core.ValueResultSet.AddToList<Object, System.Collections.ArrayList>(inputStore, new StringRecord(name, value), 399, 446);
 		}
 
 		/// <summary>

@@ -83,7 +83,7 @@ namespace DataAccess
             IEnumerator keys = (IEnumerator)NetworkUtilities.GetDictionaryKeys(this.state.Table);
             while (keys.MoveNext())
             {
-                MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(result, NetworkUtilities.GetDictionaryValue(this.state.Table, keys.Current), 81, 96);
+                MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(result, NetworkUtilities.GetDictionaryValue(this.state.Table, keys.Current), 81, 96);
             }
 
             return result;

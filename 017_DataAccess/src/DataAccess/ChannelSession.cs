@@ -391,7 +391,7 @@ namespace DataAccess
       for (int index = 0; index < a.Size(); index += 2)
       {
         if (!EncodedMessage.IsKnownName((string) a.Get(index)))
-          MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.Results, new ConnectionInfo4((string) a.Get(index), (string) a.Get(index + 1)), 452, 501);
+          MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.Results, new ConnectionInfo4((string) a.Get(index), (string) a.Get(index + 1)), 452, 501);
       }
       EncodedMessage message = new EncodedMessage(this);
       message.SetIncludeHeader(true);
@@ -536,8 +536,8 @@ namespace DataAccess
         object name = ((ConnectionInfo4) items.Get(index)).GetCredentialValue();
         object value = ((ConnectionInfo4) items.Get(index)).GetCredentialName();
         MelmeTro.core.j2cs.JavaVector pair = new MelmeTro.core.j2cs.JavaVector();
-        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(pair, name as string, 104, 89);
-        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(pair, value as string, 939, 922);
+        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(pair, name as string, 104, 89);
+        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(pair, value as string, 939, 922);
         this.connection.ProcessRequest(0, (object) pair);
       }
       if (a.IsPadded())
@@ -678,8 +678,8 @@ namespace DataAccess
         object name = ((ConnectionInfo4) items.Get(index)).GetCredentialValue();
         object value = ((ConnectionInfo4) items.Get(index)).GetCredentialName();
         MelmeTro.core.j2cs.JavaVector pair = new MelmeTro.core.j2cs.JavaVector();
-        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(pair, name as string, 577, 624);
-        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(pair, value as string, 890, 843);
+        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(pair, name as string, 577, 624);
+        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(pair, value as string, 890, 843);
         this.connection.ProcessRequest(0, (object) pair);
       }
       if (a.IsChecksumEnabled())
@@ -773,8 +773,8 @@ namespace DataAccess
         object name = ((ConnectionInfo4) items.Get(index)).GetCredentialValue();
         object value = ((ConnectionInfo4) items.Get(index)).GetCredentialName();
         MelmeTro.core.j2cs.JavaVector pair = new MelmeTro.core.j2cs.JavaVector();
-        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(pair, name as string, 307, 258);
-        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(pair, value as string, 917, 932);
+        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(pair, name as string, 307, 258);
+        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(pair, value as string, 917, 932);
         this.connection.ProcessRequest(0, (object) pair);
       }
       if (a.IsFlagSet())

@@ -280,7 +280,7 @@ namespace DataAccess
                     FileLocator entry = new FileLocator(ConditionNormalizer2.ConcatOrReplace<string, string, string>(GetAlias(), TDS.Core.TDS_Token.DecodeCachedString(typeof(PassThroughTransform), 7, 1094167584), Parts[i], 'ʮ', 708));
                     if (!ConnectionHelpers2.Validate(entry))
                     {
-                        MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(entries, Parts[i], 900, 949);
+                        MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(entries, Parts[i], 900, 949);
                     }
                 }
                 Parts = new string[entries.CountItems()];

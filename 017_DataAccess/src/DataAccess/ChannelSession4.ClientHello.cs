@@ -96,7 +96,7 @@ namespace DataAccess
       for (int index = 0; index < cipherSuites.Length; ++index)
       {
         message.WriteInt16(cipherSuites[index]);
-        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.SecondList, cipherSuites[index], 110, 95);
+        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.SecondList, cipherSuites[index], 110, 95);
       }
       this.WriteLine(BuildEscapedText(cipherSuites));
       // One compression method is listed, the value zero.

@@ -15,32 +15,32 @@ namespace DataAccess
                 // exactly what this packet offers.
                 NextMonthRange2.ClearList<ArrayList>(this.context.FirstList, '\u0168', 281);
                 versions.WriteInt16(32533);
-                MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.FirstList, 32533, 163, 146);
+                MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.FirstList, 32533, 163, 146);
                 versions.WriteInt16(32532);
-                MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.FirstList, 32532, 724, 741);
+                MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.FirstList, 32532, 724, 741);
                 versions.WriteInt16(32531);
-                MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.FirstList, 32531, 558, 543);
+                MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.FirstList, 32531, 558, 543);
                 versions.WriteInt16(32530);
-                MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.FirstList, 32530, 761, 712);
+                MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.FirstList, 32530, 761, 712);
                 if (HasFlagD())
                 {
                     versions.WriteInt16(771);
-                    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.FirstList, 771, 114, 67);
+                    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.FirstList, 771, 114, 67);
                 }
                 if (HasFlagC())
                 {
                     versions.WriteInt16(770);
-                    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.FirstList, 770, 609, 592);
+                    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.FirstList, 770, 609, 592);
                 }
                 if (HasFlagB())
                 {
                     versions.WriteInt16(769);
-                    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.FirstList, 769, 92, 109);
+                    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.FirstList, 769, 92, 109);
                 }
                 if (HasFlagA())
                 {
                     versions.WriteInt16(768);
-                    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.FirstList, 768, 970, 1019);
+                    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.FirstList, 768, 970, 1019);
                 }
                 // The last argument is the width of the inner list-length prefix. The version list
                 // uses one byte, while the group and key-share lists below use two.
@@ -61,7 +61,7 @@ namespace DataAccess
                     // Every listed group is offered and recorded in FourthList, including groups
                     // that get no key share. This keeps the offered set and the shared set
                     // separate.
-                    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.FourthList, group, 729, 744);
+                    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.FourthList, group, 729, 744);
                     groups.WriteInt16(group);
                     bool selected = EvdeFen.Functions.ACOS.TextContains<string, string>(this.Token, groupName, '\u02CA', 702);
                     if (this.context.Transform.IsAuthenticated)
@@ -81,7 +81,7 @@ namespace DataAccess
                     // ThirdList so the matching private state can be found once the peer picks a
                     // group.
                     keyExchange.ProcessMessage(false, group, true);
-                    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.ThirdList, keyExchange, 1016, 969);
+                    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.ThirdList, keyExchange, 1016, 969);
                     keyShares.WriteInt16(group);
                     byte[] publicKey = (byte[])keyExchange.GetTrimmedOutput();
                     keyShares.WriteInt16(publicKey.Length);

@@ -129,7 +129,7 @@ namespace DataAccess
 			{
 				if (!this.rowEnded)
 				{
-					ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(this.row, value, 753, 704);
+					ValueResultSet.AddToList<object, System.Collections.ArrayList>(this.row, value, 753, 704);
 				}
 			}
 			public void ClearLog()

@@ -817,7 +817,7 @@ namespace DataAccess
                     if (first != end || keepEmpty)
                     {
                         // Substring here takes an end index, not a length.
-                        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(parts, Substring(text, first, end), 268, 317);
+                        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(parts, Substring(text, first, end), 268, 317);
                     }
                     // The next piece starts just past the delimiter; the break stops matching
                     // further delimiters against the same character.

@@ -403,7 +403,7 @@ namespace DataAccess
         public void CollectValues(string value)
         {
             ArrayList values = GetValues();
-            MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>((JavaVector)values, value, 237, 220);
+            MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>((JavaVector)values, value, 237, 220);
         }
 
         public void SetValues(JavaVector values)
@@ -1094,7 +1094,7 @@ namespace DataAccess
             JavaEnumeration keys = (JavaEnumeration)ConfigParser.GetKeyEnumerator(results);
             while (keys.HasMoreElements())
             {
-                MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(vec, keys.NextElement(), 1002, 987);
+                MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(vec, keys.NextElement(), 1002, 987);
             }
 
             return vec;

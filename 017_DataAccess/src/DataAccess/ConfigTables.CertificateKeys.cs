@@ -7,7 +7,7 @@ namespace DataAccess
 	{
 		public static void Process(Certificate certificate, string bundle, MelmeTro.core.j2cs.JavaVector chain)
 		{
-			MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(chain, certificate, 462, 511);
+			MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(chain, certificate, 462, 511);
 			if (ByteConverter.IsNullOrEmptyText(bundle))
 			{
 				return;
@@ -17,7 +17,7 @@ namespace DataAccess
 			for (int i = 0; i < parts.Length; i++)
 			{
 				Certificate candidate = new Certificate(7, parts[i], ResponseParser.DecodeStringAlternate(8, 333513050, '\u00AD'), ResponseParser.DecodeStringFromTable(0, 851956680, '¢'));
-				MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(candidates, candidate, 192, 241);
+				MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(candidates, candidate, 192, 241);
 			}
 			Certificate current = certificate;
 			// Each pass appends at most one issuer to the chain and removes it from the
@@ -39,7 +39,7 @@ namespace DataAccess
 							continue;
 						}
 						current = candidate;
-						MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(chain, candidate, 783, 830);
+						MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(chain, candidate, 783, 830);
 					}
 					catch (CryptographicException)
 					{

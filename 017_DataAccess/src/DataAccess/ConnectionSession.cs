@@ -404,8 +404,8 @@ internal sealed class ConnectionSession
 	{
 		if (null != operation)
 		{
-			MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(operations, operation, 956, 909);
-			MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(operationItems, items, 392, 441);
+			MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(operations, operation, 956, 909);
+			MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(operationItems, items, 392, 441);
 			operationOutputs.Add((object)null);
 		}
 	}

@@ -50,7 +50,7 @@ namespace DataAccess
                 // kept so its name can be read from it on the next line.
                 keySettings.ActiveSession = ParseDerBlob(StringDecoder.ToBytesFromText(keyNode.ToText()));
                 keySettings.ConnectionText = GetKeyName(keySettings.ActiveSession);
-                MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(moduleResult, keySettings, 66, 115);
+                MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(moduleResult, keySettings, 66, 115);
                 return;
             }
             if (discResult.Contains(ReturnValueCommand.DecodeTableEntry(1079428757, 2, 6, 11L))) {
@@ -84,7 +84,7 @@ namespace DataAccess
                 }
                 // The name is attached to every entry, so all parameters found under one call
                 // share it.
-                MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(exponentResult, new RsaParametersLoader(rsaKeyParams, ldapName), 509, 460);
+                MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(exponentResult, new RsaParametersLoader(rsaKeyParams, ldapName), 509, 460);
                 return;
             }
             if (discResult.Contains(nsoftware.IPWorks.ECertMgr.Ⴍ(6, 6, 675225164))) {
@@ -110,7 +110,7 @@ namespace DataAccess
                     }
                 }
                 // One entry is added per DSA node, whether or not all five fields were found.
-                MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(exponentResult, new DsaParametersLoader(dsaKeyParams, ldapName), 561, 512);
+                MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(exponentResult, new DsaParametersLoader(dsaKeyParams, ldapName), 561, 512);
                 return;
             }
             // A node of none of the three forms is searched one level deeper for each child, with

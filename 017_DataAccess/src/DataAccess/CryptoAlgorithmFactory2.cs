@@ -29,26 +29,26 @@ internal sealed class CryptoAlgorithmFactory2 : CryptoFactory {
     this.CachedKeyed = new ArrayList();
     this.CachedRandom = new ArrayList();
     brk = new ArrayList();
-    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.CachedSymmetric, ResponseParser.DecodeStringFromTable(7, 851927038, '\u0095'), 217, 232);
-    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.CachedSymmetric, ResponseParser.DecodeStringFromTable(2, 851927029, '6'), 716, 765);
-    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.CachedHashes, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.round), 1, 1094184771), 137, 184);
-    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.CachedHashes, MelmeTro.core.ConnectionOption.DecodeString(3, 1116046149, 0), 252, 205);
-    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.CachedHashes, StringResolver.DecodeString(7L, null, 994140062, 3), 866, 851);
-    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.CachedHashes, TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.BaseValue.ReversedFloatOperand), 7, 1094128601), 229, 212);
-    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.CachedHashes, ResponseParser.DecodeStringFromTable(8, 851926933, '\u009E'), 517, 564);
-    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.CachedHashes, MelmeTro.core.MIMEPart.Ⴃ(null, 0, 'ä', 278921301), 777, 824);
-    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.CachedHashes, MelmeTro.core.ConnectionOption.DecodeString(5, 1116046291, 5), 163, 146);
-    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.CachedKeyed, StringResolver.DecodeString(11L, null, 994140117, 3), 150, 167);
-    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.CachedHashes, StringResolver.DecodeString(1L, null, 994140110, 7), 428, 413);
-    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.CachedRandom, StringResolver.DecodeString(6L, null, 994136126, 1), 664, 681);
+    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.CachedSymmetric, ResponseParser.DecodeStringFromTable(7, 851927038, '\u0095'), 217, 232);
+    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.CachedSymmetric, ResponseParser.DecodeStringFromTable(2, 851927029, '6'), 716, 765);
+    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.CachedHashes, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.round), 1, 1094184771), 137, 184);
+    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.CachedHashes, MelmeTro.core.ConnectionOption.DecodeString(3, 1116046149, 0), 252, 205);
+    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.CachedHashes, StringResolver.DecodeString(7L, null, 994140062, 3), 866, 851);
+    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.CachedHashes, TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.BaseValue.ReversedFloatOperand), 7, 1094128601), 229, 212);
+    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.CachedHashes, ResponseParser.DecodeStringFromTable(8, 851926933, '\u009E'), 517, 564);
+    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.CachedHashes, MelmeTro.core.MIMEPart.Ⴃ(null, 0, 'ä', 278921301), 777, 824);
+    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.CachedHashes, MelmeTro.core.ConnectionOption.DecodeString(5, 1116046291, 5), 163, 146);
+    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.CachedKeyed, StringResolver.DecodeString(11L, null, 994140117, 3), 150, 167);
+    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.CachedHashes, StringResolver.DecodeString(1L, null, 994140110, 7), 428, 413);
+    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.CachedRandom, StringResolver.DecodeString(6L, null, 994136126, 1), 664, 681);
     // The optional cipher name is advertised only when its type was resolved in the static
     // constructor, keeping the list of symmetric names in step with what CreateSymmetric can
     // build.
     if (symmetricType != null)
     {
-      MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.brk, MelmeTro.Formatters.toitalic.Ⴃ(991527726, '-', 7), 990, 1007);
+      MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.brk, MelmeTro.Formatters.toitalic.Ⴃ(991527726, '-', 7), 990, 1007);
     }
-    MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.brk, StringResolver.DecodeString(7L, null, 994136100, 0), 76, 125);
+    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.brk, StringResolver.DecodeString(7L, null, 994136100, 0), 76, 125);
     this.brk.Add(StringResolver.DecodeString(1L, null, 994136102, 5));
     // Cipher names start as a copy of the hash names taken at this point; entries added to the
     // hash list after this line would not appear here.

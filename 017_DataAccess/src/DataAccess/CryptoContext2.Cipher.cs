@@ -43,7 +43,7 @@ namespace DataAccess
                 // way, so a repeated id replaces the earlier entry.
                 if ((id & 0xff0000) == 0 && !this.IsModeAllowed())
                 {
-                    ValueResultSet.Ⴀ<object, ArrayList>(contextList, this, 170, 155);
+                    ValueResultSet.AddToList<object, ArrayList>(contextList, this, 170, 155);
                 }
             }
         }

@@ -200,7 +200,7 @@ namespace DataAccess
 				{
 					this.currentRow = new JavaVector<string>();
 				}
-				ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(this.currentRow, value, 20, 37);
+				ValueResultSet.AddToList<object, System.Collections.ArrayList>(this.currentRow, value, 20, 37);
 			}
 			public void ClearLog()
 			{
@@ -211,7 +211,7 @@ namespace DataAccess
 				// count.
 				if (this.currentRow != null && this.currentRow.Size() > 0)
 				{
-					ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(this.rows, this.currentRow, 338, 355);
+					ValueResultSet.AddToList<object, System.Collections.ArrayList>(this.rows, this.currentRow, 338, 355);
 				}
 				this.currentRow = null;
 			}

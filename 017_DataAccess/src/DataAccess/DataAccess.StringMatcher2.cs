@@ -90,7 +90,7 @@ namespace DataAccess
             {
                 if (condition == null)
                 {
-                    ValueResultSet.Ⴀ<object, ArrayList>(results, items[i], 540, 557);
+                    ValueResultSet.AddToList<object, ArrayList>(results, items[i], 540, 557);
                     continue;
                 }
                 MIRORELItem item = items[i];
@@ -100,11 +100,11 @@ namespace DataAccess
                 // taken at most once.
                 if (MatchesCondition(condition, attrValue as string))
                 {
-                    ValueResultSet.Ⴀ<object, ArrayList>(results, item, 1015, 966);
+                    ValueResultSet.AddToList<object, ArrayList>(results, item, 1015, 966);
                 }
                 else if (IsItemMatch(condition, item, attrName))
                 {
-                    ValueResultSet.Ⴀ<object, ArrayList>(results, item, 5, 52);
+                    ValueResultSet.AddToList<object, ArrayList>(results, item, 5, 52);
                 }
             }
         }
@@ -120,7 +120,7 @@ namespace DataAccess
                 string text = names[i];
                 if (MatchesCondition(condition, text))
                 {
-                    ValueResultSet.Ⴀ<object, ArrayList>(results, text, 264, 313);
+                    ValueResultSet.AddToList<object, ArrayList>(results, text, 264, 313);
                 }
             }
         }

@@ -488,7 +488,7 @@ namespace DataAccess
                     known = true;
             }
             if (!known)
-                MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(state.Ⴄ.GetHeaders(), new CellReader(uri, prefix), 269, 316);
+                MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(state.Ⴄ.GetHeaders(), new CellReader(uri, prefix), 269, 316);
 
             int position = SqlBulkDeleter.FindIndexInList<object, ArrayList>(prefixes, prefix, ' ', 120);
             if (position >= 0)

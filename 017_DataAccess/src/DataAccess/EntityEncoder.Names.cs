@@ -151,7 +151,7 @@ namespace DataAccess
 
 		private void ReleaseStackValues()
 		{
-			MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.groupStack, null, 765, 716);
+			MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.groupStack, null, 765, 716);
 		}
 
 		private void PushVectorIfNeeded(ConnectionKey a)
@@ -166,7 +166,7 @@ namespace DataAccess
 				group = new MelmeTro.core.j2cs.JavaVector();
 				this.groupStack.SetElementAt(group, num);
 			}
-			MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(group, a, 24, 41);
+			MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(group, a, 24, 41);
 		}
 
 		protected internal void AppendChar(char a)

@@ -91,7 +91,7 @@ namespace DataAccess
 			{
 				if (copy != null)
 				{
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(state.Items, copy as ConfigNode, 781, 828);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(state.Items, copy as ConfigNode, 781, 828);
 				}
 				else
 				{
@@ -101,7 +101,7 @@ namespace DataAccess
 					if (node.IsUnlocked())
 						row.SetMode(true);
 					row.CopyChildrenFrom(node, false);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(state.Items, new VectorMirorelItem(row), 339, 354);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(state.Items, new VectorMirorelItem(row), 339, 354);
 				}
 			}
 

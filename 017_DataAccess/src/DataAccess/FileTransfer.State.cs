@@ -150,7 +150,7 @@ namespace DataAccess
 
 		internal void AddRecord(string key, string value, string tag, string group)
 		{
-			MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(Context, new ConnectionEntry3(key, value, tag, group), 444, 397);
+			MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(Context, new ConnectionEntry3(key, value, tag, group), 444, 397);
 		}
 
 		public ItemList CreateItem()

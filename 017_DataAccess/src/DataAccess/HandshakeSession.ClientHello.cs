@@ -92,13 +92,13 @@ namespace DataAccess {
 						int group = (int)groups.GetValueAt(x);
 						for (int cf = 0; cf < primaryNames.Length; cf++) {
 							if (CipherTables.TokenToCode(primaryNames[cf]) == group) {
-								MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(primaryMatches, (object)group, 9, 56);
+								MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(primaryMatches, (object)group, 9, 56);
 								break;
 							}
 						}
 						for (int cf = 0; cf < secondaryNames.Length; cf++) {
 							if (CipherTables.TokenToCode(secondaryNames[cf]) == group) {
-								MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(secondaryMatches, (object)group, 235, 218);
+								MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(secondaryMatches, (object)group, 235, 218);
 								break;
 							}
 						}

@@ -31,7 +31,7 @@ namespace DataAccess
 					int code = codes[h];
 					if (code == 1025 || code == 1281 || code == 1537 || code == 2052 || code == 2053 || code == 2054)
 					{
-						MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(list, (object)code, 333, 380);
+						MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(list, (object)code, 333, 380);
 					}
 				}
 			}
@@ -45,19 +45,19 @@ namespace DataAccess
 					int code = codes[h];
 					if (curve == 0 && code == 1027)
 					{
-						MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(list, (object)code, 743, 726);
+						MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(list, (object)code, 743, 726);
 					}
 					else if (curve == 1 && code == 1283)
 					{
-						MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(list, (object)code, 944, 897);
+						MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(list, (object)code, 944, 897);
 					}
 					else if (curve == 2 && code == 1539)
 					{
-						MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(list, (object)code, 971, 1018);
+						MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(list, (object)code, 971, 1018);
 					}
 					else if (code == 2055 || code == 2056)
 					{
-						MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(list, (object)code, 461, 508);
+						MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(list, (object)code, 461, 508);
 					}
 				}
 			}

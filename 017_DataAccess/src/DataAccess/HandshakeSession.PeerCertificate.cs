@@ -90,7 +90,7 @@ namespace DataAccess {
                     continue;
 
                 var certificate = buffer.ReadByteArray(length) as byte[];
-                MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(certificates, certificate, 689, 640);
+                MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(certificates, certificate, 689, 640);
                 read += length;
 
                 if (isCompressed)

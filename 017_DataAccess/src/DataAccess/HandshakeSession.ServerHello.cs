@@ -14,26 +14,26 @@ namespace DataAccess
 				b = new ByteBuffer3();
 				NextMonthRange2.ClearList<ArrayList>(this.context.CreatedAt, 'ʄ', 757);
 				b.WriteInt16(772);
-				MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.CreatedAt, 772, 928, 913);
+				MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.CreatedAt, 772, 928, 913);
 				if (this.HasRetryFlags())
 				{
 					b.WriteInt16(771);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.CreatedAt, 771, 840, 889);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.CreatedAt, 771, 840, 889);
 				}
 				if (this.HasVerifyFlags())
 				{
 					b.WriteInt16(770);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.CreatedAt, 770, 553, 536);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.CreatedAt, 770, 553, 536);
 				}
 				if (this.HasCipherFlags())
 				{
 					b.WriteInt16(769);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.CreatedAt, 769, 111, 94);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.CreatedAt, 769, 111, 94);
 				}
 				if (this.HasSessionFlags())
 				{
 					b.WriteInt16(768);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.CreatedAt, 768, 647, 694);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.CreatedAt, 768, 647, 694);
 				}
 				// Versions are written newest first (772 down to 768). The supported-versions list
 				// uses a one-byte length prefix.
@@ -51,7 +51,7 @@ namespace DataAccess
 				{
 					string group = groups[f];
 					int code = CipherTables.TokenToCode(group);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.outputStream, code, 602, 619);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.outputStream, code, 602, 619);
 					c.WriteInt16(code);
 					bool selected = EvdeFen.Functions.ACOS.TextContains<string, string>(this.context.Comment, group, 'ɮ', 538);
 					if (this.context.LastSegment.IsExtendedMasterSecret)
@@ -78,7 +78,7 @@ namespace DataAccess
 						keyShare = BlockHashBase.CreateForward();
 						keyShare.ProcessMessage(false, code, true);
 					}
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(this.context.ExpiresAt, keyShare, 612, 597);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.ExpiresAt, keyShare, 612, 597);
 					d.WriteInt16(code);
 					byte[] keyData = keyShare.GetFixedOutput();
 					d.WriteInt16(keyData.Length);

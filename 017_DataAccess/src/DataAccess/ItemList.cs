@@ -43,7 +43,7 @@ namespace DataAccess
 			// Padding appends one null at a time until Count reaches size.
 			while (size > Count)
 			{
-				ValueResultSet.Ⴀ<object, ArrayList>(this, null, 666, 683);
+				ValueResultSet.AddToList<object, ArrayList>(this, null, 666, 683);
 			}
 		}
 
@@ -54,7 +54,7 @@ namespace DataAccess
 
 		internal virtual void AppendItem(object item)
 		{
-			ValueResultSet.Ⴀ<object, ArrayList>(this, item, 170, 155);
+			ValueResultSet.AddToList<object, ArrayList>(this, item, 170, 155);
 		}
 
 		internal virtual void AppendRange(ICollection items)

@@ -370,8 +370,8 @@ namespace DataAccess
                 {
                     // keyColumns and keyTypes are filled together, so the index in one matches the
                     // index in the other in the key loop below.
-                    ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(keyColumns, column, 620, 605);
-                    ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(keyTypes, dataType, 674, 659);
+                    ValueResultSet.AddToList<object, System.Collections.ArrayList>(keyColumns, column, 620, 605);
+                    ValueResultSet.AddToList<object, System.Collections.ArrayList>(keyTypes, dataType, 674, 659);
                 }
             }
             columns.ObjE();

@@ -70,7 +70,7 @@ namespace DataAccess
 		/// </summary>
 		public static void FillResults(ConnectionDescriptor descriptor, string text, ItemList results)
 		{
-			MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(results, descriptor, 769, 816);
+			MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(results, descriptor, 769, 816);
 			if (StringDecoder.IsNullOrEmpty(text))
 			{
 				return;
@@ -80,7 +80,7 @@ namespace DataAccess
 			for (int i = 0; i < parts.Length; i++)
 			{
 				ConnectionDescriptor candidate = new ConnectionDescriptor(7, parts[i], ResponseParser.DecodeStringAlternate(1, 333513043, '\u009C'), ResponseParser.DecodeStringFromTable(1, 851956681, 'Ú'));
-				MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(candidates, candidate, 878, 863);
+				MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(candidates, candidate, 878, 863);
 			}
 			ConnectionDescriptor current = descriptor;
 			string issuer = ConfigTables.SplitFields(current.GetDescription());
@@ -96,7 +96,7 @@ namespace DataAccess
 						continue;
 					}
 					current = candidate;
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(results, candidate, 730, 747);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(results, candidate, 730, 747);
 				}
 				catch (CryptographicException)
 				{
@@ -136,7 +136,7 @@ namespace DataAccess
 			{
 				SqlSettings settings = (SqlSettings)reader.Entries.GetValueAt(i);
 				string text = StringDecoder.DecodeAll(StringDecoder.DecryptWithKey(settings.ActiveSession.GetBytes(), ResponseParser.DecodeStringFromTable(8, 851946234, 'q')));
-				MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(list, text, 651, 698);
+				MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(list, text, 651, 698);
 				if (labels != null)
 				{
 					labels[0] = QueryPreparationStatement.ConcatenateValues<string, string>(labels[0], text, 133, 147);

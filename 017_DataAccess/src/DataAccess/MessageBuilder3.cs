@@ -229,14 +229,14 @@ namespace DataAccess
 			ItemList list = new ItemList();
 			if (!StringDecoder.IsNullOrEmpty(a))
 			{
-				MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(list, StringResolver.DecodeString(14L, null, 994111819, 5), 831, 782);
+				MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(list, StringResolver.DecodeString(14L, null, 994111819, 5), 831, 782);
 			}
 			for (int i = 0; i < current.Length; i++)
 			{
 				string item = current[i];
 				if (!StringDecoder.EqualsIgnoreCase(item, StringResolver.DecodeString(11L, null, 994111816, 6)))
 				{
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(list, current[i], 928, 913);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(list, current[i], 928, 913);
 				}
 			}
 			string[] result = new string[list.CountItems()];

@@ -24,36 +24,36 @@ namespace DataAccess
 				Object j = new JavaVector();
 				// Each call appends one value; the two numbers are passed through and the value
 				// always lands at the next position.
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, b, 426, 411);
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, c, 928, 913);
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, ((EvdeFen.Sql.ColumnInfo)i).GetTableName(), 134, 183);
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, ((EvdeFen.Sql.ColumnInfo)i).GetColumnName(), 349, 364);
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 787, 802);
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 673, 656);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, b, 426, 411);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, c, 928, 913);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, ((EvdeFen.Sql.ColumnInfo)i).GetTableName(), 134, 183);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, ((EvdeFen.Sql.ColumnInfo)i).GetColumnName(), 349, 364);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 787, 802);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 673, 656);
 				// The ordinal is shifted by one, so a source ordinal of 0 is sent as position 1.
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, SubExpressionWrapper.ToText<object>((object)(((EvdeFen.Sql.ColumnInfo)i).GetOrdinal() + 1), 'ɇ', 516), 148, 165);
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, (int)0, 743, 726);
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 753, 704);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, SubExpressionWrapper.ToText<object>((object)(((EvdeFen.Sql.ColumnInfo)i).GetOrdinal() + 1), 'ɇ', 516), 148, 165);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, (int)0, 743, 726);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 753, 704);
 				// k is true for non-key columns; it feeds both the flag word and the 1/0 field
 				// below.
 				bool k = !((EvdeFen.Sql.ColumnInfo)i).GetIsKey();
 				bool l = ((EvdeFen.Sql.ColumnInfo)i).GetIsReadonly();
 				// Read-only adds 4 and non-key adds 32, so a read-only non-key column gets 36 and
 				// a writable key column gets 0.
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, ComputeColumnFlags(l, k), 742, 727);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, ComputeColumnFlags(l, k), 742, 727);
 
 				if (k)
 				{
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, (int)1, 874, 859);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, (int)1, 874, 859);
 				}
 				else
 				{
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, (int)0, 726, 743);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, (int)0, 726, 743);
 				}
 
 				int m = ResolveStateValue(((EvdeFen.Sql.ColumnInfo)i).GetDataType());
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, m, 241, 192);
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 706, 755);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, m, 241, 192);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 706, 755);
 
 				// Sizes above 8000 are sent as 65535, so a 10000-wide column reports 65535 and a
 				// second size of 131070.
@@ -66,37 +66,37 @@ namespace DataAccess
 						n = 65535;
 					}
 
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, n, 66, 115);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, n, 66, 115);
 					// The second size is twice the first, e.g. 100 becomes 200.
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, n * 2, 855, 870);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, n * 2, 855, 870);
 				}
 				else if (m == CodeSlotFour)
 				{
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, (int)1, 88, 105);
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, (int)1, 286, 303);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, (int)1, 88, 105);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, (int)1, 286, 303);
 				}
 				else
 				{
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 202, 251);
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 524, 573);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 202, 251);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 524, 573);
 				}
 
 				// Only CodeSlotThree and CodeSlotTwo carry a value here; every other type sends
 				// null to keep the position.
 				if (m == CodeSlotThree)
 				{
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, ColumnOrdinal10, 1019, 970);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, ColumnOrdinal10, 1019, 970);
 				}
 				else if (m == CodeSlotTwo)
 				{
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, ColumnOrdinal09, 400, 417);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, ColumnOrdinal09, 400, 417);
 				}
 				else
 				{
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 928, 913);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 928, 913);
 				}
 
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 633, 584);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 633, 584);
 
 				// Precision and scale are sent only for CodeSlotSeven; other types send two nulls
 				// so later fields do not move.
@@ -104,43 +104,43 @@ namespace DataAccess
 				{
 					int o = ((EvdeFen.Sql.ColumnInfo)i).GetPrecision();
 					int p = ((EvdeFen.Sql.ColumnInfo)i).GetScale();
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, o, 902, 951);
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, p, 928, 913);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, o, 902, 951);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, p, 928, 913);
 				}
 				else
 				{
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 839, 886);
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 552, 537);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 839, 886);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 552, 537);
 				}
 
 				if (m == CodeSlotEight)
 				{
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, ColumnOrdinal11, 793, 808);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, ColumnOrdinal11, 793, 808);
 				}
 				else
 				{
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 815, 798);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 815, 798);
 				}
 
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 597, 612);
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 503, 454);
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 284, 301);
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 924, 941);
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 450, 499);
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 977, 992);
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 1006, 991);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 597, 612);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 503, 454);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 284, 301);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 924, 941);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 450, 499);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 977, 992);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 1006, 991);
 				((MelmeTro.core.j2cs.JavaVector)j).Add(null);
-				ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 901, 948);
+				ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 901, 948);
 
 				// Collation fields are filled only for CodeSlotOne; other types send nulls in the
 				// same slots.
 				if (m == CodeSlotOne)
 				{
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, e.GetName(), 836, 885);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, e.GetName(), 836, 885);
 				}
 				else
 				{
-					ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 592, 609);
+					ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, null, 592, 609);
 				}
 
 				// These four slots pair with the collation name above and must stay in step with
@@ -214,7 +214,7 @@ namespace DataAccess
 					if (b == 0 || (ColumnDescriptors[f].GetSourceId() == b)) {
 						if (c == 0 || (ColumnDescriptors[f].GetFlags() == c))
 						{
-							ValueResultSet.Ⴀ<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, ColumnDescriptors[f].BuildValues(), 208, 225);
+							ValueResultSet.AddToList<object, ArrayList>((MelmeTro.core.j2cs.JavaVector)j, ColumnDescriptors[f].BuildValues(), 208, 225);
 						}
 					}
 				}

@@ -82,17 +82,17 @@ namespace DataAccess
 					MelmeTro.core.j2cs.JavaVector row = new MelmeTro.core.j2cs.JavaVector();
 					// The catalog comes from the passed table for both the referenced side and the
 					// key side.
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, table.GetCatalog(), 568, 521);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, column.GetSchemaName(), 521, 568);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, column.GetExtraInfo(ConfigText57), 145, 160);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, column.GetExtraInfo(ConfigText58), 773, 820);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, table.GetCatalog(), 784, 801);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, column.GetSchemaName(), 1013, 964);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, column.GetTableName(), 84, 101);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, column.GetColumnName(), 948, 901);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (object)1, 335, 382);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, nsoftware.IPWorks.ECertMgr.Ⴍ(5, 5, 675271350), 742, 727);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 1, 675271346), 579, 626);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, table.GetCatalog(), 568, 521);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, column.GetSchemaName(), 521, 568);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, column.GetExtraInfo(ConfigText57), 145, 160);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, column.GetExtraInfo(ConfigText58), 773, 820);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, table.GetCatalog(), 784, 801);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, column.GetSchemaName(), 1013, 964);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, column.GetTableName(), 84, 101);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, column.GetColumnName(), 948, 901);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (object)1, 335, 382);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, nsoftware.IPWorks.ECertMgr.Ⴍ(5, 5, 675271350), 742, 727);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 1, 675271346), 579, 626);
 
 					string constraintName = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(StringResolver.DecodeString(0L, null, 994086254, 8), column.GetExtraInfo(ConfigText57), ResponseParser.DecodeStringAlternate(2, 333518611, '÷'), column.GetExtraInfo(ConfigText58), '\u038D', 'Α') as string;
 
@@ -105,11 +105,11 @@ namespace DataAccess
 					nameParts[5] = column.GetColumnName();
 					string keyName = nsoftware.IPWorksSSH.ESExec.Ⴃ(nameParts, 339, 368) as string;
 
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, constraintName, 829, 780);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, keyName, 1015, 966);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, constraintName, 829, 780);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, keyName, 1015, 966);
 					// Every value is added to the row before the filter check, so a filtered-out
 					// row is built and then dropped.
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (object)3, 1022, 975);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (object)3, 1022, 975);
 
 					string referencedTable = column.GetExtraInfo(ConfigText57);
 					// The filter value only switches filtering on; rows are compared against

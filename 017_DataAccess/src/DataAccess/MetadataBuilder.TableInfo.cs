@@ -255,24 +255,24 @@ namespace DataAccess
                         state = joinCodes[4] - 64;
                         break;
                     case 1:
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (table as TableInfo).GetTableType(), 57, 8);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (table as TableInfo).GetTableType(), 57, 8);
                         state = formulaChars[143] - 63086;
                         break;
                     case 2:
                         table = tables.GetItem(index);
                         row = new JavaVector();
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, catalog, 524, 573);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, catalog, 524, 573);
                         state = logValues[385] - 3972;
                         break;
                     case 4:
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (table as TableInfo).GetTableName(), 695, 646);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (table as TableInfo).GetTableName(), 695, 646);
                         state = modifierNumbers[167] - 421;
                         break;
                     case 5:
                         // These nulls, together with the one in state 15, keep later columns such
                         // as the timestamp at their expected positions.
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, null, 305, 256);
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, null, 720, 737);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, null, 305, 256);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, null, 720, 737);
                         state = 15;
                         break;
                     case 6:
@@ -295,7 +295,7 @@ namespace DataAccess
 
                         break;
                     case 9:
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (table as TableInfo).GetSchemaName(), 750, 735);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (table as TableInfo).GetSchemaName(), 750, 735);
                         state = connectionCodes[145] - 28367;
                         break;
                     case 10:
@@ -326,8 +326,8 @@ namespace DataAccess
                         state = readerCodes[29];
                         break;
                     case 15:
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, null, 949, 900);
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (object)timestamp, 3, 50);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, null, 949, 900);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (object)timestamp, 3, 50);
                         state = 0;
                         break;
                     case 16:
@@ -377,8 +377,8 @@ namespace DataAccess
                         }
                         break;
                     case 1:
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (object)0, 912, 929);
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (object)0, 67, 114);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (object)0, 912, 929);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (object)0, 67, 114);
                         state = 20;
                         break;
                     case 2:
@@ -397,15 +397,15 @@ namespace DataAccess
                         state = tableChars[314];
                         break;
                     case 4:
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (object)1, 858, 875);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (object)1, 858, 875);
                         // The value 19 in state 10 is written only when flag is false. When flag
                         // is true, the next state comes from a table instead.
                         notFlag = !(flag);
                         state = 9;
                         break;
                     case 5:
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, label, 840, 889);
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (table as TableInfo).GetTableName(), 481, 464);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, label, 840, 889);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (table as TableInfo).GetTableName(), 481, 464);
                         state = 15;
                         break;
                     case 7:
@@ -416,7 +416,7 @@ namespace DataAccess
                         // results are treated as TableInfo.
                         table = tables.GetTableInfo(index);
                         row = new JavaVector();
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, sqlTable.GetCatalog(), 319, 270);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, sqlTable.GetCatalog(), 319, 270);
                         state = 5;
                         break;
                     case 9:
@@ -430,7 +430,7 @@ namespace DataAccess
                         }
                         break;
                     case 10:
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (object)19, 698, 651);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (object)19, 698, 651);
                         state = 16;
                         break;
                     case 11:
@@ -448,19 +448,19 @@ namespace DataAccess
                     case 13:
                         // The constants 21, 8, 1, 4 and 0 are written in the fixed order these
                         // states run. Reordering the states changes column positions.
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (object)8, 737, 720);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (object)8, 737, 720);
                         state = formatterCodes[50] - 48;
                         break;
                     case 14:
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (object)21, 718, 767);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (object)21, 718, 767);
                         state = 13;
                         break;
                     case 15:
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (table as TableInfo).GetTableType(), 974, 1023);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (table as TableInfo).GetTableType(), 974, 1023);
                         state = delimiterChars[41] - 56185;
                         break;
                     case 16:
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (object)4, 927, 942);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (object)4, 927, 942);
                         state = 1;
                         break;
                     case 17:
@@ -471,8 +471,8 @@ namespace DataAccess
                         state = 2;
                         break;
                     case 19:
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, null, 804, 789);
-                        ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(row, (object)1, 789, 804);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, null, 804, 789);
+                        ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, (object)1, 789, 804);
                         state = delimiterChars[131] - 14511;
                         break;
                     case 20:

@@ -550,7 +550,7 @@ namespace DataAccess {
       // the total length b, and the message itself is added to the part list.
       if (execmodel.ExistsExecutor.ParseOrLength<string>(GetCurrentName(), 'ƫ', 'Ɵ') == 0) {
         state.Options.dvh = b - state.Options.dvg;
-        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(parts, state.Options, 90, 107);
+        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(parts, state.Options, 90, 107);
       } else {
         reader.SetCompleted(true);
         reader.SetInputBuffer(StringDecoder.ႭႭႳ(QueryPreparationStatement.ConcatenateValues<string, string>(DaemonDataSourceFactory.ResolveName('Ä', 6, 1485143889, typeof(SegmentHolder)), GetCurrentName(), 573, 555)));
@@ -935,7 +935,7 @@ namespace DataAccess {
     }
 
     public void NotifyPart(ConnectionBase a) {
-      MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(parts, a, 404, 421);
+      MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(parts, a, 404, 421);
     }
   }
 }

@@ -93,7 +93,7 @@ namespace DataAccess {
                                                 }
                                                 // Every well-formed pair is recorded, including ones
                                                 // whose name matches none of the branches below.
-                                                MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(this.connectionInfo, new ConnectionInfo3(pair.FormatValue(0), pair.FormatValue(1), false), 896, 945);
+                                                MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(this.connectionInfo, new ConnectionInfo3(pair.FormatValue(0), pair.FormatValue(1), false), 896, 945);
                                                 string name = StringConverter2.ToLowerOrFullPath<string>(pair.FormatValue(0), 'Ơ', 'ƺ');
                                                 if (SmpSessionTable.KeysEqual<string, string>(name, ResponseParser.DecodeStringFromTable(5, 851908932, '\r'), 't', '\u001A'))
                                                 {

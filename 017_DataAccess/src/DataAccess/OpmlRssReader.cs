@@ -624,7 +624,7 @@ namespace DataAccess
 
 		public void SendText(System.String a, System.String b)
 		{
-			MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(namespaces, new CellReader (b, a), 903, 950);
+			MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(namespaces, new CellReader (b, a), 903, 950);
 			
 			isDirty  = true;
 		}
@@ -998,7 +998,7 @@ namespace DataAccess
 					
 					if(a != null)
 					{
-						MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(a, node, 624, 577);
+						MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(a, node, 624, 577);
 					}
 				}
 				else
@@ -1009,7 +1009,7 @@ namespace DataAccess
 					// still walked.
 					if(outlineLimit == -1 || outlines.CountItems() < outlineLimit)
 					{
-						MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(outlines, outline, 214, 231);
+						MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(outlines, outline, 214, 231);
 					}
 					
 					// Recurses so nested elements attach to this outline.

@@ -307,7 +307,7 @@ namespace DataAccess {
       for (int i = 0; i < headers.CountItems(); i += 2)
       {
         if (WirePacket.IsKnownName((string) headers.GetValueAt(i)))
-          MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(Results, new ConnectionAlias((string) headers.GetValueAt(i), (string) headers.GetValueAt(i + 1)), 472, 489);
+          MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(Results, new ConnectionAlias((string) headers.GetValueAt(i), (string) headers.GetValueAt(i + 1)), 472, 489);
       }
 
       // The frame goes out before the state changes. If the write throws, the stream state stays
@@ -473,8 +473,8 @@ namespace DataAccess {
         string label = ((ConnectionAlias) items.GetValueAt(i)).GetLabel();
         string value = (string) ((ConnectionAlias) items.GetValueAt(i)).GetTitle();
         ItemList pair = new ItemList();
-        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(pair, label, 441, 392);
-        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(pair, value, 604, 621);
+        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(pair, label, 441, 392);
+        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(pair, value, 604, 621);
         // Each header is passed on as its own two-item list holding the name and then the value.
         session.SetParameter(0, (object) pair);
       }
@@ -613,8 +613,8 @@ namespace DataAccess {
         string label = ((ConnectionAlias) items.GetValueAt(i)).GetLabel();
         string value = (string) ((ConnectionAlias) items.GetValueAt(i)).GetTitle();
         ItemList pair = new ItemList();
-        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(pair, label, 1001, 984);
-        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(pair, value, 953, 904);
+        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(pair, label, 1001, 984);
+        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(pair, value, 953, 904);
         session.SetParameter(0, (object) pair);
       }
 
@@ -724,8 +724,8 @@ namespace DataAccess {
         string label = ((ConnectionAlias) items.GetValueAt(i)).GetLabel();
         string value = (string) ((ConnectionAlias) items.GetValueAt(i)).GetTitle();
         ItemList pair = new ItemList();
-        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(pair, label, 330, 379);
-        MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(pair, value, 32, 17);
+        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(pair, label, 330, 379);
+        MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(pair, value, 32, 17);
         session.SetParameter(0, (object) pair);
       }
 

@@ -165,7 +165,7 @@ namespace DataAccess
 			
 			for (int i = 0; i < prps.Length; i++)
 			{
-				MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(v, prps[i], 76, 125);
+				MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(v, prps[i], 76, 125);
 			}
 			
 			return v;

@@ -48,7 +48,7 @@ namespace DataAccess {
 				// Entries with IgnoreErrors set are gathered here by Prefix. The fallback after
 				// the loop applies only when exactly one such name exists.
 				if (options.IgnoreErrors) {
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(requiredNames, handler.Prefix, 306, 259);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(requiredNames, handler.Prefix, 306, 259);
 				}
 
 				// Multi-valued entries must be escaped. An optional entry that is not escaped is

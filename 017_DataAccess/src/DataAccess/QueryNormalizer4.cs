@@ -174,7 +174,7 @@ namespace DataAccess{
 				
 				thisNode = new SqlTable(((SqlTable) thisNode).GetCatalog(), ((SqlTable) thisNode).GetSchema(), ((SqlTable) thisNode).GetName(), ((SqlTable) thisNode).GetAlias(), (SqlJoin) join, ((SqlTable) thisNode).GetNestedJoin(), ((SqlTable) thisNode).GetQuery(), ((SqlTable) thisNode).GetTableValueFunction(), ((SqlTable) thisNode).GetCrossApply());
 				
-				ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(tableHeirarchy, (SqlTable) thisNode, 468, 485);
+				ValueResultSet.AddToList<object, System.Collections.ArrayList>(tableHeirarchy, (SqlTable) thisNode, 468, 485);
 				
 				thisNode = ((SqlJoin) join).GetTable();
 				

@@ -55,7 +55,7 @@ namespace DataAccess
 				{
 					if (!JavaVectorQuery.Ⴓ<object, ArrayList>(columnState.Ⴈ, names.Get(nameIndex), 294, 354))
 					{
-						MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(columnState.Ⴈ, names.Get(nameIndex), 259, 306);
+						MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(columnState.Ⴈ, names.Get(nameIndex), 259, 306);
 					}
 				}
 			}
@@ -206,7 +206,7 @@ namespace DataAccess
 				string name = ValueConverter.GetValueOr<object>(keys.NextElement(), 53, '\u0002') as string;
 				if (!SmpSessionTable.KeysEqual<string, string>(name, ResponseParser.DecodeStringFromTable(7, 851956687, 'G'), '͈', '̦'))
 				{
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(columnState.Ⴈ, name, 745, 728);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(columnState.Ⴈ, name, 745, 728);
 					var column = (BaseWriter.ColumnInfo2)Ⴓ.Get(name);
 					// Only non-empty defaults are stored, so empty ones fall back to the fixed
 					// value used in the closing section.

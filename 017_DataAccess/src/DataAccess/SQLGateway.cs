@@ -52,7 +52,7 @@ namespace DataAccess
 				// own label.
 				if (MelmeTro.core.StringMatcher.Match(names[i], a) && MelmeTro.core.StringMatcher.Match(names[i], Label))
 				{
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(result, names[i], 548, 533);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(result, names[i], 548, 533);
 				}
 			}
 			return result;
@@ -159,7 +159,7 @@ namespace DataAccess
 				// Keys must match both the pattern and the title to be listed.
 				if (MelmeTro.core.StringMatcher.Match(key, a) && MelmeTro.core.StringMatcher.Match(key, Title))
 				{
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(result, key, 961, 1008);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(result, key, 961, 1008);
 				}
 			}
 			EvdeFen.Sql.SqlMemoryQueryStatement.Ⴐ<ArrayList>(result, 743, 705);

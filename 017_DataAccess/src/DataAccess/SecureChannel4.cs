@@ -125,7 +125,7 @@ namespace DataAccess
 						entry.Key = ExtractValue(bag.Counter.Ⴀ, DaemonDataSourceFactory.ResolveName('\u001F', 0, 1485168944, typeof(ArrayJoiner)));
 						entry.Text = ExtractValue(bag.Counter.Ⴀ, MelmeTro.core.ConnectionOption.DecodeString(6, 1116051179, 6));
 						entry.Data = certificate;
-						MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(Rows, entry, 559, 542);
+						MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(Rows, entry, 559, 542);
 					}
 				}
 				else if (bag.Items.Ⴄ is DbCommandFactory)
@@ -134,7 +134,7 @@ namespace DataAccess
 					entry.Ⴐ = ExtractValue(bag.Counter.Ⴀ, DaemonDataSourceFactory.ResolveName('x', 0, 1485168944, typeof(ProbeTypeFour)));
 					entry.Ⴗ = ExtractValue(bag.Counter.Ⴀ, MelmeTro.core.ConnectionOption.DecodeString(6, 1116051176, 5));
 					entry.Ⴈ = (DbCommandFactory)bag.Items.Ⴄ;
-					MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(this.entries, entry, 30, 47);
+					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(this.entries, entry, 30, 47);
 				}
 			}
 		}

@@ -274,8 +274,8 @@ namespace DataAccess
     public void WriteBytesResult(ByteBuffer6 pobjcLink)
     {
     var objpsConn = new ItemList();
-    if (HasActiveContext()) MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(objpsConn, GetContext(), 781, 828);
-    if (HasDispatch()) MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(objpsConn, GetDispatcher(), 157, 172);
+    if (HasActiveContext()) MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(objpsConn, GetContext(), 781, 828);
+    if (HasDispatch()) MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(objpsConn, GetDispatcher(), 157, 172);
     if (objpsConn.CountItems() > 0) SessionHandler5.CopyItems(objpsConn, pobjcLink);
     }
     public void WriteBytes(byte[] psConnBytes)

@@ -50,7 +50,7 @@ namespace DataAccess
 				}
 				// Each kept column name is recorded in header order; rows read the same list, so
 				// header and row fields stay aligned.
-				MelmeTro.core.ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(state.Values, name, 612, 597);
+				MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(state.Values, name, 612, 597);
 				this.AppendColumn(buffer, column, index);
 			}
 			buffer.Append(lineTerminator);

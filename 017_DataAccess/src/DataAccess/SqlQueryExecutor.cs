@@ -596,7 +596,7 @@ namespace DataAccess
                         ? ((CoreTypeConverter)converter).ConvertToString(((SqlValue)obj3).GetOriginalValue())
                         : MelmeTro.core.ConnectionOption.DecodeString(4, 1116016129, 7);
                     c.Put(StringCleaner.Ⴃ<string>(column.GetColumnName(), '͚', '̀'), (object)i++);
-                    ValueResultSet.Ⴀ<object, ArrayList>(d, e, 113, 64);
+                    ValueResultSet.AddToList<object, ArrayList>(d, e, 113, 64);
                 }
             }
             if (rColumns != null)
@@ -681,7 +681,7 @@ namespace DataAccess
                         object val = rowsToInsert.GetValue(i);
                         vals.Add(val);
                         string text = ((CoreTypeConverter)converter).ConvertToString(val);
-                        ValueResultSet.Ⴀ<object, ArrayList>(vals2, text, 903, 950);
+                        ValueResultSet.AddToList<object, ArrayList>(vals2, text, 903, 950);
                     }
                     bulkRow.SetKeyIndex(tableKeyHashtable);
                     bulkRow.SetValues(vals2);

@@ -37,7 +37,7 @@ internal sealed class TagScanner
         TagScanner scanner = new TagScanner(text);
         while (scanner.ScanToken())
         {
-            MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(list, new App.Messaging.ObjectReference(scanner
+            MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(list, new App.Messaging.ObjectReference(scanner
                 .GetTagName(), scanner.GetTokenText(), ResponseParser.DecodeStringAlternate(2, 333513040, '¾'), level), 779, 826
                 );
         }

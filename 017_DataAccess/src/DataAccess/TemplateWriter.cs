@@ -139,7 +139,7 @@ namespace DataAccess {
 						MultiValues.Put(key, new JavaVector<string>());
 					}
 					JavaVector<string> values = (JavaVector<string>)MultiValues.Get(key);
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(values, entries[i], 290, 275);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(values, entries[i], 290, 275);
 				}
 			}
 			// IsEmpty is true only when no headers are configured and the current entry has any
@@ -159,7 +159,7 @@ namespace DataAccess {
 					// field names.
 					Bindings.Put(StringConverter2.ToLowerOrFullPath<string>(name, 'ș', 'ȃ'), new TemplateWriter.FieldBinding(label as string, option.DatabaseName));
 					if (option.IgnoreErrors) {
-						MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(fieldNames, name, 839, 886);
+						MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(fieldNames, name, 839, 886);
 					}
 				}
 			}
@@ -168,7 +168,7 @@ namespace DataAccess {
 				// Record children are indexed from 1, so the loop runs from 1 through count
 				// inclusive.
 				for (int i = 1; i <= count; i++) {
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(fieldNames, Record.GetValueAt(DaemonDataSourceFactory.ResolveName('î', 5, 1485127388, typeof(CodecHelpers)), i), 978, 995);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(fieldNames, Record.GetValueAt(DaemonDataSourceFactory.ResolveName('î', 5, 1485127388, typeof(CodecHelpers)), i), 978, 995);
 				}
 			}
 			// Any field name containing ':' is reduced to the text after its first colon. For

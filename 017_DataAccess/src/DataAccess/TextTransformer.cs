@@ -87,9 +87,9 @@ namespace DataAccess
 			// The list holds the three supported names in the same order as the values they select
 			// in GetValue and SetValue.
 			object obj = new JavaVector();
-			ValueResultSet.Ⴀ<object, ArrayList>(obj as JavaVector, DaemonDataSourceFactory.ResolveName('\u00A4', 3, 1485127262, typeof(EvdeFen.Sql.IWarningsSupport)), 222, 239);
-			ValueResultSet.Ⴀ<object, ArrayList>(obj as JavaVector, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.EHttpRequestSink), 8, 1094182807), 429, 412);
-			ValueResultSet.Ⴀ<object, ArrayList>(obj as JavaVector, DaemonDataSourceFactory.ResolveName('-', 8, 1485125172, typeof(WeekEndRange2)), 427, 410);
+			ValueResultSet.AddToList<object, ArrayList>(obj as JavaVector, DaemonDataSourceFactory.ResolveName('\u00A4', 3, 1485127262, typeof(EvdeFen.Sql.IWarningsSupport)), 222, 239);
+			ValueResultSet.AddToList<object, ArrayList>(obj as JavaVector, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.EHttpRequestSink), 8, 1094182807), 429, 412);
+			ValueResultSet.AddToList<object, ArrayList>(obj as JavaVector, DaemonDataSourceFactory.ResolveName('-', 8, 1485125172, typeof(WeekEndRange2)), 427, 410);
 			return obj as JavaVector;
 		}
 

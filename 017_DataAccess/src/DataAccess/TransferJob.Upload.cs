@@ -142,7 +142,7 @@ namespace DataAccess
 						throw;
 					}
 
-					MelmeTro.core.ValueResultSet.Ⴀ<object, ArrayList>(items, newSession, 360, 345);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(items, newSession, 360, 345);
 					NotifyStartTransfer(0, newSession.ႭႣႠ(), newSession.ႭႣႨ());
 					// The resume offset is used only once, so a later transfer starts at zero.
 					this.state2.Ⴜ = 0L;

@@ -135,7 +135,7 @@ namespace DataAccess
 				for (int i = 0; i < sourceChildren.Size(); i++)
 				{
 					ConfigNode child = (ConfigNode)sourceChildren.Get(i);
-					ValueResultSet.Ⴀ<object, ArrayList>(children, child, 682, 667);
+					ValueResultSet.AddToList<object, ArrayList>(children, child, 682, 667);
 				}
 			}
 		}

@@ -28,7 +28,7 @@ namespace DataAccess
 
             // Push appends, so the new item becomes the top at index count before count is
             // incremented.
-            ValueResultSet.Ⴀ<object, ArrayList>(this.items, item, 413, 428);
+            ValueResultSet.AddToList<object, ArrayList>(this.items, item, 413, 428);
 
             count++;
 

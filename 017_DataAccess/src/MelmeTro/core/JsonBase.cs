@@ -86,26 +86,26 @@ namespace MelmeTro.core
 									}
 									else
 									{
-										ValueResultSet.Ⴀ<object, System.Collections.ArrayList>((core.j2cs.JavaVector) existing, (string) subRow.Get(i), 172, 157);
+										ValueResultSet.AddToList<object, System.Collections.ArrayList>((core.j2cs.JavaVector) existing, (string) subRow.Get(i), 172, 157);
 									}
 								}
 								else
 								{
 									core.j2cs.JavaVector values = new core.j2cs.JavaVector();
-									ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(values, (string) existing, 722, 739);
+									ValueResultSet.AddToList<object, System.Collections.ArrayList>(values, (string) existing, 722, 739);
 									if (subRow.Get(i) is core.j2cs.JavaVector)
 									{
 										values.AddAll((core.j2cs.JavaVector) subRow.Get(i));
 									}
 									else
 									{
-										ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(values, (string) subRow.Get(i), 39, 22);
+										ValueResultSet.AddToList<object, System.Collections.ArrayList>(values, (string) subRow.Get(i), 39, 22);
 									}
 									row.SetElementAt(values, i);
 								}
 							}
 						}
-						ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(this.outputItems, row, 167, 150);
+						ValueResultSet.AddToList<object, System.Collections.ArrayList>(this.outputItems, row, 167, 150);
 					}
 					// The sub rows have been used up. They are reset so they are not merged into
 					// the next parent row.
@@ -139,7 +139,7 @@ namespace MelmeTro.core
 						{
 							Ⴍ(this.ႳႨ.Prefix, this.ႳႨ.Value);
 						}
-						ValueResultSet.Ⴀ<object, System.Collections.ArrayList>(this.outputItems, this.currentOutput, 50, 3);
+						ValueResultSet.AddToList<object, System.Collections.ArrayList>(this.outputItems, this.currentOutput, 50, 3);
 					}
 				}
 

@@ -2,7 +2,7 @@ namespace MelmeTro.core
 {
 	internal static class ValueResultSet
 	{
-		internal static void Ⴀ<T0, T1>(T1 list, T0 item, int key1, int key2) where T0 : class where T1 : System.Collections.ArrayList
+		internal static void AddToList<T0, T1>(T1 list, T0 item, int key1, int key2) where T0 : class where T1 : System.Collections.ArrayList
 		{
 			list.Add(item);
 		}
