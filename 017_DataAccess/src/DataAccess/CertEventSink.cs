@@ -341,7 +341,7 @@ namespace DataAccess
 
             string expected = A_4.GetEncodingName();
             string actual = new ConnectionDescriptor(A_0).GetEncodingName();
-            return MelmeTro.core.j2cs.CoreStream.Ⴄ<string, string>(actual, expected, 62, 34);
+            return MelmeTro.core.j2cs.CoreStream.StringEquals<string, string>(actual, expected, 62, 34);
         }
 
         internal sealed class CertRequest
