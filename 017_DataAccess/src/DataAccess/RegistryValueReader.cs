@@ -20,7 +20,7 @@ namespace DataAccess
       IEnumerable<char> value;
       try
       {
-        value = ValueConverter.GetValueOr<object>(TDS.Core.ColumnData.Ⴈ<string, RegistryKey, object>(key, valueName, string.Empty, 'Ş', 303), 849, 'ͦ');
+        value = ValueConverter.GetValueOr<object>(TDS.Core.ColumnData.GetRegistryValue<string, RegistryKey, object>(key, valueName, string.Empty, 'Ş', 303), 849, 'ͦ');
       }
       catch (System.Exception)
       {
