@@ -786,7 +786,7 @@ namespace DataAccess
             if (value.Length <= 4000)
                 return value;
 
-            return string.Concat(TDS.Core.TDS_SspiToken.Ⴃ<object>(value, 89, 't'));
+            return string.Concat(TDS.Core.TDS_SspiToken.GetHashCodeOf<object>(value, 89, 't'));
         }
 
         private static string GetDefaultCacheConnection(MelmeTro.core.EvdeFenConnection connection)

@@ -85,7 +85,7 @@ namespace DataAccess
 				}
 				else
 				{
-					result = (TDS.Core.TDS_SspiToken.Ⴃ<object>(this.context, 534, 'Ȼ') << ((5 + TDS.Core.TDS_SspiToken.Ⴃ<object>(this.state.Ⴐ, 22, ';') & 31) & 31));
+					result = (TDS.Core.TDS_SspiToken.GetHashCodeOf<object>(this.context, 534, 'Ȼ') << ((5 + TDS.Core.TDS_SspiToken.GetHashCodeOf<object>(this.state.Ⴐ, 22, ';') & 31) & 31));
 				}
 				return result;
 			}
@@ -162,7 +162,7 @@ namespace DataAccess
 
 			public override int GetHashCode()
 			{
-				int num = (TDS.Core.TDS_SspiToken.Ⴃ<object>(this.values.Parameter, 0, '-') << 5 + TDS.Core.TDS_SspiToken.Ⴃ<object>(this.values.BigValue, 791, '̺'));
+				int num = (TDS.Core.TDS_SspiToken.GetHashCodeOf<object>(this.values.Parameter, 0, '-') << 5 + TDS.Core.TDS_SspiToken.GetHashCodeOf<object>(this.values.BigValue, 791, '̺'));
 				return num;
 			}
 

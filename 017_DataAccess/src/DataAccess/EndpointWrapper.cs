@@ -53,7 +53,7 @@ namespace DataAccess
 
 		public override int GetHashCode()
 		{
-			int result = TDS.Core.TDS_SspiToken.Ⴃ<object>(this.endpoint, 940, '\u0381');
+			int result = TDS.Core.TDS_SspiToken.GetHashCodeOf<object>(this.endpoint, 940, '\u0381');
 			return result;
 		}
 

@@ -104,7 +104,7 @@ namespace DataAccess
 		public override int GetHashCode()
 		{
 			bool flag = this.payload == null;
-			int num = (TDS.Core.TDS_SspiToken.Ⴃ<object>(this.channel, 342, 'Ż') << 6) + (TDS.Core.TDS_SspiToken.Ⴃ<object>(this.source, 945, 'Μ') << 4) + (TDS.Core.TDS_SspiToken.Ⴃ<object>(this.target, 938, '·') << 2) + ((!flag) ? this.payload.Length : 0);
+			int num = (TDS.Core.TDS_SspiToken.GetHashCodeOf<object>(this.channel, 342, 'Ż') << 6) + (TDS.Core.TDS_SspiToken.GetHashCodeOf<object>(this.source, 945, 'Μ') << 4) + (TDS.Core.TDS_SspiToken.GetHashCodeOf<object>(this.target, 938, '·') << 2) + ((!flag) ? this.payload.Length : 0);
 			return num;
 		}
 

@@ -2,7 +2,7 @@ namespace TDS.Core
 {
 	internal static class TDS_SspiToken
 	{
-		internal static int Ⴃ<T0>(T0 value, int key1, char key2) where T0 : class
+		internal static int GetHashCodeOf<T0>(T0 value, int key1, char key2) where T0 : class
 		{
 			return value.GetHashCode();
 		}
