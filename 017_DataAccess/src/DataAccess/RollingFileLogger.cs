@@ -68,7 +68,7 @@ namespace DataAccess
 			{
 				if (writer != null)
 				{
-					execmodel.Debug.Ⴃ<TextWriter>(writer, 72, 52);
+					execmodel.Debug.CloseWriter<TextWriter>(writer, 72, 52);
 					fileSize.Value = new JavaFile(FilePath).FileLength();
 				}
 				bytesWritten = 0L;

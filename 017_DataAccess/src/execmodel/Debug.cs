@@ -2,7 +2,7 @@ namespace execmodel
 {
 	internal static class Debug
 	{
-		internal static void Ⴃ<T0>(T0 writer, int key1, int key2) where T0 : System.IO.TextWriter
+		internal static void CloseWriter<T0>(T0 writer, int key1, int key2) where T0 : System.IO.TextWriter
 		{
 			writer.Close();
 		}
