@@ -66,7 +66,7 @@ protected internal int ComputeFlags(FileLocator a, bool b) { return BuildFlags(a
 protected internal int BuildFlags(FileLocator a, bool b, bool c) {int d = 0;
 if (!c) b = a.Exists();
 if (b) d |= 16;
-FileAttributes e = execmodel.PredicateFunc.Ⴗ<FileSystemInfo>(new FileInfo(a.GetFullName()), 979, 1022);
+FileAttributes e = execmodel.PredicateFunc.GetAttributes<FileSystemInfo>(new FileInfo(a.GetFullName()), 979, 1022);
 if ((e & FileAttributes.Hidden) == FileAttributes.Hidden) d |= 2;
 if ((e & FileAttributes.ReadOnly) == FileAttributes.ReadOnly) d |= 1;
 if ((e & FileAttributes.Archive) == FileAttributes.Archive)  d |= 32;
