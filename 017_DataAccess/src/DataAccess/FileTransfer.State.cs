@@ -324,11 +324,11 @@ namespace DataAccess
 			if (!context.IsComplete)
 			{
 				this.CompactBuffer();
-				execmodel.ScalarListSubQuery.Ⴗ<StringBuilder, string>(buffer, text, 267, 382);
+				execmodel.ScalarListSubQuery.AppendText<StringBuilder, string>(buffer, text, 267, 382);
 			}
 			else
 			{
-				execmodel.ScalarListSubQuery.Ⴗ<StringBuilder, string>(buffer, text, 937, 988);
+				execmodel.ScalarListSubQuery.AppendText<StringBuilder, string>(buffer, text, 937, 988);
 			}
 			int length = execmodel.ExistsExecutor.ParseOrLength<string>(text, '͕', '͡');
 			this.Advance(context.Position + length);

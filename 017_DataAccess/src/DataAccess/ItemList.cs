@@ -148,9 +148,9 @@ namespace DataAccess
 			{
 				if (i > 0)
 				{
-					ScalarListSubQuery.Ⴗ<StringBuilder, string>(builder, ResponseParser.DecodeStringAlternate(7, 333517657, 'I'), 474, 431);
+					ScalarListSubQuery.AppendText<StringBuilder, string>(builder, ResponseParser.DecodeStringAlternate(7, 333517657, 'I'), 474, 431);
 				}
-				ScalarListSubQuery.Ⴗ<StringBuilder, string>(builder, ValueConverter.GetValueOr<object>(MemoryWrapper.GetListItem<ArrayList>(this, i, 599, 515), 847, '\u0378'), 295, 338);
+				ScalarListSubQuery.AppendText<StringBuilder, string>(builder, ValueConverter.GetValueOr<object>(MemoryWrapper.GetListItem<ArrayList>(this, i, 599, 515), 847, '\u0378'), 295, 338);
 			}
 			builder.Append(']');
 			return builder.ToString();

@@ -136,11 +136,11 @@ namespace DataAccess
             // n items get n-1 separators.
             if (this.items.CountItems() > 0)
             {
-                execmodel.ScalarListSubQuery.Ⴗ<StringBuilder, string>(stringBuilder, ValueConverter.GetValueOr<object>(this.items.GetItem(0), 700, '\u028B'), 1013, 896);
+                execmodel.ScalarListSubQuery.AppendText<StringBuilder, string>(stringBuilder, ValueConverter.GetValueOr<object>(this.items.GetItem(0), 700, '\u028B'), 1013, 896);
                 for (int i = 1; i < this.items.CountItems(); i++)
                 {
-                    execmodel.ScalarListSubQuery.Ⴗ<StringBuilder, string>(stringBuilder, nsoftware.IPWorks.ECertMgr.Ⴍ(14, 2, 675265672), 388, 497);
-                    execmodel.ScalarListSubQuery.Ⴗ<StringBuilder, string>(stringBuilder, ValueConverter.GetValueOr<object>(this.items.GetItem(i), 76, '{'), 32, 85);
+                    execmodel.ScalarListSubQuery.AppendText<StringBuilder, string>(stringBuilder, nsoftware.IPWorks.ECertMgr.Ⴍ(14, 2, 675265672), 388, 497);
+                    execmodel.ScalarListSubQuery.AppendText<StringBuilder, string>(stringBuilder, ValueConverter.GetValueOr<object>(this.items.GetItem(i), 76, '{'), 32, 85);
                 }
             }
             // A fixed suffix always closes the text, even when the list is empty.
