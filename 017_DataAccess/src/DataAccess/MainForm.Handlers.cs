@@ -31,7 +31,7 @@ namespace DataAccess
         private void PopulateItems(ListView list, Certificate certificate)
         {
             list.SelectedItems.Clear();
-            nsoftware.IPWorks.EXMLp.Ⴅ<Control>(list, 'ɦ', 'ȷ');
+            nsoftware.IPWorks.EXMLp.FocusControl<Control>(list, 'ɦ', 'ȷ');
             foreach (ListViewItem item in MelmeTro.MIRORELException.GetListItems<ListView>(list, 945, 'Ϭ'))
             {
                 Certificate entry = (Certificate)item.Tag;
