@@ -787,8 +787,8 @@ namespace DataAccess
             {
                 return new string[0];
             }
-            char[] chars = (char[])prirolor.RedShiftDataAccess.Ⴈ<string>(text, 364, 260);
-            char[] separators = (char[])prirolor.RedShiftDataAccess.Ⴈ<string>(delimiters, 973, 933);
+            char[] chars = (char[])prirolor.RedShiftDataAccess.ToCharArray<string>(text, 364, 260);
+            char[] separators = (char[])prirolor.RedShiftDataAccess.ToCharArray<string>(delimiters, 973, 933);
             ItemList parts = new ItemList();
             int start = 0;
             for (int i = 0; i < chars.Length; i++)
@@ -1222,7 +1222,7 @@ namespace DataAccess
         internal static char[] StringToChars(string value)
         {
             string text = QueryPreparationStatement.ConcatenateValues<string, string>(value, ResponseParser.DecodeStringFromTable(4, 851940195, 'ó'), 66, 84);
-            return (char[])prirolor.RedShiftDataAccess.Ⴈ<string>(text, 789, 893);
+            return (char[])prirolor.RedShiftDataAccess.ToCharArray<string>(text, 789, 893);
         }
 
         public static int ReadInt32At(byte[] bytes, int index)

@@ -85,7 +85,7 @@ namespace DataAccess
 
             if (text != null && execmodel.ExistsExecutor.ParseOrLength<string>(text, 'ʶ', 'ʂ') > 0)
             {
-                chars = prirolor.RedShiftDataAccess.Ⴈ<string>(text, 913, 1017) as char[];
+                chars = prirolor.RedShiftDataAccess.ToCharArray<string>(text, 913, 1017) as char[];
             }
 
             for (index = 0; index < chars.Length; index++)

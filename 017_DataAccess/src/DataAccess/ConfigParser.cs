@@ -78,7 +78,7 @@ namespace DataAccess {
                 h = null;
             } else {
                 c = MelmeTro.Formatters.lessthan.FindLastCharIndex<string>(a, '.', 500, 503);
-                d = (char[])prirolor.RedShiftDataAccess.Ⴈ<string>(a, 44, 68);
+                d = (char[])prirolor.RedShiftDataAccess.ToCharArray<string>(a, 44, 68);
                 // A dotted name, or one whose first character is already uppercase (65..90), is
                 // left alone and the method returns null.
                 if (c != -1 || (d[0] >= 65 && d[0] <= 90)) {
@@ -127,7 +127,7 @@ namespace DataAccess {
             if (((string[])d).Length > 1) {
                 g = IndexEncoder.IndexOfSequence<string, string>(((string[])d)[((string[])d).Length - 2], MelmeTro.Formatters.toitalic.Ⴃ(991531179, 'Î', 3), 501, 490);
                 if (g != -1) {
-                    i = prirolor.RedShiftDataAccess.Ⴈ<string>(QueryFormatter.ExtractSegment<string>(((string[])d)[((string[])d).Length - 2], 0, g, 432, 393), 991, 951);
+                    i = prirolor.RedShiftDataAccess.ToCharArray<string>(QueryFormatter.ExtractSegment<string>(((string[])d)[((string[])d).Length - 2], 0, g, 432, 393), 991, 951);
                     if (((char[])i).Length > 1) {
                         if (((char[])i)[0] >= 65) {
                             k = ((char[])i)[0] > 90;

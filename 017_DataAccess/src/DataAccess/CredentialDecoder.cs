@@ -119,7 +119,7 @@ namespace DataAccess
                 return value;
             }
             scheme = EvdeFen.Functions.UPPER.Ⴈ<string>(QueryFormatter.ExtractSegment<string>(text, 0, index, 290, 283), 242, 178);
-            inner = EvdeFen.Functions.UPPER.Ⴈ<string>(MemoryWrapper.TrimTail<string>(MelmeTro.Formatters.power.TrimStartChars<string>(QueryFormatter.ExtractSegment<string>(text, index, execmodel.ExistsExecutor.ParseOrLength<string>(text, '͝', 'ͩ') - index, 76, 117), prirolor.RedShiftDataAccess.Ⴈ<string>(prefix, 414, 502), 8, 25), prirolor.RedShiftDataAccess.Ⴈ<string>(suffix, 67, 43), 889, 858), 243, 179);
+            inner = EvdeFen.Functions.UPPER.Ⴈ<string>(MemoryWrapper.TrimTail<string>(MelmeTro.Formatters.power.TrimStartChars<string>(QueryFormatter.ExtractSegment<string>(text, index, execmodel.ExistsExecutor.ParseOrLength<string>(text, '͝', 'ͩ') - index, 76, 117), prirolor.RedShiftDataAccess.ToCharArray<string>(prefix, 414, 502), 8, 25), prirolor.RedShiftDataAccess.ToCharArray<string>(suffix, 67, 43), 889, 858), 243, 179);
             // An empty payload between the delimiters yields null, not the original value, so
             // callers can get null back for non-null input.
             if (CipherAlgorithm.IsKeyEmpty<string>(inner, 82, 118))

@@ -77,7 +77,7 @@ namespace DataAccess
 		char[] chars = new char[0];
 		if (text != null && execmodel.ExistsExecutor.ParseOrLength<string>(text, '\u008E', 'º') > 0)
 		{
-			chars = prirolor.RedShiftDataAccess.Ⴈ<string>(text, 902, 1006) as char[];
+			chars = prirolor.RedShiftDataAccess.ToCharArray<string>(text, 902, 1006) as char[];
 			start = index = 0;
 			for (; index < chars.Length; index++)
 			{

@@ -11,12 +11,12 @@ namespace DataAccess
         // Methods
         public static bool IsPatternMatch(string text, string pattern)
         {
-            return PatternMatcher.MatchPattern(prirolor.RedShiftDataAccess.Ⴈ<string>(text, 0x222, 0x24a), 0, prirolor.RedShiftDataAccess.Ⴈ<string>(pattern, 0x163, 0x10b), 0);
+            return PatternMatcher.MatchPattern(prirolor.RedShiftDataAccess.ToCharArray<string>(text, 0x222, 0x24a), 0, prirolor.RedShiftDataAccess.ToCharArray<string>(pattern, 0x163, 0x10b), 0);
         }
 
         public static bool IsPatternMatchWithOption(string text, string pattern, bool ignoreCase)
         {
-            return PatternMatcher.MatchPatternCore(prirolor.RedShiftDataAccess.Ⴈ<string>(text, 0x137, 0x15f), 0, prirolor.RedShiftDataAccess.Ⴈ<string>(pattern, 0xfc, 0x94), 0, ignoreCase);
+            return PatternMatcher.MatchPatternCore(prirolor.RedShiftDataAccess.ToCharArray<string>(text, 0x137, 0x15f), 0, prirolor.RedShiftDataAccess.ToCharArray<string>(pattern, 0xfc, 0x94), 0, ignoreCase);
         }
 
         public static bool MatchPattern(char[] text, int textIndex, char[] pattern, int patternIndex)

@@ -74,7 +74,7 @@ internal sealed class TagScanner
         chars = null;
         tokenText = ResponseParser.DecodeStringAlternate(2, 333513040, '«');
         tagName = ResponseParser.DecodeStringAlternate(1, 333513043, 'V');
-        chars = prirolor.RedShiftDataAccess.Ⴈ<string>(text, 312, 336);
+        chars = prirolor.RedShiftDataAccess.ToCharArray<string>(text, 312, 336);
         length = chars.Length;
     }
 
