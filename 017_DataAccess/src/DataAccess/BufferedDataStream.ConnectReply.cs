@@ -30,7 +30,7 @@ namespace DataAccess
             second = FormulaAliasRewriter.IndexOfFrom<string, string> (line, ReturnValueCommand.DecodeTableEntry (1079453765, 6, 2, 10L), first + 1, 672, 733);
             code = MelmeTro.core.j2cs.Converter.GetSubstring (line, first + 1, second);
             reason = MelmeTro.core.j2cs.Converter.GetSubstring (line, second + 1);
-            status = execmodel.ExistsExecutor.ParseOrLength<string> (EvdeFen.Functions.UPPER.Ⴈ<string> (code, 998, 934), 'Ϟ', 'ϫ');
+            status = execmodel.ExistsExecutor.ParseOrLength<string> (EvdeFen.Functions.UPPER.TrimText<string> (code, 998, 934), 'Ϟ', 'ϫ');
             // A 401 or 407 challenge and any 2xx status are both accepted here. 2xx skips straight
             // to draining headers (stage 5), while a challenge collects headers so the body can be
             // skipped before resending.
@@ -53,7 +53,7 @@ namespace DataAccess
             name = HeaderParser2.ExtractHeaderName (line);
             value = HeaderParser2.ExtractHeaderValue (line);
             if (MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase (name, MelmeTro.core.ConnectionOption.DecodeString (10, 1116050810, 1))) {
-              this.ExpectedLength = execmodel.ExistsExecutor.ParseOrLength<string> (EvdeFen.Functions.UPPER.Ⴈ<string> (value, 743, 679), 'y', 'L');
+              this.ExpectedLength = execmodel.ExistsExecutor.ParseOrLength<string> (EvdeFen.Functions.UPPER.TrimText<string> (value, 743, 679), 'y', 'L');
               this.BytesRead = 0;
             } else if (MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase (name, StringResolver.DecodeString (10L, null, 994093549, 3))) {
               scheme = this.GetServerName ();
@@ -114,7 +114,7 @@ namespace DataAccess
           case 6:
             if (this.TokenReader.GetPosition () > 0) {
               // Chunk sizes are hexadecimal, for example "1a" is 26 bytes.
-              this.ExpectedLength = MemoryQueryStatement.ParseNumber<string> (EvdeFen.Functions.UPPER.Ⴈ<string> (this.TokenReader.ToEncodedText (), 596, 532), System.Globalization.NumberStyles.HexNumber, 332, 356);
+              this.ExpectedLength = MemoryQueryStatement.ParseNumber<string> (EvdeFen.Functions.UPPER.TrimText<string> (this.TokenReader.ToEncodedText (), 596, 532), System.Globalization.NumberStyles.HexNumber, 332, 356);
               this.BytesRead = 0;
               this.Stage = 3;
             }

@@ -35,7 +35,7 @@ namespace DataAccess
                     second = FormulaAliasRewriter.IndexOfFrom<string, string>(line, ReturnValueCommand.DecodeTableEntry(1079453775, 21, 8, 2L), first + 1, 686, 723);
                     code = MelmeTro.core.j2cs.Converter.GetSubstring(line, first + 1, second);
                     reason = MelmeTro.core.j2cs.Converter.GetSubstring(line, second + 1);
-                    int status = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(code, 1010, 946), '\t', '<');
+                    int status = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.TrimText<string>(code, 1010, 946), '\t', '<');
                     // Only 401, 407 or a 2xx code may go on; anything else ends the handshake with
                     // error 118 and the proxy's own status and reason in the message.
                     if (status != 401 && status != 407 && EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(code, 0, 'ˍ', 675) != '2')
@@ -97,13 +97,13 @@ namespace DataAccess
                     {
                         // A length header sets the byte count to skip and clears IsClosed, so the
                         // body is counted off as fixed-length.
-                        ExpectedLength = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(value, 614, 550), 'ƃ', 'ƶ');
+                        ExpectedLength = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.TrimText<string>(value, 614, 550), 'ƃ', 'ƶ');
                         BytesRead = 0;
                         this.state.IsClosed = false;
                     }
                     else if (MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase(name, StringResolver.DecodeString(8L, null, 994093544, 6)))
                     {
-                        if (StringMatcher3.Matches<string, string>(EvdeFen.Functions.UPPER.Ⴈ<string>(StringConverter2.ToLowerOrFullPath<string>(value, '϶', 'Ϭ'), 221, 157), StringResolver.DecodeString(6L, null, 994164156, 8), '͵', '̕'))
+                        if (StringMatcher3.Matches<string, string>(EvdeFen.Functions.UPPER.TrimText<string>(StringConverter2.ToLowerOrFullPath<string>(value, '϶', 'Ϭ'), 221, 157), StringResolver.DecodeString(6L, null, 994164156, 8), '͵', '̕'))
                         {
                             outbox.ParseChallenge(value);
                         }
@@ -181,7 +181,7 @@ namespace DataAccess
                     {
                         // Chunk sizes are hexadecimal, as in HTTP chunked transfer coding, so "1A"
                         // gives 26 bytes.
-                        ExpectedLength = MemoryQueryStatement.ParseNumber<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(TokenReader.ToEncodedText(), 278, 342), NumberStyles.HexNumber, 705, 745);
+                        ExpectedLength = MemoryQueryStatement.ParseNumber<string>(EvdeFen.Functions.UPPER.TrimText<string>(TokenReader.ToEncodedText(), 278, 342), NumberStyles.HexNumber, 705, 745);
                         BytesRead = 0;
                         // A zero-size chunk ends the body, so recording is switched off and the
                         // next segment goes to the resend.

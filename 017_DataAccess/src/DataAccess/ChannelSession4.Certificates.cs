@@ -96,7 +96,7 @@ namespace DataAccess {
                 // Key usage is checked only when a label is set, the transform allows it and the
                 // certificate carries a usage value. The usage is upper-cased before comparison.
                 if (!ByteConverter.IsNullOrEmptyText(context.Label) && context.Transform.IsVersion771() && certificate != null && certificate.GetSignatureAlgorithm() != null) {
-                    object usage = EvdeFen.Functions.UPPER.Ⴈ<string>(certificate.GetSignatureAlgorithm(), 525, 589);
+                    object usage = EvdeFen.Functions.UPPER.TrimText<string>(certificate.GetSignatureAlgorithm(), 525, 589);
                     bool allowed = true;
                     if (MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase((string)usage, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 0, 675233744))) {
                         allowed = MatchesTypeSpec(context.Label, TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.sqlite3_index_constraint), 3, 1094184769), ResponseParser.DecodeStringFromTable(8, 851927025, 'â'));

@@ -19,8 +19,8 @@ namespace DataAccess
                     continue;
                 }
 
-                string key = StringConverter2.ToLowerOrFullPath<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(pair[0], 749, 685), '<', '&') as string;
-                string value = StringConverter2.ToLowerOrFullPath<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(pair[1], 744, 680), 'ȗ', 'ȍ') as string;
+                string key = StringConverter2.ToLowerOrFullPath<string>(EvdeFen.Functions.UPPER.TrimText<string>(pair[0], 749, 685), '<', '&') as string;
+                string value = StringConverter2.ToLowerOrFullPath<string>(EvdeFen.Functions.UPPER.TrimText<string>(pair[1], 744, 680), 'ȗ', 'ȍ') as string;
 
                 // Once set, each flag stays set for the rest of the loop. The type and the value
                 // can therefore be satisfied by different entries.

@@ -151,7 +151,7 @@ namespace DataAccess
             if (kind == 1)
             {
                 LogInfo(QueryPreparationStatement.ConcatenateValues<string, string>(ReturnValueCommand.DecodeTableEntry(1079428852, 21, 3, 13L), reader.Footer, 909, 923), MelmeTro.core.ConnectionOption.DecodeString(kind, 1116035858, 4));
-                int status = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(ExtractText(reader.Footer), 794, 858), '͕', '͠');
+                int status = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.TrimText<string>(ExtractText(reader.Footer), 794, 858), '͕', '͠');
                 // A 401 or 407 response marks the transfer as retryable, and while that holds,
                 // body data is not raised as data events.
                 IsRetryable = (status == 401 || status == 407) && !reader.TrimValues;

@@ -447,7 +447,7 @@ namespace DataAccess
 				}
 				else if (ch == ',')
 				{
-					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(tokens, EvdeFen.Functions.UPPER.Ⴈ<string>((string)token, 994, 930), 4, 53);
+					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(tokens, EvdeFen.Functions.UPPER.TrimText<string>((string)token, 994, 930), 4, 53);
 					token = ResponseParser.DecodeStringAlternate(0, 333513042, '\u001D');
 				}
 				else

@@ -223,7 +223,7 @@ namespace DataAccess
 			int bracketIndex = 0;
 			try
 			{
-				text = EvdeFen.Functions.UPPER.Ⴈ<string>(text, 719, 655);
+				text = EvdeFen.Functions.UPPER.TrimText<string>(text, 719, 655);
 				if (StringMatcher3.Matches<string, string>(text, DaemonDataSourceFactory.ResolveName('\u009C', 1, 1485165700, typeof(PipelineBase)), '\u0010', 'p'))
 				{
 					text = StringDecoder.SubstringFrom(text, execmodel.ExistsExecutor.ParseOrLength<string>(DaemonDataSourceFactory.ResolveName('\u0012', 4, 1485165697, typeof(MelmeTro.core.CCmdBehavior)), 'ϩ', 'ϝ'));
@@ -247,7 +247,7 @@ namespace DataAccess
 					index = IndexEncoder.IndexOfSequence<string, string>(text, nsoftware.IPWorks.ECertMgr.Ⴍ(7, 3, 675265717), 449, 478);
 					string credentials = StringDecoder.Substring(text, 0, index);
 					// index + 1 skips the separator between the credentials and the host.
-					text = EvdeFen.Functions.UPPER.Ⴈ<string>(StringDecoder.SubstringFrom(text, index + 1), 729, 665);
+					text = EvdeFen.Functions.UPPER.TrimText<string>(StringDecoder.SubstringFrom(text, index + 1), 729, 665);
 					string[] parts = StringDecoder.SplitStringSimple(credentials, ResponseParser.DecodeStringFromTable(6, 851956688, '°')) as string[];
 					// Only "user" or "user" plus "password" are accepted. Any other count of
 					// fields fails the parse.
@@ -292,7 +292,7 @@ namespace DataAccess
 					port = execmodel.ExistsExecutor.ParseOrLength<string>(portText, 'ȳ', 'Ȇ');
 				}
 
-				hostPart = EvdeFen.Functions.UPPER.Ⴈ<string>(hostPart, 280, 344);
+				hostPart = EvdeFen.Functions.UPPER.TrimText<string>(hostPart, 280, 344);
 				if (StringMatcher3.Matches<string, string>(hostPart, MelmeTro.Formatters.toitalic.Ⴃ(991545746, '#', 8), '\u0098', 'ø')
 					&& StringMatcher3.Matches<string, string>(hostPart, StringResolver.DecodeString(2L, null, 994157578, 7), 'ͺ', '̛'))
 				{
@@ -308,8 +308,8 @@ namespace DataAccess
 				if (EvdeFen.Functions.ACOS.TextContains<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453878, 13, 7, 5L), 'Ǯ', 410))
 				{
 					index = BufferEncoder.FindLastIndex<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453878, 31, 7, 0L), 120, 91);
-					mode = EvdeFen.Functions.UPPER.Ⴈ<string>(StringDecoder.SubstringFrom(text, index + 1), 432, 496);
-					text = EvdeFen.Functions.UPPER.Ⴈ<string>(StringDecoder.Substring(text, 0, index), 1020, 956);
+					mode = EvdeFen.Functions.UPPER.TrimText<string>(StringDecoder.SubstringFrom(text, index + 1), 432, 496);
+					text = EvdeFen.Functions.UPPER.TrimText<string>(StringDecoder.Substring(text, 0, index), 1020, 956);
 					if (!StringMatcher3.Matches<string, string>(mode, TDS.Core.TDS_Token.DecodeCachedString(typeof(ProtocolHandler), 1, 1094170406), '͛', '̻'))
 					{
 						return false;
@@ -317,13 +317,13 @@ namespace DataAccess
 
 					// Drops a four-character prefix of the type suffix. The next check requires a
 					// fixed separator, and then one more character is dropped.
-					mode = EvdeFen.Functions.UPPER.Ⴈ<string>(StringDecoder.SubstringFrom(mode, 4), 768, 832);
+					mode = EvdeFen.Functions.UPPER.TrimText<string>(StringDecoder.SubstringFrom(mode, 4), 768, 832);
 					if (!StringMatcher3.Matches<string, string>(mode, ResponseParser.DecodeStringAlternate(7, 333513748, '\n'), '͋', '̫'))
 					{
 						return false;
 					}
 
-					mode = EvdeFen.Functions.UPPER.Ⴈ<string>(StringDecoder.SubstringFrom(mode, 1), 920, 984);
+					mode = EvdeFen.Functions.UPPER.TrimText<string>(StringDecoder.SubstringFrom(mode, 1), 920, 984);
 					index = IndexEncoder.IndexOfSequence<string, string>(mode, ResponseParser.DecodeStringFromTable(5, 851954617, 'V'), 207, 208);
 					// Anything from this marker on is not part of the transfer type.
 					if (index >= 0)

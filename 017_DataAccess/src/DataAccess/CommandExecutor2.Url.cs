@@ -10,7 +10,7 @@ namespace DataAccess
 			int index = IndexEncoder.IndexOfSequence<string, string>(url, MelmeTro.Formatters.toitalic.Ⴃ(991545759, '8', 5), 903, 920);
 			if (index > -1)
 			{
-				string prefix = EvdeFen.Functions.UPPER.Ⴈ<string>(MelmeTro.core.j2cs.Converter.GetSubstring(url, 0, index), 172, 236);
+				string prefix = EvdeFen.Functions.UPPER.TrimText<string>(MelmeTro.core.j2cs.Converter.GetSubstring(url, 0, index), 172, 236);
 				bool keepAsIs = !StringMatcher3.Matches<string, string>(prefix, MelmeTro.core.MIMEPart.Ⴃ(null, 0, 'i', 278958139), 'Ž', 'Ĝ')
 					&& execmodel.ExistsExecutor.ParseOrLength<string>(prefix, 'ͭ', '͙') != 0;
 				if (!keepAsIs)
@@ -68,7 +68,7 @@ namespace DataAccess
 					// The port is the whole tail after the separator, passed through the same
 					// helper used for lengths and upper-casing; a present port overrides the
 					// scheme default.
-					port[0] = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(MelmeTro.core.j2cs.Converter.GetSubstring(url, index + 1), 530, 594), 'ϴ', 'ρ');
+					port[0] = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.TrimText<string>(MelmeTro.core.j2cs.Converter.GetSubstring(url, index + 1), 530, 594), 'ϴ', 'ρ');
 					url = MelmeTro.core.j2cs.Converter.GetSubstring(url, 0, index);
 				}
 

@@ -55,7 +55,7 @@ namespace DataAccess
 				{
 					this.ReportError(ex);
 				}
-				int statusCode = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(this.ReadNextValue(this.AccountId), 859, 795), 'y', 'L');
+				int statusCode = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.TrimText<string>(this.ReadNextValue(this.AccountId), 859, 795), 'y', 'L');
 				// 401 and 407 mark an authentication challenge; while set, body blocks are stored
 				// or written but not reported through OnDataBlock.
 				this.IsReady4 = statusCode == 401 || statusCode == 407;
@@ -140,7 +140,7 @@ namespace DataAccess
 				}
 				try
 				{
-					string sizeLine = EvdeFen.Functions.UPPER.Ⴈ<string>(ByteConverter.DecodeFullText(data), 398, 462);
+					string sizeLine = EvdeFen.Functions.UPPER.TrimText<string>(ByteConverter.DecodeFullText(data), 398, 462);
 					if (this.cbi >= 3)
 					{
 						this.LogInfo(sizeLine, ResponseParser.DecodeStringAlternate(7, 333550995, 'í'));

@@ -409,7 +409,7 @@ namespace DataAccess
         {
             try
             {
-                return execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(text, 605, 541), '¤', '\u0091');
+                return execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.TrimText<string>(text, 605, 541), '¤', '\u0091');
             }
             catch (Exception ex)
             {
@@ -834,7 +834,7 @@ namespace DataAccess
                 {
                     // The tail is trimmed by a different call from the ClassifyCharacter loop used
                     // for inner pieces.
-                    last = EvdeFen.Functions.UPPER.Ⴈ<string>(last, 609, 545);
+                    last = EvdeFen.Functions.UPPER.TrimText<string>(last, 609, 545);
                 }
                 if (execmodel.ExistsExecutor.ParseOrLength<string>(last, '̇', '̳') > 0 || keepEmpty)
                 {

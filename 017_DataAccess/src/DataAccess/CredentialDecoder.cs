@@ -94,7 +94,7 @@ namespace DataAccess
             {
                 return value;
             }
-            text = EvdeFen.Functions.UPPER.Ⴈ<string>(value, 350, 286);
+            text = EvdeFen.Functions.UPPER.TrimText<string>(value, 350, 286);
             if (StringMatcher3.Matches<string, string>(text, MelmeTro.core.ConnectionOption.DecodeString(2, 1116023036, 6), 'Ď', 'ů'))
             {
                 prefix = ReturnValueCommand.DecodeTableEntry(1079457838, 8, 3, 1L);
@@ -118,8 +118,8 @@ namespace DataAccess
             {
                 return value;
             }
-            scheme = EvdeFen.Functions.UPPER.Ⴈ<string>(QueryFormatter.ExtractSegment<string>(text, 0, index, 290, 283), 242, 178);
-            inner = EvdeFen.Functions.UPPER.Ⴈ<string>(MemoryWrapper.TrimTail<string>(MelmeTro.Formatters.power.TrimStartChars<string>(QueryFormatter.ExtractSegment<string>(text, index, execmodel.ExistsExecutor.ParseOrLength<string>(text, '͝', 'ͩ') - index, 76, 117), prirolor.RedShiftDataAccess.ToCharArray<string>(prefix, 414, 502), 8, 25), prirolor.RedShiftDataAccess.ToCharArray<string>(suffix, 67, 43), 889, 858), 243, 179);
+            scheme = EvdeFen.Functions.UPPER.TrimText<string>(QueryFormatter.ExtractSegment<string>(text, 0, index, 290, 283), 242, 178);
+            inner = EvdeFen.Functions.UPPER.TrimText<string>(MemoryWrapper.TrimTail<string>(MelmeTro.Formatters.power.TrimStartChars<string>(QueryFormatter.ExtractSegment<string>(text, index, execmodel.ExistsExecutor.ParseOrLength<string>(text, '͝', 'ͩ') - index, 76, 117), prirolor.RedShiftDataAccess.ToCharArray<string>(prefix, 414, 502), 8, 25), prirolor.RedShiftDataAccess.ToCharArray<string>(suffix, 67, 43), 889, 858), 243, 179);
             // An empty payload between the delimiters yields null, not the original value, so
             // callers can get null back for non-null input.
             if (CipherAlgorithm.IsKeyEmpty<string>(inner, 82, 118))

@@ -98,7 +98,7 @@ namespace DataAccess
             {
                 // The suffix is upper-cased first so each branch below compares against a single
                 // form.
-                string algorithm = EvdeFen.Functions.UPPER.Ⴈ<string>(certificate.GetSuffix(), 896, 960);
+                string algorithm = EvdeFen.Functions.UPPER.TrimText<string>(certificate.GetSuffix(), 896, 960);
                 bool accepted = true;
                 if (StringDecoder.IsSameText(algorithm, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 6, 675233750)))
                 {

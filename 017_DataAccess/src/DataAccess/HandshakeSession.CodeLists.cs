@@ -25,8 +25,8 @@ internal static byte[] ParseEntry(string text)
 		int second = -1;
 		// Name and value are both normalised through the same calls before matching, so the
 		// comparisons below see the normalised form, not the raw text.
-		string name = StringConverter2.ToLowerOrFullPath<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(pair[0], 421, 485), 'ƪ', 'ư');
-		string value = StringConverter2.ToLowerOrFullPath<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(pair[1], 6, 70), ';', 'ͤ');
+		string name = StringConverter2.ToLowerOrFullPath<string>(EvdeFen.Functions.UPPER.TrimText<string>(pair[0], 421, 485), 'ƪ', 'ư');
+		string value = StringConverter2.ToLowerOrFullPath<string>(EvdeFen.Functions.UPPER.TrimText<string>(pair[1], 6, 70), ';', 'ͤ');
 
 		// Only the first matching branch sets the code; if two decoded names were equal, the later
 		// code could never be produced.
@@ -113,8 +113,8 @@ internal static bool CompareValues(string text, string expectedFirst, string exp
 		{
 			continue;
 		}
-		string name = StringConverter2.ToLowerOrFullPath<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(pair[0], 545, 609), 'ʒ', 'ʈ');
-		string value = StringConverter2.ToLowerOrFullPath<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(pair[1], 103, 39), 'U', 'O');
+		string name = StringConverter2.ToLowerOrFullPath<string>(EvdeFen.Functions.UPPER.TrimText<string>(pair[0], 545, 609), 'ʒ', 'ʈ');
+		string value = StringConverter2.ToLowerOrFullPath<string>(EvdeFen.Functions.UPPER.TrimText<string>(pair[1], 103, 39), 'U', 'O');
 
 		// Once a half is found it is not retested, so later entries can only supply the missing
 		// half.

@@ -168,7 +168,7 @@ namespace DataAccess
                 {
                     // The post-increment steps past the colon before the leading whitespace is
                     // skipped.
-                    string name = EvdeFen.Functions.UPPER.Ⴈ<string>(MelmeTro.core.j2cs.Converter.GetSubstring(line, 0, index++), 566, 630);
+                    string name = EvdeFen.Functions.UPPER.TrimText<string>(MelmeTro.core.j2cs.Converter.GetSubstring(line, 0, index++), 566, 630);
                     while (index < line.Length && IsWhitespace(line[index]))
                     {
                         index++;

@@ -536,7 +536,7 @@ namespace DataAccess {
           KeyValueEntry header = (KeyValueEntry)headers.GetItem(i);
           if (header.MatchesName(MelmeTro.core.MIMEPart.Ⴃ(null, 6, '2', 278951873))) {
             encoding = header.GetValue();
-            encoding = EvdeFen.Functions.UPPER.Ⴈ<string>(PatternMatcher3.ReplacePattern(encoding, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.htmldecode), 7, 1094147168), ResponseParser.DecodeStringAlternate(3, 333513041, '\n')), 476, 412);
+            encoding = EvdeFen.Functions.UPPER.TrimText<string>(PatternMatcher3.ReplacePattern(encoding, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.htmldecode), 7, 1094147168), ResponseParser.DecodeStringAlternate(3, 333513041, '\n')), 476, 412);
             break;
           }
         }

@@ -395,7 +395,7 @@ namespace DataAccess
                             string searchPattern = (string)keys.Current;
                             var instance = new MelmeTro.core.SQLBrokerUserInfo();
                             (instance as MelmeTro.core.SQLBrokerUserInfo).IsAdmin = true;
-                            ((MelmeTro.core.SQLBrokerUserInfo)instance).Username = EvdeFen.Functions.UPPER.Ⴈ<string>(searchPattern as string, 981, 917);
+                            ((MelmeTro.core.SQLBrokerUserInfo)instance).Username = EvdeFen.Functions.UPPER.TrimText<string>(searchPattern as string, 981, 917);
                             ((MelmeTro.core.SQLBrokerUserInfo)instance).Password = settings.IniSource.GetProperty(UsersSection, (string)(object)searchPattern);
                             bIInU.Add(instance as MelmeTro.core.SQLBrokerUserInfo);
                         }

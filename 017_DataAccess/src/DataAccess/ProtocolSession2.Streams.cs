@@ -60,7 +60,7 @@ namespace DataAccess
 					// The host is the text between the two markers. The port is whatever follows
 					// the second marker.
 					foundHost = StringDecoder.Substring(line, start + 1, end);
-					foundPort = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.Ⴈ<string>(StringDecoder.SubstringFrom(line, end + 1), 44, 108), '˾', 'ˋ');
+					foundPort = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.TrimText<string>(StringDecoder.SubstringFrom(line, end + 1), 44, 108), '˾', 'ˋ');
 					break;
 				}
 			}

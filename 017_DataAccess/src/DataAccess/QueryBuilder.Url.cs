@@ -58,14 +58,14 @@ namespace DataAccess
                 }
                 // Keys are stored upper-cased, so lookups should not depend on the case the client
                 // used.
-                key = EvdeFen.Functions.UPPER.Ⴈ<string>(MelmeTro.core.j2cs.Converter.GetSubstring(part, 0, separator), 368, 304);
+                key = EvdeFen.Functions.UPPER.TrimText<string>(MelmeTro.core.j2cs.Converter.GetSubstring(part, 0, separator), 368, 304);
                 // Only reads a value when at least one character follows the '='; for "A=" the
                 // separator is at 1 and the length is 2, so the value keeps its fallback.
                 if (separator + 1 < execmodel.ExistsExecutor.ParseOrLength<string>(part, 'Ͱ', '\u0344'))
                 {
                     // Values are upper-cased as well, so the original case of an option value
                     // never survives parsing.
-                    value = EvdeFen.Functions.UPPER.Ⴈ<string>(MelmeTro.core.j2cs.Converter.GetSubstring(part, separator + 1), 855, 791);
+                    value = EvdeFen.Functions.UPPER.TrimText<string>(MelmeTro.core.j2cs.Converter.GetSubstring(part, separator + 1), 855, 791);
                 }
                 // A repeated key overwrites the earlier entry, so the last occurrence in the
                 // string wins.

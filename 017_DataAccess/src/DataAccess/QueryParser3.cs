@@ -210,7 +210,7 @@ namespace DataAccess
 
                 // The key is the text before the colon with the colon left out. The value below is
                 // trimmed, so "Name:   x " yields the value "x".
-                string key = EvdeFen.Functions.UPPER.Ⴈ<string>(StringDecoder.Substring(line, 0, index++), 836, 772);
+                string key = EvdeFen.Functions.UPPER.TrimText<string>(StringDecoder.Substring(line, 0, index++), 836, 772);
                 // Skips spaces and tabs after the colon. The post-increment on the line above has
                 // already moved index past the colon, so the separator never reaches the value.
                 while (index < execmodel.ExistsExecutor.ParseOrLength<string>(line, 'Ɖ', 'ƽ') && IsBlank(line[index]))

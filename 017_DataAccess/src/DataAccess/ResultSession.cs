@@ -168,7 +168,7 @@ namespace DataAccess
                 // fall out of step.
                 if (separatorIndex == -1)
                 {
-                    ValueResultSet.AddToList<object, ArrayList>(ResultSet, UPPER.Ⴈ<string>(line, 457, 393), 580, 629);
+                    ValueResultSet.AddToList<object, ArrayList>(ResultSet, UPPER.TrimText<string>(line, 457, 393), 580, 629);
                     ValueResultSet.AddToList<object, ArrayList>(ResultRows, ResponseParser.DecodeStringAlternate(2, 333513040, 'T'), 766, 719);
                 }
                 else
@@ -176,7 +176,7 @@ namespace DataAccess
                     // The name is the part before the separator, upper-cased but not trimmed. The
                     // value is everything after it, trimmed. For example, "a = b " gives the name
                     // "A " and the value "b".
-                    ValueResultSet.AddToList<object, ArrayList>(ResultSet, UPPER.Ⴈ<string>(StringDecoder.Substring(line, 0, separatorIndex), 869, 805), 92, 109);
+                    ValueResultSet.AddToList<object, ArrayList>(ResultSet, UPPER.TrimText<string>(StringDecoder.Substring(line, 0, separatorIndex), 869, 805), 92, 109);
                     ResultRows.Add(StringDecoder.SubstringFrom(line, separatorIndex + 1).Trim());
                 }
             }

@@ -48,7 +48,7 @@ namespace DataAccess
 				}
 
 				CheckRoll();
-				EvdeFen.Functions.UPPER.Ⴍ<TextWriter, string>(writer, message, 'ί', 983);
+				EvdeFen.Functions.UPPER.WriteTextLine<TextWriter, string>(writer, message, 'ί', 983);
 				bytesWritten += MelmeTro.core.Utilities.GetBytes(message).Length;
 
 				// Flushes at the end of a batch or past 512000 counted bytes (about 500 KB). The

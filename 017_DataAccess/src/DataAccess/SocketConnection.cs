@@ -108,7 +108,7 @@ namespace DataAccess
 				ipaddress = this.IsSecureChannel() ? IPAddress.IPv6Any : IPAddress.Any;
 				// An empty host binds to the wildcard address of the chosen family; a host that
 				// does not parse as an address is resolved by name.
-				if (host.Length > 0 && !IPAddress.TryParse(EvdeFen.Functions.UPPER.Ⴈ<string>(host, 134, 198), out ipaddress))
+				if (host.Length > 0 && !IPAddress.TryParse(EvdeFen.Functions.UPPER.TrimText<string>(host, 134, 198), out ipaddress))
 				{
 					IPHostEntry iphostEntry = Converter2.Ⴐ<string>(host, 'ʦ', 'ʖ');
 					if (iphostEntry != null && iphostEntry.AddressList.Length > 0)

@@ -2,11 +2,6 @@ namespace EvdeFen.Functions
 {
 	partial class UPPER
 	{
-		internal static string Ⴈ<T0>(T0 text, int key1, int key2) where T0 : class
-		{
-			return ((string)(object)text).Trim();
-		}
-
 		internal static string Apply<T0>(T0 text, int key1, int key2) where T0 : class
 		{
 			return ((string)(object)text).Trim();
@@ -47,7 +42,7 @@ namespace EvdeFen.Functions
 			return ((string)(object)text).Trim();
 		}
 
-		internal static void Ⴍ<T0, T1>(T0 writer, T1 value, char key1, int key2) where T0 : System.IO.TextWriter where T1 : class
+		internal static void WriteTextLine<T0, T1>(T0 writer, T1 value, char key1, int key2) where T0 : System.IO.TextWriter where T1 : class
 		{
 			writer.WriteLine((string)(object)value);
 		}
