@@ -703,7 +703,7 @@ namespace DataAccess
             }
             // Reentrancy guard. Delivering data through SetBytesFlag can call back into Reload,
             // and a nested pass would read the same ReadPosition twice.
-            if (processing == true || !(Owner.Worker == null || (object)EvdeFen.Sql.SqlConditionNot.Ⴗ(134, 220) == (object)Owner.Worker))
+            if (processing == true || !(Owner.Worker == null || (object)EvdeFen.Sql.SqlConditionNot.GetCurrentThread(134, 220) == (object)Owner.Worker))
             {
                 NetworkHelper.PulseAll(CurrentValue);
                 return;

@@ -6,10 +6,5 @@ namespace EvdeFen.Sql
 		{
 			return System.Threading.Thread.CurrentThread;
 		}
-
-		internal static System.Threading.Thread Ⴗ(int key1, int key2)
-		{
-			return System.Threading.Thread.CurrentThread;
-		}
 	}
 }
