@@ -285,7 +285,7 @@ namespace DataAccess
                 // The position of the character in the character list picks its code, so both
                 // lists must stay in the same order. Adding or moving an entry in one list without
                 // the other shifts every later code.
-                int wIndex = SqlBulkDeleter.FindIndexInList<object, ArrayList>(characters, (object)global::EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(_In, i, 'ͬ', 770), 'Q', 9);
+                int wIndex = SqlBulkDeleter.FindIndexInList<object, ArrayList>(characters, (object)global::EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(_In, i, 'ͬ', 770), 'Q', 9);
                 if(wIndex >= 0)
                 {
                     byte[] wBytes = (byte[]) sequences.Get(wIndex);

@@ -34,9 +34,9 @@ namespace DataAccess
             // A 401 or 407 challenge and any 2xx status are both accepted here. 2xx skips straight
             // to draining headers (stage 5), while a challenge collects headers so the body can be
             // skipped before resending.
-            if (status == 401 || status == 407 || EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string> (code, 0, 'Ʃ', 455) == '2') {
+            if (status == 401 || status == 407 || EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string> (code, 0, 'Ʃ', 455) == '2') {
               this.TokenReader.ResetBuffer ();
-              this.Stage = (EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string> (code, 0, 'ο', 977) == '2' ? 5 : 2);
+              this.Stage = (EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string> (code, 0, 'ο', 977) == '2' ? 5 : 2);
             } else {
               this.Load (false, false);
               this.OnError (118, line);
@@ -96,7 +96,7 @@ namespace DataAccess
             second = FormulaAliasRewriter.IndexOfFrom<string, string> (line, ReturnValueCommand.DecodeTableEntry (1079453766, 25, 1, 15L), first + 1, 589, 560);
             code = MelmeTro.core.j2cs.Converter.GetSubstring (line, first + 1, second);
             reason = MelmeTro.core.j2cs.Converter.GetSubstring (line, second + 1);
-            if (EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string> (code, 0, 'Γ', 1021) == '2') {
+            if (EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string> (code, 0, 'Γ', 1021) == '2') {
               this.TokenReader.ResetBuffer ();
               this.Stage = 5;
             } else {

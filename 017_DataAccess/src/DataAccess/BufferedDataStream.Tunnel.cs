@@ -38,7 +38,7 @@ namespace DataAccess
                     int status = execmodel.ExistsExecutor.ParseOrLength<string>(EvdeFen.Functions.UPPER.TrimText<string>(code, 1010, 946), '\t', '<');
                     // Only 401, 407 or a 2xx code may go on; anything else ends the handshake with
                     // error 118 and the proxy's own status and reason in the message.
-                    if (status != 401 && status != 407 && EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(code, 0, 'ˍ', 675) != '2')
+                    if (status != 401 && status != 407 && EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(code, 0, 'ˍ', 675) != '2')
                     {
                         Load(false, false);
                         OnError(118, line);
@@ -55,7 +55,7 @@ namespace DataAccess
                     // The buffer is cleared before switching to the open connection, so no
                     // status-line text leaks into the data stream.
                     TokenReader.ResetBuffer();
-                    if (EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(code, 0, '·', 1001) == '2')
+                    if (EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(code, 0, '·', 1001) == '2')
                     {
                         Stage = 6;
                         transport.SetRecording(autoFlush);
@@ -157,7 +157,7 @@ namespace DataAccess
                     reason = MelmeTro.core.j2cs.Converter.GetSubstring(line, second + 1);
                     // After the resend only a 2xx is accepted; a second challenge is not answered
                     // again and fails with error 118.
-                    if (EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(code, 0, '»', 213) == '2')
+                    if (EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(code, 0, '»', 213) == '2')
                     {
                         TokenReader.ResetBuffer();
                         Stage = 6;

@@ -175,7 +175,7 @@ namespace DataAccess
             bool flush = false;
             for (int index = 0; index < execmodel.ExistsExecutor.ParseOrLength<string>(A_0, '\u00EB', '\u00DF'); index++)
             {
-                char ch = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(A_0, index, '\u037D', 787);
+                char ch = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(A_0, index, '\u037D', 787);
                 if (inKey)
                 {
                     if (ch == '=')

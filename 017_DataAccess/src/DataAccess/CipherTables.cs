@@ -392,7 +392,7 @@ namespace DataAccess
 			object hex = ResponseParser.DecodeStringAlternate(8, 333513050, '|');
 			for (int index = 0; index < a.Length; index++)
 			{
-				char ch = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(a, index, 'Ǹ', 406);
+				char ch = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(a, index, 'Ǹ', 406);
 				// The quoted state is tested before the escaped state, so a backslash inside
 				// quotes never starts a hex escape.
 				if (quoted)

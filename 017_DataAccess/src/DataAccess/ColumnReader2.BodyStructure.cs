@@ -67,7 +67,7 @@ namespace DataAccess
 				// The prefix is kept as is when it is at most one character long or its second
 				// character matches the tested value; otherwise a suffix is appended.
 				if (execmodel.ExistsExecutor.ParseOrLength<string>(body, 'ˈ', '˼') <= 1
-					|| EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(body, 1, 'í', 131) == EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(ReturnValueCommand.DecodeTableEntry(1079457836, 22, 1, 4L), 0, 'ͻ', 789))
+					|| EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(body, 1, 'í', 131) == EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(ReturnValueCommand.DecodeTableEntry(1079457836, 22, 1, 4L), 0, 'ͻ', 789))
 				{
 					partPrefix = b;
 				}

@@ -27,7 +27,7 @@ namespace DataAccess
                 // quotes skips the next character so an escaped quote does not end the string.
                 for (int position = 0; position < execmodel.ExistsExecutor.ParseOrLength<string>(base.DecodedText, 'ŉ', 'Ž'); position++)
                 {
-                    char currentChar = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(base.DecodedText, position, '͊', 804);
+                    char currentChar = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(base.DecodedText, position, '͊', 804);
                     if (currentChar == '"')
                     {
                         isInQuotes = !isInQuotes;
@@ -58,7 +58,7 @@ namespace DataAccess
                 int index = BufferEncoder.FindLastIndex<string, string>(base.DecodedText, token, 171, 136);
                 // Replaces the text with the unquoted name only when the name sits right after an
                 // opening quote in the reply.
-                if (index > 0 && EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(base.DecodedText, index - 1, '\\', 50) == '"')
+                if (index > 0 && EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(base.DecodedText, index - 1, '\\', 50) == '"')
                 {
                     base.DecodedText = token;
                 }

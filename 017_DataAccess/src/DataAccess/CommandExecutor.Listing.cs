@@ -56,7 +56,7 @@ internal sealed partial class CommandExecutor : SocketTransfer
 				do
 				{
 					j = IndexEncoder.IndexOfSequence<string, string>(i, ReturnValueCommand.DecodeTableEntry(1079453872, 5, 1, 4L), 882, 877);
-					if (j < 0 || EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(i, 0, ':', 84) == ' ')
+					if (j < 0 || EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(i, 0, ':', 84) == ' ')
 					{
 						// The first character of the remainder is skipped when taking the name.
 						d = StringDecoder.SubstringFrom(i, 1);

@@ -91,21 +91,21 @@ namespace DataAccess
 					user[0] = url;
 				}
 			}
-			else if (EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(url, 0, '̢', 844) == '/')
+			else if (EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(url, 0, '̢', 844) == '/')
 			{
 				path[0] = url;
 			}
 			else
 			{
-				if (EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(url, 0, 'ɱ', 543) == '.'
-					&& EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(url, 1, 'ʡ', 719) == '/')
+				if (EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(url, 0, 'ɱ', 543) == '.'
+					&& EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(url, 1, 'ʡ', 719) == '/')
 				{
 					url = MelmeTro.core.j2cs.Converter.GetSubstring(url, 2);
 				}
 				// Scan back to the last '/' of the current path to find the directory the relative
 				// text is joined onto.
 				int length = execmodel.ExistsExecutor.ParseOrLength<string>(path[0], '̷', '̃');
-				while (length > 0 && EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(path[0], length - 1, 'ű', 287) != '/')
+				while (length > 0 && EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(path[0], length - 1, 'ű', 287) != '/')
 				{
 					length--;
 				}

@@ -147,8 +147,8 @@ namespace DataAccess
             // is appended to the kept prefix.
             for (int i = execmodel.ExistsExecutor.ParseOrLength<string>(text, 'Χ', 'Γ') - 1; i >= 0; i--)
             {
-                if (EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(text, i, 'U', 59) == '\r'
-                    || EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(text, i, '̾', 848) == '\n')
+                if (EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(text, i, 'U', 59) == '\r'
+                    || EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(text, i, '̾', 848) == '\n')
                 {
                     // The end index is i + 1, so the CR or LF found is kept ahead of the appended
                     // NewLine.

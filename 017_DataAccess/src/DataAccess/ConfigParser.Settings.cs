@@ -161,7 +161,7 @@ namespace DataAccess
 					int num3 = 0;
 					while (num3 < execmodel.ExistsExecutor.ParseOrLength<string>(a, 'ʢ', 'ʖ'))
 					{
-						char c2 = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(a, num3, 'k', 5);
+						char c2 = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(a, num3, 'k', 5);
 						if (flag)
 						{
 							// The closing quote is dropped; an unterminated quote simply runs to

@@ -202,7 +202,7 @@ namespace DataAccess {
             // The escape character is matched first, so an escape already in the input is itself
             // escaped rather than treated as a delimiter.
             for (e = 0; e < a.Length; e++) {
-                f = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(a, e, 'ċ', 357);
+                f = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(a, e, 'ċ', 357);
                 if (f == c) {
                     d = MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(d, c, 'ɏ', 541);
                 } else {

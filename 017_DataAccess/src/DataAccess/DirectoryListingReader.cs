@@ -57,7 +57,7 @@ namespace DataAccess
 
             for (int pos = 0; pos < data.Length; pos++)
             {
-                char ch = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(data, pos, 'ş', 305);
+                char ch = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(data, pos, 'ş', 305);
                 if (rawXml != null)
                     rawXml.Append(ch);
                 if (state.Ⴈ != null)

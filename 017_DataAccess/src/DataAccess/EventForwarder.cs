@@ -135,7 +135,7 @@ namespace DataAccess
 							// Skips past the marker text and then any spaces or tabs that follow
 							// it.
 							start += execmodel.ExistsExecutor.ParseOrLength<string>(MelmeTro.Formatters.toitalic.Ⴃ(991504151, 'B', 8), '\u0097', '£');
-							while (EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(DecodedText, start, 'ɉ', 551) == ' ' || EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(DecodedText, start, 'Ǐ', 417) == '\t')
+							while (EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(DecodedText, start, 'ɉ', 551) == ' ' || EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(DecodedText, start, 'Ǐ', 417) == '\t')
 							{
 								start++;
 							}
@@ -152,7 +152,7 @@ namespace DataAccess
 							{
 								end++;
 							}
-							while (EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(DecodedText, end, 'Ū', 260) != ' ' && EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(DecodedText, end, '̔', 890) != '\t');
+							while (EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(DecodedText, end, 'Ū', 260) != ' ' && EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(DecodedText, end, '̔', 890) != '\t');
 						}
 						catch (Exception)
 						{

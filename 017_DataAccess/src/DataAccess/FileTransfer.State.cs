@@ -199,7 +199,7 @@ namespace DataAccess
 				{
 					// Each character of the new path gets bits 6 in its buffer entry; the bits are
 					// ORed, so flags set by earlier calls stay in place.
-					context.Buffer[(int)EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(value, i, 'Ƴ', 477)] |= 6;
+					context.Buffer[(int)EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(value, i, 'Ƴ', 477)] |= 6;
 				}
 				context.Alias = value;
 				return;
@@ -219,7 +219,7 @@ namespace DataAccess
 				this.CopyBuffer();
 				for (int i = 0; i < execmodel.ExistsExecutor.ParseOrLength<string>(value, 'Ƴ', 'Ƈ'); i++)
 				{
-					context.Buffer[(int)EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(value, i, 'ŗ', 313)] |= 1;
+					context.Buffer[(int)EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(value, i, 'ŗ', 313)] |= 1;
 				}
 				this.label = value;
 				return;

@@ -386,7 +386,7 @@ int i = FindLastSeparator(a);
 if (i == 0) {return StringDecoder.Substring(a, 0, 1);}
 if (i == -1) {return ResponseParser.DecodeStringAlternate(4, 333513046, 'g');}
 // After a drive colon the separator is kept, so "C:\x" gives "C:\" rather than "C:".
-if (i > 1 && EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(a, i - 1, '́', 879) == ':')
+if (i > 1 && EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(a, i - 1, '́', 879) == ':')
 return StringDecoder.Substring(a, 0, i + 1);
 return StringDecoder.Substring(a, 0, i);}
 protected internal string GetFileName(string a) {

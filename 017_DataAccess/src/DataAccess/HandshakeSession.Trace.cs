@@ -104,8 +104,8 @@ namespace DataAccess
 				text = ArrayJoiner.JoinValues(new object[]
 				{
 					text,
-					EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(hexDigits, (b[i] & 255) >> 4, 'Ȝ', 626),
-					EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(hexDigits, b[i] & 15, 'ͩ', 775),
+					EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(hexDigits, (b[i] & 255) >> 4, 'Ȝ', 626),
+					EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(hexDigits, b[i] & 15, 'ͩ', 775),
 					ReturnValueCommand.DecodeTableEntry(1079453766, 29, 1, 8L)
 				}, 'ά', 'φ');
 				// Only printable ASCII from 32 to 126 goes into the text column as itself. Any

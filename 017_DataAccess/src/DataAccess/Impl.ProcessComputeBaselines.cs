@@ -1,7 +1,7 @@
 namespace DataAccess {
     internal sealed class AlgorithmProvider : CryptoProvider {
         private static string NormalizeMethodName(string methodName) {
-            char first = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(methodName, 0, 'κ', 980);
+            char first = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(methodName, 0, 'κ', 980);
             bool isNormalized = TDS.Core.TDS_ENVCHANGE.ClassifyCharacter(first, 852, '͆');
             if (!isNormalized) {
                 methodName = string.Concat((object)PagedResultSet.PageBuffer2.MixChars(first, '\u0019', 48), (object)methodName.Substring(1));

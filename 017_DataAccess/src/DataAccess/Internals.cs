@@ -61,7 +61,7 @@ namespace DataAccess
             char max = (char)0;
             for (int i = 0; i < execmodel.ExistsExecutor.ParseOrLength<string>(state.Delimiters, 'ɧ', 'ɓ'); i++)
             {
-                char c = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(state.Delimiters, i, 'ɔ', 570);
+                char c = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(state.Delimiters, i, 'ɔ', 570);
                 if (max < c)
                     max = c;
             }
@@ -93,7 +93,7 @@ namespace DataAccess
             // runs and the start position comes back unchanged.
             for (position = startPosition; !returnDelimiters && position < base.Total; position++)
             {
-                c = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(text, position, 'ȁ', 623);
+                c = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(text, position, 'ȁ', 623);
                 // Any character above the largest delimiter cannot be a delimiter, so the
                 // comparison with state.MaxDelimiter skips the list search for most text characters.
                 if (c > state.MaxDelimiter || Sha256Variant.IndexOfChar<string>(state.Delimiters, c, 666, 748) < 0) break;
@@ -106,7 +106,7 @@ namespace DataAccess
             char c;
             for (position = startPosition; position < base.Total; position++)
             {
-                c = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(text, position, 'Ρ', 975);
+                c = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(text, position, 'Ρ', 975);
                 if (c <= state.MaxDelimiter && Sha256Variant.IndexOfChar<string>(state.Delimiters, c, 843, 829) >= 0) break;
             }
             // An empty scan means the token starts on a delimiter; with delimiters returned as
@@ -116,7 +116,7 @@ namespace DataAccess
             {
                 // This reads at the start position, so it relies on the caller having checked that
                 // the start is below Total.
-                c = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(text, position, 'Ξ', 1008);
+                c = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(text, position, 'Ξ', 1008);
                 if (c <= state.MaxDelimiter && Sha256Variant.IndexOfChar<string>(state.Delimiters, c, 161, 215) >= 0) position++;
             }
             return position;

@@ -780,7 +780,7 @@ namespace DataAccess
 			// number.
 			if(execmodel.ExistsExecutor.ParseOrLength<string>(a, 'ĩ', 'ĝ') > 4)
 			{
-				if(EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(a, 4, '˄', 682) != '[')
+				if(EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(a, 4, '˄', 682) != '[')
 				{
 					throw new AppException (233, ConditionNormalizer2.ConcatOrReplace<string, string, string>(StringResolver.DecodeString(12L, null, 994088396, 8), a, MelmeTro.core.MIMEPart.Ⴃ(null, 7, '\u0005', 278967177), 'Ʀ', 460));
 				}

@@ -74,7 +74,7 @@ namespace DataAccess
             // name.
             if (line == null
                 || execmodel.ExistsExecutor.ParseOrLength<string>(line, '͒', 'ͦ') == 0
-                || IsBlank(EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(line, 0, 'ϫ', 901)))
+                || IsBlank(EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(line, 0, 'ϫ', 901)))
             {
                 return ResponseParser.DecodeStringAlternate(7, 333513045, '\u000C');
             }
@@ -97,7 +97,7 @@ namespace DataAccess
         {
             if (line == null
                 || execmodel.ExistsExecutor.ParseOrLength<string>(line, '͇', 'ͳ') == 0
-                || IsBlank(EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(line, 0, '̎', 864)))
+                || IsBlank(EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(line, 0, '̎', 864)))
             {
                 // A null, empty or blank-led line is passed straight through unchanged.
                 return StringDecoder.SubstringFrom(line, 0);
@@ -161,7 +161,7 @@ namespace DataAccess
                     // This check comes first so the character read never goes past the end of the
                     // text when the break is the last thing in it.
                     if (position == execmodel.ExistsExecutor.ParseOrLength<string>(text, 'ȶ', 'Ȃ')
-                        || !IsBlank(EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(text, position, 'ǜ', 434)))
+                        || !IsBlank(EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(text, position, 'ǜ', 434)))
                     {
                         break;
                     }
@@ -180,7 +180,7 @@ namespace DataAccess
                 bool hasSeparator = false;
                 while (index < execmodel.ExistsExecutor.ParseOrLength<string>(line, '˽', 'ˉ'))
                 {
-                    char current = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(line, index, 'ǭ', 387);
+                    char current = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(line, index, 'ǭ', 387);
                     if (current == '"')
                     {
                         // A double quote toggles quoted mode, so a colon between a pair of quotes
@@ -322,7 +322,7 @@ namespace DataAccess
                 result = QueryPreparationStatement.ConcatenateValues<string, string>(result, StringDecoder.Substring(text, position, end), 33, 55);
                 position = end + 2;
                 if (position < execmodel.ExistsExecutor.ParseOrLength<string>(text, '\u0003', '7')
-                    && !IsBlank(EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(text, position, 'ɰ', 542)))
+                    && !IsBlank(EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(text, position, 'ɰ', 542)))
                 {
                     result = result + DaemonDataSourceFactory.ResolveName('R', 4, 1485138186, typeof(PageCursor));
                 }

@@ -162,7 +162,7 @@ namespace DataAccess
 				string text = ByteConverter.DecodeWithName(value, ResponseParser.DecodeStringFromTable(3, 851941828, 'e'));
 				// Trailing NUL characters are stripped one at a time, so a padded value compares
 				// equal to the plain alias.
-				while (execmodel.ExistsExecutor.ParseOrLength<string>(text, '˳', 'ˇ') > 0 && EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(text, execmodel.ExistsExecutor.ParseOrLength<string>(text, 'ˀ', '˴') - 1, 'Ⱦ', 592) == '\0')
+				while (execmodel.ExistsExecutor.ParseOrLength<string>(text, '˳', 'ˇ') > 0 && EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(text, execmodel.ExistsExecutor.ParseOrLength<string>(text, 'ˀ', '˴') - 1, 'Ⱦ', 592) == '\0')
 				{
 					text = MelmeTro.core.j2cs.Converter.GetSubstring(text, 0, execmodel.ExistsExecutor.ParseOrLength<string>(text, 'ȋ', 'ȿ') - 1);
 				}

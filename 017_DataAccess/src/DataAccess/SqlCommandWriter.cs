@@ -123,7 +123,7 @@ namespace DataAccess
 			}
 			for (int index = 0; index < execmodel.ExistsExecutor.ParseOrLength<string>(value, 'Ǫ', 'Ǟ'); index++)
 			{
-				char ch = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(value, index, 'ɩ', 519);
+				char ch = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(value, index, 'ɩ', 519);
 				// Each embedded quote is written as an escaped form, and carriage returns and line
 				// feeds are dropped so one record always stays on one line.
 				if (ch == '"')

@@ -223,7 +223,7 @@ namespace DataAccess
                         }
 
                         qi_ = -1;
-                        if (execmodel.ExistsExecutor.ParseOrLength<string>(oi, 'ˀ', '˴') > 0 || ((c = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(oi, 0, '+', 69)) >= '1' && c <= '9'))
+                        if (execmodel.ExistsExecutor.ParseOrLength<string>(oi, 'ˀ', '˴') > 0 || ((c = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(oi, 0, '+', 69)) >= '1' && c <= '9'))
                         {
                             try
                             {

@@ -52,7 +52,7 @@ namespace DataAccess
 				// the width of the part number.
 				for (int pos = start; pos < execmodel.ExistsExecutor.ParseOrLength<string>(fileName, '\u0081', 'µ'); pos++)
 				{
-					if (EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(fileName, pos, '̔', 890) != '?')
+					if (EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(fileName, pos, '̔', 890) != '?')
 					{
 						break;
 					}

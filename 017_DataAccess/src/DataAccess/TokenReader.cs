@@ -92,7 +92,7 @@ namespace DataAccess
             char max = '\0';
             for (int i = 0; i < execmodel.ExistsExecutor.ParseOrLength<string>(this._connectionString, '\u038D', 'ι'); i++)
             {
-                char cur = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(this._connectionString, i, 'ǈ', 422);
+                char cur = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(this._connectionString, i, 'ǈ', 422);
                 // Keeps the largest code unit, e.g. ",;" gives ';'. Characters above it can never
                 // be delimiters.
                 if (!(max >= cur))
@@ -116,7 +116,7 @@ namespace DataAccess
                 // reaches ScanToken.
                 while (!_reader.Flag && position < _count)
                 {
-                    char cur = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(_reader.Text, position, 'ϸ', 918);
+                    char cur = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(_reader.Text, position, 'ϸ', 918);
                     // The range test comes first so most characters avoid the linear search of the
                     // delimiter set.
                     if (cur > _lastChar || Sha256Variant.IndexOfChar<string>(this._connectionString, cur, 1020, 906) < 0)
@@ -133,7 +133,7 @@ namespace DataAccess
             int position = pos;
             while (position < _count)
             {
-                char cur = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(_reader.Text, position, '\u0013', 125);
+                char cur = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(_reader.Text, position, '\u0013', 125);
                 if (cur <= _lastChar && Sha256Variant.IndexOfChar<string>(this._connectionString, cur, 867, 789) >= 0)
                     break;
                 position++;
@@ -144,7 +144,7 @@ namespace DataAccess
             // first.
             if (_reader.Flag && pos == position)
             {
-                char cur = EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(_reader.Text, position, 'ɍ', 547);
+                char cur = EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(_reader.Text, position, 'ɍ', 547);
                 if (cur <= _lastChar && Sha256Variant.IndexOfChar<string>(this._connectionString, cur, 87, 33) >= 0)
                     position++;
             }

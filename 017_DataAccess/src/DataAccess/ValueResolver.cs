@@ -79,7 +79,7 @@ namespace DataAccess
                         // fixed context entry instead of the popped one.
                         if (path is string
                             && execmodel.ExistsExecutor.ParseOrLength<string>(path, '˰', '˄') > 0
-                            && EvdeFen.Sql.SqlMergeUpdateSpec.Ⴅ<string>(path, 0, 'ɶ', 536) == '@')
+                            && EvdeFen.Sql.SqlMergeUpdateSpec.CharAt<string>(path, 0, 'ɶ', 536) == '@')
                         {
                             kind = 4;
                             source = context.GetOrAddEntry(TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.EAtom), 5, 1094188384));
