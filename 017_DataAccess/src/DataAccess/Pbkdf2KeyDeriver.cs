@@ -52,7 +52,7 @@ namespace DataAccess {
 
     private byte[] DeriveKey(int iterations, byte[] diversifier, int keyLength) {
       HashAlgorithm hash = (HashAlgorithm)ResultListBase.CreateHasher<string>(hashAlgorithmName, 372, 'Ĩ');
-      int hashLength = MelmeTro.Formatters.lfind.Ⴄ<HashAlgorithm>(hash, '\u0084', '\u0084') / 8;
+      int hashLength = MelmeTro.Formatters.lfind.GetHashSize<HashAlgorithm>(hash, '\u0084', '\u0084') / 8;
 
       byte[] saltBlock = null;
       // The salt is repeated cyclically to a multiple of 64 bytes. A salt a,b,c fills as

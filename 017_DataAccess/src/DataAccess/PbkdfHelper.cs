@@ -86,7 +86,7 @@ namespace DataAccess
 			byte[] result = new byte[length];
 			byte[] chain = seed;
 			// The hash size is in bits, so dividing by 8 gives bytes, e.g. 160 bits gives 20.
-			int hashSize = MelmeTro.Formatters.lfind.Ⴄ<HashAlgorithm>(hmac, 'ΰ', 'ΰ') / 8;
+			int hashSize = MelmeTro.Formatters.lfind.GetHashSize<HashAlgorithm>(hmac, 'ΰ', 'ΰ') / 8;
 			byte[] buffer = new byte[hashSize + seed.Length];
 			// The buffer is laid out as the chain value followed by the seed; the seed part is
 			// copied once and the front is overwritten each round.
