@@ -29,7 +29,7 @@ namespace DataAccess
 				// First digest covers the shared secret blob, the exchange hash, the one-byte key
 				// letter and the session identifier, keyed by the negotiated ExchangeHash
 				// algorithm.
-				byte[] array4 = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(this.ExchangeHash, ((ByteBuffer3)obj).ToArray(), 626, 546);
+				byte[] array4 = MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(this.ExchangeHash, ((ByteBuffer3)obj).ToArray(), 626, 546);
 				// Bytes taken from the first digest. For a 20-byte digest and b = 16 only 16 are
 				// copied and the loop is skipped. For b = 32, 20 are copied here and 12 in one
 				// extra round.
@@ -43,7 +43,7 @@ namespace DataAccess
 					(obj as ByteBuffer3).WriteBlob(array3 as byte[]);
 					((ByteBuffer3)obj).WriteBytes(array2 as byte[]);
 					((ByteBuffer3)obj).WriteRange(array as byte[], 0, num);
-					array4 = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(this.ExchangeHash, (obj as ByteBuffer3).ToArray(), 222, 142);
+					array4 = MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(this.ExchangeHash, (obj as ByteBuffer3).ToArray(), 222, 142);
 					// Copies only what still fits, so the last round never writes past b bytes
 					// even when the digest overruns the remaining length.
 					TimeHelper.CopyBlock(array4, 0, array, num, TableBuilder.ComputeSlot(b - num, array4.Length, 418, 'ǃ'));

@@ -268,7 +268,7 @@ namespace DataAccess
 			try
 			{
 				object hasher = ResultListBase.CreateHasher<string>(algorithmName, 724, 'ʈ');
-				hash = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>((HashAlgorithm)hasher, data, 998, 950);
+				hash = MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>((HashAlgorithm)hasher, data, 998, 950);
 			}
 			catch (Exception)
 			{

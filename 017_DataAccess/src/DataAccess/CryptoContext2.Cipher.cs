@@ -289,7 +289,7 @@ namespace DataAccess
 
         public byte[] ComputeHash(byte[] data)
         {
-            return MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(this.hasher, data, 0x305, 0x355) as byte[];
+            return MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(this.hasher, data, 0x305, 0x355) as byte[];
         }
 
         public void EncryptBlocks(byte[] key, byte[] iv, byte[] extra)

@@ -190,8 +190,8 @@ namespace DataAccess
                 // Seed + 1 taken mod 2^160, so the value wraps to a fixed 160-bit range before
                 // hashing.
                 byte[] nextSeed = CryptoHelpers.GetBytesFromBigInt(base.Ⴍ.Add(BigNumber.One).Mod(twoPow160));
-                byte[] seedHash = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(domain.Hasher, seed, 58, 106);
-                byte[] nextHash = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(domain.Hasher, nextSeed, 321, 273);
+                byte[] seedHash = MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(domain.Hasher, seed, 58, 106);
+                byte[] nextHash = MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(domain.Hasher, nextSeed, 321, 273);
                 byte[] candidate = new byte[20];
                 for (int i = 0; i < candidate.Length; i++)
                 {
@@ -224,7 +224,7 @@ namespace DataAccess
                         // Each block hashes (seed + offset + block) mod 2^160, so consecutive
                         // counters consume fresh, non-overlapping inputs.
                         byte[] blockSeed = CryptoHelpers.GetBytesFromBigInt(base.Ⴍ.Add(BigNumber.ValueOf((long)offset)).Add(BigNumber.ValueOf((long)block)).Mod(twoPow160));
-                        BigNumber blockValue = new BigNumber(1, MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(domain.Hasher, blockSeed, 396, 476));
+                        BigNumber blockValue = new BigNumber(1, MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(domain.Hasher, blockSeed, 396, 476));
                         if (block == 0)
                         {
                             value = blockValue;

@@ -194,7 +194,7 @@ namespace DataAccess {
             }
             else
             {
-                hash = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(CryptoHelpers.CreateHashNamed(ReturnValueCommand.DecodeTableEntry(1079448485, 29, 6, 9L)), data, 517, 597);
+                hash = MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(CryptoHelpers.CreateHashNamed(ReturnValueCommand.DecodeTableEntry(1079448485, 29, 6, 9L)), data, 517, 597);
             }
 
             this.WriteHexDump(nsoftware.IPWorks.ECertMgr.Ⴍ(type, 8, 675224096), hash);

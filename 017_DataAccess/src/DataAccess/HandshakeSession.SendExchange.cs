@@ -233,7 +233,7 @@ namespace DataAccess
 			}
 			else
 			{
-				digest = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(
+				digest = MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(
 					CryptoHelpers.CreateHashNamed(ReturnValueCommand.DecodeTableEntry(1079448480, 25, 3, 14L)),
 					handshakeBytes,
 					831,

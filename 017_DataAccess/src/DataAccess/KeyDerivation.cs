@@ -86,7 +86,7 @@ namespace DataAccess
                 for (int round = 1; round < iterations; round++)
                 {
                     MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(hash, 486, 'Ǣ');
-                    digest = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(hash, digest, 731, 651);
+                    digest = MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(hash, digest, 731, 651);
                 }
                 while (resultIndex < keyLength && digestIndex < digest.Length)
                 {

@@ -160,7 +160,7 @@ namespace DataAccess
 			else
 			{
 				// Keys longer than the block are first hashed down with the inner digest instance.
-				KeyValue = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(state.InnerHash, a, 705, 657);
+				KeyValue = MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(state.InnerHash, a, 705, 657);
 			}
 			// Pads are zeroed first so a shorter new key leaves no bytes from an earlier key.
 			for (int num = 0; num < state.BlockSize; num++)

@@ -82,7 +82,7 @@ namespace DataAccess
 			else
 			{
 				HashAlgorithm sha1Hash = new Sha1Algorithm();
-				array = this.ProtectData(MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(sha1Hash, data, 853, 773));
+				array = this.ProtectData(MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(sha1Hash, data, 853, 773));
 			}
 			return array;
 		}
@@ -97,7 +97,7 @@ namespace DataAccess
 			else
 			{
 				HashAlgorithm sha1Hash = new Sha1Algorithm();
-				flag = this.VerifySignature(MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(sha1Hash, data, 501, 421), sigbits);
+				flag = this.VerifySignature(MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(sha1Hash, data, 501, 421), sigbits);
 			}
 			return flag;
 		}

@@ -95,7 +95,7 @@ namespace DataAccess {
         // keeps the first digest.
         for (int j = 1; j < iterations; j++) {
           MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(hash, 805, '̡');
-          digest = (byte[])MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(hash, digest, 231, 183);
+          digest = (byte[])MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(hash, digest, 231, 183);
         }
 
         byte[] digestBlock = new byte[64];

@@ -95,9 +95,9 @@ namespace DataAccess
 			int offset = 0;
 			while (remaining > 0)
 			{
-				byte[] next = (byte[])BlockEncoder.Combine<Array>(MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(hmac, chain, 619, 571), 512, 578);
+				byte[] next = (byte[])BlockEncoder.Combine<Array>(MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(hmac, chain, 619, 571), 512, 578);
 				TimeHelper.CopyBlock(next, 0, buffer, 0, next.Length);
-				byte[] block = (byte[])BlockEncoder.Combine<Array>(MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(hmac, buffer, 596, 516), 926, 988);
+				byte[] block = (byte[])BlockEncoder.Combine<Array>(MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(hmac, buffer, 596, 516), 926, 988);
 				int count = TableBuilder.ComputeSlot(block.Length, remaining, 994, '\u0383');
 				TimeHelper.CopyBlock(block, 0, result, offset, count);
 				offset += count;

@@ -134,7 +134,7 @@ namespace DataAccess
 			{
 				// A key longer than one block is first hashed with the inner algorithm, so its
 				// digest becomes the key.
-				KeyValue = MelmeTro.Formatters.md5hash.Ⴓ<HashAlgorithm>(innerHash, value, 840, 792);
+				KeyValue = MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(innerHash, value, 840, 792);
 			}
 			// Clears any earlier key so that a shorter new key leaves zero bytes, not stale bytes,
 			// in the tail of each pad.
