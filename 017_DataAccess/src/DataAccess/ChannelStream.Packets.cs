@@ -188,7 +188,7 @@ namespace DataAccess
                     // In this branch the length field excludes its own 4 bytes and the trailing
                     // 16-byte tag. The whole buffer, including that tag space, is handed to the
                     // cipher.
-                    packetLength = 4 + StringDecoder.RoundUpToMultiple(MelmeTro.Formatters.tostring.Ⴗ(payloadLength + 4, 16, 539, 'ə'), State.RetryCount) + 16;
+                    packetLength = 4 + StringDecoder.RoundUpToMultiple(MelmeTro.Formatters.tostring.Max(payloadLength + 4, 16, 539, 'ə'), State.RetryCount) + 16;
                     paddingLength = packetLength - payloadLength - 16;
                     packetBytes = new byte[packetLength];
                     StringDecoder.WriteInt64Le(packetLength - 4 - 16, packetBytes, 0, 4);
@@ -207,7 +207,7 @@ namespace DataAccess
                 }
                 else
                 {
-                    packetLength = StringDecoder.RoundUpToMultiple(MelmeTro.Formatters.tostring.Ⴗ(payloadLength + 4, 16, 701, '˿'), State.RetryCount);
+                    packetLength = StringDecoder.RoundUpToMultiple(MelmeTro.Formatters.tostring.Max(payloadLength + 4, 16, 701, '˿'), State.RetryCount);
                     // If rounding gives a packetLength of 32 and payloadLength is 21, then
                     // paddingLength is 11. This count is stored in a single byte at offset 4.
                     paddingLength = packetLength - payloadLength;

@@ -140,7 +140,7 @@ namespace DataAccess
             // is everything before that byte, and the tail is kept to be checked.
             if (state.Cipher.GetPosition() <= 0)
             {
-                int index = MelmeTro.Formatters.tostring.Ⴗ(offset, offset + count - Trailer.Length - 8, 251, '¹');
+                int index = MelmeTro.Formatters.tostring.Max(offset, offset + count - Trailer.Length - 8, 251, '¹');
                 for (; index < offset + count; index++)
                 {
                     if (data[index] != 45)

@@ -112,7 +112,7 @@ namespace DataAccess
                         if (state.Result.GetPosition() <= 0)
                         {
                             /* hold back what may be the start of the closing marker */
-                            for (int i = MelmeTro.Formatters.tostring.Ⴗ(0, count - FooterMarker.Length, 974, 'Ό'); i < count; i++)
+                            for (int i = MelmeTro.Formatters.tostring.Max(0, count - FooterMarker.Length, 974, 'Ό'); i < count; i++)
                             {
                                 if (data[i] == '-')
                                 {
