@@ -226,7 +226,7 @@ namespace DataAccess
                     CryptoHelpers.FillBytes(packetBytes, packetLength - paddingLength, paddingLength);
                     if (KeyedHash != null)
                     {
-                        MelmeTro.Formatters.toupper.Ⴍ<System.Security.Cryptography.HashAlgorithm>(KeyedHash, 260, 'Ā');
+                        MelmeTro.Formatters.toupper.InitializeHash<System.Security.Cryptography.HashAlgorithm>(KeyedHash, 260, 'Ā');
                         // The MAC covers the sequence number State.Mode followed by the padded
                         // packet. Both sides must agree on the count, so Mode must advance exactly
                         // once per sent packet.

@@ -95,7 +95,7 @@ namespace DataAccess
         /// </summary>
         private byte[] ComputeHmac(System.Security.Cryptography.HashAlgorithm hash, byte[] data, byte[] pad)
         {
-            MelmeTro.Formatters.toupper.Ⴍ(hash, 989, 'ϙ');
+            MelmeTro.Formatters.toupper.InitializeHash(hash, 989, 'ϙ');
             PushPatternMocker.TransformHashBlock(hash, data, 0, data.Length, data, 0, 'Ĳ', 268);
             execmodel.VariableRange.ComputeHashBytes(hash, pad, 0, pad.Length, 704, 735);
             return CryptoHelpers.ComputeHashBytes(hash) as byte[];
@@ -107,7 +107,7 @@ namespace DataAccess
         /// </summary>
         private byte[] ComputeHmacFinal(System.Security.Cryptography.HashAlgorithm hash, byte[] secret, byte[] pad, byte[] innerHash)
         {
-            MelmeTro.Formatters.toupper.Ⴍ(hash, 351, 'ś');
+            MelmeTro.Formatters.toupper.InitializeHash(hash, 351, 'ś');
             PushPatternMocker.TransformHashBlock(hash, secret, 0, secret.Length, secret, 0, 'ȥ', 539);
             PushPatternMocker.TransformHashBlock(hash, pad, 0, pad.Length, pad, 0, 'Ϸ', 969);
             hash.TransformFinalBlock(innerHash, 0, innerHash.Length);

@@ -71,7 +71,7 @@ namespace DataAccess
             int resultIndex = 0;
             while (resultIndex < keyLength)
             {
-                MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(hash, 75, 'O');
+                MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(hash, 75, 'O');
                 if (!passwordFirst)
                 {
                     PushPatternMocker.TransformHashBlock<HashAlgorithm>(hash, digest, 0, digest.Length, digest, 0, 'ͽ', 835);
@@ -85,7 +85,7 @@ namespace DataAccess
                 digest = CryptoHelper.ComputeHash(hash);
                 for (int round = 1; round < iterations; round++)
                 {
-                    MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(hash, 486, 'Ǣ');
+                    MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(hash, 486, 'Ǣ');
                     digest = MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(hash, digest, 731, 651);
                 }
                 while (resultIndex < keyLength && digestIndex < digest.Length)

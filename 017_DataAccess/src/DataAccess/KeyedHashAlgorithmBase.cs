@@ -187,7 +187,7 @@ namespace DataAccess
 		{
 			hashing = false;
 			state.BufferedCount = 0;
-			MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(state.InnerHash, 132, '\u0080');
+			MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(state.InnerHash, 132, '\u0080');
 			state.OuterHash.Initialize();
 		}
 
@@ -200,7 +200,7 @@ namespace DataAccess
 			int num = 0;
 			if (!hashing)
 			{
-				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(state.InnerHash, 1007, '\u03EB');
+				MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(state.InnerHash, 1007, '\u03EB');
 				PushPatternMocker.TransformHashBlock<HashAlgorithm>(state.InnerHash, innerPad, 0, state.BlockSize, innerPad, 0, 'è', 214);
 				block = new byte[state.BlockSize];
 				hashing = true;
@@ -231,7 +231,7 @@ namespace DataAccess
 			state.BufferedCount = 0;
 			hashing = false;
 			byte[] innerHash = CryptoHelper.ComputeHash(state.InnerHash);
-			MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(state.OuterHash, 122, '~');
+			MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(state.OuterHash, 122, '~');
 			PushPatternMocker.TransformHashBlock<HashAlgorithm>(state.OuterHash, state.OuterPad, 0, state.BlockSize, state.OuterPad, 0, 'Ĵ', 266);
 			execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(state.OuterHash, innerHash, 0, innerHash.Length, 1005, 1010);
 			TimeHelper.CopyBlock(CryptoHelper.ComputeHash(state.OuterHash), 0, HashValue, 0, HashSizeValue / 8);

@@ -40,7 +40,7 @@ namespace DataAccess {
           TimeHelper.CopyBlock(digest, 0, output, offset, length - offset);
         else
           TimeHelper.CopyBlock(digest, 0, output, offset, hashLength);
-        MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(hash, 439, 'Ƴ');
+        MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(hash, 439, 'Ƴ');
         index++;
         offset += hashLength;
       }

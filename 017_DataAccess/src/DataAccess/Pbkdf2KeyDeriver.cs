@@ -87,14 +87,14 @@ namespace DataAccess {
 
       byte[] result = DeferredResult.EmptyBytes;
       for (int i = 0; i < blockCount; i++) {
-        MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(hash, 529, 'ȕ');
+        MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(hash, 529, 'ȕ');
         PushPatternMocker.TransformHashBlock<HashAlgorithm>(hash, diversifier, 0, diversifier.Length, diversifier, 0, '²', 140);
         execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(hash, input, 0, input.Length, 496, 495);
         byte[] digest = (byte[])CryptoHelper.ComputeHash(hash);
         // Each further iteration hashes the previous digest again. An iteration count of 1 or less
         // keeps the first digest.
         for (int j = 1; j < iterations; j++) {
-          MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(hash, 805, '̡');
+          MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(hash, 805, '̡');
           digest = (byte[])MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(hash, digest, 231, 183);
         }
 

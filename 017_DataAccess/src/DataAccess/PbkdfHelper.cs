@@ -59,12 +59,12 @@ namespace DataAccess
 				{
 					prefix[k] = label;
 				}
-				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(innerHash, 710, '˂');
+				MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(innerHash, 710, '˂');
 				PushPatternMocker.TransformHashBlock<HashAlgorithm>(innerHash, prefix, 0, round, prefix, 0, '\u009F', 161);
 				PushPatternMocker.TransformHashBlock<HashAlgorithm>(innerHash, secret, 0, secret.Length, secret, 0, 'Λ', 933);
 				execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(innerHash, seed, 0, seed.Length, 792, 775);
 				byte[] innerResult = CryptoHelper.ComputeHash(innerHash);
-				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(outerHash, 756, '˰');
+				MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(outerHash, 756, '˰');
 				PushPatternMocker.TransformHashBlock<HashAlgorithm>(outerHash, secret, 0, secret.Length, secret, 0, 'Ǌ', 500);
 				execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(outerHash, innerResult, 0, innerResult.Length, 725, 714);
 				byte[] block = CryptoHelper.ComputeHash(outerHash);

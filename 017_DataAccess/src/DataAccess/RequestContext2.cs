@@ -46,7 +46,7 @@ namespace DataAccess
 			base.HashSizeValue = 256;
 			try
 			{
-				toupper.Ⴍ<HashAlgorithm>(this, 83, 'W');
+				toupper.InitializeHash<HashAlgorithm>(this, 83, 'W');
 			}
 			catch (Exception)
 			{
@@ -269,7 +269,7 @@ namespace DataAccess
 			base.HashSizeValue = 224;
 			try
 			{
-				toupper.Ⴍ<HashAlgorithm>(this, 136, '\u008C');
+				toupper.InitializeHash<HashAlgorithm>(this, 136, '\u008C');
 			}
 			catch (Exception)
 			{

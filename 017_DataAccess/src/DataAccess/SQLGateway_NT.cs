@@ -205,7 +205,7 @@ namespace DataAccess
 			{
 				Cipher = new CounterModeTransform(Key);
 				Hasher = new KeyedHashVariantC(Iv);
-				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(Hasher, 177, '\u00B5');
+				MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(Hasher, 177, '\u00B5');
 			}
 			catch (Exception e)
 			{

@@ -164,7 +164,7 @@ namespace DataAccess
 			// Drops any partial block, so the next HashCore starts again with the inner pad.
 			hashing = false;
 			bufferCount = 0;
-			MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(innerHash, 712, '\u02CC');
+			MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(innerHash, 712, '\u02CC');
 			context.Hasher.Initialize();
 		}
 
@@ -179,7 +179,7 @@ namespace DataAccess
 			// before any message bytes.
 			if (!hashing)
 			{
-				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(innerHash, 631, '\u0273');
+				MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(innerHash, 631, '\u0273');
 				PushPatternMocker.TransformHashBlock<HashAlgorithm>(innerHash, innerPad, 0, blockSize, innerPad, 0, '\u0274', 586);
 				context.Digest = new byte[blockSize];
 				hashing = true;
@@ -212,7 +212,7 @@ namespace DataAccess
 			byte[] innerDigest = (byte[])CryptoHelpers.ComputeHashBytes(innerHash);
 			// Outer hash = H(outer pad || inner digest), computed on a hash separate from the
 			// inner one.
-			MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(context.Hasher, 233, '\u00ED');
+			MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(context.Hasher, 233, '\u00ED');
 			PushPatternMocker.TransformHashBlock<HashAlgorithm>(context.Hasher, context.Key, 0, blockSize, context.Key, 0, '\u0200', 574);
 			execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(context.Hasher, innerDigest, 0, innerDigest.Length, 866, 893);
 			// Copies HashSizeValue / 8 bytes, the full digest of the named hash.

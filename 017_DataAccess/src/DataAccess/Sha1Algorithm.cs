@@ -27,7 +27,7 @@ namespace DataAccess {
       HashSizeValue = 0xa0;
 
       try {
-        MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(this, 0x2ef, '˫');
+        MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(this, 0x2ef, '˫');
       } catch (Exception) {
       }
     }

@@ -37,7 +37,7 @@ namespace DataAccess
 			HashSizeValue = 160;
 			try
 			{
-				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(this, 477, 'Ǚ');
+				MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(this, 477, 'Ǚ');
 			}
 			catch (Exception)
 			{

@@ -23,7 +23,7 @@ namespace DataAccess
 			try
 			{
 				// Any failure here is swallowed, so construction never throws.
-				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(this, 141, '\u0089');
+				MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(this, 141, '\u0089');
 			}
 			catch (Exception) { }
 		}

@@ -16,7 +16,7 @@ namespace DataAccess
       // Registration failures are ignored so the hash stays usable.
       try
       {
-        toupper.Ⴍ<HashAlgorithm>(this, 712, '\u02CC');
+        toupper.InitializeHash<HashAlgorithm>(this, 712, '\u02CC');
       }
       catch (Exception)
       {

@@ -18,7 +18,7 @@ namespace DataAccess
 			try
 			{
 				// Exceptions are ignored, so a failed call leaves the instance usable.
-				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(this, 206, '\u00CA');
+				MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(this, 206, '\u00CA');
 			}
 			catch { }
 		}

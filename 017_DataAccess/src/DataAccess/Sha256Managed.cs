@@ -16,7 +16,7 @@ namespace DataAccess
       // Registration failures are ignored so the hash stays usable.
       try
       {
-        toupper.Ⴍ<HashAlgorithm>(this, 476, '\u01D8');
+        toupper.InitializeHash<HashAlgorithm>(this, 476, '\u01D8');
       }
       catch (Exception)
       {

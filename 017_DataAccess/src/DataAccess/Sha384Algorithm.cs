@@ -21,7 +21,7 @@ namespace DataAccess
 
 			try
 			{
-				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(this, 534, '\u0212');
+				MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(this, 534, '\u0212');
 			}
 			catch (Exception) { }
 		}

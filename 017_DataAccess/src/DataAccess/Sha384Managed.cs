@@ -16,7 +16,7 @@ namespace DataAccess
       // Registration failures are ignored so the hash stays usable.
       try
       {
-        toupper.Ⴍ<HashAlgorithm>(this, 914, '\u0396');
+        toupper.InitializeHash<HashAlgorithm>(this, 914, '\u0396');
       }
       catch (Exception)
       {

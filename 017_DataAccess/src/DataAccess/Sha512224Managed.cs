@@ -15,7 +15,7 @@ namespace DataAccess
       // Any exception from this registration call is swallowed so construction still succeeds.
       try
       {
-        toupper.Ⴍ<HashAlgorithm>(this, 479, '\u01DB');
+        toupper.InitializeHash<HashAlgorithm>(this, 479, '\u01DB');
       }
       catch (Exception)
       {

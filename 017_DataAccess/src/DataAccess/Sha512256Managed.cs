@@ -15,7 +15,7 @@ namespace DataAccess
       // Any exception from this registration call is swallowed so construction still succeeds.
       try
       {
-        toupper.Ⴍ<HashAlgorithm>(this, 696, '\u02BC');
+        toupper.InitializeHash<HashAlgorithm>(this, 696, '\u02BC');
       }
       catch (Exception)
       {

@@ -26,7 +26,7 @@ namespace DataAccess
 			HashSizeValue = 512;
 			try
 			{
-				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(this, 131, '\u0087');
+				MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(this, 131, '\u0087');
 			}
 			catch (Exception)
 			{
@@ -341,7 +341,7 @@ namespace DataAccess
 			HashSizeValue = 384;
 			try
 			{
-				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(this, 256, '\u0104');
+				MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(this, 256, '\u0104');
 			}
 			catch (Exception)
 			{

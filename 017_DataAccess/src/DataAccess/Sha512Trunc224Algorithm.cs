@@ -18,7 +18,7 @@ namespace DataAccess
 			HashSizeValue = 224;
 			try
 			{
-				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(this, 619, '\u026F');
+				MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(this, 619, '\u026F');
 			}
 			catch { }
 		}

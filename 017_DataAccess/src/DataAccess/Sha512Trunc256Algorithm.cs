@@ -20,7 +20,7 @@ namespace DataAccess
 
 			try
 			{
-				MelmeTro.Formatters.toupper.Ⴍ<HashAlgorithm>(this, 958, '\u03BA');
+				MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(this, 958, '\u03BA');
 			}
 			catch { }
 		}

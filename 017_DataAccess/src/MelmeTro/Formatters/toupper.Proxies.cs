@@ -2,11 +2,6 @@ namespace MelmeTro.Formatters
 {
 	partial class toupper
 	{
-		internal static void Ⴍ<T0>(T0 hash, int key1, char key2) where T0 : System.Security.Cryptography.HashAlgorithm
-		{
-			hash.Initialize();
-		}
-
 		internal static void ResetHash<T0>(T0 hash, int key1, char key2) where T0 : System.Security.Cryptography.HashAlgorithm
 		{
 			hash.Initialize();
