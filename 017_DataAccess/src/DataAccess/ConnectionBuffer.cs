@@ -306,7 +306,7 @@ namespace DataAccess {
       parts[3] = ArchiveResourceLoader.Ⴍ<System.Version>(version as System.Version, 192, 246);
       parts[4] = ResponseParser.DecodeStringAlternate(1, 333540703, '\u0091');
       string typeName = ArrayJoiner.JoinValues(parts, '\u0096', 'ü');
-      System.Type type = MelmeTro.Formatters.toutc.Ⴓ<string>(typeName, 'ο', 1015) as System.Type;
+      System.Type type = MelmeTro.Formatters.toutc.GetTypeByName<string>(typeName, 'ο', 1015) as System.Type;
       if (type == null) {
         return null;
       }

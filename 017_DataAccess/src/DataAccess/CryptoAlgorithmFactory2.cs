@@ -220,9 +220,9 @@ internal sealed class CryptoAlgorithmFactory2 : CryptoFactory {
     QueryNormalizer2.RegisterResourceResolver();
     // Types are resolved by name at class load instead of referenced directly, so the class still
     // loads when an optional algorithm is absent; a failed lookup leaves the field null.
-    symmetricType = MelmeTro.Formatters.toutc.Ⴓ<string>(ResponseParser.DecodeStringAlternate(4, 333545618, 'R'), 'ƭ', 485);
-    hashType1 = MelmeTro.Formatters.toutc.Ⴓ<string>(ResponseParser.DecodeStringFromTable(0, 851926737, 'Ç'), 'º', 242);
-    hashType2 = MelmeTro.Formatters.toutc.Ⴓ<string>(ResponseParser.DecodeStringAlternate(4, 333546266, '='), 'ȷ', 639);
+    symmetricType = MelmeTro.Formatters.toutc.GetTypeByName<string>(ResponseParser.DecodeStringAlternate(4, 333545618, 'R'), 'ƭ', 485);
+    hashType1 = MelmeTro.Formatters.toutc.GetTypeByName<string>(ResponseParser.DecodeStringFromTable(0, 851926737, 'Ç'), 'º', 242);
+    hashType2 = MelmeTro.Formatters.toutc.GetTypeByName<string>(ResponseParser.DecodeStringAlternate(4, 333546266, '='), 'ȷ', 639);
     // Unlike the other lookups this uses Type.GetType, which returns null rather than throwing
     // when the type is not found.
     hashType3 = System.Type.GetType(ResponseParser.DecodeStringFromTable(5, 851926639, 'à'));

@@ -60,7 +60,7 @@ namespace DataAccess {
         public AlgorithmProvider(string typeName) {
             // The field initializer gives a default name; once the provider has been created from
             // the type, that name is replaced by the type name passed in.
-            provider = CryptoProvider.CreateFromType(MelmeTro.Formatters.toutc.Ⴓ<string>(typeName, 'ƥ', 493));
+            provider = CryptoProvider.CreateFromType(MelmeTro.Formatters.toutc.GetTypeByName<string>(typeName, 'ƥ', 493));
             providerName = typeName;
         }
         public override string GetProviderName() {

@@ -58,7 +58,7 @@ namespace DataAccess
                 bool found;
                 // A name server from the environment takes precedence; the registry is consulted
                 // only when none is found.
-                if ((object)MelmeTro.Formatters.toutc.Ⴓ<string>(MelmeTro.core.ConnectionOption.DecodeString(15, 1116041348, 5), 'ʿ', 759) != null)
+                if ((object)MelmeTro.Formatters.toutc.GetTypeByName<string>(MelmeTro.core.ConnectionOption.DecodeString(15, 1116041348, 5), 'ʿ', 759) != null)
                 {
                     found = true;
                 }
