@@ -25,7 +25,7 @@ namespace DataAccess {
 
             if (value is DateTime) {
                 DateTime dateTime = (DateTime)value;
-                MIRORELDateTime converted = new MIRORELDateTime(urldecode.Ⴓ(ref dateTime, 812, 824));
+                MIRORELDateTime converted = new MIRORELDateTime(urldecode.GetTicks(ref dateTime, 812, 824));
                 // The GMT option is passed through, so the same value can produce different text
                 // depending on that setting.
                 return converted.ToString(format, options.StoreGMTDateTime);

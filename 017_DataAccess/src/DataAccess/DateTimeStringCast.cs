@@ -25,7 +25,7 @@ namespace DataAccess {
 
             if (value is DateTime) {
                 DateTime dateTime = (DateTime)value;
-                MIRORELDateTime converted = new MIRORELDateTime(urldecode.Ⴓ(ref dateTime, 943, 955));
+                MIRORELDateTime converted = new MIRORELDateTime(urldecode.GetTicks(ref dateTime, 943, 955));
                 return converted.ToString(format, options.StoreGMTDateTime);
             }
 

@@ -69,7 +69,7 @@ namespace DataAccess
 				{
 					try
 					{
-						MelmeTro.Formatters.urldecode.Ⴍ<TextReader>(reader, 821, 801);
+						MelmeTro.Formatters.urldecode.CloseReader<TextReader>(reader, 821, 801);
 					}
 					catch (IOException)
 					{

@@ -256,7 +256,7 @@ namespace DataAccess
 					else
 					{
 						DateTime now = DateParameterHelper.GetCurrentDate(452, 456);
-						long timestamp = UnixTime.TicksToUnixMs(MelmeTro.Formatters.urldecode.Ⴓ(ref now, 560, 548));
+						long timestamp = UnixTime.TicksToUnixMs(MelmeTro.Formatters.urldecode.GetTicks(ref now, 560, 548));
 						// Only entries after the first use the compressed flag, since
 						// record.Length is zero on the first pass.
 						if (!TransferFile(targetName, targetName, pageStream, timestamp, 0, record.Length != 0 && record.IsCompressed))

@@ -21,7 +21,7 @@ namespace DataAccess
 		{
 			DateTime time = new DateTime(ticks);
 			time = DateTimeAdjuster.ToUniversalTime(ref time, 105, 106);
-			return MelmeTro.Formatters.urldecode.Ⴓ(ref time, 76, 88) / 10000L - epochOffsetMilliseconds;
+			return MelmeTro.Formatters.urldecode.GetTicks(ref time, 76, 88) / 10000L - epochOffsetMilliseconds;
 		}
 
 		public static long FromUnixMilliseconds(long milliseconds)
@@ -30,7 +30,7 @@ namespace DataAccess
 			// makes the constructor throw.
 			DateTime time = new DateTime((milliseconds + epochOffsetMilliseconds) * 10000L);
 			time = nsoftware.IPWorksEncrypt.DefaultEJWEEvents.ConvertToLocalTime(ref time, 805, 780);
-			return MelmeTro.Formatters.urldecode.Ⴓ(ref time, 460, 472);
+			return MelmeTro.Formatters.urldecode.GetTicks(ref time, 460, 472);
 		}
 	}
 }

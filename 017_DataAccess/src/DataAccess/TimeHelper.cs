@@ -11,7 +11,7 @@ namespace DataAccess
 		internal static long GetUnixTimeMilliseconds()
 		{
 			DateTime now = ChannelRouter.GetUtcStamp(522, 'Ɇ');
-			return (MelmeTro.Formatters.urldecode.Ⴓ(ref now, 669, 649) - 621355968000000000L) / 10000L;
+			return (MelmeTro.Formatters.urldecode.GetTicks(ref now, 669, 649) - 621355968000000000L) / 10000L;
 		}
 
 		internal static void CopyBlock(Array source, int sourceIndex, Array destination, int destinationIndex, int length)

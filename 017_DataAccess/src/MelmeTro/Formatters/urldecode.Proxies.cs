@@ -2,14 +2,9 @@ namespace MelmeTro.Formatters
 {
 	partial class urldecode
 	{
-		internal static void Ⴍ<T0>(T0 reader, int key1, int key2) where T0 : System.IO.TextReader
+		internal static void CloseReader<T0>(T0 reader, int key1, int key2) where T0 : System.IO.TextReader
 		{
 			reader.Close();
-		}
-
-		internal static long Ⴓ(ref System.DateTime value, int key1, int key2)
-		{
-			return value.Ticks;
 		}
 
 		internal static long GetTicks(ref System.DateTime value, int key1, int key2)
