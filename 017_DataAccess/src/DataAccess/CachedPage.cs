@@ -76,7 +76,7 @@ namespace DataAccess
 
             ConfigNode header = (ConfigNode)rows.ElementAt(0);
             DateTime now = DateParameterHelper.GetCurrentDate(163, 175);
-            string stamp = BasicCSVEvents.Ⴍ<string>(ref now, MelmeTro.Formatters.toitalic.Ⴃ(991548643, '\u0082', 2), 837, 780);
+            string stamp = BasicCSVEvents.FormatDateTime<string>(ref now, MelmeTro.Formatters.toitalic.Ⴃ(991548643, '\u0082', 2), 837, 780);
             MIRORELFileService fileService = (MIRORELFileService)conn.ResolveTypeFor(ResponseParser.Encode(8, 333518462, '$'));
             CoreStream stream = null;
             SessionWriter writer = null;
@@ -352,7 +352,7 @@ namespace DataAccess
                 return;
             }
             DateTime modified = new DateTime(f.ႥႷ());
-            this.LastModified = BasicCSVEvents.Ⴍ<string>(ref modified, MelmeTro.Formatters.toitalic.Ⴃ(991548641, 'â', 0), 97, 40);
+            this.LastModified = BasicCSVEvents.FormatDateTime<string>(ref modified, MelmeTro.Formatters.toitalic.Ⴃ(991548641, 'â', 0), 97, 40);
 
             try {
                 ConfigNode entry = conn.CreateEntry() as ConfigNode;

@@ -297,7 +297,7 @@ namespace DataAccess
 			{
 				this.ReportException(new AppException(700, QueryPreparationStatement.ConcatenateValues<string, string>(ResponseParser.DecodeStringAlternate(6, 333560205, '\u0010'), AppException.GetMessage(ex), 875, 893) as string));
 			}
-			state.ActiveText = (string)MelmeTro.core.BasicCSVEvents.Ⴍ<string>(ref dateTime, DaemonDataSourceFactory.ResolveName('0', 2, 1485140357, typeof(ChunkMessage)), 566, 639);
+			state.ActiveText = (string)MelmeTro.core.BasicCSVEvents.FormatDateTime<string>(ref dateTime, DaemonDataSourceFactory.ResolveName('0', 2, 1485140357, typeof(ChunkMessage)), 566, 639);
 			if (state.Validated)
 			{
 				state.ActiveText = (string)ConditionNormalizer2.ConcatOrReplace<string, string, string>(state.ActiveText, TDS.Core.TDS_Token.DecodeCachedString(typeof(TimeConversions), 3, 1094158637), BitWriter.Ⴅ<string>(ref fraction, ReturnValueCommand.DecodeTableEntry(1079324700, 9, 8, 3L), 813, '\u034F'), '˙', 691);

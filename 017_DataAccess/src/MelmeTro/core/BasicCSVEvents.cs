@@ -6,10 +6,5 @@ namespace MelmeTro.core
 		{
 			return value.ToString((string)(object)format);
 		}
-
-		internal static string Ⴍ<T0>(ref System.DateTime value, T0 format, int key1, int key2) where T0 : class
-		{
-			return value.ToString((string)(object)format);
-		}
 	}
 }
