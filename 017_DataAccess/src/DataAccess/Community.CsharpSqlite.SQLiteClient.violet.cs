@@ -888,7 +888,7 @@ namespace DataAccess
         public static long ParseInt64WithBase(string text, int numberBase)
         {
             // Only a numberBase of 16 switches to hex parsing; any other value parses as decimal.
-            return MelmeTro.core.DaemonDataSource.Ⴈ<string>(text, numberBase == 16 ? NumberStyles.HexNumber : NumberStyles.Integer, 240, 'Ò');
+            return MelmeTro.core.DaemonDataSource.ParseLong<string>(text, numberBase == 16 ? NumberStyles.HexNumber : NumberStyles.Integer, 240, 'Ò');
         }
 
         internal static string BytesToHex(byte[] bytes)
@@ -1216,7 +1216,7 @@ namespace DataAccess
 
         internal static long ParseHexLongStrict(string value)
         {
-            return MelmeTro.core.DaemonDataSource.Ⴈ<string>(value, NumberStyles.HexNumber, 666, 'ʸ');
+            return MelmeTro.core.DaemonDataSource.ParseLong<string>(value, NumberStyles.HexNumber, 666, 'ʸ');
         }
 
         internal static char[] StringToChars(string value)
