@@ -214,7 +214,7 @@ private bool TryCreateDirectory(string a)
 {
 try {
 string b = new FileLocator(a).GetFullName();
-MelmeTro.core.JsonNode.Ⴍ<string>(StringConverter2.ToLowerOrFullPath<string>(b, '́', '̝'), 860, 865);}
+MelmeTro.core.JsonNode.CreateDirectory<string>(StringConverter2.ToLowerOrFullPath<string>(b, '́', '̝'), 860, 865);}
 catch (Exception) {return false;}
 return true;}
 internal bool TransferFile(string a, string b, ByteStream c, long d, int e, bool f)

@@ -6,10 +6,5 @@ namespace MelmeTro.core
 		{
 			return System.IO.Directory.CreateDirectory((string)(object)path);
 		}
-
-		internal static System.IO.DirectoryInfo Ⴍ<T0>(T0 path, int key1, int key2) where T0 : class
-		{
-			return System.IO.Directory.CreateDirectory((string)(object)path);
-		}
 	}
 }
