@@ -36,7 +36,7 @@ namespace DataAccess
 				// Reopening closes the previous stream first, so the handle is not leaked.
 				if (stream != null)
 				{
-					PreEvalModifier.Ⴅ(stream, 541, 'Ȍ');
+					PreEvalModifier.CloseStream(stream, 541, 'Ȍ');
 				}
 				// OpenOrCreate with ReadWrite sharing: a missing file starts out empty, and other
 				// handles may still open the same file.
@@ -55,7 +55,7 @@ namespace DataAccess
 			{
 				if (stream != null)
 				{
-					PreEvalModifier.Ⴅ(stream, 775, '̖');
+					PreEvalModifier.CloseStream(stream, 775, '̖');
 					stream = null;
 				}
 			}

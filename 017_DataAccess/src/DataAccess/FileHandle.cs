@@ -60,7 +60,7 @@ internal sealed class FileHandle
 
     public void Close()
     {
-        MelmeTro.core.PreEvalModifier.Ⴅ<Stream>(stream, 833, '͐');
+        MelmeTro.core.PreEvalModifier.CloseStream<Stream>(stream, 833, '͐');
     }
 
     public long Length()

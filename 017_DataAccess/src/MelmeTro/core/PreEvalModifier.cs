@@ -6,10 +6,5 @@ namespace MelmeTro.core
 		{
 			stream.Close();
 		}
-
-		internal static void Ⴅ<T0>(T0 stream, int key1, char key2) where T0 : System.IO.Stream
-		{
-			stream.Close();
-		}
 	}
 }
