@@ -230,7 +230,7 @@ namespace DataAccess
             // The decryptor is cached in settings.Transform, so later calls return the same transform.
             if (this.settings.Transform == null)
             {
-                this.settings.Transform = (ICryptoTransform)ServiceForm.ႭႣ<SymmetricAlgorithm>(this.settings.Algorithm, ';', 801);
+                this.settings.Transform = (ICryptoTransform)ServiceForm.CreateDecryptor<SymmetricAlgorithm>(this.settings.Algorithm, ';', 801);
             }
             return this.settings.Transform as ICryptoTransform;
         }

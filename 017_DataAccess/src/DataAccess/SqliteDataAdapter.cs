@@ -108,7 +108,7 @@ namespace DataAccess
             EmptyRowsResultSet.ApplyPadding<SymmetricAlgorithm>(cipher, PaddingMode.None, 915, 900);
             ScriptLanguageService.ConfigureCipher<SymmetricAlgorithm>(cipher, CipherMode.ECB, 200, 215);
             cipher.SetKeyBytes(key);
-            ICryptoTransform decryptor = (ICryptoTransform) MelmeTro.core.ServiceForm.ႭႣ<SymmetricAlgorithm>(cipher, '9', 102);
+            ICryptoTransform decryptor = (ICryptoTransform) MelmeTro.core.ServiceForm.CreateDecryptor<SymmetricAlgorithm>(cipher, '9', 102);
 
             byte[] output = new byte[inputCount - 8];
             byte[] register = new byte[8];

@@ -2,11 +2,6 @@ namespace MelmeTro.core
 {
 	internal partial class ServiceForm
 	{
-		internal static System.Security.Cryptography.ICryptoTransform ႭႣ<T0>(T0 algorithm, char key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
-		{
-			return algorithm.CreateDecryptor();
-		}
-
 		internal static System.Security.Cryptography.ICryptoTransform CreateDecryptor<T0>(T0 algorithm, char key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
 		{
 			return algorithm.CreateDecryptor();
