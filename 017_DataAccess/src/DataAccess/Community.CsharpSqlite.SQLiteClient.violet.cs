@@ -295,7 +295,7 @@ namespace DataAccess
         internal static string EncryptText(int bits, string text)
         {
             string decoded = DecodeDefault(EncryptBytes(bits, EncodeString(text)));
-            return (string)execmodel.CompilationResult.TargetRankComparator.Ⴅ<string, string, string>(decoded, DaemonDataSourceFactory.ResolveName('3', 2, 1485138188, typeof(nsoftware.core.IFtpEvents)), ResponseParser.DecodeStringAlternate(1, 333513043, 'y'), 583, 578);
+            return (string)execmodel.CompilationResult.TargetRankComparator.ReplaceText<string, string, string>(decoded, DaemonDataSourceFactory.ResolveName('3', 2, 1485138188, typeof(nsoftware.core.IFtpEvents)), ResponseParser.DecodeStringAlternate(1, 333513043, 'y'), 583, 578);
         }
 
         internal static string EncryptTextFlag(int bits, string text, bool flag)

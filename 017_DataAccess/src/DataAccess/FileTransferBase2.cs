@@ -391,7 +391,7 @@ return StringDecoder.Substring(a, 0, i + 1);
 return StringDecoder.Substring(a, 0, i);}
 protected internal string GetFileName(string a) {
  
-return execmodel.CompilationResult.TargetRankComparator.Ⴅ<string, string, string>(execmodel.CompilationResult.TargetRankComparator.Ⴅ<string, string, string>(a, ResponseParser.DecodeStringAlternate(8, 333564295, 'i'), MelmeTro.Formatters.toitalic.Ⴃ(991545753, 'Á', 3), 958, 955), ResponseParser.DecodeStringFromTable(5, 851904553, 'L'), StringResolver.DecodeString(10L, null, 994157582, 3), 61, 56) as string;}
+return execmodel.CompilationResult.TargetRankComparator.ReplaceText<string, string, string>(execmodel.CompilationResult.TargetRankComparator.ReplaceText<string, string, string>(a, ResponseParser.DecodeStringAlternate(8, 333564295, 'i'), MelmeTro.Formatters.toitalic.Ⴃ(991545753, 'Á', 3), 958, 955), ResponseParser.DecodeStringFromTable(5, 851904553, 'L'), StringResolver.DecodeString(10L, null, 994157582, 3), 61, 56) as string;}
 protected internal string GetParentPath(string a) {
 int i = FindLastSeparator(a);
 if (i == -1) {return a;}

@@ -41,7 +41,7 @@ namespace DataAccess {
 
 			for (int k = 0; k < Entries.Size(); k++) {
 				SessionOptions options = (SessionOptions)Entries.ElementAt(k);
-				ConnectionState2 handler = (ConnectionState2)ConfigParser.FindHandler(execmodel.CompilationResult.TargetRankComparator.Ⴅ<string, string, string>(options.Password, ReturnValueCommand.DecodeTableEntry(1079453765, 26, 2, 3L), ResponseParser.DecodeStringAlternate(5, 333513047, '{'), 129, 132));
+				ConnectionState2 handler = (ConnectionState2)ConfigParser.FindHandler(execmodel.CompilationResult.TargetRankComparator.ReplaceText<string, string, string>(options.Password, ReturnValueCommand.DecodeTableEntry(1079453765, 26, 2, 3L), ResponseParser.DecodeStringAlternate(5, 333513047, '{'), 129, 132));
 				if (handler == null) {
 					throw new MelmeTro.MIRORELException(ItemName, ConditionNormalizer2.ConcatOrReplace<string, string, string>(ResponseParser.DecodeStringFromTable(3, 851944347, 'Ã'), options.Password, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.Events.ႭႠ), 0, 1094186574), 'Ɍ', 550));
 				}

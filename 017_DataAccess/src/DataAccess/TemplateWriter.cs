@@ -453,7 +453,7 @@ namespace DataAccess {
 			if (!IsFinished) {
 				string header = this.ComposeHeader(context);
 				if (header != null) {
-					OutputBuffer.Append(DaemonDataSourceFactory.ResolveName('\u0002', 7, 1485123896, typeof(CipherModeTransform))).Append(execmodel.CompilationResult.TargetRankComparator.Ⴅ<string, string, string>(header, TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.LookasideSlot), 8, 1094166783), ReturnValueCommand.DecodeTableEntry(1079458708, 13, 4, 6L), 321, 324)).Append(MelmeTro.Formatters.toitalic.Ⴃ(991533049, 'h', 4));
+					OutputBuffer.Append(DaemonDataSourceFactory.ResolveName('\u0002', 7, 1485123896, typeof(CipherModeTransform))).Append(execmodel.CompilationResult.TargetRankComparator.ReplaceText<string, string, string>(header, TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.LookasideSlot), 8, 1094166783), ReturnValueCommand.DecodeTableEntry(1079458708, 13, 4, 6L), 321, 324)).Append(MelmeTro.Formatters.toitalic.Ⴃ(991533049, 'h', 4));
 				}
 				OutputBuffer.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(ListItemWriter), 1, 1094187113));
 				this.FlushPayload(context);

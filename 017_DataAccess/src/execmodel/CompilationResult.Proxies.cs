@@ -4,11 +4,6 @@ namespace execmodel
 	{
 		internal partial class TargetRankComparator
 		{
-			internal static string Ⴅ<T0, T1, T2>(T0 text, T1 oldValue, T2 newValue, int key1, int key2) where T0 : class where T1 : class where T2 : class
-			{
-				return ((string)(object)text).Replace((string)(object)oldValue, (string)(object)newValue);
-			}
-
 			internal static string ReplaceText<T0, T1, T2>(T0 text, T1 oldValue, T2 newValue, int key1, int key2) where T0 : class where T1 : class where T2 : class
 			{
 				return ((string)(object)text).Replace((string)(object)oldValue, (string)(object)newValue);

@@ -34,7 +34,7 @@ public class TDSSettings
 	public short Update(string key, string value)
 	{
 		// The key is rewritten before lookup, so it may differ from the name the caller passed.
-		key = execmodel.CompilationResult.TargetRankComparator.Ⴅ<string, string, string>(key, DataAccess.ReturnValueCommand.DecodeTableEntry(1079453762, 18, 5, 0L), DataAccess.ResponseParser.DecodeStringAlternate(8, 333518617, '9'), 417, 420);
+		key = execmodel.CompilationResult.TargetRankComparator.ReplaceText<string, string, string>(key, DataAccess.ReturnValueCommand.DecodeTableEntry(1079453762, 18, 5, 0L), DataAccess.ResponseParser.DecodeStringAlternate(8, 333518617, '9'), 417, 420);
 		TDSVariable[] array = variables.Variables;
 		for (int num = 0; num < array.Length; num++)
 		{
