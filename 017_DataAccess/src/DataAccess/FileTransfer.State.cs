@@ -26,7 +26,7 @@ namespace DataAccess
 				reader = NetworkUtilities.OpenTextReader((ByteStream)(Stream)new BufferedStreamWrapper(stream), this.GetServerName());
 				char[] chars = new char[10000];
 				int count;
-				while ((count = nsoftware.IPWorksEncrypt.EPBKDF.Ⴗ<TextReader>(reader, chars, 0, chars.Length, 'Ǖ', 416)) > 0)
+				while ((count = nsoftware.IPWorksEncrypt.EPBKDF.ReadChars<TextReader>(reader, chars, 0, chars.Length, 'Ǖ', 416)) > 0)
 				{
 					// When the context is not complete the buffer is compacted before appending;
 					// when it is complete the new text is appended without compacting.

@@ -6,10 +6,5 @@ namespace nsoftware.IPWorksEncrypt
 		{
 			return reader.Read(buffer, index, count);
 		}
-
-		internal static int Ⴗ<T0>(T0 reader, char[] buffer, int index, int count, char key1, int key2) where T0 : System.IO.TextReader
-		{
-			return reader.Read(buffer, index, count);
-		}
 	}
 }
