@@ -35,7 +35,7 @@ namespace DataAccess
 			header[2] = ReturnValueCommand.DecodeTableEntry(1079453762, 19, 5, 8L);
 			header[3] = label;
 			header[4] = DaemonDataSourceFactory.ResolveName('Ð', 5, 1485138187, typeof(MelmeTro.core.ClusterDataContext));
-			Target.Write(StringDecoder.ႭႭႳ(nsoftware.IPWorksSSH.ESExec.Ⴃ(header, 362, 329)));
+			Target.Write(StringDecoder.ႭႭႳ(nsoftware.IPWorksSSH.ESExec.ConcatValues(header, 362, 329)));
 			int o_1;
 			while ((o_1=Source.Read(DataBuffer, 0, 45))!=-1)
 			{

@@ -21,7 +21,7 @@ namespace DataAccess
 
         internal void UpdateStart()
         {
-            outputStream.Write(ByteConverter.EncodeUtf8Bytes(nsoftware.IPWorksSSH.ESExec.Ⴃ(new string[]
+            outputStream.Write(ByteConverter.EncodeUtf8Bytes(nsoftware.IPWorksSSH.ESExec.ConcatValues(new string[]
             {
                 nsoftware.IPWorks.ECertMgr.Ⴍ(8, 3, 675274525),
                 footer,

@@ -11,7 +11,7 @@ namespace DataAccess
 			object obj = new ByteBuffer6();
 			IConvertible convertible = ReadColumnText();
 			((ByteBuffer6)obj).AppendText(ConnectionOption.DecodeString(7, 1116023790, 2));
-			((ByteBuffer6)obj).AppendText(nsoftware.IPWorksSSH.ESExec.Ⴃ(new string[5]
+			((ByteBuffer6)obj).AppendText(nsoftware.IPWorksSSH.ESExec.ConcatValues(new string[5]
 			{
 				ReturnValueCommand.DecodeTableEntry(1079322052, 20, 7, 9L),
 				(string)convertible,

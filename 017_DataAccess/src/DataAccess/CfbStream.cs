@@ -113,11 +113,11 @@ namespace DataAccess
 				prefix.SetByte(prefix.GetLength() - 1, prefix.GetByte(prefix.GetLength() - 3));
 				prefix.SetByte(prefix.GetLength() - 2, prefix.GetByte(prefix.GetLength() - 4));
 				cipherState.Ⴃ.ႤႥႷ(prefix);
-				cipherState.Ⴍ = nsoftware.IPWorksSSH.ESExec.Ⴍ<SymmetricAlgorithm>(algorithm, key, new byte[blockSize], 492, 'ǲ') as ICryptoTransform;
+				cipherState.Ⴍ = nsoftware.IPWorksSSH.ESExec.CreateEncryptor<SymmetricAlgorithm>(algorithm, key, new byte[blockSize], 492, 'ǲ') as ICryptoTransform;
 				cipherState.Ⴐ.ႠႣ(cipherState.Ⴍ.TransformFinalBlock(cipherState.Ⴃ.ႠႰ(), 0, cipherState.Ⴃ.ႠႭ()));
 				// As in decryption, the payload encryptor restarts with an IV sliced from the
 				// encrypted prefix at offset 2, so both sides stay in step.
-				cipherState.Ⴍ = nsoftware.IPWorksSSH.ESExec.Ⴍ<SymmetricAlgorithm>(algorithm, key, StringDecoder.SliceBytes(cipherState.Ⴐ.ႠႰ(), 2, blockSize), 530, 'Ȍ') as ICryptoTransform;
+				cipherState.Ⴍ = nsoftware.IPWorksSSH.ESExec.CreateEncryptor<SymmetricAlgorithm>(algorithm, key, StringDecoder.SliceBytes(cipherState.Ⴐ.ႠႰ(), 2, blockSize), 530, 'Ȍ') as ICryptoTransform;
 			}
 			catch (Exception exObj)
 			{

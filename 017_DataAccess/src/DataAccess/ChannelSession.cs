@@ -601,7 +601,7 @@ namespace DataAccess
         this.streamReset = true;
       if (a.GetValue() == 0)
         return;
-      throw new ProtocolException(162, nsoftware.IPWorksSSH.ESExec.Ⴃ(new string[5]
+      throw new ProtocolException(162, nsoftware.IPWorksSSH.ESExec.ConcatValues(new string[5]
       {
         ResponseParser.DecodeStringAlternate(3, 333549579, '\u00A0'),
         this.ErrorName(a.GetValue()),

@@ -151,7 +151,7 @@ namespace DataAccess {
                 ((string[])parts)[3] = ByteConverter.FormatLongWithFlag(status, 4, true);
                 (parts as string[])[4] = ReturnValueCommand.DecodeTableEntry(1079453761, 30, 6, 12L);
                 ((string[])parts)[5] = (string)message;
-                object text = nsoftware.IPWorksSSH.ESExec.Ⴃ(parts as string[], 458, 489);
+                object text = nsoftware.IPWorksSSH.ESExec.ConcatValues(parts as string[], 458, 489);
                 this.WriteLine(text as string);
                 ReportError(280, (string)text);
             }

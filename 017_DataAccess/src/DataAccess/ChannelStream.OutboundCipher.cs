@@ -253,7 +253,7 @@ namespace DataAccess
 				if (flag)
 				{
 					this.InputBuffer = (byte[])BlockEncoder.Combine<Array>(d, 552, 618);
-					disposable = nsoftware.IPWorksSSH.ESExec.Ⴍ<SymmetricAlgorithm>(disposable2 as SymmetricAlgorithm, c, array as byte[], 753, '˯');
+					disposable = nsoftware.IPWorksSSH.ESExec.CreateEncryptor<SymmetricAlgorithm>(disposable2 as SymmetricAlgorithm, c, array as byte[], 753, '˯');
 				}
 				else
 				{

@@ -135,7 +135,7 @@ namespace DataAccess
 				}
 				else
 				{
-					result = nsoftware.IPWorksSSH.ESExec.Ⴃ(new string[]
+					result = nsoftware.IPWorksSSH.ESExec.ConcatValues(new string[]
 					{
 						result,
 						item.GetName(),

@@ -575,7 +575,7 @@ namespace DataAccess
             {
                 padding = (string)MelmeTro.core.SQLBrokerSettingsBuilder.Concat2<object, object>(padding, ' ', '\u0019', 75);
             }
-            byte[] header = EncodeDefault(nsoftware.IPWorksSSH.ESExec.Ⴃ(new string[]
+            byte[] header = EncodeDefault(nsoftware.IPWorksSSH.ESExec.ConcatValues(new string[]
             {
                 dashes,
                 padding,
@@ -585,7 +585,7 @@ namespace DataAccess
                 dashes,
                 DaemonDataSourceFactory.ResolveName('h', 2, 1485138188, typeof(WeekEndRange))
             }, 15, 44));
-            byte[] footer = EncodeDefault(nsoftware.IPWorksSSH.ESExec.Ⴃ(new string[]
+            byte[] footer = EncodeDefault(nsoftware.IPWorksSSH.ESExec.ConcatValues(new string[]
             {
                 dashes,
                 padding,

@@ -125,7 +125,7 @@ namespace DataAccess {
                     parts[2] = ReturnValueCommand.DecodeTableEntry(1079496992, 18, 0, 2L);
                     parts[3] = attribute;
                     parts[4] = TDS.Core.TDS_Token.DecodeCachedString(typeof(ConnectionSettings7), 8, 1094158630);
-                    throw new QueryException(setting.GetResultText(), nsoftware.IPWorksSSH.ESExec.Ⴃ(parts, 507, 472), setting.Owner);
+                    throw new QueryException(setting.GetResultText(), nsoftware.IPWorksSSH.ESExec.ConcatValues(parts, 507, 472), setting.Owner);
                 }
                 if (dot == -1) {
                     target.SetValue(attribute, value);

@@ -332,7 +332,7 @@ namespace DataAccess
                                 parts[4] = ResponseParser.DecodeStringFromTable(2, 851954672, 'G');
                                 parts[5] = attribute.GetOsMajorVersion();
                                 parts[6] = StringResolver.DecodeString(8L, null, 994163249, 7);
-                                attributes = (string)nsoftware.IPWorksSSH.ESExec.Ⴃ(parts, 955, 920);
+                                attributes = (string)nsoftware.IPWorksSSH.ESExec.ConcatValues(parts, 955, 920);
                             }
                             // The saved attributes belong to this property only, so they are
                             // cleared once they have been written to the entry.

@@ -156,7 +156,7 @@ namespace DataAccess
 				header.SetByte(header.GetLength() - 1, header.GetByte(header.GetLength() - 3));
 				header.SetByte(header.GetLength() - 2, header.GetByte(header.GetLength() - 4));
 				this.prefix.Assign(header);
-				this.Transform = nsoftware.IPWorksSSH.ESExec.Ⴍ<SymmetricAlgorithm>(algorithm, data, new byte[this.blockSize], 684, 'ʲ');
+				this.Transform = nsoftware.IPWorksSSH.ESExec.CreateEncryptor<SymmetricAlgorithm>(algorithm, data, new byte[this.blockSize], 684, 'ʲ');
 				this.checksum = CryptoHelpers2.CreateHashAlgorithm(2);
 			}
 			catch (CryptographicException cryptographicException)

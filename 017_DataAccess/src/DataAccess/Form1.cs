@@ -26,7 +26,7 @@ namespace DataAccess
                 parts[2] = this.IsAuthenticated();
                 parts[3] = DaemonDataSourceFactory.ResolveName('S', 1, 1485138191, typeof(IChecksumSink));
                 parts[4] = StringDecoder.BytesToUtf8(this.GetRetryCount());
-                result = nsoftware.IPWorksSSH.ESExec.Ⴃ(parts, 858, 889);
+                result = nsoftware.IPWorksSSH.ESExec.ConcatValues(parts, 858, 889);
             }
             else if (parser.ContainsValue(DaemonDataSourceFactory.ResolveName('Ü', 6, 1485123351, typeof(AddressSizeReader))))
             {

@@ -191,7 +191,7 @@ namespace DataAccess
                 parts[3] = StringDecoder.Int64ToHexFlag(status, 4, true);
                 parts[4] = ReturnValueCommand.DecodeTableEntry(1079453775, 1, 8, 13L);
                 parts[5] = message;
-                string error = nsoftware.IPWorksSSH.ESExec.Ⴃ(parts, 819, 784);
+                string error = nsoftware.IPWorksSSH.ESExec.ConcatValues(parts, 819, 784);
                 FireStatus(error);
                 RaiseError(280, error);
             }

@@ -51,7 +51,7 @@ namespace DataAccess {
                 parts[3] = argument;
                 parts[4] = MelmeTro.core.ConnectionOption.DecodeString(10, 1116039203, 2);
                 parts[5] = AppException.GetMessage(ex);
-                throw new System.Security.Cryptography.CryptographicException(nsoftware.IPWorksSSH.ESExec.Ⴃ(parts, 767, 732));
+                throw new System.Security.Cryptography.CryptographicException(nsoftware.IPWorksSSH.ESExec.ConcatValues(parts, 767, 732));
             }
             return result;
         }

@@ -198,7 +198,7 @@ namespace DataAccess
 					iv = explicitIv;
 				}
 				// This call has no lock, unlike the one in DecryptData.
-				ICryptoTransform decryptor = (ICryptoTransform)nsoftware.IPWorksSSH.ESExec.Ⴍ<SymmetricAlgorithm>(cipher, key, iv, 898, 'Μ');
+				ICryptoTransform decryptor = (ICryptoTransform)nsoftware.IPWorksSSH.ESExec.CreateEncryptor<SymmetricAlgorithm>(cipher, key, iv, 898, 'Μ');
 				data = decryptor.TransformFinalBlock(data, 0, data.Length);
 			}
 			catch (Exception ex)

@@ -97,7 +97,7 @@ namespace DataAccess
                     parts[2] = MelmeTro.core.ConnectionOption.DecodeString(7, 1116074035, 8);
                     parts[3] = this.ToText(validBefore);
                     parts[4] = MelmeTro.core.MIMEPart.Ⴃ(null, 2, 'a', 278967180);
-                    this.Log(nsoftware.IPWorksSSH.ESExec.Ⴃ(parts, 200, 235));
+                    this.Log(nsoftware.IPWorksSSH.ESExec.ConcatValues(parts, 200, 235));
                     NetworkUtilities.SetDictionaryValue(result, ReturnValueCommand.DecodeTableEntry(1079319788, 9, 2, 15L), MelmeTro.core.MIMEPart.Ⴃ(null, 2, '\u00AD', 278968236));
                 }
 

@@ -134,7 +134,7 @@ namespace DataAccess
                         // column.
                         IComparable foreignKeyName = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(StringResolver.DecodeString(10L, null, 994086242, 4), column.GetExtraInfo(MetadataBuilder.ConfigText57), ResponseParser.DecodeStringAlternate(1, 333518608, 'S'), column.GetExtraInfo(MetadataBuilder.ConfigText58), 'ɇ', 'ɛ');
                         string[] nameParts = new string[] { ResponseParser.DecodeStringFromTable(5, 851927065, '¡'), column.GetTableName(), ResponseParser.DecodeStringAlternate(7, 333518614, 'A'), column.GetExtraInfo(MetadataBuilder.ConfigText57), ResponseParser.DecodeStringAlternate(1, 333518608, 'ð'), column.GetColumnName() };
-                        IEnumerable primaryKeyName = nsoftware.IPWorksSSH.ESExec.Ⴃ(nameParts, 973, 1006);
+                        IEnumerable primaryKeyName = nsoftware.IPWorksSSH.ESExec.ConcatValues(nameParts, 973, 1006);
                         row.Add((string)foreignKeyName);
                         row.Add(primaryKeyName as string);
                         row.Add(3);

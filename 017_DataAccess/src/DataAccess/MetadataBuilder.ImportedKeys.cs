@@ -103,7 +103,7 @@ namespace DataAccess
 					nameParts[3] = column.GetExtraInfo(ConfigText57);
 					nameParts[4] = ResponseParser.DecodeStringAlternate(2, 333518611, '\u0082');
 					nameParts[5] = column.GetColumnName();
-					string keyName = nsoftware.IPWorksSSH.ESExec.Ⴃ(nameParts, 339, 368) as string;
+					string keyName = nsoftware.IPWorksSSH.ESExec.ConcatValues(nameParts, 339, 368) as string;
 
 					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, constraintName, 829, 780);
 					MelmeTro.core.ValueResultSet.AddToList<object, System.Collections.ArrayList>(row, keyName, 1015, 966);

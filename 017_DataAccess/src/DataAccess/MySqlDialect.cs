@@ -179,7 +179,7 @@ namespace DataAccess
             parts[3] = source;
             parts[4] = ConnectionOption.DecodeString(2, 1116041116, 0);
             parts[5] = ObjectHelper.Ⴃ<object>(updates, 198, 'ñ');
-            return nsoftware.IPWorksSSH.ESExec.Ⴃ(parts, 1002, 969) as string;
+            return nsoftware.IPWorksSSH.ESExec.ConcatValues(parts, 1002, 969) as string;
         }
 
         public override string GetDbMinVersionOfMergeSupport()

@@ -551,7 +551,7 @@ namespace DataAccess {
         parts[2] = StringResolver.DecodeString(0L, null, 994094384, 3);
         parts[3] = GetErrorCodeName(frame.GetValue());
         parts[4] = TDS.Core.TDS_Token.DecodeCachedString(typeof(LevelTag), 2, 1094158636);
-        throw new AppException(162, nsoftware.IPWorksSSH.ESExec.Ⴃ(parts, 649, 682));
+        throw new AppException(162, nsoftware.IPWorksSSH.ESExec.ConcatValues(parts, 649, 682));
       }
     }
 

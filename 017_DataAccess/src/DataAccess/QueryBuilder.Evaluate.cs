@@ -79,7 +79,7 @@ namespace DataAccess {
 									}
 								}
 								if (s == options.ExtraParameters.Size()) {
-									throw new MelmeTro.MIRORELException(ItemName, nsoftware.IPWorksSSH.ESExec.Ⴃ(new string[] {
+									throw new MelmeTro.MIRORELException(ItemName, nsoftware.IPWorksSSH.ESExec.ConcatValues(new string[] {
 										TDS.Core.TDS_Token.DecodeCachedString(typeof(IResultTarget), 0, 1094186505),
 										BuildHeader(),
 										nsoftware.IPWorks.ECertMgr.Ⴍ(15, 5, 675267993),
@@ -116,7 +116,7 @@ namespace DataAccess {
 				// This check happens before the fallback to a, so a duplicated Prefix is rejected
 				// even if input already supplied the value.
 				if (a.CountMatches(handler.Prefix, true) > 1) {
-					throw new MelmeTro.MIRORELException(ItemName, nsoftware.IPWorksSSH.ESExec.Ⴃ(new string[] {
+					throw new MelmeTro.MIRORELException(ItemName, nsoftware.IPWorksSSH.ESExec.ConcatValues(new string[] {
 						MelmeTro.core.MIMEPart.Ⴃ(null, 2, '¬', 278980178),
 						BuildHeader(),
 						ResponseParser.DecodeStringFromTable(6, 851944283, 'ó'),
@@ -146,7 +146,7 @@ namespace DataAccess {
 							}
 						}
 						if (p == options.ExtraParameters.Size()) {
-							throw new MelmeTro.MIRORELException(ItemName, nsoftware.IPWorksSSH.ESExec.Ⴃ(new string[] {
+							throw new MelmeTro.MIRORELException(ItemName, nsoftware.IPWorksSSH.ESExec.ConcatValues(new string[] {
 								MelmeTro.core.MIMEPart.Ⴃ(null, 7, 'ç', 278980183),
 								BuildHeader(),
 								nsoftware.IPWorks.ECertMgr.Ⴍ(5, 4, 675267992),

@@ -219,7 +219,7 @@ namespace DataAccess {
                     CryptoHelpers2.SetPaddingMode(cipher, PaddingMode.None);
                     ByteBuffer6 iv = new ByteBuffer6();
                     CryptoHelpers2.WriteInt32Value(iv, CryptoHelpers2.GetBlockSize(cipher) / 8);
-                    object transform = nsoftware.IPWorksSSH.ESExec.Ⴍ<SymmetricAlgorithm>(cipher, key.GetBytes(), iv.GetBytes(), 723, 'ˍ');
+                    object transform = nsoftware.IPWorksSSH.ESExec.CreateEncryptor<SymmetricAlgorithm>(cipher, key.GetBytes(), iv.GetBytes(), 723, 'ˍ');
                     ByteBuffer6 encrypted = new ByteBuffer6();
                     encrypted.AppendBytes((transform as ICryptoTransform).TransformFinalBlock(plain.GetBytes(), 0, plain.GetLength()));
                     plain.Clear();

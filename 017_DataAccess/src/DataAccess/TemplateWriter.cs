@@ -384,7 +384,7 @@ namespace DataAccess {
 			parts[2] = Sender;
 			parts[3] = Recipient;
 			parts[4] = nsoftware.IPWorks.ECertMgr.Ⴍ(14, 0, 675279188);
-			OutputBuffer.Append(nsoftware.IPWorksSSH.ESExec.Ⴃ(parts, 824, 795));
+			OutputBuffer.Append(nsoftware.IPWorksSSH.ESExec.ConcatValues(parts, 824, 795));
 			OutputBuffer.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameH, StringResolver.DecodeString(8L, null, 994165880, 0), 573, 555));
 			if (Record.TryGetValue(nsoftware.IPWorks.ECertMgr.Ⴍ(8, 2, 675279192), true) != null) {
 				OutputBuffer.Append(Record.TryGetValue(nsoftware.IPWorks.ECertMgr.Ⴍ(14, 6, 675279196), true));
@@ -404,7 +404,7 @@ namespace DataAccess {
 			parts[3] = ReturnValueCommand.DecodeTableEntry(1079494542, 15, 6, 4L);
 			parts[4] = Recipient;
 			parts[5] = MelmeTro.Formatters.toitalic.Ⴃ(991533055, 'h', 2);
-			OutputBuffer.Append(nsoftware.IPWorksSSH.ESExec.Ⴃ(parts, 510, 477));
+			OutputBuffer.Append(nsoftware.IPWorksSSH.ESExec.ConcatValues(parts, 510, 477));
 			string extra = ResponseParser.DecodeStringAlternate(2, 333513040, ',');
 			object location = Record.TryGetValue(ResponseParser.DecodeStringFromTable(4, 851947759, 'Ò'), true);
 			if (CurrentValue >= ThresholdFour) {
@@ -587,7 +587,7 @@ namespace DataAccess {
 				parts[3] = TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Functions.TAN), 3, 1094158637);
 				parts[4] = Recipient;
 				parts[5] = ResponseParser.DecodeStringAlternate(6, 333534471, 'R');
-				content.Append(nsoftware.IPWorksSSH.ESExec.Ⴃ(parts, 390, 421)).Append(GetStatusText()).Append(DaemonDataSourceFactory.ResolveName('\u0003', 7, 1485123660, typeof(CacheLoader)));
+				content.Append(nsoftware.IPWorksSSH.ESExec.ConcatValues(parts, 390, 421)).Append(GetStatusText()).Append(DaemonDataSourceFactory.ResolveName('\u0003', 7, 1485123660, typeof(CacheLoader)));
 			}
 			bool hasValue = false;
 			// Stops at the first field that has a non-missing value. Related-record links are
@@ -678,7 +678,7 @@ namespace DataAccess {
 								parts[2] = TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.core.INntpEvents), 3, 1094158637);
 								parts[3] = name;
 								parts[4] = ResponseParser.DecodeStringAlternate(2, 333534467, '?');
-								target.Append(nsoftware.IPWorksSSH.ESExec.Ⴃ(parts, 597, 630)).Append(GetStatusText()).Append(DaemonDataSourceFactory.ResolveName('\u0008', 8, 1485123651, typeof(Community.CsharpSqlite.Sqlite3.AuxData)));
+								target.Append(nsoftware.IPWorksSSH.ESExec.ConcatValues(parts, 597, 630)).Append(GetStatusText()).Append(DaemonDataSourceFactory.ResolveName('\u0008', 8, 1485123651, typeof(Community.CsharpSqlite.Sqlite3.AuxData)));
 							}
 							items.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameL, FieldNameH, 669, 651)).Append(MelmeTro.core.MIMEPart.Ⴃ(null, 7, 'ÿ', 278986566));
 							items.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameL, FieldNameI, 684, 698)).Append(MelmeTro.Formatters.toitalic.Ⴃ(991537205, '\u001E', 1));
