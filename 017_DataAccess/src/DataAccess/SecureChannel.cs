@@ -229,7 +229,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 				}
 				catch (RasException ex)
 				{
-					throw new AppException((Exception)ex, 273, prirolor.FileMakerDataAccess.Ⴈ<Exception>(ex, '̏', 774));
+					throw new AppException((Exception)ex, 273, prirolor.FileMakerDataAccess.GetExceptionMessage<Exception>(ex, '̏', 774));
 				}
 			}
 			// A server waits for the peer to speak first. Bytes already buffered are recorded as
@@ -416,7 +416,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 					}
 					catch (RasException ex)
 					{
-						throw new AppException((Exception)ex, 283, prirolor.FileMakerDataAccess.Ⴈ<Exception>(ex, 'Ŧ', 367));
+						throw new AppException((Exception)ex, 283, prirolor.FileMakerDataAccess.GetExceptionMessage<Exception>(ex, 'Ŧ', 367));
 					}
 					options.ႨႣ.WriteCodec(options.ႭႥ, 0, length, 1, count);
 					if (d == 2)
@@ -880,7 +880,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 			DataChannelBase channel = events as DataChannelBase;
 			if (channel != null)
 			{
-				channel.FireError(error.GetCode(), prirolor.FileMakerDataAccess.Ⴈ<Exception>(a, 'ĉ', 256));
+				channel.FireError(error.GetCode(), prirolor.FileMakerDataAccess.GetExceptionMessage<Exception>(a, 'ĉ', 256));
 			}
 		}
 	}

@@ -161,7 +161,7 @@ internal sealed class StatementRunner : IResultTarget
       text = QueryPreparationStatement.ConcatenateValues<string, string>(text, nsoftware.IPWorksEncrypt.DefaultEHashEvents.BuildRandomToken(993, 1019), 560, 550) as string;
       text = QueryPreparationStatement.ConcatenateValues<string, string>(text, ConfigParser.GetExceptionText(inner), 227, 245) as string;
     }
-    text = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(text, MelmeTro.core.ConnectionOption.DecodeString(10, 1116039143, 5), prirolor.FileMakerDataAccess.Ⴈ<Exception>(inner, 'ƶ', 447), nsoftware.IPWorksEncrypt.DefaultEHashEvents.BuildRandomToken(568, 546), '\n', '\u0016') as string;
+    text = EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(text, MelmeTro.core.ConnectionOption.DecodeString(10, 1116039143, 5), prirolor.FileMakerDataAccess.GetExceptionMessage<Exception>(inner, 'ƶ', 447), nsoftware.IPWorksEncrypt.DefaultEHashEvents.BuildRandomToken(568, 546), '\n', '\u0016') as string;
     object entry = c.PopEntry();
     if (a.errorNode == null || a.errorNodeName == null)
     {

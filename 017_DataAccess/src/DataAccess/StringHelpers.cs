@@ -2,7 +2,7 @@ namespace DataAccess
 {
 	internal sealed class StringHelpers
 	{
-		public static string ExceptionText(global::System.Exception exception) => (string)prirolor.FileMakerDataAccess.Ⴈ<global::System.Exception>(exception, 'ĉ', 256);
+		public static string ExceptionText(global::System.Exception exception) => (string)prirolor.FileMakerDataAccess.GetExceptionMessage<global::System.Exception>(exception, 'ĉ', 256);
 
 		public static string CurrentTimestamp() => global::MelmeTro.core.MIRORELDateTime.Now().ToString(DaemonDataSourceFactory.ResolveName('Y', 3, 1485120654, typeof(global::DataAccess.ListingCollector)));
 

@@ -23,7 +23,7 @@ namespace DataAccess {
             } catch (Exception exception) {
                 // Failures, including an invalid culture name, are rethrown with the original
                 // exception's details.
-                throw new MIRORELException(MIMEPart.Ⴃ(null, 6, '\u0095', 278969391), FileMakerDataAccess.Ⴈ<Exception>(exception, 'ǆ', 463));
+                throw new MIRORELException(MIMEPart.Ⴃ(null, 6, '\u0095', 278969391), FileMakerDataAccess.GetExceptionMessage<Exception>(exception, 'ǆ', 463));
             }
         }
 

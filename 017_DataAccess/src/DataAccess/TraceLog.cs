@@ -55,7 +55,7 @@ namespace DataAccess
             {
                 for (int i = 0; i < num; i++)
                 {
-                    WriteCritical(EvdeFen.Sql.SqlConditionNode.FormatText<object, string, object, object> (ReturnValueCommand.DecodeTableEntry(1079324322,2,5,7L), parser.GetErrorCategory(i), parser.GetErrorAttribute(i), parser.GetErrorException(i) == null ? ResponseParser.DecodeStringAlternate(5, 333513047, 'h'):prirolor.FileMakerDataAccess.Ⴈ(parser.GetErrorException(i), 'ȭ', 548), 779, 885));
+                    WriteCritical(EvdeFen.Sql.SqlConditionNode.FormatText<object, string, object, object> (ReturnValueCommand.DecodeTableEntry(1079324322,2,5,7L), parser.GetErrorCategory(i), parser.GetErrorAttribute(i), parser.GetErrorException(i) == null ? ResponseParser.DecodeStringAlternate(5, 333513047, 'h'):prirolor.FileMakerDataAccess.GetExceptionMessage(parser.GetErrorException(i), 'ȭ', 548), 779, 885));
                 }
             }
         }

@@ -184,7 +184,7 @@ namespace DataAccess
 				}
 				catch (System.IO.IOException ex)
 				{
-					throw new ProtocolException(304, prirolor.FileMakerDataAccess.Ⴈ<Exception>(ex, 'ǖ', 479));
+					throw new ProtocolException(304, prirolor.FileMakerDataAccess.GetExceptionMessage<Exception>(ex, 'ǖ', 479));
 				}
 			}
 			else

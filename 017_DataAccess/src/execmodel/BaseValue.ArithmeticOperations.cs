@@ -88,7 +88,7 @@ namespace execmodel
 						TDS.Core.TDS_Token.DecodeCachedString(typeof(PrivilegeDescriptor), 8, 1094182273),
 						a.GetValue(),
 						MelmeTro.Formatters.toitalic.Ⴃ(991531423, 'D', 7),
-						prirolor.FileMakerDataAccess.Ⴈ<Exception>(ex, '\u0301', 840)
+						prirolor.FileMakerDataAccess.GetExceptionMessage<Exception>(ex, '\u0301', 840)
 					}));
 				}
 				return result;
@@ -183,7 +183,7 @@ namespace execmodel
 						TDS.Core.TDS_Token.DecodeCachedString(typeof(SubQueryExecutor), 4, 1094182285),
 						a.GetValue(),
 						MelmeTro.Formatters.toitalic.Ⴃ(991531434, 'x', 3),
-						prirolor.FileMakerDataAccess.Ⴈ<Exception>(ex, '\u026C', 613)
+						prirolor.FileMakerDataAccess.GetExceptionMessage<Exception>(ex, '\u026C', 613)
 					}));
 				}
 				return result;

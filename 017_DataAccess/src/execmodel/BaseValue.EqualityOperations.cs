@@ -249,7 +249,7 @@ namespace execmodel
                     throw new Exception(TDS.Core.TDS_Token.DecodeCachedString(typeof(DataAccess.TlsSocketWriter), 4, 1094182285)
                         + a.GetValue()
                         + MelmeTro.Formatters.toitalic.Ⴃ(991531524, 'k', 2)
-                        + prirolor.FileMakerDataAccess.Ⴈ<Exception>(ex, 'İ', 313));
+                        + prirolor.FileMakerDataAccess.GetExceptionMessage<Exception>(ex, 'İ', 313));
                 }
             }
 
@@ -311,7 +311,7 @@ namespace execmodel
                     throw new Exception(TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.CRSBEngine), 3, 1094182282)
                         + a.GetValue()
                         + MelmeTro.Formatters.toitalic.Ⴃ(991531626, 'h', 8)
-                        + prirolor.FileMakerDataAccess.Ⴈ<Exception>(ex, '̗', 798));
+                        + prirolor.FileMakerDataAccess.GetExceptionMessage<Exception>(ex, '̗', 798));
                 }
             }
 
@@ -451,7 +451,7 @@ namespace execmodel
                     throw new Exception(TDS.Core.TDS_Token.DecodeCachedString(typeof(DataAccess.ListItemWriter), 0, 1094182281)
                         + a.GetValue()
                         + MelmeTro.Formatters.toitalic.Ⴃ(991531394, 'µ', 8)
-                        + prirolor.FileMakerDataAccess.Ⴈ<Exception>(ex, 'Ό', 901));
+                        + prirolor.FileMakerDataAccess.GetExceptionMessage<Exception>(ex, 'Ό', 901));
                 }
             }
 

@@ -143,7 +143,7 @@ namespace MelmeTro.core
 				
 				if (ႰႥ != null)
 				{
-					_msg = prirolor.FileMakerDataAccess.Ⴈ<System.Exception>(ႰႥ, 'ϔ', 989);
+					_msg = prirolor.FileMakerDataAccess.GetExceptionMessage<System.Exception>(ႰႥ, 'ϔ', 989);
 				}
 				
 				this.context.RetryError = new MIRORELRetryException(TDS.Core.TDS_Token.DecodeCachedString(typeof(global::DataAccess.IChannelBinder), 2, 1094158624), global::DataAccess.QueryPreparationStatement.ConcatenateValues<string, string>(TDS.Core.TDS_Token.DecodeCachedString(typeof(global::DataAccess.ႭႠႰႤ), 3, 1094167201), _msg is string ? global::DataAccess.QueryPreparationStatement.ConcatenateValues<string, string>(global::DataAccess.ReturnValueCommand.DecodeTableEntry(1079453767, 12, 0, 0L), _msg as string, 256, 278) : global::DataAccess.ResponseParser.DecodeStringAlternate(4, 333513046, '<'), 288, 310));

@@ -50,7 +50,7 @@ namespace MelmeTro.core
 		public string GetMessage()
 		{
 			object result;
-			result = prirolor.FileMakerDataAccess.Ⴈ<System.Exception>(this, 'Ã', 202);
+			result = prirolor.FileMakerDataAccess.GetExceptionMessage<System.Exception>(this, 'Ã', 202);
 			return result as string;
 		}
 

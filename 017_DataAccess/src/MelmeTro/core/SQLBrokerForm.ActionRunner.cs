@@ -34,7 +34,7 @@ namespace MelmeTro.core
 				{
 					string message = ConnectionOption.DecodeString(8, 1116063187, 4);
 					object[] args = new object[1];
-					args[0] = prirolor.FileMakerDataAccess.Ⴈ<Exception>(ex, 'ɲ', 635);
+					args[0] = prirolor.FileMakerDataAccess.GetExceptionMessage<Exception>(ex, 'ɲ', 635);
 					global::DataAccess.TraceLog.WriteCritical(SQLBrokerExceptions.LocalizedMessage(message, args));
 					// The fallback handler is still attempted after a failure, so the window
 					// receives the list even when the check or callback threw.
@@ -73,7 +73,7 @@ namespace MelmeTro.core
 				{
 					string message = TDS.Core.TDS_Token.DecodeCachedString(typeof(global::DataAccess.TableCloningModifier), 4, 1094142222);
 					object[] args = new object[1];
-					args[0] = prirolor.FileMakerDataAccess.Ⴈ<Exception>(ex, '3', 58);
+					args[0] = prirolor.FileMakerDataAccess.GetExceptionMessage<Exception>(ex, '3', 58);
 					global::DataAccess.TraceLog.WriteCritical(SQLBrokerExceptions.LocalizedMessage(message, args));
 					if (armOwner.arm != null)
 					{
