@@ -49,19 +49,19 @@ namespace DataAccess
 			this.controls.PasswordTextBox = new TextBox();
 			this.detailList = new ListView();
 			this.passwordTextBox = new TextBox();
-			this.controls.ႭႥ = new Button();
-			this.controls.ႨႨ = new TextBox();
-			this.controls.ႰႨ = new TextBox();
-			this.controls.ႰႼ = new TextBox();
-			this.controls.ႰႣ = new Button();
+			this.controls.DetailsBrowseButton = new Button();
+			this.controls.DetailsPasswordTextBox = new TextBox();
+			this.controls.DetailsTextBox = new TextBox();
+			this.controls.CredentialsTextBox = new TextBox();
+			this.controls.CredentialsBrowseButton = new Button();
 			this.passwordBox = new TextBox();
 			this.runButton = new Button();
-			this.controls.ႭႰ = new TextBox();
+			this.controls.ContentTextBox = new TextBox();
 			this.hostTextBox2 = new TextBox();
 			this.browseButton = new Button();
-			this.controls.ႨႼ = new TextBox();
-			this.controls.ႰႳ = new TextBox();
-			this.controls.ႭႭ = new TextBox();
+			this.controls.ServerPasswordTextBox = new TextBox();
+			this.controls.ServerTextBox = new TextBox();
+			this.controls.ProxyTextBox = new TextBox();
 			this.closeButton = new Button();
 			this.portLabel = new Label();
 			this.hintLabel = new Label();
@@ -114,16 +114,16 @@ namespace DataAccess
 			this.controls.FileStoreTab.Controls.Add(this.listGroup);
 
 			// A key file: its path, password and subject.
-			this.controls.ႭႥ.Click += new EventHandler(this.HandleSourceButtonClick);
-			this.controls.ႨႨ.UseSystemPasswordChar = true;
+			this.controls.DetailsBrowseButton.Click += new EventHandler(this.HandleSourceButtonClick);
+			this.controls.DetailsPasswordTextBox.UseSystemPasswordChar = true;
 			this.detailsGroup.Dock = DockStyle.Fill;
-			AddFieldRow(this.detailsGroup, this.controls.ႰႨ, null);
-			AddFieldRow(this.detailsGroup, this.controls.ႨႨ, null);
-			AddFieldRow(this.detailsGroup, this.passwordTextBox, this.controls.ႭႥ);
+			AddFieldRow(this.detailsGroup, this.controls.DetailsTextBox, null);
+			AddFieldRow(this.detailsGroup, this.controls.DetailsPasswordTextBox, null);
+			AddFieldRow(this.detailsGroup, this.passwordTextBox, this.controls.DetailsBrowseButton);
 			this.controls.KeyStoreTab.Controls.Add(this.detailsGroup);
 
 			// A key blob: its kind and its text, read when the text was edited.
-			this.controls.ႰႣ.Click += new EventHandler(this.HandleSourceButtonClick);
+			this.controls.CredentialsBrowseButton.Click += new EventHandler(this.HandleSourceButtonClick);
 			this.passwordBox.Multiline = true;
 			this.passwordBox.Dock = DockStyle.Fill;
 			this.runButton.Dock = DockStyle.Bottom;
@@ -131,23 +131,23 @@ namespace DataAccess
 			this.credentialsGroup.Dock = DockStyle.Fill;
 			this.credentialsGroup.Controls.Add(this.passwordBox);
 			this.credentialsGroup.Controls.Add(this.runButton);
-			AddFieldRow(this.credentialsGroup, this.controls.ႰႼ, this.controls.ႰႣ);
+			AddFieldRow(this.credentialsGroup, this.controls.CredentialsTextBox, this.controls.CredentialsBrowseButton);
 			this.controls.BlobStoreTab.Controls.Add(this.credentialsGroup);
 
 			// A public key: its text, read when the text was edited.
-			this.controls.ႭႰ.Multiline = true;
-			this.controls.ႭႰ.Dock = DockStyle.Fill;
-			this.controls.ႭႰ.Leave += new EventHandler(this.HandleSaveClick);
+			this.controls.ContentTextBox.Multiline = true;
+			this.controls.ContentTextBox.Dock = DockStyle.Fill;
+			this.controls.ContentTextBox.Leave += new EventHandler(this.HandleSaveClick);
 			this.logGroup.Dock = DockStyle.Fill;
-			this.logGroup.Controls.Add(this.controls.ႭႰ);
+			this.logGroup.Controls.Add(this.controls.ContentTextBox);
 			this.controls.PublicKeyTab.Controls.Add(this.logGroup);
 
 			// A private key file: its path, password and subject.
 			this.browseButton.Click += new EventHandler(this.HandleSourceButtonClick);
-			this.controls.ႨႼ.UseSystemPasswordChar = true;
+			this.controls.ServerPasswordTextBox.UseSystemPasswordChar = true;
 			this.serverGroup.Dock = DockStyle.Fill;
-			AddFieldRow(this.serverGroup, this.controls.ႰႳ, null);
-			AddFieldRow(this.serverGroup, this.controls.ႨႼ, null);
+			AddFieldRow(this.serverGroup, this.controls.ServerTextBox, null);
+			AddFieldRow(this.serverGroup, this.controls.ServerPasswordTextBox, null);
 			AddFieldRow(this.serverGroup, this.hostTextBox2, this.browseButton);
 			this.controls.PrivateKeyTab.Controls.Add(this.serverGroup);
 
@@ -155,7 +155,7 @@ namespace DataAccess
 			this.closeButton.Click += new EventHandler(this.HandleSourceButtonClick);
 			this.proxyGroup.Dock = DockStyle.Fill;
 			this.proxyGroup.Controls.Add(this.portLabel);
-			AddFieldRow(this.proxyGroup, this.controls.ႭႭ, this.closeButton);
+			AddFieldRow(this.proxyGroup, this.controls.ProxyTextBox, this.closeButton);
 			this.controls.ExtendedTab.Controls.Add(this.proxyGroup);
 
 			this.firstTab.Text = "Machine";

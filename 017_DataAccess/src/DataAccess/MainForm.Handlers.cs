@@ -55,15 +55,15 @@ namespace DataAccess
             {
                 this.BrowseIntoTextBox(this.hostTextBox, StringResolver.DecodeString(6L, null, 994083747, 4));
             }
-            else if (sender == this.controls.ႰႣ)
+            else if (sender == this.controls.CredentialsBrowseButton)
             {
-                this.BrowseIntoTextBox(this.controls.ႰႼ, MIMEPart.Ⴃ(null, 5, 'ò', 278941567));
+                this.BrowseIntoTextBox(this.controls.CredentialsTextBox, MIMEPart.Ⴃ(null, 5, 'ò', 278941567));
             }
             else if (sender == this.closeButton)
             {
-                this.BrowseIntoTextBox(this.controls.ႭႭ, StringResolver.DecodeString(1L, null, 994083838, 3));
+                this.BrowseIntoTextBox(this.controls.ProxyTextBox, StringResolver.DecodeString(1L, null, 994083838, 3));
             }
-            else if (sender == this.controls.ႭႥ)
+            else if (sender == this.controls.DetailsBrowseButton)
             {
                 // The same button uses a different dialog title while isBusy is set.
                 if (this.isBusy)
@@ -95,13 +95,13 @@ namespace DataAccess
         private void DisplayItem(Certificate item)
         {
             this.passwordTextBox.Text = ByteConverter.ႠႣ(item.GetStoreBytes());
-            this.controls.ႨႨ.Text = item.GetPassword();
-            this.controls.ႰႨ.Text = item.GetKeyParams();
+            this.controls.DetailsPasswordTextBox.Text = item.GetPassword();
+            this.controls.DetailsTextBox.Text = item.GetKeyParams();
             string extra = ByteConverter.ႠႣ(item.GetEncoded());
             // The ႼႨ() part is added to the box only when it is not empty.
             if (extra.Length > 0)
             {
-                TextBox box = this.controls.ႰႨ;
+                TextBox box = this.controls.DetailsTextBox;
                 box.Text = ConditionNormalizer2.ConcatOrReplace<string, string, string>(box.Text, DaemonDataSourceFactory.ResolveName('c', 8, 1485138182, typeof(MelmeTro.Formatters.Core)), extra, 'ń', 302);
             }
             this.currentRow = item;
@@ -111,12 +111,12 @@ namespace DataAccess
         private void DisplayDetails(Certificate item)
         {
             this.hostTextBox2.Text = ByteConverter.ႠႣ(item.GetStoreBytes());
-            this.controls.ႨႼ.Text = item.GetPassword();
-            this.controls.ႰႳ.Text = item.GetKeyParams();
+            this.controls.ServerPasswordTextBox.Text = item.GetPassword();
+            this.controls.ServerTextBox.Text = item.GetKeyParams();
             string extra = ByteConverter.ႠႣ(item.GetEncoded());
             if (extra.Length > 0)
             {
-                TextBox box = this.controls.ႰႳ;
+                TextBox box = this.controls.ServerTextBox;
                 box.Text = ConditionNormalizer2.ConcatOrReplace<string, string, string>(box.Text, DaemonDataSourceFactory.ResolveName(']', 5, 1485138187, typeof(ConnectionSetting2)), extra, 'Ɵ', 501);
             }
             this.currentRow = item;
@@ -164,15 +164,15 @@ namespace DataAccess
             else
             {
                 // Entries whose ႠႷ() is 8 fill both boxes from their own data; any other kind
-                // shows a fixed label in ႰႼ and puts ႠႠ() in the password box.
+                // shows a fixed label in CredentialsTextBox and puts ႠႠ() in the password box.
                 if (item.GetStoreType() == 8)
                 {
-                    this.controls.ႰႼ.Text = ByteConverter.ႠႣ(item.GetStoreBytes());
+                    this.controls.CredentialsTextBox.Text = ByteConverter.ႠႣ(item.GetStoreBytes());
                     this.passwordBox.Text = ByteConverter.ႠႣ(item.GetEncoded());
                 }
                 else
                 {
-                    this.controls.ႰႼ.Text = ResponseParser.DecodeStringAlternate(3, 333513041, 'Ø');
+                    this.controls.CredentialsTextBox.Text = ResponseParser.DecodeStringAlternate(3, 333513041, 'Ø');
                     this.passwordBox.Text = ByteConverter.ႠႣ(item.GetStoreBytes());
                 }
                 this.actionButton.Enabled = this.controls.Ⴍ.Enabled = this.controls.Ⴗ.Enabled = true;
@@ -185,13 +185,13 @@ namespace DataAccess
 
         private void HandleSaveClick(object sender, EventArgs e)
         {
-            if (!this.controls.ႭႰ.Modified)
+            if (!this.controls.ContentTextBox.Modified)
             {
                 return;
             }
             try
             {
-                string text = this.controls.ႭႰ.Text;
+                string text = this.controls.ContentTextBox.Text;
                 if (text.Length == 0)
                 {
                     this.ApplyItemToForm(null);
@@ -219,12 +219,12 @@ namespace DataAccess
             }
             else
             {
-                this.controls.ႭႰ.Text = ByteConverter.ႠႣ(item.GetEncoded());
+                this.controls.ContentTextBox.Text = ByteConverter.ႠႣ(item.GetEncoded());
                 this.actionButton.Enabled = this.controls.Ⴍ.Enabled = this.controls.Ⴗ.Enabled = true;
             }
             // Cleared after the text is rewritten, so only a later user edit lets Save build a new
             // entry again.
-            this.controls.ႭႰ.Modified = false;
+            this.controls.ContentTextBox.Modified = false;
             this.currentRow = item;
         }
     }

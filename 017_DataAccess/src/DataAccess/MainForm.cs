@@ -42,7 +42,7 @@ namespace DataAccess
 		private GroupBox proxyGroup;
 		private Button runButton;
 		private Button closeButton;
-		private MelmeTro.Formatters.isleap.FormatterState controls;
+		private MelmeTro.Formatters.isleap.MainFormControls controls;
 
 		/// <summary>
 		/// Parses the text with the shared format provider, then returns the formatted display

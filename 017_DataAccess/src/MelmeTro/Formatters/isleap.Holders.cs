@@ -11,7 +11,7 @@ namespace MelmeTro.Formatters
 		/// and buttons under them, the fields of the key and blob tabs (the Georgian-named ones),
 		/// the certificates and store names the store lister reports, and the impersonation helper.
 		/// </summary>
-		internal struct FormatterState
+		internal struct MainFormControls
 		{
 			internal global::DataAccess.ImpersonationHelper Impersonation;
 			internal ArrayList Certificates;
@@ -32,19 +32,19 @@ namespace MelmeTro.Formatters
 			internal Button ExportButton;
 			internal Button Ⴍ;
 			internal Button Ⴗ;
-			internal Button ႰႣ;
-			internal Button ႭႥ;
+			internal Button CredentialsBrowseButton;
+			internal Button DetailsBrowseButton;
 			internal Label UserLabel;
 			internal ComboBox UserStoreCombo;
 			internal ListView UserCertificateList;
 			internal TextBox PasswordTextBox;
-			internal TextBox ႨႨ;
-			internal TextBox ႰႨ;
-			internal TextBox ႨႼ;
-			internal TextBox ႰႳ;
-			internal TextBox ႰႼ;
-			internal TextBox ႭႭ;
-			internal TextBox ႭႰ;
+			internal TextBox DetailsPasswordTextBox;
+			internal TextBox DetailsTextBox;
+			internal TextBox ServerPasswordTextBox;
+			internal TextBox ServerTextBox;
+			internal TextBox CredentialsTextBox;
+			internal TextBox ProxyTextBox;
+			internal TextBox ContentTextBox;
 		}
 	}
 }
