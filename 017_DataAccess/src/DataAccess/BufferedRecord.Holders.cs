@@ -1,7 +1,7 @@
 namespace DataAccess
 {
     /// <summary>
-    /// The POP session holder nested in the HTTP/2 continuation frame BufferedRecord (frmConfig.Designer.cs, left out,
+    /// The POP session holder nested in the HTTP/2 continuation frame BufferedRecord (BufferedRecord.cs, left out,
     /// README), which SecureTransferClient keeps.
     /// </summary>
     internal sealed partial class BufferedRecord

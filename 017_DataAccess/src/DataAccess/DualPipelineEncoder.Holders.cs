@@ -2,7 +2,7 @@ namespace DataAccess
 {
 	/// <summary>
 	/// FeedContext2's event source, sink and item list ends, kept in a nested holder of
-	/// DualPipelineEncoder (SQLGateway.nl.cs, left out); DsaKeyStore names the class as a decoder type key.
+	/// DualPipelineEncoder (PipelineEncoders.cs, left out); DsaKeyStore names the class as a decoder type key.
 	/// </summary>
 	internal sealed partial class DualPipelineEncoder
 	{

@@ -4,7 +4,7 @@ namespace DataAccess
 {
 	/// <summary>
 	/// The regular expression proxy MIRORELRegex calls; PatternFilter2 itself stands in the left-out
-	/// Packets.cs.
+	/// BlockEncoder2.cs.
 	/// </summary>
 	internal partial class PatternFilter2
 	{

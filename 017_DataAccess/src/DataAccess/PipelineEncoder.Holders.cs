@@ -2,7 +2,7 @@ namespace DataAccess
 {
 	/// <summary>
 	/// The key schedule CbcCipher (6a9e66e1….cs) keeps in a nested holder of PipelineEncoder
-	/// (SQLGateway.nl.cs, left out).
+	/// (PipelineEncoders.cs, left out).
 	/// </summary>
 	internal sealed partial class PipelineEncoder
 	{

@@ -2,7 +2,7 @@ namespace DataAccess
 {
 	/// <summary>
 	/// The outer type of the name/value pair CellReader and Class3 keep; the helper's methods and
-	/// CipherStream2 (ByteStream.cs) are left out (README).
+	/// CipherStream2 (SftpHelper.cs) are left out (README).
 	/// </summary>
 	internal sealed class SftpHelper
 	{

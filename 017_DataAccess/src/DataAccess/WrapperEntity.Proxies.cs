@@ -1,7 +1,7 @@
 namespace DataAccess
 {
 	/// <summary>
-	/// The array node WrapperEntity stands in the left-out ADONetPrp.cs (a repeat of 015's
+	/// The array node WrapperEntity stands in the left-out FlattenEntities.cs (a repeat of 015's
 	/// ArrayNode); its proxy, which the time conversions call, stays here.
 	/// </summary>
 	internal class WrapperEntity

@@ -1,7 +1,7 @@
 namespace DataAccess
 {
 	/// <summary>
-	/// The outer type of a holder; the OpenPGP chunk stream WriteAdapter itself is left out (SqliteClient.cs, README).
+	/// The outer type of a holder; the OpenPGP chunk stream WriteAdapter itself is left out (ReadWriteAdapters.cs, README).
 	/// </summary>
 	internal sealed partial class WriteAdapter
 	{

@@ -1,4 +1,4 @@
-// Holders and proxies of the push-down optimizer chain (csharpsqlite2.cs, left out of the build),
+// Holders and proxies of the push-down optimizer chain (PushOptimizers.cs, left out of the build),
 // which other classes use; moved here as pieces of their classes.
 
 namespace DataAccess
