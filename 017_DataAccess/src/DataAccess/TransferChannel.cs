@@ -285,12 +285,12 @@ namespace DataAccess
 				{
 					var localFile = new MelmeTro.core.j2cs.JavaFile(LocalPath);
 
-					if (!localFile.ႤႨ())
+					if (!localFile.FileExists())
 					{
 						throw new ProtocolException(303, MelmeTro.core.MIMEPart.Ⴃ(null, 3, 'ö', 278923872));
 					}
 
-					result = localFile.ႥႰ();
+					result = localFile.FileLength();
 				}
 				else
 				{
@@ -313,9 +313,9 @@ namespace DataAccess
 				{
 					var existingFile = new MelmeTro.core.j2cs.JavaFile(SourceName);
 
-					if (existingFile.ႤႨ())
+					if (existingFile.FileExists())
 					{
-						existingFile.ႤႼ();
+						existingFile.DeleteFile();
 					}
 				}
 

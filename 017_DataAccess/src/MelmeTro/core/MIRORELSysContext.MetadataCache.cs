@@ -60,7 +60,7 @@ namespace MelmeTro.core
             {
                 // If finding the retrieval mode throws, the error is swallowed and caching still
                 // goes ahead, so a failed lookup counts as permission to cache.
-                METADATA_RETREIVAL_MODE mode = MetadataUtil.GetMetaDataRetreivalMode(_dataConnection.Ⴃ(), GetScriptManager(), table);
+                METADATA_RETREIVAL_MODE mode = MetadataUtil.GetMetaDataRetreivalMode(_dataConnection.ReadMIRORELPath(), GetScriptManager(), table);
                 if (!mode.Equals(METADATA_RETREIVAL_MODE.FROM_SCRIPTINFO))
                 {
                     return;
@@ -75,7 +75,7 @@ namespace MelmeTro.core
             JavaHashtable p = new JavaHashtable();
             string fileKey = nsoftware.IPWorks.ECertMgr.Ⴍ(9, 2, 675256619);
             p.Put(MIMEPart.Ⴃ(null, 6, '*', 278969625), table);
-            p.Put(fileKey, Utilities.PathCombine(_dataConnection.Ⴃ(), th as string));
+            p.Put(fileKey, Utilities.PathCombine(_dataConnection.ReadMIRORELPath(), th as string));
 
             //Append provider connection property in properties
             if (_dataConnection.GetDbOptionAsBoolean(DbOptions.SupportsMultipleSchemas))
@@ -134,7 +134,7 @@ namespace MelmeTro.core
                     UseEncryption = false
                 };
 
-                tablesInfo = _dataConnection.Ⴓ(catalog, schema, null, listOptions);
+                tablesInfo = _dataConnection.ListTableInfos(catalog, schema, null, listOptions);
                 
 
             }
@@ -151,7 +151,7 @@ namespace MelmeTro.core
                     UseEncryption = false
                 };
 
-                viewsInfo = _dataConnection.Ⴅ(catalog, schema, null, listOptions);
+                viewsInfo = _dataConnection.ListViews(catalog, schema, null, listOptions);
             }
             catch (Exception ex)
             {
