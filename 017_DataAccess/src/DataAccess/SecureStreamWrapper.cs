@@ -21,11 +21,11 @@ namespace DataAccess
 			buffer = new TruncatingStream();
 			maxPacketSize = 0;
 
-			tlsState.zf = _handler;
+			tlsState.Handler = _handler;
 
 			// The handler pushes decrypted bytes into buffer through this receiver, so ReadPacket
 			// sees them.
-			tlsState.zf.SetDecryptReceiver(new DecryptReceiver(buffer));
+			tlsState.Handler.SetDecryptReceiver(new DecryptReceiver(buffer));
 		}
 
 		long maxPacketSize;
@@ -39,7 +39,7 @@ namespace DataAccess
 		}
 		public void WriteEncrypted(byte[] _bytes, int _start, int _len)
 		{
-			tlsState.zf.SetEncryptData(_bytes, _start, _len);
+			tlsState.Handler.SetEncryptData(_bytes, _start, _len);
 		}
 		public Packet ReadPacket()
 		{

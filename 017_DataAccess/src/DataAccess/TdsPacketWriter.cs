@@ -342,12 +342,12 @@ namespace DataAccess
 
 		public TlsSocketWriter(MelmeTro.core.ISrvTlsHandler h)
 		{
-			this.state.zf = (MelmeTro.core.ISrvTlsHandler)h;
+			this.state.Handler = (MelmeTro.core.ISrvTlsHandler)h;
 		}
 
 		public void Write(byte[] buffer, int index, int num)
 		{
-			this.state.zf.SetPlainData(buffer, index, num);
+			this.state.Handler.SetPlainData(buffer, index, num);
 		}
 	}
 }

@@ -16,7 +16,7 @@ namespace DataAccess
 		public TlsChunkProcessor(MySqlSession writer, ISrvTlsHandler tlsHandler)
 		{
 			session = writer;
-			tlsState.zf = tlsHandler;
+			tlsState.Handler = tlsHandler;
 		}
 
 		/// <summary>
@@ -27,7 +27,7 @@ namespace DataAccess
 		{
 			if (session.IsOpen())
 			{
-				tlsState.zf.SetPlainData(b, i, i2);
+				tlsState.Handler.SetPlainData(b, i, i2);
 			}
 		}
 	}

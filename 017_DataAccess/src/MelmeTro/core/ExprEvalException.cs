@@ -9,7 +9,7 @@ namespace MelmeTro.core
 	{
 		internal sealed class TlsState
 		{
-			internal ISrvTlsHandler zf;
+			internal ISrvTlsHandler Handler;
 		}
 	}
 }
