@@ -232,7 +232,7 @@ public class TDSGeneralResult : ITDSResult
 
   internal sealed class SessionContext {
     
-    internal MIRORELContext csn;
+    internal MIRORELContext Context;
     
     internal SessionContext() : base() {
       
