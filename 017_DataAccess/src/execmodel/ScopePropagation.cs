@@ -7,7 +7,7 @@ namespace execmodel
 public class ScopePropagation : MelmeTro.core.j2cs.JavaArrayList<OptimizationScopes>
 	{
 
-        private VariablePropagation aug = null;
+        private VariablePropagation propagation = null;
         private StatementCompiler.AliasCache aliasCache = new StatementCompiler.AliasCache();
         public ScopePropagation(MelmeTro.core.j2cs.JavaArrayList<EvdeFen.Sql.SqlTable> sources, OptimizationHolder runtimeOptimization, MetaDataHandler metaDataHandler)
         {
@@ -71,7 +71,7 @@ public class ScopePropagation : MelmeTro.core.j2cs.JavaArrayList<OptimizationSco
             }
             // Callers see null both when nothing was collected and when the groups end up empty,
             // never an empty propagation.
-            this.aug = (vrg == null || vrg.Size()==0) ? null : vrg;
+            this.propagation = (vrg == null || vrg.Size()==0) ? null : vrg;
         }
         /// <summary>
         /// Returns the scopes of the first table, in the given order, whose alias is found in the
@@ -94,7 +94,7 @@ public class ScopePropagation : MelmeTro.core.j2cs.JavaArrayList<OptimizationSco
         }
 
 	public VariablePropagation GetPropagation(){
-		return aug;
+		return propagation;
 	}
 }
 }
