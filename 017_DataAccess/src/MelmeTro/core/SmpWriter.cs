@@ -9,7 +9,7 @@ namespace MelmeTro.core
         private readonly IDaemonLogger logger;
         private readonly byte[] hdrbuf;
         private byte[] buf;
-        private readonly bool csc;
+        private readonly bool usesTls;
         private readonly SMPSessionObject smpSession;
         private readonly string connectionID;
         private readonly ISocketWriter socketWriter;
@@ -22,8 +22,8 @@ namespace MelmeTro.core
             this.logger = logger;
 
             this.hdrbuf = new byte[16];
-            csc = socketWriter is TlsSocketWriter;
-            if (csc)
+            usesTls = socketWriter is TlsSocketWriter;
+            if (usesTls)
             {
                 // 4112 is the 16-byte header plus 4096 payload bytes.
                 this.buf = new byte[4112];
@@ -59,7 +59,7 @@ namespace MelmeTro.core
 
                 // Over TLS, the header and payload are copied into one buffer and sent in one
                 // write, rather than in two separate writes.
-                if (csc)
+                if (usesTls)
                 {
                     if (this.buf.Length < hdrbuf.Length + len)
                     {
