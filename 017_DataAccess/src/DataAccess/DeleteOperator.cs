@@ -10,7 +10,7 @@ namespace DataAccess
 
 		public DeleteOperator(TdsPacketWriter writer, IDaemonHost host, MelmeTro.core.IDaemonLogger logger) : base(writer, logger)
 		{
-			this.state.Ⴃ = host as IDaemonHost;
+			this.state.host = host as IDaemonHost;
 		}
 
 		public override TdsPacketWriter Execute(EvdeFen.Sql.SqlParser parser, object[] parameters)
@@ -51,7 +51,7 @@ namespace DataAccess
 			}
 			catch (Exception ex)
 			{
-				this.LogException(ex, this.state.Ⴃ);
+				this.LogException(ex, this.state.host);
 				return (TdsPacketWriter)this.Connection;
 			}
 			// Exceptions from the delete itself are not caught here, unlike the SELECT above.
@@ -63,14 +63,14 @@ namespace DataAccess
 				rows.Close();
 				rows = new BufferedResultSet(StatementBinder.GetColumnInfos(output.GetDmlSelectList(), (MelmeTro.core.DaemonDataSource)this.DataSource, null, ((EvdeFen.Sql.SqlDeleteStatement)statement).GetTable().GetSchema(), ((EvdeFen.Sql.SqlDeleteStatement)statement).GetTable().GetName()));
 			}
-			MelmeTro.core.TDSGeneralResult generalResult = new MelmeTro.core.TDSGeneralResult(((EvdeFen.Sql.SqlDeleteStatement)statement).GetTable(), (EvdeFen.Sql.IResultSet)rows, this.state.Ⴃ.GetUptime());
+			MelmeTro.core.TDSGeneralResult generalResult = new MelmeTro.core.TDSGeneralResult(((EvdeFen.Sql.SqlDeleteStatement)statement).GetTable(), (EvdeFen.Sql.IResultSet)rows, this.state.host.GetUptime());
 			try
 			{
 				this.Connection.HandleResult((MelmeTro.core.TDSGeneralResult)generalResult);
 			}
 			catch (TDS.Core.TDSProtocolException e)
 			{
-				this.LogException(e, this.state.Ⴃ);
+				this.LogException(e, this.state.host);
 			}
 			result = this.Connection;
 			return (TdsPacketWriter)result;

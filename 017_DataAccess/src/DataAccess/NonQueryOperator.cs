@@ -9,7 +9,7 @@ namespace DataAccess
 
 		public NonQueryOperator(TdsPacketWriter writer, MelmeTro.core.IDaemonLogger logger, IDaemonHost host) : base(writer, logger)
 		{
-			this.state.Ⴃ = host;
+			this.state.host = host;
 		}
 
 		public override TdsPacketWriter Execute(EvdeFen.Sql.SqlParser parser, object[] parameters)
@@ -24,7 +24,7 @@ namespace DataAccess
 			}
 			catch (Exception ex)
 			{
-				this.LogException(ex, this.state.Ⴃ);
+				this.LogException(ex, this.state.host);
 				return (TdsPacketWriter)this.Connection;
 			}
 			// The affected-row count is passed as the last argument of the packet.

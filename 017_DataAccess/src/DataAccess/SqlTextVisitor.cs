@@ -151,7 +151,7 @@ namespace DataAccess {
 
       public SelectQueryHandler(TdsPacketWriter rvRsp, IDaemonHost css, MelmeTro.core.DaemonDataSource ds, MelmeTro.core.IDaemonLogger logger) : base(rvRsp, logger) {
          dataSource = ds;
-         hostHolder.Ⴃ = css;
+         hostHolder.host = css;
       }
 
       public override TdsPacketWriter Execute(EvdeFen.Sql.SqlParser vq, Object[] args) {
@@ -163,16 +163,16 @@ namespace DataAccess {
          // Anything other than a query statement is rejected with a not-supported error carrying
          // the original text.
          if (!isQuery) {
-            LogAndExecute(TDS.Core.TDSErrors.GetErrNotSupportSQL(vq.GetOriginal()), hostHolder.Ⴃ);
+            LogAndExecute(TDS.Core.TDSErrors.GetErrNotSupportSQL(vq.GetOriginal()), hostHolder.host);
             result = Connection;
          } else {
             object tdsResult = null;
             try {
                // The query runs with an empty parameter collection and 0 as the last argument.
                EvdeFen.Sql.IResultSet resultSet = (EvdeFen.Sql.IResultSet) dataSource.ExecuteQuery(vq, new EvdeFen.Sql.QueryParameterCollection(), 0);
-               tdsResult = new MelmeTro.core.TDSGeneralResult(vq.GetStatement().GetTable(), resultSet, hostHolder.Ⴃ.GetUptime());
+               tdsResult = new MelmeTro.core.TDSGeneralResult(vq.GetStatement().GetTable(), resultSet, hostHolder.host.GetUptime());
             } catch (Exception ex) {
-               LogException(ex, hostHolder.Ⴃ);
+               LogException(ex, hostHolder.host);
                result = Connection;
                return result as TdsPacketWriter;
             }
@@ -181,7 +181,7 @@ namespace DataAccess {
             try {
                Connection.HandleResult(tdsResult as MelmeTro.core.ITDSResult);
             } catch (TDS.Core.TDSProtocolException ex) {
-               LogException(ex, hostHolder.Ⴃ);
+               LogException(ex, hostHolder.host);
             }
             result = Connection;
          }
@@ -192,14 +192,14 @@ namespace DataAccess {
       private execmodel.BaseOperator.OperatorState css = new execmodel.BaseOperator.OperatorState();
 
       public UseDatabaseHandler(TdsPacketWriter rvRsp, IDaemonHost css, MelmeTro.core.IDaemonLogger logger) : base(rvRsp, logger) {
-         this.css.Ⴃ = css;
+         this.css.host = css;
       }
 
       public override TdsPacketWriter Execute(EvdeFen.Sql.SqlParser vq, object[] args) {
          IdentifierStatement sql = (TokenStatement)vq.GetStatement();
          object name = sql.GetIdentifier();
 
-         object session = this.css.Ⴃ.GetSettings().Daemon.GetSession(this.css.Ⴃ.GetSettings().ConnectionId);
+         object session = this.css.host.GetSettings().Daemon.GetSession(this.css.host.GetSettings().ConnectionId);
          // The session is asked to switch catalogs; the current catalog name is only updated when
          // the switch succeeds.
          bool selected = (session as MelmeTro.core.SessionBase).TrySetSelectDatabase((String) name);
@@ -207,15 +207,15 @@ namespace DataAccess {
             string message = MelmeTro.core.ConnectionOption.DecodeString(0, 1116058497, 8);
             LogAndExecute(Remote.Common.RemoteExceptions.LocalizedMessage(message, new Object[] {
                name as string
-            }), this.css.Ⴃ);
+            }), this.css.host);
          } else {
-            this.css.Ⴃ.GetSettings().DatabaseName = (string) name;
+            this.css.host.GetSettings().DatabaseName = (string) name;
          }
          // A DONE token is written whether or not the switch succeeded, so the client always
          // receives a completed response.
          var writer = new TDS.Core.TDSWriter();
-         TDS.Core.TDSProtocol.WriteDONE(writer, this.css.Ⴃ.GetSettings().Uptime, 2, 0, 0L);
-         RawPayloadResponse response = new RawPayloadResponse((int)this.css.Ⴃ.GetSettings().PacketSize, (short)4, this.css.Ⴃ.GetSettings().SessionId, this.css.Ⴃ.GetWriter(), writer.GetBytes());
+         TDS.Core.TDSProtocol.WriteDONE(writer, this.css.host.GetSettings().Uptime, 2, 0, 0L);
+         RawPayloadResponse response = new RawPayloadResponse((int)this.css.host.GetSettings().PacketSize, (short)4, this.css.host.GetSettings().SessionId, this.css.host.GetWriter(), writer.GetBytes());
          return response;
       }
    }
