@@ -17,14 +17,14 @@ namespace DataAccess
 
 		private readonly IDaemonMetrics metrics;
 
-		private EvdeFen.Sql.ReNameColumnAction.ColumnRenameState renameState = new EvdeFen.Sql.ReNameColumnAction.ColumnRenameState();
+		private EvdeFen.Sql.ReNameColumnAction.MySqlSessionState renameState = new EvdeFen.Sql.ReNameColumnAction.MySqlSessionState();
 
 		public MySqlSessionConnector(MySqlSession a, DatabaseInfoHolder b, SessionSelector c, ChunkProcessor d, IDaemonMetrics e)
 			: base(b.Cache.GetName(), a.GetText2(), a.GetCursor(), ((SocketSession)a).UpdateTimeout())
 		{
 			session = a;
-			renameState.Ⴃ = b;
-			renameState.Ⴍ = c;
+			renameState.DatabaseInfo = b;
+			renameState.SessionSelector = c;
 			chunkProcessor = d;
 			metrics = e;
 		}
@@ -38,7 +38,7 @@ namespace DataAccess
 		{
 			// Falls back to Latin-1 when the charset setting names no known charset, which
 			// includes when it is absent.
-			string text = (string)renameState.Ⴍ.FallbackSession.GetValue(ConnectionSettings7.CharsetKey);
+			string text = (string)renameState.SessionSelector.FallbackSession.GetValue(ConnectionSettings7.CharsetKey);
 			MySqlCharset charset = MySqlCharset.FromCharsetName(text);
 			if (charset == null)
 			{
@@ -49,7 +49,7 @@ namespace DataAccess
 
 		public override int GetCharsetId()
 		{
-			string text = (string)renameState.Ⴍ.FallbackSession.GetValue(ConnectionSettings7.CharsetKey);
+			string text = (string)renameState.SessionSelector.FallbackSession.GetValue(ConnectionSettings7.CharsetKey);
 			MySqlCharset charset = MySqlCharset.FromCharsetName(text);
 			if (charset == null)
 			{
@@ -65,10 +65,10 @@ namespace DataAccess
 			// The encoding setting wins, and the collation setting is read only when the encoding
 			// is null or empty; ResolveServerEncoding and GetServerCharsetId must keep this same
 			// order so the encoding and the id agree.
-			string text = (string)renameState.Ⴍ.FallbackSession.GetValue(ConnectionSettings7.EncodingKey);
+			string text = (string)renameState.SessionSelector.FallbackSession.GetValue(ConnectionSettings7.EncodingKey);
 			if (Utilities.IsNullOrEmpty(text))
 			{
-				text = (string)renameState.Ⴍ.FallbackSession.GetValue(ConnectionSettings7.CollationKey);
+				text = (string)renameState.SessionSelector.FallbackSession.GetValue(ConnectionSettings7.CollationKey);
 			}
 			MySqlCharset charset = MySqlCharset.FromCharsetName(text);
 			if (charset == null)
@@ -80,10 +80,10 @@ namespace DataAccess
 
 		public override int GetServerCharsetId()
 		{
-			string text = (string)renameState.Ⴍ.FallbackSession.GetValue(ConnectionSettings7.EncodingKey);
+			string text = (string)renameState.SessionSelector.FallbackSession.GetValue(ConnectionSettings7.EncodingKey);
 			if (Utilities.IsNullOrEmpty(text))
 			{
-				text = (string)renameState.Ⴍ.FallbackSession.GetValue(ConnectionSettings7.CollationKey);
+				text = (string)renameState.SessionSelector.FallbackSession.GetValue(ConnectionSettings7.CollationKey);
 			}
 			MySqlCharset charset = MySqlCharset.FromCharsetName(text);
 			if (charset == null)
@@ -100,12 +100,12 @@ namespace DataAccess
 
 		public override DatabaseInfoHolder GetRenameSource()
 		{
-			return (DatabaseInfoHolder)renameState.Ⴃ;
+			return (DatabaseInfoHolder)renameState.DatabaseInfo;
 		}
 
 		public override SessionSelector GetRenameTarget()
 		{
-			return (SessionSelector)renameState.Ⴍ;
+			return (SessionSelector)renameState.SessionSelector;
 		}
 
 		public override IDaemonMetrics GetDaemonMetrics()

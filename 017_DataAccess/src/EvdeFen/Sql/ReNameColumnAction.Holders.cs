@@ -6,11 +6,11 @@ namespace EvdeFen.Sql
 		/// MySqlSessionConnector's state: the session's user and current database, and the daemon's
 		/// settings, users and databases.
 		/// </summary>
-		internal sealed class ColumnRenameState
+		internal sealed class MySqlSessionState
 		{
-			internal global::DataAccess.DatabaseInfoHolder Ⴃ;
+			internal global::DataAccess.DatabaseInfoHolder DatabaseInfo;
 
-			internal global::DataAccess.SessionSelector Ⴍ;
+			internal global::DataAccess.SessionSelector SessionSelector;
 		}
 	}
 }
