@@ -340,8 +340,7 @@ using EvdeFen.Sql;
 						// The negate's parameter list is reused. Its single slot now holds the
 						// aggregate, and the alias moves onto the outer NEGATE.
 						negate.GetParameters().Set(0, aggregate);
-						negate = new SqlFormulaColumn("NEGATE", alias, negate.GetParameters());
-						return negate;
+						return new SqlFormulaColumn("NEGATE", alias, negate.GetParameters());
 					}
 					// For a single-formula argument not rewritten above, the base visit still runs.
 					// Other aggregates are not visited further.
