@@ -518,7 +518,7 @@ namespace DataAccess
 
 		public void Reset4()
 		{
-			this.Commit(false);
+			this.Disconnect(false);
 		}
 	}
 }

@@ -35,7 +35,7 @@ namespace DataAccess
 		/// <summary>
 		/// Disconnects; with wait set the call returns only once the transport has closed.
 		/// </summary>
-		public void Commit(bool wait)
+		public void Disconnect(bool wait)
 		{
 			Load(false, wait);
 		}

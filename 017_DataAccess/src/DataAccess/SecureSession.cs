@@ -97,7 +97,7 @@ namespace DataAccess
 
 		public void CloseSession(object key)
 		{
-			this.FindSession(key).Commit(false);
+			this.FindSession(key).Disconnect(false);
 		}
 
 		public virtual void Shutdown()
