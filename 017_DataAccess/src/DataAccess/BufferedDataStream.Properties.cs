@@ -516,7 +516,7 @@ namespace DataAccess
 			}
 		}
 
-		public void Reset4()
+		public void Disconnect()
 		{
 			this.Disconnect(false);
 		}

@@ -54,7 +54,7 @@ namespace DataAccess
 
 		public void GetCount()
 		{
-			this.Reset4();
+			this.Disconnect();
 			if (this.DbSession != null)
 			{
 				this.DbSession.Close();
@@ -148,13 +148,13 @@ namespace DataAccess
 			}
 			catch (IPWorksException)
 			{
-				this.Reset4();
+				this.Disconnect();
 				return;
 			}
 			catch (Exception ex2)
 			{
 				this.logger.Log(0, base.UpdateTimeout(), DaemonLogger.GetStackTrace(ex2));
-				this.Reset4();
+				this.Disconnect();
 				return;
 			}
 			// One write can carry several packets, so packets are read and dispatched until the
@@ -169,7 +169,7 @@ namespace DataAccess
 				catch (Exception ex3)
 				{
 					this.logger.Log(0, base.UpdateTimeout(), DaemonLogger.GetStackTrace(ex3));
-					this.Reset4();
+					this.Disconnect();
 					return;
 				}
 				if (packet2 == null)
@@ -210,7 +210,7 @@ namespace DataAccess
 				}
 				if (closeRequested[0])
 				{
-					this.Reset4();
+					this.Disconnect();
 					return;
 				}
 			}

@@ -115,11 +115,11 @@ namespace DataAccess
 
 		public override void Close()
 		{
-			// Reset4 is called only while the session is open, so calling Close a second time does
+			// Disconnect is called only while the session is open, so calling Close a second time does
 			// nothing.
 			if (session.IsOpen())
 			{
-				session.Reset4();
+				session.Disconnect();
 			}
 		}
 

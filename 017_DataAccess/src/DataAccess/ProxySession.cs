@@ -17,7 +17,7 @@ namespace DataAccess
 
         public override void Close()
         {
-            session.Reset4();
+            session.Disconnect();
         }
 
         public override bool GetConnected()

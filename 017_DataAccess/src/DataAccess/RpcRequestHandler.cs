@@ -111,7 +111,7 @@ namespace DataAccess
             // once.
             if (session.IsOpen())
             {
-                session.Reset4();
+                session.Disconnect();
             }
         }
 

@@ -74,7 +74,7 @@ namespace DataAccess
 		/// </summary>
 		public new void OpenFile()
 		{
-			Reset4();
+			Disconnect();
 		}
 
 		/// <summary>
@@ -124,7 +124,7 @@ namespace DataAccess
 			catch (Exception ex)
 			{
 				logger.Log(0, RemoteAddress, DaemonLogger.GetStackTrace(ex));
-				Reset4();
+				Disconnect();
 			}
 		}
 
@@ -246,7 +246,7 @@ namespace DataAccess
 				new RawPayloadResponse(context.PacketSize, TDSProtocol.PACKET_TYPE_TABULAR_RESULT, context.SessionId, replyWriter, tokens.GetBytes()).SendPacket();
 				if (message.header.type == TDSProtocol.PACKET_TYPE_PRE_LOGIN || message.header.type == TDSProtocol.PACKET_TYPE_TDS_LOGIN)
 				{
-					Reset4();
+					Disconnect();
 				}
 			}
 		}
