@@ -66,7 +66,7 @@ namespace DataAccess
             {
                 s = (string)e.NextElement();
                 t = (TdsSession)RequestTable.Remove(s);
-                t.OpenFile();
+                t.Shutdown();
             }
 
             // A failure while shutting down data sources is only logged, so base.Shutdown still

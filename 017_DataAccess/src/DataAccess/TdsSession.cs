@@ -72,7 +72,7 @@ namespace DataAccess
 		/// <summary>
 		/// Closes the connection as the server shuts down.
 		/// </summary>
-		public new void OpenFile()
+		public void Shutdown()
 		{
 			Disconnect();
 		}
