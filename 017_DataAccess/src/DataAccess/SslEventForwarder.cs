@@ -123,7 +123,7 @@ namespace DataAccess {
         public void SetCertificateInfo(ConnectionDescriptor value) {
             config.options = value;
         }
-        public bool IsConnected11() {
+        public bool IsSslConnected() {
             return connected;
         }
         public void InitializeState() {
@@ -348,7 +348,7 @@ namespace DataAccess {
             }
         }
         /// <summary>
-        /// The connected flag is updated even when no listener is attached, so IsConnected11 stays
+        /// The connected flag is updated even when no listener is attached, so IsSslConnected stays
         /// accurate.
         /// </summary>
         public void FireSSLConnected() {

@@ -788,7 +788,7 @@ namespace nsoftware.IPWorks {
 		///   Whether or not the SSL session is connected.
 		/// </summary>
 		public bool GetSSLConnected() {
-			bool retVal = handlers.filter.IsConnected11();
+			bool retVal = handlers.filter.IsSslConnected();
 			return retVal;
 		}
 
