@@ -1394,9 +1394,9 @@ namespace App.Messaging
 				if (!(value is float))
 				{
 					string floatText = parameter.GetValueAsString();
-					// Empty text becomes null. Other text goes through StringUtil.yK with a
+					// Empty text becomes null. Other text goes through StringUtil.ParseFloat with a
 					// fallback of 0.
-					value = (StringUtil.IsNullOrEmpty(floatText) ? null : ((object)StringUtil.yK(floatText, 0f)));
+					value = (StringUtil.IsNullOrEmpty(floatText) ? null : ((object)StringUtil.ParseFloat(floatText, 0f)));
 				}
 				break;
 			case 7:

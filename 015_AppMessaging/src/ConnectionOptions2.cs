@@ -337,7 +337,7 @@ namespace App.Messaging {
 
     /// <summary>
     /// Parses comma-separated key=value pairs. A bare key is stored as "true", and an existing key
-    /// is never replaced. Values are passed through StringUtil.Pt before they are stored.
+    /// is never replaced. Values are passed through StringUtil.TrimToEmpty before they are stored.
     /// </summary>
     public static void ParsePairs(string options, KeyValueMap<string, string> map) {
       ConnectionStringParser st = new ConnectionStringParser(options);
@@ -357,7 +357,7 @@ namespace App.Messaging {
             value = ntok.Value;
           }
           if (!map.ContainsKey(key)) {
-            map.A(key, StringUtil.Pt(value));
+            map.A(key, StringUtil.TrimToEmpty(value));
           }
         }
       }

@@ -763,7 +763,7 @@ namespace App.Messaging
             {
                 // Finding the driver folder is best effort. Any failure leaves the mode null and
                 // the engine is built without it.
-                string jdbcUrl = StringUtil.jh(g.GetLocation());
+                string jdbcUrl = StringUtil.ExpandEnvironmentVariables(g.GetLocation());
                 if (!StringUtil.IsNullOrEmpty(jdbcUrl))
                 {
                     string path = StringUtil.CombinePath(jdbcUrl, "bin");

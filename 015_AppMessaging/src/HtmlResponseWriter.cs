@@ -44,7 +44,7 @@ namespace App.Messaging
 						{
 							an = StringUtil.DefaultIfEmpty(GetMappedName(al.Scheme), an);
 						}
-						ae.Append("<th>").Append(StringUtil.qy(an)).Append("</th>");
+						ae.Append("<th>").Append(StringUtil.HtmlEncode(an)).Append("</th>");
 					}
 				}
 			}
@@ -62,7 +62,7 @@ namespace App.Messaging
 			{
 				String ak = (string)columns.E(ag);
 				string al = GetCellValue(u, ak);
-				ae.Append("<td>").Append(StringUtil.qy(al)).Append("</td>");
+				ae.Append("<td>").Append(StringUtil.HtmlEncode(al)).Append("</td>");
 			}
 			ae.Append("</tr>\n");
 			return ae.ToString();

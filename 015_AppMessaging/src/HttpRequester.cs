@@ -1070,7 +1070,7 @@ namespace App.Messaging {
 							if (!this.connection.fP().StartsWith("/")) {
 								bool sameHost = true;
 								try {
-									sameHost = StringUtil.EqualsIgnoreCase(StringUtil.mL(this.url), StringUtil.mL(this.connection.fP()));
+									sameHost = StringUtil.EqualsIgnoreCase(StringUtil.GetHost(this.url), StringUtil.GetHost(this.connection.fP()));
 								} catch (System.Exception) {
 									sameHost = this.url.Equals(this.connection.fP());
 								}

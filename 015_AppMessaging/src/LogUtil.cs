@@ -1558,7 +1558,7 @@ namespace App.Messaging
 
 		public Tokenizer(String text, int mode)
 		{
-			expression = StringUtil.Pt(text);
+			expression = StringUtil.TrimToEmpty(text);
 			position = 0;
 			tokenType = UnknownToken;
 			flags = mode;

@@ -97,7 +97,7 @@ namespace App.Messaging
 							{
 								return null;
 							}
-							return StringUtil.jW(formValues.v(index));
+							return StringUtil.ToInvariantString(formValues.v(index));
 
 						}
 						else

@@ -735,9 +735,9 @@ namespace App.Messaging {
 			directory = "";
 			if (!StringUtil.IsNullOrEmpty(location)) {
 				// A set location selects one directory source, otherwise another is used.
-				directory = StringUtil.jh(ConnectionHandle.jI());
+				directory = StringUtil.ExpandEnvironmentVariables(ConnectionHandle.jI());
 			} else {
-				directory = StringUtil.jh(ConnectionHandle.jV());
+				directory = StringUtil.ExpandEnvironmentVariables(ConnectionHandle.jV());
 			}
 			if (!StringUtil.IsNullOrEmpty(directory)) {
 				DirectoryInfo directoryInfo = new DirectoryInfo(directory);

@@ -389,7 +389,7 @@ namespace App.Messaging
             return value == null ? null : value.TrimEnd();
         }
 
-        public static string Pt(string value)
+        public static string TrimToEmpty(string value)
         {
             return value == null ? "" : value.Trim();
         }
@@ -627,7 +627,7 @@ namespace App.Messaging
             return value.ToString("R", CultureInfo.InvariantCulture);
         }
 
-        public static string jW(object value)
+        public static string ToInvariantString(object value)
         {
             return value == null ? null : Convert.ToString(value, CultureInfo.InvariantCulture);
         }
@@ -743,7 +743,7 @@ namespace App.Messaging
             return defaultValue;
         }
 
-        public static float yK(string value, float defaultValue)
+        public static float ParseFloat(string value, float defaultValue)
         {
             float result;
             if (value != null && float.TryParse(value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out result))
@@ -1135,7 +1135,7 @@ namespace App.Messaging
             return XmlDecode(text);
         }
 
-        public static string qy(string text)
+        public static string HtmlEncode(string text)
         {
             return text == null ? null : System.Net.WebUtility.HtmlEncode(text);
         }
@@ -1357,13 +1357,13 @@ namespace App.Messaging
         }
 
         /// <summary>Expands environment variables such as %APPDATA% in a path.</summary>
-        public static string jh(string path)
+        public static string ExpandEnvironmentVariables(string path)
         {
             return path == null ? null : Environment.ExpandEnvironmentVariables(path);
         }
 
         /// <summary>The host of a URL, lower case.</summary>
-        public static string mL(string url)
+        public static string GetHost(string url)
         {
             return new Uri(url).Host.ToLowerInvariant();
         }
