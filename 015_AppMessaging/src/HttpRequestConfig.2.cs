@@ -10,7 +10,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Names whose values are masked in logged requests (see SetSensitiveParams).
 		/// </summary>
-		private ItemList<string> I;
+		private ItemList<string> sensitiveParamNames;
 
 		private bool streaming;
 

@@ -138,7 +138,7 @@ namespace App.Messaging
 		public HttpRequestConfig(DataRow2 row)
 		{
 			this.extraLines = new ItemList<string>();
-			this.I = new ItemList<string>();
+			this.sensitiveParamNames = new ItemList<string>();
 			this.headers = new PropertyMap();
 			this.cookies = new KeyValueMap<string, string>();
 			this.charset = "utf-8";
@@ -263,7 +263,7 @@ namespace App.Messaging
 					this.SetSensitiveParams(text);
 					if (this.authScheme != null && StringUtil.EqualsIgnoreCase(this.authScheme, "basic"))
 					{
-						this.I.Add("Authorization");
+						this.sensitiveParamNames.Add("Authorization");
 					}
 				}
 			}
@@ -1064,12 +1064,12 @@ namespace App.Messaging
 
 		public void SetSensitiveParams(string value)
 		{
-			this.I = StringUtil.vK(StringUtil.SplitCommaList(value, true));
+			this.sensitiveParamNames = StringUtil.vK(StringUtil.SplitCommaList(value, true));
 		}
 
 		public ItemList<string> GetHiddenHeaderNames()
 		{
-			return this.I;
+			return this.sensitiveParamNames;
 		}
 
 		public string GetSslCert()

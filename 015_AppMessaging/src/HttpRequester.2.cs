@@ -6,6 +6,6 @@ namespace App.Messaging
 		/// Names whose values are masked when a request is logged ("sensitiveurlparams", and the
 		/// Authorization header under basic authentication).
 		/// </summary>
-		private ItemList<string> gay;
+		private ItemList<string> sensitiveParamNames;
 	}
 }

@@ -753,11 +753,11 @@ namespace App.Messaging {
 				string sensitiveParams = settings.GetValue("sensitiveurlparams");
 				string authScheme = settings.GetValue("");
 				if (!StringUtil.IsNullOrEmpty(sensitiveParams)) {
-					this.gay = new ItemList<string>();
-					this.gay.y(StringUtil.SplitCommaList(sensitiveParams, true));
+					this.sensitiveParamNames = new ItemList<string>();
+					this.sensitiveParamNames.y(StringUtil.SplitCommaList(sensitiveParams, true));
 					if (authScheme != null) {
 						if (StringHelper.k(authScheme, "basic")) {
-							this.gay.Add("Authorization");
+							this.sensitiveParamNames.Add("Authorization");
 						}
 					}
 				}
@@ -984,8 +984,8 @@ namespace App.Messaging {
 			if (!StringUtil.IsNullOrEmpty(charset)) {
 				this.textEncoding = charset;
 			}
-			if (this.gay == null) {
-				this.gay = new ItemList<string>();
+			if (this.sensitiveParamNames == null) {
+				this.sensitiveParamNames = new ItemList<string>();
 			}
 			this.testFile = settings.GetValue("");
 			if (!StringUtil.IsNullOrEmpty(this.testFile)) {
@@ -1463,7 +1463,7 @@ namespace App.Messaging {
 		private string RedactSensitive(string text, bool encode)
 		{
 			ItemList<string> sensitive = new ItemList<string>();
-			sensitive.y(this.gay);
+			sensitive.y(this.sensitiveParamNames);
 			return StringUtil.BU(sensitive, text, this.connection.CS(), encode);
 		}
 		private void CreateBoundary()
