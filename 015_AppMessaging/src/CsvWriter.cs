@@ -10,7 +10,7 @@ namespace App.Messaging
 			bool flag = !StringUtil.IsNullOrEmpty(session.y("_directquerycolumns"));
 			if (flag)
 			{
-				this.columnNames = new ObjectList3(StringUtil.vs(StringUtil.Split(session.y("_directquerycolumns"), " ")));
+				this.columnNames = new ObjectList3(StringUtil.ToItemList2(StringUtil.Split(session.y("_directquerycolumns"), " ")));
 			}
 			else
 			{

@@ -20,7 +20,7 @@ namespace App.Messaging
 			ae.Append("<tr>");
 			if (!StringUtil.IsNullOrEmpty(u.y("_directquerycolumns")))
 			{
-				allColumns = new ObjectList3(StringUtil.vs(StringUtil.Split(u.y("_directquerycolumns"), " ")));
+				allColumns = new ObjectList3(StringUtil.ToItemList2(StringUtil.Split(u.y("_directquerycolumns"), " ")));
 			}
 			else
 			{

@@ -1064,7 +1064,7 @@ namespace App.Messaging
 
 		public void SetSensitiveParams(string value)
 		{
-			this.sensitiveParamNames = StringUtil.vK(StringUtil.SplitCommaList(value, true));
+			this.sensitiveParamNames = StringUtil.ToItemList(StringUtil.SplitCommaList(value, true));
 		}
 
 		public ItemList<string> GetHiddenHeaderNames()

@@ -998,7 +998,7 @@ namespace App.Messaging {
 					string messageURL = config.GetUrl();
 
 					if (validateURL.IndexOf('?') > 0 && validateURL.Length > validateURL.IndexOf('?')) {
-						expectedPairs = StringUtil.vs(StringUtil.Split(StringHelper.i(validateURL, validateURL.IndexOf('?') + 1), "&"));
+						expectedPairs = StringUtil.ToItemList2(StringUtil.Split(StringHelper.i(validateURL, validateURL.IndexOf('?') + 1), "&"));
 
 						for (int l = 0; l < expectedPairs.k(); l++) {
 							if (!StringUtil.IsNullOrEmpty(expectedPairs.u(l))) {
@@ -1011,7 +1011,7 @@ namespace App.Messaging {
 						url = StringHelper.r(validateURL, 0, validateURL.IndexOf('?'));
 					}
 					if (messageURL.IndexOf('?') > 0 && messageURL.Length > messageURL.IndexOf('?')) {
-						submittedPairs = StringUtil.vs(StringUtil.Split(StringHelper.i(messageURL, messageURL.IndexOf('?') + 1), "&"));
+						submittedPairs = StringUtil.ToItemList2(StringUtil.Split(StringHelper.i(messageURL, messageURL.IndexOf('?') + 1), "&"));
 
 						for (int l = 0; l < submittedPairs.k(); l++) {
 							if (!StringUtil.IsNullOrEmpty(submittedPairs.u(l))) {

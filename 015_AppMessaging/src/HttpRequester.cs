@@ -1872,7 +1872,7 @@ namespace App.Messaging {
 					string expectedBase = expectedUrl;
 					string submittedBase = this.url;
 					if (expectedUrl.IndexOf('?') > 0 && expectedUrl.Length > expectedUrl.IndexOf('?')) {
-						expectedParams = StringUtil.vs(StringUtil.Split(StringHelper.i(expectedUrl, expectedUrl.IndexOf('?') + 1), "&"));
+						expectedParams = StringUtil.ToItemList2(StringUtil.Split(StringHelper.i(expectedUrl, expectedUrl.IndexOf('?') + 1), "&"));
 						for (int i = 0; i < expectedParams.k(); i++) {
 							if (!StringUtil.IsNullOrEmpty(expectedParams.u(i))) {
 								expectedParams.B(StringUtil.UrlDecode((string)expectedParams[i]), i);
@@ -1883,7 +1883,7 @@ namespace App.Messaging {
 						expectedBase = StringHelper.r(expectedUrl, 0, expectedUrl.IndexOf('?'));
 					}
 					if (this.url.IndexOf('?') > 0 && this.url.Length > this.url.IndexOf('?')) {
-						submittedParams = StringUtil.vs(StringUtil.Split(StringHelper.i(this.url, this.url.IndexOf('?') + 1), "&"));
+						submittedParams = StringUtil.ToItemList2(StringUtil.Split(StringHelper.i(this.url, this.url.IndexOf('?') + 1), "&"));
 						for (int i = 0; i < submittedParams.k(); i++) {
 							if (!StringUtil.IsNullOrEmpty(submittedParams.u(i))) {
 								submittedParams.B(StringUtil.UrlDecode((string)submittedParams[i]), i);

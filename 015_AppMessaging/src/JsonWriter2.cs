@@ -14,7 +14,7 @@ namespace App.Messaging
             bool g = false;
             if (!StringUtil.IsNullOrEmpty(e.y("_directquerycolumns")))
             {
-                this.keys = new ObjectList3(StringUtil.vs(StringUtil.Split(e.y("_directquerycolumns"), " ")));
+                this.keys = new ObjectList3(StringUtil.ToItemList2(StringUtil.Split(e.y("_directquerycolumns"), " ")));
                 g = true;
             }
             else

@@ -136,7 +136,7 @@ namespace App.Messaging
             return map.GetKeys();
         }
 
-        public static ItemList2<string> vs(string[] values)
+        public static ItemList2<string> ToItemList2(string[] values)
         {
             ItemList2<string> list = new ItemList2<string>();
             foreach (string value in values)
@@ -146,7 +146,7 @@ namespace App.Messaging
             return list;
         }
 
-        public static ItemList<string> vK(string[] values)
+        public static ItemList<string> ToItemList(string[] values)
         {
             ItemList<string> list = new ItemList<string>();
             foreach (string value in values)
