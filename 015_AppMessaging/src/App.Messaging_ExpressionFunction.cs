@@ -140,7 +140,7 @@ namespace App.Messaging
 						string message = "";
 						if (syntaxError.GetPosition()>0)
 						{
-							message += StringUtil.gry + expr + StringUtil.gry;
+							message += StringUtil.ExpressionQuote + expr + StringUtil.ExpressionQuote;
 							// The caret is preceded by position − 1 spaces, so position 4 puts it
 							// after three spaces. A position of 0 or less leaves the marker text
 							// empty.

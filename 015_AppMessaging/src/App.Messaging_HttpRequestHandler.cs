@@ -434,7 +434,7 @@ namespace App.Messaging
 				System.IO.Stream stream = null;
 				try
 					{
-					stream = StringUtil.c(this.Settings, Authentication);
+					stream = StringUtil.OpenFile(this.Settings, Authentication);
 					}
 				catch (Exception ex)
 					{
@@ -976,7 +976,7 @@ namespace App.Messaging
 			byte[] content = new byte[0];
 			try
 				{
-				content = StringUtil.L(this.Settings, file);
+				content = StringUtil.ReadFileBytes(this.Settings, file);
 				}
 			catch (Exception)
 				{
@@ -1032,7 +1032,7 @@ namespace App.Messaging
 				{
 				eventSink.OnErrorStatus(code, description);
 				}
-			if (!StringUtil.u())
+			if (!StringUtil.KeepErrorStatus())
 				{
 				statusCode = code;
 				statusText = description;

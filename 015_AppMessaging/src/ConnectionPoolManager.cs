@@ -529,7 +529,7 @@ namespace App.Messaging
 				if (jsonParser.BE(err.GetValue()))
 				{
 					jsonParser.BL(err.GetValue());
-					String tagValue = StringUtil.oG(jsonParser.BT(), true);
+					String tagValue = StringUtil.UnquoteToken(jsonParser.BT(), true);
 					if (StringUtil.EqualsIgnoreCase(err.GetOperator(), "CONTAINS"))
 					{
 						if (!tagValue.Contains(err.GetSubject()))
@@ -555,7 +555,7 @@ namespace App.Messaging
 				if (jsonParser.BE(xpath))
 				{
 					jsonParser.BL(xpath);
-					String boxedData = jsonParser.Bq() == 5 ? null : StringUtil.oG(jsonParser.BT(), true);
+					String boxedData = jsonParser.Bq() == 5 ? null : StringUtil.UnquoteToken(jsonParser.BT(), true);
 					if (!StringUtil.IsNullOrEmpty(boxedData))
 					{
 						if (dumpBuf.I > 0)
@@ -578,7 +578,7 @@ namespace App.Messaging
 				if (jsonParser.BE(xpath))
 				{
 					jsonParser.BL(xpath);
-					String res = StringUtil.oG(jsonParser.BT(), true);
+					String res = StringUtil.UnquoteToken(jsonParser.BT(), true);
 					if (StringUtil.IsNullOrEmpty(res))
 					{
 						res = useFullElementPath ? getFullNodeContent(jsonParser) : getNodeContent(jsonParser);
@@ -652,7 +652,7 @@ namespace App.Messaging
 				if (xmlParser.jT(err.GetValue()))
 				{
 					xmlParser.jX(err.GetValue());
-					String tagValue = StringUtil.oG(xmlParser.xx(), true);
+					String tagValue = StringUtil.UnquoteToken(xmlParser.xx(), true);
 					if (StringUtil.EqualsIgnoreCase(err.GetOperator(), "CONTAINS"))
 					{
 						if (!tagValue.Contains(err.GetSubject()))

@@ -231,7 +231,7 @@ namespace App.Messaging
 
 			if (!StringUtil.IsNullOrEmpty(c.GetValue("timeout")))
 			{
-				Timeout = StringUtil.fU(c, "timeout", "http");
+				Timeout = StringUtil.GetRequiredInt(c, "timeout", "http");
 			}
 
 			this.ProxyServer = c.GetValue("proxy_server");
@@ -247,7 +247,7 @@ namespace App.Messaging
 
 			if (!StringUtil.IsNullOrEmpty(ProxyServer) && !this.ProxyAutoDetect.Equals("true"))
 			{
-				this.ProxyPort = StringUtil.fU(c, "proxy_port", "http");
+				this.ProxyPort = StringUtil.GetRequiredInt(c, "proxy_port", "http");
 				this.ProxyUser = c.GetValue("proxy_user");
 				this.ProxyPassword = c.GetValue("proxy_password");
 				this.ProxyAuthToken = c.GetValue("proxy_authtoken");
@@ -263,7 +263,7 @@ namespace App.Messaging
 			this.SetFirewallServer(firewallServer);
 			if (!StringUtil.IsNullOrEmpty(firewallServer))
 			{
-				this.SetFirewallPort(StringUtil.fU(c, "firewall_port", "http"));
+				this.SetFirewallPort(StringUtil.GetRequiredInt(c, "firewall_port", "http"));
 				var userName = c.GetValue("firewall_user");
 				SetFirewallUser(userName);
 				var password = c.GetValue("firewall_password");

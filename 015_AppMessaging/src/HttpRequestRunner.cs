@@ -520,7 +520,7 @@ namespace App.Messaging {
 			}
 
 			if (!StringUtil.IsNullOrEmpty(Values.hx())) {
-				int intCertType = StringUtil.NE(Values.hc());
+				int intCertType = StringUtil.ParseCertStoreType(Values.hc());
 				string certStoreName = Values.hx();
 				string certStorePassword = StringUtil.IsNullOrEmpty(Values.hl()) ? "" : Values.hl();
 				// An empty subject falls back to "*" and an empty password to "".
@@ -2176,7 +2176,7 @@ namespace App.Messaging {
 					this.owner.listener.OnErrorStatus(code, text);
 				}
 				// The error status overwrites the stored status only when this check is false.
-				if (!StringUtil.u()) {
+				if (!StringUtil.KeepErrorStatus()) {
 					this.owner.statusCode = code;
 					this.owner.statusText = text;
 				}

@@ -1002,7 +1002,7 @@ namespace App.Messaging {
 				this.connection.Sd(settings.GetValue("localhost"));
 			}
 			if (!StringUtil.IsNullOrEmpty(settings.GetValue("SSLClientCert"))) {
-				int certType = StringUtil.NE(settings.GetValue("SSLClientCertType"));
+				int certType = StringUtil.ParseCertStoreType(settings.GetValue("SSLClientCertType"));
 				string cert = settings.GetValue("SSLClientCert");
 				string certPassword = StringUtil.IsNullOrEmpty(settings.GetValue("SSLClientCertPassword")) ? "" : settings.GetValue("SSLClientCertPassword");
 				string certSubject = StringUtil.IsNullOrEmpty(settings.GetValue("SSLClientCertSubject")) ? "*" : settings.GetValue("SSLClientCertSubject");
@@ -2298,7 +2298,7 @@ namespace App.Messaging {
 				if (this.owner.listener != null) {
 					this.owner.listener.OnErrorStatus(code, description);
 				}
-				if (!StringUtil.u()) {
+				if (!StringUtil.KeepErrorStatus()) {
 					this.owner.statusCode = code;
 					this.owner.statusText = description;
 				}

@@ -104,7 +104,7 @@ namespace App.Messaging
 					logger.maxLevel = level;
 					// The size limit is fixed by the first caller. Later callers with another
 					// maxSize reuse the existing value.
-					logger.maxFileSize = StringUtil.L(maxSize);
+					logger.maxFileSize = StringUtil.ParseSize(maxSize);
 					logger.refCount = 1;
 					instances.L(upperKey, logger);
 				}

@@ -607,11 +607,11 @@ namespace App.Messaging {
             AddParameterIfMissing("oauth_signature_method", (GetSignatureMethodName()));
             AddParameterIfMissing("oauth_consumer_key", (GetConsumerKey()));
             AddParameterIfMissing("oauth_timestamp", ("" + GetUnixTimestamp()));
-            AddParameterIfMissing("oauth_nonce", StringUtil.F());
+            AddParameterIfMissing("oauth_nonce", StringUtil.NewNonce());
             // The second half of the signing key is the encoded form of the value returned by
             // GetRequestUrl, which ParseResponse fills from oauth_token_secret. "+" is first
             // pre-escaped to %2B so the decoding step does not turn it into a space.
-            string encodedSecret = StringUtil.oP(StringUtil.UrlDecode(GetRequestUrl().Replace("+", "%2B")), true);
+            string encodedSecret = StringUtil.PercentEncode(StringUtil.UrlDecode(GetRequestUrl().Replace("+", "%2B")), true);
             // PLAINTEXT sends the key itself, "consumerSecret&secret", as the signature.
             if (signatureMethod == SignaturePlaintext) {
                 AddParameterIfMissing("oauth_signature", (GetConsumerSecret() + "&" + encodedSecret));

@@ -26,7 +26,7 @@ namespace App.Messaging
         {
             this.output = output;
             // Throws for an unknown encoding name.
-            this.decoder = System.Text.Encoding.GetEncoding(StringUtil.Nz(characterEncoding)).GetDecoder();
+            this.decoder = System.Text.Encoding.GetEncoding(StringUtil.NormalizeEncodingName(characterEncoding)).GetDecoder();
             this.charbuf = new char[bufferSize];
         }
 

@@ -24,7 +24,7 @@ namespace App.Messaging
         public StreamEncoder(int bufferSize, string characterEncoding, IByteSink writer)
         {
             bytebuf = new byte[bufferSize];
-            encoder = System.Text.Encoding.GetEncoding(StringUtil.Nz(characterEncoding)).GetEncoder();
+            encoder = System.Text.Encoding.GetEncoding(StringUtil.NormalizeEncodingName(characterEncoding)).GetEncoder();
             this.writer = writer;
             // StringBuilder content is copied through this 256-character buffer.
             charbuf = new char[256];

@@ -70,7 +70,7 @@ namespace App.Messaging
         }
 
         /// <summary>An integer setting of a script call; a value that is no number raises an error of the component.</summary>
-        public static int fU(RequestContext3 context, string name, string component)
+        public static int GetRequiredInt(RequestContext3 context, string name, string component)
         {
             string value = context.GetValue(name);
             int result;
@@ -101,12 +101,12 @@ namespace App.Messaging
             return Path.GetFileNameWithoutExtension(script);
         }
 
-        public static byte[] L(RequestContext3 context, string file)
+        public static byte[] ReadFileBytes(RequestContext3 context, string file)
         {
             return File.ReadAllBytes(context.ResolvePath(file));
         }
 
-        public static Stream c(RequestContext3 context, string file)
+        public static Stream OpenFile(RequestContext3 context, string file)
         {
             return new FileStream(context.ResolvePath(file), FileMode.Open, FileAccess.Read, FileShare.Read);
         }

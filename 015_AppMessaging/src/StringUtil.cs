@@ -18,7 +18,7 @@ namespace App.Messaging
         public static readonly CultureInfo InvariantCulture = CultureInfo.InvariantCulture;
 
         /// <summary>The quote put around an expression in error messages.</summary>
-        public static readonly string gry = "'";
+        public static readonly string ExpressionQuote = "'";
 
         private static readonly Random random = new Random();
 
@@ -770,7 +770,7 @@ namespace App.Messaging
         }
 
         /// <summary>A size such as 100MB, 10KB, 1GB or a plain byte count.</summary>
-        public static long L(string size)
+        public static long ParseSize(string size)
         {
             if (IsNullOrEmpty(size))
             {
@@ -804,7 +804,7 @@ namespace App.Messaging
         private static readonly string[] CertStoreTypes = new string[] { "USER", "MACHINE", "PFXFILE", "PFXBLOB", "JKSFILE", "JKSBLOB", "PEMKEYFILE", "PEMKEYBLOB", "PUBLICKEYFILE", "PUBLICKEYBLOB", "SSHPUBLICKEYBLOB", "P7BFILE", "P7BBLOB", "SSHPUBLICKEYFILE", "PPKFILE", "PPKBLOB", "XMLFILE", "XMLBLOB", "JWKFILE", "JWKBLOB" };
 
         /// <summary>The code of a certificate store type, given by name (PFXFILE, PEMKEY_BLOB ...) or by number.</summary>
-        public static int NE(string storeType)
+        public static int ParseCertStoreType(string storeType)
         {
             if (IsNullOrEmpty(storeType))
             {
@@ -959,11 +959,11 @@ namespace App.Messaging
 
         private static Encoding GetEncoding(string name)
         {
-            return IsNullOrEmpty(name) ? new UTF8Encoding(false) : Encoding.GetEncoding(Nz(name));
+            return IsNullOrEmpty(name) ? new UTF8Encoding(false) : Encoding.GetEncoding(NormalizeEncodingName(name));
         }
 
         /// <summary>The .NET name of a Java style encoding name (UTF8, ISO8859_1 ...).</summary>
-        public static string Nz(string encodingName)
+        public static string NormalizeEncodingName(string encodingName)
         {
             if (encodingName == null)
             {
@@ -1066,7 +1066,7 @@ namespace App.Messaging
         }
 
         /// <summary>Encodes the text for a URL; with upper, percent escapes use upper-case hex digits.</summary>
-        public static string oP(string text, bool upper)
+        public static string PercentEncode(string text, bool upper)
         {
             if (text == null)
             {
@@ -1244,7 +1244,7 @@ namespace App.Messaging
         }
 
         /// <summary>A JSON token as plain text: quotes are removed and, with unescape, escapes resolved.</summary>
-        public static string oG(string token, bool unescape)
+        public static string UnquoteToken(string token, bool unescape)
         {
             if (token == null)
             {
@@ -1260,13 +1260,13 @@ namespace App.Messaging
 
         public static string FormatValue(string token, bool unescape)
         {
-            return oG(token, unescape);
+            return UnquoteToken(token, unescape);
         }
 
         // ---- random values ----
 
         /// <summary>A random nonce of 32 hexadecimal digits.</summary>
-        public static string F()
+        public static string NewNonce()
         {
             byte[] data = new byte[16];
             lock (random)
@@ -1282,7 +1282,7 @@ namespace App.Messaging
         }
 
         /// <summary>Whether the status of an error answer is kept as it came; no setting turns this on.</summary>
-        public static bool u()
+        public static bool KeepErrorStatus()
         {
             return false;
         }
@@ -1451,7 +1451,7 @@ namespace App.Messaging
             {
                 return;
             }
-            long limit = L(maxSize);
+            long limit = ParseSize(maxSize);
             if (limit <= 0 || new FileInfo(path).Length < limit)
             {
                 return;

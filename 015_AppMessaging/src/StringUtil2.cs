@@ -393,7 +393,7 @@ namespace App.Messaging
         /// <summary>The .NET name of a charset name.</summary>
         public static string kq(string charset)
         {
-            return StringUtil.Nz(charset);
+            return StringUtil.NormalizeEncodingName(charset);
         }
 
         public static byte[] kd(string text)
