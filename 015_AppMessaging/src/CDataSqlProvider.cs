@@ -257,7 +257,7 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
     if (createTable) {
       // Drop the temp table
       string tempTableFullName = temporaryTable.GetFullName();
-      EvdeFen.Sql.SqlParser dropTableParser = new EvdeFen.Sql.SqlParser(StringUtil.Vw("DROP TABLE IF EXISTS {0}", tempTableFullName), null, EvdeFen.Sql.StatementType.UNKNOWN);
+      EvdeFen.Sql.SqlParser dropTableParser = new EvdeFen.Sql.SqlParser(StringUtil.Format("DROP TABLE IF EXISTS {0}", tempTableFullName), null, EvdeFen.Sql.StatementType.UNKNOWN);
       try {
         // A failed drop is only logged; creation is still attempted, and a clash there is reported
         // as a create failure.

@@ -841,7 +841,7 @@ namespace App.Messaging {
 
 			hiddenNames.y(hiddenHeaderNames);
 
-			return StringUtil.BU(hiddenNames, requestString, http.CS(), getUnencoded);
+			return StringUtil.MaskSensitiveValues(hiddenNames, requestString, http.CS(), getUnencoded);
 		}
 
 		/// <summary>

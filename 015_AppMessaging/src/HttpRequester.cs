@@ -1464,7 +1464,7 @@ namespace App.Messaging {
 		{
 			ItemList<string> sensitive = new ItemList<string>();
 			sensitive.y(this.sensitiveParamNames);
-			return StringUtil.BU(sensitive, text, this.connection.CS(), encode);
+			return StringUtil.MaskSensitiveValues(sensitive, text, this.connection.CS(), encode);
 		}
 		private void CreateBoundary()
 		{

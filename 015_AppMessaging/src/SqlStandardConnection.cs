@@ -96,7 +96,7 @@ namespace App.Messaging {
       // could not be removed.
       if (remove) {
         string tempTableName = BuildTableName(tempTableDef);
-        SqlParser dropTablePaser = new SqlParser(StringUtil.Vw("DROP TABLE IF EXISTS {0}", tempTableName), null, StatementType.UNKNOWN);
+        SqlParser dropTablePaser = new SqlParser(StringUtil.Format("DROP TABLE IF EXISTS {0}", tempTableName), null, StatementType.UNKNOWN);
         try {
           ExecuteAndClose(new SQLQuery(dropTablePaser, 1), null, 0);
         } catch (Exception ex) {

@@ -198,7 +198,7 @@ namespace App.Messaging
         /// Hides sensitive values in a logged request: the values of the named headers and
         /// parameters, and the password wherever it stands (also URL-encoded when encoded is set).
         /// </summary>
-        public static string BU(ItemList<string> names, string text, string password, bool encoded)
+        public static string MaskSensitiveValues(ItemList<string> names, string text, string password, bool encoded)
         {
             if (IsNullOrEmpty(text))
             {

@@ -607,7 +607,7 @@ namespace App.Messaging
             return builder.ToString();
         }
 
-        public static string Vw(string format, string arg)
+        public static string Format(string format, string arg)
         {
             return Format(format, new string[] { arg });
         }
