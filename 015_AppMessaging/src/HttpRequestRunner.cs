@@ -181,7 +181,7 @@ namespace App.Messaging {
 				EnsureConnection();
 
 				http.Ny(config.GetUrl());
-				http.d(config.ge());
+				http.d(config.GetContentType());
 
 				result = http.Lp(command);
 			} finally {
@@ -300,42 +300,42 @@ namespace App.Messaging {
 		#region Private Methods
 
 		private void SetAuthProperties(HttpRequestConfig Values) {
-			if (!StringUtil.IsNullOrEmpty(Values.t())) {
-				if (StringUtil.EqualsIgnoreCase(Values.t(), "basic")) {
+			if (!StringUtil.IsNullOrEmpty(Values.GetAuthScheme())) {
+				if (StringUtil.EqualsIgnoreCase(Values.GetAuthScheme(), "basic")) {
 					http.B(0);
-				} else if (StringUtil.EqualsIgnoreCase(Values.t(), "digest")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.GetAuthScheme(), "digest")) {
 					http.B(1);
-				} else if (StringUtil.EqualsIgnoreCase(Values.t(), "none")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.GetAuthScheme(), "none")) {
 					http.B(3);
-				} else if (StringUtil.EqualsIgnoreCase(Values.t(), "ntlm")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.GetAuthScheme(), "ntlm")) {
 					http.B(4);
-				} else if (StringUtil.EqualsIgnoreCase(Values.t(), "negotiate")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.GetAuthScheme(), "negotiate")) {
 					http.B(5);
 
-					if (!StringUtil.IsNullOrEmpty(Values.gu())) {
-						http.Lp("KerberosKDC=" + Values.gu());
+					if (!StringUtil.IsNullOrEmpty(Values.GetKerberosKdc())) {
+						http.Lp("KerberosKDC=" + Values.GetKerberosKdc());
 					}
 				}
 			}
 
-			if (!StringUtil.IsNullOrEmpty(Values.gx())) {
-				http.Lp("KerberosSPN=\"" + Values.gx() + "\"");
+			if (!StringUtil.IsNullOrEmpty(Values.GetKerberosSpn())) {
+				http.Lp("KerberosSPN=\"" + Values.GetKerberosSpn() + "\"");
 			}
 
-			if (!StringUtil.IsNullOrEmpty(Values.gc())) {
-				http.Lp("KerberosToken=\"" + Values.gc() + "\"");
+			if (!StringUtil.IsNullOrEmpty(Values.GetKerberosToken())) {
+				http.Lp("KerberosToken=\"" + Values.GetKerberosToken() + "\"");
 			}
 
-			if (!StringUtil.IsNullOrEmpty(Values.gA())) {
-				http.Lp("KerberosKeytabFile=\"" + Values.gA() + "\"");
+			if (!StringUtil.IsNullOrEmpty(Values.GetKerberosKeytabFile())) {
+				http.Lp("KerberosKeytabFile=\"" + Values.GetKerberosKeytabFile() + "\"");
 			}
 
 			if (!StringUtil.IsNullOrEmpty(Values.GetUserName())) {
 				http.NZ(Values.GetUserName());
 			}
 
-			if (!StringUtil.IsNullOrEmpty(Values.hg())) {
-				http.SJ(Values.hg());
+			if (!StringUtil.IsNullOrEmpty(Values.GetPassword())) {
+				http.SJ(Values.GetPassword());
 			}
 		}
 
@@ -344,7 +344,7 @@ namespace App.Messaging {
 
 			// At -1 or below, no connection ID, log level, hiding flags or log buffers are set up.
 			if (Values.GetVerbosity() > -1) {
-				connectionId = Values.c();
+				connectionId = Values.GetConnectionId();
 
 				http.Lp("LogLevel=" + ToLogLevel(Values.GetVerbosity()));
 
@@ -361,7 +361,7 @@ namespace App.Messaging {
 					requestLog = new LogBuffer();
 					responseLog = new LogBuffer();
 					// Compressed content is logged as hex, because the text would not be readable.
-					requestLog.encodingMode = IsCompressed(Values.v()) || IsCompressed(Values.EK("Content-encoding")) ? "BinaryHex" : null;
+					requestLog.encodingMode = IsCompressed(Values.GetContentEncoding()) || IsCompressed(Values.GetHeader("Content-encoding")) ? "BinaryHex" : null;
 
 					StringBuilder val = new StringBuilder();
 
@@ -385,15 +385,15 @@ namespace App.Messaging {
 		}
 
 		private void SetOtherOptions(HttpRequestConfig Values) {
-			if (Values.u() != null) {
-				foreach (string option in Values.u()) {
+			if (Values.GetExtraLines() != null) {
+				foreach (string option in Values.GetExtraLines()) {
 					http.Lp(option);
 				}
 			}
 
 			// Every configured option has already been passed through above; this adds a
 			// keep-alive setting when the platform client option is present.
-			if (Values.u() != null && Values.u().Contains("UsePlatformHTTPClient=true")) {
+			if (Values.GetExtraLines() != null && Values.GetExtraLines().Contains("UsePlatformHTTPClient=true")) {
 				http.Lp("KeepAlive=True");
 			}
 		}
@@ -420,7 +420,7 @@ namespace App.Messaging {
 		}
 
 		private void SetProxyProperties(HttpRequestConfig Values) {
-			string tempString = Values.hh();
+			string tempString = Values.GetProxyAuto();
 
 			// An empty value counts as "false". The proxy settings below are applied only when a
 			// proxy server is given and this value is not "true", compared in lower case.
@@ -430,118 +430,118 @@ namespace App.Messaging {
 				tempString = tempString.ToLower();
 			}
 
-			if (!StringUtil.IsNullOrEmpty(Values.ht()) && !tempString.Equals("true")) {
-				http.g(Values.ht(), Values.hS());
+			if (!StringUtil.IsNullOrEmpty(Values.GetProxyServer()) && !tempString.Equals("true")) {
+				http.g(Values.GetProxyServer(), Values.GetProxyPort());
 
-				if (!StringUtil.IsNullOrEmpty(Values.hb())) {
-					if (StringUtil.EqualsIgnoreCase(Values.hb(), "basic")) {
+				if (!StringUtil.IsNullOrEmpty(Values.GetProxyAuthScheme())) {
+					if (StringUtil.EqualsIgnoreCase(Values.GetProxyAuthScheme(), "basic")) {
 						http.SW(0);
-					} else if (StringUtil.EqualsIgnoreCase(Values.hb(), "digest")) {
+					} else if (StringUtil.EqualsIgnoreCase(Values.GetProxyAuthScheme(), "digest")) {
 						http.SW(1);
-					} else if (StringUtil.EqualsIgnoreCase(Values.hb(), "proprietary")) {
+					} else if (StringUtil.EqualsIgnoreCase(Values.GetProxyAuthScheme(), "proprietary")) {
 						http.SW(2);
-					} else if (StringUtil.EqualsIgnoreCase(Values.hb(), "none")) {
+					} else if (StringUtil.EqualsIgnoreCase(Values.GetProxyAuthScheme(), "none")) {
 						http.SW(3);
-					} else if (StringUtil.EqualsIgnoreCase(Values.hb(), "ntlm")) {
+					} else if (StringUtil.EqualsIgnoreCase(Values.GetProxyAuthScheme(), "ntlm")) {
 						http.SW(4);
-					} else if (StringUtil.EqualsIgnoreCase(Values.hb(), "negotiate")) {
+					} else if (StringUtil.EqualsIgnoreCase(Values.GetProxyAuthScheme(), "negotiate")) {
 						http.SW(5);
 					}
 				}
 
-				if (!StringUtil.IsNullOrEmpty(Values.ho())) {
-					http.QS(Values.ho());
+				if (!StringUtil.IsNullOrEmpty(Values.GetProxyUser())) {
+					http.QS(Values.GetProxyUser());
 				}
 
-				if (!StringUtil.IsNullOrEmpty(Values.hD())) {
-					http.Sg(Values.hD());
+				if (!StringUtil.IsNullOrEmpty(Values.GetProxyPassword())) {
+					http.Sg(Values.GetProxyPassword());
 				}
 
-				if (!StringUtil.IsNullOrEmpty(Values.hn())) {
-					http.Lp("ProxyAuthorization=" + Values.hn());
+				if (!StringUtil.IsNullOrEmpty(Values.GetProxyAuthToken())) {
+					http.Lp("ProxyAuthorization=" + Values.GetProxyAuthToken());
 				}
 
-				if (StringUtil.EqualsIgnoreCase(Values.hI(), "auto")) {
+				if (StringUtil.EqualsIgnoreCase(Values.GetProxySslType(), "auto")) {
 					http.SZ(0);
-				} else if (StringUtil.EqualsIgnoreCase(Values.hI(), "always")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.GetProxySslType(), "always")) {
 					http.SZ(1);
-				} else if (StringUtil.EqualsIgnoreCase(Values.hI(), "never")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.GetProxySslType(), "never")) {
 					http.SZ(2);
-				} else if (StringUtil.EqualsIgnoreCase(Values.hI(), "tunnel")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.GetProxySslType(), "tunnel")) {
 					http.SZ(3);
 				}
 
-				if (!StringUtil.IsNullOrEmpty(Values.hj())) {
-					http.Lp("ProxyExceptionsList=" + Values.hj());
+				if (!StringUtil.IsNullOrEmpty(Values.GetProxyExceptions())) {
+					http.Lp("ProxyExceptionsList=" + Values.GetProxyExceptions());
 				}
 			}
 		}
 
 		private void SetFirewallProperties(HttpRequestConfig Values) {
-			if (!StringUtil.IsNullOrEmpty(Values.gS())) {
+			if (!StringUtil.IsNullOrEmpty(Values.GetFirewallServer())) {
 				http.ID();
-				http.Sp(Values.gS());
-				http.SQ(Values.gD());
+				http.Sp(Values.GetFirewallServer());
+				http.SQ(Values.GetFirewallPort());
 
-				if (!StringUtil.IsNullOrEmpty(Values.gI())) {
-					http.SN(Values.gI());
-					http.SS(Values.gj());
+				if (!StringUtil.IsNullOrEmpty(Values.GetFirewallUser())) {
+					http.SN(Values.GetFirewallUser());
+					http.SS(Values.GetFirewallPassword());
 				}
 
-				if (StringUtil.EqualsIgnoreCase(Values.gt(), "none")) {
+				if (StringUtil.EqualsIgnoreCase(Values.GetFirewallType(), "none")) {
 					http.v(0);
-				} else if (StringUtil.EqualsIgnoreCase(Values.gt(), "tunnel")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.GetFirewallType(), "tunnel")) {
 					http.v(1);
-				} else if (StringUtil.EqualsIgnoreCase(Values.gt(), "socks4")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.GetFirewallType(), "socks4")) {
 					http.v(2);
-				} else if (StringUtil.EqualsIgnoreCase(Values.gt(), "socks5")) {
+				} else if (StringUtil.EqualsIgnoreCase(Values.GetFirewallType(), "socks5")) {
 					http.v(3);
 				}
 			}
 		}
 
 		private void SetCommonProperties(HttpRequestConfig Values) {
-			if (!StringUtil.IsNullOrEmpty(Values.gW())) {
+			if (!StringUtil.IsNullOrEmpty(Values.GetPostData())) {
 				// A different test file resets the NextData position so its replay starts at the
 				// first record.
-				if (!Values.gW().Equals(lastTestPath)) {
+				if (!Values.GetPostData().Equals(lastTestPath)) {
 					ResetNextDataCount();
 				}
 
-				lastTestPath = Values.gW();
+				lastTestPath = Values.GetPostData();
 			}
 
-			charset = Values.y();
+			charset = Values.GetCharset();
 		}
 
 		private void SetClientCertProperties(HttpRequestConfig Values) {
-			if (Values.gv() != null) {
-				http.Sd(Values.gv());
+			if (Values.GetLocalHost() != null) {
+				http.Sd(Values.GetLocalHost());
 			}
 
-			if (!StringUtil.IsNullOrEmpty(Values.hx())) {
-				int intCertType = StringUtil.ParseCertStoreType(Values.hc());
-				string certStoreName = Values.hx();
-				string certStorePassword = StringUtil.IsNullOrEmpty(Values.hl()) ? "" : Values.hl();
+			if (!StringUtil.IsNullOrEmpty(Values.GetSslClientCert())) {
+				int intCertType = StringUtil.ParseCertStoreType(Values.GetSslClientCertType());
+				string certStoreName = Values.GetSslClientCert();
+				string certStorePassword = StringUtil.IsNullOrEmpty(Values.GetSslClientCertPassword()) ? "" : Values.GetSslClientCertPassword();
 				// An empty subject falls back to "*" and an empty password to "".
-				string certSubject = StringUtil.IsNullOrEmpty(Values.hu()) ? "*" : Values.hu();
+				string certSubject = StringUtil.IsNullOrEmpty(Values.GetSslClientCertSubject()) ? "*" : Values.GetSslClientCertSubject();
 
 				// Checked after the defaults are filled in; an unknown certificate type maps to -1
 				// and is rejected with the raw value in the message.
 				if (intCertType == -1) {
-					throw new WrappedException2("The SSLClientCertType value '" + Values.hc() + "' is invalid.");
+					throw new WrappedException2("The SSLClientCertType value '" + Values.GetSslClientCertType() + "' is invalid.");
 				}
 
 				http.O(intCertType, certStoreName, certStorePassword, certSubject);
 			}
 
-			redactRequest = Values.gg();
+			redactRequest = Values.GetEncodeSensitivePostData();
 		}
 
 		private PooledConnection3 AcquireConnection(HttpRequestConfig Values) {
-			string poolKey = Values.A();
-			string certStoreName = Values.hx();
-			string certSubject = Values.hu();
+			string poolKey = Values.GetConnectionPoolKey();
+			string certStoreName = Values.GetSslClientCert();
+			string certSubject = Values.GetSslClientCertSubject();
 			// The pool key is built from the URL, the key, the certificate store and the subject,
 			// so different client certificates never share a connection.
 			string signature = ConnectionPoolManager.BuildPoolKey(Values.GetUrl(), poolKey, certStoreName, certSubject);
@@ -607,7 +607,7 @@ namespace App.Messaging {
 				// These values are read before InitValues and applied after it, so a non-empty
 				// charset or a set hiding flag from the config wins over what the setup steps
 				// assign.
-				string configCharset = config.y();
+				string configCharset = config.GetCharset();
 				bool? hideRequestValue = config.GetHidingRequest();
 				bool? hideResponseValue = config.GetHidingResponse();
 
@@ -637,11 +637,11 @@ namespace App.Messaging {
 
 				long lngRequestEnd = Clock.j();
 
-				if (!StringUtil.IsNullOrEmpty(config.gz())) {
+				if (!StringUtil.IsNullOrEmpty(config.GetLogFile())) {
 					if (!StringUtil.IsNullOrEmpty(connectionId)) {
-						Logger.Get(config.gz()).LogFormat(2, "[Connection: {0}]\t[Response: {1}] Request completed in {2} ms.", new string[] { connectionId, requestId, "" + (lngRequestEnd - lngRequestStart) });
+						Logger.Get(config.GetLogFile()).LogFormat(2, "[Connection: {0}]\t[Response: {1}] Request completed in {2} ms.", new string[] { connectionId, requestId, "" + (lngRequestEnd - lngRequestStart) });
 					} else {
-						Logger.Get(config.gz()).LogFormat(2, "[Response: {0}] Request completed in {1} ms.", new string[] { requestId, "" + (lngRequestEnd - lngRequestStart) });
+						Logger.Get(config.GetLogFile()).LogFormat(2, "[Response: {0}] Request completed in {1} ms.", new string[] { requestId, "" + (lngRequestEnd - lngRequestStart) });
 					}
 				}
 			} finally {
@@ -653,8 +653,8 @@ namespace App.Messaging {
 		}
 
 		private void SendRequest(string method) {
-			if (!StringUtil.IsNullOrEmpty(config.gW())) {
-				string testPath = config.gW();
+			if (!StringUtil.IsNullOrEmpty(config.GetPostData())) {
+				string testPath = config.GetPostData();
 				// In test mode the values are set up again on every call, whether or not a
 				// connection is already held.
 				InitValues(config);
@@ -681,11 +681,11 @@ namespace App.Messaging {
 
 				SetHostFromUrl(config.GetUrl());
 				http.Ny(config.GetUrl());
-				http.SO(config.gP());
+				http.SO(config.GetHttpVersion());
 				http.NW(config.GetBufferLimit());
 
-				if (!StringUtil.IsNullOrEmpty(config.gq())) {
-					http.Sm(config.gq());
+				if (!StringUtil.IsNullOrEmpty(config.GetIfModifiedSince())) {
+					http.Sm(config.GetIfModifiedSince());
 				}
 				if (config.GetRequestBody() != null) {
 					http.LB((Stream)config.GetRequestBody());
@@ -697,31 +697,31 @@ namespace App.Messaging {
 					http.SL(0);
 				}
 
-				if (!StringUtil.IsNullOrEmpty(config.r())) {
-					http.A(config.r());
+				if (!StringUtil.IsNullOrEmpty(config.GetAuthentication())) {
+					http.A(config.GetAuthentication());
 				}
 
-				if (!StringUtil.IsNullOrEmpty(config.hr())) {
-					http.QN(config.hr());
+				if (!StringUtil.IsNullOrEmpty(config.GetReferer())) {
+					http.QN(config.GetReferer());
 				}
 
 				if (!StringUtil.IsNullOrEmpty(config.GetMethod())) {
 					http.Q(config.GetMethod());
 				}
 
-				if (!StringUtil.IsNullOrEmpty(config.ge())) {
-					http.d(config.ge());
+				if (!StringUtil.IsNullOrEmpty(config.GetContentType())) {
+					http.d(config.GetContentType());
 				}
 
-				if (config.x() != null) {
-					IReadable keys = config.x().F();
+				if (config.GetCookies() != null) {
+					IReadable keys = config.GetCookies().F();
 					while (keys.HasValue()) {
 						string key = (string)keys.GetValueObject();
-						http.H(key, config.x().r(key));
+						http.H(key, config.GetCookies().r(key));
 					}
 				}
 
-				if (config.go() != null && config.go().u() > 0) {
+				if (config.GetHeaders() != null && config.GetHeaders().u() > 0) {
 					string headers = BuildHeaderLines();
 					// Drops the trailing \r\n of the last header line; "A: 1\r\nB: 2\r\n" becomes
 					// "A: 1\r\nB: 2".
@@ -739,14 +739,14 @@ namespace App.Messaging {
 					http.SB(method.ToUpper());
 					http.Sc(body);
 				} else if (StringUtil.EqualsIgnoreCase(method, "get")) {
-					if (!StringUtil.IsNullOrEmpty(config.gf())) {
-						http.St(config.gf());
+					if (!StringUtil.IsNullOrEmpty(config.GetLocalFile())) {
+						http.St(config.GetLocalFile());
 					}
 
 					http.SB("GET");
 					http.Sc(body);
 				} else if (StringHelper.k(method, "post")) {
-					string encodedType = StringUtil.DefaultIfEmpty(config.v(), "URL");
+					string encodedType = StringUtil.DefaultIfEmpty(config.GetContentEncoding(), "URL");
 
 					// The querystring encoding sends the form fields on the URL as a GET with no
 					// body.
@@ -790,13 +790,13 @@ namespace App.Messaging {
 
 					// The failure is logged here only when the request-started event never logged
 					// the request line.
-					if (!requestLogged && !StringUtil.IsNullOrEmpty(config.gz())) {
+					if (!requestLogged && !StringUtil.IsNullOrEmpty(config.GetLogFile())) {
 						string loggingRequestText = MaskRequestText(http.fP());
 
 						if (!StringUtil.IsNullOrEmpty(connectionId)) {
-							Logger.Get(config.gz()).LogFormat(2, "[Connection: {0}]\t[Request: {1}] {2} {3}. Error: {4}", new string[] { connectionId, requestId, http.IX().ToUpper(), loggingRequestText, StringUtil.GetExceptionMessage(j) });
+							Logger.Get(config.GetLogFile()).LogFormat(2, "[Connection: {0}]\t[Request: {1}] {2} {3}. Error: {4}", new string[] { connectionId, requestId, http.IX().ToUpper(), loggingRequestText, StringUtil.GetExceptionMessage(j) });
 						} else {
-							Logger.Get(config.gz()).LogFormat(2, "[Request: {0}] {1} {2}. Error: {3}", new string[] { requestId, http.IX().ToUpper(), loggingRequestText, StringUtil.GetExceptionMessage(j) });
+							Logger.Get(config.GetLogFile()).LogFormat(2, "[Request: {0}] {1} {2}. Error: {3}", new string[] { requestId, http.IX().ToUpper(), loggingRequestText, StringUtil.GetExceptionMessage(j) });
 						}
 					}
 
@@ -1051,10 +1051,10 @@ namespace App.Messaging {
 				if (headersStart > -1 || headersEnd > -1) {
 					if (headersEnd > headersEnd - 1 && headersEnd - 1 > -1 && headersEnd <= lines.Length) {
 						KeyValueMap<string, string> sentHeaders = new KeyValueMap<string, string>();
-						IReadable keys = config.go().y();
+						IReadable keys = config.GetHeaders().y();
 						while (keys.HasValue()) {
 							string sDataLocation = (string)keys.GetValueObject();
-							sentHeaders.A(sDataLocation, (string)config.go().c(sDataLocation));
+							sentHeaders.A(sDataLocation, (string)config.GetHeaders().c(sDataLocation));
 						}
 
 						for (int num = headersStart - 1; num < headersEnd; num++) {
@@ -1439,10 +1439,10 @@ namespace App.Messaging {
 		private string BuildHeaderLines() {
 			StringBuilder sb = new StringBuilder();
 
-			IReadable keys = config.go().y();
+			IReadable keys = config.GetHeaders().y();
 			while (keys.HasValue()) {
 				string sDataLocation = (string)keys.GetValueObject();
-				string headerValue = (string)config.go().c(sDataLocation);
+				string headerValue = (string)config.GetHeaders().c(sDataLocation);
 
 				sb.Append(sDataLocation);
 				sb.Append(": ");
@@ -1470,7 +1470,7 @@ namespace App.Messaging {
 
 			if (tempBuffer.dataBuffer.Length - tempBuffer.writePosition < intMessageSize) {
 				if (tempBuffer.writePosition > 0) {
-					tempBuffer.Flush(config.GetVerbosity(), config.gz());
+					tempBuffer.Flush(config.GetVerbosity(), config.GetLogFile());
 				}
 
 				tempBuffer.writePosition = 0;
@@ -1481,7 +1481,7 @@ namespace App.Messaging {
 					Array.Copy(newMessagePart, 0, tempBuffer.dataBuffer, 0, intMessageSize);
 					tempBuffer.writePosition += intMessageSize;
 				} else {
-					tempBuffer.FlushBytes(config.GetVerbosity(), config.gz(), newMessagePart);
+					tempBuffer.FlushBytes(config.GetVerbosity(), config.GetLogFile(), newMessagePart);
 				}
 			} else {
 				Array.Copy(newMessagePart, 0, tempBuffer.dataBuffer, tempBuffer.writePosition, intMessageSize);
@@ -1514,14 +1514,14 @@ namespace App.Messaging {
 				}
 			}
 
-			if (!StringUtil.IsNullOrEmpty(config.gz())) {
+			if (!StringUtil.IsNullOrEmpty(config.GetLogFile())) {
 				if (direction == 0) {
 					string loggingRequestText = MaskRequestText(http.fP());
 
 					if (!StringUtil.IsNullOrEmpty(connectionId)) {
-						Logger.Get(config.gz()).LogFormat(2, "[Connection: {0}]\t[Request: {1}] {2} {3}", new string[] { connectionId, requestId, http.IX().ToUpper(), loggingRequestText });
+						Logger.Get(config.GetLogFile()).LogFormat(2, "[Connection: {0}]\t[Request: {1}] {2} {3}", new string[] { connectionId, requestId, http.IX().ToUpper(), loggingRequestText });
 					} else {
-						Logger.Get(config.gz()).LogFormat(2, "[Request: {0}] {1} {2}", new string[] { requestId, http.IX().ToUpper(), loggingRequestText });
+						Logger.Get(config.GetLogFile()).LogFormat(2, "[Request: {0}] {1} {2}", new string[] { requestId, http.IX().ToUpper(), loggingRequestText });
 					}
 				}
 
@@ -1553,7 +1553,7 @@ namespace App.Messaging {
 						sbDebug.Append(MaskRequestText(StringUtil.TrimEnd(http.Lp("SentHeaders"))));
 						sbDebug.Append("\r\n");
 
-						Logger.Get(config.gz()).Log(config.GetVerbosity(), sbDebug.ToString());
+						Logger.Get(config.GetLogFile()).Log(config.GetVerbosity(), sbDebug.ToString());
 					} else {
 						if (!StringUtil.IsNullOrEmpty(connectionId)) {
 							sbDebug.Append("[Connection: ").Append(connectionId).Append("]\t");
@@ -1562,7 +1562,7 @@ namespace App.Messaging {
 						sbDebug.Append("[Response: ").Append(requestId).Append("]\r\n[HTTP Headers]\r\n");
 						sbDebug.Append(http.fG()).Append("\r\n").Append(http.fY());
 
-						Logger.Get(config.gz()).Log(config.GetVerbosity(), sbDebug.ToString());
+						Logger.Get(config.GetLogFile()).Log(config.GetVerbosity(), sbDebug.ToString());
 					}
 				}
 			}
@@ -1582,8 +1582,8 @@ namespace App.Messaging {
 					try {
 						string errorSource = null;
 
-						if (!StringUtil.IsNullOrEmpty(config.gb())) {
-							errorSource = config.gb();
+						if (!StringUtil.IsNullOrEmpty(config.GetErrorMessageEncoding())) {
+							errorSource = config.GetErrorMessageEncoding();
 						} else {
 							errorSource = GetContentTypeHeader();
 						}
@@ -1596,7 +1596,7 @@ namespace App.Messaging {
 							pendingError = errorParser.GetStatusError(statusCode);
 						}
 					} catch (MirorelException e) {
-						if (!StringUtil.IsNullOrEmpty(config.gz()) && config.GetVerbosity() >= 3) {
+						if (!StringUtil.IsNullOrEmpty(config.GetLogFile()) && config.GetVerbosity() >= 3) {
 							AppendLog(responseLog, BuildExceptionLog(e));
 						}
 					}
@@ -1613,20 +1613,20 @@ namespace App.Messaging {
 				WriteValidationRecord();
 			}
 
-			if (!StringUtil.IsNullOrEmpty(config.gz())) {
+			if (!StringUtil.IsNullOrEmpty(config.GetLogFile())) {
 				if (direction == 0) {
 					if (config.GetVerbosity() >= 3 && requestLog.writePosition > 0) {
-						requestLog.Flush(config.GetVerbosity(), config.gz());
+						requestLog.Flush(config.GetVerbosity(), config.GetLogFile());
 					}
 				} else if (direction == 1) {
 					if (config.GetVerbosity() >= 3 && responseLog.writePosition > 0) {
-						responseLog.Flush(config.GetVerbosity(), config.gz());
+						responseLog.Flush(config.GetVerbosity(), config.GetLogFile());
 					}
 
 					if (!StringUtil.IsNullOrEmpty(connectionId)) {
-						Logger.Get(config.gz()).LogFormat(2, "[Connection: {0}]\t[Response: {1}] {2}, {3} Bytes Transferred", new string[] { connectionId, requestId, http.fG(), http.Lp("BytesTransferred") });
+						Logger.Get(config.GetLogFile()).LogFormat(2, "[Connection: {0}]\t[Response: {1}] {2}, {3} Bytes Transferred", new string[] { connectionId, requestId, http.fG(), http.Lp("BytesTransferred") });
 					} else {
-						Logger.Get(config.gz()).LogFormat(2, "[Response: {0}] {1}, {2} Bytes Transferred", new string[] { requestId, http.fG(), http.Lp("BytesTransferred") });
+						Logger.Get(config.GetLogFile()).LogFormat(2, "[Response: {0}] {1}, {2} Bytes Transferred", new string[] { requestId, http.fG(), http.Lp("BytesTransferred") });
 					}
 				}
 			}
@@ -1649,7 +1649,7 @@ namespace App.Messaging {
 				}
 			}
 
-			if (!StringUtil.IsNullOrEmpty(config.gz()) && config.GetVerbosity() >= 3) {
+			if (!StringUtil.IsNullOrEmpty(config.GetLogFile()) && config.GetVerbosity() >= 3) {
 				if (direction == 0) {
 					// A null hiding flag counts as not hidden.
 					if (hideRequest != true) {
@@ -1679,8 +1679,8 @@ namespace App.Messaging {
 		}
 
 		private void AddRedirectionLog(string newLocation, bool[] bDisableFollow) {
-			if (!StringUtil.IsNullOrEmpty(config.gz()) && config.GetVerbosity() >= 2)
-				Logger.Get(config.gz()).LogFormat(2, "[Connection: {0}]\t[Request: {1}] Redirecting to {2}", new string[] { connectionId, requestId, newLocation });
+			if (!StringUtil.IsNullOrEmpty(config.GetLogFile()) && config.GetVerbosity() >= 2)
+				Logger.Get(config.GetLogFile()).LogFormat(2, "[Connection: {0}]\t[Request: {1}] Redirecting to {2}", new string[] { connectionId, requestId, newLocation });
 		}
 
 		private void WriteValidationRecord() {
@@ -1935,7 +1935,7 @@ namespace App.Messaging {
 			// When this option is on, the connection and timeout failures listed below, a 504
 			// status, or the listed adapter codes become ValidationException so they can be
 			// retried.
-			if (config.hm()) {
+			if (config.GetRetryOnCommonError()) {
 				if (message.Equals("Action impossible while not connected.")) {
 					throw new ValidationException("" + statusCode, !StringUtil.IsNullOrEmpty(message) ? message : statusText);
 				}
@@ -2264,7 +2264,7 @@ namespace App.Messaging {
 			public void OnContentReceived(byte[] content, string charset, string mimeType, string name, bool[] cancel) {
 				try {
 					// A failing certificate check is ignored and the current cancel value is kept.
-					cancel[0] = ResultBase.CheckCertificate(this.owner.config.hq(), this.owner.config.gz(), content, cancel[0]);
+					cancel[0] = ResultBase.CheckCertificate(this.owner.config.GetSslCert(), this.owner.config.GetLogFile(), content, cancel[0]);
 				} catch (Exception) {
 				}
 
@@ -2278,13 +2278,13 @@ namespace App.Messaging {
 			}
 
 			public void OnAuthLog(int level, string logText, string msgType) {
-				if (!StringUtil.IsNullOrEmpty(this.owner.config.gz())
+				if (!StringUtil.IsNullOrEmpty(this.owner.config.GetLogFile())
 					&& msgType != null
 					&& StringHelper.k(msgType, "Kerberos")) {
 					if (!StringUtil.IsNullOrEmpty(this.owner.connectionId)) {
-						Logger.Get(this.owner.config.gz()).LogFormat(ToLoggerLevel(level), "[Connection: {0}]\t{1}", new string[] { this.owner.connectionId, logText });
+						Logger.Get(this.owner.config.GetLogFile()).LogFormat(ToLoggerLevel(level), "[Connection: {0}]\t{1}", new string[] { this.owner.connectionId, logText });
 					} else {
-						Logger.Get(this.owner.config.gz()).Log(ToLoggerLevel(level), logText);
+						Logger.Get(this.owner.config.GetLogFile()).Log(ToLoggerLevel(level), logText);
 					}
 				}
 			}

@@ -685,7 +685,7 @@ namespace App.Messaging {
             ResponseHandler handler = new ResponseHandler();
             try {
                 if (oauthVersion == OAuthVersion1) {
-                    requestConfig.Q(this.BuildOAuth1Authorization("POST", url, PlacementHeader));
+                    requestConfig.SetAuthentication(this.BuildOAuth1Authorization("POST", url, PlacementHeader));
                 }
                 requestConfig.SetUrl(url);
                 response = handler.SendRequest(runner, "POST");
@@ -835,13 +835,13 @@ namespace App.Messaging {
             if (useBasicAuth) {
                 // Basic client authentication also forces the client-credentials grant, which
                 // leaves out client_id, client_secret and the code from the body.
-                requestConfig.Q(("Basic " + StringUtil.UrlDecode((consumerKey + ":" + consumerSecret))));
+                requestConfig.SetAuthentication(("Basic " + StringUtil.UrlDecode((consumerKey + ":" + consumerSecret))));
                 grantType = GrantClient;
             }
             runner.SetEventListener(new NullWebEvents());
             if (!(StringUtil.IsNullOrEmpty(requestBody))) {
                 runner.SetRequestBody(requestBody);
-                requestConfig.EM(requestContentType);
+                requestConfig.SetContentType(requestContentType);
             }
             if (headers != null) {
                 IReadable headerKeys = headers.y();
@@ -963,7 +963,7 @@ namespace App.Messaging {
                 } else {
                     runner.SetRequestBody(EmptyString);
                 }
-                requestConfig.EM("application/x-www-form-urlencoded");
+                requestConfig.SetContentType("application/x-www-form-urlencoded");
             }
             try {
                 ExecuteTokenRequest(url, requestConfig, runner);
@@ -972,7 +972,7 @@ namespace App.Messaging {
                 // Clears the Basic header set for client credentials so that a shared config does
                 // not keep sending it.
                 if (grantType == GrantClient) {
-                    requestConfig.Q(EmptyString);
+                    requestConfig.SetAuthentication(EmptyString);
                 }
                 runner.Reset();
             }
@@ -1112,7 +1112,7 @@ namespace App.Messaging {
             TextBuilder body = new TextBuilder();
             body.RCa("grant_type=password&username=" + StringUtil.UrlEncode(username) + "&password=" + StringUtil.UrlEncode(password) + (StringUtil.IsNullOrEmpty(scopeValue) ? "" : ("&scope=" + StringUtil.UrlEncode(scopeValue))));
             if (useBasicAuth) {
-                requestConfig.Q("Basic " + StringUtil.UrlDecode(consumerKey + ":" + consumerSecret));
+                requestConfig.SetAuthentication("Basic " + StringUtil.UrlDecode(consumerKey + ":" + consumerSecret));
             }
             IReadable keys = extraParameters.y();
             while (keys.HasValue()) {
@@ -1120,7 +1120,7 @@ namespace App.Messaging {
                 body.RCa("&" + key + "=" + StringUtil.UrlEncode((string)(extraParameters.c(key))));
             }
             runner.SetRequestBody(body.ToString());
-            requestConfig.EM("application/x-www-form-urlencoded");
+            requestConfig.SetContentType("application/x-www-form-urlencoded");
             try {
                 ExecuteTokenRequest(url, requestConfig, runner);
             } finally {
