@@ -245,7 +245,7 @@ namespace App.Messaging {
             if ((ProtocolVersion < FeedWriterBase.Version3)) {
                 this.WriteMetadataObject(this.entityUri, this.entityTypeName, "");
             }
-            DataRecord parameters = context.g();
+            DataRecord parameters = context.GetRootMeta();
             for (int i = 1; (i 
                         <= record.Q("relationship:name")); i++) {
                 string relationName = record.E("relationship:name", i);
@@ -379,7 +379,7 @@ namespace App.Messaging {
                         OutputBuffer.RCa("}");
                     }
                     else {
-                        string nextUrl = context.g().y("odata:nexturl");
+                        string nextUrl = context.GetRootMeta().y("odata:nexturl");
                         if ((MirorelHelpers.IsEmpty(nextUrl) == true)) {
                             nextUrl = this.GetNextPageLink(context);
                         }

@@ -5,27 +5,27 @@ namespace App.Messaging
 		public CallFacade(RequestContext pcs)
 		{
 			this.context = pcs;
-			DataRecord record = pcs.Sl();
+			DataRecord record = pcs.PeekOutput();
 			bool flag = record != null;
 			if (flag)
 			{
 				this.workItem = new MirorelItemView(record);
 				this.workItem.SetWritable(true);
 			}
-			record = pcs.SF();
+			record = pcs.PeekInput();
 			bool flag2 = record != null;
 			if (flag2)
 			{
 				this.inputItem = new MirorelItemView(record);
 			}
-			record = pcs.Sq();
+			record = pcs.PeekMeta();
 			bool flag3 = record != null;
 			if (flag3)
 			{
 				this.hostItem = new MirorelItemView(record);
 				this.hostItem.SetWritable(true);
 			}
-			this.callback = pcs.SB();
+			this.callback = pcs.PeekCallback();
 		}
 
 		public CallFacade(RequestContext pcs, MirorelItemView endItem, MirorelItemView outputItem, MirorelItemView hostCallInfo, IEventTarget progress)

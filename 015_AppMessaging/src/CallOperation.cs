@@ -341,13 +341,13 @@ namespace App.Messaging
 					if (savedFeeds.v() == 0)
 					{
 						DataRecord meta = new DataRecord(ToText() + " saved feed - meta");
-						meta.Ka(context.Sq(), false);
+						meta.Ka(context.PeekMeta(), false);
 						savedFeeds.k(0, meta);
 					}
 					try
 					{
 						DataRecord item = new DataRecord(ToText() + " saved_feed");
-						item.Ka(context.Sl(), false);
+						item.Ka(context.PeekOutput(), false);
 						savedFeeds.Add(item);
 					}
 					catch (System.Exception)
@@ -372,11 +372,11 @@ namespace App.Messaging
 		{
 			if (formatter != null && responseWriter != null)
 			{
-				DataRecord meta = context.Sq();
+				DataRecord meta = context.PeekMeta();
 				meta.KG("operation", this.callAttributes.KS("_op", true));
 				try
 				{
-					string header = formatter.Header(new MirorelItemView(context.Sq()), null);
+					string header = formatter.Header(new MirorelItemView(context.PeekMeta()), null);
 					if (!MirorelHelpers.IsEmpty(header))
 					{
 						responseWriter.Wb(StringUtilities.mc(header));
@@ -416,7 +416,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.Sx(version);
+			context.SetStatusCode(version);
 			CallOperation.RunOperation(this, context);
 		}
 		public static void RunOperation(CallOperation operation, RequestContext context)
@@ -507,15 +507,15 @@ namespace App.Messaging
 			{
 				if (operation.ownsScope)
 				{
-					context.SM();
+					context.PopCallback();
 				}
 				if (operation.pushedItemScope)
 				{
-					context.SV();
+					context.PopInput();
 				}
 				if (operation.hasTextScope)
 				{
-					context.SA();
+					context.PopOutput();
 				}
 				if (operation.outputName != null)
 				{
@@ -620,7 +620,7 @@ namespace App.Messaging
 				}
 				if (this.debug)
 				{
-					context.Sk(context.Sl());
+					context.HandleRoot(context.PeekOutput());
 				}
 			}
 		}
@@ -664,8 +664,8 @@ namespace App.Messaging
 				{
 					separator = separatorParam.Evaluate(context);
 				}
-				context.Su(item);
-				context.SH(item);
+				context.PushInput(item);
+				context.PushOutput(item);
 				if (!firstItemDone)
 				{
 					RunFirst(context);
@@ -704,11 +704,11 @@ namespace App.Messaging
 				finally
 				{
 					// This inner finally runs even if the finally block throws. It clears the
-					// item's values and pops the two scopes pushed by Su/SH above, keeping the
+					// item's values and pops the two scopes pushed by PushInput/PushOutput above, keeping the
 					// scope stack balanced per item.
 					item.zR("*");
-					context.SV();
-					context.SA();
+					context.PopInput();
+					context.PopOutput();
 					// An error recorded by HandleError (uncaught by any catch block, or thrown
 					// from one) is rethrown here after cleanup, and the field is cleared so it is
 					// raised only once.
@@ -965,7 +965,7 @@ namespace App.Messaging
 			}
 			if (formatParam != null)
 			{
-				formatter = context.Q(formatParam.Evaluate(context));
+				formatter = context.GetFeedFormatter(formatParam.Evaluate(context));
 			}
 			// Pushes this call as the current operation scope. ownsScope is set right after so the
 			// finally in RunOperation pops it only when the push happened.
@@ -973,7 +973,7 @@ namespace App.Messaging
 			ownsScope = true;
 			responseWriter = context.SS();
 			outputName = context.UniqueName(outKey);
-			resultContext = context.c(outputName);
+			resultContext = context.EnsureItem(outputName);
 			if (ignorePrefix != null)
 			{
 				ObjectList3 prefixes = MirorelHelpers.SplitTokens(ignorePrefix, ",");
@@ -985,7 +985,7 @@ namespace App.Messaging
 			resultContext.Yf();
 			resultContext.zn(this.callAttributes);
 			metaName = context.UniqueName(metaKey);
-			metaReference = context.c(metaName);
+			metaReference = context.EnsureItem(metaName);
 			if (inputParam != null)
 			{
 				// Input item names are lowercased and merged from last to first. On a duplicate
@@ -995,7 +995,7 @@ namespace App.Messaging
 				inputReference = new DataRecord(ToText() + " input_reference");
 				for (int index = inputs.v() - 1; index >= 0; index--)
 				{
-					DataRecord source = context.x((string)inputs.E(index));
+					DataRecord source = context.LookupItem((string)inputs.E(index));
 					if (source == null)
 					{
 						throw new ScriptException(ToText(), "Item " + inputParam.Evaluate(context) + " used as an input item does not exist.", contextNode);
@@ -1012,7 +1012,7 @@ namespace App.Messaging
 			if (outputParam != null)
 			{
 				string outputItem = MirorelHelpers.NormalizeItemName(outputParam.Evaluate(context));
-				outputReference = context.c(outputItem);
+				outputReference = context.EnsureItem(outputItem);
 				// The result record is linked to the caller's output record and temporarily bound
 				// under the output name. RunOperation's finally restores the caller's record.
 				resultContext.zn(outputReference);
@@ -1021,7 +1021,7 @@ namespace App.Messaging
 			if (metaParam != null)
 			{
 				string metaItem = MirorelHelpers.NormalizeItemName(metaParam.Evaluate(context));
-				metaOutputReference = context.c(metaItem);
+				metaOutputReference = context.EnsureItem(metaItem);
 				metaReference.zn(metaOutputReference);
 				context.GetItems().L(metaItem, metaReference);
 			}
@@ -1032,7 +1032,7 @@ namespace App.Messaging
 				// If the op already has a "?", the query is joined with "&". The whole key is then
 				// URL-encoded under the in-memory cache scheme.
 				cacheKey = feedName + "/" + opParam.Evaluate(context);
-				string query = MirorelHelpers.SerializeQueryString(context.SF());
+				string query = MirorelHelpers.SerializeQueryString(context.PeekInput());
 				if (!query.Equals(""))
 				{
 					int queryIndex = cacheKey.IndexOf('?');
@@ -1042,20 +1042,20 @@ namespace App.Messaging
 			}
 			if (inputReference != null)
 			{
-				context.Su(inputReference);
+				context.PushInput(inputReference);
 				pushedItemScope = true;
 			}
 			if (resultContext != null)
 			{
-				context.SH(resultContext);
+				context.PushOutput(resultContext);
 				hasTextScope = true;
 			}
 			if (metaReference != null)
 			{
-				context.Sr(metaReference);
+				context.PushMeta(metaReference);
 				pushedMetaScope = true;
 			}
-			resultContext.zn(context.SF());
+			resultContext.zn(context.PeekInput());
 		}
 		protected internal void Prepare(RequestContext context)
 		{
@@ -1073,7 +1073,7 @@ namespace App.Messaging
 			for (int index = 1; index < transform.GetCount(); index++)
 			{
 				resultContext.Ka(transform.GetItemAt(index), false);
-				context.SQ(resultContext);
+				context.HandleCurrent(resultContext);
 				resultContext.zR("*");
 			}
 		}
@@ -1136,7 +1136,7 @@ namespace App.Messaging
 			if (feedName != null)
 			{
 				ConnectionOptions options = MirorelHelpers.ParseMirorelName(feedName);
-				context.c("_feeds").Kh(options.Scheme, cacheKey);
+				context.EnsureItem("_feeds").Kh(options.Scheme, cacheKey);
 				context.S.L(cacheKey, savedFeeds);
 			}
 		}

@@ -89,7 +89,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.Sx(node.V);
+			context.SetStatusCode(node.V);
 			IReadable children = node.fw().j();
 			while (children.HasValue())
 			{

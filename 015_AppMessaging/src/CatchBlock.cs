@@ -43,7 +43,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.Sx(this.node.V);
+			context.SetStatusCode(this.node.V);
 			bool flag = this.pendingException != null;
 			if (flag)
 			{
@@ -100,12 +100,12 @@ namespace App.Messaging
 						text2 = text2 + "InnerException: " + innerException.Message + Environment.NewLine;
 						text2 += MirorelHelpers.GetStackTrace(innerException);
 					}
-					DataRecord record = context.SF();
+					DataRecord record = context.PeekInput();
 					bool flag4 = block.errorRecord == null || block.errorName == null;
 					if (flag4)
 					{
 						block.errorName = context.UniqueName("_error");
-						block.errorRecord = context.c(block.errorName);
+						block.errorRecord = context.EnsureItem(block.errorName);
 					}
 					block.errorRecord.KY("_description", text);
 					block.errorRecord.KY("_message", text);
@@ -113,7 +113,7 @@ namespace App.Messaging
 					block.errorRecord.KY("_details", objex.N());
 					block.errorRecord.KY("_stacktrace", text2);
 					block.errorRecord.zn(record);
-					context.Su(block.errorRecord);
+					context.PushInput(block.errorRecord);
 					result = true;
 				}
 				else
@@ -126,7 +126,7 @@ namespace App.Messaging
 
 		public static void CleanupCatch(CatchBlock block, RequestContext context)
 		{
-			context.SV();
+			context.PopInput();
 			block.errorRecord.zR(null);
 			block.errorRecord.Yf();
 		}

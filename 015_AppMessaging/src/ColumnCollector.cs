@@ -218,7 +218,7 @@ return query;}
 internal sealed class SimplePageRequest: PageRequestBase {
 private RowBatch rows;
 public SimplePageRequest( RequestContext2 executor,RequestContext3 connection,object source,PropertyMap parameters):base(executor,connection,source,parameters){}
-public override  void  Flush(   ){ResolvedObjectName name = this.executor.ResolveObjectName((string)this.source);if(name!=null){this.rows = new RowBatch();((CallFacade)this.connection).GetContext().Sc(new ChainedResultHandler(this.rows));this.executor.ExecuteWithOptions(this.connection,name,this.parameters);}
+public override  void  Flush(   ){ResolvedObjectName name = this.executor.ResolveObjectName((string)this.source);if(name!=null){this.rows = new RowBatch();((CallFacade)this.connection).GetContext().SetRootCallback(new ChainedResultHandler(this.rows));this.executor.ExecuteWithOptions(this.connection,name,this.parameters);}
 }
 public override  ItemList<DataRow2>  FetchRetrying(   ){ItemList<DataRow2> result = null;if(this.rows!=null){result = this.rows.TakeRows();}
 // Callers always get a list, empty when nothing was executed or no rows were taken.

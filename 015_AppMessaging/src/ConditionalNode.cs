@@ -123,7 +123,7 @@ namespace App.Messaging
 		public virtual void Append(RequestContext i)
 		{
 			i.NotifyObserver();
-			i.Sx(sourceNode.V);
+			i.SetStatusCode(sourceNode.V);
 			if (EvaluateCondition(i))
 			{
 				IReadable l = sourceNode.fw().j();
@@ -212,14 +212,14 @@ namespace App.Messaging
 				string ae = null;
 				if (i.itemRef != null)
 				{
-					z = l.x(i.itemRef.Evaluate(l));
+					z = l.LookupItem(i.itemRef.Evaluate(l));
 				}
 				if (i.attributeRef != null)
 				{
 					int ag;
 					if ((ag = i.attributeRef.Evaluate(l).IndexOf('.')) != -1)
 					{
-						z = l.x(i.attributeRef.Evaluate(l).Substring(0, ag));
+						z = l.LookupItem(i.attributeRef.Evaluate(l).Substring(0, ag));
 						ae = i.attributeRef.Evaluate(l).Substring(ag + 1);
 					}
 					else
@@ -227,7 +227,7 @@ namespace App.Messaging
 						ae = i.attributeRef.Evaluate(l);
 						if (i.itemRef == null)
 						{
-							z = l.SF();
+							z = l.PeekInput();
 						}
 					}
 				}

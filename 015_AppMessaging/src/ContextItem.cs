@@ -29,7 +29,7 @@ namespace App.Messaging
 				return "CONTEXT";
 			}
 
-			DataRecord record = this.context.x(name);
+			DataRecord record = this.context.LookupItem(name);
 			string result = "";
 			if (record != null)
 			{

@@ -18,7 +18,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.Sx(this.node.V);
+			context.SetStatusCode(this.node.V);
 			throw new BreakException(this.node);
 		}
 

@@ -253,7 +253,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				text2 = context.g().y("rss:title");
+				text2 = context.GetRootMeta().y("rss:title");
 			}
 			bool flag3 = hle.Equals("csv");
 			if (flag3)
@@ -302,7 +302,7 @@ namespace App.Messaging
 				}
 				this.delimiter = '\t';
 			}
-			string text5 = context.Sq().y("prov:columnnames");
+			string text5 = context.PeekMeta().y("prov:columnnames");
 			bool flag10 = StringUtil.IsNullOrEmpty(text5) && MirorelHelpers.TraceContains("columnnames", context.responseState);
 			if (flag10)
 			{

@@ -19,7 +19,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.Sx(this.node.V);
+			context.SetStatusCode(this.node.V);
 			IReadable reader = this.node.fw().j();
 			while (reader.HasValue())
 			{

@@ -162,14 +162,14 @@ namespace App.Messaging
         // mode returns without touching the script.
         if( RunMode == null || !RunMode.Equals("debug") ) return;
  
-        DataRecord Input  = MesCurrentScript.SF();
-        DataRecord Internal  = MesCurrentScript.Sl();
-        DataRecord Output  = MesCurrentScript.Sq();
+        DataRecord Input  = MesCurrentScript.PeekInput();
+        DataRecord Internal  = MesCurrentScript.PeekOutput();
+        DataRecord Output  = MesCurrentScript.PeekMeta();
         // Failures while dumping are swallowed, so a debug dump can never make the commit fail.
         try{
-          MesCurrentScript.Sk((Input));
-          MesCurrentScript.Sk((Internal));
-          MesCurrentScript.Sk((Output));
+          MesCurrentScript.HandleRoot((Input));
+          MesCurrentScript.HandleRoot((Internal));
+          MesCurrentScript.HandleRoot((Output));
         } catch(MirorelException) {}
        
 
@@ -567,7 +567,7 @@ namespace App.Messaging
         
 
         ElementNode MesCurrentNode = this.parser.RootNode;
-        DataRecord MesCurrentScript = script.Sl();
+        DataRecord MesCurrentScript = script.PeekOutput();
 
         string MesNodeName = MesCurrentNode.L();
         string MesNodeNamespace = MesCurrentNode.p();    
@@ -591,7 +591,7 @@ namespace App.Messaging
           // item has been read.
           evdefenValues.Clear();
           try{
-            script.SQ(MesCurrentScript);
+            script.HandleCurrent(MesCurrentScript);
           } catch(BreakMisuseException) {
             this.stopped = true;
           } catch(MirorelException MesException) {
@@ -613,7 +613,7 @@ namespace App.Messaging
             errorMessage = MesCurrentNode.n.ToString();
             return;
           }else if ( MesCurrentNode.fx() != null && MesCurrentNode.fx().L().Equals(this.containerName) ){
-            DataRecord MesTmpData = script.Sq();
+            DataRecord MesTmpData = script.PeekMeta();
             if (MesCurrentNode.x().Equals("info")){
                ParseInfo(MesTmpData, MesCurrentNode);
                return;
@@ -1548,7 +1548,7 @@ internal sealed class FeedScriptHost : ResponseContext
       /// <summary>Retrieves an item by name.</summary>
       public DataRow2 GetItem(string name){
         DataRow2 MesNewVar = null;
-        DataRecord data = script.F(name);
+        DataRecord data = script.GetItem(name);
         if (data != null)
         {
           MirorelItemView view = new MirorelItemView(data);
@@ -1561,7 +1561,7 @@ internal sealed class FeedScriptHost : ResponseContext
       /// <summary>Value formatter.</summary>
       public string FormatAttribute(string name, string[] values, string[] options){
         string MesNewVar = "";
-        ElementFormatterBase MesfmtObj = script.k(name);
+        ElementFormatterBase MesfmtObj = script.GetFormatter(name);
         // An unknown formatter name yields an empty string instead of an error.
         if (MesfmtObj != null)
         { MesNewVar = MesfmtObj.GetValue(values, options);}
@@ -1570,7 +1570,7 @@ internal sealed class FeedScriptHost : ResponseContext
       /// <summary>Item formatter.</summary>
       public string FormatChildren(string name, DataRow2 item, string[] options){
         string MesNewVar = "";
-        ItemFormatter MesfmtObj = script.E(name);
+        ItemFormatter MesfmtObj = script.GetItemFormatter(name);
         if (MesfmtObj != null)
         {
           // An unknown item formatter name likewise yields an empty string.
@@ -1581,14 +1581,14 @@ internal sealed class FeedScriptHost : ResponseContext
 
       /// <summary>Feed formatter.</summary>
       public string FormatUnsupported(string name, string feed, string[] options){
-        script.Q(name);
+        script.GetFeedFormatter(name);
         // Feed formatting always throws, after the formatter name has been looked up.
         throw new MirorelException("Not_Implemented","The formatting for a feed has not yet been implemented in the language service.");
       }
 
       public void SetItem(string name, DataRow2 item){
         DataRecord data = ((MirorelItemView) (object) item).GetData();
-        script.H(name).zn(data);
+        script.CreateNamedItem(name).zn(data);
       }
       public void ExecuteQuery(string first, string second, string third){
         script.r().RegisterName(first, second, third);

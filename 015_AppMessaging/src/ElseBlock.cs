@@ -37,7 +37,7 @@ namespace App.Messaging
 		{
 			context.NotifyObserver();
 			// Children are run in document order; child elements without an operation are skipped.
-			context.Sx(this.node.V);
+			context.SetStatusCode(this.node.V);
 			IReadable children = node.fw().j();
 			while (children.HasValue())
 			{

@@ -26,7 +26,7 @@ namespace App.Messaging
 
 			if (Entity == null)
 			{
-				Entity = context.g();
+				Entity = context.GetRootMeta();
 			}
 			httpMethod = Entity.y("data:httpmethod");
 			if (context.responseState.u.p() > 0)
@@ -465,20 +465,20 @@ namespace App.Messaging
 
 		protected internal string GetNextPageLink(RequestContext context)
 		{
-			if (StringUtil.ParseBool(context.g().KS("prov:usepagingtoken", true), false))
+			if (StringUtil.ParseBool(context.GetRootMeta().KS("prov:usepagingtoken", true), false))
 			{
-				string skipToken = context.g().KS("prov:skiptoken", true);
+				string skipToken = context.GetRootMeta().KS("prov:skiptoken", true);
 				if (StringUtil.IsNullOrEmpty(skipToken))
 				{
 					return null;
 				}
 				return BuildPageLink("$skiptoken", skipToken);
 			}
-			int pageSize = StringUtil.ParseInt(context.g().KS("odata:serverpagingsize", true), 0);
+			int pageSize = StringUtil.ParseInt(context.GetRootMeta().KS("odata:serverpagingsize", true), 0);
 			if (pageSize > 0)
 			{
-				int skip = StringUtil.ParseInt(context.g().KS("odata:skip", true), 0);
-				int count = StringUtil.ParseInt(context.g().KS("prov:count", true), 0);
+				int skip = StringUtil.ParseInt(context.GetRootMeta().KS("odata:skip", true), 0);
+				int count = StringUtil.ParseInt(context.GetRootMeta().KS("prov:count", true), 0);
 				if (count >= pageSize)
 				{
 					return BuildPageLink("$skip", string.Concat(skip + count));
@@ -587,7 +587,7 @@ namespace App.Messaging
 			{
 				entryBuffer.RCa(FeedWriterBase.Indent2 + "<link rel=\"edit\" title=\"").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa("\" href=\"").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa(KeyBuffer.ToString()).RCa("\"/>\n");
 			}
-			DataRecord settings = context.g();
+			DataRecord settings = context.GetRootMeta();
 			for (int relation = 1; relation <= record.Q("relationship:name"); relation++)
 			{
 				string relationName = record.E("relationship:name", relation);

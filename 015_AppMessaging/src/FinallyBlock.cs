@@ -19,7 +19,7 @@ namespace App.Messaging
 		public void Append(RequestContext e)
 		{
 			e.NotifyObserver();
-			e.Sx(node.V);
+			e.SetStatusCode(node.V);
 			IReadable i = node.fw().j();
 			while (i.HasValue())
 			{

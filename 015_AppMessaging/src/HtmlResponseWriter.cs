@@ -91,7 +91,7 @@ namespace App.Messaging
 			bool ag = true;
 			if (u != null)
 			{
-				DataRecord ak = u.F("_profile");
+				DataRecord ak = u.GetItem("_profile");
 				if (ak != null)
 				{
 					try

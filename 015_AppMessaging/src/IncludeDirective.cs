@@ -68,7 +68,7 @@ namespace App.Messaging
                 return;
             }
             request.NotifyObserver();
-            request.Sx(node.V);
+            request.SetStatusCode(node.V);
             RunInclude(this, request);
         }
 
@@ -183,7 +183,7 @@ namespace App.Messaging
                         // used instead.
                         if (request.r().FindColumn(className, 5) != null)
                         {
-                            source = request.St(className);
+                            source = request.GetCompiledScript(className);
                             ClassResource.SetLocation(request, source, baseDirectory, resolvedPath);
                         }
                     }

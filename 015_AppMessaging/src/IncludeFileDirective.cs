@@ -32,7 +32,7 @@ namespace App.Messaging
         public void Append(RequestContext request)
         {
             request.NotifyObserver();
-            request.Sx(node.V);
+            request.SetStatusCode(node.V);
             IncludeFileDirective.IncludeContents(this, request);
         }
 

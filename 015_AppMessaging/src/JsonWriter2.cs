@@ -180,7 +180,7 @@ namespace App.Messaging
                 this.excludeNonRss = true;
             }
             string g = "melmetro.json";
-            string i = e.g().y("rss:title");
+            string i = e.GetRootMeta().y("rss:title");
             if (i != null)
             {
                 g = i + ".json";

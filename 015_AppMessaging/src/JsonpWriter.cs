@@ -48,7 +48,7 @@ namespace App.Messaging
         {
             if (this.Parameters == null)
             {
-                this.Parameters = e.g();
+                this.Parameters = e.GetRootMeta();
             }
             if (e.responseState.u.p() > 0)
             {

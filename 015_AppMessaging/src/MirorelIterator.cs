@@ -202,9 +202,9 @@ namespace App.Messaging {
                // ReadNext below throws when the queue is empty.
                EnsureItem(-1);
                RequestContext targetContext = ((CallFacade) target).GetContext();
-               DataRecord record = targetContext.Sl();
+               DataRecord record = targetContext.PeekOutput();
                record.c(ReadNext(), false);
-               targetContext.SQ(record);
+               targetContext.HandleCurrent(record);
           }
 
           // Close the connection to the source and stops reading from the source.
@@ -425,13 +425,13 @@ namespace App.Messaging {
                          // popped again even if the run fails.
                          try {
                               if(input != null) {
-                                   context.Su(input);
+                                   context.PushInput(input);
                               }
                               compiler.Filter(context);
                          }
                          finally {
                               if(input != null) {
-                                   context.SV();
+                                   context.PopInput();
                               }
                          }
                     }

@@ -540,7 +540,7 @@ namespace App.Messaging
 
 			if (context.responseState.hle != null && context.responseState.hle.Equals("wsdl"))
 			{
-				string wsdl = new WsdlGenerator().A(this, context.SF());
+				string wsdl = new WsdlGenerator().A(this, context.PeekInput());
 				context.responseState.c = StringUtilities.mc(wsdl);
 				return;
 			}
@@ -564,7 +564,7 @@ namespace App.Messaging
 				if (MirorelHelpers.TraceContains("ex_non_rss", context.responseState))
 					format = "@html-x";
 
-				string workbook = BuildWorkbook(context.SF(), format);
+				string workbook = BuildWorkbook(context.PeekInput(), format);
 
 				if (context.r("") != null) {
 					context.r("").KY("Content-Type", "application/vnd.ms-excel");
@@ -615,7 +615,7 @@ namespace App.Messaging
 					description += defaultDescriptionLines[lineIndex] + " ";
 			}
 
-			DataRecord item = context.Sq();
+			DataRecord item = context.PeekMeta();
 
 			item.KY("rss:title", title);
 			item.KY("rss:description", description);
@@ -628,7 +628,7 @@ namespace App.Messaging
 			item.KY("info:restrictuser", RestrictUser);
 			item.KY("info:restrictrole", RestrictRole);
 
-			DataRecord record = context.Sl();
+			DataRecord record = context.PeekOutput();
 			record.Ko("info", "http://www.melmetro.com/ns?MirorelOps/v2/info");
 
 			if (Mode == SummaryMode)
@@ -656,7 +656,7 @@ namespace App.Messaging
 					record.KY("other:" + otherKey, otherValue);
 				}
 
-				context.SQ(record);
+				context.HandleCurrent(record);
 			}
 
 			ObjectList3 dataNames = new ObjectList3();
@@ -707,7 +707,7 @@ namespace App.Messaging
 							record.KY("other:" + otherKey, otherValue);
 						}
 
-						context.SQ(record);
+						context.HandleCurrent(record);
 					}
 				}
 			}
@@ -751,7 +751,7 @@ namespace App.Messaging
 							record.KY("other:" + otherKey, otherValue);
 						}
 
-						context.SQ(record);
+						context.HandleCurrent(record);
 					}
 				}
 			}
@@ -770,7 +770,7 @@ namespace App.Messaging
 						record.KY("info:prefix", prefix);
 						record.KY("info:namespace", uri);
 						record.KY("info:type", "namespace");
-						context.SQ(record);
+						context.HandleCurrent(record);
 					}
 				}
 
@@ -834,7 +834,7 @@ namespace App.Messaging
 								record.KY("other:" + otherKey, otherValue);
 							}
 
-							context.SQ(record);
+							context.HandleCurrent(record);
 						}
 					}
 				}
@@ -1300,8 +1300,8 @@ namespace App.Messaging
 
 		public DataRecord BuildOperationRequest(DataRecord input, RequestContext context)
 		{
-			DataRecord item = context.Sq();
-			DataRecord postData = context.c("_postdata");
+			DataRecord item = context.PeekMeta();
+			DataRecord postData = context.EnsureItem("_postdata");
 			postData.L(true);
 
 			DataRecord pathItem = new DataRecord("pathinfo_item");
@@ -1677,8 +1677,8 @@ namespace App.Messaging
 		}
 
 		public DataRecord BuildInfoItem(DataRecord input, RequestContext context) {
-			DataRecord record = context.Sl();
-			DataRecord item = context.Sq();
+			DataRecord record = context.PeekOutput();
+			DataRecord item = context.PeekMeta();
 			string profile = context.responseState.L;
 
 			DataRecord info = new DataRecord("info_item");

@@ -193,7 +193,7 @@ namespace App.Messaging {
 			// Ask the authorization handlers.
 			if (!authorized) {			
 				// Obtain a separate environment for authorization
-				RequestContext childContext = context.NewChildContext(context.SB(), context.hro, context.hrq);
+				RequestContext childContext = context.NewChildContext(context.PeekCallback(), context.hro, context.hrq);
 				childContext.responseState = ServiceRequest.Clone(context.responseState);
 				childContext.responseState.Accept = null;
 				
@@ -215,7 +215,7 @@ namespace App.Messaging {
 					input.SetAttributeValue(AuthFields.IpAddress, view.GetSource().o());
 				}
 				else {
-					input.SetAttributeValue(AuthFields.Method, context.g().y(""));
+					input.SetAttributeValue(AuthFields.Method, context.GetRootMeta().y(""));
 				}
 
 				input.SetAttributeValue(AuthFields.Script, scriptPath);
@@ -307,7 +307,7 @@ namespace App.Messaging {
 							input.SetAttributeValue(AuthFields.IpAddress, view.GetSource().o());
 						}
 						else {
-							input.SetAttributeValue(AuthFields.Method, context.g().y(""));
+							input.SetAttributeValue(AuthFields.Method, context.GetRootMeta().y(""));
 						}
 		
 						// Add Parameters

@@ -40,7 +40,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.Sx(node.V);
+			context.SetStatusCode(node.V);
 			string text = EvaluateContent(this, context);
 			if (context.OutputStream == null || string.IsNullOrEmpty(text))
 				return;

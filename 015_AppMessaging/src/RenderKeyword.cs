@@ -66,7 +66,7 @@ namespace App.Messaging
 
 		public void End(RequestContext mctx)
 		{
-			string moutput= this.formatter.Header(new MirorelItemView(mctx.Sq()), null);
+			string moutput= this.formatter.Header(new MirorelItemView(mctx.PeekMeta()), null);
 
 			if (moutput!=null && !moutput.Equals(""))
 			{
@@ -146,7 +146,7 @@ namespace App.Messaging
 		public void Append(RequestContext mctx)
 		{
 			mctx.NotifyObserver();
-			mctx.Sx(this.node.V);
+			mctx.SetStatusCode(this.node.V);
 			PushKeyword.ApplyPush(this,mctx);
 		}
 
@@ -168,14 +168,14 @@ namespace App.Messaging
 
 			if (thisObj.item!=null)
 			{
-				thisObj.targetItem= mctx.x(thisObj.item.Evaluate(mctx));
+				thisObj.targetItem= mctx.LookupItem(thisObj.item.Evaluate(mctx));
 				if (thisObj.targetItem==null)
 				{
 					throw new ScriptException(thisObj.ToText(),"No such item "+ thisObj.item.Evaluate(mctx),thisObj.node);
 				}
 			}
 			else{
-				thisObj.targetItem= mctx.Sl();
+				thisObj.targetItem= mctx.PeekOutput();
 			}
 			if (thisObj.title!=null)
 			{
@@ -239,16 +239,16 @@ namespace App.Messaging
 
 			if (thisObj.meta!=null)
 			{
-				encoder= mctx.x(thisObj.meta.Evaluate(mctx));
+				encoder= mctx.LookupItem(thisObj.meta.Evaluate(mctx));
 			}
 			if (encoder!=null)
 			{
-				mctx.Sr(encoder);
+				mctx.PushMeta(encoder);
 			}
 
 			try
 			{
-				mctx.Sk(thisObj.targetItem);
+				mctx.HandleRoot(thisObj.targetItem);
 			}
 			finally{
 				if (mdescr!=null)
@@ -483,7 +483,7 @@ namespace App.Messaging
 		public void Append(RequestContext mctx)
 		{
 			mctx.NotifyObserver();
-			mctx.Sx(this.node.V);
+			mctx.SetStatusCode(this.node.V);
 			RenderKeyword.RenderTemplate(this,mctx);
 		}
 
@@ -539,7 +539,7 @@ namespace App.Messaging
 					new_ctx.items.L(key,mctx.items.c(key));
 				}
 			}
-			newrenderItem= new_ctx.c("_input");
+			newrenderItem= new_ctx.EnsureItem("_input");
 			newrenderItem.zn(thisObj.inputItem);
 			if (thisObj.input!=null)
 			{
@@ -547,7 +547,7 @@ namespace App.Messaging
 
 				for (int i= 0; i<queryFor.v(); i++)
 				{
-					DataRecord ri= mctx.x((string)queryFor.E(i));
+					DataRecord ri= mctx.LookupItem((string)queryFor.E(i));
 					if (ri==null)
 					{
 						throw new ScriptException(thisObj.ToText(),"Item "+ (string)queryFor.E(i)+ " used as an input item does not exist.",thisObj.node);
@@ -561,7 +561,7 @@ namespace App.Messaging
 
 				for (int i= 0; i<queryFor.v(); i++)
 				{
-					DataRecord ni= mctx.H((string)queryFor.E(i));
+					DataRecord ni= mctx.CreateNamedItem((string)queryFor.E(i));
 					new_ctx.items.L(ni.hsh,ni);
 				}
 			}
@@ -589,11 +589,11 @@ namespace App.Messaging
 
 								if (mpe>0)
 								{
-									mtmpl= mctx.H(StringHelper.r(mcs,0,mpe));
+									mtmpl= mctx.CreateNamedItem(StringHelper.r(mcs,0,mpe));
 									mcs= StringHelper.i(mcs,mpe+1);
 								}
 								else {
-									mtmpl= mctx.Sl();
+									mtmpl= mctx.PeekOutput();
 								}
 								mtmpl.KY(mcs,StringUtilities.TZ(outputData));
 							}
@@ -748,7 +748,7 @@ namespace App.Messaging
 						string bcname= CodeBuilder.GetDefaultNamespace(cname)+"."+CodeBuilder.GetClassName(cname);
 						if (mctx.r().FindColumn(bcname,5)!=null)
 						{
-							target_script= mctx.St(bcname);
+							target_script= mctx.GetCompiledScript(bcname);
 							ClassResource.SetLocation(mctx,target_script,mwd,templatename);
 						}
 					}
@@ -901,7 +901,7 @@ namespace App.Messaging
 
 		public DataRecord Resolve(RequestContext mctx, IStringAccessor accessor)
 		{
-			DataRecord item= mctx.c("_input");
+			DataRecord item= mctx.EnsureItem("_input");
 			item.zR("*");
 
 			string[] mkeys= accessor.GetSegments();
@@ -941,9 +941,9 @@ namespace App.Messaging
 		{
 			string path_info= accessor.GetLabel();
 			string q_string= accessor.GetDescription();
-			DataRecord record= mctx.Sq();
+			DataRecord record= mctx.PeekMeta();
 
-			if (mODataWSDL && mctx.SF().y("")!=null)
+			if (mODataWSDL && mctx.PeekInput().y("")!=null)
 			{
 				mctx.r("_input").KY("@wsdl",(string)null);
 				record.KY("odata:wsdl","true");
@@ -1070,7 +1070,7 @@ namespace App.Messaging
 					Prepare(mctx);
 				}
 
-				DataRecord xitem= mctx.Sq();
+				DataRecord xitem= mctx.PeekMeta();
 
 				string mopName= xitem.KS("_opname",false);
 				if (mopName!=null)

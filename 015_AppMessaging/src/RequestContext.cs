@@ -1018,53 +1018,26 @@ namespace App.Messaging
         public ByteStream2 SS() { return this.OutputStream; }
         public void Pt(ByteStream2 stream) { this.OutputStream = stream; }
 
-        public DataRecord SF() { return this.PeekInput(); }
         public DataRecord GetInput() { return this.PeekInput(); }
         public DataRecord GetInputItem() { return this.PeekInput(); }
         public DataRecord GetCurrentInput() { return this.PeekInput(); }
-        public void Su(DataRecord item) { this.PushInput(item); }
         public void PushScope(DataRecord item) { this.PushInput(item); }
-        public DataRecord SV() { return this.PopInput(); }
         public DataRecord PopScope() { return this.PopInput(); }
-        public DataRecord Sl() { return this.PeekOutput(); }
         public DataRecord GetOutputItem() { return this.PeekOutput(); }
         public DataRecord GetCurrentItem() { return this.PeekOutput(); }
-        public void SH(DataRecord item) { this.PushOutput(item); }
         public void PushCurrent(DataRecord item) { this.PushOutput(item); }
-        public DataRecord SA() { return this.PopOutput(); }
         public DataRecord PopCurrent() { return this.PopOutput(); }
         public DataRecord NewOutputItem() { return this.CreateItem(); }
-        public DataRecord Sq() { return this.PeekMeta(); }
         public DataRecord GetRequestRecord() { return this.PeekMeta(); }
-        public void Sr(DataRecord item) { this.PushMeta(item); }
         public DataRecord Sg() { return this.PopMeta(); }
-        public DataRecord g() { return this.GetRootMeta(); }
-        public IEventTarget SB() { return this.PeekCallback(); }
         public IEventTarget GetEventTarget() { return this.PeekCallback(); }
         public void Sg(IEventTarget callback) { this.PushCallback(callback); }
         public void PushTarget(IEventTarget callback) { this.PushCallback(callback); }
-        public IEventTarget SM() { return this.PopCallback(); }
         public IEventTarget PopTarget() { return this.PopCallback(); }
-        public void Sc(IEventTarget callback) { this.SetRootCallback(callback); }
         public void SetResultHandler(IEventTarget callback) { this.SetRootCallback(callback); }
-        public void SQ(DataRecord item) { this.HandleCurrent(item); }
-        public void Sk(DataRecord item) { this.HandleRoot(item); }
-
-        public DataRecord x(string name) { return this.LookupItem(name); }
         public DataRecord FindItem(string name) { return this.LookupItem(name); }
-        public DataRecord c(string name) { return this.EnsureItem(name); }
-        public DataRecord H(string name) { return this.CreateNamedItem(name); }
-        public DataRecord F(string name) { return this.GetItem(name); }
         public DataRecord r(string key) { return this.GetItemByKey(key); }
         public ISchemaLookup r() { return this.GetSchemaLookup(); }
-        public ItemFormatter E(string name) { return this.GetItemFormatter(name); }
-        public ElementFormatterBase k(string name) { return this.GetFormatter(name); }
-        public FeedFormatter Q(string name) { return this.GetFeedFormatter(name); }
-        public CachedQuery Z(string name) { return this.GetOperation(name); }
-        public IRowSource St(string name) { return this.GetCompiledScript(name); }
-        public object L(string name, string value, string[] args) { return this.Evaluate(name, value, args); }
-        public void s(string name, string value, string[] args) { this.Trace(name, value, args); }
-        public void Sx(int line) { this.SetStatusCode(line); }
         public void SetLine(int line) { this.SetStatusCode(line); }
         public void SetLineNumber(int line) { this.SetStatusCode(line); }
         public DataRecord GetHttpHeaders(string name) { return this.GetItemByKey(HttpHeadersKey); }

@@ -91,7 +91,7 @@ namespace App.Messaging
 
 			if ((i != null) && (rssNode == null))
 			{
-				rssNode = i.g();
+				rssNode = i.GetRootMeta();
 			}
 
 			if (rssNode != null)
@@ -225,7 +225,7 @@ namespace App.Messaging
 			{
 				if ((i != null) && (this.rssNode == null))
 				{
-					this.rssNode = i.g();
+					this.rssNode = i.GetRootMeta();
 				}
 
 				this.rssNode.KY("rss:title", "Error: " + e);
@@ -244,7 +244,7 @@ namespace App.Messaging
 		{
 			if (this.rssNode == null)
 			{
-				this.rssNode = i.g();
+				this.rssNode = i.GetRootMeta();
 			}
 
 			if (i.responseState.u.p() > 0)

@@ -133,7 +133,7 @@ namespace App.Messaging
 
             context.NotifyObserver();
 
-            context.Sx(scriptNode.V);
+            context.SetStatusCode(scriptNode.V);
 
             Run(this, context);
         }
@@ -243,7 +243,7 @@ namespace App.Messaging
                 }
             }
 
-            string reqmMethod = context.Sq().y("data:httpmethod");
+            string reqmMethod = context.PeekMeta().y("data:httpmethod");
 
             if (block.methods != null && reqmMethod != null)
             {
@@ -344,20 +344,20 @@ namespace App.Messaging
                         {
                             if (block.sourcePath.EndsWith(".rsd") || block.sourcePath.EndsWith(".rsc"))
                             {
-                                allocVector = block.info.BuildOperationRequest(context.SF(), context);
+                                allocVector = block.info.BuildOperationRequest(context.PeekInput(), context);
                             }
                             else
                             {
-                                allocVector = block.info.BuildInfoItem(context.SF(), context);
+                                allocVector = block.info.BuildInfoItem(context.PeekInput(), context);
                             }
                         }
                         else
                         {
-                            allocVector = block.info.BuildInfoItem(context.SF(), context);
+                            allocVector = block.info.BuildInfoItem(context.PeekInput(), context);
                         }
 
-                        DataRecord input = context.c("_input");
-                        DataRecord vars = context.Sq();
+                        DataRecord input = context.EnsureItem("_input");
+                        DataRecord vars = context.PeekMeta();
 
                         // Save all variables to context...
                         for (int i = 0; i >= 0 && i < block.info.Prefixes.v(); i++)
@@ -456,7 +456,7 @@ namespace App.Messaging
                         ctxvars.KG(KeywordMatcher.Qualify(block.ToText(), "defaultprefix"), block.info.GetDefaultPrefix());
                     }
 
-                    DataRecord vars2 = context.Sq();
+                    DataRecord vars2 = context.PeekMeta();
                     ctxvars.zn(vars2);
 
                     context.Run(lang, (DataRecord)null, (IEventTarget)null, (DataRecord)null, ctxvars);

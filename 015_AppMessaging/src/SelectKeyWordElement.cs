@@ -63,7 +63,7 @@ namespace App.Messaging
 		{
 			bool found = false;
 			e.NotifyObserver();
-			e.Sx(element.V);
+			e.SetStatusCode(element.V);
 			//Get the keyword if exists look for the switch keyword and check the clauses
 			//set vars and return if found
 
@@ -126,11 +126,11 @@ namespace App.Messaging
 				int yp = fq.IndexOf('.');
 				if (yp != -1)
 				{
-					wm = g.H(StringHelper.r(fq, 0, yp)).y(StringHelper.i(fq, yp + 1));
+					wm = g.CreateNamedItem(StringHelper.r(fq, 0, yp)).y(StringHelper.i(fq, yp + 1));
 				}
 				else
 				{
-					wm = g.SF().y(StringHelper.i(fq, yp + 1));
+					wm = g.PeekInput().y(StringHelper.i(fq, yp + 1));
 				}
 			}
 			return wm;

@@ -91,7 +91,7 @@ namespace App.Messaging
 		protected internal void BeginService(RequestContext context)
 		{
 			IsDefaultVersion = true;
-			DataRecord settings = context.g();
+			DataRecord settings = context.GetRootMeta();
 			ServiceUri = settings.y("rss:link");
 			if (settings != null)
 			{
@@ -120,7 +120,7 @@ namespace App.Messaging
 
 		protected internal override string GetContentType(RequestContext context)
 		{
-			string format = context.g().y("odata:format");
+			string format = context.GetRootMeta().y("odata:format");
 			if (MirorelHelpers.IsEmpty(format))
 			{
 				string accept = context.r("").y("Accept");

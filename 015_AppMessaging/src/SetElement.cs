@@ -112,7 +112,7 @@ namespace App.Messaging
 		public void Append(RequestContext e)
 		{
 			e.NotifyObserver();
-			e.Sx(element.V);
+			e.SetStatusCode(element.V);
 			Apply(this, e);
 		}
 
@@ -122,11 +122,11 @@ namespace App.Messaging
 			DataRecord l = null;
 			if (e.itemFormat != null)
 			{
-				l = i.H(e.itemFormat.Evaluate(i));
+				l = i.CreateNamedItem(e.itemFormat.Evaluate(i));
 			}
 			else
 			{
-				l = i.Sl();
+				l = i.PeekOutput();
 			}
 			//set the attribute
 			string n = null;
@@ -147,7 +147,7 @@ namespace App.Messaging
 				if (r != -1)
 				{
 					//set the item with .
-					i.H(StringHelper.r(n, 0, r)).KY(StringHelper.i(n, r + 1), o);
+					i.CreateNamedItem(StringHelper.r(n, 0, r)).KY(StringHelper.i(n, r + 1), o);
 				}
 				else
 				{

@@ -56,7 +56,7 @@ namespace App.Messaging
 		public void Append(RequestContext e)
 		{
 			e.NotifyObserver();
-			e.Sx(element.V);
+			e.SetStatusCode(element.V);
 			ExecuteAll(this, e);
 		}
 

@@ -135,7 +135,7 @@ namespace App.Messaging {
 		}
 
 		public void AddResultItem(DataRow2 item) {
-			((CallFacade)(object)Executor).GetContext().SH(((MirorelItemView)(object)item).GetData());
+			((CallFacade)(object)Executor).GetContext().PushOutput(((MirorelItemView)(object)item).GetData());
 		}
 
 		public void SetTemplateName(string name) {
@@ -176,7 +176,7 @@ namespace App.Messaging {
 		}
 
 		public void SetSource(EventSource source) {
-			((CallFacade)(object)Executor).GetContext().Sc(new ChainedResultHandler(source));
+			((CallFacade)(object)Executor).GetContext().SetRootCallback(new ChainedResultHandler(source));
 		}
 
 		public void AddInputItems(CommandParameter[] parameters) {

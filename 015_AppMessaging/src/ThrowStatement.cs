@@ -34,7 +34,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.Sx(node.V);
+			context.SetStatusCode(node.V);
 			string errorCode = code == null ? ToText() : code.Evaluate(context);
 			string message = description == null ? "" : description.Evaluate(context);
 			if (details == null)

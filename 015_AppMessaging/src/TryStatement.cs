@@ -39,7 +39,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.Sx(node.V);
+			context.SetStatusCode(node.V);
 			try
 			{
 				IReadable children = node.fw().j();

@@ -36,7 +36,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.Sx(node.V);
+			context.SetStatusCode(node.V);
 			string name = attr.Evaluate(context);
 			string itemName = item == null ? null : item.Evaluate(context);
 			int dot = name.IndexOf('.');

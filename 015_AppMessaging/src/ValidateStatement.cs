@@ -36,7 +36,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.Sx(node.V);
+			context.SetStatusCode(node.V);
 			string name = attr.Evaluate(context);
 			DataRecord input = context.PeekInput();
 			if (input == null || string.IsNullOrEmpty(input.y(name)))

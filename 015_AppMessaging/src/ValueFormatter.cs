@@ -88,7 +88,7 @@ namespace App.Messaging
 					{
 						if (options.Persistent == true)
 						{
-							ItemFormatter itemFormatter = this.className == null ? DefaultItemFormatter : context.E(this.className);
+							ItemFormatter itemFormatter = this.className == null ? DefaultItemFormatter : context.GetItemFormatter(this.className);
 							DataRecord item = null;
 
 							if (flag == true)
@@ -120,7 +120,7 @@ namespace App.Messaging
 						}
 						else
 						{
-							ElementFormatterBase valueFormatter = this.className == null ? DefaultAttributeFormatter : context.k(this.className);
+							ElementFormatterBase valueFormatter = this.className == null ? DefaultAttributeFormatter : context.GetFormatter(this.className);
 							string fullName = options.Token == null ? options.Scheme : options.Token + ":" + options.Scheme;
 							ObjectList3 values = record.GetAttrValues(fullName, flag);
 							string[] valueArray = null;
@@ -187,13 +187,13 @@ namespace App.Messaging
 				{
 					if (mode == 3)
 					{
-						result = (this.className == null ? DefaultItemFormatter : context.E(this.className)).FormatChildren(new MirorelItemView(record), this.arguments);
+						result = (this.className == null ? DefaultItemFormatter : context.GetItemFormatter(this.className)).FormatChildren(new MirorelItemView(record), this.arguments);
 					}
 					else
 					{
 						if (mode == 4)
 						{
-							FeedFormatter feedFormatter = (this.className == null ? DefaultFeedFormatter : context.Q(this.className));
+							FeedFormatter feedFormatter = (this.className == null ? DefaultFeedFormatter : context.GetFeedFormatter(this.className));
 							// Feeds are looked up by the attribute's value. The first feed
 							// provides the header and the rest provide the rows, so a single feed
 							// yields only the header and footer.
@@ -282,7 +282,7 @@ namespace App.Messaging
 			{
 				this.ValidateArguments(context);
 
-				context.k(this.className);
+				context.GetFormatter(this.className);
 			}
 			catch (Exception ex)
 			{
@@ -300,7 +300,7 @@ namespace App.Messaging
 
 				// No null check is made on className, so a missing class fails and the failure is
 				// reported as a format error.
-				ElementFormatterBase formatter = context.k(this.className);
+				ElementFormatterBase formatter = context.GetFormatter(this.className);
 				string result = formatter.GetValue(new String[] { value }, this.arguments);
 				return result;
 			}
@@ -354,7 +354,7 @@ namespace App.Messaging
 					typeName = "MelmeTro.MirorelOps.MIRORELFunctions"; // default class for static function calls
 				}
 
-				context.s(typeName, functionName, this.arguments);
+				context.Trace(typeName, functionName, this.arguments);
 			}
 			catch (Exception ex)
 			{
@@ -378,7 +378,7 @@ namespace App.Messaging
 					typeName = "MelmeTro.MirorelOps.MIRORELFunctions"; // default class for static function calls
 				}
 
-				object value = context.L(typeName, functionName, this.arguments);
+				object value = context.Evaluate(typeName, functionName, this.arguments);
 				return ((value == null) ? null : (value.ToString()));
 			}
 			catch (Exception ex)

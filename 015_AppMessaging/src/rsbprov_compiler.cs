@@ -353,7 +353,7 @@ namespace App.Messaging
         public void Append(RequestContext e)
         {
             e.NotifyObserver();
-            e.Sx(this.node.V);
+            e.SetStatusCode(this.node.V);
             IReadable children = this.node.fw().j();
             while (children.HasValue())
             {
@@ -426,7 +426,7 @@ namespace App.Messaging
         {
             if (this.query == null)
             {
-                this.query = e.Z(this.operationName);
+                this.query = e.GetOperation(this.operationName);
             }
             if (this.info == null)
             {
@@ -450,7 +450,7 @@ namespace App.Messaging
             this.input = new DataRecord();
             if (this.query == null)
             {
-                this.query = e.Z(this.operationName);
+                this.query = e.GetOperation(this.operationName);
                 MirorelHelpers.SplitUrlParts(this.url + this.suffix, this.input, (string[])null);
             }
             this.Invoke(this.query, e);
@@ -491,18 +491,18 @@ namespace App.Messaging
                 this.info.HandleRequest(g);
                 return;
             }
-            this.input.zn(g.SF());
+            this.input.zn(g.PeekInput());
             DataRecord l = this.info.BuildInfoItem(this.input, g);
             if (!this.info.IsStrict)
             {
                 l.zn(this.input);
             }
             MirorelItemView n = new MirorelItemView(l);
-            MirorelItemView o = new MirorelItemView(g.Sl());
-            MirorelItemView p = new MirorelItemView(g.Sq());
-            DataRecord r = g.Sq();
+            MirorelItemView o = new MirorelItemView(g.PeekOutput());
+            MirorelItemView p = new MirorelItemView(g.PeekMeta());
+            DataRecord r = g.PeekMeta();
             string prefix = this.info.GetDefaultPrefix();
-            this.target = g.SB();
+            this.target = g.PeekCallback();
             if (!MirorelHelpers.IsEmpty(prefix))
             {
                 o.SetPrefix(prefix);
@@ -543,8 +543,8 @@ namespace App.Messaging
         {
             if (this.target != null)
             {
-                DataRecord k = e.g();
-                DataRecord l = e.Sq();
+                DataRecord k = e.GetRootMeta();
+                DataRecord l = e.PeekMeta();
                 if (k != l)
                 {
                     k.zn(l);
@@ -568,13 +568,13 @@ namespace App.Messaging
         public override void SetActive(RequestContext e, bool g)
         {
             e.responseState.u.p((object)loader.GetRows());
-            e.c("_input").zn(inputRecord);
+            e.EnsureItem("_input").zn(inputRecord);
             this.aggregatedValues = new ObjectList3();
             try
             {
-                this.target = e.SB();
+                this.target = e.PeekCallback();
                 e.Sg(this);
-                if (e.SF() != null && e.SF().y("@info") != null)
+                if (e.PeekInput() != null && e.PeekInput().y("@info") != null)
                 {
                     e.responseState.k = "info";
                 }
@@ -586,7 +586,7 @@ namespace App.Messaging
             }
             finally
             {
-                e.SM();
+                e.PopCallback();
                 e.responseState.u.x();
             }
         }
@@ -604,7 +604,7 @@ namespace App.Messaging
                 {
                     if (this.aggregatedValues.v() == 0)
                     {
-                        this.aggregatedValues.Add(DataRecord.k(e.Sq(), false));
+                        this.aggregatedValues.Add(DataRecord.k(e.PeekMeta(), false));
                     }
                     this.aggregatedValues.Add(DataRecord.k(g, false));
                 }
@@ -726,10 +726,10 @@ namespace App.Messaging
             this.EnsureLoaded(e);
             ByteStream2 responseStream = null;
             ByteStream2 secondaryStream = null;
-            this.workItem = e.Sl();
-            this.inputItem = e.SF();
-            this.parentTarget = e.SB();
-            this.outputItem = e.Sq();
+            this.workItem = e.PeekOutput();
+            this.inputItem = e.PeekInput();
+            this.parentTarget = e.PeekCallback();
+            this.outputItem = e.PeekMeta();
             this.parentContext = e;
             this.parentContext.responseState.u.p((object)this.loader.GetRows());
             if (g)
@@ -751,7 +751,7 @@ namespace App.Messaging
             {
                 l.responseState.S = this.urlParts[1];
             }
-            DataRecord r = l.c("_input");
+            DataRecord r = l.EnsureItem("_input");
             r.zn(this.inputRecord);
             r.zn(this.inputItem);
             l.ApplyFormatAttributes();
@@ -784,13 +784,13 @@ namespace App.Messaging
         {
             this.workItem.zR(null);
             this.workItem.Ka(g, false);
-            DataRecord k = e.g();
-            DataRecord l = e.Sq();
+            DataRecord k = e.GetRootMeta();
+            DataRecord l = e.PeekMeta();
             if (k != l)
             {
                 k.zn(l);
             }
-            this.parentContext.Sr(k);
+            this.parentContext.PushMeta(k);
             this.handled = true;
             this.parentTarget.Handle(this.parentContext, this.workItem);
             this.workItem.zR(null);
@@ -847,7 +847,7 @@ namespace App.Messaging
 
         public void Load(RequestContext e)
         {
-            this.source = e.St(this.className);
+            this.source = e.GetCompiledScript(this.className);
             ClassResource.SetLocation(e, this.source, this.scriptDirectory, this.scriptPath);
         }
 
@@ -1048,7 +1048,7 @@ namespace App.Messaging
         public void Append(RequestContext g)
         {
             g.NotifyObserver();
-            g.Sx(this.node.V);
+            g.SetStatusCode(this.node.V);
             MapStatement.Map(this, g);
         }
 
@@ -1059,7 +1059,7 @@ namespace App.Messaging
             {
                 throw new ScriptException(g.ToText(), "The input item " + g.fromFormat.Evaluate(i) + " could not be found.", g.node);
             }
-            DataRecord n = i.H(g.toFormat.Evaluate(i));
+            DataRecord n = i.CreateNamedItem(g.toFormat.Evaluate(i));
             if (g.mapString == null || g.mapFormat.HasFormatters())
             {
                 g.mapString = g.mapFormat.Evaluate(i);
