@@ -39,7 +39,7 @@ namespace App.Messaging {
             OutputBuffer.RCa((FeedWriterBase.Indent + ("<element m:type=" 
                         + (typeName + ">\r\n"))));
             if (FeedWriterBase.HasWildcardSelect(base.CurrentResourceType)) {
-                ObjectList3 names = record.Ke("*", false);
+                ObjectList3 names = record.ListAttrs("*", false);
                 for (int i = 0; (i < names.v()); i++) {
                     string name = ((string)(names.v(i)));
                     if ((name.EndsWith("@type") == false)) {
@@ -161,7 +161,7 @@ namespace App.Messaging {
             this.errorWritten = true;
         }
         private string GetCallbackName() {
-            string callback = this.Entity.KS("odata:callback", true);
+            string callback = this.Entity.GetAttr("odata:callback", true);
             if (MirorelHelpers.IsEmpty(callback)) {
                 return callback;
             }
@@ -187,14 +187,14 @@ namespace App.Messaging {
                 }
                 OutputBuffer.RCa(this.BaseUri).RCa("$metadata#").RCa(StringUtil.UrlEncode(this.ResourceName)).RCa("\",");
                 string countText = "";
-                string returnCount = this.Entity.KS("odata:return_count", true);
+                string returnCount = this.Entity.GetAttr("odata:return_count", true);
                 if ((ProtocolVersion < FeedWriterBase.Version4)) {
-                    if (StringUtil.EqualsIgnoreCase(this.Entity.KS("odata:inlinecount", true), "allpages")) {
+                    if (StringUtil.EqualsIgnoreCase(this.Entity.GetAttr("odata:inlinecount", true), "allpages")) {
                         countText = (("\"odata.count\":" 
                                     + (((returnCount == null) ? "0" : returnCount) + ",")));
                     }
                 }
-                else if (StringUtil.ParseBool(this.Entity.KS("odata:count", true), false)) {
+                else if (StringUtil.ParseBool(this.Entity.GetAttr("odata:count", true), false)) {
                     countText = (("\"@odata.count\":" 
                                 + (((returnCount == null) ? "0" : returnCount) + ",")));
                 }
@@ -269,7 +269,7 @@ namespace App.Messaging {
                         string column = columns.v(col).ToString();
                         if (column.StartsWith((prefix + ":"))) {
                             columnKeys[col] = column;
-                            columnNames[col] = parameters.KS(column, true);
+                            columnNames[col] = parameters.GetAttr(column, true);
                             columnTypes[col] = record.y(((prefix + ("_" 
                                             + (StringHelper.i(column, (prefix.Length + 1)) + "_type")))));
                         }
@@ -311,7 +311,7 @@ namespace App.Messaging {
             bool separatorNeeded = false;
             IReadable fields;
             if ((this.UseRawNames == true)) {
-                fields = record.Ke(null, false).j();
+                fields = record.ListAttrs(null, false).j();
             }
             else {
                 fields = FieldMap.y();
@@ -327,9 +327,9 @@ namespace App.Messaging {
                         }
                     }
                 }
-                ObjectList3 values = record.KJ(field, true);
+                ObjectList3 values = record.GetAttrValues(field, true);
                 if ((values == null)) {
-                    values = record.KJ(fieldKey, true);
+                    values = record.GetAttrValues(fieldKey, true);
                 }
                 if ((ProtocolVersion < FeedWriterBase.Version3 | separatorNeeded)) {
                     this.WriteSeparator();
@@ -386,9 +386,9 @@ namespace App.Messaging {
                         if ((MirorelHelpers.IsEmpty(nextUrl) == false)) {
                             OutputBuffer.RCa(",\r\n\"__next\": \"").RCa(nextUrl).RCa("\"");
                         }
-                        string count = this.Entity.KS("odata:count", true);
+                        string count = this.Entity.GetAttr("odata:count", true);
                         if ((MirorelHelpers.IsEmpty(count) == true)) {
-                            count = this.Entity.KS("odata:return_count", true);
+                            count = this.Entity.GetAttr("odata:return_count", true);
                         }
                         if ((MirorelHelpers.IsEmpty(count) == false)) {
                             OutputBuffer.RCa(",\r\n\"__count\": \"").RCa(count).RCa("\"");

@@ -341,13 +341,13 @@ namespace App.Messaging
 					if (savedFeeds.v() == 0)
 					{
 						DataRecord meta = new DataRecord(ToText() + " saved feed - meta");
-						meta.Ka(context.PeekMeta(), false);
+						meta.CopyFrom(context.PeekMeta(), false);
 						savedFeeds.k(0, meta);
 					}
 					try
 					{
 						DataRecord item = new DataRecord(ToText() + " saved_feed");
-						item.Ka(context.PeekOutput(), false);
+						item.CopyFrom(context.PeekOutput(), false);
 						savedFeeds.Add(item);
 					}
 					catch (System.Exception)
@@ -373,7 +373,7 @@ namespace App.Messaging
 			if (formatter != null && responseWriter != null)
 			{
 				DataRecord meta = context.PeekMeta();
-				meta.KG("operation", this.callAttributes.KS("_op", true));
+				meta.KG("operation", this.callAttributes.GetAttr("_op", true));
 				try
 				{
 					string header = formatter.Header(new MirorelItemView(context.PeekMeta()), null);
@@ -455,7 +455,7 @@ namespace App.Messaging
 				}
 				catch (System.Exception ex)
 				{
-					string opName = operation.callAttributes.KS("_op", true);
+					string opName = operation.callAttributes.GetAttr("_op", true);
 					if (opName == null)
 					{
 						opName = "";
@@ -706,7 +706,7 @@ namespace App.Messaging
 					// This inner finally runs even if the finally block throws. It clears the
 					// item's values and pops the two scopes pushed by PushInput/PushOutput above, keeping the
 					// scope stack balanced per item.
-					item.zR("*");
+					item.ClearAttr("*");
 					context.PopInput();
 					context.PopOutput();
 					// An error recorded by HandleError (uncaught by any catch block, or thrown
@@ -1000,11 +1000,11 @@ namespace App.Messaging
 					{
 						throw new ScriptException(ToText(), "Item " + inputParam.Evaluate(context) + " used as an input item does not exist.", contextNode);
 					}
-					ObjectList3 keys = source.Ke("*", true);
+					ObjectList3 keys = source.ListAttrs("*", true);
 					for (int keyIndex = 0; keyIndex < keys.v(); keyIndex++)
 					{
 						string key = (string)keys.E(keyIndex);
-						ObjectList3 values = source.KJ(key, true);
+						ObjectList3 values = source.GetAttrValues(key, true);
 						inputReference.KG(key, values);
 					}
 				}
@@ -1072,9 +1072,9 @@ namespace App.Messaging
 			// the result record, which is cleared after every item so values do not carry over.
 			for (int index = 1; index < transform.GetCount(); index++)
 			{
-				resultContext.Ka(transform.GetItemAt(index), false);
+				resultContext.CopyFrom(transform.GetItemAt(index), false);
 				context.HandleCurrent(resultContext);
-				resultContext.zR("*");
+				resultContext.ClearAttr("*");
 			}
 		}
 		/// <summary>
@@ -1136,7 +1136,7 @@ namespace App.Messaging
 			if (feedName != null)
 			{
 				ConnectionOptions options = MirorelHelpers.ParseMirorelName(feedName);
-				context.EnsureItem("_feeds").Kh(options.Scheme, cacheKey);
+				context.EnsureItem("_feeds").AppendAttr(options.Scheme, cacheKey);
 				context.S.L(cacheKey, savedFeeds);
 			}
 		}

@@ -127,7 +127,7 @@ namespace App.Messaging
 		public static void CleanupCatch(CatchBlock block, RequestContext context)
 		{
 			context.PopInput();
-			block.errorRecord.zR(null);
+			block.errorRecord.ClearAttr(null);
 			block.errorRecord.Yf();
 		}
 

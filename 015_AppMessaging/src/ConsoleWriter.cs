@@ -6,7 +6,7 @@ namespace App.Messaging
 	{
 		private void CollectItem(DataRecord record)
 		{
-			ObjectList3 names = record.Ke(null, false);
+			ObjectList3 names = record.ListAttrs(null, false);
 			string[] array = new string[names.v()];
 			for (int i = 0; i < names.v(); i++)
 			{
@@ -23,7 +23,7 @@ namespace App.Messaging
 					bool flag2 = MirorelHelpers.ParseMirorelName(text) != null;
 					if (flag2)
 					{
-						this.rowText = this.rowText + "\n" + this.PadColumn(text) + " : " + this.JoinValues(record.KJ(text, true));
+						this.rowText = this.rowText + "\n" + this.PadColumn(text) + " : " + this.JoinValues(record.GetAttrValues(text, true));
 					}
 				}
 			}
@@ -45,7 +45,7 @@ namespace App.Messaging
 							{
 								this.columnKeys.Add(text2);
 								this.headerText += this.PadColumn(option.Scheme);
-								this.rowText += this.PadColumn(this.JoinValues(record.KJ(text2, true)));
+								this.rowText += this.PadColumn(this.JoinValues(record.GetAttrValues(text2, true)));
 								this.columnCount++;
 							}
 						}
@@ -59,7 +59,7 @@ namespace App.Messaging
 							ConnectionOptions option2 = MirorelHelpers.ParseMirorelName(text3);
 							this.columnKeys.Add(text3);
 							this.headerText += this.PadColumn(option2.Scheme);
-							this.rowText += this.PadColumn(this.JoinValues(record.KJ(text3, true)));
+							this.rowText += this.PadColumn(this.JoinValues(record.GetAttrValues(text3, true)));
 							this.columnCount++;
 						}
 					}
@@ -69,7 +69,7 @@ namespace App.Messaging
 					for (int m = 0; m < this.columnKeys.v(); m++)
 					{
 						string text4 = (string)this.columnKeys.E(m);
-						this.rowText += this.PadColumn(this.JoinValues(record.KJ(text4, true)));
+						this.rowText += this.PadColumn(this.JoinValues(record.GetAttrValues(text4, true)));
 					}
 				}
 			}

@@ -14,7 +14,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				this.columnNames = session.Ke(null, false);
+				this.columnNames = session.ListAttrs(null, false);
 			}
 			bool flag2 = this.columnNames.v() > 0;
 			if (flag2)
@@ -85,7 +85,7 @@ namespace App.Messaging
 		private string FormatField(DataRecord session, string field)
 		{
 			string colHdr = this.ResolveEdmType(field);
-			string text = this.JoinValues(session.KJ(field, true));
+			string text = this.JoinValues(session.GetAttrValues(field, true));
 			bool flag = !MirorelHelpers.IsEmpty(colHdr) && !MirorelHelpers.IsEmpty(text);
 			if (flag)
 			{

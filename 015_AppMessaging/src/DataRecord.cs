@@ -153,11 +153,6 @@ namespace App.Messaging
 			}
 		}
 
-		public void Ka(DataRecord source, bool overwrite)
-		{
-			CopyFrom(source, overwrite);
-		}
-
 		public void c(DataRecord source, bool overwrite)
 		{
 			CopyFrom(source, overwrite);
@@ -246,11 +241,6 @@ namespace App.Messaging
 				}
 			}
 			return null;
-		}
-
-		public string KS(string name, bool recursive)
-		{
-			return GetAttr(name, recursive);
 		}
 
 		public string KX(string name, bool recursive)
@@ -344,11 +334,6 @@ namespace App.Messaging
 			return (string)values.v(position - 1);
 		}
 
-		public string qh(string name, bool recursive, int position)
-		{
-			return GetAttrAt(name, recursive, position);
-		}
-
 		public string E(string name, int position)
 		{
 			return GetAttrAt(name, true, position);
@@ -396,11 +381,6 @@ namespace App.Messaging
 			return null;
 		}
 
-		public ObjectList3 KJ(string name, bool recursive)
-		{
-			return GetAttrValues(name, recursive);
-		}
-
 		public ObjectList3 GetList(string name, bool recursive)
 		{
 			return GetAttrValues(name, recursive);
@@ -415,11 +395,6 @@ namespace App.Messaging
 		{
 			ObjectList3 values = GetAttrValues(name, recursive);
 			return values == null ? 0 : values.v();
-		}
-
-		public int Kl(string name, bool recursive)
-		{
-			return CountAttr(name, recursive);
 		}
 
 		public int Q(string name)
@@ -501,11 +476,6 @@ namespace App.Messaging
 			return result;
 		}
 
-		public ObjectList3 Ke(string pattern, bool recursive)
-		{
-			return ListAttrs(pattern, recursive);
-		}
-
 		public ObjectList3 GetNames(string pattern, bool recursive)
 		{
 			return ListAttrs(pattern, recursive);
@@ -538,11 +508,6 @@ namespace App.Messaging
 				result.SetAttrValues((string)name, GetAttrValues((string)name, recursive));
 			}
 			return result;
-		}
-
-		public DataRecord Kb(string pattern, bool recursive)
-		{
-			return WithFilter(pattern, recursive);
 		}
 
 		// Writing.
@@ -587,11 +552,6 @@ namespace App.Messaging
 		public void KG(string name, ObjectList3 values)
 		{
 			SetAttrValues(name, values);
-		}
-
-		public void KP(string name, string value)
-		{
-			SetAttr(name, value);
 		}
 
 		public void N(string name, string value)
@@ -681,11 +641,6 @@ namespace App.Messaging
 			attrs.AddValue(name, value);
 		}
 
-		public void Kh(string name, string value)
-		{
-			AppendAttr(name, value);
-		}
-
 		public void AppendValue(string name, string value)
 		{
 			AppendAttr(name, value);
@@ -714,11 +669,6 @@ namespace App.Messaging
 				return;
 			}
 			attrs.RemoveNames(name == null ? null : ListAttrs(name, false));
-		}
-
-		public void zR(string name)
-		{
-			ClearAttr(name);
 		}
 
 		public void Remove(string name)
@@ -752,11 +702,6 @@ namespace App.Messaging
 			return namespaces;
 		}
 
-		public PropertyMap YT()
-		{
-			return GetNamespaces();
-		}
-
 		public virtual void ResetAttr(string prefix, string uri)
 		{
 			ClearValue(prefix, uri);
@@ -768,11 +713,6 @@ namespace App.Messaging
 		public virtual void ClearValue(string prefix, string uri)
 		{
 			GetNamespaces().L(prefix, uri);
-		}
-
-		public void Ko(string prefix, string uri)
-		{
-			ResetAttr(prefix, uri);
 		}
 
 		public virtual void ApplyAttr(string prefix, string uri)
@@ -799,11 +739,6 @@ namespace App.Messaging
 		public virtual string GetRawValue(string prefix)
 		{
 			return (string)GetNamespaces().c(prefix);
-		}
-
-		public string zU(string prefix)
-		{
-			return GetAttrDefault(prefix);
 		}
 
 		public string GetNamespaceUri(string prefix)

@@ -486,7 +486,7 @@ namespace App.Messaging
 
              string ns = StringHelper.r(MesElementName, 0, ind);
 
-            MesCurrentScript.Ko(ns,MesCurrentNode.p());
+            MesCurrentScript.ResetAttr(ns,MesCurrentNode.p());
             }
           }
           else MesElementName = MesParentType + MesCurrentNode.L();
@@ -529,7 +529,7 @@ namespace App.Messaging
 
                 if(attName != null && attValue != null){
                 
-                  MesCurrentScript.KP( MesElementName + "@" + attName, attValue); 
+                  MesCurrentScript.SetAttr( MesElementName + "@" + attName, attValue); 
 
                 }
           }
@@ -548,7 +548,7 @@ namespace App.Messaging
           // The element's own text is stored after its children, so child variables are always
           // written first.
           if(isEntryElement){ 
-              MesCurrentScript.KP(MesElementName, MesCurrentVarValue); 
+              MesCurrentScript.SetAttr(MesElementName, MesCurrentVarValue); 
           }
        
         } catch (MirorelException) {
@@ -573,7 +573,7 @@ namespace App.Messaging
         string MesNodeNamespace = MesCurrentNode.p();    
         
         // The Atom namespace is registered on every call, so it is available even for RSS feeds.
-        MesCurrentScript.Ko("atom", "http://www.w3.org/2005/Atom/");
+        MesCurrentScript.ResetAttr("atom", "http://www.w3.org/2005/Atom/");
 
         if(MesNodeName.Equals(itemElementName)) {
           // The same stop conditions as in ParseBytes apply per item, so an item closing after the
@@ -601,7 +601,7 @@ namespace App.Messaging
           try{
             // Every variable is cleared after each item, so values from one item never leak into
             // the next. A failure here is ignored.
-            MesCurrentScript.zR("*");
+            MesCurrentScript.ClearAttr("*");
           } catch(MirorelException){}
         } else {            
           // Error code and message elements in the service namespace are captured instead of being
@@ -1483,7 +1483,7 @@ internal sealed class ChildrenTableFormatter : ItemFormatter
       public string FormatChildren(DataRow2 item, string[] options){
         string output = "<table>";
         DataRecord data = ((MirorelItemView) (object) item).GetData();
-        ObjectList3 names = data.Ke("*", false);
+        ObjectList3 names = data.ListAttrs("*", false);
         string[] sortedNames = new string[names.v()];
 
         for(int MesCurrAttNdInd = 0; MesCurrAttNdInd < (names.v()); MesCurrAttNdInd++){
@@ -1492,7 +1492,7 @@ internal sealed class ChildrenTableFormatter : ItemFormatter
         System.Array.Sort(sortedNames);
         for (int ind = 0; ind < sortedNames.Length;ind++){
           string val = "";
-          ObjectList3 vals = data.KJ(sortedNames[ind], false);
+          ObjectList3 vals = data.GetAttrValues(sortedNames[ind], false);
           // Attributes with more than one value are shown as a nested one-column table, and single
           // values as plain encoded text.
           if(vals != null && vals.v() > 1){
@@ -1672,7 +1672,7 @@ internal sealed class JsonFeedParser
                     continue;
                 } 
 
-                MesAddVar.KP(MesCurrNodeName, MesCurrNodeValue);
+                MesAddVar.SetAttr(MesCurrNodeName, MesCurrNodeValue);
 
                 // A plain name whose raw value is null is also flagged as "null:name" = "true" in
                 // the data type record, so null can be told apart from the text "null".

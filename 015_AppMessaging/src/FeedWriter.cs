@@ -39,7 +39,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				string operationName = Entity.KS("_opname", false);
+				string operationName = Entity.GetAttr("_opname", false);
 				if (operationName != null)
 				{
 					base.CurrentResourceType = (OperationInfo)context.responseState.J.c(operationName);
@@ -74,7 +74,7 @@ namespace App.Messaging
 				namespaceAttributes.RCa(" xmlns:info=\"").RCa("http://ops.example/ns/v2/").RCa("\"");
 				namespaceAttributes.RCa(" xml:base=\"").RCa(MirorelHelpers.XmlEncode(BaseUri)).RCa("\"");
 			}
-			string select = Entity.KS("odata:select", true);
+			string select = Entity.GetAttr("odata:select", true);
 			if (!MirorelHelpers.IsEmpty(select))
 			{
 				string[] columns = StringUtil.SplitCommaList(select, true);
@@ -387,13 +387,13 @@ namespace App.Messaging
 			OutputBuffer.RCa("</title>\n");
 			OutputBuffer.RCa(FeedWriterBase.Indent + "<id>" + MirorelHelpers.XmlEncode(BaseUri) + MirorelHelpers.XmlEncode(ResourceName) + "/</id>\n");
 			OutputBuffer.RCa(FeedWriterBase.Indent + "<updated>");
-			if (Entity.KS("atom:updated", true) == null)
+			if (Entity.GetAttr("atom:updated", true) == null)
 			{
 				OutputBuffer.RCa(MirorelHelpers.NowIsoTimestamp());
 			}
 			else
 			{
-				OutputBuffer.RCa(MirorelHelpers.XmlEncode(Entity.KS("atom:updated", true)));
+				OutputBuffer.RCa(MirorelHelpers.XmlEncode(Entity.GetAttr("atom:updated", true)));
 			}
 			OutputBuffer.RCa("</updated>\n");
 			if (base.CurrentResourceType != null)
@@ -402,15 +402,15 @@ namespace App.Messaging
 			}
 			OutputBuffer.RCa(FeedWriterBase.Indent + "<link rel=\"self\" title=\"" + MirorelHelpers.XmlEncode(ResourceName) + "\" href=\"" + MirorelHelpers.XmlEncode(ResourceName) + "\" />\n");
 			string countElement = "";
-			string returnCount = Entity.KS("odata:return_count", true);
+			string returnCount = Entity.GetAttr("odata:return_count", true);
 			if (ProtocolVersion < Version4)
 			{
-				if (StringUtil.EqualsIgnoreCase(Entity.KS("odata:inlinecount", true), "allpages"))
+				if (StringUtil.EqualsIgnoreCase(Entity.GetAttr("odata:inlinecount", true), "allpages"))
 				{
 					countElement = "<m:count>" + (returnCount == null ? "0" : MirorelHelpers.XmlEncode(returnCount)) + "</m:count>";
 				}
 			}
-			else if (StringUtil.ParseBool(Entity.KS("odata:count", true), false))
+			else if (StringUtil.ParseBool(Entity.GetAttr("odata:count", true), false))
 			{
 				countElement = "<m:count>" + (returnCount == null ? "0" : MirorelHelpers.XmlEncode(returnCount)) + "</m:count>";
 			}
@@ -465,20 +465,20 @@ namespace App.Messaging
 
 		protected internal string GetNextPageLink(RequestContext context)
 		{
-			if (StringUtil.ParseBool(context.GetRootMeta().KS("prov:usepagingtoken", true), false))
+			if (StringUtil.ParseBool(context.GetRootMeta().GetAttr("prov:usepagingtoken", true), false))
 			{
-				string skipToken = context.GetRootMeta().KS("prov:skiptoken", true);
+				string skipToken = context.GetRootMeta().GetAttr("prov:skiptoken", true);
 				if (StringUtil.IsNullOrEmpty(skipToken))
 				{
 					return null;
 				}
 				return BuildPageLink("$skiptoken", skipToken);
 			}
-			int pageSize = StringUtil.ParseInt(context.GetRootMeta().KS("odata:serverpagingsize", true), 0);
+			int pageSize = StringUtil.ParseInt(context.GetRootMeta().GetAttr("odata:serverpagingsize", true), 0);
 			if (pageSize > 0)
 			{
-				int skip = StringUtil.ParseInt(context.GetRootMeta().KS("odata:skip", true), 0);
-				int count = StringUtil.ParseInt(context.GetRootMeta().KS("prov:count", true), 0);
+				int skip = StringUtil.ParseInt(context.GetRootMeta().GetAttr("odata:skip", true), 0);
+				int count = StringUtil.ParseInt(context.GetRootMeta().GetAttr("prov:count", true), 0);
 				if (count >= pageSize)
 				{
 					return BuildPageLink("$skip", string.Concat(skip + count));
@@ -601,13 +601,13 @@ namespace App.Messaging
 				entryBuffer.RCa(FeedWriterBase.Indent5).RCa("<id>").RCa(MirorelHelpers.XmlEncode(BaseUri) + MirorelHelpers.XmlEncode(ResourceName) + KeyBuffer.ToString()).RCa("/" + relationName).RCa("</id>\n");
 				entryBuffer.RCa(FeedWriterBase.Indent5).RCa("<title>").RCa(relationName).RCa("</title>\n");
 				entryBuffer.RCa(FeedWriterBase.Indent5).RCa("<updated>");
-				if (Entity.KS("atom:updated", true) == null)
+				if (Entity.GetAttr("atom:updated", true) == null)
 				{
 					entryBuffer.RCa(MirorelHelpers.NowIsoTimestamp());
 				}
 				else
 				{
-					entryBuffer.RCa(MirorelHelpers.XmlEncode(Entity.KS("atom:updated", true)));
+					entryBuffer.RCa(MirorelHelpers.XmlEncode(Entity.GetAttr("atom:updated", true)));
 				}
 				entryBuffer.RCa("</updated>\n");
 				entryBuffer.RCa(FeedWriterBase.Indent5).RCa("<link rel=\"self\" ");
@@ -637,13 +637,13 @@ namespace App.Messaging
 						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent).RCa("<id>").RCa(MirorelHelpers.XmlEncode(BaseUri) + MirorelHelpers.XmlEncode(relationName) + keyPredicate).RCa("</id>\n");
 						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent).RCa("<title type=\"text\">").RCa(MirorelHelpers.XmlEncode(key)).RCa("</title>\n");
 						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent).RCa("<updated>");
-						if (Entity.KS("atom:updated", true) == null)
+						if (Entity.GetAttr("atom:updated", true) == null)
 						{
 							entryBuffer.RCa(MirorelHelpers.NowIsoTimestamp());
 						}
 						else
 						{
-							entryBuffer.RCa(MirorelHelpers.XmlEncode(Entity.KS("atom:updated", true)));
+							entryBuffer.RCa(MirorelHelpers.XmlEncode(Entity.GetAttr("atom:updated", true)));
 						}
 						entryBuffer.RCa("</updated>\n");
 						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent).RCa("<link rel=\"edit\" title=\"").RCa(relationName).RCa("\" href=\"").RCa(relationTable + keyPredicate).RCa("\"/>\n");

@@ -24,7 +24,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				allColumns = u.Ke(null, false);
+				allColumns = u.ListAttrs(null, false);
 			}
 			if (allColumns.v() > 0)
 			{
@@ -71,7 +71,7 @@ namespace App.Messaging
 		String GetCellValue(DataRecord u, string ae)
 		{
 			string ag = ResolveEdmType(ae);
-			string ak = JoinValues(u.KJ(ae, true));
+			string ak = JoinValues(u.GetAttrValues(ae, true));
 			string wl;
 			if (!MirorelHelpers.IsEmpty(ag) && !MirorelHelpers.IsEmpty(ak))
 			{

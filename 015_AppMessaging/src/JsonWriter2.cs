@@ -19,7 +19,7 @@ namespace App.Messaging
             }
             else
             {
-                this.keys = e.Ke(null, false);
+                this.keys = e.ListAttrs(null, false);
             }
             if (this.keys.v() > 0)
             {
@@ -40,7 +40,7 @@ namespace App.Messaging
                 }
                 first = false;
                 this.Buffer.RCa("\"" + this.EscapeJson(k) + "\":");
-                ObjectList3 p = e.KJ(k, true);
+                ObjectList3 p = e.GetAttrValues(k, true);
                 if (p == null)
                 {
                     this.Buffer.RCa("null");

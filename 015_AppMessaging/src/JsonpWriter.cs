@@ -20,7 +20,7 @@ namespace App.Messaging
             Buffer.RCa("[");
             if (this.includeAllColumns)
             {
-                ObjectList3 i = g.Ke(null, false);
+                ObjectList3 i = g.ListAttrs(null, false);
                 for (int k = 0; k < i.v(); k++)
                 {
                     if (!this.columnNames.Contains(i.v(k)))
@@ -60,7 +60,7 @@ namespace App.Messaging
             }
             else
             {
-                string i = this.Parameters.KS("_opname", false);
+                string i = this.Parameters.GetAttr("_opname", false);
                 if (i != null)
                 {
                     this.operationInfo = (OperationInfo)e.responseState.J.c(i);

@@ -57,7 +57,7 @@ namespace App.Messaging
                     name = prefixWithColon + name;
                 }
             }
-            data.KP(name, value);
+            data.SetAttr(name, value);
         }
 
         public void SetValues(string name, ObjectList3 values) {
@@ -94,7 +94,7 @@ namespace App.Messaging
             if(!writable) {
                 throw new ReadOnlyItemException();
             }
-            data.zR(name);
+            data.ClearAttr(name);
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace App.Messaging
         }
 
         public string GetValueAt(string name, int position) {
-            return data.qh(name, lookupCase, position + 1);
+            return data.GetAttrAt(name, lookupCase, position + 1);
         }
 
         public string GetValueByIndex(int index) {
@@ -165,7 +165,7 @@ namespace App.Messaging
         }
 
         public int GetCount(string name) {
-            return data.Kl(name, lookupCase);
+            return data.CountAttr(name, lookupCase);
         }
 
         public int GetCountAt(int index) {
@@ -177,7 +177,7 @@ namespace App.Messaging
         }
 
         public string GetNameOf(string name) {
-            return data.zU(name);
+            return data.GetAttrDefault(name);
         }
 
         public bool IsWritable() {
@@ -189,7 +189,7 @@ namespace App.Messaging
         }
 
         public string[] GetNamesWithPrefix(string pattern) {
-            ObjectList3 list = data.Ke(pattern, lookupCase);
+            ObjectList3 list = data.ListAttrs(pattern, lookupCase);
             string[] names = new string[list.v()];
             for(int i = 0; i < list.v(); i++) {
                 names[i] = (string) list.E(i);
@@ -259,7 +259,7 @@ namespace App.Messaging
             if(!writable) {
                 throw new ReadOnlyItemException();
             }
-            data.Ko(name, value);
+            data.ResetAttr(name, value);
         }
         public void SetWritable(bool value) {
             writable = value;

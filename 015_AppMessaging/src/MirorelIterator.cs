@@ -241,7 +241,7 @@ namespace App.Messaging {
                // memory does not build up between chunks.
                if(requestContext.responseState != null && requestContext.responseState.Chunked == true) {
                     copy = DataRecord.g(record, false);
-                    record.zR("*");
+                    record.ClearAttr("*");
                }
                else {
                     copy = DataRecord.k(record, false);

@@ -67,10 +67,10 @@ namespace App.Messaging
 			this.Prefixes = new ObjectList3();
 			this.NamespaceUris = new ObjectList3();
 
-			OperationName = item.KS("info:operation", false);
-			Title = item.KS("info:operation@title", false);
-			Description = item.KS("info:operation@description", false);
-			Methods = item.KS("info:operation@methods", false);
+			OperationName = item.GetAttr("info:operation", false);
+			Title = item.GetAttr("info:operation@title", false);
+			Description = item.GetAttr("info:operation@description", false);
+			Methods = item.GetAttr("info:operation@methods", false);
 
 			if (OperationName == null)
 				throw new MirorelException("info", "Info was not found in the item specified.");
@@ -138,18 +138,18 @@ namespace App.Messaging
 			else
 				throw new MirorelException("internal_error", "Invalid Attr type specified in Info.");
 
-			ObjectList3 names = item.KJ(key, false);
-			ObjectList3 descriptions = item.KJ(key + "@description", false);
-			ObjectList3 defaults = item.KJ(key + "@default", false);
-			ObjectList3 nullDefaults = item.KJ(key + "@nulldefault", false);
-			ObjectList3 values = item.KJ(key + "@value", false);
-			ObjectList3 sources = item.KJ(key + "@source", false);
-			ObjectList3 styles = item.KJ(key + "@style", false);
-			ObjectList3 groups = item.KJ(key + "@group", false);
-			ObjectList3 dataTypes = item.KJ(key + "@datatype", false);
-			ObjectList3 others = item.KJ(key + "@other", false);
-			ObjectList3 aliases = item.KJ(key + "@alias", false);
-			ObjectList3 requireds = item.KJ(key + "@required", false);
+			ObjectList3 names = item.GetAttrValues(key, false);
+			ObjectList3 descriptions = item.GetAttrValues(key + "@description", false);
+			ObjectList3 defaults = item.GetAttrValues(key + "@default", false);
+			ObjectList3 nullDefaults = item.GetAttrValues(key + "@nulldefault", false);
+			ObjectList3 values = item.GetAttrValues(key + "@value", false);
+			ObjectList3 sources = item.GetAttrValues(key + "@source", false);
+			ObjectList3 styles = item.GetAttrValues(key + "@style", false);
+			ObjectList3 groups = item.GetAttrValues(key + "@group", false);
+			ObjectList3 dataTypes = item.GetAttrValues(key + "@datatype", false);
+			ObjectList3 others = item.GetAttrValues(key + "@other", false);
+			ObjectList3 aliases = item.GetAttrValues(key + "@alias", false);
+			ObjectList3 requireds = item.GetAttrValues(key + "@required", false);
 
 			for (int index = 0; index < names.v(); index++)
 			{
@@ -316,7 +316,7 @@ namespace App.Messaging
 
 				if (!key.StartsWith("@"))
 				{
-					ObjectList3 keyValues = input.KJ(key, true);
+					ObjectList3 keyValues = input.GetAttrValues(key, true);
 
 					for (int valueIndex = 0; valueIndex < keyValues.v(); valueIndex++)
 					{
@@ -629,7 +629,7 @@ namespace App.Messaging
 			item.KY("info:restrictrole", RestrictRole);
 
 			DataRecord record = context.PeekOutput();
-			record.Ko("info", "http://www.melmetro.com/ns?MirorelOps/v2/info");
+			record.ResetAttr("info", "http://www.melmetro.com/ns?MirorelOps/v2/info");
 
 			if (Mode == SummaryMode)
 			{
@@ -665,7 +665,7 @@ namespace App.Messaging
 			{
 				for (int index = 0; index < Attributes.v(); index++)
 				{
-					record.zR("*");
+					record.ClearAttr("*");
 
 					QueryOptions attribute = (QueryOptions)Attributes.E(index);
 
@@ -716,7 +716,7 @@ namespace App.Messaging
 			{
 				for (int index = 0; index < this.Inputs.v(); index++)
 				{
-					record.zR("*");
+					record.ClearAttr("*");
 
 					QueryOptions input = (QueryOptions)this.Inputs.E(index);
 
@@ -762,7 +762,7 @@ namespace App.Messaging
 				{
 					for (int index = 0; index < this.Prefixes.v(); index++)
 					{
-						record.zR("*");
+						record.ClearAttr("*");
 
 						string prefix = (string)this.Prefixes.E(index);
 						string uri = (string)this.NamespaceUris.E(index);
@@ -779,7 +779,7 @@ namespace App.Messaging
 					for (int index = 0; index < Outputs.v(); index++)
 					{
 						int colon = 0;
-						record.zR("*");
+						record.ClearAttr("*");
 
 						QueryOptions output = (QueryOptions)Outputs.E(index);
 
@@ -1306,7 +1306,7 @@ namespace App.Messaging
 
 			DataRecord pathItem = new DataRecord("pathinfo_item");
 
-			if (MirorelHelpers.ParseCallArguments(item.KS("odata:path", false), pathItem))
+			if (MirorelHelpers.ParseCallArguments(item.GetAttr("odata:path", false), pathItem))
 				MirorelHelpers.AppendTraceLine("FormatAsEntry", context.responseState);
 
 			DataRecord info = new DataRecord("info_item");
@@ -1328,18 +1328,18 @@ namespace App.Messaging
 
 				if (!name.Realm && !name.Persistent)
 				{
-					string value = postData.KS(MirorelHelpers.IsEmpty(option.Hint) ? option.Alias : option.Hint, false);
+					string value = postData.GetAttr(MirorelHelpers.IsEmpty(option.Hint) ? option.Alias : option.Hint, false);
 
 					if (value == null)
-						value = postData.KS(name.Scheme, false);
+						value = postData.GetAttr(name.Scheme, false);
 
 					if (value == null)
-						value = postData.KS(name.Path, false);
+						value = postData.GetAttr(name.Path, false);
 
 					if (pathItem.y(name.Scheme) != null)
 						item.KG("odatapath:" + name.Scheme, pathItem.y(name.Scheme));
 
-					if (input.Kl(name.Scheme, true) > 1)
+					if (input.CountAttr(name.Scheme, true) > 1)
 						throw new MirorelException(infoName, "The data table " + GetDisplayName()
 								+ " expects a single value for the attribute '"
 								+ option.Alias + "'. More than one value was provided.");
@@ -1389,7 +1389,7 @@ namespace App.Messaging
 				}
 				else if (name.Realm)
 				{
-					ObjectList3 values = input.KJ(name.Path, true);
+					ObjectList3 values = input.GetAttrValues(name.Path, true);
 
 					if (values != null)
 					{
@@ -1441,22 +1441,22 @@ namespace App.Messaging
 			}
 
 			if (keys.v() == 1 && info.y((string)keys.E(0)) == null
-					&& pathItem.KS("_defaultVALUE", false) != null)
+					&& pathItem.GetAttr("_defaultVALUE", false) != null)
 				item.KG("odatapath:" + ((string) keys.E(0)),
-						pathItem.KS("_defaultVALUE", false));
+						pathItem.GetAttr("_defaultVALUE", false));
 
 			CollectInputs(context, info, input, null);
 
 			string nextKey = "rows@next";
-			string nextValue = input.KS(nextKey, true);
+			string nextValue = input.GetAttr(nextKey, true);
 
-			if (nextValue != null && info.KS(nextKey, false) == null)
+			if (nextValue != null && info.GetAttr(nextKey, false) == null)
 				info.KG(nextKey, nextValue);
 
 			string iteratorKey = "iterator@key";
-			string iteratorValue = input.KS(iteratorKey, true);
+			string iteratorValue = input.GetAttr(iteratorKey, true);
 
-			if (iteratorValue != null && info.KS(iteratorKey, false) == null)
+			if (iteratorValue != null && info.GetAttr(iteratorKey, false) == null)
 				info.KG(iteratorKey, iteratorValue);
 
 			item.KG("_opname", GetDisplayName());
@@ -1503,7 +1503,7 @@ namespace App.Messaging
 
 					if (value == null)
 					{
-						int count = input.Kl(name.Path, true);
+						int count = input.CountAttr(name.Path, true);
 
 						if (count == 1)
 						{
@@ -1575,7 +1575,7 @@ namespace App.Messaging
 				}
 				else if (name.Realm)
 				{
-					ObjectList3 values = input.KJ(name.Path, true);
+					ObjectList3 values = input.GetAttrValues(name.Path, true);
 
 					if (option.IsDistinct)
 						if (values == null || values.v() == 0)
@@ -1625,7 +1625,7 @@ namespace App.Messaging
 				}
 				else
 				{
-					ObjectList3 matches = input.Ke(option.Alias, true);
+					ObjectList3 matches = input.ListAttrs(option.Alias, true);
 
 					if (option.IsDistinct && matches.v() == 0)
 						throw ResourceMessages2.CreateError(infoName,
@@ -1635,7 +1635,7 @@ namespace App.Messaging
 					for (int matchIndex = 0; matchIndex < matches.v(); matchIndex++)
 					{
 						string match = (string)matches.E(matchIndex);
-						ObjectList3 values = input.KJ(match, true);
+						ObjectList3 values = input.GetAttrValues(match, true);
 
 						if (values != null)
 						{
@@ -1710,7 +1710,7 @@ namespace App.Messaging
 			for (int index = this.Prefixes.v() - 1; index >= 0; index--) {
 				string prefix = (string)this.Prefixes.E(index);
 				string uri = (string)this.NamespaceUris.E(index);
-				record.Ko(prefix, uri);
+				record.ResetAttr(prefix, uri);
 
 				if (index == 0) {
 					record.k(prefix);

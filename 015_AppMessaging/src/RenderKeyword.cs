@@ -223,12 +223,12 @@ namespace App.Messaging
 			}
 			if (mdescr!=null)
 			{
-				oldDescription= thisObj.targetItem.KJ("rss:description",false);
+				oldDescription= thisObj.targetItem.GetAttrValues("rss:description",false);
 				thisObj.targetItem.KG("rss:description",mdescr);
 			}
 			if (mtitle!=null)
 			{
-				oldTitle= thisObj.targetItem.KJ("rss:title",false);
+				oldTitle= thisObj.targetItem.GetAttrValues("rss:title",false);
 				thisObj.targetItem.KG("rss:title",mtitle);
 			}
 			if (useCharacterData)
@@ -902,7 +902,7 @@ namespace App.Messaging
 		public DataRecord Resolve(RequestContext mctx, IStringAccessor accessor)
 		{
 			DataRecord item= mctx.EnsureItem("_input");
-			item.zR("*");
+			item.ClearAttr("*");
 
 			string[] mkeys= accessor.GetSegments();
 			foreach (string mname in mkeys)
@@ -912,17 +912,17 @@ namespace App.Messaging
 					string[] mvals= accessor.SplitKeys(mname);  //Get all the values for the parameter.
 					if (mvals.Length==0)
 					{
-						item.Kh(mname,"");  //Make sure there is an element for an empty parameter.
+						item.AppendAttr(mname,"");  //Make sure there is an element for an empty parameter.
 					}
 					else{
 						for (int i= 0; i<mvals.Length; i++)
 						{
 							if (i==0)
 							{
-								item.Kh(mname,mvals[i]);
+								item.AppendAttr(mname,mvals[i]);
 							}
 							else{
-								item.Kh(mname+"#",mvals[i]);  //Add multiple values as name#=value.
+								item.AppendAttr(mname+"#",mvals[i]);  //Add multiple values as name#=value.
 							}
 						}
 					}
@@ -1009,17 +1009,17 @@ namespace App.Messaging
 					string label= "odata:"+StringHelper.i(mname,1);
 					if (vals.Length==0)
 					{
-						record.Kh(label,"");  //Make sure there is an element for an empty parameter.
+						record.AppendAttr(label,"");  //Make sure there is an element for an empty parameter.
 					}
 					else{
 						for (int i= 0; i<vals.Length; i++)
 						{
 							if (i==0)
 							{
-								record.Kh(label,vals[i]);
+								record.AppendAttr(label,vals[i]);
 							}
 							else{
-								record.Kh(label+"#",vals[i]);  //Add multiple values as name#=value.
+								record.AppendAttr(label+"#",vals[i]);  //Add multiple values as name#=value.
 							}
 						}
 					}
@@ -1072,7 +1072,7 @@ namespace App.Messaging
 
 				DataRecord xitem= mctx.PeekMeta();
 
-				string mopName= xitem.KS("_opname",false);
+				string mopName= xitem.GetAttr("_opname",false);
 				if (mopName!=null)
 				{
 					this.operation= (OperationInfo)mctx.responseState.J.c(mopName);
@@ -1092,7 +1092,7 @@ namespace App.Messaging
 			if (mctx.responseState.Q)
 			{
 				oitem= DataRecord.g(mitem,false);
-				mitem.zR("*");
+				mitem.ClearAttr("*");
 			}
 			if (results!=null)
 			{
@@ -1104,7 +1104,7 @@ namespace App.Messaging
 						copy.i(true);
 					}
 
-					copy.Ka(mitem,false);
+					copy.CopyFrom(mitem,false);
 
 					MirorelItemView mc= new MirorelItemView(copy);
 

@@ -57,7 +57,7 @@ namespace App.Messaging
 				int ci = sKey.IndexOf(':');
 				if (ci != -1)
 				{
-					string scheme = i.zU(StringHelper.r(sKey, 0, ci));
+					string scheme = i.GetAttrDefault(StringHelper.r(sKey, 0, ci));
 					if (scheme != null)
 					{
 						//remove the ns
@@ -96,8 +96,8 @@ namespace App.Messaging
 
 			if (rssNode != null)
 			{
-				rssNode.Kh("rss:generator", MirorelHelpers.XmlEncode(GeneratorName));
-				PropertyMap ns = rssNode.YT();
+				rssNode.AppendAttr("rss:generator", MirorelHelpers.XmlEncode(GeneratorName));
+				PropertyMap ns = rssNode.GetNamespaces();
 				IReadable sKeys = (IReadable)MirorelHelpers.GetBasicResult(ns);
 				while (sKeys.HasValue())
 				{
@@ -119,9 +119,9 @@ namespace App.Messaging
 			buffer.RCa("<channel>\n");
 
 			//write the treat as list if its there
-			if ((rssNode != null) && (rssNode.KJ("rss:treatas", false) != null))
+			if ((rssNode != null) && (rssNode.GetAttrValues("rss:treatas", false) != null))
 			{
-				if (rssNode.KS("rss:treatas", false).Equals("list"))
+				if (rssNode.GetAttr("rss:treatas", false).Equals("list"))
 				{
 					WriteListInfo(k);
 				}
@@ -258,7 +258,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				string m2 = rssNode.KS("_opname", false);
+				string m2 = rssNode.GetAttr("_opname", false);
 				if (m2 != null)
 				{
 					this.operationInfo = (OperationInfo)i.responseState.J.c(m2);

@@ -366,12 +366,12 @@ namespace App.Messaging
 
                             string uri = (string)block.info.NamespaceUris.E(i);
 
-                            vars.Ko(prefix, uri);
+                            vars.ResetAttr(prefix, uri);
                         }
 
                         if (context.SU().hlh)
                         {
-                            input.zR(null);
+                            input.ClearAttr(null);
                             input.Yf();
                         }
 

@@ -162,7 +162,7 @@ namespace App.Messaging
 				XmlNamespaceDecl w1 = new XmlNamespaceDecl(e.nsFormat.Evaluate(i));
 				if (w1 != null)
 				{
-					l.Ko(w1.Prefix, w1.Uri);
+					l.ResetAttr(w1.Prefix, w1.Uri);
 				}
 				else
 				{
@@ -179,7 +179,7 @@ namespace App.Messaging
 				}
 				else
 				{
-					l.Ka(yTq, true);
+					l.CopyFrom(yTq, true);
 				}
 			}
 		}

@@ -48,7 +48,7 @@ namespace App.Messaging
 			DataRecord target = itemName == null ? context.GetCurrentItem() : context.LookupItem(itemName);
 			if (target == null)
 				throw new ScriptException(ToText(), "The item " + itemName + " does not exist.", node);
-			target.zR(name);
+			target.ClearAttr(name);
 		}
 
 		public string ToText()

@@ -461,7 +461,7 @@ namespace App.Messaging
             int k = ServiceHost.FindHandlerIndex(e);
             if (k != -1)
             {
-                ServiceHost.SetHandler(new MirorelItemView(((MirorelItemView)g.GetInputItem()).GetData().Kb("*", true)), k);
+                ServiceHost.SetHandler(new MirorelItemView(((MirorelItemView)g.GetInputItem()).GetData().WithFilter("*", true)), k);
                 DataRow2[] l = ServiceHost.GetHandlers(k);
                 for (int n = 0; n < l.Length; n++)
                 {
@@ -782,8 +782,8 @@ namespace App.Messaging
 
         public virtual void Handle(RequestContext e, DataRecord g)
         {
-            this.workItem.zR(null);
-            this.workItem.Ka(g, false);
+            this.workItem.ClearAttr(null);
+            this.workItem.CopyFrom(g, false);
             DataRecord k = e.GetRootMeta();
             DataRecord l = e.PeekMeta();
             if (k != l)
@@ -793,7 +793,7 @@ namespace App.Messaging
             this.parentContext.PushMeta(k);
             this.handled = true;
             this.parentTarget.Handle(this.parentContext, this.workItem);
-            this.workItem.zR(null);
+            this.workItem.ClearAttr(null);
             if (this.loader.GetRows() != null && this.loader.GetRows().GetCache() != null)
             {
                 CacheTag n = this.loader.GetRows().GetCache();
@@ -1034,7 +1034,7 @@ namespace App.Messaging
 
         private static void CopyValues(string g, string i, DataRecord l, DataRecord n)
         {
-            ObjectList3 o = l.KJ(g, true);
+            ObjectList3 o = l.GetAttrValues(g, true);
             if (o == null)
             {
                 return;
