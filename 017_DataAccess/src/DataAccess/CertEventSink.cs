@@ -46,9 +46,9 @@ namespace DataAccess
         public int ExecuteCertCommand(ConnectionDescriptor A_0, string A_1)
         {
             CertificateBuilder writer = new CertificateBuilder(this, this, true);
-            writer.ႠႥႠ(A_1);
-            writer.ႠႥ(A_0);
-            writer.ႠႠႥ();
+            writer.SetCaBundlePaths(A_1);
+            writer.SetCertificate(A_0);
+            writer.ListChain();
             // This is the status left by FireCertChain. It is 0 when a listed certificate matched
             // or the self-issued rule applied.
             return this.state.Dequeued;
@@ -68,13 +68,13 @@ namespace DataAccess
                 this.InitAliases();
                 CertificateBuilder writer = new CertificateBuilder(this, this);
                 this.state.Table = new Hashtable();
-                writer.eni = true;
-                writer.ႠႤ(StringDecoder.EncodeDefault(ResponseParser.DecodeStringAlternate(4, 333518764, ']')));
-                writer.ႠႠ(1);
-                writer.ႠႤႼ();
-                writer.ႠႤႭ();
-                writer.ႠႤ(StringDecoder.EncodeDefault(ResponseParser.DecodeStringAlternate(4, 333518764, 'M')));
-                writer.ႠႠ(0);
+                writer.UseInternalApi = true;
+                writer.SetStore(StringDecoder.EncodeDefault(ResponseParser.DecodeStringAlternate(4, 333518764, ']')));
+                writer.SetStoreType(1);
+                writer.ListCertificates();
+                writer.Reset();
+                writer.SetStore(StringDecoder.EncodeDefault(ResponseParser.DecodeStringAlternate(4, 333518764, 'M')));
+                writer.SetStoreType(0);
             }
 
             // A new list is built on every call, so callers cannot change the cached table through

@@ -21,7 +21,7 @@ namespace DataAccess
 			this.provider = new App.Messaging.CertificateProvider(new EventRelay(events), owner, internalApi);
 		}
 
-		public bool eni
+		public bool UseInternalApi
 		{
 			get { return this.provider.useInternalApi; }
 			set { this.provider.useInternalApi = value; }
@@ -29,8 +29,8 @@ namespace DataAccess
 
 		public bool CompareMode
 		{
-			get { return this.eni; }
-			set { this.eni = value; }
+			get { return this.UseInternalApi; }
+			set { this.UseInternalApi = value; }
 		}
 
 		public int GetStoreType()
@@ -41,11 +41,6 @@ namespace DataAccess
 		public void SetStoreType(int storeType)
 		{
 			this.provider.SetStoreType(storeType);
-		}
-
-		public void ႠႠ(int storeType)
-		{
-			this.SetStoreType(storeType);
 		}
 
 		public void SetScope(int storeType)
@@ -61,11 +56,6 @@ namespace DataAccess
 		public void SetStore(byte[] store)
 		{
 			this.provider.SetStoreBytes(store);
-		}
-
-		public void ႠႤ(byte[] store)
-		{
-			this.SetStore(store);
 		}
 
 		public void SetRequest(byte[] store)
@@ -89,47 +79,32 @@ namespace DataAccess
 			this.provider.SetCertificate(certificate);
 		}
 
-		public void ႠႷ(App.Messaging.CertificateHolder certificate)
-		{
-			this.SetCertificate(certificate);
-		}
-
-		public void ႠႥ(App.Messaging.CertificateHolder certificate)
-		{
-			this.SetCertificate(certificate);
-		}
-
 		/// <summary>The CA bundle files (or store) a certificate's chain is checked against.</summary>
-		public void ႠႥႠ(string caBundlePaths)
+		public void SetCaBundlePaths(string caBundlePaths)
 		{
 			this.provider.SetCaBundlePaths(caBundlePaths);
 		}
 
 		public void SetDistinguishedName(string caBundlePaths)
 		{
-			this.ႠႥႠ(caBundlePaths);
+			this.SetCaBundlePaths(caBundlePaths);
 		}
 
 		/// <summary>The chain of the certificate, each entry through FireCertChain.</summary>
-		public string ႠႠႥ()
+		public string ListChain()
 		{
 			return this.provider.ListCertificates();
 		}
 
 		public string Bind()
 		{
-			return this.ႠႠႥ();
+			return this.ListChain();
 		}
 
 		/// <summary>The store's certificates, each through FireCertList.</summary>
 		public string ListCertificates()
 		{
 			return this.provider.ExportStoreAsText();
-		}
-
-		public string ႠႤႼ()
-		{
-			return this.ListCertificates();
 		}
 
 		public string Search()
@@ -146,11 +121,6 @@ namespace DataAccess
 		public void Reset()
 		{
 			this.provider.ResetState();
-		}
-
-		public void ႠႤႭ()
-		{
-			this.Reset();
 		}
 
 		public void AddRow(byte[] encoded, string subject, string issuer, string serialNumber, bool hasPrivateKey)

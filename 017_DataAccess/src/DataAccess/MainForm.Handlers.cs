@@ -24,7 +24,7 @@ namespace DataAccess
             // Only the first selected item is used; each item's Tag must hold a Certificate or the
             // cast throws.
             this.currentRow = (Certificate)view.SelectedItems[0].Tag;
-            this.listController.ႠႷ(this.currentRow);
+            this.listController.SetCertificate(this.currentRow);
             this.actionButton.Enabled = this.controls.Ⴍ.Enabled = this.controls.Ⴗ.Enabled = true;
         }
 
