@@ -58,11 +58,11 @@ namespace DataAccess
             // runs afterwards for every mode.
             if (!this.header.IsAsync && mode == 0)
             {
-                this.header.Source.ႠႭ(position);
+                this.header.Source.SetMarker(position);
                 if (this.isClosed)
                 {
                     this.offset = position;
-                    string current = this.header.Source.ႠႷ() as string;
+                    string current = this.header.Source.PeekString() as string;
                     // Certain names are replaced by one fixed decoded name before they are stored
                     // in currentName. Any other name is kept as it was read.
                     this.currentName = SmpSessionTable.KeysEqual<string, string>(current, nsoftware.IPWorks.ECertMgr.Ⴍ(mode, 7, 675264714), 'N', ' ')
@@ -81,10 +81,10 @@ namespace DataAccess
             {
                 // The name is recorded on Source before the start event fires. A handler that
                 // reacts to the event therefore already sees the new element as open.
-                this.header.Source.ႠႣ(name);
+                this.header.Source.Push(name);
                 if (this.UseProxy)
                 {
-                    this.header.Source.ႠႠ(SmpSessionTable.KeysEqual<string, string>(name, MelmeTro.Formatters.toitalic.Ⴃ(991545755, ';', 1), 'j', '\u0004') ? -1 : 0);
+                    this.header.Source.SetTopInt(SmpSessionTable.KeysEqual<string, string>(name, MelmeTro.Formatters.toitalic.Ⴃ(991545755, ';', 1), 'j', '\u0004') ? -1 : 0);
                 }
 
                 // When isClosed is set, only the two matching names update offset and
@@ -94,10 +94,10 @@ namespace DataAccess
                         || SmpSessionTable.KeysEqual<string, string>(name, MelmeTro.Formatters.toitalic.Ⴃ(991545752, 'p', 2), 'Ģ', 'Ō')))
                 {
                     this.offset = SmpSessionTable.KeysEqual<string, string>(name, MelmeTro.Formatters.toitalic.Ⴃ(991545754, 'Ô', 0), '\u008D', 'ã') ? 1 : 0;
-                    this.header.Source.ႠႭ(this.offset);
+                    this.header.Source.SetMarker(this.offset);
                     // Reads the entry two below the count, which is the element that encloses the
                     // one just added. This needs at least two entries on Source.
-                    string parent = this.header.Source.ႠႨ(this.header.Source.ႠႠ() - 2) as string;
+                    string parent = this.header.Source.GetString(this.header.Source.GetDepth() - 2) as string;
                     this.currentName = SmpSessionTable.KeysEqual<string, string>(parent, nsoftware.IPWorks.ECertMgr.Ⴍ(7, 6, 675264715), '¥', 'Ë')
                                        || SmpSessionTable.KeysEqual<string, string>(parent, MelmeTro.Formatters.toitalic.Ⴃ(991545753, 'a', 3), 'Ə', 'ǡ')
                         ? ResponseParser.DecodeStringAlternate(4, 333513046, 'Ø')
@@ -112,7 +112,7 @@ namespace DataAccess
         {
             // Closing only changes Source when it holds entries, so a stray end tag on an empty
             // source just fires the event.
-            if (!this.header.IsAsync && this.header.Source.ႠႠ() > 0)
+            if (!this.header.IsAsync && this.header.Source.GetDepth() > 0)
             {
                 // PreserveTimestamps decides whether the end event fires before or after Source is
                 // popped, never both.
@@ -126,7 +126,7 @@ namespace DataAccess
                 bool pop = true;
                 if (this.header.CanRead)
                 {
-                    string top = this.header.Source.ႠႷ() as string;
+                    string top = this.header.Source.PeekString() as string;
                     if (SmpSessionTable.KeysEqual<string, string>(top, name, 'ψ', 'Φ'))
                     {
                         pop = true;
@@ -148,7 +148,7 @@ namespace DataAccess
 
                 if (pop)
                 {
-                    this.header.Source.ႠႥ();
+                    this.header.Source.Pop();
                 }
 
                 // When isClosed is set, only the two matching names update offset and
@@ -158,8 +158,8 @@ namespace DataAccess
                         || SmpSessionTable.KeysEqual<string, string>(name, ResponseParser.DecodeStringAlternate(7, 333518271, '\u000E'), 'ȥ', 'ɋ')))
                 {
                     this.offset = SmpSessionTable.KeysEqual<string, string>(name, StringResolver.DecodeString(8L, null, 994157579, 6), 'n', '\0') ? 1 : 0;
-                    this.header.Source.ႠႭ(this.offset);
-                    string current = this.header.Source.ႠႷ() as string;
+                    this.header.Source.SetMarker(this.offset);
+                    string current = this.header.Source.PeekString() as string;
                     this.currentName = SmpSessionTable.KeysEqual<string, string>(current, MelmeTro.Formatters.toitalic.Ⴃ(991545756, '\u009F', 6), 'ρ', 'ί')
                                        || current.Equals(nsoftware.IPWorks.ECertMgr.Ⴍ(8, 6, 675264715))
                         ? ResponseParser.DecodeStringAlternate(4, 333513046, '\u0083')

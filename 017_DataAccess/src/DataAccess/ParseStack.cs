@@ -126,40 +126,5 @@ namespace DataAccess
             return local_iTopIndex;
         }
 
-        // The element stack under the names ColumnReader3 calls on its header's Source.
-        internal void ႠႣ(string name)
-        {
-            Push(name);
-        }
-
-        internal void ႠႥ()
-        {
-            Pop();
-        }
-
-        internal string ႠႷ()
-        {
-            return PeekString();
-        }
-
-        internal int ႠႠ()
-        {
-            return GetDepth();
-        }
-
-        internal void ႠႠ(int value)
-        {
-            SetTopInt(value);
-        }
-
-        internal string ႠႨ(int index)
-        {
-            return GetString(index);
-        }
-
-        internal void ႠႭ(int marker)
-        {
-            SetMarker(marker);
-        }
     }
 }
