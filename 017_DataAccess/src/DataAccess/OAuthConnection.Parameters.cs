@@ -228,7 +228,7 @@ namespace DataAccess
 			buffer.AppendText(this.settings.Label);
 			// Appends '?' when the label holds no query marker yet, otherwise '&', so the extra
 			// pairs extend an address that already carries parameters.
-			buffer.Append(IndexEncoder.IndexOfSequence<string, string>(this.settings.Label, ReturnValueCommand.DecodeTableEntry(1079453051, 26, 0, 7L), 410, 389) < 0 ? '?' : '&');
+			buffer.AppendChar(IndexEncoder.IndexOfSequence<string, string>(this.settings.Label, ReturnValueCommand.DecodeTableEntry(1079453051, 26, 0, 7L), 410, 389) < 0 ? '?' : '&');
 			this.RegisterValue(ResponseParser.DecodeStringAlternate(2, 333560693, 'v'), this.accessToken);
 			// States equal to 4, or a permitted redirect, pick the first response value; all
 			// others pick the second.
