@@ -13,9 +13,9 @@ namespace DataAccess {
             // Block modes fill the second key array and feedback modes the first; ProcessBlock
             // picks the matching AesCore routine by the same mode test.
             if (Mode != CipherMode.CFB && Mode != CipherMode.OFB) {
-                Rounds = AesCore.ႭႤ(rgbKey, new uint[64], RoundKeys);
+                Rounds = AesCore.ExpandKey(rgbKey, new uint[64], RoundKeys);
             } else {
-                Rounds = AesCore.ႭႤ(rgbKey, RoundKeys, new uint[64]);
+                Rounds = AesCore.ExpandKey(rgbKey, RoundKeys, new uint[64]);
             }
 
             // These base flags are set once, after the keys are derived.
@@ -25,9 +25,9 @@ namespace DataAccess {
 
         protected override void ProcessBlock() {
             if (Mode != CipherMode.CFB && Mode != CipherMode.OFB) {
-                AesCore.ႭႭ(InputBuffer, RoundKeys, Rounds);
+                AesCore.DecryptBlock(InputBuffer, RoundKeys, Rounds);
             } else {
-                AesCore.ႭႰ(InputBuffer, RoundKeys, Rounds);
+                AesCore.EncryptBlock(InputBuffer, RoundKeys, Rounds);
             }
         }
 

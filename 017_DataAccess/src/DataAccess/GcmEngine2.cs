@@ -45,7 +45,7 @@ namespace DataAccess {
             byte[] hashKey;
             hashKey = new byte[16];
             // H is the encryption of the all-zero block.
-            AesCore.ႭႰ(hashKey, state.workWords, state.rounds);
+            AesCore.EncryptBlock(hashKey, state.workWords, state.rounds);
             ulong upper;
             upper = ReadUInt32BigEndian(hashKey, 0);
             ulong lower;
@@ -253,7 +253,7 @@ namespace DataAccess {
 
                 IncrementCounter(state);
                 Array.Copy(state.Buffer2, 0, state.Buffer4, 0, 16);
-                AesCore.ႭႰ(state.Buffer4, state.workWords, state.rounds);
+                AesCore.EncryptBlock(state.Buffer4, state.workWords, state.rounds);
                 state.Checksum = 0u;
                 state.position = 2;
             }
@@ -282,7 +282,7 @@ namespace DataAccess {
                         MultiplyH(state, state.Buffer1);
                         IncrementCounter(state);
                         Array.Copy(state.Buffer2, 0, state.Buffer4, 0, 16);
-                        AesCore.ႭႰ(state.Buffer4, state.workWords, state.rounds);
+                        AesCore.EncryptBlock(state.Buffer4, state.workWords, state.rounds);
                     }
                 } else {
                     for (; offset < (plainText.Length & -16); offset += 16) {
@@ -295,7 +295,7 @@ namespace DataAccess {
                         MultiplyH(state, state.Buffer1);
                         IncrementCounter(state);
                         Array.Copy(state.Buffer2, 0, state.Buffer4, 0, 16);
-                        AesCore.ႭႰ(state.Buffer4, state.workWords, state.rounds);
+                        AesCore.EncryptBlock(state.Buffer4, state.workWords, state.rounds);
                     }
                 }
             }
@@ -309,7 +309,7 @@ namespace DataAccess {
                     MultiplyH(state, state.Buffer1);
                     IncrementCounter(state);
                     Array.Copy(state.Buffer2, 0, state.Buffer4, 0, 16);
-                    AesCore.ႭႰ(state.Buffer4, state.workWords, state.rounds);
+                    AesCore.EncryptBlock(state.Buffer4, state.workWords, state.rounds);
                     state.Checksum = 0u;
                 }
 
@@ -359,7 +359,7 @@ namespace DataAccess {
 
             MultiplyH(state, state.Buffer1);
             Array.Copy(state.Buffer3, 0, state.Buffer4, 0, 16);
-            AesCore.ႭႰ(state.Buffer4, state.workWords, state.rounds);
+            AesCore.EncryptBlock(state.Buffer4, state.workWords, state.rounds);
             for (int i = 0; i < 16 && i < tag.Length; i++) {
                 tag[i] = (byte)(state.Buffer4[i] ^ state.Buffer1[i]);
             }

@@ -155,14 +155,14 @@ namespace DataAccess
 			: base(iv, 16, 16, mode, padding)
 		{
 			wordBuffer.Table = new uint[1024];
-			AesCore.ႣႣ(key, roundKeys, wordBuffer.Table);
+			AesCore.ExpandTwofishKey(key, roundKeys, wordBuffer.Table);
 			IsReusable = true;
 			AllowsMultipleBlocks = true;
 		}
 
 		protected override void ProcessBlock()
 		{
-			AesCore.ႣႭ(ChainBlock, roundKeys, wordBuffer.Table);
+			AesCore.TwofishEncryptBlock(ChainBlock, roundKeys, wordBuffer.Table);
 		}
 	}
 	internal sealed class AesDecryptTransform : BlockModeTransform
@@ -174,7 +174,7 @@ namespace DataAccess
 		internal AesDecryptTransform(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding)
 			: base(iv, 16, 16, mode, padding)
 		{
-			AesCore.ႣႣ(key, roundKeys, tables);
+			AesCore.ExpandTwofishKey(key, roundKeys, tables);
 			IsReusable = true;
 			AllowsMultipleBlocks = true;
 		}
@@ -185,11 +185,11 @@ namespace DataAccess
 			// ECB and CBC use the inverse cipher here, while CFB and OFB need the forward one.
 			if (!useForward)
 			{
-				AesCore.ႣႳ(ChainBlock, roundKeys, tables);
+				AesCore.TwofishDecryptBlock(ChainBlock, roundKeys, tables);
 			}
 			else
 			{
-				AesCore.ႣႭ(ChainBlock, roundKeys, tables);
+				AesCore.TwofishEncryptBlock(ChainBlock, roundKeys, tables);
 			}
 		}
 	}
