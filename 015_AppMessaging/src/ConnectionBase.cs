@@ -1459,17 +1459,9 @@ namespace App.Messaging
       return "";
     }
 
-    // the short names the data-access layers call these under
-    public bool w(String name, bool defaultValue) { return GetBoolProperty(name, defaultValue); }
-    public INameMapper jW() { return GetAuxiliaryHandler(); }
-    public String jG() { return GetLocation(); }
-    public String jI() { return GetEffectiveSchema(); }
-    public String jV() { return GetDefaultLocation(); }
-    public bool jz() { return IsUpperCaseIdentifiers(); }
+    // the other names the data-access layers call these under
     public bool UseUppercaseNames() { return IsUpperCaseIdentifiers(); }
     public bool IsOfflineMode() { return GetOfflineFlag(); }
-    public String[] E() { return ListCatalogs(); }
-    public SchemaInfo[] O(String catalog) { return ListSchemas(catalog); }
     public void Log(String message, int level) { WriteLog(message, level); }
 
     public TableInfoList FindTablesAndViews(String catalog, String schema, String table, bool includeEmpty)

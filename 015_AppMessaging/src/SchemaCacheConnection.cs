@@ -157,7 +157,7 @@ namespace App.Messaging {
 		/// </summary>
 		public override ColumnInfo[] GetColumns(String catalog, String schema, String table) {
 			String generateSchemaFiles = ConnectionHandle.GetConnectionProperty("GenerateSchemaFiles");
-			Boolean ignoreGenerate = ConnectionHandle.w("_ignore_generateschemafiles", false);
+			Boolean ignoreGenerate = ConnectionHandle.GetBoolProperty("_ignore_generateschemafiles", false);
 			// An empty setting or the _ignore_generateschemafiles flag both mean no generation.
 			if (StringUtil.IsNullOrEmpty(generateSchemaFiles) || ignoreGenerate) {
 				generateSchemaFiles = "Never";
@@ -594,7 +594,7 @@ namespace App.Messaging {
 
 		private void AddColumns(String tableName, ItemList<DataRow2> rows, ItemList<ColumnInfo> columns) {
 			int ordinal = 0;
-			bool normalizeSchema = ConnectionHandle.w("Normalizeschema", false);
+			bool normalizeSchema = ConnectionHandle.GetBoolProperty("Normalizeschema", false);
 			for (int i = 0; i < rows.E(); i++) {
 				String isList = "false";
 				DataRow2 row = rows.DT(i);
@@ -651,7 +651,7 @@ namespace App.Messaging {
 								continue;
 							}
 						}
-						if (ConnectionHandle.jz()) {
+						if (ConnectionHandle.IsUpperCaseIdentifiers()) {
 							name = name.ToUpper();
 						}
 						ItemList<string> extra = new ItemList<string>();
@@ -716,7 +716,7 @@ namespace App.Messaging {
 			// Entries are added in priority order: mapped names, then directory files, then
 			// embedded schemas; AddUnique keyed on file name keeps the earlier source.
 			UniqueList<DataRow2> files = new UniqueList<DataRow2>();
-			INameMapper mapper = ConnectionHandle.jW();
+			INameMapper mapper = ConnectionHandle.GetAuxiliaryHandler();
 			String directory;
 			if (mapper != null) {
 				using (ItemEnumerator2<String> nameEnumerator = mapper.ListSchemaNames().N()) {
@@ -731,13 +731,13 @@ namespace App.Messaging {
 					}
 				}
 			}
-			String location = ConnectionHandle.jG();
+			String location = ConnectionHandle.GetLocation();
 			directory = "";
 			if (!StringUtil.IsNullOrEmpty(location)) {
 				// A set location selects one directory source, otherwise another is used.
-				directory = StringUtil.ExpandEnvironmentVariables(ConnectionHandle.jI());
+				directory = StringUtil.ExpandEnvironmentVariables(ConnectionHandle.GetEffectiveSchema());
 			} else {
-				directory = StringUtil.ExpandEnvironmentVariables(ConnectionHandle.jV());
+				directory = StringUtil.ExpandEnvironmentVariables(ConnectionHandle.GetDefaultLocation());
 			}
 			if (!StringUtil.IsNullOrEmpty(directory)) {
 				DirectoryInfo directoryInfo = new DirectoryInfo(directory);
@@ -755,7 +755,7 @@ namespace App.Messaging {
 				}
 			}
 			// Embedded schemas are included unless ExcludeEmbeddedSchemas is true.
-			if (!ConnectionHandle.w("ExcludeEmbeddedSchemas", false)) {
+			if (!ConnectionHandle.GetBoolProperty("ExcludeEmbeddedSchemas", false)) {
 				foreach (String embeddedName in GetQueryExecutor().GetSchema().GetFileNames()) {
 					if (IsScriptFile(embeddedName)) {
 						DataRow2 record = RecordFactory.CreateEmptyRecord();
@@ -997,7 +997,7 @@ namespace App.Messaging {
 			// Both options on: every catalog is listed, or one null catalog when the list is null,
 			// and schemas lacking a catalog get the current one.
 			if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleCatalogs) && DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleSchemas)) {
-				String[] catalogList = ConnectionHandle.E();
+				String[] catalogList = ConnectionHandle.ListCatalogs();
 				int catalogCount = catalogList == null ? 1 : catalogList.Length;
 				for (int i = 0; i < catalogCount; i++) {
 					String catalogName = null;
@@ -1007,7 +1007,7 @@ namespace App.Messaging {
 							continue;
 						}
 					}
-					SchemaInfo[] catalogSchemas = ConnectionHandle.O(catalogName);
+					SchemaInfo[] catalogSchemas = ConnectionHandle.ListSchemas(catalogName);
 					for (int j = 0; catalogSchemas != null && j < catalogSchemas.Length; j++) {
 						SchemaInfo schemaInfo = catalogSchemas[j];
 						if (schema == null || StringUtil.EqualsIgnoreCase(schema, schemaInfo.GetSchemaName())) {
@@ -1019,7 +1019,7 @@ namespace App.Messaging {
 					}
 				}
 			} else if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleCatalogs)) {
-				catalogNames = ConnectionHandle.E();
+				catalogNames = ConnectionHandle.ListCatalogs();
 				if (catalogNames != null && catalogNames.Length > 0) {
 					foreach (String catalogName in catalogNames) {
 						if (catalog == null || StringUtil.EqualsIgnoreCase(catalog, catalogName)) {
@@ -1030,7 +1030,7 @@ namespace App.Messaging {
 					}
 				}
 			} else if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.SupportsMultipleSchemas)) {
-				SchemaInfo[] catalogSchemas = ConnectionHandle.O(defaultCatalog);
+				SchemaInfo[] catalogSchemas = ConnectionHandle.ListSchemas(defaultCatalog);
 				for (int i = 0; catalogSchemas != null && i < catalogSchemas.Length; i++) {
 					SchemaInfo schemaInfo = catalogSchemas[i];
 					if (catalog == null || StringUtil.EqualsIgnoreCase(catalog, defaultCatalog)) {
