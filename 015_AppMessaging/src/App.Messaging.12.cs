@@ -118,7 +118,7 @@ namespace App.Messaging {
                 if ((((this.CurrentResourceType.Outputs == null) 
                             || (this.CurrentResourceType.Outputs.v() == 0)) 
                             && (this.RowCount <= 0))) {
-                    DataRecord response = context.r("_response");
+                    DataRecord response = context.GetItemByKey("_response");
                     if ((response != null)) {
                         response.KY("statuscode", (""
                                     + (204 + "")));
@@ -129,7 +129,7 @@ namespace App.Messaging {
             base.Begin(context);
         }
         protected internal override void SetStatusCode(RequestContext context, bool failed) {
-            DataRecord response = context.r("_response");
+            DataRecord response = context.GetItemByKey("_response");
             if ((response != null)) {
                 if (failed) {
                     response.KY("statuscode", "400");

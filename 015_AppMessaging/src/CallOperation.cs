@@ -527,7 +527,7 @@ namespace App.Messaging
 				}
 				if (operation.pushedMetaScope)
 				{
-					context.Sg();
+					context.PopMeta();
 				}
 				// The auth token is restored unconditionally because Initialize may have
 				// overwritten it with the authtoken parameter for the duration of the call.
@@ -969,7 +969,7 @@ namespace App.Messaging
 			}
 			// Pushes this call as the current operation scope. ownsScope is set right after so the
 			// finally in RunOperation pops it only when the push happened.
-			context.Sg(this);
+			context.PushCallback(this);
 			ownsScope = true;
 			responseWriter = context.SS();
 			outputName = context.UniqueName(outKey);

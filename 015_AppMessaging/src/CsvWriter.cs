@@ -272,10 +272,10 @@ namespace App.Messaging
 						text3 = text2 + ".csv";
 					}
 				}
-				bool flag6 = context.r("") != null;
+				bool flag6 = context.GetItemByKey("") != null;
 				if (flag6)
 				{
-					context.r("").KY("Content-Disposition", "attachment; filename=" + text3);
+					context.GetItemByKey("").KY("Content-Disposition", "attachment; filename=" + text3);
 				}
 				this.delimiter = ',';
 			}
@@ -295,10 +295,10 @@ namespace App.Messaging
 						text4 = text2 + ".tsv";
 					}
 				}
-				bool flag9 = context.r("") != null;
+				bool flag9 = context.GetItemByKey("") != null;
 				if (flag9)
 				{
-					context.r("").KY("Content-Disposition", "attachment; filename=" + text4);
+					context.GetItemByKey("").KY("Content-Disposition", "attachment; filename=" + text4);
 				}
 				this.delimiter = '\t';
 			}

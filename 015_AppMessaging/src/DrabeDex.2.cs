@@ -1591,7 +1591,7 @@ internal sealed class FeedScriptHost : ResponseContext
         script.CreateNamedItem(name).zn(data);
       }
       public void ExecuteQuery(string first, string second, string third){
-        script.r().RegisterName(first, second, third);
+        script.GetSchemaLookup().RegisterName(first, second, third);
       }
 
     }

@@ -315,43 +315,43 @@ namespace App.Messaging
 				IRecordView view = ContextProvider.GetDefaultContext();
 				if (view == null || view.GetWriter().I() < 400)
 				{
-					context.r("_response").KY("statuscode", "400");
+					context.GetItemByKey("_response").KY("statuscode", "400");
 					return;
 				}
 			}
 			else if (StringUtil.EqualsIgnoreCase(httpMethod, "post"))
 			{
-				if (context.r("") != null)
+				if (context.GetItemByKey("") != null)
 				{
 					if (KeyBuffer != null && KeyBuffer.I > 0)
 					{
-						context.r("").KY("Location", string.Concat(BaseUri, ResourceName, KeyBuffer));
+						context.GetItemByKey("").KY("Location", string.Concat(BaseUri, ResourceName, KeyBuffer));
 					}
-					context.r("_response").KY("statuscode", "201");
+					context.GetItemByKey("_response").KY("statuscode", "201");
 					return;
 				}
 			}
 			else if (StringUtil.EqualsIgnoreCase(httpMethod, "put") || StringUtil.EqualsIgnoreCase(httpMethod, "patch") || StringUtil.EqualsIgnoreCase(httpMethod, "merge"))
 			{
-				if (context.r("") != null)
+				if (context.GetItemByKey("") != null)
 				{
 					if (ProtocolVersion == Version4)
 					{
 						if (OutputBuffer != null && OutputBuffer.I > 0)
 						{
-							context.r("_response").KY("statuscode", "200");
+							context.GetItemByKey("_response").KY("statuscode", "200");
 							return;
 						}
-						context.r("_response").KY("statuscode", "204");
+						context.GetItemByKey("_response").KY("statuscode", "204");
 						return;
 					}
 				}
 			}
 			else if (StringUtil.EqualsIgnoreCase(httpMethod, "delete"))
 			{
-				if (context.r("") != null)
+				if (context.GetItemByKey("") != null)
 				{
-					context.r("_response").KY("statuscode", "204");
+					context.GetItemByKey("_response").KY("statuscode", "204");
 				}
 			}
 		}

@@ -223,9 +223,9 @@ namespace App.Messaging
 		public override void End(RequestContext u)
 		{
 			base.End(u);
-			if (u.r("") != null)
+			if (u.GetItemByKey("") != null)
 			{
-				u.r("").KY("Content-Type", ContentType);
+				u.GetItemByKey("").KY("Content-Type", ContentType);
 			}
 			if (MirorelHelpers.TraceContains("ex_non_rss", u.responseState))
 			{

@@ -99,7 +99,7 @@ namespace App.Messaging
 
             // Namespace and prefix are evaluated only when their attributes were given; otherwise
             // null is passed.
-            request.r().RegisterName(path, namespaceName != null ? namespaceName.Evaluate(request) : null, prefix != null ? prefix.Evaluate(request) : null);
+            request.GetSchemaLookup().RegisterName(path, namespaceName != null ? namespaceName.Evaluate(request) : null, prefix != null ? prefix.Evaluate(request) : null);
         }
 
         public string ToText()

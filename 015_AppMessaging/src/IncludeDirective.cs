@@ -181,7 +181,7 @@ namespace App.Messaging
                         // A class precompiled from the same root path is preferred over parsing
                         // the file. Any MirorelException during this lookup is ignored, and parsing is
                         // used instead.
-                        if (request.r().FindColumn(className, 5) != null)
+                        if (request.GetSchemaLookup().FindColumn(className, 5) != null)
                         {
                             source = request.GetCompiledScript(className);
                             ClassResource.SetLocation(request, source, baseDirectory, resolvedPath);

@@ -185,9 +185,9 @@ namespace App.Messaging
             {
                 g = i + ".json";
             }
-            if (e.r("") != null)
+            if (e.GetItemByKey("") != null)
             {
-                e.r("").KY("Content-Disposition", "attachment; filename=" + g);
+                e.GetItemByKey("").KY("Content-Disposition", "attachment; filename=" + g);
             }
             if (MirorelHelpers.TraceContains("addparen", e.responseState))
             {

@@ -550,8 +550,8 @@ namespace App.Messaging
 			{
 				string gadget = BuildGadget();
 
-				if (context.r("") != null)
-					context.r("").KY("Content-Type", "application/xml");
+				if (context.GetItemByKey("") != null)
+					context.GetItemByKey("").KY("Content-Type", "application/xml");
 
 				context.responseState.c = StringUtilities.mc(gadget);
 				return;
@@ -566,9 +566,9 @@ namespace App.Messaging
 
 				string workbook = BuildWorkbook(context.PeekInput(), format);
 
-				if (context.r("") != null) {
-					context.r("").KY("Content-Type", "application/vnd.ms-excel");
-					context.r("").KY("Content-Disposition",
+				if (context.GetItemByKey("") != null) {
+					context.GetItemByKey("").KY("Content-Type", "application/vnd.ms-excel");
+					context.GetItemByKey("").KY("Content-Disposition",
 							"attachment; filename=" + GetDisplayName() + ".xml");
 				}
 
@@ -587,7 +587,7 @@ namespace App.Messaging
 
 			if (context.responseState.hle != null && context.responseState.hle.Equals("info-j"))
 			{
-				context.r("").KY("Content-Type", "application/json;charset=utf-8");
+				context.GetItemByKey("").KY("Content-Type", "application/json;charset=utf-8");
 				string json = this.BuildInfoJson();
 				context.responseState.c = StringUtilities.mc(json);
 				return;

@@ -249,7 +249,7 @@ namespace App.Messaging {
 					string scheme = "";
 					if (view != null) {
 						// Checking in Authorization header first!
-						string authorization = context.r("").y( "Authorization" );
+						string authorization = context.GetItemByKey("").y( "Authorization" );
 						if (authorization != null && authorization.Length > 0) {
 							string[] parts = StringHelper.N(authorization, " ");
 							if (parts.Length > 1) {
@@ -340,7 +340,7 @@ namespace App.Messaging {
 			
 			// Ask the client for credentials.
 			if (authorized == false && view != null) {
-				DataRecord headers = context.r("");
+				DataRecord headers = context.GetItemByKey("");
 				string schemes = (this.authScheme == null ? "Basic" : this.authScheme.Evaluate(context));
 				if (StringUtil.EqualsIgnoreCase(schemes, "Basic") == true) {
 					headers.KY("WWW-Authenticate", "Basic realm=\"EvdeFen Web Server\"");
@@ -355,7 +355,7 @@ namespace App.Messaging {
 					headers.KY("WWW-Authenticate", "Digest");
 				}
 
-				DataRecord response = context.r("_response");
+				DataRecord response = context.GetItemByKey("_response");
 				if (MirorelHelpers.IsEmpty(user) == true) {
 					response.KY( "statuscode", "401" );
 					response.KY( "statusdescription", "Unauthorized." );

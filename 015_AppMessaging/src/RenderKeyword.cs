@@ -261,7 +261,7 @@ namespace App.Messaging
 				}
 				if (encoder!=null)
 				{
-					mctx.Sg();
+					mctx.PopMeta();
 				}
 			}
 		}
@@ -746,7 +746,7 @@ namespace App.Messaging
 							cname= templatename;
 						}
 						string bcname= CodeBuilder.GetDefaultNamespace(cname)+"."+CodeBuilder.GetClassName(cname);
-						if (mctx.r().FindColumn(bcname,5)!=null)
+						if (mctx.GetSchemaLookup().FindColumn(bcname,5)!=null)
 						{
 							target_script= mctx.GetCompiledScript(bcname);
 							ClassResource.SetLocation(mctx,target_script,mwd,templatename);
@@ -945,7 +945,7 @@ namespace App.Messaging
 
 			if (mODataWSDL && mctx.PeekInput().y("")!=null)
 			{
-				mctx.r("_input").KY("@wsdl",(string)null);
+				mctx.GetItemByKey("_input").KY("@wsdl",(string)null);
 				record.KY("odata:wsdl","true");
 				mctx.responseState.k= "";
 			}

@@ -1029,15 +1029,11 @@ namespace App.Messaging
         public DataRecord PopCurrent() { return this.PopOutput(); }
         public DataRecord NewOutputItem() { return this.CreateItem(); }
         public DataRecord GetRequestRecord() { return this.PeekMeta(); }
-        public DataRecord Sg() { return this.PopMeta(); }
         public IEventTarget GetEventTarget() { return this.PeekCallback(); }
-        public void Sg(IEventTarget callback) { this.PushCallback(callback); }
         public void PushTarget(IEventTarget callback) { this.PushCallback(callback); }
         public IEventTarget PopTarget() { return this.PopCallback(); }
         public void SetResultHandler(IEventTarget callback) { this.SetRootCallback(callback); }
         public DataRecord FindItem(string name) { return this.LookupItem(name); }
-        public DataRecord r(string key) { return this.GetItemByKey(key); }
-        public ISchemaLookup r() { return this.GetSchemaLookup(); }
         public void SetLine(int line) { this.SetStatusCode(line); }
         public void SetLineNumber(int line) { this.SetStatusCode(line); }
         public DataRecord GetHttpHeaders(string name) { return this.GetItemByKey(HttpHeadersKey); }

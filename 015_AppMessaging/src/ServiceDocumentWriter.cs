@@ -123,7 +123,7 @@ namespace App.Messaging
 			string format = context.GetRootMeta().y("odata:format");
 			if (MirorelHelpers.IsEmpty(format))
 			{
-				string accept = context.r("").y("Accept");
+				string accept = context.GetItemByKey("").y("Accept");
 				if (!MirorelHelpers.IsEmpty(accept))
 				{
 					if (!(accept.IndexOf("application/xml") > -1))

@@ -172,7 +172,7 @@ namespace App.Messaging
 			//copy an item
 			if (e.copyFromFormat != null)
 			{
-				DataRecord yTq = i.r(e.copyFromFormat.Evaluate(i));
+				DataRecord yTq = i.GetItemByKey(e.copyFromFormat.Evaluate(i));
 				if (yTq == null)
 				{
 					throw new ScriptException(e.ToText(), "The item " + e.copyFromFormat.Evaluate(i) + " does not exist.", e.element);

@@ -476,7 +476,7 @@ namespace App.Messaging {
 		/// and checks for a missing type before instantiating.
 		/// </summary>
 		public IRowSource LoadCompiledScript(string name, RequestContext context) {
-			ResolvedTarget target=context.r().FindColumn(name, 5);
+			ResolvedTarget target=context.GetSchemaLookup().FindColumn(name, 5);
 			if (target == null || target.TargetType == (Type)null) {
 				throw new MirorelException("mirorel:load_compiled_script", "The compiled script type '" + name + "' could not be found.");
 			}
@@ -493,7 +493,7 @@ namespace App.Messaging {
 		/// </summary>
 		private object FindInstance(string name, int kind, RequestContext context) {
 			ResolvedTarget target=null;
-			ISchemaLookup lookup=context.r();
+			ISchemaLookup lookup=context.GetSchemaLookup();
 			// When the name cannot be converted, the raw name is used unchanged for every lookup
 			// below.
 			string operationName=MirorelHelpers.ToOperationName(name);

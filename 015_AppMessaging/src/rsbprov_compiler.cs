@@ -573,7 +573,7 @@ namespace App.Messaging
             try
             {
                 this.target = e.PeekCallback();
-                e.Sg(this);
+                e.PushCallback(this);
                 if (e.PeekInput() != null && e.PeekInput().y("@info") != null)
                 {
                     e.responseState.k = "info";
@@ -695,7 +695,7 @@ namespace App.Messaging
                 else
                 {
                     string u = MirorelHelpers.NormalizeRootPath(this.urlParts[0]);
-                    if (e.r().FindColumn(CodeBuilder.GetDefaultNamespace(u) + "." + CodeBuilder.GetClassName(u), 5) != null)
+                    if (e.GetSchemaLookup().FindColumn(CodeBuilder.GetDefaultNamespace(u) + "." + CodeBuilder.GetClassName(u), 5) != null)
                     {
                         this.loader = new ClassResource(u, i);
                     }
@@ -769,7 +769,7 @@ namespace App.Messaging
             {
                 if (this.handled)
                 {
-                    this.parentContext.Sg();
+                    this.parentContext.PopMeta();
                 }
                 this.parentContext.responseState.u.x();
                 if (g)
@@ -1054,7 +1054,7 @@ namespace App.Messaging
 
         public static void Map(MapStatement g, RequestContext i)
         {
-            DataRecord l = i.r(g.fromFormat.Evaluate(i));
+            DataRecord l = i.GetItemByKey(g.fromFormat.Evaluate(i));
             if (l == null)
             {
                 throw new ScriptException(g.ToText(), "The input item " + g.fromFormat.Evaluate(i) + " could not be found.", g.node);
