@@ -125,7 +125,7 @@ namespace App.Messaging
 			// sources that have an output stream.
 			if (sourcePath != null) {
 				if (sourcePath.EndsWith (".rst") || sourcePath.EndsWith (".aspx")) {
-					if (context.SD () != null) {
+					if (context.GetOutputStream () != null) {
 						passThrough = false;
 					}
 				}
@@ -200,11 +200,11 @@ namespace App.Messaging
 						// The tee stream sends output both to the response stream and to the cache
 						// file. Finish closes it only when no error occurred, so a failed run
 						// leaves the cache partial rather than committed.
-						CacheTeeStream teeStream = new CacheTeeStream (context.SD (), feedStream, context);
+						CacheTeeStream teeStream = new CacheTeeStream (context.GetOutputStream (), feedStream, context);
 						cacheStream = teeStream;
-						context.Pt (teeStream);
+						context.SetOutputStream (teeStream);
 					} catch (Exception ex) {
-						context.w.u ("Could not open the cache file " + cacheFile + ".", ex);
+						context.Log.u ("Could not open the cache file " + cacheFile + ".", ex);
 					}
 				}
 			}
@@ -278,7 +278,7 @@ namespace App.Messaging
 				stream = (ByteStream2)fileService.OpenRead (cacheFile, "r", false);
 				int read = 0;
 				while ((read = stream.RUY (buffer)) != -1) {
-					context.SD ().fU (buffer, 0, read);
+					context.GetOutputStream ().fU (buffer, 0, read);
 				}
 				completed = true;
 			} catch (Exception) {
@@ -347,7 +347,7 @@ namespace App.Messaging
 					cacheStream.CloseCache ();
 				}
 			} catch (Exception ex) {
-				context.w.u ("Could not write to the cache.", ex);
+				context.Log.u ("Could not write to the cache.", ex);
 			}
 		}
 

@@ -971,7 +971,7 @@ namespace App.Messaging
 			// finally in RunOperation pops it only when the push happened.
 			context.PushCallback(this);
 			ownsScope = true;
-			responseWriter = context.SS();
+			responseWriter = context.GetOutputStream();
 			outputName = context.UniqueName(outKey);
 			resultContext = context.EnsureItem(outputName);
 			if (ignorePrefix != null)
@@ -1137,7 +1137,7 @@ namespace App.Messaging
 			{
 				ConnectionOptions options = MirorelHelpers.ParseMirorelName(feedName);
 				context.EnsureItem("_feeds").AppendAttr(options.Scheme, cacheKey);
-				context.S.L(cacheKey, savedFeeds);
+				context.Values.L(cacheKey, savedFeeds);
 			}
 		}
 		public string ToText()

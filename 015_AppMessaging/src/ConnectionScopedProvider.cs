@@ -17,8 +17,8 @@ namespace App.Messaging
 				Session.ResetExecutor();
 			}
 			RequestContext3 context = Session.GetExecutor();
-			((CallFacade)(object)context).GetContext().hrg.O = true;
-			((CallFacade)(object)context).GetContext().hrg.Q = true;
+			((CallFacade)(object)context).GetContext().Settings.O = true;
+			((CallFacade)(object)context).GetContext().Settings.Q = true;
 			context.SetContextAttribute("connection", connection);
 			CommandParameter[] parameters = new CommandParameter[1];
 			parameters[0] = new ConnectionPropertyAccessor(connection);

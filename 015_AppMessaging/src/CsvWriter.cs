@@ -170,11 +170,11 @@ namespace App.Messaging
 			try
 			{
 				byte[] bytes = StringUtilities.mg(this.buffer.ToString());
-				bool flag = context.hro != null;
+				bool flag = context.OutputStream != null;
 				if (flag)
 				{
-					context.hro.Wb(bytes);
-					context.hro.Ym();
+					context.OutputStream.Wb(bytes);
+					context.OutputStream.Ym();
 				}
 				this.buffer = new TextBuilder();
 			}

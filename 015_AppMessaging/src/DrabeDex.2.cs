@@ -1539,9 +1539,9 @@ internal sealed class FeedScriptHost : ResponseContext
       public void WriteOutput(string MesUser_Data){
         // Output is written and then flushed only when the script has an output target, and is
         // dropped otherwise.
-        if(script.SD() != null){
-          script.SD().Wb(StringUtilities.mc(MesUser_Data));
-          script.SD().Ym();
+        if(script.GetOutputStream() != null){
+          script.GetOutputStream().Wb(StringUtilities.mc(MesUser_Data));
+          script.GetOutputStream().Ym();
         }       
       }
 
@@ -1621,7 +1621,7 @@ internal sealed class ErrorLogger2 : LogService
       /// <summary>Issue a message to the log.</summary>
       public void Write(string level, string message){
         // A null script identifier is logged as an empty string.
-        script.w.O(script.responseState.w == null ? "" : script.responseState.w, level, message);
+        script.Log.O(script.responseState.w == null ? "" : script.responseState.w, level, message);
       }
     }
 }

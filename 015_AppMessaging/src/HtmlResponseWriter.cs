@@ -159,10 +159,10 @@ namespace App.Messaging
 			{
 				byte[] ae = StringUtilities.mg(buffer.ToString());
 
-				if (u.hro != null)
+				if (u.OutputStream != null)
 				{
-					u.hro.Wb(ae);
-					u.hro.Ym();
+					u.OutputStream.Wb(ae);
+					u.OutputStream.Ym();
 				}
 				buffer = new StringBuilder();
 			}

@@ -43,7 +43,7 @@ namespace App.Messaging
         /// </summary>
         public static void IncludeContents(IncludeFileDirective directive, RequestContext request)
         {
-            ByteStream2 output = request.SS();
+            ByteStream2 output = request.GetOutputStream();
             if (output == null)
             {
                 return;

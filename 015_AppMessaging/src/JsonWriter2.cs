@@ -92,10 +92,10 @@ namespace App.Messaging
             try
             {
                 byte[] g = StringUtilities.mg(this.Buffer.ToString());
-                if (e.hro != null)
+                if (e.OutputStream != null)
                 {
-                    e.hro.Wb(g);
-                    e.hro.Ym();
+                    e.OutputStream.Wb(g);
+                    e.OutputStream.Ym();
                 }
                 this.Buffer.s(0);
             }

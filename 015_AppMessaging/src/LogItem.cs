@@ -56,7 +56,7 @@ namespace App.Messaging
 			{
 				// The sink is taken from the context on the first write. While there is no sink,
 				// writes are dropped and are not stored either.
-				LogSink = this.requestContext.w;
+				LogSink = this.requestContext.Log;
 			}
 
 			if (LogSink != null)

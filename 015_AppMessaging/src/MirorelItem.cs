@@ -62,16 +62,16 @@ namespace App.Messaging
 			{
 				if (StringHelper.k(name, "templateCacheFile"))
 				{
-					if (context.hrq is CacheTeeStream)
+					if (context.inputStream is CacheTeeStream)
 					{
-						result = ((CacheTeeStream)context.hrq).GetCacheStream().GetFilePath();
+						result = ((CacheTeeStream)context.inputStream).GetCacheStream().GetFilePath();
 					}
 				}
 				else
 				{
-					if (StringHelper.k(name, "templateCacheKey") && context.hrq is CacheTeeStream)
+					if (StringHelper.k(name, "templateCacheKey") && context.inputStream is CacheTeeStream)
 					{
-						result = ((CacheTeeStream)context.hrq).GetCacheStream().GetCacheId();
+						result = ((CacheTeeStream)context.inputStream).GetCacheStream().GetCacheId();
 					}
 				}
 			}
@@ -81,9 +81,9 @@ namespace App.Messaging
 		{
 			if (StringHelper.k(name, "templateCacheFile"))
 			{
-				if (context.hrq is CacheTeeStream)
+				if (context.inputStream is CacheTeeStream)
 				{
-					FeedCacheStream cache = ((CacheTeeStream)context.hrq).GetCacheStream();
+					FeedCacheStream cache = ((CacheTeeStream)context.inputStream).GetCacheStream();
 					// The literal text "NULL" clears the setting.
 					if (value.Equals("NULL"))
 					{
@@ -99,9 +99,9 @@ namespace App.Messaging
 			{
 				if (StringHelper.k(name, "templateCacheKey"))
 				{
-					if (context.hrq is CacheTeeStream)
+					if (context.inputStream is CacheTeeStream)
 					{
-						FeedCacheStream cache = ((CacheTeeStream)context.hrq).GetCacheStream();
+						FeedCacheStream cache = ((CacheTeeStream)context.inputStream).GetCacheStream();
 						if (value.Equals("NULL"))
 						{
 							cache.SetCacheId(null);

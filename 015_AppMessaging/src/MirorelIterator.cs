@@ -460,9 +460,9 @@ namespace App.Messaging {
                }
                DataRecord record = null;
                
-               RequestContext copy = source.NewCleanContext(target, source.hro, source.hrq, record);
+               RequestContext copy = source.NewCleanContext(target, source.OutputStream, source.inputStream, record);
                copy.responseState = ServiceRequest.Clone(source.responseState);
-               copy.J = source.J;
+               copy.contextSettings = source.contextSettings;
 
                for(int i = 0; i < copy.responseState.Trailers.v(); i++) {
                     string key = (string) source.responseState.Trailers.v(i);

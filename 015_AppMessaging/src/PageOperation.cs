@@ -193,7 +193,7 @@ namespace App.Messaging {
 			// Ask the authorization handlers.
 			if (!authorized) {			
 				// Obtain a separate environment for authorization
-				RequestContext childContext = context.NewChildContext(context.PeekCallback(), context.hro, context.hrq);
+				RequestContext childContext = context.NewChildContext(context.PeekCallback(), context.OutputStream, context.inputStream);
 				childContext.responseState = ServiceRequest.Clone(context.responseState);
 				childContext.responseState.Accept = null;
 				

@@ -45,10 +45,10 @@ namespace App.Messaging
 			{
 				byte[] mdata= StringUtilities.mg(this.buffer.ToString());
 
-				if (mctx.hro!=null)
+				if (mctx.OutputStream!=null)
 				{
-					mctx.hro.Wb(mdata);
-					mctx.hro.Ym();
+					mctx.OutputStream.Wb(mdata);
+					mctx.OutputStream.Ym();
 				}
 
 				this.buffer= new TextBuilder();
@@ -189,8 +189,8 @@ namespace App.Messaging
 				{
 					MemoryStreamBuffer mdest= new MemoryStreamBuffer();
 
-					keys= mctx.SD();
-					mctx.Pt(mdest);
+					keys= mctx.GetOutputStream();
+					mctx.SetOutputStream(mdest);
 
 					thisObj.RunChildren(mctx);
 
@@ -211,7 +211,7 @@ namespace App.Messaging
 					throw new ScriptException(thisObj.ToText(),"Unable to write to the template stream.",thisObj.node);
 				}
 				finally{
-					mctx.Pt(keys);
+					mctx.SetOutputStream(keys);
 				}
 				if (mdescr!=null && mdescr.Equals(""))
 				{
@@ -526,10 +526,10 @@ namespace App.Messaging
 				new_ctx= mctx.NewChildContext(thisObj,null,keys);
 			}
 			else {
-				new_ctx= mctx.NewChildContext(thisObj,null,mctx.SD());
+				new_ctx= mctx.NewChildContext(thisObj,null,mctx.GetOutputStream());
 			}
 			new_ctx.responseState= mctx.responseState;
-			new_ctx.S= mctx.S;
+			new_ctx.Values= mctx.Values;
 
 			for (int i= 0; i<new_ctx.responseState.U.v(); i++)
 			{
@@ -579,7 +579,7 @@ namespace App.Messaging
 						{
 							if (thisObj.renderTo==null)
 							{
-								old_ctx.SD().Wb(outputData);
+								old_ctx.GetOutputStream().Wb(outputData);
 							}
 							else
 							{

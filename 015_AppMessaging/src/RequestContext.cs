@@ -998,25 +998,19 @@ namespace App.Messaging
 
         // ---- the names the script elements call these under ----
 
-        internal ContextSettings J = new ContextSettings();
-        internal ContextSettings hrg { get { return this.J; } }
-        public ContextSettings GetSettings() { return this.J; }
-        public ContextSettings SU() { return this.J; }
-        internal ValueStack C { get { return this.pathStack; } }
+        internal ContextSettings contextSettings = new ContextSettings();
+        internal ContextSettings Settings { get { return this.contextSettings; } }
+        public ContextSettings GetSettings() { return this.contextSettings; }
         internal ValueStack Scope { get { return this.pathStack; } }
         internal ValueStack Environment { get { return this.pathStack; } }
         public ConnectionBase GetConnection() { return (ConnectionBase)this.GetObject("connection"); }
-        internal PropertyMap S { get { return this.values; } set { this.values = value; } }
+        internal PropertyMap Values { get { return this.values; } set { this.values = value; } }
         internal PropertyMap SavedFeeds { get { return this.values; } }
-        internal ErrorLogger w { get { return this.Logger; } }
         internal ErrorLogger Log { get { return this.Logger; } }
-        internal ByteStream2 hro { get { return this.OutputStream; } set { this.OutputStream = value; } }
         internal ByteStream2 outputStream { get { return this.OutputStream; } }
-        internal ByteStream2 hrq { get { return this.inputStream; } set { this.inputStream = value; } }
         internal ByteStream2 InputStream { get { return this.inputStream; } }
-        public ByteStream2 SD() { return this.OutputStream; }
-        public ByteStream2 SS() { return this.OutputStream; }
-        public void Pt(ByteStream2 stream) { this.OutputStream = stream; }
+        public ByteStream2 GetOutputStream() { return this.OutputStream; }
+        public void SetOutputStream(ByteStream2 stream) { this.OutputStream = stream; }
 
         public DataRecord GetInput() { return this.PeekInput(); }
         public DataRecord GetInputItem() { return this.PeekInput(); }

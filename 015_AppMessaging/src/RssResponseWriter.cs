@@ -199,9 +199,9 @@ namespace App.Messaging
 				k = StringUtilities.mg(buffer.ToString());
 
 
-				if ((l == null) && (i != null) && (i.hro != null))
+				if ((l == null) && (i != null) && (i.OutputStream != null))
 				{
-					l = i.hro;
+					l = i.OutputStream;
 				}
 
 				if (l != null)

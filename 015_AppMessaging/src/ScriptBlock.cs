@@ -369,7 +369,7 @@ namespace App.Messaging
                             vars.ResetAttr(prefix, uri);
                         }
 
-                        if (context.SU().hlh)
+                        if (context.GetSettings().hlh)
                         {
                             input.ClearAttr(null);
                             input.Yf();

@@ -65,7 +65,7 @@ namespace App.Messaging
 			{
 				if (sourceKey != null)
 				{
-					e.C.p(sourceKey);
+					e.Scope.p(sourceKey);
 				}
 				if (rootElement != null)
 				{
@@ -76,7 +76,7 @@ namespace App.Messaging
 			{
 				if (sourceKey != null)
 				{
-					e.C.x();
+					e.Scope.x();
 				}
 			}
 		}

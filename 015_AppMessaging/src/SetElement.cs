@@ -206,8 +206,8 @@ namespace App.Messaging
 				try
 				{
 					MemoryStreamBuffer n = new MemoryStreamBuffer();
-					l = e.SD();
-					e.Pt(n);
+					l = e.GetOutputStream();
+					e.SetOutputStream(n);
 
 					IReadable o = element.fw().j();
 					while (o.HasValue())
@@ -222,7 +222,7 @@ namespace App.Messaging
 				}
 				finally
 				{
-					e.Pt(l);
+					e.SetOutputStream(l);
 				}
 			}
 			else if (literalValue != null)

@@ -172,7 +172,7 @@ namespace App.Messaging {
 		}
 
 		public void SetOutputStream(Stream stream) {
-			((CallFacade)(object)Executor).GetContext().hro=(ByteStream2)stream;
+			((CallFacade)(object)Executor).GetContext().OutputStream=(ByteStream2)stream;
 		}
 
 		public void SetSource(EventSource source) {
@@ -244,7 +244,7 @@ namespace App.Messaging {
 		}
 
 		public void SetInputStream(Stream stream) {
-			((CallFacade)(object)Executor).GetContext().hrq=(ByteStream2)stream;
+			((CallFacade)(object)Executor).GetContext().inputStream=(ByteStream2)stream;
 		}
 
 		/// <summary>
@@ -357,16 +357,16 @@ namespace App.Messaging {
 		/// </summary>
 		public void CompileToOutput(string path, string transformPath, string target) {
 			RequestContext context=((CallFacade)(object)Executor).GetContext();
-			string fullPath=MirorelHelpers.CombinePath(context, (string)context.C.i(), path);
+			string fullPath=MirorelHelpers.CombinePath(context, (string)context.Scope.i(), path);
 			ScriptCompiler compiler=new ScriptCompiler(fullPath);
 			compiler.SetPreserveWhitespace(true);
 			compiler.SetTransformPath(transformPath);
 			compiler.LoadFile();
 			CodeBuilder builder=CodeBuilder.Create(target);
 			compiler.Emit(builder, fullPath);
-			if (context.SS() != null) {
+			if (context.GetOutputStream() != null) {
 				try {
-					context.SS().Wb(StringHelper.NE(builder.ToString()));
+					context.GetOutputStream().Wb(StringHelper.NE(builder.ToString()));
 				}
 				catch (IOException ex) {
 					// Only IOException is wrapped as an MirorelException; other errors from the write

@@ -509,7 +509,7 @@ namespace App.Messaging
             }
             try
             {
-                r.KG("_path", (string)g.C.i());
+                r.KG("_path", (string)g.Scope.i());
                 CallFacade v = new CallFacade(g, n, o, p, this);
                 ExecuteQuery(e, v);
             }
@@ -734,8 +734,8 @@ namespace App.Messaging
             this.parentContext.responseState.u.p((object)this.loader.GetRows());
             if (g)
             {
-                responseStream = e.hro;
-                secondaryStream = e.SD();
+                responseStream = e.OutputStream;
+                secondaryStream = e.GetOutputStream();
             }
             RequestContext l = this.parentContext.NewChildContext(this, responseStream, secondaryStream);
             l.responseState = this.parentContext.responseState;
@@ -755,7 +755,7 @@ namespace App.Messaging
             r.zn(this.inputRecord);
             r.zn(this.inputItem);
             l.ApplyFormatAttributes();
-            l.J = e.J;
+            l.contextSettings = e.contextSettings;
             this.aggregatedValues = new ObjectList3();
             try
             {
@@ -774,8 +774,8 @@ namespace App.Messaging
                 this.parentContext.responseState.u.x();
                 if (g)
                 {
-                    e.hro = l.hro;
-                    e.Pt(l.SD());
+                    e.OutputStream = l.OutputStream;
+                    e.SetOutputStream(l.GetOutputStream());
                 }
             }
         }
