@@ -170,7 +170,7 @@ namespace App.Messaging {
 									// A bare * expands into every per-table wildcard gathered by
 									// BuildWildcardMap. Each set of columns is re-qualified with
 									// the table details of its first metadata column.
-									using (ItemEnumerator2<EvdeFen.Sql.SqlColumn> wildcardsEnum = wildcardColumns.N()) {
+									using (ItemEnumerator2<EvdeFen.Sql.SqlColumn> wildcardsEnum = wildcardColumns.Iterate()) {
 										while (wildcardsEnum.MoveNext()) {
 											EvdeFen.Sql.SqlColumn wildcard = wildcardsEnum.s;
 
@@ -386,7 +386,7 @@ namespace App.Messaging {
 				table = new EvdeFen.Sql.SqlTable(table.GetCatalog(), table.GetSchema(), table.GetName(), table.GetAlias(), join, table.GetNestedJoin(), table.GetQuery(), table.GetTableValueFunction(), table.GetCrossApply());
 
 				if (joinColumns.x() > 0) {
-					using (ItemEnumerator2<string> enumerator = joinAliases.N()) {
+					using (ItemEnumerator2<string> enumerator = joinAliases.Iterate()) {
 						while (enumerator.MoveNext()) {
 							string str4 = enumerator.s;
 							EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> value = joinColumns.r(str4);
@@ -480,7 +480,7 @@ namespace App.Messaging {
 								}
 							} else if (tableColumns.x() > 0) {
 								// A bare * emits every registered alias's columns in FROM order.
-								using (ItemEnumerator2<string> enumerator2 = aliases.N()) {
+								using (ItemEnumerator2<string> enumerator2 = aliases.Iterate()) {
 									while (enumerator2.MoveNext()) {
 										string key2 = enumerator2.s;
 
@@ -561,7 +561,7 @@ namespace App.Messaging {
 					}
 				}
 
-				using (ItemEnumerator2<EvdeFen.Sql.SqlColumn> wildcardsEnum = wildcards.N()) {
+				using (ItemEnumerator2<EvdeFen.Sql.SqlColumn> wildcardsEnum = wildcards.Iterate()) {
 					while (wildcardsEnum.MoveNext()) {
 						EvdeFen.Sql.SqlColumn wildcard = wildcardsEnum.s;
 

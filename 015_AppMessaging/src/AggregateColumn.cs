@@ -302,7 +302,7 @@ namespace App.Messaging
             {
                 if (context.Count > index)
                 {
-                    return (CountingValue) context.DT(index);
+                    return (CountingValue) context.Get(index);
                 }
                 return new CountingValue(null);
             }
@@ -322,7 +322,7 @@ namespace App.Messaging
 
             public IValue Fetch(IEvaluationContext context)
             {
-                CountingValue state = (CountingValue) context.DT(index);
+                CountingValue state = (CountingValue) context.Get(index);
                 return Transform(state);
             }
 
@@ -483,7 +483,7 @@ namespace App.Messaging
             {
                 if (context.Count > index)
                 {
-                    return (CountingValue) context.DT(index);
+                    return (CountingValue) context.Get(index);
                 }
                 return new ValueListAggregate();
             }
@@ -530,7 +530,7 @@ namespace App.Messaging
             {
                 if (context.Count > index)
                 {
-                    return (CountingValue) context.DT(index);
+                    return (CountingValue) context.Get(index);
                 }
                 return new ChainedValue(null);
             }
@@ -653,7 +653,7 @@ namespace App.Messaging
                 skipCounting = skip;
                 if (context.Count > index)
                 {
-                    return (CountingValue) context.DT(index);
+                    return (CountingValue) context.Get(index);
                 }
                 // A new count cell starts at 0, so an empty group reports 0 rather than null.
                 return new CountingValue(0);

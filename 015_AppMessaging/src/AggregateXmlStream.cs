@@ -278,7 +278,7 @@ namespace App.Messaging
 						ItemList2<XmlElementPath> children = element.GetChildren();
 						if (children.k() == 0)
 						{
-							SetValue(path, element.GetValues().DT(0));
+							SetValue(path, element.GetValues().Get(0));
 							WriteAttributes(path, element);
 							return;
 						}
@@ -325,10 +325,10 @@ namespace App.Messaging
 			{
 				return;
 			}
-			int count = element.GetAttributeNames().E();
+			int count = element.GetAttributeNames().Size();
 			for (int index = 0; index < count; index++)
 			{
-				SetValue(path + "@" + element.GetAttributeNames().DT(index), element.GetAttributeValues().DT(index));
+				SetValue(path + "@" + element.GetAttributeNames().Get(index), element.GetAttributeValues().Get(index));
 			}
 		}
 

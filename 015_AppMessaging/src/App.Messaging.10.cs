@@ -188,13 +188,13 @@ namespace App.Messaging
             // Column map keys become normalized paths, with a trailing "[0]" kept. Values are
             // lower-cased only when names are both normalized and lower-cased.
             this.columnMap = this.ConvertMap(columns, true, null, this.normalizeNames && this.lowerCaseKeys);
-            if (paths.E() == 0)
+            if (paths.Size() == 0)
             {
                 this.recordPaths.Add((object)"/json");
             }
             else
             {
-                using (ItemEnumerator2<string> enumerator = paths.N())
+                using (ItemEnumerator2<string> enumerator = paths.Iterate())
                 {
                     while (enumerator.MoveNext())
                     {
@@ -386,7 +386,7 @@ namespace App.Messaging
 
         public void AddFilterPaths(ItemList<string> paths)
         {
-            using (ItemEnumerator2<string> enumerator = paths.N())
+            using (ItemEnumerator2<string> enumerator = paths.Iterate())
             {
                 while (enumerator.MoveNext())
                 {
@@ -905,7 +905,7 @@ namespace App.Messaging
         {
             // After batched emission the last batch list is returned as it is. Its records have
             // already been cleared, so a rebuild would find none.
-            if (this.ghq != null && this.ghq.E() > 0)
+            if (this.ghq != null && this.ghq.Size() > 0)
             {
                 return this.ghq;
             }

@@ -667,10 +667,10 @@ namespace App.Messaging
         {
             ByteBuffer buffer = new ByteBuffer();
             int index = 0;
-            int count = fields.E();
+            int count = fields.Size();
             while (index < count)
             {
-                string field = fields.DT(index);
+                string field = fields.Get(index);
                 if (field != null)
                 {
                     byte[] bytes = StringUtil.GetBytes(field, "utf-8");
@@ -814,7 +814,7 @@ namespace App.Messaging
                 throw this.error;
             }
 
-            return this.blocks.F(typeof(ChangeBlock));
+            return this.blocks.ToArray(typeof(ChangeBlock));
         }
 
         public void WriteTitle(string text)
@@ -1044,12 +1044,12 @@ namespace App.Messaging
         private ItemList<SqlStatementBuilder> statements;
         public int GetBlockCount()
         {
-            return this.statements.E();
+            return this.statements.Size();
         }
 
         public SqlStatementBuilder GetBlock(int index)
         {
-            return this.statements.DT(index);
+            return this.statements.Get(index);
         }
 
         public SqlStatementBuilder AddBlock()
@@ -1092,12 +1092,12 @@ namespace App.Messaging
         /// </summary>
         public string BuildStatement(bool toTemp)
         {
-            if (this.afterValues.E() == 0 && this.beforeValues.E() == 0)
+            if (this.afterValues.Size() == 0 && this.beforeValues.Size() == 0)
             {
                 throw new Exception("Unable to execute command: either 'after' or 'before' must be present.");
             }
 
-            if (this.afterValues.E() == 0)
+            if (this.afterValues.Size() == 0)
             {
                 if (toTemp)
                 {
@@ -1112,7 +1112,7 @@ namespace App.Messaging
                 return this.BuildTempInsert(true);
             }
 
-            if (this.isUpsert || this.beforeValues.E() == 0)
+            if (this.isUpsert || this.beforeValues.Size() == 0)
             {
                 return this.BuildInsert();
             }
@@ -1126,14 +1126,14 @@ namespace App.Messaging
             // before columns the WHERE uses @_0 and @_1, and SET starts at @_2.
             string whereClause = this.BuildWhereClause();
             TextBuilder assignments = new TextBuilder();
-            using (ItemEnumerator2<NameValuePair2> afterItems = this.afterValues.N())
+            using (ItemEnumerator2<NameValuePair2> afterItems = this.afterValues.Iterate())
             {
                 while (afterItems.MoveNext())
                 {
                     NameValuePair2 after = afterItems.s;
                     string newValue = after.Value;
                     bool unchanged = false;
-                    using (ItemEnumerator2<NameValuePair2> beforeItems = this.beforeValues.N())
+                    using (ItemEnumerator2<NameValuePair2> beforeItems = this.beforeValues.Iterate())
                     {
                         while (beforeItems.MoveNext())
                         {
@@ -1165,7 +1165,7 @@ namespace App.Messaging
                         // Parameter names follow the list size, so they stay unique as long as
                         // parameters is only appended to. Building a second statement with the
                         // same builder continues the numbering.
-                        int parameterIndex = this.parameters.E();
+                        int parameterIndex = this.parameters.Size();
                         assignments.RCa(SqlStatementBuilder.QuoteIdentifier(SqlStatementBuilder.UnquoteName(after.ColumnName))).RCa("=").RCa("@_").RCa(parameterIndex);
                         this.parameters.Add(new NameValuePair2("_" + parameterIndex, SqlStatementBuilder.UnquoteName(after.Value)));
                     }
@@ -1183,7 +1183,7 @@ namespace App.Messaging
         {
             TextBuilder columns = new TextBuilder();
             TextBuilder values = new TextBuilder();
-            using (ItemEnumerator2<NameValuePair2> items = this.afterValues.N())
+            using (ItemEnumerator2<NameValuePair2> items = this.afterValues.Iterate())
             {
                 while (items.MoveNext())
                 {
@@ -1194,7 +1194,7 @@ namespace App.Messaging
                         values.RCa(",");
                     }
 
-                    int parameterIndex = this.parameters.E();
+                    int parameterIndex = this.parameters.Size();
                     columns.RCa(SqlStatementBuilder.QuoteIdentifier(SqlStatementBuilder.UnquoteName(pair.ColumnName)));
                     values.RCa("@_").RCa(parameterIndex);
                     this.parameters.Add(new NameValuePair2("_" + parameterIndex, SqlStatementBuilder.UnquoteName(pair.Value)));
@@ -1231,7 +1231,7 @@ namespace App.Messaging
             TextBuilder statement = new TextBuilder();
             TextBuilder columns = new TextBuilder();
             TextBuilder values = new TextBuilder();
-            using (ItemEnumerator2<NameValuePair2> items = (useAfter ? this.afterValues : this.beforeValues).N())
+            using (ItemEnumerator2<NameValuePair2> items = (useAfter ? this.afterValues : this.beforeValues).Iterate())
             {
                 while (items.MoveNext())
                 {
@@ -1243,7 +1243,7 @@ namespace App.Messaging
                     }
 
                     columns.RCa(SqlStatementBuilder.QuoteIdentifier(SqlStatementBuilder.UnquoteName(pair.ColumnName)));
-                    int parameterIndex = this.parameters.E();
+                    int parameterIndex = this.parameters.Size();
                     values.RCa("@_").RCa(parameterIndex);
                     this.parameters.Add(new NameValuePair2("_" + parameterIndex, SqlStatementBuilder.UnquoteName(pair.Value)));
                 }
@@ -1266,7 +1266,7 @@ namespace App.Messaging
         private string BuildWhereClause()
         {
             TextBuilder clause = new TextBuilder();
-            using (ItemEnumerator2<NameValuePair2> items = this.beforeValues.N())
+            using (ItemEnumerator2<NameValuePair2> items = this.beforeValues.Iterate())
             {
                 while (items.MoveNext())
                 {
@@ -1276,7 +1276,7 @@ namespace App.Messaging
                         clause.RCa(" AND ");
                     }
 
-                    int parameterIndex = this.parameters.E();
+                    int parameterIndex = this.parameters.Size();
                     clause.RCa(SqlStatementBuilder.QuoteIdentifier(SqlStatementBuilder.UnquoteName(pair.ColumnName))).RCa("=").RCa("@_").RCa(parameterIndex);
                     this.parameters.Add(new NameValuePair2("_" + parameterIndex, SqlStatementBuilder.UnquoteName(pair.Value)));
                 }
@@ -1319,9 +1319,9 @@ namespace App.Messaging
             TextBuilder statement = new TextBuilder();
             // Delete batches have no after columns, so the before columns name the columns
             // instead.
-            ItemList<string> columns = this.afterColumns.E() == 0 ? this.beforeColumns : this.afterColumns;
+            ItemList<string> columns = this.afterColumns.Size() == 0 ? this.beforeColumns : this.afterColumns;
             TextBuilder columnList = new TextBuilder();
-            using (ItemEnumerator2<string> items = columns.N())
+            using (ItemEnumerator2<string> items = columns.Iterate())
             {
                 while (items.MoveNext())
                 {
@@ -1386,7 +1386,7 @@ namespace App.Messaging
 
         private bool CanAppend(SqlStatementBuilder builder)
         {
-            if (builder.afterValues.E() == 0 && builder.beforeValues.E() == 0)
+            if (builder.afterValues.Size() == 0 && builder.beforeValues.Size() == 0)
             {
                 throw new Exception("Unable to execute the command. Either 'after' or 'before' element must be presented.");
             }
@@ -1413,12 +1413,12 @@ namespace App.Messaging
             this.kind = this.GetKind(builder);
             this.targetTable = builder.tableName;
             int beforeIndex = 0;
-            int beforeCount = builder.beforeValues.E();
+            int beforeCount = builder.beforeValues.Size();
             while (beforeIndex < beforeCount)
             {
                 // Column lists are unions across the batch in first-seen order, after
                 // StringUtil.ToLower. A column missing from some rows still appears once.
-                string column = StringUtil.ToLower(builder.beforeValues.DT(beforeIndex).ColumnName);
+                string column = StringUtil.ToLower(builder.beforeValues.Get(beforeIndex).ColumnName);
                 if (!this.beforeColumns.Contains(column))
                 {
                     this.beforeColumns.Add(column);
@@ -1428,10 +1428,10 @@ namespace App.Messaging
             }
 
             int afterIndex = 0;
-            int afterCount = builder.afterValues.E();
+            int afterCount = builder.afterValues.Size();
             while (afterIndex < afterCount)
             {
-                string column = StringUtil.ToLower(builder.afterValues.DT(afterIndex).ColumnName);
+                string column = StringUtil.ToLower(builder.afterValues.Get(afterIndex).ColumnName);
                 if (!this.afterColumns.Contains(column))
                 {
                     this.afterColumns.Add(column);
@@ -1452,7 +1452,7 @@ namespace App.Messaging
         /// </summary>
         private int GetKind(SqlStatementBuilder builder)
         {
-            if (builder.afterValues.E() == 0)
+            if (builder.afterValues.Size() == 0)
             {
                 return BatchStatement.KindDelete;
             }
@@ -1462,7 +1462,7 @@ namespace App.Messaging
                 return BatchStatement.KindUpsert;
             }
 
-            if (builder.beforeValues.E() == 0)
+            if (builder.beforeValues.Size() == 0)
             {
                 return BatchStatement.KindInsert;
             }

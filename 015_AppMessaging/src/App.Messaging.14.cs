@@ -1634,7 +1634,7 @@ namespace App.Messaging
 
         void AppendAll(IEvaluationContext context);
 
-        IValue DT(int index);
+        IValue Get(int index);
 
         IValue GetValueAt(int index);
     }

@@ -34,7 +34,7 @@ return value;
 public string[] GetItemNames(){
 ItemList<string> names=Connection.ListConnectionPropertyNames();
 names.Add("connectionobject");
-return names.F(typeof(string)); 
+return names.ToArray(typeof(string)); 
 }
 public string GetQueryName(){return "_connection";}
 }

@@ -25,9 +25,9 @@ for(int index = 0; index <columns.Count() ; index++ ) {
 if(columns.IsKeyAt(index)){
 string keyName = columns.ColumnNameAt(index);
 ItemList<DataRow2> rows = state.LoadResults();
-if(rows != null && rows.E()>0 && keyName!= null  )
+if(rows != null && rows.Size()>0 && keyName!= null  )
 {
-return rows.DT( 0 ).GetValue(keyName.ToLower());
+return rows.Get( 0 ).GetValue(keyName.ToLower());
 }
 }
 }

@@ -2018,8 +2018,8 @@ namespace App.Messaging
 				}
 				reader.Close();
 			}
-			Log("Success getCatalogs. CatalogCount:" + catalogs.E(), LogLevel);
-			return catalogs.F(typeof(string));
+			Log("Success getCatalogs. CatalogCount:" + catalogs.Size(), LogLevel);
+			return catalogs.ToArray(typeof(string));
 		}
 
 		protected internal SchemaInfo[] GetSchemas2(RowReader reader, string catalog)
@@ -2033,9 +2033,9 @@ namespace App.Messaging
 					if (schemaInfo != null)
 					{
 						bool exists = false;
-						for (int i = 0; i < schemas.E(); i++)
+						for (int i = 0; i < schemas.Size(); i++)
 						{
-							SchemaInfo existing = schemas.DT(i);
+							SchemaInfo existing = schemas.Get(i);
 							if (StringUtil.EqualsIgnoreCase(schemaInfo.GetCatalogName(), existing.GetCatalogName()) && StringUtil.EqualsIgnoreCase(schemaInfo.GetSchemaName(), existing.GetSchemaName()))
 							{
 								Log(StringUtil.Format("SchemaInfo Catalog:{0}, Schema:{1}", new string[] { schemaInfo.GetCatalogName(), schemaInfo.GetSchemaName() }), LogLevel);
@@ -2050,8 +2050,8 @@ namespace App.Messaging
 				}
 				reader.Close();
 			}
-			Log("Success getSchemas. SchemaCount:" + schemas.E(), LogLevel);
-			return schemas.F(typeof(SchemaInfo));
+			Log("Success getSchemas. SchemaCount:" + schemas.Size(), LogLevel);
+			return schemas.ToArray(typeof(SchemaInfo));
 		}
 
 		protected internal TableInfo[] GetTableList(RowReader reader, string catalog, string schema, bool isTable)
@@ -2073,8 +2073,8 @@ namespace App.Messaging
 				}
 				reader.Close();
 			}
-			Log("Success getTables. tableCount:" + tables.E(), LogLevel);
-			return tables.F(typeof(TableInfo));
+			Log("Success getTables. tableCount:" + tables.Size(), LogLevel);
+			return tables.ToArray(typeof(TableInfo));
 		}
 
 		protected internal ColumnInfo[] GetColumnList(RowReader reader, ItemList<string> primaryKeys, string catalog, string schema, string table)
@@ -2095,8 +2095,8 @@ namespace App.Messaging
 				}
 				reader.Close();
 			}
-			Log("Success getColumns. columnCount:" + columns.E(), LogLevel);
-			return columns.F(typeof(ColumnInfo));
+			Log("Success getColumns. columnCount:" + columns.Size(), LogLevel);
+			return columns.ToArray(typeof(ColumnInfo));
 		}
 
 		protected internal SpInfo[] GetProcedureList(RowReader reader, string catalog, string schema)
@@ -2117,8 +2117,8 @@ namespace App.Messaging
 				}
 				reader.Close();
 			}
-			Log("Success getProcedures. Count:" + procedures.E(), LogLevel);
-			return procedures.F(typeof(SpInfo));
+			Log("Success getProcedures. Count:" + procedures.Size(), LogLevel);
+			return procedures.ToArray(typeof(SpInfo));
 		}
 
 		protected internal SpParameterInfo[] GetProcedureParameterList(RowReader reader, string catalog, string schema, string procedure)
@@ -2138,8 +2138,8 @@ namespace App.Messaging
 				}
 				reader.Close();
 			}
-			Log("Success getProcedureParameters. Count:" + procedureParameters.E(), LogLevel);
-			return procedureParameters.F(typeof(SpParameterInfo));
+			Log("Success getProcedureParameters. Count:" + procedureParameters.Size(), LogLevel);
+			return procedureParameters.ToArray(typeof(SpParameterInfo));
 		}
 
 		protected internal ItemList<string> GetPrimaryKeyList(RowReader reader, string catalog, string schema, string table)
@@ -2158,7 +2158,7 @@ namespace App.Messaging
 				}
 				reader.Close();
 			}
-			Log("Success getPrimaryKeys. Count:" + primaryKeys.E(), LogLevel);
+			Log("Success getPrimaryKeys. Count:" + primaryKeys.Size(), LogLevel);
 			return primaryKeys;
 		}
 
@@ -2388,7 +2388,7 @@ namespace App.Messaging
 		{
 			KeyValueMap<string, string> properties = new KeyValueMap<string, string>();
 			string connectionString;
-			using (ItemEnumerator2<string> names = connection.ListConnectionPropertyNames().N())
+			using (ItemEnumerator2<string> names = connection.ListConnectionPropertyNames().Iterate())
 			{
 				while (names.MoveNext())
 				{

@@ -181,7 +181,7 @@ namespace App.Messaging
             ItemList<DataRow2> sourceRows = this.ReadRows(e);
             if (sourceRows != null)
             {
-                using (ItemEnumerator2<DataRow2> enumerator = sourceRows.N())
+                using (ItemEnumerator2<DataRow2> enumerator = sourceRows.Iterate())
                 {
                     while (enumerator.MoveNext())
                     {
@@ -209,7 +209,7 @@ namespace App.Messaging
             {
                 // Without a marked row the count is the number of collected rows, or the result's
                 // own count when there are no rows at all.
-                num = ((rows == null) ? e.GetRowsAffected() : rows.E());
+                num = ((rows == null) ? e.GetRowsAffected() : rows.Size());
             }
             g[0] = num;
             return rows;

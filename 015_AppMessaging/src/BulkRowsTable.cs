@@ -109,7 +109,7 @@ namespace App.Messaging {
 					}
 					vectorList.Add(vector);
 				}
-				return vectorList.g();
+				return vectorList.ToArray();
 			} finally {
 				if (rs != null) {
 					rs.Close();
@@ -332,7 +332,7 @@ namespace App.Messaging {
 					cols.Add(col);
 				}
 			}
-			return cols.F(typeof(ColumnInfo));
+			return cols.ToArray(typeof(ColumnInfo));
 		}
 
 		public void CreateResultsTableWith(ColumnInfo[] addColumn) {

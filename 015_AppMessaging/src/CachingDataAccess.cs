@@ -498,16 +498,16 @@ namespace App.Messaging
 										// Each group is non-empty by construction, so its first
 										// column supplies the catalog, schema and table for the
 										// whole group.
-										schemaCache.StoreColumns(tableColumns.DT(0).GetCatalogName(), tableColumns.DT(0).GetSchemaName(), tableColumns.DT(0).GetTableName(), tableColumns.F(typeof(EvdeFen.Sql.ColumnInfo)));
+										schemaCache.StoreColumns(tableColumns.Get(0).GetCatalogName(), tableColumns.Get(0).GetSchemaName(), tableColumns.Get(0).GetTableName(), tableColumns.ToArray(typeof(EvdeFen.Sql.ColumnInfo)));
 										// A null catalog, schema or table acts as a wildcard;
 										// named parts must match the column's own names via
 										// StringUtil.EqualsIgnoreCase.
-										if ((catalog == null || StringUtil.EqualsIgnoreCase(tableColumns.DT(0).GetCatalogName(), catalog)) && (schema == null || StringUtil.EqualsIgnoreCase(tableColumns.DT(0).GetSchemaName(), schema)) && (table == null || StringUtil.EqualsIgnoreCase(tableColumns.DT(0).GetTableName(), table)))
+										if ((catalog == null || StringUtil.EqualsIgnoreCase(tableColumns.Get(0).GetCatalogName(), catalog)) && (schema == null || StringUtil.EqualsIgnoreCase(tableColumns.Get(0).GetSchemaName(), schema)) && (table == null || StringUtil.EqualsIgnoreCase(tableColumns.Get(0).GetTableName(), table)))
 										{
-											result.y(tableColumns);
+											result.AddAll(tableColumns);
 										}
 									}
-									array = result.F(typeof(EvdeFen.Sql.ColumnInfo));
+									array = result.ToArray(typeof(EvdeFen.Sql.ColumnInfo));
 								}
 								else
 								{
@@ -784,7 +784,7 @@ namespace App.Messaging
 			// properties whose names start with "_persist_", so connections with equal settings
 			// share one store. Upper-casing makes the key case-insensitive.
 			string text = this.connection.BuildConnectionString(true);
-			using (ItemEnumerator2<string> enumerator = this.connection.ListConnectionPropertyNames().N())
+			using (ItemEnumerator2<string> enumerator = this.connection.ListConnectionPropertyNames().Iterate())
 			{
 				while (enumerator.MoveNext())
 				{

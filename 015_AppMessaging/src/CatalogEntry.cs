@@ -81,7 +81,7 @@ namespace App.Messaging
 				// all when the schema is null.
 				if (strSchema == null)
 				{
-					using (ItemEnumerator2<SchemaEntry> ie = GetAllSchemas().N())
+					using (ItemEnumerator2<SchemaEntry> ie = GetAllSchemas().Iterate())
 						while (ie.MoveNext())
 						{
 							SchemaEntry schemaProperty = ie.s;
@@ -229,7 +229,7 @@ namespace App.Messaging
 
 			if (strSchema == null)
 			{
-				schemaProperty.y(GetAllSchemas());
+				schemaProperty.AddAll(GetAllSchemas());
 			}
 			else
 			{
@@ -252,14 +252,14 @@ namespace App.Messaging
 					return null;
 				}
 
-				if (schemaProperty.E() == 0 && !(State == CachingDataAccess.CacheState.Complete))
+				if (schemaProperty.Size() == 0 && !(State == CachingDataAccess.CacheState.Complete))
 				{
 					return null;
 				}
 
 				ItemList<object> si = new ItemList<object>();
 
-				using (ItemEnumerator2<SchemaEntry> ie = schemaProperty.N())
+				using (ItemEnumerator2<SchemaEntry> ie = schemaProperty.Iterate())
 					while (ie.MoveNext())
 					{
 						si.Add(ie.s.GetSchemaInfo());
@@ -274,12 +274,12 @@ namespace App.Messaging
 					return null;
 				}
 
-				if (schemaProperty.E() == 0)
+				if (schemaProperty.Size() == 0)
 				{
 					return null;
 				}
 
-				using (ItemEnumerator2<SchemaEntry> ie = schemaProperty.N())
+				using (ItemEnumerator2<SchemaEntry> ie = schemaProperty.Iterate())
 					while (ie.MoveNext())
 					{
 						ItemList<object> ar
@@ -291,7 +291,7 @@ namespace App.Messaging
 							return null;
 						}
 
-						schemaList.y(ar);
+						schemaList.AddAll(ar);
 					}
 				return schemaList;
 			}
@@ -321,7 +321,7 @@ namespace App.Messaging
 		{
 			if (strSchema == null)
 			{
-				using (ItemEnumerator2<SchemaEntry> ie = GetAllSchemas().N())
+				using (ItemEnumerator2<SchemaEntry> ie = GetAllSchemas().Iterate())
 					while (ie.MoveNext())
 					{
 						SchemaEntry schemaProperty = ie.s;

@@ -117,7 +117,7 @@ namespace App.Messaging
 				if (strCatalog == null)
 				{
 					// 全カタログの情報を削除します.
-					using (ItemEnumerator2<CatalogEntry> ie = GetAllCatalogs().N())
+					using (ItemEnumerator2<CatalogEntry> ie = GetAllCatalogs().Iterate())
 						while (ie.MoveNext())
 						{
 							CatalogEntry dbProperty = ie.s;
@@ -211,7 +211,7 @@ namespace App.Messaging
 
 			if (strCatalog == null)
 			{
-				dbProperty.y(GetAllCatalogs());
+				dbProperty.AddAll(GetAllCatalogs());
 			}
 			else
 			{
@@ -233,14 +233,14 @@ namespace App.Messaging
 				{
 					return null;
 				}
-				if (dbProperty.E() == 0 && !(this.State == CachingDataAccess.CacheState.Complete))
+				if (dbProperty.Size() == 0 && !(this.State == CachingDataAccess.CacheState.Complete))
 				{
 					return null;
 				}
 
 				ItemList<object> si = new ItemList<object>();
 
-				using (ItemEnumerator2<CatalogEntry> ie = dbProperty.N())
+				using (ItemEnumerator2<CatalogEntry> ie = dbProperty.Iterate())
 					while (ie.MoveNext())
 					{
 						CatalogEntry dbsize = ie.s;
@@ -258,13 +258,13 @@ namespace App.Messaging
 					return null;
 				}
 
-				if (dbProperty.E() == 0)
+				if (dbProperty.Size() == 0)
 				{
 					return null;
 				}
 
 				// その他の情報を取得する.
-				using (ItemEnumerator2<CatalogEntry> ie = dbProperty.N())
+				using (ItemEnumerator2<CatalogEntry> ie = dbProperty.Iterate())
 					while (ie.MoveNext())
 					{
 						CatalogEntry dbsize
@@ -280,7 +280,7 @@ namespace App.Messaging
 							return null;
 						}
 
-						schemaList.y(ar);
+						schemaList.AddAll(ar);
 					}
 				return schemaList;
 			}

@@ -85,7 +85,7 @@ public static RegistryEntry[] FindEntries( string signature,string id)
 }
 }
 }
-return found.g();}
+return found.ToArray();}
 }
 public static bool IsPinned( string id)
 {if(id!=null){lock(entries){RegistryEntry entry = GetEntry(id);if(entry!=null){return entry.Pinned;}
@@ -313,25 +313,25 @@ public IteratorSlotPool( ){this.syncRoot = new object();this.slots = new ItemLis
 /// not return them again until ReleaseReserved runs.
 /// </summary>
 public ItemList<string>  TakeReleased(   )
-{ItemList<string> keys = new ItemList<string>( );lock(this.syncRoot){for(int index = 0;index<this.slots.E();index++){if(this.slots.DT(index)==IteratorSlotPool.StateReleased){keys.Add(StringUtil.IntToString(index));this.slots.u(index,IteratorSlotPool.StateReserved);}
+{ItemList<string> keys = new ItemList<string>( );lock(this.syncRoot){for(int index = 0;index<this.slots.Size();index++){if(this.slots.Get(index)==IteratorSlotPool.StateReleased){keys.Add(StringUtil.IntToString(index));this.slots.Set(index,IteratorSlotPool.StateReserved);}
 }
 }
 return keys;}
 public int  Acquire(   )
-{int slot = -1;lock(this.syncRoot){for(int index = 0;index<this.slots.E();index++){if(this.slots.DT(index)==IteratorSlotPool.StateReleased){slot = index;break;}
+{int slot = -1;lock(this.syncRoot){for(int index = 0;index<this.slots.Size();index++){if(this.slots.Get(index)==IteratorSlotPool.StateReleased){slot = index;break;}
 }
 // With no released slot free, the list grows by one. Slot numbers therefore stay stable and are
 // reused lowest first.
-if(slot<0){this.slots.Add(IteratorSlotPool.StateInUse);slot = this.slots.E()-1;}
-else{this.slots.u(slot,IteratorSlotPool.StateInUse);}
+if(slot<0){this.slots.Add(IteratorSlotPool.StateInUse);slot = this.slots.Size()-1;}
+else{this.slots.Set(slot,IteratorSlotPool.StateInUse);}
 return slot;}
 }
 public  void  Release( int slot)
-{lock(this.syncRoot){if(slot<0||slot>=this.slots.E()){throw new MirorelException("MIRORELIterator","Should not happen.");}
-this.slots.u(slot,IteratorSlotPool.StateReleased);}
+{lock(this.syncRoot){if(slot<0||slot>=this.slots.Size()){throw new MirorelException("MIRORELIterator","Should not happen.");}
+this.slots.Set(slot,IteratorSlotPool.StateReleased);}
 }
 public  void  ReleaseReserved(    )
-{lock(this.syncRoot){for(int index = 0;index<this.slots.E();index++){if(this.slots.DT(index)==IteratorSlotPool.StateReserved){this.slots.u(index,IteratorSlotPool.StateReleased);}
+{lock(this.syncRoot){for(int index = 0;index<this.slots.Size();index++){if(this.slots.Get(index)==IteratorSlotPool.StateReserved){this.slots.Set(index,IteratorSlotPool.StateReleased);}
 }
 }
 }

@@ -37,12 +37,12 @@ namespace App.Messaging {
 
         private ColumnRule[] GetMatchingRules(int kind, SqlColumn column) {
             ItemList<ColumnRule> matches = new ItemList<ColumnRule>();
-            int num = this.w.E();
+            int num = this.w.Size();
             // The column's qualifier is resolved against the statement to get the real catalog,
             // schema and table; an unqualified column passes a null name.
             SqlTable resolvedTable = base._statement.GetResolvedTable((column.GetTable() == null) ? null : column.GetTable().GetName());
             for(int i = 0; i < num; i++) {
-                ColumnRule rule = this.w.DT(i);
+                ColumnRule rule = this.w.Get(i);
                 bool flag = resolvedTable == null;
                 if(flag) {
                     // With no resolved table, only rules without a catalog, schema or table filter
@@ -58,7 +58,7 @@ namespace App.Messaging {
                     }
                 }
             }
-            return matches.F(typeof(ColumnRule));
+            return matches.ToArray(typeof(ColumnRule));
         }
 
         /// <summary>

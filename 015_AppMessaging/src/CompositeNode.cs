@@ -70,7 +70,7 @@ namespace App.Messaging
                 Add(newChild);
                 return;
             }
-            for (int i = 0; i < E(); i++)
+            for (int i = 0; i < Size(); i++)
             {
                 if (this[i] == oldChild)
                 {
@@ -206,7 +206,7 @@ namespace App.Messaging
             {
                 path.AddRange(((ExpressionNode)child).GetPath());
             }
-            if (path.E() == 0)
+            if (path.Size() == 0)
             {
                 path.Add(this);
             }
@@ -259,7 +259,7 @@ namespace App.Messaging
 
         public object GetRawValue()
         {
-            return E() == 1 && this[0] != null ? this[0].GetRawValue() : null;
+            return Size() == 1 && this[0] != null ? this[0].GetRawValue() : null;
         }
 
         public void Replace(object value)
@@ -272,7 +272,7 @@ namespace App.Messaging
 
         public bool IsNull()
         {
-            return E() == 0;
+            return Size() == 0;
         }
 
         /// <summary>
@@ -286,7 +286,7 @@ namespace App.Messaging
             {
                 return other == null || other.IsNull() ? (IsNull() ? 0 : 1) : -1;
             }
-            int n = E() < key.E() ? E() : key.E();
+            int n = Size() < key.Size() ? Size() : key.Size();
             for (int i = 0; i < n; i++)
             {
                 IValue left = this[i];
@@ -321,9 +321,9 @@ namespace App.Messaging
                 }
                 return result;
             }
-            if (E() != key.E())
+            if (Size() != key.Size())
             {
-                return E() - key.E();
+                return Size() - key.Size();
             }
             if (unique)
             {

@@ -47,7 +47,7 @@ namespace App.Messaging {
                 return null;
             }
             ItemList<object> ops = sc.GetRankElements(OperationRank.Join); //operations
-            if((ops == null || ops.E() == 0)) {
+            if((ops == null || ops.Size() == 0)) {
                 // no JOIN statement found
                 return null;
             }
@@ -69,7 +69,7 @@ namespace App.Messaging {
                     t = join.GetTable();
                     bool safe = true;
                     SqlConditionNode joinCriteria = join.GetCondition(); //critExp
-                    using(ItemEnumerator2<object> it = ops.N()) {
+                    using(ItemEnumerator2<object> it = ops.Iterate()) {
                         while(it.MoveNext()) {
                             object op = it.s;
                             // A join that is itself the operation, or whose whole condition is,
@@ -121,7 +121,7 @@ namespace App.Messaging {
                 // every rebuilt join keeps its original join type.
                 for(int i = joins.Size() - 1; i >= 0; i--) {
                     SqlTable table = applyJoin(joins.Get(i).GetTable(), j);
-                    SqlConditionNode joinCriteria = totalCrits.DT(i);
+                    SqlConditionNode joinCriteria = totalCrits.Get(i);
                     j = new SqlJoin(joins.Get(i).GetJoinType(), table, joinCriteria);
                 }
                 // combine with My Select table so the nested select will contain all

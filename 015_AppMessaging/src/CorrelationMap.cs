@@ -36,7 +36,7 @@ namespace App.Messaging
             GroupedColumns<ColumnNode, FlaggedList> map = new GroupedColumns<ColumnNode, FlaggedList>(new ColumnComparer());
             foreach (KeyValuePair<ColumnNode, FlaggedList> mapping in list)
             {
-                if (!mapping.Value.IsMarked() || mapping.Value.E() == 0)
+                if (!mapping.Value.IsMarked() || mapping.Value.Size() == 0)
                 {
                     continue;
                 }

@@ -455,7 +455,7 @@ namespace App.Messaging
                 {
                     return false;
                 }
-                using (var en = ((CompositeNode)right).N())
+                using (var en = ((CompositeNode)right).Iterate())
                 {
                     while (en.MoveNext())
                     {

@@ -270,7 +270,7 @@ namespace App.Messaging
 
             }
 
-            return proxyColumns.g();
+            return proxyColumns.ToArray();
 
         }
 

@@ -207,7 +207,7 @@ namespace App.Messaging
                     }
                 }
             }
-            if (ignoredTypes.E() > 0)
+            if (ignoredTypes.Size() > 0)
             {
                 if (ignoredTypes.Contains("*") || (g != null && ignoredTypes.Contains(g.ToLower())))
                 {
@@ -419,9 +419,9 @@ namespace App.Messaging
                             // For GETDELETED, the first row's DELETEBY value, a comma-separated
                             // list, becomes a bracketed select list. For example, "A,B" gives
                             // "SELECT [A], [B] FROM [table]".
-                            if (al.E() > 0)
+                            if (al.Size() > 0)
                             {
-                                string bx = al.DT(0).GetValue("DELETEBY");
+                                string bx = al.Get(0).GetValue("DELETEBY");
                                 if (!StringUtil.IsNullOrEmpty(bx))
                                 {
                                     string[] ck = StringUtil.Split(bx, true, ',');
@@ -506,7 +506,7 @@ namespace App.Messaging
             else
             {
                 // An empty row list is passed on as null.
-                if (al.E() <= 0)
+                if (al.Size() <= 0)
                 {
                     al = null;
                 }
@@ -560,9 +560,9 @@ namespace App.Messaging
             ItemList<DataRow2> an = p.GetSchemaRows();
 
             // remove the affected rows entry from the result set
-            if (ak != null && ak.E() > 0)
+            if (ak != null && ak.Size() > 0)
             {
-                string n3 = ak.DT(0).GetValue("@affectedrows");
+                string n3 = ak.Get(0).GetValue("@affectedrows");
                 if (!StringUtil.IsNullOrEmpty(n3))
                 {
                     ag = StringUtil.ParseInt(n3, -1);
@@ -575,7 +575,7 @@ namespace App.Messaging
             KeyValueMap<string, ColumnInfoCollection> au = null;
             // Schema rows returned by the server take precedence over metadata derived from
             // parsing the statement.
-            if (an != null && an.E() > 0)
+            if (an != null && an.Size() > 0)
             {
                 ap = new MetadataVisitor(ConnectionHandle, ae.GetName(), ak, an);
                 ao = SqlMetadataVisitor.CreateFilteredParser(((MetadataVisitor)ap).GetMetadata(), ae.GetName(), false, z.GetStatement()).GetSelect();
@@ -598,9 +598,9 @@ namespace App.Messaging
                 {
                     au = ConnectionHandle.ResolveStatementColumns(z.GetStatement());
                     TextBuilder bl = new TextBuilder();
-                    if (ak.E() > 0)
+                    if (ak.Size() > 0)
                     {
-                        string bo = ak.DT(0).GetValue("DELETEBY");
+                        string bo = ak.Get(0).GetValue("DELETEBY");
                         if (!StringUtil.IsNullOrEmpty(bo))
                         {
                             string[] bn = StringUtil.Split(bo, true, ',');
@@ -749,9 +749,9 @@ namespace App.Messaging
             RetryingPageSource aw = new RetryingPageSource(ConnectionHandle, ap);
             aw.Flush();
             ItemList<ValidationException> au = aw.GetErrors();
-            if (au.E() > 0)
+            if (au.Size() > 0)
             {
-                throw au.DT(0);
+                throw au.Get(0);
             }
             return ap.FetchRetrying();
         }
@@ -866,7 +866,7 @@ namespace App.Messaging
             int ae = IndexOfKey(p, n);
             if (ae > -1)
             {
-                p.u(ae + 1, z);
+                p.Set(ae + 1, z);
                 return;
             }
             p.Add(n);
@@ -875,11 +875,11 @@ namespace App.Messaging
 
         protected internal static int IndexOfKey(ItemList<string> p, string n)
         {
-            int count = p.E();
+            int count = p.Size();
             // Steps by 2 so that only key positions are compared.
             for (int i = 0; i < count; i += 2)
             {
-                string item = p.DT(i);
+                string item = p.Get(i);
                 if (n.Equals(item, System.StringComparison.OrdinalIgnoreCase))
                 {
                     return i;
@@ -922,7 +922,7 @@ namespace App.Messaging
 
         private bool ContainsName(ItemList<string> g, string n)
         {
-            using (ItemEnumerator2<string> p = g.N())
+            using (ItemEnumerator2<string> p = g.Iterate())
             {
                 while (p.MoveNext())
                 {
@@ -939,9 +939,9 @@ namespace App.Messaging
         {
             // The first row marks the result as schema data when it has an "@isschema" value. A
             // failed lookup counts as not schema.
-            if (g != null && g.E() > 0)
+            if (g != null && g.Size() > 0)
             {
-                DataRow2 n = g.DT(0);
+                DataRow2 n = g.Get(0);
                 try
                 {
                     if (n.GetValue("@isschema") != null)
@@ -1007,9 +1007,9 @@ namespace App.Messaging
             System.Collections.Hashtable ht = null;
             // An indexed first row supplies the column order through its hashtable, which is
             // sorted by position.
-            if (z != null && z.E() > 0 && ((MirorelItemView)z.DT(0)).IsIndexed())
+            if (z != null && z.Size() > 0 && ((MirorelItemView)z.Get(0)).IsIndexed())
             {
-                ht = ((MirorelItemView)z.DT(0)).GetHashtable();
+                ht = ((MirorelItemView)z.Get(0)).GetHashtable();
             }
             if (ht != null)
             {
@@ -1022,7 +1022,7 @@ namespace App.Messaging
             }
             else
             {
-                using (ItemEnumerator2<DataRow2> bn = z.N())
+                using (ItemEnumerator2<DataRow2> bn = z.Iterate())
                 {
                     while (bn.MoveNext())
                     {
@@ -1070,7 +1070,7 @@ namespace App.Messaging
                     }
                 }
             }
-            return new ColumnInfoCollection(ag.F(typeof(ColumnInfo)));
+            return new ColumnInfoCollection(ag.ToArray(typeof(ColumnInfo)));
         }
 
         /// <summary>

@@ -100,9 +100,9 @@ namespace App.Messaging
 
 				if (hfa != null)
 				{
-					for (int i = 0; i < hfa.E(); i++)
+					for (int i = 0; i < hfa.Size(); i++)
 					{
-						DateLiteralHandler exp = hfa.DT(i);
+						DateLiteralHandler exp = hfa.Get(i);
 						// Matching is against the formula's function name; the first handler whose
 						// keyword matches wins, so list order matters if keywords ever overlap.
 						if (StringUtil.EqualsIgnoreCase(expression.GetColumnName(), exp.Keyword()))

@@ -127,9 +127,9 @@ namespace App.Messaging
 			TextBuilder sb = new TextBuilder();
 			TextBuilder not = new TextBuilder();
 
-			for (int i = 0; i < columnNames.E(); i++)
+			for (int i = 0; i < columnNames.Size(); i++)
 			{
-				string o = columnNames.DT(i);
+				string o = columnNames.Get(i);
 				if (sb.I > 0)
 					sb.RCa(",");
 				sb.RCa(QuoteName(o));

@@ -72,7 +72,7 @@ namespace App.Messaging
                     gzt.Add(SqlMetadataHelper.CreateColumnInfoFull(dropSchema, dropCatalog, tableName, "DUMMY", "255", dummyCol++, "string", false, true, null, "", "", "", false, null, false));
                 }
             }
-            return new ColumnInfoCollection(gzt.F(typeof(ColumnInfo)));
+            return new ColumnInfoCollection(gzt.ToArray(typeof(ColumnInfo)));
         }
 
         protected internal static object SyncRoot = new object();

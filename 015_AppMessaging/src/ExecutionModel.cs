@@ -123,12 +123,12 @@ namespace App.Messaging
                 return;
             }
 
-            if (traceContexts.E() == 0)
+            if (traceContexts.Size() == 0)
             {
                 return;
             }
 
-            object[] context = traceContexts.DT(traceContexts.E() - 1);
+            object[] context = traceContexts.Get(traceContexts.Size() - 1);
             // A context that was already exited is not popped a second time, so nested exits do
             // not double-pop.
             if (lastExitedContext == (int)context[1])
@@ -137,7 +137,7 @@ namespace App.Messaging
             }
 
             lastExitedContext = (int)context[1];
-            traceContexts.RemoveAt(traceContexts.E() - 1);
+            traceContexts.RemoveAt(traceContexts.Size() - 1);
             if (error != null)
             {
                 System.Console.Out.WriteLine(string.Format("<< Exception while getting context #{0} [{1}] result ({2})>>", context[1], context[0], error));
@@ -482,7 +482,7 @@ namespace App.Messaging
                 return;
             }
 
-            using (ItemEnumerator2<object> enumerator = elements.N())
+            using (ItemEnumerator2<object> enumerator = elements.Iterate())
             {
                 while (enumerator.MoveNext())
                 {

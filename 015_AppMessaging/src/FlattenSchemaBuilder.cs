@@ -50,11 +50,11 @@ namespace App.Messaging
             {
                 AddAll(treeNodes, GetBranchColumns(table, i));
             }
-            for (int j = 0; j < treeNodes.E(); j++)
+            for (int j = 0; j < treeNodes.Size(); j++)
             {
-                treeNodes.u(j, new ColumnInfo(j, treeNodes.DT(j)));
+                treeNodes.Set(j, new ColumnInfo(j, treeNodes.Get(j)));
             }
-            return treeNodes.g();
+            return treeNodes.ToArray();
         }
 
         private ColumnInfo[] GetBranchColumns(EvdeFen.Sql.SqlTable table, int index)
@@ -98,7 +98,7 @@ namespace App.Messaging
                         key.GetReference(), InfoUtilities.CloneExtraInfo(key));
                 columns.Add(pathColumn);
             }
-            return columns.g();
+            return columns.ToArray();
         }
 
         private int GetArrayLength(object[] path, ValueNode node)

@@ -70,14 +70,14 @@ namespace App.Messaging
             {
                 return true;
             }
-            if (firstArguments.E() != secondArguments.E())
+            if (firstArguments.Size() != secondArguments.Size())
             {
                 return false;
             }
-            for (int i = 0; i < firstArguments.E(); i++)
+            for (int i = 0; i < firstArguments.Size(); i++)
             {
-                ExpressionBase argument = firstArguments.DT(i);
-                if (!argument.IsSameAs(secondArguments.DT(i)))
+                ExpressionBase argument = firstArguments.Get(i);
+                if (!argument.IsSameAs(secondArguments.Get(i)))
                 {
                     return false;
                 }
@@ -159,7 +159,7 @@ namespace App.Messaging
             {
                 return false;
             }
-            using (ItemEnumerator2<Object> enumerator = tk.N())
+            using (ItemEnumerator2<Object> enumerator = tk.Iterate())
             {
                 while (enumerator.MoveNext())
                 {
@@ -182,7 +182,7 @@ namespace App.Messaging
             {
                 return false;
             }
-            using (ItemEnumerator2<Object> enumerator = references.N())
+            using (ItemEnumerator2<Object> enumerator = references.Iterate())
             {
                 while (enumerator.MoveNext())
                 {

@@ -45,11 +45,11 @@ namespace App.Messaging {
                 pl.Add(newParam);
                 return;
             }
-            for (int cnt = 0; (cnt < pl.E()); cnt++) {
-                if ((pl.DT(cnt) != oldParam)) {
+            for (int cnt = 0; (cnt < pl.Size()); cnt++) {
+                if ((pl.Get(cnt) != oldParam)) {
                     continue;
                 }
-                pl.u(cnt, newParam);
+                pl.Set(cnt, newParam);
                 return;
             }
         }
@@ -67,7 +67,7 @@ namespace App.Messaging {
         /// </summary>
         public override bool HasExpression()
         {
-            using (ItemEnumerator2<ExpressionBase> iterator10 = this.GetChildren().N()) {
+            using (ItemEnumerator2<ExpressionBase> iterator10 = this.GetChildren().Iterate()) {
                 while (iterator10.MoveNext()) {
                     if ((iterator10.s.HasExpression() == false)) {
                         return false;
@@ -82,9 +82,9 @@ namespace App.Messaging {
             // One argument per child, in the same positions as the row values that EvaluateValue
             // and GetRowValue pass. A child whose path has more than one element is described by
             // the child node itself.
-            EvdeFen.Sql.IFunctionArg[] args = new EvdeFen.Sql.IFunctionArg[this.GetChildren().E()];
+            EvdeFen.Sql.IFunctionArg[] args = new EvdeFen.Sql.IFunctionArg[this.GetChildren().Size()];
             int cnt = 0;
-            using (ItemEnumerator2<ExpressionBase> iterator11 = this.GetChildren().N()) {
+            using (ItemEnumerator2<ExpressionBase> iterator11 = this.GetChildren().Iterate()) {
                 while (iterator11.MoveNext()) {
                     ExpressionBase condition = iterator11.s;
                     condition.Resolve(ctx);
@@ -133,7 +133,7 @@ namespace App.Messaging {
                 return this.constantValue;
             }
             ItemList<object> args = new ItemList<object>();
-            using (ItemEnumerator2<ExpressionBase> iterator13 = this.GetChildren().N()) {
+            using (ItemEnumerator2<ExpressionBase> iterator13 = this.GetChildren().Iterate()) {
                 while (iterator13.MoveNext()) {
                     object arg = iterator13.s.GetValueForRow(env).GetRawValue();
                     // DateTime arguments are wrapped in DateValue before they are handed to the
@@ -145,7 +145,7 @@ namespace App.Messaging {
                     args.Add(arg);
                 }
             }
-            return new RankedValue(this.function.Evaluate(args.F(typeof(object))), ((this.metaInfo == null) ? -99 : this.metaInfo.GetDataType()));
+            return new RankedValue(this.function.Evaluate(args.ToArray(typeof(object))), ((this.metaInfo == null) ? -99 : this.metaInfo.GetDataType()));
         }
         
         public override IValue GetRowValue(IEvaluationContext env)
@@ -154,7 +154,7 @@ namespace App.Messaging {
                 return this.constantValue;
             }
             ItemList<object> args = new ItemList<object>();
-            using (ItemEnumerator2<ExpressionBase> iterator14 = this.GetChildren().N()) {
+            using (ItemEnumerator2<ExpressionBase> iterator14 = this.GetChildren().Iterate()) {
                 while (iterator14.MoveNext()) {
                     // A null row value is passed to the function as a null argument, so argument
                     // positions stay aligned.
@@ -172,7 +172,7 @@ namespace App.Messaging {
                     }
                 }
             }
-            return new RankedValue(this.function.Evaluate(args.F(typeof(object))), ((this.metaInfo == null) ? -99 : this.metaInfo.GetDataType()));
+            return new RankedValue(this.function.Evaluate(args.ToArray(typeof(object))), ((this.metaInfo == null) ? -99 : this.metaInfo.GetDataType()));
         }
     }
 }

@@ -563,7 +563,7 @@ namespace App.Messaging
                         arguments.Add(EvaluateExpression(parameter, evaluator, source, columns));
                   }
 
-                  object[] values = arguments.F(typeof(object));
+                  object[] values = arguments.ToArray(typeof(object));
                   return function.Evaluate(values);
             }
 

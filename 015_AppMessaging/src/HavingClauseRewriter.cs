@@ -25,7 +25,7 @@ namespace App.Messaging {
             // creating the map if the base returned null.
             QueryRewriter.ColumnMap result = base.BuildColumnMap(sc);
             ItemList<object> ops = sc.GetRankElements(OperationRank.Having); // Operations
-            if(ops == null || ops.E() == 0) {
+            if(ops == null || ops.Size() == 0) {
                 return result; // no HAVING clauses found
             }
             SqlStatement stmt = sc.GetStatement(); //sta

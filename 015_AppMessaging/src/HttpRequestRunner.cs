@@ -839,7 +839,7 @@ namespace App.Messaging {
 		private string MaskText(string requestString, bool getUnencoded) {
 			ItemList<string> hiddenNames = new ItemList<string>();
 
-			hiddenNames.y(hiddenHeaderNames);
+			hiddenNames.AddAll(hiddenHeaderNames);
 
 			return StringUtil.MaskSensitiveValues(hiddenNames, requestString, http.CS(), getUnencoded);
 		}

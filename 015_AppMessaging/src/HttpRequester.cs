@@ -754,7 +754,7 @@ namespace App.Messaging {
 				string authScheme = settings.GetValue("");
 				if (!StringUtil.IsNullOrEmpty(sensitiveParams)) {
 					this.sensitiveParamNames = new ItemList<string>();
-					this.sensitiveParamNames.y(StringUtil.SplitCommaList(sensitiveParams, true));
+					this.sensitiveParamNames.AddAll(StringUtil.SplitCommaList(sensitiveParams, true));
 					if (authScheme != null) {
 						if (StringHelper.k(authScheme, "basic")) {
 							this.sensitiveParamNames.Add("Authorization");
@@ -1463,7 +1463,7 @@ namespace App.Messaging {
 		private string RedactSensitive(string text, bool encode)
 		{
 			ItemList<string> sensitive = new ItemList<string>();
-			sensitive.y(this.sensitiveParamNames);
+			sensitive.AddAll(this.sensitiveParamNames);
 			return StringUtil.MaskSensitiveValues(sensitive, text, this.connection.CS(), encode);
 		}
 		private void CreateBoundary()

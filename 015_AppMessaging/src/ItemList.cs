@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace App.Messaging
 {
 	/// <summary>
-	/// A typed list. The many count and get names (E, Size, GetSize, GetCount, H; DT, Get, GetAt,
+	/// A typed list. The many count and get names (Size, GetSize, GetCount, ItemCount; Get, GetAt,
 	/// ItemAt, GetItem) are the ones callers use; they all read the same list.
 	/// </summary>
 	public class ItemList<T> : List<T>
@@ -26,11 +26,6 @@ namespace App.Messaging
 			return base.Count;
 		}
 
-		public int E()
-		{
-			return base.Count;
-		}
-
 		public int Size()
 		{
 			return base.Count;
@@ -46,14 +41,9 @@ namespace App.Messaging
 			return base.Count;
 		}
 
-		public int H
+		public int ItemCount
 		{
 			get { return base.Count; }
-		}
-
-		public T DT(int index)
-		{
-			return this[index];
 		}
 
 		public T Get(int index)
@@ -81,15 +71,10 @@ namespace App.Messaging
 			this[index] = item;
 		}
 
-		public void u(int index, T item)
-		{
-			this[index] = item;
-		}
-
 		/// <summary>
 		/// Inserts at index, moving the later items up.
 		/// </summary>
-		public void t(int index, T item)
+		public void InsertAt(int index, T item)
 		{
 			Insert(index, item);
 		}
@@ -99,19 +84,9 @@ namespace App.Messaging
 			AddRange(items);
 		}
 
-		public void y(IEnumerable<T> items)
-		{
-			AddRange(items);
-		}
-
 		public new virtual void Clear()
 		{
 			base.Clear();
-		}
-
-		public ItemEnumerator2<T> N()
-		{
-			return new ItemEnumerator2<T>(this);
 		}
 
 		public ItemEnumerator2<T> Iterate()
@@ -137,16 +112,6 @@ namespace App.Messaging
 		public ItemEnumerator2<T> Iterator()
 		{
 			return new ItemEnumerator2<T>(this);
-		}
-
-		public T[] g()
-		{
-			return ToArray();
-		}
-
-		public T[] F(Type elementType)
-		{
-			return ToArray(elementType);
 		}
 
 		public T[] ToTypedArray(Type elementType)

@@ -90,13 +90,13 @@ namespace App.Messaging {
             this.ConfigureReader();
             // repeatPaths is added to and never cleared, so calling this again adds to the earlier
             // paths.
-            if (paths.E() == 0)
+            if (paths.Size() == 0)
             {
                 this.repeatPaths.Add("/json");
             }
             else
             {
-                using (ItemEnumerator2<string> enumerator = paths.N())
+                using (ItemEnumerator2<string> enumerator = paths.Iterate())
                 {
                     while (enumerator.MoveNext())
                     {

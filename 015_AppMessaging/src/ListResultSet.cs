@@ -33,7 +33,7 @@ internal partial class ListResultSet : IResultSet {
     }
 
     public bool Next() {
-        if (rowIndex == rows.E() - 1) {
+        if (rowIndex == rows.Size() - 1) {
             return false;
         }
         rowIndex++;
@@ -41,7 +41,7 @@ internal partial class ListResultSet : IResultSet {
     }
 
     public bool Absolute(int row) {
-        if (row < 0 || row >= rows.E()) {
+        if (row < 0 || row >= rows.Size()) {
             return false;
         }
         rowIndex = row;
@@ -58,11 +58,11 @@ internal partial class ListResultSet : IResultSet {
     }
 
     public object GetValue(int column) {
-        return rows.DT(rowIndex).v(column);
+        return rows.Get(rowIndex).v(column);
     }
 
     public object GetValue(int column, int dataType) {
-        object value = rows.DT(rowIndex).v(column);
+        object value = rows.Get(rowIndex).v(column);
         if (value == null) {
             return value;
         }

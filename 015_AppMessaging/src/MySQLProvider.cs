@@ -110,8 +110,8 @@ namespace App.Messaging {
         /// </summary>
         public override string BuildMergeStatement(string target, string source, ItemList<string> columns, int[] keyIndexes) {
             TextBuilder k = new TextBuilder();
-            for (int i = 0; i < columns.E(); i++) {
-                string column = columns.DT(i);
+            for (int i = 0; i < columns.Size(); i++) {
+                string column = columns.Get(i);
                 if (k.I > 0) {
                     k.RCa(",");
                 }

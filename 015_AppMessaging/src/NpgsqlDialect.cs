@@ -162,12 +162,12 @@ namespace App.Messaging
 			{
 				if (sb.I > 0)
 					sb.RCa(",");
-				sb.RCa(QuoteName(columnNames.DT(keyRefs[i])));
+				sb.RCa(QuoteName(columnNames.Get(keyRefs[i])));
 			}
 
-			for (int i = 0; i < columnNames.E(); i++)
+			for (int i = 0; i < columnNames.Size(); i++)
 			{
-				string o = columnNames.DT(i);
+				string o = columnNames.Get(i);
 				if (match.I > 0)
 					match.RCa(",");
 				match.RCa(QuoteName(o))

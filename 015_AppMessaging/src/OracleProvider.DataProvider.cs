@@ -218,9 +218,9 @@ namespace App.Messaging
             TextBuilder lib2 = new TextBuilder();
             TextBuilder lib3 = new TextBuilder();
             TextBuilder lib4 = new TextBuilder();
-            for (int index = 0; index < columns.E(); index++)
+            for (int index = 0; index < columns.Size(); index++)
             {
-                string column = columns.DT(index);
+                string column = columns.Get(index);
                 if (lib3.I > 0)
                 {
                     lib3.RCa(",");

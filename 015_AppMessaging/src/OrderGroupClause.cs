@@ -159,16 +159,16 @@ namespace App.Messaging
                 return;
             }
 
-            for (int index = 0; index < aal.E(); index++)
+            for (int index = 0; index < aal.Size(); index++)
             {
-                IValue child = aal.DT(index);
+                IValue child = aal.Get(index);
                 for (ExpressionNode node = operand; node.GetParent() != null; node = node.GetParent())
                 {
                     if (child == node)
                     {
-                        IValue promoted = aal.DT(index);
+                        IValue promoted = aal.Get(index);
                         aal.RemoveAt(index);
-                        aal.t(0, promoted);
+                        aal.InsertAt(0, promoted);
                         return;
                     }
                 }

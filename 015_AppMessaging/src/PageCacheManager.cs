@@ -42,12 +42,12 @@ namespace App.Messaging
 
         public CachedPage GetPage(int e)
         {
-            return m_pages.DT(e);
+            return m_pages.Get(e);
         }
 
         public int GetPageCount()
         {
-            return m_pages.E();
+            return m_pages.Size();
         }
 
 

@@ -60,7 +60,7 @@ namespace App.Messaging {
       if (exhausted) {
         // On the second and later calls the first page was already consumed, so empty pages are
         // skipped until one has rows or no token is left.
-        while ((results == null || results.E() == 0) && MoveNext()) {
+        while ((results == null || results.Size() == 0) && MoveNext()) {
           results = FetchNextPage();
         }
         // The result is cached in hem; later calls return it until MoveNext or Reset clears it.
@@ -77,14 +77,14 @@ namespace App.Messaging {
           bool schemaPrepended = true;
           hen = new ItemList<DataRow2>();
           ItemList<DataRow2> filteredResults = new ItemList<DataRow2>();
-          for (int i = 0; i < results.E(); i++) {
-            DataRow2 row = results.DT(i);
+          for (int i = 0; i < results.Size(); i++) {
+            DataRow2 row = results.Get(i);
             // Only a leading run of schema rows is taken: once a data row follows at least one
             // schema row, any later "@isschema" row is treated as data.
             if(schemaPrepended && row.GetValue("@isschema") != null) {
               hen.Add(row);
             } else {
-              if (hen.E() > 0) {
+              if (hen.Size() > 0) {
                 schemaPrepended = false;
               }
               filteredResults.Add(row);
@@ -95,9 +95,9 @@ namespace App.Messaging {
           if (ResultFlags.IsStrict(mode)) {
             hem = new ItemList<DataRow2>();
           } else if (ResultFlags.IsNullable(mode)) {
-            if(filteredResults != null && filteredResults.E() > 0) {
+            if(filteredResults != null && filteredResults.Size() > 0) {
               ItemList<DataRow2> row = new ItemList<DataRow2>();
-              row.Add(filteredResults.DT(0));
+              row.Add(filteredResults.Get(0));
               hem = row;
             }
           } else {
@@ -123,9 +123,9 @@ namespace App.Messaging {
           if (ResultFlags.IsStrict(mode)) {
             hem = new ItemList<DataRow2>();
           } else if (ResultFlags.IsNullable(mode)) {
-            if(results != null && results.E() > 0) {
+            if(results != null && results.Size() > 0) {
               ItemList<DataRow2> row = new ItemList<DataRow2>();
-              row.Add(results.DT(0));
+              row.Add(results.Get(0));
               hem = row;
             }
           } else {
@@ -134,9 +134,9 @@ namespace App.Messaging {
         } else if (ResultFlags.IsStrict(mode)) {
           hem = new ItemList<DataRow2>();
         } else if (ResultFlags.IsNullable(mode)) {
-          if(results != null && results.E() > 0) {
+          if(results != null && results.Size() > 0) {
             ItemList<DataRow2> row = new ItemList<DataRow2>();
-            row.Add(results.DT(0));
+            row.Add(results.Get(0));
             hem = row;
           }
         } else {
@@ -144,7 +144,7 @@ namespace App.Messaging {
         }
         // A page with rows ends the loop; on an empty page, hitting the end also ends it and
         // leaves hem as the empty or null page.
-        if (results != null && results.E() > 0) {
+        if (results != null && results.Size() > 0) {
           exhausted = true;
         } else if (MoveNext()) {
           results = FetchNextPage();
@@ -162,8 +162,8 @@ namespace App.Messaging {
       RetryingPageSource data = new RetryingPageSource(conn, connectorParams);
       data.Flush();
       ItemList<ValidationException> errors = data.GetErrors();
-      if (errors.E() > 0) {
-        throw errors.DT(0);
+      if (errors.Size() > 0) {
+        throw errors.Get(0);
       }
     }
     /// <summary>
@@ -172,8 +172,8 @@ namespace App.Messaging {
     protected internal ItemList<DataRow2> CollectRows(RetryingPageSource data) {
       ItemList<DataRow2> recordSet = data.FetchRetrying();
       ItemList<ValidationException> errors = data.GetErrors();
-      if (errors.E() > 0) {
-        throw errors.DT(0);
+      if (errors.Size() > 0) {
+        throw errors.Get(0);
       }
       return recordSet;
     }
@@ -207,9 +207,9 @@ namespace App.Messaging {
     /// the check.
     /// </summary>
     protected internal bool ContainsSchemaRows(ItemList<DataRow2> rows) {
-      if(rows != null && rows.E() > 0) {
-        for (int i = 0; i < rows.E(); i++) {
-          DataRow2 rs = rows.DT(i);
+      if(rows != null && rows.Size() > 0) {
+        for (int i = 0; i < rows.Size(); i++) {
+          DataRow2 rs = rows.Get(i);
           try {
             if (rs.GetValue("@isschema") != null) {
               return true;
@@ -254,8 +254,8 @@ namespace App.Messaging {
       int queryOrdinal = 0;
       Hashtable returnColumns = null;
       // Only the first row is checked; if it is indexed, its key table alone defines the columns.
-      if (rs != null && rs.E() > 0 && ((MirorelItemView)(object)rs.DT(0)).IsIndexed()) {
-        returnColumns = ((MirorelItemView)(object)rs.DT(0)).GetHashtable();
+      if (rs != null && rs.Size() > 0 && ((MirorelItemView)(object)rs.Get(0)).IsIndexed()) {
+        returnColumns = ((MirorelItemView)(object)rs.Get(0)).GetHashtable();
       }
       if (returnColumns != null) {
         KeyOrderComparer metadata = new KeyOrderComparer(returnColumns);
@@ -271,7 +271,7 @@ namespace App.Messaging {
       } else if (rs != null) {
         // With no key table, every row is walked so that columns seen only in later rows are still
         // added.
-        using (ItemEnumerator2<DataRow2> rowEnum = rs.N()) {
+        using (ItemEnumerator2<DataRow2> rowEnum = rs.Iterate()) {
           while (rowEnum.MoveNext()) {
             DataRow2 row = rowEnum.s;
             foreach (string name in row.GetNames()) {
@@ -311,10 +311,10 @@ namespace App.Messaging {
           }
         }
       }
-      return new ColumnInfoCollection(pos.F(typeof(EvdeFen.Sql.ColumnInfo)));
+      return new ColumnInfoCollection(pos.ToArray(typeof(EvdeFen.Sql.ColumnInfo)));
     }
     private bool ContainsName(ItemList<string> names, string name) {
-      using (ItemEnumerator2<string> nameEnum = names.N()) {
+      using (ItemEnumerator2<string> nameEnum = names.Iterate()) {
         while (nameEnum.MoveNext()) {
           if (StringUtil.EqualsIgnoreCase(nameEnum.s, name)) {
             return true;
@@ -609,13 +609,13 @@ namespace App.Messaging {
         LogPageSuccess(base.connection, slot);
         LogQueryExecuted(base.connection, this.query.GetQuery(), 0, slot, rowCount);
       } else {
-        rowCount += slot.het.E();
+        rowCount += slot.het.Size();
         LogPageSuccess(base.connection, slot);
       }
     }
     private static void LogPageSuccess(ConnectionBase conn, WorkerSlot slot) {
       TextBuilder sb = new TextBuilder();
-      sb.RCa(ResourceMessages.Format("Page successful: {0} results ({1} ms).", new object[] { slot.het.E(), slot.endTicks - slot.startTicks }));
+      sb.RCa(ResourceMessages.Format("Page successful: {0} results ({1} ms).", new object[] { slot.het.Size(), slot.endTicks - slot.startTicks }));
       if (slot.nextToken != null) {
         sb.RCa(" ").RCa(ResourceMessages.Format("NextPage: [{0}].", new object[] { slot.nextToken }));
       }
@@ -628,7 +628,7 @@ namespace App.Messaging {
         sb.RCa(" ").RCa(ResourceMessages.Format("Mode: [Schema Only].", new object[0]));
       }
       if (parser.GetSelect() != null) {
-        sb.RCa(" ").RCa(ResourceMessages.Format("Success: {0} results ({1} ms).", new object[] { rows + slot.het.E(), slot.endTicks - slot.startTicks }));
+        sb.RCa(" ").RCa(ResourceMessages.Format("Success: {0} results ({1} ms).", new object[] { rows + slot.het.Size(), slot.endTicks - slot.startTicks }));
       } else {
         sb.RCa(" ").RCa(ResourceMessages.Format("Success: ({0} ms).", new object[] { slot.endTicks - slot.startTicks }));
       }
@@ -708,9 +708,9 @@ namespace App.Messaging {
       IFlushable request = sourceFactory.CreateRowSource(this.session, state, args);
       PageProviderBase.ExecuteAndCheck(this.connection, request);
       hem = request.FetchRetrying();
-      if (hem.E() > 0) {
+      if (hem.Size() > 0) {
         // The next-page token is read from the last row of the page.
-        nextToken = hem.DT(hem.E() - 1).GetValue(NextRowsKey);
+        nextToken = hem.Get(hem.Size() - 1).GetValue(NextRowsKey);
         if (!StringUtil.IsNullOrEmpty(nextToken)) {
           // A token equal to the one just used is not queued again, so paging cannot repeat one
           // page forever.
@@ -728,7 +728,7 @@ namespace App.Messaging {
           }
         }
       }
-      LogPage(nextToken, hem.E());
+      LogPage(nextToken, hem.Size());
       lastTimestamp = Clock.j();
       return hem;
     }
@@ -827,7 +827,7 @@ namespace App.Messaging {
         }
       }
       // Empty pages and empty queries are skipped until rows come back or every query is done.
-      while((results == null || results.E() == 0) && MoveNext()) {
+      while((results == null || results.Size() == 0) && MoveNext()) {
         results = current.FetchRows();
       }
       return results;
@@ -865,7 +865,7 @@ namespace App.Messaging {
     }
     public string[] TakeTokens() {
       // Returns the queued tokens and empties the list, so each token is handed out once.
-      string [] m = this.f.g();
+      string [] m = this.f.ToArray();
       this.f.Clear();
       return m;
     }

@@ -278,7 +278,7 @@ namespace App.Messaging
             // logs "3 of 10".
             if (this.traceEnabled)
             {
-                int num = (this.L == null) ? 0 : this.L.E();
+                int num = (this.L == null) ? 0 : this.L.Size();
                 this.connection.WriteLog("QueryRS.Cursor: " + (this.RowIndex + 1) + " of " + num, 6);
             }
             if (this.L == null)
@@ -286,7 +286,7 @@ namespace App.Messaging
                 return false;
             }
             // Within the page the index just advances; at the last row the next page is fetched.
-            if (this.RowIndex < this.L.E() - 1)
+            if (this.RowIndex < this.L.Size() - 1)
             {
                 this.RowIndex++;
                 return true;
@@ -322,14 +322,14 @@ namespace App.Messaging
             // The absolute position is turned into a page-local index. For example, with rowOffset
             // 100, position 105 becomes index 5, and -1 places the cursor before the first row.
             int num = e - this.rowOffset;
-            if (num >= -1 && num < this.L.E())
+            if (num >= -1 && num < this.L.Size())
             {
                 this.RowIndex = num;
                 return true;
             }
             // Positions outside the current page cannot be reached here, because this method never
             // fetches other pages.
-            throw new MirorelException("QueryResultSet", ErrorFactory2.j("Index out of range: The index must be between 1 and {0}.", new object[] { 0, this.L.E() }));
+            throw new MirorelException("QueryResultSet", ErrorFactory2.j("Index out of range: The index must be between 1 and {0}.", new object[] { 0, this.L.Size() }));
         }
 
         /// <summary>Close the result set.</summary>
@@ -410,9 +410,9 @@ namespace App.Messaging
         public void OnNextPage()
         {
             // Notifies the watchers in the order they were registered.
-            for (int i = 0; i < this.J.E(); i++)
+            for (int i = 0; i < this.J.Size(); i++)
             {
-                this.J.DT(i).OnNextPage();
+                this.J.Get(i).OnNextPage();
             }
         }
 
@@ -420,9 +420,9 @@ namespace App.Messaging
         /// <param name="e">A <see cref="T:PageInfo" /> object.</param>
         public void OnPageEnd(PageInfo e)
         {
-            for (int i = 0; i < this.J.E(); i++)
+            for (int i = 0; i < this.J.Size(); i++)
             {
-                this.J.DT(i).OnPageEnd(e);
+                this.J.Get(i).OnPageEnd(e);
             }
         }
 
@@ -472,7 +472,7 @@ namespace App.Messaging
         {
             if (this.L != null)
             {
-                return this.L.E();
+                return this.L.Size();
             }
             return 0;
         }
@@ -527,7 +527,7 @@ namespace App.Messaging
             {
                 return null;
             }
-            return this.L.DT(this.RowIndex);
+            return this.L.Get(this.RowIndex);
         }
 
         /// <summary>Sets the row number from which non-key text values are masked.</summary>
@@ -550,7 +550,7 @@ namespace App.Messaging
             // The copy gets its own row list, so clearing the list in LoadNextPage on one instance
             // leaves the other untouched. The bindings and page cache remain shared.
             psf.L = new ItemList<DataRow2>();
-            psf.L.y(this.L);
+            psf.L.AddAll(this.L);
             psf.columnBindings = this.columnBindings;
             psf.RowIndex = this.RowIndex;
             psf.rowOffset = this.rowOffset;
@@ -574,7 +574,7 @@ namespace App.Messaging
                 }));
             }
             SqlColumnMeta metadata = this.statement.GetColumns().Get(e).GetMetadata();
-            if (metadata == null || this.L == null || this.L.DT(this.RowIndex) == null)
+            if (metadata == null || this.L == null || this.L.Get(this.RowIndex) == null)
             {
                 return null;
             }
@@ -583,7 +583,7 @@ namespace App.Messaging
             PagedResultSet.ColumnBinding bc = this.columnBindings[e];
             int num = bc.ResultIndex;
             string text = null;
-            DataRow2 row = this.L.DT(this.RowIndex);
+            DataRow2 row = this.L.Get(this.RowIndex);
             // Masking applies only to text reads (type 16) of non-key columns at or beyond the
             // absolute row trialLimit.
             if (this.trialLimit != -1 && this.CountRemaining() >= this.trialLimit && i == 16 && !metadata.GetInfo().GetIsKey())
@@ -792,7 +792,7 @@ namespace App.Messaging
         {
             if (this.L != null)
             {
-                return this.L.E();
+                return this.L.Size();
             }
             return 0;
         }
@@ -805,9 +805,9 @@ namespace App.Messaging
             Hashtable hashtable = null;
             // Only an indexed first row provides the name-to-position table; otherwise every
             // column falls back to a name mapping.
-            if (this.L != null && this.L.E() > 0 && ((MirorelItemView)this.L.DT(0)).IsIndexed())
+            if (this.L != null && this.L.Size() > 0 && ((MirorelItemView)this.L.Get(0)).IsIndexed())
             {
-                hashtable = ((MirorelItemView)this.L.DT(0)).GetHashtable();
+                hashtable = ((MirorelItemView)this.L.Get(0)).GetHashtable();
             }
             if (this.statement == null)
             {
@@ -923,7 +923,7 @@ namespace App.Messaging
             {
                 PagedResultSet.CachedPage bg = (PagedResultSet.CachedPage)((object)this.pageCache.GetPage(this.pageNumber));
                 this.columnBindings = bg.Columns;
-                this.rowOffset += (this.L == null) ? 0 : this.L.E();
+                this.rowOffset += (this.L == null) ? 0 : this.L.Size();
                 this.L = bg.v;
                 this.RowIndex = 0;
                 return true;
@@ -931,7 +931,7 @@ namespace App.Messaging
 
             // The size of the page being left is captured before the list is cleared, so rowOffset
             // can be advanced by it.
-            previousCount = ((this.L == null) ? 0 : this.L.E());
+            previousCount = ((this.L == null) ? 0 : this.L.Size());
             if (this.L != null && this.pageCache == null)
             {
                 // Without a cache, the old rows are cleared in place; a cached page keeps its
@@ -949,7 +949,7 @@ namespace App.Messaging
             }
             this.rowOffset += previousCount;
             this.L = page;
-            if (page.E() == 0)
+            if (page.Size() == 0)
             {
                 // Empty pages are skipped by recursion. The previous count is already added and the
                 // empty page is current, so the recursion adds nothing for it.
@@ -980,9 +980,9 @@ namespace App.Messaging
                     return null;
                 }
                 // Watchers are told only after the source confirms that another page exists.
-                for (int i = 0; i < this.J.E(); i++)
+                for (int i = 0; i < this.J.Size(); i++)
                 {
-                    this.J.DT(i).OnNextPage();
+                    this.J.Get(i).OnNextPage();
                 }
                 return this.pageSource.FetchRows();
             }
@@ -1097,7 +1097,7 @@ namespace App.Messaging
             {
                 this.Columns = e;
                 this.v = i;
-                this.size = i.E();
+                this.size = i.Size();
             }
 
             /// <summary>Clears this instance.</summary>

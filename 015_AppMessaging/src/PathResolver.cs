@@ -45,7 +45,7 @@ namespace App.Messaging
             // Matching is case-insensitive via upper-casing, while the remainder is cut from the
             // original path.
             string work = path.ToUpper();
-            using (ItemEnumerator2<PathAlias> it = o.N())
+            using (ItemEnumerator2<PathAlias> it = o.Iterate())
             {
                 while (it.MoveNext())
                 {

@@ -529,10 +529,10 @@ namespace App.Messaging
 					an.Add(ap);
 				}
 			}
-			int[] ao = new int[an.E()];
+			int[] ao = new int[an.Size()];
 			for (int ax = 0; ax < ao.Length; ax++)
 			{
-				ao[ax] = an.DT(ax);
+				ao[ax] = an.Get(ax);
 			}
 			return QueryProcessor.BuildMergeStatement(this.BuildTableName(ag), this.BuildTableName(ae), al, ao);
       }

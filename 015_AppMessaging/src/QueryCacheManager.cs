@@ -61,7 +61,7 @@ namespace App.Messaging {
 			// it starts as "", the first build needs force.
 			if (force || !StringUtil.IsNullOrEmpty(fingerprint)) {
 				string newKey = connection.BuildConnectionString(true);
-				using (ItemEnumerator2<string> var = connection.ListConnectionPropertyNames().N()) {
+				using (ItemEnumerator2<string> var = connection.ListConnectionPropertyNames().Iterate()) {
 					while (var.MoveNext()) {
 						string name = var.s;
 						object value = connection.GetPropertyValue(name);

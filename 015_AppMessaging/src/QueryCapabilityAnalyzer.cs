@@ -75,7 +75,7 @@ namespace App.Messaging {
             if ((unsupportedClauseElements == null)) {
                 return;
             }
-            using (ItemEnumerator2<object> iterator15 = unsupportedClauseElements.N()) {
+            using (ItemEnumerator2<object> iterator15 = unsupportedClauseElements.Iterate()) {
                 while (iterator15.MoveNext()) {
                     object current = iterator15.s;
                     EvdeFen.Sql.OperationRank rank = this.GetOperationRank(current);
@@ -224,7 +224,7 @@ namespace App.Messaging {
             if ((opList == null)) {
                 return;
             }
-            using (ItemEnumerator2<object> iterator19 = opList.N()) {
+            using (ItemEnumerator2<object> iterator19 = opList.Iterate()) {
                 while (iterator19.MoveNext()) {
                     object op = iterator19.s;
                     EvdeFen.Sql.OperationRank opRank = this.GetOperationRank(op);
@@ -270,7 +270,7 @@ namespace App.Messaging {
                 if ((unsuppOps == null)) {
                     return QueryCapabilityAnalyzer.SupportLevel.Supported;
                 }
-                if (((unsuppOps.E() > 0) 
+                if (((unsuppOps.Size() > 0) 
                             && ((operationRank != EvdeFen.Sql.OperationRank.Limit) 
                             && (operationRank != EvdeFen.Sql.OperationRank.Offset)))) {
                     return QueryCapabilityAnalyzer.SupportLevel.Partial;
@@ -363,7 +363,7 @@ namespace App.Messaging {
             else {
                 ItemList<object> limitOps = this.GetRankElements(EvdeFen.Sql.OperationRank.Limit);
                 return ((((limitOps == null) 
-                            || (limitOps.E() == 0)) 
+                            || (limitOps.Size() == 0)) 
                             && (resultInfo == EvdeFen.Sql.ResultInfo.Partial)) 
                             && (offset <= 0));
             }

@@ -83,13 +83,13 @@ namespace App.Messaging
         private string ToRecord(ItemList<string> fields)
         {
             StringBuilder line = new StringBuilder();
-            for (int i = 0; i < fields.E(); i++)
+            for (int i = 0; i < fields.Size(); i++)
             {
                 if (i > 0)
                 {
                     line.Append(delimiter);
                 }
-                string field = fields.DT(i) ?? "";
+                string field = fields.Get(i) ?? "";
                 if (field.Contains(delimiter) || field.IndexOf('"') >= 0 || field.IndexOf('\n') >= 0 || field.IndexOf('\r') >= 0)
                 {
                     field = "\"" + field.Replace("\"", "\"\"") + "\"";

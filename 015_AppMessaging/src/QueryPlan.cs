@@ -92,13 +92,13 @@ namespace App.Messaging
             // of the right chain. Only the first node of each chain is scanned, because the rest
             // of the chain comes from flattening that node.
             ItemList<ColumnNode> sr = new ItemList<ColumnNode>();
-            ItemEnumerator2<ExpressionNode> en = this.y.N();
+            ItemEnumerator2<ExpressionNode> en = this.y.Iterate();
             try
             {
                 while (en.MoveNext())
                 {
                     ExpressionNode node = en.s;
-                    sr.y(CollectColumnNodes(node));
+                    sr.AddAll(CollectColumnNodes(node));
                 }
             }
             finally
@@ -106,33 +106,33 @@ namespace App.Messaging
                 if (en != null) ((System.IDisposable)en).Dispose();
             }
             ItemList<ColumnNode> lc = new ItemList<ColumnNode>();
-            en = this.leftChain.N();
+            en = this.leftChain.Iterate();
             try
             {
                 if (en.MoveNext())
                 {
                     ExpressionNode node = en.s;
-                    lc.y(CollectColumnNodes(node));
+                    lc.AddAll(CollectColumnNodes(node));
                 }
             }
             finally
             {
                 if (en != null) ((System.IDisposable)en).Dispose();
             }
-            en = this.rightChain.N();
+            en = this.rightChain.Iterate();
             try
             {
                 if (en.MoveNext())
                 {
                     ExpressionNode node = en.s;
-                    lc.y(CollectColumnNodes(node));
+                    lc.AddAll(CollectColumnNodes(node));
                 }
             }
             finally
             {
                 if (en != null) ((System.IDisposable)en).Dispose();
             }
-            using (var a = lc.N())
+            using (var a = lc.Iterate())
             {
                 while (a.MoveNext())
                 {
@@ -152,7 +152,7 @@ namespace App.Messaging
             // Recursion stops at ColumnFlagNode and at leaves, so the result holds only those, in
             // depth-first order.
             ItemList<ExpressionNode> pd = new ItemList<ExpressionNode>();
-            using (var en = current.N())
+            using (var en = current.Iterate())
             {
                 while (en.MoveNext())
                 {
@@ -164,13 +164,13 @@ namespace App.Messaging
                     else
                     {
                         ItemList<ExpressionBase> ch = c.GetChildren();
-                        if (ch == null || ch.E() == 0)
+                        if (ch == null || ch.Size() == 0)
                         {
                             pd.Add(c);
                         }
                         else
                         {
-                            pd.y(FlattenNodes(ch));
+                            pd.AddAll(FlattenNodes(ch));
                         }
                     }
                 }
@@ -207,7 +207,7 @@ namespace App.Messaging
             ItemList<ColumnNode> up = null;
             if (ia != null)
             {
-                using (var en = ia.N())
+                using (var en = ia.Iterate())
                 {
                     while (en.MoveNext())
                     {
@@ -215,7 +215,7 @@ namespace App.Messaging
                         up = BindColumnNode(i, inner, tables, source, (ExpressionNode)m, t, o);
                         if (up != null)
                         {
-                            using (var up2 = up.N())
+                            using (var up2 = up.Iterate())
                             {
                                 while (up2.MoveNext())
                                 {
@@ -287,11 +287,11 @@ namespace App.Messaging
                             var found = tables.r(qt);
                             // More than one metadata entry under the same key throws as an
                             // ambiguous column.
-                            if (found.E() > 1)
+                            if (found.Size() > 1)
                             {
-                                QueryResolver.ThrowAmbiguousColumn(found.DT(0).GetColumnAlias(), null);
+                                QueryResolver.ThrowAmbiguousColumn(found.Get(0).GetColumnAlias(), null);
                             }
-                            c = found.DT(0);
+                            c = found.Get(0);
                         }
                     }
                     if (c != null)
@@ -362,7 +362,7 @@ namespace App.Messaging
                 ItemList<ColumnNode> base_0 = GetDistinctColumns(null);
                 ItemList<EvdeFen.Sql.SqlTable> ravt = QueryResolver.GetTableSources(t);
                 ItemList<ColumnNode> found = new ItemList<ColumnNode>();
-                using (var ravt2 = ravt.N())
+                using (var ravt2 = ravt.Iterate())
                 {
                     while (ravt2.MoveNext())
                     {
@@ -370,9 +370,9 @@ namespace App.Messaging
                         list.Add(en);
                         string curT = en.GetAlias();
                         int i = 0;
-                        while (i < base_0.E())
+                        while (i < base_0.Size())
                         {
-                            ColumnNode jc = base_0.DT(i);
+                            ColumnNode jc = base_0.Get(i);
                             // After RemoveAt, i is not advanced, because the next column has
                             // shifted into position i.
                             if ((StringHelper.k(curT, ((ExpressionNode)jc).GetTableAlias())))
@@ -428,31 +428,31 @@ namespace App.Messaging
             // Roots are bound in place. The list returned by GetRoots is the cached list, so
             // changes here persist.
             ItemList<ExpressionNode> empty = GetRoots();
-            for (int q = 0; q < empty.E(); q++)
+            for (int q = 0; q < empty.Size(); q++)
             {
-                ExpressionNode exp = empty.DT(q);
-                using (var en = list.N())
+                ExpressionNode exp = empty.Get(q);
+                using (var en = list.Iterate())
                 {
                     while (en.MoveNext())
                     {
                         EvdeFen.Sql.SqlTable aliastable = en.s;
                         ItemList<ColumnNode> u = BindColumnNode(insert, noCrossTables, tables, source, exp, aliastable, destPfx);
-                        if (u != null && u.E() > 0)
+                        if (u != null && u.Size() > 0)
                         {
                             // A wildcard root is replaced by its expansions. For example, 3
                             // columns replace 1 root, so q and standaloneCount both grow by 2, and
                             // q then points at the last inserted node.
                             empty.RemoveAt(q);
                             int w1 = q;
-                            using (var u2 = u.N())
+                            using (var u2 = u.Iterate())
                             {
                                 while (u2.MoveNext())
                                 {
                                     ColumnNode w2 = u2.s;
-                                    empty.t(w1++, w2);
+                                    empty.InsertAt(w1++, w2);
                                 }
                             }
-                            int adj = u.E() - 1;
+                            int adj = u.Size() - 1;
                             q += adj;
                             standaloneCount += adj;
                         }
@@ -461,12 +461,12 @@ namespace App.Messaging
             }
             /* second, bind the first node of each chain against every table */
             {
-                using (var en = list.N())
+                using (var en = list.Iterate())
                 {
                     while (en.MoveNext())
                     {
                         EvdeFen.Sql.SqlTable exTable = en.s;
-                        using (var en1 = this.leftChain.N())
+                        using (var en1 = this.leftChain.Iterate())
                         {
                             if (en1.MoveNext())
                             {
@@ -474,7 +474,7 @@ namespace App.Messaging
                                 BindColumnNode(insert, noCrossTables, tables, source, exp, exTable, destPfx);
                             }
                         }
-                        using (var en2 = this.rightChain.N())
+                        using (var en2 = this.rightChain.Iterate())
                         {
                             if (en2.MoveNext())
                             {
@@ -521,12 +521,12 @@ namespace App.Messaging
             ItemList<ExpressionBase> q = param.GetChildren();
             if (q != null)
             {
-                using (var en = q.N())
+                using (var en = q.Iterate())
                 {
                     while (en.MoveNext())
                     {
                         ExpressionBase o = en.s;
-                        pu.y(CollectColumnNodes((ExpressionNode)o));
+                        pu.AddAll(CollectColumnNodes((ExpressionNode)o));
                     }
                 }
             }
@@ -608,7 +608,7 @@ namespace App.Messaging
             Dictionary<ExpressionNode, Object> ta = new Dictionary<ExpressionNode, Object>();
             foreach (ClauseNodes i1 in sources.Values)
             {
-                using (var u2 = i1.AsList().N())
+                using (var u2 = i1.AsList().Iterate())
                 {
                     while (u2.MoveNext())
                     {
@@ -652,7 +652,7 @@ namespace App.Messaging
             {
                 eu.Add(k);
             }
-            ExpressionNode[] eu0 = eu.F(typeof(ExpressionNode));
+            ExpressionNode[] eu0 = eu.ToArray(typeof(ExpressionNode));
             // Sorting by ordinal keeps the roots in their query order instead of dictionary order.
             Array.Sort<ExpressionNode>(eu0, new JoinOrderComparer());
             standaloneCount = 0;
@@ -664,7 +664,7 @@ namespace App.Messaging
                 }
             }
             eu.Clear();
-            eu.y(eu0);
+            eu.AddAll(eu0);
             y = eu;
             CollectColumns();
             return eu;
@@ -814,9 +814,9 @@ namespace App.Messaging
             }
 
             // An empty column list also selects *.
-            bool all = lst.E() == 0;
+            bool all = lst.Size() == 0;
             bool otherThanWildcard = false; /* others like funs exps etc; we cannot mix wildcard w other columns  if we want this to be complete SQL */
-            using (var l = lst.N())
+            using (var l = lst.Iterate())
             {
                 while (l.MoveNext())
                 {
@@ -835,7 +835,7 @@ namespace App.Messaging
             // so a wildcard plus a leaf gives "SELECT *, col".
             if (!all || otherThanWildcard)
             {
-                using (var rty = lst.N())
+                using (var rty = lst.Iterate())
                 {
                     while (rty.MoveNext())
                     {
@@ -891,7 +891,7 @@ namespace App.Messaging
             object EDI = new object();
             KeyValueMap<string, object> unique = new KeyValueMap<string, object>();
             ItemList<ColumnNode> ol = new ItemList<ColumnNode>();
-            using (var en = this.o.N())
+            using (var en = this.o.Iterate())
             {
                 while (en.MoveNext())
                 {

@@ -61,10 +61,10 @@ namespace App.Messaging {
             // single table; any criterion it cannot handle clears it.
             bool partialResult = ((analyzer != null) 
                         && (analyzer.GetResultInfo() == EvdeFen.Sql.ResultInfo.Partial));
-            bool singleTable = (tables.E() == 1);
+            bool singleTable = (tables.Size() == 1);
             bool reduced = (partialResult & singleTable);
-            for (int cnt = 0; (cnt < wherecriteria.E()); cnt++) {
-                ExpressionNode current = wherecriteria.DT(cnt);
+            for (int cnt = 0; (cnt < wherecriteria.Size()); cnt++) {
+                ExpressionNode current = wherecriteria.Get(cnt);
                 // Windowed, aggregate, grouped or distinct criteria cannot be narrowed per table,
                 // so they force a fetch-all.
                 if ((current.IsWindowed() || (current.IsAggregate() || (current.IsGrouped() || current.IsDistinct())))) {
@@ -74,7 +74,7 @@ namespace App.Messaging {
                     if (((singleTable & partialResult) 
                                 && current.IsOrdered())) {
                         // With a single table only the first table is taken for the ORDER BY.
-                        using (ItemEnumerator2<EvdeFen.Sql.SqlTable> iterator2 = tables.N()) {
+                        using (ItemEnumerator2<EvdeFen.Sql.SqlTable> iterator2 = tables.Iterate()) {
                             if (iterator2.MoveNext()) {
                                 EvdeFen.Sql.SqlTable table2 = iterator2.s;
                                 string orderBy = this.BuildOrderBy(current, table2, builder);
@@ -92,7 +92,7 @@ namespace App.Messaging {
                         }
                     }
                     else if (current.IsCorrelated()) {
-                        using (ItemEnumerator2<EvdeFen.Sql.SqlTable> iterator2 = tables.N()) {
+                        using (ItemEnumerator2<EvdeFen.Sql.SqlTable> iterator2 = tables.Iterate()) {
                             while (iterator2.MoveNext()) {
                                 EvdeFen.Sql.SqlTable table = iterator2.s;
                                 // CanPushWhere is true when WHERE support is not plain Supported,
@@ -197,7 +197,7 @@ namespace App.Messaging {
             else if ((current is NotCondition)) {
                 NotCondition cond = ((NotCondition)(current));
                 // NOT has exactly one child, taken at index 0.
-                ConditionResult condLeft = this.BuildCondition(cond.GetChildren().DT(0), table);
+                ConditionResult condLeft = this.BuildCondition(cond.GetChildren().Get(0), table);
                 if ((condLeft == null)) {
                     return null;
                 }
@@ -222,7 +222,7 @@ namespace App.Messaging {
             }
             ItemList<ExpressionBase> parameters = current.GetChildren();
             if ((parameters != null)) {
-                using (ItemEnumerator2<ExpressionBase> iterator1 = parameters.N()) {
+                using (ItemEnumerator2<ExpressionBase> iterator1 = parameters.Iterate()) {
                     while (iterator1.MoveNext()) {
                         ExpressionBase parameter = iterator1.s;
                         if (!this.IsBoundToTable(parameter, table, operationsOrdered)) {
@@ -269,7 +269,7 @@ namespace App.Messaging {
                 independent = (independent 
                             || (((CriteriaCondition)(condition)).IsInSelect() || (this.IsEquality(((CriteriaCondition)(condition)).GetOperator()) == false)));
                 ItemList<EvdeFen.Sql.SqlTable> filledTables = new ItemList<EvdeFen.Sql.SqlTable>();
-                using (ItemEnumerator2<EvdeFen.Sql.SqlTable> iterator3 = tables.N()) {
+                using (ItemEnumerator2<EvdeFen.Sql.SqlTable> iterator3 = tables.Iterate()) {
                     while (iterator3.MoveNext()) {
                         EvdeFen.Sql.SqlTable table = iterator3.s;
                         // Tables are offered in order, each seeing only the tables before it as
@@ -282,7 +282,7 @@ namespace App.Messaging {
             }
             else if ((condition is LogicalCondition)) {
                 independent = (independent || (this.IsConjunction(((LogicalCondition)(condition)).LogicOperator()) == false));
-                using (ItemEnumerator2<ExpressionBase> iterator4 = condition.GetChildren().N()) {
+                using (ItemEnumerator2<ExpressionBase> iterator4 = condition.GetChildren().Iterate()) {
                     while (iterator4.MoveNext()) {
                         ExpressionNode innerCond = iterator4.s;
                         if (!this.CollectJoinConditions(innerCond, tables, independent)) {
@@ -302,7 +302,7 @@ namespace App.Messaging {
             // condition is not independent.
             FlaggedList optionalConditions = new FlaggedList((subOnHold == false));
             ColumnNode primaryCondition = null;
-            using (ItemEnumerator2<ExpressionBase> iterator5 = criteria.GetChildren().N()) {
+            using (ItemEnumerator2<ExpressionBase> iterator5 = criteria.GetChildren().Iterate()) {
                 while (iterator5.MoveNext()) {
                     ExpressionBase part = iterator5.s;
                     // The part that is a column of this table becomes the key column; with several
@@ -335,7 +335,7 @@ namespace App.Messaging {
         {
             ItemList<ExpressionBase> parameters = condition.GetChildren();
             if (((parameters == null) 
-                        || (parameters.E() == 0))) {
+                        || (parameters.Size() == 0))) {
                 bool available;
                 if (condition.HasExpression()) {
                     available = true;
@@ -343,7 +343,7 @@ namespace App.Messaging {
                 else if ((condition is ColumnExpressionBase)) {
                     EvdeFen.Sql.SqlTable rootTable = ((ColumnExpressionBase)(condition)).GetTable();
                     available = false;
-                    using (ItemEnumerator2<EvdeFen.Sql.SqlTable> iterator6 = tables.N()) {
+                    using (ItemEnumerator2<EvdeFen.Sql.SqlTable> iterator6 = tables.Iterate()) {
                         while (iterator6.MoveNext()) {
                             EvdeFen.Sql.SqlTable table = iterator6.s;
                             if (IdentifierComparison.EqualsIgnoreCase(rootTable.GetAlias(), table.GetAlias())) {
@@ -359,7 +359,7 @@ namespace App.Messaging {
                 return available;
             }
             else {
-                using (ItemEnumerator2<ExpressionBase> iterator7 = parameters.N()) {
+                using (ItemEnumerator2<ExpressionBase> iterator7 = parameters.Iterate()) {
                     while (iterator7.MoveNext()) {
                         ExpressionNode parameter = iterator7.s;
                         if ((this.AreTablesAvailable(parameter, tables) == false)) {
@@ -382,7 +382,7 @@ namespace App.Messaging {
             if (this.analyzed) {
                 return;
             }
-            using (ItemEnumerator2<ExpressionNode> iterator8 = criteria.N()) {
+            using (ItemEnumerator2<ExpressionNode> iterator8 = criteria.Iterate()) {
                 while (iterator8.MoveNext()) {
                     ExpressionNode condition = iterator8.s;
                     if ((!condition.IsAggregate() 
@@ -419,7 +419,7 @@ namespace App.Messaging {
             this.tableParameters.Clear();
             this.CollectConditions(criteria, tables, this.conditionMap, orderByMap);
             System.Text.StringBuilder subAndWhere = new System.Text.StringBuilder();
-            using (ItemEnumerator2<EvdeFen.Sql.SqlTable> iterator9 = tables.N()) {
+            using (ItemEnumerator2<EvdeFen.Sql.SqlTable> iterator9 = tables.Iterate()) {
                 while (iterator9.MoveNext()) {
                     EvdeFen.Sql.SqlTable table = iterator9.s;
                     // Per-table conditions are joined with AND, and an empty condition adds
@@ -434,7 +434,7 @@ namespace App.Messaging {
                 }
             }
             // Only the first table's ORDER BY is used, and the list must not be empty.
-            EvdeFen.Sql.SqlTable primaryTable = tables.DT(0);
+            EvdeFen.Sql.SqlTable primaryTable = tables.Get(0);
             string orderBy = (orderByMap.ContainsKey(primaryTable) ? orderByMap.r(primaryTable) : "");
             if ((orderBy.Length > 0)) {
                 subAndWhere.Append(orderBy);

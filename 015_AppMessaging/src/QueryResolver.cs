@@ -60,7 +60,7 @@ namespace App.Messaging {
 			ItemList<ColumnNode> rep = new ItemList<ColumnNode>();
 			ItemEnumerator2<ColumnNode> iterator3;
 			foreach (QueryResolver.ColumnMap.ColumnEntry item in dest.Values) {
-				iterator3 = item.GetNodes().N();
+				iterator3 = item.GetNodes().Iterate();
 				try {
 					while (iterator3.MoveNext()) {
 						ColumnNode c = iterator3.s;
@@ -72,7 +72,7 @@ namespace App.Messaging {
 					}
 				}
 			}
-			iterator3 = rep.N();
+			iterator3 = rep.Iterate();
 			try {
 				while (iterator3.MoveNext()) {
 					ColumnNode column = iterator3.s;
@@ -90,7 +90,7 @@ namespace App.Messaging {
 							// The ordinal is read once from the star column, so each entry's
 							// column carries on numbering from the last one.
 							dest.RemoveEntry(column);
-							ItemEnumerator2<ColumnNode> iterator4 = ctx.GetNodes().N();
+							ItemEnumerator2<ColumnNode> iterator4 = ctx.GetNodes().Iterate();
 							try {
 								while (iterator4.MoveNext()) {
 									ColumnNode c = iterator4.s;
@@ -117,7 +117,7 @@ namespace App.Messaging {
 							if (ctx.HasMultipleNodes()) {
 								ThrowAmbiguousColumn(column.GetColumnName(), column.GetTable());
 							}
-							ItemEnumerator2<ColumnNode> iterator4 = ctx.GetNodes().N();
+							ItemEnumerator2<ColumnNode> iterator4 = ctx.GetNodes().Iterate();
 							try {
 								while (iterator4.MoveNext()) {
 									ColumnNode c = iterator4.s;
@@ -142,7 +142,7 @@ namespace App.Messaging {
 				}
 			}
 			foreach (QueryResolver.ColumnMap.ColumnEntry item2 in src.Values) {
-				iterator3 = item2.GetNodes().N();
+				iterator3 = item2.GetNodes().Iterate();
 				try {
 					while (iterator3.MoveNext()) {
 						ColumnNode c = iterator3.s;
@@ -178,14 +178,14 @@ namespace App.Messaging {
 				string name = column.GetColumnName();
 				// ThrowUnknownColumn always throws, so an empty FROM list never reaches the
 				// indexing below.
-				if (from.E() == 0) {
+				if (from.Size() == 0) {
 					ThrowUnknownColumn(column, null);
 				}
-				if (from.E() > 1 && !((ExpressionBase)column).IsPseudoColumn()) {
+				if (from.Size() > 1 && !((ExpressionBase)column).IsPseudoColumn()) {
 					if (StringHelper.k(name, "*")) {
-						using (ItemEnumerator2<SqlTable> itr = from.N()) {
+						using (ItemEnumerator2<SqlTable> itr = from.Iterate()) {
 							while (itr.MoveNext()) {
-								using (ItemEnumerator2<SqlTable> itr2 = GetTableSources(itr.s).N()) {
+								using (ItemEnumerator2<SqlTable> itr2 = GetTableSources(itr.s).Iterate()) {
 									while (itr2.MoveNext()) {
 										SqlTable tbl = itr2.s;
 										// Each clone keeps the star's sort order and source
@@ -205,7 +205,7 @@ namespace App.Messaging {
 
 					ThrowAmbiguousColumn(name, null);
 				} else {
-					table = from.DT(0);
+					table = from.Get(0);
 					column.SetTable(table);
 				}
 			}
@@ -344,7 +344,7 @@ namespace App.Messaging {
 		/// </summary>
 		private void CollectUsedTables(ExpressionNode node, KeyValueMap<string, SqlTable> usedTables) {
 			if (node.GetChildren() != null) {
-				using (ItemEnumerator2<ExpressionBase> qbsVar = node.GetChildren().N()) {
+				using (ItemEnumerator2<ExpressionBase> qbsVar = node.GetChildren().Iterate()) {
 					while (qbsVar.MoveNext()) {
 						ExpressionNode c = qbsVar.s;
 						CollectUsedTables(c, usedTables);
@@ -423,7 +423,7 @@ namespace App.Messaging {
 				table = join == null ? null : join.GetTable();
 			}
 			ItemList<ColumnNode> subQueryResult = new ItemList<ColumnNode>();
-			using (ItemEnumerator2<SqlTable> itr = from.N()) {
+			using (ItemEnumerator2<SqlTable> itr = from.Iterate()) {
 				while (itr.MoveNext()) {
 					SqlTable tbl = itr.s;
 					string alias = tbl.GetAlias();
@@ -436,7 +436,7 @@ namespace App.Messaging {
 							continue;
 						}
 					}
-					using (ItemEnumerator2<ColumnNode> itr2 = subContext.GetDistinctColumns(tbl.GetAlias()).N()) {
+					using (ItemEnumerator2<ColumnNode> itr2 = subContext.GetDistinctColumns(tbl.GetAlias()).Iterate()) {
 						while (itr2.MoveNext()) {
 							ColumnNode c = itr2.s;
 							subQueryResult.Add(c);
@@ -474,7 +474,7 @@ namespace App.Messaging {
 					// references outer columns.
 					if (parent == null || !(parent is CriteriaCondition) || !((CriteriaCondition)parent).IsInSelect()) {
 						ItemList<ColumnNode> columns = this.GetCorrelatedColumns(subQuery, from);
-						if (columns != null && columns.E() != 0) {
+						if (columns != null && columns.Size() != 0) {
 							return new ScalarSubQueryNode(parent != null, columns, (SqlSubQueryExpression)expression, tableAlias, parent, subselect, this.queryContext, this.GetData());
 						}
 
@@ -514,8 +514,8 @@ namespace App.Messaging {
 			}
 			ItemList<ExpressionBase> children = node.GetChildren();
 			if (children != null) {
-				foreach (ExpressionNode c in children.F(typeof(ExpressionBase))) {
-					result.y(this.ExpandColumnNodes(c, columns, join, subselect, from));
+				foreach (ExpressionNode c in children.ToArray(typeof(ExpressionBase))) {
+					result.AddAll(this.ExpandColumnNodes(c, columns, join, subselect, from));
 				}
 			}
 			if (node is ColumnNode && !(node is SubQueryNode)) {
@@ -564,7 +564,7 @@ namespace App.Messaging {
 			this.ApplyLimitClause(query, portions);
 		}
 		private void ExpandJoins(ItemList<SqlTable> from) {
-			if (from.E() > 0) {
+			if (from.Size() > 0) {
 				this.ExpandJoinTables(from);
 			}
 		}
@@ -638,14 +638,14 @@ namespace App.Messaging {
 				// the results. The second pass, with null columns, only collects the nodes that
 				// are now in the tree.
 				orderByColumns = this.ExpandColumnNodes(orderByPo, actualColumns, null, false, sources);
-				using (ItemEnumerator2<ColumnNode> orderByIterator2 = orderByColumns.N()) {
+				using (ItemEnumerator2<ColumnNode> orderByIterator2 = orderByColumns.Iterate()) {
 					while (orderByIterator2.MoveNext()) {
 						ColumnNode column = orderByIterator2.s;
 						this.ResolveColumn(column, sources);
 					}
 				}
 				orderByColumns = this.ExpandColumnNodes(orderByPo, null, null, false, sources);
-				using (ItemEnumerator2<ColumnNode> orderByIterator3 = orderByColumns.N()) {
+				using (ItemEnumerator2<ColumnNode> orderByIterator3 = orderByColumns.Iterate()) {
 					while (orderByIterator3.MoveNext()) {
 						if (((ExpressionNode)orderByIterator3.s).IsWindowed()) {
 							this.orderByUnresolved = true;
@@ -665,7 +665,7 @@ namespace App.Messaging {
 					gPO.SetChildren((ExpressionBase)null, node);
 				}
 				groupByColumns = this.ExpandColumnNodes(gPO, actualColumns, null, false, sources);
-				using (ItemEnumerator2<ColumnNode> groupByIterator2 = groupByColumns.N()) {
+				using (ItemEnumerator2<ColumnNode> groupByIterator2 = groupByColumns.Iterate()) {
 					while (groupByIterator2.MoveNext()) {
 						ColumnNode column = groupByIterator2.s;
 						this.ResolveColumn(column, sources);
@@ -676,15 +676,15 @@ namespace App.Messaging {
 			if (!this.orderByUnresolved && orderByColumns != null && groupByColumns != null) {
 				ItemList<ExpressionBase> orderByNodes = orderByPo.GetChildren();
 				ItemList<ExpressionBase> groupByNodes = gPO.GetChildren();
-				for (int i = orderByNodes.E() - 1; i >= 0; i--) {
-					ExpressionBase orderByNode = orderByNodes.DT(i);
+				for (int i = orderByNodes.Size() - 1; i >= 0; i--) {
+					ExpressionBase orderByNode = orderByNodes.Get(i);
 					bool matched = false;
 					checked {
-						for (int j = 0; j < groupByNodes.E(); j++) {
-							ExpressionBase groupByNode = groupByNodes.DT(j);
+						for (int j = 0; j < groupByNodes.Size(); j++) {
+							ExpressionBase groupByNode = groupByNodes.Get(j);
 							if (orderByNode.IsSameAs(groupByNode)) {
 								gPO.PromoteOperand(groupByNode);
-								using (ItemEnumerator2<ColumnNode> groupByIterator3 = this.ExpandColumnNodes(orderByNode, null, null, false, sources).N()) {
+								using (ItemEnumerator2<ColumnNode> groupByIterator3 = this.ExpandColumnNodes(orderByNode, null, null, false, sources).Iterate()) {
 									while (groupByIterator3.MoveNext()) {
 										ColumnNode columnToSort = groupByIterator3.s;
 										// The matched column's own map entry is dropped, because
@@ -717,7 +717,7 @@ namespace App.Messaging {
 		private void ResolveCondition(SqlConditionNode condition, ItemList<SqlTable> from, SqlJoin join, bool subselect, SqlCollection<SqlColumn> preferableColumns) {
 			if (condition != null) {
 				ExpressionNode rootNode = this.BuildExpressionNode(condition, null, null, join, subselect, from);
-				using (ItemEnumerator2<ColumnNode> iterator2 = this.ExpandColumnNodes(rootNode, preferableColumns, join, subselect, from).N()) {
+				using (ItemEnumerator2<ColumnNode> iterator2 = this.ExpandColumnNodes(rootNode, preferableColumns, join, subselect, from).Iterate()) {
 					while (iterator2.MoveNext()) {
 						ColumnNode c = iterator2.s;
 						this.ResolveColumn(c, from);
@@ -738,7 +738,7 @@ namespace App.Messaging {
 			KeyValueMap<ExpressionBase, ExpressionBase> orderBy = new KeyValueMap<ExpressionBase, ExpressionBase>();
 			KeyValueMap<ExpressionBase, ExpressionBase> usedInExpr = new KeyValueMap<ExpressionBase, ExpressionBase>();
 			foreach (ClauseNodes pathNode in sources.Values) {
-				using (ItemEnumerator2<ColumnNode> iterator = pathNode.AsList().N()) {
+				using (ItemEnumerator2<ColumnNode> iterator = pathNode.AsList().Iterate()) {
 					while (iterator.MoveNext()) {
 						ColumnNode column = iterator.s;
 						aggregated = (aggregated || column.IsWindowed());
@@ -806,7 +806,7 @@ namespace App.Messaging {
 			}
 			ItemList<ExpressionBase> children = node.GetChildren();
 			if (children != null) {
-				using (ItemEnumerator2<ExpressionBase> qbsVar = children.N()) {
+				using (ItemEnumerator2<ExpressionBase> qbsVar = children.Iterate()) {
 					while (qbsVar.MoveNext()) {
 						ExpressionNode c = qbsVar.s;
 						if (!c.HasExpression() && !c.IsWindowed() && !IsCovered(c, list)) {
@@ -854,7 +854,7 @@ namespace App.Messaging {
 		protected virtual void ProcessSelectColumns(SqlCollection<SqlColumn> columns, ItemList<SqlTable> from) {
 			foreach (SqlColumn n in columns) {
 				ExpressionBase node = this.BuildExpressionNode(n, n.GetAlias(), null, null, false, from);
-				using (ItemEnumerator2<ColumnNode> iterator = this.ExpandColumnNodes(node, null, null, false, from).N()) {
+				using (ItemEnumerator2<ColumnNode> iterator = this.ExpandColumnNodes(node, null, null, false, from).Iterate()) {
 					while (iterator.MoveNext()) {
 						ColumnNode column = iterator.s;
 						ResolveColumn(column, from);
@@ -893,8 +893,8 @@ namespace App.Messaging {
 			// Join expansion expects exactly one root FROM entry. Each joined table is appended
 			// before its ON condition is resolved, so the condition can see every table joined so
 			// far, itself included.
-			Guard.Assert(sources.E() == 1);
-			SqlTable source = sources.DT(0);
+			Guard.Assert(sources.Size() == 1);
+			SqlTable source = sources.Get(0);
 			SqlJoin join = source.GetJoin();
 			while (join != null) {
 				source = join.GetTable();
@@ -974,7 +974,7 @@ namespace App.Messaging {
 				tl.GetNodes().Remove(column);
 				// An entry left with no nodes is removed from the map so it no longer appears in
 				// Values.
-				if (tl.GetNodes().E() == 0) {
+				if (tl.GetNodes().Size() == 0) {
 					Remove(columnId);
 				}
 				// The grouping cache is cleared on removal. AddEntry does not clear it, so nodes
@@ -988,7 +988,7 @@ namespace App.Messaging {
 
 				GroupedColumns<string, ClauseNodes> toReturn = new GroupedColumns<string, ClauseNodes>(new CaseInsensitiveStringComparer());
 				foreach (ColumnEntry tl in Values) {
-					using (ItemEnumerator2<ColumnNode> iterator3 = tl.GetNodes().N()) {
+					using (ItemEnumerator2<ColumnNode> iterator3 = tl.GetNodes().Iterate()) {
 						while (iterator3.MoveNext()) {
 							ColumnNode column = iterator3.s;
 							ClauseNodes path;
@@ -1009,7 +1009,7 @@ namespace App.Messaging {
 			public ItemList<ColumnNode> GetAllNodes() {
 				ItemList<ColumnNode> toReturn = new ItemList<ColumnNode>();
 				foreach (ColumnEntry tl in Values) {
-					using (ItemEnumerator2<ColumnNode> iterator2 = tl.GetNodes().N()) {
+					using (ItemEnumerator2<ColumnNode> iterator2 = tl.GetNodes().Iterate()) {
 						while (iterator2.MoveNext()) {
 							ColumnNode column = iterator2.s;
 							toReturn.Add(column);
@@ -1038,7 +1038,7 @@ namespace App.Messaging {
 				}
 				public bool HasMultipleNodes() {
 					int n = 0;
-					using (ItemEnumerator2<ColumnNode> iterator = S.N()) {
+					using (ItemEnumerator2<ColumnNode> iterator = S.Iterate()) {
 						while (iterator.MoveNext()) {
 							if (!((ExpressionNode)iterator.s).IsCorrelated()) {
 								n++;

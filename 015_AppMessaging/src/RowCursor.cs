@@ -41,8 +41,8 @@ namespace App.Messaging
             /// </summary>
             public IEvaluationContext NextRow() {
                 cursor++;
-                if (cursor < rows.E()) {
-                    return rows.DT(cursor);
+                if (cursor < rows.Size()) {
+                    return rows.Get(cursor);
                 }
                 return null;
             }
@@ -80,10 +80,10 @@ namespace App.Messaging
                     return 0;
                 }
                 int ordinal = 0;
-                using (ItemEnumerator2<IValue> values = N()) {
+                using (ItemEnumerator2<IValue> values = Iterate()) {
                     while (values.MoveNext()) {
                         IValue current = values.s;
-                        IValue otherValue = other.DT(ordinal);
+                        IValue otherValue = other.Get(ordinal);
                         int result = current.CompareValues(otherValue);
                         if (result != 0) {
                             return result;
@@ -156,7 +156,7 @@ namespace App.Messaging
                 for (int i = 0; i < count; i++) {
                     // Codes read from the store key are applied by both BuildStoreKey and
                     // BuildLookupKey, so both keys end up with the same types.
-                    IValue storeValue = storeKey.DT(i);
+                    IValue storeValue = storeKey.Get(i);
                     keyTypeCodes[i] = storeValue.GetTypeCode();
                     keyFormatCodes[i] = storeValue.GetFormatCode();
                 }
@@ -176,10 +176,10 @@ namespace App.Messaging
             private RowSet BuildLookupKey(IEvaluationContext row) {
                 var key = new RowBuffer(0);
                 int ordinal = 0;
-                using (ItemEnumerator2<ColumnNode> columns = tables.N()) {
+                using (ItemEnumerator2<ColumnNode> columns = tables.Iterate()) {
                     while (columns.MoveNext()) {
                         ColumnNode column = columns.s;
-                        using (ItemEnumerator2<ExpressionNode> nodes = tableMap.y(column).N()) {
+                        using (ItemEnumerator2<ExpressionNode> nodes = tableMap.y(column).Iterate()) {
                             while (nodes.MoveNext()) {
                                 IValue value = nodes.s.GetValueForRow(row);
                                 if (keyTypeCodes != null) {
@@ -201,7 +201,7 @@ namespace App.Messaging
             private RowSet BuildStoreKey(IEvaluationContext row) {
                 var key = new RowBuffer(0);
                 int ordinal = 0;
-                using (ItemEnumerator2<ColumnNode> columns = tables.N()) {
+                using (ItemEnumerator2<ColumnNode> columns = tables.Iterate()) {
                     while (columns.MoveNext()) {
                         IValue value = columns.s.GetValueForRow(row);
                         if (keyTypeCodes != null) {
@@ -297,13 +297,13 @@ namespace App.Messaging
             private void SetBounds(IEvaluationContext row) {
                 ISortKey lower = new SortKey(0);
                 ISortKey upper = new SortKey(int.MaxValue);
-                using (ItemEnumerator2<ColumnNode> columns = tableNames.N()) {
+                using (ItemEnumerator2<ColumnNode> columns = tableNames.Iterate()) {
                     while (columns.MoveNext()) {
                         ColumnNode column = columns.s;
                         FlaggedList nodes = tableMap.y(column);
                         IValue lowerValue = null;
                         IValue upperValue = null;
-                        using (ItemEnumerator2<ExpressionNode> expressions = nodes.N()) {
+                        using (ItemEnumerator2<ExpressionNode> expressions = nodes.Iterate()) {
                             while (expressions.MoveNext()) {
                                 lowerValue = expressions.s.GetValueForRow(row);
                                 upperValue = lowerValue;
@@ -322,7 +322,7 @@ namespace App.Messaging
             /// </summary>
             private ISortKey BuildKey(IEvaluationContext row) {
                 var key = new SortKey(row.GetCount());
-                using (ItemEnumerator2<ColumnNode> columns = tableNames.N()) {
+                using (ItemEnumerator2<ColumnNode> columns = tableNames.Iterate()) {
                     while (columns.MoveNext()) {
                         ExpressionNode column = columns.s;
                         key.AddItem(column.GetValueForRow(row));
@@ -416,10 +416,10 @@ namespace App.Messaging
             if (index != null) {
                 return index.GetItems();
             }
-            if (position + 1 > this.E()) {
+            if (position + 1 > this.Size()) {
                 return null;
             }
-            return DT(position++);
+            return Get(position++);
         }
         /// <summary>
         /// Returns false for a null row, which is not added. Also returns false once the row count
@@ -435,7 +435,7 @@ namespace App.Messaging
                 return index.GetCount() < capacity;
             }
             Add(row);
-            return this.E() < capacity;
+            return this.Size() < capacity;
         }
         /// <summary>
         /// Non-positive values are ignored, and the previous capacity stays.
@@ -447,7 +447,7 @@ namespace App.Messaging
         }
         public int CountRows() {
             if (index == null) {
-                return this.E();
+                return this.Size();
             }
             return index.GetCount();
         }

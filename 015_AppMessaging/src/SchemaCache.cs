@@ -104,11 +104,11 @@ namespace App.Messaging
 
 			if (arrayList != null)
 			{
-				String[] dbObjectList = new String[arrayList.E()];
+				String[] dbObjectList = new String[arrayList.Size()];
 
 				for (int i = 0; i < dbObjectList.Length; i++)
 				{
-					dbObjectList[i] = (String)arrayList.DT(i);
+					dbObjectList[i] = (String)arrayList.Get(i);
 				}
 				return dbObjectList;
 			}
@@ -146,11 +146,11 @@ namespace App.Messaging
 
 			if (arrayList != null)
 			{
-				SchemaInfo[] schemaInfoList = new SchemaInfo[arrayList.E()];
+				SchemaInfo[] schemaInfoList = new SchemaInfo[arrayList.Size()];
 
 				for (int i = 0; i < schemaInfoList.Length; i++)
 				{
-					schemaInfoList[i] = (SchemaInfo)arrayList.DT(i);
+					schemaInfoList[i] = (SchemaInfo)arrayList.Get(i);
 				}
 				return schemaInfoList;
 			}
@@ -201,11 +201,11 @@ namespace App.Messaging
 
 			if (arrayList != null)
 			{
-				TableInfo[] tableInfoList = new TableInfo[arrayList.E()];
+				TableInfo[] tableInfoList = new TableInfo[arrayList.Size()];
 
 				for (int i = 0; i < tableInfoList.Length; i++)
 				{
-					tableInfoList[i] = (TableInfo)arrayList.DT(i);
+					tableInfoList[i] = (TableInfo)arrayList.Get(i);
 				}
 				return tableInfoList;
 			}
@@ -252,11 +252,11 @@ namespace App.Messaging
 
 			if (arrayList != null)
 			{
-				TableInfo[] viewInfoList = new TableInfo[arrayList.E()];
+				TableInfo[] viewInfoList = new TableInfo[arrayList.Size()];
 
 				for (int i = 0; i < viewInfoList.Length; i++)
 				{
-					viewInfoList[i] = (TableInfo)arrayList.DT(i);
+					viewInfoList[i] = (TableInfo)arrayList.Get(i);
 				}
 				return viewInfoList;
 			}
@@ -301,11 +301,11 @@ namespace App.Messaging
 
 			if (arrayList != null)
 			{
-				SpInfo[] spInfoList = new SpInfo[arrayList.E()];
+				SpInfo[] spInfoList = new SpInfo[arrayList.Size()];
 
 				for (int i = 0; i < spInfoList.Length; i++)
 				{
-					spInfoList[i] = (SpInfo)arrayList.DT(i);
+					spInfoList[i] = (SpInfo)arrayList.Get(i);
 				}
 				return spInfoList;
 			}
@@ -893,9 +893,9 @@ namespace App.Messaging
 			{
 				ItemList<CatalogEntry> dbPropertyList = m_schemaData.GetAllCatalogs();
 
-				for (int i = 0; i < dbPropertyList.E(); i++)
+				for (int i = 0; i < dbPropertyList.Size(); i++)
 				{
-					dbProperty = dbPropertyList.DT(i);
+					dbProperty = dbPropertyList.Get(i);
 					// Each catalog entry keeps Complete as well; with a null catalog the state is
 					// applied to every cached catalog.
 					if (dbProperty.State != CachingDataAccess.CacheState.Complete)
@@ -931,9 +931,9 @@ namespace App.Messaging
 			{
 				ItemList<CatalogEntry> dbPropertyList = m_schemaData.GetAllCatalogs();
 
-				for (int i = 0; i < dbPropertyList.E(); i++)
+				for (int i = 0; i < dbPropertyList.Size(); i++)
 				{
-					dbProperty = dbPropertyList.DT(i);
+					dbProperty = dbPropertyList.Get(i);
 					dbProperty.SetTablesState(strSchema, refreshFlag);
 				}
 				return;
@@ -959,9 +959,9 @@ namespace App.Messaging
 			{
 				ItemList<CatalogEntry> dbPropertyList = m_schemaData.GetAllCatalogs();
 
-				for (int i = 0; i < dbPropertyList.E(); i++)
+				for (int i = 0; i < dbPropertyList.Size(); i++)
 				{
-					dbProperty = dbPropertyList.DT(i);
+					dbProperty = dbPropertyList.Get(i);
 					dbProperty.SetViewsState(strSchema, refreshFlag);
 				}
 				return;
@@ -987,9 +987,9 @@ namespace App.Messaging
 			{
 				ItemList<CatalogEntry> dbPropertyList = m_schemaData.GetAllCatalogs();
 
-				for (int i = 0; i < dbPropertyList.E(); i++)
+				for (int i = 0; i < dbPropertyList.Size(); i++)
 				{
-					dbProperty = dbPropertyList.DT(i);
+					dbProperty = dbPropertyList.Get(i);
 					dbProperty.SetProceduresState(strSchema, refreshFlag);
 				}
 				return;

@@ -181,7 +181,7 @@ namespace App.Messaging {
 						scriptColumns = new ItemList<ColumnInfo>();
 						ItemList<DataRow2> files = GetScriptFiles();
 						RequestContext2 context = GetQueryExecutor();
-						using (ItemEnumerator2<DataRow2> fileEnumerator = files.N()) {
+						using (ItemEnumerator2<DataRow2> fileEnumerator = files.Iterate()) {
 							while (fileEnumerator.MoveNext()) {
 								String fileName = fileEnumerator.s.GetValue("mirorel:filename");
 								if (StringUtil.EndsWith(fileName, ".rsd", true)) {
@@ -190,8 +190,8 @@ namespace App.Messaging {
 										ItemList<DataRow2> objectInfo = context.GetObjectInfo(objectName);
 										// The first row supplies the table name, e.g. info:name
 										// "Orders" for every column of that script.
-										if (objectInfo != null && objectInfo.E() > 0) {
-											String tableName = objectInfo.DT(0).GetValue("info:name");
+										if (objectInfo != null && objectInfo.Size() > 0) {
+											String tableName = objectInfo.Get(0).GetValue("info:name");
 											AddColumns(tableName, objectInfo, scriptColumns);
 										}
 									}
@@ -211,7 +211,7 @@ namespace App.Messaging {
 						AddColumns(table, objectInfo, columns);
 						// When the script resolves, its columns are returned alone and the
 						// underlying layer is never asked.
-						return columns.g();
+						return columns.ToArray();
 					}
 				}
 			} finally {
@@ -226,13 +226,13 @@ namespace App.Messaging {
 			}
 			// Script columns come first and underlying columns are appended; duplicates are not
 			// removed here.
-			if (scriptColumns != null && scriptColumns.E() > 0) {
+			if (scriptColumns != null && scriptColumns.Size() > 0) {
 				if (nextColumns != null && nextColumns.Length > 0) {
 					foreach (ColumnInfo column in nextColumns) {
 						scriptColumns.Add(column);
 					}
 				}
-				return scriptColumns.g();
+				return scriptColumns.ToArray();
 			}
 			if (nextColumns != null) {
 				return nextColumns;
@@ -266,7 +266,7 @@ namespace App.Messaging {
 			SchemaInfo[] schemas = GetSchemaInfos(catalog, schema);
 			ItemList<DataRow2> files = GetScriptFiles();
 			RequestContext2 context = GetQueryExecutor();
-			using (ItemEnumerator2<DataRow2> fileEnumerator = files.N()) {
+			using (ItemEnumerator2<DataRow2> fileEnumerator = files.Iterate()) {
 				while (fileEnumerator.MoveNext()) {
 					String fileName = fileEnumerator.s.GetValue("mirorel:filename");
 					if (StringUtil.EndsWith(fileName, ".mirorel", true)) {
@@ -334,7 +334,7 @@ namespace App.Messaging {
 					}
 				}
 			}
-			return procedures.F(typeof(SpInfo));
+			return procedures.ToArray(typeof(SpInfo));
 		}
 
 		/// <summary>
@@ -360,7 +360,7 @@ namespace App.Messaging {
 			if (objectInfo != null) {
 				String procedureName = procedure;
 				int ordinal = 0;
-				using (ItemEnumerator2<DataRow2> rowEnumerator = objectInfo.N()) {
+				using (ItemEnumerator2<DataRow2> rowEnumerator = objectInfo.Iterate()) {
 					while (rowEnumerator.MoveNext()) {
 						DataRow2 row = rowEnumerator.s;
 						String type = row.GetValue("info:type");
@@ -417,8 +417,8 @@ namespace App.Messaging {
 				}
 			}
 			// The underlying layer is asked only when the script gave no parameters.
-			if (parameters.E() > 0) {
-				return parameters.F(typeof(SpParameterInfo));
+			if (parameters.Size() > 0) {
+				return parameters.ToArray(typeof(SpParameterInfo));
 			}
 			if (NextDataAccess != null) {
 				return NextDataAccess.GetProcedureParameters(catalog, schema, procedure);
@@ -595,9 +595,9 @@ namespace App.Messaging {
 		private void AddColumns(String tableName, ItemList<DataRow2> rows, ItemList<ColumnInfo> columns) {
 			int ordinal = 0;
 			bool normalizeSchema = ConnectionHandle.GetBoolProperty("Normalizeschema", false);
-			for (int i = 0; i < rows.E(); i++) {
+			for (int i = 0; i < rows.Size(); i++) {
 				String isList = "false";
-				DataRow2 row = rows.DT(i);
+				DataRow2 row = rows.Get(i);
 				bool isPseudoColumn = false;
 				// Throws if a row lacks info:type.
 				String type = row.GetValue("info:type").ToUpper();
@@ -719,7 +719,7 @@ namespace App.Messaging {
 			INameMapper mapper = ConnectionHandle.GetAuxiliaryHandler();
 			String directory;
 			if (mapper != null) {
-				using (ItemEnumerator2<String> nameEnumerator = mapper.ListSchemaNames().N()) {
+				using (ItemEnumerator2<String> nameEnumerator = mapper.ListSchemaNames().Iterate()) {
 					while (nameEnumerator.MoveNext()) {
 						String fileName = nameEnumerator.s;
 						if (IsScriptFile(fileName)) {
@@ -779,7 +779,7 @@ namespace App.Messaging {
 			ItemList<TableInfo> tables;
 			TableInfoList tableList = new TableInfoList();
 			RequestContext2 context = GetQueryExecutor();
-			using (ItemEnumerator2<DataRow2> fileEnumerator = files.N()) {
+			using (ItemEnumerator2<DataRow2> fileEnumerator = files.Iterate()) {
 				while (fileEnumerator.MoveNext()) {
 					String fileName = fileEnumerator.s.GetValue("mirorel:filename");
 					if (StringUtil.EndsWith(fileName, ".rsd", true)) {
@@ -853,7 +853,7 @@ namespace App.Messaging {
 					}
 				}
 			}
-			return tables.F(typeof(TableInfo));
+			return tables.ToArray(typeof(TableInfo));
 		}
 
 		private static String GetTableKey(TableInfo tableInfo) {
@@ -1047,7 +1047,7 @@ namespace App.Messaging {
 					schemas.Add(new SchemaInfo(defaultCatalog, defaultSchema, null));
 				}
 			}
-			return schemas.g();
+			return schemas.ToArray();
 		}
 	}
 }

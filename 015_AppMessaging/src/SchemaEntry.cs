@@ -100,7 +100,7 @@ namespace App.Messaging
 				return null;
 			}
 
-			if (infoList.E() == 0 && !(refreshFlag == CachingDataAccess.CacheState.Complete))
+			if (infoList.Size() == 0 && !(refreshFlag == CachingDataAccess.CacheState.Complete))
 			{
 				return null;
 			}

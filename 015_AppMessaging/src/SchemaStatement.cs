@@ -82,7 +82,7 @@ namespace App.Messaging
                         SqlColumn sqlColumn = Query.GetSelect().GetColumns().Get(j);
                         indexes.L(sqlColumn.GetColumnName().ToLower(), j);
                     }
-                    using (ItemEnumerator2<DataRow2> enumerator = results.N())
+                    using (ItemEnumerator2<DataRow2> enumerator = results.Iterate())
                     {
                         while (enumerator.MoveNext())
                         {

@@ -28,7 +28,7 @@ namespace App.Messaging {
             // Only select-list operations are considered; with none there is nothing to map and
             // null tells the caller no mapping exists.
             ItemList<object> ops = sc.GetRankElements(OperationRank.SelectListItem);
-            if (ops == null || ops.E() == 0) {
+            if (ops == null || ops.Size() == 0) {
                 return null; // no select list items found
             }
             SqlCollection<SqlColumn> tcols = sc.GetStatement().GetColumns();
@@ -56,7 +56,7 @@ namespace App.Messaging {
             // unconditionally, so matchNeeded is cleared for the rest of the descent.
             if(matchNeeded) {
                 bool found = false;
-                using(ItemEnumerator2<object> i = ops.N()) {
+                using(ItemEnumerator2<object> i = ops.Iterate()) {
                     while(i.MoveNext()) {
                         object op = i.s;
                         if(QueryCapabilityAnalyzer.FindReference(expr, op) != QueryCapabilityAnalyzer.MatchKind.None) {

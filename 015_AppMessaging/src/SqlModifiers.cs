@@ -18,7 +18,7 @@ using EvdeFen.Sql;
 		/// not just the first.
 		/// </summary>
 		protected override SqlColumn Visit(SqlColumn column) {
-			using (ItemEnumerator2<IColumnExpressionBuilder> enumerator = this.I.N()) {
+			using (ItemEnumerator2<IColumnExpressionBuilder> enumerator = this.I.Iterate()) {
 				while (enumerator.MoveNext()) {
 					IColumnExpressionBuilder builder = enumerator.s;
 					if (builder.IsKey(column)) {

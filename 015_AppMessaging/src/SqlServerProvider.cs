@@ -261,9 +261,9 @@ namespace App.Messaging
             TextBuilder lib2 = new TextBuilder();
             TextBuilder lib3 = new TextBuilder();
             TextBuilder lib4 = new TextBuilder();
-            for (int i = 0; i < columns.E(); i++)
+            for (int i = 0; i < columns.Size(); i++)
             {
-                string column = columns.DT(i);
+                string column = columns.Get(i);
                 if (lib3.I > 0)
                 {
                     lib3.RCa(",");

@@ -260,8 +260,8 @@ internal class SqliteProvider : BaseDataAccess {
       reader.Close();
     }
 
-    O("Success getColumns. columnCount:" + columns.E(), BaseDataAccess.LogLevel);
-    return columns.F(typeof (EvdeFen.Sql.ColumnInfo));
+    O("Success getColumns. columnCount:" + columns.Size(), BaseDataAccess.LogLevel);
+    return columns.ToArray(typeof (EvdeFen.Sql.ColumnInfo));
   }
 
   /// <summary>Gets the supported database type.</summary>

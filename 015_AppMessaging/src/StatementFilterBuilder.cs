@@ -243,9 +243,9 @@ using System;
  			if (array != null)
  			{
  				TextBuilder sb = new TextBuilder();
- 				for (int i = 0; i < array.E(); i++)
+ 				for (int i = 0; i < array.Size(); i++)
  				{
- 					string colName = array.DT(i);
+ 					string colName = array.Get(i);
  					if (!HasFilterForColumn(colName))
  					{
  						if (sb.I > 0)

@@ -44,11 +44,11 @@ namespace App.Messaging
 
         public override void SetChildren(ExpressionBase oldChild, ExpressionBase newChild)
         {
-            for (int i = 0; i < correlations.E(); i++)
+            for (int i = 0; i < correlations.Size(); i++)
             {
-                if (correlations.DT(i) == oldChild && newChild is ColumnNode)
+                if (correlations.Get(i) == oldChild && newChild is ColumnNode)
                 {
-                    correlations.u(i, (ColumnNode)newChild);
+                    correlations.Set(i, (ColumnNode)newChild);
                     return;
                 }
             }

@@ -923,8 +923,8 @@ namespace App.Messaging {
 				}
 			}
 			return new MatchResult() {
-				NewColumns = newColumns.g(),
-				ChangedColumns = changedColumns.g(),
+				NewColumns = newColumns.ToArray(),
+				ChangedColumns = changedColumns.ToArray(),
 				DroppedColumns = remaining.ToArray()
 			};
 		}

@@ -127,7 +127,7 @@ namespace App.Messaging
 					return;
 				}
 				list = map.r(key);
-				using (ItemEnumerator2<ColumnInfo> enumerator = list.N())
+				using (ItemEnumerator2<ColumnInfo> enumerator = list.Iterate())
 				{
 					while (enumerator.MoveNext())
 					{

@@ -60,11 +60,11 @@ namespace App.Messaging
 			{
 				throw new System.Exception("Queries combined using a UNION operator must have an equal number of expressions in their target lists");
 			}
-			SqlTable sqlTable = tables.DT(0);
+			SqlTable sqlTable = tables.Get(0);
 			SqlColumn sqlColumn = new SqlWildcardColumn(sqlTable);
 			wildcardColumn = sqlColumn;
 			ExpressionBase expression = new UnionColumnExpression(0, sqlColumn.GetColumnName(), sqlColumn.GetAlias(), sqlTable);
-			using (ItemEnumerator2<ColumnNode> enumerator = ExpandColumnNodes(expression, null, null, false, tables).N())
+			using (ItemEnumerator2<ColumnNode> enumerator = ExpandColumnNodes(expression, null, null, false, tables).Iterate())
 			{
 				while (enumerator.MoveNext())
 				{

@@ -45,19 +45,19 @@ namespace App.Messaging
 					if (block.GetBlockCount() > 1)
 					{
 						ItemList<BatchStatement> batches = BatchStatement.GroupBlocks(block);
-						for (int j = 0; j < batches.E(); j++)
+						for (int j = 0; j < batches.Size(); j++)
 						{
-							BatchStatement batch = batches.DT(j);
+							BatchStatement batch = batches.Get(j);
 							// Each batch fills a "<table>#Temp" table, which is dropped after the
 							// final statement.
 							string text = batch.targetTable + "#Temp";
-							for (int k = 0; k < batch.parameterSets.E(); k++)
+							for (int k = 0; k < batch.parameterSets.Size(); k++)
 							{
-								ItemList<NameValuePair2> arguments = batch.parameterSets.DT(k);
+								ItemList<NameValuePair2> arguments = batch.parameterSets.Get(k);
 								// The shared Parameters collection is refilled for each row, so
 								// rows never mix values.
 								Parameters.Clear();
-								using (ItemEnumerator2<NameValuePair2> enumerator = arguments.N())
+								using (ItemEnumerator2<NameValuePair2> enumerator = arguments.Iterate())
 								{
 									while (enumerator.MoveNext())
 									{
@@ -65,7 +65,7 @@ namespace App.Messaging
 										Parameters.Add(new QueryParameter(argument.ColumnName, argument.Value));
 									}
 								}
-								string text2 = batch.statements.DT(k);
+								string text2 = batch.statements.Get(k);
 								if (DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.AllowNormalizeSQL, false))
 								{
 									text2 = StatementBase.CreateBuilder().Build(SqlParser.Parse(text2).GetStatement());
@@ -92,7 +92,7 @@ namespace App.Messaging
 						}
 						ItemList<NameValuePair2> arguments2 = builder.parameters;
 						Parameters.Clear();
-						using (ItemEnumerator2<NameValuePair2> enumerator2 = arguments2.N())
+						using (ItemEnumerator2<NameValuePair2> enumerator2 = arguments2.Iterate())
 						{
 							while (enumerator2.MoveNext())
 							{

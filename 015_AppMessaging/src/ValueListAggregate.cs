@@ -19,7 +19,7 @@ namespace App.Messaging
 
 		public override bool IsNull()
 		{
-			return j.E() == 0;
+			return j.Size() == 0;
 		}
 
 		public override void Replace(object value)

@@ -73,12 +73,12 @@ namespace App.Messaging
 
         public virtual int GetChildCount()
         {
-            return this.c.E();
+            return this.c.Size();
         }
 
         public virtual ValueNode GetChild(int i)
         {
-            return this.c.DT(i);
+            return this.c.Get(i);
         }
 
         public virtual void AddChild(ValueNode child)

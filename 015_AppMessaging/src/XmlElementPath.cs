@@ -61,7 +61,7 @@ namespace App.Messaging {
 			this.localName = localName;
 		}
 		public int GetValueCount() {
-			return values.E();
+			return values.Size();
 		}
 		public ItemList<String> GetValues() {
 			return values;
@@ -98,7 +98,7 @@ namespace App.Messaging {
 				return currentValues.u(0).ToString();
 			}
 			else {
-				return values.DT(0);
+				return values.Get(0);
 			}
 		}
 		public ItemList<String> GetAttributeNames() {

@@ -464,14 +464,14 @@ namespace App.Messaging {
             // InRepeatList is true from the start.
             this.repeatPaths = new ObjectList2();
             this.wildcardPaths = new ObjectList2();
-            if (paths.E() == 0 || paths.DT(0).Equals("/")) {
+            if (paths.Size() == 0 || paths.Get(0).Equals("/")) {
                 // Use default pathing.
                 this.repeatPaths.Add("/");
                 ListRootPath = "/";
                 InRepeatList = true;
             } else {
                 // Evaluate all passed XPaths.
-                using (ItemEnumerator2<string> enumerator = paths.N()) {
+                using (ItemEnumerator2<string> enumerator = paths.Iterate()) {
                     while (enumerator.MoveNext()) {
                         string path = enumerator.s;
                         if (path.EndsWith("/*")) {
@@ -641,7 +641,7 @@ namespace App.Messaging {
         }
 
         public void AddIgnorePaths(ItemList<string> paths) {
-            using (ItemEnumerator2<string> enumerator = paths.N()) {
+            using (ItemEnumerator2<string> enumerator = paths.Iterate()) {
                 while (enumerator.MoveNext()) {
                     string path = enumerator.s;
                     collapsePaths.Add(this.NormalizePath(path));
@@ -986,7 +986,7 @@ namespace App.Messaging {
         /// </summary>
         public ItemList<DataRow2> GetRecords() {
             // A list built earlier by batching or by a previous call is returned unchanged.
-            if (gmg != null && gmg.E() > 0) {
+            if (gmg != null && gmg.Size() > 0) {
                 return gmg;
             }
             this.ThrowPendingError();
@@ -1039,12 +1039,12 @@ namespace App.Messaging {
         private void TrackElementIndex(string name) {
             ElementDepth++;
             // The counts list grows by one map for each new depth level.
-            int levels = glq.E();
+            int levels = glq.Size();
             if (levels < ElementDepth) {
                 glq.Add(new PropertyMap());
             } else if (ElementDepth < levels) {
                 for (int level = ElementDepth; level < levels; level++) {
-                    glq.DT(level).Clear();
+                    glq.Get(level).Clear();
                 }
             }
             string path;
@@ -1067,7 +1067,7 @@ namespace App.Messaging {
             // Sibling counts are kept per depth. The list at depth-1 counts names under the
             // current parent. Deeper levels are cleared when the depth goes back up, so counts
             // restart for each new parent.
-            PropertyMap counts = glq.DT(ElementDepth - 1);
+            PropertyMap counts = glq.Get(ElementDepth - 1);
             if (counts.ContainsKey(name)) {
                 index = (int)counts.c(name);
                 index++;

@@ -120,13 +120,13 @@ namespace App.Messaging
             Parser.jo("DisableEvalEntityEvent=True");
             Parser.jo("PreserveWhitespace=" + preserveWhitespace.ToString());
             // With no paths given, "/" is used, so the root element becomes the item.
-            if (paths.E() == 0)
+            if (paths.Size() == 0)
             {
                 this.ItemPaths.Add("/");
             }
             else
             {
-                using (ItemEnumerator2<string> enumerator = paths.N())
+                using (ItemEnumerator2<string> enumerator = paths.Iterate())
                 {
                     while (enumerator.MoveNext())
                     {

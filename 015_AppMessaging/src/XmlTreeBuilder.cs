@@ -156,8 +156,8 @@ namespace App.Messaging {
 			if (!lastParsedBean.IsRepeated()) {
 				lastParsedBean.BeginRepeat(lastParsedBean.GetName(), this.includeContent);
 				lastParsedBean.AddRepeatChild(lastParsedBean.GetLocalName());
-				String[] names = (String[])lastParsedBean.GetAttributeNames().g().Clone();
-				String[] values = (String[])lastParsedBean.GetAttributeValues().g().Clone();
+				String[] names = (String[])lastParsedBean.GetAttributeNames().ToArray().Clone();
+				String[] values = (String[])lastParsedBean.GetAttributeValues().ToArray().Clone();
 				lastParsedBean.ClearAttributes();
 				for (int i = 0; i < names.Length; i++) {
 					lastParsedBean.AddAttribute(names[i], values[i]);
@@ -242,8 +242,8 @@ namespace App.Messaging {
 					bean.BeginRepeat(elementPath, this.includeContent);
 					bean.AddRepeatChild(bean.GetLocalName());
 					bean.AddValue(firstValue);
-					String[] names = (String[])bean.GetAttributeNames().g().Clone();
-					String[] values = (String[])bean.GetAttributeValues().g().Clone();
+					String[] names = (String[])bean.GetAttributeNames().ToArray().Clone();
+					String[] values = (String[])bean.GetAttributeValues().ToArray().Clone();
 					bean.ClearAttributes();
 					for (int j = 0; j < names.Length; j++) {
 						bean.AddAttribute(names[j], values[j]);
