@@ -1001,12 +1001,6 @@ namespace App.Messaging
 			return QueryProcessor.BuildSelect(SqlParser.Parse(sqlString));
 		}
 
-		// the short name the providers log under
-		protected internal void O(string message, int level)
-		{
-			Log(message, level);
-		}
-
 		public void Log(string message, int level)
 		{
 			LogMessage(level, "", "[RealDB:" + GetProviderName() + "] " + message, null);

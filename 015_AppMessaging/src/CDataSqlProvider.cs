@@ -56,7 +56,7 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
   /// </param>
   public override EvdeFen.Sql.ColumnInfo[] GetColumns(string catalog, string schema, string table) {
     EnsureOpen();
-    O(StringUtil.Format("Invoking getColumns({0}, {1}, {2})", new string[]{catalog, schema, table}), BaseDataAccess.LogLevel);
+    Log(StringUtil.Format("Invoking getColumns({0}, {1}, {2})", new string[]{catalog, schema, table}), BaseDataAccess.LogLevel);
     // The restrictions are passed in the order catalog, schema, table.
     RowReader dataTable = new RowReader(NativeConnection.GetSchema("Columns", new string[]{catalog, schema, table}));
     return GetColumnList(dataTable, new ItemList<string>(), catalog, schema, table);

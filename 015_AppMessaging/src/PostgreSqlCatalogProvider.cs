@@ -23,8 +23,8 @@ namespace App.Messaging
       public override string[] GetCatalogs()
       {
 	  	   EnsureOpen();
-           O("Invoking getCatalogs()", BaseDataAccess.LogLevel);
-	  	   O("Single Catalog:" + databaseName, BaseDataAccess.LogLevel);
+           Log("Invoking getCatalogs()", BaseDataAccess.LogLevel);
+	  	   Log("Single Catalog:" + databaseName, BaseDataAccess.LogLevel);
 	  	   return new String[] {databaseName};
       }
 
@@ -34,7 +34,7 @@ namespace App.Messaging
 			// Filter arguments are normalized before use, so the same identifier rules apply as
 			// for the rest of the provider.
 			ae = NormalizeIdentifier(ae);
-			O(StringUtil.Format("Invoking getSchemas({0})", new string[]{ae}), BaseDataAccess.LogLevel);
+			Log(StringUtil.Format("Invoking getSchemas({0})", new string[]{ae}), BaseDataAccess.LogLevel);
 			// The schema name is not filtered in SQL here. All rows of information_schema.schemata
 			// are read, and the filtering is left to GetSchemas2.
 			return this.GetSchemas2(OpenReader("select catalog_name as TABLE_CATALOG, schema_name as TABLE_SCHEMA from information_schema.schemata", (EvdeFen.Sql.QueryParameterCollection) null), ae);
@@ -56,7 +56,7 @@ namespace App.Messaging
 			ae = NormalizeIdentifier(ae);
 			ag = NormalizeIdentifier(ag);
 			ak = NormalizeIdentifier(ak);
-			O(StringUtil.Format("Invoking getProcedures({0}, {1})", new string[]{ae, ag}), BaseDataAccess.LogLevel);
+			Log(StringUtil.Format("Invoking getProcedures({0}, {1})", new string[]{ae, ag}), BaseDataAccess.LogLevel);
 			// Every function is listed with the literal routine type 'Function', and the catalog
 			// column is NULL. The catalog is supplied later by GetProcedureCatalogName.
 			string al = "SELECT NULL AS specific_catalog, n.nspname AS specific_schema, p.proname AS specific_name, d.description AS REMARKS, 'Function' AS routine_type " + " FROM pg_catalog.pg_namespace n, pg_catalog.pg_proc p " + " LEFT JOIN pg_catalog.pg_description d ON (p.oid=d.objoid) " + " LEFT JOIN pg_catalog.pg_class c ON (d.classoid=c.oid AND c.relname='pg_proc') " + " LEFT JOIN pg_catalog.pg_namespace pn ON (c.relnamespace=pn.oid AND pn.nspname='pg_catalog') " +	" WHERE p.pronamespace=n.oid ";
@@ -79,7 +79,7 @@ namespace App.Messaging
 			ae = NormalizeIdentifier(ae);
 			ag = NormalizeIdentifier(ag);
 			ak = NormalizeIdentifier(ak);
-			O(StringUtil.Format("Invoking getProcedureParameters({0}, {1}, {2})", new string[]{ae, ag, ak}), BaseDataAccess.LogLevel);
+			Log(StringUtil.Format("Invoking getProcedureParameters({0}, {1}, {2})", new string[]{ae, ag, ak}), BaseDataAccess.LogLevel);
 			string al = "select information_schema.PARAMETERS.ordinal_position as ordinal_position, information_schema.PARAMETERS.specific_catalog as specific_catalog, information_schema.PARAMETERS.specific_schema as specific_schema, information_schema.PARAMETERS.parameter_mode as parameter_mode, information_schema.PARAMETERS.parameter_name as parameter_name, information_schema.PARAMETERS.data_type as data_type, information_schema.routines.routine_name as specific_name from information_schema.PARAMETERS LEFT OUTER JOIN information_schema.routines ON information_schema.PARAMETERS.specific_name = information_schema.routines.specific_name Where information_schema.PARAMETERS.specific_catalog = @catalog";
 			EvdeFen.Sql.QueryParameterCollection an = new EvdeFen.Sql.QueryParameterCollection();
 			// Parameters are limited to the connected database. A null database name would match
@@ -104,7 +104,7 @@ namespace App.Messaging
 			ae = NormalizeIdentifier(ae);
 			ag = NormalizeIdentifier(ag);
 			ak = NormalizeIdentifier(ak);
-			O(StringUtil.Format("Invoking getColumns({0}, {1}, {2})", new string[]{ae, ag, ak}), BaseDataAccess.LogLevel);
+			Log(StringUtil.Format("Invoking getColumns({0}, {1}, {2})", new string[]{ae, ag, ak}), BaseDataAccess.LogLevel);
 			// Column metadata comes from the native connection's "Columns" schema collection, not
 			// from a SQL query. The three values act as catalog, schema and table restrictions.
 			RowReader al = new RowReader(NativeConnection.GetSchema("Columns", new[] {ae, ag, ak}));

@@ -47,8 +47,8 @@ internal class SqliteProvider : BaseDataAccess {
   /// <summary>Gets the catalog.</summary>
   public override string[] GetCatalogs() {
     EnsureOpen();
-    O("Invoking getCatalogs()", BaseDataAccess.LogLevel);
-    O("Single Catalog:CData", BaseDataAccess.LogLevel);
+    Log("Invoking getCatalogs()", BaseDataAccess.LogLevel);
+    Log("Single Catalog:CData", BaseDataAccess.LogLevel);
     // A SQLite file has one fixed catalog, CData, and one schema named after the provider.
     return new string[]{"CData"};
   }
@@ -98,13 +98,13 @@ internal class SqliteProvider : BaseDataAccess {
   /// <param name="catalog">The catalog.</param>
   public override EvdeFen.Sql.SchemaInfo[] GetSchemas(string catalog) {
     EnsureOpen();
-    O(StringUtil.Format("Invoking getSchemas({0})", new string[]{catalog}), BaseDataAccess.LogLevel);
+    Log(StringUtil.Format("Invoking getSchemas({0})", new string[]{catalog}), BaseDataAccess.LogLevel);
     // A null catalog is treated as CData; any other name returns no schemas.
     if (catalog != null && !StringUtil.EqualsIgnoreCase(catalog, "CData")) {
       return new EvdeFen.Sql.SchemaInfo[0];
     }
 
-    O(StringUtil.Format("Single Schema. Catalog:{0}, Schema:{1}", new string[]{"CData", GetProviderName()}), BaseDataAccess.LogLevel);
+    Log(StringUtil.Format("Single Schema. Catalog:{0}, Schema:{1}", new string[]{"CData", GetProviderName()}), BaseDataAccess.LogLevel);
     return new EvdeFen.Sql.SchemaInfo[]{new EvdeFen.Sql.SchemaInfo("CData", GetProviderName(), (PropertyMap) null)};
   }
 
@@ -114,7 +114,7 @@ internal class SqliteProvider : BaseDataAccess {
   /// <param name="isTable">Whether the object is a table.</param>
   protected internal override EvdeFen.Sql.TableInfo[] GetTables(string catalog, string schema, bool isTable) {
     EnsureOpen();
-    O(StringUtil.Format("Invoking getTables({0}, {1})", new string[]{catalog, schema}), BaseDataAccess.LogLevel);
+    Log(StringUtil.Format("Invoking getTables({0}, {1})", new string[]{catalog, schema}), BaseDataAccess.LogLevel);
     // The restrictions hold one null entry, so every table or view is returned and the list is
     // filtered afterwards.
     RowReader reader = new RowReader(NativeConnection.GetSchema(isTable ? "Tables" : "Views", new string[1]));
@@ -128,7 +128,7 @@ internal class SqliteProvider : BaseDataAccess {
   /// <param name="table">The table name.</param>
   public override EvdeFen.Sql.ColumnInfo[] GetColumns(string catalog, string schema, string table) {
     EnsureOpen();
-    O(StringUtil.Format("Invoking getColumns({0}, {1}, {2})", new string[]{catalog, schema, table}), BaseDataAccess.LogLevel);
+    Log(StringUtil.Format("Invoking getColumns({0}, {1}, {2})", new string[]{catalog, schema, table}), BaseDataAccess.LogLevel);
     // Only the table name is passed; SQLite has no catalog or schema to restrict on.
     RowReader reader = new RowReader(NativeConnection.GetSchema("Columns", new string[]{table}));
     return ReadColumnInfos(reader, new ItemList<string>(), catalog, schema, table);
@@ -141,7 +141,7 @@ internal class SqliteProvider : BaseDataAccess {
   /// <param name="procedure">The procedure name.</param>
   public override EvdeFen.Sql.SpInfo[] GetProcedures(string catalog, string schema, string procedure) {
     EnsureOpen();
-    O(StringUtil.Format("Invoking getProcedures({0}, {1})", new string[]{catalog, schema}), BaseDataAccess.LogLevel);
+    Log(StringUtil.Format("Invoking getProcedures({0}, {1})", new string[]{catalog, schema}), BaseDataAccess.LogLevel);
     return new EvdeFen.Sql.SpInfo[0];
   }
 
@@ -152,7 +152,7 @@ internal class SqliteProvider : BaseDataAccess {
   /// <param name="procedure">The procedure name.</param>
   public override EvdeFen.Sql.SpParameterInfo[] GetProcedureParameters(string catalog, string schema, string procedure) {
     EnsureOpen();
-    O(StringUtil.Format("Invoking getProcedureParameters({0}, {1}, {2})", new string[]{catalog, schema, procedure}), BaseDataAccess.LogLevel);
+    Log(StringUtil.Format("Invoking getProcedureParameters({0}, {1}, {2})", new string[]{catalog, schema, procedure}), BaseDataAccess.LogLevel);
     return new EvdeFen.Sql.SpParameterInfo[0];
   }
 
@@ -251,7 +251,7 @@ internal class SqliteProvider : BaseDataAccess {
         extraInfo.Add(GetTypeNameForCode(dataType));
         EvdeFen.Sql.ColumnInfo column = new EvdeFen.Sql.ColumnInfo(reader.GetInt("cid"), catalogName, schemaName, table, name, dataType, 0, size, 0, 0, false, true, false, !reader.GetBool("notnull"), false, reader.GetBool("pk"), false, null, null, extraInfo);
         if (column != null) {
-          O(StringUtil.Format("GetColumnInfosFromResultSet Name:{0}, Type:{1}, TypeCode:{2}", new string[]{column.GetColumnName(), column.GetDataTypeName(), "" + column.GetDataType()}), BaseDataAccess.LogLevel);
+          Log(StringUtil.Format("GetColumnInfosFromResultSet Name:{0}, Type:{1}, TypeCode:{2}", new string[]{column.GetColumnName(), column.GetDataTypeName(), "" + column.GetDataType()}), BaseDataAccess.LogLevel);
           columns.Add(column);
         }
       }
@@ -260,7 +260,7 @@ internal class SqliteProvider : BaseDataAccess {
       reader.Close();
     }
 
-    O("Success getColumns. columnCount:" + columns.Size(), BaseDataAccess.LogLevel);
+    Log("Success getColumns. columnCount:" + columns.Size(), BaseDataAccess.LogLevel);
     return columns.ToArray(typeof (EvdeFen.Sql.ColumnInfo));
   }
 

@@ -33,22 +33,22 @@ namespace App.Messaging
     public override string[] GetCatalogs()
     {
       EnsureOpen();
-      O("Invoking getCatalogs()", BaseDataAccess.LogLevel);
-      O("Single Catalog:EvdeFen", BaseDataAccess.LogLevel);
+      Log("Invoking getCatalogs()", BaseDataAccess.LogLevel);
+      Log("Single Catalog:EvdeFen", BaseDataAccess.LogLevel);
       return new string[] { "EvdeFen" };
     }
 
     public override SchemaInfo[] GetSchemas(string catalog)
     {
       EnsureOpen();
-      O(StringUtil.Format("Invoking getSchemas({0})", new string[] { catalog }), BaseDataAccess.LogLevel);
+      Log(StringUtil.Format("Invoking getSchemas({0})", new string[] { catalog }), BaseDataAccess.LogLevel);
 
       if (catalog != null && !StringUtil.EqualsIgnoreCase(catalog, "EvdeFen"))
       {
         return new SchemaInfo[0];
       }
 
-      O(StringUtil.Format("Single Schema. Catalog:{0}, Schema:{1}", new string[] { "EvdeFen", GetProviderName() }), BaseDataAccess.LogLevel);
+      Log(StringUtil.Format("Single Schema. Catalog:{0}, Schema:{1}", new string[] { "EvdeFen", GetProviderName() }), BaseDataAccess.LogLevel);
       return new SchemaInfo[] { new SchemaInfo("EvdeFen", GetProviderName(), (PropertyMap)null) };
     }
 
@@ -151,7 +151,7 @@ namespace App.Messaging
     protected internal override TableInfo[] GetTables(string catalog, string schema, bool tables)
     {
       EnsureOpen();
-      O(StringUtil.Format("Invoking getTables({0}, {1})", new string[] { catalog, schema }), BaseDataAccess.LogLevel);
+      Log(StringUtil.Format("Invoking getTables({0}, {1})", new string[] { catalog, schema }), BaseDataAccess.LogLevel);
       RowReader reader;
       if (tables)
       {
@@ -168,7 +168,7 @@ namespace App.Messaging
     public override ColumnInfo[] GetColumns(string catalog, string schema, string table)
     {
       EnsureOpen();
-      O(StringUtil.Format("Invoking getColumns({0}, {1}, {2})", new string[] { catalog, schema, table }), BaseDataAccess.LogLevel);
+      Log(StringUtil.Format("Invoking getColumns({0}, {1}, {2})", new string[] { catalog, schema, table }), BaseDataAccess.LogLevel);
 
       // Columns are filtered by table name only; catalog and schema are passed on to
       // GetColumnList, not to the query.
@@ -179,7 +179,7 @@ namespace App.Messaging
     public override SpInfo[] GetProcedures(string catalog, string schema, string procedure)
     {
       EnsureOpen();
-      O(StringUtil.Format("Invoking getProcedures({0}, {1})", new string[] { catalog, schema }), BaseDataAccess.LogLevel);
+      Log(StringUtil.Format("Invoking getProcedures({0}, {1})", new string[] { catalog, schema }), BaseDataAccess.LogLevel);
 
       return new SpInfo[0];
     }
@@ -187,7 +187,7 @@ namespace App.Messaging
     public override SpParameterInfo[] GetProcedureParameters(string catalog, string schema, string procedure)
     {
       EnsureOpen();
-      O(StringUtil.Format("Invoking getProcedureParameters({0}, {1}, {2})", new string[] { catalog, schema, procedure }), BaseDataAccess.LogLevel);
+      Log(StringUtil.Format("Invoking getProcedureParameters({0}, {1}, {2})", new string[] { catalog, schema, procedure }), BaseDataAccess.LogLevel);
 
       return new SpParameterInfo[0];
     }
