@@ -17,12 +17,12 @@ namespace App.Messaging
         /// <summary>
         /// The rows of the current page.
         /// </summary>
-        private ItemList<DataRow2> L;
+        private ItemList<DataRow2> pageRows;
 
         /// <summary>
         /// The watchers told when a page is fetched or ends.
         /// </summary>
-        private ItemList<INextPageWatcher> J;
+        private ItemList<INextPageWatcher> pageWatchers;
 
         /// <summary>Stores the ordinal of the column of column metadata in the resultset.</summary>
         private PagedResultSet.ColumnBinding[] columnBindings;
@@ -111,7 +111,7 @@ namespace App.Messaging
             this.RowIndex = -1;
             // Watchers notified on page changes; AddNextPageWatcher keeps this list free of nulls
             // and duplicates.
-            this.J = new ItemList<INextPageWatcher>();
+            this.pageWatchers = new ItemList<INextPageWatcher>();
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace App.Messaging
         /// <param name="p">The <see cref="T:StatementBase" /> object.</param>
         public PagedResultSet(ItemList<DataRow2> e, SqlStatement i, ConnectionBase l, StatementBase p) : this(i, l, p)
         {
-            this.L = e;
+            this.pageRows = e;
             this.rowsAffected = -1;
             this.bareNames = false;
             this.useTableAlias = true;
@@ -143,7 +143,7 @@ namespace App.Messaging
             this.rowsAffected = -1;
             this.trialLimit = -1;
             this.RowIndex = -1;
-            this.J = new ItemList<INextPageWatcher>();
+            this.pageWatchers = new ItemList<INextPageWatcher>();
             // A missing connection leaves masking off.
             this.trialLimit = i == null ? -1 : i.retryCount;
             this.cachedRowIndex = -1;
@@ -165,7 +165,7 @@ namespace App.Messaging
                     this.pageCache = new PageCacheManager();
                     // Page 0 goes into the cache, so MoveToFirstPage can return to it later while
                     // it has not been evicted.
-                    this.pageCache.AddPage(new PagedResultSet.CachedPage(this.columnBindings, this.L));
+                    this.pageCache.AddPage(new PagedResultSet.CachedPage(this.columnBindings, this.pageRows));
                 }
                 // Verbosity 5 or more and a non-empty log file turn on the per-row trace in Next.
                 this.traceEnabled = connection.GetVerbosity() >= 5 && !StringUtil.IsNullOrEmpty(connection.GetLogFile());
@@ -176,7 +176,7 @@ namespace App.Messaging
         /// <param name="e">The result table.</param>
         public void SetRows(ItemList<DataRow2> e)
         {
-            this.L = e;
+            this.pageRows = e;
         }
 
         /// <summary>Sets the object for acquiring the next page.</summary>
@@ -237,11 +237,11 @@ namespace App.Messaging
             {
                 return;
             }
-            if (this.J.Contains(e))
+            if (this.pageWatchers.Contains(e))
             {
                 return;
             }
-            this.J.Add(e);
+            this.pageWatchers.Add(e);
         }
 
         /// <summary>
@@ -253,7 +253,7 @@ namespace App.Messaging
         public override bool Previous()
         {
             // Moves only inside the current page; it never loads an earlier page.
-            if (this.L == null)
+            if (this.pageRows == null)
             {
                 return false;
             }
@@ -278,15 +278,15 @@ namespace App.Messaging
             // logs "3 of 10".
             if (this.traceEnabled)
             {
-                int num = (this.L == null) ? 0 : this.L.Size();
+                int num = (this.pageRows == null) ? 0 : this.pageRows.Size();
                 this.connection.WriteLog("QueryRS.Cursor: " + (this.RowIndex + 1) + " of " + num, 6);
             }
-            if (this.L == null)
+            if (this.pageRows == null)
             {
                 return false;
             }
             // Within the page the index just advances; at the last row the next page is fetched.
-            if (this.RowIndex < this.L.Size() - 1)
+            if (this.RowIndex < this.pageRows.Size() - 1)
             {
                 this.RowIndex++;
                 return true;
@@ -322,21 +322,21 @@ namespace App.Messaging
             // The absolute position is turned into a page-local index. For example, with rowOffset
             // 100, position 105 becomes index 5, and -1 places the cursor before the first row.
             int num = e - this.rowOffset;
-            if (num >= -1 && num < this.L.Size())
+            if (num >= -1 && num < this.pageRows.Size())
             {
                 this.RowIndex = num;
                 return true;
             }
             // Positions outside the current page cannot be reached here, because this method never
             // fetches other pages.
-            throw new MirorelException("QueryResultSet", ErrorFactory2.j("Index out of range: The index must be between 1 and {0}.", new object[] { 0, this.L.Size() }));
+            throw new MirorelException("QueryResultSet", ErrorFactory2.j("Index out of range: The index must be between 1 and {0}.", new object[] { 0, this.pageRows.Size() }));
         }
 
         /// <summary>Close the result set.</summary>
         public override void Close()
         {
             this.columnBindings = null;
-            this.L = null;
+            this.pageRows = null;
             this.RowIndex = -1;
             this.rowOffset = 0;
             this.pageCache = null;
@@ -410,9 +410,9 @@ namespace App.Messaging
         public void OnNextPage()
         {
             // Notifies the watchers in the order they were registered.
-            for (int i = 0; i < this.J.Size(); i++)
+            for (int i = 0; i < this.pageWatchers.Size(); i++)
             {
-                this.J.Get(i).OnNextPage();
+                this.pageWatchers.Get(i).OnNextPage();
             }
         }
 
@@ -420,9 +420,9 @@ namespace App.Messaging
         /// <param name="e">A <see cref="T:PageInfo" /> object.</param>
         public void OnPageEnd(PageInfo e)
         {
-            for (int i = 0; i < this.J.Size(); i++)
+            for (int i = 0; i < this.pageWatchers.Size(); i++)
             {
-                this.J.Get(i).OnPageEnd(e);
+                this.pageWatchers.Get(i).OnPageEnd(e);
             }
         }
 
@@ -470,9 +470,9 @@ namespace App.Messaging
         /// <returns>The number of rows or zero if the size is unknown.</returns>
         public int GetRowsInPage()
         {
-            if (this.L != null)
+            if (this.pageRows != null)
             {
-                return this.L.Size();
+                return this.pageRows.Size();
             }
             return 0;
         }
@@ -489,7 +489,7 @@ namespace App.Messaging
                 this.columnBindings = bg.Columns;
                 // Restores both the rows and the bindings of page 0, because each page may have
                 // been bound differently.
-                this.L = bg.v;
+                this.pageRows = bg.Rows;
                 this.pageNumber = 0;
                 this.rowOffset = 0;
                 this.RowIndex = -1;
@@ -518,7 +518,7 @@ namespace App.Messaging
         /// <returns>The <see cref="T:DataRow2" /> object.</returns>
         public DataRow2 GetCurrentRow()
         {
-            if (this.L == null)
+            if (this.pageRows == null)
             {
                 return null;
             }
@@ -527,7 +527,7 @@ namespace App.Messaging
             {
                 return null;
             }
-            return this.L.Get(this.RowIndex);
+            return this.pageRows.Get(this.RowIndex);
         }
 
         /// <summary>Sets the row number from which non-key text values are masked.</summary>
@@ -549,8 +549,8 @@ namespace App.Messaging
             psf.rowsAffected = this.rowsAffected;
             // The copy gets its own row list, so clearing the list in LoadNextPage on one instance
             // leaves the other untouched. The bindings and page cache remain shared.
-            psf.L = new ItemList<DataRow2>();
-            psf.L.AddAll(this.L);
+            psf.pageRows = new ItemList<DataRow2>();
+            psf.pageRows.AddAll(this.pageRows);
             psf.columnBindings = this.columnBindings;
             psf.RowIndex = this.RowIndex;
             psf.rowOffset = this.rowOffset;
@@ -574,7 +574,7 @@ namespace App.Messaging
                 }));
             }
             SqlColumnMeta metadata = this.statement.GetColumns().Get(e).GetMetadata();
-            if (metadata == null || this.L == null || this.L.Get(this.RowIndex) == null)
+            if (metadata == null || this.pageRows == null || this.pageRows.Get(this.RowIndex) == null)
             {
                 return null;
             }
@@ -583,7 +583,7 @@ namespace App.Messaging
             PagedResultSet.ColumnBinding bc = this.columnBindings[e];
             int num = bc.ResultIndex;
             string text = null;
-            DataRow2 row = this.L.Get(this.RowIndex);
+            DataRow2 row = this.pageRows.Get(this.RowIndex);
             // Masking applies only to text reads (type 16) of non-key columns at or beyond the
             // absolute row trialLimit.
             if (this.trialLimit != -1 && this.CountRemaining() >= this.trialLimit && i == 16 && !metadata.GetInfo().GetIsKey())
@@ -774,14 +774,14 @@ namespace App.Messaging
         /// <returns>A result table.</returns>
         internal ItemList<DataRow2> GetRows()
         {
-            return this.L;
+            return this.pageRows;
         }
 
         /// <summary>Sets the result table.</summary>
         /// <param name="e">The result table.</param>
         internal void ReplaceRows(ItemList<DataRow2> e)
         {
-            this.L = e;
+            this.pageRows = e;
         }
 
         /// <summary>
@@ -790,9 +790,9 @@ namespace App.Messaging
         /// <returns>The number of rows or zero if the size is unknown</returns>
         public override int GetFetchOffset()
         {
-            if (this.L != null)
+            if (this.pageRows != null)
             {
-                return this.L.Size();
+                return this.pageRows.Size();
             }
             return 0;
         }
@@ -805,9 +805,9 @@ namespace App.Messaging
             Hashtable hashtable = null;
             // Only an indexed first row provides the name-to-position table; otherwise every
             // column falls back to a name mapping.
-            if (this.L != null && this.L.Size() > 0 && ((MirorelItemView)this.L.Get(0)).IsIndexed())
+            if (this.pageRows != null && this.pageRows.Size() > 0 && ((MirorelItemView)this.pageRows.Get(0)).IsIndexed())
             {
-                hashtable = ((MirorelItemView)this.L.Get(0)).GetHashtable();
+                hashtable = ((MirorelItemView)this.pageRows.Get(0)).GetHashtable();
             }
             if (this.statement == null)
             {
@@ -923,32 +923,32 @@ namespace App.Messaging
             {
                 PagedResultSet.CachedPage bg = (PagedResultSet.CachedPage)((object)this.pageCache.GetPage(this.pageNumber));
                 this.columnBindings = bg.Columns;
-                this.rowOffset += (this.L == null) ? 0 : this.L.Size();
-                this.L = bg.v;
+                this.rowOffset += (this.pageRows == null) ? 0 : this.pageRows.Size();
+                this.pageRows = bg.Rows;
                 this.RowIndex = 0;
                 return true;
             }
 
             // The size of the page being left is captured before the list is cleared, so rowOffset
             // can be advanced by it.
-            previousCount = ((this.L == null) ? 0 : this.L.Size());
-            if (this.L != null && this.pageCache == null)
+            previousCount = ((this.pageRows == null) ? 0 : this.pageRows.Size());
+            if (this.pageRows != null && this.pageCache == null)
             {
                 // Without a cache, the old rows are cleared in place; a cached page keeps its
                 // list.
-                this.L.Clear();
+                this.pageRows.Clear();
             }
             page = this.FetchNextPage();
             if (page == null)
             {
                 // At the end of the data, an empty page is left in place so that later reads see
                 // no rows instead of stale ones.
-                this.L = new ItemList<DataRow2>();
+                this.pageRows = new ItemList<DataRow2>();
                 this.RowIndex = 0;
                 return false;
             }
             this.rowOffset += previousCount;
-            this.L = page;
+            this.pageRows = page;
             if (page.Size() == 0)
             {
                 // Empty pages are skipped by recursion. The previous count is already added and the
@@ -960,7 +960,7 @@ namespace App.Messaging
             this.RowIndex = 0;
             if (this.pageCache != null)
             {
-                this.pageCache.AddPage(new PagedResultSet.CachedPage(this.columnBindings, this.L));
+                this.pageCache.AddPage(new PagedResultSet.CachedPage(this.columnBindings, this.pageRows));
             }
             return true;
         }
@@ -980,9 +980,9 @@ namespace App.Messaging
                     return null;
                 }
                 // Watchers are told only after the source confirms that another page exists.
-                for (int i = 0; i < this.J.Size(); i++)
+                for (int i = 0; i < this.pageWatchers.Size(); i++)
                 {
-                    this.J.Get(i).OnNextPage();
+                    this.pageWatchers.Get(i).OnNextPage();
                 }
                 return this.pageSource.FetchRows();
             }
@@ -1083,7 +1083,7 @@ namespace App.Messaging
         internal sealed class CachedPage : App.Messaging.CachedPage
         {
             public PagedResultSet.ColumnBinding[] Columns;
-            public ItemList<DataRow2> v;
+            public ItemList<DataRow2> Rows;
             /// <summary>
             /// Captured at construction, so GetSize keeps reporting the row count after Evict drops
             /// the rows.
@@ -1096,14 +1096,14 @@ namespace App.Messaging
             public CachedPage(PagedResultSet.ColumnBinding[] e, ItemList<DataRow2> i)
             {
                 this.Columns = e;
-                this.v = i;
+                this.Rows = i;
                 this.size = i.Size();
             }
 
             /// <summary>Clears this instance.</summary>
             public override void Evict()
             {
-                this.v = null;
+                this.Rows = null;
             }
 
             /// <summary>Returns the number of elements.</summary>
