@@ -27,7 +27,7 @@ namespace App.Messaging
 		/// The merged columns of both queries by lower-cased alias (and name), as BindSqlColumns
 		/// hands them to the plan.
 		/// </summary>
-		private KeyValueMap<string, ItemList<ColumnInfo>> B = new KeyValueMap<string, ItemList<ColumnInfo>>();
+		private KeyValueMap<string, ItemList<ColumnInfo>> mergedColumns = new KeyValueMap<string, ItemList<ColumnInfo>>();
 
 		/// <summary>
 		/// A plain UNION drops bottom rows equal to a row already returned; UNION ALL keeps them.
@@ -102,7 +102,7 @@ namespace App.Messaging
 				}
 				alias = alias.ToLower();
 				columnName = columnName.ToLower();
-				this.AddColumnMapping(this.B, alias, merged, true);
+				this.AddColumnMapping(this.mergedColumns, alias, merged, true);
 				if (!IdentifierComparison.EqualsIgnoreCase(columnName, alias))
 				{
 					this.AddColumnMapping(nameMap, columnName, merged, false);
@@ -110,9 +110,9 @@ namespace App.Messaging
 			}
 			foreach (string name in nameMap.c())
 			{
-				if (!this.B.ContainsKey(name))
+				if (!this.mergedColumns.ContainsKey(name))
 				{
-					this.B.A(name, nameMap.r(name));
+					this.mergedColumns.A(name, nameMap.r(name));
 				}
 			}
 		}
@@ -151,7 +151,7 @@ namespace App.Messaging
 		{
 			ItemList<SqlTable> tables = new ItemList<SqlTable>();
 			tables.Add(table);
-			context.BindColumns(false, false, tables, this.B, columns, 0);
+			context.BindColumns(false, false, tables, this.mergedColumns, columns, 0);
 		}
 
 		private ItemList<ColumnNode> CreateColumnNodes(ColumnInfo[] columns, UnionSelectPlan.UnionColumnExpression template)
