@@ -316,15 +316,15 @@ namespace App.Messaging {
         /// <summary>
         /// The rows built as items, kept until the next parse; and the sibling counts per depth.
         /// </summary>
-        private ItemList<DataRow2> gmg;
-        private ItemList<PropertyMap> glq;
+        private ItemList<DataRow2> recordItems;
+        private ItemList<PropertyMap> siblingCounts;
 
         /// <summary>
         /// Constructor.
         /// </summary>
         /// <param name="context">The processing context.</param>
         public XmlRecordReader(RequestContext3 context) {
-            glq = new ItemList<PropertyMap>();
+            siblingCounts = new ItemList<PropertyMap>();
             if (context == null) {
                 throw new MirorelException("MIRORELXmlBase",
                         "The context must be specified for MIRORELXmlBase to create items.");
@@ -482,12 +482,12 @@ namespace App.Messaging {
                     }
                 }
             }
-            // Clearing gmg makes GetRecords rebuild its items after a new parse.
+            // Clearing recordItems makes GetRecords rebuild its items after a new parse.
             Records.Clear();
             PendingRecords.Clear();
             RepeatedValues.Clear();
             TypedValues.Clear();
-            gmg = null;
+            recordItems = null;
             fixedValuesApplied = false;
             hasCollapsePaths = collapsePaths.y() > 0;
             hasWildcardPaths = wildcardPaths.y() > 0;
@@ -915,7 +915,7 @@ namespace App.Messaging {
             this.ApplyRepeatedValues();
             PropertyMap columns = BuildColumnIndex();
             if (batched) {
-                gmg = new ItemList<DataRow2>();
+                recordItems = new ItemList<DataRow2>();
             }
             for (int row = 0; row < Records.v(); row++) {
                 DataRow2 item;
@@ -954,11 +954,11 @@ namespace App.Messaging {
                 } else if (!batched) {
                     RecordSink.OnRowRead(ItemContext);
                 } else {
-                    gmg.Add(item);
+                    recordItems.Add(item);
                 }
             }
             if (batched) {
-                RecordSink.OnRecords(gmg);
+                RecordSink.OnRecords(recordItems);
             }
             // Positions added to the column index are copied back into AttributeIndex, so later
             // batches keep the same layout.
@@ -986,8 +986,8 @@ namespace App.Messaging {
         /// </summary>
         public ItemList<DataRow2> GetRecords() {
             // A list built earlier by batching or by a previous call is returned unchanged.
-            if (gmg != null && gmg.Size() > 0) {
-                return gmg;
+            if (recordItems != null && recordItems.Size() > 0) {
+                return recordItems;
             }
             this.ThrowPendingError();
             if (this.CurrentRecord.v() > 0) {
@@ -998,7 +998,7 @@ namespace App.Messaging {
             }
             this.ApplyRepeatedValues();
             PropertyMap columns = BuildColumnIndex();
-            gmg = new ItemList<DataRow2>();
+            recordItems = new ItemList<DataRow2>();
             for (int row = 0; row < Records.v(); row++) {
                 DataRow2 item = ItemContext.CreateItem();
                 if (this.IsRawMode()) {
@@ -1021,9 +1021,9 @@ namespace App.Messaging {
                         }
                     }
                 }
-                gmg.Add(item);
+                recordItems.Add(item);
             }
-            return gmg;
+            return recordItems;
         }
 
         /// <summary>
@@ -1039,12 +1039,12 @@ namespace App.Messaging {
         private void TrackElementIndex(string name) {
             ElementDepth++;
             // The counts list grows by one map for each new depth level.
-            int levels = glq.Size();
+            int levels = siblingCounts.Size();
             if (levels < ElementDepth) {
-                glq.Add(new PropertyMap());
+                siblingCounts.Add(new PropertyMap());
             } else if (ElementDepth < levels) {
                 for (int level = ElementDepth; level < levels; level++) {
-                    glq.Get(level).Clear();
+                    siblingCounts.Get(level).Clear();
                 }
             }
             string path;
@@ -1067,7 +1067,7 @@ namespace App.Messaging {
             // Sibling counts are kept per depth. The list at depth-1 counts names under the
             // current parent. Deeper levels are cleared when the depth goes back up, so counts
             // restart for each new parent.
-            PropertyMap counts = glq.Get(ElementDepth - 1);
+            PropertyMap counts = siblingCounts.Get(ElementDepth - 1);
             if (counts.ContainsKey(name)) {
                 index = (int)counts.c(name);
                 index++;
