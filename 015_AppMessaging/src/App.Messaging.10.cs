@@ -175,11 +175,11 @@ namespace App.Messaging
             // (charset, format, aliases, raw string processing) are read here, so they must be set
             // first.
             this.Parser = new JsonReader(this);
-            this.Parser.B(false);
-            this.Parser.By("CacheContent=False");
-            this.Parser.By("TrackNameStackIndexes=True");
-            this.Parser.By("FireEndElementBeforeStackUpdate=True");
-            this.Parser.By("Charset=" + this.charset);
+            this.Parser.SetBuildDom(false);
+            this.Parser.Config("CacheContent=False");
+            this.Parser.Config("TrackNameStackIndexes=True");
+            this.Parser.Config("FireEndElementBeforeStackUpdate=True");
+            this.Parser.Config("Charset=" + this.charset);
             this.autoGenerateNames = generateNames;
             if (generateNames)
             {
@@ -220,7 +220,7 @@ namespace App.Messaging
             this.pendingValuesApplied = false;
             // Start and end events for brackets are needed because OnStartToken and OnEndToken
             // tell arrays and objects apart by the names "[" and "{".
-            this.Parser.By("FireEventsOnBrackets=True");
+            this.Parser.Config("FireEventsOnBrackets=True");
             // These flags are cached once here so the per-token handlers can skip map lookups.
             // Configure must run again after filter, repeat or alias paths change.
             this.hasFilterPaths = this.filterPaths.y() > 0;
@@ -236,7 +236,7 @@ namespace App.Messaging
             {
                 if (!this.rawStringProcessing)
                 {
-                    this.Parser.By("StringProcessingOptions=3");
+                    this.Parser.Config("StringProcessingOptions=3");
                 }
             }
         }
@@ -246,7 +246,7 @@ namespace App.Messaging
             // Handler callbacks store their exceptions instead of throwing them into the parser.
             // An error from an earlier call therefore surfaces here, before more input is fed.
             this.ThrowPendingException();
-            this.Parser.y(text);
+            this.Parser.SetInputText(text);
             // The expected root is checked after the text is handed to the parser but before
             // parsing starts. Any root name not containing "json" is rejected with a 500 error.
             if (this.expectedRoot != null && !this.expectedRoot.Contains("json"))
@@ -255,7 +255,7 @@ namespace App.Messaging
             }
             try
             {
-                this.Parser.BK();
+                this.Parser.ParseInput();
             }
             catch (System.Exception ex)
             {
@@ -278,7 +278,7 @@ namespace App.Messaging
             this.ThrowPendingException();
             try
             {
-                this.Parser.L(buffer, offset, length);
+                this.Parser.Write(buffer, offset, length);
             }
             catch (System.Exception ex)
             {
@@ -1076,7 +1076,7 @@ namespace App.Messaging
                 // can be rebuilt.
                 if (!this.capturingNode || this.format == JsonRecordReader.FormatXml)
                 {
-                    if (this.Parser.Bq() == 5)
+                    if (this.Parser.GetValueType() == 5)
                     {
                         value = null;
                         this.ValueIsNull = true;
@@ -1142,10 +1142,10 @@ namespace App.Messaging
                 }
                 // Level is zero-based. Every push below must be matched by exactly one PopPath in
                 // OnEndToken, or the path buffers drift.
-                int level = this.Parser.BV() - 1;
+                int level = this.Parser.GetNameStackDepth() - 1;
                 if (this.IsArrayElement(level))
                 {
-                    int arrayIndex = this.Parser.Bi(level - 1);
+                    int arrayIndex = this.Parser.GetIndexAt(level - 1);
                     if (this.UseIndexedPaths)
                     {
                         // An array inside an array adds its own step. The full path gets the real
@@ -1218,7 +1218,7 @@ namespace App.Messaging
                     if (this.minRecordIndex >= 0 && this.InRecord && !this.RecordPath.Equals(this.LocalPath.ToString()))
                     {
                         this.skipLevel = level - 1;
-                        if (this.Parser.Bi(this.skipLevel) < this.minRecordIndex && name.Equals("["))
+                        if (this.Parser.GetIndexAt(this.skipLevel) < this.minRecordIndex && name.Equals("["))
                         {
                             this.skipLevel = level;
                         }
@@ -1254,7 +1254,7 @@ namespace App.Messaging
                 {
                     if (name.Equals("["))
                     {
-                        if (this.minRecordIndex >= 0 && this.InRecord && (this.skipLevel < 0 || this.Parser.Bi(this.skipLevel) < this.minRecordIndex) && !this.RecordPath.Equals(this.LocalPath.ToString()))
+                        if (this.minRecordIndex >= 0 && this.InRecord && (this.skipLevel < 0 || this.Parser.GetIndexAt(this.skipLevel) < this.minRecordIndex) && !this.RecordPath.Equals(this.LocalPath.ToString()))
                         {
                             this.skipLevel = level;
                         }
@@ -1331,7 +1331,7 @@ namespace App.Messaging
                     if (!this.nodeAliases.ContainsKey((object)this.LocalPath.ToString()))
                     {
                         this.hasNodeAliases = true;
-                        this.Parser.By("StringProcessingOptions=0");
+                        this.Parser.Config("StringProcessingOptions=0");
                         this.nodeAliases.L((object)this.LocalPath.ToString(), (object)this.GetRelativeName());
                     }
                 }
@@ -1419,13 +1419,13 @@ namespace App.Messaging
             }
             // On end events the parser stack has not been updated yet
             // (FireEndElementBeforeStackUpdate), so this is the level of the closing token.
-            int level = this.Parser.BV() - 1;
+            int level = this.Parser.GetNameStackDepth() - 1;
             bool skipping = false;
             // While the skipped array element is at or above minRecordIndex, its values are thrown
             // away. The skip ends when the array at skipLevel closes.
             if (this.skipLevel >= 0)
             {
-                if (this.Parser.Bi(this.skipLevel) >= this.minRecordIndex)
+                if (this.Parser.GetIndexAt(this.skipLevel) >= this.minRecordIndex)
                 {
                     skipping = true;
                     this.CurrentValue.s(0);
@@ -1523,7 +1523,7 @@ namespace App.Messaging
                         }
                         // This mirrors the push condition in OnStartToken: closing arrays, and
                         // elements at or above the threshold that are not the record path element.
-                        if (this.UseIndexedPaths && (name.Equals("]") || (this.Parser.Bi(level - 1) >= this.indexThreshold && !this.FullPath.ToString().Equals(this.RecordPath))))
+                        if (this.UseIndexedPaths && (name.Equals("]") || (this.Parser.GetIndexAt(level - 1) >= this.indexThreshold && !this.FullPath.ToString().Equals(this.RecordPath))))
                         {
                             this.PopPath();
                         }
@@ -1574,15 +1574,15 @@ namespace App.Messaging
                 }
                 // The last name, level and token are kept so the next scalar can tell a repeated
                 // array value from a new member.
-                this.lastName = level > 0 ? this.Parser.BR(level - 1) : "";
+                this.lastName = level > 0 ? this.Parser.GetNameAt(level - 1) : "";
                 this.lastLevel = level - 1;
                 this.lastToken = name;
-                this.lastArrayIndex = name.Equals("]") ? this.Parser.Bi(level) : -1;
+                this.lastArrayIndex = name.Equals("]") ? this.Parser.GetIndexAt(level) : -1;
                 return;
             }
             // An empty end name belongs to an array value. The name is then taken from the stack,
             // and "[" marks the value as an array item.
-            string elementName = StringUtil.IsNullOrEmpty(name) ? this.Parser.BR(level) : name;
+            string elementName = StringUtil.IsNullOrEmpty(name) ? this.Parser.GetNameAt(level) : name;
             bool isArrayValue = StringUtil.IsNullOrEmpty(name) && elementName.Equals("[");
             string localPath = this.LocalPath.ToString();
             string fullPath = this.UseIndexedPaths ? this.FullPath.ToString() : localPath;
@@ -1598,7 +1598,7 @@ namespace App.Messaging
                 }
                 else
                 {
-                    this.lastName = level > 0 ? this.Parser.BR(level - 1) : "";
+                    this.lastName = level > 0 ? this.Parser.GetNameAt(level - 1) : "";
                     this.lastLevel = level - 1;
                 }
                 this.lastToken = name;
@@ -1681,20 +1681,20 @@ namespace App.Messaging
                         }
                     }
                 }
-                else if (isArrayValue && this.hasColumnMap && this.columnMap.ContainsKey((object)(fullPath + "[" + this.Parser.Bi(level) + "]")))
+                else if (isArrayValue && this.hasColumnMap && this.columnMap.ContainsKey((object)(fullPath + "[" + this.Parser.GetIndexAt(level) + "]")))
                 {
-                    columnName = this.CollectOrResolve(this.columnMap, fullPath + "[" + this.Parser.Bi(level) + "]", isArrayValue);
+                    columnName = this.CollectOrResolve(this.columnMap, fullPath + "[" + this.Parser.GetIndexAt(level) + "]", isArrayValue);
                     if (this.emitElementOrder)
                     {
-                        orderName = (string)this.columnMap.c((object)(fullPath + "[" + this.Parser.Bi(level) + "]"));
+                        orderName = (string)this.columnMap.c((object)(fullPath + "[" + this.Parser.GetIndexAt(level) + "]"));
                     }
                 }
-                else if (isArrayValue && this.hasColumnMap && this.columnMap.ContainsKey((object)(localPath + "[" + this.Parser.Bi(level) + "]")))
+                else if (isArrayValue && this.hasColumnMap && this.columnMap.ContainsKey((object)(localPath + "[" + this.Parser.GetIndexAt(level) + "]")))
                 {
-                    columnName = this.CollectOrResolve(this.columnMap, localPath + "[" + this.Parser.Bi(level) + "]", isArrayValue);
+                    columnName = this.CollectOrResolve(this.columnMap, localPath + "[" + this.Parser.GetIndexAt(level) + "]", isArrayValue);
                     if (this.emitElementOrder)
                     {
-                        orderName = (string)this.columnMap.c((object)(localPath + "[" + this.Parser.Bi(level) + "]"));
+                        orderName = (string)this.columnMap.c((object)(localPath + "[" + this.Parser.GetIndexAt(level) + "]"));
                     }
                 }
                 else if (this.InSingleObject && this.hasColumnMap && this.columnMap.ContainsKey((object)localPath))
@@ -1737,7 +1737,7 @@ namespace App.Messaging
                                 // A trailing "_n" from the parent array index is cut off so every
                                 // element uses one name. For example "tags_2" becomes "tags" when
                                 // the separator is '_' and the index is 2.
-                                int parentIndex = this.Parser.Bi(level - 1);
+                                int parentIndex = this.Parser.GetIndexAt(level - 1);
                                 if (parentIndex > 0)
                                 {
                                     this.IndexSuffix.s(0);
@@ -1753,7 +1753,7 @@ namespace App.Messaging
                             {
                                 // Indexed push mode gives each array position its own column, for
                                 // example "path_3" named "name_3".
-                                this.generatedNames.L((object)(columnName + this.pathSeparator + this.Parser.Bi(level)), (object)(generatedName + this.pathSeparator + this.Parser.Bi(level)));
+                                this.generatedNames.L((object)(columnName + this.pathSeparator + this.Parser.GetIndexAt(level)), (object)(generatedName + this.pathSeparator + this.Parser.GetIndexAt(level)));
                             }
                             else
                             {
@@ -1774,7 +1774,7 @@ namespace App.Messaging
                         columnName = this.GetRelativeName();
                         if (!elementName.Equals("["))
                         {
-                            int parentIndex = this.Parser.Bi(level - 1);
+                            int parentIndex = this.Parser.GetIndexAt(level - 1);
                             if (parentIndex > 0)
                             {
                                 this.IndexSuffix.s(0);
@@ -1816,10 +1816,10 @@ namespace App.Messaging
                     {
                         if (isArrayValue && this.pushMode == JsonRecordReader.PushModeIndexed)
                         {
-                            columnName = columnName + this.pathSeparator + this.Parser.Bi(level);
+                            columnName = columnName + this.pathSeparator + this.Parser.GetIndexAt(level);
                             if (this.emitElementOrder)
                             {
-                                orderName = orderName + this.pathSeparator + this.Parser.Bi(level);
+                                orderName = orderName + this.pathSeparator + this.Parser.GetIndexAt(level);
                             }
                         }
                         // Repeats of the same name at the same level are skipped, unless the value
@@ -1862,7 +1862,7 @@ namespace App.Messaging
             }
             else
             {
-                this.lastName = level > 0 ? this.Parser.BR(level - 1) : "";
+                this.lastName = level > 0 ? this.Parser.GetNameAt(level - 1) : "";
                 this.lastLevel = level - 1;
             }
             this.lastToken = name;
@@ -1901,7 +1901,7 @@ namespace App.Messaging
             {
                 return false;
             }
-            if (this.Parser.BR(level - 1).Equals("["))
+            if (this.Parser.GetNameAt(level - 1).Equals("["))
             {
                 return true;
             }
@@ -1914,7 +1914,7 @@ namespace App.Messaging
             {
                 return false;
             }
-            if (this.Parser.BR(level - 2).Equals("["))
+            if (this.Parser.GetNameAt(level - 2).Equals("["))
             {
                 return true;
             }
@@ -1977,10 +1977,10 @@ namespace App.Messaging
                 }
                 if (wrap)
                 {
-                    int parentLevel = this.Parser.BV() - 2;
-                    if (parentLevel >= 0 && this.Parser.BR(parentLevel).Equals("{") && this.IsArrayElement(parentLevel))
+                    int parentLevel = this.Parser.GetNameStackDepth() - 2;
+                    if (parentLevel >= 0 && this.Parser.GetNameAt(parentLevel).Equals("{") && this.IsArrayElement(parentLevel))
                     {
-                        int arrayIndex = this.Parser.Bi(parentLevel - 1);
+                        int arrayIndex = this.Parser.GetIndexAt(parentLevel - 1);
                         if (current == null)
                         {
                             if (arrayIndex > 0)
@@ -2214,7 +2214,7 @@ namespace App.Messaging
         /// </summary>
         private void CaptureNodeValue(string name, bool isArrayValue)
         {
-            int level = this.Parser.BV() - 1;
+            int level = this.Parser.GetNameStackDepth() - 1;
             if (name != null)
             {
                 // Repeated items of one array at the same level are written by the array-value
@@ -2224,11 +2224,11 @@ namespace App.Messaging
                     this.RowPathBuilder.s(0);
                     for (int depth = this.captureLevel; depth <= level; depth++)
                     {
-                        if (!this.Parser.BR(depth).Equals("{"))
+                        if (!this.Parser.GetNameAt(depth).Equals("{"))
                         {
-                            if (this.Parser.BR(depth).Equals("["))
+                            if (this.Parser.GetNameAt(depth).Equals("["))
                             {
-                                if (depth != level || this.Parser.BR(depth - 1).Equals("["))
+                                if (depth != level || this.Parser.GetNameAt(depth - 1).Equals("["))
                                 {
                                     this.RowPathBuilder.RCa("/Row");
                                 }
@@ -2236,18 +2236,18 @@ namespace App.Messaging
                             else
                             {
                                 this.RowPathBuilder.RCa("/");
-                                if (StringUtil.IsNullOrEmpty(this.Parser.BR(depth)))
+                                if (StringUtil.IsNullOrEmpty(this.Parser.GetNameAt(depth)))
                                 {
                                     this.RowPathBuilder.RCa("~empty~");
                                 }
                                 else
                                 {
-                                    this.RowPathBuilder.RCa(this.Parser.BR(depth));
+                                    this.RowPathBuilder.RCa(this.Parser.GetNameAt(depth));
                                 }
                             }
-                            if (this.Parser.Bi(depth) > 0)
+                            if (this.Parser.GetIndexAt(depth) > 0)
                             {
-                                this.RowPathBuilder.RCa("[").RCa((object)this.Parser.Bi(depth)).RCa("]");
+                                this.RowPathBuilder.RCa("[").RCa((object)this.Parser.GetIndexAt(depth)).RCa("]");
                             }
                         }
                     }

@@ -107,10 +107,10 @@ namespace App.Messaging {
             // The parser reports tokens back to this object through OnStartToken, OnEndToken and
             // OnValue. Those handlers build the tree under root.
             this.parser = new JsonReader2((IJsonHandler2)this);
-            this.parser.B(false);
-            this.parser.By("CacheContent=False");
-            this.parser.By("FireEventsOnBrackets=True");
-            this.parser.j(json);
+            this.parser.SetBuildDom(false);
+            this.parser.Config("CacheContent=False");
+            this.parser.Config("FireEventsOnBrackets=True");
+            this.parser.Parse(json);
             // root is only set by the first OnStartToken call, so input that produces no tokens
             // yields null.
             bool noRoot = this.root == null;
@@ -647,13 +647,13 @@ namespace App.Messaging {
                     throw new WrappedException2("Invalid path : " + path + ", " + MailException.GetMessage(ex));
                 }
                 JsonReader reader = new JsonReader(null, new object());
-                reader.t(true);
-                reader.Rj(json);
+                reader.SetDecodeStrings(true);
+                reader.ParseTree(json);
                 // Set before any query so the "[position]" queries below use the same base as the
                 // loop.
-                reader.y(zeroBased);
+                reader.SetZeroBasedPaths(zeroBased);
                 ObjectList3 result = new ObjectList3();
-                JsonNode arrayNode = reader.Rx(prefix.ToString());
+                JsonNode arrayNode = reader.FindNode(prefix.ToString());
                 bool hasArray = arrayNode != null;
                 if (hasArray) {
                     int count = arrayNode.jb();
@@ -676,7 +676,7 @@ namespace App.Messaging {
                             string value = null;
                             // Queries each element separately, for example
                             // "/json/items/[1]/price".
-                            JsonNode item = reader.Rx(prefix.ToString() + "[" + position + "]" + suffix.ToString());
+                            JsonNode item = reader.FindNode(prefix.ToString() + "[" + position + "]" + suffix.ToString());
                             bool hasItem = item != null;
                             if (hasItem) {
                                 value = item.jj();

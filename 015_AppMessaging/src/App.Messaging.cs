@@ -185,11 +185,11 @@ namespace App.Messaging
           throw ErrorMessages.CreateException("Function", ErrorMessages.Format("Invalid path :{0}, {1}.", new object[]{jsonPath, MailException.GetMessage(ex)}));
         }
         JsonReader m = new JsonReader(null, new object());
-        m.t(true);
-        m.Rj(jsonText);
-        m.y(relativePath);
+        m.SetDecodeStrings(true);
+        m.ParseTree(jsonText);
+        m.SetZeroBasedPaths(relativePath);
         ObjectList3 values = new ObjectList3();
-        JsonNode iter = m.Rx(JPath.ToString());
+        JsonNode iter = m.FindNode(JPath.ToString());
         if(iter != null)
         {
           int size = iter.jb();
@@ -220,7 +220,7 @@ namespace App.Messaging
               // Each element is looked up again with its index plus the element path. An element
               // that is missing still adds null, so positions stay in place; SUM and MIN skip
               // those entries.
-              JsonNode value = m.Rx(JPath.ToString() + "[" + index + "]" + JArrayPath.ToString());
+              JsonNode value = m.FindNode(JPath.ToString() + "[" + index + "]" + JArrayPath.ToString());
               if(value != null)
               {
                 strValue = value.jj();

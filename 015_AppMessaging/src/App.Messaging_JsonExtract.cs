@@ -140,10 +140,10 @@ namespace App.Messaging
 			currentTag = null;
 
 			reader = new JsonReader2(this);
-			reader.B(false);
-			reader.By("CacheContent=False");
-			reader.By("FireEventsOnBrackets=True");
-			reader.j(json);
+			reader.SetBuildDom(false);
+			reader.Config("CacheContent=False");
+			reader.Config("FireEventsOnBrackets=True");
+			reader.Parse(json);
 
 			// route stays null only if OnStartToken never ran.
 			if (route == null)

@@ -430,9 +430,9 @@ namespace App.Messaging
 				if (contentType.IndexOf("json", StringComparison.Ordinal) > -1)
 				{
 					jsonParser = new JsonReader2();
-					jsonParser.B(true);
-					jsonParser.By("CacheContent=False");
-					jsonParser.By("Charset=" + charset);
+					jsonParser.SetBuildDom(true);
+					jsonParser.Config("CacheContent=False");
+					jsonParser.Config("Charset=" + charset);
 				}
 				else if (contentType.IndexOf("xml", StringComparison.Ordinal) > -1)
 				{
@@ -458,7 +458,7 @@ namespace App.Messaging
 				string dataAsString = (StringUtil.GetString(buffc, charset));
 				if (jsonParser != null)
 				{
-					jsonParser.j((dataAsString));
+					jsonParser.Parse((dataAsString));
 				}
 				else if (xmlParser != null)
 				{
@@ -526,10 +526,10 @@ namespace App.Messaging
 			for (int i = 0; i < ErrorRules.k(); i++)
 			{
 				ValidationException err = ErrorRules.u(i);
-				if (jsonParser.BE(err.GetValue()))
+				if (jsonParser.HasPath(err.GetValue()))
 				{
-					jsonParser.BL(err.GetValue());
-					String tagValue = StringUtil.UnquoteToken(jsonParser.BT(), true);
+					jsonParser.MoveTo(err.GetValue());
+					String tagValue = StringUtil.UnquoteToken(jsonParser.GetValue(), true);
 					if (StringUtil.EqualsIgnoreCase(err.GetOperator(), "CONTAINS"))
 					{
 						if (!tagValue.Contains(err.GetSubject()))
@@ -552,10 +552,10 @@ namespace App.Messaging
 			for (int i = 0; i < PlatformErrorPaths.k(); i++)
 			{
 				String xpath = PlatformErrorPaths.u(i);
-				if (jsonParser.BE(xpath))
+				if (jsonParser.HasPath(xpath))
 				{
-					jsonParser.BL(xpath);
-					String boxedData = jsonParser.Bq() == 5 ? null : StringUtil.UnquoteToken(jsonParser.BT(), true);
+					jsonParser.MoveTo(xpath);
+					String boxedData = jsonParser.GetValueType() == 5 ? null : StringUtil.UnquoteToken(jsonParser.GetValue(), true);
 					if (!StringUtil.IsNullOrEmpty(boxedData))
 					{
 						if (dumpBuf.I > 0)
@@ -575,10 +575,10 @@ namespace App.Messaging
 			for (int i = 0; i < ErrorMessagePaths.k(); i++)
 			{
 				String xpath = ErrorMessagePaths.u(i);
-				if (jsonParser.BE(xpath))
+				if (jsonParser.HasPath(xpath))
 				{
-					jsonParser.BL(xpath);
-					String res = StringUtil.UnquoteToken(jsonParser.BT(), true);
+					jsonParser.MoveTo(xpath);
+					String res = StringUtil.UnquoteToken(jsonParser.GetValue(), true);
 					if (StringUtil.IsNullOrEmpty(res))
 					{
 						res = useFullElementPath ? getFullNodeContent(jsonParser) : getNodeContent(jsonParser);
@@ -598,13 +598,13 @@ namespace App.Messaging
 		private static string getNodeContent(JsonReader2 jsonParser)
 		{
 			String ans = null;
-			String path = jsonParser.Bf();
-			for (int i = 0; i < jsonParser.i(); i++)
+			String path = jsonParser.GetCurrentPath();
+			for (int i = 0; i < jsonParser.GetChildCount(); i++)
 			{
-				jsonParser.BL(path + "/[" + (i + 1) + "]");
-				if (!StringUtil.IsNullOrEmpty(jsonParser.BT()))
+				jsonParser.MoveTo(path + "/[" + (i + 1) + "]");
+				if (!StringUtil.IsNullOrEmpty(jsonParser.GetValue()))
 				{
-					ans = jsonParser.BT();
+					ans = jsonParser.GetValue();
 				}
 				else
 				{
@@ -617,21 +617,21 @@ namespace App.Messaging
 				}
 			}
 
-			jsonParser.BL(path);
+			jsonParser.MoveTo(path);
 			return ans;
 		}
 
 		private static string getFullNodeContent(JsonReader2 jsonParser)
 		{
 			TextBuilder buff = new TextBuilder();
-			String path = jsonParser.Bf();
-			int count = jsonParser.i();
+			String path = jsonParser.GetCurrentPath();
+			int count = jsonParser.GetChildCount();
 			for (int i = 0; i < count; i++)
 			{
-				jsonParser.BL(path + "/[" + (i + 1) + "]");
-				if (!StringUtil.IsNullOrEmpty(jsonParser.BT()))
+				jsonParser.MoveTo(path + "/[" + (i + 1) + "]");
+				if (!StringUtil.IsNullOrEmpty(jsonParser.GetValue()))
 				{
-					buff.RCa(jsonParser.BT()).RCa(" ");
+					buff.RCa(jsonParser.GetValue()).RCa(" ");
 				}
 				else
 				{
@@ -639,7 +639,7 @@ namespace App.Messaging
 				}
 			}
 
-			jsonParser.BL(path);
+			jsonParser.MoveTo(path);
 			return buff.ToString();
 		}
 

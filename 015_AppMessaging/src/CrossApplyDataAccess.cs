@@ -861,25 +861,25 @@ namespace App.Messaging
                 return null;
             }
 
-            if (index < count && reader.Bm(n))
+            if (index < count && reader.TryMoveTo(n))
             {
                 System.String result = null;
-                switch (reader.Bq())
+                switch (reader.GetValueType())
                 {
                     case 4:
-                        result = reader.BT();
+                        result = reader.GetValue();
                         break;
                     case 3:
-                        result = reader.BT();
+                        result = reader.GetValue();
                         break;
                     case 2:
-                        result = Unquote(reader.BT());
+                        result = Unquote(reader.GetValue());
                         break;
                     default:
                         result = null;
                         break;
                 }
-                reader.BL("..");
+                reader.MoveTo("..");
                 return result;
             }
 
@@ -922,17 +922,17 @@ namespace App.Messaging
             {
 
                 reader = new JsonReader();
-                reader.B(true);
+                reader.SetBuildDom(true);
 
-                reader.y(content);
-                reader.BK();
+                reader.SetInputText(content);
+                reader.ParseInput();
 
-                reader.BL(this.rootPath);
-                if (reader.Bq() == 1)
+                reader.MoveTo(this.rootPath);
+                if (reader.GetValueType() == 1)
                 {
                     this.isArray = true;
 
-                    this.count = reader.i();
+                    this.count = reader.GetChildCount();
                     this.index = -1;
 
                     // Moves to element 0 so that GetAlias reads the first element right after
@@ -940,7 +940,7 @@ namespace App.Messaging
                     Advance();
 
                 }
-                else if (reader.Bq() == 0)
+                else if (reader.GetValueType() == 0)
                 {
                     this.isArray = false;
 
@@ -960,7 +960,7 @@ namespace App.Messaging
             // returns null once index reaches count.
             if (this.isArray && this.index < this.count)
             {
-                reader.BL(System.String.Concat(new Object[] { this.rootPath, "[", this.index, "]" }));
+                reader.MoveTo(System.String.Concat(new Object[] { this.rootPath, "[", this.index, "]" }));
             }
 
         }

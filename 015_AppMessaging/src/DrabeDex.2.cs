@@ -1697,9 +1697,9 @@ internal sealed class JsonFeedParser
 
         try {
           JsonReader JSON_Data = new JsonReader(null, new object());
-          JSON_Data.t(true);
-          JSON_Data.Rj(MesJSON);
-          JsonNode root = JSON_Data.Rx("/");
+          JSON_Data.SetDecodeStrings(true);
+          JSON_Data.ParseTree(MesJSON);
+          JsonNode root = JSON_Data.FindNode("/");
           string MesRootVal = root.GetName() ;
           // Nodes are read only when the root's name is "json", so any other root gives no
           // variables and no error.

@@ -77,7 +77,7 @@ namespace App.Messaging {
                 return;
             }
             // The array bracket of the row node itself is not captured.
-            if (this.isArrayStart && this.currentPath.I == this.table.GetCurrentPath().Length && !JsonStreamHelper.IsInArray(this.reader, this.reader.BV() - 1))
+            if (this.isArrayStart && this.currentPath.I == this.table.GetCurrentPath().Length && !JsonStreamHelper.IsInArray(this.reader, this.reader.GetNameStackDepth() - 1))
             {
                 return;
             }
@@ -101,7 +101,7 @@ namespace App.Messaging {
                         }
                         else if (this.writer.IsRoot())
                         {
-                            if (this.isObjectStart || JsonStreamHelper.IsInArray(this.reader, this.reader.BV() - 1))
+                            if (this.isObjectStart || JsonStreamHelper.IsInArray(this.reader, this.reader.GetNameStackDepth() - 1))
                             {
                                 if (this.columnMap.ContainsKey(path + "/*"))
                                 {
@@ -130,11 +130,11 @@ namespace App.Messaging {
                         {
                             // Inside a capture, each bracket is handed to every open scope with
                             // the key two levels up the name stack.
-                            this.writer.AddArrayItemToAll(this.reader.BR(this.reader.BV() - 2));
+                            this.writer.AddArrayItemToAll(this.reader.GetNameAt(this.reader.GetNameStackDepth() - 2));
                         }
                         else if (this.isObjectStart)
                         {
-                            this.writer.BeginObjectAll(this.reader.BR(this.reader.BV() - 2));
+                            this.writer.BeginObjectAll(this.reader.GetNameAt(this.reader.GetNameStackDepth() - 2));
                         }
                     }
                 }
@@ -175,7 +175,7 @@ namespace App.Messaging {
                             this.writer.EndScope();
                         }
                     }
-                    else if (StringUtil.IsNullOrEmpty(token) || (this.reader.Bq() != 0 && this.reader.Bq() != 1))
+                    else if (StringUtil.IsNullOrEmpty(token) || (this.reader.GetValueType() != 0 && this.reader.GetValueType() != 1))
                     {
                         // A scalar inside a capture is recorded as a property. valueCaptured stops
                         // OnEmitValue from also writing it as a plain column.
@@ -211,8 +211,8 @@ namespace App.Messaging {
             {
                 if (this.HasArrayKeys)
                 {
-                    int depth = this.reader.BV() - 1;
-                    string key = this.KeyBuffer.ToString() + "[" + this.reader.Bi(depth) + "]";
+                    int depth = this.reader.GetNameStackDepth() - 1;
+                    string key = this.KeyBuffer.ToString() + "[" + this.reader.GetIndexAt(depth) + "]";
                     if (this.columnMap.ContainsKey(key))
                     {
                         this.table.AddColumnWithPrefix(key, (string)this.columnMap.c(key), this.valueIsNull ? null : this.valueBuffer.ToString());

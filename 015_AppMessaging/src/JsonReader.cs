@@ -6,28 +6,28 @@ using System.Text;
 namespace App.Messaging
 {
 	/// <summary>
-	/// A JSON parser that takes its input whole (y, then BK) or in parts (L, Write, then Flush). It
+	/// A JSON parser that takes its input whole (SetInputText, then ParseInput) or in parts (Write, then Flush). It
 	/// reports what it reads to a handler and can keep the document as a tree of JsonNode to be
 	/// walked by path.
 	/// <para>
 	/// Events: every document is wrapped in an element named "json"; a member raises
 	/// OnStartToken(name), its value, then OnEndToken(name); a scalar raises OnValue(text), and
 	/// inside an array it is closed by OnEndToken(""); "{", "[", "}" and "]" raise start and end
-	/// events of their own when FireEventsOnBrackets is set. The name stack (BV, BR, Bi) holds
+	/// events of their own when FireEventsOnBrackets is set. The name stack (GetNameStackDepth, GetNameAt, GetIndexAt) holds
 	/// "json", the member names and "{" / "[" for the open containers; start events come after
 	/// the push, end events after the pop unless FireEndElementBeforeStackUpdate is set. With
-	/// TrackNameStackIndexes, Bi gives for "[" the index of the current element (0-based) and for
+	/// TrackNameStackIndexes, GetIndexAt gives for "[" the index of the current element (0-based) and for
 	/// a member the number of members of that name before it in its object.
 	/// </para>
 	/// <para>
-	/// Value kinds (Bq): 0 object, 1 array, 2 string, 3 number, 4 boolean, 5 null.
+	/// Value kinds (GetValueType): 0 object, 1 array, 2 string, 3 number, 4 boolean, 5 null.
 	/// StringProcessingOptions 0 gives string values as written (quotes and escapes); with bit 1
 	/// set they are decoded.
 	/// </para>
 	/// <para>
 	/// Paths: "$" is the document; ".name", "[n]" and ".[n]" follow it (n from 0). A path starting
 	/// with "/" is split at "/": "json" first is the document, "[n]" is the n-th child (from 1, or
-	/// from 0 after y(true)), ".." the parent, other steps name a child. Any other path is taken
+	/// from 0 after SetZeroBasedPaths(true)), ".." the parent, other steps name a child. Any other path is taken
 	/// from the current node the same way.
 	/// </para>
 	/// </summary>
@@ -94,7 +94,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Whether the document is kept as a tree (on at first).
 		/// </summary>
-		public void B(bool value)
+		public void SetBuildDom(bool value)
 		{
 			buildDom = value;
 		}
@@ -102,7 +102,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Reads ("Name") or sets ("Name=Value") a setting.
 		/// </summary>
-		public string By(string setting)
+		public string Config(string setting)
 		{
 			ConfigParser request = new ConfigParser(setting);
 			if (request.O("CacheContent"))
@@ -146,7 +146,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Forgets the input, the parse state, the tree and the settings.
 		/// </summary>
-		public void BH()
+		public void Reset()
 		{
 			buildDom = true;
 			fireEventsOnBrackets = false;
@@ -174,9 +174,9 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// The text BK parses.
+		/// The text ParseInput parses.
 		/// </summary>
-		public void y(string text)
+		public void SetInputText(string text)
 		{
 			inputText = text ?? "";
 		}
@@ -184,7 +184,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Whether "[n]" in a path counts from 0 (from 1 at first).
 		/// </summary>
-		public void y(bool zeroBased)
+		public void SetZeroBasedPaths(bool zeroBased)
 		{
 			zeroBasedPaths = zeroBased;
 		}
@@ -192,7 +192,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Whether string values are decoded (quotes removed, escapes resolved).
 		/// </summary>
-		public void t(bool decode)
+		public void SetDecodeStrings(bool decode)
 		{
 			if (decode)
 				stringProcessingOptions |= 1;
@@ -201,9 +201,9 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// Parses the text given to y.
+		/// Parses the text given to SetInputText.
 		/// </summary>
-		public void BK()
+		public void ParseInput()
 		{
 			ResetParse();
 			root = null;
@@ -212,30 +212,25 @@ namespace App.Messaging
 			Run(true);
 		}
 
-		public void j(string text)
-		{
-			y(text);
-			BK();
-		}
-
 		public void Parse(string text)
 		{
-			j(text);
+			SetInputText(text);
+			ParseInput();
 		}
 
 		/// <summary>
 		/// Parses the text and keeps its tree.
 		/// </summary>
-		public void Rj(string text)
+		public void ParseTree(string text)
 		{
 			buildDom = true;
-			j(text);
+			Parse(text);
 		}
 
 		/// <summary>
 		/// Parses a further part of the input; Flush ends it.
 		/// </summary>
-		public void L(char[] buffer, int offset, int count)
+		public void Write(char[] buffer, int offset, int count)
 		{
 			pending.Append(buffer, offset, count);
 			Run(false);
@@ -257,17 +252,17 @@ namespace App.Messaging
 			ResetParse();
 		}
 
-		public int BV()
+		public int GetNameStackDepth()
 		{
 			return names.Count;
 		}
 
-		public string BR(int level)
+		public string GetNameAt(int level)
 		{
 			return names[level];
 		}
 
-		public int Bi(int level)
+		public int GetIndexAt(int level)
 		{
 			return trackIndexes ? indexes[level] : 0;
 		}
@@ -276,19 +271,14 @@ namespace App.Messaging
 		/// The kind of the node at the current path, or while parsing the kind of the value just
 		/// read.
 		/// </summary>
-		public int Bq()
+		public int GetValueType()
 		{
 			return current != null ? KindOf(current) : valueType;
 		}
 
-		public int GetValueType()
-		{
-			return Bq();
-		}
-
 		// ---- the tree ----
 
-		public void BL(string path)
+		public void MoveTo(string path)
 		{
 			JsonNode node = Resolve(path);
 			if (node == null)
@@ -296,25 +286,15 @@ namespace App.Messaging
 			current = node;
 		}
 
-		public void MoveTo(string path)
-		{
-			BL(path);
-		}
-
-		public bool BE(string path)
-		{
-			return Resolve(path) != null;
-		}
-
 		public bool HasPath(string path)
 		{
-			return BE(path);
+			return Resolve(path) != null;
 		}
 
 		/// <summary>
 		/// Moves to the path when it exists.
 		/// </summary>
-		public bool Bm(string path)
+		public bool TryMoveTo(string path)
 		{
 			JsonNode node = Resolve(path);
 			if (node == null)
@@ -326,7 +306,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The node at the path, or null.
 		/// </summary>
-		public JsonNode Rx(string path)
+		public JsonNode FindNode(string path)
 		{
 			return Resolve(path);
 		}
@@ -334,7 +314,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The path of the current node ("/json/name/[2]").
 		/// </summary>
-		public string Bf()
+		public string GetCurrentPath()
 		{
 			JsonNode node = Current();
 			StringBuilder path = new StringBuilder();
@@ -350,7 +330,7 @@ namespace App.Messaging
 			return "/" + RootName + path;
 		}
 
-		public string BP()
+		public string GetCurrentName()
 		{
 			return Current().GetName();
 		}
@@ -358,7 +338,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The value of the current node ("" for an object or array).
 		/// </summary>
-		public string BT()
+		public string GetValue()
 		{
 			JsonNode node = Current();
 			if (node.GetNodeType() != JsonNode.ValueNode)
@@ -368,15 +348,10 @@ namespace App.Messaging
 			return node.GetJsonValue();
 		}
 
-		public string GetValue()
-		{
-			return BT();
-		}
-
 		/// <summary>
 		/// The current node as JSON text.
 		/// </summary>
-		public string BO()
+		public string GetCurrentJson()
 		{
 			TextBuilder text = new TextBuilder();
 			Current().WriteTo("", text, false);
@@ -386,7 +361,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The number of children of the current node.
 		/// </summary>
-		public int i()
+		public int GetChildCount()
 		{
 			return Current().GetChildren().k();
 		}
@@ -394,7 +369,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The name of the child at the index (from 0).
 		/// </summary>
-		public string c(int index)
+		public string GetChildName(int index)
 		{
 			return Current().GetChild(index).GetName();
 		}

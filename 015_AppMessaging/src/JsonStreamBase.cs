@@ -131,25 +131,25 @@ namespace App.Messaging {
             // These settings line up with this handler: end events come before the name stack is
             // popped, and brackets fire start and end events, which OnStartToken and OnEndToken
             // depend on.
-            this.reader.B(false);
-            this.reader.By("CacheContent=False");
-            this.reader.By("TrackNameStackIndexes=True");
-            this.reader.By("FireEndElementBeforeStackUpdate=True");
-            this.reader.By("Charset=" + this.charset);
-            this.reader.By("InputFormat=" + this.inputFormat);
-            this.reader.By("FireEventsOnBrackets=True");
+            this.reader.SetBuildDom(false);
+            this.reader.Config("CacheContent=False");
+            this.reader.Config("TrackNameStackIndexes=True");
+            this.reader.Config("FireEndElementBeforeStackUpdate=True");
+            this.reader.Config("Charset=" + this.charset);
+            this.reader.Config("InputFormat=" + this.inputFormat);
+            this.reader.Config("FireEventsOnBrackets=True");
         }
 
         public void ResetReader()
         {
-            this.reader.BH();
+            this.reader.Reset();
             this.ConfigureReader();
         }
 
         public void ParseText(string json)
         {
             base.ThrowIfError();
-            this.reader.y(json);
+            this.reader.SetInputText(json);
             // The content type is checked after the text is handed to the reader but before
             // parsing starts; any type without "json" is rejected.
             if (this.contentType != null && !this.contentType.Contains("json"))
@@ -161,7 +161,7 @@ namespace App.Messaging {
             }
             try
             {
-                this.reader.BK();
+                this.reader.ParseInput();
             }
             catch (System.Exception ex)
             {
@@ -187,7 +187,7 @@ namespace App.Messaging {
             base.ThrowIfError();
             try
             {
-                this.reader.L(buffer, offset, count);
+                this.reader.Write(buffer, offset, count);
             }
             catch (System.Exception ex)
             {
@@ -313,7 +313,7 @@ namespace App.Messaging {
                 // Value kind 5 from the reader is treated as a JSON null, so the buffer is left
                 // alone. Other values are unescaped and lose their outer quotes unless raw mode is
                 // on.
-                if (this.reader.Bq() == 5)
+                if (this.reader.GetValueType() == 5)
                 {
                     this.valueIsNull = true;
                 }
@@ -423,7 +423,7 @@ namespace App.Messaging {
                         }
                         if (this.hasNameElements && this.nameElementMap.ContainsKey(path))
                         {
-                            this.table.AddColumnWithPrefix(path + "[nameElement]", (string)this.nameElementMap.c(path), this.reader.BR(this.reader.BV() - 2));
+                            this.table.AddColumnWithPrefix(path + "[nameElement]", (string)this.nameElementMap.c(path), this.reader.GetNameAt(this.reader.GetNameStackDepth() - 2));
                         }
                     }
                 }
@@ -455,7 +455,7 @@ namespace App.Messaging {
                 this.errorParser.OnEndElement(this.currentPath, this.valueBuffer);
             }
             bool isValueEnd = false;
-            int depth = this.reader.BV() - 1;
+            int depth = this.reader.GetNameStackDepth() - 1;
             if (token.Equals("}") || token.Equals("]") || depth == 0)
             {
                 // An array that closes with no value seen (for example []) still emits an empty
@@ -520,7 +520,7 @@ namespace App.Messaging {
             {
                 // Reader kinds 0 and 1 end a member that holds no value, so only the path is
                 // popped.
-                if (this.reader.Bq() == 1 || this.reader.Bq() == 0)
+                if (this.reader.GetValueType() == 1 || this.reader.GetValueType() == 0)
                 {
                     this.PopPath();
                     return;
@@ -531,7 +531,7 @@ namespace App.Messaging {
             // enters it again.
             if (isValueEnd && this.currentPath.I == this.table.GetCurrentPath().Length && !JsonStreamHelper.IsInArray(this.reader, depth))
             {
-                if (this.reader.Bi(depth) > 0)
+                if (this.reader.GetIndexAt(depth) > 0)
                 {
                     this.table.ExitNode();
                 }
@@ -551,7 +551,7 @@ namespace App.Messaging {
             this.valueIsNull = true;
             // A scalar array element keeps the array's path pushed for the following elements;
             // every other case pops it.
-            if (!isValueEnd || !this.reader.BR(depth).Equals("["))
+            if (!isValueEnd || !this.reader.GetNameAt(depth).Equals("["))
             {
                 this.PopPath();
             }

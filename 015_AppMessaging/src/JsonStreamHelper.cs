@@ -37,7 +37,7 @@ namespace App.Messaging {
             {
                 return false;
             }
-            if (reader.BR(depth - 1).Equals("["))
+            if (reader.GetNameAt(depth - 1).Equals("["))
             {
                 return true;
             }
@@ -50,7 +50,7 @@ namespace App.Messaging {
             {
                 return false;
             }
-            if (reader.BR(depth - 2).Equals("["))
+            if (reader.GetNameAt(depth - 2).Equals("["))
             {
                 return true;
             }

@@ -117,9 +117,9 @@ namespace App.Messaging
 						if (!value.Trim().Equals("[]"))
 						{
 							JsonReader reader = new JsonReader();
-							reader.By("StringProcessingOptions=1");
-							reader.y(value);
-							reader.BK();
+							reader.Config("StringProcessingOptions=1");
+							reader.SetInputText(value);
+							reader.ParseInput();
 							// "$" is the reader's root, so every member of the value is added as a
 							// child path beneath the given path.
 							AddJsonValues(reader, "$", path);
@@ -402,40 +402,40 @@ namespace App.Messaging
 		private void AddJsonValues(JsonReader reader, string jsonPath, string path)
 		{
 			string currentPath = jsonPath;
-			reader.BL(currentPath);
-			for (int count = reader.i(), index = 0; index < count; index++)
+			reader.MoveTo(currentPath);
+			for (int count = reader.GetChildCount(), index = 0; index < count; index++)
 			{
 				// The reader's type codes are 1 for an array and 0 for an object; other codes are
 				// scalars, mapped in MapValueType.
-				if (reader.Bq() == 1) // array
+				if (reader.GetValueType() == 1) // array
 				{
 					currentPath = jsonPath + ".[" + index + "]";
-					reader.BL(currentPath);
-					if (reader.Bq() == 1 || reader.Bq() == 0)
+					reader.MoveTo(currentPath);
+					if (reader.GetValueType() == 1 || reader.GetValueType() == 0)
 					{
 						AddJsonValues(reader, currentPath, path + "[" + index + "]");
 					}
 					else
 					{
-						AddTypedPathValue(path + "[" + index + "]", reader.BT(), MapValueType(reader.Bq()));
+						AddTypedPathValue(path + "[" + index + "]", reader.GetValue(), MapValueType(reader.GetValueType()));
 					}
 				}
-				else if (reader.Bq() == 0) // object
+				else if (reader.GetValueType() == 0) // object
 				{
-					reader.BL(currentPath + ".[" + index + "]");
-					currentPath = currentPath + "." + reader.BP();
-					if (reader.Bq() == 1 || reader.Bq() == 0)
+					reader.MoveTo(currentPath + ".[" + index + "]");
+					currentPath = currentPath + "." + reader.GetCurrentName();
+					if (reader.GetValueType() == 1 || reader.GetValueType() == 0)
 					{
-						AddJsonValues(reader, currentPath, path + "/" + reader.BP());
+						AddJsonValues(reader, currentPath, path + "/" + reader.GetCurrentName());
 					}
 					else
 					{
-						AddTypedPathValue(path + "/" + reader.BP(), reader.BT(), MapValueType(reader.Bq()));
+						AddTypedPathValue(path + "/" + reader.GetCurrentName(), reader.GetValue(), MapValueType(reader.GetValueType()));
 					}
 				}
 				// move the position back to the starting level
 				currentPath = jsonPath;
-				reader.BL(currentPath);
+				reader.MoveTo(currentPath);
 			}
 		}
 

@@ -89,7 +89,7 @@ namespace App.Messaging {
 							if (PathBuffer.I > 0) {
 								// For an array below an existing path, the segment is the parent
 								// name from two levels up the reader stack.
-								this.PushPath ("/" + reader.BR (reader.BV () - 2));
+								this.PushPath ("/" + reader.GetNameAt (reader.GetNameStackDepth () - 2));
 							} else {
 								this.PushPath (currentPath.ToString ());
 							}
@@ -98,7 +98,7 @@ namespace App.Messaging {
 				} else {
 					if (PathBuffer.I > 0) {
 						if (isArrayStart || isObjectStart) {
-							int i = reader.BV () - 2;
+							int i = reader.GetNameStackDepth () - 2;
 							// Walks back over stack entries the helper skips, to reach the entry
 							// whose index decides the array position.
 							while (JsonStreamHelper.IsInParentArray (reader, i)) {
@@ -106,11 +106,11 @@ namespace App.Messaging {
 							}
 							// Elements at or past MaxDepth are dropped: the path is cleared, so
 							// later values below them write nothing.
-							if (IsWithinDepth (reader.Bi (i))) {
-								if (reader.BR (i).Equals ("[")) {
+							if (IsWithinDepth (reader.GetIndexAt (i))) {
+								if (reader.GetNameAt (i).Equals ("[")) {
 									// Array members get an "[n]" suffix; object members add an
 									// empty segment so the push/pop count still matches.
-									this.PushPath ("[" + reader.Bi (i) + "]");
+									this.PushPath ("[" + reader.GetIndexAt (i) + "]");
 								} else {
 									this.PushPath ("");
 								}
@@ -136,9 +136,9 @@ namespace App.Messaging {
 				// rendered JSON stays complete.
 				if (!NameStack.IsRoot()) {
 					if (isArrayStart) {
-						NameStack.AddArrayItemToAll (reader.BR (reader.BV () - 2));
+						NameStack.AddArrayItemToAll (reader.GetNameAt (reader.GetNameStackDepth () - 2));
 					} else if (isObjectStart) {
-						NameStack.BeginObjectAll (reader.BR (reader.BV () - 2));
+						NameStack.BeginObjectAll (reader.GetNameAt (reader.GetNameStackDepth () - 2));
 					}
 				}
 			}
@@ -166,12 +166,12 @@ namespace App.Messaging {
 							WriteValue (NameStack.GetCurrentName(), NameStack.RenderCurrent());
 							NameStack.EndScope();
 						}
-					} else if (flag || reader.Bq () != 0 && reader.Bq () != 1) {
+					} else if (flag || reader.GetValueType () != 0 && reader.GetValueType () != 1) {
 						// Values are written by path only while no more than one scope is open and
 						// a path exists.
 						if (NameStack.GetDepth () < 2 && PathBuffer.I > 0) {
 							if (flag) {
-								int idx = reader.Bi (reader.BV () - 1);
+								int idx = reader.GetIndexAt (reader.GetNameStackDepth () - 1);
 								if (IsWithinDepth (idx)) {
 									// For scalar array members the index is appended here, e.g.
 									// path "/a/b" and index 2 give "/a/b[2]".
@@ -186,7 +186,7 @@ namespace App.Messaging {
 						}
 					}
 				} else if (flag && currentPath.I == table.GetCurrentPath ().Length) {
-					int idx = reader.Bi (reader.BV () - 1);
+					int idx = reader.GetIndexAt (reader.GetNameStackDepth () - 1);
 					if (IsWithinDepth (idx)) {
 						WriteValue (currentPath.ToString () + "[" + idx + "]", valueIsNull ? null : this.valueBuffer.ToString ());
 					}
@@ -294,19 +294,19 @@ namespace App.Messaging {
 				// restart the key from gin.
 				if (KeyBuffer.I > table.GetCurrentPath ().Length) {
 					if (isArrayStart || isObjectStart) {
-						int index = reader.BV () - 2;
-						if (reader.BR (index).Equals ("[")) {
-							this.PushKey ("[" + reader.Bi (index) + "]");
+						int index = reader.GetNameStackDepth () - 2;
+						if (reader.GetNameAt (index).Equals ("[")) {
+							this.PushKey ("[" + reader.GetIndexAt (index) + "]");
 						} else {
 							this.PushKey ("");
 						}
 					} else {
 						this.PushKey ("/" + value);
 					}
-				} else if (isArrayStart && JsonStreamHelper.IsInArray (reader, reader.BV() - 1)) {
-					int index = reader.BV () - 2;
-					if (reader.BR (index).Equals ("[")) {
-						this.PushKey ("[" + reader.Bi (index) + "]");
+				} else if (isArrayStart && JsonStreamHelper.IsInArray (reader, reader.GetNameStackDepth() - 1)) {
+					int index = reader.GetNameStackDepth () - 2;
+					if (reader.GetNameAt (index).Equals ("[")) {
+						this.PushKey ("[" + reader.GetIndexAt (index) + "]");
 					} else {
 						this.PushKey ("");
 					}
@@ -343,8 +343,8 @@ namespace App.Messaging {
 			// For array scalars the member index is appended before the lookup, e.g. key "/x" and
 			// member 1 look up "/x[1]".
 			if (HasArrayKeys && StringUtil.IsNullOrEmpty (value)) {
-				int id = reader.BV () - 1;
-				xpath = KeyBuffer.ToString () + "[" + reader.Bi (id) + "]";
+				int id = reader.GetNameStackDepth () - 1;
+				xpath = KeyBuffer.ToString () + "[" + reader.GetIndexAt (id) + "]";
 				if (columnMap.ContainsKey (xpath)) {
 					table.AddColumnWithPrefix (xpath, (string) columnMap.c (xpath), valueIsNull ? null : valueBuffer.ToString());
 				}
@@ -469,11 +469,11 @@ namespace App.Messaging {
 
 		public void Initialize() {
 			Reader = new JsonReader (this);
-			Reader.B(false);
-			Reader.By ("CacheContent=False");
-			Reader.By ("TrackNameStackIndexes=True");
-			Reader.By ("FireEndElementBeforeStackUpdate=True");
-			Reader.By ("Charset=" + charset);
+			Reader.SetBuildDom(false);
+			Reader.Config ("CacheContent=False");
+			Reader.Config ("TrackNameStackIndexes=True");
+			Reader.Config ("FireEndElementBeforeStackUpdate=True");
+			Reader.Config ("Charset=" + charset);
 			// Without a repeat element, fixed column names are required; with one and no name
 			// element, the repeat element supplies the names.
 			if (StringUtil.IsNullOrEmpty (ColumnRepeatElement)) {
@@ -492,15 +492,15 @@ namespace App.Messaging {
 			if (ColumnNames.k () > 0) {
 				HasColumns = true;
 			}
-			Reader.By ("FireEventsOnBrackets=True");
+			Reader.Config ("FireEventsOnBrackets=True");
 			HasColumnMap = this.ColumnMap != null && this.ColumnMap.u() > 0;
 		}
 
 		public void ParseText (String xmlStr) {
 			base.ThrowIfError ();
-			Reader.y (xmlStr);
+			Reader.SetInputText (xmlStr);
 			try {
-				Reader.BK ();
+				Reader.ParseInput ();
 			} catch (Exception e) {
 				// Parse failures become status "500" errors; messages holding "Invalid JSON" get a
 				// parse-failure text instead of the bare message.
@@ -515,7 +515,7 @@ namespace App.Messaging {
 		public void ParseChars (char[] x, int off, int len) {
 			base.ThrowIfError ();
 			try {
-				Reader.L (x, off, len);
+				Reader.Write (x, off, len);
 			} catch (Exception e) {
 				if (StringUtil.GetExceptionMessage(e).Contains("Invalid JSON")) {
 					throw ResponseErrorMessages.CreateException("500", "{0} Expected json, but could not parse the response.", new Object[] { StringUtil.GetExceptionMessage(e) });
@@ -600,7 +600,7 @@ namespace App.Messaging {
 			try {
 				// Kind 5 is the null token; ValueAvailable stays true so the key is still added
 				// with a null value.
-				if (Reader.Bq() == 5) { // null
+				if (Reader.GetValueType() == 5) { // null
 					ValueAvailable = true; // Ensure we add the key.
 				} else {
 					ValueBuffer.RCa(JsonStreamHelper.SetColumnPrefix(StringUtil.UnescapeJson(name)));
@@ -661,16 +661,16 @@ namespace App.Messaging {
 							ColumnStack.EnterNode (colName);
 							// A nested array under the row path opens a capture scope and moves to
 							// the next column position.
-							if (nameStack.IsRoot () && JsonStreamHelper.IsInArray(Reader, Reader.BV () - 1)) {
+							if (nameStack.IsRoot () && JsonStreamHelper.IsInArray(Reader, Reader.GetNameStackDepth () - 1)) {
 								nameStack.BeginScope (colName);
 								RepeatIndex++;
 							}
 						}
 						if (!nameStack.IsRoot()) {
 							if (InArray) {
-								nameStack.AddArrayItemToAll (Reader.BR (Reader.BV () - 2));
+								nameStack.AddArrayItemToAll (Reader.GetNameAt (Reader.GetNameStackDepth () - 2));
 							} else if (InObject) {
-								nameStack.BeginObjectAll (Reader.BR (Reader.BV () - 2));
+								nameStack.BeginObjectAll (Reader.GetNameAt (Reader.GetNameStackDepth () - 2));
 							}
 						}
 					}
@@ -686,7 +686,7 @@ namespace App.Messaging {
 				return;
 			}
 			bool isValue = false;
-			int index = Reader.BV () - 1;
+			int index = Reader.GetNameStackDepth () - 1;
 			try {
 				if (!nameStack.IsRoot ()) {
 					if (value.Equals ("]")) {
@@ -703,7 +703,7 @@ namespace App.Messaging {
 							nameStack.EndScope ();
 							return;
 						}
-					} else if (StringUtil.IsNullOrEmpty (value) || Reader.Bq () != 0 && Reader.Bq () != 1) {
+					} else if (StringUtil.IsNullOrEmpty (value) || Reader.GetValueType () != 0 && Reader.GetValueType () != 1) {
 						if (!nameStack.IsCurrentEmpty ()) {
 							nameStack.AddPropertyAll (value, nameBuffer.ToString ());
 						}
@@ -779,7 +779,7 @@ namespace App.Messaging {
 
 			if (!isValue) {
 				// Token kinds 0 and 1 carry no value; they only pop their path segment.
-				if (Reader.Bq () == 1 || Reader.Bq() == 0) {
+				if (Reader.GetValueType () == 1 || Reader.GetValueType() == 0) {
 					PopPathSegment();
 					return;
 				}
@@ -796,7 +796,7 @@ namespace App.Messaging {
 			ValueBuffer.s(0);
 			ValueAvailable = true;
 			// Scalar array members keep the path segment, because the array's own end pops it.
-			if (!isValue || !Reader.BR (index).Equals ("[")) {
+			if (!isValue || !Reader.GetNameAt (index).Equals ("[")) {
 				PopPathSegment ();
 			}
 		}
