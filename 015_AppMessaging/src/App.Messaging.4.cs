@@ -705,21 +705,21 @@ catch (CodedException)
 }
 protected internal override string GetContentText(ConfigRequest request)
 {
-if (request.Xz("UseHostname"))
+if (request.IsNamed("UseHostname"))
 {
-if (request.N())
+if (request.IsRead())
 {
 return useHostname.ToString() + "";
 }
-useHostname = request.y();
+useHostname = request.GetBool();
 }
-else if (request.Xz("UseLocalTime"))
+else if (request.IsNamed("UseLocalTime"))
 {
-if (request.N())
+if (request.IsRead())
 {
 return useLocalTime.ToString() + "";
 }
-useLocalTime = request.y();
+useLocalTime = request.GetBool();
 }
 else
 {

@@ -363,29 +363,29 @@ namespace App.Messaging
         /// <summary>The settings every component has; an unknown setting reads as empty and is not stored.</summary>
         protected internal virtual string ReadFeature(ConfigRequest request)
         {
-            if (request.Xz("UseInternalSecurityAPI"))
+            if (request.IsNamed("UseInternalSecurityAPI"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return this.internalSecurityApi.ToString();
                 }
-                this.internalSecurityApi = request.y();
+                this.internalSecurityApi = request.GetBool();
             }
-            else if (request.Xz("UseFIPSCompliantAPI"))
+            else if (request.IsNamed("UseFIPSCompliantAPI"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return fipsMode.ToString();
                 }
-                fipsMode = request.y();
+                fipsMode = request.GetBool();
             }
-            else if (request.Xz("CodePage"))
+            else if (request.IsNamed("CodePage"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return this.charset;
                 }
-                this.charset = request.O();
+                this.charset = request.GetRawValue();
             }
             return "";
         }

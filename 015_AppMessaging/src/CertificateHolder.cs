@@ -196,12 +196,12 @@ namespace App.Messaging {
                 if (opt2.EndsWith("\r"))
                     opt2 = StringUtil2.E(opt2, 0, opt2.Length - 1);
                 ConfigRequest opts = new ConfigRequest(opt2);
-                if (opts.Xz("PersistPFXKey")) {
-                    persistPfxKey = opts.y();
-                } else if (opts.Xz("UseInternalSecurityAPI")) {
-                    useInternalApi = opts.y();
-                } else if (opts.Xz("DNFormat")) {
-                    dnFormat = opts.t();
+                if (opts.IsNamed("PersistPFXKey")) {
+                    persistPfxKey = opts.GetBool();
+                } else if (opts.IsNamed("UseInternalSecurityAPI")) {
+                    useInternalApi = opts.GetBool();
+                } else if (opts.IsNamed("DNFormat")) {
+                    dnFormat = opts.GetInt();
                 }
             }
             if (loadCert)

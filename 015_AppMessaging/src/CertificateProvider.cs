@@ -221,59 +221,59 @@ namespace App.Messaging
 
 		protected internal override string GetConfigSetting(ConfigRequest request)
 		{
-			if (request.Xz("CertValidityTime"))
+			if (request.IsNamed("CertValidityTime"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return (GetValidityDays()).ToString();
 				}
-				SetValidityDays(request.t());
+				SetValidityDays(request.GetInt());
 			}
 			else
 			{
-				if (request.Xz("CertValidityOffset"))
+				if (request.IsNamed("CertValidityOffset"))
 				{
-					if (request.N())
+					if (request.IsRead())
 					{
 						return (validityOffset).ToString();
 					}
-					validityOffset = request.t();
+					validityOffset = request.GetInt();
 				}
 				else
 				{
-					if (request.Xz("CertKeyLength"))
+					if (request.IsNamed("CertKeyLength"))
 					{
-						if (request.N())
+						if (request.IsRead())
 						{
 							return (GetKeyLength()).ToString();
 						}
-						SetKeyLength(request.t());
+						SetKeyLength(request.GetInt());
 					}
 					else
 					{
-						if (request.Xz("CSP"))
+						if (request.IsNamed("CSP"))
 						{
-							if (request.N())
+							if (request.IsRead())
 							{
 								return GetCryptoProvider();
 							}
-							SetCryptoProvider(request.O());
+							SetCryptoProvider(request.GetRawValue());
 						}
 						else
 						{
-							if (request.Xz("CertKeyType"))
+							if (request.IsNamed("CertKeyType"))
 							{
-								if (request.N())
+								if (request.IsRead())
 								{
 									return (GetKeyType()).ToString();
 								}
-								SetKeyType(request.t());
+								SetKeyType(request.GetInt());
 							}
 							else
 							{
-								if (request.Xz("CertFriendlyName"))
+								if (request.IsNamed("CertFriendlyName"))
 								{
-									if (request.N())
+									if (request.IsRead())
 									{
 										if (certificate != null)
 										{
@@ -283,99 +283,99 @@ namespace App.Messaging
 								}
 								else
 								{
-									if (request.Xz("CertificateOutputFormat"))
+									if (request.IsNamed("CertificateOutputFormat"))
 									{
-										if (request.N())
+										if (request.IsRead())
 										{
 											return StringUtil2.pB(outputFormats, "|");
 										}
-										outputFormats = StringUtil2.A(request.O(), "|", true);
+										outputFormats = StringUtil2.A(request.GetRawValue(), "|", true);
 									}
 									else
 									{
-										if (request.Xz("ExportFormat"))
+										if (request.IsNamed("ExportFormat"))
 										{
-											if (request.N())
+											if (request.IsRead())
 											{
 												return StringUtil2.pB(exportFormats, "|");
 											}
-											exportFormats = StringUtil2.A(request.O(), "|", true);
+											exportFormats = StringUtil2.A(request.GetRawValue(), "|", true);
 										}
 										else
 										{
-											if (request.Xz("CertComment"))
+											if (request.IsNamed("CertComment"))
 											{
-												if (request.N())
+												if (request.IsRead())
 												{
 													return certComment;
 												}
-												certComment = request.O();
+												certComment = request.GetRawValue();
 											}
 											else
 											{
-												if (request.Xz("ImportCertAction"))
+												if (request.IsNamed("ImportCertAction"))
 												{
-													if (request.N())
+													if (request.IsRead())
 													{
 														return (importCertAction).ToString();
 													}
-													importCertAction = request.t();
+													importCertAction = request.GetInt();
 												}
 												else
 												{
-													if (request.Xz("CertSignatureAlgorithm"))
+													if (request.IsNamed("CertSignatureAlgorithm"))
 													{
-														if (request.N())
+														if (request.IsRead())
 														{
 															return GetHashAlgorithm();
 														}
-														SetHashAlgorithm(request.O());
+														SetHashAlgorithm(request.GetRawValue());
 													}
 													else
 													{
-														if (request.Xz("CertPublicKeyAlgorithm"))
+														if (request.IsNamed("CertPublicKeyAlgorithm"))
 														{
-															if (request.N())
+															if (request.IsRead())
 															{
 																return GetPublicKeyAlgorithm();
 															}
-															SetPublicKeyAlgorithm(request.O());
+															SetPublicKeyAlgorithm(request.GetRawValue());
 														}
 														else
 														{
-															if (request.Xz("ReplaceKey"))
+															if (request.IsNamed("ReplaceKey"))
 															{
-																if (request.N())
+																if (request.IsRead())
 																{
 																	return (replaceKey).ToString();
 																}
-																replaceKey = request.y();
+																replaceKey = request.GetBool();
 															}
 															else
 															{
-																if (request.Xz("KeyFormat"))
+																if (request.IsNamed("KeyFormat"))
 																{
-																	if (request.N())
+																	if (request.IsRead())
 																	{
 																		return (KeyCodec.FF).ToString();
 																	}
-																	KeyCodec.FF = request.t();
+																	KeyCodec.FF = request.GetInt();
 																}
 																else
 																{
-																	if (request.Xz("RequestSubjectAltNames"))
+																	if (request.IsNamed("RequestSubjectAltNames"))
 																	{
-																		if (request.N())
+																		if (request.IsRead())
 																		{
 																			return requestSubjectAltNames;
 																		}
-																		requestSubjectAltNames = request.s();
+																		requestSubjectAltNames = request.GetValue();
 																	}
 																	else
 																	{
-																		if (request.Xz("CertUsageFlags"))
+																		if (request.IsNamed("CertUsageFlags"))
 																		{
-																			if (request.N())
+																			if (request.IsRead())
 																			{
 																				if (certificate != null)
 																				{
@@ -389,7 +389,7 @@ namespace App.Messaging
                                                                                 try
 																				{
 																					certificate.SetNew(true);
-																					certificate.SetKeyUsageBits(request.t());
+																					certificate.SetKeyUsageBits(request.GetInt());
 																				}
 																				finally
 																				{
@@ -399,9 +399,9 @@ namespace App.Messaging
 																		}
 																		else
 																		{
-																			if (request.Xz("CertUsage"))
+																			if (request.IsNamed("CertUsage"))
 																			{
-																				if (request.N())
+																				if (request.IsRead())
 																				{
 																					if (certificate != null)
 																					{
@@ -415,7 +415,7 @@ namespace App.Messaging
                                                                                     try
 																					{
 																						certificate.SetNew(true);
-																						certificate.SetKeyUsageText(request.O());
+																						certificate.SetKeyUsageText(request.GetRawValue());
 																					}
 																					finally
 																					{
@@ -425,9 +425,9 @@ namespace App.Messaging
 																			}
 																			else
 																			{
-																				if (request.Xz("SubjectAltNames"))
+																				if (request.IsNamed("SubjectAltNames"))
 																				{
-																					if (request.N())
+																					if (request.IsRead())
 																					{
 																						if (certificate != null)
 																						{
@@ -441,7 +441,7 @@ namespace App.Messaging
                                                                                         try
 																						{
 																							certificate.SetNew(true);
-																							certificate.SetSubjectAltNames(request.O());
+																							certificate.SetSubjectAltNames(request.GetRawValue());
 																						}
 																						finally
 																						{
@@ -451,21 +451,21 @@ namespace App.Messaging
 																				}
 																				else
 																				{
-																					if (request.Xz("CertIsGenerated") && request.N())
+																					if (request.IsNamed("CertIsGenerated") && request.IsRead())
 																					{
 																						return (certificate != null && certificate.HasPrivateKeyInfo()).ToString();
 																					}
-																					if (request.Xz("ExportedCert"))
+																					if (request.IsNamed("ExportedCert"))
 																					{
 																						return StringUtil2.kM(StringUtil2.ki(exportedCert) ? StringUtil2.H(8, exportedCert) : exportedCert);
 																					}
-																					if (request.Xz("SavedCert") && request.N())
+																					if (request.IsNamed("SavedCert") && request.IsRead())
 																					{
 																						return StringUtil2.kM(StringUtil2.ki(savedCert) ? StringUtil2.H(8, savedCert) : savedCert);
 																					}
-																					if (request.Xz("JWKAlgorithm"))
+																					if (request.IsNamed("JWKAlgorithm"))
 																					{
-																						if (request.N())
+																						if (request.IsRead())
 																						{
 																							if (certificate != null)
 																							{
@@ -477,13 +477,13 @@ namespace App.Messaging
 																						{
 																							throw new CodedException(202, "Cert must be set before attempting to set this configuration setting.");
 																						}
-																						Platform.SetValue(certificate.GetKeyInfo(), "JWK_2_alg", request.s());
+																						Platform.SetValue(certificate.GetKeyInfo(), "JWK_2_alg", request.GetValue());
 																					}
 																					else
 																					{
-																						if (request.Xz("JWKKeyId"))
+																						if (request.IsNamed("JWKKeyId"))
 																						{
-																							if (request.N())
+																							if (request.IsRead())
 																							{
 																								if (certificate != null)
 																								{
@@ -495,13 +495,13 @@ namespace App.Messaging
 																							{
 																								throw new CodedException(202, "Cert must be set before attempting to set this configuration setting.");
 																							}
-																							Platform.SetValue(certificate.GetKeyInfo(), "JWK_2_kid", request.s());
+																							Platform.SetValue(certificate.GetKeyInfo(), "JWK_2_kid", request.GetValue());
 																						}
 																						else
 																						{
-																							if (request.Xz("JWKKeyOps"))
+																							if (request.IsNamed("JWKKeyOps"))
 																							{
-																								if (request.N())
+																								if (request.IsRead())
 																								{
 																									if (certificate != null)
 																									{
@@ -513,13 +513,13 @@ namespace App.Messaging
 																								{
 																									throw new CodedException(202, "Cert must be set before attempting to set this configuration setting.");
 																								}
-																								Platform.SetValue(certificate.GetKeyInfo(), "JWK_1_key_ops", request.s());
+																								Platform.SetValue(certificate.GetKeyInfo(), "JWK_1_key_ops", request.GetValue());
 																							}
 																							else
 																							{
-																								if (request.Xz("JWKUse"))
+																								if (request.IsNamed("JWKUse"))
 																								{
-																									if (request.N())
+																									if (request.IsRead())
 																									{
 																										if (certificate != null)
 																										{
@@ -531,17 +531,17 @@ namespace App.Messaging
 																									{
 																										throw new CodedException(202, "Cert must be set before attempting to set this configuration setting.");
 																									}
-																									Platform.SetValue(certificate.GetKeyInfo(), "JWK_2_use", request.s());
+																									Platform.SetValue(certificate.GetKeyInfo(), "JWK_2_use", request.GetValue());
 																								}
 																								else
 																								{
-																									if (request.Xz("CACertFilePaths"))
+																									if (request.IsNamed("CACertFilePaths"))
 																									{
-																										if (request.N())
+																										if (request.IsRead())
 																										{
 																											return caBundlePaths;
 																										}
-																										caBundlePaths = request.s();
+																										caBundlePaths = request.GetValue();
 																									}
 																									else
 																									{

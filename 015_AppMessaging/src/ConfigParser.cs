@@ -25,28 +25,28 @@ namespace App.Messaging
 		/// <summary>Whether the request names this setting (case ignored).</summary>
 		public bool O(string settingName)
 		{
-			return request.Xz(settingName);
+			return request.IsNamed(settingName);
 		}
 
 		/// <summary>Whether the request reads the setting.</summary>
 		public bool A()
 		{
-			return request.N();
+			return request.IsRead();
 		}
 
 		public string w()
 		{
-			return request.O();
+			return request.GetRawValue();
 		}
 
 		public string L()
 		{
-			return request.O();
+			return request.GetRawValue();
 		}
 
 		public bool s()
 		{
-			return request.y();
+			return request.GetBool();
 		}
 	}
 }

@@ -32,42 +32,32 @@ namespace App.Messaging
 
         // ---- the name ----
 
-        public bool Xz(string settingName)
+        public bool IsNamed(string settingName)
         {
             return string.Equals(this.name, settingName, StringComparison.OrdinalIgnoreCase);
         }
 
-        public bool IsNamed(string settingName)
-        {
-            return Xz(settingName);
-        }
-
         public bool IsName(string settingName)
         {
-            return Xz(settingName);
+            return IsNamed(settingName);
         }
 
         public bool NameIs(string settingName)
         {
-            return Xz(settingName);
+            return IsNamed(settingName);
         }
 
         public bool IsProperty(string settingName)
         {
-            return Xz(settingName);
+            return IsNamed(settingName);
         }
 
         public bool Matches(string settingName)
         {
-            return Xz(settingName);
+            return IsNamed(settingName);
         }
 
         /// <summary>The index given in brackets after the name, 0 when there is none.</summary>
-        public int j()
-        {
-            return this.index;
-        }
-
         public int GetIndex()
         {
             return this.index;
@@ -76,29 +66,24 @@ namespace App.Messaging
         // ---- read or write ----
 
         /// <summary>Whether the request reads the setting (no value was given).</summary>
-        public bool N()
+        public bool IsRead()
         {
             return this.value == null;
         }
 
         public bool IsQuery()
         {
-            return N();
+            return IsRead();
         }
 
         public bool IsGet()
         {
-            return N();
+            return IsRead();
         }
 
         public bool IsGetter()
         {
-            return N();
-        }
-
-        public bool IsRead()
-        {
-            return N();
+            return IsRead();
         }
 
         // ---- the value ----
@@ -109,16 +94,6 @@ namespace App.Messaging
         }
 
         public string GetRawString()
-        {
-            return this.value;
-        }
-
-        public string O()
-        {
-            return this.value;
-        }
-
-        public string s()
         {
             return this.value;
         }
@@ -144,7 +119,7 @@ namespace App.Messaging
         }
 
         /// <summary>True for "true" or any number other than 0, ignoring case and spaces.</summary>
-        public bool y()
+        public bool GetBool()
         {
             string text = (this.value ?? "").Trim();
             long number;
@@ -155,49 +130,34 @@ namespace App.Messaging
             return text.Equals("true", StringComparison.OrdinalIgnoreCase);
         }
 
-        public bool GetBool()
-        {
-            return y();
-        }
-
         public bool GetBoolValue()
         {
-            return y();
+            return GetBool();
         }
 
         public bool GetBooleanValue()
         {
-            return y();
-        }
-
-        public int t()
-        {
-            return int.Parse((this.value ?? "").Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture);
+            return GetBool();
         }
 
         public int GetInt()
         {
-            return t();
+            return int.Parse((this.value ?? "").Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture);
         }
 
         public int GetIntValue()
         {
-            return t();
-        }
-
-        public long L()
-        {
-            return long.Parse((this.value ?? "").Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture);
+            return GetInt();
         }
 
         public long GetLong()
         {
-            return L();
+            return long.Parse((this.value ?? "").Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture);
         }
 
         public long GetLongValue()
         {
-            return L();
+            return GetLong();
         }
 
         public override string ToString()

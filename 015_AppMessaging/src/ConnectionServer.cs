@@ -396,71 +396,71 @@ namespace App.Messaging {
         /// base class.
         /// </summary>
         protected internal override string GetContentText(ConfigRequest request) {
-            if (request.Xz("MaxConnections")) {
-                if (request.N()) {
+            if (request.IsNamed("MaxConnections")) {
+                if (request.IsRead()) {
                     return "" + this.IsIntermediateNotification();
                 }
-                this.SetMaxConnections(request.t());
-            } else if (request.Xz("MaxLineLength") || request.Xz("DefaultMaxLineLength")) {
-                if (request.N()) {
+                this.SetMaxConnections(request.GetInt());
+            } else if (request.IsNamed("MaxLineLength") || request.IsNamed("DefaultMaxLineLength")) {
+                if (request.IsRead()) {
                     return "" + this.GetDecryptedKeyName();
                 }
-                this.SetMaxLineLength(request.t());
-            } else if (request.Xz("PreferredDHGroupBits")) {
-                if (request.N()) {
+                this.SetMaxLineLength(request.GetInt());
+            } else if (request.IsNamed("PreferredDHGroupBits")) {
+                if (request.IsRead()) {
                     return "" + this.preferredDhGroupBits;
                 }
-                this.preferredDhGroupBits = request.t();
-            } else if (request.Xz("SSLProvider")) {
-                if (request.N()) {
+                this.preferredDhGroupBits = request.GetInt();
+            } else if (request.IsNamed("SSLProvider")) {
+                if (request.IsRead()) {
                     return this.GetSslProvider() ?? "";
                 }
-                this.SetSslProvider(request.O());
-            } else if (request.Xz("SSLCipherStrength")) {
-                if (request.N()) {
+                this.SetSslProvider(request.GetRawValue());
+            } else if (request.IsNamed("SSLCipherStrength")) {
+                if (request.IsRead()) {
                     return "" + this.GetCipherStrength();
                 }
-                this.SetCipherStrength(request.t());
-            } else if (request.Xz("SSLEnabledProtocols")) {
-                if (request.N()) {
+                this.SetCipherStrength(request.GetInt());
+            } else if (request.IsNamed("SSLEnabledProtocols")) {
+                if (request.IsRead()) {
                     return "" + this.GetEnabledProtocols();
                 }
-                this.SetEnabledProtocols(request.t());
-            } else if (request.Xz("SSLEnabledCipherSuites")) {
-                if (request.N()) {
+                this.SetEnabledProtocols(request.GetInt());
+            } else if (request.IsNamed("SSLEnabledCipherSuites")) {
+                if (request.IsRead()) {
                     return this.GetMessageInSourceNpi();
                 }
-                base.SetCipherSuites(request.s());
-            } else if (request.Xz("SSLSecurityFlags")) {
-                if (request.N()) {
+                base.SetCipherSuites(request.GetValue());
+            } else if (request.IsNamed("SSLSecurityFlags")) {
+                if (request.IsRead()) {
                     return "" + this.GetSslSecurityFlags();
                 }
-                this.SetSslSecurityFlags(request.t());
-            } else if (request.Xz("SSLClientMode")) {
-                if (request.N()) {
+                this.SetSslSecurityFlags(request.GetInt());
+            } else if (request.IsNamed("SSLClientMode")) {
+                if (request.IsRead()) {
                     return this.GetSslClientMode() + "";
                 }
-                this.SetSslClientMode(request.y());
-            } else if (request.Xz("KeepAlive")) {
-                if (request.N()) {
+                this.SetSslClientMode(request.GetBool());
+            } else if (request.IsNamed("KeepAlive")) {
+                if (request.IsRead()) {
                     return this.GetTcpKeepAlive() + "";
                 }
-                this.SetTcpKeepAlive(request.y());
-            } else if (request.Xz("Linger")) {
-                if (request.N()) {
+                this.SetTcpKeepAlive(request.GetBool());
+            } else if (request.IsNamed("Linger")) {
+                if (request.IsRead()) {
                     return this.GetLinger() + "";
                 }
-                this.SetLinger(request.y());
-            } else if (request.Xz("DefaultConnectionTimeout")) {
-                if (request.N()) {
+                this.SetLinger(request.GetBool());
+            } else if (request.IsNamed("DefaultConnectionTimeout")) {
+                if (request.IsRead()) {
                     return "" + this.GetTimeout2();
                 }
-                this.ExecuteAction(request.t());
-            } else if (request.Xz("AllowedClients")) {
-                if (request.N()) {
+                this.ExecuteAction(request.GetInt());
+            } else if (request.IsNamed("AllowedClients")) {
+                if (request.IsRead()) {
                     return this.GetAllowedClients();
                 }
-                this.SetAllowedClients(request.O());
+                this.SetAllowedClients(request.GetRawValue());
             } else {
                 return base.GetContentText(request);
             }

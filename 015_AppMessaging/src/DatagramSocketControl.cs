@@ -149,146 +149,146 @@ namespace App.Messaging
 
         protected internal override string GetContentText(ConfigRequest request)
         {
-            if (request.Xz("MaxPacketSize"))
+            if (request.IsNamed("MaxPacketSize"))
             {
-                if (!request.N())
+                if (!request.IsRead())
                 {
-                    SetMaxPacketSize(request.t());
+                    SetMaxPacketSize(request.GetInt());
                     return "";
                 }
 
                 return string.Concat(GetMaxPacketSize());
             }
 
-            if (request.Xz("InBufferSize"))
+            if (request.IsNamed("InBufferSize"))
             {
-                if (!request.N())
+                if (!request.IsRead())
                 {
-                    SetInBufferSize(request.t());
+                    SetInBufferSize(request.GetInt());
                     return "";
                 }
 
                 return string.Concat(GetInBufferSize());
             }
 
-            if (request.Xz("OutBufferSize"))
+            if (request.IsNamed("OutBufferSize"))
             {
-                if (!request.N())
+                if (!request.IsRead())
                 {
-                    SetOutBufferSize(request.t());
+                    SetOutBufferSize(request.GetInt());
                     return "";
                 }
 
                 return string.Concat(GetOutBufferSize());
             }
 
-            if (request.Xz("AbsoluteTimeout"))
+            if (request.IsNamed("AbsoluteTimeout"))
             {
-                if (!request.N())
+                if (!request.IsRead())
                 {
-                    SetReusePiSslSession(request.y());
+                    SetReusePiSslSession(request.GetBool());
                     return "";
                 }
 
                 return this.GetHashAlgorithm().ToString() ?? "";
             }
 
-            if (request.Xz("TimeToLive"))
+            if (request.IsNamed("TimeToLive"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return string.Concat(GetTimeToLive());
                 }
 
-                SetTimeToLive(request.t());
+                SetTimeToLive(request.GetInt());
             }
-            else if (request.Xz("QOSFlags"))
+            else if (request.IsNamed("QOSFlags"))
             {
-                if (!request.N())
+                if (!request.IsRead())
                 {
-                    SetQosFlags(request.t());
+                    SetQosFlags(request.GetInt());
                     return "";
                 }
 
                 return string.Concat(GetQosFlags());
             }
-            else if (request.Xz("ShareLocalPort"))
+            else if (request.IsNamed("ShareLocalPort"))
             {
-                if (!request.N())
+                if (!request.IsRead())
                 {
-                    SetShareLocalPort(request.y());
+                    SetShareLocalPort(request.GetBool());
                     return "";
                 }
 
                 return GetShareLocalPort().ToString() ?? "";
             }
-            else if (request.Xz("SocketHandle"))
+            else if (request.IsNamed("SocketHandle"))
             {
-                if (!request.N())
+                if (!request.IsRead())
                 {
-                    AttachSocket(request.O());
+                    AttachSocket(request.GetRawValue());
                     return "";
                 }
 
                 return string.Concat(GetLevel());
             }
-            else if (request.Xz("UseIPv6"))
+            else if (request.IsNamed("UseIPv6"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return UseIPv6.ToString() ?? "";
                 }
 
-                if (request.O().Trim().Equals(string.Concat(2)))
+                if (request.GetRawValue().Trim().Equals(string.Concat(2)))
                 {
                     UseIPv6 = true;
                     IpVersionMode = 2;
                 }
                 else
                 {
-                    UseIPv6 = request.y();
+                    UseIPv6 = request.GetBool();
                     IpVersionMode = (UseIPv6 ? 1 : 0);
                 }
             }
-            else if (request.Xz("QOSTrafficType"))
+            else if (request.IsNamed("QOSTrafficType"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return string.Concat(QosTrafficType);
                 }
 
-                if (StringUtil2.pD(request.O(), "BestEffort"))
+                if (StringUtil2.pD(request.GetRawValue(), "BestEffort"))
                 {
                     QosTrafficType = 0;
                 }
-                else if (StringUtil2.pD(request.O(), "Background"))
+                else if (StringUtil2.pD(request.GetRawValue(), "Background"))
                 {
                     QosTrafficType = 1;
                 }
-                else if (StringUtil2.pD(request.O(), "ExcellentEffort"))
+                else if (StringUtil2.pD(request.GetRawValue(), "ExcellentEffort"))
                 {
                     QosTrafficType = 2;
                 }
-                else if (StringUtil2.pD(request.O(), "AudioVideo"))
+                else if (StringUtil2.pD(request.GetRawValue(), "AudioVideo"))
                 {
                     QosTrafficType = 3;
                 }
-                else if (StringUtil2.pD(request.O(), "Voice"))
+                else if (StringUtil2.pD(request.GetRawValue(), "Voice"))
                 {
                     QosTrafficType = 4;
                 }
-                else if (StringUtil2.pD(request.O(), "Control"))
+                else if (StringUtil2.pD(request.GetRawValue(), "Control"))
                 {
                     QosTrafficType = 5;
                 }
                 else
                 {
-                    QosTrafficType = (short)request.t();
+                    QosTrafficType = (short)request.GetInt();
                 }
             }
-            else if (request.Xz("CaptureIPPacketInfo"))
+            else if (request.IsNamed("CaptureIPPacketInfo"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     bool flag = capturePacketInfo;
                     if (!flag)
@@ -299,11 +299,11 @@ namespace App.Messaging
                     return "True";
                 }
 
-                capturePacketInfo = request.y();
+                capturePacketInfo = request.GetBool();
             }
-            else if (request.Xz("DestinationAddress"))
+            else if (request.IsNamed("DestinationAddress"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     if (destinationAddress != null)
                     {
@@ -313,45 +313,45 @@ namespace App.Messaging
                     return "";
                 }
             }
-            else if (request.Xz(""))
+            else if (request.IsNamed(""))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return string.Concat(ExtraValue);
                 }
 
-                ExtraValue = request.t();
+                ExtraValue = request.GetInt();
             }
-            else if (request.Xz("LocalHost"))
+            else if (request.IsNamed("LocalHost"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return GetLocalHost();
                 }
 
-                SetLocalHost(request.O());
+                SetLocalHost(request.GetRawValue());
             }
-            else if (request.Xz("LocalPort"))
+            else if (request.IsNamed("LocalPort"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return string.Concat(GetLocalPort());
                 }
 
-                SetLocalPort(request.t());
+                SetLocalPort(request.GetInt());
             }
-            else if (request.Xz("AddressFamily"))
+            else if (request.IsNamed("AddressFamily"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return string.Concat((int)addressFamily);
                 }
 
-                addressFamily = (AddressFamily)request.t();
+                addressFamily = (AddressFamily)request.GetInt();
             }
-            else if (request.Xz("DontFragment"))
+            else if (request.IsNamed("DontFragment"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     bool flag = dontFragment;
                     if (!flag)
@@ -362,7 +362,7 @@ namespace App.Messaging
                     return "True";
                 }
 
-                dontFragment = request.y();
+                dontFragment = request.GetBool();
             }
             else
             {

@@ -120,53 +120,53 @@ namespace App.Messaging
 
         protected internal override string GetProperty(ConfigRequest request)
         {
-            if (request.Xz("CloseInputStreamAfterProcessing"))
+            if (request.IsNamed("CloseInputStreamAfterProcessing"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return this.closeInputAfterProcessing.ToString() ?? "";
                 }
-                this.closeInputAfterProcessing = request.y();
+                this.closeInputAfterProcessing = request.GetBool();
             }
-            else if (request.Xz("KeySize"))
+            else if (request.IsNamed("KeySize"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return this.keySize + "";
                 }
-                this.keySize = request.t();
+                this.keySize = request.GetInt();
             }
-            else if (request.Xz("CloseOutputStreamAfterProcessing"))
+            else if (request.IsNamed("CloseOutputStreamAfterProcessing"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return this.closeOutputAfterProcessing.ToString() ?? "";
                 }
-                this.closeOutputAfterProcessing = request.y();
+                this.closeOutputAfterProcessing = request.GetBool();
             }
-            else if (request.Xz("ExchangeAlgorithm"))
+            else if (request.IsNamed("ExchangeAlgorithm"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return "";
                 }
             }
-            else if (request.Xz("SignatureAlgorithm"))
+            else if (request.IsNamed("SignatureAlgorithm"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return "http://www.w3.org/2000/09/xmldsig#elgamal";
                 }
             }
-            else if (request.Xz("UseFIPSCompliantAPI"))
+            else if (request.IsNamed("UseFIPSCompliantAPI"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return base.GetProperty(request);
                 }
                 // The algorithm object is created again only when the FIPS setting really changes,
                 // so a backend picked under the old setting is not kept.
-                if (AuthenticatorSettings.ctb != request.y())
+                if (AuthenticatorSettings.ctb != request.GetBool())
                 {
                     base.GetProperty(request);
                     this.elGamal = (ElGamalAlgorithm)SignatureHelpers.ParseCertificate("elgamal");

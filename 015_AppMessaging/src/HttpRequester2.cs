@@ -4850,74 +4850,74 @@ namespace App.Messaging
 
         protected internal override string GetContentText(ConfigRequest request)
         {
-            if (request.Xz("UsePlatformHTTPClient"))
+            if (request.IsNamed("UsePlatformHTTPClient"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return GetUsePlatformClient() + "";
-                SetUsePlatformClient(request.y());
+                SetUsePlatformClient(request.GetBool());
             }
-            else if (request.Xz("HttpVersion"))
+            else if (request.IsNamed("HttpVersion"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return GetHttpVersion();
-                SetHttpVersion(request.s());
+                SetHttpVersion(request.GetValue());
             }
-            else if (request.Xz("UseChunkedEncoding"))
+            else if (request.IsNamed("UseChunkedEncoding"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return GetUseChunked() + "";
-                SetUseChunked(request.y());
+                SetUseChunked(request.GetBool());
             }
-            else if (request.Xz("IgnoreInvalidChunkHeaders"))
+            else if (request.IsNamed("IgnoreInvalidChunkHeaders"))
             {
             }
-            else if (request.Xz("AllowHTTPCompression"))
+            else if (request.IsNamed("AllowHTTPCompression"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return GetAllowCompression() + "";
-                SetAllowCompression(request.y());
+                SetAllowCompression(request.GetBool());
             }
-            else if (request.Xz("UserAgent"))
+            else if (request.IsNamed("UserAgent"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return GetUserAgent();
-                SetUserAgent(request.s());
+                SetUserAgent(request.GetValue());
             }
-            else if (request.Xz("Authorization"))
+            else if (request.IsNamed("Authorization"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return GetAuthorizationHeader();
-                SetAuthorizationHeader(request.s());
+                SetAuthorizationHeader(request.GetValue());
             }
-            else if (request.Xz("TransferredDataLimit") || request.Xz("MaxTransferredData"))
+            else if (request.IsNamed("TransferredDataLimit") || request.IsNamed("MaxTransferredData"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return transferLimit + "";
-                transferLimit = request.L();
+                transferLimit = request.GetLong();
             }
-            else if (request.Xz("TransferredData") && request.N())
+            else if (request.IsNamed("TransferredData") && request.IsRead())
             {
                 return StringUtil2.kA(GetResponseBody());
             }
-            else if (request.Xz("ResetTransferredData") && request.N())
+            else if (request.IsNamed("ResetTransferredData") && request.IsRead())
             {
                 ClearResponseBody();
             }
-            else if (request.Xz("TransferredHeaders") && request.N())
+            else if (request.IsNamed("TransferredHeaders") && request.IsRead())
             {
                 return GetResponseHeaders();
             }
-            else if (request.Xz("StatusLine") && request.N())
+            else if (request.IsNamed("StatusLine") && request.IsRead())
             {
                 return GetStatusLine();
             }
-            else if (request.Xz("TransferredRequest"))
+            else if (request.IsNamed("TransferredRequest"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return GetTransferredRequest() + "";
-                EnableTransferLog(StringUtil2.pD(request.O(), "On"));
+                EnableTransferLog(StringUtil2.pD(request.GetRawValue(), "On"));
             }
-            else if (request.Xz("SentHeaders") && request.N())
+            else if (request.IsNamed("SentHeaders") && request.IsRead())
             {
                 if (requestBytes != null)
                 {
@@ -4925,290 +4925,290 @@ namespace App.Messaging
                 }
                 return "";
             }
-            else if (request.Xz("SecureHeaderFields"))
+            else if (request.IsNamed("SecureHeaderFields"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return secureHeaderFields;
-                secureHeaderFields = request.O();
+                secureHeaderFields = request.GetRawValue();
             }
-            else if (request.Xz("ReturnedContentType") && request.N())
+            else if (request.IsNamed("ReturnedContentType") && request.IsRead())
             {
                 return GetResponseContentType();
             }
-            else if (request.Xz("KeepAlive"))
+            else if (request.IsNamed("KeepAlive"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return ResetState() + "";
-                SetKeepAlive(request.y());
+                SetKeepAlive(request.GetBool());
             }
-            else if (request.Xz("ProxyAuthScheme"))
+            else if (request.IsNamed("ProxyAuthScheme"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return proxy.GetAuthScheme() + "";
-                proxy.SetAuthScheme(request.t());
+                proxy.SetAuthScheme(request.GetInt());
             }
-            else if (request.Xz("ProxyAuthorization"))
+            else if (request.IsNamed("ProxyAuthorization"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return proxy.GetAuthorizationHeader();
-                proxy.SetAuthorizationHeader(request.s());
+                proxy.SetAuthorizationHeader(request.GetValue());
             }
-            else if (request.Xz("ProxyPassword"))
+            else if (request.IsNamed("ProxyPassword"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return proxy.GetPassword();
-                proxy.SetPasswordValue(request.s());
+                proxy.SetPasswordValue(request.GetValue());
             }
-            else if (request.Xz("ProxyUser"))
+            else if (request.IsNamed("ProxyUser"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return proxy.GetUserName();
-                proxy.SetUserName(request.s());
+                proxy.SetUserName(request.GetValue());
             }
-            else if (request.Xz("ProxyServer"))
+            else if (request.IsNamed("ProxyServer"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return proxy.GetHost();
-                proxy.SetHost(request.s());
+                proxy.SetHost(request.GetValue());
             }
-            else if (request.Xz("ProxyPort"))
+            else if (request.IsNamed("ProxyPort"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return proxy.GetPort() + "";
-                proxy.SetPort(request.t());
+                proxy.SetPort(request.GetInt());
             }
-            else if (request.Xz("ProxySSL"))
+            else if (request.IsNamed("ProxySSL"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return proxy.GetProxyType() + "";
-                proxy.SetProxyType(request.t());
+                proxy.SetProxyType(request.GetInt());
             }
-            else if (request.Xz("ProxyKerberosSPN"))
+            else if (request.IsNamed("ProxyKerberosSPN"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return proxy.GetProxyServerUri();
-                proxy.SetProxyServerUri(request.s());
+                proxy.SetProxyServerUri(request.GetValue());
             }
-            else if (request.Xz("IfModifiedSince"))
+            else if (request.IsNamed("IfModifiedSince"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return GetIfModifiedSince();
-                SetIfModifiedSince(request.O());
+                SetIfModifiedSince(request.GetRawValue());
             }
-            else if (request.Xz("LocalFile"))
+            else if (request.IsNamed("LocalFile"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return GetTargetFilePath();
-                base.SetTargetFile(request.O());
+                base.SetTargetFile(request.GetRawValue());
             }
-            else if (request.Xz("MaxHTTPCookies"))
+            else if (request.IsNamed("MaxHTTPCookies"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return maxCookies + "";
-                maxCookies = request.t();
+                maxCookies = request.GetInt();
             }
-            else if (request.Xz("MaxHeaders"))
+            else if (request.IsNamed("MaxHeaders"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return maxHeaders + "";
-                maxHeaders = request.t();
+                maxHeaders = request.GetInt();
             }
-            else if (request.Xz("AcceptEncoding"))
+            else if (request.IsNamed("AcceptEncoding"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return acceptEncoding + "";
-                acceptEncoding = request.s();
+                acceptEncoding = request.GetValue();
             }
-            else if (request.Xz("EncodeURL"))
+            else if (request.IsNamed("EncodeURL"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return encodeUrl + "";
-                encodeUrl = request.y();
+                encodeUrl = request.GetBool();
             }
-            else if (request.Xz("EncodeQueryString"))
+            else if (request.IsNamed("EncodeQueryString"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return encodeQueryString + "";
-                encodeQueryString = request.y();
+                encodeQueryString = request.GetBool();
             }
-            else if (request.Xz("EncodeRedirectLocation"))
+            else if (request.IsNamed("EncodeRedirectLocation"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return encodeRedirectLocation + "";
-                encodeRedirectLocation = request.y();
+                encodeRedirectLocation = request.GetBool();
             }
-            else if (request.Xz("GetOn302Redirect"))
+            else if (request.IsNamed("GetOn302Redirect"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return getOn302Redirect + "";
-                getOn302Redirect = request.y();
+                getOn302Redirect = request.GetBool();
             }
-            else if (request.Xz("AbsoluteURI"))
+            else if (request.IsNamed("AbsoluteURI"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return absoluteUri + "";
-                absoluteUri = request.y();
+                absoluteUri = request.GetBool();
             }
-            else if (request.Xz("AuthenticateAfterHeader"))
+            else if (request.IsNamed("AuthenticateAfterHeader"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return authenticateAfterHeader + "";
-                authenticateAfterHeader = request.y();
+                authenticateAfterHeader = request.GetBool();
 
             }
-            else if (request.Xz("PreAuthenticate"))
+            else if (request.IsNamed("PreAuthenticate"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return (!this.authenticateAfterHeader) + "";
-                this.authenticateAfterHeader = !request.y();
+                this.authenticateAfterHeader = !request.GetBool();
             }
-            else if (request.Xz("Append"))
+            else if (request.IsNamed("Append"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return appendToFile + "";
-                appendToFile = request.y();
+                appendToFile = request.GetBool();
 
             }
-            else if (request.Xz("PostDataAfterNegotiate"))
+            else if (request.IsNamed("PostDataAfterNegotiate"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return postDataAfterNegotiate + "";
-                postDataAfterNegotiate = request.y();
+                postDataAfterNegotiate = request.GetBool();
 
             }
-            else if (request.Xz("DontClearCookiesOnUrlChange"))
+            else if (request.IsNamed("DontClearCookiesOnUrlChange"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return keepCookiesOnUrlChange + "";
-                keepCookiesOnUrlChange = request.y();
+                keepCookiesOnUrlChange = request.GetBool();
             }
-            else if (request.Xz("FollowRedirects"))
+            else if (request.IsNamed("FollowRedirects"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return GetFollowRedirects() + "";
-                SetFollowRedirects(request.t());
+                SetFollowRedirects(request.GetInt());
             }
-            else if (request.Xz("MaxRedirectAttempts"))
+            else if (request.IsNamed("MaxRedirectAttempts"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return maxRedirects + "";
-                maxRedirects = request.t();
+                maxRedirects = request.GetInt();
             }
-            else if (request.Xz("HttpCookies"))
+            else if (request.IsNamed("HttpCookies"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return cookieHeader + "";
-                cookieHeader = request.s();
+                cookieHeader = request.GetValue();
             }
-            else if (request.Xz("BytesTransferred") && request.N())
+            else if (request.IsNamed("BytesTransferred") && request.IsRead())
             {
                 return transferredBytes + "";
             }
-            else if (request.Xz("ChunkSize"))
+            else if (request.IsNamed("ChunkSize"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return chunkSize + "";
-                chunkSize = request.t();
+                chunkSize = request.GetInt();
                 http2.SetMaxFrameSize(chunkSize);
             }
-            else if (request.Xz("AllowIdenticalRedirectURL"))
+            else if (request.IsNamed("AllowIdenticalRedirectURL"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return allowIdenticalRedirect + "";
-                allowIdenticalRedirect = request.y();
+                allowIdenticalRedirect = request.GetBool();
             }
-            else if (request.Xz("ProxyAuthenticateAfterHeader"))
+            else if (request.IsNamed("ProxyAuthenticateAfterHeader"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return proxyAuthenticateAfterHeader + "";
-                proxyAuthenticateAfterHeader = request.y();
+                proxyAuthenticateAfterHeader = request.GetBool();
 
             }
-            else if (request.Xz("SpnegoSecurityData"))
+            else if (request.IsNamed("SpnegoSecurityData"))
             {
-                if (!request.N() && StringUtil2.pD(request.s(), "kerberos"))
+                if (!request.IsRead() && StringUtil2.pD(request.GetValue(), "kerberos"))
                 {
                     return GetKerberosSecurityData();
                 }
                 return GetNtlmSecurityData();
             }
-            else if (request.Xz("OtherHeaders"))
+            else if (request.IsNamed("OtherHeaders"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return GetExtraHeaders() + "";
-                SetExtraHeaders(request.s());
+                SetExtraHeaders(request.GetValue());
 
             }
-            else if (request.Xz("KerberosToken") && !request.N())
+            else if (request.IsNamed("KerberosToken") && !request.IsRead())
             {
                 SetAuthScheme(AuthCustom);
-                SetAuthorizationHeader("Negotiate " + request.O());
+                SetAuthorizationHeader("Negotiate " + request.GetRawValue());
             }
-            else if (request.Xz("NegotiatedHTTPVersion") && request.N())
+            else if (request.IsNamed("NegotiatedHTTPVersion") && request.IsRead())
             {
                 return negotiatedVersion;
             }
-            else if (request.Xz("LogLevel"))
+            else if (request.IsNamed("LogLevel"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return GetLogLevel() + "";
-                SetLogLevel(request.t());
+                SetLogLevel(request.GetInt());
             }
-            else if (request.Xz("AllowNTLMFallback"))
+            else if (request.IsNamed("AllowNTLMFallback"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return allowNtlmFallback + "";
-                allowNtlmFallback = request.y();
+                allowNtlmFallback = request.GetBool();
             }
-            else if (request.Xz("AllowHTTPFallback"))
+            else if (request.IsNamed("AllowHTTPFallback"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return allowHttpFallback + "";
-                allowHttpFallback = request.y();
+                allowHttpFallback = request.GetBool();
             }
-            else if (request.Xz("HTTP2HeadersWithoutIndexing"))
+            else if (request.IsNamed("HTTP2HeadersWithoutIndexing"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return http2.GetHeadersWithoutIndexing();
-                http2.SetHeadersWithoutIndexing(request.s());
+                http2.SetHeadersWithoutIndexing(request.GetValue());
             }
-            else if (request.Xz("UseInternalKerberos"))
+            else if (request.IsNamed("UseInternalKerberos"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return useInternalKerberos + "";
-                useInternalKerberos = request.y();
+                useInternalKerberos = request.GetBool();
             }
-            else if (request.Xz("KerberosKeytabFile"))
+            else if (request.IsNamed("KerberosKeytabFile"))
             {
                 return kerberos.lq(request);
             }
-            else if (request.Xz("KerberosEncryptionTypes"))
+            else if (request.IsNamed("KerberosEncryptionTypes"))
             {
                 return kerberos.lq(request);
             }
-            else if (request.Xz("RetryErrorCodes"))
+            else if (request.IsNamed("RetryErrorCodes"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return retryErrorCodes;
-                retryErrorCodes = request.O();
+                retryErrorCodes = request.GetRawValue();
             }
-            else if (request.Xz("PreserveConnection"))
+            else if (request.IsNamed("PreserveConnection"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return preserveConnection + "";
-                preserveConnection = request.y();
+                preserveConnection = request.GetBool();
             }
-            else if (request.Xz("AlwaysFireStartTransfer"))
+            else if (request.IsNamed("AlwaysFireStartTransfer"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return alwaysFireStartTransfer + "";
-                alwaysFireStartTransfer = request.y();
+                alwaysFireStartTransfer = request.GetBool();
             }
-            else if (request.Xz("SeparateHTTPErrors"))
+            else if (request.IsNamed("SeparateHTTPErrors"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return separateHttpErrors + "";
-                separateHttpErrors = request.y();
+                separateHttpErrors = request.GetBool();
             }
             else
             {

@@ -280,143 +280,143 @@ namespace App.Messaging {
         }
 
         protected internal override String GetContentText(ConfigRequest request) {
-            if (request.Xz("AlwaysReturnUIDs")) {
-                if (request.N()) {
+            if (request.IsNamed("AlwaysReturnUIDs")) {
+                if (request.IsRead()) {
                     return (alwaysReturnUids).ToString() ?? "";
                 }
 
-                alwaysReturnUids = request.y();
-            } else if (request.Xz("PrivateSimpleSearch")) {
-                if (request.N()) {
+                alwaysReturnUids = request.GetBool();
+            } else if (request.IsNamed("PrivateSimpleSearch")) {
+                if (request.IsRead()) {
                     return SimpleSearch();
                 }
-            } else if (request.Xz("FetchOption")) {
-                if (request.N()) {
+            } else if (request.IsNamed("FetchOption")) {
+                if (request.IsRead()) {
                     return fetchOptions;
                 }
 
-                fetchOptions = request.O();
-            } else if (request.Xz("EnableIMAPIDLE")) {
-                if (request.N()) {
+                fetchOptions = request.GetRawValue();
+            } else if (request.IsNamed("EnableIMAPIDLE")) {
+                if (request.IsRead()) {
                     return (enableIdle).ToString() ?? "";
                 }
 
-                enableIdle = request.y();
-            } else if (request.Xz("MessagePartLimit")) {
-                if (request.N()) {
+                enableIdle = request.GetBool();
+            } else if (request.IsNamed("MessagePartLimit")) {
+                if (request.IsRead()) {
                     return (messagePartLimit).ToString();
                 }
 
-                messagePartLimit = request.t();
-            } else if (request.Xz("MessageInfoLimit")) {
-                if (request.N()) {
+                messagePartLimit = request.GetInt();
+            } else if (request.IsNamed("MessageInfoLimit")) {
+                if (request.IsRead()) {
                     return (messageInfoLimit).ToString();
                 }
 
-                messageInfoLimit = request.t();
-            } else if (request.Xz("MailboxLimit")) {
-                if (request.N()) {
+                messageInfoLimit = request.GetInt();
+            } else if (request.IsNamed("MailboxLimit")) {
+                if (request.IsRead()) {
                     return (mailboxLimit).ToString();
                 }
 
-                mailboxLimit = request.t();
-            } else if (request.Xz("HeaderLimit")) {
-                if (request.N()) {
+                mailboxLimit = request.GetInt();
+            } else if (request.IsNamed("HeaderLimit")) {
+                if (request.IsRead()) {
                     return (headerLimit).ToString();
                 }
 
-                headerLimit = request.t();
-            } else if (request.Xz("IgnoreEmptyHeaderFields")) {
-                if (request.N()) {
+                headerLimit = request.GetInt();
+            } else if (request.IsNamed("IgnoreEmptyHeaderFields")) {
+                if (request.IsRead()) {
                     return (ignoreEmptyHeaderFields).ToString() ?? "";
                 }
 
-                ignoreEmptyHeaderFields = request.y();
-            } else if (request.Xz("AuthorizationIdentity")) {
-                if (request.N()) {
+                ignoreEmptyHeaderFields = request.GetBool();
+            } else if (request.IsNamed("AuthorizationIdentity")) {
+                if (request.IsRead()) {
                     return authorizationIdentity ?? "";
                 }
 
-                authorizationIdentity = request.O();
-            } else if (request.Xz("AutoDecodeText")) {
-                if (request.N()) {
+                authorizationIdentity = request.GetRawValue();
+            } else if (request.IsNamed("AutoDecodeText")) {
+                if (request.IsRead()) {
                     return (autoDecodeText).ToString() ?? "";
                 }
 
-                autoDecodeText = request.y();
-            } else if (request.Xz("AutoDecodeHeaders")) {
-                if (request.N()) {
+                autoDecodeText = request.GetBool();
+            } else if (request.IsNamed("AutoDecodeHeaders")) {
+                if (request.IsRead()) {
                     return (IsAutoDecodeHeaders()).ToString() ?? "";
                 }
 
-                SetAutoDecodeHeaders(request.y());
-            } else if (request.Xz("FetchAfterSearch")) {
-                if (request.N()) {
+                SetAutoDecodeHeaders(request.GetBool());
+            } else if (request.IsNamed("FetchAfterSearch")) {
+                if (request.IsRead()) {
                     return (!skipFetchAfterSearch).ToString() ?? "";
                 }
 
-                skipFetchAfterSearch = !request.y();
-            } else if (request.Xz("MessageSizeLong")) {
-                if (request.N()) {
+                skipFetchAfterSearch = !request.GetBool();
+            } else if (request.IsNamed("MessageSizeLong")) {
+                if (request.IsRead()) {
                     return (messageSizeLong).ToString();
                 }
 
-                messageSizeLong = request.L();
-            } else if (request.Xz("FetchMessageMIMEPartHeaders")) {
-                if (request.N()) {
+                messageSizeLong = request.GetLong();
+            } else if (request.IsNamed("FetchMessageMIMEPartHeaders")) {
+                if (request.IsRead()) {
                     return "";
                 }
 
-                ReadText(request.s());
+                ReadText(request.GetValue());
                 return mimePartHeaders;
-            } else if (request.Xz("UTF7MailboxNames")) {
-                if (request.N()) {
+            } else if (request.IsNamed("UTF7MailboxNames")) {
+                if (request.IsRead()) {
                     return (utf7MailboxNames).ToString() ?? "";
                 }
 
-                utf7MailboxNames = request.y();
-            } else if (request.Xz("AppendToMailboxDateTime")) {
-                if (request.N()) {
+                utf7MailboxNames = request.GetBool();
+            } else if (request.IsNamed("AppendToMailboxDateTime")) {
+                if (request.IsRead()) {
                     return appendDateTime;
                 }
 
-                appendDateTime = request.O();
-            } else if (request.Xz("UseAttachmentNameParam")) {
-                if (request.N()) {
+                appendDateTime = request.GetRawValue();
+            } else if (request.IsNamed("UseAttachmentNameParam")) {
+                if (request.IsRead()) {
                     return (useAttachmentNameParam).ToString() ?? "";
                 }
 
-                useAttachmentNameParam = request.y();
-            } else if (request.Xz("AuthMechanism")) {
-                if (request.N()) {
+                useAttachmentNameParam = request.GetBool();
+            } else if (request.IsNamed("AuthMechanism")) {
+                if (request.IsRead()) {
                     return (GetState()).ToString();
                 }
 
-                SetState(request.t());
-            } else if (request.Xz("IncludeHeaders")) {
-                if (request.N()) {
+                SetState(request.GetInt());
+            } else if (request.IsNamed("IncludeHeaders")) {
+                if (request.IsRead()) {
                     return (includeHeaders).ToString() ?? "";
                 }
 
-                includeHeaders = request.y();
-            } else if (request.Xz("CharsetAlias")) {
-                if (request.N()) {
+                includeHeaders = request.GetBool();
+            } else if (request.IsNamed("CharsetAlias")) {
+                if (request.IsRead()) {
                     return GetCharsetAliases();
                 }
 
-                SetCharsetAliases(request.O());
-            } else if (request.Xz("FetchMessageInfoResp")) {
-                if (request.N()) {
+                SetCharsetAliases(request.GetRawValue());
+            } else if (request.IsNamed("FetchMessageInfoResp")) {
+                if (request.IsRead()) {
                     return GetLastFetchResponse();
                 }
 
-                LoadFetchInfoResponse(request.O());
-            } else if (request.Xz("MessageHeadersStringFolded")) {
-                if (request.N()) {
+                LoadFetchInfoResponse(request.GetRawValue());
+            } else if (request.IsNamed("MessageHeadersStringFolded")) {
+                if (request.IsRead()) {
                     return foldHeaders ? "True" : "False";
                 }
 
-                foldHeaders = request.y();
+                foldHeaders = request.GetBool();
             } else {
                 return base.GetContentText(request);
             }

@@ -112,150 +112,150 @@ namespace App.Messaging
 		
 		protected internal override string GetContentText(ConfigRequest request)
 		{
-			if (request.Xz("TempFilePath"))
+			if (request.IsNamed("TempFilePath"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return GetTempFilePath();
 				}
 				else
 				{
-					ReadText(request.O());
+					ReadText(request.GetRawValue());
 				}
 			}
-			else if (request.Xz("MaxParts"))
+			else if (request.IsNamed("MaxParts"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return "" + IsWrapped();
 				}
 				else
 				{
-					SetMaxParts(request.t());
+					SetMaxParts(request.GetInt());
 				}
 			}
-			else if (request.Xz("IncludeHeaders"))
+			else if (request.IsNamed("IncludeHeaders"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return "" + includeHeaders;
 				}
 				else
 				{
-					includeHeaders = request.y();
+					includeHeaders = request.GetBool();
 				}
 			}
-			else if (request.Xz("RequireVersionHeader"))
+			else if (request.IsNamed("RequireVersionHeader"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return "" + requireVersionHeader;
 				}
 				else
 				{
-					requireVersionHeader = request.y();
+					requireVersionHeader = request.GetBool();
 				}
 			}
-			else if (request.Xz("DontFoldHeaders"))
+			else if (request.IsNamed("DontFoldHeaders"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return "" + GetFoldHeaders();
 				}
 				else
 				{
-					SetFoldHeaders(request.y());
+					SetFoldHeaders(request.GetBool());
 				}
 			}
-			else if (request.Xz("FoldHeaders"))
+			else if (request.IsNamed("FoldHeaders"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return "" + (!GetFoldHeaders());
 				}
 				else
 				{
-					SetFoldHeaders(!request.y());
+					SetFoldHeaders(!request.GetBool());
 				}
 			}
-			else if (request.Xz("DontQuoteBoundary"))
+			else if (request.IsNamed("DontQuoteBoundary"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return "" + GetDontQuoteBoundary();
 				}
 				else
 				{
-					SetDontQuoteBoundary(request.y());
+					SetDontQuoteBoundary(request.GetBool());
 				}
 			}
-			else if (request.Xz("AllowBlankLineBeforeHeaders"))
+			else if (request.IsNamed("AllowBlankLineBeforeHeaders"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return "" + GetAllowBlankLine();
 				}
 				else
 				{
-					SetAllowBlankLine(request.y());
+					SetAllowBlankLine(request.GetBool());
 				}
 			}
-			else if (request.Xz("IgnoreInvalidQPEncoding"))
+			else if (request.IsNamed("IgnoreInvalidQPEncoding"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return "" + ignoreInvalidQp;
 				}
 				else
 				{
-					ignoreInvalidQp = request.y();
+					ignoreInvalidQp = request.GetBool();
 				}
 			}
-			else if (request.Xz("AutoJapaneseCharset"))
+			else if (request.IsNamed("AutoJapaneseCharset"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return "" + ResetState();
 				}
 				else
 				{
-					SetAutoJapaneseCharset(request.y());
+					SetAutoJapaneseCharset(request.GetBool());
 				}
 			}
-			else if (request.Xz("AllowMissingBoundary"))
+			else if (request.IsNamed("AllowMissingBoundary"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return "" + IsOaepEnabled();
 				}
 				else
 				{
-					SetAllowMissingBoundary(request.y());
+					SetAllowMissingBoundary(request.GetBool());
 				}
 			}
-			else if (request.Xz("SanitizeFilename"))
+			else if (request.IsNamed("SanitizeFilename"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return "" + GetSanitizeFilename();
 				}
 				else
 				{
-					SetSanitizeFilename(request.y());
+					SetSanitizeFilename(request.GetBool());
 				}
 			}
-			else if (request.Xz("AlternateCharsetNames"))
+			else if (request.IsNamed("AlternateCharsetNames"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return alternateCharsetNames;
 				}
 				else
 				{
-					alternateCharsetNames = request.s();
+					alternateCharsetNames = request.GetValue();
 				}
 			}
-			else if (request.Xz("BodyOffset") && request.N())
+			else if (request.IsNamed("BodyOffset") && request.IsRead())
 			{
 				if (rootPart == null)
 				{

@@ -788,225 +788,225 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 	/// <returns></returns>
 	protected internal override string GetProperty(ConfigRequest pPropData) 
 	{
-		if(pPropData.Xz("IgnoreBadAttributePrefixes"))
+		if(pPropData.IsNamed("IgnoreBadAttributePrefixes"))
 		{		
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_rewriter.IsIgnoreBadAttributePrefixes() + "";
 			else
 			{
-				m_rewriter.SetIgnoreBadAttributePrefixes(pPropData.y());
+				m_rewriter.SetIgnoreBadAttributePrefixes(pPropData.GetBool());
 			}
 		}
-		else if(pPropData.Xz("IgnoreBadElementPrefixes"))
+		else if(pPropData.IsNamed("IgnoreBadElementPrefixes"))
 		{		
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_rewriter.IsIgnoreBadElementPrefixes() + "";
 			else
 			{
-				m_rewriter.SetIgnoreBadElementPrefixes(pPropData.y());
+				m_rewriter.SetIgnoreBadElementPrefixes(pPropData.GetBool());
 			}
 		}
 
-		else if(pPropData.Xz("CacheContent"))
+		else if(pPropData.IsNamed("CacheContent"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_rewriter.IsCacheContent() + "";
 			else
 			{
-				m_rewriter.SetCacheContent(pPropData.y());
+				m_rewriter.SetCacheContent(pPropData.GetBool());
 			}
 		}
-		else if(pPropData.Xz("HTMLComments"))
+		else if(pPropData.IsNamed("HTMLComments"))
 		{
 			return m_rewriter.ReadFeature(pPropData);
 		}
-		else if(pPropData.Xz("ResolveXPathOnSet"))
+		else if(pPropData.IsNamed("ResolveXPathOnSet"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_rewriter.IsResolveXPathOnSet() + "";
 			else
 			{
-				m_rewriter.SetResolveXPathOnSet(pPropData.y());
+				m_rewriter.SetResolveXPathOnSet(pPropData.GetBool());
 			}
 		}
-		else if(pPropData.Xz("CustomNamespace"))
+		else if(pPropData.IsNamed("CustomNamespace"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return "";
 			else
 			{
-				m_rewriter.RegisterNamespaceDeclaration(pPropData.O());
+				m_rewriter.RegisterNamespaceDeclaration(pPropData.GetRawValue());
 			}
 		}
-		else if(pPropData.Xz("PreserveWhitespace"))
+		else if(pPropData.IsNamed("PreserveWhitespace"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_rewriter.IsPreserveWhitespace() + "";
 			else
 			{
-				m_rewriter.SetPreserveWhitespace(pPropData.y());
+				m_rewriter.SetPreserveWhitespace(pPropData.GetBool());
 			}
 		}
-		else if(pPropData.Xz("ErrorOnEmptyAttr"))
+		else if(pPropData.IsNamed("ErrorOnEmptyAttr"))
 		{
 			return m_rewriter.ReadFeature(pPropData);
 		}
-		else if(pPropData.Xz("HasXPath") && !pPropData.N())
+		else if(pPropData.IsNamed("HasXPath") && !pPropData.IsRead())
 		{
-			return m_rewriter.HasXPathMatch(pPropData.O()) + "";
+			return m_rewriter.HasXPathMatch(pPropData.GetRawValue()) + "";
 		}
-		else if(pPropData.Xz("CheckPendingException"))
+		else if(pPropData.IsNamed("CheckPendingException"))
 		{
 			return m_rewriter.ReadFeature(pPropData);  
 		}
-		else if(pPropData.Xz("AllowLeadingDigit"))
+		else if(pPropData.IsNamed("AllowLeadingDigit"))
 		{
-			if(pPropData.N()) 
+			if(pPropData.IsRead()) 
 				return m_rewriter.IsAllowLeadingDigit() + "";
 			else
 			{
-				m_rewriter.SetAllowLeadingDigit(pPropData.y());
+				m_rewriter.SetAllowLeadingDigit(pPropData.GetBool());
 			}
 		}
-		else if(pPropData.Xz("FlushOnEOL"))
+		else if(pPropData.IsNamed("FlushOnEOL"))
 		{
-			if(pPropData.N()) 
+			if(pPropData.IsRead()) 
 				return m_rewriter.IsPreserveNewlines() + "";
 			else
 			{
-				m_rewriter.SetPreserveNewlines(pPropData.y());
+				m_rewriter.SetPreserveNewlines(pPropData.GetBool());
 			}
 		}
-		else if(pPropData.Xz("XContents") && pPropData.N())
+		else if(pPropData.IsNamed("XContents") && pPropData.IsRead())
 		{
 			return m_rewriter.GetElementContent();
 		}
 		
-		else if(pPropData.Xz("CloseInputStreamAfterProcess"))
+		else if(pPropData.IsNamed("CloseInputStreamAfterProcess"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_bCloseInputStreamAfterProcess + "";
 			else
 			{
-				m_bCloseInputStreamAfterProcess = pPropData.y();
+				m_bCloseInputStreamAfterProcess = pPropData.GetBool();
 			}
 		}
-		else if(pPropData.Xz("CloseStream") || pPropData.Xz("CloseOutputStreamAfterProcess"))
+		else if(pPropData.IsNamed("CloseStream") || pPropData.IsNamed("CloseOutputStreamAfterProcess"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_bCloseOutputStreamAfterProcess + "";
 			else
 			{
-				m_bCloseOutputStreamAfterProcess = pPropData.y();
+				m_bCloseOutputStreamAfterProcess = pPropData.GetBool();
 			}
 		}
-		else if(pPropData.Xz("QuoteChar"))
+		else if(pPropData.IsNamed("QuoteChar"))
 		{
 			// A set keeps only the first character of the value, and an empty value throws.
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_xmlWriter.GetQuoteChar() + "";
 			else
 			{
-				m_xmlWriter.SetQuoteChar(pPropData.O()[0]);
+				m_xmlWriter.SetQuoteChar(pPropData.GetRawValue()[0]);
 			}
 		}
-		else if(pPropData.Xz("EOL"))
+		else if(pPropData.IsNamed("EOL"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_xmlWriter.GetNewLine()+ "";
 			else
 			{
-				m_xmlWriter.SetNewLine(pPropData.O());
+				m_xmlWriter.SetNewLine(pPropData.GetRawValue());
 			}
 		}
-		else if(pPropData.Xz("IncludeXMLDeclaration"))
+		else if(pPropData.IsNamed("IncludeXMLDeclaration"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_bIncludeXMLDeclaration + "";
 			else
 			{
-				m_bIncludeXMLDeclaration = pPropData.y();
+				m_bIncludeXMLDeclaration = pPropData.GetBool();
 			}
 		}
 
-		else if(pPropData.Xz("Indent"))
+		else if(pPropData.IsNamed("Indent"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_xmlWriter.GetIndentString() + "";
 			else
 			{
-				m_xmlWriter.SetIndentString(pPropData.O());
+				m_xmlWriter.SetIndentString(pPropData.GetRawValue());
 			}
 		}
-		else if(pPropData.Xz("ExtraSpaceChars"))
+		else if(pPropData.IsNamed("ExtraSpaceChars"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_rewriter.GetExtraNameChars() + "";
 			else
 			{
-				m_rewriter.SetExtraNameChars(pPropData.O());
+				m_rewriter.SetExtraNameChars(pPropData.GetRawValue());
 			}
 		}
-		else if(pPropData.Xz("ExtraNameChars"))
+		else if(pPropData.IsNamed("ExtraNameChars"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_rewriter.GetExtraNameStartChars() + "";
 			else
 			{
-				m_rewriter.SetExtraNameStartChars(pPropData.O());
+				m_rewriter.SetExtraNameStartChars(pPropData.GetRawValue());
 			}
 		}
 	
-		else if(pPropData.Xz("Offset"))
+		else if(pPropData.IsNamed("Offset"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_rewriter.GetPosition() + "";
 		}
-		else if(pPropData.Xz("IncludeElementPrefix"))
+		else if(pPropData.IsNamed("IncludeElementPrefix"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_rewriter.IsPreservePrefixes() + "";
 			else
 			{
-				m_rewriter.SetPreservePrefixes(pPropData.y());
+				m_rewriter.SetPreservePrefixes(pPropData.GetBool());
 			}
 		}
-		else if(pPropData.Xz("DisableEvalEntityEvent"))
+		else if(pPropData.IsNamed("DisableEvalEntityEvent"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_rewriter.IsEntityEventDisabled() + "";
 			else
 			{
-				m_rewriter.SetEntityEventDisabled(pPropData.y());
+				m_rewriter.SetEntityEventDisabled(pPropData.GetBool());
 			}
 		}
-		else if(pPropData.Xz("FireAttributeEvent"))
+		else if(pPropData.IsNamed("FireAttributeEvent"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_rewriter.IsCallbackMode() + "";
 			else
 			{
-				m_rewriter.SetCallbackMode(pPropData.y());
+				m_rewriter.SetCallbackMode(pPropData.GetBool());
 			}
 		}
-		else if(pPropData.Xz("StringProcessingOptions"))
+		else if(pPropData.IsNamed("StringProcessingOptions"))
 		{
-			if(pPropData.N())
+			if(pPropData.IsRead())
 				return m_rewriter.GetStringProcessingMode() + "";
 			else
 			{
-				m_rewriter.SetStringProcessingMode(pPropData.t());
+				m_rewriter.SetStringProcessingMode(pPropData.GetInt());
 			}
 		}
-		else if(pPropData.Xz("RawText") && pPropData.N())
+		else if(pPropData.IsNamed("RawText") && pPropData.IsRead())
 		{
 			return m_rewriter.GetTokenText();
 		}
-		else if(pPropData.Xz("RemoveElement") && pPropData.N())
+		else if(pPropData.IsNamed("RemoveElement") && pPropData.IsRead())
 		{
 			m_rewriter.NavigateUp(true);
 		}
-		else if(pPropData.Xz("RemoveChildren") && pPropData.N())
+		else if(pPropData.IsNamed("RemoveChildren") && pPropData.IsRead())
 		{
 			m_rewriter.NavigateUp(false);
 		}

@@ -43,24 +43,24 @@ namespace App.Messaging {
         /// inverse of allowLocalPortSharing.
         /// </summary>
         protected internal override string GetContentText(ConfigRequest request) {
-            if (request.Xz("BindExclusively")) {
-                if (request.N()) {
+            if (request.IsNamed("BindExclusively")) {
+                if (request.IsRead()) {
                     return "" + GetEncryptionAlgorithmName();
                 }
-                SetIgnoreExtraChars(request.y());
-            } else if (request.Xz("ShareLocalPort")) {
-                if (request.N()) {
+                SetIgnoreExtraChars(request.GetBool());
+            } else if (request.IsNamed("ShareLocalPort")) {
+                if (request.IsRead()) {
                     if (GetEncryptionAlgorithmName() == false) {
                         return "true";
                     }
                     return "false";
                 }
-                SetIgnoreExtraChars(!request.y());
-            } else if (request.Xz("UseBackgroundThread")) {
-                if (request.N()) {
+                SetIgnoreExtraChars(!request.GetBool());
+            } else if (request.IsNamed("UseBackgroundThread")) {
+                if (request.IsRead()) {
                     return "" + runInBackground;
                 }
-                runInBackground = request.y();
+                runInBackground = request.GetBool();
             } else {
                 return base.GetContentText(request);
             }

@@ -28,13 +28,13 @@ namespace App.Messaging
 
         protected internal override string ProcessProperty(ConfigRequest request)
         {
-            if (request.Xz("TeaAlgorithm"))
+            if (request.IsNamed("TeaAlgorithm"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return this.GetTeaVariant() + "";
                 }
-                this.SetTeaVariant(request.t());
+                this.SetTeaVariant(request.GetInt());
             }
             else
             {

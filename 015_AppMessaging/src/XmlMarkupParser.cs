@@ -193,84 +193,84 @@ namespace App.Messaging {
     /// the value and returns "". Unknown names are passed to the base class.
     /// </summary>
     protected internal override string ReadFeature(ConfigRequest request) {
-      if (request.Xz("IgnoreBadAttributePrefixes")) {
-        if (request.N()) {
+      if (request.IsNamed("IgnoreBadAttributePrefixes")) {
+        if (request.IsRead()) {
           return IsIgnoreBadAttributePrefixes().ToString();
         } else {
-          SetIgnoreBadAttributePrefixes(request.y());
+          SetIgnoreBadAttributePrefixes(request.GetBool());
         }
-      } else if (request.Xz("IgnoreBadElementPrefixes")) {
-        if (request.N()) {
+      } else if (request.IsNamed("IgnoreBadElementPrefixes")) {
+        if (request.IsRead()) {
           return IsIgnoreBadElementPrefixes().ToString();
         } else {
-          SetIgnoreBadElementPrefixes(request.y());
+          SetIgnoreBadElementPrefixes(request.GetBool());
         }
-      } else if (request.Xz("CacheContent")) {
-        if (request.N()) {
+      } else if (request.IsNamed("CacheContent")) {
+        if (request.IsRead()) {
           return IsCacheContent().ToString();
         } else {
-          SetCacheContent(request.y());
+          SetCacheContent(request.GetBool());
         }
-      } else if (request.Xz("DisableEvalEntityEvent")) {
-        if (request.N()) {
+      } else if (request.IsNamed("DisableEvalEntityEvent")) {
+        if (request.IsRead()) {
           return IsEntityEventDisabled().ToString();
         } else {
-          SetEntityEventDisabled(request.y());
+          SetEntityEventDisabled(request.GetBool());
         }
-      } else if (request.Xz("HTMLComments")) {
-        if (request.N()) {
+      } else if (request.IsNamed("HTMLComments")) {
+        if (request.IsRead()) {
           return this.htmlComments.ToString();
         } else {
-        htmlComments = request.y();
+        htmlComments = request.GetBool();
         }
       }
-      else if (request.Xz("ResolveXPathOnSet")) {
-        if (request.N()) {
+      else if (request.IsNamed("ResolveXPathOnSet")) {
+        if (request.IsRead()) {
           return resolveXPathOnSet.ToString();
         } else {
-          this.SetResolveXPathOnSet(request.y());
+          this.SetResolveXPathOnSet(request.GetBool());
         }
-      } else if (request.Xz ("CustomNamespace")) {
-        if (request.N()) {
+      } else if (request.IsNamed ("CustomNamespace")) {
+        if (request.IsRead()) {
           return "";
         } else {
-          this.RegisterNamespaceDeclaration(request.O());
+          this.RegisterNamespaceDeclaration(request.GetRawValue());
         }  
-      } else if (request.Xz("PreserveWhitespace")) {
-        if (request.N()) {
+      } else if (request.IsNamed("PreserveWhitespace")) {
+        if (request.IsRead()) {
           return preserveWhitespace.ToString();
         } else {
-          this.SetPreserveWhitespace(request.y());
+          this.SetPreserveWhitespace(request.GetBool());
         }  
-      } else if (request.Xz("ErrorOnEmptyAttr")) {
-        if (request.N()) {
+      } else if (request.IsNamed("ErrorOnEmptyAttr")) {
+        if (request.IsRead()) {
           return errorOnEmptyAttribute.ToString();
-        } else {errorOnEmptyAttribute = request.y();}
+        } else {errorOnEmptyAttribute = request.GetBool();}
       } 
-      else if (request.Xz("HasXPath") && !request.N()) {
-        return HasXPathMatch(request.O()).ToString();
+      else if (request.IsNamed("HasXPath") && !request.IsRead()) {
+        return HasXPathMatch(request.GetRawValue()).ToString();
       }
-      else if (request.Xz("CheckPendingException")) {
-        if (request.N()) {
+      else if (request.IsNamed("CheckPendingException")) {
+        if (request.IsRead()) {
           return checkPendingException.ToString();
         } else {
-          checkPendingException = request.y();
+          checkPendingException = request.GetBool();
         }
-      } else if (request.Xz("AllowLeadingDigit")) {
-        if (request.N()) {
+      } else if (request.IsNamed("AllowLeadingDigit")) {
+        if (request.IsRead()) {
           return IsAllowLeadingDigit().ToString();
         } else {
-          SetAllowLeadingDigit(request.y());
+          SetAllowLeadingDigit(request.GetBool());
         }
-      } else if (request.Xz("XContents") && request.N()) {
+      } else if (request.IsNamed("XContents") && request.IsRead()) {
         return GetElementContent();
-      } else if (request.Xz("RawText") && request.N()) {
+      } else if (request.IsNamed("RawText") && request.IsRead()) {
         return GetTokenText();
-      } else if (request.Xz("StringProcessingOptions")) {
-        if (request.N()) {
+      } else if (request.IsNamed("StringProcessingOptions")) {
+        if (request.IsRead()) {
           return GetStringProcessingMode().ToString();
         } else {
-          SetStringProcessingMode(request.t());}
+          SetStringProcessingMode(request.GetInt());}
       } else {
         return base.ReadFeature(request);
       }

@@ -70,21 +70,21 @@ namespace App.Messaging
 		/// <summary>The KerberosKeytabFile and KerberosEncryptionTypes settings.</summary>
 		public string lq(ConfigRequest request)
 		{
-			if (request.Xz("KerberosKeytabFile"))
+			if (request.IsNamed("KerberosKeytabFile"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return keytabFile;
 				}
-				keytabFile = request.O();
+				keytabFile = request.GetRawValue();
 			}
-			else if (request.Xz("KerberosEncryptionTypes"))
+			else if (request.IsNamed("KerberosEncryptionTypes"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return encryptionTypes;
 				}
-				encryptionTypes = request.O();
+				encryptionTypes = request.GetRawValue();
 			}
 			return "";
 		}
