@@ -569,108 +569,108 @@ this.protocolVersion = version;
  /// <param name="request">A configuration request.</param>
 protected internal override string GetContentText(ConfigRequest request)
 {
-if (request.Xz("IgnoreUnidentifiedPackets"))
+if (request.IsNamed("IgnoreUnidentifiedPackets"))
 {
-if (!request.N())
+if (!request.IsRead())
 {
-this.ignoreUnidentifiedPackets = request.y();
+this.ignoreUnidentifiedPackets = request.GetBool();
 }
 else
 {
 return this.ignoreUnidentifiedPackets.ToString() ?? "";
 }
 }
-else if (request.Xz("RequestControls"))
+else if (request.IsNamed("RequestControls"))
 {
-if (!request.N())
+if (!request.IsRead())
 {
-this.ParseControls(request.s(), this.requestControlOids, this.requestControlValues);
+this.ParseControls(request.GetValue(), this.requestControlOids, this.requestControlValues);
 }
 else
 {
 return this.FormatControls(this.requestControlOids, this.requestControlValues);
 }
 }
-else if (request.Xz("ResponseControls"))
+else if (request.IsNamed("ResponseControls"))
 {
-if (!request.N())
+if (!request.IsRead())
 {
-this.ParseControls(request.s(), this.responseControlOids, this.responseControlValues);
+this.ParseControls(request.GetValue(), this.responseControlOids, this.responseControlValues);
 }
 else
 {
 return this.FormatControls(this.responseControlOids, this.responseControlValues);
 }
 }
-else if (request.Xz("MaxAttributes"))
+else if (request.IsNamed("MaxAttributes"))
 {
-if (!request.N())
+if (!request.IsRead())
 {
-this.maxAttributes = request.t();
+this.maxAttributes = request.GetInt();
 }
 else
 {
 return string.Concat(this.maxAttributes, "");
 }
 }
-else if (request.Xz("AuthMechanism") || request.Xz("AuthScheme"))
+else if (request.IsNamed("AuthMechanism") || request.IsNamed("AuthScheme"))
 {
-if (!request.N())
+if (!request.IsRead())
 {
-this.SetState(request.t());
+this.SetState(request.GetInt());
 }
 else
 {
 return string.Concat(base.GetState(), "");
 }
 }
-else if (request.Xz("FriendlyGUID"))
+else if (request.IsNamed("FriendlyGUID"))
 {
-if (request.N())
+if (request.IsRead())
 {
 return this.IsFriendlyGuidEnabled().ToString() ?? "";
 }
-this.SetFriendlyGuidEnabled(request.y());
+this.SetFriendlyGuidEnabled(request.GetBool());
 }
-else if (request.Xz("FriendlySID"))
+else if (request.IsNamed("FriendlySID"))
 {
-if (request.N())
+if (request.IsRead())
 {
 return this.IsFriendlySidEnabled().ToString() ?? "";
 }
-this.SetFriendlySidEnabled(request.y());
+this.SetFriendlySidEnabled(request.GetBool());
 }
-else if (request.Xz("ListGroupsFilter"))
+else if (request.IsNamed("ListGroupsFilter"))
 {
-if (request.N())
+if (request.IsRead())
 {
 return this.listGroupsFilter;
 }
 else
 {
-this.listGroupsFilter = request.O();
+this.listGroupsFilter = request.GetRawValue();
 }
 }
-else if (request.Xz("ListGroupMembersFilter"))
+else if (request.IsNamed("ListGroupMembersFilter"))
 {
-if (request.N())
+if (request.IsRead())
 {
 return this.listGroupMembersFilter;
 }
 else
 {
-this.listGroupMembersFilter = request.O();
+this.listGroupMembersFilter = request.GetRawValue();
 }
 }
-else if (request.Xz("ListComputersFilter"))
+else if (request.IsNamed("ListComputersFilter"))
 {
-if (request.N())
+if (request.IsRead())
 {
 return this.listComputersFilter;
 }
 else
 {
-this.listComputersFilter = request.O();
+this.listComputersFilter = request.GetRawValue();
 }
 }
 else

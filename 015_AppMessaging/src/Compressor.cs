@@ -277,41 +277,41 @@ namespace App.Messaging
 
         protected internal override string GetStringProperty(ConfigRequest request)
         {
-            if (request.Xz("writetoprogressevent"))
+            if (request.IsNamed("writetoprogressevent"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return base.v().ToString() ?? "";
                 }
                 else
                 {
-                    Q(request.y());
+                    Q(request.GetBool());
                 }
             }
-            else if (request.Xz("FileComment"))
+            else if (request.IsNamed("FileComment"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return comment;
                 }
                 else
                 {
-                    comment = request.s();
+                    comment = request.GetValue();
                 }
             }
-            else if (request.Xz("FileDecompressedSize") && request.N())
+            else if (request.IsNamed("FileDecompressedSize") && request.IsRead())
             {
                 return "" + GetUncompressedSize();
             }
-            else if (request.Xz("SuggestCompressedName"))
+            else if (request.IsNamed("SuggestCompressedName"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return suggestCompressedName.ToString() ?? "";
                 }
                 else
                 {
-                    suggestCompressedName = request.y();
+                    suggestCompressedName = request.GetBool();
                 }
             }
             else

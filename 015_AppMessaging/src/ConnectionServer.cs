@@ -391,7 +391,7 @@ namespace App.Messaging {
             return this.active;
         }
         /// <summary>
-        /// Handles named configuration settings. When request.N() is true, the current value is
+        /// Handles named configuration settings. When request.IsRead() is true, the current value is
         /// returned as text. Otherwise the value is set and "" is returned. Unknown names go to the
         /// base class.
         /// </summary>

@@ -764,19 +764,19 @@ namespace App.Messaging
             //
             // Debug section requests:
             //
-            if (request.Xz("DNSProtocolLog"))
+            if (request.IsNamed("DNSProtocolLog"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return protocolLog.i();
-                protocolLogEnabled = request.y();
+                protocolLogEnabled = request.GetBool();
 
             }
-            else if (request.Xz("ConnectionMode"))
+            else if (request.IsNamed("ConnectionMode"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return "" + connectionMode;
                 else
-                    connectionMode = request.t();
+                    connectionMode = request.GetInt();
             }
             else
                 return base.GetContentText(request);

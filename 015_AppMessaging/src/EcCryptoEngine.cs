@@ -492,200 +492,200 @@ namespace App.Messaging
 
 		protected internal override string ApplySetting(ConfigRequest p)
 		{
-			if (p.Xz ("CloseInputStreamAfterProcessing")) 
+			if (p.IsNamed ("CloseInputStreamAfterProcessing")) 
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return closeInputStreamAfterProcessing.ToString ()?? "";
 				}
-				closeInputStreamAfterProcessing = p.y ();
+				closeInputStreamAfterProcessing = p.GetBool ();
 			} 
-            else if (p.Xz ("Curve")) 
+            else if (p.IsNamed ("Curve")) 
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return this.GetCurveName ()?? "";
 				}
 				// The name is stored before it is validated, so an invalid curve still stays in
 				// curveName after the exception.
-				curveName.y (p.s ());
+				curveName.y (p.GetValue ());
 				this.SetCurve (curveName.B());
 			} 
-            else if (p.Xz ("KeySize")) 
+            else if (p.IsNamed ("KeySize")) 
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return string.Concat(this.GetKeySize ());
 				}
-				keySize = p.t ();
+				keySize = p.GetInt ();
 				SetKeySize (keySize);
 			} 
-            else if (p.Xz ("PrependSecret")) 
+            else if (p.IsNamed ("PrependSecret")) 
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return prependSecret.B()?? "";
 				}
-				prependSecret.y (p.s ());
+				prependSecret.y (p.GetValue ());
 			} 
-            else if (p.Xz ("AppendSecret")) 
+            else if (p.IsNamed ("AppendSecret")) 
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return appendSecret.B()?? "";
 				}
-				appendSecret.y (p.s ());
+				appendSecret.y (p.GetValue ());
 			} 
-            else if (p.Xz ("TLSLabel")) 
+            else if (p.IsNamed ("TLSLabel")) 
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return tlsLabel.B()?? "";
 				}
-				tlsLabel.y (p.s ());
+				tlsLabel.y (p.GetValue ());
 			}
-            else if (p.Xz ("HMACKey")) 
+            else if (p.IsNamed ("HMACKey")) 
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return this.GetHmacKey()?? "";
 				}
-				this.SetHmacKey (p.O());
+				this.SetHmacKey (p.GetRawValue());
 			}
-            else if (p.Xz ("TLSSeed") && !p.N ()) 
+            else if (p.IsNamed ("TLSSeed") && !p.IsRead ()) 
 			{
-				SetTlsSeed(p.O());
+				SetTlsSeed(p.GetRawValue());
 			} 
-            else if (p.Xz ("CNGECDSAKey"))
+            else if (p.IsNamed ("CNGECDSAKey"))
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return GetCngKey (false, false)?? "";
 				}
-				ImportKeyBlob (p.O());
+				ImportKeyBlob (p.GetRawValue());
 			} 
-            else if (p.Xz ("CNGECDHKey")) 
+            else if (p.IsNamed ("CNGECDHKey")) 
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return GetCngKey (false, true)?? "";
 				}
-				ImportKeyBlob (p.O());
+				ImportKeyBlob (p.GetRawValue());
 			} 
-            else if (p.Xz ("UseFIPSCompliantAPI")) 
+            else if (p.IsNamed ("UseFIPSCompliantAPI")) 
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return base.ApplySetting (p);
 				}
 				// The engine is rebuilt only when the flag really changes, which drops the loaded
 				// key material and any engine options set so far.
-				if (AuthenticatorSettings.ctb != p.y ()) 
+				if (AuthenticatorSettings.ctb != p.GetBool ()) 
 				{
 					base.ApplySetting (p);
 					cryptoEngine = CreateEngine();
 				}
 			}
-            else if (p.Xz ("AlgorithmID") && !p.N ())
+            else if (p.IsNamed ("AlgorithmID") && !p.IsRead ())
 			{
-				SetAlgorithmId(p.O());
+				SetAlgorithmId(p.GetRawValue());
 			} 
-            else if (p.Xz ("PartyUInfo") && !p.N ()) 
+            else if (p.IsNamed ("PartyUInfo") && !p.IsRead ()) 
 			{
-				SetPartyUInfo(p.O());
+				SetPartyUInfo(p.GetRawValue());
 			} 
-            else if (p.Xz ("PartyVInfo") && !p.N ()) 
+            else if (p.IsNamed ("PartyVInfo") && !p.IsRead ()) 
 			{
-				SetPartyVInfo(p.O());
+				SetPartyVInfo(p.GetRawValue());
 			} 
-            else if (p.Xz ("SuppPubInfo") && !p.N ()) 
+            else if (p.IsNamed ("SuppPubInfo") && !p.IsRead ()) 
 			{
-				SetSuppPubInfo(p.O());
+				SetSuppPubInfo(p.GetRawValue());
 			} 
-            else if (p.Xz ("SuppPrivInfo") && !p.N ()) 
+            else if (p.IsNamed ("SuppPrivInfo") && !p.IsRead ()) 
 			{
-				SetSuppPrivInfo(p.O());
+				SetSuppPrivInfo(p.GetRawValue());
 			} 
-            else if (p.Xz ("UseInternalSecurityAPI")) 
+            else if (p.IsNamed ("UseInternalSecurityAPI")) 
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return string.Concat(IsInternalSecurityApi());
 				}
 				// The engine flag is set to the opposite of the requested value, and the request
 				// is then passed on to the base settings.
-				SetUseInternalSecurity(!p.y());
+				SetUseInternalSecurity(!p.GetBool());
 				base.ApplySetting (p);
 			} 
-            else if (p.Xz ("usePlainECDSASignature"))
+            else if (p.IsNamed ("usePlainECDSASignature"))
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return this.usePlainSignature.ToString()?? "";
 				}
-				this.usePlainSignature = p.y();
+				this.usePlainSignature = p.GetBool();
 			}
-            else if (p.N () && p.Xz ("Encrypt")) 
+            else if (p.IsRead () && p.IsNamed ("Encrypt")) 
 			{
 				Encrypt();
 			} 
-            else if (p.N () && p.Xz ("Decrypt")) 
+            else if (p.IsRead () && p.IsNamed ("Decrypt")) 
 			{
 				Decrypt();
 			} 
-            else if (p.N () && p.Xz ("getHexOutputMessage"))
+            else if (p.IsRead () && p.IsNamed ("getHexOutputMessage"))
 			{
 				ByteBuffer2 hexOutput=new ByteBuffer2 ();
 				this.CopyCipherTextTo(hexOutput);
 				return hexOutput.B();
 			}
-            else if (!p.N () && p.Xz ("KDFOptionalInfo"))
+            else if (!p.IsRead () && p.IsNamed ("KDFOptionalInfo"))
 			{
-				SetKdfOptionalInfo(p.O());
+				SetKdfOptionalInfo(p.GetRawValue());
 			}
-            else if (!p.N () && p.Xz ("HMACOptionalInfo"))
+            else if (!p.IsRead () && p.IsNamed ("HMACOptionalInfo"))
 			{
-				SetHmacOptionalInfo(p.O());
+				SetHmacOptionalInfo(p.GetRawValue());
 			}
-            else if (!p.N () && p.Xz ("IV"))
+            else if (!p.IsRead () && p.IsNamed ("IV"))
 			{
-				SetInitVector(p.O());
+				SetInitVector(p.GetRawValue());
 			}
-            else if (!p.N () && p.Xz ("BCCompatible")) 
+            else if (!p.IsRead () && p.IsNamed ("BCCompatible")) 
 			{
-				cryptoEngine.SetPrependPayload(p.y());
+				cryptoEngine.SetPrependPayload(p.GetBool());
 			} 
-            else if (p.Xz ("ECIESHMACAlg"))
+            else if (p.IsNamed ("ECIESHMACAlg"))
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return string.Concat(GetEciesMacAlg());
 				}
-				SetEciesMacAlg(p.t());
+				SetEciesMacAlg(p.GetInt());
 			}
-            else if (p.Xz ("ECIESHashAlg"))
+            else if (p.IsNamed ("ECIESHashAlg"))
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return string.Concat(GetEciesHashAlg());
 				}
-				SetEciesHashAlg(p.t());
+				SetEciesHashAlg(p.GetInt());
 			}
-            else if (p.Xz ("ECIESSymAlg"))
+            else if (p.IsNamed ("ECIESSymAlg"))
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return string.Concat(GetEciesSymAlg());
 				}
-				SetEciesSymAlg(p.t());
+				SetEciesSymAlg(p.GetInt());
 			}
-            else if (p.Xz ("ECIESKDFType"))
+            else if (p.IsNamed ("ECIESKDFType"))
 			{
-				if (p.N ()) 
+				if (p.IsRead ()) 
 				{
 					return string.Concat(GetEciesKdfType());
 				}
-				SetEciesKdfType(p.t());
+				SetEciesKdfType(p.GetInt());
 			}
             else
 			{

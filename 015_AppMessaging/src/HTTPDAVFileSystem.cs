@@ -267,17 +267,17 @@ namespace App.Messaging {
             return resources.F();
         }
         protected internal override String GetContentText(ConfigRequest ae) {
-            if (ae.Xz("MaxResources")) {
-                if (ae.N()) {
+            if (ae.IsNamed("MaxResources")) {
+                if (ae.IsRead()) {
                     return (maxResources).ToString() ?? "";
                 }
                 else {
-                    maxResources = ae.t();
+                    maxResources = ae.GetInt();
                     return "";
                 }
             }
-            else if (ae.Xz("IsDir") && ae.N()) {
-                int ak = ae.j();
+            else if (ae.IsNamed("IsDir") && ae.IsRead()) {
+                int ak = ae.GetIndex();
                 EnsureResource(ak);
                 return ((DavCredentials)resources.s(ak)).GetUseSsl().ToString() ?? "";
             }

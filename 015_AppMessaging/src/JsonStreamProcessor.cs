@@ -473,128 +473,128 @@ namespace App.Messaging
 
         protected internal override string GetContentText(ConfigRequest request)
         {
-            // Each setting is read when request.N() is true and set otherwise; unknown names fall
+            // Each setting is read when request.IsRead() is true and set otherwise; unknown names fall
             // through to the base class.
-            if (request.Xz("CacheContent"))
+            if (request.IsNamed("CacheContent"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return parser.GetCacheContent().ToString() ?? "";
                 }
-                parser.SetCacheContent(request.y());
+                parser.SetCacheContent(request.GetBool());
             }
-            else if (request.Xz("ReturnRawString"))
+            else if (request.IsNamed("ReturnRawString"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     // ReturnRawString is stored as the inverse of the parser's wrapped flag.
                     return (!parser.IsWrapped()).ToString() ?? "";
                 }
-                parser.SetWrapped(!request.y());
+                parser.SetWrapped(!request.GetBool());
             }
-            else if (request.Xz("IgnoreExtraChars"))
+            else if (request.IsNamed("IgnoreExtraChars"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return parser.GetIgnoreExtraChars().ToString() ?? "";
                 }
-                parser.SetIgnoreExtraChars(request.y());
+                parser.SetIgnoreExtraChars(request.GetBool());
             }
-            else if (request.Xz("FireEventsOnBrackets"))
+            else if (request.IsNamed("FireEventsOnBrackets"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return parser.GetTrackContainers().ToString() ?? "";
                 }
-                parser.SetTrackContainers(request.y());
+                parser.SetTrackContainers(request.GetBool());
             }
-            else if (request.Xz("XPathZeroBased"))
+            else if (request.IsNamed("XPathZeroBased"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return parser.GetStrictSyntax().ToString() ?? "";
                 }
-                parser.SetStrictSyntax(request.y());
+                parser.SetStrictSyntax(request.GetBool());
             }
-            else if (request.Xz("TrackNameStackIndexes"))
+            else if (request.IsNamed("TrackNameStackIndexes"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return parser.GetPendingComma().ToString() ?? "";
                 }
-                parser.SetPendingComma(request.y());
+                parser.SetPendingComma(request.GetBool());
             }
-            else if (request.Xz("FireEndElementBeforeStackUpdate"))
+            else if (request.IsNamed("FireEndElementBeforeStackUpdate"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return parser.ResetState().ToString() ?? "";
                 }
-                parser.SetEmitOnClose(request.y());
+                parser.SetEmitOnClose(request.GetBool());
             }
-            else if (request.Xz("StringProcessingOptions"))
+            else if (request.IsNamed("StringProcessingOptions"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return System.Convert.ToString(GetProcessingOptions());
                 }
-                SetProcessingOptions(request.t());
+                SetProcessingOptions(request.GetInt());
             }
-            else if (request.Xz("XpathNotation"))
+            else if (request.IsNamed("XpathNotation"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return System.Convert.ToString(parser.IsOaepEnabled());
                 }
-                parser.SetNameStyle(request.t());
+                parser.SetNameStyle(request.GetInt());
             }
-            else if (request.Xz("CloseInputStreamAfterProcess"))
+            else if (request.IsNamed("CloseInputStreamAfterProcess"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return closeInputStreamAfterProcess.ToString() ?? "";
                 }
-                closeInputStreamAfterProcess = request.y();
+                closeInputStreamAfterProcess = request.GetBool();
             }
-            else if (request.Xz("CloseOutputStreamAfterProcess"))
+            else if (request.IsNamed("CloseOutputStreamAfterProcess"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return closeOutputStreamAfterProcess.ToString() ?? "";
                 }
-                closeOutputStreamAfterProcess = request.y();
+                closeOutputStreamAfterProcess = request.GetBool();
             }
-            else if (request.Xz("ShowXTextForComplexElement"))
+            else if (request.IsNamed("ShowXTextForComplexElement"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return parser.GetCollapseEmpty().ToString() ?? "";
                 }
-                parser.SetCollapseEmpty(request.y());
+                parser.SetCollapseEmpty(request.GetBool());
             }
-            else if (request.Xz("RecordStartDelimiter"))
+            else if (request.IsNamed("RecordStartDelimiter"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return parser.GetRecordStart();
                 }
-                parser.SetRecordStart(request.s());
+                parser.SetRecordStart(request.GetValue());
             }
-            else if (request.Xz("RecordEndDelimiter"))
+            else if (request.IsNamed("RecordEndDelimiter"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return parser.GetRecordEnd();
                 }
-                parser.SetRecordEnd(request.s());
+                parser.SetRecordEnd(request.GetValue());
             }
-            else if (request.Xz("InputFormat"))
+            else if (request.IsNamed("InputFormat"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return System.Convert.ToString(parser.GetFormatMode());
                 }
-                parser.SetFormatMode(request.t());
+                parser.SetFormatMode(request.GetInt());
             }
             else
             {

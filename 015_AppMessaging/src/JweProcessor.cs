@@ -271,99 +271,99 @@ namespace App.Messaging
 
 		protected internal override string GetParameter(ConfigRequest request)
 		{
-			if (request.Xz("SerializationMethod"))
+			if (request.IsNamed("SerializationMethod"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return string.Concat(serializationMethod);
 				}
 
-				serializationMethod = request.t();
+				serializationMethod = request.GetInt();
 			}
-			else if (request.Xz("PBES2Count"))
+			else if (request.IsNamed("PBES2Count"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return string.Concat(pbes2Count);
 				}
 
-				pbes2Count = request.t();
+				pbes2Count = request.GetInt();
 			}
-			else if (request.Xz("PBES2SaltLength"))
+			else if (request.IsNamed("PBES2SaltLength"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return string.Concat(pbes2SaltLength);
 				}
 
-				pbes2SaltLength = request.t();
+				pbes2SaltLength = request.GetInt();
 			}
-			else if (request.Xz("CloseInputStreamAfterProcess"))
+			else if (request.IsNamed("CloseInputStreamAfterProcess"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return closeInputStreamAfterProcess.ToString() ?? "";
 				}
 
-				closeInputStreamAfterProcess = request.y();
+				closeInputStreamAfterProcess = request.GetBool();
 			}
-			else if (request.Xz("CloseOutputStreamAfterProcess"))
+			else if (request.IsNamed("CloseOutputStreamAfterProcess"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return closeOutputStreamAfterProcess.ToString() ?? "";
 				}
 
-				closeOutputStreamAfterProcess = request.y();
+				closeOutputStreamAfterProcess = request.GetBool();
 			}
-			else if (request.Xz("CompressionAlgorithm"))
+			else if (request.IsNamed("CompressionAlgorithm"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return string.Concat(this.GetCompressionAlgorithm());
 				}
 
-				this.SetCompressionAlgorithm(request.t());
+				this.SetCompressionAlgorithm(request.GetInt());
 			}
-			else if (request.Xz("PartyUInfo"))
+			else if (request.IsNamed("PartyUInfo"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return jwe.o.GetPartyUInfo();
 				}
 
-				jwe.o.SetPartyUInfo(request.s());
+				jwe.o.SetPartyUInfo(request.GetValue());
 			}
-			else if (request.Xz("PartyVInfo"))
+			else if (request.IsNamed("PartyVInfo"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return jwe.o.GetPartyVInfo();
 				}
 
-				jwe.o.SetPartyVInfo(request.s());
+				jwe.o.SetPartyVInfo(request.GetValue());
 			}
-			else if (request.Xz("StrictValidation"))
+			else if (request.IsNamed("StrictValidation"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return strictValidation.ToString() ?? "";
 				}
 
-				strictValidation = request.y();
+				strictValidation = request.GetBool();
 			}
-			else if (request.Xz("KeyEncoding"))
+			else if (request.IsNamed("KeyEncoding"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return string.Concat(keyEncoding);
 				}
 
-				keyEncoding = request.t();
+				keyEncoding = request.GetInt();
 			}
 			else
 			{
-				if (request.Xz("RawHeader") && request.N())
+				if (request.IsNamed("RawHeader") && request.IsRead())
 				{
 					return jwe.o.ToString() ?? "";
 				}

@@ -228,213 +228,213 @@ namespace App.Messaging
             this.RunCommand(13, null);
         }
         /// <summary>
-        /// Reads an option when request.N() is true, otherwise writes it. Write paths fall through
+        /// Reads an option when request.IsRead() is true, otherwise writes it. Write paths fall through
         /// and return an empty string. Names that are not handled here go to the base class.
         /// </summary>
         protected internal override string ReadConfigValue(ConfigRequest request)
         {
-            if (request.Xz("PublicKeyLength"))
+            if (request.IsNamed("PublicKeyLength"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return publicKeyLength + "";
                 }
-                publicKeyLength = request.t();
+                publicKeyLength = request.GetInt();
             }
-            else if (request.Xz("DSAPublicSubKeyLength"))
+            else if (request.IsNamed("DSAPublicSubKeyLength"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return subKeyLength + "";
                 }
-                subKeyLength = request.t();
+                subKeyLength = request.GetInt();
             }
-            else if (request.Xz("KeyUsage"))
+            else if (request.IsNamed("KeyUsage"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return keyUsage + "";
                 }
-                keyUsage = request.t();
+                keyUsage = request.GetInt();
             }
-            else if (request.Xz("PublicKeySignatureHashAlgorithm"))
+            else if (request.IsNamed("PublicKeySignatureHashAlgorithm"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return signatureHashAlgorithm.B();
                 }
-                signatureHashAlgorithm.y(request.O());
+                signatureHashAlgorithm.y(request.GetRawValue());
             }
-            else if (request.Xz("KeyEncryptionAlgorithm"))
+            else if (request.IsNamed("KeyEncryptionAlgorithm"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return keyEncryptionAlgorithm.B();
                 }
-                keyEncryptionAlgorithm.y(request.O());
+                keyEncryptionAlgorithm.y(request.GetRawValue());
             }
-            else if (request.Xz("PublicKeyAlgorithm"))
+            else if (request.IsNamed("PublicKeyAlgorithm"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return publicKeyAlgorithm.B();
                 }
-                publicKeyAlgorithm.y(request.O());
+                publicKeyAlgorithm.y(request.GetRawValue());
             }
-            else if (request.Xz("KeyValidityTime"))
+            else if (request.IsNamed("KeyValidityTime"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return keyValidityDays + "";
                 }
-                keyValidityDays = request.t();
+                keyValidityDays = request.GetInt();
             }
-            else if (request.Xz("RawKeyData") && request.N())
+            else if (request.IsNamed("RawKeyData") && request.IsRead())
             {
                 ByteBuffer2 rawData = new ByteBuffer2();
                 this.WriteRawKeyData(rawData);
                 return rawData.B();
             }
-            else if (request.Xz("ImportAllKeys"))
+            else if (request.IsNamed("ImportAllKeys"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return importAllKeys + "";
                 }
-                importAllKeys = request.y();
+                importAllKeys = request.GetBool();
             }
-            else if (request.Xz("PublicKeyringFile"))
+            else if (request.IsNamed("PublicKeyringFile"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return publicKeyringFile.B();
                 }
-                publicKeyringFile.y(request.O());
+                publicKeyringFile.y(request.GetRawValue());
             }
-            else if (request.Xz("SecretKeyringFile"))
+            else if (request.IsNamed("SecretKeyringFile"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return secretKeyringFile.B();
                 }
-                secretKeyringFile.y(request.O());
+                secretKeyringFile.y(request.GetRawValue());
             }
-            else if (request.Xz("VersionHeader"))
+            else if (request.IsNamed("VersionHeader"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return PgpHelper.GetBanner();
                 }
-                PgpHelper.AppendText(request.O());
+                PgpHelper.AppendText(request.GetRawValue());
             }
-            else if (request.Xz("KeyIdLength"))
+            else if (request.IsNamed("KeyIdLength"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return PgpHelper.SizeFactor + "";
                 }
                 // Any value other than 8 is stored as 4.
-                PgpHelper.SizeFactor = request.t() == 8 ? 8 : 4;
+                PgpHelper.SizeFactor = request.GetInt() == 8 ? 8 : 4;
             }
-            else if (request.Xz("KeyPreferredSymmetricAlgorithms") && request.N())
+            else if (request.IsNamed("KeyPreferredSymmetricAlgorithms") && request.IsRead())
             {
                 ByteBuffer2 symmetricList = new ByteBuffer2();
                 GetCurrentKey().WriteCertifications(symmetricList);
                 return PgpHelper.FormatAlgorithmList(11, symmetricList.F());
             }
-            else if (request.Xz("KeyPreferredHashAlgorithms") && request.N())
+            else if (request.IsNamed("KeyPreferredHashAlgorithms") && request.IsRead())
             {
                 ByteBuffer2 hashList = new ByteBuffer2();
                 GetCurrentKey().WriteUserIdList(hashList);
                 return PgpHelper.FormatAlgorithmList(21, hashList.F());
             }
-            else if (request.Xz("KeyPreferredCompressionAlgorithms") && request.N())
+            else if (request.IsNamed("KeyPreferredCompressionAlgorithms") && request.IsRead())
             {
                 ByteBuffer2 compressionList = new ByteBuffer2();
                 GetCurrentKey().WriteFingerprintInfo(compressionList);
                 return PgpHelper.FormatAlgorithmList(22, compressionList.F());
             }
-            else if (request.Xz("LogLevel"))
+            else if (request.IsNamed("LogLevel"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return logLevel + "";
                 }
-                logLevel = request.t();
+                logLevel = request.GetInt();
             }
-            else if (request.Xz("PreferredSymmetricAlgorithms"))
+            else if (request.IsNamed("PreferredSymmetricAlgorithms"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     // These three options move raw bytes through StringUtil2 conversions with a
                     // parameter of 8, and the write side appends them through the PgpHelper Add
                     // methods.
                     return StringUtil2.kA(StringUtil2.H(8, PgpHelper.GetSalt()));
                 }
-                byte[] array = StringUtil2.L(8, StringUtil2.kd(request.O()));
+                byte[] array = StringUtil2.L(8, StringUtil2.kd(request.GetRawValue()));
                 PgpHelper.AddSalt(array, array.Length);
             }
-            else if (request.Xz("PreferredHashAlgorithms"))
+            else if (request.IsNamed("PreferredHashAlgorithms"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return StringUtil2.kA(StringUtil2.H(8, PgpHelper.GetIv()));
                 }
-                byte[] array2 = StringUtil2.L(8, StringUtil2.kd(request.O()));
+                byte[] array2 = StringUtil2.L(8, StringUtil2.kd(request.GetRawValue()));
                 PgpHelper.AddIv(array2, array2.Length);
             }
-            else if (request.Xz("PreferredCompressionAlgorithms"))
+            else if (request.IsNamed("PreferredCompressionAlgorithms"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return StringUtil2.kA(StringUtil2.H(8, PgpHelper.GetKeyBytes()));
                 }
-                byte[] array3 = StringUtil2.L(8, StringUtil2.kd(request.O()));
+                byte[] array3 = StringUtil2.L(8, StringUtil2.kd(request.GetRawValue()));
                 PgpHelper.AddKeyBytes(array3, array3.Length);
             }
-            else if (request.Xz("AutoSelectDSASignatureHashAlgorithm") || request.Xz("EnsureValidDSASignatureHashAlgorithm"))
+            else if (request.IsNamed("AutoSelectDSASignatureHashAlgorithm") || request.IsNamed("EnsureValidDSASignatureHashAlgorithm"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return autoSelectHash + "";
                 }
-                autoSelectHash = request.y();
+                autoSelectHash = request.GetBool();
             }
-            else if (request.Xz("CreateRsaSubkeyForEncrypt"))
+            else if (request.IsNamed("CreateRsaSubkeyForEncrypt"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return this.createRsaSubkey + "";
                 }
-                this.createRsaSubkey = request.y();
+                this.createRsaSubkey = request.GetBool();
             }
-            else if (request.Xz("Revoker") && request.N())
+            else if (request.IsNamed("Revoker") && request.IsRead())
             {
                 return GetCurrentKey().GetSubkeyInfo();
             }
-            else if (request.Xz("RevocationCode"))
+            else if (request.IsNamed("RevocationCode"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return GetCurrentKey().GetSubkeyFlags() + "";
                 }
-                revocationCode = request.t();
+                revocationCode = request.GetInt();
             }
-            else if (request.Xz("RevocationReason"))
+            else if (request.IsNamed("RevocationReason"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return GetCurrentKey().GetSubkeyDetails();
                 }
-                revocationReason.y(request.O());
+                revocationReason.y(request.GetRawValue());
             }
-            else if (request.Xz("UseFipsCompliantAlgorithms"))
+            else if (request.IsNamed("UseFipsCompliantAlgorithms"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return PgpHelper.IsFipsMode() + "";
                 }
-                PgpHelper.SetFipsMode(request.y());
+                PgpHelper.SetFipsMode(request.GetBool());
                 // After FIPS mode is turned on, a CAST5 key encryption setting is moved to AES128
                 // here. Turning FIPS mode off later does not bring CAST5 back.
                 if (PgpHelper.IsFipsMode() && keyEncryptionAlgorithm.wh("CAST5"))
@@ -442,13 +442,13 @@ namespace App.Messaging
                     keyEncryptionAlgorithm.y("AES128");
                 }
             }
-            else if (request.Xz("ContinueOnInvalidKey"))
+            else if (request.IsNamed("ContinueOnInvalidKey"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return keyring.GetIgnoreTrust() + "";
                 }
-                keyring.SetIgnoreTrust(request.y());
+                keyring.SetIgnoreTrust(request.GetBool());
             }
             else
             {

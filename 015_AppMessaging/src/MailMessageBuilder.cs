@@ -440,79 +440,79 @@ namespace App.Messaging
 
 		protected internal override string AccessProperty(ConfigRequest request)
 		{
-			if (request.Xz("CurrentDirectory"))
+			if (request.IsNamed("CurrentDirectory"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return GetCurrentDirectory();
 				}
-				SetCurrentDirectory(request.O());
+				SetCurrentDirectory(request.GetRawValue());
 			}
-			else if (request.Xz("TempFilePath"))
+			else if (request.IsNamed("TempFilePath"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return GetTempFilePath();
 				}
-				SetTempFilePath(request.O());
+				SetTempFilePath(request.GetRawValue());
 			}
-			else if (request.Xz("OuterMimeContentType"))
+			else if (request.IsNamed("OuterMimeContentType"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return GetOuterContentType();
 				}
-				SetOuterContentType(request.O());
+				SetOuterContentType(request.GetRawValue());
 			}
-			else if (request.Xz("OverrideFilename"))
+			else if (request.IsNamed("OverrideFilename"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return GetOverrideFilename().ToString() ?? "";
 				}
-				SetOverrideFilename(request.y());
+				SetOverrideFilename(request.GetBool());
 			}
-			else if (request.Xz("AttachmentType"))
+			else if (request.IsNamed("AttachmentType"))
 			{
-				int num = request.j();
-				if (request.N())
+				int num = request.GetIndex();
+				if (request.IsRead())
 				{
 					return ((AttachmentPart)attachments.s(num)).GetContentType();
 				}
-				((AttachmentPart)attachments.s(num)).SetContentType(request.O());
+				((AttachmentPart)attachments.s(num)).SetContentType(request.GetRawValue());
 			}
-			else if (request.Xz("MessageTextEncoding"))
+			else if (request.IsNamed("MessageTextEncoding"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return textEncoding + "";
 				}
-				textEncoding = request.t();
+				textEncoding = request.GetInt();
 			}
-			else if (request.Xz("HTMLComments"))
+			else if (request.IsNamed("HTMLComments"))
 			{
 				return parser.ReadFeature(request);
 			}
-			else if (request.Xz("UseTempFile"))
+			else if (request.IsNamed("UseTempFile"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return GetUseTempFile().ToString() ?? "";
 				}
-				SetUseTempFile(request.y());
+				SetUseTempFile(request.GetBool());
 			}
 			else
 			{
-				if (!request.Xz("AttachmentEncoding"))
+				if (!request.IsNamed("AttachmentEncoding"))
 				{
 					return base.AccessProperty(request);
 				}
-				int num2 = request.j();
-				if (request.N())
+				int num2 = request.GetIndex();
+				if (request.IsRead())
 				{
 					return ((AttachmentPart)attachments.s(num2)).GetEncodingIndex() + "";
 				}
-				((AttachmentPart)attachments.s(num2)).SetEncodingIndex(request.t());
+				((AttachmentPart)attachments.s(num2)).SetEncodingIndex(request.GetInt());
 			}
 			return "";
 		}

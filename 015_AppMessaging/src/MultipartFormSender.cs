@@ -57,25 +57,25 @@ internal sealed class MultipartFormSender : HttpRequester2
     /// </summary>
     protected internal override string GetContentText(ConfigRequest pPropData) 
     {
-        if(pPropData.Xz("DontFoldHeaders"))
+        if(pPropData.IsNamed("DontFoldHeaders"))
         {
 		    return messageWriter.GetContentText(pPropData);
         }
         else
-        if(pPropData.Xz("FileVarContentTransferEncoding"))
+        if(pPropData.IsNamed("FileVarContentTransferEncoding"))
 		{
 			// The file variable index comes from the request. GetFileVariable throws code 202 when
 			// it is out of range.
-			int index = pPropData.j();
+			int index = pPropData.GetIndex();
 			// A get returns the variable's disposition value. A set stores the given text as the
 			// field name, and the method then returns an empty string.
-			if(pPropData.N())
+			if(pPropData.IsRead())
 			{
 				return GetFileVariable(index).GetDispositionValue();
 			}
 			else
 			{
-				GetFileVariable(index).SetFieldName(pPropData.O());
+				GetFileVariable(index).SetFieldName(pPropData.GetRawValue());
 			}
 
 			return "";

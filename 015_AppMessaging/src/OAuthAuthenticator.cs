@@ -861,374 +861,374 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 
   protected internal override string GetContentText(ConfigRequest ae)
 	{
-	  if (ae.Xz("AuthorizationURL"))
+	  if (ae.IsNamed("AuthorizationURL"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.authorizationUrl;
 		}
-		this.authorizationUrl = ae.O();
+		this.authorizationUrl = ae.GetRawValue();
 		this.autoAuthorizationUrl = IsNullOrEmpty(this.authorizationUrl);
 		return "";
 	  }
-	  if (ae.Xz("WebServerPort"))
+	  if (ae.IsNamed("WebServerPort"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return System.String.Empty + this.webServerPort;
 		}
-		this.webServerPort = ae.t();
+		this.webServerPort = ae.GetInt();
 		return "";
 	  }
-	  if (ae.Xz("WebServerHost"))
+	  if (ae.IsNamed("WebServerHost"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.webServerHost;
 		}
-		this.webServerHost = ae.O();
+		this.webServerHost = ae.GetRawValue();
 		return "";
 	  }
-	  if (ae.Xz("ReUseWebServer"))
+	  if (ae.IsNamed("ReUseWebServer"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.reuseWebServer.ToString() ?? "";
 		}
-		this.reuseWebServer = ae.y();
+		this.reuseWebServer = ae.GetBool();
 		return "";
 	  }
-	  if (ae.Xz("AuthorizationTokenType"))
+	  if (ae.IsNamed("AuthorizationTokenType"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return IsIntermediateNotification();
 		}
-		ExtractHeader(ae.O());
+		ExtractHeader(ae.GetRawValue());
 		return "";
 	  }
-	  if (ae.Xz("WebServerResponse"))
+	  if (ae.IsNamed("WebServerResponse"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.successResponse;
 		}
-		this.successResponse = ae.O();
+		this.successResponse = ae.GetRawValue();
 		return "";
 	  }
-	  if (ae.Xz("WebServerFailedResponse"))
+	  if (ae.IsNamed("WebServerFailedResponse"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.failedResponse;
 		}
-		this.failedResponse = ae.O();
+		this.failedResponse = ae.GetRawValue();
 		return "";
 	  }
-	  if (ae.Xz("PollingInterval"))
+	  if (ae.IsNamed("PollingInterval"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return System.String.Empty + this.pollingInterval;
 		}
-		this.pollingInterval = ae.t();
+		this.pollingInterval = ae.GetInt();
 		return "";
 	  }
-	  if (ae.Xz("BrowserResponseTimeout"))
+	  if (ae.IsNamed("BrowserResponseTimeout"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return System.String.Empty + this.browserResponseTimeout;
 		}
-		this.browserResponseTimeout = ae.t();
+		this.browserResponseTimeout = ae.GetInt();
 		return "";
 	  }
-	  if (ae.Xz("DeviceUserCode") && ae.N())
+	  if (ae.IsNamed("DeviceUserCode") && ae.IsRead())
 	  {
 		return GetParameter("user_code");
 	  }
 	  else
-	  if (ae.Xz("TokenInfoURL"))
+	  if (ae.IsNamed("TokenInfoURL"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.tokenInfoUrl ?? "";
 		}
-		this.tokenInfoUrl = ae.s();
+		this.tokenInfoUrl = ae.GetValue();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("ValidateToken"))
+	  if (ae.IsNamed("ValidateToken"))
 	  {
 		ValidateAccessToken();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("TokenInfoFieldCount"))
+	  if (ae.IsNamed("TokenInfoFieldCount"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return System.String.Empty + this.tokenInfoNames.F();
 		}
 		return "";
 	  }
 	  else
-	  if (ae.Xz("TokenInfoFieldName"))
+	  if (ae.IsNamed("TokenInfoFieldName"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
-		  return System.String.Empty + this.tokenInfoNames.s(ae.j());
+		  return System.String.Empty + this.tokenInfoNames.s(ae.GetIndex());
 		}
 		return "";
 	  }
 	  else
-	  if (ae.Xz("TokenInfoFieldValue"))
+	  if (ae.IsNamed("TokenInfoFieldValue"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
-		  return System.String.Empty + this.tokenInfoValues.s(ae.j());
+		  return System.String.Empty + this.tokenInfoValues.s(ae.GetIndex());
 		}
 		return "";
 	  }
 	  else
-	  if (ae.Xz("WebServerUseSSL"))
+	  if (ae.IsNamed("WebServerUseSSL"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.webServerUseSsl.ToString() ?? "";
 		}
-		this.webServerUseSsl = ae.y();
+		this.webServerUseSsl = ae.GetBool();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("WebServerSSLCertStoreType"))
+	  if (ae.IsNamed("WebServerSSLCertStoreType"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return System.String.Empty + this.webServerCertStoreType;
 		}
-		this.webServerCertStoreType = ae.t();
+		this.webServerCertStoreType = ae.GetInt();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("WebServerSSLCertStore"))
+	  if (ae.IsNamed("WebServerSSLCertStore"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.webServerCertStore;
 		}
-		this.webServerCertStore = ae.O();
+		this.webServerCertStore = ae.GetRawValue();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("WebServerSSLCertStorePassword"))
+	  if (ae.IsNamed("WebServerSSLCertStorePassword"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.webServerCertStorePassword;
 		}
-		this.webServerCertStorePassword = ae.O();
+		this.webServerCertStorePassword = ae.GetRawValue();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("WebServerSSLCertSubject"))
+	  if (ae.IsNamed("WebServerSSLCertSubject"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.webServerCertSubject;
 		}
-		this.webServerCertSubject = ae.O();
+		this.webServerCertSubject = ae.GetRawValue();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("JWTCertStoreType"))
+	  if (ae.IsNamed("JWTCertStoreType"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return System.String.Empty + this.jwtCertStoreType;
 		}
-		this.jwtCertStoreType = ae.t();
+		this.jwtCertStoreType = ae.GetInt();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("JWTCertStore"))
+	  if (ae.IsNamed("JWTCertStore"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.jwtCertStore;
 		}
-		this.jwtCertStore = ae.O();
+		this.jwtCertStore = ae.GetRawValue();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("JWTCertStorePassword"))
+	  if (ae.IsNamed("JWTCertStorePassword"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.jwtCertStorePassword;
 		}
-		this.jwtCertStorePassword = ae.O();
+		this.jwtCertStorePassword = ae.GetRawValue();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("JWTCertSubject"))
+	  if (ae.IsNamed("JWTCertSubject"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.jwtCertSubject;
 		}
-		this.jwtCertSubject = ae.O();
+		this.jwtCertSubject = ae.GetRawValue();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("JWTIssuer"))
+	  if (ae.IsNamed("JWTIssuer"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.jwtIssuer;
 		}
-		this.jwtIssuer = ae.O();
+		this.jwtIssuer = ae.GetRawValue();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("JWTAudience"))
+	  if (ae.IsNamed("JWTAudience"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.jwtAudience;
 		}
-		this.jwtAudience = ae.O();
+		this.jwtAudience = ae.GetRawValue();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("JWTSubject"))
+	  if (ae.IsNamed("JWTSubject"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.jwtSubject;
 		}
-		this.jwtSubject = ae.O();
+		this.jwtSubject = ae.GetRawValue();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("JWTSignatureAlgorithm"))
+	  if (ae.IsNamed("JWTSignatureAlgorithm"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return GetJwtSignatureAlgorithm();
 		}
-		SetJwtSignatureAlgorithm(ae.O());
+		SetJwtSignatureAlgorithm(ae.GetRawValue());
 		return "";
 	  }
 	  else
-	  if (ae.Xz("JWTValidityTime"))
+	  if (ae.IsNamed("JWTValidityTime"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return System.String.Empty + this.jwtValidityTime;
 		}
-		this.jwtValidityTime = ae.t();
+		this.jwtValidityTime = ae.GetInt();
 		return "";
 	  }
 	  else
-	  if (ae.Xz(System.String.Empty))
+	  if (ae.IsNamed(System.String.Empty))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return GetServiceAccountJson();
 		}
-		LoadServiceAccountKey(ae.O());
+		LoadServiceAccountKey(ae.GetRawValue());
 		return "";
 	  }
 	  else
-	  if (ae.Xz("FormVarCount"))
+	  if (ae.IsNamed("FormVarCount"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return System.String.Empty + this.formVarNames.j();
 		}
-		int ag = ae.t();
+		int ag = ae.GetInt();
 		this.formVarNames.c(ag);
 		this.formVarValues.c(ag);
 		return "";
 	  }
 	  else
-	  if (ae.Xz("FormVarValue"))
+	  if (ae.IsNamed("FormVarValue"))
 	  {
-		int ak = ae.j();
+		int ak = ae.GetIndex();
 		if (ak >= this.formVarValues.j())
 		{
 		  return "";
 		}
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.formVarValues.u(ak);
 		}
-		this.formVarValues.y(ak, ae.O());
+		this.formVarValues.y(ak, ae.GetRawValue());
 		return "";
 	  }
 	  else
-	  if (ae.Xz("FormVarName"))
+	  if (ae.IsNamed("FormVarName"))
 	  {
-		int al = ae.j();
+		int al = ae.GetIndex();
 		if (al >= this.formVarNames.j())
 		{
 		  return "";
 		}
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.formVarNames.u(al);
 		}
-		this.formVarNames.y(al, ae.O());
+		this.formVarNames.y(al, ae.GetRawValue());
 		return "";
 	  }
 	  else
-	  if (ae.Xz("Office365Resource"))
+	  if (ae.IsNamed("Office365Resource"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return GetOffice365Resource();
 		}
-		SetOffice365Resource(ae.O());
+		SetOffice365Resource(ae.GetRawValue());
 		return "";
 	  }
 	  else
-	  if (ae.Xz("Office365ServiceCapability"))
+	  if (ae.IsNamed("Office365ServiceCapability"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.office365Capability;
 		}
-		this.office365Capability = ae.O();
+		this.office365Capability = ae.GetRawValue();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("Office365ServiceAPIVersion"))
+	  if (ae.IsNamed("Office365ServiceAPIVersion"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.office365ApiVersion;
 		}
-		this.office365ApiVersion = ae.O();
+		this.office365ApiVersion = ae.GetRawValue();
 		return "";
 	  }
 	  else
-	  if (ae.Xz("Office365ServiceEndpoint"))
+	  if (ae.IsNamed("Office365ServiceEndpoint"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return this.office365Endpoint;
 		}
 		return "";
 	  }
 	  else
-	  if (ae.Xz("GrantType"))
+	  if (ae.IsNamed("GrantType"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  return AuthenticatorSettings.Q(this.grantType);
 		}
-		this.grantType = ae.t();
+		this.grantType = ae.GetInt();
 		if (this.grantType < GrantAuthorizationCode || this.grantType > GrantClientCredentials)
 		{
 		  this.grantType = GrantAuthorizationCode;
@@ -1236,9 +1236,9 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 		return "";
 	  }
 	  else
-	  if (ae.Xz("IncludeEmptyRedirectURI"))
+	  if (ae.IsNamed("IncludeEmptyRedirectURI"))
 	  {
-		if (ae.N())
+		if (ae.IsRead())
 		{
 		  if (!this.includeEmptyRedirectUri)
 		  {
@@ -1246,7 +1246,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 		  }
 		  return "True";
 		}
-		this.includeEmptyRedirectUri = ae.y();
+		this.includeEmptyRedirectUri = ae.GetBool();
 	  }
 	  else
 	  {

@@ -420,18 +420,18 @@ namespace App.Messaging
         /// </summary>
         protected internal override string GetContentText(ConfigRequest request)
         {
-            if (request.Xz("normalizePartName"))
+            if (request.IsNamed("normalizePartName"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return IsNormalizeTargets().ToString() ?? "";
                 }
-                SetIgnoreExtraChars(request.y());
+                SetIgnoreExtraChars(request.GetBool());
             }
-            else if (request.Xz("RelationshipIsExternal"))
+            else if (request.IsNamed("RelationshipIsExternal"))
             {
-                int index = request.j();
-                if (request.N())
+                int index = request.GetIndex();
+                if (request.IsRead())
                 {
                     return ((PackageRelationship)this.GetRelationships().s(index)).IsExternal().ToString() ?? "";
                 }

@@ -476,203 +476,203 @@ namespace App.Messaging
 
 		protected internal override string GetConfigValue(ConfigRequest request)
 		{
-			if (request.Xz("DetachedSignatureData") && !request.N())
+			if (request.IsNamed("DetachedSignatureData") && !request.IsRead())
 			{
-				AddDetachedSignatureData(request.O());
+				AddDetachedSignatureData(request.GetRawValue());
 			}
-			else if (request.Xz("VersionHeader"))
+			else if (request.IsNamed("VersionHeader"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return PgpHelper.GetBanner();
 				}
-				PgpHelper.AppendText(request.O());
+				PgpHelper.AppendText(request.GetRawValue());
 			}
-			else if (request.Xz("KeyIdLength"))
+			else if (request.IsNamed("KeyIdLength"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return string.Concat(new object[1] { PgpHelper.SizeFactor });
 				}
-				PgpHelper.SizeFactor = ((request.t() == 8) ? 8 : 4);
+				PgpHelper.SizeFactor = ((request.GetInt() == 8) ? 8 : 4);
 			}
-			else if (request.Xz("CloseInputStreamAfterProcess"))
+			else if (request.IsNamed("CloseInputStreamAfterProcess"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return closeInputStreamAfterProcess.ToString() ?? "";
 				}
-				closeInputStreamAfterProcess = request.y();
+				closeInputStreamAfterProcess = request.GetBool();
 			}
-			else if (request.Xz("CloseOutputStreamAfterProcess"))
+			else if (request.IsNamed("CloseOutputStreamAfterProcess"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return closeOutputStreamAfterProcess.ToString() ?? "";
 				}
-				closeOutputStreamAfterProcess = request.y();
+				closeOutputStreamAfterProcess = request.GetBool();
 			}
-			else if (request.Xz("RequireValidSignature"))
+			else if (request.IsNamed("RequireValidSignature"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return requireValidSignature.ToString() ?? "";
 				}
-				requireValidSignature = request.y();
+				requireValidSignature = request.GetBool();
 			}
-			else if (request.Xz("OutputString"))
+			else if (request.IsNamed("OutputString"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return GetPassphrase();
 				}
-				SetPassphrase(request.O());
+				SetPassphrase(request.GetRawValue());
 			}
-			else if (request.Xz("LogLevel"))
+			else if (request.IsNamed("LogLevel"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return string.Concat(new object[1] { logLevel });
 				}
-				logLevel = request.t();
+				logLevel = request.GetInt();
 			}
-			else if (request.Xz("CompressionLevel"))
+			else if (request.IsNamed("CompressionLevel"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return string.Concat(new object[1] { compressionLevel });
 				}
-				compressionLevel = request.t();
+				compressionLevel = request.GetInt();
 			}
-			else if (request.Xz("UseMemoryMode"))
+			else if (request.IsNamed("UseMemoryMode"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return useMemoryMode.ToString() ?? "";
 				}
-				useMemoryMode = request.y();
+				useMemoryMode = request.GetBool();
 			}
-			else if (request.Xz("PublicKeyringFile"))
+			else if (request.IsNamed("PublicKeyringFile"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return publicKeyringFile.B();
 				}
-				publicKeyringFile.y(request.O());
+				publicKeyringFile.y(request.GetRawValue());
 			}
-			else if (request.Xz("SecretKeyringFile"))
+			else if (request.IsNamed("SecretKeyringFile"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return secretKeyringFile.B();
 				}
-				secretKeyringFile.y(request.O());
+				secretKeyringFile.y(request.GetRawValue());
 			}
-			else if (request.Xz("AutoSelectDSASignatureHashAlgorithm") || request.Xz("EnsureValidDSASignatureHashAlgorithm"))
+			else if (request.IsNamed("AutoSelectDSASignatureHashAlgorithm") || request.IsNamed("EnsureValidDSASignatureHashAlgorithm"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return autoSelectDsaHash.ToString() ?? "";
 				}
-				autoSelectDsaHash = request.y();
+				autoSelectDsaHash = request.GetBool();
 			}
-			else if (request.Xz("PGPZipDir"))
+			else if (request.IsNamed("PGPZipDir"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return pgpZipDir.B();
 				}
-				pgpZipDir.y(request.O());
+				pgpZipDir.y(request.GetRawValue());
 			}
-			else if (request.Xz("ReadFromProgressEvent"))
+			else if (request.IsNamed("ReadFromProgressEvent"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return readFromProgressEvent.ToString() ?? "";
 				}
-				readFromProgressEvent = request.y();
+				readFromProgressEvent = request.GetBool();
 			}
-			else if (request.Xz("WriteToProgressEvent"))
+			else if (request.IsNamed("WriteToProgressEvent"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return writeToProgressEvent.ToString() ?? "";
 				}
-				writeToProgressEvent = request.y();
+				writeToProgressEvent = request.GetBool();
 			}
-			else if (request.Xz("ProgressEventThreshold"))
+			else if (request.IsNamed("ProgressEventThreshold"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return string.Concat(new object[1] { progressThreshold });
 				}
-				progressThreshold = request.t();
+				progressThreshold = request.GetInt();
 			}
-			else if (request.Xz("AllowEmptyInput"))
+			else if (request.IsNamed("AllowEmptyInput"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return allowEmptyInput.ToString() ?? "";
 				}
-				allowEmptyInput = request.y();
+				allowEmptyInput = request.GetBool();
 			}
-			else if (request.Xz("UseFipsCompliantAlgorithms"))
+			else if (request.IsNamed("UseFipsCompliantAlgorithms"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return PgpHelper.IsFipsMode().ToString() ?? "";
 				}
-				PgpHelper.SetFipsMode(request.y());
+				PgpHelper.SetFipsMode(request.GetBool());
 			}
-			else if (request.Xz("RecursiveDecryptMode"))
+			else if (request.IsNamed("RecursiveDecryptMode"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return string.Concat(new object[1] { recursiveDecryptMode });
 				}
-				recursiveDecryptMode = request.t();
+				recursiveDecryptMode = request.GetInt();
 			}
-			else if (request.Xz("SplitHeaders"))
+			else if (request.IsNamed("SplitHeaders"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return splitHeaders.ToString() ?? "";
 				}
-				splitHeaders = request.y();
+				splitHeaders = request.GetBool();
 			}
-			else if (request.Xz("AllowOldPacketType"))
+			else if (request.IsNamed("AllowOldPacketType"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return GetAllowOldPacketType().ToString() ?? "";
 				}
-				SetAllowOldPacketType(request.y());
+				SetAllowOldPacketType(request.GetBool());
 			}
-			else if (request.Xz("RequireEncryption"))
+			else if (request.IsNamed("RequireEncryption"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return GetRequireEncryption().ToString() ?? "";
 				}
-				SetRequireEncryption(request.y());
+				SetRequireEncryption(request.GetBool());
 			}
-			else if (request.Xz("RequireSignature"))
+			else if (request.IsNamed("RequireSignature"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return GetRequireSignature().ToString() ?? "";
 				}
-				SetRequireSignature(request.y());
+				SetRequireSignature(request.GetBool());
 			}
 			else
 			{
-				if (request.Xz("Filename"))
+				if (request.IsNamed("Filename"))
 				{
-					if (request.N())
+					if (request.IsRead())
 					{
 						return literalFileName.B() ?? "";
 					}
-					literalFileName.y(request.O());
+					literalFileName.y(request.GetRawValue());
 					return "";
 				}
 				return base.GetConfigValue(request);

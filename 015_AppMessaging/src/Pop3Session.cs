@@ -112,53 +112,53 @@ namespace App.Messaging {
 		/*<summary>Get or set a value of a property</summary>
 		<param name="pxInfo">Info about the property value to retrieve or set.</param>*/
 		protected internal override string GetContentText(ConfigRequest pxInfo) {
-			if(pxInfo.Xz("MaxHeaders")) {
-				if(pxInfo.N()) {
+			if(pxInfo.IsNamed("MaxHeaders")) {
+				if(pxInfo.IsRead()) {
 					return maxHeaders+"";
 				}
-				maxHeaders=pxInfo.t();
+				maxHeaders=pxInfo.GetInt();
 			}
-			else if(pxInfo.Xz("IncludeHeaders")) {
-				if(pxInfo.N()) {
+			else if(pxInfo.IsNamed("IncludeHeaders")) {
+				if(pxInfo.IsRead()) {
 					return includeHeaders+"";
 				}
-				includeHeaders=pxInfo.y();
+				includeHeaders=pxInfo.GetBool();
 			}
-			else if(pxInfo.Xz("GetMessageSize")) {
-				if(pxInfo.N()) {
+			else if(pxInfo.IsNamed("GetMessageSize")) {
+				if(pxInfo.IsRead()) {
 					return getMessageSize+"";
 				}
-				getMessageSize=pxInfo.y();
+				getMessageSize=pxInfo.GetBool();
 			}
-			else if(pxInfo.Xz("AuthorizationIdentity")) {
-				if(pxInfo.N()) {
+			else if(pxInfo.IsNamed("AuthorizationIdentity")) {
+				if(pxInfo.IsRead()) {
 					return authorizationIdentity+"";
 				}
-				authorizationIdentity=pxInfo.O();
+				authorizationIdentity=pxInfo.GetRawValue();
 			}
-			else if(pxInfo.Xz("AutoDecodeHeaders")) {
-				if(pxInfo.N()) {
+			else if(pxInfo.IsNamed("AutoDecodeHeaders")) {
+				if(pxInfo.IsRead()) {
 					return GetServiceType()+"";
 				}
-				SetPendingComma(pxInfo.y());
+				SetPendingComma(pxInfo.GetBool());
 			}
-			else if(pxInfo.Xz("PopulateMessageText")) {
-				if(pxInfo.N()) {
+			else if(pxInfo.IsNamed("PopulateMessageText")) {
+				if(pxInfo.IsRead()) {
 					return populateMessageText+"";
 				}
-				populateMessageText=pxInfo.y();
+				populateMessageText=pxInfo.GetBool();
 			}
-			else if(pxInfo.Xz("charset") || pxInfo.Xz("encoding")) {
-				if(!pxInfo.N()) {
-					charset=pxInfo.s();
+			else if(pxInfo.IsNamed("charset") || pxInfo.IsNamed("encoding")) {
+				if(!pxInfo.IsRead()) {
+					charset=pxInfo.GetValue();
 				}
 				return base.GetContentText(pxInfo);
 			}
-			else if(pxInfo.Xz("AllowTerminationOctetInBody")) {
-				if(pxInfo.N()) {
+			else if(pxInfo.IsNamed("AllowTerminationOctetInBody")) {
+				if(pxInfo.IsRead()) {
 					return allowTerminationOctetInBody+"";
 				}
-				allowTerminationOctetInBody=pxInfo.y();
+				allowTerminationOctetInBody=pxInfo.GetBool();
 			}
 			else {
 				return base.GetContentText(pxInfo);

@@ -214,22 +214,22 @@ namespace App.Messaging
 
         protected internal override string GetProperty(ConfigRequest request)
         {
-            if (request.Xz("RC4SArray"))
+            if (request.IsNamed("RC4SArray"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     ByteBuffer2 state = new ByteBuffer2();
                     this.WriteRc4State(state);
                     return state.B() ?? "";
                 }
             }
-            else if (request.Xz("OutputEncoding"))
+            else if (request.IsNamed("OutputEncoding"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return this.outputEncoding + "";
                 }
-                this.outputEncoding = request.t();
+                this.outputEncoding = request.GetInt();
             }
             else
             {

@@ -55,11 +55,11 @@ namespace App.Messaging
 		}
 		protected internal override string GetContentText(ConfigRequest request)
 		{
-			if (request.Xz("ReceiveAllMode")) {
-				if (request.N()) {
+			if (request.IsNamed("ReceiveAllMode")) {
+				if (request.IsRead()) {
 					return string.Concat(this.GetReceiveAllMode());
 				}
-				SetReceiveAllMode(request.t());
+				SetReceiveAllMode(request.GetInt());
 			} else {
 				return base.GetContentText(request);
 			}

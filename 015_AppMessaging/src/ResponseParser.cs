@@ -54,74 +54,74 @@ namespace App.Messaging {
         /// through to the base class.
         /// </summary>
         protected internal override string GetContentText(ConfigRequest ae) {
-            if (ae.Xz("CacheContent")) {
-            	if (ae.N()) {
+            if (ae.IsNamed("CacheContent")) {
+            	if (ae.IsRead()) {
             		return ""+parser.GetCacheContent();
             	}
-                parser.SetCacheContent(ae.y());
+                parser.SetCacheContent(ae.GetBool());
             }
-            else if (ae.Xz("RequireJSONContentType")) {
-            	if (ae.N()) {
+            else if (ae.IsNamed("RequireJSONContentType")) {
+            	if (ae.IsRead()) {
             		return ""+GetState();
             	}
-                SetRequireJson(ae.y());
+                SetRequireJson(ae.GetBool());
             }
-            else if (ae.Xz("ReturnRawString")) {
-            	if (ae.N()) {
+            else if (ae.IsNamed("ReturnRawString")) {
+            	if (ae.IsRead()) {
             		// The stored flag is the inverse of the exposed setting, so the value is
             		// negated on both read and write.
             		return ""+ !parser.IsWrapped();
             	}
-                parser.SetWrapped(!ae.y());
+                parser.SetWrapped(!ae.GetBool());
             }
-            else if (ae.Xz("AttachedFile")) {
-            	if (ae.N()) {
+            else if (ae.IsNamed("AttachedFile")) {
+            	if (ae.IsRead()) {
             		return base.GetHashAlgorithm();
             	}
-                ((TransferConnection)this).SetSourceFilePath(ae.O());
+                ((TransferConnection)this).SetSourceFilePath(ae.GetRawValue());
             }
-            else if (ae.Xz("IgnoreExtraChars")) {
-            	if (ae.N()) {
+            else if (ae.IsNamed("IgnoreExtraChars")) {
+            	if (ae.IsRead()) {
             		return ""+parser.GetIgnoreExtraChars();
             	}
-                parser.SetIgnoreExtraChars(ae.y());
+                parser.SetIgnoreExtraChars(ae.GetBool());
             }
-            else if (ae.Xz("FireEventsOnBrackets")) {
-            	if (ae.N()) {
+            else if (ae.IsNamed("FireEventsOnBrackets")) {
+            	if (ae.IsRead()) {
             		return ""+parser.GetTrackContainers();
             	}
-                parser.SetTrackContainers(ae.y());
+                parser.SetTrackContainers(ae.GetBool());
             }
-            else if (ae.Xz("XPathZeroBased")) {
-            	if (ae.N()) {
+            else if (ae.IsNamed("XPathZeroBased")) {
+            	if (ae.IsRead()) {
             		return ""+parser.GetStrictSyntax();
             	}
-                parser.SetStrictSyntax(ae.y());
+                parser.SetStrictSyntax(ae.GetBool());
             }
-            else if (ae.Xz("TrackNameStackIndexes")) {
-            	if (ae.N()) {
+            else if (ae.IsNamed("TrackNameStackIndexes")) {
+            	if (ae.IsRead()) {
             		return ""+parser.GetPendingComma();
             	}
-                parser.SetPendingComma(ae.y());
+                parser.SetPendingComma(ae.GetBool());
             }
-            else if (ae.Xz("FireEndElementBeforeStackUpdate")) {
-            	if (ae.N()) {
+            else if (ae.IsNamed("FireEndElementBeforeStackUpdate")) {
+            	if (ae.IsRead()) {
             		return ""+parser.ResetState();
             	}
-                parser.SetEmitOnClose(ae.y());
+                parser.SetEmitOnClose(ae.GetBool());
             }
-            else if (ae.Xz("StringProcessingOptions")) {
-            	if (ae.N()) {
+            else if (ae.IsNamed("StringProcessingOptions")) {
+            	if (ae.IsRead()) {
             		return ""+parser.GetParseFlags();
             	}
-            	int q = ae.t();
+            	int q = ae.GetInt();
                 parser.SetParseFlags(q);
             }
-            else if (ae.Xz("XpathNotation")) {
-            	if (ae.N()) {
+            else if (ae.IsNamed("XpathNotation")) {
+            	if (ae.IsRead()) {
             		return ""+parser.IsOaepEnabled();
             	}
-            	int r = ae.t();
+            	int r = ae.GetInt();
                 parser.SetNameStyle(r);
             } 
             else {

@@ -561,70 +561,70 @@ namespace App.Messaging
 
     protected internal override string GetContentText(ConfigRequest request)
     {
-        if (request.Xz("ValueFormat"))
+        if (request.IsNamed("ValueFormat"))
         {
-            if (request.N())
+            if (request.IsRead())
             {
                 return GetValueFormat() + "";
             }
 
-            SetValueFormat(request.t());
+            SetValueFormat(request.GetInt());
 
             return "";
         }
 
-        if (request.Xz("GetPropertyCount"))
+        if (request.IsNamed("GetPropertyCount"))
         {
-            return CountProperty(request.s());
+            return CountProperty(request.GetValue());
         }
 
-        if (request.Xz("MaxItems"))
+        if (request.IsNamed("MaxItems"))
         {
-            if (request.N())
+            if (request.IsRead())
             {
                 return maxItems + "";
             }
 
-            maxItems = request.t();
+            maxItems = request.GetInt();
 
             return "";
         }
 
-        if (request.Xz("XMLProlog"))
+        if (request.IsNamed("XMLProlog"))
         {
-            if (request.N())
+            if (request.IsRead())
             {
                 return xmlProlog;
             }
 
-            xmlProlog = request.O();
+            xmlProlog = request.GetRawValue();
             modified = true;
 
             return "";
         }
 
-        if (request.Xz("ItemAdditionalData"))
+        if (request.IsNamed("ItemAdditionalData"))
         {
-            if (!request.N())
+            if (!request.IsRead())
             {
-                int itemIndex = request.j();
+                int itemIndex = request.GetIndex();
                 if (itemIndex >= 0 && itemIndex < items.F())
                 {
-                    ((FeedItem)items.i(itemIndex)).SetTrailer(request.O());
+                    ((FeedItem)items.i(itemIndex)).SetTrailer(request.GetRawValue());
                 }
 
                 return "";
             }
         }
 
-        if (request.Xz("CheckContentType"))
+        if (request.IsNamed("CheckContentType"))
         {
-            if (request.N())
+            if (request.IsRead())
             {
                 return checkContentType.ToString() ?? "";
             }
 
-            checkContentType = request.y();
+            checkContentType = request.GetBool();
 
             return "";
         }

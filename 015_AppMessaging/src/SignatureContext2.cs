@@ -126,49 +126,49 @@ namespace App.Messaging {
 		protected internal override string GetPropertyValue(ConfigRequest nProperty) {
 			// Each property works both ways: when N() is true the value is read, and otherwise the
 			// given value is stored and an empty string is returned.
-			if(nProperty.Xz("SignatureID")) {
-				if (nProperty.N()) {
+			if(nProperty.IsNamed("SignatureID")) {
+				if (nProperty.IsRead()) {
 					return GetSignatureId();
 				} else {
-					this.SetSignatureId(nProperty.O());
+					this.SetSignatureId(nProperty.GetRawValue());
 					return "";
 				}
-			} else if (nProperty.Xz("SignatureXML")) {
-				if (nProperty.N()) {
+			} else if (nProperty.IsNamed("SignatureXML")) {
+				if (nProperty.IsRead()) {
 					return GetSignedInfoXml();
 				} else {
-					SetSignedInfoXml(nProperty.O());
+					SetSignedInfoXml(nProperty.GetRawValue());
 					return "";
 				}
-			} else if (nProperty.Xz("KeyInfoXML")) {
-				if (nProperty.N()) {
+			} else if (nProperty.IsNamed("KeyInfoXML")) {
+				if (nProperty.IsRead()) {
 					return signatureInfo.referenceStore.j.B();
 				} else {
-					signatureInfo.referenceStore.j.y(nProperty.O());
+					signatureInfo.referenceStore.j.y(nProperty.GetRawValue());
 					return "";
 				}
-			} else if (nProperty.Xz("KeyName")) {
-				if (nProperty.N()) {
+			} else if (nProperty.IsNamed("KeyName")) {
+				if (nProperty.IsRead()) {
 					return signatureInfo.referenceStore.h.B();
 				} else {
-					signatureInfo.referenceStore.h.y(nProperty.O());
+					signatureInfo.referenceStore.h.y(nProperty.GetRawValue());
 					return "";
 				}
-			} else if (nProperty.Xz("SignatureRelationship")) {
-				if (nProperty.N()) {
+			} else if (nProperty.IsNamed("SignatureRelationship")) {
+				if (nProperty.IsRead()) {
 					return relationship + "";
 				} else {
 					// The value is taken without a range check; only 0 and 1 give a placed
 					// signature in the appender.
-					relationship= nProperty.t();
+					relationship= nProperty.GetInt();
 					return "";
 				}
-			} else if (nProperty.Xz("SignerCertCount") && nProperty.N()) {
+			} else if (nProperty.IsNamed("SignerCertCount") && nProperty.IsRead()) {
 				return signatureInfo.referenceStore.i.j() + "";
-			} else if (nProperty.Xz("SignerCertEncoded") && nProperty.N()) {
+			} else if (nProperty.IsNamed("SignerCertEncoded") && nProperty.IsRead()) {
 				// An index outside the certificate list gives an empty string instead of an
 				// exception.
-				int index= nProperty.j();
+				int index= nProperty.GetIndex();
 
 				if (index < 0 || index >= signatureInfo.referenceStore.i.j()) {
 					return "";

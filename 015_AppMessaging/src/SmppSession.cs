@@ -629,262 +629,262 @@ namespace App.Messaging
 		}
 
 		protected internal override String GetContentText (ConfigRequest a) {
-			if (a.Xz("AddressRange")) {
-				if (a.N()) {
+			if (a.IsNamed("AddressRange")) {
+				if (a.IsRead()) {
 					return GetAddressRange();
 				}
-				SetAddressRange(a.O());
+				SetAddressRange(a.GetRawValue());
 			}
-			else if (a.Xz("SourceTON")) {
-				if (a.N()) {
+			else if (a.IsNamed("SourceTON")) {
+				if (a.IsRead()) {
 					return GetSourceTon() + "";
 				}
-				SetSourceTon(a.t());
+				SetSourceTon(a.GetInt());
 			}
-			else if (a.Xz("SourceNPI")) {
-				if (a.N()) {
+			else if (a.IsNamed("SourceNPI")) {
+				if (a.IsRead()) {
 					return GetSourceNpi() + "";
 				}
-				SetSourceNpi(a.t());
+				SetSourceNpi(a.GetInt());
 			}
-			else if (a.Xz("DestinationTON")) {
-				if (a.N()) {
+			else if (a.IsNamed("DestinationTON")) {
+				if (a.IsRead()) {
 					return GetDestinationTon() + "";
 				}
-				SetDestinationTon(a.t());
+				SetDestinationTon(a.GetInt());
 			}
-			else if (a.Xz("DestinationNPI")) {
-				if (a.N()) {
+			else if (a.IsNamed("DestinationNPI")) {
+				if (a.IsRead()) {
 					return GetDestinationNpi() + "";
 				}
-				SetDestinationNpi(a.t());
+				SetDestinationNpi(a.GetInt());
 			}
-			else if (a.Xz("ANSISpecificFeatures")) {
-				if (a.N()) {
+			else if (a.IsNamed("ANSISpecificFeatures")) {
+				if (a.IsRead()) {
 					return GetAnsiFeatures() + "";
 				}
-				SetAnsiFeatures(a.t());
+				SetAnsiFeatures(a.GetInt());
 			}
-			else if (a.Xz("GSMSpecificFeatures")) {
-				if (a.N()) {
+			else if (a.IsNamed("GSMSpecificFeatures")) {
+				if (a.IsRead()) {
 					return GetGsmFeatures() + "";
 				}
-				SetGsmFeatures(a.t());
+				SetGsmFeatures(a.GetInt());
 			}
-			else if (a.Xz("MessageInError")) {
-				if (a.N()) {
+			else if (a.IsNamed("MessageInError")) {
+				if (a.IsRead()) {
 					return messageInError + "";
 				}
-				messageInError = a.t();
+				messageInError = a.GetInt();
 			}
-			else if (a.Xz("MessageMode")) {
-				if (a.N()) {
+			else if (a.IsNamed("MessageMode")) {
+				if (a.IsRead()) {
 					return GetMessageMode() + "";
 				}
-				SetMessageMode(a.t());
+				SetMessageMode(a.GetInt());
 			}
-			else if (a.Xz("MessageType")) {
-				if (a.N()) {
+			else if (a.IsNamed("MessageType")) {
+				if (a.IsRead()) {
 					return GetMessageType() + "";
 				}
-				SetMessageType(a.t());
+				SetMessageType(a.GetInt());
 			}
-			else if (a.Xz("ProtocolId")) {
-				if (a.N()) {
+			else if (a.IsNamed("ProtocolId")) {
+				if (a.IsRead()) {
 					return GetProtocolId() + "";
 				}
-				SetProtocolId(a.t());
+				SetProtocolId(a.GetInt());
 			}
-			else if (a.Xz("DataCoding")) {
-				if (a.N()) {
+			else if (a.IsNamed("DataCoding")) {
+				if (a.IsRead()) {
 					return GetDataCoding() + "";
 				}
-				SetDataCoding(a.t());
+				SetDataCoding(a.GetInt());
 			}
-			else if (a.Xz("HexString")) {
-				if (a.N()) {
+			else if (a.IsNamed("HexString")) {
+				if (a.IsRead()) {
 					return "";
 				}
-				return SubmitText(StringUtil2.kA(StringUtil2.L(8, StringUtil2.kd(a.O()))), true, true);
+				return SubmitText(StringUtil2.kA(StringUtil2.L(8, StringUtil2.kd(a.GetRawValue()))), true, true);
 			}
-			else if (a.Xz("MCReceipt")) {
-				if (a.N()) {
+			else if (a.IsNamed("MCReceipt")) {
+				if (a.IsRead()) {
 					return GetState() + "";
 				}
-				SetMcReceipt(a.t());
+				SetMcReceipt(a.GetInt());
 			}
-			else if (a.Xz("SMEAcknowledgement")) {
-				if (a.N()) {
+			else if (a.IsNamed("SMEAcknowledgement")) {
+				if (a.IsRead()) {
 					return GetSmeAcknowledgement() + "";
 				}
-				SetSmeAcknowledgement(a.t());
+				SetSmeAcknowledgement(a.GetInt());
 			}
-			else if (a.Xz("IntermediateNotification")) {
-				if (a.N()) {
+			else if (a.IsNamed("IntermediateNotification")) {
+				if (a.IsRead()) {
 					return IsIntermediateNotification() + "";
 				}
-				SetIntermediateNotification(a.y());
+				SetIntermediateNotification(a.GetBool());
 			}
-			else if (a.Xz("BindAsTransmitter")) {
-				if (a.N()) {
+			else if (a.IsNamed("BindAsTransmitter")) {
+				if (a.IsRead()) {
 					return GetBindAsTransmitter() + "";
 				}
-				SetBindAsTransmitter(a.y());
+				SetBindAsTransmitter(a.GetBool());
 			}
-			else if (a.Xz("BindAsReceiver")) {
-				if (a.N()) {
+			else if (a.IsNamed("BindAsReceiver")) {
+				if (a.IsRead()) {
 					return IsBindAsReceiver() + "";
 				}
-				SetBindAsReceiver(a.y());
+				SetBindAsReceiver(a.GetBool());
 			}
-			else if (a.Xz("SynchronousSendMessage") || a.Xz("SynchronousSendCommand")) {
-				if (a.N()) {
+			else if (a.IsNamed("SynchronousSendMessage") || a.IsNamed("SynchronousSendCommand")) {
+				if (a.IsRead()) {
 					return synchronousSend + "";
 				}
-				synchronousSend = a.y();
+				synchronousSend = a.GetBool();
 			}
-			else if (a.Xz("MessageInServiceType") && a.N()) {
+			else if (a.IsNamed("MessageInServiceType") && a.IsRead()) {
 				return msgInServiceType;
 			}
-			else if (a.Xz("MessageInSourceAddressTON") && a.N()) {
+			else if (a.IsNamed("MessageInSourceAddressTON") && a.IsRead()) {
 				return msgInSourceTon + "";
 			}
-			else if (a.Xz("MessageInSourceAddressNPI") && a.N()) {
+			else if (a.IsNamed("MessageInSourceAddressNPI") && a.IsRead()) {
 				return msgInSourceNpi + "";
 			}
-			else if (a.Xz("MessageInSourceAddress") && a.N()) {
+			else if (a.IsNamed("MessageInSourceAddress") && a.IsRead()) {
 				return msgInSourceAddress;
 			}
-			else if (a.Xz("MessageInDestinationAddressTON") && a.N()) {
+			else if (a.IsNamed("MessageInDestinationAddressTON") && a.IsRead()) {
 				return msgInDestinationTon + "";
 			}
-			else if (a.Xz("MessageInDestinationAddressNPI") && a.N()) {
+			else if (a.IsNamed("MessageInDestinationAddressNPI") && a.IsRead()) {
 				return msgInDestinationNpi + "";
 			}
-			else if (a.Xz("MessageInDestinationAddress") && a.N()) {
+			else if (a.IsNamed("MessageInDestinationAddress") && a.IsRead()) {
 				return msgInDestinationAddress;
 			}
-			else if (a.Xz("MessageInESMClass") && a.N()) {
+			else if (a.IsNamed("MessageInESMClass") && a.IsRead()) {
 				return msgInEsmClass + "";
 			}
-			else if (a.Xz("MessageInProtID") && a.N()) {
+			else if (a.IsNamed("MessageInProtID") && a.IsRead()) {
 				return msgInProtocolId + "";
 			}
-			else if (a.Xz("MessageInPriority") && a.N()) {
+			else if (a.IsNamed("MessageInPriority") && a.IsRead()) {
 				return msgInPriority + "";
 			}
-			else if (a.Xz("messageInScheduledDelivery") && a.N()) {
+			else if (a.IsNamed("messageInScheduledDelivery") && a.IsRead()) {
 				return msgInScheduledDelivery;
 			}
-			else if (a.Xz("MessageInValidityPeriod") && a.N()) {
+			else if (a.IsNamed("MessageInValidityPeriod") && a.IsRead()) {
 				return msgInValidityPeriod;
 			}
-			else if (a.Xz("MessageInRegisteredDelivery") && a.N()) {
+			else if (a.IsNamed("MessageInRegisteredDelivery") && a.IsRead()) {
 				return msgInRegisteredDelivery + "";
 			}
-			else if (a.Xz("MessageInReplaceIfPresent") && a.N()) {
+			else if (a.IsNamed("MessageInReplaceIfPresent") && a.IsRead()) {
 				return msgInReplaceIfPresent + "";
 			}
-			else if (a.Xz("MessageInDataCoding") && a.N()) {
+			else if (a.IsNamed("MessageInDataCoding") && a.IsRead()) {
 				return msgInDataCoding + "";
 			}
-			else if (a.Xz("MessageInSMDefaultMsgId") && a.N()) {
+			else if (a.IsNamed("MessageInSMDefaultMsgId") && a.IsRead()) {
 				return msgInSmDefaultMsgId + "";
 			}
-			else if (a.Xz("MessageInMessage") && a.N()) {
+			else if (a.IsNamed("MessageInMessage") && a.IsRead()) {
 				return msgInMessage;
 			}
-			else if (a.Xz("MessageInTimestamp") && a.N()) {
+			else if (a.IsNamed("MessageInTimestamp") && a.IsRead()) {
 				return msgInTimestamp;
 			}
-			else if (a.Xz("MessageInReceiptedMessageId") && a.N()) {
+			else if (a.IsNamed("MessageInReceiptedMessageId") && a.IsRead()) {
 				return msgInReceiptedMessageId;
 			}
-			else if (a.Xz("CustomTLV")) {
-				if (a.N()) {
+			else if (a.IsNamed("CustomTLV")) {
+				if (a.IsRead()) {
 					return customTlv;
 				}
-				customTlv = a.O();
+				customTlv = a.GetRawValue();
 			}
-			else if (a.Xz("SplitLargeMessages")) {
-				if (a.N()) {
+			else if (a.IsNamed("SplitLargeMessages")) {
+				if (a.IsRead()) {
 					return splitLargeMessages + "";
 				}
-				splitLargeMessages = a.y();
+				splitLargeMessages = a.GetBool();
 			}
-			else if (a.Xz("DoSplitLargeMessages") && !a.N()) {
-				return DoSplitLargeMessages(a.O());
+			else if (a.IsNamed("DoSplitLargeMessages") && !a.IsRead()) {
+				return DoSplitLargeMessages(a.GetRawValue());
 			}
-			else if (a.Xz("SplitMessageMethod")) {
-				if (a.N()) {
+			else if (a.IsNamed("SplitMessageMethod")) {
+				if (a.IsRead()) {
 					return splitMessageMethod + "";
 				}
-				splitMessageMethod = a.t();
+				splitMessageMethod = a.GetInt();
 			}
-			else if (a.Xz("ParseIncomingMessagePDU")) {
-				if (!a.N()) {
-					OnSMPPDeliver(StringUtil2.L(8, StringUtil2.kd(a.O())));
+			else if (a.IsNamed("ParseIncomingMessagePDU")) {
+				if (!a.IsRead()) {
+					OnSMPPDeliver(StringUtil2.L(8, StringUtil2.kd(a.GetRawValue())));
 				}
 			}
-			else if (a.Xz("SendSubmitPDU")) {
-				if (a.N()) {
+			else if (a.IsNamed("SendSubmitPDU")) {
+				if (a.IsRead()) {
 					return sendSubmitPdu + "";
 				}
-				sendSubmitPdu = a.y();
+				sendSubmitPdu = a.GetBool();
 			}
-			else if (a.Xz("SubAddr")) {
-				if (a.N()) {
+			else if (a.IsNamed("SubAddr")) {
+				if (a.IsRead()) {
 					return this.subAddress + "";
 				}
-				this.subAddress = a.t();
+				this.subAddress = a.GetInt();
 			}
-			else if (a.Xz("WaitForBanner")) {
-				if (a.N()) {
+			else if (a.IsNamed("WaitForBanner")) {
+				if (a.IsRead()) {
 					return waitForBanner;
 				}
-				waitForBanner = a.O();
+				waitForBanner = a.GetRawValue();
 			}
-			else if (a.Xz("StatusReportRequest")) {
-				if (a.N()) {
+			else if (a.IsNamed("StatusReportRequest")) {
+				if (a.IsRead()) {
 					return this.statusReportRequest + "";
 				}
-				this.statusReportRequest = a.t();
+				this.statusReportRequest = a.GetInt();
 			}
-			else if (a.Xz("MaxSMSLength")) {
-				if (a.N()) {
+			else if (a.IsNamed("MaxSMSLength")) {
+				if (a.IsRead()) {
 					return maxSmsLength + "";
 				}
-				maxSmsLength = a.t();
+				maxSmsLength = a.GetInt();
 			}
-			else if (a.Xz("StaticMaxSMSLength")) {
-				if (a.N()) {
+			else if (a.IsNamed("StaticMaxSMSLength")) {
+				if (a.IsRead()) {
 					return staticMaxSmsLength + "";
 				}
-				staticMaxSmsLength = a.t();
+				staticMaxSmsLength = a.GetInt();
 			}
-			else if (a.Xz("DetectCIMDUDH")) {
-				if (a.N()) {
+			else if (a.IsNamed("DetectCIMDUDH")) {
+				if (a.IsRead()) {
 					return detectCimdUdh + "";
 				}
-				detectCimdUdh = a.y();
+				detectCimdUdh = a.GetBool();
 			}
-			else if (a.Xz("UseGSM7bitEncoding")) {
-				if (a.N()) {
+			else if (a.IsNamed("UseGSM7bitEncoding")) {
+				if (a.IsRead()) {
 					return useGsm7Bit + "";
 				}
-				useGsm7Bit = a.y();
+				useGsm7Bit = a.GetBool();
 			}
-			else if (a.Xz("UseGSM7bitEncodingCompression")) {
-				if (a.N()) {
+			else if (a.IsNamed("UseGSM7bitEncodingCompression")) {
+				if (a.IsRead()) {
 					return gsm7Compression + "";
 				}
-				gsm7Compression = a.y();
+				gsm7Compression = a.GetBool();
 			}
-			else if (a.Xz("binaryDataCoding")) {
-				if (a.N()) {
+			else if (a.IsNamed("binaryDataCoding")) {
+				if (a.IsRead()) {
 					return binaryDataCoding + "";
 				}
-				binaryDataCoding = a.y();
+				binaryDataCoding = a.GetBool();
 			}
 			else {
 				return base.GetContentText(a);

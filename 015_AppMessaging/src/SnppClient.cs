@@ -67,23 +67,23 @@ namespace App.Messaging
 
         protected internal override string GetContentText(ConfigRequest request)
         {
-            if (request.Xz("SingleLineMessage"))
+            if (request.IsNamed("SingleLineMessage"))
             {
-                if (request.N() == true)
+                if (request.IsRead() == true)
                 {
                     return this.singleLineMessage.ToString() ?? "";
                 }
 
-                this.singleLineMessage = request.y();
+                this.singleLineMessage = request.GetBool();
             }
-            else if (request.Xz("LoginId"))
+            else if (request.IsNamed("LoginId"))
             {
-                if (request.N() == true)
+                if (request.IsRead() == true)
                 {
                     return this.loginId;
                 }
 
-                this.loginId = request.O();
+                this.loginId = request.GetRawValue();
             }
             else
             {

@@ -102,53 +102,53 @@ namespace App.Messaging
 
         protected internal override string GetContentText(ConfigRequest request)
         {
-            if (request.Xz("IgnoreBadAttributePrefixes") || request.Xz("IgnoreBadElementPrefixes") || request.Xz("CacheContent") || request.Xz("PreserveWhitespace"))
+            if (request.IsNamed("IgnoreBadAttributePrefixes") || request.IsNamed("IgnoreBadElementPrefixes") || request.IsNamed("CacheContent") || request.IsNamed("PreserveWhitespace"))
             {
                 return this.parser.ReadFeature(request);
             }
-            else if (request.Xz("MethodNamespacePrefix"))
+            else if (request.IsNamed("MethodNamespacePrefix"))
             {
-                if (request.N() == true)
+                if (request.IsRead() == true)
                 {
                     return this.methodNamespacePrefix;
                 }
 
-                this.methodNamespacePrefix = request.s();
+                this.methodNamespacePrefix = request.GetValue();
             }
-            else if (request.Xz("EncodingStyleNamespacePrefix"))
+            else if (request.IsNamed("EncodingStyleNamespacePrefix"))
             {
-                if (request.N() == true)
+                if (request.IsRead() == true)
                 {
                     return this.encodingStyleNamespacePrefix;
                 }
 
-                this.encodingStyleNamespacePrefix = request.s();
+                this.encodingStyleNamespacePrefix = request.GetValue();
             }
-            else if (request.Xz("XSubTree") && request.N() == true)
+            else if (request.IsNamed("XSubTree") && request.IsRead() == true)
             {
                 return this.GetText();
             }
-            else if (request.Xz("RequestPacket") && request.N() == true)
+            else if (request.IsNamed("RequestPacket") && request.IsRead() == true)
             {
                 return this.IsOaepEnabled();
             }
-            else if (request.Xz("MethodAttributes"))
+            else if (request.IsNamed("MethodAttributes"))
             {
-                if (request.N() == true)
+                if (request.IsRead() == true)
                 {
                     return this.methodAttributes;
                 }
 
-                this.methodAttributes = request.s();
+                this.methodAttributes = request.GetValue();
             }
-            else if (request.Xz("ParseResponse"))
+            else if (request.IsNamed("ParseResponse"))
             {
-                if (request.N() == true)
+                if (request.IsRead() == true)
                 {
                     return this.parseResponse.ToString() ?? "";
                 }
 
-                this.parseResponse = request.y();
+                this.parseResponse = request.GetBool();
             }
             else
             {

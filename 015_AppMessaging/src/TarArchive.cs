@@ -1290,76 +1290,76 @@ namespace App.Messaging
 
         protected internal override string HandleProperty(ConfigRequest request)
         {
-            if (request.Xz("setfilepermissions"))
+            if (request.IsNamed("setfilepermissions"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return (GetPreservePermissions()).ToString();
                 }
-                SetPreservePermissions(request.y());
+                SetPreservePermissions(request.GetBool());
                 return "";
             }
-            else if (request.Xz("writetoprogressevent"))
+            else if (request.IsNamed("writetoprogressevent"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return (v()).ToString();
                 }
-                Q(request.y());
+                Q(request.GetBool());
                 return "";
             }
-            else if (request.Xz("extranullbytes"))
+            else if (request.IsNamed("extranullbytes"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return extraNullBytes + "";
                 }
-                extraNullBytes = request.t();
+                extraNullBytes = request.GetInt();
                 return "";
             }
-            else if (request.Xz("UseBzip2Compression"))
+            else if (request.IsNamed("UseBzip2Compression"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return (IsBzip2Compressed()).ToString();
                 }
-                SetBzip2Compressed(request.y());
+                SetBzip2Compressed(request.GetBool());
                 return "";
             }
-            else if (request.Xz("BlockSize"))
+            else if (request.IsNamed("BlockSize"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return GetBlockSize() + "";
                 }
-                SetBlockSize(request.t());
+                SetBlockSize(request.GetInt());
                 return "";
             }
-            else if (request.Xz("TempPath"))
+            else if (request.IsNamed("TempPath"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return GetTempDirectory() ?? "";
                 }
-                SetTempDirectory(request.s());
+                SetTempDirectory(request.GetValue());
                 return "";
             }
-            else if (request.Xz("SymlinkAction"))
+            else if (request.IsNamed("SymlinkAction"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return GetSymlinkAction() + "";
                 }
-                SetSymlinkAction(request.t());
+                SetSymlinkAction(request.GetInt());
                 return "";
             }
-            else if (request.Xz("CompressionLevel"))
+            else if (request.IsNamed("CompressionLevel"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return base.B() + "";
                 }
-                M(request.t());
+                M(request.GetInt());
                 return "";
             }
             else
@@ -1619,22 +1619,22 @@ namespace App.Messaging
 
         protected internal override string HandleProperty(ConfigRequest request)
         {
-            if (request.Xz("writetoprogressevent"))
+            if (request.IsNamed("writetoprogressevent"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return (v()).ToString();
                 }
-                Q(request.y());
+                Q(request.GetBool());
                 return "";
             }
-            else if (request.Xz("FileComment"))
+            else if (request.IsNamed("FileComment"))
             {
-                if (request.N())
+                if (request.IsRead())
                 {
                     return fileComment;
                 }
-                fileComment = request.s();
+                fileComment = request.GetValue();
                 return "";
             }
             return base.HandleProperty(request);

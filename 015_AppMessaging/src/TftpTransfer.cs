@@ -141,11 +141,11 @@ namespace App.Messaging
     {
       // For each property, N() selects a read that returns the value; otherwise it is a write.
       // Every write branch falls through and returns an empty string.
-      if (request.Xz("CloseStreamAfterTransfer"))
+      if (request.IsNamed("CloseStreamAfterTransfer"))
       {
-        if (!request.N())
+        if (!request.IsRead())
         {
-          closeStreamAfterTransfer = request.y();
+          closeStreamAfterTransfer = request.GetBool();
           return "";
         }
         else
@@ -153,48 +153,48 @@ namespace App.Messaging
           return "" + closeStreamAfterTransfer;
         }
       }
-      else if (request.Xz("TransferMode"))
+      else if (request.IsNamed("TransferMode"))
       {
-        if (request.N())
+        if (request.IsRead())
         {
           return "" + GetTransferMode();
         }
         else
         {
-          SetTransferMode(request.t());
+          SetTransferMode(request.GetInt());
         }
       }
-      else if (request.Xz("BlockSize"))
+      else if (request.IsNamed("BlockSize"))
       {
-        if (request.N())
+        if (request.IsRead())
         {
           return "" + GetBlockSize();
         }
         else
         {
-          this.SetBlockSize(request.t());
+          this.SetBlockSize(request.GetInt());
         }
       }
-      else if (request.Xz("RollOverNumber"))
+      else if (request.IsNamed("RollOverNumber"))
       {
-        if (request.N())
+        if (request.IsRead())
         {
           return "" + GetRolloverNumber();
         }
         else
         {
-          SetRolloverNumber(request.t());
+          SetRolloverNumber(request.GetInt());
         }
       }
-      else if (request.Xz("SendRolloverOption"))
+      else if (request.IsNamed("SendRolloverOption"))
       {
-        if (request.N())
+        if (request.IsRead())
         {
           return "" + GetSendRolloverOption();
         }
         else
         {
-          SetSendRolloverOption(request.y());
+          SetSendRolloverOption(request.GetBool());
         }
       }
       else

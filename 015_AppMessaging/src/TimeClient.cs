@@ -55,11 +55,11 @@ namespace App.Messaging {
 			this.StartOperation(1);
 		}
 		protected internal override string GetContentText(ConfigRequest request) {
-			if (request.Xz("ReturnSecondsFraction")) {
-				if (request.N()) {
+			if (request.IsNamed("ReturnSecondsFraction")) {
+				if (request.IsRead()) {
 					return System.Convert.ToString(this.returnSecondsFraction);
 				}
-				this.returnSecondsFraction = request.y();
+				this.returnSecondsFraction = request.GetBool();
 			}
 			else {
 				return base.GetContentText(request);

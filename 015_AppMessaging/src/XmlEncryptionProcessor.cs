@@ -526,47 +526,47 @@ namespace App.Messaging
         /// <returns>Specified property value.</returns>
         protected internal override string HandleParameter(ConfigRequest request)
         {
-            if (request.Xz("KeyName"))
+            if (request.IsNamed("KeyName"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return this.GetKeyName();
 
-                this.OnKeyName(request.O());
+                this.OnKeyName(request.GetRawValue());
             }
-            else if (request.Xz("UseOAEP"))
+            else if (request.IsNamed("UseOAEP"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return this.ShouldUseOaep().ToString() ?? "";
 
-                this.OnOaepMode(request.y());
+                this.OnOaepMode(request.GetBool());
             }
-            else if (request.Xz("EncryptedKeyXPath"))
+            else if (request.IsNamed("EncryptedKeyXPath"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return this.encryptedKeyXPath.B();
 
-                this.encryptedKeyXPath.y(request.O());
+                this.encryptedKeyXPath.y(request.GetRawValue());
             }
-            else if (request.Xz("RSAHashAlgorithm") || request.Xz("OAEPRSAHashAlgorithm"))
+            else if (request.IsNamed("RSAHashAlgorithm") || request.IsNamed("OAEPRSAHashAlgorithm"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return this.GetRsaHashAlgorithm() ?? "";
 
-                this.SetRsaHashAlgorithm(request.s());
+                this.SetRsaHashAlgorithm(request.GetValue());
             }
-            else if (request.Xz("MGF1HashAlgorithm") || request.Xz("OAEPMGF1HashAlgorithm"))
+            else if (request.IsNamed("MGF1HashAlgorithm") || request.IsNamed("OAEPMGF1HashAlgorithm"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return this.GetMgf1HashAlgorithm() ?? "";
 
-                this.SetMgf1HashAlgorithm(request.s());
+                this.SetMgf1HashAlgorithm(request.GetValue());
             }
-            else if (request.Xz("OAEPParams"))
+            else if (request.IsNamed("OAEPParams"))
             {
-                if (request.N())
+                if (request.IsRead())
                     return this.GetOaepParams() ?? "";
 
-                this.SetOaepParams(request.s());
+                this.SetOaepParams(request.GetValue());
             }
             else
                 return base.HandleParameter(request);

@@ -228,199 +228,199 @@ namespace App.Messaging
 		/// </summary>
 		protected internal override string ProcessSetting(ConfigRequest request)
 		{
-			if (request.Xz("StartingOffset"))
+			if (request.IsNamed("StartingOffset"))
 			{
-				if (request.N())
+				if (request.IsRead())
 				{
 					return "" + GetStartingOffset();
 				}
-				SetStartingOffset(request.L());
+				SetStartingOffset(request.GetLong());
 			}
 			else
 			{
-				if (request.Xz("markastext"))
+				if (request.IsNamed("markastext"))
 				{
-					if (request.N())
+					if (request.IsRead())
 					{
 						return "" + this.GetMarkAsText();
 					}
-					this.SetMarkAsText(request.y());
+					this.SetMarkAsText(request.GetBool());
 				}
 				else
 				{
-					if (request.Xz("writetoprogressevent"))
+					if (request.IsNamed("writetoprogressevent"))
 					{
-						if (request.N())
+						if (request.IsRead())
 						{
 							return "" + v();
 						}
-						base.Q(request.y());
+						base.Q(request.GetBool());
 					}
 					else
 					{
-						if (request.Xz("enablestreamingencryption"))
+						if (request.IsNamed("enablestreamingencryption"))
 						{
-							if (request.N())
+							if (request.IsRead())
 							{
 								return "" + GetEncryptStreaming();
 							}
-							SetEncryptStreaming(request.y());
+							SetEncryptStreaming(request.GetBool());
 						}
 						else
 						{
-							if (request.Xz("aesgenerateuniquekeys"))
+							if (request.IsNamed("aesgenerateuniquekeys"))
 							{
-								if (request.N())
+								if (request.IsRead())
 								{
 									return "" + this.GetGenerateAesUniqueKeys();
 								}
-								SetGenerateAesUniqueKeys(request.y());
+								SetGenerateAesUniqueKeys(request.GetBool());
 							}
 							else
 							{
-								if (request.Xz("ignoreversion"))
+								if (request.IsNamed("ignoreversion"))
 								{
-									if (request.N())
+									if (request.IsRead())
 									{
 										return "" + this.ignoreVersion;
 									}
-									this.ignoreVersion = request.y();
+									this.ignoreVersion = request.GetBool();
 								}
 								else
 								{
-									if (request.Xz("Files.CompressionLevel"))
+									if (request.IsNamed("Files.CompressionLevel"))
 									{
 										// A query with an out-of-range index does not return; it
 										// drops through to the setter path with the same index.
-										if (request.N() && request.j() < fkb.F())
+										if (request.IsRead() && request.GetIndex() < fkb.F())
 										{
-											return "" + ((ArchiveEntry)fkb.s(request.j())).N();
+											return "" + ((ArchiveEntry)fkb.s(request.GetIndex())).N();
 										}
-										((ArchiveEntry)fkb.s(request.j())).A(request.t());
+										((ArchiveEntry)fkb.s(request.GetIndex())).A(request.GetInt());
 									}
 									else
 									{
-										if (request.Xz("Files.Salt"))
+										if (request.IsNamed("Files.Salt"))
 										{
 											byte[] salt;
-											if (request.N() && request.j() < fkb.F())
+											if (request.IsRead() && request.GetIndex() < fkb.F())
 											{
-												salt = ((ArchiveEntry)fkb.s(request.j())).RN();
+												salt = ((ArchiveEntry)fkb.s(request.GetIndex())).RN();
 												// The salt is exchanged as text over an 8-wide unit,
 												// both when read and when written.
 												return StringUtil2.kM(StringUtil2.H(8, salt));
 											}
-											byte[] newSalt = StringUtil2.L(8, StringUtil2.kL(request.s()));
-											((ArchiveEntry)fkb.s(request.j())).ly(newSalt);
+											byte[] newSalt = StringUtil2.L(8, StringUtil2.kL(request.GetValue()));
+											((ArchiveEntry)fkb.s(request.GetIndex())).ly(newSalt);
 										}
 										else
 										{
-											if (request.Xz("UseFileModifiedByte"))
+											if (request.IsNamed("UseFileModifiedByte"))
 											{
-												if (request.N())
+												if (request.IsRead())
 												{
 													return "" + useFileModifiedByte;
 												}
-												useFileModifiedByte = request.y();
+												useFileModifiedByte = request.GetBool();
 											}
 											else
 											{
-												if (request.Xz("InheritPermissions"))
+												if (request.IsNamed("InheritPermissions"))
 												{
-													if (request.N())
+													if (request.IsRead())
 													{
 														return "" + inheritPermissions;
 													}
-													inheritPermissions = request.y();
+													inheritPermissions = request.GetBool();
 												}
 												else
 												{
-													if (request.Xz("CompressionMethod"))
+													if (request.IsNamed("CompressionMethod"))
 													{
-														if (request.N())
+														if (request.IsRead())
 														{
 															return "" + this.GetCompressionMethod();
 														}
-														this.SetCompressionMethod(request.t());
+														this.SetCompressionMethod(request.GetInt());
 													}
 													else
 													{
-														if (request.Xz("SubAllocSize"))
+														if (request.IsNamed("SubAllocSize"))
 														{
-															if (request.N())
+															if (request.IsRead())
 															{
 																return "" + this.GetSubAllocSize();
 															}
-															SetSubAllocSize(request.t());
+															SetSubAllocSize(request.GetInt());
 														}
 														else
 														{
-															if (request.Xz("MaximumModelOrder"))
+															if (request.IsNamed("MaximumModelOrder"))
 															{
-																if (request.N())
+																if (request.IsRead())
 																{
 																	return "" + this.GetMaximumModelOrder();
 																}
-																SetMaximumModelOrder(request.t());
+																SetMaximumModelOrder(request.GetInt());
 															}
 															else
 															{
-																if (request.Xz("BlockSize"))
+																if (request.IsNamed("BlockSize"))
 																{
-																	if (request.N())
+																	if (request.IsRead())
 																	{
 																		return "" + blockSize;
 																	}
-																	blockSize = request.t();
+																	blockSize = request.GetInt();
 																}
 																else
 																{
-																	if (request.Xz("CloseArchiveAfterCompress"))
+																	if (request.IsNamed("CloseArchiveAfterCompress"))
 																	{
-																		if (request.N())
+																		if (request.IsRead())
 																		{
 																			return "" + this.GetCloseArchiveAfterCompress();
 																		}
-																		SetCloseArchiveAfterCompress(request.y());
+																		SetCloseArchiveAfterCompress(request.GetBool());
 																	}
 																	else
 																	{
-																		if (request.Xz("Files.FileHash"))
+																		if (request.IsNamed("Files.FileHash"))
 																		{
 																			// Only queries are answered; assigning a file hash
 																			// is silently ignored.
-																			if (request.N() && request.j() < fkb.F())
+																			if (request.IsRead() && request.GetIndex() < fkb.F())
 																			{
-																				return ((ArchiveEntry)fkb.s(request.j())).ls();
+																				return ((ArchiveEntry)fkb.s(request.GetIndex())).ls();
 																			}
 																		}
 																		else
 																		{
-																			if (request.Xz("forceZip64Format"))
+																			if (request.IsNamed("forceZip64Format"))
 																			{
-																				if (request.N())
+																				if (request.IsRead())
 																				{
 																					return "" + forceZip64;
 																				}
-																				forceZip64 = request.y();
+																				forceZip64 = request.GetBool();
 																			}
 																			else
 																			{
-																				if (request.Xz("usePlatformCompressionApi"))
+																				if (request.IsNamed("usePlatformCompressionApi"))
 																				{
-																					if (request.N())
+																					if (request.IsRead())
 																					{
 																						return "" + usePlatformCompressionApi;
 																					}
-																					usePlatformCompressionApi = request.y();
+																					usePlatformCompressionApi = request.GetBool();
 																				}
 																				else
 																				{
-																					if (request.Xz("VerifyPassword"))
+																					if (request.IsNamed("VerifyPassword"))
 																					{
-																						if (request.N())
+																						if (request.IsRead())
 																						{
-																							int fileIndex = request.j();
+																							int fileIndex = request.GetIndex();
 																							// A negative index verifies every entry, otherwise
 																							// only the one at that index.
 																							return "" + VerifyEntries(fileIndex);
