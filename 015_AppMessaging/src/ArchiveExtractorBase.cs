@@ -245,34 +245,34 @@ namespace App.Messaging
 
         protected internal override String GetOrSetOption(ConfigParser props)
         {
-            if (props.O("excludedattributes"))
+            if (props.IsNamed("excludedattributes"))
             {
-                if (props.A())
+                if (props.IsRead())
                 {
                     return this.Abort() ?? "";
                 }
 
-                ParseExcludedAttributes(props.L());
+                ParseExcludedAttributes(props.GetRawValue());
                 return "";
             }
-            else if (props.O("GuiAvailable"))
+            else if (props.IsNamed("GuiAvailable"))
             {
-                if (props.A())
+                if (props.IsRead())
                 {
                     return this.PP().ToString() ?? "";
                 }
 
-                this.RUK(props.s());
+                this.RUK(props.GetBool());
                 return "";
             }
-            else if (props.O("ExtractFilesOnly"))
+            else if (props.IsNamed("ExtractFilesOnly"))
             {
-                if (props.A())
+                if (props.IsRead())
                 {
                     return this.GetArchiveFileName().ToString() ?? "";
                 }
 
-                this.SetIgnoreErrors(props.s());
+                this.SetIgnoreErrors(props.GetBool());
                 return "";
             }
 

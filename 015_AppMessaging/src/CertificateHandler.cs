@@ -238,120 +238,120 @@ namespace App.Messaging
 
 		protected internal override string GetOrSetProperty(ConfigParser property)
 		{
-			if (property.O("CertValidityTime"))
+			if (property.IsNamed("CertValidityTime"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					return GetValidityDays() + "";
 				}
 				SetValidityDays(property.M());
 			}
-			else if (property.O("CertValidityOffset"))
+			else if (property.IsNamed("CertValidityOffset"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					return validityOffset + "";
 				}
 				validityOffset = property.M();
 			}
-			else if (property.O("CertKeyLength"))
+			else if (property.IsNamed("CertKeyLength"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					return GetKeyLength() + "";
 				}
 				SetKeyLength(property.M());
 			}
-			else if (property.O("CSP"))
+			else if (property.IsNamed("CSP"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					return GetCsp();
 				}
-				SetCsp(property.w());
+				SetCsp(property.GetRawValue());
 			}
-			else if (property.O("CertKeyType"))
+			else if (property.IsNamed("CertKeyType"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					return GetKeyType() + "";
 				}
 				SetKeyType(property.M());
 			}
-			else if (property.O("CertFriendlyName"))
+			else if (property.IsNamed("CertFriendlyName"))
 			{
-				if (property.A() && certificate != null)
+				if (property.IsRead() && certificate != null)
 				{
 					return certificate.GetIssuerName();
 				}
 			}
-			else if (property.O("CertificateOutputFormat"))
+			else if (property.IsNamed("CertificateOutputFormat"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					return StringUtilities.VZ(outputFormats, "|");
 				}
-				outputFormats = StringUtilities.M(property.w(), "|", true);
+				outputFormats = StringUtilities.M(property.GetRawValue(), "|", true);
 			}
-			else if (property.O("ExportFormat"))
+			else if (property.IsNamed("ExportFormat"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					return StringUtilities.VZ(exportFormats, "|");
 				}
-				exportFormats = StringUtilities.M(property.w(), "|", true);
+				exportFormats = StringUtilities.M(property.GetRawValue(), "|", true);
 			}
-			else if (property.O("CertComment"))
+			else if (property.IsNamed("CertComment"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					return comment;
 				}
-				comment = property.w();
+				comment = property.GetRawValue();
 			}
-			else if (property.O("ImportCertAction"))
+			else if (property.IsNamed("ImportCertAction"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					return importAction + "";
 				}
 				importAction = property.M();
 			}
-			else if (property.O("CertSignatureAlgorithm"))
+			else if (property.IsNamed("CertSignatureAlgorithm"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					return GetHashAlgorithm();
 				}
-				SetHashAlgorithm(property.w());
+				SetHashAlgorithm(property.GetRawValue());
 			}
-			else if (property.O("ReplaceKey"))
+			else if (property.IsNamed("ReplaceKey"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					return replaceKey + "";
 				}
-				replaceKey = property.s();
+				replaceKey = property.GetBool();
 			}
-			else if (property.O("KeyFormat"))
+			else if (property.IsNamed("KeyFormat"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					return PemKeyHelper.CertificateCounter + "";
 				}
 				PemKeyHelper.CertificateCounter = property.M();
 			}
-			else if (property.O("RequestSubjectAltNames"))
+			else if (property.IsNamed("RequestSubjectAltNames"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					return requestSubjectAltNames;
 				}
-				requestSubjectAltNames = property.L();
+				requestSubjectAltNames = property.GetRawValue();
 			}
-			else if (property.O("CertUsageFlags"))
+			else if (property.IsNamed("CertUsageFlags"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					if (certificate != null)
 					{
@@ -373,9 +373,9 @@ namespace App.Messaging
 					}
 				}
 			}
-			else if (property.O("CertUsage"))
+			else if (property.IsNamed("CertUsage"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					if (certificate != null)
 					{
@@ -389,7 +389,7 @@ namespace App.Messaging
 					try
 					{
 						certificate.SetWritable(true);
-						certificate.SetKeyUsages(property.w());
+						certificate.SetKeyUsages(property.GetRawValue());
 					}
 					finally
 					{
@@ -397,9 +397,9 @@ namespace App.Messaging
 					}
 				}
 			}
-			else if (property.O("SubjectAltNames"))
+			else if (property.IsNamed("SubjectAltNames"))
 			{
-				if (property.A())
+				if (property.IsRead())
 				{
 					if (certificate != null)
 					{
@@ -413,7 +413,7 @@ namespace App.Messaging
 					try
 					{
 						certificate.SetWritable(true);
-						certificate.SetSubjectAltNames(property.w());
+						certificate.SetSubjectAltNames(property.GetRawValue());
 					}
 					finally
 					{
@@ -423,21 +423,21 @@ namespace App.Messaging
 			}
 			else
 			{
-				if (property.O("CertIsGenerated") && property.A())
+				if (property.IsNamed("CertIsGenerated") && property.IsRead())
 				{
 					return (certificate != null && certificate.HasPrivateKey()) + "";
 				}
-				if (property.O("ExportedCert"))
+				if (property.IsNamed("ExportedCert"))
 				{
 					return StringUtilities.Tr((StringUtilities.TH(exportedCert) ? StringUtilities.g(8, exportedCert) : exportedCert));
 				}
-				if (property.O("CACertFilePaths"))
+				if (property.IsNamed("CACertFilePaths"))
 				{
-					if (property.A())
+					if (property.IsRead())
 					{
 						return caCertFilePaths;
 					}
-					caCertFilePaths = property.L();
+					caCertFilePaths = property.GetRawValue();
 				}
 				else
 				{

@@ -17,34 +17,29 @@ namespace App.Messaging
 		}
 
 		/// <summary>The setting's name as written.</summary>
-		public string j()
+		public string GetName()
 		{
 			return name;
 		}
 
 		/// <summary>Whether the request names this setting (case ignored).</summary>
-		public bool O(string settingName)
+		public bool IsNamed(string settingName)
 		{
 			return request.IsNamed(settingName);
 		}
 
 		/// <summary>Whether the request reads the setting.</summary>
-		public bool A()
+		public bool IsRead()
 		{
 			return request.IsRead();
 		}
 
-		public string w()
+		public string GetRawValue()
 		{
 			return request.GetRawValue();
 		}
 
-		public string L()
-		{
-			return request.GetRawValue();
-		}
-
-		public bool s()
+		public bool GetBool()
 		{
 			return request.GetBool();
 		}

@@ -30,11 +30,11 @@ namespace App.Messaging
 		/// </summary>
 		protected internal virtual string GetSettingValue(ConfigParser setting)
 		{
-			if (setting.O("Encoding") || setting.O("Charset"))
+			if (setting.IsNamed("Encoding") || setting.IsNamed("Charset"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 					return encoding;
-				x(setting.w());
+				x(setting.GetRawValue());
 				return "";
 			}
 			throw new MailException(MailException.InvalidArgument, "Unknown configuration setting.");

@@ -105,41 +105,41 @@ namespace App.Messaging
 		public string Config(string setting)
 		{
 			ConfigParser request = new ConfigParser(setting);
-			if (request.O("CacheContent"))
+			if (request.IsNamed("CacheContent"))
 				return BoolSetting(request, ref cacheContent);
-			if (request.O("TrackNameStackIndexes"))
+			if (request.IsNamed("TrackNameStackIndexes"))
 				return BoolSetting(request, ref trackIndexes);
-			if (request.O("FireEndElementBeforeStackUpdate"))
+			if (request.IsNamed("FireEndElementBeforeStackUpdate"))
 				return BoolSetting(request, ref fireEndBeforeStackUpdate);
-			if (request.O("FireEventsOnBrackets"))
+			if (request.IsNamed("FireEventsOnBrackets"))
 				return BoolSetting(request, ref fireEventsOnBrackets);
-			if (request.O("Charset"))
+			if (request.IsNamed("Charset"))
 			{
-				if (request.A())
+				if (request.IsRead())
 					return charset;
-				charset = request.w().Trim();
+				charset = request.GetRawValue().Trim();
 				return "";
 			}
-			if (request.O("InputFormat"))
+			if (request.IsNamed("InputFormat"))
 				return IntSetting(request, ref inputFormat);
-			if (request.O("StringProcessingOptions"))
+			if (request.IsNamed("StringProcessingOptions"))
 				return IntSetting(request, ref stringProcessingOptions);
 			throw new MirorelException("JSON", "Unknown setting: " + setting);
 		}
 
 		private static string BoolSetting(ConfigParser request, ref bool field)
 		{
-			if (request.A())
+			if (request.IsRead())
 				return field ? "True" : "False";
-			field = StringUtil.ParseBool(request.w().Trim(), false);
+			field = StringUtil.ParseBool(request.GetRawValue().Trim(), false);
 			return "";
 		}
 
 		private static string IntSetting(ConfigParser request, ref int field)
 		{
-			if (request.A())
+			if (request.IsRead())
 				return field.ToString(CultureInfo.InvariantCulture);
-			field = int.Parse(request.w().Trim(), CultureInfo.InvariantCulture);
+			field = int.Parse(request.GetRawValue().Trim(), CultureInfo.InvariantCulture);
 			return "";
 		}
 

@@ -1270,60 +1270,60 @@ namespace App.Messaging {
 			return true;
 		}
 		protected internal override string GetOrSetOption(ConfigParser option) {
-			if (option.O("encoding")) {
-				if (option.A()) {
+			if (option.IsNamed("encoding")) {
+				if (option.IsRead()) {
 					return this.TextEncoding;
 				}
-				this.SetTextEncoding(option.w());
+				this.SetTextEncoding(option.GetRawValue());
 				return "";
 			}
-			if (option.O("overwritereadonlyfiles")) {
-				if (option.A()) {
+			if (option.IsNamed("overwritereadonlyfiles")) {
+				if (option.IsRead()) {
 					return this.OverwriteReadOnly.ToString() ?? "";
 				}
-				this.OverwriteReadOnly = option.s();
+				this.OverwriteReadOnly = option.GetBool();
 				return "";
 			}
-			if (option.O("DeleteOnAbort")) {
-				if (option.A()) {
+			if (option.IsNamed("DeleteOnAbort")) {
+				if (option.IsRead()) {
 					return this.DeleteOnAbort.ToString() ?? "";
 				}
-				this.DeleteOnAbort = option.s();
+				this.DeleteOnAbort = option.GetBool();
 				return "";
 			}
-			if (option.O("CloseStreamAfterCompress")) {
-				if (option.A()) {
+			if (option.IsNamed("CloseStreamAfterCompress")) {
+				if (option.IsRead()) {
 					return this.CloseStreamAfterCompress.ToString() ?? "";
 				}
-				this.CloseStreamAfterCompress = option.s();
+				this.CloseStreamAfterCompress = option.GetBool();
 				return "";
 			}
-			if (option.O("CloseStreamAfterExtract")) {
-				if (option.A()) {
+			if (option.IsNamed("CloseStreamAfterExtract")) {
+				if (option.IsRead()) {
 					return this.CloseStreamAfterExtract.ToString() ?? "";
 				}
-				this.CloseStreamAfterExtract = option.s();
+				this.CloseStreamAfterExtract = option.GetBool();
 				return "";
 			}
-			if (option.O("WriteToFile")) {
-				if (option.A()) {
+			if (option.IsNamed("WriteToFile")) {
+				if (option.IsRead()) {
 					return this.WriteToFile.ToString() ?? "";
 				}
-				this.WriteToFile = option.s();
+				this.WriteToFile = option.GetBool();
 				return "";
 			}
-			if (option.O("PreserveModifiedTime")) {
-				if (option.A()) {
+			if (option.IsNamed("PreserveModifiedTime")) {
+				if (option.IsRead()) {
 					return this.PreserveModifiedTime.ToString() ?? "";
 				}
-				this.PreserveModifiedTime = option.s();
+				this.PreserveModifiedTime = option.GetBool();
 				return "";
 			}
-			if (option.O("fileHashAlgorithm")) {
-				if (option.A()) {
+			if (option.IsNamed("fileHashAlgorithm")) {
+				if (option.IsRead()) {
 					return this.FileHashAlgorithm ?? "";
 				}
-				this.FileHashAlgorithm = option.L();
+				this.FileHashAlgorithm = option.GetRawValue();
 				return "";
 			}
 			return base.GetOrSetOption(option);

@@ -124,63 +124,63 @@ namespace App.Messaging
         /// </summary>
         protected internal override string GetSettingValue( ConfigParser setting )
         {
-            if ( setting.O( "IgnoreBadAttributePrefixes" ) )
+            if ( setting.IsNamed( "IgnoreBadAttributePrefixes" ) )
             {
-                if (setting.A())
+                if (setting.IsRead())
                     return GetIgnoreBadAttributePrefixes().ToString() ?? "";
-                SetIgnoreBadAttributePrefixes(  setting.s() );
+                SetIgnoreBadAttributePrefixes(  setting.GetBool() );
             }
-            else if ( setting.O( "IgnoreBadElementPrefixes" ) )
+            else if ( setting.IsNamed( "IgnoreBadElementPrefixes" ) )
             {
-                if ( setting.A() )
+                if ( setting.IsRead() )
                     return GetIgnoreBadElementPrefixes().ToString() ?? "";
-                SetIgnoreBadElementPrefixes(  setting.s() );
+                SetIgnoreBadElementPrefixes(  setting.GetBool() );
             }
-            else if ( setting.O( "CacheContent" ) )
+            else if ( setting.IsNamed( "CacheContent" ) )
             {
-                if ( setting.A() )
+                if ( setting.IsRead() )
                     return IsCacheContent().ToString() ?? "";
-                SetCacheContent( setting.s() );
+                SetCacheContent( setting.GetBool() );
             }
-            else if ( setting.O( "HTMLComments" ) )
+            else if ( setting.IsNamed( "HTMLComments" ) )
             {
-                if ( setting.A() )
+                if ( setting.IsRead() )
                     return htmlComments.ToString() ?? "";
-                htmlComments = setting.s();
+                htmlComments = setting.GetBool();
             }
-            else if ( setting.O("ResolveXPathOnSet") )
+            else if ( setting.IsNamed("ResolveXPathOnSet") )
             {
-                if ( setting.A() )
+                if ( setting.IsRead() )
                     return resolveXPathOnSet.ToString() ?? "";
-                resolveXPathOnSet = setting.s();
+                resolveXPathOnSet = setting.GetBool();
             }
-            else if ( setting.O( "CustomNamespace" ) )
+            else if ( setting.IsNamed( "CustomNamespace" ) )
             {
-                if ( setting.A() )
+                if ( setting.IsRead() )
                     return "";
-                AddNamespace( setting.w() );
+                AddNamespace( setting.GetRawValue() );
             }
-            else if ( setting.O("PreserveWhitespace") )
+            else if ( setting.IsNamed("PreserveWhitespace") )
             {
-                if (setting.A())
+                if (setting.IsRead())
                     return preserveWhitespace.ToString() ?? "";
-                preserveWhitespace = setting.s();
+                preserveWhitespace = setting.GetBool();
             }
-            else if ( setting.O("ErrorOnEmptyAttr") )
+            else if ( setting.IsNamed("ErrorOnEmptyAttr") )
             {
-                if ( setting.A() )
+                if ( setting.IsRead() )
                     return errorOnEmptyAttr.ToString() ?? "";
-                errorOnEmptyAttr = setting.s();
+                errorOnEmptyAttr = setting.GetBool();
             }
-            else if ( setting.O( "HasXPath" ) && !setting.A())
+            else if ( setting.IsNamed( "HasXPath" ) && !setting.IsRead())
             {
-                return NodeExists( setting.w() ).ToString() ?? "";
+                return NodeExists( setting.GetRawValue() ).ToString() ?? "";
             }
-            else if ( setting.O( "CheckPendingException" ) )
+            else if ( setting.IsNamed( "CheckPendingException" ) )
             {
-                if ( setting.A() )
+                if ( setting.IsRead() )
                     return checkPendingException.ToString() ?? "";
-                checkPendingException = setting.s();
+                checkPendingException = setting.GetBool();
             }
             else
                 return base.GetSettingValue( setting );

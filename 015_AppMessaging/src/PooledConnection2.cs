@@ -306,19 +306,19 @@ namespace App.Messaging
         /// </summary>
         internal string ApplyConnectionProperty(ConfigParser property)
         {
-            if (property.O("Timeout"))
+            if (property.IsNamed("Timeout"))
             {
-                if (property.A())
+                if (property.IsRead())
                 {
                     return StringUtil.IntToString(this.session.GetTimeoutSeconds());
                 }
                 // Set as a session property: SetConnectionProperty ignores it once the session
                 // is open, and Config only runs on one.
-                this.session.SetProperty("Timeout", property.L());
+                this.session.SetProperty("Timeout", property.GetRawValue());
             }
-            else if (property.O("FlatProcedureResults"))
+            else if (property.IsNamed("FlatProcedureResults"))
             {
-                if (property.A())
+                if (property.IsRead())
                 {
                     // Reports the flag as the literal strings "True" or "False".
                     if (!this.session.IsTraceEnabled())
@@ -329,24 +329,24 @@ namespace App.Messaging
                 }
                 else
                 {
-                    this.session.SetTraceEnabled(property.s());
+                    this.session.SetTraceEnabled(property.GetBool());
                 }
             }
             else
             {
-                string text = StringUtil.ToLower(property.j());
+                string text = StringUtil.ToLower(property.GetName());
                 if (this.extraProperties.ContainsKey(text))
                 {
                     // A read of a key never set falls through to return "", and nothing is added.
-                    if (property.A())
+                    if (property.IsRead())
                     {
                         return (string)this.extraProperties[text];
                     }
-                    this.extraProperties[text] = property.w();
+                    this.extraProperties[text] = property.GetRawValue();
                 }
-                else if (!property.A())
+                else if (!property.IsRead())
                 {
-                    this.extraProperties.Add(text, property.w());
+                    this.extraProperties.Add(text, property.GetRawValue());
                 }
             }
             return "";

@@ -348,506 +348,506 @@ namespace App.Messaging
 
 		protected internal override string GetSetOption(ConfigParser setting)
 		{
-			if (setting.O("Domain"))
+			if (setting.IsNamed("Domain"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return domainName;
 				}
-				domainName = setting.L();
+				domainName = setting.GetRawValue();
 			}
-			else if (setting.O("ShareLocalPort"))
+			else if (setting.IsNamed("ShareLocalPort"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return connectionImpl.GetFlagFourteen().ToString();
 				}
-				connectionImpl.SetFlagFourteen(setting.s());
+				connectionImpl.SetFlagFourteen(setting.GetBool());
 			}
-			else if (setting.O("LocalHost"))
+			else if (setting.IsNamed("LocalHost"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return this.GetLocalHost();
 				}
-				SetLocalHost(setting.w());
+				SetLocalHost(setting.GetRawValue());
 			}
-			else if (setting.O("LocalPort"))
+			else if (setting.IsNamed("LocalPort"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return "" + this.GetLocalPort();
 				}
 				SetLocalPort(setting.M());
 			}
-			else if (setting.O("FirewallData"))
+			else if (setting.IsNamed("FirewallData"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return StringUtilities.Tx(this.GetFirewallData());
 				}
-				SetFirewallDataBytes(StringUtilities.mc(setting.L()));
+				SetFirewallDataBytes(StringUtilities.mc(setting.GetRawValue()));
 			}
-			else if (setting.O("FirewallListener"))
+			else if (setting.IsNamed("FirewallListener"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return GetFirewallListener().ToString();
 				}
-				this.SetFirewallListener(setting.s());
+				this.SetFirewallListener(setting.GetBool());
 			}
-			else if (setting.O("SingleLineMode"))
+			else if (setting.IsNamed("SingleLineMode"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return GetSingleLineMode().ToString();
 				}
-				SetSingleLineMode(setting.s());
+				SetSingleLineMode(setting.GetBool());
 			}
-			else if (setting.O("TcpNoDelay"))
+			else if (setting.IsNamed("TcpNoDelay"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return GetTcpNoDelay().ToString();
 				}
-				this.SetTcpNoDelay(setting.s());
+				this.SetTcpNoDelay(setting.GetBool());
 			}
-			else if (setting.O("InBufferSize"))
+			else if (setting.IsNamed("InBufferSize"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return "" + this.GetInBufferSize();
 				}
 				this.SetInBufferSize(setting.M());
 			}
-			else if (setting.O("OutBufferSize"))
+			else if (setting.IsNamed("OutBufferSize"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return "" + this.GetOutBufferSize();
 				}
 				SetOutBufferSize(setting.M());
 			}
-			else if (setting.O("MaxLineLength"))
+			else if (setting.IsNamed("MaxLineLength"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return "" + this.GetMaxLineLength();
 				}
 				SetMaxLineLength(setting.M());
 			}
-			else if (setting.O("UseHTTPPolicyFileMethod"))
+			else if (setting.IsNamed("UseHTTPPolicyFileMethod"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return this.GetUseHttpPolicyFileMethod().ToString();
 				}
-				SetUseHttpPolicyFileMethod(setting.s());
+				SetUseHttpPolicyFileMethod(setting.GetBool());
 			}
-			else if (setting.O("hf13FireConnectionStatusFromMainThread"))
+			else if (setting.IsNamed("hf13FireConnectionStatusFromMainThread"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return fireFromMainThread.ToString();
 				}
-				fireFromMainThread = setting.s();
+				fireFromMainThread = setting.GetBool();
 			}
-			else if (setting.O("HF12FireFromMasterThread"))
+			else if (setting.IsNamed("HF12FireFromMasterThread"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return base.v().ToString();
 				}
-				H(setting.s());
+				H(setting.GetBool());
 			}
-			else if (setting.O("UseIPv6"))
+			else if (setting.IsNamed("UseIPv6"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return this.GetUseIPv6().ToString();
 				}
-				if (setting.w().Trim().Equals("" + 2))
+				if (setting.GetRawValue().Trim().Equals("" + 2))
 				{
 					this.SetIPv6Version(setting.M());
 				}
 				else
 				{
-					SetUseIPv6Flag(setting.s());
+					SetUseIPv6Flag(setting.GetBool());
 				}
 			}
-			else if (setting.O("MaxTransferRate"))
+			else if (setting.IsNamed("MaxTransferRate"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return "" + GetMaxTransferRateLong();
 				}
 				this.SetMaxTransferRateLong(setting.B());
 			}
-			else if (setting.O("RaiseProxyReadErrors"))
+			else if (setting.IsNamed("RaiseProxyReadErrors"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return raiseProxyReadErrors.ToString();
 				}
-				raiseProxyReadErrors = setting.s();
+				raiseProxyReadErrors = setting.GetBool();
 			}
-			else if (setting.O("RecvBufferSize"))
+			else if (setting.IsNamed("RecvBufferSize"))
 			{
 				if (connectionImpl is SocketEventForwarder)
 				{
 					SocketEventForwarder forwarder = (SocketEventForwarder) connectionImpl;
-					if (setting.A())
+					if (setting.IsRead())
 					{
 						return "" + forwarder.p();
 					}
 					forwarder.p(setting.M());
 				}
 			}
-			else if (setting.O("IgnoreResetErrors"))
+			else if (setting.IsNamed("IgnoreResetErrors"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return connectionImpl.GetFlagFour().ToString();
 				}
-				connectionImpl.SetFlagFour(setting.s());
+				connectionImpl.SetFlagFour(setting.GetBool());
 			}
-			else if (setting.O("MustUseThreadPool"))
+			else if (setting.IsNamed("MustUseThreadPool"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return connectionImpl.GetFlagFive().ToString();
 				}
-				connectionImpl.SetFlagFive(setting.s());
+				connectionImpl.SetFlagFive(setting.GetBool());
 			}
-			else if (setting.O("Blocking"))
+			else if (setting.IsNamed("Blocking"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return connectionImpl.GetFlagThree().ToString();
 				}
-				connectionImpl.SetFlagThree(setting.s());
+				connectionImpl.SetFlagThree(setting.GetBool());
 			}
-			else if (setting.O("ForceDisconnectOnSSLExpiredContext"))
+			else if (setting.IsNamed("ForceDisconnectOnSSLExpiredContext"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return IsThreadPoolMode().ToString();
 				}
-				SetIgnoreResetErrors(setting.s());
+				SetIgnoreResetErrors(setting.GetBool());
 			}
-			else if (setting.O("CertChainFlags"))
+			else if (setting.IsNamed("CertChainFlags"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return "" + this.certChainFlags;
 				}
 				this.certChainFlags = setting.M();
 			}
-			else if (setting.O("GracefullyShutDownSSL"))
+			else if (setting.IsNamed("GracefullyShutDownSSL"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return connectionImpl.GetFlagFifteen().ToString();
 				}
-				connectionImpl.SetFlagFifteen(setting.s());
+				connectionImpl.SetFlagFifteen(setting.GetBool());
 			}
-			else if (setting.O("SSLAlgorithmList"))
+			else if (setting.IsNamed("SSLAlgorithmList"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return this.GetSslEnabledCipherSuites();
 				}
-				this.SetSslEnabledCipherSuites(setting.L());
+				this.SetSslEnabledCipherSuites(setting.GetRawValue());
 			}
-			else if (setting.O("SSLSecurityFlags"))
+			else if (setting.IsNamed("SSLSecurityFlags"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return "" + this.GetSslSecurityFlags();
 				}
 				SetSslSecurityFlags(setting.M());
 			}
-			else if (setting.O("TLS12SignatureAlgorithms"))
+			else if (setting.IsNamed("TLS12SignatureAlgorithms"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return tls12SignatureAlgorithms;
 				}
-				tls12SignatureAlgorithms = ValidateTls12SignatureAlgorithms(setting.w());
+				tls12SignatureAlgorithms = ValidateTls12SignatureAlgorithms(setting.GetRawValue());
 			}
-			else if (setting.O("ALPNExtension"))
+			else if (setting.IsNamed("ALPNExtension"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return alpnExtension;
 				}
-				alpnExtension = setting.w();
+				alpnExtension = setting.GetRawValue();
 			}
-			else if (setting.O("AllowWeakDHKeys"))
+			else if (setting.IsNamed("AllowWeakDHKeys"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return allowWeakDhKeys.ToString();
 				}
-				allowWeakDhKeys = setting.s();
+				allowWeakDhKeys = setting.GetBool();
 			}
-			else if (setting.O("SSLIncludeCertChain"))
+			else if (setting.IsNamed("SSLIncludeCertChain"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return this.GetSslIncludeCertChain().ToString();
 				}
-				this.SetSslIncludeCertChain(setting.s());
+				this.SetSslIncludeCertChain(setting.GetBool());
 			}
-			else if (setting.O("SSLEnabledCipherSuites"))
+			else if (setting.IsNamed("SSLEnabledCipherSuites"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return this.GetSslEnabledCipherSuites();
 				}
-				this.SetSslEnabledCipherSuites(setting.L());
+				this.SetSslEnabledCipherSuites(setting.GetRawValue());
 			}
-			else if (setting.O("ReuseSSLSession"))
+			else if (setting.IsNamed("ReuseSSLSession"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return GetReuseSslSession().ToString();
 				}
-				this.SetReuseSslSession(setting.s());
+				this.SetReuseSslSession(setting.GetBool());
 			}
-			else if (setting.O("SSLProvider"))
+			else if (setting.IsNamed("SSLProvider"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return this.GetSslProvider() ?? "";
 				}
-				SetSslProvider(setting.w());
+				SetSslProvider(setting.GetRawValue());
 			}
-			else if (setting.O("SSLCipherStrength"))
+			else if (setting.IsNamed("SSLCipherStrength"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return "" + GetSslCipherStrength();
 				}
 				SetSslCipherStrength(setting.M());
 			}
-			else if (setting.O("SSLEnabledProtocols"))
+			else if (setting.IsNamed("SSLEnabledProtocols"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return "" + this.GetSslEnabledProtocols();
 				}
 				SetSslEnabledProtocols(setting.M());
 			}
-			else if (setting.O("SSLClientMode"))
+			else if (setting.IsNamed("SSLClientMode"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return this.GetSslClientMode().ToString();
 				}
-				this.SetSslClientMode(setting.s());
+				this.SetSslClientMode(setting.GetBool());
 			}
-			else if (setting.O("UseDefaultCredentials"))
+			else if (setting.IsNamed("UseDefaultCredentials"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return this.GetUseDefaultCredentials().ToString();
 				}
-				this.SetUseDefaultCredentials(setting.s());
+				this.SetUseDefaultCredentials(setting.GetBool());
 			}
-			else if (setting.O("AcceptAnyServerCert"))
+			else if (setting.IsNamed("AcceptAnyServerCert"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return GetAcceptAnyServerCert().ToString();
 				}
-				SetAcceptAnyServerCert(setting.s());
+				SetAcceptAnyServerCert(setting.GetBool());
 			}
-			else if (setting.O("SSLEnableRenegotiation"))
+			else if (setting.IsNamed("SSLEnableRenegotiation"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return GetSslRenegotiation().ToString();
 				}
-				this.SetSslRenegotiation(setting.s());
+				this.SetSslRenegotiation(setting.GetBool());
 			}
-			else if (setting.O("ExtendedProtection"))
+			else if (setting.IsNamed("ExtendedProtection"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return extendedProtection.ToString();
 				}
-				extendedProtection = setting.s();
+				extendedProtection = setting.GetBool();
 			}
-			else if (setting.O("FirewallAutoDetect"))
+			else if (setting.IsNamed("FirewallAutoDetect"))
 			{
 				if (firewallSettings == null)
 				{
 					firewallSettings = new qiP();
 				}
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return firewallSettings.y().ToString();
 				}
-				firewallSettings.j(setting.s());
+				firewallSettings.j(setting.GetBool());
 			}
-			else if (setting.O("FirewallType"))
+			else if (setting.IsNamed("FirewallType"))
 			{
 				if (firewallSettings == null)
 				{
 					firewallSettings = new qiP();
 				}
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return "" + firewallSettings.k();
 				}
 				firewallSettings.c(setting.M());
 			}
-			else if (setting.O("FirewallHost"))
+			else if (setting.IsNamed("FirewallHost"))
 			{
 				if (firewallSettings == null)
 				{
 					firewallSettings = new qiP();
 				}
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return firewallSettings.F();
 				}
-				firewallSettings.u(setting.w());
+				firewallSettings.u(setting.GetRawValue());
 			}
-			else if (setting.O("FirewallPort"))
+			else if (setting.IsNamed("FirewallPort"))
 			{
 				if (firewallSettings == null)
 				{
 					firewallSettings = new qiP();
 				}
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return "" + firewallSettings.w();
 				}
 				firewallSettings.i(setting.M());
 			}
-			else if (setting.O("FirewallUser"))
+			else if (setting.IsNamed("FirewallUser"))
 			{
 				if (firewallSettings == null)
 				{
 					firewallSettings = new qiP();
 				}
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return firewallSettings.O();
 				}
-				firewallSettings.x(setting.w());
+				firewallSettings.x(setting.GetRawValue());
 			}
-			else if (setting.O("FirewallPassword"))
+			else if (setting.IsNamed("FirewallPassword"))
 			{
 				if (firewallSettings == null)
 				{
 					firewallSettings = new qiP();
 				}
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return firewallSettings.u();
 				}
-				firewallSettings.N(setting.w());
+				firewallSettings.N(setting.GetRawValue());
 			}
-			else if (setting.O("FirewallAuthorization"))
+			else if (setting.IsNamed("FirewallAuthorization"))
 			{
 				if (firewallSettings == null)
 				{
 					firewallSettings = new qiP();
 				}
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return firewallSettings.B();
 				}
-				firewallSettings.t(setting.w());
+				firewallSettings.t(setting.GetRawValue());
 			}
-			else if (setting.O("CloseStreamAfterTransfer"))
+			else if (setting.IsNamed("CloseStreamAfterTransfer"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return closeStreamAfterTransfer.ToString();
 				}
-				closeStreamAfterTransfer = setting.s();
+				closeStreamAfterTransfer = setting.GetBool();
 			}
-			else if (setting.O("UseSystemSSPI"))
+			else if (setting.IsNamed("UseSystemSSPI"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return useSystemSspi.ToString();
 				}
-				useSystemSspi = setting.s();
+				useSystemSspi = setting.GetBool();
 			}
-			else if (setting.O("KerberosSPN"))
+			else if (setting.IsNamed("KerberosSPN"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return kerberosSpn;
 				}
-				kerberosSpn = setting.w();
+				kerberosSpn = setting.GetRawValue();
 			}
-			else if (setting.O("TCPKeepAlive"))
+			else if (setting.IsNamed("TCPKeepAlive"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return GetTcpKeepAlive().ToString();
 				}
-				this.SetTcpKeepAlive(setting.s());
+				this.SetTcpKeepAlive(setting.GetBool());
 			}
-			else if (setting.O("KeepAliveTime"))
+			else if (setting.IsNamed("KeepAliveTime"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return "" + this.GetKeepAliveTime();
 				}
 				this.SetKeepAliveTime(setting.M());
 			}
-			else if (setting.O("KeepAliveInterval"))
+			else if (setting.IsNamed("KeepAliveInterval"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return "" + this.GetKeepAliveInterval();
 				}
 				this.SetKeepAliveInterval(setting.M());
 			}
-			else if (setting.O("LingerTime"))
+			else if (setting.IsNamed("LingerTime"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return "" + this.GetLingerTime();
 				}
 				this.SetLingerTime(setting.M());
 			}
-			else if (setting.O("Linger"))
+			else if (setting.IsNamed("Linger"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return this.GetLinger().ToString();
 				}
-				this.SetLinger(setting.s());
+				this.SetLinger(setting.GetBool());
 			}
-			else if (setting.O("NoLMResponseNTLMv1"))
+			else if (setting.IsNamed("NoLMResponseNTLMv1"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return noLmResponse.ToString();
 				}
-				noLmResponse = setting.s();
+				noLmResponse = setting.GetBool();
 			}
-			else if (setting.O("UseNTLMV2"))
+			else if (setting.IsNamed("UseNTLMV2"))
 			{
-				if (setting.A())
+				if (setting.IsRead())
 				{
 					return this.GetUseNtlmV2().ToString();
 				}
-				this.SetUseNtlmV2(setting.s());
+				this.SetUseNtlmV2(setting.GetBool());
 			}
 			else
 			{
-				if (setting.O("KerberosLog") || setting.O("NegotiateLog"))
+				if (setting.IsNamed("KerberosLog") || setting.IsNamed("NegotiateLog"))
 				{
-					if (setting.A())
+					if (setting.IsRead())
 					{
 						if (negotiateAuth == null)
 						{
@@ -856,53 +856,53 @@ namespace App.Messaging
 						return negotiateAuth.O();
 					}
 				}
-				if (setting.O("HTTPErrorEncoding"))
+				if (setting.IsNamed("HTTPErrorEncoding"))
 				{
-					if (setting.A())
+					if (setting.IsRead())
 					{
 						return httpErrorEncoding;
 					}
-					httpErrorEncoding = setting.w();
+					httpErrorEncoding = setting.GetRawValue();
 				}
-				else if (setting.O("ConnectionTimeout"))
+				else if (setting.IsNamed("ConnectionTimeout"))
 				{
-					if (setting.A())
+					if (setting.IsRead())
 					{
 						return "" + connectionTimeout;
 					}
 					connectionTimeout = setting.M();
 				}
-				else if (setting.O("CACertFilePaths"))
+				else if (setting.IsNamed("CACertFilePaths"))
 				{
-					if (setting.A())
+					if (setting.IsRead())
 					{
 						return caCertFilePaths ?? "";
 					}
-					caCertFilePaths = setting.L();
+					caCertFilePaths = setting.GetRawValue();
 				}
-				else if (setting.O("TLS13SignatureAlgorithms"))
+				else if (setting.IsNamed("TLS13SignatureAlgorithms"))
 				{
-					if (setting.A())
+					if (setting.IsRead())
 					{
 						return tls13SignatureAlgorithms;
 					}
-					tls13SignatureAlgorithms = ValidateTls13SignatureAlgorithms(setting.w());
+					tls13SignatureAlgorithms = ValidateTls13SignatureAlgorithms(setting.GetRawValue());
 				}
-				else if (setting.O("TLS13DHEGroups"))
+				else if (setting.IsNamed("TLS13DHEGroups"))
 				{
-					if (setting.A())
+					if (setting.IsRead())
 					{
 						return tls13DheGroups;
 					}
-					tls13DheGroups = ValidateTls13DheGroups(setting.w());
+					tls13DheGroups = ValidateTls13DheGroups(setting.GetRawValue());
 				}
-				else if (setting.O("ProxyExceptionsList"))
+				else if (setting.IsNamed("ProxyExceptionsList"))
 				{
-					if (setting.A())
+					if (setting.IsRead())
 					{
 						return GetProxyExceptions();
 					}
-					SetProxyExceptions(setting.L());
+					SetProxyExceptions(setting.GetRawValue());
 				}
 				else
 				{

@@ -60,18 +60,18 @@ namespace App.Messaging
 		public string jo(string setting)
 		{
 			ConfigParser request = new ConfigParser(setting);
-			if (request.O("StringProcessingOptions"))
+			if (request.IsNamed("StringProcessingOptions"))
 			{
-				if (request.A())
+				if (request.IsRead())
 					return stringProcessingOptions.ToString(CultureInfo.InvariantCulture);
-				stringProcessingOptions = int.Parse(request.w().Trim(), CultureInfo.InvariantCulture);
+				stringProcessingOptions = int.Parse(request.GetRawValue().Trim(), CultureInfo.InvariantCulture);
 				return "";
 			}
-			if (request.O("DisableEvalEntityEvent"))
+			if (request.IsNamed("DisableEvalEntityEvent"))
 			{
-				if (request.A())
+				if (request.IsRead())
 					return disableEntityEvent.ToString();
-				disableEntityEvent = request.s();
+				disableEntityEvent = request.GetBool();
 				return "";
 			}
 			return parser.d(setting);
