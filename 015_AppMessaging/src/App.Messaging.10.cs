@@ -433,7 +433,7 @@ namespace App.Messaging
                 if (path[index] == '[')
                 {
                     inBrackets = true;
-                    this.segmentBuilder.s(0);
+                    this.segmentBuilder.SetLength(0);
                 }
                 else if (path[index] == ']')
                 {
@@ -452,7 +452,7 @@ namespace App.Messaging
                     {
                         this.pathBuilder.RCa(this.segmentBuilder.ToString());
                     }
-                    this.segmentBuilder.s(0);
+                    this.segmentBuilder.SetLength(0);
                 }
                 else if (inBrackets)
                 {
@@ -491,7 +491,7 @@ namespace App.Messaging
             // or when the index threshold is 0.
             int start = 0;
             int position = path.IndexOf("[0]");
-            this.pathBuilder.s(0);
+            this.pathBuilder.SetLength(0);
             // Position 0 cannot occur because the path always starts with "/json", so "position >
             // 0" is enough to mean "found".
             while (position > 0)
@@ -514,7 +514,7 @@ namespace App.Messaging
             {
                 path = this.pathBuilder.ToString();
             }
-            this.pathBuilder.s(0);
+            this.pathBuilder.SetLength(0);
             int lastSlash = path.LastIndexOf('/');
             // Adjacent indexes in the parent part are split into separate steps, so "a[0][1]/b"
             // becomes "a[0]/[1]/b". This matches how OnStartToken writes a "/" before each
@@ -524,8 +524,8 @@ namespace App.Messaging
             path = this.pathBuilder.ToString();
             // Both scratch builders are shared by every call, so they are emptied before
             // returning.
-            this.pathBuilder.s(0);
-            this.segmentBuilder.s(0);
+            this.pathBuilder.SetLength(0);
+            this.segmentBuilder.SetLength(0);
             return path;
         }
 
@@ -1279,7 +1279,7 @@ namespace App.Messaging
                     if (this.hasRepeatPaths && this.repeatPaths.Contains((object)repeatPath))
                     {
                         this.RepeatMatchedPath = repeatPath;
-                        this.RepeatPathBuffer.s(0);
+                        this.RepeatPathBuffer.SetLength(0);
                         this.RepeatPathStarts = new int[this.FullPathStarts.Length];
                         for (int depth = 0; depth <= this.pathDepth; depth++)
                         {
@@ -1302,7 +1302,7 @@ namespace App.Messaging
                         this.RecordPath = this.LocalPath.ToString();
                         if (this.UseIndexedPaths)
                         {
-                            this.FullPath.s(0);
+                            this.FullPath.SetLength(0);
                             this.FullPath.RCa(this.LocalPath);
                             this.FullPathStarts = new int[this.LocalPathStarts.Length];
                             for (int depth = 0; depth <= this.pathDepth; depth++)
@@ -1428,7 +1428,7 @@ namespace App.Messaging
                 if (this.Parser.GetIndexAt(this.skipLevel) >= this.minRecordIndex)
                 {
                     skipping = true;
-                    this.CurrentValue.s(0);
+                    this.CurrentValue.SetLength(0);
                     this.ValueIsNull = true;
                 }
                 if (name.Equals("]") && level == this.skipLevel)
@@ -1740,7 +1740,7 @@ namespace App.Messaging
                                 int parentIndex = this.Parser.GetIndexAt(level - 1);
                                 if (parentIndex > 0)
                                 {
-                                    this.IndexSuffix.s(0);
+                                    this.IndexSuffix.SetLength(0);
                                     this.IndexSuffix.RCa(this.pathSeparator).RCa((object)parentIndex);
                                     generatedName = StringHelper.r(generatedName, 0, generatedName.Length - this.IndexSuffix.I);
                                 }
@@ -1777,7 +1777,7 @@ namespace App.Messaging
                             int parentIndex = this.Parser.GetIndexAt(level - 1);
                             if (parentIndex > 0)
                             {
-                                this.IndexSuffix.s(0);
+                                this.IndexSuffix.SetLength(0);
                                 this.IndexSuffix.RCa(this.pathSeparator).RCa((object)parentIndex);
                                 columnName = StringHelper.r(columnName, 0, columnName.Length - this.IndexSuffix.I);
                             }
@@ -1851,7 +1851,7 @@ namespace App.Messaging
             // build up into one joined value.
             if (!name.Equals("") || this.capturingNode || this.pushMode == JsonRecordReader.PushModeEachEntry)
             {
-                this.CurrentValue.s(0);
+                this.CurrentValue.SetLength(0);
                 this.ValueIsNull = true;
             }
             if (!isArrayValue)
@@ -2058,7 +2058,7 @@ namespace App.Messaging
                 values.Add((object)value);
                 record.i((object)values, column);
             }
-            this.CurrentValue.s(0);
+            this.CurrentValue.SetLength(0);
             this.ValueIsNull = true;
         }
 
@@ -2221,7 +2221,7 @@ namespace App.Messaging
                 // branch and are skipped here.
                 if (this.lastLevel != level || !this.lastName.Equals(name) || this.lastArrayIndex < 0)
                 {
-                    this.RowPathBuilder.s(0);
+                    this.RowPathBuilder.SetLength(0);
                     for (int depth = this.captureLevel; depth <= level; depth++)
                     {
                         if (!this.Parser.GetNameAt(depth).Equals("{"))
@@ -2341,14 +2341,14 @@ namespace App.Messaging
         /// </summary>
         private void PopPath()
         {
-            this.LocalPath.s(this.LocalPathStarts[this.pathDepth]);
+            this.LocalPath.SetLength(this.LocalPathStarts[this.pathDepth]);
             if (this.UseIndexedPaths)
             {
-                this.FullPath.s(this.FullPathStarts[this.pathDepth]);
+                this.FullPath.SetLength(this.FullPathStarts[this.pathDepth]);
             }
             if (this.hasRepeatPaths)
             {
-                this.RepeatPathBuffer.s(this.RepeatPathStarts[this.pathDepth]);
+                this.RepeatPathBuffer.SetLength(this.RepeatPathStarts[this.pathDepth]);
             }
             this.pathDepth--;
             if (this.hasArrayAliases)

@@ -82,7 +82,7 @@ namespace App.Messaging {
                                         normalized.RCa(content);
                                     }
                                     // Resets the bracket buffer so the next bracket starts empty.
-                                    bracket.s(0);
+                                    bracket.SetLength(0);
                                 } else if (inBracket) {
                                     bracket.RCa(trimmed[i]);
                                 } else {
@@ -92,7 +92,7 @@ namespace App.Messaging {
                             previous = trimmed[i];
                         }
                         if (normalized.ToString().Equals("/")) {
-                            normalized.s(0);
+                            normalized.SetLength(0);
                             normalized.RCa("/*");
                         }
                         pathCache.A(path, normalized.ToString());

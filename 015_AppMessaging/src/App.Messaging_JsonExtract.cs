@@ -107,7 +107,7 @@ namespace App.Messaging
 										{
 											newXPath.RCa(mark);
 										}
-										markTemp.s(0);
+										markTemp.SetLength(0);
 									}
 									else
 									{
@@ -126,7 +126,7 @@ namespace App.Messaging
 						}
 						if (newXPath.ToString().Equals("/"))
 						{
-							newXPath.s(0);
+							newXPath.SetLength(0);
 							newXPath.RCa("/*");
 						}
 						xpathCache.A(pathExpression, newXPath.ToString());

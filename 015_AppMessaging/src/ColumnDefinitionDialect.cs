@@ -63,7 +63,7 @@ namespace App.Messaging
 			}
 			if (sb.I > 0)
 			{
-				sb.Q(0, "PRIMARY KEY(");
+				sb.Insert(0, "PRIMARY KEY(");
 				sb.RCa(")");
 				return sb.ToString();
 			}

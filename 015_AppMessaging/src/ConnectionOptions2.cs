@@ -308,7 +308,7 @@ namespace App.Messaging {
       }
       // remove trailing comma
       if (csb.ToString().EndsWith(OPTION_DELIMITER)) {
-        csb.B(csb.I - 1, csb.I);
+        csb.Delete(csb.I - 1, csb.I);
       }
       return csb.ToString();
     }

@@ -560,7 +560,7 @@ namespace App.Messaging
 					{
 						if (dumpBuf.I > 0)
 						{
-							dumpBuf.Q(0, "[" + boxedData + "] ");
+							dumpBuf.Insert(0, "[" + boxedData + "] ");
 						}
 						else
 						{
@@ -700,7 +700,7 @@ namespace App.Messaging
 					{
 						if (dumpBuf.I > 0)
 						{
-							dumpBuf.Q(0, "[" + boxedData + "] ");
+							dumpBuf.Insert(0, "[" + boxedData + "] ");
 						}
 						else
 						{

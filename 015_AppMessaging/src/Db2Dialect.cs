@@ -197,7 +197,7 @@ namespace App.Messaging {
       if (sb.I > 0) {
         // The prefix is inserted at index 0 after the list is built, so the separator check can
         // rely on the builder being empty.
-        sb.Q(0, "PRIMARY KEY(");
+        sb.Insert(0, "PRIMARY KEY(");
         sb.RCa(")");
         return sb.ToString();
       }

@@ -152,7 +152,7 @@ namespace App.Messaging
 
 		protected internal void WriteKeyPredicate(DataRecord record)
 		{
-			KeyBuffer.s(0);
+			KeyBuffer.SetLength(0);
 			KeyBuffer.RCa("(");
 			KeyValues = "";
 			int keyCount = 0;
@@ -559,7 +559,7 @@ namespace App.Messaging
 
 		private string BuildEntry(RequestContext context, DataRecord record)
 		{
-			entryBuffer.s(0);
+			entryBuffer.SetLength(0);
 			WriteKeyPredicate(record);
 			if (FormatAsEntry)
 			{

@@ -108,7 +108,7 @@ namespace App.Messaging
 				else
 				{
 					depth = -1;
-					Path2.s(0);
+					Path2.SetLength(0);
 					PushSegment(Path.ToString());
 				}
 				this.elementStarted = true;
@@ -256,7 +256,7 @@ namespace App.Messaging
 			{
 				return;
 			}
-			Path2.s(offsets[depth]);
+			Path2.SetLength(offsets[depth]);
 			depth--;
 		}
 	}

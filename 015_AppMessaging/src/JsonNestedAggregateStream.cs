@@ -198,7 +198,7 @@ namespace App.Messaging {
             {
                 // The raw text and the captured flag are reset after every end token, even when an
                 // error occurs.
-                this.rawValue.s(0);
+                this.rawValue.SetLength(0);
                 this.valueCaptured = false;
             }
         }

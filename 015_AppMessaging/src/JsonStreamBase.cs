@@ -547,7 +547,7 @@ namespace App.Messaging {
             }
             // The value state is cleared after each emit so that the next member does not pick up
             // this one's text.
-            this.valueBuffer.s(0);
+            this.valueBuffer.SetLength(0);
             this.valueIsNull = true;
             // A scalar array element keeps the array's path pushed for the following elements;
             // every other case pops it.
@@ -637,7 +637,7 @@ namespace App.Messaging {
 
         protected internal void PopPath()
         {
-            this.currentPath.s(this.pathLengths[this.pathDepth]);
+            this.currentPath.SetLength(this.pathLengths[this.pathDepth]);
             this.pathDepth--;
         }
 

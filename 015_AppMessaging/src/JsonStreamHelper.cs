@@ -97,7 +97,7 @@ namespace App.Messaging {
                     else
                     {
                         inBracket = true;
-                        segment.s(0);
+                        segment.SetLength(0);
                     }
                 }
                 else if (path[index] == ']')
@@ -121,7 +121,7 @@ namespace App.Messaging {
                         {
                             result.RCa(segment.ToString());
                         }
-                        segment.s(0);
+                        segment.SetLength(0);
                     }
                 }
                 else if (inBracket)
@@ -155,8 +155,8 @@ namespace App.Messaging {
             {
                 path = StringHelper.r(path, 0, path.Length - 1);
             }
-            result.s(0);
-            segment.s(0);
+            result.SetLength(0);
+            segment.SetLength(0);
             return path;
         }
 

@@ -305,7 +305,7 @@ namespace App.Messaging
 			roots.Clear();
 			currentNode = null;
 			lastValue = null;
-			output.s(0);
+			output.SetLength(0);
 		}
 
 		/// <summary>
@@ -622,7 +622,7 @@ namespace App.Messaging
 		/// </summary>
 		public override string ToString()
 		{
-			output.s(0);
+			output.SetLength(0);
 			for (int index = 0; index < roots.v(); index++)
 			{
 				((JsonNode) roots.v(index)).s("", output, this.includeEmpty);

@@ -97,7 +97,7 @@ namespace App.Messaging
                     e.OutputStream.Wb(g);
                     e.OutputStream.Ym();
                 }
-                this.Buffer.s(0);
+                this.Buffer.SetLength(0);
             }
             catch (Exception i)
             {

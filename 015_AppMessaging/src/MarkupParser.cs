@@ -309,7 +309,7 @@ namespace App.Messaging
         {
             string text = captureBuffer.ToString();
             int length = F( text );
-            captureBuffer.s( 0 );
+            captureBuffer.SetLength( 0 );
             if ( state == StateDone || state == StateData )
                 if ( length >= 1 && text[length - 1] == '<' )
                 {
@@ -343,10 +343,10 @@ namespace App.Messaging
             lastChar = ' ';
             prevChar = ' ';
             inScript = false;
-            this.data.s( 0 );
-            entity.s( 0 );
-            token.s( 0 );
-            this.entityValue.s( 0 );
+            this.data.SetLength( 0 );
+            entity.SetLength( 0 );
+            token.SetLength( 0 );
+            this.entityValue.SetLength( 0 );
             this.elementName = "";
             attributeName = "";
             // Everything tied to a single document is cleared here. Options, handler, name cache,
@@ -361,9 +361,9 @@ namespace App.Messaging
             Namespaces.Clear();
             defaultNamespace = emptyNamespace;
             if ( RawBuffer != null )
-                RawBuffer.s( 0 );
+                RawBuffer.SetLength( 0 );
             if ( captureBuffer != null )
-                captureBuffer.s( 0 );
+                captureBuffer.SetLength( 0 );
             // The encoding goes back to UTF-8 for each new document. A later XML declaration may
             // change it.
             x( "utf-8" );
@@ -1066,7 +1066,7 @@ namespace App.Messaging
                         return;  // don't clear data
                     }
             }
-            this.data.s( 0 );
+            this.data.SetLength( 0 );
         }
 
         /// <summary>
@@ -1078,7 +1078,7 @@ namespace App.Messaging
         {
             // Text read before the entity is reported first, so events stay in document order.
             Flush( 0 );  // add preserved characters
-            this.entityValue.s( 0 );
+            this.entityValue.SetLength( 0 );
             string name = entity.ToString();
             if ( buildDom )
             {
@@ -1120,7 +1120,7 @@ namespace App.Messaging
                     this.entityValue.RCa( terminator );
             }
             OnEntity( name, this.entityValue ); // fire entity
-            entity.s( 0 );  // clear entity data
+            entity.SetLength( 0 );  // clear entity data
         }
 
         /// <summary>
@@ -1131,7 +1131,7 @@ namespace App.Messaging
         {
             Flush( 0 );
             this.elementName = token.ToString();
-            token.s( 0 );
+            token.SetLength( 0 );
             attributeName = "";
             PushNamespaceScope();  // push new namespace set
             if ( checkBalance )
@@ -1141,7 +1141,7 @@ namespace App.Messaging
         private void EndAttributeName()
         {
             attributeName = token.ToString();
-            token.s( 0 );
+            token.SetLength( 0 );
         }
 
         /// <summary>
@@ -1184,7 +1184,7 @@ namespace App.Messaging
                 AddAttribute( name.a, name.F, name.B, token.ToString() );
             }
             attributeName = "";
-            token.s( 0 );
+            token.SetLength( 0 );
         }
 
         /// <summary>
@@ -1193,7 +1193,7 @@ namespace App.Messaging
         /// </summary>
         private void CloseEmptyElement()
         {
-            token.s( 0 );
+            token.SetLength( 0 );
             token.RCa( elementName );
             OpenElement( SelfClosing );
             CloseElement( SelfClosing ); // close element
@@ -1275,14 +1275,14 @@ namespace App.Messaging
             // If no outer scope declares the empty prefix, defaultNamespace is reset to the empty
             // entry here.
             defaultNamespace = FindNamespace( "" ) ?? emptyNamespace;
-            token.s( 0 );
+            token.SetLength( 0 );
         }
 
         private void EndComment()
         {
             Flush( 0 );
             OnComment( token.ToString() );  // comment
-            token.s( 0 );
+            token.SetLength( 0 );
         }
 
         /// <summary>
@@ -1316,14 +1316,14 @@ namespace App.Messaging
 
             OnXmlDeclaration( text );
             Attributes.Clear();
-            token.s( 0 );
+            token.SetLength( 0 );
         }
 
         private void EndDoctype()
         {
             Flush( 0 );
             OnDeclaration( token.ToString() );  // DOCTYPE
-            token.s( 0 );
+            token.SetLength( 0 );
         }
 
         /// <summary>
@@ -1335,8 +1335,8 @@ namespace App.Messaging
             OnEvdefen( token.ToString().Trim(), data.ToString() );  // EVDEFEN
             if ( buildDom && token.ToString().Equals( "EVDEFEN" ) && RootNode != null )
                 RootNode.n.RCa( this.data );
-            token.s( 0 );
-            data.s( 0 );
+            token.SetLength( 0 );
+            data.SetLength( 0 );
         }
 
         /// <summary>
@@ -1565,7 +1565,7 @@ namespace App.Messaging
                     switch ( c )
                     {
                         case '&':
-                            entity.s( 0 );
+                            entity.SetLength( 0 );
                             state = StateDataEntity;
                             break;
                         case '<':
@@ -1577,7 +1577,7 @@ namespace App.Messaging
                             // tag begins, so the whitespace between text and a tag is reported
                             // apart from the text.
                             Flush( 2 );
-                            token.s( 0 );
+                            token.SetLength( 0 );
                             state = StateTagOpen;
                             break;
                         case '\n':
@@ -1620,14 +1620,14 @@ namespace App.Messaging
                     }
                     if ( c == '!' )
                     {
-                        token.s( 0 );
+                        token.SetLength( 0 );
                         Flush( 0 );
                         state = StateMarkupDeclaration;  // a comment, EVDEFEN or DOCTYPE
                         break;
                     }
                     if ( c == '?' )
                     {
-                        token.s( 0 );
+                        token.SetLength( 0 );
                         Flush( 0 );
                         state = StateProcessingInstruction;  // XML declaration
                         break;
@@ -1770,7 +1770,7 @@ namespace App.Messaging
                             state = StateQuotedValue;  // end value (quotes)
                             break;
                         case '&':
-                            entity.s( 0 );
+                            entity.SetLength( 0 );
                             state = StateUnquotedEntity;  // entity
                             break;
                         default:
@@ -1782,7 +1782,7 @@ namespace App.Messaging
                 case StateUnquotedValue:  // unquoted attribute value
                     if ( c == '&' )
                     {
-                        entity.s( 0 );
+                        entity.SetLength( 0 );
                         state = StateUnquotedEntity;  // entity
                         break;
                     }
@@ -1792,7 +1792,7 @@ namespace App.Messaging
                         // last token character removes it, so the value is "c" and the element
                         // closes itself.
                         if ( c == '>' && lastChar == '/' )
-                            token.s( token.I - 1 );
+                            token.SetLength( token.I - 1 );
                         EndAttribute();
                         if ( c == '>' )
                         {
@@ -1812,7 +1812,7 @@ namespace App.Messaging
                     switch ( c )
                     {
                         case '&':
-                            entity.s( 0 );
+                            entity.SetLength( 0 );
                             state = StateAposEntity;  // entity
                             break;
                         case '\'':
@@ -1832,7 +1832,7 @@ namespace App.Messaging
                             state = StateInTag; // element content
                             break;
                         case '&':
-                            entity.s( 0 );
+                            entity.SetLength( 0 );
                             state = StateQuotedEntity;  // entity
                             break;
                         default:
@@ -1899,7 +1899,7 @@ namespace App.Messaging
                         AppendDataText( entity.ToString() );
                         if ( c == ';' )
                             AppendDataChar( c );
-                        entity.s( 0 );
+                        entity.SetLength( 0 );
                     }
                     else
                     {
@@ -1938,7 +1938,7 @@ namespace App.Messaging
                         token.RCa( '&' );
                         token.RCa( entity.ToString() );
                         token.RCa( c );
-                        entity.s( 0 );
+                        entity.SetLength( 0 );
                     }
                     else
                     {
@@ -1970,7 +1970,7 @@ namespace App.Messaging
                     if ( c == '>' && lastChar == '?' )
                     {
                         if ( token.I > 0 )
-                            token.s( token.I - 1 );
+                            token.SetLength( token.I - 1 );
                         EndXmlDeclaration();
                         state = StateDone;
                         break;
@@ -1982,7 +1982,7 @@ namespace App.Messaging
                     // doctype-like declaration, and that character is kept.
                     if ( c == '-' )
                     {
-                        token.s( 0 );
+                        token.SetLength( 0 );
                         state = StateComment;
                         break;
                     }
@@ -2043,7 +2043,7 @@ namespace App.Messaging
                     // already been added to token and is removed first.
                     if ( c == '>' && lastChar == ']' )
                     {
-                        token.s( token.I - 1 );
+                        token.SetLength( token.I - 1 );
                         EndEvdefen();
                         state = StateData;  // data
                         break;
@@ -2058,7 +2058,7 @@ namespace App.Messaging
                         // The two ']' characters of "]]>" were added to data as ordinary body
                         // characters before the '>' arrived. This step exists so they are left out
                         // of the reported body.
-                        this.data.s( this.data.I - 2 );
+                        this.data.SetLength( this.data.I - 2 );
                         EndEvdefen();
                         state = StateData;  // data
                         break;
@@ -2173,7 +2173,7 @@ namespace App.Messaging
                     value.ToString()
                 };
                 this.handler.WriteList(name, values);
-                value.s( 0 );
+                value.SetLength( 0 );
                 value.RCa( values[0] );
             }
         }

@@ -1094,7 +1094,7 @@ namespace App.Messaging {
             }
             // Drops a trailing "&" or a lone "?" separator left with nothing after it.
             if (builder.ToString().EndsWith("&")) {
-                builder.s(((builder.I) - 1));
+                builder.SetLength(((builder.I) - 1));
             }
             return builder.ToString();
         }

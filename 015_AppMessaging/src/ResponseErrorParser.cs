@@ -96,7 +96,7 @@ namespace App.Messaging {
 				ValidationException rule = RetryRules.u(RetryMatchPaths.IndexOf(path));
 				if (StringUtil.EqualsIgnoreCase(rule.GetOperator(), "CONTAINS"))
 				{
-					if (value.w(rule.GetSubject()) > -1)
+					if (value.IndexOf(rule.GetSubject()) > -1)
 					{
 						matchedRule = rule;
 					}

@@ -280,7 +280,7 @@ namespace App.Messaging
 			textBuffer.RCa(e);
 			AddPrint(textBuffer.ToString());
 			pendingText = true;
-			textBuffer.s(0);
+			textBuffer.SetLength(0);
 		}
 
 		public void WriteHeader(String e)
@@ -293,7 +293,7 @@ namespace App.Messaging
 			{
 				FlushPendingLine();
 			}
-			textBuffer.s(0);
+			textBuffer.SetLength(0);
 			pendingText = false;
 			ElementNode r = parser.RootNode;
 			try
@@ -411,7 +411,7 @@ namespace App.Messaging
 			{
 				FlushPendingLine();
 			}
-			textBuffer.s(0);
+			textBuffer.SetLength(0);
 			pendingText = false;
 		}
 

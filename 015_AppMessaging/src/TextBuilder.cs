@@ -151,11 +151,6 @@ namespace App.Messaging
             return this;
         }
 
-        public TextBuilder Q(int index, string value)
-        {
-            return Insert(index, value);
-        }
-
         /// <summary>Removes the characters from start up to end (excluded).</summary>
         public TextBuilder Delete(int start, int end)
         {
@@ -170,19 +165,9 @@ namespace App.Messaging
             return this;
         }
 
-        public TextBuilder B(int start, int end)
-        {
-            return Delete(start, end);
-        }
-
         public void SetLength(int length)
         {
             this.text.Length = length;
-        }
-
-        public void s(int length)
-        {
-            SetLength(length);
         }
 
         public int IndexOf(string value)
@@ -191,11 +176,6 @@ namespace App.Messaging
         }
 
         public int i(string value)
-        {
-            return IndexOf(value);
-        }
-
-        public int w(string value)
         {
             return IndexOf(value);
         }

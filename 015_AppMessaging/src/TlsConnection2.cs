@@ -4299,8 +4299,8 @@ namespace App.Messaging
                             Asn1Buffer attribute = this.EncodeAttribute(key.ToString(), value.ToString());
                             Asn1Buffer set = this.WrapInSet(attribute);
                             sequence.WriteBuffer(set);
-                            value.s(0);
-                            key.s(0);
+                            value.SetLength(0);
+                            key.SetLength(0);
                             complete = false;
                         }
                     }

@@ -199,7 +199,7 @@ namespace App.Messaging {
                     // back two, cancelling the step the parent added so the children line up with
                     // the parent's own members.
                     indent = StringHelper.i(indent, 2);
-                    builder.s(builder.I - 2);
+                    builder.SetLength(builder.I - 2);
                 }
             }
             else

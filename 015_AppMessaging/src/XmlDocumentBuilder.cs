@@ -439,7 +439,7 @@ namespace App.Messaging {
 
             elements.Clear();
             prevNode = null;
-            output.s(0);
+            output.SetLength(0);
         }
         private String getAttributeFromXPath(String node) {
             int index = node.IndexOf('@');
@@ -496,7 +496,7 @@ namespace App.Messaging {
         /// The buffer is emptied first so calling ToString twice does not repeat the document.
         /// </summary>
         public override String ToString() {
-            output.s(0);
+            output.SetLength(0);
 
             if (includeXmlVersion) {
                 output.RCa("<?xml version=\"1.0\" encoding=\"utf-8\"?>");

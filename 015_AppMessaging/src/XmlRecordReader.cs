@@ -1222,7 +1222,7 @@ namespace App.Messaging {
                     if (hasWildcardPaths && this.wildcardPaths.Contains(wildcardPath)) {
                         RepeatPattern = wildcardPath;
                         // Clear the wildcard path
-                        AttributePath.s(0);
+                        AttributePath.SetLength(0);
                         // The wildcard path restarts at the matched pattern. Its level starts are
                         // copied from the indexed starts so that later trims in OnElementEnd cut
                         // back to the right lengths.
@@ -1241,7 +1241,7 @@ namespace App.Messaging {
                         InRepeatList = true;
                         repeatElementName = localName;
                         ListRootPath = path;
-                        IndexedPath.s(0);
+                        IndexedPath.SetLength(0);
                         IndexedPath.RCa(path);
                         CurrentIndex = 0;
                     }
@@ -1258,7 +1258,7 @@ namespace App.Messaging {
                 if (hasCollapseMap && !inFragment && InRepeatList) {
                     if (collapseMap.ContainsKey(path) || collapseMap.ContainsKey(AttributePath.ToString())) {
                         inFragment = true;
-                        fragmentPath.s(0);
+                        fragmentPath.SetLength(0);
                         CollectionStack.Clear();
                         CollectionStack.Add(fragmentPath.I);
                         fragmentPath.RCa("/").RCa(UsePrefix ? CurrentPrefix + ":" : "").RCa(localName);
@@ -1360,7 +1360,7 @@ namespace App.Messaging {
             }
             // Text is reset at each start tag, so a parent's text never includes text that came
             // before a child.
-            CurrentText.s(0);
+            CurrentText.SetLength(0);
         }
 
         /// <summary>
@@ -1596,13 +1596,13 @@ namespace App.Messaging {
                         "Unbalanced element tag: " + StringHelper.O(PlainPath, (PlainPathStarts[elementLevel] + 1)));
             }
             // Remove element
-            PlainPath.s(PlainPathStarts[elementLevel]);
+            PlainPath.SetLength(PlainPathStarts[elementLevel]);
             if (trackIndexes) {
                 // Remove the element from the indexed path.
-                IndexedPath.s(IndexedPathStarts[elementLevel]);
+                IndexedPath.SetLength(IndexedPathStarts[elementLevel]);
             }
             if (hasWildcardPaths) {
-                this.AttributePath.s(this.AttributePathStarts[elementLevel]);
+                this.AttributePath.SetLength(this.AttributePathStarts[elementLevel]);
             }
             this.elementLevel--;
             // Restores the fragment path to its length before this element. An empty stack is left
@@ -1610,7 +1610,7 @@ namespace App.Messaging {
             if (inFragment) {
                 int last = this.CollectionStack.k() - 1;
                 if (last >= 0) {
-                    this.fragmentPath.s(this.CollectionStack.u(last));
+                    this.fragmentPath.SetLength(this.CollectionStack.u(last));
                     this.CollectionStack.r(last);
                 }
             }
@@ -1619,7 +1619,7 @@ namespace App.Messaging {
                 this.typedPath = trackIndexes ? this.IndexedPath.ToString() : this.PlainPath.ToString();
             }
             this.CurrentPrefix = "";
-            CurrentText.s(0);
+            CurrentText.SetLength(0);
         }
 
         public void OnAttribute(string name, string value) {

@@ -149,7 +149,7 @@ namespace App.Messaging
                 }
             }
             Writer.Reset();
-            Path.s(0);
+            Path.SetLength(0);
             this.pathLengths = new int[64];
             pathDepth = -1;
             // These flags are recomputed here because Mappings may have been set before the paths
@@ -470,7 +470,7 @@ namespace App.Messaging
                         FlushItems();
                     }
                     OmitValue = false;
-                    Buffer.s(0);
+                    Buffer.SetLength(0);
                     PathStack.Pop();
                     this.PopPath();
                 }
@@ -499,7 +499,7 @@ namespace App.Messaging
                 this.Error = ex;
             }
             OmitValue = false;
-            Buffer.s(0);
+            Buffer.SetLength(0);
             PathStack.Pop();
             this.PopPath();
         }
@@ -638,7 +638,7 @@ namespace App.Messaging
             {
                 return;
             }
-            Path.s(this.pathLengths[pathDepth]);
+            Path.SetLength(this.pathLengths[pathDepth]);
             pathDepth--;
         }
 

@@ -125,7 +125,7 @@ namespace App.Messaging {
 								}
 							} else {
 								pathDepth = -1;
-								PathBuffer.s (0);
+								PathBuffer.SetLength (0);
 							}
 						} else {
 							this.PushPath ("/" + value);
@@ -203,7 +203,7 @@ namespace App.Messaging {
 			} finally {
 				// Cleared in finally so buffered value text never carries over to the next token,
 				// even after an error.
-				NameBuffer.s(0);
+				NameBuffer.SetLength(0);
 			}
 		}
 
@@ -240,7 +240,7 @@ namespace App.Messaging {
 			if (pathDepth < 0) {
 				return;
 			}
-			PathBuffer.s (pathOffsets[pathDepth]);
+			PathBuffer.SetLength (pathOffsets[pathDepth]);
 			pathDepth--;
 		}
 	}
@@ -314,7 +314,7 @@ namespace App.Messaging {
 					// Resetting the depth together with the buffer keeps the offset stack in step
 					// with the key text.
 					keyDepth = -1;
-					KeyBuffer.s(0);
+					KeyBuffer.SetLength(0);
 					this.PushKey (currentPath.ToString ());
 				}
 			}
@@ -382,7 +382,7 @@ namespace App.Messaging {
 			if (keyDepth < 0) {
 				return;
 			}
-			KeyBuffer.s(keyOffsets[keyDepth]);
+			KeyBuffer.SetLength(keyOffsets[keyDepth]);
 			keyDepth--;
 		}
 	}
@@ -712,7 +712,7 @@ namespace App.Messaging {
 			} catch (Exception e) {
 				LastError = e;
 			} finally {
-				nameBuffer.s(0);
+				nameBuffer.SetLength(0);
 			}
 
 			// A closing bracket, or returning to stack depth 0, ends a row or a detection block.
@@ -793,7 +793,7 @@ namespace App.Messaging {
 				LastError = e;
 			}
 
-			ValueBuffer.s(0);
+			ValueBuffer.SetLength(0);
 			ValueAvailable = true;
 			// Scalar array members keep the path segment, because the array's own end pops it.
 			if (!isValue || !Reader.GetNameAt (index).Equals ("[")) {
@@ -869,7 +869,7 @@ namespace App.Messaging {
 
 		protected internal void PopPathSegment() {
 			// No underflow check here; each pop must follow a matching push.
-			PathBuffer.s(pathOffsets[this.pathDepth]);
+			PathBuffer.SetLength(pathOffsets[this.pathDepth]);
 			this.pathDepth--;
 		}
 
