@@ -149,7 +149,7 @@ return StringUtil2.p(bytes, 0, bytes.Length) + "";
 // stripped, so "ab\0\0" yields "ab".
 if (oid.Equals("1.2.840.113549.1.9.20") && value.Tag == 30)
 {
-string name = StringUtil2.pY(bytes, "UTF-16BE");
+string name = StringUtil2.GetString(bytes, "UTF-16BE");
 for (; name.Length > 0 && name[name.Length - 1] == 0; name = StringUtil2.E(name, 0, name.Length - 1))
 {
 }
@@ -181,7 +181,7 @@ if (PemKeyStore.GetSubjectName(entry.Certificate).IndexOf(subject) > -1)
 found = entry;
 }
 }
-if (StringUtil2.fL(certificateData, GetCertificateData(entry.Certificate)))
+if (StringUtil2.BytesEqual(certificateData, GetCertificateData(entry.Certificate)))
 {
 found = entry;
 }
@@ -623,7 +623,7 @@ if (PemKeyStore.GetSubjectName(entry.Certificate).IndexOf(subject) > -1)
 found = entry;
 }
 }
-if (StringUtil2.fL(certificateData, GetCertificateData(entry.Certificate)))
+if (StringUtil2.BytesEqual(certificateData, GetCertificateData(entry.Certificate)))
 {
 found = entry;
 }
@@ -780,14 +780,14 @@ if (!this.GetParseFlags())
 {
 SetControlActive(true);
 }
-SendPayload(StringUtil2.pG(packet, ArticleFormatter.g()));
+SendPayload(StringUtil2.GetBytes(packet, ArticleFormatter.g()));
 }
 }
 public override void OnDataReceived(byte[] data, string sourceAddress, int sourcePort)
 {
 // Groups: 1 is the priority, 2 is the whole timestamp, 3 the day, 4 an optional year, 5 optional
 // fractional seconds, 6 the host and 7 the message text.
-MatchEnumerator match = messageMatcher.Match(StringUtil2.pY(data, ArticleFormatter.s()));
+MatchEnumerator match = messageMatcher.Match(StringUtil2.GetString(data, ArticleFormatter.s()));
 if (match.HasMatch())
 {
 int priority = int.Parse(match.GetGroupValue(1));

@@ -708,7 +708,7 @@ if(value == -1 || count == 500) {
 throw new CodedException(102, "File name unreadable.");
 }
 if(!StringUtil2.PG(encoding)) {
-return StringUtil2.pY(bytes.ToArray(), encoding);
+return StringUtil2.GetString(bytes.ToArray(), encoding);
 }
 return StringUtil2.kA(bytes.ToArray());
 }
@@ -869,12 +869,12 @@ output.Kq(0);
 // 255 is written in the OS byte of the header.
 output.Kq(255);
 if(fileName.Length > 0) {
-byte[] nameBytes = StringUtil2.PG(this.charset) ? StringUtil2.kd(fileName) : StringUtil2.pG(fileName, this.charset);
+byte[] nameBytes = StringUtil2.PG(this.charset) ? StringUtil2.kd(fileName) : StringUtil2.GetBytes(fileName, this.charset);
 output.Tb(nameBytes, 0, nameBytes.Length);
 output.Kq(0);
 }
 if(comment.Length > 0) {
-byte[] commentBytes = StringUtil2.PG(this.charset) ? StringUtil2.kd(comment) : StringUtil2.pG(comment, this.charset);
+byte[] commentBytes = StringUtil2.PG(this.charset) ? StringUtil2.kd(comment) : StringUtil2.GetBytes(comment, this.charset);
 output.Tb(commentBytes, 0, commentBytes.Length);
 output.Kq(0);
 }

@@ -96,7 +96,7 @@ namespace App.Messaging
 
     internal ByteBuffer4 AssignString(string value)
     {
-      return this.AssignAll(StringUtil2.pG(value, encoding));
+      return this.AssignAll(StringUtil2.GetBytes(value, encoding));
     }
 
     internal ByteBuffer4 AppendOrAssign(byte[] data)
@@ -125,7 +125,7 @@ namespace App.Messaging
 
     internal ByteBuffer4 AppendString(string value)
     {
-      return Append(StringUtil2.pG(value, encoding));
+      return Append(StringUtil2.GetBytes(value, encoding));
     }
 
     internal ByteBuffer4 Append(byte[] data)

@@ -1184,16 +1184,16 @@ namespace App.Messaging {
             SetEventType(0);
             ae.ValidateXPath(ag);
             string al = ae.GetNodePrefix();
-            if (pD(al, "VEVENT")) {
+            if (EqualsIgnoreCase(al, "VEVENT")) {
                 SetEventType(0);
             } else {
-                if (pD(al, "VTODO")) {
+                if (EqualsIgnoreCase(al, "VTODO")) {
                     SetEventType(1);
                 } else {
-                    if (pD(al, "VJOURNAL")) {
+                    if (EqualsIgnoreCase(al, "VJOURNAL")) {
                         SetEventType(2);
                     } else {
-                        if (pD(al, "VFREEBUSY")) {
+                        if (EqualsIgnoreCase(al, "VFREEBUSY")) {
                             SetEventType(3);
                         } else {
                             return;
@@ -1331,7 +1331,7 @@ namespace App.Messaging {
                         var bl = "/VCALENDAR/[" + bk + "]";
                         al.ValidateXPath(bl);
                         var bn = al.GetNodePrefix();
-                        if (pD(bn, "VEVENT") || pD(bn, "VTODO") || pD(bn, "VJOURNAL") || pD(bn, "VFREEBUSY")) {
+                        if (EqualsIgnoreCase(bn, "VEVENT") || EqualsIgnoreCase(bn, "VTODO") || EqualsIgnoreCase(bn, "VJOURNAL") || EqualsIgnoreCase(bn, "VFREEBUSY")) {
                             if (debugTrace) {
                                 ax = al.GetOpenTagText();
                             }

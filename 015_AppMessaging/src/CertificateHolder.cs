@@ -771,7 +771,7 @@ namespace App.Messaging {
             foreach (string target in StringUtil2.fv(keyUsage, ",")) {
                 string str = target.Trim();
                 for (int i = 0; i < KeyUsageNames.Length; i++) {
-                    if (StringUtil2.pD(str, KeyUsageNames[i])) usage |= KeyUsageMasks[i];
+                    if (StringUtil2.EqualsIgnoreCase(str, KeyUsageNames[i])) usage |= KeyUsageMasks[i];
                 }
             }
             SetKeyUsageBits(usage);
@@ -898,9 +898,9 @@ namespace App.Messaging {
                 if (blob.GetValidLength() > 0) {
                     byte[] bval = blob.ToArray();
                     int algoID;
-                    if (StringUtil2.pD(algorithm, "SHA1"))
+                    if (StringUtil2.EqualsIgnoreCase(algorithm, "SHA1"))
                         algoID = 7;
-                    else if (StringUtil2.pD(algorithm, "SHA256"))
+                    else if (StringUtil2.EqualsIgnoreCase(algorithm, "SHA256"))
                         algoID = 15;
                     else
                         algoID = 6;

@@ -780,7 +780,7 @@ namespace App.Messaging
             {
                 string text = StringUtil2.kH(data);
                 byte[] encoded = StringUtil2.kt(text);
-                if (StringUtil2.fL(data, encoded))
+                if (StringUtil2.BytesEqual(data, encoded))
                 {
                     return text;
                 }
@@ -883,7 +883,7 @@ namespace App.Messaging
             {
                 string decoded = StringUtil2.kH(data);
                 byte[] encoded = StringUtil2.kt(decoded);
-                if (StringUtil2.fL(data, encoded))
+                if (StringUtil2.BytesEqual(data, encoded))
                 {
                     text = decoded;
                 }

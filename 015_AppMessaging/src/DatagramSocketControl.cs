@@ -257,27 +257,27 @@ namespace App.Messaging
                     return string.Concat(QosTrafficType);
                 }
 
-                if (StringUtil2.pD(request.GetRawValue(), "BestEffort"))
+                if (StringUtil2.EqualsIgnoreCase(request.GetRawValue(), "BestEffort"))
                 {
                     QosTrafficType = 0;
                 }
-                else if (StringUtil2.pD(request.GetRawValue(), "Background"))
+                else if (StringUtil2.EqualsIgnoreCase(request.GetRawValue(), "Background"))
                 {
                     QosTrafficType = 1;
                 }
-                else if (StringUtil2.pD(request.GetRawValue(), "ExcellentEffort"))
+                else if (StringUtil2.EqualsIgnoreCase(request.GetRawValue(), "ExcellentEffort"))
                 {
                     QosTrafficType = 2;
                 }
-                else if (StringUtil2.pD(request.GetRawValue(), "AudioVideo"))
+                else if (StringUtil2.EqualsIgnoreCase(request.GetRawValue(), "AudioVideo"))
                 {
                     QosTrafficType = 3;
                 }
-                else if (StringUtil2.pD(request.GetRawValue(), "Voice"))
+                else if (StringUtil2.EqualsIgnoreCase(request.GetRawValue(), "Voice"))
                 {
                     QosTrafficType = 4;
                 }
-                else if (StringUtil2.pD(request.GetRawValue(), "Control"))
+                else if (StringUtil2.EqualsIgnoreCase(request.GetRawValue(), "Control"))
                 {
                     QosTrafficType = 5;
                 }

@@ -385,13 +385,13 @@ namespace App.Messaging
         {
             int index = 2;
 
-            if (StringUtil2.pD("additional", section))
+            if (StringUtil2.EqualsIgnoreCase("additional", section))
                 index = 2;
             else
-                if (StringUtil2.pD("authority", section))
+                if (StringUtil2.EqualsIgnoreCase("authority", section))
                 index = 1;
             else
-                if (StringUtil2.pD("answer", section))
+                if (StringUtil2.EqualsIgnoreCase("answer", section))
                 index = 0;
 
             records[index].Add(new DnsResourceRecord(fields, length, name, ttl, type));

@@ -164,15 +164,15 @@ namespace App.Messaging
 
 			// The curve name is matched against nistp256, nistp384 and nistp521 and mapped to an
 			// OID. Any other name gives null.
-			if (StringUtil2.pD(etmVal, "nistp256"))
+			if (StringUtil2.EqualsIgnoreCase(etmVal, "nistp256"))
 			{
 				tw = EcdsaCng2.OidNistP256;
 			}
-			else if (StringUtil2.pD(etmVal, "nistp384"))
+			else if (StringUtil2.EqualsIgnoreCase(etmVal, "nistp384"))
 			{
 				tw = EcdsaCng2.OidSecp384r1;
 			}
-			else if (StringUtil2.pD(etmVal, "nistp521"))
+			else if (StringUtil2.EqualsIgnoreCase(etmVal, "nistp521"))
 			{
 				tw = EcdsaCng2.OidSecp521r1;
 			}
@@ -188,15 +188,15 @@ namespace App.Messaging
 			}
 
 			string tw = null;
-			if (StringUtil2.pD(ul, EcdsaCng2.OidNistP256))
+			if (StringUtil2.EqualsIgnoreCase(ul, EcdsaCng2.OidNistP256))
 			{
 				tw = "nistp256";
 			}
-			else if (StringUtil2.pD(ul, EcdsaCng2.OidSecp384r1))
+			else if (StringUtil2.EqualsIgnoreCase(ul, EcdsaCng2.OidSecp384r1))
 			{
 				tw = "nistp384";
 			}
-			else if (StringUtil2.pD(ul, EcdsaCng2.OidSecp521r1))
+			else if (StringUtil2.EqualsIgnoreCase(ul, EcdsaCng2.OidSecp521r1))
 			{
 				tw = "nistp521";
 			}

@@ -40,28 +40,28 @@ namespace App.Messaging
 
 		public static bool IsSupportedCurveOid(string oid)
 		{
-			return StringUtil2.pD(oid, OidNistP256) || StringUtil2.pD(oid, OidSecp384r1) || StringUtil2.pD(oid, OidSecp521r1) || StringUtil2.pD(oid, OidEd25519) || StringUtil2.pD(oid, OidEd448);
+			return StringUtil2.EqualsIgnoreCase(oid, OidNistP256) || StringUtil2.EqualsIgnoreCase(oid, OidSecp384r1) || StringUtil2.EqualsIgnoreCase(oid, OidSecp521r1) || StringUtil2.EqualsIgnoreCase(oid, OidEd25519) || StringUtil2.EqualsIgnoreCase(oid, OidEd448);
 		}
 
 		public static int GetCurveIdFromOid(string oid)
 		{
-			if(StringUtil2.pD(oid, OidNistP256))
+			if(StringUtil2.EqualsIgnoreCase(oid, OidNistP256))
 			{
 				return 0;
 			}
-			if(StringUtil2.pD(oid, OidSecp384r1))
+			if(StringUtil2.EqualsIgnoreCase(oid, OidSecp384r1))
 			{
 				return 1;
 			}
-			if(StringUtil2.pD(oid, OidSecp521r1))
+			if(StringUtil2.EqualsIgnoreCase(oid, OidSecp521r1))
 			{
 				return 2;
 			}
-			if(StringUtil2.pD(oid, OidEd25519))
+			if(StringUtil2.EqualsIgnoreCase(oid, OidEd25519))
 			{
 				return 3;
 			}
-			if(StringUtil2.pD(oid, OidEd448))
+			if(StringUtil2.EqualsIgnoreCase(oid, OidEd448))
 			{
 				return 4;
 			}

@@ -375,7 +375,7 @@ namespace App.Messaging
 					string id = atv.AttributeType.o;
 					string value = "";
 					if (atv.AttributeValue.x == 30)
-						value = StringUtil2.pY(atv.AttributeValue.w, "UTF-16BE");
+						value = StringUtil2.GetString(atv.AttributeValue.w, "UTF-16BE");
 					else
 						value = StringUtil2.kA(atv.AttributeValue.w);
 

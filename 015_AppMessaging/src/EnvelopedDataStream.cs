@@ -59,7 +59,7 @@ namespace App.Messaging
 				}
 				certificates[i] = new Certificate();
 				certificates[i].v(pCertificates[i]);
-				if (StringUtil2.pD(certificates[i].TbsCertificate.c.y.D.o, "1.2.840.10040.4.1"))
+				if (StringUtil2.EqualsIgnoreCase(certificates[i].TbsCertificate.c.y.D.o, "1.2.840.10040.4.1"))
 				{
 					throw new CodedException(199, "The encryption certificate is a DSA certificate and cannot be used for encryption. Please specify an RSA certificate.");
 				}

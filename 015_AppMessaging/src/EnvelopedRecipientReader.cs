@@ -171,7 +171,7 @@ namespace App.Messaging
                             // Tag 0x1E is BMPString, which is decoded as UTF-16BE.
                             if (attribute.AttributeValue.x == 0x1e)
                             {
-                                value = StringUtil2.pY(attribute.AttributeValue.w,
+                                value = StringUtil2.GetString(attribute.AttributeValue.w,
                                     "UTF-16BE");
                             }
                             else

@@ -689,14 +689,14 @@ namespace App.Messaging
 
 		private static string DecodeString(int format, string text, string charset)
 		{
-			byte[] data = StringUtil2.pG(text, charset);
+			byte[] data = StringUtil2.GetBytes(text, charset);
 			return DecodeToString(format, data, charset);
 		}
 
 		private static string DecodeToString(int format, byte[] data, string charset)
 		{
 			data = Decode(format, data);
-			return StringUtil2.pY(data, charset);
+			return StringUtil2.GetString(data, charset);
 		}
 
 		private static byte[] Decode(int format, byte[] data)
@@ -713,7 +713,7 @@ namespace App.Messaging
 		private static string EncodeToString(int format, byte[] data, string charset)
 		{
 			data = Encode(format, data);
-			return StringUtil2.pY(data, charset);
+			return StringUtil2.GetString(data, charset);
 		}
 
 		private static byte[] Encode(int format, byte[] data)
@@ -894,7 +894,7 @@ namespace App.Messaging
 			// For md5-sess, the user:realm:password hash is extended with nonce, cnonce and an
 			// optional authorization id. Order matters: the hash is taken over user:realm:password
 			// before the other fields are appended.
-			if (StringUtil2.pD(algorithm, "md5-sess"))
+			if (StringUtil2.EqualsIgnoreCase(algorithm, "md5-sess"))
 			{
 				buffer.AssignAll(Digest(hashType, buffer.ToArray()));
 				buffer.Append(colon);
@@ -913,7 +913,7 @@ namespace App.Messaging
 			buffer.AppendString(digestUri);
 			// The entity hash is added to the method:uri string only for auth-int or auth-conf. It
 			// defaults to 32 zeros.
-			if (StringUtil2.pD(qop, "auth-int") || StringUtil2.pD(qop, "auth-conf"))
+			if (StringUtil2.EqualsIgnoreCase(qop, "auth-int") || StringUtil2.EqualsIgnoreCase(qop, "auth-conf"))
 			{
 				buffer.Append(colon);
 				buffer.AppendString(entityHash);

@@ -287,7 +287,7 @@ namespace App.Messaging {
         }
         public int FindPropertyIndex(String ae) {
             for (int ag = 0; ag < properties.F(); ag++) {
-                if (StringUtil2.pD(ae, GetProperty(ag).GetValue())) {
+                if (StringUtil2.EqualsIgnoreCase(ae, GetProperty(ag).GetValue())) {
                     return ag;
                 }
             }
@@ -295,7 +295,7 @@ namespace App.Messaging {
         }
         public int FindEmptyPropertyIndex() {
             for (int ae = 0; ae < properties.F(); ae++) {
-                if (StringUtil2.pD("", GetProperty(ae).GetValue())) {
+                if (StringUtil2.EqualsIgnoreCase("", GetProperty(ae).GetValue())) {
                     return ae;
                 }
             }

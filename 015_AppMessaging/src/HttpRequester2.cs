@@ -884,7 +884,7 @@ namespace App.Messaging
             {
                 throw new CodedException(ErrorNoServer, "No server specified in URL.");
             }
-            if (!StringUtil2.pD(scheme, schemeHttp) && !StringUtil2.pD(scheme, schemeHttps))
+            if (!StringUtil2.EqualsIgnoreCase(scheme, schemeHttp) && !StringUtil2.EqualsIgnoreCase(scheme, schemeHttps))
             {
                 throw new CodedException(ErrorInvalidScheme, "Specified URLScheme (" + scheme + ") is invalid.");
             }
@@ -920,7 +920,7 @@ namespace App.Messaging
 
             // With an explicit non-default proxy, the socket goes to the proxy host. Otherwise it
             // goes straight to the server.
-            if (proxy.GetHost().Length > 0 && proxy.GetProxyTypeOrDefault(StringUtil2.pD(scheme, schemeHttps)) != ProxyDefault && !tunnel)
+            if (proxy.GetHost().Length > 0 && proxy.GetProxyTypeOrDefault(StringUtil2.EqualsIgnoreCase(scheme, schemeHttps)) != ProxyDefault && !tunnel)
             {
                 firewall.SetFirewallType(0);
                 base.SetIfModifiedSince(proxy.GetHost());
@@ -939,11 +939,11 @@ namespace App.Messaging
                 firewall.SetUserAgent(userAgent);
             }
 
-            if (StringUtil2.pD(scheme, schemeHttp))
+            if (StringUtil2.EqualsIgnoreCase(scheme, schemeHttp))
             {
                 base.SetPort(3);
             }
-            else if (StringUtil2.pD(scheme, schemeHttps))
+            else if (StringUtil2.EqualsIgnoreCase(scheme, schemeHttps))
             {
                 base.SetPort(1);
             }
@@ -954,7 +954,7 @@ namespace App.Messaging
 
             if (proxy.GetHost().Length > 0 && !tunnel)
             {
-                switch (proxy.GetProxyTypeOrDefault(StringUtil2.pD(scheme, schemeHttps)))
+                switch (proxy.GetProxyTypeOrDefault(StringUtil2.EqualsIgnoreCase(scheme, schemeHttps)))
                 {
                     case ProxyTunnel:
                         base.SetPort(1);
@@ -1029,7 +1029,7 @@ namespace App.Messaging
                 headers.Ka(method + " "); // VERB RequestURI
                 // Through a non-default proxy the request line carries the absolute URI, as a
                 // proxy needs.
-                if (proxy.GetHost().Length > 0 && proxy.GetProxyTypeOrDefault(StringUtil2.pD(scheme, schemeHttps)) != ProxyDefault)
+                if (proxy.GetHost().Length > 0 && proxy.GetProxyTypeOrDefault(StringUtil2.EqualsIgnoreCase(scheme, schemeHttps)) != ProxyDefault)
                 {
                     headers.Ka(scheme + "://" + host);
                     if (!defaultPort)
@@ -1049,7 +1049,7 @@ namespace App.Messaging
             }
             // The Host header is skipped when the extra headers already start with "Host:", or
             // when AbsoluteURI sends the full URL.
-            if (!StringUtil2.pD(extraHeaders.Length > 4 ? StringUtil2.E(extraHeaders, 0, 5) : "", "host:") && !absoluteUri)
+            if (!StringUtil2.EqualsIgnoreCase(extraHeaders.Length > 4 ? StringUtil2.E(extraHeaders, 0, 5) : "", "host:") && !absoluteUri)
             {
                 headers.Ka("Host: " + host);
                 if (!defaultPort)
@@ -1315,7 +1315,7 @@ namespace App.Messaging
                     string name = StringUtil2.E(line, 0, colon).Trim();
                     string value = StringUtil2.po(line, colon + 1).Trim();
                     // Host is dropped, because :authority carries the host in HTTP/2.
-                    if (!StringUtil2.pD(name, "Host")) // :authority reserved for host
+                    if (!StringUtil2.EqualsIgnoreCase(name, "Host")) // :authority reserved for host
                     {
                         headerList.Add(name);
                         headerList.Add(value);
@@ -1554,7 +1554,7 @@ namespace App.Messaging
                             string name = header.Key;
                             foreach (string value in header.Value)
                             {
-                                responseHeaderBytes.AppendOrAssign(StringUtil2.pG(name + ": " + value + "\r\n", ArticleFormatter.s()));
+                                responseHeaderBytes.AppendOrAssign(StringUtil2.GetBytes(name + ": " + value + "\r\n", ArticleFormatter.s()));
                                 HandleResponseHeader(name, value);
                             }
                         }
@@ -2167,7 +2167,7 @@ namespace App.Messaging
                         responseState = StateBody;
                         bodyMode = BodyMemory;
                         base.SetSingleLineMode(false);
-                        ProcessBytes(StringUtil2.pG(statusLine + "\r\n", GetErrorEncoding()), false);
+                        ProcessBytes(StringUtil2.GetBytes(statusLine + "\r\n", GetErrorEncoding()), false);
                         SetLineTerminator(AuthenticatorSettings.f);
                         base.SetUsePlatformClient(true);
                         while (GetSourceAddress() && responseState == StateBody)
@@ -2494,7 +2494,7 @@ namespace App.Messaging
             }
             else if (name.StartsWith("transfer-encoding"))
             {
-                if (StringUtil2.pD(value.Trim(), "chunked"))
+                if (StringUtil2.EqualsIgnoreCase(value.Trim(), "chunked"))
                 {
                     lengthMode = LengthChunked;
                     return;
@@ -3219,7 +3219,7 @@ namespace App.Messaging
                         string[] newUser = new string[1] { user };
                         string[] newPassword = new string[1] { password };
                         this.ParseUrl(redirectLocation, newScheme, newHost, newPath, newUser, newPassword, newPort, true);
-                        follow = StringUtil2.pD(scheme, newScheme[0]);
+                        follow = StringUtil2.EqualsIgnoreCase(scheme, newScheme[0]);
                         break;
                     default:
                         follow = false;
@@ -3315,7 +3315,7 @@ namespace App.Messaging
                                 // During proxy NTLM or Negotiate, "Proxy-Connection: close" forces
                                 // a new connection. The handshake then continues on a fresh
                                 // socket.
-                                closeConnection[0] = (connectionHeader != null && StringUtil2.pD(connectionHeader.y(), "close"));
+                                closeConnection[0] = (connectionHeader != null && StringUtil2.EqualsIgnoreCase(connectionHeader.y(), "close"));
                             }
                             else
                             {
@@ -3467,7 +3467,7 @@ namespace App.Messaging
                     if (connectionKept)
                     {
                         CertificateEntry2 connectionHeader = HeaderParser.FindHeader(requestHeaders, "Connection");
-                        connectionKept = !(connectionHeader != null && StringUtil2.pD(connectionHeader.y(), "close"));
+                        connectionKept = !(connectionHeader != null && StringUtil2.EqualsIgnoreCase(connectionHeader.y(), "close"));
                     }
                     closeConnection = new bool[1] { !connectionKept };
                     retry = false;
@@ -3623,7 +3623,7 @@ namespace App.Messaging
             path = newPath[0];
             // A change of scheme, host or port means the open connection cannot be reused, so it
             // is closed.
-            if (!StringUtil2.pD(scheme, newScheme[0]) || !StringUtil2.pD(host, newHost[0]) || port != newPort[0])
+            if (!StringUtil2.EqualsIgnoreCase(scheme, newScheme[0]) || !StringUtil2.EqualsIgnoreCase(host, newHost[0]) || port != newPort[0])
 			{
 				// they're different - we cannot re-use the connection
                 ChangeConnection(false, false);
@@ -3647,7 +3647,7 @@ namespace App.Messaging
             scheme = newScheme[0];
             host = newHost[0];
             port = newPort[0];
-            bool sameServer = port == previousPort && StringUtil2.pD(host, previousHost);
+            bool sameServer = port == previousPort && StringUtil2.EqualsIgnoreCase(host, previousHost);
             // Credentials are taken from the URL when it contains them. On a redirect they are
             // also replaced by the URL's, which may be empty, unless the redirect stays on the
             // same server under RedirectAlways.
@@ -3659,14 +3659,14 @@ namespace App.Messaging
             }
             if (!isRedirect)
             {
-                if (port != previousPort || !StringUtil2.pD(host, previousHost))
+                if (port != previousPort || !StringUtil2.EqualsIgnoreCase(host, previousHost))
                 {
                     RemoveExpiredCookies();
                 }
             }
 
             // Clear authentication when switching to a different host
-            if (port != previousPort || !StringUtil2.pD(host, previousHost)) {
+            if (port != previousPort || !StringUtil2.EqualsIgnoreCase(host, previousHost)) {
                 authChallengeToken = wwwAuthenticate = proxyAuthenticate = "";
             }
 
@@ -3708,11 +3708,11 @@ namespace App.Messaging
             if (index > -1)
             {
                 string parsedScheme = urlScheme[0] = StringUtil2.E(location, 0, index);
-                if (StringUtil2.pD(parsedScheme, schemeHttp))
+                if (StringUtil2.EqualsIgnoreCase(parsedScheme, schemeHttp))
                 {
                     urlPort[0] = 80;
                 }
-                else if (StringUtil2.pD(parsedScheme, schemeHttps))
+                else if (StringUtil2.EqualsIgnoreCase(parsedScheme, schemeHttps))
                 {
                     urlPort[0] = 443;
                 }
@@ -3821,7 +3821,7 @@ namespace App.Messaging
         {
             urlEncoder.d('/', !isQuery);
             urlEncoder.d('=', isQuery);
-            urlEncoder.u(StringUtil2.pG(value, qK()));
+            urlEncoder.u(StringUtil2.GetBytes(value, qK()));
             urlEncoder.O();
             return StringUtil2.kA(urlEncoder.L());
         }
@@ -3857,7 +3857,7 @@ namespace App.Messaging
         {
             string previous = host;
             host = value != null ? value : "";
-            if (!StringUtil2.pD(previous, host))
+            if (!StringUtil2.EqualsIgnoreCase(previous, host))
             {
                 RemoveExpiredCookies();
             }
@@ -4758,7 +4758,7 @@ namespace App.Messaging
 			string resultText = ArticleFormatter.r(GetResponseBody());
 			parser.FinishDocument();
 			parser.AppendText(resultText);
-			bool[] secure = new bool[1] { StringUtil2.pD(scheme, schemeHttps) };
+			bool[] secure = new bool[1] { StringUtil2.EqualsIgnoreCase(scheme, schemeHttps) };
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedProofToken/EncryptedKey/CipherData/CipherValue");
             byte[] cipher = StringUtil2.H(parser.GetCurrentNodeName());
             string result = StringUtil2.L(ntlm.UnsealMessage(cipher, 0, secure));
@@ -4915,7 +4915,7 @@ namespace App.Messaging
             {
                 if (request.IsRead())
                     return GetTransferredRequest() + "";
-                EnableTransferLog(StringUtil2.pD(request.GetRawValue(), "On"));
+                EnableTransferLog(StringUtil2.EqualsIgnoreCase(request.GetRawValue(), "On"));
             }
             else if (request.IsNamed("SentHeaders") && request.IsRead())
             {
@@ -5126,7 +5126,7 @@ namespace App.Messaging
             }
             else if (request.IsNamed("SpnegoSecurityData"))
             {
-                if (!request.IsRead() && StringUtil2.pD(request.GetValue(), "kerberos"))
+                if (!request.IsRead() && StringUtil2.EqualsIgnoreCase(request.GetValue(), "kerberos"))
                 {
                     return GetKerberosSecurityData();
                 }

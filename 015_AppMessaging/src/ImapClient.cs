@@ -730,7 +730,7 @@ namespace App.Messaging {
 
         public void SetRawCommand(String command) {
             rawCommand = command != null ? command : "";
-            if (enableIdle && StringUtil2.pD(command, "IDLE")) {
+            if (enableIdle && StringUtil2.EqualsIgnoreCase(command, "IDLE")) {
                 StartActionById(ActionIdleCommand);
             }
             else {
@@ -951,14 +951,14 @@ namespace App.Messaging {
         public String GetDecodedText() {
             try {
                 if (messageTextCharset.Length > 0) {
-                    return StringUtil2.pY(messageText.ToArray(), ResolveCharsetAlias(messageTextCharset));
+                    return StringUtil2.GetString(messageText.ToArray(), ResolveCharsetAlias(messageTextCharset));
                 }
 
                 return ArticleFormatter.r(messageText.ToArray());
             } catch (System.Exception ex) {
                 CodedException error = new CodedException(ex);
                 OnStatus(error.GetCode(), error.GetText());
-                return StringUtil2.pY(messageText.ToArray(), null);
+                return StringUtil2.GetString(messageText.ToArray(), null);
             }
         }
 
@@ -1170,7 +1170,7 @@ namespace App.Messaging {
                 }
 
                 String value = reader.ReadValue();
-                if (StringUtil2.pD(key, name)) {
+                if (StringUtil2.EqualsIgnoreCase(key, name)) {
                     return DecodeHeaderValue(value);
                 }
             }
@@ -1196,22 +1196,22 @@ namespace App.Messaging {
             String first = reader.ReadValue();
             String second = reader.ReadValue();
 
-            if (StringUtil2.pD(first, "FLAGS")) {
+            if (StringUtil2.EqualsIgnoreCase(first, "FLAGS")) {
                 mailboxFlags = second;
                 return;
             }
 
-            if (StringUtil2.pD(second, "EXISTS")) {
+            if (StringUtil2.EqualsIgnoreCase(second, "EXISTS")) {
                 messageCount = ParseIntSafe(first);
                 return;
             }
 
-            if (StringUtil2.pD(second, "RECENT")) {
+            if (StringUtil2.EqualsIgnoreCase(second, "RECENT")) {
                 recentCount = ParseIntSafe(first);
                 return;
             }
 
-            if (StringUtil2.pD(first, "OK")) {
+            if (StringUtil2.EqualsIgnoreCase(first, "OK")) {
                 int start = base.received.ToLower().IndexOf("uidvalidity");
                 if (start == -1) {
                     return;
@@ -1390,17 +1390,17 @@ namespace App.Messaging {
             reader.ReadValue();
             String number = reader.ReadValue();
             String keyword = reader.ReadValue();
-            if (StringUtil2.pD(keyword, "EXISTS")) {
+            if (StringUtil2.EqualsIgnoreCase(keyword, "EXISTS")) {
                 messageCount = ParseIntSafe(number);
                 return true;
             }
 
-            if (StringUtil2.pD(keyword, "RECENT")) {
+            if (StringUtil2.EqualsIgnoreCase(keyword, "RECENT")) {
                 recentCount = ParseIntSafe(number);
                 return true;
             }
 
-            if (StringUtil2.pD(keyword, "EXPUNGE")) {
+            if (StringUtil2.EqualsIgnoreCase(keyword, "EXPUNGE")) {
                 return true;
             }
 
@@ -1460,7 +1460,7 @@ namespace App.Messaging {
             String disposition = "";
             String nestedPartId;
             String nested;
-            if (StringUtil2.pD(contentType, "message/rfc822")) {
+            if (StringUtil2.EqualsIgnoreCase(contentType, "message/rfc822")) {
                 reader.ReadValue();
                 nested = reader.ReadToken(false);
                 reader.ReadValue();
@@ -1556,7 +1556,7 @@ namespace App.Messaging {
                 return value;
             }
 
-            byte[] bytes = StringUtil2.pG(value, ArticleFormatter.s());
+            byte[] bytes = StringUtil2.GetBytes(value, ArticleFormatter.s());
             ByteBuffer4 decoded = new ByteBuffer4();
             for (int index = 0; index < bytes.Length; ++index) {
                 byte current = bytes[index];
@@ -1568,7 +1568,7 @@ namespace App.Messaging {
                 }
             }
 
-            return StringUtil2.pY(decoded.ToArray(), charset);
+            return StringUtil2.GetString(decoded.ToArray(), charset);
         }
 
         private void ParseFetchLine() {
@@ -1602,14 +1602,14 @@ namespace App.Messaging {
             String name;
             while ((name = items.ReadValue()).Length > 0) {
                 String value = items.ReadToken(false);
-                if (autoDecodeMime && StringUtil2.pD(name, "BODY[" + this.partId + ".MIME]")) {
+                if (autoDecodeMime && StringUtil2.EqualsIgnoreCase(name, "BODY[" + this.partId + ".MIME]")) {
                     HeaderParser parser = new HeaderParser(value);
                     for (int index = 0; index < parser.GetCount(); ++index) {
                         String headerName = parser.GetName(index);
-                        if (StringUtil2.pD(headerName, "Content-Transfer-Encoding")) {
+                        if (StringUtil2.EqualsIgnoreCase(headerName, "Content-Transfer-Encoding")) {
                             partEncoding = parser.GetValue(index);
                         }
-                        else if (StringUtil2.pD(headerName, "Content-Type")) {
+                        else if (StringUtil2.EqualsIgnoreCase(headerName, "Content-Type")) {
                             ObjectList parameters = ContentTypeParam.w(parser.GetValue(index));
                             for (int position = 0; position < parameters.F(); ++position) {
                                 ContentTypeParam parameter = (ContentTypeParam) parameters.i(position);
@@ -1672,31 +1672,31 @@ namespace App.Messaging {
             String name;
             while ((name = items.ReadValue()).Length > 0) {
                 String value = items.ReadToken(false);
-                if (StringUtil2.pD(name, "UID")) {
+                if (StringUtil2.EqualsIgnoreCase(name, "UID")) {
                     messageId = value;
                 }
-                else if (StringUtil2.pD(name, "FLAGS")) {
+                else if (StringUtil2.EqualsIgnoreCase(name, "FLAGS")) {
                     messageFlags = NilToEmpty(value);
                 }
-                else if (StringUtil2.pD(name, "INTERNALDATE")) {
+                else if (StringUtil2.EqualsIgnoreCase(name, "INTERNALDATE")) {
                     messageDeliveryTime = NilToEmpty(value);
                 }
-                else if (StringUtil2.pD(name, "RFC822.SIZE")) {
+                else if (StringUtil2.EqualsIgnoreCase(name, "RFC822.SIZE")) {
                     messageSize = messageSizeLong = ParseLongSafe(value);
                 }
-                else if (StringUtil2.pD(name, "ENVELOPE")) {
+                else if (StringUtil2.EqualsIgnoreCase(name, "ENVELOPE")) {
                     ParseEnvelope(value);
                 }
-                else if (StringUtil2.pD(name, "BODY") || StringUtil2.pD(name, "BODYSTRUCTURE")) {
+                else if (StringUtil2.EqualsIgnoreCase(name, "BODY") || StringUtil2.EqualsIgnoreCase(name, "BODYSTRUCTURE")) {
                     ParseBodyStructure(value);
                 }
-                else if (StringUtil2.pD(name, "X-GM-THRID")) {
+                else if (StringUtil2.EqualsIgnoreCase(name, "X-GM-THRID")) {
                     gmailThreadId = NilToEmpty(value);
                 }
-                else if (StringUtil2.pD(name, "X-GM-MSGID")) {
+                else if (StringUtil2.EqualsIgnoreCase(name, "X-GM-MSGID")) {
                     gmailMessageId = NilToEmpty(value);
                 }
-                else if (StringUtil2.pD(name, "X-GM-LABELS")) {
+                else if (StringUtil2.EqualsIgnoreCase(name, "X-GM-LABELS")) {
                     gmailLabels = DecodeMailboxName(NilToEmpty(value));
                 }
             }
@@ -1738,7 +1738,7 @@ namespace App.Messaging {
             for (int index = 0; index < lines.Length; ++index) {
                 if (includeHeaders && HasPendingData()) {
                     try {
-                        WriteChunkWithSuffix(StringUtil2.pG(lines[index], ArticleFormatter.s()), AuthenticatorSettings.csw);
+                        WriteChunkWithSuffix(StringUtil2.GetBytes(lines[index], ArticleFormatter.s()), AuthenticatorSettings.csw);
                     } catch (CodedException ex) {
                         XR(ex);
                         y(ex);
@@ -1814,15 +1814,15 @@ namespace App.Messaging {
                 }
 
                 if (encoding != null && encoding.Length > 0) {
-                    if (StringUtil2.pD(encoding, "quoted-printable")) {
+                    if (StringUtil2.EqualsIgnoreCase(encoding, "quoted-printable")) {
                         data = DecodeContent(2, line);
                         appendNewLine = !line.EndsWith("=");
                     }
-                    else if (StringUtil2.pD(encoding, "base64")) {
+                    else if (StringUtil2.EqualsIgnoreCase(encoding, "base64")) {
                         data = DecodeContent(1, line);
                         appendNewLine = false;
                     }
-                    else if (!StringUtil2.pD(encoding, "7bit") && !StringUtil2.pD(encoding, "8bit") && !StringUtil2.pD(encoding, "binary")) {
+                    else if (!StringUtil2.EqualsIgnoreCase(encoding, "7bit") && !StringUtil2.EqualsIgnoreCase(encoding, "8bit") && !StringUtil2.EqualsIgnoreCase(encoding, "binary")) {
                         OnStatus(317, "Unknown content encoding " + (char) 34 + encoding + (char) 34 + ".");
                     }
                 }
@@ -2986,7 +2986,7 @@ namespace App.Messaging {
         }
 
         private String NilToEmpty(String value) {
-            if (value == null || StringUtil2.pD(value, "NIL")) {
+            if (value == null || StringUtil2.EqualsIgnoreCase(value, "NIL")) {
                 return "";
             }
 

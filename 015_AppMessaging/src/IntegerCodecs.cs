@@ -18,7 +18,7 @@ namespace App.Messaging
 
         public override long ReadInteger(byte[] bytes, int offset, int count)
         {
-            return StringUtil2.BB(bytes, offset, count);
+            return StringUtil2.ReadBigEndian(bytes, offset, count);
         }
     }
 

@@ -845,7 +845,7 @@ namespace App.Messaging
                 try
                 {
                     // Text is encoded with the configured encoding before writing to the stream.
-                    outputStream.XW(StringUtil2.pG(text, ArticleFormatter.g()));
+                    outputStream.XW(StringUtil2.GetBytes(text, ArticleFormatter.g()));
                 }
                 catch (System.IO.IOException exception)
                 {

@@ -245,7 +245,7 @@ namespace App.Messaging
 		/// </summary>
 		public static byte[] w(byte[] data, string passphrase, string cipherName, byte[] salt, bool passwordFirst, string hashName, int iterations, byte[] iv)
 		{
-			if (cipherName == null || StringUtil2.pD(cipherName, "none"))
+			if (cipherName == null || StringUtil2.EqualsIgnoreCase(cipherName, "none"))
 			{
 				return data;
 			}
@@ -261,12 +261,12 @@ namespace App.Messaging
 				algorithm = "3des";
 				keyLength = 24;
 			}
-			else if (StringUtil2.pD(cipherName, "AES-128-CBC"))
+			else if (StringUtil2.EqualsIgnoreCase(cipherName, "AES-128-CBC"))
 			{
 				algorithm = "aes";
 				keyLength = 16;
 			}
-			else if (StringUtil2.pD(cipherName, "AES-256-CBC"))
+			else if (StringUtil2.EqualsIgnoreCase(cipherName, "AES-256-CBC"))
 			{
 				algorithm = "aes";
 				keyLength = 32;
@@ -1514,7 +1514,7 @@ namespace App.Messaging
 		/// </summary>
 		public static byte[] L(string subject, int serialNumber, string password, int startOffsetDays, int validDays, CertificateHolder issuer, DocumentInfo issuerInfo, ObjectList extensions, int keyLength, string hashName, string keyAlgorithm)
 		{
-			bool dsa = StringUtil2.pD(keyAlgorithm, "DSA") || (issuer != null && issuer.GetKeyType() == 2) || (issuerInfo != null && "X957_DSA".Equals(issuerInfo.GetSource()));
+			bool dsa = StringUtil2.EqualsIgnoreCase(keyAlgorithm, "DSA") || (issuer != null && issuer.GetKeyType() == 2) || (issuerInfo != null && "X957_DSA".Equals(issuerInfo.GetSource()));
 			AsymmetricAlgorithmBase generator = CryptographyHelper.CreateAsymmetricAlgorithm(dsa ? "DSA" : "RSA");
 			CryptographyHelper.SetAsymmetricKeySize(generator, keyLength);
 			object key = CryptographyHelper.ExportAsymmetricKeyParameters(generator, true);
@@ -2323,14 +2323,14 @@ namespace App.Messaging
 			string comment = match.GetGroupValue(4).Trim();
 			byte[] publicBlob = StringUtil2.L(1, StringUtil2.kd(match.GetGroupValue(6)));
 			byte[] privateBlob = StringUtil2.L(1, StringUtil2.kd(match.GetGroupValue(8)));
-			if (StringUtil2.pD(encryption, "aes256-cbc"))
+			if (StringUtil2.EqualsIgnoreCase(encryption, "aes256-cbc"))
 			{
 				privateBlob = PuttyCipher(privateBlob, passphrase ?? "", false);
 			}
 			if (match.GetGroupValue(1) == "2")
 			{
-				string mac = StringUtil2.kA(StringUtil2.H(8, PuttyMac("ssh-" + match.GetGroupValue(2), encryption, comment, publicBlob, privateBlob, StringUtil2.pD(encryption, "none") ? "" : passphrase)));
-				if (!StringUtil2.pD(mac, match.GetGroupValue(9)))
+				string mac = StringUtil2.kA(StringUtil2.H(8, PuttyMac("ssh-" + match.GetGroupValue(2), encryption, comment, publicBlob, privateBlob, StringUtil2.EqualsIgnoreCase(encryption, "none") ? "" : passphrase)));
+				if (!StringUtil2.EqualsIgnoreCase(mac, match.GetGroupValue(9)))
 				{
 					throw new CodedException(271, "Cannot open certificate store: The specified password is not correct.");
 				}
@@ -2338,7 +2338,7 @@ namespace App.Messaging
 			PacketBuffer publicReader = new PacketBuffer(publicBlob);
 			PacketBuffer privateReader = new PacketBuffer(privateBlob);
 			string algorithm = publicReader.ReadAsciiString();
-			if (StringUtil2.pD(algorithm, "ssh-rsa"))
+			if (StringUtil2.EqualsIgnoreCase(algorithm, "ssh-rsa"))
 			{
 				RSAParameters rsa = new RSAParameters();
 				rsa.Exponent = Unsigned(publicReader.ReadPrefixedBytes());
@@ -2350,7 +2350,7 @@ namespace App.Messaging
 				material.KeyType = 1;
 				material.RsaParameters = rsa;
 			}
-			else if (StringUtil2.pD(algorithm, "ssh-dss"))
+			else if (StringUtil2.EqualsIgnoreCase(algorithm, "ssh-dss"))
 			{
 				DhPublicParameters dsa = new DhPublicParameters();
 				dsa.P = Unsigned(publicReader.ReadPrefixedBytes());
@@ -2577,7 +2577,7 @@ namespace App.Messaging
 		{
 			KeyMaterial material = new KeyMaterial();
 			LoadKeyFromPem(material, pem);
-			if (material.KeyType == 4 && StringUtil2.pD(curveName, "Ed448"))
+			if (material.KeyType == 4 && StringUtil2.EqualsIgnoreCase(curveName, "Ed448"))
 			{
 				material.EdDsaParameters.o = 4;
 			}

@@ -808,11 +808,11 @@ namespace App.Messaging
 			if (index == -1)
 			{
 				string text = ((fileName.IndexOf(".") >= 0) ? StringUtil2.po(fileName, fileName.IndexOf(".")) : "");
-				if (StringUtil2.pD(text, ".GIF"))
+				if (StringUtil2.EqualsIgnoreCase(text, ".GIF"))
 				{
 					list.Add(new InlineImage(fileName, MakeContentId(fileName), "image/gif"));
 				}
-				else if (StringUtil2.pD(text, ".JPG") || StringUtil2.pD(text, ".JPEG"))
+				else if (StringUtil2.EqualsIgnoreCase(text, ".JPG") || StringUtil2.EqualsIgnoreCase(text, ".JPEG"))
 				{
 					list.Add(new InlineImage(fileName, MakeContentId(fileName), "image/jpeg"));
 				}
@@ -1060,27 +1060,27 @@ namespace App.Messaging
 
 		public void Xz(string entity, string[] result)
 		{
-			if (StringUtil2.pD(entity, "lt"))
+			if (StringUtil2.EqualsIgnoreCase(entity, "lt"))
 			{
 				result[0] = "\u0001";
 				return;
 			}
-			if (StringUtil2.pD(entity, "gt"))
+			if (StringUtil2.EqualsIgnoreCase(entity, "gt"))
 			{
 				result[0] = "\u0002";
 				return;
 			}
-			if (StringUtil2.pD(entity, "amp"))
+			if (StringUtil2.EqualsIgnoreCase(entity, "amp"))
 			{
 				result[0] = "\u0003";
 				return;
 			}
-			if (StringUtil2.pD(entity, "nbsp"))
+			if (StringUtil2.EqualsIgnoreCase(entity, "nbsp"))
 			{
 				result[0] = "\u0004";
 				return;
 			}
-			if (StringUtil2.pD(entity, "quot"))
+			if (StringUtil2.EqualsIgnoreCase(entity, "quot"))
 			{
 				result[0] = "\u0005";
 			}
@@ -1089,11 +1089,11 @@ namespace App.Messaging
 		public void DK(string prefix, string uri, string name, bool selfClosing)
 		{
 			htmlBody.Ka("<").Ka(name);
-			bool isImage = StringUtil2.pD(name, "IMG");
-			bool isLink = StringUtil2.pD(name, "LINK");
-			bool isBody = StringUtil2.pD(name, "BODY");
-			bool isBase = StringUtil2.pD(name, "BASE");
-			if (StringUtil2.pD(name, "PRE"))
+			bool isImage = StringUtil2.EqualsIgnoreCase(name, "IMG");
+			bool isLink = StringUtil2.EqualsIgnoreCase(name, "LINK");
+			bool isBody = StringUtil2.EqualsIgnoreCase(name, "BODY");
+			bool isBase = StringUtil2.EqualsIgnoreCase(name, "BASE");
+			if (StringUtil2.EqualsIgnoreCase(name, "PRE"))
 			{
 				inPre = true;
 			}
@@ -1118,7 +1118,7 @@ namespace App.Messaging
 				}
 				char c = ((text2.IndexOf("\"") > 0) ? '\'' : '"');
 				htmlBody.Ka("=" + c);
-				if (isImage && !isRemote && StringUtil2.pD(text, "SRC"))
+				if (isImage && !isRemote && StringUtil2.EqualsIgnoreCase(text, "SRC"))
 				{
 					if (text2.StartsWith("data:"))
 					{
@@ -1129,11 +1129,11 @@ namespace App.Messaging
 						htmlBody.Ka("cid:" + GetImageContentId(-1, CombineUrl(baseUrl, text2)));
 					}
 				}
-				else if (isLink && !isRemote && StringUtil2.pD(text, "HREF") && text2[0] != '/')
+				else if (isLink && !isRemote && StringUtil2.EqualsIgnoreCase(text, "HREF") && text2[0] != '/')
 				{
 					htmlBody.Ka("cid:" + GetResourceContentId(-1, CombineUrl(baseUrl, text2)));
 				}
-				else if (isBody && !isRemote && StringUtil2.pD(text, "BACKGROUND"))
+				else if (isBody && !isRemote && StringUtil2.EqualsIgnoreCase(text, "BACKGROUND"))
 				{
 					if (IsImageFile(text2))
 					{
@@ -1144,7 +1144,7 @@ namespace App.Messaging
 						htmlBody.Ka("cid:" + GetResourceContentId(-1, CombineUrl(baseUrl, text2)));
 					}
 				}
-				else if (isBase && StringUtil2.pD(text, "HREF"))
+				else if (isBase && StringUtil2.EqualsIgnoreCase(text, "HREF"))
 				{
 					baseUrl = text2;
 					htmlBody.Ka(text2);
@@ -1178,15 +1178,15 @@ namespace App.Messaging
 				htmlBody.Ka(c);
 			}
 			htmlBody.Ka(">");
-			if (StringUtil2.pD(name, "P"))
+			if (StringUtil2.EqualsIgnoreCase(name, "P"))
 			{
 				textBody.Ka("\r\n\r\n");
 			}
-			else if (StringUtil2.pD(name, "BR") || StringUtil2.pD(name, "LI") || StringUtil2.pD(name, "DT") || StringUtil2.pD(name, "DD") || StringUtil2.pD(name, "UL") || StringUtil2.pD(name, "H1") || StringUtil2.pD(name, "H2") || StringUtil2.pD(name, "H3") || StringUtil2.pD(name, "H4") || StringUtil2.pD(name, "H5") || StringUtil2.pD(name, "H6") || StringUtil2.pD(name, "H7") || StringUtil2.pD(name, "H8") || StringUtil2.pD(name, "H9") || StringUtil2.pD(name, "DIV") || StringUtil2.pD(name, "OL") || StringUtil2.pD(name, "TR"))
+			else if (StringUtil2.EqualsIgnoreCase(name, "BR") || StringUtil2.EqualsIgnoreCase(name, "LI") || StringUtil2.EqualsIgnoreCase(name, "DT") || StringUtil2.EqualsIgnoreCase(name, "DD") || StringUtil2.EqualsIgnoreCase(name, "UL") || StringUtil2.EqualsIgnoreCase(name, "H1") || StringUtil2.EqualsIgnoreCase(name, "H2") || StringUtil2.EqualsIgnoreCase(name, "H3") || StringUtil2.EqualsIgnoreCase(name, "H4") || StringUtil2.EqualsIgnoreCase(name, "H5") || StringUtil2.EqualsIgnoreCase(name, "H6") || StringUtil2.EqualsIgnoreCase(name, "H7") || StringUtil2.EqualsIgnoreCase(name, "H8") || StringUtil2.EqualsIgnoreCase(name, "H9") || StringUtil2.EqualsIgnoreCase(name, "DIV") || StringUtil2.EqualsIgnoreCase(name, "OL") || StringUtil2.EqualsIgnoreCase(name, "TR"))
 			{
 				textBody.Ka("\r\n");
 			}
-			if (StringUtil2.pD(name, "TD") || StringUtil2.pD(name, "TH") || StringUtil2.pD(name, "LI") || StringUtil2.pD(name, "DT") || StringUtil2.pD(name, "DD"))
+			if (StringUtil2.EqualsIgnoreCase(name, "TD") || StringUtil2.EqualsIgnoreCase(name, "TH") || StringUtil2.EqualsIgnoreCase(name, "LI") || StringUtil2.EqualsIgnoreCase(name, "DT") || StringUtil2.EqualsIgnoreCase(name, "DD"))
 			{
 				textBody.Ka("  ");
 			}
@@ -1194,7 +1194,7 @@ namespace App.Messaging
 
 		public void Do(string prefix, string uri, string name, bool selfClosing)
 		{
-			if (StringUtil2.pD(name, "PRE"))
+			if (StringUtil2.EqualsIgnoreCase(name, "PRE"))
 			{
 				inPre = false;
 			}
@@ -1216,7 +1216,7 @@ namespace App.Messaging
 
 		public void JU(string condition, string text)
 		{
-			if (condition.ToLower().StartsWith("if") || StringUtil2.pD(condition, "endif"))
+			if (condition.ToLower().StartsWith("if") || StringUtil2.EqualsIgnoreCase(condition, "endif"))
 			{
 				htmlBody.Ka("<![" + condition + "]>");
 			}

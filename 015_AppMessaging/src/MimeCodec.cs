@@ -288,7 +288,7 @@ namespace App.Messaging
                         end = text.Length;
                     else
                         end -= 2;
-                    codec.u(StringUtil2.pG(StringUtil2.E(text, position, end), charset));
+                    codec.u(StringUtil2.GetBytes(StringUtil2.E(text, position, end), charset));
                     codec.O();
                     byte[] data = codec.L();
                     encoded.AppendRange(wordStart, 0, wordStart.Length);
@@ -445,13 +445,13 @@ namespace App.Messaging
                 try {
                     // Any encoding other than "b" or "B" is treated as quoted-printable, where '_'
                     // stands for a space.
-                    int codecMode = StringUtil2.pD(encoding, "b") ? 1 : 2;
+                    int codecMode = StringUtil2.EqualsIgnoreCase(encoding, "b") ? 1 : 2;
                     if (codecMode == 2)
                         data = data.Replace('_', ' ');
                     codec.g(StringUtil2.kL(data));
                     codec.B(codecMode);
                     codec.Ow(1);
-                    result += StringUtil2.pY(codec.u(), charset);
+                    result += StringUtil2.GetString(codec.u(), charset);
                 } catch (Exception) {}
                 position += 2;
                 // One space between two encoded-words is skipped, joining adjacent words.
@@ -480,7 +480,7 @@ namespace App.Messaging
                 // The three-byte closing escape is included in the decoded run.
                 end += 3;
                 try {
-                    decoded += StringUtil2.pY(StringUtil2.kL(StringUtil2.E(result, start, end)), StringUtil2.X);
+                    decoded += StringUtil2.GetString(StringUtil2.kL(StringUtil2.E(result, start, end)), StringUtil2.X);
                 } catch (Exception) {}
                 segmentEnd = end;
             }
@@ -500,14 +500,14 @@ namespace App.Messaging
         internal string DecodeBytes(byte[] data) {
             if (charsetName == null || charsetName.Length == 0)
                 return StringUtil2.kA(data);
-            return StringUtil2.pY(data, charsetName);
+            return StringUtil2.GetString(data, charsetName);
         }
 
         internal byte[] GetBytes(string text) {
             // Encoding to bytes uses the language, not the charset name.
             if (language == null || language.Length == 0)
                 return StringUtil2.kd(text);
-            return StringUtil2.pG(text, language);
+            return StringUtil2.GetBytes(text, language);
         }
 
         internal void ApplyContentTypeCharset(string contentType) {

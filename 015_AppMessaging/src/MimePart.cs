@@ -227,12 +227,12 @@ namespace App.Messaging {
 		public void SetTransferEncoding(string value) {
 			this.TransferEncoding = value;
 			this.EncodingIndex = -1;
-			if (StringUtil2.pD("x-uuencode", value) || StringUtil2.pD("x-uue", value)) {
+			if (StringUtil2.EqualsIgnoreCase("x-uuencode", value) || StringUtil2.EqualsIgnoreCase("x-uue", value)) {
 				this.EncodingIndex = 5;
 			}
 			else {
 				for (int index = 0; index < MimePart.EncodingNames.Length; index++) {
-					if (StringUtil2.pD(MimePart.EncodingNames[index], value)) {
+					if (StringUtil2.EqualsIgnoreCase(MimePart.EncodingNames[index], value)) {
 						this.EncodingIndex = index;
 						return;
 					}

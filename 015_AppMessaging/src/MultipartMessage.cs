@@ -582,7 +582,7 @@ namespace App.Messaging
 							string filenameStr;
 							if (ctd.GetFullCharset().Length > 0)
 							{
-								filenameStr = StringUtil2.pY(this.sourceData, ctd.GetFullCharset());
+								filenameStr = StringUtil2.GetString(this.sourceData, ctd.GetFullCharset());
 							}
 							else
 							{
@@ -1260,8 +1260,8 @@ namespace App.Messaging
 						
 						if (ctd.GetFullCharset().Length > 0)
 						{
-							this.headerData = StringUtil2.pG(GetBodyText(), ctd.GetFullCharset());
-							fnam = StringUtil2.pY(this.sourceData, ctd.GetFullCharset());
+							this.headerData = StringUtil2.GetBytes(GetBodyText(), ctd.GetFullCharset());
+							fnam = StringUtil2.GetString(this.sourceData, ctd.GetFullCharset());
 						}
 						else
 						{
@@ -1287,7 +1287,7 @@ namespace App.Messaging
 						
 						if (ctd.GetFullCharset().Length > 0)
 						{
-							this.headerData = StringUtil2.pG(GetBodyText(), ctd.GetFullCharset());
+							this.headerData = StringUtil2.GetBytes(GetBodyText(), ctd.GetFullCharset());
 						}
 						else
 						{
@@ -1310,7 +1310,7 @@ namespace App.Messaging
 						
 						if (ctd.GetFullCharset().Length > 0)
 						{
-							this.headerData = StringUtil2.pG(GetBodyText(), ctd.GetFullCharset());
+							this.headerData = StringUtil2.GetBytes(GetBodyText(), ctd.GetFullCharset());
 						}
 						else
 						{

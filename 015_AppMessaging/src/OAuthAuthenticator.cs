@@ -1500,7 +1500,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  AppendJsonField("sub", this.jwtSubject, claims);
 	  EndJsonObject(claims);
 	  this.jwtAssertion = this.jwtAssertion + "." + StringUtil2.B(14, claims.i());
-	  if (IsNullOrEmpty(this.jwtAlgorithm) || !StringUtil2.pD(this.jwtAlgorithm, AlgorithmRs256))
+	  if (IsNullOrEmpty(this.jwtAlgorithm) || !StringUtil2.EqualsIgnoreCase(this.jwtAlgorithm, AlgorithmRs256))
 	  {
 		throw new CodedException(ErrorInvalidSignatureAlgorithm, "Invalid JWT signature algorithm.");
 	  }
@@ -1722,7 +1722,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 			this.json.ValidateXPath(aw);
 			string be = ReadJsonValue(System.String.Empty + "capability");
 			string ao = ReadJsonValue(System.String.Empty + "serviceApiVersion");
-			if (StringUtil2.pD(be, this.office365Capability) && StringUtil2.pD(ao, this.office365ApiVersion))
+			if (StringUtil2.EqualsIgnoreCase(be, this.office365Capability) && StringUtil2.EqualsIgnoreCase(ao, this.office365ApiVersion))
 			{
 			  this.office365Endpoint = ReadJsonValue(System.String.Empty + "serviceEndpointUri");
 			  ak = ReadJsonValue(System.String.Empty + "serviceResourceId");

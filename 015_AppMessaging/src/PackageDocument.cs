@@ -519,7 +519,7 @@ namespace App.Messaging
             for (int index = 0; index < this.properties.F(); index++)
             {
                 PackageProperty property = (PackageProperty)this.properties.s(index);
-                if (StringUtil2.pD(name, property.GetName()) && property.GetNamespaceUri().Equals(namespaceUri))
+                if (StringUtil2.EqualsIgnoreCase(name, property.GetName()) && property.GetNamespaceUri().Equals(namespaceUri))
                 {
                     return property;
                 }
@@ -546,12 +546,12 @@ namespace App.Messaging
                 ContentTypeEntry entry = (ContentTypeEntry)contentTypes.s(index);
                 if (contentType.Length == 0 && !entry.p())
                 {
-                    if (StringUtil2.pD(extension, entry.H()))
+                    if (StringUtil2.EqualsIgnoreCase(extension, entry.H()))
                     {
                         contentType = entry.j();
                     }
                 }
-                else if (entry.p() && StringUtil2.pD(path, entry.H()))
+                else if (entry.p() && StringUtil2.EqualsIgnoreCase(path, entry.H()))
                 {
                     contentType = entry.j();
                     break;

@@ -417,7 +417,7 @@ namespace App.Messaging
         ///         native string to bytes conversion.
         public void WriteEncodedString(string value, string encode)
         {
-            WriteBlock(StringUtil2.pG(value, encode));
+            WriteBlock(StringUtil2.GetBytes(value, encode));
         }
 
         /// Append a string to the buffer. Creates a byte array that represents the
@@ -570,7 +570,7 @@ namespace App.Messaging
         /// @param   encode  Character encoding scheme to use.
         public string ReadEncodedString(string encode)
         {
-            return StringUtil2.pY(ReadPrefixedBytes(), encode);
+            return StringUtil2.GetString(ReadPrefixedBytes(), encode);
         }
 
         /// Return a string parsed from the buffer, preceded by a 32 bit length in bytes.

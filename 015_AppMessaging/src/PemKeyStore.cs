@@ -58,14 +58,14 @@ namespace App.Messaging {
 							keyKind = "PUBLIC";
 						}
 					}
-					if (label != null && StringUtil2.pD(label, "CERTIFICATE")) {
+					if (label != null && StringUtil2.EqualsIgnoreCase(label, "CERTIFICATE")) {
 						CertificateEntry entry = new CertificateEntry();
 						entry.Certificate = ParseCertificate(KeyCodec.L(StringUtil2.kd(body)));
 						entry.Alias = GetSubjectName(entry.Certificate);
 						Entries.Add(entry);
 					}
 					else {
-						if (StringUtil2.pD(keyKind, "PUBLIC")) {
+						if (StringUtil2.EqualsIgnoreCase(keyKind, "PUBLIC")) {
 							this.PublicKeyData = StringUtil2.kd(block);
 						}
 						this.Key = ReadKey(body, Passphrase, headers, keyKind, keyLabel, this.Password);
@@ -258,7 +258,7 @@ namespace App.Messaging {
 		private static KeyParameterBase ReadKey(byte[] data, string passphrase, string headers, string kind, string type, string password) {
 			byte[] iv = null;
 			string cipherName = null;
-			bool isPrivate = kind != null && StringUtil2.pD(kind, "PRIVATE");
+			bool isPrivate = kind != null && StringUtil2.EqualsIgnoreCase(kind, "PRIVATE");
 			KeyParameterBase key = null;
 			if (headers != null && headers.Length > 0) {
 				int pos = 0;
@@ -290,7 +290,7 @@ namespace App.Messaging {
 					pos++;
 					name = name.Trim();
 					value = value.Trim();
-					if (StringUtil2.pD(name, "DEK-Info")) {
+					if (StringUtil2.EqualsIgnoreCase(name, "DEK-Info")) {
 						string[] parts = StringUtil2.A(value, ",", true);
 						cipherName = parts[0];
 						iv = StringUtil2.L(8, StringUtil2.kd(parts[1]));
@@ -298,7 +298,7 @@ namespace App.Messaging {
 				}
 			}
 			data = KeyCodec.L(data);
-			if (StringUtil2.pD(type, "SSH2 ENCRYPTED PRIVATE")) {
+			if (StringUtil2.EqualsIgnoreCase(type, "SSH2 ENCRYPTED PRIVATE")) {
 				PacketBuffer reader = new PacketBuffer(data);
 				if (reader.ReadInt32Next() != 1064303083) {
 					string message = "Cannot open certificate store: invalid header in \"" + type + "\" data.";
@@ -320,7 +320,7 @@ namespace App.Messaging {
 					key = new EcSshPublicKeyReader(data, password);
 				}
 			}
-			else if (StringUtil2.pD(type, "SSH2 PUBLIC")) {
+			else if (StringUtil2.EqualsIgnoreCase(type, "SSH2 PUBLIC")) {
 				PacketBuffer reader = new PacketBuffer(data);
 				string algorithm = "";
 				try {
@@ -329,16 +329,16 @@ namespace App.Messaging {
 				catch (CodedException ex) {
 					throw new CodedException((System.Exception)ex, 271, "Cannot open certificate store: unknown key structure. Please verify that the PEM data is correctly encoded.");
 				}
-				if (StringUtil2.pD(algorithm, "ssh-rsa")) {
+				if (StringUtil2.EqualsIgnoreCase(algorithm, "ssh-rsa")) {
 					key = new RsaSshPublicKeyReader(reader, password);
 				}
-				else if (StringUtil2.pD(algorithm, "ssh-dss")) {
+				else if (StringUtil2.EqualsIgnoreCase(algorithm, "ssh-dss")) {
 					key = new DsaSshPublicKeyReader(reader, password);
 				}
 				else if (algorithm.StartsWith("ecdsa-sha2-")) {
 					key = new EcSshKeyWriter(reader, password);
 				}
-				else if (StringUtil2.pD(algorithm, "ssh-ed25519")) {
+				else if (StringUtil2.EqualsIgnoreCase(algorithm, "ssh-ed25519")) {
 					key = new EdDsaSshKeyWriter(reader, password);
 				}
 				else {
@@ -347,35 +347,35 @@ namespace App.Messaging {
 				}
 			}
 			else if (isPrivate) {
-				if (cipherName == null && iv == null && (StringUtil2.pD(type, "ENCRYPTED PRIVATE") || StringUtil2.pD(type, "PRIVATE"))) {
-					key = ReadPkcs8PrivateKey(data, false, StringUtil2.pD(type, "ENCRYPTED PRIVATE"), passphrase, password);
+				if (cipherName == null && iv == null && (StringUtil2.EqualsIgnoreCase(type, "ENCRYPTED PRIVATE") || StringUtil2.EqualsIgnoreCase(type, "PRIVATE"))) {
+					key = ReadPkcs8PrivateKey(data, false, StringUtil2.EqualsIgnoreCase(type, "ENCRYPTED PRIVATE"), passphrase, password);
 				}
-				else if (StringUtil2.pD(type, "OPENSSH PRIVATE")) {
+				else if (StringUtil2.EqualsIgnoreCase(type, "OPENSSH PRIVATE")) {
 					key = ReadOpenSshPrivateKey(data, passphrase, password);
 				}
 				else {
 					data = KeyCodec.c(data, passphrase, cipherName, iv, false);
-					if (StringUtil2.pD(type, "RSA PRIVATE")) {
+					if (StringUtil2.EqualsIgnoreCase(type, "RSA PRIVATE")) {
 						key = new RsaPrivateKeyReader(data, password);
 					}
-					else if (StringUtil2.pD(type, "DSA PRIVATE")) {
+					else if (StringUtil2.EqualsIgnoreCase(type, "DSA PRIVATE")) {
 						key = new DsaPrivateKeyReader(data, password);
 					}
-					else if (StringUtil2.pD(type, "EC PRIVATE")) {
+					else if (StringUtil2.EqualsIgnoreCase(type, "EC PRIVATE")) {
 						key = new EcKeyReader(data, password);
 					}
 				}
 			}
-			else if (StringUtil2.pD(type, "RSA PUBLIC")) {
+			else if (StringUtil2.EqualsIgnoreCase(type, "RSA PUBLIC")) {
 				key = new RsaPublicKeyReader(data, password);
 			}
-			else if (StringUtil2.pD(type, "DSA PUBLIC")) {
+			else if (StringUtil2.EqualsIgnoreCase(type, "DSA PUBLIC")) {
 				key = new DsaPkcs8KeyReader(data, password);
 			}
-			else if (StringUtil2.pD(type, "EC PUBLIC")) {
+			else if (StringUtil2.EqualsIgnoreCase(type, "EC PUBLIC")) {
 				key = new EcPublicKeyReader(data, password);
 			}
-			else if (StringUtil2.pD(type, "PUBLIC")) {
+			else if (StringUtil2.EqualsIgnoreCase(type, "PUBLIC")) {
 				key = ReadPublicKey(data, password);
 			}
 			if (key == null) {
@@ -391,7 +391,7 @@ namespace App.Messaging {
 			if (AuthenticatorSettings.ctb) {
 				throw new CryptoException("OpenSSH formatted keys are not supported in FIPS compliance mode.");
 			}
-			if (StringUtil2.pD(kdfName, "bcrypt")) {
+			if (StringUtil2.EqualsIgnoreCase(kdfName, "bcrypt")) {
 				byte[] output = new byte[48];
 				byte[] block = new byte[32];
 				byte[] temp = new byte[32];
@@ -452,12 +452,12 @@ namespace App.Messaging {
 				byte[] aesIv = new byte[16];
 				int rounds = 0;
 				PacketBuffer reader = new PacketBuffer(data);
-				if (!StringUtil2.pD(reader.ReadNullTerminatedString(), "openssh-key-v1")) {
+				if (!StringUtil2.EqualsIgnoreCase(reader.ReadNullTerminatedString(), "openssh-key-v1")) {
 					throw new CodedException("Error decoding MAGIC.");
 				}
 				reader.ReadAsciiString();
 				string kdfName = reader.ReadAsciiString();
-				if (StringUtil2.pD(kdfName, "none")) {
+				if (StringUtil2.EqualsIgnoreCase(kdfName, "none")) {
 					reader.ReadAsciiString();
 				}
 				else {
@@ -469,11 +469,11 @@ namespace App.Messaging {
 				reader.ReadInt32Next();
 				DeriveBcryptKey(passphrase, kdfName, salt, rounds, aesKey, aesIv);
 				string publicKeyType = reader.ReadAsciiString();
-				if (StringUtil2.pD(publicKeyType, "ssh-rsa")) {
+				if (StringUtil2.EqualsIgnoreCase(publicKeyType, "ssh-rsa")) {
 					reader.ReadPrefixedBytes();
 					reader.ReadPrefixedBytes();
 				}
-				else if (StringUtil2.pD(publicKeyType, "ssh-dss")) {
+				else if (StringUtil2.EqualsIgnoreCase(publicKeyType, "ssh-dss")) {
 					reader.ReadPrefixedBytes();
 					reader.ReadPrefixedBytes();
 					reader.ReadPrefixedBytes();
@@ -483,11 +483,11 @@ namespace App.Messaging {
 					reader.ReadAsciiString();
 					reader.ReadPrefixedBytes();
 				}
-				else if (StringUtil2.pD(publicKeyType, "ssh-ed25519") || StringUtil2.pD(publicKeyType, "ssh-ed448")) {
+				else if (StringUtil2.EqualsIgnoreCase(publicKeyType, "ssh-ed25519") || StringUtil2.EqualsIgnoreCase(publicKeyType, "ssh-ed448")) {
 					reader.ReadPrefixedBytes();
 				}
 				int privateLength = reader.ReadInt32Next();
-				if (StringUtil2.pD(kdfName, "bcrypt")) {
+				if (StringUtil2.EqualsIgnoreCase(kdfName, "bcrypt")) {
 					if (privateLength < 0 || privateLength > data.Length) {
 						throw new CodedException(271, "Failed to decode OpenSSH private key: invalid private key length.");
 					}
@@ -507,12 +507,12 @@ namespace App.Messaging {
 				reader.ReadInt32Next();
 				reader.ReadInt32Next();
 				string keyType = reader.ReadAsciiString();
-				if (StringUtil2.pD(keyType, "ssh-rsa")) {
+				if (StringUtil2.EqualsIgnoreCase(keyType, "ssh-rsa")) {
 					key = new RsaParametersKeyReader(new RSAParameters() {
 						Modulus = reader.ReadPrefixedBytes(), Exponent = reader.ReadPrefixedBytes(), D = reader.ReadPrefixedBytes(), InverseQ = reader.ReadPrefixedBytes(), P = reader.ReadPrefixedBytes(), Q = reader.ReadPrefixedBytes()
 					}, password);
 				}
-				else if (StringUtil2.pD(keyType, "ssh-dss")) {
+				else if (StringUtil2.EqualsIgnoreCase(keyType, "ssh-dss")) {
 					key = new DsaParametersKeyReader(new DhPublicParameters() {
 						c = reader.ReadPrefixedBytes(), y = reader.ReadPrefixedBytes(), o = reader.ReadPrefixedBytes(), n = reader.ReadPrefixedBytes(), A = reader.ReadPrefixedBytes()
 					}, password);
@@ -523,7 +523,7 @@ namespace App.Messaging {
 					BigNumber2 privateValue = new BigNumber2(1, reader.ReadPrefixedBytes());
 					key = new EcKeyFromParameters(curveOid, point, privateValue, password);
 				}
-				else if (StringUtil2.pD(keyType, "ssh-ed25519")) {
+				else if (StringUtil2.EqualsIgnoreCase(keyType, "ssh-ed25519")) {
 					byte[] publicKey = reader.ReadPrefixedBytes();
 					byte[] keyPair = reader.ReadPrefixedBytes();
 					string comment = reader.ReadAsciiString();
@@ -531,7 +531,7 @@ namespace App.Messaging {
 					ArrayUtil.u(keyPair, 0, privateKey, 0, 32);
 					key = new EdDsaKeyParameters(3, publicKey, privateKey, comment, password);
 				}
-				else if (StringUtil2.pD(keyType, "ssh-ed448")) {
+				else if (StringUtil2.EqualsIgnoreCase(keyType, "ssh-ed448")) {
 					byte[] publicKey = reader.ReadPrefixedBytes();
 					byte[] keyPair = reader.ReadPrefixedBytes();
 					string comment = reader.ReadAsciiString();
@@ -566,7 +566,7 @@ namespace App.Messaging {
 			else if (StringUtil2.PG(cipherName)) {
 				cipherName = "aes256-cbc";
 			}
-			else if (!StringUtil2.pD(cipherName, "aes256-cbc")) {
+			else if (!StringUtil2.EqualsIgnoreCase(cipherName, "aes256-cbc")) {
 				throw new CodedException(283, "Cannot encode certificate: unsupported encryption algorithm " + cipherName);
 			}
 			byte[] aesKey = new byte[32];
@@ -577,7 +577,7 @@ namespace App.Messaging {
 			output.WriteString(cipherName);
 			output.WriteString(kdfName);
 			try {
-				if (StringUtil2.pD(kdfName, "bcrypt")) {
+				if (StringUtil2.EqualsIgnoreCase(kdfName, "bcrypt")) {
 					byte[] salt = new byte[16];
 					CryptographyHelper.FillRandomBytes(salt);
 					DeriveBcryptKey(passphrase, kdfName, salt, rounds, aesKey, aesIv);
@@ -586,7 +586,7 @@ namespace App.Messaging {
 					options.AppendInt32(rounds);
 					output.WriteBlock(options.ToArray());
 				}
-				else if (StringUtil2.pD(kdfName, "none")) {
+				else if (StringUtil2.EqualsIgnoreCase(kdfName, "none")) {
 					output.WriteString("");
 				}
 				output.AppendInt32(1);
@@ -688,7 +688,7 @@ namespace App.Messaging {
 				}
 				privatePart.WriteBytes(padding);
 				byte[] privateBytes = privatePart.ToArray();
-				if (StringUtil2.pD(cipherName, "aes256-cbc")) {
+				if (StringUtil2.EqualsIgnoreCase(cipherName, "aes256-cbc")) {
 					SymmetricAlgorithm aes = CryptographyHelper.CreateSymmetricAlgorithm("aes");
 					CryptographyHelper.SetInitialVector(aes, CipherMode2.y);
 					CryptographyHelper.SetPaddingMode(aes, CacheLevel.None);
@@ -810,14 +810,14 @@ namespace App.Messaging {
 						found = entry;
 						break;
 					}
-					if (StringUtil2.pD(entrySubject, subject) || StringUtil2.pD(KeyCodec.NormalizeSubjectName(entrySubject), KeyCodec.NormalizeSubjectName(subject))) {
+					if (StringUtil2.EqualsIgnoreCase(entrySubject, subject) || StringUtil2.EqualsIgnoreCase(KeyCodec.NormalizeSubjectName(entrySubject), KeyCodec.NormalizeSubjectName(subject))) {
 						found = entry;
 						break;
 					}
 					if (found == null && ((entrySubject.ToLower().IndexOf(subject.ToLower()) > -1 || KeyCodec.NormalizeSubjectName(entrySubject).ToLower().IndexOf(KeyCodec.NormalizeSubjectName(subject.ToLower())) > -1))) {
 						found = entry;
 					}
-					if (StringUtil2.fL(encoded, GetCertificateData(entry.Certificate))) {
+					if (StringUtil2.BytesEqual(encoded, GetCertificateData(entry.Certificate))) {
 						found = entry;
 					}
 				}
@@ -972,7 +972,7 @@ namespace App.Messaging {
 				else if (found == null && GetSubjectName(entry.Certificate).IndexOf(subject) > -1) {
 					found = entry;
 				}
-				if (StringUtil2.fL(encoded, GetCertificateData(entry.Certificate))) {
+				if (StringUtil2.BytesEqual(encoded, GetCertificateData(entry.Certificate))) {
 					found = entry;
 				}
 			}
@@ -1000,7 +1000,7 @@ namespace App.Messaging {
 				else if (found == null && GetSubjectName(entry.Certificate).IndexOf(subject) > -1) {
 					found = entry;
 				}
-				if (StringUtil2.fL(encoded, GetCertificateData(entry.Certificate))) {
+				if (StringUtil2.BytesEqual(encoded, GetCertificateData(entry.Certificate))) {
 					found = entry;
 				}
 			}

@@ -1067,13 +1067,13 @@ namespace App.Messaging
             {
                 toEncoding = StringUtil2.Q().WebName;
             }
-            if (StringUtil2.pD(fromEncoding, toEncoding))
+            if (StringUtil2.EqualsIgnoreCase(fromEncoding, toEncoding))
             {
                 return;
             }
 
-            string text = StringUtil2.pY(buffer.F(), fromEncoding);
-            buffer.E(StringUtil2.pG(text, toEncoding));
+            string text = StringUtil2.GetString(buffer.F(), fromEncoding);
+            buffer.E(StringUtil2.GetBytes(text, toEncoding));
         }
 
         /// <summary>

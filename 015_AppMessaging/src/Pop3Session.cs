@@ -1029,20 +1029,20 @@ namespace App.Messaging {
 						AddHeader(name,val,originalVal);
 
 						if(name.Length>0) {
-							if(StringUtil2.pD(name,HeaderTo)) {
+							if(StringUtil2.EqualsIgnoreCase(name,HeaderTo)) {
 								AddressListParser.ReplaceEntries(recipients,val,0);
 							}
-							else if(StringUtil2.pD(name,HeaderCc)) {
+							else if(StringUtil2.EqualsIgnoreCase(name,HeaderCc)) {
 								AddressListParser.ReplaceEntries(recipients,val,1);
 							}
 						}
 						else if(val.Length>0 && lastHeaderIndex>-1) {
 							try {
 								CertificateEntry2 header=(CertificateEntry2)headers.i(lastHeaderIndex);
-								if(StringUtil2.pD(HeaderTo,header.H())) {
+								if(StringUtil2.EqualsIgnoreCase(HeaderTo,header.H())) {
 									AddressListParser.ReplaceEntries(recipients,header.y(),0);
 								}
-								else if(StringUtil2.pD(HeaderCc,header.H())) {
+								else if(StringUtil2.EqualsIgnoreCase(HeaderCc,header.H())) {
 									AddressListParser.ReplaceEntries(recipients,header.y(),1);
 								}
 							}
@@ -1058,7 +1058,7 @@ namespace App.Messaging {
 
 						// lastHeaderName persists across continuation lines, so a folded
 						// Content-Type value also reaches the formatter.
-						if(StringUtil2.pD(lastHeaderName,"Content-Type")) {
+						if(StringUtil2.EqualsIgnoreCase(lastHeaderName,"Content-Type")) {
 							ArticleFormatter.hn(val);
 							if(messageBody!=null) {
 								messageBody.SetEncoding(ArticleFormatter.s());

@@ -181,7 +181,7 @@ namespace App.Messaging
 						byte[] etherType = data.GetRange(offset + 12, offset + 14);
 						string description = GetEtherTypeDescription(etherType);
 						if (description != null) {
-							if (StringUtil2.BB(etherType, 0, 2) <= 1500L) {
+							if (StringUtil2.ReadBigEndian(etherType, 0, 2) <= 1500L) {
 								byte[] llcHeader = data.GetRange(offset + 14, offset + RecordHeaderSize);
 								if (ByteBuffer4.ArrayEquals(llcHeader, new byte[] {
 									255,

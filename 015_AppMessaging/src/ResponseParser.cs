@@ -181,7 +181,7 @@ namespace App.Messaging {
                 ParseText(StringUtil2.B(bq, Utf8Bom.Length, bq.Length - Utf8Bom.Length, qK()), true);
             }
             else {
-                ParseText(StringUtil2.pY(bq, qK()), true);
+                ParseText(StringUtil2.GetString(bq, qK()), true);
             }
         }
 

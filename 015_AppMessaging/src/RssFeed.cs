@@ -738,7 +738,7 @@ namespace App.Messaging
     public void LoadRss(string url)
     {
         LoadXmlText(url);
-        if (checkContentType && StringUtil2.pD(GetResponseContentType(), "application/atom+xml"))
+        if (checkContentType && StringUtil2.EqualsIgnoreCase(GetResponseContentType(), "application/atom+xml"))
         {
             throw new CodedException(230, "Cannot parse Atom data.");
         }
@@ -910,7 +910,7 @@ namespace App.Messaging
 
     private RssElement ResolveElement(string name)
     {
-        if (StringUtil2.pD(name, "channel"))
+        if (StringUtil2.EqualsIgnoreCase(name, "channel"))
         {
             return this.channel;
         }
@@ -1048,20 +1048,20 @@ namespace App.Messaging
         {
             string name = child.GetName();
             RssElement element = null;
-            if (StringUtil2.pD(name, "channel"))
+            if (StringUtil2.EqualsIgnoreCase(name, "channel"))
             {
                 this.channel.ReadFrom(parser, child, false);
                 ReadChildren(this.channel, child);
             }
-            else if (StringUtil2.pD(name, "image"))
+            else if (StringUtil2.EqualsIgnoreCase(name, "image"))
             {
                 ReadChildren(this.channel, child);
             }
-            else if (StringUtil2.pD(name, "textInput"))
+            else if (StringUtil2.EqualsIgnoreCase(name, "textInput"))
             {
                 ReadChildren(this.channel, child);
             }
-            else if (StringUtil2.pD(name, "item"))
+            else if (StringUtil2.EqualsIgnoreCase(name, "item"))
             {
                 element = new FeedItem(parser, child, false);
                 if (maxItems == -1 || items.F() < maxItems)

@@ -912,13 +912,13 @@ namespace App.Messaging
                 {
                     byte[] derived = new byte[KeyLength];
                     DerivePublicKey(sk, derived);
-                    valid = StringUtil2.fL(pk, derived);
+                    valid = StringUtil2.BytesEqual(pk, derived);
                 }
                 else if (pk.Length == 57)
                 {
                     byte[] derivedWide = new byte[57];
                     DeriveWidePublicKey(sk, derivedWide);
-                    valid = StringUtil2.fL(pk, derivedWide);
+                    valid = StringUtil2.BytesEqual(pk, derivedWide);
                 }
                 else
                 {

@@ -308,7 +308,7 @@ namespace App.Messaging
 		public string GetEncryptionAlgorithmName() {
 			string returnString = AlgorithmMapper.u(this.symmetricAlgorithm);
 			if ( !StringUtil2.PG(returnString) ) {
-				if ( StringUtil2.pD(returnString, "AES") || StringUtil2.pD(returnString, "RC2"))
+				if ( StringUtil2.EqualsIgnoreCase(returnString, "AES") || StringUtil2.EqualsIgnoreCase(returnString, "RC2"))
 					returnString = returnString + "CBC" + this.keyLength;
 			}
 			return returnString;

@@ -22,27 +22,27 @@ namespace App.Messaging
 				{
 					this.boundary = StringUtil2.kd("--" + boundaryValue[0]);
 				}
-				if (StringUtil2.pD(micalg[0], "sha1") || StringUtil2.pD(micalg[0], "sha-1"))
+				if (StringUtil2.EqualsIgnoreCase(micalg[0], "sha1") || StringUtil2.EqualsIgnoreCase(micalg[0], "sha-1"))
 				{
 					this.sha1 = CryptographyHelper.CreateHashAlgorithm("sha1");
 				}
-				else if (StringUtil2.pD(micalg[0], "md5"))
+				else if (StringUtil2.EqualsIgnoreCase(micalg[0], "md5"))
 				{
 					this.md5 = CryptographyHelper.CreateHashAlgorithm("md5");
 				}
-				else if (StringUtil2.pD(micalg[0], "sha-256") || StringUtil2.pD(micalg[0], "sha256"))
+				else if (StringUtil2.EqualsIgnoreCase(micalg[0], "sha-256") || StringUtil2.EqualsIgnoreCase(micalg[0], "sha256"))
 				{
 					this.sha256 = CryptographyHelper.CreateHashAlgorithm("sha-256");
 				}
-				else if (StringUtil2.pD(micalg[0], "sha-384") || StringUtil2.pD(micalg[0], "sha384"))
+				else if (StringUtil2.EqualsIgnoreCase(micalg[0], "sha-384") || StringUtil2.EqualsIgnoreCase(micalg[0], "sha384"))
 				{
 					this.sha384 = CryptographyHelper.CreateHashAlgorithm("sha-384");
 				}
-				else if (StringUtil2.pD(micalg[0], "sha-512") || StringUtil2.pD(micalg[0], "sha512"))
+				else if (StringUtil2.EqualsIgnoreCase(micalg[0], "sha-512") || StringUtil2.EqualsIgnoreCase(micalg[0], "sha512"))
 				{
 					this.sha512 = CryptographyHelper.CreateHashAlgorithm("sha-512");
 				}
-				else if (StringUtil2.pD(micalg[0], "sha-224") || StringUtil2.pD(micalg[0], "sha224"))
+				else if (StringUtil2.EqualsIgnoreCase(micalg[0], "sha-224") || StringUtil2.EqualsIgnoreCase(micalg[0], "sha224"))
 				{
 					this.sha224 = CryptographyHelper.CreateHashAlgorithm("sha-224");
 				}
@@ -434,7 +434,7 @@ namespace App.Messaging
 						string text = "";
 						if (attribute.AttributeValue.x == 30)
 						{
-							text = StringUtil2.pY(attribute.AttributeValue.w, "UTF-16BE");
+							text = StringUtil2.GetString(attribute.AttributeValue.w, "UTF-16BE");
 						}
 						else
 						{

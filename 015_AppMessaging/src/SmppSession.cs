@@ -478,7 +478,7 @@ namespace App.Messaging
 		}
 
 		public string GetLocalAddress () {
-			if (StringUtil2.pD(localAddress, "localhost")) {
+			if (StringUtil2.EqualsIgnoreCase(localAddress, "localhost")) {
 				return GetLocalHost();
 			}
 			return localAddress;
@@ -2344,7 +2344,7 @@ namespace App.Messaging
 				}
 				if (binaryText != null) {
 					if (msgInDataCoding == 8) {
-						msgInMessage = StringUtil2.pY(binaryText, "UTF-16");
+						msgInMessage = StringUtil2.GetString(binaryText, "UTF-16");
 					}
 					else {
 						msgInMessage = StringUtil2.kA(binaryText);

@@ -761,7 +761,7 @@ namespace App.Messaging
             {
                 XmlAttribute declaration = (XmlAttribute)this.GetHeaders().s(index);
 
-                if (StringUtil2.pD(envelopeNamespace, declaration.GetValue()) == true)
+                if (StringUtil2.EqualsIgnoreCase(envelopeNamespace, declaration.GetValue()) == true)
                 {
                     return declaration.GetName();
                 }

@@ -491,11 +491,6 @@ namespace App.Messaging
             return GetEncoding(charset).GetBytes(text ?? "");
         }
 
-        public static byte[] pG(string text, string charset)
-        {
-            return GetBytes(text, charset);
-        }
-
         public static string kA(byte[] data)
         {
             return data == null ? null : Latin1.GetString(data);
@@ -599,16 +594,6 @@ namespace App.Messaging
         public static string GetString(byte[] data, string charset)
         {
             return GetEncoding(charset).GetString(data);
-        }
-
-        public static string pY(byte[] data, string charset)
-        {
-            return GetString(data, charset);
-        }
-
-        public static string pM(byte[] data, string charset)
-        {
-            return GetString(data, charset);
         }
 
         public static string DecodeBytes(byte[] data, string charset)
@@ -731,11 +716,6 @@ namespace App.Messaging
             return true;
         }
 
-        public static bool fL(byte[] first, byte[] second)
-        {
-            return BytesEqual(first, second);
-        }
-
         public static bool FingerprintMatches(byte[] first, byte[] second)
         {
             return BytesEqual(first, second);
@@ -751,11 +731,6 @@ namespace App.Messaging
                 value = (value << 8) | data[offset + index];
             }
             return value;
-        }
-
-        public static long BB(byte[] data, int offset, int count)
-        {
-            return ReadBigEndian(data, offset, count);
         }
 
         public static long d(byte[] data, int offset, int count)
@@ -990,11 +965,6 @@ namespace App.Messaging
         public static bool EqualsIgnoreCase(string first, string second)
         {
             return string.Equals(first, second, StringComparison.OrdinalIgnoreCase);
-        }
-
-        public static bool pD(string first, string second)
-        {
-            return EqualsIgnoreCase(first, second);
         }
 
         public static bool CompareString(string first, string second)

@@ -127,7 +127,7 @@ namespace App.Messaging
             string ha2 = method + ":" + uri;
             // With "auth-int" the request body digest is folded into the second hash, so the body
             // set by SetRequest must match what is sent.
-            if (StringUtil2.pD(this.qop, "auth-int"))
+            if (StringUtil2.EqualsIgnoreCase(this.qop, "auth-int"))
             {
                 ha2 = ha2 + ":" + Hash(hashType, StringUtil2.kA(body));
             }
@@ -1020,7 +1020,7 @@ namespace App.Messaging
             {
                 return true;
             }
-            return StringUtil2.pD(name, nodeName);
+            return StringUtil2.EqualsIgnoreCase(name, nodeName);
         }
 
         private static bool IsNumber(string text)

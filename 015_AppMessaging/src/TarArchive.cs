@@ -221,7 +221,7 @@ namespace App.Messaging
         {
             if ((!StringUtil2.PG(fkr)))
             {
-                return StringUtil2.pG(name, fkr);
+                return StringUtil2.GetBytes(name, fkr);
             }
             return StringUtil2.kd(name);
         }
@@ -1172,7 +1172,7 @@ namespace App.Messaging
         {
             if ((!StringUtil2.PG(fkr)))
             {
-                return StringUtil2.pY(data, fkr);
+                return StringUtil2.GetString(data, fkr);
             }
             return StringUtil2.kA(data);
         }

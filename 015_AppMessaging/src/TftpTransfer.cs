@@ -774,7 +774,7 @@ namespace App.Messaging
       {
         // The option name is expected at bytes 2 to 8. Its value starts at byte 10, after the zero
         // at byte 9, and is read as up to 5 digits.
-        if (!StringUtil2.pD(StringUtil2.i(receiveBuffer, 2, 7), BlockSizeOption))
+        if (!StringUtil2.EqualsIgnoreCase(StringUtil2.i(receiveBuffer, 2, 7), BlockSizeOption))
         {
           RaiseError(131, "Unknown blocksize ack package.");
           return;

@@ -2159,7 +2159,7 @@ namespace App.Messaging
             length -= 2;
             this.handshakeContext.ServerRandom = input.ReadExactBytes(32);
             this.TraceBytes("ServerRandom", this.handshakeContext.ServerRandom);
-            if (StringUtil2.fL(this.handshakeContext.ServerRandom, TlsConstants.EmptyBytes))
+            if (StringUtil2.BytesEqual(this.handshakeContext.ServerRandom, TlsConstants.EmptyBytes))
             {
                 if (this.handshakeContext.IsResumed)
                 {
@@ -2866,7 +2866,7 @@ namespace App.Messaging
             this.TraceBytes("label", label);
             byte[] ourVerify = this.ComputeFinishedVerifyData(this.activeContext, label, false);
             this.TraceBytes("ourVerify", ourVerify);
-            if (!StringUtil2.fL(ourVerify, theirVerify))
+            if (!StringUtil2.BytesEqual(ourVerify, theirVerify))
             {
                 this.SendAlert(2, 40);
                 throw new CodedException(286, "Could not verify the Finished message received");
@@ -4077,63 +4077,63 @@ namespace App.Messaging
                 {
                     string algorithm = cert.GetSignatureAlgorithm().Trim();
                     bool supported = true;
-                    if (StringUtil2.pD(algorithm, "sha1RSA"))
+                    if (StringUtil2.EqualsIgnoreCase(algorithm, "sha1RSA"))
                     {
                         supported = TlsConnection.SupportsSignatureAlgorithm(this.signatureAlgorithmsTls12, "sha1", "rsa");
                     }
-                    else if (StringUtil2.pD(algorithm, "DATA_STRUCTURE"))
+                    else if (StringUtil2.EqualsIgnoreCase(algorithm, "DATA_STRUCTURE"))
                     {
                         supported = TlsConnection.SupportsSignatureAlgorithm(this.signatureAlgorithmsTls12, "sha1", "dsa");
                     }
-                    else if (StringUtil2.pD(algorithm, "dsa-with-sha256"))
+                    else if (StringUtil2.EqualsIgnoreCase(algorithm, "dsa-with-sha256"))
                     {
                         supported = TlsConnection.SupportsSignatureAlgorithm(this.signatureAlgorithmsTls12, "sha256", "dsa");
                     }
-                    else if (StringUtil2.pD(algorithm, "RSA_MD5"))
+                    else if (StringUtil2.EqualsIgnoreCase(algorithm, "RSA_MD5"))
                     {
                         supported = TlsConnection.SupportsSignatureAlgorithm(this.signatureAlgorithmsTls12, "md5", "rsa");
                     }
-                    else if (StringUtil2.pD(algorithm, "RSA_MD5RSA"))
+                    else if (StringUtil2.EqualsIgnoreCase(algorithm, "RSA_MD5RSA"))
                     {
                         supported = TlsConnection.SupportsSignatureAlgorithm(this.signatureAlgorithmsTls12, "md5", "rsa");
                     }
-                    else if (StringUtil2.pD(algorithm, "RSA_SHA1RSA"))
+                    else if (StringUtil2.EqualsIgnoreCase(algorithm, "RSA_SHA1RSA"))
                     {
                         supported = TlsConnection.SupportsSignatureAlgorithm(this.signatureAlgorithmsTls12, "sha1", "rsa");
                     }
-                    else if (StringUtil2.pD(algorithm, "RSA_SHA256RSA"))
+                    else if (StringUtil2.EqualsIgnoreCase(algorithm, "RSA_SHA256RSA"))
                     {
                         supported = TlsConnection.SupportsSignatureAlgorithm(this.signatureAlgorithmsTls12, "sha256", "rsa");
                     }
-                    else if (StringUtil2.pD(algorithm, "RSA_SHA384RSA"))
+                    else if (StringUtil2.EqualsIgnoreCase(algorithm, "RSA_SHA384RSA"))
                     {
                         supported = TlsConnection.SupportsSignatureAlgorithm(this.signatureAlgorithmsTls12, "sha384", "rsa");
                     }
-                    else if (StringUtil2.pD(algorithm, "RSA_SHA512RSA"))
+                    else if (StringUtil2.EqualsIgnoreCase(algorithm, "RSA_SHA512RSA"))
                     {
                         supported = TlsConnection.SupportsSignatureAlgorithm(this.signatureAlgorithmsTls12, "sha512", "rsa");
                     }
-                    else if (StringUtil2.pD(algorithm, "RSA_SHA224RSA"))
+                    else if (StringUtil2.EqualsIgnoreCase(algorithm, "RSA_SHA224RSA"))
                     {
                         supported = TlsConnection.SupportsSignatureAlgorithm(this.signatureAlgorithmsTls12, "sha224", "rsa");
                     }
-                    else if (StringUtil2.pD(algorithm, "ECDSA_SHA1"))
+                    else if (StringUtil2.EqualsIgnoreCase(algorithm, "ECDSA_SHA1"))
                     {
                         supported = TlsConnection.SupportsSignatureAlgorithm(this.signatureAlgorithmsTls12, "sha1", "ecdsa");
                     }
-                    else if (StringUtil2.pD(algorithm, "ECDSA_SHA224"))
+                    else if (StringUtil2.EqualsIgnoreCase(algorithm, "ECDSA_SHA224"))
                     {
                         supported = TlsConnection.SupportsSignatureAlgorithm(this.signatureAlgorithmsTls12, "sha224", "ecdsa");
                     }
-                    else if (StringUtil2.pD(algorithm, "ECDSA_SHA256"))
+                    else if (StringUtil2.EqualsIgnoreCase(algorithm, "ECDSA_SHA256"))
                     {
                         supported = TlsConnection.SupportsSignatureAlgorithm(this.signatureAlgorithmsTls12, "sha256", "ecdsa");
                     }
-                    else if (StringUtil2.pD(algorithm, "ECDSA_SHA384"))
+                    else if (StringUtil2.EqualsIgnoreCase(algorithm, "ECDSA_SHA384"))
                     {
                         supported = TlsConnection.SupportsSignatureAlgorithm(this.signatureAlgorithmsTls12, "sha384", "ecdsa");
                     }
-                    else if (StringUtil2.pD(algorithm, "ECDSA_SHA512"))
+                    else if (StringUtil2.EqualsIgnoreCase(algorithm, "ECDSA_SHA512"))
                     {
                         supported = TlsConnection.SupportsSignatureAlgorithm(this.signatureAlgorithmsTls12, "sha512", "ecdsa");
                     }

@@ -461,7 +461,7 @@ namespace App.Messaging {
       } else {
         for (int index = 0; index < Attributes.F(); index++) {
         XmlAttribute2 attribute = (XmlAttribute2)(Attributes.i(index));
-        if (StringUtil2.pD(attribute.GetLocalName(), name)) {
+        if (StringUtil2.EqualsIgnoreCase(attribute.GetLocalName(), name)) {
           return attribute.GetRawValue();
         }
       }
@@ -575,12 +575,12 @@ namespace App.Messaging {
         current = (byte)(stream.TX() & 255);
         header.AppendByte(current);
       } while (current != 62 && stream.Tl() > 0);
-      string declaration = StringUtil2.pM(header.ToArray(), documentEncoding);
+      string declaration = StringUtil2.GetString(header.ToArray(), documentEncoding);
       // In two-byte encodings the '>' byte can be followed by its zero byte. More bytes are read
       // until the decoded text really ends with '>', so the parser never gets half a character.
       while ( !declaration.EndsWith (">") && stream.Tl() > 0) {
         header.AppendByte((byte)(stream.TX() & 255));
-        declaration = StringUtil2.pM(header.ToArray(), this.documentEncoding);
+        declaration = StringUtil2.GetString(header.ToArray(), this.documentEncoding);
       }
       // The header text goes through the normal parse path, so a declared encoding in it updates
       // documentEncoding before the caller reads that field.
@@ -1304,7 +1304,7 @@ namespace App.Messaging {
     /// The first node without a parent becomes DocumentRoot.
     /// </summary>
     private void StartElement(bool selfClosing) {
-      if (tagName.Length == 6 && StringUtil2.pD(ScriptTag, tagName)) {
+      if (tagName.Length == 6 && StringUtil2.EqualsIgnoreCase(ScriptTag, tagName)) {
         inScript = true;
       }
       if (buildDom || elementStackEnabled) {
@@ -1344,7 +1344,7 @@ namespace App.Messaging {
     private void EndElement(bool selfClosing) {
       FlushPending(FlushText);
       string name = (selfClosing) ? tagName : nameTable.r(CharBuffer, tokenStart, tokenEnd);
-      if (inScript && StringUtil2.pD(name, ScriptTag)) {
+      if (inScript && StringUtil2.EqualsIgnoreCase(name, ScriptTag)) {
         inScript = false;
       }
       if (buildDom || elementStackEnabled) {
@@ -1434,7 +1434,7 @@ namespace App.Messaging {
           do {
             string name = match.GetGroupValue(1);
             string value = match.GetGroupValue(3);
-            if (StringUtil2.pD(name, "encoding")) {
+            if (StringUtil2.EqualsIgnoreCase(name, "encoding")) {
               documentEncoding = value;
             }
             if (callbackMode) {

@@ -743,7 +743,7 @@ namespace App.Messaging
 		// 属性値の比較
 		public bool MatchesValue(string other)
 		{
-			return StringUtil2.pD(value, other);
+			return StringUtil2.EqualsIgnoreCase(value, other);
 		}
 	}
 }

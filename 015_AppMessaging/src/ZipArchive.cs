@@ -147,7 +147,7 @@ namespace App.Messaging
 			{
 				return StringUtil2.kd(value);
 			}
-			return StringUtil2.pG(value, fkr);
+			return StringUtil2.GetBytes(value, fkr);
 		}
 		public void SetMarkAsText(bool value)
 		{
