@@ -679,7 +679,7 @@ namespace App.Messaging {
                             JsonNode item = reader.FindNode(prefix.ToString() + "[" + position + "]" + suffix.ToString());
                             bool hasItem = item != null;
                             if (hasItem) {
-                                value = item.jj();
+                                value = item.GetJsonValue();
                             }
                             result.Add(value);
                         }

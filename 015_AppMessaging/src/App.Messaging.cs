@@ -223,7 +223,7 @@ namespace App.Messaging
               JsonNode value = m.FindNode(JPath.ToString() + "[" + index + "]" + JArrayPath.ToString());
               if(value != null)
               {
-                strValue = value.jj();
+                strValue = value.GetJsonValue();
               }
               values.Add(strValue);
             }

@@ -1661,7 +1661,7 @@ internal sealed class JsonFeedParser
           // The "__metadata" node is skipped, along with everything under it.
           if( !StringHelper.k(MesCurrNodeName,MetadataName) ) {
             if( MesCurrChildNode.jb() <= 0){
-                string MesCurrNodeValue = NormalizeValue(MesCurrChildNode.jj());
+                string MesCurrNodeValue = NormalizeValue(MesCurrChildNode.GetJsonValue());
                 // The OData type and context annotations are renamed so they can be used as
                 // variable names. Other properties ending in "@odata.type" are dropped.
                 if (MesCurrNodeName.Equals("@odata.type")){
@@ -1676,7 +1676,7 @@ internal sealed class JsonFeedParser
 
                 // A plain name whose raw value is null is also flagged as "null:name" = "true" in
                 // the data type record, so null can be told apart from the text "null".
-                if((MesCurrNodeName.IndexOf(":") < 0) && StringUtil.EqualsIgnoreCase("null",MesCurrChildNode.jj())) {
+                if((MesCurrNodeName.IndexOf(":") < 0) && StringUtil.EqualsIgnoreCase("null",MesCurrChildNode.GetJsonValue())) {
                     MesDataTypes.KY("null:" + MesCurrNodeName, "true");
                 }
             } 

@@ -150,15 +150,7 @@ namespace App.Messaging {
     
         // The same members under the short names the tree builders and readers call.
 
-        public void A(JsonNode child) { AddChild(child); }
-
-        public int F() { return GetNodeType(); }
-
-        public JsonNode H() { return GetParent(); }
-
         public void Q(string name) { SetName(name); }
-
-        public int d() { return GetValueType(); }
 
         public void g(JsonNode parent) { SetParent(parent); }
 
@@ -166,26 +158,11 @@ namespace App.Messaging {
 
         public void k(string value) { SetValue(value); }
 
-        public string p() { return GetValue(); }
-
         public void r(int valueType) { SetValueType(valueType); }
-
-        public void s(string indent, TextBuilder builder, bool pretty) { WriteTo(indent, builder, pretty); }
-
-        public JsonNode t(int index) { return GetChild(index); }
 
         public void u(int nodeType) { SetNodeType(nodeType); }
 
-        public string v() { return GetName(); }
-
-        public ItemList2<JsonNode> w() { return GetChildren(); }
-
         public int jb() { return GetChildren().k(); }
-
-        /// <summary>
-        /// The value as JSON text (a string quoted, a null as null).
-        /// </summary>
-        public string jj() { return GetJsonValue(); }
 
         public ObjectList3 jR()
         {

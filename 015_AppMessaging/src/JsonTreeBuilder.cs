@@ -194,7 +194,7 @@ namespace App.Messaging
 						{
 							foreach (object root in roots)
 							{
-								if (((JsonNode) root).v().Equals(name))
+								if (((JsonNode) root).GetName().Equals(name))
 								{
 									currentNode = (JsonNode) root;
 									break;
@@ -214,7 +214,7 @@ namespace App.Messaging
 							{
 								// An existing root that already has children keeps them, and the
 								// new value is dropped.
-								if (currentNode.w().k() == 0)
+								if (currentNode.GetChildren().k() == 0)
 								{
 									currentNode.u(nodeType);
 									currentNode.k(nodeValue);
@@ -229,9 +229,9 @@ namespace App.Messaging
 						{
 							bool found = false;
 							int foundIndex = -1;
-							for (int childIndex = 0; !found && childIndex < currentNode.w().k(); childIndex++)
+							for (int childIndex = 0; !found && childIndex < currentNode.GetChildren().k(); childIndex++)
 							{
-								if (currentNode.t(childIndex).v().Equals(name))
+								if (currentNode.GetChild(childIndex).GetName().Equals(name))
 								{
 									found = true;
 									foundIndex = childIndex;
@@ -243,7 +243,7 @@ namespace App.Messaging
 								if (nodeType == NodeKinds<JsonNode>.J)
 								{
 									JsonNode child = new JsonNode(NodeKinds<JsonNode>.J, name, "");
-									currentNode.A(child);
+									currentNode.AddChild(child);
 									currentNode = child;
 									AddIndexedNodes(indexes, isLast, nodeType, nodeValue, valueType);
 								}
@@ -251,23 +251,23 @@ namespace App.Messaging
 								{
 									JsonNode child = new JsonNode(nodeType, name, isLast ? nodeValue : "", isLast ? valueType : NodeKinds<JsonNode>.e);
 
-									currentNode.A(child);
+									currentNode.AddChild(child);
 									currentNode = child;
 								}
 							}
 							else if (indexes[0] >= 0)
 							{
-								currentNode = currentNode.t(foundIndex);
+								currentNode = currentNode.GetChild(foundIndex);
 								AddIndexedNodes(indexes, isLast, nodeType, nodeValue, valueType);
 							}
 							else
 							{
-								currentNode = currentNode.t(foundIndex);
+								currentNode = currentNode.GetChild(foundIndex);
 								if (isLast)
 								{
 									// The first value is kept, unless replaceExisting clears the
 									// children and stores the new value.
-									if (currentNode.w().k() == 0)
+									if (currentNode.GetChildren().k() == 0)
 									{
 										currentNode.u(nodeType);
 										currentNode.k(nodeValue);
@@ -343,7 +343,7 @@ namespace App.Messaging
 					{
 						foreach (object root in roots)
 						{
-							if (((JsonNode) root).v().Equals(name))
+							if (((JsonNode) root).GetName().Equals(name))
 							{
 								node = (JsonNode) root;
 								break;
@@ -358,9 +358,9 @@ namespace App.Messaging
 					{
 						bool found = false;
 						int foundIndex = -1;
-						for (int childIndex = 0; !found && childIndex < node.w().k(); childIndex++)
+						for (int childIndex = 0; !found && childIndex < node.GetChildren().k(); childIndex++)
 						{
-							if (node.t(childIndex).v().Equals(name))
+							if (node.GetChild(childIndex).GetName().Equals(name))
 							{
 								found = true;
 								foundIndex = childIndex;
@@ -370,15 +370,15 @@ namespace App.Messaging
 						{
 							return;
 						}
-						node = node.t(foundIndex);
+						node = node.GetChild(foundIndex);
 					}
 					if (indexes[0] >= 0)
 					{
 						for (int level = 0; level < indexes.Length; level++)
 						{
-							if (indexes[level] < node.w().k())
+							if (indexes[level] < node.GetChildren().k())
 							{
-								node = node.t(indexes[level]);
+								node = node.GetChild(indexes[level]);
 							}
 							else
 							{
@@ -462,10 +462,10 @@ namespace App.Messaging
 		/// </summary>
 		private void PadChildren(JsonNode parent, int count, int nodeType)
 		{
-			for (int index = parent.w().k(); index < count; index++)
+			for (int index = parent.GetChildren().k(); index < count; index++)
 			{
 				JsonNode filler = new JsonNode(nodeType, "", null, NodeKinds<JsonNode>.Y);
-				parent.A(filler);
+				parent.AddChild(filler);
 			}
 		}
 
@@ -474,19 +474,19 @@ namespace App.Messaging
 			JsonNode node = null;
 			// A node that is not yet an array becomes one, and its old value or children move into
 			// element 0.
-			if (currentNode.F() != NodeKinds<JsonNode>.J)
+			if (currentNode.GetNodeType() != NodeKinds<JsonNode>.J)
 			{
-				if (currentNode.F() == NodeKinds<JsonNode>.ghw)
+				if (currentNode.GetNodeType() == NodeKinds<JsonNode>.ghw)
 				{
-					node = new JsonNode(NodeKinds<JsonNode>.ghw, "", currentNode.p(), currentNode.d());
+					node = new JsonNode(NodeKinds<JsonNode>.ghw, "", currentNode.GetValue(), currentNode.GetValueType());
 				}
 				else
 				{
-					node = new JsonNode(NodeKinds<JsonNode>.S, "", "", NodeKinds<JsonNode>.e, currentNode.w());
+					node = new JsonNode(NodeKinds<JsonNode>.S, "", "", NodeKinds<JsonNode>.e, currentNode.GetChildren());
 				}
 				currentNode.u(NodeKinds<JsonNode>.J);
 				currentNode.k();
-				currentNode.A(node);
+				currentNode.AddChild(node);
 				node = null;
 			}
 
@@ -503,7 +503,7 @@ namespace App.Messaging
 
 				// Index equal to the child count means the element is new and is appended; a
 				// smaller index reuses the existing element.
-				if (indexes[level] == currentNode.w().k())
+				if (indexes[level] == currentNode.GetChildren().k())
 				{
 					if (level == indexes.Length - 1)
 					{
@@ -527,18 +527,18 @@ namespace App.Messaging
 					}
 					if (node != null)
 					{
-						currentNode.A(node);
+						currentNode.AddChild(node);
 						currentNode = node;
 					}
 				}
 				else
 				{
-					currentNode = currentNode.t(indexes[level]);
+					currentNode = currentNode.GetChild(indexes[level]);
 					if (level == indexes.Length - 1)
 					{
 						if (isLast)
 						{
-							if (currentNode.w().k() == 0)
+							if (currentNode.GetChildren().k() == 0)
 							{
 								currentNode.u(NodeKinds<JsonNode>.ghw);
 								currentNode.k(value);
@@ -625,7 +625,7 @@ namespace App.Messaging
 			output.SetLength(0);
 			for (int index = 0; index < roots.v(); index++)
 			{
-				((JsonNode) roots.v(index)).s("", output, this.includeEmpty);
+				((JsonNode) roots.v(index)).WriteTo("", output, this.includeEmpty);
 			}
 
 			// A document that is only an empty array or empty object counts as no output.

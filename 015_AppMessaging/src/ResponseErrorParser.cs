@@ -379,7 +379,7 @@ namespace App.Messaging {
 		public override string ToString()
 		{
 			TextBuilder sb = new TextBuilder();
-			this.current.s("", sb, prettyPrint);
+			this.current.WriteTo("", sb, prettyPrint);
 			// An empty array or object renders as an empty string.
 			if (sb.ToString().Equals("[]") || sb.ToString().Equals("{}"))
 			{
@@ -405,7 +405,7 @@ namespace App.Messaging {
 			{
 				JsonNode next = new JsonNode(ColumnTypeCodes.D);
 				next.g(this.current);
-				this.current.A(next);
+				this.current.AddChild(next);
 				this.current = next;
 			}
 
@@ -416,9 +416,9 @@ namespace App.Messaging {
 		public void EndArray()
 		{
 			// At the root node the context is marked empty instead of moving up.
-			if (this.current.H() != null)
+			if (this.current.GetParent() != null)
 			{
-				this.current = this.current.H();
+				this.current = this.current.GetParent();
 			}
 			else
 			{
@@ -436,14 +436,14 @@ namespace App.Messaging {
 			else
 			{
 				// An object opened directly inside a root array switches the state to ArrayState.
-				if (this.current.H() == null && this.current.F() == ColumnTypeCodes.D)
+				if (this.current.GetParent() == null && this.current.GetNodeType() == ColumnTypeCodes.D)
 				{
 					state = ArrayState;
 				}
 
 				JsonNode next = new JsonNode(ColumnTypeCodes.h);
 				next.g(this.current);
-				this.current.A(next);
+				this.current.AddChild(next);
 				this.current = next;
 			}
 
@@ -453,9 +453,9 @@ namespace App.Messaging {
 
 		public void EndObject()
 		{
-			if (this.current.H() != null)
+			if (this.current.GetParent() != null)
 			{
-				this.current = this.current.H();
+				this.current = this.current.GetParent();
 			}
 			else
 			{
@@ -466,7 +466,7 @@ namespace App.Messaging {
 		public void AddProperty(string name, string value)
 		{
 			JsonNode entry = new JsonNode(ColumnTypeCodes.n, name, value);
-			this.current.A(entry);
+			this.current.AddChild(entry);
 		}
 
 		/// <summary>
