@@ -59,18 +59,18 @@ namespace App.Messaging
 
 			if (StringHelper.k(name, "approot"))
 			{
-				if (context.responseState.L != null)
+				if (context.responseState.AppRoot != null)
 				{
-					return context.responseState.L;
+					return context.responseState.AppRoot;
 				}
 				return "";
 			}
 
 			if (StringHelper.k(name, "appbin"))
 			{
-				if (context.responseState.R != null)
+				if (context.responseState.AppBin != null)
 				{
-					return context.responseState.R;
+					return context.responseState.AppBin;
 				}
 				return "";
 			}

@@ -496,7 +496,7 @@ namespace App.Messaging
 			try
 			{
 				DataRecord record = this.workItem.GetData();
-				bool q = this.context.responseState.Q;
+				bool q = this.context.responseState.Quiet;
 				if (q)
 				{
 					record = DataRecord.g(record, true);

@@ -531,7 +531,7 @@ namespace App.Messaging
 				}
 				// The auth token is restored unconditionally because Initialize may have
 				// overwritten it with the authtoken parameter for the duration of the call.
-				context.responseState.T = operation.savedAuthToken;
+				context.responseState.Timezone = operation.savedAuthToken;
 				if (operation.requestOptions.Source != null)
 				{
 					context.RemoveHeader(operation.requestOptions);
@@ -798,7 +798,7 @@ namespace App.Messaging
 				feedName = "feed";
 			}
 			requestOptions.Source = opParam.Evaluate(context);
-			savedAuthToken = context.responseState.T;
+			savedAuthToken = context.responseState.Timezone;
 			if (userParam != null)
 			{
 				requestOptions.Filter = userParam.Evaluate(context);
@@ -810,7 +810,7 @@ namespace App.Messaging
 			if (authTokenParam != null)
 			{
 				requestOptions.Format = authTokenParam.Evaluate(context);
-				context.responseState.T = requestOptions.Format;
+				context.responseState.Timezone = requestOptions.Format;
 			}
 			if (httpMethodParam != null)
 			{
@@ -906,7 +906,7 @@ namespace App.Messaging
 			}
 			if (context.responseState != null)
 			{
-				requestOptions.RowCount = context.responseState.hlj;
+				requestOptions.RowCount = context.responseState.Retries;
 			}
 			// An explicit sslEnabledProtocols value overrides the protocols copied from the
 			// response state just above.

@@ -105,7 +105,7 @@ namespace App.Messaging
 
 			if (StringHelper.i(name, "settings:".Length).ToLower().Equals("outputformat"))
 			{
-				this.context.responseState.hle = value;
+				this.context.responseState.ContentTypeHeader = value;
 				return;
 			}
 			throw new MirorelException("mirorel:context", "Invalid setting " + name);

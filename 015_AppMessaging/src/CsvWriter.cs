@@ -227,7 +227,7 @@ namespace App.Messaging
 		public override void End(RequestContext context)
 		{
 			base.End(context);
-			string hle = context.responseState.hle;
+			string hle = context.responseState.ContentTypeHeader;
 			bool p = MirorelHelpers.TraceContains("ex_non_rss", context.responseState);
 			if (p)
 			{

@@ -29,9 +29,9 @@ namespace App.Messaging
 				Entity = context.GetRootMeta();
 			}
 			httpMethod = Entity.y("data:httpmethod");
-			if (context.responseState.u.p() > 0)
+			if (context.responseState.ScriptStack.p() > 0)
 			{
-				ScriptBlock block = (ScriptBlock)context.responseState.u.i();
+				ScriptBlock block = (ScriptBlock)context.responseState.ScriptStack.i();
 				if (block != null)
 				{
 					base.CurrentResourceType = block.GetInfo();
@@ -42,7 +42,7 @@ namespace App.Messaging
 				string operationName = Entity.GetAttr("_opname", false);
 				if (operationName != null)
 				{
-					base.CurrentResourceType = (OperationInfo)context.responseState.J.c(operationName);
+					base.CurrentResourceType = (OperationInfo)context.responseState.Operations.c(operationName);
 				}
 			}
 

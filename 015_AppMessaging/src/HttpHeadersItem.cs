@@ -60,7 +60,7 @@ namespace App.Messaging
 			{
 				// A Content-Type header is also recorded in the response state, in addition to
 				// being written as a header. The name match ignores case.
-				context.responseState.F = value;
+				context.responseState.RecordedContentType = value;
 			}
 
 			if (recordView != null)

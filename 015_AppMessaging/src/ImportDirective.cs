@@ -59,7 +59,7 @@ namespace App.Messaging
             // unchanged.
             while (!StringUtil.IsNullOrEmpty(path))
             {
-                string candidate = StringUtil.CombinePath(request.responseState.R, path);
+                string candidate = StringUtil.CombinePath(request.responseState.AppBin, path);
                 if (StringUtil.FileExists(candidate))
                 {
                     path = candidate;

@@ -50,9 +50,9 @@ namespace App.Messaging
             {
                 this.Parameters = e.GetRootMeta();
             }
-            if (e.responseState.u.p() > 0)
+            if (e.responseState.ScriptStack.p() > 0)
             {
-                ScriptBlock g = (ScriptBlock)e.responseState.u.i();
+                ScriptBlock g = (ScriptBlock)e.responseState.ScriptStack.i();
                 if (g != null)
                 {
                     this.operationInfo = g.GetInfo();
@@ -63,11 +63,11 @@ namespace App.Messaging
                 string i = this.Parameters.GetAttr("_opname", false);
                 if (i != null)
                 {
-                    this.operationInfo = (OperationInfo)e.responseState.J.c(i);
+                    this.operationInfo = (OperationInfo)e.responseState.Operations.c(i);
                 }
             }
             this.LoadColumns();
-            this.Buffer.RCa(JsonpWriter.CallbackName(e.responseState.Y));
+            this.Buffer.RCa(JsonpWriter.CallbackName(e.responseState.Encoding));
             this.Buffer.RCa("({\"data\":[");
         }
 
@@ -108,7 +108,7 @@ namespace App.Messaging
 
         public override void Apply(RequestContext e, MirorelException g)
         {
-            this.Buffer.RCa(JsonpWriter.CallbackName(e.responseState.Y));
+            this.Buffer.RCa(JsonpWriter.CallbackName(e.responseState.Encoding));
             this.Buffer.RCa("(");
             base.Apply(e, g);
             this.Buffer.RCa(")");

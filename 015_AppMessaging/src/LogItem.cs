@@ -64,21 +64,21 @@ namespace App.Messaging
 				if (name.ToLower().Equals("info"))
 				{
 					InfoMessage = value;
-					LogSink.LogMessage(this.requestContext.responseState.w, "info", value);
+					LogSink.LogMessage(this.requestContext.responseState.Url, "info", value);
 				}
 				else
 				{
 					if (name.ToLower().Equals("error"))
 					{
 						ErrorMessage = value;
-						LogSink.LogMessage(this.requestContext.responseState.w, "error", value);
+						LogSink.LogMessage(this.requestContext.responseState.Url, "error", value);
 					}
 					else
 					{
 						if (name.ToLower().Equals("warning"))
 						{
 							WarningMessage = value;
-							LogSink.LogMessage(this.requestContext.responseState.w, "warning", value);
+							LogSink.LogMessage(this.requestContext.responseState.Url, "warning", value);
 						}
 					}
 				}

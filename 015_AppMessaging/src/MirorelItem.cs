@@ -43,12 +43,12 @@ namespace App.Messaging
 
 			if (name.Equals("script"))
 			{
-				string scriptPath = MirorelHelpers.ToForwardSlashes(MirorelHelpers.GetAbsolutePath(((ScriptBlock)context.responseState.u.i()).GetSourcePath()));
+				string scriptPath = MirorelHelpers.ToForwardSlashes(MirorelHelpers.GetAbsolutePath(((ScriptBlock)context.responseState.ScriptStack.i()).GetSourcePath()));
 				IRecordView recordView = ContextProvider.GetDefaultContext();
 				result = scriptPath;
 				if (recordView != null)
 				{
-					string appRoot = MirorelHelpers.ToForwardSlashes(context.responseState.L);
+					string appRoot = MirorelHelpers.ToForwardSlashes(context.responseState.AppRoot);
 					// A script inside the app root is shown relative to it. For example, root
 					// "/app" with script "/app/x.mirorel" gives "~//x.mirorel" when the root has no
 					// trailing slash.

@@ -531,33 +531,33 @@ namespace App.Messaging
 
 		public void HandleRequest(RequestContext context)
 		{
-			if (context.responseState.hle != null && context.responseState.hle.Equals("infocon"))
+			if (context.responseState.ContentTypeHeader != null && context.responseState.ContentTypeHeader.Equals("infocon"))
 			{
 				string usage = BuildUsageText();
-				context.responseState.c = StringUtilities.mc(usage);
+				context.responseState.RawBody = StringUtilities.mc(usage);
 				return;
 			}
 
-			if (context.responseState.hle != null && context.responseState.hle.Equals("wsdl"))
+			if (context.responseState.ContentTypeHeader != null && context.responseState.ContentTypeHeader.Equals("wsdl"))
 			{
 				string wsdl = new WsdlGenerator().A(this, context.PeekInput());
-				context.responseState.c = StringUtilities.mc(wsdl);
+				context.responseState.RawBody = StringUtilities.mc(wsdl);
 				return;
 			}
 
-			if (context.responseState.hle != null
-					&& context.responseState.hle.Equals("googlegadgetinfo"))
+			if (context.responseState.ContentTypeHeader != null
+					&& context.responseState.ContentTypeHeader.Equals("googlegadgetinfo"))
 			{
 				string gadget = BuildGadget();
 
 				if (context.GetItemByKey("") != null)
 					context.GetItemByKey("").KY("Content-Type", "application/xml");
 
-				context.responseState.c = StringUtilities.mc(gadget);
+				context.responseState.RawBody = StringUtilities.mc(gadget);
 				return;
 			}
 
-			if (context.responseState.hle != null && context.responseState.hle.Equals("iqy"))
+			if (context.responseState.ContentTypeHeader != null && context.responseState.ContentTypeHeader.Equals("iqy"))
 			{
 				string format = "@html";
 
@@ -572,24 +572,24 @@ namespace App.Messaging
 							"attachment; filename=" + GetDisplayName() + ".xml");
 				}
 
-				context.responseState.c = StringUtilities.mc(workbook);
+				context.responseState.RawBody = StringUtilities.mc(workbook);
 
 				return;
 			}
 
-			if (context.responseState.hle != null && context.responseState.hle.Equals("infoxml"))
+			if (context.responseState.ContentTypeHeader != null && context.responseState.ContentTypeHeader.Equals("infoxml"))
 			{
 				string infoXml = BuildInfoXml();
 
-				context.responseState.c = StringUtilities.mc(infoXml);
+				context.responseState.RawBody = StringUtilities.mc(infoXml);
 				return;
 			}
 
-			if (context.responseState.hle != null && context.responseState.hle.Equals("info-j"))
+			if (context.responseState.ContentTypeHeader != null && context.responseState.ContentTypeHeader.Equals("info-j"))
 			{
 				context.GetItemByKey("").KY("Content-Type", "application/json;charset=utf-8");
 				string json = this.BuildInfoJson();
-				context.responseState.c = StringUtilities.mc(json);
+				context.responseState.RawBody = StringUtilities.mc(json);
 				return;
 			}
 
@@ -1679,7 +1679,7 @@ namespace App.Messaging
 		public DataRecord BuildInfoItem(DataRecord input, RequestContext context) {
 			DataRecord record = context.PeekOutput();
 			DataRecord item = context.PeekMeta();
-			string profile = context.responseState.L;
+			string profile = context.responseState.AppRoot;
 
 			DataRecord info = new DataRecord("info_item");
 

@@ -499,7 +499,7 @@ namespace App.Messaging
 
 			IRowSource target_script= thisObj.LoadTargetScript(mctx);
 
-			if (mctx.responseState.u.p()>200)
+			if (mctx.responseState.ScriptStack.p()>200)
 			{
 				throw new ScriptException(thisObj.ToText(),"Unable to render template because scripts circular references.",thisObj.node);
 			}
@@ -531,9 +531,9 @@ namespace App.Messaging
 			new_ctx.responseState= mctx.responseState;
 			new_ctx.Values= mctx.Values;
 
-			for (int i= 0; i<new_ctx.responseState.U.v(); i++)
+			for (int i= 0; i<new_ctx.responseState.Trailers.v(); i++)
 			{
-				string key= (string)mctx.responseState.U.v(i);
+				string key= (string)mctx.responseState.Trailers.v(i);
 				if (mctx.items.c(key)!=null)
 				{
 					new_ctx.items.L(key,mctx.items.c(key));
@@ -565,7 +565,7 @@ namespace App.Messaging
 					new_ctx.items.L(ni.hsh,ni);
 				}
 			}
-			mctx.responseState.u.p(target_script.GetRows());
+			mctx.responseState.ScriptStack.p(target_script.GetRows());
 			try
 			{
 				target_script.Filter(new_ctx);
@@ -625,7 +625,7 @@ namespace App.Messaging
 				}
 			}
 			finally{
-			mctx.responseState.u.x();
+			mctx.responseState.ScriptStack.x();
 			try
 			{
 				thisObj.RunFinally(mctx);
@@ -947,7 +947,7 @@ namespace App.Messaging
 			{
 				mctx.GetItemByKey("_input").KY("@wsdl",(string)null);
 				record.KY("odata:wsdl","true");
-				mctx.responseState.k= "";
+				mctx.responseState.Accept= "";
 			}
 			record.KY("odata:path",MirorelHelpers.DecodeQueryValue(path_info));
 			record.KY("odata:query",MirorelHelpers.DecodeQueryValue(q_string));
@@ -1075,7 +1075,7 @@ namespace App.Messaging
 				string mopName= xitem.GetAttr("_opname",false);
 				if (mopName!=null)
 				{
-					this.operation= (OperationInfo)mctx.responseState.J.c(mopName);
+					this.operation= (OperationInfo)mctx.responseState.Operations.c(mopName);
 				}
 				if (this.operation!=null)
 				{
@@ -1089,7 +1089,7 @@ namespace App.Messaging
 			}
 			DataRecord oitem= null;
 
-			if (mctx.responseState.Q)
+			if (mctx.responseState.Quiet)
 			{
 				oitem= DataRecord.g(mitem,false);
 				mitem.ClearAttr("*");

@@ -157,7 +157,7 @@ namespace App.Messaging
       public void Commit(RequestContext MesCurrentScript)
       {
      
-        string RunMode = MesCurrentScript.responseState.k;
+        string RunMode = MesCurrentScript.responseState.Accept;
         // The dump only happens when the run mode is exactly "debug". A null or differently cased
         // mode returns without touching the script.
         if( RunMode == null || !RunMode.Equals("debug") ) return;
@@ -332,7 +332,7 @@ namespace App.Messaging
       public bool FollowRedirects = true;
       public int  Retries = -1;
 
-      // state of one script run, and the short names the script elements read the fields under
+      // state of one script run, and the other names the script elements read the fields under
       public ValueStack ScriptStack = new ValueStack();
       public PropertyMap Operations = new PropertyMap();
       public bool Internal = false;
@@ -340,25 +340,14 @@ namespace App.Messaging
       public bool P = false;
       public bool hlk = false;
       public string p = null;
-      public string L = null;
-      public string R = null;
+      public string AppRoot = null;
+      public string AppBin = null;
       public string e = null;
-      public string F = null;
+      public string RecordedContentType = null;
       public string H = null;
       public string S = null;
-      public ValueStack u { get { return ScriptStack; } }
-      public bool Q { get { return Quiet; } set { Quiet = value; } }
       public ValueStack scripts { get { return ScriptStack; } }
-      public PropertyMap J { get { return Operations; } }
       public PropertyMap operations { get { return Operations; } }
-      public ObjectList3 U { get { return Trailers; } }
-      public string hle { get { return ContentTypeHeader; } set { ContentTypeHeader = value; } }
-      public string k { get { return Accept; } set { Accept = value; } }
-      public string Y { get { return Encoding; } set { Encoding = value; } }
-      public string w { get { return Url; } set { Url = value; } }
-      public byte[] c { get { return RawBody; } set { RawBody = value; } }
-      public int hlj { get { return Retries; } set { Retries = value; } }
-      public string T { get { return Timezone; } set { Timezone = value; } }
     }
 }
 
@@ -1621,7 +1610,7 @@ internal sealed class ErrorLogger2 : LogService
       /// <summary>Issue a message to the log.</summary>
       public void Write(string level, string message){
         // A null script identifier is logged as an empty string.
-        script.Log.O(script.responseState.w == null ? "" : script.responseState.w, level, message);
+        script.Log.O(script.responseState.Url == null ? "" : script.responseState.Url, level, message);
       }
     }
 }

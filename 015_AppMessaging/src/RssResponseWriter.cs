@@ -247,9 +247,9 @@ namespace App.Messaging
 				this.rssNode = i.GetRootMeta();
 			}
 
-			if (i.responseState.u.p() > 0)
+			if (i.responseState.ScriptStack.p() > 0)
 			{
-				ScriptBlock l = (ScriptBlock)i.responseState.u.i();
+				ScriptBlock l = (ScriptBlock)i.responseState.ScriptStack.i();
 
 				if (l != null)
 				{
@@ -261,7 +261,7 @@ namespace App.Messaging
 				string m2 = rssNode.GetAttr("_opname", false);
 				if (m2 != null)
 				{
-					this.operationInfo = (OperationInfo)i.responseState.J.c(m2);
+					this.operationInfo = (OperationInfo)i.responseState.Operations.c(m2);
 				}
 			}
 		}

@@ -151,9 +151,9 @@ namespace App.Messaging
             {
                 block.info.Title = MirorelHelpers.GetFileName(block.sourcePath);
             }
-            if (context.responseState.J.c(MirorelHelpers.GetFileName(block.sourcePath)) == null)
+            if (context.responseState.Operations.c(MirorelHelpers.GetFileName(block.sourcePath)) == null)
             {
-                context.responseState.J.L(MirorelHelpers.GetFileName(block.sourcePath), block.info);
+                context.responseState.Operations.L(MirorelHelpers.GetFileName(block.sourcePath), block.info);
             }
 
             bool flag = true;
@@ -290,7 +290,7 @@ namespace App.Messaging
 
             if (block.scriptNode == null || block.scriptNode.fx() == null || block.scriptNode.fx().x().Equals(KeywordMatcher.Qualify(block.ToText(), "connector")) || block.Operation.Equals("*") || block.sourcePath.Equals(block.Operation))
             {
-                if (context.responseState.k != null && context.responseState.k.Equals("info"))
+                if (context.responseState.Accept != null && context.responseState.Accept.Equals("info"))
                 {
                     if (block.info != null)
                     {
@@ -298,7 +298,7 @@ namespace App.Messaging
                     }
                     else
                     {
-                        string ext2 = context.responseState.hle;
+                        string ext2 = context.responseState.ContentTypeHeader;
 
                         if (ext2 != null)
                         {
@@ -319,7 +319,7 @@ namespace App.Messaging
                         }
                     }
 
-                    context.responseState.k = null;
+                    context.responseState.Accept = null;
 
                     return;
                 }
@@ -449,7 +449,7 @@ namespace App.Messaging
 
                     DataRecord ctxvars = new DataRecord();
                     ctxvars.KG(block.ToText(), script2.ToString());
-                    ctxvars.KG("_rsbfile", context.responseState.w);
+                    ctxvars.KG("_rsbfile", context.responseState.Url);
 
                     if (block.info != null)
                     {

@@ -486,7 +486,7 @@ namespace App.Messaging
                     this.info.LoadFromText(k);
                 }
             }
-            if (g.responseState.k != null && g.responseState.k.Equals("info"))
+            if (g.responseState.Accept != null && g.responseState.Accept.Equals("info"))
             {
                 this.info.HandleRequest(g);
                 return;
@@ -567,7 +567,7 @@ namespace App.Messaging
 
         public override void SetActive(RequestContext e, bool g)
         {
-            e.responseState.u.p((object)loader.GetRows());
+            e.responseState.ScriptStack.p((object)loader.GetRows());
             e.EnsureItem("_input").zn(inputRecord);
             this.aggregatedValues = new ObjectList3();
             try
@@ -576,7 +576,7 @@ namespace App.Messaging
                 e.PushCallback(this);
                 if (e.PeekInput() != null && e.PeekInput().y("@info") != null)
                 {
-                    e.responseState.k = "info";
+                    e.responseState.Accept = "info";
                 }
                 this.loader.Filter(e);
                 if (this.aggregatedValues != null && this.aggregatedValues.v() > 0)
@@ -587,7 +587,7 @@ namespace App.Messaging
             finally
             {
                 e.PopCallback();
-                e.responseState.u.x();
+                e.responseState.ScriptStack.x();
             }
         }
 
@@ -731,7 +731,7 @@ namespace App.Messaging
             this.parentTarget = e.PeekCallback();
             this.outputItem = e.PeekMeta();
             this.parentContext = e;
-            this.parentContext.responseState.u.p((object)this.loader.GetRows());
+            this.parentContext.responseState.ScriptStack.p((object)this.loader.GetRows());
             if (g)
             {
                 responseStream = e.OutputStream;
@@ -739,9 +739,9 @@ namespace App.Messaging
             }
             RequestContext l = this.parentContext.NewChildContext(this, responseStream, secondaryStream);
             l.responseState = this.parentContext.responseState;
-            for (int n = 0; n < l.responseState.U.v(); n++)
+            for (int n = 0; n < l.responseState.Trailers.v(); n++)
             {
-                string p = (string)this.parentContext.responseState.U.v(n);
+                string p = (string)this.parentContext.responseState.Trailers.v(n);
                 if (this.parentContext.items.c(p) != null)
                 {
                     l.items.L(p, this.parentContext.items.c(p));
@@ -771,7 +771,7 @@ namespace App.Messaging
                 {
                     this.parentContext.PopMeta();
                 }
-                this.parentContext.responseState.u.x();
+                this.parentContext.responseState.ScriptStack.x();
                 if (g)
                 {
                     e.OutputStream = l.OutputStream;
