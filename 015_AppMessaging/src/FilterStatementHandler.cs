@@ -37,7 +37,7 @@ namespace App.Messaging
 
 			try
 			{
-				return this.translator.O();
+				return this.translator.ApplySorting();
 			}
 			catch (System.Exception)
 			{

@@ -294,21 +294,6 @@ namespace App.Messaging
             throw new MirorelException("Generic Core", "You must override this method.");
         }
 
-        public void i()
-        {
-            Translate();
-        }
-
-        public bool O()
-        {
-            return ApplySorting();
-        }
-
-        public bool k(EvdeFen.Sql.SqlExpression expression, ItemList<FilterCriterion> criteria, bool negated)
-        {
-            return CollectCriteria(expression, criteria, negated);
-        }
-
         public virtual void CollectColumns(EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> columns)
         {
         }
