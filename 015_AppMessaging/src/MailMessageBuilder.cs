@@ -969,7 +969,7 @@ namespace App.Messaging
 			}
 		}
 
-		public void VX(string text)
+		public void OnText(string text)
 		{
 			bool lastWasSpace = false;
 			if (textBody.S > 0)
@@ -1037,15 +1037,15 @@ namespace App.Messaging
 			}
 		}
 
-		public void JR(string name, string value)
+		public void OnPrefixDeclared(string name, string value)
 		{
 		}
 
-		public void VG(string text)
+		public void OnPrefixEnd(string text)
 		{
 		}
 
-		public void Ve(string text)
+		public void OnAttributeValue(string text)
 		{
 			if (textBody.S > 0)
 			{
@@ -1058,7 +1058,7 @@ namespace App.Messaging
 			htmlBody.Ka(text);
 		}
 
-		public void Xz(string entity, string[] result)
+		public void OnEntityReference(string entity, string[] result)
 		{
 			if (StringUtil2.EqualsIgnoreCase(entity, "lt"))
 			{
@@ -1086,7 +1086,7 @@ namespace App.Messaging
 			}
 		}
 
-		public void DK(string prefix, string uri, string name, bool selfClosing)
+		public void OnStartElement(string prefix, string uri, string name, bool selfClosing)
 		{
 			htmlBody.Ka("<").Ka(name);
 			bool isImage = StringUtil2.EqualsIgnoreCase(name, "IMG");
@@ -1192,7 +1192,7 @@ namespace App.Messaging
 			}
 		}
 
-		public void Do(string prefix, string uri, string name, bool selfClosing)
+		public void OnEndElement(string prefix, string uri, string name, bool selfClosing)
 		{
 			if (StringUtil2.EqualsIgnoreCase(name, "PRE"))
 			{
@@ -1204,17 +1204,17 @@ namespace App.Messaging
 			}
 		}
 
-		public void VK(string text)
+		public void OnDocType(string text)
 		{
 			htmlBody.Ka("<?" + text + ">");
 		}
 
-		public void VJ(string text)
+		public void OnComment(string text)
 		{
 			htmlBody.Ka("<!--" + text + "-->");
 		}
 
-		public void JU(string condition, string text)
+		public void OnMarkupDeclaration(string condition, string text)
 		{
 			if (condition.ToLower().StartsWith("if") || StringUtil2.EqualsIgnoreCase(condition, "endif"))
 			{
@@ -1226,7 +1226,7 @@ namespace App.Messaging
 			}
 		}
 
-		public void Vo(string text)
+		public void OnWhitespace(string text)
 		{
 			htmlBody.Ka("<!" + text + ">");
 		}

@@ -1194,49 +1194,49 @@ namespace App.Messaging
         }
     }
 
-    public void VX(string text)
+    public void OnText(string text)
     {
     }
 
-    public void VG(string text)
+    public void OnPrefixEnd(string text)
     {
     }
 
-    public void DK(string name, string publicId, string systemId, bool flag)
+    public void OnStartElement(string name, string publicId, string systemId, bool flag)
     {
     }
 
-    public void Ve(string text)
+    public void OnAttributeValue(string text)
     {
     }
 
-    public void Xz(string name, string[] values)
+    public void OnEntityReference(string name, string[] values)
     {
     }
 
-    public void VJ(string text)
+    public void OnComment(string text)
     {
     }
 
-    public void Vo(string text)
+    public void OnWhitespace(string text)
     {
     }
 
     ///<summary>Fires to indicate any occurrences of processing instructions throughout the XML document.</summary>
-    public void VK(string instruction)
+    public void OnDocType(string instruction)
     {
         xmlProlog = xmlProlog + "<?" + instruction + "?>\r\n";
     }
 
-    public void JR(string name, string value)
+    public void OnPrefixDeclared(string name, string value)
     {
     }
 
-    public void Do(string name, string publicId, string systemId, bool flag)
+    public void OnEndElement(string name, string publicId, string systemId, bool flag)
     {
     }
 
-    public void JU(string name, string value)
+    public void OnMarkupDeclaration(string name, string value)
     {
     }
 }

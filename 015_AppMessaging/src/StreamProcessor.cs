@@ -1058,57 +1058,57 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 	
 
 
-	public void VX(string name) 
+	public void OnText(string name) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.VU(name);
 	}
-	public void JR(string name, string value) 
+	public void OnPrefixDeclared(string name, string value) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.XY(name, value);
 	}
-	public void VG(string name) 
+	public void OnPrefixEnd(string name) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.VD(name);
 	}
-	public void Ve(string text) 
+	public void OnAttributeValue(string text) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.Vn(text);
 	}
-	public void Xz(string name, string[] values) 
+	public void OnEntityReference(string name, string[] values) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.XK(name, values);
 	}
-	public void DK(string name, string tag, string value, bool flag) 
+	public void OnStartElement(string name, string tag, string value, bool flag) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.DJ(name, tag, value, flag);
 	}
-	public void Do(string name, string tag, string value, bool flag) 
+	public void OnEndElement(string name, string tag, string value, bool flag) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.DX(name, tag, value, flag);
 	}
-	public void VK(string comment) 
+	public void OnDocType(string comment) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.VI(comment);
 	}
-	public void VJ(string data) 
+	public void OnComment(string data) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.VR(data);
 	}
-	public void JU(string name, string value) 
+	public void OnMarkupDeclaration(string name, string value) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.Xh(name, value);
 	}
-	public void Vo(string data) 
+	public void OnWhitespace(string data) 
 	{
 		if (m_rewriteLifecycleSink != null)
 			m_rewriteLifecycleSink.VC(data);

@@ -2319,45 +2319,45 @@ namespace App.Messaging {
     }
 
     public virtual void OnText(string text) {
-        if (eventSink != null) eventSink.VX(text);
+        if (eventSink != null) eventSink.OnText(text);
     }
     public virtual void OnNamespaceDeclared(string prefix, string uri) {
-      if (eventSink != null) eventSink.JR(prefix, uri);
+      if (eventSink != null) eventSink.OnPrefixDeclared(prefix, uri);
     }
     public virtual void OnNamespaceEnd(string prefix) {
-      if (eventSink != null) eventSink.VG(prefix);
+      if (eventSink != null) eventSink.OnPrefixEnd(prefix);
     }
     public virtual void OnAttributeValue(string text) {
-      if (eventSink != null) eventSink.Ve(text);
+      if (eventSink != null) eventSink.OnAttributeValue(text);
     }
     public virtual void OnEntityResolved(string name, TextBuffer2 value) {
       if (eventSink != null) {
         string[] values = new string[] {value.i()};
-        eventSink.Xz(name, values);
+        eventSink.OnEntityReference(name, values);
         value.B(0);
         value.Ka(values[0]);
       }
     }
     public virtual void OnElementStart(string namespaceUri, string localName, string qualifiedName, bool selfClosing) {
-      if (eventSink != null) eventSink.DK (namespaceUri, localName, qualifiedName, selfClosing);
+      if (eventSink != null) eventSink.OnStartElement (namespaceUri, localName, qualifiedName, selfClosing);
     }
     public virtual void OnElementEnd(string namespaceUri, string localName, string qualifiedName, bool selfClosing) {
-      if (eventSink != null) eventSink.Do (namespaceUri, localName, qualifiedName, selfClosing);
+      if (eventSink != null) eventSink.OnEndElement (namespaceUri, localName, qualifiedName, selfClosing);
     }
     public virtual void OnProcessingInstruction(string name, string value) {
     }
     public virtual void OnDocType(string text) {
-      if (eventSink != null) eventSink.VK (text);
+      if (eventSink != null) eventSink.OnDocType (text);
     }
 
     public virtual void OnComment(string text) {
-      if (eventSink != null) eventSink.VJ(text);
+      if (eventSink != null) eventSink.OnComment(text);
     }
     public virtual void OnDeclaration(string keyword, string content) {
-      if (eventSink != null) eventSink.JU (keyword, content);
+      if (eventSink != null) eventSink.OnMarkupDeclaration (keyword, content);
     }
     public virtual void OnWhitespace(string text) {
-      if (eventSink != null) eventSink.Vo(text);
+      if (eventSink != null) eventSink.OnWhitespace(text);
     }
     public override void ReportError(int code, string message) {
       if (eventSink != null) eventSink.CC(code, message);
