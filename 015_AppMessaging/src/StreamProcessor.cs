@@ -1061,67 +1061,67 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 	public void OnText(string name) 
 	{
 		if (m_rewriteLifecycleSink != null)
-			m_rewriteLifecycleSink.VU(name);
+			m_rewriteLifecycleSink.OnText(name);
 	}
 	public void OnPrefixDeclared(string name, string value) 
 	{
 		if (m_rewriteLifecycleSink != null)
-			m_rewriteLifecycleSink.XY(name, value);
+			m_rewriteLifecycleSink.OnPrefixDeclared(name, value);
 	}
 	public void OnPrefixEnd(string name) 
 	{
 		if (m_rewriteLifecycleSink != null)
-			m_rewriteLifecycleSink.VD(name);
+			m_rewriteLifecycleSink.OnPrefixEnd(name);
 	}
 	public void OnAttributeValue(string text) 
 	{
 		if (m_rewriteLifecycleSink != null)
-			m_rewriteLifecycleSink.Vn(text);
+			m_rewriteLifecycleSink.OnAttributeValue(text);
 	}
 	public void OnEntityReference(string name, string[] values) 
 	{
 		if (m_rewriteLifecycleSink != null)
-			m_rewriteLifecycleSink.XK(name, values);
+			m_rewriteLifecycleSink.OnEntityReference(name, values);
 	}
 	public void OnStartElement(string name, string tag, string value, bool flag) 
 	{
 		if (m_rewriteLifecycleSink != null)
-			m_rewriteLifecycleSink.DJ(name, tag, value, flag);
+			m_rewriteLifecycleSink.OnStartElement(name, tag, value, flag);
 	}
 	public void OnEndElement(string name, string tag, string value, bool flag) 
 	{
 		if (m_rewriteLifecycleSink != null)
-			m_rewriteLifecycleSink.DX(name, tag, value, flag);
+			m_rewriteLifecycleSink.OnEndElement(name, tag, value, flag);
 	}
 	public void OnDocType(string comment) 
 	{
 		if (m_rewriteLifecycleSink != null)
-			m_rewriteLifecycleSink.VI(comment);
+			m_rewriteLifecycleSink.OnDocType(comment);
 	}
 	public void OnComment(string data) 
 	{
 		if (m_rewriteLifecycleSink != null)
-			m_rewriteLifecycleSink.VR(data);
+			m_rewriteLifecycleSink.OnComment(data);
 	}
 	public void OnMarkupDeclaration(string name, string value) 
 	{
 		if (m_rewriteLifecycleSink != null)
-			m_rewriteLifecycleSink.Xh(name, value);
+			m_rewriteLifecycleSink.OnMarkupDeclaration(name, value);
 	}
 	public void OnWhitespace(string data) 
 	{
 		if (m_rewriteLifecycleSink != null)
-			m_rewriteLifecycleSink.VC(data);
+			m_rewriteLifecycleSink.OnWhitespace(data);
 	}
 	public override void ForwardWarning(int code, string text) 
 	{
 		if (m_rewriteLifecycleSink != null)
-			m_rewriteLifecycleSink.Xo(code, text);
+			m_rewriteLifecycleSink.OnRecoverableError(code, text);
 	}
 	public void NotifyDocType(string docType) 
 	{
 		if (m_rewriteLifecycleSink != null)
-			m_rewriteLifecycleSink.Vm(docType);
+			m_rewriteLifecycleSink.OnProcessorDocType(docType);
 	}
 
 }
