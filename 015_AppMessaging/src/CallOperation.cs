@@ -373,7 +373,7 @@ namespace App.Messaging
 			if (formatter != null && responseWriter != null)
 			{
 				DataRecord meta = context.PeekMeta();
-				meta.KG("operation", this.callAttributes.GetAttr("_op", true));
+				meta.SetAttr("operation", this.callAttributes.GetAttr("_op", true));
 				try
 				{
 					string header = formatter.Header(new MirorelItemView(context.PeekMeta()), null);
@@ -391,7 +391,7 @@ namespace App.Messaging
 				{
 					// The "operation" meta attribute is exposed only while the header is formatted
 					// and is removed even if the write fails.
-					meta.KG("operation", (ObjectList3)null);
+					meta.SetAttrValues("operation", (ObjectList3)null);
 				}
 			}
 		}
@@ -498,7 +498,7 @@ namespace App.Messaging
 				}
 				if (operation.saveTarget != null)
 				{
-					operation.callAttributes.KY(operation.saveTarget, operation.cacheKey);
+					operation.callAttributes.WriteAttr(operation.saveTarget, operation.cacheKey);
 					operation.isSavedFeed = true;
 					operation.Handle(context, operation.resultContext);
 				}
@@ -656,7 +656,7 @@ namespace App.Messaging
 		}
 		protected internal void RenderItem(RequestContext context, DataRecord item)
 		{
-			this.callAttributes.KY("_index", string.Concat(itemCount));
+			this.callAttributes.WriteAttr("_index", string.Concat(itemCount));
 			try
 			{
 				string separator = ",";
@@ -674,7 +674,7 @@ namespace App.Messaging
 					separator = "";
 				}
 				firstItemDone = true;
-				this.callAttributes.KG("_separator", separator);
+				this.callAttributes.SetAttr("_separator", separator);
 				RunChildren(context);
 				if (formatter != null && responseWriter != null)
 				{
@@ -784,7 +784,7 @@ namespace App.Messaging
 			string op = opParam.Evaluate(context);
 			try
 			{
-				this.callAttributes.KG("_op", op);
+				this.callAttributes.SetAttr("_op", op);
 				currentOperation = MirorelHelpers.ResolveSource(context, workingDirectory, op);
 			}
 			catch (MirorelException ex)
@@ -1005,7 +1005,7 @@ namespace App.Messaging
 					{
 						string key = (string)keys.E(keyIndex);
 						ObjectList3 values = source.GetAttrValues(key, true);
-						inputReference.KG(key, values);
+						inputReference.SetAttrValues(key, values);
 					}
 				}
 			}

@@ -107,11 +107,11 @@ namespace App.Messaging
 						block.errorName = context.UniqueName("_error");
 						block.errorRecord = context.EnsureItem(block.errorName);
 					}
-					block.errorRecord.KY("_description", text);
-					block.errorRecord.KY("_message", text);
-					block.errorRecord.KY("_code", objex.w());
-					block.errorRecord.KY("_details", objex.N());
-					block.errorRecord.KY("_stacktrace", text2);
+					block.errorRecord.WriteAttr("_description", text);
+					block.errorRecord.WriteAttr("_message", text);
+					block.errorRecord.WriteAttr("_code", objex.w());
+					block.errorRecord.WriteAttr("_details", objex.N());
+					block.errorRecord.WriteAttr("_stacktrace", text2);
 					block.errorRecord.zn(record);
 					context.PushInput(block.errorRecord);
 					result = true;

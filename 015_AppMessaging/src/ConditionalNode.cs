@@ -262,7 +262,7 @@ namespace App.Messaging
 					string ao = ((i.valueRef != null) ? i.valueRef.Evaluate(l) : null);
 					if ((an > 0) && (ao != null))
 					{
-						al = z.y(ae);
+						al = z.Get(ae);
 						n = i.Compare(al, ao);
 					}
 					else if (i.operatorName.Equals("null"))
@@ -281,7 +281,7 @@ namespace App.Messaging
 					}
 					else if (i.operatorName.Equals("hasvalue"))
 					{
-						al = z.y(ae);
+						al = z.Get(ae);
 						if ((al != null) && !al.Equals(""))
 							n = true;
 					}

@@ -47,7 +47,7 @@ namespace App.Messaging
 					int count = record.Q(attrName);
 					if (count <= 1)
 					{
-						string value = record.y(attrName);
+						string value = record.Get(attrName);
 						if (value == null)
 						{
 							value = "";

@@ -7,10 +7,10 @@ namespace App.Messaging
 		private string BuildHeader(DataRecord session)
 		{
 			TextBuilder builder = new TextBuilder();
-			bool flag = !StringUtil.IsNullOrEmpty(session.y("_directquerycolumns"));
+			bool flag = !StringUtil.IsNullOrEmpty(session.Get("_directquerycolumns"));
 			if (flag)
 			{
-				this.columnNames = new ObjectList3(StringUtil.ToItemList2(StringUtil.Split(session.y("_directquerycolumns"), " ")));
+				this.columnNames = new ObjectList3(StringUtil.ToItemList2(StringUtil.Split(session.Get("_directquerycolumns"), " ")));
 			}
 			else
 			{
@@ -253,7 +253,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				text2 = context.GetRootMeta().y("rss:title");
+				text2 = context.GetRootMeta().Get("rss:title");
 			}
 			bool flag3 = hle.Equals("csv");
 			if (flag3)
@@ -275,7 +275,7 @@ namespace App.Messaging
 				bool flag6 = context.GetItemByKey("") != null;
 				if (flag6)
 				{
-					context.GetItemByKey("").KY("Content-Disposition", "attachment; filename=" + text3);
+					context.GetItemByKey("").WriteAttr("Content-Disposition", "attachment; filename=" + text3);
 				}
 				this.delimiter = ',';
 			}
@@ -298,11 +298,11 @@ namespace App.Messaging
 				bool flag9 = context.GetItemByKey("") != null;
 				if (flag9)
 				{
-					context.GetItemByKey("").KY("Content-Disposition", "attachment; filename=" + text4);
+					context.GetItemByKey("").WriteAttr("Content-Disposition", "attachment; filename=" + text4);
 				}
 				this.delimiter = '\t';
 			}
-			string text5 = context.PeekMeta().y("prov:columnnames");
+			string text5 = context.PeekMeta().Get("prov:columnnames");
 			bool flag10 = StringUtil.IsNullOrEmpty(text5) && MirorelHelpers.TraceContains("columnnames", context.responseState);
 			if (flag10)
 			{

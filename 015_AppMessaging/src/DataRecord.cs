@@ -153,10 +153,6 @@ namespace App.Messaging
 			}
 		}
 
-		public void c(DataRecord source, bool overwrite)
-		{
-			CopyFrom(source, overwrite);
-		}
 
 		/// <summary>
 		/// Adds the attributes of source that this item lacks.
@@ -243,10 +239,6 @@ namespace App.Messaging
 			return null;
 		}
 
-		public string KX(string name, bool recursive)
-		{
-			return GetAttr(name, recursive);
-		}
 
 		/// <summary>
 		/// The value a parsed name selects: name#n the n-th value (null when there are fewer),
@@ -289,11 +281,6 @@ namespace App.Messaging
 		public string ReadAttr(string name, bool recursive)
 		{
 			return GetAttr(name, recursive);
-		}
-
-		public string y(string name)
-		{
-			return GetAttr(name, true);
 		}
 
 		public string GetAttr(string name)
@@ -544,20 +531,8 @@ namespace App.Messaging
 			SetAttrValues(name, values);
 		}
 
-		public void KG(string name, string value)
-		{
-			SetAttr(name, value);
-		}
 
-		public void KG(string name, ObjectList3 values)
-		{
-			SetAttrValues(name, values);
-		}
 
-		public void N(string name, string value)
-		{
-			SetAttr(name, value);
-		}
 
 		public void Set(string name, string value)
 		{
@@ -572,11 +547,6 @@ namespace App.Messaging
 		public virtual void SetValueStrict(string name, string value)
 		{
 			SetValue(name, value);
-		}
-
-		public void KY(string name, string value)
-		{
-			WriteAttr(name, value);
 		}
 
 		public virtual bool TrySetAttr(string name, string value)
@@ -621,11 +591,6 @@ namespace App.Messaging
 			{
 				attrs.SetValue(name, new ObjectList3(values));
 			}
-		}
-
-		public void v(string name, ObjectList3 values)
-		{
-			SetAttrValues(name, values);
 		}
 
 		public virtual void AppendAttr(string name, string value)

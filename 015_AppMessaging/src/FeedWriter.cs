@@ -28,7 +28,7 @@ namespace App.Messaging
 			{
 				Entity = context.GetRootMeta();
 			}
-			httpMethod = Entity.y("data:httpmethod");
+			httpMethod = Entity.Get("data:httpmethod");
 			if (context.responseState.ScriptStack.p() > 0)
 			{
 				ScriptBlock block = (ScriptBlock)context.responseState.ScriptStack.i();
@@ -46,10 +46,10 @@ namespace App.Messaging
 				}
 			}
 
-			if (Entity != null && Entity.y(TitleKey) != null)
+			if (Entity != null && Entity.Get(TitleKey) != null)
 			{
-				ResourceName = Entity.y(TitleKey);
-				BaseUri = Entity.y(LinkKey);
+				ResourceName = Entity.Get(TitleKey);
+				BaseUri = Entity.Get(LinkKey);
 				if (BaseUri == null)
 				{
 					BaseUri = "";
@@ -126,7 +126,7 @@ namespace App.Messaging
 				}
 			}
 
-			TopLimit = StringUtil.ParseInt(Entity.y("odata:top"), -1);
+			TopLimit = StringUtil.ParseInt(Entity.Get("odata:top"), -1);
 		}
 
 		public override void Handle(RequestContext context, DataRecord record)
@@ -171,7 +171,7 @@ namespace App.Messaging
 					string key = keyFields.u(index);
 					if (key != null)
 					{
-						string value = record.y(key);
+						string value = record.Get(key);
 						if (value == null)
 						{
 							value = string.Concat(RowCount);
@@ -315,7 +315,7 @@ namespace App.Messaging
 				IRecordView view = ContextProvider.GetDefaultContext();
 				if (view == null || view.GetWriter().I() < 400)
 				{
-					context.GetItemByKey("_response").KY("statuscode", "400");
+					context.GetItemByKey("_response").WriteAttr("statuscode", "400");
 					return;
 				}
 			}
@@ -325,9 +325,9 @@ namespace App.Messaging
 				{
 					if (KeyBuffer != null && KeyBuffer.I > 0)
 					{
-						context.GetItemByKey("").KY("Location", string.Concat(BaseUri, ResourceName, KeyBuffer));
+						context.GetItemByKey("").WriteAttr("Location", string.Concat(BaseUri, ResourceName, KeyBuffer));
 					}
-					context.GetItemByKey("_response").KY("statuscode", "201");
+					context.GetItemByKey("_response").WriteAttr("statuscode", "201");
 					return;
 				}
 			}
@@ -339,10 +339,10 @@ namespace App.Messaging
 					{
 						if (OutputBuffer != null && OutputBuffer.I > 0)
 						{
-							context.GetItemByKey("_response").KY("statuscode", "200");
+							context.GetItemByKey("_response").WriteAttr("statuscode", "200");
 							return;
 						}
-						context.GetItemByKey("_response").KY("statuscode", "204");
+						context.GetItemByKey("_response").WriteAttr("statuscode", "204");
 						return;
 					}
 				}
@@ -351,7 +351,7 @@ namespace App.Messaging
 			{
 				if (context.GetItemByKey("") != null)
 				{
-					context.GetItemByKey("_response").KY("statuscode", "204");
+					context.GetItemByKey("_response").WriteAttr("statuscode", "204");
 				}
 			}
 		}
@@ -581,7 +581,7 @@ namespace App.Messaging
 			bool hasKey = false;
 			for (int index = 0; index < keyFields.k() && !hasKey; index++)
 			{
-				hasKey = !MirorelHelpers.IsEmpty(keyFields.u(index)) && !MirorelHelpers.IsEmpty(record.y(keyFields.u(index)));
+				hasKey = !MirorelHelpers.IsEmpty(keyFields.u(index)) && !MirorelHelpers.IsEmpty(record.Get(keyFields.u(index)));
 			}
 			if (hasKey)
 			{
@@ -615,7 +615,7 @@ namespace App.Messaging
 				ObjectList3 columns = settings.p(prefix + ":*");
 				if (columns.v() > 0)
 				{
-					int count = StringUtil.ParseInt(record.y(prefix + "_count"), 0);
+					int count = StringUtil.ParseInt(record.Get(prefix + "_count"), 0);
 					if (StringUtil.ParseInt(relationType) == 1)
 					{
 						count = 1;
@@ -670,10 +670,10 @@ namespace App.Messaging
 							string columnKey = columns.v(column).ToString();
 							if (columnKey.StartsWith(prefix + ":"))
 							{
-								string elementName = settings.y(columnKey);
-								string value = record.y(columnKey + "_" + row);
+								string elementName = settings.Get(columnKey);
+								string value = record.Get(columnKey + "_" + row);
 								string fieldName = StringHelper.i(columnKey, prefix.Length + 1);
-								string type = record.y(prefix + "_" + fieldName + "_type");
+								string type = record.Get(prefix + "_" + fieldName + "_type");
 								type = ResolveEdmType(fieldName, type);
 								entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent3).RCa("<d:").RCa(elementName);
 								if (!MirorelHelpers.IsEmpty(type))
@@ -750,10 +750,10 @@ namespace App.Messaging
 
 		private void WriteEntryProperty(DataRecord record, string name)
 		{
-			string value = record.y(name);
+			string value = record.Get(name);
 			if (value == null)
 			{
-				value = record.y(GetMappedName(name));
+				value = record.Get(GetMappedName(name));
 			}
 			string type = ResolveEdmType(name);
 			if (!UseRawNames)

@@ -43,7 +43,7 @@ namespace App.Messaging {
                 for (int i = 0; (i < names.v()); i++) {
                     string name = ((string)(names.v(i)));
                     if ((name.EndsWith("@type") == false)) {
-                        string value = record.y(name);
+                        string value = record.Get(name);
                         if ((value != null)) {
                             OutputBuffer.RCa((FeedWriterBase.Indent2 + ("<" 
                                         + (name + ">"))));
@@ -61,7 +61,7 @@ namespace App.Messaging {
             else {
                 for (int i = 0; (i < base.CurrentResourceType.Outputs.v()); i++) {
                     string alias = ((QueryOptions)(base.CurrentResourceType.Outputs.v(i))).Alias;
-                    string value = record.y(alias);
+                    string value = record.Get(alias);
                     if ((value != null)) {
                         OutputBuffer.RCa((FeedWriterBase.Indent2 + ("<" 
                                     + (alias + ">"))));
@@ -120,7 +120,7 @@ namespace App.Messaging {
                             && (this.RowCount <= 0))) {
                     DataRecord response = context.GetItemByKey("_response");
                     if ((response != null)) {
-                        response.KY("statuscode", (""
+                        response.WriteAttr("statuscode", (""
                                     + (204 + "")));
                     }
                     return;
@@ -132,10 +132,10 @@ namespace App.Messaging {
             DataRecord response = context.GetItemByKey("_response");
             if ((response != null)) {
                 if (failed) {
-                    response.KY("statuscode", "400");
+                    response.WriteAttr("statuscode", "400");
                 }
                 else {
-                    response.KY("statuscode", "200");
+                    response.WriteAttr("statuscode", "200");
                 }
             }
         }
@@ -254,7 +254,7 @@ namespace App.Messaging {
                 string relationType = record.E("relationship:type", i);
                 ObjectList3 columns = parameters.p((prefix + ":*"));
                 if ((columns.v() > 0)) {
-                    int count = StringUtil.ParseInt(record.y((prefix + "_count")), 0);
+                    int count = StringUtil.ParseInt(record.Get((prefix + "_count")), 0);
                     if ((StringUtil.ParseInt(relationType) == 1)) {
                         count = 1;
                     }
@@ -270,7 +270,7 @@ namespace App.Messaging {
                         if (column.StartsWith((prefix + ":"))) {
                             columnKeys[col] = column;
                             columnNames[col] = parameters.GetAttr(column, true);
-                            columnTypes[col] = record.y(((prefix + ("_" 
+                            columnTypes[col] = record.Get(((prefix + ("_" 
                                             + (StringHelper.i(column, (prefix.Length + 1)) + "_type")))));
                         }
                     }
@@ -290,7 +290,7 @@ namespace App.Messaging {
                         }
                         for (int col = 0; (col < columns.v()); col++) {
                             if (columnKeys[col] != null) {
-                                this.WriteProperty(columnNames[col], columnTypes[col], record.y((columnKeys[col] + ("_" 
+                                this.WriteProperty(columnNames[col], columnTypes[col], record.Get((columnKeys[col] + ("_" 
                                                     + row))));
                                 if ((col < (columns.v() - 1))) {
                                     this.WriteSeparator();
@@ -379,7 +379,7 @@ namespace App.Messaging {
                         OutputBuffer.RCa("}");
                     }
                     else {
-                        string nextUrl = context.GetRootMeta().y("odata:nexturl");
+                        string nextUrl = context.GetRootMeta().Get("odata:nexturl");
                         if ((MirorelHelpers.IsEmpty(nextUrl) == true)) {
                             nextUrl = this.GetNextPageLink(context);
                         }
@@ -439,25 +439,25 @@ namespace App.Messaging {
                 this.BeginService(context);
             }
             if (((record != null) 
-                        && (StringUtil.IsNullOrEmpty(record.y("odata:name")) == false)) 
-                        && (MirorelHelpers.EqualsIgnoreCase(record.y("odata:kind"), "FunctionImport") == false)) {
+                        && (StringUtil.IsNullOrEmpty(record.Get("odata:name")) == false)) 
+                        && (MirorelHelpers.EqualsIgnoreCase(record.Get("odata:kind"), "FunctionImport") == false)) {
                 if ((this.collectionCount > 0)) {
                     OutputBuffer.RCa(",");
                 }
                 if ((ProtocolVersion > FeedWriterBase.Version3)) {
                     OutputBuffer.RCa(("{\"name\":\"" 
-                                + (StringEscaper.Escape(record.y("odata:name")) + ("\",\"kind\":\"" 
-                                + (StringEscaper.Escape(record.y("odata:kind")) + ("\",\"url\":\"" 
-                                + (StringEscaper.Escape(StringUtil.UrlEncode(record.y("odata:name"))) + "\"}")))))));
+                                + (StringEscaper.Escape(record.Get("odata:name")) + ("\",\"kind\":\"" 
+                                + (StringEscaper.Escape(record.Get("odata:kind")) + ("\",\"url\":\"" 
+                                + (StringEscaper.Escape(StringUtil.UrlEncode(record.Get("odata:name"))) + "\"}")))))));
                 }
                 else if ((ProtocolVersion > FeedWriterBase.Version2)) {
                     OutputBuffer.RCa(("{\"name\":\"" 
-                                + (StringEscaper.Escape(record.y("odata:name")) + ("\",\"url\":\"" 
-                                + (StringEscaper.Escape(StringUtil.UrlEncode(record.y("odata:name"))) + "\"}")))));
+                                + (StringEscaper.Escape(record.Get("odata:name")) + ("\",\"url\":\"" 
+                                + (StringEscaper.Escape(StringUtil.UrlEncode(record.Get("odata:name"))) + "\"}")))));
                 }
                 else {
                     OutputBuffer.RCa(("\"" 
-                                + (StringEscaper.Escape(StringUtil.UrlEncode(record.y("odata:name"))) + "\"")));
+                                + (StringEscaper.Escape(StringUtil.UrlEncode(record.Get("odata:name"))) + "\"")));
                 }
                 this.collectionCount = (this.collectionCount + 1);
             }

@@ -18,9 +18,9 @@ namespace App.Messaging
 		{
 			StringBuilder ae = new StringBuilder();
 			ae.Append("<tr>");
-			if (!StringUtil.IsNullOrEmpty(u.y("_directquerycolumns")))
+			if (!StringUtil.IsNullOrEmpty(u.Get("_directquerycolumns")))
 			{
-				allColumns = new ObjectList3(StringUtil.ToItemList2(StringUtil.Split(u.y("_directquerycolumns"), " ")));
+				allColumns = new ObjectList3(StringUtil.ToItemList2(StringUtil.Split(u.Get("_directquerycolumns"), " ")));
 			}
 			else
 			{
@@ -96,7 +96,7 @@ namespace App.Messaging
 				{
 					try
 					{
-						ae = MirorelHelpers.XmlEncode(ak.y(""));
+						ae = MirorelHelpers.XmlEncode(ak.Get(""));
 						if (ae != null)
 						{
 							ag = false;
@@ -225,7 +225,7 @@ namespace App.Messaging
 			base.End(u);
 			if (u.GetItemByKey("") != null)
 			{
-				u.GetItemByKey("").KY("Content-Type", ContentType);
+				u.GetItemByKey("").WriteAttr("Content-Type", ContentType);
 			}
 			if (MirorelHelpers.TraceContains("ex_non_rss", u.responseState))
 			{

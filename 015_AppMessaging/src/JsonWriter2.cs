@@ -12,9 +12,9 @@ namespace App.Messaging
         private void WriteRecord(DataRecord e)
         {
             bool g = false;
-            if (!StringUtil.IsNullOrEmpty(e.y("_directquerycolumns")))
+            if (!StringUtil.IsNullOrEmpty(e.Get("_directquerycolumns")))
             {
-                this.keys = new ObjectList3(StringUtil.ToItemList2(StringUtil.Split(e.y("_directquerycolumns"), " ")));
+                this.keys = new ObjectList3(StringUtil.ToItemList2(StringUtil.Split(e.Get("_directquerycolumns"), " ")));
                 g = true;
             }
             else
@@ -180,14 +180,14 @@ namespace App.Messaging
                 this.excludeNonRss = true;
             }
             string g = "melmetro.json";
-            string i = e.GetRootMeta().y("rss:title");
+            string i = e.GetRootMeta().Get("rss:title");
             if (i != null)
             {
                 g = i + ".json";
             }
             if (e.GetItemByKey("") != null)
             {
-                e.GetItemByKey("").KY("Content-Disposition", "attachment; filename=" + g);
+                e.GetItemByKey("").WriteAttr("Content-Disposition", "attachment; filename=" + g);
             }
             if (MirorelHelpers.TraceContains("addparen", e.responseState))
             {

@@ -36,7 +36,7 @@ namespace App.Messaging
                     this.Buffer.RCa(",");
                 }
                 this.Buffer.RCa("\"");
-                this.Buffer.RCa(this.EscapeJson(g.y((string)this.columnNames.v(l))));
+                this.Buffer.RCa(this.EscapeJson(g.Get((string)this.columnNames.v(l))));
                 this.Buffer.RCa("\"");
             }
             this.Buffer.RCa("]");
@@ -178,7 +178,7 @@ namespace App.Messaging
                         this.columnNames.Add(ae);
                         if (!this.columnTypes.ContainsKey(ae))
                         {
-                            this.columnTypes.L(ae, l.y(z));
+                            this.columnTypes.L(ae, l.Get(z));
                         }
                     }
                 }

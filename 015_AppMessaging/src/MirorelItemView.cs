@@ -69,7 +69,7 @@ namespace App.Messaging
                     name = prefixWithColon + name;
                 }
             }
-            data.v(name, values);
+            data.SetAttrValues(name, values);
         }
 
         public void SetValueList(string name, ArrayList values) {
@@ -149,7 +149,7 @@ namespace App.Messaging
         }
 
         public string GetValue(string name) {
-            return data.KX(name, lookupCase);
+            return data.GetAttr(name, lookupCase);
         }
 
         public string GetValueAt(string name, int position) {
@@ -206,7 +206,7 @@ namespace App.Messaging
                     name = prefixWithColon + name;
                 }
             }
-            data.KY(name, value);
+            data.WriteAttr(name, value);
         }
 
         public void SetValueAtName(string name, string value, int position) {
@@ -224,7 +224,7 @@ namespace App.Messaging
             }
             // A non-indexed record stores position p under the name "name#(p+1)". For example,
             // position 0 becomes "name#1".
-            data.KY(name + "#" + (position + 1), value);
+            data.WriteAttr(name + "#" + (position + 1), value);
         }
 
         public void SetValueByIndex(int index, string value) {

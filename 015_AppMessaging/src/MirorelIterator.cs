@@ -144,27 +144,27 @@ namespace App.Messaging {
 
           public DataRow2 GetInfo() {
                DataRecord info = context.CreateItem();
-               info.KG("state", state.ToString());
-               info.KG("isrunning", state == StateRunning ? "True" : "False"
+               info.SetAttr("state", state.ToString());
+               info.SetAttr("isrunning", state == StateRunning ? "True" : "False"
                );
-               info.KG("isfinished", IsFinished() ? "True" : "False"
+               info.SetAttr("isfinished", IsFinished() ? "True" : "False"
                );
-               info.KG("timeout", timeout.ToString());
-               info.KG("overflowpolicy", overflowPolicy.ToString());
-               info.KG("sizeofqueue", queueSize.ToString());
-               info.KG("lastreadtime", lastReadTime.ToString());
-               info.KG("countofqueue", queue.Count.ToString());
+               info.SetAttr("timeout", timeout.ToString());
+               info.SetAttr("overflowpolicy", overflowPolicy.ToString());
+               info.SetAttr("sizeofqueue", queueSize.ToString());
+               info.SetAttr("lastreadtime", lastReadTime.ToString());
+               info.SetAttr("countofqueue", queue.Count.ToString());
                if(callType == 0) {
-                    info.KG("operation", operationName);
+                    info.SetAttr("operation", operationName);
                }
                else if(callType == 1) {
-                    info.KG("operation", query.ToString());
+                    info.SetAttr("operation", query.ToString());
                }
                else if(callType == 2) {
-                    info.KG("operation", "MIRORELFileExec");
+                    info.SetAttr("operation", "MIRORELFileExec");
                }
                else {
-                    info.KG("operation", "Unknown type: " + callType);
+                    info.SetAttr("operation", "Unknown type: " + callType);
                }
                return new MirorelItemView(info);
           }
@@ -203,7 +203,7 @@ namespace App.Messaging {
                EnsureItem(-1);
                RequestContext targetContext = ((CallFacade) target).GetContext();
                DataRecord record = targetContext.PeekOutput();
-               record.c(ReadNext(), false);
+               record.CopyFrom(ReadNext(), false);
                targetContext.HandleCurrent(record);
           }
 

@@ -551,7 +551,7 @@ namespace App.Messaging
 				string gadget = BuildGadget();
 
 				if (context.GetItemByKey("") != null)
-					context.GetItemByKey("").KY("Content-Type", "application/xml");
+					context.GetItemByKey("").WriteAttr("Content-Type", "application/xml");
 
 				context.responseState.RawBody = StringUtilities.mc(gadget);
 				return;
@@ -567,8 +567,8 @@ namespace App.Messaging
 				string workbook = BuildWorkbook(context.PeekInput(), format);
 
 				if (context.GetItemByKey("") != null) {
-					context.GetItemByKey("").KY("Content-Type", "application/vnd.ms-excel");
-					context.GetItemByKey("").KY("Content-Disposition",
+					context.GetItemByKey("").WriteAttr("Content-Type", "application/vnd.ms-excel");
+					context.GetItemByKey("").WriteAttr("Content-Disposition",
 							"attachment; filename=" + GetDisplayName() + ".xml");
 				}
 
@@ -587,7 +587,7 @@ namespace App.Messaging
 
 			if (context.responseState.ContentTypeHeader != null && context.responseState.ContentTypeHeader.Equals("info-j"))
 			{
-				context.GetItemByKey("").KY("Content-Type", "application/json;charset=utf-8");
+				context.GetItemByKey("").WriteAttr("Content-Type", "application/json;charset=utf-8");
 				string json = this.BuildInfoJson();
 				context.responseState.RawBody = StringUtilities.mc(json);
 				return;
@@ -617,34 +617,34 @@ namespace App.Messaging
 
 			DataRecord item = context.PeekMeta();
 
-			item.KY("rss:title", title);
-			item.KY("rss:description", description);
-			item.KY("info:methods", Methods);
-			item.KY("info:keywords", Keywords);
-			item.KY("info:url", Url);
-			item.KY("info:treatas", TreatAs);
-			item.KY("info:properties", Properties);
-			item.KY("info:connection", Connection);
-			item.KY("info:restrictuser", RestrictUser);
-			item.KY("info:restrictrole", RestrictRole);
+			item.WriteAttr("rss:title", title);
+			item.WriteAttr("rss:description", description);
+			item.WriteAttr("info:methods", Methods);
+			item.WriteAttr("info:keywords", Keywords);
+			item.WriteAttr("info:url", Url);
+			item.WriteAttr("info:treatas", TreatAs);
+			item.WriteAttr("info:properties", Properties);
+			item.WriteAttr("info:connection", Connection);
+			item.WriteAttr("info:restrictuser", RestrictUser);
+			item.WriteAttr("info:restrictrole", RestrictRole);
 
 			DataRecord record = context.PeekOutput();
 			record.ResetAttr("info", "http://www.melmetro.com/ns?MirorelOps/v2/info");
 
 			if (Mode == SummaryMode)
 			{
-				record.KY("info:type", "summary");
-				record.KY("info:name", title);
-				record.KY("info:title", title);
-				record.KY("info:description", description);
-				record.KY("info:methods", Methods);
-				record.KY("info:keywords", Keywords);
-				record.KY("info:url", Url);
-				record.KY("info:treatas", TreatAs);
-				record.KY("info:properties", Properties);
-				record.KY("info:connection", Connection);
-				record.KY("info:restrictuser", RestrictUser);
-				record.KY("info:restrictrole", RestrictRole);
+				record.WriteAttr("info:type", "summary");
+				record.WriteAttr("info:name", title);
+				record.WriteAttr("info:title", title);
+				record.WriteAttr("info:description", description);
+				record.WriteAttr("info:methods", Methods);
+				record.WriteAttr("info:keywords", Keywords);
+				record.WriteAttr("info:url", Url);
+				record.WriteAttr("info:treatas", TreatAs);
+				record.WriteAttr("info:properties", Properties);
+				record.WriteAttr("info:connection", Connection);
+				record.WriteAttr("info:restrictuser", RestrictUser);
+				record.WriteAttr("info:restrictrole", RestrictRole);
 
 				IReadable otherKeys = this.OtherValues.y();
 
@@ -653,7 +653,7 @@ namespace App.Messaging
 					string otherKey = (string) otherKeys.GetValueObject();
 
 					string otherValue = (string)this.OtherValues.c(otherKey);
-					record.KY("other:" + otherKey, otherValue);
+					record.WriteAttr("other:" + otherKey, otherValue);
 				}
 
 				context.HandleCurrent(record);
@@ -671,31 +671,31 @@ namespace App.Messaging
 
 					if (MirorelHelpers.ContainsIgnoreCase(attribute.Alias, NameFilter))
 					{
-						record.KY("info:type", "data");
-						record.KY("info:name", attribute.Alias);
+						record.WriteAttr("info:type", "data");
+						record.WriteAttr("info:name", attribute.Alias);
 						dataNames.Add((string)attribute.Alias);
-						record.KY("info:datatype", attribute.Schema);
-						record.KY("info:description", attribute.Prefix);
-						record.KY("info:required", (attribute.IsDistinct) ? "true" : "false");
-						record.KY("info:iskey", attribute.IsGrouped.ToString() ?? "");
-						record.KY("info:isreadonly", attribute.IsSorted.ToString() ?? "");
-						record.KY("info:normalized", attribute.IncludeNulls.ToString() ?? "");
-						record.KY("info:isnullable", attribute.Enabled.ToString() ?? "");
-						record.KY("info:properties", attribute.Condition);
-						record.KY("info:columnsize", attribute.Separator);
-						record.KY("info:other", attribute.Order);
-						record.KY("info:alias", attribute.Hint);
-						record.KY("info:scale", attribute.Qualifier);
-						record.KY("info:references", attribute.Description);
-						record.KY("info:relationships", attribute.Suffix);
+						record.WriteAttr("info:datatype", attribute.Schema);
+						record.WriteAttr("info:description", attribute.Prefix);
+						record.WriteAttr("info:required", (attribute.IsDistinct) ? "true" : "false");
+						record.WriteAttr("info:iskey", attribute.IsGrouped.ToString() ?? "");
+						record.WriteAttr("info:isreadonly", attribute.IsSorted.ToString() ?? "");
+						record.WriteAttr("info:normalized", attribute.IncludeNulls.ToString() ?? "");
+						record.WriteAttr("info:isnullable", attribute.Enabled.ToString() ?? "");
+						record.WriteAttr("info:properties", attribute.Condition);
+						record.WriteAttr("info:columnsize", attribute.Separator);
+						record.WriteAttr("info:other", attribute.Order);
+						record.WriteAttr("info:alias", attribute.Hint);
+						record.WriteAttr("info:scale", attribute.Qualifier);
+						record.WriteAttr("info:references", attribute.Description);
+						record.WriteAttr("info:relationships", attribute.Suffix);
 
 						if (attribute.Parameters != null && attribute.Parameters.v() > 0)
-							record.KG("info:value", attribute.Parameters);
+							record.SetAttrValues("info:value", attribute.Parameters);
 
 						if (attribute.Source != null)
-							record.KY("info:default", attribute.Source);
+							record.WriteAttr("info:default", attribute.Source);
 						else
-							record.KY("info:default", null);
+							record.WriteAttr("info:default", null);
 
 						IReadable otherKeys = attribute.Cache.y();
 
@@ -704,7 +704,7 @@ namespace App.Messaging
 							string otherKey = (string) otherKeys.GetValueObject();
 
 							string otherValue = (string)attribute.Cache.c(otherKey);
-							record.KY("other:" + otherKey, otherValue);
+							record.WriteAttr("other:" + otherKey, otherValue);
 						}
 
 						context.HandleCurrent(record);
@@ -722,24 +722,24 @@ namespace App.Messaging
 
 					if (MirorelHelpers.ContainsIgnoreCase(input.Alias, NameFilter) && !dataNames.Contains(input.Alias))
 					{
-						record.KY("info:type", "input");
-						record.KY("info:name", input.Alias);
-						record.KY("info:datatype", input.Schema);
-						record.KY("info:description", input.Prefix);
-						record.KY("info:required", (input.IsDistinct) ? "true" : "false");
-						record.KY("info:group", input.Table ?? "");
-						record.KY("info:source", input.Filter);
-						record.KY("info:style", input.Format);
-						record.KY("info:other", input.Order);
-						record.KY("info:alias", input.Hint);
+						record.WriteAttr("info:type", "input");
+						record.WriteAttr("info:name", input.Alias);
+						record.WriteAttr("info:datatype", input.Schema);
+						record.WriteAttr("info:description", input.Prefix);
+						record.WriteAttr("info:required", (input.IsDistinct) ? "true" : "false");
+						record.WriteAttr("info:group", input.Table ?? "");
+						record.WriteAttr("info:source", input.Filter);
+						record.WriteAttr("info:style", input.Format);
+						record.WriteAttr("info:other", input.Order);
+						record.WriteAttr("info:alias", input.Hint);
 
 						if (input.Parameters != null && input.Parameters.v() > 0)
-							record.KG("info:value", input.Parameters);
+							record.SetAttrValues("info:value", input.Parameters);
 
 						if (input.Source != null)
-							record.KY("info:default", input.Source);
+							record.WriteAttr("info:default", input.Source);
 						else
-							record.KY("info:default", null);
+							record.WriteAttr("info:default", null);
 
 						IReadable otherKeys = input.Cache.y();
 
@@ -748,7 +748,7 @@ namespace App.Messaging
 							string otherKey = (string) otherKeys.GetValueObject();
 
 							string otherValue = (string)input.Cache.c(otherKey);
-							record.KY("other:" + otherKey, otherValue);
+							record.WriteAttr("other:" + otherKey, otherValue);
 						}
 
 						context.HandleCurrent(record);
@@ -767,9 +767,9 @@ namespace App.Messaging
 						string prefix = (string)this.Prefixes.E(index);
 						string uri = (string)this.NamespaceUris.E(index);
 
-						record.KY("info:prefix", prefix);
-						record.KY("info:namespace", uri);
-						record.KY("info:type", "namespace");
+						record.WriteAttr("info:prefix", prefix);
+						record.WriteAttr("info:namespace", uri);
+						record.WriteAttr("info:type", "namespace");
 						context.HandleCurrent(record);
 					}
 				}
@@ -796,16 +796,16 @@ namespace App.Messaging
 							else if (this.Prefixes.v() > 0)
 								prefix = (string) this.Prefixes.E(0);
 
-							record.KY("info:type", "output");
-							record.KY("info:name", (prefix.Length == 0 ? "" : prefix + ":")
+							record.WriteAttr("info:type", "output");
+							record.WriteAttr("info:name", (prefix.Length == 0 ? "" : prefix + ":")
 									+ localName);
 
-							record.KY("info:datatype", output.Schema);
+							record.WriteAttr("info:datatype", output.Schema);
 
-							record.KY("info:description", output.Prefix);
-							record.KY("info:columnsize", output.Separator);
-							record.KY("info:other", output.Order);
-							record.KY("info:alias", output.Hint);
+							record.WriteAttr("info:description", output.Prefix);
+							record.WriteAttr("info:columnsize", output.Separator);
+							record.WriteAttr("info:other", output.Order);
+							record.WriteAttr("info:alias", output.Hint);
 
 							if (!MirorelHelpers.IsEmpty(prefix))
 							{
@@ -815,13 +815,13 @@ namespace App.Messaging
 								{
 									if (prefix.Equals((string)this.Prefixes.E(prefixIndex)))
 									{
-										record.KY("info:ns", (string)this.NamespaceUris.E(prefixIndex));
+										record.WriteAttr("info:ns", (string)this.NamespaceUris.E(prefixIndex));
 										break;
 									}
 								}
 
 								if (prefixIndex == this.Prefixes.v())
-									record.KY("info:ns", "http://www.melmetro.com/ns?MirorelOps/v2/anonymous/");
+									record.WriteAttr("info:ns", "http://www.melmetro.com/ns?MirorelOps/v2/anonymous/");
 							}
 
 							IReadable otherKeys = output.Cache.y();
@@ -831,7 +831,7 @@ namespace App.Messaging
 								string otherKey = (string) otherKeys.GetValueObject();
 
 								string otherValue = (string)output.Cache.c(otherKey);
-								record.KY("other:" + otherKey, otherValue);
+								record.WriteAttr("other:" + otherKey, otherValue);
 							}
 
 							context.HandleCurrent(record);
@@ -1336,8 +1336,8 @@ namespace App.Messaging
 					if (value == null)
 						value = postData.GetAttr(name.Path, false);
 
-					if (pathItem.y(name.Scheme) != null)
-						item.KG("odatapath:" + name.Scheme, pathItem.y(name.Scheme));
+					if (pathItem.Get(name.Scheme) != null)
+						item.SetAttr("odatapath:" + name.Scheme, pathItem.Get(name.Scheme));
 
 					if (input.CountAttr(name.Scheme, true) > 1)
 						throw new MirorelException(infoName, "The data table " + GetDisplayName()
@@ -1345,10 +1345,10 @@ namespace App.Messaging
 								+ option.Alias + "'. More than one value was provided.");
 
 					if (value == null)
-						value = input.y(name.Scheme);
+						value = input.Get(name.Scheme);
 
 					if (value == null)
-						value = input.y(name.Path);
+						value = input.Get(name.Path);
 
 					if (value != null)
 					{
@@ -1385,7 +1385,7 @@ namespace App.Messaging
 										new object[] { option.Alias, GetDisplayName() });
 					}
 
-					info.KG(name.Scheme, value);
+					info.SetAttr(name.Scheme, value);
 				}
 				else if (name.Realm)
 				{
@@ -1432,7 +1432,7 @@ namespace App.Messaging
 
 					}
 
-					info.KG(name.Path, values);
+					info.SetAttrValues(name.Path, values);
 				}
 				else
 					throw new MirorelException(infoName,
@@ -1440,9 +1440,9 @@ namespace App.Messaging
 									+ option.Alias + "' was used.");
 			}
 
-			if (keys.v() == 1 && info.y((string)keys.E(0)) == null
+			if (keys.v() == 1 && info.Get((string)keys.E(0)) == null
 					&& pathItem.GetAttr("_defaultVALUE", false) != null)
-				item.KG("odatapath:" + ((string) keys.E(0)),
+				item.SetAttr("odatapath:" + ((string) keys.E(0)),
 						pathItem.GetAttr("_defaultVALUE", false));
 
 			CollectInputs(context, info, input, null);
@@ -1451,33 +1451,33 @@ namespace App.Messaging
 			string nextValue = input.GetAttr(nextKey, true);
 
 			if (nextValue != null && info.GetAttr(nextKey, false) == null)
-				info.KG(nextKey, nextValue);
+				info.SetAttr(nextKey, nextValue);
 
 			string iteratorKey = "iterator@key";
 			string iteratorValue = input.GetAttr(iteratorKey, true);
 
 			if (iteratorValue != null && info.GetAttr(iteratorKey, false) == null)
-				info.KG(iteratorKey, iteratorValue);
+				info.SetAttr(iteratorKey, iteratorValue);
 
-			item.KG("_opname", GetDisplayName());
+			item.SetAttr("_opname", GetDisplayName());
 
 			if (Title.Length > 0)
-				item.KY("rss:title", Title);
+				item.WriteAttr("rss:title", Title);
 			else
-				item.KY("rss:title", GetDisplayName());
+				item.WriteAttr("rss:title", GetDisplayName());
 
-			item.KY("rss:description", Description);
+			item.WriteAttr("rss:description", Description);
 
 			if (item.Q("rss:link") == 0)
 			{
 				if (Link.Length > 0)
-					item.KY("rss:link", Link);
+					item.WriteAttr("rss:link", Link);
 				else
 				{
 					string link = MirorelHelpers.GetServerRoot() + "?@html";
 
 					if (link.Length > 0)
-						item.KY("rss:link", link);
+						item.WriteAttr("rss:link", link);
 				}
 			}
 
@@ -1508,7 +1508,7 @@ namespace App.Messaging
 						if (count == 1)
 						{
 							found = true;
-							value = input.y(name.Path);
+							value = input.Get(name.Path);
 
 							if (option.Parameters != null && option.Parameters.v() > 0)
 							{
@@ -1571,7 +1571,7 @@ namespace App.Messaging
 								"The attribute {0} is required by {1}.", new object[] { option.Alias, GetDisplayName() });
 
 					if (found)
-						target.KG(name.Path, value);
+						target.SetAttr(name.Path, value);
 				}
 				else if (name.Realm)
 				{
@@ -1621,7 +1621,7 @@ namespace App.Messaging
 						}
 					}
 
-					target.KG(name.Path, values);
+					target.SetAttrValues(name.Path, values);
 				}
 				else
 				{
@@ -1670,7 +1670,7 @@ namespace App.Messaging
 							}
 						}
 
-						target.KG(match, values);
+						target.SetAttrValues(match, values);
 					}
 				}
 			}
@@ -1685,27 +1685,27 @@ namespace App.Messaging
 
 			this.CollectInputs(context, info, input, profile);
 
-			item.KG("_opname", GetDisplayName());
+			item.SetAttr("_opname", GetDisplayName());
 
 			if (Title.Length > 0)
-				item.KY("rss:title", Title);
+				item.WriteAttr("rss:title", Title);
 			else
-				item.KY("rss:title", GetDisplayName());
-			item.KY("rss:description", Description);
+				item.WriteAttr("rss:title", GetDisplayName());
+			item.WriteAttr("rss:description", Description);
 
 			if (item.Q("rss:link") == 0) {
 				if (Link.Length > 0)
-					item.KY("rss:link", Link);
+					item.WriteAttr("rss:link", Link);
 				else {
 					string link = MirorelHelpers.GetServerRoot() + "?@html";
 
 					if (link.Length > 0)
-						item.KY("rss:link", link);
+						item.WriteAttr("rss:link", link);
 				}
 			}
 
 			if (item.Q("rss:treatas") == 0 && TreatAs != null)
-				item.KY("rss:treatas", TreatAs);
+				item.WriteAttr("rss:treatas", TreatAs);
 
 			for (int index = this.Prefixes.v() - 1; index >= 0; index--) {
 				string prefix = (string)this.Prefixes.E(index);
@@ -1723,10 +1723,10 @@ namespace App.Messaging
 
 		public void WriteInfoProperties(DataRecord item)
 		{
-			item.KG("info:operation", OperationName);
-			item.KG("info:operation@title", Title);
-			item.KG("info:operation@description", Description);
-			item.KG("info:operation@methods", Methods);
+			item.SetAttr("info:operation", OperationName);
+			item.SetAttr("info:operation@title", Title);
+			item.SetAttr("info:operation@description", Description);
+			item.SetAttr("info:operation@methods", Methods);
 
 			if (this.Attributes.v() == 0)
 			{
@@ -1742,8 +1742,8 @@ namespace App.Messaging
 					uris.Add(uri);
 				}
 
-				item.KG("info:prefix", prefixes);
-				item.KG("info:prefix@ns", uris);
+				item.SetAttrValues("info:prefix", prefixes);
+				item.SetAttrValues("info:prefix@ns", uris);
 
 				ObjectList3 names = new ObjectList3();
 				ObjectList3 descriptions = new ObjectList3();
@@ -1801,18 +1801,18 @@ namespace App.Messaging
 					requireds.Add((input.IsDistinct.ToString() ?? ""));
 				}
 
-				item.KG("info:input@name", names);
-				item.KG("info:input@description", descriptions);
-				item.KG("info:input@default", defaults);
-				item.KG("info:input@nulldefault", nullDefaults);
-				item.KG("info:input@source", sources);
-				item.KG("info:input@style", styles);
-				item.KG("info:input@group", groups);
-				item.KG("info:input@ds:type", dataTypes);
-				item.KG("info:input@other", others);
-				item.KG("info:input@alias", aliases);
-				item.KG("info:input@key", keys);
-				item.KG("info:input@required", requireds);
+				item.SetAttrValues("info:input@name", names);
+				item.SetAttrValues("info:input@description", descriptions);
+				item.SetAttrValues("info:input@default", defaults);
+				item.SetAttrValues("info:input@nulldefault", nullDefaults);
+				item.SetAttrValues("info:input@source", sources);
+				item.SetAttrValues("info:input@style", styles);
+				item.SetAttrValues("info:input@group", groups);
+				item.SetAttrValues("info:input@ds:type", dataTypes);
+				item.SetAttrValues("info:input@other", others);
+				item.SetAttrValues("info:input@alias", aliases);
+				item.SetAttrValues("info:input@key", keys);
+				item.SetAttrValues("info:input@required", requireds);
 
 				names = new ObjectList3();
 				dataTypes = new ObjectList3();
@@ -1830,11 +1830,11 @@ namespace App.Messaging
 					aliases.Add(output.Hint);
 				}
 
-				item.KG("info:output", names);
-				item.KG("info:output@description", descriptions);
-				item.KG("info:output@datatype", dataTypes);
-				item.KG("info:output@other", others);
-				item.KG("info:output@alias", aliases);
+				item.SetAttrValues("info:output", names);
+				item.SetAttrValues("info:output@description", descriptions);
+				item.SetAttrValues("info:output@datatype", dataTypes);
+				item.SetAttrValues("info:output@other", others);
+				item.SetAttrValues("info:output@alias", aliases);
 			}
 			else
 			{
@@ -1876,14 +1876,14 @@ namespace App.Messaging
 					valueLists.Add(valueText);
 				}
 
-				item.KG("info:attr@name", names);
-				item.KG("info:attr@description", descriptions);
-				item.KG("info:attr@style", styles);
-				item.KG("info:attr@xs:type", dataTypes);
-				item.KG("info:attr@other", others);
-				item.KG("info:attr@alias", aliases);
-				item.KG("info:attr@key", keys);
-				item.KG("info:attr@readonly", readOnlys);
+				item.SetAttrValues("info:attr@name", names);
+				item.SetAttrValues("info:attr@description", descriptions);
+				item.SetAttrValues("info:attr@style", styles);
+				item.SetAttrValues("info:attr@xs:type", dataTypes);
+				item.SetAttrValues("info:attr@other", others);
+				item.SetAttrValues("info:attr@alias", aliases);
+				item.SetAttrValues("info:attr@key", keys);
+				item.SetAttrValues("info:attr@readonly", readOnlys);
 			}
 		}
 

@@ -215,7 +215,7 @@ namespace App.Messaging {
 					input.SetAttributeValue(AuthFields.IpAddress, view.GetSource().o());
 				}
 				else {
-					input.SetAttributeValue(AuthFields.Method, context.GetRootMeta().y(""));
+					input.SetAttributeValue(AuthFields.Method, context.GetRootMeta().Get(""));
 				}
 
 				input.SetAttributeValue(AuthFields.Script, scriptPath);
@@ -249,7 +249,7 @@ namespace App.Messaging {
 					string scheme = "";
 					if (view != null) {
 						// Checking in Authorization header first!
-						string authorization = context.GetItemByKey("").y( "Authorization" );
+						string authorization = context.GetItemByKey("").Get( "Authorization" );
 						if (authorization != null && authorization.Length > 0) {
 							string[] parts = StringHelper.N(authorization, " ");
 							if (parts.Length > 1) {
@@ -307,7 +307,7 @@ namespace App.Messaging {
 							input.SetAttributeValue(AuthFields.IpAddress, view.GetSource().o());
 						}
 						else {
-							input.SetAttributeValue(AuthFields.Method, context.GetRootMeta().y(""));
+							input.SetAttributeValue(AuthFields.Method, context.GetRootMeta().Get(""));
 						}
 		
 						// Add Parameters
@@ -343,27 +343,27 @@ namespace App.Messaging {
 				DataRecord headers = context.GetItemByKey("");
 				string schemes = (this.authScheme == null ? "Basic" : this.authScheme.Evaluate(context));
 				if (StringUtil.EqualsIgnoreCase(schemes, "Basic") == true) {
-					headers.KY("WWW-Authenticate", "Basic realm=\"EvdeFen Web Server\"");
+					headers.WriteAttr("WWW-Authenticate", "Basic realm=\"EvdeFen Web Server\"");
 				}
 				if (StringUtil.EqualsIgnoreCase(schemes, "NTLM") == true) {
-					headers.KY("WWW-Authenticate", "NTLM");
+					headers.WriteAttr("WWW-Authenticate", "NTLM");
 				}
 				if (StringUtil.EqualsIgnoreCase(schemes, "Negotiate") == true) {
-					headers.KY("WWW-Authenticate", "Negotiate");
+					headers.WriteAttr("WWW-Authenticate", "Negotiate");
 				}
 				if (StringUtil.EqualsIgnoreCase(schemes, "Digest") == true) {
-					headers.KY("WWW-Authenticate", "Digest");
+					headers.WriteAttr("WWW-Authenticate", "Digest");
 				}
 
 				DataRecord response = context.GetItemByKey("_response");
 				if (MirorelHelpers.IsEmpty(user) == true) {
-					response.KY( "statuscode", "401" );
-					response.KY( "statusdescription", "Unauthorized." );
+					response.WriteAttr( "statuscode", "401" );
+					response.WriteAttr( "statusdescription", "Unauthorized." );
 					view.GetWriter().c(401, "Unauthorized.");
 				}
 				else {
-					response.KY( "statuscode", "403" );
-					response.KY( "statusdescription", "Forbidden." );
+					response.WriteAttr( "statuscode", "403" );
+					response.WriteAttr( "statusdescription", "Forbidden." );
 					view.GetWriter().c(403, "Forbidden.");
 				}
 			}

@@ -544,7 +544,7 @@ namespace App.Messaging {
       if (ResultFlags.IsStrict(mode) || ResultFlags.IsNullable(mode)) {
         return;
       }
-      string nextPage = record.KX("rows@next", false);
+      string nextPage = record.GetAttr("rows@next", false);
       if (StringUtil.IsNullOrEmpty(nextPage) || closed) {
         return;
       } else {

@@ -105,7 +105,7 @@ namespace App.Messaging
 			for (int i = 0; i < names.v(); i++)
 			{
 				string name = (string)names.E(i);
-				string value = result.y(name);
+				string value = result.Get(name);
 				// The "profile:" prefix is removed, so "profile:email" is stored as "email".
 				name = StringHelper.i(name, "profile:".Length);
 				this.profileValues.L(name, value);

@@ -224,16 +224,16 @@ namespace App.Messaging
 			if (mdescr!=null)
 			{
 				oldDescription= thisObj.targetItem.GetAttrValues("rss:description",false);
-				thisObj.targetItem.KG("rss:description",mdescr);
+				thisObj.targetItem.SetAttr("rss:description",mdescr);
 			}
 			if (mtitle!=null)
 			{
 				oldTitle= thisObj.targetItem.GetAttrValues("rss:title",false);
-				thisObj.targetItem.KG("rss:title",mtitle);
+				thisObj.targetItem.SetAttr("rss:title",mtitle);
 			}
 			if (useCharacterData)
 			{
-				thisObj.targetItem.KG("_evdefen_description","true");
+				thisObj.targetItem.SetAttr("_evdefen_description","true");
 			}
 			DataRecord encoder= null;
 
@@ -253,11 +253,11 @@ namespace App.Messaging
 			finally{
 				if (mdescr!=null)
 				{
-					thisObj.targetItem.KG("rss:description",oldDescription);
+					thisObj.targetItem.SetAttrValues("rss:description",oldDescription);
 				}
 				if (mtitle!=null)
 				{
-					thisObj.targetItem.KG("rss:title",oldTitle);
+					thisObj.targetItem.SetAttrValues("rss:title",oldTitle);
 				}
 				if (encoder!=null)
 				{
@@ -595,7 +595,7 @@ namespace App.Messaging
 								else {
 									mtmpl= mctx.PeekOutput();
 								}
-								mtmpl.KY(mcs,StringUtilities.TZ(outputData));
+								mtmpl.WriteAttr(mcs,StringUtilities.TZ(outputData));
 							}
 						}
 					}
@@ -943,14 +943,14 @@ namespace App.Messaging
 			string q_string= accessor.GetDescription();
 			DataRecord record= mctx.PeekMeta();
 
-			if (mODataWSDL && mctx.PeekInput().y("")!=null)
+			if (mODataWSDL && mctx.PeekInput().Get("")!=null)
 			{
-				mctx.GetItemByKey("_input").KY("@wsdl",(string)null);
-				record.KY("odata:wsdl","true");
+				mctx.GetItemByKey("_input").WriteAttr("@wsdl",(string)null);
+				record.WriteAttr("odata:wsdl","true");
 				mctx.responseState.Accept= "";
 			}
-			record.KY("odata:path",MirorelHelpers.DecodeQueryValue(path_info));
-			record.KY("odata:query",MirorelHelpers.DecodeQueryValue(q_string));
+			record.WriteAttr("odata:path",MirorelHelpers.DecodeQueryValue(path_info));
+			record.WriteAttr("odata:query",MirorelHelpers.DecodeQueryValue(q_string));
 
 			IRecordView view= ContextProvider.GetDefaultContext();
 			if (view!=null)
@@ -968,8 +968,8 @@ namespace App.Messaging
 								string pd= view.GetSource().j();
 								if (!MirorelHelpers.IsEmpty(pd))
 								{
-									record.KG("odata:postdata",pd);
-									record.KG("atom:postdata",pd);
+									record.SetAttr("odata:postdata",pd);
+									record.SetAttr("atom:postdata",pd);
 								}
 							}
 							else if (cType.Contains(JsonContentType))
@@ -977,7 +977,7 @@ namespace App.Messaging
 								string pd= view.GetSource().j();
 								if (!MirorelHelpers.IsEmpty(pd))
 								{
-									record.KG("json:postdata",pd);
+									record.SetAttr("json:postdata",pd);
 								}
 							}
 						}
@@ -992,7 +992,7 @@ namespace App.Messaging
 						{
 							link= link+"?"+mquery;
 						}
-						record.KG("odata:link",link);
+						record.SetAttr("odata:link",link);
 					}
 					catch (System.IO.IOException)
 					{

@@ -622,7 +622,7 @@ namespace App.Messaging
             string attName = MesCurrNodeAtt.iln;
             string attValue = MesCurrNodeAtt.B;
 
-            mesMesTmpData.KG("info:operation@" + attName, attValue);
+            mesMesTmpData.SetAttr("info:operation@" + attName, attValue);
         }
 
         ObjectList3 MesChildNodes = mesitem.fw();
@@ -650,7 +650,7 @@ namespace App.Messaging
 
                     string key = (string)MesKeys.GetValueObject() ;
                     string value = (string)qry.c(key) ;
-                    mesMesTmpData.N(key, value) ;
+                    mesMesTmpData.SetAttr(key, value) ;
                 }
               }
         }
@@ -1666,7 +1666,7 @@ internal sealed class JsonFeedParser
                 // A plain name whose raw value is null is also flagged as "null:name" = "true" in
                 // the data type record, so null can be told apart from the text "null".
                 if((MesCurrNodeName.IndexOf(":") < 0) && StringUtil.EqualsIgnoreCase("null",MesCurrChildNode.GetJsonValue())) {
-                    MesDataTypes.KY("null:" + MesCurrNodeName, "true");
+                    MesDataTypes.WriteAttr("null:" + MesCurrNodeName, "true");
                 }
             } 
           } 

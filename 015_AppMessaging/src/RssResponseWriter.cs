@@ -125,7 +125,7 @@ namespace App.Messaging
 				{
 					WriteListInfo(k);
 				}
-				rssNode.KG("rss:treatas", (ObjectList3)null);
+				rssNode.SetAttrValues("rss:treatas", (ObjectList3)null);
 
 			}
 			else
@@ -228,8 +228,8 @@ namespace App.Messaging
 					this.rssNode = i.GetRootMeta();
 				}
 
-				this.rssNode.KY("rss:title", "Error: " + e);
-				this.rssNode.KY("rss:description", "Error Code: " + k.w() + " -- Error Description: " + e);
+				this.rssNode.WriteAttr("rss:title", "Error: " + e);
+				this.rssNode.WriteAttr("rss:description", "Error Code: " + k.w() + " -- Error Description: " + e);
 				WriteHeader(i, null);
 				headerWritten = true;
 			}

@@ -243,7 +243,7 @@ namespace App.Messaging
                 }
             }
 
-            string reqmMethod = context.PeekMeta().y("data:httpmethod");
+            string reqmMethod = context.PeekMeta().Get("data:httpmethod");
 
             if (block.methods != null && reqmMethod != null)
             {
@@ -448,12 +448,12 @@ namespace App.Messaging
                     }
 
                     DataRecord ctxvars = new DataRecord();
-                    ctxvars.KG(block.ToText(), script2.ToString());
-                    ctxvars.KG("_rsbfile", context.responseState.Url);
+                    ctxvars.SetAttr(block.ToText(), script2.ToString());
+                    ctxvars.SetAttr("_rsbfile", context.responseState.Url);
 
                     if (block.info != null)
                     {
-                        ctxvars.KG(KeywordMatcher.Qualify(block.ToText(), "defaultprefix"), block.info.GetDefaultPrefix());
+                        ctxvars.SetAttr(KeywordMatcher.Qualify(block.ToText(), "defaultprefix"), block.info.GetDefaultPrefix());
                     }
 
                     DataRecord vars2 = context.PeekMeta();

@@ -126,11 +126,11 @@ namespace App.Messaging
 				int yp = fq.IndexOf('.');
 				if (yp != -1)
 				{
-					wm = g.CreateNamedItem(StringHelper.r(fq, 0, yp)).y(StringHelper.i(fq, yp + 1));
+					wm = g.CreateNamedItem(StringHelper.r(fq, 0, yp)).Get(StringHelper.i(fq, yp + 1));
 				}
 				else
 				{
-					wm = g.PeekInput().y(StringHelper.i(fq, yp + 1));
+					wm = g.PeekInput().Get(StringHelper.i(fq, yp + 1));
 				}
 			}
 			return wm;

@@ -21,21 +21,21 @@ namespace App.Messaging
 			}
 			if (record != null)
 			{
-				if (!StringUtil.IsNullOrEmpty(record.y("odata:kind")))
+				if (!StringUtil.IsNullOrEmpty(record.Get("odata:kind")))
 				{
-					if (!StringUtil.IsNullOrEmpty(record.y("odata:name")))
+					if (!StringUtil.IsNullOrEmpty(record.Get("odata:name")))
 					{
-						if (record.y("odata:kind").ToLower().Equals("entityset"))
+						if (record.Get("odata:kind").ToLower().Equals("entityset"))
 						{
-							WriteCollection(record.y("odata:name"));
+							WriteCollection(record.Get("odata:name"));
 						}
 						else
 						{
-							if (record.y("odata:kind").ToLower().Equals("singleton"))
+							if (record.Get("odata:kind").ToLower().Equals("singleton"))
 							{
 								if (ProtocolVersion >= Version4)
 								{
-									WriteWorkspaceItem("metadata:singleton", record.y("odata:name"));
+									WriteWorkspaceItem("metadata:singleton", record.Get("odata:name"));
 								}
 							}
 						}
@@ -92,12 +92,12 @@ namespace App.Messaging
 		{
 			IsDefaultVersion = true;
 			DataRecord settings = context.GetRootMeta();
-			ServiceUri = settings.y("rss:link");
+			ServiceUri = settings.Get("rss:link");
 			if (settings != null)
 			{
-				if (settings.y("odata:link") != null)
+				if (settings.Get("odata:link") != null)
 				{
-					ServiceUri = settings.y("odata:link");
+					ServiceUri = settings.Get("odata:link");
 					if (ServiceUri == null)
 					{
 						ServiceUri = "";
@@ -120,10 +120,10 @@ namespace App.Messaging
 
 		protected internal override string GetContentType(RequestContext context)
 		{
-			string format = context.GetRootMeta().y("odata:format");
+			string format = context.GetRootMeta().Get("odata:format");
 			if (MirorelHelpers.IsEmpty(format))
 			{
-				string accept = context.GetItemByKey("").y("Accept");
+				string accept = context.GetItemByKey("").Get("Accept");
 				if (!MirorelHelpers.IsEmpty(accept))
 				{
 					if (!(accept.IndexOf("application/xml") > -1))

@@ -147,11 +147,11 @@ namespace App.Messaging
 				if (r != -1)
 				{
 					//set the item with .
-					i.CreateNamedItem(StringHelper.r(n, 0, r)).KY(StringHelper.i(n, r + 1), o);
+					i.CreateNamedItem(StringHelper.r(n, 0, r)).WriteAttr(StringHelper.i(n, r + 1), o);
 				}
 				else
 				{
-					l.KY(n, o);
+					l.WriteAttr(n, o);
 				}
 
 			}

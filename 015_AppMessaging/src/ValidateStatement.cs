@@ -39,7 +39,7 @@ namespace App.Messaging
 			context.SetStatusCode(node.V);
 			string name = attr.Evaluate(context);
 			DataRecord input = context.PeekInput();
-			if (input == null || string.IsNullOrEmpty(input.y(name)))
+			if (input == null || string.IsNullOrEmpty(input.Get(name)))
 			{
 				string message = description == null ? "" : description.Evaluate(context);
 				if (message.Length == 0)

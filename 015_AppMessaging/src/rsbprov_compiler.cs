@@ -509,7 +509,7 @@ namespace App.Messaging
             }
             try
             {
-                r.KG("_path", (string)g.Scope.i());
+                r.SetAttr("_path", (string)g.Scope.i());
                 CallFacade v = new CallFacade(g, n, o, p, this);
                 ExecuteQuery(e, v);
             }
@@ -535,7 +535,7 @@ namespace App.Messaging
             }
             finally
             {
-                r.KG("_path", (ObjectList3)null);
+                r.SetAttrValues("_path", (ObjectList3)null);
             }
         }
 
@@ -574,7 +574,7 @@ namespace App.Messaging
             {
                 this.target = e.PeekCallback();
                 e.PushCallback(this);
-                if (e.PeekInput() != null && e.PeekInput().y("@info") != null)
+                if (e.PeekInput() != null && e.PeekInput().Get("@info") != null)
                 {
                     e.responseState.Accept = "info";
                 }
@@ -956,10 +956,10 @@ namespace App.Messaging
                     e = "~/" + e;
                 }
                 DataRecord l = new DataRecord();
-                l.KG("script", e);
-                l.KG("type", g);
-                l.KG("message", i);
-                l.KG("timestamp", ErrorLogger.Timestamp());
+                l.SetAttr("script", e);
+                l.SetAttr("type", g);
+                l.SetAttr("message", i);
+                l.SetAttr("timestamp", ErrorLogger.Timestamp());
                 if (this.broker != null)
                 {
                     this.broker.Publish(ServiceHost.DefaultTitle, l, null);
@@ -1041,7 +1041,7 @@ namespace App.Messaging
             }
             for (int u = 0; u < o.v(); u++)
             {
-                n.KY(i + "#" + (u + 1), (string)o.E(u));
+                n.WriteAttr(i + "#" + (u + 1), (string)o.E(u));
             }
         }
 
