@@ -11,7 +11,7 @@ namespace App.Messaging
 
         public void Sy(string user)
         {
-            QS(user);
+            SetProxyUser(user);
         }
     }
 }

@@ -87,7 +87,7 @@ namespace App.Messaging
         /// <summary>
         /// Sets the object that receives the request's events; null silences them.
         /// </summary>
-        public void p(IHttpEventSink sink)
+        public void SetEventSink(IHttpEventSink sink)
         {
             this.sink = sink;
         }
@@ -158,42 +158,42 @@ namespace App.Messaging
             return StringUtil.ParseBool(settings.Get(name), false);
         }
 
-        public void Ny(string url)
+        public void SetUrl(string url)
         {
             this.url = url == null ? "" : url;
         }
 
-        public string fP()
+        public string GetUrl()
         {
             return url;
         }
 
-        public void Nf(string host)
+        public void SetUrlServer(string host)
         {
             urlServer = host;
         }
 
-        public void Nv(string scheme)
+        public void SetUrlScheme(string scheme)
         {
             urlScheme = scheme;
         }
 
-        public void SB(string method)
+        public void SetMethod(string method)
         {
             this.method = method == null ? "" : method;
         }
 
-        public string IX()
+        public string GetMethod()
         {
             return method;
         }
 
-        public void Sc(byte[] data)
+        public void SetPostData(byte[] data)
         {
             postData = data == null ? new byte[0] : data;
         }
 
-        public byte[] Ib()
+        public byte[] GetPostData()
         {
             return postData;
         }
@@ -201,27 +201,27 @@ namespace App.Messaging
         /// <summary>
         /// A stream to send as the body in place of the post data.
         /// </summary>
-        public void LB(Stream stream)
+        public void SetUploadStream(Stream stream)
         {
             uploadStream = stream;
         }
 
-        public void d(string contentType)
+        public void SetContentType(string contentType)
         {
             this.contentType = contentType == null ? "" : contentType;
         }
 
-        public string CS()
+        public string GetContentType()
         {
             return contentType;
         }
 
-        public void Q(string accept)
+        public void SetAccept(string accept)
         {
             this.accept = accept == null ? "" : accept;
         }
 
-        public string Ce()
+        public string GetAccept()
         {
             return accept;
         }
@@ -229,12 +229,12 @@ namespace App.Messaging
         /// <summary>
         /// Further request headers, as "Name: value" lines separated by CRLF.
         /// </summary>
-        public void Sk(string headers)
+        public void SetOtherHeaders(string headers)
         {
             otherHeaders = headers == null ? "" : headers;
         }
 
-        public string Ih()
+        public string GetOtherHeaders()
         {
             return otherHeaders;
         }
@@ -242,17 +242,17 @@ namespace App.Messaging
         /// <summary>
         /// The Authorization header value, sent as given.
         /// </summary>
-        public void A(string authorization)
+        public void SetAuthorization(string authorization)
         {
             this.authorization = authorization == null ? "" : authorization;
         }
 
-        public void QN(string referer)
+        public void SetReferer(string referer)
         {
             this.referer = referer == null ? "" : referer;
         }
 
-        public void Sm(string ifModifiedSince)
+        public void SetIfModifiedSince(string ifModifiedSince)
         {
             this.ifModifiedSince = ifModifiedSince == null ? "" : ifModifiedSince;
         }
@@ -260,12 +260,12 @@ namespace App.Messaging
         /// <summary>
         /// A file the reply body is written to as well.
         /// </summary>
-        public void St(string path)
+        public void SetLocalFile(string path)
         {
             localFile = path == null ? "" : path;
         }
 
-        public void Sd(string host)
+        public void SetLocalHost(string host)
         {
             localHost = host == null ? "" : host;
         }
@@ -281,7 +281,7 @@ namespace App.Messaging
         /// <summary>
         /// Lets the server compress the reply (gzip, deflate); it is inflated on arrival.
         /// </summary>
-        public void N(bool allow)
+        public void SetAllowCompression(bool allow)
         {
             allowCompression = allow;
         }
@@ -289,12 +289,12 @@ namespace App.Messaging
         /// <summary>
         /// 0 never follows redirects, any other value follows them.
         /// </summary>
-        public void SL(int mode)
+        public void SetFollowRedirects(int mode)
         {
             followRedirects = mode;
         }
 
-        public int IV()
+        public int GetFollowRedirects()
         {
             return followRedirects;
         }
@@ -302,20 +302,20 @@ namespace App.Messaging
         /// <summary>
         /// Seconds a request may take; 0 waits without limit.
         /// </summary>
-        public void NH(int seconds)
+        public void SetTimeout(int seconds)
         {
             timeout = seconds;
         }
 
         /// <summary>
-        /// How many reply bytes fK keeps; 0 keeps them all.
+        /// How many reply bytes GetTransferredData keeps; 0 keeps them all.
         /// </summary>
-        public void NW(long limit)
+        public void SetTransferLimit(long limit)
         {
             transferLimit = limit;
         }
 
-        public void H(string name, string value)
+        public void SetCookie(string name, string value)
         {
             cookies.Put(name, value);
         }
@@ -396,12 +396,12 @@ namespace App.Messaging
         /// <summary>
         /// Whether the last request left a connection open (keep-alive).
         /// </summary>
-        public bool IG()
+        public bool IsConnected()
         {
             return connected;
         }
 
-        public bool Cb()
+        public bool KeepsConnection()
         {
             return IsSet("keepalive") || IsSet("preserveconnection");
         }
@@ -413,32 +413,32 @@ namespace App.Messaging
         /// <summary>
         /// 0 basic, 1 digest, 2 proprietary (Authorization as given), 3 none, 4 NTLM, 5 negotiate.
         /// </summary>
-        public void B(int scheme)
+        public void SetAuthScheme(int scheme)
         {
             authScheme = scheme;
         }
 
-        public int CY()
+        public int GetAuthScheme()
         {
             return authScheme;
         }
 
-        public void NZ(string user)
+        public void SetUser(string user)
         {
             this.user = user == null ? "" : user;
         }
 
-        public string VU()
+        public string GetUser()
         {
             return user;
         }
 
-        public void SJ(string password)
+        public void SetPassword(string password)
         {
             this.password = password == null ? "" : password;
         }
 
-        public string IP()
+        public string GetPassword()
         {
             return password;
         }
@@ -480,22 +480,22 @@ namespace App.Messaging
             proxyPort = port;
         }
 
-        public void SW(int scheme)
+        public void SetProxyAuthScheme(int scheme)
         {
             proxyAuthScheme = scheme;
         }
 
-        public void QS(string user)
+        public void SetProxyUser(string user)
         {
             proxyUser = user == null ? "" : user;
         }
 
-        public void Sg(string password)
+        public void SetProxyPassword(string password)
         {
             proxyPassword = password == null ? "" : password;
         }
 
-        public void SZ(int sslType)
+        public void SetProxySslType(int sslType)
         {
             proxySslType = sslType;
         }
@@ -503,7 +503,7 @@ namespace App.Messaging
         /// <summary>
         /// Uses the system's proxy settings.
         /// </summary>
-        public void Su(bool autoDetect)
+        public void SetProxyAutoDetect(bool autoDetect)
         {
             proxyAutoDetect = autoDetect;
         }
@@ -520,22 +520,22 @@ namespace App.Messaging
             firewallType = 0;
         }
 
-        public void Sp(string server)
+        public void SetFirewallServer(string server)
         {
             firewallServer = server == null ? "" : server;
         }
 
-        public void SQ(int port)
+        public void SetFirewallPort(int port)
         {
             firewallPort = port;
         }
 
-        public void SN(string user)
+        public void SetFirewallUser(string user)
         {
             firewallUser = user == null ? "" : user;
         }
 
-        public void SS(string password)
+        public void SetFirewallPassword(string password)
         {
             firewallPassword = password == null ? "" : password;
         }
@@ -543,7 +543,7 @@ namespace App.Messaging
         /// <summary>
         /// 0 none, 1 tunnel (an HTTP proxy taking CONNECT), 2 SOCKS4, 3 SOCKS5.
         /// </summary>
-        public void v(int type)
+        public void SetFirewallType(int type)
         {
             firewallType = type;
         }
@@ -552,17 +552,17 @@ namespace App.Messaging
 
         #region Reply
 
-        public string fG()
+        public string GetStatusLine()
         {
             return statusLine;
         }
 
-        public string fY()
+        public string GetReceivedHeaders()
         {
             return receivedHeaders.ToString();
         }
 
-        public byte[] fK()
+        public byte[] GetTransferredData()
         {
             return transferredData.ToArray();
         }
@@ -584,17 +584,17 @@ namespace App.Messaging
 
         #region Requests
 
-        public void LQ(string url)
+        public void Get(string url)
         {
             Send(url, "GET");
         }
 
-        public void LN(string url)
+        public void Head(string url)
         {
             Send(url, "HEAD");
         }
 
-        public void LA(string url)
+        public void Put(string url)
         {
             Send(url, "PUT");
         }
@@ -602,7 +602,7 @@ namespace App.Messaging
         /// <summary>
         /// Posts the body; a method set through SB (PATCH, DELETE …) is sent in place of POST.
         /// </summary>
-        public void LL(string url)
+        public void Post(string url)
         {
             Send(url, "POST");
         }
@@ -621,7 +621,7 @@ namespace App.Messaging
 
         private void Send(string target, string defaultMethod)
         {
-            Ny(target);
+            SetUrl(target);
             string verb = defaultMethod;
             if ((defaultMethod == "POST" || defaultMethod == "GET") && !StringUtil.IsNullOrEmpty(method))
             {
@@ -678,7 +678,7 @@ namespace App.Messaging
         private void ApplySettings(HttpWebRequest request)
         {
             request.ProtocolVersion = httpVersion == "1.0" ? HttpVersion.Version10 : HttpVersion.Version11;
-            request.KeepAlive = Cb();
+            request.KeepAlive = KeepsConnection();
             request.AllowAutoRedirect = followRedirects != 0;
             request.Timeout = timeout > 0 ? timeout * 1000 : System.Threading.Timeout.Infinite;
             request.ReadWriteTimeout = request.Timeout;

@@ -369,7 +369,7 @@ namespace App.Messaging
 				{
 				connection.Lp("UseManagedSecurityAPI=true");
 				}
-			connection.N(true);
+			connection.SetAllowCompression(true);
 			connection.Lp("UserAgent=" + GetUserAgent());
 			if (!StringUtil.IsNullOrEmpty(RecordToFile))
 				{
@@ -393,28 +393,28 @@ namespace App.Messaging
 			// never leak into this one.
 			this.Attachments = new PropertyMap();
 			base.Parameters = new PropertyMap();
-			connection.Ny(Url);
+			connection.SetUrl(Url);
 			if (!StringUtil.IsNullOrEmpty(base.Payload))
 				{
 				if (StringHelper.k(base.Payload, "basic"))
 					{
-					connection.B(0);
+					connection.SetAuthScheme(0);
 					}
 				else if (StringHelper.k(base.Payload, "digest"))
 					{
-					connection.B(1);
+					connection.SetAuthScheme(1);
 					}
 				else if (StringHelper.k(base.Payload, "none"))
 					{
-					connection.B(3);
+					connection.SetAuthScheme(3);
 					}
 				else if (StringHelper.k(base.Payload, "ntlm"))
 					{
-					connection.B(4);
+					connection.SetAuthScheme(4);
 					}
 				else if (StringHelper.k(base.Payload, "negotiate"))
 					{
-					connection.B(5);
+					connection.SetAuthScheme(5);
 					}
 				}
 			if (!StringUtil.IsNullOrEmpty(base.KerberosSpn))
@@ -426,7 +426,7 @@ namespace App.Messaging
 			if (StringHelper.k(base.HttpMethod, "post") && !StringUtil.IsNullOrEmpty(EncType) && StringHelper.k(EncType, "querystring"))
 				{
 				base.HttpMethod = "get";
-				connection.Ny(Url + "?" + BuildQueryString(base.FormFields));
+				connection.SetUrl(Url + "?" + BuildQueryString(base.FormFields));
 				}
 			connection.Lp("HTTPVersion=" + base.HttpVersion);
 			if (Authentication != null)
@@ -440,15 +440,15 @@ namespace App.Messaging
 					{
 					throw new WrappedException2(ex.Message);
 					}
-				connection.LB(stream);
+				connection.SetUploadStream(stream);
 				}
 			if (FollowRedirects)
 				{
-				connection.SL(1);
+				connection.SetFollowRedirects(1);
 				}
 			else
 				{
-				connection.SL(0);
+				connection.SetFollowRedirects(0);
 				}
 			if (Cookies != null && Cookies.u() > 0)
 				{
@@ -456,7 +456,7 @@ namespace App.Messaging
 				while (cookieIterator.HasValue())
 					{
 					string cookieName = (string)cookieIterator.GetValueObject();
-					connection.H(cookieName, (string)Cookies.c(cookieName));
+					connection.SetCookie(cookieName, (string)Cookies.c(cookieName));
 					}
 				}
 			if (Headers != null && Headers.u() > 0)
@@ -481,30 +481,30 @@ namespace App.Messaging
 					}
 				// The trailing CRLF after the last header is cut off; headers with empty values
 				// are sent as "" rather than dropped.
-				connection.Sk(headerBuilder.ToString().Substring(0, headerBuilder.I - 2));
+				connection.SetOtherHeaders(headerBuilder.ToString().Substring(0, headerBuilder.I - 2));
 				}
 			if (!StringUtil.IsNullOrEmpty(base.IfModifiedSince))
 				{
-				connection.Sm(base.IfModifiedSince);
+				connection.SetIfModifiedSince(base.IfModifiedSince);
 				}
-			connection.NH(Timeout);
+			connection.SetTimeout(Timeout);
 			if (!StringUtil.IsNullOrEmpty(Referer))
 				{
-				connection.QN(Referer);
+				connection.SetReferer(Referer);
 				}
 
 			if (!StringUtil.IsNullOrEmpty(UserName))
 				{
-				connection.NZ(UserName);
+				connection.SetUser(UserName);
 				}
 			if (!StringUtil.IsNullOrEmpty(Password))
 				{
-				connection.SJ(Password);
+				connection.SetPassword(Password);
 				}
 			if (base.ProxyAutoDetect.Equals("true"))
 				{
 				connection.Lp("RaiseProxyReadErrors=false");
-				connection.Su(true);
+				connection.SetProxyAutoDetect(true);
 				}
 			// An explicit proxy server is ignored while proxy auto-detection is on.
 			if (!StringUtil.IsNullOrEmpty(ProxyServer) && !base.ProxyAutoDetect.Equals("true"))
@@ -515,37 +515,37 @@ namespace App.Messaging
 					{
 					if (StringHelper.k(proxyAuthScheme, "basic"))
 						{
-						connection.SW(0);
+						connection.SetProxyAuthScheme(0);
 						}
 					else if (StringHelper.k(proxyAuthScheme, "digest"))
 						{
-						connection.SW(1);
+						connection.SetProxyAuthScheme(1);
 						}
 					else if (StringHelper.k(proxyAuthScheme, "proprietary"))
 						{
-						connection.SW(2);
+						connection.SetProxyAuthScheme(2);
 						}
 					else if (StringHelper.k(proxyAuthScheme, "none"))
 						{
-						connection.SW(3);
+						connection.SetProxyAuthScheme(3);
 						}
 					else if (StringHelper.k(proxyAuthScheme, "ntlm"))
 						{
-						connection.SW(4);
+						connection.SetProxyAuthScheme(4);
 						}
 					else if (StringHelper.k(proxyAuthScheme, "negotiate"))
 						{
-						connection.SW(5);
+						connection.SetProxyAuthScheme(5);
 						}
 					}
 				if (!StringUtil.IsNullOrEmpty(ProxyUser))
 					{
-					connection.QS(ProxyUser);
+					connection.SetProxyUser(ProxyUser);
 					}
 
 				if (!StringUtil.IsNullOrEmpty(ProxyPassword))
 					{
-					connection.Sg(ProxyPassword);
+					connection.SetProxyPassword(ProxyPassword);
 					}
 
 				string proxyAuthToken = GetProxyAuthToken();
@@ -557,50 +557,50 @@ namespace App.Messaging
 				string proxySslType = GetProxySslType();
 				if (StringHelper.k(proxySslType, "auto"))
 					{
-					connection.SZ(0);
+					connection.SetProxySslType(0);
 					}
 				else if (StringHelper.k(proxySslType, "always"))
 					{
-					connection.SZ(1);
+					connection.SetProxySslType(1);
 					}
 				else if (StringHelper.k(proxySslType, "never"))
 					{
-					connection.SZ(2);
+					connection.SetProxySslType(2);
 					}
 				else if (StringHelper.k(proxySslType, "tunnel"))
 					{
-					connection.SZ(3);
+					connection.SetProxySslType(3);
 					}
 				}
 			if (!StringUtil.IsNullOrEmpty(GetFirewallServer()))
 				{
 				// Firewall settings are cleared before the new ones are applied.
 				connection.ID();
-				connection.Sp(GetFirewallServer());
-				connection.SQ(GetFirewallPort());
+				connection.SetFirewallServer(GetFirewallServer());
+				connection.SetFirewallPort(GetFirewallPort());
 
 				string firewallUser = GetFirewallUser();
 				if (!StringUtil.IsNullOrEmpty(firewallUser))
 					{
-					connection.SN(firewallUser);
-					connection.SS(GetFirewallPassword());
+					connection.SetFirewallUser(firewallUser);
+					connection.SetFirewallPassword(GetFirewallPassword());
 					}
 				string firewallType = GetFirewallType();
 				if (StringHelper.k(firewallType, "none"))
 					{
-					connection.v(0);
+					connection.SetFirewallType(0);
 					}
 				else if (StringHelper.k(firewallType, "tunnel"))
 					{
-					connection.v(1);
+					connection.SetFirewallType(1);
 					}
 				else if (StringHelper.k(firewallType, "socks4"))
 					{
-					connection.v(2);
+					connection.SetFirewallType(2);
 					}
 				else if (StringHelper.k(firewallType, "socks5"))
 					{
-					connection.v(3);
+					connection.SetFirewallType(3);
 					}
 				}
 
@@ -609,23 +609,23 @@ namespace App.Messaging
 			payload = StringUtil.GetBytes(base.PostData, Charset);
 			if (StringHelper.k(base.HttpMethod, "patch"))
 				{
-				connection.SB("PATCH");
-				connection.d(ContentType);
-				connection.Sc(payload);
+				connection.SetMethod("PATCH");
+				connection.SetContentType(ContentType);
+				connection.SetPostData(payload);
 				}
 			else if (StringHelper.k(base.HttpMethod, "put"))
 				{
-				connection.SB("PUT");
-				connection.d(ContentType);
-				connection.Sc(payload);
+				connection.SetMethod("PUT");
+				connection.SetContentType(ContentType);
+				connection.SetPostData(payload);
 				}
 			else if (StringHelper.k(base.HttpMethod, "post"))
 				{
-				connection.d(ContentType);
+				connection.SetContentType(ContentType);
 				if (StringHelper.k(EncType, "querystring"))
 					{
-					connection.Ny(Url + "?" + BuildQueryString(base.FormFields));
-					connection.SB("GET");
+					connection.SetUrl(Url + "?" + BuildQueryString(base.FormFields));
+					connection.SetMethod("GET");
 					}
 				else if (StringHelper.k(EncType, "multipartformdata"))
 					{
@@ -633,8 +633,8 @@ namespace App.Messaging
 						{
 						CreateBoundary();
 						}
-					connection.SB("POST");
-					connection.d("multipart/form-data; boundary=\"" + ResponseText + "\"");
+					connection.SetMethod("POST");
+					connection.SetContentType("multipart/form-data; boundary=\"" + ResponseText + "\"");
 					// Multipart body layout: a newline, the "--boundary" bytes, a newline, then
 					// each field followed by the boundary line.
 					payload = new byte[1];
@@ -647,31 +647,31 @@ namespace App.Messaging
 					offset = payload.Length;
 					payload = CopyResized(payload, payload.Length + fields.Length);
 					this.CopyInto(fields, payload, offset);
-					connection.Sc(payload);
+					connection.SetPostData(payload);
 					}
 				else
 					{
-					connection.SB("POST");
+					connection.SetMethod("POST");
 					if (payload == null || payload.Length == 0)
 						{
 						payload = StringUtil.GetBytes(BuildQueryString(base.FormFields), Charset);
 						}
 					// A caller-supplied content type is kept; the form-urlencoded type is set only
 					// when none is present.
-					if (StringUtil.IsNullOrEmpty(connection.CS()))
+					if (StringUtil.IsNullOrEmpty(connection.GetContentType()))
 						{
-						connection.d("application/x-www-form-urlencoded");
+						connection.SetContentType("application/x-www-form-urlencoded");
 						}
-					connection.Sc(payload);
+					connection.SetPostData(payload);
 					}
 				}
 			else if (StringHelper.k(base.HttpMethod, "get"))
 				{
-				connection.SB("GET");
+				connection.SetMethod("GET");
 				}
 			else if (StringHelper.k(base.HttpMethod, "delete"))
 				{
-				connection.SB("DELETE");
+				connection.SetMethod("DELETE");
 				}
 			else if (StringHelper.k(base.HttpMethod, "upload"))
 				{
@@ -679,8 +679,8 @@ namespace App.Messaging
 					{
 					CreateBoundary();
 					}
-				connection.SB("POST");
-				connection.d("multipart/form-data; boundary=\"" + ResponseText + "\"");
+				connection.SetMethod("POST");
+				connection.SetContentType("multipart/form-data; boundary=\"" + ResponseText + "\"");
 				byte[] upload = new byte[0];
 				upload = CopyResized(upload, ResponseData.Length + 1);
 				this.CopyInto(ResponseData, upload, 0);
@@ -700,37 +700,37 @@ namespace App.Messaging
 					upload = CopyResized(upload, upload.Length + RequestBytes.Length);
 					this.CopyInto(RequestBytes, upload, offset);
 					}
-				connection.Sc(upload);
+				connection.SetPostData(upload);
 				}
 
 			try
 				{
-				connection.NW(0L);
+				connection.SetTransferLimit(0L);
 				if (!StringUtil.IsNullOrEmpty(LogFile))
 					{
-					Logger.Get(LogFile).LogFormat(2, "[Request] {0} {1}", new string[]{base.HttpMethod.ToUpper(), connection.fP()});
+					Logger.Get(LogFile).LogFormat(2, "[Request] {0} {1}", new string[]{base.HttpMethod.ToUpper(), connection.GetUrl()});
 					}
 				if (StringHelper.k(base.HttpMethod, "get"))
 					{
-					connection.LQ(connection.fP());
+					connection.Get(connection.GetUrl());
 					}
 				else if (StringHelper.k(base.HttpMethod, "head"))
 					{
-					connection.LN(connection.fP());
+					connection.Head(connection.GetUrl());
 					}
 				else if (StringHelper.k(base.HttpMethod, "put"))
 					{
-					connection.LA(connection.fP());
+					connection.Put(connection.GetUrl());
 					}
 				else
 					{
-					connection.LL(connection.fP());
+					connection.Post(connection.GetUrl());
 					}
-				base.ResponseBytes = connection.fK();
+				base.ResponseBytes = connection.GetTransferredData();
 				// Response headers are stored with lowercase names so ReadBodyString can find
 				// "content-type"; Set-Cookie lines are skipped because OnCookieSet collects
 				// cookies.
-				string[] lines = StringUtil.Split(connection.fY(), "\r\n");
+				string[] lines = StringUtil.Split(connection.GetReceivedHeaders(), "\r\n");
 				for (int i = 0; i < lines.Length; i++)
 					{
 					string line = lines[i];
@@ -767,26 +767,26 @@ namespace App.Messaging
 				{
 				// On failure whatever bytes were received are still decoded before the error is
 				// rethrown.
-				AuxiliaryText = StringUtil.GetString(connection.fK(), Charset);
+				AuxiliaryText = StringUtil.GetString(connection.GetTransferredData(), Charset);
 				throw new WrappedException2(ex);
 				}
 			finally
 				{
 				if (!StringUtil.IsNullOrEmpty(LogFile))
 					{
-					Logger.Get(LogFile).LogFormat(2, "[Response] {0}", new string[]{connection.fG()});
+					Logger.Get(LogFile).LogFormat(2, "[Response] {0}", new string[]{connection.GetStatusLine()});
 					TextBuilder log = new TextBuilder();
 					if (!StringUtil.IsNullOrEmpty(ConnectionId))
 						{
 						log.RCa("\t[Connection: ").RCa(ConnectionId).RCa("]\t");
 						}
 					log.RCa("[Request]\r\n[HTTP Headers]\r\n");
-					log.RCa("HTTP Auth Scheme: ").RCa(connection.CY());
-					log.RCa("\r\nUser: ").RCa(connection.VU());
+					log.RCa("HTTP Auth Scheme: ").RCa(connection.GetAuthScheme());
+					log.RCa("\r\nUser: ").RCa(connection.GetUser());
 					// Every character of the password is replaced by an asterisk before it is
 					// logged.
-					log.RCa("\r\nPassword: ").RCa(StringUtil.RegexReplace(connection.IP(), ".", "*")).RCa("\r\n");
-					if (connection.CY() == 4 && StringUtil.IsNullOrEmpty(connection.VU()) && StringUtil.IsNullOrEmpty(connection.IP()))
+					log.RCa("\r\nPassword: ").RCa(StringUtil.RegexReplace(connection.GetPassword(), ".", "*")).RCa("\r\n");
+					if (connection.GetAuthScheme() == 4 && StringUtil.IsNullOrEmpty(connection.GetUser()) && StringUtil.IsNullOrEmpty(connection.GetPassword()))
 						{
 						log.RCa("NTLM: User and password were not specified, using credentials from the credential cache.\r\n");
 						if (statusCode == 401)
@@ -797,7 +797,7 @@ namespace App.Messaging
 					log.RCa(connection.Lp("SentHeaders"));
 					if (this.KeepAlive || LogVerbosity >= 4)
 						{
-						byte[] sent = connection.Ib();
+						byte[] sent = connection.GetPostData();
 						if (sent != null)
 							{
 							log.RCa(StringUtil.GetString(sent));
@@ -812,10 +812,10 @@ namespace App.Messaging
 						{
 						log.RCa("\t[Connection: " + ConnectionId + "]\t");
 						}
-					log.RCa("[Response]\r\n[HTTP Headers]\r\n").RCa(connection.fG()).RCa("\r\n").RCa(connection.fY());
+					log.RCa("[Response]\r\n[HTTP Headers]\r\n").RCa(connection.GetStatusLine()).RCa("\r\n").RCa(connection.GetReceivedHeaders());
 					if (KeepAlive || LogVerbosity >= 4)
 						{
-						byte[] received = connection.fK();
+						byte[] received = connection.GetTransferredData();
 						if (received != null)
 							{
 							log.RCa(StringUtil.GetString(received));

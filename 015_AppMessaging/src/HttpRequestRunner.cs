@@ -180,8 +180,8 @@ namespace App.Messaging {
 				invalidateConnection = false;
 				EnsureConnection();
 
-				http.Ny(config.GetUrl());
-				http.d(config.GetContentType());
+				http.SetUrl(config.GetUrl());
+				http.SetContentType(config.GetContentType());
 
 				result = http.Lp(command);
 			} finally {
@@ -302,15 +302,15 @@ namespace App.Messaging {
 		private void SetAuthProperties(HttpRequestConfig Values) {
 			if (!StringUtil.IsNullOrEmpty(Values.GetAuthScheme())) {
 				if (StringUtil.EqualsIgnoreCase(Values.GetAuthScheme(), "basic")) {
-					http.B(0);
+					http.SetAuthScheme(0);
 				} else if (StringUtil.EqualsIgnoreCase(Values.GetAuthScheme(), "digest")) {
-					http.B(1);
+					http.SetAuthScheme(1);
 				} else if (StringUtil.EqualsIgnoreCase(Values.GetAuthScheme(), "none")) {
-					http.B(3);
+					http.SetAuthScheme(3);
 				} else if (StringUtil.EqualsIgnoreCase(Values.GetAuthScheme(), "ntlm")) {
-					http.B(4);
+					http.SetAuthScheme(4);
 				} else if (StringUtil.EqualsIgnoreCase(Values.GetAuthScheme(), "negotiate")) {
-					http.B(5);
+					http.SetAuthScheme(5);
 
 					if (!StringUtil.IsNullOrEmpty(Values.GetKerberosKdc())) {
 						http.Lp("KerberosKDC=" + Values.GetKerberosKdc());
@@ -331,11 +331,11 @@ namespace App.Messaging {
 			}
 
 			if (!StringUtil.IsNullOrEmpty(Values.GetUserName())) {
-				http.NZ(Values.GetUserName());
+				http.SetUser(Values.GetUserName());
 			}
 
 			if (!StringUtil.IsNullOrEmpty(Values.GetPassword())) {
-				http.SJ(Values.GetPassword());
+				http.SetPassword(Values.GetPassword());
 			}
 		}
 
@@ -435,26 +435,26 @@ namespace App.Messaging {
 
 				if (!StringUtil.IsNullOrEmpty(Values.GetProxyAuthScheme())) {
 					if (StringUtil.EqualsIgnoreCase(Values.GetProxyAuthScheme(), "basic")) {
-						http.SW(0);
+						http.SetProxyAuthScheme(0);
 					} else if (StringUtil.EqualsIgnoreCase(Values.GetProxyAuthScheme(), "digest")) {
-						http.SW(1);
+						http.SetProxyAuthScheme(1);
 					} else if (StringUtil.EqualsIgnoreCase(Values.GetProxyAuthScheme(), "proprietary")) {
-						http.SW(2);
+						http.SetProxyAuthScheme(2);
 					} else if (StringUtil.EqualsIgnoreCase(Values.GetProxyAuthScheme(), "none")) {
-						http.SW(3);
+						http.SetProxyAuthScheme(3);
 					} else if (StringUtil.EqualsIgnoreCase(Values.GetProxyAuthScheme(), "ntlm")) {
-						http.SW(4);
+						http.SetProxyAuthScheme(4);
 					} else if (StringUtil.EqualsIgnoreCase(Values.GetProxyAuthScheme(), "negotiate")) {
-						http.SW(5);
+						http.SetProxyAuthScheme(5);
 					}
 				}
 
 				if (!StringUtil.IsNullOrEmpty(Values.GetProxyUser())) {
-					http.QS(Values.GetProxyUser());
+					http.SetProxyUser(Values.GetProxyUser());
 				}
 
 				if (!StringUtil.IsNullOrEmpty(Values.GetProxyPassword())) {
-					http.Sg(Values.GetProxyPassword());
+					http.SetProxyPassword(Values.GetProxyPassword());
 				}
 
 				if (!StringUtil.IsNullOrEmpty(Values.GetProxyAuthToken())) {
@@ -462,13 +462,13 @@ namespace App.Messaging {
 				}
 
 				if (StringUtil.EqualsIgnoreCase(Values.GetProxySslType(), "auto")) {
-					http.SZ(0);
+					http.SetProxySslType(0);
 				} else if (StringUtil.EqualsIgnoreCase(Values.GetProxySslType(), "always")) {
-					http.SZ(1);
+					http.SetProxySslType(1);
 				} else if (StringUtil.EqualsIgnoreCase(Values.GetProxySslType(), "never")) {
-					http.SZ(2);
+					http.SetProxySslType(2);
 				} else if (StringUtil.EqualsIgnoreCase(Values.GetProxySslType(), "tunnel")) {
-					http.SZ(3);
+					http.SetProxySslType(3);
 				}
 
 				if (!StringUtil.IsNullOrEmpty(Values.GetProxyExceptions())) {
@@ -480,22 +480,22 @@ namespace App.Messaging {
 		private void SetFirewallProperties(HttpRequestConfig Values) {
 			if (!StringUtil.IsNullOrEmpty(Values.GetFirewallServer())) {
 				http.ID();
-				http.Sp(Values.GetFirewallServer());
-				http.SQ(Values.GetFirewallPort());
+				http.SetFirewallServer(Values.GetFirewallServer());
+				http.SetFirewallPort(Values.GetFirewallPort());
 
 				if (!StringUtil.IsNullOrEmpty(Values.GetFirewallUser())) {
-					http.SN(Values.GetFirewallUser());
-					http.SS(Values.GetFirewallPassword());
+					http.SetFirewallUser(Values.GetFirewallUser());
+					http.SetFirewallPassword(Values.GetFirewallPassword());
 				}
 
 				if (StringUtil.EqualsIgnoreCase(Values.GetFirewallType(), "none")) {
-					http.v(0);
+					http.SetFirewallType(0);
 				} else if (StringUtil.EqualsIgnoreCase(Values.GetFirewallType(), "tunnel")) {
-					http.v(1);
+					http.SetFirewallType(1);
 				} else if (StringUtil.EqualsIgnoreCase(Values.GetFirewallType(), "socks4")) {
-					http.v(2);
+					http.SetFirewallType(2);
 				} else if (StringUtil.EqualsIgnoreCase(Values.GetFirewallType(), "socks5")) {
-					http.v(3);
+					http.SetFirewallType(3);
 				}
 			}
 		}
@@ -516,7 +516,7 @@ namespace App.Messaging {
 
 		private void SetClientCertProperties(HttpRequestConfig Values) {
 			if (Values.GetLocalHost() != null) {
-				http.Sd(Values.GetLocalHost());
+				http.SetLocalHost(Values.GetLocalHost());
 			}
 
 			if (!StringUtil.IsNullOrEmpty(Values.GetSslClientCert())) {
@@ -556,7 +556,7 @@ namespace App.Messaging {
 		}
 
 		private void SetHTTPProperties(HttpRequestConfig Values) {
-			http.NW(0L);
+			http.SetTransferLimit(0L);
 			http.Lp("SynchronizeEvents=false");
 			http.Lp("InBufferSize=" + Values.GetResponseBufferSize());
 			http.Lp("SSLIncludeCertChain=True");
@@ -568,9 +568,9 @@ namespace App.Messaging {
 				http.Lp("UserAgent=" + Values.GetUserAgent());
 
 			http.Lp("HTTPVersion=1.1");
-			http.N(true);
-			http.SL(1);
-			http.NH(60);
+			http.SetAllowCompression(true);
+			http.SetFollowRedirects(1);
+			http.SetTimeout(60);
 			http.Lp("AllowNTLMFallback=True");
 		}
 
@@ -586,7 +586,7 @@ namespace App.Messaging {
 				SetCommonProperties(Values);
 
 				// Replaces the 60-second timeout set in SetHTTPProperties with the configured one.
-				http.NH(Values.GetTimeout());
+				http.SetTimeout(Values.GetTimeout());
 
 				// Proxy, firewall and extra options are applied only when the connection is not
 				// already alive. A reused pooled connection keeps the settings it was opened with.
@@ -680,44 +680,44 @@ namespace App.Messaging {
 				EnsureConnection();
 
 				SetHostFromUrl(config.GetUrl());
-				http.Ny(config.GetUrl());
+				http.SetUrl(config.GetUrl());
 				http.SO(config.GetHttpVersion());
-				http.NW(config.GetBufferLimit());
+				http.SetTransferLimit(config.GetBufferLimit());
 
 				if (!StringUtil.IsNullOrEmpty(config.GetIfModifiedSince())) {
-					http.Sm(config.GetIfModifiedSince());
+					http.SetIfModifiedSince(config.GetIfModifiedSince());
 				}
 				if (config.GetRequestBody() != null) {
-					http.LB((Stream)config.GetRequestBody());
+					http.SetUploadStream((Stream)config.GetRequestBody());
 				}
 
 				if (config.GetFollowRedirects()) {
-					http.SL(1);
+					http.SetFollowRedirects(1);
 				} else {
-					http.SL(0);
+					http.SetFollowRedirects(0);
 				}
 
 				if (!StringUtil.IsNullOrEmpty(config.GetAuthentication())) {
-					http.A(config.GetAuthentication());
+					http.SetAuthorization(config.GetAuthentication());
 				}
 
 				if (!StringUtil.IsNullOrEmpty(config.GetReferer())) {
-					http.QN(config.GetReferer());
+					http.SetReferer(config.GetReferer());
 				}
 
 				if (!StringUtil.IsNullOrEmpty(config.GetMethod())) {
-					http.Q(config.GetMethod());
+					http.SetAccept(config.GetMethod());
 				}
 
 				if (!StringUtil.IsNullOrEmpty(config.GetContentType())) {
-					http.d(config.GetContentType());
+					http.SetContentType(config.GetContentType());
 				}
 
 				if (config.GetCookies() != null) {
 					IReadable keys = config.GetCookies().F();
 					while (keys.HasValue()) {
 						string key = (string)keys.GetValueObject();
-						http.H(key, config.GetCookies().r(key));
+						http.SetCookie(key, config.GetCookies().r(key));
 					}
 				}
 
@@ -725,9 +725,9 @@ namespace App.Messaging {
 					string headers = BuildHeaderLines();
 					// Drops the trailing \r\n of the last header line; "A: 1\r\nB: 2\r\n" becomes
 					// "A: 1\r\nB: 2".
-					http.Sk(StringHelper.r(headers, 0, headers.Length - 2));
+					http.SetOtherHeaders(StringHelper.r(headers, 0, headers.Length - 2));
 				} else {
-					http.Sk("");
+					http.SetOtherHeaders("");
 				}
 
 				byte[] body = requestBodyBytes;
@@ -736,36 +736,36 @@ namespace App.Messaging {
 				}
 
 				if (StringUtil.EqualsIgnoreCase(method, "patch") || StringUtil.EqualsIgnoreCase(method, "put") || StringUtil.EqualsIgnoreCase(method, "delete")) {
-					http.SB(method.ToUpper());
-					http.Sc(body);
+					http.SetMethod(method.ToUpper());
+					http.SetPostData(body);
 				} else if (StringUtil.EqualsIgnoreCase(method, "get")) {
 					if (!StringUtil.IsNullOrEmpty(config.GetLocalFile())) {
-						http.St(config.GetLocalFile());
+						http.SetLocalFile(config.GetLocalFile());
 					}
 
-					http.SB("GET");
-					http.Sc(body);
+					http.SetMethod("GET");
+					http.SetPostData(body);
 				} else if (StringHelper.k(method, "post")) {
 					string encodedType = StringUtil.DefaultIfEmpty(config.GetContentEncoding(), "URL");
 
 					// The querystring encoding sends the form fields on the URL as a GET with no
 					// body.
 					if (StringHelper.k(encodedType, "querystring")) {
-						http.Ny(config.GetUrl() + "?" + UrlEncode(formFields));
-						http.SB("GET");
+						http.SetUrl(config.GetUrl() + "?" + UrlEncode(formFields));
+						http.SetMethod("GET");
 					} else {
 						// Form fields build the body only when no explicit body was set.
 						if (body == null || body.Length == 0) {
 							body = BuildPostBody(encodedType);
 						}
 
-						http.SB("POST");
-						http.Sc(body);
+						http.SetMethod("POST");
+						http.SetPostData(body);
 					}
 				} else if (StringHelper.k(method, "upload")) {
 					body = BuildUploadBody();
-					http.SB("POST");
-					http.Sc(body);
+					http.SetMethod("POST");
+					http.SetPostData(body);
 				}
 
 				try {
@@ -773,13 +773,13 @@ namespace App.Messaging {
 						// GET, HEAD and PUT have their own send calls. Every other method,
 						// including PATCH, DELETE, POST and upload, goes through the last one with
 						// the verb set above.
-						http.LQ(http.fP());
+						http.Get(http.GetUrl());
 					} else if (StringHelper.k(method, "head")) {
-						http.LN(http.fP());
+						http.Head(http.GetUrl());
 					} else if (StringHelper.k(method, "put")) {
-						http.LA(http.fP());
+						http.Put(http.GetUrl());
 					} else {
-						http.LL(http.fP());
+						http.Post(http.GetUrl());
 					}
 				} catch (Exception j) {
 					// Only an AdapterException marks the pooled connection to be invalidated
@@ -791,12 +791,12 @@ namespace App.Messaging {
 					// The failure is logged here only when the request-started event never logged
 					// the request line.
 					if (!requestLogged && !StringUtil.IsNullOrEmpty(config.GetLogFile())) {
-						string loggingRequestText = MaskRequestText(http.fP());
+						string loggingRequestText = MaskRequestText(http.GetUrl());
 
 						if (!StringUtil.IsNullOrEmpty(connectionId)) {
-							Logger.Get(config.GetLogFile()).LogFormat(2, "[Connection: {0}]\t[Request: {1}] {2} {3}. Error: {4}", new string[] { connectionId, requestId, http.IX().ToUpper(), loggingRequestText, StringUtil.GetExceptionMessage(j) });
+							Logger.Get(config.GetLogFile()).LogFormat(2, "[Connection: {0}]\t[Request: {1}] {2} {3}. Error: {4}", new string[] { connectionId, requestId, http.GetMethod().ToUpper(), loggingRequestText, StringUtil.GetExceptionMessage(j) });
 						} else {
-							Logger.Get(config.GetLogFile()).LogFormat(2, "[Request: {0}] {1} {2}. Error: {3}", new string[] { requestId, http.IX().ToUpper(), loggingRequestText, StringUtil.GetExceptionMessage(j) });
+							Logger.Get(config.GetLogFile()).LogFormat(2, "[Request: {0}] {1} {2}. Error: {3}", new string[] { requestId, http.GetMethod().ToUpper(), loggingRequestText, StringUtil.GetExceptionMessage(j) });
 						}
 					}
 
@@ -828,8 +828,8 @@ namespace App.Messaging {
 		private void SetHostFromUrl(string url) {
 			Uri uri = new Uri(url);
 
-			http.Nf(uri.Host);
-			http.Nv(uri.Scheme);
+			http.SetUrlServer(uri.Host);
+			http.SetUrlScheme(uri.Scheme);
 		}
 
 		private string MaskRequestText(string requestString) {
@@ -841,7 +841,7 @@ namespace App.Messaging {
 
 			hiddenNames.AddAll(hiddenHeaderNames);
 
-			return StringUtil.MaskSensitiveValues(hiddenNames, requestString, http.CS(), getUnencoded);
+			return StringUtil.MaskSensitiveValues(hiddenNames, requestString, http.GetContentType(), getUnencoded);
 		}
 
 		/// <summary>
@@ -1393,13 +1393,13 @@ namespace App.Messaging {
 				val = Resize(val, prevSize + 2);
 				// The two '-' bytes turn the last boundary into the closing delimiter.
 				CopyInto(new byte[] { 45, 45 }, val, prevSize);
-				http.d("multipart/form-data; boundary=\"" + boundary + "\"");
+				http.SetContentType("multipart/form-data; boundary=\"" + boundary + "\"");
 			} else {
 				// in x-www-form-urlencoded, the properties ARE encoded.
 				val = StringUtil.GetBytes(UrlEncode(formFields), charset);
 				// The form content type is set only when none was set before.
-				if (StringUtil.IsNullOrEmpty(http.CS()))
-					http.d("application/x-www-form-urlencoded");
+				if (StringUtil.IsNullOrEmpty(http.GetContentType()))
+					http.SetContentType("application/x-www-form-urlencoded");
 			}
 
 			return val;
@@ -1409,7 +1409,7 @@ namespace App.Messaging {
 			if (StringUtil.IsNullOrEmpty(boundary)) {
 				CreateBoundary();
 			}
-			http.d("multipart/form-data; boundary=\"" + boundary + "\"");
+			http.SetContentType("multipart/form-data; boundary=\"" + boundary + "\"");
 			byte[] val = new byte[0];
 			int prevSize = boundaryBytes.Length;
 			val = Resize(val, prevSize);
@@ -1492,7 +1492,7 @@ namespace App.Messaging {
 		private void HandleRequestStarted(int direction) {
 			if (config.GetExpectedValidation() != null && direction == 1) {
 				string sentHeaders = http.Lp("SentHeaders");
-				string receivedHeaders = http.fY();
+				string receivedHeaders = http.GetReceivedHeaders();
 				if (!config.GetExpectedValidation().b.Equals("\r\n")) {
 					sentHeaders = StringUtil.Replace(sentHeaders, "\r\n", config.GetExpectedValidation().b);
 					receivedHeaders = StringUtil.Replace(receivedHeaders, "\r\n", config.GetExpectedValidation().b);
@@ -1506,9 +1506,9 @@ namespace App.Messaging {
 						// Encoded capture stores the sent body as base64-style text via ToBase64;
 						// otherwise it is decoded with the request charset. Failures leave the
 						// body unset.
-						config.GetExpectedValidation().U = StringUtil.ToBase64(http.Ib());
+						config.GetExpectedValidation().U = StringUtil.ToBase64(http.GetPostData());
 					} else {
-						config.GetExpectedValidation().U = StringUtil.GetString(http.Ib(), charset);
+						config.GetExpectedValidation().U = StringUtil.GetString(http.GetPostData(), charset);
 					}
 				} catch (MirorelException) {
 				}
@@ -1516,12 +1516,12 @@ namespace App.Messaging {
 
 			if (!StringUtil.IsNullOrEmpty(config.GetLogFile())) {
 				if (direction == 0) {
-					string loggingRequestText = MaskRequestText(http.fP());
+					string loggingRequestText = MaskRequestText(http.GetUrl());
 
 					if (!StringUtil.IsNullOrEmpty(connectionId)) {
-						Logger.Get(config.GetLogFile()).LogFormat(2, "[Connection: {0}]\t[Request: {1}] {2} {3}", new string[] { connectionId, requestId, http.IX().ToUpper(), loggingRequestText });
+						Logger.Get(config.GetLogFile()).LogFormat(2, "[Connection: {0}]\t[Request: {1}] {2} {3}", new string[] { connectionId, requestId, http.GetMethod().ToUpper(), loggingRequestText });
 					} else {
-						Logger.Get(config.GetLogFile()).LogFormat(2, "[Request: {0}] {1} {2}", new string[] { requestId, http.IX().ToUpper(), loggingRequestText });
+						Logger.Get(config.GetLogFile()).LogFormat(2, "[Request: {0}] {1} {2}", new string[] { requestId, http.GetMethod().ToUpper(), loggingRequestText });
 					}
 				}
 
@@ -1534,11 +1534,11 @@ namespace App.Messaging {
 						}
 
 						sbDebug.Append("[Request: ").Append(requestId).Append("]\r\n[HTTP Headers]\r\n");
-						sbDebug.Append("HTTP Auth Scheme: ").Append(http.CY());
-						sbDebug.Append("\r\nUser: ").Append(http.VU());
-						sbDebug.Append("\r\nPassword: ").Append(StringUtil.RegexReplace(http.IP(), ".", "*")).Append("\r\n");
+						sbDebug.Append("HTTP Auth Scheme: ").Append(http.GetAuthScheme());
+						sbDebug.Append("\r\nUser: ").Append(http.GetUser());
+						sbDebug.Append("\r\nPassword: ").Append(StringUtil.RegexReplace(http.GetPassword(), ".", "*")).Append("\r\n");
 
-						if (http.CY() == 4 && StringUtil.IsNullOrEmpty(http.VU()) && StringUtil.IsNullOrEmpty(http.IP())) {
+						if (http.GetAuthScheme() == 4 && StringUtil.IsNullOrEmpty(http.GetUser()) && StringUtil.IsNullOrEmpty(http.GetPassword())) {
 							sbDebug.Append("NTLM: User and password were not specified, using credentials from the credential cache.\r\n");
 
 							if (statusCode == 401) {
@@ -1546,7 +1546,7 @@ namespace App.Messaging {
 							}
 						}
 
-						if (http.CY() == 5) {
+						if (http.GetAuthScheme() == 5) {
 							sbDebug.Append("\r\nKerberos: ").Append(http.Lp("KerberosLog")).Append("\r\n");
 						}
 
@@ -1560,7 +1560,7 @@ namespace App.Messaging {
 						}
 
 						sbDebug.Append("[Response: ").Append(requestId).Append("]\r\n[HTTP Headers]\r\n");
-						sbDebug.Append(http.fG()).Append("\r\n").Append(http.fY());
+						sbDebug.Append(http.GetStatusLine()).Append("\r\n").Append(http.GetReceivedHeaders());
 
 						Logger.Get(config.GetLogFile()).Log(config.GetVerbosity(), sbDebug.ToString());
 					}
@@ -1624,9 +1624,9 @@ namespace App.Messaging {
 					}
 
 					if (!StringUtil.IsNullOrEmpty(connectionId)) {
-						Logger.Get(config.GetLogFile()).LogFormat(2, "[Connection: {0}]\t[Response: {1}] {2}, {3} Bytes Transferred", new string[] { connectionId, requestId, http.fG(), http.Lp("BytesTransferred") });
+						Logger.Get(config.GetLogFile()).LogFormat(2, "[Connection: {0}]\t[Response: {1}] {2}, {3} Bytes Transferred", new string[] { connectionId, requestId, http.GetStatusLine(), http.Lp("BytesTransferred") });
 					} else {
-						Logger.Get(config.GetLogFile()).LogFormat(2, "[Response: {0}] {1}, {2} Bytes Transferred", new string[] { requestId, http.fG(), http.Lp("BytesTransferred") });
+						Logger.Get(config.GetLogFile()).LogFormat(2, "[Response: {0}] {1}, {2} Bytes Transferred", new string[] { requestId, http.GetStatusLine(), http.Lp("BytesTransferred") });
 					}
 				}
 			}
@@ -1690,7 +1690,7 @@ namespace App.Messaging {
 			StringBuilder sbStore = new StringBuilder();
 
 			if (config.GetExpectedValidation().u) {
-				sbHeader.Append("ValidateHTTPMethod=").Append(http.IX().ToUpper());
+				sbHeader.Append("ValidateHTTPMethod=").Append(http.GetMethod().ToUpper());
 			}
 
 			int intCount = 0;
@@ -1773,7 +1773,7 @@ namespace App.Messaging {
 			}
 
 			if (config.GetExpectedValidation().J) {
-				string[] tempArgs = StringUtil.SplitNonEmpty(http.fG(), true, " ");
+				string[] tempArgs = StringUtil.SplitNonEmpty(http.GetStatusLine(), true, " ");
 				if (tempArgs.Length >= 2) {
 					if (sbHeader.Length > 0) {
 						sbHeader.Append(" | ");
@@ -1875,7 +1875,7 @@ namespace App.Messaging {
 
 				// A literal '|' in the URL is stored as %7C because '|' separates fields on the
 				// header line. Replay turns %7C back into '|'.
-				sbHeader.Append("ValidateURL=").Append(StringUtil.Replace(http.fP(), "|", "%7C"));
+				sbHeader.Append("ValidateURL=").Append(StringUtil.Replace(http.GetUrl(), "|", "%7C"));
 			}
 
 			if (sbHeader.Length > 0) {
@@ -2204,7 +2204,7 @@ namespace App.Messaging {
 
 				// When this setting is 1, the redirect is cancelled and headers and cookies from
 				// the redirect reply are cleared.
-				if (this.owner.http.IV() == 1) {
+				if (this.owner.http.GetFollowRedirects() == 1) {
 					cancel[0] = true;
 					this.owner.responseHeaders.Clear();
 					this.owner.cookies.Clear();

@@ -116,7 +116,7 @@ namespace App.Messaging {
 			lock (HttpRequester.connectionCache) {
 				if (HttpRequester.connectionCache.ContainsKey(key)) {
 					this.cachedConnection = HttpRequester.connectionCache.r(key);
-					if (!this.cachedConnection.connection.IG()) {
+					if (!this.cachedConnection.connection.IsConnected()) {
 						this.connected = false;
 						this.cachedConnection = null;
 						this.cacheKey = null;
@@ -129,7 +129,7 @@ namespace App.Messaging {
 					}
 					this.cachedConnection.Touch();
 					this.connection = this.cachedConnection.connection;
-					this.connection.p((IHttpEventSink)this.eventForwarder);
+					this.connection.SetEventSink((IHttpEventSink)this.eventForwarder);
 					if (settings != null) {
 						this.Reconfigure(settings);
 					}
@@ -309,12 +309,12 @@ namespace App.Messaging {
 		public string GetOption(string option)
 		{
 			if (StringUtil.EqualsIgnoreCase(option, "SpnegoSecurityData")) {
-				this.connection.Ny(this.url);
-				this.connection.d(this.contentType);
+				this.connection.SetUrl(this.url);
+				this.connection.SetContentType(this.contentType);
 			} else {
 				if (StringUtil.EqualsIgnoreCase(option, "SpnegoSecurityData=Kerberos")) {
-					this.connection.Ny(this.url);
-					this.connection.d(this.contentType);
+					this.connection.SetUrl(this.url);
+					this.connection.SetContentType(this.contentType);
 				}
 			}
 			return this.connection.Lp(option);
@@ -329,7 +329,7 @@ namespace App.Messaging {
 			}
 			this.listener = null;
 			if (this.connection != null) {
-				this.connection.p(((IHttpEventSink)null));
+				this.connection.SetEventSink(((IHttpEventSink)null));
 				this.connection.Lp("ResetTransferredData");
 			}
 		}
@@ -407,7 +407,7 @@ namespace App.Messaging {
 		}
 		public bool IsAuthenticated()
 		{
-			return this.connection.IV() == 1;
+			return this.connection.GetFollowRedirects() == 1;
 		}
 		public PropertyMap GetPostFormFields()
 		{
@@ -700,19 +700,19 @@ namespace App.Messaging {
 			string keytabFile = settings.GetValue("kerberosKeytabFile");
 			if (!StringUtil.IsNullOrEmpty(authScheme)) {
 				if (StringHelper.k(authScheme, "basic")) {
-					this.connection.B(0);
+					this.connection.SetAuthScheme(0);
 				} else {
 					if (StringHelper.k(authScheme, "digest")) {
-						this.connection.B(1);
+						this.connection.SetAuthScheme(1);
 					} else {
 						if (StringHelper.k(authScheme, "none")) {
-							this.connection.B(3);
+							this.connection.SetAuthScheme(3);
 						} else {
 							if (StringHelper.k(authScheme, "ntlm")) {
-								this.connection.B(4);
+								this.connection.SetAuthScheme(4);
 							} else {
 								if (StringHelper.k(authScheme, "negotiate")) {
-									this.connection.B(5);
+									this.connection.SetAuthScheme(5);
 									if (!StringUtil.IsNullOrEmpty(kerberosKdc)) {
 										this.connection.Lp("KerberosKDC=" + kerberosKdc);
 									}
@@ -732,10 +732,10 @@ namespace App.Messaging {
 				this.connection.Lp("KerberosKeytabFile=\"" + keytabFile + "\"");
 			}
 			if (!StringUtil.IsNullOrEmpty(user)) {
-				this.connection.NZ(user);
+				this.connection.SetUser(user);
 			}
 			if (!StringUtil.IsNullOrEmpty(password)) {
-				this.connection.SJ(password);
+				this.connection.SetPassword(password);
 			}
 		}
 		private void ApplyLogging(DataRow2 settings)
@@ -894,22 +894,22 @@ namespace App.Messaging {
 				this.connection.g(server, port);
 				if (!StringUtil.IsNullOrEmpty(authScheme)) {
 					if (StringHelper.k(authScheme, "basic")) {
-						this.connection.SW(0);
+						this.connection.SetProxyAuthScheme(0);
 					} else {
 						if (StringHelper.k(authScheme, "digest")) {
-							this.connection.SW(1);
+							this.connection.SetProxyAuthScheme(1);
 						} else {
 							if (StringHelper.k(authScheme, "proprietary")) {
-								this.connection.SW(2);
+								this.connection.SetProxyAuthScheme(2);
 							} else {
 								if (StringHelper.k(authScheme, "none")) {
-									this.connection.SW(3);
+									this.connection.SetProxyAuthScheme(3);
 								} else {
 									if (StringHelper.k(authScheme, "ntlm")) {
-										this.connection.SW(4);
+										this.connection.SetProxyAuthScheme(4);
 									} else {
 										if (StringHelper.k(authScheme, "negotiate")) {
-											this.connection.SW(5);
+											this.connection.SetProxyAuthScheme(5);
 										}
 									}
 								}
@@ -918,25 +918,25 @@ namespace App.Messaging {
 					}
 				}
 				if (!StringUtil.IsNullOrEmpty(user)) {
-					this.connection.QS(user);
+					this.connection.SetProxyUser(user);
 				}
 				if (!StringUtil.IsNullOrEmpty(password)) {
-					this.connection.Sg(password);
+					this.connection.SetProxyPassword(password);
 				}
 				if (!StringUtil.IsNullOrEmpty(authToken)) {
 					this.connection.Lp("ProxyAuthorization=" + authToken);
 				}
 				if (StringHelper.k(sslType, "auto")) {
-					this.connection.SZ(0);
+					this.connection.SetProxySslType(0);
 				} else {
 					if (StringHelper.k(sslType, "always")) {
-						this.connection.SZ(1);
+						this.connection.SetProxySslType(1);
 					} else {
 						if (StringHelper.k(sslType, "never")) {
-							this.connection.SZ(2);
+							this.connection.SetProxySslType(2);
 						} else {
 							if (StringHelper.k(sslType, "tunnel")) {
-								this.connection.SZ(3);
+								this.connection.SetProxySslType(3);
 							}
 						}
 					}
@@ -955,26 +955,26 @@ namespace App.Messaging {
 				string password = settings.GetValue("firewall_password");
 				string type = StringUtil.DefaultIfEmpty(settings.GetValue("firewall_type"), "");
 				this.connection.ID();
-				this.connection.Sp(server);
-				this.connection.SQ(port);
+				this.connection.SetFirewallServer(server);
+				this.connection.SetFirewallPort(port);
 				if (!StringUtil.IsNullOrEmpty(user)) {
-					this.connection.SN(user);
-					this.connection.SS(password);
+					this.connection.SetFirewallUser(user);
+					this.connection.SetFirewallPassword(password);
 				}
 				if (StringHelper.k(type, "none")) {
-					this.connection.v(0);
+					this.connection.SetFirewallType(0);
 					return;
 				}
 				if (StringHelper.k(type, "tunnel")) {
-					this.connection.v(1);
+					this.connection.SetFirewallType(1);
 					return;
 				}
 				if (StringHelper.k(type, "socks4")) {
-					this.connection.v(2);
+					this.connection.SetFirewallType(2);
 					return;
 				}
 				if (StringHelper.k(type, "socks5")) {
-					this.connection.v(3);
+					this.connection.SetFirewallType(3);
 				}
 			}
 		}
@@ -999,7 +999,7 @@ namespace App.Messaging {
 			this.generateTestFileParams = settings.GetValue("");
 			this.sslServerCert = settings.GetValue("sslcert");
 			if (!StringUtil.IsNullOrEmpty(settings.GetValue("localhost"))) {
-				this.connection.Sd(settings.GetValue("localhost"));
+				this.connection.SetLocalHost(settings.GetValue("localhost"));
 			}
 			if (!StringUtil.IsNullOrEmpty(settings.GetValue("SSLClientCert"))) {
 				int certType = StringUtil.ParseCertStoreType(settings.GetValue("SSLClientCertType"));
@@ -1014,7 +1014,7 @@ namespace App.Messaging {
 		}
 		private void ApplyDefaults(DataRow2 settings)
 		{
-			this.connection.NW(0L);
+			this.connection.SetTransferLimit(0L);
 			this.connection.Lp("SynchronizeEvents=false");
 			this.connection.Lp("OutBufferSize=0x10100");
 			this.connection.Lp("InBufferSize=0x10100");
@@ -1025,9 +1025,9 @@ namespace App.Messaging {
 				this.connection.Lp("UserAgent=" + settings.GetValue("useragent"));
 			}
 			this.connection.Lp("HTTPVersion=1.1");
-			this.connection.N(true);
-			this.connection.SL(1);
-			this.connection.NH(60);
+			this.connection.SetAllowCompression(true);
+			this.connection.SetFollowRedirects(1);
+			this.connection.SetTimeout(60);
 			this.connection.Lp("AllowNTLMFallback=True");
 		}
 		private void Configure(DataRow2 settings)
@@ -1042,7 +1042,7 @@ namespace App.Messaging {
 				this.cookies.A(settings.GetValueAt("cookiename", i), settings.GetValueAt("cookievalue", i));
 			}
 			this.ApplyHeaders(settings);
-			this.connection.NH(StringUtil.ParseInt(settings.GetValue("timeout"), 60));
+			this.connection.SetTimeout(StringUtil.ParseInt(settings.GetValue("timeout"), 60));
 			this.ApplyProxy(settings);
 			this.ApplyFirewall(settings);
 			this.ApplyInternalSettings(settings);
@@ -1066,13 +1066,13 @@ namespace App.Messaging {
 			if (this.connected) {
 				if (this.config != null) {
 					if (!StringUtil.IsNullOrEmpty(this.url)) {
-						if (!StringUtil.IsNullOrEmpty(this.connection.fP())) {
-							if (!this.connection.fP().StartsWith("/")) {
+						if (!StringUtil.IsNullOrEmpty(this.connection.GetUrl())) {
+							if (!this.connection.GetUrl().StartsWith("/")) {
 								bool sameHost = true;
 								try {
-									sameHost = StringUtil.EqualsIgnoreCase(StringUtil.GetHost(this.url), StringUtil.GetHost(this.connection.fP()));
+									sameHost = StringUtil.EqualsIgnoreCase(StringUtil.GetHost(this.url), StringUtil.GetHost(this.connection.GetUrl()));
 								} catch (System.Exception) {
-									sameHost = this.url.Equals(this.connection.fP());
+									sameHost = this.url.Equals(this.connection.GetUrl());
 								}
 								if (!sameHost) {
 									string savedUrl = this.url;
@@ -1109,30 +1109,30 @@ namespace App.Messaging {
 				this.responseCookies = new PropertyMap();
 				this.responseHeaders = new PropertyMap();
 				this.ResetIfUrlChanged();
-				this.connection.Ny(this.url);
+				this.connection.SetUrl(this.url);
 				if (!StringUtil.IsNullOrEmpty(this.bodyOverride)) {
-					this.connection.Sm(this.bodyOverride);
+					this.connection.SetIfModifiedSince(this.bodyOverride);
 				}
 				if (this.requestStream != null) {
-					this.connection.LB(this.requestStream);
+					this.connection.SetUploadStream(this.requestStream);
 				}
 				if (this.followRedirects != -1) {
-					this.connection.SL(this.followRedirects);
+					this.connection.SetFollowRedirects(this.followRedirects);
 				}
 				if (!StringUtil.IsNullOrEmpty(this.userAgent)) {
-					this.connection.A(this.userAgent);
+					this.connection.SetAuthorization(this.userAgent);
 				}
 				if (!StringUtil.IsNullOrEmpty(this.httpVersion)) {
 					this.connection.SO(this.httpVersion);
 				}
 				if (!StringUtil.IsNullOrEmpty(this.contentEncoding)) {
-					this.connection.QN(this.contentEncoding);
+					this.connection.SetReferer(this.contentEncoding);
 				}
 				if (!StringUtil.IsNullOrEmpty(this.acceptHeader)) {
-					this.connection.Q(this.acceptHeader);
+					this.connection.SetAccept(this.acceptHeader);
 				}
 				if (!StringUtil.IsNullOrEmpty(this.contentType)) {
-					this.connection.d(this.contentType);
+					this.connection.SetContentType(this.contentType);
 				}
 				IReadable cookieNames = this.cookies.F();
 				if (this.cookies.x() > 0) {
@@ -1140,14 +1140,14 @@ namespace App.Messaging {
 				}
 				while (cookieNames.HasValue()) {
 					string cookieName = (string)cookieNames.GetValueObject();
-					this.connection.H(cookieName, this.cookies.r(cookieName));
+					this.connection.SetCookie(cookieName, this.cookies.r(cookieName));
 				}
 				if (StringHelper.k(method, "post")) {
 					string mode = this.postMode;
 					if (!StringUtil.IsNullOrEmpty(mode)) {
 						if (StringHelper.k(mode, "querystring")) {
 							method = "get";
-							this.connection.Ny(this.url + "?" + HttpRequester.BuildQueryString(this.formFields));
+							this.connection.SetUrl(this.url + "?" + HttpRequester.BuildQueryString(this.formFields));
 						}
 					}
 				}
@@ -1161,34 +1161,34 @@ namespace App.Messaging {
 						_ = StringUtil.IsNullOrEmpty(headerValue) ? headerText.RCa("\"\"") : headerText.RCa(headerValue);
 						_ = headerText.RCa("\r\n");
 					}
-					this.connection.Sk(headerText.ToString().Substring(0, headerText.I - 2));
+					this.connection.SetOtherHeaders(headerText.ToString().Substring(0, headerText.I - 2));
 				} else {
-					this.connection.Sk("");
+					this.connection.SetOtherHeaders("");
 				}
 				byte[] body = this.postDataBytes;
 				if (body == null) {
 					body = StringUtil.GetBytes(this.postData, this.textEncoding);
 				}
 				if (StringHelper.k(method, "patch")) {
-					this.connection.SB("PATCH");
-					this.connection.Sc(body);
+					this.connection.SetMethod("PATCH");
+					this.connection.SetPostData(body);
 				} else {
 					if (StringHelper.k(method, "put")) {
-						this.connection.SB("PUT");
-						this.connection.Sc(body);
+						this.connection.SetMethod("PUT");
+						this.connection.SetPostData(body);
 					} else {
 						if (StringHelper.k(method, "post")) {
 							string mode = this.postMode;
 							if (StringHelper.k(mode, "querystring")) {
-								this.connection.Ny(this.url + "?" + HttpRequester.BuildQueryString(this.formFields));
-								this.connection.SB("GET");
+								this.connection.SetUrl(this.url + "?" + HttpRequester.BuildQueryString(this.formFields));
+								this.connection.SetMethod("GET");
 							} else {
 								if (StringHelper.k(mode, "multipartformdata")) {
 									if (StringUtil.IsNullOrEmpty(this.boundary)) {
 										this.CreateBoundary();
 									}
-									this.connection.SB("POST");
-									this.connection.d("multipart/form-data; boundary=\"" + this.boundary + "\"");
+									this.connection.SetMethod("POST");
+									this.connection.SetContentType("multipart/form-data; boundary=\"" + this.boundary + "\"");
 									body = new byte[0];
 									int offset = this.boundaryBytes.Length;
 									body = this.Resize(body, offset);
@@ -1205,34 +1205,34 @@ namespace App.Messaging {
 										45,
 										45
 									}, body, offset);
-									this.connection.Sc(body);
+									this.connection.SetPostData(body);
 								} else {
-									this.connection.SB("POST");
+									this.connection.SetMethod("POST");
 									if (body == null || body.Length == 0) {
 										body = StringUtil.GetBytes(HttpRequester.BuildQueryString(this.formFields), this.textEncoding);
 									}
-									if (StringUtil.IsNullOrEmpty(this.connection.CS())) {
-										this.connection.d("application/x-www-form-urlencoded");
+									if (StringUtil.IsNullOrEmpty(this.connection.GetContentType())) {
+										this.connection.SetContentType("application/x-www-form-urlencoded");
 									}
-									this.connection.Sc(body);
+									this.connection.SetPostData(body);
 								}
 							}
 						} else {
 							if (StringHelper.k(method, "get")) {
-								this.connection.St(this.referer);
-								this.connection.SB("GET");
-								this.connection.Sc(body);
+								this.connection.SetLocalFile(this.referer);
+								this.connection.SetMethod("GET");
+								this.connection.SetPostData(body);
 							} else {
 								if (StringHelper.k(method, "delete")) {
-									this.connection.SB("DELETE");
-									this.connection.Sc(body);
+									this.connection.SetMethod("DELETE");
+									this.connection.SetPostData(body);
 								} else {
 									if (StringHelper.k(method, "upload")) {
 										if (StringUtil.IsNullOrEmpty(this.boundary)) {
 											this.CreateBoundary();
 										}
-										this.connection.SB("POST");
-										this.connection.d("multipart/form-data; boundary=\"" + this.boundary + "\"");
+										this.connection.SetMethod("POST");
+										this.connection.SetContentType("multipart/form-data; boundary=\"" + this.boundary + "\"");
 										byte[] parts = new byte[0];
 										int offset = this.boundaryBytes.Length;
 										parts = this.Resize(parts, offset);
@@ -1254,7 +1254,7 @@ namespace App.Messaging {
 											45,
 											45
 										}, parts, offset);
-										this.connection.Sc(parts);
+										this.connection.SetPostData(parts);
 									}
 								}
 							}
@@ -1262,11 +1262,11 @@ namespace App.Messaging {
 					}
 				}
 				bool failed = false;
-				string loggedUrl = this.connection.fP();
+				string loggedUrl = this.connection.GetUrl();
 				try {
-					this.connection.NW(this.transferLimit);
+					this.connection.SetTransferLimit(this.transferLimit);
 					if (!StringUtil.IsNullOrEmpty(this.logFile)) {
-						loggedUrl = this.connection.fP();
+						loggedUrl = this.connection.GetUrl();
 						loggedUrl = this.Redact(loggedUrl);
 						if (!StringUtil.IsNullOrEmpty(this.connectionId)) {
 							Logger.Get(this.logFile).LogFormat(2, "[Connection: {0}]\t[Request] {1} {2}", new string[] {
@@ -1282,19 +1282,19 @@ namespace App.Messaging {
 						}
 					}
 					if (StringHelper.k(method, "get")) {
-						this.connection.LQ(this.connection.fP());
+						this.connection.Get(this.connection.GetUrl());
 					} else {
 						if (StringHelper.k(method, "head")) {
-							this.connection.LN(this.connection.fP());
+							this.connection.Head(this.connection.GetUrl());
 						} else {
 							if (StringHelper.k(method, "put")) {
-								this.connection.LA(this.connection.fP());
+								this.connection.Put(this.connection.GetUrl());
 							} else {
-								this.connection.LL(this.connection.fP());
+								this.connection.Post(this.connection.GetUrl());
 							}
 						}
 					}
-					this.responseBytes = this.connection.fK();
+					this.responseBytes = this.connection.GetTransferredData();
 					this.ParseResponseHeaders();
 				} catch (System.Exception ex) {
 					string message = StringUtil.GetExceptionMessage(ex);
@@ -1305,12 +1305,12 @@ namespace App.Messaging {
 						if (!StringUtil.IsNullOrEmpty(this.connectionId)) {
 							Logger.Get(this.logFile).LogFormat(2, "[Connection: {0}]\t[Response] {1}, {2} Bytes Transferred", new string[] {
 								this.connectionId,
-								this.connection.fG(),
+								this.connection.GetStatusLine(),
 								this.connection.Lp("BytesTransferred")
 							});
 						} else {
 							Logger.Get(this.logFile).LogFormat(2, "[Response] {0}, {1} Bytes Transferred", new string[] {
-								this.connection.fG(),
+								this.connection.GetStatusLine(),
 								this.connection.Lp("BytesTransferred")
 							});
 						}
@@ -1320,22 +1320,22 @@ namespace App.Messaging {
 								_ = log.RCa("[Connection: ").RCa(this.connectionId).RCa("]\t");
 							}
 							_ = log.RCa("[Request]\r\n[HTTP Headers]\r\n");
-							_ = log.RCa("HTTP Auth Scheme: ").RCa(this.connection.CY());
-							_ = log.RCa("\r\nUser: ").RCa(this.connection.VU());
-							_ = log.RCa("\r\nPassword: ").RCa(StringUtil.RegexReplace(this.connection.IP(), ".", "*")).RCa("\r\n");
-							if (this.connection.CY() == 4 && StringUtil.IsNullOrEmpty(this.connection.VU())) {
-								if (StringUtil.IsNullOrEmpty(this.connection.IP())) {
+							_ = log.RCa("HTTP Auth Scheme: ").RCa(this.connection.GetAuthScheme());
+							_ = log.RCa("\r\nUser: ").RCa(this.connection.GetUser());
+							_ = log.RCa("\r\nPassword: ").RCa(StringUtil.RegexReplace(this.connection.GetPassword(), ".", "*")).RCa("\r\n");
+							if (this.connection.GetAuthScheme() == 4 && StringUtil.IsNullOrEmpty(this.connection.GetUser())) {
+								if (StringUtil.IsNullOrEmpty(this.connection.GetPassword())) {
 									_ = log.RCa("NTLM: User and password were not specified, using credentials from the credential cache.\r\n");
 									if (this.statusCode == 401) {
 										_ = log.RCa("NTLM: The server requested authentication but credentials were not specified and none were found in credential cache.\r\n");
 									}
 								}
 							}
-							if (this.connection.CY() == 5) {
+							if (this.connection.GetAuthScheme() == 5) {
 								_ = log.RCa("\r\nKerberos: ").RCa(this.connection.Lp("KerberosLog")).RCa("\r\n");
 							}
 							_ = log.RCa(this.Redact(this.connection.Lp("SentHeaders")));
-							byte[] data = this.connection.Ib();
+							byte[] data = this.connection.GetPostData();
 							if (data != null) {
 								if (this.hideRequestFromLog) {
 									_ = log.RCa("Request may contain sensitive data and has been redacted.");
@@ -1349,9 +1349,9 @@ namespace App.Messaging {
 							if (!StringUtil.IsNullOrEmpty(this.connectionId)) {
 								log.RCa("[Connection: " + this.connectionId + "]\t");
 							}
-							_ = log.RCa("[Response]\r\n[HTTP Headers]\r\n").RCa(this.connection.fG()).RCa("\r\n").RCa(this.connection.fY());
+							_ = log.RCa("[Response]\r\n[HTTP Headers]\r\n").RCa(this.connection.GetStatusLine()).RCa("\r\n").RCa(this.connection.GetReceivedHeaders());
 							if (!this.hideResponseFromLog) {
-								data = this.connection.fK();
+								data = this.connection.GetTransferredData();
 								if (data != null) {
 									_ = log.RCa(this.Redact(StringUtil.GetString(data)));
 								}
@@ -1373,7 +1373,7 @@ namespace App.Messaging {
 		private void ThrowError(string message, bool readBody, System.Exception error)
 		{
 			if (readBody) {
-				this.responseText = StringUtil.GetString(this.connection.fK(), this.textEncoding);
+				this.responseText = StringUtil.GetString(this.connection.GetTransferredData(), this.textEncoding);
 			}
 			string detail = DocumentNavigator.ExtractDescription(this.responseText, !StringUtil.IsNullOrEmpty(this.errorMessageEncoding) ? this.errorMessageEncoding : this.GetResponseCharset(), (this.statusCode > 0) ? (this.statusCode + "") : "500", "", this.errorMessagePaths, this.errorCodePaths, this.retryRules);
 			if (this.throwOnError) {
@@ -1437,8 +1437,8 @@ namespace App.Messaging {
 		private void ParseResponseHeaders()
 		{
 			if (this.responseHeaders.u() == 0) {
-				if (!StringUtil.IsNullOrEmpty(this.connection.fY())) {
-					string[] lines = StringUtil.Split(this.connection.fY(), "\r\n");
+				if (!StringUtil.IsNullOrEmpty(this.connection.GetReceivedHeaders())) {
+					string[] lines = StringUtil.Split(this.connection.GetReceivedHeaders(), "\r\n");
 					for (int i = 0; i < lines.Length; i++) {
 						string line = lines[i];
 						string name = line;
@@ -1464,7 +1464,7 @@ namespace App.Messaging {
 		{
 			ItemList<string> sensitive = new ItemList<string>();
 			sensitive.AddAll(this.sensitiveParamNames);
-			return StringUtil.MaskSensitiveValues(sensitive, text, this.connection.CS(), encode);
+			return StringUtil.MaskSensitiveValues(sensitive, text, this.connection.GetContentType(), encode);
 		}
 		private void CreateBoundary()
 		{
@@ -1598,14 +1598,14 @@ namespace App.Messaging {
 			if (includeRequestHeaders) {
 				if (!this.hideRequestFromLog) {
 					TextBuilder requestHeaders = new TextBuilder();
-					if (!StringUtil.IsNullOrEmpty(http.Ce())) {
-						_ = requestHeaders.RCa("Accept: ").RCa(http.Ce()).RCa(newline);
+					if (!StringUtil.IsNullOrEmpty(http.GetAccept())) {
+						_ = requestHeaders.RCa("Accept: ").RCa(http.GetAccept()).RCa(newline);
 					}
-					if (!StringUtil.IsNullOrEmpty(http.CS())) {
-						_ = requestHeaders.RCa("Content-Type: ").RCa(http.CS()).RCa(newline);
+					if (!StringUtil.IsNullOrEmpty(http.GetContentType())) {
+						_ = requestHeaders.RCa("Content-Type: ").RCa(http.GetContentType()).RCa(newline);
 					}
-					if (!StringUtil.IsNullOrEmpty(http.Ih())) {
-						_ = requestHeaders.RCa(http.Ih());
+					if (!StringUtil.IsNullOrEmpty(http.GetOtherHeaders())) {
+						_ = requestHeaders.RCa(http.GetOtherHeaders());
 					}
 					if (requestHeaders.I > 0) {
 						lineNumber += 2;
@@ -1666,7 +1666,7 @@ namespace App.Messaging {
 				}
 			}
 			if (includeStatusCode) {
-				string[] statusParts = StringUtil.SplitNonEmpty(http.fG(), true, " ");
+				string[] statusParts = StringUtil.SplitNonEmpty(http.GetStatusLine(), true, " ");
 				if (statusParts.Length >= 2) {
 					if (settingsLine.I > 0) {
 						_ = settingsLine.RCa(" | ");
@@ -1680,7 +1680,7 @@ namespace App.Messaging {
 					if (settingsLine.I > 0) {
 						_ = settingsLine.RCa(" | ");
 					}
-					string headerText = http.fY().Trim();
+					string headerText = http.GetReceivedHeaders().Trim();
 					int headerLineCount = StringUtil.Split(headerText, newline).Length - 1;
 					_ = settingsLine.RCa("ResponseHeaders=").RCa(lineNumber).RCa(",").RCa(lineNumber + headerLineCount);
 					_ = content.RCa(newline + newline).RCa(headerText);
@@ -1695,9 +1695,9 @@ namespace App.Messaging {
 					}
 					string responseBody = "";
 					if (encodeResponse) {
-						responseBody = StringUtil.ToBase64(http.fK());
+						responseBody = StringUtil.ToBase64(http.GetTransferredData());
 					} else {
-						responseBody = StringUtil.GetString(http.fK());
+						responseBody = StringUtil.GetString(http.GetTransferredData());
 					}
 					responseBody = StringUtil.Replace(responseBody, "\r\n", "\n");
 					responseBody = StringUtil.Replace(responseBody, "\n", "\r\n");
@@ -1727,7 +1727,7 @@ namespace App.Messaging {
 				if (settingsLine.I > 0) {
 					_ = settingsLine.RCa(" | ");
 				}
-				_ = settingsLine.RCa("ValidateURL=").RCa(StringUtil.Replace(http.fP(), "|", "%7C"));
+				_ = settingsLine.RCa("ValidateURL=").RCa(StringUtil.Replace(http.GetUrl(), "|", "%7C"));
 			}
 			if (fileExists) {
 				_ = output.RCa(newline + newline);

@@ -38,23 +38,23 @@ namespace App.Messaging
 
 		public bool IsAlive()
 		{
-			return connection.Cb() && connection.IG();
+			return connection.KeepsConnection() && connection.IsConnected();
 		}
 
 		public String GetConnectionInfo()
 		{
-			return connection.fP();
+			return connection.GetUrl();
 		}
 
 		public void SetConnectionKey(String url)
 		{
 			ConfigureHost(url);
-			connection.Ny(url);
+			connection.SetUrl(url);
 		}
 
 		public HttpConnection AttachRequest(IHttpEventSink sink)
 		{
-			connection.p(sink);
+			connection.SetEventSink(sink);
 			return connection;
 		}
 
@@ -64,7 +64,7 @@ namespace App.Messaging
 			{
 				transferredBytes = bytes;
 			}
-			connection.p(null);
+			connection.SetEventSink(null);
 			connection.Lp("ResetTransferredData");
 			connection.CW();
 			connection.VC();
@@ -98,8 +98,8 @@ namespace App.Messaging
 		private void ConfigureHost(String url)
 		{
 			Uri uri = new Uri(url);
-			connection.Nf(uri.Host);
-			connection.Nv(uri.Scheme);
+			connection.SetUrlServer(uri.Host);
+			connection.SetUrlScheme(uri.Scheme);
 		}
 	}
 }

@@ -324,8 +324,8 @@ namespace App.Messaging
                 // Read once into a local so that all settings come from the same snapshot, even if
                 // a newer check replaces the field.
                 ConnectionSettings current = this.settings;
-                request.NH(current.TimeoutSeconds);
-                request.SL(current.ConnectionMode);
+                request.SetTimeout(current.TimeoutSeconds);
+                request.SetFollowRedirects(current.ConnectionMode);
                 // Manual proxy settings apply only when auto-detect is not "true" and a proxy
                 // server is named; otherwise all proxy options are skipped.
                 if (!StringUtil.EqualsIgnoreCase(current.ProxyAutoDetect, "true") && !StringUtil.IsNullOrEmpty(current.ProxyServer))
@@ -337,27 +337,27 @@ namespace App.Messaging
                         // nothing and leaves the request's own default.
                         if (StringUtil.EqualsIgnoreCase(current.ProxyAuthScheme, "basic"))
                         {
-                            request.SW(0);
+                            request.SetProxyAuthScheme(0);
                         }
                         else if (StringUtil.EqualsIgnoreCase(current.ProxyAuthScheme, "digest"))
                         {
-                            request.SW(1);
+                            request.SetProxyAuthScheme(1);
                         }
                         else if (StringUtil.EqualsIgnoreCase(current.ProxyAuthScheme, "proprietary"))
                         {
-                            request.SW(2);
+                            request.SetProxyAuthScheme(2);
                         }
                         else if (StringUtil.EqualsIgnoreCase(current.ProxyAuthScheme, "none"))
                         {
-                            request.SW(3);
+                            request.SetProxyAuthScheme(3);
                         }
                         else if (StringUtil.EqualsIgnoreCase(current.ProxyAuthScheme, "ntlm"))
                         {
-                            request.SW(4);
+                            request.SetProxyAuthScheme(4);
                         }
                         else if (StringUtil.EqualsIgnoreCase(current.ProxyAuthScheme, "negotiate"))
                         {
-                            request.SW(5);
+                            request.SetProxyAuthScheme(5);
                         }
 
                     }
@@ -369,26 +369,26 @@ namespace App.Messaging
 
                     if (!StringUtil.IsNullOrEmpty(current.ProxyPassword))
                     {
-                        request.Sg(current.ProxyPassword);
+                        request.SetProxyPassword(current.ProxyPassword);
                     }
 
                     if (!StringUtil.IsNullOrEmpty(current.ProxySslType))
                     {
                         if (StringUtil.EqualsIgnoreCase(current.ProxySslType, "auto"))
                         {
-                            request.SZ(0);
+                            request.SetProxySslType(0);
                         }
                         else if (StringUtil.EqualsIgnoreCase(current.ProxySslType, "always"))
                         {
-                            request.SZ(1);
+                            request.SetProxySslType(1);
                         }
                         else if (StringUtil.EqualsIgnoreCase(current.ProxySslType, "never"))
                         {
-                            request.SZ(2);
+                            request.SetProxySslType(2);
                         }
                         else if (StringUtil.EqualsIgnoreCase(current.ProxySslType, "tunnel"))
                         {
-                            request.SZ(3);
+                            request.SetProxySslType(3);
                         }
 
                     }
@@ -403,40 +403,40 @@ namespace App.Messaging
                 if (!StringUtil.IsNullOrEmpty(current.FirewallServer))
                 {
                     request.ID();
-                    request.Sp(current.FirewallServer);
-                    request.SQ(current.FirewallPort);
+                    request.SetFirewallServer(current.FirewallServer);
+                    request.SetFirewallPort(current.FirewallPort);
                     if (!StringUtil.IsNullOrEmpty(current.FirewallUser))
                     {
-                        request.SN(current.FirewallUser);
+                        request.SetFirewallUser(current.FirewallUser);
                     }
 
                     if (!StringUtil.IsNullOrEmpty(current.FirewallPassword))
                     {
-                        request.SS(current.FirewallPassword);
+                        request.SetFirewallPassword(current.FirewallPassword);
                     }
 
                     if (StringUtil.EqualsIgnoreCase(current.FirewallType, "none"))
                     {
-                        request.v(0);
+                        request.SetFirewallType(0);
                     }
                     else if (StringUtil.EqualsIgnoreCase(current.FirewallType, "tunnel"))
                     {
-                        request.v(1);
+                        request.SetFirewallType(1);
                     }
                     else if (StringUtil.EqualsIgnoreCase(current.FirewallType, "socks4"))
                     {
-                        request.v(2);
+                        request.SetFirewallType(2);
                     }
                     else if (StringUtil.EqualsIgnoreCase(current.FirewallType, "socks5"))
                     {
-                        request.v(3);
+                        request.SetFirewallType(3);
                     }
 
                 }
 
                 // Any exception while configuring or sending is swallowed, so the check can never
                 // surface an error to the caller.
-                request.LQ(current.CheckBaseUrl + "/check?sid=" + this.sessionData);
+                request.Get(current.CheckBaseUrl + "/check?sid=" + this.sessionData);
             }
             catch (Exception)
             {
