@@ -51,7 +51,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Keeps the schema source of the connection using the pool.
 		/// </summary>
-		public void H(Func<string, string[], DataTable> source)
+		public void SetSchemaSource(Func<string, string[], DataTable> source)
 		{
 			schemaSource = source;
 		}

@@ -260,7 +260,7 @@ namespace App.Messaging
             if (this.session.GetPool() != null)
             {
                 // Lets the pool answer schema requests through this connection's GetSchema2.
-                this.session.GetPool().H(this.GetSchema2);
+                this.session.GetPool().SetSchemaSource(this.GetSchema2);
             }
         }
 
