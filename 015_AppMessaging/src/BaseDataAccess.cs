@@ -1269,16 +1269,16 @@ namespace App.Messaging
 		private static ProviderSettings CreateTypeInfo(string typeName, int typeCode, int columnSize, string createFormat, string createParameters, string dataTypeName, bool useDefaultLength, bool useDefaultPrecision, string maximumScale, string minimumScale)
 		{
 			ProviderSettings typeInfo = new ProviderSettings();
-			typeInfo.v = typeName;
-			typeInfo.R = typeCode;
-			typeInfo.w = columnSize;
-			typeInfo.N = createFormat;
-			typeInfo.o = createParameters;
-			typeInfo.t = dataTypeName;
-			typeInfo.aef = useDefaultLength;
-			typeInfo.h = useDefaultPrecision;
-			typeInfo.E = maximumScale;
-			typeInfo.g = minimumScale;
+			typeInfo.TypeName = typeName;
+			typeInfo.DataType = typeCode;
+			typeInfo.MaxSize = columnSize;
+			typeInfo.CreateFormat = createFormat;
+			typeInfo.CreateParams = createParameters;
+			typeInfo.StandardTypeName = dataTypeName;
+			typeInfo.IsFixed = useDefaultLength;
+			typeInfo.NoScale = useDefaultPrecision;
+			typeInfo.DefaultPrecision = maximumScale;
+			typeInfo.DefaultScale = minimumScale;
 			return typeInfo;
 		}
 
@@ -1329,7 +1329,7 @@ namespace App.Messaging
 			for (int i = 0; i < dataTypes.v(); i++)
 			{
 				ProviderSettings typeInfo = (ProviderSettings)dataTypes.v(i);
-				if (typeInfo.R == dataType)
+				if (typeInfo.DataType == dataType)
 				{
 					typeInfos.Add(typeInfo);
 				}
@@ -1646,16 +1646,16 @@ namespace App.Messaging
 			{
 				ProviderSettings typeInfo = (ProviderSettings)typeInfos.v(i);
 				ObjectList3 row = new ObjectList3();
-				row.Add(typeInfo.v);
-				row.Add(typeInfo.R);
-				row.Add(typeInfo.w);
-				row.Add(typeInfo.N);
-				row.Add(typeInfo.o);
-				row.Add(typeInfo.t);
-				row.Add(typeInfo.aef);
-				row.Add(typeInfo.h);
-				row.Add(typeInfo.E);
-				row.Add(typeInfo.g);
+				row.Add(typeInfo.TypeName);
+				row.Add(typeInfo.DataType);
+				row.Add(typeInfo.MaxSize);
+				row.Add(typeInfo.CreateFormat);
+				row.Add(typeInfo.CreateParams);
+				row.Add(typeInfo.StandardTypeName);
+				row.Add(typeInfo.IsFixed);
+				row.Add(typeInfo.NoScale);
+				row.Add(typeInfo.DefaultPrecision);
+				row.Add(typeInfo.DefaultScale);
 				rows.Add(row);
 			}
 			return DataTypeInfo.BuildResultSet(DataTypeInfo.DataTypeDescriptors, rows);
@@ -1666,27 +1666,27 @@ namespace App.Messaging
 			// Builds { typeName, part1, part2 } for a column type definition, with unused parts
 			// left empty.
 			string[] parts = null;
-			if (IsNumericTypeCode(typeInfo.R))
+			if (IsNumericTypeCode(typeInfo.DataType))
 			{
 				bool hasPrecision = false;
 				bool hasScale = false;
-				if (!StringUtil.IsNullOrEmpty(typeInfo.o) && typeInfo.o.Contains("precision"))
+				if (!StringUtil.IsNullOrEmpty(typeInfo.CreateParams) && typeInfo.CreateParams.Contains("precision"))
 				{
 					hasPrecision = true;
-					if (typeInfo.o.Contains("scale"))
+					if (typeInfo.CreateParams.Contains("scale"))
 					{
 						hasScale = true;
 					}
 				}
 				// For numeric types the w field holds the maximum precision, e.g. 38 for DECIMAL,
 				// and E holds the maximum scale as text, e.g. "38".
-				int maxPrecision = typeInfo.w;
-				int maxScale = StringUtil.ParseInt(typeInfo.E, -1);
+				int maxPrecision = typeInfo.MaxSize;
+				int maxScale = StringUtil.ParseInt(typeInfo.DefaultPrecision, -1);
 				int precisionValue = StringUtil.ParseInt(precision, -1);
 				int scaleValue = StringUtil.ParseInt(scale, -1);
 				// When h is set, the caller's precision and scale are ignored and the type's
 				// maxima are used instead.
-				if (typeInfo.h)
+				if (typeInfo.NoScale)
 				{
 					precisionValue = maxPrecision;
 					scaleValue = maxScale;
@@ -1727,18 +1727,18 @@ namespace App.Messaging
 			{
 				bool hasLength = false;
 				bool hasMaxLength = false;
-				if (!StringUtil.IsNullOrEmpty(typeInfo.o))
+				if (!StringUtil.IsNullOrEmpty(typeInfo.CreateParams))
 				{
-					if (typeInfo.o.Contains("max length"))
+					if (typeInfo.CreateParams.Contains("max length"))
 					{
 						hasMaxLength = true;
 					}
-					else if (typeInfo.o.Contains("length"))
+					else if (typeInfo.CreateParams.Contains("length"))
 					{
 						hasLength = true;
 					}
 				}
-				if (typeInfo.aef)
+				if (typeInfo.IsFixed)
 				{
 					if (hasMaxLength)
 					{
@@ -1746,7 +1746,7 @@ namespace App.Messaging
 					}
 					else if (hasLength)
 					{
-						parts = new string[1] { string.Concat(typeInfo.w) };
+						parts = new string[1] { string.Concat(typeInfo.MaxSize) };
 					}
 				}
 				else if (hasLength)
@@ -1754,7 +1754,7 @@ namespace App.Messaging
 					int length = StringUtil.ParseInt(precision, -1);
 					if (length < 1)
 					{
-						parts = new string[1] { string.Concat(typeInfo.w) };
+						parts = new string[1] { string.Concat(typeInfo.MaxSize) };
 					}
 					else
 					{
@@ -1764,13 +1764,13 @@ namespace App.Messaging
 			}
 			if (parts == null || parts.Length == 0)
 			{
-				return new string[3] { typeInfo.v, "", "" };
+				return new string[3] { typeInfo.TypeName, "", "" };
 			}
 			if (parts.Length == 1)
 			{
-				return new string[3] { typeInfo.v, parts[0], "" };
+				return new string[3] { typeInfo.TypeName, parts[0], "" };
 			}
-			return new string[3] { typeInfo.v, parts[0], parts[1] };
+			return new string[3] { typeInfo.TypeName, parts[0], parts[1] };
 		}
 
 		protected internal static int GetTypeCodeByName(string typeName)

@@ -322,40 +322,40 @@ namespace App.Messaging
       // Each entry links a storage type (v, N) to a type code R, a size w and a source type name
       // t; several source types share one storage class, such as INT for BIT, BIGINT, INTEGER and
       // SMALLINT.
-      ProviderSettings text = new ProviderSettings { v = "TEXT", R = 16, w = int.MaxValue, N = "TEXT", o = null, t = "VARCHAR", aef = true, h = true, E = null, g = null };
+      ProviderSettings text = new ProviderSettings { TypeName = "TEXT", DataType = 16, MaxSize = int.MaxValue, CreateFormat = "TEXT", CreateParams = null, StandardTypeName = "VARCHAR", IsFixed = true, NoScale = true, DefaultPrecision = null, DefaultScale = null };
       typeList.Add(text);
 
-      ProviderSettings bit = new ProviderSettings { v = "INT", R = 3, w = 10, N = "INT", o = null, t = "BIT", aef = true, h = true, E = null, g = null };
+      ProviderSettings bit = new ProviderSettings { TypeName = "INT", DataType = 3, MaxSize = 10, CreateFormat = "INT", CreateParams = null, StandardTypeName = "BIT", IsFixed = true, NoScale = true, DefaultPrecision = null, DefaultScale = null };
       typeList.Add(bit);
 
-      ProviderSettings binary = new ProviderSettings { v = "BLOB", R = 1, w = int.MaxValue, N = "BLOB", o = null, t = "BINARY", aef = true, h = true, E = null, g = null };
+      ProviderSettings binary = new ProviderSettings { TypeName = "BLOB", DataType = 1, MaxSize = int.MaxValue, CreateFormat = "BLOB", CreateParams = null, StandardTypeName = "BINARY", IsFixed = true, NoScale = true, DefaultPrecision = null, DefaultScale = null };
       typeList.Add(binary);
 
-      ProviderSettings bigInt = new ProviderSettings { v = "INT", R = 12, w = 10, N = "INT", o = null, t = "BIGINT", aef = true, h = true, E = null, g = null };
+      ProviderSettings bigInt = new ProviderSettings { TypeName = "INT", DataType = 12, MaxSize = 10, CreateFormat = "INT", CreateParams = null, StandardTypeName = "BIGINT", IsFixed = true, NoScale = true, DefaultPrecision = null, DefaultScale = null };
       typeList.Add(bigInt);
 
-      ProviderSettings integer = new ProviderSettings { v = "INT", R = 11, w = 10, N = "INT", o = null, t = "INTEGER", aef = true, h = true, E = null, g = null };
+      ProviderSettings integer = new ProviderSettings { TypeName = "INT", DataType = 11, MaxSize = 10, CreateFormat = "INT", CreateParams = null, StandardTypeName = "INTEGER", IsFixed = true, NoScale = true, DefaultPrecision = null, DefaultScale = null };
       typeList.Add(integer);
 
-      ProviderSettings smallInt = new ProviderSettings { v = "INT", R = 10, w = 10, N = "INT", o = null, t = "SMALLINT", aef = true, h = true, E = null, g = null };
+      ProviderSettings smallInt = new ProviderSettings { TypeName = "INT", DataType = 10, MaxSize = 10, CreateFormat = "INT", CreateParams = null, StandardTypeName = "SMALLINT", IsFixed = true, NoScale = true, DefaultPrecision = null, DefaultScale = null };
       typeList.Add(smallInt);
 
-      ProviderSettings floatType = new ProviderSettings { v = "REAL", R = 15, w = 53, N = "REAL", o = null, t = "FLOAT", aef = true, h = true, E = null, g = null };
+      ProviderSettings floatType = new ProviderSettings { TypeName = "REAL", DataType = 15, MaxSize = 53, CreateFormat = "REAL", CreateParams = null, StandardTypeName = "FLOAT", IsFixed = true, NoScale = true, DefaultPrecision = null, DefaultScale = null };
       typeList.Add(floatType);
 
-      ProviderSettings doubleType = new ProviderSettings { v = "REAL", R = 8, w = 53, N = "REAL", o = null, t = "DOUBLE", aef = true, h = true, E = null, g = null };
+      ProviderSettings doubleType = new ProviderSettings { TypeName = "REAL", DataType = 8, MaxSize = 53, CreateFormat = "REAL", CreateParams = null, StandardTypeName = "DOUBLE", IsFixed = true, NoScale = true, DefaultPrecision = null, DefaultScale = null };
       typeList.Add(doubleType);
 
-      ProviderSettings decimalType = new ProviderSettings { v = "REAL", R = 7, w = 53, N = "REAL", o = null, t = "DECIMAL", aef = true, h = true, E = null, g = null };
+      ProviderSettings decimalType = new ProviderSettings { TypeName = "REAL", DataType = 7, MaxSize = 53, CreateFormat = "REAL", CreateParams = null, StandardTypeName = "DECIMAL", IsFixed = true, NoScale = true, DefaultPrecision = null, DefaultScale = null };
       typeList.Add(decimalType);
 
-      ProviderSettings date = new ProviderSettings { v = "DATE", R = 5, w = 3, N = "DATE", o = null, t = "DATE", aef = true, h = true, E = null, g = null };
+      ProviderSettings date = new ProviderSettings { TypeName = "DATE", DataType = 5, MaxSize = 3, CreateFormat = "DATE", CreateParams = null, StandardTypeName = "DATE", IsFixed = true, NoScale = true, DefaultPrecision = null, DefaultScale = null };
       typeList.Add(date);
 
-      ProviderSettings time = new ProviderSettings { v = "DATETIME", R = 17, w = 5, N = "DATETIME", o = null, t = "TIME", aef = true, h = true, E = null, g = null };
+      ProviderSettings time = new ProviderSettings { TypeName = "DATETIME", DataType = 17, MaxSize = 5, CreateFormat = "DATETIME", CreateParams = null, StandardTypeName = "TIME", IsFixed = true, NoScale = true, DefaultPrecision = null, DefaultScale = null };
       typeList.Add(time);
 
-      ProviderSettings timestamp = new ProviderSettings { v = "DATETIME", R = 6, w = 8, N = "DATETIME", o = null, t = "TIMESTAMP", aef = true, h = true, E = null, g = null };
+      ProviderSettings timestamp = new ProviderSettings { TypeName = "DATETIME", DataType = 6, MaxSize = 8, CreateFormat = "DATETIME", CreateParams = null, StandardTypeName = "TIMESTAMP", IsFixed = true, NoScale = true, DefaultPrecision = null, DefaultScale = null };
       typeList.Add(timestamp);
 
       return typeList;
