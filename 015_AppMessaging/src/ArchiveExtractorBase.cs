@@ -66,10 +66,10 @@ namespace App.Messaging
          */
         protected internal void ReleaseEntryStreams()
         {
-            for (var index = 0; index < this.entries.v(); ++index)
+            for (var index = 0; index < this.entries.Size(); ++index)
             {
-                ((ArchiveEntry3)this.entries.E(index)).N(-1L);
-                ((ArchiveEntry3)this.entries.E(index)).t(-1L);
+                ((ArchiveEntry3)this.entries.Get(index)).N(-1L);
+                ((ArchiveEntry3)this.entries.Get(index)).t(-1L);
             }
 
             return;
@@ -91,12 +91,12 @@ namespace App.Messaging
                     this.ReleaseEntryStreams();
                 }
 
-                if (index < 0 || index >= this.entries.v())
+                if (index < 0 || index >= this.entries.Size())
                 {
                     this.ThrowError(117, "Index out of range.");
                 }
 
-                ((ArchiveEntry3)this.entries.E(index)).d(this.FromArchivePath(param));
+                ((ArchiveEntry3)this.entries.Get(index)).d(this.FromArchivePath(param));
             }
             catch (IOException ex)
             {
@@ -319,19 +319,19 @@ namespace App.Messaging
 
         protected internal bool ShouldSkipEntry(int index)
         {
-            if (((ArchiveEntry3)this.entries.E(index)).ge().Equals(""))
+            if (((ArchiveEntry3)this.entries.Get(index)).ge().Equals(""))
             {
                 return false;
             }
 
-            if ((this.modeFlags & ((ArchiveEntry3)this.entries.E(index)).r()) != 0)
+            if ((this.modeFlags & ((ArchiveEntry3)this.entries.Get(index)).r()) != 0)
             {
                 return true;
             }
 
             if (!this.ArchiveFileName.Equals(""))
             {
-                var str = new CommandDetector(((ArchiveEntry3)this.entries.E(index)).ge()).DH();
+                var str = new CommandDetector(((ArchiveEntry3)this.entries.Get(index)).ge()).DH();
                 var str2 = new CommandDetector(this.ArchiveFileName).DH();
                 if (str.Equals(str2))
                 {
@@ -339,14 +339,14 @@ namespace App.Messaging
                 }
             }
 
-            return MatchesAny(((ArchiveEntry3)this.entries.E(index)).ge(), this.targetFolder, true);
+            return MatchesAny(((ArchiveEntry3)this.entries.Get(index)).ge(), this.targetFolder, true);
         }
 
         protected internal bool CanReadEntry(String file, int index)
         {
-            if (((ArchiveEntry3)this.entries.E(index)).gW() != null)
+            if (((ArchiveEntry3)this.entries.Get(index)).gW() != null)
             {
-                if (((ArchiveEntry3)this.entries.E(index)).u().Length == 0)
+                if (((ArchiveEntry3)this.entries.Get(index)).u().Length == 0)
                 {
                     throw new MailException(124,
                             "Must specify a compressed name when using the InputStream functionality.");
@@ -391,30 +391,30 @@ namespace App.Messaging
             base.CloseOutput();
             this.BytesProcessed = 0L;
             this.TotalSize = 0L;
-            if (this.entryFlags.Length < this.entries.v())
+            if (this.entryFlags.Length < this.entries.Size())
             {
-                this.entryFlags = new bool[this.entries.v()];
+                this.entryFlags = new bool[this.entries.Size()];
             }
 
             int index = 0;
-            while (index < this.entries.v())
+            while (index < this.entries.Size())
             {
-                if (((ArchiveEntry3)this.entries.E(index)).u().Equals(""))
+                if (((ArchiveEntry3)this.entries.Get(index)).u().Equals(""))
                 {
-                    ((ArchiveEntry3)this.entries.E(index)).d(this.GetFileNamePart(((ArchiveEntry3)this.entries.E(index)).ge()));
+                    ((ArchiveEntry3)this.entries.Get(index)).d(this.GetFileNamePart(((ArchiveEntry3)this.entries.Get(index)).ge()));
                 }
 
                 var flag = this.ShouldSkipEntry(index);
                 this.entryFlags[index] = !flag;
                 if (!flag)
                 {
-                    if (((ArchiveEntry3)this.entries.E(index)).gW() != null)
+                    if (((ArchiveEntry3)this.entries.Get(index)).gW() != null)
                     {
-                        this.TotalSize += ((ArchiveEntry3)this.entries.E(index)).gW().E.Length;
+                        this.TotalSize += ((ArchiveEntry3)this.entries.Get(index)).gW().E.Length;
                     }
                     else
                     {
-                        this.TotalSize += ((ArchiveEntry3)this.entries.E(index)).gg();
+                        this.TotalSize += ((ArchiveEntry3)this.entries.Get(index)).gg();
                     }
                 }
 
@@ -445,7 +445,7 @@ namespace App.Messaging
         private void ProcessEntries(bool flag)
         {
             this.State = 3;
-            for (var index = 0; index < this.entries.v(); ++index)
+            for (var index = 0; index < this.entries.Size(); ++index)
             {
                 if (this.IsCancelled)
                 {
@@ -454,14 +454,14 @@ namespace App.Messaging
 
                 var flagArray = new bool[] { flag ? !this.entryFlags[index] : false };
                 this.ConfirmCode(index, flagArray);
-                if (!flagArray[0] && (((ArchiveEntry3)this.entries.E(index)).r() & this.modeFlags) == 0)
+                if (!flagArray[0] && (((ArchiveEntry3)this.entries.Get(index)).r() & this.modeFlags) == 0)
                 {
                     this.BeforeEntry(index);
                     try
                     {
                         if (this.GetArchiveFileName())
                         {
-                            ((ArchiveEntry3)this.entries.E(index)).c(this.GetFileNamePart(((ArchiveEntry3)this.entries.E(index)).ge()));
+                            ((ArchiveEntry3)this.entries.Get(index)).c(this.GetFileNamePart(((ArchiveEntry3)this.entries.Get(index)).ge()));
                         }
 
                         ExtractEntry(index);
@@ -469,7 +469,7 @@ namespace App.Messaging
                     catch (MailException ex)
                     {
                         this.State = 1;
-                        this.ReportFileError(ex.GetDescription(), ex.ErrorCodeValue(), index, ((ArchiveEntry3)this.entries.E(index)).ge());
+                        this.ReportFileError(ex.GetDescription(), ex.ErrorCodeValue(), index, ((ArchiveEntry3)this.entries.Get(index)).ge());
                         this.State = 3;
                     }
 
@@ -515,27 +515,27 @@ namespace App.Messaging
                 this.TotalSize = 0L;
                 if (flag)
                 {
-                    if (this.entryFlags.Length < this.entries.v())
+                    if (this.entryFlags.Length < this.entries.Size())
                     {
-                        this.entryFlags = new bool[this.entries.v()];
+                        this.entryFlags = new bool[this.entries.Size()];
                     }
 
-                    for (var index = 0; index < this.entries.v(); ++index)
+                    for (var index = 0; index < this.entries.Size(); ++index)
                     {
-                        this.entryFlags[index] = this.MatchesAny(((ArchiveEntry3)this.entries.E(index)).u(), str, false) &&
-                            !this.MatchesAny(((ArchiveEntry3)this.entries.E(index)).u(), this.targetFolder, false);
+                        this.entryFlags[index] = this.MatchesAny(((ArchiveEntry3)this.entries.Get(index)).u(), str, false) &&
+                            !this.MatchesAny(((ArchiveEntry3)this.entries.Get(index)).u(), this.targetFolder, false);
                         if (this.entryFlags[index])
                         {
-                            this.TotalSize += ((ArchiveEntry3)this.entries.E(index)).gg();
+                            this.TotalSize += ((ArchiveEntry3)this.entries.Get(index)).gg();
                         }
                     }
                 }
                 else
                 {
                     int index = 0;
-                    while (index < this.entries.v())
+                    while (index < this.entries.Size())
                     {
-                        this.TotalSize += ((ArchiveEntry3)this.entries.E(index)).gg();
+                        this.TotalSize += ((ArchiveEntry3)this.entries.Get(index)).gg();
                         ++index;
                     }
                 }
@@ -590,10 +590,10 @@ namespace App.Messaging
                         ae += "/";
                     }
 
-                    ((ArchiveEntry3)this.entries.E(this.entries.v() - 1)).d(ae);
-                    ((ArchiveEntry3)this.entries.E(this.entries.v() - 1)).c(l);
+                    ((ArchiveEntry3)this.entries.Get(this.entries.Size() - 1)).d(ae);
+                    ((ArchiveEntry3)this.entries.Get(this.entries.Size() - 1)).c(l);
                     var attrs = this.GetFileAttributes(ak, al);
-                    ((ArchiveEntry3)this.entries.E(this.entries.v() - 1)).g(new IntWrapper(attrs).GetValue());
+                    ((ArchiveEntry3)this.entries.Get(this.entries.Size() - 1)).g(new IntWrapper(attrs).GetValue());
                 }
 
                 if (al & an)
@@ -707,9 +707,9 @@ namespace App.Messaging
         {
             var hashtable = new ObjectList3();
             int index = 0;
-            while (index < this.entries.v())
+            while (index < this.entries.Size())
             {
-                hashtable.Add((object)new CommandDetector(((ArchiveEntry3)this.entries.E(index)).ge()).DH());
+                hashtable.Add((object)new CommandDetector(((ArchiveEntry3)this.entries.Get(index)).ge()).DH());
                 ++index;
             }
 

@@ -1027,9 +1027,9 @@ namespace App.Messaging {
             ObjectList3 pending = new ObjectList3();
             pending.Add(data);
 
-            while (pending.v() > 0) {
-                byte[] message = (byte[]) pending.v(0);
-                pending.u(0);
+            while (pending.Size() > 0) {
+                byte[] message = (byte[]) pending.Get(0);
+                pending.RemoveItemAt(0);
 
                 try {
                     Asn1Buffer reader = new Asn1Buffer(message);

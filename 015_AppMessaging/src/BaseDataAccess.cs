@@ -1326,9 +1326,9 @@ namespace App.Messaging
 			// Unknown names map to 16, so they match the VARCHAR entries.
 			int dataType = GetTypeCodeByName(typeName);
 			ObjectList3 typeInfos = new ObjectList3();
-			for (int i = 0; i < dataTypes.v(); i++)
+			for (int i = 0; i < dataTypes.Size(); i++)
 			{
-				ProviderSettings typeInfo = (ProviderSettings)dataTypes.v(i);
+				ProviderSettings typeInfo = (ProviderSettings)dataTypes.Get(i);
 				if (typeInfo.DataType == dataType)
 				{
 					typeInfos.Add(typeInfo);
@@ -1642,9 +1642,9 @@ namespace App.Messaging
 		private IResultSet BuildTypeInfoResultSet(ObjectList3 typeInfos)
 		{
 			ObjectList3 rows = new ObjectList3();
-			for (int i = 0; i < typeInfos.v(); i++)
+			for (int i = 0; i < typeInfos.Size(); i++)
 			{
-				ProviderSettings typeInfo = (ProviderSettings)typeInfos.v(i);
+				ProviderSettings typeInfo = (ProviderSettings)typeInfos.Get(i);
 				ObjectList3 row = new ObjectList3();
 				row.Add(typeInfo.TypeName);
 				row.Add(typeInfo.DataType);

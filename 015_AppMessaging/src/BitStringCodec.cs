@@ -1154,17 +1154,17 @@ namespace App.Messaging
 
 		public static int GetCodeCount()
 		{
-			return BitStringCodec.codes.v();
+			return BitStringCodec.codes.Size();
 		}
 
 		public static byte[] GetCode(int index)
 		{
-			return (byte[])BitStringCodec.codes.v(index);
+			return (byte[])BitStringCodec.codes.Get(index);
 		}
 
 		public static char GetSymbol(int index)
 		{
-			return (char)BitStringCodec.symbols.v(index);
+			return (char)BitStringCodec.symbols.Get(index);
 		}
 
 		/// <summary>
@@ -1182,7 +1182,7 @@ namespace App.Messaging
 				int index = BitStringCodec.symbols.IndexOf(text[i]);
 				if (index >= 0)
 				{
-					byte[] array = (byte[])BitStringCodec.codes.v(index);
+					byte[] array = (byte[])BitStringCodec.codes.Get(index);
 					foreach (byte bit in array)
 					{
 						if (bit == 1)

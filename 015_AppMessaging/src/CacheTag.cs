@@ -44,7 +44,7 @@ namespace App.Messaging
 			}
 			
 			int count = 0;
-			IReadable attributes = element.ilr.j ();
+			IReadable attributes = element.ilr.Iterator ();
 			while (attributes.HasValue ()) {
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject ();
 				string name = attribute.r ();
@@ -246,8 +246,8 @@ namespace App.Messaging
 		{
 			long latest = 0;
 			ObjectList3 paths = MirorelHelpers.SplitTokens (dependencies, ",");
-			for (int index = 0; index < paths.v (); index++) {
-				string path = (string)paths.E (index);
+			for (int index = 0; index < paths.Size (); index++) {
+				string path = (string)paths.Get (index);
 				try {
 					long modified = 0;
 					if (fileService is IStorage) {

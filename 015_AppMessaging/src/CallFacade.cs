@@ -574,10 +574,10 @@ namespace App.Messaging
 				hostInfo = this.hostItem.GetData();
 			}
 			ObjectList3 results = this.context.Execute(loc, inputRecord, outputPcl, hostInfo);
-			DataRow2[] array = new DataRow2[results.v()];
-			for (int i = 0; i < results.v(); i++)
+			DataRow2[] array = new DataRow2[results.Size()];
+			for (int i = 0; i < results.Size(); i++)
 			{
-				array[i] = new MirorelItemView((DataRecord)results.v(i));
+				array[i] = new MirorelItemView((DataRecord)results.Get(i));
 			}
 			return array;
 		}

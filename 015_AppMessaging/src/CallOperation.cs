@@ -89,7 +89,7 @@ namespace App.Messaging
 			sourceFile = contextNode.ily.ino;
 			processErrorHandlers = new ObjectList3();
 			metaParam = new FormatString("_meta", contextNode);
-			IReadable attributes = node.ilr.j();
+			IReadable attributes = node.ilr.Iterator();
 			while (attributes.HasValue())
 			{
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
@@ -338,11 +338,11 @@ namespace App.Messaging
 				{
 					// Slot 0 of savedFeeds is reserved for a copy of the meta record, inserted
 					// before the first item. Items are appended after it.
-					if (savedFeeds.v() == 0)
+					if (savedFeeds.Size() == 0)
 					{
 						DataRecord meta = new DataRecord(ToText() + " saved feed - meta");
 						meta.CopyFrom(context.PeekMeta(), false);
-						savedFeeds.k(0, meta);
+						savedFeeds.InsertAt(0, meta);
 					}
 					try
 					{
@@ -608,7 +608,7 @@ namespace App.Messaging
 			{
 				if (contextNode != null)
 				{
-					IReadable children = contextNode.fw().j();
+					IReadable children = contextNode.fw().Iterator();
 					while (children.HasValue())
 					{
 						IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
@@ -748,9 +748,9 @@ namespace App.Messaging
 			bool caught = false;
 			try
 			{
-				for (int index = 0; index < processErrorHandlers.v(); index++)
+				for (int index = 0; index < processErrorHandlers.Size(); index++)
 				{
-					CatchBlock handler = (CatchBlock)processErrorHandlers.E(index);
+					CatchBlock handler = (CatchBlock)processErrorHandlers.Get(index);
 					handler.SetPendingException(error);
 					handler.Append(context);
 					if (caught = handler.HasCaughtException())
@@ -977,7 +977,7 @@ namespace App.Messaging
 			if (ignorePrefix != null)
 			{
 				ObjectList3 prefixes = MirorelHelpers.SplitTokens(ignorePrefix, ",");
-				if (prefixes.v() > 0)
+				if (prefixes.Size() > 0)
 				{
 					resultContext.g(prefixes);
 				}
@@ -993,17 +993,17 @@ namespace App.Messaging
 				// wins.
 				ObjectList3 inputs = MirorelHelpers.SplitTokens(inputParam.Evaluate(context).ToLower(), null);
 				inputReference = new DataRecord(ToText() + " input_reference");
-				for (int index = inputs.v() - 1; index >= 0; index--)
+				for (int index = inputs.Size() - 1; index >= 0; index--)
 				{
-					DataRecord source = context.LookupItem((string)inputs.E(index));
+					DataRecord source = context.LookupItem((string)inputs.Get(index));
 					if (source == null)
 					{
 						throw new ScriptException(ToText(), "Item " + inputParam.Evaluate(context) + " used as an input item does not exist.", contextNode);
 					}
 					ObjectList3 keys = source.ListAttrs("*", true);
-					for (int keyIndex = 0; keyIndex < keys.v(); keyIndex++)
+					for (int keyIndex = 0; keyIndex < keys.Size(); keyIndex++)
 					{
-						string key = (string)keys.E(keyIndex);
+						string key = (string)keys.Get(keyIndex);
 						ObjectList3 values = source.GetAttrValues(key, true);
 						inputReference.SetAttrValues(key, values);
 					}
@@ -1087,7 +1087,7 @@ namespace App.Messaging
 			if (node.ilx is CatchBlock)
 			{
 				contextNode.NN(node);
-				processErrorHandlers.g(node.ilx);
+				processErrorHandlers.Append(node.ilx);
 			}
 			else
 			{
@@ -1284,7 +1284,7 @@ namespace App.Messaging
 			// error) are filled with nulls. Otherwise each slot gets either a generated method or
 			// an explicit null, in that fixed order, to match the generated constructor's
 			// parameter list.
-			if (firstNode != null || children.v() > 0 || lastNode != null || elseNode != null || processErrorHandlers.v() > 0)
+			if (firstNode != null || children.Size() > 0 || lastNode != null || elseNode != null || processErrorHandlers.Size() > 0)
 			{
 				// Truncate(1) drops the closing parenthesis written by WriteConstructorCall so the
 				// anonymous class body or delegates can follow the arguments.
@@ -1300,10 +1300,10 @@ namespace App.Messaging
 				{
 					writer.Write("/*#, null#*/");
 				}
-				if (children.v() > 0)
+				if (children.Size() > 0)
 				{
 					writer.Write("/*@*/protected void execChildren/*@*//*#, delegate#*/(MIRORELIntContext ").Write(writer.NextContextVariable()).Write(") throws MIRORELException {").NewLine().IndentIn();
-					IReadable childNodes = children.j();
+					IReadable childNodes = children.Iterator();
 					while (childNodes.HasValue())
 					{
 						IScriptBuilder child = (IScriptBuilder)((ElementNode)childNodes.GetValueObject()).ilx;
@@ -1341,14 +1341,14 @@ namespace App.Messaging
 				{
 					writer.Write("/*#, null#*/");
 				}
-				if (processErrorHandlers.v() > 0)
+				if (processErrorHandlers.Size() > 0)
 				{
 					writer.Write("/*@*/protected boolean processException/*@*//*#, delegate#*/(MIRORELException " + writer.NewVariableName("exr") + ", MIRORELIntContext ").Write(writer.NextContextVariable()).Write(") throws MIRORELException {").NewLine().IndentIn();
 					writer.Write("boolean ").Write(writer.NewVariableName("caughtEx")).Write(" = false").EndStatement();
 					writer.Write("/*##if !OFFICE365#*/").NewLine();
-					for (int index = 0; index < processErrorHandlers.v(); index++)
+					for (int index = 0; index < processErrorHandlers.Size(); index++)
 					{
-						((CatchBlock)processErrorHandlers.E(index)).AppendClause(writer);
+						((CatchBlock)processErrorHandlers.Get(index)).AppendClause(writer);
 					}
 					writer.Write("/*##endif#*/").NewLine();
 					// The generated handler reproduces HandleError: if no catch block caught the

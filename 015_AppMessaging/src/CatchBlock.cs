@@ -14,7 +14,7 @@ namespace App.Messaging
 			{
 				int num = 0;
 				this.codeFormat = new FormatString("*", this.node);
-				IReadable reader = this.node.ilr.j();
+				IReadable reader = this.node.ilr.Iterator();
 				while (reader.HasValue())
 				{
 					AttributeNode attribute = (AttributeNode)reader.GetValueObject();
@@ -53,7 +53,7 @@ namespace App.Messaging
 				{
 					try
 					{
-						IReadable reader = this.node.fw().j();
+						IReadable reader = this.node.fw().Iterator();
 						while (reader.HasValue())
 						{
 							IScriptBuilder builder = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ilx;
@@ -186,7 +186,7 @@ namespace App.Messaging
 			}).Write("{").NewLine().IndentIn();
 			builder.Write(builder.ResolveVariable("caughtEx")).Write(" = true").EndStatement();
 			builder.Write("try {").NewLine().IndentIn();
-			IReadable reader = this.node.fw().j();
+			IReadable reader = this.node.fw().Iterator();
 			while (reader.HasValue())
 			{
 				IScriptBuilder child = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ilx;

@@ -69,7 +69,7 @@ namespace App.Messaging {
 				return ;
 			// The entry count before loading is recorded so the check at the end can tell whether
 			// this call added any certificate.
-			int entryCount = this.Entries.v();
+			int entryCount = this.Entries.Size();
 			RegexMatchCursor match = PemKeyHelper.PemBlockRegex.d(text);
 			if (match.HasAnyMatch()) {
 				do {
@@ -162,11 +162,11 @@ namespace App.Messaging {
 					parser.FeedText(text);
 					ObjectList3 keys = new ObjectList3();
 					CollectXmlEntries(parser.RootNode, this.Password, this.Entries, keys);
-					if (this.Entries.v() <= 0 && keys.v() <= 0) {
+					if (this.Entries.Size() <= 0 && keys.Size() <= 0) {
 						throw new MailException(271, "Cannot open certificate store: XML encoding method is unknown.");
 					}
-					if (keys.v() > 0) {
-						Key = (KeyBase) keys.v(0);
+					if (keys.Size() > 0) {
+						Key = (KeyBase) keys.Get(0);
 					}
 				}
 				else {
@@ -191,7 +191,7 @@ namespace App.Messaging {
 			}
 			// A private key loaded with no certificate from this call gets a generated self-signed
 			// certificate, marked IsGenerated, so identity lookups still have an entry.
-			if (this.Entries.v() == entryCount && Key != null && Key.GetPrivateKey() != null) {
+			if (this.Entries.Size() == entryCount && Key != null && Key.GetPrivateKey() != null) {
 				StoreEntry generated = new StoreEntry();
 				generated.Certificate = CreateSelfSignedCertificate(Key);
 				StringUtilities.x(this.GetRawCertificate(generated.Certificate));
@@ -788,8 +788,8 @@ namespace App.Messaging {
 		/// </summary>
 		protected internal virtual CertificateInfo SelectIdentity(string name, string serialNumber, string subject, byte[] hash)		{
 			StoreEntry found = null;
-			for (int index = 0; index < this.Entries.v(); index++) {
-				StoreEntry entry = (StoreEntry) this.Entries.v(index);
+			for (int index = 0; index < this.Entries.Size(); index++) {
+				StoreEntry entry = (StoreEntry) this.Entries.Get(index);
 				// With both name and serial given, every entry is compared and the last match
 				// wins; the "serial" is compared case-insensitively against GetThumbprint.
 				// Otherwise "*" or an exact subject match stops the search, a substring match is
@@ -980,8 +980,8 @@ namespace App.Messaging {
 				return this.Key.GetPublicKey();
 			}
 			StoreEntry found = null;
-			for (int index = 0; index < this.Entries.v(); index++) {
-				StoreEntry entry = (StoreEntry) this.Entries.v(index);
+			for (int index = 0; index < this.Entries.Size(); index++) {
+				StoreEntry entry = (StoreEntry) this.Entries.Get(index);
 				if (subject.Equals("*")) {
 					found = entry;
 				}
@@ -1013,8 +1013,8 @@ namespace App.Messaging {
 			StoreEntry found = null;
 			byte[] keyBytes;
 			
-			for (int index = 0; index < this.Entries.v(); index++) {
-				StoreEntry entry = (StoreEntry) this.Entries.v(index);
+			for (int index = 0; index < this.Entries.Size(); index++) {
+				StoreEntry entry = (StoreEntry) this.Entries.Get(index);
 				if (subject.Equals("*")) {
 					found = entry;
 				}
@@ -1123,7 +1123,7 @@ namespace App.Messaging {
 		public virtual int GetKeyType()		{
 			if (this.Key == null)
 			{
-				if (this.Entries.v() > 0) {
+				if (this.Entries.Size() > 0) {
 					return - 1;
 				}
 				return 0;
@@ -1134,16 +1134,16 @@ namespace App.Messaging {
 		public virtual Certificate2[] GetCertificateChain(string alias)		{
 			ObjectList3 chain = new ObjectList3();
 			ExtendedCertificateOrCertificate certificate = null;
-			for (int index = 0; index < this.Entries.v(); index++) {
-				StoreEntry entry = (StoreEntry) this.Entries.v(index);
+			for (int index = 0; index < this.Entries.Size(); index++) {
+				StoreEntry entry = (StoreEntry) this.Entries.Get(index);
 				if (entry.Subject.Equals(alias)) {
 					certificate = entry.Certificate;
 				}
 			}
 			// An alias that matches no entry falls back to the first entry. The last entry whose
 			// Subject matches the alias is used.
-			if (certificate == null && this.Entries.v() > 0) {
-				certificate = ((StoreEntry) this.Entries.v(0)).Certificate;
+			if (certificate == null && this.Entries.Size() > 0) {
+				certificate = ((StoreEntry) this.Entries.Get(0)).Certificate;
 			}
 			
 			if (certificate != null) {
@@ -1162,8 +1162,8 @@ namespace App.Messaging {
 				return ;
 			}
 			
-			for (int index = 0; index < this.Entries.v(); index++) {
-				StoreEntry entry = (StoreEntry) this.Entries.v(index);
+			for (int index = 0; index < this.Entries.Size(); index++) {
+				StoreEntry entry = (StoreEntry) this.Entries.Get(index);
 				string entryName = GetIssuerName(entry.Certificate);
 				if (signerName.Equals(entryName)) {
 					Certificate2 signer = new Certificate2(StringUtilities.Z(this.GetRawCertificate(entry.Certificate), "CERTIFICATE"));
@@ -1184,8 +1184,8 @@ namespace App.Messaging {
 		}
 		
 		public virtual void  ExportCertificates(CertificateHandler handler)		{
-			for (int index = 0; index < this.Entries.v(); index++) {
-				StoreEntry entry = (StoreEntry) this.Entries.v(index);
+			for (int index = 0; index < this.Entries.Size(); index++) {
+				StoreEntry entry = (StoreEntry) this.Entries.Get(index);
 				handler.WriteRecordFlag(StringUtilities.Z(this.GetRawCertificate(entry.Certificate), "CERTIFICATE"), GetIssuerName(entry.Certificate), this.GetSubjectName(entry.Certificate), this.GetThumbprint(entry.Certificate), false);
 			}
 		}

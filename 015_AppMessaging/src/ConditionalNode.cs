@@ -78,7 +78,7 @@ namespace App.Messaging
 			keywordName = IfDefinition.GetNodeName(i);
 			elseNode = null;
 			int l = 0;
-			IReadable n = sourceNode.ilr.j();
+			IReadable n = sourceNode.ilr.Iterator();
 			while (n.HasValue())
 			{
 				AttributeNode u = (AttributeNode)n.GetValueObject();
@@ -126,7 +126,7 @@ namespace App.Messaging
 			i.SetStatusCode(sourceNode.V);
 			if (EvaluateCondition(i))
 			{
-				IReadable l = sourceNode.fw().j();
+				IReadable l = sourceNode.fw().Iterator();
 				while (l.HasValue())
 				{
 					IScriptBuilder n = (IScriptBuilder)((ElementNode)l.GetValueObject()).ilx;
@@ -374,7 +374,7 @@ namespace App.Messaging
 				i.CommentFormatted(sourceNode).NewLine();
 			}
 			EmitHeader(i);
-			IReadable l = sourceNode.fw().j();
+			IReadable l = sourceNode.fw().Iterator();
 			while (l.HasValue())
 			{
 				IScriptBuilder n = (IScriptBuilder)((ElementNode)l.GetValueObject()).ilx;

@@ -7,10 +7,10 @@ namespace App.Messaging
 		private void CollectItem(DataRecord record)
 		{
 			ObjectList3 names = record.ListAttrs(null, false);
-			string[] array = new string[names.v()];
-			for (int i = 0; i < names.v(); i++)
+			string[] array = new string[names.Size()];
+			for (int i = 0; i < names.Size(); i++)
 			{
-				array[i] = (string)names.E(i);
+				array[i] = (string)names.Get(i);
 			}
 			Array.Sort<string>(array);
 			bool flag = this.layout == 0;
@@ -66,9 +66,9 @@ namespace App.Messaging
 				}
 				else
 				{
-					for (int m = 0; m < this.columnKeys.v(); m++)
+					for (int m = 0; m < this.columnKeys.Size(); m++)
 					{
-						string text4 = (string)this.columnKeys.E(m);
+						string text4 = (string)this.columnKeys.Get(m);
 						this.rowText += this.PadColumn(this.JoinValues(record.GetAttrValues(text4, true)));
 					}
 				}
@@ -121,21 +121,21 @@ namespace App.Messaging
 			bool flag = values != null;
 			if (flag)
 			{
-				bool flag2 = values.v() == 1;
+				bool flag2 = values.Size() == 1;
 				if (flag2)
 				{
-					text = (string)values.E(0);
+					text = (string)values.Get(0);
 				}
 				else
 				{
-					for (int i = 0; i < values.v(); i++)
+					for (int i = 0; i < values.Size(); i++)
 					{
 						bool flag3 = i != 0;
 						if (flag3)
 						{
 							text += ",";
 						}
-						text += MirorelHelpers.EscapeChars((string)values.E(i), new char[]
+						text += MirorelHelpers.EscapeChars((string)values.Get(i), new char[]
 						{
 							','
 						}, '/');

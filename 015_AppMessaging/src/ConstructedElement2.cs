@@ -23,12 +23,12 @@ namespace App.Messaging
 		
 		public int GetChildCount()
 		{
-			return Children.v();
+			return Children.Size();
 		}
 		
 		public Asn1Element GetChild(int index)
 		{
-			return (Asn1Element) Children.v(index);
+			return (Asn1Element) Children.Get(index);
 		}
 
 		/// <summary>
@@ -40,7 +40,7 @@ namespace App.Messaging
 		{
 			while(!this.IsComplete) {
 				Asn1Element child;
-				int count = Children.v();
+				int count = Children.Size();
 				if(count > 0 && !GetChild(count-1).IsComplete) {
 					child = GetChild(count-1);
 				}

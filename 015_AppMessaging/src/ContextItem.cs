@@ -35,13 +35,13 @@ namespace App.Messaging
 			{
 				ObjectList3 names = record.p("*");
 				names.Sort();
-				for (int i = 0; i < names.v(); i++)
+				for (int i = 0; i < names.Size(); i++)
 				{
 					if (i != 0)
 					{
 						result = result + ",";
 					}
-					string attrName = (string)names.v(i);
+					string attrName = (string)names.Get(i);
 					// A multi-valued attribute is written with 1-based indexes. For example, two
 					// values of "a" become "a#1=x,a#2=y". Null values become "".
 					int count = record.Q(attrName);

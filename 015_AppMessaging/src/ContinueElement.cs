@@ -8,7 +8,7 @@ namespace App.Messaging
 		{
 			this.node = node;
 			this.tagName = ContinueElement.Definition.GetNodeName(node);
-			bool flag = node.ilr != null && node.ilr.v() != 0;
+			bool flag = node.ilr != null && node.ilr.Size() != 0;
 			if (flag)
 			{
 				throw new ScriptException(this.ToText(), this.ToText() + " should not have any attributes.", this.node);

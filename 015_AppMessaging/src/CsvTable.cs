@@ -46,7 +46,7 @@ namespace App.Messaging
 			return sortCriteria;
 		}
 		public bool HasRows() {
-			return GetParsedRows().v() > 0;
+			return GetParsedRows().Size() > 0;
 		}
 		public string GetColumnSeparator() {
 			return this.columnSeparator;
@@ -81,9 +81,9 @@ namespace App.Messaging
 		}
 		public ObjectList3 ProjectSelectedColumns() {
             ObjectList3 proj = new ObjectList3();
-            if (selectedColumns.v() > 0) {
-				for (int i = 0; i < selectedColumns.v(); i++) {
-					proj.Add(headers.v(CsvOperations.UnboxInt(selectedColumns.v(i))));
+            if (selectedColumns.Size() > 0) {
+				for (int i = 0; i < selectedColumns.Size(); i++) {
+					proj.Add(headers.Get(CsvOperations.UnboxInt(selectedColumns.Get(i))));
 				}
 			} else {
 				return headers;
@@ -99,18 +99,18 @@ namespace App.Messaging
 			}
 			ObjectList3 result = new ObjectList3();
 			PropertyMap map = new PropertyMap();
-			if (filters.v() > 0) {
+			if (filters.Size() > 0) {
 				if (HasHeader()) {
 					for (int j = 0; j < GetHeaderRowCount(); j++) {
-						result.Add(rows.v(j));
+						result.Add(rows.Get(j));
 					}
 				}
-                for (int i = GetHeaderRowCount(); i < rows.v(); i++) {
-					ObjectList3 row = (ObjectList3) rows.v(i);
+                for (int i = GetHeaderRowCount(); i < rows.Size(); i++) {
+					ObjectList3 row = (ObjectList3) rows.Get(i);
 					bool match = true;
-					for (int j = 0; j < filters.v(); j++) {
-						FilterCriterion2 cri = (FilterCriterion2) filters.v(j);
-						match = cri.Matches((string) row.v(cri.GetColumnIndex()), map);
+					for (int j = 0; j < filters.Size(); j++) {
+						FilterCriterion2 cri = (FilterCriterion2) filters.Get(j);
+						match = cri.Matches((string) row.Get(cri.GetColumnIndex()), map);
 						if (!match) {
 							break;
 						}
@@ -120,49 +120,49 @@ namespace App.Messaging
 					}
 				}
 			} else {
-				result.c(rows);
+				result.AddAll(rows);
 			}
-			if (result.v() - GetHeaderRowCount() > 1 && sortCriteria.v() > 0) {
-				for (int row = result.v(), start = GetHeaderRowCount(); start <= row - 1 - GetHeaderRowCount(); start++) {
+			if (result.Size() - GetHeaderRowCount() > 1 && sortCriteria.Size() > 0) {
+				for (int row = result.Size(), start = GetHeaderRowCount(); start <= row - 1 - GetHeaderRowCount(); start++) {
 					for (int i = row - 1; i > start; i--) {
-						for (int j = 0; j < sortCriteria.v(); j++) {
-							SortCriterion csort = (SortCriterion) sortCriteria.v(j);
-							String row1 = (string) ((ObjectList3) result.v(i)).v(csort.GetColumnIndex());						
-							string row2 = (string) ((ObjectList3) result.v(i-1)).v(csort.GetColumnIndex());
+						for (int j = 0; j < sortCriteria.Size(); j++) {
+							SortCriterion csort = (SortCriterion) sortCriteria.Get(j);
+							String row1 = (string) ((ObjectList3) result.Get(i)).Get(csort.GetColumnIndex());						
+							string row2 = (string) ((ObjectList3) result.Get(i-1)).Get(csort.GetColumnIndex());
 							int comres = CsvOperations.CompareValues(row1, row2, map);
 							if (comres != 0) {
 								if (!((csort.IsAscending() && comres < 0) || (!csort.IsAscending() && comres > 0))) {
 									break;
 								}
-								ObjectList3 tmp = (ObjectList3) result.v(i);
-								result.i(result.v(i-1), i);
-								result.i(tmp, i-1);
+								ObjectList3 tmp = (ObjectList3) result.Get(i);
+								result.SetAt(result.Get(i-1), i);
+								result.SetAt(tmp, i-1);
 								break;
 							}
 						}
 					}
 				}
 			}
-			if (result.v() > GetHeaderRowCount() && selectedColumns.v() > 0) {
-				for (int i = 0; i < result.v(); i++) {
+			if (result.Size() > GetHeaderRowCount() && selectedColumns.Size() > 0) {
+				for (int i = 0; i < result.Size(); i++) {
 					ObjectList3 details = new ObjectList3();
-					for (int j = 0; j < selectedColumns.v(); j++) {
-						details.Add (((ObjectList3) result.v(i)).v(CsvOperations.UnboxInt(selectedColumns.v(j))));
+					for (int j = 0; j < selectedColumns.Size(); j++) {
+						details.Add (((ObjectList3) result.Get(i)).Get(CsvOperations.UnboxInt(selectedColumns.Get(j))));
 					}
-					result.i(details, i);
+					result.SetAt(details, i);
 				}
 			}
 			if (fromRow != 0) {
-				if (fromRow < 0 || fromRow >= result.v() - GetHeaderRowCount()) {
+				if (fromRow < 0 || fromRow >= result.Size() - GetHeaderRowCount()) {
                     return null;
 				}
                 for (int i = GetHeaderRowCount(); i < GetHeaderRowCount() + fromRow; i++) {
-					result.u(GetHeaderRowCount());
+					result.RemoveItemAt(GetHeaderRowCount());
 				}
 			}
-			if (maxRows > -1 && maxRows < result.v() - GetHeaderRowCount()) {
-				while (maxRows < result.v() - GetHeaderRowCount()) {
-					result.u(result.v() - 1);
+			if (maxRows > -1 && maxRows < result.Size() - GetHeaderRowCount()) {
+				while (maxRows < result.Size() - GetHeaderRowCount()) {
+					result.RemoveItemAt(result.Size() - 1);
 				}
 			} else if (maxRows < -1) {
 				return null;
@@ -177,14 +177,14 @@ namespace App.Messaging
 		}
 		private ObjectList3 BuildHeaders(ObjectList3 m) {
             ObjectList3 headers = new ObjectList3();
-			if (m.v() <= 0) {
+			if (m.Size() <= 0) {
 				return headers;
 			}
 			PropertyMap num_map = new PropertyMap();
-            for (int i = 0; i < ((ObjectList3)m.v(0)).v(); i++) {
+            for (int i = 0; i < ((ObjectList3)m.Get(0)).Size(); i++) {
 				String name;
 				if (HasHeader()) {
-					String orig_name = (string)((ObjectList3) m.v(GetHeaderRowCount() - 1)).v(i);
+					String orig_name = (string)((ObjectList3) m.Get(GetHeaderRowCount() - 1)).Get(i);
 					name = CsvOperations.IsEmpty(orig_name)
                             ? ("c" + (i + 1))
                             : orig_name;
@@ -238,15 +238,15 @@ namespace App.Messaging
 					buf.Remove(buf.Length-dlen, dlen);
 					row.Add(buf.ToString());
 					list.Add(row);
-					maxLength = System.Math.Max(maxLength, row.v());
+					maxLength = System.Math.Max(maxLength, row.Size());
 					row = new ObjectList3(maxLength);
 					buf.Length = 0;
 					continue;
 				}
 			}
-			for (int i=0; i<list.v(); i++) {
-				ObjectList3 rw = (ObjectList3) list.v(i);
-				while (rw.v() < maxLength) {
+			for (int i=0; i<list.Size(); i++) {
+				ObjectList3 rw = (ObjectList3) list.Get(i);
+				while (rw.Size() < maxLength) {
 					rw.Add(null);
 				}
 			}
@@ -279,16 +279,16 @@ namespace App.Messaging
 				} else if (!quotes && ch == delim) {
 					row.Add(buf.ToString());
 					list.Add(row);
-					maxLength = System.Math.Max(maxLength, row.v());
+					maxLength = System.Math.Max(maxLength, row.Size());
 					row = new ObjectList3(maxLength);
 					buf.Length = 0;
 				} else {
 					buf.Append(ch);
 				}
 			}
-			for (int i=0; i<list.v(); i++) {
-				ObjectList3 rw = (ObjectList3) list.v(i);
-				while (rw.v() < maxLength) {
+			for (int i=0; i<list.Size(); i++) {
+				ObjectList3 rw = (ObjectList3) list.Get(i);
+				while (rw.Size() < maxLength) {
 					rw.Add(null);
 				}
 			}

@@ -16,15 +16,15 @@ namespace App.Messaging
 			{
 				this.columnNames = session.ListAttrs(null, false);
 			}
-			bool flag2 = this.columnNames.v() > 0;
+			bool flag2 = this.columnNames.Size() > 0;
 			if (flag2)
 			{
 				this.columnNames.Sort();
 			}
 			bool flag3 = true;
-			for (int i = 0; i < this.columnNames.v(); i++)
+			for (int i = 0; i < this.columnNames.Size(); i++)
 			{
-				string text = (string)this.columnNames.E(i);
+				string text = (string)this.columnNames.Get(i);
 				ConnectionOptions option = MirorelHelpers.ParseMirorelName(text);
 				bool flag4 = option != null;
 				if (flag4)
@@ -68,14 +68,14 @@ namespace App.Messaging
 		private string BuildRow(DataRecord session)
 		{
 			TextBuilder builder = new TextBuilder();
-			for (int i = 0; i < this.columns.v(); i++)
+			for (int i = 0; i < this.columns.Size(); i++)
 			{
 				bool flag = i != 0;
 				if (flag)
 				{
 					builder.RCa(this.delimiter);
 				}
-				string field = (string)this.columns.E(i);
+				string field = (string)this.columns.Get(i);
 				string s = this.FormatField(session, field);
 				builder.RCa(s);
 			}
@@ -190,21 +190,21 @@ namespace App.Messaging
 			bool flag = values != null;
 			if (flag)
 			{
-				bool flag2 = values.v() == 1;
+				bool flag2 = values.Size() == 1;
 				if (flag2)
 				{
-					text = (string)values.E(0);
+					text = (string)values.Get(0);
 				}
 				else
 				{
-					for (int i = 0; i < values.v(); i++)
+					for (int i = 0; i < values.Size(); i++)
 					{
 						bool flag3 = i != 0;
 						if (flag3)
 						{
 							text += " ";
 						}
-						text += (string)values.E(i);
+						text += (string)values.Get(i);
 					}
 				}
 			}

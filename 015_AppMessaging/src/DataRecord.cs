@@ -68,11 +68,11 @@ namespace App.Messaging
 			if (deep)
 			{
 				ObjectList3 values = copy.attrs.GetValues();
-				for (int index = 0; index < values.v(); index++)
+				for (int index = 0; index < values.Size(); index++)
 				{
-					if (values.v(index) is ObjectList3)
+					if (values.Get(index) is ObjectList3)
 					{
-						values.i(new ObjectList3((ObjectList3)values.v(index)), index);
+						values.SetAt(new ObjectList3((ObjectList3)values.Get(index)), index);
 					}
 				}
 			}
@@ -222,9 +222,9 @@ namespace App.Messaging
 				visiting = true;
 				try
 				{
-					for (int index = 0; index < links.v(); index++)
+					for (int index = 0; index < links.Size(); index++)
 					{
-						string value = ((DataRecord)links.v(index)).GetAttr(name, true);
+						string value = ((DataRecord)links.Get(index)).GetAttr(name, true);
 						if (value != null)
 						{
 							return value;
@@ -254,13 +254,13 @@ namespace App.Messaging
 			ObjectList3 values = GetAttrValues(fullName, recursive);
 			if (name.Port == -1)
 			{
-				return "" + (values == null ? 0 : values.v());
+				return "" + (values == null ? 0 : values.Size());
 			}
-			if (values == null || values.v() < name.Port)
+			if (values == null || values.Size() < name.Port)
 			{
 				return null;
 			}
-			return (string)values.v(name.Port - 1);
+			return (string)values.Get(name.Port - 1);
 		}
 
 		public string GetString(string name, bool recursive)
@@ -314,11 +314,11 @@ namespace App.Messaging
 		public virtual string GetValueAt(string name, bool recursive, int position)
 		{
 			ObjectList3 values = GetAttrValues(name, recursive);
-			if (values == null || position < 1 || position > values.v())
+			if (values == null || position < 1 || position > values.Size())
 			{
 				return null;
 			}
-			return (string)values.v(position - 1);
+			return (string)values.Get(position - 1);
 		}
 
 		public string E(string name, int position)
@@ -351,9 +351,9 @@ namespace App.Messaging
 				visiting = true;
 				try
 				{
-					for (int index = 0; index < links.v(); index++)
+					for (int index = 0; index < links.Size(); index++)
 					{
-						values = ((DataRecord)links.v(index)).GetAttrValues(name, true);
+						values = ((DataRecord)links.Get(index)).GetAttrValues(name, true);
 						if (values != null)
 						{
 							return values;
@@ -381,7 +381,7 @@ namespace App.Messaging
 		public virtual int CountValues(string name, bool recursive)
 		{
 			ObjectList3 values = GetAttrValues(name, recursive);
-			return values == null ? 0 : values.v();
+			return values == null ? 0 : values.Size();
 		}
 
 		public int Q(string name)
@@ -444,9 +444,9 @@ namespace App.Messaging
 				visiting = true;
 				try
 				{
-					for (int index = 0; index < links.v(); index++)
+					for (int index = 0; index < links.Size(); index++)
 					{
-						foreach (object name in ((DataRecord)links.v(index)).ListAttrs(pattern, true))
+						foreach (object name in ((DataRecord)links.Get(index)).ListAttrs(pattern, true))
 						{
 							if (!result.Contains(name))
 							{
@@ -583,9 +583,9 @@ namespace App.Messaging
 				names.Add(name);
 				attrs.RemoveNames(names);
 			}
-			else if (values.v() == 1)
+			else if (values.Size() == 1)
 			{
-				attrs.SetValue(name, values.v(0));
+				attrs.SetValue(name, values.Get(0));
 			}
 			else
 			{
@@ -789,7 +789,7 @@ namespace App.Messaging
 			object value = attrs.GetValueAt(index);
 			if (value is ObjectList3)
 			{
-				return ((ObjectList3)value).v();
+				return ((ObjectList3)value).Size();
 			}
 			return value == null ? 0 : 1;
 		}
@@ -821,11 +821,11 @@ namespace App.Messaging
 				list = new ObjectList3();
 				list.Add(current);
 			}
-			while (list.v() <= position)
+			while (list.Size() <= position)
 			{
 				list.Add(null);
 			}
-			list.B(position, value);
+			list.Set(position, value);
 			attrs.SetValueAt(list, index);
 		}
 

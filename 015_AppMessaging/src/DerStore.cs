@@ -140,9 +140,9 @@ namespace App.Messaging
 		/// </summary>
 		private string GetBagAttribute(ObjectList3 attributes, string oid)
 		{
-			for (int i = 0; i < attributes.v(); i++)
+			for (int i = 0; i < attributes.Size(); i++)
 			{
-				BagAttribute2 attribute = (BagAttribute2)attributes.v(i);
+				BagAttribute2 attribute = (BagAttribute2)attributes.Get(i);
 				if ((attribute.p.h).Equals(oid))
 				{
 					Asn1Element value = attribute.S.j(0);
@@ -333,9 +333,9 @@ namespace App.Messaging
 		}
 		private KeyBag FindKeyBag(string alias)
 		{
-			for (int i = 0; i < keyBags.v(); i++)
+			for (int i = 0; i < keyBags.Size(); i++)
 			{
-				KeyBag keyBag = (KeyBag)keyBags.v(i);
+				KeyBag keyBag = (KeyBag)keyBags.Get(i);
 				if ((keyBag.alias).Equals(alias))
 				{
 					return keyBag;
@@ -425,9 +425,9 @@ namespace App.Messaging
 		/// </summary>
 		public override int GetKeyType()
 		{
-			if (keyBags.v() > 0)
+			if (keyBags.Size() > 0)
 			{
-				ShroudedKeyBag encryptedKey = ((KeyBag)keyBags.v(0)).encryptedKey;
+				ShroudedKeyBag encryptedKey = ((KeyBag)keyBags.Get(0)).encryptedKey;
 				byte[] array = null;
 				string text = encryptedKey.U.c.h;
 				Asn1Element parameters = encryptedKey.U.o;

@@ -35,10 +35,10 @@ namespace App.Messaging
 		{
 			writer.Write(node.x());
 			writer.Write(node.fL());
-			writer.Write(node.ilr.v());
-			for (int index = 0; index < node.ilr.v(); index++)
+			writer.Write(node.ilr.Size());
+			for (int index = 0; index < node.ilr.Size(); index++)
 			{
-				AttributeNode attribute = (AttributeNode)node.ilr.E(index);
+				AttributeNode attribute = (AttributeNode)node.ilr.Get(index);
 				string prefix = attribute.Q();
 				writer.Write(string.IsNullOrEmpty(prefix) ? attribute.r() : prefix + ":" + attribute.r());
 				writer.Write(attribute.g() ?? "");

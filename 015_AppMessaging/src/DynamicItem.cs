@@ -67,12 +67,12 @@ namespace App.Messaging
 		}
 		public override void SetAttrValues(string name, ObjectList3 values)
 		{
-			if (values != null && values.v() > 0)
+			if (values != null && values.Size() > 0)
 			{
 				try
 				{
 					// Only the first value is written; any further values are ignored.
-					WriteAttr(name, (string)(values.E(0)));
+					WriteAttr(name, (string)(values.Get(0)));
 				}
 				catch (Exception)
 				{

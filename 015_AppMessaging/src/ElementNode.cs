@@ -127,9 +127,9 @@ namespace App.Messaging
 		{
 			if (y != null)
 			{
-				for (int index = 0; index < y.v(); index++)
+				for (int index = 0; index < y.Size(); index++)
 				{
-					NamespaceEntry entry = (NamespaceEntry)y.E(index);
+					NamespaceEntry entry = (NamespaceEntry)y.Get(index);
 					if (entry.g().Equals(prefix))
 						return entry.y();
 				}
@@ -148,9 +148,9 @@ namespace App.Messaging
 				prefix = attributeName.Substring(0, colon);
 				attributeName = attributeName.Substring(colon + 1);
 			}
-			for (int index = 0; index < ilr.v(); index++)
+			for (int index = 0; index < ilr.Size(); index++)
 			{
-				AttributeNode attribute = (AttributeNode)ilr.E(index);
+				AttributeNode attribute = (AttributeNode)ilr.Get(index);
 				if (prefix.Length > 0 && !attribute.iln.Equals(prefix))
 					continue;
 				if (attribute.Q().Equals(attributeName) && attribute.g().Equals(attributeValue))

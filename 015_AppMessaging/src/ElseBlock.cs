@@ -28,7 +28,7 @@ namespace App.Messaging
 				throw new ScriptException(ToText(), ToText() + " can not be used here.", node);
 			}
 
-			if (element.ilr != null && element.ilr.v() != 0)
+			if (element.ilr != null && element.ilr.Size() != 0)
 			{
 				throw new ScriptException(ToText(), ToText() + " should not have any attributes.", node);
 			}
@@ -38,7 +38,7 @@ namespace App.Messaging
 			context.NotifyObserver();
 			// Children are run in document order; child elements without an operation are skipped.
 			context.SetStatusCode(this.node.V);
-			IReadable children = node.fw().j();
+			IReadable children = node.fw().Iterator();
 			while (children.HasValue())
 			{
 				IScriptBuilder child = (IScriptBuilder)(((ElementNode)(children.GetValueObject())).ilx);
@@ -67,7 +67,7 @@ namespace App.Messaging
 		private void WriteBlock(DefaultCodeBuilder builder)
 		{
 			builder.Comment(this.ToText()).NewLine();
-			IReadable children = node.fw().j();
+			IReadable children = node.fw().Iterator();
 			while (children.HasValue())
 			{
 				IScriptBuilder child = (IScriptBuilder)(((ElementNode)(children.GetValueObject())).ilx);

@@ -15,7 +15,7 @@ namespace App.Messaging
 			elseNode = null;
 			int l = 0;
 			string n = null;
-			IReadable o = sourceNode.ilr.j();
+			IReadable o = sourceNode.ilr.Iterator();
 			while (o.HasValue())
 			{
 				AttributeNode w = (AttributeNode)o.GetValueObject();

@@ -159,17 +159,17 @@ namespace App.Messaging
             while (qIResultSet.Next())
             {
                 dataRow = new ObjectList3(stringIntHashTable.u());
-                dataRow.k(stringIntHashTable.u());
+                dataRow.SetSize(stringIntHashTable.u());
                 workItem.SetHashtable(stringIntHashTable);
 
                 for (int j = 0; j < metadata.Length; j++)
                 {
                     string value = (string)qIResultSet.GetValue(j, 16);
-                    dataRow.B(j, value);
+                    dataRow.Set(j, value);
                 }
                 if (!flag && this.m_sToken != null)
                 {
-                    dataRow.B((int)stringIntHashTable.c("rows@next"), this.m_sToken);
+                    dataRow.Set((int)stringIntHashTable.c("rows@next"), this.m_sToken);
                     flag = true;
                 }
                 workItem.SetArrayList(dataRow);
@@ -179,7 +179,7 @@ namespace App.Messaging
             qIResultSet.Close();
             if (!flag && this.m_sToken != null && dataRow != null)
             {
-                dataRow.B((int)stringIntHashTable.c("rows@next"), this.m_sToken);
+                dataRow.Set((int)stringIntHashTable.c("rows@next"), this.m_sToken);
             }
         }
 

@@ -13,7 +13,7 @@ namespace App.Messaging
 			sourceNode = i;
 			keywordName = ExistDefinition.GetNodeName(i);
 			elseNode = null;
-			IReadable l = sourceNode.ilr.j();
+			IReadable l = sourceNode.ilr.Iterator();
 			while (l.HasValue())
 			{
 				AttributeNode p = (AttributeNode)l.GetValueObject();

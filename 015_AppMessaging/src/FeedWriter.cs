@@ -92,9 +92,9 @@ namespace App.Messaging
 			UseRawNames = SelectMap.u() <= 0 && FeedWriterBase.HasWildcardSelect(base.CurrentResourceType);
 			if (base.CurrentResourceType != null && !UseRawNames)
 			{
-				for (int index = 0; index < base.CurrentResourceType.Attributes.v(); index++)
+				for (int index = 0; index < base.CurrentResourceType.Attributes.Size(); index++)
 				{
-					QueryOptions attribute = (QueryOptions)base.CurrentResourceType.Attributes.v(index);
+					QueryOptions attribute = (QueryOptions)base.CurrentResourceType.Attributes.Get(index);
 					string alias = attribute.Alias;
 					string hint = attribute.Hint;
 					if (StringUtil.IsNullOrEmpty(hint))
@@ -613,7 +613,7 @@ namespace App.Messaging
 				entryBuffer.RCa(FeedWriterBase.Indent5).RCa("<link rel=\"self\" ");
 				entryBuffer.RCa("title=\"").RCa(relationName).RCa("\" href=\"").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa(KeyBuffer.ToString()).RCa("/").RCa(relationTable).RCa("\"/>\n");
 				ObjectList3 columns = settings.p(prefix + ":*");
-				if (columns.v() > 0)
+				if (columns.Size() > 0)
 				{
 					int count = StringUtil.ParseInt(record.Get(prefix + "_count"), 0);
 					if (StringUtil.ParseInt(relationType) == 1)
@@ -665,9 +665,9 @@ namespace App.Messaging
 						}
 						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent).RCa("<content type=\"application/xml\">\n");
 						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent2).RCa("<m:properties>\n");
-						for (int column = 0; column < columns.v(); column++)
+						for (int column = 0; column < columns.Size(); column++)
 						{
-							string columnKey = columns.v(column).ToString();
+							string columnKey = columns.Get(column).ToString();
 							if (columnKey.StartsWith(prefix + ":"))
 							{
 								string elementName = settings.Get(columnKey);
@@ -716,7 +716,7 @@ namespace App.Messaging
 			}
 			entryBuffer.RCa(FeedWriterBase.Indent2).RCa("<content type=\"application/xml\">\n");
 			entryBuffer.RCa(FeedWriterBase.Indent3).RCa("<m:properties>\n");
-			IReadable names = UseRawNames ? record.p((string)null).j() : FieldMap.y();
+			IReadable names = UseRawNames ? record.p((string)null).Iterator() : FieldMap.y();
 			while (names.HasValue())
 			{
 				string name = (string)names.GetValueObject();

@@ -8,7 +8,7 @@ namespace App.Messaging {
             if (this.HeaderWritten) {
                 this.WriteRootEnd();
             }
-            if ((base.CurrentResourceType == null || (base.CurrentResourceType.Outputs.v() <= 0))) {
+            if ((base.CurrentResourceType == null || (base.CurrentResourceType.Outputs.Size() <= 0))) {
                 this.SetResponseStatus(204);
             }
             this.FlushOutput(context);
@@ -40,8 +40,8 @@ namespace App.Messaging {
                         + (typeName + ">\r\n"))));
             if (FeedWriterBase.HasWildcardSelect(base.CurrentResourceType)) {
                 ObjectList3 names = record.ListAttrs("*", false);
-                for (int i = 0; (i < names.v()); i++) {
-                    string name = ((string)(names.v(i)));
+                for (int i = 0; (i < names.Size()); i++) {
+                    string name = ((string)(names.Get(i)));
                     if ((name.EndsWith("@type") == false)) {
                         string value = record.Get(name);
                         if ((value != null)) {
@@ -59,8 +59,8 @@ namespace App.Messaging {
                 }
             }
             else {
-                for (int i = 0; (i < base.CurrentResourceType.Outputs.v()); i++) {
-                    string alias = ((QueryOptions)(base.CurrentResourceType.Outputs.v(i))).Alias;
+                for (int i = 0; (i < base.CurrentResourceType.Outputs.Size()); i++) {
+                    string alias = ((QueryOptions)(base.CurrentResourceType.Outputs.Get(i))).Alias;
                     string value = record.Get(alias);
                     if ((value != null)) {
                         OutputBuffer.RCa((FeedWriterBase.Indent2 + ("<" 
@@ -100,8 +100,8 @@ namespace App.Messaging {
                         + (this.TitleValue + "Output)"))));
             if ((this.CurrentResourceType != null)) {
                 this.FieldMap.Clear();
-                for (int i = 0; (i < this.CurrentResourceType.Outputs.v()); i++) {
-                    QueryOptions option = ((QueryOptions)(this.CurrentResourceType.Outputs.v(i)));
+                for (int i = 0; (i < this.CurrentResourceType.Outputs.Size()); i++) {
+                    QueryOptions option = ((QueryOptions)(this.CurrentResourceType.Outputs.Get(i)));
                     string key = option.Alias;
                     string name = option.Hint;
                     if (StringUtil.IsNullOrEmpty(name)) {
@@ -116,7 +116,7 @@ namespace App.Messaging {
             if (((this.StatusWritten == false) 
                         && (this.CurrentResourceType != null))) {
                 if ((((this.CurrentResourceType.Outputs == null) 
-                            || (this.CurrentResourceType.Outputs.v() == 0)) 
+                            || (this.CurrentResourceType.Outputs.Size() == 0)) 
                             && (this.RowCount <= 0))) {
                     DataRecord response = context.GetItemByKey("_response");
                     if ((response != null)) {
@@ -253,7 +253,7 @@ namespace App.Messaging {
                 string table = record.E("relationship:table", i);
                 string relationType = record.E("relationship:type", i);
                 ObjectList3 columns = parameters.p((prefix + ":*"));
-                if ((columns.v() > 0)) {
+                if ((columns.Size() > 0)) {
                     int count = StringUtil.ParseInt(record.Get((prefix + "_count")), 0);
                     if ((StringUtil.ParseInt(relationType) == 1)) {
                         count = 1;
@@ -262,11 +262,11 @@ namespace App.Messaging {
                         this.WriteSeparator();
                     }
                     OutputBuffer.RCa("\"").RCa(relationName).RCa("\": [");
-                    string[] columnKeys = new string[columns.v()];
-                    string[] columnNames = new string[columns.v()];
-                    string[] columnTypes = new string[columns.v()];
-                    for (int col = 0; (col < columns.v()); col++) {
-                        string column = columns.v(col).ToString();
+                    string[] columnKeys = new string[columns.Size()];
+                    string[] columnNames = new string[columns.Size()];
+                    string[] columnTypes = new string[columns.Size()];
+                    for (int col = 0; (col < columns.Size()); col++) {
+                        string column = columns.Get(col).ToString();
                         if (column.StartsWith((prefix + ":"))) {
                             columnKeys[col] = column;
                             columnNames[col] = parameters.GetAttr(column, true);
@@ -288,11 +288,11 @@ namespace App.Messaging {
                                             + table)), key);
                             this.WriteSeparator();
                         }
-                        for (int col = 0; (col < columns.v()); col++) {
+                        for (int col = 0; (col < columns.Size()); col++) {
                             if (columnKeys[col] != null) {
                                 this.WriteProperty(columnNames[col], columnTypes[col], record.Get((columnKeys[col] + ("_" 
                                                     + row))));
-                                if ((col < (columns.v() - 1))) {
+                                if ((col < (columns.Size() - 1))) {
                                     this.WriteSeparator();
                                 }
                             }
@@ -311,7 +311,7 @@ namespace App.Messaging {
             bool separatorNeeded = false;
             IReadable fields;
             if ((this.UseRawNames == true)) {
-                fields = record.ListAttrs(null, false).j();
+                fields = record.ListAttrs(null, false).Iterator();
             }
             else {
                 fields = FieldMap.y();
@@ -338,7 +338,7 @@ namespace App.Messaging {
                 if ((this.UseRawNames == false)) {
                     field = mapping.Name;
                 }
-                this.WriteProperty(field, fieldType, ((values == null) ? null : ((string)(values.E(0)))));
+                this.WriteProperty(field, fieldType, ((values == null) ? null : ((string)(values.Get(0)))));
                 separatorNeeded = true;
             }
             if ((this.FormatAsEntry && (ProtocolVersion <= FeedWriterBase.Version2))) {

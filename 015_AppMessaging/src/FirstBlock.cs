@@ -13,7 +13,7 @@ namespace App.Messaging
 			{
 				throw new ScriptException(ToText(), ToText() + " can only be within " + KeywordMatcher.Qualify(ToText(), "call") + " or " + KeywordMatcher.Qualify(ToText(), "enum") + ".", node);
 			}
-			if ((e.ilr != null) && (e.ilr.v() != 0))
+			if ((e.ilr != null) && (e.ilr.Size() != 0))
 			{
 				throw new ScriptException(ToText(), ToText() + " should not have any attributes.", node);
 			}
@@ -23,7 +23,7 @@ namespace App.Messaging
 		{
 			e.NotifyObserver();
 			e.SetStatusCode(node.V);
-			IReadable i = node.fw().j();
+			IReadable i = node.fw().Iterator();
 			while (i.HasValue())
 			{
 				IScriptBuilder g = (IScriptBuilder)((ElementNode)i.GetValueObject()).ilx;
@@ -52,7 +52,7 @@ namespace App.Messaging
 		private void AppendChildren(DefaultCodeBuilder e)
 		{
 			e.Comment(ToText()).NewLine();
-			IReadable i = node.fw().j();
+			IReadable i = node.fw().Iterator();
 			while (i.HasValue())
 			{
 				IScriptBuilder g = (IScriptBuilder)((ElementNode)i.GetValueObject()).ilx;

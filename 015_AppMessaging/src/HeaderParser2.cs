@@ -31,17 +31,17 @@ namespace App.Messaging
 
 		public int HeaderCount()
 		{
-			return headerList.v();
+			return headerList.Size();
 		}
 
 		public string GetHeaderName(int idx)
 		{
-			return ((HeaderEntry2)headerList.E(idx)).j();
+			return ((HeaderEntry2)headerList.Get(idx)).j();
 		}
 
 		public string GetHeaderValue(int idx)
 		{
-			return ((HeaderEntry2)headerList.E(idx)).Q();
+			return ((HeaderEntry2)headerList.Get(idx)).Q();
 		}
 
 		public void Parse()
@@ -188,13 +188,13 @@ namespace App.Messaging
 						// An empty name, as in ":value", passes the value to the last header
 						// already in the list; with an empty list it is kept as a header with
 						// an empty name.
-						if (name.Length == 0 && targetVector.v() > 0)
+						if (name.Length == 0 && targetVector.Size() > 0)
 						{
-							((HeaderEntry2) targetVector.B()).j(value);
+							((HeaderEntry2) targetVector.GetLast()).j(value);
 						}
 						else
 						{
-							targetVector.g(new HeaderEntry2(name, value));
+							targetVector.Append(new HeaderEntry2(name, value));
 						}
 					}
 				}
@@ -205,9 +205,9 @@ namespace App.Messaging
 		{
 			// returns entire headers as a single string, formatted to suit HTTP packet.
 			string r = "";
-			for (int i = 0; i < headers.v(); i++)
+			for (int i = 0; i < headers.Size(); i++)
 			{
-				HeaderEntry2 header = (HeaderEntry2) headers.E(i);
+				HeaderEntry2 header = (HeaderEntry2) headers.Get(i);
 				if (header.j().Length > 0)
 				{
 					// Headers with an empty name are written as value only, without a colon.
@@ -221,9 +221,9 @@ namespace App.Messaging
 		public static bool ContainsHeader(ObjectList3 headers, string HeaderName)
 		{
 			// Check if a header exists
-			for (int i = 0; i < headers.v(); i++)
+			for (int i = 0; i < headers.Size(); i++)
 			{
-				if (((HeaderEntry2) headers.E(i)).v(HeaderName))
+				if (((HeaderEntry2) headers.Get(i)).v(HeaderName))
 				{
 					return true;
 				}
@@ -238,9 +238,9 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			for (int i = 0; i < headers.v(); i++)
+			for (int i = 0; i < headers.Size(); i++)
 			{
-				HeaderEntry2 aHeader = (HeaderEntry2) headers.E(i);
+				HeaderEntry2 aHeader = (HeaderEntry2) headers.Get(i);
 				if (aHeader.v(HeaderName))
 				{
 					return aHeader;

@@ -26,13 +26,13 @@ namespace App.Messaging
 			{
 				allColumns = u.ListAttrs(null, false);
 			}
-			if (allColumns.v() > 0)
+			if (allColumns.Size() > 0)
 			{
 				allColumns.Sort();
 			}
-			for (int ag = 0; ag < allColumns.v(); ag++)
+			for (int ag = 0; ag < allColumns.Size(); ag++)
 			{
-				string ak = (string)allColumns.E(ag);
+				string ak = (string)allColumns.Get(ag);
 				ConnectionOptions al = MirorelHelpers.ParseMirorelName(ak);
 				if (al != null)
 				{
@@ -58,9 +58,9 @@ namespace App.Messaging
 		{
 			StringBuilder ae = new StringBuilder();
 			ae.Append("<tr>");
-			for (int ag = 0; (columns != null) && (ag < columns.v()); ag++)
+			for (int ag = 0; (columns != null) && (ag < columns.Size()); ag++)
 			{
-				String ak = (string)columns.E(ag);
+				String ak = (string)columns.Get(ag);
 				string al = GetCellValue(u, ak);
 				ae.Append("<td>").Append(StringUtil.HtmlEncode(al)).Append("</td>");
 			}
@@ -180,20 +180,20 @@ namespace App.Messaging
 			string ae = "";
 			if (u != null)
 			{
-				if (u.v() == 1)
+				if (u.Size() == 1)
 				{
-					ae = MirorelHelpers.XmlEncode((string)u.E(0));
+					ae = MirorelHelpers.XmlEncode((string)u.Get(0));
 				}
 				else
 				{
-					for (int ag = 0; ag < u.v(); ag++)
+					for (int ag = 0; ag < u.Size(); ag++)
 					{
 						if (ag != 0)
 						{
 							ae = ae + ",";
 						}
 
-						ae = ae + MirorelHelpers.EscapeChars((string)u.E(ag), new char[] { ',' }, '/');
+						ae = ae + MirorelHelpers.EscapeChars((string)u.Get(ag), new char[] { ',' }, '/');
 					}
 				}
 			}

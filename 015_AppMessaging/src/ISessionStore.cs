@@ -87,9 +87,9 @@ namespace App.Messaging
 			{
 				PlatformUtils.SetEntry((IDictionary)sessions, (object)oldest.ToText(), (object)null);
 			}
-			for (int i = 0; i < expired.v(); i++)
+			for (int i = 0; i < expired.Size(); i++)
 			{
-				PlatformUtils.SetEntry((IDictionary)sessions, expired.v(i), (object)null);
+				PlatformUtils.SetEntry((IDictionary)sessions, expired.Get(i), (object)null);
 			}
 		}
 	}

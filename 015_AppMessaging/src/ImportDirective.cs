@@ -16,7 +16,7 @@ namespace App.Messaging
             OperationFactory.CreateOperation(node.fx());
             // Each attribute must be lib, prefix or ns; any other name stops construction with a
             // ScriptException. A repeated attribute overwrites the earlier value.
-            for (IReadable attributes = context.ilr.j(); attributes.HasValue();)
+            for (IReadable attributes = context.ilr.Iterator(); attributes.HasValue();)
             {
                 AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
                 string attributeName = attribute.r();

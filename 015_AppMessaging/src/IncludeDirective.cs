@@ -14,7 +14,7 @@ namespace App.Messaging
             name = Descriptor.GetNodeName(element);
             this.baseDirectory = node.ily.inp;
             bool resolveLocal = false;
-            for (IReadable attributes = node.ilr.j(); attributes.HasValue();)
+            for (IReadable attributes = node.ilr.Iterator(); attributes.HasValue();)
             {
                 AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
                 string attributeName = attribute.r();

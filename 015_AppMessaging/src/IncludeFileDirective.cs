@@ -13,7 +13,7 @@ namespace App.Messaging
             node = element;
             name = Descriptor.GetNodeName(element);
             this.baseDirectory = node.ily.inp;
-            for (IReadable attributes = node.ilr.j(); attributes.HasValue();)
+            for (IReadable attributes = node.ilr.Iterator(); attributes.HasValue();)
             {
                 AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
                 string attributeName = attribute.r();

@@ -295,10 +295,10 @@ namespace App.Messaging
             this.ThrowPendingException();
             // A record still open at the end of input (no closing token matched the record path)
             // is copied out so it is not lost. CurrentRecord is then cleared for reuse.
-            if (this.CurrentRecord.v() > 0)
+            if (this.CurrentRecord.Size() > 0)
             {
                 ObjectList3 record = new ObjectList3();
-                record.c(this.CurrentRecord);
+                record.AddAll(this.CurrentRecord);
                 this.CompletedRecords.Add((object)record);
                 this.CurrentRecord.Clear();
             }
@@ -788,7 +788,7 @@ namespace App.Messaging
             {
                 return;
             }
-            for (int recordIndex = 0; recordIndex < this.CompletedRecords.v(); recordIndex++)
+            for (int recordIndex = 0; recordIndex < this.CompletedRecords.Size(); recordIndex++)
             {
                 IReadable keys = this.pendingValues.F();
                 while (keys.HasValue())
@@ -796,7 +796,7 @@ namespace App.Messaging
                     string path = (string)keys.GetValueObject();
                     foreach (string value in this.pendingValues.r(path))
                     {
-                        this.SetRecordValue((ObjectList3)this.CompletedRecords.v(recordIndex), path, value);
+                        this.SetRecordValue((ObjectList3)this.CompletedRecords.Get(recordIndex), path, value);
                     }
                 }
                 if (this.hasArrayAliases)
@@ -805,7 +805,7 @@ namespace App.Messaging
                     while (keys.HasValue())
                     {
                         string path = (string)keys.GetValueObject();
-                        this.SetRecordValue((ObjectList3)this.CompletedRecords.v(recordIndex), path, this.ValueLists.r(path).ToString());
+                        this.SetRecordValue((ObjectList3)this.CompletedRecords.Get(recordIndex), path, this.ValueLists.r(path).ToString());
                     }
                 }
             }
@@ -826,7 +826,7 @@ namespace App.Messaging
             {
                 this.ghq = new ItemList<DataRow2>();
             }
-            for (int recordIndex = 0; recordIndex < this.CompletedRecords.v(); recordIndex++)
+            for (int recordIndex = 0; recordIndex < this.CompletedRecords.Size(); recordIndex++)
             {
                 DataRow2 row;
                 if (batched)
@@ -843,7 +843,7 @@ namespace App.Messaging
                 if (this.GetNormalizeNames())
                 {
                     row.SetItemCaseSensitive(true);
-                    row.SetArrayList((ObjectList3)this.CompletedRecords.v(recordIndex));
+                    row.SetArrayList((ObjectList3)this.CompletedRecords.Get(recordIndex));
                     row.SetHashtable(columns);
                 }
                 else
@@ -853,8 +853,8 @@ namespace App.Messaging
                     row.ClearAttribute("*");
                     DataRow2 values = this.RecordFactory.CreateItem();
                     IReadable keys = columns.y();
-                    ObjectList3 record = (ObjectList3)this.CompletedRecords.v(recordIndex);
-                    int count = record.v();
+                    ObjectList3 record = (ObjectList3)this.CompletedRecords.Get(recordIndex);
+                    int count = record.Size();
                     while (keys.HasValue())
                     {
                         string name = (string)keys.GetValueObject();
@@ -863,13 +863,13 @@ namespace App.Messaging
                         // later may lie beyond an older record.
                         if (column < count)
                         {
-                            if (record.v(column) is ObjectList3)
+                            if (record.Get(column) is ObjectList3)
                             {
-                                values.SetValueList(name, (ObjectList3)record.v(column));
+                                values.SetValueList(name, (ObjectList3)record.Get(column));
                             }
                             else
                             {
-                                values.SetAttributeValue(name, (string)record.v(column));
+                                values.SetAttributeValue(name, (string)record.Get(column));
                             }
                         }
                     }
@@ -912,43 +912,43 @@ namespace App.Messaging
             this.ThrowPendingException();
             // This closes an unfinished record the same way as FlushPending, so rows can be
             // collected without flushing first.
-            if (this.CurrentRecord.v() > 0)
+            if (this.CurrentRecord.Size() > 0)
             {
                 ObjectList3 record = new ObjectList3();
-                record.c(this.CurrentRecord);
+                record.AddAll(this.CurrentRecord);
                 this.CompletedRecords.Add((object)record);
                 this.CurrentRecord.Clear();
             }
             this.ApplyPendingValues();
             PropertyMap columns = this.BuildColumnMap();
             this.ghq = new ItemList<DataRow2>();
-            for (int recordIndex = 0; recordIndex < this.CompletedRecords.v(); recordIndex++)
+            for (int recordIndex = 0; recordIndex < this.CompletedRecords.Size(); recordIndex++)
             {
                 DataRow2 row = this.RecordFactory.CreateItem();
                 if (this.GetNormalizeNames())
                 {
                     row.SetItemCaseSensitive(true);
-                    row.SetArrayList((ObjectList3)this.CompletedRecords.v(recordIndex));
+                    row.SetArrayList((ObjectList3)this.CompletedRecords.Get(recordIndex));
                     row.SetHashtable(columns);
                 }
                 else
                 {
                     IReadable keys = columns.y();
-                    ObjectList3 record = (ObjectList3)this.CompletedRecords.v(recordIndex);
-                    int count = record.v();
+                    ObjectList3 record = (ObjectList3)this.CompletedRecords.Get(recordIndex);
+                    int count = record.Size();
                     while (keys.HasValue())
                     {
                         string name = (string)keys.GetValueObject();
                         int column = (int)columns.c((object)name);
                         if (column < count)
                         {
-                            if (record.v(column) is ObjectList3)
+                            if (record.Get(column) is ObjectList3)
                             {
-                                row.SetValueList(name, (ObjectList3)record.v(column));
+                                row.SetValueList(name, (ObjectList3)record.Get(column));
                             }
                             else
                             {
-                                row.SetAttributeValue(name, (string)record.v(column));
+                                row.SetAttributeValue(name, (string)record.Get(column));
                             }
                         }
                     }
@@ -960,7 +960,7 @@ namespace App.Messaging
 
         public int GetRecordCount()
         {
-            return this.CompletedRecords.v();
+            return this.CompletedRecords.Size();
         }
 
         public KeyValueMap<string, bool> GetCollectedKeys()
@@ -1129,7 +1129,7 @@ namespace App.Messaging
             {
                 // A full batch is emitted before the next token starts; nested rows can push it
                 // past batchSize, so the check is not for equality.
-                if (this.batchSize > 0 && this.CompletedRecords.v() >= this.batchSize)
+                if (this.batchSize > 0 && this.CompletedRecords.Size() >= this.batchSize)
                 {
                     this.EmitRecords();
                 }
@@ -1948,11 +1948,11 @@ namespace App.Messaging
             {
                 column = (int)existingIndex;
             }
-            if (column >= record.v())
+            if (column >= record.Size())
             {
-                record.k(column + 1);
+                record.SetSize(column + 1);
             }
-            object current = record.v(column);
+            object current = record.Get(column);
             // Wrapping turns a column into a list sized by the position of the enclosing array
             // object. Later values then line up with their element index. Values sitting directly
             // under the record or filter path are not wrapped.
@@ -1986,28 +1986,28 @@ namespace App.Messaging
                             if (arrayIndex > 0)
                             {
                                 ObjectList3 values = new ObjectList3();
-                                values.k(arrayIndex);
-                                record.i((object)values, column);
+                                values.SetSize(arrayIndex);
+                                record.SetAt((object)values, column);
                                 current = (object)values;
                             }
                         }
                         else if (current is ObjectList3)
                         {
                             ObjectList3 values = (ObjectList3)current;
-                            if (arrayIndex > values.v())
+                            if (arrayIndex > values.Size())
                             {
-                                values.k(arrayIndex);
+                                values.SetSize(arrayIndex);
                             }
                         }
                         else
                         {
                             ObjectList3 values = new ObjectList3();
                             values.Add(current);
-                            if (arrayIndex > values.v())
+                            if (arrayIndex > values.Size())
                             {
-                                values.k(arrayIndex);
+                                values.SetSize(arrayIndex);
                             }
-                            record.i((object)values, column);
+                            record.SetAt((object)values, column);
                             current = (object)values;
                         }
                     }
@@ -2024,7 +2024,7 @@ namespace App.Messaging
                     ObjectList3 values = new ObjectList3();
                     values.Add((object)null);
                     values.Add((object)value);
-                    record.i((object)values, column);
+                    record.SetAt((object)values, column);
                     this.PendingIndexes.r(pendingPosition);
                     if (this.PendingIndexes.k() == 0)
                     {
@@ -2033,7 +2033,7 @@ namespace App.Messaging
                 }
                 else
                 {
-                    record.i((object)value, column);
+                    record.SetAt((object)value, column);
                     if (value == null)
                     {
                         this.PendingIndexes.Add((object)column);
@@ -2056,7 +2056,7 @@ namespace App.Messaging
                 ObjectList3 values = new ObjectList3();
                 values.Add(current);
                 values.Add((object)value);
-                record.i((object)values, column);
+                record.SetAt((object)values, column);
             }
             this.CurrentValue.SetLength(0);
             this.ValueIsNull = true;
@@ -2096,56 +2096,56 @@ namespace App.Messaging
                 // Each collected filter object produces one merged record. A column empty in the
                 // current record takes the filter object's value, and a column set in both becomes
                 // a list of both.
-                if (this.NestedRecords.v() > 0)
+                if (this.NestedRecords.Size() > 0)
                 {
-                    this.CurrentRecord.k(this.ColumnIndexes.u());
+                    this.CurrentRecord.SetSize(this.ColumnIndexes.u());
                     if (this.emitRepeatName)
                     {
                         this.AddValue(this.repeatName, this.recordName);
                     }
-                    for (int nestedIndex = 0; nestedIndex < this.NestedRecords.v(); nestedIndex++)
+                    for (int nestedIndex = 0; nestedIndex < this.NestedRecords.Size(); nestedIndex++)
                     {
                         ObjectList3 merged = new ObjectList3();
-                        ObjectList3 nested = (ObjectList3)this.NestedRecords.v(nestedIndex);
-                        merged.c(this.CurrentRecord);
-                        int count = nested.v();
-                        if (count > this.CurrentRecord.v())
+                        ObjectList3 nested = (ObjectList3)this.NestedRecords.Get(nestedIndex);
+                        merged.AddAll(this.CurrentRecord);
+                        int count = nested.Size();
+                        if (count > this.CurrentRecord.Size())
                         {
-                            merged.k(count);
+                            merged.SetSize(count);
                         }
                         for (int column = 0; column < count; column++)
                         {
-                            if (merged.v(column) == null)
+                            if (merged.Get(column) == null)
                             {
-                                merged.i(nested.v(column), column);
+                                merged.SetAt(nested.Get(column), column);
                             }
-                            else if (nested.v(column) != null)
+                            else if (nested.Get(column) != null)
                             {
-                                object existing = merged.v(column);
+                                object existing = merged.Get(column);
                                 if (existing is ObjectList3)
                                 {
-                                    if (nested.v(column) is ObjectList3)
+                                    if (nested.Get(column) is ObjectList3)
                                     {
-                                        ((ObjectList3)existing).c((ObjectList3)nested.v(column));
+                                        ((ObjectList3)existing).AddAll((ObjectList3)nested.Get(column));
                                     }
                                     else
                                     {
-                                        ((ObjectList3)existing).Add((object)(string)nested.v(column));
+                                        ((ObjectList3)existing).Add((object)(string)nested.Get(column));
                                     }
                                 }
                                 else
                                 {
                                     ObjectList3 values = new ObjectList3();
                                     values.Add((object)(string)existing);
-                                    if (nested.v(column) is ObjectList3)
+                                    if (nested.Get(column) is ObjectList3)
                                     {
-                                        values.c((ObjectList3)nested.v(column));
+                                        values.AddAll((ObjectList3)nested.Get(column));
                                     }
                                     else
                                     {
-                                        values.Add((object)(string)nested.v(column));
+                                        values.Add((object)(string)nested.Get(column));
                                     }
-                                    merged.i(values, column);
+                                    merged.SetAt(values, column);
                                 }
                             }
                         }
@@ -2157,11 +2157,11 @@ namespace App.Messaging
                 }
                 else if (this.emitEmptyRecords || !this.hasFilterPaths)
                 {
-                    if (this.InRecord || this.CurrentRecord.v() > 0 || name.Equals("]"))
+                    if (this.InRecord || this.CurrentRecord.Size() > 0 || name.Equals("]"))
                     {
                         if (StringUtil.IsNullOrEmpty(this.RepeatMatchedPath) || !(this.RecordPath + "/*").Equals(this.RepeatMatchedPath))
                         {
-                            this.CurrentRecord.k(this.ColumnIndexes.u());
+                            this.CurrentRecord.SetSize(this.ColumnIndexes.u());
                             if (this.emitRepeatName)
                             {
                                 this.AddValue(this.repeatName, this.recordName);
@@ -2195,7 +2195,7 @@ namespace App.Messaging
                     this.InSingleObject = false;
                     this.SinglePath = "";
                 }
-                if (this.InSingleObject || this.SingleRecord.v() > 0)
+                if (this.InSingleObject || this.SingleRecord.Size() > 0)
                 {
                     this.NestedRecords.Add((object)this.SingleRecord);
                     this.SingleRecord = new ObjectList3();

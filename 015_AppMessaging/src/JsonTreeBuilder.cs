@@ -49,15 +49,15 @@ namespace App.Messaging
 		public JsonTreeBuilder(ObjectList3 paths, ObjectList3 values) : base()
 		{
 			roots = new ObjectList3();
-			if (paths.v() != values.v())
+			if (paths.Size() != values.Size())
 			{
 				return;
 			}
-			for (int index = 0; index < paths.v(); index++)
+			for (int index = 0; index < paths.Size(); index++)
 			{
 				try
 				{
-					AddPathValue(StringUtil.DefaultIfEmpty((string) paths.v(index), ""), StringUtil.DefaultIfEmpty((string) values.v(index), ""));
+					AddPathValue(StringUtil.DefaultIfEmpty((string) paths.Get(index), ""), StringUtil.DefaultIfEmpty((string) values.Get(index), ""));
 				}
 				catch (System.Exception)
 				{
@@ -298,9 +298,9 @@ namespace App.Messaging
 
 		public void Reset()
 		{
-			for (int index = 0; index < roots.v(); index++)
+			for (int index = 0; index < roots.Size(); index++)
 			{
-				((JsonNode) roots.v(index)).k();
+				((JsonNode) roots.Get(index)).k();
 			}
 			roots.Clear();
 			currentNode = null;
@@ -623,9 +623,9 @@ namespace App.Messaging
 		public override string ToString()
 		{
 			output.SetLength(0);
-			for (int index = 0; index < roots.v(); index++)
+			for (int index = 0; index < roots.Size(); index++)
 			{
-				((JsonNode) roots.v(index)).WriteTo("", output, this.includeEmpty);
+				((JsonNode) roots.Get(index)).WriteTo("", output, this.includeEmpty);
 			}
 
 			// A document that is only an empty array or empty object counts as no output.

@@ -21,14 +21,14 @@ namespace App.Messaging
             {
                 this.keys = e.ListAttrs(null, false);
             }
-            if (this.keys.v() > 0)
+            if (this.keys.Size() > 0)
             {
                 this.keys.Sort();
             }
             bool first = true;
-            for (int i = 0; i < this.keys.v(); i++)
+            for (int i = 0; i < this.keys.Size(); i++)
             {
-                string k = (string)this.keys.E(i);
+                string k = (string)this.keys.Get(i);
                 ConnectionOptions l = MirorelHelpers.ParseMirorelName(k);
                 if (!(g || (l != null && (l.Token == null || !l.Token.Equals("rss") || !this.excludeNonRss))))
                 {
@@ -45,20 +45,20 @@ namespace App.Messaging
                 {
                     this.Buffer.RCa("null");
                 }
-                else if (p.v() == 1)
+                else if (p.Size() == 1)
                 {
-                    this.Buffer.RCa("\"" + this.EscapeJson((string)p.E(0)) + "\"");
+                    this.Buffer.RCa("\"" + this.EscapeJson((string)p.Get(0)) + "\"");
                 }
                 else
                 {
                     this.Buffer.RCa("[");
-                    for (int r = 0; r < p.v(); r++)
+                    for (int r = 0; r < p.Size(); r++)
                     {
                         if (r != 0)
                         {
                             this.Buffer.RCa(",");
                         }
-                        this.Buffer.RCa("\"" + this.EscapeJson((string)p.E(r)) + "\"");
+                        this.Buffer.RCa("\"" + this.EscapeJson((string)p.Get(r)) + "\"");
                     }
                     this.Buffer.RCa("]");
                 }

@@ -21,22 +21,22 @@ namespace App.Messaging
             if (this.includeAllColumns)
             {
                 ObjectList3 i = g.ListAttrs(null, false);
-                for (int k = 0; k < i.v(); k++)
+                for (int k = 0; k < i.Size(); k++)
                 {
-                    if (!this.columnNames.Contains(i.v(k)))
+                    if (!this.columnNames.Contains(i.Get(k)))
                     {
-                        this.columnNames.Add(i.v(k));
+                        this.columnNames.Add(i.Get(k));
                     }
                 }
             }
-            for (int l = 0; l < this.columnNames.v(); l++)
+            for (int l = 0; l < this.columnNames.Size(); l++)
             {
                 if (l > 0)
                 {
                     this.Buffer.RCa(",");
                 }
                 this.Buffer.RCa("\"");
-                this.Buffer.RCa(this.EscapeJson(g.Get((string)this.columnNames.v(l))));
+                this.Buffer.RCa(this.EscapeJson(g.Get((string)this.columnNames.Get(l))));
                 this.Buffer.RCa("\"");
             }
             this.Buffer.RCa("]");
@@ -75,25 +75,25 @@ namespace App.Messaging
         {
             this.Buffer.RCa("],");
             this.Buffer.RCa("\"columnnames\":[");
-            for (int o = 0; o < this.columnNames.v(); o++)
+            for (int o = 0; o < this.columnNames.Size(); o++)
             {
                 if (o > 0)
                 {
                     this.Buffer.RCa(",");
                 }
                 this.Buffer.RCa("\"");
-                this.Buffer.RCa(this.EscapeJson(this.columnNames.v(o).ToString()));
+                this.Buffer.RCa(this.EscapeJson(this.columnNames.Get(o).ToString()));
                 this.Buffer.RCa("\"");
             }
             this.Buffer.RCa("],\"columntypes\":[");
-            for (int g = 0; g < this.columnNames.v(); g++)
+            for (int g = 0; g < this.columnNames.Size(); g++)
             {
                 if (g > 0)
                 {
                     this.Buffer.RCa(",");
                 }
                 string i = "string";
-                string k = (string)this.columnNames.v(g);
+                string k = (string)this.columnNames.Get(g);
                 if (this.columnTypes.ContainsKey(k))
                 {
                     i = (string)this.columnTypes.c(k);
@@ -139,7 +139,7 @@ namespace App.Messaging
                 return;
             }
             ObjectList3 e = new ObjectList3();
-            if (this.operationInfo.Attributes != null && this.operationInfo.Attributes.v() > 0)
+            if (this.operationInfo.Attributes != null && this.operationInfo.Attributes.Size() > 0)
             {
                 e = this.operationInfo.Attributes;
             }
@@ -147,9 +147,9 @@ namespace App.Messaging
             {
                 e = this.operationInfo.Outputs;
             }
-            for (int g = 0; g < e.v(); g++)
+            for (int g = 0; g < e.Size(); g++)
             {
-                QueryOptions i = (QueryOptions)e.v(g);
+                QueryOptions i = (QueryOptions)e.Get(g);
                 string k = i.Alias.ToLower();
                 if (k.Equals("*"))
                 {
@@ -164,16 +164,16 @@ namespace App.Messaging
                     }
                 }
             }
-            if (this.Parameters.YV().v() > 0)
+            if (this.Parameters.YV().Size() > 0)
             {
-                DataRecord l = (DataRecord)this.Parameters.YV().E(0);
+                DataRecord l = (DataRecord)this.Parameters.YV().Get(0);
                 ObjectList3 p = l.p("prov:*@type");
-                if (p.v() > 0)
+                if (p.Size() > 0)
                 {
                     this.columnNames.Clear();
-                    for (int x = 0; x < p.v(); x++)
+                    for (int x = 0; x < p.Size(); x++)
                     {
-                        string z = (string)p.E(x);
+                        string z = (string)p.Get(x);
                         string ae = StringHelper.r(z, 5, z.Length - 5);
                         this.columnNames.Add(ae);
                         if (!this.columnTypes.ContainsKey(ae))

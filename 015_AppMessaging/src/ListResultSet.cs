@@ -58,11 +58,11 @@ internal partial class ListResultSet : IResultSet {
     }
 
     public object GetValue(int column) {
-        return rows.Get(rowIndex).v(column);
+        return rows.Get(rowIndex).Get(column);
     }
 
     public object GetValue(int column, int dataType) {
-        object value = rows.Get(rowIndex).v(column);
+        object value = rows.Get(rowIndex).Get(column);
         if (value == null) {
             return value;
         }

@@ -250,7 +250,7 @@ namespace App.Messaging
 				// The cap is checked without taking the queue lock, so the 25000 limit is
 				// approximate under concurrent producers. Messages over the cap are counted, not
 				// stored.
-				if (queue.v() >= MaxQueuedMessages)
+				if (queue.Size() >= MaxQueuedMessages)
 				{
 					droppedCount++;
 					return;
@@ -277,7 +277,7 @@ namespace App.Messaging
 		{
 			lock (queue) {
 				bool stopped = (writer == null || writer.IsStopRequested());
-				return (queue.v() == 0 & stopped);
+				return (queue.Size() == 0 & stopped);
 		    }
 		}
 
@@ -400,7 +400,7 @@ namespace App.Messaging
 						queue.Clear();
 					}
 
-					count = batch.v();
+					count = batch.Size();
 
 					// The worker exits on its own after IdleTimeoutMillis (2000 ms) with nothing
 					// to write. Enqueue then starts a new thread when the next message arrives,
@@ -411,7 +411,7 @@ namespace App.Messaging
 					}
 					for (int index = 0; index < count; index++)
 					{
-						WriteEntry((String)batch.v(index), index == (count - 1));
+						WriteEntry((String)batch.Get(index), index == (count - 1));
 					}
 
 					lock (queue) {

@@ -241,14 +241,14 @@ namespace App.Messaging
                 }
                 else
                 {
-                    if (namespaceScopes.v() == 0)
+                    if (namespaceScopes.Size() == 0)
                         namespaceScopes.Add(null);
-                    int top = namespaceScopes.v() - 1;
-                    ObjectList3 scope = (ObjectList3)namespaceScopes.v(top);
+                    int top = namespaceScopes.Size() - 1;
+                    ObjectList3 scope = (ObjectList3)namespaceScopes.Get(top);
                     if (scope == null)
                     {
                         scope = new ObjectList3();
-                        namespaceScopes.i(scope, top);
+                        namespaceScopes.SetAt(scope, top);
                     }
                     scope.Add(ns);
                 }
@@ -371,17 +371,17 @@ namespace App.Messaging
 
         internal int GetAttributeCount()
         {
-            return Attributes.v();
+            return Attributes.Size();
         }
 
         internal string GetAttributeName( int index )
         {
-            return ( (AttributeNode)Attributes.E( index ) ).r();
+            return ( (AttributeNode)Attributes.Get( index ) ).r();
         }
 
         internal string GetAttributeValue( int index )
         {
-            return ( (AttributeNode)Attributes.E( index ) ).g();
+            return ( (AttributeNode)Attributes.Get( index ) ).g();
         }
 
         /// <summary>
@@ -390,9 +390,9 @@ namespace App.Messaging
         /// </summary>
         internal string FindAttributeValue( string name )
         {
-            for ( int i = 0; i < Attributes.v(); i++ )
+            for ( int i = 0; i < Attributes.Size(); i++ )
             {
-                AttributeNode attribute = (AttributeNode)Attributes.E( i );
+                AttributeNode attribute = (AttributeNode)Attributes.Get( i );
                 if ( attribute.r().Equals( name ) )
                     return attribute.g();
             }
@@ -534,12 +534,12 @@ namespace App.Messaging
 
         public string GetAttributeNameAt( int index )
         {
-            return ( (AttributeNode)GetAttributeList().v( index ) ).r();
+            return ( (AttributeNode)GetAttributeList().Get( index ) ).r();
         }
 
         public string GetAttributeValueAt( int index )
         {
-            return ( (AttributeNode)GetAttributeList().v( index ) ).g();
+            return ( (AttributeNode)GetAttributeList().Get( index ) ).g();
         }
 
         internal void AddAttribute( string name, string uri, string prefix, string value )
@@ -576,12 +576,12 @@ namespace App.Messaging
         public NamespaceEntry GetNamespaceAt( int index )
         {
             CheckNamespaceIndex( index );
-            return (NamespaceEntry)Namespaces.E( index );
+            return (NamespaceEntry)Namespaces.Get( index );
         }
 
         internal void CheckNamespaceIndex( int index )
         {
-            if ( index < 0 || index >= Namespaces.v() )
+            if ( index < 0 || index >= Namespaces.Size() )
                 throw new MailException( ErrInvalidIndex, "Invalid NamespaceIndex." );
         }
 
@@ -592,7 +592,7 @@ namespace App.Messaging
 
         public int GetNamespaceCount()
         {
-            return Namespaces.v();
+            return Namespaces.Size();
         }
 
         public string GetNameStartChars()
@@ -735,7 +735,7 @@ namespace App.Messaging
         internal void CloseParser( bool requireDom )
         {
             Flush( 2 );
-            if ( checkBalance && openElements.v() > 0 )
+            if ( checkBalance && openElements.Size() > 0 )
                 throw new MailException( ErrUnclosedElements, "Document contains unbalanced elements." );
             if ( buildDom && requireDom && RootNode == null )
                 throw new MailException( ErrDomUnavailable, "DOM tree unavailable: no XML markup was found in input text." );
@@ -1135,7 +1135,7 @@ namespace App.Messaging
             attributeName = "";
             PushNamespaceScope();  // push new namespace set
             if ( checkBalance )
-                openElements.g( this.elementName );  // push element name
+                openElements.Append( this.elementName );  // push element name
         }
 
         private void EndAttributeName()
@@ -1257,17 +1257,17 @@ namespace App.Messaging
             {
                 // The end-tag name must equal the most recently opened name in this mode. For
                 // example, "<a><b></a>" fails at "</a>".
-                if ( openElements.k() || !text.Equals( openElements.B() ) )
+                if ( openElements.IsEmpty() || !text.Equals( openElements.GetLast() ) )
                     throw new MailException( ErrUnbalancedTag, "Unbalanced element tag: " + text );
-                openElements.k( openElements.v() - 1 );
+                openElements.SetSize( openElements.Size() - 1 );
                 // Namespace-end events for this element's declarations are raised before its scope
                 // is popped. After the pop, the default namespace is looked up again from the
                 // outer scopes.
-                ObjectList3 scope = (ObjectList3)namespaceScopes.v( namespaceScopes.v() - 1 );
+                ObjectList3 scope = (ObjectList3)namespaceScopes.Get( namespaceScopes.Size() - 1 );
                 if ( scope != null )
-                    for ( int i = 0; i < scope.v(); i++ )
+                    for ( int i = 0; i < scope.Size(); i++ )
                     {
-                        NamespaceEntry ns = (NamespaceEntry)scope.v( i );
+                        NamespaceEntry ns = (NamespaceEntry)scope.Get( i );
                         OnNamespaceEnd( ns.y() );
                     }
             }
@@ -1441,8 +1441,8 @@ namespace App.Messaging
 
         private void PopNamespaceScope()
         {
-            if ( namespaceScopes.v() > 0 )
-                namespaceScopes.k( namespaceScopes.v() - 1 );  // pop stack
+            if ( namespaceScopes.Size() > 0 )
+                namespaceScopes.SetSize( namespaceScopes.Size() - 1 );  // pop stack
         }
 
         /// <summary>
@@ -1460,12 +1460,12 @@ namespace App.Messaging
         /// </summary>
         private void AddScopedNamespace( NamespaceEntry ns )
         {
-            int top = namespaceScopes.v() - 1;  // top-most element
-            ObjectList3 scope = (ObjectList3)namespaceScopes.v( top );
+            int top = namespaceScopes.Size() - 1;  // top-most element
+            ObjectList3 scope = (ObjectList3)namespaceScopes.Get( top );
             if ( scope == null )
             {
                 scope = new ObjectList3();
-                namespaceScopes.i( scope, top );
+                namespaceScopes.SetAt( scope, top );
             }
             scope.Add( ns );
         }
@@ -1477,13 +1477,13 @@ namespace App.Messaging
         private NamespaceEntry FindNamespace( string prefix )
         {
             prefix = (prefix == null) ? "" : prefix;
-            for ( int i = namespaceScopes.v() - 1; i >= 0; i-- )
+            for ( int i = namespaceScopes.Size() - 1; i >= 0; i-- )
             {
-                ObjectList3 scope = (ObjectList3)namespaceScopes.v( i );
+                ObjectList3 scope = (ObjectList3)namespaceScopes.Get( i );
                 if ( scope != null )
-                    for ( int j = 0; j < scope.v(); j++ )
+                    for ( int j = 0; j < scope.Size(); j++ )
                     {
-                        NamespaceEntry ns = (NamespaceEntry)scope.v( j );
+                        NamespaceEntry ns = (NamespaceEntry)scope.Get( j );
                         if ( prefix.Equals( ns.g() ) )
                             return ns;
                     }

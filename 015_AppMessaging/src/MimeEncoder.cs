@@ -14,8 +14,8 @@ namespace App.Messaging
             // The shared default list holds the plain-ASCII entry ("") and the value of m, the
             // same two entries that mode 0 installs per instance.
             DefaultCharsets = new ObjectList3();
-            DefaultCharsets.g("");
-            DefaultCharsets.g(m);
+            DefaultCharsets.Append("");
+            DefaultCharsets.Append(m);
         }
 
         public MimeEncoder(bool applyDefaultMode)
@@ -481,16 +481,16 @@ namespace App.Messaging
             {
                 case 0:
                     bodyCharset = headerCharset = null;
-                    charsets.g("");
-                    charsets.g(m);
+                    charsets.Append("");
+                    charsets.Append(m);
                     break;
 
                 case 1:
                     bodyCharset = StringUtilities.f;
                     headerCharset = "";
-                    charsets.g("");
-                    charsets.g(m);
-                    charsets.g(StringUtilities.f);
+                    charsets.Append("");
+                    charsets.Append(m);
+                    charsets.Append(StringUtilities.f);
                     break;
             }
         }

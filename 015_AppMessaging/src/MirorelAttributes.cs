@@ -42,9 +42,9 @@ namespace App.Messaging {
                copyValues = copy.GetValues();
                // Sizes the target to the source count first, so the indexed stores that follow
                // land in existing slots.
-               copyValues.k((int) source.values.v());
-               for(int i = 0; i < source.values.v(); i++) {
-                    copyValues.i((object) source.values.E(i), i);
+               copyValues.SetSize((int) source.values.Size());
+               for(int i = 0; i < source.values.Size(); i++) {
+                    copyValues.SetAt((object) source.values.Get(i), i);
                }
                return copy;
           }
@@ -101,8 +101,8 @@ namespace App.Messaging {
                     // The array is sized to whichever is larger, the name count or the value
                     // count, so every index that has a value gets a place.
                     int count = other.nameIndex.u();
-                    if(other.values != null && other.values.v() > count) {
-                         count = other.values.v();
+                    if(other.values != null && other.values.Size() > count) {
+                         count = other.values.Size();
                     }
                     ObjectList3 extraNames = null;
                     string[] namesByIndex = new string[count];
@@ -125,16 +125,16 @@ namespace App.Messaging {
                               }
                          }
                     }
-                    valueCount = other.values == null ? 0 : other.values.v();
+                    valueCount = other.values == null ? 0 : other.values.Size();
                     for(int i = 0; i < count; i++) {
                          string name = namesByIndex[i];
                          if(name != null) {
-                              SetValue(name, i < valueCount ? other.values.E(i) : null);
+                              SetValue(name, i < valueCount ? other.values.Get(i) : null);
                          }
                     }
                     if(extraNames != null) {
-                         for(int i = 0; i < extraNames.v(); i++) {
-                              SetValue((string) extraNames.v(i), null);
+                         for(int i = 0; i < extraNames.Size(); i++) {
+                              SetValue((string) extraNames.Get(i), null);
                          }
                     }
                }
@@ -225,7 +225,7 @@ namespace App.Messaging {
                if(index < 0 || index > MaxIndex) {
                     throw new MirorelException("mirorel:item", "Invalid index " + index);
                }
-               object current = this.values.v(index);
+               object current = this.values.Get(index);
                if(current is string) {
                     if(position == 0) {
                          SetValueAt(name, index);
@@ -233,7 +233,7 @@ namespace App.Messaging {
                     else {
                          ObjectList3 list = new ObjectList3();
                          list.Add((string) current);
-                         while(list.v() < position) {
+                         while(list.Size() < position) {
                               list.Add(null);
                          }
                          list.Add(name);
@@ -242,7 +242,7 @@ namespace App.Messaging {
                }
                else if(current is ObjectList3) {
                     ObjectList3 list = (ObjectList3) current;
-                    while(list.v() < position) {
+                    while(list.Size() < position) {
                          list.Add(null);
                     }
                     list.Add(name);
@@ -261,10 +261,10 @@ namespace App.Messaging {
                if(index < 0 || index > MaxIndex) {
                     return;
                }
-               if(this.values.v() < (int) (index + 1)) {
-                    this.values.k(index + 1);
+               if(this.values.Size() < (int) (index + 1)) {
+                    this.values.SetSize(index + 1);
                }
-               this.values.i(value, index);
+               this.values.SetAt(value, index);
           }
 
           public object GetValue(string name) {
@@ -274,10 +274,10 @@ namespace App.Messaging {
 
           public object GetValueAt(int index) {
                // A negative or past-the-end index gives null rather than throwing.
-               if(index < 0 || (index + 1) > values.v()) {
+               if(index < 0 || (index + 1) > values.Size()) {
                     return null;
                }
-               return this.values.v(index);
+               return this.values.Get(index);
           }
 
           /// <summary>
@@ -286,15 +286,15 @@ namespace App.Messaging {
           /// </summary>
           public string GetStringAt(int index, int position) {
                string result = null;
-               if(index < 0 || (index + 1) > this.values.v()) {
+               if(index < 0 || (index + 1) > this.values.Size()) {
                     return null;
                }
-               object value = this.values.v(index);
+               object value = this.values.Get(index);
                if(value is string && position == 0) {
                     result = (string) value;
                }
-               else if(value is ObjectList3 && (((ObjectList3) value).v() > position)) {
-                    result = (string) ((ObjectList3) value).v(position);
+               else if(value is ObjectList3 && (((ObjectList3) value).Size() > position)) {
+                    result = (string) ((ObjectList3) value).Get(position);
                }
 
                return result;
@@ -326,13 +326,13 @@ namespace App.Messaging {
 
                if(value is ObjectList3) {
                     ObjectList3 list = (ObjectList3) value;
-                    if((list.v() > 1) && (position < 0)) {
+                    if((list.Size() > 1) && (position < 0)) {
                          throw new MirorelException("mirorel:item", "More than one value is available for the attribute '" + name + "'. Please be explicit by using a name of the form attrname#1.");
                     }
                     if(position < 0) {
                          position = 0;
                     }
-                    value = (position < list.v()) ? list.v(position) : null;
+                    value = (position < list.Size()) ? list.Get(position) : null;
                }
                else if(position > 0) { // attribute is not multi-valued, so must return attribute only if the index is 0.
                     value = null;
@@ -449,8 +449,8 @@ namespace App.Messaging {
           private int FindIndexExact(string name) {
                object index = nameIndex.c(name);
                if(index == null && name.IndexOf(':') == -1) {
-                    for(int i = 0; i < prefixes.v(); i++) {
-                         string prefix = (string) prefixes.E(i);
+                    for(int i = 0; i < prefixes.Size(); i++) {
+                         string prefix = (string) prefixes.Get(i);
                          index = nameIndex.c(prefix + ":" + name);
                          if(index != null) {
                               break;
@@ -496,8 +496,8 @@ namespace App.Messaging {
                }
                else {
                     object current = null;
-                    if(this.values.v() > index) {
-                         current = this.values.v(index);
+                    if(this.values.Size() > index) {
+                         current = this.values.Get(index);
                     }
                     if(current == null) {
                          int pending = -1;
@@ -558,8 +558,8 @@ namespace App.Messaging {
                     }
                }
                else {
-                    if(this.values.v() > index) {
-                         current = this.values.v(index);
+                    if(this.values.Size() > index) {
+                         current = this.values.Get(index);
                     }
                }
                if(current is ObjectList3 || position > 0) {
@@ -567,7 +567,7 @@ namespace App.Messaging {
                     if(current is ObjectList3 == false) {
                          list = new ObjectList3();
                          list.Add(current);
-                         while(list.v() < position) {
+                         while(list.Size() < position) {
                               list.Add(null);
                          }
                          list.Add(value);
@@ -577,10 +577,10 @@ namespace App.Messaging {
                          list = (ObjectList3) current;
                          // Pads so that position exists, then overwrites that entry instead of
                          // shifting the others.
-                         while(list.v() <= position) {
+                         while(list.Size() <= position) {
                               list.Add(null);
                          }
-                         list.B(position, value); // Replace the value rather than inserting.
+                         list.Set(position, value); // Replace the value rather than inserting.
                     }
                }
                else {
@@ -615,20 +615,20 @@ namespace App.Messaging {
                     return;
                }
 
-               for(int i = 0; i < names.v(); i++) {
-                    string name = caseSensitive ? (string) names.E(i) : MirorelHelpers.ToLowerText((string) names.E(i));
+               for(int i = 0; i < names.Size(); i++) {
+                    string name = caseSensitive ? (string) names.Get(i) : MirorelHelpers.ToLowerText((string) names.Get(i));
                     int index = FindIndexCase(name, caseSensitive == false);
                     if(index != -1) {
                          this.nameIndex.Remove(name);
-                         if(this.values.v() > index) {
-                              values.i(null, index);
+                         if(this.values.Size() > index) {
+                              values.SetAt(null, index);
                          }
                     }
                }
           }
 
           private int NextIndex() {
-               int next = this.values.v();
+               int next = this.values.Size();
                IReadable keys = MirorelHelpers.GetBasicResult(nameIndex);
                while(keys.HasValue()) {
                     int used = (int) nameIndex.c(keys.GetValueObject()) + 1;
@@ -641,9 +641,9 @@ namespace App.Messaging {
 
           public override string ToString() {
                TextBuilder builder = new TextBuilder();
-               for(int i = 0; i < this.values.v(); i++) {
+               for(int i = 0; i < this.values.Size(); i++) {
                     // A multi-valued slot is written through the list's own ToString.
-                    object slot = this.values.E(i);
+                    object slot = this.values.Get(i);
                     string value = slot is ObjectList3 ? slot.ToString() : (string) slot;
                     builder.RCa("[").RCa(i).RCa("]").RCa("=");
                     builder.RCa(value);

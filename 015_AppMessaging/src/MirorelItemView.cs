@@ -126,8 +126,8 @@ namespace App.Messaging
                 ObjectList3 targetList = data.YV();
                 ObjectList3 sourceList = sourceData.YV();
                 if(targetList != sourceList) {
-                    for(int i = 0; i < sourceList.v(); i++) {
-                        DataRecord child = (DataRecord) sourceList.E(i);
+                    for(int i = 0; i < sourceList.Size(); i++) {
+                        DataRecord child = (DataRecord) sourceList.Get(i);
                         targetList.Add(child);
                     }
                 }
@@ -137,8 +137,8 @@ namespace App.Messaging
             targetChildren = data.YV();
             sourceChildren = sourceData.YV();
             if(targetChildren != sourceChildren) {
-                for(int i = 0; i < sourceChildren.v(); i++) {
-                    DataRecord child = (DataRecord) sourceChildren.E(i);
+                for(int i = 0; i < sourceChildren.Size(); i++) {
+                    DataRecord child = (DataRecord) sourceChildren.Get(i);
                     targetChildren.Add(child);
                 }
             }
@@ -190,9 +190,9 @@ namespace App.Messaging
 
         public string[] GetNamesWithPrefix(string pattern) {
             ObjectList3 list = data.ListAttrs(pattern, lookupCase);
-            string[] names = new string[list.v()];
-            for(int i = 0; i < list.v(); i++) {
-                names[i] = (string) list.E(i);
+            string[] names = new string[list.Size()];
+            for(int i = 0; i < list.Size(); i++) {
+                names[i] = (string) list.Get(i);
             }
             return names;
         }

@@ -464,8 +464,8 @@ namespace App.Messaging {
                copy.responseState = ServiceRequest.Clone(source.responseState);
                copy.contextSettings = source.contextSettings;
 
-               for(int i = 0; i < copy.responseState.Trailers.v(); i++) {
-                    string key = (string) source.responseState.Trailers.v(i);
+               for(int i = 0; i < copy.responseState.Trailers.Size(); i++) {
+                    string key = (string) source.responseState.Trailers.Get(i);
                     if(source.items.c(key) != null) {
                          copy.items.L(key, source.items.c(key));
                     }

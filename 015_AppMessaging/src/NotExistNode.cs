@@ -13,7 +13,7 @@ namespace App.Messaging
 			sourceNode = i;
 			keywordName = NotExistDefinition.GetNodeName(i);
 			elseNode = null;
-			IReadable l = sourceNode.ilr.j();
+			IReadable l = sourceNode.ilr.Iterator();
 			while (l.HasValue())
 			{
 				AttributeNode w = (AttributeNode)l.GetValueObject();

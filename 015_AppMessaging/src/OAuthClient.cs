@@ -93,15 +93,15 @@ namespace App.Messaging {
         }
 
         public int GetParameterCount() {
-            return parameters.v();
+            return parameters.Size();
         }
 
         public string GetParameterName(int index) {
-            return ((NamedSetting)(parameters.v(index))).GetName();
+            return ((NamedSetting)(parameters.Get(index))).GetName();
         }
 
         public string GetParameterValue(int index) {
-            return ((NamedSetting)(parameters.v(index))).GetValue();
+            return ((NamedSetting)(parameters.Get(index))).GetValue();
         }
 
         public int GetSignatureMethodIndex() {
@@ -412,8 +412,8 @@ namespace App.Messaging {
         /// </summary>
         private int FindParameter(string name, bool enabled) {
             name = name.ToLower();
-            for (int i = 0; i < (parameters.v()); ++i) {
-                NamedSetting setting = (NamedSetting)(parameters.v(i));
+            for (int i = 0; i < (parameters.Size()); ++i) {
+                NamedSetting setting = (NamedSetting)(parameters.Get(i));
                 if ((setting.IsEnabled() == enabled) && setting.GetName().Equals(name)) {
                     return i;
                 }
@@ -438,10 +438,10 @@ namespace App.Messaging {
         /// machines.
         /// </summary>
         private void SortParameters(ObjectList3 list) {
-            for (int count = list.v(), i = 0; i < count; ++i) {
+            for (int count = list.Size(), i = 0; i < count; ++i) {
                 for (int j = (count - 1); j > i; --j) {
-                    string previous = (string)(list.v((j - 1)));
-                    string current = (string)(list.v(j));
+                    string previous = (string)(list.Size((j - 1)));
+                    string current = (string)(list.Get(j));
                     int previousEquals = previous.IndexOf("=");
                     string previousName;
                     string previousValue;
@@ -464,19 +464,19 @@ namespace App.Messaging {
                     // The "=" is appended before any swap, so the normalized strings are the ones
                     // moved by the swap below.
                     if (previousEquals == -1) {
-                        list.i((previous + "="), (j - 1));
+                        list.SetAt((previous + "="), (j - 1));
                     }
                     if (currentEquals == -1) {
-                        list.i((current + "="), j);
+                        list.SetAt((current + "="), j);
                     }
                     if (!(previousName.Equals(currentName))) {
                         if (String.CompareOrdinal(previousName, currentName) > 0) {
-                            list.i(current, (j - 1));
-                            list.i(previous, j);
+                            list.SetAt(current, (j - 1));
+                            list.SetAt(previous, j);
                         }
                     } else if (String.CompareOrdinal(previousValue, currentValue) > 0) {
-                        list.i(current, (j - 1));
-                        list.i(previous, j);
+                        list.SetAt(current, (j - 1));
+                        list.SetAt(previous, j);
                     }
                 }
             }
@@ -549,8 +549,8 @@ namespace App.Messaging {
             }
             builder.RCa("&");
             ObjectList3 pairs = new ObjectList3();
-            for (int i = 0; i < (parameters.v()); ++i) {
-                NamedSetting setting = (NamedSetting)(parameters.v(i));
+            for (int i = 0; i < (parameters.Size()); ++i) {
+                NamedSetting setting = (NamedSetting)(parameters.Get(i));
                 // realm is excluded from the signature by the OAuth 1.0 rules. Disabled entries
                 // are values read from a response, not request parameters.
                 if ((setting.IsEnabled()) && !(setting.GetName().Equals("realm"))) {
@@ -569,24 +569,24 @@ namespace App.Messaging {
                 ObjectList3 queryParts = new ObjectList3();
                 SplitInto(query, "&", queryParts);
                 ObjectList3 keyValue = new ObjectList3();
-                for (int i = 0; i < (queryParts.v()); ++i) {
+                for (int i = 0; i < (queryParts.Size()); ++i) {
                     keyValue.Clear();
-                    SplitInto((string)(queryParts.v(i)), "=", keyValue);
+                    SplitInto((string)(queryParts.Get(i)), "=", keyValue);
                     // The query pairs are added exactly as they appear in the URL, without
                     // re-encoding. A pair such as "a=b=c" keeps only "a=b".
-                    if (keyValue.v() >= 1) {
-                        pairs.Add((((string)(keyValue.v(0))) + "=" + ((keyValue.v() >= 2) ? ((string)(keyValue.v(1))) : EmptyString)));
+                    if (keyValue.Size() >= 1) {
+                        pairs.Add((((string)(keyValue.Get(0))) + "=" + ((keyValue.Size() >= 2) ? ((string)(keyValue.Get(1))) : EmptyString)));
                     }
                 }
             }
-            if ((pairs.v()) > 0) {
+            if ((pairs.Size()) > 0) {
                 TextBuilder normalized = new TextBuilder();
                 SortParameters(pairs);
-                for (int i = 0; i < (pairs.v()); ++i) {
+                for (int i = 0; i < (pairs.Size()); ++i) {
                     // Form encoding uses "+" for space, but the signature needs "%20", so the sign
                     // is replaced before the outer encoding.
-                    normalized.RCa(StringUtil.Replace((string)(pairs.v(i)), "+", "%20"));
-                    if (i != ((pairs.v()) - 1)) {
+                    normalized.RCa(StringUtil.Replace((string)(pairs.Get(i)), "+", "%20"));
+                    if (i != ((pairs.Size()) - 1)) {
                         normalized.RCa("&");
                     }
                 }
@@ -661,8 +661,8 @@ namespace App.Messaging {
                 separator = "=";
                 terminator = "&";
             }
-            for (int i = 0; i < (parameters.v()); ++i) {
-                NamedSetting setting = (NamedSetting)(parameters.v(i));
+            for (int i = 0; i < (parameters.Size()); ++i) {
+                NamedSetting setting = (NamedSetting)(parameters.Get(i));
                 if (setting.IsEnabled()) {
                     builder.RCa(setting.GetName());
                     builder.RCa(separator);
@@ -752,9 +752,9 @@ namespace App.Messaging {
                 ObjectList3 pairs = new ObjectList3();
                 SplitInto(response, "&", pairs);
                 ObjectList3 keyValue = new ObjectList3();
-                for (int i = 0; i < (pairs.v()); ++i) {
+                for (int i = 0; i < (pairs.Size()); ++i) {
                     keyValue.Clear();
-                    string pair = (string)(pairs.v(i));
+                    string pair = (string)(pairs.Get(i));
                     // A pair yields name and value only when "=" is neither the first nor the last
                     // character. "a=" and "=b" are both kept whole as a name with an empty value.
                     if ((((pair.IndexOf("=")) > 0) && ((pair.IndexOf("=")) < ((pair.Length) - 1)))) {
@@ -769,11 +769,11 @@ namespace App.Messaging {
                         keyValue.Add("");
                         keyValue.Add("");
                     }
-                    parameters.Add(new NamedSetting((string)(keyValue.v(0)), (string)(keyValue.v(1)), false));
+                    parameters.Add(new NamedSetting((string)(keyValue.Get(0)), (string)(keyValue.Get(1)), false));
                 }
             }
-            for (int i = 0; i < (parameters.v()); ++i) {
-                NamedSetting setting = (NamedSetting)(parameters.v(i));
+            for (int i = 0; i < (parameters.Size()); ++i) {
+                NamedSetting setting = (NamedSetting)(parameters.Get(i));
                 if (!(setting.IsEnabled())) {
                     string name = setting.GetName().ToLower();
                     // access_token (OAuth 2.0) and oauth_token (OAuth 1.0) both set AccessToken.
@@ -794,7 +794,7 @@ namespace App.Messaging {
         public void SetParameter(string name, string value) {
             int index = FindParameter(name, true);
             if (index >= 0) {
-                ((NamedSetting)(parameters.v(index))).SetValue(value);
+                ((NamedSetting)(parameters.Get(index))).SetValue(value);
             } else {
                 parameters.Add(new NamedSetting(name, value));
             }
@@ -929,8 +929,8 @@ namespace App.Messaging {
                     }
                 }
                 ItemList2<string> overridden = new ItemList2<string>();
-                for (int i = 0; i < (parameters.v()); ++i) {
-                    NamedSetting setting = (NamedSetting)(parameters.v(i));
+                for (int i = 0; i < (parameters.Size()); ++i) {
+                    NamedSetting setting = (NamedSetting)(parameters.Get(i));
                     if (setting.IsEnabled()) {
                         string name = UrlEncoder.t(setting.GetName());
                         body.RCa(name);
@@ -1082,8 +1082,8 @@ namespace App.Messaging {
                 } else {
                     AddParameterIfMissing("redirect_uri", redirectUri);
                 }
-                for (int i = 0; i < (parameters.v()); ++i) {
-                    NamedSetting setting = (NamedSetting)(parameters.v(i));
+                for (int i = 0; i < (parameters.Size()); ++i) {
+                    NamedSetting setting = (NamedSetting)(parameters.Get(i));
                     if (setting.IsEnabled()) {
                         builder.RCa(UrlEncoder.t(setting.GetName()));
                         builder.RCa("=");

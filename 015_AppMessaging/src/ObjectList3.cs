@@ -3,8 +3,8 @@ using System.Collections;
 namespace App.Messaging
 {
 	/// <summary>
-	/// A growable list of objects in the manner of a vector. v(), Size, GetCount and Count give
-	/// the length; v(i), E, Get, ItemAt, GetItem and GetAt the item at an index.
+	/// A growable list of objects in the manner of a vector. Size, GetCount and Count give the
+	/// length; Get, ItemAt, GetItem and GetAt the item at an index.
 	/// </summary>
 	internal class ObjectList3 : ArrayList
 	{
@@ -18,11 +18,6 @@ namespace App.Messaging
 
 		public ObjectList3(ICollection items) : base(items)
 		{
-		}
-
-		public int v()
-		{
-			return base.Count;
 		}
 
 		public int Size()
@@ -43,19 +38,9 @@ namespace App.Messaging
 		/// <summary>
 		/// True when the list is empty.
 		/// </summary>
-		public bool k()
+		public bool IsEmpty()
 		{
 			return base.Count == 0;
-		}
-
-		public object v(int index)
-		{
-			return this[index];
-		}
-
-		public object E(int index)
-		{
-			return this[index];
 		}
 
 		public object Get(int index)
@@ -78,19 +63,9 @@ namespace App.Messaging
 			return this[index];
 		}
 
-		public object B()
-		{
-			return this[base.Count - 1];
-		}
-
 		public object GetLast()
 		{
 			return this[base.Count - 1];
-		}
-
-		public void g(object item)
-		{
-			Add(item);
 		}
 
 		public void Append(object item)
@@ -98,14 +73,9 @@ namespace App.Messaging
 			Add(item);
 		}
 
-		public void c(ICollection items)
+		public void AddAll(ICollection items)
 		{
 			AddRange(items);
-		}
-
-		public void i(object item, int index)
-		{
-			this[index] = item;
 		}
 
 		public void SetAt(object item, int index)
@@ -123,16 +93,6 @@ namespace App.Messaging
 			this[index] = item;
 		}
 
-		public void B(int index, object item)
-		{
-			this[index] = item;
-		}
-
-		public void k(int index, object item)
-		{
-			Insert(index, item);
-		}
-
 		public void InsertAt(int index, object item)
 		{
 			Insert(index, item);
@@ -141,11 +101,6 @@ namespace App.Messaging
 		public void InsertAt(object item, int index)
 		{
 			Insert(index, item);
-		}
-
-		public void u(int index)
-		{
-			RemoveAt(index);
 		}
 
 		public void RemoveItemAt(int index)
@@ -161,7 +116,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Sets the length: a longer list is cut, a shorter one is filled with nulls.
 		/// </summary>
-		public void k(int size)
+		public void SetSize(int size)
 		{
 			if (size < base.Count)
 			{
@@ -171,16 +126,6 @@ namespace App.Messaging
 			{
 				Add(null);
 			}
-		}
-
-		public void SetSize(int size)
-		{
-			k(size);
-		}
-
-		public IReadable j()
-		{
-			return new SnapshotReader(this);
 		}
 
 		public IReadable Iterator()

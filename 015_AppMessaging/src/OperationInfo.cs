@@ -151,52 +151,52 @@ namespace App.Messaging
 			ObjectList3 aliases = item.GetAttrValues(key + "@alias", false);
 			ObjectList3 requireds = item.GetAttrValues(key + "@required", false);
 
-			for (int index = 0; index < names.v(); index++)
+			for (int index = 0; index < names.Size(); index++)
 			{
 				QueryOptions option = new QueryOptions();
-				option.Alias = ((string)names.E(index));
+				option.Alias = ((string)names.Get(index));
 
-				if (descriptions != null && descriptions.v() > index)
-					option.Prefix = ((string)descriptions.E(index));
+				if (descriptions != null && descriptions.Size() > index)
+					option.Prefix = ((string)descriptions.Get(index));
 
-				if (defaults != null && defaults.v() > index)
-					option.Source = ((string)defaults.E(index));
+				if (defaults != null && defaults.Size() > index)
+					option.Source = ((string)defaults.Get(index));
 
-				if (nullDefaults != null && nullDefaults.v() > index)
-					option.Source = ((string)nullDefaults.E(index)).Equals("true") ? null : option.Source;
+				if (nullDefaults != null && nullDefaults.Size() > index)
+					option.Source = ((string)nullDefaults.Get(index)).Equals("true") ? null : option.Source;
 
-				if (sources != null && sources.v() > index)
-					option.Filter = ((string)sources.E(index));
+				if (sources != null && sources.Size() > index)
+					option.Filter = ((string)sources.Get(index));
 
-				if (styles != null && styles.v() > index)
-					option.Format = ((string)styles.E(index));
+				if (styles != null && styles.Size() > index)
+					option.Format = ((string)styles.Get(index));
 
-				if (groups != null && groups.v() > index)
-					option.Table = ((string)groups.E(index));
+				if (groups != null && groups.Size() > index)
+					option.Table = ((string)groups.Get(index));
 
-				if (dataTypes != null && dataTypes.v() > index)
-					option.Schema = ((string)dataTypes.E(index));
+				if (dataTypes != null && dataTypes.Size() > index)
+					option.Schema = ((string)dataTypes.Get(index));
 
-				if (others != null && others.v() > index)
-					option.Order = ((string)others.E(index));
+				if (others != null && others.Size() > index)
+					option.Order = ((string)others.Get(index));
 
-				if (aliases != null && aliases.v() > index)
-					option.Hint = ((string)aliases.E(index));
+				if (aliases != null && aliases.Size() > index)
+					option.Hint = ((string)aliases.Get(index));
 
-				if (requireds != null && requireds.v() > index)
-					option.IsDistinct = ((string)requireds.E(index)).ToLower().Equals("true") ? true : false;
+				if (requireds != null && requireds.Size() > index)
+					option.IsDistinct = ((string)requireds.Get(index)).ToLower().Equals("true") ? true : false;
 
-				if (values != null && values.v() > index)
+				if (values != null && values.Size() > index)
 				{
-					string text = ((string)values.E(index));
+					string text = ((string)values.Get(index));
 
 					option.Parameters = MirorelHelpers.SplitTokens(text, ",");
 
 					int valueIndex = 0;
-					while (valueIndex < option.Parameters.v())
+					while (valueIndex < option.Parameters.Size())
 					{
-						string value = (string)option.Parameters.E(valueIndex);
-						option.Parameters.i(value.Trim(), valueIndex);
+						string value = (string)option.Parameters.Get(valueIndex);
+						option.Parameters.SetAt(value.Trim(), valueIndex);
 						valueIndex++;
 					}
 				}
@@ -233,11 +233,11 @@ namespace App.Messaging
 			text += " " + FormatLabel("Description") + Description + "\n";
 			text += " " + FormatLabel("Methods") + Methods + "\n";
 
-			if (Attributes.v() == 0)
+			if (Attributes.Size() == 0)
 			{
-				for (int index = 0; index < this.Inputs.v(); index++)
+				for (int index = 0; index < this.Inputs.Size(); index++)
 				{
-					QueryOptions input = (QueryOptions)this.Inputs.E(index);
+					QueryOptions input = (QueryOptions)this.Inputs.Get(index);
 
 					if (!input.IsDistinct)
 					{
@@ -265,7 +265,7 @@ namespace App.Messaging
 					text += optionalText;
 				}
 
-				for (int index = 0; index < Outputs.v(); index++)
+				for (int index = 0; index < Outputs.Size(); index++)
 				{
 					if (index == 0)
 					{
@@ -273,13 +273,13 @@ namespace App.Messaging
 						text += "\n-------------------\n\n";
 					}
 
-					QueryOptions output = (QueryOptions)Outputs.E(index);
+					QueryOptions output = (QueryOptions)Outputs.Get(index);
 					text += DescribeOption(output);
 				}
 			}
 			else
 			{
-				for (int index = 0; index < Attributes.v(); index++)
+				for (int index = 0; index < Attributes.Size(); index++)
 				{
 					if (index == 0)
 					{
@@ -287,7 +287,7 @@ namespace App.Messaging
 						text += "\n-------------------\n\n";
 					}
 
-					QueryOptions attribute = (QueryOptions)Attributes.E(index);
+					QueryOptions attribute = (QueryOptions)Attributes.Get(index);
 					text += DescribeOption(attribute);
 				}
 			}
@@ -300,7 +300,7 @@ namespace App.Messaging
 			ObjectList3 names = new ObjectList3();
 			ObjectList3 values = new ObjectList3();
 
-			int columnCount = Outputs.v();
+			int columnCount = Outputs.Size();
 
 			if (columnCount == 0)
 				columnCount = 10;
@@ -310,18 +310,18 @@ namespace App.Messaging
 			bool first = true;
 			ObjectList3 keys = input.p("*");
 
-			for (int keyIndex = 0; keyIndex < keys.v(); keyIndex++)
+			for (int keyIndex = 0; keyIndex < keys.Size(); keyIndex++)
 			{
-				string key = (string)keys.E(keyIndex);
+				string key = (string)keys.Get(keyIndex);
 
 				if (!key.StartsWith("@"))
 				{
 					ObjectList3 keyValues = input.GetAttrValues(key, true);
 
-					for (int valueIndex = 0; valueIndex < keyValues.v(); valueIndex++)
+					for (int valueIndex = 0; valueIndex < keyValues.Size(); valueIndex++)
 					{
 						names.Add(key);
-						values.Add((string)keyValues.E(valueIndex));
+						values.Add((string)keyValues.Get(valueIndex));
 
 						if (!first)
 							postString += "&amp;";
@@ -335,9 +335,9 @@ namespace App.Messaging
 				}
 			}
 
-			for (int inputIndex = 0; inputIndex < this.Inputs.v(); inputIndex++)
+			for (int inputIndex = 0; inputIndex < this.Inputs.Size(); inputIndex++)
 			{
-				QueryOptions option = (QueryOptions)this.Inputs.E(inputIndex);
+				QueryOptions option = (QueryOptions)this.Inputs.Get(inputIndex);
 				ConnectionOptions name = MirorelHelpers.ParseMirorelName(option.Alias);
 
 				if (name != null)
@@ -365,7 +365,7 @@ namespace App.Messaging
 				}
 			}
 
-			int resultRow = names.v() + 4;
+			int resultRow = names.Size() + 4;
 
 			TextBuilder workbook = new TextBuilder();
 
@@ -412,7 +412,7 @@ namespace App.Messaging
 			workbook.RCa(
 					"\n  <Table ss:ExpandedColumnCount='40' ss:ExpandedRowCount='80' x:FullColumns='1' x:FullRows='1' ss:DefaultRowHeight='15'>");
 
-			for (int rowIndex = 0; rowIndex < names.v(); rowIndex++)
+			for (int rowIndex = 0; rowIndex < names.Size(); rowIndex++)
 			{
 				if (rowIndex == 0)
 				{
@@ -428,7 +428,7 @@ namespace App.Messaging
 					workbook.RCa("\n   </Row>");
 				}
 
-				workbook.RCa(BuildRow((string)names.E(rowIndex), (string)values.E(rowIndex)));
+				workbook.RCa(BuildRow((string)names.Get(rowIndex), (string)values.Get(rowIndex)));
 			}
 
 			workbook.RCa("\n  </Table>");
@@ -451,9 +451,9 @@ namespace App.Messaging
 			workbook.RCa("\n    <VersionLastEdit>3</VersionLastEdit>");
 			workbook.RCa("\n    <VersionLastRefresh>3</VersionLastRefresh>");
 
-			for (int parameterIndex = 0; parameterIndex < names.v(); parameterIndex++)
+			for (int parameterIndex = 0; parameterIndex < names.Size(); parameterIndex++)
 			{
-				string parameterName = (string)names.E(parameterIndex);
+				string parameterName = (string)names.Get(parameterIndex);
 
 				workbook.RCa("\n    <Parameter>");
 				workbook.RCa("\n     <Name>" + MirorelHelpers.XmlEncode(parameterName) + (parameterIndex + 1) + "</Name>");
@@ -661,13 +661,13 @@ namespace App.Messaging
 
 			ObjectList3 dataNames = new ObjectList3();
 
-			if (Attributes.v() != 0)
+			if (Attributes.Size() != 0)
 			{
-				for (int index = 0; index < Attributes.v(); index++)
+				for (int index = 0; index < Attributes.Size(); index++)
 				{
 					record.ClearAttr("*");
 
-					QueryOptions attribute = (QueryOptions)Attributes.E(index);
+					QueryOptions attribute = (QueryOptions)Attributes.Get(index);
 
 					if (MirorelHelpers.ContainsIgnoreCase(attribute.Alias, NameFilter))
 					{
@@ -689,7 +689,7 @@ namespace App.Messaging
 						record.WriteAttr("info:references", attribute.Description);
 						record.WriteAttr("info:relationships", attribute.Suffix);
 
-						if (attribute.Parameters != null && attribute.Parameters.v() > 0)
+						if (attribute.Parameters != null && attribute.Parameters.Size() > 0)
 							record.SetAttrValues("info:value", attribute.Parameters);
 
 						if (attribute.Source != null)
@@ -714,11 +714,11 @@ namespace App.Messaging
 
 			if (Mode == SummaryMode || Mode == InputMode)
 			{
-				for (int index = 0; index < this.Inputs.v(); index++)
+				for (int index = 0; index < this.Inputs.Size(); index++)
 				{
 					record.ClearAttr("*");
 
-					QueryOptions input = (QueryOptions)this.Inputs.E(index);
+					QueryOptions input = (QueryOptions)this.Inputs.Get(index);
 
 					if (MirorelHelpers.ContainsIgnoreCase(input.Alias, NameFilter) && !dataNames.Contains(input.Alias))
 					{
@@ -733,7 +733,7 @@ namespace App.Messaging
 						record.WriteAttr("info:other", input.Order);
 						record.WriteAttr("info:alias", input.Hint);
 
-						if (input.Parameters != null && input.Parameters.v() > 0)
+						if (input.Parameters != null && input.Parameters.Size() > 0)
 							record.SetAttrValues("info:value", input.Parameters);
 
 						if (input.Source != null)
@@ -756,16 +756,16 @@ namespace App.Messaging
 				}
 			}
 
-			if (Attributes.v() == 0)
+			if (Attributes.Size() == 0)
 			{
 				if (Mode == SummaryMode || Mode == NamespaceMode)
 				{
-					for (int index = 0; index < this.Prefixes.v(); index++)
+					for (int index = 0; index < this.Prefixes.Size(); index++)
 					{
 						record.ClearAttr("*");
 
-						string prefix = (string)this.Prefixes.E(index);
-						string uri = (string)this.NamespaceUris.E(index);
+						string prefix = (string)this.Prefixes.Get(index);
+						string uri = (string)this.NamespaceUris.Get(index);
 
 						record.WriteAttr("info:prefix", prefix);
 						record.WriteAttr("info:namespace", uri);
@@ -776,12 +776,12 @@ namespace App.Messaging
 
 				if (Mode == SummaryMode || Mode == OutputMode)
 				{
-					for (int index = 0; index < Outputs.v(); index++)
+					for (int index = 0; index < Outputs.Size(); index++)
 					{
 						int colon = 0;
 						record.ClearAttr("*");
 
-						QueryOptions output = (QueryOptions)Outputs.E(index);
+						QueryOptions output = (QueryOptions)Outputs.Get(index);
 
 						if (MirorelHelpers.ContainsIgnoreCase(output.Alias, NameFilter))
 						{
@@ -793,8 +793,8 @@ namespace App.Messaging
 								prefix = StringHelper.r(localName, 0, colon);
 								localName = StringHelper.i(localName, colon + 1);
 							}
-							else if (this.Prefixes.v() > 0)
-								prefix = (string) this.Prefixes.E(0);
+							else if (this.Prefixes.Size() > 0)
+								prefix = (string) this.Prefixes.Get(0);
 
 							record.WriteAttr("info:type", "output");
 							record.WriteAttr("info:name", (prefix.Length == 0 ? "" : prefix + ":")
@@ -811,16 +811,16 @@ namespace App.Messaging
 							{
 								int prefixIndex = 0;
 
-								for (prefixIndex = 0; prefixIndex < this.Prefixes.v(); prefixIndex++)
+								for (prefixIndex = 0; prefixIndex < this.Prefixes.Size(); prefixIndex++)
 								{
-									if (prefix.Equals((string)this.Prefixes.E(prefixIndex)))
+									if (prefix.Equals((string)this.Prefixes.Get(prefixIndex)))
 									{
-										record.WriteAttr("info:ns", (string)this.NamespaceUris.E(prefixIndex));
+										record.WriteAttr("info:ns", (string)this.NamespaceUris.Get(prefixIndex));
 										break;
 									}
 								}
 
-								if (prefixIndex == this.Prefixes.v())
+								if (prefixIndex == this.Prefixes.Size())
 									record.WriteAttr("info:ns", "http://www.melmetro.com/ns?MirorelOps/v2/anonymous/");
 							}
 
@@ -869,9 +869,9 @@ namespace App.Messaging
 			gadget += "\n\t\t\t<Icon>" + icon + "</Icon>";
 			gadget += "\n\t\t</ModulePrefs>";
 
-			for (int index = 0; index < this.Inputs.v(); index++)
+			for (int index = 0; index < this.Inputs.Size(); index++)
 			{
-				QueryOptions input = (QueryOptions)this.Inputs.E(index);
+				QueryOptions input = (QueryOptions)this.Inputs.Get(index);
 
 				string dataType = "string";
 				string required = "false";
@@ -880,10 +880,10 @@ namespace App.Messaging
 				if (input.IsDistinct)
 					required = "true";
 
-				if (input.Parameters != null && input.Parameters.v() > 0)
+				if (input.Parameters != null && input.Parameters.Size() > 0)
 				{
-					for (int valueIndex = 0; valueIndex < input.Parameters.v(); valueIndex++)
-						enumValues += "\n\t\t\t<EnumValue value=\"" + input.Parameters.E(valueIndex)
+					for (int valueIndex = 0; valueIndex < input.Parameters.Size(); valueIndex++)
+						enumValues += "\n\t\t\t<EnumValue value=\"" + input.Parameters.Get(valueIndex)
 								+ "\"/>";
 
 					dataType = "enum";
@@ -921,9 +921,9 @@ namespace App.Messaging
 
 			if (localName.Equals("info"))
 			{
-				for (int index = 0; index < element.ilr.v(); index++)
+				for (int index = 0; index < element.ilr.Size(); index++)
 				{
-					AttributeNode attribute = (AttributeNode) element.ilr.E(index);
+					AttributeNode attribute = (AttributeNode) element.ilr.Get(index);
 
 					string name = attribute.r().ToLower();
 					string value = attribute.g();
@@ -974,9 +974,9 @@ namespace App.Messaging
 			{
 				QueryOptions option = new QueryOptions();
 
-				for (int index = 0; index < element.ilr.v(); index++)
+				for (int index = 0; index < element.ilr.Size(); index++)
 				{
-					AttributeNode attribute = (AttributeNode) element.ilr.E(index);
+					AttributeNode attribute = (AttributeNode) element.ilr.Get(index);
 
 					string name = attribute.r().ToLower();
 					string value = attribute.g();
@@ -1002,10 +1002,10 @@ namespace App.Messaging
 
 						option.Parameters = MirorelHelpers.SplitTokens(text, ",");
 
-						for (int valueIndex = 0; valueIndex < option.Parameters.v(); valueIndex++)
+						for (int valueIndex = 0; valueIndex < option.Parameters.Size(); valueIndex++)
 						{
-							string entry = (string)option.Parameters.E(valueIndex);
-							option.Parameters.i(entry.Trim(), valueIndex);
+							string entry = (string)option.Parameters.Get(valueIndex);
+							option.Parameters.SetAt(entry.Trim(), valueIndex);
 						}
 					}
 					else if (name.StartsWith("style"))
@@ -1040,7 +1040,7 @@ namespace App.Messaging
 					}
 				}
 
-				this.Inputs.g(option);
+				this.Inputs.Append(option);
 				return;
 			}
 
@@ -1048,9 +1048,9 @@ namespace App.Messaging
 			{
 				QueryOptions option = new QueryOptions();
 
-				for (int index = 0; index < element.ilr.v(); index++)
+				for (int index = 0; index < element.ilr.Size(); index++)
 				{
-					AttributeNode attribute = (AttributeNode) element.ilr.E(index);
+					AttributeNode attribute = (AttributeNode) element.ilr.Get(index);
 
 					string name = attribute.r().ToLower();
 					string kind = attribute.Q().ToLower();
@@ -1078,10 +1078,10 @@ namespace App.Messaging
 						string text = value;
 						option.Parameters = MirorelHelpers.SplitTokens(text, ",");
 
-						for (int valueIndex = 0; valueIndex < option.Parameters.v(); valueIndex++)
+						for (int valueIndex = 0; valueIndex < option.Parameters.Size(); valueIndex++)
 						{
-							string entry = (string)option.Parameters.E(valueIndex);
-							option.Parameters.i(entry.Trim(), valueIndex);
+							string entry = (string)option.Parameters.Get(valueIndex);
+							option.Parameters.SetAt(entry.Trim(), valueIndex);
 						}
 					}
 					else if (name.StartsWith("key"))
@@ -1127,7 +1127,7 @@ namespace App.Messaging
 						option.Suffix = value;
 				}
 
-				Attributes.g(option);
+				Attributes.Append(option);
 				return;
 			}
 
@@ -1135,9 +1135,9 @@ namespace App.Messaging
 			{
 				XmlNamespaceDecl declaration = new XmlNamespaceDecl();
 
-				for (int index = 0; index < element.ilr.v(); index++)
+				for (int index = 0; index < element.ilr.Size(); index++)
 				{
-					AttributeNode attribute = (AttributeNode) element.ilr.E(index);
+					AttributeNode attribute = (AttributeNode) element.ilr.Get(index);
 
 					string name = attribute.r().ToLower();
 					string value = attribute.g();
@@ -1152,17 +1152,17 @@ namespace App.Messaging
 
 				if (declaration.Prefix != null)
 				{
-					this.Prefixes.g(declaration.Prefix);
-					this.NamespaceUris.g(declaration.Uri);
+					this.Prefixes.Append(declaration.Prefix);
+					this.NamespaceUris.Append(declaration.Uri);
 				}
 			}
 			else if (localName.Equals("output"))
 			{
 				QueryOptions output = new QueryOptions();
 
-				for (int index = 0; index < element.ilr.v(); index++)
+				for (int index = 0; index < element.ilr.Size(); index++)
 				{
-					AttributeNode attribute = (AttributeNode) element.ilr.E(index);
+					AttributeNode attribute = (AttributeNode) element.ilr.Get(index);
 
 					string name = attribute.r().ToLower();
 					string kind = attribute.Q().ToLower();
@@ -1186,7 +1186,7 @@ namespace App.Messaging
 						output.Hint = value;
 				}
 
-				Outputs.g(output);
+				Outputs.Append(output);
 			}
 		}
 
@@ -1232,16 +1232,16 @@ namespace App.Messaging
 
 			text = text + " " + FormatLabel(option.Alias) + option.Prefix + "\n";
 
-			if (option.Parameters != null && option.Parameters.v() > 0)
+			if (option.Parameters != null && option.Parameters.Size() > 0)
 			{
 				text = text + " " + FormatLabel("") + " Allowed Values : ";
 
-				for (int index = 0; index < option.Parameters.v(); index++)
+				for (int index = 0; index < option.Parameters.Size(); index++)
 				{
 					if (index != 0)
 						text += ", ";
 
-					text += (string)option.Parameters.E(index);
+					text += (string)option.Parameters.Get(index);
 				}
 
 				text += "\n";
@@ -1288,9 +1288,9 @@ namespace App.Messaging
 		{
 			string sources = "";
 
-			for (int index = 0; index < this.Inputs.v(); index++)
+			for (int index = 0; index < this.Inputs.Size(); index++)
 			{
-				string source = ((QueryOptions) this.GetInputs().v(index)).Filter;
+				string source = ((QueryOptions) this.GetInputs().Get(index)).Filter;
 
 				if (!source.Equals(""))
 					sources = sources + " " + source;
@@ -1313,9 +1313,9 @@ namespace App.Messaging
 
 			ObjectList3 keys = new ObjectList3();
 
-			for (int index = 0; index < Attributes.v(); index++)
+			for (int index = 0; index < Attributes.Size(); index++)
 			{
-				QueryOptions option = (QueryOptions)Attributes.E(index);
+				QueryOptions option = (QueryOptions)Attributes.Get(index);
 				ConnectionOptions name = MirorelHelpers.ParseMirorelName(option.Alias.Replace(" ", ""));
 
 				if (name == null)
@@ -1352,23 +1352,23 @@ namespace App.Messaging
 
 					if (value != null)
 					{
-						if (option.Parameters != null && option.Parameters.v() > 0)
+						if (option.Parameters != null && option.Parameters.Size() > 0)
 						{
 							int allowedIndex = 0;
 							string allowed = "";
 
-							for (allowedIndex = 0; allowedIndex < option.Parameters.v(); allowedIndex++)
+							for (allowedIndex = 0; allowedIndex < option.Parameters.Size(); allowedIndex++)
 							{
 								if (allowedIndex != 0)
 									allowed += ", ";
 
-								allowed += (string)option.Parameters.E(allowedIndex);
+								allowed += (string)option.Parameters.Get(allowedIndex);
 
-								if (value.Equals((string)option.Parameters.E(allowedIndex)))
+								if (value.Equals((string)option.Parameters.Get(allowedIndex)))
 									break;
 							}
 
-							if (allowedIndex == option.Parameters.v())
+							if (allowedIndex == option.Parameters.Size())
 								throw new MirorelException(infoName,
 										"The data table "
 												+ GetDisplayName()
@@ -1393,27 +1393,27 @@ namespace App.Messaging
 
 					if (values != null)
 					{
-						for (int valueIndex = 0; valueIndex < values.v(); valueIndex++)
+						for (int valueIndex = 0; valueIndex < values.Size(); valueIndex++)
 						{
-							string entry = (string)values.v(valueIndex);
+							string entry = (string)values.Get(valueIndex);
 
-							if (option.Parameters != null && option.Parameters.v() > 0)
+							if (option.Parameters != null && option.Parameters.Size() > 0)
 							{
 								int allowedIndex = 0;
 								string allowed = "";
 
-								for (allowedIndex = 0; allowedIndex < option.Parameters.v(); allowedIndex++)
+								for (allowedIndex = 0; allowedIndex < option.Parameters.Size(); allowedIndex++)
 								{
 									if (allowedIndex != 0)
 										allowed += ", ";
 
-									allowed += (string)option.Parameters.E(allowedIndex);
+									allowed += (string)option.Parameters.Get(allowedIndex);
 
-									if (entry.Equals((string)option.Parameters.E(allowedIndex)))
+									if (entry.Equals((string)option.Parameters.Get(allowedIndex)))
 										break;
 								}
 
-								if (allowedIndex == option.Parameters.v())
+								if (allowedIndex == option.Parameters.Size())
 									throw new MirorelException(infoName,
 											"The operation "
 													+ GetDisplayName()
@@ -1440,9 +1440,9 @@ namespace App.Messaging
 									+ option.Alias + "' was used.");
 			}
 
-			if (keys.v() == 1 && info.Get((string)keys.E(0)) == null
+			if (keys.Size() == 1 && info.Get((string)keys.Get(0)) == null
 					&& pathItem.GetAttr("_defaultVALUE", false) != null)
-				item.SetAttr("odatapath:" + ((string) keys.E(0)),
+				item.SetAttr("odatapath:" + ((string) keys.Get(0)),
 						pathItem.GetAttr("_defaultVALUE", false));
 
 			CollectInputs(context, info, input, null);
@@ -1486,9 +1486,9 @@ namespace App.Messaging
 
 		private void CollectInputs(RequestContext context, DataRecord target, DataRecord input, string profile)
 		{
-			for (int index = 0; index < this.Inputs.v(); index++)
+			for (int index = 0; index < this.Inputs.Size(); index++)
 			{
-				QueryOptions option = (QueryOptions)this.Inputs.E(index);
+				QueryOptions option = (QueryOptions)this.Inputs.Get(index);
 				ConnectionOptions name = MirorelHelpers.ParseMirorelName(option.Alias.Replace(" ", ""));
 
 				if (name == null)
@@ -1510,23 +1510,23 @@ namespace App.Messaging
 							found = true;
 							value = input.Get(name.Path);
 
-							if (option.Parameters != null && option.Parameters.v() > 0)
+							if (option.Parameters != null && option.Parameters.Size() > 0)
 							{
 								int allowedIndex = 0;
 								string allowed = "";
 
-								for (allowedIndex = 0; allowedIndex < option.Parameters.v(); allowedIndex++)
+								for (allowedIndex = 0; allowedIndex < option.Parameters.Size(); allowedIndex++)
 								{
 									if (allowedIndex != 0)
 										allowed += ", ";
 
-									allowed += (string)option.Parameters.E(allowedIndex);
+									allowed += (string)option.Parameters.Get(allowedIndex);
 
-									if (value.Equals((string)option.Parameters.E(allowedIndex)))
+									if (value.Equals((string)option.Parameters.Get(allowedIndex)))
 										break;
 								}
 
-								if (allowedIndex == option.Parameters.v())
+								if (allowedIndex == option.Parameters.Size())
 									throw ResourceMessages2.CreateError(infoName,
 											"The operation {0} expects one of the following as a value for the attribute {1}'. The eligible values are: {2}.",
 											new object[] { GetDisplayName(), option.Alias, allowed });
@@ -1578,36 +1578,36 @@ namespace App.Messaging
 					ObjectList3 values = input.GetAttrValues(name.Path, true);
 
 					if (option.IsDistinct)
-						if (values == null || values.v() == 0)
+						if (values == null || values.Size() == 0)
 							throw ResourceMessages2.CreateError(infoName,
 									"The attribute {0} is required by {1}.",
 									new object[] { option.Alias, GetDisplayName() });
 
 					if (values != null)
 					{
-						for (int valueIndex = 0; valueIndex < values.v(); valueIndex++)
+						for (int valueIndex = 0; valueIndex < values.Size(); valueIndex++)
 						{
-							string entry = (string)values.v(valueIndex);
+							string entry = (string)values.Get(valueIndex);
 
-							if (option.Parameters != null && option.Parameters.v() > 0)
+							if (option.Parameters != null && option.Parameters.Size() > 0)
 							{
 								int allowedIndex = 0;
 								string allowed = "";
 
-								for (allowedIndex = 0; allowedIndex < option.Parameters.v(); allowedIndex++)
+								for (allowedIndex = 0; allowedIndex < option.Parameters.Size(); allowedIndex++)
 								{
 									if (allowedIndex != 0)
 										allowed += ", ";
 
-									allowed += (string)option.Parameters.E(allowedIndex);
+									allowed += (string)option.Parameters.Get(allowedIndex);
 
-									if (entry.Equals((string)option.Parameters.E(allowedIndex)))
+									if (entry.Equals((string)option.Parameters.Get(allowedIndex)))
 									{
 										break;
 									}
 								}
 
-								if (allowedIndex == option.Parameters.v())
+								if (allowedIndex == option.Parameters.Size())
 									throw ResourceMessages2.CreateError(infoName,
 											"The operation {0} expects one of the following as a value for the attribute {1}. The eligible values are: {2}.",
 											new object[] { GetDisplayName(), option.Alias, allowed });
@@ -1627,36 +1627,36 @@ namespace App.Messaging
 				{
 					ObjectList3 matches = input.ListAttrs(option.Alias, true);
 
-					if (option.IsDistinct && matches.v() == 0)
+					if (option.IsDistinct && matches.Size() == 0)
 						throw ResourceMessages2.CreateError(infoName,
 								"At least one attribute matching {0} is required to call the operation {1}.",
 								new object[] { option.Alias, GetDisplayName() });
 
-					for (int matchIndex = 0; matchIndex < matches.v(); matchIndex++)
+					for (int matchIndex = 0; matchIndex < matches.Size(); matchIndex++)
 					{
-						string match = (string)matches.E(matchIndex);
+						string match = (string)matches.Get(matchIndex);
 						ObjectList3 values = input.GetAttrValues(match, true);
 
 						if (values != null)
 						{
-							for (int valueIndex = 0; valueIndex < values.v(); valueIndex++)
+							for (int valueIndex = 0; valueIndex < values.Size(); valueIndex++)
 							{
-								string entry = (string)values.v(valueIndex);
+								string entry = (string)values.Get(valueIndex);
 
-								if (option.Parameters != null && option.Parameters.v() > 0)
+								if (option.Parameters != null && option.Parameters.Size() > 0)
 								{
 									int allowedIndex = 0;
 									string allowed = "";
 
-									for (allowedIndex = 0; allowedIndex < option.Parameters.v(); allowedIndex++)
+									for (allowedIndex = 0; allowedIndex < option.Parameters.Size(); allowedIndex++)
 									{
-										allowed = allowed + (string)option.Parameters.E(allowedIndex) + "\n";
+										allowed = allowed + (string)option.Parameters.Get(allowedIndex) + "\n";
 
-										if (entry.Equals((string)option.Parameters.E(allowedIndex)))
+										if (entry.Equals((string)option.Parameters.Get(allowedIndex)))
 											break;
 									}
 
-									if (allowedIndex == option.Parameters.v())
+									if (allowedIndex == option.Parameters.Size())
 										throw ResourceMessages2.CreateError(infoName,
 												"The operation {0} expects one of the following as a value for the attribute {1}. The eligible values are: {2}.",
 												new object[] { GetDisplayName(), option.Alias, allowed });
@@ -1707,9 +1707,9 @@ namespace App.Messaging
 			if (item.Q("rss:treatas") == 0 && TreatAs != null)
 				item.WriteAttr("rss:treatas", TreatAs);
 
-			for (int index = this.Prefixes.v() - 1; index >= 0; index--) {
-				string prefix = (string)this.Prefixes.E(index);
-				string uri = (string)this.NamespaceUris.E(index);
+			for (int index = this.Prefixes.Size() - 1; index >= 0; index--) {
+				string prefix = (string)this.Prefixes.Get(index);
+				string uri = (string)this.NamespaceUris.Get(index);
 				record.ResetAttr(prefix, uri);
 
 				if (index == 0) {
@@ -1728,15 +1728,15 @@ namespace App.Messaging
 			item.SetAttr("info:operation@description", Description);
 			item.SetAttr("info:operation@methods", Methods);
 
-			if (this.Attributes.v() == 0)
+			if (this.Attributes.Size() == 0)
 			{
 				ObjectList3 prefixes = new ObjectList3();
 				ObjectList3 uris = new ObjectList3();
 
-				for (int index = 0; index < this.Prefixes.v(); index++)
+				for (int index = 0; index < this.Prefixes.Size(); index++)
 				{
-					string prefix = (string)this.Prefixes.E(index);
-					string uri = (string)this.NamespaceUris.E(index);
+					string prefix = (string)this.Prefixes.Get(index);
+					string uri = (string)this.NamespaceUris.Get(index);
 
 					prefixes.Add(prefix);
 					uris.Add(uri);
@@ -1759,9 +1759,9 @@ namespace App.Messaging
 				ObjectList3 requireds = new ObjectList3();
 				ObjectList3 nullDefaults = new ObjectList3();
 
-				for (int index = 0; index < this.Inputs.v(); index++)
+				for (int index = 0; index < this.Inputs.Size(); index++)
 				{
-					QueryOptions input = (QueryOptions)this.Inputs.E(index);
+					QueryOptions input = (QueryOptions)this.Inputs.Get(index);
 					names.Add(input.Alias);
 					descriptions.Add(input.Prefix);
 
@@ -1786,14 +1786,14 @@ namespace App.Messaging
 
 					string valueText = "";
 
-					if (input.Parameters != null && input.Parameters.v() > 0)
+					if (input.Parameters != null && input.Parameters.Size() > 0)
 					{
-						for (int valueIndex = 0; valueIndex < input.Parameters.v(); valueIndex++)
+						for (int valueIndex = 0; valueIndex < input.Parameters.Size(); valueIndex++)
 						{
 							if (valueIndex != 0)
 								valueText += ",";
 
-							valueText += (string)input.Parameters.E(valueIndex);
+							valueText += (string)input.Parameters.Get(valueIndex);
 						}
 					}
 
@@ -1820,9 +1820,9 @@ namespace App.Messaging
 				others = new ObjectList3();
 				aliases = new ObjectList3();
 
-				for (int index = 0; index < this.Outputs.v(); index++)
+				for (int index = 0; index < this.Outputs.Size(); index++)
 				{
-					QueryOptions output = (QueryOptions)this.Outputs.E(index);
+					QueryOptions output = (QueryOptions)this.Outputs.Get(index);
 					names.Add(output.Alias);
 					descriptions.Add(output.Prefix);
 					dataTypes.Add(output.Schema);
@@ -1848,9 +1848,9 @@ namespace App.Messaging
 				ObjectList3 readOnlys = new ObjectList3();
 				ObjectList3 valueLists = new ObjectList3();
 
-				for (int index = 0; index < this.Attributes.v(); index++)
+				for (int index = 0; index < this.Attributes.Size(); index++)
 				{
-					QueryOptions attribute = (QueryOptions)this.Attributes.E(index);
+					QueryOptions attribute = (QueryOptions)this.Attributes.Get(index);
 					names.Add(attribute.Alias);
 					descriptions.Add(attribute.Prefix);
 					styles.Add(attribute.Format);
@@ -1862,14 +1862,14 @@ namespace App.Messaging
 
 					string valueText = "";
 
-					if (attribute.Parameters != null && attribute.Parameters.v() > 0)
+					if (attribute.Parameters != null && attribute.Parameters.Size() > 0)
 					{
-						for (int valueIndex = 0; valueIndex < attribute.Parameters.v(); valueIndex++)
+						for (int valueIndex = 0; valueIndex < attribute.Parameters.Size(); valueIndex++)
 						{
 							if (valueIndex != 0)
 								valueText += ",";
 
-							valueText += (string)attribute.Parameters.E(valueIndex);
+							valueText += (string)attribute.Parameters.Get(valueIndex);
 						}
 					}
 
@@ -1898,18 +1898,18 @@ namespace App.Messaging
 			xml = xml + " methods=\"" + Methods + "\"";
 			xml = xml + " description=\"" + GetDescription() + "\">\n";
 
-			if (this.Attributes.v() == 0)
+			if (this.Attributes.Size() == 0)
 			{
-				for (int index = 0; index < this.Prefixes.v(); index++)
+				for (int index = 0; index < this.Prefixes.Size(); index++)
 				{
-					string prefix = (string)this.Prefixes.E(index);
-					string uri = (string)this.NamespaceUris.E(index);
+					string prefix = (string)this.Prefixes.Get(index);
+					string uri = (string)this.NamespaceUris.Get(index);
 					xml += "<ns prefix=\"" + prefix + "\" name=\"" + uri + "\"/>\n";
 				}
 
-				for (int index = 0; index < this.Inputs.v(); index++)
+				for (int index = 0; index < this.Inputs.Size(); index++)
 				{
-					QueryOptions input = (QueryOptions)this.Inputs.E(index);
+					QueryOptions input = (QueryOptions)this.Inputs.Get(index);
 
 					xml = xml + "<input name=\"" + input.Alias + "\" ";
 					xml = xml + "description=\"" + MirorelHelpers.XmlEncode(input.Prefix) + "\" ";
@@ -1938,14 +1938,14 @@ namespace App.Messaging
 					if (input.IsGrouped)
 						xml += "key=\"true\" ";
 
-					if (input.Parameters != null && input.Parameters.v() > 0) {
+					if (input.Parameters != null && input.Parameters.Size() > 0) {
 						xml += "values=\"";
 
-						for (int valueIndex = 0; valueIndex < input.Parameters.v(); valueIndex++) {
+						for (int valueIndex = 0; valueIndex < input.Parameters.Size(); valueIndex++) {
 							if (valueIndex != 0)
 								xml += ",";
 
-							xml += (string)input.Parameters.E(valueIndex);
+							xml += (string)input.Parameters.Get(valueIndex);
 						}
 
 						xml += "\" ";
@@ -1955,8 +1955,8 @@ namespace App.Messaging
 					xml += "/>\n";
 				}
 
-				for (int index = 0; index < this.Outputs.v(); index++) {
-					QueryOptions output = (QueryOptions)this.Outputs.E(index);
+				for (int index = 0; index < this.Outputs.Size(); index++) {
+					QueryOptions output = (QueryOptions)this.Outputs.Get(index);
 
 					xml = xml + "<output name=\"" + output.Alias + "\" ";
 
@@ -1974,8 +1974,8 @@ namespace App.Messaging
 			}
 			else
 			{
-				for (int index = 0; index < this.Attributes.v(); index++) {
-					QueryOptions attribute = (QueryOptions)this.Attributes.E(index);
+				for (int index = 0; index < this.Attributes.Size(); index++) {
+					QueryOptions attribute = (QueryOptions)this.Attributes.Get(index);
 
 					xml = xml + "<attr name=\"" + MirorelHelpers.XmlEncode(attribute.Alias) + "\" ";
 					xml = xml + "description=\"" + MirorelHelpers.XmlEncode(attribute.Prefix) + "\" ";
@@ -1998,16 +1998,16 @@ namespace App.Messaging
 					if (attribute.IsGrouped)
 						xml += "key=\"true\" ";
 
-					if (attribute.Parameters != null && attribute.Parameters.v() > 0)
+					if (attribute.Parameters != null && attribute.Parameters.Size() > 0)
 					{
 						xml += "values=\"";
 
-						for (int valueIndex = 0; valueIndex < attribute.Parameters.v(); valueIndex++)
+						for (int valueIndex = 0; valueIndex < attribute.Parameters.Size(); valueIndex++)
 						{
 							if (valueIndex != 0)
 								xml += ",";
 
-							xml += MirorelHelpers.XmlEncode((string)attribute.Parameters.E(valueIndex));
+							xml += MirorelHelpers.XmlEncode((string)attribute.Parameters.Get(valueIndex));
 						}
 
 						xml += "\" ";
@@ -2041,12 +2041,12 @@ namespace App.Messaging
 
 			json += "\"attrs\": [";
 
-			for (int index = 0; index < this.Attributes.v(); index++)
+			for (int index = 0; index < this.Attributes.Size(); index++)
 			{
 				if (index > 0)
 					json += ",";
 
-				QueryOptions attribute = (QueryOptions)this.Attributes.E(index);
+				QueryOptions attribute = (QueryOptions)this.Attributes.Get(index);
 
 				json += "{\"name\":\"" + StringEscaper.Escape(attribute.Alias) + "\"";
 				json += ",\"description\":\"" + StringEscaper.Escape(attribute.Prefix) + "\"";
@@ -2054,16 +2054,16 @@ namespace App.Messaging
 				json += ",\"key\":" + ((attribute.IsGrouped) ? "true" : "false");
 				json += ",\"type\":\"" + StringEscaper.Escape(attribute.Schema) + "\"";
 
-				if (attribute.Parameters != null && attribute.Parameters.v() > 0)
+				if (attribute.Parameters != null && attribute.Parameters.Size() > 0)
 				{
 					json += ",\"values\": [";
 
-					for (int valueIndex = 0; valueIndex < attribute.Parameters.v(); valueIndex++)
+					for (int valueIndex = 0; valueIndex < attribute.Parameters.Size(); valueIndex++)
 					{
 						if (valueIndex != 0)
 							json += ",";
 
-						json += "\"" + StringEscaper.Escape((string)attribute.Parameters.E(valueIndex)) + "\"";
+						json += "\"" + StringEscaper.Escape((string)attribute.Parameters.Get(valueIndex)) + "\"";
 					}
 
 					json += "]";
@@ -2076,12 +2076,12 @@ namespace App.Messaging
 
 			json += "\"inputs\": [";
 
-			for (int index = 0; index < this.Inputs.v(); index++)
+			for (int index = 0; index < this.Inputs.Size(); index++)
 			{
 				if (index > 0)
 					json += ",";
 
-				QueryOptions input = (QueryOptions)this.Inputs.E(index);
+				QueryOptions input = (QueryOptions)this.Inputs.Get(index);
 
 				json += "{\"name\":\"" + StringEscaper.Escape(input.Alias) + "\"";
 				json += ",\"description\":\"" + StringEscaper.Escape(input.Prefix) + "\"";
@@ -2092,16 +2092,16 @@ namespace App.Messaging
 				json += ",\"required\":\"" + ((input.IsDistinct) ? "true" : "false") + "\"";
 				json += ",\"type\":\"" + StringEscaper.Escape(input.Schema) + "\"";
 
-				if (input.Parameters != null && input.Parameters.v() > 0)
+				if (input.Parameters != null && input.Parameters.Size() > 0)
 				{
 					json += ",\"values\": [";
 
-					for (int valueIndex = 0; valueIndex < input.Parameters.v(); valueIndex++)
+					for (int valueIndex = 0; valueIndex < input.Parameters.Size(); valueIndex++)
 					{
 						if (valueIndex != 0)
 							json += ",";
 
-						json += "\"" + StringEscaper.Escape((string)input.Parameters.E(valueIndex)) + "\"";
+						json += "\"" + StringEscaper.Escape((string)input.Parameters.Get(valueIndex)) + "\"";
 					}
 
 					json += "]";
@@ -2114,12 +2114,12 @@ namespace App.Messaging
 
 			json += "\"outputs\": [";
 
-			for (int index = 0; index < this.Outputs.v(); index++)
+			for (int index = 0; index < this.Outputs.Size(); index++)
 			{
 				if (index > 0)
 					json += ",";
 
-				QueryOptions output = (QueryOptions)this.Outputs.E(index);
+				QueryOptions output = (QueryOptions)this.Outputs.Get(index);
 
 				json += "{\"name\":\"" + StringEscaper.Escape(output.Alias) + "\"";
 				json += ",\"description\":\"" + StringEscaper.Escape(output.Prefix) + "\"";
@@ -2182,16 +2182,16 @@ namespace App.Messaging
 
 			xml += ">\n";
 
-			for (int index = 0; index < this.Prefixes.v(); index++)
+			for (int index = 0; index < this.Prefixes.Size(); index++)
 			{
-				string prefix = (string)this.Prefixes.E(index);
-				string uri = (string)this.NamespaceUris.E(index);
+				string prefix = (string)this.Prefixes.Get(index);
+				string uri = (string)this.NamespaceUris.Get(index);
 				xml += "<ns pref=\"" + prefix + "\" name=\"" + uri + "\"/>\n";
 			}
 
-			for (int index = 0; index < this.Inputs.v(); index++)
+			for (int index = 0; index < this.Inputs.Size(); index++)
 			{
-				QueryOptions input = (QueryOptions)this.Inputs.E(index);
+				QueryOptions input = (QueryOptions)this.Inputs.Get(index);
 
 				xml = xml + "<input name=\"" + input.Alias + "\" ";
 				xml = xml + "description=\"" + MirorelHelpers.XmlEncode(input.Prefix) + "\" ";
@@ -2227,14 +2227,14 @@ namespace App.Messaging
 					xml = xml + "validate=\"" + ((input.Limit == 1) ? "true" : "false")
 							+ "\" ";
 
-				if (input.Parameters != null && input.Parameters.v() > 0) {
+				if (input.Parameters != null && input.Parameters.Size() > 0) {
 					xml += "values=\"";
 
-					for (int valueIndex = 0; valueIndex < input.Parameters.v(); valueIndex++) {
+					for (int valueIndex = 0; valueIndex < input.Parameters.Size(); valueIndex++) {
 						if (valueIndex != 0)
 							xml += ",";
 
-						xml += (string)input.Parameters.E(valueIndex);
+						xml += (string)input.Parameters.Get(valueIndex);
 					}
 
 					xml += "\" ";
@@ -2244,8 +2244,8 @@ namespace App.Messaging
 				xml += "/>\n";
 			}
 
-			for (int index = 0; index < this.Attributes.v(); index++) {
-				QueryOptions attribute = (QueryOptions)this.Attributes.E(index);
+			for (int index = 0; index < this.Attributes.Size(); index++) {
+				QueryOptions attribute = (QueryOptions)this.Attributes.Get(index);
 
 				xml = xml + "<attr name=\"" + MirorelHelpers.XmlEncode(attribute.Alias) + "\" ";
 				xml = xml + "description=\"" + MirorelHelpers.XmlEncode(attribute.Prefix) + "\" ";
@@ -2283,14 +2283,14 @@ namespace App.Messaging
 				if (attribute.IsSorted)
 					xml += "readonly=\"true\" ";
 
-				if (attribute.Parameters != null && attribute.Parameters.v() > 0) {
+				if (attribute.Parameters != null && attribute.Parameters.Size() > 0) {
 					xml += "values=\"";
 
-					for (int valueIndex = 0; valueIndex < attribute.Parameters.v(); valueIndex++) {
+					for (int valueIndex = 0; valueIndex < attribute.Parameters.Size(); valueIndex++) {
 						if (valueIndex != 0)
 							xml += ",";
 
-						xml += MirorelHelpers.XmlEncode((string)attribute.Parameters.E(valueIndex));
+						xml += MirorelHelpers.XmlEncode((string)attribute.Parameters.Get(valueIndex));
 					}
 
 					xml += "\" ";
@@ -2300,8 +2300,8 @@ namespace App.Messaging
 				xml += "/>\n";
 			}
 
-			for (int index = 0; index < this.Outputs.v(); index++) {
-				QueryOptions output = (QueryOptions)this.Outputs.E(index);
+			for (int index = 0; index < this.Outputs.Size(); index++) {
+				QueryOptions output = (QueryOptions)this.Outputs.Get(index);
 
 				xml = xml + "<output name=\"" + output.Alias + "\" ";
 

@@ -17,13 +17,13 @@ namespace App.Messaging
         {
             Asn1Buffer f = new Asn1Buffer();
             // Any non-OtherPrimeInfo member aborts the encode with error 222.
-            for (int i = 0; i < Children.v(); i++)
+            for (int i = 0; i < Children.Size(); i++)
             {
-                if (!(Children.v(i) is OtherPrimeInfo))
+                if (!(Children.Get(i) is OtherPrimeInfo))
                 {
                     throw new MailException(222, "Type validation error in OtherPrimeInfos.");
                 }
-                ((OtherPrimeInfo)Children.v(i)).Encode(f);
+                ((OtherPrimeInfo)Children.Get(i)).Encode(f);
             }
             f.SetEncodingTag(ExpectedTag);
             e.WriteBlock(f.EncodeContent());

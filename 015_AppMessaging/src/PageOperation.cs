@@ -46,7 +46,7 @@ namespace App.Messaging {
 			this.elseBlock = null;
 			
 			ObjectList3 children = node.fw();
-			if ((children != null) && ((children.v() > 0))) {
+			if ((children != null) && ((children.Size() > 0))) {
 				this.Mode = 1;
 			}
 			else {
@@ -56,7 +56,7 @@ namespace App.Messaging {
 				}
 			}
 			
-			IReadable attributes = element.ilr.j();
+			IReadable attributes = element.ilr.Iterator();
 			while (attributes.HasValue()) {
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
 				string name = attribute.r();
@@ -106,7 +106,7 @@ namespace App.Messaging {
 		public void Append(RequestContext context) {
 			if (this.Mode == 1) {
 				if (this.IsAuthorized(context)) {
-					IReadable children = node.fw().j();
+					IReadable children = node.fw().Iterator();
 					while (children.HasValue()) {
 						IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
 						if (child != null) {
@@ -498,7 +498,7 @@ namespace App.Messaging {
 			builder.WriteConstructorCall("MIRORELRestrictKeyWord", new object[] { this.ToText(), this.Mode, this.users, this.roles, this.authTokens, this.AllowRemote, this.authScheme, "getFileBeingParsed()" }).Write(".isAuthorized(");
 			builder.WriteCurrentVariable().Write(")) {").NewLine().IndentIn();
 			
-			IReadable children = node.fw().j();
+			IReadable children = node.fw().Iterator();
 			while (children.HasValue()) {
 				IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
 				if (child != null) {

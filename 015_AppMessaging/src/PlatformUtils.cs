@@ -90,9 +90,9 @@ namespace App.Messaging
 
         public static int IndexOfFrom(ObjectList3 list, object item, int startIndex)
         {
-            for (int index = startIndex; index < list.v(); index++)
+            for (int index = startIndex; index < list.Size(); index++)
             {
-                object current = list.v(index);
+                object current = list.Get(index);
                 if ((current == null && item == null) || (current != null && current.Equals(item)))
                 {
                     return index;
@@ -104,9 +104,9 @@ namespace App.Messaging
 
         public static int LastIndexOf(ObjectList3 list, object item)
         {
-            for (int index = list.v() - 1; index >= 0; index--)
+            for (int index = list.Size() - 1; index >= 0; index--)
             {
-                object current = list.v(index);
+                object current = list.Get(index);
                 if ((current == null && item == null) || (current != null && current.Equals(item)))
                 {
                     return index;

@@ -556,10 +556,10 @@ namespace App.Messaging
                     {
                         string text5 = (string)resultSet.GetValue(fieldID3, 16);
                         ObjectList3 existing = (ObjectList3)hashtable[key];
-                        string text6 = (string)existing.v(fieldID3);
+                        string text6 = (string)existing.Get(fieldID3);
                         if ((StringUtil.EqualsIgnoreCase(text5, "IN") && StringUtil.EqualsIgnoreCase(text6, "OUT")) || (StringUtil.EqualsIgnoreCase(text5, "OUT") && StringUtil.EqualsIgnoreCase(text6, "IN")))
                         {
-                            existing.B(fieldID3, "INOUT");
+                            existing.Set(fieldID3, "INOUT");
                         }
                     }
                     else

@@ -102,9 +102,9 @@ namespace App.Messaging
 			ObjectList3 names = result.p("profile:*");
 			// The map is cleared first, so values missing from this result do not linger.
 			this.profileValues.Clear();
-			for (int i = 0; i < names.v(); i++)
+			for (int i = 0; i < names.Size(); i++)
 			{
-				string name = (string)names.E(i);
+				string name = (string)names.Get(i);
 				string value = result.Get(name);
 				// The "profile:" prefix is removed, so "profile:email" is stored as "email".
 				name = StringHelper.i(name, "profile:".Length);

@@ -104,7 +104,7 @@ namespace App.Messaging
 			this.node= mparentNode;
 			this.name= Definition.GetNodeName(mparentNode);
 
-			IReadable me= this.node.ilr.j();
+			IReadable me= this.node.ilr.Iterator();
 
 			while (me.HasValue())
 			{
@@ -278,7 +278,7 @@ namespace App.Messaging
 			{
 				return;
 			}
-			IReadable me= this.node.fw().j();
+			IReadable me= this.node.fw().Iterator();
 
 			while (me.HasValue())
 			{
@@ -343,12 +343,12 @@ namespace App.Messaging
 
 			ObjectList3 mch= this.node.fw();
 
-			if (mch.v()>0)
+			if (mch.Size()>0)
 			{
 				mcompiler.Truncate(1).Write("/*@*/) {/*@*/").NewLine().IndentIn();
 				mcompiler.Write("/*@*/protected void execChildren/*@*//*#, delegate#*/(MIRORELIntContext ").Write(mcompiler.NextContextVariable()).Write(") throws MIRORELException {").NewLine().IndentIn();
 
-				IReadable me= mch.j();
+				IReadable me= mch.Iterator();
 
 				while (me.HasValue())
 				{
@@ -420,7 +420,7 @@ namespace App.Messaging
 
 			this.catches= new ObjectList3();
 
-			IReadable me= mparentNode.ilr.j();
+			IReadable me= mparentNode.ilr.Iterator();
 
 			while (me.HasValue())
 			{
@@ -531,9 +531,9 @@ namespace App.Messaging
 			new_ctx.responseState= mctx.responseState;
 			new_ctx.Values= mctx.Values;
 
-			for (int i= 0; i<new_ctx.responseState.Trailers.v(); i++)
+			for (int i= 0; i<new_ctx.responseState.Trailers.Size(); i++)
 			{
-				string key= (string)mctx.responseState.Trailers.v(i);
+				string key= (string)mctx.responseState.Trailers.Get(i);
 				if (mctx.items.c(key)!=null)
 				{
 					new_ctx.items.L(key,mctx.items.c(key));
@@ -545,12 +545,12 @@ namespace App.Messaging
 			{
 				ObjectList3 queryFor= MirorelHelpers.SplitTokens(StringUtil.ToLower(thisObj.input.Evaluate(mctx)),null);
 
-				for (int i= 0; i<queryFor.v(); i++)
+				for (int i= 0; i<queryFor.Size(); i++)
 				{
-					DataRecord ri= mctx.LookupItem((string)queryFor.E(i));
+					DataRecord ri= mctx.LookupItem((string)queryFor.Get(i));
 					if (ri==null)
 					{
-						throw new ScriptException(thisObj.ToText(),"Item "+ (string)queryFor.E(i)+ " used as an input item does not exist.",thisObj.node);
+						throw new ScriptException(thisObj.ToText(),"Item "+ (string)queryFor.Get(i)+ " used as an input item does not exist.",thisObj.node);
 					}
 					newrenderItem.zn(ri);
 				}
@@ -559,9 +559,9 @@ namespace App.Messaging
 			{
 				ObjectList3 queryFor= MirorelHelpers.SplitTokens(StringUtil.ToLower(thisObj.output.Evaluate(mctx)),null);
 
-				for (int i= 0; i<queryFor.v(); i++)
+				for (int i= 0; i<queryFor.Size(); i++)
 				{
-					DataRecord ni= mctx.CreateNamedItem((string)queryFor.E(i));
+					DataRecord ni= mctx.CreateNamedItem((string)queryFor.Get(i));
 					new_ctx.items.L(ni.hsh,ni);
 				}
 			}
@@ -674,9 +674,9 @@ namespace App.Messaging
 				return catchHandler(e,mctx);
 			}
 
-			for (int k= 0; k<this.catches.v(); k++)
+			for (int k= 0; k<this.catches.Size(); k++)
 			{
-				CatchBlock mes= (CatchBlock)this.catches.E(k);
+				CatchBlock mes= (CatchBlock)this.catches.Get(k);
 
 				mes.SetPendingException(e);
 				mes.Append(mctx);
@@ -771,7 +771,7 @@ namespace App.Messaging
 			if (mnode.ilx is CatchBlock)
 			{
 				this.node.NN(mnode);
-				this.catches.g(mnode.ilx);
+				this.catches.Append(mnode.ilx);
 
 				return;
 			}
@@ -853,18 +853,18 @@ namespace App.Messaging
 			}
 			mcompiler.Write("MIRORELRenderKeyWord.Exec(");
 			mcompiler.WriteConstructorCall("MIRORELRenderKeyWord",new object[]{this.ToText(),this.template,this.templateData,this.input,this.output,this.renderTo,this.saveAs,this.onError,this.runLocal,"getWorkingDirectory()"});
-			if (finallyClause!=null || catches.v()>0)
+			if (finallyClause!=null || catches.Size()>0)
 			{
 				mcompiler.Truncate(1).Write("/*@*/) {/*@*/").NewLine().IndentIn();
 
-				if (catches.v()>0)
+				if (catches.Size()>0)
 				{
 					mcompiler.Write("/*@*/protected boolean execCatches/*@*//*#, delegate#*/(MIRORELException "+ mcompiler.NewVariableName("exr")+ ", MIRORELIntContext ").Write(mcompiler.NextContextVariable()).Write(") throws MIRORELException {").NewLine().IndentIn();
 					mcompiler.Write("boolean ").Write(mcompiler.NewVariableName("caughtEx")).Write(" = false").EndStatement();
 
-					for (int k= 0; k<this.catches.v(); k++)
+					for (int k= 0; k<this.catches.Size(); k++)
 					{
-						((CatchBlock)this.catches.E(k)).AppendClause(mcompiler);
+						((CatchBlock)this.catches.Get(k)).AppendClause(mcompiler);
 					}
 					mcompiler.Write("return ").Write(mcompiler.ResolveVariable("caughtEx")).EndStatement();
 					mcompiler.IndentOut().Write("}").NewLine();

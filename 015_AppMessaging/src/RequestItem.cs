@@ -82,7 +82,7 @@ namespace App.Messaging
 								return null;
 							}
 							ObjectList3 formValues = this.GetFormValues(options.Scheme);
-							if (formValues == null || formValues.v() <= 0)
+							if (formValues == null || formValues.Size() <= 0)
 							{
 								return null;
 							}
@@ -93,11 +93,11 @@ namespace App.Messaging
 							}
 
 							// An out-of-range index yields null rather than throwing.
-							if (index < 0 || index >= formValues.v())
+							if (index < 0 || index >= formValues.Size())
 							{
 								return null;
 							}
-							return StringUtil.ToInvariantString(formValues.v(index));
+							return StringUtil.ToInvariantString(formValues.Get(index));
 
 						}
 						else

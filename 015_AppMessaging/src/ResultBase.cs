@@ -89,9 +89,9 @@ namespace App.Messaging
 			}
 			if (!StringUtil.IsNullOrEmpty(this.ResultWriter.GetValue("")) && ValueConverter3.ParseBool(this.ResultWriter.GetValue("")) && this.sslStatusMessages != null)
 			{
-				for (int i = 0; i < this.sslStatusMessages.v(); i++)
+				for (int i = 0; i < this.sslStatusMessages.Size(); i++)
 				{
-					this.ResultWriter.SetField("ssl:status#", (string)this.sslStatusMessages.v(i));
+					this.ResultWriter.SetField("ssl:status#", (string)this.sslStatusMessages.Get(i));
 				}
 			}
 		}
@@ -100,9 +100,9 @@ namespace App.Messaging
 		{
 			if (this.ErrorLines != null && !this.Succeeded)
 			{
-				for (int i = 0; i < this.ErrorLines.v(); i++)
+				for (int i = 0; i < this.ErrorLines.Size(); i++)
 				{
-					this.ResultWriter.SetField("error#", (string)this.ErrorLines.v(i));
+					this.ResultWriter.SetField("error#", (string)this.ErrorLines.Get(i));
 				}
 			}
 		}

@@ -322,7 +322,7 @@ namespace App.Messaging
      
         // Trailers are added to the clone's freshly created list rather than sharing the source
         // list object.
-        MesNewMessage.Trailers.c(MesOb.Trailers);
+        MesNewMessage.Trailers.AddAll(MesOb.Trailers);
         return MesNewMessage;
       }
 
@@ -419,9 +419,9 @@ namespace App.Messaging
     public void ProcessChildren(DataRecord MesAddVar, ElementNode item){
 
       ObjectList3 MesChildNodes = item.fw();
-        for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.v()); MesCurrChildNodeInd++) {
+        for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.Size()); MesCurrChildNodeInd++) {
 
-            ElementNode MesCurrChildNode = (ElementNode) (MesChildNodes.E(MesCurrChildNodeInd));
+            ElementNode MesCurrChildNode = (ElementNode) (MesChildNodes.Get(MesCurrChildNodeInd));
             ParseNode("", MesAddVar, MesCurrChildNode);
         }
     }
@@ -495,8 +495,8 @@ namespace App.Messaging
           // This first pass only decides whether the element is a value holder. Atom content of
           // type application/xml and elements flagged null="true" store neither attributes nor
           // their own text.
-          for (int MesCurrNodeAttI = 0; MesCurrNodeAttI < (MesCurrentNode.ilr.v()); MesCurrNodeAttI++) {
-            AttributeNode MesCurrNodeAtt = (AttributeNode) (MesCurrentNode.ilr.v(MesCurrNodeAttI));
+          for (int MesCurrNodeAttI = 0; MesCurrNodeAttI < (MesCurrentNode.ilr.Size()); MesCurrNodeAttI++) {
+            AttributeNode MesCurrNodeAtt = (AttributeNode) (MesCurrentNode.ilr.Get(MesCurrNodeAttI));
                 string attName = MesCurrNodeAtt.iln;
                 string attValue = MesCurrNodeAtt.B;
               
@@ -511,8 +511,8 @@ namespace App.Messaging
 
           // Attributes are stored as "element@attribute", and pairs with a null name or value are
           // skipped.
-          for (int MesCurrNodeAttI = 0; flag1 && (MesCurrNodeAttI < MesCurrentNode.ilr.v()); MesCurrNodeAttI++) {
-            AttributeNode MesCurrNodeAtt = (AttributeNode) (MesCurrentNode.ilr.v(MesCurrNodeAttI));
+          for (int MesCurrNodeAttI = 0; flag1 && (MesCurrNodeAttI < MesCurrentNode.ilr.Size()); MesCurrNodeAttI++) {
+            AttributeNode MesCurrNodeAtt = (AttributeNode) (MesCurrentNode.ilr.Get(MesCurrNodeAttI));
                 string attName = MesCurrNodeAtt.iln;
                 string attValue = MesCurrNodeAtt.B;
 
@@ -526,10 +526,10 @@ namespace App.Messaging
           
 
           ObjectList3 MesChildNodes = MesCurrentNode.fw();
-          if (((MesChildNodes.v()) > 0) && isEntryPropertiesElement) {
-            for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.v()); MesCurrChildNodeInd++) {
+          if (((MesChildNodes.Size()) > 0) && isEntryPropertiesElement) {
+            for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.Size()); MesCurrChildNodeInd++) {
 
-              ElementNode MesCurrChildNode = (ElementNode) (MesChildNodes.E(MesCurrChildNodeInd));
+              ElementNode MesCurrChildNode = (ElementNode) (MesChildNodes.Get(MesCurrChildNodeInd));
               ParseNode(MesCurrentVarName, MesCurrentScript, MesCurrChildNode);
             }
           } 
@@ -572,8 +572,8 @@ namespace App.Messaging
           // toward maxItems.
           itemCount++;
           ObjectList3 MesChildNodes = MesCurrentNode.fw();
-          for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.v()); MesCurrChildNodeInd++) {
-           ElementNode MesCurrChildNode = (ElementNode) (MesChildNodes.E(MesCurrChildNodeInd));
+          for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.Size()); MesCurrChildNodeInd++) {
+           ElementNode MesCurrChildNode = (ElementNode) (MesChildNodes.Get(MesCurrChildNodeInd));
            ParseNode("", MesCurrentScript, MesCurrChildNode);
           }
           // EVDEFEN values collected by WriteKeyValue belong to one item and are dropped once the
@@ -617,8 +617,8 @@ namespace App.Messaging
       }
 
       private void ParseInfo(DataRecord mesMesTmpData, ElementNode mesitem){
-        for (int MesCurrNodeAttI = 0; MesCurrNodeAttI < (mesitem.ilr.v()); MesCurrNodeAttI++) {
-            AttributeNode MesCurrNodeAtt = (AttributeNode) (mesitem.ilr.v(MesCurrNodeAttI));
+        for (int MesCurrNodeAttI = 0; MesCurrNodeAttI < (mesitem.ilr.Size()); MesCurrNodeAttI++) {
+            AttributeNode MesCurrNodeAtt = (AttributeNode) (mesitem.ilr.Get(MesCurrNodeAttI));
             string attName = MesCurrNodeAtt.iln;
             string attValue = MesCurrNodeAtt.B;
 
@@ -627,9 +627,9 @@ namespace App.Messaging
 
         ObjectList3 MesChildNodes = mesitem.fw();
 
-        for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.v()); MesCurrChildNodeInd++) {
+        for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.Size()); MesCurrChildNodeInd++) {
 
-              ElementNode MesCurrChildNode = (ElementNode) (MesChildNodes.E(MesCurrChildNodeInd));
+              ElementNode MesCurrChildNode = (ElementNode) (MesChildNodes.Get(MesCurrChildNodeInd));
               // Only input, output and attr children describe the operation, and any other child
               // of info is ignored.
               if( MesCurrChildNode.L().Equals("input") || MesCurrChildNode.L().Equals("output") || MesCurrChildNode.L().Equals("attr")){
@@ -660,8 +660,8 @@ namespace App.Messaging
         AttributeNode attribute;
         int ind = 0;
 
-        for(ind=0; ind < attributes.v(); ind++){
-          attribute = (AttributeNode)(attributes.E(ind));
+        for(ind=0; ind < attributes.Size(); ind++){
+          attribute = (AttributeNode)(attributes.Get(ind));
           if( attribute.r().Equals(MesAttName) ){
             MesMetaValues.L(MesPrefix + "@" + MesAttName, attribute.g());
             break;
@@ -670,7 +670,7 @@ namespace App.Messaging
 
         // ind reaches the attribute count only when the loop finished without a match, which is
         // when the default is stored.
-        if( ind >= attributes.v()) MesMetaValues.L(MesPrefix + "@" + MesAttName, MesDefaultValue);
+        if( ind >= attributes.Size()) MesMetaValues.L(MesPrefix + "@" + MesAttName, MesDefaultValue);
 
       }
       public void WriteFooter(string MesPIX)  {}
@@ -1473,10 +1473,10 @@ internal sealed class ChildrenTableFormatter : ItemFormatter
         string output = "<table>";
         DataRecord data = ((MirorelItemView) (object) item).GetData();
         ObjectList3 names = data.ListAttrs("*", false);
-        string[] sortedNames = new string[names.v()];
+        string[] sortedNames = new string[names.Size()];
 
-        for(int MesCurrAttNdInd = 0; MesCurrAttNdInd < (names.v()); MesCurrAttNdInd++){
-          sortedNames[MesCurrAttNdInd] = (string) (names.E(MesCurrAttNdInd));
+        for(int MesCurrAttNdInd = 0; MesCurrAttNdInd < (names.Size()); MesCurrAttNdInd++){
+          sortedNames[MesCurrAttNdInd] = (string) (names.Get(MesCurrAttNdInd));
         }
         System.Array.Sort(sortedNames);
         for (int ind = 0; ind < sortedNames.Length;ind++){
@@ -1484,11 +1484,11 @@ internal sealed class ChildrenTableFormatter : ItemFormatter
           ObjectList3 vals = data.GetAttrValues(sortedNames[ind], false);
           // Attributes with more than one value are shown as a nested one-column table, and single
           // values as plain encoded text.
-          if(vals != null && vals.v() > 1){
+          if(vals != null && vals.Size() > 1){
             
             val += "<table>";
-            for (int ind1 = 0; ind1 < vals.v(); ind1++){
-              val += "<tr><td>" + MirorelHelpers.XmlEncode((string) vals.E(ind1)) + "</td></tr>";
+            for (int ind1 = 0; ind1 < vals.Size(); ind1++){
+              val += "<tr><td>" + MirorelHelpers.XmlEncode((string) vals.Get(ind1)) + "</td></tr>";
             }
             val += "</table>";
           } else 
@@ -1635,8 +1635,8 @@ internal sealed class JsonFeedParser
 
       private void ReadNodes(DataRecord MesAddVar, JsonNode MesChildNode, DataRecord MesDataTypes, bool MesPreserveCaseInNodeNames){
         ObjectList3 MesChildNodes = MesChildNode.jR();
-        for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.v()); MesCurrChildNodeInd++) {
-          JsonNode MesCurrChildNode = (JsonNode) (MesChildNodes.E(MesCurrChildNodeInd));
+        for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.Size()); MesCurrChildNodeInd++) {
+          JsonNode MesCurrChildNode = (JsonNode) (MesChildNodes.Get(MesCurrChildNodeInd));
 
           string MesCurrNodeName = MesCurrChildNode.GetName();
 

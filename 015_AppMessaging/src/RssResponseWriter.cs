@@ -51,9 +51,9 @@ namespace App.Messaging
 			buffer.RCa("<ls:listinfo>\n");
 
 			ObjectList3 keys = i.p("*");
-			for (int idx = 0; idx < keys.v(); idx++)
+			for (int idx = 0; idx < keys.Size(); idx++)
 			{
-				string sKey = (string)keys.E(idx);
+				string sKey = (string)keys.Get(idx);
 				int ci = sKey.IndexOf(':');
 				if (ci != -1)
 				{

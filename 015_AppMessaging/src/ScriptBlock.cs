@@ -52,7 +52,7 @@ namespace App.Messaging
             }
 
             int i = 0;
-            IReadable attributes = scriptNode.ilr.j();
+            IReadable attributes = scriptNode.ilr.Iterator();
 
             while (attributes.HasValue())
             {
@@ -96,9 +96,9 @@ namespace App.Messaging
             {
                 i = 0;
 
-                for (; i < this.Children.v(); i++)
+                for (; i < this.Children.Size(); i++)
                 {
-                    ScriptBlock child = (ScriptBlock)this.Children.E(i);
+                    ScriptBlock child = (ScriptBlock)this.Children.Get(i);
 
                     if (child.cache == null)
                     {
@@ -117,7 +117,7 @@ namespace App.Messaging
         {
             if (directive.j == 0)
             {
-                this.allowDirectives.g(directive);
+                this.allowDirectives.Append(directive);
             }
         }
 
@@ -160,7 +160,7 @@ namespace App.Messaging
             bool flag2 = true;
 
             // Process allow directives...
-            if (block.allowDirectives.v() > 0)
+            if (block.allowDirectives.Size() > 0)
             {
                 flag = false;
             }
@@ -168,7 +168,7 @@ namespace App.Messaging
             string errorMessage = "";
             IRecordView sessionContext;
 
-            IReadable directives = block.allowDirectives.j();
+            IReadable directives = block.allowDirectives.Iterator();
 
             while (directives.HasValue())
             {
@@ -191,7 +191,7 @@ namespace App.Messaging
                 }
             }
 
-            IReadable directives2 = block.allowDirectives.j();
+            IReadable directives2 = block.allowDirectives.Iterator();
 
             while (directives2.HasValue())
             {
@@ -270,9 +270,9 @@ namespace App.Messaging
                 string st = "";
 
                 // Setup the methods list (for folders)...
-                for (int i = 0; i < block.Children.v(); i++)
+                for (int i = 0; i < block.Children.Size(); i++)
                 {
-                    ScriptBlock m = (ScriptBlock)block.Children.E(i);
+                    ScriptBlock m = (ScriptBlock)block.Children.Get(i);
 
                     if (m.methods != null && !m.methods.Equals(""))
                     {
@@ -360,11 +360,11 @@ namespace App.Messaging
                         DataRecord vars = context.PeekMeta();
 
                         // Save all variables to context...
-                        for (int i = 0; i >= 0 && i < block.info.Prefixes.v(); i++)
+                        for (int i = 0; i >= 0 && i < block.info.Prefixes.Size(); i++)
                         {
-                            string prefix = (string)block.info.Prefixes.E(i);
+                            string prefix = (string)block.info.Prefixes.Get(i);
 
-                            string uri = (string)block.info.NamespaceUris.E(i);
+                            string uri = (string)block.info.NamespaceUris.Get(i);
 
                             vars.ResetAttr(prefix, uri);
                         }
@@ -427,7 +427,7 @@ namespace App.Messaging
 
                     if (block.scriptText == null || block.scriptText.Equals(""))
                     {
-                        IReadable children = elements.j();
+                        IReadable children = elements.Iterator();
 
                         while (children.HasValue())
                         {
@@ -493,7 +493,7 @@ namespace App.Messaging
             {
                 return;
             }
-            IReadable children = this.scriptNode.fw().j();
+            IReadable children = this.scriptNode.fw().Iterator();
 
             while (children.HasValue())
             {
@@ -528,9 +528,9 @@ namespace App.Messaging
 
             bool handled = false;
 
-            for (int i = 0; i < this.catchBlocks.v(); i++)
+            for (int i = 0; i < this.catchBlocks.Size(); i++)
             {
-                CatchBlock catchBlock = (CatchBlock)this.catchBlocks.E(i);
+                CatchBlock catchBlock = (CatchBlock)this.catchBlocks.Get(i);
                 catchBlock.SetPendingException(ex);
 
                 catchBlock.Append(context);
@@ -577,9 +577,9 @@ namespace App.Messaging
 
             ObjectList3 elements = scriptNode.fw();
 
-            if (this.cache == null && elements.v() == 1 && ((ElementNode)elements.E(0)).ilx is ScriptBlock)
+            if (this.cache == null && elements.Size() == 1 && ((ElementNode)elements.Get(0)).ilx is ScriptBlock)
             {
-                return ((ScriptBlock)((ElementNode)elements.E(0)).ilx).GetCache();
+                return ((ScriptBlock)((ElementNode)elements.Get(0)).ilx).GetCache();
             }
 
             return this.cache;
@@ -591,17 +591,17 @@ namespace App.Messaging
             {
                 ObjectList3 elements = scriptNode.fw();
 
-                if (this.info == null && elements.v() == 1 && ((ElementNode)elements.E(0)).ilx is ScriptBlock)
+                if (this.info == null && elements.Size() == 1 && ((ElementNode)elements.Get(0)).ilx is ScriptBlock)
                 {
-                    return ((ScriptBlock)((ElementNode)elements.E(0)).ilx).GetInfo();
+                    return ((ScriptBlock)((ElementNode)elements.Get(0)).ilx).GetInfo();
                 }
 
                 string st = "";
 
                 // Setup the methods list (for folders)...
-                for (int i = 0; i < this.Children.v(); i++)
+                for (int i = 0; i < this.Children.Size(); i++)
                 {
-                    ScriptBlock m = (ScriptBlock)this.Children.E(i);
+                    ScriptBlock m = (ScriptBlock)this.Children.Get(i);
 
                     if (m.methods != null && !m.methods.Equals(""))
                     {
@@ -633,7 +633,7 @@ namespace App.Messaging
             {
                 this.scriptNode.NN(node);
 
-                this.catchBlocks.g(node.ilx);
+                this.catchBlocks.Append(node.ilx);
                 return;
             }
             if (node.ilx is InfoCommand)
@@ -660,7 +660,7 @@ namespace App.Messaging
             {
                 ScriptBlock m = (ScriptBlock)node.ilx;
 
-                this.Children.g(m);
+                this.Children.Append(m);
                 return;
             }
             if (node.ilx is CacheTag)
@@ -727,9 +727,9 @@ namespace App.Messaging
         {
             ObjectList3 elements = scriptNode.fw();
 
-            if (this.info == null && elements.v() == 1 && ((ElementNode)elements.E(0)).ilx is ScriptBlock)
+            if (this.info == null && elements.Size() == 1 && ((ElementNode)elements.Get(0)).ilx is ScriptBlock)
             {
-                return (ScriptBlock)((ElementNode)elements.E(0)).ilx;
+                return (ScriptBlock)((ElementNode)elements.Get(0)).ilx;
             }
 
             return null;
@@ -800,7 +800,7 @@ namespace App.Messaging
 
             string name = writer.DeclareVariable("MIRORELRootKeyWord", new object[] { ToText(), this.methods, this.Language, this.scriptText, this.Operation });
 
-            if (scriptNode.fw().v() > 0 || this.catchBlocks.v() > 0 || this.finallyBlock != null)
+            if (scriptNode.fw().Size() > 0 || this.catchBlocks.Size() > 0 || this.finallyBlock != null)
             {
                 writer.Truncate(1).Write("/*@*/) {/*@*/").NewLine().IndentIn();
 
@@ -830,7 +830,7 @@ namespace App.Messaging
                 WriteCache(writer, name);
             }
 
-            if (this.allowDirectives.v() > 0)
+            if (this.allowDirectives.Size() > 0)
             {
                 this.WriteAllowDirectives(writer, name);
             }
@@ -924,7 +924,7 @@ namespace App.Messaging
                 WriteCache(writer, "this");
             }
 
-            if (this.allowDirectives.v() > 0)
+            if (this.allowDirectives.Size() > 0)
             {
                 this.WriteAllowDirectives(writer, "this");
             }
@@ -968,7 +968,7 @@ namespace App.Messaging
 
             ObjectList3 elements = scriptNode.fw();
 
-            if (elements.v() > 0)
+            if (elements.Size() > 0)
             {
                 if (inline)
                 {
@@ -1013,7 +1013,7 @@ namespace App.Messaging
                     }
                 }
 
-                IReadable children = elements.j();
+                IReadable children = elements.Iterator();
 
                 while (children.HasValue())
                 {
@@ -1056,7 +1056,7 @@ namespace App.Messaging
                 writer.Write(writer.CurrentContextVariable()).Write(".Execute(\"" + MirorelHelpers.GetFileName(this.sourcePath) + "\", delegate(MIRORELContext ").Write(writer.NextContextVariable()).Write(") {").NewLine().IndentIn();
             }
 
-            IReadable children = scriptNode.fw().j();
+            IReadable children = scriptNode.fw().Iterator();
 
             while (children.HasValue())
             {
@@ -1093,7 +1093,7 @@ namespace App.Messaging
                 writer.Write("public void callback(MIRORELContext ").Write(writer.NextContextVariable()).Write(") throws Exception {").NewLine().IndentIn();
             }
 
-            IReadable children = this.scriptNode.fw().j();
+            IReadable children = this.scriptNode.fw().Iterator();
 
             while (children.HasValue())
             {
@@ -1125,7 +1125,7 @@ namespace App.Messaging
                 return;
             }
 
-            if (this.catchBlocks.v() > 0)
+            if (this.catchBlocks.Size() > 0)
             {
                 if (inline)
                 {
@@ -1152,9 +1152,9 @@ namespace App.Messaging
 
                 writer.Write("/*##if !OFFICE365#*/").NewLine();
 
-                for (int i = 0; i < this.catchBlocks.v(); i++)
+                for (int i = 0; i < this.catchBlocks.Size(); i++)
                 {
-                    ((CatchBlock)this.catchBlocks.E(i)).AppendClause(writer);
+                    ((CatchBlock)this.catchBlocks.Get(i)).AppendClause(writer);
                 }
 
                 writer.Write("/*##endif#*/").NewLine();
@@ -1278,9 +1278,9 @@ namespace App.Messaging
                     throw new MirorelException("compileInfo", "Unsupported type [" + t + "].");
                 }
 
-                for (int x = 0; x < this.info.Attributes.v(); x++)
+                for (int x = 0; x < this.info.Attributes.Size(); x++)
                 {
-                    QueryOptions col = (QueryOptions)this.info.Attributes.v(x);
+                    QueryOptions col = (QueryOptions)this.info.Attributes.Get(x);
 
                     if (col != null && !MirorelHelpers.IsEmpty(col.Alias))
                     {
@@ -1291,9 +1291,9 @@ namespace App.Messaging
                     }
                 }
 
-                for (int x = 0; x < this.info.Inputs.v(); x++)
+                for (int x = 0; x < this.info.Inputs.Size(); x++)
                 {
-                    QueryOptions inp = (QueryOptions)this.info.Inputs.v(x);
+                    QueryOptions inp = (QueryOptions)this.info.Inputs.Get(x);
 
                     if (inp != null && !MirorelHelpers.IsEmpty(inp.Alias))
                     {
@@ -1301,9 +1301,9 @@ namespace App.Messaging
                     }
                 }
 
-                for (int x = 0; x < this.info.Outputs.v(); x++)
+                for (int x = 0; x < this.info.Outputs.Size(); x++)
                 {
-                    QueryOptions outp = (QueryOptions)this.info.Outputs.v(x);
+                    QueryOptions outp = (QueryOptions)this.info.Outputs.Get(x);
 
                     if (outp != null && !MirorelHelpers.IsEmpty(outp.Alias))
                     {
@@ -1344,9 +1344,9 @@ namespace App.Messaging
                     throw new MirorelException("compileInfo", "Unsupported type [" + t + "].");
                 }
 
-                for (int x = 0; x < this.info.Attributes.v(); x++)
+                for (int x = 0; x < this.info.Attributes.Size(); x++)
                 {
-                    QueryOptions col = (QueryOptions)this.info.Attributes.v(x);
+                    QueryOptions col = (QueryOptions)this.info.Attributes.Get(x);
 
                     if (col != null && !MirorelHelpers.IsEmpty(col.Alias))
                     {
@@ -1357,9 +1357,9 @@ namespace App.Messaging
                     }
                 }
 
-                for (int x = 0; x < this.info.Inputs.v(); x++)
+                for (int x = 0; x < this.info.Inputs.Size(); x++)
                 {
-                    QueryOptions inp = (QueryOptions)this.info.Inputs.v(x);
+                    QueryOptions inp = (QueryOptions)this.info.Inputs.Get(x);
 
                     if (inp != null && !MirorelHelpers.IsEmpty(inp.Alias))
                     {
@@ -1367,9 +1367,9 @@ namespace App.Messaging
                     }
                 }
 
-                for (int x = 0; x < this.info.Outputs.v(); x++)
+                for (int x = 0; x < this.info.Outputs.Size(); x++)
                 {
-                    QueryOptions outp = (QueryOptions)this.info.Outputs.v(x);
+                    QueryOptions outp = (QueryOptions)this.info.Outputs.Get(x);
 
                     if (outp != null && !MirorelHelpers.IsEmpty(outp.Alias))
                     {
@@ -1390,7 +1390,7 @@ namespace App.Messaging
 
         private void WriteAllowDirectives(DefaultCodeBuilder writer, string name)
         {
-            IReadable directives = this.allowDirectives.j();
+            IReadable directives = this.allowDirectives.Iterator();
 
             while (directives.HasValue())
             {
@@ -1428,10 +1428,10 @@ namespace App.Messaging
 
             if (this.allowDirectives != null)
             {
-                for (int i = 0; i < this.allowDirectives.v(); i++)
+                for (int i = 0; i < this.allowDirectives.Size(); i++)
                 {
                     // Set the file..
-                    ((PageOperation)this.allowDirectives.v(i)).E(uri);
+                    ((PageOperation)this.allowDirectives.Get(i)).E(uri);
                 }
             }
         }

@@ -25,7 +25,7 @@ namespace App.Messaging
 			element = e;
 			name = SelectDescriptor.GetNodeName(e);
 			int g = 0;
-			IReadable i = element.ilr.j();
+			IReadable i = element.ilr.Iterator();
 			while (i.HasValue())
 			{
 				AttributeNode o = (AttributeNode)i.GetValueObject();
@@ -74,7 +74,7 @@ namespace App.Messaging
 
 				if (wm != null)
 				{
-					IReadable i = element.fw().j();
+					IReadable i = element.fw().Iterator();
 					while (i.HasValue())
 					{
 						ElementNode k = (ElementNode)i.GetValueObject();
@@ -208,7 +208,7 @@ namespace App.Messaging
 
 			//now add the switch addtional code 
 			e.WriteFormat("if ({0} != null) ", new string[] { mch }).Write("{").NewLine().IndentIn();
-			IReadable i = element.fw().j();
+			IReadable i = element.fw().Iterator();
 			while (i.HasValue())
 			{
 				ElementNode u = (ElementNode)i.GetValueObject();

@@ -31,7 +31,7 @@ namespace App.Messaging
 			string o = null; // ns
 			string r = null; //copyfrom
 			int w = 0;
-			IReadable x = element.ilr.j();
+			IReadable x = element.ilr.Iterator();
 			while (x.HasValue())
 			{
 				AttributeNode ae = (AttributeNode)x.GetValueObject();
@@ -209,7 +209,7 @@ namespace App.Messaging
 					l = e.GetOutputStream();
 					e.SetOutputStream(n);
 
-					IReadable o = element.fw().j();
+					IReadable o = element.fw().Iterator();
 					while (o.HasValue())
 					{
 						IScriptBuilder r = (IScriptBuilder)((ElementNode)o.GetValueObject()).ilx;
@@ -280,7 +280,7 @@ namespace App.Messaging
 
 				//override the output stream first
 				e.WriteCurrentVariable().Write(".setTemplateStream(memStream)").EndStatement();
-				IReadable o = element.fw().j();
+				IReadable o = element.fw().Iterator();
 				while (o.HasValue())
 				{
 					IScriptBuilder r = (IScriptBuilder)((ElementNode)o.GetValueObject()).ilx;

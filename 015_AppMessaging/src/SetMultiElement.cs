@@ -23,7 +23,7 @@ namespace App.Messaging
 			string i = element.fL();
 			string l = null;
 			int n = 0;
-			IReadable o = element.ilr.j();
+			IReadable o = element.ilr.Iterator();
 			while (o.HasValue())
 			{
 				AttributeNode v = (AttributeNode)o.GetValueObject();
@@ -65,9 +65,9 @@ namespace App.Messaging
 			ObjectList3 i = ParseSetters(e);
 			try
 			{
-				for (int l = 0; l < i.v(); l++)
+				for (int l = 0; l < i.Size(); l++)
 				{
-					SetElement yTq = (SetElement)i.v(l);
+					SetElement yTq = (SetElement)i.Get(l);
 					SetElement.Apply(yTq, g);
 				}
 			}
@@ -140,9 +140,9 @@ namespace App.Messaging
 		{
 			e.CommentFormatted(element).NewLine();
 			ObjectList3 l = ParseSetters(this);
-			for (int n = 0; n < l.v(); n++)
+			for (int n = 0; n < l.Size(); n++)
 			{
-				((SetElement)l.v(n)).AppendClause(e);
+				((SetElement)l.Get(n)).AppendClause(e);
 			}
 		}
 	}

@@ -21,13 +21,13 @@ namespace App.Messaging
                 string key = (string) kEnum.GetValueObject();
                 builder.AddValue("soap:Envelope@" + key, (string) namespaces.c(key));
             }
-            for (int i = 0; i < headerNames.v(); i++) {
-                builder.AddValue("soap:Envelope/soap:Header/" + (string) headerNames.v(i),
-                        (string) headerValues.v(i));
+            for (int i = 0; i < headerNames.Size(); i++) {
+                builder.AddValue("soap:Envelope/soap:Header/" + (string) headerNames.Get(i),
+                        (string) headerValues.Get(i));
             }
-            for (int i = 0; i < bodyNames.v(); i++) {
-                builder.AddValue("soap:Envelope/soap:Body/" + (string) bodyNames.v(i),
-                        (string) bodyValues.v(i));
+            for (int i = 0; i < bodyNames.Size(); i++) {
+                builder.AddValue("soap:Envelope/soap:Body/" + (string) bodyNames.Get(i),
+                        (string) bodyValues.Get(i));
             }
             return builder.ToString();
         }

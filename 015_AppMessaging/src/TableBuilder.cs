@@ -351,17 +351,17 @@ namespace App.Messaging
 			if (columnIndexes.ContainsKey(path))
 			{
 				int column = columnIndexes.r(path);
-				if (column < currentNode.GetValues().v())
+				if (column < currentNode.GetValues().Size())
 				{
-					currentNode.GetValues().i(null, column);
+					currentNode.GetValues().SetAt(null, column);
 				}
 				if (!IsInNestedNode())
 				{
 					for (int index = 0; index < rootRows.k(); index++)
 					{
-						if (column < rootRows.u(index).v())
+						if (column < rootRows.u(index).Size())
 						{
-							rootRows.u(index).i(null, column);
+							rootRows.u(index).SetAt(null, column);
 						}
 					}
 				}
@@ -384,11 +384,11 @@ namespace App.Messaging
 
 		private void SetRowValue(ObjectList3 row, int column, string value, bool trackNulls)
 		{
-			if (column >= row.v())
+			if (column >= row.Size())
 			{
-				row.k(column + 1);
+				row.SetSize(column + 1);
 			}
-			object existing = row.v(column);
+			object existing = row.Get(column);
 			if (existing == null)
 			{
 				int nullIndex = -1;
@@ -406,14 +406,14 @@ namespace App.Messaging
 						{
 							value = "[null]";
 						}
-						row.i("[null]" + valueSeparator + value, column);
+						row.SetAt("[null]" + valueSeparator + value, column);
 					}
 					else
 					{
 						ObjectList3 values = new ObjectList3();
 						values.Add(null);
 						values.Add(value);
-						row.i(values, column);
+						row.SetAt(values, column);
 					}
 					if (trackNulls)
 					{
@@ -427,7 +427,7 @@ namespace App.Messaging
 				}
 				else
 				{
-					row.i(value, column);
+					row.SetAt(value, column);
 					// Nulls are tracked only for the node's own row, not for queued rows.
 					if (trackNulls && value == null)
 					{
@@ -452,14 +452,14 @@ namespace App.Messaging
 						{
 							value = "[null]";
 						}
-						row.i(existing + valueSeparator + value, column);
+						row.SetAt(existing + valueSeparator + value, column);
 					}
 					else
 					{
 						ObjectList3 values = new ObjectList3();
 						values.Add((string) existing);
 						values.Add(value);
-						row.i(values, column);
+						row.SetAt(values, column);
 					}
 				}
 			}
@@ -532,12 +532,12 @@ namespace App.Messaging
 			}
 			else if (outputMode == AttributeOutputMode) // nested structure, do not add a row if empty
 			{
-				if (node.GetValues().v() > 0)
+				if (node.GetValues().Size() > 0)
 				{
 					rows.Add(node.GetValues());
 				}
 			}
-			else if (node.GetValues().v() > 0 || (node.GetParent() != null && !StringUtil.IsNullOrEmpty(node.GetParent().GetName()) && node.GetParent().GetValues().v() > 0))
+			else if (node.GetValues().Size() > 0 || (node.GetParent() != null && !StringUtil.IsNullOrEmpty(node.GetParent().GetName()) && node.GetParent().GetValues().Size() > 0))
 			{
 				rows.Add(node.GetValues());
 			}
@@ -561,11 +561,11 @@ namespace App.Messaging
 		private ObjectList3 FillHolesCopy(ObjectList3 source, ObjectList3 template, string path)
 		{
 			ObjectList3 result = new ObjectList3();
-			result.c(source);
-			int templateSize = template.v(); // a length candidate based on the size of the template and the hole-positions
-			if (templateSize > result.v()) // the new row will grow to accommodate the holes
+			result.AddAll(source);
+			int templateSize = template.Size(); // a length candidate based on the size of the template and the hole-positions
+			if (templateSize > result.Size()) // the new row will grow to accommodate the holes
 			{
-				result.k(templateSize);
+				result.SetSize(templateSize);
 			}
 			ItemList2<int> holes = nodeColumns.r(path);
 			if (holes != null)
@@ -573,19 +573,19 @@ namespace App.Messaging
 				int holeCount = holes.k();
 				// The list grows up to the highest hole, because holes can lie beyond both the row
 				// and the template.
-				if (holeCount > 0 && holes.u(holeCount - 1) >= result.v()) // another size candidate; the last holes might extend beyond the table or template sizes
+				if (holeCount > 0 && holes.u(holeCount - 1) >= result.Size()) // another size candidate; the last holes might extend beyond the table or template sizes
 				{
-					result.k(holes.u(holeCount - 1) + 1);
+					result.SetSize(holes.u(holeCount - 1) + 1);
 				}
 				foreach (int hole in holes)
 				{
 					if (hole >= templateSize) // past the end of the template
 					{
-						result.i(null, hole);
+						result.SetAt(null, hole);
 					}
 					else // in-range : all positions could be holes not just those past the end of the template row
 					{
-						result.i(template.v(hole), hole);
+						result.SetAt(template.Get(hole), hole);
 					}
 				}
 			}
@@ -600,28 +600,28 @@ namespace App.Messaging
 		/// <param name="path"> the node path whose column list gives the holes </param>
 		private void FillHoles(ObjectList3 destination, ObjectList3 template, string path)
 		{
-			int templateSize = template.v();
-			if (templateSize > destination.v())
+			int templateSize = template.Size();
+			if (templateSize > destination.Size())
 			{
-				destination.k(templateSize);
+				destination.SetSize(templateSize);
 			}
 			ItemList2<int> holes = nodeColumns.r(path);
 			if (holes != null)
 			{
 				int holeCount = holes.k();
-				if (holeCount > 0 && holes.u(holeCount - 1) >= destination.v())
+				if (holeCount > 0 && holes.u(holeCount - 1) >= destination.Size())
 				{
-					destination.k(holes.u(holeCount - 1) + 1);
+					destination.SetSize(holes.u(holeCount - 1) + 1);
 				}
 				foreach (int hole in holes)
 				{
 					if (templateSize <= hole) // the destination has grown past the hole-index
 					{
-						destination.i(null, hole);
+						destination.SetAt(null, hole);
 					}
 					else
 					{
-						destination.i(template.v(hole), hole);
+						destination.SetAt(template.Get(hole), hole);
 					}
 				}
 			}

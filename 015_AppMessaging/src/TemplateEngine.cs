@@ -255,9 +255,9 @@ namespace App.Messaging {
 			if (results == null) {
 				return null;
 			}
-			DataRow2[] items=new DataRow2[results.v()];
-			for (int index=0; index < results.v(); index++) {
-				items[index]=(DataRow2)results.v(index);
+			DataRow2[] items=new DataRow2[results.Size()];
+			for (int index=0; index < results.Size(); index++) {
+				items[index]=(DataRow2)results.Get(index);
 			}
 			return items;
 		}

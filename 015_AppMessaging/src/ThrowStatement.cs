@@ -15,7 +15,7 @@ namespace App.Messaging
 		{
 			node = element;
 			tagName = Descriptor.GetNodeName(element);
-			IReadable attributes = node.ilr.j();
+			IReadable attributes = node.ilr.Iterator();
 			while (attributes.HasValue())
 			{
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();

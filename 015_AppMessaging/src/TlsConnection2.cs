@@ -959,14 +959,14 @@ namespace App.Messaging
             ObjectList3 types = new ObjectList3();
             ObjectList3 values = new ObjectList3();
             int read = TlsConnection2.ReadExtensions(reader, 2, 2, 2, types, values);
-            for (int i = 0; i < types.v(); i++)
+            for (int i = 0; i < types.Size(); i++)
             {
-                int extensionType = (int)types.v(i);
+                int extensionType = (int)types.Get(i);
                 switch (extensionType)
                 {
                     case 0:
                         {
-                            byte[] data = (byte[])values.v(i);
+                            byte[] data = (byte[])values.Get(i);
                             if (data.Length != 0)
                             {
                                 ByteReader nameReader = new ByteReader(data);
@@ -982,7 +982,7 @@ namespace App.Messaging
                         break;
                     case 10:
                         {
-                            byte[] data = (byte[])values.v(i);
+                            byte[] data = (byte[])values.Get(i);
                             ByteReader groupReader = new ByteReader(data);
                             ObjectList3 groups = new ObjectList3();
                             if (TlsConnection2.ReadIntList(groupReader, 2, 2, groups) != data.Length)
@@ -1003,7 +1003,7 @@ namespace App.Messaging
                             {
                                 this.FailWithAlert(47, "Not supported extension: EXT_ALPN");
                             }
-                            ByteReader alpnReader = new ByteReader((byte[])values.v(i));
+                            ByteReader alpnReader = new ByteReader((byte[])values.Get(i));
                             alpnReader.M();
                             this.negotiatedAlpn = StringUtilities.Tr(alpnReader.bt((int)alpnReader.p()));
                             break;
@@ -1629,11 +1629,11 @@ namespace App.Messaging
                 this.FailWithAlert(50, "Invalid length of HELLO_RETRY_REQUEST");
             }
             int groupId = 0;
-            for (int i = 0; i < types.v(); i++)
+            for (int i = 0; i < types.Size(); i++)
             {
-                if ((int)types.v(i) == 40)
+                if ((int)types.Get(i) == 40)
                 {
-                    byte[] data = (byte[])values.v(i);
+                    byte[] data = (byte[])values.Get(i);
                     groupId = (int)(data[0] & 255);
                     groupId <<= 8;
                     groupId |= (int)(data[1] & byte.MaxValue);
@@ -1723,10 +1723,10 @@ namespace App.Messaging
             ObjectList3 keyShareGroups = new ObjectList3();
             ObjectList3 keyShareKeys = new ObjectList3();
             ObjectList3 supportedGroups = new ObjectList3();
-            for (int k = 0; k < extensionTypes.v(); k++)
+            for (int k = 0; k < extensionTypes.Size(); k++)
             {
-                int extensionType = (int)extensionTypes.v(k);
-                byte[] data = (byte[])extensionData.v(k);
+                int extensionType = (int)extensionTypes.Get(k);
+                byte[] data = (byte[])extensionData.Get(k);
                 switch (extensionType)
                 {
                     case 0:
@@ -1736,9 +1736,9 @@ namespace App.Messaging
                         {
                             ObjectList3 versions = new ObjectList3();
                             TlsConnection2.ReadIntList(new ByteReader(data), 1, 2, versions);
-                            for (int m = 0; m < versions.v(); m++)
+                            for (int m = 0; m < versions.Size(); m++)
                             {
-                                int offered = (int)versions.v(m);
+                                int offered = (int)versions.Get(m);
                                 try
                                 {
                                     if (TlsContext2.IsTls13Version((short)(offered & 65535)) && this.HasTls13())
@@ -1768,9 +1768,9 @@ namespace App.Messaging
                                 this.FailWithAlert(50, "invalid EXT_SUPPORTED_GROUPS");
                             }
                             string[] enabledGroups = StringUtilities.w(this.dheGroups, ",", true, false);
-                            for (int m = 0; m < groups.v(); m++)
+                            for (int m = 0; m < groups.Size(); m++)
                             {
-                                int group = (int)groups.v(m);
+                                int group = (int)groups.Get(m);
                                 for (int n = 0; n < enabledGroups.Length; n++)
                                 {
                                     if (TlsConstants2.GetGroupId(enabledGroups[n]) == group)
@@ -1810,9 +1810,9 @@ namespace App.Messaging
                             }
                             string[] enabledSchemes = StringUtilities.w(this.tls13SignatureSchemes, ",", true, false);
                             int selected = 0;
-                            for (int m = 0; m < schemes.v(); m++)
+                            for (int m = 0; m < schemes.Size(); m++)
                             {
-                                int scheme = (int)schemes.v(m);
+                                int scheme = (int)schemes.Get(m);
                                 for (int n = 0; n < enabledSchemes.Length; n++)
                                 {
                                     if (scheme == TlsConstants2.GetSignatureSchemeId(enabledSchemes[n]))
@@ -1865,14 +1865,14 @@ namespace App.Messaging
             {
                 byte[] keyShare = null;
                 int groupId = 0;
-                for (int i = 0; i < keyShareKeys.v(); i++)
+                for (int i = 0; i < keyShareKeys.Size(); i++)
                 {
-                    int group = (int)keyShareGroups.v(i);
-                    for (int j = 0; j < supportedGroups.v(); j++)
+                    int group = (int)keyShareGroups.Get(i);
+                    for (int j = 0; j < supportedGroups.Size(); j++)
                     {
-                        if ((int)supportedGroups.v(j) == group)
+                        if ((int)supportedGroups.Get(j) == group)
                         {
-                            keyShare = (byte[])keyShareKeys.v(i);
+                            keyShare = (byte[])keyShareKeys.Get(i);
                             groupId = group;
                             break;
                         }
@@ -1885,9 +1885,9 @@ namespace App.Messaging
                 this.Log("Selected Group: " + TlsConstants2.GetGroupName(groupId));
                 if (keyShare == null)
                 {
-                    if (supportedGroups.v() > 0 && !this.handshakeContext.job)
+                    if (supportedGroups.Size() > 0 && !this.handshakeContext.job)
                     {
-                        this.SendHelloRetryRequest(this.handshakeContext, suite.Oc(), (int)supportedGroups.v(0));
+                        this.SendHelloRetryRequest(this.handshakeContext, suite.Oc(), (int)supportedGroups.Get(0));
                         return;
                     }
                     this.FailWithAlert(50, "invalid key share for dhe group");
@@ -2151,9 +2151,9 @@ namespace App.Messaging
             if (this.isTls13)
             {
                 bool versionOffered = false;
-                for (int i = 0; i < this.offeredVersions.v(); i++)
+                for (int i = 0; i < this.offeredVersions.Size(); i++)
                 {
-                    if ((int)version == (int)this.offeredVersions.v(i))
+                    if ((int)version == (int)this.offeredVersions.Get(i))
                     {
                         versionOffered = true;
                         break;
@@ -2166,9 +2166,9 @@ namespace App.Messaging
                 short cipherSuite = message.M();
                 length -= 2;
                 bool suiteOffered = false;
-                for (int j = 0; j < this.offeredCipherSuites.v(); j++)
+                for (int j = 0; j < this.offeredCipherSuites.Size(); j++)
                 {
-                    if ((int)cipherSuite == (int)this.offeredCipherSuites.v(j))
+                    if ((int)cipherSuite == (int)this.offeredCipherSuites.Get(j))
                     {
                         suiteOffered = true;
                         break;
@@ -2198,9 +2198,9 @@ namespace App.Messaging
                             short keyLength = message.M();
                             groupKey = message.bt((int)keyLength);
                             this.LogBytes("group_key", groupKey);
-                            for (int k = 0; k < this.keyShares.v(); k++)
+                            for (int k = 0; k < this.keyShares.Size(); k++)
                             {
-                                KeyAgreement2 agreement = (KeyAgreement2)this.keyShares.v(k);
+                                KeyAgreement2 agreement = (KeyAgreement2)this.keyShares.Get(k);
                                 if ((int)agreement.GetRequestedBits() == (int)groupId)
                                 {
                                     this.handshakeContext.PskContext = agreement;
@@ -2383,9 +2383,9 @@ namespace App.Messaging
                     }
                 }
             }
-            if (certificates.v() > 0)
+            if (certificates.Size() > 0)
             {
-                this.handshakeContext.LocalCertificate = new Certificate2((byte[])certificates.v(0));
+                this.handshakeContext.LocalCertificate = new Certificate2((byte[])certificates.Get(0));
             }
             if (this.handshakeContext.LocalCertificate == null && !this.isClient && this.requireClientCert)
             {
@@ -2486,12 +2486,12 @@ namespace App.Messaging
             {
                 enabledIds.Add(TlsConstants2.GetSignatureSchemeId(enabledSchemes[i]));
             }
-            for (int j = 0; j < schemes.v(); j++)
+            for (int j = 0; j < schemes.Size(); j++)
             {
-                int scheme = (int)schemes.v(j);
-                for (int k = 0; k < enabledIds.v(); k++)
+                int scheme = (int)schemes.Get(j);
+                for (int k = 0; k < enabledIds.Size(); k++)
                 {
-                    if (scheme == (int)enabledIds.v(k))
+                    if (scheme == (int)enabledIds.Get(k))
                     {
                         selected = scheme;
                         break;
@@ -3061,9 +3061,9 @@ namespace App.Messaging
             int lengthOffset = message.d();
             message.p(0);
             int total = 0;
-            for (int i = 0; i < authorities.v(); i++)
+            for (int i = 0; i < authorities.Size(); i++)
             {
-                byte[] authority = (byte[])authorities.v(i);
+                byte[] authority = (byte[])authorities.Get(i);
                 if (message.d() + authority.Length + 2 > 16384)
                 {
                     this.Log("CA certificates list exceeds 16K. The list will be truncated.");
@@ -3571,9 +3571,9 @@ namespace App.Messaging
                 errorCode = TlsConstants2.ErrorCodeFirst;
             }
             string pem = "";
-            for (int i = 0; i < chain.v(); i++)
+            for (int i = 0; i < chain.Size(); i++)
             {
-                byte[] encoded = (byte[])chain.v(i);
+                byte[] encoded = (byte[])chain.Get(i);
                 if (pem.Length > 0)
                 {
                     pem += "\r\n";
@@ -3584,7 +3584,7 @@ namespace App.Messaging
             {
                 TlsConnection2.ChainVerifier verifier = new TlsConnection2.ChainVerifier();
                 Certificate2 target = certificate;
-                if (chain.v() > 1 && pem.Length > 0)
+                if (chain.Size() > 1 && pem.Length > 0)
                 {
                     target = new Certificate2(9, pem, "", certificate.GetSubjectName());
                 }

@@ -42,7 +42,7 @@ namespace App.Messaging
 			context.SetStatusCode(node.V);
 			try
 			{
-				IReadable children = node.fw().j();
+				IReadable children = node.fw().Iterator();
 				while (children.HasValue())
 				{
 					IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
@@ -57,9 +57,9 @@ namespace App.Messaging
 			catch (MirorelException error)
 			{
 				bool caught = false;
-				for (int index = 0; index < catchBlocks.v() && !caught; index++)
+				for (int index = 0; index < catchBlocks.Size() && !caught; index++)
 				{
-					CatchBlock handler = (CatchBlock)catchBlocks.E(index);
+					CatchBlock handler = (CatchBlock)catchBlocks.Get(index);
 					handler.SetPendingException(error);
 					handler.Append(context);
 					caught = handler.HasCaughtException();
@@ -88,7 +88,7 @@ namespace App.Messaging
 			}
 			builder.CommentFormatted(node).NewLine();
 			builder.Write("try {").NewLine().IndentIn();
-			IReadable children = node.fw().j();
+			IReadable children = node.fw().Iterator();
 			while (children.HasValue())
 			{
 				IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
@@ -97,8 +97,8 @@ namespace App.Messaging
 			}
 			builder.IndentOut().Write("} catch (MIRORELException ").Write(builder.NewVariableName("exr")).Write(") {").NewLine().IndentIn();
 			builder.Write("boolean ").Write(builder.NewVariableName("caughtEx")).Write(" = false").EndStatement();
-			for (int index = 0; index < catchBlocks.v(); index++)
-				((CatchBlock)catchBlocks.E(index)).AppendClause(builder);
+			for (int index = 0; index < catchBlocks.Size(); index++)
+				((CatchBlock)catchBlocks.Get(index)).AppendClause(builder);
 			builder.Write("if(!").Write(builder.ResolveVariable("caughtEx")).Write(") throw ").Write(builder.ResolveVariable("exr")).EndStatement();
 			builder.ReleaseVariable("caughtEx");
 			builder.ReleaseVariable("exr");

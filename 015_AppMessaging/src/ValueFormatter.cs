@@ -46,10 +46,10 @@ namespace App.Messaging
 
 			// Arguments are evaluated again on every call, so their values track the current
 			// context.
-			this.arguments = new string[formatters.v()];
-			for (int i = 0; i < formatters.v(); i++)
+			this.arguments = new string[formatters.Size()];
+			for (int i = 0; i < formatters.Size(); i++)
 			{
-				this.arguments[i] = ((FormatString)(formatters.E(i))).Evaluate(context);
+				this.arguments[i] = ((FormatString)(formatters.Get(i))).Evaluate(context);
 			}
 		}
 		// populate ivar values w/ args
@@ -63,10 +63,10 @@ namespace App.Messaging
 
 			// This allocates the array but only validates the arguments. Callers that use the
 			// arguments afterwards receive null entries.
-			this.arguments = new string[formatters.v()];
-			for (int i = 0; i < formatters.v(); i++)
+			this.arguments = new string[formatters.Size()];
+			for (int i = 0; i < formatters.Size(); i++)
 			{
-				((FormatString)(formatters.E(i))).Validate(context);
+				((FormatString)(formatters.Get(i))).Validate(context);
 			}
 		}
 		// return the result of an evaluation
@@ -132,7 +132,7 @@ namespace App.Messaging
 								// fewer values than Port, or no values, the result is a single
 								// null. Example: three values with "#2" gives the second value,
 								// and "#" with Port -1 gives "3".
-								if (values == null || values.v() < options.Port)
+								if (values == null || values.Size() < options.Port)
 								{
 									valueArray[0] = null;
 								}
@@ -148,12 +148,12 @@ namespace App.Messaging
 										}
 										else
 										{
-											valueArray[0] = "" + values.v();
+											valueArray[0] = "" + values.Size();
 										}
 									}
 									else
 									{
-										valueArray[0] = (string)values.E(options.Port - 1);
+										valueArray[0] = (string)values.Get(options.Port - 1);
 									}
 								}
 							}
@@ -166,10 +166,10 @@ namespace App.Messaging
 								}
 								else
 								{
-									valueArray = new string[values.v()];
-									for (int i = 0; i < values.v(); i++)
+									valueArray = new string[values.Size()];
+									for (int i = 0; i < values.Size(); i++)
 									{
-										valueArray[i] = (string)values.E(i);
+										valueArray[i] = (string)values.Get(i);
 									}
 								}
 							}
@@ -198,15 +198,15 @@ namespace App.Messaging
 							// provides the header and the rest provide the rows, so a single feed
 							// yields only the header and footer.
 							ObjectList3 feeds = (ObjectList3)(context.Values.c(record.Get(attrName)));
-							if (feeds == null || feeds.v() == 0)
+							if (feeds == null || feeds.Size() == 0)
 							{
 								throw new ScriptException("mirorel:format", "No feed url found in :" + attrName, node);
 							}
 
-							result = feedFormatter.Header(new MirorelItemView((DataRecord)(feeds.E(0))), arguments);
-							for (int i = 1; i < feeds.v(); i++)
+							result = feedFormatter.Header(new MirorelItemView((DataRecord)(feeds.Get(0))), arguments);
+							for (int i = 1; i < feeds.Size(); i++)
 							{
-								result = result + (feedFormatter.FormatTable(new MirorelItemView((DataRecord)(feeds.E(i)))));
+								result = result + (feedFormatter.FormatTable(new MirorelItemView((DataRecord)(feeds.Get(i)))));
 							}
 							result = result + (feedFormatter.Footer());
 						}
@@ -236,7 +236,7 @@ namespace App.Messaging
 				if (formatters != null)
 				{
 					argumentText = argumentText + "(";
-					for (int i = 0; i < formatters.v(); i++)
+					for (int i = 0; i < formatters.Size(); i++)
 					{
 						if (i == 0)
 						{
@@ -249,11 +249,11 @@ namespace App.Messaging
 
 						try
 						{
-							argumentText = argumentText + (((FormatString)(formatters.E(i))).Evaluate(context));
+							argumentText = argumentText + (((FormatString)(formatters.Get(i))).Evaluate(context));
 						}
 						catch (Exception)
 						{
-							argumentText = argumentText + (" FAILED -> " + ((FormatString)(formatters.E(i))).ToString() + " <- FAILED ");
+							argumentText = argumentText + (" FAILED -> " + ((FormatString)(formatters.Get(i))).ToString() + " <- FAILED ");
 						}
 						argumentText = argumentText + "\"";
 					}
@@ -322,16 +322,16 @@ namespace App.Messaging
 
 			if (formatters != null)
 			{
-				for (int i = 0; i < formatters.v(); i++)
+				for (int i = 0; i < formatters.Size(); i++)
 				{
 					try
 					{
 						parameters = parameters + "\n";
-						parameters = parameters + (((FormatString)(formatters.E(i))).Evaluate(context));
+						parameters = parameters + (((FormatString)(formatters.Get(i))).Evaluate(context));
 					}
 					catch (Exception)
 					{
-						parameters = parameters + ("Unable to evaluate: " + ((FormatString)(formatters.E(i))).ToString());
+						parameters = parameters + ("Unable to evaluate: " + ((FormatString)(formatters.Get(i))).ToString());
 					}
 				}
 			}
@@ -393,7 +393,7 @@ namespace App.Messaging
 			if (formatters != null)
 			{
 				argumentText = argumentText + "(";
-				for (int i = 0; i < formatters.v(); i++)
+				for (int i = 0; i < formatters.Size(); i++)
 				{
 					if (i == 0)
 					{
@@ -406,11 +406,11 @@ namespace App.Messaging
 
 					try
 					{
-						argumentText = argumentText + (((FormatString)(formatters.E(i))).Evaluate(context));
+						argumentText = argumentText + (((FormatString)(formatters.Get(i))).Evaluate(context));
 					}
 					catch (Exception)
 					{
-						argumentText = argumentText + (" FAILED -> " + ((FormatString)(formatters.E(i))).ToString() + " <- FAILED ");
+						argumentText = argumentText + (" FAILED -> " + ((FormatString)(formatters.Get(i))).ToString() + " <- FAILED ");
 					}
 					argumentText = argumentText + "\"";
 				}

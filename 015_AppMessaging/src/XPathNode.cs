@@ -50,7 +50,7 @@ namespace App.Messaging {
             }
             // A nameless node may not carry children, because WriteTo treats a nameless childless
             // node as a bare value.
-            if (StringUtil.IsNullOrEmpty(name) && children.v() > 0)
+            if (StringUtil.IsNullOrEmpty(name) && children.Size() > 0)
             {
                 throw new MirorelException("JsonElement Error", "You must specify an element name.");
             }
@@ -128,7 +128,7 @@ namespace App.Messaging {
 
         public XPathNode GetChild(int index)
         {
-            return (XPathNode)this.children.v(index);
+            return (XPathNode)this.children.Get(index);
         }
 
         public void AddChild(XPathNode child)
@@ -152,7 +152,7 @@ namespace App.Messaging {
 
         public void WriteTo(string indent, TextBuilder builder, bool pretty)
         {
-            bool hasChildren = this.GetChildren().v() > 0;
+            bool hasChildren = this.GetChildren().Size() > 0;
             string newLine = pretty ? "\r\n" : "";
             // A newline goes before every token except the very first one in the builder.
             if (builder.I > 0)
@@ -252,7 +252,7 @@ namespace App.Messaging {
             }
             else
             {
-                for (int index = 0; index < this.GetChildren().v(); index++)
+                for (int index = 0; index < this.GetChildren().Size(); index++)
                 {
                     if (index > 0)
                     {

@@ -106,7 +106,7 @@ namespace App.Messaging {
             return children;
         }
         public XmlNode GetChild(int index) {
-            return (XmlNode)children.v(index);
+            return (XmlNode)children.Get(index);
         }
         public void AddChild(XmlNode child) {
             GetChildNodes().Add(child);
@@ -156,9 +156,9 @@ namespace App.Messaging {
                 writer.RCa(GetName());
             }
 
-            for (int i = 0; i < GetAttributeNames().v(); i++) {
-                String attributeName = (String)attributeNames.v(i);
-                String attributeValue = (String)attributeValues.v(i);
+            for (int i = 0; i < GetAttributeNames().Size(); i++) {
+                String attributeName = (String)attributeNames.Get(i);
+                String attributeValue = (String)attributeValues.Get(i);
 
                 // Attribute values are always escaped with StringUtil.XmlEncode, whatever the node's own
                 // text setting.
@@ -172,8 +172,8 @@ namespace App.Messaging {
 
             writer.RCa(">");
 
-            if (GetChildNodes().v() > 0) {
-                for (int i = 0; i < GetChildNodes().v(); i++) {
+            if (GetChildNodes().Size() > 0) {
+                for (int i = 0; i < GetChildNodes().Size(); i++) {
                     if (!showFormatting) {
                         GetChild(i).WriteIndented("", writer, showFormatting);
                     }
@@ -235,13 +235,13 @@ namespace App.Messaging {
         /// </summary>
         public XmlDocumentBuilder(ObjectList3 xpaths, ObjectList3 values) {
             elements = new ObjectList3();
-            if (xpaths.v() != values.v()) {
+            if (xpaths.Size() != values.Size()) {
                 return;
             }
 
-            for (int i = 0; i < xpaths.v(); i++) {
+            for (int i = 0; i < xpaths.Size(); i++) {
                 try {
-                    AddValue(StringUtil.DefaultIfEmpty((String)xpaths.v(i), ""), StringUtil.DefaultIfEmpty((String)values.v(i), ""));
+                    AddValue(StringUtil.DefaultIfEmpty((String)xpaths.Get(i), ""), StringUtil.DefaultIfEmpty((String)values.Get(i), ""));
                 }
                 catch (Exception) {
                 }
@@ -279,8 +279,8 @@ namespace App.Messaging {
                     String attributeName = getAttributeFromXPath(xpathNode);
 
                     if (prevNode == null) {
-                        for (int j = 0; j < elements.v(); j++) {
-                            XmlNode node = (XmlNode)elements.v(j);
+                        for (int j = 0; j < elements.Size(); j++) {
+                            XmlNode node = (XmlNode)elements.Get(j);
 
                             // A top-level element is matched only when its position in the list
                             // equals the step's index, so "a[1]" picks the second top-level entry.
@@ -289,7 +289,7 @@ namespace App.Messaging {
                                 break;
                             }
 
-                            if (rowMode && prevNode == null && node.GetChildNodes().v() > 0 && node.GetChild(0).GetName().Equals("Row")) {
+                            if (rowMode && prevNode == null && node.GetChildNodes().Size() > 0 && node.GetChild(0).GetName().Equals("Row")) {
                                 prevNode = node;
                                 break;
                             }
@@ -298,7 +298,7 @@ namespace App.Messaging {
                         // Outside row mode, empty placeholder elements fill the gap so the
                         // requested index exists; for "a[2]" with no elements, two are added
                         // before the new one.
-                        while (!rowMode && elements.v() < nodeIndex) {
+                        while (!rowMode && elements.Size() < nodeIndex) {
                             elements.Add(new XmlNode(nodeName, "", "", null, nodeValueIsEvdeFen));
                         }
 
@@ -326,7 +326,7 @@ namespace App.Messaging {
 
                         // Counts matching children only until the wanted index is reached; index
                         // ends as the zero-based position of the last match, or -1 when none.
-                        for (int j = 0; index < nodeIndex && j < prevNode.GetChildNodes().v(); j++)
+                        for (int j = 0; index < nodeIndex && j < prevNode.GetChildNodes().Size(); j++)
                         {
                             if (prevNode.GetChild(j).GetName().Equals(nodeName)) {
                                 found = true;
@@ -336,17 +336,17 @@ namespace App.Messaging {
                         }
 
                         if (!found) {
-                            if (rowMode && elements.v() == nodeIndex && nodeName.Equals("Row")) {
-                                for (int j = 0; j < elements.v(); j++) {
-                                    XmlNode node = (XmlNode)elements.v(j);
+                            if (rowMode && elements.Size() == nodeIndex && nodeName.Equals("Row")) {
+                                for (int j = 0; j < elements.Size(); j++) {
+                                    XmlNode node = (XmlNode)elements.Get(j);
                                     if (node.GetName().Equals(prevNode.GetName())) {
                                         XmlNode rootNode = new XmlNode("Row", node.GetText());
-                                        ((XmlNode)elements.v(0)).AddChild(rootNode);
+                                        ((XmlNode)elements.Get(0)).AddChild(rootNode);
                                         index++;
                                     }
                                 }
 
-                                elements.k(1);            
+                                elements.SetSize(1);            
                             }
 
                             // Adds blank siblings until only the requested one is missing, e.g.
@@ -395,7 +395,7 @@ namespace App.Messaging {
                                 }
                             }
                             else {
-                                if (rowMode && nodeIndex > 0 && prevNode.GetChild(0).GetChildNodes().v() > 0 && prevNode.GetChild(0).GetChild(0).GetName().Equals("Row")) {
+                                if (rowMode && nodeIndex > 0 && prevNode.GetChild(0).GetChildNodes().Size() > 0 && prevNode.GetChild(0).GetChild(0).GetName().Equals("Row")) {
                                     prevNode = prevNode.GetChild(prevNodeIndex);
 
                                     XmlNode node1 = new XmlNode("Row", nodeValue, attributeName, null, nodeValueIsEvdeFen);
@@ -433,8 +433,8 @@ namespace App.Messaging {
         }
 
         public void Clear() {
-            for (int i = 0; i < elements.v(); i++) {
-                ((XmlNode)elements.v(i)).ClearChildren();
+            for (int i = 0; i < elements.Size(); i++) {
+                ((XmlNode)elements.Get(i)).ClearChildren();
             }
 
             elements.Clear();
@@ -502,8 +502,8 @@ namespace App.Messaging {
                 output.RCa("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
             }
 
-            for (int i = 0; i < elements.v(); i++) {
-                ((XmlNode)elements.v(i)).WriteTo("", output);
+            for (int i = 0; i < elements.Size(); i++) {
+                ((XmlNode)elements.Get(i)).WriteTo("", output);
             }
 
             return output.ToString();

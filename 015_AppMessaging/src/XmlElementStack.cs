@@ -9,12 +9,12 @@ namespace App.Messaging
 
 		public int Q()
 		{
-			return items.v();
+			return items.Size();
 		}
 
 		public bool t()
 		{
-			return items.v() == 0;
+			return items.Size() == 0;
 		}
 
 		public void u()
@@ -32,12 +32,12 @@ namespace App.Messaging
 		/// </summary>
 		public void y()
 		{
-			items.RemoveAt(items.v() - 1);
+			items.RemoveAt(items.Size() - 1);
 		}
 
 		public object M()
 		{
-			return items[items.v() - 1];
+			return items[items.Size() - 1];
 		}
 
 		public object H(int index)

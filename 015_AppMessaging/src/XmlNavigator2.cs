@@ -137,7 +137,7 @@ namespace App.Messaging
 
 		private AttributeNode Attribute(int index)
 		{
-			return (AttributeNode)parser.Attributes.E(index);
+			return (AttributeNode)parser.Attributes.Get(index);
 		}
 
 		public string RQ(int index)

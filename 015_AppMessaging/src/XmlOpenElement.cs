@@ -34,9 +34,9 @@ namespace App.Messaging
 		/// </summary>
 		public NamespaceEntry B(string prefix)
 		{
-			for (int index = 0; index < f.v(); index++)
+			for (int index = 0; index < f.Size(); index++)
 			{
-				NamespaceEntry entry = (NamespaceEntry)f.v(index);
+				NamespaceEntry entry = (NamespaceEntry)f.Get(index);
 				if (entry.g().Equals(prefix ?? ""))
 				{
 					return entry;

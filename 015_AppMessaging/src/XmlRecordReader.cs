@@ -549,9 +549,9 @@ namespace App.Messaging {
             this.ThrowPendingError();
             // A row left open, which happens with the default root "/", is copied into Records
             // before emitting. The copy keeps it separate from the reused CurrentRecord.
-            if (this.CurrentRecord.v() > 0) {
+            if (this.CurrentRecord.Size() > 0) {
                 ObjectList3 record = new ObjectList3();
-                record.c(this.CurrentRecord);
+                record.AddAll(this.CurrentRecord);
                 Records.Add(record);
                 this.CurrentRecord.Clear();
             }
@@ -881,19 +881,19 @@ namespace App.Messaging {
                 return;
             }
             IReadable keys;
-            for (int row = 0; row < Records.v(); row++) {
+            for (int row = 0; row < Records.Size(); row++) {
                 keys = RepeatedValues.F();
                 while (keys.HasValue()) {
                     string column = (string)keys.GetValueObject();
                     foreach (string value in RepeatedValues.r(column)) {
-                        AddValue((ObjectList3)Records.v(row), column, value);
+                        AddValue((ObjectList3)Records.Get(row), column, value);
                     }
                 }
                 if (hasTypeMap) {
                     keys = TypedValues.F();
                     while (keys.HasValue()) {
                         string column = (string)keys.GetValueObject();
-                        AddValue((ObjectList3)Records.v(row), column, TypedValues.r(column).ToString());
+                        AddValue((ObjectList3)Records.Get(row), column, TypedValues.r(column).ToString());
                     }
                 }
             }
@@ -917,7 +917,7 @@ namespace App.Messaging {
             if (batched) {
                 recordItems = new ItemList<DataRow2>();
             }
-            for (int row = 0; row < Records.v(); row++) {
+            for (int row = 0; row < Records.Size(); row++) {
                 DataRow2 item;
                 if (batched) {
                     item = ItemContext.CreateItem();
@@ -928,22 +928,22 @@ namespace App.Messaging {
                 }
                 if (this.IsRawMode()) {
                     item.SetItemCaseSensitive(true);
-                    item.SetArrayList((ObjectList3)this.Records.v(row));
+                    item.SetArrayList((ObjectList3)this.Records.Get(row));
                     item.SetHashtable(columns);
                 } else {
                     item.ClearAttribute("*");
                     DataRow2 values = ItemContext.CreateItem();
                     IReadable keys = columns.y();
-                    ObjectList3 record = (ObjectList3)this.Records.v(row);
-                    int count = record.v();
+                    ObjectList3 record = (ObjectList3)this.Records.Get(row);
+                    int count = record.Size();
                     while (keys.HasValue()) {
                         string column = (string)keys.GetValueObject();
                         int position = (int)columns.c(column);
                         if (position < count) {
-                            if (record.v(position) is ObjectList3) {
-                                values.SetValueList(column, (ObjectList3)record.v(position));
+                            if (record.Get(position) is ObjectList3) {
+                                values.SetValueList(column, (ObjectList3)record.Get(position));
                             } else {
-                                values.SetAttributeValue(column, (string)record.v(position));
+                                values.SetAttributeValue(column, (string)record.Get(position));
                             }
                         }
                     }
@@ -990,33 +990,33 @@ namespace App.Messaging {
                 return recordItems;
             }
             this.ThrowPendingError();
-            if (this.CurrentRecord.v() > 0) {
+            if (this.CurrentRecord.Size() > 0) {
                 ObjectList3 record = new ObjectList3();
-                record.c(this.CurrentRecord);
+                record.AddAll(this.CurrentRecord);
                 Records.Add(record);
                 this.CurrentRecord.Clear();
             }
             this.ApplyRepeatedValues();
             PropertyMap columns = BuildColumnIndex();
             recordItems = new ItemList<DataRow2>();
-            for (int row = 0; row < Records.v(); row++) {
+            for (int row = 0; row < Records.Size(); row++) {
                 DataRow2 item = ItemContext.CreateItem();
                 if (this.IsRawMode()) {
                     item.SetItemCaseSensitive(true);
-                    item.SetArrayList((ObjectList3)this.Records.v(row));
+                    item.SetArrayList((ObjectList3)this.Records.Get(row));
                     item.SetHashtable(columns);
                 } else {
                     IReadable keys = columns.y();
-                    ObjectList3 values = (ObjectList3)this.Records.v(row);
-                    int count = values.v();
+                    ObjectList3 values = (ObjectList3)this.Records.Get(row);
+                    int count = values.Size();
                     while (keys.HasValue()) {
                         string column = (string)keys.GetValueObject();
                         int position = (int)columns.c(column);
                         if (position < count) {
-                            if (values.v(position) is ObjectList3) {
-                                item.SetValueList(column, (ObjectList3)values.v(position));
+                            if (values.Get(position) is ObjectList3) {
+                                item.SetValueList(column, (ObjectList3)values.Get(position));
                             } else {
-                                item.SetAttributeValue(column, (string)values.v(position));
+                                item.SetAttributeValue(column, (string)values.Get(position));
                             }
                         }
                     }
@@ -1030,7 +1030,7 @@ namespace App.Messaging {
         /// Get the number of rows for the result.
         /// </summary>
         public int CountRecords() {
-            return (Records.v());
+            return (Records.Size());
         }
 
         /// <summary>
@@ -1493,47 +1493,47 @@ namespace App.Messaging {
                     }
                     this.ListValues.Clear();
                     this.InRepeatList = false;
-                    if (this.PendingRecords.v() > 0) {
+                    if (this.PendingRecords.Size() > 0) {
                         // Create additional rows.
-                        this.CurrentRecord.k((int)this.AttributeIndex.u());
+                        this.CurrentRecord.SetSize((int)this.AttributeIndex.u());
                         if (emitRepeatName) {
                             this.SetValue(repeatNameColumn, this.repeatElementName);
                         }
-                        for (int row = 0; row < this.PendingRecords.v(); row++) {
+                        for (int row = 0; row < this.PendingRecords.Size(); row++) {
                             ObjectList3 record = new ObjectList3();
-                            ObjectList3 pending = (ObjectList3)this.PendingRecords.v(row);
-                            record.c(this.CurrentRecord);
-                            int count = pending.v();
-                            if (count > this.CurrentRecord.v()) {
-                                record.k(count);
+                            ObjectList3 pending = (ObjectList3)this.PendingRecords.Get(row);
+                            record.AddAll(this.CurrentRecord);
+                            int count = pending.Size();
+                            if (count > this.CurrentRecord.Size()) {
+                                record.SetSize(count);
                             }
                             for (int position = 0; position < count; position++) {
                                 // An empty slot takes the nested value directly. A filled slot
                                 // becomes a list that holds the row value followed by the nested
                                 // values, so no value is lost.
-                                if (record.v(position) == null) {
-                                    record.i(pending.v(position), position);
+                                if (record.Get(position) == null) {
+                                    record.SetAt(pending.Get(position), position);
                                     continue;
                                 }
 
                                 // Possible merger
-                                if (pending.v(position) != null) {
-                                    object existing = record.v(position);
+                                if (pending.Get(position) != null) {
+                                    object existing = record.Get(position);
                                     if (existing is ObjectList3) {
-                                        if (pending.v(position) is ObjectList3) {
-                                            ((ObjectList3)existing).c((ObjectList3)pending.v(position));
+                                        if (pending.Get(position) is ObjectList3) {
+                                            ((ObjectList3)existing).AddAll((ObjectList3)pending.Get(position));
                                         } else {
-                                            ((ObjectList3)existing).Add((string)pending.v(position));
+                                            ((ObjectList3)existing).Add((string)pending.Get(position));
                                         }
                                     } else {
                                         ObjectList3 merged = new ObjectList3();
                                         merged.Add((string)existing);
-                                        if (pending.v(position) is ObjectList3) {
-                                            merged.c((ObjectList3)pending.v(position));
+                                        if (pending.Get(position) is ObjectList3) {
+                                            merged.AddAll((ObjectList3)pending.Get(position));
                                         } else {
-                                            merged.Add((string)pending.v(position));
+                                            merged.Add((string)pending.Get(position));
                                         }
-                                        record.i(merged, position);
+                                        record.SetAt(merged, position);
                                     }
                                 }
                             }
@@ -1548,7 +1548,7 @@ namespace App.Messaging {
                         // become an extra row.
                         if (StringUtil.IsNullOrEmpty(this.RepeatPattern)
                                 || !(this.ListRootPath + "/*").Equals(this.RepeatPattern)) {
-                            this.CurrentRecord.k(AttributeIndex.u());
+                            this.CurrentRecord.SetSize(AttributeIndex.u());
                             if (this.emitRepeatName) {
                                 this.SetValue(this.repeatNameColumn, this.repeatElementName);
                             }
@@ -1558,7 +1558,7 @@ namespace App.Messaging {
                     // Once a batch is full, the rows are emitted and Records is cleared inside
                     // EmitRecords. The check fires when a row closes and the count reaches or
                     // passes the size.
-                    if (batchSize > 0 && this.Records.v() >= batchSize) {
+                    if (batchSize > 0 && this.Records.Size() >= batchSize) {
                         EmitRecords();
                     }
                     // A new list is created instead of clearing the old one, because Records may
@@ -1697,10 +1697,10 @@ namespace App.Messaging {
                 position = (int)stored;
             }
             // Grow the row to hold the column
-            if (position >= record.v()) {
-                record.k(position + 1);
+            if (position >= record.Size()) {
+                record.SetSize(position + 1);
             }
-            object existing = (object)record.v(position);
+            object existing = (object)record.Get(position);
             if (existing == null) {
                 // In the case that a temporary null is present, convert the column to a list.
                 int pending = (this.HasPendingIndexes) ? PendingIndexes.IndexOf(position) : -1;
@@ -1708,13 +1708,13 @@ namespace App.Messaging {
                     ObjectList3 values = new ObjectList3();
                     values.Add((string)null);
                     values.Add(value);
-                    record.i((object)values, position);
+                    record.SetAt((object)values, position);
                     PendingIndexes.r(pending);
                     if (PendingIndexes.k() == 0) {
                         HasPendingIndexes = false;
                     }
                 } else {
-                    record.i(value, position);
+                    record.SetAt(value, position);
                     // A null value is recorded as pending, so a later value for the same column
                     // becomes a list instead of overwriting the null.
                     if (value == null) {
@@ -1736,7 +1736,7 @@ namespace App.Messaging {
             ObjectList3 list = new ObjectList3();
             list.Add((string)existing);
             list.Add(value);
-            record.i(list, (int)position);
+            record.SetAt(list, (int)position);
         }
 
         private void AddFragmentValue(string path, string value) {

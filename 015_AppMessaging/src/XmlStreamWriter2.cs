@@ -559,8 +559,8 @@ namespace App.Messaging
 			NamespaceEntry entry;
 			
 			element = (XmlOpenElement) elementStack.M();
-			for(index=0; index<element.f.v(); index++) {
-				entry = (NamespaceEntry) element.f.v(index);
+			for(index=0; index<element.f.Size(); index++) {
+				entry = (NamespaceEntry) element.f.Get(index);
 				if(!entry.E()) {
 					entry.g(true);
 					this.WriteText(" xmlns");

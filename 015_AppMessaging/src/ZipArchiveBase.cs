@@ -829,12 +829,12 @@ namespace App.Messaging
 					// rewrite item in place as we go. The updates arrays tell
 					// us what is and isn't valid.
 					bool renamed = false;
-					if (!((ArchiveEntry) items.v(i)).ge().Equals(Entries[i].g()))
+					if (!((ArchiveEntry) items.Get(i)).ge().Equals(Entries[i].g()))
 						renamed = true;
 					IZipEntry entry = null;
 					if (!renamed)
 					{
-						FileEntry2 fileEntry = ((FileEntry2) items.v(i));
+						FileEntry2 fileEntry = ((FileEntry2) items.Get(i));
 						entry = (IZipEntry) Entries[i].mx();
 						CopyEntryProperties(fileEntry, entry);
 						long headerOffset = Entries[i].aF();
@@ -849,7 +849,7 @@ namespace App.Messaging
 					}
 					else
 					{
-						entry = component.S(((ArchiveEntry) items.v(i)).u(), ((ArchiveEntry) items.v(i)).ge(), ((ArchiveEntry) items.v(i)).r(), ((ArchiveEntry) items.v(i)).y(), ((ArchiveEntry) items.v(i)).gW(), AttributeHelper.O(((ArchiveEntry) items.v(i)).x()), output, ((ArchiveEntry) items.v(i)).gh(), ((ArchiveEntry) items.v(i)).gj(), ((ArchiveEntry) items.v(i)).t(), ((ArchiveEntry) items.v(i)).A(), ((ArchiveEntry) items.v(i)).g(), ((ArchiveEntry) items.v(i)).gI());
+						entry = component.S(((ArchiveEntry) items.Get(i)).u(), ((ArchiveEntry) items.Get(i)).ge(), ((ArchiveEntry) items.Get(i)).r(), ((ArchiveEntry) items.Get(i)).y(), ((ArchiveEntry) items.Get(i)).gW(), AttributeHelper.O(((ArchiveEntry) items.Get(i)).x()), output, ((ArchiveEntry) items.Get(i)).gh(), ((ArchiveEntry) items.Get(i)).gj(), ((ArchiveEntry) items.Get(i)).t(), ((ArchiveEntry) items.Get(i)).A(), ((ArchiveEntry) items.Get(i)).g(), ((ArchiveEntry) items.Get(i)).gI());
 						((ArchiveEntry) component.iqg.v(i)).A(entry.d());
 					}
 					if (!component.ism)

@@ -568,9 +568,9 @@ namespace App.Messaging
             byte[] commentBytes = this.EncodeString(comment);
             int centralSize = 0;
 
-            for (int index = 0; index < entries.v(); index++)
+            for (int index = 0; index < entries.Size(); index++)
             {
-                IZipEntry entry = (IZipEntry)entries.v(index);
+                IZipEntry entry = (IZipEntry)entries.Get(index);
                 int zip64Length = 0;
                 int save = entry.j() & 0xFFFF;
                 F(33639248); // central file header signature
@@ -672,13 +672,13 @@ namespace App.Messaging
             }
             if (useZip64 || totalBytesWritten > ZipConstants2.LargeFileThreshold)
             {
-                WriteZip64EndOfCentralDirectory(entries.v(), centralSize);
+                WriteZip64EndOfCentralDirectory(entries.Size(), centralSize);
             }
             F(101010256); // end of central directory signature
             B(0); // Disk number
             B(0); // Disk with central directory
             // At 65534 entries or more, both counts are written as 0xFFFF.
-            int size = entries.v() >= 65534 ? -1 : entries.v();
+            int size = entries.Size() >= 65534 ? -1 : entries.Size();
 
             B((short)size); // Number of entries this disk
             B((short)size); // Number of entries overall

@@ -108,11 +108,11 @@ namespace App.Messaging
             }
             Write(null, 0, 0);
             savedPosition = output.E.Position;
-            for (int index = markNames.v() - 1; index >= 0; index--)
+            for (int index = markNames.Size() - 1; index >= 0; index--)
             {
-                if (((string)markNames.v(index)).Equals(name))
+                if (((string)markNames.Get(index)).Equals(name))
                 {
-                    output.E.Seek((long)markPositions.v(index), SeekOrigin.Begin);
+                    output.E.Seek((long)markPositions.Get(index), SeekOrigin.Begin);
                     return true;
                 }
             }

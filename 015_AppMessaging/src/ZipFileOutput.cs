@@ -61,11 +61,11 @@ namespace App.Messaging
         public bool RestoreToPoint(string name)
         { // Seeks back to the most recent marker with the given name
             savedPosition = source.y();
-            for (int index = markNames.v() - 1; index >= 0; index--)
+            for (int index = markNames.Size() - 1; index >= 0; index--)
             {
-                if (((string)markNames.v(index)).Equals(name))
+                if (((string)markNames.Get(index)).Equals(name))
                 {
-                    source.v((long)markPositions.v(index));
+                    source.v((long)markPositions.Get(index));
                     return true;
                 }
             }

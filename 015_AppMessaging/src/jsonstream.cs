@@ -938,11 +938,11 @@ namespace App.Messaging {
 			rootNodes = new ObjectList3();
 			// Lists of different lengths leave the writer empty; a pair that fails is skipped and
 			// the others still load.
-			if (names.v() != values.v())
+			if (names.Size() != values.Size())
 				return;
-			for (int i = 0; i < names.v(); i++) {
+			for (int i = 0; i < names.Size(); i++) {
 				try {
-					AddPathValue(StringUtil.DefaultIfEmpty((String) names.v(i), ""), StringUtil.DefaultIfEmpty((String) values.v(i), ""));
+					AddPathValue(StringUtil.DefaultIfEmpty((String) names.Get(i), ""), StringUtil.DefaultIfEmpty((String) values.Get(i), ""));
 				} catch (Exception e) {
 				}
 			}
@@ -1029,7 +1029,7 @@ namespace App.Messaging {
 							rootNodes.Add ((Object) currentNode);
 						} else if (flag == XPathNode.TypeArray && max > 0) {
 							XPathNode valueNode = new XPathNode ("", valueToUse);
-							if (currentNode.GetChildren ().v () > 0 && currentNode.GetChild (0).GetName ().Equals ("Row")) {
+							if (currentNode.GetChildren ().Size () > 0 && currentNode.GetChild (0).GetName ().Equals ("Row")) {
 								XPathNode cell = new XPathNode ("Row", "", XPathNode.TypeArray);
 								cell.AddChild (valueNode);
 								currentNode.AddChild (cell); // Add a Row for each value.
@@ -1048,7 +1048,7 @@ namespace App.Messaging {
 						int lasMatchingSameNameElementIndex = -1;
 						// Counts same-named children up to the requested index; highestBucket ==
 						// max means that occurrence already exists.
-						for (int j = 0; highestBucket < max && j < currentNode.GetChildren ().v (); j++) {
+						for (int j = 0; highestBucket < max && j < currentNode.GetChildren ().Size (); j++) {
 							if (currentNode.GetChild (j).GetName ().Equals (stripped)) {
 								matchesPath = true;
 								lasMatchingSameNameElementIndex = j;
@@ -1060,7 +1060,7 @@ namespace App.Messaging {
 										// Allow a match on the previous entry if the last entry was an attribute, because
 										// we are looking for a child element, not attribute.
 										// But only if we are not an attribute
-										highestBucket = currentNode.GetChild (j).GetChildren ().v () - 1;
+										highestBucket = currentNode.GetChild (j).GetChildren ().Size () - 1;
 										continue;
 									}
 								}
@@ -1083,10 +1083,10 @@ namespace App.Messaging {
 								} else {
 									currentNode = currentNode.GetChild (lasMatchingSameNameElementIndex);
 								}
-							} else if (lasMatchingSameNameElementIndex >= 0 && lasMatchingSameNameElementIndex < currentNode.GetChildren ().v ()) {
+							} else if (lasMatchingSameNameElementIndex >= 0 && lasMatchingSameNameElementIndex < currentNode.GetChildren ().Size ()) {
 								XPathNode secondToHighestBucket = currentNode.GetChild (lasMatchingSameNameElementIndex);
 								if (lastNamestep) {
-									if (secondToHighestBucket.GetChildren ().v () == 0 && secondToHighestBucket.GetNodeType () != XPathNode.TypeArray) {
+									if (secondToHighestBucket.GetChildren ().Size () == 0 && secondToHighestBucket.GetNodeType () != XPathNode.TypeArray) {
 										// Have the attribute be $ in the cell so the XPath is correct.
 										// The Stored procedure adapter will remove the $.
 										XPathNode valueNode = new XPathNode ("", secondToHighestBucket.GetValue (), secondToHighestBucket.GetNodeType ());
@@ -1118,13 +1118,13 @@ namespace App.Messaging {
 									rowNode = new XPathNode ("Row", "", XPathNode.TypeObject);
 									secondToHighestBucket.AddChild (rowNode);
 									currentNode = rowNode;
-								} else if (max == secondToHighestBucket.GetChildren ().v ()) {
+								} else if (max == secondToHighestBucket.GetChildren ().Size ()) {
 									// This is a new entry, so we need to add another row element rather than update the existing one.
 									XPathNode rowNode = new XPathNode ("Row", "", XPathNode.TypeArray);
 									secondToHighestBucket.AddChild (rowNode);
 									currentNode = rowNode;
 								} else {
-									currentNode = secondToHighestBucket.GetChild (secondToHighestBucket.GetChildren ().v () - 1);
+									currentNode = secondToHighestBucket.GetChild (secondToHighestBucket.GetChildren ().Size () - 1);
 								}
 							} else {
 								// An index more than one past the existing count skips an element
@@ -1148,7 +1148,7 @@ namespace App.Messaging {
 									// Indexed has an element for each column inside the first element.  
 									// For placement we need to remove all the entries in this one and 
 									// place them in a new Row.
-									for (int j = 0; j < currentNode.GetChildren ().v (); j++) {
+									for (int j = 0; j < currentNode.GetChildren ().Size (); j++) {
 										if (!currentNode.GetChild (j).GetName ().Equals ("Row")) {
 											addMe = currentNode.GetChild (j);
 											XPathNode valueNode = new XPathNode (addMe.GetName (), addMe.GetValue (), addMe.GetNodeType ());
@@ -1197,14 +1197,14 @@ namespace App.Messaging {
 								} else if (lastNamestep && flag == XPathNode.TypeArray) {
 									// Add the attribute value as $ which the Stored procedure adapter will strip off.
 									addMe = currentNode.GetChild (lasMatchingSameNameElementIndex);
-									if (addMe.GetChildren ().v () > 0 && addMe.GetChild (0).GetName ().Equals("Row")) {
+									if (addMe.GetChildren ().Size () > 0 && addMe.GetChild (0).GetName ().Equals("Row")) {
 										addMe = new XPathNode("Row", "", XPathNode.TypeArray);
 										addMe.AddChild (new XPathNode("", valueToUse));
 									} else {
 										addMe = new XPathNode("", valueToUse);
 									}
 									currentNode.GetChild (lasMatchingSameNameElementIndex).AddChild (addMe);
-								} else if (lastNamestep && secondToHighestBucket.GetChildren ().v () == 0 && secondToHighestBucket.GetNodeType () != XPathNode.TypeArray) {
+								} else if (lastNamestep && secondToHighestBucket.GetChildren ().Size () == 0 && secondToHighestBucket.GetNodeType () != XPathNode.TypeArray) {
 									// Have the attribute be $ in the cell so the XPath is correct.
 									// The Stored procedure adapter will remove the $.
 									XPathNode valueNode = new XPathNode ("", secondToHighestBucket.GetValue (), secondToHighestBucket.GetNodeType ());
@@ -1270,8 +1270,8 @@ namespace App.Messaging {
 
 		public override string ToString() {
 			TextBuilder ret = new TextBuilder();
-			for (int i = 0; i < rootNodes.v(); i++) {
-				((XPathNode) rootNodes.v(i)).WriteTo("", ret, PrettyPrint);
+			for (int i = 0; i < rootNodes.Size(); i++) {
+				((XPathNode) rootNodes.Get(i)).WriteTo("", ret, PrettyPrint);
 			}
 			// A document holding only empty braces or brackets becomes the empty string.
 			if (ret.ToString().Equals("[]") || ret.ToString().Equals("{}")) {

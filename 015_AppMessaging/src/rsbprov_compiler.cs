@@ -138,7 +138,7 @@ namespace App.Messaging
                 else if (PushKeyword.Definition.Matches(l))
                 {
                     bool hasOperation = false;
-                    IReadable attributes = e.ilr.j();
+                    IReadable attributes = e.ilr.Iterator();
                     while (attributes.HasValue())
                     {
                         if (((AttributeNode)attributes.GetValueObject()).r().ToLower().StartsWith("op"))
@@ -344,7 +344,7 @@ namespace App.Messaging
             {
                 throw new ScriptException(this.ToText(), this.ToText() + " can only be within " + KeywordMatcher.Qualify(this.ToText(), "call") + " or " + KeywordMatcher.Qualify(this.ToText(), "enum") + ".", this.node);
             }
-            if (e.ilr != null && e.ilr.v() != 0)
+            if (e.ilr != null && e.ilr.Size() != 0)
             {
                 throw new ScriptException(this.ToText(), this.ToText() + " should not have any attributes.", this.node);
             }
@@ -354,7 +354,7 @@ namespace App.Messaging
         {
             e.NotifyObserver();
             e.SetStatusCode(this.node.V);
-            IReadable children = this.node.fw().j();
+            IReadable children = this.node.fw().Iterator();
             while (children.HasValue())
             {
                 IScriptBuilder a = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
@@ -383,7 +383,7 @@ namespace App.Messaging
         private void EmitCode(DefaultCodeBuilder e)
         {
             e.Comment(this.ToText()).NewLine();
-            IReadable children = this.node.fw().j();
+            IReadable children = this.node.fw().Iterator();
             while (children.HasValue())
             {
                 IScriptBuilder m = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
@@ -579,7 +579,7 @@ namespace App.Messaging
                     e.responseState.Accept = "info";
                 }
                 this.loader.Filter(e);
-                if (this.aggregatedValues != null && this.aggregatedValues.v() > 0)
+                if (this.aggregatedValues != null && this.aggregatedValues.Size() > 0)
                 {
                     this.loader.GetRows().GetCache().Evaluate(e, this.aggregatedValues);
                 }
@@ -602,7 +602,7 @@ namespace App.Messaging
                 CacheTag i = this.loader.GetRows().GetCache();
                 if (!i.IsCompleted() && i.passThrough)
                 {
-                    if (this.aggregatedValues.v() == 0)
+                    if (this.aggregatedValues.Size() == 0)
                     {
                         this.aggregatedValues.Add(DataRecord.k(e.PeekMeta(), false));
                     }
@@ -739,9 +739,9 @@ namespace App.Messaging
             }
             RequestContext l = this.parentContext.NewChildContext(this, responseStream, secondaryStream);
             l.responseState = this.parentContext.responseState;
-            for (int n = 0; n < l.responseState.Trailers.v(); n++)
+            for (int n = 0; n < l.responseState.Trailers.Size(); n++)
             {
-                string p = (string)this.parentContext.responseState.Trailers.v(n);
+                string p = (string)this.parentContext.responseState.Trailers.Get(n);
                 if (this.parentContext.items.c(p) != null)
                 {
                     l.items.L(p, this.parentContext.items.c(p));
@@ -760,7 +760,7 @@ namespace App.Messaging
             try
             {
                 this.loader.Filter(l);
-                if (this.aggregatedValues != null && this.aggregatedValues.v() > 0)
+                if (this.aggregatedValues != null && this.aggregatedValues.Size() > 0)
                 {
                     this.loader.GetRows().GetCache().Evaluate(e, this.aggregatedValues);
                 }
@@ -799,7 +799,7 @@ namespace App.Messaging
                 CacheTag n = this.loader.GetRows().GetCache();
                 if (!n.IsCompleted() && n.passThrough)
                 {
-                    if (this.aggregatedValues.v() == 0)
+                    if (this.aggregatedValues.Size() == 0)
                     {
                         this.aggregatedValues.Add(DataRecord.k(this.outputItem, false));
                     }
@@ -1003,7 +1003,7 @@ namespace App.Messaging
         {
             this.node = g;
             this.name = MapStatement.Keyword.GetNodeName(g);
-            IReadable attributes = this.node.ilr.j();
+            IReadable attributes = this.node.ilr.Iterator();
             while (attributes.HasValue())
             {
                 AttributeNode p = (AttributeNode)attributes.GetValueObject();
@@ -1039,9 +1039,9 @@ namespace App.Messaging
             {
                 return;
             }
-            for (int u = 0; u < o.v(); u++)
+            for (int u = 0; u < o.Size(); u++)
             {
-                n.WriteAttr(i + "#" + (u + 1), (string)o.E(u));
+                n.WriteAttr(i + "#" + (u + 1), (string)o.Get(u));
             }
         }
 
@@ -1127,11 +1127,11 @@ namespace App.Messaging
                         throw new ScriptException(g.ToText(), "If the source maps to more than one attribute, the destination cannot be a single attribute.", g.node);
                     }
                     ObjectList3 au = l.p(an);
-                    for (int aw = 0; aw < au.v(); aw++)
+                    for (int aw = 0; aw < au.Size(); aw++)
                     {
                         string ax = "";
                         ax += StringHelper.r(al, 0, ao);
-                        string be = (string)au.E(aw);
+                        string be = (string)au.Get(aw);
                         ax += StringHelper.i(be, ap);
                         MapStatement.CopyValues(be, ax, l, n);
                     }
