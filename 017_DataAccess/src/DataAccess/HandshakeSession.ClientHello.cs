@@ -240,8 +240,8 @@ namespace DataAccess {
 				if (share == null) {
 					if (primaryMatches.CountItems() > 0 && !context.Ⴀ.IsExtendedMasterSecret) {
 						context.Ⴀ.SessionId = sessionId;
-						context.Ⴀ.ReadCipher.ႠႤ(cipher);
-						context.Ⴀ.ReadCipher.ႠႨ(compression);
+						context.Ⴀ.ReadCipher.SetSuite(cipher);
+						context.Ⴀ.ReadCipher.SetCompression(compression);
 						context.Ⴀ.UpdateSecurityLevel();
 						// The transcript hash is taken before outputBuffer is reset, because the
 						// reset discards the bytes the hash covers.
@@ -292,10 +292,10 @@ namespace DataAccess {
 				sessionId = GenerateSalt() as byte[];
 			}
 			context.Ⴀ.SessionId = sessionId;
-			context.Ⴀ.ReadCipher.ႠႤ(cipher);
-			context.Ⴀ.ReadCipher.ႠႨ(compression);
-			context.Ⴀ.WriteCipher.ႠႤ(cipher);
-			context.Ⴀ.WriteCipher.ႠႨ(compression);
+			context.Ⴀ.ReadCipher.SetSuite(cipher);
+			context.Ⴀ.ReadCipher.SetCompression(compression);
+			context.Ⴀ.WriteCipher.SetSuite(cipher);
+			context.Ⴀ.WriteCipher.SetCompression(compression);
 			context.Ⴀ.UpdateSecurityLevel();
 			ExecuteCommand(cached as ChallengeToken);
 		}

@@ -40,10 +40,10 @@ namespace DataAccess
 			{
 				this.ThrowProtocolError(47, CipherTables.LookupName(47, true));
 			}
-			state.ReadCipher.ႠႥ(suite);
-			state.ReadCipher.ႠႨ(compression);
-			state.WriteCipher.ႠႥ(suite);
-			state.WriteCipher.ႠႨ(compression);
+			state.ReadCipher.SetSuite(suite);
+			state.ReadCipher.SetCompression(compression);
+			state.WriteCipher.SetSuite(suite);
+			state.WriteCipher.SetCompression(compression);
 			if (this.isCompressed)
 			{
 				if (length > 0)

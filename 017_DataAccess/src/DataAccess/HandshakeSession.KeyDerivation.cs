@@ -117,8 +117,8 @@ namespace DataAccess
         private TlsSessionState CreateHandshakeState()
         {
             TlsSessionState state = new TlsSessionState();
-            state.ReadCipher.ႠႣ(context.IsHidden);
-            state.WriteCipher.ႠႣ(context.IsHidden);
+            state.ReadCipher.SetPreferFull(context.IsHidden);
+            state.WriteCipher.SetPreferFull(context.IsHidden);
             state.IsInitialized = context.IsActive;
             // 769 is 0x0301, the TLS 1.0 wire version; callers that negotiate higher must
             // overwrite it before any version check reads it.

@@ -76,7 +76,7 @@ namespace DataAccess
 			{
 				this.context.FirstSegment.ReadCipher = this.context.LastSegment.ReadCipher;
 			}
-			this.context.FirstSegment.ReadCipher.ႠႷ();
+			this.context.FirstSegment.ReadCipher.Activate();
 			this.FireStatus(DaemonDataSourceFactory.ResolveName('·', 7, 1485175656, typeof(QueryColumnBuilder)));
 			this.context.FirstSegment.CopyFrom(this.context.LastSegment);
 			this.context.FirstSegment.UpdateSecurityLevel();

@@ -76,7 +76,7 @@ namespace DataAccess
 			frame.WriteInt8(a.SessionId.Length);
 			frame.WriteBytes(a.SessionId);
 			frame.WriteInt16(b);
-			frame.WriteInt8(a.ReadCipher.ႠႥ());
+			frame.WriteInt8(a.ReadCipher.GetCompression());
 			ByteBuffer3 extensions = new ByteBuffer3();
 			extensions.WriteInt16(51);
 			extensions.WriteInt16(2);
@@ -154,10 +154,10 @@ namespace DataAccess
 			}
 			this.context.LastSegment.SessionId = sessionId;
 			this.context.LastSegment.MacSecret = key;
-			this.context.LastSegment.ReadCipher.ႠႤ(cipher);
-			this.context.LastSegment.WriteCipher.ႠႤ(cipher);
-			this.context.LastSegment.ReadCipher.ႠႨ(0);
-			this.context.LastSegment.WriteCipher.ႠႨ(0);
+			this.context.LastSegment.ReadCipher.SetSuite(cipher);
+			this.context.LastSegment.WriteCipher.SetSuite(cipher);
+			this.context.LastSegment.ReadCipher.SetCompression(0);
+			this.context.LastSegment.WriteCipher.SetCompression(0);
 			this.context.LastSegment.UpdateSecurityLevel();
 			this.ExecuteCommand(null);
 		}

@@ -59,7 +59,7 @@ namespace DataAccess
 			} else {
 				context.FirstSegment = context.LastSegment;
 			}
-			context.FirstSegment.WriteCipher.ႠႷ();
+			context.FirstSegment.WriteCipher.Activate();
 			FireStatus(nsoftware.IPWorks.ECertMgr.Ⴍ(11, 4, 675224186));
 		}
 
@@ -72,14 +72,14 @@ namespace DataAccess
 		}
 
 		private void ResetCipherStates(TlsSessionState session) {
-			session.ReadCipher.ႠႥ(session.ReadCipher.Inner.GetMode());
-			session.WriteCipher.ႠႥ(session.WriteCipher.Inner.GetMode());
+			session.ReadCipher.SetSuite(session.ReadCipher.Inner.GetMode());
+			session.WriteCipher.SetSuite(session.WriteCipher.Inner.GetMode());
 			// The ciphers are reinitialised with keys before IVs, and both ciphers are reset last.
 			session.ReinitializeCiphers(session.FirstTrafficKey, session.FirstTrafficIv);
 			session.InitializeCiphers(session.SecondTrafficKey, session.SecondTrafficIv);
 			session.SetCipherIvs(session.FirstTrafficIv, session.SecondTrafficIv);
-			session.ReadCipher.ႠႷ();
-			session.WriteCipher.ႠႷ();
+			session.ReadCipher.Activate();
+			session.WriteCipher.Activate();
 		}
 
 		private void WriteAlert(int level, int description) {

@@ -215,7 +215,7 @@ namespace DataAccess
 			ByteBuffer3 f;
 			if (this.isCompressed)
 			{
-				c.WriteInt8(a.ReadCipher.ႠႥ());
+				c.WriteInt8(a.ReadCipher.GetCompression());
 				// The TLS 1.3 reply carries the chosen group's key share, then supported versions.
 				// Each is written as type, length, body.
 				e.WriteInt16(51);
@@ -234,7 +234,7 @@ namespace DataAccess
 			}
 			else
 			{
-				c.WriteInt8(a.ReadCipher.ႠႥ());
+				c.WriteInt8(a.ReadCipher.GetCompression());
 				if (CryptoContext2.IsEccCipherSuite(suite))
 				{
 					f = new ByteBuffer3();

@@ -3,8 +3,8 @@ namespace DataAccess
 	/// <summary>
 	/// One direction of a TLS server connection's record layer (TlsSessionState.ReadCipher and
 	/// WriteCipher): its copy of the chosen cipher suite with the keys, the compression method and
-	/// whether the keys are in force, and the record sequence number. The flag set by ႠႣ goes to
-	/// every copy of the suite it makes.
+	/// whether the keys are in force, and the record sequence number. The flag set by SetPreferFull
+	/// goes to every copy of the suite it makes.
 	/// </summary>
 	internal sealed class HashTransform
 	{
@@ -18,36 +18,36 @@ namespace DataAccess
 
 		private long sequence;
 
-		public void ႠႣ(bool value)
+		public void SetPreferFull(bool value)
 		{
 			preferFull = value;
 		}
 
 		/// <summary>Takes a copy of the suite (without keys).</summary>
-		public void ႠႤ(CryptoContext2 suite)
+		public void SetSuite(CryptoContext2 suite)
 		{
 			Inner = suite == null ? null : suite.Duplicate(preferFull);
 		}
 
 		/// <summary>Takes a fresh copy of the suite with the id.</summary>
-		public void ႠႥ(int suiteId)
+		public void SetSuite(int suiteId)
 		{
 			Inner = CryptoContext2.LookupByKey(suiteId, preferFull);
 		}
 
 		/// <summary>The compression method.</summary>
-		public void ႠႨ(int method)
+		public void SetCompression(int method)
 		{
 			compression = method;
 		}
 
-		public int ႠႥ()
+		public int GetCompression()
 		{
 			return compression;
 		}
 
 		/// <summary>Puts the keys in force and starts the sequence numbers again at 0.</summary>
-		public void ႠႷ()
+		public void Activate()
 		{
 			active = true;
 			sequence = 0L;
