@@ -27,31 +27,6 @@ namespace DataAccess
 			return attribute.name;
 		}
 
-		internal string ႥႠႠ()
-		{
-			return GetFirstValue();
-		}
-
-		internal string ႥႠႥ()
-		{
-			return GetSecondValue();
-		}
-
-		internal bool ႥႠႰ()
-		{
-			return IsEnabled11();
-		}
-
-		internal void ႷႳႷ(bool isSpecial)
-		{
-			LengthTable(isSpecial);
-		}
-
-		internal bool ႷႳႭ(string val)
-		{
-			return MatchesFirstValue(val);
-		}
-
 		public string GetSecondValue()
 		{
 			return attribute.value;
@@ -307,16 +282,6 @@ namespace DataAccess
 				stack.batches.RemoveAt(num);
 			}
 			current = num > 0 ? stack.batches[num - 1] : null;
-		}
-
-		internal void ႠႠ()
-		{
-			ClearEntries();
-		}
-
-		internal CellReader ႠႣ(string prefix)
-		{
-			return FindEntry(prefix);
 		}
 
 		public CellReader FindEntry(string fullXPath)

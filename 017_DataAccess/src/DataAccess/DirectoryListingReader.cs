@@ -425,8 +425,8 @@ namespace DataAccess
             for (int index = 0; index < state.Ⴄ.GetHeaders().CountItems(); index++)
             {
                 CellReader header = (CellReader)state.Ⴄ.GetHeaders().GetValueAt(index);
-                if (SmpSessionTable.KeysEqual<string, string>(header.ႥႠႥ(), prefix, 'Ɣ', 'Ǻ'))
-                    return header.ႥႠႠ();
+                if (SmpSessionTable.KeysEqual<string, string>(header.GetSecondValue(), prefix, 'Ɣ', 'Ǻ'))
+                    return header.GetFirstValue();
             }
             return ResponseParser.DecodeStringAlternate(8, 333513050, '\u0096');
         }

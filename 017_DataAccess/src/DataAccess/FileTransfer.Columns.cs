@@ -31,7 +31,7 @@ namespace DataAccess
 			NextMonthRange2.ClearList<ArrayList>(ParentNode, 'Α', 992);
 			NextMonthRange2.ClearList<ArrayList>(Context, 'ɞ', 559);
 			NextMonthRange2.ClearList<ArrayList>(FirstChild, '\u03A2', 979);
-			attributeState.ႠႠ();
+			attributeState.ClearEntries();
 			PrimarySession = null;
 			SecondarySession = null;
 			commandQueue = new App.Messaging.StringTable();

@@ -10,8 +10,8 @@ namespace DataAccess {
 			if(prefix==null || execmodel.ExistsExecutor.ParseOrLength(prefix,'Ͻ','ω')==0)
 				return ResponseParser.DecodeStringAlternate(1,333513043,'c');
 
-			RecordBase record=attributeState.ႠႣ(prefix);
-			if(record is CellReader) return ((CellReader)record).ႥႠႠ();
+			RecordBase record=attributeState.FindEntry(prefix);
+			if(record is CellReader) return ((CellReader)record).GetFirstValue();
 
 			string message=ResponseParser.DecodeStringFromTable(3,851946102,'¿');
 			// Unknown prefixes raise error 203 unless the header flag is set, in which case the

@@ -845,16 +845,16 @@ namespace DataAccess
 				buffer.Append(MelmeTro.Formatters.toitalic.Ⴃ(991499158, 'Ù', 3));
 				
 				// The namespace prefix is written only when it is not empty.
-				if(execmodel.ExistsExecutor.ParseOrLength<string>(entry.ႥႠႥ(), 'ĕ', 'ġ') > 0)
+				if(execmodel.ExistsExecutor.ParseOrLength<string>(entry.GetSecondValue(), 'ĕ', 'ġ') > 0)
 				{
 					buffer.Append(ResponseParser.DecodeStringFromTable(1, 851956695, '\r'));
 					
-					buffer.Append(entry.ႥႠႥ());
+					buffer.Append(entry.GetSecondValue());
 				}
 				
 				buffer.Append(ResponseParser.DecodeStringFromTable(6, 851954676, 't'));
 				
-				buffer.Append(entry.ႥႠႠ());
+				buffer.Append(entry.GetFirstValue());
 				
 				buffer.Append(StringResolver.DecodeString(2L, null, 994163248, 6));
 			}

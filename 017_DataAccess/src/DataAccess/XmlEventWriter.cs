@@ -429,16 +429,16 @@ namespace DataAccess {
             current = ((ItemRecord)(this.elements.Peek()));
             for (int i = 0; (i < current.Items.ႠႷ()); i = (i + 1)) {
                 column = ((CellReader)(current.Items.ႠႨ(i)));
-                if (column.ႥႠႰ()) {
+                if (column.IsEnabled11()) {
                     continue;
                 }
-                column.ႷႳႷ(true);
+                column.LengthTable(true);
                 this.WriteRaw(MelmeTro.Formatters.toitalic.Ⴃ(991499157, '¾', 0));
-                if ((column.ႥႠႥ().Length > 0)) {
-                    this.WriteRaw(QueryPreparationStatement.ConcatenateValues<string, string>(ResponseParser.DecodeStringFromTable(2, 851956692, '\u0013'), column.ႥႠႥ(), 490, 508));
+                if ((column.GetSecondValue().Length > 0)) {
+                    this.WriteRaw(QueryPreparationStatement.ConcatenateValues<string, string>(ResponseParser.DecodeStringFromTable(2, 851956692, '\u0013'), column.GetSecondValue(), 490, 508));
                 }
                 this.WriteRaw(ResponseParser.DecodeStringAlternate(7, 333513748, 'L'));
-                this.WriteQuoted(column.ႥႠႠ());
+                this.WriteQuoted(column.GetFirstValue());
             }
             this.WriteRaw((closeEmpty 
                             ? ResponseParser.DecodeStringAlternate(8, 333561542, '°') 
@@ -452,7 +452,7 @@ namespace DataAccess {
                 if ((column == null)) {
                     continue;
                 }
-                if (column.ႷႳႭ(namespaceUri)) {
+                if (column.MatchesFirstValue(namespaceUri)) {
                     return column;
                 }
                 if (((i != 0) 
@@ -465,7 +465,7 @@ namespace DataAccess {
                 parts[2] = MelmeTro.core.MIMEPart.Ⴃ(null, 7, '\u0002', 278949062);
                 parts[3] = namespaceUri;
                 parts[4] = ResponseParser.DecodeStringAlternate(1, 333561569, '\u0081');
-                parts[5] = column.ႥႠႠ();
+                parts[5] = column.GetFirstValue();
                 parts[6] = TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.IEXMPPEvents), 1, 1094186476);
                 throw new AppException(401, string.Concat(parts));
             }
