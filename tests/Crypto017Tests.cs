@@ -98,11 +98,11 @@ namespace Tests
 			}
 			parameters.Y = null;
 			DsaKeyOperations dsa = new DsaKeyOperations();
-			dsa.ႳႳႼ(parameters);
+			dsa.ImportParameters(parameters);
 			byte[] hash = SHA256.Create().ComputeHash(Encoding.ASCII.GetBytes("abc"));
-			byte[] signature = dsa.ႳႳႥ(hash);
+			byte[] signature = dsa.CreateSignature(hash);
 			Assert.Equal(40, signature.Length);
-			Assert.True(dsa.ႼႨ(hash, signature));
+			Assert.True(dsa.VerifySignature(hash, signature));
 		}
 
 		// SHA-224, OpenPGP's hash 11, as the signature packet (HandshakeSession2) and the S2K

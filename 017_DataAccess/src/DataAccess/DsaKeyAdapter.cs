@@ -73,7 +73,7 @@ internal sealed class DsaKeyAdapter
 		}
 		else
 		{
-			((DsaKeyOperations)holder.Algorithm).ႳႳႼ(parameters);
+			((DsaKeyOperations)holder.Algorithm).ImportParameters(parameters);
 		}
 	}
 

@@ -26,11 +26,11 @@ namespace DataAccess
             subprime = null;
             domain.Secondary = null;
             publicKey = null;
-            Ⴐ = null;
-            base.Ⴍ = null;
-            base.Ⴈ = false;
-            base.Ⴄ = 0;
-            base.Ⴈ = checkKeySize;
+            PrivateValue = null;
+            base.Seed = null;
+            base.CheckKeySize = false;
+            base.SignatureFormat = 0;
+            base.CheckKeySize = checkKeySize;
             KeySizes[] legalSizes = new KeySizes[1];
             legalSizes[0] = new KeySizes(512, 4096, 64);
             LegalKeySizesValue = legalSizes;
@@ -39,10 +39,10 @@ namespace DataAccess
 
         public void SetSignatureFormat(int format)
         {
-            base.Ⴄ = format;
+            base.SignatureFormat = format;
         }
 
-        public override byte[] ႳႳႥ(byte[] hash)
+        public override byte[] CreateSignature(byte[] hash)
         {
             if (hash == null)
             {
@@ -52,7 +52,7 @@ namespace DataAccess
             {
                 throw new CryptographicException(ReturnValueCommand.DecodeTableEntry(1079441941, 9, 7, 9L));
             }
-            if (Ⴐ == null)
+            if (PrivateValue == null)
             {
                 throw new CryptographicException(ReturnValueCommand.DecodeTableEntry(1079441928, 7, 4, 6L));
             }
@@ -76,7 +76,7 @@ namespace DataAccess
                 // r = (g^k mod p) mod q.
                 BigNumber r = domain.Secondary.ModPow(k, domain.Primary).Mod(subprime);
                 BigNumber inverse = k.ModInverse(subprime);
-                BigNumber sum = hashValue.Add(Ⴐ.Multiply(r));
+                BigNumber sum = hashValue.Add(PrivateValue.Multiply(r));
                 // s = k^-1 * (H + x*r) mod q, with the hash read as an unsigned big-endian
                 // integer.
                 BigNumber s = inverse.Multiply(sum).Mod(subprime);
@@ -88,13 +88,13 @@ namespace DataAccess
             byte[] signature;
             // Format 0 writes r then s back to back; format 1 writes the DER sequence; any other
             // value set through SetSignatureFormat makes signing throw.
-            if (base.Ⴄ == 0)
+            if (base.SignatureFormat == 0)
             {
                 signature = new byte[rBytes.Length + sBytes.Length];
                 ByteArrayBridge.CopyArray<Array, Array>(rBytes, 0, signature, 0, rBytes.Length, 1, 70);
                 ByteArrayBridge.CopyArray<Array, Array>(sBytes, 0, signature, rBytes.Length, sBytes.Length, 891, 828);
             }
-            else if (base.Ⴄ == 1)
+            else if (base.SignatureFormat == 1)
             {
                 // DER form is SEQUENCE { INTEGER r, INTEGER s }; the 6 extra bytes are the
                 // two-byte headers of the sequence and of each integer. With 20-byte r and s this
@@ -171,10 +171,10 @@ namespace DataAccess
 
             do
             {
-                Ⴐ = new BigNumber(subprimeBits, random);
+                PrivateValue = new BigNumber(subprimeBits, random);
             }
-            while (Ⴐ.CompareTo(BigNumber.Zero) <= 0 || Ⴐ.CompareTo(subprime) >= 0);
-            publicKey = domain.Secondary.ModPow(Ⴐ, domain.Primary);
+            while (PrivateValue.CompareTo(BigNumber.Zero) <= 0 || PrivateValue.CompareTo(subprime) >= 0);
+            publicKey = domain.Secondary.ModPow(PrivateValue, domain.Primary);
         }
 
         private void GenerateParametersFips()
@@ -186,10 +186,10 @@ namespace DataAccess
             while (!found)
             {
                 RandomFillWriter.FillRandom<Random>(random, seed, 51, 37);
-                base.Ⴍ = new BigNumber(1, seed);
+                base.Seed = new BigNumber(1, seed);
                 // Seed + 1 taken mod 2^160, so the value wraps to a fixed 160-bit range before
                 // hashing.
-                byte[] nextSeed = CryptoHelpers.GetBytesFromBigInt(base.Ⴍ.Add(BigNumber.One).Mod(twoPow160));
+                byte[] nextSeed = CryptoHelpers.GetBytesFromBigInt(base.Seed.Add(BigNumber.One).Mod(twoPow160));
                 byte[] seedHash = MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(domain.Hasher, seed, 58, 106);
                 byte[] nextHash = MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(domain.Hasher, nextSeed, 321, 273);
                 byte[] candidate = new byte[20];
@@ -223,7 +223,7 @@ namespace DataAccess
                     {
                         // Each block hashes (seed + offset + block) mod 2^160, so consecutive
                         // counters consume fresh, non-overlapping inputs.
-                        byte[] blockSeed = CryptoHelpers.GetBytesFromBigInt(base.Ⴍ.Add(BigNumber.ValueOf((long)offset)).Add(BigNumber.ValueOf((long)block)).Mod(twoPow160));
+                        byte[] blockSeed = CryptoHelpers.GetBytesFromBigInt(base.Seed.Add(BigNumber.ValueOf((long)offset)).Add(BigNumber.ValueOf((long)block)).Mod(twoPow160));
                         BigNumber blockValue = new BigNumber(1, MelmeTro.Formatters.md5hash.ComputeHash<HashAlgorithm>(domain.Hasher, blockSeed, 396, 476));
                         if (block == 0)
                         {
@@ -276,13 +276,13 @@ namespace DataAccess
             {
                 // Here x is always drawn at 160 bits, regardless of key size, then bounded to 0 <
                 // x < q.
-                Ⴐ = new BigNumber(160, random);
+                PrivateValue = new BigNumber(160, random);
             }
-            while (Ⴐ.CompareTo(BigNumber.Zero) <= 0 || Ⴐ.CompareTo(subprime) >= 0);
-            publicKey = domain.Secondary.ModPow(Ⴐ, domain.Primary);
+            while (PrivateValue.CompareTo(BigNumber.Zero) <= 0 || PrivateValue.CompareTo(subprime) >= 0);
+            publicKey = domain.Secondary.ModPow(PrivateValue, domain.Primary);
         }
 
-        public override DSAParameters ႳႳႨ(bool includePrivateParameters)
+        public override DSAParameters ExportParameters(bool includePrivateParameters)
         {
             // Exporting before any key is set or generated creates fresh non-seeded parameters.
             if (domain.Secondary == null)
@@ -299,7 +299,7 @@ namespace DataAccess
             }
             if (includePrivateParameters)
             {
-                result.X = CryptoHelpers.GetBytesFromBigInt(Ⴐ);
+                result.X = CryptoHelpers.GetBytesFromBigInt(PrivateValue);
             }
             return result;
         }
@@ -312,10 +312,10 @@ namespace DataAccess
             {
                 GenerateParametersFips();
             }
-            return ႳႳႨ(includePrivateParameters);
+            return ExportParameters(includePrivateParameters);
         }
 
-        public override void ႳႳႼ(DSAParameters parameters)
+        public override void ImportParameters(DSAParameters parameters)
         {
             BigNumber prime = null;
             BigNumber sub = null;
@@ -337,7 +337,7 @@ namespace DataAccess
             {
                 throw new CryptographicException(DaemonDataSourceFactory.ResolveName('ì', 5, 1485170931, typeof(execmodel.BaseValue.NegatedDouble)));
             }
-            if (base.Ⴈ && !CryptoHelpers.IsValidKeySize(LegalKeySizesValue, prime.BitLength()))
+            if (base.CheckKeySize && !CryptoHelpers.IsValidKeySize(LegalKeySizesValue, prime.BitLength()))
             {
                 CryptoHelpers.ValidateKeySizes(LegalKeySizesValue);
             }
@@ -352,10 +352,10 @@ namespace DataAccess
             }
             if (parameters.X != null)
             {
-                Ⴐ = new BigNumber(1, parameters.X);
+                PrivateValue = new BigNumber(1, parameters.X);
                 if (parameters.Y == null)
                 {
-                    publicKey = domain.Secondary.ModPow(Ⴐ, domain.Primary);
+                    publicKey = domain.Secondary.ModPow(PrivateValue, domain.Primary);
                 }
             }
         }
@@ -382,7 +382,7 @@ namespace DataAccess
             {
                 throw new CryptographicException(MelmeTro.Formatters.toitalic.Ⴃ(991511220, '1', 1));
             }
-            return ႳႳႥ(hash);
+            return CreateSignature(hash);
         }
 
         public bool VerifyHash(byte[] hash, string hashAlgorithm, byte[] signature)
@@ -407,10 +407,10 @@ namespace DataAccess
             {
                 throw new CryptographicException(MelmeTro.Formatters.toitalic.Ⴃ(991511218, '\u009A', 7));
             }
-            return ႼႨ(hash, signature);
+            return VerifySignature(hash, signature);
         }
 
-        public override bool ႼႨ(byte[] hash, byte[] signature)
+        public override bool VerifySignature(byte[] hash, byte[] signature)
         {
             if (hash == null)
             {
@@ -501,8 +501,8 @@ namespace DataAccess
             subprime = null;
             domain.Secondary = null;
             publicKey = null;
-            Ⴐ = null;
-            base.Ⴍ = null;
+            PrivateValue = null;
+            base.Seed = null;
         }
 
         public override string KeyExchangeAlgorithm
