@@ -48,11 +48,6 @@ namespace DataAccess
 			return codec.GetCharsetName();
 		}
 
-		public string ႠႷ()
-		{
-			return codec.GetCharsetName();
-		}
-
 		public void SetCharset(string name)
 		{
 			codec.SetCharsetName(name);
@@ -87,14 +82,9 @@ namespace DataAccess
 		/// A header line: the prefix (the name and its separator) and the value as RFC 2047
 		/// words in the language's charset, folded at maxLength.
 		/// </summary>
-		public string ႭႨ(string prefix, string text, int maxLength)
+		public string EncodeHeader(string prefix, string text, int maxLength)
 		{
 			return codec.EncodeWithLanguage(prefix, text, maxLength);
-		}
-
-		public string ႠႷ(string text)
-		{
-			return codec.DecodeHeader(text);
 		}
 
 		public string DecodeHeaderValue(string text)
@@ -118,11 +108,6 @@ namespace DataAccess
 		}
 
 		public string DecodeBytes(byte[] data)
-		{
-			return codec.DecodeBytes(data);
-		}
-
-		public string ႠႣ(byte[] data)
 		{
 			return codec.DecodeBytes(data);
 		}

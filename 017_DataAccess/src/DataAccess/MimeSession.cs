@@ -380,10 +380,10 @@ namespace DataAccess {
           case 1: {
             try {
               string path;
-              if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.ႠႷ(), 'X', 'l') <= 0) {
+              if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.GetCharset(), 'X', 'l') <= 0) {
                 path = StringDecoder.DecodeDefault(state.RowBuffer);
               } else {
-                path = StringDecoder.ႨႨႠ(state.RowBuffer, Cursor.ႠႷ());
+                path = StringDecoder.ႨႨႠ(state.RowBuffer, Cursor.GetCharset());
               }
               source = new BufferedStreamWrapper(new FileBuffer(path));
             } catch (IOException) {
@@ -664,9 +664,9 @@ namespace DataAccess {
         // Header lines are folded at 70 characters unless the flag is set, in which case they are
         // never folded.
         if (state.IsDirty) {
-          text.Append(Cursor.ႭႨ(name, header.GetValue(), int.MaxValue));
+          text.Append(Cursor.EncodeHeader(name, header.GetValue(), int.MaxValue));
         } else {
-          text.Append(Cursor.ႭႨ(name, header.GetValue(), 70));
+          text.Append(Cursor.EncodeHeader(name, header.GetValue(), 70));
         }
         text.Append(DaemonDataSourceFactory.ResolveName('\u0086', 6, 1485138184, typeof(LookupTables.FixedBlock6)));
       }
@@ -674,12 +674,12 @@ namespace DataAccess {
     }
 
     private void ParseHeaders(ConnectionBase a) {
-      string text = Cursor.ႠႣ(headerBytes);
+      string text = Cursor.DecodeBytes(headerBytes);
       ItemList headers = new ItemList();
       QueryParser3.Parse(headers, text);
       for (int i = 0; i < headers.CountItems(); i++) {
         KeyValueEntry header = (KeyValueEntry)headers.GetItem(i);
-        header.SetValue(Cursor.ႠႷ(header.GetValue()));
+        header.SetValue(Cursor.DecodeHeaderValue(header.GetValue()));
       }
       // Header events carry the index of the last stored part, or -1 for the top-level message. A
       // part being parsed is not yet stored, so it reports the index of the part before it.
@@ -844,12 +844,12 @@ namespace DataAccess {
               // the reference is then copied back to the new Options.
               state.RowBuffer = state.Options.dvc;
               string path;
-              if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.ႠႷ(), 'u', 'A') <= 0) {
+              if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.GetCharset(), 'u', 'A') <= 0) {
                 headerBytes = StringDecoder.ႭႭႳ(GetPartText());
                 path = StringDecoder.DecodeDefault(state.RowBuffer);
               } else {
-                headerBytes = StringDecoder.ႨႳႭ(GetPartText(), Cursor.ႠႷ());
-                path = StringDecoder.ႨႨႠ(state.RowBuffer, Cursor.ႠႷ());
+                headerBytes = StringDecoder.ႨႳႭ(GetPartText(), Cursor.GetCharset());
+                path = StringDecoder.ႨႨႠ(state.RowBuffer, Cursor.GetCharset());
               }
               input = new BufferedStreamWrapper(new FileBuffer(path));
               GetWorkerThread();
@@ -859,10 +859,10 @@ namespace DataAccess {
             }
             case 2:
               state.RowBuffer = state.Options.dvc;
-              if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.ႠႷ(), '{', 'O') <= 0) {
+              if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.GetCharset(), '{', 'O') <= 0) {
                 headerBytes = StringDecoder.ႭႭႳ(GetPartText());
               } else {
-                headerBytes = StringDecoder.ႨႳႭ(GetPartText(), Cursor.ႠႷ());
+                headerBytes = StringDecoder.ႨႳႭ(GetPartText(), Cursor.GetCharset());
               }
               input = new MemoryWrapper(state.Options.dvc);
               GetWorkerThread();
@@ -883,10 +883,10 @@ namespace DataAccess {
               break;
             case 6:
               state.RowBuffer = state.Options.dvc;
-              if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.ႠႷ(), 'ɛ', 'ɯ') <= 0) {
+              if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.GetCharset(), 'ɛ', 'ɯ') <= 0) {
                 headerBytes = StringDecoder.ႭႭႳ(GetPartText());
               } else {
-                headerBytes = StringDecoder.ႨႳႭ(GetPartText(), Cursor.ႠႷ());
+                headerBytes = StringDecoder.ႨႳႭ(GetPartText(), Cursor.GetCharset());
               }
               input = state.Parameters;
               GetWorkerThread();
