@@ -13,14 +13,14 @@ namespace DataAccess
 		{
 			firstKeys = new uint[32];
 			keyContext.Ⴄ = new uint[32];
-			XteaKeyLoader.ႭႠ(key, 0, firstKeys);
-			XteaKeyLoader.ႭႠ(key, 8, keyContext.Ⴄ);
+			XteaKeyLoader.DesKeySchedule(key, 0, firstKeys);
+			XteaKeyLoader.DesKeySchedule(key, 8, keyContext.Ⴄ);
 			// A 24-byte key gives three independent schedules. Any other length reuses the first
 			// schedule as the third, so 16 bytes act as two-key K1-K2-K1.
 			if (key.Length == 24)
 			{
 				keyContext.Ⴗ = new uint[32];
-				XteaKeyLoader.ႭႠ(key, 16, keyContext.Ⴗ);
+				XteaKeyLoader.DesKeySchedule(key, 16, keyContext.Ⴗ);
 			}
 			else
 			{
@@ -65,9 +65,9 @@ namespace DataAccess
 				// 03 04 become 0x04030201.
 				work[m] = (uint)((src[n++] & 0xFF) | ((src[n++] << 8) & 0xFF00) | ((src[n++] << 16) & 0xFF0000)) | (uint)(((int)src[n++] << 24) & -16777216);
 			}
-			XteaKeyLoader.ႨႤ(work, encrypt);
-			XteaKeyLoader.ႨႷ(work, key_Left);
-			XteaKeyLoader.ႨႤ(work, key_Right);
+			XteaKeyLoader.EncryptWords(work, encrypt);
+			XteaKeyLoader.DecryptWords(work, key_Left);
+			XteaKeyLoader.EncryptWords(work, key_Right);
 			n = 0;
 			for (int m = 0; m < 2; m++)
 			{
@@ -90,9 +90,9 @@ namespace DataAccess
 			}
 			// Encryption applies the schedules in the reverse order of DecryptBlock, with the
 			// opposite operation at each step, so the two calls undo each other.
-			XteaKeyLoader.ႨႷ(work, key_Right);
-			XteaKeyLoader.ႨႤ(work, key_Left);
-			XteaKeyLoader.ႨႷ(work, encrypt);
+			XteaKeyLoader.DecryptWords(work, key_Right);
+			XteaKeyLoader.EncryptWords(work, key_Left);
+			XteaKeyLoader.DecryptWords(work, encrypt);
 			n = 0;
 			for (int m = 0; m < 2; m++)
 			{

@@ -1,18 +1,13 @@
 namespace DataAccess
 {
 	/// <summary>
-	/// The DES block functions the DES and triple-DES transforms call (DesAlgorithm's): ႭႠ,
+	/// The DES block functions the DES and triple-DES transforms call (DesAlgorithm's):
 	/// DesKeySchedule and ExpandKey build the 32-word schedule from the 8 key bytes at offset;
-	/// DesEncryptBlock and EncryptBlock encrypt an 8-byte block, TransformBlock decrypts it; ႨႤ
-	/// and ႨႷ encrypt and decrypt a block held as two little-endian words.
+	/// DesEncryptBlock and EncryptBlock encrypt an 8-byte block, TransformBlock decrypts it;
+	/// EncryptWords and DecryptWords encrypt and decrypt a block held as two little-endian words.
 	/// </summary>
 	internal static class XteaKeyLoader
 	{
-		internal static void ႭႠ(byte[] key, int offset, uint[] schedule)
-		{
-			App.Messaging.DesAlgorithm.y(key, offset, schedule);
-		}
-
 		internal static void DesKeySchedule(byte[] key, int offset, uint[] schedule)
 		{
 			App.Messaging.DesAlgorithm.y(key, offset, schedule);
@@ -38,12 +33,12 @@ namespace DataAccess
 			App.Messaging.DesAlgorithm.E(block, schedule);
 		}
 
-		internal static void ႨႤ(uint[] words, uint[] schedule)
+		internal static void EncryptWords(uint[] words, uint[] schedule)
 		{
 			App.Messaging.DesAlgorithm.r(words, schedule);
 		}
 
-		internal static void ႨႷ(uint[] words, uint[] schedule)
+		internal static void DecryptWords(uint[] words, uint[] schedule)
 		{
 			App.Messaging.DesAlgorithm.M(words, schedule);
 		}
