@@ -45,11 +45,11 @@ namespace Tests
 			// AES-128 (FIPS 197 appendix C.1) through the Rijndael functions of AesEncryptor.
 			uint[] encrypt = new uint[120];
 			uint[] decrypt = new uint[120];
-			int rounds = CipherKeyHelper.ႤႥ(Hex("000102030405060708090A0B0C0D0E0F"), 16, encrypt, decrypt);
+			int rounds = CipherKeyHelper.ExpandKey(Hex("000102030405060708090A0B0C0D0E0F"), 16, encrypt, decrypt);
 			block = Hex("00112233445566778899AABBCCDDEEFF");
-			CipherKeyHelper.ႤႤ(block, encrypt, rounds, 16);
+			CipherKeyHelper.EncryptBlock(block, encrypt, rounds, 16);
 			Assert.Equal(Hex("69C4E0D86A7B0430D8CDB78070B4C55A"), block);
-			CipherKeyHelper.ႤႷ(block, decrypt, rounds, 16);
+			CipherKeyHelper.DecryptBlock(block, decrypt, rounds, 16);
 			Assert.Equal(Hex("00112233445566778899AABBCCDDEEFF"), block);
 
 			// Twofish-128 (all-zero key and block).

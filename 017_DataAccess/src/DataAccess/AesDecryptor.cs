@@ -24,9 +24,9 @@ namespace DataAccess
       // CFB and OFB decrypt by running the block cipher forward, so they need the encryption
       // schedule; the other modes take the inverse schedule from the fourth argument.
       if (this.Mode == CipherMode.CFB || this.Mode == CipherMode.OFB)
-        this.rounds = CipherKeyHelper.ႤႥ(roundKeys, blockSizeBytes, this.keySchedule, new uint[120]);
+        this.rounds = CipherKeyHelper.ExpandKey(roundKeys, blockSizeBytes, this.keySchedule, new uint[120]);
       else
-        this.rounds = CipherKeyHelper.ႤႥ(roundKeys, blockSizeBytes, new uint[120], this.keySchedule);
+        this.rounds = CipherKeyHelper.ExpandKey(roundKeys, blockSizeBytes, new uint[120], this.keySchedule);
       this.ReuseEnabled = true;
       this.MultiBlockEnabled = true;
     }
@@ -36,9 +36,9 @@ namespace DataAccess
       // Must match the schedule chosen in the constructor: forward rounds for CFB and OFB, inverse
       // rounds otherwise.
       if (this.Mode == CipherMode.CFB || this.Mode == CipherMode.OFB)
-        CipherKeyHelper.ႤႤ(this.InputBuffer, this.keySchedule, this.rounds, this.blockSize.Value);
+        CipherKeyHelper.EncryptBlock(this.InputBuffer, this.keySchedule, this.rounds, this.blockSize.Value);
       else
-        CipherKeyHelper.ႤႷ(this.InputBuffer, this.keySchedule, this.rounds, this.blockSize.Value);
+        CipherKeyHelper.DecryptBlock(this.InputBuffer, this.keySchedule, this.rounds, this.blockSize.Value);
     }
 
     static AesDecryptor()

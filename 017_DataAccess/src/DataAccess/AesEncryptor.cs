@@ -21,14 +21,14 @@ namespace DataAccess
       this.keySchedule.Values = new uint[120];
       this.blockSize = blockSizeBytes;
       // The first array receives the encryption schedule; the second is scratch and discarded.
-      this.rounds = CipherKeyHelper.ႤႥ(roundKeys, blockSizeBytes, this.keySchedule.Values, new uint[120]);
+      this.rounds = CipherKeyHelper.ExpandKey(roundKeys, blockSizeBytes, this.keySchedule.Values, new uint[120]);
       this.ReuseEnabled = true;
       this.MultiBlockEnabled = true;
     }
 
     protected override void EncryptBlock()
     {
-      CipherKeyHelper.ႤႤ(this.InputBuffer, this.keySchedule.Values, this.rounds, this.blockSize);
+      CipherKeyHelper.EncryptBlock(this.InputBuffer, this.keySchedule.Values, this.rounds, this.blockSize);
     }
 
     static AesEncryptor()

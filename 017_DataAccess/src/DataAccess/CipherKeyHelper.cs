@@ -2,22 +2,23 @@ namespace DataAccess
 {
 	/// <summary>
 	/// The Rijndael block functions AesEncryptor and AesDecryptor call (Cipher256Core's, blocks of
-	/// 16, 24 or 32 bytes): ႤႥ expands the key into the encryption and decryption round keys and
-	/// returns the round count, ႤႤ and ႤႷ encrypt and decrypt a block in place.
+	/// 16, 24 or 32 bytes): ExpandKey expands the key into the encryption and decryption round
+	/// keys and returns the round count, EncryptBlock and DecryptBlock encrypt and decrypt a block
+	/// in place.
 	/// </summary>
 	internal static class CipherKeyHelper
 	{
-		internal static int ႤႥ(byte[] key, int blockBytes, uint[] encryptKeys, uint[] decryptKeys)
+		internal static int ExpandKey(byte[] key, int blockBytes, uint[] encryptKeys, uint[] decryptKeys)
 		{
 			return App.Messaging.Cipher256Core.ExpandKey(key, blockBytes, encryptKeys, decryptKeys);
 		}
 
-		internal static void ႤႤ(byte[] block, uint[] encryptKeys, int rounds, int blockBytes)
+		internal static void EncryptBlock(byte[] block, uint[] encryptKeys, int rounds, int blockBytes)
 		{
 			App.Messaging.Cipher256Core.EncryptBlock(block, encryptKeys, rounds, blockBytes);
 		}
 
-		internal static void ႤႷ(byte[] block, uint[] decryptKeys, int rounds, int blockBytes)
+		internal static void DecryptBlock(byte[] block, uint[] decryptKeys, int rounds, int blockBytes)
 		{
 			App.Messaging.Cipher256Core.DecryptBlock(block, decryptKeys, rounds, blockBytes);
 		}
