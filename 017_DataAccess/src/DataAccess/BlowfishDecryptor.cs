@@ -20,7 +20,7 @@ namespace DataAccess
 			this.EncryptionKeys = new uint[256];
 			this.tables.SBox2 = new uint[256];
 			this.DecryptionKeys = new uint[256];
-			CipherHelper.Ⴗ(key, this.tables.PArray, this.sBox0, this.EncryptionKeys, this.tables.SBox2, this.DecryptionKeys);
+			CipherHelper.ExpandKey(key, this.tables.PArray, this.sBox0, this.EncryptionKeys, this.tables.SBox2, this.DecryptionKeys);
 			this.IsReusable = true;
 			this.AllowsMultipleBlocks = true;
 		}
@@ -32,11 +32,11 @@ namespace DataAccess
 			bool useDecryption = this.Mode != CipherMode.CFB && this.Mode != CipherMode.OFB;
 			if (useDecryption)
 			{
-				CipherHelper.Ⴈ(base.ChainBlock, this.tables.PArray, this.sBox0, this.EncryptionKeys, this.tables.SBox2, this.DecryptionKeys);
+				CipherHelper.DecryptBlock(base.ChainBlock, this.tables.PArray, this.sBox0, this.EncryptionKeys, this.tables.SBox2, this.DecryptionKeys);
 			}
 			else
 			{
-				CipherHelper.Ⴃ(base.ChainBlock, this.tables.PArray, this.sBox0, this.EncryptionKeys, this.tables.SBox2, this.DecryptionKeys);
+				CipherHelper.EncryptBlock(base.ChainBlock, this.tables.PArray, this.sBox0, this.EncryptionKeys, this.tables.SBox2, this.DecryptionKeys);
 			}
 		}
 	}

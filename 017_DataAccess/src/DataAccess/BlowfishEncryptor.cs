@@ -28,7 +28,7 @@ namespace DataAccess
 			this.sBoxHolder.SBox3 = new uint[256];
 			// Expands the key into 18 P entries and four 256-entry S-boxes; these must be
 			// allocated first because ExpandKey fills them in place.
-			CipherHelper.Ⴗ(key, this.pArray, this.sBox0, this.sBox1, this.sBox2, this.sBoxHolder.SBox3);
+			CipherHelper.ExpandKey(key, this.pArray, this.sBox0, this.sBox1, this.sBox2, this.sBoxHolder.SBox3);
 			// The expanded tables do not change per block, so one instance can run many blocks and
 			// calls.
 			this.IsReusable = true;
@@ -38,7 +38,7 @@ namespace DataAccess
 		protected override void ProcessBlock()
 		{
 			// Encrypts the chaining block in place with the expanded key tables.
-			CipherHelper.Ⴃ(base.ChainBlock, this.pArray, this.sBox0, this.sBox1, this.sBox2, this.sBoxHolder.SBox3);
+			CipherHelper.EncryptBlock(base.ChainBlock, this.pArray, this.sBox0, this.sBox1, this.sBox2, this.sBoxHolder.SBox3);
 		}
 
 		internal sealed class EncryptorState

@@ -246,7 +246,7 @@ namespace DataAccess
 
             // The key schedule fills all five tables in place. The tables must be allocated at the
             // sizes above before this call.
-            CipherHelper.Ⴗ(key, state.Words, base.InverseKeys, state.Block, substitutionBox, state.Digest);
+            CipherHelper.ExpandKey(key, state.Words, base.InverseKeys, state.Block, substitutionBox, state.Digest);
 
             ReuseEnabled = true;
             MultiBlockEnabled = true;
@@ -254,7 +254,7 @@ namespace DataAccess
 
         protected override void EncryptBlock()
         {
-            CipherHelper.Ⴃ(InputBuffer, state.Words, base.InverseKeys, state.Block, substitutionBox, state.Digest);
+            CipherHelper.EncryptBlock(InputBuffer, state.Words, base.InverseKeys, state.Block, substitutionBox, state.Digest);
         }
     }
 
@@ -281,7 +281,7 @@ namespace DataAccess
 
             // This uses the same key schedule as EncryptionTransform, so both directions derive
             // identical tables from the same key.
-            CipherHelper.Ⴗ(key, subkeys.PArray, this.InverseKeys, Workspace, substitutionBox, subkeys.SBox);
+            CipherHelper.ExpandKey(key, subkeys.PArray, this.InverseKeys, Workspace, substitutionBox, subkeys.SBox);
 
             ReuseEnabled = true;
             MultiBlockEnabled = true;
@@ -295,11 +295,11 @@ namespace DataAccess
             {
                 if ((Mode != CipherMode.OFB))
                 {
-                    CipherHelper.Ⴈ(InputBuffer, subkeys.PArray, this.InverseKeys, Workspace, substitutionBox, subkeys.SBox);
+                    CipherHelper.DecryptBlock(InputBuffer, subkeys.PArray, this.InverseKeys, Workspace, substitutionBox, subkeys.SBox);
                     return;
                 }
             }
-            CipherHelper.Ⴃ(InputBuffer, subkeys.PArray, this.InverseKeys, Workspace, substitutionBox, subkeys.SBox);
+            CipherHelper.EncryptBlock(InputBuffer, subkeys.PArray, this.InverseKeys, Workspace, substitutionBox, subkeys.SBox);
         }
     }
 }
