@@ -3,7 +3,7 @@ namespace DataAccess
     internal sealed class CipherDecryptor2 : BlockModeTransform
     {
         private uint[] keys = new uint[8 * 15];
-        private int blockLength = CipherCore.Ⴃ;
+        private int blockLength = CipherCore.DefaultBlockSize;
         private int rounds = 10;
 
         internal CipherDecryptor2( byte[] key, byte[] iv, System.Security.Cryptography.CipherMode mode, System.Security.Cryptography.PaddingMode padding,
@@ -14,9 +14,9 @@ namespace DataAccess
             // CFB and OFB decrypt by running the forward cipher, so they take the first expanded
             // key set; other modes take the second.
             if ( Mode == System.Security.Cryptography.CipherMode.CFB || Mode == System.Security.Cryptography.CipherMode.OFB ) {
-                rounds = CipherCore.Ⴜ( key, blockSize, keys, new uint[8 * 15] );
+                rounds = CipherCore.ExpandKey( key, blockSize, keys, new uint[8 * 15] );
             } else {
-                rounds = CipherCore.Ⴜ( key, blockSize, new uint[8 * 15], keys );
+                rounds = CipherCore.ExpandKey( key, blockSize, new uint[8 * 15], keys );
             }
             IsReusable = AllowsMultipleBlocks = true;
         }
@@ -26,9 +26,9 @@ namespace DataAccess
             // Must match the key set chosen in the constructor: forward routine for CFB/OFB, the
             // other routine otherwise.
             if ( Mode == System.Security.Cryptography.CipherMode.CFB || Mode == System.Security.Cryptography.CipherMode.OFB )
-                CipherCore.ႳႠ( ChainBlock, keys, rounds, blockLength );
+                CipherCore.EncryptBlock( ChainBlock, keys, rounds, blockLength );
             else {
-                CipherCore.ႳႳ( ChainBlock, keys, rounds, blockLength );
+                CipherCore.DecryptBlock( ChainBlock, keys, rounds, blockLength );
             }
         }
     }

@@ -10,12 +10,12 @@ namespace DataAccess
             : base( iv, blockSize, blockSize, mode, padding )
         {
             encryptionKeys = new uint[8 * 15];
-            PendingBytes = CipherCore.Ⴃ;
+            PendingBytes = CipherCore.DefaultBlockSize;
             // Overwritten below by the round count returned from the key expansion, which also
             // fills encryptionKeys.
             roundState.Value = 10;
             PendingBytes = blockSize;
-            roundState.Value = CipherCore.Ⴜ( key, blockSize, encryptionKeys, new uint[8 * 15] );
+            roundState.Value = CipherCore.ExpandKey( key, blockSize, encryptionKeys, new uint[8 * 15] );
             // Expanded keys are fixed after construction, so the transform can be reused across
             // calls.
             IsReusable = AllowsMultipleBlocks = true;
@@ -23,7 +23,7 @@ namespace DataAccess
 
         protected override void ProcessBlock()
         {
-            CipherCore.ႳႠ( ChainBlock, encryptionKeys, roundState.Value, PendingBytes );
+            CipherCore.EncryptBlock( ChainBlock, encryptionKeys, roundState.Value, PendingBytes );
         }
     }
 }
