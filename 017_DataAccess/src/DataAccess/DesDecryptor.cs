@@ -6,7 +6,7 @@ namespace DataAccess
         private int[] subkeys;
         internal DesDecryptor(byte[] key, byte[] iv, System.Security.Cryptography.CipherMode mode, System.Security.Cryptography.PaddingMode padding): base(iv, 8, 8, mode, padding)
         {
-            subkeys = DesKeyScheduler.ႠႤ(key);
+            subkeys = DesKeyScheduler.ExpandKey(key);
             IsReusable = true;
             AllowsMultipleBlocks = true;
         }
@@ -14,11 +14,11 @@ namespace DataAccess
         {
             if (Mode == System.Security.Cryptography.CipherMode.CFB || Mode == System.Security.Cryptography.CipherMode.OFB)
             {
-                DesKeyScheduler.ႥႭ(ChainBlock, subkeys);
+                DesKeyScheduler.EncryptBlock(ChainBlock, subkeys);
             }
             else
             {
-                DesKeyScheduler.ႥႷ(ChainBlock, subkeys);
+                DesKeyScheduler.DecryptBlock(ChainBlock, subkeys);
             }
         }
         static DesDecryptor()

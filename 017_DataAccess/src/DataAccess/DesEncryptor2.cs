@@ -6,13 +6,13 @@ namespace DataAccess
         private int[] subkeys;
         internal DesEncryptor2(byte[] key, byte[] iv, System.Security.Cryptography.CipherMode mode, System.Security.Cryptography.PaddingMode padding): base(iv, 8, 8, mode, padding)
         {
-            subkeys = DesKeyScheduler.ႠႤ(key);
+            subkeys = DesKeyScheduler.ExpandKey(key);
             IsReusable = true;
             AllowsMultipleBlocks = true;
         }
         protected override void ProcessBlock()
         {
-            DesKeyScheduler.ႥႭ(ChainBlock, subkeys);
+            DesKeyScheduler.EncryptBlock(ChainBlock, subkeys);
         }
         static DesEncryptor2()
         {

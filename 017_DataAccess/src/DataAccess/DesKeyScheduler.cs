@@ -2,22 +2,22 @@ namespace DataAccess
 {
 	/// <summary>
 	/// RC2 (DesAlgorithm2, whose transforms DesEncryptor2 and DesDecryptor run it) with the block
-	/// functions they call (Rc2KeySchedule's): ႠႤ expands a key into 64 words, ႥႭ and ႥႷ encrypt
-	/// and decrypt an 8-byte block in place.
+	/// functions they call (Rc2KeySchedule's): ExpandKey expands a key into 64 words, EncryptBlock
+	/// and DecryptBlock encrypt and decrypt an 8-byte block in place.
 	/// </summary>
 	internal sealed class DesKeyScheduler : DesAlgorithm2
 	{
-		internal static int[] ႠႤ(byte[] key)
+		internal static int[] ExpandKey(byte[] key)
 		{
 			return App.Messaging.Rc2KeySchedule.B(key);
 		}
 
-		internal static void ႥႭ(byte[] block, int[] key)
+		internal static void EncryptBlock(byte[] block, int[] key)
 		{
 			App.Messaging.Rc2KeySchedule.g(block, key);
 		}
 
-		internal static void ႥႷ(byte[] block, int[] key)
+		internal static void DecryptBlock(byte[] block, int[] key)
 		{
 			App.Messaging.Rc2KeySchedule.H(block, key);
 		}
