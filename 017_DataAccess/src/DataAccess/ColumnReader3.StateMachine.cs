@@ -22,10 +22,10 @@ namespace DataAccess
                         this.SendCharacters(strValue);
                         if (this.CurrentBinder != null)
                         {
-                            this.CurrentBinder.Buffer.ႷႭႣ(strValue);
+                            this.CurrentBinder.Buffer.Append(strValue);
                             // When the bound buffer reports zero after the text is appended and
                             // KeepAlive is set, the binder rank is reset to 0.
-                            if (this.header.KeepAlive && this.CurrentBinder.Buffer.ႠႣ() == 0)
+                            if (this.header.KeepAlive && this.CurrentBinder.Buffer.GetLength() == 0)
                             {
                                 this.CurrentBinder.Rank = 0;
                             }

@@ -154,21 +154,6 @@ internal sealed class TextBuffer
     }
 
     // The append, length and text under the names ColumnReader3 calls on a node's buffer.
-    internal TextBuffer ႷႭႣ(string value)
-    {
-        return Append(value);
-    }
-
-    internal int ႠႣ()
-    {
-        return GetLength();
-    }
-
-    internal string ႠႨ()
-    {
-        return ToText();
-    }
-
     public string Substring(int index, int length)
     {
         return buffer.ToString(index, length);
