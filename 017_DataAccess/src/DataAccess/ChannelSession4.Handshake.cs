@@ -243,8 +243,8 @@ namespace DataAccess
 			{
 				ThrowError(47, CipherTables.LookupName(47, true));
 			}
-			store.WriteCipher.ႣႠႠ(suite);
-			store.ReadCipher.ႣႠႠ(suite);
+			store.WriteCipher.SetSuite(suite);
+			store.ReadCipher.SetSuite(suite);
 			IsClosed = store.KeyData != null && sessionId.Length != 0 && StringDecoder.BytesEqualLength(store.KeyData, sessionId);
 			if (IsClosed)
 			{
@@ -396,8 +396,8 @@ namespace DataAccess
 			{
 				System.Array.Copy(key, keyLength - 32, store.Nonce, 0, 32);
 			}
-			store.WriteCipher.ႣႠႠ(suite.GetId());
-			store.ReadCipher.ႣႠႠ(suite.GetId());
+			store.WriteCipher.SetSuite(suite.GetId());
+			store.ReadCipher.SetSuite(suite.GetId());
 			SendServerHello(store, null);
 		}
 
@@ -484,8 +484,8 @@ namespace DataAccess
 				ThrowError(40, CipherTables.LookupName(40, true));
 			}
 			store.KeyData = cached != null ? sessionId : GenerateRandomKey();
-			store.WriteCipher.ႣႠႠ(suite.GetId());
-			store.ReadCipher.ႣႠႠ(suite.GetId());
+			store.WriteCipher.SetSuite(suite.GetId());
+			store.ReadCipher.SetSuite(suite.GetId());
 			SendServerHello(store, cached);
 		}
 

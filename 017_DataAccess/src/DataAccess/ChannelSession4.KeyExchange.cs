@@ -9,13 +9,13 @@ namespace DataAccess
 		{
 			// The ciphers are reset first, then the write, read and MAC blocks are derived in this
 			// order, and only then are both ciphers finalized.
-			a.WriteCipher.ႣႠႠ(a.WriteCipher.Ⴐ.GetId());
-			a.ReadCipher.ႣႠႠ(a.ReadCipher.Ⴐ.GetId());
+			a.WriteCipher.SetSuite(a.WriteCipher.Ⴐ.GetId());
+			a.ReadCipher.SetSuite(a.ReadCipher.Ⴐ.GetId());
 			a.ProcessWriteBlocks(a.WriteIv, a.ReadIv);
 			a.ProcessReadBlocks(a.Secret, a.Random);
 			a.ProcessMacBlocks(a.ReadIv, a.Random);
-			a.WriteCipher.ႳႠႳ();
-			a.ReadCipher.ႳႠႳ();
+			a.WriteCipher.Activate();
+			a.ReadCipher.Activate();
 		}
 		private void SendIntPair(int a, int b)
 		{

@@ -185,7 +185,7 @@ namespace DataAccess
             message.WriteInt16(store.WriteCipher.Ⴐ.GetId());
             if (!this.IsReady)
             {
-                message.WriteByteValue(store.WriteCipher.ႳႠႠ());
+                message.WriteByteValue(store.WriteCipher.GetCompression());
             }
             else
             {
@@ -285,7 +285,7 @@ namespace DataAccess
                 this.session = this.context.Transform;
             }
             // This runs after either branch, so session is never null at this point.
-            this.session.ReadCipher.ႳႠႳ();
+            this.session.ReadCipher.Activate();
             this.WriteLine(nsoftware.IPWorks.ECertMgr.Ⴍ(6, 3, 675224189));
         }
 

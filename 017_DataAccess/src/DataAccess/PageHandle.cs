@@ -37,13 +37,13 @@ namespace DataAccess
 		}
 
 		/// <summary>Takes a fresh copy of the suite with the id.</summary>
-		public void ႣႠႠ(int suiteId)
+		public void SetSuite(int suiteId)
 		{
 			Current = CacheEntry.FindByKey(suiteId);
 		}
 
 		/// <summary>The compression method: none, as nothing chooses another.</summary>
-		public int ႳႠႠ()
+		public int GetCompression()
 		{
 			return 0;
 		}
@@ -52,11 +52,6 @@ namespace DataAccess
 		{
 			active = true;
 			sequence = 0L;
-		}
-
-		public void ႳႠႳ()
-		{
-			Activate();
 		}
 
 		public bool IsDirty()
