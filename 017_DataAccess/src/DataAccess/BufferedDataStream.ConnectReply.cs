@@ -196,7 +196,7 @@ namespace DataAccess
       try {
         this.ReceiveResponse ();
       } catch (ProtocolException error) {
-        if (error.ႣႥ () != 118) {
+        if (error.GetCode () != 118) {
           throw;
         }
         byte[] user = ByteConverter.EncodeUtf8Bytes (this.reader.GetUser ());

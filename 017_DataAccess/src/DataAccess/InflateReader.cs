@@ -71,7 +71,7 @@ namespace DataAccess
 			{
 				// Only code 130 means "try again later" and returns false; every other protocol
 				// error propagates.
-				if (ex.ႣႥ() != 130)
+				if (ex.GetCode() != 130)
 				{
 					throw;
 				}

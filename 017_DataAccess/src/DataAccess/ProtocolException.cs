@@ -38,15 +38,10 @@ namespace DataAccess
             return GetMessage(exception);
         }
 
-        public static string ႨႳ(Exception exception)
-        {
-            return GetMessage(exception);
-        }
-
         /// <summary>
         /// The code of a ProtocolException, the error code of a socket failure, otherwise 700.
         /// </summary>
-        public static int ႨႰ(Exception exception)
+        public static int GetCodeOf(Exception exception)
         {
             if (exception is ProtocolException)
             {
@@ -79,7 +74,7 @@ namespace DataAccess
         /// Wraps the exception with a message of its own, taking its code as ႨႰ gives it.
         /// </summary>
         public ProtocolException(Exception innerException, string message)
-            : this(innerException, ႨႰ(innerException), message)
+            : this(innerException, GetCodeOf(innerException), message)
         {
         }
 
@@ -87,7 +82,7 @@ namespace DataAccess
         /// Wraps the exception, keeping its message and taking its code as ႨႰ gives it.
         /// </summary>
         public ProtocolException(Exception innerException)
-            : this(innerException, ႨႰ(innerException), GetMessage(innerException))
+            : this(innerException, GetCodeOf(innerException), GetMessage(innerException))
         {
         }
 
@@ -102,11 +97,6 @@ namespace DataAccess
         }
 
         public int GetErrorCode()
-        {
-            return GetCode();
-        }
-
-        public int ႣႥ()
         {
             return GetCode();
         }

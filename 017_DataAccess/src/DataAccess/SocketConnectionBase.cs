@@ -176,7 +176,7 @@ namespace DataAccess {
 					msg = msg + MelmeTro.core.MIMEPart.Ⴃ(null, 7, '\u0090', 278957397) + ProtocolException.FormatException(failure);
 				else
 					msg = msg + TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Sql.SqlMergeInsertSpec), 4, 1094158634);
-				throw new ProtocolException((failure is SocketException) ? ProtocolException.ႨႰ(failure) : 0, msg);
+				throw new ProtocolException((failure is SocketException) ? ProtocolException.GetCodeOf(failure) : 0, msg);
 			}
 			
 			try {
@@ -204,7 +204,7 @@ namespace DataAccess {
 			catch (Exception e) {
 				this.listenSocket = null;
 				string msg = MelmeTro.core.MIMEPart.Ⴃ(null, 1, 'Î', 278922520) + ProtocolException.FormatException(e);
-				throw new ProtocolException((e is SocketException) ? ProtocolException.ႨႰ(e) : 0, msg);
+				throw new ProtocolException((e is SocketException) ? ProtocolException.GetCodeOf(e) : 0, msg);
 			}
 
 			if (this.localPortRange != null && this.localPortRange.Length > 0) {
@@ -229,7 +229,7 @@ namespace DataAccess {
 					break;
 				}
 				catch (Exception e) {
-					int code = ProtocolException.ႨႰ(e);
+					int code = ProtocolException.GetCodeOf(e);
 					string msg = StringResolver.DecodeString(15L, null, 994137446, 7) + ProtocolException.FormatException(e);
 					int port = -1;
 					if (this.localPortRange != null && this.localPortRange.Length > 0) {

@@ -48,7 +48,7 @@ public class TDSGeneralResult : ITDSResult
         }
         catch (Exception ex)
         {
-            throw new TDSProtocolException(20, DataAccess.ProtocolException.ႨႳ(ex));
+            throw new TDSProtocolException(20, DataAccess.ProtocolException.GetMessage(ex));
         }
         // The protocol version is kept in RowCount and later passed to the type conversion in
         // GetColumns, so it must be set before GetColumns is called.
@@ -69,7 +69,7 @@ public class TDSGeneralResult : ITDSResult
         }
         catch (Exception ex)
         {
-            throw new TDSProtocolException(0, DataAccess.ProtocolException.ႨႳ(ex));
+            throw new TDSProtocolException(0, DataAccess.ProtocolException.GetMessage(ex));
         }
         return hasNext;
     }//End-method
@@ -88,7 +88,7 @@ public class TDSGeneralResult : ITDSResult
         }
         catch (Exception ex)
         {
-            throw new TDSProtocolException(20, DataAccess.ProtocolException.ႨႳ(ex));
+            throw new TDSProtocolException(20, DataAccess.ProtocolException.GetMessage(ex));
         }
         return value;
     }//End-method
@@ -191,7 +191,7 @@ public class TDSGeneralResult : ITDSResult
                         // A failure on any column aborts the whole build; Fields is reset to null,
                         // so later calls rebuild it.
                         columnSet.Fields = null;
-                        throw new TDSProtocolException(20, DataAccess.ProtocolException.ႨႳ(ex), ex);
+                        throw new TDSProtocolException(20, DataAccess.ProtocolException.GetMessage(ex), ex);
                     }
                     columnSet.Fields[i] = field;
                 }
