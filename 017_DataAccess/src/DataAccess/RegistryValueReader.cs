@@ -12,7 +12,7 @@ namespace DataAccess
 
     private static string ReadValue(RegistryKey root, string subKeyPath, string valueName)
     {
-      RegistryKey key = XteaCore.Ⴍ<string, RegistryKey>(root, subKeyPath, 470, 452) as RegistryKey;
+      RegistryKey key = XteaCore.OpenSubKey<string, RegistryKey>(root, subKeyPath, 470, 452) as RegistryKey;
       // A missing subkey returns an empty string instead of throwing.
       if (key == null)
         return string.Empty;

@@ -88,7 +88,7 @@ namespace DataAccess
                 return false;
             System.IDisposable key;
 
-            key = XteaCore.Ⴍ<string, Microsoft.Win32.RegistryKey>(Microsoft.Win32.Registry.LocalMachine, path, 470, 452);
+            key = XteaCore.OpenSubKey<string, Microsoft.Win32.RegistryKey>(Microsoft.Win32.Registry.LocalMachine, path, 470, 452);
             string value = (string)TDS.Core.ColumnData.GetRegistryValue<string, Microsoft.Win32.RegistryKey, object>((object)(key as Microsoft.Win32.RegistryKey), MelmeTro.Formatters.toitalic.Ⴃ(991500064, 'º', 8), DecodeStringAlternate(2, 333513040, 'o'), 'Ą', 373);
             // An empty first value falls back to a second registry value under the same key.
             if (execmodel.ExistsExecutor.ParseOrLength<string>(value, 'Ȟ', 'Ȫ') == 0)

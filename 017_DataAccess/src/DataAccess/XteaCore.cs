@@ -73,7 +73,7 @@ namespace DataAccess
 			WriteUInt32(right, block, 4);
 		}
 
-		internal static Microsoft.Win32.RegistryKey Ⴍ<T0, T1>(T1 key, T0 name, int key1, int key2) where T0 : class where T1 : class
+		internal static Microsoft.Win32.RegistryKey OpenSubKey<T0, T1>(T1 key, T0 name, int key1, int key2) where T0 : class where T1 : class
 		{
 			return ((Microsoft.Win32.RegistryKey)(object)key).OpenSubKey((string)(object)name);
 		}
