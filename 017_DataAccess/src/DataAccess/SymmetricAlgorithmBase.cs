@@ -115,14 +115,14 @@ namespace DataAccess
             for (int i = 0; i < this.LegalKeySizes.Length; i++)
             {
                 KeySizes sizes = this.LegalKeySizes[i];
-                int size = WeekStartRange2.Ⴓ<KeySizes>(sizes, 644, 705);
+                int size = WeekStartRange2.GetSkipOrMinSize<KeySizes>(sizes, 644, 705);
                 while (size <= SecureStreamReader.Ⴃ<KeySizes>(sizes, 369, 'Ū'))
                 {
                     if (size == a)
                     {
                         return true;
                     }
-                    size += WeekStartRange2.Ⴓ<KeySizes>(sizes, 206, 136);
+                    size += WeekStartRange2.GetSkipOrMinSize<KeySizes>(sizes, 206, 136);
                 }
             }
             return false;

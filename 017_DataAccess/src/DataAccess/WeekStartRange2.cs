@@ -66,7 +66,7 @@ namespace DataAccess
             QueryNormalizer2.RegisterResourceResolver();
         }
 
-        internal static int Ⴓ<T0>(T0 sizes, int key1, int key2) where T0 : class
+        internal static int GetSkipOrMinSize<T0>(T0 sizes, int key1, int key2) where T0 : class
         {
             if ((key1 ^ key2) == 70)
             {
