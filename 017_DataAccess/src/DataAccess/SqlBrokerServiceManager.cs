@@ -76,7 +76,7 @@ namespace DataAccess
             System.Collections.Generic.IList<SqlBrokerServiceManager.ServiceEntry> temps = new System.Collections.Generic.List<SqlBrokerServiceManager.ServiceEntry>();
             System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(VariancePopFunction.FormatMessage<object, object, string>(ServiceQueryFormat, ValueConverter.Format<object, string>(SslServicePrefix, flag, 398, 'ǃ'), ValueConverter.Format<object, string>(ServicePrefix, flag, 265, 'ń'), 'k', 76));
             var results = nsoftware.IPWorks.DefaultEMXEvents.ExecuteSearch<System.Management.ManagementObjectSearcher>(searcher, '¶', 228);
-            System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = (System.Management.ManagementObjectCollection.ManagementObjectEnumerator)(object)UnionWriter.Ⴍ<System.Management.ManagementObjectCollection>((System.Management.ManagementObjectCollection)(object)results, 274, 350);
+            System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = (System.Management.ManagementObjectCollection.ManagementObjectEnumerator)(object)UnionWriter.GetEnumerator<System.Management.ManagementObjectCollection>((System.Management.ManagementObjectCollection)(object)results, 274, 350);
             try
             {
                 while (enumerator.MoveNext())
