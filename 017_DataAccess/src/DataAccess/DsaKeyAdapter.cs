@@ -69,7 +69,7 @@ internal sealed class DsaKeyAdapter
 	{
 		if (holder.Algorithm is DSACryptoServiceProvider)
 		{
-			TextAccessor.Ⴍ<DSA>((DSACryptoServiceProvider)holder.Algorithm, parameters, 965, '\u038d');
+			TextAccessor.ImportParameters<DSA>((DSACryptoServiceProvider)holder.Algorithm, parameters, 965, '\u038d');
 		}
 		else
 		{
