@@ -737,7 +737,7 @@ namespace DataAccess
             {
                 foreach (string key in keys)
                 {
-                    properties.Put(StringCleaner.Ⴃ<string>(key, '̠', '̺'), connection.GetConnectionProperty(key));
+                    properties.Put(StringCleaner.ToLower<string>(key, '̠', '̺'), connection.GetConnectionProperty(key));
                 }
             }
 
@@ -775,7 +775,7 @@ namespace DataAccess
 
             foreach (string name in keys)
             {
-                string key = StringCleaner.Ⴃ<string>(name, ',', '6');
+                string key = StringCleaner.ToLower<string>(name, ',', '6');
                 if (properties.ContainsKey(key))
                     builder.SetOption(key, (string)properties.Get(key));
             }

@@ -406,7 +406,7 @@ namespace DataAccess
         for (int index = 0; index < this.Results.Size(); ++index)
         {
           ConnectionInfo4 header = (ConnectionInfo4) this.Results.Get(index);
-          string headerName = StringCleaner.Ⴃ<string>(header.GetCredentialValue(), ':', ' ') as string;
+          string headerName = StringCleaner.ToLower<string>(header.GetCredentialValue(), ':', ' ') as string;
           string headerValue = header.GetCredentialName() as string;
           // Credential headers are masked before logging so their values never reach the log,
           // whatever the log level.

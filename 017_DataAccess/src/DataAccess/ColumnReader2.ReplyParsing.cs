@@ -32,7 +32,7 @@ namespace DataAccess
             // The domain is cut from just after the opening marker up to the next closing marker.
             // If either marker is missing, the method returns and the stored domain is left
             // unchanged.
-            int int_ = IndexEncoder.IndexOfSequence<string, string>(StringCleaner.Ⴃ<string>(base.DecodedText, 'Ș', 'Ȃ'), MelmeTro.Formatters.toitalic.Ⴃ(991505097, '"', 6), 474, 453);
+            int int_ = IndexEncoder.IndexOfSequence<string, string>(StringCleaner.ToLower<string>(base.DecodedText, 'Ș', 'Ȃ'), MelmeTro.Formatters.toitalic.Ⴃ(991505097, '"', 6), 474, 453);
             if(int_ == -1)
             {
                 return;

@@ -325,7 +325,7 @@ namespace DataAccess {
       {
         for (int i = 0; i < Results.CountItems(); i++)
         {
-          string name = (string) (object) StringCleaner.Ⴃ<string>(((ConnectionAlias) Results.GetValueAt(i)).GetLabel(), 'ɓ', 'ɉ');
+          string name = (string) (object) StringCleaner.ToLower<string>(((ConnectionAlias) Results.GetValueAt(i)).GetLabel(), 'ɓ', 'ɉ');
           string value = (string) ((ConnectionAlias) Results.GetValueAt(i)).GetTitle();
           session.AddStringParameter(ConditionNormalizer2.ConcatOrReplace<string, string, string>(name, ResponseParser.DecodeStringFromTable(3, 851956693, '\\'), value, 'é', 131), TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.core.ITelnetEvents), 0, 1094167483));
         }

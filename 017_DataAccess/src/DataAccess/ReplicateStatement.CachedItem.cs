@@ -215,7 +215,7 @@ namespace DataAccess
 
             protected override ColumnCollection GetColumns2(SqlTable table)
             {
-                var key = StringCleaner.Ⴃ(table.GetName(), 'ȹ', 'ȣ');
+                var key = StringCleaner.ToLower(table.GetName(), 'ȹ', 'ȣ');
                 // Returns null when the table has no cached columns; GetColumn then skips that
                 // table.
                 return ShellChannel.ContainsKeyOf(columnCache, (string) key, 270, 284) ? columnCache.Get((string) key) : null;

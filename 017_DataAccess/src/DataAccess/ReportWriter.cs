@@ -183,9 +183,9 @@ namespace DataAccess
                             // before the value the helper returns.
                             columnName = MelmeTro.core.j2cs.Converter.GetSubstring(columnName, 0, execmodel.ExistsExecutor.ParseOrLength<string>(columnName, '\u018B', '\u01BF') - 1);
                         }
-                        for (int i = 1; i <= node.CountChildren(StringCleaner.Ⴃ<string>(columnName, '\u02AC', '\u02B6')); i++)
+                        for (int i = 1; i <= node.CountChildren(StringCleaner.ToLower<string>(columnName, '\u02AC', '\u02B6')); i++)
                         {
-                            string value = ConfigParser.EscapeText(node.GetValueAt(StringCleaner.Ⴃ<string>(columnName, '\u03D0', '\u03CA'), i));
+                            string value = ConfigParser.EscapeText(node.GetValueAt(StringCleaner.ToLower<string>(columnName, '\u03D0', '\u03CA'), i));
                             this.buffer.Append(nsoftware.IPWorks.ECertMgr.Ⴍ(4, 4, 675264709)).Append(columnName).Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.IBulkTransfer), 0, 1094168027)).Append(value).Append(ReturnValueCommand.DecodeTableEntry(1079453574, 11, 5, 14L)).Append(columnName).Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Sql.SqlMemoryQueryStatement), 0, 1094168027));
                         }
                     }

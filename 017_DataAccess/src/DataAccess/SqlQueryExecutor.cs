@@ -408,7 +408,7 @@ namespace DataAccess
             {
                 return;
             }
-            ColumnCollection mQ = ic.Get(StringCleaner.Ⴃ<string>(p_stmt.GetTableName(), '͢', '\u0378'));
+            ColumnCollection mQ = ic.Get(StringCleaner.ToLower<string>(p_stmt.GetTableName(), '͢', '\u0378'));
             if (p_stmt.GetCriteria() == null)
             {
                 throw ExceptionHelper.CreateException(405);
@@ -445,7 +445,7 @@ namespace DataAccess
             {
                 return;
             }
-            ColumnCollection c = ic.Get(StringCleaner.Ⴃ<string>(p_update.GetTableName(), '˴', 'ˮ'));
+            ColumnCollection c = ic.Get(StringCleaner.ToLower<string>(p_update.GetTableName(), '˴', 'ˮ'));
             if (c == null)
             {
                 return;
@@ -522,11 +522,11 @@ namespace DataAccess
             JavaHashtable<string, SqlColumn> jH = new JavaHashtable<string, SqlColumn>();
             foreach (SqlColumn column in (JavaArrayList<SqlColumn>)criteriaColumns)
             {
-                jH.Put(StringCleaner.Ⴃ<string>(column.GetColumnName(), 'ˆ', '˜'), column);
+                jH.Put(StringCleaner.ToLower<string>(column.GetColumnName(), 'ˆ', '˜'), column);
             }
             foreach (SqlColumn column in requiredColumns)
             {
-                if (!ShellChannel.ContainsKeyOf<Hashtable, object>(jH, StringCleaner.Ⴃ<string>(column.GetColumnName(), 'Ģ', 'ĸ'), 229, 247))
+                if (!ShellChannel.ContainsKeyOf<Hashtable, object>(jH, StringCleaner.ToLower<string>(column.GetColumnName(), 'Ģ', 'ĸ'), 229, 247))
                 {
                     return false;
                 }
@@ -534,7 +534,7 @@ namespace DataAccess
             int num = 0;
             foreach (SqlColumn column in optionalColumns)
             {
-                if (ShellChannel.ContainsKeyOf<Hashtable, object>(jH, StringCleaner.Ⴃ<string>(column.GetColumnName(), 'Ȥ', 'Ⱦ'), 935, 949))
+                if (ShellChannel.ContainsKeyOf<Hashtable, object>(jH, StringCleaner.ToLower<string>(column.GetColumnName(), 'Ȥ', 'Ⱦ'), 935, 949))
                 {
                     num++;
                 }
@@ -595,7 +595,7 @@ namespace DataAccess
                     string e = (obj3 is SqlValue)
                         ? ((CoreTypeConverter)converter).ConvertToString(((SqlValue)obj3).GetOriginalValue())
                         : MelmeTro.core.ConnectionOption.DecodeString(4, 1116016129, 7);
-                    c.Put(StringCleaner.Ⴃ<string>(column.GetColumnName(), '͚', '̀'), (object)i++);
+                    c.Put(StringCleaner.ToLower<string>(column.GetColumnName(), '͚', '̀'), (object)i++);
                     ValueResultSet.AddToList<object, ArrayList>(d, e, 113, 64);
                 }
             }

@@ -2,7 +2,7 @@ namespace DataAccess
 {
 	internal static class StringCleaner
 	{
-		internal static string Ⴃ<T0>(T0 text, char key1, char key2) where T0 : class
+		internal static string ToLower<T0>(T0 text, char key1, char key2) where T0 : class
 		{
 			return ((string)(object)text).ToLower();
 		}

@@ -30,15 +30,15 @@ namespace DataAccess
 			object obj;
 			// Names are matched against three fixed keys in turn; the first match wins and an
 			// unknown name yields null rather than an error.
-			if (SmpSessionTable.KeysEqual<string, string>(StringCleaner.Ⴃ<string>(name, '\u0325', '\u033F'), TDS.Core.TDS_Token.DecodeCachedString(typeof(Md5Hasher), 1, 1094182814), '\u0296', '\u02F8'))
+			if (SmpSessionTable.KeysEqual<string, string>(StringCleaner.ToLower<string>(name, '\u0325', '\u033F'), TDS.Core.TDS_Token.DecodeCachedString(typeof(Md5Hasher), 1, 1094182814), '\u0296', '\u02F8'))
 			{
 				obj = Value1;
 			}
-			else if (SmpSessionTable.KeysEqual<string, string>(StringCleaner.Ⴃ<string>(name, '\u02F9', '\u02E3'), DaemonDataSourceFactory.ResolveName('h', 2, 1485127263, typeof(MemoryBuffer)), '\u0173', '\u011D'))
+			else if (SmpSessionTable.KeysEqual<string, string>(StringCleaner.ToLower<string>(name, '\u02F9', '\u02E3'), DaemonDataSourceFactory.ResolveName('h', 2, 1485127263, typeof(MemoryBuffer)), '\u0173', '\u011D'))
 			{
 				obj = Value2;
 			}
-			else if (StringCleaner.Ⴃ<string>(name, '\u01B9', '\u01A3').Equals(DaemonDataSourceFactory.ResolveName('\r', 0, 1485125180, typeof(MelmeTro.core.ICriteriaValue))))
+			else if (StringCleaner.ToLower<string>(name, '\u01B9', '\u01A3').Equals(DaemonDataSourceFactory.ResolveName('\r', 0, 1485125180, typeof(MelmeTro.core.ICriteriaValue))))
 			{
 				obj = Value3;
 			}
@@ -63,19 +63,19 @@ namespace DataAccess
 			{
 				return;
 			}
-			if (SmpSessionTable.KeysEqual<string, string>(StringCleaner.Ⴃ<string>(name, '\u01A8', '\u01B2'), TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.htmldecode), 3, 1094182812), '\u019A', '\u01F4'))
+			if (SmpSessionTable.KeysEqual<string, string>(StringCleaner.ToLower<string>(name, '\u01A8', '\u01B2'), TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.htmldecode), 3, 1094182812), '\u019A', '\u01F4'))
 			{
 				Value1 = value;
 				// Each setter branch stores the value before writing the trace, and uses the request
 				// name (Token) of the context's result state as the trace source.
 				Sink.WriteTrace(Context.ResultState.Token, TDS.Core.TDS_Token.DecodeCachedString(typeof(NameValueEntry), 2, 1094182813), value);
 			}
-			else if (SmpSessionTable.KeysEqual<string, string>(StringCleaner.Ⴃ<string>(name, '\u018B', '\u0191'), DaemonDataSourceFactory.ResolveName('#', 1, 1485127260, typeof(execmodel.MedianFinder.ValueComparator)), '\u0147', '\u0129'))
+			else if (SmpSessionTable.KeysEqual<string, string>(StringCleaner.ToLower<string>(name, '\u018B', '\u0191'), DaemonDataSourceFactory.ResolveName('#', 1, 1485127260, typeof(execmodel.MedianFinder.ValueComparator)), '\u0147', '\u0129'))
 			{
 				Value2 = value;
 				Sink.WriteTrace(Context.ResultState.Token, DaemonDataSourceFactory.ResolveName('\u0083', 1, 1485127260, typeof(FileTransferState)), value);
 			}
-			else if (SmpSessionTable.KeysEqual<string, string>(StringCleaner.Ⴃ<string>(name, '\u03D8', '\u03C2'), DaemonDataSourceFactory.ResolveName('\u00C4', 5, 1485125177, typeof(MelmeTro.Formatters.month2)), '\u025B', '\u0235'))
+			else if (SmpSessionTable.KeysEqual<string, string>(StringCleaner.ToLower<string>(name, '\u03D8', '\u03C2'), DaemonDataSourceFactory.ResolveName('\u00C4', 5, 1485125177, typeof(MelmeTro.Formatters.month2)), '\u025B', '\u0235'))
 			{
 				Value3 = value;
 				Sink.WriteTrace(Context.ResultState.Token, DaemonDataSourceFactory.ResolveName('\u00A1', 3, 1485125183, typeof(nsoftware.IPWorks.IEAtomEvents)), value);
