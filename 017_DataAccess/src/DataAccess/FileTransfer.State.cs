@@ -33,11 +33,11 @@ namespace DataAccess
 					if (!context.IsComplete)
 					{
 						this.CompactBuffer();
-						SocketConnectionBase.Ⴐ<StringBuilder>(buffer, chars, 0, count, 1014, 937);
+						SocketConnectionBase.AppendChars(buffer, chars, 0, count, 1014, 937);
 					}
 					else
 					{
-						SocketConnectionBase.Ⴐ<StringBuilder>(buffer, chars, 0, count, 786, 845);
+						SocketConnectionBase.AppendChars(buffer, chars, 0, count, 786, 845);
 					}
 					// Position grows by exactly the number of chars read, so after two blocks of
 					// 10000 and 500 it has moved by 10500.

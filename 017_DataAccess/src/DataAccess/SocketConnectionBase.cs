@@ -396,11 +396,6 @@ namespace DataAccess {
 			this.WorkerThread = null;
 		}
 
-		internal static System.Text.StringBuilder Ⴐ<T0>(T0 builder, char[] value, int startIndex, int charCount, int key1, int key2) where T0 : class
-		{
-			return ((System.Text.StringBuilder)(object)builder).Append(value, startIndex, charCount);
-		}
-
 		internal static System.Text.StringBuilder AppendChars(System.Text.StringBuilder builder, char[] value, int startIndex, int charCount, int key1, int key2)
 		{
 			return builder.Append(value, startIndex, charCount);
