@@ -141,7 +141,7 @@ namespace DataAccess
 		public override string ToString()
 		{
 			StringBuilder builder = new StringBuilder();
-			SimpleWriter.Ⴈ<StringBuilder>(builder, '[', 417, 495);
+			SimpleWriter.AppendSeparator<StringBuilder>(builder, '[', 417, 495);
 			// The separator goes before every entry except the first, so none trails the last
 			// entry.
 			for (int i = 0; i < Count; i++)

@@ -231,11 +231,6 @@ namespace DataAccess
         {
             return ((System.Text.StringBuilder)(object)builder).Append(value);
         }
-
-        internal static System.Text.StringBuilder Ⴈ<T0>(T0 builder, char value, int key1, int key2) where T0 : class
-        {
-            return ((System.Text.StringBuilder)(object)builder).Append(value);
-        }
     }
 
     sealed class ByteBlock : MessageBase
