@@ -592,7 +592,7 @@ namespace DataAccess
                     // Status 1 and the timestamp are set before the thread is started, so the
                     // thread never sees status 0 and the idle clock starts at launch.
                     this.workerThread = new Thread(new ThreadStart(this.ThreadProc));
-                    MetadataNameFormula.Ⴅ<Thread>(this.workerThread, true, 923, 961);
+                    MetadataNameFormula.SetIsBackground<Thread>(this.workerThread, true, 923, 961);
                     this.SetStatus(1);
                     this.TouchTimestamp();
                     FrameCodec.StartThread<Thread>(this.workerThread, 177, 'Ã');

@@ -187,7 +187,7 @@ namespace DataAccess
             return (function) as IFunction;
         }
 
-        internal static void Ⴅ<T0>(T0 thread, bool value, int key1, int key2) where T0 : class
+        internal static void SetIsBackground<T0>(T0 thread, bool value, int key1, int key2) where T0 : class
         {
             ((System.Threading.Thread)(object)thread).IsBackground = value;
         }
