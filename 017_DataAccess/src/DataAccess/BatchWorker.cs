@@ -271,7 +271,7 @@ namespace DataAccess
             if (this.sourceKind == 0)
                 entry.AppendValue(ReturnValueCommand.DecodeTableEntry(1079499685, 19, 0, 15L), this.state.Label);
             else if (this.sourceKind == 1)
-                entry.AppendValue(ReturnValueCommand.DecodeTableEntry(1079499685, 27, 0, 11L), ObjectHelper.Ⴃ<object>(this.operation, 313, 'Ď'));
+                entry.AppendValue(ReturnValueCommand.DecodeTableEntry(1079499685, 27, 0, 11L), ObjectHelper.ToText<object>(this.operation, 313, 'Ď'));
             else if (this.sourceKind == 2)
                 entry.AppendValue(ReturnValueCommand.DecodeTableEntry(1079499687, 16, 2, 6L), ResponseParser.DecodeStringAlternate(3, 333537712, 'Ä'));
             else

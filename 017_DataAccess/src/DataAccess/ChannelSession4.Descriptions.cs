@@ -124,7 +124,7 @@ namespace DataAccess
                 }
                 buffer.Append(CacheEntry.ResolveString(codes[index]));
             }
-            return (string)ObjectHelper.Ⴃ<object>(buffer, 90, 'm');
+            return (string)ObjectHelper.ToText<object>(buffer, 90, 'm');
         }
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace DataAccess
                     }
                     break;
             }
-            return ObjectHelper.Ⴃ<object>(buffer, 933, 'Β') as string;
+            return ObjectHelper.ToText<object>(buffer, 933, 'Β') as string;
         }
 
         internal string BuildOutput()
@@ -194,7 +194,7 @@ namespace DataAccess
             {
                 buffer.Append(ResponseParser.DecodeStringFromTable(5, 851932801, '\u000F'));
             }
-            return ObjectHelper.Ⴃ<object>(buffer, 198, 'ñ') as string;
+            return ObjectHelper.ToText<object>(buffer, 198, 'ñ') as string;
         }
 
         internal void SetCaption(string caption)

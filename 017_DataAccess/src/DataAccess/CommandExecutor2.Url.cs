@@ -244,7 +244,7 @@ namespace DataAccess
 			{
 				buffer.Append('x');
 			}
-			return ObjectHelper.Ⴃ<object>(buffer, 108, '[') as string;
+			return ObjectHelper.ToText<object>(buffer, 108, '[') as string;
 		}
 	}
 }

@@ -427,11 +427,11 @@ namespace DataAccess
             string text;
             if (state.useCompression)
             {
-                text = ObjectHelper.Ⴃ<object>(valueMap, 604, 'ɫ');
+                text = ObjectHelper.ToText<object>(valueMap, 604, 'ɫ');
             }
             else
             {
-                text = ObjectHelper.Ⴃ<object>(state.settingsValue, 737, '˖');
+                text = ObjectHelper.ToText<object>(state.settingsValue, 737, '˖');
             }
 
             return text;

@@ -186,7 +186,7 @@ namespace DataAccess
 						}
 						num3++;
 					}
-					string value = (string)ObjectHelper.Ⴃ<object>(buffer, 462, 'ǹ');
+					string value = (string)ObjectHelper.ToText<object>(buffer, 462, 'ǹ');
 					string[] parts = null;
 					// Commas are split after unquoting, so a comma inside quotes still separates
 					// entries.

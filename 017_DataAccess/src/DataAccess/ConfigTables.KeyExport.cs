@@ -99,7 +99,7 @@ namespace DataAccess
 				AppendField(buffer, ResponseParser.DecodeStringAlternate(4, 333518488, 'Ã'), parameters.D);
 			}
 			buffer.Append(ResponseParser.DecodeStringAlternate(2, 333547950, '¸'));
-			return ObjectHelper.Ⴃ<object>(buffer, 418, 'ƕ') as string;
+			return ObjectHelper.ToText<object>(buffer, 418, 'ƕ') as string;
 		}
 
 		public static string ExportDsaParameters(DSAParameters parameters, bool includePrivate)
@@ -119,7 +119,7 @@ namespace DataAccess
 				AppendField(buffer, DaemonDataSourceFactory.ResolveName('Ä', 7, 1485131872, typeof(Community.CsharpSqlite.Sqlite3.dxFreeMem)), parameters.X);
 			}
 			buffer.Append(StringResolver.DecodeString(4L, null, 994137740, 1));
-			return ObjectHelper.Ⴃ<object>(buffer, 762, 'ˍ') as string;
+			return ObjectHelper.ToText<object>(buffer, 762, 'ˍ') as string;
 		}
 
 		/// <summary>

@@ -60,7 +60,7 @@ namespace DataAccess
             header.WriteProperty(DaemonDataSourceFactory.ResolveName('e', 8, 1485114245, typeof(NotSupportedRpc)), token as string);
             header.WriteProperty(nsoftware.IPWorks.ECertMgr.Ⴍ(7, 1, 675267766), StringResolver.DecodeString(4L, null, 994169119, 6));
             header.ObjE();
-            base.MainBuilder.WriteProperty(TDS.Core.TDS_Token.DecodeCachedString(typeof(ColumnListStatement), 6, 1094182809), ObjectHelper.Ⴃ<object>(header, 701, 'ʊ'), false);
+            base.MainBuilder.WriteProperty(TDS.Core.TDS_Token.DecodeCachedString(typeof(ColumnListStatement), 6, 1094182809), ObjectHelper.ToText<object>(header, 701, 'ʊ'), false);
 
             // The location block is emitted only when a provider with a config reader is
             // available. If either cast fails, the property is left out entirely.
@@ -129,7 +129,7 @@ namespace DataAccess
             // OutputBuilder must be closed before its text is embedded raw. An unclosed object
             // would yield invalid JSON.
             OutputBuilder.ObjE();
-            base.MainBuilder.WriteProperty(ReturnValueCommand.DecodeTableEntry(1079498317, 7, 5, 9L), ObjectHelper.Ⴃ<object>(OutputBuilder, 152, '¯'), false);
+            base.MainBuilder.WriteProperty(ReturnValueCommand.DecodeTableEntry(1079498317, 7, 5, 9L), ObjectHelper.ToText<object>(OutputBuilder, 152, '¯'), false);
 
             // Opens three nested objects. The ObjE chain on the next-but-one line closes exactly
             // these three, so the opens and closes must stay balanced.
@@ -143,7 +143,7 @@ namespace DataAccess
             SummaryBuilder.ObjE();
             // The object opened here stays open and is closed by the first ObjE of the triple on
             // the final close line.
-            base.MainBuilder.WriteName(ResponseParser.DecodeStringFromTable(1, 851944180, 'L')).ObjS().WriteProperty(ResponseParser.DecodeStringAlternate(3, 333537910, 'Ó'), ObjectHelper.Ⴃ<object>(SummaryBuilder, 646, 'ʱ'), false);
+            base.MainBuilder.WriteName(ResponseParser.DecodeStringFromTable(1, 851944180, 'L')).ObjS().WriteProperty(ResponseParser.DecodeStringAlternate(3, 333537910, 'Ó'), ObjectHelper.ToText<object>(SummaryBuilder, 646, 'ʱ'), false);
 
             // Opens a second object. Together with the object from the summary write and the root
             // from Prepare, this accounts for the three ObjE calls below.
@@ -156,7 +156,7 @@ namespace DataAccess
             base.MainBuilder.ObjE().ObjE().ObjE();
             // The finished JSON is encoded as ASCII before streaming, so characters outside ASCII
             // do not pass through unchanged.
-            WriteStreamBytes(context, ByteConverter.EncodeAsciiBytes(ObjectHelper.Ⴃ<object>(base.MainBuilder, 519, 'Ȱ')));
+            WriteStreamBytes(context, ByteConverter.EncodeAsciiBytes(ObjectHelper.ToText<object>(base.MainBuilder, 519, 'Ȱ')));
 
             // The builders are cleared only after the bytes are written, so the same writer can
             // serve the next Prepare/WriteClosing pair. An exception before this point leaves them
@@ -274,9 +274,9 @@ namespace DataAccess
                 if (requiredList != null)
                 {
                     // The required values collected above are wrapped in an array here.
-                    SummaryBuilder.WriteName(StringResolver.DecodeString(14L, null, 994180094, 0)).ArrS().Raw(ObjectHelper.Ⴃ<object>(requiredList, 444, 'Ƌ')).ArrE();
+                    SummaryBuilder.WriteName(StringResolver.DecodeString(14L, null, 994180094, 0)).ArrS().Raw(ObjectHelper.ToText<object>(requiredList, 444, 'Ƌ')).ArrE();
                 }
-                SummaryBuilder.WriteName(MIMEPart.Ⴃ(null, 7, '\u0019', 278980512)).ObjS().Raw(ObjectHelper.Ⴃ<object>(properties, 736, '˗')).ObjE();
+                SummaryBuilder.WriteName(MIMEPart.Ⴃ(null, 7, '\u0019', 278980512)).ObjS().Raw(ObjectHelper.ToText<object>(properties, 736, '˗')).ObjE();
                 SummaryBuilder.ObjE();
             }
             // This block is written for every table, even when both groups are empty.
@@ -289,7 +289,7 @@ namespace DataAccess
                 schema.ObjE().ObjE().ObjE();
                 SummaryBuilder.WriteName(extrasName).ObjS();
                 SummaryBuilder.WriteProperty(TDS.Core.TDS_Token.DecodeCachedString(typeof(KeyValueFilter), 0, 1094170407), ResponseParser.DecodeStringAlternate(7, 333523612, 'µ')).WriteName(ResponseParser.DecodeStringAlternate(1, 333537340, '¶')).ObjS().WriteProperty(TDS.Core.TDS_Token.DecodeCachedString(typeof(SimpleQueryStatement), 8, 1094170415), DaemonDataSourceFactory.ResolveName('_', 4, 1485128811, typeof(StatefulTextFormatter))).WriteName(MIMEPart.Ⴃ(null, 3, '\u0011', 278980516)).ObjS();
-                SummaryBuilder.Raw(ObjectHelper.Ⴃ<object>(extras, 759, 'ˀ')).ObjE().ObjE().ObjE();
+                SummaryBuilder.Raw(ObjectHelper.ToText<object>(extras, 759, 'ˀ')).ObjE().ObjE().ObjE();
             }
             // The reference is written with the raw flag, and its name comes from GetEmptyValue.
             schema.ObjE().WriteProperty(GetEmptyValue(), SchemaReference, false).ObjE();
@@ -378,12 +378,12 @@ namespace DataAccess
             if (required != null)
             {
                 required.ArrE();
-                columns.WriteName(StringResolver.DecodeString(12L, null, 994180092, 2)).Raw(ObjectHelper.Ⴃ<object>(required, 339, 'Ť'));
+                columns.WriteName(StringResolver.DecodeString(12L, null, 994180092, 2)).Raw(ObjectHelper.ToText<object>(required, 339, 'Ť'));
             }
             columns.ObjE();
             // Summary is keyed by the encoded table name. This matches the reference values built
             // from EncodeString(name) below.
-            SummaryBuilder.WriteProperty(this.EncodeString(name), ObjectHelper.Ⴃ<object>(columns, 585, 'ɾ'), false);
+            SummaryBuilder.WriteProperty(this.EncodeString(name), ObjectHelper.ToText<object>(columns, 585, 'ɾ'), false);
 
             JsonBuilder result = new JsonBuilder();
             result.ObjS();
@@ -518,7 +518,7 @@ namespace DataAccess
             result.ObjE();
             // All entries from the first pass are written under one output key made from the table
             // name.
-            OutputBuilder.WriteProperty(QueryPreparationStatement.ConcatenateValues<string, string>(ResponseParser.DecodeStringAlternate(0, 333515552, 'Ë'), name, 746, 764), ObjectHelper.Ⴃ<object>(result, 998, 'ϑ'), false);
+            OutputBuilder.WriteProperty(QueryPreparationStatement.ConcatenateValues<string, string>(ResponseParser.DecodeStringAlternate(0, 333515552, 'Ë'), name, 746, 764), ObjectHelper.ToText<object>(result, 998, 'ϑ'), false);
 
             // A second pass over sections. Each match resets result and writes its own separate
             // output property.
@@ -547,7 +547,7 @@ namespace DataAccess
                     result.ObjE().WriteProperty(GetEmptyValue(), AlternateReference, false).ObjE();
                     WriteEmptyObject(result);
                     result.ObjE().ObjE();
-                    OutputBuilder.WriteProperty(ConditionNormalizer2.ConcatOrReplace<string, string, string>(ResponseParser.DecodeStringAlternate(5, 333515557, 'ß'), name, ReturnValueCommand.DecodeTableEntry(1079389079, 3, 5, 11L), 'ʎ', 740), ObjectHelper.Ⴃ<object>(result, 293, 'Ē'), false);
+                    OutputBuilder.WriteProperty(ConditionNormalizer2.ConcatOrReplace<string, string, string>(ResponseParser.DecodeStringAlternate(5, 333515557, 'ß'), name, ReturnValueCommand.DecodeTableEntry(1079389079, 3, 5, 11L), 'ʎ', 740), ObjectHelper.ToText<object>(result, 293, 'Ē'), false);
                 }
             }
 
@@ -603,7 +603,7 @@ namespace DataAccess
                     result.WriteName(nsoftware.IPWorks.ECertMgr.Ⴍ(3, 4, 675256664)).ArrS();
                     // The key objects are embedded raw, each already closed, ahead of the fixed
                     // parameter object that follows.
-                    result.Raw(ObjectHelper.Ⴃ<object>(keys, 899, 'δ'));
+                    result.Raw(ObjectHelper.ToText<object>(keys, 899, 'δ'));
                     result.ObjS().WriteProperty(ResponseParser.DecodeStringFromTable(4, 851954566, '&'), TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Functions.GETUTCDATE), 5, 1094125743)).WriteProperty(toitalic.Ⴃ(991533866, '8', 0), TDS.Core.TDS_Token.DecodeCachedString(typeof(HandlerRegistry.MenuHandler), 3, 1094175990));
                     result.WriteName(toitalic.Ⴃ(991551874, '«', 2)).ObjS().WriteProperty(TDS.Core.TDS_Token.DecodeCachedString(typeof(ColumnPushOptimizer), 5, 1094170402), toitalic.Ⴃ(991554495, 'ø', 4)).ObjE();
                     result.WriteProperty(ResponseParser.DecodeStringFromTable(7, 851960557, 'J'), toitalic.Ⴃ(991536180, '¤', 8)).ObjE();
@@ -638,7 +638,7 @@ namespace DataAccess
                     result.WriteName(toitalic.Ⴃ(991535418, '\u0018', 6)).ArrS().WriteValue(name).ArrE();
                     result.WriteProperty(ConnectionOption.DecodeString(14, 1116042985, 3), QueryPreparationStatement.ConcatenateValues<string, string>(StringResolver.DecodeString(3L, null, 994164080, 3), name, 260, 274));
                     result.WriteName(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 6, 675256666)).ArrS();
-                    result.Raw(ObjectHelper.Ⴃ<object>(keys, 236, 'Û'));
+                    result.Raw(ObjectHelper.ToText<object>(keys, 236, 'Û'));
                     result.ArrE();
                     result.WriteName(MIMEPart.Ⴃ(null, 6, '\u00A0', 278980564)).ObjS();
                     result.WriteName(MIMEPart.Ⴃ(null, 3, 'W', 278984942)).ObjS().WriteProperty(ResponseParser.DecodeStringFromTable(6, 851960556, '½'), QueryPreparationStatement.ConcatenateValues<string, string>(name, toitalic.Ⴃ(991536870, 'Ö', 3), 166, 176));
@@ -656,7 +656,7 @@ namespace DataAccess
                     result.WriteName(toitalic.Ⴃ(991535417, 'j', 5)).ArrS().WriteValue(name).ArrE();
                     result.WriteProperty(ConnectionOption.DecodeString(13, 1116042987, 1), QueryPreparationStatement.ConcatenateValues<string, string>(StringResolver.DecodeString(11L, null, 994155868, 5), name, 869, 883));
                     result.WriteName(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 4, 675256664)).ArrS();
-                    result.Raw(ObjectHelper.Ⴃ<object>(keys, 346, 'ŭ')).ArrE();
+                    result.Raw(ObjectHelper.ToText<object>(keys, 346, 'ŭ')).ArrE();
                     result.WriteName(DaemonDataSourceFactory.ResolveName('\\', 8, 1485114786, typeof(Community.CsharpSqlite.Sqlite3.dxPC_Pagecount))).ObjS();
                     result.WriteProperty(ResponseParser.DecodeStringFromTable(6, 851960556, '\u000E'), ConditionNormalizer2.ConcatOrReplace<string, string, string>(ReturnValueCommand.DecodeTableEntry(1079388402, 19, 3, 1L), name, ReturnValueCommand.DecodeTableEntry(1079388641, 24, 2, 1L), '\u001F', 117));
                     result.WriteProperty(StringResolver.DecodeString(11L, null, 994180090, 4), ReturnValueCommand.DecodeTableEntry(1079452926, 10, 7, 1L), false);
@@ -688,7 +688,7 @@ namespace DataAccess
             }
             result.ObjE();
             // Key-based entries are stored under keyPath instead of the table-name key.
-            OutputBuilder.WriteProperty(keyPath, ObjectHelper.Ⴃ<object>(result, 250, 'Í'), false);
+            OutputBuilder.WriteProperty(keyPath, ObjectHelper.ToText<object>(result, 250, 'Í'), false);
 
             // A third pass writes one more separate entry under keyPath plus a suffix.
             for (int index = 0; index < sections.Length; index++)
@@ -701,7 +701,7 @@ namespace DataAccess
                     result.WriteName(toitalic.Ⴃ(991535412, '2', 8)).ArrS().WriteValue(name).ArrE();
                     result.WriteProperty(ConnectionOption.DecodeString(12, 1116042985, 3), ConditionNormalizer2.ConcatOrReplace<string, string, string>(TDS.Core.TDS_Token.DecodeCachedString(typeof(SecureChannel3), 0, 1094166738), name, MIMEPart.Ⴃ(null, 2, '\u0015', 278981981), 'Ȣ', 584));
                     result.WriteName(nsoftware.IPWorks.ECertMgr.Ⴍ(4, 5, 675256665)).ArrS();
-                    result.Raw(ObjectHelper.Ⴃ<object>(keys, 398, 'ƹ'));
+                    result.Raw(ObjectHelper.ToText<object>(keys, 398, 'ƹ'));
                     result.ObjS().WriteProperty(ResponseParser.DecodeStringFromTable(2, 851954560, '\u0007'), ReturnValueCommand.DecodeTableEntry(1079389168, 10, 6, 1L)).WriteProperty(toitalic.Ⴃ(991533870, '\u000E', 4), TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.MetadataUtil), 8, 1094181995));
                     result.WriteName(toitalic.Ⴃ(991551877, '¨', 5)).ObjS().WriteProperty(TDS.Core.TDS_Token.DecodeCachedString(typeof(IMessageSender), 4, 1094170403), toitalic.Ⴃ(991554492, '\u0080', 7)).ObjE();
                     result.WriteProperty(ResponseParser.DecodeStringFromTable(2, 851960552, 'Á'), StringResolver.DecodeString(6L, null, 994126115, 7)).WriteProperty(StringResolver.DecodeString(3L, null, 994180088, 6), ReturnValueCommand.DecodeTableEntry(1079452926, 17, 7, 9L), false).ObjE();

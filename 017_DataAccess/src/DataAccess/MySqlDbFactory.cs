@@ -120,7 +120,7 @@ namespace DataAccess
             buffer.Append(oldName);
             buffer.Append(ResponseParser.DecodeStringFromTable(1, 851937377, 'g'));
             buffer.Append(newName);
-            return ObjectHelper.Ⴃ<object>(buffer, 756, '˃') as string;
+            return ObjectHelper.ToText<object>(buffer, 756, '˃') as string;
         }
 
         /// <summary>
@@ -178,7 +178,7 @@ namespace DataAccess
             parts[2] = StringResolver.DecodeString(14L, null, 994178020, 1);
             parts[3] = source;
             parts[4] = ConnectionOption.DecodeString(2, 1116041116, 0);
-            parts[5] = ObjectHelper.Ⴃ<object>(updates, 198, 'ñ');
+            parts[5] = ObjectHelper.ToText<object>(updates, 198, 'ñ');
             return nsoftware.IPWorksSSH.ESExec.ConcatValues(parts, 1002, 969) as string;
         }
 

@@ -2,11 +2,6 @@ namespace DataAccess
 {
 	internal static class ObjectHelper
 	{
-		internal static string Ⴃ<T0>(T0 value, int key1, char key2) where T0 : class
-		{
-			return value.ToString();
-		}
-
 		internal static string GetValueOr<T0>(T0 value, int key1, char key2) where T0 : class
 		{
 			return value.ToString();

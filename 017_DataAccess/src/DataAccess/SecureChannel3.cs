@@ -528,7 +528,7 @@ namespace DataAccess {
                 Output.AppendText(MelmeTro.core.MIMEPart.Ⴃ(null, 1, '+', 279025871));
                 Output.AppendText(CryptoHelpers2.LookupMnemonic(BeginRead()));
                 Output.AppendText(ResponseParser.DecodeStringAlternate(6, 333564760, 'h'));
-                Output.AppendText(ObjectHelper.Ⴃ<object>(hashWriter, 793, '̮'));
+                Output.AppendText(ObjectHelper.ToText<object>(hashWriter, 793, '̮'));
             } else {
                 Output.AppendText(MelmeTro.core.MIMEPart.Ⴃ(null, 4, 'Ô', 279025866));
                 Output.AppendText(CryptoHelpers2.LookupMnemonic(BeginRead()));

@@ -176,7 +176,7 @@ namespace DataAccess {
             buffer.Append(StringResolver.DecodeString(2L, null, 994169291, 1));
             buffer.Append(nsoftware.IPWorks.ECertMgr.Ⴍ(14, 5, 675268356));
             buffer.Append(StringResolver.DecodeString(6L, null, 994169553, 3));
-            return ObjectHelper.Ⴃ<object>(buffer, 431, 'Ƙ') as string;
+            return ObjectHelper.ToText<object>(buffer, 431, 'Ƙ') as string;
         }
 
         public static string GetEmptyString()
@@ -245,7 +245,7 @@ namespace DataAccess {
             {
                 // The text is encoded as ASCII, so characters outside that range do not survive
                 // unchanged.
-                byte[] data = ByteConverter.EncodeAsciiBytes(ObjectHelper.Ⴃ<object>(output, 489, 'Ǟ'));
+                byte[] data = ByteConverter.EncodeAsciiBytes(ObjectHelper.ToText<object>(output, 489, 'Ǟ'));
                 // With no stream the text is discarded, but output is still reset so later blocks
                 // do not repeat it.
                 if (a.InputStream != null)

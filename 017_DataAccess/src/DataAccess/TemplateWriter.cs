@@ -552,7 +552,7 @@ namespace DataAccess {
 			else {
 				buffer.Append(address);
 			}
-			if (Sha256Variant.IndexOfChar<string>(ObjectHelper.Ⴃ<object>(buffer, 913, 'Φ'), '?', 67, 53) <= -1) {
+			if (Sha256Variant.IndexOfChar<string>(ObjectHelper.ToText<object>(buffer, 913, 'Φ'), '?', 67, 53) <= -1) {
 				buffer.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.core.IKeymgrEvents), 8, 1094187326));
 			}
 			else {
@@ -571,13 +571,13 @@ namespace DataAccess {
 			this.WriteLines(node);
 			if (IsFinished) {
 				content.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameH, TDS.Core.TDS_Token.DecodeCachedString(typeof(BufferedReadStream), 5, 1094187608), 609, 631));
-				content.Append(ObjectHelper.Ⴃ<object>(this.mailer.Ⴗ, 917, '\u03A2'));
+				content.Append(ObjectHelper.ToText<object>(this.mailer.Ⴗ, 917, '\u03A2'));
 				content.Append(StringResolver.DecodeString(6L, null, 994165826, 1));
 			}
 			else {
 				content.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameH, MelmeTro.core.MIMEPart.Ⴃ(null, 2, '\u009D', 278985485), 369, 359));
 				content.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameI, ReturnValueCommand.DecodeTableEntry(1079498880, 4, 5, 0L), 471, 449)).Append(MelmeTro.core.Utilities.XmlEncode(Separator)).Append(MelmeTro.core.ConnectionOption.DecodeString(1, 1116039307, 5));
-				content.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameI, ResponseParser.DecodeStringFromTable(3, 851947729, 'Y'), 693, 675)).Append(ConditionNormalizer2.ConcatOrReplace<string, string, string>(ConfigParser.EscapeText(Sender), ConfigParser.EscapeText(Recipient), ObjectHelper.Ⴃ<object>(Body, 79, 'x'), '̸', 850)).Append(nsoftware.IPWorks.ECertMgr.Ⴍ(0, 7, 675278995));
+				content.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameI, ResponseParser.DecodeStringFromTable(3, 851947729, 'Y'), 693, 675)).Append(ConditionNormalizer2.ConcatOrReplace<string, string, string>(ConfigParser.EscapeText(Sender), ConfigParser.EscapeText(Recipient), ObjectHelper.ToText<object>(Body, 79, 'x'), '̸', 850)).Append(nsoftware.IPWorks.ECertMgr.Ⴍ(0, 7, 675278995));
 			}
 			if (DefaultLabel != null && execmodel.ExistsExecutor.ParseOrLength<string>(DefaultLabel, 'ƪ', 'ƞ') > 0) {
 				string[] parts = new string[6];
@@ -596,7 +596,7 @@ namespace DataAccess {
 				hasValue = !ConfigParser.IsMissingValue(fieldNames.Get(i)) && !ConfigParser.IsMissingValue(node.GetString(fieldNames.Get(i)));
 			}
 			if (hasValue) {
-				content.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameI, ReturnValueCommand.DecodeTableEntry(1079499059, 5, 2, 1L), 831, 809)).Append(Recipient).Append(ReturnValueCommand.DecodeTableEntry(1079494543, 27, 7, 2L)).Append(Recipient).Append(ObjectHelper.Ⴃ<object>(Body, 588, 'ɻ')).Append(DaemonDataSourceFactory.ResolveName('l', 4, 1485123663, typeof(nsoftware.IPWorks.IESMPPEvents)));
+				content.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameI, ReturnValueCommand.DecodeTableEntry(1079499059, 5, 2, 1L), 831, 809)).Append(Recipient).Append(ReturnValueCommand.DecodeTableEntry(1079494543, 27, 7, 2L)).Append(Recipient).Append(ObjectHelper.ToText<object>(Body, 588, 'ɻ')).Append(DaemonDataSourceFactory.ResolveName('l', 4, 1485123663, typeof(nsoftware.IPWorks.IESMPPEvents)));
 				ConfigNode root = context.GetFirstEntry();
 				// Related records on the node are indexed from 1. Each one's name is lowercased to
 				// serve as the key into MultiValues and the root column lists.
@@ -606,14 +606,14 @@ namespace DataAccess {
 					string link = node.GetValueAt(StringResolver.DecodeString(0L, null, 994166403, 3), record);
 					string kind = node.GetValueAt(ResponseParser.DecodeStringFromTable(6, 851949060, '\u008A'), record);
 					content.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameI, MelmeTro.core.ConnectionOption.DecodeString(2, 1116038761, 7), 1013, 995)).Append(name).Append(MelmeTro.core.MIMEPart.Ⴃ(null, 6, '(', 278985586));
-					content.Append(MelmeTro.core.MIMEPart.Ⴃ(null, 6, 'ô', 278985637)).Append(name).Append(ReturnValueCommand.DecodeTableEntry(1079494539, 2, 3, 13L)).Append(Recipient).Append(ObjectHelper.Ⴃ<object>(Body, 456, 'ǿ')).Append(ResponseParser.DecodeStringAlternate(8, 333515560, '6')).Append(name).Append(ReturnValueCommand.DecodeTableEntry(1079449750, 29, 6, 5L));
+					content.Append(MelmeTro.core.MIMEPart.Ⴃ(null, 6, 'ô', 278985637)).Append(name).Append(ReturnValueCommand.DecodeTableEntry(1079494539, 2, 3, 13L)).Append(Recipient).Append(ObjectHelper.ToText<object>(Body, 456, 'ǿ')).Append(ResponseParser.DecodeStringAlternate(8, 333515560, '6')).Append(name).Append(ReturnValueCommand.DecodeTableEntry(1079449750, 29, 6, 5L));
 					JavaVector<string> allowed = (JavaVector<string>)MultiValues.Get(key);
 					ByteBuffer header = new ByteBuffer();
 					ByteBuffer items = new ByteBuffer();
 					bool first = true;
 					header.Append(FieldNameJ).Append(MelmeTro.core.MIMEPart.Ⴃ(null, 4, 'M', 278985688));
 					header.Append(FieldNameK).Append(MelmeTro.Formatters.toitalic.Ⴃ(991532634, '(', 0));
-					header.Append(FieldNameL).Append(ResponseParser.DecodeStringFromTable(2, 851947728, '\u0003')).Append(ConditionNormalizer2.ConcatOrReplace<string, string, string>(ConfigParser.EscapeText(Sender), ConfigParser.EscapeText(Recipient), ObjectHelper.Ⴃ<object>(Body, 371, 'ń'), '͠', 778)).Append(QueryPreparationStatement.ConcatenateValues<string, string>(ResponseParser.DecodeStringAlternate(3, 333515555, '\u0095'), name, 508, 490)).Append(nsoftware.IPWorks.ECertMgr.Ⴍ(2, 2, 675278998));
+					header.Append(FieldNameL).Append(ResponseParser.DecodeStringFromTable(2, 851947728, '\u0003')).Append(ConditionNormalizer2.ConcatOrReplace<string, string, string>(ConfigParser.EscapeText(Sender), ConfigParser.EscapeText(Recipient), ObjectHelper.ToText<object>(Body, 371, 'ń'), '͠', 778)).Append(QueryPreparationStatement.ConcatenateValues<string, string>(ResponseParser.DecodeStringAlternate(3, 333515555, '\u0095'), name, 508, 490)).Append(nsoftware.IPWorks.ECertMgr.Ⴍ(2, 2, 675278998));
 					header.Append(FieldNameL).Append(ReturnValueCommand.DecodeTableEntry(1079498886, 17, 3, 15L)).Append(name).Append(MelmeTro.core.ConnectionOption.DecodeString(13, 1116039309, 3));
 					header.Append(FieldNameL).Append(StringResolver.DecodeString(9L, null, 994165884, 4));
 					if (Record.TryGetValue(nsoftware.IPWorks.ECertMgr.Ⴍ(4, 7, 675279197), true) != null) {
@@ -624,7 +624,7 @@ namespace DataAccess {
 					}
 					header.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(DatabaseInfoHolder), 4, 1094187093));
 					header.Append(FieldNameL).Append(ReturnValueCommand.DecodeTableEntry(1079499161, 9, 5, 2L));
-					header.Append(MelmeTro.core.MIMEPart.Ⴃ(null, 8, '\u0017', 278985643)).Append(name).Append(ReturnValueCommand.DecodeTableEntry(1079494537, 29, 1, 10L)).Append(Recipient).Append(ObjectHelper.Ⴃ<object>(Body, 943, 'Θ')).Append(ResponseParser.DecodeStringAlternate(3, 333515555, '\u009C')).Append(link).Append(DaemonDataSourceFactory.ResolveName('\u0081', 0, 1485123659, typeof(MelmeTro.core.TDSVariable)));
+					header.Append(MelmeTro.core.MIMEPart.Ⴃ(null, 8, '\u0017', 278985643)).Append(name).Append(ReturnValueCommand.DecodeTableEntry(1079494537, 29, 1, 10L)).Append(Recipient).Append(ObjectHelper.ToText<object>(Body, 943, 'Θ')).Append(ResponseParser.DecodeStringAlternate(3, 333515555, '\u009C')).Append(link).Append(DaemonDataSourceFactory.ResolveName('\u0081', 0, 1485123659, typeof(MelmeTro.core.TDSVariable)));
 					JavaVector columns = (JavaVector)root.GetValueList(QueryPreparationStatement.ConcatenateValues<string, string>(key, nsoftware.IPWorks.ECertMgr.Ⴍ(3, 4, 675279699), 648, 670));
 					if (columns.Size() > 0) {
 						int count = MelmeTro.core.Utilities.GetValueAsInt(node.GetString(QueryPreparationStatement.ConcatenateValues<string, string>(key, MelmeTro.core.ConnectionOption.DecodeString(11, 1116038868, 6), 762, 748)), 0);
@@ -683,7 +683,7 @@ namespace DataAccess {
 							items.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameL, FieldNameH, 669, 651)).Append(MelmeTro.core.MIMEPart.Ⴃ(null, 7, 'ÿ', 278986566));
 							items.Append(QueryPreparationStatement.ConcatenateValues<string, string>(FieldNameL, FieldNameI, 684, 698)).Append(MelmeTro.Formatters.toitalic.Ⴃ(991537205, '\u001E', 1));
 							for (int column = 0; column < columns.Size(); column++) {
-								string columnName = ObjectHelper.Ⴃ<object>(columns.Get(column), 1006, 'ϙ');
+								string columnName = ObjectHelper.ToText<object>(columns.Get(column), 1006, 'ϙ');
 								// When a multi-value list exists for this record, only the columns
 								// it contains are written. Columns must also match the
 								// key-prefixed form to be included.

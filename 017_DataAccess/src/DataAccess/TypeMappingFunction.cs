@@ -83,7 +83,7 @@ internal sealed class TypeMappingFunction : FunctionBase {
             }
             // Non-byte arguments are turned into text by a separate helper, so callers may pass
             // codes in other forms.
-            Tag = ObjectHelper.Ⴃ<object>(args[0], 980, 'ϣ');
+            Tag = ObjectHelper.ToText<object>(args[0], 980, 'ϣ');
         }
         // A key that is not a string becomes a null key for the lookup.
         object Result = typeNames.Get(((object)Tag) as string);

@@ -78,7 +78,7 @@ namespace execmodel
 				float result;
 				try
 				{
-					result = ConnectionSettings6.Ⴓ<string>(ObjectHelper.Ⴃ<object>(a.GetValue(), 790, '\u0321'), 732, 696);
+					result = ConnectionSettings6.Ⴓ<string>(ObjectHelper.ToText<object>(a.GetValue(), 790, '\u0321'), 732, 696);
 					a.FixConstant(result);
 				}
 				catch (Exception ex)
@@ -173,7 +173,7 @@ namespace execmodel
 				double result;
 				try
 				{
-					result = ConnectionProxy.ParseNumber<string>(ObjectHelper.Ⴃ<object>(a.GetValue(), 78, 'y'), '\u0366', '\u0304');
+					result = ConnectionProxy.ParseNumber<string>(ObjectHelper.ToText<object>(a.GetValue(), 78, 'y'), '\u0366', '\u0304');
 					a.FixConstant(result);
 				}
 				catch (Exception ex)

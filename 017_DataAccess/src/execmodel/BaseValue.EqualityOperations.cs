@@ -240,7 +240,7 @@ namespace execmodel
             {
                 try
                 {
-                    short result = MelmeTro.core.ProviderOptionsExtension.ParseShort<string>(DataAccess.ObjectHelper.Ⴃ<object>(a.GetValue(), 1006, 'ϙ'), 'ǯ', 464);
+                    short result = MelmeTro.core.ProviderOptionsExtension.ParseShort<string>(DataAccess.ObjectHelper.ToText<object>(a.GetValue(), 1006, 'ϙ'), 'ǯ', 464);
                     a.FixConstant(result);
                     return result;
                 }
@@ -302,7 +302,7 @@ namespace execmodel
             {
                 try
                 {
-                    int result = ExistsExecutor.ParseOrLength<string>(DataAccess.ObjectHelper.Ⴃ<object>(a.GetValue(), 762, 'ˍ'), 'Ë', 'þ');
+                    int result = ExistsExecutor.ParseOrLength<string>(DataAccess.ObjectHelper.ToText<object>(a.GetValue(), 762, 'ˍ'), 'Ë', 'þ');
                     a.FixConstant(result);
                     return result;
                 }
@@ -442,7 +442,7 @@ namespace execmodel
             {
                 try
                 {
-                    long result = DataAccess.LongParseTask.ParseLong<string>(DataAccess.ObjectHelper.Ⴃ<object>(a.GetValue(), 998, 'ϑ'), 949, 923);
+                    long result = DataAccess.LongParseTask.ParseLong<string>(DataAccess.ObjectHelper.ToText<object>(a.GetValue(), 998, 'ϑ'), 949, 923);
                     a.FixConstant(result);
                     return result;
                 }

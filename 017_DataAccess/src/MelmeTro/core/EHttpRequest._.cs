@@ -96,7 +96,7 @@ namespace MelmeTro.core
 						_reqBuffer.Append(this.GetMaskedValue(Utilities.TrimEnd(this.context.SecureHttpClient.Config(MIMEPart.Ⴃ(null, 0, '/', 278966376)))));
 						_reqBuffer.Append(global::DataAccess.DaemonDataSourceFactory.ResolveName('\u0081', 5, 1485138187, typeof(EvdeFen.Sql.ISqlExprEvaluator)));
 						
-						AsyncLogger.Instance(this.context.Settings.GetLogfile()).Log(this.context.Settings.GetVerbosity(), global::DataAccess.ObjectHelper.Ⴃ<object>(_reqBuffer, 346, 'ŭ'));
+						AsyncLogger.Instance(this.context.Settings.GetLogfile()).Log(this.context.Settings.GetVerbosity(), global::DataAccess.ObjectHelper.ToText<object>(_reqBuffer, 346, 'ŭ'));
 					}
 					else
 					{
@@ -108,7 +108,7 @@ namespace MelmeTro.core
 						_reqBuffer.Append(global::DataAccess.DaemonDataSourceFactory.ResolveName('l', 2, 1485142752, typeof(prirolor.SafeResultSet))).Append(this.context.Username).Append(ConnectionOption.DecodeString(12, 1116024011, 7));
 						_reqBuffer.Append(this.context.SecureHttpClient.GetStatusLine()).Append(global::DataAccess.DaemonDataSourceFactory.ResolveName('Z', 2, 1485138188, typeof(nsoftware.core.MultilineEditorForm))).Append(this.context.SecureHttpClient.GetTransferredHeaders());
 						
-						AsyncLogger.Instance(this.context.Settings.GetLogfile()).Log(this.context.Settings.GetVerbosity(), global::DataAccess.ObjectHelper.Ⴃ<object>(_reqBuffer, 388, 'Ƴ'));
+						AsyncLogger.Instance(this.context.Settings.GetLogfile()).Log(this.context.Settings.GetVerbosity(), global::DataAccess.ObjectHelper.ToText<object>(_reqBuffer, 388, 'Ƴ'));
 					}
 				}
 			}

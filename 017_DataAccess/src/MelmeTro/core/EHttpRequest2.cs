@@ -128,7 +128,7 @@ namespace MelmeTro.core
 					// The last two characters are cut off, which drops the terminator after the
 					// final header. An empty table never reaches this line, so the length is at
 					// least the terminator's.
-					this.ro.SetOtherHeaders(QueryFormatter.ExtractSegment<string>(ObjectHelper.Ⴃ<object>(sbHeaders, 214, 'á'), 0, sbHeaders.Length - 2, 611, 602));
+					this.ro.SetOtherHeaders(QueryFormatter.ExtractSegment<string>(ObjectHelper.ToText<object>(sbHeaders, 214, 'á'), 0, sbHeaders.Length - 2, 611, 602));
 				}
 				else
 				{
@@ -384,7 +384,7 @@ namespace MelmeTro.core
 								sb.Append(ConnectionOption.DecodeString(13, 1116024824, 4));
 
 							sb.Append(DaemonDataSourceFactory.ResolveName('Ñ', 8, 1485138182, typeof(nsoftware.IPWorksEncrypt.DefaultEOpenPGPEvents)));
-							AsyncLogger.Instance(parmsObj.Ctx).Log(3, ObjectHelper.Ⴃ<object>(sb, 688, 'ʇ'));
+							AsyncLogger.Instance(parmsObj.Ctx).Log(3, ObjectHelper.ToText<object>(sb, 688, 'ʇ'));
 
 							// The buffer is emptied and reused for the response dump.
 							sb.Length = 0;
@@ -402,7 +402,7 @@ namespace MelmeTro.core
 									sb.Append(this.MaskPasswords(Utilities.GetString(b)));
 							}
 
-							AsyncLogger.Instance(parmsObj.Ctx).Log(3, ObjectHelper.Ⴃ<object>(sb, 103, 'P'));
+							AsyncLogger.Instance(parmsObj.Ctx).Log(3, ObjectHelper.ToText<object>(sb, 103, 'P'));
 						}
 					}
 

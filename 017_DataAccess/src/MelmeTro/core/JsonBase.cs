@@ -15,7 +15,7 @@ namespace MelmeTro.core
 				return false;
 			}
 
-			object xPath = global::DataAccess.ObjectHelper.Ⴃ<object>(this.jsonXPathSansIndex, 40, '\u001F');
+			object xPath = global::DataAccess.ObjectHelper.ToText<object>(this.jsonXPathSansIndex, 40, '\u001F');
 			if (global::DataAccess.SmpSessionTable.KeysEqual<string, string>(xPath as string, this.jsonRepeatElement, 'ȋ', 'ɥ'))
 			{
 				// This is the main repeat element
@@ -28,7 +28,7 @@ namespace MelmeTro.core
 					while (keys.HasMoreElements())
 					{
 						string name = (string) keys.NextElement();
-						Ⴍ(name, global::DataAccess.ObjectHelper.Ⴃ<object>(this.subElementBuffers.Get(name), 753, 'ˆ'));
+						Ⴍ(name, global::DataAccess.ObjectHelper.ToText<object>(this.subElementBuffers.Get(name), 753, 'ˆ'));
 					}
 					global::DataAccess.ResultSetResponse.ClearTable<System.Collections.Hashtable>(this.subElementBuffers, 'ɕ', 'ȹ');
 				}
@@ -163,7 +163,7 @@ namespace MelmeTro.core
 				while (keys.HasMoreElements())
 				{
 					string name = (string) keys.NextElement();
-					Ⴍ(name, global::DataAccess.ObjectHelper.Ⴃ<object>(this.attributeBuffers.Get(name), 45, '\u001A'));
+					Ⴍ(name, global::DataAccess.ObjectHelper.ToText<object>(this.attributeBuffers.Get(name), 45, '\u001A'));
 				}
 				global::DataAccess.ResultSetResponse.ClearTable<System.Collections.Hashtable>(this.attributeBuffers, 'ȳ', 'ɟ');
 			}

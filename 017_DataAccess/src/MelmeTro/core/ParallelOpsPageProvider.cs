@@ -48,7 +48,7 @@ namespace MelmeTro.core
 				int pageOffset = readCursor % this.pageSize;
 				int pageNumber = readCursor / this.pageSize;
 				((ByteBuffer)obj).Append(ECertMgr.Ⴍ(8, 0, 675275975)).Append(readCursor).Append(ResponseParser.DecodeStringAlternate(2, 333517660, 'o')).Append(pageOffset).Append(ResponseParser.DecodeStringAlternate(5, 333515557, 'Û')).Append(pageNumber).Append(TDS_Token.DecodeCachedString(typeof(KeyedHashVariantB), 8, 1094165776));
-				this.dataConnection.Log(ObjectHelper.Ⴃ<object>((ByteBuffer)obj, 316, 'ċ'), 2);
+				this.dataConnection.Log(ObjectHelper.ToText<object>((ByteBuffer)obj, 316, 'ċ'), 2);
 			}
 			long startTime = TimeHelper.GetUnixTimeMilliseconds();
 			this.results = this.pageBuffer.ReadPage(startTime);

@@ -64,7 +64,7 @@ public class TDSVariable
 		{
 			return false;
 		}
-		return Utilities.GetValueAsBoolSilent(DataAccess.ObjectHelper.Ⴃ<object>(value, 865, '͖'), false);
+		return Utilities.GetValueAsBoolSilent(DataAccess.ObjectHelper.ToText<object>(value, 865, '͖'), false);
 	}
 
 	public void SetValue(object v)
