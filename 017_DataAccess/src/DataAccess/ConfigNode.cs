@@ -278,7 +278,7 @@ namespace DataAccess
             }
 
             // A node already in the list is not added again, and the existing order is kept.
-            if (!JavaVectorQuery.Ⴓ<object, ArrayList>(sources, source, 723, 663))
+            if (!JavaVectorQuery.ContainsItem<object, ArrayList>(sources, source, 723, 663))
             {
                 sources.Add(source);
             }

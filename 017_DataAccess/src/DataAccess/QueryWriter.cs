@@ -53,7 +53,7 @@ namespace DataAccess
 				var names = row.BuildValueList(null, false) as MelmeTro.core.j2cs.JavaVector;
 				for (int nameIndex = 0; nameIndex < names.Size(); nameIndex++)
 				{
-					if (!JavaVectorQuery.Ⴓ<object, ArrayList>(columnState.Ⴈ, names.Get(nameIndex), 294, 354))
+					if (!JavaVectorQuery.ContainsItem<object, ArrayList>(columnState.Ⴈ, names.Get(nameIndex), 294, 354))
 					{
 						MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(columnState.Ⴈ, names.Get(nameIndex), 259, 306);
 					}

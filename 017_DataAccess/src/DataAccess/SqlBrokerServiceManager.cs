@@ -257,7 +257,7 @@ namespace DataAccess
                 {
                     return;
                 }
-                System.Collections.IEnumerator keys = (System.Collections.IEnumerator)JavaVectorQuery.Ⴅ<System.Collections.ArrayList>(memory.ListProperties(PrivilegesSection) as MelmeTro.core.j2cs.JavaVector<string>, 225, '°');
+                System.Collections.IEnumerator keys = (System.Collections.IEnumerator)JavaVectorQuery.GetIterator<System.Collections.ArrayList>(memory.ListProperties(PrivilegesSection) as MelmeTro.core.j2cs.JavaVector<string>, 225, '°');
                 try
                 {
                     while (keys.MoveNext())
@@ -293,7 +293,7 @@ namespace DataAccess
                 {
                     return;
                 }
-                System.Collections.IEnumerator keys = (System.Collections.IEnumerator)JavaVectorQuery.Ⴅ<System.Collections.ArrayList>((MelmeTro.core.j2cs.JavaVector<string>)memory.ListProperties(DatabasesSection), 177, 'à');
+                System.Collections.IEnumerator keys = (System.Collections.IEnumerator)JavaVectorQuery.GetIterator<System.Collections.ArrayList>((MelmeTro.core.j2cs.JavaVector<string>)memory.ListProperties(DatabasesSection), 177, 'à');
                 try
                 {
                     while (keys.MoveNext())
@@ -387,7 +387,7 @@ namespace DataAccess
                 var bIInU = new MelmeTro.core.j2cs.JavaArrayList<MelmeTro.core.SQLBrokerUserInfo>();
                 if (settings.IniSource.HasSection(UsersSection))
                 {
-                    System.Collections.IEnumerator keys = (System.Collections.IEnumerator)JavaVectorQuery.Ⴅ<System.Collections.ArrayList>(settings.IniSource.ListProperties(UsersSection) as MelmeTro.core.j2cs.JavaVector<string>, 168, 'ù');
+                    System.Collections.IEnumerator keys = (System.Collections.IEnumerator)JavaVectorQuery.GetIterator<System.Collections.ArrayList>(settings.IniSource.ListProperties(UsersSection) as MelmeTro.core.j2cs.JavaVector<string>, 168, 'ù');
                     try
                     {
                         while (keys.MoveNext())

@@ -687,7 +687,7 @@ namespace DataAccess {
 								// When a multi-value list exists for this record, only the columns
 								// it contains are written. Columns must also match the
 								// key-prefixed form to be included.
-								if (allowed != null && !JavaVectorQuery.Ⴓ<object, ArrayList>(allowed, columnName, 245, 177)) {
+								if (allowed != null && !JavaVectorQuery.ContainsItem<object, ArrayList>(allowed, columnName, 245, 177)) {
 									continue;
 								}
 								if (!StringMatcher3.Matches<string, string>(columnName, QueryPreparationStatement.ConcatenateValues<string, string>(key, ResponseParser.DecodeStringFromTable(0, 851956694, '5'), 990, 968), 'à', '\u0080')) {
