@@ -107,7 +107,7 @@ internal sealed class DsaKeyAdapter
 	{
 		if (holder.Algorithm is DSACryptoServiceProvider)
 		{
-			return SmimeWrapper.ႭႷ<string, DSACryptoServiceProvider>((DSACryptoServiceProvider)holder.Algorithm, data, hashAlgorithm, signature, 802, 789);
+			return SmimeWrapper.VerifyHash<string, DSACryptoServiceProvider>((DSACryptoServiceProvider)holder.Algorithm, data, hashAlgorithm, signature, 802, 789);
 		}
 		return ((DsaKeyOperations)holder.Algorithm).VerifyHash(data, hashAlgorithm, signature);
 	}
