@@ -2,7 +2,7 @@ namespace DataAccess
 {
 	internal static class SecureStreamReader
 	{
-		internal static int Ⴃ<T0>(T0 sizes, int key1, char key2) where T0 : class
+		internal static int GetMaxSize<T0>(T0 sizes, int key1, char key2) where T0 : class
 		{
 			return ((System.Security.Cryptography.KeySizes)(object)sizes).MaxSize;
 		}

@@ -116,7 +116,7 @@ namespace DataAccess
             {
                 KeySizes sizes = this.LegalKeySizes[i];
                 int size = WeekStartRange2.GetSkipOrMinSize<KeySizes>(sizes, 644, 705);
-                while (size <= SecureStreamReader.Ⴃ<KeySizes>(sizes, 369, 'Ū'))
+                while (size <= SecureStreamReader.GetMaxSize<KeySizes>(sizes, 369, 'Ū'))
                 {
                     if (size == a)
                     {
