@@ -93,7 +93,7 @@ namespace DataAccess
             // An empty first value falls back to a second registry value under the same key.
             if (execmodel.ExistsExecutor.ParseOrLength<string>(value, 'Ȟ', 'Ȫ') == 0)
                 value = (string)TDS.Core.ColumnData.GetRegistryValue<string, Microsoft.Win32.RegistryKey, object>((Microsoft.Win32.RegistryKey)key, MelmeTro.core.MIMEPart.Ⴃ(null, 7, 'Á', 278951503), DecodeStringAlternate(1, 333513043, '\u008F'), 'ț', 618);
-            ResponseFactory.Ⴗ<Microsoft.Win32.RegistryKey>((object)(key as Microsoft.Win32.RegistryKey), '̓', '̌');
+            ResponseFactory.CloseKey<Microsoft.Win32.RegistryKey>((object)(key as Microsoft.Win32.RegistryKey), '̓', '̌');
             // Only the first entry of a space- or comma-separated server list is used.
             if (execmodel.ExistsExecutor.ParseOrLength<string>(value, 'ū', 'ş') <= 0)
                 return false;
