@@ -1054,7 +1054,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 			text = QueryPreparationStatement.ConcatenateValues<string, string>(text, DaemonDataSourceFactory.ResolveName('b', 5, 1485173904, typeof(EvdeFen.Sql.IFormula)), 157, 139);
 			break;
 		default:
-			text = QueryPreparationStatement.ConcatenateValues<string, string>(text, RecordMeta.Ⴓ<string>(ref info.Ⴅ, StringResolver.DecodeString(12L, null, 994149932, 1), 842, 892), 454, 464);
+			text = QueryPreparationStatement.ConcatenateValues<string, string>(text, RecordMeta.FormatUInt32<string>(ref info.Ⴅ, StringResolver.DecodeString(12L, null, 994149932, 1), 842, 892), 454, 464);
 			break;
 		}
 		text = SqlExpression2.JoinStrings<object, object, object>(text, MelmeTro.core.ConnectionOption.DecodeString(9, 1116060479, 7), (object)info.Ⴓ, 669, 650);
@@ -1082,7 +1082,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 			hashStrength = 512u;
 			break;
 		default:
-			text = QueryPreparationStatement.ConcatenateValues<string, string>(text, RecordMeta.Ⴓ<string>(ref info.Ⴄ, StringResolver.DecodeString(13L, null, 994149934, 3), 515, 565), 84, 66);
+			text = QueryPreparationStatement.ConcatenateValues<string, string>(text, RecordMeta.FormatUInt32<string>(ref info.Ⴄ, StringResolver.DecodeString(13L, null, 994149934, 3), 515, 565), 84, 66);
 			break;
 		}
 		// Reports the hash strength from the connection info. When that is 0, a fixed bit width
