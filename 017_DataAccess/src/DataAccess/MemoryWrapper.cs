@@ -23,7 +23,7 @@ internal sealed class MemoryWrapper : ByteStream
         return list[index];
     }
 
-    internal static int Ⴓ<T0>(T0 builder, int capacity, int key1, int key2) where T0 : class
+    internal static int EnsureCapacity<T0>(T0 builder, int capacity, int key1, int key2) where T0 : class
     {
         return ((System.Text.StringBuilder)(object)builder).EnsureCapacity(capacity);
     }
