@@ -58,11 +58,6 @@ namespace DataAccess
             }
         }
 
-        internal static int Ⴍ<T0, T1>(T0 a, T1 b, System.StringComparison comparison, char key1, int key2) where T0 : class where T1 : class
-        {
-            return string.Compare((string)(object)a, (string)(object)b, comparison);
-        }
-
         internal static int Compare<T0, T1>(T0 a, T1 b, System.StringComparison comparison, char key1, int key2) where T0 : class where T1 : class
         {
             return string.Compare((string)(object)a, (string)(object)b, comparison);

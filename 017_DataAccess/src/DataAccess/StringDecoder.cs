@@ -972,7 +972,7 @@ namespace DataAccess
 
         public static int CompareOrdinal(string left, string right)
         {
-            return LiteralTypes.Ⴍ<string, string>(left, right, StringComparison.OrdinalIgnoreCase, 'Ʃ', 462);
+            return LiteralTypes.CompareStrings<string, string>(left, right, StringComparison.OrdinalIgnoreCase, 'Ʃ', 462);
         }
 
         internal static string DecodeWithEncoding(byte[] bytes, string charset)
