@@ -133,19 +133,19 @@ namespace DataAccess
                 int index = IndexEncoder.IndexOfSequence<string, string>(name, TDS.Core.TDS_Token.DecodeCachedString(typeof(LongDataHandler), 1, 1094158639), 491, 500);
                 if (index != -1)
                 {
-                    basePath = KeyEncoding.Ⴄ<string, string>(folder, StringDecoder.Substring(name, 0, index), 86, 51);
+                    basePath = KeyEncoding.CombinePath<string, string>(folder, StringDecoder.Substring(name, 0, index), 86, 51);
                     extension = StringDecoder.SubstringFrom(name, index);
                 }
                 else
                 {
-                    basePath = KeyEncoding.Ⴄ<string, string>(folder, name, 744, 653);
+                    basePath = KeyEncoding.CombinePath<string, string>(folder, name, 744, 653);
                     extension = ResponseParser.DecodeStringAlternate(7, 333513045, 'ø');
                 }
             }
             else
             {
                 // With no usable name, the base path comes from a formatted timestamp instead.
-                basePath = KeyEncoding.Ⴄ<string, string>(folder, DateValue.FormatValue(ReturnValueCommand.DecodeTableEntry(1079314242, 21, 3, 0L)), 691, 726);
+                basePath = KeyEncoding.CombinePath<string, string>(folder, DateValue.FormatValue(ReturnValueCommand.DecodeTableEntry(1079314242, 21, 3, 0L)), 691, 726);
             }
 
             FileName = name;
