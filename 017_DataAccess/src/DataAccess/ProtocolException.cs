@@ -71,7 +71,7 @@ namespace DataAccess
         }
 
         /// <summary>
-        /// Wraps the exception with a message of its own, taking its code as ႨႰ gives it.
+        /// Wraps the exception with a message of its own, taking its code as GetCodeOf gives it.
         /// </summary>
         public ProtocolException(Exception innerException, string message)
             : this(innerException, GetCodeOf(innerException), message)
@@ -79,7 +79,7 @@ namespace DataAccess
         }
 
         /// <summary>
-        /// Wraps the exception, keeping its message and taking its code as ႨႰ gives it.
+        /// Wraps the exception, keeping its message and taking its code as GetCodeOf gives it.
         /// </summary>
         public ProtocolException(Exception innerException)
             : this(innerException, GetCodeOf(innerException), GetMessage(innerException))
