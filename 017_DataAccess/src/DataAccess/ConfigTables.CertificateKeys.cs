@@ -201,8 +201,8 @@ namespace DataAccess
 			}
 			if (exponentSource != null)
 			{
-				key.Exponent = ReadKeyBytes(exponentSource.GetCompositeReader().ႠႤ());
-				key.PrivateExponent = ReadKeyBytes(exponentSource.GetCompositeReader().ႠႷ());
+				key.Exponent = ReadKeyBytes(exponentSource.GetCompositeReader().GetLeft());
+				key.PrivateExponent = ReadKeyBytes(exponentSource.GetCompositeReader().GetRight());
 				children = exponentSource.GetChildren();
 			}
 			RequestContext context = children as RequestContext;

@@ -262,14 +262,6 @@ namespace DataAccess {
             return right;
         }
 
-        public BigNumber4 ႠႤ() {
-            return GetLeft();
-        }
-
-        public BigNumber4 ႠႷ() {
-            return GetRight();
-        }
-
         public override bool Equals(object obj) {
             if (ReferenceEquals(null, obj))
                 return false;
