@@ -20,15 +20,15 @@ namespace DataAccess
 		public override void WriteTo(ByteBuffer4 a)
 		{
 			ByteBuffer4 buffer = new ByteBuffer4();
-			for (int num = 0; num < this.Items.ႠႷ(); num++)
+			for (int num = 0; num < this.Items.CountItems(); num++)
 			{
 				// A non-message item aborts the whole write with error 222; nothing is appended to
 				// the caller's buffer in that case.
-				if (!(this.Items.ႠႨ(num) is MessageBase))
+				if (!(this.Items.GetValueAt(num) is MessageBase))
 				{
 					throw new AppException(222, StringResolver.DecodeString(3L, null, 994097617, 2));
 				}
-				((MessageBase)this.Items.ႠႨ(num)).WriteTo(buffer);
+				((MessageBase)this.Items.GetValueAt(num)).WriteTo(buffer);
 			}
 			// Items are written first and then framed with this message's type code before copying
 			// into the output.

@@ -104,17 +104,6 @@ namespace DataAccess
 			return result;
 		}
 
-		// The count and the item under the names ConverterWalker and SessionHandler4 call.
-		internal int ႠႷ()
-		{
-			return CountItems();
-		}
-
-		internal object ႠႨ(int index)
-		{
-			return GetValueAt(index);
-		}
-
 		/// <summary>
 		/// Removes the first matching entry when one is found and returns whether it was found, so
 		/// a false result leaves the list unchanged.
