@@ -227,8 +227,8 @@ namespace DataAccess
 				{
 					num = DbSessionWrapper.MeasureRecord(obj as ReaderState);
 				}
-				cipherTransform.Trailer = CipherTransform2.ResizeBuffer(KeyExporter.ReadKeyBytes(A_1.GetIndexedReader().ႠႰ()), NCryptKeyStore.GetSeparatorCode(num));
-				cipherTransform.Digest = CipherTransform2.ResizeBuffer(KeyExporter.ReadKeyBytes(A_1.GetIndexedReader().ႠႣ()), NCryptKeyStore.GetSeparatorCode(num));
+				cipherTransform.Trailer = CipherTransform2.ResizeBuffer(KeyExporter.ReadKeyBytes(A_1.GetIndexedReader().GetFirst()), NCryptKeyStore.GetSeparatorCode(num));
+				cipherTransform.Digest = CipherTransform2.ResizeBuffer(KeyExporter.ReadKeyBytes(A_1.GetIndexedReader().GetSecond()), NCryptKeyStore.GetSeparatorCode(num));
 			}
 			// A cast to ReaderState throws when obj is a different type, and a present index with
 			// an unresolved length of -1 throws AppException 280.

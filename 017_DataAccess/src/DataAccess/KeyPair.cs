@@ -24,15 +24,5 @@ namespace DataAccess
 		{
 			return y;
 		}
-
-		public BigNumber ႠႰ()
-		{
-			return x;
-		}
-
-		public BigNumber ႠႣ()
-		{
-			return y;
-		}
 	}
 }
