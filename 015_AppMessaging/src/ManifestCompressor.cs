@@ -166,10 +166,10 @@ namespace App.Messaging
                 E(index, cancel);
                 writeMetaInfDirectory = false;
                 ZipEntry directory = new ZipEntry("META-INF/");
-                directory.kB(extraField);
-                directory.B(8);
+                directory.SetExtra(extraField);
+                directory.SetMethod(8);
                 directory.GW();
-                directory.ki(16);
+                directory.SetExternalAttributes(16);
                 writer.AppendEntry(directory);
                 writer.EndEntry();
                 ((IPartWriter)this).O(index);
@@ -182,7 +182,7 @@ namespace App.Messaging
                     E(index, cancel);
                     writeDefaultManifest = false;
                     ZipEntry manifest = new ZipEntry("META-INF/MANIFEST.MF");
-                    manifest.B(8);
+                    manifest.SetMethod(8);
                     manifest.GW();
 
                     // Write out the manifest file.
@@ -212,7 +212,7 @@ namespace App.Messaging
                     {
                         try
                         {
-                            c(manifestFile, manifestFile, Reader.ar(index), Reader.M(index).Gy(), index);
+                            c(manifestFile, manifestFile, Reader.ar(index), Reader.M(index).GetDosTime(), index);
                         }
                         catch (System.IO.IOException ex)
                         {

@@ -518,23 +518,23 @@ namespace App.Messaging
 			ZipEntry entry = new ZipEntry(name);
 			if (input != null || !fromFile)
 			{
-				entry.kq(modified);
+				entry.SetModifiedTime(modified);
 			}
 			else
 			{
-				entry.kq(new FileHandle(path).y());
+				entry.SetModifiedTime(new FileHandle(path).y());
 			}
-			entry.ki(attributes);
-			entry.kW(extra);
-			entry.kX(this.GetMarkAsText());
+			entry.SetExternalAttributes(attributes);
+			entry.SetComment(extra);
+			entry.SetText(this.GetMarkAsText());
 			// Directories, by path or by attribute bit 16, are stored uncompressed with zero sizes
 			// and no body.
 			if (Ou(path) || (attributes & 16) == 16)
 			{
-				entry.B(0);
-				entry.ky(10);
-				entry.M(0L);
-				entry.A(0L);
+				entry.SetMethod(0);
+				entry.SetVersion(10);
+				entry.SetSize(0L);
+				entry.SetCompressedSize(0L);
 				writer.AppendEntry(entry);
 			}
 			else
@@ -544,12 +544,12 @@ namespace App.Messaging
 					// A negative level means use the default level D.
 					level = D;
 				}
-				entry.i(level);
+				entry.SetCompressionLevel(level);
 				// Level 0 forces storing, whatever compression method is configured.
 				if (level == 0)
 				{
-					entry.B(0);
-					entry.ky(10);
+					entry.SetMethod(0);
+					entry.SetVersion(10);
 				}
 				else
 				{
@@ -560,20 +560,20 @@ namespace App.Messaging
 					{
 						case 0:
 						{
-							entry.B(8);
+							entry.SetMethod(8);
 							writer.SetCompressionMethod(level);
 							break;
 						}
 
 						case 1:
 						{
-							entry.B(98);
+							entry.SetMethod(98);
 							break;
 						}
 
 						case 2:
 						{
-							entry.B(12);
+							entry.SetMethod(12);
 							break;
 						}
 
@@ -586,10 +586,10 @@ namespace App.Messaging
 				if (!password.Equals("") || !entryPassword.Equals(""))
 				{
 					entry.kr(fkr);
-					entry.kk(password.Equals("") ? entryPassword : password);
-					entry.H(true);
-					entry.c(password.Equals("") ? aesUniqueKeys : GenerateAesUniqueKeys);
-					entry.Z(salt);
+					entry.SetPassword(password.Equals("") ? entryPassword : password);
+					entry.SetEncrypted(true);
+					entry.SetAesUniqueKeys(password.Equals("") ? aesUniqueKeys : GenerateAesUniqueKeys);
+					entry.SetSalt(salt);
 					encryption = password.Equals("") ? encryption : encryptionAlgorithm;
 					// Encryption 0 needs the CRC before any data is written, unless the
 					// file-modified byte is used as the check value instead, which avoids reading
@@ -598,31 +598,31 @@ namespace App.Messaging
 					{
 						if (!useFileModifiedByte)
 						{
-							entry.y(ComputeCrc(path, input));
+							entry.SetCrc(ComputeCrc(path, input));
 						}
 						else
 						{
-							entry.F(true);
+							entry.SetCrcUnused(true);
 						}
 					}
 					else
 					{
-						entry.L(encryption);
+						entry.SetEncryptionAlgorithm(encryption);
 					}
 				}
 				// Sources above the threshold get Zip64 headers; these must be chosen before
 				// AppendEntry writes the local header.
 				if (input != null && input.fty.Length > ZipConstants.Zip64ForceThreshold)
 				{
-					entry.r(true);
+					entry.SetZip64(true);
 				}
 				else if (new FileHandle(path).a > ZipConstants.Zip64ForceThreshold)
 				{
-					entry.r(true);
+					entry.SetZip64(true);
 				}
 				if (forceZip64)
 				{
-					entry.r(true);
+					entry.SetZip64(true);
 				}
 				writer.AppendEntry(entry);
 				// A file-backed source with no stream is opened here and is closed in the finally
@@ -746,9 +746,9 @@ namespace App.Messaging
 			{
 				((IEntryMetadata)fkb.s(index)).Q(entry.t());
 				((IEntryMetadata)fkb.i(index)).d(entry.j());
-				((IEntryMetadata)fkb.i(index)).Z(entry.y());
+				((IEntryMetadata)fkb.i(index)).Z(entry.GetCrc());
 				((IEntryMetadata)fkb.i(index)).F(true);
-				((IEntryMetadata)fkb.i(index)).lQ(entry.c());
+				((IEntryMetadata)fkb.i(index)).lQ(entry.SetAesUniqueKeys());
 				((ArchiveCore)this).O(index);
 			}
 		}
@@ -889,7 +889,7 @@ namespace App.Messaging
 											add = true;
 											for (int entryIndex = 0; entryIndex < Reader.EntryCount; entryIndex++)
 											{
-												if (name.Equals(Reader.GetEntry(entryIndex).Q()))
+												if (name.Equals(Reader.GetEntry(entryIndex).GetName()))
 												{
 													toRemove[entryIndex] = true;
 													break;
@@ -1322,12 +1322,12 @@ namespace App.Messaging
 			{
 				ZipEntry entry = zip.GetEntry(index);
 				AddNewEntry();
-				((IEntryMetadata)fkb.i(index)).v(FlagConverter.y(entry.Gy()));
-				((IEntryMetadata)fkb.i(index)).y(base.k(entry.Q()).Replace('\u00A0', 'á'));
-				((IEntryMetadata)fkb.i(index)).s(i(entry.Q()).Replace('\u00A0', 'á'));
+				((IEntryMetadata)fkb.i(index)).v(FlagConverter.y(entry.GetDosTime()));
+				((IEntryMetadata)fkb.i(index)).y(base.k(entry.GetName()).Replace('\u00A0', 'á'));
+				((IEntryMetadata)fkb.i(index)).s(i(entry.GetName()).Replace('\u00A0', 'á'));
 				((IEntryMetadata)fkb.i(index)).d(entry.j());
-				((IEntryMetadata)fkb.i(index)).Z(entry.y());
-				((IEntryMetadata)fkb.i(index)).j(entry.Gn());
+				((IEntryMetadata)fkb.i(index)).Z(entry.GetCrc());
+				((IEntryMetadata)fkb.i(index)).j(entry.GetExternalAttributes());
 				((IEntryMetadata)fkb.i(index)).H(entry.GD());
 				((IEntryMetadata)fkb.i(index)).lO(password);
 				((IEntryMetadata)fkb.i(index)).lj(entry.v());
@@ -1424,7 +1424,7 @@ namespace App.Messaging
 					w(113, "Entry path is outside the extraction directory.");
 					return;
 				}
-				if ((Reader.GetEntry(index).Gn() & 16) != 0)
+				if ((Reader.GetEntry(index).GetExternalAttributes() & 16) != 0)
 				{
 					if (((IEntryMetadata)fkb.i(index)).p().Length > 0 && this.m)
 					{
@@ -1437,7 +1437,7 @@ namespace App.Messaging
 				}
 				else
 				{
-					if (this.c(((IEntryMetadata)fkb.i(index)).p(), ((IEntryMetadata)fkb.i(index)).i(), Reader.OpenEntry(index), Reader.GetEntry(index).Gy(), index) && !J && this.m && !((IEntryMetadata)fkb.i(index)).p().Equals(""))
+					if (this.c(((IEntryMetadata)fkb.i(index)).p(), ((IEntryMetadata)fkb.i(index)).i(), Reader.OpenEntry(index), Reader.GetEntry(index).GetDosTime(), index) && !J && this.m && !((IEntryMetadata)fkb.i(index)).p().Equals(""))
 					{
 						H(new FileHandle(fka + ((IEntryMetadata)fkb.i(index)).p()), ((IEntryMetadata)fkb.i(index)).A());
 					}

@@ -4,8 +4,7 @@ namespace App.Messaging
 	/// One entry of a zip file as its local and central headers describe it: name, comment and
 	/// extra field, method and version, general-purpose flags, DOS time, CRC-32, sizes and the
 	/// offset of its local header, attributes, and the encryption settings (ZipCrypto, AES with
-	/// its 0x9901 extra field, strong encryption) used to write or read it. The archive writer
-	/// sets it under short names (B method, ky version, kq time, ki attributes, kW comment …).
+	/// its 0x9901 extra field, strong encryption) used to write or read it.
 	/// </summary>
 	internal sealed class ZipEntry
 	{
@@ -53,11 +52,6 @@ namespace App.Messaging
 			return name;
 		}
 
-		public string Q()
-		{
-			return name;
-		}
-
 		public string GetComment()
 		{
 			return comment;
@@ -66,11 +60,6 @@ namespace App.Messaging
 		public void SetComment(string value)
 		{
 			comment = value ?? "";
-		}
-
-		public void kW(string value)
-		{
-			SetComment(value);
 		}
 
 		public byte[] GetExtra()
@@ -83,11 +72,6 @@ namespace App.Messaging
 			extra = value ?? new byte[0];
 		}
 
-		public void kB(byte[] value)
-		{
-			SetExtra(value);
-		}
-
 		public int GetMethod()
 		{
 			return method;
@@ -96,11 +80,6 @@ namespace App.Messaging
 		public void SetMethod(int value)
 		{
 			method = value;
-		}
-
-		public void B(int value)
-		{
-			SetMethod(value);
 		}
 
 		/// <summary>
@@ -126,11 +105,6 @@ namespace App.Messaging
 			version = value;
 		}
 
-		public void ky(int value)
-		{
-			SetVersion(value);
-		}
-
 		/// <summary>
 		/// The general-purpose bit flags; -1 while they were not read from a header.
 		/// </summary>
@@ -149,11 +123,6 @@ namespace App.Messaging
 			return dosTime;
 		}
 
-		public long Gy()
-		{
-			return dosTime;
-		}
-
 		public void SetDosTime(long value)
 		{
 			dosTime = value;
@@ -167,17 +136,7 @@ namespace App.Messaging
 			dosTime = value;
 		}
 
-		public void kq(long value)
-		{
-			SetModifiedTime(value);
-		}
-
 		public long GetCrc()
-		{
-			return crc;
-		}
-
-		public long y()
 		{
 			return crc;
 		}
@@ -185,11 +144,6 @@ namespace App.Messaging
 		public void SetCrc(long value)
 		{
 			crc = value;
-		}
-
-		public void y(long value)
-		{
-			SetCrc(value);
 		}
 
 		public long GetSize()
@@ -202,11 +156,6 @@ namespace App.Messaging
 			size = value;
 		}
 
-		public void M(long value)
-		{
-			SetSize(value);
-		}
-
 		public long GetCompressedSize()
 		{
 			return compressedSize;
@@ -215,11 +164,6 @@ namespace App.Messaging
 		public void SetCompressedSize(long value)
 		{
 			compressedSize = value;
-		}
-
-		public void A(long value)
-		{
-			SetCompressedSize(value);
 		}
 
 		/// <summary>
@@ -240,19 +184,9 @@ namespace App.Messaging
 			return externalAttributes;
 		}
 
-		public int Gn()
-		{
-			return externalAttributes;
-		}
-
 		public void SetExternalAttributes(int value)
 		{
 			externalAttributes = value;
-		}
-
-		public void ki(int value)
-		{
-			SetExternalAttributes(value);
 		}
 
 		public void SetIndex(int value)
@@ -268,7 +202,7 @@ namespace App.Messaging
 			return text;
 		}
 
-		public void kX(bool value)
+		public void SetText(bool value)
 		{
 			text = value;
 		}
@@ -281,11 +215,6 @@ namespace App.Messaging
 		public void SetEncrypted(bool value)
 		{
 			encrypted = value;
-		}
-
-		public void H(bool value)
-		{
-			SetEncrypted(value);
 		}
 
 		public bool IsAes()
@@ -336,11 +265,6 @@ namespace App.Messaging
 			zip64 = value;
 		}
 
-		public void r(bool value)
-		{
-			SetZip64(value);
-		}
-
 		/// <summary>
 		/// The length of the data descriptor that follows the data when flag bit 3 is set: CRC and
 		/// both sizes after the signature, with 8-byte sizes in Zip64.
@@ -363,7 +287,7 @@ namespace App.Messaging
 			return crcUnused;
 		}
 
-		public void F(bool value)
+		public void SetCrcUnused(bool value)
 		{
 			crcUnused = value;
 		}
@@ -373,22 +297,12 @@ namespace App.Messaging
 			encryptionAlgorithm = value;
 		}
 
-		public void L(int value)
-		{
-			SetEncryptionAlgorithm(value);
-		}
-
 		public void SetCompressionLevel(int value)
 		{
 			compressionLevel = value;
 		}
 
-		public void i(int value)
-		{
-			SetCompressionLevel(value);
-		}
-
-		public void kk(string value)
+		public void SetPassword(string value)
 		{
 			password = value ?? "";
 		}
@@ -396,12 +310,12 @@ namespace App.Messaging
 		/// <summary>
 		/// Whether each AES entry gets its own key (its own salt).
 		/// </summary>
-		public void c(bool value)
+		public void SetAesUniqueKeys(bool value)
 		{
 			aesUniqueKeys = value;
 		}
 
-		public void Z(byte[] value)
+		public void SetSalt(byte[] value)
 		{
 			salt = value;
 		}
