@@ -10,7 +10,7 @@ namespace App.Messaging
     /// The HTTP client component the request runners drive: URL, headers, credentials, proxy and
     /// body are set first, then Get, Post, Put or Head sends the request over HttpWebRequest. The
     /// reply reaches the event sink as a status line, headers and data chunks (direction 1; the
-    /// sent body is direction 0). Settings without a property of their own go through Lp ("Name" to
+    /// sent body is direction 0). Settings without a property of their own go through Config ("Name" to
     /// read, "Name=Value" to set). An error status throws unless SeparateHTTPErrors is set, in
     /// which case the caller reads the status from the events; either way the reply body (an
     /// error body included) is delivered.
@@ -80,7 +80,7 @@ namespace App.Messaging
 
         public void Dispose()
         {
-            VD();
+            Interrupt();
             sink = null;
         }
 
@@ -98,7 +98,7 @@ namespace App.Messaging
         /// "Name" reads a setting, "Name=Value" sets it (and gives ""), and the command
         /// ResetTransferredData empties the kept reply.
         /// </summary>
-        public string Lp(string command)
+        public string Config(string command)
         {
             if (command == null)
             {
@@ -144,7 +144,7 @@ namespace App.Messaging
             }
             else if (key.Equals("httpversion"))
             {
-                SO(value);
+                SetHttpVersion(value);
             }
             else
             {
@@ -270,7 +270,7 @@ namespace App.Messaging
             localHost = host == null ? "" : host;
         }
 
-        public void SO(string version)
+        public void SetHttpVersion(string version)
         {
             if (!StringUtil.IsNullOrEmpty(version))
             {
@@ -323,7 +323,7 @@ namespace App.Messaging
         /// <summary>
         /// Clears the request headers, cookies and body set so far.
         /// </summary>
-        public void CW()
+        public void ResetHeaders()
         {
             contentType = "";
             accept = "";
@@ -340,7 +340,7 @@ namespace App.Messaging
         /// <summary>
         /// Clears what the last reply left: status, headers and data.
         /// </summary>
-        public void VC()
+        public void ResetReply()
         {
             statusLine = "";
             receivedHeaders = new StringBuilder();
@@ -351,11 +351,11 @@ namespace App.Messaging
         /// <summary>
         /// Puts every setting back to its default, the event sink excepted.
         /// </summary>
-        public void Vn()
+        public void Reset()
         {
-            VD();
-            CW();
-            VC();
+            Interrupt();
+            ResetHeaders();
+            ResetReply();
             url = "";
             urlServer = "";
             urlScheme = "";
@@ -378,14 +378,14 @@ namespace App.Messaging
             proxyAuthScheme = 0;
             proxySslType = 0;
             proxyAutoDetect = false;
-            ID();
+            ResetFirewall();
             settings = new KeyValueMap<string, string>();
         }
 
         /// <summary>
         /// False drops the kept connection.
         /// </summary>
-        public void t(bool connect)
+        public void SetConnected(bool connect)
         {
             if (!connect)
             {
@@ -447,7 +447,7 @@ namespace App.Messaging
         /// A client certificate: type 2 is a PFX file (store is its path), 0 and 1 the user's and
         /// the machine's "My" store, searched by subject ("*" takes the first).
         /// </summary>
-        public void O(int type, string store, string storePassword, string subject)
+        public void SetClientCertificate(int type, string store, string storePassword, string subject)
         {
             if (type == 2)
             {
@@ -474,7 +474,7 @@ namespace App.Messaging
             throw new AdapterException(new CodedException(ErrorHttpProtocol, "No client certificate matches the subject " + subject + "."));
         }
 
-        public void g(string server, int port)
+        public void SetProxy(string server, int port)
         {
             proxyServer = server == null ? "" : server;
             proxyPort = port;
@@ -511,7 +511,7 @@ namespace App.Messaging
         /// <summary>
         /// Clears the firewall settings.
         /// </summary>
-        public void ID()
+        public void ResetFirewall()
         {
             firewallServer = "";
             firewallPort = 0;
@@ -571,7 +571,7 @@ namespace App.Messaging
         /// A reply header that came from elsewhere (a recorded reply): kept and reported like a
         /// received one.
         /// </summary>
-        public void mV(string name, string value)
+        public void AddReceivedHeader(string name, string value)
         {
             receivedHeaders.Append(name).Append(": ").Append(value).Append("\r\n");
             if (sink != null)
@@ -600,7 +600,7 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// Posts the body; a method set through SB (PATCH, DELETE …) is sent in place of POST.
+        /// Posts the body; a method set through SetMethod (PATCH, DELETE …) is sent in place of POST.
         /// </summary>
         public void Post(string url)
         {
@@ -610,7 +610,7 @@ namespace App.Messaging
         /// <summary>
         /// Stops the request under way.
         /// </summary>
-        public void VD()
+        public void Interrupt()
         {
             HttpWebRequest request = current;
             if (request != null)
@@ -627,7 +627,7 @@ namespace App.Messaging
             {
                 verb = method.ToUpper();
             }
-            VC();
+            ResetReply();
             HttpWebRequest request;
             try
             {

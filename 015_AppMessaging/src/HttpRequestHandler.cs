@@ -357,35 +357,35 @@ namespace App.Messaging
 				return;
 				}
 			HttpConnection connection = new HttpConnection(this);
-			connection.Lp("OutBufferSize=0x10100");
-			connection.Lp("InBufferSize=0x10100");
-			connection.Lp("SynchronizeEvents=false");
-			connection.Lp("SSLIncludeCertChain=True");
+			connection.Config("OutBufferSize=0x10100");
+			connection.Config("InBufferSize=0x10100");
+			connection.Config("SynchronizeEvents=false");
+			connection.Config("SSLIncludeCertChain=True");
 			if (StringUtil.ParseBool(this.Settings.GetValue("UsePlatformHTTP"), false))
 				{
-				connection.Lp("UsePlatformHTTPClient=true");
+				connection.Config("UsePlatformHTTPClient=true");
 				}
 			if (UseManagedSecurityApi)
 				{
-				connection.Lp("UseManagedSecurityAPI=true");
+				connection.Config("UseManagedSecurityAPI=true");
 				}
 			connection.SetAllowCompression(true);
-			connection.Lp("UserAgent=" + GetUserAgent());
+			connection.Config("UserAgent=" + GetUserAgent());
 			if (!StringUtil.IsNullOrEmpty(RecordToFile))
 				{
-				connection.Lp("RecordToFile=\"" + RecordToFile + "\"");
+				connection.Config("RecordToFile=\"" + RecordToFile + "\"");
 				}
 
 			if (!StringUtil.IsNullOrEmpty(CustomTag))
 				{
-				connection.Lp("Authorization=\"" + CustomTag + "\"");
+				connection.Config("Authorization=\"" + CustomTag + "\"");
 				}
 			byte[] payload;
 			if (InternalConfig != null && InternalConfig.Length != 0)
 				{
 				for (int i = 0; i < InternalConfig.Length; i++)
 					{
-					connection.Lp(InternalConfig[i]);
+					connection.Config(InternalConfig[i]);
 					}
 				}
 			AuxiliaryText = null;
@@ -419,7 +419,7 @@ namespace App.Messaging
 				}
 			if (!StringUtil.IsNullOrEmpty(base.KerberosSpn))
 				{
-				connection.Lp("KerberosSPN=\"" + base.KerberosSpn + "\"");
+				connection.Config("KerberosSPN=\"" + base.KerberosSpn + "\"");
 				}
 			// A POST with querystring encoding is turned into a GET with the form fields appended
 			// to the URL.
@@ -428,7 +428,7 @@ namespace App.Messaging
 				base.HttpMethod = "get";
 				connection.SetUrl(Url + "?" + BuildQueryString(base.FormFields));
 				}
-			connection.Lp("HTTPVersion=" + base.HttpVersion);
+			connection.Config("HTTPVersion=" + base.HttpVersion);
 			if (Authentication != null)
 				{
 				System.IO.Stream stream = null;
@@ -503,13 +503,13 @@ namespace App.Messaging
 				}
 			if (base.ProxyAutoDetect.Equals("true"))
 				{
-				connection.Lp("RaiseProxyReadErrors=false");
+				connection.Config("RaiseProxyReadErrors=false");
 				connection.SetProxyAutoDetect(true);
 				}
 			// An explicit proxy server is ignored while proxy auto-detection is on.
 			if (!StringUtil.IsNullOrEmpty(ProxyServer) && !base.ProxyAutoDetect.Equals("true"))
 				{
-				connection.g(ProxyServer, ProxyPort);
+				connection.SetProxy(ProxyServer, ProxyPort);
 				string proxyAuthScheme = GetProxyDomain();
 				if (!StringUtil.IsNullOrEmpty(proxyAuthScheme))
 					{
@@ -551,7 +551,7 @@ namespace App.Messaging
 				string proxyAuthToken = GetProxyAuthToken();
 				if (!StringUtil.IsNullOrEmpty(proxyAuthToken))
 					{
-					connection.Lp("ProxyAuthorization=" + proxyAuthToken);
+					connection.Config("ProxyAuthorization=" + proxyAuthToken);
 					}
 
 				string proxySslType = GetProxySslType();
@@ -575,7 +575,7 @@ namespace App.Messaging
 			if (!StringUtil.IsNullOrEmpty(GetFirewallServer()))
 				{
 				// Firewall settings are cleared before the new ones are applied.
-				connection.ID();
+				connection.ResetFirewall();
 				connection.SetFirewallServer(GetFirewallServer());
 				connection.SetFirewallPort(GetFirewallPort());
 
@@ -794,7 +794,7 @@ namespace App.Messaging
 							log.RCa("NTLM: The server requested authentication but credentials were not specified and none were found in credential cache.\r\n");
 							}
 						}
-					log.RCa(connection.Lp("SentHeaders"));
+					log.RCa(connection.Config("SentHeaders"));
 					if (this.KeepAlive || LogVerbosity >= 4)
 						{
 						byte[] sent = connection.GetPostData();

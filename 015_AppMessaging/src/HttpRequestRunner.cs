@@ -70,7 +70,7 @@ namespace App.Messaging {
 
 		public void Abort() {
 			if (http != null) {
-				http.VD();
+				http.Interrupt();
 			}
 		}
 
@@ -183,7 +183,7 @@ namespace App.Messaging {
 				http.SetUrl(config.GetUrl());
 				http.SetContentType(config.GetContentType());
 
-				result = http.Lp(command);
+				result = http.Config(command);
 			} finally {
 				listener = null;
 				ReleaseConnection();
@@ -313,21 +313,21 @@ namespace App.Messaging {
 					http.SetAuthScheme(5);
 
 					if (!StringUtil.IsNullOrEmpty(Values.GetKerberosKdc())) {
-						http.Lp("KerberosKDC=" + Values.GetKerberosKdc());
+						http.Config("KerberosKDC=" + Values.GetKerberosKdc());
 					}
 				}
 			}
 
 			if (!StringUtil.IsNullOrEmpty(Values.GetKerberosSpn())) {
-				http.Lp("KerberosSPN=\"" + Values.GetKerberosSpn() + "\"");
+				http.Config("KerberosSPN=\"" + Values.GetKerberosSpn() + "\"");
 			}
 
 			if (!StringUtil.IsNullOrEmpty(Values.GetKerberosToken())) {
-				http.Lp("KerberosToken=\"" + Values.GetKerberosToken() + "\"");
+				http.Config("KerberosToken=\"" + Values.GetKerberosToken() + "\"");
 			}
 
 			if (!StringUtil.IsNullOrEmpty(Values.GetKerberosKeytabFile())) {
-				http.Lp("KerberosKeytabFile=\"" + Values.GetKerberosKeytabFile() + "\"");
+				http.Config("KerberosKeytabFile=\"" + Values.GetKerberosKeytabFile() + "\"");
 			}
 
 			if (!StringUtil.IsNullOrEmpty(Values.GetUserName())) {
@@ -346,7 +346,7 @@ namespace App.Messaging {
 			if (Values.GetVerbosity() > -1) {
 				connectionId = Values.GetConnectionId();
 
-				http.Lp("LogLevel=" + ToLogLevel(Values.GetVerbosity()));
+				http.Config("LogLevel=" + ToLogLevel(Values.GetVerbosity()));
 
 				if (redactedNotice == null) {
 					redactedNotice = StringUtil.GetUtf8Bytes("Request may contain sensitive data and has been redacted.");
@@ -387,14 +387,14 @@ namespace App.Messaging {
 		private void SetOtherOptions(HttpRequestConfig Values) {
 			if (Values.GetExtraLines() != null) {
 				foreach (string option in Values.GetExtraLines()) {
-					http.Lp(option);
+					http.Config(option);
 				}
 			}
 
 			// Every configured option has already been passed through above; this adds a
 			// keep-alive setting when the platform client option is present.
 			if (Values.GetExtraLines() != null && Values.GetExtraLines().Contains("UsePlatformHTTPClient=true")) {
-				http.Lp("KeepAlive=True");
+				http.Config("KeepAlive=True");
 			}
 		}
 
@@ -431,7 +431,7 @@ namespace App.Messaging {
 			}
 
 			if (!StringUtil.IsNullOrEmpty(Values.GetProxyServer()) && !tempString.Equals("true")) {
-				http.g(Values.GetProxyServer(), Values.GetProxyPort());
+				http.SetProxy(Values.GetProxyServer(), Values.GetProxyPort());
 
 				if (!StringUtil.IsNullOrEmpty(Values.GetProxyAuthScheme())) {
 					if (StringUtil.EqualsIgnoreCase(Values.GetProxyAuthScheme(), "basic")) {
@@ -458,7 +458,7 @@ namespace App.Messaging {
 				}
 
 				if (!StringUtil.IsNullOrEmpty(Values.GetProxyAuthToken())) {
-					http.Lp("ProxyAuthorization=" + Values.GetProxyAuthToken());
+					http.Config("ProxyAuthorization=" + Values.GetProxyAuthToken());
 				}
 
 				if (StringUtil.EqualsIgnoreCase(Values.GetProxySslType(), "auto")) {
@@ -472,14 +472,14 @@ namespace App.Messaging {
 				}
 
 				if (!StringUtil.IsNullOrEmpty(Values.GetProxyExceptions())) {
-					http.Lp("ProxyExceptionsList=" + Values.GetProxyExceptions());
+					http.Config("ProxyExceptionsList=" + Values.GetProxyExceptions());
 				}
 			}
 		}
 
 		private void SetFirewallProperties(HttpRequestConfig Values) {
 			if (!StringUtil.IsNullOrEmpty(Values.GetFirewallServer())) {
-				http.ID();
+				http.ResetFirewall();
 				http.SetFirewallServer(Values.GetFirewallServer());
 				http.SetFirewallPort(Values.GetFirewallPort());
 
@@ -532,7 +532,7 @@ namespace App.Messaging {
 					throw new WrappedException2("The SSLClientCertType value '" + Values.GetSslClientCertType() + "' is invalid.");
 				}
 
-				http.O(intCertType, certStoreName, certStorePassword, certSubject);
+				http.SetClientCertificate(intCertType, certStoreName, certStorePassword, certSubject);
 			}
 
 			redactRequest = Values.GetEncodeSensitivePostData();
@@ -557,21 +557,21 @@ namespace App.Messaging {
 
 		private void SetHTTPProperties(HttpRequestConfig Values) {
 			http.SetTransferLimit(0L);
-			http.Lp("SynchronizeEvents=false");
-			http.Lp("InBufferSize=" + Values.GetResponseBufferSize());
-			http.Lp("SSLIncludeCertChain=True");
-			http.Lp("SeparateHTTPErrors=True");
+			http.Config("SynchronizeEvents=false");
+			http.Config("InBufferSize=" + Values.GetResponseBufferSize());
+			http.Config("SSLIncludeCertChain=True");
+			http.Config("SeparateHTTPErrors=True");
 
 			if (StringUtil.IsNullOrEmpty(Values.GetUserAgent()))
-				http.Lp("UserAgent=EvdeFen Data Provider Engine - www.provider.example - Accepts: gzip");
+				http.Config("UserAgent=EvdeFen Data Provider Engine - www.provider.example - Accepts: gzip");
 			else
-				http.Lp("UserAgent=" + Values.GetUserAgent());
+				http.Config("UserAgent=" + Values.GetUserAgent());
 
-			http.Lp("HTTPVersion=1.1");
+			http.Config("HTTPVersion=1.1");
 			http.SetAllowCompression(true);
 			http.SetFollowRedirects(1);
 			http.SetTimeout(60);
-			http.Lp("AllowNTLMFallback=True");
+			http.Config("AllowNTLMFallback=True");
 		}
 
 		private void InitValues(HttpRequestConfig Values) {
@@ -681,7 +681,7 @@ namespace App.Messaging {
 
 				SetHostFromUrl(config.GetUrl());
 				http.SetUrl(config.GetUrl());
-				http.SO(config.GetHttpVersion());
+				http.SetHttpVersion(config.GetHttpVersion());
 				http.SetTransferLimit(config.GetBufferLimit());
 
 				if (!StringUtil.IsNullOrEmpty(config.GetIfModifiedSince())) {
@@ -1102,7 +1102,7 @@ namespace App.Messaging {
 									AddCookie(cookieName, StringHelper.i(value, equals + 1), null, null, null, false);
 								}
 
-								http.mV(key.ToLower(), value);
+								http.AddReceivedHeader(key.ToLower(), value);
 							} catch (Exception) {
 								throw new WrappedException2("There is a problem with the test. Please make sure the ResponseHeaders are specified properly.");
 							}
@@ -1491,7 +1491,7 @@ namespace App.Messaging {
 
 		private void HandleRequestStarted(int direction) {
 			if (config.GetExpectedValidation() != null && direction == 1) {
-				string sentHeaders = http.Lp("SentHeaders");
+				string sentHeaders = http.Config("SentHeaders");
 				string receivedHeaders = http.GetReceivedHeaders();
 				if (!config.GetExpectedValidation().b.Equals("\r\n")) {
 					sentHeaders = StringUtil.Replace(sentHeaders, "\r\n", config.GetExpectedValidation().b);
@@ -1547,10 +1547,10 @@ namespace App.Messaging {
 						}
 
 						if (http.GetAuthScheme() == 5) {
-							sbDebug.Append("\r\nKerberos: ").Append(http.Lp("KerberosLog")).Append("\r\n");
+							sbDebug.Append("\r\nKerberos: ").Append(http.Config("KerberosLog")).Append("\r\n");
 						}
 
-						sbDebug.Append(MaskRequestText(StringUtil.TrimEnd(http.Lp("SentHeaders"))));
+						sbDebug.Append(MaskRequestText(StringUtil.TrimEnd(http.Config("SentHeaders"))));
 						sbDebug.Append("\r\n");
 
 						Logger.Get(config.GetLogFile()).Log(config.GetVerbosity(), sbDebug.ToString());
@@ -1624,9 +1624,9 @@ namespace App.Messaging {
 					}
 
 					if (!StringUtil.IsNullOrEmpty(connectionId)) {
-						Logger.Get(config.GetLogFile()).LogFormat(2, "[Connection: {0}]\t[Response: {1}] {2}, {3} Bytes Transferred", new string[] { connectionId, requestId, http.GetStatusLine(), http.Lp("BytesTransferred") });
+						Logger.Get(config.GetLogFile()).LogFormat(2, "[Connection: {0}]\t[Response: {1}] {2}, {3} Bytes Transferred", new string[] { connectionId, requestId, http.GetStatusLine(), http.Config("BytesTransferred") });
 					} else {
-						Logger.Get(config.GetLogFile()).LogFormat(2, "[Response: {0}] {1}, {2} Bytes Transferred", new string[] { requestId, http.GetStatusLine(), http.Lp("BytesTransferred") });
+						Logger.Get(config.GetLogFile()).LogFormat(2, "[Response: {0}] {1}, {2} Bytes Transferred", new string[] { requestId, http.GetStatusLine(), http.Config("BytesTransferred") });
 					}
 				}
 			}

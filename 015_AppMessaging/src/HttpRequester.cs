@@ -139,7 +139,7 @@ namespace App.Messaging {
 					}
 				} else {
 					this.connection = new HttpConnection((IHttpEventSink)this.eventForwarder);
-					this.connection.Lp("KeepAlive=True");
+					this.connection.Config("KeepAlive=True");
 					this.cachedConnection = new HttpRequester.CachedConnection(this.connection);
 					if (settings != null) {
 						this.Configure(settings);
@@ -151,7 +151,7 @@ namespace App.Messaging {
 		}
 		public void Disconnect()
 		{
-			this.connection.VD();
+			this.connection.Interrupt();
 		}
 		public string GetContentType()
 		{
@@ -300,7 +300,7 @@ namespace App.Messaging {
 		public void ClearCookies()
 		{
 			this.cookies.Clear();
-			this.connection.CW();
+			this.connection.ResetHeaders();
 		}
 		public int GetCookieCount()
 		{
@@ -317,7 +317,7 @@ namespace App.Messaging {
 					this.connection.SetContentType(this.contentType);
 				}
 			}
-			return this.connection.Lp(option);
+			return this.connection.Config(option);
 		}
 		public void Reset()
 		{
@@ -330,7 +330,7 @@ namespace App.Messaging {
 			this.listener = null;
 			if (this.connection != null) {
 				this.connection.SetEventSink(((IHttpEventSink)null));
-				this.connection.Lp("ResetTransferredData");
+				this.connection.Config("ResetTransferredData");
 			}
 		}
 		private void DisposeConnection()
@@ -430,7 +430,7 @@ namespace App.Messaging {
 		{
 			bool result;
 			try {
-				result = StringUtil.ParseBool(this.connection.Lp("KeepAlive"), false);
+				result = StringUtil.ParseBool(this.connection.Config("KeepAlive"), false);
 			} catch (MirorelException) {
 				result = false;
 			}
@@ -541,10 +541,10 @@ namespace App.Messaging {
 		public void SetKeepAlive(bool keepAlive)
 		{
 			if (keepAlive) {
-				this.connection.Lp("KeepAlive=true");
+				this.connection.Config("KeepAlive=true");
 				return;
 			}
-			this.connection.Lp("KeepAlive=false");
+			this.connection.Config("KeepAlive=false");
 		}
 		public void SetReferer(string value)
 		{
@@ -714,7 +714,7 @@ namespace App.Messaging {
 								if (StringHelper.k(authScheme, "negotiate")) {
 									this.connection.SetAuthScheme(5);
 									if (!StringUtil.IsNullOrEmpty(kerberosKdc)) {
-										this.connection.Lp("KerberosKDC=" + kerberosKdc);
+										this.connection.Config("KerberosKDC=" + kerberosKdc);
 									}
 								}
 							}
@@ -723,13 +723,13 @@ namespace App.Messaging {
 				}
 			}
 			if (!StringUtil.IsNullOrEmpty(kerberosSpn)) {
-				this.connection.Lp("KerberosSPN=\"" + kerberosSpn + "\"");
+				this.connection.Config("KerberosSPN=\"" + kerberosSpn + "\"");
 			}
 			if (!StringUtil.IsNullOrEmpty(kerberosToken)) {
-				this.connection.Lp("KerberosToken=\"" + kerberosToken + "\"");
+				this.connection.Config("KerberosToken=\"" + kerberosToken + "\"");
 			}
 			if (!StringUtil.IsNullOrEmpty(keytabFile)) {
-				this.connection.Lp("KerberosKeytabFile=\"" + keytabFile + "\"");
+				this.connection.Config("KerberosKeytabFile=\"" + keytabFile + "\"");
 			}
 			if (!StringUtil.IsNullOrEmpty(user)) {
 				this.connection.SetUser(user);
@@ -747,7 +747,7 @@ namespace App.Messaging {
 				this.hideResponseFromLog = StringUtil.ParseBool(settings.GetValue("hideresponsefromlogfile"), false);
 				this.connectionId = settings.GetValue("connectionid");
 				try {
-					this.connection.Lp("LogLevel=" + HttpRequester.ToLogLevel(this.logVerbosity));
+					this.connection.Config("LogLevel=" + HttpRequester.ToLogLevel(this.logVerbosity));
 				} catch (System.Exception) {
 				}
 				string sensitiveParams = settings.GetValue("sensitiveurlparams");
@@ -768,32 +768,32 @@ namespace App.Messaging {
 			if (settings.GetCount("internalconfig") > 0) {
 				int count = settings.GetCount("internalconfig");
 				for (int i = 0; i < count; i++) {
-					this.connection.Lp(settings.GetValueAt("internalconfig", i));
+					this.connection.Config(settings.GetValueAt("internalconfig", i));
 				}
 			}
 			string recordFile = settings.GetValue("recordtofile");
 			if (!StringUtil.IsNullOrEmpty(recordFile)) {
-				this.connection.Lp("RecordToFile=\"" + recordFile + "\"");
+				this.connection.Config("RecordToFile=\"" + recordFile + "\"");
 			}
 			if (StringUtil.ParseBool(settings.GetValue("UseInternalSecurityAPI"), false)) {
-				this.connection.Lp("UseInternalSecurityAPI=true");
+				this.connection.Config("UseInternalSecurityAPI=true");
 			} else {
 				if (StringUtil.ParseBool(settings.GetValue("UseManagedSecurityAPI"), false)) {
-					this.connection.Lp("UseManagedSecurityAPI=true");
+					this.connection.Config("UseManagedSecurityAPI=true");
 				}
 			}
 			if (StringUtil.ParseBool(settings.GetValue("UsePlatformHTTP"), false)) {
-				this.connection.Lp("UsePlatformHTTPClient=true");
-				this.connection.Lp("KeepAlive=True");
+				this.connection.Config("UsePlatformHTTPClient=true");
+				this.connection.Config("KeepAlive=True");
 			}
 			if (!StringUtil.IsNullOrEmpty(settings.GetValue("SSLEnabledProtocols"))) {
-				this.connection.Lp("SSLEnabledProtocols=" + settings.GetValue("SSLEnabledProtocols"));
+				this.connection.Config("SSLEnabledProtocols=" + settings.GetValue("SSLEnabledProtocols"));
 			}
 			if (StringUtil.ParseBool(settings.GetValue("PreAuthenticate"), false)) {
-				this.connection.Lp("PreAuthenticate=true");
+				this.connection.Config("PreAuthenticate=true");
 			}
 			if (!StringUtil.IsNullOrEmpty(settings.GetValue("PostDataAfterNegotiate"))) {
-				this.connection.Lp("PostDataAfterNegotiate=" + StringUtil.ParseBool(settings.GetValue("PostDataAfterNegotiate"), true).ToString());
+				this.connection.Config("PostDataAfterNegotiate=" + StringUtil.ParseBool(settings.GetValue("PostDataAfterNegotiate"), true).ToString());
 			}
 		}
 		private void ApplyErrorHandling(DataRow2 settings)
@@ -891,7 +891,7 @@ namespace App.Messaging {
 				}
 			}
 			if (!StringUtil.IsNullOrEmpty(server) && !auto.Equals("true")) {
-				this.connection.g(server, port);
+				this.connection.SetProxy(server, port);
 				if (!StringUtil.IsNullOrEmpty(authScheme)) {
 					if (StringHelper.k(authScheme, "basic")) {
 						this.connection.SetProxyAuthScheme(0);
@@ -924,7 +924,7 @@ namespace App.Messaging {
 					this.connection.SetProxyPassword(password);
 				}
 				if (!StringUtil.IsNullOrEmpty(authToken)) {
-					this.connection.Lp("ProxyAuthorization=" + authToken);
+					this.connection.Config("ProxyAuthorization=" + authToken);
 				}
 				if (StringHelper.k(sslType, "auto")) {
 					this.connection.SetProxySslType(0);
@@ -942,7 +942,7 @@ namespace App.Messaging {
 					}
 				}
 				if (!StringUtil.IsNullOrEmpty(exceptions)) {
-					this.connection.Lp("ProxyExceptionsList=" + exceptions);
+					this.connection.Config("ProxyExceptionsList=" + exceptions);
 				}
 			}
 		}
@@ -954,7 +954,7 @@ namespace App.Messaging {
 				string user = settings.GetValue("firewall_user");
 				string password = settings.GetValue("firewall_password");
 				string type = StringUtil.DefaultIfEmpty(settings.GetValue("firewall_type"), "");
-				this.connection.ID();
+				this.connection.ResetFirewall();
 				this.connection.SetFirewallServer(server);
 				this.connection.SetFirewallPort(port);
 				if (!StringUtil.IsNullOrEmpty(user)) {
@@ -1009,26 +1009,26 @@ namespace App.Messaging {
 				if (certType == -1) {
 					throw new WrappedException2("The SSLClientCertType value '" + settings.GetValue("SSLClientCertType") + "' is invalid.");
 				}
-				this.connection.O(certType, cert, certPassword, certSubject);
+				this.connection.SetClientCertificate(certType, cert, certPassword, certSubject);
 			}
 		}
 		private void ApplyDefaults(DataRow2 settings)
 		{
 			this.connection.SetTransferLimit(0L);
-			this.connection.Lp("SynchronizeEvents=false");
-			this.connection.Lp("OutBufferSize=0x10100");
-			this.connection.Lp("InBufferSize=0x10100");
-			this.connection.Lp("SSLIncludeCertChain=True");
+			this.connection.Config("SynchronizeEvents=false");
+			this.connection.Config("OutBufferSize=0x10100");
+			this.connection.Config("InBufferSize=0x10100");
+			this.connection.Config("SSLIncludeCertChain=True");
 			if (StringUtil.IsNullOrEmpty(settings.GetValue("useragent"))) {
-				this.connection.Lp("UserAgent=" + DefaultUserAgent);
+				this.connection.Config("UserAgent=" + DefaultUserAgent);
 			} else {
-				this.connection.Lp("UserAgent=" + settings.GetValue("useragent"));
+				this.connection.Config("UserAgent=" + settings.GetValue("useragent"));
 			}
-			this.connection.Lp("HTTPVersion=1.1");
+			this.connection.Config("HTTPVersion=1.1");
 			this.connection.SetAllowCompression(true);
 			this.connection.SetFollowRedirects(1);
 			this.connection.SetTimeout(60);
-			this.connection.Lp("AllowNTLMFallback=True");
+			this.connection.Config("AllowNTLMFallback=True");
 		}
 		private void Configure(DataRow2 settings)
 		{
@@ -1059,7 +1059,7 @@ namespace App.Messaging {
 		}
 		public void ClearSession()
 		{
-			this.connection.Vn();
+			this.connection.Reset();
 		}
 		private void ResetIfUrlChanged()
 		{
@@ -1079,11 +1079,11 @@ namespace App.Messaging {
 									string savedEncoding = this.textEncoding;
 									bool savedHideRequest = this.hideRequestFromLog;
 									bool savedHideResponse = this.hideResponseFromLog;
-									this.connection.t(false);
-									this.connection.Vn();
-									this.connection.VC();
-									this.connection.CW();
-									this.connection.Lp("KeepAlive=True");
+									this.connection.SetConnected(false);
+									this.connection.Reset();
+									this.connection.ResetReply();
+									this.connection.ResetHeaders();
+									this.connection.Config("KeepAlive=True");
 									this.Configure(this.config);
 									this.url = savedUrl;
 									if (!StringUtil.IsNullOrEmpty(savedEncoding)) {
@@ -1123,7 +1123,7 @@ namespace App.Messaging {
 					this.connection.SetAuthorization(this.userAgent);
 				}
 				if (!StringUtil.IsNullOrEmpty(this.httpVersion)) {
-					this.connection.SO(this.httpVersion);
+					this.connection.SetHttpVersion(this.httpVersion);
 				}
 				if (!StringUtil.IsNullOrEmpty(this.contentEncoding)) {
 					this.connection.SetReferer(this.contentEncoding);
@@ -1136,7 +1136,7 @@ namespace App.Messaging {
 				}
 				IReadable cookieNames = this.cookies.F();
 				if (this.cookies.x() > 0) {
-					this.connection.CW();
+					this.connection.ResetHeaders();
 				}
 				while (cookieNames.HasValue()) {
 					string cookieName = (string)cookieNames.GetValueObject();
@@ -1306,12 +1306,12 @@ namespace App.Messaging {
 							Logger.Get(this.logFile).LogFormat(2, "[Connection: {0}]\t[Response] {1}, {2} Bytes Transferred", new string[] {
 								this.connectionId,
 								this.connection.GetStatusLine(),
-								this.connection.Lp("BytesTransferred")
+								this.connection.Config("BytesTransferred")
 							});
 						} else {
 							Logger.Get(this.logFile).LogFormat(2, "[Response] {0}, {1} Bytes Transferred", new string[] {
 								this.connection.GetStatusLine(),
-								this.connection.Lp("BytesTransferred")
+								this.connection.Config("BytesTransferred")
 							});
 						}
 						if (this.logVerbosity >= 3) {
@@ -1332,9 +1332,9 @@ namespace App.Messaging {
 								}
 							}
 							if (this.connection.GetAuthScheme() == 5) {
-								_ = log.RCa("\r\nKerberos: ").RCa(this.connection.Lp("KerberosLog")).RCa("\r\n");
+								_ = log.RCa("\r\nKerberos: ").RCa(this.connection.Config("KerberosLog")).RCa("\r\n");
 							}
-							_ = log.RCa(this.Redact(this.connection.Lp("SentHeaders")));
+							_ = log.RCa(this.Redact(this.connection.Config("SentHeaders")));
 							byte[] data = this.connection.GetPostData();
 							if (data != null) {
 								if (this.hideRequestFromLog) {
@@ -1364,7 +1364,7 @@ namespace App.Messaging {
 					}
 					if (failed) {
 						if (this.disconnectOnError) {
-							this.connection.VC();
+							this.connection.ResetReply();
 						}
 					}
 				}
@@ -1975,7 +1975,7 @@ namespace App.Messaging {
 								string name = StringHelper.r(line, 0, line.IndexOf(": "));
 								string value = StringHelper.i(line, line.IndexOf(": ") + 2);
 								this.responseHeaders.L(name.ToLower(), value);
-								this.connection.mV(name.ToLower(), value);
+								this.connection.AddReceivedHeader(name.ToLower(), value);
 							} catch (System.Exception) {
 								throw new WrappedException2("There is a problem with the test. Please make sure the ResponseHeaders are specified properly.");
 							}
@@ -2166,7 +2166,7 @@ namespace App.Messaging {
 					if (entry != null) {
 						if (entry.connection != null) {
 							try {
-								entry.connection.t(false);
+								entry.connection.SetConnected(false);
 								entry.connection.Dispose();
 								entry.connection = null;
 							} catch (System.Exception) {

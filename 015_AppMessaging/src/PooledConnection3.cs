@@ -16,8 +16,8 @@ namespace App.Messaging
 			poolTimeout = timeout;
 			if (connectionKey != null && connectionKey.Length > 0)
 			{
-				connection.Lp("KeepAlive=True");
-				connection.Lp("PreserveConnection=true");
+				connection.Config("KeepAlive=True");
+				connection.Config("PreserveConnection=true");
 			}
 		}
 
@@ -65,14 +65,14 @@ namespace App.Messaging
 				transferredBytes = bytes;
 			}
 			connection.SetEventSink(null);
-			connection.Lp("ResetTransferredData");
-			connection.CW();
-			connection.VC();
+			connection.Config("ResetTransferredData");
+			connection.ResetHeaders();
+			connection.ResetReply();
 		}
 
 		public String SendCommand(String command)
 		{
-			return connection.Lp(command);
+			return connection.Config(command);
 		}
 
 		internal void ResetConnection()
@@ -83,16 +83,16 @@ namespace App.Messaging
 		internal void CloseConnection()
 		{
 			Cleanup();
-			connection.t(false);
+			connection.SetConnected(false);
 			connection.Dispose();
 		}
 
 		private void Cleanup()
 		{
 			ResetTransfer(0L);
-			connection.Vn();
-			connection.VC();
-			connection.CW();
+			connection.Reset();
+			connection.ResetReply();
+			connection.ResetHeaders();
 		}
 
 		private void ConfigureHost(String url)

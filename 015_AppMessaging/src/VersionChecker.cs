@@ -330,7 +330,7 @@ namespace App.Messaging
                 // server is named; otherwise all proxy options are skipped.
                 if (!StringUtil.EqualsIgnoreCase(current.ProxyAutoDetect, "true") && !StringUtil.IsNullOrEmpty(current.ProxyServer))
                 {
-                    request.g(current.ProxyServer, current.ProxyPort);
+                    request.SetProxy(current.ProxyServer, current.ProxyPort);
                     if (!StringUtil.IsNullOrEmpty(current.ProxyAuthScheme))
                     {
                         // Scheme names map to fixed codes 0 to 5. An unrecognised name sets
@@ -395,14 +395,14 @@ namespace App.Messaging
 
                     if (!StringUtil.IsNullOrEmpty(current.ProxyExceptions))
                     {
-                        request.Lp("ProxyExceptionsList=" + current.ProxyExceptions);
+                        request.Config("ProxyExceptionsList=" + current.ProxyExceptions);
                     }
 
                 }
 
                 if (!StringUtil.IsNullOrEmpty(current.FirewallServer))
                 {
-                    request.ID();
+                    request.ResetFirewall();
                     request.SetFirewallServer(current.FirewallServer);
                     request.SetFirewallPort(current.FirewallPort);
                     if (!StringUtil.IsNullOrEmpty(current.FirewallUser))
