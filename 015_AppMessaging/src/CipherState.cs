@@ -66,7 +66,7 @@ namespace App.Messaging
 		/// <summary>The IV the AEAD nonces are made from.</summary>
 		public byte[] M()
 		{
-			return c.AB();
+			return c.GetSalt();
 		}
 
 		/// <summary>Whether records are checked (MAC and tag).</summary>

@@ -6,10 +6,10 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// A TLS cipher suite: the table of the suites this stack speaks (by IANA id and name), the
-	/// choice of suites to offer (r) and to accept (e), the TLS 1.3 key schedule (HKDF: Q, x, k)
+	/// choice of suites to offer (GetOfferedSuiteIds) and to accept (ChooseServerSuite), the TLS 1.3 key schedule (HKDF: HkdfExtract, DeriveSecret, HkdfExpandLabel)
 	/// and, per connection direction, the record protection with the keys set through CipherState
-	/// (B encrypts, H decrypts; AEAD records take their nonce and associated data from p first).
-	/// Key exchange kinds (M): 1 RSA, 2 RSA_EXPORT, 3 DH_DSS, 4 DH_RSA, 5 DHE_DSS, 6 DHE_DSS_EXPORT,
+	/// (Encrypt, Decrypt; AEAD records take their nonce and associated data from SetAeadParameters first).
+	/// Key exchange kinds (GetKeyExchange): 1 RSA, 2 RSA_EXPORT, 3 DH_DSS, 4 DH_RSA, 5 DHE_DSS, 6 DHE_DSS_EXPORT,
 	/// 7 DHE_RSA, 8 DHE_RSA_EXPORT, 9 DH_anon, 10 DH_anon_EXPORT, 11 ECDHE_ECDSA, 12 ECDHE_RSA,
 	/// 13 ECDH_ECDSA, 14 ECDH_RSA, 15 ECDH_anon, 0 for the TLS 1.3 suites.
 	/// </summary>
@@ -23,10 +23,10 @@ namespace App.Messaging
 		private const int ChaCha20Poly1305 = 6;
 
 		/// <summary>The SSL 3.0 MAC pads: pad1 (0x36) and pad2 (0x5C), 48 bytes for MD5, 40 for SHA-1.</summary>
-		public static readonly byte[] dhv = Fill(0x36, 48);
-		public static readonly byte[] dhw = Fill(0x5C, 48);
-		public static readonly byte[] u = Fill(0x36, 40);
-		public static readonly byte[] dhx = Fill(0x5C, 40);
+		public static readonly byte[] Ssl3Pad1Md5 = Fill(0x36, 48);
+		public static readonly byte[] Ssl3Pad2Md5 = Fill(0x5C, 48);
+		public static readonly byte[] Ssl3Pad1Sha1 = Fill(0x36, 40);
+		public static readonly byte[] Ssl3Pad2Sha1 = Fill(0x5C, 40);
 
 		internal static readonly byte[] Tls13Prefix = Encoding.ASCII.GetBytes("tls13 ");
 
@@ -131,7 +131,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>The name of the suite, or its id in hex when it is unknown.</summary>
-		public static string k(int suiteId)
+		public static string GetCipherSuiteName(int suiteId)
 		{
 			CipherStateFactory suite = Find(suiteId);
 			return suite == null ? "UNKNOWN (0x" + suiteId.ToString("X4") + ")" : suite.name;
@@ -173,14 +173,14 @@ namespace App.Messaging
 		/// the order named), up to the highest version; protocol flags 12288 (TLS 1.3 only) keep
 		/// the TLS 1.3 suites alone. Export suites are kept only when weak keys are allowed.
 		/// </summary>
-		public static int[] r(string names, int maxVersion, bool weakKeysAllowed, int protocolFlags)
+		public static int[] GetOfferedSuiteIds(string names, int maxVersion, bool weakKeysAllowed, int protocolFlags)
 		{
 			ObjectList chosen = new ObjectList();
 			if (AllowsAll(names))
 			{
 				foreach (CipherStateFactory suite in Suites)
 				{
-					if (!suite.AT())
+					if (!suite.IsAnonymous())
 					{
 						chosen.k(suite);
 					}
@@ -201,7 +201,7 @@ namespace App.Messaging
 			for (int index = 0; index < chosen.F(); index++)
 			{
 				CipherStateFactory suite = (CipherStateFactory)chosen.i(index);
-				if ((suite.AC() && !weakKeysAllowed) || suite.version > maxVersion || (protocolFlags == 12288 && suite.version < 772))
+				if ((suite.IsExportCipher() && !weakKeysAllowed) || suite.version > maxVersion || (protocolFlags == 12288 && suite.version < 772))
 				{
 					continue;
 				}
@@ -221,7 +221,7 @@ namespace App.Messaging
 		/// EC key), an elliptic curve exchange only when the client named groups, an anonymous one
 		/// only when no client certificate is required. Null when none fits.
 		/// </summary>
-		public static CipherStateFactory e(int[] offered, CertificateHolder localCertificate, ObjectList groups, string names, bool clientAuthRequired, bool weakKeysAllowed, bool tls13)
+		public static CipherStateFactory ChooseServerSuite(int[] offered, CertificateHolder localCertificate, ObjectList groups, string names, bool clientAuthRequired, bool weakKeysAllowed, bool tls13)
 		{
 			int keyType = localCertificate == null ? 0 : localCertificate.GetKeyType();
 			bool hasGroups = groups != null && groups.F() > 0;
@@ -240,11 +240,11 @@ namespace App.Messaging
 					}
 					continue;
 				}
-				if ((suite.AC() && !weakKeysAllowed) || (suite.AU() && !hasGroups))
+				if ((suite.IsExportCipher() && !weakKeysAllowed) || (suite.IsEcKeyExchange() && !hasGroups))
 				{
 					continue;
 				}
-				if (suite.AT())
+				if (suite.IsAnonymous())
 				{
 					if (!clientAuthRequired)
 					{
@@ -253,7 +253,7 @@ namespace App.Messaging
 					continue;
 				}
 				int kx = suite.keyExchange;
-				if ((keyType == 1 && suite.AP()) || (keyType == 2 && (kx == 3 || kx == 5 || kx == 6)) || (keyType == 3 && kx == 11))
+				if ((keyType == 1 && suite.IsRsaAuthenticated()) || (keyType == 2 && (kx == 3 || kx == 5 || kx == 6)) || (keyType == 3 && kx == 11))
 				{
 					return suite;
 				}
@@ -262,22 +262,22 @@ namespace App.Messaging
 		}
 
 		/// <summary>Whether the suite uses an elliptic curve key exchange.</summary>
-		public static bool py(int suiteId)
+		public static bool IsEcSuite(int suiteId)
 		{
 			CipherStateFactory suite = Find(suiteId);
 			if (suite != null)
 			{
-				return suite.AU();
+				return suite.IsEcKeyExchange();
 			}
 			return (suiteId >= 0xC001 && suiteId <= 0xC019) || (suiteId >= 0xC023 && suiteId <= 0xC032);
 		}
 
 		/// <summary>Whether any of the suites uses an elliptic curve key exchange.</summary>
-		public static bool pI(ObjectList suites)
+		public static bool AnyEcSuite(ObjectList suites)
 		{
 			for (int index = 0; index < suites.F(); index++)
 			{
-				if (py((int)suites.i(index)))
+				if (IsEcSuite((int)suites.i(index)))
 				{
 					return true;
 				}
@@ -288,7 +288,7 @@ namespace App.Messaging
 		// ---- the TLS 1.3 key schedule (RFC 8446 7.1) ----
 
 		/// <summary>HKDF-Extract: the HMAC of the input keyed with the salt.</summary>
-		public static byte[] Q(string hashName, byte[] salt, byte[] inputKey)
+		public static byte[] HkdfExtract(string hashName, byte[] salt, byte[] inputKey)
 		{
 			using (HMAC hmac = CreateHmac(hashName, salt ?? AuthenticatorSettings.f))
 			{
@@ -300,7 +300,7 @@ namespace App.Messaging
 		/// HKDF-Expand-Label: length bytes expanded from the secret with the label (after
 		/// "tls13 ", or after the prefix when one is given) and the context.
 		/// </summary>
-		public static byte[] k(string hashName, byte[] secret, byte[] label, byte[] context, int length, byte[] prefix)
+		public static byte[] HkdfExpandLabel(string hashName, byte[] secret, byte[] label, byte[] context, int length, byte[] prefix)
 		{
 			byte[] fullLabel = TlsConstants.ConcatBytes(prefix != null && prefix.Length > 0 ? prefix : Tls13Prefix, label);
 			context = context ?? AuthenticatorSettings.f;
@@ -331,9 +331,9 @@ namespace App.Messaging
 		}
 
 		/// <summary>Derive-Secret: the label expanded over the transcript hash, as long as the hash.</summary>
-		public static byte[] x(string hashName, byte[] secret, byte[] label, byte[] transcriptHash, byte[] prefix)
+		public static byte[] DeriveSecret(string hashName, byte[] secret, byte[] label, byte[] transcriptHash, byte[] prefix)
 		{
-			return k(hashName, secret, label, transcriptHash, HashLength(hashName), prefix);
+			return HkdfExpandLabel(hashName, secret, label, transcriptHash, HashLength(hashName), prefix);
 		}
 
 		private static HMAC CreateHmac(string hashName, byte[] hmacKey)
@@ -379,109 +379,103 @@ namespace App.Messaging
 		// ---- what the suite is ----
 
 		/// <summary>The suite id.</summary>
-		public int AX()
+		public int GetId()
 		{
 			return id;
 		}
 
 		/// <summary>The key exchange kind (see the class summary).</summary>
-		public int M()
+		public int GetKeyExchange()
 		{
 			return keyExchange;
 		}
 
 		/// <summary>The name of the bulk cipher.</summary>
-		public string A()
+		public string GetCipherName()
 		{
 			return cipher == TripleDesCbc ? "3DES" : cipher == ChaCha20Poly1305 ? "CHACHA20" : "AES";
 		}
 
 		/// <summary>The name of the key exchange.</summary>
-		public string O()
+		public string GetKeyExchangeName()
 		{
 			string[] kinds = new string[] { "DHE/ECDHE", "RSA", "RSA_EXPORT", "DH_DSS", "DH_RSA", "DHE_DSS", "DHE_DSS_EXPORT", "DHE_RSA", "DHE_RSA_EXPORT", "DH_anon", "DH_anon_EXPORT", "ECDHE_ECDSA", "ECDHE_RSA", "ECDH_ECDSA", "ECDH_RSA", "ECDH_anon" };
 			return kinds[keyExchange];
 		}
 
 		/// <summary>Whether records are sealed with an AEAD cipher (GCM or ChaCha20-Poly1305).</summary>
-		public bool AR()
+		public bool IsAead()
 		{
 			return cipher == Aes128Gcm || cipher == Aes256Gcm || cipher == ChaCha20Poly1305;
 		}
 
 		/// <summary>Whether the cipher is a stream cipher (no block padding); none of these is.</summary>
-		public bool AW()
+		public bool IsStreamCipher()
 		{
 			return false;
 		}
 
-		/// <summary>Whether it is an export suite.</summary>
-		public bool AC()
+		public bool IsExportCipher()
 		{
 			return keyExchange == 2 || keyExchange == 6 || keyExchange == 8 || keyExchange == 10;
 		}
 
-		public bool IsExportCipher()
-		{
-			return AC();
-		}
-
 		/// <summary>Whether the server authenticates with an RSA key.</summary>
-		public bool AP()
+		public bool IsRsaAuthenticated()
 		{
 			return keyExchange == 1 || keyExchange == 2 || keyExchange == 4 || keyExchange == 7 || keyExchange == 8 || keyExchange == 12 || keyExchange == 14;
 		}
 
 		/// <summary>Whether the key exchange is anonymous.</summary>
-		public bool AT()
+		public bool IsAnonymous()
 		{
 			return keyExchange == 9 || keyExchange == 10 || keyExchange == 15;
 		}
 
 		/// <summary>Whether the key exchange is over an elliptic curve.</summary>
-		public bool AU()
+		public bool IsEcKeyExchange()
 		{
 			return keyExchange >= 11 && keyExchange <= 15;
 		}
 
 		/// <summary>Whether the curve is that of the certificate's key (fixed ECDH).</summary>
-		public bool As()
+		public bool IsFixedEcdh()
 		{
 			return keyExchange == 13 || keyExchange == 14;
 		}
 
 		/// <summary>The key length in bytes.</summary>
-		public int i()
+		public int GetKeyLength()
 		{
 			return cipher == Aes256Cbc || cipher == Aes256Gcm || cipher == ChaCha20Poly1305 ? 32 : cipher == TripleDesCbc ? 24 : 16;
 		}
 
 		/// <summary>The key length of an export suite after expansion; the key length otherwise.</summary>
-		public int s()
+		public int GetExpandedKeyLength()
 		{
-			return i();
+			return GetKeyLength();
 		}
 
 		/// <summary>The IV length: the block size of a CBC cipher, 12 for an AEAD one.</summary>
-		public int H()
+		public int GetIvLength()
 		{
-			return AR() ? 12 : cipher == TripleDesCbc ? 8 : 16;
+			return IsAead() ? 12 : cipher == TripleDesCbc ? 8 : 16;
 		}
 
 		/// <summary>The hash of the record MAC (and of the PRF of an AEAD suite).</summary>
-		public string AG()
+		public string GetMacHash()
 		{
 			return hash;
 		}
 
 		/// <summary>The hash of the TLS 1.3 key schedule.</summary>
-		public string Ai()
+		public string GetKeyScheduleHash()
 		{
 			return hash;
 		}
 
 		/// <summary>The MAC length: the length of the hash.</summary>
-		public int j()
+		public int GetMacLength()
 		{
 			return HashLength(hash);
 		}
@@ -497,45 +491,45 @@ namespace App.Messaging
 		}
 
 		/// <summary>The length of the Finished message's verify data.</summary>
-		public int AH()
+		public int GetVerifyDataLength()
 		{
 			return 12;
 		}
 
 		/// <summary>The AEAD tag length.</summary>
-		public int AA()
+		public int GetTagLength()
 		{
-			return AR() ? 16 : 0;
+			return IsAead() ? 16 : 0;
 		}
 
 		/// <summary>The SSL 3.0 pad1 of the MAC hash.</summary>
-		public byte[] Ae()
+		public byte[] GetPad1()
 		{
-			return hash == "MD5" ? dhv : u;
+			return hash == "MD5" ? Ssl3Pad1Md5 : Ssl3Pad1Sha1;
 		}
 
 		/// <summary>The SSL 3.0 pad2 of the MAC hash.</summary>
-		public byte[] AY()
+		public byte[] GetPad2()
 		{
-			return hash == "MD5" ? dhw : dhx;
+			return hash == "MD5" ? Ssl3Pad2Md5 : Ssl3Pad2Sha1;
 		}
 
 		// ---- the keys of one direction ----
 
 		/// <summary>The encryption key.</summary>
-		public byte[] N()
+		public byte[] GetKey()
 		{
 			return key;
 		}
 
 		/// <summary>The MAC key (the finished key in TLS 1.3).</summary>
-		public byte[] Aj()
+		public byte[] GetMacKey()
 		{
 			return macKey;
 		}
 
 		/// <summary>The implicit part of the AEAD nonce (the whole IV in TLS 1.3).</summary>
-		public byte[] AB()
+		public byte[] GetSalt()
 		{
 			return salt;
 		}
@@ -554,7 +548,7 @@ namespace App.Messaging
 		public void SetKeys(byte[] encryptionKey, byte[] iv)
 		{
 			key = encryptionKey ?? AuthenticatorSettings.f;
-			if (!AR())
+			if (!IsAead())
 			{
 				System.Security.Cryptography.SymmetricAlgorithm algorithm = cipher == TripleDesCbc ? TripleDES.Create() : Aes.Create();
 				algorithm.Mode = CipherMode.CBC;
@@ -565,7 +559,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>The HMAC of the data with the MAC key.</summary>
-		public byte[] j(byte[] data)
+		public byte[] ComputeMac(byte[] data)
 		{
 			using (HMAC hmac = CreateHmac(hash, macKey))
 			{
@@ -574,7 +568,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>The nonce, associated data and (to decrypt) tag of the next AEAD record.</summary>
-		public void p(byte[] recordNonce, byte[] additionalData, byte[] expectedTag)
+		public void SetAeadParameters(byte[] recordNonce, byte[] additionalData, byte[] expectedTag)
 		{
 			nonce = recordNonce;
 			associatedData = additionalData;
@@ -582,9 +576,9 @@ namespace App.Messaging
 		}
 
 		/// <summary>Encrypts a record: an AEAD one gives the ciphertext and the tag after it.</summary>
-		public byte[] B(byte[] data)
+		public byte[] Encrypt(byte[] data)
 		{
-			if (!AR())
+			if (!IsAead())
 			{
 				return Transform(encryptor, data);
 			}
@@ -608,10 +602,10 @@ namespace App.Messaging
 			return TlsConstants.ConcatBytes(sealedData, computedTag);
 		}
 
-		/// <summary>Decrypts a record; an AEAD one is checked against the tag given to p.</summary>
-		public byte[] H(byte[] data)
+		/// <summary>Decrypts a record; an AEAD one is checked against the tag given to SetAeadParameters.</summary>
+		public byte[] Decrypt(byte[] data)
 		{
-			if (!AR())
+			if (!IsAead())
 			{
 				return Transform(decryptor, data);
 			}

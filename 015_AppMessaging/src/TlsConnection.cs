@@ -589,7 +589,7 @@ namespace App.Messaging
             }
             int length = record.ReadInt16Next();
             PacketBuffer plain = new PacketBuffer();
-            int blockSize = this.activeContext.ServerCipherState.c.H();
+            int blockSize = this.activeContext.ServerCipherState.c.GetIvLength();
             byte[] payload = record.ReadExactBytes(length);
             if (this.isTls13)
             {
@@ -606,7 +606,7 @@ namespace App.Messaging
                 this.TraceBytes("AEAD plainTextWithPadding", padded);
             }
             PacketBuffer output = this.CreateRecordHeader(contentType, version);
-            if (this.activeContext.ServerCipherState.c.AR())
+            if (this.activeContext.ServerCipherState.c.IsAead())
             {
                 PacketBuffer nonce = new PacketBuffer();
                 PacketBuffer additionalData = new PacketBuffer();
@@ -617,7 +617,7 @@ namespace App.Messaging
                     nonce.WriteBytes(this.ApplySequenceNumber(iv, sequence));
                     additionalData.AppendByte(contentType);
                     additionalData.AppendInt16(version);
-                    additionalData.AppendUInt16(payload.Length + this.activeContext.ServerCipherState.c.AA());
+                    additionalData.AppendUInt16(payload.Length + this.activeContext.ServerCipherState.c.GetTagLength());
                 }
                 else
                 {
@@ -628,14 +628,14 @@ namespace App.Messaging
                     additionalData.AppendInt16(version);
                     additionalData.AppendUInt16(length);
                 }
-                this.activeContext.ServerCipherState.c.p(nonce.ToArray(), additionalData.ToArray(), null);
+                this.activeContext.ServerCipherState.c.SetAeadParameters(nonce.ToArray(), additionalData.ToArray(), null);
                 if (this.debugTrace)
                 {
                     this.TraceBytes("AEAD encrypt Nonce", nonce.ToArray());
                     this.TraceBytes("AEAD encrypt additional_data", additionalData.ToArray());
-                    this.TraceBytes("AEAD encrypt Key", this.activeContext.ServerCipherState.c.N());
+                    this.TraceBytes("AEAD encrypt Key", this.activeContext.ServerCipherState.c.GetKey());
                 }
-                byte[] encrypted = this.activeContext.ServerCipherState.c.B(payload);
+                byte[] encrypted = this.activeContext.ServerCipherState.c.Encrypt(payload);
                 this.TraceBytes("AEAD encrypted data+tag", encrypted);
                 if (this.isTls13)
                 {
@@ -652,7 +652,7 @@ namespace App.Messaging
             }
             else
             {
-                if (!this.activeContext.ServerCipherState.c.AW())
+                if (!this.activeContext.ServerCipherState.c.IsStreamCipher())
                 {
                     if (this.activeContext.IsTls11OrLater())
                     {
@@ -663,7 +663,7 @@ namespace App.Messaging
                 plain.WriteBytes(payload);
                 long sequenceNumber = this.activeContext.ServerCipherState.y();
                 this.AppendMac(payload, plain, sequenceNumber, contentType);
-                if (!this.activeContext.ServerCipherState.c.AW())
+                if (!this.activeContext.ServerCipherState.c.IsStreamCipher())
                 {
                     int plainLength = plain.GetValidLength();
                     int padding = blockSize - (plainLength + 1) % blockSize;
@@ -679,7 +679,7 @@ namespace App.Messaging
                 }
                 byte[] plainBytes = plain.ToArray();
                 this.TraceBytes("Plain", plainBytes);
-                byte[] encryptedBytes = this.activeContext.ServerCipherState.c.B(plainBytes);
+                byte[] encryptedBytes = this.activeContext.ServerCipherState.c.Encrypt(plainBytes);
                 this.TraceBytes("Encrypted", encryptedBytes);
                 output.AppendUInt16(encryptedBytes.Length);
                 output.WriteBytes(encryptedBytes);
@@ -1034,7 +1034,7 @@ namespace App.Messaging
             byte contentType = record.ReadByte();
             short version = record.ReadInt16Next();
             int length = record.ReadInt16Next();
-            if (this.activeContext.ClientCipherState.c.AR())
+            if (this.activeContext.ClientCipherState.c.IsAead())
             {
                 PacketBuffer nonce = new PacketBuffer();
                 PacketBuffer additionalData = new PacketBuffer();
@@ -1042,7 +1042,7 @@ namespace App.Messaging
                 byte[] tag = AuthenticatorSettings.f;
                 if (this.isTls13)
                 {
-                    if (length <= this.activeContext.ClientCipherState.c.AA())
+                    if (length <= this.activeContext.ClientCipherState.c.GetTagLength())
                     {
                         this.SendAlert(2, 50);
                         throw new CodedException(286, "AEAD encrypted packet is too short.");
@@ -1050,43 +1050,43 @@ namespace App.Messaging
                     byte[] iv = this.activeContext.ClientCipherState.M();
                     long sequence = this.activeContext.ClientCipherState.y();
                     nonce.WriteBytes(this.ApplySequenceNumber(iv, sequence));
-                    encrypted = record.ReadExactBytes(record.Remaining() - this.activeContext.ClientCipherState.c.AA());
-                    tag = record.ReadExactBytes(this.activeContext.ClientCipherState.c.AA());
+                    encrypted = record.ReadExactBytes(record.Remaining() - this.activeContext.ClientCipherState.c.GetTagLength());
+                    tag = record.ReadExactBytes(this.activeContext.ClientCipherState.c.GetTagLength());
                     additionalData.AppendByte(contentType);
                     additionalData.AppendInt16(version);
                     additionalData.AppendUInt16(length);
                 }
                 else
                 {
-                    if (length < 8 + this.activeContext.ClientCipherState.c.AA())
+                    if (length < 8 + this.activeContext.ClientCipherState.c.GetTagLength())
                     {
                         this.SendAlert(2, 50);
                         throw new CodedException(286, "AEAD encrypted packet is too short.");
                     }
                     long sequence = this.activeContext.ClientCipherState.y();
                     byte[] explicitNonce = record.ReadExactBytes(8);
-                    int dataLength = length - 8 - this.activeContext.ClientCipherState.c.AA();
-                    nonce.WriteBytes(this.activeContext.ClientCipherState.c.AB());
+                    int dataLength = length - 8 - this.activeContext.ClientCipherState.c.GetTagLength();
+                    nonce.WriteBytes(this.activeContext.ClientCipherState.c.GetSalt());
                     nonce.WriteBytes(explicitNonce);
                     additionalData.AppendInt64(sequence);
                     additionalData.AppendByte(contentType);
                     additionalData.AppendInt16(version);
                     additionalData.AppendUInt16(dataLength);
                     encrypted = record.ReadExactBytes(dataLength);
-                    tag = record.ReadExactBytes(this.activeContext.ClientCipherState.c.AA());
+                    tag = record.ReadExactBytes(this.activeContext.ClientCipherState.c.GetTagLength());
                 }
                 try
                 {
-                    this.activeContext.ClientCipherState.c.p(nonce.ToArray(), additionalData.ToArray(), tag);
+                    this.activeContext.ClientCipherState.c.SetAeadParameters(nonce.ToArray(), additionalData.ToArray(), tag);
                     if (this.debugTrace)
                     {
                         this.TraceBytes("AEAD decrypt Nonce", nonce.ToArray());
                         this.TraceBytes("AEAD decrypt additional_data", additionalData.ToArray());
                         this.TraceBytes("AEAD decrypt tag", tag);
-                        this.TraceBytes("AEAD encrypt Key", this.activeContext.ClientCipherState.c.N());
+                        this.TraceBytes("AEAD encrypt Key", this.activeContext.ClientCipherState.c.GetKey());
                         this.TraceBytes("AEAD encrypted data", encrypted);
                     }
-                    byte[] plain = this.activeContext.ClientCipherState.c.H(encrypted);
+                    byte[] plain = this.activeContext.ClientCipherState.c.Decrypt(encrypted);
                     this.TraceBytes("PlainText from Decrypted", plain);
                     if (this.isTls13)
                     {
@@ -1132,12 +1132,12 @@ namespace App.Messaging
                 output.AppendInt16(version);
                 byte[] encryptedData = record.ReadExactBytes(length);
                 this.TraceBytes("Encrypted data", encryptedData);
-                byte[] decrypted = this.activeContext.ClientCipherState.c.H(encryptedData);
+                byte[] decrypted = this.activeContext.ClientCipherState.c.Decrypt(encryptedData);
                 this.TraceBytes("Decrypted data", decrypted);
                 int decryptedLength = decrypted.Length;
                 int padding = 0;
                 int start = 0;
-                if (!this.activeContext.ClientCipherState.c.AW())
+                if (!this.activeContext.ClientCipherState.c.IsStreamCipher())
                 {
                     padding = (int)decrypted[decryptedLength - 1];
                     if (padding < 0 || padding >= decryptedLength)
@@ -1147,14 +1147,14 @@ namespace App.Messaging
                     }
                     if (this.activeContext.IsTls11OrLater())
                     {
-                        start += this.activeContext.ClientCipherState.c.H();
+                        start += this.activeContext.ClientCipherState.c.GetIvLength();
                     }
                 }
-                int macLength = this.activeContext.ClientCipherState.c.j();
-                int dataEnd = decryptedLength - macLength - (this.activeContext.ClientCipherState.c.AW() ? 0 : (padding + 1));
+                int macLength = this.activeContext.ClientCipherState.c.GetMacLength();
+                int dataEnd = decryptedLength - macLength - (this.activeContext.ClientCipherState.c.IsStreamCipher() ? 0 : (padding + 1));
                 long seqNo = this.activeContext.ClientCipherState.y();
                 byte[] mac = this.ComputeMac(this.activeContext.ClientCipherState, decrypted, start, dataEnd - start, seqNo, contentType);
-                if (!this.activeContext.ClientCipherState.c.AW() && this.activeContext.IsTls10OrLater())
+                if (!this.activeContext.ClientCipherState.c.IsStreamCipher() && this.activeContext.IsTls10OrLater())
                 {
                     for (int k = decryptedLength - 2; k > decryptedLength - 1 - padding; k--)
                     {
@@ -1504,19 +1504,19 @@ namespace App.Messaging
             byte[] transcriptHash = this.activeContext.DigestPrf(messages);
             this.TraceBytes("h4", transcriptHash);
             CipherStateFactory cipher = this.activeContext.GetCipherState(client);
-            byte[] clientSecret = CipherStateFactory.x(cipher.Ai(), this.activeContext.SessionHash, TlsConstants.ClientAppTrafficLabel, transcriptHash, TlsConstants.EmptyLabel);
+            byte[] clientSecret = CipherStateFactory.DeriveSecret(cipher.GetKeyScheduleHash(), this.activeContext.SessionHash, TlsConstants.ClientAppTrafficLabel, transcriptHash, TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ClientTrafficSecret", clientSecret);
-            byte[] serverSecret = CipherStateFactory.x(cipher.Ai(), this.activeContext.SessionHash, TlsConstants.ServerAppTrafficLabel, transcriptHash, TlsConstants.EmptyLabel);
+            byte[] serverSecret = CipherStateFactory.DeriveSecret(cipher.GetKeyScheduleHash(), this.activeContext.SessionHash, TlsConstants.ServerAppTrafficLabel, transcriptHash, TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ServerTrafficSecret", serverSecret);
-            this.activeContext.ServerWriteMac = CipherStateFactory.x(cipher.Ai(), this.activeContext.SessionHash, TlsConstants.ExporterMasterLabel, transcriptHash, TlsConstants.EmptyLabel);
+            this.activeContext.ServerWriteMac = CipherStateFactory.DeriveSecret(cipher.GetKeyScheduleHash(), this.activeContext.SessionHash, TlsConstants.ExporterMasterLabel, transcriptHash, TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ExportSecret", this.activeContext.ServerWriteMac);
-            this.activeContext.ClientWriteIv = CipherStateFactory.k(cipher.Ai(), clientSecret, StringUtil2.kL("key"), AuthenticatorSettings.f, cipher.i(), TlsConstants.EmptyLabel);
+            this.activeContext.ClientWriteIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.kL("key"), AuthenticatorSettings.f, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ClientTrafficKey", this.activeContext.ClientWriteIv);
-            this.activeContext.ServerWriteIv = CipherStateFactory.k(cipher.Ai(), clientSecret, StringUtil2.kL("iv"), AuthenticatorSettings.f, cipher.H(), TlsConstants.EmptyLabel);
+            this.activeContext.ServerWriteIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.kL("iv"), AuthenticatorSettings.f, cipher.GetIvLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ClientTrafficIV", this.activeContext.ServerWriteIv);
-            this.activeContext.PreMasterSecret = CipherStateFactory.k(cipher.Ai(), serverSecret, StringUtil2.kL("key"), AuthenticatorSettings.f, cipher.i(), TlsConstants.EmptyLabel);
+            this.activeContext.PreMasterSecret = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.kL("key"), AuthenticatorSettings.f, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ServerTrafficKey", this.activeContext.PreMasterSecret);
-            this.activeContext.MasterSecret = CipherStateFactory.k(cipher.Ai(), serverSecret, StringUtil2.kL("iv"), AuthenticatorSettings.f, cipher.H(), TlsConstants.EmptyLabel);
+            this.activeContext.MasterSecret = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.kL("iv"), AuthenticatorSettings.f, cipher.GetIvLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ServerTrafficIV", this.activeContext.MasterSecret);
         }
 
@@ -1768,7 +1768,7 @@ namespace App.Messaging
             {
                 this.Fail(40, "Cannot find a matching signature scheme.");
             }
-            CipherStateFactory cipher = CipherStateFactory.e(suites, this.localCertificate, this.isTls13 ? tls13Groups : ecdheGroups, this.cipherSuiteNames, this.clientAuthRequired, this.weakKeysAllowed, this.isTls13);
+            CipherStateFactory cipher = CipherStateFactory.ChooseServerSuite(suites, this.localCertificate, this.isTls13 ? tls13Groups : ecdheGroups, this.cipherSuiteNames, this.clientAuthRequired, this.weakKeysAllowed, this.isTls13);
             if (cipher == null)
             {
                 this.SendAlert(2, 40);
@@ -1828,7 +1828,7 @@ namespace App.Messaging
                         this.handshakeMessages.WriteBytes(new byte[2]);
                         this.handshakeMessages.WriteByteValue(messageHash.Length);
                         this.handshakeMessages.WriteBytes(messageHash);
-                        this.SendHelloRetryRequest(this.handshakeContext, cipher.AX(), (int)tls13Groups.s(0));
+                        this.SendHelloRetryRequest(this.handshakeContext, cipher.GetId(), (int)tls13Groups.s(0));
                         return;
                     }
                     this.Fail(50, "Invalid key share for DHE group.");
@@ -1850,10 +1850,10 @@ namespace App.Messaging
                 this.TraceBytes("selectedKeyShare", selectedKeyShare);
                 this.handshakeContext.SecurityParameters.SetRemoteValueBytes(selectedKeyShare);
             }
-            else if (cipher.AU())
+            else if (cipher.IsEcKeyExchange())
             {
                 int curve;
-                if (cipher.As())
+                if (cipher.IsFixedEcdh())
                 {
                     curve = EcdhKeyExchange.ToWireCurveId(((DsaPublicKey)KeyCodec.j(this.localCertificate)).o);
                 }
@@ -1982,7 +1982,7 @@ namespace App.Messaging
                 suites[i] = input.ReadInt24Next();
             }
             this.Log(TlsConnection.DescribeCipherSuites(suites));
-            CipherStateFactory cipher = CipherStateFactory.e(suites, this.localCertificate, null, this.cipherSuiteNames, this.clientAuthRequired, this.weakKeysAllowed, false);
+            CipherStateFactory cipher = CipherStateFactory.ChooseServerSuite(suites, this.localCertificate, null, this.cipherSuiteNames, this.clientAuthRequired, this.weakKeysAllowed, false);
             if (cipher == null)
             {
                 this.SendAlert(2, 40);
@@ -2064,12 +2064,12 @@ namespace App.Messaging
             this.BeginBufferedOutput();
             try
             {
-                if (this.localCertificate != null && !this.handshakeContext.ClientCipherState.c.AT())
+                if (this.localCertificate != null && !this.handshakeContext.ClientCipherState.c.IsAnonymous())
                 {
                     this.SendCertificate();
                 }
                 this.SendServerKeyExchange();
-                if (this.clientAuthRequired && !this.handshakeContext.ClientCipherState.c.AT())
+                if (this.clientAuthRequired && !this.handshakeContext.ClientCipherState.c.IsAnonymous())
                 {
                     this.SendCertificateRequest();
                 }
@@ -2089,20 +2089,20 @@ namespace App.Messaging
             this.TraceBytes("dhSecret", sharedSecret);
             this.handshakeContext.SelectPrfVersion();
             CipherStateFactory cipher = this.handshakeContext.ClientCipherState.c;
-            byte[] zeros = new byte[cipher.j()];
+            byte[] zeros = new byte[cipher.GetMacLength()];
             if (this.handshakeContext.ClientWriteMac == null)
             {
                 this.handshakeContext.ClientWriteMac = zeros;
             }
             this.TraceBytes("PSK", this.handshakeContext.ClientWriteMac);
-            byte[] earlySecret = CipherStateFactory.Q(cipher.Ai(), this.handshakeContext.ClientWriteMac, zeros);
+            byte[] earlySecret = CipherStateFactory.HkdfExtract(cipher.GetKeyScheduleHash(), this.handshakeContext.ClientWriteMac, zeros);
             this.TraceBytes("Tls13_EarlySecret", earlySecret);
-            byte[] emptyHash = CryptographyHelper.CreateHashAlgorithm(cipher.AG()).ComputeHash(AuthenticatorSettings.f);
+            byte[] emptyHash = CryptographyHelper.CreateHashAlgorithm(cipher.GetMacHash()).ComputeHash(AuthenticatorSettings.f);
             this.TraceBytes("h0", emptyHash);
             byte[] derivedSecret = earlySecret;
-            derivedSecret = CipherStateFactory.x(cipher.Ai(), earlySecret, TlsConstants.DerivedLabel, emptyHash, TlsConstants.EmptyLabel);
+            derivedSecret = CipherStateFactory.DeriveSecret(cipher.GetKeyScheduleHash(), earlySecret, TlsConstants.DerivedLabel, emptyHash, TlsConstants.EmptyLabel);
             this.TraceBytes("preHandshakeSecret", derivedSecret);
-            byte[] handshakeSecret = CipherStateFactory.Q(cipher.Ai(), derivedSecret, sharedSecret);
+            byte[] handshakeSecret = CipherStateFactory.HkdfExtract(cipher.GetKeyScheduleHash(), derivedSecret, sharedSecret);
             this.TraceBytes("Tls13_HandshakeSecret", handshakeSecret);
             if (this.debugTrace)
             {
@@ -2110,26 +2110,26 @@ namespace App.Messaging
             }
             byte[] transcriptHash = this.handshakeContext.DigestPrf(this.handshakeMessages.ToArray());
             this.TraceBytes("h2", transcriptHash);
-            byte[] clientSecret = CipherStateFactory.x(cipher.Ai(), handshakeSecret, TlsConstants.ClientHandshakeTrafficLabel, transcriptHash, TlsConstants.EmptyLabel);
+            byte[] clientSecret = CipherStateFactory.DeriveSecret(cipher.GetKeyScheduleHash(), handshakeSecret, TlsConstants.ClientHandshakeTrafficLabel, transcriptHash, TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ClientHandshakeTrafficSecret", clientSecret);
-            byte[] serverSecret = CipherStateFactory.x(cipher.Ai(), handshakeSecret, TlsConstants.ServerHandshakeTrafficLabel, transcriptHash, TlsConstants.EmptyLabel);
+            byte[] serverSecret = CipherStateFactory.DeriveSecret(cipher.GetKeyScheduleHash(), handshakeSecret, TlsConstants.ServerHandshakeTrafficLabel, transcriptHash, TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ServerHandshakeTrafficSecret", serverSecret);
-            byte[] clientKey = CipherStateFactory.k(cipher.Ai(), clientSecret, StringUtil2.kL("key"), AuthenticatorSettings.f, cipher.i(), TlsConstants.EmptyLabel);
+            byte[] clientKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.kL("key"), AuthenticatorSettings.f, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ClientHandshakeKey", clientKey);
-            byte[] clientIv = CipherStateFactory.k(cipher.Ai(), clientSecret, StringUtil2.kL("iv"), AuthenticatorSettings.f, cipher.H(), TlsConstants.EmptyLabel);
+            byte[] clientIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.kL("iv"), AuthenticatorSettings.f, cipher.GetIvLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ClientHandshakeIV", clientIv);
-            byte[] serverKey = CipherStateFactory.k(cipher.Ai(), serverSecret, StringUtil2.kL("key"), AuthenticatorSettings.f, cipher.i(), TlsConstants.EmptyLabel);
+            byte[] serverKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.kL("key"), AuthenticatorSettings.f, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ServerHandshakeKey", serverKey);
-            byte[] serverIv = CipherStateFactory.k(cipher.Ai(), serverSecret, StringUtil2.kL("iv"), AuthenticatorSettings.f, cipher.H(), TlsConstants.EmptyLabel);
+            byte[] serverIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.kL("iv"), AuthenticatorSettings.f, cipher.GetIvLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ServerHandshakeIV", serverIv);
-            byte[] masterDerived = CipherStateFactory.x(cipher.Ai(), handshakeSecret, TlsConstants.DerivedLabel, emptyHash, TlsConstants.EmptyLabel);
-            this.handshakeContext.SessionHash = CipherStateFactory.Q(cipher.Ai(), masterDerived, zeros);
+            byte[] masterDerived = CipherStateFactory.DeriveSecret(cipher.GetKeyScheduleHash(), handshakeSecret, TlsConstants.DerivedLabel, emptyHash, TlsConstants.EmptyLabel);
+            this.handshakeContext.SessionHash = CipherStateFactory.HkdfExtract(cipher.GetKeyScheduleHash(), masterDerived, zeros);
             this.TraceBytes("MasterSecret", this.handshakeContext.SessionHash);
             this.handshakeContext.ApplyClientKeys(clientKey, clientIv);
             this.handshakeContext.ApplyServerKeys(serverKey, serverIv);
-            byte[] clientFinishedKey = CipherStateFactory.k(cipher.Ai(), clientSecret, TlsConstants.FinishedLabel, AuthenticatorSettings.f, cipher.j(), TlsConstants.EmptyLabel);
+            byte[] clientFinishedKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, TlsConstants.FinishedLabel, AuthenticatorSettings.f, cipher.GetMacLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("client_finished_key", clientFinishedKey);
-            byte[] serverFinishedKey = CipherStateFactory.k(cipher.Ai(), serverSecret, TlsConstants.FinishedLabel, AuthenticatorSettings.f, cipher.j(), TlsConstants.EmptyLabel);
+            byte[] serverFinishedKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, TlsConstants.FinishedLabel, AuthenticatorSettings.f, cipher.GetMacLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("server_finished_key", serverFinishedKey);
             this.handshakeContext.SetVerifyData(clientFinishedKey, serverFinishedKey);
             this.handshakeContext.SetFinishedHashes(clientIv, serverIv);
@@ -2513,7 +2513,7 @@ namespace App.Messaging
                 throw new CodedException(276, "Client did not send any certificates and SSLAuthenticateClients is true");
             }
             this.VerifyPeerCertificate(this.handshakeContext.LocalCertificate, certificates);
-            if (this.handshakeContext.ClientCipherState.c.M() == 13 || this.handshakeContext.ClientCipherState.c.M() == 14)
+            if (this.handshakeContext.ClientCipherState.c.GetKeyExchange() == 13 || this.handshakeContext.ClientCipherState.c.GetKeyExchange() == 14)
             {
                 KeyAgreement agreement = KeyAgreement.CreateStandardAgreement();
                 EcdhKeyExchange ecdh = (EcdhKeyExchange)agreement;
@@ -2590,7 +2590,7 @@ namespace App.Messaging
             {
                 this.UnexpectedMessage("ServerKeyExchange");
             }
-            switch (this.handshakeContext.ClientCipherState.c.M())
+            switch (this.handshakeContext.ClientCipherState.c.GetKeyExchange())
             {
                 case 1:
                 case 2:
@@ -2709,9 +2709,9 @@ namespace App.Messaging
             ecdh.SetRemoteValueBytes(publicPoint);
             int paramsLength = input.GetReadOffset() - start;
             byte[] parameters = input.ReadBytesAt(start, paramsLength);
-            if (!this.handshakeContext.ClientCipherState.c.AT())
+            if (!this.handshakeContext.ClientCipherState.c.IsAnonymous())
             {
-                string algorithm = this.handshakeContext.ClientCipherState.c.AP() ? "MD5SHA1" : "SHA1";
+                string algorithm = this.handshakeContext.ClientCipherState.c.IsRsaAuthenticated() ? "MD5SHA1" : "SHA1";
                 if (this.handshakeContext.IsTls12())
                 {
                     int hash = (int)input.ReadByte();
@@ -2760,13 +2760,13 @@ namespace App.Messaging
             }
             int paramsLength = input.GetReadOffset() - start;
             byte[] parameters = input.ReadBytesAt(start, paramsLength);
-            if (!this.handshakeContext.ClientCipherState.c.AT())
+            if (!this.handshakeContext.ClientCipherState.c.IsAnonymous())
             {
-                string algorithm = this.handshakeContext.ClientCipherState.c.AP() ? "MD5SHA1" : "SHA1";
+                string algorithm = this.handshakeContext.ClientCipherState.c.IsRsaAuthenticated() ? "MD5SHA1" : "SHA1";
                 if (this.handshakeContext.IsTls12())
                 {
                     short signatureAlgorithm = input.ReadInt16Next();
-                    if (this.handshakeContext.ClientCipherState.c.AP())
+                    if (this.handshakeContext.ClientCipherState.c.IsRsaAuthenticated())
                     {
                         algorithm = "SHA256";
                         if (this.handshakeContext.CipherSuite == 2)
@@ -2800,11 +2800,11 @@ namespace App.Messaging
             parameters.Exponent = input.ReadExactBytes((int)input.ReadInt16Next());
             int end = input.GetReadOffset();
             byte[] signedParams = input.ReadBytesAt(start, end - start);
-            string algorithm = this.handshakeContext.ClientCipherState.c.AP() ? "MD5SHA1" : "SHA1";
+            string algorithm = this.handshakeContext.ClientCipherState.c.IsRsaAuthenticated() ? "MD5SHA1" : "SHA1";
             if (this.handshakeContext.IsTls12())
             {
                 short signatureAlgorithm = input.ReadInt16Next();
-                if (this.handshakeContext.ClientCipherState.c.AP())
+                if (this.handshakeContext.ClientCipherState.c.IsRsaAuthenticated())
                 {
                     algorithm = "SHA256";
                     if (this.handshakeContext.CipherSuite == 2)
@@ -2880,7 +2880,7 @@ namespace App.Messaging
             {
                 this.UnexpectedMessage("ClientKeyExchange");
             }
-            switch (this.handshakeContext.ClientCipherState.c.M())
+            switch (this.handshakeContext.ClientCipherState.c.GetKeyExchange())
             {
                 case 1:
                 case 2:
@@ -2958,7 +2958,7 @@ namespace App.Messaging
                 }
                 throw new CodedException(278, "Certificates with Fixed Elliptic Curve Diffie-Hellman keys not supported at this time");
             }
-            if (this.handshakeContext.ClientCipherState.c.M() == 14 || this.handshakeContext.ClientCipherState.c.M() == 13)
+            if (this.handshakeContext.ClientCipherState.c.GetKeyExchange() == 14 || this.handshakeContext.ClientCipherState.c.GetKeyExchange() == 13)
             {
                 DsaPublicKey key = (DsaPublicKey)KeyCodec.j(this.localCertificate);
                 ((EcdhKeyExchange)this.handshakeContext.SecurityParameters).SetKeyPair(key);
@@ -2995,14 +2995,14 @@ namespace App.Messaging
             {
                 text,
                 " Cipher: ",
-                cipher.A(),
+                cipher.GetCipherName(),
                 " Cipher strength: ",
-                cipher.i() * 8
+                cipher.GetKeyLength() * 8
             });
-            if (!cipher.AR())
+            if (!cipher.IsAead())
             {
-                text = text + " Hash: " + cipher.AG();
-                text = text + " Hash Strength: " + StringUtil2.pf(cipher.j(), 4);
+                text = text + " Hash: " + cipher.GetMacHash();
+                text = text + " Hash Strength: " + StringUtil2.pf(cipher.GetMacLength(), 4);
             }
             if (this.isTls13)
             {
@@ -3010,7 +3010,7 @@ namespace App.Messaging
             }
             else
             {
-                text = text + " Key exchange: " + cipher.O();
+                text = text + " Key exchange: " + cipher.GetKeyExchangeName();
             }
             text = string.Concat(new object[]
             {
@@ -3071,7 +3071,7 @@ namespace App.Messaging
             this.handshakeContext.ServerVersion = this.GetHighestVersion();
             message.AppendInt16(this.handshakeContext.ServerVersion);
             this.Log(this.DescribeEnabledVersions());
-            int[] suites = CipherStateFactory.r(this.cipherSuiteNames, (int)this.handshakeContext.ServerVersion, this.weakKeysAllowed, this.protocolVersionFlags);
+            int[] suites = CipherStateFactory.GetOfferedSuiteIds(this.cipherSuiteNames, (int)this.handshakeContext.ServerVersion, this.weakKeysAllowed, this.protocolVersionFlags);
             byte[] sessionId = this.handshakeContext.SessionId;
             if (sessionId == null)
             {
@@ -3137,7 +3137,7 @@ namespace App.Messaging
             {
                 maxVersion = 772;
             }
-            int[] suites = CipherStateFactory.r(suiteNames, maxVersion, this.weakKeysAllowed, this.protocolVersionFlags);
+            int[] suites = CipherStateFactory.GetOfferedSuiteIds(suiteNames, maxVersion, this.weakKeysAllowed, this.protocolVersionFlags);
             message.AppendUInt16(suites.Length * 2);
             this.offeredCipherSuites.Clear();
             for (int i = 0; i < suites.Length; i++)
@@ -3283,7 +3283,7 @@ namespace App.Messaging
             }
             else
             {
-                if (CipherStateFactory.pI(this.offeredCipherSuites))
+                if (CipherStateFactory.AnyEcSuite(this.offeredCipherSuites))
                 {
                     PacketBuffer curves = new PacketBuffer();
                     string[] groupNames = StringUtil2.L(this.namedGroups, ",", true, false);
@@ -3352,7 +3352,7 @@ namespace App.Messaging
             message.WriteBytes(context.ServerRandom);
             message.WriteByteValue(context.SessionId.Length);
             message.WriteBytes(context.SessionId);
-            int cipherSuite = context.ClientCipherState.c.AX();
+            int cipherSuite = context.ClientCipherState.c.GetId();
             message.AppendUInt16(cipherSuite);
             PacketBuffer extensions = new PacketBuffer();
             if (this.isTls13)
@@ -3375,7 +3375,7 @@ namespace App.Messaging
             else
             {
                 message.WriteByteValue(context.ClientCipherState.F());
-                if (CipherStateFactory.py(cipherSuite))
+                if (CipherStateFactory.IsEcSuite(cipherSuite))
                 {
                     PacketBuffer formats = new PacketBuffer();
                     for (int i = 0; i < TlsConnection.ClientCertificateTypes.Length; i++)
@@ -3475,8 +3475,8 @@ namespace App.Messaging
 
         private void ActivateTls13TrafficKeys(TlsContext context)
         {
-            context.ClientCipherState.L(context.ClientCipherState.c.AX());
-            context.ServerCipherState.L(context.ServerCipherState.c.AX());
+            context.ClientCipherState.L(context.ClientCipherState.c.GetId());
+            context.ServerCipherState.L(context.ServerCipherState.c.GetId());
             context.ApplyClientKeys(context.ClientWriteIv, context.ServerWriteIv);
             context.ApplyServerKeys(context.PreMasterSecret, context.MasterSecret);
             context.SetFinishedHashes(context.ServerWriteIv, context.MasterSecret);
@@ -3568,7 +3568,7 @@ namespace App.Messaging
 
         private void SendServerKeyExchange()
         {
-            switch (this.handshakeContext.ClientCipherState.c.M())
+            switch (this.handshakeContext.ClientCipherState.c.GetKeyExchange())
             {
                 case 2:
                     if (this.handshakeContext.IsLargeRsaKey())
@@ -3606,7 +3606,7 @@ namespace App.Messaging
             byte[] serverParams = paramsBuffer.ToArray();
             PacketBuffer message = this.CreateHandshakeMessage(12);
             message.WriteBytes(serverParams);
-            bool isRsa = this.handshakeContext.ClientCipherState.c.AP();
+            bool isRsa = this.handshakeContext.ClientCipherState.c.IsRsaAuthenticated();
             string algorithm = isRsa ? "MD5SHA1" : "SHA1";
             if (this.handshakeContext.IsTls12())
             {
@@ -3633,7 +3633,7 @@ namespace App.Messaging
         private void SendDhServerKeyExchange()
         {
             KeyAgreement agreement = KeyAgreement.CreateSwappedAgreement();
-            agreement.ConfigureGroup(this.handshakeContext.ClientCipherState.c.AC(), this.dhKeySize, false);
+            agreement.ConfigureGroup(this.handshakeContext.ClientCipherState.c.IsExportCipher(), this.dhKeySize, false);
             byte[] prime = TlsContext.StripLeadingZero(agreement.GetModulusBytes());
             byte[] generator = agreement.GetGeneratorBytes();
             byte[] publicValue = TlsContext.StripLeadingZero(agreement.ExportPublicValue());
@@ -3647,9 +3647,9 @@ namespace App.Messaging
             byte[] serverParams = paramsBuffer.ToArray();
             PacketBuffer message = this.CreateHandshakeMessage(12);
             message.WriteBytes(serverParams);
-            if (!this.handshakeContext.ClientCipherState.c.AT())
+            if (!this.handshakeContext.ClientCipherState.c.IsAnonymous())
             {
-                bool isRsa = this.handshakeContext.ClientCipherState.c.AP();
+                bool isRsa = this.handshakeContext.ClientCipherState.c.IsRsaAuthenticated();
                 string algorithm = isRsa ? "MD5SHA1" : "SHA1";
                 if (this.handshakeContext.IsTls12())
                 {
@@ -3688,7 +3688,7 @@ namespace App.Messaging
             byte[] serverParams = paramsBuffer.ToArray();
             PacketBuffer message = this.CreateHandshakeMessage(12);
             message.WriteBytes(serverParams);
-            if (!this.handshakeContext.ClientCipherState.c.AT())
+            if (!this.handshakeContext.ClientCipherState.c.IsAnonymous())
             {
                 string algorithm = "MD5SHA1";
                 if (this.handshakeContext.IsTls12())
@@ -3710,7 +3710,7 @@ namespace App.Messaging
                         algorithm = "sha1";
                     }
                     int signatureType;
-                    if (this.handshakeContext.ClientCipherState.c.M() == 11)
+                    if (this.handshakeContext.ClientCipherState.c.GetKeyExchange() == 11)
                     {
                         signatureType = 3;
                     }
@@ -3731,7 +3731,7 @@ namespace App.Messaging
 
         private void SendClientKeyExchange()
         {
-            int keyExchange = this.handshakeContext.ServerCipherState.c.M();
+            int keyExchange = this.handshakeContext.ServerCipherState.c.GetKeyExchange();
             if (keyExchange == 1 || keyExchange == 2)
             {
                 this.SendRsaClientKeyExchange();
@@ -3860,8 +3860,8 @@ namespace App.Messaging
                 byte[] hash = context.DigestPrf(messages);
                 this.TraceBytes("hash", hash);
                 CipherStateFactory cipher = context.GetCipherState(client);
-                this.TraceBytes("cipher hmac base key", cipher.Aj());
-                return cipher.j(hash);
+                this.TraceBytes("cipher hmac base key", cipher.GetMacKey());
+                return cipher.ComputeMac(hash);
             }
             byte[] digest = context.DigestPrf(messages);
             CipherStateFactory suite = context.ServerCipherState.c;
@@ -3869,7 +3869,7 @@ namespace App.Messaging
             {
                 suite = context.ClientCipherState.c;
             }
-            int verifyLength = suite.AH();
+            int verifyLength = suite.GetVerifyDataLength();
             return context.PrfWithSeed(masterSecret, extra, digest, verifyLength);
         }
 
@@ -3884,8 +3884,8 @@ namespace App.Messaging
                 inner.WriteBytes(extra);
             }
             inner.WriteBytes(masterSecret);
-            byte[] md5Hash = TlsConnection.Ssl3OuterHash(md5, masterSecret, CipherStateFactory.dhw, this.Ssl3InnerHash(md5, inner.ToArray(), CipherStateFactory.dhv));
-            byte[] sha1Hash = TlsConnection.Ssl3OuterHash(sha1, masterSecret, CipherStateFactory.dhx, this.Ssl3InnerHash(sha1, inner.ToArray(), CipherStateFactory.u));
+            byte[] md5Hash = TlsConnection.Ssl3OuterHash(md5, masterSecret, CipherStateFactory.Ssl3Pad2Md5, this.Ssl3InnerHash(md5, inner.ToArray(), CipherStateFactory.Ssl3Pad1Md5));
+            byte[] sha1Hash = TlsConnection.Ssl3OuterHash(sha1, masterSecret, CipherStateFactory.Ssl3Pad2Sha1, this.Ssl3InnerHash(sha1, inner.ToArray(), CipherStateFactory.Ssl3Pad1Sha1));
             return TlsConstants.ConcatBytes(md5Hash, sha1Hash);
         }
 
@@ -3981,13 +3981,13 @@ namespace App.Messaging
             CipherStateFactory cipher = context.ClientCipherState.c;
             byte[] label = context.IsSsl30() ? AuthenticatorSettings.f : TlsConstants.KeyExpansionLabel;
             byte[] seed = TlsConstants.ConcatBytes(context.ServerRandom, context.ClientRandom);
-            if (cipher.AR())
+            if (cipher.IsAead())
             {
-                byte[] aeadKeyBlock = context.PrfWithSeed(masterSecret, label, seed, 2 * (cipher.i() + 4));
+                byte[] aeadKeyBlock = context.PrfWithSeed(masterSecret, label, seed, 2 * (cipher.GetKeyLength() + 4));
                 this.TraceBytes("Key Block", aeadKeyBlock);
                 PacketBuffer aeadBlock = new PacketBuffer(aeadKeyBlock);
-                byte[] clientKey = aeadBlock.ReadExactBytes(cipher.i());
-                byte[] serverKey = aeadBlock.ReadExactBytes(cipher.i());
+                byte[] clientKey = aeadBlock.ReadExactBytes(cipher.GetKeyLength());
+                byte[] serverKey = aeadBlock.ReadExactBytes(cipher.GetKeyLength());
                 byte[] clientSalt = aeadBlock.ReadExactBytes(4);
                 byte[] serverSalt = aeadBlock.ReadExactBytes(4);
                 context.ApplyClientKeys(clientKey, AuthenticatorSettings.f);
@@ -3998,21 +3998,21 @@ namespace App.Messaging
             byte[] keyBlock = context.PrfWithSeed(masterSecret, label, seed, 256);
             this.TraceBytes("Key Block", keyBlock);
             PacketBuffer block = new PacketBuffer(keyBlock);
-            byte[] clientMacKey = block.ReadExactBytes(cipher.j());
+            byte[] clientMacKey = block.ReadExactBytes(cipher.GetMacLength());
             this.TraceBytes("Client MAC Key", clientMacKey);
-            byte[] serverMacKey = block.ReadExactBytes(cipher.j());
+            byte[] serverMacKey = block.ReadExactBytes(cipher.GetMacLength());
             this.TraceBytes("Server MAC Key", serverMacKey);
-            byte[] clientEncryptionKey = block.ReadExactBytes(cipher.i());
-            byte[] serverEncryptionKey = block.ReadExactBytes(cipher.i());
-            if (cipher.AC())
+            byte[] clientEncryptionKey = block.ReadExactBytes(cipher.GetKeyLength());
+            byte[] serverEncryptionKey = block.ReadExactBytes(cipher.GetKeyLength());
+            if (cipher.IsExportCipher())
             {
                 seed = TlsConstants.ConcatBytes(context.ClientRandom, context.ServerRandom);
-                clientEncryptionKey = context.PrfWithSeed(clientEncryptionKey, TlsConstants.ClientWriteKeyLabel, seed, cipher.s());
-                serverEncryptionKey = context.PrfWithSeed(serverEncryptionKey, TlsConstants.ServerWriteKeyLabel, seed, cipher.s());
-                block = new PacketBuffer(context.PrfWithSeed(AuthenticatorSettings.f, TlsConstants.IvBlockLabel, seed, 2 * cipher.H()));
+                clientEncryptionKey = context.PrfWithSeed(clientEncryptionKey, TlsConstants.ClientWriteKeyLabel, seed, cipher.GetExpandedKeyLength());
+                serverEncryptionKey = context.PrfWithSeed(serverEncryptionKey, TlsConstants.ServerWriteKeyLabel, seed, cipher.GetExpandedKeyLength());
+                block = new PacketBuffer(context.PrfWithSeed(AuthenticatorSettings.f, TlsConstants.IvBlockLabel, seed, 2 * cipher.GetIvLength()));
             }
-            byte[] clientIv = block.ReadExactBytes(cipher.H());
-            byte[] serverIv = block.ReadExactBytes(cipher.H());
+            byte[] clientIv = block.ReadExactBytes(cipher.GetIvLength());
+            byte[] serverIv = block.ReadExactBytes(cipher.GetIvLength());
             this.TraceBytes("Client Encryption Key", clientEncryptionKey);
             this.TraceBytes("Server Encryption Key", serverEncryptionKey);
             this.TraceBytes("Client IV", clientIv);
@@ -4205,14 +4205,14 @@ namespace App.Messaging
             macInput.AppendInt16(this.activeContext.ProtocolVersion);
             macInput.AppendUInt16(length);
             macInput.WriteRange(input, inOff, length);
-            return state.c.j(macInput.ToArray());
+            return state.c.ComputeMac(macInput.ToArray());
         }
 
         private byte[] ComputeSsl3Mac(CipherState state, byte[] input, int inOff, int length, long sequenceNumber, byte type)
         {
             CipherStateFactory cipher = state.c;
-            byte[] macKey = cipher.Aj();
-            byte[] pad1 = cipher.Ae();
+            byte[] macKey = cipher.GetMacKey();
+            byte[] pad1 = cipher.GetPad1();
             PacketBuffer macInput = new PacketBuffer(macKey.Length + 8 + 1 + 2 + length + pad1.Length);
             macInput.WriteBytes(macKey);
             macInput.WriteBytes(pad1);
@@ -4220,9 +4220,9 @@ namespace App.Messaging
             macInput.AppendByte(type);
             macInput.AppendUInt16(length);
             macInput.WriteRange(input, inOff, length);
-            string algorithm = cipher.AG();
+            string algorithm = cipher.GetMacHash();
             byte[] innerHash = TlsConnection.HashBytes(algorithm, macInput.ToArray());
-            byte[] outer = TlsConstants.ConcatBytesThree(macKey, cipher.AY(), innerHash);
+            byte[] outer = TlsConstants.ConcatBytesThree(macKey, cipher.GetPad2(), innerHash);
             return TlsConnection.HashBytes(algorithm, outer);
         }
 
@@ -4509,7 +4509,7 @@ namespace App.Messaging
                 {
                     builder.Ka(";\r\n    ");
                 }
-                builder.Ka(CipherStateFactory.k(suites[i]));
+                builder.Ka(CipherStateFactory.GetCipherSuiteName(suites[i]));
             }
             return builder.i();
         }
