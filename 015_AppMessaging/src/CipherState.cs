@@ -1,13 +1,13 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// One direction of a TLS connection's record layer: its cipher suite (c, with the keys) once
+	/// One direction of a TLS connection's record layer: its cipher suite (cipherSuite, with the keys) once
 	/// it is chosen, the compression method, the record sequence number and whether the keys are
-	/// in force (after g()).
+	/// in force (after Activate()).
 	/// </summary>
 	internal sealed class CipherState
 	{
-		public CipherStateFactory c;
+		public CipherStateFactory cipherSuite;
 
 		private int compression;
 
@@ -19,34 +19,34 @@ namespace App.Messaging
 
 		public CipherStateFactory Factory
 		{
-			get { return c; }
+			get { return cipherSuite; }
 		}
 
 		/// <summary>Takes a copy of the suite (without keys).</summary>
-		public void Q(CipherStateFactory suite)
+		public void SetSuite(CipherStateFactory suite)
 		{
-			c = suite == null ? null : suite.Clone();
+			cipherSuite = suite == null ? null : suite.Clone();
 		}
 
 		/// <summary>Takes a fresh copy of the suite with the id.</summary>
-		public void L(int suiteId)
+		public void SetSuiteId(int suiteId)
 		{
-			c = CipherStateFactory.Create(suiteId);
+			cipherSuite = CipherStateFactory.Create(suiteId);
 		}
 
 		/// <summary>The compression method.</summary>
-		public void g(int method)
+		public void SetCompression(int method)
 		{
 			compression = method;
 		}
 
-		public int F()
+		public int GetCompression()
 		{
 			return compression;
 		}
 
 		/// <summary>Puts the keys in force and starts the sequence numbers again at 0.</summary>
-		public void g()
+		public void Activate()
 		{
 			active = true;
 			sequence = 0L;
@@ -58,19 +58,19 @@ namespace App.Messaging
 		}
 
 		/// <summary>The sequence number of the next record (then counts on).</summary>
-		public long y()
+		public long NextSequenceNumber()
 		{
 			return sequence++;
 		}
 
 		/// <summary>The IV the AEAD nonces are made from.</summary>
-		public byte[] M()
+		public byte[] GetIv()
 		{
-			return c.GetSalt();
+			return cipherSuite.GetSalt();
 		}
 
 		/// <summary>Whether records are checked (MAC and tag).</summary>
-		public void r(bool value)
+		public void SetIntegrityChecks(bool value)
 		{
 			integrityChecks = value;
 		}
@@ -82,19 +82,19 @@ namespace App.Messaging
 
 		public void SetKeys(byte[] key, byte[] iv)
 		{
-			c.SetKeys(key, iv);
+			cipherSuite.SetKeys(key, iv);
 		}
 
 		/// <summary>The MAC key (the finished key in TLS 1.3).</summary>
 		public void SetVerifyData(byte[] macKey)
 		{
-			c.SetMacKey(macKey);
+			cipherSuite.SetMacKey(macKey);
 		}
 
 		/// <summary>The implicit AEAD nonce (the IV in TLS 1.3).</summary>
 		public void SetFinishedHash(byte[] iv)
 		{
-			c.SetSalt(iv);
+			cipherSuite.SetSalt(iv);
 		}
 	}
 }

@@ -589,7 +589,7 @@ namespace App.Messaging
             }
             int length = record.ReadInt16Next();
             PacketBuffer plain = new PacketBuffer();
-            int blockSize = this.activeContext.ServerCipherState.c.GetIvLength();
+            int blockSize = this.activeContext.ServerCipherState.cipherSuite.GetIvLength();
             byte[] payload = record.ReadExactBytes(length);
             if (this.isTls13)
             {
@@ -606,36 +606,36 @@ namespace App.Messaging
                 this.TraceBytes("AEAD plainTextWithPadding", padded);
             }
             PacketBuffer output = this.CreateRecordHeader(contentType, version);
-            if (this.activeContext.ServerCipherState.c.IsAead())
+            if (this.activeContext.ServerCipherState.cipherSuite.IsAead())
             {
                 PacketBuffer nonce = new PacketBuffer();
                 PacketBuffer additionalData = new PacketBuffer();
-                long sequence = this.activeContext.ServerCipherState.y();
+                long sequence = this.activeContext.ServerCipherState.NextSequenceNumber();
                 if (this.isTls13)
                 {
-                    byte[] iv = this.activeContext.ServerCipherState.M();
+                    byte[] iv = this.activeContext.ServerCipherState.GetIv();
                     nonce.WriteBytes(this.ApplySequenceNumber(iv, sequence));
                     additionalData.AppendByte(contentType);
                     additionalData.AppendInt16(version);
-                    additionalData.AppendUInt16(payload.Length + this.activeContext.ServerCipherState.c.GetTagLength());
+                    additionalData.AppendUInt16(payload.Length + this.activeContext.ServerCipherState.cipherSuite.GetTagLength());
                 }
                 else
                 {
-                    nonce.WriteBytes(this.activeContext.ServerCipherState.M());
+                    nonce.WriteBytes(this.activeContext.ServerCipherState.GetIv());
                     nonce.AppendInt64(sequence);
                     additionalData.AppendInt64(sequence);
                     additionalData.AppendByte(contentType);
                     additionalData.AppendInt16(version);
                     additionalData.AppendUInt16(length);
                 }
-                this.activeContext.ServerCipherState.c.SetAeadParameters(nonce.ToArray(), additionalData.ToArray(), null);
+                this.activeContext.ServerCipherState.cipherSuite.SetAeadParameters(nonce.ToArray(), additionalData.ToArray(), null);
                 if (this.debugTrace)
                 {
                     this.TraceBytes("AEAD encrypt Nonce", nonce.ToArray());
                     this.TraceBytes("AEAD encrypt additional_data", additionalData.ToArray());
-                    this.TraceBytes("AEAD encrypt Key", this.activeContext.ServerCipherState.c.GetKey());
+                    this.TraceBytes("AEAD encrypt Key", this.activeContext.ServerCipherState.cipherSuite.GetKey());
                 }
-                byte[] encrypted = this.activeContext.ServerCipherState.c.Encrypt(payload);
+                byte[] encrypted = this.activeContext.ServerCipherState.cipherSuite.Encrypt(payload);
                 this.TraceBytes("AEAD encrypted data+tag", encrypted);
                 if (this.isTls13)
                 {
@@ -652,7 +652,7 @@ namespace App.Messaging
             }
             else
             {
-                if (!this.activeContext.ServerCipherState.c.IsStreamCipher())
+                if (!this.activeContext.ServerCipherState.cipherSuite.IsStreamCipher())
                 {
                     if (this.activeContext.IsTls11OrLater())
                     {
@@ -661,9 +661,9 @@ namespace App.Messaging
                     }
                 }
                 plain.WriteBytes(payload);
-                long sequenceNumber = this.activeContext.ServerCipherState.y();
+                long sequenceNumber = this.activeContext.ServerCipherState.NextSequenceNumber();
                 this.AppendMac(payload, plain, sequenceNumber, contentType);
-                if (!this.activeContext.ServerCipherState.c.IsStreamCipher())
+                if (!this.activeContext.ServerCipherState.cipherSuite.IsStreamCipher())
                 {
                     int plainLength = plain.GetValidLength();
                     int padding = blockSize - (plainLength + 1) % blockSize;
@@ -679,7 +679,7 @@ namespace App.Messaging
                 }
                 byte[] plainBytes = plain.ToArray();
                 this.TraceBytes("Plain", plainBytes);
-                byte[] encryptedBytes = this.activeContext.ServerCipherState.c.Encrypt(plainBytes);
+                byte[] encryptedBytes = this.activeContext.ServerCipherState.cipherSuite.Encrypt(plainBytes);
                 this.TraceBytes("Encrypted", encryptedBytes);
                 output.AppendUInt16(encryptedBytes.Length);
                 output.WriteBytes(encryptedBytes);
@@ -1034,7 +1034,7 @@ namespace App.Messaging
             byte contentType = record.ReadByte();
             short version = record.ReadInt16Next();
             int length = record.ReadInt16Next();
-            if (this.activeContext.ClientCipherState.c.IsAead())
+            if (this.activeContext.ClientCipherState.cipherSuite.IsAead())
             {
                 PacketBuffer nonce = new PacketBuffer();
                 PacketBuffer additionalData = new PacketBuffer();
@@ -1042,51 +1042,51 @@ namespace App.Messaging
                 byte[] tag = AuthenticatorSettings.f;
                 if (this.isTls13)
                 {
-                    if (length <= this.activeContext.ClientCipherState.c.GetTagLength())
+                    if (length <= this.activeContext.ClientCipherState.cipherSuite.GetTagLength())
                     {
                         this.SendAlert(2, 50);
                         throw new CodedException(286, "AEAD encrypted packet is too short.");
                     }
-                    byte[] iv = this.activeContext.ClientCipherState.M();
-                    long sequence = this.activeContext.ClientCipherState.y();
+                    byte[] iv = this.activeContext.ClientCipherState.GetIv();
+                    long sequence = this.activeContext.ClientCipherState.NextSequenceNumber();
                     nonce.WriteBytes(this.ApplySequenceNumber(iv, sequence));
-                    encrypted = record.ReadExactBytes(record.Remaining() - this.activeContext.ClientCipherState.c.GetTagLength());
-                    tag = record.ReadExactBytes(this.activeContext.ClientCipherState.c.GetTagLength());
+                    encrypted = record.ReadExactBytes(record.Remaining() - this.activeContext.ClientCipherState.cipherSuite.GetTagLength());
+                    tag = record.ReadExactBytes(this.activeContext.ClientCipherState.cipherSuite.GetTagLength());
                     additionalData.AppendByte(contentType);
                     additionalData.AppendInt16(version);
                     additionalData.AppendUInt16(length);
                 }
                 else
                 {
-                    if (length < 8 + this.activeContext.ClientCipherState.c.GetTagLength())
+                    if (length < 8 + this.activeContext.ClientCipherState.cipherSuite.GetTagLength())
                     {
                         this.SendAlert(2, 50);
                         throw new CodedException(286, "AEAD encrypted packet is too short.");
                     }
-                    long sequence = this.activeContext.ClientCipherState.y();
+                    long sequence = this.activeContext.ClientCipherState.NextSequenceNumber();
                     byte[] explicitNonce = record.ReadExactBytes(8);
-                    int dataLength = length - 8 - this.activeContext.ClientCipherState.c.GetTagLength();
-                    nonce.WriteBytes(this.activeContext.ClientCipherState.c.GetSalt());
+                    int dataLength = length - 8 - this.activeContext.ClientCipherState.cipherSuite.GetTagLength();
+                    nonce.WriteBytes(this.activeContext.ClientCipherState.cipherSuite.GetSalt());
                     nonce.WriteBytes(explicitNonce);
                     additionalData.AppendInt64(sequence);
                     additionalData.AppendByte(contentType);
                     additionalData.AppendInt16(version);
                     additionalData.AppendUInt16(dataLength);
                     encrypted = record.ReadExactBytes(dataLength);
-                    tag = record.ReadExactBytes(this.activeContext.ClientCipherState.c.GetTagLength());
+                    tag = record.ReadExactBytes(this.activeContext.ClientCipherState.cipherSuite.GetTagLength());
                 }
                 try
                 {
-                    this.activeContext.ClientCipherState.c.SetAeadParameters(nonce.ToArray(), additionalData.ToArray(), tag);
+                    this.activeContext.ClientCipherState.cipherSuite.SetAeadParameters(nonce.ToArray(), additionalData.ToArray(), tag);
                     if (this.debugTrace)
                     {
                         this.TraceBytes("AEAD decrypt Nonce", nonce.ToArray());
                         this.TraceBytes("AEAD decrypt additional_data", additionalData.ToArray());
                         this.TraceBytes("AEAD decrypt tag", tag);
-                        this.TraceBytes("AEAD encrypt Key", this.activeContext.ClientCipherState.c.GetKey());
+                        this.TraceBytes("AEAD encrypt Key", this.activeContext.ClientCipherState.cipherSuite.GetKey());
                         this.TraceBytes("AEAD encrypted data", encrypted);
                     }
-                    byte[] plain = this.activeContext.ClientCipherState.c.Decrypt(encrypted);
+                    byte[] plain = this.activeContext.ClientCipherState.cipherSuite.Decrypt(encrypted);
                     this.TraceBytes("PlainText from Decrypted", plain);
                     if (this.isTls13)
                     {
@@ -1132,12 +1132,12 @@ namespace App.Messaging
                 output.AppendInt16(version);
                 byte[] encryptedData = record.ReadExactBytes(length);
                 this.TraceBytes("Encrypted data", encryptedData);
-                byte[] decrypted = this.activeContext.ClientCipherState.c.Decrypt(encryptedData);
+                byte[] decrypted = this.activeContext.ClientCipherState.cipherSuite.Decrypt(encryptedData);
                 this.TraceBytes("Decrypted data", decrypted);
                 int decryptedLength = decrypted.Length;
                 int padding = 0;
                 int start = 0;
-                if (!this.activeContext.ClientCipherState.c.IsStreamCipher())
+                if (!this.activeContext.ClientCipherState.cipherSuite.IsStreamCipher())
                 {
                     padding = (int)decrypted[decryptedLength - 1];
                     if (padding < 0 || padding >= decryptedLength)
@@ -1147,14 +1147,14 @@ namespace App.Messaging
                     }
                     if (this.activeContext.IsTls11OrLater())
                     {
-                        start += this.activeContext.ClientCipherState.c.GetIvLength();
+                        start += this.activeContext.ClientCipherState.cipherSuite.GetIvLength();
                     }
                 }
-                int macLength = this.activeContext.ClientCipherState.c.GetMacLength();
-                int dataEnd = decryptedLength - macLength - (this.activeContext.ClientCipherState.c.IsStreamCipher() ? 0 : (padding + 1));
-                long seqNo = this.activeContext.ClientCipherState.y();
+                int macLength = this.activeContext.ClientCipherState.cipherSuite.GetMacLength();
+                int dataEnd = decryptedLength - macLength - (this.activeContext.ClientCipherState.cipherSuite.IsStreamCipher() ? 0 : (padding + 1));
+                long seqNo = this.activeContext.ClientCipherState.NextSequenceNumber();
                 byte[] mac = this.ComputeMac(this.activeContext.ClientCipherState, decrypted, start, dataEnd - start, seqNo, contentType);
-                if (!this.activeContext.ClientCipherState.c.IsStreamCipher() && this.activeContext.IsTls10OrLater())
+                if (!this.activeContext.ClientCipherState.cipherSuite.IsStreamCipher() && this.activeContext.IsTls10OrLater())
                 {
                     for (int k = decryptedLength - 2; k > decryptedLength - 1 - padding; k--)
                     {
@@ -1330,7 +1330,7 @@ namespace App.Messaging
         private void HandleChangeCipherSpec()
         {
             this.activeContext.ClientCipherState = this.handshakeContext.ClientCipherState;
-            this.activeContext.ClientCipherState.g();
+            this.activeContext.ClientCipherState.Activate();
             this.Log("ChangeCipherSpec message received. Switching read context");
             this.activeContext.CopyFrom(this.handshakeContext);
             this.activeContext.SelectPrfVersion();
@@ -1819,8 +1819,8 @@ namespace App.Messaging
                     if (tls13Groups.F() > 0 && !this.handshakeContext.IsResumed)
                     {
                         this.handshakeContext.SessionId = sessionId;
-                        this.handshakeContext.ClientCipherState.Q(cipher);
-                        this.handshakeContext.ClientCipherState.g(compression);
+                        this.handshakeContext.ClientCipherState.SetSuite(cipher);
+                        this.handshakeContext.ClientCipherState.SetCompression(compression);
                         this.handshakeContext.SelectPrfVersion();
                         byte[] messageHash = this.handshakeContext.DigestPrf(this.handshakeMessages.GetBuffer());
                         this.handshakeMessages.Reset();
@@ -1871,10 +1871,10 @@ namespace App.Messaging
                 sessionId = this.GenerateSessionId();
             }
             this.handshakeContext.SessionId = sessionId;
-            this.handshakeContext.ClientCipherState.Q(cipher);
-            this.handshakeContext.ClientCipherState.g(compression);
-            this.handshakeContext.ServerCipherState.Q(cipher);
-            this.handshakeContext.ServerCipherState.g(compression);
+            this.handshakeContext.ClientCipherState.SetSuite(cipher);
+            this.handshakeContext.ClientCipherState.SetCompression(compression);
+            this.handshakeContext.ServerCipherState.SetSuite(cipher);
+            this.handshakeContext.ServerCipherState.SetCompression(compression);
             this.handshakeContext.SelectPrfVersion();
             this.SendServerHandshake(session);
         }
@@ -1946,7 +1946,7 @@ namespace App.Messaging
             message.WriteByteValue(context.SessionId.Length);
             message.WriteBytes(context.SessionId);
             message.AppendUInt16(cipherSuite);
-            message.WriteByteValue(context.ClientCipherState.F());
+            message.WriteByteValue(context.ClientCipherState.GetCompression());
             PacketBuffer extensions = new PacketBuffer();
             extensions.AppendUInt16(51);
             extensions.AppendUInt16(2);
@@ -2011,10 +2011,10 @@ namespace App.Messaging
             }
             this.handshakeContext.SessionId = sessionId;
             this.handshakeContext.ClientRandom = challenge;
-            this.handshakeContext.ClientCipherState.Q(cipher);
-            this.handshakeContext.ServerCipherState.Q(cipher);
-            this.handshakeContext.ClientCipherState.g(0);
-            this.handshakeContext.ServerCipherState.g(0);
+            this.handshakeContext.ClientCipherState.SetSuite(cipher);
+            this.handshakeContext.ServerCipherState.SetSuite(cipher);
+            this.handshakeContext.ClientCipherState.SetCompression(0);
+            this.handshakeContext.ServerCipherState.SetCompression(0);
             this.handshakeContext.SelectPrfVersion();
             this.SendServerHandshake(null);
         }
@@ -2064,12 +2064,12 @@ namespace App.Messaging
             this.BeginBufferedOutput();
             try
             {
-                if (this.localCertificate != null && !this.handshakeContext.ClientCipherState.c.IsAnonymous())
+                if (this.localCertificate != null && !this.handshakeContext.ClientCipherState.cipherSuite.IsAnonymous())
                 {
                     this.SendCertificate();
                 }
                 this.SendServerKeyExchange();
-                if (this.clientAuthRequired && !this.handshakeContext.ClientCipherState.c.IsAnonymous())
+                if (this.clientAuthRequired && !this.handshakeContext.ClientCipherState.cipherSuite.IsAnonymous())
                 {
                     this.SendCertificateRequest();
                 }
@@ -2088,7 +2088,7 @@ namespace App.Messaging
             byte[] sharedSecret = this.handshakeContext.SecurityParameters.GetSharedSecretPadded();
             this.TraceBytes("dhSecret", sharedSecret);
             this.handshakeContext.SelectPrfVersion();
-            CipherStateFactory cipher = this.handshakeContext.ClientCipherState.c;
+            CipherStateFactory cipher = this.handshakeContext.ClientCipherState.cipherSuite;
             byte[] zeros = new byte[cipher.GetMacLength()];
             if (this.handshakeContext.ClientWriteMac == null)
             {
@@ -2133,8 +2133,8 @@ namespace App.Messaging
             this.TraceBytes("server_finished_key", serverFinishedKey);
             this.handshakeContext.SetVerifyData(clientFinishedKey, serverFinishedKey);
             this.handshakeContext.SetFinishedHashes(clientIv, serverIv);
-            this.handshakeContext.ClientCipherState.g();
-            this.handshakeContext.ServerCipherState.g();
+            this.handshakeContext.ClientCipherState.Activate();
+            this.handshakeContext.ServerCipherState.Activate();
             if (this.activeContext == null)
             {
                 this.activeContext = this.handshakeContext;
@@ -2216,12 +2216,12 @@ namespace App.Messaging
                 {
                     this.Fail(47, "Cipher suite invalid.");
                 }
-                this.handshakeContext.ClientCipherState.L(cipherSuite);
-                this.handshakeContext.ServerCipherState.L(cipherSuite);
+                this.handshakeContext.ClientCipherState.SetSuiteId(cipherSuite);
+                this.handshakeContext.ServerCipherState.SetSuiteId(cipherSuite);
                 byte compression = input.ReadByte();
                 length--;
-                this.handshakeContext.ClientCipherState.g((int)compression);
-                this.handshakeContext.ServerCipherState.g((int)compression);
+                this.handshakeContext.ClientCipherState.SetCompression((int)compression);
+                this.handshakeContext.ServerCipherState.SetCompression((int)compression);
                 if (length > 0)
                 {
                     int extensionsLength = input.ReadInt16Next();
@@ -2357,10 +2357,10 @@ namespace App.Messaging
             byte compressionMethod = input.ReadByte();
             length -= 3;
             this.handshakeContext.SessionId = sessionId;
-            this.handshakeContext.ClientCipherState.L(suite);
-            this.handshakeContext.ClientCipherState.g((int)compressionMethod);
-            this.handshakeContext.ServerCipherState.L(suite);
-            this.handshakeContext.ServerCipherState.g((int)compressionMethod);
+            this.handshakeContext.ClientCipherState.SetSuiteId(suite);
+            this.handshakeContext.ClientCipherState.SetCompression((int)compressionMethod);
+            this.handshakeContext.ServerCipherState.SetSuiteId(suite);
+            this.handshakeContext.ServerCipherState.SetCompression((int)compressionMethod);
             this.handshakeContext.SelectPrfVersion();
             if (length > 0)
             {
@@ -2368,7 +2368,7 @@ namespace App.Messaging
                 this.ReadServerHelloExtensions(input, extensionsTotal);
             }
             this.Log(TlsConnection.DescribeSelectedVersion((int)this.handshakeContext.ProtocolVersion));
-            this.Log("Selected " + this.handshakeContext.ClientCipherState.c + " cipher suite");
+            this.Log("Selected " + this.handshakeContext.ClientCipherState.cipherSuite + " cipher suite");
             this.state = 1;
             this.sessionResumed = false;
             if (this.resumableSession != null && sessionId.Length != 0 && this.resumableSession.EqualsEncoded(sessionId))
@@ -2513,7 +2513,7 @@ namespace App.Messaging
                 throw new CodedException(276, "Client did not send any certificates and SSLAuthenticateClients is true");
             }
             this.VerifyPeerCertificate(this.handshakeContext.LocalCertificate, certificates);
-            if (this.handshakeContext.ClientCipherState.c.GetKeyExchange() == 13 || this.handshakeContext.ClientCipherState.c.GetKeyExchange() == 14)
+            if (this.handshakeContext.ClientCipherState.cipherSuite.GetKeyExchange() == 13 || this.handshakeContext.ClientCipherState.cipherSuite.GetKeyExchange() == 14)
             {
                 KeyAgreement agreement = KeyAgreement.CreateStandardAgreement();
                 EcdhKeyExchange ecdh = (EcdhKeyExchange)agreement;
@@ -2590,7 +2590,7 @@ namespace App.Messaging
             {
                 this.UnexpectedMessage("ServerKeyExchange");
             }
-            switch (this.handshakeContext.ClientCipherState.c.GetKeyExchange())
+            switch (this.handshakeContext.ClientCipherState.cipherSuite.GetKeyExchange())
             {
                 case 1:
                 case 2:
@@ -2709,9 +2709,9 @@ namespace App.Messaging
             ecdh.SetRemoteValueBytes(publicPoint);
             int paramsLength = input.GetReadOffset() - start;
             byte[] parameters = input.ReadBytesAt(start, paramsLength);
-            if (!this.handshakeContext.ClientCipherState.c.IsAnonymous())
+            if (!this.handshakeContext.ClientCipherState.cipherSuite.IsAnonymous())
             {
-                string algorithm = this.handshakeContext.ClientCipherState.c.IsRsaAuthenticated() ? "MD5SHA1" : "SHA1";
+                string algorithm = this.handshakeContext.ClientCipherState.cipherSuite.IsRsaAuthenticated() ? "MD5SHA1" : "SHA1";
                 if (this.handshakeContext.IsTls12())
                 {
                     int hash = (int)input.ReadByte();
@@ -2760,13 +2760,13 @@ namespace App.Messaging
             }
             int paramsLength = input.GetReadOffset() - start;
             byte[] parameters = input.ReadBytesAt(start, paramsLength);
-            if (!this.handshakeContext.ClientCipherState.c.IsAnonymous())
+            if (!this.handshakeContext.ClientCipherState.cipherSuite.IsAnonymous())
             {
-                string algorithm = this.handshakeContext.ClientCipherState.c.IsRsaAuthenticated() ? "MD5SHA1" : "SHA1";
+                string algorithm = this.handshakeContext.ClientCipherState.cipherSuite.IsRsaAuthenticated() ? "MD5SHA1" : "SHA1";
                 if (this.handshakeContext.IsTls12())
                 {
                     short signatureAlgorithm = input.ReadInt16Next();
-                    if (this.handshakeContext.ClientCipherState.c.IsRsaAuthenticated())
+                    if (this.handshakeContext.ClientCipherState.cipherSuite.IsRsaAuthenticated())
                     {
                         algorithm = "SHA256";
                         if (this.handshakeContext.CipherSuite == 2)
@@ -2800,11 +2800,11 @@ namespace App.Messaging
             parameters.Exponent = input.ReadExactBytes((int)input.ReadInt16Next());
             int end = input.GetReadOffset();
             byte[] signedParams = input.ReadBytesAt(start, end - start);
-            string algorithm = this.handshakeContext.ClientCipherState.c.IsRsaAuthenticated() ? "MD5SHA1" : "SHA1";
+            string algorithm = this.handshakeContext.ClientCipherState.cipherSuite.IsRsaAuthenticated() ? "MD5SHA1" : "SHA1";
             if (this.handshakeContext.IsTls12())
             {
                 short signatureAlgorithm = input.ReadInt16Next();
-                if (this.handshakeContext.ClientCipherState.c.IsRsaAuthenticated())
+                if (this.handshakeContext.ClientCipherState.cipherSuite.IsRsaAuthenticated())
                 {
                     algorithm = "SHA256";
                     if (this.handshakeContext.CipherSuite == 2)
@@ -2880,7 +2880,7 @@ namespace App.Messaging
             {
                 this.UnexpectedMessage("ClientKeyExchange");
             }
-            switch (this.handshakeContext.ClientCipherState.c.GetKeyExchange())
+            switch (this.handshakeContext.ClientCipherState.cipherSuite.GetKeyExchange())
             {
                 case 1:
                 case 2:
@@ -2958,7 +2958,7 @@ namespace App.Messaging
                 }
                 throw new CodedException(278, "Certificates with Fixed Elliptic Curve Diffie-Hellman keys not supported at this time");
             }
-            if (this.handshakeContext.ClientCipherState.c.GetKeyExchange() == 14 || this.handshakeContext.ClientCipherState.c.GetKeyExchange() == 13)
+            if (this.handshakeContext.ClientCipherState.cipherSuite.GetKeyExchange() == 14 || this.handshakeContext.ClientCipherState.cipherSuite.GetKeyExchange() == 13)
             {
                 DsaPublicKey key = (DsaPublicKey)KeyCodec.j(this.localCertificate);
                 ((EcdhKeyExchange)this.handshakeContext.SecurityParameters).SetKeyPair(key);
@@ -2990,7 +2990,7 @@ namespace App.Messaging
                     text += "TLS1.3";
                     break;
             }
-            CipherStateFactory cipher = this.activeContext.ClientCipherState.c;
+            CipherStateFactory cipher = this.activeContext.ClientCipherState.cipherSuite;
             text = string.Concat(new object[]
             {
                 text,
@@ -3352,12 +3352,12 @@ namespace App.Messaging
             message.WriteBytes(context.ServerRandom);
             message.WriteByteValue(context.SessionId.Length);
             message.WriteBytes(context.SessionId);
-            int cipherSuite = context.ClientCipherState.c.GetId();
+            int cipherSuite = context.ClientCipherState.cipherSuite.GetId();
             message.AppendUInt16(cipherSuite);
             PacketBuffer extensions = new PacketBuffer();
             if (this.isTls13)
             {
-                message.WriteByteValue(context.ClientCipherState.F());
+                message.WriteByteValue(context.ClientCipherState.GetCompression());
                 extensions.AppendUInt16(51);
                 PacketBuffer keyShare = new PacketBuffer();
                 keyShare.AppendUInt16((int)context.SecurityParameters.GetExactSizeBits());
@@ -3374,7 +3374,7 @@ namespace App.Messaging
             }
             else
             {
-                message.WriteByteValue(context.ClientCipherState.F());
+                message.WriteByteValue(context.ClientCipherState.GetCompression());
                 if (CipherStateFactory.IsEcSuite(cipherSuite))
                 {
                     PacketBuffer formats = new PacketBuffer();
@@ -3460,7 +3460,7 @@ namespace App.Messaging
                 this.activeContext = this.handshakeContext;
             }
             this.activeContext.ServerCipherState = this.handshakeContext.ServerCipherState;
-            this.activeContext.ServerCipherState.g();
+            this.activeContext.ServerCipherState.Activate();
             this.Log("ChangeCipherSpec message sent. Switching write context");
         }
 
@@ -3475,13 +3475,13 @@ namespace App.Messaging
 
         private void ActivateTls13TrafficKeys(TlsContext context)
         {
-            context.ClientCipherState.L(context.ClientCipherState.c.GetId());
-            context.ServerCipherState.L(context.ServerCipherState.c.GetId());
+            context.ClientCipherState.SetSuiteId(context.ClientCipherState.cipherSuite.GetId());
+            context.ServerCipherState.SetSuiteId(context.ServerCipherState.cipherSuite.GetId());
             context.ApplyClientKeys(context.ClientWriteIv, context.ServerWriteIv);
             context.ApplyServerKeys(context.PreMasterSecret, context.MasterSecret);
             context.SetFinishedHashes(context.ServerWriteIv, context.MasterSecret);
-            context.ClientCipherState.g();
-            context.ServerCipherState.g();
+            context.ClientCipherState.Activate();
+            context.ServerCipherState.Activate();
         }
 
         private void SendAlert(int level, int description)
@@ -3568,7 +3568,7 @@ namespace App.Messaging
 
         private void SendServerKeyExchange()
         {
-            switch (this.handshakeContext.ClientCipherState.c.GetKeyExchange())
+            switch (this.handshakeContext.ClientCipherState.cipherSuite.GetKeyExchange())
             {
                 case 2:
                     if (this.handshakeContext.IsLargeRsaKey())
@@ -3606,7 +3606,7 @@ namespace App.Messaging
             byte[] serverParams = paramsBuffer.ToArray();
             PacketBuffer message = this.CreateHandshakeMessage(12);
             message.WriteBytes(serverParams);
-            bool isRsa = this.handshakeContext.ClientCipherState.c.IsRsaAuthenticated();
+            bool isRsa = this.handshakeContext.ClientCipherState.cipherSuite.IsRsaAuthenticated();
             string algorithm = isRsa ? "MD5SHA1" : "SHA1";
             if (this.handshakeContext.IsTls12())
             {
@@ -3633,7 +3633,7 @@ namespace App.Messaging
         private void SendDhServerKeyExchange()
         {
             KeyAgreement agreement = KeyAgreement.CreateSwappedAgreement();
-            agreement.ConfigureGroup(this.handshakeContext.ClientCipherState.c.IsExportCipher(), this.dhKeySize, false);
+            agreement.ConfigureGroup(this.handshakeContext.ClientCipherState.cipherSuite.IsExportCipher(), this.dhKeySize, false);
             byte[] prime = TlsContext.StripLeadingZero(agreement.GetModulusBytes());
             byte[] generator = agreement.GetGeneratorBytes();
             byte[] publicValue = TlsContext.StripLeadingZero(agreement.ExportPublicValue());
@@ -3647,9 +3647,9 @@ namespace App.Messaging
             byte[] serverParams = paramsBuffer.ToArray();
             PacketBuffer message = this.CreateHandshakeMessage(12);
             message.WriteBytes(serverParams);
-            if (!this.handshakeContext.ClientCipherState.c.IsAnonymous())
+            if (!this.handshakeContext.ClientCipherState.cipherSuite.IsAnonymous())
             {
-                bool isRsa = this.handshakeContext.ClientCipherState.c.IsRsaAuthenticated();
+                bool isRsa = this.handshakeContext.ClientCipherState.cipherSuite.IsRsaAuthenticated();
                 string algorithm = isRsa ? "MD5SHA1" : "SHA1";
                 if (this.handshakeContext.IsTls12())
                 {
@@ -3688,7 +3688,7 @@ namespace App.Messaging
             byte[] serverParams = paramsBuffer.ToArray();
             PacketBuffer message = this.CreateHandshakeMessage(12);
             message.WriteBytes(serverParams);
-            if (!this.handshakeContext.ClientCipherState.c.IsAnonymous())
+            if (!this.handshakeContext.ClientCipherState.cipherSuite.IsAnonymous())
             {
                 string algorithm = "MD5SHA1";
                 if (this.handshakeContext.IsTls12())
@@ -3710,7 +3710,7 @@ namespace App.Messaging
                         algorithm = "sha1";
                     }
                     int signatureType;
-                    if (this.handshakeContext.ClientCipherState.c.GetKeyExchange() == 11)
+                    if (this.handshakeContext.ClientCipherState.cipherSuite.GetKeyExchange() == 11)
                     {
                         signatureType = 3;
                     }
@@ -3731,7 +3731,7 @@ namespace App.Messaging
 
         private void SendClientKeyExchange()
         {
-            int keyExchange = this.handshakeContext.ServerCipherState.c.GetKeyExchange();
+            int keyExchange = this.handshakeContext.ServerCipherState.cipherSuite.GetKeyExchange();
             if (keyExchange == 1 || keyExchange == 2)
             {
                 this.SendRsaClientKeyExchange();
@@ -3864,10 +3864,10 @@ namespace App.Messaging
                 return cipher.ComputeMac(hash);
             }
             byte[] digest = context.DigestPrf(messages);
-            CipherStateFactory suite = context.ServerCipherState.c;
+            CipherStateFactory suite = context.ServerCipherState.cipherSuite;
             if (suite == null)
             {
-                suite = context.ClientCipherState.c;
+                suite = context.ClientCipherState.cipherSuite;
             }
             int verifyLength = suite.GetVerifyDataLength();
             return context.PrfWithSeed(masterSecret, extra, digest, verifyLength);
@@ -3945,8 +3945,8 @@ namespace App.Messaging
         private TlsContext CreateContext()
         {
             TlsContext context = new TlsContext();
-            context.ClientCipherState.r(this.integrityChecks);
-            context.ServerCipherState.r(this.integrityChecks);
+            context.ClientCipherState.SetIntegrityChecks(this.integrityChecks);
+            context.ServerCipherState.SetIntegrityChecks(this.integrityChecks);
             context.UseClientKeys = this.clientMode;
             context.ProtocolVersion = 769;
             context.PeerCertificate = this.localCertificate;
@@ -3978,7 +3978,7 @@ namespace App.Messaging
         private void DeriveKeys(TlsContext context)
         {
             byte[] masterSecret = context.SessionHash;
-            CipherStateFactory cipher = context.ClientCipherState.c;
+            CipherStateFactory cipher = context.ClientCipherState.cipherSuite;
             byte[] label = context.IsSsl30() ? AuthenticatorSettings.f : TlsConstants.KeyExpansionLabel;
             byte[] seed = TlsConstants.ConcatBytes(context.ServerRandom, context.ClientRandom);
             if (cipher.IsAead())
@@ -4205,12 +4205,12 @@ namespace App.Messaging
             macInput.AppendInt16(this.activeContext.ProtocolVersion);
             macInput.AppendUInt16(length);
             macInput.WriteRange(input, inOff, length);
-            return state.c.ComputeMac(macInput.ToArray());
+            return state.cipherSuite.ComputeMac(macInput.ToArray());
         }
 
         private byte[] ComputeSsl3Mac(CipherState state, byte[] input, int inOff, int length, long sequenceNumber, byte type)
         {
-            CipherStateFactory cipher = state.c;
+            CipherStateFactory cipher = state.cipherSuite;
             byte[] macKey = cipher.GetMacKey();
             byte[] pad1 = cipher.GetPad1();
             PacketBuffer macInput = new PacketBuffer(macKey.Length + 8 + 1 + 2 + length + pad1.Length);
