@@ -364,7 +364,7 @@ namespace App.Messaging {
         }
 
         public byte[] GetEncoded() {
-            if (KeyCodec.FF == 1) return GetPemExport();
+            if (KeyCodec.KeyFormat == 1) return GetPemExport();
             return GetCertificateData();
         }
 
@@ -654,13 +654,13 @@ namespace App.Messaging {
         }
 
         public string GetEncodedPrimary() {
-            if (KeyCodec.FF == 1)
+            if (KeyCodec.KeyFormat == 1)
                 return this.ExportPemWithKey();
             return this.GetStoreKeyData();
         }
 
         public string GetPemPrimary() {
-            if (KeyCodec.FF == 1)
+            if (KeyCodec.KeyFormat == 1)
                 return this.ExportPemWithoutKey();
             return this.GetStoreDataText();
         }
@@ -677,12 +677,12 @@ namespace App.Messaging {
 
         public string ExportPemWithKey() {
             if (store == null || !this.HasPrivateKey()) return "";
-            return KeyCodec.H(this, true);
+            return KeyCodec.ToXmlKeyValue(this, true);
         }
 
         public string ExportPemWithoutKey() {
             if (store == null) return "";
-            return KeyCodec.H(this, false);
+            return KeyCodec.ToXmlKeyValue(this, false);
         }
 
         public int GetKeyType() {

@@ -357,9 +357,9 @@ namespace App.Messaging
 																{
 																	if (request.IsRead())
 																	{
-																		return (KeyCodec.FF).ToString();
+																		return (KeyCodec.KeyFormat).ToString();
 																	}
-																	KeyCodec.FF = request.GetInt();
+																	KeyCodec.KeyFormat = request.GetInt();
 																}
 																else
 																{

@@ -780,7 +780,7 @@ namespace App.Messaging
 		{
 			try
 			{
-                return (DsaPublicKey)KeyCodec.j(certificate);
+                return (DsaPublicKey)KeyCodec.GetPublicKey(certificate);
 			} 
 			catch (Exception)
 			{

@@ -17,7 +17,7 @@ namespace App.Messaging
 	internal static class KeyCodec
 	{
 		/// <summary>The KeyFormat setting: 1 exports keys as XML key values instead of PEM.</summary>
-		internal static int FF;
+		internal static int KeyFormat;
 
 		public static string PemBlockPattern = "((-{4,5})[ \\t]?BEGIN ((((?:(.+) )?(PRIVATE|PUBLIC)) KEY)|CERTIFICATE)[ \\t]?\\2)(?:[\\r\\n|\\r|\\n]*)((?:.*:(?:[ \\t](?:[^\\\\\\r\\n]*(?:\\\\(?:\\r\\n|\\r|\\n)?)?)*)?(?:\\r\\n|\\r|\\n))*)(?:[\\r\\n|\\r|\\n]*)((?:[a-zA-Z0-9+/]+={0,2}(?:[\\r\\n|\\r|\\n]+))+)(\\2[ \\t]?END \\3[ \\t]?\\2)(?:[\\r\\n|\\r|\\n]*)";
 
@@ -87,13 +87,8 @@ namespace App.Messaging
 			}
 		}
 
-		public static byte[] k(string path)
-		{
-			return ReadFileBytes(path);
-		}
-
 		/// <summary>Base64 text is decoded; bytes that are not text are taken as they are.</summary>
-		public static byte[] L(byte[] data)
+		public static byte[] DecodeBase64IfText(byte[] data)
 		{
 			if (!StringUtil2.ki(data))
 			{
@@ -103,18 +98,18 @@ namespace App.Messaging
 		}
 
 		/// <summary>The body of the first PEM block in the data, or the data itself.</summary>
-		public static byte[] x(byte[] data)
+		public static byte[] GetPemBody(byte[] data)
 		{
 			MatchEnumerator match = PemBlockRegex.Match(StringUtil2.kA(data));
 			if (!match.HasMatch())
 			{
 				return data;
 			}
-			return L(StringUtil2.kd(match.GetGroupValue(9)));
+			return DecodeBase64IfText(StringUtil2.kd(match.GetGroupValue(9)));
 		}
 
 		/// <summary>The hash of the data in hex, "" for no data.</summary>
-		public static string v(string hashName, byte[] data)
+		public static string HashHex(string hashName, byte[] data)
 		{
 			if (data == null || data.Length == 0)
 			{
@@ -233,9 +228,9 @@ namespace App.Messaging
 		/// with passwordFirst the SSH2 format's key (MD5 of the passphrase, then of passphrase and
 		/// that digest) under a zero IV. "none" or null leave the data as it is.
 		/// </summary>
-		public static byte[] c(byte[] data, string passphrase, string cipherName, byte[] iv, bool passwordFirst)
+		public static byte[] Decrypt(byte[] data, string passphrase, string cipherName, byte[] iv, bool passwordFirst)
 		{
-			return w(data, passphrase, cipherName, iv, passwordFirst, null, 0, null);
+			return Decrypt(data, passphrase, cipherName, iv, passwordFirst, null, 0, null);
 		}
 
 		/// <summary>
@@ -243,7 +238,7 @@ namespace App.Messaging
 		/// salt with the iterations (PKCS #5 v2, IV given); other hashes by OpenSSL's iterated
 		/// digest. AES-256-CBC is accepted as well.
 		/// </summary>
-		public static byte[] w(byte[] data, string passphrase, string cipherName, byte[] salt, bool passwordFirst, string hashName, int iterations, byte[] iv)
+		public static byte[] Decrypt(byte[] data, string passphrase, string cipherName, byte[] salt, bool passwordFirst, string hashName, int iterations, byte[] iv)
 		{
 			if (cipherName == null || StringUtil2.EqualsIgnoreCase(cipherName, "none"))
 			{
@@ -1007,11 +1002,6 @@ namespace App.Messaging
 			return GetPublicParameters(parsed.TbsCertificate.SubjectPublicKey);
 		}
 
-		public static object j(CertificateHolder certificate)
-		{
-			return GetPublicKey(certificate);
-		}
-
 		/// <summary>Whether the issuer's public key verifies the certificate's signature.</summary>
 		public static bool VerifyCertificateSignature(Certificate certificate, CertificateHolder issuer)
 		{
@@ -1158,7 +1148,7 @@ namespace App.Messaging
 		// ---- signing keys from key objects ----
 
 		/// <summary>The RSA key pair as RSAParameters (CRT values when the private key has them); null for no key.</summary>
-		public static object F(RsaPrivateKeyStructure privateKey, RsaKey publicKey)
+		public static object ToRsaSigningKey(RsaPrivateKeyStructure privateKey, RsaKey publicKey)
 		{
 			if (privateKey == null && publicKey == null)
 			{
@@ -1189,7 +1179,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>The DSA key pair as DhPublicParameters; null for no key.</summary>
-		public static object M(global::DsaKeyParameters privateKey, DsaKey2 publicKey)
+		public static object ToDsaSigningKey(global::DsaKeyParameters privateKey, DsaKey2 publicKey)
 		{
 			if (privateKey == null && publicKey == null)
 			{
@@ -1217,7 +1207,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>The EC key pair as a DsaPublicKey (curve, point and scalar); null without a private key.</summary>
-		public static object k(global::EcKeyParameters privateKey, EcKey publicKey)
+		public static object ToEcSigningKey(global::EcKeyParameters privateKey, EcKey publicKey)
 		{
 			if (privateKey == null)
 			{
@@ -1236,7 +1226,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>The EdDSA key pair as a DsaPublicKey (curve, public and private bytes); null without a private key.</summary>
-		public static object O(EdDsaEncodedPrivateKey privateKey, EdDsaEncodedPublicKey publicKey)
+		public static object ToEdDsaSigningKey(EdDsaEncodedPrivateKey privateKey, EdDsaEncodedPublicKey publicKey)
 		{
 			if (privateKey == null)
 			{
@@ -1348,7 +1338,7 @@ namespace App.Messaging
 		/// Without an issuer it is self-signed with the key; with one it carries the issuer's name
 		/// and is signed with the issuer's private key. hashName names the signature hash.
 		/// </summary>
-		public static Certificate V(object key, string subject, int serialNumber, int startOffsetDays, int validDays, CertificateHolder issuer, ObjectList extensions, string hashName)
+		public static Certificate CreateCertificate(object key, string subject, int serialNumber, int startOffsetDays, int validDays, CertificateHolder issuer, ObjectList extensions, string hashName)
 		{
 			object signingKey = key;
 			if (issuer != null)
@@ -1508,11 +1498,11 @@ namespace App.Messaging
 
 		/// <summary>
 		/// A new PKCS #12 (PFX) store: a new RSA or DSA key of keyLength bits (DSA when keyAlgorithm
-		/// or the issuer's key says so), its certificate for the subject (see V), the issuer's
+		/// or the issuer's key says so), its certificate for the subject (see CreateCertificate), the issuer's
 		/// chain, the key in a 3DES shrouded key bag and the certificates in an RC2-40 encrypted
 		/// content, under an HMAC-SHA1 MAC, all with the password.
 		/// </summary>
-		public static byte[] L(string subject, int serialNumber, string password, int startOffsetDays, int validDays, CertificateHolder issuer, DocumentInfo issuerInfo, ObjectList extensions, int keyLength, string hashName, string keyAlgorithm)
+		public static byte[] CreatePfx(string subject, int serialNumber, string password, int startOffsetDays, int validDays, CertificateHolder issuer, DocumentInfo issuerInfo, ObjectList extensions, int keyLength, string hashName, string keyAlgorithm)
 		{
 			bool dsa = StringUtil2.EqualsIgnoreCase(keyAlgorithm, "DSA") || (issuer != null && issuer.GetKeyType() == 2) || (issuerInfo != null && "X957_DSA".Equals(issuerInfo.GetSource()));
 			AsymmetricAlgorithmBase generator = CryptographyHelper.CreateAsymmetricAlgorithm(dsa ? "DSA" : "RSA");
@@ -1564,7 +1554,7 @@ namespace App.Messaging
 			EncapsulatedContent keyContentInfo = new EncapsulatedContent();
 			keyContentInfo.ContentType.Value = "1.2.840.113549.1.7.1";
 			keyContentInfo.ExplicitContent.Inner = keyData;
-			Certificate certificate = V(key, subject, serialNumber, startOffsetDays, validDays, issuer, extensions, hashName);
+			Certificate certificate = CreateCertificate(key, subject, serialNumber, startOffsetDays, validDays, issuer, extensions, hashName);
 			SafeContentsSequence certificateContents = new SafeContentsSequence();
 			certificateContents.AddChild(CertificateSafeBag(certificate.GetEncodedBytes(), localKeyId));
 			if (issuer != null)
@@ -1638,7 +1628,7 @@ namespace App.Messaging
 				throw new CodedException(280, "No key data.");
 			}
 			MatchEnumerator match = PemBlockRegex.Match(pem);
-			byte[] der = match.HasMatch() ? L(StringUtil2.kd(match.GetGroupValue(9))) : L(StringUtil2.kd(pem));
+			byte[] der = match.HasMatch() ? DecodeBase64IfText(StringUtil2.kd(match.GetGroupValue(9))) : DecodeBase64IfText(StringUtil2.kd(pem));
 			ReadKeyDer(material, der, null);
 		}
 
@@ -2468,7 +2458,7 @@ namespace App.Messaging
 		/// The certificate's key as an XML key value (RSAKeyValue or DSAKeyValue), with the private
 		/// parts when withPrivateKey is set and the private key is at hand; "" for other keys.
 		/// </summary>
-		public static string H(CertificateHolder certificate, bool withPrivateKey)
+		public static string ToXmlKeyValue(CertificateHolder certificate, bool withPrivateKey)
 		{
 			if (certificate == null)
 			{

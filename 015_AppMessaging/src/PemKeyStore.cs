@@ -21,7 +21,7 @@ namespace App.Messaging {
 		private void ParseStoreData(int format, byte[] data) {
 			string text = StringUtil2.kH(data); switch (format) {
 			case 6: case 8: case 13: case 16: case 14: case 18: {
-					data = KeyCodec.k(text);
+					data = KeyCodec.ReadFileBytes(text);
 					text = StringUtil2.kA(data);
 					break;
 				}
@@ -60,7 +60,7 @@ namespace App.Messaging {
 					}
 					if (label != null && StringUtil2.EqualsIgnoreCase(label, "CERTIFICATE")) {
 						CertificateEntry entry = new CertificateEntry();
-						entry.Certificate = ParseCertificate(KeyCodec.L(StringUtil2.kd(body)));
+						entry.Certificate = ParseCertificate(KeyCodec.DecodeBase64IfText(StringUtil2.kd(body)));
 						entry.Alias = GetSubjectName(entry.Certificate);
 						Entries.Add(entry);
 					}
@@ -76,7 +76,7 @@ namespace App.Messaging {
 			else if (format == 8 || format == 9) {
 				try {
 					CertificateEntry entry = new CertificateEntry();
-					entry.Certificate = ParseCertificate(KeyCodec.L(data));
+					entry.Certificate = ParseCertificate(KeyCodec.DecodeBase64IfText(data));
 					entry.Alias = GetSubjectName(entry.Certificate);
 					Entries.Add(entry);
 				}
@@ -128,7 +128,7 @@ namespace App.Messaging {
 			else if (format == 7 || format == 6) {
 				try {
 					CertificateEntry entry = new CertificateEntry();
-					entry.Certificate = ParseCertificate(KeyCodec.L(data));
+					entry.Certificate = ParseCertificate(KeyCodec.DecodeBase64IfText(data));
 					entry.Alias = GetSubjectName(entry.Certificate);
 					this.Entries.Add(entry);
 				}
@@ -154,22 +154,22 @@ namespace App.Messaging {
 			CertificateChoice certificate = new CertificateChoice();
 			object structure = null;
 			if (key.GetKeyType() == 2) {
-				structure = KeyCodec.M((global::DsaKeyParameters)((object)key.GetPrivateKey()), (DsaKey2)((object)key.GetPublicKey()));
+				structure = KeyCodec.ToDsaSigningKey((global::DsaKeyParameters)((object)key.GetPrivateKey()), (DsaKey2)((object)key.GetPublicKey()));
 			}
 			else if (key.GetKeyType() == 3) {
-				structure = KeyCodec.k((global::EcKeyParameters)((object)key.GetPrivateKey()), (EcKey)((object)key.GetPublicKey()));
+				structure = KeyCodec.ToEcSigningKey((global::EcKeyParameters)((object)key.GetPrivateKey()), (EcKey)((object)key.GetPublicKey()));
 			}
 			else if (key.GetKeyType() == 1) {
-				structure = KeyCodec.F((RsaPrivateKeyStructure)((object)key.GetPrivateKey()), (RsaKey)((object)key.GetPublicKey()));
+				structure = KeyCodec.ToRsaSigningKey((RsaPrivateKeyStructure)((object)key.GetPrivateKey()), (RsaKey)((object)key.GetPublicKey()));
 			}
 			else if (key.GetKeyType() == 4) {
-				structure = KeyCodec.O((EdDsaEncodedPrivateKey)((object)key.GetPrivateKey()), (EdDsaEncodedPublicKey)((object)key.GetPublicKey()));
+				structure = KeyCodec.ToEdDsaSigningKey((EdDsaEncodedPrivateKey)((object)key.GetPrivateKey()), (EdDsaEncodedPublicKey)((object)key.GetPublicKey()));
 			}
 			else {
 				throw new CodedException("Unsupported key algorithm.");
 			}
 			try {
-				certificate.Certificate = KeyCodec.V(structure, "CN=pem_key_" + StringUtil2.F(), 1, 0, 365, null, null, "SHA1");
+				certificate.Certificate = KeyCodec.CreateCertificate(structure, "CN=pem_key_" + StringUtil2.F(), 1, 0, 365, null, null, "SHA1");
 			}
 			catch (CryptoException ex) {
 				throw new CodedException((System.Exception)ex);
@@ -297,7 +297,7 @@ namespace App.Messaging {
 					}
 				}
 			}
-			data = KeyCodec.L(data);
+			data = KeyCodec.DecodeBase64IfText(data);
 			if (StringUtil2.EqualsIgnoreCase(type, "SSH2 ENCRYPTED PRIVATE")) {
 				PacketBuffer reader = new PacketBuffer(data);
 				if (reader.ReadInt32Next() != 1064303083) {
@@ -308,7 +308,7 @@ namespace App.Messaging {
 				string algorithm = reader.ReadAsciiString();
 				cipherName = reader.ReadAsciiString();
 				data = reader.ReadPrefixedBytes();
-				data = KeyCodec.c(data, passphrase, cipherName, null, true);
+				data = KeyCodec.Decrypt(data, passphrase, cipherName, null, true);
 				algorithm = algorithm.ToLower();
 				if (algorithm.StartsWith("if-modn{sign{rsa")) {
 					key = new RsaSshKeyReader(data, password);
@@ -354,7 +354,7 @@ namespace App.Messaging {
 					key = ReadOpenSshPrivateKey(data, passphrase, password);
 				}
 				else {
-					data = KeyCodec.c(data, passphrase, cipherName, iv, false);
+					data = KeyCodec.Decrypt(data, passphrase, cipherName, iv, false);
 					if (StringUtil2.EqualsIgnoreCase(type, "RSA PRIVATE")) {
 						key = new RsaPrivateKeyReader(data, password);
 					}
@@ -711,7 +711,7 @@ namespace App.Messaging {
 			KeyParameterBase key = null;
 			try {
 				if (decodeBase64) {
-					data = KeyCodec.L(data);
+					data = KeyCodec.DecodeBase64IfText(data);
 				}
 				if (encrypted) {
 					Asn1Writer root = new Asn1Writer(data);
@@ -731,7 +731,7 @@ namespace App.Messaging {
 						throw new CodedException(271, "Failed to decode PKCS8 private key: we only support DES-EDE3-CBC encryption schema.");
 					}
 					cipherOid = "DES-EDE3-CBC";
-					data = KeyCodec.w(data, passphrase, cipherOid, salt, false, "hmacsha1", iterations, iv);
+					data = KeyCodec.Decrypt(data, passphrase, cipherOid, salt, false, "hmacsha1", iterations, iv);
 				}
 				Asn1Writer keyInfo = new Asn1Writer(data);
 				keyInfo.r();
@@ -839,14 +839,14 @@ namespace App.Messaging {
 				}
 				byte[] keyBytes = AuthenticatorSettings.f;
 				if (!KeyCodec.PemBlockRegex.Match(StringUtil2.kM(this.PublicKeyData)).HasMatch()) {
-					keyBytes = KeyCodec.L(this.PublicKeyData);
+					keyBytes = KeyCodec.DecodeBase64IfText(this.PublicKeyData);
 				}
 				else {
-					keyBytes = KeyCodec.x(this.PublicKeyData);
+					keyBytes = KeyCodec.GetPemBody(this.PublicKeyData);
 				}
-				info.SetCategory(KeyCodec.v("MD5", keyBytes));
-				info.SetVersion(KeyCodec.v("SHA1", keyBytes));
-				info.SetLocation(KeyCodec.v("SHA256", keyBytes));
+				info.SetCategory(KeyCodec.HashHex("MD5", keyBytes));
+				info.SetVersion(KeyCodec.HashHex("SHA1", keyBytes));
+				info.SetLocation(KeyCodec.HashHex("SHA256", keyBytes));
 				if (this.Key != null) {
 					info.SetRevision(Key.GetKeySize());
 				}
@@ -867,9 +867,9 @@ namespace App.Messaging {
 				info.SetOwner(GetSignatureAlgorithm(found.Certificate));
 				info.SetReference(this.Alias);
 				info.SetLabel(GetSubjectDigest(found.Certificate));
-				info.SetCategory(KeyCodec.v("MD5", certificateBytes));
-				info.SetVersion(KeyCodec.v("SHA1", certificateBytes));
-				info.SetLocation(KeyCodec.v("SHA256", certificateBytes));
+				info.SetCategory(KeyCodec.HashHex("MD5", certificateBytes));
+				info.SetVersion(KeyCodec.HashHex("SHA1", certificateBytes));
+				info.SetLocation(KeyCodec.HashHex("SHA256", certificateBytes));
 				info.SetTimestamp(GetVersion(found.Certificate));
 				info.SetComment(found.LocalKeyId);
 				info.SetEnabled(found.HasPrivateKey);

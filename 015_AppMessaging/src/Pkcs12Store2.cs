@@ -277,7 +277,7 @@ throw new CodedException(271, "Cannot open certificate store: The specified encr
 }
 }
 }
-return KeyCodec.w(data, Passphrase, cipherName, salt, false, hashName, iterations, cipherIv);
+return KeyCodec.Decrypt(data, Passphrase, cipherName, salt, false, hashName, iterations, cipherIv);
 }
 // Key length in bits, taken from the PBE OID. An OID not listed here leaves 0, which derives an
 // empty key and falls through to the final else.
@@ -642,7 +642,7 @@ public override void SaveToStore(string name, int type, int keyLength, int valid
 {
 try
 {
-byte[] storeData = KeyCodec.L(name, type, Passphrase, keyLength, validityDays, holder, info, attributes, flags, alias, extra);
+byte[] storeData = KeyCodec.CreatePfx(name, type, Passphrase, keyLength, validityDays, holder, info, attributes, flags, alias, extra);
 if (this.Format == 2)
 {
 FileOutputStream output = new FileOutputStream(StringUtil2.kH(RawData));

@@ -233,7 +233,7 @@ if (coefficient.w() > 0) {
 parameters.InverseQ = GetCoefficient();
 }
 }
-KeyCodec.O(ref parameters);
+KeyCodec.ToEdDsaSigningKey(ref parameters);
 }
 public void Reset() {
 exponent.u();

@@ -265,7 +265,7 @@ internal sealed class SignaturePartStream:ByteStream
             }
             else if(holder.GetKeyType()==3)
             {
-                key=KeyCodec.j(holder);
+                key=KeyCodec.GetPublicKey(holder);
             }
             try
             {

@@ -1855,7 +1855,7 @@ namespace App.Messaging
                 int curve;
                 if (cipher.IsFixedEcdh())
                 {
-                    curve = EcdhKeyExchange.ToWireCurveId(((DsaPublicKey)KeyCodec.j(this.localCertificate)).o);
+                    curve = EcdhKeyExchange.ToWireCurveId(((DsaPublicKey)KeyCodec.GetPublicKey(this.localCertificate)).o);
                 }
                 else
                 {
@@ -1913,7 +1913,7 @@ namespace App.Messaging
             }
             else if (keyType == 3)
             {
-                int curve = ((DsaPublicKey)KeyCodec.j(certificate)).o;
+                int curve = ((DsaPublicKey)KeyCodec.GetPublicKey(certificate)).o;
                 for (int k = 0; k < schemeIds.Length; k++)
                 {
                     int scheme = schemeIds[k];
@@ -2517,7 +2517,7 @@ namespace App.Messaging
             {
                 KeyAgreement agreement = KeyAgreement.CreateStandardAgreement();
                 EcdhKeyExchange ecdh = (EcdhKeyExchange)agreement;
-                DsaPublicKey key = (DsaPublicKey)KeyCodec.j(this.handshakeContext.LocalCertificate);
+                DsaPublicKey key = (DsaPublicKey)KeyCodec.GetPublicKey(this.handshakeContext.LocalCertificate);
                 ecdh.SetCurve(key.o);
                 ecdh.SetPublicPoint(key.R, key.j);
                 this.handshakeContext.SecurityParameters = agreement;
@@ -2960,7 +2960,7 @@ namespace App.Messaging
             }
             if (this.handshakeContext.ClientCipherState.cipherSuite.GetKeyExchange() == 14 || this.handshakeContext.ClientCipherState.cipherSuite.GetKeyExchange() == 13)
             {
-                DsaPublicKey key = (DsaPublicKey)KeyCodec.j(this.localCertificate);
+                DsaPublicKey key = (DsaPublicKey)KeyCodec.GetPublicKey(this.localCertificate);
                 ((EcdhKeyExchange)this.handshakeContext.SecurityParameters).SetKeyPair(key);
             }
             byte[] sharedSecret = this.handshakeContext.SecurityParameters.GetSharedSecretBytes();
