@@ -891,7 +891,7 @@ namespace App.Messaging {
                     else if (this.GetKeyType() == 4) {
                         EdDsaEncodedPublicKey epk = (EdDsaEncodedPublicKey)privk;
                         if (epk != null) {
-                            EdDsaSshKeyWriter.WritePublicKey(new DsaPublicKey { o = epk.GetCurve().GetCurveId(), U = epk.GetKeyBytes() }, blob);
+                            EdDsaSshKeyWriter.WritePublicKey(new DsaPublicKey { curveId = epk.GetCurve().GetCurveId(), publicKeyBytes = epk.GetKeyBytes() }, blob);
                         }
                     }
                 }

@@ -143,8 +143,8 @@ namespace App.Messaging
 				throw new CryptoException("Invalid curve point.");
 			}
 			int length = (parameters.v() + 7) >> 3;
-			byte[] px = DsaPublicKey.y(x, length);
-			byte[] py = DsaPublicKey.y(y, length);
+			byte[] px = DsaPublicKey.FitToSize(x, length);
+			byte[] py = DsaPublicKey.FitToSize(y, length);
 			int yBit;
 			if (parameters.c == BinaryField)
 			{

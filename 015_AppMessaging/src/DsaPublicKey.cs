@@ -1,75 +1,67 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// An elliptic curve key: o the internal curve id, R and j the public point, b the private
-	/// scalar; for Ed25519/Ed448, U the public and X the private key bytes. avx holds the domain
-	/// parameters once looked up (p()). CurveId, PublicX, PublicY, PrivateValue and GetPublicPoint
+	/// An elliptic curve key: curveId the internal curve id, publicX and publicY the public point, privateValue the private
+	/// scalar; for Ed25519/Ed448, publicKeyBytes the public and privateKeyBytes the private key bytes. curveParams holds the domain
+	/// parameters once looked up (GetCurveParams()). CurveId, PublicX, PublicY and PrivateValue
 	/// are the same under the names other callers use.
 	/// </summary>
 	internal sealed class DsaPublicKey
 	{
-		public int o = -1;
-		public byte[] R;
-		public byte[] j;
-		public byte[] b;
-		public byte[] U;
-		public byte[] X;
-		public CurveParams2 avx;
+		public int curveId = -1;
+		public byte[] publicX;
+		public byte[] publicY;
+		public byte[] privateValue;
+		public byte[] publicKeyBytes;
+		public byte[] privateKeyBytes;
+		public CurveParams2 curveParams;
 
 		public int CurveId
 		{
-			get { return o; }
-			set { o = value; }
+			get { return curveId; }
+			set { curveId = value; }
 		}
 
 		public byte[] PublicX
 		{
-			get { return R; }
-			set { R = value; }
+			get { return publicX; }
+			set { publicX = value; }
 		}
 
 		public byte[] PublicY
 		{
-			get { return j; }
-			set { j = value; }
+			get { return publicY; }
+			set { publicY = value; }
 		}
 
 		public byte[] PrivateValue
 		{
-			get { return b; }
-			set { b = value; }
+			get { return privateValue; }
+			set { privateValue = value; }
 		}
 
 		public byte[] GetPublicPoint(bool compressed)
 		{
-			return v(compressed);
+			return CurveParams2.B(publicX, publicY, GetCurveParams(), compressed, false);
 		}
 
 		/// <summary>
 		/// The domain parameters of the key's curve, looked up from o on first use.
 		/// </summary>
-		public CurveParams2 p()
+		public CurveParams2 GetCurveParams()
 		{
-			if (avx == null)
+			if (curveParams == null)
 			{
-				avx = CurveParams2.y(o);
+				curveParams = CurveParams2.y(curveId);
 			}
-			return avx;
-		}
-
-		/// <summary>
-		/// The public point as X9.62 octets (04 X Y, or 02/03 X when compressed).
-		/// </summary>
-		public byte[] v(bool compressed)
-		{
-			return CurveParams2.B(R, j, p(), compressed, false);
+			return curveParams;
 		}
 
 		/// <summary>
 		/// The big-endian value at exactly size bytes: left-padded with zeros, or with leading bytes
 		/// dropped when longer.
 		/// </summary>
-		public static byte[] y(byte[] value, int size)
+		public static byte[] FitToSize(byte[] value, int size)
 		{
 			if (value == null || value.Length == size)
 			{

@@ -236,7 +236,7 @@ namespace App.Messaging
 				DsaPublicKey keyInfo = cryptoEngine.ExportParameters(true);
 				// The sender is only overwritten when the export holds a private part, while the
 				// signer and recipient are always replaced.
-				if (keyInfo.b != null && keyInfo.b.Length != 0)
+				if (keyInfo.privateValue != null && keyInfo.privateValue.Length != 0)
 				{
 					this.senderKeys.ImportParams(keyInfo);
 				}
@@ -745,9 +745,9 @@ namespace App.Messaging
 			{
                 throw new CodedException(102, "No recipientKey specified.");
 			}
-			candidate.R = recipientKeys.GetPointX ();
-			candidate.j = recipientKeys.GetPointY ();
-			candidate.o = recipientKeys.GetCurveId ();
+			candidate.publicX = recipientKeys.GetPointX ();
+			candidate.publicY = recipientKeys.GetPointY ();
+			candidate.curveId = recipientKeys.GetCurveId ();
 	        byte[] secret = null;
 			try 
 			{
@@ -827,7 +827,7 @@ namespace App.Messaging
 			if (useCertificate && senderKeys.IsEmpty())
 			{
 				srcKeyData = LoadCertificateInfo(keyCertificate);
-				SetCurveIndex (srcKeyData.o);
+				SetCurveIndex (srcKeyData.curveId);
 			}
 			else
 			{
@@ -873,7 +873,7 @@ namespace App.Messaging
 			else if (useCertificate && signerKeys.IsEmpty())
 			{
 				keyInfo = LoadCertificateInfo(signerCertificate);
-				SetCurveIndex(keyInfo.o);
+				SetCurveIndex(keyInfo.curveId);
 			}
 			else
 			{

@@ -96,9 +96,9 @@ namespace App.Messaging
 			// standard format code for ec curve.
 			output.AppendByte(4);
 			// format x
-			output.Append(DsaPublicKey.y(X, EcdsaCng2.GetCoordinateSize(e)));
+			output.Append(DsaPublicKey.FitToSize(X, EcdsaCng2.GetCoordinateSize(e)));
 			// format y
-			output.Append(DsaPublicKey.y(Y, EcdsaCng2.GetCoordinateSize(e)));
+			output.Append(DsaPublicKey.FitToSize(Y, EcdsaCng2.GetCoordinateSize(e)));
 
 			return output.ToArray();
 		}
@@ -501,10 +501,10 @@ namespace App.Messaging
 				return;
 			}
 			
-			string ui = EcKeyParameters.GetCurveName(EcdsaCng2.GetCurveOid(key.o));
+			string ui = EcKeyParameters.GetCurveName(EcdsaCng2.GetCurveOid(key.curveId));
 			buffer.WriteString("ecdsa-sha2-" + ui);
 			buffer.WriteString(ui);
-			buffer.WriteBlock(EcKeyParameters.EncodePoint(key.R, key.j, key.o));
+			buffer.WriteBlock(EcKeyParameters.EncodePoint(key.publicX, key.publicY, key.curveId));
 		}
 	}
 	
@@ -570,8 +570,8 @@ namespace App.Messaging
 			}
 
 			// Any curve id other than 3 is written as ssh-ed448.
-			buffer.WriteString(key.o == 3? "ssh-ed25519":"ssh-ed448");
-			buffer.WriteBlock(key.U);
+			buffer.WriteString(key.curveId == 3? "ssh-ed25519":"ssh-ed448");
+			buffer.WriteBlock(key.publicKeyBytes);
 		}
 	}
 
@@ -683,12 +683,12 @@ namespace App.Messaging
 
             CertificateEntry3 encoded = new CertificateEntry3();
             encoded.Certificate = new DsaPublicKey();
-            encoded.Certificate.o = ci;
-            encoded.Certificate.b = b_value;
+            encoded.Certificate.curveId = ci;
+            encoded.Certificate.privateValue = b_value;
 
             // Coordinates are sized to the curve's coordinate length before they are encoded.
-            encoded.Certificate.R = DsaPublicKey.y(ValueY.L(), EcdsaCng2.GetCoordinateSize(ci));
-            encoded.Certificate.j = DsaPublicKey.y(this.ValueZ.L(), EcdsaCng2.GetCoordinateSize(ci));
+            encoded.Certificate.publicX = DsaPublicKey.FitToSize(ValueY.L(), EcdsaCng2.GetCoordinateSize(ci));
+            encoded.Certificate.publicY = DsaPublicKey.FitToSize(this.ValueZ.L(), EcdsaCng2.GetCoordinateSize(ci));
 
             return encoded.GetEncodedBytes();
 		}

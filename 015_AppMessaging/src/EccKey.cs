@@ -171,10 +171,10 @@ namespace App.Messaging
         {
             // Each field goes through its setter, so a null or empty array in the parameters
             // clears that field. A curve id outside 0 to 2 is ignored.
-            this.SetPointX(parameters.R);
-            this.SetPointY(parameters.j);
-            this.SetPrivateKey(parameters.b);
-            this.SetCurveId(parameters.o);
+            this.SetPointX(parameters.publicX);
+            this.SetPointY(parameters.publicY);
+            this.SetPrivateKey(parameters.privateValue);
+            this.SetCurveId(parameters.curveId);
         }
 
         public void ExportParams(ref DsaPublicKey parameters)
@@ -183,17 +183,17 @@ namespace App.Messaging
             // fields that are empty here stay as they were.
             if (this.privateKey.w() > 0)
             {
-                parameters.b = this.GetPrivateKey();
+                parameters.privateValue = this.GetPrivateKey();
             }
             if (this.pointX.w() > 0)
             {
-                parameters.R = this.GetPointX();
+                parameters.publicX = this.GetPointX();
             }
             if (this.pointY.w() > 0)
             {
-                parameters.j = this.GetPointY();
+                parameters.publicY = this.GetPointY();
             }
-            parameters.o = this.curveId;
+            parameters.curveId = this.curveId;
         }
 
         public void ResetKey()

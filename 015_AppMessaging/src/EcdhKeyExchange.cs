@@ -9,7 +9,7 @@ namespace App.Messaging
 
         public override byte[] ExportPublicValue()
         {
-            return localKey.v(false);
+            return localKey.GetPublicPoint(false);
         }
 
         /// <summary>
@@ -50,11 +50,11 @@ namespace App.Messaging
             {
                 throw new CryptoException("Private key is missing. Should not happen.");
             }
-            if (localKey.o != peerKey.o)
+            if (localKey.curveId != peerKey.curveId)
             {
                 throw new CryptoException("Not on the same curve. Should not happen.");
             }
-            return EcdsaCng2.ComputeEcdhSecret(localKey.b, peerKey, false);
+            return EcdsaCng2.ComputeEcdhSecret(localKey.privateValue, peerKey, false);
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace App.Messaging
         {
             EcdsaCng2 ecdh = (EcdsaCng2)CryptographyHelper.CreateAsymmetricAlgorithm("ecdh");
             ecdh.SetNativeProviderEnabled(false);
-            ecdh.SetCurveId(peerKey.o);
+            ecdh.SetCurveId(peerKey.curveId);
             localKey = ecdh.ExportParameters(true);
         }
 
@@ -100,8 +100,8 @@ namespace App.Messaging
         /// </summary>
         public void SetPublicPoint(byte[] x, byte[] y)
         {
-            peerKey.R = x;
-            peerKey.j = y;
+            peerKey.publicX = x;
+            peerKey.publicY = y;
             // Set from the X coordinate length. A null X gives 0.
             base.KeySizeBits = x == null ? 0 : x.Length;
         }
@@ -115,7 +115,7 @@ namespace App.Messaging
             {
                 peerKey = new DsaPublicKey();
             }
-            peerKey.o = namedGroup;
+            peerKey.curveId = namedGroup;
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace App.Messaging
         /// </summary>
         public int GetGeneratorBytes()
         {
-            return ToWireCurveId(peerKey.o);
+            return ToWireCurveId(peerKey.curveId);
         }
 
         /// <summary>

@@ -121,8 +121,8 @@ namespace App.Messaging
 		public static byte[] ComputeCurvePoint(bool compressed, byte[] x, byte[] y, int curve)
 		{
 			int size = GetCoordinateSize(curve);
-			x = DsaPublicKey.y(x, size);
-			y = DsaPublicKey.y(y, size);
+			x = DsaPublicKey.FitToSize(x, size);
+			y = DsaPublicKey.FitToSize(y, size);
 			CurveParams2 parameters = CurveParams2.y(curve);
 			try
 			{
@@ -136,18 +136,18 @@ namespace App.Messaging
 
 		public static void ImportEcPoint(byte[] point, DsaPublicKey key)
 		{
-			if(key.o == UnknownCurveId)
+			if(key.curveId == UnknownCurveId)
 			{
 				return;
 			}
-			int size = GetCoordinateSize(key.o);
+			int size = GetCoordinateSize(key.curveId);
 			if(size >= point.Length)
 			{
 				throw new CodedException("Invalid point.");
 			}
-			key.R = new byte[size];
-			key.j = new byte[size];
-			SplitUncompressedPoint(point, ref key.R, ref key.j);
+			key.publicX = new byte[size];
+			key.publicY = new byte[size];
+			SplitUncompressedPoint(point, ref key.publicX, ref key.publicY);
 		}
 
 		public static void SplitUncompressedPoint(byte[] point, ref byte[] x, ref byte[] y)
@@ -517,51 +517,51 @@ namespace App.Messaging
 				else
 				{
 					DsaPublicKey generated = new DsaPublicKey();
-					generated.o = curveId;
+					generated.curveId = curveId;
 					GenerateKey(generated);
-					publicX = generated.R;
-					publicY = generated.j;
-					privateKey = generated.b;
-					curveParams = generated.avx;
+					publicX = generated.publicX;
+					publicY = generated.publicY;
+					privateKey = generated.privateValue;
+					curveParams = generated.curveParams;
 				}
 			}
 			parameters = new DsaPublicKey();
-			parameters.o = curveId;
-			parameters.R = publicX;
-			parameters.j = publicY;
+			parameters.curveId = curveId;
+			parameters.publicX = publicX;
+			parameters.publicY = publicY;
 			if(includePrivate)
 			{
-				parameters.b = privateKey;
+				parameters.privateValue = privateKey;
 			}
 			return parameters;
 		}
 
 		public override void ImportParameters(DsaPublicKey parameters)
 		{
-			if(parameters.o == 3 || parameters.o == 4)
+			if(parameters.curveId == 3 || parameters.curveId == 4)
 			{
 				ImportEdDsaParameters(parameters);
 				return;
 			}
-			if(parameters.R == null || new BigNumber2(1, parameters.R).t() == 0 || parameters.j == null || new BigNumber2(1, parameters.j).t() == 0)
+			if(parameters.publicX == null || new BigNumber2(1, parameters.publicX).t() == 0 || parameters.publicY == null || new BigNumber2(1, parameters.publicY).t() == 0)
 			{
 				throw new CryptoException("Specified ECC parameters are invalid.");
 			}
-			publicX = new byte[parameters.R.Length];
-			System.Array.Copy(parameters.R, 0, publicX, 0, publicX.Length);
-			publicY = new byte[parameters.j.Length];
-			System.Array.Copy(parameters.j, 0, publicY, 0, publicY.Length);
-			if(parameters.b != null)
+			publicX = new byte[parameters.publicX.Length];
+			System.Array.Copy(parameters.publicX, 0, publicX, 0, publicX.Length);
+			publicY = new byte[parameters.publicY.Length];
+			System.Array.Copy(parameters.publicY, 0, publicY, 0, publicY.Length);
+			if(parameters.privateValue != null)
 			{
-				privateKey = new byte[parameters.b.Length];
-				System.Array.Copy(parameters.b, 0, privateKey, 0, privateKey.Length);
+				privateKey = new byte[parameters.privateValue.Length];
+				System.Array.Copy(parameters.privateValue, 0, privateKey, 0, privateKey.Length);
 			}
 			else
 			{
 				privateKey = null;
 			}
-			curveId = parameters.o;
-			curveParams = parameters.avx;
+			curveId = parameters.curveId;
+			curveParams = parameters.curveParams;
 		}
 
 		public DsaPublicKey ExportEdDsaParameters(bool includePrivate)
@@ -591,23 +591,23 @@ namespace App.Messaging
 				}
 			}
 			DsaPublicKey parameters = new DsaPublicKey();
-			parameters.o = curveId;
-			parameters.U = edPublicKey;
+			parameters.curveId = curveId;
+			parameters.publicKeyBytes = edPublicKey;
 			if(includePrivate)
 			{
-				parameters.X = edPrivateKey;
+				parameters.privateKeyBytes = edPrivateKey;
 			}
 			return parameters;
 		}
 
 		public void ImportEdDsaParameters(DsaPublicKey parameters)
 		{
-			if(!SignatureEngine.ValidateKeyPair(parameters.U, parameters.X, validateKeys))
+			if(!SignatureEngine.ValidateKeyPair(parameters.publicKeyBytes, parameters.privateKeyBytes, validateKeys))
 			{
 				throw new CryptoException("Specified EdDSA parameters are invalid.");
 			}
-			edPrivateKey = parameters.X;
-			edPublicKey = parameters.U;
+			edPrivateKey = parameters.privateKeyBytes;
+			edPublicKey = parameters.publicKeyBytes;
 			if(edPrivateKey != null && edPublicKey == null)
 			{
 				edPublicKey = SignatureEngine.DerivePublicKeyBytes(edPrivateKey);
@@ -797,11 +797,11 @@ namespace App.Messaging
 			{
 				throw new CryptoException("Cannot compute agreement without a private key.");
 			}
-			if(otherKey == null || otherKey.R == null || otherKey.j == null)
+			if(otherKey == null || otherKey.publicX == null || otherKey.publicY == null)
 			{
 				throw new CryptoException("ECDH public key not set.");
 			}
-			if(curveId != otherKey.o)
+			if(curveId != otherKey.curveId)
 			{
 				throw new CryptoException("This operation must be performed with the same curve.");
 			}
@@ -1049,7 +1049,7 @@ namespace App.Messaging
 			try
 			{
 				this.ImportKeyHandle(publicX, publicY, privateKey, true, true, ref ownKey, ref provider);
-				this.ImportKeyHandle(otherKey.R, otherKey.j, null, false, true, ref otherKeyHandle, ref provider);
+				this.ImportKeyHandle(otherKey.publicX, otherKey.publicY, null, false, true, ref otherKeyHandle, ref provider);
 				uint status = NCryptSecretAgreement(ownKey, otherKeyHandle, out agreement, 0);
 				if(status != 0)
 				{
@@ -1131,11 +1131,11 @@ namespace App.Messaging
 				blob.Ka(includePrivate ? "6" : "5");
 			}
 			blob.Ka(StringUtil2.pe(size, 4));
-			blob.Ka(DsaPublicKey.y(x, size));
-			blob.Ka(DsaPublicKey.y(y, size));
+			blob.Ka(DsaPublicKey.FitToSize(x, size));
+			blob.Ka(DsaPublicKey.FitToSize(y, size));
 			if(includePrivate)
 			{
-				blob.Ka(DsaPublicKey.y(d, size));
+				blob.Ka(DsaPublicKey.FitToSize(d, size));
 			}
 			return blob.p();
 		}
@@ -1387,7 +1387,7 @@ namespace App.Messaging
 
 		private static void GenerateKey(DsaPublicKey key)
 		{
-			CurveParams2 parameters = key.p();
+			CurveParams2 parameters = key.GetCurveParams();
 			LargeInteger generatorX = new LargeInteger();
 			LargeInteger generatorY = new LargeInteger();
 			LargeInteger curveA = new LargeInteger();
@@ -1426,9 +1426,9 @@ namespace App.Messaging
 				coordinateLength = (CurveParams2.Sy(parameters.h) + 7 - 1 >> 3);
 				EcPointArithmetic.s(generatorX, generatorY, curveA, curveB, fieldPrime, secret, parameters.ayg, ref publicPointX, ref publicPointY);
 			}
-			key.b = EcPointArithmetic.t(secret, secretLength);
-			key.R = EcPointArithmetic.t(publicPointX, coordinateLength);
-			key.j = EcPointArithmetic.t(publicPointY, coordinateLength);
+			key.privateValue = EcPointArithmetic.t(secret, secretLength);
+			key.publicX = EcPointArithmetic.t(publicPointX, coordinateLength);
+			key.publicY = EcPointArithmetic.t(publicPointY, coordinateLength);
 		}
 
 		private byte[] SignHashManaged(byte[] hash)
@@ -1671,7 +1671,7 @@ namespace App.Messaging
 			this.LoadCurveParameters();
 			this.CheckCurveParameters();
 			this.CheckAgreementKeys(otherKey);
-			this.CheckPeerPoint(otherKey.R, otherKey.j);
+			this.CheckPeerPoint(otherKey.publicX, otherKey.publicY);
 			byte[] secret = ComputeEcdhSecret(privateKey, otherKey, false);
 			byte[] derived;
 			if(algorithm == TlsPrfKdf)
@@ -1700,7 +1700,7 @@ namespace App.Messaging
 			this.LoadCurveParameters();
 			this.CheckCurveParameters();
 			this.CheckAgreementKeys(otherKey);
-			this.CheckPeerPoint(otherKey.R, otherKey.j);
+			this.CheckPeerPoint(otherKey.publicX, otherKey.publicY);
 			if(algorithmId == null || algorithmId.Length == 0)
 			{
 				throw new CryptoException("AlgorithmID must be specified.");
@@ -1784,9 +1784,9 @@ namespace App.Messaging
 
 		public static byte[] ComputeEcdhSecret(byte[] secretKey, DsaPublicKey otherKey, bool useCofactor)
 		{
-			CurveParams2 parameters = otherKey.p();
-			byte[] otherXBytes = otherKey.R;
-			byte[] otherYBytes = otherKey.j;
+			CurveParams2 parameters = otherKey.GetCurveParams();
+			byte[] otherXBytes = otherKey.publicX;
+			byte[] otherYBytes = otherKey.publicY;
 			byte[] secretBytes = secretKey;
 			byte[] orderBytes = parameters.K;
 			byte[] primeBytes = parameters.h;
@@ -1925,14 +1925,14 @@ namespace App.Messaging
 				throw new CryptoException("ECC key not set.");
 			}
 			DsaPublicKey ephemeral = new DsaPublicKey();
-			ephemeral.o = curveId;
+			ephemeral.curveId = curveId;
 			GenerateKey(ephemeral);
-			ephemeralPublicKey = ephemeral.v(false);
+			ephemeralPublicKey = ephemeral.GetPublicPoint(false);
 			DsaPublicKey recipient = new DsaPublicKey();
-			recipient.R = publicX;
-			recipient.j = publicY;
-			recipient.o = curveId;
-			this.InitializeCipher(ephemeral.b, recipient, ephemeralPublicKey, true);
+			recipient.publicX = publicX;
+			recipient.publicY = publicY;
+			recipient.curveId = curveId;
+			this.InitializeCipher(ephemeral.privateValue, recipient, ephemeralPublicKey, true);
 		}
 
 		public byte[] EncryptData(byte[] data)
@@ -2132,9 +2132,9 @@ namespace App.Messaging
 					System.Array.Copy(this.ephemeralPublicKey, 1 + coordinateLength, y, 0, coordinateLength);
 					this.CheckPeerPoint(x, y);
 					DsaPublicKey sender = new DsaPublicKey();
-					sender.R = x;
-					sender.j = y;
-					sender.o = curveId;
+					sender.publicX = x;
+					sender.publicY = y;
+					sender.curveId = curveId;
 					this.InitializeCipher(this.privateKey, sender, this.ephemeralPublicKey, false);
 				}
 				processed = count - processed;
@@ -2517,8 +2517,8 @@ namespace App.Messaging
 				return signature;
 			}
 			int size = GetCoordinateSize(curve);
-			parts.Primary = DsaPublicKey.y(parts.Primary, size);
-			parts.Secondary = DsaPublicKey.y(parts.Secondary, size);
+			parts.Primary = DsaPublicKey.FitToSize(parts.Primary, size);
+			parts.Secondary = DsaPublicKey.FitToSize(parts.Secondary, size);
 			byte[] output = new byte[parts.Primary.Length + parts.Secondary.Length];
 			System.Array.Copy(parts.Primary, 0, output, 0, parts.Primary.Length);
 			System.Array.Copy(parts.Secondary, 0, output, parts.Primary.Length, parts.Secondary.Length);
@@ -2612,7 +2612,7 @@ namespace App.Messaging
 
 		public static bool IsEdDsaCurveId(DsaPublicKey key)
 		{
-			return key.o == 4 || key.o == 3;
+			return key.curveId == 4 || key.curveId == 3;
 		}
 	}
 }

@@ -874,18 +874,18 @@ namespace App.Messaging
 				// The parameters of id-ecPublicKey are the named curve's OID.
 				Asn1Writer curve = new Asn1Writer(info.Algorithm.Parameters.GetEncodedBytes());
 				DsaPublicKey key = new DsaPublicKey();
-				key.o = EcdsaCng2.GetCurveIdFromOid(curve.ReadOidString());
+				key.curveId = EcdsaCng2.GetCurveIdFromOid(curve.ReadOidString());
 				byte[] point = info.PublicKey.Content;
 				int size = (point.Length - 1) / 2;
-				key.R = StringUtil2.v(point, 1, size);
-				key.j = StringUtil2.v(point, 1 + size, size);
+				key.publicX = StringUtil2.v(point, 1, size);
+				key.publicY = StringUtil2.v(point, 1 + size, size);
 				return key;
 			}
 			if (oid.Equals(Ed25519Oid) || oid.Equals(Ed448Oid))
 			{
 				DsaPublicKey key = new DsaPublicKey();
-				key.o = oid.Equals(Ed25519Oid) ? 3 : 4;
-				key.U = info.PublicKey.Content;
+				key.curveId = oid.Equals(Ed25519Oid) ? 3 : 4;
+				key.publicKeyBytes = info.PublicKey.Content;
 				return key;
 			}
 			throw new CodedException(280, "Unrecognized public key format.");
@@ -1016,9 +1016,9 @@ namespace App.Messaging
 			{
 				signature = SignatureValues(signature, ((DhPublicParameters)key).Q.Length);
 			}
-			else if (key is DsaPublicKey && ((DsaPublicKey)key).U == null)
+			else if (key is DsaPublicKey && ((DsaPublicKey)key).publicKeyBytes == null)
 			{
-				signature = SignatureValues(signature, ((DsaPublicKey)key).R.Length);
+				signature = SignatureValues(signature, ((DsaPublicKey)key).publicX.Length);
 			}
 			return CryptographyHelper.VerifyData(key, signature, signed, hashName);
 		}
@@ -1214,13 +1214,13 @@ namespace App.Messaging
 				return null;
 			}
 			DsaPublicKey key = new DsaPublicKey();
-			key.o = EcKeyParameters.GetCurveId(privateKey.GetParameters());
-			int size = EcdsaCng2.GetCoordinateSize(key.o);
-			key.b = PadToLength(size, Bytes(privateKey.GetValue()));
+			key.curveId = EcKeyParameters.GetCurveId(privateKey.GetParameters());
+			int size = EcdsaCng2.GetCoordinateSize(key.curveId);
+			key.privateValue = PadToLength(size, Bytes(privateKey.GetValue()));
 			if (publicKey != null)
 			{
-				key.R = PadToLength(size, Bytes(publicKey.GetPublicPoint().y()));
-				key.j = PadToLength(size, Bytes(publicKey.GetPublicPoint().H()));
+				key.publicX = PadToLength(size, Bytes(publicKey.GetPublicPoint().y()));
+				key.publicY = PadToLength(size, Bytes(publicKey.GetPublicPoint().H()));
 			}
 			return key;
 		}
@@ -1233,11 +1233,11 @@ namespace App.Messaging
 				return null;
 			}
 			DsaPublicKey key = new DsaPublicKey();
-			key.o = privateKey.GetCurve().GetCurveId();
-			key.X = privateKey.GetKeyBytes();
+			key.curveId = privateKey.GetCurve().GetCurveId();
+			key.privateKeyBytes = privateKey.GetKeyBytes();
 			if (publicKey != null)
 			{
-				key.U = publicKey.GetKeyBytes();
+				key.publicKeyBytes = publicKey.GetKeyBytes();
 			}
 			return key;
 		}
@@ -1252,7 +1252,7 @@ namespace App.Messaging
 			{
 				return "DSA";
 			}
-			if (key is DsaPublicKey && (((DsaPublicKey)key).o == 3 || ((DsaPublicKey)key).o == 4))
+			if (key is DsaPublicKey && (((DsaPublicKey)key).curveId == 3 || ((DsaPublicKey)key).curveId == 4))
 			{
 				return "EdDSA";
 			}
@@ -1297,19 +1297,19 @@ namespace App.Messaging
 			{
 				DsaPublicKey ecKey = (DsaPublicKey)key;
 				ObjectIdentifierElement curve = new ObjectIdentifierElement();
-				curve.Value = EcdsaCng2.GetCurveOid(ecKey.o);
+				curve.Value = EcdsaCng2.GetCurveOid(ecKey.curveId);
 				info.Algorithm.AlgorithmOid.Value = EcOid;
 				info.Algorithm.Parameters = curve;
 				keyBits.WriteRaw(new byte[] { 4 });
-				keyBits.WriteRaw(ecKey.R);
-				keyBits.WriteRaw(ecKey.j);
+				keyBits.WriteRaw(ecKey.publicX);
+				keyBits.WriteRaw(ecKey.publicY);
 			}
 			else
 			{
 				DsaPublicKey edKey = (DsaPublicKey)key;
-				info.Algorithm.AlgorithmOid.Value = edKey.o == 4 ? Ed448Oid : Ed25519Oid;
+				info.Algorithm.AlgorithmOid.Value = edKey.curveId == 4 ? Ed448Oid : Ed25519Oid;
 				info.Algorithm.Parameters.SetPresent(false);
-				keyBits.WriteRaw(edKey.U);
+				keyBits.WriteRaw(edKey.publicKeyBytes);
 			}
 			byte[] bits = keyBits.GetEncodedBytes();
 			info.KeyBits.Content = new byte[bits.Length + 1];
@@ -1348,7 +1348,7 @@ namespace App.Messaging
 				signingKey = SigningParameters(issuerKey);
 			}
 			string signingAlgorithm = KeyAlgorithmOf(signingKey);
-			int curve = signingAlgorithm == "EdDSA" ? ((DsaPublicKey)signingKey).o : 0;
+			int curve = signingAlgorithm == "EdDSA" ? ((DsaPublicKey)signingKey).curveId : 0;
 			string signatureOid = SignatureOid(signingAlgorithm, hashName, curve);
 			if (StringUtil2.PG(hashName))
 			{
@@ -1640,8 +1640,8 @@ namespace App.Messaging
 				OctetStringElement seed = new OctetStringElement();
 				seed.DecodeFrom(der);
 				material.KeyType = 4;
-				material.EdDsaParameters.o = Ed448Oid.Equals(algorithmOid) || seed.Content.Length == 57 ? 4 : 3;
-				material.EdDsaParameters.X = seed.Content;
+				material.EdDsaParameters.curveId = Ed448Oid.Equals(algorithmOid) || seed.Content.Length == 57 ? 4 : 3;
+				material.EdDsaParameters.privateKeyBytes = seed.Content;
 				return;
 			}
 			ArrayList tags = new ArrayList();
@@ -1693,7 +1693,7 @@ namespace App.Messaging
 					material.KeyType = 2;
 					material.DsaParameters = (DhPublicParameters)key;
 				}
-				else if (((DsaPublicKey)key).U != null)
+				else if (((DsaPublicKey)key).publicKeyBytes != null)
 				{
 					material.KeyType = 4;
 					material.EdDsaParameters = (DsaPublicKey)key;
@@ -1722,13 +1722,13 @@ namespace App.Messaging
 						point = new Asn1Writer((byte[])items[i]).ReadBitString();
 					}
 				}
-				ec.o = EcdsaCng2.GetCurveIdFromOid(curveOid);
-				ec.b = (byte[])items[1];
+				ec.curveId = EcdsaCng2.GetCurveIdFromOid(curveOid);
+				ec.privateValue = (byte[])items[1];
 				if (point != null)
 				{
 					int size = (point.Length - 2) / 2;
-					ec.R = StringUtil2.v(point, 2, size);
-					ec.j = StringUtil2.v(point, 2 + size, size);
+					ec.publicX = StringUtil2.v(point, 2, size);
+					ec.publicY = StringUtil2.v(point, 2 + size, size);
 				}
 				material.KeyType = 3;
 				material.EcParameters = ec;
@@ -1858,20 +1858,20 @@ namespace App.Messaging
 		{
 			Asn1Writer key = new Asn1Writer();
 			key.WriteInteger(1);
-			key.WriteOctetString(ec.b);
+			key.WriteOctetString(ec.privateValue);
 			if (withCurve)
 			{
 				Asn1Writer curve = new Asn1Writer();
-				curve.WriteObjectId(EcdsaCng2.GetCurveOid(ec.o));
+				curve.WriteObjectId(EcdsaCng2.GetCurveOid(ec.curveId));
 				curve.SetExplicitTag(160);
 				key.WriteElement(curve);
 			}
-			if (ec.R != null && ec.j != null)
+			if (ec.publicX != null && ec.publicY != null)
 			{
-				byte[] point = new byte[1 + ec.R.Length + ec.j.Length];
+				byte[] point = new byte[1 + ec.publicX.Length + ec.publicY.Length];
 				point[0] = 4;
-				Array.Copy(ec.R, 0, point, 1, ec.R.Length);
-				Array.Copy(ec.j, 0, point, 1 + ec.R.Length, ec.j.Length);
+				Array.Copy(ec.publicX, 0, point, 1, ec.publicX.Length);
+				Array.Copy(ec.publicY, 0, point, 1 + ec.publicX.Length, ec.publicY.Length);
 				Asn1Writer publicKey = new Asn1Writer();
 				publicKey.WriteBitStringPadded(point, 3);
 				publicKey.SetExplicitTag(161);
@@ -1910,7 +1910,7 @@ namespace App.Messaging
 				{
 					DsaPublicKey ec = material.EcParameters;
 					ObjectIdentifierElement curve = new ObjectIdentifierElement();
-					curve.Value = EcdsaCng2.GetCurveOid(ec.o);
+					curve.Value = EcdsaCng2.GetCurveOid(ec.curveId);
 					info.Algorithm.AlgorithmOid.Value = EcOid;
 					info.Algorithm.Parameters = curve;
 					info.PrivateKey.Content = EcPrivateKeyBytes(ec, false);
@@ -1919,9 +1919,9 @@ namespace App.Messaging
 				case 4:
 				{
 					DsaPublicKey ed = material.EdDsaParameters;
-					info.Algorithm.AlgorithmOid.Value = ed.o == 4 ? Ed448Oid : Ed25519Oid;
+					info.Algorithm.AlgorithmOid.Value = ed.curveId == 4 ? Ed448Oid : Ed25519Oid;
 					info.Algorithm.Parameters.SetPresent(false);
-					info.PrivateKey.Content = Tlv(4, ed.X);
+					info.PrivateKey.Content = Tlv(4, ed.privateKeyBytes);
 					break;
 				}
 				default:
@@ -1955,13 +1955,13 @@ namespace App.Messaging
 				case 3:
 				{
 					DsaPublicKey ec = material.EcParameters;
-					EcCurve point = ec.R == null ? null : new EcCurve(new BigNumber2(1, ec.R), new BigNumber2(1, ec.j));
-					return new EcKeyFromParameters(EcdsaCng2.GetCurveOid(ec.o), point, ec.b == null ? null : new BigNumber2(1, ec.b), password);
+					EcCurve point = ec.publicX == null ? null : new EcCurve(new BigNumber2(1, ec.publicX), new BigNumber2(1, ec.publicY));
+					return new EcKeyFromParameters(EcdsaCng2.GetCurveOid(ec.curveId), point, ec.privateValue == null ? null : new BigNumber2(1, ec.privateValue), password);
 				}
 				case 4:
 				{
 					DsaPublicKey ed = material.EdDsaParameters;
-					return new EdDsaKeyParameters(ed.o, ed.U, ed.X, "", password);
+					return new EdDsaKeyParameters(ed.curveId, ed.publicKeyBytes, ed.privateKeyBytes, "", password);
 				}
 			}
 			throw new CodedException(280, "Key data contained no key.");
@@ -2033,10 +2033,10 @@ namespace App.Messaging
 			else if ("EC".Equals(kty))
 			{
 				DsaPublicKey ec = new DsaPublicKey();
-				ec.o = "P-384".Equals(crv) ? 1 : "P-521".Equals(crv) ? 2 : 0;
-				ec.R = JwkBytes(members, "x");
-				ec.j = JwkBytes(members, "y");
-				ec.b = JwkBytes(members, "d");
+				ec.curveId = "P-384".Equals(crv) ? 1 : "P-521".Equals(crv) ? 2 : 0;
+				ec.publicX = JwkBytes(members, "x");
+				ec.publicY = JwkBytes(members, "y");
+				ec.privateValue = JwkBytes(members, "d");
 				material.KeyType = 3;
 				material.EcParameters = ec;
 				keyMembers = new string[] { "kty", "crv", "x", "y", "d" };
@@ -2044,9 +2044,9 @@ namespace App.Messaging
 			else if ("OKP".Equals(kty))
 			{
 				DsaPublicKey ed = new DsaPublicKey();
-				ed.o = "Ed448".Equals(crv) ? 4 : 3;
-				ed.U = JwkBytes(members, "x");
-				ed.X = JwkBytes(members, "d");
+				ed.curveId = "Ed448".Equals(crv) ? 4 : 3;
+				ed.publicKeyBytes = JwkBytes(members, "x");
+				ed.privateKeyBytes = JwkBytes(members, "d");
 				material.KeyType = 4;
 				material.EdDsaParameters = ed;
 				keyMembers = new string[] { "kty", "crv", "x", "d" };
@@ -2094,12 +2094,12 @@ namespace App.Messaging
 				{
 					DsaPublicKey ec = material.EcParameters;
 					JwkMember(json, "kty", "EC");
-					JwkMember(json, "crv", ec.o == 1 ? "P-384" : ec.o == 2 ? "P-521" : "P-256");
-					JwkMember(json, "x", ec.R);
-					JwkMember(json, "y", ec.j);
+					JwkMember(json, "crv", ec.curveId == 1 ? "P-384" : ec.curveId == 2 ? "P-521" : "P-256");
+					JwkMember(json, "x", ec.publicX);
+					JwkMember(json, "y", ec.publicY);
 					if (includePrivate)
 					{
-						JwkMember(json, "d", ec.b);
+						JwkMember(json, "d", ec.privateValue);
 					}
 					break;
 				}
@@ -2107,11 +2107,11 @@ namespace App.Messaging
 				{
 					DsaPublicKey ed = material.EdDsaParameters;
 					JwkMember(json, "kty", "OKP");
-					JwkMember(json, "crv", ed.o == 4 ? "Ed448" : "Ed25519");
-					JwkMember(json, "x", ed.U);
+					JwkMember(json, "crv", ed.curveId == 4 ? "Ed448" : "Ed25519");
+					JwkMember(json, "x", ed.publicKeyBytes);
 					if (includePrivate)
 					{
-						JwkMember(json, "d", ed.X);
+						JwkMember(json, "d", ed.privateKeyBytes);
 					}
 					break;
 				}
@@ -2569,7 +2569,7 @@ namespace App.Messaging
 			LoadKeyFromPem(material, pem);
 			if (material.KeyType == 4 && StringUtil2.EqualsIgnoreCase(curveName, "Ed448"))
 			{
-				material.EdDsaParameters.o = 4;
+				material.EdDsaParameters.curveId = 4;
 			}
 			KeyParameterBase key = CreateKeyFromParameters(material, null);
 			return Pem(PemKeyStore.ExportOpenSshKey(key, password, ""), "OPENSSH PRIVATE KEY");
@@ -2697,9 +2697,9 @@ namespace App.Messaging
 				{
 					value = SignatureValues(value, ((DhPublicParameters)key).Q.Length);
 				}
-				else if (key is DsaPublicKey && ((DsaPublicKey)key).U == null)
+				else if (key is DsaPublicKey && ((DsaPublicKey)key).publicKeyBytes == null)
 				{
-					value = SignatureValues(value, ((DsaPublicKey)key).R.Length);
+					value = SignatureValues(value, ((DsaPublicKey)key).publicX.Length);
 				}
 				if (!CryptographyHelper.VerifyData(key, value, requestInfo, SignatureHashName(signatureOid)))
 				{

@@ -47,10 +47,10 @@ namespace App.Messaging
 						&& this.DsaParameters.A != null && this.DsaParameters.A.Length != 0;
 
 				case 3:
-					return EcParameters.b != null && EcParameters.b.Length != 0;
+					return EcParameters.privateValue != null && EcParameters.privateValue.Length != 0;
 					
 				case 4:
-					return EdDsaParameters.X != null && EdDsaParameters.X.Length != 0;
+					return EdDsaParameters.privateKeyBytes != null && EdDsaParameters.privateKeyBytes.Length != 0;
 			}
 
 			return false;

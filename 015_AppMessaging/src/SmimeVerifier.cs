@@ -661,13 +661,13 @@ namespace App.Messaging
 					if (!(publicKey is RsaPublicKey))
 					{
 						DsaPublicKey ecKey = new DsaPublicKey();
-						ecKey.o = EcdsaCng2.GetCurveIdFromOid(((ObjectIdentifierElement)certificate.TbsCertificate.c.y.Parameters).Value);
+						ecKey.curveId = EcdsaCng2.GetCurveIdFromOid(((ObjectIdentifierElement)certificate.TbsCertificate.c.y.Parameters).Value);
 						int coordinateSize = (publicKey.w.Length - 1) / 2;
 						byte[] x = new byte[coordinateSize];
 						byte[] y = new byte[coordinateSize];
 						EcdsaCng2.SplitUncompressedPoint(publicKey.w, ref x, ref y);
-						ecKey.R = x;
-						ecKey.j = y;
+						ecKey.publicX = x;
+						ecKey.publicY = y;
 						key = ecKey;
 					}
 					else

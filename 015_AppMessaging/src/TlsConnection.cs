@@ -1855,7 +1855,7 @@ namespace App.Messaging
                 int curve;
                 if (cipher.IsFixedEcdh())
                 {
-                    curve = EcdhKeyExchange.ToWireCurveId(((DsaPublicKey)KeyCodec.GetPublicKey(this.localCertificate)).o);
+                    curve = EcdhKeyExchange.ToWireCurveId(((DsaPublicKey)KeyCodec.GetPublicKey(this.localCertificate)).curveId);
                 }
                 else
                 {
@@ -1913,7 +1913,7 @@ namespace App.Messaging
             }
             else if (keyType == 3)
             {
-                int curve = ((DsaPublicKey)KeyCodec.GetPublicKey(certificate)).o;
+                int curve = ((DsaPublicKey)KeyCodec.GetPublicKey(certificate)).curveId;
                 for (int k = 0; k < schemeIds.Length; k++)
                 {
                     int scheme = schemeIds[k];
@@ -2518,8 +2518,8 @@ namespace App.Messaging
                 KeyAgreement agreement = KeyAgreement.CreateStandardAgreement();
                 EcdhKeyExchange ecdh = (EcdhKeyExchange)agreement;
                 DsaPublicKey key = (DsaPublicKey)KeyCodec.GetPublicKey(this.handshakeContext.LocalCertificate);
-                ecdh.SetCurve(key.o);
-                ecdh.SetPublicPoint(key.R, key.j);
+                ecdh.SetCurve(key.curveId);
+                ecdh.SetPublicPoint(key.publicX, key.publicY);
                 this.handshakeContext.SecurityParameters = agreement;
             }
             if (!this.clientMode || this.isTls13)

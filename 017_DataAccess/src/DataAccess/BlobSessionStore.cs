@@ -48,10 +48,10 @@ namespace DataAccess
 		public void SetRecord(CipherTransform2 key)
 		{
 			App.Messaging.DsaPublicKey pair = new App.Messaging.DsaPublicKey();
-			pair.o = key.Position;
-			pair.R = key.Trailer;
-			pair.j = key.Digest;
-			pair.b = key.Header;
+			pair.curveId = key.Position;
+			pair.publicX = key.Trailer;
+			pair.publicY = key.Digest;
+			pair.privateValue = key.Header;
 			exchange.SetKeyPair(pair);
 		}
 
