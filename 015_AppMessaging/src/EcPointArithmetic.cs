@@ -4,9 +4,9 @@ using System.Numerics;
 namespace App.Messaging
 {
 	/// <summary>
-	/// Point arithmetic on the short Weierstrass curves of CurveParams2, on LargeInteger values: y
-	/// (scalar multiple), N (sum, or with six arguments the on-curve check), H (on-curve check) and
-	/// j (comparison) work over a prime field y^2 = x^3 + ax + b; s, r and the six-argument N do
+	/// Point arithmetic on the short Weierstrass curves of CurveParams2, on LargeInteger values: Multiply
+	/// (scalar multiple), Add (sum), IsOnCurve (on-curve check) and
+	/// Compare (comparison) work over a prime field y^2 = x^3 + ax + b; MultiplyBinary, AddBinary, IsOnBinaryCurve and CompareBinary do
 	/// the same over a binary field y^2 + xy = x^3 + ax^2 + b in polynomial basis, whose reduction
 	/// polynomial stands in for the prime. A point at infinity has an X of Length 0. The int
 	/// argument is the field size in bits.
@@ -18,7 +18,7 @@ namespace App.Messaging
 		/// <summary>
 		/// k times the point (px, py).
 		/// </summary>
-		public static void y(LargeInteger px, LargeInteger py, LargeInteger prime, LargeInteger curveA, LargeInteger scalar, int fieldSize, ref LargeInteger resultX, ref LargeInteger resultY)
+		public static void Multiply(LargeInteger px, LargeInteger py, LargeInteger prime, LargeInteger curveA, LargeInteger scalar, int fieldSize, ref LargeInteger resultX, ref LargeInteger resultY)
 		{
 			BigInteger p = ToBig(prime);
 			BigInteger a = Mod(ToBig(curveA), p);
@@ -46,7 +46,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The sum of two points.
 		/// </summary>
-		public static void N(LargeInteger x1, LargeInteger y1, LargeInteger x2, LargeInteger y2, LargeInteger prime, LargeInteger curveA, int fieldSize, ref LargeInteger resultX, ref LargeInteger resultY)
+		public static void Add(LargeInteger x1, LargeInteger y1, LargeInteger x2, LargeInteger y2, LargeInteger prime, LargeInteger curveA, int fieldSize, ref LargeInteger resultX, ref LargeInteger resultY)
 		{
 			BigInteger p = ToBig(prime);
 			BigInteger a = Mod(ToBig(curveA), p);
@@ -67,7 +67,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Whether (x, y) satisfies y^2 = x^3 + ax + b modulo the prime.
 		/// </summary>
-		public static bool H(LargeInteger px, LargeInteger py, LargeInteger curveA, LargeInteger curveB, LargeInteger prime, int fieldSize)
+		public static bool IsOnCurve(LargeInteger px, LargeInteger py, LargeInteger curveA, LargeInteger curveB, LargeInteger prime, int fieldSize)
 		{
 			BigInteger p = ToBig(prime);
 			BigInteger x = ToBig(px);
@@ -80,7 +80,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Compares two values: -1, 0 or 1.
 		/// </summary>
-		public static int j(LargeInteger first, LargeInteger second, LargeInteger prime)
+		public static int Compare(LargeInteger first, LargeInteger second, LargeInteger prime)
 		{
 			return Math.Sign(ToBig(first).CompareTo(ToBig(second)));
 		}
@@ -157,7 +157,7 @@ namespace App.Messaging
 		/// <summary>
 		/// k times the point (px, py) on a binary curve.
 		/// </summary>
-		public static void s(LargeInteger px, LargeInteger py, LargeInteger curveA, LargeInteger curveB, LargeInteger polynomial, LargeInteger scalar, int fieldSize, ref LargeInteger resultX, ref LargeInteger resultY)
+		public static void MultiplyBinary(LargeInteger px, LargeInteger py, LargeInteger curveA, LargeInteger curveB, LargeInteger polynomial, LargeInteger scalar, int fieldSize, ref LargeInteger resultX, ref LargeInteger resultY)
 		{
 			BinaryField field = new BinaryField(polynomial);
 			BigInteger k = ToBig(scalar);
@@ -185,7 +185,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The sum of two points on a binary curve.
 		/// </summary>
-		public static void r(LargeInteger x1, LargeInteger y1, LargeInteger x2, LargeInteger y2, LargeInteger curveA, LargeInteger polynomial, int fieldSize, ref LargeInteger resultX, ref LargeInteger resultY)
+		public static void AddBinary(LargeInteger x1, LargeInteger y1, LargeInteger x2, LargeInteger y2, LargeInteger curveA, LargeInteger polynomial, int fieldSize, ref LargeInteger resultX, ref LargeInteger resultY)
 		{
 			BinaryField field = new BinaryField(polynomial);
 			ulong[] a = field.Load(curveA);
@@ -205,7 +205,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Whether (x, y) satisfies y^2 + xy = x^3 + ax^2 + b.
 		/// </summary>
-		public static bool N(LargeInteger px, LargeInteger py, LargeInteger curveA, LargeInteger curveB, LargeInteger polynomial, int fieldSize)
+		public static bool IsOnBinaryCurve(LargeInteger px, LargeInteger py, LargeInteger curveA, LargeInteger curveB, LargeInteger polynomial, int fieldSize)
 		{
 			BinaryField field = new BinaryField(polynomial);
 			ulong[] x = field.Load(px);
@@ -219,7 +219,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Compares two binary-field values as integers: -1, 0 or 1.
 		/// </summary>
-		public static int s(LargeInteger first, LargeInteger second, LargeInteger polynomial)
+		public static int CompareBinary(LargeInteger first, LargeInteger second, LargeInteger polynomial)
 		{
 			return Math.Sign(ToBig(first).CompareTo(ToBig(second)));
 		}
@@ -248,7 +248,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The value as big-endian bytes of exactly the given length.
 		/// </summary>
-		public static byte[] t(LargeInteger value, int length)
+		public static byte[] ToBytes(LargeInteger value, int length)
 		{
 			byte[] result = new byte[length];
 			if (value.Length <= 0)

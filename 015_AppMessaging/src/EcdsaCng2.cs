@@ -1415,7 +1415,7 @@ namespace App.Messaging
 			if(parameters.c == 24577)
 			{
 				coordinateLength = (CurveParams2.Sy(parameters.h) + 7 >> 3);
-				EcPointArithmetic.y(generatorX, generatorY, fieldPrime, curveA, secret, parameters.ayg, ref publicPointX, ref publicPointY);
+				EcPointArithmetic.Multiply(generatorX, generatorY, fieldPrime, curveA, secret, parameters.ayg, ref publicPointX, ref publicPointY);
 			}
 			else if(parameters.c != 24578)
 			{
@@ -1424,11 +1424,11 @@ namespace App.Messaging
 			else
 			{
 				coordinateLength = (CurveParams2.Sy(parameters.h) + 7 - 1 >> 3);
-				EcPointArithmetic.s(generatorX, generatorY, curveA, curveB, fieldPrime, secret, parameters.ayg, ref publicPointX, ref publicPointY);
+				EcPointArithmetic.MultiplyBinary(generatorX, generatorY, curveA, curveB, fieldPrime, secret, parameters.ayg, ref publicPointX, ref publicPointY);
 			}
-			key.privateValue = EcPointArithmetic.t(secret, secretLength);
-			key.publicX = EcPointArithmetic.t(publicPointX, coordinateLength);
-			key.publicY = EcPointArithmetic.t(publicPointY, coordinateLength);
+			key.privateValue = EcPointArithmetic.ToBytes(secret, secretLength);
+			key.publicX = EcPointArithmetic.ToBytes(publicPointX, coordinateLength);
+			key.publicY = EcPointArithmetic.ToBytes(publicPointY, coordinateLength);
 		}
 
 		private byte[] SignHashManaged(byte[] hash)
@@ -1499,7 +1499,7 @@ namespace App.Messaging
 				}
 				if(fieldType == 24577)
 				{
-					EcPointArithmetic.y(generatorX, generatorY, fieldPrime, curveA, nonce, curveParameter, ref pointX, ref product);
+					EcPointArithmetic.Multiply(generatorX, generatorY, fieldPrime, curveA, nonce, curveParameter, ref pointX, ref product);
 				}
 				else if(fieldType != 24578)
 				{
@@ -1507,7 +1507,7 @@ namespace App.Messaging
 				}
 				else
 				{
-					EcPointArithmetic.s(generatorX, generatorY, curveA, curveB, fieldPrime, nonce, curveParameter, ref pointX, ref product);
+					EcPointArithmetic.MultiplyBinary(generatorX, generatorY, curveA, curveB, fieldPrime, nonce, curveParameter, ref pointX, ref product);
 				}
 				LargeInteger.Modulo(pointX, order, ref signatureR);
 			}
@@ -1517,8 +1517,8 @@ namespace App.Messaging
 			LargeInteger.Add(product, hashValue, pointX);
 			LargeInteger.Multiply(pointX, nonceInverse, ref product);
 			LargeInteger.Modulo(product, order, ref signatureS);
-			byte[] rBytes = EcPointArithmetic.t(signatureR, orderLength);
-			byte[] sBytes = EcPointArithmetic.t(signatureS, orderLength);
+			byte[] rBytes = EcPointArithmetic.ToBytes(signatureR, orderLength);
+			byte[] sBytes = EcPointArithmetic.ToBytes(signatureS, orderLength);
 			byte[] signature = null;
 			if(this.useP1363Format)
 			{
@@ -1629,9 +1629,9 @@ namespace App.Messaging
 			LargeInteger.Modulo(temp, order, ref u2);
 			if(fieldType == 24577)
 			{
-				EcPointArithmetic.y(resultX, resultY, fieldPrime, curveA, u1, curveParameter, ref u1PointX, ref u1PointY);
-				EcPointArithmetic.y(publicPointX, publicPointY, fieldPrime, curveA, u2, curveParameter, ref u2PointX, ref u2PointY);
-				EcPointArithmetic.N(u1PointX, u1PointY, u2PointX, u2PointY, fieldPrime, curveA, curveParameter, ref resultX, ref resultY);
+				EcPointArithmetic.Multiply(resultX, resultY, fieldPrime, curveA, u1, curveParameter, ref u1PointX, ref u1PointY);
+				EcPointArithmetic.Multiply(publicPointX, publicPointY, fieldPrime, curveA, u2, curveParameter, ref u2PointX, ref u2PointY);
+				EcPointArithmetic.Add(u1PointX, u1PointY, u2PointX, u2PointY, fieldPrime, curveA, curveParameter, ref resultX, ref resultY);
 			}
 			else
 			{
@@ -1639,9 +1639,9 @@ namespace App.Messaging
 				{
 					throw new CryptoException("Unsupported field");
 				}
-				EcPointArithmetic.s(resultX, resultY, curveA, curveB, fieldPrime, u1, curveParameter, ref u1PointX, ref u1PointY);
-				EcPointArithmetic.s(publicPointX, publicPointY, curveA, curveB, fieldPrime, u2, curveParameter, ref u2PointX, ref u2PointY);
-				EcPointArithmetic.r(u1PointX, u1PointY, u2PointX, u2PointY, curveA, fieldPrime, curveParameter, ref resultX, ref resultY);
+				EcPointArithmetic.MultiplyBinary(resultX, resultY, curveA, curveB, fieldPrime, u1, curveParameter, ref u1PointX, ref u1PointY);
+				EcPointArithmetic.MultiplyBinary(publicPointX, publicPointY, curveA, curveB, fieldPrime, u2, curveParameter, ref u2PointX, ref u2PointY);
+				EcPointArithmetic.AddBinary(u1PointX, u1PointY, u2PointX, u2PointY, curveA, fieldPrime, curveParameter, ref resultX, ref resultY);
 			}
 			if(resultX.Length == 0)
 			{
@@ -1821,7 +1821,7 @@ namespace App.Messaging
 			}
 			if(fieldType == 24577)
 			{
-				EcPointArithmetic.y(otherX, otherY, fieldPrime, curveA, secret, curveParameter, ref sharedX, ref sharedY);
+				EcPointArithmetic.Multiply(otherX, otherY, fieldPrime, curveA, secret, curveParameter, ref sharedX, ref sharedY);
 			}
 			else
 			{
@@ -1829,10 +1829,10 @@ namespace App.Messaging
 				{
 					throw new CryptoException("Unsupported field");
 				}
-				EcPointArithmetic.s(otherX, otherY, curveA, curveB, fieldPrime, secret, curveParameter, ref sharedX, ref sharedY);
+				EcPointArithmetic.MultiplyBinary(otherX, otherY, curveA, curveB, fieldPrime, secret, curveParameter, ref sharedX, ref sharedY);
 			}
 			int rawLength = sharedX.Length * 4;
-			byte[] shared = EcPointArithmetic.t(sharedX, rawLength);
+			byte[] shared = EcPointArithmetic.ToBytes(sharedX, rawLength);
 			int fieldLength = parameters.v();
 			fieldLength = fieldLength + 7 >> 3;
 			if(shared.Length <= fieldLength)
@@ -2575,12 +2575,12 @@ namespace App.Messaging
 			bool valid = false;
 			if(xLength > 0 && yLength > 0)
 			{
-				valid = (parameters.c == 24577 ? EcPointArithmetic.j(pointX, fieldPrime, fieldPrime) == -1 && EcPointArithmetic.j(pointY, fieldPrime, fieldPrime) == -1 : EcPointArithmetic.s(pointX, fieldPrime, fieldPrime) == -1 && EcPointArithmetic.s(pointY, fieldPrime, fieldPrime) == -1);
+				valid = (parameters.c == 24577 ? EcPointArithmetic.Compare(pointX, fieldPrime, fieldPrime) == -1 && EcPointArithmetic.Compare(pointY, fieldPrime, fieldPrime) == -1 : EcPointArithmetic.CompareBinary(pointX, fieldPrime, fieldPrime) == -1 && EcPointArithmetic.CompareBinary(pointY, fieldPrime, fieldPrime) == -1);
 				if(!valid)
 				{
 					return false;
 				}
-				valid = (parameters.c == 24577 ? EcPointArithmetic.H(pointX, pointY, curveA, curveB, fieldPrime, parameters.ayg) : EcPointArithmetic.N(pointX, pointY, curveA, curveB, fieldPrime, parameters.ayg));
+				valid = (parameters.c == 24577 ? EcPointArithmetic.IsOnCurve(pointX, pointY, curveA, curveB, fieldPrime, parameters.ayg) : EcPointArithmetic.IsOnBinaryCurve(pointX, pointY, curveA, curveB, fieldPrime, parameters.ayg));
 				if(!valid)
 				{
 					return false;
@@ -2597,13 +2597,13 @@ namespace App.Messaging
 				{
 					if(parameters.c == 24577)
 					{
-						EcPointArithmetic.y(generatorX, generatorY, fieldPrime, curveA, secret, parameters.ayg, ref computedX, ref computedY);
-						valid = (EcPointArithmetic.j(pointX, computedX, fieldPrime) == 0 && EcPointArithmetic.j(pointY, computedY, fieldPrime) == 0);
+						EcPointArithmetic.Multiply(generatorX, generatorY, fieldPrime, curveA, secret, parameters.ayg, ref computedX, ref computedY);
+						valid = (EcPointArithmetic.Compare(pointX, computedX, fieldPrime) == 0 && EcPointArithmetic.Compare(pointY, computedY, fieldPrime) == 0);
 					}
 					else
 					{
-						EcPointArithmetic.s(generatorX, generatorY, curveA, curveB, fieldPrime, secret, parameters.ayg, ref computedX, ref computedY);
-						valid = (EcPointArithmetic.s(pointX, computedX, fieldPrime) == 0 && EcPointArithmetic.s(pointY, computedY, fieldPrime) == 0);
+						EcPointArithmetic.MultiplyBinary(generatorX, generatorY, curveA, curveB, fieldPrime, secret, parameters.ayg, ref computedX, ref computedY);
+						valid = (EcPointArithmetic.CompareBinary(pointX, computedX, fieldPrime) == 0 && EcPointArithmetic.CompareBinary(pointY, computedY, fieldPrime) == 0);
 					}
 				}
 			}
