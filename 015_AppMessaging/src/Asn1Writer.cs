@@ -2113,51 +2113,9 @@ internal sealed class Asn1Writer
 		WriteObjectIdWithTag(oid, tag);
 	}
 
-	/// <summary>Narrows the decoder to the value of the next TLV.</summary>
-	internal void r()
-	{
-		TruncateToElement();
-	}
-
 	internal Asn1Writer r(int tlv)
 	{
 		return ReadChildAt(tlv);
-	}
-
-	internal Asn1Writer E()
-	{
-		return ReadChild();
-	}
-
-	internal byte[] St()
-	{
-		return ReadContentBytes();
-	}
-
-	internal byte[] i(int tlv)
-	{
-		return ReadBytesAt(tlv);
-	}
-
-	internal int x()
-	{
-		return ReadInteger();
-	}
-
-	internal string SP()
-	{
-		return ReadOidString();
-	}
-
-	internal void SV()
-	{
-		ReadNull();
-	}
-
-	/// <summary>The tag of the TLV last read.</summary>
-	internal int N()
-	{
-		return GetTagByte();
 	}
 
 	internal bool Q()

@@ -22,8 +22,8 @@ namespace App.Messaging
 				// The parser gets all the major ASN.1 structs.
 				try
 				{
-                    parser.r();
-                    parser.x();
+                    parser.TruncateToElement();
+                    parser.ReadInteger();
 				}
 				catch (System.Exception e)
 				{
@@ -31,36 +31,36 @@ namespace App.Messaging
 					throw new CodedException(280, msg);
 				}
 
-                value = parser.St();
-                if ((parser.N() & 16) == 16)
+                value = parser.ReadContentBytes();
+                if ((parser.GetTagByte() & 16) == 16)
 				{
                     Asn1Writer algorithmParser = new Asn1Writer(value);
-                    algorithmParser.SP();
-                    paramParser = new Asn1Writer(algorithmParser.St());
-                    value = paramParser.St();
+                    algorithmParser.ReadOidString();
+                    paramParser = new Asn1Writer(algorithmParser.ReadContentBytes());
+                    value = paramParser.ReadContentBytes();
 				}
 
                 // p, q and g must be INTEGERs read in that order.
-                if ((paramParser.N() & 2) != 2)
+                if ((paramParser.GetTagByte() & 2) != 2)
 				{
 					string msg = "Unknown ASN.1 format for DSA key.";
 					throw new CodedException(280, msg);
 				}
 
                 PrimeP = new BigNumber2(1, value);
-                PrimeQ = new BigNumber2(1, paramParser.St());
-                this.GeneratorG = new BigNumber2(1, paramParser.St());
+                PrimeQ = new BigNumber2(1, paramParser.ReadContentBytes());
+                this.GeneratorG = new BigNumber2(1, paramParser.ReadContentBytes());
 
-                value = parser.St();
+                value = parser.ReadContentBytes();
 
                 // An OCTET STRING wrapper is unwrapped to reach the inner INTEGER.
-                if ((parser.N() & 4) == 4)
+                if ((parser.GetTagByte() & 4) == 4)
 				{
                     parser = new Asn1Writer(value);
-                    value = parser.St();
+                    value = parser.ReadContentBytes();
 				}
 
-                if ((parser.N() & 2) != 2)
+                if ((parser.GetTagByte() & 2) != 2)
 				{
 					string msg = "Unknown ASN.1 format for DSA key.";
 					throw new CodedException(280, msg);
@@ -71,8 +71,8 @@ namespace App.Messaging
                 if (parser.Q())
 				{
                     this.PublicValue = new BigNumber2(1, value);
-                    value = parser.St();
-                    if ((parser.N() & 2) != 2)
+                    value = parser.ReadContentBytes();
+                    if ((parser.GetTagByte() & 2) != 2)
 					{
 						string msg = "Unknown ASN.1 format for DSA key.";
 						throw new CodedException(280, msg);
@@ -108,8 +108,8 @@ namespace App.Messaging
 
 				try
 				{
-                    parser.r();
-                    value = parser.St();
+                    parser.TruncateToElement();
+                    value = parser.ReadContentBytes();
 				}
 				catch (System.Exception e)
 				{
@@ -118,37 +118,37 @@ namespace App.Messaging
 				}
 
                 Asn1Writer paramParser = parser;
-                if ((parser.N() & 16) == 16)
+                if ((parser.GetTagByte() & 16) == 16)
 				{
                     Asn1Writer algorithmParser = new Asn1Writer(value);
-                    algorithmParser.SP();
-                    paramParser = new Asn1Writer(algorithmParser.St());
-                    value = paramParser.St();
+                    algorithmParser.ReadOidString();
+                    paramParser = new Asn1Writer(algorithmParser.ReadContentBytes());
+                    value = paramParser.ReadContentBytes();
 				}
 
-                if ((paramParser.N() & 2) != 2)
+                if ((paramParser.GetTagByte() & 2) != 2)
 				{
 					string msg = "Unknown ASN.1 format for DSA key.";
 					throw new CodedException(280, msg);
 				}
 
                 PrimeP = new BigNumber2(1, value);
-                PrimeQ = new BigNumber2(1, paramParser.St());
-                this.GeneratorG = new BigNumber2(1, paramParser.St());
+                PrimeQ = new BigNumber2(1, paramParser.ReadContentBytes());
+                this.GeneratorG = new BigNumber2(1, paramParser.ReadContentBytes());
 				
-                value = parser.St();
+                value = parser.ReadContentBytes();
 
                 // The unused-bits byte of the BIT STRING is skipped before y is decoded.
-                if ((parser.N() & 3) == 3)
+                if ((parser.GetTagByte() & 3) == 3)
 				{
 					// remove the first zero byte
 					byte version = value[0];
 					// decode just the integer value.
                     parser = new Asn1Writer(StringUtil2.v(value, 1, value.Length - 1));
-                    value = parser.St();
+                    value = parser.ReadContentBytes();
 				}
 
-                if ((parser.N() & 2) != 2)
+                if ((parser.GetTagByte() & 2) != 2)
 				{
 					string msg = "Unknown ASN.1 format for DSA key.";
 					throw new CodedException(280, msg);

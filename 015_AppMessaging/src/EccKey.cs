@@ -277,8 +277,8 @@ namespace App.Messaging
             element.aH("1.2.840.10045.1.1");
             element.SH(curveParams.h, 2);
             element.Sk();
-            curve.r(curveParams.T, 4);
-            curve.r(curveParams.X, 4);
+            curve.TruncateToElement(curveParams.T, 4);
+            curve.TruncateToElement(curveParams.X, 4);
             curve.Sk();
             parameters.ak(1);
             parameters.oa(element);
@@ -287,7 +287,7 @@ namespace App.Messaging
             // The base point is encoded from the curve's generator coordinates, not from this
             // key's public point.
             point.E(EcdsaCng2.ComputeCurvePoint(false, curveParams.d, curveParams.i, this.curveId));
-            parameters.r(point.F(), 4);
+            parameters.TruncateToElement(point.F(), 4);
             parameters.SH(curveParams.K, 2);
             parameters.ak(1);
             parameters.Sk();
@@ -305,7 +305,7 @@ namespace App.Messaging
             {
                 element.oa(parameters);
                 key.ak(1);
-                key.r(this.privateKey.F(), 4);
+                key.TruncateToElement(this.privateKey.F(), 4);
                 element.aF(160);
             }
             else
@@ -352,28 +352,28 @@ namespace App.Messaging
                 byte[] x, y;
                 try
                 {
-                    root.r();
+                    root.TruncateToElement();
                     if (isPrivate)
                     {
                         // Private form: the version integer and private scalar come first, then
                         // the parameters. Public form: the algorithm block comes first, then the
                         // point.
-                        privateValue.E(root.i(1));
-                        parameters = root.E();
+                        privateValue.E(root.ReadBytesAt(1));
+                        parameters = root.ReadChild();
                     }
                     else
                     {
-                        parameters = root.E();
+                        parameters = root.ReadChild();
                         publicPoint.E(root.SS());
-                        algorithm.y(parameters.SP());
+                        algorithm.y(parameters.ReadOidString());
                     }
                     curveParams = new CurveParams2();
-                    parameters.r();
-                    parameters.x();
-                    field = parameters.E();
-                    field.SP();
+                    parameters.TruncateToElement();
+                    parameters.ReadInteger();
+                    field = parameters.ReadChild();
+                    field.ReadOidString();
                     ByteBuffer2 prime = new ByteBuffer2();
-                    prime.E(field.St());
+                    prime.E(field.ReadContentBytes());
                     // A leading zero byte, used as the ASN.1 sign pad, is dropped so the prime
                     // matches the stored curve tables.
                     if (prime.wG(0) == 0)
@@ -381,17 +381,17 @@ namespace App.Messaging
                         prime.wX(1);
                     }
                     curveParams.h = prime.F();
-                    field = parameters.E();
-                    curveParams.T = field.St();
-                    curveParams.X = field.St();
-                    basePoint.E(parameters.St());
+                    field = parameters.ReadChild();
+                    curveParams.T = field.ReadContentBytes();
+                    curveParams.X = field.ReadContentBytes();
+                    basePoint.E(parameters.ReadContentBytes());
                     // An uncompressed point is 0x04 followed by X and Y of equal length. For
                     // example, 65 bytes gives two 32-byte halves.
                     curveParams.d = new byte[(basePoint.w() - 1) / 2];
                     curveParams.i = new byte[(basePoint.w() - 1) / 2];
                     EcdsaCng2.SplitUncompressedPoint(basePoint.F(), ref curveParams.d, ref curveParams.i);
                     ByteBuffer2 order = new ByteBuffer2();
-                    order.E(parameters.St());
+                    order.E(parameters.ReadContentBytes());
                     if (order.wG(0) == 0)
                     {
                         order.wX(1);
@@ -420,7 +420,7 @@ namespace App.Messaging
                 {
                     // For a private key the public point is read only after the curve has been
                     // identified, from the element that follows the parameters.
-                    parameters = root.E();
+                    parameters = root.ReadChild();
                     publicPoint.E(parameters.SS());
                 }
                 x = new byte[(publicPoint.w() - 1) / 2];

@@ -1000,7 +1000,7 @@ operation.ax(this.EncodeValue(this.baseDn));
 if (base.GetState() == 0)
 {
 this.AppendField("simple", null, trace);
-operation.r(this.EncodeValue(this.bindCredential), 128);
+operation.TruncateToElement(this.EncodeValue(this.bindCredential), 128);
 }
 else
 {
@@ -1115,7 +1115,7 @@ operation.ai(this.deleteOldRdn);
 if (this.newSuperior.Length != 0)
 {
 // The new superior is sent only when set, so a plain rename does not move the entry.
-operation.r(this.EncodeValue(this.newSuperior), 128);
+operation.TruncateToElement(this.EncodeValue(this.newSuperior), 128);
 }
 operation.aF(108);
 break;
@@ -1133,7 +1133,7 @@ case ActionDelete:
 {
 this.AppendOperation("delRequest", this.messageId - 1, trace);
 this.AppendField(null, this.baseDn, trace);
-operation.r(this.EncodeValue(this.baseDn), 74);
+operation.TruncateToElement(this.EncodeValue(this.baseDn), 74);
 break;
 }
 case ActionCompare:
@@ -1158,11 +1158,11 @@ break;
 case ActionExtended:
 {
 this.AppendOperation("extendedReq", this.messageId - 1, trace);
-operation.r(this.extendedName, 128);
+operation.TruncateToElement(this.extendedName, 128);
 // The request value is optional and is left out when empty.
 if ((this.extendedValue != null) && (this.extendedValue.Length != 0))
 {
-operation.r(this.extendedValue, ContextTag1);
+operation.TruncateToElement(this.extendedValue, ContextTag1);
 }
 operation.aF(ExtendedRequestTag);
 break;
@@ -1677,7 +1677,7 @@ Asn1Writer values = attribute.r(1);
 byte[] first = AuthenticatorSettings.f;
 try
 {
-first = values.i(0);
+first = values.ReadBytesAt(0);
 }
 catch (CodedException)
 {
@@ -1686,7 +1686,7 @@ catch (CodedException)
 // so the parse stays in step.
 if ((this.maxAttributes == -1) || (this.attributes.F() < this.maxAttributes))
 {
-this.attributes.Add(new DirectoryAttribute(this, this.DecodeValue(attribute.i(0)), first, 0));
+this.attributes.Add(new DirectoryAttribute(this, this.DecodeValue(attribute.ReadBytesAt(0)), first, 0));
 }
 int index = 1;
 while(true)
@@ -2154,7 +2154,7 @@ Asn1Writer sortKey = new Asn1Writer();
 sortKey.ax(ArticleFormatter.M(key));
 if (matchingRule != null)
 {
-sortKey.r(ArticleFormatter.M(matchingRule), 128);
+sortKey.TruncateToElement(ArticleFormatter.M(matchingRule), 128);
 }
 // The reverse flag is tagged 129, context tag 1.
 sortKey.B(reverse, 129);
@@ -2369,7 +2369,7 @@ while(true)
 try
 {
 control = list.r(i);
-oid = control.i(0);
+oid = control.ReadBytesAt(0);
 int position = 1;
 try
 {
@@ -2391,7 +2391,7 @@ catch (CodedException)
 }
 }
 // A control without a value gets an empty array.
-controlValue = value != null ? control.i(position) : AuthenticatorSettings.f;
+controlValue = value != null ? control.ReadBytesAt(position) : AuthenticatorSettings.f;
 }
 catch (CodedException)
 {
@@ -2403,8 +2403,8 @@ try
 // control is used internally and is not listed among the response controls.
 if (ByteBuffer4.ArrayEquals(oid, PagedResultsOid))
 {
-value.r();
-this.pageCookie = value.i(1);
+value.TruncateToElement();
+this.pageCookie = value.ReadBytesAt(1);
 if (this.pagingControl.A() != 0)
 {
 i += 1;
@@ -2429,7 +2429,7 @@ this.references.Clear();
 int i = 0;
 while (true)
 {
-string reference = this.DecodeValue(list.i(i));
+string reference = this.DecodeValue(list.ReadBytesAt(i));
 this.references.Add(new StringValue(reference));
 // Only search result references are reported one by one. References inside a result are just
 // stored.
@@ -2558,7 +2558,7 @@ this.friendlySid = value;
  Asn1Writer response = this.receiveBuffer.c();
  Asn1Writer entry;
  Asn1Writer op;
- int id = response.x(0);
+ int id = response.ReadInteger(0);
  // With IgnoreUnidentifiedPackets on, a packet for another message id, or one arriving after the
  // current message is finished, stops processing of the buffer.
  if (this.ignoreUnidentifiedPackets && ((BaseCodec)this).S != null)
@@ -2635,11 +2635,11 @@ break;
  case 111:
  // The result code, matched DN and description are the first three fields of every LDAP result. An
  // empty description is replaced by a short bracketed name.
- this.resultCode = op.x(0);
+ this.resultCode = op.ReadInteger(0);
  this.AppendField(this.ResultCodeText(this.resultCode), null, trace);
- this.matchedDn = this.DecodeValue(op.i(1));
+ this.matchedDn = this.DecodeValue(op.ReadBytesAt(1));
  this.AppendField(null, this.matchedDn, trace);
- this.resultDescription = this.DecodeValue(op.i(2));
+ this.resultDescription = this.DecodeValue(op.ReadBytesAt(2));
  if (this.resultDescription.Length == 0)
  {
  this.resultDescription = LdapConnection.ResultCodeName(this.resultCode);
@@ -2652,7 +2652,7 @@ break;
  // message is marked finished so the bind loop can send again.
  if (this.resultCode == ResultSaslBindInProgress)
  {
- this.saslToken = op.i(3);
+ this.saslToken = op.ReadBytesAt(3);
  this.AppendField("saslToken", this.ToBase64(this.saslToken), trace);
  if (((BaseCodec)this).S != null)
  {
@@ -2688,7 +2688,7 @@ break;
  this.ReadReferences(SearchResultReferenceTag, op, id);
  break;
  case 100:
- this.matchedDn = this.DecodeValue(op.i(0));
+ this.matchedDn = this.DecodeValue(op.ReadBytesAt(0));
  this.AppendField(null, this.matchedDn, trace);
  entry = op.r(1);
  this.ReadAttributes(entry);
@@ -2712,11 +2712,11 @@ break;
  }
  break;
  case 120:
- this.resultCode = op.x(0);
+ this.resultCode = op.ReadInteger(0);
  this.AppendField(this.ResultCodeText(this.resultCode), null, trace);
- this.matchedDn = this.DecodeValue(op.i(1));
+ this.matchedDn = this.DecodeValue(op.ReadBytesAt(1));
  this.AppendField(null, this.matchedDn, trace);
- this.resultDescription = this.DecodeValue(op.i(2));
+ this.resultDescription = this.DecodeValue(op.ReadBytesAt(2));
  if (this.resultDescription.Length == 0)
  {
  this.resultDescription = LdapConnection.ResultCodeName(this.resultCode);
@@ -2727,7 +2727,7 @@ break;
  }
  try
  {
- this.extendedName = op.i(3);
+ this.extendedName = op.ReadBytesAt(3);
  }
  catch (CodedException)
  {
@@ -2735,7 +2735,7 @@ break;
  }
  try
  {
- this.extendedValue = op.i(4);
+ this.extendedValue = op.ReadBytesAt(4);
  }
  catch (CodedException)
  {

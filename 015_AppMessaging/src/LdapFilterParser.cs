@@ -217,12 +217,12 @@ namespace App.Messaging {
             // Empty parts are left out, so only the elements present get tags 129/130; the value
             // (131) and dn flag (132) are always written.
             if (ruleValue.Length > 0) {
-                exFilter.r(StringUtil2.kL(ruleValue), 129);
+                exFilter.TruncateToElement(StringUtil2.kL(ruleValue), 129);
             }
             if (attrDescValue.Length > 0) {
-                exFilter.r(StringUtil2.kL(attrDescValue), 130);
+                exFilter.TruncateToElement(StringUtil2.kL(attrDescValue), 130);
             }
-            exFilter.r(StringUtil2.kL(filterValue), 131);
+            exFilter.TruncateToElement(StringUtil2.kL(filterValue), 131);
             exFilter.B(dnAttr, 132);
             exFilter.aF(EXTENSIBLE_FILTER);
         }
@@ -295,12 +295,12 @@ namespace App.Messaging {
                             case PRESENT_FILTER: exFilterType = SUBSTRING_FILTER; break;
                             // Text before the first '*' (e.g. "ab" in "ab*c") becomes the initial
                             // part.
-                            case EQUALITY_FILTER: exFilterType = SUBSTRING_FILTER; substrings = new Asn1Writer(); substrings.r(value.N(), SUBSTRING_INITIAL); break;
+                            case EQUALITY_FILTER: exFilterType = SUBSTRING_FILTER; substrings = new Asn1Writer(); substrings.TruncateToElement(value.N(), SUBSTRING_INITIAL); break;
                             case SUBSTRING_FILTER: {
                                 var b_2 = value.N();
                                 // Empty pieces between stars, as in "a**b", are dropped.
                                 if (b_2.Length != 0) {
-                                    substrings.r(b_2, SUBSTRING_ANY);
+                                    substrings.TruncateToElement(b_2, SUBSTRING_ANY);
                                 }
                                 break;
                             }
@@ -317,13 +317,13 @@ namespace App.Messaging {
                                 // A present filter is just the tagged attribute name, so the name
                                 // written earlier is thrown away with the old writer.
                                 filterToRet = new Asn1Writer(); // Present filter
-                                filterToRet.r(filterItem, exFilterType);
+                                filterToRet.TruncateToElement(filterItem, exFilterType);
                                 return filterToRet;
                             }
                             case SUBSTRING_FILTER: {
                                 var b_2 = value.N();
                                 if (b_2.Length != 0) {
-                                    substrings.r(b_2, SUBSTRING_FINAL);
+                                    substrings.TruncateToElement(b_2, SUBSTRING_FINAL);
                                 }
                                 substrings.Sk();
                                 filterToRet.oa(substrings);

@@ -715,15 +715,15 @@ namespace App.Messaging {
 				}
 				if (encrypted) {
 					Asn1Writer root = new Asn1Writer(data);
-					data = root.r(0).i(1);
-					string schemeOid = root.r(0).r(0).SP();
-					string kdfOid = root.r(0).r(0).r(1).r(0).SP();
+					data = root.r(0).ReadBytesAt(1);
+					string schemeOid = root.r(0).r(0).ReadOidString();
+					string kdfOid = root.r(0).r(0).r(1).r(0).ReadOidString();
 					Asn1Writer kdfParameters = root.r(0).r(0).r(1).r(0).r(1);
-					byte[] salt = kdfParameters.St();
-					int iterations = kdfParameters.x();
+					byte[] salt = kdfParameters.ReadContentBytes();
+					int iterations = kdfParameters.ReadInteger();
 					Asn1Writer cipherParameters = root.r(0).r(0).r(1).r(1);
-					string cipherOid = cipherParameters.SP();
-					byte[] iv = cipherParameters.St();
+					string cipherOid = cipherParameters.ReadOidString();
+					byte[] iv = cipherParameters.ReadContentBytes();
 					if (!kdfOid.Equals("1.2.840.113549.1.5.12") || !schemeOid.Equals("1.2.840.113549.1.5.13")) {
 						throw new CodedException(271, "Failed to decode PKCS8 private key: we only support pkcs5PBKDF2 & pkcs5PBES2.");
 					}
@@ -734,21 +734,21 @@ namespace App.Messaging {
 					data = KeyCodec.Decrypt(data, passphrase, cipherOid, salt, false, "hmacsha1", iterations, iv);
 				}
 				Asn1Writer keyInfo = new Asn1Writer(data);
-				keyInfo.r();
-				if (keyInfo.r(1).SP().Equals("1.2.840.113549.1.1.1")) {
+				keyInfo.TruncateToElement();
+				if (keyInfo.r(1).ReadOidString().Equals("1.2.840.113549.1.1.1")) {
 					key = new RsaPrivateKeyReader(data, password);
 				}
-				else if (keyInfo.r(1).SP().Equals("1.2.840.10040.4.1")) {
+				else if (keyInfo.r(1).ReadOidString().Equals("1.2.840.10040.4.1")) {
 					key = new DsaPrivateKeyReader(data, password);
 				}
-				else if (keyInfo.r(1).SP().Equals("1.2.840.10045.2.1")) {
+				else if (keyInfo.r(1).ReadOidString().Equals("1.2.840.10045.2.1")) {
 					key = new EcPkcs8KeyReader(data, password);
 				}
-				else if (keyInfo.r(1).SP().Equals("1.3.101.112") || keyInfo.r(1).SP().Equals("1.3.101.113")) {
+				else if (keyInfo.r(1).ReadOidString().Equals("1.3.101.112") || keyInfo.r(1).ReadOidString().Equals("1.3.101.113")) {
 					key = new EdDsaPkcs8KeyReader(data, password);
 				}
 				else {
-					string message = "Cannot open certificate store: unknown algorithm OID: " + keyInfo.r(1).SP();
+					string message = "Cannot open certificate store: unknown algorithm OID: " + keyInfo.r(1).ReadOidString();
 					throw new CodedException(271, message);
 				}
 			}
@@ -764,18 +764,18 @@ namespace App.Messaging {
 			KeyParameterBase key = null;
 			try {
 				Asn1Writer keyInfo = new Asn1Writer(data);
-				keyInfo.r();
-				if (keyInfo.r(0).SP().Equals("1.2.840.113549.1.1.1")) {
+				keyInfo.TruncateToElement();
+				if (keyInfo.r(0).ReadOidString().Equals("1.2.840.113549.1.1.1")) {
 					key = new RsaPublicKeyReader(data, password);
 				}
-				else if (keyInfo.r(0).SP().Equals("1.2.840.10040.4.1")) {
+				else if (keyInfo.r(0).ReadOidString().Equals("1.2.840.10040.4.1")) {
 					key = new DsaPkcs8KeyReader(data, password);
 				}
-				else if (keyInfo.r(0).SP().Equals("1.2.840.10045.2.1")) {
+				else if (keyInfo.r(0).ReadOidString().Equals("1.2.840.10045.2.1")) {
 					key = new EcPublicKeyReader(data, password);
 				}
 				else {
-					string message = "Cannot open certificate store: unknown algorithm OID: " + keyInfo.r(0).SP();
+					string message = "Cannot open certificate store: unknown algorithm OID: " + keyInfo.r(0).ReadOidString();
 					throw new CodedException(271, message);
 				}
 			}

@@ -241,12 +241,12 @@ if (algorithmOid.Equals("1.2.840.113549.1.5.13"))
 {
 Asn1Writer pbes2 = new Asn1Writer(parameters.RawContent);
 Asn1Writer kdfParameters = pbes2.r(0).r(1);
-byte[] salt = kdfParameters.St();
-int iterations = kdfParameters.x();
-string hashName = kdfParameters.E().SP();
+byte[] salt = kdfParameters.ReadContentBytes();
+int iterations = kdfParameters.ReadInteger();
+string hashName = kdfParameters.ReadChild().ReadOidString();
 Asn1Writer scheme = pbes2.r(1);
-string cipherName = scheme.SP();
-byte[] cipherIv = scheme.St();
+string cipherName = scheme.ReadOidString();
+byte[] cipherIv = scheme.ReadContentBytes();
 if (hashName.Equals("1.2.840.113549.2.9"))
 {
 hashName = "hmacsha256";

@@ -21,8 +21,8 @@ namespace App.Messaging
 			try
 			{
                 // The parser gets all the major ASN.1 structs.
-                parser.r();
-                parser.x();
+                parser.TruncateToElement();
+                parser.ReadInteger();
 			}
 			catch (System.Exception e)
 			{
@@ -30,26 +30,26 @@ namespace App.Messaging
 				throw new CodedException(280, msg);
 			}
 
-            value = parser.St();
+            value = parser.ReadContentBytes();
             // A SEQUENCE flag here means an AlgorithmIdentifier comes first. The OCTET STRING that
             // follows is unwrapped into a new parser.
-            if ((parser.N() & 16) == 16)
+            if ((parser.GetTagByte() & 16) == 16)
 			{
                 Asn1Writer algorithmParser = new Asn1Writer(value);
-                algorithmParser.SP();
-                algorithmParser.SV();
-                value = parser.St();
-                if ((parser.N() & 4) == 4)
+                algorithmParser.ReadOidString();
+                algorithmParser.ReadNull();
+                value = parser.ReadContentBytes();
+                if ((parser.GetTagByte() & 4) == 4)
 				{
                     parser = new Asn1Writer(value);
-                    parser.r();
-                    parser.x();
-                    value = parser.St();
+                    parser.TruncateToElement();
+                    parser.ReadInteger();
+                    value = parser.ReadContentBytes();
 				}
 			}
 
             // The first field read must be an INTEGER (the modulus); any other tag is rejected.
-            if ((parser.N() & 2) != 2)
+            if ((parser.GetTagByte() & 2) != 2)
 			{
 				string msg = "Unknown ASN.1 format for RSA key.";
 				throw new CodedException(280, msg);
@@ -59,13 +59,13 @@ namespace App.Messaging
 			{
                 // The fields are read in PKCS#1 order: n, e, d, p, q, dP, dQ, qInv.
                 Modulus = new BigNumber2(1, value);
-                PublicExponent = new BigNumber2(1, parser.St());
-                PrivateExponent = new BigNumber2(1, parser.St());
-                Prime1 = new BigNumber2(1, parser.St());
-                Prime2 = new BigNumber2(1, parser.St());
-                Exponent1 = new BigNumber2(1, parser.St());
-                Exponent2 = new BigNumber2(1, parser.St());
-                Coefficient = new BigNumber2(1, parser.St());
+                PublicExponent = new BigNumber2(1, parser.ReadContentBytes());
+                PrivateExponent = new BigNumber2(1, parser.ReadContentBytes());
+                Prime1 = new BigNumber2(1, parser.ReadContentBytes());
+                Prime2 = new BigNumber2(1, parser.ReadContentBytes());
+                Exponent1 = new BigNumber2(1, parser.ReadContentBytes());
+                Exponent2 = new BigNumber2(1, parser.ReadContentBytes());
+                Coefficient = new BigNumber2(1, parser.ReadContentBytes());
 			}
 			catch (System.Exception e)
 			{
@@ -91,8 +91,8 @@ namespace App.Messaging
 			byte[] value = null;
 			try
 			{                
-                parser.r();
-                value = parser.St();
+                parser.TruncateToElement();
+                value = parser.ReadContentBytes();
 			}
 			catch (System.Exception e)
 			{
@@ -100,26 +100,26 @@ namespace App.Messaging
 				throw new CodedException(280, msg);
 			}
 
-            if ((parser.N() & 16) == 16)
+            if ((parser.GetTagByte() & 16) == 16)
 			{
 				Asn1Writer publicKeyInfo = new Asn1Writer(value);
-				publicKeyInfo.SP();
-				publicKeyInfo.SV();
-				value = parser.St();
+				publicKeyInfo.ReadOidString();
+				publicKeyInfo.ReadNull();
+				value = parser.ReadContentBytes();
 			}
 
             // A BIT STRING carries a leading unused-bits byte, which is dropped before the inner
             // sequence is parsed.
-            if ((parser.N() & 3) == 3)
+            if ((parser.GetTagByte() & 3) == 3)
 			{
 				// remove the first zero byte
 				byte version = value[0];
                 parser = new Asn1Writer(StringUtil2.v(value, 1, value.Length - 1));
-                parser.r();
-                value = parser.St();
+                parser.TruncateToElement();
+                value = parser.ReadContentBytes();
 			}
 
-            if ((parser.N() & 2) != 2)
+            if ((parser.GetTagByte() & 2) != 2)
 			{
 				string msg = "Unknown ASN.1 format for RSA key.";
 				throw new CodedException(280, msg);
@@ -128,7 +128,7 @@ namespace App.Messaging
 			try
 			{
                 Modulus = new BigNumber2(1, value);
-                PublicExponent = new BigNumber2(1, parser.St());
+                PublicExponent = new BigNumber2(1, parser.ReadContentBytes());
 			}
 			catch (System.Exception e)
 			{

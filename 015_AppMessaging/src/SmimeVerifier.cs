@@ -705,7 +705,7 @@ namespace App.Messaging
 			{
 				Asn1Writer reader = new Asn1Writer(data);
 				reader.SI();
-				if ((reader.N() & 16) != 16 || reader.Sb() + reader.pV > data.Length)
+				if ((reader.GetTagByte() & 16) != 16 || reader.Sb() + reader.pV > data.Length)
 				{
 					break;
 				}
@@ -715,8 +715,8 @@ namespace App.Messaging
 				ArrayUtil.u(data, element.Length, rest, 0, rest.Length);
 				data = rest;
 				reader = new Asn1Writer(element);
-				reader.r();
-				string name = KeyCodec.OidToFriendlyName(reader.SP());
+				reader.TruncateToElement();
+				string name = KeyCodec.OidToFriendlyName(reader.ReadOidString());
 				bool found = false;
 				for (int i = 0; i < names.F(); i++)
 				{
