@@ -167,13 +167,13 @@ namespace DataAccess
 			object session = null;
 			if (EvdeFen.Functions.ACOS.TextContains<string, string>(SMTPAuth_val, MelmeTro.core.ConnectionOption.DecodeString(15, 1116069368, 4), 'ͷ', 771))
 			{
-				session = ႷႭႣ(SMTPAuth_val);
+				session = CreateSession(SMTPAuth_val);
 			}
 			else
 			{
-				session = ႷႭႠ(SMTPAuth_val);
+				session = CreateLoader(SMTPAuth_val);
 			}
-			ႰႤႰ(instance, (SessionBase2)session);
+			LoadKeyParameters(instance, (SessionBase2)session);
 		}
 		/// <summary>
 		/// Parses data into a new KeyBlob and returns the wrapped key as a string using the given

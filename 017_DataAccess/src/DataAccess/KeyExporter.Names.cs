@@ -17,23 +17,6 @@ namespace DataAccess
 		// DecryptBlock runs its decryptors one at a time under this lock.
 		private static readonly object syncRoot = new object();
 
-		// ParseKeyBlob's readers: text holding the private key label (KeyExporter.7's) is a private
-		// key (CreateSession), other text a public one (CreateLoader); ႰႤႰ fills the blob from it.
-		public static SessionBase2 ႷႭႣ(string text)
-		{
-			return CreateSession(text);
-		}
-
-		public static SessionBase2 ႷႭႠ(string text)
-		{
-			return CreateLoader(text);
-		}
-
-		public static void ႰႤႰ(KeyBlob keyBlob, SessionBase2 source)
-		{
-			LoadKeyParameters(keyBlob, source);
-		}
-
 		public static DateTime ParseDate(int tag, string text)
 		{
 			return ConfigTables.ParseDate(tag, text);
