@@ -13,7 +13,7 @@ namespace DataAccess
         {
             DigestBuilder ans =
                 new DigestBuilder();
-            ans.ႭႠႳ(decodedBytes);
+            ans.Parse(decodedBytes);
             return ans;
         }
 

@@ -70,11 +70,6 @@ namespace DataAccess
 			}
 		}
 
-		public void ႭႠႳ(byte[] data)
-		{
-			Parse(data);
-		}
-
 		public virtual int ParseFrame(byte[] data, int offset)
 		{
 			if (IsDone)
