@@ -171,6 +171,7 @@ internal sealed class Asn1Writer
 		Limit = data.Length;
 	}
 
+	/// <summary>The tag of the TLV last read.</summary>
 	internal int GetTagByte()
 	{
 		return Tag;
