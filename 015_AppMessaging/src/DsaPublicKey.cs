@@ -40,6 +40,9 @@ namespace App.Messaging
 			set { privateValue = value; }
 		}
 
+		/// <summary>
+		/// The public point as X9.62 octets (04 X Y, or 02/03 X when compressed).
+		/// </summary>
 		public byte[] GetPublicPoint(bool compressed)
 		{
 			return CurveParams2.B(publicX, publicY, GetCurveParams(), compressed, false);
