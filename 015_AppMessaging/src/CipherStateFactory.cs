@@ -415,6 +415,7 @@ namespace App.Messaging
 			return false;
 		}
 
+		/// <summary>Whether it is an export suite.</summary>
 		public bool IsExportCipher()
 		{
 			return keyExchange == 2 || keyExchange == 6 || keyExchange == 8 || keyExchange == 10;
