@@ -1,7 +1,7 @@
 namespace DataAccess
 {
 	/// <summary>
-	/// A point of an elliptic curve: GetFirst() (also ႠႰ()) is x, GetSecond() (also ႠႣ()) is y.
+	/// A point of an elliptic curve: GetFirst() is x, GetSecond() is y.
 	/// </summary>
 	internal sealed class KeyPair
 	{

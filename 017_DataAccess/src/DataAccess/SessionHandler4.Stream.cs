@@ -51,7 +51,7 @@ namespace DataAccess
                     this.ProcessAll();
                     // This block runs only when the flag is set and the filter list reports at
                     // least one entry; BuildMessage is further gated on isDirty.
-                    if (this.state.ReadOnly && this.state.Filters.ႠႷ() > 0)
+                    if (this.state.ReadOnly && this.state.Filters.CountItems() > 0)
                     {
                         this.Initialize();
                         if (this.isDirty)
@@ -198,7 +198,7 @@ namespace DataAccess
                 // before it.
                 ResultSetResponse.ClearTable<Hashtable>(this.state.Properties, 'Ā', 'Ŭ');
                 this.state.Profile.ValidateInput(ResponseParser.DecodeStringAlternate(5, 333562352, '^'));
-                int count = this.state.Profile.CreateItem().ႠႷ();
+                int count = this.state.Profile.CreateItem().CountItems();
                 // Indexing is 1-based and inclusive; a count of 0 skips the loop.
                 for (int index = 1; index <= count; index++)
                 {
