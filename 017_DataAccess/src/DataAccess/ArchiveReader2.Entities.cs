@@ -161,7 +161,7 @@ namespace DataAccess
 					output.Append(SqlExpression2.JoinStrings<object, object, object>(ReturnValueCommand.DecodeTableEntry(1079458714, 6, 2, 3L), (int)c, ReturnValueCommand.DecodeTableEntry(1079453872, 8, 1, 5L), 621, 634));
 				}
 			}
-			Target.Write(StringDecoder.ႭႭႳ(output.ToText()));
+			Target.Write(StringDecoder.GetBytes(output.ToText()));
 		}
 
 		private static int CompareChars(char high, char low)

@@ -13,7 +13,7 @@ namespace DataAccess
 				ReleaseBuffer();
 				dataReceiveBuffer.InsertBytes(block, 0, bytesRead);
 			}
-			Target.Write(StringDecoder.ႨႳႭ(StringDecoder.DecodeDefault(dataReceiveBuffer.ToArray()), nsoftware.IPWorks.ECertMgr.Ⴍ(11, 7, 675256879)));
+			Target.Write(StringDecoder.EncodeWithCharset(StringDecoder.DecodeDefault(dataReceiveBuffer.ToArray()), nsoftware.IPWorks.ECertMgr.Ⴍ(11, 7, 675256879)));
 		}
 		internal void CopyBase64Decoded()
 		{
@@ -25,7 +25,7 @@ namespace DataAccess
 				ReleaseBuffer();
 				dataReceiveBuffer.InsertBytes(block, 0, bytesRead);
 			}
-			Target.Write(StringDecoder.ႭႭႳ(StringDecoder.ႨႨႠ(dataReceiveBuffer.ToArray(), nsoftware.IPWorks.ECertMgr.Ⴍ(6, 4, 675256876))));
+			Target.Write(StringDecoder.GetBytes(StringDecoder.DecodeWithCharset(dataReceiveBuffer.ToArray(), nsoftware.IPWorks.ECertMgr.Ⴍ(6, 4, 675256876))));
 		}
 		internal void WriteUuEncodedLines()
 		{
@@ -35,7 +35,7 @@ namespace DataAccess
 			header[2] = ReturnValueCommand.DecodeTableEntry(1079453762, 19, 5, 8L);
 			header[3] = label;
 			header[4] = DaemonDataSourceFactory.ResolveName('Ð', 5, 1485138187, typeof(MelmeTro.core.ClusterDataContext));
-			Target.Write(StringDecoder.ႭႭႳ(nsoftware.IPWorksSSH.ESExec.ConcatValues(header, 362, 329)));
+			Target.Write(StringDecoder.GetBytes(nsoftware.IPWorksSSH.ESExec.ConcatValues(header, 362, 329)));
 			int o_1;
 			while ((o_1=Source.Read(DataBuffer, 0, 45))!=-1)
 			{
@@ -68,7 +68,7 @@ namespace DataAccess
 				currentChunk[nextIndex++]=10;
 				Target.Write(currentChunk,0,nextIndex);
 			}
-			Target.Write(StringDecoder.ႭႭႳ(MelmeTro.Formatters.toitalic.Ⴃ(991541619, 'h', 0)));
+			Target.Write(StringDecoder.GetBytes(MelmeTro.Formatters.toitalic.Ⴃ(991541619, 'h', 0)));
 		}
 		internal void DecodeUuEncodedLines()
 		{

@@ -27,7 +27,7 @@ namespace DataAccess {
             bool fromSource = true;
             if (a != null) {
                 fromSource = false;
-                input = new MemoryWrapper(StringDecoder.ႭႭႳ(a));
+                input = new MemoryWrapper(StringDecoder.GetBytes(a));
             }
             while (true) {
                 if (fromSource) {
@@ -66,7 +66,7 @@ namespace DataAccess {
                             chars.Append((char)(((bytes[n] & 255) << 8) | (bytes[n + 1] & 255)));
                         }
                         if (fromSource) {
-                            Target.Write(StringDecoder.ႭႭႳ(chars.ToText()));
+                            Target.Write(StringDecoder.GetBytes(chars.ToText()));
                         }
                         else {
                             text.Append(chars.ToText());

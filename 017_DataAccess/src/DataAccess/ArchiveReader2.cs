@@ -591,7 +591,7 @@ namespace DataAccess
                 buffer = DataChannelBase.EmptyBytes;
                 return;
             }
-            buffer = StringDecoder.ႭႭႳ(a);
+            buffer = StringDecoder.GetBytes(a);
             if (buffer.Length > 2 && buffer[0] == 48 && (buffer[1] == 120 || buffer[1] == 88))
             {
                 buffer = TransformBytes(buffer, 2, buffer.Length - 2);

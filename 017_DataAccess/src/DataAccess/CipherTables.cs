@@ -777,9 +777,9 @@ namespace DataAccess
 			// Registered before any decode call below, so that every field initialisation comes
 			// after it.
 			QueryNormalizer2.RegisterResourceResolver();
-			// Unlike the other key material fields, this one goes through ႭႭႳ rather than
+			// Unlike the other key material fields, this one goes through GetBytes rather than
 			// EncodeDefault.
-			KeyMaterialA = StringDecoder.ႭႭႳ(ResponseParser.DecodeStringFromTable(4, 851956684, 'ì'));
+			KeyMaterialA = StringDecoder.GetBytes(ResponseParser.DecodeStringFromTable(4, 851956684, 'ì'));
 			KeyMaterialB = StringDecoder.EncodeDefault(MelmeTro.Formatters.toitalic.Ⴃ(991516638, 'd', 6));
 			KeyMaterialC = StringDecoder.EncodeDefault(MelmeTro.core.MIMEPart.Ⴃ(null, 2, '«', 278934292));
 			KeyMaterialD = StringDecoder.EncodeDefault(MelmeTro.Formatters.toitalic.Ⴃ(991516651, '$', 3));

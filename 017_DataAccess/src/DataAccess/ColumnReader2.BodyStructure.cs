@@ -162,7 +162,7 @@ namespace DataAccess
 			{
 				return a;
 			}
-			byte[] bytes = StringDecoder.ႨႳႭ(a, StringUtil.ႠႨ());
+			byte[] bytes = StringDecoder.EncodeWithCharset(a, StringUtil.ႠႨ());
 			ByteBuffer7 buffer = new ByteBuffer7();
 			for (int index = 0; index < bytes.Length; index++)
 			{
@@ -179,7 +179,7 @@ namespace DataAccess
 					buffer.WriteByte(value);
 				}
 			}
-			return StringDecoder.ႨႨႠ(buffer.ToArray(), charset);
+			return StringDecoder.DecodeWithCharset(buffer.ToArray(), charset);
 		}
 		void InitializeFromBase()
 		{

@@ -9,7 +9,7 @@ namespace DataAccess
         {
             // The decoded key text is passed in place of the first argument, and the other values
             // are passed on unchanged.
-            return ParseConnectionString(StringDecoder.ႭႭႳ(keyText), courseName, schemaDirMethod, roleDefinitionLinks, epoch, objIndex);
+            return ParseConnectionString(StringDecoder.GetBytes(keyText), courseName, schemaDirMethod, roleDefinitionLinks, epoch, objIndex);
         }
 
         public static byte[] GetKeyBytes(SessionBase2 a, string b, string c)

@@ -101,11 +101,11 @@ namespace DataAccess
 					}
 					if (!SmpSessionTable.KeysEqual<string, string>(StringConverter2.ToLowerOrFullPath<string>(defaultServer, 'ơ', 'ƻ'), MelmeTro.core.ConnectionOption.DecodeString(0, 1116072830, 3), 'ɀ', 'Ȯ'))
 					{
-						WriteBytes3(StringDecoder.ႭႭႳ(ConditionNormalizer2.ConcatOrReplace<string, string, string>(ResponseParser.DecodeStringFromTable(3, 851903354, 'ø'), a, DaemonDataSourceFactory.ResolveName('\u0097', 4, 1485138186, typeof(EvdeFen.Sql.ForeignKeyTypes)), 'ɨ', 514)));
+						WriteBytes3(StringDecoder.GetBytes(ConditionNormalizer2.ConcatOrReplace<string, string, string>(ResponseParser.DecodeStringFromTable(3, 851903354, 'ø'), a, DaemonDataSourceFactory.ResolveName('\u0097', 4, 1485138186, typeof(EvdeFen.Sql.ForeignKeyTypes)), 'ɨ', 514)));
 					}
 					else
 					{
-						WriteBytes3(StringDecoder.ႭႭႳ(QueryPreparationStatement.ConcatenateValues<string, string>(a, DaemonDataSourceFactory.ResolveName('Ò', 1, 1485138191, typeof(MelmeTro.Formatters.degrees)), 556, 570)));
+						WriteBytes3(StringDecoder.GetBytes(QueryPreparationStatement.ConcatenateValues<string, string>(a, DaemonDataSourceFactory.ResolveName('Ò', 1, 1485138191, typeof(MelmeTro.Formatters.degrees)), 556, 570)));
 					}
 					int start;
 					int end;
@@ -173,7 +173,7 @@ namespace DataAccess
 				response.Truncate(0);
 				OpenTarget(server);
 				PumpWorker();
-				WriteBytes3(StringDecoder.ႭႭႳ(QueryPreparationStatement.ConcatenateValues<string, string>(a, DaemonDataSourceFactory.ResolveName('`', 0, 1485138190, typeof(HashState2)), 231, 241)));
+				WriteBytes3(StringDecoder.GetBytes(QueryPreparationStatement.ConcatenateValues<string, string>(a, DaemonDataSourceFactory.ResolveName('`', 0, 1485138190, typeof(HashState2)), 231, 241)));
 				try
 				{
 					while (IsStateComplete())

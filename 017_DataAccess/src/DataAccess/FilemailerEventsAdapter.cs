@@ -187,7 +187,7 @@ namespace DataAccess {
         SetServerAddress(ResponseParser.DecodeStringAlternate(7, 333513045, 'Ç'));
       } else if (toFile) {
         tempFile = FileLocator.OpenDefault(MelmeTro.core.MIMEPart.Ⴃ(null, 7, '\n', 278951889), MelmeTro.Formatters.toitalic.Ⴃ(991500004, '¶', 8));
-        mimeSession.SetBody(StringDecoder.ႭႭႳ(tempFile.GetDirectory()));
+        mimeSession.SetBody(StringDecoder.GetBytes(tempFile.GetDirectory()));
         mimeSession.Dispatch(3);
         statusText = mimeSession.GetPartText();
         this.ႭႳႭ(DaemonDataSourceFactory.ResolveName('\u0098', 0, 1485165599, typeof(MelmeTro.core.CSVDbContext)));
@@ -195,7 +195,7 @@ namespace DataAccess {
       } else {
         mimeSession.Close();
         statusText = mimeSession.GetPartText();
-        this.ႭႳႭ(DaemonDataSourceFactory.ResolveName('\u0096', 6, 1485165593, typeof(EncodedValue)) + StringDecoder.ႨႨႠ(mimeSession.ႤႳႠ(), StringUtil.ႠႣ()));
+        this.ႭႳႭ(DaemonDataSourceFactory.ResolveName('\u0096', 6, 1485165593, typeof(EncodedValue)) + StringDecoder.DecodeWithCharset(mimeSession.ႤႳႠ(), StringUtil.ႠႣ()));
       }
       prepared = true;
     }
@@ -274,7 +274,7 @@ namespace DataAccess {
     public string ReadText() {
       object text;
       try {
-        text = StringDecoder.ႨႨႠ(mimeSession.GetPartData(0), StringUtil.ႠႣ());
+        text = StringDecoder.DecodeWithCharset(mimeSession.GetPartData(0), StringUtil.ႠႣ());
       } catch (AppException) {
         text = ResponseParser.DecodeStringAlternate(5, 333513047, '\u001B');
       }

@@ -89,7 +89,7 @@ namespace DataAccess
 					header = QueryPreparationStatement.ConcatenateValues<string, string>(header, DaemonDataSourceFactory.ResolveName('\u008C', 3, 1485138189, typeof(ႷႥႠႣ)), 589, 603);
 				}
 			}
-			object obj = StringDecoder.ႭႭႳ(header);
+			object obj = StringDecoder.GetBytes(header);
 			this.state.Logger.AppendCMSLog(this.state.Name, (byte[])obj, 0, ((byte[])obj).Length);
 		}
 

@@ -383,7 +383,7 @@ namespace DataAccess {
               if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.GetCharset(), 'X', 'l') <= 0) {
                 path = StringDecoder.DecodeDefault(state.RowBuffer);
               } else {
-                path = StringDecoder.ႨႨႠ(state.RowBuffer, Cursor.GetCharset());
+                path = StringDecoder.DecodeWithCharset(state.RowBuffer, Cursor.GetCharset());
               }
               source = new BufferedStreamWrapper(new FileBuffer(path));
             } catch (IOException) {
@@ -553,7 +553,7 @@ namespace DataAccess {
         MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(parts, state.Options, 90, 107);
       } else {
         reader.SetCompleted(true);
-        reader.SetInputBuffer(StringDecoder.ႭႭႳ(QueryPreparationStatement.ConcatenateValues<string, string>(DaemonDataSourceFactory.ResolveName('Ä', 6, 1485143889, typeof(SegmentHolder)), GetCurrentName(), 573, 555)));
+        reader.SetInputBuffer(StringDecoder.GetBytes(QueryPreparationStatement.ConcatenateValues<string, string>(DaemonDataSourceFactory.ResolveName('Ä', 6, 1485143889, typeof(SegmentHolder)), GetCurrentName(), 573, 555)));
         reader.ReadString(Cursor);
         // Subtracts the boundary length plus 2, so the preamble length dvh ends before the first
         // delimiter line.
@@ -571,7 +571,7 @@ namespace DataAccess {
           // the header path below takes it.
           if (chunk.Length == 0 && IsEncodedFlag()) {
             chunk = reader.ReadBytes();
-            if (chunk.Length > 0 && !ByteBuffer7.StartsWith(chunk, StringDecoder.ႭႭႳ(DaemonDataSourceFactory.ResolveName('Ñ', 0, 1485143895, typeof(KeyStreamGenerator))))) {
+            if (chunk.Length > 0 && !ByteBuffer7.StartsWith(chunk, StringDecoder.GetBytes(DaemonDataSourceFactory.ResolveName('Ñ', 0, 1485143895, typeof(KeyStreamGenerator))))) {
               if (!ByteBuffer7.StartsWith(chunk, DataChannelBase.CrLfBytes)) {
                 ByteBuffer7 prefixed = new ByteBuffer7(DataChannelBase.CrLfBytes);
                 prefixed.WriteBuffer(chunk);
@@ -580,7 +580,7 @@ namespace DataAccess {
             }
           }
           // A chunk starting with the closing marker ends the loop with no more parts.
-          if (ByteBuffer7.StartsWith(chunk, StringDecoder.ႭႭႳ(DaemonDataSourceFactory.ResolveName('X', 2, 1485143893, typeof(NativeApi.BindParameterDelegate))))) {
+          if (ByteBuffer7.StartsWith(chunk, StringDecoder.GetBytes(DaemonDataSourceFactory.ResolveName('X', 2, 1485143893, typeof(NativeApi.BindParameterDelegate))))) {
             break;
           }
           ConnectionBase part = CreateEmptyPart();
@@ -689,7 +689,7 @@ namespace DataAccess {
       }
       for (int i = 0; i < headers.CountItems(); i++) {
         KeyValueEntry header = (KeyValueEntry)headers.GetItem(i);
-        FireHeaderEvent(index, header.GetName(), StringDecoder.ႭႭႳ(header.GetValue()));
+        FireHeaderEvent(index, header.GetName(), StringDecoder.GetBytes(header.GetValue()));
       }
       a.ႤႼ(headers, true, a == state.Options);
       // If the settings string is non-empty and lists the part's name followed by the separator,
@@ -845,11 +845,11 @@ namespace DataAccess {
               state.RowBuffer = state.Options.dvc;
               string path;
               if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.GetCharset(), 'u', 'A') <= 0) {
-                headerBytes = StringDecoder.ႭႭႳ(GetPartText());
+                headerBytes = StringDecoder.GetBytes(GetPartText());
                 path = StringDecoder.DecodeDefault(state.RowBuffer);
               } else {
-                headerBytes = StringDecoder.ႨႳႭ(GetPartText(), Cursor.GetCharset());
-                path = StringDecoder.ႨႨႠ(state.RowBuffer, Cursor.GetCharset());
+                headerBytes = StringDecoder.EncodeWithCharset(GetPartText(), Cursor.GetCharset());
+                path = StringDecoder.DecodeWithCharset(state.RowBuffer, Cursor.GetCharset());
               }
               input = new BufferedStreamWrapper(new FileBuffer(path));
               GetWorkerThread();
@@ -860,9 +860,9 @@ namespace DataAccess {
             case 2:
               state.RowBuffer = state.Options.dvc;
               if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.GetCharset(), '{', 'O') <= 0) {
-                headerBytes = StringDecoder.ႭႭႳ(GetPartText());
+                headerBytes = StringDecoder.GetBytes(GetPartText());
               } else {
-                headerBytes = StringDecoder.ႨႳႭ(GetPartText(), Cursor.GetCharset());
+                headerBytes = StringDecoder.EncodeWithCharset(GetPartText(), Cursor.GetCharset());
               }
               input = new MemoryWrapper(state.Options.dvc);
               GetWorkerThread();
@@ -884,9 +884,9 @@ namespace DataAccess {
             case 6:
               state.RowBuffer = state.Options.dvc;
               if (execmodel.ExistsExecutor.ParseOrLength<string>(Cursor.GetCharset(), 'ɛ', 'ɯ') <= 0) {
-                headerBytes = StringDecoder.ႭႭႳ(GetPartText());
+                headerBytes = StringDecoder.GetBytes(GetPartText());
               } else {
-                headerBytes = StringDecoder.ႨႳႭ(GetPartText(), Cursor.GetCharset());
+                headerBytes = StringDecoder.EncodeWithCharset(GetPartText(), Cursor.GetCharset());
               }
               input = state.Parameters;
               GetWorkerThread();

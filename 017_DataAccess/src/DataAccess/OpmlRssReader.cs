@@ -178,7 +178,7 @@ namespace DataAccess
 
 		public void SetStateText(System.String a)
 		{
-			content  = StringDecoder.ႭႭႳ(a);
+			content  = StringDecoder.GetBytes(a);
 			
 			ParseContent();
 		}
@@ -198,7 +198,7 @@ namespace DataAccess
 				{
 					// If the rebuild fails, the error description replaces the content, so the
 					// caller gets that text back instead of a document.
-					content  = StringDecoder.ႭႭႳ(error.GetDescription());
+					content  = StringDecoder.GetBytes(error.GetDescription());
 				}
 			}
 			
@@ -889,7 +889,7 @@ namespace DataAccess
 			
 			buffer.Append(nsoftware.IPWorks.ECertMgr.Ⴍ(15, 8, 675235863));
 
-			content  = StringDecoder.ႭႭႳ(buffer.ToText());
+			content  = StringDecoder.GetBytes(buffer.ToText());
 			
 			// Cleared only on the reader; each outline keeps its own IsDirty flag.
 			isDirty  = false;

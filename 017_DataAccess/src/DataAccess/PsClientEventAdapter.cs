@@ -368,7 +368,7 @@ namespace DataAccess {
 			// result list.
 			if (command != null && command.Length != 0) {
 				// The command is encoded with the charset field before it is written to the shell.
-				byte[] data = (byte[]) StringDecoder.ႨႳႭ(command + ResponseParser.DecodeStringFromTable(6, 851940193, '\u0082'), this.charset);
+				byte[] data = (byte[]) StringDecoder.EncodeWithCharset(command + ResponseParser.DecodeStringFromTable(6, 851940193, '\u0082'), this.charset);
 				this.ႠႥ(this.shellId, data);
 				// Records are processed until ApplyRecord, HandleRecord or a closing P element
 				// sets isDone. If the connection leaves the complete state first, the loop throws
@@ -564,7 +564,7 @@ namespace DataAccess {
 				} else {
 					byte[] data = reader.ReadPrefixedBytes() as byte[];
 					if (data != null && data.Length != 0) {
-						string text = StringDecoder.ႨႨႠ(data, this.charset) as string;
+						string text = StringDecoder.DecodeWithCharset(data, this.charset) as string;
 						if (text != null && this.xmlReader != null) {
 							this.xmlReader.AppendText(text);
 							// Seeing the end marker in a decoded chunk ends the wait loop in

@@ -153,7 +153,7 @@ namespace DataAccess
             this.currentValue = DecodeStringAlternate(7, 333513045, 'Ì');
             this.output.Text = DecodeStringAlternate(1, 333513043, '½');
             base.Host2 = domain;
-            byte[] nameBytes = (byte[])StringDecoder.ႭႭႳ(domain);
+            byte[] nameBytes = (byte[])StringDecoder.GetBytes(domain);
             // Skips past the last '@', so an e-mail address queries only its domain; with no '@'
             // the index is -1 and the name starts at 0.
             int start = MelmeTro.Formatters.lessthan.FindLastCharIndex<string>(domain, '@', 670, 669) + 1;

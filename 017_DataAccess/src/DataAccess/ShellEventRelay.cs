@@ -82,7 +82,7 @@ namespace DataAccess
 				{
 					return StringDecoder.DecodeDefault(this.shellPrompt);
 				}
-				this.shellPrompt = StringDecoder.ႭႭႳ(query.GetSourceText());
+				this.shellPrompt = StringDecoder.GetBytes(query.GetSourceText());
 			}
 			else if (query.ContainsValue(nsoftware.IPWorks.ECertMgr.Ⴍ(3, 1, 675195358)))
 			{
@@ -114,7 +114,7 @@ namespace DataAccess
 				{
 					return StringDecoder.DecodeDefault(promptSettings.Ⴓ);
 				}
-				promptSettings.Ⴓ = StringDecoder.ႭႭႳ(query.GetSourceText());
+				promptSettings.Ⴓ = StringDecoder.GetBytes(query.GetSourceText());
 			}
 			else if (query.ContainsValue(MelmeTro.core.ConnectionOption.DecodeString(0, 1115950133, 0)))
 			{
@@ -122,7 +122,7 @@ namespace DataAccess
 				{
 					return StringDecoder.DecodeDefault(firstReply);
 				}
-				this.firstReply = StringDecoder.ႭႭႳ(query.GetSourceText());
+				this.firstReply = StringDecoder.GetBytes(query.GetSourceText());
 			}
 			else if (query.ContainsValue(DaemonDataSourceFactory.ResolveName('¨', 7, 1485146640, typeof(AsDoubleFunction))))
 			{
@@ -130,7 +130,7 @@ namespace DataAccess
 				{
 					return StringDecoder.DecodeDefault(secondPrompt);
 				}
-				this.secondPrompt = StringDecoder.ႭႭႳ(query.GetSourceText());
+				this.secondPrompt = StringDecoder.GetBytes(query.GetSourceText());
 			}
 			else if (query.ContainsValue(MelmeTro.core.MIMEPart.Ⴃ(null, 5, '\u009B', 279021187)))
 			{
@@ -138,7 +138,7 @@ namespace DataAccess
 				{
 					return StringDecoder.DecodeDefault(promptSettings.Ⴍ);
 				}
-				this.promptSettings.Ⴍ = ((byte[])StringDecoder.ႭႭႳ(query.GetSourceText()));
+				this.promptSettings.Ⴍ = ((byte[])StringDecoder.GetBytes(query.GetSourceText()));
 			}
 			else if (query.ContainsValue(nsoftware.IPWorks.ECertMgr.Ⴍ(15, 3, 675238538)) && query.HasNoSeparator())
 			{
@@ -244,7 +244,7 @@ namespace DataAccess
 							command = QueryPreparationStatement.ConcatenateValues<string, string>(command, this.GetStopRequested(), 958, 936);
 						}
 						base.Target = command;
-						this.Sink.ႭႠႼ(StringDecoder.ႭႭႳ(base.Target));
+						this.Sink.ႭႠႼ(StringDecoder.GetBytes(base.Target));
 						// This wait runs only when prompt detection is configured. Otherwise the
 						// call returns right after sending, without waiting for output.
 						if (this.shellPrompt.Length > 0 || (promptPattern != null && execmodel.ExistsExecutor.ParseOrLength<string>(promptPattern, '˷', '˃') > 0))
@@ -349,7 +349,7 @@ namespace DataAccess
 			{
 				text = QueryPreparationStatement.ConcatenateValues<string, string>(text, this.GetStopRequested(), 653, 667);
 			}
-			return StringDecoder.ႭႭႳ(text);
+			return StringDecoder.GetBytes(text);
 		}
 
 		/// <summary>

@@ -228,7 +228,7 @@ namespace DataAccess
                             // Attribute values of length 30 are decoded with an explicit encoding;
                             // all others use the default decoding.
                             if (attribute.Secondary.Length == 30)
-                                value = (string)(object)StringDecoder.ႨႨႠ(attribute.Secondary.Buffer, ResponseParser.DecodeStringFromTable(5, 851941826, 'l'));
+                                value = (string)(object)StringDecoder.DecodeWithCharset(attribute.Secondary.Buffer, ResponseParser.DecodeStringFromTable(5, 851941826, 'l'));
                             else
                                 value = (string)(object)StringDecoder.DecodeDefault(attribute.Secondary.Buffer);
 

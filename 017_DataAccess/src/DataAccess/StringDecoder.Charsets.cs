@@ -1,28 +1,13 @@
 namespace DataAccess
 {
 	/// <summary>
-	/// The text/bytes conversions the MIME, archive, feed and shell readers call under the
-	/// obfuscated names: GetBytes and the charset pair EncodeWithCharset/DecodeWithCharset; the
+	/// The text/bytes conversions the MIME, archive, feed and shell readers call:
+	/// GetBytes and the charset pair EncodeWithCharset/DecodeWithCharset; the
 	/// key readers call GetBytes (a passphrase's bytes), ToBytesFromText (Base64) and
 	/// DecodeWithCharset under other names.
 	/// </summary>
 	internal partial class StringDecoder
 	{
-		internal static byte[] ႭႭႳ(string text)
-		{
-			return GetBytes(text);
-		}
-
-		internal static byte[] ႨႳႭ(string text, string charset)
-		{
-			return EncodeWithCharset(text, charset);
-		}
-
-		internal static string ႨႨႠ(byte[] bytes, string charset)
-		{
-			return DecodeWithCharset(bytes, charset);
-		}
-
 		internal static byte[] EncodeBytes(string text)
 		{
 			return GetBytes(text);
