@@ -4,7 +4,7 @@ namespace DataAccess
 	{
 		/// <summary>
 		/// The managed Diffie-Hellman secret of the encryption (InitializeCipher) and the key derivation
-		/// (DeriveSecret, which calls it ႭႨ): the x coordinate of d·Q on the peer key's curve, cut to the field's
+		/// (DeriveSecret): the x coordinate of d·Q on the peer key's curve, cut to the field's
 		/// byte length, as 015's EcdsaCng2.ComputeEcdhSecret computes it. CipherState2 keeps no cofactor, and
 		/// both callers pass the flag false, so the cofactor step of that twin has nothing to do here.
 		/// </summary>
@@ -46,11 +46,6 @@ namespace DataAccess
 			byte[] trimmed = new byte[fieldLength];
 			System.Array.Copy(shared, shared.Length - fieldLength, trimmed, 0, fieldLength);
 			return trimmed;
-		}
-
-		private static byte[] ႭႨ(byte[] secretKey, CipherTransform2 otherKey, bool useCofactor)
-		{
-			return DeriveSharedSecret(secretKey, otherKey, useCofactor);
 		}
 
 		/// <summary>

@@ -178,12 +178,12 @@ namespace DataAccess
 			this.OpenStorage();
 			this.EnsureKeyReady();
 			this.ValidateEnvelope(agreement);
-			byte[] secret = (byte[])ႭႨ(base.OutputBuffer, agreement, false);
+			byte[] secret = (byte[])DeriveSharedSecret(base.OutputBuffer, agreement, false);
 			if (kdf == 12)
 			{
-				return ႷႠ(secret, label, seed, 48) as byte[];
+				return ComputeTlsPrf(secret, label, seed, 48) as byte[];
 			}
-			ICryptoTransform transform = ႠႤႨ(kdf);
+			ICryptoTransform transform = CreateKdfHash(kdf);
 			// kdf values 7 to 11 are keyed. The key is set before any data is hashed.
 			if (kdf >= 7 && kdf <= 11)
 			{

@@ -15,7 +15,7 @@ namespace DataAccess
 		/// The TLS PRF of the managed derivation (kdf 12) over the agreed secret, the label before the seed, as
 		/// 015's EcdsaCng2 derives it.
 		/// </summary>
-		private static byte[] ႷႠ(byte[] secret, byte[] label, byte[] seed, int length)
+		private static byte[] ComputeTlsPrf(byte[] secret, byte[] label, byte[] seed, int length)
 		{
 			return App.Messaging.EcdsaCng2.ComputeTlsPrf(secret, label, seed, length);
 		}
@@ -25,7 +25,7 @@ namespace DataAccess
 		/// by the caller), else the hash, SHA-1 for an id that names none, as 015's EcdsaCng2.CreateKdfHash
 		/// creates them.
 		/// </summary>
-		private static System.Security.Cryptography.ICryptoTransform ႠႤႨ(int kdf)
+		private static System.Security.Cryptography.ICryptoTransform CreateKdfHash(int kdf)
 		{
 			string name = ResolveName(kdf);
 			if (kdf >= 7 && kdf <= 11)
@@ -58,7 +58,7 @@ namespace DataAccess
 			this.OpenStorage();
 			this.EnsureKeyReady();
 			this.ValidateEnvelope(envelope);
-			byte[] secret = ႭႨ(base.OutputBuffer, envelope, false);
+			byte[] secret = DeriveSharedSecret(base.OutputBuffer, envelope, false);
 			System.IO.MemoryStream otherInfo = new System.IO.MemoryStream();
 			foreach (byte[] part in new byte[][] { algorithmId, partyUInfo, partyVInfo, suppPubInfo, suppPrivInfo })
 			{
