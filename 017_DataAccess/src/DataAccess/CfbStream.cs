@@ -254,18 +254,18 @@ namespace DataAccess
 		{
 			object result = default(object);
 			base.ToString();
-			Output.ႠႥ(ReturnValueCommand.DecodeTableEntry(1079313903, 25, 5, 6L));
+			Output.AppendText(ReturnValueCommand.DecodeTableEntry(1079313903, 25, 5, 6L));
 			if (!GetOsMajorVersion() && !Process())
 			{
 				CryptoHelpers2.WriteEncodedBlock(((Envelope2)this).GetHeaderSeparator(), ((Envelope2)this).GetQuoteString(), Output);
 			}
-			Output.ႠႥ(TDS.Core.TDS_Token.DecodeCachedString(typeof(ExpressionParser), 8, 1094148859));
+			Output.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(ExpressionParser), 8, 1094148859));
 			if (GetOsMajorVersion())
 			{
-				Output.ႠႥ(TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Functions.YEAR), 3, 1094148833));
-				Output.ႠႨ(GetQuoteString());
+				Output.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Functions.YEAR), 3, 1094148833));
+				Output.AppendInt(GetQuoteString());
 			}
-			result = Output.ႠႣ();
+			result = Output.GetText();
 			return result as string;
 		}
 

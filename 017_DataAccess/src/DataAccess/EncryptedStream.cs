@@ -388,23 +388,23 @@ namespace DataAccess
 		public override String ToString()
 		{
 			base.ToString();
-			this.Output.ႠႥ(ResponseParser.DecodeStringFromTable(1, 851906394, 'ª'));
-			this.Output.ႠႨ(this.GetHeaderSeparator());
-			this.Output.ႠႥ(ReturnValueCommand.DecodeTableEntry(1079313897, 19, 3, 13L));
+			this.Output.AppendText(ResponseParser.DecodeStringFromTable(1, 851906394, 'ª'));
+			this.Output.AppendInt(this.GetHeaderSeparator());
+			this.Output.AppendText(ReturnValueCommand.DecodeTableEntry(1079313897, 19, 3, 13L));
 			if (!base.GetOsMajorVersion() && !this.Process())
 			{
 				CryptoHelpers2.WriteEncodedBlock(this.Reset(), this.GetOsMajorVersion(), this.Output);
 			}
 			else
 			{
-				this.Output.ႠႥ(TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.MIRORELEngine), 6, 1094148853));
+				this.Output.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.MIRORELEngine), 6, 1094148853));
 				if (base.GetOsMajorVersion())
 				{
-					this.Output.ႠႥ(TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.BigDecimalImp), 0, 1094148834));
-					this.Output.ႠႨ(this.GetQuoteString());
+					this.Output.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.BigDecimalImp), 0, 1094148834));
+					this.Output.AppendInt(this.GetQuoteString());
 				}
 			}
-			return this.Output.ႠႣ();
+			return this.Output.GetText();
 		}
 	}
 }
