@@ -59,10 +59,10 @@ namespace DataAccess
     {
       // New seed material marks the generator stale, so the next draw rebuilds it from this seed.
       this.Invalidate();
-      this.state.Ⴐ.ႠႣ(a);
+      this.state.Ⴐ.AppendBytes(a);
     }
 
-    public byte[] Drain() => this.state.Ⴐ.ႠႰ() as byte[];
+    public byte[] Drain() => this.state.Ⴐ.GetBytes() as byte[];
 
     public int GetResult() => this.state.Ⴗ;
 
@@ -199,7 +199,7 @@ namespace DataAccess
       this.state.Ⴃ = 100;
       this.state.Ⴓ = 16;
       this.state.Ⴗ = 0;
-      this.state.Ⴐ.ႠႠ();
+      this.state.Ⴐ.Clear();
       this.state.Ⴍ.Flush();
     }
 
@@ -207,7 +207,7 @@ namespace DataAccess
     {
       // Keeps appending until the seed buffer holds at least one byte, so every algorithm always
       // gets a non-empty seed.
-      while (this.state.Ⴐ.ႠႭ() <= 0)
+      while (this.state.Ⴐ.GetLength() <= 0)
         RecordWriter6.WriteIntValue(this.state.Ⴐ, 256);
     }
 
@@ -222,16 +222,16 @@ namespace DataAccess
       {
         if (this.hasher == null)
           this.hasher = new BigEndianHasher();
-        this.hasher.ProcessInput(this.state.Ⴐ.ႠႰ());
+        this.hasher.ProcessInput(this.state.Ⴐ.GetBytes());
       }
       else if (this.algorithm == 2)
-        this.random = new Random(this.state.Ⴐ.ႠႷ() != 0 ? this.state.Ⴐ.ႠႷ() : StringDecoder.ReadUInt32(this.state.Ⴐ.ႠႰ(), 0, this.state.Ⴐ.ႠႭ()));
+        this.random = new Random(this.state.Ⴐ.ႠႷ() != 0 ? this.state.Ⴐ.ႠႷ() : StringDecoder.ReadUInt32(this.state.Ⴐ.GetBytes(), 0, this.state.Ⴐ.GetLength()));
       else if (this.algorithm == 3)
         this.state.Ⴀ = new RNGCryptoServiceProvider();
       else if (this.algorithm == 4)
       {
         this.state.Ⴈ = new Rc4RandomGenerator() as Rc4RandomGenerator;
-        this.state.Ⴈ.ScheduleKey(this.state.Ⴐ.ႠႰ());
+        this.state.Ⴈ.ScheduleKey(this.state.Ⴐ.GetBytes());
       }
       else if (this.algorithm == 1)
         this.rng = CryptoHelpers.TryCreateRng(ResponseParser.DecodeStringFromTable(2, 851925190, '\x0092'));
@@ -266,7 +266,7 @@ namespace DataAccess
       }
       else
       {
-        rc4.ScheduleKey(this.state.Ⴐ.ႠႰ());
+        rc4.ScheduleKey(this.state.Ⴐ.GetBytes());
         obj = rc4.GetState();
       }
       if (!(obj is int[]))
