@@ -91,23 +91,23 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
 		bool flag = false;
 		// The buffered data is used only when it is non-empty and the state is 6 or 7; otherwise
 		// the input stream is read instead.
-		if (this.buffer != null && this.buffer.ႠႭ() > 0 && (state.Ⴜ == 6 || state.Ⴜ == 7))
+		if (this.buffer != null && this.buffer.GetLength() > 0 && (state.Ⴜ == 6 || state.Ⴜ == 7))
 		{
 			flag = true;
 			this.WriteStageOne(DaemonDataSourceFactory.ResolveName('b', 7, 1485156740, typeof(XxteaCipher)));
-			if (CryptoHelpers2.IsStrictlyValid(this.buffer.ႠႣ()))
+			if (CryptoHelpers2.IsStrictlyValid(this.buffer.GetText()))
 			{
 				ByteBuffer6 header = new ByteBuffer6();
 				header.AppendText(MelmeTro.Formatters.toitalic.Ⴃ(991507177, '\u0012', 7));
-				header.AppendText(this.buffer.ႠႣ(), this.buffer.ႠႭ());
+				header.AppendText(this.buffer.GetText(), this.buffer.GetLength());
 				header.AppendText(StringResolver.DecodeString(14L, null, 994163251, 5));
 				this.WriteStageOne(header.GetText());
 				header.Clear();
-				CryptoHelpers2.CopyStreamToBuffer(this.buffer.ႠႣ(), header);
-				this.buffer.ႤႥႷ(header);
+				CryptoHelpers2.CopyStreamToBuffer(this.buffer.GetText(), header);
+				this.buffer.Assign(header);
 			}
 			data.Assign(this.buffer);
-			this.buffer.ႠႠ();
+			this.buffer.Clear();
 		}
 		else
 		{
