@@ -125,7 +125,7 @@ namespace DataAccess
                 // contents. A write does not touch the buffer.
                 if (parser.HasNoSeparator())
                 {
-                    Stream2.ႠႠ();
+                    Stream2.Clear();
                     this.AppendSelectClauses(Stream2, false);
                     this.AppendHeader(Stream2);
                     result = ResponseParser.DecodeStringAlternate(0, 333513042, 'ù');
@@ -152,7 +152,7 @@ namespace DataAccess
                 if (parser.HasNoSeparator())
                 {
                     this.AppendTerminator(Stream2);
-                    result = Stream2.ႠႣ();
+                    result = Stream2.GetText();
                 }
                 else
                 {
