@@ -164,7 +164,7 @@ namespace DataAccess
 					}
 					// A field holding exactly one element is taken as a marker, and the data is
 					// read from the next field.
-					if (value != null && ((ByteBuffer4)value).ႠႭ() == 1)
+					if (value != null && ((ByteBuffer4)value).GetLength() == 1)
 					{
 						try
 						{
@@ -184,7 +184,7 @@ namespace DataAccess
 				{
 					if (ByteBuffer7.ContentEquals(name, keyBytes))
 					{
-						((ByteBuffer4)value).ႠႥ();
+						((ByteBuffer4)value).ReadHeader();
 						resultSet.ႭႤ = (value as ByteBuffer4).GetChildContent(1);
 						// The key record only updates the result bytes while a suffix block is
 						// pending; otherwise it is also listed like any other record.
