@@ -199,7 +199,7 @@ namespace DataAccess
                     /* serial number as hex text */
                     byte[] serialBytes = recipient.CipherWriter.SerialNumber.Buffer;
                     // The serial bytes are read as a positive big number and written in base 16.
-                    string serial = MelmeTro.core.InfoConsts.ToUpperText<string>(new BigNumber(1, serialBytes).ႭႭႠ(16), 1020, 'υ');
+                    string serial = MelmeTro.core.InfoConsts.ToUpperText<string>(new BigNumber(1, serialBytes).ToString(16), 1020, 'υ');
 
                     // An odd-length hex serial gets a prefix, so a leading nibble is padded out to
                     // whole bytes.
