@@ -15,16 +15,16 @@ namespace DataAccess
 		private MelmeTro.Formatters.toitalic.StreamHandle handle;
 		// The file name as given (with its run of '?' for the part number) and the number of the
 		// next part.
-		private string Ⴈ;
+		private string fileNamePattern;
 		private int ayb;
 
 		public TextFileStream(string fileName)
 		{
 			handle = new MelmeTro.Formatters.toitalic.StreamHandle();
-			Ⴈ = "";
+			fileNamePattern = "";
 			multiPart = false;
 			ayb = 0;
-			Ⴈ = fileName;
+			fileNamePattern = fileName;
 			this.OpenPart(fileName);
 		}
 
@@ -100,7 +100,7 @@ namespace DataAccess
 			// The next part is opened only once the current one reports nothing available.
 			if (multiPart && Available() == 0)
 			{
-				this.OpenPart(Ⴈ);
+				this.OpenPart(fileNamePattern);
 			}
 			if (handle.Stream == null)
 			{
@@ -168,7 +168,7 @@ namespace DataAccess
 		{
 			if (multiPart && handle.Stream.Available() == 0)
 			{
-				this.OpenPart(Ⴈ);
+				this.OpenPart(fileNamePattern);
 			}
 			if (handle.Stream == null)
 			{
