@@ -44,10 +44,10 @@ namespace DataAccess
 				this.context = null;
 				object obj = null;
 				this.state = new SectionReader.SectionState();
-				this.state.Ⴐ = (ConnectionPair2)obj;
+				this.state.pair = (ConnectionPair2)obj;
 				this.context = handler.GetContext();
 				object obj2 = handler.GetPair();
-				this.state.Ⴐ = (obj2 as ConnectionPair2);
+				this.state.pair = (obj2 as ConnectionPair2);
 			}
 
 			public RequestContext GetChildren()
@@ -57,7 +57,7 @@ namespace DataAccess
 
 			public ConnectionPair2 GetCompositeReader()
 			{
-				return this.state.Ⴐ as ConnectionPair2;
+				return this.state.pair as ConnectionPair2;
 			}
 
 			public byte[] GetBytes()
@@ -69,7 +69,7 @@ namespace DataAccess
 				object obj = buffer.GetPayload();
 				buffer = new ByteBuffer4();
 				buffer.WriteBytesChecked(obj as byte[], 48);
-				buffer.WriteBytesChecked(CertificateHandler.Combine(this.state.Ⴐ.GetLeft().ToByteArray(), this.state.Ⴐ.GetRight().ToByteArray(), difference), 3);
+				buffer.WriteBytesChecked(CertificateHandler.Combine(this.state.pair.GetLeft().ToByteArray(), this.state.pair.GetRight().ToByteArray(), difference), 3);
 				buffer.ResetKind();
 				object obj2 = buffer.GetPayload();
 				return obj2 as byte[];
@@ -85,7 +85,7 @@ namespace DataAccess
 				}
 				else
 				{
-					result = (TDS.Core.TDS_SspiToken.GetHashCodeOf<object>(this.context, 534, 'Ȼ') << ((5 + TDS.Core.TDS_SspiToken.GetHashCodeOf<object>(this.state.Ⴐ, 22, ';') & 31) & 31));
+					result = (TDS.Core.TDS_SspiToken.GetHashCodeOf<object>(this.context, 534, 'Ȼ') << ((5 + TDS.Core.TDS_SspiToken.GetHashCodeOf<object>(this.state.pair, 22, ';') & 31) & 31));
 				}
 				return result;
 			}
@@ -114,7 +114,7 @@ namespace DataAccess
 					}
 					else
 					{
-						result = reader.GetCompositeReader().Equals(this.state.Ⴐ);
+						result = reader.GetCompositeReader().Equals(this.state.pair);
 					}
 				}
 				return result;

@@ -7,7 +7,7 @@ namespace DataAccess
 		/// </summary>
 		internal sealed class SectionState
 		{
-			internal ConnectionPair2 Ⴐ;
+			internal ConnectionPair2 pair;
 		}
 	}
 }
