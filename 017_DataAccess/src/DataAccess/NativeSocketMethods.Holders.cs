@@ -10,9 +10,9 @@ namespace DataAccess
 		{
 			internal uint dkc;
 
-			internal bool Ⴗ;
+			internal bool initialized;
 
-			internal uint[] Ⴓ;
+			internal uint[] schedule;
 		}
 	}
 }

@@ -22,8 +22,8 @@ namespace DataAccess {
       buffer = new byte[0x40];
       bitCountHigh = 0x0;
       context.dkc = 0x0;
-      context.Ⴗ = false;
-      context.Ⴓ = new uint[0x50];
+      context.initialized = false;
+      context.schedule = new uint[0x50];
       HashSizeValue = 0xa0;
 
       try {
@@ -45,9 +45,9 @@ namespace DataAccess {
 
       copy.bitCountHigh = bitCountHigh;
       copy.context.dkc = context.dkc;
-      copy.context.Ⴗ = context.Ⴗ;
-      for (int i = 0x0; i < context.Ⴓ.Length; i++) {
-        copy.context.Ⴓ[i] = context.Ⴓ[i];
+      copy.context.initialized = context.initialized;
+      for (int i = 0x0; i < context.schedule.Length; i++) {
+        copy.context.schedule[i] = context.schedule[i];
       }
 
       return copy;
@@ -62,11 +62,11 @@ namespace DataAccess {
       state[0x2] = 0x98badcfe;
       state[0x3] = 0x10325476;
       state[0x4] = 0xc3d2e1f0;
-      context.Ⴗ = false;
+      context.initialized = false;
     }
 
     protected override byte[] HashFinal() {
-      if (context.Ⴗ == false) {
+      if (context.initialized == false) {
         PadMessage();
         for (int i = 0x0; i < 0x40; i++) {
           buffer[i] = 0x0;
@@ -74,7 +74,7 @@ namespace DataAccess {
 
         context.dkc = 0x0;
         bitCountHigh = 0x0;
-        context.Ⴗ = true;
+        context.initialized = true;
       }
 
       HashValue = new byte[0x14];
@@ -121,16 +121,16 @@ namespace DataAccess {
       int i;
       for (i = 0x0; i < 0x10; i++) {
         // Reads the block as sixteen big-endian words; the masks keep each byte in its own lane.
-        context.Ⴓ[i] = (uint) ((buffer[i * 0x4] << 0x18) & 0xff000000);
-        context.Ⴓ[i] |= ((uint) buffer[(i * 0x4) + 0x1] << 0x10) & 0xff0000;
-        context.Ⴓ[i] |= ((uint) buffer[(i * 0x4) + 0x2] << 0x8) & 0xff00;
-        context.Ⴓ[i] |= buffer[(i * 0x4) + 0x3] & 0xffu;
+        context.schedule[i] = (uint) ((buffer[i * 0x4] << 0x18) & 0xff000000);
+        context.schedule[i] |= ((uint) buffer[(i * 0x4) + 0x1] << 0x10) & 0xff0000;
+        context.schedule[i] |= ((uint) buffer[(i * 0x4) + 0x2] << 0x8) & 0xff00;
+        context.schedule[i] |= buffer[(i * 0x4) + 0x3] & 0xffu;
       }
 
       for (i = 0x10; i < 0x50; i++) {
-        temp = context.Ⴓ[i - 0x3] ^ context.Ⴓ[i - 0x8] ^ context.Ⴓ[i - 0xe] ^ context.Ⴓ[i - 0x10];
+        temp = context.schedule[i - 0x3] ^ context.schedule[i - 0x8] ^ context.schedule[i - 0xe] ^ context.schedule[i - 0x10];
         // Each expanded word is rotated left by one bit.
-        context.Ⴓ[i] = (temp << 0x1) | (temp >> 0x1f);
+        context.schedule[i] = (temp << 0x1) | (temp >> 0x1f);
       }
 
       a = state[0x0];
@@ -140,7 +140,7 @@ namespace DataAccess {
       e = state[0x4];
 
       for (i = 0x0; i < 0x14; i++) {
-        temp = ((a << 0x5) | (a >> 0x1b)) + ((b & c) | (~b & d)) + e + context.Ⴓ[i] + roundConstants[0x0];
+        temp = ((a << 0x5) | (a >> 0x1b)) + ((b & c) | (~b & d)) + e + context.schedule[i] + roundConstants[0x0];
         e = d;
         d = c;
         // Rotates b left by 30, written as left 30 or right 2.
@@ -150,7 +150,7 @@ namespace DataAccess {
       }
 
       for (i = 0x14; i < 0x28; i++) {
-        temp = ((a << 0x5) | (a >> 0x1b)) + (b ^ c ^ d) + e + context.Ⴓ[i] + roundConstants[0x1];
+        temp = ((a << 0x5) | (a >> 0x1b)) + (b ^ c ^ d) + e + context.schedule[i] + roundConstants[0x1];
         e = d;
         d = c;
         c = (b << 0x1e) | (b >> 0x2);
@@ -159,7 +159,7 @@ namespace DataAccess {
       }
 
       for (i = 0x28; i < 0x3c; i++) {
-        temp = ((a << 0x5) | (a >> 0x1b)) + ((b & c) | (b & d) | (c & d)) + e + context.Ⴓ[i] + roundConstants[0x2];
+        temp = ((a << 0x5) | (a >> 0x1b)) + ((b & c) | (b & d) | (c & d)) + e + context.schedule[i] + roundConstants[0x2];
         e = d;
         d = c;
         c = (b << 0x1e) | (b >> 0x2);
@@ -168,7 +168,7 @@ namespace DataAccess {
       }
 
       for (i = 0x3c; i < 0x50; i++) {
-        temp = ((a << 0x5) | (a >> 0x1b)) + (b ^ c ^ d) + e + context.Ⴓ[i] + roundConstants[0x3];
+        temp = ((a << 0x5) | (a >> 0x1b)) + (b ^ c ^ d) + e + context.schedule[i] + roundConstants[0x3];
         e = d;
         d = c;
         c = (b << 0x1e) | (b >> 0x2);
