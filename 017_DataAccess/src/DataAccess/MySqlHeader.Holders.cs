@@ -6,10 +6,10 @@ namespace DataAccess
 		/// PageRecord's detached cell: whether it is in use, and the header, size and cursor it
 		/// holds instead of the page buffer's cell.
 		/// </summary>
-		internal struct Ⴀ
+		internal struct DetachedCell
 		{
-			internal bool Ⴗ;
-			internal CursorSnapshot Ⴐ;
+			internal bool inUse;
+			internal CursorSnapshot snapshot;
 		}
 	}
 }

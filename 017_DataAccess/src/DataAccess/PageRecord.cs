@@ -2,7 +2,7 @@ namespace DataAccess {
     using MySQL.Core;
 
     /// <summary>
-    /// Cursor over fixed-size cells in the owner's page buffer; when header.Ⴗ is true, value,
+    /// Cursor over fixed-size cells in the owner's page buffer; when header.inUse is true, value,
     /// length and record go to the header snapshot instead of the page.
     /// </summary>
     internal sealed class PageRecord : CursorKey
@@ -13,7 +13,7 @@ namespace DataAccess {
         private const int CellSize = 6;
 
         private CellRef cell = null;
-        private MySqlHeader.Ⴀ header = new MySqlHeader.Ⴀ();
+        private MySqlHeader.DetachedCell header = new MySqlHeader.DetachedCell();
 
         public PageRecord(PageBuffer2 owner, int key) : base(owner, key)
         {
@@ -38,14 +38,14 @@ namespace DataAccess {
 
         public short ReadValue()
         {
-            return (this.header.Ⴗ == true) ? this.header.Ⴐ.Header : (short)(this.cell.ReadShort());
+            return (this.header.inUse == true) ? this.header.snapshot.Header : (short)(this.cell.ReadShort());
         }
 
         public void WriteValue(short value)
         {
-            if (this.header.Ⴗ == true)
+            if (this.header.inUse == true)
             {
-                this.header.Ⴐ.Header = value;
+                this.header.snapshot.Header = value;
             }
             else
             {
@@ -55,14 +55,14 @@ namespace DataAccess {
 
         public short ReadLength()
         {
-            return (this.header.Ⴗ == true) ? this.header.Ⴐ.Size : (short)(this.cell.ReadNextShort());
+            return (this.header.inUse == true) ? this.header.snapshot.Size : (short)(this.cell.ReadNextShort());
         }
 
         public short UpdateValue(short value)
         {
-            if (this.header.Ⴗ == true)
+            if (this.header.inUse == true)
             {
-                this.header.Ⴐ.Size = value;
+                this.header.snapshot.Size = value;
             }
             else
             {
@@ -82,16 +82,16 @@ namespace DataAccess {
         {
             // The snapshot path returns a copy, so later writes to the capture do not touch this
             // record.
-            return (this.header.Ⴗ == true) ? this.header.Ⴐ.Copy() : new CursorSnapshot(this.cell);
+            return (this.header.inUse == true) ? this.header.snapshot.Copy() : new CursorSnapshot(this.cell);
         }
 
         public void RestoreHeader(CursorSnapshot snapshot)
         {
-            if (this.header.Ⴗ == true)
+            if (this.header.inUse == true)
             {
-                this.header.Ⴐ.Size = snapshot.Size;
-                this.header.Ⴐ.Header = snapshot.Header;
-                this.header.Ⴐ.Cursor = snapshot.Cursor;
+                this.header.snapshot.Size = snapshot.Size;
+                this.header.snapshot.Header = snapshot.Header;
+                this.header.snapshot.Cursor = snapshot.Cursor;
             }
             else
             {
@@ -103,14 +103,14 @@ namespace DataAccess {
 
         public CursorKey ReadRecord()
         {
-            return (this.header.Ⴗ == true) ? this.header.Ⴐ.Cursor : this.cell.ReadCursor();
+            return (this.header.inUse == true) ? this.header.snapshot.Cursor : this.cell.ReadCursor();
         }
 
         public CursorKey ApplyRecord(CursorKey record)
         {
-            if (this.header.Ⴗ == true)
+            if (this.header.inUse == true)
             {
-                this.header.Ⴐ.Cursor = record;
+                this.header.snapshot.Cursor = record;
             }
             else
             {
@@ -166,8 +166,8 @@ namespace DataAccess {
             CursorKey copy;
 
             copy = new PageRecord(this.Owner, this.Key);
-            (copy as PageRecord).header.Ⴐ = (this.header.Ⴐ as CursorSnapshot);
-            (copy as PageRecord).header.Ⴗ = this.header.Ⴗ;
+            (copy as PageRecord).header.snapshot = (this.header.snapshot as CursorSnapshot);
+            (copy as PageRecord).header.inUse = this.header.inUse;
 
             return copy as PageRecord;
         }
@@ -177,8 +177,8 @@ namespace DataAccess {
             CursorKey copy;
 
             copy = new PageRecord(this.Owner, this.Key + index * CellSize);
-            (copy as PageRecord).header.Ⴐ = (this.header.Ⴐ as CursorSnapshot);
-            (copy as PageRecord).header.Ⴗ = this.header.Ⴗ;
+            (copy as PageRecord).header.snapshot = (this.header.snapshot as CursorSnapshot);
+            (copy as PageRecord).header.inUse = this.header.inUse;
 
             return copy as PageRecord;
         }
