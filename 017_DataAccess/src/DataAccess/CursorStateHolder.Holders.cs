@@ -3,16 +3,16 @@ namespace DataAccess
 	internal partial class CursorStateHolder
 	{
 		/// <summary>
-		/// RowCursor's state (RowFilterBuilder.cs): the row filters built as rows load (Ⴀ), the cursor position,
-		/// -1 before the first row (Ⴄ), and the builder of the filters (Ⴈ).
+		/// RowCursor's state (RowFilterBuilder.cs): the row filters built as rows load (filters), the cursor position,
+		/// -1 before the first row (position), and the builder of the filters (builder).
 		/// </summary>
 		internal sealed class CursorState
 		{
-			internal MelmeTro.core.j2cs.JavaArrayList<ExpressionSource> Ⴀ;
+			internal MelmeTro.core.j2cs.JavaArrayList<ExpressionSource> filters;
 
-			internal int Ⴄ;
+			internal int position;
 
-			internal RowFilterBuilder Ⴈ;
+			internal RowFilterBuilder builder;
 		}
 	}
 }

@@ -144,9 +144,9 @@ namespace DataAccess {
         private JavaArrayList<object[]> rows = new JavaArrayList<object[]>();
 
         public RowCursor(RowFilterBuilder pkey) {
-            Ⴈ.Ⴀ = new JavaArrayList<ExpressionSource>();
-            Ⴈ.Ⴄ = -1;
-            Ⴈ.Ⴈ = pkey;
+            Ⴈ.filters = new JavaArrayList<ExpressionSource>();
+            Ⴈ.position = -1;
+            Ⴈ.builder = pkey;
         }
 
 
@@ -166,7 +166,7 @@ namespace DataAccess {
             }
             rows.Add((object[])buffer);
 
-            Ⴈ.Ⴀ.Add(Ⴈ.Ⴈ.BuildCriteria((object[])buffer));
+            Ⴈ.filters.Add(Ⴈ.builder.BuildCriteria((object[])buffer));
         }
 
 
@@ -182,7 +182,7 @@ namespace DataAccess {
         public ExpressionSource GetExpressionAt(int index) {
             ExpressionSource ret = null;
             if (index >= 0 && index < rows.Size()) {
-                ret = (ExpressionSource)Ⴈ.Ⴀ.Get(index);
+                ret = (ExpressionSource)Ⴈ.filters.Get(index);
             }
             return ret;
         }
@@ -192,28 +192,28 @@ namespace DataAccess {
             if (rows.Size() != 0) {
                 // Once the position reaches the row count it stays there and MoveNext keeps
                 // returning false.
-                if (Ⴈ.Ⴄ < rows.Size()) {
-                    ret = (++Ⴈ.Ⴄ < rows.Size());
+                if (Ⴈ.position < rows.Size()) {
+                    ret = (++Ⴈ.position < rows.Size());
                 }
             }
             return ret;
         }
 
         public int GetPosition() {
-            return Ⴈ.Ⴄ;
+            return Ⴈ.position;
         }
 
         /// <summary>
         /// No range check; a later GetRowAt with a bad position returns null.
         /// </summary>
         public void SetPosition(int index) {
-            Ⴈ.Ⴄ = index;
+            Ⴈ.position = index;
         }
 
         public void Reset() {
             rows.Clear();
-            Ⴈ.Ⴀ.Clear();
-            Ⴈ.Ⴄ = -1;
+            Ⴈ.filters.Clear();
+            Ⴈ.position = -1;
         }
 
     }
