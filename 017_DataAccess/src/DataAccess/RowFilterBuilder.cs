@@ -140,13 +140,13 @@ namespace DataAccess {
     /// Keeps loaded rows and their filters side by side, so index i in each refers to the same row.
     /// </summary>
     internal sealed class RowCursor {
-        private CursorStateHolder.CursorState Ⴈ = new CursorStateHolder.CursorState();
+        private CursorStateHolder.CursorState state = new CursorStateHolder.CursorState();
         private JavaArrayList<object[]> rows = new JavaArrayList<object[]>();
 
         public RowCursor(RowFilterBuilder pkey) {
-            Ⴈ.filters = new JavaArrayList<ExpressionSource>();
-            Ⴈ.position = -1;
-            Ⴈ.builder = pkey;
+            state.filters = new JavaArrayList<ExpressionSource>();
+            state.position = -1;
+            state.builder = pkey;
         }
 
 
@@ -166,7 +166,7 @@ namespace DataAccess {
             }
             rows.Add((object[])buffer);
 
-            Ⴈ.filters.Add(Ⴈ.builder.BuildCriteria((object[])buffer));
+            state.filters.Add(state.builder.BuildCriteria((object[])buffer));
         }
 
 
@@ -182,7 +182,7 @@ namespace DataAccess {
         public ExpressionSource GetExpressionAt(int index) {
             ExpressionSource ret = null;
             if (index >= 0 && index < rows.Size()) {
-                ret = (ExpressionSource)Ⴈ.filters.Get(index);
+                ret = (ExpressionSource)state.filters.Get(index);
             }
             return ret;
         }
@@ -192,28 +192,28 @@ namespace DataAccess {
             if (rows.Size() != 0) {
                 // Once the position reaches the row count it stays there and MoveNext keeps
                 // returning false.
-                if (Ⴈ.position < rows.Size()) {
-                    ret = (++Ⴈ.position < rows.Size());
+                if (state.position < rows.Size()) {
+                    ret = (++state.position < rows.Size());
                 }
             }
             return ret;
         }
 
         public int GetPosition() {
-            return Ⴈ.position;
+            return state.position;
         }
 
         /// <summary>
         /// No range check; a later GetRowAt with a bad position returns null.
         /// </summary>
         public void SetPosition(int index) {
-            Ⴈ.position = index;
+            state.position = index;
         }
 
         public void Reset() {
             rows.Clear();
-            Ⴈ.filters.Clear();
-            Ⴈ.position = -1;
+            state.filters.Clear();
+            state.position = -1;
         }
 
     }
