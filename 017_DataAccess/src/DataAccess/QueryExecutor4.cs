@@ -31,8 +31,8 @@ namespace DataAccess
             : base(a, b)
         {
             frames = new ItemList();
-            state.Ⴅ = new ItemList();
-            state.Ⴗ = new ByteBuffer6();
+            state.engines = new ItemList();
+            state.matchedValue = new ByteBuffer6();
             // A failure in ResetState during construction is swallowed, so the object is still
             // created with empty stacks and mode 0.
             try
@@ -46,7 +46,7 @@ namespace DataAccess
 
         public string GetBaseText()
         {
-            return state.Ⴗ.GetText() as string;
+            return state.matchedValue.GetText() as string;
         }
 
         /// <summary>
@@ -57,18 +57,18 @@ namespace DataAccess
         {
             ObjectFormatter parts = new ObjectFormatter();
             ApplyMappedValue(text, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 2, 675265672), parts);
-            state.Ⴅ.Clear();
+            state.engines.Clear();
             for (int i = 0; i < parts.ReadSize(); i++)
             {
                 QueryEngine engine = new QueryEngine();
                 engine.Execute(parts.FormatValue(i));
-                state.Ⴅ.Add(engine);
+                state.engines.Add(engine);
             }
         }
 
         public void SetPosition(int mode)
         {
-            state.Ⴓ = mode;
+            state.mode = mode;
         }
 
         public int GetTarget()
@@ -182,7 +182,7 @@ namespace DataAccess
         public override void ResetState()
         {
             base.ResetState();
-            state.Ⴓ = 0;
+            state.mode = 0;
         }
 
         /// <summary>
@@ -239,29 +239,29 @@ namespace DataAccess
         /// </summary>
         private bool ApplyEngines(QueryExecutor3 frame)
         {
-            for (int i = 0; i < state.Ⴅ.CountItems(); i++)
+            for (int i = 0; i < state.engines.CountItems(); i++)
             {
                 QueryExecutor3 previous = frames.CountItems() < 2
                     ? null
                     : (QueryExecutor3)frames.GetValueAt(frames.CountItems() - 2);
-                ((QueryEngine)state.Ⴅ.GetValueAt(i)).Rebuild(previous, frame);
+                ((QueryEngine)state.engines.GetValueAt(i)).Rebuild(previous, frame);
             }
 
             // Only one value is held at a time. While one is held, no deeper element can start a
             // new match, so nested matches are ignored until the holding element closes.
-            if (state.Ⴗ.GetLength() > 0)
+            if (state.matchedValue.GetLength() > 0)
             {
                 return false;
             }
 
             // Engines are tried in the order they were built from ReadValue2. The first match
             // wins, and the rest are not tested for this element.
-            for (int i = 0; i < state.Ⴅ.CountItems(); i++)
+            for (int i = 0; i < state.engines.CountItems(); i++)
             {
-                QueryEngine engine = (QueryEngine)state.Ⴅ.GetValueAt(i);
+                QueryEngine engine = (QueryEngine)state.engines.GetValueAt(i);
                 if (engine.TryMatch(frame))
                 {
-                    state.Ⴗ.AppendText(engine.ReadValue());
+                    state.matchedValue.AppendText(engine.ReadValue());
                     return true;
                 }
             }
@@ -273,19 +273,19 @@ namespace DataAccess
         /// </summary>
         private bool IsSuppressed()
         {
-            if (state.Ⴅ.CountItems() <= 0)
+            if (state.engines.CountItems() <= 0)
             {
                 return false;
             }
 
             // Mode 0 passes only events inside a matched element. Mode 1 passes only events
             // outside one. Any other mode passes everything.
-            switch (state.Ⴓ)
+            switch (state.mode)
             {
                 case 0:
-                    return state.Ⴗ.GetLength() == 0;
+                    return state.matchedValue.GetLength() == 0;
                 case 1:
-                    return state.Ⴗ.GetLength() > 0;
+                    return state.matchedValue.GetLength() > 0;
                 default:
                     return false;
             }
@@ -323,7 +323,7 @@ namespace DataAccess
                 // elements inside the match leave it held until the matching element ends.
                 if (frame.IsFinished())
                 {
-                    state.Ⴗ.Clear();
+                    state.matchedValue.Clear();
                 }
                 // Assumes every end event follows a matching start. An end with no open frame
                 // would make GetNameText return null.
@@ -380,9 +380,9 @@ namespace DataAccess
         /// </summary>
         private struct ez
         {
-            internal ItemList Ⴅ;
-            internal ByteBuffer6 Ⴗ;
-            internal int Ⴓ;
+            internal ItemList engines;
+            internal ByteBuffer6 matchedValue;
+            internal int mode;
         }
     }
 }
