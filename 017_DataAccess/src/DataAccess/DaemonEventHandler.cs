@@ -19,14 +19,14 @@ namespace DataAccess
 
 		internal DaemonEventHandler(string server, IDaemon daemon, IDaemonLogger logger)
 		{
-			state.Ⴈ = server;
-			state.Ⴓ = daemon as IDaemon;
+			state.server = server;
+			state.daemon = daemon as IDaemon;
 			this.logger = logger;
 		}
 
 		public void FireConnected(string ConnectionId, int StatusCode, string Description)
 		{
-			DaemonConnectionInfo Info = state.Ⴓ.GetConnectionInfo(ConnectionId) as DaemonConnectionInfo;
+			DaemonConnectionInfo Info = state.daemon.GetConnectionInfo(ConnectionId) as DaemonConnectionInfo;
 			// A nonzero status or an unknown connection id both take the failure branch, which
 			// logs the status code and description instead of the connection description.
 			if (StatusCode == 0 && Info != null)
@@ -41,7 +41,7 @@ namespace DataAccess
 
 		public void FireDisconnected(string ConnectionId, int StatusCode, string Description)
 		{
-			DaemonConnectionInfo Info = state.Ⴓ.GetConnectionInfo(ConnectionId) as DaemonConnectionInfo;
+			DaemonConnectionInfo Info = state.daemon.GetConnectionInfo(ConnectionId) as DaemonConnectionInfo;
 			if (Info != null)
 			{
 				logger.Log(3, ConnectionId, string.Concat(new object[] { "\t", Info.GetDesc(), nsoftware.IPWorks.ECertMgr.Ⴍ(8, 1, 675242464), StatusCode, "]: ", Description }));

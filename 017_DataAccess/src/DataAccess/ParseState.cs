@@ -21,9 +21,9 @@ namespace DataAccess
 		{
 			internal sealed class ConnectionState2
 			{
-				internal string Ⴈ;
+				internal string server;
 
-				internal IDaemon Ⴓ;
+				internal IDaemon daemon;
 			}
 		}
 	}
