@@ -42,7 +42,7 @@ namespace DataAccess
 
         public ConnectionOptions3(string primaryValue, string userNameValue, string secondaryValue, string serverAddressValue, string databaseNameValue, bool settingFlag, bool enabledValue)
         {
-            this.detail.Ⴍ = primaryValue;
+            this.detail.primaryValue = primaryValue;
             this.userName = userNameValue;
             this.detail.name = secondaryValue;
             this.serverAddress = serverAddressValue;
@@ -58,7 +58,7 @@ namespace DataAccess
 
         public string GetPrimaryValue()
         {
-            return (this.detail.Ⴍ as string);
+            return (this.detail.primaryValue as string);
         }
 
         public string GetUserName()
@@ -98,7 +98,7 @@ namespace DataAccess
             // matched directly to a name.
             if ((obj is string))
             {
-                return CbcCipher.ObjectsEqual<object, object>(this.detail.Ⴍ, obj, 0x1ca, 0x1e0);
+                return CbcCipher.ObjectsEqual<object, object>(this.detail.primaryValue, obj, 0x1ca, 0x1e0);
             }
             if ((obj is ConnectionOptions3))
             {
@@ -106,7 +106,7 @@ namespace DataAccess
                 // Only the primary value, server address and database name take part; the user
                 // name, secondary value and both flags are ignored, so options differing only
                 // there compare equal.
-                return (SmpSessionTable.KeysEqual<string, string>(this.detail.Ⴍ, local.detail.Ⴍ, '\u01EB', '\u0185') && (SmpSessionTable.KeysEqual<string, string>(this.serverAddress, local.serverAddress, '\u019D', '\u01F3') && SmpSessionTable.KeysEqual<string, string>(this.databaseName, local.databaseName, '\u02C0', '\u02AE')));
+                return (SmpSessionTable.KeysEqual<string, string>(this.detail.primaryValue, local.detail.primaryValue, '\u01EB', '\u0185') && (SmpSessionTable.KeysEqual<string, string>(this.serverAddress, local.serverAddress, '\u019D', '\u01F3') && SmpSessionTable.KeysEqual<string, string>(this.databaseName, local.databaseName, '\u02C0', '\u02AE')));
             }
             return base.Equals(obj);
         }
@@ -119,7 +119,7 @@ namespace DataAccess
         public override string ToString()
         {
             // Example: primary "db1" with user name slot "1433" prints "db1,1433".
-            return ((this.detail.Ⴍ + "," + this.userName));
+            return ((this.detail.primaryValue + "," + this.userName));
         }
 
         public override object Clone()

@@ -12,7 +12,7 @@ namespace DataAccess
 			internal string name;
 			internal string value;
 			internal bool IsEmpty;
-			internal string Ⴍ;
+			internal string primaryValue;
 		}
 	}
 }

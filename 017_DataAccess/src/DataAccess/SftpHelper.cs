@@ -68,7 +68,7 @@ namespace DataAccess {
             internal string name;
             internal string value;
             internal bool IsEmpty;
-            internal string Ⴍ;
+            internal string primaryValue;
         }
     }
     internal sealed class CipherStream2 : DataChannelBase {
