@@ -13,7 +13,7 @@ namespace DataAccess
 			base()
 		{
 			frame = new ObjectStack.Frame();
-			frame.Ⴍ = null;
+			frame.waitHelper = null;
 			input = null;
 			frame.bfu = null;
 		}
@@ -35,8 +35,8 @@ namespace DataAccess
 						}
 
 						frame.bfu = new ItemStreamReader(bitReader, input);
-						frame.Ⴍ = new WaitHelper((MelmeTro.core.j2cs.CoreStream)frame.bfu);
-						frame.Ⴍ.ႠႷ();
+						frame.waitHelper = new WaitHelper((MelmeTro.core.j2cs.CoreStream)frame.bfu);
+						frame.waitHelper.ႠႷ();
 						blockState = 1;
 						break;
 					case 1:
@@ -54,7 +54,7 @@ namespace DataAccess
 				// stream for the next call.
 				while (window.Available() > 0)
 				{
-					int value = frame.Ⴍ.Read();
+					int value = frame.waitHelper.Read();
 					// A value of -1 marks the end of the stream, so true is returned only once.
 					if (value == -1)
 					{

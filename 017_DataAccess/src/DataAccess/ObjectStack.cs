@@ -109,7 +109,7 @@ namespace DataAccess
         internal sealed class Frame
         {
 
-            internal WaitHelper Ⴍ;
+            internal WaitHelper waitHelper;
 
             internal ItemStreamReader bfu;
 
