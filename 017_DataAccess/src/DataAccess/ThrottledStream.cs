@@ -3,7 +3,7 @@ namespace DataAccess
 {	
 	internal sealed class ThrottledStream : ByteStream 
     {
-        private DefaultEHTTPEvents.CallbackHolder Ⴄ;
+        private DefaultEHTTPEvents.CallbackHolder inner;
         private long position;
         private long lastReported;
         private long totalLength;
@@ -17,7 +17,7 @@ namespace DataAccess
 		{
             position = 0L;
             lastReported = 0L;
-            this.Ⴄ.Context = inner;
+            this.inner.Context = inner;
             this.totalLength = length;
             this.startPercent = startPercent;
             this.endPercent = endPercent;
@@ -54,25 +54,25 @@ namespace DataAccess
 
         public override int ReadByte()
         {
-            int result = this.Ⴄ.Context.ReadByte();
+            int result = this.inner.Context.ReadByte();
             this.AddProgress(1);
             return result;
         }
         public override int Read(byte[] buffer)
         {
-            int num = this.Ⴄ.Context.Read(buffer);
+            int num = this.inner.Context.Read(buffer);
             this.AddProgress(num);
             return num;
         }
         public override int Read(byte[] buffer, int offset, int count)
         {
-            int num = this.Ⴄ.Context.Read(buffer, offset, count);
+            int num = this.inner.Context.Read(buffer, offset, count);
             this.AddProgress(num);
             return num;
         }
         public override long Seek(long offset)
         {
-            long result = this.Ⴄ.Context.Seek(offset);
+            long result = this.inner.Context.Seek(offset);
             // Seeking counts the offset as consumed, so later progress includes skipped bytes.
             this.position += offset;
             return result;
@@ -80,7 +80,7 @@ namespace DataAccess
 
         public override void CloseStream()
         {
-            this.Ⴄ.Context.CloseStream();
+            this.inner.Context.CloseStream();
         }
     }
 }
