@@ -16,7 +16,7 @@ namespace DataAccess
 		public void Bind(SqlParser query, QueryParameterCollection pc, int behavior)
 		{
 			this.statementState.bar = query;
-			base.Ⴓ = pc;
+			base.boundParameters = pc;
 			this.statementState.Ⴍ = behavior;
 		}
 
@@ -38,7 +38,7 @@ namespace DataAccess
 
 		public QueryParameterCollection GetCommandParameters()
 		{
-			return (QueryParameterCollection)base.Ⴓ;
+			return (QueryParameterCollection)base.boundParameters;
 		}
 
 		static DataStatement()
