@@ -3,13 +3,13 @@ namespace DataAccess
     internal sealed class BufferedByteStream : ByteStream
     {
         private ByteBuffer7 buffer;
-        private int Ⴓ;
+        private int lastReadIndex;
         public BufferedByteStream()
         {
             this.buffer = new ByteBuffer7();
-            // Ⴓ holds the index of the last byte read, or -1 when nothing has been read since the
+            // lastReadIndex holds the index of the last byte read, or -1 when nothing has been read since the
             // last reset.
-            this.Ⴓ = -1;
+            this.lastReadIndex = -1;
         }
         public void WriteBuffer(byte[] a)
         {
@@ -22,25 +22,25 @@ namespace DataAccess
         public void Finish()
         {
             // Nothing is removed if no byte has been read or the buffer is empty.
-            if (this.Ⴓ < 0 || this.buffer.GetPosition() <= 0)
+            if (this.lastReadIndex < 0 || this.buffer.GetPosition() <= 0)
                 return;
-            this.buffer.RemoveRange(0, this.Ⴓ);
-            this.Ⴓ = -1;
+            this.buffer.RemoveRange(0, this.lastReadIndex);
+            this.lastReadIndex = -1;
         }
         public override int ReadByte()
         {
             // The index is advanced before the bounds check, so the first read after a reset
             // returns byte 0.
-            this.Ⴓ++;
-            if (this.Ⴓ < 0 || this.Ⴓ >= this.buffer.GetPosition())
+            this.lastReadIndex++;
+            if (this.lastReadIndex < 0 || this.lastReadIndex >= this.buffer.GetPosition())
             {
                 // At the end of the data the read position resets and the buffer is trimmed, so
                 // the next read starts again from the front.
-                this.Ⴓ = -1;
+                this.lastReadIndex = -1;
                 this.buffer.Trim();
                 return -1;
             }
-            return this.buffer.GetByte(this.Ⴓ) & 255;
+            return this.buffer.GetByte(this.lastReadIndex) & 255;
         }
         /// <summary>
         /// Reads byte by byte through ReadByte (it has no base stream for ByteStream to read).
@@ -54,16 +54,16 @@ namespace DataAccess
         }
         public override int Available()
         {
-            // Counts only the bytes after the last one read; with Ⴓ at -1 the whole buffered
+            // Counts only the bytes after the last one read; with lastReadIndex at -1 the whole buffered
             // length is available.
-            if (this.Ⴓ >= 0)
-                return this.buffer.GetPosition() - this.Ⴓ - 1;
+            if (this.lastReadIndex >= 0)
+                return this.buffer.GetPosition() - this.lastReadIndex - 1;
             return this.buffer.GetPosition();
         }
         public override void Close()
         {
             this.buffer.Trim();
-            this.Ⴓ = -1;
+            this.lastReadIndex = -1;
         }
         static BufferedByteStream()
         {
