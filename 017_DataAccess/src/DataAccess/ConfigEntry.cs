@@ -162,9 +162,9 @@ namespace DataAccess
                     string charset = MelmeTro.core.j2cs.Converter.GetSubstring(content, 0, first);
                     string language = MelmeTro.core.j2cs.Converter.GetSubstring(content, first + 1, second);
                     content = MelmeTro.core.j2cs.Converter.GetSubstring(content, second + 1);
-                    entry.values.Ⴗ = charset;
-                    entry.values.Ⴀ = language;
-                    entry.values.Ⴄ = true;
+                    entry.values.charset = charset;
+                    entry.values.language = language;
+                    entry.values.encoded = true;
                     entry.SetValue(content);
                 }
 
@@ -197,7 +197,7 @@ namespace DataAccess
             for (int position = 0; position < entries.Size(); position++)
             {
                 ConfigEntry entry = (ConfigEntry)entries.ElementAt(position);
-                if (entry.values.Ⴄ)
+                if (entry.values.encoded)
                 {
                     entry.DecodeValue();
                 }
@@ -237,39 +237,39 @@ namespace DataAccess
         public ConfigEntry(string key, string value)
         {
             values = new ConnectionValues();
-            values.Ⴄ = false;
-            values.Ⴈ = key;
-            values.Ⴍ = value;
+            values.encoded = false;
+            values.key = key;
+            values.value = value;
         }
 
         public void SetKey(string key)
         {
-            values.Ⴈ = key;
+            values.key = key;
         }
 
         public string GetKey()
         {
-            return values.Ⴈ;
+            return values.key;
         }
 
         public void SetValue(string value)
         {
-            values.Ⴍ = value;
+            values.value = value;
         }
 
         public string GetValue()
         {
-            return values.Ⴍ;
+            return values.value;
         }
 
         public bool KeyEquals(string key)
         {
-            return MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase(key, values.Ⴈ);
+            return MelmeTro.core.j2cs.Converter.GetEqualsIgnoreCase(key, values.key);
         }
 
         public override string ToString()
         {
-            return EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(values.Ⴈ, ResponseParser.DecodeStringFromTable(1, 851954675, '\u000E'), values.Ⴍ, StringResolver.DecodeString(5L, null, 994163252, 2), 'ʷ', 'ʫ') as string;
+            return EvdeFen.Functions.MINUTE.Concat4<string, string, string, string>(values.key, ResponseParser.DecodeStringFromTable(1, 851954675, '\u000E'), values.value, StringResolver.DecodeString(5L, null, 994163252, 2), 'ʷ', 'ʫ') as string;
         }
 
         /// <summary>
@@ -278,9 +278,9 @@ namespace DataAccess
         /// </summary>
         private void DecodeValue()
         {
-            if (values.Ⴄ)
+            if (values.encoded)
             {
-                values.Ⴍ = DecodeEscapes(values.Ⴍ, values.Ⴗ, values.Ⴀ);
+                values.value = DecodeEscapes(values.value, values.charset, values.language);
             }
         }
 

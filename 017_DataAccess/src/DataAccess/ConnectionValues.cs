@@ -1,14 +1,14 @@
 namespace DataAccess
 {
 	/// <summary>
-	/// A ConfigEntry's key (Ⴈ), value (Ⴍ), and for an encoded value (Ⴄ) its charset (Ⴗ) and language (Ⴀ).
+	/// A ConfigEntry's key, value, and for an encoded value its charset and language.
 	/// </summary>
 	internal sealed class ConnectionValues
 	{
-		internal bool Ⴄ;
-		internal string Ⴈ;
-		internal string Ⴍ;
-		internal string Ⴗ;
-		internal string Ⴀ;
+		internal bool encoded;
+		internal string key;
+		internal string value;
+		internal string charset;
+		internal string language;
 	}
 }
