@@ -1,13 +1,13 @@
 namespace DataAccess
 {
 	/// <summary>
-	/// The second (Ⴄ) and third (Ⴗ) DES key schedules of the Triple DES transform
+	/// The second (secondKeySchedule) and third (thirdKeySchedule) DES key schedules of the Triple DES transform
 	/// TripleDesTransform, which keeps the first itself.
 	/// </summary>
 	internal sealed class CipherContext
 	{
-		internal uint[] Ⴄ;
+		internal uint[] secondKeySchedule;
 
-		internal uint[] Ⴗ;
+		internal uint[] thirdKeySchedule;
 	}
 }

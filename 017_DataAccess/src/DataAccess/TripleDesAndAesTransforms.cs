@@ -12,21 +12,21 @@ namespace DataAccess
 			: base(iv, 8, 8, mode, padding)
 		{
 			firstKeys = new uint[32];
-			keyContext.Ⴄ = new uint[32];
+			keyContext.secondKeySchedule = new uint[32];
 			XteaKeyLoader.DesKeySchedule(key, 0, firstKeys);
-			XteaKeyLoader.DesKeySchedule(key, 8, keyContext.Ⴄ);
+			XteaKeyLoader.DesKeySchedule(key, 8, keyContext.secondKeySchedule);
 			// A 24-byte key gives three independent schedules. Any other length reuses the first
 			// schedule as the third, so 16 bytes act as two-key K1-K2-K1.
 			if (key.Length == 24)
 			{
-				keyContext.Ⴗ = new uint[32];
-				XteaKeyLoader.DesKeySchedule(key, 16, keyContext.Ⴗ);
+				keyContext.thirdKeySchedule = new uint[32];
+				XteaKeyLoader.DesKeySchedule(key, 16, keyContext.thirdKeySchedule);
 			}
 			else
 			{
 				// This shares the array rather than copying it, so the first and third schedules
 				// are the same object.
-				keyContext.Ⴗ = firstKeys;
+				keyContext.thirdKeySchedule = firstKeys;
 			}
 			IsReusable = true;
 			AllowsMultipleBlocks = true;
@@ -40,11 +40,11 @@ namespace DataAccess
 			bool useForward = Mode == CipherMode.CFB || Mode == CipherMode.OFB;
 			if (useForward)
 			{
-				DesCore.DecryptBlock(ChainBlock, firstKeys, keyContext.Ⴄ, keyContext.Ⴗ);
+				DesCore.DecryptBlock(ChainBlock, firstKeys, keyContext.secondKeySchedule, keyContext.thirdKeySchedule);
 			}
 			else
 			{
-				DesCore.EncryptBlock(ChainBlock, firstKeys, keyContext.Ⴄ, keyContext.Ⴗ);
+				DesCore.EncryptBlock(ChainBlock, firstKeys, keyContext.secondKeySchedule, keyContext.thirdKeySchedule);
 			}
 		}
 	}
