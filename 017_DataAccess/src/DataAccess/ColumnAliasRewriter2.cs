@@ -65,8 +65,8 @@ namespace DataAccess
 
         internal sealed class FilterHolder
         {
-            internal nsoftware.IPWorks.ESSLFilter Ⴗ;
-            internal MelmeTro.core.ISocketWriter Ⴐ;
+            internal nsoftware.IPWorks.ESSLFilter sslFilter;
+            internal MelmeTro.core.ISocketWriter writer;
 
             internal FilterHolder()
             {

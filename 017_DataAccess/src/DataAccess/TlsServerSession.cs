@@ -18,36 +18,36 @@ namespace DataAccess
 			this.filter = new ColumnAliasRewriter2.FilterHolder();
 			this.outputBuffer = new TruncatingStream();
 			ESSLFilter sslfilter = new ESSLFilter(this, this);
-			this.filter.Ⴗ = sslfilter;
-			this.filter.Ⴗ.SetIsClient(false);
+			this.filter.sslFilter = sslfilter;
+			this.filter.sslFilter.SetIsClient(false);
 			Certificate sslCert = sos.GetSSLCert() as Certificate;
 			if (sslCert != null)
 			{
-				this.filter.Ⴗ.SetSSLCert(sslCert.GetStoreType(), sslCert.GetStoreBytes(), sslCert.GetPassword(), sslCert.GetSubjectName());
+				this.filter.sslFilter.SetSSLCert(sslCert.GetStoreType(), sslCert.GetStoreBytes(), sslCert.GetPassword(), sslCert.GetSubjectName());
 			}
 			if (AbstractDaemon.IsEnabled3)
 			{
-				this.filter.Ⴗ.Config(ECertMgr.Ⴍ(4, 2, 675244355));
+				this.filter.sslFilter.Config(ECertMgr.Ⴍ(4, 2, 675244355));
 			}
-			this.filter.Ⴗ.SetSSLEnabledProtocols(sos.ThrowPending());
-			this.filter.Ⴗ.SetSSLEnabledCipherSuites(sos.OpenFile());
+			this.filter.sslFilter.SetSSLEnabledProtocols(sos.ThrowPending());
+			this.filter.sslFilter.SetSSLEnabledCipherSuites(sos.OpenFile());
 			// Client certificates are not requested, which is why the client authentication
 			// callback below does nothing.
-			this.filter.Ⴗ.SetSSLAuthenticateClients(false);
+			this.filter.sslFilter.SetSSLAuthenticateClients(false);
 			this.stateHolder = opts;
 			this.session = gw;
-			this.filter.Ⴐ = writer;
+			this.filter.writer = writer;
 			this.daemon = sos;
 		}
 
 		public void StartSSL()
 		{
-			this.filter.Ⴗ.StartSSL();
+			this.filter.sslFilter.StartSSL();
 		}
 
 		public void SetPlainData(byte[] data, int data_offset, int data_size)
 		{
-			this.filter.Ⴗ.SendData(data, data_offset, data_size, 1);
+			this.filter.sslFilter.SendData(data, data_offset, data_size, 1);
 		}
 
 		public void SetEncryptData(byte[] data, int data_offset, int data_size)
@@ -70,13 +70,13 @@ namespace DataAccess
 			// The state has to advance before SSLDataIn. Handshake replies are raised through
 			// FireSSLDataOut during this call, and they must be buffered, not written raw to the
 			// socket.
-			this.filter.Ⴗ.SSLDataIn(data, data_offset, data_size);
+			this.filter.sslFilter.SSLDataIn(data, data_offset, data_size);
 			// While the handshake is still running, everything the filter produced is sent as a
 			// single PRELOGIN packet of at most 4096 bytes.
 			if (StateKind.HandshakeStep1 == this.stateHolder.GetState() || StateKind.HandshakeStep2 == this.stateHolder.GetState())
 			{
 				object ssstream = this.outputBuffer.ToByteArray();
-				RawPayloadResponse blb = new RawPayloadResponse(4096, PreLoginPacketType, this.session.GetException().SessionId, this.filter.Ⴐ, ssstream as byte[]);
+				RawPayloadResponse blb = new RawPayloadResponse(4096, PreLoginPacketType, this.session.GetException().SessionId, this.filter.writer, ssstream as byte[]);
 				try
 				{
 					blb.SendPacket();
@@ -125,7 +125,7 @@ namespace DataAccess
 			}
 			else
 			{
-				this.filter.Ⴐ.Write(data, data_offset, data_size);
+				this.filter.writer.Write(data, data_offset, data_size);
 			}
 		}
 
