@@ -28,7 +28,7 @@ namespace DataAccess
         public ChannelSession2(string a, bool b)
         {
             state = new FormatterStateHolder.ConnectionStateFlags();
-            state.Ⴐ = false;
+            state.flag = false;
             if (b)
             {
                 Flags = 4;
@@ -160,7 +160,7 @@ namespace DataAccess
             }
             // In append mode the given offset is ignored and every write lands at the current end
             // of the file.
-            if (state.Ⴐ)
+            if (state.flag)
             {
                 b = Reader.GetLength();
             }
@@ -239,7 +239,7 @@ namespace DataAccess
             // the file.
             if ((b & 4) != 0)
             {
-                state.Ⴐ = true;
+                state.flag = true;
             }
             Reader = new FileBackedStream(a, mode);
             return 0;

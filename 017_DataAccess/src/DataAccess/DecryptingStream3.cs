@@ -26,7 +26,7 @@ namespace DataAccess
 
 		public DecryptingStream3(MelmeTro.core.j2cs.CoreStream baseStream, App.Messaging.Inflater inner, int bufferSize, int limit, bool useChecksum)
 		{
-			state.Ⴐ = false;
+			state.flag = false;
 			BaseStream = baseStream;
 			Inner = inner;
 			BytesRead = 0;
@@ -66,7 +66,7 @@ namespace DataAccess
 		{
 			BytesRead = BaseStream.Read(Buffer, 0, Buffer.Length);
 			Position += BytesRead;
-			if (state.Ⴐ && BytesRead <= 0)
+			if (state.flag && BytesRead <= 0)
 				return 0;
 			// A negative count from the base stream signals end of input to the decoder instead of
 			// passing data.

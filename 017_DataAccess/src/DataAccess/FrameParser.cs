@@ -34,7 +34,7 @@ namespace DataAccess
 			this.ChannelReader = new PlainNode();
 			this.CipherTransport = new DisabledReader();
 			bool flag = false;
-			this.state.Ⴐ = flag;
+			this.state.flag = flag;
 			this.bxc = false;
 			// The optional parts start hidden; they are written only after the matching probe has
 			// marked them present.
@@ -98,7 +98,7 @@ namespace DataAccess
 			// The presence of the optional part tagged 160 is decided from the first byte after
 			// the handshake part, and only once, because the flag set in the probe keeps it from
 			// being re-read on a resumed call.
-			flag = this.state.Ⴐ;
+			flag = this.state.flag;
 			if (!flag)
 			{
 				// With no byte left there is nothing to probe yet, so parsing stops here and the
@@ -157,7 +157,7 @@ namespace DataAccess
 			{
 				this.Transport.SetVisible(false);
 			}
-			this.state.Ⴐ = true;
+			this.state.flag = true;
 		}
 		
 		protected internal void ValidateEnd(byte[] data, int offset)

@@ -21,7 +21,7 @@ namespace DataAccess
 			inner = null;
 			chunkLength = 0L;
 			chunkPosition = 0L;
-			stateFlags.Ⴐ = false;
+			stateFlags.flag = false;
 			chunkBuffer = null;
 			inner = source;
 		}
@@ -41,7 +41,7 @@ namespace DataAccess
 
 		public int ReadNext()
 		{
-			if (stateFlags.Ⴐ)
+			if (stateFlags.flag)
 			{
 				return -1;
 			}
@@ -57,7 +57,7 @@ namespace DataAccess
 							int ch = ReadCurrentByte();
 							if (ch == -1)
 							{
-								stateFlags.Ⴐ = true;
+								stateFlags.flag = true;
 								return -1;
 							}
 							// A carriage return is dropped and the next byte read, so both CRLF
@@ -76,7 +76,7 @@ namespace DataAccess
 						// A zero-size chunk ends the data; later calls return -1 at once.
 						if (chunkLength <= 0L)
 						{
-							stateFlags.Ⴐ = true;
+							stateFlags.flag = true;
 							chunkBuffer = null;
 							return -1;
 						}
@@ -111,7 +111,7 @@ namespace DataAccess
 						}
 						else
 						{
-							stateFlags.Ⴐ = true;
+							stateFlags.flag = true;
 						}
 						return value;
 					}

@@ -19,7 +19,7 @@ namespace DataAccess {
             bool isServerSide = serverSide;
             // Read back by IsServerSideFunction, so this must be set before the function is
             // registered or queried.
-            function.flags.Ⴐ = isServerSide;
+            function.flags.flag = isServerSide;
         }
 
         public override bool IsPredictableReturnDataType() {
@@ -233,7 +233,7 @@ namespace DataAccess {
         }
 
         public override bool IsServerSideFunction() {
-            bool serverSide = flags.Ⴐ;
+            bool serverSide = flags.flag;
             bool result = serverSide;
             ComparisonFormula.charTable[71] = (char)((uint)ComparisonFormula.charTable[71] * (uint)QueryExecutor2.delimiters[157] & 252u);
             return result;

@@ -37,7 +37,7 @@ namespace DataAccess
 			this.AuthStage = new FrameParserFactory();
 			this.channelChecked = false;
 			bool flag = false;
-			this.state.Ⴐ = flag;
+			this.state.flag = flag;
 			base.Level = 48;
 			this.ChannelStage.Level = 160;
 			this.CipherStage.SetVisible(false);
@@ -54,7 +54,7 @@ namespace DataAccess
 			this.AuthStage = new FrameParserFactory();
 			this.channelChecked = false;
 			bool flag = false;
-			this.state.Ⴐ = flag;
+			this.state.flag = flag;
 			// Replaces the session part created above with one built from the given options; every
 			// other field matches the parameterless constructor.
 			this.SessionStage = new PipelineEncoder(options);
@@ -126,7 +126,7 @@ namespace DataAccess
 			{
 				offset = this.ChannelStage.ReadValue(data, offset);
 			}
-			flag = this.state.Ⴐ;
+			flag = this.state.flag;
 			if (!flag)
 			{
 				if (offset >= data.Length)
@@ -181,7 +181,7 @@ namespace DataAccess
 			}
 			SecureFrameParser parser = this;
 			bool flag2 = true;
-			parser.state.Ⴐ = flag2;
+			parser.state.flag = flag2;
 		}
 		
 		static SecureFrameParser()
