@@ -5,8 +5,8 @@ namespace DataAccess
 {
 	internal sealed class ColumnAliasRewriter : ConditionComparerBase
 	{
-		public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsGeneralColumn(expression, parent); }
-		public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return CloneWithAlias(expression, parent); }
+		public override bool IsReplaced(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsGeneralColumn(expression, parent); }
+		public override EvdeFen.Sql.SqlExpression GetReplacement(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return CloneWithAlias(expression, parent); }
 
 		private readonly SqlTable table;
 

@@ -9,8 +9,8 @@ namespace DataAccess
 	/// </summary>
 	internal sealed class ColumnQualifier : ConditionComparerBase
 	{
-		public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return MatchesClause(expression, parent); }
-		public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return Qualify(expression, parent); }
+		public override bool IsReplaced(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return MatchesClause(expression, parent); }
+		public override EvdeFen.Sql.SqlExpression GetReplacement(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return Qualify(expression, parent); }
 
 		private EvdeFen.Sql.SqlModifier.CLAUSE_TYPE clauseType = EvdeFen.Sql.SqlModifier.CLAUSE_TYPE.NONE;
 		private JoinTableVisitor.JoinScope scope = new JoinTableVisitor.JoinScope();

@@ -5,8 +5,8 @@ namespace DataAccess
 {
 	internal sealed class ColumnRewriter2 : ConditionComparerBase
 	{
-		public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsSameTableColumn(expression, parent); }
-		public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return RebindColumn(expression, parent); }
+		public override bool IsReplaced(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsSameTableColumn(expression, parent); }
+		public override EvdeFen.Sql.SqlExpression GetReplacement(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return RebindColumn(expression, parent); }
 
 		private readonly SqlTable table;
 

@@ -3,8 +3,8 @@ namespace DataAccess
 	using global::EvdeFen.Sql;
 	internal sealed class ConcatFormulaRewriter : ConditionComparerBase
 	{
-		public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsConcatenation(expression, parent); }
-		public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return RewriteFormulaColumn(expression, parent); }
+		public override bool IsReplaced(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsConcatenation(expression, parent); }
+		public override EvdeFen.Sql.SqlExpression GetReplacement(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return RewriteFormulaColumn(expression, parent); }
 
 		public ConcatFormulaRewriter()
 		{

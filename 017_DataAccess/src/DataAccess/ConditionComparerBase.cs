@@ -11,11 +11,11 @@ namespace DataAccess
 		/// <summary>
 		/// Whether the expression is replaced.
 		/// </summary>
-		public abstract bool ႳႳ(SqlExpression expression, SqlExpression parent);
+		public abstract bool IsReplaced(SqlExpression expression, SqlExpression parent);
 
 		/// <summary>
-		/// The replacement of an expression for which ႳႳ held.
+		/// The replacement of an expression for which IsReplaced held.
 		/// </summary>
-		public abstract SqlExpression ႳႷ(SqlExpression expression, SqlExpression parent);
+		public abstract SqlExpression GetReplacement(SqlExpression expression, SqlExpression parent);
 	}
 }

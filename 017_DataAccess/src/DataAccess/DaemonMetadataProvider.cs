@@ -653,8 +653,8 @@ namespace DataAccess
 
 		private sealed class CriteriaRewriter : ConditionComparerBase
 		{
-			public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return MatchesCriteria(expression, parent); }
-			public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return RewriteExpression(expression, parent); }
+			public override bool IsReplaced(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return MatchesCriteria(expression, parent); }
+			public override EvdeFen.Sql.SqlExpression GetReplacement(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return RewriteExpression(expression, parent); }
 
 			/// <summary>
 			/// Returns true only for a criteria node that has a general column on at least one

@@ -63,8 +63,8 @@ namespace DataAccess
 
         private sealed class ColumnAliasMatcher : ConditionComparerBase
         {
-            public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return MatchesAlias(expression, parent); }
-            public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return ResolveColumn(expression, parent); }
+            public override bool IsReplaced(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return MatchesAlias(expression, parent); }
+            public override EvdeFen.Sql.SqlExpression GetReplacement(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return ResolveColumn(expression, parent); }
 
             private SqlCollection<SqlColumn> columns;
             public ColumnAliasMatcher(SqlCollection<SqlColumn> columns) { this.columns = columns; }

@@ -77,9 +77,9 @@ namespace DataAccess
         /// </summary>
         public static SqlExpression RewriteExpression(SqlExpression expression, SqlExpression parent, ConditionComparerBase comparer)
         {
-            if (comparer.ႳႳ(expression, parent))
+            if (comparer.IsReplaced(expression, parent))
             {
-                return comparer.ႳႷ(expression, parent);
+                return comparer.GetReplacement(expression, parent);
             }
 
             if (expression is SqlCondition)

@@ -199,8 +199,8 @@ namespace DataAccess
 
 		internal sealed class ClauseRewriter : ConditionComparerBase
 		{
-			public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsSameColumn(expression, parent); }
-			public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return ResolveColumn(expression, parent); }
+			public override bool IsReplaced(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsSameColumn(expression, parent); }
+			public override EvdeFen.Sql.SqlExpression GetReplacement(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return ResolveColumn(expression, parent); }
 
 			private CLAUSE_TYPE clause = CLAUSE_TYPE.COLUMNS;
 

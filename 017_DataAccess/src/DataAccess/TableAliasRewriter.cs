@@ -12,8 +12,8 @@ namespace DataAccess
     /// </summary> 
     internal sealed partial class TableAliasRewriter : ConditionComparerBase
     {
-        public override bool ႳႳ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsTableless(expression, parent); }
-        public override EvdeFen.Sql.SqlExpression ႳႷ(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return RewriteColumn(expression, parent); }
+        public override bool IsReplaced(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return IsTableless(expression, parent); }
+        public override EvdeFen.Sql.SqlExpression GetReplacement(EvdeFen.Sql.SqlExpression expression, EvdeFen.Sql.SqlExpression parent) { return RewriteColumn(expression, parent); }
 
         private MelmeTro.Formatters.json_avg.ConstraintTarget target = new MelmeTro.Formatters.json_avg.ConstraintTarget();
 
