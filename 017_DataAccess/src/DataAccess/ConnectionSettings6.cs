@@ -6,10 +6,5 @@ namespace DataAccess
 		{
 			return float.Parse((string)(object)text);
 		}
-
-		internal static float Ⴓ<T0>(T0 text, int key1, int key2) where T0 : class
-		{
-			return float.Parse((string)(object)text);
-		}
 	}
 }

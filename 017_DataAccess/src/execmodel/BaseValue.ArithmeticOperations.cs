@@ -78,7 +78,7 @@ namespace execmodel
 				float result;
 				try
 				{
-					result = ConnectionSettings6.Ⴓ<string>(ObjectHelper.ToText<object>(a.GetValue(), 790, '\u0321'), 732, 696);
+					result = ConnectionSettings6.ParseFloat<string>(ObjectHelper.ToText<object>(a.GetValue(), 790, '\u0321'), 732, 696);
 					a.FixConstant(result);
 				}
 				catch (Exception ex)
