@@ -139,10 +139,5 @@ namespace DataAccess
 		{
 			return ((System.OperatingSystem)(object)os).Version;
 		}
-
-		internal static System.Version Ⴓ<T0>(T0 os, int key1, int key2) where T0 : class
-		{
-			return ((System.OperatingSystem)(object)os).Version;
-		}
 	}
 }

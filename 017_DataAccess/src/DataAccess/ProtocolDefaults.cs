@@ -75,7 +75,7 @@ namespace DataAccess
 
 		public static int GetOsMajorVersion()
 		{
-			return ChecksumWriterBase.Ⴓ<OperatingSystem>(DhKeyDecoder.GetOperatingSystemVersion(812, 787), 237, 156).Major;
+			return ChecksumWriterBase.GetVersion<OperatingSystem>(DhKeyDecoder.GetOperatingSystemVersion(812, 787), 237, 156).Major;
 		}
 
 		public static byte[] EmptyBytes;

@@ -59,7 +59,7 @@ internal sealed class SecureChannel : ConnectionHandler2, IStreamCodec
 		QueryNormalizer2.RegisterResourceResolver();
 		isSupportedPlatform = false;
 		isInitialized = false;
-		IComparable<Version> comparable = ChecksumWriterBase.Ⴓ<OperatingSystem>(DhKeyDecoder.GetOperatingSystemVersion(485, 474), 756, 645);
+		IComparable<Version> comparable = ChecksumWriterBase.GetVersion<OperatingSystem>(DhKeyDecoder.GetOperatingSystemVersion(485, 474), 756, 645);
 		isSupportedPlatform = EvdeFen.Sql.TransformEventArgs.Ⴓ<Version>(comparable as Version, '±', 'Ç') == 5 && VersionReader.GetMinor<Version>((Version)comparable, 476, 490) == 1;
 		try
 		{
