@@ -58,7 +58,7 @@ namespace DataAccess
             return v;
         }
 
-        internal static int Ⴃ<T0>(T0 builder, int key1, int key2) where T0 : class
+        internal static int GetCapacity<T0>(T0 builder, int key1, int key2) where T0 : class
         {
             return ((System.Text.StringBuilder)(object)builder).Capacity;
         }
