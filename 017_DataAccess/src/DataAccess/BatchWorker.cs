@@ -374,7 +374,7 @@ namespace DataAccess
                     NetworkHelper.Wait(this.state.Payload, 20);
                     if (TimeHelper.GetUnixTimeMilliseconds() - started > 2000L)
                     {
-                        ExpressionParser.Ⴗ<Thread>(this.workerThread, 839, 894);
+                        ExpressionParser.AbortThread<Thread>(this.workerThread, 839, 894);
                         this.workerThread = null;
                         this.SetStatus(3);
                         break;

@@ -27,7 +27,7 @@ namespace DataAccess
 			}
 		}
 
-		internal static void Ⴗ<T0>(T0 thread, int key1, int key2) where T0 : class
+		internal static void AbortThread<T0>(T0 thread, int key1, int key2) where T0 : class
 		{
 			((System.Threading.Thread)(object)thread).Abort();
 		}
