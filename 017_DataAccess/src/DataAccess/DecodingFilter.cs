@@ -7,7 +7,7 @@ namespace DataAccess
 			return string.Format((string)(object)format, arg);
 		}
 
-		internal static string Ⴍ(System.Reflection.AssemblyName name, int key1, char key2)
+		internal static string GetFullName(System.Reflection.AssemblyName name, int key1, char key2)
 		{
 			return name.FullName;
 		}

@@ -106,7 +106,7 @@ namespace DataAccess {
             }
             AssemblyCatalog catalog;
             lock (this.state.Value) {
-                catalog = ((AssemblyCatalog)(this.state.Table[nsoftware.IPWorks.DefaultEXMLEvents.ToLowerText(DecodingFilter.Ⴍ(name, 1006, 'Ͼ'), 246, 243)]));
+                catalog = ((AssemblyCatalog)(this.state.Table[nsoftware.IPWorks.DefaultEXMLEvents.ToLowerText(DecodingFilter.GetFullName(name, 1006, 'Ͼ'), 246, 243)]));
             }
             return catalog;
         }
