@@ -2,7 +2,7 @@ namespace DataAccess
 {
 	internal static class Converter2
 	{
-		internal static System.Net.IPHostEntry Ⴐ<T0>(T0 host, char key1, char key2) where T0 : class
+		internal static System.Net.IPHostEntry GetHostEntry<T0>(T0 host, char key1, char key2) where T0 : class
 		{
 			return System.Net.Dns.GetHostEntry((string)(object)host);
 		}

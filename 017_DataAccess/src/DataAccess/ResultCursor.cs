@@ -196,7 +196,7 @@ namespace DataAccess
             // Literal addresses are returned as parsed, without a name lookup.
             if (IdleTask.TryParseAddress<string>(host, ref parsed, 735, 674))
                 return parsed;
-            IPHostEntry entry = Converter2.Ⴐ<string>(host, 'ǐ', 'ǿ') as IPHostEntry;
+            IPHostEntry entry = Converter2.GetHostEntry<string>(host, 'ǐ', 'ǿ') as IPHostEntry;
             // A lookup that yields no addresses raises ResolveException instead of indexing an
             // empty list below.
             if (MelmeTro.core.QueryResultSet.HostProxies.GetAddressList<IPHostEntry>(entry, 1018, 937).Length <= 0)

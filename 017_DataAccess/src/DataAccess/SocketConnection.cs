@@ -110,7 +110,7 @@ namespace DataAccess
 				// does not parse as an address is resolved by name.
 				if (host.Length > 0 && !IPAddress.TryParse(EvdeFen.Functions.UPPER.TrimText<string>(host, 134, 198), out ipaddress))
 				{
-					IPHostEntry iphostEntry = Converter2.Ⴐ<string>(host, 'ʦ', 'ʖ');
+					IPHostEntry iphostEntry = Converter2.GetHostEntry<string>(host, 'ʦ', 'ʖ');
 					if (iphostEntry != null && iphostEntry.AddressList.Length > 0)
 					{
 						ipaddress = iphostEntry.AddressList[0];

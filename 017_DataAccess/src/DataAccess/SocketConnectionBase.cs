@@ -134,7 +134,7 @@ namespace DataAccess {
 				if (localName != null && localName.Length > 0) {
 					if (!IPAddress.TryParse(localName.ToUpper(), out ipaddr)) {
 						//not an ip address
-						IPHostEntry iphostEntry = Converter2.Ⴐ(localName, 'ΰ', '\u0380');
+						IPHostEntry iphostEntry = Converter2.GetHostEntry(localName, 'ΰ', '\u0380');
 						if (iphostEntry != null && iphostEntry.AddressList.Length > 0) {
 							// resolved
 							ipaddr = iphostEntry.AddressList[0];
