@@ -661,7 +661,7 @@ namespace DataAccess
             {
                 try
                 {
-                    ConnectionStringParser3.Ⴄ<Thread, string>(NetworkHelper.GetThread(), MelmeTro.core.ConnectionOption.DecodeString(7, 1116043322, 8), 494, 'Ɛ');
+                    ConnectionStringParser3.SetThreadName<Thread, string>(NetworkHelper.GetThread(), MelmeTro.core.ConnectionOption.DecodeString(7, 1116043322, 8), 494, 'Ɛ');
                     if (this.state.Attempts == 2)
                         return;
                     object input = null;

@@ -122,7 +122,7 @@ namespace DataAccess
             return;
         }
 
-        internal static void Ⴄ<T0, T1>(T0 thread, T1 name, int key1, char key2) where T0 : class where T1 : class
+        internal static void SetThreadName<T0, T1>(T0 thread, T1 name, int key1, char key2) where T0 : class where T1 : class
         {
             ((System.Threading.Thread)(object)thread).Name = (string)(object)name;
         }
