@@ -83,11 +83,6 @@ namespace DataAccess
 			this.LogMessage(script, type, message);
 		}
 
-		public void ႥႳ(string message, Exception error)
-		{
-			this.LogException("", message, error);
-		}
-
 		public static string Timestamp()
 		{
 			return DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss.fff", CultureInfo.InvariantCulture);

@@ -161,7 +161,7 @@ internal sealed class StreamPipeline : CoreStream
                 }
                 catch (Exception ex)
                 {
-                    context.Formatter.ႥႳ("SQLFileReplicationStream.write closed", ex);
+                    context.Formatter.LogException("SQLFileReplicationStream.write closed", ex);
                 }
             }
             else
@@ -182,7 +182,7 @@ internal sealed class StreamPipeline : CoreStream
                 }
                 catch (Exception ex)
                 {
-                    context.Formatter.ႥႳ("SQLFileReplicationStream.WRITE(int) closed", ex);
+                    context.Formatter.LogException("SQLFileReplicationStream.WRITE(int) closed", ex);
                 }
             }
             else
