@@ -77,7 +77,7 @@ namespace DataAccess
 		/// The path with forward slashes (015's MirorelHelpers.ToForwardSlashes), as PropertyResolver
 		/// (015's MirorelItem) shows the script's folder and the request's root.
 		/// </summary>
-		internal static string ႠႷ(string path)
+		internal static string ToForwardSlashes(string path)
 		{
 			return MirorelHelpers.ToForwardSlashes(path);
 		}
