@@ -324,7 +324,7 @@ namespace DataAccess
 						System.Security.Cryptography.RSAParameters parameters = new System.Security.Cryptography.RSAParameters();
 						parameters.Modulus = message.ReadBytes(message.ReadInt16());
 						parameters.Exponent = message.ReadBytes(message.ReadInt16());
-						store.ႳႠႳ(parameters);
+						store.setRSAPublicKey(parameters);
 						hashName = numeric ? ReturnValueCommand.DecodeTableEntry(1079442564, 20, 5, 2L) : ReturnValueCommand.DecodeTableEntry(1079448482, 27, 1, 14L);
 						break;
 					}

@@ -133,7 +133,7 @@ namespace DataAccess
 			RSAParameters rsaparameters = CryptoKeyStore.GetSharedRsaParameters();
 			byte[] array = CryptoKeyStore.TrimLeadingZero(rsaparameters.Modulus);
 			byte[] q = CryptoKeyStore.TrimLeadingZero(rsaparameters.Exponent);
-			this.context.Transform.ႳႠႳ(rsaparameters);
+			this.context.Transform.setRSAPublicKey(rsaparameters);
 			// The size is the modulus length plus the exponent length plus 4. The 4 covers two
 			// 16-bit length prefixes. For example, a 256-byte modulus and a 3-byte exponent give
 			// 263 bytes.

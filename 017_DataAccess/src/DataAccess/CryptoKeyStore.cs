@@ -86,11 +86,6 @@ namespace DataAccess
             this.keysInitialized = true;
         }
 
-        public void ႳႠႳ(RSAParameters value)
-        {
-            setRSAPublicKey(value);
-        }
-
         public short Ⴀ
         {
             get { return Version; }
