@@ -81,11 +81,6 @@ namespace DataAccess
 			return GetKeyParams();
 		}
 
-		public string ႣႨႥ()
-		{
-			return GetKeyParams();
-		}
-
 		public string GetText()
 		{
 			return GetSubjectAltNameText();
