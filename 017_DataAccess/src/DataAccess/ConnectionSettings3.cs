@@ -97,11 +97,6 @@ namespace DataAccess
 				return this.items.Count == 0 ? null : this.items[this.items.Count - 1];
 			}
 
-			public object ႠႠ()
-			{
-				return this.Peek();
-			}
-
 			public object GetValue()
 			{
 				return this.Peek();
@@ -124,11 +119,6 @@ namespace DataAccess
 			}
 
 			public int GetDepth()
-			{
-				return this.items.Count;
-			}
-
-			public int ႠႷ()
 			{
 				return this.items.Count;
 			}
