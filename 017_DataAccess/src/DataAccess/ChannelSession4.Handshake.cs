@@ -7,7 +7,7 @@ namespace DataAccess
 		/// length and the body (HandshakeSession.ReadChunk2 is its twin). A message longer than
 		/// what remains is kept in context.Iv, which ProcessMessage joins to the next record.
 		/// </summary>
-		private void ႠႨ(BinaryBuffer record, int length)
+		private void ProcessHandshakeRecord(BinaryBuffer record, int length)
 		{
 			do
 			{

@@ -50,7 +50,7 @@ namespace DataAccess
 
 			if (retryCount == 20)
 			{
-				ႭႭ(record.GetBuffer(), 0, record.GetLength());
+				DeliverData(record.GetBuffer(), 0, record.GetLength());
 				return;
 			}
 
@@ -61,7 +61,7 @@ namespace DataAccess
 			bool decrypt = session != null && session.CanEncryptRecords() && (IsReady || contenttype == 23);
 			if (decrypt)
 			{
-				record = ႥႥႣ(record);
+				record = DecryptRecord(record);
 			}
 
 			int version;
@@ -94,22 +94,22 @@ namespace DataAccess
 			{
 				case 20:
 					{
-						ႭႷႥ();
+						ProcessChangeCipherSpec();
 						break;
 					}
 				case 21:
 					{
-						ႥႥႨ(record);
+						ProcessAlert(record);
 						break;
 					}
 				case 22:
 					{
-						ႠႨ(record, length);
+						ProcessHandshakeRecord(record, length);
 						break;
 					}
 				case 23:
 					{
-						ႠႷ(record, length);
+						ProcessApplicationData(record, length);
 						break;
 					}
 				default:

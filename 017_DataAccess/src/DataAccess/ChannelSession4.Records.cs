@@ -55,7 +55,7 @@ namespace DataAccess
 		}
 
 		/// <summary>The bytes to the channel; returns how many it took.</summary>
-		private int ႭႭ(byte[] data, int offset, int count)
+		private int DeliverData(byte[] data, int offset, int count)
 		{
 			if (this.Channel != null)
 			{
@@ -65,7 +65,7 @@ namespace DataAccess
 		}
 
 		/// <summary>The record decrypted and checked, with its plain length.</summary>
-		private BinaryBuffer ႥႥႣ(BinaryBuffer record)
+		private BinaryBuffer DecryptRecord(BinaryBuffer record)
 		{
 			PageHandle handle = this.session.WriteCipher;
 			CacheEntry cipher = handle.Current;
@@ -189,7 +189,7 @@ namespace DataAccess
 		/// Hands the application data to the channel; what it does not take (and what was left
 		/// before) waits in context.Salt.
 		/// </summary>
-		private void ႠႷ(BinaryBuffer record, int length)
+		private void ProcessApplicationData(BinaryBuffer record, int length)
 		{
 			if (this.Channel == null)
 			{
@@ -201,7 +201,7 @@ namespace DataAccess
 			int delivered;
 			if (held != null)
 			{
-				delivered = this.ႭႭ(held, 0, held.Length);
+				delivered = this.DeliverData(held, 0, held.Length);
 				if (delivered < held.Length)
 				{
 					BinaryBuffer remaining = new BinaryBuffer(held.Length - delivered + length);
@@ -211,7 +211,7 @@ namespace DataAccess
 					return;
 				}
 			}
-			delivered = this.ႭႭ(data, offset, length);
+			delivered = this.DeliverData(data, offset, length);
 			this.context.Salt = delivered < length ? ByteConverter.SliceBytes(data, offset + delivered, length - delivered) : null;
 		}
 
@@ -219,7 +219,7 @@ namespace DataAccess
 		/// The peer's change cipher spec: the keys being agreed take over the reading direction,
 		/// which is put in force, and the state is copied.
 		/// </summary>
-		private void ႭႷႥ()
+		private void ProcessChangeCipherSpec()
 		{
 			if (this.session == null)
 			{
@@ -238,7 +238,7 @@ namespace DataAccess
 		/// An alert: a level byte and a description. A failure is reported, a warning only
 		/// noted; a close notify is answered with one and ends the session (retry count 20).
 		/// </summary>
-		private void ႥႥႨ(BinaryBuffer record)
+		private void ProcessAlert(BinaryBuffer record)
 		{
 			byte level = record.ReadByte();
 			byte description = record.ReadByte();
@@ -257,7 +257,7 @@ namespace DataAccess
 			}
 			if (this.Channel != null && this.context.Salt != null)
 			{
-				this.ႭႭ(this.context.Salt, 0, this.context.Salt.Length);
+				this.DeliverData(this.context.Salt, 0, this.context.Salt.Length);
 			}
 			this.WriteLine(name);
 			if (this.retryCount != 20)
