@@ -223,11 +223,6 @@ namespace DataAccess
 			}
 		}
 
-		internal void ႼႨ(string label, byte[] data)
-		{
-			LogHexDump(label, data);
-		}
-
 		internal void LogHexDump(string label, byte[] data)
 		{
 			if (!IsPending)

@@ -23,7 +23,7 @@ namespace DataAccess
                 // Asks for exactly two keys and two 4-byte salts, e.g. a 16-byte key gives 2 * (16
                 // + 4) = 40 bytes.
                 keyBlock = keyStore.DecryptRsaPayload(sessionKey, label, random, 2 * (((CacheEntry)cipher).GetKeyBytes() + 4));
-                this.ႼႨ(DaemonDataSourceFactory.ResolveName('è', 5, 1485176007, typeof(TDS.Core.TDS_COLMETADATA)), keyBlock);
+                this.LogHexDump(DaemonDataSourceFactory.ResolveName('è', 5, 1485176007, typeof(TDS.Core.TDS_COLMETADATA)), keyBlock);
                 buffer = new BinaryBuffer(keyBlock);
                 // Read order must match the derivation layout: write key, read key, write salt,
                 // read salt.
@@ -39,12 +39,12 @@ namespace DataAccess
             // A fixed 256 bytes is requested; MACs, keys and IVs must together fit in it or the
             // reads below run past the block.
             keyBlock = keyStore.DecryptRsaPayload(sessionKey, label, random, 256);
-            this.ႼႨ(DaemonDataSourceFactory.ResolveName('Í', 0, 1485176002, typeof(SocketChannel2)), keyBlock);
+            this.LogHexDump(DaemonDataSourceFactory.ResolveName('Í', 0, 1485176002, typeof(SocketChannel2)), keyBlock);
             buffer = new BinaryBuffer(keyBlock);
             byte[] writeMac = buffer.ReadBytes(((CacheEntry)cipher).GetHashLength());
-            this.ႼႨ(StringResolver.DecodeString(2L, null, 994092060, 7), writeMac);
+            this.LogHexDump(StringResolver.DecodeString(2L, null, 994092060, 7), writeMac);
             byte[] readMac = buffer.ReadBytes(((CacheEntry)cipher).GetHashLength());
-            this.ႼႨ(DaemonDataSourceFactory.ResolveName('²', 4, 1485176626, typeof(LookupTables.FixedBlock6228)), readMac);
+            this.LogHexDump(DaemonDataSourceFactory.ResolveName('²', 4, 1485176626, typeof(LookupTables.FixedBlock6228)), readMac);
             byte[] writeKeyBytes = buffer.ReadBytes(((CacheEntry)cipher).GetKeyBytes());
             byte[] readKeyBytes = buffer.ReadBytes(((CacheEntry)cipher).GetKeyBytes());
             // For text-type ciphers the keys read above are re-derived to IV size, and IVs come
@@ -58,10 +58,10 @@ namespace DataAccess
             }
             byte[] writeIv = buffer.ReadBytes(((CacheEntry)cipher).GetBlockSizeBytes());
             byte[] readIv = buffer.ReadBytes(((CacheEntry)cipher).GetBlockSizeBytes());
-            this.ႼႨ(toitalic.Ⴃ(991522409, '»', 4), writeKeyBytes);
-            this.ႼႨ(ResponseParser.DecodeStringFromTable(2, 851931197, '÷'), readKeyBytes);
-            this.ႼႨ(DaemonDataSourceFactory.ResolveName('Å', 5, 1485176610, typeof(EvdeFen.Sql.AddColumnAction)), writeIv);
-            this.ႼႨ(StringResolver.DecodeString(13L, null, 994092038, 2), readIv);
+            this.LogHexDump(toitalic.Ⴃ(991522409, '»', 4), writeKeyBytes);
+            this.LogHexDump(ResponseParser.DecodeStringFromTable(2, 851931197, '÷'), readKeyBytes);
+            this.LogHexDump(DaemonDataSourceFactory.ResolveName('Å', 5, 1485176610, typeof(EvdeFen.Sql.AddColumnAction)), writeIv);
+            this.LogHexDump(StringResolver.DecodeString(13L, null, 994092038, 2), readIv);
             // MAC keys are installed before the cipher keys and IVs.
             keyStore.ProcessCombinedBlocks(writeMac, readMac);
             keyStore.ProcessWriteBlocks(writeKeyBytes, writeIv);
