@@ -20,7 +20,7 @@ namespace DataAccess
 
 			// The prefix block is present only when the transform's Ⴀ equals 32533; otherwise the
 			// layout goes straight to the 16-bit data length.
-			bool hasPrefix = (context.Transform.Ⴀ == 32533);
+			bool hasPrefix = (context.Transform.Version == 32533);
 
 			if (hasPrefix)
 			{
@@ -68,7 +68,7 @@ namespace DataAccess
 			if (session != null)
 				version = session.Version;
 			else if (context.Transform != null)
-				version = context.Transform.Ⴀ;
+				version = context.Transform.Version;
 			else
 				version = GetProtocolVersion();
 

@@ -86,11 +86,6 @@ namespace DataAccess
             this.keysInitialized = true;
         }
 
-        public short Ⴀ
-        {
-            get { return Version; }
-        }
-
         public int GetRsaKeySize()
         {
             if (Handshake != null)
