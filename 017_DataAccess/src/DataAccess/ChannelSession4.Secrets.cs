@@ -11,7 +11,7 @@ namespace DataAccess
 		private void SendVerifyMessage()
 		{
 			// Without peer options there is no key to prove, so no verify message is sent.
-			if (ႤႳ.Options == null)
+			if (context.Options == null)
 				return;
 
 			BinaryBuffer buffer = CreateTokenBuffer(15);
@@ -19,38 +19,38 @@ namespace DataAccess
 			LogHexDump(StringResolver.DecodeString(6L, null, 994091939, 4), payload);
 
 			byte[] hash;
-			if (ႤႳ.Transform.IsVersion768())
-				hash = ComputeSsl3Hash(null, ႤႳ.Transform.SessionKey, payload);
-			else if (ႤႳ.Transform.IsKnownVersion())
-				hash = ႤႳ.Transform.ComputeMac(payload, true);
-			else if (ႤႳ.Transform.PeerKey.GetKeyType() == 1)
-				hash = ႤႳ.Transform.ComputeHash(payload);
+			if (context.Transform.IsVersion768())
+				hash = ComputeSsl3Hash(null, context.Transform.SessionKey, payload);
+			else if (context.Transform.IsKnownVersion())
+				hash = context.Transform.ComputeMac(payload, true);
+			else if (context.Transform.PeerKey.GetKeyType() == 1)
+				hash = context.Transform.ComputeHash(payload);
 			else
 				hash = md5hash.ComputeDigest<HashAlgorithm>(CryptoHelper.CreateHashAlgorithmByName(ReturnValueCommand.DecodeTableEntry(1079448480, 26, 3, 10L)), payload, 497, 417);
 
 			LogHexDump(StringResolver.DecodeString(9L, null, 994092026, 4), hash);
-			byte[] signature = ႤႳ.Transform.SignData(hash);
+			byte[] signature = context.Transform.SignData(hash);
 			LogHexDump(ResponseParser.DecodeStringAlternate(0, 333551232, '\u0089'), signature);
 
 			// Only version 771 writes the two identifier bytes ahead of the signature. The value
 			// depends on the peer key type and, for key type 1, on KeyKind.
-			if (ႤႳ.Transform.IsVersion771())
+			if (context.Transform.IsVersion771())
 			{
-				bool isPrimaryKeyType = ႤႳ.Transform.PeerKey.GetKeyType() == 1;
+				bool isPrimaryKeyType = context.Transform.PeerKey.GetKeyType() == 1;
 				string hashCode = TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.TriggerPrg), 8, 1094184778);
 				if (isPrimaryKeyType)
 				{
-					if (ႤႳ.Transform.KeyKind == 1)
+					if (context.Transform.KeyKind == 1)
 						hashCode = ConnectionOption.DecodeString(4, 1116046144, 5);
-					else if (ႤႳ.Transform.KeyKind == 2)
+					else if (context.Transform.KeyKind == 2)
 						hashCode = TDS_Token.DecodeCachedString(typeof(DaemonManager.ServiceRunner), 5, 1094128603);
 				}
 				buffer.WriteAll(ParseTokenBytes(QueryPreparationStatement.ConcatenateValues<string, string>(hashCode, isPrimaryKeyType ? StringResolver.DecodeString(2L, null, 994091947, 3) : StringResolver.DecodeString(13L, null, 994091958, 7), 394, 412)));
 			}
-			else if (ႤႳ.Transform.IsKnownVersion())
+			else if (context.Transform.IsKnownVersion())
 			{
 				// Other known versions write the receive sequence here in place of the identifier.
-				buffer.WriteInt16(ႤႳ.Transform.ReceiveSequence);
+				buffer.WriteInt16(context.Transform.ReceiveSequence);
 			}
 
 			// The signature is length-prefixed with a 16-bit value.
@@ -116,31 +116,31 @@ namespace DataAccess
 			LogHexDump(MIMEPart.DecodeString(null, 8, 'A', 278936746), secret);
 			// Version 769 and above mixes a label into the seed; older versions seed with the two
 			// random values only. Either way the result is 48 bytes.
-			ႤႳ.Transform.SessionKey = ႤႳ.Transform.IsAtLeastVersion769() ? ComputeSessionKeyWithLabel(secret) : ComputeSessionKeyLegacy(secret);
-			LogHexDump(toitalic.DecodeString(991522347, 'F', 7), ႤႳ.Transform.SessionKey);
+			context.Transform.SessionKey = context.Transform.IsAtLeastVersion769() ? ComputeSessionKeyWithLabel(secret) : ComputeSessionKeyLegacy(secret);
+			LogHexDump(toitalic.DecodeString(991522347, 'F', 7), context.Transform.SessionKey);
 			WriteLine(MIMEPart.DecodeString(null, 0, 'É', 278936758));
 		}
 
 		private byte[] ComputeSessionKeyWithLabel(byte[] secret)
 		{
 			byte[] label = ResourceTables.PrimaryTable;
-			byte[] nonce = ႤႳ.Transform.Nonce;
+			byte[] nonce = context.Transform.Nonce;
 			LogHexDump(ResponseParser.DecodeStringFromTable(2, 851931181, 'h'), nonce);
-			byte[] macKey = ႤႳ.Transform.MacKey;
+			byte[] macKey = context.Transform.MacKey;
 			LogHexDump(ECertMgr.DecodeString(12, 0, 675224311), macKey);
 			// The seed order is label, nonce, then MacKey; reordering it changes the derived key.
 			byte[] seed = ResourceTables.ConcatBytes(label, nonce, macKey);
-			return ႤႳ.Transform.DecryptKeyBlock(secret, seed, 48);
+			return context.Transform.DecryptKeyBlock(secret, seed, 48);
 		}
 
 		private byte[] ComputeSessionKeyLegacy(byte[] secret)
 		{
-			byte[] nonce = ႤႳ.Transform.Nonce;
+			byte[] nonce = context.Transform.Nonce;
 			LogHexDump(ResponseParser.DecodeStringFromTable(0, 851931183, 'Î'), nonce);
-			byte[] macKey = ႤႳ.Transform.MacKey;
+			byte[] macKey = context.Transform.MacKey;
 			LogHexDump(ECertMgr.DecodeString(15, 8, 675224319), macKey);
 			byte[] seed = ResourceTables.ConcatBytes(nonce, macKey);
-			return ႤႳ.Transform.DecryptKeyBlock(secret, seed, 48);
+			return context.Transform.DecryptKeyBlock(secret, seed, 48);
 		}
 
 		private byte[] HashInner(HashAlgorithm hash, byte[] data, byte[] pad)
@@ -163,10 +163,10 @@ namespace DataAccess
 		private CryptoKeyStore CreateKeyStore()
 		{
 			CryptoKeyStore keyStore = new CryptoKeyStore();
-			keyStore.IsEnabled = ႤႳ.IsOpen;
+			keyStore.IsEnabled = context.IsOpen;
 			// New stores start at version 769; the version checks elsewhere depend on this value.
 			keyStore.Version = 769;
-			keyStore.PeerKey = ႤႳ.Options;
+			keyStore.PeerKey = context.Options;
 
 			if (session != null)
 			{
@@ -177,10 +177,10 @@ namespace DataAccess
 
 			// Key data and session key from the mode replace any values copied from session, but only
 			// when every one of these conditions holds.
-			if (ႤႳ.Mode != null && ႤႳ.Mode.IsAvailable() && ႤႳ.IsReady && ႤႳ.Mode.Matches(Host))
+			if (context.Mode != null && context.Mode.IsAvailable() && context.IsReady && context.Mode.Matches(Host))
 			{
-				keyStore.KeyData = ႤႳ.Mode.GetKeyData();
-				keyStore.SessionKey = ႤႳ.Mode.GetSessionKey();
+				keyStore.KeyData = context.Mode.GetKeyData();
+				keyStore.SessionKey = context.Mode.GetSessionKey();
 			}
 
 			BinaryBuffer random = new BinaryBuffer();
@@ -190,7 +190,7 @@ namespace DataAccess
 			random.SkipBytes(28);
 			// The same 32-byte value lands in Nonce when the session is open and in MacKey
 			// otherwise, so only one side's random is set here.
-			if (ႤႳ.IsOpen)
+			if (context.IsOpen)
 				keyStore.Nonce = random.ToArray();
 			else
 				keyStore.MacKey = random.ToArray();

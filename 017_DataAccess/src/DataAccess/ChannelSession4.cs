@@ -34,7 +34,6 @@ namespace DataAccess
       private IStreamBuffer Channel;
       private string Suffix;
       private MelmeTro.core.OAuthTokenEncryptor.CipherContext context;
-      private MelmeTro.core.OAuthTokenEncryptor.CipherContext ႤႳ { get { return context; } }
 
       public ChannelSession4(bool isOpen, int offset)
       {
