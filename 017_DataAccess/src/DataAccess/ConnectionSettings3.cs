@@ -56,7 +56,6 @@ namespace DataAccess
 
 		public PageStack Pages { get { return this.Scopes; } }
 		public PageStack Options { get { return this.Scopes; } }
-		public PageStack Ⴅ { get { return this.Scopes; } }
 		public JavaHashtable Properties { get { return this.Queries; } }
 		public JavaHashtable avp { get { return this.Queries; } }
 
