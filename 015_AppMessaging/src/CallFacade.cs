@@ -499,7 +499,7 @@ namespace App.Messaging
 				bool q = this.context.responseState.Quiet;
 				if (q)
 				{
-					record = DataRecord.g(record, true);
+					record = DataRecord.Copy(record, true);
 				}
 				this.callback.Handle(this.context, record);
 			}

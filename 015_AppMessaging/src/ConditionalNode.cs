@@ -258,7 +258,7 @@ namespace App.Messaging
 				else if (ae != null)
 				{
 					string al = null;
-					int an = z.Q(ae);
+					int an = z.GetValueCount(ae);
 					string ao = ((i.valueRef != null) ? i.valueRef.Evaluate(l) : null);
 					if ((an > 0) && (ao != null))
 					{

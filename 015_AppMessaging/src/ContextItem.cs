@@ -33,7 +33,7 @@ namespace App.Messaging
 			string result = "";
 			if (record != null)
 			{
-				ObjectList3 names = record.p("*");
+				ObjectList3 names = record.FindAttrs("*");
 				names.Sort();
 				for (int i = 0; i < names.Size(); i++)
 				{
@@ -44,7 +44,7 @@ namespace App.Messaging
 					string attrName = (string)names.Get(i);
 					// A multi-valued attribute is written with 1-based indexes. For example, two
 					// values of "a" become "a#1=x,a#2=y". Null values become "".
-					int count = record.Q(attrName);
+					int count = record.GetValueCount(attrName);
 					if (count <= 1)
 					{
 						string value = record.Get(attrName);
@@ -62,7 +62,7 @@ namespace App.Messaging
 							{
 								result = result + ",";
 							}
-							string value = record.E(attrName, index);
+							string value = record.GetValueAt(attrName, index);
 							if (value == null)
 							{
 								value = "";

@@ -86,17 +86,7 @@ namespace App.Messaging
 			return copy;
 		}
 
-		public static DataRecord g(DataRecord source, bool deep)
-		{
-			return k(source, deep);
-		}
-
 		public static DataRecord Copy(DataRecord source, bool deep)
-		{
-			return k(source, deep);
-		}
-
-		public static DataRecord CreateCopy(DataRecord source, bool deep)
 		{
 			return k(source, deep);
 		}
@@ -321,11 +311,6 @@ namespace App.Messaging
 			return (string)values.Get(position - 1);
 		}
 
-		public string E(string name, int position)
-		{
-			return GetAttrAt(name, true, position);
-		}
-
 		public string GetValueAt(string name, int position)
 		{
 			return GetAttrAt(name, true, position);
@@ -382,11 +367,6 @@ namespace App.Messaging
 		{
 			ObjectList3 values = GetAttrValues(name, recursive);
 			return values == null ? 0 : values.Size();
-		}
-
-		public int Q(string name)
-		{
-			return CountAttr(name, true);
 		}
 
 		public int GetValueCount(string name)
@@ -474,11 +454,6 @@ namespace App.Messaging
 		}
 
 		public ObjectList3 FindAttrs(string pattern)
-		{
-			return ListAttrs(pattern, false);
-		}
-
-		public ObjectList3 p(string pattern)
 		{
 			return ListAttrs(pattern, false);
 		}

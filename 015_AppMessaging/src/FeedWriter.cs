@@ -109,11 +109,11 @@ namespace App.Messaging
 					}
 				}
 			}
-			else if (Entity.Q("odata:key") > 0)
+			else if (Entity.GetValueCount("odata:key") > 0)
 			{
-				for (int count = Entity.Q("odata:key"), index = 1; index <= count; index++)
+				for (int count = Entity.GetValueCount("odata:key"), index = 1; index <= count; index++)
 				{
-					keyFields.Add(Entity.E("odata:key", index));
+					keyFields.Add(Entity.GetValueAt("odata:key", index));
 				}
 			}
 
@@ -588,12 +588,12 @@ namespace App.Messaging
 				entryBuffer.RCa(FeedWriterBase.Indent2 + "<link rel=\"edit\" title=\"").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa("\" href=\"").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa(KeyBuffer.ToString()).RCa("\"/>\n");
 			}
 			DataRecord settings = context.GetRootMeta();
-			for (int relation = 1; relation <= record.Q("relationship:name"); relation++)
+			for (int relation = 1; relation <= record.GetValueCount("relationship:name"); relation++)
 			{
-				string relationName = record.E("relationship:name", relation);
+				string relationName = record.GetValueAt("relationship:name", relation);
 				string prefix = StringUtil.ToLower(relationName);
-				string relationTable = record.E("relationship:table", relation);
-				string relationType = record.E("relationship:type", relation);
+				string relationTable = record.GetValueAt("relationship:table", relation);
+				string relationType = record.GetValueAt("relationship:type", relation);
 				entryBuffer.RCa(FeedWriterBase.Indent2 + "<link rel=\"http://schemas.microsoft.com/ado/2007/08/dataservices/related/").RCa(relationName).RCa("\" type=\"application/atom+xml;type=feed\" ");
 				entryBuffer.RCa("title=\"").RCa(relationName).RCa("\" href=\"").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa(KeyBuffer.ToString()).RCa("/").RCa(relationName).RCa("\">\n");
 				entryBuffer.RCa(FeedWriterBase.Indent3).RCa("<inline>\n");
@@ -612,7 +612,7 @@ namespace App.Messaging
 				entryBuffer.RCa("</updated>\n");
 				entryBuffer.RCa(FeedWriterBase.Indent5).RCa("<link rel=\"self\" ");
 				entryBuffer.RCa("title=\"").RCa(relationName).RCa("\" href=\"").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa(KeyBuffer.ToString()).RCa("/").RCa(relationTable).RCa("\"/>\n");
-				ObjectList3 columns = settings.p(prefix + ":*");
+				ObjectList3 columns = settings.FindAttrs(prefix + ":*");
 				if (columns.Size() > 0)
 				{
 					int count = StringUtil.ParseInt(record.Get(prefix + "_count"), 0);
@@ -622,12 +622,12 @@ namespace App.Messaging
 					}
 					for (int row = 0; row < count; row++)
 					{
-						string key = record.E(prefix + "_key", row + 1);
+						string key = record.GetValueAt(prefix + "_key", row + 1);
 						string keyPredicate = "";
 						if (!StringUtil.IsNullOrEmpty(key))
 						{
 							keyPredicate = MirorelHelpers.XmlEncode(key);
-							if (StringUtil.EqualsIgnoreCase(record.E(prefix + "_key_type", row + 1), "string"))
+							if (StringUtil.EqualsIgnoreCase(record.GetValueAt(prefix + "_key_type", row + 1), "string"))
 							{
 								keyPredicate = "'" + keyPredicate + "'";
 							}
@@ -649,10 +649,10 @@ namespace App.Messaging
 						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent).RCa("<link rel=\"edit\" title=\"").RCa(relationName).RCa("\" href=\"").RCa(relationTable + keyPredicate).RCa("\"/>\n");
 						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent + "<link rel=\"http://schemas.microsoft.com/ado/2007/08/dataservices/related/").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa("\" type=\"application/atom+xml;type=entry\" ");
 						entryBuffer.RCa("title=\"").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa("\" href=\"").RCa(relationTable + keyPredicate).RCa("/").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa("\"/>\n");
-						for (int other = 1; other <= record.Q("relationship:name"); other++)
+						for (int other = 1; other <= record.GetValueCount("relationship:name"); other++)
 						{
-							string otherName = record.E("relationship:name", other);
-							string otherTable = record.E("relationship:table", other);
+							string otherName = record.GetValueAt("relationship:name", other);
+							string otherTable = record.GetValueAt("relationship:table", other);
 							if (!StringUtil.EqualsIgnoreCase(otherName, prefix))
 							{
 								entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent + "<link rel=\"http://schemas.microsoft.com/ado/2007/08/dataservices/related/").RCa(otherTable).RCa("\" type=\"application/atom+xml;type=entry\" ");
@@ -716,7 +716,7 @@ namespace App.Messaging
 			}
 			entryBuffer.RCa(FeedWriterBase.Indent2).RCa("<content type=\"application/xml\">\n");
 			entryBuffer.RCa(FeedWriterBase.Indent3).RCa("<m:properties>\n");
-			IReadable names = UseRawNames ? record.p((string)null).Iterator() : FieldMap.y();
+			IReadable names = UseRawNames ? record.FindAttrs((string)null).Iterator() : FieldMap.y();
 			while (names.HasValue())
 			{
 				string name = (string)names.GetValueObject();

@@ -247,12 +247,12 @@ namespace App.Messaging {
             }
             DataRecord parameters = context.GetRootMeta();
             for (int i = 1; (i 
-                        <= record.Q("relationship:name")); i++) {
-                string relationName = record.E("relationship:name", i);
+                        <= record.GetValueCount("relationship:name")); i++) {
+                string relationName = record.GetValueAt("relationship:name", i);
                 string prefix = StringUtil.ToLower(relationName);
-                string table = record.E("relationship:table", i);
-                string relationType = record.E("relationship:type", i);
-                ObjectList3 columns = parameters.p((prefix + ":*"));
+                string table = record.GetValueAt("relationship:table", i);
+                string relationType = record.GetValueAt("relationship:type", i);
+                ObjectList3 columns = parameters.FindAttrs((prefix + ":*"));
                 if ((columns.Size() > 0)) {
                     int count = StringUtil.ParseInt(record.Get((prefix + "_count")), 0);
                     if ((StringUtil.ParseInt(relationType) == 1)) {
@@ -277,9 +277,9 @@ namespace App.Messaging {
                     for (int row = 0; (row < count); row = (row + 1)) {
                         OutputBuffer.RCa("{");
                         if ((ProtocolVersion < FeedWriterBase.Version3)) {
-                            string key = record.E((prefix + "_key"), (row + 1));
+                            string key = record.GetValueAt((prefix + "_key"), (row + 1));
                             if ((StringUtil.IsNullOrEmpty(key) == false)) {
-                                if (StringUtil.EqualsIgnoreCase(record.E((prefix + "_key_type"), (row + 1)), "string")) {
+                                if (StringUtil.EqualsIgnoreCase(record.GetValueAt((prefix + "_key_type"), (row + 1)), "string")) {
                                     key = ("\'" + (key + "\'"));
                                 }
                                 key = ("(" + (key + ")"));

@@ -167,7 +167,7 @@ namespace App.Messaging
             if (this.Parameters.YV().Size() > 0)
             {
                 DataRecord l = (DataRecord)this.Parameters.YV().Get(0);
-                ObjectList3 p = l.p("prov:*@type");
+                ObjectList3 p = l.FindAttrs("prov:*@type");
                 if (p.Size() > 0)
                 {
                     this.columnNames.Clear();

@@ -240,7 +240,7 @@ namespace App.Messaging {
                // With a chunked response the source record is cleared after copying, presumably so
                // memory does not build up between chunks.
                if(requestContext.responseState != null && requestContext.responseState.Chunked == true) {
-                    copy = DataRecord.g(record, false);
+                    copy = DataRecord.Copy(record, false);
                     record.ClearAttr("*");
                }
                else {

@@ -308,7 +308,7 @@ namespace App.Messaging
 			string url = MirorelHelpers.GetServerRoot() + "?" + format;
 			string postString = "";
 			bool first = true;
-			ObjectList3 keys = input.p("*");
+			ObjectList3 keys = input.FindAttrs("*");
 
 			for (int keyIndex = 0; keyIndex < keys.Size(); keyIndex++)
 			{
@@ -1468,7 +1468,7 @@ namespace App.Messaging
 
 			item.WriteAttr("rss:description", Description);
 
-			if (item.Q("rss:link") == 0)
+			if (item.GetValueCount("rss:link") == 0)
 			{
 				if (Link.Length > 0)
 					item.WriteAttr("rss:link", Link);
@@ -1693,7 +1693,7 @@ namespace App.Messaging
 				item.WriteAttr("rss:title", GetDisplayName());
 			item.WriteAttr("rss:description", Description);
 
-			if (item.Q("rss:link") == 0) {
+			if (item.GetValueCount("rss:link") == 0) {
 				if (Link.Length > 0)
 					item.WriteAttr("rss:link", Link);
 				else {
@@ -1704,7 +1704,7 @@ namespace App.Messaging
 				}
 			}
 
-			if (item.Q("rss:treatas") == 0 && TreatAs != null)
+			if (item.GetValueCount("rss:treatas") == 0 && TreatAs != null)
 				item.WriteAttr("rss:treatas", TreatAs);
 
 			for (int index = this.Prefixes.Size() - 1; index >= 0; index--) {

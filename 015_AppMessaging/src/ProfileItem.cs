@@ -99,7 +99,7 @@ namespace App.Messaging
 
 		public void Handle(RequestContext requestContext, DataRecord result)
 		{
-			ObjectList3 names = result.p("profile:*");
+			ObjectList3 names = result.FindAttrs("profile:*");
 			// The map is cleared first, so values missing from this result do not linger.
 			this.profileValues.Clear();
 			for (int i = 0; i < names.Size(); i++)

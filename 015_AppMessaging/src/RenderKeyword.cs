@@ -1091,7 +1091,7 @@ namespace App.Messaging
 
 			if (mctx.responseState.Quiet)
 			{
-				oitem= DataRecord.g(mitem,false);
+				oitem= DataRecord.Copy(mitem,false);
 				mitem.ClearAttr("*");
 			}
 			if (results!=null)

@@ -50,7 +50,7 @@ namespace App.Messaging
 			buffer.RCa("<ls:treatAs>list</ls:treatAs>\n");
 			buffer.RCa("<ls:listinfo>\n");
 
-			ObjectList3 keys = i.p("*");
+			ObjectList3 keys = i.FindAttrs("*");
 			for (int idx = 0; idx < keys.Size(); idx++)
 			{
 				string sKey = (string)keys.Get(idx);

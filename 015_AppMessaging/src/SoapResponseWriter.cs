@@ -28,7 +28,7 @@ namespace App.Messaging
 
 		public void Handle(RequestContext c, DataRecord call)
 		{
-			DataRecord item = DataRecord.CreateCopy(call, false);
+			DataRecord item = DataRecord.Copy(call, false);
 			this.items.Add(item);
 		}
 

@@ -1126,7 +1126,7 @@ namespace App.Messaging
                     {
                         throw new ScriptException(g.ToText(), "If the source maps to more than one attribute, the destination cannot be a single attribute.", g.node);
                     }
-                    ObjectList3 au = l.p(an);
+                    ObjectList3 au = l.FindAttrs(an);
                     for (int aw = 0; aw < au.Size(); aw++)
                     {
                         string ax = "";
