@@ -727,7 +727,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					string table = formatter.FormatTable(new MirorelItemView(DataRecord.k(item, false)));
+					string table = formatter.FormatTable(new MirorelItemView(DataRecord.Copy(item, false)));
 					if (!MirorelHelpers.IsEmpty(table))
 					{
 						responseWriter.Wb(StringUtilities.mc(table));

@@ -60,7 +60,7 @@ namespace App.Messaging
 		/// A copy with its own name and value lists (a multi-valued slot is shared unless deep),
 		/// namespaces and links.
 		/// </summary>
-		public static DataRecord k(DataRecord source, bool deep)
+		public static DataRecord Copy(DataRecord source, bool deep)
 		{
 			DataRecord copy = new DataRecord(source.hsh);
 			copy.attrs = MirorelAttributes.Duplicate(source.attrs);
@@ -84,11 +84,6 @@ namespace App.Messaging
 			copy.indexed = source.indexed;
 			copy.strict = source.strict;
 			return copy;
-		}
-
-		public static DataRecord Copy(DataRecord source, bool deep)
-		{
-			return k(source, deep);
 		}
 
 		/// <summary>

@@ -244,7 +244,7 @@ namespace App.Messaging {
                     record.ClearAttr("*");
                }
                else {
-                    copy = DataRecord.k(record, false);
+                    copy = DataRecord.Copy(record, false);
                }
                this.Enqueue(copy);
                if(state == StateQuit) {

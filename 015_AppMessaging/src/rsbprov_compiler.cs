@@ -604,9 +604,9 @@ namespace App.Messaging
                 {
                     if (this.aggregatedValues.Size() == 0)
                     {
-                        this.aggregatedValues.Add(DataRecord.k(e.PeekMeta(), false));
+                        this.aggregatedValues.Add(DataRecord.Copy(e.PeekMeta(), false));
                     }
-                    this.aggregatedValues.Add(DataRecord.k(g, false));
+                    this.aggregatedValues.Add(DataRecord.Copy(g, false));
                 }
             }
         }
@@ -801,9 +801,9 @@ namespace App.Messaging
                 {
                     if (this.aggregatedValues.Size() == 0)
                     {
-                        this.aggregatedValues.Add(DataRecord.k(this.outputItem, false));
+                        this.aggregatedValues.Add(DataRecord.Copy(this.outputItem, false));
                     }
-                    this.aggregatedValues.Add(DataRecord.k(g, false));
+                    this.aggregatedValues.Add(DataRecord.Copy(g, false));
                 }
             }
         }
