@@ -801,7 +801,7 @@ namespace App.Messaging
 
 		// Flags.
 
-		public bool N()
+		public bool IsIndexed()
 		{
 			return indexed;
 		}
@@ -816,7 +816,7 @@ namespace App.Messaging
 			return attrs.IsCaseSensitive();
 		}
 
-		public void L(bool value)
+		public void SetStrictFlag(bool value)
 		{
 			strict = value;
 		}

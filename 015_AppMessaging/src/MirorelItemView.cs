@@ -114,13 +114,13 @@ namespace App.Messaging
                 throw new MirorelException("mirorel:item", "The item specified to copy the values from is not an MelmeTro item.");
             }
             DataRecord sourceData = view.GetData();
-            if(sourceData.N() ^ this.IsIndexed()) {
+            if(sourceData.IsIndexed() ^ this.IsIndexed()) {
                 throw new MirorelException("mirorel:item", "You can only copy from similar items.");
             }
 
             ObjectList3 targetChildren = null;
             ObjectList3 sourceChildren = null;
-            if(sourceData.N()) {
+            if(sourceData.IsIndexed()) {
                 data.O(sourceData.v());
                 data.j(sourceData.u());
                 ObjectList3 targetList = data.YV();
@@ -218,7 +218,7 @@ namespace App.Messaging
                     name = prefixWithColon + name;
                 }
             }
-            if(data.N()) {
+            if(data.IsIndexed()) {
                 data.qY(name, value, position);
                 return;
             }
@@ -298,7 +298,7 @@ namespace App.Messaging
         }
 
         public bool IsIndexed() {
-            return data.N();
+            return data.IsIndexed();
         }
 
         public Hashtable GetHashtable() {

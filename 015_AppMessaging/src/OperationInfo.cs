@@ -1302,7 +1302,7 @@ namespace App.Messaging
 		{
 			DataRecord item = context.PeekMeta();
 			DataRecord postData = context.EnsureItem("_postdata");
-			postData.L(true);
+			postData.SetStrictFlag(true);
 
 			DataRecord pathItem = new DataRecord("pathinfo_item");
 

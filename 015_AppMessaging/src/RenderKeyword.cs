@@ -1099,7 +1099,7 @@ namespace App.Messaging
 				if (oitem==null)
 				{
 					DataRecord copy= new DataRecord();
-					if (mitem.N())
+					if (mitem.IsIndexed())
 					{
 						copy.i(true);
 					}
