@@ -979,7 +979,7 @@ namespace App.Messaging
 				ObjectList3 prefixes = MirorelHelpers.SplitTokens(ignorePrefix, ",");
 				if (prefixes.Size() > 0)
 				{
-					resultContext.g(prefixes);
+					resultContext.SetPrefixes(prefixes);
 				}
 			}
 			resultContext.Yf();

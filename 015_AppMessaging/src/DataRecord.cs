@@ -684,12 +684,12 @@ namespace App.Messaging
 		/// <summary>
 		/// The prefixes under which a name without one is also looked up.
 		/// </summary>
-		public ObjectList3 E()
+		public ObjectList3 GetPrefixes()
 		{
 			return attrs.GetPrefixes();
 		}
 
-		public void g(ObjectList3 prefixes)
+		public void SetPrefixes(ObjectList3 prefixes)
 		{
 			attrs.SetPrefixes(prefixes);
 		}
@@ -697,7 +697,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Makes prefix the first one tried for names without a prefix.
 		/// </summary>
-		public void k(string prefix)
+		public void MovePrefixFirst(string prefix)
 		{
 			ObjectList3 prefixes = attrs.GetPrefixes();
 			prefixes.Remove(prefix);
@@ -706,7 +706,7 @@ namespace App.Messaging
 
 		// The storage, read by slot index.
 
-		public MirorelAttributes c()
+		public MirorelAttributes GetAttrs()
 		{
 			return attrs;
 		}
@@ -714,37 +714,37 @@ namespace App.Messaging
 		/// <summary>
 		/// Takes a copy of the given attributes.
 		/// </summary>
-		public void N(MirorelAttributes source)
+		public void SetAttrs(MirorelAttributes source)
 		{
 			attrs = MirorelAttributes.Duplicate(source);
 		}
 
-		public PropertyMap v()
+		public PropertyMap GetNameIndex()
 		{
 			return attrs.GetAttributes();
 		}
 
-		public void O(PropertyMap names)
+		public void SetNameIndex(PropertyMap names)
 		{
 			attrs.SetAttributes(names);
 		}
 
-		public ObjectList3 u()
+		public ObjectList3 GetSlotValues()
 		{
 			return attrs.GetValues();
 		}
 
-		public void j(ObjectList3 values)
+		public void SetSlotValues(ObjectList3 values)
 		{
 			attrs.SetValues(values);
 		}
 
-		public int E(string name)
+		public int IndexOfAttr(string name)
 		{
 			return attrs.FindIndex(name);
 		}
 
-		public string H(int index)
+		public string GetFirstValueAt(int index)
 		{
 			return attrs.GetStringAt(index, 0);
 		}
@@ -754,7 +754,7 @@ namespace App.Messaging
 			return attrs.GetStringAt(index, position);
 		}
 
-		public int d(int index)
+		public int GetValueCountAt(int index)
 		{
 			object value = attrs.GetValueAt(index);
 			if (value is ObjectList3)
@@ -772,12 +772,12 @@ namespace App.Messaging
 		/// <summary>
 		/// Sets the value at position (from 0) of the attribute.
 		/// </summary>
-		public void qY(string name, string value, int position)
+		public void SetValueAtPosition(string name, string value, int position)
 		{
 			attrs.SetIndexed(name, value, position);
 		}
 
-		public void qY(int index, string value, int position)
+		public void SetValueAtPosition(int index, string value, int position)
 		{
 			object current = attrs.GetValueAt(index);
 			if (position == 0 && !(current is ObjectList3))
@@ -806,7 +806,7 @@ namespace App.Messaging
 			return indexed;
 		}
 
-		public void i(bool caseSensitive)
+		public void SetCaseSensitive(bool caseSensitive)
 		{
 			attrs.SetCaseSensitive(caseSensitive);
 		}

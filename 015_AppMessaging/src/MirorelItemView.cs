@@ -121,8 +121,8 @@ namespace App.Messaging
             ObjectList3 targetChildren = null;
             ObjectList3 sourceChildren = null;
             if(sourceData.IsIndexed()) {
-                data.O(sourceData.v());
-                data.j(sourceData.u());
+                data.SetNameIndex(sourceData.GetNameIndex());
+                data.SetSlotValues(sourceData.GetSlotValues());
                 ObjectList3 targetList = data.YV();
                 ObjectList3 sourceList = sourceData.YV();
                 if(targetList != sourceList) {
@@ -133,7 +133,7 @@ namespace App.Messaging
                 }
                 return;
             }
-            data.N(sourceData.c());
+            data.SetAttrs(sourceData.GetAttrs());
             targetChildren = data.YV();
             sourceChildren = sourceData.YV();
             if(targetChildren != sourceChildren) {
@@ -145,7 +145,7 @@ namespace App.Messaging
         }
 
         public int IndexOfName(string name) {
-            return data.E(name);
+            return data.IndexOfAttr(name);
         }
 
         public string GetValue(string name) {
@@ -157,7 +157,7 @@ namespace App.Messaging
         }
 
         public string GetValueByIndex(int index) {
-            return data.H(index);
+            return data.GetFirstValueAt(index);
         }
 
         public string GetValueAtIndex(int index, int position) {
@@ -169,7 +169,7 @@ namespace App.Messaging
         }
 
         public int GetCountAt(int index) {
-            return data.d(index);
+            return data.GetValueCountAt(index);
         }
 
         public DataRecord GetData() {
@@ -219,7 +219,7 @@ namespace App.Messaging
                 }
             }
             if(data.IsIndexed()) {
-                data.qY(name, value, position);
+                data.SetValueAtPosition(name, value, position);
                 return;
             }
             // A non-indexed record stores position p under the name "name#(p+1)". For example,
@@ -238,7 +238,7 @@ namespace App.Messaging
             if(!writable) {
                 throw new ReadOnlyItemException();
             }
-            data.qY(index, value, position);
+            data.SetValueAtPosition(index, value, position);
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace App.Messaging
         }
 
         public void SetItemCaseSensitive(bool value) {
-            data.i(value);
+            data.SetCaseSensitive(value);
         }
 
         public bool IsIndexed() {
@@ -302,7 +302,7 @@ namespace App.Messaging
         }
 
         public Hashtable GetHashtable() {
-            return data.v();
+            return data.GetNameIndex();
         }
 
         public void SetHashtable(Hashtable table) {
@@ -313,11 +313,11 @@ namespace App.Messaging
             else {
                 map = new PropertyMap(table);
             }
-            data.O(map);
+            data.SetNameIndex(map);
         }
 
         public ArrayList GetArrayList() {
-            return data.u();
+            return data.GetSlotValues();
         }
 
         public void SetArrayList(ArrayList list) {
@@ -328,7 +328,7 @@ namespace App.Messaging
             else {
                 values = new ObjectList3(list);
             }
-            data.j(values);
+            data.SetSlotValues(values);
         }
     
 

@@ -1713,7 +1713,7 @@ namespace App.Messaging
 				record.ResetAttr(prefix, uri);
 
 				if (index == 0) {
-					record.k(prefix);
+					record.MovePrefixFirst(prefix);
 					DefaultPrefix = prefix;
 				}
 			}

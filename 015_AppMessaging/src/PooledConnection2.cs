@@ -78,7 +78,7 @@ namespace App.Messaging
             }
             // Only the most recent row counts; earlier rows are ignored.
             DataRow2 row = results[results.ItemCount - 1];
-            ObjectList3 prefixes = ((MirorelItemView)row).GetData().E();
+            ObjectList3 prefixes = ((MirorelItemView)row).GetData().GetPrefixes();
             List<string> list = new List<string>(row.GetNames());
             foreach (string text in row.GetNames())
             {

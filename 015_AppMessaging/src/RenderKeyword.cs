@@ -1101,7 +1101,7 @@ namespace App.Messaging
 					DataRecord copy= new DataRecord();
 					if (mitem.IsIndexed())
 					{
-						copy.i(true);
+						copy.SetCaseSensitive(true);
 					}
 
 					copy.CopyFrom(mitem,false);
