@@ -148,20 +148,6 @@ namespace App.Messaging {
             }
         }
     
-        // The same members under the short names the tree builders and readers call.
-
-        public void Q(string name) { SetName(name); }
-
-        public void g(JsonNode parent) { SetParent(parent); }
-
-        public void k() { ClearChildren(); }
-
-        public void k(string value) { SetValue(value); }
-
-        public void r(int valueType) { SetValueType(valueType); }
-
-        public void u(int nodeType) { SetNodeType(nodeType); }
-
         public int jb() { return GetChildren().k(); }
 
         public ObjectList3 jR()

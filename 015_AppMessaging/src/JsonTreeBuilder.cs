@@ -216,13 +216,13 @@ namespace App.Messaging
 								// new value is dropped.
 								if (currentNode.GetChildren().k() == 0)
 								{
-									currentNode.u(nodeType);
-									currentNode.k(nodeValue);
+									currentNode.SetNodeType(nodeType);
+									currentNode.SetValue(nodeValue);
 								}
 							}
 							else
 							{
-								currentNode.u(NodeKinds<JsonNode>.S);
+								currentNode.SetNodeType(NodeKinds<JsonNode>.S);
 							}
 						}
 						else
@@ -269,14 +269,14 @@ namespace App.Messaging
 									// children and stores the new value.
 									if (currentNode.GetChildren().k() == 0)
 									{
-										currentNode.u(nodeType);
-										currentNode.k(nodeValue);
+										currentNode.SetNodeType(nodeType);
+										currentNode.SetValue(nodeValue);
 									}
 									else if (this.replaceExisting)
 									{
-										currentNode.k();
-										currentNode.u(nodeType);
-										currentNode.k(nodeValue);
+										currentNode.ClearChildren();
+										currentNode.SetNodeType(nodeType);
+										currentNode.SetValue(nodeValue);
 									}
 								}
 							}
@@ -300,7 +300,7 @@ namespace App.Messaging
 		{
 			for (int index = 0; index < roots.Size(); index++)
 			{
-				((JsonNode) roots.Get(index)).k();
+				((JsonNode) roots.Get(index)).ClearChildren();
 			}
 			roots.Clear();
 			currentNode = null;
@@ -389,7 +389,7 @@ namespace App.Messaging
 
 					if (isLast)
 					{
-						node.k();
+						node.ClearChildren();
 					}
 				}
 			}
@@ -484,8 +484,8 @@ namespace App.Messaging
 				{
 					node = new JsonNode(NodeKinds<JsonNode>.S, "", "", NodeKinds<JsonNode>.e, currentNode.GetChildren());
 				}
-				currentNode.u(NodeKinds<JsonNode>.J);
-				currentNode.k();
+				currentNode.SetNodeType(NodeKinds<JsonNode>.J);
+				currentNode.ClearChildren();
 				currentNode.AddChild(node);
 				node = null;
 			}
@@ -540,19 +540,19 @@ namespace App.Messaging
 						{
 							if (currentNode.GetChildren().k() == 0)
 							{
-								currentNode.u(NodeKinds<JsonNode>.ghw);
-								currentNode.k(value);
-								currentNode.r(valueType);
+								currentNode.SetNodeType(NodeKinds<JsonNode>.ghw);
+								currentNode.SetValue(value);
+								currentNode.SetValueType(valueType);
 							}
 						}
 						else
 						{
-							currentNode.u(NodeKinds<JsonNode>.S);
+							currentNode.SetNodeType(NodeKinds<JsonNode>.S);
 						}
 					}
 					else
 					{
-						currentNode.u(NodeKinds<JsonNode>.J);
+						currentNode.SetNodeType(NodeKinds<JsonNode>.J);
 					}
 				}
 			}

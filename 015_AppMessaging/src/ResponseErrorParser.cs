@@ -390,7 +390,7 @@ namespace App.Messaging {
 
 		public void FinishContext()
 		{
-			this.current.k();
+			this.current.ClearChildren();
 		}
 
 		public void AddArrayItem(string name)
@@ -404,12 +404,12 @@ namespace App.Messaging {
 			else
 			{
 				JsonNode next = new JsonNode(ColumnTypeCodes.D);
-				next.g(this.current);
+				next.SetParent(this.current);
 				this.current.AddChild(next);
 				this.current = next;
 			}
 
-			this.current.Q(name);
+			this.current.SetName(name);
 			isEmpty = false;
 		}
 
@@ -442,12 +442,12 @@ namespace App.Messaging {
 				}
 
 				JsonNode next = new JsonNode(ColumnTypeCodes.h);
-				next.g(this.current);
+				next.SetParent(this.current);
 				this.current.AddChild(next);
 				this.current = next;
 			}
 
-			this.current.Q(text);
+			this.current.SetName(text);
 			isEmpty = false;
 		}
 
