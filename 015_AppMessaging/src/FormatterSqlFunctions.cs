@@ -656,7 +656,7 @@ namespace App.Messaging {
                 JsonNode arrayNode = reader.FindNode(prefix.ToString());
                 bool hasArray = arrayNode != null;
                 if (hasArray) {
-                    int count = arrayNode.jb();
+                    int count = arrayNode.GetChildCount();
                     for (int i = 0; i < count; i++) {
                         // Converts the loop counter to the path's base, so positions compared with
                         // from and to are in the user's numbering.

@@ -148,9 +148,9 @@ namespace App.Messaging {
             }
         }
     
-        public int jb() { return GetChildren().k(); }
+        public int GetChildCount() { return GetChildren().k(); }
 
-        public ObjectList3 jR()
+        public ObjectList3 CopyChildren()
         {
             ObjectList3 children = new ObjectList3();
             for (int index = 0; index < GetChildren().k(); index++)

@@ -1634,7 +1634,7 @@ internal sealed class JsonFeedParser
       public JsonFeedParser(){}
 
       private void ReadNodes(DataRecord MesAddVar, JsonNode MesChildNode, DataRecord MesDataTypes, bool MesPreserveCaseInNodeNames){
-        ObjectList3 MesChildNodes = MesChildNode.jR();
+        ObjectList3 MesChildNodes = MesChildNode.CopyChildren();
         for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.Size()); MesCurrChildNodeInd++) {
           JsonNode MesCurrChildNode = (JsonNode) (MesChildNodes.Get(MesCurrChildNodeInd));
 
@@ -1649,7 +1649,7 @@ internal sealed class JsonFeedParser
 
           // The "__metadata" node is skipped, along with everything under it.
           if( !StringHelper.k(MesCurrNodeName,MetadataName) ) {
-            if( MesCurrChildNode.jb() <= 0){
+            if( MesCurrChildNode.GetChildCount() <= 0){
                 string MesCurrNodeValue = NormalizeValue(MesCurrChildNode.GetJsonValue());
                 // The OData type and context annotations are renamed so they can be used as
                 // variable names. Other properties ending in "@odata.type" are dropped.

@@ -192,7 +192,7 @@ namespace App.Messaging
         JsonNode iter = m.FindNode(JPath.ToString());
         if(iter != null)
         {
-          int size = iter.jb();
+          int size = iter.GetChildCount();
           for(int i = 0; i < size; i++)
           {
             // This keeps the position in step with the indexing the reader uses for the path:
