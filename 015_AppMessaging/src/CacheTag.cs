@@ -39,8 +39,8 @@ namespace App.Messaging
 			
 			// The tag must sit directly inside a script element, because only script output can be
 			// cached.
-			if (!ScriptBlock.ScriptTerms.Matches (element.fx ().L ())) {
-				throw new ScriptException (tagName, "Only results of a script can be cached, " + tagName + " cannot be a child of " + element.fx ().x () + ".", element);
+			if (!ScriptBlock.ScriptTerms.Matches (element.fx ().GetName ())) {
+				throw new ScriptException (tagName, "Only results of a script can be cached, " + tagName + " cannot be a child of " + element.fx ().GetFullName () + ".", element);
 			}
 			
 			int count = 0;

@@ -17,9 +17,9 @@ namespace App.Messaging
 			matchMode = 0;
 			OperationFactory.CreateOperation(node.fx());
 			// A case must sit directly inside a select element; otherwise construction fails.
-			if (!SelectKeyWordElement.SelectDescriptor.Matches(node.fx().L()))
+			if (!SelectKeyWordElement.SelectDescriptor.Matches(node.fx().GetName()))
 			{
-				throw new ScriptException(ToText(), ToText() + " cannot be within " + node.fx().x() + ".", node);
+				throw new ScriptException(ToText(), ToText() + " cannot be within " + node.fx().GetFullName() + ".", node);
 			}
 			IReadable attributes = node.ilr.Iterator();
 			while (attributes.HasValue())

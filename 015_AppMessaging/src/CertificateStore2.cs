@@ -244,65 +244,65 @@ namespace App.Messaging {
 			if (node == null) {
 				return ;
 			}
-			if (node.H("X509Data"))
+			if (node.MatchesName("X509Data"))
 			{
 				ElementNode certificateNode = node.Ni("X509Certificate");
 				if (certificateNode != null) {
 					StoreEntry entry = new StoreEntry();
-					entry.Certificate = ParseCertificate(StringUtilities.L(certificateNode.fL()));
+					entry.Certificate = ParseCertificate(StringUtilities.L(certificateNode.GetText()));
 					entry.Subject = GetIssuerName(entry.Certificate);
 					certificates.Add(entry);
 					return ;
 				}
 			}
 			else {
-				if (node.H("RSAKeyValue")) {
+				if (node.MatchesName("RSAKeyValue")) {
 					RSAParameters rsaParameters;
 					rsaParameters = new RSAParameters();
 					// Missing child elements leave their RSA fields null. Unknown children are
 					// ignored.
 					for (int index = 0; index < node.fi(); index++) {
 						ElementNode child = node.NE(index);
-						if (child.H("Modulus")) {
-							rsaParameters.Modulus = StringUtilities.L(child.fL());
+						if (child.MatchesName("Modulus")) {
+							rsaParameters.Modulus = StringUtilities.L(child.GetText());
 						}
-						else if (child.H("Exponent")) {
-							rsaParameters.Exponent = StringUtilities.L(child.fL());
+						else if (child.MatchesName("Exponent")) {
+							rsaParameters.Exponent = StringUtilities.L(child.GetText());
 						}
-						else if (child.H("D")) {
-							rsaParameters.D = StringUtilities.L(child.fL());
+						else if (child.MatchesName("D")) {
+							rsaParameters.D = StringUtilities.L(child.GetText());
 						}
-						else if (child.H("P")) {
-							rsaParameters.P = StringUtilities.L(child.fL());
+						else if (child.MatchesName("P")) {
+							rsaParameters.P = StringUtilities.L(child.GetText());
 						}
-						else if (child.H("Q")) {
-							rsaParameters.Q = StringUtilities.L(child.fL());
+						else if (child.MatchesName("Q")) {
+							rsaParameters.Q = StringUtilities.L(child.GetText());
 						}
-						else if (child.H("InverseQ")) {
-							rsaParameters.InverseQ = StringUtilities.L(child.fL());
+						else if (child.MatchesName("InverseQ")) {
+							rsaParameters.InverseQ = StringUtilities.L(child.GetText());
 						}
 					}
 					keys.Add(new RsaParametersKey(rsaParameters, password));
 					return ;
 				}
-				if (node.H("DSAKeyValue")) {
+				if (node.MatchesName("DSAKeyValue")) {
 					DsaParameters dsaParameters = new DsaParameters();
 					for (int index = 0; index < node.fi(); index++) {
 						ElementNode child = node.NE(index);
-						if (child.H("P")) {
-							dsaParameters.w = StringUtilities.L(child.fL());
+						if (child.MatchesName("P")) {
+							dsaParameters.w = StringUtilities.L(child.GetText());
 						}
-						else if (child.H("Q")) {
-							dsaParameters.h = StringUtilities.L(child.fL());
+						else if (child.MatchesName("Q")) {
+							dsaParameters.h = StringUtilities.L(child.GetText());
 						}
-						else if (child.H("G")) {
-							dsaParameters.e = StringUtilities.L(child.fL());
+						else if (child.MatchesName("G")) {
+							dsaParameters.e = StringUtilities.L(child.GetText());
 						}
-						else if (child.H("Y")) {
-							dsaParameters.t = StringUtilities.L(child.fL());
+						else if (child.MatchesName("Y")) {
+							dsaParameters.t = StringUtilities.L(child.GetText());
 						}
-						else if (child.H("X")) {
-							dsaParameters.g = StringUtilities.L(child.fL());
+						else if (child.MatchesName("X")) {
+							dsaParameters.g = StringUtilities.L(child.GetText());
 						}
 					}
 					keys.Add(new DsaParametersKey(dsaParameters, password));

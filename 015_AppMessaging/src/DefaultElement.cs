@@ -9,10 +9,10 @@ namespace App.Messaging
 			this.node = node;
 			this.tagName = DefaultElement.Definition.GetNodeName(node);
 			OperationFactory.CreateOperation(this.node.fx());
-			bool flag = !SelectKeyWordElement.SelectDescriptor.Matches(this.node.fx().L());
+			bool flag = !SelectKeyWordElement.SelectDescriptor.Matches(this.node.fx().GetName());
 			if (flag)
 			{
-				throw new ScriptException(this.ToText(), this.ToText() + " cannot be a child of " + this.node.fx().x() + ".", this.node);
+				throw new ScriptException(this.ToText(), this.ToText() + " cannot be a child of " + this.node.fx().GetFullName() + ".", this.node);
 			}
 		}
 

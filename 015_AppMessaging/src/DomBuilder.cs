@@ -33,8 +33,8 @@ namespace App.Messaging
 
 		private static void WriteNode(BinaryWriter writer, ElementNode node)
 		{
-			writer.Write(node.x());
-			writer.Write(node.fL());
+			writer.Write(node.GetFullName());
+			writer.Write(node.GetText());
 			writer.Write(node.ilr.Size());
 			for (int index = 0; index < node.ilr.Size(); index++)
 			{

@@ -55,12 +55,7 @@ namespace App.Messaging
 
 		// ---- names ----
 
-		public string x()
-		{
-			return name.FullName;
-		}
-
-		public string w()
+		public string GetFullName()
 		{
 			return name.FullName;
 		}
@@ -70,32 +65,27 @@ namespace App.Messaging
 			return name.LocalName;
 		}
 
-		public string L()
-		{
-			return name.LocalName;
-		}
-
-		public string i()
+		public string GetPrefix()
 		{
 			return name.Prefix;
 		}
 
-		public string p()
+		public string GetNamespaceUri()
 		{
 			return name.NamespaceUri;
 		}
 
 		/// <summary>The path from the root: "/" and the qualified name of each element.</summary>
-		public string M()
+		public string GetPath()
 		{
 			string path = "";
 			if (parent != null)
-				path = parent.M();
+				path = parent.GetPath();
 			return path + "/" + name.FullName;
 		}
 
 		/// <summary>Whether the name matches: empty and "*" match any element.</summary>
-		public bool H(string elementName)
+		public bool MatchesName(string elementName)
 		{
 			if (elementName.Length == 0 || elementName.Equals("*"))
 				return true;
@@ -104,7 +94,7 @@ namespace App.Messaging
 
 		// ---- text ----
 
-		public string fL()
+		public string GetText()
 		{
 			return n.ToString();
 		}
@@ -123,7 +113,7 @@ namespace App.Messaging
 		/// The namespace URI bound to a prefix, searched from this element up through its parents.
 		/// Empty when no element declares it.
 		/// </summary>
-		public string k(string prefix)
+		public string LookupNamespace(string prefix)
 		{
 			if (y != null)
 			{
@@ -136,7 +126,7 @@ namespace App.Messaging
 			}
 			if (parent == null)
 				return "";
-			return parent.k(prefix);
+			return parent.LookupNamespace(prefix);
 		}
 
 		private bool HasAttribute(string attributeName, string attributeValue)
@@ -259,7 +249,7 @@ namespace App.Messaging
 		{
 			for (ElementNode child = firstChild; child != null; child = child.next)
 			{
-				if (child.H(childName))
+				if (child.MatchesName(childName))
 					return child;
 			}
 			return null;
@@ -348,21 +338,21 @@ namespace App.Messaging
 				int colon = step.IndexOf(':');
 				if (colon != -1)
 				{
-					string uri = k(step.Substring(0, colon).Trim());
+					string uri = LookupNamespace(step.Substring(0, colon).Trim());
 					if (uri.Length == 0)
 						return null;
 					if (!uri.EndsWith("/"))
 						uri = uri + "/";
 					step = uri + step.Substring(colon + 1).Trim();
 				}
-				if (self && step.Length > 0 && !H(step))
+				if (self && step.Length > 0 && !MatchesName(step))
 					return null;
 				if (predicate.Length == 0)
 				{
 					if (!self)
 					{
 						result = firstChild;
-						while (result != null && !result.H(step))
+						while (result != null && !result.MatchesName(step))
 							result = result.next;
 					}
 				}
@@ -381,7 +371,7 @@ namespace App.Messaging
 						result = firstChild;
 						while (result != null)
 						{
-							if (result.H(step) && --position == 0)
+							if (result.MatchesName(step) && --position == 0)
 								break;
 							result = result.next;
 						}
@@ -421,7 +411,7 @@ namespace App.Messaging
 					else
 					{
 						result = firstChild;
-						while (result != null && !(result.H(step) && result.HasAttribute(attributeName, attributeValue)))
+						while (result != null && !(result.MatchesName(step) && result.HasAttribute(attributeName, attributeValue)))
 							result = result.next;
 					}
 				}
@@ -439,7 +429,7 @@ namespace App.Messaging
 					result = lastChild;
 					while (result != null)
 					{
-						if (result.H(step))
+						if (result.MatchesName(step))
 						{
 							if (offset == 0)
 								break;

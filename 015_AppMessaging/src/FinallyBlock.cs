@@ -10,9 +10,9 @@ namespace App.Messaging
 			node = e;
 			keywordName = FinallyDefinition.GetNodeName(e);
 			OperationFactory.CreateOperation(node.fx());
-			if ((!(CallOperation.CallDescriptor.Matches(node.fx().L()))) && (!(TryStatement.Descriptor.Matches(node.fx().L()))) && (!(RenderKeyword.Definition.Matches(node.fx().L()))) && (!(ScriptBlock.ScriptTerms.Matches(node.fx().L()))))
+			if ((!(CallOperation.CallDescriptor.Matches(node.fx().GetName()))) && (!(TryStatement.Descriptor.Matches(node.fx().GetName()))) && (!(RenderKeyword.Definition.Matches(node.fx().GetName()))) && (!(ScriptBlock.ScriptTerms.Matches(node.fx().GetName()))))
 			{
-				throw new ScriptException(ToText(), ToText() + " is not allowed as a child of " + node.fx().x() + ".", node);
+				throw new ScriptException(ToText(), ToText() + " is not allowed as a child of " + node.fx().GetFullName() + ".", node);
 			}
 		}
 

@@ -419,9 +419,9 @@ namespace App.Messaging
         public string GetElementAttribute( string name )
         {
             if ( currentNode != null )
-                return currentNode.k( name );
+                return currentNode.LookupNamespace( name );
             if ( RootNode != null )
-                return RootNode.k( name );
+                return RootNode.LookupNamespace( name );
             return "";
         }
 
@@ -772,35 +772,35 @@ namespace App.Messaging
         {
             if ( currentNode == null )
                 return "";
-            return currentNode.w();
+            return currentNode.GetFullName();
         }
 
         public string GetNodeValue()
         {
             if ( currentNode == null )
                 return "";
-            return currentNode.x();
+            return currentNode.GetFullName();
         }
 
         public string GetNodeBaseUri()
         {
             if ( currentNode == null )
                 return "";
-            return currentNode.L();
+            return currentNode.GetName();
         }
 
         public string GetNodeTextContent()
         {
             if ( currentNode == null )
                 return "";
-            return currentNode.p();
+            return currentNode.GetNamespaceUri();
         }
 
         public string GetParentNodeValue()
         {
             if ( currentNode == null || currentNode.fx() == null )
                 return "";
-            return currentNode.fx().x();
+            return currentNode.fx().GetFullName();
         }
 
         public int GetNodeChildCount()
@@ -814,7 +814,7 @@ namespace App.Messaging
         {
             if ( currentNode == null )
                 return "";
-            return currentNode.i();
+            return currentNode.GetPrefix();
         }
 
         public string GetNodeSourceText()
@@ -891,7 +891,7 @@ namespace App.Messaging
                 Attributes = currentNode.ilr;
                 Namespaces = currentNode.y;
                 if (resolveXPathOnSet)
-                    path = node.M();
+                    path = node.GetPath();
                 currentXPath = path;
             }
             return ( node != null );

@@ -29,7 +29,7 @@ namespace App.Messaging
 		/// <summary>The text of the print; with a context and not literal, its formatters evaluated.</summary>
 		public static string EvaluateContent(PrintStatement print, RequestContext context)
 		{
-			string text = print.node.fL();
+			string text = print.node.GetText();
 			if (print.IsLiteral || context == null)
 				return text;
 			if (print.content == null)
@@ -67,7 +67,7 @@ namespace App.Messaging
 				return;
 			}
 			builder.Write("MIRORELPrintKeyWord.Exec(");
-			builder.WriteConstructorCall("MIRORELPrintKeyWord", new object[] { ToText(), node.fL(), IsLiteral });
+			builder.WriteConstructorCall("MIRORELPrintKeyWord", new object[] { ToText(), node.GetText(), IsLiteral });
 			builder.Write(", ").WriteCurrentVariable().Write(")").EndStatement();
 		}
 	}

@@ -436,7 +436,7 @@ namespace App.Messaging
 
           // A standalone item whose root is "entry" switches the reader into Atom mode with the
           // "atom:" prefix, just as a top-level entry does in WriteRowMarked.
-          if(item.x().Equals("entry")){
+          if(item.GetFullName().Equals("entry")){
             feedType = AtomFeed;
             itemElementName = "entry";
             this.containerName = "";
@@ -461,24 +461,24 @@ namespace App.Messaging
           bool isEntryElement = true;
           bool isEntryPropertiesElement = true;
           string MesElementName = "";
-          int ind = (MesCurrentNode.x()).IndexOf(':');
+          int ind = (MesCurrentNode.GetFullName()).IndexOf(':');
         
           // Top-level children are named by the feed prefix plus their name, for example
           // "rss:title". A name that already carries a namespace prefix is kept as is, and that
           // prefix is registered on the record.
           if(MesParentType.Equals("")) {
             if(ind==(-1)){
-              MesElementName = Prefix + MesCurrentNode.L();
+              MesElementName = Prefix + MesCurrentNode.GetName();
             } else {
             
-             MesElementName = (MesCurrentNode.x());
+             MesElementName = (MesCurrentNode.GetFullName());
 
              string ns = StringHelper.r(MesElementName, 0, ind);
 
-            MesCurrentScript.ResetAttr(ns,MesCurrentNode.p());
+            MesCurrentScript.ResetAttr(ns,MesCurrentNode.GetNamespaceUri());
             }
           }
-          else MesElementName = MesParentType + MesCurrentNode.L();
+          else MesElementName = MesParentType + MesCurrentNode.GetName();
          
           string MesCurrentVarValue = MesCurrentNode.n.ToString();            
 
@@ -558,8 +558,8 @@ namespace App.Messaging
         ElementNode MesCurrentNode = this.parser.RootNode;
         DataRecord MesCurrentScript = script.PeekOutput();
 
-        string MesNodeName = MesCurrentNode.L();
-        string MesNodeNamespace = MesCurrentNode.p();    
+        string MesNodeName = MesCurrentNode.GetName();
+        string MesNodeNamespace = MesCurrentNode.GetNamespaceUri();    
         
         // The Atom namespace is registered on every call, so it is available even for RSS feeds.
         MesCurrentScript.ResetAttr("atom", "http://www.w3.org/2005/Atom/");
@@ -601,9 +601,9 @@ namespace App.Messaging
           } else if (StringHelper.k(MesNodeName, "emessage") && StringHelper.k(MesNodeNamespace, "http://www.melmetro.com/ns?MirorelOps/v2/")){
             errorMessage = MesCurrentNode.n.ToString();
             return;
-          }else if ( MesCurrentNode.fx() != null && MesCurrentNode.fx().L().Equals(this.containerName) ){
+          }else if ( MesCurrentNode.fx() != null && MesCurrentNode.fx().GetName().Equals(this.containerName) ){
             DataRecord MesTmpData = script.PeekMeta();
-            if (MesCurrentNode.x().Equals("info")){
+            if (MesCurrentNode.GetFullName().Equals("info")){
                ParseInfo(MesTmpData, MesCurrentNode);
                return;
             } 
@@ -632,10 +632,10 @@ namespace App.Messaging
               ElementNode MesCurrChildNode = (ElementNode) (MesChildNodes.Get(MesCurrChildNodeInd));
               // Only input, output and attr children describe the operation, and any other child
               // of info is ignored.
-              if( MesCurrChildNode.L().Equals("input") || MesCurrChildNode.L().Equals("output") || MesCurrChildNode.L().Equals("attr")){
+              if( MesCurrChildNode.GetName().Equals("input") || MesCurrChildNode.GetName().Equals("output") || MesCurrChildNode.GetName().Equals("attr")){
                 PropertyMap qry = new PropertyMap();
       
-                string MesPrefix = "info:"+MesCurrChildNode.L();
+                string MesPrefix = "info:"+MesCurrChildNode.GetName();
 
                 AddMetaValue("name", MesCurrChildNode.ilr, "", qry, MesPrefix);
                 AddMetaValue("description", MesCurrChildNode.ilr, "", qry, MesPrefix);
@@ -692,7 +692,7 @@ namespace App.Messaging
         // Only entity replacements named EVDEFEN are kept, under the name of the current root
         // node.
         if( MesName.Equals("EVDEFEN") ){
-          evdefenValues.L(this.parser.RootNode.L(), MesReplacementText);
+          evdefenValues.L(this.parser.RootNode.GetName(), MesReplacementText);
         }
       }
 

@@ -288,7 +288,7 @@ namespace App.Messaging
                 block.info.SetMethods(st);
             }
 
-            if (block.scriptNode == null || block.scriptNode.fx() == null || block.scriptNode.fx().x().Equals(KeywordMatcher.Qualify(block.ToText(), "connector")) || block.Operation.Equals("*") || block.sourcePath.Equals(block.Operation))
+            if (block.scriptNode == null || block.scriptNode.fx() == null || block.scriptNode.fx().GetFullName().Equals(KeywordMatcher.Qualify(block.ToText(), "connector")) || block.Operation.Equals("*") || block.sourcePath.Equals(block.Operation))
             {
                 if (context.responseState.Accept != null && context.responseState.Accept.Equals("info"))
                 {

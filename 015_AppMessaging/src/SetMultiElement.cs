@@ -20,7 +20,7 @@ namespace App.Messaging
 			element = e;
 			name = SetMultiDescriptor.GetNodeName(e);
 			string g = null; //item
-			string i = element.fL();
+			string i = element.GetText();
 			string l = null;
 			int n = 0;
 			IReadable o = element.ilr.Iterator();

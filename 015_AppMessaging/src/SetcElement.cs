@@ -43,7 +43,7 @@ namespace App.Messaging
 			if ((literalValue == null) && (element != null))
 			{
 				//parse the header
-				i = element.fL();
+				i = element.GetText();
 			}
 			else if (literalValue != null)
 			{

@@ -234,7 +234,7 @@ namespace App.Messaging
 
 		public string L()
 		{
-			return Current().L();
+			return Current().GetName();
 		}
 
 		public string GetNodeName()
@@ -244,7 +244,7 @@ namespace App.Messaging
 
 		public string v()
 		{
-			return Current().i();
+			return Current().GetPrefix();
 		}
 
 		public string GetPrefix()
@@ -254,7 +254,7 @@ namespace App.Messaging
 
 		public string GetNamespaceUri()
 		{
-			return Current().p();
+			return Current().GetNamespaceUri();
 		}
 
 		public string GetNodeType()
@@ -265,7 +265,7 @@ namespace App.Messaging
 		/// <summary>The text inside the current element.</summary>
 		public string xx()
 		{
-			return Current().fL();
+			return Current().GetText();
 		}
 
 		public string GetText()
@@ -291,7 +291,7 @@ namespace App.Messaging
 
 		public string jb(int index)
 		{
-			return Current().NE(index).L();
+			return Current().NE(index).GetName();
 		}
 
 		public string GetChildName(int index)
@@ -301,7 +301,7 @@ namespace App.Messaging
 
 		public string jU(int index)
 		{
-			return Current().NE(index).fL();
+			return Current().NE(index).GetText();
 		}
 
 		public string GetChildType(int index)
@@ -311,12 +311,12 @@ namespace App.Messaging
 
 		public string GetChildNamespace(int index)
 		{
-			return Current().NE(index).p();
+			return Current().NE(index).GetNamespaceUri();
 		}
 
 		public string GetChildPrefix(int index)
 		{
-			return Current().NE(index).i();
+			return Current().NE(index).GetPrefix();
 		}
 
 		public int GetNamespaceCount()

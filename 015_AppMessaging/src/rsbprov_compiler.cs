@@ -8,12 +8,12 @@ namespace App.Messaging
         public static IScriptBuilder CreateOperation(ElementNode e)
         {
             IScriptBuilder q = null;
-            string l = e.L();
+            string l = e.GetName();
             if (e.ilx != null)
             {
                 return null;
             }
-            if (KeywordMatcher.HasKnownPrefix(e.x()))
+            if (KeywordMatcher.HasKnownPrefix(e.GetFullName()))
             {
                 if (InfoCommand.Descriptor.Matches(l))
                 {
@@ -198,7 +198,7 @@ namespace App.Messaging
             }
             else
             {
-                throw new ScriptException("mirorel:parse", "Could not recognize the keyword '" + e.x() + "'. Please verify the keyword name.", e);
+                throw new ScriptException("mirorel:parse", "Could not recognize the keyword '" + e.GetFullName() + "'. Please verify the keyword name.", e);
             }
             return q;
         }
@@ -226,9 +226,9 @@ namespace App.Messaging
         public string GetNodeName(ElementNode e)
         {
             string i = "mirorel";
-            if (e != null && !StringUtil.IsNullOrEmpty(e.i()))
+            if (e != null && !StringUtil.IsNullOrEmpty(e.GetPrefix()))
             {
-                i = e.i();
+                i = e.GetPrefix();
             }
             string l = null;
             if ("mirorel".Equals(i))
@@ -245,7 +245,7 @@ namespace App.Messaging
             }
             if (StringUtil.IsNullOrEmpty(l))
             {
-                l = i + ":" + (e == null ? this.name : e.L());
+                l = i + ":" + (e == null ? this.name : e.GetName());
             }
             return l;
         }
