@@ -48,12 +48,12 @@ namespace Tests
 			compiler.ParseScript(null, "Members.rsd", ScriptRegistry.ForDefaultShop().GetFile("MEMBERS.RSD"), null, null);
 			string repeatPath = null;
 			// The parsed script sits in the compiler's root block; its set elements are its children.
-			for (int i = 0; i < compiler.rootNode.fi(); i++)
+			for (int i = 0; i < compiler.rootNode.GetChildCount(); i++)
 			{
-				ElementNode block = compiler.rootNode.NE(i);
-				for (int j = 0; j < block.fi(); j++)
+				ElementNode block = compiler.rootNode.GetChildAt(i);
+				for (int j = 0; j < block.GetChildCount(); j++)
 				{
-					ElementNode node = block.NE(j);
+					ElementNode node = block.GetChildAt(j);
 					if (node.ilx is SetElement && AttributeValue(node, "attr") == "repeatelementxpath")
 						repeatPath = AttributeValue(node, "value");
 				}

@@ -35,12 +35,12 @@ namespace App.Messaging
 			element = node;
 			tagName = Descriptor.GetNodeName (node);
 			sourcePath = element.ily.ino;
-			OperationFactory.CreateOperation (element.fx ());
+			OperationFactory.CreateOperation (element.GetParent ());
 			
 			// The tag must sit directly inside a script element, because only script output can be
 			// cached.
-			if (!ScriptBlock.ScriptTerms.Matches (element.fx ().GetName ())) {
-				throw new ScriptException (tagName, "Only results of a script can be cached, " + tagName + " cannot be a child of " + element.fx ().GetFullName () + ".", element);
+			if (!ScriptBlock.ScriptTerms.Matches (element.GetParent ().GetName ())) {
+				throw new ScriptException (tagName, "Only results of a script can be cached, " + tagName + " cannot be a child of " + element.GetParent ().GetFullName () + ".", element);
 			}
 			
 			int count = 0;

@@ -366,7 +366,7 @@ namespace App.Messaging
 		}
 		public void SetContext(ElementNode node)
 		{
-			contextNode.v(node);
+			contextNode.AppendChild(node);
 		}
 		protected internal void WriteFormattedOutput(RequestContext context)
 		{

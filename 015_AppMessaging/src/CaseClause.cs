@@ -15,11 +15,11 @@ namespace App.Messaging
 			node = element;
 			this.keywordName = CaseDescriptor.GetNodeName(element);
 			matchMode = 0;
-			OperationFactory.CreateOperation(node.fx());
+			OperationFactory.CreateOperation(node.GetParent());
 			// A case must sit directly inside a select element; otherwise construction fails.
-			if (!SelectKeyWordElement.SelectDescriptor.Matches(node.fx().GetName()))
+			if (!SelectKeyWordElement.SelectDescriptor.Matches(node.GetParent().GetName()))
 			{
-				throw new ScriptException(ToText(), ToText() + " cannot be within " + node.fx().GetFullName() + ".", node);
+				throw new ScriptException(ToText(), ToText() + " cannot be within " + node.GetParent().GetFullName() + ".", node);
 			}
 			IReadable attributes = node.ilr.Iterator();
 			while (attributes.HasValue())

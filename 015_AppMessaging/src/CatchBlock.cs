@@ -9,8 +9,8 @@ namespace App.Messaging
 			this.node = node;
 			this.tagName = CatchBlock.Definition.GetNodeName(node);
 			this.caught = false;
-			OperationFactory.CreateOperation(this.node.fx());
-			if (CallOperation.CallDescriptor.Matches(this.node.fx().GetName()) || TryStatement.Descriptor.Matches(this.node.fx().GetName()) || RenderKeyword.Definition.Matches(this.node.fx().GetName()) || ScriptBlock.ScriptTerms.Matches(this.node.fx().GetName()))
+			OperationFactory.CreateOperation(this.node.GetParent());
+			if (CallOperation.CallDescriptor.Matches(this.node.GetParent().GetName()) || TryStatement.Descriptor.Matches(this.node.GetParent().GetName()) || RenderKeyword.Definition.Matches(this.node.GetParent().GetName()) || ScriptBlock.ScriptTerms.Matches(this.node.GetParent().GetName()))
 			{
 				int num = 0;
 				this.codeFormat = new FormatString("*", this.node);
@@ -32,7 +32,7 @@ namespace App.Messaging
 				}
 				return;
 			}
-			throw new ScriptException(this.ToText(), this.ToText() + " is not allowed as a child of " + this.node.fx().GetFullName() + ".", this.node);
+			throw new ScriptException(this.ToText(), this.ToText() + " is not allowed as a child of " + this.node.GetParent().GetFullName() + ".", this.node);
 		}
 
 		public bool HasCaughtException()

@@ -246,7 +246,7 @@ namespace App.Messaging {
 			}
 			if (node.MatchesName("X509Data"))
 			{
-				ElementNode certificateNode = node.Ni("X509Certificate");
+				ElementNode certificateNode = node.FindChild("X509Certificate");
 				if (certificateNode != null) {
 					StoreEntry entry = new StoreEntry();
 					entry.Certificate = ParseCertificate(StringUtilities.L(certificateNode.GetText()));
@@ -261,8 +261,8 @@ namespace App.Messaging {
 					rsaParameters = new RSAParameters();
 					// Missing child elements leave their RSA fields null. Unknown children are
 					// ignored.
-					for (int index = 0; index < node.fi(); index++) {
-						ElementNode child = node.NE(index);
+					for (int index = 0; index < node.GetChildCount(); index++) {
+						ElementNode child = node.GetChildAt(index);
 						if (child.MatchesName("Modulus")) {
 							rsaParameters.Modulus = StringUtilities.L(child.GetText());
 						}
@@ -287,8 +287,8 @@ namespace App.Messaging {
 				}
 				if (node.MatchesName("DSAKeyValue")) {
 					DsaParameters dsaParameters = new DsaParameters();
-					for (int index = 0; index < node.fi(); index++) {
-						ElementNode child = node.NE(index);
+					for (int index = 0; index < node.GetChildCount(); index++) {
+						ElementNode child = node.GetChildAt(index);
 						if (child.MatchesName("P")) {
 							dsaParameters.w = StringUtilities.L(child.GetText());
 						}
@@ -309,8 +309,8 @@ namespace App.Messaging {
 					return ;
 				}
 				else {
-					for (int index = 0; index < node.fi(); index++) {
-						CollectXmlEntries(node.NE(index), password, certificates, keys);
+					for (int index = 0; index < node.GetChildCount(); index++) {
+						CollectXmlEntries(node.GetChildAt(index), password, certificates, keys);
 					}
 				}
 			}

@@ -8,11 +8,11 @@ namespace App.Messaging
 		{
 			this.node = node;
 			this.tagName = DefaultElement.Definition.GetNodeName(node);
-			OperationFactory.CreateOperation(this.node.fx());
-			bool flag = !SelectKeyWordElement.SelectDescriptor.Matches(this.node.fx().GetName());
+			OperationFactory.CreateOperation(this.node.GetParent());
+			bool flag = !SelectKeyWordElement.SelectDescriptor.Matches(this.node.GetParent().GetName());
 			if (flag)
 			{
-				throw new ScriptException(this.ToText(), this.ToText() + " cannot be a child of " + this.node.fx().GetFullName() + ".", this.node);
+				throw new ScriptException(this.ToText(), this.ToText() + " cannot be a child of " + this.node.GetParent().GetFullName() + ".", this.node);
 			}
 		}
 

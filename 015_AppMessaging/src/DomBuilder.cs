@@ -43,9 +43,9 @@ namespace App.Messaging
 				writer.Write(string.IsNullOrEmpty(prefix) ? attribute.r() : prefix + ":" + attribute.r());
 				writer.Write(attribute.g() ?? "");
 			}
-			writer.Write(node.fi());
-			for (int index = 0; index < node.fi(); index++)
-				WriteNode(writer, node.NE(index));
+			writer.Write(node.GetChildCount());
+			for (int index = 0; index < node.GetChildCount(); index++)
+				WriteNode(writer, node.GetChildAt(index));
 		}
 	}
 }

@@ -193,27 +193,17 @@ namespace App.Messaging
 
 		// ---- parent and children ----
 
-		public ElementNode fx()
+		public ElementNode GetParent()
 		{
 			return parent;
 		}
 
-		public ElementNode GetRoot()
-		{
-			return parent;
-		}
-
-		public void F(ElementNode parentNode)
+		public void SetParent(ElementNode parentNode)
 		{
 			parent = parentNode;
 		}
 
-		public int fi()
-		{
-			return childCount;
-		}
-
-		public int B()
+		public int GetChildCount()
 		{
 			return childCount;
 		}
@@ -236,7 +226,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>The child at a zero-based position, null past the last child.</summary>
-		public ElementNode NE(int position)
+		public ElementNode GetChildAt(int position)
 		{
 			ElementNode child = firstChild;
 			while (position-- > 0 && child != null)
@@ -245,7 +235,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>The first child whose name matches.</summary>
-		public ElementNode Ni(string childName)
+		public ElementNode FindChild(string childName)
 		{
 			for (ElementNode child = firstChild; child != null; child = child.next)
 			{
@@ -256,7 +246,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>Appends a child and makes this element its parent.</summary>
-		public void v(ElementNode child)
+		public void AppendChild(ElementNode child)
 		{
 			child.parent = this;
 			childCount++;

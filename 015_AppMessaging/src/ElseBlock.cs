@@ -22,8 +22,8 @@ namespace App.Messaging
 			node = element;
 			tagName = ElseDefinition.GetNodeName(element);
 			// Makes sure the parent's operation exists before its type is checked below.
-			OperationFactory.CreateOperation(node.fx());
-			if (!(node.fx().ilx is ConditionalNode) && !(node.fx().ilx is MatchElement) && !(node.fx().ilx is CallOperation) && !(node.fx().ilx is PageOperation))
+			OperationFactory.CreateOperation(node.GetParent());
+			if (!(node.GetParent().ilx is ConditionalNode) && !(node.GetParent().ilx is MatchElement) && !(node.GetParent().ilx is CallOperation) && !(node.GetParent().ilx is PageOperation))
 			{
 				throw new ScriptException(ToText(), ToText() + " can not be used here.", node);
 			}

@@ -51,7 +51,7 @@ namespace App.Messaging
 			node.n.RCa(text);
 			count = ReadCount(reader);
 			for (int index = 0; index < count; index++)
-				node.v(ReadNode(reader, parser, node));
+				node.AppendChild(ReadNode(reader, parser, node));
 			return node;
 		}
 

@@ -9,10 +9,10 @@ namespace App.Messaging
 		{
 			node = e;
 			keywordName = FinallyDefinition.GetNodeName(e);
-			OperationFactory.CreateOperation(node.fx());
-			if ((!(CallOperation.CallDescriptor.Matches(node.fx().GetName()))) && (!(TryStatement.Descriptor.Matches(node.fx().GetName()))) && (!(RenderKeyword.Definition.Matches(node.fx().GetName()))) && (!(ScriptBlock.ScriptTerms.Matches(node.fx().GetName()))))
+			OperationFactory.CreateOperation(node.GetParent());
+			if ((!(CallOperation.CallDescriptor.Matches(node.GetParent().GetName()))) && (!(TryStatement.Descriptor.Matches(node.GetParent().GetName()))) && (!(RenderKeyword.Definition.Matches(node.GetParent().GetName()))) && (!(ScriptBlock.ScriptTerms.Matches(node.GetParent().GetName()))))
 			{
-				throw new ScriptException(ToText(), ToText() + " is not allowed as a child of " + node.fx().GetFullName() + ".", node);
+				throw new ScriptException(ToText(), ToText() + " is not allowed as a child of " + node.GetParent().GetFullName() + ".", node);
 			}
 		}
 

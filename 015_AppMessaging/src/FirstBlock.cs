@@ -8,8 +8,8 @@ namespace App.Messaging
 		{
 			node = e;
 			keywordName = FirstDefinition.GetNodeName(e);
-			OperationFactory.CreateOperation(node.fx());
-			if ((!(node.fx().ilx is CallOperation)) && (!(node.fx().ilx is ItemEnumerator)))
+			OperationFactory.CreateOperation(node.GetParent());
+			if ((!(node.GetParent().ilx is CallOperation)) && (!(node.GetParent().ilx is ItemEnumerator)))
 			{
 				throw new ScriptException(ToText(), ToText() + " can only be within " + KeywordMatcher.Qualify(ToText(), "call") + " or " + KeywordMatcher.Qualify(ToText(), "enum") + ".", node);
 			}

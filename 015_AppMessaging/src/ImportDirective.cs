@@ -13,7 +13,7 @@ namespace App.Messaging
             context = node;
             name = ImportDescriptor.GetNodeName(node);
             baseDirectory = context.ily.inp;
-            OperationFactory.CreateOperation(node.fx());
+            OperationFactory.CreateOperation(node.GetParent());
             // Each attribute must be lib, prefix or ns; any other name stops construction with a
             // ScriptException. A repeated attribute overwrites the earlier value.
             for (IReadable attributes = context.ilr.Iterator(); attributes.HasValue();)

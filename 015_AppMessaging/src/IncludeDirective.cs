@@ -56,7 +56,7 @@ namespace App.Messaging
                 IRowSource source = LoadSource(null, fileName.ToString(), true);
                 if (source != null)
                 {
-                    node.fx().ilx = source.GetRows();
+                    node.GetParent().ilx = source.GetRows();
                 }
             }
         }
@@ -211,8 +211,8 @@ namespace App.Messaging
                         {
                             // Links the parsed tree and the directive's element in both
                             // directions.
-                            node.v(compiler.rootNode);
-                            compiler.rootNode.F(node);
+                            node.AppendChild(compiler.rootNode);
+                            compiler.rootNode.SetParent(node);
                         }
 
                     }

@@ -23,7 +23,7 @@ namespace App.Messaging
             string restrictUser = "";
             string restrictRole = "";
             KeyValueMap<string, string> others = new KeyValueMap<string, string>();
-            OperationFactory.CreateOperation(this.element.GetRoot());
+            OperationFactory.CreateOperation(this.element.GetParent());
             IReadable attributes = this.element.Attributes.Enumerate();
             while (attributes.HasValue())
             {

@@ -550,12 +550,12 @@ namespace App.Messaging
         public ElementNode GetNodeAt( int index )
         {
             CheckNodeIndex( index );
-            return currentNode.NE( index );
+            return currentNode.GetChildAt( index );
         }
 
         internal void CheckNodeIndex( int index )
         {
-            if ( index < 0 || index >= currentNode.B() )
+            if ( index < 0 || index >= currentNode.GetChildCount() )
                 throw new MailException( ErrInvalidIndex, "Invalid ElementIndex." );
         }
 
@@ -570,7 +570,7 @@ namespace App.Messaging
         {
             if ( currentNode == null )
                 return 0;
-            return currentNode.B();
+            return currentNode.GetChildCount();
         }
 
         public NamespaceEntry GetNamespaceAt( int index )
@@ -798,16 +798,16 @@ namespace App.Messaging
 
         public string GetParentNodeValue()
         {
-            if ( currentNode == null || currentNode.fx() == null )
+            if ( currentNode == null || currentNode.GetParent() == null )
                 return "";
-            return currentNode.fx().GetFullName();
+            return currentNode.GetParent().GetFullName();
         }
 
         public int GetNodeChildCount()
         {
             if ( currentNode == null )
                 return 0;
-            return currentNode.fi();
+            return currentNode.GetChildCount();
         }
 
         public string GetNodeInfo()
@@ -1247,10 +1247,10 @@ namespace App.Messaging
                     RootNode.ilt = RootNode.ils;
                 else
                     RootNode.ilt = tagStart;
-                if ( RootNode.fx() != null )
+                if ( RootNode.GetParent() != null )
                 {
-                    RootNode.fx().v( RootNode );
-                    this.RootNode = RootNode.fx();
+                    RootNode.GetParent().AppendChild( RootNode );
+                    this.RootNode = RootNode.GetParent();
                 }
             }
             if ( checkBalance )

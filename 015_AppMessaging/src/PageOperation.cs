@@ -50,8 +50,8 @@ namespace App.Messaging {
 				this.Mode = 1;
 			}
 			else {
-				OperationFactory.CreateOperation(element.fx());
-				if (!((element.fx().ilx is ScriptBlock))) {
+				OperationFactory.CreateOperation(element.GetParent());
+				if (!((element.GetParent().ilx is ScriptBlock))) {
 					throw new ScriptException(this.ToText(), this.ToText() + " can only appear at the top of the script.", element);
 				}
 			}

@@ -601,7 +601,7 @@ namespace App.Messaging
           } else if (StringHelper.k(MesNodeName, "emessage") && StringHelper.k(MesNodeNamespace, "http://www.melmetro.com/ns?MirorelOps/v2/")){
             errorMessage = MesCurrentNode.n.ToString();
             return;
-          }else if ( MesCurrentNode.fx() != null && MesCurrentNode.fx().GetName().Equals(this.containerName) ){
+          }else if ( MesCurrentNode.GetParent() != null && MesCurrentNode.GetParent().GetName().Equals(this.containerName) ){
             DataRecord MesTmpData = script.PeekMeta();
             if (MesCurrentNode.GetFullName().Equals("info")){
                ParseInfo(MesTmpData, MesCurrentNode);
@@ -1262,7 +1262,7 @@ internal sealed class ProfileStore
 
                   // Child positions are 1-based, and the selection is reset to the root after each
                   // child so the next indexed select starts from the root.
-                  for (int index = 1; index <= parser.RootNode.fi(); index++)
+                  for (int index = 1; index <= parser.RootNode.GetChildCount(); index++)
                   {
                       parser.SelectOrThrow("/MelmeTroGlobalProfile/[" + index + "]");
                       string name = parser.GetNodeValue();

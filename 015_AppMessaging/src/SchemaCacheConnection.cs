@@ -949,11 +949,11 @@ namespace App.Messaging {
 			// Only set elements directly inside script blocks are captured, as "set:<attr>"; an
 			// empty value is kept, a missing one is not.
 			if (compiler.rootNode != null) {
-				for (int i = 0; i < compiler.rootNode.fi(); i++) {
-					ElementNode blockNode = compiler.rootNode.NE(i);
+				for (int i = 0; i < compiler.rootNode.GetChildCount(); i++) {
+					ElementNode blockNode = compiler.rootNode.GetChildAt(i);
 					if (blockNode != null && blockNode.ilx is ScriptBlock) {
-						for (int j = 0; j < blockNode.fi(); j++) {
-							ElementNode childNode = blockNode.NE(j);
+						for (int j = 0; j < blockNode.GetChildCount(); j++) {
+							ElementNode childNode = blockNode.GetChildAt(j);
 							if (childNode != null && childNode.ilx is SetElement) {
 								String attributeName = null;
 								String attributeValue = null;

@@ -41,11 +41,11 @@ namespace App.Messaging
             this.tagName = ScriptTerms.GetNodeName(node);
             this.sourcePath = scriptNode.ily.ino;
 
-            if (scriptNode.fx() != null)
+            if (scriptNode.GetParent() != null)
             {
-                OperationFactory.CreateOperation(scriptNode.fx());
+                OperationFactory.CreateOperation(scriptNode.GetParent());
 
-                if (!(scriptNode.fx().ilx is ScriptBlock))
+                if (!(scriptNode.GetParent().ilx is ScriptBlock))
                 {
                     throw new ScriptException(this.ToText(), this.ToText() + " can not be used here.", scriptNode);
                 }
@@ -288,7 +288,7 @@ namespace App.Messaging
                 block.info.SetMethods(st);
             }
 
-            if (block.scriptNode == null || block.scriptNode.fx() == null || block.scriptNode.fx().GetFullName().Equals(KeywordMatcher.Qualify(block.ToText(), "connector")) || block.Operation.Equals("*") || block.sourcePath.Equals(block.Operation))
+            if (block.scriptNode == null || block.scriptNode.GetParent() == null || block.scriptNode.GetParent().GetFullName().Equals(KeywordMatcher.Qualify(block.ToText(), "connector")) || block.Operation.Equals("*") || block.sourcePath.Equals(block.Operation))
             {
                 if (context.responseState.Accept != null && context.responseState.Accept.Equals("info"))
                 {
@@ -551,9 +551,9 @@ namespace App.Messaging
 
         private void AppendIncludes(TextBuilder list, string type)
         {
-            if (scriptNode.fx() != null)
+            if (scriptNode.GetParent() != null)
             {
-                ElementNode parentNode = scriptNode.fx();
+                ElementNode parentNode = scriptNode.GetParent();
 
                 if (parentNode.ilx != null && parentNode.ilx is ScriptBlock)
                 {

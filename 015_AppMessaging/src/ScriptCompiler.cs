@@ -260,7 +260,7 @@ namespace App.Messaging
 							   , parser.LineNumber);
 				l.n.RCa(e);
 				OperationFactory.CreateOperation(l);
-				i.v(l);
+				i.AppendChild(l);
 				printParent = i;
 				currentPrint = (PrintStatement)l.ilx;
 			}
@@ -354,7 +354,7 @@ namespace App.Messaging
 							   , parser.LineNumber);
 				l.n.RCa("<!" + e + ">");
 				OperationFactory.CreateOperation(l);
-				i.v(l);
+				i.AppendChild(l);
 			}
 			catch (MirorelException n)
 			{
@@ -390,7 +390,7 @@ namespace App.Messaging
 							   , parser.LineNumber);
 				l.n.RCa("<?" + e + "?>");
 				OperationFactory.CreateOperation(l);
-				i.v(l);
+				i.AppendChild(l);
 			}
 			catch (MirorelException n)
 			{

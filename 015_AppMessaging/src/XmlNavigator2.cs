@@ -281,7 +281,7 @@ namespace App.Messaging
 
 		public int A()
 		{
-			return Current().fi();
+			return Current().GetChildCount();
 		}
 
 		public int GetChildCount()
@@ -291,7 +291,7 @@ namespace App.Messaging
 
 		public string jb(int index)
 		{
-			return Current().NE(index).GetName();
+			return Current().GetChildAt(index).GetName();
 		}
 
 		public string GetChildName(int index)
@@ -301,7 +301,7 @@ namespace App.Messaging
 
 		public string jU(int index)
 		{
-			return Current().NE(index).GetText();
+			return Current().GetChildAt(index).GetText();
 		}
 
 		public string GetChildType(int index)
@@ -311,12 +311,12 @@ namespace App.Messaging
 
 		public string GetChildNamespace(int index)
 		{
-			return Current().NE(index).GetNamespaceUri();
+			return Current().GetChildAt(index).GetNamespaceUri();
 		}
 
 		public string GetChildPrefix(int index)
 		{
-			return Current().NE(index).GetPrefix();
+			return Current().GetChildAt(index).GetPrefix();
 		}
 
 		public int GetNamespaceCount()

@@ -191,9 +191,9 @@ namespace App.Messaging
                     throw new ScriptException("mirorel:parse", "Could not recognize the keyword '" + l + "'. Please verify the keyword name.", e);
                 }
                 e.ilx = q;
-                if (e.fx() != null && e.fx().ilx is IExpressionWriter)
+                if (e.GetParent() != null && e.GetParent().ilx is IExpressionWriter)
                 {
-                    ((IExpressionWriter)e.fx().ilx).WriteExpression(e);
+                    ((IExpressionWriter)e.GetParent().ilx).WriteExpression(e);
                 }
             }
             else
@@ -339,8 +339,8 @@ namespace App.Messaging
         {
             this.node = e;
             this.text = Keyword.GetNodeName(e);
-            OperationFactory.CreateOperation(this.node.fx());
-            if (!(this.node.fx().ilx is CallOperation) && !(this.node.fx().ilx is ItemEnumerator))
+            OperationFactory.CreateOperation(this.node.GetParent());
+            if (!(this.node.GetParent().ilx is CallOperation) && !(this.node.GetParent().ilx is ItemEnumerator))
             {
                 throw new ScriptException(this.ToText(), this.ToText() + " can only be within " + KeywordMatcher.Qualify(this.ToText(), "call") + " or " + KeywordMatcher.Qualify(this.ToText(), "enum") + ".", this.node);
             }
