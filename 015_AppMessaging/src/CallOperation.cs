@@ -608,7 +608,7 @@ namespace App.Messaging
 			{
 				if (contextNode != null)
 				{
-					IReadable children = contextNode.fw().Iterator();
+					IReadable children = contextNode.GetChildren().Iterator();
 					while (children.HasValue())
 					{
 						IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
@@ -1086,28 +1086,28 @@ namespace App.Messaging
 		{
 			if (node.ilx is CatchBlock)
 			{
-				contextNode.NN(node);
+				contextNode.RemoveChild(node);
 				processErrorHandlers.Append(node.ilx);
 			}
 			else
 			{
 				if (node.ilx is ElseBlock)
 				{
-					contextNode.NN(node);
+					contextNode.RemoveChild(node);
 					elseNode = (ElseBlock)node.ilx;
 				}
 				else
 				{
 					if (node.ilx is FirstBlock)
 					{
-						contextNode.NN(node);
+						contextNode.RemoveChild(node);
 						firstNode = (FirstBlock)node.ilx;
 					}
 					else
 					{
 						if (node.ilx is LastOperation)
 						{
-							contextNode.NN(node);
+							contextNode.RemoveChild(node);
 							lastNode = (LastOperation)node.ilx;
 						}
 						else
@@ -1124,7 +1124,7 @@ namespace App.Messaging
 								{
 									throw new ScriptException(KeywordMatcher.Qualify(ToText(), "script"), KeywordMatcher.Qualify(ToText(), "finally") + " can not be repeated within a " + KeywordMatcher.Qualify(ToText(), "script") + " section.", contextNode);
 								}
-								contextNode.NN(node);
+								contextNode.RemoveChild(node);
 							}
 						}
 					}
@@ -1279,7 +1279,7 @@ namespace App.Messaging
 			}
 			writer.Write("MIRORELCallKeyWord.Exec(");
 			writer.WriteConstructorCall("MIRORELCallKeyWord", new object[] { ToText(), opParam, inputParam, outputParam, metaParam, returnValue, formatParam, feedName, pageParam, ignorePrefix, userParam, authTokenParam, httpMethodParam, passwordParam, separatorParam, httpHeadersParam, authTypeParam, pageSizeParam, "getWorkingDirectory()", "getFileBeingParsed()", proxyHostParam, proxyPortParam, proxyUserParam, proxyPasswordParam, proxyAuthTypeParam, proxySslTypeParam, debug, sslProtocolsParam });
-			ObjectList3 children = contextNode.fw();
+			ObjectList3 children = contextNode.GetChildren();
 			// When there are no bodies, the five delegate slots (first, children, last, else,
 			// error) are filled with nulls. Otherwise each slot gets either a generated method or
 			// an explicit null, in that fixed order, to match the generated constructor's

@@ -90,7 +90,7 @@ namespace App.Messaging
 		{
 			context.NotifyObserver();
 			context.SetStatusCode(node.V);
-			IReadable children = node.fw().Iterator();
+			IReadable children = node.GetChildren().Iterator();
 			while (children.HasValue())
 			{
 				IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
@@ -169,7 +169,7 @@ namespace App.Messaging
 			writer.Comment(ToText()).NewLine();
 			writer.Write("if (");
 			writer.WriteConstructorCall("MIRORELCaseKeyWord", new object[] { ToText(), matchMode, valueParam }).WriteFormat(".matches({0}, {1})) ", new string[] {valueExpression, writer.CurrentContextVariable()}).Write("{").NewLine().IndentIn();
-			IReadable children = node.fw().Iterator();
+			IReadable children = node.GetChildren().Iterator();
 			while (children.HasValue())
 			{
 				IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;

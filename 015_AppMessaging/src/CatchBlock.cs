@@ -53,7 +53,7 @@ namespace App.Messaging
 				{
 					try
 					{
-						IReadable reader = this.node.fw().Iterator();
+						IReadable reader = this.node.GetChildren().Iterator();
 						while (reader.HasValue())
 						{
 							IScriptBuilder builder = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ilx;
@@ -186,7 +186,7 @@ namespace App.Messaging
 			}).Write("{").NewLine().IndentIn();
 			builder.Write(builder.ResolveVariable("caughtEx")).Write(" = true").EndStatement();
 			builder.Write("try {").NewLine().IndentIn();
-			IReadable reader = this.node.fw().Iterator();
+			IReadable reader = this.node.GetChildren().Iterator();
 			while (reader.HasValue())
 			{
 				IScriptBuilder child = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ilx;

@@ -126,7 +126,7 @@ namespace App.Messaging
 			i.SetStatusCode(sourceNode.V);
 			if (EvaluateCondition(i))
 			{
-				IReadable l = sourceNode.fw().Iterator();
+				IReadable l = sourceNode.GetChildren().Iterator();
 				while (l.HasValue())
 				{
 					IScriptBuilder n = (IScriptBuilder)((ElementNode)l.GetValueObject()).ilx;
@@ -317,7 +317,7 @@ namespace App.Messaging
 		{
 			if (i.ilx is ElseBlock)
 			{
-				sourceNode.NN(i);
+				sourceNode.RemoveChild(i);
 				elseNode = (ElseBlock)i.ilx;
 			}
 			return;
@@ -374,7 +374,7 @@ namespace App.Messaging
 				i.CommentFormatted(sourceNode).NewLine();
 			}
 			EmitHeader(i);
-			IReadable l = sourceNode.fw().Iterator();
+			IReadable l = sourceNode.GetChildren().Iterator();
 			while (l.HasValue())
 			{
 				IScriptBuilder n = (IScriptBuilder)((ElementNode)l.GetValueObject()).ilx;

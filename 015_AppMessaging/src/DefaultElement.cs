@@ -20,7 +20,7 @@ namespace App.Messaging
 		{
 			context.NotifyObserver();
 			context.SetStatusCode(this.node.V);
-			IReadable reader = this.node.fw().Iterator();
+			IReadable reader = this.node.GetChildren().Iterator();
 			while (reader.HasValue())
 			{
 				IScriptBuilder builder = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ilx;
@@ -53,7 +53,7 @@ namespace App.Messaging
 		private void WriteDefault(DefaultCodeBuilder builder)
 		{
 			builder.Comment(this.ToText()).NewLine();
-			IReadable reader = this.node.fw().Iterator();
+			IReadable reader = this.node.GetChildren().Iterator();
 			while (reader.HasValue())
 			{
 				IScriptBuilder child = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ilx;

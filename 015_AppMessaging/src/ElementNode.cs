@@ -209,7 +209,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>The children in order. The list is rebuilt after every change.</summary>
-		public ObjectList3 fw()
+		public ObjectList3 GetChildren()
 		{
 			if (childCache == null)
 			{
@@ -218,11 +218,6 @@ namespace App.Messaging
 					childCache.Add(child);
 			}
 			return childCache;
-		}
-
-		public ObjectList3 GetChildren()
-		{
-			return fw();
 		}
 
 		/// <summary>The child at a zero-based position, null past the last child.</summary>
@@ -267,7 +262,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>Unlinks a child. An element with another parent is left alone.</summary>
-		public void NN(ElementNode child)
+		public void RemoveChild(ElementNode child)
 		{
 			if (child.parent != this)
 				return;
@@ -285,11 +280,6 @@ namespace App.Messaging
 			child.previous = null;
 			child.next = null;
 			childCache = null;
-		}
-
-		public void RemoveChild(ElementNode child)
-		{
-			NN(child);
 		}
 
 		// ---- paths ----

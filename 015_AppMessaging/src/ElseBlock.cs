@@ -38,7 +38,7 @@ namespace App.Messaging
 			context.NotifyObserver();
 			// Children are run in document order; child elements without an operation are skipped.
 			context.SetStatusCode(this.node.V);
-			IReadable children = node.fw().Iterator();
+			IReadable children = node.GetChildren().Iterator();
 			while (children.HasValue())
 			{
 				IScriptBuilder child = (IScriptBuilder)(((ElementNode)(children.GetValueObject())).ilx);
@@ -67,7 +67,7 @@ namespace App.Messaging
 		private void WriteBlock(DefaultCodeBuilder builder)
 		{
 			builder.Comment(this.ToText()).NewLine();
-			IReadable children = node.fw().Iterator();
+			IReadable children = node.GetChildren().Iterator();
 			while (children.HasValue())
 			{
 				IScriptBuilder child = (IScriptBuilder)(((ElementNode)(children.GetValueObject())).ilx);

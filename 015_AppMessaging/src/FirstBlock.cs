@@ -23,7 +23,7 @@ namespace App.Messaging
 		{
 			e.NotifyObserver();
 			e.SetStatusCode(node.V);
-			IReadable i = node.fw().Iterator();
+			IReadable i = node.GetChildren().Iterator();
 			while (i.HasValue())
 			{
 				IScriptBuilder g = (IScriptBuilder)((ElementNode)i.GetValueObject()).ilx;
@@ -52,7 +52,7 @@ namespace App.Messaging
 		private void AppendChildren(DefaultCodeBuilder e)
 		{
 			e.Comment(ToText()).NewLine();
-			IReadable i = node.fw().Iterator();
+			IReadable i = node.GetChildren().Iterator();
 			while (i.HasValue())
 			{
 				IScriptBuilder g = (IScriptBuilder)((ElementNode)i.GetValueObject()).ilx;

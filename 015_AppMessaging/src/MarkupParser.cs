@@ -563,7 +563,7 @@ namespace App.Messaging
         {
             if ( currentNode == null )
                 return new ObjectList3();
-            return currentNode.fw();
+            return currentNode.GetChildren();
         }
 
         public int GetNodeCount()

@@ -45,7 +45,7 @@ namespace App.Messaging {
 			
 			this.elseBlock = null;
 			
-			ObjectList3 children = node.fw();
+			ObjectList3 children = node.GetChildren();
 			if ((children != null) && ((children.Size() > 0))) {
 				this.Mode = 1;
 			}
@@ -106,7 +106,7 @@ namespace App.Messaging {
 		public void Append(RequestContext context) {
 			if (this.Mode == 1) {
 				if (this.IsAuthorized(context)) {
-					IReadable children = node.fw().Iterator();
+					IReadable children = node.GetChildren().Iterator();
 					while (children.HasValue()) {
 						IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
 						if (child != null) {
@@ -390,7 +390,7 @@ namespace App.Messaging {
 		/// <param name="element">The element to attach.</param>
 		public void WriteExpression(ElementNode element) {
 			if (element.ilx is ElseBlock) {
-				this.node.NN(element);
+				this.node.RemoveChild(element);
 				this.elseBlock = (ElseBlock)element.ilx;
 			}
 		}
@@ -498,7 +498,7 @@ namespace App.Messaging {
 			builder.WriteConstructorCall("MIRORELRestrictKeyWord", new object[] { this.ToText(), this.Mode, this.users, this.roles, this.authTokens, this.AllowRemote, this.authScheme, "getFileBeingParsed()" }).Write(".isAuthorized(");
 			builder.WriteCurrentVariable().Write(")) {").NewLine().IndentIn();
 			
-			IReadable children = node.fw().Iterator();
+			IReadable children = node.GetChildren().Iterator();
 			while (children.HasValue()) {
 				IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
 				if (child != null) {

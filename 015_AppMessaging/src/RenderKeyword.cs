@@ -278,7 +278,7 @@ namespace App.Messaging
 			{
 				return;
 			}
-			IReadable me= this.node.fw().Iterator();
+			IReadable me= this.node.GetChildren().Iterator();
 
 			while (me.HasValue())
 			{
@@ -341,7 +341,7 @@ namespace App.Messaging
 			mcompiler.Write("MIRORELPushKeyWord.Exec(");
 			mcompiler.WriteConstructorCall("MIRORELPushKeyWord",new object[]{this.ToText(),this.item,this.title,this.description,this.meta,this.encoding});
 
-			ObjectList3 mch= this.node.fw();
+			ObjectList3 mch= this.node.GetChildren();
 
 			if (mch.Size()>0)
 			{
@@ -770,7 +770,7 @@ namespace App.Messaging
 		{
 			if (mnode.ilx is CatchBlock)
 			{
-				this.node.NN(mnode);
+				this.node.RemoveChild(mnode);
 				this.catches.Append(mnode.ilx);
 
 				return;
@@ -784,7 +784,7 @@ namespace App.Messaging
 				else {
 					throw new ScriptException(KeywordMatcher.Qualify(this.ToText(),"script"),KeywordMatcher.Qualify(this.ToText(),"finally")+" can not be repeated within a "+KeywordMatcher.Qualify(this.ToText(),"script")+" section.",this.node);
 				}
-				this.node.NN(mnode);
+				this.node.RemoveChild(mnode);
 			}
 			else {
 				this.errorMessage= "Only "+KeywordMatcher.Qualify(this.ToText(),"catch")+" or "+KeywordMatcher.Qualify(this.ToText(),"finally")+" may be used within "+this.ToText()+".";

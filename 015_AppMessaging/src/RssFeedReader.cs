@@ -418,7 +418,7 @@ namespace App.Messaging
 
     public void ProcessChildren(DataRecord MesAddVar, ElementNode item){
 
-      ObjectList3 MesChildNodes = item.fw();
+      ObjectList3 MesChildNodes = item.GetChildren();
         for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.Size()); MesCurrChildNodeInd++) {
 
             ElementNode MesCurrChildNode = (ElementNode) (MesChildNodes.Get(MesCurrChildNodeInd));
@@ -525,7 +525,7 @@ namespace App.Messaging
 
           
 
-          ObjectList3 MesChildNodes = MesCurrentNode.fw();
+          ObjectList3 MesChildNodes = MesCurrentNode.GetChildren();
           if (((MesChildNodes.Size()) > 0) && isEntryPropertiesElement) {
             for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.Size()); MesCurrChildNodeInd++) {
 
@@ -571,7 +571,7 @@ namespace App.Messaging
           // The count goes up before the script runs, so an item whose script fails still counts
           // toward maxItems.
           itemCount++;
-          ObjectList3 MesChildNodes = MesCurrentNode.fw();
+          ObjectList3 MesChildNodes = MesCurrentNode.GetChildren();
           for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.Size()); MesCurrChildNodeInd++) {
            ElementNode MesCurrChildNode = (ElementNode) (MesChildNodes.Get(MesCurrChildNodeInd));
            ParseNode("", MesCurrentScript, MesCurrChildNode);
@@ -625,7 +625,7 @@ namespace App.Messaging
             mesMesTmpData.SetAttr("info:operation@" + attName, attValue);
         }
 
-        ObjectList3 MesChildNodes = mesitem.fw();
+        ObjectList3 MesChildNodes = mesitem.GetChildren();
 
         for (int MesCurrChildNodeInd = 0; MesCurrChildNodeInd < (MesChildNodes.Size()); MesCurrChildNodeInd++) {
 

@@ -423,7 +423,7 @@ namespace App.Messaging
 
                     block.AppendIncludes(script2, block.Language);
 
-                    ObjectList3 elements = block.scriptNode.fw();
+                    ObjectList3 elements = block.scriptNode.GetChildren();
 
                     if (block.scriptText == null || block.scriptText.Equals(""))
                     {
@@ -493,7 +493,7 @@ namespace App.Messaging
             {
                 return;
             }
-            IReadable children = this.scriptNode.fw().Iterator();
+            IReadable children = this.scriptNode.GetChildren().Iterator();
 
             while (children.HasValue())
             {
@@ -575,7 +575,7 @@ namespace App.Messaging
                 return null;
             }
 
-            ObjectList3 elements = scriptNode.fw();
+            ObjectList3 elements = scriptNode.GetChildren();
 
             if (this.cache == null && elements.Size() == 1 && ((ElementNode)elements.Get(0)).ilx is ScriptBlock)
             {
@@ -589,7 +589,7 @@ namespace App.Messaging
         {
             if (scriptNode != null)
             {
-                ObjectList3 elements = scriptNode.fw();
+                ObjectList3 elements = scriptNode.GetChildren();
 
                 if (this.info == null && elements.Size() == 1 && ((ElementNode)elements.Get(0)).ilx is ScriptBlock)
                 {
@@ -631,7 +631,7 @@ namespace App.Messaging
         {
             if (node.ilx is CatchBlock)
             {
-                this.scriptNode.NN(node);
+                this.scriptNode.RemoveChild(node);
 
                 this.catchBlocks.Append(node.ilx);
                 return;
@@ -653,7 +653,7 @@ namespace App.Messaging
                     throw new ScriptException(this.ToText(), KeywordMatcher.Qualify(this.ToText(), "info") + " can not be repeated within a " + this.ToText() + " section.", this.scriptNode);
                 }
 
-                this.scriptNode.NN(node);
+                this.scriptNode.RemoveChild(node);
                 return;
             }
             if (node.ilx is ScriptBlock)
@@ -675,14 +675,14 @@ namespace App.Messaging
                     throw new ScriptException(this.ToText(), KeywordMatcher.Qualify(this.ToText(), "cache") + " can not be repeated within a " + this.ToText() + " section.", this.scriptNode);
                 }
 
-                this.scriptNode.NN(node);
+                this.scriptNode.RemoveChild(node);
                 return;
             }
             if (node.ilx is PageOperation)
             {
                 AddDirective((PageOperation)node.ilx);
 
-                this.scriptNode.NN(node);
+                this.scriptNode.RemoveChild(node);
                 return;
             }
             if (node.ilx is FinallyBlock)
@@ -696,7 +696,7 @@ namespace App.Messaging
                     throw new ScriptException(this.ToText(), KeywordMatcher.Qualify(this.ToText(), "finally") + " can not be repeated within a " + this.ToText() + " section.", this.scriptNode);
                 }
 
-                this.scriptNode.NN(node);
+                this.scriptNode.RemoveChild(node);
                 return;
             }
             if (node.ilx is IncludeDirective)
@@ -725,7 +725,7 @@ namespace App.Messaging
 
         private ScriptBlock GetSingleChild()
         {
-            ObjectList3 elements = scriptNode.fw();
+            ObjectList3 elements = scriptNode.GetChildren();
 
             if (this.info == null && elements.Size() == 1 && ((ElementNode)elements.Get(0)).ilx is ScriptBlock)
             {
@@ -800,7 +800,7 @@ namespace App.Messaging
 
             string name = writer.DeclareVariable("MIRORELRootKeyWord", new object[] { ToText(), this.methods, this.Language, this.scriptText, this.Operation });
 
-            if (scriptNode.fw().Size() > 0 || this.catchBlocks.Size() > 0 || this.finallyBlock != null)
+            if (scriptNode.GetChildren().Size() > 0 || this.catchBlocks.Size() > 0 || this.finallyBlock != null)
             {
                 writer.Truncate(1).Write("/*@*/) {/*@*/").NewLine().IndentIn();
 
@@ -966,7 +966,7 @@ namespace App.Messaging
                 return;
             }
 
-            ObjectList3 elements = scriptNode.fw();
+            ObjectList3 elements = scriptNode.GetChildren();
 
             if (elements.Size() > 0)
             {
@@ -1056,7 +1056,7 @@ namespace App.Messaging
                 writer.Write(writer.CurrentContextVariable()).Write(".Execute(\"" + MirorelHelpers.GetFileName(this.sourcePath) + "\", delegate(MIRORELContext ").Write(writer.NextContextVariable()).Write(") {").NewLine().IndentIn();
             }
 
-            IReadable children = scriptNode.fw().Iterator();
+            IReadable children = scriptNode.GetChildren().Iterator();
 
             while (children.HasValue())
             {
@@ -1093,7 +1093,7 @@ namespace App.Messaging
                 writer.Write("public void callback(MIRORELContext ").Write(writer.NextContextVariable()).Write(") throws Exception {").NewLine().IndentIn();
             }
 
-            IReadable children = this.scriptNode.fw().Iterator();
+            IReadable children = this.scriptNode.GetChildren().Iterator();
 
             while (children.HasValue())
             {

@@ -74,7 +74,7 @@ namespace App.Messaging
 
 				if (wm != null)
 				{
-					IReadable i = element.fw().Iterator();
+					IReadable i = element.GetChildren().Iterator();
 					while (i.HasValue())
 					{
 						ElementNode k = (ElementNode)i.GetValueObject();
@@ -142,7 +142,7 @@ namespace App.Messaging
 		{
 			if (e.ilx is DefaultElement)
 			{
-				element.NN(e);
+				element.RemoveChild(e);
 				defaultElement = (DefaultElement)e.ilx;
 			}
 		}
@@ -208,7 +208,7 @@ namespace App.Messaging
 
 			//now add the switch addtional code 
 			e.WriteFormat("if ({0} != null) ", new string[] { mch }).Write("{").NewLine().IndentIn();
-			IReadable i = element.fw().Iterator();
+			IReadable i = element.GetChildren().Iterator();
 			while (i.HasValue())
 			{
 				ElementNode u = (ElementNode)i.GetValueObject();

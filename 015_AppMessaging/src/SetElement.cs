@@ -209,7 +209,7 @@ namespace App.Messaging
 					l = e.GetOutputStream();
 					e.SetOutputStream(n);
 
-					IReadable o = element.fw().Iterator();
+					IReadable o = element.GetChildren().Iterator();
 					while (o.HasValue())
 					{
 						IScriptBuilder r = (IScriptBuilder)((ElementNode)o.GetValueObject()).ilx;
@@ -280,7 +280,7 @@ namespace App.Messaging
 
 				//override the output stream first
 				e.WriteCurrentVariable().Write(".setTemplateStream(memStream)").EndStatement();
-				IReadable o = element.fw().Iterator();
+				IReadable o = element.GetChildren().Iterator();
 				while (o.HasValue())
 				{
 					IScriptBuilder r = (IScriptBuilder)((ElementNode)o.GetValueObject()).ilx;

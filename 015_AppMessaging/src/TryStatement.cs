@@ -24,14 +24,14 @@ namespace App.Messaging
 		{
 			if (child.ilx is CatchBlock)
 			{
-				node.NN(child);
+				node.RemoveChild(child);
 				catchBlocks.Add(child.ilx);
 			}
 			else if (child.ilx is FinallyBlock)
 			{
 				if (finallyBlock != null)
 					throw new ScriptException(ToText(), KeywordMatcher.Qualify(ToText(), "finally") + " can not be repeated within a " + ToText() + " section.", node);
-				node.NN(child);
+				node.RemoveChild(child);
 				finallyBlock = (FinallyBlock)child.ilx;
 			}
 		}
@@ -42,7 +42,7 @@ namespace App.Messaging
 			context.SetStatusCode(node.V);
 			try
 			{
-				IReadable children = node.fw().Iterator();
+				IReadable children = node.GetChildren().Iterator();
 				while (children.HasValue())
 				{
 					IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
@@ -88,7 +88,7 @@ namespace App.Messaging
 			}
 			builder.CommentFormatted(node).NewLine();
 			builder.Write("try {").NewLine().IndentIn();
-			IReadable children = node.fw().Iterator();
+			IReadable children = node.GetChildren().Iterator();
 			while (children.HasValue())
 			{
 				IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;

@@ -354,7 +354,7 @@ namespace App.Messaging
         {
             e.NotifyObserver();
             e.SetStatusCode(this.node.V);
-            IReadable children = this.node.fw().Iterator();
+            IReadable children = this.node.GetChildren().Iterator();
             while (children.HasValue())
             {
                 IScriptBuilder a = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
@@ -383,7 +383,7 @@ namespace App.Messaging
         private void EmitCode(DefaultCodeBuilder e)
         {
             e.Comment(this.ToText()).NewLine();
-            IReadable children = this.node.fw().Iterator();
+            IReadable children = this.node.GetChildren().Iterator();
             while (children.HasValue())
             {
                 IScriptBuilder m = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
