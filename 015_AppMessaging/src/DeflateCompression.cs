@@ -46,7 +46,7 @@ decoder = new GzipReader((ByteStream)input);
 }
 else if(Format == Zlib) {
 decoder = new ZlibReader((ByteStream)input, false);
-((ZlibReader)decoder).L(true);
+((ZlibReader)decoder).SetHeaderRead(true);
 }
 else if(Format == Raw) {
 decoder = new DecoderStream((ByteStream)input);
@@ -72,7 +72,7 @@ catch(System.IO.IOException) { }
 }
 else if(decoder is ZlibReader) {
 try {
-((ZlibReader)decoder).A();
+((ZlibReader)decoder).ReadHeader();
 }
 catch(System.IO.IOException) { }
 }

@@ -14,10 +14,10 @@ namespace App.Messaging
         {
             if (readHeader)
             {
-                A();
+                ReadHeader();
             }
         }
-        public void A()
+        public void ReadHeader()
         {
             int first = baseStream.ReadByte();
             // first byte of header: compression method and window size
@@ -53,7 +53,7 @@ namespace App.Messaging
             totalRead += 2;
             headerRead = true;
         }
-        public void L(bool value)
+        public void SetHeaderRead(bool value)
         {
             headerRead = value;
         }
@@ -61,7 +61,7 @@ namespace App.Messaging
         {
             if (!headerRead)
             {
-                A();
+                ReadHeader();
             }
             int read = base.Read(buffer, offset, count);
             if (read > 0)
