@@ -2,7 +2,7 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// The growable byte buffer (ByteBuffer) under the names its callers use. The three-argument
-	/// appends (Append, Write, j) take an offset and a count.
+	/// appends (Append and Write) take an offset and a count.
 	/// </summary>
 	internal sealed class ByteBuffer5 : ByteBuffer
 	{
@@ -72,11 +72,6 @@ namespace App.Messaging
 		{
 			AppendRange(data, offset, offset + count);
 			return this;
-		}
-
-		public ByteBuffer5 j(byte[] data, int offset, int count)
-		{
-			return Append(data, offset, count);
 		}
 
 		public void Write(byte[] data, int offset, int count)

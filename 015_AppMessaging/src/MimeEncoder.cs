@@ -201,14 +201,14 @@ namespace App.Messaging
                 encoder.s(Vt(StringHelper.r(text, position, end), charset));
                 encoder.p();
                 byte[] chunk = encoder.d();
-                encoded.j(prefix, 0, prefix.Length);
-                encoded.j(chunk, 0, chunk.Length);
-                encoded.j(suffix, 0, suffix.Length);
+                encoded.Append(prefix, 0, prefix.Length);
+                encoded.Append(chunk, 0, chunk.Length);
+                encoded.Append(suffix, 0, suffix.Length);
                 // Each encoded word except the last ends with ByteConstants.R, so later words
                 // begin on new lines.
                 if (end < text.Length)
                 {
-                    encoded.j(ByteConstants.R, 0, ByteConstants.R.Length);
+                    encoded.Append(ByteConstants.R, 0, ByteConstants.R.Length);
                 }
 
                 lineLength = AppendFolded(buffer, encoded.B(), lineLength, maxLength);

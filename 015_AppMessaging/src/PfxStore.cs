@@ -32,7 +32,7 @@ namespace App.Messaging
 					FileContentStream reader = new FileContentStream(file);
 					while ((read = reader.RUY(chunk)) > 0)
 					{
-						buffer.j(chunk, 0, read);
+						buffer.Append(chunk, 0, read);
 					}
 					reader.YI();
 				}

@@ -2402,7 +2402,7 @@ namespace App.Messaging
 			{
 				if (lineComplete)
 				{
-					headerBuffer.j(data, 0, data.Length);
+					headerBuffer.Append(data, 0, data.Length);
 					int end = headerBuffer.F();
 					if (headerBuffer.DO(end - 1) == '\r')
 					{

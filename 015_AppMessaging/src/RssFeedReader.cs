@@ -1255,7 +1255,7 @@ internal sealed class ProfileStore
                   byte[] chunk = new byte[4096];
                   int count = 0;
                   while ((count = (reader.RUY(chunk))) > 0){
-                    buffer.j(chunk, 0, count);
+                    buffer.Append(chunk, 0, count);
                   }
                   parser.FeedChars(StringUtilities.TZ(buffer.B()));
                   parser.SelectOrThrow("/MelmeTroGlobalProfile/");
