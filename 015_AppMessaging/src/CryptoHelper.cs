@@ -214,7 +214,7 @@ namespace App.Messaging
 			{
 				DsaAlgorithm ag = (DsaAlgorithm)CreateAsymmetricAlgorithm("DSA");
 				ag.zS((DsaParameters)e);
-				return ag.E(i, l);
+				return ag.SignHash(i, l);
 			}
 			throw new CipherException("Cannot use \"" + e + "\" algorithm for data signing.");
 		}
@@ -251,7 +251,7 @@ namespace App.Messaging
 				}
 				DsaAlgorithm al = (DsaAlgorithm)CreateAsymmetricAlgorithm("DSA");
 				al.zS((DsaParameters)e);
-				return al.H(l, n, i);
+				return al.VerifyHash(l, n, i);
 			}
 			catch (CipherException)
 			{

@@ -103,7 +103,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Signs the digest; the hash name is not used.
 		/// </summary>
-		public byte[] E(byte[] hash, string hashName)
+		public byte[] SignHash(byte[] hash, string hashName)
 		{
 			return SignHash(hash);
 		}
@@ -111,7 +111,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Verifies the signature of the digest; the hash name is not used.
 		/// </summary>
-		public bool H(byte[] hash, string hashName, byte[] signature)
+		public bool VerifyHash(byte[] hash, string hashName, byte[] signature)
 		{
 			return VerifyHash(hash, signature);
 		}

@@ -58,7 +58,7 @@ namespace App.Messaging
 
 		public byte[] SignHash(byte[] hash, string hashName)
 		{
-			byte[] signature = dsa.E(hash, hashName);
+			byte[] signature = dsa.SignHash(hash, hashName);
 			return signatureFormat == 1 ? EncodeDer(signature) : signature;
 		}
 
@@ -72,7 +72,7 @@ namespace App.Messaging
 					return false;
 				}
 			}
-			return dsa.H(hash, hashName, signature);
+			return dsa.VerifyHash(hash, hashName, signature);
 		}
 
 		private static byte[] EncodeDer(byte[] signature)
