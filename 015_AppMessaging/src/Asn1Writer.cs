@@ -2113,19 +2113,4 @@ internal sealed class Asn1Writer
 	{
 		WriteObjectIdWithTag(oid, tag);
 	}
-
-	internal Asn1Writer r(int tlv)
-	{
-		return ReadChildAt(tlv);
-	}
-
-	internal bool Q()
-	{
-		return HasMoreData();
-	}
-
-	internal static bool oY(byte[] content)
-	{
-		return IsWellFormed(content);
-	}
 }

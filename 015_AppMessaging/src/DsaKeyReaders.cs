@@ -68,7 +68,7 @@ namespace App.Messaging
 
                 // A further element means the INTEGER just read was y and x follows it. Otherwise
                 // the INTEGER is taken as x.
-                if (parser.Q())
+                if (parser.HasMoreData())
 				{
                     this.PublicValue = new BigNumber2(1, value);
                     value = parser.ReadContentBytes();

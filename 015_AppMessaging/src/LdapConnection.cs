@@ -1673,7 +1673,7 @@ if (attribute == null)
 {
 return;
 }
-Asn1Writer values = attribute.r(1);
+Asn1Writer values = attribute.ReadChildAt(1);
 byte[] first = AuthenticatorSettings.f;
 try
 {
@@ -2368,12 +2368,12 @@ while(true)
 {
 try
 {
-control = list.r(i);
+control = list.ReadChildAt(i);
 oid = control.ReadBytesAt(0);
 int position = 1;
 try
 {
-value = control.r(position);
+value = control.ReadChildAt(position);
 }
 catch (CodedException)
 {
@@ -2384,7 +2384,7 @@ if ((value != null) && (value.A() == 1))
 {
 try
 {
-value = control.r(position = position + 1);
+value = control.ReadChildAt(position = position + 1);
 }
 catch (CodedException)
 {
@@ -2549,7 +2549,7 @@ this.friendlySid = value;
  this.receiveBuffer.c(data);
  try
  {
- while (this.receiveBuffer.Q())
+ while (this.receiveBuffer.HasMoreData())
  {
  if (!this.GetLastResponse())
  {
@@ -2568,7 +2568,7 @@ this.friendlySid = value;
  return;
  }
  }
- op = response.r(1);
+ op = response.ReadChildAt(1);
  int tag = op.A();
  ByteBuffer2 trace = new ByteBuffer2();
  switch (tag)
@@ -2664,7 +2664,7 @@ break;
  try
  {
  // Any referral list in the result is read. A result without one is ignored.
- this.ReadReferences(SearchResultDoneTag, op.r(3), id);
+ this.ReadReferences(SearchResultDoneTag, op.ReadChildAt(3), id);
  }
  catch (System.Exception)
  {
@@ -2690,7 +2690,7 @@ break;
  case 100:
  this.matchedDn = this.DecodeValue(op.ReadBytesAt(0));
  this.AppendField(null, this.matchedDn, trace);
- entry = op.r(1);
+ entry = op.ReadChildAt(1);
  this.ReadAttributes(entry);
  if (this.currentAction == ActionListGroups)
  {
@@ -2790,7 +2790,7 @@ break;
  case 111:
  try
  {
- this.ReadResponseControls(response.r(2));
+ this.ReadResponseControls(response.ReadChildAt(2));
  }
  catch (CodedException)
  {
@@ -2802,7 +2802,7 @@ break;
  this.pageCookie = AuthenticatorSettings.f;
  try
  {
- this.ReadResponseControls(response.r(2));
+ this.ReadResponseControls(response.ReadChildAt(2));
  }
  catch (CodedException)
  {

@@ -715,13 +715,13 @@ namespace App.Messaging {
 				}
 				if (encrypted) {
 					Asn1Writer root = new Asn1Writer(data);
-					data = root.r(0).ReadBytesAt(1);
-					string schemeOid = root.r(0).r(0).ReadOidString();
-					string kdfOid = root.r(0).r(0).r(1).r(0).ReadOidString();
-					Asn1Writer kdfParameters = root.r(0).r(0).r(1).r(0).r(1);
+					data = root.ReadChildAt(0).ReadBytesAt(1);
+					string schemeOid = root.ReadChildAt(0).ReadChildAt(0).ReadOidString();
+					string kdfOid = root.ReadChildAt(0).ReadChildAt(0).ReadChildAt(1).ReadChildAt(0).ReadOidString();
+					Asn1Writer kdfParameters = root.ReadChildAt(0).ReadChildAt(0).ReadChildAt(1).ReadChildAt(0).ReadChildAt(1);
 					byte[] salt = kdfParameters.ReadContentBytes();
 					int iterations = kdfParameters.ReadInteger();
-					Asn1Writer cipherParameters = root.r(0).r(0).r(1).r(1);
+					Asn1Writer cipherParameters = root.ReadChildAt(0).ReadChildAt(0).ReadChildAt(1).ReadChildAt(1);
 					string cipherOid = cipherParameters.ReadOidString();
 					byte[] iv = cipherParameters.ReadContentBytes();
 					if (!kdfOid.Equals("1.2.840.113549.1.5.12") || !schemeOid.Equals("1.2.840.113549.1.5.13")) {
@@ -735,20 +735,20 @@ namespace App.Messaging {
 				}
 				Asn1Writer keyInfo = new Asn1Writer(data);
 				keyInfo.TruncateToElement();
-				if (keyInfo.r(1).ReadOidString().Equals("1.2.840.113549.1.1.1")) {
+				if (keyInfo.ReadChildAt(1).ReadOidString().Equals("1.2.840.113549.1.1.1")) {
 					key = new RsaPrivateKeyReader(data, password);
 				}
-				else if (keyInfo.r(1).ReadOidString().Equals("1.2.840.10040.4.1")) {
+				else if (keyInfo.ReadChildAt(1).ReadOidString().Equals("1.2.840.10040.4.1")) {
 					key = new DsaPrivateKeyReader(data, password);
 				}
-				else if (keyInfo.r(1).ReadOidString().Equals("1.2.840.10045.2.1")) {
+				else if (keyInfo.ReadChildAt(1).ReadOidString().Equals("1.2.840.10045.2.1")) {
 					key = new EcPkcs8KeyReader(data, password);
 				}
-				else if (keyInfo.r(1).ReadOidString().Equals("1.3.101.112") || keyInfo.r(1).ReadOidString().Equals("1.3.101.113")) {
+				else if (keyInfo.ReadChildAt(1).ReadOidString().Equals("1.3.101.112") || keyInfo.ReadChildAt(1).ReadOidString().Equals("1.3.101.113")) {
 					key = new EdDsaPkcs8KeyReader(data, password);
 				}
 				else {
-					string message = "Cannot open certificate store: unknown algorithm OID: " + keyInfo.r(1).ReadOidString();
+					string message = "Cannot open certificate store: unknown algorithm OID: " + keyInfo.ReadChildAt(1).ReadOidString();
 					throw new CodedException(271, message);
 				}
 			}
@@ -765,17 +765,17 @@ namespace App.Messaging {
 			try {
 				Asn1Writer keyInfo = new Asn1Writer(data);
 				keyInfo.TruncateToElement();
-				if (keyInfo.r(0).ReadOidString().Equals("1.2.840.113549.1.1.1")) {
+				if (keyInfo.ReadChildAt(0).ReadOidString().Equals("1.2.840.113549.1.1.1")) {
 					key = new RsaPublicKeyReader(data, password);
 				}
-				else if (keyInfo.r(0).ReadOidString().Equals("1.2.840.10040.4.1")) {
+				else if (keyInfo.ReadChildAt(0).ReadOidString().Equals("1.2.840.10040.4.1")) {
 					key = new DsaPkcs8KeyReader(data, password);
 				}
-				else if (keyInfo.r(0).ReadOidString().Equals("1.2.840.10045.2.1")) {
+				else if (keyInfo.ReadChildAt(0).ReadOidString().Equals("1.2.840.10045.2.1")) {
 					key = new EcPublicKeyReader(data, password);
 				}
 				else {
-					string message = "Cannot open certificate store: unknown algorithm OID: " + keyInfo.r(0).ReadOidString();
+					string message = "Cannot open certificate store: unknown algorithm OID: " + keyInfo.ReadChildAt(0).ReadOidString();
 					throw new CodedException(271, message);
 				}
 			}

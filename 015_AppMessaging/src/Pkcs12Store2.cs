@@ -203,14 +203,14 @@ private byte[] DecryptWithPasswordFallback(byte[] data, string algorithmOid, Alg
 byte[] result = DecryptContent(data, algorithmOid, parameters);
 if (Passphrase.Equals("") || Passphrase.Equals("\u0000"))
 {
-if (!Asn1Writer.oY(result))
+if (!Asn1Writer.IsWellFormed(result))
 {
 string savedPassphrase = Passphrase;
 try
 {
 Passphrase = Passphrase.Equals("") ? "\u0000" : "";
 byte[] retry = DecryptContent(data, algorithmOid, parameters);
-if (Asn1Writer.oY(retry))
+if (Asn1Writer.IsWellFormed(retry))
 {
 result = retry;
 }
@@ -240,11 +240,11 @@ Pkcs12KeyDerivation derivation;
 if (algorithmOid.Equals("1.2.840.113549.1.5.13"))
 {
 Asn1Writer pbes2 = new Asn1Writer(parameters.RawContent);
-Asn1Writer kdfParameters = pbes2.r(0).r(1);
+Asn1Writer kdfParameters = pbes2.ReadChildAt(0).ReadChildAt(1);
 byte[] salt = kdfParameters.ReadContentBytes();
 int iterations = kdfParameters.ReadInteger();
 string hashName = kdfParameters.ReadChild().ReadOidString();
-Asn1Writer scheme = pbes2.r(1);
+Asn1Writer scheme = pbes2.ReadChildAt(1);
 string cipherName = scheme.ReadOidString();
 byte[] cipherIv = scheme.ReadContentBytes();
 if (hashName.Equals("1.2.840.113549.2.9"))
