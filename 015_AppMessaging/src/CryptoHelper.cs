@@ -213,7 +213,7 @@ namespace App.Messaging
 			if (e is DsaParameters)
 			{
 				DsaAlgorithm ag = (DsaAlgorithm)CreateAsymmetricAlgorithm("DSA");
-				ag.zS((DsaParameters)e);
+				ag.ImportParameters((DsaParameters)e);
 				return ag.SignHash(i, l);
 			}
 			throw new CipherException("Cannot use \"" + e + "\" algorithm for data signing.");
@@ -250,7 +250,7 @@ namespace App.Messaging
 					return ak.VerifyByNameWithOptions(l, n, i, o, z, ae);
 				}
 				DsaAlgorithm al = (DsaAlgorithm)CreateAsymmetricAlgorithm("DSA");
-				al.zS((DsaParameters)e);
+				al.ImportParameters((DsaParameters)e);
 				return al.VerifyHash(l, n, i);
 			}
 			catch (CipherException)

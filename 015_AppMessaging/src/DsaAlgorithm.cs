@@ -85,11 +85,6 @@ namespace App.Messaging
 			currentKeySize = p.d();
 		}
 
-		public void zS(DsaParameters parameters)
-		{
-			ImportParameters(parameters);
-		}
-
 		public byte[] SignData(byte[] data)
 		{
 			return SignHash(CryptoHelper.CreateHashAlgorithm("SHA1").ComputeHash(data));
