@@ -529,7 +529,7 @@ data[i] = encrypted;
 }
 }
 if(count > 0) {
-output.Tb(data, 0, count);
+output.Write(data, 0, count);
 }
 }
 public virtual void WriteInput(byte[] data, int offset, int count) {
@@ -554,7 +554,7 @@ this.codec.MarkFinishing();
 while(!this.codec.IsFlushed()) {
 TransformChunk();
 }
-output.Xa();
+output.Flush();
 }
 public virtual void FlushStream() {
 this.codec.MarkDone();
@@ -565,14 +565,14 @@ throw new CodedException(199, "Unable to deflate all input.");
 }
 int remaining = this.codec.FlushRemaining(buffer, 0, buffer.Length);
 this.EmitBytes(buffer, remaining);
-output.Xa();
+output.Flush();
 }
 public virtual void FlushOutput() {
-output.Xl();
+output.Close();
 }
 protected internal void WriteUInt16(int value) {
-output.Kq((byte)value);
-output.Kq((byte)(value >> 8));
+output.WriteByte((byte)value);
+output.WriteByte((byte)(value >> 8));
 }
 protected internal void WriteInt32(int value) {
 WriteUInt16(value);
@@ -604,7 +604,7 @@ closed = false;
 }
 internal void FinishWrite(bool value) {
 if(output != null) {
-output.KT(value);
+output.SetCloseOnFinish(value);
 }
 }
 internal void SetLevel(int level) {
@@ -645,8 +645,8 @@ WriteHeader();
 }
 this.deflater.FinishStream();
 WriteTrailer();
-output.Xa();
-output.Xl();
+output.Flush();
+output.Close();
 closed = true;
 }
 public override void Flush() {
@@ -654,7 +654,7 @@ if(closed) {
 throw new System.IO.IOException("Output stream was already closed.");
 }
 this.deflater.FlushStream();
-output.Xa();
+output.Flush();
 }
 protected internal void WriteUInt16(int value) {
 this.deflater.WriteUInt16(value);
@@ -850,8 +850,8 @@ this.charset = charset;
 }
 public GzipWriter(ByteStream target) : this(target, "", (IArchiveSink)null) { }
 protected internal override void WriteHeader() {
-output.Tb(GzipMagic, 0, 2);
-output.Kq(8);
+output.Write(GzipMagic, 0, 2);
+output.WriteByte(8);
 int flags = 0;
 if(comment.Length > 0) {
 flags |= 16;
@@ -859,24 +859,24 @@ flags |= 16;
 if(fileName.Length > 0) {
 flags |= 8;
 }
-output.Kq(flags);
+output.WriteByte(flags);
 // A zero time is replaced by the current time when the header is written.
 if(modTime == 0L) {
 SetModifiedTime(FlagConverter.c(System.DateTime.Now.Ticks));
 }
 this.WriteInt32((int)(modTime & 4294967295L));
-output.Kq(0);
+output.WriteByte(0);
 // 255 is written in the OS byte of the header.
-output.Kq(255);
+output.WriteByte(255);
 if(fileName.Length > 0) {
 byte[] nameBytes = StringUtil2.PG(this.charset) ? StringUtil2.kd(fileName) : StringUtil2.GetBytes(fileName, this.charset);
-output.Tb(nameBytes, 0, nameBytes.Length);
-output.Kq(0);
+output.Write(nameBytes, 0, nameBytes.Length);
+output.WriteByte(0);
 }
 if(comment.Length > 0) {
 byte[] commentBytes = StringUtil2.PG(this.charset) ? StringUtil2.kd(comment) : StringUtil2.GetBytes(comment, this.charset);
-output.Tb(commentBytes, 0, commentBytes.Length);
-output.Kq(0);
+output.Write(commentBytes, 0, commentBytes.Length);
+output.WriteByte(0);
 }
 }
 public override void Write2(byte[] data, int offset, int count) {

@@ -9,8 +9,8 @@ namespace App.Messaging
     internal sealed class DeflateOutput : IDeflateOutput
     {
         /// <summary>
-        /// Bytes from Kq sit in the 1000 byte buffer. Every other operation first flushes it
-        /// with Tb(null, 0, 0).
+        /// Bytes from WriteByte sit in the 1000 byte buffer. Every other operation first flushes it
+        /// with Write(null, 0, 0).
         /// </summary>
         internal long savedPosition;
         private ByteStream output;
@@ -25,11 +25,11 @@ namespace App.Messaging
             output = stream;
             this.sink = sink;
         }
-        public void KT(bool value)
+        public void SetCloseOnFinish(bool value)
         {
             this.closeOnFinish = value;
         }
-        public void Tb(byte[] data, int offset, int count)
+        public void Write(byte[] data, int offset, int count)
         {
             // Buffered single bytes are flushed before new data so the output keeps its order.
             if (bufferCount != 0)
@@ -56,25 +56,25 @@ namespace App.Messaging
                 }
             }
         }
-        public void Kq(int value)
+        public void WriteByte(int value)
         {
             if (bufferCount == buffer.Length)
             {
-                Tb(null, 0, 0);
+                Write(null, 0, 0);
             }
             buffer[bufferCount++] = (byte)value;
         }
-        public void Xa()
+        public void Flush()
         {
-            Tb(null, 0, 0);
+            Write(null, 0, 0);
             if (output != null)
             {
                 output.Flush();
             }
         }
-        public void Xl()
+        public void Close()
         {
-            Tb(null, 0, 0);
+            Write(null, 0, 0);
             if (output != null && this.closeOnFinish)
             {
                 output.Close();
@@ -86,7 +86,7 @@ namespace App.Messaging
             // sink's data out of step.
             if (output != null && sink == null)
             {
-                Tb(null, 0, 0);
+                Write(null, 0, 0);
                 markNames.Add(name);
                 markPositions.Add(output.Position);
             }
@@ -97,7 +97,7 @@ namespace App.Messaging
             {
                 return false;
             }
-            Tb(null, 0, 0);
+            Write(null, 0, 0);
             savedPosition = output.Position;
             for (int index = markNames.Size() - 1; index >= 0; index--)
             {
@@ -115,7 +115,7 @@ namespace App.Messaging
             {
                 return;
             }
-            Tb(null, 0, 0);
+            Write(null, 0, 0);
             output.Seek(savedPosition, SeekOrigin.Begin);
         }
         /// <summary>

@@ -2141,15 +2141,15 @@ namespace App.Messaging
 
     internal interface IDeflateOutput
     {
-        void KT(bool finish);
+        void SetCloseOnFinish(bool finish);
 
-        void Tb(byte[] buffer, int offset, int count);
+        void Write(byte[] buffer, int offset, int count);
 
-        void Kq(int value);
+        void WriteByte(int value);
 
-        void Xa();
+        void Flush();
 
-        void Xl();
+        void Close();
 
         void SetComment(string comment);
 

@@ -23,13 +23,13 @@ namespace App.Messaging {
         }
         protected internal override void WriteHeader()
         {
-            output.Tb(ZlibOutputStream.Header, 0, 2);
+            output.Write(ZlibOutputStream.Header, 0, 2);
         }
         protected internal override void WriteTrailer()
         {
             // The trailer holds the checksum of everything passed to Write2.
             byte[] sum = this.checksum.qS();
-            output.Tb(sum, 0, sum.Length);
+            output.Write(sum, 0, sum.Length);
         }
     }
 
