@@ -263,13 +263,13 @@ namespace App.Messaging {
         private bool IsValidTagLength(int length) {
             for (int index = 0; index < validTagLengths.Length; index++) {
                 KeySizes sizes = validTagLengths[index];
-                // Each range is walked from k up to S in steps of b. For example, k = 96, S = 128
-                // and b = 8 accept 96, 104, 112, 120 and 128.
-                for (int size = sizes.k; size <= sizes.S; size += sizes.b) {
+                // Each range is walked from minimum up to maximum in steps of step. For example, minimum = 96, maximum = 128
+                // and step = 8 accept 96, 104, 112, 120 and 128.
+                for (int size = sizes.minimum; size <= sizes.maximum; size += sizes.step) {
                     if (size == length) {
                         return true;
                     }
-                    if (sizes.b == 0) {
+                    if (sizes.step == 0) {
                         break;
                     }
                 }

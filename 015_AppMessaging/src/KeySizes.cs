@@ -2,50 +2,50 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// A range of legal sizes in bits: from the minimum to the maximum in steps of the skip size,
-	/// in the manner of System.Security.Cryptography.KeySizes. The cipher classes read it under
-	/// short names: x()/k the minimum, F()/S the maximum, i()/b the step.
+	/// in the manner of System.Security.Cryptography.KeySizes. The cipher classes read it through
+	/// GetMinSize()/minimum, GetMaxSize()/maximum and GetSkipSize()/step.
 	/// </summary>
 	internal sealed class KeySizes
 	{
-		internal int k;
-		internal int S;
-		internal int b;
+		internal int minimum;
+		internal int maximum;
+		internal int step;
 
 		public KeySizes(int minSize, int maxSize, int skipSize)
 		{
-			k = minSize;
-			S = maxSize;
-			b = skipSize;
+			minimum = minSize;
+			maximum = maxSize;
+			step = skipSize;
 		}
 
 		public int MinSize
 		{
-			get { return k; }
+			get { return minimum; }
 		}
 
 		public int MaxSize
 		{
-			get { return S; }
+			get { return maximum; }
 		}
 
 		public int SkipSize
 		{
-			get { return b; }
+			get { return step; }
 		}
 
-		public int x()
+		public int GetMinSize()
 		{
-			return k;
+			return minimum;
 		}
 
-		public int F()
+		public int GetMaxSize()
 		{
-			return S;
+			return maximum;
 		}
 
-		public int i()
+		public int GetSkipSize()
 		{
-			return b;
+			return step;
 		}
 	}
 }
