@@ -1,9 +1,9 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// Twofish and its block functions, which the Twofish transforms call: c turns a key of 16 to
+	/// Twofish and its block functions, which the Twofish transforms call: ExpandKey turns a key of 16 to
 	/// 32 bytes (padded with zeros to 16, 24 or 32) into the 40 round subkeys and the key-dependent
-	/// S-boxes (four tables of 256 words, MDS column included); d and F encrypt and decrypt a
+	/// S-boxes (four tables of 256 words, MDS column included); EncryptBlock and DecryptBlock encrypt and decrypt a
 	/// 16-byte block in place (four little-endian words). The fixed permutations q0 and q1 are
 	/// built from the 4-bit tables of the Twofish paper.
 	/// </summary>
@@ -133,7 +133,7 @@ namespace App.Messaging
 			return result;
 		}
 
-		internal static void c(byte[] key, uint[] subKeys, uint[] sBoxes)
+		internal static void ExpandKey(byte[] key, uint[] subKeys, uint[] sBoxes)
 		{
 			int length = key.Length <= 16 ? 16 : (key.Length <= 24 ? 24 : 32);
 			byte[] padded = new byte[length];
@@ -195,7 +195,7 @@ namespace App.Messaging
 			return sBoxes[word & 0xFF] ^ sBoxes[256 + ((word >> 8) & 0xFF)] ^ sBoxes[512 + ((word >> 16) & 0xFF)] ^ sBoxes[768 + (word >> 24)];
 		}
 
-		internal static void d(byte[] block, uint[] subKeys, uint[] sBoxes)
+		internal static void EncryptBlock(byte[] block, uint[] subKeys, uint[] sBoxes)
 		{
 			uint r0 = ReadWord(block, 0) ^ subKeys[0];
 			uint r1 = ReadWord(block, 4) ^ subKeys[1];
@@ -222,7 +222,7 @@ namespace App.Messaging
 			WriteWord(r1 ^ subKeys[7], block, 12);
 		}
 
-		internal static void F(byte[] block, uint[] subKeys, uint[] sBoxes)
+		internal static void DecryptBlock(byte[] block, uint[] subKeys, uint[] sBoxes)
 		{
 			uint r2 = ReadWord(block, 0) ^ subKeys[4];
 			uint r3 = ReadWord(block, 4) ^ subKeys[5];

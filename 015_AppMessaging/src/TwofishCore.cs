@@ -9,17 +9,17 @@ namespace App.Messaging
 	{
 		internal static void E(byte[] key, uint[] subKeys, uint[] sBoxes)
 		{
-			TwofishAlgorithm2.c(key, subKeys, sBoxes);
+			TwofishAlgorithm2.ExpandKey(key, subKeys, sBoxes);
 		}
 
 		internal static void A(byte[] block, uint[] subKeys, uint[] sBoxes)
 		{
-			TwofishAlgorithm2.d(block, subKeys, sBoxes);
+			TwofishAlgorithm2.EncryptBlock(block, subKeys, sBoxes);
 		}
 
 		internal static void u(byte[] block, uint[] subKeys, uint[] sBoxes)
 		{
-			TwofishAlgorithm2.F(block, subKeys, sBoxes);
+			TwofishAlgorithm2.DecryptBlock(block, subKeys, sBoxes);
 		}
 	}
 }

@@ -11,7 +11,7 @@ namespace App.Messaging
 
         internal TwofishDecryptor(byte[] keyBytes, byte[] iv, ReportKind mode, ResultState padding) : base(iv, 16, 16, mode, padding)
         {
-            TwofishAlgorithm2.c(keyBytes, subKeys, this.sBoxes);
+            TwofishAlgorithm2.ExpandKey(keyBytes, subKeys, this.sBoxes);
             ReuseAllowed = true;
             MultiBlockAllowed = true;
         }
@@ -21,11 +21,11 @@ namespace App.Messaging
             // Keystream modes need the forward cipher even when decrypting.
             if (Mode == ReportKind.Errors || Mode == ReportKind.Totals)
             {
-                TwofishAlgorithm2.d(WorkBlock, subKeys, this.sBoxes);
+                TwofishAlgorithm2.EncryptBlock(WorkBlock, subKeys, this.sBoxes);
             }
             else
             {
-                TwofishAlgorithm2.F(WorkBlock, subKeys, this.sBoxes);
+                TwofishAlgorithm2.DecryptBlock(WorkBlock, subKeys, this.sBoxes);
             }
         }
     }

@@ -13,14 +13,14 @@ namespace App.Messaging
         internal TwofishEncryptor(byte[] keyBytes, byte[] iv, ReportKind mode, ResultState padding) : base(iv, 16, 16, mode, padding)
         {
             // Fills 40 subkeys and the 1024-entry table once for all blocks.
-            TwofishAlgorithm2.c(keyBytes, subKeys, sBoxes);
+            TwofishAlgorithm2.ExpandKey(keyBytes, subKeys, sBoxes);
             ReuseAllowed = true;
             MultiBlockAllowed = true;
         }
 
         protected override void ProcessKeystream()
         {
-            TwofishAlgorithm2.d(WorkBlock, subKeys, sBoxes);
+            TwofishAlgorithm2.EncryptBlock(WorkBlock, subKeys, sBoxes);
         }
     }
 }

@@ -9,17 +9,17 @@ namespace DataAccess
 	{
 		internal static void BuildKeySchedule(byte[] key, uint[] subKeys, uint[] sBoxes)
 		{
-			App.Messaging.TwofishAlgorithm2.c(key, subKeys, sBoxes);
+			App.Messaging.TwofishAlgorithm2.ExpandKey(key, subKeys, sBoxes);
 		}
 
 		internal static void EncryptBlock(byte[] block, uint[] subKeys, uint[] sBoxes)
 		{
-			App.Messaging.TwofishAlgorithm2.d(block, subKeys, sBoxes);
+			App.Messaging.TwofishAlgorithm2.EncryptBlock(block, subKeys, sBoxes);
 		}
 
 		internal static void DecryptBlock(byte[] block, uint[] subKeys, uint[] sBoxes)
 		{
-			App.Messaging.TwofishAlgorithm2.F(block, subKeys, sBoxes);
+			App.Messaging.TwofishAlgorithm2.DecryptBlock(block, subKeys, sBoxes);
 		}
 	}
 }
