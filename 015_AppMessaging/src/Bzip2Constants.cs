@@ -4,30 +4,30 @@ namespace App.Messaging
 	internal static class Bzip2Constants
 	{
 		/// <summary>The block size unit (a block size digit of 9 gives 900000 bytes).</summary>
-		public const int c = 100000;
+		public const int BaseBlockSize = 100000;
 
 		/// <summary>The largest symbol alphabet: 256 byte values, RUNA, RUNB and the end of block.</summary>
-		public const int T = 258;
+		public const int MaximumAlphaSize = 258;
 
 		/// <summary>The longest Huffman code length.</summary>
-		public const int m = 23;
+		public const int MaximumCodeLength = 23;
 
 		/// <summary>The run-length symbols.</summary>
-		public const int U = 0;
+		public const int RunA = 0;
 
-		public const int F = 1;
+		public const int RunB = 1;
 
 		/// <summary>The number of Huffman tables.</summary>
-		public const int g = 6;
+		public const int GroupCount = 6;
 
 		/// <summary>The number of symbols coded with one selector.</summary>
-		public const int d = 50;
+		public const int GroupSize = 50;
 
 		/// <summary>The largest number of selectors.</summary>
-		public const int Q = 18002;
+		public const int MaximumSelectors = 18002;
 
 		/// <summary>The numbers that select the randomised bytes of an old randomised block.</summary>
-		public static readonly int[] w = new int[]
+		public static readonly int[] RandomNumbers = new int[]
 		{
 			619, 720, 127, 481, 931, 816, 813, 233, 566, 247, 985, 724, 205, 454, 863, 491, 741, 242, 949, 214,
 			733, 859, 335, 708, 621, 574, 73, 654, 730, 472, 419, 436, 278, 496, 867, 210, 399, 680, 480, 51,

@@ -83,17 +83,17 @@ namespace App.Messaging
 
         private char[] sequenceToUnsequence = new char[256];
         private char[] unsequenceToSequence = new char[256];
-        private char[] selectorsMtf = new char[Bzip2Constants.Q];
-        private char[] selectors = new char[Bzip2Constants.Q];
+        private char[] selectorsMtf = new char[Bzip2Constants.MaximumSelectors];
+        private char[] selectors = new char[Bzip2Constants.MaximumSelectors];
         private int[] byteCounts = new int[256];
         private int[] transformVector;
-        private int[][] limit = new int[Bzip2Constants.g][];
+        private int[][] limit = new int[Bzip2Constants.GroupCount][];
 
-        private int[][] bases = new int[Bzip2Constants.g][];
+        private int[][] bases = new int[Bzip2Constants.GroupCount][];
 
-        private int[][] perm = new int[Bzip2Constants.g][];
+        private int[][] perm = new int[Bzip2Constants.GroupCount][];
 
-        private int[] minLengths = new int[Bzip2Constants.g];
+        private int[] minLengths = new int[Bzip2Constants.GroupCount];
 
         /** Whether or not closing this stream also closes the input stream. */
         private bool ownsSource = true;
@@ -129,19 +129,19 @@ namespace App.Messaging
 		 */
         public FileBackedStream(ByteStream2 stream, long size)
         {
-            for (var q = 0; q < Bzip2Constants.g; q++)
+            for (var q = 0; q < Bzip2Constants.GroupCount; q++)
             {
-                limit[q] = new int[Bzip2Constants.T];
+                limit[q] = new int[Bzip2Constants.MaximumAlphaSize];
             }
 
-            for (var q = 0; q < Bzip2Constants.g; q++)
+            for (var q = 0; q < Bzip2Constants.GroupCount; q++)
             {
-                bases[q] = new int[Bzip2Constants.T];
+                bases[q] = new int[Bzip2Constants.MaximumAlphaSize];
             }
 
-            for (var q = 0; q < Bzip2Constants.g; q++)
+            for (var q = 0; q < Bzip2Constants.GroupCount; q++)
             {
-                perm[q] = new int[Bzip2Constants.T];
+                perm[q] = new int[Bzip2Constants.MaximumAlphaSize];
             }
 
             AttachSource(stream);
@@ -183,7 +183,7 @@ namespace App.Messaging
             var mtfOrder = new int[256];
             int i, position, nextSymbol;
 
-            var limitLast = Bzip2Constants.c * this.blockSize100k;
+            var limitLast = Bzip2Constants.BaseBlockSize * this.blockSize100k;
             this.origPointer = this.ReadBitsValue(24);
             this.ReceiveDecodingTables();
             var endOfBlock = this.symbolsInUse + 1;
@@ -203,7 +203,7 @@ namespace App.Messaging
             if (groupPos == 0)
             {
                 groupNo++;
-                groupPos = Bzip2Constants.d;
+                groupPos = Bzip2Constants.GroupSize;
             }
 
             groupPos--;
@@ -244,17 +244,17 @@ namespace App.Messaging
             nextSymbol = this.perm[table][code - this.bases[table][length]];
             while (nextSymbol != endOfBlock)
             {
-                if (nextSymbol == Bzip2Constants.U || nextSymbol == Bzip2Constants.F)
+                if (nextSymbol == Bzip2Constants.RunA || nextSymbol == Bzip2Constants.RunB)
                 {
                     var runLength = -1;
                     var weight = 1;
                     do
                     {
-                        if (nextSymbol == Bzip2Constants.U)
+                        if (nextSymbol == Bzip2Constants.RunA)
                         {
                             runLength += weight;
                         }
-                        else if (nextSymbol == Bzip2Constants.F)
+                        else if (nextSymbol == Bzip2Constants.RunB)
                         {
                             runLength = runLength + weight + weight;
                         }
@@ -264,7 +264,7 @@ namespace App.Messaging
                         if (groupPos == 0)
                         {
                             groupNo++;
-                            groupPos = Bzip2Constants.d;
+                            groupPos = Bzip2Constants.GroupSize;
                         }
 
                         groupPos--;
@@ -292,7 +292,7 @@ namespace App.Messaging
                         }
 
                         nextSymbol = this.perm[runTable][runCode - this.bases[runTable][runLengthBits]];
-                    } while (nextSymbol == Bzip2Constants.U || nextSymbol == Bzip2Constants.F);
+                    } while (nextSymbol == Bzip2Constants.RunA || nextSymbol == Bzip2Constants.RunB);
 
                     runLength++;
 
@@ -331,7 +331,7 @@ namespace App.Messaging
                     if (groupPos == 0)
                     {
                         groupNo++;
-                        groupPos = Bzip2Constants.d;
+                        groupPos = Bzip2Constants.GroupSize;
                     }
 
                     groupPos--;
@@ -419,7 +419,7 @@ namespace App.Messaging
 
                 if (this.randomCountdown == 0)
                 {
-                    this.randomCountdown = Bzip2Constants.w[this.randomIndex] - 1;
+                    this.randomCountdown = Bzip2Constants.RandomNumbers[this.randomIndex] - 1;
                     this.randomIndex++;
                     if (this.randomIndex == 512)
                     {
@@ -482,7 +482,7 @@ namespace App.Messaging
 
                     if (this.randomCountdown == 0)
                     {
-                        this.randomCountdown = Bzip2Constants.w[this.randomIndex] - 1;
+                        this.randomCountdown = Bzip2Constants.RandomNumbers[this.randomIndex] - 1;
                         this.randomIndex++;
                         if (this.randomIndex == 512)
                         {
@@ -582,7 +582,7 @@ namespace App.Messaging
                 return;
             }
 
-            var size = Bzip2Constants.c * newSize;
+            var size = Bzip2Constants.BaseBlockSize * newSize;
             this.blockData = new char[size];
             this.transformVector = new int[size];
         }
@@ -982,7 +982,7 @@ namespace App.Messaging
             }
 
             r = 0;
-            while (r < Bzip2Constants.m)
+            while (r < Bzip2Constants.MaximumCodeLength)
             {
                 baseTable[r] = 0;
                 r++;
@@ -996,14 +996,14 @@ namespace App.Messaging
             }
 
             r = 1;
-            while (r < Bzip2Constants.m)
+            while (r < Bzip2Constants.MaximumCodeLength)
             {
                 baseTable[r] += baseTable[r - 1];
                 r++;
             }
 
             r = 0;
-            while (r < Bzip2Constants.m)
+            while (r < Bzip2Constants.MaximumCodeLength)
             {
                 limitTable[r] = 0;
                 r++;
@@ -1033,10 +1033,10 @@ namespace App.Messaging
 		 */
         private void ReceiveDecodingTables()
         {
-            var lengths = new char[Bzip2Constants.g][];
-            for (var r = 0; r < Bzip2Constants.g; r++)
+            var lengths = new char[Bzip2Constants.GroupCount][];
+            for (var r = 0; r < Bzip2Constants.GroupCount; r++)
             {
-                lengths[r] = new char[Bzip2Constants.T];
+                lengths[r] = new char[Bzip2Constants.MaximumAlphaSize];
             }
 
             var inUse1to16 = new bool[16];
@@ -1096,7 +1096,7 @@ namespace App.Messaging
                 this.selectorsMtf[x] = (char)y;
             }
 
-            var u = new char[Bzip2Constants.g];
+            var u = new char[Bzip2Constants.GroupCount];
 
             char f;
             for (f = (char)0; f < groupCount; f++)

@@ -49,7 +49,7 @@ namespace App.Messaging
 			this.output = output;
 			this.sink = sink;
 			blockSize100k = Math.Max(1, Math.Min(9, blockSize));
-			maxBlock = blockSize100k * Bzip2Constants.c - 19;
+			maxBlock = blockSize100k * Bzip2Constants.BaseBlockSize - 19;
 			block = new byte[maxBlock];
 			outBuffer = new byte[Math.Max(16, bufferSize)];
 			blockCrc.j();
@@ -289,7 +289,7 @@ namespace App.Messaging
 			zeros--;
 			while (true)
 			{
-				symbols[count++] = (zeros & 1) != 0 ? Bzip2Constants.F : Bzip2Constants.U;
+				symbols[count++] = (zeros & 1) != 0 ? Bzip2Constants.RunB : Bzip2Constants.RunA;
 				if (zeros < 2)
 				{
 					return count;
@@ -305,8 +305,8 @@ namespace App.Messaging
 		private void WriteHuffman(int[] symbols, int alphaSize)
 		{
 			int count = symbols.Length;
-			int tables = count < 200 ? 2 : count < 600 ? 3 : count < 1200 ? 4 : count < 2400 ? 5 : Bzip2Constants.g;
-			int selectorCount = (count + Bzip2Constants.d - 1) / Bzip2Constants.d;
+			int tables = count < 200 ? 2 : count < 600 ? 3 : count < 1200 ? 4 : count < 2400 ? 5 : Bzip2Constants.GroupCount;
+			int selectorCount = (count + Bzip2Constants.GroupSize - 1) / Bzip2Constants.GroupSize;
 			int[] frequency = new int[alphaSize];
 			foreach (int symbol in symbols)
 			{
@@ -345,8 +345,8 @@ namespace App.Messaging
 				}
 				for (int group = 0; group < selectorCount; group++)
 				{
-					int start = group * Bzip2Constants.d;
-					int end = Math.Min(start + Bzip2Constants.d, count);
+					int start = group * Bzip2Constants.GroupSize;
+					int end = Math.Min(start + Bzip2Constants.GroupSize, count);
 					int best = 0;
 					int bestCost = int.MaxValue;
 					for (int table = 0; table < tables; table++)
@@ -418,7 +418,7 @@ namespace App.Messaging
 			}
 			for (int index = 0; index < count; index++)
 			{
-				int table = selectors[index / Bzip2Constants.d];
+				int table = selectors[index / Bzip2Constants.GroupSize];
 				WriteBits(lengths[table][symbols[index]], (uint)codes[table][symbols[index]]);
 			}
 		}
