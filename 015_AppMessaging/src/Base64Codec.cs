@@ -7,13 +7,13 @@ namespace App.Messaging
 	/// <summary>
 	/// Encodes and decodes data in one of the numbered formats of StringUtil2 (1 Base64, 2
 	/// quoted-printable, 3 URL, 6 MD5, 7 SHA-1, 8 hex, 14 Base64 URL, 15 SHA-256). The plain side is
-	/// set with u(byte[]) and read with u(); the encoded side is set with g(byte[]) and read with
-	/// L(). O() encodes the plain side, c() decodes the encoded side.
+	/// set with SetPlain(byte[]) and read with GetPlain(); the encoded side is set with SetEncoded(byte[]) and read with
+	/// GetEncoded(). EncodePlain() encodes the plain side, DecodeEncoded() decodes the encoded side.
 	/// </summary>
 	internal sealed class Base64Codec : AuthenticatorSettings
 	{
 		/// <summary>The format (see the class summary).</summary>
-		public int ub = 1;
+		public int Format = 1;
 
 		private byte[] plain = AuthenticatorSettings.f;
 
@@ -24,10 +24,10 @@ namespace App.Messaging
 		private bool padding = true;
 
 		/// <summary>The input stream the stream members read.</summary>
-		public ByteStream J;
+		public ByteStream Input;
 
 		/// <summary>The output stream the stream members write.</summary>
-		public ByteStream coe;
+		public ByteStream Output;
 
 		private bool uppercaseHex = true;
 
@@ -47,25 +47,25 @@ namespace App.Messaging
 			return StringUtil2.p(data, lineBreaks);
 		}
 
-		public void B(int format)
+		public void SetFormat(int format)
 		{
-			ub = format;
+			Format = format;
 		}
 
 		/// <summary>Whether Base64 output is broken into lines of 76 characters.</summary>
-		public void Oc(bool value)
+		public void SetLineBreaks(bool value)
 		{
 			lineBreaks = value;
 		}
 
 		/// <summary>Whether hex output uses upper case letters.</summary>
-		public void Og(bool value)
+		public void SetUppercaseHex(bool value)
 		{
 			uppercaseHex = value;
 		}
 
 		/// <summary>Whether a bad quoted-printable escape is an error (otherwise it is kept as it is).</summary>
-		public void E(bool value)
+		public void SetStrict(bool value)
 		{
 			strict = value;
 		}
@@ -76,7 +76,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>Whether the character is left as it is by URL encoding.</summary>
-		public void d(char character, bool keep)
+		public void SetUrlSafe(char character, bool keep)
 		{
 			urlSafe = urlSafe.Replace(character.ToString(), "");
 			if (keep)
@@ -85,41 +85,41 @@ namespace App.Messaging
 			}
 		}
 
-		public void u(byte[] data)
+		public void SetPlain(byte[] data)
 		{
 			plain = data ?? AuthenticatorSettings.f;
 		}
 
-		public byte[] u()
+		public byte[] GetPlain()
 		{
 			return plain;
 		}
 
 		public byte[] GetPort()
 		{
-			return u();
+			return GetPlain();
 		}
 
-		public void g(byte[] data)
+		public void SetEncoded(byte[] data)
 		{
 			encoded = data ?? AuthenticatorSettings.f;
 		}
 
-		public byte[] L()
+		public byte[] GetEncoded()
 		{
 			return encoded;
 		}
 
 		public byte[] IsFinished()
 		{
-			return L();
+			return GetEncoded();
 		}
 
-		public void O()
+		public void EncodePlain()
 		{
 			try
 			{
-				if (ub == 1)
+				if (Format == 1)
 				{
 					encoded = StringUtil2.p(plain, lineBreaks);
 					if (!padding)
@@ -127,21 +127,21 @@ namespace App.Messaging
 						encoded = StringUtil2.kd(StringUtil2.kA(encoded).TrimEnd('='));
 					}
 				}
-				else if (ub == 2)
+				else if (Format == 2)
 				{
 					encoded = EncodeQuotedPrintable(plain);
 				}
-				else if (ub == 3)
+				else if (Format == 3)
 				{
 					encoded = EncodeUrl(plain);
 				}
-				else if (ub == 8)
+				else if (Format == 8)
 				{
 					encoded = StringUtil2.HexEncode(plain, !uppercaseHex);
 				}
 				else
 				{
-					encoded = StringUtil2.Encode(ub, plain);
+					encoded = StringUtil2.Encode(Format, plain);
 				}
 			}
 			catch (ArgumentException ex)
@@ -152,14 +152,14 @@ namespace App.Messaging
 
 		public void GetParseFlags()
 		{
-			O();
+			EncodePlain();
 		}
 
-		public void c()
+		public void DecodeEncoded()
 		{
 			try
 			{
-				plain = ub == 2 ? DecodeQuotedPrintable(encoded) : StringUtil2.Decode(ub, encoded);
+				plain = Format == 2 ? DecodeQuotedPrintable(encoded) : StringUtil2.Decode(Format, encoded);
 			}
 			catch (FormatException ex)
 			{
@@ -173,7 +173,7 @@ namespace App.Messaging
 
 		public void ResetState()
 		{
-			c();
+			DecodeEncoded();
 		}
 
 		private byte[] EncodeUrl(byte[] data)
@@ -278,7 +278,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>Encodes a mailbox name in the modified UTF-7 of IMAP (RFC 3501 5.1.3).</summary>
-		public string Oq(string name)
+		public string EncodeMailboxName(string name)
 		{
 			StringBuilder result = new StringBuilder();
 			int index = 0;
@@ -303,7 +303,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>Decodes a mailbox name from the modified UTF-7 of IMAP.</summary>
-		public string OY(string name)
+		public string DecodeMailboxName(string name)
 		{
 			StringBuilder result = new StringBuilder();
 			int index = 0;
@@ -343,52 +343,52 @@ namespace App.Messaging
 		}
 
 		/// <summary>Whether Base64 output is padded with '='.</summary>
-		public void Op(bool value)
+		public void SetPadding(bool value)
 		{
 			padding = value;
 		}
 
 		/// <summary>Sets the encoded side from a range of data.</summary>
-		public void u(byte[] data, int offset, int count)
+		public void SetEncodedRange(byte[] data, int offset, int count)
 		{
 			encoded = Slice(data, offset, count);
 		}
 
 		/// <summary>Sets the plain side from a range of data.</summary>
-		public void p(byte[] data, int offset, int count)
+		public void SetPlainRange(byte[] data, int offset, int count)
 		{
 			plain = Slice(data, offset, count);
 		}
 
 		/// <summary>1 decodes, 2 encodes.</summary>
-		public void Ow(int action)
+		public void Perform(int action)
 		{
 			if (action == 1)
 			{
-				c();
+				DecodeEncoded();
 			}
 			else if (action == 2)
 			{
-				O();
+				EncodePlain();
 			}
 		}
 
 		/// <summary>The character whose code is the two hex digits at position.</summary>
-		public static char t(string text, int position)
+		public static char ParseHexChar(string text, int position)
 		{
 			return (char)Convert.ToInt32(text.Substring(position, 2), 16);
 		}
 
-		// The stream members move the whole of J through a format into coe.
+		// The stream members move the whole of Input through a format into Output.
 
-		/// <summary>Decodes quoted-printable from J into coe; ignoreInvalid keeps bad escapes as they are.</summary>
-		public void Oi(bool ignoreInvalid)
+		/// <summary>Decodes quoted-printable from Input into Output; ignoreInvalid keeps bad escapes as they are.</summary>
+		public void DecodeQuotedPrintableStream(bool ignoreInvalid)
 		{
 			bool saved = strict;
 			strict = !ignoreInvalid;
 			try
 			{
-				coe.WriteBytes(DecodeQuotedPrintable(ReadAll()));
+				Output.WriteBytes(DecodeQuotedPrintable(ReadAll()));
 			}
 			finally
 			{
@@ -396,34 +396,34 @@ namespace App.Messaging
 			}
 		}
 
-		/// <summary>Decodes Base64 from J into coe.</summary>
-		public void dw()
+		/// <summary>Decodes Base64 from Input into Output.</summary>
+		public void DecodeBase64Stream()
 		{
-			coe.WriteBytes(StringUtil2.Decode(1, ReadAll()));
+			Output.WriteBytes(StringUtil2.Decode(1, ReadAll()));
 		}
 
-		/// <summary>Decodes uuencoded data (the lines between "begin" and "end") from J into coe.</summary>
-		public void df()
+		/// <summary>Decodes uuencoded data (the lines between "begin" and "end") from Input into Output.</summary>
+		public void DecodeUuStream()
 		{
-			coe.WriteBytes(DecodeUu(ReadAll()));
+			Output.WriteBytes(DecodeUu(ReadAll()));
 		}
 
-		/// <summary>Flushes coe.</summary>
-		public void db()
+		/// <summary>Flushes Output.</summary>
+		public void FlushOutput()
 		{
-			coe.Flush();
+			Output.Flush();
 		}
 
-		/// <summary>Encodes J as quoted-printable into coe.</summary>
-		public void dz()
+		/// <summary>Encodes Input as quoted-printable into Output.</summary>
+		public void EncodeQuotedPrintableStream()
 		{
-			coe.WriteBytes(EncodeQuotedPrintable(ReadAll()));
+			Output.WriteBytes(EncodeQuotedPrintable(ReadAll()));
 		}
 
-		/// <summary>Encodes J as Base64, in lines, into coe.</summary>
-		public void dO()
+		/// <summary>Encodes Input as Base64, in lines, into Output.</summary>
+		public void EncodeBase64Stream()
 		{
-			coe.WriteBytes(StringUtil2.p(ReadAll(), true));
+			Output.WriteBytes(StringUtil2.p(ReadAll(), true));
 		}
 
 		private byte[] ReadAll()
@@ -431,7 +431,7 @@ namespace App.Messaging
 			MemoryStream all = new MemoryStream();
 			byte[] buffer = new byte[65536];
 			int count;
-			while ((count = J.Read(buffer)) > 0)
+			while ((count = Input.Read(buffer)) > 0)
 			{
 				all.Write(buffer, 0, count);
 			}

@@ -990,9 +990,9 @@ namespace App.Messaging {
         /// </summary>
         internal byte[] ComputeHmac(byte[] challenge, string user, string secret) {
             Base64Codec codec = new Base64Codec(null, base.a);
-            codec.ub = 1;
-            codec.Oc(false);
-            codec.g(challenge);
+            codec.Format = 1;
+            codec.SetLineBreaks(false);
+            codec.SetEncoded(challenge);
             codec.ResetState();
             byte[] digest = new Md5Digest(StringUtil2.kd(secret)).ComputeHash(codec.GetPort());
             string hex = "";
@@ -1002,7 +1002,7 @@ namespace App.Messaging {
                 // example, 0x0a becomes "0a".
                 hex += part.Length == 1 ? "0" + part : part;
             }
-            codec.u(StringUtil2.kd(user + " " + hex));
+            codec.SetPlain(StringUtil2.kd(user + " " + hex));
             codec.GetParseFlags();
             return codec.IsFinished();
         }

@@ -78,10 +78,10 @@ namespace App.Messaging
         public void FeedBase64(string data)
         {
             Base64Codec decoder = new Base64Codec(null, ((AuthenticatorSettings)this).a);
-            decoder.g(StringUtil2.kd(data));
-            decoder.B(1);
-            decoder.c();
-            pending.p(decoder.u());
+            decoder.SetEncoded(StringUtil2.kd(data));
+            decoder.SetFormat(1);
+            decoder.DecodeEncoded();
+            pending.p(decoder.GetPlain());
             ProcessPending(false);
         }
 

@@ -124,11 +124,11 @@ namespace App.Messaging
         public string GetNameText()
         {
             Base64Codec encoder = new Base64Codec(null, ((AuthenticatorSettings)this).a);
-            encoder.B(1);
-            encoder.g(result.F());
-            encoder.c();
-            encoder.O();
-            result.E(encoder.L());
+            encoder.SetFormat(1);
+            encoder.SetEncoded(result.F());
+            encoder.DecodeEncoded();
+            encoder.EncodePlain();
+            result.E(encoder.GetEncoded());
             return result.B();
         }
 

@@ -684,7 +684,7 @@ namespace App.Messaging
 		static DigestCredentialBuilder()
 		{
 			codec = new Base64Codec(null, new object());
-			codec.Og(false);
+			codec.SetUppercaseHex(false);
 		}
 
 		private static string DecodeString(int format, string text, string charset)
@@ -703,10 +703,10 @@ namespace App.Messaging
 		{
 			lock (codec)
 			{
-				codec.B(format);
-				codec.g(data);
-				codec.c();
-				return codec.u();
+				codec.SetFormat(format);
+				codec.SetEncoded(data);
+				codec.DecodeEncoded();
+				return codec.GetPlain();
 			}
 		}
 
@@ -720,10 +720,10 @@ namespace App.Messaging
 		{
 			lock (codec)
 			{
-				codec.B(format);
-				codec.u(data);
-				codec.O();
-				return codec.L();
+				codec.SetFormat(format);
+				codec.SetPlain(data);
+				codec.EncodePlain();
+				return codec.GetEncoded();
 			}
 		}
 

@@ -477,8 +477,8 @@ namespace App.Messaging
             spnegoNtlm = false;
             secureHeaderFields = "";
             urlEncoder = new Base64Codec(null, ((AuthenticatorSettings)this).a);
-            urlEncoder.B(3);
-            urlEncoder.d('&', true);
+            urlEncoder.SetFormat(3);
+            urlEncoder.SetUrlSafe('&', true);
             http2 = new Http2Session(this);
             base.SetUsePlatformClient(false);
             base.role = 80;
@@ -3819,11 +3819,11 @@ namespace App.Messaging
         /// </summary>
         protected internal string EncodeUrlPart(string value, bool isQuery)
         {
-            urlEncoder.d('/', !isQuery);
-            urlEncoder.d('=', isQuery);
-            urlEncoder.u(StringUtil2.GetBytes(value, qK()));
-            urlEncoder.O();
-            return StringUtil2.kA(urlEncoder.L());
+            urlEncoder.SetUrlSafe('/', !isQuery);
+            urlEncoder.SetUrlSafe('=', isQuery);
+            urlEncoder.SetPlain(StringUtil2.GetBytes(value, qK()));
+            urlEncoder.EncodePlain();
+            return StringUtil2.kA(urlEncoder.GetEncoded());
         }
 
         /// <summary>

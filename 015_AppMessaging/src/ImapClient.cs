@@ -1785,16 +1785,16 @@ namespace App.Messaging {
                 return StringUtil2.H(text);
             }
 
-            codec.E(false);
-            codec.g(ArticleFormatter.M(text));
-            codec.B(mode);
+            codec.SetStrict(false);
+            codec.SetEncoded(ArticleFormatter.M(text));
+            codec.SetFormat(mode);
             try {
-                codec.c();
+                codec.DecodeEncoded();
             } catch (CodedException) {
                 return AuthenticatorSettings.f;
             }
 
-            return codec.u();
+            return codec.GetPlain();
         }
 
         private void WriteTextLine(String line, int position) {
@@ -2788,7 +2788,7 @@ namespace App.Messaging {
             name = SExpressionReader.QuoteString(name, true);
             if (utf7MailboxNames) {
                 try {
-                    name = codec.Oq(name);
+                    name = codec.EncodeMailboxName(name);
                 } catch (IOException ex) {
                     throw new CodedException(ex);
                 }
@@ -2800,7 +2800,7 @@ namespace App.Messaging {
         private String DecodeMailboxName(String name) {
             if (utf7MailboxNames) {
                 try {
-                    name = codec.OY(name);
+                    name = codec.DecodeMailboxName(name);
                 } catch (IOException ex) {
                     throw new CodedException(ex);
                 }

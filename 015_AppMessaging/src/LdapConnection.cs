@@ -1452,10 +1452,10 @@ return "unknown(" + code + ")";
 private string ToBase64(byte[] data)
 {
 Base64Codec codec = new Base64Codec(null, new System.Object());
-codec.u(data);
-codec.B(8);
-codec.O();
-return StringUtil2.kM(codec.L());
+codec.SetPlain(data);
+codec.SetFormat(8);
+codec.EncodePlain();
+return StringUtil2.kM(codec.GetEncoded());
 }
 
 private void AppendOperation(string name, int id, ByteBuffer2 trace)
@@ -2066,7 +2066,7 @@ public void ParseControls(string text, ObjectList oids, ObjectList values)
 {
 PathSplitter tokens = new PathSplitter(text);
 Base64Codec codec = new Base64Codec(null, ((AuthenticatorSettings) this).a);
-codec.B(8);
+codec.SetFormat(8);
 // Parsing replaces the existing lists.
 oids.r(0);
 values.r(0);
@@ -2077,9 +2077,9 @@ byte[] value = AuthenticatorSettings.f;
 // An OID without a following token gets an empty value.
 if (tokens.j())
 {
-codec.g(StringUtil2.kL(tokens.F()));
-codec.Ow(1);
-value = codec.u();
+codec.SetEncoded(StringUtil2.kL(tokens.F()));
+codec.Perform(1);
+value = codec.GetPlain();
 }
 oids.k(StringUtil2.kL(oid));
 values.k(value);
@@ -2093,19 +2093,19 @@ public string FormatControls(ObjectList oids, ObjectList values)
 {
 TextBuffer2 text = new TextBuffer2();
 Base64Codec codec = new Base64Codec(null, ((AuthenticatorSettings) this).a);
-codec.B(8);
+codec.SetFormat(8);
 int i = 0;
 while(i < oids.F())
 {
-codec.u((byte[]) values.i(i));
-codec.Ow(2);
+codec.SetPlain((byte[]) values.i(i));
+codec.Perform(2);
 if (i > 0)
 {
 text.Ka(' ');
 }
 text.Ka(StringUtil2.kM((byte[]) oids.i(i)));
 text.Ka(' ');
-byte[] encoded = codec.L();
+byte[] encoded = codec.GetEncoded();
 // An empty value is written as "-" so the OID and value tokens stay paired.
 string value = encoded.Length != 0 ? StringUtil2.kM(encoded) : "-";
 text.Ka(value);

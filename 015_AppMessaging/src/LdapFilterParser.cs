@@ -354,7 +354,7 @@ namespace App.Messaging {
                     if (c == ESCAPE_CH) {
                         // Escape
                         if ((_expression[_current] >= 48 && _expression[_current] <= 57) || (_expression[_current] >= 65 && _expression[_current] <= 70) || (_expression[_current] >= 97 && _expression[_current] <= 102)) {
-                            c = Base64Codec.t(_expression, _current);
+                            c = Base64Codec.ParseHexChar(_expression, _current);
                             _current += 2;
                         } else {
                             c = _expression[(_current++)];

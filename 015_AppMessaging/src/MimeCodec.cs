@@ -249,8 +249,8 @@ namespace App.Messaging
             // do RFC 2047 encoding
             ByteBuffer4 encoded = new ByteBuffer4();
             Base64Codec codec = new Base64Codec(null, new object());
-            codec.B(1);
-            codec.Oc(false);
+            codec.SetFormat(1);
+            codec.SetLineBreaks(false);
             int position = 0;
 
             // A leading space or tab after plain text is written raw, outside the encoded-word;
@@ -288,9 +288,9 @@ namespace App.Messaging
                         end = text.Length;
                     else
                         end -= 2;
-                    codec.u(StringUtil2.GetBytes(StringUtil2.E(text, position, end), charset));
-                    codec.O();
-                    byte[] data = codec.L();
+                    codec.SetPlain(StringUtil2.GetBytes(StringUtil2.E(text, position, end), charset));
+                    codec.EncodePlain();
+                    byte[] data = codec.GetEncoded();
                     encoded.AppendRange(wordStart, 0, wordStart.Length);
                     encoded.AppendRange(data, 0, data.Length);
                     encoded.AppendRange(wordEnd, 0, wordEnd.Length);
@@ -448,10 +448,10 @@ namespace App.Messaging
                     int codecMode = StringUtil2.EqualsIgnoreCase(encoding, "b") ? 1 : 2;
                     if (codecMode == 2)
                         data = data.Replace('_', ' ');
-                    codec.g(StringUtil2.kL(data));
-                    codec.B(codecMode);
-                    codec.Ow(1);
-                    result += StringUtil2.GetString(codec.u(), charset);
+                    codec.SetEncoded(StringUtil2.kL(data));
+                    codec.SetFormat(codecMode);
+                    codec.Perform(1);
+                    result += StringUtil2.GetString(codec.GetPlain(), charset);
                 } catch (Exception) {}
                 position += 2;
                 // One space between two encoded-words is skipped, joining adjacent words.

@@ -614,7 +614,7 @@ namespace App.Messaging
 						break;
 				}
 				
-				this.codec.J = new OffsetLimitedStream(workStream, (long)part.DataPosition, (long)part.DataLength, oFlag);
+				this.codec.Input = new OffsetLimitedStream(workStream, (long)part.DataPosition, (long)part.DataLength, oFlag);
 				
 				FileHandle outFile = null;
 				if (toTempFile)
@@ -622,7 +622,7 @@ namespace App.Messaging
 					try
 					{
 						outFile = FileHandle.r(this.tempFilePath);
-						this.codec.coe = new BufferedOutput(new FileOutputStream(outFile));
+						this.codec.Output = new BufferedOutput(new FileOutputStream(outFile));
 					}
 					catch (System.IO.IOException)
 					{
@@ -631,7 +631,7 @@ namespace App.Messaging
 				}
 				else
 				{
-					this.codec.coe = new MemoryOutputStream();
+					this.codec.Output = new MemoryOutputStream();
 				}
 				
 				try
@@ -639,23 +639,23 @@ namespace App.Messaging
 					switch (part.GetEncodingIndex())
 					{
 						case 1:
-							codec.Oi(this.ignoreInvalidQp);
+							codec.DecodeQuotedPrintableStream(this.ignoreInvalidQp);
 							break;
 						case 2:
-							codec.dw();
+							codec.DecodeBase64Stream();
 							break;
 						case 5:
-							codec.df();
-							codec.db();
+							codec.DecodeUuStream();
+							codec.FlushOutput();
 							break;
 						// Any other encoding index is copied without decoding.
 						default:
 							/// Do a straight copy
 							int numBytes;
 							byte[] copyBuffer = new byte[65536];
-							while ((numBytes = this.codec.J.Read(copyBuffer)) > 0)
+							while ((numBytes = this.codec.Input.Read(copyBuffer)) > 0)
 							{
-								this.codec.coe.TC(copyBuffer, 0, numBytes);
+								this.codec.Output.TC(copyBuffer, 0, numBytes);
 							}
 							
 							break;
@@ -672,27 +672,27 @@ namespace App.Messaging
 				}
 				else
 				{
-					part.Data = ((MemoryOutputStream)this.codec.coe).N();
+					part.Data = ((MemoryOutputStream)this.codec.Output).N();
 				}
 			}
 			finally
 			{
-				if (this.codec.J != null && 6 != this.lastAction)
+				if (this.codec.Input != null && 6 != this.lastAction)
 				{
 					try
 					{
-						this.codec.J.Close();
+						this.codec.Input.Close();
 					}
 					catch (System.IO.IOException)
 					{
 					}
 				}
 				
-				if (this.codec.coe != null)
+				if (this.codec.Output != null)
 				{
 					try
 					{
-						this.codec.coe.Close();
+						this.codec.Output.Close();
 					}
 					catch (System.IO.IOException)
 					{
@@ -710,8 +710,8 @@ namespace App.Messaging
 					}
 				}
 				
-				this.codec.J = null;
-				this.codec.coe = null;
+				this.codec.Input = null;
+				this.codec.Output = null;
 			}
 		}
 				
@@ -1090,8 +1090,8 @@ namespace App.Messaging
 				int psize = part.GetDataLength();
 				int totpct = (int)((psize * 100) / this.totalSize);
 				
-				this.codec.J = new ProgressReportingStream(workStream, psize, this.progressPercent, this.progressPercent + totpct, this, base.a);
-				this.codec.coe = stream;
+				this.codec.Input = new ProgressReportingStream(workStream, psize, this.progressPercent, this.progressPercent + totpct, this, base.a);
+				this.codec.Output = stream;
 				this.progressPercent += totpct;
 				try
 				{
@@ -1099,17 +1099,17 @@ namespace App.Messaging
 					switch (codeType)
 					{
 						case 1:
-							codec.dz();
+							codec.EncodeQuotedPrintableStream();
 							break;
 						case 2:
-							codec.dO();
+							codec.EncodeBase64Stream();
 							break;
 						default:
 							int numBytes;
 							byte[] copyBuffer = new byte[20000];
-							while ((numBytes = codec.J.Read(copyBuffer)) > 0)
+							while ((numBytes = codec.Input.Read(copyBuffer)) > 0)
 							{
-								codec.coe.TC(copyBuffer, 0, numBytes);
+								codec.Output.TC(copyBuffer, 0, numBytes);
 							}
 							
 							break;
@@ -1124,19 +1124,19 @@ namespace App.Messaging
 			}
 			finally
 			{
-				if (codec.J != null)
+				if (codec.Input != null)
 				{
 					try
 					{
-						codec.J.Close();
+						codec.Input.Close();
 					}
 					catch (System.IO.IOException)
 					{
 					}
 				}
 				
-				codec.J = null;
-				codec.coe = null;
+				codec.Input = null;
+				codec.Output = null;
 			}
 		}
 		

@@ -378,19 +378,19 @@ namespace App.Messaging {
 			Base64Codec codec;
 
 			codec= new Base64Codec(null, new object());
-			codec.Oc(false);
-			codec.Op(false);
-			codec.p(baBuffer, nOffSet, nLen);
-			codec.B(14);
+			codec.SetLineBreaks(false);
+			codec.SetPadding(false);
+			codec.SetPlainRange(baBuffer, nOffSet, nLen);
+			codec.SetFormat(14);
 
 			try {
 				// An encode failure is swallowed, and whatever the codec holds is appended.
-				codec.O();																// Attempt to encode, with linebreaks ...
+				codec.EncodePlain();																// Attempt to encode, with linebreaks ...
 			} catch(CodedException) {
 				// Nothing to do.		
 			}
 
-			output.d(codec.L());
+			output.d(codec.GetEncoded());
 		}
 
 		/// <summary>
@@ -417,16 +417,16 @@ namespace App.Messaging {
 
 			codec= new Base64Codec(null, new object());
 
-			codec.u(baBuffer, nOffSet, nLen);
-			codec.B(14);
+			codec.SetEncodedRange(baBuffer, nOffSet, nLen);
+			codec.SetFormat(14);
 
 			try {
-				codec.c();																// Attempt to convert, without linebreaks ...
+				codec.DecodeEncoded();																// Attempt to convert, without linebreaks ...
 			} catch(CodedException) {
 				// Nothing to do.		
 			}
 
-			output.d(codec.u());
+			output.d(codec.GetPlain());
 		}
 
 		/// <summary>
@@ -483,12 +483,12 @@ namespace App.Messaging {
 
 			codec= new Base64Codec(null, new object());
 
-			codec.u(objInput.u(), 0, objInput.i());
-			codec.B(encoding);
+			codec.SetEncodedRange(objInput.u(), 0, objInput.i());
+			codec.SetFormat(encoding);
 			// Unlike the digest helpers, a codec failure here is not swallowed and reaches the
 			// caller.
-			codec.c();
-			objOutput.H(codec.u());
+			codec.DecodeEncoded();
+			objOutput.H(codec.GetPlain());
 		}
 
 		/// <summary>
@@ -513,10 +513,10 @@ namespace App.Messaging {
 
 			codec= new Base64Codec(null, new object());
 
-			codec.p(objInput.u(), 0, objInput.i());
-			codec.B(encoding);
-			codec.O();
-			objOutput.H(codec.L());
+			codec.SetPlainRange(objInput.u(), 0, objInput.i());
+			codec.SetFormat(encoding);
+			codec.EncodePlain();
+			objOutput.H(codec.GetEncoded());
 		}
 
 		/// <summary>

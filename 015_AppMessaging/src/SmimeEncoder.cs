@@ -900,15 +900,15 @@ namespace App.Messaging
 		private string CreateBoundary() {
 			byte[] seed = StringUtil2.kk(GetHashCode());
 			Base64Codec digestSource = new Base64Codec(null, new object());
-			digestSource.u(seed);
+			digestSource.SetPlain(seed);
 			try {
-				digestSource.B(1);
-				digestSource.Ow(2);
+				digestSource.SetFormat(1);
+				digestSource.Perform(2);
 			} catch (CodedException) {
 			}
 			return "boundary" +
 				StringUtil2.kM(
-					digestSource.L());
+					digestSource.GetEncoded());
 		}
 	}
 }
