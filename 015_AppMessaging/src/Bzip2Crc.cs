@@ -23,19 +23,19 @@ namespace App.Messaging
 		}
 
 		/// <summary>Starts a new CRC.</summary>
-		public void j()
+		public void Reset()
 		{
 			crc = 0xFFFFFFFF;
 		}
 
 		/// <summary>Adds a byte.</summary>
-		public void B(int value)
+		public void Update(int value)
 		{
 			crc = (crc << 8) ^ Table[((crc >> 24) ^ (uint)value) & 0xFF];
 		}
 
 		/// <summary>The CRC of the bytes added since j.</summary>
-		public int Q()
+		public int GetValue()
 		{
 			return (int)~crc;
 		}

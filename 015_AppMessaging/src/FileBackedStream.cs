@@ -435,7 +435,7 @@ namespace App.Messaging
                 this.outputCount++;
                 this.nextOutput = this.currentByte;
                 this.currentState = StateRandPartB;
-                this.crc.B(currentByte);
+                this.crc.Update(currentByte);
             }
             else
             {
@@ -455,7 +455,7 @@ namespace App.Messaging
                 this.outputCount++;
                 this.nextOutput = this.currentByte;
                 this.currentState = StateNoRandPartB;
-                this.crc.B(currentByte);
+                this.crc.Update(currentByte);
             }
             else
             {
@@ -514,7 +514,7 @@ namespace App.Messaging
             if (this.repeatIndex < this.repeatByte)
             {
                 this.nextOutput = this.currentByte;
-                this.crc.B(currentByte);
+                this.crc.Update(currentByte);
                 this.repeatIndex++;
             }
             else
@@ -557,7 +557,7 @@ namespace App.Messaging
             if (this.repeatIndex < this.repeatByte)
             {
                 this.nextOutput = this.currentByte;
-                this.crc.B(currentByte);
+                this.crc.Update(currentByte);
                 this.repeatIndex++;
             }
             else
@@ -837,7 +837,7 @@ namespace App.Messaging
                 ThrowUnexpectedEnd();
             }
 
-            this.crc.j();
+            this.crc.Reset();
             this.currentState = StateStart;
         }
 
@@ -846,7 +846,7 @@ namespace App.Messaging
 		 */
         private void EndBlock()
         {
-            this.computedBlockCrc = this.crc.Q();
+            this.computedBlockCrc = this.crc.GetValue();
             if (this.storedBlockCrc != this.computedBlockCrc)
             {
                 ThrowCrcError();

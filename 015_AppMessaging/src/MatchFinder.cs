@@ -52,7 +52,7 @@ namespace App.Messaging
 			maxBlock = blockSize100k * Bzip2Constants.BaseBlockSize - 19;
 			block = new byte[maxBlock];
 			outBuffer = new byte[Math.Max(16, bufferSize)];
-			blockCrc.j();
+			blockCrc.Reset();
 		}
 
 		/// <summary>Adds a byte of input.</summary>
@@ -112,7 +112,7 @@ namespace App.Messaging
 			}
 			for (int index = 0; index < runLength; index++)
 			{
-				blockCrc.B(runByte);
+				blockCrc.Update(runByte);
 			}
 			for (int index = 0; index < Math.Min(runLength, 4); index++)
 			{
@@ -140,7 +140,7 @@ namespace App.Messaging
 		private void WriteBlock()
 		{
 			WriteHeader();
-			int crc = blockCrc.Q();
+			int crc = blockCrc.GetValue();
 			combinedCrc = (combinedCrc << 1 | (int)((uint)combinedCrc >> 31)) ^ crc;
 			int length = blockLength;
 			int[] order = SortRotations(block, length);
@@ -191,7 +191,7 @@ namespace App.Messaging
 			int[] symbols = MoveToFront(order, length, inUse, out int alphaSize);
 			WriteHuffman(symbols, alphaSize);
 			blockLength = 0;
-			blockCrc.j();
+			blockCrc.Reset();
 		}
 
 		/// <summary>
