@@ -2,9 +2,9 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// DES (FIPS 46-3) and its block functions, which the DES and triple-DES transforms call:
-	/// y builds the key schedule (16 subkeys of 48 bits, each as two 24-bit halves, in 32 words)
-	/// from the 8 key bytes at an offset; w and E encrypt and decrypt an 8-byte block in place;
-	/// r and M do the same for a block held as two words, each read little-endian from four bytes.
+	/// ExpandKey builds the key schedule (16 subkeys of 48 bits, each as two 24-bit halves, in 32 words)
+	/// from the 8 key bytes at an offset; EncryptBlock and DecryptBlock encrypt and decrypt an 8-byte block in place;
+	/// EncryptWords and DecryptWords do the same for a block held as two words, each read little-endian from four bytes.
 	/// </summary>
 	internal sealed class DesAlgorithm : WeakKeyCipher
 	{
@@ -128,7 +128,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Builds the 16 subkeys from the 8 key bytes at offset (parity bits are ignored).
 		/// </summary>
-		internal static void y(byte[] key, int offset, uint[] schedule)
+		internal static void ExpandKey(byte[] key, int offset, uint[] schedule)
 		{
 			ulong keyBits = 0;
 			for (int index = 0; index < 8; index++)
@@ -207,22 +207,22 @@ namespace App.Messaging
 			}
 		}
 
-		internal static void w(byte[] block, uint[] schedule)
+		internal static void EncryptBlock(byte[] block, uint[] schedule)
 		{
 			CryptBytes(block, schedule, false);
 		}
 
-		internal static void E(byte[] block, uint[] schedule)
+		internal static void DecryptBlock(byte[] block, uint[] schedule)
 		{
 			CryptBytes(block, schedule, true);
 		}
 
-		internal static void r(uint[] words, uint[] schedule)
+		internal static void EncryptWords(uint[] words, uint[] schedule)
 		{
 			CryptWords(words, schedule, false);
 		}
 
-		internal static void M(uint[] words, uint[] schedule)
+		internal static void DecryptWords(uint[] words, uint[] schedule)
 		{
 			CryptWords(words, schedule, true);
 		}

@@ -9,17 +9,17 @@ namespace App.Messaging
 	{
 		internal static void v(byte[] key, int offset, uint[] schedule)
 		{
-			DesAlgorithm.y(key, offset, schedule);
+			DesAlgorithm.ExpandKey(key, offset, schedule);
 		}
 
 		internal static void r(uint[] words, uint[] schedule)
 		{
-			DesAlgorithm.r(words, schedule);
+			DesAlgorithm.EncryptWords(words, schedule);
 		}
 
 		internal static void M(uint[] words, uint[] schedule)
 		{
-			DesAlgorithm.M(words, schedule);
+			DesAlgorithm.DecryptWords(words, schedule);
 		}
 	}
 }

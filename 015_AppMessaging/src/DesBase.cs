@@ -79,14 +79,14 @@ namespace App.Messaging
 		internal DesEncryptor2(byte[] key, byte[] iv, CipherMode2 mode, CacheLevel padding, int feedbackSize)
 			: base(iv, 8, 8, mode, padding, feedbackSize)
 		{
-			DesAlgorithm.y(key, 0, keySchedule);
+			DesAlgorithm.ExpandKey(key, 0, keySchedule);
 			reusable = true;
 			multiBlock = true;
 		}
 
 		protected override void EncryptBlock()
 		{
-			DesAlgorithm.w(workBlock, keySchedule);
+			DesAlgorithm.EncryptBlock(workBlock, keySchedule);
 		}
 	}
 
@@ -97,7 +97,7 @@ namespace App.Messaging
 		internal DesDecryptor2(byte[] key, byte[] iv, CipherMode2 mode, CacheLevel padding, int feedbackSize)
 			: base(iv, 8, 8, mode, padding, feedbackSize)
 		{
-			DesAlgorithm.y(key, 0, keySchedule);
+			DesAlgorithm.ExpandKey(key, 0, keySchedule);
 			reusable = true;
 			multiBlock = true;
 		}
@@ -109,10 +109,10 @@ namespace App.Messaging
 		{
 			if (cipherMode == CipherMode2.CFB || cipherMode == CipherMode2.OFB)
 			{
-				DesAlgorithm.w(workBlock, keySchedule);
+				DesAlgorithm.EncryptBlock(workBlock, keySchedule);
 				return;
 			}
-			DesAlgorithm.E(workBlock, keySchedule);
+			DesAlgorithm.DecryptBlock(workBlock, keySchedule);
 		}
 	}
 }

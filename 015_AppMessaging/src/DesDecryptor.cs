@@ -8,22 +8,22 @@ namespace App.Messaging
 		private uint[] keySchedule = new uint[32];
 		internal DesDecryptor(byte[] i, byte[] k, ReportKind l, ResultState n) : base(k, 8, 8, l, n)
 		{
-			DesAlgorithm.y(i, 0, keySchedule);
+			DesAlgorithm.ExpandKey(i, 0, keySchedule);
 			ReuseAllowed = true;
 			MultiBlockAllowed = true;
 		}
 		/// <summary>
 		/// For the two modes matched here the decryptor runs the forward cipher function, as
-		/// stream-like modes do. All other modes use the inverse function E.
+		/// stream-like modes do. All other modes use the inverse function DecryptBlock.
 		/// </summary>
 		protected override void ProcessBlockCipher()
 		{
 			if (Mode == ReportKind.Errors || Mode == ReportKind.Totals)
 			{
-				DesAlgorithm.w(WorkBlock, keySchedule);
+				DesAlgorithm.EncryptBlock(WorkBlock, keySchedule);
 				return;
 			}
-			DesAlgorithm.E(WorkBlock, keySchedule);
+			DesAlgorithm.DecryptBlock(WorkBlock, keySchedule);
 		}
 	}
 }

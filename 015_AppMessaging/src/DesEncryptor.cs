@@ -11,13 +11,13 @@ namespace App.Messaging
 		/// </summary>
 		internal DesEncryptor(byte[] i, byte[] k, ReportKind l, ResultState n) : base(k, 8, 8, l, n)
 		{
-			DesAlgorithm.y(i, 0, keySchedule);
+			DesAlgorithm.ExpandKey(i, 0, keySchedule);
 			ReuseAllowed = true;
 			MultiBlockAllowed = true;
 		}
 		protected override void ProcessKeystream()
 		{
-			DesAlgorithm.w(WorkBlock, keySchedule);
+			DesAlgorithm.EncryptBlock(WorkBlock, keySchedule);
 		}
 	}
 }

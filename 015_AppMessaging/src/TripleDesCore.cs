@@ -4,7 +4,7 @@ namespace App.Messaging
     internal sealed class TripleDesCore : TripleDesAlgorithm
     {
         /// <summary>
-        /// Words load little-endian, four bytes each from an 8-byte block. The passes run r, M, r
+        /// Words load little-endian, four bytes each from an 8-byte block. The passes run EncryptWords, DecryptWords, EncryptWords
         /// with keys one, two, three in that order.
         /// </summary>
         internal static void Encrypt3DesBlock(byte[] block, uint[] firstKey, uint[] secondKey, uint[] thirdKey)
@@ -16,9 +16,9 @@ namespace App.Messaging
             {
                 words[wordIndex] = (uint)((block[byteIndex++] & 0xff) | ((block[byteIndex++] << 8) & 0xff00) | ((block[byteIndex++] << 16) & 0xff0000)) | (uint)((block[byteIndex++] << 24) & 0xff000000u);
             }
-            DesAlgorithm.r(words, firstKey);
-            DesAlgorithm.M(words, secondKey);
-            DesAlgorithm.r(words, thirdKey);
+            DesAlgorithm.EncryptWords(words, firstKey);
+            DesAlgorithm.DecryptWords(words, secondKey);
+            DesAlgorithm.EncryptWords(words, thirdKey);
             wordIndex = byteIndex = 0;
             for (; wordIndex < 2; wordIndex++)
             {
@@ -31,7 +31,7 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// Mirror of Encrypt3DesBlock: the steps run in reverse (M, r, M) with the keys reversed
+        /// Mirror of Encrypt3DesBlock: the steps run in reverse (DecryptWords, EncryptWords, DecryptWords) with the keys reversed
         /// (three, two, one). Changing either order breaks the round trip with the encryptor.
         /// </summary>
         internal static void Decrypt3DesBlock(byte[] block, uint[] firstKey, uint[] secondKey, uint[] thirdKey)
@@ -43,9 +43,9 @@ namespace App.Messaging
             {
                 words[wordIndex] = (uint)((block[byteIndex++] & 0xff) | ((block[byteIndex++] << 8) & 0xff00) | ((block[byteIndex++] << 16) & 0xff0000)) | (uint)((block[byteIndex++] << 24) & 0xff000000u);
             }
-            DesAlgorithm.M(words, thirdKey);
-            DesAlgorithm.r(words, secondKey);
-            DesAlgorithm.M(words, firstKey);
+            DesAlgorithm.DecryptWords(words, thirdKey);
+            DesAlgorithm.EncryptWords(words, secondKey);
+            DesAlgorithm.DecryptWords(words, firstKey);
             wordIndex = byteIndex = 0;
             for (; wordIndex < 2; wordIndex++)
             {

@@ -12,12 +12,12 @@ namespace App.Messaging
 
         internal TripleDesDecryptor(byte[] keyBytes, byte[] iv, ReportKind mode, ResultState padding) : base(iv, 8, 8, mode, padding)
         {
-            DesAlgorithm.y(keyBytes, 0, firstKey);
-            DesAlgorithm.y(keyBytes, 8, secondKey);
+            DesAlgorithm.ExpandKey(keyBytes, 0, firstKey);
+            DesAlgorithm.ExpandKey(keyBytes, 8, secondKey);
             if (keyBytes.Length == 24)
             {
                 this.thirdKey = new uint[32];
-                DesAlgorithm.y(keyBytes, 16, this.thirdKey);
+                DesAlgorithm.ExpandKey(keyBytes, 16, this.thirdKey);
             }
             else
             {

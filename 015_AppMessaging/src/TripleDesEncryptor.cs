@@ -12,12 +12,12 @@ namespace App.Messaging
 
         internal TripleDesEncryptor(byte[] keyBytes, byte[] iv, ReportKind mode, ResultState padding) : base(iv, 8, 8, mode, padding)
         {
-            DesAlgorithm.y(keyBytes, 0, firstKey);
-            DesAlgorithm.y(keyBytes, 8, this.secondKey);
+            DesAlgorithm.ExpandKey(keyBytes, 0, firstKey);
+            DesAlgorithm.ExpandKey(keyBytes, 8, this.secondKey);
             if (keyBytes.Length == 24)
             {
                 thirdKey = new uint[32];
-                DesAlgorithm.y(keyBytes, 16, thirdKey);
+                DesAlgorithm.ExpandKey(keyBytes, 16, thirdKey);
             }
             else
             {

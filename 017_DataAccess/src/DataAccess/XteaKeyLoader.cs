@@ -10,37 +10,37 @@ namespace DataAccess
 	{
 		internal static void DesKeySchedule(byte[] key, int offset, uint[] schedule)
 		{
-			App.Messaging.DesAlgorithm.y(key, offset, schedule);
+			App.Messaging.DesAlgorithm.ExpandKey(key, offset, schedule);
 		}
 
 		internal static void ExpandKey(byte[] key, int offset, uint[] schedule)
 		{
-			App.Messaging.DesAlgorithm.y(key, offset, schedule);
+			App.Messaging.DesAlgorithm.ExpandKey(key, offset, schedule);
 		}
 
 		internal static void DesEncryptBlock(byte[] block, uint[] schedule)
 		{
-			App.Messaging.DesAlgorithm.w(block, schedule);
+			App.Messaging.DesAlgorithm.EncryptBlock(block, schedule);
 		}
 
 		internal static void EncryptBlock(byte[] block, uint[] schedule)
 		{
-			App.Messaging.DesAlgorithm.w(block, schedule);
+			App.Messaging.DesAlgorithm.EncryptBlock(block, schedule);
 		}
 
 		internal static void TransformBlock(byte[] block, uint[] schedule)
 		{
-			App.Messaging.DesAlgorithm.E(block, schedule);
+			App.Messaging.DesAlgorithm.DecryptBlock(block, schedule);
 		}
 
 		internal static void EncryptWords(uint[] words, uint[] schedule)
 		{
-			App.Messaging.DesAlgorithm.r(words, schedule);
+			App.Messaging.DesAlgorithm.EncryptWords(words, schedule);
 		}
 
 		internal static void DecryptWords(uint[] words, uint[] schedule)
 		{
-			App.Messaging.DesAlgorithm.M(words, schedule);
+			App.Messaging.DesAlgorithm.DecryptWords(words, schedule);
 		}
 	}
 }
