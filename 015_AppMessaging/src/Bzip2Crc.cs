@@ -34,7 +34,7 @@ namespace App.Messaging
 			crc = (crc << 8) ^ Table[((crc >> 24) ^ (uint)value) & 0xFF];
 		}
 
-		/// <summary>The CRC of the bytes added since j.</summary>
+		/// <summary>The CRC of the bytes added since Reset.</summary>
 		public int GetValue()
 		{
 			return (int)~crc;
