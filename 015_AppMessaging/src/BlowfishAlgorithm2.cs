@@ -2,8 +2,8 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// Blowfish and its block functions, which the Blowfish transforms call over their own P-array
-	/// and four S-boxes: j sets them up from a key, N and s encrypt and decrypt an 8-byte block in
-	/// place (two big-endian words). u is the bcrypt hash of OpenSSH's key derivation
+	/// and four S-boxes: ExpandKey sets them up from a key, EncryptBlock and DecryptBlock encrypt and decrypt an 8-byte block in
+	/// place (two big-endian words). BcryptHash is the bcrypt hash of OpenSSH's key derivation
 	/// (bcrypt_pbkdf): a 64-byte hashed password and salt give 32 bytes. The initial tables are the
 	/// hexadecimal digits of pi's fraction.
 	/// </summary>
@@ -249,7 +249,7 @@ namespace App.Messaging
 			}
 		}
 
-		internal static void j(byte[] key, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
+		internal static void ExpandKey(byte[] key, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
 		{
 			Initialize(p, s1, s2, s3, s4);
 			Expand(null, key, p, s1, s2, s3, s4);
@@ -268,7 +268,7 @@ namespace App.Messaging
 			block[offset + 3] = (byte)word;
 		}
 
-		internal static void N(byte[] block, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
+		internal static void EncryptBlock(byte[] block, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
 		{
 			uint left = ReadWord(block, 0), right = ReadWord(block, 4);
 			Encrypt(ref left, ref right, p, s1, s2, s3, s4);
@@ -276,7 +276,7 @@ namespace App.Messaging
 			WriteWord(right, block, 4);
 		}
 
-		internal static void s(byte[] block, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
+		internal static void DecryptBlock(byte[] block, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
 		{
 			uint left = ReadWord(block, 0), right = ReadWord(block, 4);
 			Decrypt(ref left, ref right, p, s1, s2, s3, s4);
@@ -291,7 +291,7 @@ namespace App.Messaging
 		/// expensive rounds), then "OxychromaticBlowfishSwatDynamite" encrypted 64 times; the 8
 		/// words are written little-endian.
 		/// </summary>
-		internal static void u(byte[] passwordHash, byte[] saltHash, byte[] output)
+		internal static void BcryptHash(byte[] passwordHash, byte[] saltHash, byte[] output)
 		{
 			uint[] p = new uint[18], s1 = new uint[256], s2 = new uint[256], s3 = new uint[256], s4 = new uint[256];
 			Initialize(p, s1, s2, s3, s4);

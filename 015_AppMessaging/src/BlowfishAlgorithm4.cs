@@ -9,17 +9,17 @@ namespace App.Messaging
 	{
 		internal static void i(byte[] key, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
 		{
-			BlowfishAlgorithm2.j(key, p, s1, s2, s3, s4);
+			BlowfishAlgorithm2.ExpandKey(key, p, s1, s2, s3, s4);
 		}
 
 		internal static void d(byte[] block, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
 		{
-			BlowfishAlgorithm2.N(block, p, s1, s2, s3, s4);
+			BlowfishAlgorithm2.EncryptBlock(block, p, s1, s2, s3, s4);
 		}
 
 		internal static void g(byte[] block, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
 		{
-			BlowfishAlgorithm2.s(block, p, s1, s2, s3, s4);
+			BlowfishAlgorithm2.DecryptBlock(block, p, s1, s2, s3, s4);
 		}
 	}
 }

@@ -9,7 +9,7 @@ namespace App.Messaging
     {
         internal BlowfishDecryptor(byte[] key, byte[] iv, ReportKind mode, ResultState padding) : base(iv, 8, 8, mode, padding)
         {
-            BlowfishAlgorithm2.j(key, this.pArray, this.sBox1, this.sBox2, this.sBox3, this.sBox4);
+            BlowfishAlgorithm2.ExpandKey(key, this.pArray, this.sBox1, this.sBox2, this.sBox3, this.sBox4);
             this.ReuseAllowed = true;
             this.MultiBlockAllowed = true;
         }
@@ -20,10 +20,10 @@ namespace App.Messaging
             // with the data; other modes use the inverse.
             if (this.Mode == ReportKind.Errors || this.Mode == ReportKind.Totals)
             {
-                BlowfishAlgorithm2.N(this.WorkBlock, this.pArray, this.sBox1, this.sBox2, this.sBox3, this.sBox4);
+                BlowfishAlgorithm2.EncryptBlock(this.WorkBlock, this.pArray, this.sBox1, this.sBox2, this.sBox3, this.sBox4);
                 return;
             }
-            BlowfishAlgorithm2.s(this.WorkBlock, this.pArray, this.sBox1, this.sBox2, this.sBox3, this.sBox4);
+            BlowfishAlgorithm2.DecryptBlock(this.WorkBlock, this.pArray, this.sBox1, this.sBox2, this.sBox3, this.sBox4);
         }
 
         private uint[] pArray = new uint[18];

@@ -8,7 +8,7 @@ namespace App.Messaging
     {
         internal BlowfishEncryptor(byte[] key, byte[] iv, ReportKind mode, ResultState padding) : base(iv, 8, 8, mode, padding)
         {
-            BlowfishAlgorithm2.j(key, this.pArray, this.sBox1, this.sBox2, this.sBox3, this.sBox4);
+            BlowfishAlgorithm2.ExpandKey(key, this.pArray, this.sBox1, this.sBox2, this.sBox3, this.sBox4);
             this.ReuseAllowed = true;
             this.MultiBlockAllowed = true;
         }
@@ -17,7 +17,7 @@ namespace App.Messaging
         protected override void ProcessKeystream()
         {
             // Every mode encrypts the work block; the base class applies chaining around it.
-            BlowfishAlgorithm2.N(this.WorkBlock, this.pArray, this.sBox1, this.sBox2, this.sBox3, this.sBox4);
+            BlowfishAlgorithm2.EncryptBlock(this.WorkBlock, this.pArray, this.sBox1, this.sBox2, this.sBox3, this.sBox4);
         }
 
         // Fields

@@ -509,7 +509,7 @@ namespace App.Messaging {
 					digest.Reset();
 					digest.ProcessBlock(countedSalt, 0, countedSalt.Length);
 					byte[] saltHash = CryptoHelper.s(digest);
-					BlowfishAlgorithm2.u(passwordHash, saltHash, result);
+					BlowfishAlgorithm2.BcryptHash(passwordHash, saltHash, result);
 					
 					Array.Copy(result, 0, block, 0, block.Length);
 					int used;
@@ -520,7 +520,7 @@ namespace App.Messaging {
 						digest.Reset();
 						digest.ProcessBlock(block, 0, block.Length);
 						saltHash = CryptoHelper.s(digest);
-						BlowfishAlgorithm2.u(passwordHash, saltHash, block);
+						BlowfishAlgorithm2.BcryptHash(passwordHash, saltHash, block);
 						for (int index = 0; index < 32; index++) {
 							result[index] ^= block[index];
 						}

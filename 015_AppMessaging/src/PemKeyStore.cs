@@ -415,14 +415,14 @@ namespace App.Messaging {
 					sha.Initialize();
 					sha.Process(countSalt, 0, countSalt.Length);
 					byte[] saltHash = CryptographyHelper.GetHashDigestBytes(sha);
-					BlowfishAlgorithm2.u(passwordHash, saltHash, block);
+					BlowfishAlgorithm2.BcryptHash(passwordHash, saltHash, block);
 					System.Array.Copy(block, 0, temp, 0, temp.Length);
 					int used;
 					for (int round = 1; round < rounds; round++) {
 						sha.Initialize();
 						sha.Process(temp, 0, temp.Length);
 						saltHash = CryptographyHelper.GetHashDigestBytes(sha);
-						BlowfishAlgorithm2.u(passwordHash, saltHash, temp);
+						BlowfishAlgorithm2.BcryptHash(passwordHash, saltHash, temp);
 						for (int i = 0; i < 32; i++) {
 							block[i] ^= temp[i];
 						}

@@ -10,22 +10,22 @@ namespace DataAccess
 	{
 		internal static void ExpandKey(byte[] key, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
 		{
-			App.Messaging.BlowfishAlgorithm2.j(key, p, s1, s2, s3, s4);
+			App.Messaging.BlowfishAlgorithm2.ExpandKey(key, p, s1, s2, s3, s4);
 		}
 
 		internal static void EncryptBlock(byte[] block, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
 		{
-			App.Messaging.BlowfishAlgorithm2.N(block, p, s1, s2, s3, s4);
+			App.Messaging.BlowfishAlgorithm2.EncryptBlock(block, p, s1, s2, s3, s4);
 		}
 
 		internal static void DecryptBlock(byte[] block, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
 		{
-			App.Messaging.BlowfishAlgorithm2.s(block, p, s1, s2, s3, s4);
+			App.Messaging.BlowfishAlgorithm2.DecryptBlock(block, p, s1, s2, s3, s4);
 		}
 
 		internal static void CombineDigest(byte[] passwordHash, byte[] saltHash, byte[] output)
 		{
-			App.Messaging.BlowfishAlgorithm2.u(passwordHash, saltHash, output);
+			App.Messaging.BlowfishAlgorithm2.BcryptHash(passwordHash, saltHash, output);
 		}
 	}
 }
