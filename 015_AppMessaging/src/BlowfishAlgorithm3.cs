@@ -90,7 +90,7 @@ namespace App.Messaging {
         /// The initialization vector.
         /// </param>
         internal BlowfishCbcEncryptor(byte[] key, byte[] iv, CipherMode2 mode, CacheLevel padding, int feedbackSize) : base(iv, 8, 8, mode, padding, feedbackSize) {
-            BlowfishAlgorithm4.i(key, this.pArray, sBox0, this.sBox1, sBox2, sBox3);
+            BlowfishAlgorithm4.ExpandKey(key, this.pArray, sBox0, this.sBox1, sBox2, sBox3);
             // These flags are set only after the tables are filled, so the instance is fully keyed
             // before it reports itself reusable.
             reusable = true;
@@ -101,7 +101,7 @@ namespace App.Messaging {
         /// Encrypts the current work block.
         /// </summary>
         protected override void EncryptBlock() {
-            BlowfishAlgorithm4.d(workBlock, this.pArray, sBox0, this.sBox1, sBox2, sBox3);
+            BlowfishAlgorithm4.EncryptBlock(workBlock, this.pArray, sBox0, this.sBox1, sBox2, sBox3);
         }
     }
 
@@ -123,7 +123,7 @@ namespace App.Messaging {
         internal BlowfishCbcDecryptor(byte[] key, byte[] iv, CipherMode2 mode, CacheLevel padding, int feedbackSize) : base(iv, 8, 8, mode, padding, feedbackSize) {
             // Key expansion is the same call as in the encryptor, so both directions derive
             // identical tables from the same key.
-            BlowfishAlgorithm4.i(key, this.pArray, sBox0, this.sBox1, sBox2, this.sBox3);
+            BlowfishAlgorithm4.ExpandKey(key, this.pArray, sBox0, this.sBox1, sBox2, this.sBox3);
             reusable = true;
             multiBlock = true;
         }
@@ -135,10 +135,10 @@ namespace App.Messaging {
             // Modes r and w run the same d call that the encryptor uses, while every other mode
             // uses g.
             if (cipherMode == CipherMode2.r || cipherMode == CipherMode2.w) {
-                BlowfishAlgorithm4.d(workBlock, this.pArray, sBox0, this.sBox1, sBox2, this.sBox3);
+                BlowfishAlgorithm4.EncryptBlock(workBlock, this.pArray, sBox0, this.sBox1, sBox2, this.sBox3);
             }
             else {
-                BlowfishAlgorithm4.g(workBlock, this.pArray, sBox0, this.sBox1, sBox2, this.sBox3);
+                BlowfishAlgorithm4.DecryptBlock(workBlock, this.pArray, sBox0, this.sBox1, sBox2, this.sBox3);
             }
         }
     }

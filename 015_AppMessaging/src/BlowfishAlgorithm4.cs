@@ -7,17 +7,17 @@ namespace App.Messaging
 	/// </summary>
 	internal sealed class BlowfishAlgorithm4 : BlowfishAlgorithm3
 	{
-		internal static void i(byte[] key, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
+		internal static void ExpandKey(byte[] key, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
 		{
 			BlowfishAlgorithm2.ExpandKey(key, p, s1, s2, s3, s4);
 		}
 
-		internal static void d(byte[] block, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
+		internal static void EncryptBlock(byte[] block, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
 		{
 			BlowfishAlgorithm2.EncryptBlock(block, p, s1, s2, s3, s4);
 		}
 
-		internal static void g(byte[] block, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
+		internal static void DecryptBlock(byte[] block, uint[] p, uint[] s1, uint[] s2, uint[] s3, uint[] s4)
 		{
 			BlowfishAlgorithm2.DecryptBlock(block, p, s1, s2, s3, s4);
 		}
