@@ -132,8 +132,8 @@ namespace App.Messaging {
         /// Transforms the current work block according to the cipher mode.
         /// </summary>
         protected override void DecryptBlock() {
-            // Modes r and w run the same d call that the encryptor uses, while every other mode
-            // uses g.
+            // Modes r and w run the same EncryptBlock call that the encryptor uses, while every other mode
+            // uses DecryptBlock.
             if (cipherMode == CipherMode2.r || cipherMode == CipherMode2.w) {
                 BlowfishAlgorithm4.EncryptBlock(workBlock, this.pArray, sBox0, this.sBox1, sBox2, this.sBox3);
             }

@@ -2,7 +2,7 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// Blowfish of the CipherAlgorithmBase family with the block functions its transforms call:
-	/// i sets up the P-array and S-boxes from a key, d and g encrypt and decrypt an 8-byte block;
+	/// ExpandKey sets up the P-array and S-boxes from a key, EncryptBlock and DecryptBlock encrypt and decrypt an 8-byte block;
 	/// all three are BlowfishAlgorithm2's.
 	/// </summary>
 	internal sealed class BlowfishAlgorithm4 : BlowfishAlgorithm3
