@@ -17,7 +17,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The item's name.
 		/// </summary>
-		public string hsh;
+		public string itemName;
 
 		private MirorelAttributes attrs;
 		private PropertyMap namespaces;
@@ -38,20 +38,20 @@ namespace App.Messaging
 
 		public DataRecord(string name) : this()
 		{
-			hsh = name;
+			itemName = name;
 		}
 
 		public DataRecord(string name, bool caseSensitive, bool indexed)
 		{
-			hsh = name;
+			itemName = name;
 			attrs = new MirorelAttributes(caseSensitive);
 			this.indexed = indexed;
 		}
 
 		public string Name
 		{
-			get { return hsh; }
-			set { hsh = value; }
+			get { return itemName; }
+			set { itemName = value; }
 		}
 
 		// Copies.
@@ -62,7 +62,7 @@ namespace App.Messaging
 		/// </summary>
 		public static DataRecord Copy(DataRecord source, bool deep)
 		{
-			DataRecord copy = new DataRecord(source.hsh);
+			DataRecord copy = new DataRecord(source.itemName);
 			copy.attrs = MirorelAttributes.Duplicate(source.attrs);
 			copy.attrs.SetPrefixes(new ObjectList3(source.attrs.GetPrefixes()));
 			if (deep)
@@ -91,7 +91,7 @@ namespace App.Messaging
 		/// </summary>
 		public static DataRecord CreateView(DataRecord source, bool caseSensitive)
 		{
-			DataRecord view = new DataRecord(source.hsh);
+			DataRecord view = new DataRecord(source.itemName);
 			view.attrs = MirorelAttributes.CloneShallow(source.attrs);
 			view.namespaces = source.namespaces;
 			view.links = source.links;
@@ -458,7 +458,7 @@ namespace App.Messaging
 		/// </summary>
 		public virtual DataRecord WithFilter(string pattern, bool recursive)
 		{
-			DataRecord result = new DataRecord(hsh);
+			DataRecord result = new DataRecord(itemName);
 			result.namespaces = namespaces;
 			foreach (object name in ListAttrs(pattern, recursive))
 			{

@@ -562,7 +562,7 @@ namespace App.Messaging
 				for (int i= 0; i<queryFor.Size(); i++)
 				{
 					DataRecord ni= mctx.CreateNamedItem((string)queryFor.Get(i));
-					new_ctx.items.L(ni.hsh,ni);
+					new_ctx.items.L(ni.itemName,ni);
 				}
 			}
 			mctx.responseState.ScriptStack.p(target_script.GetRows());
