@@ -982,8 +982,8 @@ namespace App.Messaging
 					resultContext.SetPrefixes(prefixes);
 				}
 			}
-			resultContext.Yf();
-			resultContext.zn(this.callAttributes);
+			resultContext.ClearLinks();
+			resultContext.LinkTo(this.callAttributes);
 			metaName = context.UniqueName(metaKey);
 			metaReference = context.EnsureItem(metaName);
 			if (inputParam != null)
@@ -1015,14 +1015,14 @@ namespace App.Messaging
 				outputReference = context.EnsureItem(outputItem);
 				// The result record is linked to the caller's output record and temporarily bound
 				// under the output name. RunOperation's finally restores the caller's record.
-				resultContext.zn(outputReference);
+				resultContext.LinkTo(outputReference);
 				context.GetItems().L(outputItem, resultContext);
 			}
 			if (metaParam != null)
 			{
 				string metaItem = MirorelHelpers.NormalizeItemName(metaParam.Evaluate(context));
 				metaOutputReference = context.EnsureItem(metaItem);
-				metaReference.zn(metaOutputReference);
+				metaReference.LinkTo(metaOutputReference);
 				context.GetItems().L(metaItem, metaReference);
 			}
 			if (feedName != null || isPaged)
@@ -1055,7 +1055,7 @@ namespace App.Messaging
 				context.PushMeta(metaReference);
 				pushedMetaScope = true;
 			}
-			resultContext.zn(context.PeekInput());
+			resultContext.LinkTo(context.PeekInput());
 		}
 		protected internal void Prepare(RequestContext context)
 		{

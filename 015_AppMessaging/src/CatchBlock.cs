@@ -112,7 +112,7 @@ namespace App.Messaging
 					block.errorRecord.WriteAttr("_code", objex.w());
 					block.errorRecord.WriteAttr("_details", objex.N());
 					block.errorRecord.WriteAttr("_stacktrace", text2);
-					block.errorRecord.zn(record);
+					block.errorRecord.LinkTo(record);
 					context.PushInput(block.errorRecord);
 					result = true;
 				}
@@ -128,7 +128,7 @@ namespace App.Messaging
 		{
 			context.PopInput();
 			block.errorRecord.ClearAttr(null);
-			block.errorRecord.Yf();
+			block.errorRecord.ClearLinks();
 		}
 
 		public void SetPendingException(MirorelException objex)

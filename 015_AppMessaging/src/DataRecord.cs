@@ -149,14 +149,9 @@ namespace App.Messaging
 
 		// Linked items.
 
-		public ObjectList3 YV()
+		public ObjectList3 GetLinks()
 		{
 			return links;
-		}
-
-		public void zn(DataRecord item)
-		{
-			links.Add(item);
 		}
 
 		public void LinkTo(DataRecord item)
@@ -169,7 +164,7 @@ namespace App.Messaging
 			links.Add(item);
 		}
 
-		public void Yf()
+		public void ClearLinks()
 		{
 			links.Clear();
 		}

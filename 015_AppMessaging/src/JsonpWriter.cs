@@ -164,9 +164,9 @@ namespace App.Messaging
                     }
                 }
             }
-            if (this.Parameters.YV().Size() > 0)
+            if (this.Parameters.GetLinks().Size() > 0)
             {
-                DataRecord l = (DataRecord)this.Parameters.YV().Get(0);
+                DataRecord l = (DataRecord)this.Parameters.GetLinks().Get(0);
                 ObjectList3 p = l.FindAttrs("prov:*@type");
                 if (p.Size() > 0)
                 {

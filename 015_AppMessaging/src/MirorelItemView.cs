@@ -123,8 +123,8 @@ namespace App.Messaging
             if(sourceData.IsIndexed()) {
                 data.SetNameIndex(sourceData.GetNameIndex());
                 data.SetSlotValues(sourceData.GetSlotValues());
-                ObjectList3 targetList = data.YV();
-                ObjectList3 sourceList = sourceData.YV();
+                ObjectList3 targetList = data.GetLinks();
+                ObjectList3 sourceList = sourceData.GetLinks();
                 if(targetList != sourceList) {
                     for(int i = 0; i < sourceList.Size(); i++) {
                         DataRecord child = (DataRecord) sourceList.Get(i);
@@ -134,8 +134,8 @@ namespace App.Messaging
                 return;
             }
             data.SetAttrs(sourceData.GetAttrs());
-            targetChildren = data.YV();
-            sourceChildren = sourceData.YV();
+            targetChildren = data.GetLinks();
+            sourceChildren = sourceData.GetLinks();
             if(targetChildren != sourceChildren) {
                 for(int i = 0; i < sourceChildren.Size(); i++) {
                     DataRecord child = (DataRecord) sourceChildren.Get(i);

@@ -540,7 +540,7 @@ namespace App.Messaging
 				}
 			}
 			newrenderItem= new_ctx.EnsureItem("_input");
-			newrenderItem.zn(thisObj.inputItem);
+			newrenderItem.LinkTo(thisObj.inputItem);
 			if (thisObj.input!=null)
 			{
 				ObjectList3 queryFor= MirorelHelpers.SplitTokens(StringUtil.ToLower(thisObj.input.Evaluate(mctx)),null);
@@ -552,7 +552,7 @@ namespace App.Messaging
 					{
 						throw new ScriptException(thisObj.ToText(),"Item "+ (string)queryFor.Get(i)+ " used as an input item does not exist.",thisObj.node);
 					}
-					newrenderItem.zn(ri);
+					newrenderItem.LinkTo(ri);
 				}
 			}
 			if (thisObj.output!=null)

@@ -1577,7 +1577,7 @@ internal sealed class FeedScriptHost : ResponseContext
 
       public void SetItem(string name, DataRow2 item){
         DataRecord data = ((MirorelItemView) (object) item).GetData();
-        script.CreateNamedItem(name).zn(data);
+        script.CreateNamedItem(name).LinkTo(data);
       }
       public void ExecuteQuery(string first, string second, string third){
         script.GetSchemaLookup().RegisterName(first, second, third);

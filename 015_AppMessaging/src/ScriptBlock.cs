@@ -372,10 +372,10 @@ namespace App.Messaging
                         if (context.GetSettings().hlh)
                         {
                             input.ClearAttr(null);
-                            input.Yf();
+                            input.ClearLinks();
                         }
 
-                        input.zn(allocVector);
+                        input.LinkTo(allocVector);
                     }
 
                     if (block.Language == null)
@@ -457,7 +457,7 @@ namespace App.Messaging
                     }
 
                     DataRecord vars2 = context.PeekMeta();
-                    ctxvars.zn(vars2);
+                    ctxvars.LinkTo(vars2);
 
                     context.Run(lang, (DataRecord)null, (IEventTarget)null, (DataRecord)null, ctxvars);
 

@@ -491,11 +491,11 @@ namespace App.Messaging
                 this.info.HandleRequest(g);
                 return;
             }
-            this.input.zn(g.PeekInput());
+            this.input.LinkTo(g.PeekInput());
             DataRecord l = this.info.BuildInfoItem(this.input, g);
             if (!this.info.IsStrict)
             {
-                l.zn(this.input);
+                l.LinkTo(this.input);
             }
             MirorelItemView n = new MirorelItemView(l);
             MirorelItemView o = new MirorelItemView(g.PeekOutput());
@@ -547,7 +547,7 @@ namespace App.Messaging
                 DataRecord l = e.PeekMeta();
                 if (k != l)
                 {
-                    k.zn(l);
+                    k.LinkTo(l);
                 }
                 this.target.Handle(e, g);
             }
@@ -568,7 +568,7 @@ namespace App.Messaging
         public override void SetActive(RequestContext e, bool g)
         {
             e.responseState.ScriptStack.p((object)loader.GetRows());
-            e.EnsureItem("_input").zn(inputRecord);
+            e.EnsureItem("_input").LinkTo(inputRecord);
             this.aggregatedValues = new ObjectList3();
             try
             {
@@ -752,8 +752,8 @@ namespace App.Messaging
                 l.responseState.S = this.urlParts[1];
             }
             DataRecord r = l.EnsureItem("_input");
-            r.zn(this.inputRecord);
-            r.zn(this.inputItem);
+            r.LinkTo(this.inputRecord);
+            r.LinkTo(this.inputItem);
             l.ApplyFormatAttributes();
             l.contextSettings = e.contextSettings;
             this.aggregatedValues = new ObjectList3();
@@ -788,7 +788,7 @@ namespace App.Messaging
             DataRecord l = e.PeekMeta();
             if (k != l)
             {
-                k.zn(l);
+                k.LinkTo(l);
             }
             this.parentContext.PushMeta(k);
             this.handled = true;
