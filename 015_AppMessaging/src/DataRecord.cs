@@ -224,7 +224,7 @@ namespace App.Messaging
 		/// The value a parsed name selects: name#n the n-th value (null when there are fewer),
 		/// name# the count of values, a plain name the value.
 		/// </summary>
-		public string KX(ConnectionOptions name, bool recursive)
+		public string GetParsedValue(ConnectionOptions name, bool recursive)
 		{
 			string fullName = name.Token == null ? name.Scheme : name.Token + ":" + name.Scheme;
 			if (!name.Realm)

@@ -611,7 +611,7 @@ namespace App.Messaging
                 {
                     if (!row.IsIndexed())
                     {
-                        text = ((MirorelItemView)row).GetData().KX(bc.Mapping, true);
+                        text = ((MirorelItemView)row).GetData().GetParsedValue(bc.Mapping, true);
                     }
                 }
             }
