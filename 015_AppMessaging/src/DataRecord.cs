@@ -744,7 +744,7 @@ namespace App.Messaging
 			return attrs.GetStringAt(index, 0);
 		}
 
-		public string KX(int index, int position)
+		public string GetStringAt(int index, int position)
 		{
 			return attrs.GetStringAt(index, position);
 		}
@@ -759,7 +759,7 @@ namespace App.Messaging
 			return value == null ? 0 : 1;
 		}
 
-		public void KY(int index, string value)
+		public void SetValueAt(int index, string value)
 		{
 			attrs.SetValueAt(value, index);
 		}

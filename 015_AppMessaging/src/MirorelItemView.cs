@@ -161,7 +161,7 @@ namespace App.Messaging
         }
 
         public string GetValueAtIndex(int index, int position) {
-            return data.KX(index, position);
+            return data.GetStringAt(index, position);
         }
 
         public int GetCount(string name) {
@@ -231,7 +231,7 @@ namespace App.Messaging
             if(!writable) {
                 throw new ReadOnlyItemException();
             }
-            data.KY(index, value);
+            data.SetValueAt(index, value);
         }
 
         public void SetValueAtIndex(int index, string value, int position) {
