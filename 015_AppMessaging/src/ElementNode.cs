@@ -291,7 +291,7 @@ namespace App.Messaging
 		/// [last()-n]. With self set, the first step must describe this element itself. Null when a
 		/// step does not match.
 		/// </summary>
-		public ElementNode O(PathTokenizer path, bool self)
+		public ElementNode ResolvePath(PathTokenizer path, bool self)
 		{
 			ElementNode result = null;
 			string step = path.Q();
@@ -426,7 +426,7 @@ namespace App.Messaging
 			if (self)
 				result = this;
 			if (path.j() && result != null)
-				return result.O(path, false);
+				return result.ResolvePath(path, false);
 			return result;
 		}
 

@@ -861,7 +861,7 @@ namespace App.Messaging
                 start = currentNode;
             PathTokenizer tokens = new PathTokenizer( path, "/" );
             if ( tokens.j() && start != null )
-                start = start.O( tokens, absolute );
+                start = start.ResolvePath( tokens, absolute );
             return start;
         }
 
