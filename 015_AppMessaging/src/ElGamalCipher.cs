@@ -799,20 +799,20 @@ namespace App.Messaging
   // IDEA encryption transform.
   internal sealed class IdeaEncryptor2 : StreamTransformBase {
     // The round keys.
-    private ushort[] u = new ushort[52];
+    private ushort[] roundKeys = new ushort[52];
 
     internal IdeaEncryptor2(byte[] rgbKey, byte[] rgbIV, ReportKind jce, ResultState pmode )
      : base(rgbIV, 8, 8, jce, pmode) {
 
       // Set up the round keys
-      IdeaCore.ExpandKey(rgbKey, u);
+      IdeaCore.ExpandKey(rgbKey, roundKeys);
 
       ReuseAllowed = true;
       MultiBlockAllowed = true;
     }
 
     protected override void ProcessKeystream() {
-      IdeaCore.ProcessBlock(WorkBlock, u);
+      IdeaCore.ProcessBlock(WorkBlock, roundKeys);
     }
   }
 
