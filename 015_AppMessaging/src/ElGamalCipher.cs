@@ -820,23 +820,23 @@ namespace App.Messaging
   // IDEA decryption transform.
   internal sealed class IdeaDecryptor2 : BlockTransformBase {
     // The round keys.
-    private ushort[] u = new ushort[52];
+    private ushort[] roundKeys = new ushort[52];
 
     internal IdeaDecryptor2(byte[] rgbKey, byte[] rgbIV, ReportKind jce, ResultState pmode )
      : base(rgbIV, 8, 8, jce, pmode) {
       // For the modes selected here, decryption runs the block cipher forward with the encryption
       // schedule, as feedback modes do.
       if (Mode == ReportKind.Errors || Mode == ReportKind.Totals) {
-        IdeaCore.ExpandKey(rgbKey, u);
+        IdeaCore.ExpandKey(rgbKey, roundKeys);
       } else {
-        IdeaCore.ExpandDecryptKey(rgbKey, u);
+        IdeaCore.ExpandDecryptKey(rgbKey, roundKeys);
       }
       ReuseAllowed = true;
       MultiBlockAllowed = true;
     }
 
     protected override void ProcessBlockCipher() {
-      IdeaCore.ProcessBlock(WorkBlock, u);
+      IdeaCore.ProcessBlock(WorkBlock, roundKeys);
     }
   }
 
