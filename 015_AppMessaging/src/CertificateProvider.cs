@@ -645,7 +645,7 @@ namespace App.Messaging
 									}
 								}
 								packet.WriteString(EcKeyParameters.GetCurveName(EcdsaCng2.GetCurveOid(curveId)));
-								packet.WriteBlock(EcKeyParameters.EncodePoint(ecKey.GetPublicPoint().y().L(), ecKey.GetPublicPoint().H().L(), curveId));
+								packet.WriteBlock(EcKeyParameters.EncodePoint(ecKey.GetPublicPoint().GetX().L(), ecKey.GetPublicPoint().GetY().L(), curveId));
 							}
 							else
 							{

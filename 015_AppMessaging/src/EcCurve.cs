@@ -1,7 +1,7 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// A point of an elliptic curve in affine coordinates: y() is x, H() is y.
+	/// A point of an elliptic curve in affine coordinates: GetX() is x, GetY() is y.
 	/// </summary>
 	internal sealed class EcCurve
 	{
@@ -14,12 +14,12 @@ namespace App.Messaging
 			yValue = y;
 		}
 
-		public BigNumber2 y()
+		public BigNumber2 GetX()
 		{
 			return x;
 		}
 
-		public BigNumber2 H()
+		public BigNumber2 GetY()
 		{
 			return yValue;
 		}

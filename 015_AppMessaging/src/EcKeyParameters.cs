@@ -70,8 +70,8 @@ namespace App.Messaging
 		protected internal void ReadPoint(byte[] data, string curveOid)
 		{
 			EcCurve point = DecodePoint(data, curveOid);
-			PointX = point.y();
-			PointY = point.H();
+			PointX = point.GetX();
+			PointY = point.GetY();
 		}
 
 		public override int GetKeySize()
@@ -213,7 +213,7 @@ namespace App.Messaging
 
 			// Rebuilds a parameter record from explicit domain values so that the curve id can be
 			// looked up from the values themselves.
-			CurveParams2 curve = new CurveParams2(ToBytesOrNull(((EcPrimeField) bF.k().w()).y()), ToBytesOrNull(bF.k().j()), ToBytesOrNull(bF.k().Q()), ToBytesOrNull(bF.c().y()), ToBytesOrNull(bF.c().H()), ToBytesOrNull(bF.u()), bF.k().O());
+			CurveParams2 curve = new CurveParams2(ToBytesOrNull(((EcPrimeField) bF.k().w()).y()), ToBytesOrNull(bF.k().j()), ToBytesOrNull(bF.k().Q()), ToBytesOrNull(bF.c().GetX()), ToBytesOrNull(bF.c().GetY()), ToBytesOrNull(bF.u()), bF.k().O());
 			return curve.y();
 		}
 
@@ -491,7 +491,7 @@ namespace App.Messaging
 			// uncompressed point.
 			buffer.WriteString("ecdsa-sha2-" + ul);
 			buffer.WriteString(ul);
-			buffer.WriteBlock(EcKeyParameters.EncodePoint(EcKeyParameters.ToBytesOrNull(key.GetPublicPoint().y()), EcKeyParameters.ToBytesOrNull(key.GetPublicPoint().H()), ai));
+			buffer.WriteBlock(EcKeyParameters.EncodePoint(EcKeyParameters.ToBytesOrNull(key.GetPublicPoint().GetX()), EcKeyParameters.ToBytesOrNull(key.GetPublicPoint().GetY()), ai));
 		}
 
 		public static void WriteKeyInfo(DsaPublicKey key, PacketBuffer buffer)
@@ -580,8 +580,8 @@ namespace App.Messaging
         public EcKeyFromParameters(string curveOid, EcCurve point, BigNumber2 privateValue, string provider)
 		{
             this.CurveId = EcdsaCng2.GetCurveIdFromOid(curveOid);
-            PointX = point.y();
-            PointY = point.H();
+            PointX = point.GetX();
+            PointY = point.GetY();
             this.PrivateKeyValue = privateValue;
 
             InitializeKey(provider);
@@ -619,7 +619,7 @@ namespace App.Messaging
 		public byte[] GetEncoded()
 		{
 			int ci = EcdsaCng2.GetCurveIdFromOid(this.curveOid);
-			byte[] bufx = EcKeyParameters.EncodePoint(this.point.y().L(), this.point.H().L(), ci);
+			byte[] bufx = EcKeyParameters.EncodePoint(this.point.GetX().L(), this.point.GetY().L(), ci);
 			return new TypedStringValue(){Text = this.curveOid, Data = bufx}.GetEncodedBytes();
 		}
 
@@ -637,7 +637,7 @@ namespace App.Messaging
 
             EcEncodedPublicKey other = (EcEncodedPublicKey)jr;
             // Equality compares both coordinates and the curve OID, but not the domain parameters.
-            return this.point.y().Equals(other.point.y()) && this.point.H().Equals(other.point.H()) && this.curveOid.Equals(other.curveOid);
+            return this.point.GetX().Equals(other.point.GetX()) && this.point.GetY().Equals(other.point.GetY()) && this.curveOid.Equals(other.curveOid);
 		}
 	}
 

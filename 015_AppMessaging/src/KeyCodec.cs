@@ -1219,8 +1219,8 @@ namespace App.Messaging
 			key.privateValue = PadToLength(size, Bytes(privateKey.GetValue()));
 			if (publicKey != null)
 			{
-				key.publicX = PadToLength(size, Bytes(publicKey.GetPublicPoint().y()));
-				key.publicY = PadToLength(size, Bytes(publicKey.GetPublicPoint().H()));
+				key.publicX = PadToLength(size, Bytes(publicKey.GetPublicPoint().GetX()));
+				key.publicY = PadToLength(size, Bytes(publicKey.GetPublicPoint().GetY()));
 			}
 			return key;
 		}
