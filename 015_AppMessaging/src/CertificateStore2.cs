@@ -290,19 +290,19 @@ namespace App.Messaging {
 					for (int index = 0; index < node.GetChildCount(); index++) {
 						ElementNode child = node.GetChildAt(index);
 						if (child.MatchesName("P")) {
-							dsaParameters.w = StringUtilities.L(child.GetText());
+							dsaParameters.P = StringUtilities.L(child.GetText());
 						}
 						else if (child.MatchesName("Q")) {
-							dsaParameters.h = StringUtilities.L(child.GetText());
+							dsaParameters.Q = StringUtilities.L(child.GetText());
 						}
 						else if (child.MatchesName("G")) {
-							dsaParameters.e = StringUtilities.L(child.GetText());
+							dsaParameters.G = StringUtilities.L(child.GetText());
 						}
 						else if (child.MatchesName("Y")) {
-							dsaParameters.t = StringUtilities.L(child.GetText());
+							dsaParameters.Y = StringUtilities.L(child.GetText());
 						}
 						else if (child.MatchesName("X")) {
-							dsaParameters.g = StringUtilities.L(child.GetText());
+							dsaParameters.X = StringUtilities.L(child.GetText());
 						}
 					}
 					keys.Add(new DsaParametersKey(dsaParameters, password));
@@ -637,11 +637,11 @@ namespace App.Messaging {
 				}
 				else if (StringHelper.k(keyType, "ssh-dss")) {
 					key = new DsaParametersKey(new DsaParameters() {
-						w = reader.TO(), 
-						h = reader.TO(), 
-						e = reader.TO(), 
-						t = reader.TO(), 
-						g = reader.TO()
+						P = reader.TO(), 
+						Q = reader.TO(), 
+						G = reader.TO(), 
+						Y = reader.TO(), 
+						X = reader.TO()
 					}, password);
 				}
 				else if (StringHelper.k(keyType, "ecdsa-sha2-nistp256")) {

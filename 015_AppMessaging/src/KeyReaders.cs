@@ -540,22 +540,20 @@ namespace App.Messaging {
 	internal sealed class DsaParametersKey : DsaKeyBase {
 		public DsaParametersKey(DsaParameters parameters, string providerName) {
 			try {
-				// The single-letter members map to p, q, g, y and x in that order, as shown by the
-				// assignments below.
-				if (parameters.w != null && parameters.w.Length != 0) {
-					this.PrimeP = new BigNumber(1, parameters.w);
+				if (parameters.P != null && parameters.P.Length != 0) {
+					this.PrimeP = new BigNumber(1, parameters.P);
 				}
-				if (parameters.h != null && parameters.h.Length != 0) {
-					this.PrimeQ = new BigNumber(1, parameters.h);
+				if (parameters.Q != null && parameters.Q.Length != 0) {
+					this.PrimeQ = new BigNumber(1, parameters.Q);
 				}
-				if (parameters.e != null && parameters.e.Length != 0) {
-					this.GeneratorG = new BigNumber(1, parameters.e);
+				if (parameters.G != null && parameters.G.Length != 0) {
+					this.GeneratorG = new BigNumber(1, parameters.G);
 				}
-				if (parameters.t != null && parameters.t.Length != 0) {
-					this.PublicValueY = new BigNumber(1, parameters.t);
+				if (parameters.Y != null && parameters.Y.Length != 0) {
+					this.PublicValueY = new BigNumber(1, parameters.Y);
 				}
-				if (parameters.g != null && parameters.g.Length != 0) {
-					this.PrivateValueX = new BigNumber(1, parameters.g);
+				if (parameters.X != null && parameters.X.Length != 0) {
+					this.PrivateValueX = new BigNumber(1, parameters.X);
 				}
 			}
 			catch (Exception) {
