@@ -231,14 +231,14 @@ namespace DataAccess {
             // Thirty-two 32-bit words are derived from the key once here and reused for every
             // block.
             MixColumnTable = new uint[32];
-            ByteWordConverter.ႠႨ(a, 0, MixColumnTable);
+            ByteWordConverter.BuildKeySchedule(a, 0, MixColumnTable);
             // These flags allow the transform to be reused and to process several blocks in a
             // single call.
             ReuseEnabled = true;
             MultiBlockEnabled = true;
         }
         protected override void EncryptBlock() {
-            ByteWordConverter.ႠႥ(InputBuffer, MixColumnTable);
+            ByteWordConverter.EncryptBlock(InputBuffer, MixColumnTable);
         }
         static DesEncryptor() {
             QueryNormalizer2.RegisterResourceResolver();

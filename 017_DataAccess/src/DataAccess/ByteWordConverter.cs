@@ -2,8 +2,8 @@ namespace DataAccess
 {
 	/// <summary>
 	/// The DES block functions the DES and triple-DES transforms call (DesAlgorithm's):
-	/// BuildKeySchedule, BytesToWords and ႠႨ build the 32-word schedule from the 8 key bytes at
-	/// offset; EncryptBlock and ႠႥ encrypt an 8-byte block, DecryptBlock decrypts it;
+	/// BuildKeySchedule and BytesToWords build the 32-word schedule from the 8 key bytes at
+	/// offset; EncryptBlock encrypts an 8-byte block, DecryptBlock decrypts it;
 	/// EncryptWords and DecryptWords work on a block held as two little-endian words.
 	/// </summary>
 	internal static class ByteWordConverter
@@ -18,17 +18,7 @@ namespace DataAccess
 			App.Messaging.DesAlgorithm.ExpandKey(key, offset, schedule);
 		}
 
-		internal static void ႠႨ(byte[] key, int offset, uint[] schedule)
-		{
-			App.Messaging.DesAlgorithm.ExpandKey(key, offset, schedule);
-		}
-
 		internal static void EncryptBlock(byte[] block, uint[] schedule)
-		{
-			App.Messaging.DesAlgorithm.EncryptBlock(block, schedule);
-		}
-
-		internal static void ႠႥ(byte[] block, uint[] schedule)
 		{
 			App.Messaging.DesAlgorithm.EncryptBlock(block, schedule);
 		}
