@@ -47,11 +47,6 @@ namespace DataAccess
             return Read(buffer, 0, buffer.Length);
         }
 
-        public int ႳႥႤ(byte[] buffer)
-        {
-            return Read(buffer);
-        }
-
         public override int Read(byte[] buffer, int offset, int count)
         {
             int read = stream.Read(buffer, offset, count);
@@ -112,11 +107,6 @@ namespace DataAccess
         public virtual bool MarkSupported()
         {
             return false;
-        }
-
-        public bool ႳႣႨ()
-        {
-            return MarkSupported();
         }
 
         public virtual void WriteByte(int value)

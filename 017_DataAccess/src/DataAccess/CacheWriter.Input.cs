@@ -41,7 +41,7 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
 			byte[] array = new byte[131072];
 			bool flag = false;
 			int num;
-			while ((num = Certificate.ႳႥႤ(array)) > 0)
+			while ((num = Certificate.Read(array)) > 0)
 			{
 				// Records that at least one byte arrived, so an empty input can be rejected after
 				// the loop.

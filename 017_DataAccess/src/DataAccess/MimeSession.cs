@@ -218,7 +218,7 @@ namespace DataAccess {
 
     public void SetInputStream(ByteStream a) {
       try {
-        if (!a.ႳႣႨ()) {
+        if (!a.MarkSupported()) {
           throw new AppException(290, nsoftware.IPWorks.ECertMgr.Ⴍ(1, 5, 675237686));
         }
       } catch (IOException ex) {
