@@ -303,7 +303,7 @@ namespace DataAccess {
       parts[0] = MelmeTro.Formatters.toitalic.Ⴃ(991534302, '¶', 7);
       parts[1] = EvdeFen.Sql.TransformEventArgs.Ⴓ<System.Version>((System.Version)version, 'ˡ', 'ʗ');
       parts[2] = TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Sql.CheckConstraint), 0, 1094158638);
-      parts[3] = ArchiveResourceLoader.Ⴍ<System.Version>(version as System.Version, 192, 246);
+      parts[3] = ArchiveResourceLoader.FormatVersionPart<System.Version>(version as System.Version, 192, 246);
       parts[4] = ResponseParser.DecodeStringAlternate(1, 333540703, '\u0091');
       string typeName = ArrayJoiner.JoinValues(parts, '\u0096', 'ü');
       System.Type type = MelmeTro.Formatters.toutc.GetTypeByName<string>(typeName, 'ο', 1015) as System.Type;
