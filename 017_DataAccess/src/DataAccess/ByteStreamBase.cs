@@ -274,10 +274,5 @@ namespace DataAccess
 		{
 			return value.ToString((string)(object)format);
 		}
-
-		internal static string Ⴅ<T0>(ref long value, T0 format, int key1, char key2) where T0 : class
-		{
-			return value.ToString((string)(object)format);
-		}
 	}
 }
