@@ -203,7 +203,7 @@ namespace DataAccess
 
 		}
 
-		internal static byte[] Ⴅ<T0, T1>(T1 dsa, byte[] hash, T0 hashAlgorithm, int key1, int key2) where T0 : class where T1 : class
+		internal static byte[] SignHash<T0, T1>(T1 dsa, byte[] hash, T0 hashAlgorithm, int key1, int key2) where T0 : class where T1 : class
 		{
 			return ((System.Security.Cryptography.DSACryptoServiceProvider)(object)dsa).SignHash(hash, (string)(object)hashAlgorithm);
 		}

@@ -97,7 +97,7 @@ internal sealed class DsaKeyAdapter
 	{
 		if (holder.Algorithm is DSACryptoServiceProvider)
 		{
-			return (byte[])(object)BlockEncoder3.Ⴅ<string, DSACryptoServiceProvider>((DSACryptoServiceProvider)holder.Algorithm, data, hashAlgorithm, 489, 466);
+			return (byte[])(object)BlockEncoder3.SignHash<string, DSACryptoServiceProvider>((DSACryptoServiceProvider)holder.Algorithm, data, hashAlgorithm, 489, 466);
 		}
 		((DsaKeyOperations)holder.Algorithm).SetSignatureFormat(option);
 		return (byte[])(object)((DsaKeyOperations)holder.Algorithm).SignHash(data, hashAlgorithm);
