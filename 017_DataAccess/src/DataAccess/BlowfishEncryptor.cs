@@ -105,11 +105,6 @@ namespace DataAccess
 			internal ItemList ExpiresAt;
 
 			internal long Size;
-
-			// HandshakeSession.6 reads the pending session and the handshake step under these names.
-			internal TlsSessionState Ⴀ { get { return LastSegment; } set { LastSegment = value; } }
-
-			internal int Ⴅ { get { return Width; } set { Width = value; } }
 		}
 	}
 }

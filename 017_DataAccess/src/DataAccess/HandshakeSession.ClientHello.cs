@@ -5,28 +5,28 @@ namespace DataAccess {
 	internal sealed partial class HandshakeSession : IStreamCodec {
 		private void ReadPacketFields(ByteBuffer3 packet, int stringKey) {
 			FireStatus(MelmeTro.Formatters.toitalic.Ⴃ(991521083, '§', 3));
-			if (context.Ⴅ == 10 && !IsSecureMode()) {
+			if (context.Width == 10 && !IsSecureMode()) {
 				FireStatus(MelmeTro.core.ConnectionOption.DecodeString(stringKey, 1116061144, 8));
 				WriteAlert(1, 100);
 				return;
 			}
-			if (context.Ⴅ != 10 && context.Ⴅ != 2) {
+			if (context.Width != 10 && context.Width != 2) {
 				ReportError(DaemonDataSourceFactory.ResolveName('v', 3, 1485175728, typeof(nsoftware.IPWorks.DefaultEAtomEvents)));
 			}
 			FireStatus(ReadText());
 			// Handshake state is kept only when the flag is set and the existing state reports
 			// IsExtendedMasterSecret; otherwise a fresh state replaces it.
-			if (!isCompressed || context.Ⴀ == null || !context.Ⴀ.IsExtendedMasterSecret) {
-				context.Ⴀ = (TlsSessionState)CreateHandshakeState();
+			if (!isCompressed || context.LastSegment == null || !context.LastSegment.IsExtendedMasterSecret) {
+				context.LastSegment = (TlsSessionState)CreateHandshakeState();
 			}
 
 			short version = packet.ReadInt16();
 			// The raw two-byte legacy version is stored before validation, so a later step can
 			// compare it with the validated one.
-			context.Ⴀ.CompressionMethod = version;
+			context.LastSegment.CompressionMethod = version;
 			version = ValidateVersion(version);
-			context.Ⴀ.ProtocolVersion = version;
-			context.Ⴀ.MacSecret = packet.ReadByteArray(32);
+			context.LastSegment.ProtocolVersion = version;
+			context.LastSegment.MacSecret = packet.ReadByteArray(32);
 			byte[] sessionId = packet.ReadByteArray(packet.ReadByte());
 			object cached = ReadMessage(sessionId);
 
@@ -118,19 +118,19 @@ namespace DataAccess {
 						// stops the search over the rest of the client list.
 						for (int cf = 0; cf < supported.CountItems(); cf++) {
 							if (scheme == (int)supported.GetValueAt(cf)) {
-								context.Ⴀ.ClientMacLength = scheme;
+								context.LastSegment.ClientMacLength = scheme;
 								signatureScheme = scheme;
 								break;
 							}
 						}
 						if (signatureScheme != 0) {
-							context.Ⴀ.ServerMacLength = signatureScheme;
+							context.LastSegment.ServerMacLength = signatureScheme;
 							break;
 						}
 					}
 					if (isSecure) {
-						WriteMessage(QueryPreparationStatement.ConcatenateValues<string, string>(DaemonDataSourceFactory.ResolveName('\u0091', 3, 1485152313, typeof(MelmeTro.core.SQLBrokerAppInfo)), CipherTables.ErrorMessageFor(context.Ⴀ.ClientMacLength), 967, 977));
-						WriteMessage(QueryPreparationStatement.ConcatenateValues<string, string>(TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.VariableBoundary.GreaterOrEqualEqual), 6, 1094144988), CipherTables.ErrorMessageFor(context.Ⴀ.ServerMacLength), 569, 559));
+						WriteMessage(QueryPreparationStatement.ConcatenateValues<string, string>(DaemonDataSourceFactory.ResolveName('\u0091', 3, 1485152313, typeof(MelmeTro.core.SQLBrokerAppInfo)), CipherTables.ErrorMessageFor(context.LastSegment.ClientMacLength), 967, 977));
+						WriteMessage(QueryPreparationStatement.ConcatenateValues<string, string>(TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.VariableBoundary.GreaterOrEqualEqual), 6, 1094144988), CipherTables.ErrorMessageFor(context.LastSegment.ServerMacLength), 569, 559));
 					}
 					break;
 				}
@@ -148,7 +148,7 @@ namespace DataAccess {
 								version = ValidateVersion(version);
 							}
 							isCompressed = TlsSessionState.IsTls13Version(version);
-							context.Ⴀ.ProtocolVersion = version;
+							context.LastSegment.ProtocolVersion = version;
 						} catch (Exception) {
 							continue;
 						}
@@ -210,7 +210,7 @@ namespace DataAccess {
 					marker = CipherTables.MarkerBytesB;
 				}
 				if (marker != null) {
-					TimeHelper.CopyBlock(marker, 0, context.Ⴀ.PreMasterSecret, context.Ⴀ.PreMasterSecret.Length - marker.Length, marker.Length);
+					TimeHelper.CopyBlock(marker, 0, context.LastSegment.PreMasterSecret, context.LastSegment.PreMasterSecret.Length - marker.Length, marker.Length);
 				}
 			}
 
@@ -238,20 +238,20 @@ namespace DataAccess {
 				// client is asked to retry with the first matching group instead of failing. After
 				// one retry, a missing share is a decode error.
 				if (share == null) {
-					if (primaryMatches.CountItems() > 0 && !context.Ⴀ.IsExtendedMasterSecret) {
-						context.Ⴀ.SessionId = sessionId;
-						context.Ⴀ.ReadCipher.SetSuite(cipher);
-						context.Ⴀ.ReadCipher.SetCompression(compression);
-						context.Ⴀ.UpdateSecurityLevel();
+					if (primaryMatches.CountItems() > 0 && !context.LastSegment.IsExtendedMasterSecret) {
+						context.LastSegment.SessionId = sessionId;
+						context.LastSegment.ReadCipher.SetSuite(cipher);
+						context.LastSegment.ReadCipher.SetCompression(compression);
+						context.LastSegment.UpdateSecurityLevel();
 						// The transcript hash is taken before outputBuffer is reset, because the
 						// reset discards the bytes the hash covers.
-						byte[] hash = (byte[])context.Ⴀ.ComputeFinishedHash(outputBuffer.GetBuffer());
+						byte[] hash = (byte[])context.LastSegment.ComputeFinishedHash(outputBuffer.GetBuffer());
 						outputBuffer.Reset();
 						outputBuffer.WriteInt8(254);
 						outputBuffer.WriteBytes(new byte[2]);
 						outputBuffer.WriteInt8(hash.Length);
 						outputBuffer.WriteBytes(hash);
-						WriteHandshakePacket(context.Ⴀ, cipher.GetMode(), (int)primaryMatches.GetValueAt(0));
+						WriteHandshakePacket(context.LastSegment, cipher.GetMode(), (int)primaryMatches.GetValueAt(0));
 						// Returning here leaves WriteCipher untouched and skips ExecuteCommand;
 						// only the read side and session id are set for the retry.
 						return;
@@ -268,9 +268,9 @@ namespace DataAccess {
 					exchange = BlockHashBase.CreateReverse();
 					((BlockHashBase)exchange).ProcessMessage(false, group, true);
 				}
-				context.Ⴀ.KeyExchange = (BlockHashBase)exchange;
+				context.LastSegment.KeyExchange = (BlockHashBase)exchange;
 				WriteHexDump(ResponseParser.DecodeStringFromTable(7, 851931488, 'ë'), share);
-				context.Ⴀ.KeyExchange.FeedBytes(share);
+				context.LastSegment.KeyExchange.FeedBytes(share);
 			} else if (cipher.IsComplete()) {
 				int group;
 				if (cipher.IsSealed()) {
@@ -283,7 +283,7 @@ namespace DataAccess {
 				FireStatus(QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.ConnectionOption.DecodeString(3, 1116060211, 5), CipherTables.CodeToDescription(group), 554, 572));
 				object exchange = BlockHashBase.CreateCombined();
 				((BlobSessionStore)exchange).Apply(group, false);
-				context.Ⴀ.KeyExchange = exchange as BlockHashBase;
+				context.LastSegment.KeyExchange = exchange as BlockHashBase;
 			}
 
 			// A new session id is made for pre-1.3 handshakes unless the cached entry is a
@@ -291,12 +291,12 @@ namespace DataAccess {
 			if (!isCompressed && cached as ChallengeToken == null) {
 				sessionId = GenerateSalt() as byte[];
 			}
-			context.Ⴀ.SessionId = sessionId;
-			context.Ⴀ.ReadCipher.SetSuite(cipher);
-			context.Ⴀ.ReadCipher.SetCompression(compression);
-			context.Ⴀ.WriteCipher.SetSuite(cipher);
-			context.Ⴀ.WriteCipher.SetCompression(compression);
-			context.Ⴀ.UpdateSecurityLevel();
+			context.LastSegment.SessionId = sessionId;
+			context.LastSegment.ReadCipher.SetSuite(cipher);
+			context.LastSegment.ReadCipher.SetCompression(compression);
+			context.LastSegment.WriteCipher.SetSuite(cipher);
+			context.LastSegment.WriteCipher.SetCompression(compression);
+			context.LastSegment.UpdateSecurityLevel();
 			ExecuteCommand(cached as ChallengeToken);
 		}
 	}
