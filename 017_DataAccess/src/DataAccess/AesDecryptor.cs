@@ -61,11 +61,11 @@ namespace DataAccess
     internal sealed class DecryptorState
     {
       internal int Ⴄ;
-      internal int Ⴓ;
+      internal int Count;
       internal ByteBuffer6 Ⴐ;
       internal ByteWriter Ⴍ;
-      internal int Ⴗ;
-      internal int Ⴃ;
+      internal int Result;
+      internal int OutputLength;
       internal Rc4RandomGenerator Ⴈ;
       internal RNGCryptoServiceProvider RandomProvider;
 

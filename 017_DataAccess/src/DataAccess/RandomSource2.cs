@@ -43,17 +43,17 @@ namespace DataAccess
 
     public int GetMode() => this.algorithm;
 
-    public void SetOutputLength(int a) => this.state.Ⴃ = a;
+    public void SetOutputLength(int a) => this.state.OutputLength = a;
 
-    public int GetOutputLength() => this.state.Ⴃ;
+    public int GetOutputLength() => this.state.OutputLength;
 
     public void SetPosition(int a) => this.minimum = a;
 
     public int GetPosition9() => this.minimum;
 
-    public void SetCount(int a) => this.state.Ⴓ = a;
+    public void SetCount(int a) => this.state.Count = a;
 
-    public int GetCount() => this.state.Ⴓ;
+    public int GetCount() => this.state.Count;
 
     public void Feed(byte[] a)
     {
@@ -64,7 +64,7 @@ namespace DataAccess
 
     public byte[] Drain() => this.state.Ⴐ.GetBytes() as byte[];
 
-    public int GetResult() => this.state.Ⴗ;
+    public int GetResult() => this.state.Result;
 
     public byte[] Generate()
     {
@@ -76,7 +76,7 @@ namespace DataAccess
     public void Refill()
     {
       // A negative count is rejected; zero is let through to the draw.
-      if (this.state.Ⴓ >= 0)
+      if (this.state.Count >= 0)
       {
         // The generator is built lazily on the first draw after any reset, seed or algorithm
         // change, then marked ready.
@@ -87,8 +87,8 @@ namespace DataAccess
         }
         // The block buffer is resized only when its length differs from the requested count, so
         // repeated draws of the same size reuse it.
-        if (this.state.Ⴍ.ReadCount() != this.state.Ⴓ)
-          this.state.Ⴍ.ႣႠႼ(this.state.Ⴓ);
+        if (this.state.Ⴍ.ReadCount() != this.state.Count)
+          this.state.Ⴍ.ႣႠႼ(this.state.Count);
         byte[] a = this.state.Ⴍ.ReadBytes();
         switch (this.algorithm)
         {
@@ -132,29 +132,29 @@ namespace DataAccess
       switch (this.algorithm)
       {
         case 0:
-          this.state.Ⴗ = this.hasher.ႠႨ();
+          this.state.Result = this.hasher.ႠႨ();
           break;
         case 1:
           CryptoHelpers.CopyRandom(this.rng, a, 0, a.Length);
-          this.state.Ⴗ = RecordWriter6.HashBytes(a, 0, a.Length);
+          this.state.Result = RecordWriter6.HashBytes(a, 0, a.Length);
           break;
         case 2:
-          this.state.Ⴗ = TableWriter.NextValue<Random>(this.random, 819, 837);
+          this.state.Result = TableWriter.NextValue<Random>(this.random, 819, 837);
           break;
         case 3:
           NestedTableNameNormalizer.FillRandomBytes<RandomNumberGenerator>(this.state.Ⴀ, a, 327, 311);
-          this.state.Ⴗ = RecordWriter6.HashBytes(a, 0, a.Length);
+          this.state.Result = RecordWriter6.HashBytes(a, 0, a.Length);
           break;
         case 4:
           NestedTableNameNormalizer.FillRandomBytes<RandomNumberGenerator>(this.state.Ⴈ, a, 231, 151);
-          this.state.Ⴗ = RecordWriter6.HashBytes(a, 0, a.Length);
+          this.state.Result = RecordWriter6.HashBytes(a, 0, a.Length);
           break;
         default:
           throw new AppException(101, DaemonDataSourceFactory.ResolveName('^', 0, 1485158709, typeof (DaemonManager.ServiceRunner)));
       }
       // Every algorithm's raw integer, including negative ones, is brought into [minimum, maximum)
       // here.
-      this.state.Ⴗ = this.Clamp(this.state.Ⴗ, this.minimum, this.state.Ⴃ);
+      this.state.Result = this.Clamp(this.state.Result, this.minimum, this.state.OutputLength);
     }
 
     public void Reset() => this.ResetState();
@@ -196,9 +196,9 @@ namespace DataAccess
     {
       this.minimum = 0;
       this.Invalidate();
-      this.state.Ⴃ = 100;
-      this.state.Ⴓ = 16;
-      this.state.Ⴗ = 0;
+      this.state.OutputLength = 100;
+      this.state.Count = 16;
+      this.state.Result = 0;
       this.state.Ⴐ.Clear();
       this.state.Ⴍ.Flush();
     }
@@ -215,7 +215,7 @@ namespace DataAccess
     {
       // The range is checked before seeding so a bad minimum or maximum fails before any generator
       // is built.
-      if (this.minimum >= this.state.Ⴃ)
+      if (this.minimum >= this.state.OutputLength)
         throw new AppException(105, ResponseParser.DecodeStringFromTable(3, 851904475, 'Á'));
       this.EnsureSeed();
       if (this.algorithm == 0)
