@@ -31,17 +31,17 @@ namespace DataAccess
 
         public ValueCache()
         {
-            this.state.Ⴅ = false;
+            this.state.CaseSensitive = false;
             this.pendingKeys = new JavaVector();
-            this.state.Ⴓ = new JavaHashtable();
+            this.state.NameSlots = new JavaHashtable();
             this.values = new JavaVector();
         }
 
         public ValueCache(bool newConcat)
         {
-            this.state.Ⴅ = newConcat;
+            this.state.CaseSensitive = newConcat;
             this.pendingKeys = new JavaVector();
-            this.state.Ⴓ = new JavaHashtable();
+            this.state.NameSlots = new JavaHashtable();
             this.values = new JavaVector();
         }
 
@@ -51,9 +51,9 @@ namespace DataAccess
         /// </summary>
         public ValueCache(bool newConcat, JavaHashtable names, JavaVector values, JavaVector seqValues)
         {
-            this.state.Ⴅ = newConcat;
+            this.state.CaseSensitive = newConcat;
             this.pendingKeys = seqValues;
-            this.state.Ⴓ = names;
+            this.state.NameSlots = names;
             this.values = values;
         }
 
@@ -69,11 +69,11 @@ namespace DataAccess
             }
             ValueCache copy = new ValueCache(c.IsEnabled());
             JavaHashtable hashtable = copy.GetEntries();
-            JavaEnumeration keys = (JavaEnumeration) ConfigParser.GetKeyEnumerator(c.state.Ⴓ);
+            JavaEnumeration keys = (JavaEnumeration) ConfigParser.GetKeyEnumerator(c.state.NameSlots);
             while (keys.HasMoreElements())
             {
                 string key = (string) keys.NextElement();
-                int num = (int) c.state.Ⴓ.Get(key);
+                int num = (int) c.state.NameSlots.Get(key);
                 hashtable.Put(key, num);
             }
             JavaVector valueList = copy.GetValues();
@@ -91,7 +91,7 @@ namespace DataAccess
         /// </summary>
         public static ValueCache Snapshot(ValueCache c)
         {
-            return new ValueCache(c.IsEnabled(), c.state.Ⴓ, c.values, c.GetPendingKeys());
+            return new ValueCache(c.IsEnabled(), c.state.NameSlots, c.values, c.GetPendingKeys());
         }
 
         public void CopyFrom(ValueCache c)
@@ -102,18 +102,18 @@ namespace DataAccess
             }
             // When both tables already hold names, the source is merged by name through PutKeyed
             // so existing names keep their own slots; otherwise the table is replaced outright.
-            if ((c.state.Ⴓ != null) && (c.state.Ⴓ.Size() > 0) && (this.state.Ⴓ != null) && (this.state.Ⴓ.Size() > 0))
+            if ((c.state.NameSlots != null) && (c.state.NameSlots.Size() > 0) && (this.state.NameSlots != null) && (this.state.NameSlots.Size() > 0))
             {
                 // Size the name array by the larger of name count and value count, so every index
                 // that has a value can be placed.
-                int count = c.state.Ⴓ.Size();
+                int count = c.state.NameSlots.Size();
                 if ((c.values != null) && (c.values.Size() > count))
                 {
                     count = c.values.Size();
                 }
                 JavaVector extraNames = null;
                 string[] names = new string[count];
-                JavaEnumeration nameKeys = (JavaEnumeration) ConfigParser.GetKeyEnumerator(c.state.Ⴓ);
+                JavaEnumeration nameKeys = (JavaEnumeration) ConfigParser.GetKeyEnumerator(c.state.NameSlots);
                 while (nameKeys.HasMoreElements())
                 {
                     string name = (string) nameKeys.NextElement();
@@ -121,7 +121,7 @@ namespace DataAccess
                     {
                         continue;
                     }
-                    int index = (int) c.state.Ⴓ.Get(name);
+                    int index = (int) c.state.NameSlots.Get(name);
                     // A name whose index lies past both counts still gets an entry, but with a
                     // null value, after all positioned names.
                     if (index >= count)
@@ -158,19 +158,19 @@ namespace DataAccess
             }
             // Replace path: the table is cleared in place rather than swapped, so any holder of
             // the same table sees the new contents.
-            if (this.state.Ⴓ != null)
+            if (this.state.NameSlots != null)
             {
-                this.state.Ⴓ.Clear();
+                this.state.NameSlots.Clear();
             }
             else
             {
-                this.state.Ⴓ = new JavaHashtable();
+                this.state.NameSlots = new JavaHashtable();
             }
-            JavaEnumeration keys = (JavaEnumeration) ConfigParser.GetKeyEnumerator(c.state.Ⴓ);
+            JavaEnumeration keys = (JavaEnumeration) ConfigParser.GetKeyEnumerator(c.state.NameSlots);
             while (keys.HasMoreElements())
             {
                 object key = keys.NextElement();
-                this.state.Ⴓ.Put(key, c.state.Ⴓ.Get(key));
+                this.state.NameSlots.Put(key, c.state.NameSlots.Get(key));
             }
             // A null source list leaves this cache's values untouched rather than clearing them.
             if (c.values != null)
@@ -290,8 +290,8 @@ namespace DataAccess
             for (int i = 0; i < paramNames.Size(); i++)
             {
                 // When case is not kept, names are lowered to match how they were stored.
-                string paramName = this.state.Ⴅ ? (string) paramNames.ElementAt(i) : ConfigParser.ToLowerInvariant((string) paramNames.ElementAt(i));
-                int index = this.FindIndex(paramName, !this.state.Ⴅ);
+                string paramName = this.state.CaseSensitive ? (string) paramNames.ElementAt(i) : ConfigParser.ToLowerInvariant((string) paramNames.ElementAt(i));
+                int index = this.FindIndex(paramName, !this.state.CaseSensitive);
                 if ((index != -1) && (this.values.Size() > index))
                 {
                     this.values.SetElementAt(null, index);
@@ -301,7 +301,7 @@ namespace DataAccess
 
         public void ApplyFilter(ConnectionState2 c, JavaHashtable usableCols, bool ignoreCase)
         {
-            JavaEnumeration keys = (JavaEnumeration) ConfigParser.GetKeyEnumerator(this.state.Ⴓ);
+            JavaEnumeration keys = (JavaEnumeration) ConfigParser.GetKeyEnumerator(this.state.NameSlots);
             while (keys.HasMoreElements())
             {
                 bool qualifierMatched = false;
@@ -376,9 +376,9 @@ namespace DataAccess
         /// </summary>
         public int IndexOf(string paramName)
         {
-            if (this.state.Ⴓ.ContainsKey(paramName))
+            if (this.state.NameSlots.ContainsKey(paramName))
             {
-                return (int) this.state.Ⴓ.Get(paramName);
+                return (int) this.state.NameSlots.Get(paramName);
             }
             return -1;
         }
@@ -395,10 +395,10 @@ namespace DataAccess
         public int FindIndex(string paramName, bool exactMatch)
         {
             int num = -1;
-            if ((this.state.Ⴓ.Size() > 0) && (paramName != null) && (paramName.Length > 0))
+            if ((this.state.NameSlots.Size() > 0) && (paramName != null) && (paramName.Length > 0))
             {
                 num = this.LookupIndex(paramName);
-                if ((num == -1) && !this.state.Ⴅ && !exactMatch)
+                if ((num == -1) && !this.state.CaseSensitive && !exactMatch)
                 {
                     string lowerName = ConfigParser.ToLowerInvariant(paramName);
                     if (!string.Equals(paramName, lowerName))
@@ -412,7 +412,7 @@ namespace DataAccess
 
         private int LookupIndex(string paramName)
         {
-            object obj2 = this.state.Ⴓ.Get(paramName);
+            object obj2 = this.state.NameSlots.Get(paramName);
             if (obj2 == null)
             {
                 // Names that already carry a colon are not tried with a prefix.
@@ -423,7 +423,7 @@ namespace DataAccess
                 for (int i = 0; i < this.pendingKeys.Size(); i++)
                 {
                     string prefix = (string) this.pendingKeys.ElementAt(i);
-                    obj2 = this.state.Ⴓ.Get(ConditionNormalizer2.ConcatOrReplace<string, string, string>(prefix, ResponseParser.DecodeStringFromTable(2, 851956692, 'ä'), paramName, '7', 93));
+                    obj2 = this.state.NameSlots.Get(ConditionNormalizer2.ConcatOrReplace<string, string, string>(prefix, ResponseParser.DecodeStringFromTable(2, 851956692, 'ä'), paramName, '7', 93));
                     if (obj2 != null)
                     {
                         break;
@@ -452,18 +452,18 @@ namespace DataAccess
             {
                 this.indexList = new JavaVector<int>();
             }
-            if (!this.state.Ⴅ)
+            if (!this.state.CaseSensitive)
             {
                 paramName = ConfigParser.ToLowerInvariant(paramName);
             }
             // The name is already lowered when case is not kept, so no lower-case retry is needed.
-            int index = this.FindIndex(paramName, !this.state.Ⴅ);
+            int index = this.FindIndex(paramName, !this.state.CaseSensitive);
             if (index == -1)
             {
                 // New names take the next index equal to the table size, which assumes indexes run
                 // from 0 without gaps.
-                index = this.state.Ⴓ.Size();
-                this.state.Ⴓ.Put(paramName, index);
+                index = this.state.NameSlots.Size();
+                this.state.NameSlots.Put(paramName, index);
                 this.SetValueAt(value, index);
                 if (value == null)
                 {
@@ -566,15 +566,15 @@ namespace DataAccess
 
         public void PutKeyed(string paramName, object value)
         {
-            if (!this.state.Ⴅ)
+            if (!this.state.CaseSensitive)
             {
                 paramName = ConfigParser.ToLowerInvariant(paramName);
             }
             int index = this.IndexOfKey(paramName);
             if (index == -1)
             {
-                index = this.state.Ⴓ.Size();
-                this.state.Ⴓ.Put(paramName, index);
+                index = this.state.NameSlots.Size();
+                this.state.NameSlots.Put(paramName, index);
             }
             this.SetValueAt(value, index);
         }
@@ -681,28 +681,28 @@ namespace DataAccess
 
         public bool IsEnabled()
         {
-            return this.state.Ⴅ;
+            return this.state.CaseSensitive;
         }
 
         public void SetEnabled(bool newConcat)
         {
             // Switching to case-folded names is refused once names exist, since the stored names
             // may differ in case from their folded form.
-            if (!newConcat && (this.state.Ⴓ.Size() > 0))
+            if (!newConcat && (this.state.NameSlots.Size() > 0))
             {
                 throw new MIRORELException(ReturnValueCommand.DecodeTableEntry(1079497928, 4, 7, 1L), ConnectionOption.DecodeString(14, 1116044120, 3));
             }
-            this.state.Ⴅ = newConcat;
+            this.state.CaseSensitive = newConcat;
         }
 
         public JavaHashtable GetEntries()
         {
-            return (JavaHashtable) this.state.Ⴓ;
+            return (JavaHashtable) this.state.NameSlots;
         }
 
         public void SetEntries(JavaHashtable hv)
         {
-            this.state.Ⴓ = hv;
+            this.state.NameSlots = hv;
         }
 
         public JavaVector GetValues()
