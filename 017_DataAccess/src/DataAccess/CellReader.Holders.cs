@@ -10,9 +10,9 @@ namespace DataAccess
 		/// </summary>
 		internal sealed class mw
 		{
-			internal ValueComparer2 Ⴄ;
+			internal ValueComparer2 Comparer;
 
-			internal IFunctionResolver Ⴗ;
+			internal IFunctionResolver FunctionResolver;
 		}
 	}
 }

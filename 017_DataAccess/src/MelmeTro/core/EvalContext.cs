@@ -24,11 +24,11 @@ namespace MelmeTro.core
 			this.statement = statement;
 			this.metadata = metadata;
 			CoreTypeConverter coreTypeConverter = connection.GetClientTypeConverter();
-			context.Ⴄ = new ValueComparer2(coreTypeConverter);
+			context.Comparer = new ValueComparer2(coreTypeConverter);
 			converter = new ValueTypeConverter(coreTypeConverter);
 			// The resolver is optional; a resolver that is not an IFunctionResolver leaves this
 			// null, and GetFunction then returns null.
-			context.Ⴗ = (connection.GetFunctionResolver(statement) as IFunctionResolver);
+			context.FunctionResolver = (connection.GetFunctionResolver(statement) as IFunctionResolver);
 		}
 		public virtual ICoreConnection GetConnection()
 		{
@@ -73,15 +73,15 @@ namespace MelmeTro.core
 		}
 		public virtual IFunction GetFunction(string name)
 		{
-			if (context.Ⴗ == null)
+			if (context.FunctionResolver == null)
 			{
 				return null;
 			}
-			return context.Ⴗ.GetRegisteredFunction(name, 1) as IFunction;
+			return context.FunctionResolver.GetRegisteredFunction(name, 1) as IFunction;
 		}
 		internal ValueComparer2 GetTypeConverter()
 		{
-			return context.Ⴄ;
+			return context.Comparer;
 		}
 	}
 }
