@@ -5,7 +5,7 @@ namespace DataAccess {
         private bool MatchRecord(Certificate certificate, MelmeTro.core.j2cs.JavaVector chain) {
             uint status = ResourceTables.HashSeedLow;
             object message = ReturnValueCommand.DecodeTableEntry(1079453174, 13, 5, 15L);
-            // A non-zero value from ႣႨႨ on the certificate replaces the default message and sets
+            // A non-zero value from GetValidityState on the certificate replaces the default message and sets
             // the high seed as the starting status.
             if (certificate.GetValidityState() != 0) {
                 message = MelmeTro.core.MIMEPart.Ⴃ(null, 5, 'J', 278936774);
@@ -50,8 +50,8 @@ namespace DataAccess {
                         object entries = ConfigTables.SplitTokens(Suffix);
                         for (int index = 0; index < (entries as string[]).Length; index++) {
                             Certificate candidate = new Certificate(7, (entries as string[])[index], ResponseParser.DecodeStringAlternate(6, 333513044, '*'), ResponseParser.DecodeStringFromTable(2, 851956682, '/'));
-                            // A candidate counts only when two split-field values and the ႣႣႣ
-                            // value all match ordinal-ignore-case. The first full match ends the
+                            // A candidate counts only when two split-field values and the serial number
+                            // all match ordinal-ignore-case. The first full match ends the
                             // search and clears the result.
                             if (!ByteConverter.EqualsOrdinalIgnoreCase(ConfigTables.SplitFields(candidate.GetSubjectName()), ConfigTables.SplitFields((last as Certificate).GetSubjectName()))) {
                                 continue;

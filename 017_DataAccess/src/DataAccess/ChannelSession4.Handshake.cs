@@ -212,7 +212,7 @@ namespace DataAccess
 		/// writes it: the version, the server random (MacKey, as CreateKeyStore keeps it beside
 		/// the client's Nonce), the session id and compression unless IsReady, the suite, which
 		/// must be one BuildServerResponse offered (context.SecondList) and goes to both ciphers
-		/// (ႣႠႠ, as FlushBuffers takes it), and the extensions. The session id offered again
+		/// (SetSuite, as FlushBuffers takes it), and the extensions. The session id offered again
 		/// (KeyData) resumes the session: the keys come from its kept SessionKey and the state
 		/// is 8 (IsClosed marks the session resumed); else the new id is kept for the next
 		/// resumption.

@@ -158,7 +158,7 @@ namespace DataAccess
 
         private int GetResultLength()
         {
-            // Result.ႠႤ() is doubled and rounded up to whole bytes, then divided by 8 again. For
+            // Result.BitLength() is doubled and rounded up to whole bytes, then divided by 8 again. For
             // example, 512 becomes 1024 bits, then 128 bytes, then 16.
             int bits = Result.BitLength() * 2;
             int bytes = bits / 8 + ((bits & 7) == 0 ? 0 : 1);

@@ -35,7 +35,7 @@ namespace DataAccess
             foreach (ListViewItem item in MelmeTro.MIRORELException.GetListItems<ListView>(list, 945, 'Ϭ'))
             {
                 Certificate entry = (Certificate)item.Tag;
-                // Entries match by case-insensitive ordinal comparison of ႣႣႳ(). If several match,
+                // Entries match by case-insensitive ordinal comparison of GetPublicKeyText(). If several match,
                 // the last one becomes current.
                 if (ByteConverter.EqualsOrdinalIgnoreCase(certificate.GetPublicKeyText(), entry.GetPublicKeyText()))
                 {
@@ -98,7 +98,7 @@ namespace DataAccess
             this.controls.DetailsPasswordTextBox.Text = item.GetPassword();
             this.controls.DetailsTextBox.Text = item.GetKeyParams();
             string extra = ByteConverter.ႠႣ(item.GetEncoded());
-            // The ႼႨ() part is added to the box only when it is not empty.
+            // The GetEncoded() part is added to the box only when it is not empty.
             if (extra.Length > 0)
             {
                 TextBox box = this.controls.DetailsTextBox;
@@ -163,8 +163,8 @@ namespace DataAccess
             }
             else
             {
-                // Entries whose ႠႷ() is 8 fill both boxes from their own data; any other kind
-                // shows a fixed label in CredentialsTextBox and puts ႠႠ() in the password box.
+                // Entries whose GetStoreType() is 8 fill both boxes from their own data; any other kind
+                // shows a fixed label in CredentialsTextBox and puts GetStoreBytes() in the password box.
                 if (item.GetStoreType() == 8)
                 {
                     this.controls.CredentialsTextBox.Text = ByteConverter.ႠႣ(item.GetStoreBytes());
@@ -208,7 +208,7 @@ namespace DataAccess
         }
 
         /// <summary>
-        /// Same rule as LoadItem. Null disables the actions, otherwise the entry's ႼႨ() text is
+        /// Same rule as LoadItem. Null disables the actions, otherwise the entry's GetEncoded() text is
         /// shown again.
         /// </summary>
         private void ApplyItemToForm(Certificate item)

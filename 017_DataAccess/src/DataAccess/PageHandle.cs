@@ -3,8 +3,8 @@ namespace DataAccess
 	/// <summary>
 	/// One direction of the TLS client's record layer (CryptoKeyStore.ReadCipher and WriteCipher):
 	/// 015's CipherState under 017's names over 017's suite CacheEntry. Current (also Ⴐ, Suite,
-	/// Entry and Cipher) is its copy of the chosen suite with the keys; ႣႠႠ takes a fresh copy by
-	/// id, Activate (ႳႠႳ) puts the keys in force and starts the sequence numbers again, IsDirty
+	/// Entry and Cipher) is its copy of the chosen suite with the keys; SetSuite takes a fresh copy by
+	/// id, Activate puts the keys in force and starts the sequence numbers again, IsDirty
 	/// tells it; WriteKeyValue, WriteData and WriteFooter set the key and IV, the MAC key and the
 	/// fixed IV the AEAD nonces are made from (GetFixedIV).
 	/// </summary>
