@@ -39,7 +39,7 @@ namespace App.Messaging
 		{
 			// Each known name yields "" instead of null when its source is unset, so a known name
 			// always counts as present.
-			if (StringHelper.k(name, "nodeid"))
+			if (StringHelper.EqualsIgnoreCase(name, "nodeid"))
 			{
 				if (LicenseValidator.GetHostIdentifier() != null)
 				{
@@ -48,7 +48,7 @@ namespace App.Messaging
 				return "";
 			}
 
-			if (StringHelper.k(name, "sno"))
+			if (StringHelper.EqualsIgnoreCase(name, "sno"))
 			{
 				if (context.responseState.p != null)
 				{
@@ -57,7 +57,7 @@ namespace App.Messaging
 				return "";
 			}
 
-			if (StringHelper.k(name, "approot"))
+			if (StringHelper.EqualsIgnoreCase(name, "approot"))
 			{
 				if (context.responseState.AppRoot != null)
 				{
@@ -66,7 +66,7 @@ namespace App.Messaging
 				return "";
 			}
 
-			if (StringHelper.k(name, "appbin"))
+			if (StringHelper.EqualsIgnoreCase(name, "appbin"))
 			{
 				if (context.responseState.AppBin != null)
 				{
@@ -75,7 +75,7 @@ namespace App.Messaging
 				return "";
 			}
 
-			if (StringHelper.k(name, "env"))
+			if (StringHelper.EqualsIgnoreCase(name, "env"))
 			{
 				if (TemplateEngine.Transport != null)
 				{

@@ -649,7 +649,7 @@ namespace App.Messaging {
 
 		private static bool NamesEqual(string first, string second) {
 			// Two nulls compare equal. A null first value equals only a null second value.
-			return first != null ? StringHelper.k(first, second) : second == first;
+			return first != null ? StringHelper.EqualsIgnoreCase(first, second) : second == first;
 		}
 
 		private static bool ContainsColumn(ColumnInfoCollection columns, EvdeFen.Sql.ColumnInfo column) {

@@ -824,7 +824,7 @@ namespace App.Messaging
                     {
                         if (str.Length <= l.Length)
                         {
-                            if (this.PathEquals(StringHelper.r(l, 0, str.Length), str))
+                            if (this.PathEquals(StringHelper.Substring(l, 0, str.Length), str))
                             {
                                 return true;
                             }

@@ -619,7 +619,7 @@ namespace App.Messaging {
                 }
 
                 if (start != end) {
-                    parts[count++] = (int)long.Parse(StringHelper.r(text, start, end));
+                    parts[count++] = (int)long.Parse(StringHelper.Substring(text, start, end));
                 }
             }
 

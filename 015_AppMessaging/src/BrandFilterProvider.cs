@@ -16,7 +16,7 @@ using EvdeFen.Sql;
 		 {
 			 var requirements = new ItemList<FilteredDataAccess.JoinRequirement>();
 
-			 if (StringHelper.k(tableName, "productselectoptions") || StringHelper.k(tableName, "productcategories") || StringHelper.k(tableName, "productoptionitems") || StringHelper.k(tableName, "productoptiongroupitems") || StringHelper.k(tableName, "productmembergroupprices") || StringHelper.k(tableName, "productnameoptiongroups"))
+			 if (StringHelper.EqualsIgnoreCase(tableName, "productselectoptions") || StringHelper.EqualsIgnoreCase(tableName, "productcategories") || StringHelper.EqualsIgnoreCase(tableName, "productoptionitems") || StringHelper.EqualsIgnoreCase(tableName, "productoptiongroupitems") || StringHelper.EqualsIgnoreCase(tableName, "productmembergroupprices") || StringHelper.EqualsIgnoreCase(tableName, "productnameoptiongroups"))
 			 {
 				 if (this.filters.r("brandcode") == null || !this.IsFilterOperator(this.filters.r("brandcode").GetComparison()))
 					 requirements.Add(new JoinRequirement("BrandCode", "products", "BrandCode"));

@@ -431,9 +431,9 @@ namespace App.Messaging {
 		/// </summary>
 		private object ConvertValue(string value, int type, int scale) {
 			if (type == 3) {
-				if (value.Equals("1") || StringHelper.k(value, "y") ||
-					StringHelper.k(value, "yes") || StringHelper.k(value, "true") ||
-					StringHelper.k(value, "T")) {
+				if (value.Equals("1") || StringHelper.EqualsIgnoreCase(value, "y") ||
+					StringHelper.EqualsIgnoreCase(value, "yes") || StringHelper.EqualsIgnoreCase(value, "true") ||
+					StringHelper.EqualsIgnoreCase(value, "T")) {
 					return true;
 				} else {
 					return false;

@@ -157,7 +157,7 @@ namespace App.Messaging
 									// is sent at full length and the database decides.
 									if (options.j(2))
 									{
-										value = StringHelper.r(text2, 0, columnInfo2.GetColumnSize());
+										value = StringHelper.Substring(text2, 0, columnInfo2.GetColumnSize());
 										flag = true;
 									}
 									else

@@ -137,7 +137,7 @@ namespace App.Messaging
 				ReadKeyCache (context);
 			} else {
 				bool forceUpdate = false;
-				if (this.update != null && StringHelper.k (this.update.Evaluate (context), "true")) {
+				if (this.update != null && StringHelper.EqualsIgnoreCase (this.update.Evaluate (context), "true")) {
 					forceUpdate = true;
 				}
 				file = fileName.Evaluate (context);

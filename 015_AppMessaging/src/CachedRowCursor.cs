@@ -342,7 +342,7 @@ internal class CachedRowCursor {
         if (columns != null && name != null) {
             for (int index = 0; index < columns.Length; index++) {
                 string columnName = columns[index].GetColumnName();
-                if (columnName != null && StringHelper.k(name, columnName)) {
+                if (columnName != null && StringHelper.EqualsIgnoreCase(name, columnName)) {
                     return index;
                 }
             }

@@ -103,37 +103,37 @@ namespace App.Messaging
 					}
 					else
 					{
-						if (StringHelper.k(attrName, "in") || StringHelper.k(attrName, "input"))
+						if (StringHelper.EqualsIgnoreCase(attrName, "in") || StringHelper.EqualsIgnoreCase(attrName, "input"))
 						{
 							inputParam = new FormatString(attrValue, contextNode);
 						}
 						else
 						{
-							if (StringHelper.k(attrName, "out") || StringHelper.k(attrName, "output"))
+							if (StringHelper.EqualsIgnoreCase(attrName, "out") || StringHelper.EqualsIgnoreCase(attrName, "output"))
 							{
 								outputParam = new FormatString(attrValue, contextNode);
 							}
 							else
 							{
-								if (StringHelper.k(attrName, "meta"))
+								if (StringHelper.EqualsIgnoreCase(attrName, "meta"))
 								{
 									metaParam = new FormatString(attrValue, contextNode);
 								}
 								else
 								{
-									if (StringHelper.k(attrName, "return") || StringHelper.k(attrName, "diff"))
+									if (StringHelper.EqualsIgnoreCase(attrName, "return") || StringHelper.EqualsIgnoreCase(attrName, "diff"))
 									{
 										returnValue = new FormatString(attrValue, contextNode);
 									}
 									else
 									{
-										if (StringHelper.k(attrName, "format"))
+										if (StringHelper.EqualsIgnoreCase(attrName, "format"))
 										{
 											formatParam = new FormatString(attrValue, contextNode);
 										}
 										else
 										{
-											if (StringHelper.k(attrName, "cache") || StringHelper.k(attrName, "save"))
+											if (StringHelper.EqualsIgnoreCase(attrName, "cache") || StringHelper.EqualsIgnoreCase(attrName, "save"))
 											{
 												ConnectionOptions options = MirorelHelpers.ParseMirorelName(attrValue);
 												if (options == null || options.Realm || options.Persistent)
@@ -144,37 +144,37 @@ namespace App.Messaging
 											}
 											else
 											{
-												if (StringHelper.k(attrName, "page"))
+												if (StringHelper.EqualsIgnoreCase(attrName, "page"))
 												{
 													pageParam = new FormatString(attrValue, contextNode);
 												}
 												else
 												{
-													if (StringHelper.k(attrName, "ignoreprefix"))
+													if (StringHelper.EqualsIgnoreCase(attrName, "ignoreprefix"))
 													{
 														ignorePrefix = attrValue;
 													}
 													else
 													{
-														if (StringHelper.k(attrName, "user"))
+														if (StringHelper.EqualsIgnoreCase(attrName, "user"))
 														{
 															userParam = new FormatString(attrValue, contextNode);
 														}
 														else
 														{
-															if (StringHelper.k(attrName, "authtoken"))
+															if (StringHelper.EqualsIgnoreCase(attrName, "authtoken"))
 															{
 																authTokenParam = new FormatString(attrValue, contextNode);
 															}
 															else
 															{
-																if (StringHelper.k(attrName, "httpMethod"))
+																if (StringHelper.EqualsIgnoreCase(attrName, "httpMethod"))
 																{
 																	httpMethodParam = new FormatString(attrValue, contextNode);
 																}
 																else
 																{
-																	if (StringHelper.k(attrName, "password"))
+																	if (StringHelper.EqualsIgnoreCase(attrName, "password"))
 																	{
 																		passwordParam = new FormatString(attrValue, contextNode);
 																	}
@@ -186,32 +186,32 @@ namespace App.Messaging
 																		}
 																		else
 																		{
-																			if (StringHelper.k(attrName, "http_headers"))
+																			if (StringHelper.EqualsIgnoreCase(attrName, "http_headers"))
 																			{
 																				httpHeadersParam = new FormatString(attrValue, contextNode);
 																			}
 																			else
 																			{
-																				if (StringHelper.k(attrName, "authtype"))
+																				if (StringHelper.EqualsIgnoreCase(attrName, "authtype"))
 																				{
 																					authTypeParam = new FormatString(attrValue, contextNode);
 																					// Literal values are checked here. Values containing
 																					// formatters can only be checked in Initialize once
 																					// they are evaluated.
-																					if (!authTypeParam.HasFormatters() && !StringHelper.k(attrValue, "basic") && !StringHelper.k(attrValue, "digest"))
+																					if (!authTypeParam.HasFormatters() && !StringHelper.EqualsIgnoreCase(attrValue, "basic") && !StringHelper.EqualsIgnoreCase(attrValue, "digest"))
 																					{
 																						throw new ScriptException("http:auth", "Only 'basic' and 'digest' authentication schemes are supported in this version.", contextNode);
 																					}
 																				}
 																				else
 																				{
-																					if (StringHelper.k(attrName, "pagesize"))
+																					if (StringHelper.EqualsIgnoreCase(attrName, "pagesize"))
 																					{
 																						pageSizeParam = new FormatString(attrValue, contextNode);
 																					}
 																					else
 																					{
-																						if (StringHelper.k(attrName, "item"))
+																						if (StringHelper.EqualsIgnoreCase(attrName, "item"))
 																						{
 																							// "item" means the same item is used for both input
 																							// and output, so it cannot be combined with in/out
@@ -226,41 +226,41 @@ namespace App.Messaging
 																						}
 																						else
 																						{
-																							if (StringHelper.k(attrName, "proxyHost"))
+																							if (StringHelper.EqualsIgnoreCase(attrName, "proxyHost"))
 																							{
 																								proxyHostParam = new FormatString(attrValue, contextNode);
 																							}
 																							else
 																							{
-																								if (StringHelper.k(attrName, "proxyPort"))
+																								if (StringHelper.EqualsIgnoreCase(attrName, "proxyPort"))
 																								{
 																									proxyPortParam = new FormatString(attrValue, contextNode);
 																								}
 																								else
 																								{
-																									if (StringHelper.k(attrName, "proxyuser"))
+																									if (StringHelper.EqualsIgnoreCase(attrName, "proxyuser"))
 																									{
 																										proxyUserParam = new FormatString(attrValue, contextNode);
 																									}
 																									else
 																									{
-																										if (StringHelper.k(attrName, "proxyPassword"))
+																										if (StringHelper.EqualsIgnoreCase(attrName, "proxyPassword"))
 																										{
 																											proxyPasswordParam = new FormatString(attrValue, contextNode);
 																										}
 																										else
 																										{
-																											if (StringHelper.k(attrName, "proxyAuthType"))
+																											if (StringHelper.EqualsIgnoreCase(attrName, "proxyAuthType"))
 																											{
 																												proxyAuthTypeParam = new FormatString(attrValue, contextNode);
-																												if (!proxyAuthTypeParam.HasFormatters() && !StringHelper.k(attrValue, "basic") && !StringHelper.k(attrValue, "digest"))
+																												if (!proxyAuthTypeParam.HasFormatters() && !StringHelper.EqualsIgnoreCase(attrValue, "basic") && !StringHelper.EqualsIgnoreCase(attrValue, "digest"))
 																												{
 																													throw new ScriptException("proxy:auth", "Only 'basic' and 'digest' authentication schemes are supported in this version.", contextNode);
 																												}
 																											}
 																											else
 																											{
-																												if (StringHelper.k(attrName, "proxySSLType"))
+																												if (StringHelper.EqualsIgnoreCase(attrName, "proxySSLType"))
 																												{
 																													proxySslTypeParam = new FormatString(attrValue, contextNode);
 																													attrValue = attrValue.ToLower();
@@ -271,7 +271,7 @@ namespace App.Messaging
 																												}
 																												else
 																												{
-																													if (StringHelper.k(attrName, "sslEnabledProtocols"))
+																													if (StringHelper.EqualsIgnoreCase(attrName, "sslEnabledProtocols"))
 																													{
 																														sslProtocolsParam = new FormatString(attrValue, contextNode);
 																													}
@@ -819,7 +819,7 @@ namespace App.Messaging
 			if (authTypeParam != null)
 			{
 				string authType = authTypeParam.Evaluate(context);
-				if (StringHelper.k(authType, "basic"))
+				if (StringHelper.EqualsIgnoreCase(authType, "basic"))
 				{
 					// Limit encodes the HTTP auth scheme: 0 for basic, 1 for digest. Offset uses
 					// the same coding for the proxy. A formatter-built value is checked here
@@ -828,7 +828,7 @@ namespace App.Messaging
 				}
 				else
 				{
-					if (StringHelper.k(authType, "digest"))
+					if (StringHelper.EqualsIgnoreCase(authType, "digest"))
 					{
 						requestOptions.Limit = 1;
 					}
@@ -861,13 +861,13 @@ namespace App.Messaging
 			if (proxyAuthTypeParam != null)
 			{
 				string proxyAuthType = proxyAuthTypeParam.Evaluate(context);
-				if (StringHelper.k(proxyAuthType, "basic"))
+				if (StringHelper.EqualsIgnoreCase(proxyAuthType, "basic"))
 				{
 					requestOptions.Offset = 0;
 				}
 				else
 				{
-					if (StringHelper.k(proxyAuthType, "digest"))
+					if (StringHelper.EqualsIgnoreCase(proxyAuthType, "digest"))
 					{
 						requestOptions.Offset = 1;
 					}

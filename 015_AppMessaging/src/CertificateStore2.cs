@@ -105,7 +105,7 @@ namespace App.Messaging {
 							keyKind = "PUBLIC";
 						}
 					}
-					if (label != null && StringHelper.k(label, "CERTIFICATE")) {
+					if (label != null && StringHelper.EqualsIgnoreCase(label, "CERTIFICATE")) {
 						StoreEntry entry = new StoreEntry();
 						entry.Certificate = ParseCertificate(PemKeyHelper.EnsureSignPadding(StringUtilities.mc(body)));
 						entry.Subject = GetIssuerName(entry.Certificate);
@@ -332,10 +332,10 @@ namespace App.Messaging {
 				string message = "Cannot open certificate store: unknown key structure. Please verify that the PEM data is correctly encoded.";
 				throw new MailException(error, 271, message);
 			}
-			if (StringHelper.k(algorithm, "ssh-rsa")) {
+			if (StringHelper.EqualsIgnoreCase(algorithm, "ssh-rsa")) {
 				return new RsaPrivateKeyFromParts(publicReader, privateReader, password);
 			}
-			else if (StringHelper.k(algorithm, "ssh-dss")) {
+			else if (StringHelper.EqualsIgnoreCase(algorithm, "ssh-dss")) {
 				return new DsaKeyFromParts(publicReader, privateReader, password);
 			}
 			throw new MailException(271, "Cannot open certificate store: unrecognized SSH public key algorithm.");
@@ -352,7 +352,7 @@ namespace App.Messaging {
 			string cipherName = null;
 			// Private is decided only by the key kind text. For an unlabeled block, LoadStoreData
 			// sets it from whether a passphrase was given.
-			bool isPrivate = keyKind != null && StringHelper.k(keyKind, "PRIVATE");
+			bool isPrivate = keyKind != null && StringHelper.EqualsIgnoreCase(keyKind, "PRIVATE");
 			KeyBase key = null;
 			if (headers != null && headers.Length > 0) {
 				var header = PemKeyHelper.HeaderFieldRegex.d(headers);
@@ -364,7 +364,7 @@ namespace App.Messaging {
 							value = value.Trim();
 							// Only the DEK-Info header is used. Its value is "cipher,hex-iv", and
 							// the IV is taken from the hex after the comma and sized to 8 bytes.
-							if (StringHelper.k(name, "DEK-Info")) {
+							if (StringHelper.EqualsIgnoreCase(name, "DEK-Info")) {
 								string[] parts = StringUtilities.M(value, ",", true);
 								cipherName = parts[0];
 								iv = StringUtilities.i(8, StringUtilities.mc(parts[1]));
@@ -377,7 +377,7 @@ namespace App.Messaging {
 			data = PemKeyHelper.EnsureSignPadding(data);
 			// The encrypted SSH2 private format is checked first. It carries its own magic number
 			// and cipher name, so any DEK-Info result is replaced here.
-			if (StringHelper.k(keyFormat, "SSH2 ENCRYPTED PRIVATE")) {
+			if (StringHelper.EqualsIgnoreCase(keyFormat, "SSH2 ENCRYPTED PRIVATE")) {
 				ByteReader encryptedReader = new ByteReader(data);
 				string keyType;
 				if (encryptedReader.Td() != 1064303083) {
@@ -403,7 +403,7 @@ namespace App.Messaging {
 					key = new EcPrivateKeyInfoReader(data, password);
 				}
 			}
-			else if (StringHelper.k(keyFormat, "SSH2 PUBLIC")) {
+			else if (StringHelper.EqualsIgnoreCase(keyFormat, "SSH2 PUBLIC")) {
 				ByteReader publicReader = new ByteReader(data);
 				string algorithm = "";
 				try {
@@ -413,10 +413,10 @@ namespace App.Messaging {
 					string message = "Cannot open certificate store: unknown key structure. Please verify that the PEM data is correctly encoded.";
 					throw new MailException(error, 271, message);
 				}
-				if (StringHelper.k(algorithm, "ssh-rsa")) {
+				if (StringHelper.EqualsIgnoreCase(algorithm, "ssh-rsa")) {
 					key = new RsaPublicKeyReader2(publicReader, password);
 				}
-				else if (StringHelper.k(algorithm, "ssh-dss")) {
+				else if (StringHelper.EqualsIgnoreCase(algorithm, "ssh-dss")) {
 					key = new DsaPublicKeyReader(publicReader, password);
 				}
 				else if (algorithm.StartsWith("ecdsa-sha2-")) {
@@ -431,35 +431,35 @@ namespace App.Messaging {
 			else if (isPrivate) {
 				// Without DEK-Info, "PRIVATE" and "ENCRYPTED PRIVATE" blocks are treated as
 				// PKCS#8. With DEK-Info present they fall through to the legacy decryption below.
-				if (cipherName == null && iv == null && (StringHelper.k(keyFormat, "ENCRYPTED PRIVATE") || StringHelper.k(keyFormat, "PRIVATE"))) {
-					key = ReadPkcs8Key(data, false, StringHelper.k(keyFormat, "ENCRYPTED PRIVATE"), passphrase, password);
+				if (cipherName == null && iv == null && (StringHelper.EqualsIgnoreCase(keyFormat, "ENCRYPTED PRIVATE") || StringHelper.EqualsIgnoreCase(keyFormat, "PRIVATE"))) {
+					key = ReadPkcs8Key(data, false, StringHelper.EqualsIgnoreCase(keyFormat, "ENCRYPTED PRIVATE"), passphrase, password);
 				}
-				else if (StringHelper.k(keyFormat, "OPENSSH PRIVATE")) {
+				else if (StringHelper.EqualsIgnoreCase(keyFormat, "OPENSSH PRIVATE")) {
 					key = ReadOpenSshPrivateKey(data, passphrase, password);
 				}
 				else {
 					data = PemKeyHelper.DecryptPemBody(data, passphrase, cipherName, iv, false);
-					if (StringHelper.k(keyFormat, "RSA PRIVATE")) {
+					if (StringHelper.EqualsIgnoreCase(keyFormat, "RSA PRIVATE")) {
 						key = new EncryptedRsaKeyReader(data, password);
 					}
-					else if (StringHelper.k(keyFormat, "DSA PRIVATE")) {
+					else if (StringHelper.EqualsIgnoreCase(keyFormat, "DSA PRIVATE")) {
 						key = new EncryptedDsaKeyReader(data, password);
 					}
-					else if (StringHelper.k(keyFormat, "EC PRIVATE")) {
+					else if (StringHelper.EqualsIgnoreCase(keyFormat, "EC PRIVATE")) {
 						key = new EcKeyBlobReader(data, password);
 					}
 				}
 			}
-			else if (StringHelper.k(keyFormat, "RSA PUBLIC")) {
+			else if (StringHelper.EqualsIgnoreCase(keyFormat, "RSA PUBLIC")) {
 				key = new Pkcs1RsaKeyReader(data, password);
 			}
-			else if (StringHelper.k(keyFormat, "DSA PUBLIC")) {
+			else if (StringHelper.EqualsIgnoreCase(keyFormat, "DSA PUBLIC")) {
 				key = new Pkcs8DsaKeyReader(data, password);
 			}
-			else if (StringHelper.k(keyFormat, "EC PUBLIC")) {
+			else if (StringHelper.EqualsIgnoreCase(keyFormat, "EC PUBLIC")) {
 				key = new EcPublicKeyInfoReader(data, password);
 			}
-			else if (StringHelper.k(keyFormat, "PUBLIC")) {
+			else if (StringHelper.EqualsIgnoreCase(keyFormat, "PUBLIC")) {
 				key = ReadPublicKeyInfo(data, password);
 			}
 			
@@ -560,14 +560,14 @@ namespace App.Messaging {
 				ByteReader reader = new ByteReader(data);
 				// The blob must start with the "openssh-key-v1" magic string. Anything else is
 				// rejected before any field is read.
-				if (!StringHelper.k(reader.u(), CertificateStore2.AuthMagic)) {
+				if (!StringHelper.EqualsIgnoreCase(reader.u(), CertificateStore2.AuthMagic)) {
 					throw new MailException("Error decoding MAGIC.");
 				}
 				reader.Tc();
 				string kdfName = reader.Tc();
 				// A "none" KDF has an empty options string, which is read and skipped. Otherwise
 				// the options hold a length, the salt and the round count, in that order.
-				if (StringHelper.k(kdfName, "none")) {
+				if (StringHelper.EqualsIgnoreCase(kdfName, "none")) {
 					reader.Tc();
 				}
 				else {
@@ -581,21 +581,21 @@ namespace App.Messaging {
 				string publicKeyType = reader.Tc();
 				// The public key section is skipped field by field according to its type, so the
 				// reader lands on the private section length. An unlisted type skips nothing here.
-				if (StringHelper.k(publicKeyType, "ssh-rsa")) {
+				if (StringHelper.EqualsIgnoreCase(publicKeyType, "ssh-rsa")) {
 					reader.TO();
 					reader.TO();
 				}
-				else if (StringHelper.k(publicKeyType, "ssh-dss")) {
+				else if (StringHelper.EqualsIgnoreCase(publicKeyType, "ssh-dss")) {
 					reader.TO();
 					reader.TO();
 					reader.TO();
 					reader.TO();
 				}
-				else if (StringHelper.k(publicKeyType, "ecdsa-sha2-nistp256")) {
+				else if (StringHelper.EqualsIgnoreCase(publicKeyType, "ecdsa-sha2-nistp256")) {
 					reader.Tc();
 					reader.TO();
 				}
-				else if (StringHelper.k(publicKeyType, "ssh-ed25519")) {
+				else if (StringHelper.EqualsIgnoreCase(publicKeyType, "ssh-ed25519")) {
 					reader.TO();
 				}
 				int privateLength = reader.Td();
@@ -623,7 +623,7 @@ namespace App.Messaging {
 				reader.Td();
 				reader.Td();
 				string keyType = reader.Tc();
-				if (StringHelper.k(keyType, "ssh-rsa")) {
+				if (StringHelper.EqualsIgnoreCase(keyType, "ssh-rsa")) {
 					// The OpenSSH RSA field order is n, e, d, iqmp, p, q. The initializer must
 					// keep this order, because each TO() consumes the next field.
 					key = new RsaParametersKey(new RSAParameters() {
@@ -635,7 +635,7 @@ namespace App.Messaging {
 						Q = reader.TO()
 					}, password);
 				}
-				else if (StringHelper.k(keyType, "ssh-dss")) {
+				else if (StringHelper.EqualsIgnoreCase(keyType, "ssh-dss")) {
 					key = new DsaParametersKey(new DsaParameters() {
 						P = reader.TO(), 
 						Q = reader.TO(), 
@@ -644,13 +644,13 @@ namespace App.Messaging {
 						X = reader.TO()
 					}, password);
 				}
-				else if (StringHelper.k(keyType, "ecdsa-sha2-nistp256")) {
+				else if (StringHelper.EqualsIgnoreCase(keyType, "ecdsa-sha2-nistp256")) {
 					string curveOid = EcKeyBase.GetCurveOid(reader.Tc());
 					EcPoint point = EcKeyBase.DecodePublicPoint(reader.TO(), curveOid);
 					BigNumber privateValue = new BigNumber(1, reader.TO());
 					key = new EcKeyFromParts(curveOid, point, privateValue, password);
 				}
-				else if (StringHelper.k(keyType, "ssh-ed25519")) {
+				else if (StringHelper.EqualsIgnoreCase(keyType, "ssh-ed25519")) {
 					// Ed25519 fields are consumed but no key is built, so key stays null for this
 					// type.
 					reader.TO();

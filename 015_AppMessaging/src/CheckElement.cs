@@ -16,28 +16,28 @@ namespace App.Messaging
 				AttributeNode attribute = (AttributeNode)reader.GetValueObject();
 				string text = attribute.r();
 				string text2 = attribute.g();
-				bool flag = StringHelper.k(text, "attr");
+				bool flag = StringHelper.EqualsIgnoreCase(text, "attr");
 				if (flag)
 				{
 					base.attributeRef = new FormatString(text2, this.sourceNode);
 				}
 				else
 				{
-					bool flag2 = StringHelper.k(text, "item");
+					bool flag2 = StringHelper.EqualsIgnoreCase(text, "item");
 					if (flag2)
 					{
 						this.itemRef = new FormatString(text2, this.sourceNode);
 					}
 					else
 					{
-						bool flag3 = StringHelper.k(text, "action");
+						bool flag3 = StringHelper.EqualsIgnoreCase(text, "action");
 						if (flag3)
 						{
 							this.action = text2;
 						}
 						else
 						{
-							bool flag4 = StringHelper.k(text, "value");
+							bool flag4 = StringHelper.EqualsIgnoreCase(text, "value");
 							if (!flag4)
 							{
 								throw new ScriptException(this.tagName, "Unknown attribute " + text + ".", this.sourceNode);
@@ -77,7 +77,7 @@ namespace App.Messaging
 			else
 			{
 				string text = check.valueExpression.Evaluate(context);
-				result = (text != null && !text.Equals("") && !StringHelper.k(text, "false"));
+				result = (text != null && !text.Equals("") && !StringHelper.EqualsIgnoreCase(text, "false"));
 			}
 			return result;
 		}

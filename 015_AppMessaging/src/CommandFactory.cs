@@ -183,7 +183,7 @@ namespace App.Messaging {
                 // text is kept as a raw stored-procedure name.
                 string trimmed = commandText == null ? null : commandText.Trim();
                 if ((trimmed == null ? false : trimmed.Length > 2) && trimmed.StartsWith("{") && trimmed.EndsWith("}")) {
-                    parser = SqlParser.Parse(StringHelper.r(trimmed, 1, trimmed.Length - 1).Trim(),dialect);
+                    parser = SqlParser.Parse(StringHelper.Substring(trimmed, 1, trimmed.Length - 1).Trim(),dialect);
                 }
                 else
                 {

@@ -18,7 +18,7 @@ namespace App.Messaging
 			}
 			if (operatorName.Equals("equalsignorecase"))
 			{
-				return StringHelper.k(i, l);
+				return StringHelper.EqualsIgnoreCase(i, l);
 			}
 			if (operatorName.Equals("notequals"))
 			{
@@ -26,7 +26,7 @@ namespace App.Messaging
 			}
 			if (operatorName.Equals("notequalsignorecase"))
 			{
-				return !StringHelper.k(i, l);
+				return !StringHelper.EqualsIgnoreCase(i, l);
 			}
 			try
 			{
@@ -84,27 +84,27 @@ namespace App.Messaging
 				AttributeNode u = (AttributeNode)n.GetValueObject();
 				string o = u.r();
 				string p = u.g();
-				if (StringHelper.k(o, "attr"))
+				if (StringHelper.EqualsIgnoreCase(o, "attr"))
 				{
 					attributeRef = new FormatString(p, sourceNode);
 				}
-				else if (StringHelper.k(o, "value"))
+				else if (StringHelper.EqualsIgnoreCase(o, "value"))
 				{
 					valueRef = new FormatString(p, sourceNode);
 				}
-				else if (StringHelper.k(o, "action"))
+				else if (StringHelper.EqualsIgnoreCase(o, "action"))
 				{
 					action = p;
 				}
-				else if (StringHelper.k(o, "item"))
+				else if (StringHelper.EqualsIgnoreCase(o, "item"))
 				{
 					itemRef = new FormatString(p, sourceNode);
 				}
-				else if (StringHelper.k(o, "operator"))
+				else if (StringHelper.EqualsIgnoreCase(o, "operator"))
 				{
 					operatorName = StringUtil.ToLower(p);
 				}
-				else if (StringHelper.k(o, "exp"))
+				else if (StringHelper.EqualsIgnoreCase(o, "exp"))
 				{
 					expressionRef = new FormatString(p, sourceNode);
 				}
@@ -137,11 +137,11 @@ namespace App.Messaging
 				}
 				if (action != null)
 				{
-					if (StringHelper.k(action, "break"))
+					if (StringHelper.EqualsIgnoreCase(action, "break"))
 					{
 						throw new BreakMisuseException(sourceNode);
 					}
-					else if (StringHelper.k(action, "continue"))
+					else if (StringHelper.EqualsIgnoreCase(action, "continue"))
 					{
 						throw new BreakException(sourceNode);
 					}
@@ -385,11 +385,11 @@ namespace App.Messaging
 			}
 			if (action != null)
 			{
-				if (StringHelper.k(action, "break"))
+				if (StringHelper.EqualsIgnoreCase(action, "break"))
 				{
 					i.Write("throw new MIRORELBreakException(null)").EndStatement();
 				}
-				else if (StringHelper.k(action, "continue"))
+				else if (StringHelper.EqualsIgnoreCase(action, "continue"))
 				{
 					i.Write("throw new MIRORELContinueException(null)").EndStatement();
 				}

@@ -679,8 +679,8 @@ namespace App.Messaging
 				String staggedPath = null;
 				if (xpath.IndexOf('@') > -1 && xpath.IndexOf('@') < xpath.Length - 1)
 				{
-					xp = StringHelper.r(xpath, 0, xpath.IndexOf('@'));
-					staggedPath = StringHelper.i(xpath, (xpath.IndexOf('@') + 1));
+					xp = StringHelper.Substring(xpath, 0, xpath.IndexOf('@'));
+					staggedPath = StringHelper.Substring(xpath, (xpath.IndexOf('@') + 1));
 				}
 
 				if (xmlParser.jT(xp))
@@ -721,8 +721,8 @@ namespace App.Messaging
 					String staggedPath = null;
 					if (xpath.IndexOf('@') > -1 && xpath.IndexOf('@') < xpath.Length - 1)
 					{
-						xp = StringHelper.r(xpath, 0, xpath.IndexOf('@'));
-						staggedPath = StringHelper.i(xpath, (xpath.IndexOf('@') + 1));
+						xp = StringHelper.Substring(xpath, 0, xpath.IndexOf('@'));
+						staggedPath = StringHelper.Substring(xpath, (xpath.IndexOf('@') + 1));
 					}
 
 					if (xmlParser.jT(xp))

@@ -13,7 +13,7 @@ string value=null;
 // "_hashcode" returns the instance id; "connectionobject" returns the connection string rebuilt by
 // BuildConnectionString(false).
 if(name.Equals("_hashcode")) value=Connection.GetInstanceId();
-else if(StringHelper.k(name,"connectionobject")) value=Connection.BuildConnectionString(false);
+else if(StringHelper.EqualsIgnoreCase(name,"connectionobject")) value=Connection.BuildConnectionString(false);
 else if(name.Equals("_defaultlocation")){
 value = Connection.GetConnectionProperty("Location");
 // With no Location set, the default location is tried; any failure is swallowed and null is

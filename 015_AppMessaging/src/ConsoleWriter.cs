@@ -150,7 +150,7 @@ namespace App.Messaging
 			bool flag = text.Length > this.columnWidth - 1;
 			if (flag)
 			{
-				text = StringHelper.r(text, 0, this.columnWidth - 6) + " ...";
+				text = StringHelper.Substring(text, 0, this.columnWidth - 6) + " ...";
 			}
 			string text2 = "{0,";
 			bool flag2 = this.layout == 0;

@@ -103,7 +103,7 @@ namespace App.Messaging
 				throw new MirorelException("mirorel:context", "You can only change the settings using the context object.");
 			}
 
-			if (StringHelper.i(name, "settings:".Length).ToLower().Equals("outputformat"))
+			if (StringHelper.Substring(name, "settings:".Length).ToLower().Equals("outputformat"))
 			{
 				this.context.responseState.ContentTypeHeader = value;
 				return;

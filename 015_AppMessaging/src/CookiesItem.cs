@@ -40,8 +40,8 @@ namespace App.Messaging
 			int colon = name.IndexOf((char)':');
 			if (colon != -1)
 			{
-				tag = StringHelper.r(name, 0, colon).ToLower();
-				key = StringHelper.i(name, colon + 1);
+				tag = StringHelper.Substring(name, 0, colon).ToLower();
+				key = StringHelper.Substring(name, colon + 1);
 			}
 
 			// Any tagged name yields "". A missing cookie also yields "", never null, so CountAttr
@@ -73,8 +73,8 @@ namespace App.Messaging
 			int colon = name.IndexOf((char)':');
 			if (colon != -1)
 			{
-				tag = (StringHelper.r(name, 0, colon).ToLower());
-				StringHelper.i(name, colon + 1);
+				tag = (StringHelper.Substring(name, 0, colon).ToLower());
+				StringHelper.Substring(name, colon + 1);
 			}
 		}
 	}

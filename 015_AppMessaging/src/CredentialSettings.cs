@@ -320,7 +320,7 @@ namespace App.Messaging
 								{
 									while (matchString.Length > 0 && matchString[0] == '*')
 									{
-										matchString = StringHelper.i(matchString, 1);
+										matchString = StringHelper.Substring(matchString, 1);
 									}
 									// A pattern ending in stars matches any remaining text.
 									if (matchString.Length == 0)
@@ -331,7 +331,7 @@ namespace App.Messaging
 									else
 									{
 										int index = matchString.IndexOf("*");
-										string subMatch = (index < 0) ? matchString : StringHelper.r(matchString, 0, index);
+										string subMatch = (index < 0) ? matchString : StringHelper.Substring(matchString, 0, index);
 
 										// Takes the first occurrence only, so with no backtracking
 										// some patterns that could match by a later occurrence
@@ -347,7 +347,7 @@ namespace App.Messaging
 										{
 											//	Move test string forward to the match
 											//	location
-											testString = StringHelper.i(testString, subMatchLocation);
+											testString = StringHelper.Substring(testString, subMatchLocation);
 										}
 									}
 								}
@@ -364,8 +364,8 @@ namespace App.Messaging
 									{
 										// Assumes the test string is at least index characters
 										// long; a shorter one throws and the catch returns false.
-										string testSub = StringHelper.r(testString, 0, index);
-										string matchSub = StringHelper.r(matchString, 0, index);
+										string testSub = StringHelper.Substring(testString, 0, index);
+										string matchSub = StringHelper.Substring(matchString, 0, index);
 										if (!testSub.Equals(matchSub))
 										{
 											//	Test string and match string before the
@@ -374,8 +374,8 @@ namespace App.Messaging
 										}
 										else
 										{
-											testString = StringHelper.i(testString, index);
-											matchString = StringHelper.i(matchString, index);
+											testString = StringHelper.Substring(testString, index);
+											matchString = StringHelper.Substring(matchString, index);
 										}
 									}
 								}

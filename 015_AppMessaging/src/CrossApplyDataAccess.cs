@@ -893,7 +893,7 @@ namespace App.Messaging
             {
                 return value;
             }
-            return StringHelper.r(value, 1, value.Length - 1);
+            return StringHelper.Substring(value, 1, value.Length - 1);
         }
 
         public SqlColumnDefinition VisitColumn(SqlColumn column)

@@ -143,9 +143,9 @@ namespace App.Messaging
             for (int i = 0; i < names.Length; i++) {
                 String map = names[i];
 				if (validate) {
-					ValidateColumnName(StringHelper.i(map, prefix.Length - 1), columns, map);
+					ValidateColumnName(StringHelper.Substring(map, prefix.Length - 1), columns, map);
 				}
-				mapperMap.L(StringHelper.i(map, prefix.Length - 1), context.GetValue(map));
+				mapperMap.L(StringHelper.Substring(map, prefix.Length - 1), context.GetValue(map));
 			}
 			return mapperMap;
 		}
@@ -172,7 +172,7 @@ namespace App.Messaging
             else {
                 path = path.ToLower();
                 if (path.StartsWith("c")) {
-                    path = StringHelper.i(path, "c".Length);
+                    path = StringHelper.Substring(path, "c".Length);
                     try {
                         return ParseInt(path);
                     } catch (Exception) { }

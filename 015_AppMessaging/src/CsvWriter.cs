@@ -244,11 +244,11 @@ namespace App.Messaging
 				bool flag2 = num2 > num;
 				if (flag2)
 				{
-					text = StringHelper.r(e, num, num2);
+					text = StringHelper.Substring(e, num, num2);
 				}
 				else
 				{
-					text = StringHelper.i(e, num);
+					text = StringHelper.Substring(e, num);
 				}
 			}
 			else
@@ -312,11 +312,11 @@ namespace App.Messaging
 				bool flag11 = num4 > num3;
 				if (flag11)
 				{
-					text5 = StringHelper.r(e2, num3, num4);
+					text5 = StringHelper.Substring(e2, num3, num4);
 				}
 				else
 				{
-					text5 = StringHelper.i(e2, num3);
+					text5 = StringHelper.Substring(e2, num3);
 				}
 			}
 			bool flag12 = !StringUtil.IsNullOrEmpty(text5);

@@ -454,7 +454,7 @@ namespace App.Messaging
                     bo.Build(z, null);
                     ax = new SqlMetadataVisitor(ConnectionHandle, bo, ae.GetCatalog(), ae.GetSchema(), ae.GetName(), bn);
                 }
-                else if (StringHelper.k(ak, "FullSchema"))
+                else if (StringHelper.EqualsIgnoreCase(ak, "FullSchema"))
                 {
                     ax = new MetadataVisitor(ConnectionHandle, ae.GetName(), al, be);
                     aw = SqlMetadataVisitor.CreateFilteredParser(((MetadataVisitor)ax).GetMetadata(), ae.GetName(), false, z.GetStatement());
@@ -810,11 +810,11 @@ namespace App.Messaging
             // "q" gives "x/q".
             if (g.EndsWith("/"))
             {
-                g = StringHelper.r(g, 0, g.Length - 1);
+                g = StringHelper.Substring(g, 0, g.Length - 1);
             }
             if (g.EndsWith("db.rsc"))
             {
-                g = StringHelper.r(g, 0, g.Length - "db.rsc".Length);
+                g = StringHelper.Substring(g, 0, g.Length - "db.rsc".Length);
             }
             // A name that starts with "/" is appended to the base without a separator.
             if (n.StartsWith("/"))

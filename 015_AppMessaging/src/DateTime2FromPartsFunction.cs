@@ -102,7 +102,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				val = StringHelper.r(val, 0, nanoseconds);
+				val = StringHelper.Substring(val, 0, nanoseconds);
 			}
 			long nanosec = 0;
 			try

@@ -66,7 +66,7 @@ namespace App.Messaging {
             int close = text.IndexOf(')');
             if (open > -1 && close > open) {
                 // Skip LMT/GMT comments in RFC 1123 format (they are superfluous).
-                text = StringHelper.r(text, 0, open) + StringHelper.i(text, close + 1);
+                text = StringHelper.Substring(text, 0, open) + StringHelper.Substring(text, close + 1);
             }
 
             System.DateTime date = ParseDate(text);

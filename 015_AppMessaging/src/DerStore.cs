@@ -157,7 +157,7 @@ namespace App.Messaging
 						// Trailing NUL characters left by the BMPString encoding are trimmed.
 						while (text.Length > 0 && text[text.Length - 1] == '\0')
 						{
-							text = StringHelper.r(text, 0, text.Length - 1);
+							text = StringHelper.Substring(text, 0, text.Length - 1);
 						}
 						return text;
 					}

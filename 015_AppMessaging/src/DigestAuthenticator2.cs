@@ -118,7 +118,7 @@ namespace App.Messaging {
 			// hashed.
 			if (cnonce.StartsWith("*"))
 			{
-				cnonce = StringHelper.i(cnonce, 1);
+				cnonce = StringHelper.Substring(cnonce, 1);
 			}
 			string ha1Source = "";
 			// Only MD5 variants set a hash algorithm; any other algorithm name leaves it at -1.
@@ -133,7 +133,7 @@ namespace App.Messaging {
 			}
 			string ha2Source = method + ":" + this.uri;
 
-			if (StringHelper.k(qop, "auth-int"))
+			if (StringHelper.EqualsIgnoreCase(qop, "auth-int"))
 			{
 				ha2Source = ha2Source + ":" + Hash(hashAlgorithm, StringUtilities.Tx(requestBody));
 			}
@@ -184,7 +184,7 @@ namespace App.Messaging {
 			
 			if (cnonce.StartsWith("*"))
 			{
-				cnonce = StringHelper.i(cnonce, 1);
+				cnonce = StringHelper.Substring(cnonce, 1);
 			}
 			header.RCa(", cnonce=\"" + cnonce + "\"");
 			header.RCa(", response=\"" + ComputeResponse() + "\"");
@@ -246,7 +246,7 @@ namespace App.Messaging {
 					end--;
 				}
 			}
-			return StringHelper.r(challenge, start, end);
+			return StringHelper.Substring(challenge, start, end);
 		}
 
 		private static string Hash(int hashAlgorithm, string text)

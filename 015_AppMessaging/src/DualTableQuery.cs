@@ -50,7 +50,7 @@ namespace App.Messaging
         {
 
             KeyValueMap<string, ColumnInfoCollection> colMaps = new KeyValueMap<string, ColumnInfoCollection>();
-            if (StringHelper.k(tableName, "DUAL"))
+            if (StringHelper.EqualsIgnoreCase(tableName, "DUAL"))
             {
                 colMaps.A(tableName.ToLower(), CreateDualColumns(dropSchema, dropCatalog, tableName.ToLower()));
             }

@@ -21,23 +21,23 @@ namespace App.Messaging
 				AttributeNode w = (AttributeNode)o.GetValueObject();
 				string p = w.r();
 				string u = w.g();
-				if (StringHelper.k(p, "attr"))
+				if (StringHelper.EqualsIgnoreCase(p, "attr"))
 				{
 					attributeRef = new FormatString(u, sourceNode);
 				}
-				else if (StringHelper.k(p, "action"))
+				else if (StringHelper.EqualsIgnoreCase(p, "action"))
 				{
 					action = u;
 				}
-				else if (StringHelper.k(p, "item"))
+				else if (StringHelper.EqualsIgnoreCase(p, "item"))
 				{
 					itemRef = new FormatString(u, sourceNode);
 				}
-				else if (StringHelper.k(p, "value"))
+				else if (StringHelper.EqualsIgnoreCase(p, "value"))
 				{
 					valueRef = new FormatString(u, sourceNode);
 				}
-				else if (StringHelper.k(p, "case"))
+				else if (StringHelper.EqualsIgnoreCase(p, "case"))
 				{
 					n = u;
 				}
@@ -50,7 +50,7 @@ namespace App.Messaging
 			operatorName = "equals";
 			if (n != null)
 			{
-				if (StringHelper.k(n, "ignore") || StringHelper.k(n, "insensitive"))
+				if (StringHelper.EqualsIgnoreCase(n, "ignore") || StringHelper.EqualsIgnoreCase(n, "insensitive"))
 				{
 					operatorName = "equalsignorecase";
 				}

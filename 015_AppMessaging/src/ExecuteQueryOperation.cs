@@ -203,7 +203,7 @@ namespace App.Messaging
                 string name = parameterName;
                 if (parameterName.StartsWith("@"))
                 {
-                    name = StringHelper.i(parameterName, 1);
+                    name = StringHelper.Substring(parameterName, 1);
                 }
                 text2 = cgVar.GetValue(name);
                 if (StringUtil.IsNullOrEmpty(text2))

@@ -19,15 +19,15 @@ namespace App.Messaging
 				AttributeNode p = (AttributeNode)l.GetValueObject();
 				string n = p.r();
 				string o = p.g();
-				if (StringHelper.k(n, "attr"))
+				if (StringHelper.EqualsIgnoreCase(n, "attr"))
 				{
 					attributeRef = new FormatString(o, sourceNode);
 				}
-				else if (StringHelper.k(n, "action"))
+				else if (StringHelper.EqualsIgnoreCase(n, "action"))
 				{
 					action = o;
 				}
-				else if (StringHelper.k(n, "item"))
+				else if (StringHelper.EqualsIgnoreCase(n, "item"))
 				{
 					itemRef = new FormatString(o, sourceNode);
 				}

@@ -57,7 +57,7 @@ namespace App.Messaging
 				int index = BaseUri.IndexOf(".rsc");
 				if (index > -1)
 				{
-					BaseUri = StringHelper.r(BaseUri, 0, index + 4) + "/";
+					BaseUri = StringHelper.Substring(BaseUri, 0, index + 4) + "/";
 				}
 				string contextName = PageOperation.GetPathAuthToken(ContextProvider.GetDefaultContext());
 				if (!StringUtil.IsNullOrEmpty(contextName))
@@ -122,7 +122,7 @@ namespace App.Messaging
 				string key = keyFields.u(index);
 				if (key != null && key.IndexOf(':') > -1)
 				{
-					keyFields.B(StringHelper.i(key, key.IndexOf(':') + 1), index);
+					keyFields.B(StringHelper.Substring(key, key.IndexOf(':') + 1), index);
 				}
 			}
 
@@ -535,10 +535,10 @@ namespace App.Messaging
 			if (start > 0)
 			{
 				int end = baseLink.IndexOf("&;", start + 1);
-				link.RCa(StringHelper.r(baseLink, 0, start - 1));
+				link.RCa(StringHelper.Substring(baseLink, 0, start - 1));
 				if (end > start)
 				{
-					link.RCa(StringHelper.i(baseLink, end));
+					link.RCa(StringHelper.Substring(baseLink, end));
 				}
 			}
 			else
@@ -672,7 +672,7 @@ namespace App.Messaging
 							{
 								string elementName = settings.Get(columnKey);
 								string value = record.Get(columnKey + "_" + row);
-								string fieldName = StringHelper.i(columnKey, prefix.Length + 1);
+								string fieldName = StringHelper.Substring(columnKey, prefix.Length + 1);
 								string type = record.Get(prefix + "_" + fieldName + "_type");
 								type = ResolveEdmType(fieldName, type);
 								entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent3).RCa("<d:").RCa(elementName);

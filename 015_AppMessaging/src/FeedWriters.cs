@@ -271,7 +271,7 @@ namespace App.Messaging {
                             columnKeys[col] = column;
                             columnNames[col] = parameters.GetAttr(column, true);
                             columnTypes[col] = record.Get(((prefix + ("_" 
-                                            + (StringHelper.i(column, (prefix.Length + 1)) + "_type")))));
+                                            + (StringHelper.Substring(column, (prefix.Length + 1)) + "_type")))));
                         }
                     }
                     for (int row = 0; (row < count); row = (row + 1)) {

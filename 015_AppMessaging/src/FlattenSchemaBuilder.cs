@@ -123,7 +123,7 @@ namespace App.Messaging
         private string BuildColumnName(object[] path)
         {
             string naming = m_settings.PeriodName;
-            if (naming != null && StringHelper.k(naming, "JSONPATH"))
+            if (naming != null && StringHelper.EqualsIgnoreCase(naming, "JSONPATH"))
             {
                 return JoinJsonPath(path, m_settings.Separator);
             }
@@ -223,7 +223,7 @@ namespace App.Messaging
             }
             foreach (string item in items)
             {
-                string[] property = StringHelper.N(item, "=");
+                string[] property = StringHelper.Split(item, "=");
                 if (property.Length != 2)
                 {
                     throw ErrorFactory2.E("FlattenSchemaBuilder", "The value of the Flatten Array connection property is invalid");

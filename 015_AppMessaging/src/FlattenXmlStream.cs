@@ -46,8 +46,8 @@ namespace App.Messaging
 					int at = key.IndexOf('@');
 					if (at > 0)
 					{
-						attribute = StringHelper.i(key, at);
-						key = StringHelper.r(key, 0, at);
+						attribute = StringHelper.Substring(key, at);
+						key = StringHelper.Substring(key, 0, at);
 					}
 					if (!this.HasIndexedKeys && key.EndsWith("]"))
 					{
@@ -64,7 +64,7 @@ namespace App.Messaging
 							string alias = StringUtil.Replace(key, "[0]", "");
 							if (key.EndsWith("[0]"))
 							{
-								key = StringHelper.r(key, 0, key.Length - 3);
+								key = StringHelper.Substring(key, 0, key.Length - 3);
 							}
 							// Maps the key without "[0]" to the mapped key, so a value met at the
 							// unindexed path is written under its "[0]" mapping.
@@ -217,7 +217,7 @@ namespace App.Messaging
 			{
 				// Puts the index before the '@', so "/a@x" becomes "/a[1]@x" to match mapping
 				// keys.
-				string indexedKey = StringHelper.r(key, 0, key.LastIndexOf('@')) + "[" + PathStack.CurrentCount() + "]@" + name;
+				string indexedKey = StringHelper.Substring(key, 0, key.LastIndexOf('@')) + "[" + PathStack.CurrentCount() + "]@" + name;
 				if (Mappings.ContainsKey(indexedKey))
 				{
 					Writer.AddColumnWithPrefix(indexedKey, (string) Mappings.c(indexedKey), value);

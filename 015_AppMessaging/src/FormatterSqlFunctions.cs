@@ -40,14 +40,14 @@ namespace App.Messaging {
                         // character, and "/json" drops five. A single "/" left after that is then
                         // dropped too.
                         if (trimmed.StartsWith("$")) {
-                            trimmed = StringHelper.i(path, 1);
+                            trimmed = StringHelper.Substring(path, 1);
                         } else if (trimmed.StartsWith("x.")) {
-                            trimmed = StringHelper.i(path, 1);
+                            trimmed = StringHelper.Substring(path, 1);
                         } else if (trimmed.StartsWith("/json")) {
-                            trimmed = StringHelper.i(path, 5);
+                            trimmed = StringHelper.Substring(path, 5);
                         }
                         if (trimmed.StartsWith("/")) {
-                            trimmed = StringHelper.i(trimmed, 1);
+                            trimmed = StringHelper.Substring(trimmed, 1);
                         }
                         // The loop rewrites dotted/bracket notation into slash segments. For
                         // example "$.a[0].b" becomes "/a[0]/b" and "$['x y']" becomes "/x y". The
@@ -156,7 +156,7 @@ namespace App.Messaging {
                         // The text between the first "[" and "]" is the index, lowercased and
                         // trimmed. Any failure while cutting it out is reported as an invalid
                         // index.
-                        indexText = StringHelper.r(name, name.IndexOf('[') + 1, name.IndexOf(']')).ToLower().Trim();
+                        indexText = StringHelper.Substring(name, name.IndexOf('[') + 1, name.IndexOf(']')).ToLower().Trim();
                         bool isLast = indexText.StartsWith("last()");
                         if (isLast) {
                             // Spaces are removed so "last() - 1" becomes "last()-1". After
@@ -169,7 +169,7 @@ namespace App.Messaging {
                         }
                         // The segment name is what precedes the bracket; "[0]" alone leaves an
                         // empty name.
-                        name = StringHelper.r(name, 0, name.IndexOf('['));
+                        name = StringHelper.Substring(name, 0, name.IndexOf('['));
                     } catch (Exception) {
                         throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");
                     }
@@ -271,7 +271,7 @@ namespace App.Messaging {
                 if (hasOffset) {
                     try {
                         // Skips the seven characters "last()-" and parses the rest as the offset.
-                        position -= StringUtil.ParseInt(StringHelper.i(indexText, 7));
+                        position -= StringUtil.ParseInt(StringHelper.Substring(indexText, 7));
                     } catch (Exception) {
                         throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");
                     }
@@ -350,7 +350,7 @@ namespace App.Messaging {
             bool isQuoted = value[0] == '"' && value[value.Length - 1] == '"';
             if (isQuoted) {
                 this.valueKind = NodeKinds<JsonNode>.StringValue;
-                value = StringHelper.r(value, 1, value.Length - 1);
+                value = StringHelper.Substring(value, 1, value.Length - 1);
             } else {
                 this.valueKind = NodeKinds<JsonNode>.RawValue;
             }
@@ -593,7 +593,7 @@ namespace App.Messaging {
                 }
                 bool hasRoot = path.StartsWith("$");
                 if (hasRoot) {
-                    path = StringHelper.i(path, 1);
+                    path = StringHelper.Substring(path, 1);
                 }
                 TextBuilder prefix = new TextBuilder();
                 TextBuilder suffix = new TextBuilder();
@@ -606,19 +606,19 @@ namespace App.Messaging {
                 // range "1..3".
                 bool hasRange = open != -1 && close != -1;
                 if (hasRange) {
-                    string head = StringHelper.r(path, 0, open).Replace('.', '/').TrimStart('/');
+                    string head = StringHelper.Substring(path, 0, open).Replace('.', '/').TrimStart('/');
                     prefix.RCa(head);
                     bool needsSlash = !head.EndsWith("/") && head.Length > 0;
                     if (needsSlash) {
                         prefix.RCa("/");
                     }
-                    string tail = StringHelper.i(path, close + 1).Replace('.', '/');
+                    string tail = StringHelper.Substring(path, close + 1).Replace('.', '/');
                     bool tailNeedsSlash = !tail.StartsWith("/") && tail.Length > 0;
                     if (tailNeedsSlash) {
                         suffix.RCa("/");
                     }
                     suffix.RCa(tail);
-                    range = StringHelper.r(path, open + 1, close);
+                    range = StringHelper.Substring(path, open + 1, close);
                 }
                 bool selectAll = false;
                 bool isInterval = false;
@@ -631,9 +631,9 @@ namespace App.Messaging {
                             isInterval = true;
                             // A missing bound parses to -1. For "[..8]" the lower bound -1 admits
                             // every position, and for "[2..]" an upper bound of -1 means no limit.
-                            from = StringUtil.ParseInt(StringHelper.r(range, 0, dots), -1);
-                            to = StringUtil.ParseInt(StringHelper.i(range, dots + 2), -1);
-                        } else if (StringHelper.k(range, "x")) {
+                            from = StringUtil.ParseInt(StringHelper.Substring(range, 0, dots), -1);
+                            to = StringUtil.ParseInt(StringHelper.Substring(range, dots + 2), -1);
+                        } else if (StringHelper.EqualsIgnoreCase(range, "x")) {
                             selectAll = true;
                         } else {
                             from = StringUtil.ParseInt(range, -1);
@@ -720,7 +720,7 @@ namespace App.Messaging {
             }
             // Math.Min clamps the count, so asking for more characters than exist returns the
             // whole string.
-            return StringHelper.r(text, 0, Math.Min(val1: text.Length, val2: count));
+            return StringHelper.Substring(text, 0, Math.Min(val1: text.Length, val2: count));
         }
     }
     internal class LenFunction : SqlFunction, ElementFormatterBase {
@@ -903,15 +903,15 @@ namespace App.Messaging {
             if (bothWildcards) {
                 // "%ab%" searches anywhere. "%ab" is anchored to the end with "$", and "ab%" to
                 // the start with "^".
-                text = Regex.Escape(StringHelper.r(text, 1, text.Length - 1));
+                text = Regex.Escape(StringHelper.Substring(text, 1, text.Length - 1));
             } else {
                 bool leadingOnly = flag && !flag2;
                 if (leadingOnly) {
-                    text = Regex.Escape(StringHelper.i(text, 1)) + "$";
+                    text = Regex.Escape(StringHelper.Substring(text, 1)) + "$";
                 } else {
                     bool trailingOnly = !flag && flag2;
                     if (trailingOnly) {
-                        text = "^" + Regex.Escape(StringHelper.r(text, 0, text.Length - 1));
+                        text = "^" + Regex.Escape(StringHelper.Substring(text, 0, text.Length - 1));
                     } else {
                         return "0";
                     }

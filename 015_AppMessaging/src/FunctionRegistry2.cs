@@ -187,11 +187,11 @@ namespace App.Messaging {
             bool supportNoTableQuery = DataAccessRegistry.AppConfig.GetConfigAsBoolean(DbOptions.SupportNoTableQuery, false);
             bool noTable = StringUtil.IsNullOrEmpty(tableName);
             IFunction result = null;
-            if (mode != null && StringHelper.k(mode, "Disable"))
+            if (mode != null && StringHelper.EqualsIgnoreCase(mode, "Disable"))
             {
                 result = FunctionRegistry2.CreateLocalFunction(resolver, columnName, noTable);
             }
-            else if (mode != null && StringHelper.k(mode, "FullFunction") && (!noTable || supportNoTableQuery))
+            else if (mode != null && StringHelper.EqualsIgnoreCase(mode, "FullFunction") && (!noTable || supportNoTableQuery))
             {
                 // A lookup failure is swallowed here so that an unknown name still gets a generic
                 // server-side function.
@@ -219,7 +219,7 @@ namespace App.Messaging {
                     // Only "UnregisteredFunction" mode lets an unknown function through to the
                     // source. In that mode it gets an untyped placeholder, unless there is no
                     // table and no-table queries are not supported.
-                    if (mode == null || !StringHelper.k(mode, "UnregisteredFunction") || (noTable && !supportNoTableQuery))
+                    if (mode == null || !StringHelper.EqualsIgnoreCase(mode, "UnregisteredFunction") || (noTable && !supportNoTableQuery))
                     {
                         throw ex;
                     }
@@ -436,39 +436,39 @@ namespace App.Messaging {
 
         private static IFunction CreateLocalFunction(IFunctionResolver resolver, string name, bool noTable)
         {
-            if (StringHelper.k(name, "CAST"))
+            if (StringHelper.EqualsIgnoreCase(name, "CAST"))
             {
                 return new CastFunction();
             }
-            if (StringHelper.k(name, "CASE"))
+            if (StringHelper.EqualsIgnoreCase(name, "CASE"))
             {
                 return new CaseFunction();
             }
-            if (StringHelper.k(name, "ISNULL"))
+            if (StringHelper.EqualsIgnoreCase(name, "ISNULL"))
             {
                 return new IsNullFunction();
             }
-            if (StringHelper.k(name, "COUNT"))
+            if (StringHelper.EqualsIgnoreCase(name, "COUNT"))
             {
                 return new CountFunction(!noTable);
             }
-            if (StringHelper.k(name, "COUNT_BIG"))
+            if (StringHelper.EqualsIgnoreCase(name, "COUNT_BIG"))
             {
                 return new CountBigFunction(!noTable);
             }
-            if (StringHelper.k(name, "SUM"))
+            if (StringHelper.EqualsIgnoreCase(name, "SUM"))
             {
                 return new SumFunction(!noTable);
             }
-            if (StringHelper.k(name, "AVG"))
+            if (StringHelper.EqualsIgnoreCase(name, "AVG"))
             {
                 return new AverageFunction(!noTable);
             }
-            if (StringHelper.k(name, "MIN"))
+            if (StringHelper.EqualsIgnoreCase(name, "MIN"))
             {
                 return new MinFunction(!noTable);
             }
-            if (StringHelper.k(name, "MAX"))
+            if (StringHelper.EqualsIgnoreCase(name, "MAX"))
             {
                 return new MaxFunction(!noTable);
             }
@@ -477,47 +477,47 @@ namespace App.Messaging {
 
         private static IFunction CreateServerSideFunction(string name)
         {
-            if (StringHelper.k(name, "SUM"))
+            if (StringHelper.EqualsIgnoreCase(name, "SUM"))
             {
                 return new ServerSideFunction("SUM", -99, 1, 1, true);
             }
-            if (StringHelper.k(name, "AVG"))
+            if (StringHelper.EqualsIgnoreCase(name, "AVG"))
             {
                 return new ServerSideFunction("AVG", -99, 1, 1, true);
             }
-            if (StringHelper.k(name, "MIN"))
+            if (StringHelper.EqualsIgnoreCase(name, "MIN"))
             {
                 return new ServerSideFunction("MIN", -99, 1, 1, true);
             }
-            if (StringHelper.k(name, "MAX"))
+            if (StringHelper.EqualsIgnoreCase(name, "MAX"))
             {
                 return new ServerSideFunction("MAX", -99, 1, 1, true);
             }
-            if (StringHelper.k(name, "COUNT"))
+            if (StringHelper.EqualsIgnoreCase(name, "COUNT"))
             {
                 return new ServerSideFunction("COUNT", 11, 0, 1, true);
             }
-            if (StringHelper.k(name, "COUNT_BIG"))
+            if (StringHelper.EqualsIgnoreCase(name, "COUNT_BIG"))
             {
                 return new ServerSideFunction("COUNT_BIG", 12, 1, 1, true);
             }
-            if (StringHelper.k(name, "COUNT_DISTINCT"))
+            if (StringHelper.EqualsIgnoreCase(name, "COUNT_DISTINCT"))
             {
                 return new ServerSideFunction("COUNT_DISTINCT", 11, 1, 1, true);
             }
-            if (StringHelper.k(name, "CASE"))
+            if (StringHelper.EqualsIgnoreCase(name, "CASE"))
             {
                 return new CaseFunction(true);
             }
-            if (StringHelper.k(name, "CAST"))
+            if (StringHelper.EqualsIgnoreCase(name, "CAST"))
             {
                 return new CastFunction(true);
             }
-            if (StringHelper.k(name, "EXPR"))
+            if (StringHelper.EqualsIgnoreCase(name, "EXPR"))
             {
                 return new ExpressionFunction(true);
             }
-            if (StringHelper.k(name, "ISNULL"))
+            if (StringHelper.EqualsIgnoreCase(name, "ISNULL"))
             {
                 return new IsNullFunction(true);
             }

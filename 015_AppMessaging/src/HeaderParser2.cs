@@ -65,7 +65,7 @@ namespace App.Messaging
 				end = qentireHeader.Length;
 			}
 
-			return StringHelper.r(qentireHeader, 0, end);
+			return StringHelper.Substring(qentireHeader, 0, end);
 		}
 
 		// We need to tolerate the form like: "Content-Type : text/html".
@@ -75,13 +75,13 @@ namespace App.Messaging
 			// Continuation lines return their whole text as value.
 			if (qentireHeader == null || qentireHeader.Length == 0 || IsFoldingWhitespace(qentireHeader[0]))
 			{
-				return StringHelper.i(qentireHeader, 0);
+				return StringHelper.Substring(qentireHeader, 0);
 			}
 			//	First check whether this is the format headername : value
 			int idx = qentireHeader.IndexOf(": ");
 			if (idx != -1)
 			{
-				return StringHelper.i(qentireHeader, idx + 2);
+				return StringHelper.Substring(qentireHeader, idx + 2);
 			}
 			else
 			{
@@ -90,7 +90,7 @@ namespace App.Messaging
 				{
 					//	The + 1 is to account for searching for just the
 					//	colon
-					return StringHelper.i(qentireHeader, idx + 1);
+					return StringHelper.Substring(qentireHeader, idx + 1);
 				}
 			}
 			// No colon means no value.
@@ -124,12 +124,12 @@ namespace App.Messaging
 					{
 						int st = pos;
 						pos = rawheaders.Length;
-						h += StringHelper.i(rawheaders, st);
+						h += StringHelper.Substring(rawheaders, st);
 						break;
 					}
 
 					// get contiguous strin
-					h += StringHelper.r(rawheaders, pos, lb);
+					h += StringHelper.Substring(rawheaders, pos, lb);
 
 					// see if next line is folding part of previous header.
 					pos = lb + 2;
@@ -177,13 +177,13 @@ namespace App.Messaging
 					}
 					else
 					{
-						string name = StringHelper.r(h, 0, idx++).Trim();
+						string name = StringHelper.Substring(h, 0, idx++).Trim();
 						// skip over the spaces at the start of the value
 						while (idx < h.Length && IsFoldingWhitespace(h[idx]))
 						{
 							idx++;
 						}
-						string value = StringHelper.i(h, idx).Trim();
+						string value = StringHelper.Substring(h, idx).Trim();
 
 						// An empty name, as in ":value", passes the value to the last header
 						// already in the list; with an empty list it is kept as a header with
@@ -273,13 +273,13 @@ namespace App.Messaging
 				int lb = qentireHeader.IndexOf("\r\n", pos);
 				if (lb < 0)
 				{
-					r += StringHelper.i(qentireHeader, pos);
+					r += StringHelper.Substring(qentireHeader, pos);
 					pos = qentireHeader.Length;
 				}
 				else
 				{
 					// get contiguous string
-					r += StringHelper.r(qentireHeader, pos, lb);
+					r += StringHelper.Substring(qentireHeader, pos, lb);
 
 					// see if next line is folding part of previous header.
 					pos = lb + 2;

@@ -193,7 +193,7 @@ namespace App.Messaging
 				for (int i = 0; i < cookiesList.Length; i++)
 				{
 					string theCookie = cookiesList[i];
-					Cookies.L(StringHelper.i(theCookie, 7), this.Settings.GetValue(theCookie));
+					Cookies.L(StringHelper.Substring(theCookie, 7), this.Settings.GetValue(theCookie));
 				}
 			}
 
@@ -799,7 +799,7 @@ namespace App.Messaging
 			{
 				if (data.StartsWith("file://", StringComparison.Ordinal))
 				{
-					PostData = StringUtil.ReadFile(StringHelper.i(data, "file://".Length));
+					PostData = StringUtil.ReadFile(StringHelper.Substring(data, "file://".Length));
 				}
 				else
 				{

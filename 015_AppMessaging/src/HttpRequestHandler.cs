@@ -151,7 +151,7 @@ namespace App.Messaging
 						else if (parts[i].ToLower().StartsWith("validatehttpmethod="))
 							{
 							string expectedMethod = parts[i].Substring(19);
-							if (!StringHelper.k(expectedMethod, base.HttpMethod))
+							if (!StringHelper.EqualsIgnoreCase(expectedMethod, base.HttpMethod))
 								{
 								throw new WrappedException2("The submitted method does not match the expected method. Submitted " + base.HttpMethod + ". Expected " + expectedMethod + ".");
 								}
@@ -207,8 +207,8 @@ namespace App.Messaging
 							// A header line without ": " makes IndexOf return -1, which is
 							// expected to throw and is reported as a malformed ResponseHeaders
 							// range.
-							string name = StringHelper.r(line, 0, line.IndexOf(": "));
-							string value = StringHelper.i(line, line.IndexOf(": ") + 2);
+							string name = StringHelper.Substring(line, 0, line.IndexOf(": "));
+							string value = StringHelper.Substring(line, line.IndexOf(": ") + 2);
 							base.Parameters.L(name.ToLower(), value);
 							}
 						catch (Exception)
@@ -396,23 +396,23 @@ namespace App.Messaging
 			connection.SetUrl(Url);
 			if (!StringUtil.IsNullOrEmpty(base.Payload))
 				{
-				if (StringHelper.k(base.Payload, "basic"))
+				if (StringHelper.EqualsIgnoreCase(base.Payload, "basic"))
 					{
 					connection.SetAuthScheme(0);
 					}
-				else if (StringHelper.k(base.Payload, "digest"))
+				else if (StringHelper.EqualsIgnoreCase(base.Payload, "digest"))
 					{
 					connection.SetAuthScheme(1);
 					}
-				else if (StringHelper.k(base.Payload, "none"))
+				else if (StringHelper.EqualsIgnoreCase(base.Payload, "none"))
 					{
 					connection.SetAuthScheme(3);
 					}
-				else if (StringHelper.k(base.Payload, "ntlm"))
+				else if (StringHelper.EqualsIgnoreCase(base.Payload, "ntlm"))
 					{
 					connection.SetAuthScheme(4);
 					}
-				else if (StringHelper.k(base.Payload, "negotiate"))
+				else if (StringHelper.EqualsIgnoreCase(base.Payload, "negotiate"))
 					{
 					connection.SetAuthScheme(5);
 					}
@@ -423,7 +423,7 @@ namespace App.Messaging
 				}
 			// A POST with querystring encoding is turned into a GET with the form fields appended
 			// to the URL.
-			if (StringHelper.k(base.HttpMethod, "post") && !StringUtil.IsNullOrEmpty(EncType) && StringHelper.k(EncType, "querystring"))
+			if (StringHelper.EqualsIgnoreCase(base.HttpMethod, "post") && !StringUtil.IsNullOrEmpty(EncType) && StringHelper.EqualsIgnoreCase(EncType, "querystring"))
 				{
 				base.HttpMethod = "get";
 				connection.SetUrl(Url + "?" + BuildQueryString(base.FormFields));
@@ -513,27 +513,27 @@ namespace App.Messaging
 				string proxyAuthScheme = GetProxyDomain();
 				if (!StringUtil.IsNullOrEmpty(proxyAuthScheme))
 					{
-					if (StringHelper.k(proxyAuthScheme, "basic"))
+					if (StringHelper.EqualsIgnoreCase(proxyAuthScheme, "basic"))
 						{
 						connection.SetProxyAuthScheme(0);
 						}
-					else if (StringHelper.k(proxyAuthScheme, "digest"))
+					else if (StringHelper.EqualsIgnoreCase(proxyAuthScheme, "digest"))
 						{
 						connection.SetProxyAuthScheme(1);
 						}
-					else if (StringHelper.k(proxyAuthScheme, "proprietary"))
+					else if (StringHelper.EqualsIgnoreCase(proxyAuthScheme, "proprietary"))
 						{
 						connection.SetProxyAuthScheme(2);
 						}
-					else if (StringHelper.k(proxyAuthScheme, "none"))
+					else if (StringHelper.EqualsIgnoreCase(proxyAuthScheme, "none"))
 						{
 						connection.SetProxyAuthScheme(3);
 						}
-					else if (StringHelper.k(proxyAuthScheme, "ntlm"))
+					else if (StringHelper.EqualsIgnoreCase(proxyAuthScheme, "ntlm"))
 						{
 						connection.SetProxyAuthScheme(4);
 						}
-					else if (StringHelper.k(proxyAuthScheme, "negotiate"))
+					else if (StringHelper.EqualsIgnoreCase(proxyAuthScheme, "negotiate"))
 						{
 						connection.SetProxyAuthScheme(5);
 						}
@@ -555,19 +555,19 @@ namespace App.Messaging
 					}
 
 				string proxySslType = GetProxySslType();
-				if (StringHelper.k(proxySslType, "auto"))
+				if (StringHelper.EqualsIgnoreCase(proxySslType, "auto"))
 					{
 					connection.SetProxySslType(0);
 					}
-				else if (StringHelper.k(proxySslType, "always"))
+				else if (StringHelper.EqualsIgnoreCase(proxySslType, "always"))
 					{
 					connection.SetProxySslType(1);
 					}
-				else if (StringHelper.k(proxySslType, "never"))
+				else if (StringHelper.EqualsIgnoreCase(proxySslType, "never"))
 					{
 					connection.SetProxySslType(2);
 					}
-				else if (StringHelper.k(proxySslType, "tunnel"))
+				else if (StringHelper.EqualsIgnoreCase(proxySslType, "tunnel"))
 					{
 					connection.SetProxySslType(3);
 					}
@@ -586,19 +586,19 @@ namespace App.Messaging
 					connection.SetFirewallPassword(GetFirewallPassword());
 					}
 				string firewallType = GetFirewallType();
-				if (StringHelper.k(firewallType, "none"))
+				if (StringHelper.EqualsIgnoreCase(firewallType, "none"))
 					{
 					connection.SetFirewallType(0);
 					}
-				else if (StringHelper.k(firewallType, "tunnel"))
+				else if (StringHelper.EqualsIgnoreCase(firewallType, "tunnel"))
 					{
 					connection.SetFirewallType(1);
 					}
-				else if (StringHelper.k(firewallType, "socks4"))
+				else if (StringHelper.EqualsIgnoreCase(firewallType, "socks4"))
 					{
 					connection.SetFirewallType(2);
 					}
-				else if (StringHelper.k(firewallType, "socks5"))
+				else if (StringHelper.EqualsIgnoreCase(firewallType, "socks5"))
 					{
 					connection.SetFirewallType(3);
 					}
@@ -607,27 +607,27 @@ namespace App.Messaging
 			// Post data is encoded up front; POST without a body falls back to the url-encoded
 			// form fields.
 			payload = StringUtil.GetBytes(base.PostData, Charset);
-			if (StringHelper.k(base.HttpMethod, "patch"))
+			if (StringHelper.EqualsIgnoreCase(base.HttpMethod, "patch"))
 				{
 				connection.SetMethod("PATCH");
 				connection.SetContentType(ContentType);
 				connection.SetPostData(payload);
 				}
-			else if (StringHelper.k(base.HttpMethod, "put"))
+			else if (StringHelper.EqualsIgnoreCase(base.HttpMethod, "put"))
 				{
 				connection.SetMethod("PUT");
 				connection.SetContentType(ContentType);
 				connection.SetPostData(payload);
 				}
-			else if (StringHelper.k(base.HttpMethod, "post"))
+			else if (StringHelper.EqualsIgnoreCase(base.HttpMethod, "post"))
 				{
 				connection.SetContentType(ContentType);
-				if (StringHelper.k(EncType, "querystring"))
+				if (StringHelper.EqualsIgnoreCase(EncType, "querystring"))
 					{
 					connection.SetUrl(Url + "?" + BuildQueryString(base.FormFields));
 					connection.SetMethod("GET");
 					}
-				else if (StringHelper.k(EncType, "multipartformdata"))
+				else if (StringHelper.EqualsIgnoreCase(EncType, "multipartformdata"))
 					{
 					if (StringUtil.IsNullOrEmpty(ResponseText))
 						{
@@ -665,15 +665,15 @@ namespace App.Messaging
 					connection.SetPostData(payload);
 					}
 				}
-			else if (StringHelper.k(base.HttpMethod, "get"))
+			else if (StringHelper.EqualsIgnoreCase(base.HttpMethod, "get"))
 				{
 				connection.SetMethod("GET");
 				}
-			else if (StringHelper.k(base.HttpMethod, "delete"))
+			else if (StringHelper.EqualsIgnoreCase(base.HttpMethod, "delete"))
 				{
 				connection.SetMethod("DELETE");
 				}
-			else if (StringHelper.k(base.HttpMethod, "upload"))
+			else if (StringHelper.EqualsIgnoreCase(base.HttpMethod, "upload"))
 				{
 				if (StringUtil.IsNullOrEmpty(ResponseText))
 					{
@@ -710,15 +710,15 @@ namespace App.Messaging
 					{
 					Logger.Get(LogFile).LogFormat(2, "[Request] {0} {1}", new string[]{base.HttpMethod.ToUpper(), connection.GetUrl()});
 					}
-				if (StringHelper.k(base.HttpMethod, "get"))
+				if (StringHelper.EqualsIgnoreCase(base.HttpMethod, "get"))
 					{
 					connection.Get(connection.GetUrl());
 					}
-				else if (StringHelper.k(base.HttpMethod, "head"))
+				else if (StringHelper.EqualsIgnoreCase(base.HttpMethod, "head"))
 					{
 					connection.Head(connection.GetUrl());
 					}
-				else if (StringHelper.k(base.HttpMethod, "put"))
+				else if (StringHelper.EqualsIgnoreCase(base.HttpMethod, "put"))
 					{
 					connection.Put(connection.GetUrl());
 					}
@@ -736,9 +736,9 @@ namespace App.Messaging
 					string line = lines[i];
 					if (line.IndexOf(": ") > -1)
 						{
-						string value = StringHelper.i(line, line.IndexOf(": ") + 2);
-						line = StringHelper.r(line, 0, line.IndexOf(": "));
-						if (!StringHelper.k(line, "Set-Cookie"))
+						string value = StringHelper.Substring(line, line.IndexOf(": ") + 2);
+						line = StringHelper.Substring(line, 0, line.IndexOf(": "));
+						if (!StringHelper.EqualsIgnoreCase(line, "Set-Cookie"))
 							{
 							base.Parameters.L(line.ToLower(), value);
 							}
@@ -839,14 +839,14 @@ namespace App.Messaging
 			string charset = "";
 			if (contentType != null && contentType != "")
 				{
-				string[] parts = StringHelper.N(contentType, ";");
+				string[] parts = StringHelper.Split(contentType, ";");
 				for (int i = 0; i < parts.Length; i++)
 					{
 					string part = parts[i];
 					string trimmed = part.Trim();
 					if (trimmed.ToLower().StartsWith("charset"))
 						{
-						string[] pair = StringHelper.N(trimmed, "=");
+						string[] pair = StringHelper.Split(trimmed, "=");
 						if (pair.Length == 2)
 							{
 							charset = pair[1].Trim();

@@ -264,7 +264,7 @@ namespace App.Messaging {
 			if (!StringUtil.IsNullOrEmpty(requestBody) && requestBody.StartsWith("file://")) {
 				FileContentStream fileStream = null;
 				try {
-					fileStream = new FileContentStream(StringHelper.i(requestBody, "file://".Length));
+					fileStream = new FileContentStream(StringHelper.Substring(requestBody, "file://".Length));
 					SetBodyBytes(StringUtil.ReadAll(fileStream));
 				} catch (Exception e) {
 					throw new WrappedException2(e);
@@ -725,7 +725,7 @@ namespace App.Messaging {
 					string headers = BuildHeaderLines();
 					// Drops the trailing \r\n of the last header line; "A: 1\r\nB: 2\r\n" becomes
 					// "A: 1\r\nB: 2".
-					http.SetOtherHeaders(StringHelper.r(headers, 0, headers.Length - 2));
+					http.SetOtherHeaders(StringHelper.Substring(headers, 0, headers.Length - 2));
 				} else {
 					http.SetOtherHeaders("");
 				}
@@ -745,12 +745,12 @@ namespace App.Messaging {
 
 					http.SetMethod("GET");
 					http.SetPostData(body);
-				} else if (StringHelper.k(method, "post")) {
+				} else if (StringHelper.EqualsIgnoreCase(method, "post")) {
 					string encodedType = StringUtil.DefaultIfEmpty(config.GetContentEncoding(), "URL");
 
 					// The querystring encoding sends the form fields on the URL as a GET with no
 					// body.
-					if (StringHelper.k(encodedType, "querystring")) {
+					if (StringHelper.EqualsIgnoreCase(encodedType, "querystring")) {
 						http.SetUrl(config.GetUrl() + "?" + UrlEncode(formFields));
 						http.SetMethod("GET");
 					} else {
@@ -762,21 +762,21 @@ namespace App.Messaging {
 						http.SetMethod("POST");
 						http.SetPostData(body);
 					}
-				} else if (StringHelper.k(method, "upload")) {
+				} else if (StringHelper.EqualsIgnoreCase(method, "upload")) {
 					body = BuildUploadBody();
 					http.SetMethod("POST");
 					http.SetPostData(body);
 				}
 
 				try {
-					if (StringHelper.k(method, "get")) {
+					if (StringHelper.EqualsIgnoreCase(method, "get")) {
 						// GET, HEAD and PUT have their own send calls. Every other method,
 						// including PATCH, DELETE, POST and upload, goes through the last one with
 						// the verb set above.
 						http.Get(http.GetUrl());
-					} else if (StringHelper.k(method, "head")) {
+					} else if (StringHelper.EqualsIgnoreCase(method, "head")) {
 						http.Head(http.GetUrl());
-					} else if (StringHelper.k(method, "put")) {
+					} else if (StringHelper.EqualsIgnoreCase(method, "put")) {
 						http.Put(http.GetUrl());
 					} else {
 						http.Post(http.GetUrl());
@@ -920,7 +920,7 @@ namespace App.Messaging {
 							if (lineValue.Trim().ToLower().StartsWith("nextdata=")) {
 								// NextData holds a 1-based line number, so one is subtracted to
 								// get the index into lines.
-								i = StringUtil.ParseInt(StringHelper.i(lineValue.Trim(), 9)) - 1;
+								i = StringUtil.ParseInt(StringHelper.Substring(lineValue.Trim(), 9)) - 1;
 								j++;
 								break;
 							}
@@ -998,7 +998,7 @@ namespace App.Messaging {
 					string messageURL = config.GetUrl();
 
 					if (validateURL.IndexOf('?') > 0 && validateURL.Length > validateURL.IndexOf('?')) {
-						expectedPairs = StringUtil.ToItemList2(StringUtil.Split(StringHelper.i(validateURL, validateURL.IndexOf('?') + 1), "&"));
+						expectedPairs = StringUtil.ToItemList2(StringUtil.Split(StringHelper.Substring(validateURL, validateURL.IndexOf('?') + 1), "&"));
 
 						for (int l = 0; l < expectedPairs.k(); l++) {
 							if (!StringUtil.IsNullOrEmpty(expectedPairs.u(l))) {
@@ -1008,10 +1008,10 @@ namespace App.Messaging {
 							}
 						}
 
-						url = StringHelper.r(validateURL, 0, validateURL.IndexOf('?'));
+						url = StringHelper.Substring(validateURL, 0, validateURL.IndexOf('?'));
 					}
 					if (messageURL.IndexOf('?') > 0 && messageURL.Length > messageURL.IndexOf('?')) {
-						submittedPairs = StringUtil.ToItemList2(StringUtil.Split(StringHelper.i(messageURL, messageURL.IndexOf('?') + 1), "&"));
+						submittedPairs = StringUtil.ToItemList2(StringUtil.Split(StringHelper.Substring(messageURL, messageURL.IndexOf('?') + 1), "&"));
 
 						for (int l = 0; l < submittedPairs.k(); l++) {
 							if (!StringUtil.IsNullOrEmpty(submittedPairs.u(l))) {
@@ -1021,7 +1021,7 @@ namespace App.Messaging {
 							}
 						}
 
-						messageURL = StringHelper.r(messageURL, 0, messageURL.IndexOf('?'));
+						messageURL = StringHelper.Substring(messageURL, 0, messageURL.IndexOf('?'));
 					}
 
 					if (!StringUtil.UrlDecode(messageURL).Equals(StringUtil.UrlDecode(url))) {
@@ -1044,7 +1044,7 @@ namespace App.Messaging {
 					}
 				}
 
-				if (!StringUtil.IsNullOrEmpty(validateHTTPMethod) && !StringHelper.k(validateHTTPMethod, method)) {
+				if (!StringUtil.IsNullOrEmpty(validateHTTPMethod) && !StringHelper.EqualsIgnoreCase(validateHTTPMethod, method)) {
 					throw new WrappedException2("The submitted method does not match the expected method. Submitted " + method + ". Expected " + validateHTTPMethod + ".\r\nLines: " + requestStart + "-" + responseStart);
 				}
 
@@ -1059,8 +1059,8 @@ namespace App.Messaging {
 
 						for (int num = headersStart - 1; num < headersEnd; num++) {
 							string headerLine = lines[num];
-							string headerLineKey = StringHelper.r(headerLine, 0, headerLine.IndexOf(":"));
-							string headerLineValue = StringHelper.i(headerLine, headerLine.IndexOf(":") + 1).Trim();
+							string headerLineKey = StringHelper.Substring(headerLine, 0, headerLine.IndexOf(":"));
+							string headerLineValue = StringHelper.Substring(headerLine, headerLine.IndexOf(":") + 1).Trim();
 
 							if (sentHeaders.ContainsKey(headerLineKey) && !sentHeaders.r(headerLineKey).Equals(headerLineValue)) {
 								throw new WrappedException2("The request header (" + headerLineKey + ") value does not match: \r\nExpected: " + headerLineValue + "\r\nActual: " + sentHeaders.r(headerLineKey));
@@ -1092,14 +1092,14 @@ namespace App.Messaging {
 						for (int num2 = responseHeadersStart - 1; num2 < responseHeadersEnd; num2++) {
 							string line = lines[num2];
 							try {
-								string key = StringHelper.r(line, 0, line.IndexOf(": "));
-								string value = StringHelper.i(line, line.IndexOf(": ") + 2);
+								string key = StringHelper.Substring(line, 0, line.IndexOf(": "));
+								string value = StringHelper.Substring(line, line.IndexOf(": ") + 2);
 
 								if (StringUtil.EqualsIgnoreCase(key, "Set-Cookie")) {
 									int equals = value.IndexOf("=");
-									string cookieName = StringHelper.r(value, 0, equals);
+									string cookieName = StringHelper.Substring(value, 0, equals);
 
-									AddCookie(cookieName, StringHelper.i(value, equals + 1), null, null, null, false);
+									AddCookie(cookieName, StringHelper.Substring(value, equals + 1), null, null, null, false);
 								}
 
 								http.AddReceivedHeader(key.ToLower(), value);
@@ -2280,7 +2280,7 @@ namespace App.Messaging {
 			public void OnAuthLog(int level, string logText, string msgType) {
 				if (!StringUtil.IsNullOrEmpty(this.owner.config.GetLogFile())
 					&& msgType != null
-					&& StringHelper.k(msgType, "Kerberos")) {
+					&& StringHelper.EqualsIgnoreCase(msgType, "Kerberos")) {
 					if (!StringUtil.IsNullOrEmpty(this.owner.connectionId)) {
 						Logger.Get(this.owner.config.GetLogFile()).LogFormat(ToLoggerLevel(level), "[Connection: {0}]\t{1}", new string[] { this.owner.connectionId, logText });
 					} else {

@@ -472,7 +472,7 @@ namespace App.Messaging {
 			if (!StringUtil.IsNullOrEmpty(data) && data.StartsWith("file://")) {
 				FileContentStream stream = null;
 				try {
-					stream = new FileContentStream(StringHelper.i(data, "file://".Length));
+					stream = new FileContentStream(StringHelper.Substring(data, "file://".Length));
 					this.SetPostDataBytes(StringUtil.ReadAll(stream));
 					return;
 				} catch (System.Exception ex) {
@@ -617,12 +617,12 @@ namespace App.Messaging {
 		{
 			string charset = "";
 			if (contentTypeValue != null && contentTypeValue != "") {
-				string[] array = StringHelper.N(contentTypeValue, ";");
+				string[] array = StringHelper.Split(contentTypeValue, ";");
 				for (int i = 0; i < array.Length; i++) {
 					string part = array[i];
 					string trimmed = part.Trim();
 					if (trimmed.ToLower().StartsWith("charset")) {
-						string[] pair = StringHelper.N(trimmed, "=");
+						string[] pair = StringHelper.Split(trimmed, "=");
 						if (pair.Length == 2) {
 							charset = pair[1].Trim();
 							break;
@@ -699,19 +699,19 @@ namespace App.Messaging {
 			string kerberosToken = settings.GetValue("kerberostoken");
 			string keytabFile = settings.GetValue("kerberosKeytabFile");
 			if (!StringUtil.IsNullOrEmpty(authScheme)) {
-				if (StringHelper.k(authScheme, "basic")) {
+				if (StringHelper.EqualsIgnoreCase(authScheme, "basic")) {
 					this.connection.SetAuthScheme(0);
 				} else {
-					if (StringHelper.k(authScheme, "digest")) {
+					if (StringHelper.EqualsIgnoreCase(authScheme, "digest")) {
 						this.connection.SetAuthScheme(1);
 					} else {
-						if (StringHelper.k(authScheme, "none")) {
+						if (StringHelper.EqualsIgnoreCase(authScheme, "none")) {
 							this.connection.SetAuthScheme(3);
 						} else {
-							if (StringHelper.k(authScheme, "ntlm")) {
+							if (StringHelper.EqualsIgnoreCase(authScheme, "ntlm")) {
 								this.connection.SetAuthScheme(4);
 							} else {
-								if (StringHelper.k(authScheme, "negotiate")) {
+								if (StringHelper.EqualsIgnoreCase(authScheme, "negotiate")) {
 									this.connection.SetAuthScheme(5);
 									if (!StringUtil.IsNullOrEmpty(kerberosKdc)) {
 										this.connection.Config("KerberosKDC=" + kerberosKdc);
@@ -756,7 +756,7 @@ namespace App.Messaging {
 					this.sensitiveParamNames = new ItemList<string>();
 					this.sensitiveParamNames.AddAll(StringUtil.SplitCommaList(sensitiveParams, true));
 					if (authScheme != null) {
-						if (StringHelper.k(authScheme, "basic")) {
+						if (StringHelper.EqualsIgnoreCase(authScheme, "basic")) {
 							this.sensitiveParamNames.Add("Authorization");
 						}
 					}
@@ -893,22 +893,22 @@ namespace App.Messaging {
 			if (!StringUtil.IsNullOrEmpty(server) && !auto.Equals("true")) {
 				this.connection.SetProxy(server, port);
 				if (!StringUtil.IsNullOrEmpty(authScheme)) {
-					if (StringHelper.k(authScheme, "basic")) {
+					if (StringHelper.EqualsIgnoreCase(authScheme, "basic")) {
 						this.connection.SetProxyAuthScheme(0);
 					} else {
-						if (StringHelper.k(authScheme, "digest")) {
+						if (StringHelper.EqualsIgnoreCase(authScheme, "digest")) {
 							this.connection.SetProxyAuthScheme(1);
 						} else {
-							if (StringHelper.k(authScheme, "proprietary")) {
+							if (StringHelper.EqualsIgnoreCase(authScheme, "proprietary")) {
 								this.connection.SetProxyAuthScheme(2);
 							} else {
-								if (StringHelper.k(authScheme, "none")) {
+								if (StringHelper.EqualsIgnoreCase(authScheme, "none")) {
 									this.connection.SetProxyAuthScheme(3);
 								} else {
-									if (StringHelper.k(authScheme, "ntlm")) {
+									if (StringHelper.EqualsIgnoreCase(authScheme, "ntlm")) {
 										this.connection.SetProxyAuthScheme(4);
 									} else {
-										if (StringHelper.k(authScheme, "negotiate")) {
+										if (StringHelper.EqualsIgnoreCase(authScheme, "negotiate")) {
 											this.connection.SetProxyAuthScheme(5);
 										}
 									}
@@ -926,16 +926,16 @@ namespace App.Messaging {
 				if (!StringUtil.IsNullOrEmpty(authToken)) {
 					this.connection.Config("ProxyAuthorization=" + authToken);
 				}
-				if (StringHelper.k(sslType, "auto")) {
+				if (StringHelper.EqualsIgnoreCase(sslType, "auto")) {
 					this.connection.SetProxySslType(0);
 				} else {
-					if (StringHelper.k(sslType, "always")) {
+					if (StringHelper.EqualsIgnoreCase(sslType, "always")) {
 						this.connection.SetProxySslType(1);
 					} else {
-						if (StringHelper.k(sslType, "never")) {
+						if (StringHelper.EqualsIgnoreCase(sslType, "never")) {
 							this.connection.SetProxySslType(2);
 						} else {
-							if (StringHelper.k(sslType, "tunnel")) {
+							if (StringHelper.EqualsIgnoreCase(sslType, "tunnel")) {
 								this.connection.SetProxySslType(3);
 							}
 						}
@@ -961,19 +961,19 @@ namespace App.Messaging {
 					this.connection.SetFirewallUser(user);
 					this.connection.SetFirewallPassword(password);
 				}
-				if (StringHelper.k(type, "none")) {
+				if (StringHelper.EqualsIgnoreCase(type, "none")) {
 					this.connection.SetFirewallType(0);
 					return;
 				}
-				if (StringHelper.k(type, "tunnel")) {
+				if (StringHelper.EqualsIgnoreCase(type, "tunnel")) {
 					this.connection.SetFirewallType(1);
 					return;
 				}
-				if (StringHelper.k(type, "socks4")) {
+				if (StringHelper.EqualsIgnoreCase(type, "socks4")) {
 					this.connection.SetFirewallType(2);
 					return;
 				}
-				if (StringHelper.k(type, "socks5")) {
+				if (StringHelper.EqualsIgnoreCase(type, "socks5")) {
 					this.connection.SetFirewallType(3);
 				}
 			}
@@ -1142,10 +1142,10 @@ namespace App.Messaging {
 					string cookieName = (string)cookieNames.GetValueObject();
 					this.connection.SetCookie(cookieName, this.cookies.r(cookieName));
 				}
-				if (StringHelper.k(method, "post")) {
+				if (StringHelper.EqualsIgnoreCase(method, "post")) {
 					string mode = this.postMode;
 					if (!StringUtil.IsNullOrEmpty(mode)) {
-						if (StringHelper.k(mode, "querystring")) {
+						if (StringHelper.EqualsIgnoreCase(mode, "querystring")) {
 							method = "get";
 							this.connection.SetUrl(this.url + "?" + HttpRequester.BuildQueryString(this.formFields));
 						}
@@ -1169,21 +1169,21 @@ namespace App.Messaging {
 				if (body == null) {
 					body = StringUtil.GetBytes(this.postData, this.textEncoding);
 				}
-				if (StringHelper.k(method, "patch")) {
+				if (StringHelper.EqualsIgnoreCase(method, "patch")) {
 					this.connection.SetMethod("PATCH");
 					this.connection.SetPostData(body);
 				} else {
-					if (StringHelper.k(method, "put")) {
+					if (StringHelper.EqualsIgnoreCase(method, "put")) {
 						this.connection.SetMethod("PUT");
 						this.connection.SetPostData(body);
 					} else {
-						if (StringHelper.k(method, "post")) {
+						if (StringHelper.EqualsIgnoreCase(method, "post")) {
 							string mode = this.postMode;
-							if (StringHelper.k(mode, "querystring")) {
+							if (StringHelper.EqualsIgnoreCase(mode, "querystring")) {
 								this.connection.SetUrl(this.url + "?" + HttpRequester.BuildQueryString(this.formFields));
 								this.connection.SetMethod("GET");
 							} else {
-								if (StringHelper.k(mode, "multipartformdata")) {
+								if (StringHelper.EqualsIgnoreCase(mode, "multipartformdata")) {
 									if (StringUtil.IsNullOrEmpty(this.boundary)) {
 										this.CreateBoundary();
 									}
@@ -1218,16 +1218,16 @@ namespace App.Messaging {
 								}
 							}
 						} else {
-							if (StringHelper.k(method, "get")) {
+							if (StringHelper.EqualsIgnoreCase(method, "get")) {
 								this.connection.SetLocalFile(this.referer);
 								this.connection.SetMethod("GET");
 								this.connection.SetPostData(body);
 							} else {
-								if (StringHelper.k(method, "delete")) {
+								if (StringHelper.EqualsIgnoreCase(method, "delete")) {
 									this.connection.SetMethod("DELETE");
 									this.connection.SetPostData(body);
 								} else {
-									if (StringHelper.k(method, "upload")) {
+									if (StringHelper.EqualsIgnoreCase(method, "upload")) {
 										if (StringUtil.IsNullOrEmpty(this.boundary)) {
 											this.CreateBoundary();
 										}
@@ -1281,13 +1281,13 @@ namespace App.Messaging {
 							});
 						}
 					}
-					if (StringHelper.k(method, "get")) {
+					if (StringHelper.EqualsIgnoreCase(method, "get")) {
 						this.connection.Get(this.connection.GetUrl());
 					} else {
-						if (StringHelper.k(method, "head")) {
+						if (StringHelper.EqualsIgnoreCase(method, "head")) {
 							this.connection.Head(this.connection.GetUrl());
 						} else {
-							if (StringHelper.k(method, "put")) {
+							if (StringHelper.EqualsIgnoreCase(method, "put")) {
 								this.connection.Put(this.connection.GetUrl());
 							} else {
 								this.connection.Post(this.connection.GetUrl());
@@ -1443,9 +1443,9 @@ namespace App.Messaging {
 						string line = lines[i];
 						string name = line;
 						if (name.IndexOf(": ") > -1) {
-							string value = StringHelper.i(name, name.IndexOf(": ") + 2);
-							name = StringHelper.r(name, 0, name.IndexOf(": "));
-							if (!StringHelper.k(name, "Set-Cookie")) {
+							string value = StringHelper.Substring(name, name.IndexOf(": ") + 2);
+							name = StringHelper.Substring(name, 0, name.IndexOf(": "));
+							if (!StringHelper.EqualsIgnoreCase(name, "Set-Cookie")) {
 								if (this.responseHeaders.ContainsKey(name.ToLower())) {
 									value = this.responseHeaders.c(name.ToLower()) + "," + value;
 								}
@@ -1503,7 +1503,7 @@ namespace App.Messaging {
 					for (int j = 0; j < parts.Length; j++) {
 						string part = parts[j];
 						if (part.ToLower().StartsWith("nextdata=")) {
-							nextDataLine = StringUtil.ParseInt(StringHelper.i(part, 9));
+							nextDataLine = StringUtil.ParseInt(StringHelper.Substring(part, 9));
 						}
 					}
 				}
@@ -1785,7 +1785,7 @@ namespace App.Messaging {
 						}
 						foreach (string part in parts) {
 							if (part.Trim().ToLower().StartsWith("nextdata=")) {
-								lineIndex = StringUtil.ParseInt(StringHelper.i(part.Trim(), 9)) - 1;
+								lineIndex = StringUtil.ParseInt(StringHelper.Substring(part.Trim(), 9)) - 1;
 								jumps++;
 								break;
 							}
@@ -1872,7 +1872,7 @@ namespace App.Messaging {
 					string expectedBase = expectedUrl;
 					string submittedBase = this.url;
 					if (expectedUrl.IndexOf('?') > 0 && expectedUrl.Length > expectedUrl.IndexOf('?')) {
-						expectedParams = StringUtil.ToItemList2(StringUtil.Split(StringHelper.i(expectedUrl, expectedUrl.IndexOf('?') + 1), "&"));
+						expectedParams = StringUtil.ToItemList2(StringUtil.Split(StringHelper.Substring(expectedUrl, expectedUrl.IndexOf('?') + 1), "&"));
 						for (int i = 0; i < expectedParams.k(); i++) {
 							if (!StringUtil.IsNullOrEmpty(expectedParams.u(i))) {
 								expectedParams.B(StringUtil.UrlDecode((string)expectedParams[i]), i);
@@ -1880,10 +1880,10 @@ namespace App.Messaging {
 								expectedParams.r(i);
 							}
 						}
-						expectedBase = StringHelper.r(expectedUrl, 0, expectedUrl.IndexOf('?'));
+						expectedBase = StringHelper.Substring(expectedUrl, 0, expectedUrl.IndexOf('?'));
 					}
 					if (this.url.IndexOf('?') > 0 && this.url.Length > this.url.IndexOf('?')) {
-						submittedParams = StringUtil.ToItemList2(StringUtil.Split(StringHelper.i(this.url, this.url.IndexOf('?') + 1), "&"));
+						submittedParams = StringUtil.ToItemList2(StringUtil.Split(StringHelper.Substring(this.url, this.url.IndexOf('?') + 1), "&"));
 						for (int i = 0; i < submittedParams.k(); i++) {
 							if (!StringUtil.IsNullOrEmpty(submittedParams.u(i))) {
 								submittedParams.B(StringUtil.UrlDecode((string)submittedParams[i]), i);
@@ -1891,7 +1891,7 @@ namespace App.Messaging {
 								submittedParams.r(i);
 							}
 						}
-						submittedBase = StringHelper.r(this.url, 0, this.url.IndexOf('?'));
+						submittedBase = StringHelper.Substring(this.url, 0, this.url.IndexOf('?'));
 					}
 					if (!StringUtil.UrlDecode(submittedBase).Equals(StringUtil.UrlDecode(expectedBase))) {
 						throw new WrappedException2(string.Concat(new object[] {
@@ -1920,7 +1920,7 @@ namespace App.Messaging {
 					}
 				}
 				if (!StringUtil.IsNullOrEmpty(expectedMethod)) {
-					if (!StringHelper.k(expectedMethod, method)) {
+					if (!StringHelper.EqualsIgnoreCase(expectedMethod, method)) {
 						throw new WrappedException2("The submitted method does not match the expected method. Submitted " + method + ". Expected " + expectedMethod + ".");
 					}
 				}
@@ -1940,8 +1940,8 @@ namespace App.Messaging {
 						}
 						for (int i = requestHeadersStart - 1; i < requestHeadersEnd; i++) {
 							string line = lines[i];
-							string name = StringHelper.r(line, 0, line.IndexOf(":"));
-							string expectedValue = StringHelper.i(line, line.IndexOf(":") + 1).Trim();
+							string name = StringHelper.Substring(line, 0, line.IndexOf(":"));
+							string expectedValue = StringHelper.Substring(line, line.IndexOf(":") + 1).Trim();
 							if (actualHeaders.ContainsKey(name)) {
 								if (!actualHeaders.r(name).Equals(expectedValue)) {
 									throw new WrappedException2("The request header (" + name + ") value does not match: \r\nExpected: " + expectedValue + "\r\nActual: " + actualHeaders.r(name));
@@ -1972,8 +1972,8 @@ namespace App.Messaging {
 						for (int i = responseHeadersStart - 1; i < responseHeadersEnd; i++) {
 							string line = lines[i];
 							try {
-								string name = StringHelper.r(line, 0, line.IndexOf(": "));
-								string value = StringHelper.i(line, line.IndexOf(": ") + 2);
+								string name = StringHelper.Substring(line, 0, line.IndexOf(": "));
+								string value = StringHelper.Substring(line, line.IndexOf(": ") + 2);
 								this.responseHeaders.L(name.ToLower(), value);
 								this.connection.AddReceivedHeader(name.ToLower(), value);
 							} catch (System.Exception) {
@@ -2408,7 +2408,7 @@ namespace App.Messaging {
 			{
 				if (!StringUtil.IsNullOrEmpty(this.owner.logFile)) {
 					if (logType != null) {
-						if (StringHelper.k(logType, "Kerberos")) {
+						if (StringHelper.EqualsIgnoreCase(logType, "Kerberos")) {
 							if (!StringUtil.IsNullOrEmpty(this.owner.connectionId)) {
 								Logger.Get(this.owner.logFile).LogFormat(HttpRequester.ToLoggerLevel(level), "[Connection: {0}]\t{1}", new string[] {
 									this.owner.connectionId,

@@ -21,10 +21,10 @@ namespace App.Messaging {
                 if (start > 0) {
                     int end = domain.IndexOf(">", start);
                     if (end > start) {
-                        domain = StringHelper.r(domain, start, end);
+                        domain = StringHelper.Substring(domain, start, end);
                     }
                     else {
-                        domain = StringHelper.i(domain, start);
+                        domain = StringHelper.Substring(domain, start);
                     }
                 }
             }
@@ -32,7 +32,7 @@ namespace App.Messaging {
             if (address.IndexOf("@") < 0) {
                 int at = domain.IndexOf("@");
                 if (at > 0) {
-                    domain = StringHelper.i(domain, at);
+                    domain = StringHelper.Substring(domain, at);
                 }
                 else {
                     domain = "@" + domain;

@@ -21,17 +21,17 @@ namespace App.Messaging
                 AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
                 string attributeName = attribute.r();
                 string attributeValue = attribute.g();
-                if (StringHelper.k(attributeName, "lib"))
+                if (StringHelper.EqualsIgnoreCase(attributeName, "lib"))
                 {
                     library = new FormatString(attributeValue, context);
                     continue;
                 }
-                if (StringHelper.k(attributeName, "prefix"))
+                if (StringHelper.EqualsIgnoreCase(attributeName, "prefix"))
                 {
                     prefix = new FormatString(attributeValue, context);
                     continue;
                 }
-                if (!StringHelper.k(attributeName, "ns"))
+                if (!StringHelper.EqualsIgnoreCase(attributeName, "ns"))
                 {
                     throw new ScriptException(ToText(), "Unknown attribute " + attributeName + ".", context);
                 }

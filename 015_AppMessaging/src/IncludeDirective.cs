@@ -151,7 +151,7 @@ namespace App.Messaging
                     string directory = baseDirectory;
                     if (path.StartsWith("compiled://"))
                     {
-                        path = StringHelper.i(path, "compiled://".Length);
+                        path = StringHelper.Substring(path, "compiled://".Length);
                     }
                     if (path.IndexOf('~') != -1)
                     {

@@ -42,19 +42,19 @@ namespace App.Messaging
 						// leaves its dot for the loop.
 						if (xpath.StartsWith("$"))
 						{
-							xpath = StringHelper.i(xpath, 1);
+							xpath = StringHelper.Substring(xpath, 1);
 						}
 						else if (xpath.StartsWith("x."))
 						{
-							xpath = StringHelper.i(xpath, 1);
+							xpath = StringHelper.Substring(xpath, 1);
 						}
 						else if (xpath.StartsWith("/json"))
 						{
-							xpath = StringHelper.i(xpath, 5);
+							xpath = StringHelper.Substring(xpath, 5);
 						}
 						if (xpath.StartsWith("/"))
 						{
-							xpath = StringHelper.i(xpath, 1);
+							xpath = StringHelper.Substring(xpath, 1);
 						}
 
 						// Outside brackets, dots become "/". Bracket content is gathered
@@ -179,7 +179,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					position = StringHelper.r(path, path.IndexOf('[') + 1, path.IndexOf(']')).ToLower().Trim();
+					position = StringHelper.Substring(path, path.IndexOf('[') + 1, path.IndexOf(']')).ToLower().Trim();
 					if  (position.StartsWith("last()"))
 					{
 						// After last() only a minus may follow, as in "last() - 1", whose spaces
@@ -190,7 +190,7 @@ namespace App.Messaging
 							throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");
 						}
 					}
-					path = StringHelper.r(path, 0, path.IndexOf('['));
+					path = StringHelper.Substring(path, 0, path.IndexOf('['));
 				}
 				catch (Exception e)
 				{
@@ -301,7 +301,7 @@ namespace App.Messaging
 					{
 						try
 						{
-							index = index - StringUtil.ParseInt(StringHelper.i(position, 7));
+							index = index - StringUtil.ParseInt(StringHelper.Substring(position, 7));
 						}
 						catch (Exception e)
 						{
@@ -410,7 +410,7 @@ namespace App.Messaging
 			if (n[0] == '"' && n[n.Length - 1] == '"')
 			{
 				tempValueType = NodeKinds<JsonNode>.StringValue;
-				n = StringHelper.r(n, 1, n.Length - 1);
+				n = StringHelper.Substring(n, 1, n.Length - 1);
 			}
 			else
 			{

@@ -483,7 +483,7 @@ namespace App.Messaging
             }
             if (path.EndsWith("/"))
             {
-                path = StringHelper.r(path, 0, path.Length - 1);
+                path = StringHelper.Substring(path, 0, path.Length - 1);
             }
             // Removes "[0]" wherever the first element stands for the array itself. Example:
             // "/json/items[0]/name" becomes "/json/items/name". "[0]" is kept when it is next to
@@ -496,7 +496,7 @@ namespace App.Messaging
             // 0" is enough to mean "found".
             while (position > 0)
             {
-                this.pathBuilder.RCa(StringHelper.r(path, start, position));
+                this.pathBuilder.RCa(StringHelper.Substring(path, start, position));
                 if ((keepTrailingIndex && path.Length == position + 3) || (position + 4 < path.Length && (path[position + 3] == '[' || path[position + 4] == '[')) || (position >= 2 && (path[position - 1] == ']' || path[position - 2] == ']')) || this.indexThreshold == 0)
                 {
                     this.pathBuilder.RCa("[0]");
@@ -505,7 +505,7 @@ namespace App.Messaging
                 position = path.IndexOf("[0]", start);
                 if (position < 0)
                 {
-                    this.pathBuilder.RCa(StringHelper.i(path, start));
+                    this.pathBuilder.RCa(StringHelper.Substring(path, start));
                 }
             }
             // The builder has content only if the loop ran. Otherwise the path had no "[0]" and
@@ -519,8 +519,8 @@ namespace App.Messaging
             // Adjacent indexes in the parent part are split into separate steps, so "a[0][1]/b"
             // becomes "a[0]/[1]/b". This matches how OnStartToken writes a "/" before each
             // nested-array index. The last step is left unchanged.
-            this.pathBuilder.RCa(StringHelper.r(path, 0, lastSlash).Replace("][", "]/["));
-            this.pathBuilder.RCa(StringHelper.i(path, lastSlash));
+            this.pathBuilder.RCa(StringHelper.Substring(path, 0, lastSlash).Replace("][", "]/["));
+            this.pathBuilder.RCa(StringHelper.Substring(path, lastSlash));
             path = this.pathBuilder.ToString();
             // Both scratch builders are shared by every call, so they are emptied before
             // returning.
@@ -995,18 +995,18 @@ namespace App.Messaging
                 // the default "/".
                 if (lastSlash > recordSlash && lastSlash != currentPath.Length - 1)
                 {
-                    name = StringHelper.i(currentPath, recordSlash + 1);
-                    name = StringHelper.i(name, name.IndexOf('/') + 1);
+                    name = StringHelper.Substring(currentPath, recordSlash + 1);
+                    name = StringHelper.Substring(name, name.IndexOf('/') + 1);
                     // Leading array indexes such as "[3]/" are removed, so every element of a
                     // record array yields the same name.
                     if (this.stripIndexes)
                     {
                         while (name.IndexOf('[') == 0)
                         {
-                            name = StringHelper.i(name, name.IndexOf(']') + 1);
+                            name = StringHelper.Substring(name, name.IndexOf(']') + 1);
                             if (name.IndexOf('/') == 0)
                             {
-                                name = StringHelper.i(name, 1);
+                                name = StringHelper.Substring(name, 1);
                             }
                         }
                     }
@@ -1055,7 +1055,7 @@ namespace App.Messaging
         {
             if (value.Length > 0 && value[0] == '\"' && value[value.Length - 1] == '\"')
             {
-                value = StringHelper.r(value, 1, value.Length - 1);
+                value = StringHelper.Substring(value, 1, value.Length - 1);
             }
             return value;
         }
@@ -1386,7 +1386,7 @@ namespace App.Messaging
                     string valueName = this.GetRelativeName();
                     if (this.UseIndexedPaths && this.FullPath[this.FullPath.I - 1] == ']')
                     {
-                        valueName = StringHelper.r(valueName, 0, valueName.LastIndexOf(this.pathSeparator));
+                        valueName = StringHelper.Substring(valueName, 0, valueName.LastIndexOf(this.pathSeparator));
                     }
                     this.AddValue(valueName, this.CurrentValue.ToString());
                 }
@@ -1742,7 +1742,7 @@ namespace App.Messaging
                                 {
                                     this.IndexSuffix.SetLength(0);
                                     this.IndexSuffix.RCa(this.pathSeparator).RCa((object)parentIndex);
-                                    generatedName = StringHelper.r(generatedName, 0, generatedName.Length - this.IndexSuffix.I);
+                                    generatedName = StringHelper.Substring(generatedName, 0, generatedName.Length - this.IndexSuffix.I);
                                 }
                             }
                             if (!this.GetNormalizeNames())
@@ -1779,7 +1779,7 @@ namespace App.Messaging
                             {
                                 this.IndexSuffix.SetLength(0);
                                 this.IndexSuffix.RCa(this.pathSeparator).RCa((object)parentIndex);
-                                columnName = StringHelper.r(columnName, 0, columnName.Length - this.IndexSuffix.I);
+                                columnName = StringHelper.Substring(columnName, 0, columnName.Length - this.IndexSuffix.I);
                             }
                         }
                         if (!this.GetNormalizeNames())
@@ -1966,7 +1966,7 @@ namespace App.Messaging
                 }
                 if (this.InSingleObject)
                 {
-                    if (this.LocalPath.ToString().Equals(this.SinglePath + "/" + StringHelper.i(relativeName, relativeName.IndexOf(this.pathSeparator) + 1)))
+                    if (this.LocalPath.ToString().Equals(this.SinglePath + "/" + StringHelper.Substring(relativeName, relativeName.IndexOf(this.pathSeparator) + 1)))
                     {
                         wrap = false;
                     }
@@ -2392,7 +2392,7 @@ namespace App.Messaging
         {
             if (viewNodeId.IndexOf('$') == 0)
             {
-                viewNodeId = StringHelper.i(viewNodeId, 1);
+                viewNodeId = StringHelper.Substring(viewNodeId, 1);
                 TextBuilder result = new TextBuilder("/");
                 bool inQuotes = false;
                 char previous = '/';

@@ -107,7 +107,7 @@ namespace App.Messaging {
                             this.wildcardPaths.Add(path);
                             while (index >= 0)
                             {
-                                this.wildcardPrefixes.Add(StringHelper.r(path, 0, index + 2));
+                                this.wildcardPrefixes.Add(StringHelper.Substring(path, 0, index + 2));
                                 this.hasNestedWildcards = true;
                                 index = path.IndexOf("/*/", index + 1);
                             }
@@ -265,7 +265,7 @@ namespace App.Messaging {
 
         public void SetInputFormat(string format)
         {
-            if (StringHelper.k(format, "ldjson") || StringHelper.k(format, "ndjson") || StringHelper.k(format, "jsonl") || StringHelper.k(format, "jsonlines"))
+            if (StringHelper.EqualsIgnoreCase(format, "ldjson") || StringHelper.EqualsIgnoreCase(format, "ndjson") || StringHelper.EqualsIgnoreCase(format, "jsonl") || StringHelper.EqualsIgnoreCase(format, "jsonlines"))
             {
                 this.inputFormat = JsonStreamBase.FormatJsonLines;
                 return;
@@ -373,7 +373,7 @@ namespace App.Messaging {
                     string path = this.currentPath.ToString();
                     if (this.hasWildcardPaths)
                     {
-                        string wildcardParent = StringHelper.r(path, 0, path.LastIndexOf('/')) + "/*";
+                        string wildcardParent = StringHelper.Substring(path, 0, path.LastIndexOf('/')) + "/*";
                         if (this.wildcardPaths.Contains(wildcardParent) || (this.hasNestedWildcards && this.wildcardPrefixes.Contains(wildcardParent)))
                         {
                             this.PopPath();

@@ -153,7 +153,7 @@ namespace App.Messaging {
             }
             if (path.EndsWith("/"))
             {
-                path = StringHelper.r(path, 0, path.Length - 1);
+                path = StringHelper.Substring(path, 0, path.Length - 1);
             }
             result.SetLength(0);
             segment.SetLength(0);
@@ -208,7 +208,7 @@ namespace App.Messaging {
         {
             if (path.IndexOf('$') == 0)
             {
-                path = StringHelper.i(path, 1);
+                path = StringHelper.Substring(path, 1);
                 TextBuilder builder = new TextBuilder("/");
                 bool inBracket = false;
                 char previous = '/';
@@ -279,7 +279,7 @@ namespace App.Messaging {
                 int last = value.Length - 1;
                 if (value[last] == '"')
                 {
-                    return StringHelper.r(value, 1, last);
+                    return StringHelper.Substring(value, 1, last);
                 }
             }
             return value;

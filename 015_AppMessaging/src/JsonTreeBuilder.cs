@@ -590,7 +590,7 @@ namespace App.Messaging
 			int bracket = step.IndexOf('[');
 			if (bracket >= 0)
 			{
-				return StringHelper.r(step, 0, bracket);
+				return StringHelper.Substring(step, 0, bracket);
 			}
 			return step;
 		}

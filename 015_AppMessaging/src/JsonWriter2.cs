@@ -161,7 +161,7 @@ namespace App.Messaging
                     if (c < ' ' || (c >= '\u0080' && c < '\u00a0') || (c >= '\u2000' && c < '\u2100'))
                     {
                         string hex = "000" + MirorelHelpers.ToHexString(StringUtilities.M((int)c, 4));
-                        builder.RCa("\\u" + StringHelper.i(hex, hex.Length - 4));
+                        builder.RCa("\\u" + StringHelper.Substring(hex, hex.Length - 4));
                     }
                     else
                     {

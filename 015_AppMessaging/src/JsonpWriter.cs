@@ -174,7 +174,7 @@ namespace App.Messaging
                     for (int x = 0; x < p.Size(); x++)
                     {
                         string z = (string)p.Get(x);
-                        string ae = StringHelper.r(z, 5, z.Length - 5);
+                        string ae = StringHelper.Substring(z, 5, z.Length - 5);
                         this.columnNames.Add(ae);
                         if (!this.columnTypes.ContainsKey(ae))
                         {

@@ -1375,7 +1375,7 @@ namespace App.Messaging {
 			// separators.
 			int colonIndex = path.LastIndexOf(':');
 			if (colonIndex != -1) {
-				path = StringHelper.i(path, colonIndex + 1);
+				path = StringHelper.Substring(path, colonIndex + 1);
 			}
 			return path.Replace(ArchiveWriterBase.PathSeparator, '/');
 		}
@@ -1384,22 +1384,22 @@ namespace App.Messaging {
 			// A separator at index 0 keeps the root, so "/a" gives "/". After a drive colon the
 			// separator is kept, so "C:\\a" gives "C:\\".
 			if (separatorIndex == 0) {
-				return StringHelper.r(path, 0, 1);
+				return StringHelper.Substring(path, 0, 1);
 			}
 			if (separatorIndex == -1) {
 				return "";
 			}
 			if (separatorIndex > 1 && path[separatorIndex - 1] == ':') {
-				return StringHelper.r(path, 0, separatorIndex + 1);
+				return StringHelper.Substring(path, 0, separatorIndex + 1);
 			}
-			return StringHelper.r(path, 0, separatorIndex);
+			return StringHelper.Substring(path, 0, separatorIndex);
 		}
 		protected internal string GetFileNamePart(string path) {
 			int separatorIndex = this.GetLastSeparatorIndex(path);
 			if (separatorIndex == -1) {
 				return path;
 			}
-			return StringHelper.i(path, separatorIndex + 1);
+			return StringHelper.Substring(path, separatorIndex + 1);
 		}
 		/// <summary>
 		/// Whichever of the backslash or slash comes last wins. The result is -1 when neither is

@@ -33,17 +33,17 @@ namespace App.Messaging
             else if (pattern.StartsWith("%") && pattern.EndsWith("%"))
             {
                 l = 4;
-                p = StringHelper.r(pattern, 1, pattern.Length - 1);
+                p = StringHelper.Substring(pattern, 1, pattern.Length - 1);
             }
             else if (pattern.EndsWith("%"))
             {
                 l = 2;
-                p = StringHelper.r(pattern, 0, pattern.Length - 1);
+                p = StringHelper.Substring(pattern, 0, pattern.Length - 1);
             }
             else if (pattern.StartsWith("%"))
             {
                 l = 3;
-                p = StringHelper.i(pattern, 1);
+                p = StringHelper.Substring(pattern, 1);
             }
             else
             {

@@ -232,7 +232,7 @@ namespace App.Messaging
 					}
 					line.RCa(ch);
 				}
-				line.RCa(timestamp).RCa("\t").RCa(level).RCa("\t").RCa(StringHelper.i(text, start));
+				line.RCa(timestamp).RCa("\t").RCa(level).RCa("\t").RCa(StringHelper.Substring(text, start));
 			}
 			else
 			{
@@ -1158,7 +1158,7 @@ namespace App.Messaging
 				{
 					// "@p1" refers to args[0]. A non-number or out-of-range index falls through
 					// and evaluates the text itself.
-					int index = StringUtil.ParseInt(StringHelper.i(text, 2), -1) - 1;
+					int index = StringUtil.ParseInt(StringHelper.Substring(text, 2), -1) - 1;
 					if (args != null && args.Length > index && index > -1)
 					{
 						String arg = args[index];
@@ -1205,7 +1205,7 @@ namespace App.Messaging
 		{
 			if (IsQuoted(value))
 			{
-				return StringHelper.r(value, 1, value.Length - 1);
+				return StringHelper.Substring(value, 1, value.Length - 1);
 			}
 			return value;
 		}
@@ -1787,9 +1787,9 @@ namespace App.Messaging
 		private bool MatchKeyword(String keyword)
 		{
 			int length = keyword.Length;
-			// StringHelper.r is called with start and end positions, so the argument is position +
+			// StringHelper.Substring is called with start and end positions, so the argument is position +
 			// length, not length.
-			if (expression.Length >= position + length && StringHelper.r(expression, position, position + length).ToLower().Equals(keyword.ToLower()))
+			if (expression.Length >= position + length && StringHelper.Substring(expression, position, position + length).ToLower().Equals(keyword.ToLower()))
 			{
 				position += length;
 				return true;

@@ -55,7 +55,7 @@ namespace App.Messaging
                 }
                 else
                 {
-                    message = StringHelper.r(message, start, end + 1);
+                    message = StringHelper.Substring(message, start, end + 1);
                 }
             }
 

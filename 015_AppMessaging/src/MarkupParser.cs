@@ -221,8 +221,8 @@ namespace App.Messaging
             int colon = declaration.IndexOf(":");
             if (colon > -1)
             {
-                string prefix = StringHelper.r(declaration, 0, colon);
-                string uri = StringHelper.i(declaration, colon + 1);
+                string prefix = StringHelper.Substring(declaration, 0, colon);
+                string uri = StringHelper.Substring(declaration, colon + 1);
                 NamespaceEntry ns = new NamespaceEntry(uri, prefix);
                 if (recordNamespaces)
                     Namespaces.Add(ns);
@@ -313,7 +313,7 @@ namespace App.Messaging
             if ( state == StateDone || state == StateData )
                 if ( length >= 1 && text[length - 1] == '<' )
                 {
-                    text = StringHelper.r( text, 0, length - 1 );
+                    text = StringHelper.Substring( text, 0, length - 1 );
                     captureBuffer.RCa( '<' );
                 }
             return text;
@@ -852,7 +852,7 @@ namespace App.Messaging
             if ( path.StartsWith( "/" ) )
             {
                 absolute = true;
-                path = StringHelper.i( path, 1 );
+                path = StringHelper.Substring( path, 1 );
             }
             ElementNode start = null;
             if ( absolute || currentNode == null )
@@ -1156,7 +1156,7 @@ namespace App.Messaging
                 string prefix = "";
                 int colon = attributeName.IndexOf( ':' );
                 if ( colon > 0 )
-                    prefix = StringHelper.i(attributeName, colon + 1);
+                    prefix = StringHelper.Substring(attributeName, colon + 1);
                 string uri = token.ToString();
                 NamespaceEntry ns = new NamespaceEntry( uri, prefix );
                 // The scoped entry is still added for every declaration. defaultNamespace is set
@@ -1214,7 +1214,7 @@ namespace App.Messaging
                 name = new QualifiedName( this.elementName );
             // SCRIPT is matched case-insensitively by the length test and name comparison. This
             // enables the literal-text handling of '<' inside script content.
-            if ( elementName.Length == 6 && StringHelper.k( elementName, "SCRIPT" ) )
+            if ( elementName.Length == 6 && StringHelper.EqualsIgnoreCase( elementName, "SCRIPT" ) )
                 inScript = true;
             OnElementOpened( name.F, name.a, this.elementName, selfClosing );
             if ( buildDom )
@@ -1237,7 +1237,7 @@ namespace App.Messaging
                 name = ResolveElementName( text );
             else
                 name = new QualifiedName( text );
-            if ( inScript && StringHelper.k( text, "SCRIPT" ) )
+            if ( inScript && StringHelper.EqualsIgnoreCase( text, "SCRIPT" ) )
                 inScript = false;
             OnElementClosed( name.F, name.a, text, selfClosing );
             if ( buildDom && RootNode != null )
@@ -1298,7 +1298,7 @@ namespace App.Messaging
             int space = text.IndexOf(' ');
             if ( space > -1 )
             {
-                string rest = StringHelper.i(text, space + 1);
+                string rest = StringHelper.Substring(text, space + 1);
                 RegexMatchCursor match = DeclarationAttributePattern.Matches( rest );
                 if ( match.HasAnyMatch() )
                 {
@@ -1307,7 +1307,7 @@ namespace App.Messaging
                         string name = match.GetGroupValue( 1 );
                         string value = match.GetGroupValue( 3 );
                         // can change encoding when reading from stream (recursive parse)
-                        if ( StringHelper.k(name, "encoding") )
+                        if ( StringHelper.EqualsIgnoreCase(name, "encoding") )
                             x( value );
                         Attributes.Add( new AttributeNode( name, "", "", value ) );
                     } while ( match.MoveNext() );
@@ -1359,10 +1359,10 @@ namespace App.Messaging
                 // With no colon, IndexOf gives -1 and the local name is the whole text. A leading
                 // colon leaves the prefix empty.
                 int colon = text.IndexOf( ':' );
-                string local = StringHelper.i(text, colon + 1);
+                string local = StringHelper.Substring(text, colon + 1);
                 string prefix = "";
                 if ( colon > 0 )
-                    prefix = StringHelper.r( text, 0, colon );
+                    prefix = StringHelper.Substring( text, 0, colon );
                 string uri = GetElementNamespace( prefix );
                 name = GetOrAddName( fullName, prefix, local, uri );
             }
@@ -1508,12 +1508,12 @@ namespace App.Messaging
                 int colon = fullName.IndexOf( ':' );
                 if ( colon > 0 )
                 {
-                    prefix = StringHelper.r( fullName, 0, colon );
+                    prefix = StringHelper.Substring( fullName, 0, colon );
                     // The "xml" prefix is bound to its fixed namespace without a declaration, as
                     // the XML namespaces rules require.
                     if ( prefix.Equals( "xml" ) )
                         uri = "http://www.w3.org/XML/1998/namespace";
-                    local = StringHelper.i( fullName, colon + 1 );
+                    local = StringHelper.Substring( fullName, colon + 1 );
                 }
                 if ( uri.Length == 0 )
                     uri = GetAttributeNamespace( prefix );

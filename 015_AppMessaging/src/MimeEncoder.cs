@@ -198,7 +198,7 @@ namespace App.Messaging
                     end -= 2;
                 }
 
-                encoder.s(Vt(StringHelper.r(text, position, end), charset));
+                encoder.s(Vt(StringHelper.Substring(text, position, end), charset));
                 encoder.p();
                 byte[] chunk = encoder.d();
                 encoded.Append(prefix, 0, prefix.Length);
@@ -332,7 +332,7 @@ namespace App.Messaging
                     break;
                 }
 
-                string literal = StringHelper.r(text, position, start - 2);
+                string literal = StringHelper.Substring(text, position, start - 2);
                 decoded += (decoded.Length > 0 && literal.Trim().Length == 0) ? "" : literal;
                 int charsetEnd = text.IndexOf("?", start);
                 if (charsetEnd == -1)
@@ -340,7 +340,7 @@ namespace App.Messaging
                     break;
                 }
 
-                string charset = StringHelper.r(text, start, charsetEnd);
+                string charset = StringHelper.Substring(text, start, charsetEnd);
                 charsetEnd++;
                 int encodingEnd = text.IndexOf("?", charsetEnd);
                 if (encodingEnd == -1)
@@ -348,7 +348,7 @@ namespace App.Messaging
                     break;
                 }
 
-                string encoding = StringHelper.r(text, charsetEnd, encodingEnd);
+                string encoding = StringHelper.Substring(text, charsetEnd, encodingEnd);
                 encodingEnd++;
                 position = text.IndexOf("?=", encodingEnd);
                 if (position == -1)
@@ -358,10 +358,10 @@ namespace App.Messaging
                     break;
                 }
 
-                string payload = StringHelper.r(text, encodingEnd, position);
+                string payload = StringHelper.Substring(text, encodingEnd, position);
                 try
                 {
-                    int transferMode = StringHelper.k(encoding, "b") ? 1 : 2;
+                    int transferMode = StringHelper.EqualsIgnoreCase(encoding, "b") ? 1 : 2;
                     if (transferMode == 2)
                     {
                         payload = payload.Replace('_', ' ');
@@ -385,7 +385,7 @@ namespace App.Messaging
                 }
             }
 
-            decoded += StringHelper.i(text, position);
+            decoded += StringHelper.Substring(text, position);
             string result = "";
             int escapeEnd = 0;
             while (true)
@@ -403,7 +403,7 @@ namespace App.Messaging
                     break;
                 }
 
-                result += StringHelper.r(decoded, escapeEnd, escapeStart);
+                result += StringHelper.Substring(decoded, escapeEnd, escapeStart);
                 escapeEnd = decoded.IndexOf("\u001B(B", escapeStart);
                 if (escapeEnd == -1)
                 {
@@ -419,7 +419,7 @@ namespace App.Messaging
                 escapeEnd += 3;
                 try
                 {
-                    result += VN(mF(StringHelper.r(decoded, escapeStart, escapeEnd)), StringUtilities.f);
+                    result += VN(mF(StringHelper.Substring(decoded, escapeStart, escapeEnd)), StringUtilities.f);
                 }
                 catch (Exception)
                 {
@@ -428,7 +428,7 @@ namespace App.Messaging
 
             if (escapeEnd >= 0 && escapeEnd < decoded.Length)
             {
-                result += StringHelper.i(decoded, escapeEnd);
+                result += StringHelper.Substring(decoded, escapeEnd);
             }
 
             return result.Trim();
@@ -523,8 +523,8 @@ namespace App.Messaging
             }
 
             int slash = spec.IndexOf("/");
-            headerCharset = slash == -1 ? spec : StringHelper.r(spec, 0, slash);
-            bodyCharset = slash == -1 ? spec : StringHelper.i(spec, slash + 1);
+            headerCharset = slash == -1 ? spec : StringHelper.Substring(spec, 0, slash);
+            bodyCharset = slash == -1 ? spec : StringHelper.Substring(spec, slash + 1);
         }
 
         internal string GetHeaderCharset()
@@ -627,16 +627,16 @@ namespace App.Messaging
             index = contentType.IndexOf(";", valueStart);
             // The value runs up to the next ';' or the end of the string; it is trimmed and one
             // quote of either kind is stripped from each end.
-            headerCharset = index == -1 ? StringHelper.i(contentType, valueStart) : StringHelper.r(contentType, valueStart, index);
+            headerCharset = index == -1 ? StringHelper.Substring(contentType, valueStart) : StringHelper.Substring(contentType, valueStart, index);
             headerCharset = headerCharset.Trim();
             if (headerCharset.StartsWith("\"") || headerCharset.StartsWith("'"))
             {
-                headerCharset = StringHelper.i(headerCharset, 1);
+                headerCharset = StringHelper.Substring(headerCharset, 1);
             }
 
             if (headerCharset.EndsWith("\"") || headerCharset.EndsWith("'"))
             {
-                headerCharset = StringHelper.r(headerCharset, 0, headerCharset.Length - 1);
+                headerCharset = StringHelper.Substring(headerCharset, 0, headerCharset.Length - 1);
             }
 
             headerCharset = Ti(headerCharset);

@@ -376,8 +376,8 @@ namespace App.Messaging {
                          }
                     }
                     if(separator != -1) {
-                         prefix = StringHelper.r(fullName, 0, separator);
-                         localName = StringHelper.i(fullName, separator + 1);
+                         prefix = StringHelper.Substring(fullName, 0, separator);
+                         localName = StringHelper.Substring(fullName, separator + 1);
                     }
                     else {
                          localName = fullName;

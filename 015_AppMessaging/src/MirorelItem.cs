@@ -26,7 +26,7 @@ namespace App.Messaging
 		public override string GetAttr(string name, bool flag)
 		{
 			string result = null;
-			if (StringHelper.k(name, "authuser"))
+			if (StringHelper.EqualsIgnoreCase(name, "authuser"))
 			{
 				IRecordView recordView = ContextProvider.GetDefaultContext();
 				if (recordView != null)
@@ -54,13 +54,13 @@ namespace App.Messaging
 					// trailing slash.
 					if (scriptPath.IndexOf(appRoot) != -1 && appRoot.Length < scriptPath.Length)
 					{
-						result = "~/" + StringHelper.i(scriptPath, appRoot.Length);
+						result = "~/" + StringHelper.Substring(scriptPath, appRoot.Length);
 					}
 				}
 			}
 			else
 			{
-				if (StringHelper.k(name, "templateCacheFile"))
+				if (StringHelper.EqualsIgnoreCase(name, "templateCacheFile"))
 				{
 					if (context.inputStream is CacheTeeStream)
 					{
@@ -69,7 +69,7 @@ namespace App.Messaging
 				}
 				else
 				{
-					if (StringHelper.k(name, "templateCacheKey") && context.inputStream is CacheTeeStream)
+					if (StringHelper.EqualsIgnoreCase(name, "templateCacheKey") && context.inputStream is CacheTeeStream)
 					{
 						result = ((CacheTeeStream)context.inputStream).GetCacheStream().GetCacheId();
 					}
@@ -79,7 +79,7 @@ namespace App.Messaging
 		}
 		public override void WriteAttr(string name, string value)
 		{
-			if (StringHelper.k(name, "templateCacheFile"))
+			if (StringHelper.EqualsIgnoreCase(name, "templateCacheFile"))
 			{
 				if (context.inputStream is CacheTeeStream)
 				{
@@ -97,7 +97,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				if (StringHelper.k(name, "templateCacheKey"))
+				if (StringHelper.EqualsIgnoreCase(name, "templateCacheKey"))
 				{
 					if (context.inputStream is CacheTeeStream)
 					{

@@ -21,23 +21,23 @@ namespace App.Messaging
 				AttributeNode y = (AttributeNode)p.GetValueObject();
 				string u = y.r();
 				string w = y.g();
-				if (StringHelper.k(u, "attr"))
+				if (StringHelper.EqualsIgnoreCase(u, "attr"))
 				{
 					attributeRef = new FormatString(w, sourceNode);
 				}
-				else if (StringHelper.k(u, "value"))
+				else if (StringHelper.EqualsIgnoreCase(u, "value"))
 				{
 					valueRef = new FormatString(w, sourceNode);
 				}
-				else if (StringHelper.k(u, "item"))
+				else if (StringHelper.EqualsIgnoreCase(u, "item"))
 				{
 					itemRef = new FormatString(w, sourceNode);
 				}
-				else if (StringHelper.k(u, "action"))
+				else if (StringHelper.EqualsIgnoreCase(u, "action"))
 				{
 					action = w;
 				}
-				else if (StringHelper.k(u, "case"))
+				else if (StringHelper.EqualsIgnoreCase(u, "case"))
 				{
 					o = w;
 				}
@@ -50,7 +50,7 @@ namespace App.Messaging
 			operatorName = "notequals";
 			if (o != null)
 			{
-				if (StringHelper.k(o, "ignore") || StringHelper.k(o, "insensitive"))
+				if (StringHelper.EqualsIgnoreCase(o, "ignore") || StringHelper.EqualsIgnoreCase(o, "insensitive"))
 				{
 					operatorName = "notequalsignorecase";
 				}

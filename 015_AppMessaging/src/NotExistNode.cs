@@ -19,15 +19,15 @@ namespace App.Messaging
 				AttributeNode w = (AttributeNode)l.GetValueObject();
 				string p = w.r();
 				string u = w.g();
-				if (StringHelper.k(p, "attr"))
+				if (StringHelper.EqualsIgnoreCase(p, "attr"))
 				{
 					attributeRef = new FormatString(u, sourceNode);
 				}
-				else if (StringHelper.k(p, "action"))
+				else if (StringHelper.EqualsIgnoreCase(p, "action"))
 				{
 					action = u;
 				}
-				else if (StringHelper.k(p, "item"))
+				else if (StringHelper.EqualsIgnoreCase(p, "item"))
 				{
 					itemRef = new FormatString(u, sourceNode);
 				}

@@ -446,8 +446,8 @@ namespace App.Messaging {
                     string previousName;
                     string previousValue;
                     if (previousEquals != -1) {
-                        previousName = StringHelper.r(previous, 0, previousEquals);
-                        previousValue = StringHelper.i(previous, (previousEquals + 1));
+                        previousName = StringHelper.Substring(previous, 0, previousEquals);
+                        previousValue = StringHelper.Substring(previous, (previousEquals + 1));
                     } else {
                         previousName = previous;
                         previousValue = EmptyString;
@@ -455,8 +455,8 @@ namespace App.Messaging {
                     int currentEquals = current.IndexOf("=");
                     string currentName, currentValue;
                     if (currentEquals != -1) {
-                        currentName = StringHelper.r(current, 0, currentEquals);
-                        currentValue = StringHelper.i(current, (currentEquals + 1));
+                        currentName = StringHelper.Substring(current, 0, currentEquals);
+                        currentValue = StringHelper.Substring(current, (currentEquals + 1));
                     } else {
                         currentName = current;
                         currentValue = EmptyString;
@@ -505,14 +505,14 @@ namespace App.Messaging {
                 index = 4;
             }
             index += 3;
-            string scheme = StringHelper.r(url, 0, index).ToLower();
+            string scheme = StringHelper.Substring(url, 0, index).ToLower();
             // Only http and https are accepted; any other scheme throws, as does an empty host
             // below.
             if (!(scheme.Equals("http://")) && !(scheme.Equals("https://"))) {
                 throw OAuthErrorMessages.CreateOAuthException("OAuthException", "Invalid URL.", Array.Empty<object>());
             }
             builder.RCa(UrlEncoder.t(scheme));
-            url = StringHelper.i(url, index);
+            url = StringHelper.Substring(url, index);
             // The authority ends at the first "/" or, failing that, "?", or else at the end of the
             // string.
             index = url.IndexOf("/");
@@ -522,18 +522,18 @@ namespace App.Messaging {
             if (index < 0) {
                 index = url.Length;
             }
-            string host = StringHelper.r(url, 0, index).ToLower();
+            string host = StringHelper.Substring(url, 0, index).ToLower();
             if (host.Length <= 0) {
                 throw OAuthErrorMessages.CreateOAuthException("OAuthException", "Invalid URL.", Array.Empty<object>());
             }
-            url = ((index < (url.Length)) ? StringHelper.i(url, index) : EmptyString);
+            url = ((index < (url.Length)) ? StringHelper.Substring(url, index) : EmptyString);
             index = host.IndexOf(":");
             // Default ports (80 for http, 443 for https) are dropped so that a signature matches
             // the one the server computes from the normalized URL. Non-default ports stay in
             // place.
             if (index > 0) {
-                if ((scheme.Equals("http://") && (StringHelper.i(host, (index + 1)).Equals("80"))) || (scheme.Equals("https://") && (StringHelper.i(host, (index + 1)).Equals("443")))) {
-                    host = StringHelper.r(host, 0, index);
+                if ((scheme.Equals("http://") && (StringHelper.Substring(host, (index + 1)).Equals("80"))) || (scheme.Equals("https://") && (StringHelper.Substring(host, (index + 1)).Equals("443")))) {
+                    host = StringHelper.Substring(host, 0, index);
                 }
             }
             builder.RCa(UrlEncoder.t(host));
@@ -543,8 +543,8 @@ namespace App.Messaging {
                 if (index < 0) {
                     builder.RCa(UrlEncoder.t(url));
                 } else {
-                    builder.RCa(UrlEncoder.t(StringHelper.r(url, 0, index)));
-                    query = StringHelper.i(url, (index + 1));
+                    builder.RCa(UrlEncoder.t(StringHelper.Substring(url, 0, index)));
+                    query = StringHelper.Substring(url, (index + 1));
                 }
             }
             builder.RCa("&");
@@ -704,7 +704,7 @@ namespace App.Messaging {
 
         private string TrimQuotes(string value) {
             if (!(StringUtil.IsNullOrEmpty(value)) && value.StartsWith("\"") && value.EndsWith("\"")) {
-                return StringHelper.r(value, 1, ((value.Length) - 1));
+                return StringHelper.Substring(value, 1, ((value.Length) - 1));
             }
             return value;
         }
@@ -758,8 +758,8 @@ namespace App.Messaging {
                     // A pair yields name and value only when "=" is neither the first nor the last
                     // character. "a=" and "=b" are both kept whole as a name with an empty value.
                     if ((((pair.IndexOf("=")) > 0) && ((pair.IndexOf("=")) < ((pair.Length) - 1)))) {
-                        string name = StringHelper.r(pair, 0, pair.IndexOf("="));
-                        string value = StringHelper.i(pair, ((pair.IndexOf("=")) + 1));
+                        string name = StringHelper.Substring(pair, 0, pair.IndexOf("="));
+                        string value = StringHelper.Substring(pair, ((pair.IndexOf("=")) + 1));
                         keyValue.Add(name);
                         keyValue.Add(value);
                     } else if (!(StringUtil.IsNullOrEmpty(pair))) {

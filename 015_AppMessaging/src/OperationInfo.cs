@@ -790,8 +790,8 @@ namespace App.Messaging
 
 							if ((colon = localName.IndexOf(':')) != -1)
 							{
-								prefix = StringHelper.r(localName, 0, colon);
-								localName = StringHelper.i(localName, colon + 1);
+								prefix = StringHelper.Substring(localName, 0, colon);
+								localName = StringHelper.Substring(localName, colon + 1);
 							}
 							else if (this.Prefixes.Size() > 0)
 								prefix = (string) this.Prefixes.Get(0);
@@ -938,29 +938,29 @@ namespace App.Messaging
 						Style = value;
 					else if (name.Equals("link"))
 						Link = value;
-					else if (StringHelper.k(name, "strict"))
+					else if (StringHelper.EqualsIgnoreCase(name, "strict"))
 					{
 						string text = value;
 						IsStrict = text.ToLower().Equals("true") ? true : false;
 					}
-					else if (StringHelper.k(name, "treatas"))
+					else if (StringHelper.EqualsIgnoreCase(name, "treatas"))
 						TreatAs = value;
-					else if (StringHelper.k(name, "keywords"))
+					else if (StringHelper.EqualsIgnoreCase(name, "keywords"))
 						Keywords = value;
 					else if (name.StartsWith("prop"))
 						Properties = value;
-					else if (StringHelper.k(name, "validate"))
+					else if (StringHelper.EqualsIgnoreCase(name, "validate"))
 					{
 						string text = value;
 						ValidateMode = text.ToLower().Equals("true") ? 1 : 0;
 					}
-					else if (StringHelper.k(name, "compileoptions"))
+					else if (StringHelper.EqualsIgnoreCase(name, "compileoptions"))
 						compileOptions = ParseCompileOptions(value);
-					else if (StringHelper.k(name, "connection"))
+					else if (StringHelper.EqualsIgnoreCase(name, "connection"))
 						Connection = value;
-					else if (StringHelper.k(name, "restrictuser"))
+					else if (StringHelper.EqualsIgnoreCase(name, "restrictuser"))
 						RestrictUser = value;
-					else if (StringHelper.k(name, "restrictrole"))
+					else if (StringHelper.EqualsIgnoreCase(name, "restrictrole"))
 						RestrictRole = value;
 					else if (attribute.Q().Equals("other"))
 						this.OtherValues.L(name, value);
@@ -1106,11 +1106,11 @@ namespace App.Messaging
 					}
 					else if (name.StartsWith("prop"))
 						option.Condition = value;
-					else if (StringHelper.k(name, "columnsize"))
+					else if (StringHelper.EqualsIgnoreCase(name, "columnsize"))
 						option.Separator = value;
-					else if (StringHelper.k(name, "decimaldigits")
-							|| StringHelper.k(name, "numericscale")
-							|| StringHelper.k(name, "scale"))
+					else if (StringHelper.EqualsIgnoreCase(name, "decimaldigits")
+							|| StringHelper.EqualsIgnoreCase(name, "numericscale")
+							|| StringHelper.EqualsIgnoreCase(name, "scale"))
 						option.Qualifier = value;
 					else if (name.StartsWith("other"))
 						option.Order = value;
@@ -1178,7 +1178,7 @@ namespace App.Messaging
 						output.Schema = value;
 					else if (name.Equals("group"))
 						output.Table = value;
-					else if (StringHelper.k(name, "columnsize"))
+					else if (StringHelper.EqualsIgnoreCase(name, "columnsize"))
 						output.Separator = value;
 					else if (name.StartsWith("other"))
 						output.Order = value;
@@ -2334,7 +2334,7 @@ namespace App.Messaging
 			{
 				KeyValueMap<string, string> options = new KeyValueMap<string, string>();
 
-				foreach (string part in StringHelper.N(text, ";"))
+				foreach (string part in StringHelper.Split(text, ";"))
 				{
 					if (!MirorelHelpers.IsEmpty(part))
 					{
@@ -2343,10 +2343,10 @@ namespace App.Messaging
 						int separator = part.IndexOf('=');
 
 						if (separator > -1) {
-							key = StringHelper.r(part, 0, separator).Trim();
+							key = StringHelper.Substring(part, 0, separator).Trim();
 
 							if (separator + 1 < part.Length)
-								value = StringHelper.i(part, separator + 1).Trim();
+								value = StringHelper.Substring(part, separator + 1).Trim();
 
 							options.A(key.ToLower(), value);
 						}

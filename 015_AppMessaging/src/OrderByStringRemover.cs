@@ -72,7 +72,7 @@ namespace App.Messaging {
                 if (e.GetAlias() == null) {
                     // A key column is named from its parameter name and does not advance cnt.
                     if (concol.IsKey(e)) {
-                        name = StringHelper.i(((SqlValueExpression) e.GetExpr()).GetParameterName(), 2);
+                        name = StringHelper.Substring(((SqlValueExpression) e.GetExpr()).GetParameterName(), 2);
                     } else {
                         name = "Column" + cnt++;
                     }

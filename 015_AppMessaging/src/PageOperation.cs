@@ -64,17 +64,17 @@ namespace App.Messaging {
 				if (name.ToLower().StartsWith("user")) {
 					this.users = new FormatString(value, this.node);
 				}
-				else if (StringHelper.k(name, "role")) {
+				else if (StringHelper.EqualsIgnoreCase(name, "role")) {
 					this.roles = new FormatString(value, this.node);
 				}
-				else if (StringHelper.k(name, "authtoken")) {
+				else if (StringHelper.EqualsIgnoreCase(name, "authtoken")) {
 					this.authTokens = new FormatString(value, this.node);
 				}
-				else if (StringHelper.k(name, "visibility")) {
+				else if (StringHelper.EqualsIgnoreCase(name, "visibility")) {
 					// Remote callers are allowed unless the visibility is local.
-					this.AllowRemote = !StringHelper.k(value, "local");
+					this.AllowRemote = !StringHelper.EqualsIgnoreCase(value, "local");
 				}
-				else if (StringHelper.k(name, "authscheme")) {
+				else if (StringHelper.EqualsIgnoreCase(name, "authscheme")) {
 					this.authScheme = new FormatString(value, this.node);
 				}
 				else {
@@ -203,7 +203,7 @@ namespace App.Messaging {
 				string scriptPath = MirorelHelpers.ToForwardSlashes(this.sourcePath);
 				string basePath = MirorelHelpers.ToForwardSlashes(context.responseState.Locale);
 				if (scriptPath.IndexOf(basePath) != -1 && basePath.Length < scriptPath.Length) {
-					scriptPath = StringHelper.i(scriptPath, basePath.Length);
+					scriptPath = StringHelper.Substring(scriptPath, basePath.Length);
 				}
 
 				DataRow2 input = handlers.CreateItem();
@@ -233,7 +233,7 @@ namespace App.Messaging {
 					
 					this.errorMessage = result.GetValue( AuthFields.ErrorMessage );
 					this.errorCode = result.GetValue( AuthFields.ErrorCode );
-					if (allow != null && StringHelper.k(allow, "true")) {
+					if (allow != null && StringHelper.EqualsIgnoreCase(allow, "true")) {
 						authorized = true;
 					}
 				}
@@ -251,7 +251,7 @@ namespace App.Messaging {
 						// Checking in Authorization header first!
 						string authorization = context.GetItemByKey("").Get( "Authorization" );
 						if (authorization != null && authorization.Length > 0) {
-							string[] parts = StringHelper.N(authorization, " ");
+							string[] parts = StringHelper.Split(authorization, " ");
 							if (parts.Length > 1) {
 								scheme = parts[0];
 								string credentials = parts[1];
@@ -259,8 +259,8 @@ namespace App.Messaging {
 									userName = MirorelHelpers.DecodeUtf8Text( credentials );
 									int separator = userName.IndexOf(':');
 									if (separator >= 0) {
-										password = StringHelper.i(userName, separator + 1);
-										userName = StringHelper.r(userName, 0, separator);
+										password = StringHelper.Substring(userName, separator + 1);
+										userName = StringHelper.Substring(userName, 0, separator);
 									}
 								}
 							}
@@ -284,7 +284,7 @@ namespace App.Messaging {
 							
 							this.errorMessage = loginResult.GetValue( AuthFields.ErrorMessage );
 							this.errorCode = loginResult.GetValue( AuthFields.ErrorCode );
-							if (loginAllow != null && StringHelper.k(loginAllow, "true")) {
+							if (loginAllow != null && StringHelper.EqualsIgnoreCase(loginAllow, "true")) {
 								// Set a new username to use.
 								if (view != null) {
 									user = view.s();
@@ -325,7 +325,7 @@ namespace App.Messaging {
 							
 							this.errorMessage = checkResult.GetValue( AuthFields.ErrorMessage );
 							this.errorCode = checkResult.GetValue( AuthFields.ErrorCode );
-							if (checkAllow != null && StringHelper.k(checkAllow, "true")) {
+							if (checkAllow != null && StringHelper.EqualsIgnoreCase(checkAllow, "true")) {
 								authorized = true;
 							}
 						}
@@ -406,12 +406,12 @@ namespace App.Messaging {
 			string token = null;
 			string path = view.GetSource().N();
 			string basePath = view.GetSource().i();
-			string rest = StringHelper.i(path, basePath.Length);
+			string rest = StringHelper.Substring(path, basePath.Length);
 			if (rest.Length > 1) {
-				string[] segments = StringHelper.N(rest, "/");
+				string[] segments = StringHelper.Split(rest, "/");
 				for (int index = 0; index < segments.Length; index++) {
 					if (segments[index].StartsWith("@") && segments[index].Length > 1) {
-						token = StringHelper.i(segments[index], 1);
+						token = StringHelper.Substring(segments[index], 1);
 						break;
 					}
 				}

@@ -178,12 +178,12 @@ namespace App.Messaging {
             // A leading '@' is always stripped, but a leading '?' is stripped only when more
             // characters follow. The comparison then ignores case.
             if(name[0] == '@' || name[0] == '?' && name.Length > 1) {
-                name = StringHelper.i(name, 1);
+                name = StringHelper.Substring(name, 1);
             }
             foreach(QueryParameter parm in parms) {
                 string parmName = parm.GetName();
                 if(parmName[0] == '@' || parmName[0] == '?' && parmName.Length > 1) {
-                    parmName = StringHelper.i(parmName, 1);
+                    parmName = StringHelper.Substring(parmName, 1);
                 }
                 if(IdentifierComparison.EqualsIgnoreCase(name, parmName)) {
                     // yes, return it

@@ -52,7 +52,7 @@ namespace App.Messaging
                     PathAlias alias = it.s;
                     if (work.StartsWith(alias.Key))
                     {
-                        string rest = StringHelper.i(path, alias.Key.Length);
+                        string rest = StringHelper.Substring(path, alias.Key.Length);
                         if (rest.Length > 0)
                         {
                             // A placeholder must be followed by a separator or the end, so
@@ -61,7 +61,7 @@ namespace App.Messaging
                             {
                                 return path;
                             }
-                            rest = StringHelper.i(rest, 1);
+                            rest = StringHelper.Substring(rest, 1);
                         }
                         string target = alias.Target;
                         if (StringUtil.IsNullOrEmpty(target))
@@ -83,7 +83,7 @@ namespace App.Messaging
         {
             if (value.EndsWith("/") || value.EndsWith("\\"))
             {
-                value = StringHelper.r(value, 0, value.Length - 1);
+                value = StringHelper.Substring(value, 0, value.Length - 1);
             }
             return value;
         }

@@ -46,7 +46,7 @@ namespace App.Messaging
 				{
 					// Strips the four-character "fn " prefix, so "fn UCASE" leaves "UCASE" before
 					// the renames below are checked.
-					rename = StringHelper.r(colName, "fn ".Length, colName.Length);
+					rename = StringHelper.Substring(colName, "fn ".Length, colName.Length);
 					if (StringUtil.EqualsIgnoreCase("UCASE", rename))
 					{
 						rename = "UPPER";

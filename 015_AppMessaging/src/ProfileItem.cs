@@ -107,7 +107,7 @@ namespace App.Messaging
 				string name = (string)names.Get(i);
 				string value = result.Get(name);
 				// The "profile:" prefix is removed, so "profile:email" is stored as "email".
-				name = StringHelper.i(name, "profile:".Length);
+				name = StringHelper.Substring(name, "profile:".Length);
 				this.profileValues.L(name, value);
 			}
 		}

@@ -1333,7 +1333,7 @@ namespace App.Messaging
 		{
 			lock (ijk)
 			{
-				if (StringHelper.k(provider, "Internal"))
+				if (StringHelper.EqualsIgnoreCase(provider, "Internal"))
 				{
 					PlatformInfo.G = false;
 					return;
@@ -2586,8 +2586,8 @@ namespace App.Messaging
 				line = lineBuffer.E();
 				firstSpace = line.IndexOf(" ");
 				secondSpace = line.IndexOf(" ", firstSpace + 1);
-				statusCode = StringHelper.r(line, firstSpace + 1, secondSpace);
-				statusText = StringHelper.i(line, secondSpace + 1);
+				statusCode = StringHelper.Substring(line, firstSpace + 1, secondSpace);
+				statusText = StringHelper.Substring(line, secondSpace + 1);
 				{
 					int code = System.Int32.Parse(statusCode.Trim());
 					switch (code)
@@ -2640,13 +2640,13 @@ namespace App.Messaging
 				}
 				headerName = HeaderParser2.ParseName(line);
 				headerValue = HeaderParser2.ParseValue(line);
-				if (StringHelper.k(headerName, "Content-Length"))
+				if (StringHelper.EqualsIgnoreCase(headerName, "Content-Length"))
 				{
 					this.contentLength = System.Int32.Parse(headerValue.Trim());
 					bytesReceived = 0;
 					chunked = false;
 				}
-				else if (StringHelper.k(headerName, "Proxy-Authenticate"))
+				else if (StringHelper.EqualsIgnoreCase(headerName, "Proxy-Authenticate"))
 				{
 					if (!headerValue.ToLower().Trim().StartsWith("digest"))
 					{
@@ -2654,7 +2654,7 @@ namespace App.Messaging
 					}
 					digestAuth.ParseChallenge(headerValue);
 				}
-				else if (StringHelper.k(headerName, "Transfer-Encoding") && headerValue.Length > 0 && StringHelper.k(headerValue, "Chunked"))
+				else if (StringHelper.EqualsIgnoreCase(headerName, "Transfer-Encoding") && headerValue.Length > 0 && StringHelper.EqualsIgnoreCase(headerValue, "Chunked"))
 				{
 					chunked = true;
 				}
@@ -2712,8 +2712,8 @@ namespace App.Messaging
 				line = lineBuffer.E();
 				firstSpace = line.IndexOf(" ");
 				secondSpace = line.IndexOf(" ", firstSpace + 1);
-				statusCode = StringHelper.r(line, firstSpace + 1, secondSpace);
-				statusText = StringHelper.i(line, secondSpace + 1);
+				statusCode = StringHelper.Substring(line, firstSpace + 1, secondSpace);
+				statusText = StringHelper.Substring(line, secondSpace + 1);
 				if (statusCode[0] != '2')
 				{
 					Process(false, false);
@@ -2753,8 +2753,8 @@ namespace App.Messaging
 				line = lineBuffer.E();
 				firstSpace = line.IndexOf(" ");
 				secondSpace = line.IndexOf(" ", firstSpace + 1);
-				statusCode = StringHelper.r(line, firstSpace + 1, secondSpace);
-				statusText = StringHelper.i(line, secondSpace + 1);
+				statusCode = StringHelper.Substring(line, firstSpace + 1, secondSpace);
+				statusText = StringHelper.Substring(line, secondSpace + 1);
 				{
 					int code = System.Int32.Parse(statusCode.Trim());
 					switch (code)
@@ -2781,20 +2781,20 @@ namespace App.Messaging
 				line = lineBuffer.E();
 				headerName = HeaderParser2.ParseName(line);
 				headerValue = HeaderParser2.ParseValue(line);
-				if (StringHelper.k(headerName, "Content-Length"))
+				if (StringHelper.EqualsIgnoreCase(headerName, "Content-Length"))
 				{
 					this.contentLength = System.Int32.Parse(headerValue.Trim());
 					bytesReceived = 0;
 				}
-				else if (StringHelper.k(headerName, "Proxy-Authenticate"))
+				else if (StringHelper.EqualsIgnoreCase(headerName, "Proxy-Authenticate"))
 				{
 					string scheme = GetNegotiateScheme();
 					if (headerValue.Length > scheme.Length + 1)
 					{
-						headerBuffer.O(StringHelper.i(headerValue, scheme.Length + 1));
+						headerBuffer.O(StringHelper.Substring(headerValue, scheme.Length + 1));
 					}
 				}
-				else if (StringHelper.k(headerName, "Transfer-Encoding") && headerValue.Length > 0 && StringHelper.k(headerValue, "Chunked"))
+				else if (StringHelper.EqualsIgnoreCase(headerName, "Transfer-Encoding") && headerValue.Length > 0 && StringHelper.EqualsIgnoreCase(headerValue, "Chunked"))
 				{
 					chunked = true;
 				}
@@ -2840,8 +2840,8 @@ namespace App.Messaging
 				line = lineBuffer.E();
 				firstSpace = line.IndexOf(" ");
 				secondSpace = line.IndexOf(" ", firstSpace + 1);
-				statusCode = StringHelper.r(line, firstSpace + 1, secondSpace);
-				statusText = StringHelper.i(line, secondSpace + 1);
+				statusCode = StringHelper.Substring(line, firstSpace + 1, secondSpace);
+				statusText = StringHelper.Substring(line, secondSpace + 1);
 				if (statusCode[0] != '2')
 				{
 					Process(false, false);

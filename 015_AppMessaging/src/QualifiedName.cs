@@ -105,7 +105,7 @@ namespace App.Messaging
 		/// </summary>
 		public bool Matches(String name)
 		{
-			return StringHelper.k(FullName, name) || StringHelper.k(this.LocalName, name) || StringHelper.k(name, GetFullPath());
+			return StringHelper.EqualsIgnoreCase(FullName, name) || StringHelper.EqualsIgnoreCase(this.LocalName, name) || StringHelper.EqualsIgnoreCase(name, GetFullPath());
 		}
 	} /*QualifiedName*/
 

@@ -375,7 +375,7 @@ namespace App.Messaging
                             ColumnNode jc = base_0.Get(i);
                             // After RemoveAt, i is not advanced, because the next column has
                             // shifted into position i.
-                            if ((StringHelper.k(curT, ((ExpressionNode)jc).GetTableAlias())))
+                            if ((StringHelper.EqualsIgnoreCase(curT, ((ExpressionNode)jc).GetTableAlias())))
                             {
                                 /* ok transfer value */
                                 base_0.RemoveAt(i);

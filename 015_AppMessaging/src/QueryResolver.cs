@@ -182,7 +182,7 @@ namespace App.Messaging {
 					ThrowUnknownColumn(column, null);
 				}
 				if (from.Size() > 1 && !((ExpressionBase)column).IsPseudoColumn()) {
-					if (StringHelper.k(name, "*")) {
+					if (StringHelper.EqualsIgnoreCase(name, "*")) {
 						using (ItemEnumerator2<SqlTable> itr = from.Iterate()) {
 							while (itr.MoveNext()) {
 								using (ItemEnumerator2<SqlTable> itr2 = GetTableSources(itr.s).Iterate()) {
@@ -355,7 +355,7 @@ namespace App.Messaging {
 				SqlTable table = ((ColumnNode)node).GetTable();
 				if (table != null) {
 					string usedTableAlias = table.GetAlias();
-					if (usedTableAlias != null && !StringHelper.k(usedTableAlias, ColumnExpressionBase.ConstMarker)) {
+					if (usedTableAlias != null && !StringHelper.EqualsIgnoreCase(usedTableAlias, ColumnExpressionBase.ConstMarker)) {
 						usedTables.A(usedTableAlias.ToUpper(), table);
 					}
 				}

@@ -19,7 +19,7 @@ namespace App.Messaging
 			char g = e[0];
 			if (!System.Char.IsUpper(g))
 			{
-				e = (System.Char.ToUpper(g) + StringHelper.i(e, 1));
+				e = (System.Char.ToUpper(g) + StringHelper.Substring(e, 1));
 			}
 			return e;
 		}

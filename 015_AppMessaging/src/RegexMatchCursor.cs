@@ -88,7 +88,7 @@ namespace App.Messaging
 
         public string GetPrefix()
         {
-            return StringHelper.r(input, previousEnd, matchStart);
+            return StringHelper.Substring(input, previousEnd, matchStart);
         }
 
         public void AppendReplacement(TextBuilder builder, string replacement)
@@ -105,7 +105,7 @@ namespace App.Messaging
 
         public string GetSuffix()
         {
-            return StringHelper.i(input, matchEnd);
+            return StringHelper.Substring(input, matchEnd);
         }
 
         /// <summary>

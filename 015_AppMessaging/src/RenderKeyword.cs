@@ -117,11 +117,11 @@ namespace App.Messaging
 				mlabel= mago.r();
 				mvalue= mago.g();
 
-				if (StringHelper.k(mlabel,"item"))
+				if (StringHelper.EqualsIgnoreCase(mlabel,"item"))
 				{
 					this.item= new FormatString(mvalue,this.node);
 				}
-				else if (StringHelper.k(mlabel,"title"))
+				else if (StringHelper.EqualsIgnoreCase(mlabel,"title"))
 				{
 					this.title= new FormatString(mvalue,this.node);
 				}
@@ -433,23 +433,23 @@ namespace App.Messaging
 				mlabel= mago.r();
 				mvalue= mago.g();
 
-				if (StringHelper.k(mlabel,"templatedata"))
+				if (StringHelper.EqualsIgnoreCase(mlabel,"templatedata"))
 				{
 					this.templateData= new FormatString(mvalue,this.node);
 				}
-				else if (StringHelper.k(mlabel,"in")||StringHelper.k(mlabel,"input"))
+				else if (StringHelper.EqualsIgnoreCase(mlabel,"in")||StringHelper.EqualsIgnoreCase(mlabel,"input"))
 				{
 					this.input= new FormatString(mvalue,this.node);
 				}
-				else if (StringHelper.k(mlabel,"out")||StringHelper.k(mlabel,"output"))
+				else if (StringHelper.EqualsIgnoreCase(mlabel,"out")||StringHelper.EqualsIgnoreCase(mlabel,"output"))
 				{
 					this.output= new FormatString(mvalue,this.node);
 				}
-				else if (StringHelper.k(mlabel,"to"))
+				else if (StringHelper.EqualsIgnoreCase(mlabel,"to"))
 				{
 					this.renderTo= new FormatString(mvalue,this.node);
 				}
-				else if (StringHelper.k(mlabel,"saveas"))
+				else if (StringHelper.EqualsIgnoreCase(mlabel,"saveas"))
 				{
 					this.saveAs= new FormatString(mvalue,this.node);
 				}
@@ -457,7 +457,7 @@ namespace App.Messaging
 				{
 					this.runLocal=mvalue.ToLower().Equals("true")||mvalue.ToLower().Equals("1");
 				}
-				else if (StringHelper.k(mlabel,"onerror"))
+				else if (StringHelper.EqualsIgnoreCase(mlabel,"onerror"))
 				{
 					this.onError=mvalue;
 				}
@@ -589,8 +589,8 @@ namespace App.Messaging
 
 								if (mpe>0)
 								{
-									mtmpl= mctx.CreateNamedItem(StringHelper.r(mcs,0,mpe));
-									mcs= StringHelper.i(mcs,mpe+1);
+									mtmpl= mctx.CreateNamedItem(StringHelper.Substring(mcs,0,mpe));
+									mcs= StringHelper.Substring(mcs,mpe+1);
 								}
 								else {
 									mtmpl= mctx.PeekOutput();
@@ -707,11 +707,11 @@ namespace App.Messaging
 				if (templatename.StartsWith("template://"))
 				{
 					alwaysRecompile= true;
-					templatename= StringHelper.i(templatename,"template://".Length);
+					templatename= StringHelper.Substring(templatename,"template://".Length);
 				}
 				if (templatename.StartsWith("compiled://"))
 				{
-					templatename= StringHelper.i(templatename,"compiled://".Length);
+					templatename= StringHelper.Substring(templatename,"compiled://".Length);
 				}
 				string[] mopart= new string[2];
 				MirorelHelpers.SplitUrlParts(templatename,this.inputItem,mopart);
@@ -1006,7 +1006,7 @@ namespace App.Messaging
 				if (!MirorelHelpers.IsEmpty(mname) && mname[0]=='$')
 				{
 					string[] vals= accessor.SplitKeys(mname);  //Get all the values for the parameter.
-					string label= "odata:"+StringHelper.i(mname,1);
+					string label= "odata:"+StringHelper.Substring(mname,1);
 					if (vals.Length==0)
 					{
 						record.AppendAttr(label,"");  //Make sure there is an element for an empty parameter.

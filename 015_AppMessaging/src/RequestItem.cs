@@ -39,8 +39,8 @@ namespace App.Messaging
 			// Tags are compared in lower case, but the key keeps its original case.
 			if (colon != -1)
 			{
-				tag = MirorelHelpers.ToLowerText(StringHelper.r(name, 0, colon));
-				key = StringHelper.i(name, colon + 1);
+				tag = MirorelHelpers.ToLowerText(StringHelper.Substring(name, 0, colon));
+				key = StringHelper.Substring(name, colon + 1);
 			}
 
 			if (recordView != null)
@@ -141,7 +141,7 @@ namespace App.Messaging
 		{
 			if (recordView != null && recordView.GetSource() != null && name != null && StringUtil.ToLower(name).StartsWith("form:"))
 			{
-				return this.GetFormValues(StringHelper.i(name, 5));
+				return this.GetFormValues(StringHelper.Substring(name, 5));
 			}
 
 			return base.GetAttrValues(name, flag);
@@ -208,8 +208,8 @@ namespace App.Messaging
 			int colon = name.IndexOf((char)':');
 			if (colon != -1)
 			{
-				StringHelper.r(name, 0, colon).ToLower();
-				key = StringHelper.i(name, colon + 1);
+				StringHelper.Substring(name, 0, colon).ToLower();
+				key = StringHelper.Substring(name, colon + 1);
 			}
 
 			// Only "transfer" is writable; the tag is ignored. Any other key throws.

@@ -220,7 +220,7 @@ namespace App.Messaging {
 					{
 						if (prefix[i] != path[i])
 						{
-							prefix = StringHelper.r(prefix, 0, i);
+							prefix = StringHelper.Substring(prefix, 0, i);
 							break;
 						}
 					}
@@ -229,7 +229,7 @@ namespace App.Messaging {
 
 			if (StringUtil.EndsWith(prefix, "/", true))
 			{
-				prefix = StringHelper.r(prefix, 0, prefix.Length - 1);
+				prefix = StringHelper.Substring(prefix, 0, prefix.Length - 1);
 			}
 
 			return prefix;

@@ -40,8 +40,8 @@ namespace App.Messaging
 			if (colon != -1)
 			{
 				// The tag is computed but unused, so "x:redirect" reads the same as "redirect".
-				StringHelper.r(name, 0, colon).ToLower();
-				key = StringHelper.i(name, colon + 1);
+				StringHelper.Substring(name, 0, colon).ToLower();
+				key = StringHelper.Substring(name, colon + 1);
 			}
 
 			if (key.Equals("redirect"))
@@ -89,8 +89,8 @@ namespace App.Messaging
 			int colon = name.IndexOf((char)':');
 			if (colon != -1)
 			{
-				tag = StringHelper.r(name, 0, colon).ToLower();
-				key = StringHelper.i(name, colon + 1);
+				tag = StringHelper.Substring(name, 0, colon).ToLower();
+				key = StringHelper.Substring(name, colon + 1);
 			}
 
 			// A header write falls through to the key checks below. A header named like a control

@@ -169,11 +169,11 @@ namespace App.Messaging
 				ly.t(certificate);
 				string text2 = "";
 				text2 = text.Replace(" ", "").Replace(":", "");
-				if (StringHelper.k(text2, ly.KI()))
+				if (StringHelper.EqualsIgnoreCase(text2, ly.KI()))
 				{
 					flag = true;
 				}
-				else if (StringHelper.k(text2, ly.KD()))
+				else if (StringHelper.EqualsIgnoreCase(text2, ly.KD()))
 				{
 					flag = true;
 				}
@@ -183,11 +183,11 @@ namespace App.Messaging
 					text3 = text3.Replace("\r\nRSA\r\nPUBLIC\r\n", " RSA PUBLIC ");
 					if (text3.StartsWith("\r"))
 					{
-						text3 = StringHelper.i(text3, 1);
+						text3 = StringHelper.Substring(text3, 1);
 					}
 					if (text3.StartsWith("\n"))
 					{
-						text3 = StringHelper.i(text3, 1);
+						text3 = StringHelper.Substring(text3, 1);
 					}
 					if (!text3.EndsWith("\r\n"))
 					{

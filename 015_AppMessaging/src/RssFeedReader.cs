@@ -83,7 +83,7 @@ internal sealed class XmlNamespaceDecl
 
         // Only values that start with the literal "xmlns:" and have something after it are parsed;
         // anything else leaves all fields null.
-        if( num > 6 && StringHelper.r(value, 0, 6).Equals("xmlns:")){
+        if( num > 6 && StringHelper.Substring(value, 0, 6).Equals("xmlns:")){
           bool flag = true;
           for (int index = 6; index < num; index++){
             char ch = value[index];
@@ -473,7 +473,7 @@ namespace App.Messaging
             
              MesElementName = (MesCurrentNode.GetFullName());
 
-             string ns = StringHelper.r(MesElementName, 0, ind);
+             string ns = StringHelper.Substring(MesElementName, 0, ind);
 
             MesCurrentScript.ResetAttr(ns,MesCurrentNode.GetNamespaceUri());
             }
@@ -504,7 +504,7 @@ namespace App.Messaging
                   attName.Equals("type") && 
                   attValue.Equals("application/xml")){
                     isEntryElement = false; flag1 = false;
-                  }  else if(feedType == AtomFeed && StringHelper.k(attName, "null") && StringHelper.k(attValue, "true")) {
+                  }  else if(feedType == AtomFeed && StringHelper.EqualsIgnoreCase(attName, "null") && StringHelper.EqualsIgnoreCase(attValue, "true")) {
                      isEntryElement = false; flag1 = false;
                   }
           }
@@ -595,10 +595,10 @@ namespace App.Messaging
         } else {            
           // Error code and message elements in the service namespace are captured instead of being
           // stored as data.
-          if (StringHelper.k(MesNodeName,"ecode") && StringHelper.k(MesNodeNamespace,"http://www.melmetro.com/ns?MirorelOps/v2/")){
+          if (StringHelper.EqualsIgnoreCase(MesNodeName,"ecode") && StringHelper.EqualsIgnoreCase(MesNodeNamespace,"http://www.melmetro.com/ns?MirorelOps/v2/")){
             errorCode = MesCurrentNode.n.ToString();
             return;
-          } else if (StringHelper.k(MesNodeName, "emessage") && StringHelper.k(MesNodeNamespace, "http://www.melmetro.com/ns?MirorelOps/v2/")){
+          } else if (StringHelper.EqualsIgnoreCase(MesNodeName, "emessage") && StringHelper.EqualsIgnoreCase(MesNodeNamespace, "http://www.melmetro.com/ns?MirorelOps/v2/")){
             errorMessage = MesCurrentNode.n.ToString();
             return;
           }else if ( MesCurrentNode.GetParent() != null && MesCurrentNode.GetParent().GetName().Equals(this.containerName) ){
@@ -1195,7 +1195,7 @@ internal sealed class ProfileStore
                 for (int index = 0; index < names.Length; index++)
                 {
                     string name = names[index];
-                    values.L(StringHelper.i(name,"profile:".Length), e.GetValue(name));
+                    values.L(StringHelper.Substring(name,"profile:".Length), e.GetValue(name));
                 }
 
                 SaveProfile(values);
@@ -1206,7 +1206,7 @@ internal sealed class ProfileStore
                 for (int index = 0; index < names.Length; index++)
                 {
                     string name = names[index];
-                    values.Remove(StringHelper.i(name,"profile:".Length));
+                    values.Remove(StringHelper.Substring(name,"profile:".Length));
                 }
                 SaveProfile(values);
             }
@@ -1218,7 +1218,7 @@ internal sealed class ProfileStore
                 for (int index = 0; index < names.Length; index++)
                 {
                     string name = names[index];
-                    values.L(StringHelper.i(name,"profile:".Length), e.GetValue(name));
+                    values.L(StringHelper.Substring(name,"profile:".Length), e.GetValue(name));
                 }
 
                 SaveProfile(values);
@@ -1648,7 +1648,7 @@ internal sealed class JsonFeedParser
 
 
           // The "__metadata" node is skipped, along with everything under it.
-          if( !StringHelper.k(MesCurrNodeName,MetadataName) ) {
+          if( !StringHelper.EqualsIgnoreCase(MesCurrNodeName,MetadataName) ) {
             if( MesCurrChildNode.GetChildCount() <= 0){
                 string MesCurrNodeValue = NormalizeValue(MesCurrChildNode.GetJsonValue());
                 // The OData type and context annotations are renamed so they can be used as
@@ -1692,7 +1692,7 @@ internal sealed class JsonFeedParser
           string MesRootVal = root.GetName() ;
           // Nodes are read only when the root's name is "json", so any other root gives no
           // variables and no error.
-          if(StringHelper.k(MesRootVal, "json")){
+          if(StringHelper.EqualsIgnoreCase(MesRootVal, "json")){
             ReadNodes(MesAddVar, root, MesDataTypes, MesPreserveCaseInNodeNames);
           }
           
@@ -1717,7 +1717,7 @@ internal sealed class JsonFeedParser
                 // A value wrapped in double quotes loses the quotes. One-character values are left
                 // as they are.
                 if( ch1 == '"' && ch2 == '"')
-                    ret_Val = StringHelper.r(ret_Val, 1, (ret_Val.Length - 1));
+                    ret_Val = StringHelper.Substring(ret_Val, 1, (ret_Val.Length - 1));
             }
 
             int date_Ind = ret_Val.IndexOf(DatePrefix);
@@ -1729,7 +1729,7 @@ internal sealed class JsonFeedParser
               int end_Ind = ret_Val.IndexOf(')');
 
               if(end_Ind > date_Ind ){
-                ret_Val = StringHelper.r(ret_Val, date_Ind + DatePrefix.Length, end_Ind);
+                ret_Val = StringHelper.Substring(ret_Val, date_Ind + DatePrefix.Length, end_Ind);
                 long date = UnixEpochTicks;
                 try{
                     // The number is taken as milliseconds since the epoch, and .NET ticks are 100

@@ -57,11 +57,11 @@ namespace App.Messaging
 				int ci = sKey.IndexOf(':');
 				if (ci != -1)
 				{
-					string scheme = i.GetAttrDefault(StringHelper.r(sKey, 0, ci));
+					string scheme = i.GetAttrDefault(StringHelper.Substring(sKey, 0, ci));
 					if (scheme != null)
 					{
 						//remove the ns
-						sKey = StringHelper.i(sKey, ci + 1);
+						sKey = StringHelper.Substring(sKey, ci + 1);
 						buffer.RCa("<ls:sort ns=\"" + scheme + "\" label=\"" + sKey + "\" CXMLElement=\"" + sKey + "\"/>\n");
 					}
 				}

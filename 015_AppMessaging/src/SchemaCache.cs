@@ -357,7 +357,7 @@ namespace App.Messaging
 
 				// Drops the last '\0' left by the empty table field; for ("C","S",null) the key
 				// "C\0S\0\0" becomes the prefix "C\0S\0".
-				strExpression = StringHelper.r(strExpression, 0, strExpression.Length - 1);
+				strExpression = StringHelper.Substring(strExpression, 0, strExpression.Length - 1);
 
 				IReadable myEnumerator = m_hashColumnData.F();
 

@@ -366,7 +366,7 @@ namespace App.Messaging {
 						String type = row.GetValue("info:type");
 						// A summary row carries the display title and becomes the procedure name
 						// for all following parameters.
-						if (type != null && StringHelper.k(type, "summary")) {
+						if (type != null && StringHelper.EqualsIgnoreCase(type, "summary")) {
 							procedureName = row.GetValue("info:title");
 						} else {
 							String name = row.GetValue("info:name");
@@ -390,7 +390,7 @@ namespace App.Messaging {
 								}
 								// Only "input" rows become IN; every other type, including null,
 								// becomes OUT.
-								if (StringHelper.k(direction, "input")) {
+								if (StringHelper.EqualsIgnoreCase(direction, "input")) {
 									direction = "IN";
 								} else {
 									direction = "OUT";
@@ -612,7 +612,7 @@ namespace App.Messaging {
 					}
 					String name = row.GetValue("info:name");
 					// Rows named RowsNextToken are not columns.
-					if (!StringHelper.k(name, RowsNextToken)) {
+					if (!StringHelper.EqualsIgnoreCase(name, RowsNextToken)) {
 						if (name.EndsWith("#")) {
 							name = name.Substring(0, name.Length - 1);
 							isList = "true";
@@ -881,7 +881,7 @@ namespace App.Messaging {
 			}
 			// A single method must be GET; any other single value throws.
 			if (!methods.Contains(",")) {
-				if (StringHelper.k(methods, "GET")) {
+				if (StringHelper.EqualsIgnoreCase(methods, "GET")) {
 					return SortOrder2.Unsorted;
 				}
 				throw ErrorFactory2.E("ConnectionException", "Invalid method {0} found in the script.", new object[]{methods});
@@ -893,14 +893,14 @@ namespace App.Messaging {
 			// Split on commas and spaces; GETDELETED is recognised but changes nothing.
 			String[] methodNames = StringUtil.SplitNonEmpty(methods, true, ", ");
 			foreach (String method in methodNames) {
-				if (StringHelper.k(method, "GET")) {
+				if (StringHelper.EqualsIgnoreCase(method, "GET")) {
 					hasGet = true;
-				} else if (StringHelper.k(method, "GETDELETED")) {
-				} else if (StringHelper.k(method, "POST")) {
+				} else if (StringHelper.EqualsIgnoreCase(method, "GETDELETED")) {
+				} else if (StringHelper.EqualsIgnoreCase(method, "POST")) {
 					hasPost = true;
-				} else if (StringHelper.k(method, "MERGE")) {
+				} else if (StringHelper.EqualsIgnoreCase(method, "MERGE")) {
 					hasMerge = true;
-				} else if (StringHelper.k(method, "DELETE")) {
+				} else if (StringHelper.EqualsIgnoreCase(method, "DELETE")) {
 					hasDelete = true;
 				}
 			}

@@ -62,7 +62,7 @@ namespace App.Messaging
 
                 string value = m.g();
 
-                if (StringHelper.k(key, "method"))
+                if (StringHelper.EqualsIgnoreCase(key, "method"))
                 {
                     this.methods = value.ToLower();
                 }
@@ -80,7 +80,7 @@ namespace App.Messaging
                     this.scriptText = value;
                     this.Language = key;
                 }
-                else if (StringHelper.k(key, "operation"))
+                else if (StringHelper.EqualsIgnoreCase(key, "operation"))
                 {
                     this.Operation = value;
                 }
@@ -842,7 +842,7 @@ namespace App.Messaging
         {
             if (!StringUtil.IsNullOrEmpty(this.methods))
             {
-                string[] sts = StringHelper.N(this.methods, ",");
+                string[] sts = StringHelper.Split(this.methods, ",");
 
                 if (sts != null && sts.Length != 0)
                 {
@@ -873,7 +873,7 @@ namespace App.Messaging
         {
             if (!StringUtil.IsNullOrEmpty(this.methods))
             {
-                string[] sts = StringHelper.N(this.methods, ",");
+                string[] sts = StringHelper.Split(this.methods, ",");
 
                 if (sts != null && sts.Length != 0)
                 {
@@ -995,7 +995,7 @@ namespace App.Messaging
                 {
                     string csrf = this.info != null ? this.info.GetCompileOptionOrDefault("PreventCSRF", "true") : "true";
 
-                    if (this.info != null && StringHelper.k(csrf, "true"))
+                    if (this.info != null && StringHelper.EqualsIgnoreCase(csrf, "true"))
                     {
                         // Perform a naive check...
                         writer.Write("MIRORELHttpContext context = WebHttpContext.current();\n" + "    if (context != null && ctx.eitem.executingScript.size() <= 1) {\n" + "      MIRORELHttpRequest request = context.getRequest();\n" + "      if (request != null) {\n" + "        String referer = request.getHeaderValue(\"referer\");\n" + "        String host = request.getHeaderValue(\"host\");\n" + "        if (CRSBUtils.isNullOrEmpty(referer) || !referer.contains(\"://\" + (host == null ? \"\" : host))) {\n" + "          MIRORELHttpResponse response = context.getResponse();\n" + "          if (response != null) {\n" + "            response.setStatusCode(403);\n" + "          }\n" + "          return;\n" + "        }\n" + "      }\n" + "    }");
@@ -1005,7 +1005,7 @@ namespace App.Messaging
 
                     string xfo = this.info != null ? this.info.GetCompileOptionOrDefault("X-Frame-Options", "SAMEORIGIN") : "SAMEORIGIN";
 
-                    if (this.info == null || (!MirorelHelpers.IsEmpty(xfo) && !StringHelper.k(xfo, "Any")))
+                    if (this.info == null || (!MirorelHelpers.IsEmpty(xfo) && !StringHelper.EqualsIgnoreCase(xfo, "Any")))
                     {
                         writer.Write("MIRORELHttpContext context2 = WebHttpContext.current();\n" + "    if (context2 != null && ctx.eitem.executingScript.size() <= 1) {\n" + "      MIRORELHttpResponse response = context2.getResponse();\n" + "      response.appendHeader(\"X-Frame-Options\", \"" + xfo + "\");\n" + "    }");
 
@@ -1259,10 +1259,10 @@ namespace App.Messaging
                 {
                     if (className.Length > pref_idx + 1)
                     {
-                        t = StringHelper.i(className, pref_idx + 1);
+                        t = StringHelper.Substring(className, pref_idx + 1);
                     }
 
-                    className = StringHelper.r(className, 0, pref_idx);
+                    className = StringHelper.Substring(className, 0, pref_idx);
                 }
 
                 if (MirorelHelpers.EqualsIgnoreCase(t, "rsd"))
@@ -1325,10 +1325,10 @@ namespace App.Messaging
                 {
                     if (className.Length > pref_idx + 1)
                     {
-                        t = StringHelper.i(className, pref_idx + 1);
+                        t = StringHelper.Substring(className, pref_idx + 1);
                     }
 
-                    className = StringHelper.r(className, 0, pref_idx);
+                    className = StringHelper.Substring(className, 0, pref_idx);
                 }
 
                 if (MirorelHelpers.EqualsIgnoreCase(t, "rsd"))

@@ -294,7 +294,7 @@ namespace App.Messaging
             }
             IDataAccess result;
             // Only the "csv" server type is accepted; any other type is rejected.
-            if (StringHelper.k(e, "csv"))
+            if (StringHelper.EqualsIgnoreCase(e, "csv"))
             {
                 result = new QueryLogAccess((IDataConnection)pjs, (IDataAccess)null);
             }
@@ -316,8 +316,8 @@ namespace App.Messaging
                 int num = e.ToLower().IndexOf("://");
                 if (num > -1)
                 {
-                    string key = StringHelper.r(e, 0, num);
-                    string value = StringHelper.r(e, num + 3, e.Length);
+                    string key = StringHelper.Substring(e, 0, num);
+                    string value = StringHelper.Substring(e, num + 3, e.Length);
                     return new string[]
                     {
                 key,

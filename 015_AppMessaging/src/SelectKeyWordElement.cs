@@ -31,11 +31,11 @@ namespace App.Messaging
 				AttributeNode o = (AttributeNode)i.GetValueObject();
 				string k = o.r();
 				string l = o.g();
-				if (StringHelper.k(k, "value"))
+				if (StringHelper.EqualsIgnoreCase(k, "value"))
 				{
 					valueFormat = new FormatString(l, element);
 				}
-				else if (StringHelper.k(k, "attr"))
+				else if (StringHelper.EqualsIgnoreCase(k, "attr"))
 				{
 					attrFormat = new FormatString(l, element);
 				}
@@ -126,11 +126,11 @@ namespace App.Messaging
 				int yp = fq.IndexOf('.');
 				if (yp != -1)
 				{
-					wm = g.CreateNamedItem(StringHelper.r(fq, 0, yp)).Get(StringHelper.i(fq, yp + 1));
+					wm = g.CreateNamedItem(StringHelper.Substring(fq, 0, yp)).Get(StringHelper.Substring(fq, yp + 1));
 				}
 				else
 				{
-					wm = g.PeekInput().Get(StringHelper.i(fq, yp + 1));
+					wm = g.PeekInput().Get(StringHelper.Substring(fq, yp + 1));
 				}
 			}
 			return wm;

@@ -105,7 +105,7 @@ namespace App.Messaging
 					int index = ServiceUri.IndexOf(".rsc");
 					if (index > -1)
 					{
-						ServiceUri = StringHelper.r(ServiceUri, 0, index + 4) + "/";
+						ServiceUri = StringHelper.Substring(ServiceUri, 0, index + 4) + "/";
 					}
 					string contextName = PageOperation.GetPathAuthToken(ContextProvider.GetDefaultContext());
 					if (!StringUtil.IsNullOrEmpty(contextName))
@@ -137,7 +137,7 @@ namespace App.Messaging
 				}
 				return "application/atomsvc+xml;charset=utf-8";
 			}
-			if (StringHelper.k(format, "xml") || StringHelper.k(format, "application/atom+xml"))
+			if (StringHelper.EqualsIgnoreCase(format, "xml") || StringHelper.EqualsIgnoreCase(format, "application/atom+xml"))
 			{
 				return "application/xml;charset=utf-8";
 			}

@@ -147,7 +147,7 @@ namespace App.Messaging
 				if (r != -1)
 				{
 					//set the item with .
-					i.CreateNamedItem(StringHelper.r(n, 0, r)).WriteAttr(StringHelper.i(n, r + 1), o);
+					i.CreateNamedItem(StringHelper.Substring(n, 0, r)).WriteAttr(StringHelper.Substring(n, r + 1), o);
 				}
 				else
 				{

@@ -96,8 +96,8 @@ namespace App.Messaging
 							throw new ScriptException(e.ToText(), "Invalid set code: \"" + o + "\".", e.element);
 						}
 
-						string item = StringHelper.r(o, 0, iEq).Trim();
-						string val = StringHelper.i(o, iEq + 1).Trim();
+						string item = StringHelper.Substring(o, 0, iEq).Trim();
+						string val = StringHelper.Substring(o, iEq + 1).Trim();
 
 						//look at the val and check to see if it should be contained 
 						//in a group of lines or simply left along
@@ -105,22 +105,22 @@ namespace App.Messaging
 
 						if (val.StartsWith("'''"))
 						{
-							val = StringHelper.i(val, 3);
+							val = StringHelper.Substring(val, 3);
 							while (!val.EndsWith("'''") && n < l.Length - 1)
 							{
 								val = val + i + l[n = n + 1];
 							}
 							if (val.EndsWith("'''"))
 							{
-								val = StringHelper.r(val, 0, val.Length - 3);
+								val = StringHelper.Substring(val, 0, val.Length - 3);
 							}
 						}
 						else if (val.StartsWith("\""))
 						{
-							val = StringHelper.i(val, 1);
+							val = StringHelper.Substring(val, 1);
 							if (val.EndsWith("\""))
 							{
-								val = StringHelper.r(val, 0, val.Length - 1);
+								val = StringHelper.Substring(val, 0, val.Length - 1);
 							}
 						}
 

@@ -32,8 +32,8 @@ namespace App.Messaging
             if (CsvOperations.IsEmpty(s1) || s1.Length <= 1) {
                 throw new WrappedException2("Invalid sort argument.");
             }
-            string i = StringHelper.r(s1, 0, 1);
-			String cn = StringHelper.i(s1, 1);
+            string i = StringHelper.Substring(s1, 0, 1);
+			String cn = StringHelper.Substring(s1, 1);
 			CsvOperations.ValidateColumnExists(cn, m.GetHeaders());
 			SortCriterion b = new SortCriterion(m.FindColumnIndex(cn));
 			if ("+".Equals(i)) {

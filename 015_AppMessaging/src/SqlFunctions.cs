@@ -119,7 +119,7 @@ namespace App.Messaging
         // A leading "$" is dropped, so "$.a[0]" and ".a[0]" give the same path.
         if(jsonPath.StartsWith("$"))
         {
-          jsonPath = StringHelper.i(jsonPath, 1);
+          jsonPath = StringHelper.Substring(jsonPath, 1);
         }
         TextBuilder JPath = new TextBuilder();
         TextBuilder JArrayPath = new TextBuilder();
@@ -133,19 +133,19 @@ namespace App.Messaging
         // is used and every element is selected.
         if(ileft != -1 && iright != -1)
         {
-          string jpath = StringHelper.r(jsonPath, 0, ileft).Replace('.', '/').TrimStart('/');
+          string jpath = StringHelper.Substring(jsonPath, 0, ileft).Replace('.', '/').TrimStart('/');
           JPath.RCa(jpath);
           if(!jpath.EndsWith("/") && jpath.Length > 0)
           {
             JPath.RCa("/");
           }
-          string jApath = StringHelper.i(jsonPath, iright + 1).Replace('.', '/');
+          string jApath = StringHelper.Substring(jsonPath, iright + 1).Replace('.', '/');
           if(!jApath.StartsWith("/") && jApath.Length > 0)
           {
             JArrayPath.RCa("/");
           }
           JArrayPath.RCa(jApath);
-          expr = StringHelper.r(jsonPath, ileft + 1, iright);
+          expr = StringHelper.Substring(jsonPath, ileft + 1, iright);
         }
         bool allSelected = false;
         bool selectedRange = false;
@@ -161,10 +161,10 @@ namespace App.Messaging
             if(i > -1)
             {
               selectedRange = true;
-              start = StringUtil.ParseInt(StringHelper.r(expr, 0, i), -1);
-              end = StringUtil.ParseInt(StringHelper.i(expr, i + 2), -1);
+              start = StringUtil.ParseInt(StringHelper.Substring(expr, 0, i), -1);
+              end = StringUtil.ParseInt(StringHelper.Substring(expr, i + 2), -1);
             }
-            else if(StringHelper.k(expr, "x"))
+            else if(StringHelper.EqualsIgnoreCase(expr, "x"))
             {
               allSelected = true;
             }
@@ -369,7 +369,7 @@ namespace App.Messaging
         throw ErrorMessages.CreateException("Function", ErrorMessages.Format("The count value requires a positive number."));
       }
       // A count larger than the text returns the whole text.
-      return StringHelper.r(v, 0, System.Math.Min(v.Length, i));
+      return StringHelper.Substring(v, 0, System.Math.Min(v.Length, i));
     }
   }
   internal class LengthFunction : SqlFunctionBase
@@ -671,15 +671,15 @@ namespace App.Messaging
       // of the text, and a trailing "%" only anchors it to the start.
       if(beginWith & endWith)
       {
-        expr = System.Text.RegularExpressions.Regex.Escape(StringHelper.r(expr, 1, expr.Length - 1));
+        expr = System.Text.RegularExpressions.Regex.Escape(StringHelper.Substring(expr, 1, expr.Length - 1));
       }
       else if(beginWith && !endWith)
       {
-        expr = System.Text.RegularExpressions.Regex.Escape(StringHelper.i(expr, 1)) + "$";
+        expr = System.Text.RegularExpressions.Regex.Escape(StringHelper.Substring(expr, 1)) + "$";
       }
       else if(!beginWith & endWith)
       {
-        expr = "^" + System.Text.RegularExpressions.Regex.Escape(StringHelper.r(expr, 0, expr.Length - 1));
+        expr = "^" + System.Text.RegularExpressions.Regex.Escape(StringHelper.Substring(expr, 0, expr.Length - 1));
       }
       else
       {
@@ -981,7 +981,7 @@ namespace App.Messaging
         throw ErrorMessages.CreateException("Function", ErrorMessages.Format("You must provide a positive number for the characters to count."));
       }
       // Max keeps the start at 0 when the count exceeds the length, so the whole text is returned.
-      return StringHelper.r(v, System.Math.Max(0, v.Length - i), v.Length);
+      return StringHelper.Substring(v, System.Math.Max(0, v.Length - i), v.Length);
     }
   }
   internal class RoundFunction : SqlFunctionBase
@@ -1008,7 +1008,7 @@ namespace App.Messaging
       {
         // Counts the decimals as written. For example, "2.345" gives 3. This first rounding
         // removes binary tails before the real rounding step.
-        decimals = StringHelper.i(text, positionOfPoint + 1).Length;
+        decimals = StringHelper.Substring(text, positionOfPoint + 1).Length;
       }
       double number = SqlFunctionBase.Converter.E(args[0], 0);
       int length = 0;
@@ -1490,7 +1490,7 @@ namespace App.Messaging
       {
         return null;
       }
-      return StringHelper.r(text, 0, start) + replace + StringHelper.i(text, System.Math.Min(text.Length, start + length));
+      return StringHelper.Substring(text, 0, start) + replace + StringHelper.Substring(text, System.Math.Min(text.Length, start + length));
     }
   }
   internal class SubstringFunction : SqlFunctionBase
@@ -1527,7 +1527,7 @@ namespace App.Messaging
       {
         throw ErrorMessages.CreateException("Function", ErrorMessages.Format("You must specify a positive number for the length."));
       }
-      return StringHelper.r(v, i, System.Math.Min(v.Length, i + count));
+      return StringHelper.Substring(v, i, System.Math.Min(v.Length, i + count));
     }
   }
   internal class SysDateTimeFunction : SqlFunctionBase

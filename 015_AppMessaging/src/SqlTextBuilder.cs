@@ -176,7 +176,7 @@ namespace App.Messaging
 			string text = builder.ToString();
 			if (text.Length > 2)
 			{
-				text = StringHelper.r(text, 1, text.Length - 1);
+				text = StringHelper.Substring(text, 1, text.Length - 1);
 			}
 			return text;
 		}

@@ -149,7 +149,7 @@ namespace App.Messaging
 
 						string t = columnDefinition.DataType;
 						// AI column can be only int
-						if (!StringHelper.k(t, "INTEGER") && !StringHelper.k(t, "INT"))
+						if (!StringHelper.EqualsIgnoreCase(t, "INTEGER") && !StringHelper.EqualsIgnoreCase(t, "INT"))
 							throw ErrorMessages3.CreateException(408);
 						autoIdColumn = columnDefinition;
 					}

@@ -295,7 +295,7 @@ using System;
  				if (comparison == ComparisonType.BIGGER_EQUAL && op.Equals(">="))
  					return true;
  					
- 				if (comparison == ComparisonType.SMALLER_EQUAL && StringHelper.k(op, "<="))
+ 				if (comparison == ComparisonType.SMALLER_EQUAL && StringHelper.EqualsIgnoreCase(op, "<="))
  					return true;
  					
  				if (comparison == ComparisonType.SMALLER && op.Equals("<"))

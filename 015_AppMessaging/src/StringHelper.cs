@@ -13,11 +13,6 @@ namespace App.Messaging
             return string.Equals(first, second, StringComparison.OrdinalIgnoreCase);
         }
 
-        public static bool k(string first, string second)
-        {
-            return EqualsIgnoreCase(first, second);
-        }
-
         public static bool SameText(string first, string second)
         {
             return EqualsIgnoreCase(first, second);
@@ -53,16 +48,6 @@ namespace App.Messaging
             return Substring(text, start, end);
         }
 
-        public static string i(string text, int start)
-        {
-            return Substring(text, start);
-        }
-
-        public static string r(string text, int start, int end)
-        {
-            return Substring(text, start, end);
-        }
-
         public static string O(TextBuilder text, int start)
         {
             return text.Substring(start, text.Length);
@@ -76,11 +61,6 @@ namespace App.Messaging
         public static string[] Split(string text, string separator)
         {
             return text.Split(new string[] { separator }, StringSplitOptions.None);
-        }
-
-        public static string[] N(string text, string separator)
-        {
-            return Split(text, separator);
         }
 
         /// <summary>The UTF-8 bytes of the text.</summary>

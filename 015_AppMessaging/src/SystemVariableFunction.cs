@@ -17,7 +17,7 @@ ConnectionBase connection;QueryState state=null;
 if (evaluator!=null) {
 connection = evaluator.GetConnection();if (connection!=null) state=connection.GetMetadataLoader();
 }
-if(state!=null && (StringHelper.k((string)args[2],"@@ROWCOUNT"))) {
+if(state!=null && (StringHelper.EqualsIgnoreCase((string)args[2],"@@ROWCOUNT"))) {
 int count = state.GetRecordCount();
 // A negative count means unknown and is returned as null.
 return count<=-1?null:(object)count;

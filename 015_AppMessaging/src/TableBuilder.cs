@@ -275,7 +275,7 @@ namespace App.Messaging
 				while (parentPath.IndexOf('/') > -1 && columns.ContainsKey(candidate))
 				{
 					int slash = parentPath.LastIndexOf('/');
-					parentPath = StringHelper.r(parentPath, 0, slash);
+					parentPath = StringHelper.Substring(parentPath, 0, slash);
 					// This uses GetCurrentPath again rather than parentPath, so the prefix is cut
 					// at slash from the full current path.
 					candidate = NormalizePath(GetCurrentPath().Substring(slash + 1), pathSeparator) + pathSeparator + columnName;
@@ -665,7 +665,7 @@ namespace App.Messaging
 					{
 						if (slash == 0)
 						{
-							result = StringHelper.i(path, 1);
+							result = StringHelper.Substring(path, 1);
 						}
 						else
 						{
@@ -674,30 +674,30 @@ namespace App.Messaging
 							int attributeStart = path.LastIndexOf('@') + 1; // -1 + 1 = 0 (none)
 							if (attributeStart > slash)
 							{
-								result = StringHelper.i(path, attributeStart);
+								result = StringHelper.Substring(path, attributeStart);
 								return NormalizePath(result, pathSeparator); // special case multi-level hierarchy
 							}
 						}
 					}
 					else if (path.EndsWith("/*"))
 					{ //check to see if the path ends in /*
-						result = StringHelper.r(path, 0, slash); //remove the ending /*
+						result = StringHelper.Substring(path, 0, slash); //remove the ending /*
 						slash = result.LastIndexOf('/'); //find the new bound for the end of the path
-						result = StringHelper.i(result, slash + 1); //remove the other path information
+						result = StringHelper.Substring(result, slash + 1); //remove the other path information
 					}
 					else
 					{
-						result = StringHelper.i(path, slash + 1); //take all the info from the end of the string
+						result = StringHelper.Substring(path, slash + 1); //take all the info from the end of the string
 					}
 				}
 				// For a deeper path, the part after the current node is kept and its first step is
 				// dropped; for example, current "/a" and path "/a/b/c" give "c".
 				if (slash > currentSlash && slash != path.Length - 1)
 				{ // new path extends beyond the existing current path, cut off repeated elements of the child path
-					result = StringHelper.i(path, currentSlash + 1);
+					result = StringHelper.Substring(path, currentSlash + 1);
 					if (outputMode != AttributeOutputMode || currentNode.GetName().Length > 1)
 					{
-						result = StringHelper.i(result, result.IndexOf('/') + 1);
+						result = StringHelper.Substring(result, result.IndexOf('/') + 1);
 					}
 				}
 			}

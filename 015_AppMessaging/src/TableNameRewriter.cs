@@ -67,7 +67,7 @@ namespace App.Messaging {
                 // "customer_orders" becomes "customer".
                 bool flag6 = this.maxLength > 0 && text3 != null && text3.Length > this.maxLength;
                 if(flag6) {
-                    text3 = StringHelper.r(text3, 0, this.maxLength);
+                    text3 = StringHelper.Substring(text3, 0, this.maxLength);
                 }
                 // A new table is built only when some part changed, so untouched references keep
                 // their original object.

@@ -20,11 +20,11 @@ namespace App.Messaging
 			{
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
 				string name = attribute.r();
-				if (StringHelper.k(name, "code"))
+				if (StringHelper.EqualsIgnoreCase(name, "code"))
 					code = new FormatString(attribute.g(), node);
 				else if (name.ToLower().StartsWith("desc"))
 					description = new FormatString(attribute.g(), node);
-				else if (StringHelper.k(name, "details"))
+				else if (StringHelper.EqualsIgnoreCase(name, "details"))
 					details = new FormatString(attribute.g(), node);
 				else
 					throw new ScriptException(ToText(), "Unknown attribute " + name + ".", node);

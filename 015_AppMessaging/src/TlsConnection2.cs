@@ -3611,43 +3611,43 @@ namespace App.Messaging
                 {
                     string algorithm = certificate.GetPublicKeyAlgorithm().Trim();
                     bool supported = true;
-                    if (StringHelper.k(algorithm, "sha1RSA"))
+                    if (StringHelper.EqualsIgnoreCase(algorithm, "sha1RSA"))
                     {
                         supported = TlsConnection2.HasSignatureAlgorithm(this.signatureAlgorithms, "sha1", "rsa");
                     }
-                    else if (StringHelper.k(algorithm, "DATA_STRUCTURE"))
+                    else if (StringHelper.EqualsIgnoreCase(algorithm, "DATA_STRUCTURE"))
                     {
                         supported = TlsConnection2.HasSignatureAlgorithm(this.signatureAlgorithms, "sha1", "dsa");
                     }
-                    else if (StringHelper.k(algorithm, "dsa-with-sha256"))
+                    else if (StringHelper.EqualsIgnoreCase(algorithm, "dsa-with-sha256"))
                     {
                         supported = TlsConnection2.HasSignatureAlgorithm(this.signatureAlgorithms, "sha256", "dsa");
                     }
-                    else if (StringHelper.k(algorithm, "RSA_MD5"))
+                    else if (StringHelper.EqualsIgnoreCase(algorithm, "RSA_MD5"))
                     {
                         supported = TlsConnection2.HasSignatureAlgorithm(this.signatureAlgorithms, "md5", "rsa");
                     }
-                    else if (StringHelper.k(algorithm, "RSA_MD5RSA"))
+                    else if (StringHelper.EqualsIgnoreCase(algorithm, "RSA_MD5RSA"))
                     {
                         supported = TlsConnection2.HasSignatureAlgorithm(this.signatureAlgorithms, "md5", "rsa");
                     }
-                    else if (StringHelper.k(algorithm, "RSA_SHA1RSA"))
+                    else if (StringHelper.EqualsIgnoreCase(algorithm, "RSA_SHA1RSA"))
                     {
                         supported = TlsConnection2.HasSignatureAlgorithm(this.signatureAlgorithms, "sha1", "rsa");
                     }
-                    else if (StringHelper.k(algorithm, "RSA_SHA256RSA"))
+                    else if (StringHelper.EqualsIgnoreCase(algorithm, "RSA_SHA256RSA"))
                     {
                         supported = TlsConnection2.HasSignatureAlgorithm(this.signatureAlgorithms, "sha256", "rsa");
                     }
-                    else if (StringHelper.k(algorithm, "RSA_SHA384RSA"))
+                    else if (StringHelper.EqualsIgnoreCase(algorithm, "RSA_SHA384RSA"))
                     {
                         supported = TlsConnection2.HasSignatureAlgorithm(this.signatureAlgorithms, "sha384", "rsa");
                     }
-                    else if (StringHelper.k(algorithm, "RSA_SHA512RSA"))
+                    else if (StringHelper.EqualsIgnoreCase(algorithm, "RSA_SHA512RSA"))
                     {
                         supported = TlsConnection2.HasSignatureAlgorithm(this.signatureAlgorithms, "sha512", "rsa");
                     }
-                    else if (StringHelper.k(algorithm, "RSA_SHA224RSA"))
+                    else if (StringHelper.EqualsIgnoreCase(algorithm, "RSA_SHA224RSA"))
                     {
                         supported = TlsConnection2.HasSignatureAlgorithm(this.signatureAlgorithms, "sha224", "rsa");
                     }

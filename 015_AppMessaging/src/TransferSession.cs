@@ -236,7 +236,7 @@ namespace App.Messaging
 			// example, "A\r\n\r\nB" becomes "A\r\n".
 			string text = header.EndsWith("\r") ? (header + "\n\r\n") : (header + "\r\n\r\n");
 			int num = text.IndexOf("\r\n\r\n");
-			return StringHelper.r(text, 0, num + 2);
+			return StringHelper.Substring(text, 0, num + 2);
 		}
 
 		internal byte[] SignPayload(byte[] payload, string prefix, string key)

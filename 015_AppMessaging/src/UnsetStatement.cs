@@ -22,9 +22,9 @@ namespace App.Messaging
 			{
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
 				string name = attribute.r();
-				if (StringHelper.k(name, "item"))
+				if (StringHelper.EqualsIgnoreCase(name, "item"))
 					item = new FormatString(attribute.g(), node);
-				else if (StringHelper.k(name, "attr"))
+				else if (StringHelper.EqualsIgnoreCase(name, "attr"))
 					attr = new FormatString(attribute.g(), node);
 				else
 					throw new ScriptException(ToText(), "Unknown attribute " + name + ".", node);

@@ -22,7 +22,7 @@ namespace App.Messaging
 			{
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
 				string name = attribute.r();
-				if (StringHelper.k(name, "attr"))
+				if (StringHelper.EqualsIgnoreCase(name, "attr"))
 					attr = new FormatString(attribute.g(), node);
 				else if (name.ToLower().StartsWith("desc"))
 					description = new FormatString(attribute.g(), node);

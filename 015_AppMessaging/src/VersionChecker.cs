@@ -844,7 +844,7 @@ namespace App.Messaging
             string localName = SyncXmlHandler.StripPrefix(tag);
             // After a column closes, the state stays value, so the next child element is taken as
             // another column of the same row.
-            if (this.state == SyncXmlHandler.StateValue && StringHelper.k(localName, this.currentColumn))
+            if (this.state == SyncXmlHandler.StateValue && StringHelper.EqualsIgnoreCase(localName, this.currentColumn))
             {
                 if (currentPairs != null)
                 {
@@ -853,7 +853,7 @@ namespace App.Messaging
                 }
 
             }
-            else if (StringHelper.k(localName, "after"))
+            else if (StringHelper.EqualsIgnoreCase(localName, "after"))
             {
                 if (this.currentChange != null)
                 {
@@ -863,12 +863,12 @@ namespace App.Messaging
                 this.state = SyncXmlHandler.StateAfter;
                 return;
             }
-            else if (StringHelper.k(localName, "before"))
+            else if (StringHelper.EqualsIgnoreCase(localName, "before"))
             {
                 this.state = SyncXmlHandler.StateBefore;
                 return;
             }
-            else if (StringHelper.k(localName, "sync"))
+            else if (StringHelper.EqualsIgnoreCase(localName, "sync"))
             {
                 this.currentChange = null;
                 this.currentPairs = null;
@@ -918,7 +918,7 @@ namespace App.Messaging
             }
 
             string localName = SyncXmlHandler.StripPrefix(tag);
-            if (StringHelper.k(localName, "after"))
+            if (StringHelper.EqualsIgnoreCase(localName, "after"))
             {
                 // Throws if after appears outside a sync, because currentChange is still null
                 // then.
@@ -956,12 +956,12 @@ namespace App.Messaging
                 }
 
             }
-            else if (StringHelper.k(localName, "before"))
+            else if (StringHelper.EqualsIgnoreCase(localName, "before"))
             {
                 this.currentChange.currentBlock = this.currentChange.AddBlock();
                 this.state = SyncXmlHandler.StateBefore;
             }
-            else if (StringHelper.k(localName, "sync"))
+            else if (StringHelper.EqualsIgnoreCase(localName, "sync"))
             {
                 this.currentChange = new ChangeBlock();
                 this.blocks.Add(this.currentChange);
@@ -980,13 +980,13 @@ namespace App.Messaging
                 SqlStatementBuilder builder = this.currentChange.currentBlock;
                 string expected = builder.tableName;
                 // The first row element fixes the statement's table; later rows must use the same
-                // name, compared by StringHelper.k. A mismatch records an error but still reads
+                // name, compared by StringHelper.EqualsIgnoreCase. A mismatch records an error but still reads
                 // the attributes.
                 if (expected.Length == 0)
                 {
                     builder.tableName = localName;
                 }
-                else if (!StringHelper.k(expected, localName))
+                else if (!StringHelper.EqualsIgnoreCase(expected, localName))
                 {
                     this.error = new Exception("The table name does not match. Expected: [" + expected + "]. Error Position: (" + this.parser.LineNumber + "," + this.parser.GetCharPosition() + ").");
                 }
@@ -1030,7 +1030,7 @@ namespace App.Messaging
             int index;
             if ((index = result.IndexOf(':')) > -1)
             {
-                result = StringHelper.i(name, index + 1);
+                result = StringHelper.Substring(name, index + 1);
             }
 
             return result;
@@ -1213,7 +1213,7 @@ namespace App.Messaging
             // unchanged.
             if (name.Length > 2 && name.StartsWith("\"") && name.EndsWith("\""))
             {
-                return StringHelper.r(name, 1, name.Length - 1);
+                return StringHelper.Substring(name, 1, name.Length - 1);
             }
 
             return name;

@@ -198,7 +198,7 @@ namespace App.Messaging {
                     // For an inlined Row, the indent loses two characters and the builder is cut
                     // back two, cancelling the step the parent added so the children line up with
                     // the parent's own members.
-                    indent = StringHelper.i(indent, 2);
+                    indent = StringHelper.Substring(indent, 2);
                     builder.SetLength(builder.I - 2);
                 }
             }

@@ -447,7 +447,7 @@ namespace App.Messaging {
                 return "";
             }
 
-            return StringHelper.i(node, index + 1);
+            return StringHelper.Substring(node, index + 1);
         }
         /// <summary>
         /// A step without brackets reads as index 0; anything other than a number between the
@@ -459,7 +459,7 @@ namespace App.Messaging {
             String indexValue = "0";
 
             if (start >= 0 && end >= 0) {
-                indexValue = StringHelper.r(node, start + 1, end);
+                indexValue = StringHelper.Substring(node, start + 1, end);
             }
 
             try {
@@ -473,12 +473,12 @@ namespace App.Messaging {
             int index = node.IndexOf('[');
 
             if (index >= 0) {
-                return StringHelper.r(node, 0, index);
+                return StringHelper.Substring(node, 0, index);
             }
 
             if (node.IndexOf('@') >= 0) {
                 int end = node.IndexOf('@');
-                return StringHelper.r(node, 0, end);
+                return StringHelper.Substring(node, 0, end);
             }
 
             return node;

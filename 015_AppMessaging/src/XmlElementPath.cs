@@ -27,8 +27,8 @@ namespace App.Messaging {
 			// gives "ns" and "item".
 			int pos = xpath.IndexOf(':');
 			if (pos > 0) {
-				this.nameSpace = StringHelper.r(xpath, 0, pos);
-				this.localName = StringHelper.i(xpath, pos + 1);
+				this.nameSpace = StringHelper.Substring(xpath, 0, pos);
+				this.localName = StringHelper.Substring(xpath, pos + 1);
 			}
 			else {
 				this.nameSpace = "";

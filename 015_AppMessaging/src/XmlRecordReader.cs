@@ -724,7 +724,7 @@ namespace App.Messaging {
                 path = "/" + path;
             }
             if (path.EndsWith("/")) {
-                path = StringHelper.r(path, 0, path.Length - 1);
+                path = StringHelper.Substring(path, 0, path.Length - 1);
             }
             // "[0]" is removed everywhere, so an explicit first index matches unindexed paths.
             path = path.Replace("[0]", "");
@@ -744,11 +744,11 @@ namespace App.Messaging {
                 if ((index == parts.Length - 1) && parts[index].IndexOf("[") > 0) {
 
                     int bracket = parts[index].IndexOf("[");
-                    path += "/" + StringHelper.r(part, (colon + 1), bracket);
-                    string filter = StringUtil.RegexReplace(StringHelper.i(part, bracket), "\\s+|&quot;", "");
+                    path += "/" + StringHelper.Substring(part, (colon + 1), bracket);
+                    string filter = StringUtil.RegexReplace(StringHelper.Substring(part, bracket), "\\s+|&quot;", "");
                     path += filter;
                 } else {
-                    path += "/" + StringHelper.r(part, (colon + 1), part.Length);
+                    path += "/" + StringHelper.Substring(part, (colon + 1), part.Length);
                 }
             }
             return path;
@@ -798,7 +798,7 @@ namespace App.Messaging {
                 if (detectFilters) {
                     // Only filters in the last segment of a column path turn on the attribute
                     // filter lookups during parsing.
-                    if (!hasAttributeFilters && StringHelper.i(path, path.LastIndexOf("/")).Contains("[@")) {
+                    if (!hasAttributeFilters && StringHelper.Substring(path, path.LastIndexOf("/")).Contains("[@")) {
                         hasAttributeFilters = true;
                     }
                 }
@@ -1161,13 +1161,13 @@ namespace App.Messaging {
             if (UsePrefix) {
                 int prefixEnd = qualifiedName.IndexOf(":");
                 if (prefixEnd > 0) {
-                    CurrentPrefix = StringHelper.r(qualifiedName, 0, prefixEnd);
+                    CurrentPrefix = StringHelper.Substring(qualifiedName, 0, prefixEnd);
                 }
             }
             // Plain tag with no namespace
             int colon = localName.IndexOf(":");
             if (colon > 0) {
-                localName = StringHelper.i(localName, colon + 1);
+                localName = StringHelper.Substring(localName, colon + 1);
             }
             try {
                 // The parent element has children.
@@ -1383,7 +1383,7 @@ namespace App.Messaging {
             string plainPath;
             // Plain tag w.o. namespace.
             if (localName.IndexOf(":") > 0) {
-                localName = StringHelper.i(localName, (localName.IndexOf(":") + 1));
+                localName = StringHelper.Substring(localName, (localName.IndexOf(":") + 1));
             }
             plainPath = PlainPath.ToString();
             string keyPath = trackIndexes ? IndexedPath.ToString() : plainPath;
@@ -1462,7 +1462,7 @@ namespace App.Messaging {
                         if (CurrentText.I > 0) {
                             string suffix = "_" + StringUtil.IntToString(CurrentIndex);
                             if (CurrentIndex > 0 && !InCollapse) {
-                                column = StringHelper.r(column, 0, column.Length - suffix.Length);
+                                column = StringHelper.Substring(column, 0, column.Length - suffix.Length);
                             }
                         }
                         if (UsePrefix && !StringUtil.IsNullOrEmpty(CurrentPrefix)) {
@@ -1567,7 +1567,7 @@ namespace App.Messaging {
                     this.PendingIndexes.Clear();
                     this.HasPendingIndexes = false;
                     if (!StringUtil.IsNullOrEmpty(this.RepeatPattern)) {
-                        ListRootPath = StringHelper.r(this.RepeatPattern, 0, (this.RepeatPattern.Length - 2));
+                        ListRootPath = StringHelper.Substring(this.RepeatPattern, 0, (this.RepeatPattern.Length - 2));
                     }
                 } else if (this.InCollapse && plainPath.Equals(this.CollapseRootPath)) {
                     // Closing a nested row root flushes its joined values into the nested row,
@@ -1749,9 +1749,9 @@ namespace App.Messaging {
             if (bracket > 0) {
                 if (slash < 0 || bracket < slash) {
                     if (at > 0 && slash < 0) {
-                        path = StringHelper.r(path, 0, bracket) + StringHelper.i(path, at);
+                        path = StringHelper.Substring(path, 0, bracket) + StringHelper.Substring(path, at);
                     } else {
-                        path = StringHelper.r(path, 0, bracket) + (slash > 0 ? StringHelper.i(path, slash) : "");
+                        path = StringHelper.Substring(path, 0, bracket) + (slash > 0 ? StringHelper.Substring(path, slash) : "");
                     }
                 }
             }

@@ -133,7 +133,7 @@ namespace App.Messaging
                         string path = XmlStreamBase.CleanPath(enumerator.s, true);
                         if (path.EndsWith("/*"))
                         {
-                            WildcardPaths.Add(StringHelper.r(path, 0, path.Length - 2));
+                            WildcardPaths.Add(StringHelper.Substring(path, 0, path.Length - 2));
                         }
                         else
                         {
@@ -261,7 +261,7 @@ namespace App.Messaging
                     string key = (string)keys.GetValueObject();
                     // Only the last segment of each key is checked for an attribute predicate. The
                     // scan stops at the first match.
-                    if (StringHelper.i(key, key.LastIndexOf('/')).Contains("[@"))
+                    if (StringHelper.Substring(key, key.LastIndexOf('/')).Contains("[@"))
                     {
                         HasAttributeFilter = true;
                         return;
@@ -369,7 +369,7 @@ namespace App.Messaging
                 int colon = name.IndexOf(':');
                 if (colon > 0)
                 {
-                    name = StringHelper.i(name, colon + 1);
+                    name = StringHelper.Substring(name, colon + 1);
                 }
                 PathStack.Push(name);
                 // This captures the parent path before the new segment is pushed.
@@ -399,7 +399,7 @@ namespace App.Messaging
                 }
                 else if (HasWildcards && Writer.GetCurrentPath().Equals(path) && path.EndsWith("/*"))
                 {
-                    path = StringHelper.r(path, 0, path.Length - 1) + WildcardSuffix;
+                    path = StringHelper.Substring(path, 0, path.Length - 1) + WildcardSuffix;
                     KnownPaths.L(path, "");
                 }
                 this.PushPath("/" + name);
@@ -434,7 +434,7 @@ namespace App.Messaging
             }
             if (name.IndexOf(':') > 0)
             {
-                name = StringHelper.i(name, name.IndexOf(':') + 1);
+                name = StringHelper.Substring(name, name.IndexOf(':') + 1);
             }
             string path = Path.ToString();
             // Leaving the item element closes its row before any value is emitted for it.
@@ -451,7 +451,7 @@ namespace App.Messaging
             }
             if (HasWildcards && !WildcardPaths.Contains(path) && path.EndsWith("/*"))
             {
-                path = StringHelper.r(path, 0, path.Length - 1) + name;
+                path = StringHelper.Substring(path, 0, path.Length - 1) + name;
             }
             // Closing the document element: emit into the root item when one is open, otherwise
             // flush rows. If this fails, control falls through to the general emit and cleanup
@@ -584,7 +584,7 @@ namespace App.Messaging
             {
                 if (HasWildcards && !WildcardPaths.Contains(path) && path.EndsWith("/*"))
                 {
-                    path = StringHelper.r(path, 0, path.Length - 1) + name;
+                    path = StringHelper.Substring(path, 0, path.Length - 1) + name;
                 }
                 Writer.AddColumn(path, Buffer.ToString());
             }
@@ -792,8 +792,8 @@ namespace App.Messaging
                     int at = path.IndexOf('@');
                     if (at > 0)
                     {
-                        attribute = StringHelper.i(path, at);
-                        path = StringHelper.r(path, 0, at);
+                        attribute = StringHelper.Substring(path, at);
+                        path = StringHelper.Substring(path, 0, at);
                     }
                     if (!hasArrayClose && path.EndsWith("]"))
                     {
@@ -808,7 +808,7 @@ namespace App.Messaging
                             string plainPath = StringUtil.Replace(path, "[0]", "");
                             if (path.EndsWith("[0]"))
                             {
-                                path = StringHelper.r(path, 0, path.Length - 3);
+                                path = StringHelper.Substring(path, 0, path.Length - 3);
                             }
                             // Records an alias pairing the index-free path with the path minus a
                             // trailing "[0]", both with the attribute appended. Lookups use it to
@@ -1123,7 +1123,7 @@ namespace App.Messaging
                                 // The fragment's root element is named after the last path
                                 // segment. The attributes saved at the previous start are copied
                                 // onto it.
-                                nodeStack.AddChildAt(StringHelper.i(CurrentName, CurrentName.LastIndexOf('/') + 1), nodeStack.GetCount() - 1);
+                                nodeStack.AddChildAt(StringHelper.Substring(CurrentName, CurrentName.LastIndexOf('/') + 1), nodeStack.GetCount() - 1);
                                 if (attributeNames.k() > 0)
                                 {
                                     for (int index = 0; index < attributeNames.k(); index++)
@@ -1148,7 +1148,7 @@ namespace App.Messaging
                                 if (nodeStack.IsEmpty() || !nodeStack.ContainsName(previousPath))
                                 {
                                     nodeStack.Push(previousPath);
-                                    nodeStack.AddChildAt(StringHelper.i(CurrentName, CurrentName.LastIndexOf('/') + 1), nodeStack.GetCount() - 1);
+                                    nodeStack.AddChildAt(StringHelper.Substring(CurrentName, CurrentName.LastIndexOf('/') + 1), nodeStack.GetCount() - 1);
                                     if (attributeNames.k() > 0)
                                     {
                                         for (int index = 0; index < attributeNames.k(); index++)
@@ -1168,7 +1168,7 @@ namespace App.Messaging
                                     if (nodeStack.IsEmpty() || !nodeStack.ContainsName(indexedPath))
                                     {
                                         nodeStack.Push(indexedPath);
-                                        nodeStack.AddChildAt(StringHelper.i(CurrentName, CurrentName.LastIndexOf('/') + 1), nodeStack.GetCount() - 1);
+                                        nodeStack.AddChildAt(StringHelper.Substring(CurrentName, CurrentName.LastIndexOf('/') + 1), nodeStack.GetCount() - 1);
                                         if (attributeNames.k() > 0)
                                         {
                                             for (int index = 0; index < attributeNames.k(); index++)
@@ -1319,7 +1319,7 @@ namespace App.Messaging
                 {
                     return path;
                 }
-                path = StringHelper.r(path, 0, path.Length - 1);
+                path = StringHelper.Substring(path, 0, path.Length - 1);
             }
             if (removeZeroIndex)
             {
@@ -1340,13 +1340,13 @@ namespace App.Messaging
                     {
                         int bracket = parts[index].IndexOf('[');
                         // colon + 1 is 0 when there is no prefix, so the whole name is kept.
-                        path = path + "/" + StringHelper.r(part, colon + 1, bracket);
-                        string condition = StringUtil.RegexReplace(StringHelper.i(part, bracket), "\\s+|&quot;", "");
+                        path = path + "/" + StringHelper.Substring(part, colon + 1, bracket);
+                        string condition = StringUtil.RegexReplace(StringHelper.Substring(part, bracket), "\\s+|&quot;", "");
                         path += condition;
                     }
                     else
                     {
-                        path = path + "/" + StringHelper.r(part, colon + 1, part.Length);
+                        path = path + "/" + StringHelper.Substring(part, colon + 1, part.Length);
                     }
                 }
             }

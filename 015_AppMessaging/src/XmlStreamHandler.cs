@@ -68,7 +68,7 @@ namespace App.Messaging {
 
 		/// <summary>
 		/// Prefixes are dropped, so "ns:item" and "item" give the same path. Capture begins at the
-		/// first listed path that StringHelper.k matches.
+		/// first listed path that StringHelper.EqualsIgnoreCase matches.
 		/// </summary>
 		public virtual void OnElementStart(String _ns, String _local, String _title, bool _empty) {
 			_local = StripPrefix(_local);
@@ -76,7 +76,7 @@ namespace App.Messaging {
 			String currentElement = pathBuffer.ToString();
 
 			foreach (String str in elementsToSearch) {
-				if (!capturing && StringHelper.k(str, currentElement)) {
+				if (!capturing && StringHelper.EqualsIgnoreCase(str, currentElement)) {
 					capturing = true;
 					capturePath = currentElement;
 					return;
@@ -158,7 +158,7 @@ namespace App.Messaging {
 			int index = tag.IndexOf(':');
 
 			if (index > -1) {
-				return StringHelper.i(tag, index + 1);
+				return StringHelper.Substring(tag, index + 1);
 			}
 
 			return tag;

@@ -376,8 +376,8 @@ namespace App.Messaging
 			bool valid = false;
 			int colon = name.IndexOf(':');
 			if(colon > 0) {
-				prefix[0] = StringHelper.r(name, 0, colon);
-				localName[0] = StringHelper.i(name, colon+1);
+				prefix[0] = StringHelper.Substring(name, 0, colon);
+				localName[0] = StringHelper.Substring(name, colon+1);
 				
 				valid = this.IsValidName(prefix[0]);
 				valid = valid && this.IsValidName(localName[0]);

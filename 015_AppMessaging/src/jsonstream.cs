@@ -1242,7 +1242,7 @@ namespace App.Messaging {
 			int indexEnd = nameStep.IndexOf (']');
 			String indexStr = "0";
 			if (indexStart >= 0 && indexEnd >= 0) {
-				indexStr = StringHelper.r (nameStep, indexStart + 1, indexEnd);
+				indexStr = StringHelper.Substring (nameStep, indexStart + 1, indexEnd);
 			}
 			try {
 				return StringUtil.ParseInt (indexStr);
@@ -1264,7 +1264,7 @@ namespace App.Messaging {
 		private String StripPredicate(String nameStep) {
 			int subScriptIndex = nameStep.IndexOf ('[');
 			if (subScriptIndex >= 0)
-				return StringHelper.r (nameStep, 0, subScriptIndex);
+				return StringHelper.Substring (nameStep, 0, subScriptIndex);
 			return nameStep;
 		}
 

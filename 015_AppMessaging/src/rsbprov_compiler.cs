@@ -300,7 +300,7 @@ namespace App.Messaging
                 int l = e.IndexOf(':');
                 if (l > 0)
                 {
-                    i = StringHelper.r(e, 0, l);
+                    i = StringHelper.Substring(e, 0, l);
                 }
             }
             return i;
@@ -869,7 +869,7 @@ namespace App.Messaging
                 int x = l.LastIndexOf('/');
                 if (x > 0)
                 {
-                    i = StringHelper.r(l, 0, x);
+                    i = StringHelper.Substring(l, 0, x);
                 }
                 else
                 {
@@ -1130,9 +1130,9 @@ namespace App.Messaging
                     for (int aw = 0; aw < au.Size(); aw++)
                     {
                         string ax = "";
-                        ax += StringHelper.r(al, 0, ao);
+                        ax += StringHelper.Substring(al, 0, ao);
                         string be = (string)au.Get(aw);
-                        ax += StringHelper.i(be, ap);
+                        ax += StringHelper.Substring(be, ap);
                         MapStatement.CopyValues(be, ax, l, n);
                     }
                 }
