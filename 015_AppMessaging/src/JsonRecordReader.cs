@@ -983,7 +983,7 @@ namespace App.Messaging
                 // path.
                 if (this.SinglePath.Length <= this.LocalPath.I)
                 {
-                    name = StringHelper.O(this.LocalPath, this.RecordPath.Length + 1);
+                    name = StringHelper.Substring(this.LocalPath, this.RecordPath.Length + 1);
                 }
             }
             else if (this.InRecord)
@@ -1404,7 +1404,7 @@ namespace App.Messaging
         {
             // This takes the text between the last "/" and the first "[" of the full path. For
             // example "/json/items[2]" gives "items".
-            return StringHelper.O(this.FullPath, this.FullPath.i("/") + 1, this.FullPath.i("["));
+            return StringHelper.Substring(this.FullPath, this.FullPath.i("/") + 1, this.FullPath.i("["));
         }
 
         public void OnEndToken(string name)

@@ -672,7 +672,7 @@ namespace App.Messaging {
             }
             // This assumes at least one enabled parameter. With none, only the header prefix minus
             // its last character would remain.
-            return StringHelper.O(builder, 0, ((builder.I) - 1));
+            return StringHelper.Substring(builder, 0, ((builder.I) - 1));
         }
 
         /// <summary>
@@ -959,7 +959,7 @@ namespace App.Messaging {
                 }
                 // Drops the trailing "&".
                 if ((body.I) > 0) {
-                    runner.SetRequestBody(StringHelper.O(body, 0, ((body.I) - 1)));
+                    runner.SetRequestBody(StringHelper.Substring(body, 0, ((body.I) - 1)));
                 } else {
                     runner.SetRequestBody(EmptyString);
                 }

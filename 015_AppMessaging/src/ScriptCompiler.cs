@@ -224,7 +224,7 @@ namespace App.Messaging
 				{
 					e--;
 				}
-				r = StringHelper.O(textBuffer, 0, e);
+				r = StringHelper.Substring(textBuffer, 0, e);
 			}
 			else
 			{

@@ -412,7 +412,7 @@ namespace App.Messaging
 			{
 				return "";
 			}
-			return StringHelper.O(builder, 0, builder.I - 1);
+			return StringHelper.Substring(builder, 0, builder.I - 1);
 		}
 
 		public string GetInsertColumnList(SqlStatement statement)

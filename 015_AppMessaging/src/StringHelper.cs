@@ -48,12 +48,12 @@ namespace App.Messaging
             return Substring(text, start, end);
         }
 
-        public static string O(TextBuilder text, int start)
+        public static string Substring(TextBuilder text, int start)
         {
             return text.Substring(start, text.Length);
         }
 
-        public static string O(TextBuilder text, int start, int end)
+        public static string Substring(TextBuilder text, int start, int end)
         {
             return text.Substring(start, end);
         }
@@ -64,7 +64,7 @@ namespace App.Messaging
         }
 
         /// <summary>The UTF-8 bytes of the text.</summary>
-        public static byte[] NE(string text)
+        public static byte[] GetUtf8Bytes(string text)
         {
             return new UTF8Encoding(false).GetBytes(text ?? "");
         }

@@ -1097,7 +1097,7 @@ namespace App.Messaging {
                 // Inside a nested row, the column name is taken from the plain path with the row
                 // root prefix removed.
                 if (CollapseRootPath.Length <= PlainPath.I) {
-                    path = StringHelper.O(PlainPath, ListRootPath.Length + 1);
+                    path = StringHelper.Substring(PlainPath, ListRootPath.Length + 1);
                 }
             } else if (InRepeatList) {
                 int rootLength = ListRootPath.Length;
@@ -1105,9 +1105,9 @@ namespace App.Messaging {
                 // the root and the following slash are cut, and this is done only when the path is
                 // longer than the root.
                 if (rootLength == 1 && ListRootPath.Equals("/")) {
-                    path = trackIndexes ? StringHelper.O(IndexedPath, rootLength) : StringHelper.O(PlainPath, rootLength);
+                    path = trackIndexes ? StringHelper.Substring(IndexedPath, rootLength) : StringHelper.Substring(PlainPath, rootLength);
                 } else if (rootLength < (trackIndexes ? IndexedPath.I : PlainPath.I)) {
-                    path = trackIndexes ? StringHelper.O(IndexedPath, rootLength + 1) : StringHelper.O(PlainPath, rootLength + 1);
+                    path = trackIndexes ? StringHelper.Substring(IndexedPath, rootLength + 1) : StringHelper.Substring(PlainPath, rootLength + 1);
                 }
             }
 
@@ -1591,9 +1591,9 @@ namespace App.Messaging {
             // Detects a close tag that does not match the last opened element: the text after the
             // saved start of this level must equal the local name. The error is only recorded, so
             // the trims below still run and the next call to ThrowPendingError raises it.
-            if (!StringHelper.O(PlainPath, (PlainPathStarts[elementLevel] + 1)).Equals(localName)) {
+            if (!StringHelper.Substring(PlainPath, (PlainPathStarts[elementLevel] + 1)).Equals(localName)) {
                 this.PendingError = new MirorelException("MIRORELXmlBaseFireEndElement",
-                        "Unbalanced element tag: " + StringHelper.O(PlainPath, (PlainPathStarts[elementLevel] + 1)));
+                        "Unbalanced element tag: " + StringHelper.Substring(PlainPath, (PlainPathStarts[elementLevel] + 1)));
             }
             // Remove element
             PlainPath.SetLength(PlainPathStarts[elementLevel]);
