@@ -253,9 +253,9 @@ namespace App.Messaging
 				// concatenated directly.
 				if (joinLines && text.I > 0)
 				{
-					text.RCa("\r\n");
+					text.Append("\r\n");
 				}
-				text.RCa(element.GetFirstValue());
+				text.Append(element.GetFirstValue());
 				if (HasIndexLimit() && depth < maxRepeatDepth)
 				{
 					// The first occurrence of a path gets index 0 and each later one adds 1, so

@@ -64,7 +64,7 @@ namespace App.Messaging {
 			connection.WriteLog("Query data from BulkRows table:" + table.GetFullName(), 3);
 			BulkRowsTable.TableContext info = ResolveTable(table);
 			TextBuilder buf = new TextBuilder();
-			buf.RCa("SELECT * FROM ").RCa(GetQuotedName(info));
+			buf.Append("SELECT * FROM ").Append(GetQuotedName(info));
 			return info.DataAccess.ExecuteQuery(new SQLQuery(SqlParser.Parse(buf.ToString()), 1), null, 0);
 		}
 
@@ -152,18 +152,18 @@ namespace App.Messaging {
 
 				for (int i = 0; i < columnMeta.Length; i++) {
 					if (columns.I > 0) {
-						columns.RCa(", ");
-						pars.RCa(", ");
+						columns.Append(", ");
+						pars.Append(", ");
 					}
 
 					string colName = columnMeta[i].GetColumnName();
-					columns.RCa("[").RCa(colName).RCa("]");
+					columns.Append("[").Append(colName).Append("]");
 
 					// Parameter names are the running index, so the third column binds to "@2".
 					// The placeholder text and the collection stay in step only because each is
 					// appended in the same pass.
 					string parName = "" + pcol.Size();
-					pars.RCa("@" + parName);
+					pars.Append("@" + parName);
 
 					int colType = columnMeta[i].GetDataType();
 
@@ -217,13 +217,13 @@ namespace App.Messaging {
 						string k = vector.GetNames()[j];
 						if (StringUtil.EqualsIgnoreCase(columnMeta[i].GetColumnName(), k)) {
 							if (columns.I > 0) {
-								columns.RCa(", ");
+								columns.Append(", ");
 							}
 
-							columns.RCa("[").RCa(k).RCa("]");
+							columns.Append("[").Append(k).Append("]");
 
 							string parName = "" + pcol.Size();
-							columns.RCa("= @" + parName);
+							columns.Append("= @" + parName);
 
 							object parValue = this.ConvertValue(vector.GetValue(k), columnMeta[i].GetDataType(), 0);
 

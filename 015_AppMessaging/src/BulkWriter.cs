@@ -187,9 +187,9 @@ namespace App.Messaging
 							}
 							else
 							{
-								parameterText.RCa(", ");
+								parameterText.Append(", ");
 							}
-							parameterText.RCa(ErrorMessages6.FormatMessage("[Parameter Column:{0}, DataType:{1}, Value:{2}]", columnInfo.GetColumnAlias(), columnInfo.GetDataType(), value));
+							parameterText.Append(ErrorMessages6.FormatMessage("[Parameter Column:{0}, DataType:{1}, Value:{2}]", columnInfo.GetColumnAlias(), columnInfo.GetDataType(), value));
 						}
 						array[i] = value;
 					}
@@ -283,9 +283,9 @@ namespace App.Messaging
 			catch (Exception ex2)
 			{
 				TextBuilder errorText = new TextBuilder();
-				errorText.RCa("Failed to cache row [").RCa(num3).RCa("] ")
-					.RCa(StringUtil.GetExceptionMessage(ex2))
-					.RCa(Environment.NewLine);
+				errorText.Append("Failed to cache row [").Append(num3).Append("] ")
+					.Append(StringUtil.GetExceptionMessage(ex2))
+					.Append(Environment.NewLine);
 				// The message carries the count of rows read so far, which includes the failing
 				// row.
 				result.e = new Exception(errorText.ToString(), ex2);
@@ -297,8 +297,8 @@ namespace App.Messaging
 					}
 					catch (Exception ex3)
 					{
-						errorText.RCa("Failed to rollback transaction ").RCa(StringUtil.GetExceptionMessage(ex3))
-							.RCa(Environment.NewLine);
+						errorText.Append("Failed to rollback transaction ").Append(StringUtil.GetExceptionMessage(ex3))
+							.Append(Environment.NewLine);
 					}
 				}
 				if (Logger != null)

@@ -328,14 +328,14 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
     for (int i = 0; i < columns.Length; i++) {
       EvdeFen.Sql.ColumnInfo column = columns[i];
       if (columnNames.I > 0) {
-        columnNames.RCa(",");
-        parameterNames.RCa(",");
+        columnNames.Append(",");
+        parameterNames.Append(",");
       }
 
-      columnNames.RCa(options.QuoteIdentifierWithDot(column.GetColumnAlias()));
+      columnNames.Append(options.QuoteIdentifierWithDot(column.GetColumnAlias()));
       // Parameters are named @p1, @p2 and so on in column order, and each is formatted by the
       // rebuild options.
-      parameterNames.RCa(new EvdeFen.Sql.SqlValueExpression("@p" + (i + 1)).GetValueAsNamedParameter(options));
+      parameterNames.Append(new EvdeFen.Sql.SqlValueExpression("@p" + (i + 1)).GetValueAsNamedParameter(options));
     }
 
     string tableName = BuildTableName(table);

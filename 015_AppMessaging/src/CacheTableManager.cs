@@ -53,10 +53,10 @@ namespace App.Messaging
             try
             {
                 QueryParameterCollection parameter = new QueryParameterCollection();
-                builder.RCa("DELETE FROM [").RCa(tableName).RCa("]");
+                builder.Append("DELETE FROM [").Append(tableName).Append("]");
                 if (!StringUtil.IsNullOrEmpty(keyColumn) && !StringUtil.IsNullOrEmpty(keyValue))
                 {
-                    builder.RCa(" WHERE ").RCa("[").RCa(keyColumn).RCa("] = @p1");
+                    builder.Append(" WHERE ").Append("[").Append(keyColumn).Append("] = @p1");
                     // The key value is passed as a parameter, not written into the SQL text.
                     parameter.Add(new QueryParameter("p1", 16, keyValue));
                 }
@@ -102,7 +102,7 @@ namespace App.Messaging
             try
             {
                 QueryParameterCollection parameter = new QueryParameterCollection();
-                builder.RCa("DROP TABLE IF EXISTS [").RCa(tableName).RCa("]");
+                builder.Append("DROP TABLE IF EXISTS [").Append(tableName).Append("]");
                 resultSet = dataAccess.ExecuteQuery(new SQLQuery(SqlParser.Parse(builder.ToString()), 1), parameter, 0);
                 if (logger != null)
                 {

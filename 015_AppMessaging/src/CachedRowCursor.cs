@@ -282,9 +282,9 @@ internal class CachedRowCursor {
         while (index < columns.Length) {
             if (row.IsAssigned(index)) {
                 if (assignments.I > 0) {
-                    assignments.RCa(", ");
+                    assignments.Append(", ");
                 }
-                assignments.RCa(options.QuoteIdentifier(columns[index].GetColumnName())).RCa(" = ").RCa("?");
+                assignments.Append(options.QuoteIdentifier(columns[index].GetColumnName())).Append(" = ").Append("?");
             }
             index++;
         }
@@ -292,18 +292,18 @@ internal class CachedRowCursor {
         foreach (ColumnInfo keyColumn in columns) {
             if (keyColumn.GetIsKey()) {
                 if (keyConditions.I > 0) {
-                    keyConditions.RCa(" AND ");
+                    keyConditions.Append(" AND ");
                 }
-                keyConditions.RCa("(").RCa(options.QuoteIdentifier(keyColumn.GetColumnName())).RCa(" = ").RCa("?").RCa(")");
+                keyConditions.Append("(").Append(options.QuoteIdentifier(keyColumn.GetColumnName())).Append(" = ").Append("?").Append(")");
             }
         }
         TextBuilder sql = new TextBuilder();
-        sql.RCa("UPDATE ");
-        sql.RCa(options.QuoteIdentifier(tableName));
-        sql.RCa(" SET ");
-        sql.RCa(assignments);
-        sql.RCa(" WHERE ");
-        sql.RCa(keyConditions);
+        sql.Append("UPDATE ");
+        sql.Append(options.QuoteIdentifier(tableName));
+        sql.Append(" SET ");
+        sql.Append(assignments);
+        sql.Append(" WHERE ");
+        sql.Append(keyConditions);
         return sql.ToString();
     }
 
@@ -316,25 +316,25 @@ internal class CachedRowCursor {
         TextBuilder keyConditions = new TextBuilder();
         foreach (ColumnInfo column in columns) {
             if (selectList.I > 0) {
-                selectList.RCa(", ");
+                selectList.Append(", ");
             }
-            selectList.RCa(options.QuoteIdentifier(column.GetColumnName()));
+            selectList.Append(options.QuoteIdentifier(column.GetColumnName()));
         }
         foreach (ColumnInfo keyColumn in columns) {
             if (keyColumn.GetIsKey()) {
                 if (keyConditions.I > 0) {
-                    keyConditions.RCa(" AND ");
+                    keyConditions.Append(" AND ");
                 }
-                keyConditions.RCa("(").RCa(options.QuoteIdentifier(keyColumn.GetColumnName())).RCa(" = ").RCa("?").RCa(")");
+                keyConditions.Append("(").Append(options.QuoteIdentifier(keyColumn.GetColumnName())).Append(" = ").Append("?").Append(")");
             }
         }
         TextBuilder sql = new TextBuilder();
-        sql.RCa("SELECT ");
-        sql.RCa(selectList);
-        sql.RCa(" FROM ");
-        sql.RCa(options.QuoteIdentifier(tableName));
-        sql.RCa(" WHERE ");
-        sql.RCa(keyConditions);
+        sql.Append("SELECT ");
+        sql.Append(selectList);
+        sql.Append(" FROM ");
+        sql.Append(options.QuoteIdentifier(tableName));
+        sql.Append(" WHERE ");
+        sql.Append(keyConditions);
         return sql.ToString();
     }
 

@@ -1356,18 +1356,18 @@ namespace App.Messaging {
             TextBuilder al = new TextBuilder();
             for (var an = 0; an < ae.Length; an++) {
                 if (an > 0 && ae[an] == '\n' && ae[an - 1] != '\r') {
-                    al.Ka('\r');
+                    al.Append('\r');
                 }
 
-                al.Ka(ae[an]);
+                al.Append(ae[an]);
                 if (ae[an] == '\r') {
                     if (an == ae.Length - 1 || ae[an + 1] != '\n') {
-                        al.Ka('\n');
+                        al.Append('\n');
                     }
                 }
             }
 
-            HeaderParser.ParseInto(ak, al.i());
+            HeaderParser.ParseInto(ak, al.ToString());
             for (var ao = 0; ao < ak.F(); ao++) {
                 HeaderField ap = (HeaderField)ak.i(ao);
                 if (ap.g("BEGIN")) {
@@ -1551,26 +1551,26 @@ namespace App.Messaging {
                     ak = ae[al];
                     switch (ak) {
                         case '<':
-                            ag.Ka("&lt;");
+                            ag.Append("&lt;");
                             continue;
                         case '>':
-                            ag.Ka("&gt;");
+                            ag.Append("&gt;");
                             continue;
                         case '\'':
-                            ag.Ka("&apos;");
+                            ag.Append("&apos;");
                             continue;
                         case '"':
-                            ag.Ka("&quot;");
+                            ag.Append("&quot;");
                             continue;
                         case '&':
-                            ag.Ka("&amp;");
+                            ag.Append("&amp;");
                             continue;
                     }
 
-                    ag.Ka(ak);
+                    ag.Append(ak);
                 }
             }
-            return ag.i();
+            return ag.ToString();
         }
 
         internal static void WriteOpenTag(ByteBuffer2 ae, string ag, string ak) {

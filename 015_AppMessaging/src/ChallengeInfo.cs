@@ -134,7 +134,7 @@ namespace App.Messaging
 		public void AppendLine(string strRawdata)
 		{
 			// Each line is stored with a CRLF ending.
-			this.transcript.RCa(strRawdata + "\r\n");
+			this.transcript.Append(strRawdata + "\r\n");
 		}
 
 		private TextBuilder transcript = new TextBuilder();

@@ -7,15 +7,15 @@ namespace App.Messaging
 		public override string BuildColumnDefinition(SqlColumnDefinition c)
 		{
 			TextBuilder sb = new TextBuilder();
-			sb.RCa(" ").RCa(Specs.QuoteIdentifierWithDot(IdentifierFormatter.O(c.ColumnName, Specs)));
-			sb.RCa(" ").RCa(DialectUtilities.AppendDataType(c.DataType, c.ColumnSize, c.Scale));
+			sb.Append(" ").Append(Specs.QuoteIdentifierWithDot(IdentifierFormatter.O(c.ColumnName, Specs)));
+			sb.Append(" ").Append(DialectUtilities.AppendDataType(c.DataType, c.ColumnSize, c.Scale));
 			if (!c.IsNullable || c.IsKey)
 			{
-				sb.RCa(" NOT NULL");
+				sb.Append(" NOT NULL");
 			}
 			if (!c.AutoIncrement.Equals(""))
 			{ // 空じゃなければAIを使用する。
-				sb.RCa(" ").RCa(c.AutoIncrement); // AI定義は空でない限り有効化する。
+				sb.Append(" ").Append(c.AutoIncrement); // AI定義は空でない限り有効化する。
 			}
 			return sb.ToString();
 		}
@@ -57,14 +57,14 @@ namespace App.Messaging
 				if (cd.IsKey)
 				{
 					if (sb.I > 0)
-						sb.RCa(", ");
-					sb.RCa(Specs.QuoteIdentifierWithDot(IdentifierFormatter.O(cd.ColumnName, Specs)));
+						sb.Append(", ");
+					sb.Append(Specs.QuoteIdentifierWithDot(IdentifierFormatter.O(cd.ColumnName, Specs)));
 				}
 			}
 			if (sb.I > 0)
 			{
 				sb.Insert(0, "PRIMARY KEY(");
-				sb.RCa(")");
+				sb.Append(")");
 				return sb.ToString();
 			}
 			return base.BuildTableConstraint(lcd);

@@ -140,9 +140,9 @@ namespace App.Messaging {
                     ch = commandText[index];
                     if (ch == '\\')
                     {
-                        builder.RCa('\\');
+                        builder.Append('\\');
                     }
-                    builder.RCa(ch);
+                    builder.Append(ch);
                 }
                 commandText = builder.ToString();
             }

@@ -226,85 +226,85 @@ namespace App.Messaging {
     public string ToConnectionString() {
       TextBuilder csb = new TextBuilder();
       // Because these keys are always written, a default of true still round-trips correctly.
-      csb.RCa(USE_TEMP_TABLE).RCa(!UseTempTable ? "=False" : "").RCa(OPTION_DELIMITER);
-      csb.RCa(COLUMN_NAME_INCLUDE_VOWELS).RCa(!ColumnNameIncludeVowels ? "=False" : "").RCa(OPTION_DELIMITER);
-      csb.RCa(ENFORCE_PRIMARY_KEYS).RCa(!EnforcePrimaryKeys ? "=False" : "").RCa(OPTION_DELIMITER);
-      csb.RCa(ALTER_SCHEMA).RCa(!AlterSchema ? "=False" : "").RCa(OPTION_DELIMITER);
-      csb.RCa(BYTES_PER_CHARACTER).RCa("=").RCa(BytesPerCharacter).RCa(OPTION_DELIMITER);
-      csb.RCa(CLOCK_SKEW_INTERVAL).RCa("=").RCa(ClockSkewInterval).RCa(OPTION_DELIMITER);
+      csb.Append(USE_TEMP_TABLE).Append(!UseTempTable ? "=False" : "").Append(OPTION_DELIMITER);
+      csb.Append(COLUMN_NAME_INCLUDE_VOWELS).Append(!ColumnNameIncludeVowels ? "=False" : "").Append(OPTION_DELIMITER);
+      csb.Append(ENFORCE_PRIMARY_KEYS).Append(!EnforcePrimaryKeys ? "=False" : "").Append(OPTION_DELIMITER);
+      csb.Append(ALTER_SCHEMA).Append(!AlterSchema ? "=False" : "").Append(OPTION_DELIMITER);
+      csb.Append(BYTES_PER_CHARACTER).Append("=").Append(BytesPerCharacter).Append(OPTION_DELIMITER);
+      csb.Append(CLOCK_SKEW_INTERVAL).Append("=").Append(ClockSkewInterval).Append(OPTION_DELIMITER);
       if (SkipDeleted) {
-        csb.RCa(SKIP_DELETED).RCa(OPTION_DELIMITER);
+        csb.Append(SKIP_DELETED).Append(OPTION_DELIMITER);
       }
       if (AutoTruncateStrings) {
-        csb.RCa(AUTO_TRUNCATE_STRINGS).RCa(OPTION_DELIMITER);
+        csb.Append(AUTO_TRUNCATE_STRINGS).Append(OPTION_DELIMITER);
       }
       if (AutoCommit) {
-        csb.RCa(AUTO_COMMIT).RCa(OPTION_DELIMITER);
+        csb.Append(AUTO_COMMIT).Append(OPTION_DELIMITER);
       }
       if (WithTruncate) {
-        csb.RCa(WITH_TRUNCATE).RCa(OPTION_DELIMITER);
+        csb.Append(WITH_TRUNCATE).Append(OPTION_DELIMITER);
       }
       if (ContinueOnError) {
-        csb.RCa(CONTINUE_ON_ERROR).RCa(OPTION_DELIMITER);
+        csb.Append(CONTINUE_ON_ERROR).Append(OPTION_DELIMITER);
       }
       else {
-        csb.RCa(CONTINUE_ON_ERROR).RCa("=False").RCa(OPTION_DELIMITER);
+        csb.Append(CONTINUE_ON_ERROR).Append("=False").Append(OPTION_DELIMITER);
       }
       if (ReplaceInvalidDatesWithNull) {
-        csb.RCa(REPLACE_INVALID_DATES_WITH_NULL).RCa(OPTION_DELIMITER);
+        csb.Append(REPLACE_INVALID_DATES_WITH_NULL).Append(OPTION_DELIMITER);
       }
       if (DropExisting) {
-        csb.RCa(DROP_EXISTING).RCa(OPTION_DELIMITER);
+        csb.Append(DROP_EXISTING).Append(OPTION_DELIMITER);
       }
       if (StoreUpperCaseIdentifiers) {
-        csb.RCa(STORES_UPPER_CASE_IDENTIFIERS).RCa(OPTION_DELIMITER);
+        csb.Append(STORES_UPPER_CASE_IDENTIFIERS).Append(OPTION_DELIMITER);
       }
       if (StoreLowerCaseIdentifiers) {
-        csb.RCa(STORES_LOWER_CASE_IDENTIFIERS).RCa(OPTION_DELIMITER);
+        csb.Append(STORES_LOWER_CASE_IDENTIFIERS).Append(OPTION_DELIMITER);
       }
       if (ColumnNameMaxSize != -1) {
-        csb.RCa(COLUMN_NAME_MAX_SIZE).RCa("=").RCa(ColumnNameMaxSize).RCa(OPTION_DELIMITER);
+        csb.Append(COLUMN_NAME_MAX_SIZE).Append("=").Append(ColumnNameMaxSize).Append(OPTION_DELIMITER);
       }
       // ReplicateInterval is skipped only at -1, so the default value of 180 is always written
       // out.
       if (ReplicateInterval != -1) {
-        csb.RCa(REPLICATE_INTERVAL).RCa("=").RCa(ReplicateInterval).RCa(OPTION_DELIMITER);
+        csb.Append(REPLICATE_INTERVAL).Append("=").Append(ReplicateInterval).Append(OPTION_DELIMITER);
       }
       if (!StringUtil.IsNullOrEmpty(IntervalUnit)) {
-        csb.RCa(REPLICATE_INTERVAL_UNIT).RCa("=").RCa(IntervalUnit).RCa(OPTION_DELIMITER);
+        csb.Append(REPLICATE_INTERVAL_UNIT).Append("=").Append(IntervalUnit).Append(OPTION_DELIMITER);
       }
       if (DefaultTransactionSize != -1) {
-        csb.RCa(TRANSACTION_SIZE).RCa("=").RCa(DefaultTransactionSize).RCa(OPTION_DELIMITER);
+        csb.Append(TRANSACTION_SIZE).Append("=").Append(DefaultTransactionSize).Append(OPTION_DELIMITER);
       }
         if (DefaultBatchSize != -1) {
-        csb.RCa(BATCH_SIZE).RCa("=").RCa(DefaultBatchSize).RCa(OPTION_DELIMITER);
+        csb.Append(BATCH_SIZE).Append("=").Append(DefaultBatchSize).Append(OPTION_DELIMITER);
       }
         if (CommandTimeout != -1) {
-        csb.RCa(COMMAND_TIMEOUT).RCa("=").RCa(CommandTimeout).RCa(OPTION_DELIMITER);
+        csb.Append(COMMAND_TIMEOUT).Append("=").Append(CommandTimeout).Append(OPTION_DELIMITER);
       }
       if (ConvertDateToDateTime) {
-        csb.RCa(CONVERT_DATE_TO_DATETIME).RCa(OPTION_DELIMITER);
+        csb.Append(CONVERT_DATE_TO_DATETIME).Append(OPTION_DELIMITER);
       }
       if (!StringUtil.IsNullOrEmpty(ReplicateStartDate)) {
-        csb.RCa(REPLICATE_START_DATE).RCa("=").RCa(ReplicateStartDate).RCa(OPTION_DELIMITER);
+        csb.Append(REPLICATE_START_DATE).Append("=").Append(ReplicateStartDate).Append(OPTION_DELIMITER);
       }
       if (!StringUtil.IsNullOrEmpty(ReplicateEndDate)) {
-        csb.RCa(REPLICATE_END_DATE).RCa("=").RCa(ReplicateEndDate).RCa(OPTION_DELIMITER);
+        csb.Append(REPLICATE_END_DATE).Append("=").Append(ReplicateEndDate).Append(OPTION_DELIMITER);
       }
       if (StoreGmtDateTime) {
-        csb.RCa(STORE_GMT_DATE_TIME).RCa(OPTION_DELIMITER);
+        csb.Append(STORE_GMT_DATE_TIME).Append(OPTION_DELIMITER);
       }
       if (DisableBackup) {
-        csb.RCa(DISABLE_BACKUP).RCa(OPTION_DELIMITER);
+        csb.Append(DISABLE_BACKUP).Append(OPTION_DELIMITER);
       }
       if (LongTextSize != -1) {
-        csb.RCa(LONG_TEXT_SIZE).RCa("=").RCa(LongTextSize).RCa(OPTION_DELIMITER);
+        csb.Append(LONG_TEXT_SIZE).Append("=").Append(LongTextSize).Append(OPTION_DELIMITER);
       }
       if (IgnorePartialReplicate) {
-        csb.RCa(IGNORE_PARTIAL_REPLICATE).RCa(OPTION_DELIMITER);
+        csb.Append(IGNORE_PARTIAL_REPLICATE).Append(OPTION_DELIMITER);
       }
       if (IgnoreUsingStatusTable) {
-        csb.RCa(IGNORE_USING_STATUS_TABLE).RCa(OPTION_DELIMITER);
+        csb.Append(IGNORE_USING_STATUS_TABLE).Append(OPTION_DELIMITER);
       }
       // remove trailing comma
       if (csb.ToString().EndsWith(OPTION_DELIMITER)) {

@@ -64,22 +64,22 @@ namespace App.Messaging
 		public static string BuildPoolKey(string urls, string authType, string cookies, string redirect)
 		{
 			TextBuilder connKey = new TextBuilder();
-			connKey.RCa("U>");
+			connKey.Append("U>");
 			var url = new Uri(urls);
-			connKey.RCa(url.Scheme).RCa("://").RCa(url.Host).RCa(":").RCa((object)url.Port);
+			connKey.Append(url.Scheme).Append("://").Append(url.Host).Append(":").Append((object)url.Port);
 			if ((authType != null) && (authType.Length > 0))
 			{
-				connKey.RCa("&A>").RCa(authType);
+				connKey.Append("&A>").Append(authType);
 			}
 
 			if ((cookies != null) && (cookies.Length > 0))
 			{
-				connKey.RCa("&C>").RCa(cookies.GetHashCode().ToString());
+				connKey.Append("&C>").Append(cookies.GetHashCode().ToString());
 			}
 
 			if ((redirect != null) && (redirect.Length > 0))
 			{
-				connKey.RCa("&CS>").RCa((object)redirect.GetHashCode());
+				connKey.Append("&CS>").Append((object)redirect.GetHashCode());
 			}
 
 			return connKey.ToString();
@@ -564,7 +564,7 @@ namespace App.Messaging
 						}
 						else
 						{
-							dumpBuf.RCa("[" + boxedData + "] ");
+							dumpBuf.Append("[" + boxedData + "] ");
 						}
 
 						leadingText = boxedData;
@@ -586,7 +586,7 @@ namespace App.Messaging
 
 					if ((!StringUtil.IsNullOrEmpty(res) && !SeenMessages.Contains(res)))
 					{
-						dumpBuf.RCa(res + (res.EndsWith(".") ? " " : ". "));
+						dumpBuf.Append(res + (res.EndsWith(".") ? " " : ". "));
 						SeenMessages.Add(res);
 					}
 				}
@@ -631,11 +631,11 @@ namespace App.Messaging
 				jsonParser.MoveTo(path + "/[" + (i + 1) + "]");
 				if (!StringUtil.IsNullOrEmpty(jsonParser.GetValue()))
 				{
-					buff.RCa(jsonParser.GetValue()).RCa(" ");
+					buff.Append(jsonParser.GetValue()).Append(" ");
 				}
 				else
 				{
-					buff.RCa(getFullNodeContent(jsonParser));
+					buff.Append(getFullNodeContent(jsonParser));
 				}
 			}
 
@@ -704,7 +704,7 @@ namespace App.Messaging
 						}
 						else
 						{
-							dumpBuf.RCa("[" + boxedData + "] ");
+							dumpBuf.Append("[" + boxedData + "] ");
 						}
 
 						leadingText = boxedData;
@@ -740,7 +740,7 @@ namespace App.Messaging
 
 						if ((!StringUtil.IsNullOrEmpty(res) && !SeenMessages.Contains(res)))
 						{
-							dumpBuf.RCa(res + (res.EndsWith(".") ? " " : ". "));
+							dumpBuf.Append(res + (res.EndsWith(".") ? " " : ". "));
 							SeenMessages.Add(res);
 						}
 					}

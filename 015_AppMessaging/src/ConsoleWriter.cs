@@ -85,9 +85,9 @@ namespace App.Messaging
 			bool flag = this.itemCount == 1;
 			if (flag)
 			{
-				this.buffer.RCa(this.headerText + "\n");
+				this.buffer.Append(this.headerText + "\n");
 			}
-			this.buffer.RCa(this.rowText + "\n");
+			this.buffer.Append(this.rowText + "\n");
 			this.WriteOutput(context);
 		}
 

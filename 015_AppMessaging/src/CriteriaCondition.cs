@@ -195,8 +195,8 @@ namespace App.Messaging
                         }
                         TextBuilder cond = new TextBuilder();
                         var builder = EvdeFen.Sql.SqlBuilder.CreateBuilder();
-                        cond.RCa(builder.BuildExpr(criteria.GetLeft()));
-                        cond.RCa(" ").RCa(memo);
+                        cond.Append(builder.BuildExpr(criteria.GetLeft()));
+                        cond.Append(" ").Append(memo);
                         return new ConditionResult(u, cond.ToString(), d);
                     }
                 }

@@ -36,7 +36,7 @@ namespace App.Messaging
 						bool flag6 = !flag3;
 						if (flag6)
 						{
-							builder.RCa(this.delimiter);
+							builder.Append(this.delimiter);
 						}
 						else
 						{
@@ -57,11 +57,11 @@ namespace App.Messaging
 								text2 = text2.ToLower();
 							}
 						}
-						builder.RCa(this.Quote(text2));
+						builder.Append(this.Quote(text2));
 					}
 				}
 			}
-			builder.RCa(this.lineBreak);
+			builder.Append(this.lineBreak);
 			return builder.ToString();
 		}
 
@@ -73,11 +73,11 @@ namespace App.Messaging
 				bool flag = i != 0;
 				if (flag)
 				{
-					builder.RCa(this.delimiter);
+					builder.Append(this.delimiter);
 				}
 				string field = (string)this.columns.Get(i);
 				string s = this.FormatField(session, field);
-				builder.RCa(s);
+				builder.Append(s);
 			}
 			return builder.ToString();
 		}
@@ -148,15 +148,15 @@ namespace App.Messaging
 			bool flag = this.writtenRows != 0;
 			if (flag)
 			{
-				this.buffer.RCa(this.lineBreak);
+				this.buffer.Append(this.lineBreak);
 			}
 			bool flag2 = this.columns == null;
 			if (flag2)
 			{
 				this.columns = new ObjectList3();
-				this.buffer.RCa(this.BuildHeader(session));
+				this.buffer.Append(this.BuildHeader(session));
 			}
-			this.buffer.RCa(this.BuildRow(session));
+			this.buffer.Append(this.BuildRow(session));
 			this.writtenRows++;
 			this.FlushOutput(context);
 		}
@@ -216,11 +216,11 @@ namespace App.Messaging
 			bool flag = this.writtenRows != 0;
 			if (flag)
 			{
-				this.buffer.RCa(this.lineBreak);
+				this.buffer.Append(this.lineBreak);
 			}
-			this.buffer.RCa(this.Quote("mirorel:ecode:: " + objex.w()));
-			this.buffer.RCa(this.delimiter);
-			this.buffer.RCa(this.Quote("mirorel:emessage:: " + objex.A()));
+			this.buffer.Append(this.Quote("mirorel:ecode:: " + objex.w()));
+			this.buffer.Append(this.delimiter);
+			this.buffer.Append(this.Quote("mirorel:emessage:: " + objex.A()));
 			this.FlushOutput(context);
 		}
 

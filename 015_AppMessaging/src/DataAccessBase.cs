@@ -429,9 +429,9 @@ namespace App.Messaging
                                     {
                                         if (bu.I > 0)
                                         {
-                                            bu.RCa(", ");
+                                            bu.Append(", ");
                                         }
-                                        bu.RCa("[").RCa(ck[cl]).RCa("]");
+                                        bu.Append("[").Append(ck[cl]).Append("]");
                                     }
                                 }
                             }
@@ -608,9 +608,9 @@ namespace App.Messaging
                             {
                                 if (bl.I > 0)
                                 {
-                                    bl.RCa(", ");
+                                    bl.Append(", ");
                                 }
-                                bl.RCa("[").RCa(bn[bu]).RCa("]");
+                                bl.Append("[").Append(bn[bu]).Append("]");
                             }
                         }
                     }

@@ -53,65 +53,65 @@ namespace App.Messaging
 				}
 				if (!start)
 				{
-					res.RCa(c);
+					res.Append(c);
 					continue;
 				}
 
 				start = false;
 				switch (c)
 				{
-					case 'a': res.RCa(dat.Format("ddd")); break;
-					case 'b': res.RCa(dat.Format("MMM")); break;
-					case 'c': res.RCa(dat.GetMonth()); break;
+					case 'a': res.Append(dat.Format("ddd")); break;
+					case 'b': res.Append(dat.Format("MMM")); break;
+					case 'c': res.Append(dat.GetMonth()); break;
 					case 'D': throw ErrorMessages.CreateException("Function", ErrorMessages.Format("The format '{0}' in DATE_FORMAT function is not yet supported.", new object[] { "%D" }), new object[0] { });
-					case 'd': res.RCa(dat.Format("dd")); break;
-					case 'e': res.RCa(dat.GetDay()); break;
-					case 'f': res.RCa(dat.GetDateTime().ToString("ffffff")); break;
-					case 'H': res.RCa(dat.Format("HH")); break;
-					case 'h': res.RCa(dat.Format("hh")); break;
-					case 'I': res.RCa(dat.Format("hh")); break;
-					case 'i': res.RCa(dat.Format("mm")); break;
-					case 'j': res.RCa(string.Format("{0:000}", dat.GetDayOfYear())); break;
-					case 'k': res.RCa(dat.GetHour()); break;
-					case 'l': res.RCa(dat.GetDateTime().ToString("%h")); break;
+					case 'd': res.Append(dat.Format("dd")); break;
+					case 'e': res.Append(dat.GetDay()); break;
+					case 'f': res.Append(dat.GetDateTime().ToString("ffffff")); break;
+					case 'H': res.Append(dat.Format("HH")); break;
+					case 'h': res.Append(dat.Format("hh")); break;
+					case 'I': res.Append(dat.Format("hh")); break;
+					case 'i': res.Append(dat.Format("mm")); break;
+					case 'j': res.Append(string.Format("{0:000}", dat.GetDayOfYear())); break;
+					case 'k': res.Append(dat.GetHour()); break;
+					case 'l': res.Append(dat.GetDateTime().ToString("%h")); break;
 					case 'M': throw ErrorMessages.CreateException("Function", ErrorMessages.Format("The format '{0}' in DATE_FORMAT function is not yet supported.", new object[] { "%M" }), new object[0] { });
-					case 'm': res.RCa(dat.Format("MM")); break;
+					case 'm': res.Append(dat.Format("MM")); break;
 					case 'p':
 						if (dat.GetHour() >= 12)
 						{
-							res.RCa("PM");
+							res.Append("PM");
 						}
 						else
 						{
-							res.RCa("AM");
+							res.Append("AM");
 						}
 						break;
 					case 'r':
-						res.RCa(dat.Format(""));
+						res.Append(dat.Format(""));
 						if (dat.GetHour() >= 12)
 						{
-							res.RCa(" PM");
+							res.Append(" PM");
 						}
 						else
 						{
-							res.RCa(" AM");
+							res.Append(" AM");
 						}
 						break;
-					case 'S': res.RCa(dat.Format("ss")); break;
-					case 's': res.RCa(dat.Format("ss")); break;
-					case 'T': res.RCa(dat.Format("")); break;
-					case 'U': res.RCa(string.Format("{0:00}", dat.GetWeekOfYear() - 1)); break;
-					case 'u': res.RCa(string.Format("{0:00}", System.Globalization.DateTimeFormatInfo.CurrentInfo.Calendar.GetWeekOfYear(dat.GetDateTime(), System.Globalization.CalendarWeekRule.FirstFullWeek, DayOfWeek.Monday) - 1)); break;
-					case 'V': res.RCa(string.Format("{0:00}", dat.GetWeekOfYear())); break;
-					case 'v': res.RCa(string.Format("{0:00}", System.Globalization.DateTimeFormatInfo.CurrentInfo.Calendar.GetWeekOfYear(dat.GetDateTime(), System.Globalization.CalendarWeekRule.FirstFullWeek, DayOfWeek.Monday))); break;
-					case 'W': res.RCa(dat.Format("dddd")); break;
-					case 'w': res.RCa(dat.GetDayOfWeek()); break;
-					case 'X': res.RCa(string.Format("{0:0000}", dat.GetWeekOfYear())); break;
-					case 'x': res.RCa(string.Format("{0:0000}", System.Globalization.DateTimeFormatInfo.CurrentInfo.Calendar.GetWeekOfYear(dat.GetDateTime(), System.Globalization.CalendarWeekRule.FirstFullWeek, DayOfWeek.Monday))); break;
-					case 'Y': res.RCa(dat.Format("yyyy")); break;
-					case 'y': res.RCa(dat.Format("yy")); break;
-					case '%': res.RCa("%"); break;
-					default: res.RCa(c); break;
+					case 'S': res.Append(dat.Format("ss")); break;
+					case 's': res.Append(dat.Format("ss")); break;
+					case 'T': res.Append(dat.Format("")); break;
+					case 'U': res.Append(string.Format("{0:00}", dat.GetWeekOfYear() - 1)); break;
+					case 'u': res.Append(string.Format("{0:00}", System.Globalization.DateTimeFormatInfo.CurrentInfo.Calendar.GetWeekOfYear(dat.GetDateTime(), System.Globalization.CalendarWeekRule.FirstFullWeek, DayOfWeek.Monday) - 1)); break;
+					case 'V': res.Append(string.Format("{0:00}", dat.GetWeekOfYear())); break;
+					case 'v': res.Append(string.Format("{0:00}", System.Globalization.DateTimeFormatInfo.CurrentInfo.Calendar.GetWeekOfYear(dat.GetDateTime(), System.Globalization.CalendarWeekRule.FirstFullWeek, DayOfWeek.Monday))); break;
+					case 'W': res.Append(dat.Format("dddd")); break;
+					case 'w': res.Append(dat.GetDayOfWeek()); break;
+					case 'X': res.Append(string.Format("{0:0000}", dat.GetWeekOfYear())); break;
+					case 'x': res.Append(string.Format("{0:0000}", System.Globalization.DateTimeFormatInfo.CurrentInfo.Calendar.GetWeekOfYear(dat.GetDateTime(), System.Globalization.CalendarWeekRule.FirstFullWeek, DayOfWeek.Monday))); break;
+					case 'Y': res.Append(dat.Format("yyyy")); break;
+					case 'y': res.Append(dat.Format("yy")); break;
+					case '%': res.Append("%"); break;
+					default: res.Append(c); break;
 				}
 			}
 			return res.ToString();

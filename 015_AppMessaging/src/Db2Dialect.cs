@@ -10,8 +10,8 @@ namespace App.Messaging {
     public override string BuildTableAlias(SqlTable st) {
       TextBuilder sb = new TextBuilder();
       if (st.HasAlias()) {
-        sb.RCa(" ");
-        sb.RCa(opt.QuoteIdentifierWithDot(st.GetAlias()));
+        sb.Append(" ");
+        sb.Append(opt.QuoteIdentifierWithDot(st.GetAlias()));
       }
       return sb.ToString();
     }
@@ -37,8 +37,8 @@ namespace App.Messaging {
             throw new MirorelException("DB2Dialect", "Add column action must have one column definition.");
           }
           TextBuilder sb = new TextBuilder();
-          sb.RCa(" ADD");
-          sb.RCa(BuildColumnDefinition(coldefs.Get(0)));
+          sb.Append(" ADD");
+          sb.Append(BuildColumnDefinition(coldefs.Get(0)));
           return sb.ToString();
         }
         if (alterOption == SqlAlterOptions.ALTER_COLUMN) {
@@ -46,22 +46,22 @@ namespace App.Messaging {
             throw new MirorelException("DB2Dialect", "Alter column action must have one column definition.");
           }
           TextBuilder sb = new TextBuilder();
-          sb.RCa(" ALTER");
+          sb.Append(" ALTER");
           SqlColumnDefinition coldef = coldefs.Get(0);
-          sb.RCa(" ").RCa(opt.QuoteIdentifierWithDot(IdentifierFormatter.O(coldef.ColumnName, opt)));
+          sb.Append(" ").Append(opt.QuoteIdentifierWithDot(IdentifierFormatter.O(coldef.ColumnName, opt)));
           // ALTER emits only SET DATA TYPE. Nullability and key flags of the definition are not
           // written.
-          sb.RCa(" SET DATA TYPE ").RCa(DialectUtilities.AppendDataType(coldef.DataType, coldef.ColumnSize, coldef.Scale));
+          sb.Append(" SET DATA TYPE ").Append(DialectUtilities.AppendDataType(coldef.DataType, coldef.ColumnSize, coldef.Scale));
           return sb.ToString();
         }
         if (alterOption == SqlAlterOptions.DROP_COLUMN) {
           TextBuilder sb = new TextBuilder();
-          sb.RCa(" DROP");
+          sb.Append(" DROP");
           if (coldefs.Size() != 1) {
             throw new MirorelException("DB2Dialect", "Drop column action must have one column definition.");
           }
           SqlColumnDefinition coldef = coldefs.Get(0);
-          sb.RCa(" ").RCa(opt.QuoteIdentifierWithDot(IdentifierFormatter.O(coldef.ColumnName, opt)));
+          sb.Append(" ").Append(opt.QuoteIdentifierWithDot(IdentifierFormatter.O(coldef.ColumnName, opt)));
           return sb.ToString();
         }
         if (alterOption == SqlAlterOptions.RENAME_COLUMN) {
@@ -69,9 +69,9 @@ namespace App.Messaging {
           // this cast.
           ReNameColumnAction ract = (ReNameColumnAction)ata;
           TextBuilder sb = new TextBuilder();
-          sb.RCa(" RENAME COLUMN");
-          sb.RCa(" ").RCa(opt.QuoteIdentifierWithDot(IdentifierFormatter.O(ract.GetSrcColumn().GetColumnName(), opt)));
-          sb.RCa(" TO ").RCa(opt.QuoteIdentifierWithDot(IdentifierFormatter.O(ract.GetNameToColumn().GetColumnName(), opt)));
+          sb.Append(" RENAME COLUMN");
+          sb.Append(" ").Append(opt.QuoteIdentifierWithDot(IdentifierFormatter.O(ract.GetSrcColumn().GetColumnName(), opt)));
+          sb.Append(" TO ").Append(opt.QuoteIdentifierWithDot(IdentifierFormatter.O(ract.GetNameToColumn().GetColumnName(), opt)));
           return sb.ToString();
         }
       }
@@ -171,11 +171,11 @@ namespace App.Messaging {
 
     public override string BuildColumnDefinition(SqlColumnDefinition cd) {
       TextBuilder sb = new TextBuilder();
-      sb.RCa(" ").RCa(QuoteColumn(cd.ColumnName));
-      sb.RCa(" ").RCa(DialectUtilities.AppendDataType(cd.DataType, cd.ColumnSize, cd.Scale));
+      sb.Append(" ").Append(QuoteColumn(cd.ColumnName));
+      sb.Append(" ").Append(DialectUtilities.AppendDataType(cd.DataType, cd.ColumnSize, cd.Scale));
       // Key columns are always emitted as NOT NULL, even when IsNullable is true.
       if (!cd.IsNullable || cd.IsKey) {
-        sb.RCa(" NOT NULL");
+        sb.Append(" NOT NULL");
       }
       return sb.ToString();
     }
@@ -189,16 +189,16 @@ namespace App.Messaging {
       foreach (SqlColumnDefinition cd in colDef) {
         if (cd.IsKey) {
           if (sb.I > 0) {
-            sb.RCa(", ");
+            sb.Append(", ");
           }
-          sb.RCa(QuoteColumn(cd.ColumnName));
+          sb.Append(QuoteColumn(cd.ColumnName));
         }
       }
       if (sb.I > 0) {
         // The prefix is inserted at index 0 after the list is built, so the separator check can
         // rely on the builder being empty.
         sb.Insert(0, "PRIMARY KEY(");
-        sb.RCa(")");
+        sb.Append(")");
         return sb.ToString();
       }
       return base.BuildTableConstraint(colDef);

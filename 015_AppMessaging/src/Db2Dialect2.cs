@@ -131,8 +131,8 @@ namespace App.Messaging
 			{
 				string o = columnNames.Get(i);
 				if (sb.I > 0)
-					sb.RCa(",");
-				sb.RCa(QuoteName(o));
+					sb.Append(",");
+				sb.Append(QuoteName(o));
 				bool found = false;
 				for (int j = 0; j < keyRefs.Length; j++)
 				{
@@ -140,22 +140,22 @@ namespace App.Messaging
 					{
 						found = true;
 						if (cond.I > 0)
-							cond.RCa(" AND ");
-						cond.RCa("A.").RCa(QuoteName(o))
-								.RCa("=B.").RCa(QuoteName(o));
+							cond.Append(" AND ");
+						cond.Append("A.").Append(QuoteName(o))
+								.Append("=B.").Append(QuoteName(o));
 					}
 				}
 				if (!found)
 				{
 					if (match.I > 0)
-						match.RCa(",");
-					match.RCa("A.").RCa(QuoteName(o))
-							.RCa("=B.").RCa(QuoteName(o));
+						match.Append(",");
+					match.Append("A.").Append(QuoteName(o))
+							.Append("=B.").Append(QuoteName(o));
 				}
 
 				if (not.I > 0)
-					not.RCa(",");
-				not.RCa("B.").RCa(QuoteName(o));
+					not.Append(",");
+				not.Append("B.").Append(QuoteName(o));
 
 			}
 

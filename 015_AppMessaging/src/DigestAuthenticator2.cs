@@ -159,14 +159,14 @@ namespace App.Messaging {
 				return "";
 			}
 			TextBuilder header = new TextBuilder("Digest username=\"" + userName + "\"");
-			header.RCa(", realm=\"" + realm + "\"");
+			header.Append(", realm=\"" + realm + "\"");
 			if (qop.Length > 0)
 			{
-				header.RCa(", qop=\"" + qop + "\"");
+				header.Append(", qop=\"" + qop + "\"");
 			}
-			header.RCa(", algorithm=\"" + this.algorithm + "\"");
-			header.RCa(", uri=\"" + this.uri + "\"");
-			header.RCa(", nonce=\"" + nonce + "\"");
+			header.Append(", algorithm=\"" + this.algorithm + "\"");
+			header.Append(", uri=\"" + this.uri + "\"");
+			header.Append(", nonce=\"" + nonce + "\"");
 
 			int encoding = 8;
 			byte[] countBytes;
@@ -179,18 +179,18 @@ namespace App.Messaging {
 			
 			countBytes = StringUtilities.g(encoding, StringUtilities.M(count, 4));
 
-			header.RCa(", nc=" + StringUtilities.Tx(countBytes));
+			header.Append(", nc=" + StringUtilities.Tx(countBytes));
 			cnonce = clientNonce;
 			
 			if (cnonce.StartsWith("*"))
 			{
 				cnonce = StringHelper.Substring(cnonce, 1);
 			}
-			header.RCa(", cnonce=\"" + cnonce + "\"");
-			header.RCa(", response=\"" + ComputeResponse() + "\"");
+			header.Append(", cnonce=\"" + cnonce + "\"");
+			header.Append(", response=\"" + ComputeResponse() + "\"");
 			if (this.opaque.Length > 0)
 			{
-				header.RCa(", opaque=\"" + this.opaque + "\"");
+				header.Append(", opaque=\"" + this.opaque + "\"");
 			}
 			return header.ToString();
 		}

@@ -833,23 +833,23 @@ namespace App.Messaging {
 
         private byte[] BuildKeyBlob(byte[] x, byte[] y, byte[] d, bool includePrivate, bool keyExchange) {
             TextBuilder builder = new TextBuilder();
-            builder.RCa("EC");
-            builder.RCa(keyExchange ? 'K' : 'S');
+            builder.Append("EC");
+            builder.Append(keyExchange ? 'K' : 'S');
             int size = GetCoordinateSize(curveIndex);
             if (curveIndex == CurveP256Index) {
-                builder.RCa(includePrivate ? "2" : "1");
+                builder.Append(includePrivate ? "2" : "1");
             } else if (curveIndex == CurveP384Index) {
-                builder.RCa(includePrivate ? "4" : "3");
+                builder.Append(includePrivate ? "4" : "3");
             } else if (curveIndex == CurveP521Index) {
-                builder.RCa(includePrivate ? "6" : "5");
+                builder.Append(includePrivate ? "6" : "5");
             } else {
                 throw new MailException(702, "Not supported curve.");
             }
-            builder.RCa(StringUtilities.Vx(size, 4));
-            builder.RCa(PadOrTrimBytes(x, size));
-            builder.RCa(PadOrTrimBytes(y, size));
+            builder.Append(StringUtilities.Vx(size, 4));
+            builder.Append(PadOrTrimBytes(x, size));
+            builder.Append(PadOrTrimBytes(y, size));
             if (includePrivate) {
-                builder.RCa(PadOrTrimBytes(d, size));
+                builder.Append(PadOrTrimBytes(d, size));
             }
             return builder.y();
         }

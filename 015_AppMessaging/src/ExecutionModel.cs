@@ -231,7 +231,7 @@ namespace App.Messaging
             IResultSet rows = ExecuteWithPlan(select, parameters, 0, new QueryCapabilityAnalyzer(update), null, "select for update");
             TextBuilder updateSql = new TextBuilder("UPDATE ");
             SqlBuilder builder = SqlBuilder.CreateBuilder();
-            updateSql.RCa(builder.BuildTable(table)).RCa(" SET ");
+            updateSql.Append(builder.BuildTable(table)).Append(" SET ");
             QueryParameterCollection updateParameters = new QueryParameterCollection();
             ColumnInfo[] metadata = rows.GetMetadata();
             for (int index = 0; index < metadata.Length; index++)
@@ -246,11 +246,11 @@ namespace App.Messaging
                 {
                     if (index > 0)
                     {
-                        updateSql.RCa(", ");
+                        updateSql.Append(", ");
                     }
 
-                    updateSql.RCa("[").RCa(columns.Get(index).GetColumnName()).RCa("]");
-                    updateSql.RCa("=@").RCa(parameterName);
+                    updateSql.Append("[").Append(columns.Get(index).GetColumnName()).Append("]");
+                    updateSql.Append("=@").Append(parameterName);
                 }
             }
 
@@ -258,7 +258,7 @@ namespace App.Messaging
             IDataAccess dataAccess = RS();
             while (rows.Next())
             {
-                TextBuilder sql = new TextBuilder().RCa(updateSql).RCa(" WHERE ");
+                TextBuilder sql = new TextBuilder().Append(updateSql).Append(" WHERE ");
                 for (int column = 0; column < metadata.Length; column++)
                 {
                     QueryParameter parameter = updateParameters.Get(column);
@@ -270,19 +270,19 @@ namespace App.Messaging
                         // only before the later ones.
                         if (column > columns.Size())
                         {
-                            sql.RCa(" AND ");
+                            sql.Append(" AND ");
                         }
 
-                        sql.RCa("[").RCa(metadata[column].GetColumnName()).RCa("]");
+                        sql.Append("[").Append(metadata[column].GetColumnName()).Append("]");
                         // A null key value is written as IS NULL, because "=@p" with a null value
                         // would not match the row.
                         if (value == null)
                         {
-                            sql.RCa(" IS NULL");
+                            sql.Append(" IS NULL");
                         }
                         else
                         {
-                            sql.RCa("=@").RCa(parameter.GetName());
+                            sql.Append("=@").Append(parameter.GetName());
                         }
                     }
                 }

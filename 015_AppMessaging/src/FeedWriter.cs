@@ -68,11 +68,11 @@ namespace App.Messaging
 
 			if (FormatAsEntry && namespaceAttributes != null)
 			{
-				namespaceAttributes.RCa(" xmlns:d=\"").RCa(GetDataNamespace()).RCa("\"");
-				namespaceAttributes.RCa(" xmlns=\"").RCa(FeedWriterBase.AtomNamespace).RCa("\"");
-				namespaceAttributes.RCa(" xmlns:m=\"").RCa(GetMetadataNamespace()).RCa("\"");
-				namespaceAttributes.RCa(" xmlns:info=\"").RCa("http://ops.example/ns/v2/").RCa("\"");
-				namespaceAttributes.RCa(" xml:base=\"").RCa(MirorelHelpers.XmlEncode(BaseUri)).RCa("\"");
+				namespaceAttributes.Append(" xmlns:d=\"").Append(GetDataNamespace()).Append("\"");
+				namespaceAttributes.Append(" xmlns=\"").Append(FeedWriterBase.AtomNamespace).Append("\"");
+				namespaceAttributes.Append(" xmlns:m=\"").Append(GetMetadataNamespace()).Append("\"");
+				namespaceAttributes.Append(" xmlns:info=\"").Append("http://ops.example/ns/v2/").Append("\"");
+				namespaceAttributes.Append(" xml:base=\"").Append(MirorelHelpers.XmlEncode(BaseUri)).Append("\"");
 			}
 			string select = Entity.GetAttr("odata:select", true);
 			if (!MirorelHelpers.IsEmpty(select))
@@ -153,7 +153,7 @@ namespace App.Messaging
 		protected internal void WriteKeyPredicate(DataRecord record)
 		{
 			KeyBuffer.SetLength(0);
-			KeyBuffer.RCa("(");
+			KeyBuffer.Append("(");
 			KeyValues = "";
 			int keyCount = 0;
 			for (int index = 0; index < keyFields.k(); index++)
@@ -179,21 +179,21 @@ namespace App.Messaging
 						if (!MirorelHelpers.IsEmpty(KeyValues))
 						{
 							KeyValues += ",";
-							KeyBuffer.RCa(",");
+							KeyBuffer.Append(",");
 						}
 						KeyValues += value;
 						string type = GetMappedType(key.ToLower());
 						if (keyCount > 1)
 						{
-							KeyBuffer.RCa(key).RCa("=");
+							KeyBuffer.Append(key).Append("=");
 						}
 						if (MirorelHelpers.IsEmpty(type) || type.ToLower().Equals("string"))
 						{
-							KeyBuffer.RCa("'" + MirorelHelpers.XmlEncode(value) + "'");
+							KeyBuffer.Append("'" + MirorelHelpers.XmlEncode(value) + "'");
 						}
 						else
 						{
-							KeyBuffer.RCa(MirorelHelpers.XmlEncode(value));
+							KeyBuffer.Append(MirorelHelpers.XmlEncode(value));
 						}
 					}
 				}
@@ -201,9 +201,9 @@ namespace App.Messaging
 			else
 			{
 				KeyValues = string.Concat(RowCount);
-				KeyBuffer.RCa(KeyValues);
+				KeyBuffer.Append(KeyValues);
 			}
-			KeyBuffer.RCa(")");
+			KeyBuffer.Append(")");
 		}
 
 		protected internal string ResolveEdmType(string name)
@@ -375,32 +375,32 @@ namespace App.Messaging
 
 		protected internal virtual void WriteFeedOpen(RequestContext context, DataRecord record)
 		{
-			OutputBuffer.RCa("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n");
-			OutputBuffer.RCa("<feed xmlns=\"http://www.w3.org/2005/Atom\" ");
-			OutputBuffer.RCa("xml:base=\"" + MirorelHelpers.XmlEncode(BaseUri) + "\" ");
-			OutputBuffer.RCa("xmlns:m=\"" + GetMetadataNamespace() + "\" ");
-			OutputBuffer.RCa("xmlns:info=\"http://ops.example/ns/v2/\" ");
-			OutputBuffer.RCa("xmlns:d=\"").RCa(GetDataNamespace()).RCa("\"");
-			OutputBuffer.RCa(">\n");
-			OutputBuffer.RCa(FeedWriterBase.Indent + "<title type=\"text\">");
-			OutputBuffer.RCa(MirorelHelpers.XmlEncode(ResourceName));
-			OutputBuffer.RCa("</title>\n");
-			OutputBuffer.RCa(FeedWriterBase.Indent + "<id>" + MirorelHelpers.XmlEncode(BaseUri) + MirorelHelpers.XmlEncode(ResourceName) + "/</id>\n");
-			OutputBuffer.RCa(FeedWriterBase.Indent + "<updated>");
+			OutputBuffer.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n");
+			OutputBuffer.Append("<feed xmlns=\"http://www.w3.org/2005/Atom\" ");
+			OutputBuffer.Append("xml:base=\"" + MirorelHelpers.XmlEncode(BaseUri) + "\" ");
+			OutputBuffer.Append("xmlns:m=\"" + GetMetadataNamespace() + "\" ");
+			OutputBuffer.Append("xmlns:info=\"http://ops.example/ns/v2/\" ");
+			OutputBuffer.Append("xmlns:d=\"").Append(GetDataNamespace()).Append("\"");
+			OutputBuffer.Append(">\n");
+			OutputBuffer.Append(FeedWriterBase.Indent + "<title type=\"text\">");
+			OutputBuffer.Append(MirorelHelpers.XmlEncode(ResourceName));
+			OutputBuffer.Append("</title>\n");
+			OutputBuffer.Append(FeedWriterBase.Indent + "<id>" + MirorelHelpers.XmlEncode(BaseUri) + MirorelHelpers.XmlEncode(ResourceName) + "/</id>\n");
+			OutputBuffer.Append(FeedWriterBase.Indent + "<updated>");
 			if (Entity.GetAttr("atom:updated", true) == null)
 			{
-				OutputBuffer.RCa(MirorelHelpers.NowIsoTimestamp());
+				OutputBuffer.Append(MirorelHelpers.NowIsoTimestamp());
 			}
 			else
 			{
-				OutputBuffer.RCa(MirorelHelpers.XmlEncode(Entity.GetAttr("atom:updated", true)));
+				OutputBuffer.Append(MirorelHelpers.XmlEncode(Entity.GetAttr("atom:updated", true)));
 			}
-			OutputBuffer.RCa("</updated>\n");
+			OutputBuffer.Append("</updated>\n");
 			if (base.CurrentResourceType != null)
 			{
-				OutputBuffer.RCa(FeedWriterBase.Indent).RCa(base.CurrentResourceType.BuildInfoXml()).RCa("\n");
+				OutputBuffer.Append(FeedWriterBase.Indent).Append(base.CurrentResourceType.BuildInfoXml()).Append("\n");
 			}
-			OutputBuffer.RCa(FeedWriterBase.Indent + "<link rel=\"self\" title=\"" + MirorelHelpers.XmlEncode(ResourceName) + "\" href=\"" + MirorelHelpers.XmlEncode(ResourceName) + "\" />\n");
+			OutputBuffer.Append(FeedWriterBase.Indent + "<link rel=\"self\" title=\"" + MirorelHelpers.XmlEncode(ResourceName) + "\" href=\"" + MirorelHelpers.XmlEncode(ResourceName) + "\" />\n");
 			string countElement = "";
 			string returnCount = Entity.GetAttr("odata:return_count", true);
 			if (ProtocolVersion < Version4)
@@ -416,7 +416,7 @@ namespace App.Messaging
 			}
 			if (!StringUtil.IsNullOrEmpty(countElement))
 			{
-				OutputBuffer.RCa(FeedWriterBase.Indent + countElement);
+				OutputBuffer.Append(FeedWriterBase.Indent + countElement);
 			}
 		}
 
@@ -435,7 +435,7 @@ namespace App.Messaging
 				IsServerError = true;
 				throw new MirorelException("mirorel:dataservices", "Multiple entries found for key-based query.");
 			}
-			OutputBuffer.RCa(BuildEntry(context, record));
+			OutputBuffer.Append(BuildEntry(context, record));
 			EntryCount++;
 			if (EntryCount > 150)
 			{
@@ -451,14 +451,14 @@ namespace App.Messaging
 				string nextLink = GetNextPageLink(context);
 				if (nextLink != null)
 				{
-					OutputBuffer.RCa("<link rel=\"next\" href=\"").RCa(nextLink.Replace("&", "&amp;")).RCa("\" />\n");
+					OutputBuffer.Append("<link rel=\"next\" href=\"").Append(nextLink.Replace("&", "&amp;")).Append("\" />\n");
 				}
-				OutputBuffer.RCa("</feed>\n");
+				OutputBuffer.Append("</feed>\n");
 				FlushOutput(context);
 			}
 			else if (singleEntryWritten)
 			{
-				OutputBuffer.RCa(pendingEntry);
+				OutputBuffer.Append(pendingEntry);
 				FlushOutput(context);
 			}
 		}
@@ -535,25 +535,25 @@ namespace App.Messaging
 			if (start > 0)
 			{
 				int end = baseLink.IndexOf("&;", start + 1);
-				link.RCa(StringHelper.Substring(baseLink, 0, start - 1));
+				link.Append(StringHelper.Substring(baseLink, 0, start - 1));
 				if (end > start)
 				{
-					link.RCa(StringHelper.Substring(baseLink, end));
+					link.Append(StringHelper.Substring(baseLink, end));
 				}
 			}
 			else
 			{
-				link.RCa(baseLink);
+				link.Append(baseLink);
 			}
 			if (link.ToString().IndexOf('?') > -1)
 			{
-				link.RCa("&;");
+				link.Append("&;");
 			}
 			else
 			{
-				link.RCa("?");
+				link.Append("?");
 			}
-			link.RCa(parameter).RCa("=").RCa(value);
+			link.Append(parameter).Append("=").Append(value);
 			return link.ToString();
 		}
 
@@ -563,20 +563,20 @@ namespace App.Messaging
 			WriteKeyPredicate(record);
 			if (FormatAsEntry)
 			{
-				entryBuffer.RCa(FeedWriterBase.Indent + "<entry");
-				entryBuffer.RCa(namespaceAttributes.ToString());
-				entryBuffer.RCa(">\n");
+				entryBuffer.Append(FeedWriterBase.Indent + "<entry");
+				entryBuffer.Append(namespaceAttributes.ToString());
+				entryBuffer.Append(">\n");
 			}
 			else
 			{
-				entryBuffer.RCa(FeedWriterBase.Indent + "<entry>\n");
+				entryBuffer.Append(FeedWriterBase.Indent + "<entry>\n");
 			}
 
-			entryBuffer.RCa(FeedWriterBase.Indent2 + "<title>").RCa(StringUtil.XmlEncode(KeyValues)).RCa("</title>\n");
-			entryBuffer.RCa(FeedWriterBase.Indent2 + "<id>").RCa(MirorelHelpers.XmlEncode(BaseUri) + MirorelHelpers.XmlEncode(ResourceName) + KeyBuffer.ToString()).RCa("</id>\n");
+			entryBuffer.Append(FeedWriterBase.Indent2 + "<title>").Append(StringUtil.XmlEncode(KeyValues)).Append("</title>\n");
+			entryBuffer.Append(FeedWriterBase.Indent2 + "<id>").Append(MirorelHelpers.XmlEncode(BaseUri) + MirorelHelpers.XmlEncode(ResourceName) + KeyBuffer.ToString()).Append("</id>\n");
 			if (ContainerName != null && ContainerName.Length > 0)
 			{
-				entryBuffer.RCa(FeedWriterBase.Indent2 + "<category term=\"" + ContainerName + "." + MirorelHelpers.XmlEncode(ResourceName) + "\" scheme=\"").RCa(GetSchemeNamespace()).RCa("\"/>\n");
+				entryBuffer.Append(FeedWriterBase.Indent2 + "<category term=\"" + ContainerName + "." + MirorelHelpers.XmlEncode(ResourceName) + "\" scheme=\"").Append(GetSchemeNamespace()).Append("\"/>\n");
 			}
 			bool hasKey = false;
 			for (int index = 0; index < keyFields.k() && !hasKey; index++)
@@ -585,7 +585,7 @@ namespace App.Messaging
 			}
 			if (hasKey)
 			{
-				entryBuffer.RCa(FeedWriterBase.Indent2 + "<link rel=\"edit\" title=\"").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa("\" href=\"").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa(KeyBuffer.ToString()).RCa("\"/>\n");
+				entryBuffer.Append(FeedWriterBase.Indent2 + "<link rel=\"edit\" title=\"").Append(MirorelHelpers.XmlEncode(ResourceName)).Append("\" href=\"").Append(MirorelHelpers.XmlEncode(ResourceName)).Append(KeyBuffer.ToString()).Append("\"/>\n");
 			}
 			DataRecord settings = context.GetRootMeta();
 			for (int relation = 1; relation <= record.GetValueCount("relationship:name"); relation++)
@@ -594,24 +594,24 @@ namespace App.Messaging
 				string prefix = StringUtil.ToLower(relationName);
 				string relationTable = record.GetValueAt("relationship:table", relation);
 				string relationType = record.GetValueAt("relationship:type", relation);
-				entryBuffer.RCa(FeedWriterBase.Indent2 + "<link rel=\"http://schemas.microsoft.com/ado/2007/08/dataservices/related/").RCa(relationName).RCa("\" type=\"application/atom+xml;type=feed\" ");
-				entryBuffer.RCa("title=\"").RCa(relationName).RCa("\" href=\"").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa(KeyBuffer.ToString()).RCa("/").RCa(relationName).RCa("\">\n");
-				entryBuffer.RCa(FeedWriterBase.Indent3).RCa("<inline>\n");
-				entryBuffer.RCa(FeedWriterBase.Indent4).RCa("<feed>\n");
-				entryBuffer.RCa(FeedWriterBase.Indent5).RCa("<id>").RCa(MirorelHelpers.XmlEncode(BaseUri) + MirorelHelpers.XmlEncode(ResourceName) + KeyBuffer.ToString()).RCa("/" + relationName).RCa("</id>\n");
-				entryBuffer.RCa(FeedWriterBase.Indent5).RCa("<title>").RCa(relationName).RCa("</title>\n");
-				entryBuffer.RCa(FeedWriterBase.Indent5).RCa("<updated>");
+				entryBuffer.Append(FeedWriterBase.Indent2 + "<link rel=\"http://schemas.microsoft.com/ado/2007/08/dataservices/related/").Append(relationName).Append("\" type=\"application/atom+xml;type=feed\" ");
+				entryBuffer.Append("title=\"").Append(relationName).Append("\" href=\"").Append(MirorelHelpers.XmlEncode(ResourceName)).Append(KeyBuffer.ToString()).Append("/").Append(relationName).Append("\">\n");
+				entryBuffer.Append(FeedWriterBase.Indent3).Append("<inline>\n");
+				entryBuffer.Append(FeedWriterBase.Indent4).Append("<feed>\n");
+				entryBuffer.Append(FeedWriterBase.Indent5).Append("<id>").Append(MirorelHelpers.XmlEncode(BaseUri) + MirorelHelpers.XmlEncode(ResourceName) + KeyBuffer.ToString()).Append("/" + relationName).Append("</id>\n");
+				entryBuffer.Append(FeedWriterBase.Indent5).Append("<title>").Append(relationName).Append("</title>\n");
+				entryBuffer.Append(FeedWriterBase.Indent5).Append("<updated>");
 				if (Entity.GetAttr("atom:updated", true) == null)
 				{
-					entryBuffer.RCa(MirorelHelpers.NowIsoTimestamp());
+					entryBuffer.Append(MirorelHelpers.NowIsoTimestamp());
 				}
 				else
 				{
-					entryBuffer.RCa(MirorelHelpers.XmlEncode(Entity.GetAttr("atom:updated", true)));
+					entryBuffer.Append(MirorelHelpers.XmlEncode(Entity.GetAttr("atom:updated", true)));
 				}
-				entryBuffer.RCa("</updated>\n");
-				entryBuffer.RCa(FeedWriterBase.Indent5).RCa("<link rel=\"self\" ");
-				entryBuffer.RCa("title=\"").RCa(relationName).RCa("\" href=\"").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa(KeyBuffer.ToString()).RCa("/").RCa(relationTable).RCa("\"/>\n");
+				entryBuffer.Append("</updated>\n");
+				entryBuffer.Append(FeedWriterBase.Indent5).Append("<link rel=\"self\" ");
+				entryBuffer.Append("title=\"").Append(relationName).Append("\" href=\"").Append(MirorelHelpers.XmlEncode(ResourceName)).Append(KeyBuffer.ToString()).Append("/").Append(relationTable).Append("\"/>\n");
 				ObjectList3 columns = settings.FindAttrs(prefix + ":*");
 				if (columns.Size() > 0)
 				{
@@ -633,38 +633,38 @@ namespace App.Messaging
 							}
 							keyPredicate = "(" + keyPredicate + ")";
 						}
-						entryBuffer.RCa(FeedWriterBase.Indent5).RCa("<entry>\n");
-						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent).RCa("<id>").RCa(MirorelHelpers.XmlEncode(BaseUri) + MirorelHelpers.XmlEncode(relationName) + keyPredicate).RCa("</id>\n");
-						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent).RCa("<title type=\"text\">").RCa(MirorelHelpers.XmlEncode(key)).RCa("</title>\n");
-						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent).RCa("<updated>");
+						entryBuffer.Append(FeedWriterBase.Indent5).Append("<entry>\n");
+						entryBuffer.Append(FeedWriterBase.Indent5 + FeedWriterBase.Indent).Append("<id>").Append(MirorelHelpers.XmlEncode(BaseUri) + MirorelHelpers.XmlEncode(relationName) + keyPredicate).Append("</id>\n");
+						entryBuffer.Append(FeedWriterBase.Indent5 + FeedWriterBase.Indent).Append("<title type=\"text\">").Append(MirorelHelpers.XmlEncode(key)).Append("</title>\n");
+						entryBuffer.Append(FeedWriterBase.Indent5 + FeedWriterBase.Indent).Append("<updated>");
 						if (Entity.GetAttr("atom:updated", true) == null)
 						{
-							entryBuffer.RCa(MirorelHelpers.NowIsoTimestamp());
+							entryBuffer.Append(MirorelHelpers.NowIsoTimestamp());
 						}
 						else
 						{
-							entryBuffer.RCa(MirorelHelpers.XmlEncode(Entity.GetAttr("atom:updated", true)));
+							entryBuffer.Append(MirorelHelpers.XmlEncode(Entity.GetAttr("atom:updated", true)));
 						}
-						entryBuffer.RCa("</updated>\n");
-						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent).RCa("<link rel=\"edit\" title=\"").RCa(relationName).RCa("\" href=\"").RCa(relationTable + keyPredicate).RCa("\"/>\n");
-						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent + "<link rel=\"http://schemas.microsoft.com/ado/2007/08/dataservices/related/").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa("\" type=\"application/atom+xml;type=entry\" ");
-						entryBuffer.RCa("title=\"").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa("\" href=\"").RCa(relationTable + keyPredicate).RCa("/").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa("\"/>\n");
+						entryBuffer.Append("</updated>\n");
+						entryBuffer.Append(FeedWriterBase.Indent5 + FeedWriterBase.Indent).Append("<link rel=\"edit\" title=\"").Append(relationName).Append("\" href=\"").Append(relationTable + keyPredicate).Append("\"/>\n");
+						entryBuffer.Append(FeedWriterBase.Indent5 + FeedWriterBase.Indent + "<link rel=\"http://schemas.microsoft.com/ado/2007/08/dataservices/related/").Append(MirorelHelpers.XmlEncode(ResourceName)).Append("\" type=\"application/atom+xml;type=entry\" ");
+						entryBuffer.Append("title=\"").Append(MirorelHelpers.XmlEncode(ResourceName)).Append("\" href=\"").Append(relationTable + keyPredicate).Append("/").Append(MirorelHelpers.XmlEncode(ResourceName)).Append("\"/>\n");
 						for (int other = 1; other <= record.GetValueCount("relationship:name"); other++)
 						{
 							string otherName = record.GetValueAt("relationship:name", other);
 							string otherTable = record.GetValueAt("relationship:table", other);
 							if (!StringUtil.EqualsIgnoreCase(otherName, prefix))
 							{
-								entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent + "<link rel=\"http://schemas.microsoft.com/ado/2007/08/dataservices/related/").RCa(otherTable).RCa("\" type=\"application/atom+xml;type=entry\" ");
-								entryBuffer.RCa("title=\"").RCa(MirorelHelpers.XmlEncode(ResourceName)).RCa("\" href=\"").RCa(relationTable + keyPredicate).RCa("/").RCa(otherTable).RCa("\"/>\n");
+								entryBuffer.Append(FeedWriterBase.Indent5 + FeedWriterBase.Indent + "<link rel=\"http://schemas.microsoft.com/ado/2007/08/dataservices/related/").Append(otherTable).Append("\" type=\"application/atom+xml;type=entry\" ");
+								entryBuffer.Append("title=\"").Append(MirorelHelpers.XmlEncode(ResourceName)).Append("\" href=\"").Append(relationTable + keyPredicate).Append("/").Append(otherTable).Append("\"/>\n");
 							}
 						}
 						if (ContainerName != null && ContainerName.Length > 0)
 						{
-							entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent).RCa("<category term=\"" + ContainerName + "." + relationName + "\" scheme=\"").RCa(GetSchemeNamespace()).RCa("\"/>\n");
+							entryBuffer.Append(FeedWriterBase.Indent5 + FeedWriterBase.Indent).Append("<category term=\"" + ContainerName + "." + relationName + "\" scheme=\"").Append(GetSchemeNamespace()).Append("\"/>\n");
 						}
-						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent).RCa("<content type=\"application/xml\">\n");
-						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent2).RCa("<m:properties>\n");
+						entryBuffer.Append(FeedWriterBase.Indent5 + FeedWriterBase.Indent).Append("<content type=\"application/xml\">\n");
+						entryBuffer.Append(FeedWriterBase.Indent5 + FeedWriterBase.Indent2).Append("<m:properties>\n");
 						for (int column = 0; column < columns.Size(); column++)
 						{
 							string columnKey = columns.Get(column).ToString();
@@ -675,7 +675,7 @@ namespace App.Messaging
 								string fieldName = StringHelper.Substring(columnKey, prefix.Length + 1);
 								string type = record.Get(prefix + "_" + fieldName + "_type");
 								type = ResolveEdmType(fieldName, type);
-								entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent3).RCa("<d:").RCa(elementName);
+								entryBuffer.Append(FeedWriterBase.Indent5 + FeedWriterBase.Indent3).Append("<d:").Append(elementName);
 								if (!MirorelHelpers.IsEmpty(type))
 								{
 									if ("".Equals(value))
@@ -685,10 +685,10 @@ namespace App.Messaging
 											value = null;
 										}
 									}
-									entryBuffer.RCa(" m:type=\"").RCa(type).RCa("\"");
+									entryBuffer.Append(" m:type=\"").Append(type).Append("\"");
 									if (value == null)
 									{
-										entryBuffer.RCa(" m:null=\"true\"");
+										entryBuffer.Append(" m:null=\"true\"");
 									}
 									else
 									{
@@ -697,25 +697,25 @@ namespace App.Messaging
 								}
 								if (value == null)
 								{
-									entryBuffer.RCa("/>\n");
+									entryBuffer.Append("/>\n");
 								}
 								else
 								{
-									entryBuffer.RCa(">").RCa(MirorelHelpers.XmlEncode(value)).RCa("</d:").RCa(elementName).RCa(">\n");
+									entryBuffer.Append(">").Append(MirorelHelpers.XmlEncode(value)).Append("</d:").Append(elementName).Append(">\n");
 								}
 							}
 						}
-						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent2).RCa("</m:properties>\n");
-						entryBuffer.RCa(FeedWriterBase.Indent5 + FeedWriterBase.Indent).RCa("</content>\n");
-						entryBuffer.RCa(FeedWriterBase.Indent5).RCa("</entry>\n");
+						entryBuffer.Append(FeedWriterBase.Indent5 + FeedWriterBase.Indent2).Append("</m:properties>\n");
+						entryBuffer.Append(FeedWriterBase.Indent5 + FeedWriterBase.Indent).Append("</content>\n");
+						entryBuffer.Append(FeedWriterBase.Indent5).Append("</entry>\n");
 					}
 				}
-				entryBuffer.RCa(FeedWriterBase.Indent4).RCa("</feed>\n");
-				entryBuffer.RCa(FeedWriterBase.Indent3).RCa("</inline>\n");
-				entryBuffer.RCa(FeedWriterBase.Indent2).RCa("</link>\n");
+				entryBuffer.Append(FeedWriterBase.Indent4).Append("</feed>\n");
+				entryBuffer.Append(FeedWriterBase.Indent3).Append("</inline>\n");
+				entryBuffer.Append(FeedWriterBase.Indent2).Append("</link>\n");
 			}
-			entryBuffer.RCa(FeedWriterBase.Indent2).RCa("<content type=\"application/xml\">\n");
-			entryBuffer.RCa(FeedWriterBase.Indent3).RCa("<m:properties>\n");
+			entryBuffer.Append(FeedWriterBase.Indent2).Append("<content type=\"application/xml\">\n");
+			entryBuffer.Append(FeedWriterBase.Indent3).Append("<m:properties>\n");
 			IReadable names = UseRawNames ? record.FindAttrs((string)null).Iterator() : FieldMap.y();
 			while (names.HasValue())
 			{
@@ -740,11 +740,11 @@ namespace App.Messaging
 				{
 					WriteEntryProperty(record, name);
 				}
-				entryBuffer.RCa("\n");
+				entryBuffer.Append("\n");
 			}
-			entryBuffer.RCa(FeedWriterBase.Indent3).RCa("</m:properties>\n");
-			entryBuffer.RCa(FeedWriterBase.Indent2).RCa("</content>\n");
-			entryBuffer.RCa(FeedWriterBase.Indent).RCa("</entry>\n");
+			entryBuffer.Append(FeedWriterBase.Indent3).Append("</m:properties>\n");
+			entryBuffer.Append(FeedWriterBase.Indent2).Append("</content>\n");
+			entryBuffer.Append(FeedWriterBase.Indent).Append("</entry>\n");
 			return entryBuffer.ToString();
 		}
 
@@ -760,7 +760,7 @@ namespace App.Messaging
 			{
 				name = GetMappedName(name);
 			}
-			entryBuffer.RCa(FeedWriterBase.Indent4).RCa("<d:").RCa(name);
+			entryBuffer.Append(FeedWriterBase.Indent4).Append("<d:").Append(name);
 			if (!MirorelHelpers.IsEmpty(type))
 			{
 				if ("".Equals(value))
@@ -770,10 +770,10 @@ namespace App.Messaging
 						value = null;
 					}
 				}
-				entryBuffer.RCa(" m:type=\"").RCa(type).RCa("\"");
+				entryBuffer.Append(" m:type=\"").Append(type).Append("\"");
 				if (value == null)
 				{
-					entryBuffer.RCa(" m:null=\"true\"");
+					entryBuffer.Append(" m:null=\"true\"");
 				}
 				else
 				{
@@ -782,10 +782,10 @@ namespace App.Messaging
 			}
 			if (value == null)
 			{
-				entryBuffer.RCa("/>");
+				entryBuffer.Append("/>");
 				return;
 			}
-			entryBuffer.RCa(">").RCa(MirorelHelpers.XmlEncode(value)).RCa("</d:").RCa(name).RCa(">");
+			entryBuffer.Append(">").Append(MirorelHelpers.XmlEncode(value)).Append("</d:").Append(name).Append(">");
 		}
 
 		public static string FormatValueDefault(string value, string type, double version)

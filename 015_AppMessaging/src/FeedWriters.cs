@@ -26,17 +26,17 @@ namespace App.Messaging {
             }
         }
         protected internal void WriteXmlHeader() {
-            OutputBuffer.RCa("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n");
-            OutputBuffer.RCa(("<" 
+            OutputBuffer.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n");
+            OutputBuffer.Append(("<" 
                         + (this.TitleValue + " xmlns=\"http://www.w3.org/2005/Atom\" ")));
-            OutputBuffer.RCa(("xmlns:m=\"" 
+            OutputBuffer.Append(("xmlns:m=\"" 
                         + (this.GetMetadataNamespace() + "\" >\r\n")));
         }
         protected internal void WriteProperties(DataRecord record) {
             string typeName = ("\"" 
                         + (this.ContainerName + ("." 
                         + (this.TitleValue + "Output\""))));
-            OutputBuffer.RCa((FeedWriterBase.Indent + ("<element m:type=" 
+            OutputBuffer.Append((FeedWriterBase.Indent + ("<element m:type=" 
                         + (typeName + ">\r\n"))));
             if (FeedWriterBase.HasWildcardSelect(base.CurrentResourceType)) {
                 ObjectList3 names = record.ListAttrs("*", false);
@@ -45,14 +45,14 @@ namespace App.Messaging {
                     if ((name.EndsWith("@type") == false)) {
                         string value = record.Get(name);
                         if ((value != null)) {
-                            OutputBuffer.RCa((FeedWriterBase.Indent2 + ("<" 
+                            OutputBuffer.Append((FeedWriterBase.Indent2 + ("<" 
                                         + (name + ">"))));
-                            OutputBuffer.RCa(System.Security.SecurityElement.Escape(value));
-                            OutputBuffer.RCa(("</" 
+                            OutputBuffer.Append(System.Security.SecurityElement.Escape(value));
+                            OutputBuffer.Append(("</" 
                                         + (name + ">\r\n")));
                         }
                         else {
-                            OutputBuffer.RCa((FeedWriterBase.Indent2 + ("<" 
+                            OutputBuffer.Append((FeedWriterBase.Indent2 + ("<" 
                                         + (name + " m:null=\"true\"/>\r\n"))));
                         }
                     }
@@ -63,22 +63,22 @@ namespace App.Messaging {
                     string alias = ((QueryOptions)(base.CurrentResourceType.Outputs.Get(i))).Alias;
                     string value = record.Get(alias);
                     if ((value != null)) {
-                        OutputBuffer.RCa((FeedWriterBase.Indent2 + ("<" 
+                        OutputBuffer.Append((FeedWriterBase.Indent2 + ("<" 
                                     + (alias + ">"))));
-                        OutputBuffer.RCa(System.Security.SecurityElement.Escape(value));
-                        OutputBuffer.RCa(("</" 
+                        OutputBuffer.Append(System.Security.SecurityElement.Escape(value));
+                        OutputBuffer.Append(("</" 
                                     + (alias + ">\r\n")));
                     }
                     else {
-                        OutputBuffer.RCa((FeedWriterBase.Indent2 + ("<" 
+                        OutputBuffer.Append((FeedWriterBase.Indent2 + ("<" 
                                     + (alias + " m:null=\"true\"/>\r\n"))));
                     }
                 }
             }
-            OutputBuffer.RCa((FeedWriterBase.Indent + "</element>\r\n"));
+            OutputBuffer.Append((FeedWriterBase.Indent + "</element>\r\n"));
         }
         protected internal void WriteRootEnd() {
-            OutputBuffer.RCa(("</" 
+            OutputBuffer.Append(("</" 
                         + (this.TitleValue + ">")));
         }
         protected internal void SetResponseStatus(int status) {
@@ -176,16 +176,16 @@ namespace App.Messaging {
         protected internal override void WriteFeedOpen(RequestContext context, DataRecord record) {
             string callback = this.GetCallbackName();
             if ((MirorelHelpers.IsEmpty(callback) == false)) {
-                OutputBuffer.RCa(callback).RCa("(");
+                OutputBuffer.Append(callback).Append("(");
             }
             if ((ProtocolVersion >= FeedWriterBase.Version3)) {
                 if ((ProtocolVersion >= FeedWriterBase.Version4)) {
-                    OutputBuffer.RCa("{\"@odata.context\":\"");
+                    OutputBuffer.Append("{\"@odata.context\":\"");
                 }
                 else {
-                    OutputBuffer.RCa("{\"odata.metadata\":\"");
+                    OutputBuffer.Append("{\"odata.metadata\":\"");
                 }
-                OutputBuffer.RCa(this.BaseUri).RCa("$metadata#").RCa(StringUtil.UrlEncode(this.ResourceName)).RCa("\",");
+                OutputBuffer.Append(this.BaseUri).Append("$metadata#").Append(StringUtil.UrlEncode(this.ResourceName)).Append("\",");
                 string countText = "";
                 string returnCount = this.Entity.GetAttr("odata:return_count", true);
                 if ((ProtocolVersion < FeedWriterBase.Version4)) {
@@ -199,21 +199,21 @@ namespace App.Messaging {
                                 + (((returnCount == null) ? "0" : returnCount) + ",")));
                 }
                 if (StringUtil.IsNullOrEmpty(countText) == false) {
-                    OutputBuffer.RCa(countText);
+                    OutputBuffer.Append(countText);
                 }
-                OutputBuffer.RCa("\"value\":[");
+                OutputBuffer.Append("\"value\":[");
                 return;
             }
             else if ((ProtocolVersion == FeedWriterBase.Version1)) {
-                OutputBuffer.RCa("{\r\n");
-                OutputBuffer.RCa("\"d\" : ");
+                OutputBuffer.Append("{\r\n");
+                OutputBuffer.Append("\"d\" : ");
             }
             else {
-                OutputBuffer.RCa("{\r\n");
-                OutputBuffer.RCa("\"d\" : {\r\n");
-                OutputBuffer.RCa("\"results\": ");
+                OutputBuffer.Append("{\r\n");
+                OutputBuffer.Append("\"d\" : {\r\n");
+                OutputBuffer.Append("\"results\": ");
             }
-            OutputBuffer.RCa("[");
+            OutputBuffer.Append("[");
         }
         protected internal override void WriteEntryItem(RequestContext context, DataRecord record) {
             this.RowCount = (this.RowCount + 1);
@@ -221,25 +221,25 @@ namespace App.Messaging {
             if (this.FormatAsEntry) {
                 string callback = this.GetCallbackName();
                 if ((MirorelHelpers.IsEmpty(callback) == false)) {
-                    OutputBuffer.RCa(callback).RCa("(");
+                    OutputBuffer.Append(callback).Append("(");
                 }
             }
             if ((writtenCount > 0)) {
-                OutputBuffer.RCa(", ");
+                OutputBuffer.Append(", ");
             }
-            OutputBuffer.RCa("{");
+            OutputBuffer.Append("{");
             if (this.FormatAsEntry) {
                 if ((ProtocolVersion >= FeedWriterBase.Version3)) {
                     if ((ProtocolVersion >= FeedWriterBase.Version4)) {
-                        OutputBuffer.RCa("\"@odata.context\":\"").RCa(this.BaseUri).RCa("$metadata#").RCa(StringUtil.UrlEncode(this.ResourceName)).RCa("/$entity\"");
+                        OutputBuffer.Append("\"@odata.context\":\"").Append(this.BaseUri).Append("$metadata#").Append(StringUtil.UrlEncode(this.ResourceName)).Append("/$entity\"");
                     }
                     else {
-                        OutputBuffer.RCa("\"odata.metadata\":\"").RCa(this.BaseUri).RCa("$metadata#").RCa(StringUtil.UrlEncode(this.ResourceName)).RCa("/@Element\"");
+                        OutputBuffer.Append("\"odata.metadata\":\"").Append(this.BaseUri).Append("$metadata#").Append(StringUtil.UrlEncode(this.ResourceName)).Append("/@Element\"");
                     }
                     this.WriteSeparator();
                 }
                 else {
-                    OutputBuffer.RCa("\"d\" : {\r\n");
+                    OutputBuffer.Append("\"d\" : {\r\n");
                 }
             }
             if ((ProtocolVersion < FeedWriterBase.Version3)) {
@@ -261,7 +261,7 @@ namespace App.Messaging {
                     if ((ProtocolVersion < FeedWriterBase.Version3)) {
                         this.WriteSeparator();
                     }
-                    OutputBuffer.RCa("\"").RCa(relationName).RCa("\": [");
+                    OutputBuffer.Append("\"").Append(relationName).Append("\": [");
                     string[] columnKeys = new string[columns.Size()];
                     string[] columnNames = new string[columns.Size()];
                     string[] columnTypes = new string[columns.Size()];
@@ -275,7 +275,7 @@ namespace App.Messaging {
                         }
                     }
                     for (int row = 0; (row < count); row = (row + 1)) {
-                        OutputBuffer.RCa("{");
+                        OutputBuffer.Append("{");
                         if ((ProtocolVersion < FeedWriterBase.Version3)) {
                             string key = record.GetValueAt((prefix + "_key"), (row + 1));
                             if ((StringUtil.IsNullOrEmpty(key) == false)) {
@@ -297,12 +297,12 @@ namespace App.Messaging {
                                 }
                             }
                         }
-                        OutputBuffer.RCa("}");
+                        OutputBuffer.Append("}");
                         if ((row < (count - 1))) {
                             this.WriteSeparator();
                         }
                     }
-                    OutputBuffer.RCa("]");
+                    OutputBuffer.Append("]");
                     if ((ProtocolVersion > FeedWriterBase.Version2)) {
                         this.WriteSeparator();
                     }
@@ -342,9 +342,9 @@ namespace App.Messaging {
                 separatorNeeded = true;
             }
             if ((this.FormatAsEntry && (ProtocolVersion <= FeedWriterBase.Version2))) {
-                OutputBuffer.RCa("}");
+                OutputBuffer.Append("}");
             }
-            OutputBuffer.RCa("}");
+            OutputBuffer.Append("}");
             this.EntryCount = (this.EntryCount + 1);
             if ((EntryCount > 150)) {
                 this.FlushOutput(context);
@@ -360,23 +360,23 @@ namespace App.Messaging {
                 if ((ProtocolVersion >= FeedWriterBase.Version3)) {
                     string nextLink = this.GetNextPageLink(context);
                     if ((MirorelHelpers.IsEmpty(nextLink) == true)) {
-                        OutputBuffer.RCa("]}");
+                        OutputBuffer.Append("]}");
                     }
                     else {
-                        OutputBuffer.RCa("],\r\n");
+                        OutputBuffer.Append("],\r\n");
                         if ((ProtocolVersion >= FeedWriterBase.Version4)) {
-                            OutputBuffer.RCa("\"@odata.nextLink\":\"");
+                            OutputBuffer.Append("\"@odata.nextLink\":\"");
                         }
                         else {
-                            OutputBuffer.RCa("\"odata.nextLink\":\"");
+                            OutputBuffer.Append("\"odata.nextLink\":\"");
                         }
-                        OutputBuffer.RCa(nextLink).RCa("\"\r\n}");
+                        OutputBuffer.Append(nextLink).Append("\"\r\n}");
                     }
                 }
                 else {
-                    OutputBuffer.RCa("\r\n]");
+                    OutputBuffer.Append("\r\n]");
                     if ((ProtocolVersion == FeedWriterBase.Version1)) {
-                        OutputBuffer.RCa("}");
+                        OutputBuffer.Append("}");
                     }
                     else {
                         string nextUrl = context.GetRootMeta().Get("odata:nexturl");
@@ -384,34 +384,34 @@ namespace App.Messaging {
                             nextUrl = this.GetNextPageLink(context);
                         }
                         if ((MirorelHelpers.IsEmpty(nextUrl) == false)) {
-                            OutputBuffer.RCa(",\r\n\"__next\": \"").RCa(nextUrl).RCa("\"");
+                            OutputBuffer.Append(",\r\n\"__next\": \"").Append(nextUrl).Append("\"");
                         }
                         string count = this.Entity.GetAttr("odata:count", true);
                         if ((MirorelHelpers.IsEmpty(count) == true)) {
                             count = this.Entity.GetAttr("odata:return_count", true);
                         }
                         if ((MirorelHelpers.IsEmpty(count) == false)) {
-                            OutputBuffer.RCa(",\r\n\"__count\": \"").RCa(count).RCa("\"");
+                            OutputBuffer.Append(",\r\n\"__count\": \"").Append(count).Append("\"");
                         }
-                        OutputBuffer.RCa("\r\n}\r\n");
-                        OutputBuffer.RCa("}");
+                        OutputBuffer.Append("\r\n}\r\n");
+                        OutputBuffer.Append("}");
                     }
                 }
             }
             if ((MirorelHelpers.IsEmpty(this.GetCallbackName()) == false)) {
-                OutputBuffer.RCa(");");
+                OutputBuffer.Append(");");
             }
             this.FlushOutput(context);
         }
         private void WriteMetadataObject(string uri, string typeName, string key) {
-            OutputBuffer.RCa((("\r\n\"" 
+            OutputBuffer.Append((("\r\n\"" 
                         + (MetadataKey + "\": {")) 
                         + "\r\n"));
             if ((uri != null)) {
                 if (StringUtil.IsNullOrEmpty(key)) {
                     key = this.KeyBuffer.ToString();
                 }
-                OutputBuffer.RCa((("\"" 
+                OutputBuffer.Append((("\"" 
                             + (UriKey + "\": \"")) 
                             + (uri + (key + "\""))));
             }
@@ -419,12 +419,12 @@ namespace App.Messaging {
                 if ((uri != null)) {
                     this.WriteSeparator();
                 }
-                OutputBuffer.RCa((("\"" 
+                OutputBuffer.Append((("\"" 
                             + (TypeKey + "\": \"")) 
                             + (typeName + ("\"" 
                             + "\r\n"))));
             }
-            OutputBuffer.RCa("}");
+            OutputBuffer.Append("}");
         }
         public JsonFeedWriter() {
         }
@@ -442,21 +442,21 @@ namespace App.Messaging {
                         && (StringUtil.IsNullOrEmpty(record.Get("odata:name")) == false)) 
                         && (MirorelHelpers.EqualsIgnoreCase(record.Get("odata:kind"), "FunctionImport") == false)) {
                 if ((this.collectionCount > 0)) {
-                    OutputBuffer.RCa(",");
+                    OutputBuffer.Append(",");
                 }
                 if ((ProtocolVersion > FeedWriterBase.Version3)) {
-                    OutputBuffer.RCa(("{\"name\":\"" 
+                    OutputBuffer.Append(("{\"name\":\"" 
                                 + (StringEscaper.Escape(record.Get("odata:name")) + ("\",\"kind\":\"" 
                                 + (StringEscaper.Escape(record.Get("odata:kind")) + ("\",\"url\":\"" 
                                 + (StringEscaper.Escape(StringUtil.UrlEncode(record.Get("odata:name"))) + "\"}")))))));
                 }
                 else if ((ProtocolVersion > FeedWriterBase.Version2)) {
-                    OutputBuffer.RCa(("{\"name\":\"" 
+                    OutputBuffer.Append(("{\"name\":\"" 
                                 + (StringEscaper.Escape(record.Get("odata:name")) + ("\",\"url\":\"" 
                                 + (StringEscaper.Escape(StringUtil.UrlEncode(record.Get("odata:name"))) + "\"}")))));
                 }
                 else {
-                    OutputBuffer.RCa(("\"" 
+                    OutputBuffer.Append(("\"" 
                                 + (StringEscaper.Escape(StringUtil.UrlEncode(record.Get("odata:name"))) + "\"")));
                 }
                 this.collectionCount = (this.collectionCount + 1);
@@ -472,29 +472,29 @@ namespace App.Messaging {
         }
         protected internal override void WriteServiceStart(string name) {
             if ((ProtocolVersion >= FeedWriterBase.Version4)) {
-                OutputBuffer.RCa(("{\"@odata.context\":\"" 
+                OutputBuffer.Append(("{\"@odata.context\":\"" 
                             + (this.ServiceUri + ("$metadata\"" 
                             + ",\"value\":["))));
             }
             else if ((ProtocolVersion > FeedWriterBase.Version2)) {
-                OutputBuffer.RCa(("{\"odata.metadata\":\"" 
+                OutputBuffer.Append(("{\"odata.metadata\":\"" 
                             + (this.ServiceUri + ("$metadata\"" 
                             + ",\"value\":["))));
             }
             else {
-                OutputBuffer.RCa("{\r\n");
-                OutputBuffer.RCa("\"d\" : {\r\n");
-                OutputBuffer.RCa("\"EntitySets\" : [\r\n");
+                OutputBuffer.Append("{\r\n");
+                OutputBuffer.Append("\"d\" : {\r\n");
+                OutputBuffer.Append("\"EntitySets\" : [\r\n");
             }
         }
         protected internal override void WriteServiceEnd() {
             if ((ProtocolVersion > FeedWriterBase.Version2)) {
-                OutputBuffer.RCa("]}");
+                OutputBuffer.Append("]}");
             }
             else {
-                OutputBuffer.RCa("\r\n]");
-                OutputBuffer.RCa("\r\n}");
-                OutputBuffer.RCa("\r\n}");
+                OutputBuffer.Append("\r\n]");
+                OutputBuffer.Append("\r\n}");
+                OutputBuffer.Append("\r\n}");
             }
         }
         public JsonServiceDocumentWriter() {

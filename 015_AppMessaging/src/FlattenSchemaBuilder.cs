@@ -138,15 +138,15 @@ namespace App.Messaging
             {
                 if (builder.I > 0)
                 {
-                    builder.RCa(delimeter);
+                    builder.Append(delimeter);
                 }
                 if (item is int)
                 {
-                    builder.RCa("[").RCa(item).RCa("]");
+                    builder.Append("[").Append(item).Append("]");
                 }
                 else
                 {
-                    builder.RCa(item);
+                    builder.Append(item);
                 }
             }
             return builder.ToString();
@@ -159,9 +159,9 @@ namespace App.Messaging
             foreach (var item in path)
             {            
                 if (builder.I > 0) {
-                    builder.RCa(delimeter);
+                    builder.Append(delimeter);
                 }
-                builder.RCa(item);
+                builder.Append(item);
             }
             return builder.ToString();
         }

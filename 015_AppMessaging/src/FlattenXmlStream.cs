@@ -245,7 +245,7 @@ namespace App.Messaging
 		{
 			depth++;
 			offsets[depth] = Path2.I;
-			Path2.RCa(segment);
+			Path2.Append(segment);
 		}
 
 		private void PopSegment()

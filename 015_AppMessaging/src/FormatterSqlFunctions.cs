@@ -62,9 +62,9 @@ namespace App.Messaging {
                             // "/", which collapses runs of dots.
                             if (trimmed[i] == '.') {
                                 if (inBracket) {
-                                    bracket.RCa(".");
+                                    bracket.Append(".");
                                 } else if (normalized[normalized.I - 1] != '/') {
-                                    normalized.RCa("/");
+                                    normalized.Append("/");
                                 }
                             } else if (trimmed[i] == '[') {
                                 inBracket = true;
@@ -75,25 +75,25 @@ namespace App.Messaging {
                                     // A quoted bracket such as ['name'] is a property name, so its
                                     // text is appended bare as part of the segment.
                                     if (previous == '\'') {
-                                        normalized.RCa(content);
+                                        normalized.Append(content);
                                     } else if (StringUtil.IsNumeric(content) || content.StartsWith("last()") || content.StartsWith("@") || content.Equals("*")) {
-                                        normalized.RCa("[").RCa(bracket).RCa("]");
+                                        normalized.Append("[").Append(bracket).Append("]");
                                     } else {
-                                        normalized.RCa(content);
+                                        normalized.Append(content);
                                     }
                                     // Resets the bracket buffer so the next bracket starts empty.
                                     bracket.SetLength(0);
                                 } else if (inBracket) {
-                                    bracket.RCa(trimmed[i]);
+                                    bracket.Append(trimmed[i]);
                                 } else {
-                                    normalized.RCa(trimmed[i]);
+                                    normalized.Append(trimmed[i]);
                                 }
                             }
                             previous = trimmed[i];
                         }
                         if (normalized.ToString().Equals("/")) {
                             normalized.SetLength(0);
-                            normalized.RCa("/*");
+                            normalized.Append("/*");
                         }
                         pathCache.A(path, normalized.ToString());
                     }
@@ -598,7 +598,7 @@ namespace App.Messaging {
                 TextBuilder prefix = new TextBuilder();
                 TextBuilder suffix = new TextBuilder();
                 string range = "";
-                prefix.RCa("/json/");
+                prefix.Append("/json/");
                 int open = path.IndexOf("[");
                 int close = path.IndexOf("]");
                 // Only the first "[" and first "]" are used. Dots before and after become slashes.
@@ -607,17 +607,17 @@ namespace App.Messaging {
                 bool hasRange = open != -1 && close != -1;
                 if (hasRange) {
                     string head = StringHelper.Substring(path, 0, open).Replace('.', '/').TrimStart('/');
-                    prefix.RCa(head);
+                    prefix.Append(head);
                     bool needsSlash = !head.EndsWith("/") && head.Length > 0;
                     if (needsSlash) {
-                        prefix.RCa("/");
+                        prefix.Append("/");
                     }
                     string tail = StringHelper.Substring(path, close + 1).Replace('.', '/');
                     bool tailNeedsSlash = !tail.StartsWith("/") && tail.Length > 0;
                     if (tailNeedsSlash) {
-                        suffix.RCa("/");
+                        suffix.Append("/");
                     }
-                    suffix.RCa(tail);
+                    suffix.Append(tail);
                     range = StringHelper.Substring(path, open + 1, close);
                 }
                 bool selectAll = false;

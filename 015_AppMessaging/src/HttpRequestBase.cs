@@ -161,12 +161,12 @@ namespace App.Messaging
 				var key = (string)(keys.GetValueObject());
 				if (buf.I > 0)
 				{
-					buf.RCa("&");
+					buf.Append("&");
 				}
 
-				buf.RCa(key);
-				buf.RCa("=");
-				buf.RCa(StringUtil.UrlEncode((string)data.c(key)));
+				buf.Append(key);
+				buf.Append("=");
+				buf.Append(StringUtil.UrlEncode((string)data.c(key)));
 			}
 
 			return buf.ToString();

@@ -467,17 +467,17 @@ namespace App.Messaging
 					{
 					string headerName = (string)headerIterator.GetValueObject();
 					string headerValue = (string)Headers.c(headerName);
-					headerBuilder.RCa(headerName);
-					headerBuilder.RCa(": ");
+					headerBuilder.Append(headerName);
+					headerBuilder.Append(": ");
 					if (StringUtil.IsNullOrEmpty(headerValue))
 						{
-						headerBuilder.RCa("\"\"");
+						headerBuilder.Append("\"\"");
 						}
 					else
 						{
-						headerBuilder.RCa(headerValue);
+						headerBuilder.Append(headerValue);
 						}
-					headerBuilder.RCa("\r\n");
+					headerBuilder.Append("\r\n");
 					}
 				// The trailing CRLF after the last header is cut off; headers with empty values
 				// are sent as "" rather than dropped.
@@ -778,47 +778,47 @@ namespace App.Messaging
 					TextBuilder log = new TextBuilder();
 					if (!StringUtil.IsNullOrEmpty(ConnectionId))
 						{
-						log.RCa("\t[Connection: ").RCa(ConnectionId).RCa("]\t");
+						log.Append("\t[Connection: ").Append(ConnectionId).Append("]\t");
 						}
-					log.RCa("[Request]\r\n[HTTP Headers]\r\n");
-					log.RCa("HTTP Auth Scheme: ").RCa(connection.GetAuthScheme());
-					log.RCa("\r\nUser: ").RCa(connection.GetUser());
+					log.Append("[Request]\r\n[HTTP Headers]\r\n");
+					log.Append("HTTP Auth Scheme: ").Append(connection.GetAuthScheme());
+					log.Append("\r\nUser: ").Append(connection.GetUser());
 					// Every character of the password is replaced by an asterisk before it is
 					// logged.
-					log.RCa("\r\nPassword: ").RCa(StringUtil.RegexReplace(connection.GetPassword(), ".", "*")).RCa("\r\n");
+					log.Append("\r\nPassword: ").Append(StringUtil.RegexReplace(connection.GetPassword(), ".", "*")).Append("\r\n");
 					if (connection.GetAuthScheme() == 4 && StringUtil.IsNullOrEmpty(connection.GetUser()) && StringUtil.IsNullOrEmpty(connection.GetPassword()))
 						{
-						log.RCa("NTLM: User and password were not specified, using credentials from the credential cache.\r\n");
+						log.Append("NTLM: User and password were not specified, using credentials from the credential cache.\r\n");
 						if (statusCode == 401)
 							{
-							log.RCa("NTLM: The server requested authentication but credentials were not specified and none were found in credential cache.\r\n");
+							log.Append("NTLM: The server requested authentication but credentials were not specified and none were found in credential cache.\r\n");
 							}
 						}
-					log.RCa(connection.Config("SentHeaders"));
+					log.Append(connection.Config("SentHeaders"));
 					if (this.KeepAlive || LogVerbosity >= 4)
 						{
 						byte[] sent = connection.GetPostData();
 						if (sent != null)
 							{
-							log.RCa(StringUtil.GetString(sent));
+							log.Append(StringUtil.GetString(sent));
 							}
 						}
-					log.RCa("\r\n");
+					log.Append("\r\n");
 					Logger.Get(LogFile).Log(3, log.ToString());
 					// Resetting the length lets the same builder be reused for the response log
 					// entry.
 					log.I = 0;
 					if (!StringUtil.IsNullOrEmpty(ConnectionId))
 						{
-						log.RCa("\t[Connection: " + ConnectionId + "]\t");
+						log.Append("\t[Connection: " + ConnectionId + "]\t");
 						}
-					log.RCa("[Response]\r\n[HTTP Headers]\r\n").RCa(connection.GetStatusLine()).RCa("\r\n").RCa(connection.GetReceivedHeaders());
+					log.Append("[Response]\r\n[HTTP Headers]\r\n").Append(connection.GetStatusLine()).Append("\r\n").Append(connection.GetReceivedHeaders());
 					if (KeepAlive || LogVerbosity >= 4)
 						{
 						byte[] received = connection.GetTransferredData();
 						if (received != null)
 							{
-							log.RCa(StringUtil.GetString(received));
+							log.Append(StringUtil.GetString(received));
 							}
 						}
 
@@ -862,13 +862,13 @@ namespace App.Messaging
 			{
 			int code = 999;
 			TextBuilder builder = new TextBuilder();
-			builder.RCa("HTTP/");
-			builder.RCa(responseHttpVersion);
-			builder.RCa(" ");
+			builder.Append("HTTP/");
+			builder.Append(responseHttpVersion);
+			builder.Append(" ");
 			code = statusCode;
-			builder.RCa(code);
-			builder.RCa(" ");
-			builder.RCa(statusText);
+			builder.Append(code);
+			builder.Append(" ");
+			builder.Append(statusText);
 			return builder.ToString();
 			}
 
@@ -876,13 +876,13 @@ namespace App.Messaging
 			{
 			int code = 999;
 			TextBuilder builder = new TextBuilder();
-			builder.RCa("HTTP/");
-			builder.RCa(responseHttpVersion);
-			builder.RCa(" ");
+			builder.Append("HTTP/");
+			builder.Append(responseHttpVersion);
+			builder.Append(" ");
 			code = statusCode;
-			builder.RCa(code);
-			builder.RCa(" ");
-			builder.RCa(statusText);
+			builder.Append(code);
+			builder.Append(" ");
+			builder.Append(statusText);
 			return builder.ToString();
 			}
 
@@ -947,11 +947,11 @@ namespace App.Messaging
 					{
 					CreateBoundary();
 					}
-				builder.RCa(header);
-				builder.RCa(StringUtil.UrlEncode((string)fields.c(name)));
-				builder.RCa('\n');
-				builder.RCa(StringUtil.GetString(ResponseData, Charset));
-				builder.RCa('\n');
+				builder.Append(header);
+				builder.Append(StringUtil.UrlEncode((string)fields.c(name)));
+				builder.Append('\n');
+				builder.Append(StringUtil.GetString(ResponseData, Charset));
+				builder.Append('\n');
 				}
 			return builder.ToString();
 			}

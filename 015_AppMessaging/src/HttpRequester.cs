@@ -380,8 +380,8 @@ namespace App.Messaging {
 		{
 			int code = 999;
 			TextBuilder builder = new TextBuilder();
-			_ = builder.RCa("HTTP/").RCa(this.responseHttpVersion).RCa(" ");
-			_ = builder.RCa(code = this.statusCode).RCa(" ").RCa(this.statusText);
+			_ = builder.Append("HTTP/").Append(this.responseHttpVersion).Append(" ");
+			_ = builder.Append(code = this.statusCode).Append(" ").Append(this.statusText);
 			return builder.ToString();
 		}
 		public string GetResponseCharset()
@@ -397,8 +397,8 @@ namespace App.Messaging {
 		{
 			int code = 999;
 			TextBuilder builder = new TextBuilder();
-			_ = builder.RCa("HTTP/").RCa(this.responseHttpVersion).RCa(" ");
-			_ = builder.RCa(code = this.statusCode).RCa(" ").RCa(this.statusText);
+			_ = builder.Append("HTTP/").Append(this.responseHttpVersion).Append(" ");
+			_ = builder.Append(code = this.statusCode).Append(" ").Append(this.statusText);
 			return builder.ToString();
 		}
 		public int GetStatusCode()
@@ -1157,9 +1157,9 @@ namespace App.Messaging {
 					while (headerNames.HasValue()) {
 						string headerName = (string)headerNames.GetValueObject();
 						string headerValue = (string)this.headers.c(headerName);
-						_ = headerText.RCa(headerName).RCa(": ");
-						_ = StringUtil.IsNullOrEmpty(headerValue) ? headerText.RCa("\"\"") : headerText.RCa(headerValue);
-						_ = headerText.RCa("\r\n");
+						_ = headerText.Append(headerName).Append(": ");
+						_ = StringUtil.IsNullOrEmpty(headerValue) ? headerText.Append("\"\"") : headerText.Append(headerValue);
+						_ = headerText.Append("\r\n");
 					}
 					this.connection.SetOtherHeaders(headerText.ToString().Substring(0, headerText.I - 2));
 				} else {
@@ -1317,43 +1317,43 @@ namespace App.Messaging {
 						if (this.logVerbosity >= 3) {
 							TextBuilder log = new TextBuilder();
 							if (!StringUtil.IsNullOrEmpty(this.connectionId)) {
-								_ = log.RCa("[Connection: ").RCa(this.connectionId).RCa("]\t");
+								_ = log.Append("[Connection: ").Append(this.connectionId).Append("]\t");
 							}
-							_ = log.RCa("[Request]\r\n[HTTP Headers]\r\n");
-							_ = log.RCa("HTTP Auth Scheme: ").RCa(this.connection.GetAuthScheme());
-							_ = log.RCa("\r\nUser: ").RCa(this.connection.GetUser());
-							_ = log.RCa("\r\nPassword: ").RCa(StringUtil.RegexReplace(this.connection.GetPassword(), ".", "*")).RCa("\r\n");
+							_ = log.Append("[Request]\r\n[HTTP Headers]\r\n");
+							_ = log.Append("HTTP Auth Scheme: ").Append(this.connection.GetAuthScheme());
+							_ = log.Append("\r\nUser: ").Append(this.connection.GetUser());
+							_ = log.Append("\r\nPassword: ").Append(StringUtil.RegexReplace(this.connection.GetPassword(), ".", "*")).Append("\r\n");
 							if (this.connection.GetAuthScheme() == 4 && StringUtil.IsNullOrEmpty(this.connection.GetUser())) {
 								if (StringUtil.IsNullOrEmpty(this.connection.GetPassword())) {
-									_ = log.RCa("NTLM: User and password were not specified, using credentials from the credential cache.\r\n");
+									_ = log.Append("NTLM: User and password were not specified, using credentials from the credential cache.\r\n");
 									if (this.statusCode == 401) {
-										_ = log.RCa("NTLM: The server requested authentication but credentials were not specified and none were found in credential cache.\r\n");
+										_ = log.Append("NTLM: The server requested authentication but credentials were not specified and none were found in credential cache.\r\n");
 									}
 								}
 							}
 							if (this.connection.GetAuthScheme() == 5) {
-								_ = log.RCa("\r\nKerberos: ").RCa(this.connection.Config("KerberosLog")).RCa("\r\n");
+								_ = log.Append("\r\nKerberos: ").Append(this.connection.Config("KerberosLog")).Append("\r\n");
 							}
-							_ = log.RCa(this.Redact(this.connection.Config("SentHeaders")));
+							_ = log.Append(this.Redact(this.connection.Config("SentHeaders")));
 							byte[] data = this.connection.GetPostData();
 							if (data != null) {
 								if (this.hideRequestFromLog) {
-									_ = log.RCa("Request may contain sensitive data and has been redacted.");
+									_ = log.Append("Request may contain sensitive data and has been redacted.");
 								} else {
-									_ = log.RCa(this.encodeLog ? this.RedactSensitive(StringUtil.GetString(data), true) : StringUtil.GetString(data));
+									_ = log.Append(this.encodeLog ? this.RedactSensitive(StringUtil.GetString(data), true) : StringUtil.GetString(data));
 								}
 							}
-							_ = log.RCa("\r\n");
+							_ = log.Append("\r\n");
 							Logger.Get(this.logFile).Log(3, log.ToString());
 							log.I = 0;
 							if (!StringUtil.IsNullOrEmpty(this.connectionId)) {
-								log.RCa("[Connection: " + this.connectionId + "]\t");
+								log.Append("[Connection: " + this.connectionId + "]\t");
 							}
-							_ = log.RCa("[Response]\r\n[HTTP Headers]\r\n").RCa(this.connection.GetStatusLine()).RCa("\r\n").RCa(this.connection.GetReceivedHeaders());
+							_ = log.Append("[Response]\r\n[HTTP Headers]\r\n").Append(this.connection.GetStatusLine()).Append("\r\n").Append(this.connection.GetReceivedHeaders());
 							if (!this.hideResponseFromLog) {
 								data = this.connection.GetTransferredData();
 								if (data != null) {
-									_ = log.RCa(this.Redact(StringUtil.GetString(data)));
+									_ = log.Append(this.Redact(StringUtil.GetString(data)));
 								}
 							}
 							Logger.Get(this.logFile).Log(3, log.ToString());
@@ -1508,9 +1508,9 @@ namespace App.Messaging {
 					}
 				}
 				if (lineNumber == nextDataLine) {
-					_ = output.RCa(line).RCa(" | NextData=").RCa(lines.Length + 3).RCa(newline);
+					_ = output.Append(line).Append(" | NextData=").Append(lines.Length + 3).Append(newline);
 				} else {
-					_ = output.RCa(line).RCa(newline);
+					_ = output.Append(line).Append(newline);
 				}
 				lineNumber++;
 			}
@@ -1591,30 +1591,30 @@ namespace App.Messaging {
 			}
 			if (validateMethod) {
 				if (settingsLine.I > 0) {
-					_ = settingsLine.RCa(" | ");
+					_ = settingsLine.Append(" | ");
 				}
-				_ = settingsLine.RCa("ValidateHTTPMethod=").RCa(method.ToUpper());
+				_ = settingsLine.Append("ValidateHTTPMethod=").Append(method.ToUpper());
 			}
 			if (includeRequestHeaders) {
 				if (!this.hideRequestFromLog) {
 					TextBuilder requestHeaders = new TextBuilder();
 					if (!StringUtil.IsNullOrEmpty(http.GetAccept())) {
-						_ = requestHeaders.RCa("Accept: ").RCa(http.GetAccept()).RCa(newline);
+						_ = requestHeaders.Append("Accept: ").Append(http.GetAccept()).Append(newline);
 					}
 					if (!StringUtil.IsNullOrEmpty(http.GetContentType())) {
-						_ = requestHeaders.RCa("Content-Type: ").RCa(http.GetContentType()).RCa(newline);
+						_ = requestHeaders.Append("Content-Type: ").Append(http.GetContentType()).Append(newline);
 					}
 					if (!StringUtil.IsNullOrEmpty(http.GetOtherHeaders())) {
-						_ = requestHeaders.RCa(http.GetOtherHeaders());
+						_ = requestHeaders.Append(http.GetOtherHeaders());
 					}
 					if (requestHeaders.I > 0) {
 						lineNumber += 2;
 						if (settingsLine.I > 0) {
-							_ = settingsLine.RCa(" | ");
+							_ = settingsLine.Append(" | ");
 						}
 						int headerLines = StringUtil.Split(requestHeaders.ToString().Trim(), false, newline, false).Length - 1;
-						_ = settingsLine.RCa("RequestHeaders=").RCa(lineNumber).RCa(",").RCa(lineNumber + headerLines);
-						_ = content.RCa(newline + newline).RCa(requestHeaders.ToString().Trim());
+						_ = settingsLine.Append("RequestHeaders=").Append(lineNumber).Append(",").Append(lineNumber + headerLines);
+						_ = content.Append(newline + newline).Append(requestHeaders.ToString().Trim());
 						lineNumber += headerLines;
 					}
 				}
@@ -1636,11 +1636,11 @@ namespace App.Messaging {
 				if (StringUtil.DefaultIfEmpty(requestText, "").Trim().Length > 0 && !this.hideRequestFromLog) {
 					lineNumber += 2;
 					if (settingsLine.I > 0) {
-						_ = settingsLine.RCa(" | ");
+						_ = settingsLine.Append(" | ");
 					}
 					int requestLineCount = StringUtil.Split(StringUtil.DefaultIfEmpty(requestText, ""), false, newline, false).Length - 1;
-					_ = settingsLine.RCa("RequestLines=").RCa(lineNumber).RCa(",").RCa(lineNumber + requestLineCount);
-					_ = content.RCa(newline + newline).RCa(StringUtil.DefaultIfEmpty(requestText, ""));
+					_ = settingsLine.Append("RequestLines=").Append(lineNumber).Append(",").Append(lineNumber + requestLineCount);
+					_ = content.Append(newline + newline).Append(StringUtil.DefaultIfEmpty(requestText, ""));
 					lineNumber += requestLineCount;
 					string requestType = "TEXT";
 					if (StringUtil.DefaultIfEmpty(requestText, "").Trim().StartsWith("<")) {
@@ -1651,39 +1651,39 @@ namespace App.Messaging {
 						}
 					}
 					if (settingsLine.I > 0) {
-						_ = settingsLine.RCa(" | ");
+						_ = settingsLine.Append(" | ");
 					}
-					_ = settingsLine.RCa("ValidateRequest=").RCa(requestType);
+					_ = settingsLine.Append("ValidateRequest=").Append(requestType);
 					if (encodeRequest) {
-						_ = settingsLine.RCa(" | ");
-						_ = settingsLine.RCa("EncodeRequest");
+						_ = settingsLine.Append(" | ");
+						_ = settingsLine.Append("EncodeRequest");
 					}
 				} else {
 					if (settingsLine.I > 0) {
-						_ = settingsLine.RCa(" | ");
+						_ = settingsLine.Append(" | ");
 					}
-					_ = settingsLine.RCa("RequestLines=-1,-1");
+					_ = settingsLine.Append("RequestLines=-1,-1");
 				}
 			}
 			if (includeStatusCode) {
 				string[] statusParts = StringUtil.SplitNonEmpty(http.GetStatusLine(), true, " ");
 				if (statusParts.Length >= 2) {
 					if (settingsLine.I > 0) {
-						_ = settingsLine.RCa(" | ");
+						_ = settingsLine.Append(" | ");
 					}
-					_ = settingsLine.RCa("StatusCode=").RCa(statusParts[1]);
+					_ = settingsLine.Append("StatusCode=").Append(statusParts[1]);
 				}
 			}
 			if (includeResponseHeaders) {
 				if (!this.hideResponseFromLog) {
 					lineNumber += 2;
 					if (settingsLine.I > 0) {
-						_ = settingsLine.RCa(" | ");
+						_ = settingsLine.Append(" | ");
 					}
 					string headerText = http.GetReceivedHeaders().Trim();
 					int headerLineCount = StringUtil.Split(headerText, newline).Length - 1;
-					_ = settingsLine.RCa("ResponseHeaders=").RCa(lineNumber).RCa(",").RCa(lineNumber + headerLineCount);
-					_ = content.RCa(newline + newline).RCa(headerText);
+					_ = settingsLine.Append("ResponseHeaders=").Append(lineNumber).Append(",").Append(lineNumber + headerLineCount);
+					_ = content.Append(newline + newline).Append(headerText);
 					lineNumber += headerLineCount;
 				}
 			}
@@ -1691,7 +1691,7 @@ namespace App.Messaging {
 				if (!this.hideResponseFromLog) {
 					lineNumber += 2;
 					if (settingsLine.I > 0) {
-						_ = settingsLine.RCa(" | ");
+						_ = settingsLine.Append(" | ");
 					}
 					string responseBody = "";
 					if (encodeResponse) {
@@ -1702,37 +1702,37 @@ namespace App.Messaging {
 					responseBody = StringUtil.Replace(responseBody, "\r\n", "\n");
 					responseBody = StringUtil.Replace(responseBody, "\n", "\r\n");
 					int responseLineCount = StringUtil.Split(responseBody, newline).Length - 1;
-					_ = settingsLine.RCa("ResponseLines=").RCa(lineNumber).RCa(",").RCa(lineNumber + responseLineCount);
+					_ = settingsLine.Append("ResponseLines=").Append(lineNumber).Append(",").Append(lineNumber + responseLineCount);
 					if (encodeResponse) {
-						_ = settingsLine.RCa(" | ");
-						_ = settingsLine.RCa("EncodeResponse");
+						_ = settingsLine.Append(" | ");
+						_ = settingsLine.Append("EncodeResponse");
 					}
-					_ = content.RCa(newline + newline).RCa(responseBody);
+					_ = content.Append(newline + newline).Append(responseBody);
 					lineNumber += responseLineCount;
 				}
 			}
 			if (ignoreOrder) {
 				if (settingsLine.I > 0) {
-					_ = settingsLine.RCa(" | ");
+					_ = settingsLine.Append(" | ");
 				}
-				_ = settingsLine.RCa("IgnoreOrder");
+				_ = settingsLine.Append("IgnoreOrder");
 			}
 			if (caseInsensitive) {
 				if (settingsLine.I > 0) {
-					_ = settingsLine.RCa(" | ");
+					_ = settingsLine.Append(" | ");
 				}
-				_ = settingsLine.RCa("CaseInsensitive");
+				_ = settingsLine.Append("CaseInsensitive");
 			}
 			if (validateUrl) {
 				if (settingsLine.I > 0) {
-					_ = settingsLine.RCa(" | ");
+					_ = settingsLine.Append(" | ");
 				}
-				_ = settingsLine.RCa("ValidateURL=").RCa(StringUtil.Replace(http.GetUrl(), "|", "%7C"));
+				_ = settingsLine.Append("ValidateURL=").Append(StringUtil.Replace(http.GetUrl(), "|", "%7C"));
 			}
 			if (fileExists) {
-				_ = output.RCa(newline + newline);
+				_ = output.Append(newline + newline);
 			}
-			_ = output.RCa(settingsLine.ToString()).RCa(content.ToString());
+			_ = output.Append(settingsLine.ToString()).Append(content.ToString());
 			StringUtil.DeleteFile(this.generateTestFile);
 			StringUtil.WriteToFile(output.ToString(), this.generateTestFile);
 		}
@@ -1912,7 +1912,7 @@ namespace App.Messaging {
 					TextBuilder missing = new TextBuilder();
 					for (int i = 0; i < expectedParams.k(); i++) {
 						if (!submittedParams.Contains(expectedParams.u(i))) {
-							_ = missing.RCa(((missing.I > 0) ? "&" : "") + expectedParams.u(i));
+							_ = missing.Append(((missing.I > 0) ? "&" : "") + expectedParams.u(i));
 						}
 					}
 					if (missing.I > 0) {
@@ -1958,9 +1958,9 @@ namespace App.Messaging {
 					hasRequestLines = true;
 					if (requestLinesEnd > requestLinesStart - 1 && requestLinesStart - 1 > -1 && requestLinesEnd <= lines.Length) {
 						for (int i = requestLinesStart - 1; i < requestLinesEnd; i++) {
-							_ = expectedRequest.RCa(lines[i]);
+							_ = expectedRequest.Append(lines[i]);
 							if (!byteData) {
-								_ = expectedRequest.RCa("\r\n");
+								_ = expectedRequest.Append("\r\n");
 							}
 						}
 					} else {
@@ -1987,9 +1987,9 @@ namespace App.Messaging {
 				if (responseLinesEnd > -1 || responseLinesStart > -1) {
 					if (responseLinesEnd > responseLinesStart - 1 && responseLinesStart - 1 > -1 && responseLinesEnd <= lines.Length) {
 						for (int i = responseLinesStart - 1; i < responseLinesEnd; i++) {
-							_ = responseContent.RCa(lines[i]);
+							_ = responseContent.Append(lines[i]);
 							if (!byteData) {
-								_ = responseContent.RCa("\r\n");
+								_ = responseContent.Append("\r\n");
 							}
 						}
 					} else {
@@ -2146,11 +2146,11 @@ namespace App.Messaging {
 				if (StringUtil.IsNullOrEmpty(this.boundary)) {
 					this.CreateBoundary();
 				}
-				_ = builder.RCa("\r\n");
-				_ = builder.RCa(partHeader);
-				_ = builder.RCa((value is byte[]) ? StringUtil.ToBase64((byte[])value) : ((string)value));
-				_ = builder.RCa("\r\n");
-				_ = builder.RCa(StringUtil.GetString(this.boundaryBytes, this.textEncoding));
+				_ = builder.Append("\r\n");
+				_ = builder.Append(partHeader);
+				_ = builder.Append((value is byte[]) ? StringUtil.ToBase64((byte[])value) : ((string)value));
+				_ = builder.Append("\r\n");
+				_ = builder.Append(StringUtil.GetString(this.boundaryBytes, this.textEncoding));
 			}
 			return builder.ToString();
 		}
@@ -2190,12 +2190,12 @@ namespace App.Messaging {
 				string name = (string)names.GetValueObject();
 				object value = fields.c(name);
 				if (builder.I > 0) {
-					_ = builder.RCa("&");
+					_ = builder.Append("&");
 				}
-				_ = builder.RCa(name);
-				_ = builder.RCa("=");
+				_ = builder.Append(name);
+				_ = builder.Append("=");
 				try {
-					_ = builder.RCa((value is byte[]) ? StringUtil.ToBase64((byte[])value) : StringUtil.UrlEncode((string)value));
+					_ = builder.Append((value is byte[]) ? StringUtil.ToBase64((byte[])value) : StringUtil.UrlEncode((string)value));
 				} catch (WrappedException2) {
 				}
 			}

@@ -47,19 +47,19 @@ namespace App.Messaging {
             }
 
             TextBuilder inValue = new TextBuilder();
-            inValue.RCa("IN (");
+            inValue.Append("IN (");
             bool needseparator = false;
             foreach(IValue o in set.Keys) {
                 if(o.IsNull()) {
                     continue;
                 }
                 if(needseparator) {
-                    inValue.RCa(", ");
+                    inValue.Append(", ");
                 }
                 // Force all elements in the IN to be strings. This should return in
                 // errors if they are not convertible to the comparison type.
                 string text = ParameterContext.GetSettings(false).FormatValue(o.GetRawValue());
-                inValue.RCa("'").RCa(text == null ? null : text.Replace("'", "''")).RCa("'");
+                inValue.Append("'").Append(text == null ? null : text.Replace("'", "''")).Append("'");
                 needseparator = true;
             }
 
@@ -67,7 +67,7 @@ namespace App.Messaging {
                 return null;
             }
 
-            inValue.RCa(")");
+            inValue.Append(")");
             return inValue.ToString();
         }
     }

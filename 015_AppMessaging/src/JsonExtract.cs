@@ -70,11 +70,11 @@ namespace App.Messaging
 							{
 								if (hasMark)
 								{
-									markTemp.RCa(".");
+									markTemp.Append(".");
 								}
 								else if (newXPath[newXPath.I - 1] != '/')
 								{
-									newXPath.RCa("/");
+									newXPath.Append("/");
 								}
 							}
 							else if (xpath[i] == '[')
@@ -97,15 +97,15 @@ namespace App.Messaging
 										// content out as a plain step.
 										if (lastChar == '\'')
 										{
-											newXPath.RCa(mark);
+											newXPath.Append(mark);
 										}
 										else if (StringUtil.IsNumeric(mark) || mark.StartsWith("last()") || mark.StartsWith("@") || mark.Equals("*"))
 										{
-											newXPath.RCa("[").RCa(markTemp).RCa("]");
+											newXPath.Append("[").Append(markTemp).Append("]");
 										}
 										else
 										{
-											newXPath.RCa(mark);
+											newXPath.Append(mark);
 										}
 										markTemp.SetLength(0);
 									}
@@ -113,11 +113,11 @@ namespace App.Messaging
 									{
 										if (hasMark)
 										{
-											markTemp.RCa(xpath[i]);
+											markTemp.Append(xpath[i]);
 										}
 										else
 										{
-											newXPath.RCa(xpath[i]);
+											newXPath.Append(xpath[i]);
 										}
 									}
 								}
@@ -127,7 +127,7 @@ namespace App.Messaging
 						if (newXPath.ToString().Equals("/"))
 						{
 							newXPath.SetLength(0);
-							newXPath.RCa("/*");
+							newXPath.Append("/*");
 						}
 						xpathCache.A(pathExpression, newXPath.ToString());
 					}

@@ -56,7 +56,7 @@ namespace App.Messaging {
                 // Raw value text is gathered only while a subtree is being captured.
                 if (!this.writer.IsRoot())
                 {
-                    this.rawValue.RCa(value);
+                    this.rawValue.Append(value);
                 }
             }
             catch (System.Exception ex)

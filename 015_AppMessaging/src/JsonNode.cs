@@ -57,14 +57,14 @@ namespace App.Messaging {
             string newLine = pretty ? "\r\n" : "";
             if (builder.I > 0)
             {
-                builder.RCa(newLine);
+                builder.Append(newLine);
             }
             // A nameless value node is an array element: it is written as a bare value with no
             // key.
             if (this.GetNodeType() == JsonNode.ValueNode && StringUtil.IsNullOrEmpty(this.GetName()))
             {
-                builder.RCa(indent);
-                builder.RCa(this.GetJsonValue());
+                builder.Append(indent);
+                builder.Append(this.GetJsonValue());
                 return;
             }
             if (builder.I > 0)
@@ -73,29 +73,29 @@ namespace App.Messaging {
                 // since JSON array members have no names.
                 if ((this.GetNodeType() == JsonNode.ObjectNode || this.GetNodeType() == JsonNode.ArrayNode) && (this.GetName().Length == 0 || this.GetParent() != null && this.GetParent().GetNodeType() == JsonNode.ArrayNode))
                 {
-                    builder.RCa(indent);
+                    builder.Append(indent);
                 }
                 else
                 {
-                    builder.RCa(indent).RCa("\"");
+                    builder.Append(indent).Append("\"");
                     if (!this.GetName().Equals("~empty~"))
                     {
-                        builder.RCa(this.GetName());
+                        builder.Append(this.GetName());
                     }
-                    builder.RCa("\":");
+                    builder.Append("\":");
                     if (pretty)
                     {
-                        builder.RCa(" ");
+                        builder.Append(" ");
                     }
                 }
             }
             if (this.GetNodeType() == JsonNode.ArrayNode)
             {
-                builder.RCa("[");
+                builder.Append("[");
             }
             else if (this.GetNodeType() == JsonNode.ObjectNode)
             {
-                builder.RCa("{");
+                builder.Append("{");
             }
             if (!hasChildren)
             {
@@ -103,17 +103,17 @@ namespace App.Messaging {
                 // writes its value only when one is set, as preformed content.
                 if (this.GetNodeType() == JsonNode.ValueNode || this.GetValue() != null)
                 {
-                    builder.RCa(this.GetJsonValue());
+                    builder.Append(this.GetJsonValue());
                 }
                 if (this.GetNodeType() == JsonNode.ArrayNode && StringUtil.IsNullOrEmpty(this.GetValue()))
                 {
-                    builder.RCa("]");
+                    builder.Append("]");
                     return;
                 }
                 // Preformed object text that already ends in "}" supplies its own closing brace.
                 if (this.GetNodeType() == JsonNode.ObjectNode && (StringUtil.IsNullOrEmpty(this.GetValue()) || this.GetValue().LastIndexOf('}') != this.GetValue().Length - 1))
                 {
-                    builder.RCa("}");
+                    builder.Append("}");
                     return;
                 }
             }
@@ -123,7 +123,7 @@ namespace App.Messaging {
                 {
                     if (index > 0)
                     {
-                        builder.RCa(",");
+                        builder.Append(",");
                     }
                     if (!pretty)
                     {
@@ -136,14 +136,14 @@ namespace App.Messaging {
                 }
                 if (this.GetNodeType() == JsonNode.ArrayNode)
                 {
-                    builder.RCa(newLine).RCa(indent).RCa("]");
+                    builder.Append(newLine).Append(indent).Append("]");
                     return;
                 }
                 // With children present this branch always runs, so a value node with children is
                 // closed as an object.
                 if (this.GetNodeType() == JsonNode.ObjectNode | hasChildren)
                 {
-                    builder.RCa(newLine).RCa(indent).RCa("}");
+                    builder.Append(newLine).Append(indent).Append("}");
                 }
             }
         }

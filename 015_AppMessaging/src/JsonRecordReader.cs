@@ -442,15 +442,15 @@ namespace App.Messaging
                     // added as a plain path step without brackets.
                     if (path[index - 1] == '\'')
                     {
-                        this.pathBuilder.RCa(this.segmentBuilder.ToString());
+                        this.pathBuilder.Append(this.segmentBuilder.ToString());
                     }
                     else if (StringUtil.IsNumeric(this.segmentBuilder.ToString()) || this.segmentBuilder.ToString().ToLower().Equals("i"))
                     {
-                        this.pathBuilder.RCa("[").RCa(this.segmentBuilder.ToString()).RCa("]");
+                        this.pathBuilder.Append("[").Append(this.segmentBuilder.ToString()).Append("]");
                     }
                     else
                     {
-                        this.pathBuilder.RCa(this.segmentBuilder.ToString());
+                        this.pathBuilder.Append(this.segmentBuilder.ToString());
                     }
                     this.segmentBuilder.SetLength(0);
                 }
@@ -460,16 +460,16 @@ namespace App.Messaging
                     // segment. Quotes elsewhere in the segment are kept.
                     if (path[index] != '\'' || path[index - 1] != '[' && path[index + 1] != ']')
                     {
-                        this.segmentBuilder.RCa(path[index]);
+                        this.segmentBuilder.Append(path[index]);
                     }
                 }
                 else if (path[index] == '\\' || path[index] == '.')
                 {
-                    this.pathBuilder.RCa("/");
+                    this.pathBuilder.Append("/");
                 }
                 else if (index <= 0 || path[index] != '/' || path[index - 1] != '/')
                 {
-                    this.pathBuilder.RCa(path[index]);
+                    this.pathBuilder.Append(path[index]);
                 }
             }
             path = this.pathBuilder.ToString();
@@ -496,16 +496,16 @@ namespace App.Messaging
             // 0" is enough to mean "found".
             while (position > 0)
             {
-                this.pathBuilder.RCa(StringHelper.Substring(path, start, position));
+                this.pathBuilder.Append(StringHelper.Substring(path, start, position));
                 if ((keepTrailingIndex && path.Length == position + 3) || (position + 4 < path.Length && (path[position + 3] == '[' || path[position + 4] == '[')) || (position >= 2 && (path[position - 1] == ']' || path[position - 2] == ']')) || this.indexThreshold == 0)
                 {
-                    this.pathBuilder.RCa("[0]");
+                    this.pathBuilder.Append("[0]");
                 }
                 start = position + 3;
                 position = path.IndexOf("[0]", start);
                 if (position < 0)
                 {
-                    this.pathBuilder.RCa(StringHelper.Substring(path, start));
+                    this.pathBuilder.Append(StringHelper.Substring(path, start));
                 }
             }
             // The builder has content only if the loop ran. Otherwise the path had no "[0]" and
@@ -519,8 +519,8 @@ namespace App.Messaging
             // Adjacent indexes in the parent part are split into separate steps, so "a[0][1]/b"
             // becomes "a[0]/[1]/b". This matches how OnStartToken writes a "/" before each
             // nested-array index. The last step is left unchanged.
-            this.pathBuilder.RCa(StringHelper.Substring(path, 0, lastSlash).Replace("][", "]/["));
-            this.pathBuilder.RCa(StringHelper.Substring(path, lastSlash));
+            this.pathBuilder.Append(StringHelper.Substring(path, 0, lastSlash).Replace("][", "]/["));
+            this.pathBuilder.Append(StringHelper.Substring(path, lastSlash));
             path = this.pathBuilder.ToString();
             // Both scratch builders are shared by every call, so they are emptied before
             // returning.
@@ -1106,11 +1106,11 @@ namespace App.Messaging
                 // separator when the buffer is not empty.
                 if (this.CurrentValue.I > 0)
                 {
-                    this.CurrentValue.RCa(this.valueSeparator);
+                    this.CurrentValue.Append(this.valueSeparator);
                 }
                 if (value != null)
                 {
-                    this.CurrentValue.RCa(value);
+                    this.CurrentValue.Append(value);
                 }
             }
             catch (System.Exception ex)
@@ -1162,18 +1162,18 @@ namespace App.Messaging
                             }
                             if (this.IsNestedArrayElement(level))
                             {
-                                this.FullPath.RCa("/");
-                                this.LocalPath.RCa("/");
+                                this.FullPath.Append("/");
+                                this.LocalPath.Append("/");
                                 if (this.hasRepeatPaths)
                                 {
-                                    this.RepeatPathBuffer.RCa("/");
+                                    this.RepeatPathBuffer.Append("/");
                                 }
                             }
-                            this.FullPath.RCa("[").RCa((object)arrayIndex).RCa("]");
-                            this.LocalPath.RCa("[i]");
+                            this.FullPath.Append("[").Append((object)arrayIndex).Append("]");
+                            this.LocalPath.Append("[i]");
                             if (this.hasRepeatPaths)
                             {
-                                this.RepeatPathBuffer.RCa("[i]");
+                                this.RepeatPathBuffer.Append("[i]");
                             }
                         }
                         else if (this.IsNestedArrayElement(level))
@@ -1182,13 +1182,13 @@ namespace App.Messaging
                             // matches ConvertPath splitting "][" into "]/[".
                             this.pathDepth++;
                             this.FullPathStarts[this.pathDepth] = this.FullPath.I;
-                            this.FullPath.RCa("/").RCa("[").RCa((object)arrayIndex).RCa("]");
+                            this.FullPath.Append("/").Append("[").Append((object)arrayIndex).Append("]");
                             this.LocalPathStarts[this.pathDepth] = this.LocalPath.I;
-                            this.LocalPath.RCa("/[i]");
+                            this.LocalPath.Append("/[i]");
                             if (this.hasRepeatPaths)
                             {
                                 this.RepeatPathStarts[this.pathDepth] = this.RepeatPathBuffer.I;
-                                this.RepeatPathBuffer.RCa("/[i]");
+                                this.RepeatPathBuffer.Append("/[i]");
                             }
                         }
                         else if (arrayIndex >= this.indexThreshold && !this.FullPath.ToString().Equals(this.RecordPath))
@@ -1199,7 +1199,7 @@ namespace App.Messaging
                             // step is still pushed so the pop stays balanced.
                             if (!this.FullPath.ToString().Equals(this.SinglePath))
                             {
-                                this.FullPath.RCa("[").RCa((object)arrayIndex).RCa("]");
+                                this.FullPath.Append("[").Append((object)arrayIndex).Append("]");
                             }
                             this.LocalPathStarts[this.pathDepth] = this.LocalPath.I;
                             if (this.hasRepeatPaths)
@@ -1232,16 +1232,16 @@ namespace App.Messaging
                     }
                     this.pathDepth++;
                     this.LocalPathStarts[this.pathDepth] = this.LocalPath.I;
-                    this.LocalPath.RCa("/").RCa(name);
+                    this.LocalPath.Append("/").Append(name);
                     if (this.UseIndexedPaths)
                     {
                         this.FullPathStarts[this.pathDepth] = this.FullPath.I;
-                        this.FullPath.RCa("/").RCa(name);
+                        this.FullPath.Append("/").Append(name);
                     }
                     if (this.hasRepeatPaths)
                     {
                         this.RepeatPathStarts[this.pathDepth] = this.RepeatPathBuffer.I;
-                        this.RepeatPathBuffer.RCa("/").RCa(name);
+                        this.RepeatPathBuffer.Append("/").Append(name);
                     }
                     // Array aliases are matched against the path of the latest named member,
                     // indexed or not.
@@ -1285,7 +1285,7 @@ namespace App.Messaging
                         {
                             this.RepeatPathStarts[depth] = this.FullPathStarts[depth];
                         }
-                        this.RepeatPathBuffer.RCa(repeatPath);
+                        this.RepeatPathBuffer.Append(repeatPath);
                         this.RecordPath = this.LocalPath.ToString();
                         this.InRecord = true;
                         this.recordName = name;
@@ -1303,7 +1303,7 @@ namespace App.Messaging
                         if (this.UseIndexedPaths)
                         {
                             this.FullPath.SetLength(0);
-                            this.FullPath.RCa(this.LocalPath);
+                            this.FullPath.Append(this.LocalPath);
                             this.FullPathStarts = new int[this.LocalPathStarts.Length];
                             for (int depth = 0; depth <= this.pathDepth; depth++)
                             {
@@ -1404,7 +1404,7 @@ namespace App.Messaging
         {
             // This takes the text between the last "/" and the first "[" of the full path. For
             // example "/json/items[2]" gives "items".
-            return StringHelper.Substring(this.FullPath, this.FullPath.i("/") + 1, this.FullPath.i("["));
+            return StringHelper.Substring(this.FullPath, this.FullPath.IndexOf("/") + 1, this.FullPath.IndexOf("["));
         }
 
         public void OnEndToken(string name)
@@ -1652,7 +1652,7 @@ namespace App.Messaging
                             {
                                 if (this.SingleValueLists.ContainsKey(aliasKey))
                                 {
-                                    this.SingleValueLists.r(aliasKey).RCa(this.valueSeparator).RCa(this.CurrentValue.ToString());
+                                    this.SingleValueLists.r(aliasKey).Append(this.valueSeparator).Append(this.CurrentValue.ToString());
                                 }
                                 else
                                 {
@@ -1663,7 +1663,7 @@ namespace App.Messaging
                             {
                                 if (this.RecordValueLists.ContainsKey(aliasKey))
                                 {
-                                    this.RecordValueLists.r(aliasKey).RCa(this.valueSeparator).RCa(this.CurrentValue.ToString());
+                                    this.RecordValueLists.r(aliasKey).Append(this.valueSeparator).Append(this.CurrentValue.ToString());
                                 }
                                 else
                                 {
@@ -1672,7 +1672,7 @@ namespace App.Messaging
                             }
                             else if (this.ValueLists.ContainsKey(aliasKey))
                             {
-                                this.ValueLists.r(aliasKey).RCa(this.valueSeparator).RCa(this.CurrentValue.ToString());
+                                this.ValueLists.r(aliasKey).Append(this.valueSeparator).Append(this.CurrentValue.ToString());
                             }
                             else
                             {
@@ -1741,7 +1741,7 @@ namespace App.Messaging
                                 if (parentIndex > 0)
                                 {
                                     this.IndexSuffix.SetLength(0);
-                                    this.IndexSuffix.RCa(this.pathSeparator).RCa((object)parentIndex);
+                                    this.IndexSuffix.Append(this.pathSeparator).Append((object)parentIndex);
                                     generatedName = StringHelper.Substring(generatedName, 0, generatedName.Length - this.IndexSuffix.I);
                                 }
                             }
@@ -1778,7 +1778,7 @@ namespace App.Messaging
                             if (parentIndex > 0)
                             {
                                 this.IndexSuffix.SetLength(0);
-                                this.IndexSuffix.RCa(this.pathSeparator).RCa((object)parentIndex);
+                                this.IndexSuffix.Append(this.pathSeparator).Append((object)parentIndex);
                                 columnName = StringHelper.Substring(columnName, 0, columnName.Length - this.IndexSuffix.I);
                             }
                         }
@@ -2230,24 +2230,24 @@ namespace App.Messaging
                             {
                                 if (depth != level || this.Parser.GetNameAt(depth - 1).Equals("["))
                                 {
-                                    this.RowPathBuilder.RCa("/Row");
+                                    this.RowPathBuilder.Append("/Row");
                                 }
                             }
                             else
                             {
-                                this.RowPathBuilder.RCa("/");
+                                this.RowPathBuilder.Append("/");
                                 if (StringUtil.IsNullOrEmpty(this.Parser.GetNameAt(depth)))
                                 {
-                                    this.RowPathBuilder.RCa("~empty~");
+                                    this.RowPathBuilder.Append("~empty~");
                                 }
                                 else
                                 {
-                                    this.RowPathBuilder.RCa(this.Parser.GetNameAt(depth));
+                                    this.RowPathBuilder.Append(this.Parser.GetNameAt(depth));
                                 }
                             }
                             if (this.Parser.GetIndexAt(depth) > 0)
                             {
-                                this.RowPathBuilder.RCa("[").RCa((object)this.Parser.GetIndexAt(depth)).RCa("]");
+                                this.RowPathBuilder.Append("[").Append((object)this.Parser.GetIndexAt(depth)).Append("]");
                             }
                         }
                     }
@@ -2261,7 +2261,7 @@ namespace App.Messaging
                         {
                             if (!this.RowPathBuilder.ToString().EndsWith("]"))
                             {
-                                this.RowPathBuilder.RCa("[0]");
+                                this.RowPathBuilder.Append("[0]");
                             }
                             this.jsonBuilder.AddPathValue(this.RowPathBuilder.ToString(), this.CurrentValue.ToString());
                         }
@@ -2402,18 +2402,18 @@ namespace App.Messaging
                     {
                         if (inQuotes)
                         {
-                            result.RCa(".");
+                            result.Append(".");
                         }
                         else if (result[result.I - 1] != '/')
                         {
-                            result.RCa("/");
+                            result.Append("/");
                         }
                     }
                     else if (viewNodeId[index] == '[')
                     {
                         if (viewNodeId[index + 1] != '\'')
                         {
-                            result.RCa("[");
+                            result.Append("[");
                         }
                         else if (addBracketsVal)
                         {
@@ -2421,13 +2421,13 @@ namespace App.Messaging
                             // first, so each bracket becomes a separate step.
                             if (index > 1 && viewNodeId[index - 1] == ']')
                             {
-                                result.RCa("/");
+                                result.Append("/");
                             }
-                            result.RCa("[");
+                            result.Append("[");
                         }
                         else if (result[result.I - 1] != '/')
                         {
-                            result.RCa("/");
+                            result.Append("/");
                         }
                     }
                     else if (viewNodeId[index] == '\'')
@@ -2445,12 +2445,12 @@ namespace App.Messaging
                     {
                         if (previous != '\'' || addBracketsVal)
                         {
-                            result.RCa(']');
+                            result.Append(']');
                         }
                     }
                     else
                     {
-                        result.RCa(viewNodeId[index]);
+                        result.Append(viewNodeId[index]);
                     }
                     previous = viewNodeId[index];
                 }

@@ -319,7 +319,7 @@ namespace App.Messaging {
                 }
                 else
                 {
-                    this.valueBuffer.RCa(this.rawValues ? value : JsonStreamHelper.SetColumnPrefix(StringUtil.UnescapeJson(value)));
+                    this.valueBuffer.Append(this.rawValues ? value : JsonStreamHelper.SetColumnPrefix(StringUtil.UnescapeJson(value)));
                     this.valueIsNull = false;
                 }
                 this.pendingArrayValue = false;
@@ -632,7 +632,7 @@ namespace App.Messaging {
         {
             this.pathDepth++;
             this.pathLengths[this.pathDepth] = this.currentPath.I;
-            this.currentPath.RCa(segment);
+            this.currentPath.Append(segment);
         }
 
         protected internal void PopPath()

@@ -92,7 +92,7 @@ namespace App.Messaging {
                     // bracketed segment only at the start of a segment.
                     if (index > 0 && path[index - 1] != '/')
                     {
-                        result.RCa(path[index]);
+                        result.Append(path[index]);
                     }
                     else
                     {
@@ -104,22 +104,22 @@ namespace App.Messaging {
                 {
                     if (!inBracket)
                     {
-                        result.RCa(path[index]);
+                        result.Append(path[index]);
                     }
                     else
                     {
                         inBracket = false;
                         if (path[index - 1] == '\'')
                         {
-                            result.RCa(segment.ToString());
+                            result.Append(segment.ToString());
                         }
                         else if (StringUtil.IsNumeric(segment.ToString()) || segment.ToString().ToLower().Equals("i"))
                         {
-                            result.RCa("[").RCa(segment.ToString()).RCa("]");
+                            result.Append("[").Append(segment.ToString()).Append("]");
                         }
                         else
                         {
-                            result.RCa(segment.ToString());
+                            result.Append(segment.ToString());
                         }
                         segment.SetLength(0);
                     }
@@ -129,16 +129,16 @@ namespace App.Messaging {
                     // Quotes next to the brackets are dropped; quotes inside the name are kept.
                     if (path[index] != '\'' || (path[index - 1] != '[' && path[index + 1] != ']'))
                     {
-                        segment.RCa(path[index]);
+                        segment.Append(path[index]);
                     }
                 }
                 else if (path[index] == '\\' || path[index] == '.')
                 {
-                    result.RCa("/");
+                    result.Append("/");
                 }
                 else if (index <= 0 || path[index] != '/' || path[index - 1] != '/')
                 {
-                    result.RCa(path[index]);
+                    result.Append(path[index]);
                 }
             }
             path = result.ToString();
@@ -218,32 +218,32 @@ namespace App.Messaging {
                     {
                         if (inBracket)
                         {
-                            builder.RCa(".");
+                            builder.Append(".");
                         }
                         else if (builder[builder.I - 1] != '/')
                         {
-                            builder.RCa("/");
+                            builder.Append("/");
                         }
                     }
                     else if (path[index] == '[')
                     {
                         if (path[index + 1] != '\'')
                         {
-                            builder.RCa("[");
+                            builder.Append("[");
                             inBracket = true;
                         }
                         else if (keepQuotedBrackets)
                         {
                             if (index > 1 && path[index - 1] == ']')
                             {
-                                builder.RCa("/");
+                                builder.Append("/");
                             }
-                            builder.RCa("[");
+                            builder.Append("[");
                             inBracket = true;
                         }
                         else if (builder[builder.I - 1] != '/')
                         {
-                            builder.RCa("/");
+                            builder.Append("/");
                         }
                     }
                     else if (path[index] != '\'')
@@ -252,13 +252,13 @@ namespace App.Messaging {
                         {
                             if (previous != '\'' || keepQuotedBrackets)
                             {
-                                builder.RCa(']');
+                                builder.Append(']');
                             }
                             inBracket = false;
                         }
                         else
                         {
-                            builder.RCa(path[index]);
+                            builder.Append(path[index]);
                         }
                     }
                     previous = path[index];

@@ -36,40 +36,40 @@ namespace App.Messaging
                 }
                 if (!first)
                 {
-                    this.Buffer.RCa(",");
+                    this.Buffer.Append(",");
                 }
                 first = false;
-                this.Buffer.RCa("\"" + this.EscapeJson(k) + "\":");
+                this.Buffer.Append("\"" + this.EscapeJson(k) + "\":");
                 ObjectList3 p = e.GetAttrValues(k, true);
                 if (p == null)
                 {
-                    this.Buffer.RCa("null");
+                    this.Buffer.Append("null");
                 }
                 else if (p.Size() == 1)
                 {
-                    this.Buffer.RCa("\"" + this.EscapeJson((string)p.Get(0)) + "\"");
+                    this.Buffer.Append("\"" + this.EscapeJson((string)p.Get(0)) + "\"");
                 }
                 else
                 {
-                    this.Buffer.RCa("[");
+                    this.Buffer.Append("[");
                     for (int r = 0; r < p.Size(); r++)
                     {
                         if (r != 0)
                         {
-                            this.Buffer.RCa(",");
+                            this.Buffer.Append(",");
                         }
-                        this.Buffer.RCa("\"" + this.EscapeJson((string)p.Get(r)) + "\"");
+                        this.Buffer.Append("\"" + this.EscapeJson((string)p.Get(r)) + "\"");
                     }
-                    this.Buffer.RCa("]");
+                    this.Buffer.Append("]");
                 }
             }
         }
 
         public virtual void Handle(RequestContext e, DataRecord g)
         {
-            this.Buffer.RCa(this.separator + "{");
+            this.Buffer.Append(this.separator + "{");
             this.WriteRecord(g);
-            this.Buffer.RCa("}");
+            this.Buffer.Append("}");
             this.separator = ",\n";
             this.Flush(e);
         }
@@ -78,11 +78,11 @@ namespace App.Messaging
         {
             if (MirorelHelpers.TraceContains("addparen", e.responseState))
             {
-                this.Buffer.RCa("]})");
+                this.Buffer.Append("]})");
             }
             else
             {
-                this.Buffer.RCa("]}");
+                this.Buffer.Append("]}");
             }
             this.Flush(e);
         }
@@ -107,14 +107,14 @@ namespace App.Messaging
 
         public virtual void Apply(RequestContext e, MirorelException g)
         {
-            this.Buffer.RCa(this.separator + "{");
-            this.Buffer.RCa("\"" + this.EscapeJson("mirorel:ecode") + "\":\"" + this.EscapeJson(g.w()) + "\",");
-            this.Buffer.RCa("\"" + this.EscapeJson("mirorel:emessage") + "\":\"" + this.EscapeJson(g.A()) + "\"");
+            this.Buffer.Append(this.separator + "{");
+            this.Buffer.Append("\"" + this.EscapeJson("mirorel:ecode") + "\":\"" + this.EscapeJson(g.w()) + "\",");
+            this.Buffer.Append("\"" + this.EscapeJson("mirorel:emessage") + "\":\"" + this.EscapeJson(g.A()) + "\"");
             if (!MirorelHelpers.IsEmpty(g.N()))
             {
-                this.Buffer.RCa(",\"" + this.EscapeJson("mirorel:edetails") + "\":\"" + this.EscapeJson(g.N()) + "\"");
+                this.Buffer.Append(",\"" + this.EscapeJson("mirorel:edetails") + "\":\"" + this.EscapeJson(g.N()) + "\"");
             }
-            this.Buffer.RCa("}");
+            this.Buffer.Append("}");
             this.Flush(e);
         }
 
@@ -133,39 +133,39 @@ namespace App.Messaging
                     {
                         case '"':
                         case '\\':
-                            builder.RCa('\\').RCa(c);
+                            builder.Append('\\').Append(c);
                             continue;
                         case '/':
                             if (ch == '<')
                             {
-                                builder.RCa('\\');
+                                builder.Append('\\');
                             }
-                            builder.RCa(c);
+                            builder.Append(c);
                             continue;
                         case '\b':
-                            builder.RCa("\\b");
+                            builder.Append("\\b");
                             continue;
                         case '\t':
-                            builder.RCa("\\t");
+                            builder.Append("\\t");
                             continue;
                         case '\n':
-                            builder.RCa("\\n");
+                            builder.Append("\\n");
                             continue;
                         case '\f':
-                            builder.RCa("\\f");
+                            builder.Append("\\f");
                             continue;
                         case '\r':
-                            builder.RCa("\\r");
+                            builder.Append("\\r");
                             continue;
                     }
                     if (c < ' ' || (c >= '\u0080' && c < '\u00a0') || (c >= '\u2000' && c < '\u2100'))
                     {
                         string hex = "000" + MirorelHelpers.ToHexString(StringUtilities.M((int)c, 4));
-                        builder.RCa("\\u" + StringHelper.Substring(hex, hex.Length - 4));
+                        builder.Append("\\u" + StringHelper.Substring(hex, hex.Length - 4));
                     }
                     else
                     {
-                        builder.RCa(c);
+                        builder.Append(c);
                     }
                 }
                 return builder.ToString();
@@ -191,11 +191,11 @@ namespace App.Messaging
             }
             if (MirorelHelpers.TraceContains("addparen", e.responseState))
             {
-                this.Buffer.RCa("({\"items\":[");
+                this.Buffer.Append("({\"items\":[");
             }
             else
             {
-                this.Buffer.RCa("{\"items\":[");
+                this.Buffer.Append("{\"items\":[");
             }
         }
 

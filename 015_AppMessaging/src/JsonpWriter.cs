@@ -15,9 +15,9 @@ namespace App.Messaging
         {
             if (!isFirstRow)
             {
-                Buffer.RCa(",");
+                Buffer.Append(",");
             }
-            Buffer.RCa("[");
+            Buffer.Append("[");
             if (this.includeAllColumns)
             {
                 ObjectList3 i = g.ListAttrs(null, false);
@@ -33,13 +33,13 @@ namespace App.Messaging
             {
                 if (l > 0)
                 {
-                    this.Buffer.RCa(",");
+                    this.Buffer.Append(",");
                 }
-                this.Buffer.RCa("\"");
-                this.Buffer.RCa(this.EscapeJson(g.Get((string)this.columnNames.Get(l))));
-                this.Buffer.RCa("\"");
+                this.Buffer.Append("\"");
+                this.Buffer.Append(this.EscapeJson(g.Get((string)this.columnNames.Get(l))));
+                this.Buffer.Append("\"");
             }
-            this.Buffer.RCa("]");
+            this.Buffer.Append("]");
             isFirstRow = false;
             this.Flush(e);
         }
@@ -67,30 +67,30 @@ namespace App.Messaging
                 }
             }
             this.LoadColumns();
-            this.Buffer.RCa(JsonpWriter.CallbackName(e.responseState.Encoding));
-            this.Buffer.RCa("({\"data\":[");
+            this.Buffer.Append(JsonpWriter.CallbackName(e.responseState.Encoding));
+            this.Buffer.Append("({\"data\":[");
         }
 
         public override void Begin(RequestContext e)
         {
-            this.Buffer.RCa("],");
-            this.Buffer.RCa("\"columnnames\":[");
+            this.Buffer.Append("],");
+            this.Buffer.Append("\"columnnames\":[");
             for (int o = 0; o < this.columnNames.Size(); o++)
             {
                 if (o > 0)
                 {
-                    this.Buffer.RCa(",");
+                    this.Buffer.Append(",");
                 }
-                this.Buffer.RCa("\"");
-                this.Buffer.RCa(this.EscapeJson(this.columnNames.Get(o).ToString()));
-                this.Buffer.RCa("\"");
+                this.Buffer.Append("\"");
+                this.Buffer.Append(this.EscapeJson(this.columnNames.Get(o).ToString()));
+                this.Buffer.Append("\"");
             }
-            this.Buffer.RCa("],\"columntypes\":[");
+            this.Buffer.Append("],\"columntypes\":[");
             for (int g = 0; g < this.columnNames.Size(); g++)
             {
                 if (g > 0)
                 {
-                    this.Buffer.RCa(",");
+                    this.Buffer.Append(",");
                 }
                 string i = "string";
                 string k = (string)this.columnNames.Get(g);
@@ -98,20 +98,20 @@ namespace App.Messaging
                 {
                     i = (string)this.columnTypes.c(k);
                 }
-                this.Buffer.RCa("\"");
-                this.Buffer.RCa(this.EscapeJson(i));
-                this.Buffer.RCa("\"");
+                this.Buffer.Append("\"");
+                this.Buffer.Append(this.EscapeJson(i));
+                this.Buffer.Append("\"");
             }
-            this.Buffer.RCa("]})");
+            this.Buffer.Append("]})");
             this.Flush(e);
         }
 
         public override void Apply(RequestContext e, MirorelException g)
         {
-            this.Buffer.RCa(JsonpWriter.CallbackName(e.responseState.Encoding));
-            this.Buffer.RCa("(");
+            this.Buffer.Append(JsonpWriter.CallbackName(e.responseState.Encoding));
+            this.Buffer.Append("(");
             base.Apply(e, g);
-            this.Buffer.RCa(")");
+            this.Buffer.Append(")");
             this.Flush(e);
         }
 

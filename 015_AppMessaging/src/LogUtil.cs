@@ -213,7 +213,7 @@ namespace App.Messaging
 			TextBuilder line = new TextBuilder();
 			if (!StringUtil.IsNullOrEmpty(tag))
 			{
-				line.RCa(tag);
+				line.Append(tag);
 			}
 
 			// Leading CR, LF and tab characters are kept in front of the timestamp. A message
@@ -230,13 +230,13 @@ namespace App.Messaging
 					{
 						break;
 					}
-					line.RCa(ch);
+					line.Append(ch);
 				}
-				line.RCa(timestamp).RCa("\t").RCa(level).RCa("\t").RCa(StringHelper.Substring(text, start));
+				line.Append(timestamp).Append("\t").Append(level).Append("\t").Append(StringHelper.Substring(text, start));
 			}
 			else
 			{
-				line.RCa(text);
+				line.Append(text);
 			}
 
 			if (sink != null)
@@ -1639,7 +1639,7 @@ namespace App.Messaging
 						{
 							state = StateDoubleQuote;
 						}
-						buffer.RCa(ch);
+						buffer.Append(ch);
 						continue;
 					}
 				}
@@ -1658,9 +1658,9 @@ namespace App.Messaging
 							// A leading '.' gets a '0' in front, so ".5" is tokenized as "0.5".
 							if (ch == '.' && buffer.I == 0)
 							{
-								buffer.RCa('0');
+								buffer.Append('0');
 							}
-							buffer.RCa(ch);
+							buffer.Append(ch);
 						}
 						else if (tokenType == OperatorToken)
 						{
@@ -1676,7 +1676,7 @@ namespace App.Messaging
 
 						if (buffer.I > 0)
 						{
-							buffer.RCa(ch);
+							buffer.Append(ch);
 						}
 						else
 						{
@@ -1691,7 +1691,7 @@ namespace App.Messaging
 							{
 								return "0";
 							}
-							buffer.RCa(ch);
+							buffer.Append(ch);
 						}
 					}
 					else
@@ -1703,7 +1703,7 @@ namespace App.Messaging
 
 						if (tokenType == OperatorToken)
 						{
-							buffer.RCa(ch);
+							buffer.Append(ch);
 							switch (ch) {
 							    case '*':
 								{
@@ -1801,7 +1801,7 @@ namespace App.Messaging
 		{
 			if (position + 1 < expression.Length && expression[position + 1] == expected)
 			{
-				buffer.RCa(expected);
+				buffer.Append(expected);
 				position++;
 				return true;
 			}

@@ -314,7 +314,7 @@ namespace App.Messaging
                 if ( length >= 1 && text[length - 1] == '<' )
                 {
                     text = StringHelper.Substring( text, 0, length - 1 );
-                    captureBuffer.RCa( '<' );
+                    captureBuffer.Append( '<' );
                 }
             return text;
         }
@@ -979,12 +979,12 @@ namespace App.Messaging
 
         private void AppendDataChar( char c )
         {
-            this.data.RCa( c );
+            this.data.Append( c );
         }
 
         private void AppendDataText( string text )
         {
-            this.data.RCa( text );
+            this.data.Append( text );
         }
 
         /// <summary>
@@ -1006,7 +1006,7 @@ namespace App.Messaging
                         // When a tree is being built, text is also appended to the open node's
                         // source text, so path lookups can return it later.
                         if (buildDom && RootNode != null)
-                            RootNode.n.RCa( text );
+                            RootNode.n.Append( text );
                         break;
                     }
                 case 1:  // whitespace
@@ -1035,7 +1035,7 @@ namespace App.Messaging
                             string text = StringUtilities.Dw( this.data, 0, end );
                             OnText( text );
                             if ( buildDom && RootNode != null )
-                                RootNode.n.RCa( text );
+                                RootNode.n.Append( text );
                         }
                         if ( end < this.data.I )
                             OnWhitespace( StringUtilities.DZ( this.data, end ) );
@@ -1057,7 +1057,7 @@ namespace App.Messaging
                             string text = StringUtilities.Dw( this.data, 0, end );
                             OnText( text );
                             if ( buildDom && RootNode != null )
-                                RootNode.n.RCa( text );
+                                RootNode.n.Append( text );
                         }
                         // The trailing whitespace is carried over as the new data buffer, so it
                         // can join the next text or be reported as whitespace later. For this
@@ -1083,15 +1083,15 @@ namespace App.Messaging
             if ( buildDom )
             {
                 if ( name.Equals( "lt" ) )
-                    this.entityValue.RCa( '<' );
+                    this.entityValue.Append( '<' );
                 else if ( name.Equals( "gt" ) )
-                    this.entityValue.RCa( '>' );
+                    this.entityValue.Append( '>' );
                 else if ( name.Equals( "amp" ) )
-                    this.entityValue.RCa( '&' );
+                    this.entityValue.Append( '&' );
                 else if ( name.Equals( "apos" ) )
-                    this.entityValue.RCa( '\'' );
+                    this.entityValue.Append( '\'' );
                 else if ( name.Equals( "quot" ) )
-                    this.entityValue.RCa( '"' );
+                    this.entityValue.Append( '"' );
                 else if ( name.StartsWith( "#" ) )
                 {
                     // Failed numeric parses are ignored. The entity then has no decoded value and
@@ -1103,7 +1103,7 @@ namespace App.Messaging
                             value = (char)StringUtilities.mQ( StringUtilities.Vw( name, 2 ) );
                         else
                             value = (char)int.Parse( StringUtilities.Vw( name, 1 ) );
-                        this.entityValue.RCa( value );
+                        this.entityValue.Append( value );
                     }
                     catch ( System.Exception )
                     {
@@ -1114,10 +1114,10 @@ namespace App.Messaging
             // handler always receives a non-empty value.
             if ( this.entityValue.I == 0 )
             {
-                this.entityValue.RCa( '&' );
-                this.entityValue.RCa( name );
+                this.entityValue.Append( '&' );
+                this.entityValue.Append( name );
                 if ( terminator == ';' )
-                    this.entityValue.RCa( terminator );
+                    this.entityValue.Append( terminator );
             }
             OnEntity( name, this.entityValue ); // fire entity
             entity.SetLength( 0 );  // clear entity data
@@ -1194,7 +1194,7 @@ namespace App.Messaging
         private void CloseEmptyElement()
         {
             token.SetLength( 0 );
-            token.RCa( elementName );
+            token.Append( elementName );
             OpenElement( SelfClosing );
             CloseElement( SelfClosing ); // close element
         }
@@ -1334,7 +1334,7 @@ namespace App.Messaging
         {
             OnEvdefen( token.ToString().Trim(), data.ToString() );  // EVDEFEN
             if ( buildDom && token.ToString().Equals( "EVDEFEN" ) && RootNode != null )
-                RootNode.n.RCa( this.data );
+                RootNode.n.Append( this.data );
             token.SetLength( 0 );
             data.SetLength( 0 );
         }
@@ -1527,9 +1527,9 @@ namespace App.Messaging
             // The raw copy is made before state handling, so buffer offsets match CharPosition.
             // Both count every input character, including those in markup.
             if ( RawBuffer != null )
-                RawBuffer.RCa( c );  // save this for later
+                RawBuffer.Append( c );  // save this for later
             if ( captureBuffer != null )
-                captureBuffer.RCa( c );
+                captureBuffer.Append( c );
             if ( c == '\n' )
                 ++LineNumber;
             ++CharPosition;  // total chars read
@@ -1615,7 +1615,7 @@ namespace App.Messaging
                 case StateElementName:  // element name
                     if ( IsNameChar( c ) )
                     {
-                        token.RCa( c );
+                        token.Append( c );
                         break;
                     }
                     if ( c == '!' )
@@ -1692,7 +1692,7 @@ namespace App.Messaging
                         state = StateDone;  // element done
                         break;
                     }
-                    token.RCa( c );
+                    token.Append( c );
                     state = StateAttributeName;
                     break;
                 case StateAttributeName:  // element attribute name
@@ -1720,7 +1720,7 @@ namespace App.Messaging
                         state = c == '=' ? StateBeforeAttributeValue : StateAfterAttributeName;
                         break;
                     }
-                    token.RCa( c );
+                    token.Append( c );
                     break;
                 case StateAfterAttributeName:  // element attribute (start value)
                     if ( IsWhitespace( c ) )
@@ -1743,7 +1743,7 @@ namespace App.Messaging
                     // A new name after a finished name with no '=' means the previous attribute
                     // had no value, so it is recorded before the new name starts.
                     EndAttribute();
-                    token.RCa( c );
+                    token.Append( c );
                     state = StateAttributeName;  // next attribute name
                     break;
                 case StateBeforeAttributeValue:  // element attribute value
@@ -1774,7 +1774,7 @@ namespace App.Messaging
                             state = StateUnquotedEntity;  // entity
                             break;
                         default:
-                            token.RCa( c );
+                            token.Append( c );
                             state = StateUnquotedValue;  // element value content
                             break;
                     }
@@ -1806,7 +1806,7 @@ namespace App.Messaging
                             state = StateInTag;  // element content
                         break;
                     }
-                    token.RCa( c );
+                    token.Append( c );
                     break;
                 case StateAposValue:  // attribute value (apos)
                     switch ( c )
@@ -1820,7 +1820,7 @@ namespace App.Messaging
                             state = StateInTag;  // element content
                             break;
                         default:
-                            token.RCa( c );
+                            token.Append( c );
                             break;
                     }
                     break;
@@ -1836,7 +1836,7 @@ namespace App.Messaging
                             state = StateQuotedEntity;  // entity
                             break;
                         default:
-                            token.RCa( c );
+                            token.Append( c );
                             break;
                     }
                     break;
@@ -1852,7 +1852,7 @@ namespace App.Messaging
                     }
                     if ( IsNameChar( c ) )
                     {
-                        token.RCa( c );
+                        token.Append( c );
                         break;
                     }
                     // The first character after the end-tag name is handed to the next state, so
@@ -1888,7 +1888,7 @@ namespace App.Messaging
                 case StateDataEntity:  // entity (element data)
                     if ( IsNameChar( c ) || c == '#' )
                     {
-                        entity.RCa( c );  // collect all entity data
+                        entity.Append( c );  // collect all entity data
                         break;
                     }
                     // While capturing, entities in text are not decoded. The '&', the name and a
@@ -1917,11 +1917,11 @@ namespace App.Messaging
                 case StateUnquotedEntity:  // entity (unquoted attribute value)
                     if ( IsNameChar( c ) || c == '#' )
                     {
-                        entity.RCa( c );  // collect all entity data
+                        entity.Append( c );  // collect all entity data
                         break;
                     }
                     ProcessEntity( c );  // process
-                    token.RCa( entityValue.ToString() );
+                    token.Append( entityValue.ToString() );
                     state = StateUnquotedValue;  // element value content
                     if ( c == ';' )
                         break;
@@ -1930,20 +1930,20 @@ namespace App.Messaging
                 case StateAposEntity:  // entity (element attribute, apos)
                     if ( IsNameChar( c ) || c == '#' )
                     {
-                        entity.RCa( c );  // collect all entity data
+                        entity.Append( c );  // collect all entity data
                         break;
                     }
                     if ( IsCapturing() )
                     {
-                        token.RCa( '&' );
-                        token.RCa( entity.ToString() );
-                        token.RCa( c );
+                        token.Append( '&' );
+                        token.Append( entity.ToString() );
+                        token.Append( c );
                         entity.SetLength( 0 );
                     }
                     else
                     {
                         ProcessEntity( c ); // process
-                        token.RCa( entityValue.ToString() );
+                        token.Append( entityValue.ToString() );
                     }
                     state = StateAposValue; // element attribute value (apos)
                     if ( c == ';' )
@@ -1953,11 +1953,11 @@ namespace App.Messaging
                 case StateQuotedEntity:  // entity (element attribute, quotes)
                     if ( IsNameChar( c ) || c == '#' )
                     {
-                        entity.RCa( c );  // collect all entity data
+                        entity.Append( c );  // collect all entity data
                         break;
                     }
                     ProcessEntity( c ); // process
-                    token.RCa( entityValue.ToString() );
+                    token.Append( entityValue.ToString() );
                     state = StateQuotedValue;  // element attribute value (quotes)
                     if ( c == ';' )
                         break;
@@ -1975,7 +1975,7 @@ namespace App.Messaging
                         state = StateDone;
                         break;
                     }
-                    token.RCa( c );
+                    token.Append( c );
                     break;
                 case StateCommentStart:  // start comment
                     // "<!-" followed by '-' starts a comment. Any other character makes the text a
@@ -1987,7 +1987,7 @@ namespace App.Messaging
                         break;
                     }
                     state = StateDoctype;
-                    token.RCa( c );
+                    token.Append( c );
                     break;
                 case StateComment:  // comment body
                     if ( c == '-' )
@@ -1995,7 +1995,7 @@ namespace App.Messaging
                         state = StateCommentDash;
                         break;
                     }
-                    token.RCa( c );
+                    token.Append( c );
                     break;
                 case StateCommentDash:  // start end-comment
                     // With the second '-', the comment body is complete and is reported right
@@ -2010,8 +2010,8 @@ namespace App.Messaging
                     }
                     // A single '-' inside a comment is ordinary text. The '-' held in lastChar is
                     // written back before the current character.
-                    token.RCa( lastChar );
-                    token.RCa( c );
+                    token.Append( lastChar );
+                    token.Append( c );
                     state = StateComment;  // back to comment body
                     break;
                 case StateCommentEnd:  // end comment
@@ -2048,7 +2048,7 @@ namespace App.Messaging
                         state = StateData;  // data
                         break;
                     }
-                    token.RCa( c );
+                    token.Append( c );
                     break;
                 case StateEvdefen:  // EVDEFEN body
                     // The body ends only at "]]>". This needs both earlier characters, which is
@@ -2063,7 +2063,7 @@ namespace App.Messaging
                         state = StateData;  // data
                         break;
                     }
-                    this.data.RCa( c );
+                    this.data.Append( c );
                     break;
                 case StateMarkupDeclaration:  // start comment, EVDEFEN or DOCTYPE
                     if ( c == '[' )
@@ -2073,7 +2073,7 @@ namespace App.Messaging
                     }
                     if ( c == '-' )
                     {
-                        token.RCa( c );
+                        token.Append( c );
                         state = StateCommentStart;  // start comment
                         break;
                     }
@@ -2083,7 +2083,7 @@ namespace App.Messaging
                         break;
                     }
                     state = StateDoctype;
-                    token.RCa( c );
+                    token.Append( c );
                     break;
                 case StateDoctype:  // require ending doctype tag
                     // The declaration ends at the first '>' outside brackets and quotes. The
@@ -2101,23 +2101,23 @@ namespace App.Messaging
                         state = StateDoctypeQuote;
                     else if ( c == '\'' )
                         state = StateDoctypeApos;
-                    token.RCa( c );
+                    token.Append( c );
                     break;
                 // Nested '[' is not tracked. The first ']' ends the bracketed section.
                 case StateDoctypeBracket:  // bracketed section
                     if ( c == ']' )
                         state = StateDoctype;
-                    token.RCa( c );
+                    token.Append( c );
                     break;
                 case StateDoctypeApos:  // apostrophe string
                     if ( c == '\'' )
                         state = StateDoctype;
-                    token.RCa( c );
+                    token.Append( c );
                     break;
                 case StateDoctypeQuote:  // quoted string
                     if ( c == '"' )
                         state = StateDoctype;
-                    token.RCa( c );
+                    token.Append( c );
                     break;
                 default: //no processing
                     break;
@@ -2174,7 +2174,7 @@ namespace App.Messaging
                 };
                 this.handler.WriteList(name, values);
                 value.SetLength( 0 );
-                value.RCa( values[0] );
+                value.Append( values[0] );
             }
         }
 

@@ -132,7 +132,7 @@ namespace App.Messaging
                     }
                     else
                     {
-                        word.RCa(current);
+                        word.Append(current);
                     }
                 }
 

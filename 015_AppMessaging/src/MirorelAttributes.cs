@@ -645,9 +645,9 @@ namespace App.Messaging {
                     // A multi-valued slot is written through the list's own ToString.
                     object slot = this.values.Get(i);
                     string value = slot is ObjectList3 ? slot.ToString() : (string) slot;
-                    builder.RCa("[").RCa(i).RCa("]").RCa("=");
-                    builder.RCa(value);
-                    builder.RCa("\r\n");
+                    builder.Append("[").Append(i).Append("]").Append("=");
+                    builder.Append(value);
+                    builder.Append("\r\n");
                }
                return builder.ToString();
           }

@@ -81,10 +81,10 @@ namespace App.Messaging {
 
         public override string BuildRenameSql(string tableName, string newName) {
             TextBuilder lib = new TextBuilder();
-            lib.RCa("ALTER TABLE ");
-            lib.RCa(tableName);
-            lib.RCa(" RENAME ");
-            lib.RCa(newName);
+            lib.Append("ALTER TABLE ");
+            lib.Append(tableName);
+            lib.Append(" RENAME ");
+            lib.Append(newName);
             return lib.ToString();
         }
 
@@ -113,9 +113,9 @@ namespace App.Messaging {
             for (int i = 0; i < columns.Size(); i++) {
                 string column = columns.Get(i);
                 if (k.I > 0) {
-                    k.RCa(",");
+                    k.Append(",");
                 }
-                k.RCa(QuoteName(column)).RCa("=").RCa("B.").RCa(QuoteName(column));
+                k.Append(QuoteName(column)).Append("=").Append("B.").Append(QuoteName(column));
             }
             return "INSERT INTO " + target + " SELECT * FROM " + source + " AS B ON DUPLICATE KEY UPDATE " + k.ToString();
         }

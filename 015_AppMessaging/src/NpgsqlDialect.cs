@@ -95,10 +95,10 @@ namespace App.Messaging
 		{
 			TextBuilder sb = new TextBuilder();
 			GetRebuildOptions();
-			sb.RCa("ALTER TABLE ");
-			sb.RCa(tableExpr);
-			sb.RCa(" RENAME TO ");
-			sb.RCa(tableName);
+			sb.Append("ALTER TABLE ");
+			sb.Append(tableExpr);
+			sb.Append(" RENAME TO ");
+			sb.Append(tableName);
 			return sb.ToString();
 		}
 		protected internal override ProviderBase CreateInstance()
@@ -125,11 +125,11 @@ namespace App.Messaging
 				if (s.GetLimit() > 0 || s.GetOffset() > 0)
 				{
 					TextBuilder sb = new TextBuilder();
-					sb.RCa(b.Build(p.GetStatement()));
+					sb.Append(b.Build(p.GetStatement()));
 					if (s.GetLimit() > 0)
-						sb.RCa(" LIMIT ").RCa(s.GetLimit()).RCa(" ");
+						sb.Append(" LIMIT ").Append(s.GetLimit()).Append(" ");
 					if (s.GetOffset() > 0)
-						sb.RCa(" OFFSET ").RCa(s.GetOffset()).RCa(" ");
+						sb.Append(" OFFSET ").Append(s.GetOffset()).Append(" ");
 
 					return sb.ToString();
 				}
@@ -161,19 +161,19 @@ namespace App.Messaging
 			for (int i = 0; i < keyRefs.Length; i++)
 			{
 				if (sb.I > 0)
-					sb.RCa(",");
-				sb.RCa(QuoteName(columnNames.Get(keyRefs[i])));
+					sb.Append(",");
+				sb.Append(QuoteName(columnNames.Get(keyRefs[i])));
 			}
 
 			for (int i = 0; i < columnNames.Size(); i++)
 			{
 				string o = columnNames.Get(i);
 				if (match.I > 0)
-					match.RCa(",");
-				match.RCa(QuoteName(o))
-						.RCa("=")
-						.RCa("excluded.")
-						.RCa(QuoteName(o));
+					match.Append(",");
+				match.Append(QuoteName(o))
+						.Append("=")
+						.Append("excluded.")
+						.Append(QuoteName(o));
 			}
 
 

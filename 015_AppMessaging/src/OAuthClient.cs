@@ -495,8 +495,8 @@ namespace App.Messaging {
 
         private string BuildSignatureBaseString(string method, string url) {
             TextBuilder builder = new TextBuilder();
-            builder.RCa(method.ToUpper());
-            builder.RCa("&");
+            builder.Append(method.ToUpper());
+            builder.Append("&");
             // A URL with no scheme is treated as http. Index 4 points at the "://" that was just
             // prefixed.
             int index = url.IndexOf("://");
@@ -511,7 +511,7 @@ namespace App.Messaging {
             if (!(scheme.Equals("http://")) && !(scheme.Equals("https://"))) {
                 throw OAuthErrorMessages.CreateOAuthException("OAuthException", "Invalid URL.", Array.Empty<object>());
             }
-            builder.RCa(UrlEncoder.t(scheme));
+            builder.Append(UrlEncoder.t(scheme));
             url = StringHelper.Substring(url, index);
             // The authority ends at the first "/" or, failing that, "?", or else at the end of the
             // string.
@@ -536,18 +536,18 @@ namespace App.Messaging {
                     host = StringHelper.Substring(host, 0, index);
                 }
             }
-            builder.RCa(UrlEncoder.t(host));
+            builder.Append(UrlEncoder.t(host));
             string query = EmptyString;
             if (url.Length > 0) {
                 index = url.IndexOf("?");
                 if (index < 0) {
-                    builder.RCa(UrlEncoder.t(url));
+                    builder.Append(UrlEncoder.t(url));
                 } else {
-                    builder.RCa(UrlEncoder.t(StringHelper.Substring(url, 0, index)));
+                    builder.Append(UrlEncoder.t(StringHelper.Substring(url, 0, index)));
                     query = StringHelper.Substring(url, (index + 1));
                 }
             }
-            builder.RCa("&");
+            builder.Append("&");
             ObjectList3 pairs = new ObjectList3();
             for (int i = 0; i < (parameters.Size()); ++i) {
                 NamedSetting setting = (NamedSetting)(parameters.Get(i));
@@ -585,12 +585,12 @@ namespace App.Messaging {
                 for (int i = 0; i < (pairs.Size()); ++i) {
                     // Form encoding uses "+" for space, but the signature needs "%20", so the sign
                     // is replaced before the outer encoding.
-                    normalized.RCa(StringUtil.Replace((string)(pairs.Get(i)), "+", "%20"));
+                    normalized.Append(StringUtil.Replace((string)(pairs.Get(i)), "+", "%20"));
                     if (i != ((pairs.Size()) - 1)) {
-                        normalized.RCa("&");
+                        normalized.Append("&");
                     }
                 }
-                builder.RCa(UrlEncoder.t(normalized.ToString()));
+                builder.Append(UrlEncoder.t(normalized.ToString()));
             }
             return builder.ToString();
         }
@@ -656,7 +656,7 @@ namespace App.Messaging {
            
             String terminator = "\",";
             if (placement == PlacementHeader) {
-                builder.RCa("OAuth ");
+                builder.Append("OAuth ");
             } else if (placement == PlacementUrl) {
                 separator = "=";
                 terminator = "&";
@@ -664,10 +664,10 @@ namespace App.Messaging {
             for (int i = 0; i < (parameters.Size()); ++i) {
                 NamedSetting setting = (NamedSetting)(parameters.Get(i));
                 if (setting.IsEnabled()) {
-                    builder.RCa(setting.GetName());
-                    builder.RCa(separator);
-                    builder.RCa(UrlEncoder.t(setting.GetValue()));
-                    builder.RCa(terminator);
+                    builder.Append(setting.GetName());
+                    builder.Append(separator);
+                    builder.Append(UrlEncoder.t(setting.GetValue()));
+                    builder.Append(terminator);
                 }
             }
             // This assumes at least one enabled parameter. With none, only the header prefix minus
@@ -814,9 +814,9 @@ namespace App.Messaging {
                     string hex = hash[i].ToString("x2");
                     // "x2" already pads to two digits, so this branch never adds a zero.
                     if (hex.Length == 1) {
-                        builder.RCa("0");
+                        builder.Append("0");
                     }
-                    builder.RCa(hex);
+                    builder.Append(hex);
                 }
                 return builder.ToString();
             } catch (Exception e) {
@@ -933,8 +933,8 @@ namespace App.Messaging {
                     NamedSetting setting = (NamedSetting)(parameters.Get(i));
                     if (setting.IsEnabled()) {
                         string name = UrlEncoder.t(setting.GetName());
-                        body.RCa(name);
-                        body.RCa("=");
+                        body.Append(name);
+                        body.Append("=");
                         string value;
                         // Override keys are matched against the encoded parameter name.
                         if (overrides.ContainsKey((object)name)) {
@@ -943,18 +943,18 @@ namespace App.Messaging {
                         } else {
                             value = UrlEncoder.t(setting.GetValue());
                         }
-                        body.RCa(value);
-                        body.RCa("&");
+                        body.Append(value);
+                        body.Append("&");
                     }
                 }
                 IReadable overrideKeys = overrides.y();
                 while (overrideKeys.HasValue()) {
                     string key = (string)(overrideKeys.GetValueObject());
                     if (!(overridden.Contains((object)key))) {
-                        body.RCa(key);
-                        body.RCa("=");
-                        body.RCa((string)(overrides.c(key)));
-                        body.RCa("&");
+                        body.Append(key);
+                        body.Append("=");
+                        body.Append((string)(overrides.c(key)));
+                        body.Append("&");
                     }
                 }
                 // Drops the trailing "&".
@@ -986,22 +986,22 @@ namespace App.Messaging {
         public string GetAuthorizationValue(string method, string url) {
             TextBuilder builder = new TextBuilder();
             if ((parameterPlacement == PlacementUrl) && !(StringUtil.IsNullOrEmpty(url))) {
-                builder.RCa(url);
-                builder.RCa(((url.IndexOf("?")) < (0)) ? "?" : "&");
+                builder.Append(url);
+                builder.Append(((url.IndexOf("?")) < (0)) ? "?" : "&");
             }
             if (oauthVersion == OAuthVersion1) {
-                builder.RCa(BuildOAuth1Authorization(method, url, parameterPlacement));
+                builder.Append(BuildOAuth1Authorization(method, url, parameterPlacement));
             } else if (oauthVersion == OAuthVersion2) {
                 if (parameterPlacement == PlacementUrl) {
-                    builder.RCa("access_token=");
-                    builder.RCa(UrlEncoder.t(accessToken));
+                    builder.Append("access_token=");
+                    builder.Append(UrlEncoder.t(accessToken));
                 } else if (parameterPlacement == PlacementHeader) {
                     if (tokenType == TokenTypeBearer) {
                         // The builder is replaced, not appended to, so the Bearer header never
                         // carries any URL prefix.
                         builder = new TextBuilder();
-                        builder.RCa("Bearer ");
-                        builder.RCa(accessToken);
+                        builder.Append("Bearer ");
+                        builder.Append(accessToken);
                     }
                 }
             }
@@ -1044,8 +1044,8 @@ namespace App.Messaging {
                 throw OAuthErrorMessages.CreateOAuthException("OAuthException", "No authorization URL specified.", Array.Empty<object>());
             }
             TextBuilder builder = new TextBuilder();
-            builder.RCa(url);
-            builder.RCa(((url.IndexOf("?")) < 0) ? "?" : "&");
+            builder.Append(url);
+            builder.Append(((url.IndexOf("?")) < 0) ? "?" : "&");
             if (query.u() > 0) {
                 IReadable keys = query.y();
                 while (keys.HasValue()) {
@@ -1056,16 +1056,16 @@ namespace App.Messaging {
                             value = accessToken;
                         }
                     }
-                    builder.RCa((((string)(key)) + "="));
-                    builder.RCa(UrlEncoder.t(value));
-                    builder.RCa("&");
+                    builder.Append((((string)(key)) + "="));
+                    builder.Append(UrlEncoder.t(value));
+                    builder.Append("&");
                 }
             } else if (oauthVersion == OAuthVersion1) {
                 if (StringUtil.IsNullOrEmpty(accessToken)) {
                     throw OAuthErrorMessages.CreateOAuthException("OAuthException", "No token specified in Token property.", Array.Empty<object>());
                 }
-                builder.RCa("oauth_token=");
-                builder.RCa(UrlEncoder.t(accessToken));
+                builder.Append("oauth_token=");
+                builder.Append(UrlEncoder.t(accessToken));
             } else if (oauthVersion == OAuthVersion2) {
                 if (StringUtil.IsNullOrEmpty(consumerKey)) {
                     throw OAuthErrorMessages.CreateOAuthException("OAuthException", "No client Id specified in ClientId property.", Array.Empty<object>());
@@ -1085,10 +1085,10 @@ namespace App.Messaging {
                 for (int i = 0; i < (parameters.Size()); ++i) {
                     NamedSetting setting = (NamedSetting)(parameters.Get(i));
                     if (setting.IsEnabled()) {
-                        builder.RCa(UrlEncoder.t(setting.GetName()));
-                        builder.RCa("=");
-                        builder.RCa(UrlEncoder.t(setting.GetValue()));
-                        builder.RCa("&");
+                        builder.Append(UrlEncoder.t(setting.GetName()));
+                        builder.Append("=");
+                        builder.Append(UrlEncoder.t(setting.GetValue()));
+                        builder.Append("&");
                     }
                 }
             }
@@ -1110,14 +1110,14 @@ namespace App.Messaging {
             HttpRequestConfig requestConfig = CreateRequestConfig(config);
             HttpRequestRunner runner = new HttpRequestRunner(requestConfig);
             TextBuilder body = new TextBuilder();
-            body.RCa("grant_type=password&username=" + StringUtil.UrlEncode(username) + "&password=" + StringUtil.UrlEncode(password) + (StringUtil.IsNullOrEmpty(scopeValue) ? "" : ("&scope=" + StringUtil.UrlEncode(scopeValue))));
+            body.Append("grant_type=password&username=" + StringUtil.UrlEncode(username) + "&password=" + StringUtil.UrlEncode(password) + (StringUtil.IsNullOrEmpty(scopeValue) ? "" : ("&scope=" + StringUtil.UrlEncode(scopeValue))));
             if (useBasicAuth) {
                 requestConfig.SetAuthentication("Basic " + StringUtil.UrlDecode(consumerKey + ":" + consumerSecret));
             }
             IReadable keys = extraParameters.y();
             while (keys.HasValue()) {
                 string key = (string)(keys.GetValueObject());
-                body.RCa("&" + key + "=" + StringUtil.UrlEncode((string)(extraParameters.c(key))));
+                body.Append("&" + key + "=" + StringUtil.UrlEncode((string)(extraParameters.c(key))));
             }
             runner.SetRequestBody(body.ToString());
             requestConfig.SetContentType("application/x-www-form-urlencoded");

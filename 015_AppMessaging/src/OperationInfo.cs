@@ -209,10 +209,10 @@ namespace App.Messaging
 		{
 			TextBuilder row = new TextBuilder();
 
-			row.RCa("\n   <Row ss:AutoFitHeight='0'>");
-			row.RCa("\n    <Cell><Data ss:Type='String'>" + MirorelHelpers.XmlEncode(name) + "</Data></Cell>");
-			row.RCa("\n    <Cell><Data ss:Type='String'>" + MirorelHelpers.XmlEncode(value) + "</Data></Cell>");
-			row.RCa("\n   </Row>");
+			row.Append("\n   <Row ss:AutoFitHeight='0'>");
+			row.Append("\n    <Cell><Data ss:Type='String'>" + MirorelHelpers.XmlEncode(name) + "</Data></Cell>");
+			row.Append("\n    <Cell><Data ss:Type='String'>" + MirorelHelpers.XmlEncode(value) + "</Data></Cell>");
+			row.Append("\n   </Row>");
 
 			return row;
 		}
@@ -369,106 +369,106 @@ namespace App.Messaging
 
 			TextBuilder workbook = new TextBuilder();
 
-			workbook.RCa("\n<?xml version='1.0'?>");
-			workbook.RCa("\n<?mso-application progid='Excel.Sheet'?>");
-			workbook.RCa(
+			workbook.Append("\n<?xml version='1.0'?>");
+			workbook.Append("\n<?mso-application progid='Excel.Sheet'?>");
+			workbook.Append(
 					"\n<Workbook xmlns='urn:schemas-microsoft-com:office:spreadsheet'");
-			workbook.RCa("\n xmlns:o='urn:schemas-microsoft-com:office:office'");
-			workbook.RCa("\n xmlns:x='urn:schemas-microsoft-com:office:excel'");
-			workbook.RCa(
+			workbook.Append("\n xmlns:o='urn:schemas-microsoft-com:office:office'");
+			workbook.Append("\n xmlns:x='urn:schemas-microsoft-com:office:excel'");
+			workbook.Append(
 					"\n xmlns:ss='urn:schemas-microsoft-com:office:spreadsheet'");
-			workbook.RCa("\n xmlns:html='http://www.w3.org/TR/REC-html40'>");
-			workbook.RCa(
+			workbook.Append("\n xmlns:html='http://www.w3.org/TR/REC-html40'>");
+			workbook.Append(
 					"\n <DocumentProperties xmlns='urn:schemas-microsoft-com:office:office'>");
-			workbook.RCa("\n  <Author>MelmeTro Excel Generator</Author>");
-			workbook.RCa("\n  <LastAuthor>MelmeTro Excel Generator</LastAuthor>");
-			workbook.RCa("\n  <Created>" + MirorelHelpers.NowIsoTimestamp() + "</Created>");
-			workbook.RCa("\n  <Company>MelmeTro</Company>");
-			workbook.RCa("\n  <Version>12.00</Version>");
-			workbook.RCa("\n </DocumentProperties>");
-			workbook.RCa("\n <Styles>");
-			workbook.RCa("\n  <Style ss:ID='s82'>");
-			workbook.RCa("\n   <Borders>");
-			workbook.RCa(
+			workbook.Append("\n  <Author>MelmeTro Excel Generator</Author>");
+			workbook.Append("\n  <LastAuthor>MelmeTro Excel Generator</LastAuthor>");
+			workbook.Append("\n  <Created>" + MirorelHelpers.NowIsoTimestamp() + "</Created>");
+			workbook.Append("\n  <Company>MelmeTro</Company>");
+			workbook.Append("\n  <Version>12.00</Version>");
+			workbook.Append("\n </DocumentProperties>");
+			workbook.Append("\n <Styles>");
+			workbook.Append("\n  <Style ss:ID='s82'>");
+			workbook.Append("\n   <Borders>");
+			workbook.Append(
 					"\n    <Border ss:Position='Bottom' ss:LineStyle='Continuous' ss:Weight='1' />");
-			workbook.RCa("\n   </Borders>");
-			workbook.RCa(
+			workbook.Append("\n   </Borders>");
+			workbook.Append(
 					"\n   <Font ss:FontName='Calibri' x:Family='Swiss' ss:Size='11' ss:Color='#000000' ss:Bold='1'/>");
-			workbook.RCa("\n  </Style>");
-			workbook.RCa("\n  <Style ss:ID='s83'>");
-			workbook.RCa("\n   <Borders>");
-			workbook.RCa(
+			workbook.Append("\n  </Style>");
+			workbook.Append("\n  <Style ss:ID='s83'>");
+			workbook.Append("\n   <Borders>");
+			workbook.Append(
 					"\n    <Border ss:Position='Bottom' ss:LineStyle='Continuous' ss:Weight='1' />");
-			workbook.RCa("\n   </Borders>");
-			workbook.RCa(
+			workbook.Append("\n   </Borders>");
+			workbook.Append(
 					"\n   <Font ss:FontName='Calibri' x:Family='Swiss' ss:Size='11' ss:Color='#000000' ss:Italic='1'/>");
-			workbook.RCa("\n  </Style>");
-			workbook.RCa("\n </Styles>");
-			workbook.RCa("\n");
-			workbook.RCa("\n <Worksheet ss:Name='" + GetDisplayName() + "'>");
-			workbook.RCa("\n  <Names>");
-			workbook.RCa("\n   <NamedRange ss:Name='MelmeTro_Result_Range' ss:RefersTo='=" + GetDisplayName() + "!R" + resultRow + "C1:R" + resultRow + "C" + columnCount + "'/>");
-			workbook.RCa("\n  </Names>");
-			workbook.RCa(
+			workbook.Append("\n  </Style>");
+			workbook.Append("\n </Styles>");
+			workbook.Append("\n");
+			workbook.Append("\n <Worksheet ss:Name='" + GetDisplayName() + "'>");
+			workbook.Append("\n  <Names>");
+			workbook.Append("\n   <NamedRange ss:Name='MelmeTro_Result_Range' ss:RefersTo='=" + GetDisplayName() + "!R" + resultRow + "C1:R" + resultRow + "C" + columnCount + "'/>");
+			workbook.Append("\n  </Names>");
+			workbook.Append(
 					"\n  <Table ss:ExpandedColumnCount='40' ss:ExpandedRowCount='80' x:FullColumns='1' x:FullRows='1' ss:DefaultRowHeight='15'>");
 
 			for (int rowIndex = 0; rowIndex < names.Size(); rowIndex++)
 			{
 				if (rowIndex == 0)
 				{
-					workbook.RCa("\n   <Row ss:AutoFitHeight='0'>");
-					workbook.RCa(
+					workbook.Append("\n   <Row ss:AutoFitHeight='0'>");
+					workbook.Append(
 							"\n    <Cell ss:StyleID='s82'><Data ss:Type='String'>Input Parameters</Data></Cell>");
-					workbook.RCa(
+					workbook.Append(
 							"\n    <Cell ss:StyleID='s83'><Data ss:Type='String'>(Please enable data connections to retrieve data from the service.)</Data></Cell>");
 
 					for (int column = 0; column < 25; column++)
-						workbook.RCa("\n    <Cell ss:StyleID='s83'/>");
+						workbook.Append("\n    <Cell ss:StyleID='s83'/>");
 
-					workbook.RCa("\n   </Row>");
+					workbook.Append("\n   </Row>");
 				}
 
-				workbook.RCa(BuildRow((string)names.Get(rowIndex), (string)values.Get(rowIndex)));
+				workbook.Append(BuildRow((string)names.Get(rowIndex), (string)values.Get(rowIndex)));
 			}
 
-			workbook.RCa("\n  </Table>");
+			workbook.Append("\n  </Table>");
 
-			workbook.RCa(
+			workbook.Append(
 					"\n  <QueryTable xmlns='urn:schemas-microsoft-com:office:excel'>");
-			workbook.RCa("\n   <RefreshOnFileOpen/>");
-			workbook.RCa("\n   <Name>MelmeTro_Result_Range</Name>");
-			workbook.RCa("\n   <AutoFormatFont/>");
-			workbook.RCa("\n   <AutoFormatPattern/>");
-			workbook.RCa("\n   <QuerySource>");
-			workbook.RCa("\n    <QueryType>Web</QueryType>");
-			workbook.RCa("\n    <EnableRedirections/>");
-			workbook.RCa("\n    <RefreshedInXl9/>");
-			workbook.RCa("\n    <URLString x:HRef='" + url + "'/>");
-			workbook.RCa("\n    <WebPostString>" + postString + "</WebPostString>");
-			workbook.RCa("\n    <HTMLTables>");
-			workbook.RCa("\n     <Number>1</Number>");
-			workbook.RCa("\n    </HTMLTables>");
-			workbook.RCa("\n    <VersionLastEdit>3</VersionLastEdit>");
-			workbook.RCa("\n    <VersionLastRefresh>3</VersionLastRefresh>");
+			workbook.Append("\n   <RefreshOnFileOpen/>");
+			workbook.Append("\n   <Name>MelmeTro_Result_Range</Name>");
+			workbook.Append("\n   <AutoFormatFont/>");
+			workbook.Append("\n   <AutoFormatPattern/>");
+			workbook.Append("\n   <QuerySource>");
+			workbook.Append("\n    <QueryType>Web</QueryType>");
+			workbook.Append("\n    <EnableRedirections/>");
+			workbook.Append("\n    <RefreshedInXl9/>");
+			workbook.Append("\n    <URLString x:HRef='" + url + "'/>");
+			workbook.Append("\n    <WebPostString>" + postString + "</WebPostString>");
+			workbook.Append("\n    <HTMLTables>");
+			workbook.Append("\n     <Number>1</Number>");
+			workbook.Append("\n    </HTMLTables>");
+			workbook.Append("\n    <VersionLastEdit>3</VersionLastEdit>");
+			workbook.Append("\n    <VersionLastRefresh>3</VersionLastRefresh>");
 
 			for (int parameterIndex = 0; parameterIndex < names.Size(); parameterIndex++)
 			{
 				string parameterName = (string)names.Get(parameterIndex);
 
-				workbook.RCa("\n    <Parameter>");
-				workbook.RCa("\n     <Name>" + MirorelHelpers.XmlEncode(parameterName) + (parameterIndex + 1) + "</Name>");
-				workbook.RCa("\n     <SQLType>Character</SQLType>");
-				workbook.RCa("\n     <ParameterType>Formula</ParameterType>");
-				workbook.RCa("\n     <Formula>" + GetDisplayName() + "!R" + (parameterIndex + 2) + "C2</Formula>");
-				workbook.RCa("\n     <NonDefaultName/>");
-				workbook.RCa("\n     <RefreshOnChange/>");
-				workbook.RCa("\n    </Parameter>");
+				workbook.Append("\n    <Parameter>");
+				workbook.Append("\n     <Name>" + MirorelHelpers.XmlEncode(parameterName) + (parameterIndex + 1) + "</Name>");
+				workbook.Append("\n     <SQLType>Character</SQLType>");
+				workbook.Append("\n     <ParameterType>Formula</ParameterType>");
+				workbook.Append("\n     <Formula>" + GetDisplayName() + "!R" + (parameterIndex + 2) + "C2</Formula>");
+				workbook.Append("\n     <NonDefaultName/>");
+				workbook.Append("\n     <RefreshOnChange/>");
+				workbook.Append("\n    </Parameter>");
 			}
 
-			workbook.RCa("\n   </QuerySource>");
-			workbook.RCa("\n  </QueryTable>");
-			workbook.RCa("\n </Worksheet>");
-			workbook.RCa("\n</Workbook>");
+			workbook.Append("\n   </QuerySource>");
+			workbook.Append("\n  </QueryTable>");
+			workbook.Append("\n </Worksheet>");
+			workbook.Append("\n</Workbook>");
 
 			return workbook.ToString();
 		}

@@ -223,9 +223,9 @@ namespace App.Messaging
                 string column = columns.Get(index);
                 if (lib3.I > 0)
                 {
-                    lib3.RCa(",");
+                    lib3.Append(",");
                 }
-                lib3.RCa(QuoteName(column));
+                lib3.Append(QuoteName(column));
                 bool isKey = false;
                 for (int k = 0; k < keyIndexes.Length; k++)
                 {
@@ -234,9 +234,9 @@ namespace App.Messaging
                         isKey = true;
                         if (lib.I > 0)
                         {
-                            lib.RCa(" AND ");
+                            lib.Append(" AND ");
                         }
-                        lib.RCa("A.").RCa(QuoteName(column)).RCa("=B.").RCa(QuoteName(column));
+                        lib.Append("A.").Append(QuoteName(column)).Append("=B.").Append(QuoteName(column));
                         break;
                     }
                 }
@@ -244,15 +244,15 @@ namespace App.Messaging
                 {
                     if (lib2.I > 0)
                     {
-                        lib2.RCa(",");
+                        lib2.Append(",");
                     }
-                    lib2.RCa("A.").RCa(QuoteName(column)).RCa("=B.").RCa(QuoteName(column));
+                    lib2.Append("A.").Append(QuoteName(column)).Append("=B.").Append(QuoteName(column));
                 }
                 if (lib4.I > 0)
                 {
-                    lib4.RCa(",");
+                    lib4.Append(",");
                 }
-                lib4.RCa("B.").RCa(QuoteName(column));
+                lib4.Append("B.").Append(QuoteName(column));
             }
             return "MERGE INTO " + target + " A USING " + source + " B ON (" + lib.ToString() + ")" + ((lib2.I > 0) ? (" WHEN MATCHED THEN UPDATE SET " + lib2.ToString()) : "") + " WHEN NOT MATCHED THEN INSERT (" + lib3.ToString() + ") VALUES (" + lib4.ToString() + ")";
         }

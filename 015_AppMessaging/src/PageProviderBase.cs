@@ -615,22 +615,22 @@ namespace App.Messaging {
     }
     private static void LogPageSuccess(ConnectionBase conn, WorkerSlot slot) {
       TextBuilder sb = new TextBuilder();
-      sb.RCa(ResourceMessages.Format("Page successful: {0} results ({1} ms).", new object[] { slot.het.Size(), slot.endTicks - slot.startTicks }));
+      sb.Append(ResourceMessages.Format("Page successful: {0} results ({1} ms).", new object[] { slot.het.Size(), slot.endTicks - slot.startTicks }));
       if (slot.nextToken != null) {
-        sb.RCa(" ").RCa(ResourceMessages.Format("NextPage: [{0}].", new object[] { slot.nextToken }));
+        sb.Append(" ").Append(ResourceMessages.Format("NextPage: [{0}].", new object[] { slot.nextToken }));
       }
       conn.WriteLog(sb.ToString(), 2);
     }
     private static void LogQueryExecuted(ConnectionBase conn, EvdeFen.Sql.SqlParser parser, int method, WorkerSlot slot, int rows) {
       TextBuilder sb = new TextBuilder();
-      sb.RCa(ResourceMessages.Format("Executed query: [{0}].", new object[] { parser.GetOriginal() }));
+      sb.Append(ResourceMessages.Format("Executed query: [{0}].", new object[] { parser.GetOriginal() }));
       if (ResultFlags.IsStrict(method)) {
-        sb.RCa(" ").RCa(ResourceMessages.Format("Mode: [Schema Only].", new object[0]));
+        sb.Append(" ").Append(ResourceMessages.Format("Mode: [Schema Only].", new object[0]));
       }
       if (parser.GetSelect() != null) {
-        sb.RCa(" ").RCa(ResourceMessages.Format("Success: {0} results ({1} ms).", new object[] { rows + slot.het.Size(), slot.endTicks - slot.startTicks }));
+        sb.Append(" ").Append(ResourceMessages.Format("Success: {0} results ({1} ms).", new object[] { rows + slot.het.Size(), slot.endTicks - slot.startTicks }));
       } else {
-        sb.RCa(" ").RCa(ResourceMessages.Format("Success: ({0} ms).", new object[] { slot.endTicks - slot.startTicks }));
+        sb.Append(" ").Append(ResourceMessages.Format("Success: ({0} ms).", new object[] { slot.endTicks - slot.startTicks }));
       }
       conn.WriteLog(sb.ToString(), 2);
     }

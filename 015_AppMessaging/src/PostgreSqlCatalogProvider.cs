@@ -211,27 +211,27 @@ namespace App.Messaging
 			{
 				throw new MirorelException(GetProviderName(), "You must provide a server to connect.");
 			}
-			ag.RCa("Host=").RCa(ak).RCa(";");
+			ag.Append("Host=").Append(ak).Append(";");
 			string  al = ae.r("port");
 			if (al == null || al.Length <= 0)
 			{
 				throw new MirorelException( GetProviderName(), "To connect please provide a value for port.");
 			}
-			ag.RCa("Port=").RCa(al).RCa(";");
+			ag.Append("Port=").Append(al).Append(";");
 			string  an = ae.r("database");
 			if (an != null && an.Length > 0)
 			{
-				ag.RCa("Database=").RCa(an).RCa(";");
+				ag.Append("Database=").Append(an).Append(";");
 			}
 			string  ao = ae.r("userid");
 			if (ao != null && ao.Length > 0)
 			{
-				ag.RCa("UserName=").RCa(ao).RCa(";");
+				ag.Append("UserName=").Append(ao).Append(";");
 			}
 			string ap = ae.r("password");
 			if (ap != null && ap.Length > 0)
 			{
-				ag.RCa("Password=").RCa(ap).RCa(";");
+				ag.Append("Password=").Append(ap).Append(";");
 			}
 			return ag.ToString();
        }
@@ -549,8 +549,8 @@ namespace App.Messaging
       {
 			TextBuilder al = new TextBuilder();
 			TextBuilder an = new TextBuilder();
-			al.RCa("UPDATE ").RCa(this.BuildTableName(ak)).RCa(" AS A");
-			al.RCa(" SET ");
+			al.Append("UPDATE ").Append(this.BuildTableName(ak)).Append(" AS A");
+			al.Append(" SET ");
 			// Every column, including the key columns, is assigned from the temp table B.
 			for (int ao = ae.Length, ap = 0; ap < ao; ap++)
 			{
@@ -558,23 +558,23 @@ namespace App.Messaging
 				string  au = aw.GetColumnName();
 				if (ap != 0)
 				{
-					al.RCa(",");
+					al.Append(",");
 				}
-				al.RCa(this.QuoteIdentifierWithDot(au)).RCa("=").RCa("B.").RCa(this.QuoteIdentifierWithDot(au));
+				al.Append(this.QuoteIdentifierWithDot(au)).Append("=").Append("B.").Append(this.QuoteIdentifierWithDot(au));
 				if (aw.GetIsKey())
 				{
 					if (an.I > 0)
 					{
-						an.RCa(" AND ");
+						an.Append(" AND ");
 					}
-					an.RCa("A.").RCa(this.QuoteIdentifierWithDot(au)).RCa("=");
-					an.RCa("B.").RCa(this.QuoteIdentifierWithDot(au));
+					an.Append("A.").Append(this.QuoteIdentifierWithDot(au)).Append("=");
+					an.Append("B.").Append(this.QuoteIdentifierWithDot(au));
 				}
 			}
-			al.RCa(" FROM ").RCa(this.BuildTableName(ag)).RCa(" AS B");
+			al.Append(" FROM ").Append(this.BuildTableName(ag)).Append(" AS B");
 			// If the table has no key columns, the WHERE clause is empty and the statement is
 			// malformed.
-			al.RCa(" WHERE ").RCa(an.ToString()).RCa(";");
+			al.Append(" WHERE ").Append(an.ToString()).Append(";");
 			return al.ToString();
       }
       private string BuildInsertSql(EvdeFen.Sql.ColumnInfo[] ae, EvdeFen.Sql.SqlTable ag, EvdeFen.Sql.SqlTable ak)
@@ -582,35 +582,35 @@ namespace App.Messaging
 			TextBuilder al = new TextBuilder();
 			TextBuilder an = new TextBuilder();
 			TextBuilder ao = new TextBuilder();
-			al.RCa("INSERT INTO ").RCa(this.BuildTableName(ak));
-			al.RCa(" (");
-			an.RCa("SELECT ");
+			al.Append("INSERT INTO ").Append(this.BuildTableName(ak));
+			al.Append(" (");
+			an.Append("SELECT ");
 			for (int ap = ae.Length, au = 0; au < ap; au++)
 			{
 				EvdeFen.Sql.ColumnInfo ax = ae[au];
 				string aw = ax.GetColumnName();
 				if (au != 0)
 				{
-					al.RCa(",");
-					an.RCa(",");
+					al.Append(",");
+					an.Append(",");
 				}
-				al.RCa(this.QuoteIdentifierWithDot(aw));
-				an.RCa(this.QuoteIdentifierWithDot(aw));
+				al.Append(this.QuoteIdentifierWithDot(aw));
+				an.Append(this.QuoteIdentifierWithDot(aw));
 				if (ax.GetIsKey())
 				{
 					if (ao.I > 0)
 					{
-						ao.RCa(" AND ");
+						ao.Append(" AND ");
 					}
 					// A row is inserted only when no target row matches all key values together.
-					ao.RCa("T.").RCa(this.QuoteIdentifierWithDot(aw)).RCa("=");
-					ao.RCa("S.").RCa(this.QuoteIdentifierWithDot(aw));
+					ao.Append("T.").Append(this.QuoteIdentifierWithDot(aw)).Append("=");
+					ao.Append("S.").Append(this.QuoteIdentifierWithDot(aw));
 				}
 			}
-			an.RCa(" FROM ").RCa(this.BuildTableName(ag)).RCa(" AS S");
-			an.RCa(" WHERE NOT EXISTS (SELECT 1 FROM ").RCa(this.BuildTableName(ak)).RCa(" AS T WHERE ").RCa(ao.ToString()).RCa(")");
-			al.RCa(") ");
-			al.RCa(an.ToString());
+			an.Append(" FROM ").Append(this.BuildTableName(ag)).Append(" AS S");
+			an.Append(" WHERE NOT EXISTS (SELECT 1 FROM ").Append(this.BuildTableName(ak)).Append(" AS T WHERE ").Append(ao.ToString()).Append(")");
+			al.Append(") ");
+			al.Append(an.ToString());
 			return al.ToString();
 		}
    }

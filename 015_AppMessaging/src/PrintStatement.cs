@@ -22,7 +22,7 @@ namespace App.Messaging
 		/// <summary>Adds text read after the print was made.</summary>
 		public void AppendText(string text)
 		{
-			node.n.RCa(text);
+			node.n.Append(text);
 			content = null;
 		}
 

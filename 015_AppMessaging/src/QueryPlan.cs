@@ -556,7 +556,7 @@ namespace App.Messaging
             {
                 if (dot)
                 {
-                    nt.RCa(".");
+                    nt.Append(".");
                 }
                 nt = SqlColumnExpression.AppendBracketedName(nt, ct.GetSchema());
                 dot = true;
@@ -565,21 +565,21 @@ namespace App.Messaging
             {
                 if (dot)
                 {
-                    nt.RCa(".");
+                    nt.Append(".");
                 }
                 nt = SqlColumnExpression.AppendBracketedName(nt, ct.GetName());
             }
             string alias = ct.GetAlias();
             if (!IdentifierComparison.IsNullOrEmptyName(alias))
             {
-                nt.RCa(" AS ");
+                nt.Append(" AS ");
                 nt = SqlColumnExpression.AppendBracketedName(nt, alias);
             }
             var ca = ct.GetCrossApply();
             if (ca != null)
             {
                 var builder = SqlBuilder.CreateBuilder();
-                nt.RCa(builder.BuildCrossApply(ca));
+                nt.Append(builder.BuildCrossApply(ca));
             }
             return nt;
         }
@@ -807,10 +807,10 @@ namespace App.Messaging
             ItemList<ColumnNode> lst = CollectTableColumns(t, alias, nt);
 
             TextBuilder cv = new TextBuilder();
-            cv.RCa("SELECT ");
+            cv.Append("SELECT ");
             if (dis)
             {
-                cv.RCa("DISTINCT ");
+                cv.Append("DISTINCT ");
             }
 
             // An empty column list also selects *.
@@ -828,7 +828,7 @@ namespace App.Messaging
             bool laisvas = false;
             if (all)
             {
-                cv.RCa("*");
+                cv.Append("*");
                 laisvas = true;
             }
             // When a wildcard is present, only pseudo columns and leaves are appended after *,
@@ -848,7 +848,7 @@ namespace App.Messaging
                             {
                                 if (laisvas)
                                 {
-                                    cv.RCa(", ");
+                                    cv.Append(", ");
                                 }
                                 cv = c.AppendSql(cv);
                                 laisvas = true;
@@ -858,17 +858,17 @@ namespace App.Messaging
                 }
             }
             
-            cv.RCa(" FROM ");
+            cv.Append(" FROM ");
             if (nt)
             {
-                cv.RCa(EvdeFen.Sql.SqlBuilder.CreateBuilder().BuildTable(t.GetNestedJoin()));
+                cv.Append(EvdeFen.Sql.SqlBuilder.CreateBuilder().BuildTable(t.GetNestedJoin()));
             }
             else
             {
                 cv = AppendTableName(cv, t);
             }
             string tables = BuildSuffix(alias);
-            cv.RCa(" ").RCa(tables);
+            cv.Append(" ").Append(tables);
 
             // The text is parsed back so the caller receives a parsed statement. Normalization
             // needs a connection and is skipped without one.

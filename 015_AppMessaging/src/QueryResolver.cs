@@ -41,7 +41,7 @@ namespace App.Messaging {
 		}
 		private static void ThrowNotInGroupBy(string name, string clause) {
 			TextBuilder sb = new TextBuilder();
-			sb.RCa("Column or expression '").RCa(name).RCa("' is invalid in the ").RCa(clause).RCa(" clause because it is not contained in either an aggregate function or the GROUP BY clause.");
+			sb.Append("Column or expression '").Append(name).Append("' is invalid in the ").Append(clause).Append(" clause because it is not contained in either an aggregate function or the GROUP BY clause.");
 			throw new Exception(sb.ToString());
 		}
 		/// <summary>

@@ -93,7 +93,7 @@ namespace App.Messaging
 
         public void AppendReplacement(TextBuilder builder, string replacement)
         {
-            builder.RCa(current.Result(replacement));
+            builder.Append(current.Result(replacement));
         }
 
         public string GetReplacement(string replacement)
@@ -118,11 +118,11 @@ namespace App.Messaging
             Reset();
             do
             {
-                builder.RCa(GetPrefix());
+                builder.Append(GetPrefix());
                 AppendReplacement(builder, replacement);
             } while (MoveNext());
 
-            builder.RCa(GetSuffix());
+            builder.Append(GetSuffix());
             Reset();
         }
 

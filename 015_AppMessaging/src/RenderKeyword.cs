@@ -23,7 +23,7 @@ namespace App.Messaging
 
 			if (moutput!=null && !moutput.Equals(""))
 			{
-				this.buffer.RCa(moutput);
+				this.buffer.Append(moutput);
 				Flush(mctx);
 			}
 		}
@@ -34,7 +34,7 @@ namespace App.Messaging
 
 			if (moutput!=null && !moutput.Equals(""))
 			{
-				this.buffer.RCa(moutput);
+				this.buffer.Append(moutput);
 				Flush(mctx);
 			}
 		}
@@ -70,7 +70,7 @@ namespace App.Messaging
 
 			if (moutput!=null && !moutput.Equals(""))
 			{
-				this.buffer.RCa(moutput);
+				this.buffer.Append(moutput);
 				Flush(mctx);
 			}
 		}

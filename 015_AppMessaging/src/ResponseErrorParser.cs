@@ -44,14 +44,14 @@ namespace App.Messaging {
 						string message = index < errorMessages.k() ? errorMessages.u(index) : "";
 						// Each entry ends with a period and a space. For example, code "42" with
 						// message "Bad" gives "[42] Bad. ", and "Bad." gives "[42] Bad. ".
-						sb.RCa("[" + code + "] " + message + (message.EndsWith(".") ? " " : ". "));
+						sb.Append("[" + code + "] " + message + (message.EndsWith(".") ? " " : ". "));
 					}
 				}
 				else
 				{
 					foreach (string s in errorMessages)
 					{
-						sb.RCa(s + (s.EndsWith(".") ? " " : ". "));
+						sb.Append(s + (s.EndsWith(".") ? " " : ". "));
 					}
 				}
 				result = new MirorelException(errorCode, sb.ToString());

@@ -47,8 +47,8 @@ namespace App.Messaging
 				return;
 			}
 
-			buffer.RCa("<ls:treatAs>list</ls:treatAs>\n");
-			buffer.RCa("<ls:listinfo>\n");
+			buffer.Append("<ls:treatAs>list</ls:treatAs>\n");
+			buffer.Append("<ls:listinfo>\n");
 
 			ObjectList3 keys = i.FindAttrs("*");
 			for (int idx = 0; idx < keys.Size(); idx++)
@@ -62,28 +62,28 @@ namespace App.Messaging
 					{
 						//remove the ns
 						sKey = StringHelper.Substring(sKey, ci + 1);
-						buffer.RCa("<ls:sort ns=\"" + scheme + "\" label=\"" + sKey + "\" CXMLElement=\"" + sKey + "\"/>\n");
+						buffer.Append("<ls:sort ns=\"" + scheme + "\" label=\"" + sKey + "\" CXMLElement=\"" + sKey + "\"/>\n");
 					}
 				}
 			}
 
-			buffer.RCa("</ls:listinfo>\n");
+			buffer.Append("</ls:listinfo>\n");
 
 		}
 
 		private void WriteHeader(RequestContext i, DataRecord k)
 		{
 			headerWritten = true;
-			buffer.RCa("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
+			buffer.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
 			//Add <rss> + Prefix Defs
 
-			buffer.RCa("<rss version=\"2.0\" ");
-			buffer.RCa("xmlns:mirorel=\"http://www.melmetro.example/ns?MirorelOps/v2/\" ");
-			buffer.RCa("xmlns:ls=\"http://www.microsoft.com/schemas/rss/core/2005\" ");
-			buffer.RCa("xmlns:dc=\"http://purl.org/dc/elements/1.1/\" ");
+			buffer.Append("<rss version=\"2.0\" ");
+			buffer.Append("xmlns:mirorel=\"http://www.melmetro.example/ns?MirorelOps/v2/\" ");
+			buffer.Append("xmlns:ls=\"http://www.microsoft.com/schemas/rss/core/2005\" ");
+			buffer.Append("xmlns:dc=\"http://purl.org/dc/elements/1.1/\" ");
 			namespaces.L("mirorel", "xmlns:mirorel=\"http://www.melmetro.example/ns?MirorelOps/v2/\"");
 
-			buffer.RCa("xmlns:x=\"http://www.melmetro.example/ns?MirorelOps/v2/anonymous/\" ");
+			buffer.Append("xmlns:x=\"http://www.melmetro.example/ns?MirorelOps/v2/anonymous/\" ");
 			namespaces.L("x", "xmlns:x=\"http://www.melmetro.example/ns?MirorelOps/v2/anonymous/\"");
 
 			namespaces.L("ls", "xmlns:ls=\"http://www.microsoft.com/schemas/rss/core/2005");
@@ -109,14 +109,14 @@ namespace App.Messaging
 					if (namespaces.c(key) == null)
 					{
 						namespaces.L(key, namespaceDecl.Declaration);
-						buffer.RCa(" " + namespaceDecl.Declaration);
+						buffer.Append(" " + namespaceDecl.Declaration);
 					}
 				}
 			}
 
-			buffer.RCa(">");
+			buffer.Append(">");
 
-			buffer.RCa("<channel>\n");
+			buffer.Append("<channel>\n");
 
 			//write the treat as list if its there
 			if ((rssNode != null) && (rssNode.GetAttrValues("rss:treatas", false) != null))
@@ -136,7 +136,7 @@ namespace App.Messaging
 
 			if (operationInfo != null)
 			{
-				buffer.RCa(operationInfo.BuildInfoXml());
+				buffer.Append(operationInfo.BuildInfoXml());
 			}
 			//Add the channel attributes
 			if (rssNode != null)
@@ -144,11 +144,11 @@ namespace App.Messaging
 				AtomFeedBuilder a = new AtomFeedBuilder(namespaces, true, rssNode);
 				//suppress the item descriptions from the preamble
 				a.addGuid = false;
-				buffer.RCa(a.Render());
+				buffer.Append(a.Render());
 			}
 			else
 			{
-				buffer.RCa("<generator>" + MirorelHelpers.XmlEncode(GeneratorName) + "</generator>");
+				buffer.Append("<generator>" + MirorelHelpers.XmlEncode(GeneratorName) + "</generator>");
 			}
 		}
 
@@ -171,7 +171,7 @@ namespace App.Messaging
 			{
 				m.addGuid = false;
 			}
-			buffer.RCa(m.Render());
+			buffer.Append(m.Render());
 
 			Flush(i);
 		}
@@ -184,8 +184,8 @@ namespace App.Messaging
 				WriteHeader(i, null);
 				headerWritten = true;
 			}
-			buffer.RCa("</channel>\n");
-			buffer.RCa("</rss>\n");
+			buffer.Append("</channel>\n");
+			buffer.Append("</rss>\n");
 
 			Flush(i);
 		}
@@ -234,8 +234,8 @@ namespace App.Messaging
 				headerWritten = true;
 			}
 
-			buffer.RCa("<mirorel:ecode>" + MirorelHelpers.XmlEncode(k.w()) + "</mirorel:ecode>");
-			buffer.RCa("<mirorel:emessage>" + MirorelHelpers.XmlEncode(e) + "</mirorel:emessage>");
+			buffer.Append("<mirorel:ecode>" + MirorelHelpers.XmlEncode(k.w()) + "</mirorel:ecode>");
+			buffer.Append("<mirorel:emessage>" + MirorelHelpers.XmlEncode(e) + "</mirorel:emessage>");
 
 			Flush(i);
 		}

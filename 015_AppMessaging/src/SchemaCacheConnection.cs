@@ -202,7 +202,7 @@ namespace App.Messaging {
 				} else {
 					// A named table maps to "<table>.rsd", e.g. "Orders" resolves "Orders.rsd".
 					TextBuilder scriptName = new TextBuilder();
-					scriptName.RCa(table).RCa(".").RCa("rsd");
+					scriptName.Append(table).Append(".").Append("rsd");
 					RequestContext2 context = GetQueryExecutor();
 					ResolvedObjectName objectName = context.ResolveObjectName(scriptName.ToString());
 					if (objectName != null) {
@@ -349,7 +349,7 @@ namespace App.Messaging {
 			ItemList<SpParameterInfo> parameters;
 			if (procedure != null) {
 				// A procedure maps to "<procedure>.mirorel".
-				scriptName.RCa(procedure).RCa(".").RCa("mirorel");
+				scriptName.Append(procedure).Append(".").Append("mirorel");
 				RequestContext2 context = GetQueryExecutor();
 				ResolvedObjectName objectName = context.ResolveObjectName(scriptName.ToString());
 				if (objectName != null) {
@@ -686,9 +686,9 @@ namespace App.Messaging {
 									TextBuilder builder = new TextBuilder();
 									for (int k = 0; k < count; k++) {
 										if (builder.I > 0) {
-											builder.RCa(",");
+											builder.Append(",");
 										}
-										builder.RCa(row.GetValueAt(infoNames[j], k));
+										builder.Append(row.GetValueAt(infoNames[j], k));
 									}
 									value = builder.ToString();
 								} else {
@@ -859,10 +859,10 @@ namespace App.Messaging {
 		private static String GetTableKey(TableInfo tableInfo) {
 			TextBuilder key = new TextBuilder();
 			if (!StringUtil.IsNullOrEmpty(tableInfo.GetCatalogName())) {
-				key.RCa(tableInfo.GetCatalogName() + ".");
+				key.Append(tableInfo.GetCatalogName() + ".");
 			}
 			if (!StringUtil.IsNullOrEmpty(tableInfo.GetSchemaName())) {
-				key.RCa(tableInfo.GetSchemaName() + ".");
+				key.Append(tableInfo.GetSchemaName() + ".");
 			}
 			// InternalTableName, when present, wins over the shown name, e.g. catalog "C", schema
 			// "S", table "Orders" gives "c.s.orders".
@@ -870,7 +870,7 @@ namespace App.Messaging {
 			if (tableName == null) {
 				tableName = tableInfo.GetTableName();
 			}
-			key.RCa(tableName);
+			key.Append(tableName);
 			return key.ToString().ToLower();
 		}
 

@@ -60,9 +60,9 @@ namespace App.Messaging
                     {
                         if (builder.I > 0)
                         {
-                            builder.RCa(", ");
+                            builder.Append(", ");
                         }
-                        builder.RCa("[").RCa(columns.ColumnNameAt(i)).RCa("]");
+                        builder.Append("[").Append(columns.ColumnNameAt(i)).Append("]");
                     }
                 }
                 // With no key columns this builds "SELECT  FROM ..."; the line is kept as it is.

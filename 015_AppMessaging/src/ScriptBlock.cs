@@ -438,13 +438,13 @@ namespace App.Messaging
                                 PrintStatement print = (PrintStatement)nextElem.ilx;
                                 print.IsLiteral = true;
                                 string text = PrintStatement.EvaluateContent(print, null);
-                                script2.RCa(text);
+                                script2.Append(text);
                             }
                         }
                     }
                     else
                     {
-                        script2.RCa(block.scriptText);
+                        script2.Append(block.scriptText);
                     }
 
                     DataRecord ctxvars = new DataRecord();
@@ -564,7 +564,7 @@ namespace App.Messaging
             }
             if (this.includes.c(type) != null)
             {
-                list.RCa((string)this.includes.c(type));
+                list.Append((string)this.includes.c(type));
             }
         }
 

@@ -216,7 +216,7 @@ namespace App.Messaging
 
 		private void FlushPendingLine()
 		{
-			int e = textBuffer.i("\n");
+			int e = textBuffer.IndexOf("\n");
 			String r = null;
 			if (e != -1)
 			{
@@ -258,7 +258,7 @@ namespace App.Messaging
 							   , -1
 							   , parser
 							   , parser.LineNumber);
-				l.n.RCa(e);
+				l.n.Append(e);
 				OperationFactory.CreateOperation(l);
 				i.AppendChild(l);
 				printParent = i;
@@ -277,7 +277,7 @@ namespace App.Messaging
 			{
 				return;
 			}
-			textBuffer.RCa(e);
+			textBuffer.Append(e);
 			AddPrint(textBuffer.ToString());
 			pendingText = true;
 			textBuffer.SetLength(0);
@@ -325,7 +325,7 @@ namespace App.Messaging
 
 		public void WriteNote(String e)
 		{
-			textBuffer.RCa(e);
+			textBuffer.Append(e);
 		}
 
 		public void WriteCaption(String e)
@@ -352,7 +352,7 @@ namespace App.Messaging
 							   , -1
 							   , parser
 							   , parser.LineNumber);
-				l.n.RCa("<!" + e + ">");
+				l.n.Append("<!" + e + ">");
 				OperationFactory.CreateOperation(l);
 				i.AppendChild(l);
 			}
@@ -388,7 +388,7 @@ namespace App.Messaging
 							   , -1
 							   , parser
 							   , parser.LineNumber);
-				l.n.RCa("<?" + e + "?>");
+				l.n.Append("<?" + e + "?>");
 				OperationFactory.CreateOperation(l);
 				i.AppendChild(l);
 			}

@@ -47,24 +47,24 @@ namespace App.Messaging
 
 		protected internal virtual void WriteServiceStart(string title)
 		{
-			OutputBuffer.RCa("<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\"?>\r\n");
-			OutputBuffer.RCa("<service xml:base=\"");
+			OutputBuffer.Append("<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\"?>\r\n");
+			OutputBuffer.Append("<service xml:base=\"");
 			if (title == null)
 			{
 				title = "Default";
 			}
-			OutputBuffer.RCa(MirorelHelpers.XmlEncode(ServiceUri));
-			OutputBuffer.RCa("\" ");
-			OutputBuffer.RCa("xmlns:atom=\"http://www.w3.org/2005/Atom\" ");
-			OutputBuffer.RCa("xmlns:app=\"http://www.w3.org/2007/app\" ");
+			OutputBuffer.Append(MirorelHelpers.XmlEncode(ServiceUri));
+			OutputBuffer.Append("\" ");
+			OutputBuffer.Append("xmlns:atom=\"http://www.w3.org/2005/Atom\" ");
+			OutputBuffer.Append("xmlns:app=\"http://www.w3.org/2007/app\" ");
 			if (ProtocolVersion >= Version4)
 			{
-				OutputBuffer.RCa("xmlns:metadata=\"").RCa(ODataMetadataNamespace).RCa("\" ");
-				OutputBuffer.RCa("metadata:context=\"$metadata\" ");
+				OutputBuffer.Append("xmlns:metadata=\"").Append(ODataMetadataNamespace).Append("\" ");
+				OutputBuffer.Append("metadata:context=\"$metadata\" ");
 			}
-			OutputBuffer.RCa("xmlns=\"http://www.w3.org/2007/app\">\r\n");
-			OutputBuffer.RCa(FeedWriterBase.Indent + "<workspace>\r\n");
-			OutputBuffer.RCa(FeedWriterBase.Indent2 + "<atom:title>" + MirorelHelpers.XmlEncode(title) + "</atom:title>\r\n");
+			OutputBuffer.Append("xmlns=\"http://www.w3.org/2007/app\">\r\n");
+			OutputBuffer.Append(FeedWriterBase.Indent + "<workspace>\r\n");
+			OutputBuffer.Append(FeedWriterBase.Indent2 + "<atom:title>" + MirorelHelpers.XmlEncode(title) + "</atom:title>\r\n");
 		}
 
 		protected internal virtual void WriteCollection(string name)
@@ -74,18 +74,18 @@ namespace App.Messaging
 
 		protected internal virtual void WriteWorkspaceItem(string element, string name)
 		{
-			OutputBuffer.RCa(FeedWriterBase.Indent2 + "<" + element + " href=\"");
-			OutputBuffer.RCa(MirorelHelpers.XmlEncode(name));
-			OutputBuffer.RCa("\">\r\n");
-			OutputBuffer.RCa(FeedWriterBase.Indent3 + "<atom:title>");
-			OutputBuffer.RCa(MirorelHelpers.XmlEncode(name));
-			OutputBuffer.RCa("</atom:title>\r\n");
-			OutputBuffer.RCa(FeedWriterBase.Indent2 + "</" + element + ">\r\n");
+			OutputBuffer.Append(FeedWriterBase.Indent2 + "<" + element + " href=\"");
+			OutputBuffer.Append(MirorelHelpers.XmlEncode(name));
+			OutputBuffer.Append("\">\r\n");
+			OutputBuffer.Append(FeedWriterBase.Indent3 + "<atom:title>");
+			OutputBuffer.Append(MirorelHelpers.XmlEncode(name));
+			OutputBuffer.Append("</atom:title>\r\n");
+			OutputBuffer.Append(FeedWriterBase.Indent2 + "</" + element + ">\r\n");
 		}
 
 		protected internal virtual void WriteServiceEnd()
 		{
-			OutputBuffer.RCa(FeedWriterBase.Indent + "</workspace>\r\n</service>\r\n");
+			OutputBuffer.Append(FeedWriterBase.Indent + "</workspace>\r\n</service>\r\n");
 		}
 
 		protected internal void BeginService(RequestContext context)

@@ -124,7 +124,7 @@ namespace App.Messaging
         TextBuilder JPath = new TextBuilder();
         TextBuilder JArrayPath = new TextBuilder();
         string expr = "";
-        JPath.RCa("/json/");
+        JPath.Append("/json/");
         int ileft = jsonPath.IndexOf("[");
         int iright = jsonPath.IndexOf("]");
         // The text before the brackets becomes the array path and the text after them becomes the
@@ -134,17 +134,17 @@ namespace App.Messaging
         if(ileft != -1 && iright != -1)
         {
           string jpath = StringHelper.Substring(jsonPath, 0, ileft).Replace('.', '/').TrimStart('/');
-          JPath.RCa(jpath);
+          JPath.Append(jpath);
           if(!jpath.EndsWith("/") && jpath.Length > 0)
           {
-            JPath.RCa("/");
+            JPath.Append("/");
           }
           string jApath = StringHelper.Substring(jsonPath, iright + 1).Replace('.', '/');
           if(!jApath.StartsWith("/") && jApath.Length > 0)
           {
-            JArrayPath.RCa("/");
+            JArrayPath.Append("/");
           }
-          JArrayPath.RCa(jApath);
+          JArrayPath.Append(jApath);
           expr = StringHelper.Substring(jsonPath, ileft + 1, iright);
         }
         bool allSelected = false;
@@ -692,11 +692,11 @@ namespace App.Messaging
         char c = expr[i];
         if(c == '_')
         {
-          convertExpr.RCa(".");
+          convertExpr.Append(".");
         }
         else
         {
-          convertExpr.RCa(c);
+          convertExpr.Append(c);
         }
       }
       expr = convertExpr.ToString();
@@ -817,11 +817,11 @@ namespace App.Messaging
       TextBuilder c = new TextBuilder();
       if(delimiter == ']')
       {
-        c.RCa('[');
+        c.Append('[');
       }
       else
       {
-        c.RCa(delimiter);
+        c.Append(delimiter);
       }
       for(int i = 0; i < str.Length; i++)
       {
@@ -830,14 +830,14 @@ namespace App.Messaging
         // example, a]b gives [a]]b].
         if(_c == delimiter)
         {
-          c.RCa(_c).RCa(_c);
+          c.Append(_c).Append(_c);
         }
         else
         {
-          c.RCa(_c);
+          c.Append(_c);
         }
       }
-      c.RCa(delimiter);
+      c.Append(delimiter);
       return c.ToString();
     }
   }
@@ -940,7 +940,7 @@ namespace App.Messaging
       string str = SqlFunctionBase.Converter.i(args[0], null);
       for(; count > 0; count--)
       {
-        c.RCa(str);
+        c.Append(str);
       }
       return c.ToString();
     }

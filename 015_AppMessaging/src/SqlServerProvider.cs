@@ -166,10 +166,10 @@ namespace App.Messaging
         public override string BuildRenameSql(string tableName, string newName)
         {
             TextBuilder lib = new TextBuilder();
-            lib.RCa("sp_rename ");
-            lib.RCa(tableName);
-            lib.RCa(",");
-            lib.RCa(newName);
+            lib.Append("sp_rename ");
+            lib.Append(tableName);
+            lib.Append(",");
+            lib.Append(newName);
             return lib.ToString();
         }
 
@@ -266,9 +266,9 @@ namespace App.Messaging
                 string column = columns.Get(i);
                 if (lib3.I > 0)
                 {
-                    lib3.RCa(",");
+                    lib3.Append(",");
                 }
-                lib3.RCa(QuoteName(column));
+                lib3.Append(QuoteName(column));
                 bool flag = false;
                 for (int j = 0; j < keyIndexes.Length; j++)
                 {
@@ -277,24 +277,24 @@ namespace App.Messaging
                         flag = true;
                         if (lib.I > 0)
                         {
-                            lib.RCa(" AND ");
+                            lib.Append(" AND ");
                         }
-                        lib.RCa("A.").RCa(QuoteName(column)).RCa("=B.").RCa(QuoteName(column));
+                        lib.Append("A.").Append(QuoteName(column)).Append("=B.").Append(QuoteName(column));
                     }
                 }
                 if (!flag)
                 {
                     if (lib2.I > 0)
                     {
-                        lib2.RCa(",");
+                        lib2.Append(",");
                     }
-                    lib2.RCa("A.").RCa(QuoteName(column)).RCa("=B.").RCa(QuoteName(column));
+                    lib2.Append("A.").Append(QuoteName(column)).Append("=B.").Append(QuoteName(column));
                 }
                 if (lib4.I > 0)
                 {
-                    lib4.RCa(",");
+                    lib4.Append(",");
                 }
-                lib4.RCa("B.").RCa(QuoteName(column));
+                lib4.Append("B.").Append(QuoteName(column));
             }
             return "MERGE " + target + " AS A USING " + source + " AS B ON (" + lib.ToString() + ")" + ((lib2.I > 0) ? (" WHEN MATCHED THEN UPDATE SET " + lib2.ToString()) : "") + " WHEN NOT MATCHED THEN INSERT (" + lib3.ToString() + ") VALUES (" + lib4.ToString() + ");";
         }

@@ -198,47 +198,47 @@ internal sealed class SqlStatementHelper {
                 // An AND goes before every entry except the first, once the builder already holds
                 // text.
                 if (keyConditions.I > 0) {
-                    keyConditions.RCa(" AND ");
+                    keyConditions.Append(" AND ");
                 }
 
-                keyConditions.RCa(targetAlias).RCa(".").RCa(targetColumn);
-                keyConditions.RCa("=");
-                keyConditions.RCa(sourceAlias).RCa(".").RCa(sourceColumn);
+                keyConditions.Append(targetAlias).Append(".").Append(targetColumn);
+                keyConditions.Append("=");
+                keyConditions.Append(sourceAlias).Append(".").Append(sourceColumn);
             } else {
                 if (otherConditions.I > 0) {
-                    otherConditions.RCa(" AND ");
+                    otherConditions.Append(" AND ");
                 }
 
-                otherConditions.RCa(targetAlias).RCa(".").RCa(targetColumn);
-                otherConditions.RCa("=");
-                otherConditions.RCa(sourceAlias).RCa(".").RCa(sourceColumn);
+                otherConditions.Append(targetAlias).Append(".").Append(targetColumn);
+                otherConditions.Append("=");
+                otherConditions.Append(sourceAlias).Append(".").Append(sourceColumn);
             }
 
             // Every column, keys included, is set on a match and listed in the insert.
             if (updateSet.I > 0) {
-                updateSet.RCa(", ");
+                updateSet.Append(", ");
             }
 
-            updateSet.RCa(targetAlias).RCa(".").RCa(targetColumn);
-            updateSet.RCa("=");
-            updateSet.RCa(sourceAlias).RCa(".").RCa(sourceColumn);
+            updateSet.Append(targetAlias).Append(".").Append(targetColumn);
+            updateSet.Append("=");
+            updateSet.Append(sourceAlias).Append(".").Append(sourceColumn);
             if (insertColumns.I > 0) {
-                insertColumns.RCa(", ");
+                insertColumns.Append(", ");
             }
 
-            insertColumns.RCa(targetColumn);
+            insertColumns.Append(targetColumn);
             if (insertValues.I > 0) {
-                insertValues.RCa(", ");
+                insertValues.Append(", ");
             }
 
-            insertValues.RCa(sourceAlias).RCa(".").RCa(sourceColumn);
+            insertValues.Append(sourceAlias).Append(".").Append(sourceColumn);
         }
 
         TextBuilder sql = new TextBuilder();
         // With columns id (key) and name this produces: MERGE INTO t AS D USING  s AS S ON
         // (D.id=S.id) WHEN MATCHED THEN UPDATE SET D.id=S.id, D.name=S.name WHEN NOT MATCHED THEN
         // INSERT (id, name) VALUES (S.id, S.name);
-        sql.RCa("MERGE INTO ").RCa(targetName).RCa(" AS ").RCa(targetAlias).RCa(" USING ").RCa(" ").RCa(sourceName).RCa(" AS ").RCa(sourceAlias).RCa(" ON (").RCa(keyConditions.I > 0 ? keyConditions : otherConditions).RCa(")").RCa(" WHEN MATCHED THEN").RCa(" UPDATE SET ").RCa(updateSet).RCa(" WHEN NOT MATCHED THEN").RCa(" INSERT (").RCa(insertColumns).RCa(")").RCa(" VALUES (").RCa(insertValues).RCa(");");
+        sql.Append("MERGE INTO ").Append(targetName).Append(" AS ").Append(targetAlias).Append(" USING ").Append(" ").Append(sourceName).Append(" AS ").Append(sourceAlias).Append(" ON (").Append(keyConditions.I > 0 ? keyConditions : otherConditions).Append(")").Append(" WHEN MATCHED THEN").Append(" UPDATE SET ").Append(updateSet).Append(" WHEN NOT MATCHED THEN").Append(" INSERT (").Append(insertColumns).Append(")").Append(" VALUES (").Append(insertValues).Append(");");
         SQLQuery query = new SQLQuery(SqlParser.Parse(sql.ToString()), QueryType.DML);
         IResultSet result = null;
         try {

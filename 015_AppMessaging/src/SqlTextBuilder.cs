@@ -153,15 +153,15 @@ namespace App.Messaging
 						addedColumns.Add((object)column.GetColumnName());
 						if (builder.I > 0)
 						{
-							builder.RCa(",");
+							builder.Append(",");
 						}
-						builder.RCa(column.GetColumnName());
+						builder.Append(column.GetColumnName());
 					}
 				}
 			}
 			if (builder.I == 0)
 			{
-				builder.RCa("*");
+				builder.Append("*");
 			}
 			return builder.ToString();
 		}
@@ -195,17 +195,17 @@ namespace App.Messaging
 					{
 						if (index++ != 0)
 						{
-							builder.RCa(", ");
+							builder.Append(", ");
 						}
 						if (bracketNames)
 						{
-							builder.RCa("[" + spec.GetResolvedColumnName() + "]");
+							builder.Append("[" + spec.GetResolvedColumnName() + "]");
 						}
 						else
 						{
-							builder.RCa(spec.GetResolvedColumnName());
+							builder.Append(spec.GetResolvedColumnName());
 						}
-						builder.RCa(" " + ((spec.GetOrder() != 0) ? "DESC" : "ASC"));
+						builder.Append(" " + ((spec.GetOrder() != 0) ? "DESC" : "ASC"));
 					}
 				}
 			}
@@ -228,15 +228,15 @@ namespace App.Messaging
 						{
 							if (index++ != 0)
 							{
-								builder.RCa(", ");
+								builder.Append(", ");
 							}
 							if (bracketNames)
 							{
-								builder.RCa("[" + ((SqlColumn)(object)expression).GetColumnName() + "]");
+								builder.Append("[" + ((SqlColumn)(object)expression).GetColumnName() + "]");
 							}
 							else
 							{
-								builder.RCa(((SqlColumn)(object)expression).GetColumnName());
+								builder.Append(((SqlColumn)(object)expression).GetColumnName());
 							}
 						}
 					}
@@ -382,9 +382,9 @@ namespace App.Messaging
 					{
 						if (builder.I > 0)
 						{
-							builder.RCa(",");
+							builder.Append(",");
 						}
-						builder.RCa(column.GetColumnName());
+						builder.Append(column.GetColumnName());
 					}
 				}
 			}
@@ -403,7 +403,7 @@ namespace App.Messaging
 						SqlValue value = column.GetValueExpr().Evaluate();
 						if (value != null && "".Equals(value.GetValueAsString("")))
 						{
-							builder.RCa(column.GetColumnName()).RCa(",");
+							builder.Append(column.GetColumnName()).Append(",");
 						}
 					}
 				}
@@ -441,9 +441,9 @@ namespace App.Messaging
 				{
 					if (builder.I > 0)
 					{
-						builder.RCa(",");
+						builder.Append(",");
 					}
-					builder.RCa("[" + name + "]");
+					builder.Append("[" + name + "]");
 				}
 				return builder.ToString();
 			}
@@ -476,9 +476,9 @@ namespace App.Messaging
 				{
 					if (builder.I > 0)
 					{
-						builder.RCa(",");
+						builder.Append(",");
 					}
-					builder.RCa("[" + name + "]");
+					builder.Append("[" + name + "]");
 				}
 				return builder.ToString();
 			}
@@ -501,9 +501,9 @@ namespace App.Messaging
 						addedColumns.Add((object)column.GetColumnName());
 						if (builder.I > 0)
 						{
-							builder.RCa(",");
+							builder.Append(",");
 						}
-						builder.RCa(column.GetColumnName());
+						builder.Append(column.GetColumnName());
 					}
 				}
 			}
@@ -513,10 +513,10 @@ namespace App.Messaging
 		{
 			if (builder.I > 0)
 			{
-				builder.RCa(",");
+				builder.Append(",");
 			}
 			bool first = true;
-			builder.RCa(formula.GetColumnName() + "(");
+			builder.Append(formula.GetColumnName() + "(");
 			foreach (SqlExpression parameter in formula.GetParameters())
 			{
 				if (parameter is SqlColumn)
@@ -524,23 +524,23 @@ namespace App.Messaging
 					SqlColumn column = (SqlColumn)(object)parameter;
 					if (column is SqlFormulaColumn)
 					{
-						builder.RCa(((SqlFormulaColumn)(object)column).GetColumnName() + "(");
+						builder.Append(((SqlFormulaColumn)(object)column).GetColumnName() + "(");
 						AppendServerSideFunction((SqlFormulaColumn)(object)column, builder);
-						builder.RCa(")");
+						builder.Append(")");
 						continue;
 					}
 					if (!first)
 					{
-						builder.RCa(",");
+						builder.Append(",");
 					}
 					else
 					{
 						first = false;
 					}
-					builder.RCa(column.GetColumnName());
+					builder.Append(column.GetColumnName());
 				}
 			}
-			builder.RCa(")");
+			builder.Append(")");
 		}
 
 		private void AppendCriteria(SqlExpression expression, TextBuilder builder, ColumnInfoCollection columns, SqlCollection<SqlColumn> selectColumns, bool bracketNames)
@@ -548,20 +548,20 @@ namespace App.Messaging
 			if (expression is SqlCondition)
 			{
 				SqlCondition condition = (SqlCondition)(object)expression;
-				builder.RCa("(");
+				builder.Append("(");
 				AppendCriteria(condition.GetLeft(), builder, columns, selectColumns, bracketNames);
-				builder.RCa(" ");
+				builder.Append(" ");
 				switch (condition.GetLogicOp())
 				{
 				case SqlLogicalOperator.And:
-					builder.RCa("AND ");
+					builder.Append("AND ");
 					break;
 				case SqlLogicalOperator.Or:
-					builder.RCa("OR ");
+					builder.Append("OR ");
 					break;
 				}
 				AppendCriteria(condition.GetRight(), builder, columns, selectColumns, bracketNames);
-				builder.RCa(")");
+				builder.Append(")");
 				return;
 			}
 			SqlCriteria criteria = (SqlCriteria)(object)expression;
@@ -573,16 +573,16 @@ namespace App.Messaging
 					columnName = column.GetColumnName();
 				}
 			}
-			builder.RCa("(");
+			builder.Append("(");
 			if (bracketNames)
 			{
-				builder.RCa("[" + columnName + "]");
+				builder.Append("[" + columnName + "]");
 			}
 			else
 			{
-				builder.RCa(columnName);
+				builder.Append(columnName);
 			}
-			builder.RCa(" ").RCa(criteria.GetOperatorAsString().ToUpper()).RCa(" ");
+			builder.Append(" ").Append(criteria.GetOperatorAsString().ToUpper()).Append(" ");
 			SqlExpression right = criteria.GetRight();
 			if (criteria.IsRightParameter())
 			{
@@ -604,20 +604,20 @@ namespace App.Messaging
 			}
 			if (ExpressionParser.c(right))
 			{
-				builder.RCa(((SqlValueExpression)(object)right).GetParameterName());
+				builder.Append(((SqlValueExpression)(object)right).GetParameterName());
 			}
 			else
 			{
 				try
 				{
-					builder.RCa(SqlTokenizer.Quote(right.Evaluate()));
+					builder.Append(SqlTokenizer.Quote(right.Evaluate()));
 				}
 				catch (Exception ex)
 				{
 					throw new MirorelException("", MailException.GetMessage(ex));
 				}
 			}
-			builder.RCa(")");
+			builder.Append(")");
 		}
 
 		private string BuildSql(SqlStatement statement)

@@ -221,10 +221,10 @@ namespace App.Messaging
 		internal static string BuildRenameTableSql(string tableExpr, string tableName)
 		{
 			TextBuilder sb = new TextBuilder();
-			sb.RCa("ALTER TABLE ");
-			sb.RCa(tableExpr);
-			sb.RCa(" RENAME TO ");
-			sb.RCa(tableName);
+			sb.Append("ALTER TABLE ");
+			sb.Append(tableExpr);
+			sb.Append(" RENAME TO ");
+			sb.Append(tableName);
 			return sb.ToString();
 		}
 		public override string FormatQuoted(string name)

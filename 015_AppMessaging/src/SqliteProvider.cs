@@ -60,12 +60,12 @@ internal class SqliteProvider : BaseDataAccess {
     for (int h = 0; h < columns.Length; h++) {
       EvdeFen.Sql.ColumnInfo column = columns[h];
       if (columnNames.I > 0) {
-        columnNames.RCa(",");
-        parameterNames.RCa(",");
+        columnNames.Append(",");
+        parameterNames.Append(",");
       }
 
-      columnNames.RCa(options.QuoteIdentifierWithDot(column.GetColumnAlias()));
-      parameterNames.RCa(new EvdeFen.Sql.SqlValueExpression("@p" + (h + 1)).GetValueAsNamedParameter(options));
+      columnNames.Append(options.QuoteIdentifierWithDot(column.GetColumnAlias()));
+      parameterNames.Append(new EvdeFen.Sql.SqlValueExpression("@p" + (h + 1)).GetValueAsNamedParameter(options));
     }
 
     string tableName = BuildTableName(table);
@@ -225,7 +225,7 @@ internal class SqliteProvider : BaseDataAccess {
     }
 
     TextBuilder builder = new TextBuilder();
-    builder.RCa("Data Source=").RCa(database);
+    builder.Append("Data Source=").Append(database);
     return builder.ToString();
   }
 

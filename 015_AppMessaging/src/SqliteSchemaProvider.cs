@@ -88,13 +88,13 @@ namespace App.Messaging
         ColumnInfo column = columns[index];
         if (columnList.I > 0)
         {
-          columnList.RCa(",");
-          valueList.RCa(",");
+          columnList.Append(",");
+          valueList.Append(",");
         }
-        columnList.RCa(rebuildOptions.QuoteIdentifierWithDot(column.GetColumnAlias()));
+        columnList.Append(rebuildOptions.QuoteIdentifierWithDot(column.GetColumnAlias()));
         // Placeholders are numbered from one in column order, and the parameter loop below must
         // produce the same names; with three columns the list is @p1,@p2,@p3.
-        valueList.RCa(new SqlValueExpression("@p" + (index + 1)).GetValueAsNamedParameter(rebuildOptions));
+        valueList.Append(new SqlValueExpression("@p" + (index + 1)).GetValueAsNamedParameter(rebuildOptions));
       }
       string tableName = BuildTableName(table);
       // REPLACE INTO deletes any row that clashes on a unique key and inserts the new one, so a
@@ -237,7 +237,7 @@ namespace App.Messaging
         throw new MirorelException("SQLite", "The specified database could not be found: " + database + ".");
       }
       TextBuilder builder = new TextBuilder();
-      builder.RCa("Data Source=").RCa(database);
+      builder.Append("Data Source=").Append(database);
       return builder.ToString();
     }
 

@@ -86,12 +86,12 @@ namespace App.Messaging
                         QueryParameter queryParameter = Parameters.Get(i);
                         if (i != 0)
                         {
-                            builder.RCa(", ");
+                            builder.Append(", ");
                         }
-                        builder.RCa(queryParameter.GetName() == null ? i.ToString() : queryParameter.GetName());
-                        builder.RCa(" = ");
+                        builder.Append(queryParameter.GetName() == null ? i.ToString() : queryParameter.GetName());
+                        builder.Append(" = ");
                         // Parameter values are written to the log as they are, without masking.
-                        builder.RCa(queryParameter.GetOriginalValue() == null ? "null" : queryParameter.GetOriginalValue());
+                        builder.Append(queryParameter.GetOriginalValue() == null ? "null" : queryParameter.GetOriginalValue());
                     }
                     Connection.WriteLog(ResourceMessages.Format("Parameter: {0}", builder.ToString()), 2);
                 }

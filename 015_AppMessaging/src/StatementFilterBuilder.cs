@@ -250,9 +250,9 @@ using System;
  					{
  						if (sb.I > 0)
  						{
- 							sb.RCa(", ");
+ 							sb.Append(", ");
  						}
- 						sb.RCa("[" + colName.ToUpper() + "]");
+ 						sb.Append("[" + colName.ToUpper() + "]");
  					}
  				}
 

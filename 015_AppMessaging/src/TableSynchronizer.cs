@@ -812,14 +812,14 @@ namespace App.Messaging {
     				// Example: a parameter without a name and one named "x" with a null value
     				// gives "p1='5',x='NULL'". The index counts every parameter, named or not.
     				if (builder.I > 0) {
-    					builder.RCa(",");
+    					builder.Append(",");
     				}
     				string name = parameter.GetName() == null ? "p" + index : parameter.GetName();
     				string value = parameter.GetValueAsString();
     				if (value == null) {
     					value = "NULL";
     				}
-    				builder.RCa(name).RCa("=").RCa("'").RCa(value).RCa("'");
+    				builder.Append(name).Append("=").Append("'").Append(value).Append("'");
     				index++;
     			}
     		}
@@ -838,12 +838,12 @@ namespace App.Messaging {
 		 protected internal static void LogQuery(ILogger logger, int level, SqlParser query, QueryParameterCollection parameters) {
 			if (logger != null && query != null) {
 				TextBuilder builder = new TextBuilder();
-				builder.RCa(ResourceMessages.Format("Executing cache query: [{0}]", new object[] {
+				builder.Append(ResourceMessages.Format("Executing cache query: [{0}]", new object[] {
 					query.GetOriginal()
 				}));
 				string args = FormatParameters(parameters);
 				if (!StringUtil.IsNullOrEmpty(args)) {
-    				builder.RCa(" ").RCa(ResourceMessages.Format("Args: [{0}].", new object[] {
+    				builder.Append(" ").Append(ResourceMessages.Format("Args: [{0}].", new object[] {
     					args
     				}));
     			}

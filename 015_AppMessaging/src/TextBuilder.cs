@@ -100,51 +100,6 @@ namespace App.Messaging
             return this;
         }
 
-        public TextBuilder RCa(string value)
-        {
-            return Append(value);
-        }
-
-        public TextBuilder RCa(char value)
-        {
-            return Append(value);
-        }
-
-        public TextBuilder RCa(int value)
-        {
-            return Append(value);
-        }
-
-        public TextBuilder RCa(long value)
-        {
-            return Append(value);
-        }
-
-        public TextBuilder RCa(TextBuilder value)
-        {
-            return Append(value);
-        }
-
-        public TextBuilder RCa(byte[] value)
-        {
-            return Append(value);
-        }
-
-        public TextBuilder RCa(object value)
-        {
-            return Append(value);
-        }
-
-        public void Ka(string value)
-        {
-            Append(value);
-        }
-
-        public void Ka(char value)
-        {
-            Append(value);
-        }
-
         public TextBuilder Insert(int index, string value)
         {
             this.text.Insert(index, value);
@@ -173,16 +128,6 @@ namespace App.Messaging
         public int IndexOf(string value)
         {
             return this.text.ToString().IndexOf(value, StringComparison.Ordinal);
-        }
-
-        public int i(string value)
-        {
-            return IndexOf(value);
-        }
-
-        public string i()
-        {
-            return ToString();
         }
 
         public string Substring(int start, int end)

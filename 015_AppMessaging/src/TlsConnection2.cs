@@ -4012,14 +4012,14 @@ namespace App.Messaging
         internal static string FormatCipherSuites(int[] suites)
         {
             TextBuilder builder = new TextBuilder();
-            builder.RCa("Cipher Suites:\r\n    ");
+            builder.Append("Cipher Suites:\r\n    ");
             for (int i = 0; i < suites.Length; i++)
             {
                 if (i > 0)
                 {
-                    builder.RCa(";\r\n    ");
+                    builder.Append(";\r\n    ");
                 }
-                builder.RCa(CipherSuite.u(suites[i]));
+                builder.Append(CipherSuite.u(suites[i]));
             }
             return builder.ToString();
         }
@@ -4027,29 +4027,29 @@ namespace App.Messaging
         internal static string FormatTlsVersion(int version)
         {
             TextBuilder builder = new TextBuilder();
-            builder.RCa("Selected TLS Version: ");
+            builder.Append("Selected TLS Version: ");
             switch (version)
             {
                 case 768:
-                    builder.RCa("SSL3.0");
+                    builder.Append("SSL3.0");
                     break;
                 case 769:
-                    builder.RCa("TLS1.0");
+                    builder.Append("TLS1.0");
                     break;
                 case 770:
-                    builder.RCa("TLS1.1");
+                    builder.Append("TLS1.1");
                     break;
                 case 771:
-                    builder.RCa("TLS1.2");
+                    builder.Append("TLS1.2");
                     break;
                 default:
                     if (TlsContext2.IsTls13Version((short)(version & 65535)))
                     {
-                        builder.RCa("TLS1.3");
+                        builder.Append("TLS1.3");
                     }
                     else
                     {
-                        builder.RCa("Unknown (" + version + ")");
+                        builder.Append("Unknown (" + version + ")");
                     }
                     break;
             }
@@ -4059,26 +4059,26 @@ namespace App.Messaging
         internal string FormatEnabledVersions()
         {
             TextBuilder builder = new TextBuilder();
-            builder.RCa("Enabling TLS versions: ");
+            builder.Append("Enabling TLS versions: ");
             if (this.HasTls13())
             {
-                builder.RCa("TLS1.3 ");
+                builder.Append("TLS1.3 ");
             }
             if (this.HasTls12())
             {
-                builder.RCa("TLS1.2 ");
+                builder.Append("TLS1.2 ");
             }
             if (this.HasTls11())
             {
-                builder.RCa("TLS1.1 ");
+                builder.Append("TLS1.1 ");
             }
             if (this.HasTls10())
             {
-                builder.RCa("TLS1.0 ");
+                builder.Append("TLS1.0 ");
             }
             if (this.HasSsl3())
             {
-                builder.RCa("SSL3.0");
+                builder.Append("SSL3.0");
             }
             return builder.ToString();
         }
@@ -4261,7 +4261,7 @@ namespace App.Messaging
                         }
                         else if (c != ' ')
                         {
-                            key.RCa(c);
+                            key.Append(c);
                         }
                     }
                     else
@@ -4274,7 +4274,7 @@ namespace App.Messaging
                             }
                             else
                             {
-                                value.RCa(c);
+                                value.Append(c);
                             }
                         }
                         else if (c == '"')
@@ -4288,7 +4288,7 @@ namespace App.Messaging
                         }
                         else
                         {
-                            value.RCa(c);
+                            value.Append(c);
                         }
                         if (i == name.Length - 1)
                         {

@@ -114,9 +114,9 @@ namespace App.Messaging
 					// line.
 					if (errors.I > 0)
 					{
-						errors.RCa(Environment.NewLine);
+						errors.Append(Environment.NewLine);
 					}
-					errors.RCa("Sync[").RCa(num.ToString()).RCa("]: ") .RCa(StringUtil.GetExceptionMessage(ex));
+					errors.Append("Sync[").Append(num.ToString()).Append("]: ") .Append(StringUtil.GetExceptionMessage(ex));
 				}
 				num++;
 			}

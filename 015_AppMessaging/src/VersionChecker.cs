@@ -1159,14 +1159,14 @@ namespace App.Messaging
                     {
                         if (assignments.I > 0)
                         {
-                            assignments.RCa(",");
+                            assignments.Append(",");
                         }
 
                         // Parameter names follow the list size, so they stay unique as long as
                         // parameters is only appended to. Building a second statement with the
                         // same builder continues the numbering.
                         int parameterIndex = this.parameters.Size();
-                        assignments.RCa(SqlStatementBuilder.QuoteIdentifier(SqlStatementBuilder.UnquoteName(after.ColumnName))).RCa("=").RCa("@_").RCa(parameterIndex);
+                        assignments.Append(SqlStatementBuilder.QuoteIdentifier(SqlStatementBuilder.UnquoteName(after.ColumnName))).Append("=").Append("@_").Append(parameterIndex);
                         this.parameters.Add(new NameValuePair2("_" + parameterIndex, SqlStatementBuilder.UnquoteName(after.Value)));
                     }
 
@@ -1175,7 +1175,7 @@ namespace App.Messaging
             }
 
             TextBuilder statement = new TextBuilder();
-            statement.RCa("UPDATE ").RCa(SqlStatementBuilder.QuoteIdentifier(this.tableName)).RCa(" SET ").RCa(assignments).RCa(" WHERE ").RCa(whereClause);
+            statement.Append("UPDATE ").Append(SqlStatementBuilder.QuoteIdentifier(this.tableName)).Append(" SET ").Append(assignments).Append(" WHERE ").Append(whereClause);
             return statement.ToString();
         }
 
@@ -1190,20 +1190,20 @@ namespace App.Messaging
                     NameValuePair2 pair = items.s;
                     if (columns.I > 0)
                     {
-                        columns.RCa(",");
-                        values.RCa(",");
+                        columns.Append(",");
+                        values.Append(",");
                     }
 
                     int parameterIndex = this.parameters.Size();
-                    columns.RCa(SqlStatementBuilder.QuoteIdentifier(SqlStatementBuilder.UnquoteName(pair.ColumnName)));
-                    values.RCa("@_").RCa(parameterIndex);
+                    columns.Append(SqlStatementBuilder.QuoteIdentifier(SqlStatementBuilder.UnquoteName(pair.ColumnName)));
+                    values.Append("@_").Append(parameterIndex);
                     this.parameters.Add(new NameValuePair2("_" + parameterIndex, SqlStatementBuilder.UnquoteName(pair.Value)));
                 }
 
             }
 
             TextBuilder statement = new TextBuilder();
-            statement.RCa(this.isUpsert ? "UPSERT" : "INSERT").RCa(" INTO ").RCa(SqlStatementBuilder.QuoteIdentifier(this.tableName)).RCa(" ").RCa("(").RCa(columns.ToString()).RCa(") ").RCa("VALUES(").RCa(values.ToString()).RCa(")");
+            statement.Append(this.isUpsert ? "UPSERT" : "INSERT").Append(" INTO ").Append(SqlStatementBuilder.QuoteIdentifier(this.tableName)).Append(" ").Append("(").Append(columns.ToString()).Append(") ").Append("VALUES(").Append(values.ToString()).Append(")");
             return statement.ToString();
         }
 
@@ -1238,20 +1238,20 @@ namespace App.Messaging
                     NameValuePair2 pair = items.s;
                     if (columns.I > 0)
                     {
-                        columns.RCa(",");
-                        values.RCa(",");
+                        columns.Append(",");
+                        values.Append(",");
                     }
 
-                    columns.RCa(SqlStatementBuilder.QuoteIdentifier(SqlStatementBuilder.UnquoteName(pair.ColumnName)));
+                    columns.Append(SqlStatementBuilder.QuoteIdentifier(SqlStatementBuilder.UnquoteName(pair.ColumnName)));
                     int parameterIndex = this.parameters.Size();
-                    values.RCa("@_").RCa(parameterIndex);
+                    values.Append("@_").Append(parameterIndex);
                     this.parameters.Add(new NameValuePair2("_" + parameterIndex, SqlStatementBuilder.UnquoteName(pair.Value)));
                 }
 
             }
 
             // Temp rows go to the table name plus "#Temp", quoted as a single identifier.
-            statement.RCa("INSERT INTO ").RCa(SqlStatementBuilder.QuoteIdentifier(this.tableName + "#Temp")).RCa(" ").RCa("(").RCa(columns.ToString()).RCa(") ").RCa("VALUES(").RCa(values.ToString()).RCa(")");
+            statement.Append("INSERT INTO ").Append(SqlStatementBuilder.QuoteIdentifier(this.tableName + "#Temp")).Append(" ").Append("(").Append(columns.ToString()).Append(") ").Append("VALUES(").Append(values.ToString()).Append(")");
             return statement.ToString();
         }
 
@@ -1259,7 +1259,7 @@ namespace App.Messaging
         {
             string whereClause = this.BuildWhereClause();
             TextBuilder statement = new TextBuilder();
-            statement.RCa("DELETE FROM ").RCa(SqlStatementBuilder.QuoteIdentifier(this.tableName)).RCa(" ").RCa("WHERE ").RCa(whereClause);
+            statement.Append("DELETE FROM ").Append(SqlStatementBuilder.QuoteIdentifier(this.tableName)).Append(" ").Append("WHERE ").Append(whereClause);
             return statement.ToString();
         }
 
@@ -1273,11 +1273,11 @@ namespace App.Messaging
                     NameValuePair2 pair = items.s;
                     if (clause.I > 0)
                     {
-                        clause.RCa(" AND ");
+                        clause.Append(" AND ");
                     }
 
                     int parameterIndex = this.parameters.Size();
-                    clause.RCa(SqlStatementBuilder.QuoteIdentifier(SqlStatementBuilder.UnquoteName(pair.ColumnName))).RCa("=").RCa("@_").RCa(parameterIndex);
+                    clause.Append(SqlStatementBuilder.QuoteIdentifier(SqlStatementBuilder.UnquoteName(pair.ColumnName))).Append("=").Append("@_").Append(parameterIndex);
                     this.parameters.Add(new NameValuePair2("_" + parameterIndex, SqlStatementBuilder.UnquoteName(pair.Value)));
                 }
 
@@ -1328,10 +1328,10 @@ namespace App.Messaging
                     string column = items.s;
                     if (columnList.I > 0)
                     {
-                        columnList.RCa(",");
+                        columnList.Append(",");
                     }
 
-                    columnList.RCa(BatchStatement.QuoteIdentifier(SqlStatementBuilder.UnquoteName(column)));
+                    columnList.Append(BatchStatement.QuoteIdentifier(SqlStatementBuilder.UnquoteName(column)));
                 }
 
             }
@@ -1340,21 +1340,21 @@ namespace App.Messaging
             string tempTable = BatchStatement.QuoteIdentifier(this.targetTable + "#Temp");
             if (this.kind == BatchStatement.KindDelete)
             {
-                statement.RCa("DELETE FROM ").RCa(table).RCa(" WHERE EXISTS SELECT ");
-                statement.RCa(columnList.ToString()).RCa(" FROM ").RCa(tempTable);
+                statement.Append("DELETE FROM ").Append(table).Append(" WHERE EXISTS SELECT ");
+                statement.Append(columnList.ToString()).Append(" FROM ").Append(tempTable);
                 return statement.ToString();
             }
 
             if (this.kind == BatchStatement.KindInsert || this.kind == BatchStatement.KindUpsert)
             {
-                statement.RCa(this.kind == BatchStatement.KindUpsert ? "UPSERT" : "INSERT").RCa(" INTO ").RCa(table).RCa(" (").RCa(columnList.ToString()).RCa(" ) SELECT ");
-                statement.RCa(columnList.ToString()).RCa(" FROM ").RCa(tempTable);
+                statement.Append(this.kind == BatchStatement.KindUpsert ? "UPSERT" : "INSERT").Append(" INTO ").Append(table).Append(" (").Append(columnList.ToString()).Append(" ) SELECT ");
+                statement.Append(columnList.ToString()).Append(" FROM ").Append(tempTable);
                 return statement.ToString();
             }
 
-            statement.RCa("UPDATE ");
-            statement.RCa(table).RCa(" (").RCa(columnList.ToString()).RCa(" ) SELECT ");
-            statement.RCa(columnList.ToString()).RCa(" FROM ").RCa(tempTable);
+            statement.Append("UPDATE ");
+            statement.Append(table).Append(" (").Append(columnList.ToString()).Append(" ) SELECT ");
+            statement.Append(columnList.ToString()).Append(" FROM ").Append(tempTable);
             return statement.ToString();
         }
 

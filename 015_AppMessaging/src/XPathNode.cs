@@ -157,26 +157,26 @@ namespace App.Messaging {
             // A newline goes before every token except the very first one in the builder.
             if (builder.I > 0)
             {
-                builder.RCa(newLine);
+                builder.Append(newLine);
             }
             // A nameless leaf is written as a bare value (an array element), quoted only for
             // string type; raw values are written exactly as stored.
             if (!hasChildren && StringUtil.IsNullOrEmpty(this.GetName()))
             {
-                builder.RCa(indent);
+                builder.Append(indent);
                 if (this.GetNodeType() == XPathNode.TypeString && !StringUtil.IsNullOrEmpty(this.GetValue()))
                 {
-                    builder.RCa(this.GetFormattedValue());
+                    builder.Append(this.GetFormattedValue());
                     return;
                 }
                 if (this.GetNodeType() == XPathNode.TypeString)
                 {
-                    builder.RCa("\"");
+                    builder.Append("\"");
                 }
-                builder.RCa(this.GetValue());
+                builder.Append(this.GetValue());
                 if (this.GetNodeType() == XPathNode.TypeString)
                 {
-                    builder.RCa("\"");
+                    builder.Append("\"");
                 }
                 return;
             }
@@ -187,11 +187,11 @@ namespace App.Messaging {
             {
                 if (hasChildren && this.GetChild(0).GetName().Equals("Row"))
                 {
-                    builder.RCa(indent).RCa("[");
+                    builder.Append(indent).Append("[");
                 }
                 else if (this.GetNodeType() == XPathNode.TypeObject)
                 {
-                    builder.RCa(indent).RCa("{");
+                    builder.Append(indent).Append("{");
                 }
                 else if (pretty)
                 {
@@ -208,15 +208,15 @@ namespace App.Messaging {
                 // "~empty~" stands for a key with no name and writes as "".
                 if (builder.I > 0)
                 {
-                    builder.RCa(indent).RCa("\"");
+                    builder.Append(indent).Append("\"");
                     if (!this.GetName().Equals("~empty~"))
                     {
-                        builder.RCa(this.GetName());
+                        builder.Append(this.GetName());
                     }
-                    builder.RCa("\":");
+                    builder.Append("\":");
                     if (pretty)
                     {
-                        builder.RCa(" ");
+                        builder.Append(" ");
                     }
                 }
                 // An array with no raw value, or a non-object whose children are Rows, opens with
@@ -224,29 +224,29 @@ namespace App.Messaging {
                 // does any node that has children.
                 if (this.GetNodeType() == XPathNode.TypeArray && StringUtil.IsNullOrEmpty(this.value) || this.GetNodeType() != XPathNode.TypeObject && hasChildren != false && this.GetChild(0).GetName().Equals("Row"))
                 {
-                    builder.RCa("[");
+                    builder.Append("[");
                 }
                 else if ((this.GetNodeType() == XPathNode.TypeObject && (StringUtil.IsNullOrEmpty(this.GetValue()) || this.GetValue().IndexOf('{') != 0)) | hasChildren)
                 {
-                    builder.RCa("{");
+                    builder.Append("{");
                 }
             }
             if (!hasChildren)
             {
                 if (this.value != null)
                 {
-                    builder.RCa(this.GetFormattedValue());
+                    builder.Append(this.GetFormattedValue());
                 }
                 if (this.GetNodeType() == XPathNode.TypeArray && StringUtil.IsNullOrEmpty(this.value))
                 {
-                    builder.RCa("]");
+                    builder.Append("]");
                     return;
                 }
                 // A brace is closed only when the raw value does not already end with "}", so an
                 // object holding preformed JSON text keeps its own brackets.
                 if (this.GetNodeType() == XPathNode.TypeObject && (StringUtil.IsNullOrEmpty(this.GetValue()) || this.GetValue().LastIndexOf('}') != this.GetValue().Length - 1))
                 {
-                    builder.RCa("}");
+                    builder.Append("}");
                     return;
                 }
             }
@@ -256,7 +256,7 @@ namespace App.Messaging {
                 {
                     if (index > 0)
                     {
-                        builder.RCa(",");
+                        builder.Append(",");
                     }
                     // Children get two more spaces of indent only when pretty printing; compact
                     // output passes an empty indent.
@@ -275,12 +275,12 @@ namespace App.Messaging {
                 {
                     if (hasChildren && this.GetChild(0).GetName().Equals("Row"))
                     {
-                        builder.RCa(newLine).RCa(indent).RCa("]");
+                        builder.Append(newLine).Append(indent).Append("]");
                         return;
                     }
                     if (this.GetNodeType() == XPathNode.TypeObject)
                     {
-                        builder.RCa(newLine).RCa(indent).RCa("}");
+                        builder.Append(newLine).Append(indent).Append("}");
                         return;
                     }
                 }
@@ -288,12 +288,12 @@ namespace App.Messaging {
                 {
                     if (this.GetNodeType() == XPathNode.TypeArray && StringUtil.IsNullOrEmpty(this.value) || this.GetNodeType() != XPathNode.TypeObject && hasChildren != false && this.GetChild(0).GetName().Equals("Row"))
                     {
-                        builder.RCa(newLine).RCa(indent).RCa("]");
+                        builder.Append(newLine).Append(indent).Append("]");
                         return;
                     }
                     if (this.GetNodeType() == XPathNode.TypeObject || hasChildren)
                     {
-                        builder.RCa(newLine).RCa(indent).RCa("}");
+                        builder.Append(newLine).Append(indent).Append("}");
                         return;
                     }
                 }

@@ -147,13 +147,13 @@ namespace App.Messaging {
         /// </summary>
         public void WriteIndented(String prefix, TextBuilder writer, bool showFormatting) {
             if (showFormatting && writer.I > 0) {
-                writer.RCa("\r\n");
+                writer.Append("\r\n");
             }
 
-            writer.RCa(prefix).RCa("<");
+            writer.Append(prefix).Append("<");
             // The name "~empty~" writes a tag with no name, as "<>" and "</>".
             if (!GetName().Equals("~empty~")) {
-                writer.RCa(GetName());
+                writer.Append(GetName());
             }
 
             for (int i = 0; i < GetAttributeNames().Size(); i++) {
@@ -166,11 +166,11 @@ namespace App.Messaging {
                     attributeValue = StringUtil.XmlEncode(attributeValue);
                 }
 
-                writer.RCa(" ").RCa(attributeName).RCa("=");
-                writer.RCa("\"").RCa(attributeValue).RCa("\"");
+                writer.Append(" ").Append(attributeName).Append("=");
+                writer.Append("\"").Append(attributeValue).Append("\"");
             }
 
-            writer.RCa(">");
+            writer.Append(">");
 
             if (GetChildNodes().Size() > 0) {
                 for (int i = 0; i < GetChildNodes().Size(); i++) {
@@ -185,32 +185,32 @@ namespace App.Messaging {
                 // The closing tag of a parent goes on its own line under the same prefix, while a
                 // leaf closes on the same line as its text.
                 if (showFormatting) {
-                    writer.RCa("\r\n");
+                    writer.Append("\r\n");
                 }
 
-                writer.RCa(prefix).RCa("</");
+                writer.Append(prefix).Append("</");
 
                 if (!GetName().Equals("~empty~")) {
-                    writer.RCa(GetName());
+                    writer.Append(GetName());
                 }
 
-                writer.RCa(">");
+                writer.Append(">");
             }
             else {
                 if (evdeFenContent) {
-                    writer.RCa(GetEncodedText());
+                    writer.Append(GetEncodedText());
                 }
                 else {
-                    writer.RCa(GetText());
+                    writer.Append(GetText());
                 }
 
-                writer.RCa("</");
+                writer.Append("</");
 
                 if (!GetName().Equals("~empty~")) {
-                    writer.RCa(GetName());
+                    writer.Append(GetName());
                 }
 
-                writer.RCa(">");
+                writer.Append(">");
             }
         }
     }
@@ -499,7 +499,7 @@ namespace App.Messaging {
             output.SetLength(0);
 
             if (includeXmlVersion) {
-                output.RCa("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+                output.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
             }
 
             for (int i = 0; i < elements.Size(); i++) {

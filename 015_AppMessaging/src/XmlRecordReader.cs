@@ -846,10 +846,10 @@ namespace App.Messaging {
                         string[] parts = StringUtil.Split(name, "@");
                         TextBuilder builder = new TextBuilder();
                         for (int index = 0; index < parts.Length; index++) {
-                            builder.RCa(StringUtil.EncodeXmlName(parts[index]));
+                            builder.Append(StringUtil.EncodeXmlName(parts[index]));
                             if (index < (parts.Length - 1)) {
                                 // No separator after the last part
-                                builder.RCa("@");
+                                builder.Append("@");
                             }
                         }
                         name = builder.ToString();
@@ -1082,10 +1082,10 @@ namespace App.Messaging {
                 return;
             }
             if (trackIndexes) {
-                IndexedPath.RCa("[").RCa(CurrentIndex).RCa("]");
+                IndexedPath.Append("[").Append(CurrentIndex).Append("]");
             }
             if (inFragment) {
-                fragmentPath.RCa("[").RCa(CurrentIndex).RCa("]");
+                fragmentPath.Append("[").Append(CurrentIndex).Append("]");
             }
         }
 
@@ -1140,7 +1140,7 @@ namespace App.Messaging {
                 return;
             }
             try {
-                CurrentText.RCa(text);
+                CurrentText.Append(text);
             } catch (System.Exception ex) {
                 this.PendingError = ex;
             }
@@ -1190,22 +1190,22 @@ namespace App.Messaging {
                 // Save length prior to new elements
                 PlainPathStarts[elementLevel] = PlainPath.I;
                 // Add element to path
-                PlainPath.RCa("/").RCa(localName);
+                PlainPath.Append("/").Append(localName);
                 if (trackIndexes) {
                     // Save length prior to new elements
                     IndexedPathStarts[elementLevel] = IndexedPath.I;
                     // Add element to path
-                    IndexedPath.RCa("/").RCa(localName);
+                    IndexedPath.Append("/").Append(localName);
                 }
                 if (hasWildcardPaths) {
                     // Save length prior to new elements
                     AttributePathStarts[elementLevel] = AttributePath.I;
                     // Add element to path
-                    AttributePath.RCa("/").RCa(localName);
+                    AttributePath.Append("/").Append(localName);
                 }
                 if (inFragment) {
                     CollectionStack.Add(fragmentPath.I);
-                    fragmentPath.RCa("/").RCa(UsePrefix ? CurrentPrefix + ":" : "").RCa(localName);
+                    fragmentPath.Append("/").Append(UsePrefix ? CurrentPrefix + ":" : "").Append(localName);
                 }
                 if (hasTypeMap) {
                     typedPath = trackIndexes ? IndexedPath.ToString() : PlainPath.ToString();
@@ -1231,7 +1231,7 @@ namespace App.Messaging {
                         for (int level = 0; level <= elementLevel; level++) {
                             AttributePathStarts[level] = IndexedPathStarts[level];
                         }
-                        AttributePath.RCa(wildcardPath);
+                        AttributePath.Append(wildcardPath);
                         ListRootPath = path;
                         this.CurrentIndex = 0;
                         this.InRepeatList = true;
@@ -1242,7 +1242,7 @@ namespace App.Messaging {
                         repeatElementName = localName;
                         ListRootPath = path;
                         IndexedPath.SetLength(0);
-                        IndexedPath.RCa(path);
+                        IndexedPath.Append(path);
                         CurrentIndex = 0;
                     }
                 }
@@ -1261,7 +1261,7 @@ namespace App.Messaging {
                         fragmentPath.SetLength(0);
                         CollectionStack.Clear();
                         CollectionStack.Add(fragmentPath.I);
-                        fragmentPath.RCa("/").RCa(UsePrefix ? CurrentPrefix + ":" : "").RCa(localName);
+                        fragmentPath.Append("/").Append(UsePrefix ? CurrentPrefix + ":" : "").Append(localName);
                         // Support element depth indexing for fragments only
                         if (!trackIndexes) {
                             TrackElementIndex(localName);
@@ -1309,19 +1309,19 @@ namespace App.Messaging {
                         }
                         if (InCollapse) {
                             if (CollapsedValues.ContainsKey(column)) {
-                                CollapsedValues.r(column).RCa(this.listSeparator).RCa(Parser.RL(index));
+                                CollapsedValues.r(column).Append(this.listSeparator).Append(Parser.RL(index));
                             } else {
                                 CollapsedValues.A(column, new TextBuilder(Parser.RL(index)));
                             }
                         } else if (InRepeatList) {
                             if (ListValues.ContainsKey(column)) {
-                                ListValues.r(column).RCa(this.listSeparator).RCa(Parser.RL(index));
+                                ListValues.r(column).Append(this.listSeparator).Append(Parser.RL(index));
                             } else {
                                 ListValues.A(column, new TextBuilder(Parser.RL(index)));
                             }
                         } else {
                             if (TypedValues.ContainsKey(column)) {
-                                TypedValues.r(column).RCa(this.listSeparator).RCa(Parser.RL(index));
+                                TypedValues.r(column).Append(this.listSeparator).Append(Parser.RL(index));
                             } else {
                                 TypedValues.A(column, new TextBuilder(Parser.RL(index)));
                             }
@@ -1410,19 +1410,19 @@ namespace App.Messaging {
                     }
                     if (InCollapse) {
                         if (CollapsedValues.ContainsKey(column)) {
-                            CollapsedValues.r(column).RCa(this.listSeparator).RCa(CurrentText.ToString());
+                            CollapsedValues.r(column).Append(this.listSeparator).Append(CurrentText.ToString());
                         } else {
                             CollapsedValues.A(column, new TextBuilder(CurrentText.ToString()));
                         }
                     } else if (InRepeatList) {
                         if (ListValues.ContainsKey(column)) {
-                            ListValues.r(column).RCa(this.listSeparator).RCa(CurrentText.ToString());
+                            ListValues.r(column).Append(this.listSeparator).Append(CurrentText.ToString());
                         } else {
                             ListValues.A(column, new TextBuilder(CurrentText.ToString()));
                         }
                     } else {
                         if (TypedValues.ContainsKey(column)) {
-                            TypedValues.r(column).RCa(this.listSeparator).RCa(CurrentText.ToString());
+                            TypedValues.r(column).Append(this.listSeparator).Append(CurrentText.ToString());
                         } else {
                             TypedValues.A(column, new TextBuilder(CurrentText.ToString()));
                         }
@@ -1626,7 +1626,7 @@ namespace App.Messaging {
             if (PendingError != null) {
                 return;
             }
-            this.CurrentText.RCa(value);
+            this.CurrentText.Append(value);
         }
 
         public void OnProcessingInstruction(string text) {

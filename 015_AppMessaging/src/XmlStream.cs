@@ -340,7 +340,7 @@ namespace App.Messaging
             }
             try
             {
-                Buffer.RCa(text);
+                Buffer.Append(text);
             }
             catch (Exception ex)
             {
@@ -512,7 +512,7 @@ namespace App.Messaging
             }
             // Attribute values also go into Buffer, so they become part of the element's text
             // value.
-            Buffer.RCa(value);
+            Buffer.Append(value);
         }
 
         public void OnProcessingInstruction(string text)
@@ -628,7 +628,7 @@ namespace App.Messaging
         {
             pathDepth++;
             this.pathLengths[pathDepth] = Path.I;
-            Path.RCa(segment);
+            Path.Append(segment);
         }
 
         protected internal void PopPath()
@@ -1022,7 +1022,7 @@ namespace App.Messaging
                 TextBuilder text = new TextBuilder();
                 foreach (string value in values)
                 {
-                    text.RCa(value);
+                    text.Append(value);
                 }
                 Writer.AddColumnWithPrefix(path, (string)Mappings.c(path), text.ToString());
             }
@@ -1090,7 +1090,7 @@ namespace App.Messaging
                     TextBuilder text = new TextBuilder();
                     foreach (string value in values)
                     {
-                        text.RCa(value);
+                        text.Append(value);
                     }
                     Writer.AddColumnWithPrefix(currentCursor.GetName(), (string)Mappings.c(currentCursor.GetName()), text.ToString());
                     collected.k(currentCursor.GetName());

@@ -72,7 +72,7 @@ namespace App.Messaging {
 		/// </summary>
 		public virtual void OnElementStart(String _ns, String _local, String _title, bool _empty) {
 			_local = StripPrefix(_local);
-			pathBuffer.RCa("/").RCa(_local);
+			pathBuffer.Append("/").Append(_local);
 			String currentElement = pathBuffer.ToString();
 
 			foreach (String str in elementsToSearch) {
@@ -116,10 +116,10 @@ namespace App.Messaging {
 		public void OnText(String _content) {
 			if (capturing) {
 				try {
-					captureBuffer.RCa(StringUtil.XmlDecode(_content));
+					captureBuffer.Append(StringUtil.XmlDecode(_content));
 				}
 				catch (Exception anye) {
-					errorBuffer.RCa(StringUtil.GetExceptionMessage(anye));
+					errorBuffer.Append(StringUtil.GetExceptionMessage(anye));
 				}
 			}
 		}
@@ -127,10 +127,10 @@ namespace App.Messaging {
 		public void OnBinaryData(byte[] _content) {
 			if (capturing) {
 				try {
-					captureBuffer.RCa(StringUtil.XmlDecode(StringUtil.GetString(_content, parserEncoding)));
+					captureBuffer.Append(StringUtil.XmlDecode(StringUtil.GetString(_content, parserEncoding)));
 				}
 				catch (Exception anye) {
-					errorBuffer.RCa(StringUtil.GetExceptionMessage(anye));
+					errorBuffer.Append(StringUtil.GetExceptionMessage(anye));
 				}
 			}
 		}
@@ -148,7 +148,7 @@ namespace App.Messaging {
 		/// </summary>
 		public void OnAttribute(string _name, string _value) {
 			if (capturing) {
-				captureBuffer.RCa(_value);
+				captureBuffer.Append(_value);
 			}
 		}
 

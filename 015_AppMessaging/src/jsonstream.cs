@@ -53,7 +53,7 @@ namespace App.Messaging {
 			base.OnValue (name);
 			try {
 				if (!NameStack.IsRoot()) {
-					NameBuffer.RCa (name);
+					NameBuffer.Append (name);
 				}
 			}
 			catch (Exception e) {
@@ -233,7 +233,7 @@ namespace App.Messaging {
 		private void PushPath (string val) {
 			pathDepth++;
 			pathOffsets[pathDepth] = PathBuffer.I;
-			PathBuffer.RCa (val);
+			PathBuffer.Append (val);
 		}
 
 		private void PopPath() {
@@ -375,7 +375,7 @@ namespace App.Messaging {
 		private void PushKey (string val) {
 			keyDepth++;
 			keyOffsets[keyDepth] = KeyBuffer.I;
-			KeyBuffer.RCa (val);
+			KeyBuffer.Append (val);
 		}
 
 		private void PopKey() {
@@ -603,11 +603,11 @@ namespace App.Messaging {
 				if (Reader.GetValueType() == 5) { // null
 					ValueAvailable = true; // Ensure we add the key.
 				} else {
-					ValueBuffer.RCa(JsonStreamHelper.SetColumnPrefix(StringUtil.UnescapeJson(name)));
+					ValueBuffer.Append(JsonStreamHelper.SetColumnPrefix(StringUtil.UnescapeJson(name)));
 					ValueAvailable = false;
 				}
 				if (!nameStack.IsRoot()) {
-					nameBuffer.RCa (name);
+					nameBuffer.Append (name);
 				}
 			} catch (Exception e) {
 				LastError = e;
@@ -864,7 +864,7 @@ namespace App.Messaging {
 		protected internal void PushPathSegment(String name) {
 			this.pathDepth++;
 			pathOffsets[this.pathDepth] = PathBuffer.I;
-			PathBuffer.RCa(name);
+			PathBuffer.Append(name);
 		}
 
 		protected internal void PopPathSegment() {
