@@ -87,7 +87,7 @@ namespace App.Messaging
 			}
 			// With a root item, each top-level element opens a "/" node so records under it become
 			// its children.
-			if (HasRootItem && !Writer.IsInNestedNode() && Path.I == 0)
+			if (HasRootItem && !Writer.IsInNestedNode() && Path.Length == 0)
 			{
 				CurrentNode = CurrentNode.AddChild("/", "");
 			}
@@ -100,7 +100,7 @@ namespace App.Messaging
 			{
 				// A start at the record depth opens a new child node for the record; deeper starts
 				// are stored as elements of the current record.
-				if (Path.I == Writer.GetCurrentPath().Length)
+				if (Path.Length == Writer.GetCurrentPath().Length)
 				{
 					CurrentNode = CurrentNode.AddChild(Path.ToString(), localName);
 				}
@@ -135,7 +135,7 @@ namespace App.Messaging
 					CurrentNode.AddText(Path.ToString(), Buffer.ToString());
 					// Closing at the record depth returns to the parent, which keeps AddChild and
 					// GetParent paired.
-					if (Path.I == Writer.GetCurrentPath().Length)
+					if (Path.Length == Writer.GetCurrentPath().Length)
 					{
 						CurrentNode = CurrentNode.GetParent();
 					}
@@ -251,7 +251,7 @@ namespace App.Messaging
 				TextBuilder text = joined.r(path);
 				// Values are separated by CRLF only when joinLines is set; otherwise they are
 				// concatenated directly.
-				if (joinLines && text.I > 0)
+				if (joinLines && text.Length > 0)
 				{
 					text.Append("\r\n");
 				}

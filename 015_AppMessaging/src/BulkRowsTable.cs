@@ -151,7 +151,7 @@ namespace App.Messaging {
 				QueryParameterCollection pcol = new QueryParameterCollection();
 
 				for (int i = 0; i < columnMeta.Length; i++) {
-					if (columns.I > 0) {
+					if (columns.Length > 0) {
 						columns.Append(", ");
 						pars.Append(", ");
 					}
@@ -216,7 +216,7 @@ namespace App.Messaging {
 					for (int j = 0; j < vector.GetNames().Length; j++) {
 						string k = vector.GetNames()[j];
 						if (StringUtil.EqualsIgnoreCase(columnMeta[i].GetColumnName(), k)) {
-							if (columns.I > 0) {
+							if (columns.Length > 0) {
 								columns.Append(", ");
 							}
 

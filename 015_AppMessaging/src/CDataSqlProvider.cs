@@ -327,7 +327,7 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
     TextBuilder parameterNames = new TextBuilder();
     for (int i = 0; i < columns.Length; i++) {
       EvdeFen.Sql.ColumnInfo column = columns[i];
-      if (columnNames.I > 0) {
+      if (columnNames.Length > 0) {
         columnNames.Append(",");
         parameterNames.Append(",");
       }

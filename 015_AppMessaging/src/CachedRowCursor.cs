@@ -281,7 +281,7 @@ internal class CachedRowCursor {
         int index = 0;
         while (index < columns.Length) {
             if (row.IsAssigned(index)) {
-                if (assignments.I > 0) {
+                if (assignments.Length > 0) {
                     assignments.Append(", ");
                 }
                 assignments.Append(options.QuoteIdentifier(columns[index].GetColumnName())).Append(" = ").Append("?");
@@ -291,7 +291,7 @@ internal class CachedRowCursor {
         TextBuilder keyConditions = new TextBuilder();
         foreach (ColumnInfo keyColumn in columns) {
             if (keyColumn.GetIsKey()) {
-                if (keyConditions.I > 0) {
+                if (keyConditions.Length > 0) {
                     keyConditions.Append(" AND ");
                 }
                 keyConditions.Append("(").Append(options.QuoteIdentifier(keyColumn.GetColumnName())).Append(" = ").Append("?").Append(")");
@@ -315,14 +315,14 @@ internal class CachedRowCursor {
         TextBuilder selectList = new TextBuilder();
         TextBuilder keyConditions = new TextBuilder();
         foreach (ColumnInfo column in columns) {
-            if (selectList.I > 0) {
+            if (selectList.Length > 0) {
                 selectList.Append(", ");
             }
             selectList.Append(options.QuoteIdentifier(column.GetColumnName()));
         }
         foreach (ColumnInfo keyColumn in columns) {
             if (keyColumn.GetIsKey()) {
-                if (keyConditions.I > 0) {
+                if (keyConditions.Length > 0) {
                     keyConditions.Append(" AND ");
                 }
                 keyConditions.Append("(").Append(options.QuoteIdentifier(keyColumn.GetColumnName())).Append(" = ").Append("?").Append(")");

@@ -56,12 +56,12 @@ namespace App.Messaging
 			{
 				if (cd.IsKey)
 				{
-					if (sb.I > 0)
+					if (sb.Length > 0)
 						sb.Append(", ");
 					sb.Append(Specs.QuoteIdentifierWithDot(IdentifierFormatter.O(cd.ColumnName, Specs)));
 				}
 			}
-			if (sb.I > 0)
+			if (sb.Length > 0)
 			{
 				sb.Insert(0, "PRIMARY KEY(");
 				sb.Append(")");

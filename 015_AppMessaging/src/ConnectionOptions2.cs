@@ -308,7 +308,7 @@ namespace App.Messaging {
       }
       // remove trailing comma
       if (csb.ToString().EndsWith(OPTION_DELIMITER)) {
-        csb.Delete(csb.I - 1, csb.I);
+        csb.Delete(csb.Length - 1, csb.Length);
       }
       return csb.ToString();
     }

@@ -558,7 +558,7 @@ namespace App.Messaging
 					String boxedData = jsonParser.GetValueType() == 5 ? null : StringUtil.UnquoteToken(jsonParser.GetValue(), true);
 					if (!StringUtil.IsNullOrEmpty(boxedData))
 					{
-						if (dumpBuf.I > 0)
+						if (dumpBuf.Length > 0)
 						{
 							dumpBuf.Insert(0, "[" + boxedData + "] ");
 						}
@@ -698,7 +698,7 @@ namespace App.Messaging
 
 					if (!StringUtil.IsNullOrEmpty(boxedData))
 					{
-						if (dumpBuf.I > 0)
+						if (dumpBuf.Length > 0)
 						{
 							dumpBuf.Insert(0, "[" + boxedData + "] ");
 						}

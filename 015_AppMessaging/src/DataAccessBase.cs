@@ -427,7 +427,7 @@ namespace App.Messaging
                                     string[] ck = StringUtil.Split(bx, true, ',');
                                     for (int cl = 0; cl < ck.Length; cl++)
                                     {
-                                        if (bu.I > 0)
+                                        if (bu.Length > 0)
                                         {
                                             bu.Append(", ");
                                         }
@@ -436,7 +436,7 @@ namespace App.Messaging
                                 }
                             }
                             string bw = ae.GetName();
-                            if (bu.I > 0)
+                            if (bu.Length > 0)
                             {
                                 aw = SqlParser.Parse("SELECT " + bu.ToString() + " FROM [" + bw + "]");
                             }
@@ -606,7 +606,7 @@ namespace App.Messaging
                             string[] bn = StringUtil.Split(bo, true, ',');
                             for (int bu = 0; bu < bn.Length; bu++)
                             {
-                                if (bl.I > 0)
+                                if (bl.Length > 0)
                                 {
                                     bl.Append(", ");
                                 }
@@ -615,7 +615,7 @@ namespace App.Messaging
                         }
                     }
                     string bw = ae.GetName();
-                    if (bl.I > 0)
+                    if (bl.Length > 0)
                     {
                         ao = SqlParser.Parse("SELECT " + bl.ToString() + " FROM [" + bw + "]").GetSelect();
                     }

@@ -188,13 +188,13 @@ namespace App.Messaging {
       TextBuilder sb = new TextBuilder();
       foreach (SqlColumnDefinition cd in colDef) {
         if (cd.IsKey) {
-          if (sb.I > 0) {
+          if (sb.Length > 0) {
             sb.Append(", ");
           }
           sb.Append(QuoteColumn(cd.ColumnName));
         }
       }
-      if (sb.I > 0) {
+      if (sb.Length > 0) {
         // The prefix is inserted at index 0 after the list is built, so the separator check can
         // rely on the builder being empty.
         sb.Insert(0, "PRIMARY KEY(");

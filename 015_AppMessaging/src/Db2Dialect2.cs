@@ -130,7 +130,7 @@ namespace App.Messaging
 			for (int i = 0; i < columnNames.Size(); i++)
 			{
 				string o = columnNames.Get(i);
-				if (sb.I > 0)
+				if (sb.Length > 0)
 					sb.Append(",");
 				sb.Append(QuoteName(o));
 				bool found = false;
@@ -139,7 +139,7 @@ namespace App.Messaging
 					if (keyRefs[j] == i)
 					{
 						found = true;
-						if (cond.I > 0)
+						if (cond.Length > 0)
 							cond.Append(" AND ");
 						cond.Append("A.").Append(QuoteName(o))
 								.Append("=B.").Append(QuoteName(o));
@@ -147,13 +147,13 @@ namespace App.Messaging
 				}
 				if (!found)
 				{
-					if (match.I > 0)
+					if (match.Length > 0)
 						match.Append(",");
 					match.Append("A.").Append(QuoteName(o))
 							.Append("=B.").Append(QuoteName(o));
 				}
 
-				if (not.I > 0)
+				if (not.Length > 0)
 					not.Append(",");
 				not.Append("B.").Append(QuoteName(o));
 
@@ -161,7 +161,7 @@ namespace App.Messaging
 
 			return "MERGE INTO " + newTableExpr + " AS A USING " + oldTableExpr + " AS B ON (" +
 					cond + ")" +
-					(match.I > 0 ? " WHEN MATCHED THEN UPDATE SET " + match.ToString() : "") +
+					(match.Length > 0 ? " WHEN MATCHED THEN UPDATE SET " + match.ToString() : "") +
 					" WHEN NOT MATCHED THEN INSERT (" + sb.ToString() + ") VALUES (" + not + ");";
 		}
 	}

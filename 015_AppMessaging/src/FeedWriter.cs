@@ -323,7 +323,7 @@ namespace App.Messaging
 			{
 				if (context.GetItemByKey("") != null)
 				{
-					if (KeyBuffer != null && KeyBuffer.I > 0)
+					if (KeyBuffer != null && KeyBuffer.Length > 0)
 					{
 						context.GetItemByKey("").WriteAttr("Location", string.Concat(BaseUri, ResourceName, KeyBuffer));
 					}
@@ -337,7 +337,7 @@ namespace App.Messaging
 				{
 					if (ProtocolVersion == Version4)
 					{
-						if (OutputBuffer != null && OutputBuffer.I > 0)
+						if (OutputBuffer != null && OutputBuffer.Length > 0)
 						{
 							context.GetItemByKey("_response").WriteAttr("statuscode", "200");
 							return;

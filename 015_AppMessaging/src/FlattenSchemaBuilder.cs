@@ -136,7 +136,7 @@ namespace App.Messaging
             TextBuilder builder = new TextBuilder();
             foreach (var item in path)
             {
-                if (builder.I > 0)
+                if (builder.Length > 0)
                 {
                     builder.Append(delimeter);
                 }
@@ -158,7 +158,7 @@ namespace App.Messaging
             TextBuilder builder = new TextBuilder();
             foreach (var item in path)
             {            
-                if (builder.I > 0) {
+                if (builder.Length > 0) {
                     builder.Append(delimeter);
                 }
                 builder.Append(item);

@@ -92,7 +92,7 @@ namespace App.Messaging
 			{
 				// Below the record depth the segment is appended; at or above it the path is
 				// rebuilt from the full parser path, resetting the offset stack.
-				if (Path2.I > Writer.GetCurrentPath().Length)
+				if (Path2.Length > Writer.GetCurrentPath().Length)
 				{
 					// Inserts the parent's index when it repeats under a known path, turning
 					// "/a/b" into "/a[2]/b".
@@ -149,7 +149,7 @@ namespace App.Messaging
 			for (int index = 0; index < count; index++)
 			{
 				string key;
-				if (PathStack.CurrentCount() > 0 && Path.I > Writer.GetCurrentPath().Length && KnownPaths.ContainsKey(Path.ToString()))
+				if (PathStack.CurrentCount() > 0 && Path.Length > Writer.GetCurrentPath().Length && KnownPaths.ContainsKey(Path.ToString()))
 				{
 					key = Path2.ToString() + "[" + PathStack.CurrentCount() + "]@" + Parser.RQ(index);
 				}
@@ -244,7 +244,7 @@ namespace App.Messaging
 		private void PushSegment(string segment)
 		{
 			depth++;
-			offsets[depth] = Path2.I;
+			offsets[depth] = Path2.Length;
 			Path2.Append(segment);
 		}
 

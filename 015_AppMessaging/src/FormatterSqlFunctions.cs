@@ -63,7 +63,7 @@ namespace App.Messaging {
                             if (trimmed[i] == '.') {
                                 if (inBracket) {
                                     bracket.Append(".");
-                                } else if (normalized[normalized.I - 1] != '/') {
+                                } else if (normalized[normalized.Length - 1] != '/') {
                                     normalized.Append("/");
                                 }
                             } else if (trimmed[i] == '[') {

@@ -159,7 +159,7 @@ namespace App.Messaging
 			while (keys.HasValue())
 			{
 				var key = (string)(keys.GetValueObject());
-				if (buf.I > 0)
+				if (buf.Length > 0)
 				{
 					buf.Append("&");
 				}

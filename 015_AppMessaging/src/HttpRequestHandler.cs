@@ -481,7 +481,7 @@ namespace App.Messaging
 					}
 				// The trailing CRLF after the last header is cut off; headers with empty values
 				// are sent as "" rather than dropped.
-				connection.SetOtherHeaders(headerBuilder.ToString().Substring(0, headerBuilder.I - 2));
+				connection.SetOtherHeaders(headerBuilder.ToString().Substring(0, headerBuilder.Length - 2));
 				}
 			if (!StringUtil.IsNullOrEmpty(base.IfModifiedSince))
 				{
@@ -807,7 +807,7 @@ namespace App.Messaging
 					Logger.Get(LogFile).Log(3, log.ToString());
 					// Resetting the length lets the same builder be reused for the response log
 					// entry.
-					log.I = 0;
+					log.Length = 0;
 					if (!StringUtil.IsNullOrEmpty(ConnectionId))
 						{
 						log.Append("\t[Connection: " + ConnectionId + "]\t");

@@ -1161,7 +1161,7 @@ namespace App.Messaging {
 						_ = StringUtil.IsNullOrEmpty(headerValue) ? headerText.Append("\"\"") : headerText.Append(headerValue);
 						_ = headerText.Append("\r\n");
 					}
-					this.connection.SetOtherHeaders(headerText.ToString().Substring(0, headerText.I - 2));
+					this.connection.SetOtherHeaders(headerText.ToString().Substring(0, headerText.Length - 2));
 				} else {
 					this.connection.SetOtherHeaders("");
 				}
@@ -1345,7 +1345,7 @@ namespace App.Messaging {
 							}
 							_ = log.Append("\r\n");
 							Logger.Get(this.logFile).Log(3, log.ToString());
-							log.I = 0;
+							log.Length = 0;
 							if (!StringUtil.IsNullOrEmpty(this.connectionId)) {
 								log.Append("[Connection: " + this.connectionId + "]\t");
 							}
@@ -1590,7 +1590,7 @@ namespace App.Messaging {
 				lineNumber += 2;
 			}
 			if (validateMethod) {
-				if (settingsLine.I > 0) {
+				if (settingsLine.Length > 0) {
 					_ = settingsLine.Append(" | ");
 				}
 				_ = settingsLine.Append("ValidateHTTPMethod=").Append(method.ToUpper());
@@ -1607,9 +1607,9 @@ namespace App.Messaging {
 					if (!StringUtil.IsNullOrEmpty(http.GetOtherHeaders())) {
 						_ = requestHeaders.Append(http.GetOtherHeaders());
 					}
-					if (requestHeaders.I > 0) {
+					if (requestHeaders.Length > 0) {
 						lineNumber += 2;
-						if (settingsLine.I > 0) {
+						if (settingsLine.Length > 0) {
 							_ = settingsLine.Append(" | ");
 						}
 						int headerLines = StringUtil.Split(requestHeaders.ToString().Trim(), false, newline, false).Length - 1;
@@ -1635,7 +1635,7 @@ namespace App.Messaging {
 				}
 				if (StringUtil.DefaultIfEmpty(requestText, "").Trim().Length > 0 && !this.hideRequestFromLog) {
 					lineNumber += 2;
-					if (settingsLine.I > 0) {
+					if (settingsLine.Length > 0) {
 						_ = settingsLine.Append(" | ");
 					}
 					int requestLineCount = StringUtil.Split(StringUtil.DefaultIfEmpty(requestText, ""), false, newline, false).Length - 1;
@@ -1650,7 +1650,7 @@ namespace App.Messaging {
 							requestType = "JSON";
 						}
 					}
-					if (settingsLine.I > 0) {
+					if (settingsLine.Length > 0) {
 						_ = settingsLine.Append(" | ");
 					}
 					_ = settingsLine.Append("ValidateRequest=").Append(requestType);
@@ -1659,7 +1659,7 @@ namespace App.Messaging {
 						_ = settingsLine.Append("EncodeRequest");
 					}
 				} else {
-					if (settingsLine.I > 0) {
+					if (settingsLine.Length > 0) {
 						_ = settingsLine.Append(" | ");
 					}
 					_ = settingsLine.Append("RequestLines=-1,-1");
@@ -1668,7 +1668,7 @@ namespace App.Messaging {
 			if (includeStatusCode) {
 				string[] statusParts = StringUtil.SplitNonEmpty(http.GetStatusLine(), true, " ");
 				if (statusParts.Length >= 2) {
-					if (settingsLine.I > 0) {
+					if (settingsLine.Length > 0) {
 						_ = settingsLine.Append(" | ");
 					}
 					_ = settingsLine.Append("StatusCode=").Append(statusParts[1]);
@@ -1677,7 +1677,7 @@ namespace App.Messaging {
 			if (includeResponseHeaders) {
 				if (!this.hideResponseFromLog) {
 					lineNumber += 2;
-					if (settingsLine.I > 0) {
+					if (settingsLine.Length > 0) {
 						_ = settingsLine.Append(" | ");
 					}
 					string headerText = http.GetReceivedHeaders().Trim();
@@ -1690,7 +1690,7 @@ namespace App.Messaging {
 			if (includeResponseLines) {
 				if (!this.hideResponseFromLog) {
 					lineNumber += 2;
-					if (settingsLine.I > 0) {
+					if (settingsLine.Length > 0) {
 						_ = settingsLine.Append(" | ");
 					}
 					string responseBody = "";
@@ -1712,19 +1712,19 @@ namespace App.Messaging {
 				}
 			}
 			if (ignoreOrder) {
-				if (settingsLine.I > 0) {
+				if (settingsLine.Length > 0) {
 					_ = settingsLine.Append(" | ");
 				}
 				_ = settingsLine.Append("IgnoreOrder");
 			}
 			if (caseInsensitive) {
-				if (settingsLine.I > 0) {
+				if (settingsLine.Length > 0) {
 					_ = settingsLine.Append(" | ");
 				}
 				_ = settingsLine.Append("CaseInsensitive");
 			}
 			if (validateUrl) {
-				if (settingsLine.I > 0) {
+				if (settingsLine.Length > 0) {
 					_ = settingsLine.Append(" | ");
 				}
 				_ = settingsLine.Append("ValidateURL=").Append(StringUtil.Replace(http.GetUrl(), "|", "%7C"));
@@ -1912,10 +1912,10 @@ namespace App.Messaging {
 					TextBuilder missing = new TextBuilder();
 					for (int i = 0; i < expectedParams.k(); i++) {
 						if (!submittedParams.Contains(expectedParams.u(i))) {
-							_ = missing.Append(((missing.I > 0) ? "&" : "") + expectedParams.u(i));
+							_ = missing.Append(((missing.Length > 0) ? "&" : "") + expectedParams.u(i));
 						}
 					}
-					if (missing.I > 0) {
+					if (missing.Length > 0) {
 						throw new WrappedException2("The submitted parameters do not match the expected parameters.\r\nMissing parameters include " + missing.ToString() + ".");
 					}
 				}
@@ -2189,7 +2189,7 @@ namespace App.Messaging {
 			while (names.HasValue()) {
 				string name = (string)names.GetValueObject();
 				object value = fields.c(name);
-				if (builder.I > 0) {
+				if (builder.Length > 0) {
 					_ = builder.Append("&");
 				}
 				_ = builder.Append(name);

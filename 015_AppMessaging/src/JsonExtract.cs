@@ -72,7 +72,7 @@ namespace App.Messaging
 								{
 									markTemp.Append(".");
 								}
-								else if (newXPath[newXPath.I - 1] != '/')
+								else if (newXPath[newXPath.Length - 1] != '/')
 								{
 									newXPath.Append("/");
 								}

@@ -77,7 +77,7 @@ namespace App.Messaging {
                 return;
             }
             // The array bracket of the row node itself is not captured.
-            if (this.isArrayStart && this.currentPath.I == this.table.GetCurrentPath().Length && !JsonStreamHelper.IsInArray(this.reader, this.reader.GetNameStackDepth() - 1))
+            if (this.isArrayStart && this.currentPath.Length == this.table.GetCurrentPath().Length && !JsonStreamHelper.IsInArray(this.reader, this.reader.GetNameStackDepth() - 1))
             {
                 return;
             }

@@ -55,7 +55,7 @@ namespace App.Messaging {
         {
             bool hasChildren = this.GetChildren().k() > 0;
             string newLine = pretty ? "\r\n" : "";
-            if (builder.I > 0)
+            if (builder.Length > 0)
             {
                 builder.Append(newLine);
             }
@@ -67,7 +67,7 @@ namespace App.Messaging {
                 builder.Append(this.GetJsonValue());
                 return;
             }
-            if (builder.I > 0)
+            if (builder.Length > 0)
             {
                 // Containers that have no name or sit inside an array are written without a key,
                 // since JSON array members have no names.

@@ -510,7 +510,7 @@ namespace App.Messaging
             }
             // The builder has content only if the loop ran. Otherwise the path had no "[0]" and
             // stays as it is.
-            if (this.pathBuilder.I > 0)
+            if (this.pathBuilder.Length > 0)
             {
                 path = this.pathBuilder.ToString();
             }
@@ -981,7 +981,7 @@ namespace App.Messaging
             {
                 // Inside a filter object, the name is taken from the local path after the record
                 // path.
-                if (this.SinglePath.Length <= this.LocalPath.I)
+                if (this.SinglePath.Length <= this.LocalPath.Length)
                 {
                     name = StringHelper.Substring(this.LocalPath, this.RecordPath.Length + 1);
                 }
@@ -1104,7 +1104,7 @@ namespace App.Messaging
                 // Values that arrive before the buffer is cleared are joined with the separator.
                 // This is how delimited push mode builds "a,b,c" for an array. A null still adds a
                 // separator when the buffer is not empty.
-                if (this.CurrentValue.I > 0)
+                if (this.CurrentValue.Length > 0)
                 {
                     this.CurrentValue.Append(this.valueSeparator);
                 }
@@ -1154,11 +1154,11 @@ namespace App.Messaging
                         if (name.Equals("["))
                         {
                             this.pathDepth++;
-                            this.FullPathStarts[this.pathDepth] = this.FullPath.I;
-                            this.LocalPathStarts[this.pathDepth] = this.LocalPath.I;
+                            this.FullPathStarts[this.pathDepth] = this.FullPath.Length;
+                            this.LocalPathStarts[this.pathDepth] = this.LocalPath.Length;
                             if (this.hasRepeatPaths)
                             {
-                                this.RepeatPathStarts[this.pathDepth] = this.RepeatPathBuffer.I;
+                                this.RepeatPathStarts[this.pathDepth] = this.RepeatPathBuffer.Length;
                             }
                             if (this.IsNestedArrayElement(level))
                             {
@@ -1181,30 +1181,30 @@ namespace App.Messaging
                             // An element of a nested array gets a separate "/[n]" step, which
                             // matches ConvertPath splitting "][" into "]/[".
                             this.pathDepth++;
-                            this.FullPathStarts[this.pathDepth] = this.FullPath.I;
+                            this.FullPathStarts[this.pathDepth] = this.FullPath.Length;
                             this.FullPath.Append("/").Append("[").Append((object)arrayIndex).Append("]");
-                            this.LocalPathStarts[this.pathDepth] = this.LocalPath.I;
+                            this.LocalPathStarts[this.pathDepth] = this.LocalPath.Length;
                             this.LocalPath.Append("/[i]");
                             if (this.hasRepeatPaths)
                             {
-                                this.RepeatPathStarts[this.pathDepth] = this.RepeatPathBuffer.I;
+                                this.RepeatPathStarts[this.pathDepth] = this.RepeatPathBuffer.Length;
                                 this.RepeatPathBuffer.Append("/[i]");
                             }
                         }
                         else if (arrayIndex >= this.indexThreshold && !this.FullPath.ToString().Equals(this.RecordPath))
                         {
                             this.pathDepth++;
-                            this.FullPathStarts[this.pathDepth] = this.FullPath.I;
+                            this.FullPathStarts[this.pathDepth] = this.FullPath.Length;
                             // Inside a filter object the element index is not appended. An empty
                             // step is still pushed so the pop stays balanced.
                             if (!this.FullPath.ToString().Equals(this.SinglePath))
                             {
                                 this.FullPath.Append("[").Append((object)arrayIndex).Append("]");
                             }
-                            this.LocalPathStarts[this.pathDepth] = this.LocalPath.I;
+                            this.LocalPathStarts[this.pathDepth] = this.LocalPath.Length;
                             if (this.hasRepeatPaths)
                             {
-                                this.RepeatPathStarts[this.pathDepth] = this.RepeatPathBuffer.I;
+                                this.RepeatPathStarts[this.pathDepth] = this.RepeatPathBuffer.Length;
                             }
                         }
                     }
@@ -1231,16 +1231,16 @@ namespace App.Messaging
                         repeatPath = (this.UseIndexedPaths ? this.FullPath.ToString() : this.LocalPath.ToString()) + "/*";
                     }
                     this.pathDepth++;
-                    this.LocalPathStarts[this.pathDepth] = this.LocalPath.I;
+                    this.LocalPathStarts[this.pathDepth] = this.LocalPath.Length;
                     this.LocalPath.Append("/").Append(name);
                     if (this.UseIndexedPaths)
                     {
-                        this.FullPathStarts[this.pathDepth] = this.FullPath.I;
+                        this.FullPathStarts[this.pathDepth] = this.FullPath.Length;
                         this.FullPath.Append("/").Append(name);
                     }
                     if (this.hasRepeatPaths)
                     {
-                        this.RepeatPathStarts[this.pathDepth] = this.RepeatPathBuffer.I;
+                        this.RepeatPathStarts[this.pathDepth] = this.RepeatPathBuffer.Length;
                         this.RepeatPathBuffer.Append("/").Append(name);
                     }
                     // Array aliases are matched against the path of the latest named member,
@@ -1269,7 +1269,7 @@ namespace App.Messaging
                     }
                     // Container starts at or below the record path deepen the record nesting.
                     // Equal start and end counts bring it back to 0 when the record closes.
-                    if (this.InRecord && this.LocalPath.I >= this.RecordPath.Length)
+                    if (this.InRecord && this.LocalPath.Length >= this.RecordPath.Length)
                     {
                         this.recordDepth++;
                     }
@@ -1381,10 +1381,10 @@ namespace App.Messaging
                 }
                 // Values joined in delimited mode are written when the next container starts. A
                 // trailing "_n" index is removed from the name so all elements share one column.
-                if (this.CurrentValue.I > 0 && (name.Equals("{") || name.Equals("[")))
+                if (this.CurrentValue.Length > 0 && (name.Equals("{") || name.Equals("[")))
                 {
                     string valueName = this.GetRelativeName();
-                    if (this.UseIndexedPaths && this.FullPath[this.FullPath.I - 1] == ']')
+                    if (this.UseIndexedPaths && this.FullPath[this.FullPath.Length - 1] == ']')
                     {
                         valueName = StringHelper.Substring(valueName, 0, valueName.LastIndexOf(this.pathSeparator));
                     }
@@ -1563,7 +1563,7 @@ namespace App.Messaging
                 {
                     // The closing brace of an object inside an array does not lower recordDepth,
                     // because only the array's own start raised it.
-                    if (this.LocalPath.I >= this.RecordPath.Length && (!name.Equals("}") || !this.IsArrayElement(level)))
+                    if (this.LocalPath.Length >= this.RecordPath.Length && (!name.Equals("}") || !this.IsArrayElement(level)))
                     {
                         this.recordDepth--;
                     }
@@ -1742,7 +1742,7 @@ namespace App.Messaging
                                 {
                                     this.IndexSuffix.SetLength(0);
                                     this.IndexSuffix.Append(this.pathSeparator).Append((object)parentIndex);
-                                    generatedName = StringHelper.Substring(generatedName, 0, generatedName.Length - this.IndexSuffix.I);
+                                    generatedName = StringHelper.Substring(generatedName, 0, generatedName.Length - this.IndexSuffix.Length);
                                 }
                             }
                             if (!this.GetNormalizeNames())
@@ -1779,7 +1779,7 @@ namespace App.Messaging
                             {
                                 this.IndexSuffix.SetLength(0);
                                 this.IndexSuffix.Append(this.pathSeparator).Append((object)parentIndex);
-                                columnName = StringHelper.Substring(columnName, 0, columnName.Length - this.IndexSuffix.I);
+                                columnName = StringHelper.Substring(columnName, 0, columnName.Length - this.IndexSuffix.Length);
                             }
                         }
                         if (!this.GetNormalizeNames())
@@ -2404,7 +2404,7 @@ namespace App.Messaging
                         {
                             result.Append(".");
                         }
-                        else if (result[result.I - 1] != '/')
+                        else if (result[result.Length - 1] != '/')
                         {
                             result.Append("/");
                         }
@@ -2425,7 +2425,7 @@ namespace App.Messaging
                             }
                             result.Append("[");
                         }
-                        else if (result[result.I - 1] != '/')
+                        else if (result[result.Length - 1] != '/')
                         {
                             result.Append("/");
                         }

@@ -529,7 +529,7 @@ namespace App.Messaging {
             // A scalar at the row node's own path and not inside an array takes over the row node:
             // it leaves the previous one when the reader's count at this depth is above 0, then
             // enters it again.
-            if (isValueEnd && this.currentPath.I == this.table.GetCurrentPath().Length && !JsonStreamHelper.IsInArray(this.reader, depth))
+            if (isValueEnd && this.currentPath.Length == this.table.GetCurrentPath().Length && !JsonStreamHelper.IsInArray(this.reader, depth))
             {
                 if (this.reader.GetIndexAt(depth) > 0)
                 {
@@ -631,7 +631,7 @@ namespace App.Messaging {
         protected internal void PushPath(string segment)
         {
             this.pathDepth++;
-            this.pathLengths[this.pathDepth] = this.currentPath.I;
+            this.pathLengths[this.pathDepth] = this.currentPath.Length;
             this.currentPath.Append(segment);
         }
 

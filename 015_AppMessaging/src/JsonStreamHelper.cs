@@ -220,7 +220,7 @@ namespace App.Messaging {
                         {
                             builder.Append(".");
                         }
-                        else if (builder[builder.I - 1] != '/')
+                        else if (builder[builder.Length - 1] != '/')
                         {
                             builder.Append("/");
                         }
@@ -241,7 +241,7 @@ namespace App.Messaging {
                             builder.Append("[");
                             inBracket = true;
                         }
-                        else if (builder[builder.I - 1] != '/')
+                        else if (builder[builder.Length - 1] != '/')
                         {
                             builder.Append("/");
                         }

@@ -1656,7 +1656,7 @@ namespace App.Messaging
 						if (tokenType == OperandToken)
 						{
 							// A leading '.' gets a '0' in front, so ".5" is tokenized as "0.5".
-							if (ch == '.' && buffer.I == 0)
+							if (ch == '.' && buffer.Length == 0)
 							{
 								buffer.Append('0');
 							}
@@ -1674,7 +1674,7 @@ namespace App.Messaging
 							tokenType = OperandToken;
 						}
 
-						if (buffer.I > 0)
+						if (buffer.Length > 0)
 						{
 							buffer.Append(ch);
 						}

@@ -995,7 +995,7 @@ namespace App.Messaging
         /// </summary>
         private void Flush( int mode )
         {
-            if ( this.data.I == 0 )
+            if ( this.data.Length == 0 )
                 return;
             switch ( mode )
             {
@@ -1017,7 +1017,7 @@ namespace App.Messaging
                         // Scans backward for the last non-whitespace character, and end stops one
                         // past it. For example, with data "ab \n", end is 2: "ab" is reported as
                         // text and " \n" as whitespace. For all-whitespace data, end is 0.
-                        int end = this.data.I;
+                        int end = this.data.Length;
                         while ( end > 0 )
                         {
                             if ( !IsWhitespace( StringUtilities.Dx( this.data, --end ) ) )
@@ -1029,7 +1029,7 @@ namespace App.Messaging
                         // With preserveWhitespace set, the trailing whitespace stays part of the
                         // text, and no separate whitespace event follows.
                         if ( preserveWhitespace )
-                            end = this.data.I;
+                            end = this.data.Length;
                         if ( end > 0 )
                         {
                             string text = StringUtilities.Dw( this.data, 0, end );
@@ -1037,13 +1037,13 @@ namespace App.Messaging
                             if ( buildDom && RootNode != null )
                                 RootNode.n.Append( text );
                         }
-                        if ( end < this.data.I )
+                        if ( end < this.data.Length )
                             OnWhitespace( StringUtilities.DZ( this.data, end ) );
                         break;
                     }
                 case 3:  // data, keeping trailing whitespace
                     {
-                        int end = this.data.I;
+                        int end = this.data.Length;
                         while ( end > 0 )
                         {
                             if ( !IsWhitespace( StringUtilities.Dx( this.data, --end ) ) )
@@ -1112,7 +1112,7 @@ namespace App.Messaging
             }
             // This is also the path for unknown named entities when a tree is not being built. The
             // handler always receives a non-empty value.
-            if ( this.entityValue.I == 0 )
+            if ( this.entityValue.Length == 0 )
             {
                 this.entityValue.Append( '&' );
                 this.entityValue.Append( name );
@@ -1792,7 +1792,7 @@ namespace App.Messaging
                         // last token character removes it, so the value is "c" and the element
                         // closes itself.
                         if ( c == '>' && lastChar == '/' )
-                            token.SetLength( token.I - 1 );
+                            token.SetLength( token.Length - 1 );
                         EndAttribute();
                         if ( c == '>' )
                         {
@@ -1969,8 +1969,8 @@ namespace App.Messaging
                     // token is not empty.
                     if ( c == '>' && lastChar == '?' )
                     {
-                        if ( token.I > 0 )
-                            token.SetLength( token.I - 1 );
+                        if ( token.Length > 0 )
+                            token.SetLength( token.Length - 1 );
                         EndXmlDeclaration();
                         state = StateDone;
                         break;
@@ -2043,7 +2043,7 @@ namespace App.Messaging
                     // already been added to token and is removed first.
                     if ( c == '>' && lastChar == ']' )
                     {
-                        token.SetLength( token.I - 1 );
+                        token.SetLength( token.Length - 1 );
                         EndEvdefen();
                         state = StateData;  // data
                         break;
@@ -2058,7 +2058,7 @@ namespace App.Messaging
                         // The two ']' characters of "]]>" were added to data as ordinary body
                         // characters before the '>' arrived. This step exists so they are left out
                         // of the reported body.
-                        this.data.SetLength( this.data.I - 2 );
+                        this.data.SetLength( this.data.Length - 2 );
                         EndEvdefen();
                         state = StateData;  // data
                         break;

@@ -112,7 +112,7 @@ namespace App.Messaging {
             TextBuilder k = new TextBuilder();
             for (int i = 0; i < columns.Size(); i++) {
                 string column = columns.Get(i);
-                if (k.I > 0) {
+                if (k.Length > 0) {
                     k.Append(",");
                 }
                 k.Append(QuoteName(column)).Append("=").Append("B.").Append(QuoteName(column));

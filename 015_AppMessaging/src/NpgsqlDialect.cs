@@ -160,7 +160,7 @@ namespace App.Messaging
 			TextBuilder match = new TextBuilder();
 			for (int i = 0; i < keyRefs.Length; i++)
 			{
-				if (sb.I > 0)
+				if (sb.Length > 0)
 					sb.Append(",");
 				sb.Append(QuoteName(columnNames.Get(keyRefs[i])));
 			}
@@ -168,7 +168,7 @@ namespace App.Messaging
 			for (int i = 0; i < columnNames.Size(); i++)
 			{
 				string o = columnNames.Get(i);
-				if (match.I > 0)
+				if (match.Length > 0)
 					match.Append(",");
 				match.Append(QuoteName(o))
 						.Append("=")

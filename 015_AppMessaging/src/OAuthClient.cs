@@ -672,7 +672,7 @@ namespace App.Messaging {
             }
             // This assumes at least one enabled parameter. With none, only the header prefix minus
             // its last character would remain.
-            return StringHelper.Substring(builder, 0, ((builder.I) - 1));
+            return StringHelper.Substring(builder, 0, ((builder.Length) - 1));
         }
 
         /// <summary>
@@ -958,8 +958,8 @@ namespace App.Messaging {
                     }
                 }
                 // Drops the trailing "&".
-                if ((body.I) > 0) {
-                    runner.SetRequestBody(StringHelper.Substring(body, 0, ((body.I) - 1)));
+                if ((body.Length) > 0) {
+                    runner.SetRequestBody(StringHelper.Substring(body, 0, ((body.Length) - 1)));
                 } else {
                     runner.SetRequestBody(EmptyString);
                 }
@@ -1094,7 +1094,7 @@ namespace App.Messaging {
             }
             // Drops a trailing "&" or a lone "?" separator left with nothing after it.
             if (builder.ToString().EndsWith("&")) {
-                builder.SetLength(((builder.I) - 1));
+                builder.SetLength(((builder.Length) - 1));
             }
             return builder.ToString();
         }

@@ -221,7 +221,7 @@ namespace App.Messaging
             for (int index = 0; index < columns.Size(); index++)
             {
                 string column = columns.Get(index);
-                if (lib3.I > 0)
+                if (lib3.Length > 0)
                 {
                     lib3.Append(",");
                 }
@@ -232,7 +232,7 @@ namespace App.Messaging
                     if (keyIndexes[k] == index)
                     {
                         isKey = true;
-                        if (lib.I > 0)
+                        if (lib.Length > 0)
                         {
                             lib.Append(" AND ");
                         }
@@ -242,19 +242,19 @@ namespace App.Messaging
                 }
                 if (!isKey)
                 {
-                    if (lib2.I > 0)
+                    if (lib2.Length > 0)
                     {
                         lib2.Append(",");
                     }
                     lib2.Append("A.").Append(QuoteName(column)).Append("=B.").Append(QuoteName(column));
                 }
-                if (lib4.I > 0)
+                if (lib4.Length > 0)
                 {
                     lib4.Append(",");
                 }
                 lib4.Append("B.").Append(QuoteName(column));
             }
-            return "MERGE INTO " + target + " A USING " + source + " B ON (" + lib.ToString() + ")" + ((lib2.I > 0) ? (" WHEN MATCHED THEN UPDATE SET " + lib2.ToString()) : "") + " WHEN NOT MATCHED THEN INSERT (" + lib3.ToString() + ") VALUES (" + lib4.ToString() + ")";
+            return "MERGE INTO " + target + " A USING " + source + " B ON (" + lib.ToString() + ")" + ((lib2.Length > 0) ? (" WHEN MATCHED THEN UPDATE SET " + lib2.ToString()) : "") + " WHEN NOT MATCHED THEN INSERT (" + lib3.ToString() + ") VALUES (" + lib4.ToString() + ")";
         }
 
         public override string GetVersion()

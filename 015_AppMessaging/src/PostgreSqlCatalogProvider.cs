@@ -563,7 +563,7 @@ namespace App.Messaging
 				al.Append(this.QuoteIdentifierWithDot(au)).Append("=").Append("B.").Append(this.QuoteIdentifierWithDot(au));
 				if (aw.GetIsKey())
 				{
-					if (an.I > 0)
+					if (an.Length > 0)
 					{
 						an.Append(" AND ");
 					}
@@ -598,7 +598,7 @@ namespace App.Messaging
 				an.Append(this.QuoteIdentifierWithDot(aw));
 				if (ax.GetIsKey())
 				{
-					if (ao.I > 0)
+					if (ao.Length > 0)
 					{
 						ao.Append(" AND ");
 					}

@@ -111,7 +111,7 @@ namespace App.Messaging {
 			}
 
 			// Empty values are neither codes nor messages.
-			if (value.I > 0)
+			if (value.Length > 0)
 			{
 				if (ErrorCodePaths != null && ErrorCodePaths.Contains(path))
 				{

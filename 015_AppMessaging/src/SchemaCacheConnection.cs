@@ -685,7 +685,7 @@ namespace App.Messaging {
 								if (count > 1) {
 									TextBuilder builder = new TextBuilder();
 									for (int k = 0; k < count; k++) {
-										if (builder.I > 0) {
+										if (builder.Length > 0) {
 											builder.Append(",");
 										}
 										builder.Append(row.GetValueAt(infoNames[j], k));

@@ -58,7 +58,7 @@ namespace App.Messaging
                 {
                     if (columns.IsKeyAt(i))
                     {
-                        if (builder.I > 0)
+                        if (builder.Length > 0)
                         {
                             builder.Append(", ");
                         }

@@ -264,7 +264,7 @@ namespace App.Messaging
             for (int i = 0; i < columns.Size(); i++)
             {
                 string column = columns.Get(i);
-                if (lib3.I > 0)
+                if (lib3.Length > 0)
                 {
                     lib3.Append(",");
                 }
@@ -275,7 +275,7 @@ namespace App.Messaging
                     if (keyIndexes[j] == i)
                     {
                         flag = true;
-                        if (lib.I > 0)
+                        if (lib.Length > 0)
                         {
                             lib.Append(" AND ");
                         }
@@ -284,19 +284,19 @@ namespace App.Messaging
                 }
                 if (!flag)
                 {
-                    if (lib2.I > 0)
+                    if (lib2.Length > 0)
                     {
                         lib2.Append(",");
                     }
                     lib2.Append("A.").Append(QuoteName(column)).Append("=B.").Append(QuoteName(column));
                 }
-                if (lib4.I > 0)
+                if (lib4.Length > 0)
                 {
                     lib4.Append(",");
                 }
                 lib4.Append("B.").Append(QuoteName(column));
             }
-            return "MERGE " + target + " AS A USING " + source + " AS B ON (" + lib.ToString() + ")" + ((lib2.I > 0) ? (" WHEN MATCHED THEN UPDATE SET " + lib2.ToString()) : "") + " WHEN NOT MATCHED THEN INSERT (" + lib3.ToString() + ") VALUES (" + lib4.ToString() + ");";
+            return "MERGE " + target + " AS A USING " + source + " AS B ON (" + lib.ToString() + ")" + ((lib2.Length > 0) ? (" WHEN MATCHED THEN UPDATE SET " + lib2.ToString()) : "") + " WHEN NOT MATCHED THEN INSERT (" + lib3.ToString() + ") VALUES (" + lib4.ToString() + ");";
         }
 
         public override string GetVersion()

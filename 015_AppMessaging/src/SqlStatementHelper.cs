@@ -197,7 +197,7 @@ internal sealed class SqlStatementHelper {
             if (column.GetIsKey()) {
                 // An AND goes before every entry except the first, once the builder already holds
                 // text.
-                if (keyConditions.I > 0) {
+                if (keyConditions.Length > 0) {
                     keyConditions.Append(" AND ");
                 }
 
@@ -205,7 +205,7 @@ internal sealed class SqlStatementHelper {
                 keyConditions.Append("=");
                 keyConditions.Append(sourceAlias).Append(".").Append(sourceColumn);
             } else {
-                if (otherConditions.I > 0) {
+                if (otherConditions.Length > 0) {
                     otherConditions.Append(" AND ");
                 }
 
@@ -215,19 +215,19 @@ internal sealed class SqlStatementHelper {
             }
 
             // Every column, keys included, is set on a match and listed in the insert.
-            if (updateSet.I > 0) {
+            if (updateSet.Length > 0) {
                 updateSet.Append(", ");
             }
 
             updateSet.Append(targetAlias).Append(".").Append(targetColumn);
             updateSet.Append("=");
             updateSet.Append(sourceAlias).Append(".").Append(sourceColumn);
-            if (insertColumns.I > 0) {
+            if (insertColumns.Length > 0) {
                 insertColumns.Append(", ");
             }
 
             insertColumns.Append(targetColumn);
-            if (insertValues.I > 0) {
+            if (insertValues.Length > 0) {
                 insertValues.Append(", ");
             }
 
@@ -238,7 +238,7 @@ internal sealed class SqlStatementHelper {
         // With columns id (key) and name this produces: MERGE INTO t AS D USING  s AS S ON
         // (D.id=S.id) WHEN MATCHED THEN UPDATE SET D.id=S.id, D.name=S.name WHEN NOT MATCHED THEN
         // INSERT (id, name) VALUES (S.id, S.name);
-        sql.Append("MERGE INTO ").Append(targetName).Append(" AS ").Append(targetAlias).Append(" USING ").Append(" ").Append(sourceName).Append(" AS ").Append(sourceAlias).Append(" ON (").Append(keyConditions.I > 0 ? keyConditions : otherConditions).Append(")").Append(" WHEN MATCHED THEN").Append(" UPDATE SET ").Append(updateSet).Append(" WHEN NOT MATCHED THEN").Append(" INSERT (").Append(insertColumns).Append(")").Append(" VALUES (").Append(insertValues).Append(");");
+        sql.Append("MERGE INTO ").Append(targetName).Append(" AS ").Append(targetAlias).Append(" USING ").Append(" ").Append(sourceName).Append(" AS ").Append(sourceAlias).Append(" ON (").Append(keyConditions.Length > 0 ? keyConditions : otherConditions).Append(")").Append(" WHEN MATCHED THEN").Append(" UPDATE SET ").Append(updateSet).Append(" WHEN NOT MATCHED THEN").Append(" INSERT (").Append(insertColumns).Append(")").Append(" VALUES (").Append(insertValues).Append(");");
         SQLQuery query = new SQLQuery(SqlParser.Parse(sql.ToString()), QueryType.DML);
         IResultSet result = null;
         try {

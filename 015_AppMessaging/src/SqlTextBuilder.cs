@@ -151,7 +151,7 @@ namespace App.Messaging
 					else if (!addedColumns.Contains((object)column.GetColumnName()))
 					{
 						addedColumns.Add((object)column.GetColumnName());
-						if (builder.I > 0)
+						if (builder.Length > 0)
 						{
 							builder.Append(",");
 						}
@@ -159,7 +159,7 @@ namespace App.Messaging
 					}
 				}
 			}
-			if (builder.I == 0)
+			if (builder.Length == 0)
 			{
 				builder.Append("*");
 			}
@@ -380,7 +380,7 @@ namespace App.Messaging
 					}
 					if (isNull)
 					{
-						if (builder.I > 0)
+						if (builder.Length > 0)
 						{
 							builder.Append(",");
 						}
@@ -408,11 +408,11 @@ namespace App.Messaging
 					}
 				}
 			}
-			if (builder.I <= 0)
+			if (builder.Length <= 0)
 			{
 				return "";
 			}
-			return StringHelper.Substring(builder, 0, builder.I - 1);
+			return StringHelper.Substring(builder, 0, builder.Length - 1);
 		}
 
 		public string GetInsertColumnList(SqlStatement statement)
@@ -439,7 +439,7 @@ namespace App.Messaging
 				TextBuilder builder = new TextBuilder();
 				foreach (string name in columnNames)
 				{
-					if (builder.I > 0)
+					if (builder.Length > 0)
 					{
 						builder.Append(",");
 					}
@@ -474,7 +474,7 @@ namespace App.Messaging
 				TextBuilder builder = new TextBuilder();
 				foreach (string name in columnNames)
 				{
-					if (builder.I > 0)
+					if (builder.Length > 0)
 					{
 						builder.Append(",");
 					}
@@ -499,7 +499,7 @@ namespace App.Messaging
 					else if (!addedColumns.Contains((object)column.GetColumnName()))
 					{
 						addedColumns.Add((object)column.GetColumnName());
-						if (builder.I > 0)
+						if (builder.Length > 0)
 						{
 							builder.Append(",");
 						}
@@ -511,7 +511,7 @@ namespace App.Messaging
 
 		private void AppendServerSideFunction(SqlFormulaColumn formula, TextBuilder builder)
 		{
-			if (builder.I > 0)
+			if (builder.Length > 0)
 			{
 				builder.Append(",");
 			}

@@ -59,7 +59,7 @@ internal class SqliteProvider : BaseDataAccess {
     TextBuilder parameterNames = new TextBuilder();
     for (int h = 0; h < columns.Length; h++) {
       EvdeFen.Sql.ColumnInfo column = columns[h];
-      if (columnNames.I > 0) {
+      if (columnNames.Length > 0) {
         columnNames.Append(",");
         parameterNames.Append(",");
       }

@@ -86,7 +86,7 @@ namespace App.Messaging
       for (int index = 0; index < columns.Length; index++)
       {
         ColumnInfo column = columns[index];
-        if (columnList.I > 0)
+        if (columnList.Length > 0)
         {
           columnList.Append(",");
           valueList.Append(",");

@@ -248,7 +248,7 @@ using System;
  					string colName = array.Get(i);
  					if (!HasFilterForColumn(colName))
  					{
- 						if (sb.I > 0)
+ 						if (sb.Length > 0)
  						{
  							sb.Append(", ");
  						}
@@ -256,7 +256,7 @@ using System;
  					}
  				}
 
- 				if (sb.I > 0)
+ 				if (sb.Length > 0)
  				{
  					throw ErrorMessages5.CreateError("Invalid Statement", "'{0}' columns are required for this statement, or the comparison operator specified is not supported.", sb.ToString());
  				}

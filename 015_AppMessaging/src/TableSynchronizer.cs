@@ -811,7 +811,7 @@ namespace App.Messaging {
     			foreach (EvdeFen.Sql.QueryParameter parameter in parameters) {
     				// Example: a parameter without a name and one named "x" with a null value
     				// gives "p1='5',x='NULL'". The index counts every parameter, named or not.
-    				if (builder.I > 0) {
+    				if (builder.Length > 0) {
     					builder.Append(",");
     				}
     				string name = parameter.GetName() == null ? "p" + index : parameter.GetName();

@@ -33,12 +33,6 @@ namespace App.Messaging
             set { this.text.Length = value; }
         }
 
-        public int I
-        {
-            get { return this.text.Length; }
-            set { this.text.Length = value; }
-        }
-
         public char this[int index]
         {
             get { return this.text[index]; }

@@ -112,7 +112,7 @@ namespace App.Messaging
 				{
 					// Errors are numbered from 1 in block order, e.g. "Sync[2]: ...", one per
 					// line.
-					if (errors.I > 0)
+					if (errors.Length > 0)
 					{
 						errors.Append(Environment.NewLine);
 					}
@@ -120,7 +120,7 @@ namespace App.Messaging
 				}
 				num++;
 			}
-			if (errors.I > 0)
+			if (errors.Length > 0)
 			{
 				throw ErrorFactory2.E("ExecutionException", "Updategrams error: {0}", errors.ToString());
 			}

@@ -1157,7 +1157,7 @@ namespace App.Messaging
 
                     if (!unchanged)
                     {
-                        if (assignments.I > 0)
+                        if (assignments.Length > 0)
                         {
                             assignments.Append(",");
                         }
@@ -1188,7 +1188,7 @@ namespace App.Messaging
                 while (items.MoveNext())
                 {
                     NameValuePair2 pair = items.s;
-                    if (columns.I > 0)
+                    if (columns.Length > 0)
                     {
                         columns.Append(",");
                         values.Append(",");
@@ -1236,7 +1236,7 @@ namespace App.Messaging
                 while (items.MoveNext())
                 {
                     NameValuePair2 pair = items.s;
-                    if (columns.I > 0)
+                    if (columns.Length > 0)
                     {
                         columns.Append(",");
                         values.Append(",");
@@ -1271,7 +1271,7 @@ namespace App.Messaging
                 while (items.MoveNext())
                 {
                     NameValuePair2 pair = items.s;
-                    if (clause.I > 0)
+                    if (clause.Length > 0)
                     {
                         clause.Append(" AND ");
                     }
@@ -1326,7 +1326,7 @@ namespace App.Messaging
                 while (items.MoveNext())
                 {
                     string column = items.s;
-                    if (columnList.I > 0)
+                    if (columnList.Length > 0)
                     {
                         columnList.Append(",");
                     }

@@ -155,7 +155,7 @@ namespace App.Messaging {
             bool hasChildren = this.GetChildren().Size() > 0;
             string newLine = pretty ? "\r\n" : "";
             // A newline goes before every token except the very first one in the builder.
-            if (builder.I > 0)
+            if (builder.Length > 0)
             {
                 builder.Append(newLine);
             }
@@ -199,14 +199,14 @@ namespace App.Messaging {
                     // back two, cancelling the step the parent added so the children line up with
                     // the parent's own members.
                     indent = StringHelper.Substring(indent, 2);
-                    builder.SetLength(builder.I - 2);
+                    builder.SetLength(builder.Length - 2);
                 }
             }
             else
             {
                 // The key is skipped for the first token so that the root prints only its bracket;
                 // "~empty~" stands for a key with no name and writes as "".
-                if (builder.I > 0)
+                if (builder.Length > 0)
                 {
                     builder.Append(indent).Append("\"");
                     if (!this.GetName().Equals("~empty~"))

@@ -146,7 +146,7 @@ namespace App.Messaging {
         /// "    ".
         /// </summary>
         public void WriteIndented(String prefix, TextBuilder writer, bool showFormatting) {
-            if (showFormatting && writer.I > 0) {
+            if (showFormatting && writer.Length > 0) {
                 writer.Append("\r\n");
             }
 

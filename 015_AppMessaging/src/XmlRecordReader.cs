@@ -1096,7 +1096,7 @@ namespace App.Messaging {
             if (InCollapse) {
                 // Inside a nested row, the column name is taken from the plain path with the row
                 // root prefix removed.
-                if (CollapseRootPath.Length <= PlainPath.I) {
+                if (CollapseRootPath.Length <= PlainPath.Length) {
                     path = StringHelper.Substring(PlainPath, ListRootPath.Length + 1);
                 }
             } else if (InRepeatList) {
@@ -1106,7 +1106,7 @@ namespace App.Messaging {
                 // longer than the root.
                 if (rootLength == 1 && ListRootPath.Equals("/")) {
                     path = trackIndexes ? StringHelper.Substring(IndexedPath, rootLength) : StringHelper.Substring(PlainPath, rootLength);
-                } else if (rootLength < (trackIndexes ? IndexedPath.I : PlainPath.I)) {
+                } else if (rootLength < (trackIndexes ? IndexedPath.Length : PlainPath.Length)) {
                     path = trackIndexes ? StringHelper.Substring(IndexedPath, rootLength + 1) : StringHelper.Substring(PlainPath, rootLength + 1);
                 }
             }
@@ -1188,23 +1188,23 @@ namespace App.Messaging {
                 // Get element's attribute count
                 AttributeCount = Parser.d();
                 // Save length prior to new elements
-                PlainPathStarts[elementLevel] = PlainPath.I;
+                PlainPathStarts[elementLevel] = PlainPath.Length;
                 // Add element to path
                 PlainPath.Append("/").Append(localName);
                 if (trackIndexes) {
                     // Save length prior to new elements
-                    IndexedPathStarts[elementLevel] = IndexedPath.I;
+                    IndexedPathStarts[elementLevel] = IndexedPath.Length;
                     // Add element to path
                     IndexedPath.Append("/").Append(localName);
                 }
                 if (hasWildcardPaths) {
                     // Save length prior to new elements
-                    AttributePathStarts[elementLevel] = AttributePath.I;
+                    AttributePathStarts[elementLevel] = AttributePath.Length;
                     // Add element to path
                     AttributePath.Append("/").Append(localName);
                 }
                 if (inFragment) {
-                    CollectionStack.Add(fragmentPath.I);
+                    CollectionStack.Add(fragmentPath.Length);
                     fragmentPath.Append("/").Append(UsePrefix ? CurrentPrefix + ":" : "").Append(localName);
                 }
                 if (hasTypeMap) {
@@ -1260,7 +1260,7 @@ namespace App.Messaging {
                         inFragment = true;
                         fragmentPath.SetLength(0);
                         CollectionStack.Clear();
-                        CollectionStack.Add(fragmentPath.I);
+                        CollectionStack.Add(fragmentPath.Length);
                         fragmentPath.Append("/").Append(UsePrefix ? CurrentPrefix + ":" : "").Append(localName);
                         // Support element depth indexing for fragments only
                         if (!trackIndexes) {
@@ -1459,7 +1459,7 @@ namespace App.Messaging {
                         // from the column name, so repeats fold into one column as a list. For
                         // example, "tag_2" becomes "tag". Inside a nested row the name comes from
                         // the plain path, which has no "_n" to cut.
-                        if (CurrentText.I > 0) {
+                        if (CurrentText.Length > 0) {
                             string suffix = "_" + StringUtil.IntToString(CurrentIndex);
                             if (CurrentIndex > 0 && !InCollapse) {
                                 column = StringHelper.Substring(column, 0, column.Length - suffix.Length);

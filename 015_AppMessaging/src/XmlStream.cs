@@ -381,7 +381,7 @@ namespace App.Messaging
                 string path = null;
                 // The root item node is entered once, when the document element starts and Path is
                 // still empty.
-                if (HasRootItem && !Writer.IsInNestedNode() && Path.I == 0)
+                if (HasRootItem && !Writer.IsInNestedNode() && Path.Length == 0)
                 {
                     Writer.EnterNode("/");
                 }
@@ -627,7 +627,7 @@ namespace App.Messaging
         protected internal void PushPath(string segment)
         {
             pathDepth++;
-            this.pathLengths[pathDepth] = Path.I;
+            this.pathLengths[pathDepth] = Path.Length;
             Path.Append(segment);
         }
 
@@ -1072,7 +1072,7 @@ namespace App.Messaging
             if (hasPending && repeatedPaths.x() > 0 && currentCursor != null && collected.ContainsKey(currentCursor.GetName()))
             {
                 string path;
-                if (Path2.I > 0)
+                if (Path2.Length > 0)
                 {
                     // The path of the new element includes the parent's occurrence index when it
                     // is above zero, for example "/a/b[1]/c".

@@ -23,7 +23,7 @@ namespace App.Messaging {
 			request.jo("CacheContent=false");
 			request.jo("CheckPendingException=false");
 			request.jQ(_file);
-			return errorBuffer.I == 0;
+			return errorBuffer.Length == 0;
 		}
 
 		public String GetErrorText() {
@@ -110,7 +110,7 @@ namespace App.Messaging {
 
 			// Removes "/" plus the local name, undoing the append in OnElementStart; start and end
 			// must see the same name.
-			pathBuffer.I -= (_local.Length + 1);
+			pathBuffer.Length -= (_local.Length + 1);
 		}
 
 		public void OnText(String _content) {

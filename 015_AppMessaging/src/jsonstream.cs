@@ -72,7 +72,7 @@ namespace App.Messaging {
 			}
 			// Skips the opening bracket of the element at exactly the configured path, so the
 			// container itself is not pushed as a segment.
-			if (hasWildcardPaths && isArrayStart && table.IsInNestedNode () && currentPath.I == table.GetCurrentPath ().Length) {
+			if (hasWildcardPaths && isArrayStart && table.IsInNestedNode () && currentPath.Length == table.GetCurrentPath ().Length) {
 				return;
 			}
 			try {
@@ -80,13 +80,13 @@ namespace App.Messaging {
 					// With array paths off, the whole container below the configured path is
 					// captured as a single rendered JSON value.
 					if (isObjectStart && !EmitArrayPaths) {
-						if (currentPath.I > table.GetCurrentPath ().Length) {
+						if (currentPath.Length > table.GetCurrentPath ().Length) {
 							NameStack.BeginScope (currentPath.ToString ());
 						}
-					} else if (isArrayStart && currentPath.I > table.GetCurrentPath ().Length) {
+					} else if (isArrayStart && currentPath.Length > table.GetCurrentPath ().Length) {
 						NameStack.BeginScope (currentPath.ToString ());
 						if (HasDepthLimit ()) {
-							if (PathBuffer.I > 0) {
+							if (PathBuffer.Length > 0) {
 								// For an array below an existing path, the segment is the parent
 								// name from two levels up the reader stack.
 								this.PushPath ("/" + reader.GetNameAt (reader.GetNameStackDepth () - 2));
@@ -96,7 +96,7 @@ namespace App.Messaging {
 						}
 					}
 				} else {
-					if (PathBuffer.I > 0) {
+					if (PathBuffer.Length > 0) {
 						if (isArrayStart || isObjectStart) {
 							int i = reader.GetNameStackDepth () - 2;
 							// Walks back over stack entries the helper skips, to reach the entry
@@ -169,7 +169,7 @@ namespace App.Messaging {
 					} else if (flag || reader.GetValueType () != 0 && reader.GetValueType () != 1) {
 						// Values are written by path only while no more than one scope is open and
 						// a path exists.
-						if (NameStack.GetDepth () < 2 && PathBuffer.I > 0) {
+						if (NameStack.GetDepth () < 2 && PathBuffer.Length > 0) {
 							if (flag) {
 								int idx = reader.GetIndexAt (reader.GetNameStackDepth () - 1);
 								if (IsWithinDepth (idx)) {
@@ -185,7 +185,7 @@ namespace App.Messaging {
 							NameStack.AddPropertyAll (value, NameBuffer.ToString ());
 						}
 					}
-				} else if (flag && currentPath.I == table.GetCurrentPath ().Length) {
+				} else if (flag && currentPath.Length == table.GetCurrentPath ().Length) {
 					int idx = reader.GetIndexAt (reader.GetNameStackDepth () - 1);
 					if (IsWithinDepth (idx)) {
 						WriteValue (currentPath.ToString () + "[" + idx + "]", valueIsNull ? null : this.valueBuffer.ToString ());
@@ -232,7 +232,7 @@ namespace App.Messaging {
 
 		private void PushPath (string val) {
 			pathDepth++;
-			pathOffsets[pathDepth] = PathBuffer.I;
+			pathOffsets[pathDepth] = PathBuffer.Length;
 			PathBuffer.Append (val);
 		}
 
@@ -292,7 +292,7 @@ namespace App.Messaging {
 			try {
 				// While the key is longer than the base path, descend relative to it; otherwise
 				// restart the key from gin.
-				if (KeyBuffer.I > table.GetCurrentPath ().Length) {
+				if (KeyBuffer.Length > table.GetCurrentPath ().Length) {
 					if (isArrayStart || isObjectStart) {
 						int index = reader.GetNameStackDepth () - 2;
 						if (reader.GetNameAt (index).Equals ("[")) {
@@ -355,7 +355,7 @@ namespace App.Messaging {
 					table.AddColumnWithPrefix (xpath, (string) columnMap.c (xpath), valueIsNull ? null : valueBuffer.ToString ());
 					// Indexed keys deeper than the current path are also passed to the base
 					// handler; shorter ones stop here.
-					if (xpath.IndexOf ("[") > 0 && xpath.Length != currentPath.I) {
+					if (xpath.IndexOf ("[") > 0 && xpath.Length != currentPath.Length) {
 						base.EmitValue (value, true);
 					}
 					return;
@@ -374,7 +374,7 @@ namespace App.Messaging {
 
 		private void PushKey (string val) {
 			keyDepth++;
-			keyOffsets[keyDepth] = KeyBuffer.I;
+			keyOffsets[keyDepth] = KeyBuffer.Length;
 			KeyBuffer.Append (val);
 		}
 
@@ -863,7 +863,7 @@ namespace App.Messaging {
 
 		protected internal void PushPathSegment(String name) {
 			this.pathDepth++;
-			pathOffsets[this.pathDepth] = PathBuffer.I;
+			pathOffsets[this.pathDepth] = PathBuffer.Length;
 			PathBuffer.Append(name);
 		}
 
