@@ -851,7 +851,7 @@ namespace App.Messaging {
             if (includePrivate) {
                 builder.Append(PadOrTrimBytes(d, size));
             }
-            return builder.y();
+            return builder.GetBytes();
         }
         /// <summary>
         /// Left-pads the value with zero bytes up to the length, or removes leading zero bytes while it is longer.

@@ -1152,7 +1152,7 @@ namespace App.Messaging {
                 return null;
             }
             TextBuilder value = new TextBuilder(args[0]);
-            return value.A().ToString();
+            return value.Reverse().ToString();
         }
     }
 }

@@ -958,7 +958,7 @@ namespace App.Messaging
         return null;
       }
       TextBuilder str = new TextBuilder(SqlFunctionBase.Converter.i(args[0], null));
-      return str.A().ToString();
+      return str.Reverse().ToString();
     }
   }
   internal class RightFunction : SqlFunctionBase

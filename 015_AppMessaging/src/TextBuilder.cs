@@ -130,7 +130,7 @@ namespace App.Messaging
         }
 
         /// <summary>Reverses the characters in place.</summary>
-        public TextBuilder A()
+        public TextBuilder Reverse()
         {
             char[] chars = this.text.ToString().ToCharArray();
             Array.Reverse(chars);
@@ -140,7 +140,7 @@ namespace App.Messaging
         }
 
         /// <summary>The characters as bytes, one byte per character.</summary>
-        public byte[] y()
+        public byte[] GetBytes()
         {
             byte[] data = new byte[this.text.Length];
             for (int index = 0; index < data.Length; index++)
