@@ -14,8 +14,8 @@ namespace App.Messaging {
             // already cleared the header lists, so it is always at index 0.
             string  banner = PgpHelper.GetBanner ( );
             if  (!StringUtil2.PG (banner))  {
-                headerKeys.y ("Version");
-                headerValues.y (banner);
+                headerKeys.Append ("Version");
+                headerValues.Append (banner);
             }
             readPos = 0;
             dataLength = 0;
@@ -27,23 +27,23 @@ namespace App.Messaging {
             observer = null;
         }
         public  int  HeaderCount ( )  {
-            return  headerKeys.j ( );
+            return  headerKeys.Size ( );
         }
         public  void  ResizeHeaders (int  count)  {
-            headerKeys.c (count);
-            headerValues.c (count);
+            headerKeys.SetSize (count);
+            headerValues.SetSize (count);
         }
         public  string  GetHeaderKey (int  index)  {
-            return  headerKeys.u (index);
+            return  headerKeys.Get (index);
         }
         public  void  SetHeaderKey (int  index,  string  key)  {
-            headerKeys.y (index,  key);
+            headerKeys.SetText (index,  key);
         }
         public  string  GetHeaderValue (int  index)  {
-            return  headerValues.u (index);
+            return  headerValues.Get (index);
         }
         public  void  SetHeaderValue (int  index,  string  value)  {
-            headerValues.y (index,  value);
+            headerValues.SetText (index,  value);
         }
         public int  GetBlockKind ( )  {
             return blockKind;
@@ -445,8 +445,8 @@ namespace App.Messaging {
             }
         }
         private  void  Reset ( )  {
-            headerKeys.v ( );
-            headerValues.v ( );
+            headerKeys.Clear ( );
+            headerValues.Clear ( );
             payload.u ( );
             hashes.u ( );
             cleartext.u ( );

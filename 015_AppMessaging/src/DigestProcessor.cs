@@ -26,13 +26,13 @@ namespace App.Messaging {
 		public void VerifyDigests(SignatureProcessor signatureInfo, bool bMatchAssertionID, bool bValidateWhileSigning) {
 			this.signatureInfo= signatureInfo;
 
-			this.expectedDigests.v();
+			this.expectedDigests.Clear();
 
 			for (int index= 0; index < this.signatureInfo.references.F(); index++) {
 				SignatureReference reference= (SignatureReference) this.signatureInfo.references.s(index);
 				// The expected value is saved before it is cleared, because the walk writes the
 				// computed digest back into the same field.
-				this.expectedDigests.y(reference.GetDigestValue());
+				this.expectedDigests.Append(reference.GetDigestValue());
 				reference.SetDigestValue("");
 
 				// true asks the engine to leave out enveloping Signature elements, which is needed
@@ -59,7 +59,7 @@ namespace App.Messaging {
 				// the walk are skipped.
 				if (reference.IsDigestComputed() == false) {
 					expected= new ByteBuffer2();
-					expected.y(this.expectedDigests.u(refIndex));
+					expected.y(this.expectedDigests.Get(refIndex));
 
 					if (expected.wd(reference.GetDigestValue()) == false) {	// Do we have to check the digest?
 						ByteBuffer2 message= new ByteBuffer2();

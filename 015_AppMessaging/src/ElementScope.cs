@@ -12,10 +12,10 @@ public ElementScope() {
 Reset();
 }
 public void Reset() {
-usedNamespaces.v();
+usedNamespaces.Clear();
 elementId = -1;
-namespaces.v();
-uris.v();
+namespaces.Clear();
+uris.Clear();
 }
 public int GetElementId() {
 return elementId;
@@ -34,37 +34,37 @@ return NamespaceScope.TryLookupNamespace(namespaces, uris, prefix, uri);
 public bool ContainsUsedNamespace(string name) {
 ByteBuffer2 text = new ByteBuffer2();
 text.y(name);
-for (int index = 0; index < usedNamespaces.j(); index++) {
-if (text.wd(usedNamespaces.u(index))) {
+for (int index = 0; index < usedNamespaces.Size(); index++) {
+if (text.wd(usedNamespaces.Get(index))) {
 return true;
 }
 }
 return false;
 }
 public int GetUsedCount() {
-return usedNamespaces.j();
+return usedNamespaces.Size();
 }
 public void AddUsedNamespace(string name) {
 if (!ContainsUsedNamespace(name)) {
-usedNamespaces.y(name);
+usedNamespaces.Append(name);
 }
 }
 public void RemoveUsedNamespace(string name) {
 ByteBuffer2 text = new ByteBuffer2();
 text.y(name);
 // Scans backwards and removes only the most recent matching entry.
-for (int index = usedNamespaces.j() - 1; index >= 0; index--) {
-if (text.wd(usedNamespaces.u(index))) {
-usedNamespaces.k(index);
+for (int index = usedNamespaces.Size() - 1; index >= 0; index--) {
+if (text.wd(usedNamespaces.Get(index))) {
+usedNamespaces.RemoveAt(index);
 return;
 }
 }
 }
 public void CopyUsedNamespacesTo(StringList target) {
 // The target is cleared first, so its earlier contents are lost.
-target.v();
-for (int index = 0; index < usedNamespaces.j(); index++) {
-target.y(usedNamespaces.u(index));
+target.Clear();
+for (int index = 0; index < usedNamespaces.Size(); index++) {
+target.Append(usedNamespaces.Get(index));
 }
 }
 public override String ToString() {

@@ -234,7 +234,7 @@ namespace App.Messaging
                 for (int i = 0; i < this.encryptedKeyList.F(); i++)
                 {
                     EncryptedType candidate = (EncryptedType)this.encryptedKeyList.s(i);
-                    if (candidate.ReferenceUris.H(dataId) != -1)
+                    if (candidate.ReferenceUris.IndexOf(dataId) != -1)
                     {
                         return candidate;
                     }

@@ -113,18 +113,18 @@ namespace App.Messaging
 
             int count = this.elements.F();
 
-            this.elementStates.v();
-            keyXPathList.v();
-            keyList.v();
-            this.elementStates.c(count);
+            this.elementStates.Clear();
+            keyXPathList.Clear();
+            keyList.Clear();
+            this.elementStates.SetSize(count);
 
             this.processedXPaths.u();
             this.output.u();
 
             int stateIndex;
-            for (stateIndex = 0; stateIndex < this.elementStates.j(); stateIndex++)
+            for (stateIndex = 0; stateIndex < this.elementStates.Size(); stateIndex++)
             {
-                this.elementStates.c(stateIndex, 0);
+                this.elementStates.SetNumber(stateIndex, 0);
             }
 
             ByteBuffer2 xPaths = new ByteBuffer2();
@@ -182,9 +182,9 @@ namespace App.Messaging
                 this.TokenizeIntoList(element.GetXPath(), ",", parts);
 
                 int partIndex;
-                for (partIndex = 0; partIndex < parts.j(); partIndex++)
+                for (partIndex = 0; partIndex < parts.Size(); partIndex++)
                 {
-                    if (this.B(parts.u(partIndex), xPath) == 0)
+                    if (this.B(parts.Get(partIndex), xPath) == 0)
                     {
                         return index;
                     }
@@ -279,7 +279,7 @@ namespace App.Messaging
                         this.processedXPaths.u();
 
                         if (this.currentElement != -1)
-                            this.elementStates.c(this.currentElement, 1);
+                            this.elementStates.SetNumber(this.currentElement, 1);
                         this.EndEncryptedData();
 
                         this.TraceDebug(this.FormatWithArg("XML element \"{0}\" encrypted data generated.", xPath));
@@ -411,7 +411,7 @@ namespace App.Messaging
 
                 if (this.currentElement != -1 && this.g(element.GetElementId()) > 0)
                 {
-                    encryptedKey.ReferenceUris.y(element.GetElementId());
+                    encryptedKey.ReferenceUris.Append(element.GetElementId());
                 }
 
                 encryptedKey.EncryptionAlgorithm.y(this.eventSink.ShouldUseOaep() ? XmlAlgorithmMapper.RsaOaepMgf1pUri : XmlAlgorithmMapper.RsaPkcs1Uri);
@@ -453,8 +453,8 @@ namespace App.Messaging
                 }
                 else
                 {
-                    this.encryptedKeys.y(encryptedKeyXml.B());
-                    this.encryptedKeyXPaths.y(this.eventSink.GetDigestAlgorithm());
+                    this.encryptedKeys.Append(encryptedKeyXml.B());
+                    this.encryptedKeyXPaths.Append(this.eventSink.GetDigestAlgorithm());
                 }
             }
             else
@@ -527,26 +527,26 @@ namespace App.Messaging
             this.TokenizeIntoList(this.processedXPaths.B(), ",", processed); //we need to get rid of the comma
             this.TokenizeIntoList(element.GetXPath(), ",", expected);
 
-            if (expected.j() != processed.j())
+            if (expected.Size() != processed.Size())
                 return false;
 
-            found.c(expected.j());
+            found.SetSize(expected.Size());
             int i;
-            for (i = 0; i < found.j(); i++)
-                found.c(i, 0);
+            for (i = 0; i < found.Size(); i++)
+                found.SetNumber(i, 0);
 
             int j;
-            for (j = 0; j < processed.j(); j++)
+            for (j = 0; j < processed.Size(); j++)
             {
-                int position = expected.H(processed.u(j));
+                int position = expected.IndexOf(processed.Get(j));
                 if (position != -1)
-                    found.c(position, 1);
+                    found.SetNumber(position, 1);
             }
 
             int k;
-            for (k = 0; k < found.j(); k++)
+            for (k = 0; k < found.Size(); k++)
             {
-                if (found.x(k) == 0)
+                if (found.GetNumber(k) == 0)
                     return false;
             }
 
@@ -559,9 +559,9 @@ namespace App.Messaging
         protected internal override void FinishDocument2()
         {
             int index;
-            for (index = 0; index < this.elementStates.j(); index++)
+            for (index = 0; index < this.elementStates.Size(); index++)
             {
-                if (this.elementStates.x(index) == 0)
+                if (this.elementStates.GetNumber(index) == 0)
                 {
                     //encrypted XML fail
                     EncryptedElementInfo element = (EncryptedElementInfo)this.elements.s(index);

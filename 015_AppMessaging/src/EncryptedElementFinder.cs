@@ -17,29 +17,29 @@ namespace App.Messaging
             this.TraceDebug("Finding all <EncryptedData> and <EncryptedKey> elements.");
             dataXml.u();
             this.keyXml.u();
-            foundData.v();
-            foundKeys.v();
+            foundData.Clear();
+            foundKeys.Clear();
             inEncryptedData = false;
             inEncryptedKey = false;
-            dataList.v();
-            keyList.v();
+            dataList.Clear();
+            keyList.Clear();
             this.RecordSpan(0, 0);
             ProcessSource();
             this.RecordSpan(100, 0);
-            this.TraceDebug(this.FormatIntWith("Found {0} <EncryptedData> elements.", foundData.j()));
-            for (int i = 0; i < foundData.j(); i++)
+            this.TraceDebug(this.FormatIntWith("Found {0} <EncryptedData> elements.", foundData.Size()));
+            for (int i = 0; i < foundData.Size(); i++)
             {
-                dataList.y(foundData.u(i));
+                dataList.Append(foundData.Get(i));
                 this.TraceDebug(this.FormatIntWith("Encrypted Data {0}:", i));
-                this.TraceDebug(foundData.u(i));
+                this.TraceDebug(foundData.Get(i));
             }
 
-            this.TraceDebug(this.FormatIntWith("Found {0} <EncryptedKey> elements.", foundKeys.j()));
-            for (int i = 0; i < foundKeys.j(); i++)
+            this.TraceDebug(this.FormatIntWith("Found {0} <EncryptedKey> elements.", foundKeys.Size()));
+            for (int i = 0; i < foundKeys.Size(); i++)
             {
-                keyList.y(foundKeys.u(i));
+                keyList.Append(foundKeys.Get(i));
                 this.TraceDebug(this.FormatIntWith("Encrypted Key {0}:", i));
-                this.TraceDebug(foundKeys.u(i));
+                this.TraceDebug(foundKeys.Get(i));
             }
 
             this.TraceDebug("Finished finding all <EncryptedData> and <EncryptedKey> elements.");
@@ -54,7 +54,7 @@ namespace App.Messaging
                 {
                     inEncryptedData = false;
                     dataXml.w(text);
-                    foundData.y(dataXml.B());
+                    foundData.Append(dataXml.B());
                     dataXml.u();
                     return;
                 }
@@ -62,7 +62,7 @@ namespace App.Messaging
                 {
                     inEncryptedKey = false;
                     this.keyXml.w(text);
-                    foundKeys.y(this.keyXml.B());
+                    foundKeys.Append(this.keyXml.B());
                     this.keyXml.u();
                     if (inEncryptedData)
                     {

@@ -47,12 +47,12 @@ namespace App.Messaging
             ByteBuffer2 joined = new ByteBuffer2();
 
             int index;
-            for (index = 0; index < this.xPaths.j(); index++)
+            for (index = 0; index < this.xPaths.Size(); index++)
             {
                 if (joined.w() > 0)
                     joined.w(",");
 
-                joined.w(this.xPaths.u(index));
+                joined.w(this.xPaths.Get(index));
             }
 
 
@@ -97,11 +97,11 @@ namespace App.Messaging
             this.SeekAndProcess(StringUtil2.kt(name).Length, 0);
             base.DispatchBase(type, name, ns, value, attributes);
 
-            if (this.xPaths.H("/") != -1)
+            if (this.xPaths.IndexOf("/") != -1)
             {
                 if (type == 2 && this.GetStringProcessingMode() == 1)
                 {
-                    string key = this.encryptedKeys.u(this.xPaths.H("/"));
+                    string key = this.encryptedKeys.Get(this.xPaths.IndexOf("/"));
                     this.TraceDebug(this.FormatWithArg("Inserting EncryptedKey at XPath \"/\", content: {0}.", key));
 
                     this.ForwardEvent(0, key);
@@ -111,7 +111,7 @@ namespace App.Messaging
             {
                 if (type == 2 && this.GetTopFrame().IsEnabled())
                 {
-                    string key = this.encryptedKeys.u(this.xPaths.H(this.GetMatchedNamespace()));
+                    string key = this.encryptedKeys.Get(this.xPaths.IndexOf(this.GetMatchedNamespace()));
                     this.TraceDebug(this.FormatWithTwoArgs("Inserting EncryptedKey at XPath \"{0}\", content: {1}.", this.GetMatchedNamespace(), key));
                     this.ForwardEvent(0, key);
                 }

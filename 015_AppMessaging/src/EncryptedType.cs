@@ -30,7 +30,7 @@ namespace App.Messaging
             KeyInfo.FinishDocument();
             this.MgfAlgorithm.u();
             this.OaepParams.u();
-            ReferenceUris.v();
+            ReferenceUris.Clear();
             IsEncryptedKey = false;
         }
 
@@ -81,7 +81,7 @@ namespace App.Messaging
                             uri.wq(1);
                         }
 
-                        ReferenceUris.y(uri.B());
+                        ReferenceUris.Append(uri.B());
                     }
                 }
             }
@@ -191,12 +191,12 @@ namespace App.Messaging
             }
 
             output.w("</CipherValue></CipherData>");
-            if (IsEncryptedKey && ReferenceUris.j() > 0)
+            if (IsEncryptedKey && ReferenceUris.Size() > 0)
             {
                 output.w("<ReferenceList>");
-                for (int i = 0; i < ReferenceUris.j(); i++)
+                for (int i = 0; i < ReferenceUris.Size(); i++)
                 {
-                    output.w(this.FormatWithArg("<DataReference URI=\"#{0}\" />", ReferenceUris.u(i)));
+                    output.w(this.FormatWithArg("<DataReference URI=\"#{0}\" />", ReferenceUris.Get(i)));
                 }
 
                 output.w("</ReferenceList>");
@@ -223,9 +223,9 @@ namespace App.Messaging
             clone.Type.y(Type.B());
             clone.MimeType.y(MimeType.B());
             clone.CipherValue.y(CipherValue.B());
-            for (int i = 0; i < ReferenceUris.j(); i++)
+            for (int i = 0; i < ReferenceUris.Size(); i++)
             {
-                clone.ReferenceUris.y(ReferenceUris.u(i));
+                clone.ReferenceUris.Append(ReferenceUris.Get(i));
             }
 
             clone.CarriedKeyName.y(CarriedKeyName.B());

@@ -708,18 +708,18 @@ namespace App.Messaging
 
 			StringList parts = new StringList();
 			JweSerializer.B(data, parts);
-			if (parts.j() == 5)
+			if (parts.Size() == 5)
 			{
 				serializationMethod = 0;
-				ParseProtectedHeader(parts.u(0), set.o);
+				ParseProtectedHeader(parts.Get(0), set.o);
 				set.s.u();
-				SignatureHelpers.ComputeEncodedDigest(parts.u(1), set.s);
+				SignatureHelpers.ComputeEncodedDigest(parts.Get(1), set.s);
 				set.P.u();
-				SignatureHelpers.ComputeEncodedDigest(parts.u(2), set.P);
+				SignatureHelpers.ComputeEncodedDigest(parts.Get(2), set.P);
 				set.L.u();
-				SignatureHelpers.ComputeEncodedDigest(parts.u(3), set.L);
+				SignatureHelpers.ComputeEncodedDigest(parts.Get(3), set.L);
 				set.G.u();
-				SignatureHelpers.ComputeEncodedDigest(parts.u(4), set.G);
+				SignatureHelpers.ComputeEncodedDigest(parts.Get(4), set.G);
 			}
 			else
 			{

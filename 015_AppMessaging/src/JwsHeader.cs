@@ -240,14 +240,14 @@ namespace App.Messaging
 
 			if(IncludeCertificateChain() == true)
 			{
-				CertificateHolder mje = new CertificateHolder(7, ireq.u(0), "", "*");
+				CertificateHolder mje = new CertificateHolder(7, ireq.Get(0), "", "*");
 
 				v(mje.GetPublicKeyText());
 			}
 
 			if(IncludeThumbprint() == true)
 			{
-				CertificateHolder mje = new CertificateHolder(7, ireq.u(0), "", "*");
+				CertificateHolder mje = new CertificateHolder(7, ireq.Get(0), "", "*");
 
 				j(mje.GetSignatureHashText());
 			}

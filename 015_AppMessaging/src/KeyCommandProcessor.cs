@@ -1075,15 +1075,15 @@ namespace App.Messaging
         private void AppendOutputRow(StringList row)
         {
             // An empty row writes nothing, not even a line break.
-            if (row.j() <= 0)
+            if (row.Size() <= 0)
             {
                 return;
             }
-            for (int i = 0; i < row.j(); i++)
+            for (int i = 0; i < row.Size(); i++)
             {
                 // Fields are separated by tabs, with no trailing tab, and each row ends with CRLF.
-                this.output.A(row.u(i), row.N(i));
-                if (i < row.j() - 1)
+                this.output.A(row.Get(i), row.GetNumber(i));
+                if (i < row.Size() - 1)
                 {
                     this.output.wR('\t');
                 }
@@ -1256,14 +1256,14 @@ namespace App.Messaging
             // message keeps the untrimmed text.
             PgpHelper.TrimBuffer(keyId);
             this.NotifySignature(userId, keyId.B(), issuerUserId, publicKeyAlgorithm, hashAlgorithm, creationTime, signatureClass, validity);
-            row.y(userId);
-            row.y(keyId.B());
-            row.y(issuerUserId);
-            row.y(publicKeyAlgorithm);
-            row.y(hashAlgorithm);
-            row.y(creationTime);
-            row.O(signatureClass);
-            row.O(validity);
+            row.Append(userId);
+            row.Append(keyId.B());
+            row.Append(issuerUserId);
+            row.Append(publicKeyAlgorithm);
+            row.Append(hashAlgorithm);
+            row.Append(creationTime);
+            row.AppendNumber(signatureClass);
+            row.AppendNumber(validity);
             this.AppendOutputRow(row);
         }
         public void ReportKey(string userId, string keyIdText, string fingerprint, bool hasSecretKey, string algorithm, int keyLength)
@@ -1288,12 +1288,12 @@ namespace App.Messaging
             keyId.y(keyIdText);
             PgpHelper.TrimBuffer(keyId);
             this.NotifyKey(userId, keyId.B(), fingerprint, hasSecretKey, algorithm, keyLength);
-            row.y(userId);
-            row.y(keyId.B());
-            row.y(fingerprint);
-            row.y(hasSecretKey ? "True" : "False");
-            row.y(algorithm);
-            row.O(keyLength);
+            row.Append(userId);
+            row.Append(keyId.B());
+            row.Append(fingerprint);
+            row.Append(hasSecretKey ? "True" : "False");
+            row.Append(algorithm);
+            row.AppendNumber(keyLength);
             this.AppendOutputRow(row);
         }
         public void ReportPassphraseTry(string userId, string keyIdText, string[] passphrases)
@@ -1338,14 +1338,14 @@ namespace App.Messaging
             keyId.y(keyIdText);
             PgpHelper.TrimBuffer(keyId);
             this.NotifySubkey(keyId.B(), fingerprint, algorithm, keyLength, keyFlags, usage, creationTime, expirationTime, revoked);
-            row.y(keyId.B());
-            row.y(fingerprint);
-            row.y(algorithm);
-            row.O(keyLength);
-            row.O(keyFlags);
-            row.y(creationTime);
-            row.y(expirationTime);
-            row.y(revoked ? "True" : "False");
+            row.Append(keyId.B());
+            row.Append(fingerprint);
+            row.Append(algorithm);
+            row.AppendNumber(keyLength);
+            row.AppendNumber(keyFlags);
+            row.Append(creationTime);
+            row.Append(expirationTime);
+            row.Append(revoked ? "True" : "False");
             this.AppendOutputRow(row);
         }
         public void ReportError(int code, string text)

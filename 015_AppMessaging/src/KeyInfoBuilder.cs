@@ -30,7 +30,7 @@ namespace App.Messaging
             RetrievalUri.u();
             Transforms.u();
             this.CachedXml.u();
-            Certificates.v();
+            Certificates.Clear();
             ParseSucceeded = false;
         }
 
@@ -56,7 +56,7 @@ namespace App.Messaging
                 this.X509Data.y(this.FormatWithArg("<X509Data>{0}</X509Data>", this.X509Data.B()));
             }
 
-            Certificates.v();
+            Certificates.Clear();
             string certificatePath = this.FormatWithTwoArgs("{0}{1}", basePath, "/KeyInfo/X509Data/X509Certificate");
             if (parser.HasXPathMatch(certificatePath))
             {
@@ -65,7 +65,7 @@ namespace App.Messaging
                 while (parser.HasXPathMatch(certificatePath))
                 {
                     parser.ValidateXPath(certificatePath);
-                    Certificates.y(parser.GetCurrentNodeName());
+                    Certificates.Append(parser.GetCurrentNodeName());
                     index++;
                     certificatePath = FormatWithIntArg("{0}{1}[{2}]", basePath, "/KeyInfo/X509Data/X509Certificate", index);
                 }
@@ -197,13 +197,13 @@ namespace App.Messaging
                     content.w(">");
                     StringList transformNames = new StringList();
                     TokenizeIntoList(Transforms.B(), ",", transformNames);
-                    if (transformNames.j() > 0)
+                    if (transformNames.Size() > 0)
                     {
                         content.w("<Transforms>");
-                        for (int i = 0; i < transformNames.j(); i++)
+                        for (int i = 0; i < transformNames.Size(); i++)
                         {
                             ByteBuffer2 transformUri = new ByteBuffer2();
-                            MapTransformNameToUri(transformNames.u(i), transformUri);
+                            MapTransformNameToUri(transformNames.Get(i), transformUri);
                             content.w(this.FormatWithArg("<Transform Algorithm=\"{0}\"></Transform>", transformUri.B()));
                         }
 

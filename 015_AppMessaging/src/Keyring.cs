@@ -521,13 +521,13 @@ namespace App.Messaging
 
          // Parse errors do not stop the load; each one goes to the listener as code 117, or is
          // dropped when no listener is set.
-         if (errors.j() > 0)
+         if (errors.Size() > 0)
          {
-            for (int index = 0; index < errors.j(); index++)
+            for (int index = 0; index < errors.Size(); index++)
             {
                if (listener != null)
                {
-                  listener.CC(117, errors.u(index));
+                  listener.CC(117, errors.Get(index));
                }
             }
          }

@@ -15,10 +15,10 @@ public NamespaceScope() {
 Reset();
 }
 public void Reset() {
-prefixes.v();
-uris.v();
-extraPrefixes.v();
-extraUris.v();
+prefixes.Clear();
+uris.Clear();
+extraPrefixes.Clear();
+extraUris.Clear();
 elementName.u();
 this.enabled = false;
 this.depth = -1;
@@ -40,12 +40,12 @@ enabled = value;
 /// indexes aligned.
 /// </summary>
 public void AddNamespace(string prefix, string uri) {
-prefixes.y(prefix);
-uris.y(uri);
+prefixes.Append(prefix);
+uris.Append(uri);
 }
 public void AddExtraNamespace(string prefix, string uri) {
-extraPrefixes.y(prefix);
-extraUris.y(uri);
+extraPrefixes.Append(prefix);
+extraUris.Append(uri);
 }
 public bool TryGetNamespace(string prefix, ByteBuffer2 uri) {
 return TryLookupNamespace(prefixes, uris, prefix, uri);
@@ -56,9 +56,9 @@ return TryLookupNamespace(prefixes, uris, prefix, uri);
 public static bool TryLookupNamespace(StringList keys, StringList values, string key, ByteBuffer2 result) {
 ByteBuffer2 keyText = new ByteBuffer2();
 keyText.y(key);
-for (int index = 0; index < keys.j(); index++) {
-if (keyText.wd(keys.u(index))) {
-result.y(values.u(index));
+for (int index = 0; index < keys.Size(); index++) {
+if (keyText.wd(keys.Get(index))) {
+result.y(values.Get(index));
 return true;
 }
 }
@@ -67,9 +67,9 @@ return false;
 public bool TryGetExtraNamespace(string prefix, ByteBuffer2 uri) {
 ByteBuffer2 prefixText = new ByteBuffer2();
 prefixText.y(prefix);
-for (int index = 0; index < extraPrefixes.j(); index++) {
-if (prefixText.wd(extraPrefixes.u(index))) {
-uri.y(extraUris.u(index));
+for (int index = 0; index < extraPrefixes.Size(); index++) {
+if (prefixText.wd(extraPrefixes.Get(index))) {
+uri.y(extraUris.Get(index));
 return true;
 }
 }
@@ -87,14 +87,14 @@ int colon = localName.wC(":");
 if (colon >= 0) {
 localName.wq(colon + 1);
 }
-for (int index = 0; index < extraPrefixes.j(); index++) {
-candidate.y(extraPrefixes.u(index));
+for (int index = 0; index < extraPrefixes.Size(); index++) {
+candidate.y(extraPrefixes.Get(index));
 colon = candidate.wC(":");
 if (colon >= 0) {
 candidate.wq(colon + 1);
 }
 if (localName.wd(candidate.B())) {
-uri.y(extraUris.u(index));
+uri.y(extraUris.Get(index));
 return true;
 }
 }
@@ -113,9 +113,9 @@ CopyNamespacesFiltered(target, false);
 /// Adds each URI only once, so the target can end up shorter than the prefix list.
 /// </summary>
 public void MergeUrisInto(StringList target) {
-for (int index = 0; index < uris.j(); index++) {
-if (target.H(uris.u(index)) == -1) {
-target.y(uris.u(index));
+for (int index = 0; index < uris.Size(); index++) {
+if (target.IndexOf(uris.Get(index)) == -1) {
+target.Append(uris.Get(index));
 }
 }
 }
@@ -123,15 +123,15 @@ target.y(uris.u(index));
 /// When skipExisting is false, duplicates are appended as well.
 /// </summary>
 public void CopyNamespacesFiltered(StringList target, bool skipExisting) {
-for (int index = 0; index < prefixes.j(); index++) {
-if (!skipExisting || target.H(prefixes.u(index)) == -1) {
-target.y(prefixes.u(index));
+for (int index = 0; index < prefixes.Size(); index++) {
+if (!skipExisting || target.IndexOf(prefixes.Get(index)) == -1) {
+target.Append(prefixes.Get(index));
 }
 }
 }
 public void CopyExtraNamespaces(StringList target) {
-for (int index = 0; index < extraPrefixes.j(); index++) {
-target.y(extraPrefixes.u(index));
+for (int index = 0; index < extraPrefixes.Size(); index++) {
+target.Append(extraPrefixes.Get(index));
 }
 }
 public override String ToString() {

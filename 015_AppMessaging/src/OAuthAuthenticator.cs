@@ -143,33 +143,33 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  {
 		StringList
 		bg = new StringList();
-		for (int bk = 0; bk < ap.j(); ++bk)
+		for (int bk = 0; bk < ap.Size(); ++bk)
 		{
-		  bg.v();
-		  Split(ap.u(bk), "=", bg);
-		  if (bg.j() == 2)
+		  bg.Clear();
+		  Split(ap.Get(bk), "=", bg);
+		  if (bg.Size() == 2)
 		  {
-			this.parameters.Add(new NamedValue(bg.u(0), bg.u(1), false));
-			string bl = bg.u(0).ToLower(CultureInfo.InvariantCulture);
+			this.parameters.Add(new NamedValue(bg.Get(0), bg.Get(1), false));
+			string bl = bg.Get(0).ToLower(CultureInfo.InvariantCulture);
 			if (bl.Equals("access_token"))
 			{
-			  SetAccessToken(bg.u(1));
+			  SetAccessToken(bg.Get(1));
 			  ao = true;
 			}
 			else
 			if (bl.Equals("refresh_token"))
 			{
-			  SetTargetFile(bg.u(1));
+			  SetTargetFile(bg.Get(1));
 			}
 			else
 			if (bl.Equals("token_type"))
 			{
-			  ExtractHeader(bg.u(1));
+			  ExtractHeader(bg.Get(1));
 			}
 			else
 			if (bl.Equals("expires_in"))
 			{
-			  SetExpiresIn(bg.u(1));
+			  SetExpiresIn(bg.Get(1));
 			}
 		  }
 		}
@@ -178,13 +178,13 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  {
 		StringList
 		bn = new StringList();
-		for (int bo = 0; bo < ap.j(); ++bo)
+		for (int bo = 0; bo < ap.Size(); ++bo)
 		{
-		  bn.v();
-		  Split(ap.u(bo), "=", bn);
-		  if (bn.j() == 2 && EqualsIgnoreCase(bn.u(0), "code"))
+		  bn.Clear();
+		  Split(ap.Get(bo), "=", bn);
+		  if (bn.Size() == 2 && EqualsIgnoreCase(bn.Get(0), "code"))
 		  {
-			this.authorizationCode = bn.u(1);
+			this.authorizationCode = bn.Get(1);
 			ao = true;
 			break;
 		  }
@@ -243,13 +243,13 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  }
 	  string ak = ((NamedValue)this.parameters.s(ag)).GetValue();
 	  StringList al = new StringList();
-	  for (int an = 0; an < ae.j(); ++an)
+	  for (int an = 0; an < ae.Size(); ++an)
 	  {
-		al.v();
-		Split(ae.u(an), "=", al);
-		if (al.j() == 2 && EqualsIgnoreCase(al.u(0), "state"))
+		al.Clear();
+		Split(ae.Get(an), "=", al);
+		if (al.Size() == 2 && EqualsIgnoreCase(al.Get(0), "state"))
 		{
-		  return al.u(1).Equals(ak);
+		  return al.Get(1).Equals(ak);
 		}
 	  }
 	  return false;
@@ -692,8 +692,8 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  this.jwtValidityTime = 3600;
 	  this.jwtAlgorithm = "RS256";
 	  this.jwtAssertion = System.String.Empty;
-	  this.formVarNames.v();
-	  this.formVarValues.v();
+	  this.formVarNames.Clear();
+	  this.formVarValues.Clear();
 	  this.office365Capability = System.String.Empty;
 	  this.office365ApiVersion = System.String.Empty;
 	  this.office365Endpoint = System.String.Empty;
@@ -1145,41 +1145,41 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  {
 		if (ae.IsRead())
 		{
-		  return System.String.Empty + this.formVarNames.j();
+		  return System.String.Empty + this.formVarNames.Size();
 		}
 		int ag = ae.GetInt();
-		this.formVarNames.c(ag);
-		this.formVarValues.c(ag);
+		this.formVarNames.SetSize(ag);
+		this.formVarValues.SetSize(ag);
 		return "";
 	  }
 	  else
 	  if (ae.IsNamed("FormVarValue"))
 	  {
 		int ak = ae.GetIndex();
-		if (ak >= this.formVarValues.j())
+		if (ak >= this.formVarValues.Size())
 		{
 		  return "";
 		}
 		if (ae.IsRead())
 		{
-		  return this.formVarValues.u(ak);
+		  return this.formVarValues.Get(ak);
 		}
-		this.formVarValues.y(ak, ae.GetRawValue());
+		this.formVarValues.SetText(ak, ae.GetRawValue());
 		return "";
 	  }
 	  else
 	  if (ae.IsNamed("FormVarName"))
 	  {
 		int al = ae.GetIndex();
-		if (al >= this.formVarNames.j())
+		if (al >= this.formVarNames.Size())
 		{
 		  return "";
 		}
 		if (ae.IsRead())
 		{
-		  return this.formVarNames.u(al);
+		  return this.formVarNames.Get(al);
 		}
-		this.formVarNames.y(al, ae.GetRawValue());
+		this.formVarNames.SetText(al, ae.GetRawValue());
 		return "";
 	  }
 	  else
@@ -1275,24 +1275,24 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 
   private void SetOffice365Resource(string ae)
 	{
-	  int ag = this.formVarNames.H("resource");
+	  int ag = this.formVarNames.IndexOf("resource");
 	  if (ag > -1)
 	  {
-		this.formVarValues.y(ag, ae);
+		this.formVarValues.SetText(ag, ae);
 	  }
 	  else
 	  {
-		this.formVarNames.y("resource");
-		this.formVarValues.y(ae);
+		this.formVarNames.Append("resource");
+		this.formVarValues.Append(ae);
 	  }
 	}
 
   private string GetOffice365Resource()
 	{
-	  int ae = this.formVarNames.H("resource");
+	  int ae = this.formVarNames.IndexOf("resource");
 	  if (ae > -1)
 	  {
-		return this.formVarValues.u(ae);
+		return this.formVarValues.Get(ae);
 	  }
 	  return System.String.Empty;
 	}
@@ -1665,12 +1665,12 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 		SetOffice365Resource(DiscoveryResource);
 	  }
 	  int ak;
-	  for (ak = 0; ak < this.formVarNames.j(); ++ak)
+	  for (ak = 0; ak < this.formVarNames.Size(); ++ak)
 	  {
 		ag.w("&");
-		ag.w(this.formVarNames.u(ak));
+		ag.w(this.formVarNames.Get(ak));
 		ag.w("=");
-		ag.qM(this.formVarValues.u(ak));
+		ag.qM(this.formVarValues.Get(ak));
 	  }
 	  PostTokenRequest(this.serverTokenUrl, ag.B(), true);
 	  if (!ae && !IsNullOrEmpty(this.accessToken) && !IsNullOrEmpty(this.office365Capability) && !IsNullOrEmpty(this.office365ApiVersion))
@@ -1799,7 +1799,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  QueryStringTokenizer al = new QueryStringTokenizer(ae, ag, false);
 	  while (al.N())
 	  {
-		ak.y(al.u());
+		ak.Append(al.u());
 	  }
 	}
 
@@ -1962,12 +1962,12 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 		ae.qM(this.scope);
 	  }
 	  int ag;
-	  for (ag = 0; ag < this.formVarNames.j(); ++ag)
+	  for (ag = 0; ag < this.formVarNames.Size(); ++ag)
 	  {
 		ae.w("&");
-		ae.w(this.formVarNames.u(ag));
+		ae.w(this.formVarNames.Get(ag));
 		ae.w("=");
-		ae.qM(this.formVarValues.u(ag));
+		ae.qM(this.formVarValues.Get(ag));
 	  }
 	  try
 	  {
@@ -1992,12 +1992,12 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 		ae.qM(this.scope);
 	  }
 	  int ag;
-	  for (ag = 0; ag < this.formVarNames.j(); ++ag)
+	  for (ag = 0; ag < this.formVarNames.Size(); ++ag)
 	  {
 		ae.w("&");
-		ae.w(this.formVarNames.u(ag));
+		ae.w(this.formVarNames.Get(ag));
 		ae.w("=");
-		ae.qM(this.formVarValues.u(ag));
+		ae.qM(this.formVarValues.Get(ag));
 	  }
 	  try
 	  {

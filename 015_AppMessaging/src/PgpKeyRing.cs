@@ -1268,7 +1268,7 @@ namespace App.Messaging {
                 message.w(" Key Id: ");
                 message.A(keyId.B(), keyId.w());
             }
-            errors.u(message.B(), message.w());
+            errors.Append(message.B(), message.w());
         }
     }
 }

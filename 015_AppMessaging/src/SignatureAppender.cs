@@ -170,15 +170,15 @@ namespace App.Messaging {
 			this.AppendFrameNamespaces(namespaces);
 			scope.CopyNamespaces(namespaces);
 
-			if (namespaces.j() == 0) {
+			if (namespaces.Size() == 0) {
 				element.y(this.signatureInfo.signatureXml.B());
 			} else {
 				// With namespaces in scope, the signature is wrapped in a temporary doc element
 				// that declares them, so the calculator can resolve its prefixes. For example,
 				// with ds in scope the input becomes <doc ds="uri" ><Signature…/></doc>.
 				element.w("<doc ");
-				for (int index= 0; index < namespaces.j(); index++) {
-					string prefix= namespaces.u(index);
+				for (int index= 0; index < namespaces.Size(); index++) {
+					string prefix= namespaces.Get(index);
 					string uri= FindNamespaceInFrames(prefix, true);
 					element.w(this.FormatWithTwoArgs("{0}=\"{1}\" ", prefix, uri));
 				}

@@ -348,7 +348,7 @@ namespace App.Messaging {
 				xpath= new ByteBuffer2();
 			}
 
-			signatures.v();
+			signatures.Clear();
 			signedData.N();
 
 			SetMatchMode(2);														// Signature element searching.
@@ -446,18 +446,18 @@ namespace App.Messaging {
 				RecordSegment(50, 95, 0, 0);
 
 				// ... use progress monitor ...
-				for (int index = 0; index < this.signatures.j(); index++) {
+				for (int index = 0; index < this.signatures.Size(); index++) {
 					// The 50 to 95 progress band is shared evenly among the signatures. For
 					// example, with 3 signatures the second one gets 65 to 80.
-					int start = 50 + (45 * index) / (this.signatures.j());
-					int end = 50 + (45 * (index + 1)) / (this.signatures.j());
+					int start = 50 + (45 * index) / (this.signatures.Size());
+					int end = 50 + (45 * (index + 1)) / (this.signatures.Size());
 
 					TraceInfo(this.FormatIntWith("Verifying signature {0}:", index));
 
 					oU(start);
 					oR(end);
 					// A failing signature throws, so the signatures after it are not checked.
-					this.VerifySignature(signatures.u(index));
+					this.VerifySignature(signatures.Get(index));
 				}
 
 				RecordSegment(50, 95, 100, 0);
@@ -492,7 +492,7 @@ namespace App.Messaging {
 			// At the end of the document, the collection of all the signature elements will be stored in signatures.
 			finder.FindSignatures(signatures);
 
-			if (signatures.j() == 0) {
+			if (signatures.Size() == 0) {
 				// A document with no signature is an error (606), not a successful verification of
 				// nothing.
 				throw new CodedException(606, "Cannot find a valid signature in the XML document.");

@@ -29,23 +29,23 @@ namespace App.Messaging {
 			// All state is cleared before the walk, so a reused finder does not carry elements or
 			// a half-open signature over from the last document.
 			currentElement.u();
-			this.signatures.v();
+			this.signatures.Clear();
 			insideSignature= false;
-			found.v();
+			found.Clear();
 			// Progress runs from 0 at the start of the walk to 100 once ProcessSource returns.
 			this.RecordSpan(0, 0);
 
 			ProcessSource();
 			this.RecordSpan(100, 0);
 
-			TraceInfo(this.FormatIntWith("{0} signature elements found.", this.signatures.j()));
+			TraceInfo(this.FormatIntWith("{0} signature elements found.", this.signatures.Size()));
 
 			// The caller's list is filled only after the whole document has been walked, so on a
 			// parse failure it stays empty.
-			for (int index= 0; index < this.signatures.j(); index++) {
-				found.y(this.signatures.u(index));
+			for (int index= 0; index < this.signatures.Size(); index++) {
+				found.Append(this.signatures.Get(index));
 				this.TraceDebug(this.FormatIntWith("Signarue {0}:", index));
-				this.TraceDebug(this.signatures.u(index));
+				this.TraceDebug(this.signatures.Get(index));
 			}
 
 			TraceInfo("Finished finding signature elements.");
@@ -72,7 +72,7 @@ namespace App.Messaging {
 				insideSignature= false;
 
 				this.currentElement.w(strName);
-				this.signatures.y(currentElement.B());
+				this.signatures.Append(currentElement.B());
 				this.currentElement.u();
 
 				return;
@@ -129,33 +129,33 @@ namespace App.Messaging {
 
 			// Each frame prefix is resolved through the frames, so the value kept is the one in
 			// scope at this element.
-			for (int frameIndex= 0; frameIndex < frameNames.j(); frameIndex++) {
-				if (names.H(frameNames.u(frameIndex)) < 0) {
-					keptFrameNames.y(frameNames.u(frameIndex));
-					frameValues.y(FindNamespaceInFrames(frameNames.u(frameIndex), false));
+			for (int frameIndex= 0; frameIndex < frameNames.Size(); frameIndex++) {
+				if (names.IndexOf(frameNames.Get(frameIndex)) < 0) {
+					keptFrameNames.Append(frameNames.Get(frameIndex));
+					frameValues.Append(FindNamespaceInFrames(frameNames.Get(frameIndex), false));
 				}
 			}
 
 			ByteBuffer2 value= new ByteBuffer2();
 
-			for (int extraIndex= 0; extraIndex < extraNames.j(); extraIndex++) {
+			for (int extraIndex= 0; extraIndex < extraNames.Size(); extraIndex++) {
 				value.u();
 
-				if (scope.TryGetExtraNamespace(extraNames.u(extraIndex), value)) {
-					extraValues.y(value.B());
+				if (scope.TryGetExtraNamespace(extraNames.Get(extraIndex), value)) {
+					extraValues.Append(value.B());
 				} else {
 					// A failed lookup still adds an empty value, so the name and value lists keep
 					// the same length and index.
-					extraValues.y("");
+					extraValues.Append("");
 				}
 			}
-			for (int nameIndex= 0; nameIndex < names.j(); nameIndex++) {
+			for (int nameIndex= 0; nameIndex < names.Size(); nameIndex++) {
 				value.u();
 
-				if (scope.TryGetNamespace(names.u(nameIndex), value)) {
-					values.y(value.B());
+				if (scope.TryGetNamespace(names.Get(nameIndex), value)) {
+					values.Append(value.B());
 				} else {
-					values.y("");
+					values.Append("");
 				}
 			}
 
@@ -180,13 +180,13 @@ namespace App.Messaging {
 		private void CopyAttributes(StringList addedAttributes, StringList addedValues, ByteBuffer2 normalizedValue) {
 			// Entries whose name matches the empty pattern are skipped, so no attribute with a
 			// blank name is written.
-			for (int index= 0; index < addedAttributes.j(); index++) {
-				if (!XmlAlgorithmMapper.MatchesPattern(addedAttributes.u(index), "")) {
+			for (int index= 0; index < addedAttributes.Size(); index++) {
+				if (!XmlAlgorithmMapper.MatchesPattern(addedAttributes.Get(index), "")) {
 					normalizedValue.w(" ");
-					normalizedValue.w(addedAttributes.u(index));
+					normalizedValue.w(addedAttributes.Get(index));
 					// Values are written between double quotes as they are, with no escaping.
 					normalizedValue.w("=\"");
-					normalizedValue.w(addedValues.u(index));
+					normalizedValue.w(addedValues.Get(index));
 					normalizedValue.w("\"");
 				}
 			}

@@ -159,12 +159,12 @@ namespace App.Messaging
                 this.TokenizeIntoList(reference.GetTransform(), ",", transforms);
                 this.TokenizeStrictIntoList(reference.GetInclusivePrefixes(), ",", prefixes);
 
-                for (int transformIndex = 0; transformIndex < transforms.j(); transformIndex++)
+                for (int transformIndex = 0; transformIndex < transforms.Size(); transformIndex++)
                 {
                     ByteBuffer2 transformUri = new ByteBuffer2();
 
-                    this.MapTransformNameToUri(transforms.u(transformIndex), transformUri);
-                    transforms.y(transformIndex, transformUri.B());
+                    this.MapTransformNameToUri(transforms.Get(transformIndex), transformUri);
+                    transforms.SetText(transformIndex, transformUri.B());
                 }
 
                 this.MapDigestNameToUri(reference.GetDigestAlgorithm(), digestUri);
@@ -181,18 +181,18 @@ namespace App.Messaging
                 xml.w(this.FormatWithArg("<ds:Transform Algorithm=\"{0}\"></ds:Transform>", "http://www.w3.org/2000/09/xmldsig#enveloped-signature"));
 
                 int position;
-                for (position = 0; position < transforms.j(); position++)
+                for (position = 0; position < transforms.Size(); position++)
                 {
-                    if (XmlAlgorithmMapper.MatchesPattern(transforms.u(position), "http://www.w3.org/2000/09/xmldsig#enveloped-signature") == false)
+                    if (XmlAlgorithmMapper.MatchesPattern(transforms.Get(position), "http://www.w3.org/2000/09/xmldsig#enveloped-signature") == false)
                     {
-                        xml.w(this.FormatWithArg("<ds:Transform Algorithm=\"{0}\">", transforms.u(position)));
-                        if (transforms.j() == prefixes.j())
+                        xml.w(this.FormatWithArg("<ds:Transform Algorithm=\"{0}\">", transforms.Get(position)));
+                        if (transforms.Size() == prefixes.Size())
                         {
                             ByteBuffer2 prefixList = new ByteBuffer2();
-                            prefixList.y(prefixes.u(position));
+                            prefixList.y(prefixes.Get(position));
                             prefixList.O();
                             if (prefixList.w() > 0)
-                                xml.w(this.FormatWithArg("<ec:InclusiveNamespaces xmlns:ec=\"http://www.w3.org/2001/10/xml-exc-c14n#\" PrefixList=\"{0}\"/>", prefixes.u(position)));
+                                xml.w(this.FormatWithArg("<ec:InclusiveNamespaces xmlns:ec=\"http://www.w3.org/2001/10/xml-exc-c14n#\" PrefixList=\"{0}\"/>", prefixes.Get(position)));
                         }
                         xml.w("</ds:Transform>");
                     }

@@ -45,10 +45,10 @@ namespace App.Messaging {
 
 			bool hasTransform= false;
 
-			for (int index= 0; index < transformList.j(); index++) {
+			for (int index= 0; index < transformList.Size(); index++) {
 				// The pattern is checked against each transform name. ENVELOPED only leaves out
 				// Signature elements, and only when verifying; it does not select the content.
-				if (XmlAlgorithmMapper.MatchesPattern("ENVELOPED", transformList.u(index))) {
+				if (XmlAlgorithmMapper.MatchesPattern("ENVELOPED", transformList.Get(index))) {
 					// No pre-query-string.
 					if (eVerifyEnclosingSignatureElements) {
 						this.digestEngine.g("Signature", 1);
@@ -56,7 +56,7 @@ namespace App.Messaging {
 				} else {
 					hasTransform= true;
 
-					this.digestEngine.B(transformList.u(index), this.GetXPath(), bMatchAssertionID, bValidateWhileSigning, prefixList.u(index));
+					this.digestEngine.B(transformList.Get(index), this.GetXPath(), bMatchAssertionID, bValidateWhileSigning, prefixList.Get(index));
 				}
 			}
 

@@ -4,73 +4,53 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// A growable list whose items are a text and a number; an item added as text has the number
-	/// 0, one added as a number has no text. u(i)/Get reads the text, N(i)/x(i) the number; y/Append
-	/// adds or sets text, O adds a number, u(text, number) adds both; c(n) sets the count (new
-	/// items are empty), c(i, n) sets a number; H finds a text, k removes an item, v clears, j/Size
-	/// count.
+	/// 0, one added as a number has no text. Get(i) reads the text, GetNumber(i) the number; Append
+	/// adds text, SetText sets it, AppendNumber adds a number, Append(text, number) adds both;
+	/// SetSize(n) sets the count (new items are empty), SetNumber(i, n) sets a number; IndexOf finds
+	/// a text, RemoveAt removes an item, Clear clears, Size counts.
 	/// </summary>
 	internal class StringList
 	{
 		private readonly List<string> texts = new List<string>();
 		private readonly List<int> numbers = new List<int>();
 
-		public int j()
+		public int Size()
 		{
 			return texts.Count;
 		}
 
-		public int Size()
-		{
-			return j();
-		}
-
-		public string u(int index)
+		public string Get(int index)
 		{
 			return texts[index];
 		}
 
-		public string Get(int index)
-		{
-			return u(index);
-		}
-
-		public int N(int index)
+		public int GetNumber(int index)
 		{
 			return numbers[index];
 		}
 
-		public int x(int index)
-		{
-			return N(index);
-		}
-
-		public void y(string text)
-		{
-			u(text, 0);
-		}
-
 		public void Append(string text)
 		{
-			y(text);
+			Append(text, 0);
 		}
 
-		public void O(int number)
+		public void AppendNumber(int number)
 		{
-			u(null, number);
+			Append(null, number);
 		}
 
-		public void u(string text, int number)
+		public void Append(string text, int number)
 		{
 			texts.Add(text);
 			numbers.Add(number);
 		}
 
-		public void y(int index, string text)
+		public void SetText(int index, string text)
 		{
 			texts[index] = text;
 		}
 
-		public void c(int index, int number)
+		public void SetNumber(int index, int number)
 		{
 			numbers[index] = number;
 		}
@@ -78,7 +58,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Sets the count: items past it are dropped, new ones are empty.
 		/// </summary>
-		public void c(int count)
+		public void SetSize(int count)
 		{
 			if (count < texts.Count)
 			{
@@ -95,18 +75,18 @@ namespace App.Messaging
 		/// <summary>
 		/// The index of the first item with this text, or -1.
 		/// </summary>
-		public int H(string text)
+		public int IndexOf(string text)
 		{
 			return texts.IndexOf(text);
 		}
 
-		public void k(int index)
+		public void RemoveAt(int index)
 		{
 			texts.RemoveAt(index);
 			numbers.RemoveAt(index);
 		}
 
-		public void v()
+		public void Clear()
 		{
 			texts.Clear();
 			numbers.Clear();

@@ -77,11 +77,11 @@ namespace App.Messaging
 
         public void SetCertificationComment(int index, string comment)
         {
-            if ((index < 0) || (index >= this.certificationComments.j()))
+            if ((index < 0) || (index >= this.certificationComments.Size()))
             {
                 throw new CodedException(0x1fc, "Invalid index, should not happen!");
             }
-            this.certificationComments.y(index, comment);
+            this.certificationComments.SetText(index, comment);
         }
 
         public int GetSignatureAlgorithm()
@@ -107,7 +107,7 @@ namespace App.Messaging
             // The levels and comments lists grow in step with certifications so they can share one
             // index; adding by any other path breaks that.
             this.certificationLevels.ww((byte) (level & 0xff));
-            this.certificationComments.y("");
+            this.certificationComments.Append("");
         }
 
         public bool IsSelfSignatureValid()
@@ -221,11 +221,11 @@ namespace App.Messaging
 
         public string GetCertificationComment(int index)
         {
-            if ((index < 0) || (index >= this.certificationComments.j()))
+            if ((index < 0) || (index >= this.certificationComments.Size()))
             {
                 throw new CodedException(0x1fc, "Invalid index, should not happen!");
             }
-            return this.certificationComments.u(index);
+            return this.certificationComments.Get(index);
         }
 
         public int GetSignatureExpiry()
@@ -317,9 +317,9 @@ namespace App.Messaging
                 copy.certifications.Add(item);
             }
             copy.certificationLevels.p(this.certificationLevels.F(), this.certificationLevels.w());
-            for (int j = 0; j < this.certificationComments.j(); j++)
+            for (int j = 0; j < this.certificationComments.Size(); j++)
             {
-                copy.certificationComments.u(this.certificationComments.u(j), this.certificationComments.N(j));
+                copy.certificationComments.Append(this.certificationComments.Get(j), this.certificationComments.GetNumber(j));
             }
             copy.keyIdText.p(this.keyIdText.F(), this.keyIdText.w());
             return copy;

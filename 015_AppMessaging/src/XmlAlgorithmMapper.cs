@@ -916,13 +916,13 @@ namespace App.Messaging
 		{
 			ByteBuffer2 token = new ByteBuffer2();
 			QueryStringTokenizer tokenizer = new QueryStringTokenizer();
-			list.v();
+			list.Clear();
 			tokenizer.g(text, delimiters);
 			while (tokenizer.N()) {
 				token.y(tokenizer.F());
 				token.O();
 				if (token.w() > 0)
-					list.y(token.B());
+					list.Append(token.B());
 			}
 		}
 
@@ -936,13 +936,13 @@ namespace App.Messaging
 		{
 			ByteBuffer2 token = new ByteBuffer2();
 			QueryStringTokenizer tokenizer = new QueryStringTokenizer();
-			list.v();
+			list.Clear();
 			tokenizer.g(text, delimiters);
 			tokenizer.w(false);
 			while (tokenizer.N()) {
 				token.y(tokenizer.F());
 				token.O();
-				list.y(token.B());
+				list.Append(token.B());
 			}
 		}
 
@@ -955,11 +955,11 @@ namespace App.Messaging
 		public void JoinList(StringList list, string separator, ByteBuffer2 result)
 		{
 			result.u();
-			for (int i = 0; i < list.j(); i++) {
+			for (int i = 0; i < list.Size(); i++) {
 				if (i > 0) {
 					result.w(separator);
 				}
-				result.w(list.u(i));
+				result.w(list.Get(i));
 			}
 		}
 

@@ -366,10 +366,10 @@ namespace App.Messaging
             this.recipientCert = null;
 
             this.encryptionAlgorithm.y(XmlAlgorithmMapper.TripleDesName);
-            this.encryptedKeyXml.v();
-            this.encryptedDataXml.v();
-            this.encryptedKeyXPaths.v();
-            this.encryptedKeys.v();
+            this.encryptedKeyXml.Clear();
+            this.encryptedDataXml.Clear();
+            this.encryptedKeyXPaths.Clear();
+            this.encryptedKeys.Clear();
             this.rsaHashAlgorithm.y("SHA1");
             this.mgf1HashAlgorithm.y("SHA1");
             this.oaepParams.u();
@@ -399,7 +399,7 @@ namespace App.Messaging
             finder.CopySettingsFrom(this);
             finder.FindElements(this.encryptedDataXml, this.encryptedKeyXml);
 
-            if (this.encryptedDataXml.j() == 0)
+            if (this.encryptedDataXml.Size() == 0)
             {
                 throw new CodedException(609, "Required element \"<EncryptedData>\" is missing.");
             }
@@ -411,18 +411,18 @@ namespace App.Messaging
             this.ReportStep(40);
 
             int dataIndex;
-            for (dataIndex = 0; dataIndex < this.encryptedDataXml.j(); dataIndex++)
+            for (dataIndex = 0; dataIndex < this.encryptedDataXml.Size(); dataIndex++)
             {
                 EncryptedType newItem = new EncryptedType();
 
                 this.encryptedDataItems.Add(newItem);
                 EncryptedType item = (EncryptedType)this.encryptedDataItems.s(this.encryptedDataItems.F() - 1);
 
-                int start = 15 * dataIndex / this.encryptedDataXml.j();
-                int end = 15 * (dataIndex + 1) / this.encryptedDataXml.j();
+                int start = 15 * dataIndex / this.encryptedDataXml.Size();
+                int end = 15 * (dataIndex + 1) / this.encryptedDataXml.Size();
 
                 this.RecordSpan(start, 0);
-                item.ReadXml(this.encryptedDataXml.u(dataIndex), false);
+                item.ReadXml(this.encryptedDataXml.Get(dataIndex), false);
                 this.RecordSpan(end, 0);
             }
 
@@ -430,18 +430,18 @@ namespace App.Messaging
             this.ReportStep(55);
 
             int keyIndex;
-            for (keyIndex = 0; keyIndex < this.encryptedKeyXml.j(); keyIndex++)
+            for (keyIndex = 0; keyIndex < this.encryptedKeyXml.Size(); keyIndex++)
             {
                 EncryptedType newItem = new EncryptedType();
 
                 this.encryptedKeyItems.Add(newItem);
                 EncryptedType item = (EncryptedType)this.encryptedKeyItems.s(this.encryptedKeyItems.F() - 1);
 
-                int start = 10 * keyIndex / this.encryptedKeyXml.j();
-                int end = 10 * (keyIndex + 1) / this.encryptedKeyXml.j();
+                int start = 10 * keyIndex / this.encryptedKeyXml.Size();
+                int end = 10 * (keyIndex + 1) / this.encryptedKeyXml.Size();
 
                 this.RecordSpan(start, 0);
-                item.ReadXml(this.encryptedKeyXml.u(keyIndex), true);
+                item.ReadXml(this.encryptedKeyXml.Get(keyIndex), true);
                 this.RecordSpan(end, 0);
             }
         }
