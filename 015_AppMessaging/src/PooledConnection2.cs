@@ -140,65 +140,65 @@ namespace App.Messaging
             }
             try
             {
-                if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.L))
+                if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.Columns))
                 {
                     resultSet = this.GetColumns(restrictionValues);
                 }
-                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.D))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.ConnectionProperties))
                 {
                     resultSet = this.GetConnectionProperties(restrictionValues);
                 }
-                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.x))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.DataSourceInformation))
                 {
                     // This collection is built directly as a DataTable and skips the result-set
                     // conversion.
                     return this.GetDataSourceInformation();
                 }
-                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.f))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.DataTypes))
                 {
                     resultSet = this.GetDataTypes();
                 }
-                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.q))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.ForeignKeys))
                 {
                     resultSet = this.GetForeignKeys(restrictionValues);
                 }
-                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.S))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.IndexColumns))
                 {
                     resultSet = this.GetIndexColumns(restrictionValues);
                 }
-                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.T))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.Indexes))
                 {
                     resultSet = this.GetIndexes(restrictionValues);
                 }
-                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.p))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.MetaDataCollections))
                 {
                     resultSet = this.GetMetadataCollections();
                 }
-                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.G))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.ProcedureParameters))
                 {
                     resultSet = this.GetProcedureParameters(restrictionValues);
                 }
-                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.K))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.Procedures))
                 {
                     resultSet = this.GetProcedures(restrictionValues);
                 }
-                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.i))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.ReservedWords))
                 {
                     resultSet = this.GetReservedWords();
                 }
-                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.w))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.Tables))
                 {
                     resultSet = this.GetTables(restrictionValues);
                 }
-                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.Y))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.ViewColumns))
                 {
                     resultSet = this.GetViewColumns(restrictionValues);
                 }
-                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.M))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.Views))
                 {
                     resultSet = this.GetViews(restrictionValues);
                 }
-                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.o))
+                else if (StringUtil.EqualsIgnoreCase(collectionName, SchemaCollectionNames.Restrictions))
                 {
                     resultSet = this.GetRestrictions();
                 }
@@ -823,7 +823,7 @@ namespace App.Messaging
         private DataTable GetDataSourceInformation()
         {
             this.Log("ADOConnectionImpl.GetDataSourceInformation()", 5);
-            DataTable dataTable = new DataTable(SchemaCollectionNames.x);
+            DataTable dataTable = new DataTable(SchemaCollectionNames.DataSourceInformation);
             dataTable.Columns.Add(DataSourceColumnNames.CompositeIdentifierSeparatorPattern, typeof(string));
             dataTable.Columns.Add(DataSourceColumnNames.DataSourceProductName, typeof(string));
             dataTable.Columns.Add(DataSourceColumnNames.SupportsQuotedIdentifiers, typeof(bool));
@@ -1239,62 +1239,62 @@ namespace App.Messaging
             if (PooledConnection2.collections == null)
             {
                 ObjectList3 list = new ObjectList3();
-                list.Add(new KeyDefinition(SchemaCollectionNames.x, new ColumnSpec[0]));
-                list.Add(new KeyDefinition(SchemaCollectionNames.w, new ColumnSpec[]
+                list.Add(new KeyDefinition(SchemaCollectionNames.DataSourceInformation, new ColumnSpec[0]));
+                list.Add(new KeyDefinition(SchemaCollectionNames.Tables, new ColumnSpec[]
                 {
                     new ColumnSpec("Catalog", 0),
                     new ColumnSpec("Schema", 1),
                     new ColumnSpec("Table", 2),
                     new ColumnSpec("TableType", 3)
                 }, 3));
-                list.Add(new KeyDefinition(SchemaCollectionNames.f, new ColumnSpec[0]));
-                list.Add(new KeyDefinition(SchemaCollectionNames.i, new ColumnSpec[0]));
-                list.Add(new KeyDefinition(SchemaCollectionNames.D, new ColumnSpec[]
+                list.Add(new KeyDefinition(SchemaCollectionNames.DataTypes, new ColumnSpec[0]));
+                list.Add(new KeyDefinition(SchemaCollectionNames.ReservedWords, new ColumnSpec[0]));
+                list.Add(new KeyDefinition(SchemaCollectionNames.ConnectionProperties, new ColumnSpec[]
                 {
                     new ColumnSpec("Target", 0),
                     new ColumnSpec("IncludeInVisible", 1)
                 }));
-                list.Add(new KeyDefinition(SchemaCollectionNames.L, new ColumnSpec[]
+                list.Add(new KeyDefinition(SchemaCollectionNames.Columns, new ColumnSpec[]
                 {
                     new ColumnSpec("Catalog", 0),
                     new ColumnSpec("Schema", 1),
                     new ColumnSpec("Table", 2),
                     new ColumnSpec("Column", 3)
                 }));
-                list.Add(new KeyDefinition(SchemaCollectionNames.M, new ColumnSpec[]
+                list.Add(new KeyDefinition(SchemaCollectionNames.Views, new ColumnSpec[]
                 {
                     new ColumnSpec("Catalog", 0),
                     new ColumnSpec("Schema", 1),
                     new ColumnSpec("Table", 2),
                     new ColumnSpec("TableType", 3)
                 }));
-                list.Add(new KeyDefinition(SchemaCollectionNames.Y, new ColumnSpec[]
+                list.Add(new KeyDefinition(SchemaCollectionNames.ViewColumns, new ColumnSpec[]
                 {
                     new ColumnSpec("Catalog", 0),
                     new ColumnSpec("Schema", 1),
                     new ColumnSpec("Table", 2),
                     new ColumnSpec("Column", 3)
                 }));
-                list.Add(new KeyDefinition(SchemaCollectionNames.K, new ColumnSpec[]
+                list.Add(new KeyDefinition(SchemaCollectionNames.Procedures, new ColumnSpec[]
                 {
                     new ColumnSpec("Catalog", 0),
                     new ColumnSpec("Schema", 1),
                     new ColumnSpec("Name", 2)
                 }));
-                list.Add(new KeyDefinition(SchemaCollectionNames.G, new ColumnSpec[]
+                list.Add(new KeyDefinition(SchemaCollectionNames.ProcedureParameters, new ColumnSpec[]
                 {
                     new ColumnSpec("Catalog", 0),
                     new ColumnSpec("Schema", 1),
                     new ColumnSpec("Name", 2)
                 }));
-                list.Add(new KeyDefinition(SchemaCollectionNames.T, new ColumnSpec[]
+                list.Add(new KeyDefinition(SchemaCollectionNames.Indexes, new ColumnSpec[]
                 {
                     new ColumnSpec("Catalog", 0),
                     new ColumnSpec("Schema", 1),
                     new ColumnSpec("Table", 2),
                     new ColumnSpec("Name", 3)
                 }));
-                list.Add(new KeyDefinition(SchemaCollectionNames.S, new ColumnSpec[]
+                list.Add(new KeyDefinition(SchemaCollectionNames.IndexColumns, new ColumnSpec[]
                 {
                     new ColumnSpec("Catalog", 0),
                     new ColumnSpec("Schema", 1),
@@ -1302,14 +1302,14 @@ namespace App.Messaging
                     new ColumnSpec("TableUniqueKey", 3),
                     new ColumnSpec("Name", 4)
                 }));
-                list.Add(new KeyDefinition(SchemaCollectionNames.q, new ColumnSpec[]
+                list.Add(new KeyDefinition(SchemaCollectionNames.ForeignKeys, new ColumnSpec[]
                 {
                     new ColumnSpec("Catalog", 0),
                     new ColumnSpec("Schema", 1),
                     new ColumnSpec("Table", 2)
                 }));
-                list.Add(new KeyDefinition(SchemaCollectionNames.p, new ColumnSpec[0]));
-                list.Add(new KeyDefinition(SchemaCollectionNames.o, new ColumnSpec[0]));
+                list.Add(new KeyDefinition(SchemaCollectionNames.MetaDataCollections, new ColumnSpec[0]));
+                list.Add(new KeyDefinition(SchemaCollectionNames.Restrictions, new ColumnSpec[0]));
                 PooledConnection2.collections = list;
             }
             return PooledConnection2.collections;
