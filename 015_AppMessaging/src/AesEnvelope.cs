@@ -162,7 +162,7 @@ namespace App.Messaging {
 									if (asteriskInfo.ContainsKey(key)) {
 										ColumnInfoCollection actualColumnList = asteriskInfo.r(key);
 
-										for (int j = 0; j < actualColumnList.p(); j++) {
+										for (int j = 0; j < actualColumnList.GetCount(); j++) {
 											sqlCollection.Add(new EvdeFen.Sql.SqlGeneralColumn(ownerTable, actualColumnList.ColumnAliasAt(j)));
 										}
 									}
@@ -184,12 +184,12 @@ namespace App.Messaging {
 
 												ColumnInfoCollection columnList = asteriskInfo.r(str);
 
-												if (columnList.p() != 0) {
-													EvdeFen.Sql.ColumnInfo firstColumn = columnList.r(0);
+												if (columnList.GetCount() != 0) {
+													EvdeFen.Sql.ColumnInfo firstColumn = columnList.ColumnAt(0);
 													ownerTable = new EvdeFen.Sql.SqlTable(firstColumn.GetCatalogName(), firstColumn.GetSchemaName(), firstColumn.GetTableName(), firstColumn.GetTableAlias());
 												}
 
-												for (int j = 0; j < columnList.p(); j++) {
+												for (int j = 0; j < columnList.GetCount(); j++) {
 													sqlCollection.Add(new EvdeFen.Sql.SqlGeneralColumn(ownerTable, columnList.ColumnNameAt(j)));
 												}
 											}
@@ -339,7 +339,7 @@ namespace App.Messaging {
 					ColumnInfoCollection columnInfos = columnMap.r(str2);
 					EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> sqlCollection = new EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn>();
 
-					for (int i = 0; i < columnInfos.p(); i++) {
+					for (int i = 0; i < columnInfos.GetCount(); i++) {
 						// InternalTableName, when present, takes precedence over the reported
 						// table name. Pseudo columns are never emitted.
 						string str3 = columnInfos.GetExtraInfo3(i, "InternalTableName");
@@ -653,7 +653,7 @@ namespace App.Messaging {
 		}
 
 		private static bool ContainsColumn(ColumnInfoCollection columns, EvdeFen.Sql.ColumnInfo column) {
-			for (int index = 0; index < columns.p(); index++) {
+			for (int index = 0; index < columns.GetCount(); index++) {
 				EvdeFen.Sql.ColumnInfo existing = columns.ColumnAt(index);
 
 				if (NamesEqual(existing.GetTableAlias(), column.GetTableAlias()) && NamesEqual(existing.GetColumnAlias(), column.GetColumnAlias())) {

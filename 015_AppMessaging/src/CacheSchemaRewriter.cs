@@ -188,7 +188,7 @@ namespace App.Messaging {
 					KeyValueMap<string, string> column2ColumnMap = new KeyValueMap<string, string>();
 					table2AllConflictedColumnsMap.A(table, column2ColumnMap);
 
-					for (int i = 0; i < columns.p(); i++) {
+					for (int i = 0; i < columns.GetCount(); i++) {
 						EvdeFen.Sql.ColumnInfo columnInfo = columns.ColumnAt(i);
 						string newColumnName = GetUnItentifiedColumn(conflictedColumns, columnInfo.GetColumnName(), _maxColumnSize, _ignoreVowels);
 						conflictedColumns.Add(newColumnName);

@@ -25,17 +25,7 @@ namespace App.Messaging
 			return Count();
 		}
 
-		public int p()
-		{
-			return Count();
-		}
-
 		public ColumnInfo ColumnAt(int index)
-		{
-			return GetItem(index);
-		}
-
-		public ColumnInfo r(int index)
 		{
 			return GetItem(index);
 		}
@@ -56,16 +46,6 @@ namespace App.Messaging
 		public ColumnInfo ColumnByName(string name)
 		{
 			return GetByKey(name);
-		}
-
-		public ColumnInfo y(string name)
-		{
-			return GetByKey(name);
-		}
-
-		public bool j(string name)
-		{
-			return ContainsKey(name);
 		}
 
 		public bool ContainsColumn(string name)

@@ -84,7 +84,7 @@ namespace App.Messaging {
                         columns = this.connection.FindColumns(null, null, tableName);
                     }
                     columnName = column.GetColumnName();
-                    if (columns.j(columnName)) {
+                    if (columns.ContainsColumn(columnName)) {
                         dataType = columns.DataTypeByName(columnName);
                     }
                     // Types 5 and 6 take the literal parsed as a date. If it cannot be parsed, the

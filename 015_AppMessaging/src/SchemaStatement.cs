@@ -54,7 +54,7 @@ namespace App.Messaging
                 // Column lookup is keyed by the lower-cased table name.
                 ColumnInfoCollection columns = Connection.ResolveStatementColumns(sqlParser.GetStatement()).r(state.GetTableName().ToLower());
                 TextBuilder builder = new TextBuilder();
-                for (int i = 0; i < columns.p(); i++)
+                for (int i = 0; i < columns.GetCount(); i++)
                 {
                     if (columns.IsKeyAt(i))
                     {

@@ -591,7 +591,7 @@ namespace App.Messaging
 				{
 					SqlValueType valueType = SqlValueType.STRING;
 					string dataType = "string";
-					if (columns.j(columnName))
+					if (columns.ContainsColumn(columnName))
 					{
 						dataType = columns.GetExtraInfo2(columnName, "SystemDataType").ToLower();
 					}

@@ -626,7 +626,7 @@ namespace App.Messaging
         protected internal static void CheckReadOnlyColumn(ConnectionBase connection, SqlColumn column, ColumnInfoCollection columns)
         {
             bool flag = connection.GetBoolProperty("allowreadonlycolumnsinupdate", false);
-            if (columns.j(column.GetColumnName()) && columns.IsReadonlyByName(column.GetColumnName()) && !flag)
+            if (columns.ContainsColumn(column.GetColumnName()) && columns.IsReadonlyByName(column.GetColumnName()) && !flag)
             {
                 throw ErrorFactory2.E("ReadOnlyException", "Column [{0}] could not be updated. This column is read-only.", column.GetColumnName());
             }

@@ -49,7 +49,7 @@ using System;
  				{
  					// Date types (5, 6) are reformatted for the API and type 3 values go through
  					// the same helper used for filter names; other types pass through as given.
- 					var colInfo = this.schema.y(column.GetColumnName());
+ 					var colInfo = this.schema.ColumnByName(column.GetColumnName());
  					if (colInfo.GetDataType() == 5 || colInfo.GetDataType() == 6)
  						st.ColumnName = MakeShopOAuthConnection.FormatDateString(st.ColumnName, colInfo);
  					else if (colInfo.GetDataType() == 3)
@@ -200,7 +200,7 @@ using System;
  					SqlOrderSpec orderSpec = orderBy.Get(i);
  
  					string columnName = orderSpec.GetResolvedColumnName();
- 					string orders = schema.y(columnName).GetExtraInfo("other:orders");
+ 					string orders = schema.ColumnByName(columnName).GetExtraInfo("other:orders");
  
  					if (!StringUtil.IsNullOrEmpty(orders))
  					{
@@ -230,7 +230,7 @@ using System;
  				filters.A("cmd", new FilterCriterion("cmd", "get", ComparisonType.EQUAL, (ColumnInfo)null));
  				if(!filters.ContainsKey("start") && !filters.ContainsKey("end") && !filters.ContainsKey("ordernum"))
  				{
- 					ColumnInfo dateInfo = schema.y("Date");
+ 					ColumnInfo dateInfo = schema.ColumnByName("Date");
  					DateValue date = DateValue.Now();
  					date.AddMonths(-6);
  					filters.A("start", new FilterCriterion("Date", MakeShopOAuthConnection.FormatDateValue(date, dateInfo), ComparisonType.EQUAL, dateInfo));
