@@ -607,14 +607,14 @@ namespace App.Messaging {
 											break;
 										}
 
-										columns.r();
+										columns.ResetIndex();
 
 										if (ContainsColumn(columns, sqlInfo)) {
 											continue;
 										}
 									}
 
-									columns.O(sqlInfo);
+									columns.Add(sqlInfo);
 								}
 							}
 

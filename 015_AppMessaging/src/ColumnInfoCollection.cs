@@ -7,7 +7,7 @@ namespace App.Messaging
 	/// Column list keyed by column name (without case). Name lookups that take an alias too match
 	/// a column by name and, when the column has an alias, by alias; with no name given the
 	/// alias is matched against the column's alias, or its name when it has none. A table given to
-	/// FindColumnIndex or H must equal the column's table alias, or its table name when it has no
+	/// FindColumnIndex must equal the column's table alias, or its table name when it has no
 	/// alias.
 	/// </summary>
 	internal class ColumnInfoCollection : ItemCollectionBase<ColumnInfo>
@@ -30,19 +30,6 @@ namespace App.Messaging
 			return GetItem(index);
 		}
 
-		public void r(int index, ColumnInfo column)
-		{
-			SetItem(index, column);
-		}
-
-		/// <summary>
-		/// Drops the name index, so lookups see columns added since it was built.
-		/// </summary>
-		public void r()
-		{
-			ResetIndex();
-		}
-
 		public ColumnInfo ColumnByName(string name)
 		{
 			return GetByKey(name);
@@ -51,11 +38,6 @@ namespace App.Messaging
 		public bool ContainsColumn(string name)
 		{
 			return ContainsKey(name);
-		}
-
-		public void O(ColumnInfo column)
-		{
-			Add(column);
 		}
 
 		public void AddColumns(ColumnInfo[] columns)
@@ -80,7 +62,7 @@ namespace App.Messaging
 					keep = name.Equals("*") || StringUtil.EqualsIgnoreCase(name, column.GetColumnName());
 				}
 				if (keep)
-					result.O(column);
+					result.Add(column);
 			}
 			return result;
 		}
@@ -218,12 +200,7 @@ namespace App.Messaging
 			return -1;
 		}
 
-		public int H(string table, string name, string alias)
-		{
-			return FindColumnIndex(table, name, alias);
-		}
-
-		public bool r(string table, string name)
+		public bool ContainsTableColumn(string table, string name)
 		{
 			return FindColumnIndex(table, name, null) > -1;
 		}

@@ -162,8 +162,8 @@ namespace App.Messaging
 
                               // A formula without an alias comes first under the built name
                               // FormulaPushdownModifier fetches a formula argument by.
-                              index = column is SqlFormulaColumn && !column.HasAlias() ? metadata.H(tableAlias, columnName, ProviderHelper.BuildFormulaColumnName((SqlFormulaColumn)column)) : -1;
-                              index = index > -1 ? index : metadata.H(tableAlias, columnName, columnAlias);
+                              index = column is SqlFormulaColumn && !column.HasAlias() ? metadata.FindColumnIndex(tableAlias, columnName, ProviderHelper.BuildFormulaColumnName((SqlFormulaColumn)column)) : -1;
+                              index = index > -1 ? index : metadata.FindColumnIndex(tableAlias, columnName, columnAlias);
                               // A miss is cached as well, so a column absent from the result is
                               // looked up once and afterwards always reads as null.
                               cache.A(column, index);
@@ -579,7 +579,7 @@ namespace App.Messaging
                   {
                         try
                         {
-                              if (columns.r(null, name))
+                              if (columns.ContainsTableColumn(null, name))
                               {
                                     result = columns.GetExtraInfo2(name, "internalcolumnname");
                               }

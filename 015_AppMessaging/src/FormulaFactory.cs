@@ -511,7 +511,7 @@ namespace App.Messaging
                             }
                         }
 
-                        columns.O(info);
+                        columns.Add(info);
                     }
 
                     // Wildcards are expanded against the actual result columns, so formula lookup

@@ -981,7 +981,7 @@ namespace App.Messaging {
 				}
 				// New columns are appended to the end of the view, so they come after all existing
 				// cache columns.
-				columns.O(column);
+				columns.Add(column);
 			}
 			foreach (ColumnDiff diff in match.ChangedColumns) {
 				if (diff.HasFlag(4)) {
@@ -993,7 +993,7 @@ namespace App.Messaging {
 					if (index > -1) {
 						// A renamed column's entry takes the cache column's alias as both name and
 						// alias.
-						columns.r(index, ColumnInfo.CreateFrom(target, target.GetOrdinal(), target.GetCatalogName(), target.GetSchemaName(), target.GetTableName(), target.GetTableAlias(),
+						columns.SetItem(index, ColumnInfo.CreateFrom(target, target.GetOrdinal(), target.GetCatalogName(), target.GetSchemaName(), target.GetTableName(), target.GetTableAlias(),
 							diff.Target.GetColumnAlias(), diff.Target.GetColumnAlias(), target.GetDataType(), target.GetBinaryDataType(), target.GetColumnSize(), target.GetPrecision(),
 							target.GetScale(), target.GetIsDbGenerated(), target.GetIsOwnedByDB(), target.GetIsHidden(), target.GetIsNullable(), target.GetIsReadonly(), target.GetIsKey(),
 							target.GetIsAutoIncrement(), target.GetDescription(), target.GetReference()));
@@ -1004,7 +1004,7 @@ namespace App.Messaging {
     					ColumnInfo target = diff.Target;
     					int index = columns.IndexOf(target);
     					if (index > -1) {
-    						columns.r(index, ColumnInfo.CreateFrom(target, target.GetOrdinal(), target.GetCatalogName(), target.GetSchemaName(), target.GetTableName(), target.GetTableAlias(),
+    						columns.SetItem(index, ColumnInfo.CreateFrom(target, target.GetOrdinal(), target.GetCatalogName(), target.GetSchemaName(), target.GetTableName(), target.GetTableAlias(),
     							target.GetColumnName(), target.GetColumnAlias(), diff.Source.GetDataType(), diff.Source.GetBinaryDataType(), diff.Source.GetColumnSize(),
     							diff.Source.GetPrecision(), diff.Source.GetScale(), target.GetIsDbGenerated(), target.GetIsOwnedByDB(), target.GetIsHidden(), target.GetIsNullable(),
     							target.GetIsReadonly(), target.GetIsKey(), target.GetIsAutoIncrement(), target.GetDescription(), target.GetReference()));
@@ -1014,7 +1014,7 @@ namespace App.Messaging {
     				ColumnInfo target = diff.Target;
     				int index = columns.IndexOf(target);
     				if (index > -1) {
-    					columns.r(index, ColumnInfo.CreateFrom(target, target.GetOrdinal(), target.GetCatalogName(), target.GetSchemaName(), target.GetTableName(), target.GetTableAlias(),
+    					columns.SetItem(index, ColumnInfo.CreateFrom(target, target.GetOrdinal(), target.GetCatalogName(), target.GetSchemaName(), target.GetTableName(), target.GetTableAlias(),
     						target.GetColumnName(), target.GetColumnAlias(), target.GetDataType(), target.GetBinaryDataType(), diff.Source.GetColumnSize(), target.GetPrecision(),
     						target.GetScale(), target.GetIsDbGenerated(), target.GetIsOwnedByDB(), target.GetIsHidden(), target.GetIsNullable(), target.GetIsReadonly(), target.GetIsKey(),
     						target.GetIsAutoIncrement(), target.GetDescription(), target.GetReference()));
