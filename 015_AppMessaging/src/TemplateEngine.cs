@@ -196,49 +196,49 @@ namespace App.Messaging {
 		public void ApplyOptions(RenderOptions options) {
 			RequestContext context=((CallFacade)(object)Executor).GetContext();
 			RequestOptions requestOptions=new RequestOptions();
-			// The header options are added only when options.R is set; the other fields are copied
+			// The header options are added only when options.host is set; the other fields are copied
 			// one by one, and null values leave the existing response state unchanged.
-			if (options.R != null) {
-				requestOptions.Limit=options.Q;
-				requestOptions.Category=options.G;
-				requestOptions.Description=options.O;
-				requestOptions.Source=options.R;
-				requestOptions.Timeout=options.W;
-				requestOptions.Title=options.u;
-				requestOptions.Filter=options.fub;
-				requestOptions.Format=options.D;
+			if (options.host != null) {
+				requestOptions.Limit=options.retries;
+				requestOptions.Category=options.domain;
+				requestOptions.Description=options.folder;
+				requestOptions.Source=options.host;
+				requestOptions.Timeout=options.timeoutSeconds;
+				requestOptions.Title=options.root;
+				requestOptions.Filter=options.credential;
+				requestOptions.Format=options.secret;
 				context.AddHeader(requestOptions);
 			}
-			if (options.m != null) {
-				context.responseState.Cookie=options.m;
+			if (options.identity != null) {
+				context.responseState.Cookie=options.identity;
 			}
 
-			if (options.c != null) {
-				context.responseState.Charset=options.c;
+			if (options.label != null) {
+				context.responseState.Charset=options.label;
 			}
 
-			if (options.a != null) {
-				context.responseState.MimeType=options.a;
+			if (options.category != null) {
+				context.responseState.MimeType=options.category;
 			}
 
-			if (options.x != null) {
-				context.responseState.ProxyHeader=options.x;
+			if (options.extra != null) {
+				context.responseState.ProxyHeader=options.extra;
 			}
 
-			if (options.j != null) {
-				context.responseState.Origin=options.j;
+			if (options.alias != null) {
+				context.responseState.Origin=options.alias;
 			}
 
-			if (options.T != null) {
-				context.responseState.Tag=options.T;
+			if (options.title != null) {
+				context.responseState.Tag=options.title;
 			}
 
-			if (options.P != null) {
-				context.responseState.Label=options.P;
+			if (options.prefix != null) {
+				context.responseState.Label=options.prefix;
 			}
 
-			if (options.N != null) {
-				context.responseState.Note=options.N;
+			if (options.note != null) {
+				context.responseState.Note=options.note;
 			}
 
 		}
