@@ -3,19 +3,18 @@ using System;
 namespace App.Messaging
 {
 	/// <summary>
-	/// Shared constants of the certificate, MIME and socket classes: the empty byte array (Empty,
-	/// y), the line break (R), the space and tab a header line is folded at (ikw, x), and the
-	/// platform's name (d) and major version (GetPlatformVersion).
+	/// Shared constants of the certificate, MIME and socket classes: the empty byte array (Empty),
+	/// the line break (CrLf), the space and tab a header line is folded at (Space, Tab), and the
+	/// platform's name (GetPlatformName) and major version (GetPlatformVersion).
 	/// </summary>
 	internal static class ByteConstants
 	{
 		public static readonly byte[] Empty = new byte[0];
-		public static readonly byte[] y = Empty;
-		public static readonly byte[] R = new byte[] { 13, 10 };
-		public static readonly byte[] ikw = new byte[] { 32 };
-		public static readonly byte[] x = new byte[] { 9 };
+		public static readonly byte[] CrLf = new byte[] { 13, 10 };
+		public static readonly byte[] Space = new byte[] { 32 };
+		public static readonly byte[] Tab = new byte[] { 9 };
 
-		public static string d()
+		public static string GetPlatformName()
 		{
 			return Environment.OSVersion.VersionString;
 		}

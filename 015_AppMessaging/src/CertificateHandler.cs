@@ -623,17 +623,17 @@ namespace App.Messaging
 
 		internal void ImportUnsupported(string value)
 		{
-			throw new MailException(702, "Functionality not available on " + ByteConstants.d() + ".");
+			throw new MailException(702, "Functionality not available on " + ByteConstants.GetPlatformName() + ".");
 		}
 
 		internal void DeleteUnsupported(string value)
 		{
-			throw new MailException(702, "Functionality not available on " + ByteConstants.d() + ".");
+			throw new MailException(702, "Functionality not available on " + ByteConstants.GetPlatformName() + ".");
 		}
 
 		internal string ExportFromTextUnsupported(string value, string name)
 		{
-			throw new MailException(702, "Functionality not available on " + ByteConstants.d() + ".");
+			throw new MailException(702, "Functionality not available on " + ByteConstants.GetPlatformName() + ".");
 		}
 
 		internal string EncodeBytes(byte[] data, long flags)
@@ -669,7 +669,7 @@ namespace App.Messaging
 
 		internal string GetUnsupportedInfo()
 		{
-			throw new MailException(702, "Functionality not available on " + ByteConstants.d() + ".");
+			throw new MailException(702, "Functionality not available on " + ByteConstants.GetPlatformName() + ".");
 		}
 
 		internal void Clear()
@@ -691,12 +691,12 @@ namespace App.Messaging
 
 		internal string GetUnsupportedName()
 		{
-			throw new MailException(702, "Functionality not available on " + ByteConstants.d() + ".");
+			throw new MailException(702, "Functionality not available on " + ByteConstants.GetPlatformName() + ".");
 		}
 
 		internal string GetUnsupportedState()
 		{
-			throw new MailException(702, "Functionality not available on " + ByteConstants.d() + ".");
+			throw new MailException(702, "Functionality not available on " + ByteConstants.GetPlatformName() + ".");
 		}
 
 		internal string ExportStoreText()

@@ -51,6 +51,6 @@ namespace App.Messaging
 		public const int Kind10 = 10;
 
 		public int Flags;
-		public byte[] Data = ByteConstants.y;
+		public byte[] Data = ByteConstants.Empty;
 	}
 }

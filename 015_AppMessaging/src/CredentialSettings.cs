@@ -190,7 +190,7 @@ namespace App.Messaging
 			if (autoProxyDetection)
 			{
 				// Only false is accepted; true always throws error 702.
-				throw new MailException(702, "Automatic proxy detection functionality is not available in " + ByteConstants.d() + ".");
+				throw new MailException(702, "Automatic proxy detection functionality is not available in " + ByteConstants.GetPlatformName() + ".");
 			}
 			this.autoProxyDetection = autoProxyDetection;
 		}

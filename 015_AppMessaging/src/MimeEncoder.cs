@@ -73,7 +73,7 @@ namespace App.Messaging
             lineLength += bytes.Length;
             if (lineLength > maxLength)
             {
-                int breakIndex = System.Math.Max(buffer.DQ(ByteConstants.ikw), buffer.DQ(ByteConstants.x));
+                int breakIndex = System.Math.Max(buffer.DQ(ByteConstants.Space), buffer.DQ(ByteConstants.Tab));
                 if (breakIndex < 0)
                 {
                     return lineLength;
@@ -97,9 +97,9 @@ namespace App.Messaging
                 }
 
                 byte[] tail = buffer.Di(breakIndex);
-                // Cuts the buffer at the break, inserts ByteConstants.R, then puts the tail back,
+                // Cuts the buffer at the break, inserts ByteConstants.CrLf, then puts the tail back,
                 // so the tail starts the new line and becomes its length.
-                buffer.Z(breakIndex).E(ByteConstants.R).E(tail);
+                buffer.Z(breakIndex).E(ByteConstants.CrLf).E(tail);
                 lineLength = tail.Length;
             }
 
@@ -108,9 +108,9 @@ namespace App.Messaging
 
         private static void EncodeSegment(ByteBuffer5 buffer, string text, string charset, string previousCharset, int maxLength)
         {
-            // Finds the start of the current line as two bytes past the last ByteConstants.R; a
+            // Finds the start of the current line as two bytes past the last ByteConstants.CrLf; a
             // result of 1 means no R was found (-1 + 2), so the line starts at 0.
-            int lineStart = buffer.DQ(ByteConstants.R) + 2;
+            int lineStart = buffer.DQ(ByteConstants.CrLf) + 2;
             if (lineStart == 1)
             {
                 lineStart = 0;
@@ -146,7 +146,7 @@ namespace App.Messaging
             encoder.Wr(false);
             int position = 0;
             // After plain text, a leading space or tab stays outside the encoded word so it still
-            // separates words; after another encoded run a ByteConstants.ikw byte goes first
+            // separates words; after another encoded run a ByteConstants.Space byte goes first
             // instead.
             if (previousCharset.Equals(""))
             {
@@ -159,7 +159,7 @@ namespace App.Messaging
             }
             else
             {
-                encoded.Q(ByteConstants.ikw);
+                encoded.Q(ByteConstants.Space);
             }
 
             byte[] prefix = mF("=?" + charset + "?B?");
@@ -176,7 +176,7 @@ namespace App.Messaging
                 // position instead; if it is still short, a nearly full line is assumed.
                 if (available < 16)
                 {
-                    int breakIndex = System.Math.Max(buffer.DQ(ByteConstants.ikw), buffer.DQ(ByteConstants.x));
+                    int breakIndex = System.Math.Max(buffer.DQ(ByteConstants.Space), buffer.DQ(ByteConstants.Tab));
                     available = maxLength - (buffer.F() - breakIndex);
                 }
 
@@ -204,16 +204,16 @@ namespace App.Messaging
                 encoded.Append(prefix, 0, prefix.Length);
                 encoded.Append(chunk, 0, chunk.Length);
                 encoded.Append(suffix, 0, suffix.Length);
-                // Each encoded word except the last ends with ByteConstants.R, so later words
+                // Each encoded word except the last ends with ByteConstants.CrLf, so later words
                 // begin on new lines.
                 if (end < text.Length)
                 {
-                    encoded.Append(ByteConstants.R, 0, ByteConstants.R.Length);
+                    encoded.Append(ByteConstants.CrLf, 0, ByteConstants.CrLf.Length);
                 }
 
                 lineLength = AppendFolded(buffer, encoded.B(), lineLength, maxLength);
                 position = end;
-                encoded.Q(ByteConstants.ikw);
+                encoded.Q(ByteConstants.Space);
             }
         }
 

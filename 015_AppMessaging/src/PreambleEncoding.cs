@@ -3,7 +3,7 @@ namespace App.Messaging
     #region
     /// <summary>
     /// Wraps an encoding and passes every conversion through to it; only the preamble is controlled
-    /// here. It returns the inner preamble when emitPreamble is set, and ByteConstants.y otherwise.
+    /// here. It returns the inner preamble when emitPreamble is set, and ByteConstants.Empty otherwise.
     /// </summary>
     sealed class PreambleEncoding : System.Text.Encoding
     {
@@ -30,7 +30,7 @@ namespace App.Messaging
                 return inner.GetPreamble();
             }
 
-            return ByteConstants.y;
+            return ByteConstants.Empty;
         }
 
         public override int GetByteCount(char[] chars, int index, int count)
