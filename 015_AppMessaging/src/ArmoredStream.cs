@@ -201,16 +201,16 @@ namespace App.Messaging {
             // The encoded body must end on its own line before the "=" checksum line, so a newline
             // is added only when it is missing.
             if  (target.wG (target.w ( ) - 1) != '\n')  {
-                target.w (EmptyArrays.X);
+                target.w (EmptyArrays.CrLf);
             }
             target.w ("=");
             AppendChecksum (payload,  checksum);
             target.w (checksum.B ( ));
-            target.w (EmptyArrays.X);
+            target.w (EmptyArrays.CrLf);
             target.w (ArmoredStream.EndPrefix);
             target.w (GetKindName (kind));
             target.w (ArmoredStream.Dashes);
-            target.w (EmptyArrays.X);
+            target.w (EmptyArrays.CrLf);
         }
         public  int  IndexOfHeaderKey (string  key)  {
             if  (PgpHelper.IsNullOrEmpty (key))  {
@@ -359,18 +359,18 @@ namespace App.Messaging {
             // Base64 left over from FlushBuffers is shorter than one line. It is written with a
             // line ending here so the "=" line starts on a new line.
             if  (pending.w ( ) > 0)  {
-                pending.w (EmptyArrays.X);
+                pending.w (EmptyArrays.CrLf);
                 WriteOut (pending.F ( ),  0,  pending.w ( ));
                 pending.u ( );
             }
             trailer.w ("=");
             AppendCrc (crc,  checksum);
             trailer.w (checksum.B ( ));
-            trailer.w (EmptyArrays.X);
+            trailer.w (EmptyArrays.CrLf);
             trailer.w (ArmoredStream.EndPrefix);
             trailer.w (GetKindName ((blockKind == 6) ? 5 : blockKind));
             trailer.w (ArmoredStream.Dashes);
-            trailer.w (EmptyArrays.X);
+            trailer.w (EmptyArrays.CrLf);
             WriteOut (trailer.F ( ),  0,  trailer.w ( ));
             state = 5;
         }
@@ -716,7 +716,7 @@ namespace App.Messaging {
                             firstCleartextLine = false;
                         }
                         else  {
-                            decoded.w (EmptyArrays.X);
+                            decoded.w (EmptyArrays.CrLf);
                         }
                         decoded.y (line.F ( ),  line.w ( ));
                     }
@@ -763,14 +763,14 @@ namespace App.Messaging {
             target.w (ArmoredStream.BeginPrefix);
             target.w (GetKindName (kind));
             target.w (ArmoredStream.Dashes);
-            target.w (EmptyArrays.X);
+            target.w (EmptyArrays.CrLf);
             if  (signedHeader)  {
                 if  (hashes.w ( ) > 0)  {
                     target.w (ArmoredStream.HashHeader);
                     target.w (ArmoredStream.HeaderSeparator);
                     target.w (hashes.B ( ));
                     if  (target.wG (target.w ( ) - 1) != '\n')  {
-                        target.w (EmptyArrays.X);
+                        target.w (EmptyArrays.CrLf);
                     }
                 }
             }
@@ -788,7 +788,7 @@ namespace App.Messaging {
                         target.w (ArmoredStream.HeaderSeparator);
                         target.A (value.B ( ),  lineWidth - key.w ( ) - PgpHelper.GetStringLength (ArmoredStream.HeaderSeparator));
                         if  (target.wG (target.w ( ) - 1) != '\n')  {
-                            target.w (EmptyArrays.X);
+                            target.w (EmptyArrays.CrLf);
                         }
                         value.wq (lineWidth - key.w ( ) - PgpHelper.GetStringLength (ArmoredStream.HeaderSeparator));
                     }
@@ -796,12 +796,12 @@ namespace App.Messaging {
                     target.w (ArmoredStream.HeaderSeparator);
                     target.w (value.B ( ));
                     if  (target.wG (target.w ( ) - 1) != '\n')  {
-                        target.w (EmptyArrays.X);
+                        target.w (EmptyArrays.CrLf);
                     }
                 }
             }
             // The blank line ends the header section.
-            target.w (EmptyArrays.X);
+            target.w (EmptyArrays.CrLf);
         }
         private  void  WriteOut (byte[] data,  int  offset,  int  count)  {
             try  {
@@ -859,7 +859,7 @@ namespace App.Messaging {
                     // When the clear text ends with a newline and no partial line remains, a
                     // two-byte line ending is written, so the BEGIN line for the signature starts
                     // on its own line.
-                    WriteOut (EmptyArrays.t,  0,  2);
+                    WriteOut (EmptyArrays.CrLfBytes,  0,  2);
                 }
             }
             // The first flush of body data for a signed message writes the signature BEGIN header,
@@ -881,7 +881,7 @@ namespace App.Messaging {
                     byte[] encoded = pending.F ( );
                     for  (; remaining >= lineWidth; remaining -= lineWidth)  {
                         WriteOut (encoded,  offset,  lineWidth);
-                        WriteOut (EmptyArrays.t,  0,  2);
+                        WriteOut (EmptyArrays.CrLfBytes,  0,  2);
                         offset += lineWidth;
                     }
                     pending.wX (offset);
@@ -900,7 +900,7 @@ namespace App.Messaging {
                 escaped.w (line.B ( ));
                 line.y (escaped.B ( ));
             }
-            line.w (EmptyArrays.X);
+            line.w (EmptyArrays.CrLf);
         }
         private  void  ReportProgress (long  count)  {
             if  (observer != null)  {

@@ -16,7 +16,7 @@ namespace App.Messaging {
         /// A datestamp format.
         /// </summary>
         public const string DateFormat = "{0:D2}-{1}-{2:D4} {3:D2}:{4:D2}:{5:D2}";
-        private byte[] privateKeyData = EmptyArrays.s;
+        private byte[] privateKeyData = EmptyArrays.Bytes;
         private int storeType;
         private byte[] storeBytes = StringUtil2.kd("MY");
         private string keyPassword = "";
@@ -105,7 +105,7 @@ namespace App.Messaging {
         /// <param name="password">The password to access the store</param>
         /// <param name="subject">A string containing subject name of the certificate</param>
         public CertificateHolder(int st, byte[] store, string password, string subject)
-        : this(st, store, password, subject, EmptyArrays.s) {
+        : this(st, store, password, subject, EmptyArrays.Bytes) {
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace App.Messaging {
         /// <param name="options">A String containing the options value that control the behavior of this value
         /// The supported options value are: &#34;PersistPFXKey=Y&#34;</param>
 		public CertificateHolder(int st, byte[] store, string password, string subject, string options)
-        : this(st, store, password, subject, EmptyArrays.s, options) {
+        : this(st, store, password, subject, EmptyArrays.Bytes, options) {
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace App.Messaging {
         /// <param name="password">The password to access the store</param>
         /// <param name="subject">A string containing subject name of the certificate</param>
         public CertificateHolder(int st, string store, string password, string subject)
-        : this(st, StringUtil2.kt(store), password, subject, EmptyArrays.s) {
+        : this(st, StringUtil2.kt(store), password, subject, EmptyArrays.Bytes) {
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace App.Messaging {
         /// <param name="options">A String containing the options value that control the behavior of this value
         /// The supported options value are: &#34;PersistPFXKey=Y&#34;</param>
 		public CertificateHolder(int st, string store, string password, string subject, string options)
-        : this(st, StringUtil2.kt(store), password, subject, EmptyArrays.s, options) {
+        : this(st, StringUtil2.kt(store), password, subject, EmptyArrays.Bytes, options) {
         }
 
         /// <summary>
@@ -175,7 +175,7 @@ namespace App.Messaging {
         /// </summary>
         /// <param name="bytearray">A byte[] containing the certificate store</param>
         public CertificateHolder(byte[] bytearray)
-        : this(9, bytearray, "", "*", EmptyArrays.s) {
+        : this(9, bytearray, "", "*", EmptyArrays.Bytes) {
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace App.Messaging {
         /// </summary>
         /// <param name="str">A String containing the certificate store</param>
         public CertificateHolder(string str)
-        : this(8, StringUtil2.kt(str), "", "*", EmptyArrays.s) {
+        : this(8, StringUtil2.kt(str), "", "*", EmptyArrays.Bytes) {
         }
 
         private void processOptions(string options, bool loadCert) {
@@ -394,7 +394,7 @@ namespace App.Messaging {
         }
 
         public byte[] ExportKeyData(bool includeSubject) {
-            if (entry == null) return EmptyArrays.s;
+            if (entry == null) return EmptyArrays.Bytes;
 
             byte[] certBytes = GetRawCertBytes();
             string str = "";
@@ -425,7 +425,7 @@ namespace App.Messaging {
         }
 
         public byte[] GetRawCertBytes() {
-            if (entry == null) return EmptyArrays.s;
+            if (entry == null) return EmptyArrays.Bytes;
             return entry.GetPayload();
         }
 
@@ -477,7 +477,7 @@ namespace App.Messaging {
         }
 
         public byte[] GetExtension(string oid) {
-            byte[] value = EmptyArrays.s;
+            byte[] value = EmptyArrays.Bytes;
 
             if (extensions == null) GetExtensions();  //retrieve from keystore and place in member
 

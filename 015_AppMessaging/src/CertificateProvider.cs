@@ -895,17 +895,17 @@ namespace App.Messaging
 
 		internal void RunUnsupportedLoad(string value)
 		{
-			throw new CodedException(702, "Functionality not available on " + EmptyArrays.j() + ".");
+			throw new CodedException(702, "Functionality not available on " + EmptyArrays.GetPlatformName() + ".");
 		}
 
 		internal void RunUnsupportedSave(string value)
 		{
-			throw new CodedException(702, "Functionality not available on " + EmptyArrays.j() + ".");
+			throw new CodedException(702, "Functionality not available on " + EmptyArrays.GetPlatformName() + ".");
 		}
 
 		internal string RunUnsupportedQuery(string value, string option)
 		{
-			throw new CodedException(702, "Functionality not available on " + EmptyArrays.j() + ".");
+			throw new CodedException(702, "Functionality not available on " + EmptyArrays.GetPlatformName() + ".");
 		}
 
 		internal string SignData(byte[] data, long serialNumber)
@@ -941,7 +941,7 @@ namespace App.Messaging
 
 		internal string GetUnsupportedText()
 		{
-			throw new CodedException(702, "Functionality not available on " + EmptyArrays.j() + ".");
+			throw new CodedException(702, "Functionality not available on " + EmptyArrays.GetPlatformName() + ".");
 		}
 
 		private string ReadNullTerminated(byte[] data)
@@ -969,12 +969,12 @@ namespace App.Messaging
 
 		internal string GetUnsupportedInfo()
 		{
-			throw new CodedException(702, "Functionality not available on " + EmptyArrays.j() + ".");
+			throw new CodedException(702, "Functionality not available on " + EmptyArrays.GetPlatformName() + ".");
 		}
 
 		internal string GetUnsupportedDetails()
 		{
-			throw new CodedException(702, "Functionality not available on " + EmptyArrays.j() + ".");
+			throw new CodedException(702, "Functionality not available on " + EmptyArrays.GetPlatformName() + ".");
 		}
 
 		private string NormalizeList(string value)

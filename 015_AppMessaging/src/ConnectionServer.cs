@@ -298,8 +298,8 @@ namespace App.Messaging {
             this.maxLineLength = 2048;
             this.OnLock(0);
             // Larger default write and read sizes (65536 and 16384) are applied only when
-            // EmptyArrays.c() reports 6 or more.
-            if (EmptyArrays.c() >= 6) {
+            // EmptyArrays.PlatformLevel() reports 6 or more.
+            if (EmptyArrays.PlatformLevel() >= 6) {
                 this.OnLockWrite(65536);
                 this.OnLockRead(16384);
             }

@@ -84,9 +84,9 @@ namespace App.Messaging
 
         private string localHost = "";
 
-        private int inBufferSize = ((EmptyArrays.c() >= 6) ? 0 : 65536);
+        private int inBufferSize = ((EmptyArrays.PlatformLevel() >= 6) ? 0 : 65536);
 
-        private int outBufferSize = ((EmptyArrays.c() >= 6) ? 0 : 65536);
+        private int outBufferSize = ((EmptyArrays.PlatformLevel() >= 6) ? 0 : 65536);
 
         private bool receiveEnabled = true;
 
@@ -116,8 +116,8 @@ namespace App.Messaging
             localHost = "";
             localPort = 0;
             active = false;
-            inBufferSize = ((EmptyArrays.c() >= 6) ? 0 : 65536);
-            outBufferSize = ((EmptyArrays.c() >= 6) ? 0 : 65536);
+            inBufferSize = ((EmptyArrays.PlatformLevel() >= 6) ? 0 : 65536);
+            outBufferSize = ((EmptyArrays.PlatformLevel() >= 6) ? 0 : 65536);
             receiveEnabled = true;
             connectAfterBind = false;
             dontRoute = false;

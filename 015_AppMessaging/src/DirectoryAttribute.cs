@@ -22,7 +22,7 @@ namespace App.Messaging {
 
         }
         public DirectoryAttribute(string name)
-            : this(name, EmptyArrays.s, 0) {
+            : this(name, EmptyArrays.Bytes, 0) {
 
         }
         public DirectoryAttribute(string name, string text)

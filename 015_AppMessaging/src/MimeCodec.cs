@@ -198,7 +198,7 @@ namespace App.Messaging
             buffer.Append(word);
             lineLength += word.Length;
             if (lineLength > maxLength) {
-                int breakAt = Math.Max(buffer.LastIndexOfAll(EmptyArrays.G), buffer.LastIndexOfAll(EmptyArrays.cxm));
+                int breakAt = Math.Max(buffer.LastIndexOfAll(EmptyArrays.Space), buffer.LastIndexOfAll(EmptyArrays.Tab));
                 if (breakAt < 0)
                     return lineLength;
                 // Looks back over whitespace before the break; if it reaches CR or LF the line
@@ -213,7 +213,7 @@ namespace App.Messaging
                 byte[] tail = buffer.GetRangeFrom(breakAt);
                 // Inserts the line separator before the tail, so the new line length is just the
                 // tail's length.
-                buffer.RemoveFrom(breakAt).Append(EmptyArrays.t).Append(tail);
+                buffer.RemoveFrom(breakAt).Append(EmptyArrays.CrLfBytes).Append(tail);
                 lineLength = tail.Length;
             }
             return lineLength;
@@ -222,7 +222,7 @@ namespace App.Messaging
         private static void EncodeSegment(ByteBuffer4 buffer, string text, string charset, string previousCharset, int maxLength) {
             // Finds where the current line starts; when no separator exists the search yields -1,
             // and -1 + 2 = 1 is mapped back to 0.
-            int lineStart = buffer.LastIndexOfAll(EmptyArrays.t) + 2;
+            int lineStart = buffer.LastIndexOfAll(EmptyArrays.CrLfBytes) + 2;
             if (lineStart == 1)
                 lineStart = 0;
             int lineLength = buffer.GetLength() - lineStart;
@@ -262,7 +262,7 @@ namespace App.Messaging
                     lineLength = AppendWord(buffer, new byte[]{(byte)first}, lineLength, maxLength);
                 }
             } else
-                encoded.AssignAll(EmptyArrays.G);
+                encoded.AssignAll(EmptyArrays.Space);
 
             byte[] wordStart = StringUtil2.kL("=?" + charset + "?B?");
             byte[] wordEnd = StringUtil2.kL("?=");
@@ -276,7 +276,7 @@ namespace App.Messaging
                     // With fewer than 16 bytes of room, the room is measured from the last space
                     // or tab; if still short, a nearly full line is assumed.
                     if (room < 16) {
-                        int lastBreak = Math.Max(buffer.LastIndexOfAll(EmptyArrays.G), buffer.LastIndexOfAll(EmptyArrays.cxm));
+                        int lastBreak = Math.Max(buffer.LastIndexOfAll(EmptyArrays.Space), buffer.LastIndexOfAll(EmptyArrays.Tab));
                         room = maxLength - (buffer.GetLength() - lastBreak);
                     }
                     if (room < 16)
@@ -297,10 +297,10 @@ namespace App.Messaging
                     // Only words followed by more text get a separator, so the last word ends the
                     // value cleanly.
                     if (end < text.Length)
-                        encoded.AppendRange(EmptyArrays.t, 0, EmptyArrays.t.Length);
+                        encoded.AppendRange(EmptyArrays.CrLfBytes, 0, EmptyArrays.CrLfBytes.Length);
                     lineLength = AppendWord(buffer, encoded.ToArray(), lineLength, maxLength);
                     position = end;
-                    encoded.AssignAll(EmptyArrays.G);
+                    encoded.AssignAll(EmptyArrays.Space);
                 }
                 catch (Exception) { break; }
             }

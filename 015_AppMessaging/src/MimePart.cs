@@ -56,7 +56,7 @@ namespace App.Messaging {
 		internal protected string SourceText = "";
 		internal protected string Boundary = "";
 		internal protected string Charset = "";
-		public byte[] Data = EmptyArrays.s;
+		public byte[] Data = EmptyArrays.Bytes;
 		public int EncodingIndex = -1;
 		protected internal bool IsDataReady = true;
 		public long DataPosition = -1;
@@ -341,7 +341,7 @@ namespace App.Messaging {
 			}
 			this.SourceText = path;
 			if (this.Data.Length != 0) {
-				this.Data = EmptyArrays.s;
+				this.Data = EmptyArrays.Bytes;
 				this.TransferEncoding = "";
 				this.ContentType = "";
 			}
@@ -361,7 +361,7 @@ namespace App.Messaging {
 			this.SetData(StringUtil2.v(data, offset, length));
 		}
 		public void SetData(byte[] data) {
-			this.Data = ((data != null) ? data : EmptyArrays.s);
+			this.Data = ((data != null) ? data : EmptyArrays.Bytes);
 			if (this.SourceText.Length != 0) {
 				this.SetName("");
 				this.SetContentDisposition("");

@@ -581,7 +581,7 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
             ByteBuffer2 encrypted = new ByteBuffer2();
             encrypted.E(rsa.lR(plain.F()));
             SetEncryptedValue1(encrypted.F(), encrypted.w());
-            SetEncryptedValue2(EmptyArrays.s, 0);
+            SetEncryptedValue2(EmptyArrays.Bytes, 0);
             return;
         }
         throw new CodedException(508, "Unsupported asymmetric algorithm, should not happen!");

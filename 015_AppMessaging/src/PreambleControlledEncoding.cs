@@ -20,7 +20,7 @@ namespace App.Messaging
 
         public override byte[] GetPreamble() {
             // Without a preamble, an empty array is returned, so writers emit no byte-order mark.
-            return emitPreamble ? inner.GetPreamble() : EmptyArrays.s;
+            return emitPreamble ? inner.GetPreamble() : EmptyArrays.Bytes;
         }
 
         public override int GetByteCount(char[] chars, int index, int count) {

@@ -187,7 +187,7 @@ namespace App.Messaging {
 		public void SetPreAuthenticate(bool value) {
 			// Only false is accepted; true always throws error 702.
 			if(value) {
-				throw new CodedException(702,"Automatic proxy detection functionality is not available in "+EmptyArrays.j()+".");
+				throw new CodedException(702,"Automatic proxy detection functionality is not available in "+EmptyArrays.GetPlatformName()+".");
 			}
 			autoDetect=value;
 		}

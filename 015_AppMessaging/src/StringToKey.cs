@@ -115,7 +115,7 @@ namespace App.Messaging
                             remaining -= input.w();
                         }
                     }
-                    PgpHelper.FinishHash(hash, EmptyArrays.s, 0);
+                    PgpHelper.FinishHash(hash, EmptyArrays.Bytes, 0);
                     PgpHelper.AppendDigest(hash, digest);
                 }
                 round++;
