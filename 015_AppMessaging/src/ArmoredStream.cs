@@ -237,7 +237,7 @@ namespace App.Messaging {
             {
                 byte[] first = new byte[1];
                 try  {
-                    int  count = input.mb (first,  0,  1);
+                    int  count = input.ReadOrMinusOne (first,  0,  1);
                     if  (!allowEmpty && count < 1)  {
                         throw new CodedException (141,  PgpHelper.GetPgpPacketError (141));
                     }
@@ -435,7 +435,7 @@ namespace App.Messaging {
                 FlushBuffers (false);
             }
             try  {
-                output.qY ( );
+                output.Flush ( );
             }
             catch  (System.IO.IOException ex)  {
                 ByteBuffer2  message = new ByteBuffer2 ( );
@@ -476,7 +476,7 @@ namespace App.Messaging {
                 try  {
                     // Pass-through mode reads at most 101 bytes per refill. A negative count from
                     // the stream (end of data) is treated as empty.
-                    dataLength = input.mb (dataBuffer,  0,  101);
+                    dataLength = input.ReadOrMinusOne (dataBuffer,  0,  101);
                     if  (dataLength < 0)  {
                         dataLength = 0;
                     }
@@ -585,7 +585,7 @@ namespace App.Messaging {
                     linePos = 0;
                     this.lineLength = 1572864;
                     try  {
-                        this.lineLength = input.mb (lineBuffer,  0,  this.lineLength);
+                        this.lineLength = input.ReadOrMinusOne (lineBuffer,  0,  this.lineLength);
                         ReportProgress (this.lineLength);
                         }
                     catch  (System.IO.IOException ex)  {
@@ -805,7 +805,7 @@ namespace App.Messaging {
         }
         private  void  WriteOut (byte[] data,  int  offset,  int  count)  {
             try  {
-                output.TC (data,  offset,  count);
+                output.Write (data,  offset,  count);
                 }
             catch  (System.IO.IOException ex)  {
                 ByteBuffer2  message = new ByteBuffer2 ( );
@@ -816,7 +816,7 @@ namespace App.Messaging {
         }
         private  void  WriteOutByte (int  value)  {
             try  {
-                output.XW (value);
+                output.WriteByte (value);
                 }
             catch  (System.IO.IOException ex)  {
                 ByteBuffer2  message = new ByteBuffer2 ( );

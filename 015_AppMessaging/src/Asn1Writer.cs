@@ -981,7 +981,7 @@ internal sealed class Asn1Writer
 		}
 		try
 		{
-			output.XW(byteEncoder.Data);
+			output.WriteBytes(byteEncoder.Data);
 		}
 		catch (System.IO.IOException e)
 		{
@@ -996,7 +996,7 @@ internal sealed class Asn1Writer
 	{
 		try
 		{
-			output.XW(data);
+			output.WriteBytes(data);
 		}
 		catch (System.IO.IOException e)
 		{
@@ -1039,7 +1039,7 @@ internal sealed class Asn1Writer
 		{
 			WriteHeader(output, type, 1);
 			// True is written as 0xFF, false as 0x00.
-			output.XW(value ? MaxByteValue : 0);
+			output.WriteByte(value ? MaxByteValue : 0);
 		}
 		catch (System.IO.IOException e)
 		{
@@ -1146,7 +1146,7 @@ internal sealed class Asn1Writer
 		const uint MASK24 = unchecked((uint)(0xff000000));
 		for (; length > 0; length--)
 		{
-			output.XW((int)(byte)((value & unchecked((int)(MASK24))) >> 24));
+			output.WriteByte((int)(byte)((value & unchecked((int)(MASK24))) >> 24));
 			value <<= 8;
 		}
 	}
@@ -1191,7 +1191,7 @@ internal sealed class Asn1Writer
 
 		for (; length > 0; length--)
 		{
-			output.XW((int)(byte)((value & unchecked((int)(MASK24))) >> 24));
+			output.WriteByte((int)(byte)((value & unchecked((int)(MASK24))) >> 24));
 			value <<= 8;
 		}
 	}
@@ -1232,7 +1232,7 @@ internal sealed class Asn1Writer
 
 		for (; length > 0; length--)
 		{
-			output.XW((int)(byte)((hi & MASK1) >> 24));
+			output.WriteByte((int)(byte)((hi & MASK1) >> 24));
 			// Shifts the 64-bit value left by one octet across the two halves.
 			hi = (hi << 8) | ((lo & MASK1) >> 24);
 			lo <<= 8;
@@ -1252,7 +1252,7 @@ internal sealed class Asn1Writer
 		try
 		{
 			WriteHeader(output, type, data.Length);
-			output.XW(data);
+			output.WriteBytes(data);
 		}
 		catch (System.IO.IOException e)
 		{
@@ -1285,7 +1285,7 @@ internal sealed class Asn1Writer
 			{
 				output.XW(0);
 			}
-			output.XW(data);
+			output.WriteBytes(data);
 		}
 		catch (System.IO.IOException e)
 		{
@@ -1382,7 +1382,7 @@ internal sealed class Asn1Writer
 			int valF = integers[0];
 			// Example: arcs 1 and 3 give 43.
 			int vl = 40 * valF + integers[1];
-			baos.XW(vl);
+			baos.WriteByte(vl);
 			count += 2;
 		}
 		while (count < end)
@@ -1392,7 +1392,7 @@ internal sealed class Asn1Writer
 			// which still yields the single octet 0x7F.
 			if (0 <= firstInteger && firstInteger < 127)
 			{
-				baos.XW((int)firstInteger);
+				baos.WriteByte((int)firstInteger);
 			}
 			else
 			{
@@ -1423,11 +1423,11 @@ internal sealed class Asn1Writer
 						mask = 266338304;
 					}
 					//write the group with the high bit set
-					baos.XW((int)((firstInteger & mask) >> shift | HighBitMask));
+					baos.WriteByte((int)((firstInteger & mask) >> shift | HighBitMask));
 					mask >>= 7;
 					shift -= 7;
 				}
-				baos.XW((int)(firstInteger & mask));
+				baos.WriteByte((int)(firstInteger & mask));
 			}
 		}
 
@@ -1435,7 +1435,7 @@ internal sealed class Asn1Writer
 		try
 		{
 			WriteHeader(output, type, objectIdentifierValue.Length);
-			output.XW(objectIdentifierValue);
+			output.WriteBytes(objectIdentifierValue);
 		}
 		catch (System.IO.IOException e)
 		{
@@ -1453,7 +1453,7 @@ internal sealed class Asn1Writer
 				WriteHeader(output, type, (int)message.output.A());
 			}
 
-			output.XW(message.output.N());
+			output.WriteBytes(message.output.N());
 		}
 		catch (System.IO.IOException e)
 		{
@@ -1466,7 +1466,7 @@ internal sealed class Asn1Writer
 	/// <param name="value">length to be written.</param>
 	private static void WriteHeader(ByteStream message, int type, int value)
 	{
-		message.XW(type);
+		message.WriteByte(type);
 		WriteLength(message, value);
 	}
 
@@ -1476,8 +1476,8 @@ internal sealed class Asn1Writer
 	/// </summary>
 	private static void WriteIndefiniteTag(ByteStream message, int type)
 	{
-		message.XW(type);
-		message.XW(unchecked((int)(0x80)));
+		message.WriteByte(type);
+		message.WriteByte(unchecked((int)(0x80)));
 	}
 
 	/// <summary>Encodes a length value.</summary>
@@ -1494,7 +1494,7 @@ internal sealed class Asn1Writer
 		//short
 		if (length < 128)
 		{
-			message.XW(length);
+			message.WriteByte(length);
 			return;
 		}
 
@@ -1509,11 +1509,11 @@ internal sealed class Asn1Writer
 		}
 
 		//first is the byte where the number of subsequent octets is
-		message.XW(cnt | 128);
+		message.WriteByte(cnt | 128);
 
 		for (int i = cnt; i > 0; i--)
 		{
-			message.XW((length >> 8 * i - 8) & MaxByteValue);
+			message.WriteByte((length >> 8 * i - 8) & MaxByteValue);
 		}
 	}
 
@@ -1557,11 +1557,11 @@ internal sealed class Asn1Writer
 				{
 					WriteHeader(message, explicitTag, (int)output.A());
 				}
-				message.XW(output.N());
+				message.WriteBytes(output.N());
 				//indefinite length = add 2 more 0x00 at the end of message
 				if (ret.ExtraBytes != 0)
 				{
-					message.XW(new byte[2]);
+					message.WriteBytes(new byte[2]);
 				}
 				ret.Data = message.N();
 			}
@@ -1937,7 +1937,7 @@ internal sealed class Asn1Writer
 		PushPosition((int)output.A());
 		try
 		{
-			output.XW(new byte[] { (byte)type, unchecked((byte)(-128)) });
+			output.WriteBytes(new byte[] { (byte)type, unchecked((byte)(-128)) });
 		}
 		catch (System.Exception e)
 		{
@@ -1957,7 +1957,7 @@ internal sealed class Asn1Writer
 		{
 			try
 			{
-				output.XW(new byte[2]);
+				output.WriteBytes(new byte[2]);
 			}
 			catch (System.Exception e)
 			{
@@ -2003,7 +2003,7 @@ internal sealed class Asn1Writer
 			output.w();
 			try
 			{
-				output.XW(prev);
+				output.WriteBytes(prev);
 			}
 			catch (System.Exception e)
 			{

@@ -6,18 +6,18 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// A byte stream in the manner of the Java input and output streams, over an inner Stream
-	/// (fty) when one is given. The many other names callers use lead to a few virtual methods, so
+	/// (baseStream) when one is given. The many other names callers use lead to a few virtual methods, so
 	/// a subclass overriding any one of a chain is reached through the names above it:
 	/// writes: Write(byte[], int, int), Write2, WriteRange; single bytes: WriteByte(int), Write(int),
 	/// WriteByteValue; reads: Read(byte[]), Read(byte[], int, int), ReadRange; ReadByte,
 	/// ReadByteValue; skips: Seek(long), Skip; closing: Close, CloseStream. Without an inner stream
 	/// an array write or read goes byte by byte, and a single byte goes through the array method,
-	/// so a subclass overrides one of the two. The Java-style reads mb, lK and the like give -1 at
+	/// so a subclass overrides one of the two. The Java-style reads (ReadOrMinusOne) give -1 at
 	/// the end of the data.
 	/// </summary>
 	internal class ByteStream : Stream
 	{
-		protected internal Stream fty;
+		protected internal Stream baseStream;
 
 		protected ByteStream()
 		{
@@ -25,38 +25,38 @@ namespace App.Messaging
 
 		public ByteStream(Stream inner)
 		{
-			fty = inner;
+			baseStream = inner;
 		}
 
 		public Stream BaseStream
 		{
-			get { return fty; }
+			get { return baseStream; }
 		}
 
 		public override bool CanRead
 		{
-			get { return fty == null || fty.CanRead; }
+			get { return baseStream == null || baseStream.CanRead; }
 		}
 
 		public override bool CanWrite
 		{
-			get { return fty == null || fty.CanWrite; }
+			get { return baseStream == null || baseStream.CanWrite; }
 		}
 
 		public override bool CanSeek
 		{
-			get { return fty != null && fty.CanSeek; }
+			get { return baseStream != null && baseStream.CanSeek; }
 		}
 
 		public override long Length
 		{
 			get
 			{
-				if (fty == null)
+				if (baseStream == null)
 				{
 					throw new NotSupportedException();
 				}
-				return fty.Length;
+				return baseStream.Length;
 			}
 		}
 
@@ -64,43 +64,38 @@ namespace App.Messaging
 		{
 			get
 			{
-				if (fty == null)
+				if (baseStream == null)
 				{
 					throw new NotSupportedException();
 				}
-				return fty.Position;
+				return baseStream.Position;
 			}
 			set
 			{
-				if (fty == null)
+				if (baseStream == null)
 				{
 					throw new NotSupportedException();
 				}
-				fty.Position = value;
+				baseStream.Position = value;
 			}
 		}
 
 		public override long Seek(long offset, SeekOrigin origin)
 		{
-			if (fty == null)
+			if (baseStream == null)
 			{
 				throw new NotSupportedException();
 			}
-			return fty.Seek(offset, origin);
+			return baseStream.Seek(offset, origin);
 		}
 
 		public override void SetLength(long value)
 		{
-			if (fty == null)
+			if (baseStream == null)
 			{
 				throw new NotSupportedException();
 			}
-			fty.SetLength(value);
-		}
-
-		public bool qP()
-		{
-			return CanSeek;
+			baseStream.SetLength(value);
 		}
 
 		public long GetLength()
@@ -117,9 +112,9 @@ namespace App.Messaging
 
 		public virtual int ReadRange(byte[] buffer, int offset, int count)
 		{
-			if (fty != null)
+			if (baseStream != null)
 			{
-				return fty.Read(buffer, offset, count);
+				return baseStream.Read(buffer, offset, count);
 			}
 			int read = 0;
 			while (read < count)
@@ -159,12 +154,12 @@ namespace App.Messaging
 			return Read(buffer, offset, count);
 		}
 
-		public int mb(byte[] buffer, int offset, int count)
+		public int ReadOrMinusOne(byte[] buffer, int offset, int count)
 		{
 			return EndAsMinusOne(Read(buffer, offset, count), count);
 		}
 
-		public int lK(byte[] buffer)
+		public int ReadOrMinusOne(byte[] buffer)
 		{
 			return EndAsMinusOne(Read(buffer), buffer.Length);
 		}
@@ -181,17 +176,12 @@ namespace App.Messaging
 
 		public virtual int ReadByteValue()
 		{
-			if (fty != null)
+			if (baseStream != null)
 			{
-				return fty.ReadByte();
+				return baseStream.ReadByte();
 			}
 			byte[] one = new byte[1];
 			return Read(one, 0, 1) <= 0 ? -1 : one[0];
-		}
-
-		public int TX()
-		{
-			return ReadByte();
 		}
 
 		/// <summary>
@@ -200,16 +190,11 @@ namespace App.Messaging
 		/// </summary>
 		public virtual int Available()
 		{
-			if (fty != null && fty.CanSeek)
+			if (baseStream != null && baseStream.CanSeek)
 			{
-				return (int)Math.Max(0L, fty.Length - fty.Position);
+				return (int)Math.Max(0L, baseStream.Length - baseStream.Position);
 			}
 			return 0;
-		}
-
-		public int Tl()
-		{
-			return Available();
 		}
 
 		public virtual bool AtEnd()
@@ -230,11 +215,11 @@ namespace App.Messaging
 
 		public virtual long Skip(long count)
 		{
-			if (fty != null && fty.CanSeek)
+			if (baseStream != null && baseStream.CanSeek)
 			{
-				long target = Math.Max(0L, Math.Min(fty.Length, fty.Position + count));
-				long skipped = target - fty.Position;
-				fty.Position = target;
+				long target = Math.Max(0L, Math.Min(baseStream.Length, baseStream.Position + count));
+				long skipped = target - baseStream.Position;
+				baseStream.Position = target;
 				return skipped;
 			}
 			long done = 0;
@@ -243,11 +228,6 @@ namespace App.Messaging
 				done++;
 			}
 			return done;
-		}
-
-		public long XS(long count)
-		{
-			return Seek(count);
 		}
 
 		// Writes.
@@ -264,9 +244,9 @@ namespace App.Messaging
 
 		public virtual void WriteRange(byte[] buffer, int offset, int count)
 		{
-			if (fty != null)
+			if (baseStream != null)
 			{
-				fty.Write(buffer, offset, count);
+				baseStream.Write(buffer, offset, count);
 				return;
 			}
 			for (int i = 0; i < count; i++)
@@ -295,16 +275,6 @@ namespace App.Messaging
 			WriteBytes(buffer);
 		}
 
-		public void XW(byte[] buffer)
-		{
-			WriteBytes(buffer);
-		}
-
-		public void TC(byte[] buffer, int offset, int count)
-		{
-			Write(buffer, offset, count);
-		}
-
 		public override void WriteByte(byte value)
 		{
 			WriteByte((int)value);
@@ -322,17 +292,12 @@ namespace App.Messaging
 
 		public virtual void WriteByteValue(int value)
 		{
-			if (fty != null)
+			if (baseStream != null)
 			{
-				fty.WriteByte((byte)value);
+				baseStream.WriteByte((byte)value);
 				return;
 			}
 			Write(new byte[] { (byte)value }, 0, 1);
-		}
-
-		public void XW(int value)
-		{
-			WriteByte(value);
 		}
 
 		public virtual void Write(char value)
@@ -375,15 +340,10 @@ namespace App.Messaging
 
 		public override void Flush()
 		{
-			if (fty != null)
+			if (baseStream != null)
 			{
-				fty.Flush();
+				baseStream.Flush();
 			}
-		}
-
-		public void qY()
-		{
-			Flush();
 		}
 
 		public void FlushOutput()
@@ -406,15 +366,10 @@ namespace App.Messaging
 
 		public virtual void CloseStream()
 		{
-			if (fty != null)
+			if (baseStream != null)
 			{
-				fty.Close();
+				baseStream.Close();
 			}
-		}
-
-		public void TJ()
-		{
-			Close();
 		}
 
 		public new virtual void Dispose()

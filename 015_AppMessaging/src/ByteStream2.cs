@@ -26,7 +26,7 @@ namespace App.Messaging
 
 		public Stream E
 		{
-			get { return fty; }
+			get { return baseStream; }
 		}
 
 		public void Wb(byte[] data)

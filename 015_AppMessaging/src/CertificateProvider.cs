@@ -791,7 +791,7 @@ namespace App.Messaging
 			try
 			{
 				stream = new FileOutputStream(fileName);
-				stream.XW(savedCert);
+				stream.WriteBytes(savedCert);
 			}
 			catch (CodedException)
 			{
@@ -805,7 +805,7 @@ namespace App.Messaging
 			{
 				if (stream != null)
 				{
-					stream.TJ();
+					stream.Close();
 				}
 			}
 		}

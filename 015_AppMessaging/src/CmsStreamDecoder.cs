@@ -389,7 +389,7 @@ namespace App.Messaging
                 // Each chunk goes either to the decryptor, which calls back into
                 // WriteDecryptionLayer with plaintext, or straight into WriteDecryptionLayer when
                 // there is no envelope.
-                while ((read = input.lK(buffer)) > 0)
+                while ((read = input.ReadOrMinusOne(buffer)) > 0)
                 {
                     LogBytes(InputLogCategory, buffer, 0, read);
 

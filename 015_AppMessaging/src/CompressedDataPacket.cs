@@ -65,10 +65,10 @@ namespace App.Messaging
                             this.AppendRawData(data, length);
                             return;
                     }
-                    stream.TC(data, 0, length);
+                    stream.Write(data, 0, length);
                     // The stream must be finished before the bytes are taken, or its tail would be
                     // missing from outbuf.
-                    stream.TJ();
+                    stream.Close();
                     byte[] buf = outbuf.N();
                     // The result is appended, so repeated calls concatenate separate compressed
                     // streams.
@@ -129,7 +129,7 @@ namespace App.Messaging
                 int num = 0;
                 byte[] buf = new byte[0x10000];
                 // Data is copied in 64 KB blocks until the stream reports no more bytes.
-                while ((num = stream.mb(buf, 0, buf.Length)) > 0)
+                while ((num = stream.ReadOrMinusOne(buf, 0, buf.Length)) > 0)
                 {
                     output.y(buf, num);
                 }
@@ -144,7 +144,7 @@ namespace App.Messaging
         {
             try
             {
-                this.deflater.TJ();
+                this.deflater.Close();
             }
             catch (IOException ex)
             {
@@ -185,7 +185,7 @@ namespace App.Messaging
                             throw new CodedException(0x85, "Unsupported compression algorithm.");
                     }
                 }
-                this.deflater.TC(this.buffer, 0, this.bufferedLength);
+                this.deflater.Write(this.buffer, 0, this.bufferedLength);
                 // Resetting the count marks the shared buffer as empty for the next round of
                 // writes.
                 this.bufferedLength = 0;
@@ -230,7 +230,7 @@ namespace App.Messaging
                 this.bufferedLength = 0;
                 // A result of zero or -1 leaves bufferedLength at 0, which signals the end of the
                 // data to the base class.
-                if ((num = this.inflater.mb(this.buffer, 0, 0x20000)) > 0)
+                if ((num = this.inflater.ReadOrMinusOne(this.buffer, 0, 0x20000)) > 0)
                 {
                     this.bufferedLength = num;
                 }

@@ -461,7 +461,7 @@ namespace App.Messaging
                 {
                     try
                     {
-                        fld = source.Tl();
+                        fld = source.Available();
                     }
                     catch (Exception)
                     {
@@ -500,7 +500,7 @@ namespace App.Messaging
 
                 byte[] buffer = new byte[IPartWriter.q];
                 int read = 0;
-                while ((read = source.mb(buffer, 0, IPartWriter.q)) > 0 && !J)
+                while ((read = source.ReadOrMinusOne(buffer, 0, IPartWriter.q)) > 0 && !J)
                 {
                     base.R = base.R + read;
                     if (!flc)
@@ -511,12 +511,12 @@ namespace App.Messaging
 
                     lo(0);
                 }
-                source.TJ();
+                source.Close();
                 writer.Close();
 
                 if (fku == null || fkt)
                 {
-                    output.TJ();
+                    output.Close();
                 }
 
                 if (J && fks)
@@ -536,7 +536,7 @@ namespace App.Messaging
                 {
                     if (source != null)
                     {
-                        source.TJ();
+                        source.Close();
                     }
 
                     if (writer != null)
@@ -546,7 +546,7 @@ namespace App.Messaging
 
                     if (output != null)
                     {
-                        output.TJ();
+                        output.Close();
                     }
 
                     if (entry != null)
@@ -602,7 +602,7 @@ namespace App.Messaging
             {
                 try
                 {
-                    fld = source.Tl();
+                    fld = source.Available();
                 }
                 catch (Exception)
                 {
@@ -622,12 +622,12 @@ namespace App.Messaging
                 {
                     if (output != null)
                     {
-                        output.TJ();
+                        output.Close();
                     }
 
                     if (source != null)
                     {
-                        source.TJ();
+                        source.Close();
                     }
                 }
                 catch (System.IO.IOException)
@@ -775,7 +775,7 @@ namespace App.Messaging
         private void SkipEntryData(ByteStream stream, int index)
         {
             byte[] buffer = new byte[IPartWriter.q];
-            while (stream.mb(buffer, 0, buffer.Length) > 0 && !J)
+            while (stream.ReadOrMinusOne(buffer, 0, buffer.Length) > 0 && !J)
             {
                 base.R = ((GzipReader)stream).lG();
                 lo(0);
@@ -981,7 +981,7 @@ namespace App.Messaging
             {
                 try
                 {
-                    fld = input.Tl();
+                    fld = input.Available();
                 }
                 catch (Exception)
                 {
@@ -1001,12 +1001,12 @@ namespace App.Messaging
                 {
                     if (closeInput && input != null)
                     {
-                        input.TJ();
+                        input.Close();
                     }
 
                     if (output != null)
                     {
-                        output.TJ();
+                        output.Close();
                     }
                 }
                 catch (System.IO.IOException)
@@ -1073,7 +1073,7 @@ namespace App.Messaging
                 {
                     try
                     {
-                        fld = source.Tl();
+                        fld = source.Available();
                     }
                     catch (Exception)
                     {
@@ -1109,7 +1109,7 @@ namespace App.Messaging
 
                 byte[] buffer = new byte[IPartWriter.q];
                 int read = 0;
-                while ((read = source.mb(buffer, 0, IPartWriter.q)) > 0 && !J)
+                while ((read = source.ReadOrMinusOne(buffer, 0, IPartWriter.q)) > 0 && !J)
                 {
                     base.R = base.R + read;
                     if (!flc)
@@ -1121,9 +1121,9 @@ namespace App.Messaging
 
                     lo(0);
                 }
-                source.TJ();
+                source.Close();
                 writer.Close();
-                output.TJ();
+                output.Close();
 
                 if (J && fks)
                 {
@@ -1141,7 +1141,7 @@ namespace App.Messaging
                 {
                     if (source != null)
                     {
-                        source.TJ();
+                        source.Close();
                     }
 
                     if (writer != null)
@@ -1151,7 +1151,7 @@ namespace App.Messaging
 
                     if (output != null)
                     {
-                        output.TJ();
+                        output.Close();
                     }
 
                     if (entry != null)

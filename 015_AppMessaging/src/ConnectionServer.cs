@@ -935,7 +935,7 @@ namespace App.Messaging {
         internal void WriteChunk(byte[] data, int offset, int count, int mode, ByteStream output) {
             if (output != null) {
                 try {
-                    output.TC(data, offset, count);
+                    output.Write(data, offset, count);
                     if (mode != 1) {
                         this.OnSend(count, data);
                     }
@@ -1014,17 +1014,17 @@ namespace App.Messaging {
         }
         /// <summary>
         /// Prefers the remaining length of the underlying stream. When that fails with an IO error,
-        /// Tl() is used. Any other failure counts as 0. A missing source file throws code 303.
+        /// Available() is used. Any other failure counts as 0. A missing source file throws code 303.
         /// </summary>
         protected internal long GetRemainingLength() {
             if (this.sourceStream != null) {
                 try {
                     try {
-                        System.IO.Stream stream = this.sourceStream.fty;
+                        System.IO.Stream stream = this.sourceStream.baseStream;
                         return stream.Length - stream.Position;
                     } catch (System.IO.IOException) {
                     }
-                    return this.sourceStream.Tl();
+                    return this.sourceStream.Available();
                 } catch (Exception) {
                     return 0L;
                 }
@@ -1078,9 +1078,9 @@ namespace App.Messaging {
         protected internal void WriteData(byte[] data, int offset, int count, byte[] suffix) {
             if (this.destinationStream != null) {
                 try {
-                    this.destinationStream.TC(data, offset, count);
+                    this.destinationStream.Write(data, offset, count);
                     if (suffix.Length != 0) {
-                        this.destinationStream.XW(suffix);
+                        this.destinationStream.WriteBytes(suffix);
                     }
                 } catch (System.IO.IOException) {
                     this.CloseStreams();
@@ -1105,7 +1105,7 @@ namespace App.Messaging {
         protected internal void CloseStreams() {
             if (this.destinationStream != null && this.GetCloseStreamAfterTransfer()) {
                 try {
-                    this.destinationStream.TJ();
+                    this.destinationStream.Close();
                 } catch (System.IO.IOException) {
                 } finally {
                     this.destinationStream = null;
@@ -1149,7 +1149,7 @@ namespace App.Messaging {
                 throw new CodedException(303, "Cannot open file \"" + path + "\".");
             } finally {
                 try {
-                    input.TJ();
+                    input.Close();
                 } catch (Exception) {
                 }
             }
@@ -1167,7 +1167,7 @@ namespace App.Messaging {
             } finally {
                 if (this.sourceStream == null || this.GetCloseStreamAfterTransfer()) {
                     try {
-                        input.TJ();
+                        input.Close();
                     } catch (Exception) {
                     }
                 }
@@ -1179,7 +1179,7 @@ namespace App.Messaging {
             while (true) {
                 int count;
                 try {
-                    count = input.mb(chunk, 0, chunk.Length);
+                    count = input.ReadOrMinusOne(chunk, 0, chunk.Length);
                 } catch (System.IO.IOException ex) {
                     throw new CodedException(305, ex.Message);
                 }

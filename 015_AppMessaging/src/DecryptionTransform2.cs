@@ -88,7 +88,7 @@ namespace App.Messaging
         public void ProcessStream(ByteStream input, ByteStream output)
         {
             byte[] iv = new byte[ivLength];
-            if (input.lK(iv) != iv.Length)
+            if (input.ReadOrMinusOne(iv) != iv.Length)
             {
                 throw new CodedException("Can not read IV");
             }

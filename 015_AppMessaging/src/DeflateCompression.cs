@@ -699,7 +699,7 @@ int value;
 int count = 0;
 // Reads at most 500 bytes before the zero terminator; a longer name, or the end of the stream,
 // throws.
-while((value = baseStream.TX()) > 0 && count++ < 500) {
+while((value = baseStream.ReadByte()) > 0 && count++ < 500) {
 bytes.AppendByte((byte)(value & 255));
 }
 // The terminator byte is counted as read only when it was actually reached.
@@ -714,7 +714,7 @@ return StringUtil2.kA(bytes.ToArray());
 }
 public bool HasMoreData() {
 try {
-return baseStream.Tl() > 0;
+return baseStream.Available() > 0;
 }
 catch (System.IO.IOException) {
 return false;
@@ -725,29 +725,29 @@ return trailerCrc;
 }
 public void ReadTrailer() {
 try {
-long position = rawStream.fty.Position;
+long position = rawStream.baseStream.Position;
 // Reads the last 4 bytes of the stream and then goes back to where it was; this needs a seekable
 // stream, and any error is ignored.
-rawStream.fty.Seek(-4L, System.IO.SeekOrigin.End);
+rawStream.baseStream.Seek(-4L, System.IO.SeekOrigin.End);
 byte[] trailer = new byte[4];
-rawStream.mb(trailer, 0, 4);
+rawStream.ReadOrMinusOne(trailer, 0, 4);
 // The mask keeps the 32-bit CRC as an unsigned value in the long.
 trailerCrc = ReadLittleEndian(trailer, 0, 4) & 4294967295L;
-rawStream.fty.Seek(position, System.IO.SeekOrigin.Begin);
+rawStream.baseStream.Seek(position, System.IO.SeekOrigin.Begin);
 }
 catch (System.Exception) { }
 }
 public void ReadHeader(string encoding) {
-if(baseStream.TX() != 31) {
+if(baseStream.ReadByte() != 31) {
 throw new CodedException(102, "The GZIP header is invalid.");
 }
-if(baseStream.TX() != 139) {
+if(baseStream.ReadByte() != 139) {
 throw new CodedException(102, "The GZIP header is invalid.");
 }
-if(baseStream.TX() != 8) {
+if(baseStream.ReadByte() != 8) {
 throw new CodedException(102, "The GZIP header is invalid.");
 }
-int flags = baseStream.TX();
+int flags = baseStream.ReadByte();
 // Bits 5-7 of the flag byte are reserved and must be zero.
 if((flags & 224) != 0) {
 throw new CodedException(102, "The GZIP header is invalid.");
@@ -757,13 +757,13 @@ modTime = this.ReadCrc();
 ReadHeaderByte();
 ReadHeaderByte();
 if((flags & 4) != 0) {
-int low = baseStream.TX();
+int low = baseStream.ReadByte();
 totalRead = totalRead + 1L;
 if(low == -1) {
 throw new CodedException(102, "The GZIP header is invalid.");
 }
 byte lowByte = (byte)(low & 255);
-int high = baseStream.TX();
+int high = baseStream.ReadByte();
 totalRead = totalRead + 1L;
 if(high == -1) {
 throw new CodedException(102, "The GZIP header is invalid.");

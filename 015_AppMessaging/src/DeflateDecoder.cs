@@ -197,7 +197,7 @@ namespace App.Messaging {
                     case StateDecoding:
                         // Decode data
                         while (window.Available() > 0) {
-                            int symbol = symbolSource.TX();
+                            int symbol = symbolSource.ReadByte();
                             // A symbol of -1 marks the end of the data. State 7 then makes every
                             // later step return false.
                             if (symbol == -1) {

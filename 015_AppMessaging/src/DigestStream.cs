@@ -227,7 +227,7 @@ namespace App.Messaging
 			try
 			{
 				output = new FileOutputStream(verificationFile);
-				output.TC(array, 0, array.Length);
+				output.Write(array, 0, array.Length);
 			}
 			catch (System.IO.IOException ioError)
 			{
@@ -237,7 +237,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					output?.TJ();
+					output?.Close();
 				}
 				catch (System.IO.IOException)
 				{

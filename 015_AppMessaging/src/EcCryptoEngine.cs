@@ -953,7 +953,7 @@ namespace App.Messaging
 				}
 				else 
 				{
-					totalBytes = InputStream.Tl ();
+					totalBytes = InputStream.Available ();
 				}
 			}
 			catch (System.IO.IOException)
@@ -970,7 +970,7 @@ namespace App.Messaging
 			{
 				if (closeInputStream && InputStream != null) 
 				{
-					InputStream.TJ ();
+					InputStream.Close ();
 					InputStream = null;
 				}
 			} 
@@ -995,7 +995,7 @@ namespace App.Messaging
 				HashAlgorithmBase hash = CryptographyHelper.CreateHashAlgorithm(hashName);
 				do 
 				{
-					len = InputStream.lK (buffer);
+					len = InputStream.ReadOrMinusOne (buffer);
 					if (len > 0) 
 					{
 						SignatureHelpers.ProcessCipher(hash, buffer, len, false, hashOutput);
@@ -1150,7 +1150,7 @@ namespace App.Messaging
 			int len = 0;
 			do 
 			{
-				len = InputStream.lK (dataBlob);
+				len = InputStream.ReadOrMinusOne (dataBlob);
 				if (len > 0)
 				{
 					destination.y(dataBlob, len);

@@ -231,7 +231,7 @@ namespace App.Messaging
                 ArrayUtil.u(data.F(), half, parts[1], 0, half);
                 this.LoadPrivateKey();
                 result.d(this.elGamal.Decrypt(parts));
-                this.outputStream.XW(result.F());
+                this.outputStream.WriteBytes(result.F());
             }
             catch (System.IO.IOException ex)
             {
@@ -292,7 +292,7 @@ namespace App.Messaging
                         buffer.u();
                         SignatureHelpers.ComputeHashBytes(raw.F(), raw.w(), buffer);
                     }
-                    this.outputStream.XW(buffer.F());
+                    this.outputStream.WriteBytes(buffer.F());
                 }
             }
             catch (System.IO.IOException ex)
@@ -445,7 +445,7 @@ namespace App.Messaging
             {
                 if (this.closeInput && this.inputStream != null)
                 {
-                    this.inputStream.TJ();
+                    this.inputStream.Close();
                     // The reference is cleared so the next call opens its source again instead of
                     // reusing a closed stream.
                     this.inputStream = null;
@@ -458,7 +458,7 @@ namespace App.Messaging
                     {
                         this.output.E(((MemoryOutputStream)this.outputStream).N());
                     }
-                    this.outputStream.TJ();
+                    this.outputStream.Close();
                     this.outputStream = null;
                 }
             }
@@ -476,7 +476,7 @@ namespace App.Messaging
             int count = 0;
             do
             {
-                count = this.inputStream.lK(chunk);
+                count = this.inputStream.ReadOrMinusOne(chunk);
                 if (count > 0)
                 {
                     data.y(chunk, count);

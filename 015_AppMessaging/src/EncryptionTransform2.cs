@@ -79,7 +79,7 @@ namespace App.Messaging
             {
                 if (writeIv)
                 {
-                    output.XW(aesCipher.GetIv());
+                    output.WriteBytes(aesCipher.GetIv());
                 }
 
                 aesCipher.SetInputStream(input);
@@ -92,7 +92,7 @@ namespace App.Messaging
                 {
                     if (writeIv)
                     {
-                        output.XW(desCipher.GetIv());
+                        output.WriteBytes(desCipher.GetIv());
                     }
 
                     desCipher.SetInputStream(input);
@@ -103,7 +103,7 @@ namespace App.Messaging
                 {
                     if (writeIv)
                     {
-                        output.XW(defaultCipher.GetIv());
+                        output.WriteBytes(defaultCipher.GetIv());
                     }
 
                     defaultCipher.SetInputStream(input);

@@ -43,7 +43,7 @@ namespace App.Messaging
             byte[] buffer = readBuffer;
             try
             {
-                while ((read = input.lK(readBuffer)) > 0)
+                while ((read = input.ReadOrMinusOne(readBuffer)) > 0)
                 {
                     buffer = readBuffer;
                     if (sniffing)

@@ -12,7 +12,7 @@ internal sealed class FileInputStream : ByteStream {
 
     internal FileInputStream(string path) {
         try {
-            fty = FileHandle.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+            baseStream = FileHandle.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
         }
         catch (System.Exception e) {
             throw new IOException(e.Message, e);

@@ -26,7 +26,7 @@ internal sealed class FileOutputStream : ByteStream {
         try {
             // Append opens at the end and creates the file if absent. Without append, an existing
             // file is truncated.
-            fty = FileHandle.Open(path, (append ? FileMode.Append : FileMode.Create), 
+            baseStream = FileHandle.Open(path, (append ? FileMode.Append : FileMode.Create), 
                 FileAccess.Write, inshare);
         }
         catch (System.Exception e) {

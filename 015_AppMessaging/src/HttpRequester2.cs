@@ -1995,7 +1995,7 @@ namespace App.Messaging
                     buffer = new byte[8192];
                 }
                 LogDetail("Sending Body: ", LogInfoLevel);
-                while ((read = input.mb(buffer, 0, buffer.Length)) > 0)
+                while ((read = input.ReadOrMinusOne(buffer, 0, buffer.Length)) > 0)
                 {
                     if (useChunked)
                     {
@@ -2033,7 +2033,7 @@ namespace App.Messaging
                 {
                     try
                     {
-                        input.TJ();
+                        input.Close();
                     }
                     catch (System.IO.IOException)
                     {
@@ -2051,7 +2051,7 @@ namespace App.Messaging
                 byte[] buffer = null;
                 // Each read is sized to the HTTP/2 frame size reported by the session.
                 buffer = new byte[http2.GetMaxFrameSize()];
-                while ((read = input.mb(buffer, 0, buffer.Length)) > 0)
+                while ((read = input.ReadOrMinusOne(buffer, 0, buffer.Length)) > 0)
                 {
                     if (logLevel >= 3)
                     {
@@ -2072,7 +2072,7 @@ namespace App.Messaging
                 {
                     try
                     {
-                        input.TJ();
+                        input.Close();
                     }
                     catch (System.IO.IOException)
                     {
@@ -2266,7 +2266,7 @@ namespace App.Messaging
                     {
                         try
                         {
-                            sourceStream.TJ();
+                            sourceStream.Close();
                         }
                         catch (System.IO.IOException)
                         {

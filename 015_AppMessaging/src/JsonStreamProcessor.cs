@@ -288,7 +288,7 @@ namespace App.Messaging
                     {
                         try
                         {
-                            this.inputStream.TJ();
+                            this.inputStream.Close();
                         }
                         catch (System.IO.IOException)
                         {
@@ -325,7 +325,7 @@ namespace App.Messaging
             {
                 try
                 {
-                    outputStream.qY();
+                    outputStream.Flush();
                 }
                 catch (System.IO.IOException exception)
                 {
@@ -845,7 +845,7 @@ namespace App.Messaging
                 try
                 {
                     // Text is encoded with the configured encoding before writing to the stream.
-                    outputStream.XW(StringUtil2.GetBytes(text, ArticleFormatter.g()));
+                    outputStream.WriteBytes(StringUtil2.GetBytes(text, ArticleFormatter.g()));
                 }
                 catch (System.IO.IOException exception)
                 {
@@ -864,7 +864,7 @@ namespace App.Messaging
             {
                 try
                 {
-                    outputStream.qY();
+                    outputStream.Flush();
                 }
                 catch (System.IO.IOException)
                 {
@@ -874,7 +874,7 @@ namespace App.Messaging
             {
                 try
                 {
-                    outputStream.TJ();
+                    outputStream.Close();
                 }
                 catch (System.IO.IOException)
                 {

@@ -429,7 +429,7 @@ namespace App.Messaging
 
 			try
 			{
-				inputLength = inputStream.Tl();
+				inputLength = inputStream.Available();
 			}
 			catch (System.IO.IOException)
 			{
@@ -468,7 +468,7 @@ namespace App.Messaging
 			{
 				if (closeInput && inputStream != null)
 				{
-					inputStream.TJ();
+					inputStream.Close();
 					inputStream = null;
 				}
 
@@ -479,7 +479,7 @@ namespace App.Messaging
 						ciphertext.E(((MemoryOutputStream)outputStream).N());
 					}
 
-					outputStream.TJ();
+					outputStream.Close();
 					outputStream = null;
 				}
 			}
@@ -649,7 +649,7 @@ namespace App.Messaging
 			{
 				if (result != null)
 				{
-					outputStream.TC(result, 0, result.Length);
+					outputStream.Write(result, 0, result.Length);
 				}
 			}
 			catch (System.IO.IOException ex)
@@ -691,7 +691,7 @@ namespace App.Messaging
 
 			try
 			{
-				outputStream.TC(output.F(), 0, output.w());
+				outputStream.Write(output.F(), 0, output.w());
 			}
 			catch (System.IO.IOException ex)
 			{

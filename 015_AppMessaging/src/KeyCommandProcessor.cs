@@ -1096,7 +1096,7 @@ namespace App.Messaging
             try
             {
                 stream = new FileOutputStream(path);
-                stream.TC(data.F(), 0, data.w());
+                stream.Write(data.F(), 0, data.w());
             }
             catch (IOException ex)
             {
@@ -1111,7 +1111,7 @@ namespace App.Messaging
                     // is the one the caller sees.
                     try
                     {
-                        stream.TJ();
+                        stream.Close();
                     }
                     catch (IOException)
                     {

@@ -437,7 +437,7 @@ namespace App.Messaging
          try
          {
             stream = new FileOutputStream(fileName);
-            stream.XW(data.F());
+            stream.WriteBytes(data.F());
          }
          finally
          {
@@ -445,7 +445,7 @@ namespace App.Messaging
             {
                try
                {
-                  stream.TJ();
+                  stream.Close();
                }
                catch (IOException)
                {

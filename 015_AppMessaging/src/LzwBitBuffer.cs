@@ -52,7 +52,7 @@ namespace App.Messaging
         public int FillBuffer(ByteStream input)
         {
             this.DiscardConsumedBytes();
-            int read = input.mb(buffer, bufferLength, buffer.Length - bufferLength - 1);
+            int read = input.ReadOrMinusOne(buffer, bufferLength, buffer.Length - bufferLength - 1);
             if (read <= 0)
             {
                 return read;

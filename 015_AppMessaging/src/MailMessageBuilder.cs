@@ -366,7 +366,7 @@ namespace App.Messaging
 				{
 					try
 					{
-						output.TJ();
+						output.Close();
 					}
 					catch (IOException)
 					{
@@ -673,7 +673,7 @@ namespace App.Messaging
 						{
 							if (fileStream != null)
 							{
-								fileStream.TJ();
+								fileStream.Close();
 							}
 						}
 						catch (Exception)

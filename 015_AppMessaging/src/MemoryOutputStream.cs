@@ -11,7 +11,7 @@ namespace App.Messaging
 
 		public byte[] N()
 		{
-			return ((MemoryStream)fty).ToArray();
+			return ((MemoryStream)baseStream).ToArray();
 		}
 
 		public byte[] ToArray()
@@ -33,13 +33,13 @@ namespace App.Messaging
 		/// <summary>Drops what was written, so writing starts again from empty.</summary>
 		public void w()
 		{
-			fty.SetLength(0);
+			baseStream.SetLength(0);
 		}
 
 		/// <summary>The number of bytes written.</summary>
 		public long A()
 		{
-			return fty.Length;
+			return baseStream.Length;
 		}
 	}
 }

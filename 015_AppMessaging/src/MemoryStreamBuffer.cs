@@ -11,13 +11,13 @@ namespace App.Messaging
 
 		public byte[] H()
 		{
-			return ((MemoryStream)fty).ToArray();
+			return ((MemoryStream)baseStream).ToArray();
 		}
 
 		/// <summary>The number of bytes written.</summary>
 		public long j()
 		{
-			return fty.Length;
+			return baseStream.Length;
 		}
 
 		public byte[] ToArray()

@@ -411,7 +411,7 @@ namespace App.Messaging {
 			int length;
 			if (this.ContentSource != null) {
 				try {
-					length = this.ContentSource.Tl();
+					length = this.ContentSource.Available();
 				}
 				catch (System.Exception) {
 					length = 0;
@@ -440,7 +440,7 @@ namespace App.Messaging {
 		public void WriteTo(ByteStream destination) {
 			this.ContentDestination = destination;
 			try {
-				destination.XW(this.GetData());
+				destination.WriteBytes(this.GetData());
 			}
 			catch (System.IO.IOException exception) {
 				throw new CodedException(304, "Cannot write to file: " + CodedException.GetMessage(exception));

@@ -308,7 +308,7 @@ namespace App.Messaging
 			try
 			{
 				// Parts are re-read later by seeking, so the stream must be seekable.
-				if (!stream.qP())
+				if (!stream.CanSeek)
 				{
 					throw new CodedException(290, "InputStream must have seeking enabled.");
 				}
@@ -604,7 +604,7 @@ namespace App.Messaging
 						workStream = this.inputStream;
 						try
 						{
-							workStreamBasePos = this.inputStream.Tl();
+							workStreamBasePos = this.inputStream.Available();
 						}
 						catch (System.IO.IOException)
 						{
@@ -655,7 +655,7 @@ namespace App.Messaging
 							byte[] copyBuffer = new byte[65536];
 							while ((numBytes = this.codec.Input.Read(copyBuffer)) > 0)
 							{
-								this.codec.Output.TC(copyBuffer, 0, numBytes);
+								this.codec.Output.Write(copyBuffer, 0, numBytes);
 							}
 							
 							break;
@@ -703,7 +703,7 @@ namespace App.Messaging
 				{
 					try
 					{
-						this.inputStream.Seek(this.inputStream.Tl() - workStreamBasePos);
+						this.inputStream.Seek(this.inputStream.Available() - workStreamBasePos);
 					}
 					catch (System.IO.IOException)
 					{
@@ -1109,7 +1109,7 @@ namespace App.Messaging
 							byte[] copyBuffer = new byte[20000];
 							while ((numBytes = codec.Input.Read(copyBuffer)) > 0)
 							{
-								codec.Output.TC(copyBuffer, 0, numBytes);
+								codec.Output.Write(copyBuffer, 0, numBytes);
 							}
 							
 							break;
@@ -1154,7 +1154,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				stream.TC(data, offset, length);
+				stream.Write(data, offset, length);
 			}
 			catch (System.Exception e)
 			{
@@ -1324,7 +1324,7 @@ namespace App.Messaging
 						
 						// For a stream, its current position value is passed as the length of the
 						// message to parse.
-						ParseMessage(inFile, inFile.Tl());
+						ParseMessage(inFile, inFile.Available());
 						break;
 					
 					case 3:

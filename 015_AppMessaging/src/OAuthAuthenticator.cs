@@ -716,8 +716,8 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 		if (al.i())
 		{
 		  ak = new FileInputStream(al);
-		  byte[] ap = new byte[ak.Tl()];
-		  ak.mb(ap, 0, ap.Length);
+		  byte[] ap = new byte[ak.Available()];
+		  ak.ReadOrMinusOne(ap, 0, ap.Length);
 		  ag = StringUtil2.kH(ap);
 		}
 
@@ -750,7 +750,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 		{
 		  try
 		  {
-			ak.TJ();
+			ak.Close();
 		  }
 		  catch (System.Exception)
 		  {

@@ -316,7 +316,7 @@ namespace App.Messaging
                 {
                     try
                     {
-                        stream.TJ();
+                        stream.Close();
                     }
                     catch (System.IO.IOException)
                     {
@@ -491,8 +491,8 @@ namespace App.Messaging
             {
                 FileHandle tempFile = FileHandle.E("zoxftemp", null);
                 stream = new FileOutputStream(tempFile.mi());
-                stream.XW(data);
-                stream.qY();
+                stream.WriteBytes(data);
+                stream.Flush();
                 return tempFile;
             }
             catch (System.IO.IOException ex)
@@ -505,7 +505,7 @@ namespace App.Messaging
                 {
                     try
                     {
-                        stream.TJ();
+                        stream.Close();
                     }
                     catch (System.IO.IOException)
                     {
@@ -604,7 +604,7 @@ namespace App.Messaging
                 {
                     try
                     {
-                        stream.TJ();
+                        stream.Close();
                     }
                     catch (System.IO.IOException)
                     {
@@ -681,7 +681,7 @@ namespace App.Messaging
             }
             finally
             {
-                stream.TJ();
+                stream.Close();
             }
         }
 
@@ -707,7 +707,7 @@ namespace App.Messaging
                 {
                     try
                     {
-                        stream.TJ();
+                        stream.Close();
                     }
                     catch (System.IO.IOException)
                     {
@@ -740,7 +740,7 @@ namespace App.Messaging
             {
                 try
                 {
-                    partBuffer.TJ();
+                    partBuffer.Close();
                 }
                 catch (System.IO.IOException)
                 {
@@ -888,7 +888,7 @@ namespace App.Messaging
             {
                 try
                 {
-                    partBuffer.XW(data);
+                    partBuffer.WriteBytes(data);
                 }
                 catch (System.IO.IOException ex)
                 {

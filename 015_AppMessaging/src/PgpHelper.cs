@@ -786,7 +786,7 @@ namespace App.Messaging
             try
             {
                 stream = new FileInputStream(fileName);
-                while ((count = stream.lK(buffer)) > 0)
+                while ((count = stream.ReadOrMinusOne(buffer)) > 0)
                 {
                     output.y(buffer, count);
                 }
@@ -801,7 +801,7 @@ namespace App.Messaging
                 {
                     try
                     {
-                        stream.TJ();
+                        stream.Close();
                     }
                     catch (IOException)
                     {

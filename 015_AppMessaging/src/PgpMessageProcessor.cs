@@ -889,7 +889,7 @@ namespace App.Messaging
 			}
 			try
 			{
-				totalBytes = inputStream.Tl();
+				totalBytes = inputStream.Available();
 			}
 			catch (System.Exception)
 			{
@@ -959,7 +959,7 @@ namespace App.Messaging
 				if (closeInput && inputStream != null)
 				{
 					LogDebug("Closing input stream");
-					inputStream.TJ();
+					inputStream.Close();
 					inputStream = null;
 				}
 				if (closeOutput && outputStream != null)
@@ -969,7 +969,7 @@ namespace App.Messaging
 					{
 						outputMessage.E(((MemoryOutputStream)outputStream).N());
 					}
-					outputStream.TJ();
+					outputStream.Close();
 					outputStream = null;
 				}
 			}
@@ -1341,7 +1341,7 @@ namespace App.Messaging
 										throw new CodedException(cryptoError);
 									}
 								}
-								outputStream.TC(buffer, 0, read);
+								outputStream.Write(buffer, 0, read);
 							}
 							while (read >= 0);
 						}
@@ -1551,7 +1551,7 @@ namespace App.Messaging
 						{
 							PgpHelper.HashRange((HashAlgorithmBase)hashes.s(j), lines.F(), 0, lines.w());
 						}
-						outputStream.TC(buffer, 0, read);
+						outputStream.Write(buffer, 0, read);
 					}
 					else
 					{
@@ -1653,7 +1653,7 @@ namespace App.Messaging
 				byte[] buffer = new byte[131072];
 				bool hasData = false;
 				int read = 0;
-				while ((read = inputStream.lK(buffer)) > 0)
+				while ((read = inputStream.ReadOrMinusOne(buffer)) > 0)
 				{
 					if (!hasData)
 					{
@@ -1663,7 +1663,7 @@ namespace App.Messaging
 					{
 						PgpHelper.HashRange((HashAlgorithmBase)hashes.s(j), buffer, 0, read);
 					}
-					outputStream.TC(buffer, 0, read);
+					outputStream.Write(buffer, 0, read);
 					ReportBytes(read);
 				}
 				if (!allowEmptyInput && !hasData)
@@ -1974,7 +1974,7 @@ namespace App.Messaging
 						}
 						try
 						{
-							outputStream.TC(literal.GetData(), 0, literal.GetDataLength());
+							outputStream.Write(literal.GetData(), 0, literal.GetDataLength());
 						}
 						catch (System.IO.IOException ex)
 						{
@@ -2026,7 +2026,7 @@ namespace App.Messaging
 			PgpHelper.AppendParsedBytes(text, cleartext);
 			try
 			{
-				outputStream.TC(text.F(), 0, text.w());
+				outputStream.Write(text.F(), 0, text.w());
 			}
 			catch (System.IO.IOException ex)
 			{
@@ -2262,7 +2262,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					read = inputStream.mb(buffer, 0, 131072);
+					read = inputStream.ReadOrMinusOne(buffer, 0, 131072);
 				}
 				catch (System.IO.IOException ex)
 				{
@@ -2379,7 +2379,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					read = inputStream.mb(buffer, 0, 131072);
+					read = inputStream.ReadOrMinusOne(buffer, 0, 131072);
 				}
 				catch (System.IO.IOException ex)
 				{
@@ -2595,7 +2595,7 @@ namespace App.Messaging
 			}
 			try
 			{
-				outputStream.TC(output.F(), 0, output.w());
+				outputStream.Write(output.F(), 0, output.w());
 			}
 			catch (System.IO.IOException ex)
 			{
@@ -2665,7 +2665,7 @@ namespace App.Messaging
 				byte[] buffer = new byte[131072];
 				bool hasData = false;
 				int read = 0;
-				while ((read = inputStream.lK(buffer)) > 0)
+				while ((read = inputStream.ReadOrMinusOne(buffer)) > 0)
 				{
 					if (!hasData)
 					{
@@ -2746,7 +2746,7 @@ namespace App.Messaging
 			armor.FormatArmor(output);
 			try
 			{
-				outputStream.TC(output.F(), 0, output.w());
+				outputStream.Write(output.F(), 0, output.w());
 			}
 			catch (System.IO.IOException ex)
 			{
@@ -3060,7 +3060,7 @@ namespace App.Messaging
 			byte[] buffer = new byte[131072];
 			try
 			{
-				while ((count = stream.lK(buffer)) > 0)
+				while ((count = stream.ReadOrMinusOne(buffer)) > 0)
 				{
 					target.y(buffer, count);
 				}

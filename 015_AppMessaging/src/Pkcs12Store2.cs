@@ -646,8 +646,8 @@ byte[] storeData = KeyCodec.CreatePfx(name, type, Passphrase, keyLength, validit
 if (this.Format == 2)
 {
 FileOutputStream output = new FileOutputStream(StringUtil2.kH(RawData));
-output.XW(storeData);
-output.TJ();
+output.WriteBytes(storeData);
+output.Close();
 }
 else
 {

@@ -301,11 +301,11 @@ namespace App.Messaging
         /// </summary>
         public static long GetRemainingLength(ByteStream stream) {
 			try {
-				Stream inner = stream.fty;
+				Stream inner = stream.baseStream;
 				return inner.Length - inner.Position;
 			} catch (IOException) {}
 			try {
-				return stream.Tl();
+				return stream.Available();
 			} catch (IOException) {}
             return 0L;
         }

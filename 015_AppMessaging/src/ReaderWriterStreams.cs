@@ -52,19 +52,19 @@ namespace App.Messaging
 
         public override void Close()
         {
-            // Only pipe.TJ runs; base.Close is not called.
-            pipe.TJ();
+            // Only pipe.Close runs; base.Close is not called.
+            pipe.Close();
         }
 
         public override void Flush()
         {
-            pipe.qY();
+            pipe.Flush();
         }
 
         public override int Read(byte[] bytes, int offset, int len)
         {
-            // pipe.mb reports end as -1, which is mapped to 0 as Stream.Read expects.
-            int b = pipe.mb(bytes, offset, len);
+            // pipe.ReadOrMinusOne reports end as -1, which is mapped to 0 as Stream.Read expects.
+            int b = pipe.ReadOrMinusOne(bytes, offset, len);
 
             if (b == -1)
             {
@@ -76,8 +76,8 @@ namespace App.Messaging
 
         public override int ReadByte()
         {
-            // Passed through unchanged, so the value range is whatever pipe.TX returns.
-            return pipe.TX();
+            // Passed through unchanged, so the value range is whatever pipe.ReadByte returns.
+            return pipe.ReadByte();
         }
 
         public override long Seek(long pos, SeekOrigin origin)
@@ -151,13 +151,13 @@ namespace App.Messaging
 
         public override void Close()
         {
-            // Same call as ReaderStream.Close, so closing either view ends in pipe.TJ.
-            pipe.TJ();
+            // Same call as ReaderStream.Close, so closing either view ends in pipe.Close.
+            pipe.Close();
         }
 
         public override void Flush()
         {
-            pipe.qY();
+            pipe.Flush();
         }
 
         public override int Read(byte[] bytes, int offset, int len)
@@ -182,12 +182,12 @@ namespace App.Messaging
 
         public override void Write(byte[] bytes, int offset, int size)
         {
-            pipe.TC(bytes, offset, size);
+            pipe.Write(bytes, offset, size);
         }
 
         public override void WriteByte(byte b)
         {
-            pipe.XW(b);
+            pipe.WriteByte(b);
         }
     }
 }

@@ -154,7 +154,7 @@ namespace App.Messaging {
                 // less.
                 byte[] bo = new byte[ 0x4000];
                 int bp;
-                while ((bp = bn.mb(bo, 0, bo.Length)) > 0) {
+                while ((bp = bn.ReadOrMinusOne(bo, 0, bo.Length)) > 0) {
                     z.AppendRange(bo, 0, bp);
                 }
             }
@@ -167,7 +167,7 @@ namespace App.Messaging {
                     try {
                         // A failure while closing is ignored so it cannot hide an earlier
                         // exception or a successful read.
-                        bn.TJ();
+                        bn.Close();
                     }
                     catch (System.IO.IOException) {
                     }

@@ -850,7 +850,7 @@ namespace App.Messaging
             input = new BufferedInput(new FileInputStream(fileName));
             byte[] chunk = new byte[16384];
             int count = 0;
-            while ((count = input.mb(chunk, 0, chunk.Length)) > 0)
+            while ((count = input.ReadOrMinusOne(chunk, 0, chunk.Length)) > 0)
             {
                 buffer.AppendRange(chunk, 0, count);
             }
@@ -865,7 +865,7 @@ namespace App.Messaging
             {
                 try
                 {
-                    input.TJ();
+                    input.Close();
                 }
                 catch (IOException)
                 {
@@ -886,7 +886,7 @@ namespace App.Messaging
         try
         {
             output = new BufferedOutput(new FileOutputStream(fileName));
-            output.XW(ArticleFormatter.M(this.ToXmlString()));
+            output.WriteBytes(ArticleFormatter.M(this.ToXmlString()));
             return;
         }
         catch (IOException)
@@ -899,7 +899,7 @@ namespace App.Messaging
             {
                 try
                 {
-                    output.TJ();
+                    output.Close();
                 }
                 catch (IOException)
                 {

@@ -640,7 +640,7 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 				{
 					try
 					{
-						m_inputStream.TJ();
+						m_inputStream.Close();
 					}
 					catch(System.IO.IOException)
 					{
@@ -1274,7 +1274,7 @@ internal sealed class TreeFileWriter
 			{
 				try
 				{
-					k.TJ();
+					k.Close();
 				}
 				catch(System.IO.IOException)
 				{
@@ -1292,7 +1292,7 @@ internal sealed class TreeFileWriter
 	private void WriteSignature(ByteStream InputWriter)
 	{
 		byte [] cb = { SignatureByte1, SignatureByte2 };
-		InputWriter.TC(cb,0,cb.Length);
+		InputWriter.Write(cb,0,cb.Length);
 	}
 
 
@@ -1354,14 +1354,14 @@ internal sealed class TreeFileWriter
 		// The prefix holds the byte count; the reader reads that many bytes.
 		byte [] mab = StringUtil2.kd(text);
 		WriteInt(InputWriter, mab.Length);
-		InputWriter.TC(mab,0,mab.Length);
+		InputWriter.Write(mab,0,mab.Length);
 	}
 
 
 	private void WriteInt(ByteStream InputWriter, int num)
 	{
 		byte [] s = StringUtil2.PB(num);
-		InputWriter.TC(s,0,s.Length);
+		InputWriter.Write(s,0,s.Length);
 	}
 
 
@@ -1418,7 +1418,7 @@ internal sealed class TreeFileReader
 			{
 				try
 				{
-					inStream.TJ();
+					inStream.Close();
 				}
 				catch(System.IO.IOException)
 				{
@@ -1433,7 +1433,7 @@ internal sealed class TreeFileReader
 		byte [] xp = new byte[2];
 		
 		// A short read counts as a bad signature, raised as code 204.
-		bool bConfirm = (InputReader.mb(xp, 0, xp.Length) == xp.Length);
+		bool bConfirm = (InputReader.ReadOrMinusOne(xp, 0, xp.Length) == xp.Length);
 		if(bConfirm)
 		{
 			bConfirm =  xp[0] == 7 && xp[1] == 2;
@@ -1545,7 +1545,7 @@ internal sealed class TreeFileReader
 		int remaining = blockSize;
 		while(remaining > 0)
 		{
-			int n = InputReader.mb(chunk, 0, Math.Min(remaining, chunk.Length));
+			int n = InputReader.ReadOrMinusOne(chunk, 0, Math.Min(remaining, chunk.Length));
 			if(n <= 0)
 			{
 				break;
@@ -1600,7 +1600,7 @@ internal sealed class TreeFileReader
 		int total = 0;
 		while(total < IntegerSize)
 		{
-			int n = InputReader.mb(intBuffer, total, IntegerSize - total);
+			int n = InputReader.ReadOrMinusOne(intBuffer, total, IntegerSize - total);
 			if(n <= 0)
 			{
 				throw new CodedException(204,"Unexpected end of file");

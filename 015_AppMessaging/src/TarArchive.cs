@@ -456,7 +456,7 @@ namespace App.Messaging
                 byte[] linkHeader = BuildHeader(header);
                 if (output != null)
                 {
-                    output.XW(linkHeader);
+                    output.WriteBytes(linkHeader);
                 }
                 if (flc)
                 {
@@ -488,7 +488,7 @@ namespace App.Messaging
             }
             else if (input != null)
             {
-                header.Offset = input.Tl();
+                header.Offset = input.Available();
                 header.Capacity = FlagConverter.c(item.v());
             }
             else
@@ -511,7 +511,7 @@ namespace App.Messaging
             byte[] headerBytes = BuildHeader(header);
             if (output != null)
             {
-                output.XW(headerBytes);
+                output.WriteBytes(headerBytes);
             }
             if (!useGzip && !useBzip2 && flc)
             {
@@ -530,7 +530,7 @@ namespace App.Messaging
             }
             int padding = 0;
             long written = 0;
-            while ((read = input.mb(buffer, 0, ArchiveCore.q)) != -1 && !J)
+            while ((read = input.ReadOrMinusOne(buffer, 0, ArchiveCore.q)) != -1 && !J)
             {
                 base.R = base.R + read;
                 if (!flc)
@@ -543,13 +543,13 @@ namespace App.Messaging
                 }
                 if (output != null)
                 {
-                    output.TC(buffer, 0, read);
+                    output.Write(buffer, 0, read);
                 }
                 padding = (int)(HeaderSize - ((written + read) % RecordSize));
                 written += read;
                 lo(0);
             }
-            input.TJ();
+            input.Close();
             if (padding == HeaderSize)
             {
                 padding = 0;
@@ -563,7 +563,7 @@ namespace App.Messaging
             }
             if (output != null)
             {
-                output.XW(paddingBytes);
+                output.WriteBytes(paddingBytes);
             }
             if (!useGzip && !useBzip2 && flc)
             {
@@ -640,13 +640,13 @@ namespace App.Messaging
                         {
                             int chunk = remaining < 1024 ? remaining : 1024;
                             Reader.y(buffer, 0, chunk);
-                            output.TC(buffer, 0, chunk);
+                            output.Write(buffer, 0, chunk);
                             remaining -= chunk;
                             lo(0);
                         }
                         if (J)
                         {
-                            output.TJ();
+                            output.Close();
                             tempFile.O();
                             J = false;
                             fkq = 1;
@@ -655,7 +655,7 @@ namespace App.Messaging
                     }
                 }
 
-                output.TJ();
+                output.Close();
                 EndRead();
                 new FileHandle(fle).O();
                 tempFile.E(new FileHandle(fle));
@@ -751,7 +751,7 @@ namespace App.Messaging
                 FileInputStream input = new FileInputStream(path);
                 byte[] buffer = new byte[ArchiveCore.q];
                 int read = 0;
-                while ((read = input.mb(buffer, 0, ArchiveCore.q)) != -1 && !J)
+                while ((read = input.ReadOrMinusOne(buffer, 0, ArchiveCore.q)) != -1 && !J)
                 {
                     base.R = base.R + read;
                     if (flc)
@@ -767,7 +767,7 @@ namespace App.Messaging
                 }
 
 
-                input.TJ();
+                input.Close();
                 if (J)
                 {
                     Reader.s(end);
@@ -873,7 +873,7 @@ namespace App.Messaging
 
                     if (output != null)
                     {
-                        output.TC(nullBytes, 0, extraNullBytes);
+                        output.Write(nullBytes, 0, extraNullBytes);
                     }
                     if (!useGzip && !useBzip2 && flc)
                     {
@@ -885,7 +885,7 @@ namespace App.Messaging
                 {
                     if (output != null)
                     {
-                        output.TJ();
+                        output.Close();
                     }
                 }
             }
@@ -897,7 +897,7 @@ namespace App.Messaging
                     {
                         if (output != null)
                         {
-                            output.TJ();
+                            output.Close();
                         }
                     }
                 }
@@ -1706,7 +1706,7 @@ namespace App.Messaging
             try
             {
                 fkq = 2;
-                fld = input.Tl();
+                fld = input.Available();
                 ArchiveTransfer.j(input, output, U, fld);
                 O(0);
                 lo(0);
@@ -1724,12 +1724,12 @@ namespace App.Messaging
                     {
                         if (output != null)
                         {
-                            output.TJ();
+                            output.Close();
                         }
                     }
                     if (input != null)
                     {
-                        input.TJ();
+                        input.Close();
                     }
                 }
                 catch (IOException)
@@ -1791,7 +1791,7 @@ namespace App.Messaging
 
                 bool[] skip = new bool[1];
                 this.E(0, skip);
-                fld = input.Tl();
+                fld = input.Available();
                 ArchiveTransfer.v(input, output, U, fld);
                 O(0);
                 lo(0);
@@ -1809,11 +1809,11 @@ namespace App.Messaging
                 {
                     if (input != null)
                     {
-                        input.TJ();
+                        input.Close();
                     }
                     if (output != null)
                     {
-                        output.TJ();
+                        output.Close();
                     }
                 }
                 catch (IOException)

@@ -394,7 +394,7 @@ namespace App.Messaging
               {
                 try
                 {
-                  output.TC(receiveBuffer, 4, length);
+                  output.Write(receiveBuffer, 4, length);
                   // When the data is written to a stream, listeners get the shared
                   // AuthenticatorSettings.f value instead of a copy. A copy is made only when
                   // there is no output.
@@ -470,7 +470,7 @@ namespace App.Messaging
             {
               // If the size cannot be read, fileSize stays 0 and progress is reported as 100
               // percent.
-              fileSize = input.Tl();
+              fileSize = input.Available();
             }
             catch (System.Exception)
             {
@@ -510,7 +510,7 @@ namespace App.Messaging
                 // the block is full or the input ends.
                 while (count != GetBlockSize())
                 {
-                  int read = input.mb(sendBuffer, 4 + count, GetBlockSize() - count);
+                  int read = input.ReadOrMinusOne(sendBuffer, 4 + count, GetBlockSize() - count);
                   if (read == -1)
                   {
                     break;
@@ -561,7 +561,7 @@ namespace App.Messaging
           {
             try
             {
-              output.TJ();
+              output.Close();
             }
             catch (IOException ex)
             {
@@ -576,7 +576,7 @@ namespace App.Messaging
           {
             try
             {
-              input.TJ();
+              input.Close();
             }
             catch (IOException)
             {

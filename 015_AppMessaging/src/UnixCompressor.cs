@@ -29,9 +29,9 @@ namespace App.Messaging
         /// <param name="output">    compressed output </param>
         public static void CompressStream(ByteStream input, ByteStream output, IErrorHandler handler, long totalLength)
         {
-            output.XW(31); // magic number
-            output.XW(157);
-            output.XW(144); // maxcode | HEADER[2] & BLOCK_MODE
+            output.WriteByte(31); // magic number
+            output.WriteByte(157);
+            output.WriteByte(144); // maxcode | HEADER[2] & BLOCK_MODE
 
             int[] hashKeys = new int[HashTableSize]; // hashed prefix and suffix keys
             int[] hashCodes = new int[HashTableSize]; // codes assigned to the hashed keys
@@ -57,7 +57,7 @@ namespace App.Messaging
             int prefix = 0; // codeword currently being extended
 
             int readByte;
-            while ((readByte = input.TX()) != -1)
+            while ((readByte = input.ReadByte()) != -1)
             {
                 short current = (short)(readByte & 255);
 
@@ -132,7 +132,7 @@ namespace App.Messaging
                                 handler.OnProgress(octets, "", bytesRead, percent);
                             }
 
-                            output.TC(octets, 0, octets.Length);
+                            output.Write(octets, 0, octets.Length);
 
                             bitBuffer >>= 32;
                             bitCount -= 32; // 32 bits in an int
@@ -176,7 +176,7 @@ namespace App.Messaging
                         handler.OnProgress(octets, "", bytesRead, percent);
                     }
 
-                    output.TC(octets, 0, octets.Length);
+                    output.Write(octets, 0, octets.Length);
 
                     bitBuffer >>= 32;
                     bitCount -= 32; // 32 bits in an int
@@ -198,7 +198,7 @@ namespace App.Messaging
                         handler.OnProgress(new byte[] {octet}, "", bytesRead, percent);
                     }
 
-                    output.XW(octet);
+                    output.WriteByte(octet);
                     bitBuffer >>= 8;
                 }
             }
@@ -230,7 +230,7 @@ namespace App.Messaging
             // header
             long bytesRead = 1;
 
-            int header = input.TX();
+            int header = input.ReadByte();
             if (header < 0)
             {
                 throw new CodedException(102, "Unable to read magic number");
@@ -238,7 +238,7 @@ namespace App.Messaging
             bytesRead++;
 
             int magic = ((header & 255) << 8);
-            header = input.TX();
+            header = input.ReadByte();
             if (header < 0)
             {
                 throw new CodedException(102, "Unable to read magic number");
@@ -249,7 +249,7 @@ namespace App.Messaging
             }
             bytesRead++;
 
-            int flags = input.TX();
+            int flags = input.ReadByte();
             if (flags < 0)
             {
                 throw new CodedException(102, "Unable to read header");
@@ -352,7 +352,7 @@ namespace App.Messaging
 
                     if (output != null)
                     {
-                        output.XW(entryBytes);
+                        output.WriteBytes(entryBytes);
                     }
 
                     if (previous != null && nextCode < table.Length)

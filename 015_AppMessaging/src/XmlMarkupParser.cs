@@ -523,9 +523,9 @@ namespace App.Messaging {
       ByteBuffer4 header = new ByteBuffer4();
       // Each read is masked to 0..255 so that a negative end-of-stream value compares as a byte
       // and cannot match a mark by accident.
-      int first = stream.TX() & 255;
-      int second = stream.TX() & 255;
-      int third = stream.TX() & 255;
+      int first = stream.ReadByte() & 255;
+      int second = stream.ReadByte() & 255;
+      int third = stream.ReadByte() & 255;
       // UTF-8 byte order mark. The three bytes are consumed and discarded, so nothing of the mark
       // reaches the text.
       if (first == 239 && second == 187 && third == 191) {
@@ -535,7 +535,7 @@ namespace App.Messaging {
       // The fourth byte is read only when there is no UTF-8 mark. The UTF-32 checks must come
       // before the UTF-16 ones, because a UTF-32LE mark begins with the same two bytes as a
       // UTF-16LE mark.
-      int fourth = stream.TX() & 255;
+      int fourth = stream.ReadByte() & 255;
       if (first == 0 && second == 0 && third == 254 && fourth == 255) {
         documentEncoding = "UTF-32BE";
       } else if (first == 255 && second == 254 && third == 0 && fourth == 0) {
@@ -572,14 +572,14 @@ namespace App.Messaging {
       // Collects bytes up to and including the first '>' byte, or until the stream has nothing
       // more, so the declaration is decoded with the detected encoding.
       do {
-        current = (byte)(stream.TX() & 255);
+        current = (byte)(stream.ReadByte() & 255);
         header.AppendByte(current);
-      } while (current != 62 && stream.Tl() > 0);
+      } while (current != 62 && stream.Available() > 0);
       string declaration = StringUtil2.GetString(header.ToArray(), documentEncoding);
       // In two-byte encodings the '>' byte can be followed by its zero byte. More bytes are read
       // until the decoded text really ends with '>', so the parser never gets half a character.
-      while ( !declaration.EndsWith (">") && stream.Tl() > 0) {
-        header.AppendByte((byte)(stream.TX() & 255));
+      while ( !declaration.EndsWith (">") && stream.Available() > 0) {
+        header.AppendByte((byte)(stream.ReadByte() & 255));
         declaration = StringUtil2.GetString(header.ToArray(), this.documentEncoding);
       }
       // The header text goes through the normal parse path, so a declared encoding in it updates

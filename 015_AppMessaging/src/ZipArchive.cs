@@ -480,26 +480,26 @@ namespace App.Messaging
 				fileBuffer = new byte[ArchiveCore.q];
 				fileRead = 0;
 				fileCrc = new Crc32();
-				while ((fileRead = file.mb(fileBuffer, 0, ArchiveCore.q)) != -1)
+				while ((fileRead = file.ReadOrMinusOne(fileBuffer, 0, ArchiveCore.q)) != -1)
 				{
 					fileCrc.TI(fileBuffer, 0, fileRead);
 				}
-				file.TJ();
+				file.Close();
 				return fileCrc.qb();
 			}
 			long total = 0L;
 			byte[] buffer = new byte[ArchiveCore.q];
 			int read = 0;
 			Crc32 crc = new Crc32();
-			while ((read = stream.mb(buffer, 0, ArchiveCore.q)) != -1)
+			while ((read = stream.ReadOrMinusOne(buffer, 0, ArchiveCore.q)) != -1)
 			{
 				total += read;
 				crc.TI(buffer, 0, read);
 			}
 			// Seeks back by the bytes consumed so the same stream can be read again for the entry
 			// data; e.g. after reading 5000 bytes it seeks by -5000.
-			stream.XS(-total);
-			if (!stream.qP())
+			stream.Seek(-total);
+			if (!stream.CanSeek)
 			{
 				throw new CodedException(106, "The input stream does not support seeking. Please use a stream that supports seeking.");
 			}
@@ -612,7 +612,7 @@ namespace App.Messaging
 				}
 				// Sources above the threshold get Zip64 headers; these must be chosen before
 				// AppendEntry writes the local header.
-				if (input != null && input.fty.Length > ZipConstants.Zip64ForceThreshold)
+				if (input != null && input.baseStream.Length > ZipConstants.Zip64ForceThreshold)
 				{
 					entry.SetZip64(true);
 				}
@@ -654,7 +654,7 @@ namespace App.Messaging
 						byte[] hashOutput = new byte[ArchiveCore.q];
 						// The loop stops early when the operation is aborted; the abort check
 						// after the loop then skips EndEntry.
-						while ((read = input.mb(buffer, 0, ArchiveCore.q)) != -1 && !J)
+						while ((read = input.ReadOrMinusOne(buffer, 0, ArchiveCore.q)) != -1 && !J)
 						{
 							base.R = base.R + read;
 							if (reportProgress)
@@ -692,7 +692,7 @@ namespace App.Messaging
 					}
 					finally
 					{
-						input.TJ();
+						input.Close();
 					}
 				}
 				// An aborted entry is left unfinished and null is returned; callers check J before
@@ -1553,7 +1553,7 @@ namespace App.Messaging
 								{
 									try
 									{
-										stream.TJ();
+										stream.Close();
 									}
 									catch (System.Exception)
 									{
