@@ -641,7 +641,7 @@ namespace App.Messaging {
             }
 
             try {
-                output.Wb(block.Data);
+                output.WriteBytes(block.Data);
             } catch (System.IO.IOException ex) {
                 throw new MailException(ex);
             }
@@ -649,7 +649,7 @@ namespace App.Messaging {
 
         internal void WriteRaw(byte[] bytes) {
             try {
-                output.Wb(bytes);
+                output.WriteBytes(bytes);
             } catch (System.IO.IOException ex) {
                 throw new MailException(ex);
             }
@@ -674,7 +674,7 @@ namespace App.Messaging {
         internal void WriteBooleanTagged(bool value, int tag) {
             try {
                 WriteHeader(output, tag, TagBoolean);
-                output.Wb(value ? ByteMask : FormPrimitive);
+                output.WriteLowByte(value ? ByteMask : FormPrimitive);
             } catch (System.IO.IOException ex) {
                 throw new MailException(ex);
             }
@@ -750,7 +750,7 @@ namespace App.Messaging {
 
             mask = 4278190080u;
             for (; length > 0; length--) {
-                output.Wb((byte) ((value & mask) >> TagGeneralizedTime));
+                output.WriteLowByte((byte) ((value & mask) >> TagGeneralizedTime));
                 value <<= BitsPerByte;
             }
         }
@@ -779,13 +779,13 @@ namespace App.Messaging {
 
             // Add the zero to encode two's complement correctly.
             if (padded) {
-                output.Wb(FormPrimitive);
+                output.WriteLowByte(FormPrimitive);
                 length--;
             }
 
             mask = 4278190080u;
             for (; length > 0; length--) {
-                output.Wb((byte) ((value & (long) (unchecked (mask))) >> TagGeneralizedTime));
+                output.WriteLowByte((byte) ((value & (long) (unchecked (mask))) >> TagGeneralizedTime));
                 value <<= BitsPerByte;
             }
         }
@@ -811,12 +811,12 @@ namespace App.Messaging {
             }
 
             if (padded) {
-                output.Wb(FormPrimitive);
+                output.WriteLowByte(FormPrimitive);
                 length--;
             }
 
             while (length > 0) {
-                output.Wb((byte) ((high & mask) >> TagGeneralizedTime));
+                output.WriteLowByte((byte) ((high & mask) >> TagGeneralizedTime));
                 high = high << BitsPerByte | (low & mask) >> TagGeneralizedTime;
                 low <<= BitsPerByte;
                 length--;
@@ -831,7 +831,7 @@ namespace App.Messaging {
             // (Length, Content)
             try {
                 WriteHeader(output, tag, bytes.Length);
-                output.Wb(bytes);
+                output.WriteBytes(bytes);
             } catch (System.IO.IOException ex) {
                 throw new MailException(ex);
             }
@@ -850,9 +850,9 @@ namespace App.Messaging {
                 WriteHeader(output, tag, (bytes.Length + (padded ? TagBoolean : FormPrimitive)));
                 // (Length, 0x00 if needed, Content)
                 if (padded) {
-                    output.Wb(FormPrimitive);
+                    output.WriteLowByte(FormPrimitive);
                 }
-                output.Wb(bytes);
+                output.WriteBytes(bytes);
             } catch (System.IO.IOException ex) {
                 throw new MailException(ex);
             }
@@ -886,11 +886,11 @@ namespace App.Messaging {
             MemoryStreamBuffer content = new MemoryStreamBuffer();
 
             if (count < 2) {
-                content.Wb(0);
+                content.WriteLowByte(0);
                 index++;
             }
             else {
-                content.Wb(40 * ids[0] + ids[1]);
+                content.WriteLowByte(40 * ids[0] + ids[1]);
                 index += 2;
             }
 
@@ -898,7 +898,7 @@ namespace App.Messaging {
                 value = (uint) ids[index++];
 
                 if (0 <= value && value < 127) {
-                    content.Wb((long) value);
+                    content.WriteLowByte((long) value);
                 } else {
                     mask = 127;
                     shift = 0;
@@ -918,11 +918,11 @@ namespace App.Messaging {
                         if (mask == 31457280) {
                             mask = 266338304;
                         }
-                        content.Wb((long) (((value & mask) >> shift) | 128));
+                        content.WriteLowByte((long) (((value & mask) >> shift) | 128));
                         mask >>= 7;
                         shift -= 7;
                     }
-                    content.Wb((long) (value & mask));
+                    content.WriteLowByte((long) (value & mask));
                 }
             }
 
@@ -930,7 +930,7 @@ namespace App.Messaging {
 
             try {
                 WriteHeader(output, tag, encoded.Length);
-                output.Wb(encoded);
+                output.WriteBytes(encoded);
             } catch (System.IO.IOException ex) {
                 throw new MailException(ex);
             }
@@ -941,7 +941,7 @@ namespace App.Messaging {
                 if (other.encodingTag != 0) {
                     WriteHeader(output, other.encodingTag, (int) other.output.j());
                 }
-                output.Wb(other.output.H());
+                output.WriteBytes(other.output.H());
             } catch (System.IO.IOException ex) {
                 throw new MailException(ex);
             }
@@ -949,18 +949,18 @@ namespace App.Messaging {
 
         private static void WriteHeader(ByteStream2 stream, int tag, int length) {
             // (identifier, Length)
-            stream.Wb(tag);
+            stream.WriteLowByte(tag);
             WriteLength(stream, length);
         }
 
         private static void WriteIndefiniteHeader(ByteStream2 stream, int tag) {
-            stream.Wb(tag);
-            stream.Wb(LongFormFlag);
+            stream.WriteLowByte(tag);
+            stream.WriteLowByte(LongFormFlag);
         }
 
         private static void WriteLength(ByteStream2 stream, int length) {
             if (length < LongFormFlag) {
-                stream.Wb(length);
+                stream.WriteLowByte(length);
             }
             else {
                 int octets = 0;
@@ -971,10 +971,10 @@ namespace App.Messaging {
                     }
                 }
 
-                stream.Wb(octets | LongFormFlag);
+                stream.WriteLowByte(octets | LongFormFlag);
 
                 for (int index = octets; index > 0; index--) {
-                    stream.Wb(((uint) (length >> BitsPerByte * index - 8)) & ByteMask);
+                    stream.WriteLowByte(((uint) (length >> BitsPerByte * index - 8)) & ByteMask);
                 }
             }
         }
@@ -1005,10 +1005,10 @@ namespace App.Messaging {
                        WriteHeader(encoded, encodingTag, (int) output.j());
                     }
 
-                    encoded.Wb(output.H());
+                    encoded.WriteBytes(output.H());
 
                     if (block.HeaderLength != 0) {
-                        encoded.Wb(new byte[2]);
+                        encoded.WriteBytes(new byte[2]);
                     }
                     block.Data = encoded.H();
                 } catch (System.IO.IOException ex) {

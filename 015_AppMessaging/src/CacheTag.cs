@@ -277,8 +277,8 @@ namespace App.Messaging
 				byte[] buffer = new byte[2048];
 				stream = (ByteStream2)fileService.OpenRead (cacheFile, "r", false);
 				int read = 0;
-				while ((read = stream.RUY (buffer)) != -1) {
-					context.GetOutputStream ().fU (buffer, 0, read);
+				while ((read = stream.ReadOrMinusOne (buffer)) != -1) {
+					context.GetOutputStream ().Write (buffer, 0, read);
 				}
 				completed = true;
 			} catch (Exception) {
@@ -286,7 +286,7 @@ namespace App.Messaging
 			} finally {
 				if (stream != null) {
 					try {
-						stream.YI ();
+						stream.Close ();
 					} catch (Exception) {
 						// ignored
 					}
@@ -307,7 +307,7 @@ namespace App.Messaging
 				byte[] buffer = new byte[2048];
 				stream = (ByteStream2)fileService.OpenRead (cacheFile, "r", false);
 				int read = 0;
-				while ((read = stream.RUY (buffer)) != -1) {
+				while ((read = stream.ReadOrMinusOne (buffer)) != -1) {
 					content.Write (buffer, 0, read);
 				}
 				byte[] bytes = content.ToArray ();
@@ -318,7 +318,7 @@ namespace App.Messaging
 			} finally {
 				if (stream != null) {
 					try {
-						stream.YI ();
+						stream.Close ();
 					} catch (Exception) {
 						// ignored
 					}

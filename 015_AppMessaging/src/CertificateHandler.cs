@@ -536,7 +536,7 @@ namespace App.Messaging
 			try
 			{
 				writer = new FileWriter(fileName);
-				writer.Wb(data);
+				writer.WriteBytes(data);
 			}
 			catch (MailException)
 			{
@@ -548,7 +548,7 @@ namespace App.Messaging
 			}
 			finally
 			{
-				writer?.YI();
+				writer?.Close();
 			}
 		}
 

@@ -104,8 +104,8 @@ namespace App.Messaging
 				bool flag = context.OutputStream != null;
 				if (flag)
 				{
-					context.OutputStream.Wb(bytes);
-					context.OutputStream.Ym();
+					context.OutputStream.WriteBytes(bytes);
+					context.OutputStream.Flush();
 				}
 				this.buffer = new TextBuilder();
 			}

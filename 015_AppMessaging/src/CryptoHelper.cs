@@ -389,7 +389,7 @@ namespace App.Messaging
 			int an = 0;
 			int ao = z.Length;
 			// Input is appended after ak bytes left over from the previous pass.
-			while ((ag = i.fR(o, ak, o.Length - ak)) > 0)
+			while ((ag = i.Read(o, ak, o.Length - ak)) > 0)
 			{
 				int ap = ak + ag;
 				ak = 0;
@@ -415,7 +415,7 @@ namespace App.Messaging
 						}
 					}
 					an = e.Transform(z, 0, ao, z, 0);
-					l.fU(z, 0, an);
+					l.Write(z, 0, an);
 					al += an;
 					ae = false;
 				}
@@ -431,7 +431,7 @@ namespace App.Messaging
 				ap -= ao;
 				ae = true;
 				an = e.Transform(o, ak, ap, o, 0);
-				l.fU(o, 0, an);
+				l.Write(o, 0, an);
 				al += an;
 				//Move remaining data to the beginning of the input buffer.
 				Clock.y(o, ak + ap - an, o, 0, ap - an);
@@ -441,7 +441,7 @@ namespace App.Messaging
 			if (ae)
 			{
 				byte[] aw = e.ProcessBlock(z, 0, ao);
-				l.fU(aw, 0, aw.Length);
+				l.Write(aw, 0, aw.Length);
 				al += aw.Length;
 			}
 			return al;

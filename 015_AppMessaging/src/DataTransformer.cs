@@ -184,7 +184,7 @@ namespace App.Messaging
             {
                 try
                 {
-                    ins.YI();
+                    ins.Close();
                 }
                 catch (Exception)
                 {

@@ -561,8 +561,8 @@ namespace App.Messaging
 				if (StoreType == 2)
 				{
 					FileWriter writer = new FileWriter(StringUtilities.TZ(PublicKeyBlob));
-					writer.Wb(pfxData);
-					writer.YI();
+					writer.WriteBytes(pfxData);
+					writer.Close();
 				}
 				else
 				{

@@ -500,7 +500,7 @@ namespace App.Messaging
       byte[] rgb = new byte[32768];
       int cb = 0;
 
-      while ((cb = rgbData.fR(rgb, 0, rgb.Length)) > 0) {
+      while ((cb = rgbData.Read(rgb, 0, rgb.Length)) > 0) {
         this.HashCore(rgb, 0, cb);
       }
       HashBytes = this.HashFinal();

@@ -37,7 +37,7 @@ namespace App.Messaging
 				o = i;
 				h = (ByteStream2)((FileService)e.GetService("file.service")).OpenRead(o, "r", false);
 				feedReader = new RssFeedReader(e);
-				while ((n = h.RUY(l)) != -1)
+				while ((n = h.ReadOrMinusOne(l)) != -1)
 				{
 					String data;
 					data = StringUtilities.DQ(l, 0, n);
@@ -58,7 +58,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					if (h != null) h.YI();
+					if (h != null) h.Close();
 				}
 				catch (IOException)
 				{

@@ -161,8 +161,8 @@ namespace App.Messaging
 
 				if (u.OutputStream != null)
 				{
-					u.OutputStream.Wb(ae);
-					u.OutputStream.Ym();
+					u.OutputStream.WriteBytes(ae);
+					u.OutputStream.Flush();
 				}
 				buffer = new StringBuilder();
 			}

@@ -121,7 +121,7 @@ namespace App.Messaging {
 			} finally {
 				try {
 					if (stream != null)
-						stream.YI();
+						stream.Close();
 				} catch (Exception) {
 				}
 			}
@@ -272,7 +272,7 @@ namespace App.Messaging {
 					this.requestBody = "";
 					try {
 						if (fileStream != null)
-							fileStream.YI();
+							fileStream.Close();
 					} catch (Exception) {
 					}
 				}

@@ -252,7 +252,7 @@ namespace App.Messaging {
 			} finally {
 				try {
 					if (stream != null) {
-						stream.YI();
+						stream.Close();
 					}
 				} catch (System.Exception) {
 				}
@@ -481,7 +481,7 @@ namespace App.Messaging {
 					this.postData = "";
 					try {
 						if (stream != null) {
-							stream.YI();
+							stream.Close();
 						}
 					} catch (System.Exception) {
 					}

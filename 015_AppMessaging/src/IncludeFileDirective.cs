@@ -70,9 +70,9 @@ namespace App.Messaging
                         // so large files never need to be held in memory at once.
                         byte[] buffer = new byte[10240];
                         int count = 0;
-                        while ((count = input.fR(buffer, 0, 10240)) > 0)
+                        while ((count = input.Read(buffer, 0, 10240)) > 0)
                         {
-                            output.Wb(StringUtilities.w(buffer, 0, count));
+                            output.WriteBytes(StringUtilities.w(buffer, 0, count));
                         }
 
                     }
@@ -84,7 +84,7 @@ namespace App.Messaging
                         {
                             if (input != null)
                             {
-                                input.YI();
+                                input.Close();
                             }
                         }
                         catch (Exception)

@@ -94,8 +94,8 @@ namespace App.Messaging
                 byte[] g = StringUtilities.mg(this.Buffer.ToString());
                 if (e.OutputStream != null)
                 {
-                    e.OutputStream.Wb(g);
-                    e.OutputStream.Ym();
+                    e.OutputStream.WriteBytes(g);
+                    e.OutputStream.Flush();
                 }
                 this.Buffer.SetLength(0);
             }

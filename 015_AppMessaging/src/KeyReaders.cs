@@ -1079,7 +1079,7 @@ namespace App.Messaging {
 			}
 			if (overwrite && !append) {
 				try {
-					new FileWriter(fileName[0]).YI();
+					new FileWriter(fileName[0]).Close();
 				}
 				catch (System.IO.IOException ex) {
 					this.ReportFileError("Unable to write file: " + MailException.GetMessage(ex), 112, index, fileName[0]);
@@ -1171,9 +1171,9 @@ namespace App.Messaging {
 				int totalRead = 0;
 				int expectedSize = 0;
 				if (this.VerifySize) {
-					expectedSize = source.PS();
+					expectedSize = source.Available();
 				}
-				for (; (read = source.fR(buffer, 0, buffer.Length)) > 0;) {
+				for (; (read = source.Read(buffer, 0, buffer.Length)) > 0;) {
 					if (!this.IsCancelled) {
 						if (source is CountingStream && !this.UsesCustomCounter()) {
 							this.BytesProcessed = ((CountingStream)source).bn();
@@ -1189,7 +1189,7 @@ namespace App.Messaging {
 						}
 						totalRead += read;
 						if (output != null) {
-							output.fU(buffer, 0, read);
+							output.Write(buffer, 0, read);
 						}
 						this.RUh(0);
 					}
@@ -1210,7 +1210,7 @@ namespace App.Messaging {
 			catch (Exception ex) {
 				try {
 					if (output != null) {
-						output.YI();
+						output.Close();
 					}
 				}
 				catch (Exception) {
@@ -1221,13 +1221,13 @@ namespace App.Messaging {
 				// Sequential and file-backed sources are left open. Closing any other source may
 				// raise the CRC error 127, which is reported rather than thrown.
 				if (!(source is SequentialStream) && !(source is FileBackedStream)) {
-					source.YI();
+					source.Close();
 				}
 			}
 			catch (MailException ex) {
 				try {
 					if (output != null) {
-						output.YI();
+						output.Close();
 					}
 				}
 				catch (Exception) {
@@ -1242,7 +1242,7 @@ namespace App.Messaging {
 				}
 			}
 			if (!fileName.Equals("") && this.WriteToFile) {
-				output.YI();
+				output.Close();
 				// A cancelled file is deleted when DeleteOnAbort is set. Otherwise it keeps its
 				// data and gets the stored time.
 				if (this.IsCancelled && this.DeleteOnAbort) {

@@ -1028,14 +1028,14 @@ namespace App.Messaging
                 byte[] array = new byte[1024];
                 for (; ; )
                 {
-                    int num = stream.fR(array, 0, 1024);
+                    int num = stream.Read(array, 0, 1024);
                     if (num <= 0)
                     {
                         break;
                     }
                     memoryStream.Write(array, 0, num);
                 }
-                stream.YI();
+                stream.Close();
                 obj = memoryStream.ToArray();
             }
             // Null is stored as DBNull.Value so that the next read of this cell returns null
@@ -1050,7 +1050,7 @@ namespace App.Messaging
             {
                 try
                 {
-                    binaryStream.YI();
+                    binaryStream.Close();
                 }
                 catch (Exception)
                 {

@@ -30,11 +30,11 @@ namespace App.Messaging
 				try
 				{
 					FileContentStream reader = new FileContentStream(file);
-					while ((read = reader.RUY(chunk)) > 0)
+					while ((read = reader.ReadOrMinusOne(chunk)) > 0)
 					{
 						buffer.Append(chunk, 0, read);
 					}
-					reader.YI();
+					reader.Close();
 				}
 				catch (Exception)
 				{

@@ -233,14 +233,14 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// Tries Length - Position on the inner stream first, then stream.PS(); if both throw
+        /// Tries Length - Position on the inner stream first, then stream.Available(); if both throw
         /// IOException it returns 0. Other exception types still propagate.
         /// </summary>
         public static long GetRemainingLength(ByteStream2 stream)
         {
             try
             {
-                Stream inner = stream.E;
+                Stream inner = stream.BaseStream;
                 return inner.Length - inner.Position;
             }
             catch (IOException)
@@ -249,7 +249,7 @@ namespace App.Messaging
 
             try
             {
-                return stream.PS();
+                return stream.Available();
             }
             catch (IOException)
             {

@@ -46,7 +46,7 @@ namespace App.Messaging
 				return;
 			try
 			{
-				context.OutputStream.Wb(StringUtilities.mg(text));
+				context.OutputStream.WriteBytes(StringUtilities.mg(text));
 			}
 			catch (System.IO.IOException ex)
 			{

@@ -2024,7 +2024,7 @@ namespace App.Messaging
 				{
 					byte[] buffer = new byte[this.GetOutBufferSize() == 0 ? PlatformInfo.X : this.GetOutBufferSize()];
 					int read = - 1;
-					while ((read = stream.fR(buffer, 0, buffer.Length)) > 0)
+					while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
 					{
 						lock (ijk)
 						{
@@ -2056,7 +2056,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					if(closeAfter && (stream != null)) stream.YI();
+					if(closeAfter && (stream != null)) stream.Close();
 				}
 				catch (System.IO.IOException) {
 				}
@@ -3311,7 +3311,7 @@ namespace App.Messaging
 					{
 						if (outputStream != null)
 						{
-							outputStream.Wb(data);
+							outputStream.WriteBytes(data);
 						}
 					}
 					catch (System.Exception error)

@@ -79,11 +79,11 @@ namespace App.Messaging
                         digests[index].Transform(inBuffer, 0, read, inBuffer, 0);
                     }
                 }
-                output.fU(outBuffer, 0, written);
+                output.Write(outBuffer, 0, written);
             }
             // An input that ended with nothing buffered leaves read at 0, so an empty final block is
             // processed.
-            output.Wb(transform.ProcessBlock(inBuffer, 0, read));
+            output.WriteBytes(transform.ProcessBlock(inBuffer, 0, read));
             for (int index = 0; index < digests.Length; index++)
             {
                 if (digests[index] != null)
@@ -109,7 +109,7 @@ namespace App.Messaging
             transform = cipher.CreateDecryptor(key, iv);
             byte[] inBuffer = new byte[transform.Capacity * 1000];
             int read = 0;
-            while ((read = input.RUY(inBuffer)) > 0)
+            while ((read = input.ReadOrMinusOne(inBuffer)) > 0)
             {
                 byte[] outBuffer = new byte[transform.Position * 1000];
                 if (read != inBuffer.Length)
@@ -117,9 +117,9 @@ namespace App.Messaging
                     break;
                 }
                 int written = transform.Transform(inBuffer, 0, read, outBuffer, 0);
-                output.fU(outBuffer, 0, written);
+                output.Write(outBuffer, 0, written);
             }
-            output.Wb(transform.ProcessBlock(inBuffer, 0, read == -1 ? 0 : read));
+            output.WriteBytes(transform.ProcessBlock(inBuffer, 0, read == -1 ? 0 : read));
         }
         public static int GetBlockSize(byte[] key, byte[] iv, int keySize)
         {

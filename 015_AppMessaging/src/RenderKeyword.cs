@@ -47,8 +47,8 @@ namespace App.Messaging
 
 				if (mctx.OutputStream!=null)
 				{
-					mctx.OutputStream.Wb(mdata);
-					mctx.OutputStream.Ym();
+					mctx.OutputStream.WriteBytes(mdata);
+					mctx.OutputStream.Flush();
 				}
 
 				this.buffer= new TextBuilder();
@@ -200,7 +200,7 @@ namespace App.Messaging
 					{
 						if (keys!=null)
 						{
-							keys.Wb(mbindata);
+							keys.WriteBytes(mbindata);
 						}
 
 						mdescr= StringUtilities.Tx(mbindata);
@@ -579,7 +579,7 @@ namespace App.Messaging
 						{
 							if (thisObj.renderTo==null)
 							{
-								old_ctx.GetOutputStream().Wb(outputData);
+								old_ctx.GetOutputStream().WriteBytes(outputData);
 							}
 							else
 							{
@@ -645,7 +645,7 @@ namespace App.Messaging
 				{
 					try
 					{
-						keys.YI();
+						keys.Close();
 					}
 					catch (System.IO.IOException)
 					{

@@ -1254,7 +1254,7 @@ internal sealed class ProfileStore
                   ByteBuffer5 buffer = new ByteBuffer5();
                   byte[] chunk = new byte[4096];
                   int count = 0;
-                  while ((count = (reader.RUY(chunk))) > 0){
+                  while ((count = (reader.ReadOrMinusOne(chunk))) > 0){
                     buffer.Append(chunk, 0, count);
                   }
                   parser.FeedChars(StringUtilities.TZ(buffer.B()));
@@ -1283,7 +1283,7 @@ internal sealed class ProfileStore
         {
           if (reader != null)
           {
-            try {reader.YI();} catch (System.Exception) {}
+            try {reader.Close();} catch (System.Exception) {}
           }
         }
       
@@ -1327,7 +1327,7 @@ internal sealed class ProfileStore
 
                 writer = new FileWriter(profilePath, false);
                 byte[] data = StringUtilities.mg(o) ;
-                writer.fU(data, 0, data.Length);
+                writer.Write(data, 0, data.Length);
             }
         
       }
@@ -1340,7 +1340,7 @@ internal sealed class ProfileStore
       {
         if (writer != null)
         {
-          try {writer.YI();} catch (System.Exception) {}
+          try {writer.Close();} catch (System.Exception) {}
         }
       }
 
@@ -1529,8 +1529,8 @@ internal sealed class FeedScriptHost : ResponseContext
         // Output is written and then flushed only when the script has an output target, and is
         // dropped otherwise.
         if(script.GetOutputStream() != null){
-          script.GetOutputStream().Wb(StringUtilities.mc(MesUser_Data));
-          script.GetOutputStream().Ym();
+          script.GetOutputStream().WriteBytes(StringUtilities.mc(MesUser_Data));
+          script.GetOutputStream().Flush();
         }       
       }
 

@@ -206,8 +206,8 @@ namespace App.Messaging
 
 				if (l != null)
 				{
-					l.Wb(k);
-					l.Ym();
+					l.WriteBytes(k);
+					l.Flush();
 				}
 				buffer = new TextBuilder();
 			}

@@ -366,7 +366,7 @@ namespace App.Messaging {
 			compiler.Emit(builder, fullPath);
 			if (context.GetOutputStream() != null) {
 				try {
-					context.GetOutputStream().Wb(StringHelper.GetUtf8Bytes(builder.ToString()));
+					context.GetOutputStream().WriteBytes(StringHelper.GetUtf8Bytes(builder.ToString()));
 				}
 				catch (IOException ex) {
 					// Only IOException is wrapped as an MirorelException; other errors from the write

@@ -184,7 +184,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					target.fU(data, offset, count);
+					target.Write(data, offset, count);
 					if (mode != 1)
 					{
 						this.RaiseReserved(count, data);
@@ -268,7 +268,7 @@ namespace App.Messaging
 
 		/// <summary>
 		/// Returns the number of bytes left to send. For a stream this is the length minus the
-		/// current position, with PS() as the fallback when that fails, and 0 on any other error. A
+		/// current position, with Available() as the fallback when that fails, and 0 on any other error. A
 		/// source path that does not exist raises an error. With no source set, it returns 0.
 		/// </summary>
 		protected internal long GetAutoSend()
@@ -279,13 +279,13 @@ namespace App.Messaging
 				{
 					try
 					{
-						Stream stream = this.InputStream.E;
+						Stream stream = this.InputStream.BaseStream;
 						return stream.Length - stream.Position;
 					}
 					catch (IOException)
 					{
 					}
-					return this.InputStream.PS();
+					return this.InputStream.Available();
 				}
 				catch (Exception)
 				{
@@ -355,10 +355,10 @@ namespace App.Messaging
 			{
 				try
 				{
-					this.OutputStream.fU(data, offset, count);
+					this.OutputStream.Write(data, offset, count);
 					if (trailer.Length != 0)
 					{
-						this.OutputStream.Wb(trailer);
+						this.OutputStream.WriteBytes(trailer);
 					}
 					return;
 				}
@@ -394,7 +394,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					this.OutputStream.YI();
+					this.OutputStream.Close();
 				}
 				catch (IOException)
 				{
@@ -463,7 +463,7 @@ namespace App.Messaging
 				{
 					// If the FileContentStream constructor threw, stream is still null here. The
 					// resulting exception is swallowed by the catch below.
-					stream.YI();
+					stream.Close();
 				}
 				catch (Exception)
 				{
@@ -490,7 +490,7 @@ namespace App.Messaging
 				{
 					try
 					{
-						source.YI();
+						source.Close();
 					}
 					catch (Exception)
 					{
@@ -507,7 +507,7 @@ namespace App.Messaging
 				int num;
 				try
 				{
-					num = source.fR(array, 0, array.Length);
+					num = source.Read(array, 0, array.Length);
 				}
 				catch (IOException ex)
 				{

@@ -209,7 +209,7 @@ namespace App.Messaging
 		{
 			if(targetStream != null) {
 				try {
-					targetStream.Ym();
+					targetStream.Flush();
 				}
 				catch(IOException e) {
 					throw new MailException(e);
@@ -650,7 +650,7 @@ namespace App.Messaging
 			hasOutput = true;
 			if(output != null) {
 				try {
-					output.fU(data, 0, data.Length);
+					output.Write(data, 0, data.Length);
 				}
 				catch(IOException e) {
 					throw new MailException(e);
@@ -668,7 +668,7 @@ namespace App.Messaging
 		private void CloseOutput() {
 			if(ownsOutput && !(ReferenceEquals(output, null))) { // must close stream
 				try {
-					output.YI();
+					output.Close();
 				}
 				catch(IOException) {
 				}

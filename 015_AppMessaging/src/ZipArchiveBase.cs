@@ -719,7 +719,7 @@ namespace App.Messaging
                     }
                     
                     // skip the old extra field contents
-                    writer.Wb(Entries[i].ad());
+                    writer.WriteBytes(Entries[i].ad());
                     Reader.H(extraLength);
                     CopyBytes(Reader, writer, commentLength, null);
                     directorySize += 46 + nameLength + commentLength + Entries[i].ad().Length + zip64Length;
@@ -942,10 +942,10 @@ namespace App.Messaging
 					if (newOffsets[i] > ZipConstants2.MaxZip32Value)
 						WriteLittleEndian(writer, newOffsets[i], 8);
 				}
-				writer.Wb(Entries[i].ad());
+				writer.WriteBytes(Entries[i].ad());
 				Reader.H(extraLength);
 				Reader.H(commentLength);
-				writer.Wb(commentBytes);
+				writer.WriteBytes(commentBytes);
 				directorySize += 46 + nameBytes.Length + commentBytes.Length + Entries[i].ad().Length + zip64Length;
 			}
 			

@@ -78,7 +78,7 @@ namespace App.Messaging
             Write(null, 0, 0);
             if (output != null)
             {
-                output.Ym();
+                output.Flush();
             }
         }
         public void Close()
@@ -93,26 +93,26 @@ namespace App.Messaging
         { // Records a named position in the output
             // Marks are not recorded when a checksum sink is present, because a rollback would
             // leave the sink's data out of step.
-            if (output != null && checksumSink == null && output.E.CanSeek)
+            if (output != null && checksumSink == null && output.BaseStream.CanSeek)
             {
                 Write(null, 0, 0);
                 markNames.Add(name);
-                markPositions.Add(output.E.Position);
+                markPositions.Add(output.BaseStream.Position);
             }
         }
         public bool RestoreToPoint(string name)
         { // Seeks back to the most recent marker with the given name
-            if (checksumSink != null || output == null || !output.E.CanSeek)
+            if (checksumSink != null || output == null || !output.BaseStream.CanSeek)
             {
                 return false;
             }
             Write(null, 0, 0);
-            savedPosition = output.E.Position;
+            savedPosition = output.BaseStream.Position;
             for (int index = markNames.Size() - 1; index >= 0; index--)
             {
                 if (((string)markNames.Get(index)).Equals(name))
                 {
-                    output.E.Seek((long)markPositions.Get(index), SeekOrigin.Begin);
+                    output.BaseStream.Seek((long)markPositions.Get(index), SeekOrigin.Begin);
                     return true;
                 }
             }
@@ -120,19 +120,19 @@ namespace App.Messaging
         }
         public void Rewind()
         { // Moves back to the position saved before the last restore
-            if (checksumSink != null || output == null || !output.E.CanSeek)
+            if (checksumSink != null || output == null || !output.BaseStream.CanSeek)
             {
                 return;
             }
             Write(null, 0, 0);
-            output.E.Seek(savedPosition, SeekOrigin.Begin);
+            output.BaseStream.Seek(savedPosition, SeekOrigin.Begin);
         }
         /// <summary>
         /// This is inverted: it returns true when the headers cannot be patched.
         /// </summary>
         public bool IsSeekable()
         {
-            if ((checksumSink == null) && (output != null) && output.E.CanSeek)
+            if ((checksumSink == null) && (output != null) && output.BaseStream.CanSeek)
             {
                 return false;
             }
