@@ -977,7 +977,7 @@ internal sealed class Asn1Writer
 	{
 		if (byteEncoder.ExtraBytes > 0)
 		{
-			PendingPadding = byteEncoder.ExtraBytes + (int)output.A();
+			PendingPadding = byteEncoder.ExtraBytes + (int)output.GetWrittenLength();
 		}
 		try
 		{
@@ -1185,7 +1185,7 @@ internal sealed class Asn1Writer
 
 		if (padded)
 		{
-			output.XW(0);
+			output.WriteLowByte(0);
 			length--;
 		}
 
@@ -1226,7 +1226,7 @@ internal sealed class Asn1Writer
 
 		if (padded)
 		{
-			output.XW(0);
+			output.WriteLowByte(0);
 			--length;
 		}
 
@@ -1283,7 +1283,7 @@ internal sealed class Asn1Writer
 
 			if (padded)
 			{
-				output.XW(0);
+				output.WriteLowByte(0);
 			}
 			output.WriteBytes(data);
 		}
@@ -1374,7 +1374,7 @@ internal sealed class Asn1Writer
 		//written in base 128 with the high bit set on all but the last octet.
 		if (end < 2)
 		{
-			baos.XW(0);
+			baos.WriteLowByte(0);
 			++count;
 		}
 		else
@@ -1431,7 +1431,7 @@ internal sealed class Asn1Writer
 			}
 		}
 
-		byte[] objectIdentifierValue = baos.N();
+		byte[] objectIdentifierValue = baos.ToArray();
 		try
 		{
 			WriteHeader(output, type, objectIdentifierValue.Length);
@@ -1450,10 +1450,10 @@ internal sealed class Asn1Writer
 			int type = message.explicitTag;
 			if (type != 0)
 			{
-				WriteHeader(output, type, (int)message.output.A());
+				WriteHeader(output, type, (int)message.output.GetWrittenLength());
 			}
 
-			output.WriteBytes(message.output.N());
+			output.WriteBytes(message.output.ToArray());
 		}
 		catch (System.IO.IOException e)
 		{
@@ -1555,15 +1555,15 @@ internal sealed class Asn1Writer
 				}
 				else
 				{
-					WriteHeader(message, explicitTag, (int)output.A());
+					WriteHeader(message, explicitTag, (int)output.GetWrittenLength());
 				}
-				message.WriteBytes(output.N());
+				message.WriteBytes(output.ToArray());
 				//indefinite length = add 2 more 0x00 at the end of message
 				if (ret.ExtraBytes != 0)
 				{
 					message.WriteBytes(new byte[2]);
 				}
-				ret.Data = message.N();
+				ret.Data = message.ToArray();
 			}
 			catch (System.IO.IOException e)
 			{
@@ -1572,7 +1572,7 @@ internal sealed class Asn1Writer
 		}
 		else
 		{
-			ret.Data = output.N();
+			ret.Data = output.ToArray();
 			// Without a wrapper, any debt is passed on unchanged to the enclosing writer.
 			ret.ExtraBytes = PendingPadding;
 		}
@@ -1934,7 +1934,7 @@ internal sealed class Asn1Writer
 	/// 	</exception>
 	public void WriteIndefiniteHeader(int type)
 	{
-		PushPosition((int)output.A());
+		PushPosition((int)output.GetWrittenLength());
 		try
 		{
 			output.WriteBytes(new byte[] { (byte)type, unchecked((byte)(-128)) });
@@ -1968,8 +1968,8 @@ internal sealed class Asn1Writer
 		{
 			//tag and length octet
 			int rx = ind + 2;
-			int length = (int)output.A() - rx;
-			byte[] prev = output.N();
+			int length = (int)output.GetWrittenLength() - rx;
+			byte[] prev = output.ToArray();
 			if (length < 128)
 			{
 				prev[ind + 1] = (byte)length;
@@ -2000,7 +2000,7 @@ internal sealed class Asn1Writer
 			}
 			// The output is cleared and rewritten with the patched copy, because the length may
 			// need more octets than the placeholder.
-			output.w();
+			output.Reset();
 			try
 			{
 				output.WriteBytes(prev);

@@ -255,7 +255,7 @@ internal sealed class AttachmentWriteStream:ByteStream
         }
         if(target is MemoryOutputStream)
         {
-            body=((MemoryOutputStream)target).N();
+            body=((MemoryOutputStream)target).ToArray();
         }
         if(copyStream!=null)
         {

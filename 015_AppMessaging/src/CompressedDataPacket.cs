@@ -69,7 +69,7 @@ namespace App.Messaging
                     // The stream must be finished before the bytes are taken, or its tail would be
                     // missing from outbuf.
                     stream.Close();
-                    byte[] buf = outbuf.N();
+                    byte[] buf = outbuf.ToArray();
                     // The result is appended, so repeated calls concatenate separate compressed
                     // streams.
                     this.AppendRawData(buf, buf.Length);

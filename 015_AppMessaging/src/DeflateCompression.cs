@@ -117,13 +117,13 @@ writeStream.Flush();
 writeStream.Close();
 writeStream = null;
 }
-byte[] data = memoryOutput.N();
+byte[] data = memoryOutput.ToArray();
 this.EmitOutput(data);
 if(final) {
 memoryOutput = null;
 }
 else {
-memoryOutput.w();
+memoryOutput.Reset();
 }
 }
 catch(System.IO.IOException ex) {

@@ -456,7 +456,7 @@ namespace App.Messaging
                     // stream is closed, so they are kept.
                     if (this.outputStream is MemoryOutputStream)
                     {
-                        this.output.E(((MemoryOutputStream)this.outputStream).N());
+                        this.output.E(((MemoryOutputStream)this.outputStream).ToArray());
                     }
                     this.outputStream.Close();
                     this.outputStream = null;

@@ -476,7 +476,7 @@ namespace App.Messaging
 				{
 					if (outputStream is MemoryOutputStream)
 					{
-						ciphertext.E(((MemoryOutputStream)outputStream).N());
+						ciphertext.E(((MemoryOutputStream)outputStream).ToArray());
 					}
 
 					outputStream.Close();

@@ -295,9 +295,9 @@ namespace App.Messaging {
                             case PRESENT_FILTER: exFilterType = SUBSTRING_FILTER; break;
                             // Text before the first '*' (e.g. "ab" in "ab*c") becomes the initial
                             // part.
-                            case EQUALITY_FILTER: exFilterType = SUBSTRING_FILTER; substrings = new Asn1Writer(); substrings.TruncateToElement(value.N(), SUBSTRING_INITIAL); break;
+                            case EQUALITY_FILTER: exFilterType = SUBSTRING_FILTER; substrings = new Asn1Writer(); substrings.TruncateToElement(value.ToArray(), SUBSTRING_INITIAL); break;
                             case SUBSTRING_FILTER: {
-                                var b_2 = value.N();
+                                var b_2 = value.ToArray();
                                 // Empty pieces between stars, as in "a**b", are dropped.
                                 if (b_2.Length != 0) {
                                     substrings.TruncateToElement(b_2, SUBSTRING_ANY);
@@ -321,7 +321,7 @@ namespace App.Messaging {
                                 return filterToRet;
                             }
                             case SUBSTRING_FILTER: {
-                                var b_2 = value.N();
+                                var b_2 = value.ToArray();
                                 if (b_2.Length != 0) {
                                     substrings.TruncateToElement(b_2, SUBSTRING_FINAL);
                                 }
@@ -335,7 +335,7 @@ namespace App.Messaging {
                             case GREATER_OR_EQUAL_FILTER:
                             case LESS_OR_EQUAL_FILTER:
                             case APPROX_FILTER: {
-                                filterToRet.ax(value.N());
+                                filterToRet.ax(value.ToArray());
                                 break;
                             }
                         } // switch
@@ -361,7 +361,7 @@ namespace App.Messaging {
                         }
                     }
 
-                    value.XW(c);
+                    value.WriteLowByte(c);
                 }
             } catch (System.Exception e) {
                 string errorMsg = "Error in filter: " + CodedException.GetMessage(e);

@@ -672,7 +672,7 @@ namespace App.Messaging
 				}
 				else
 				{
-					part.Data = ((MemoryOutputStream)this.codec.Output).N();
+					part.Data = ((MemoryOutputStream)this.codec.Output).ToArray();
 				}
 			}
 			finally
@@ -1337,7 +1337,7 @@ namespace App.Messaging
 						outFile = new MemoryOutputStream();
 			
 						WriteMessage(outFile);
-						this.rootPart.Data = ((MemoryOutputStream)outFile).N();
+						this.rootPart.Data = ((MemoryOutputStream)outFile).ToArray();
 						break;
 					
 					case 7:

@@ -734,7 +734,7 @@ namespace App.Messaging
             try
             {
                 ((IPartLoader)archive).L(entryName);
-                return partBuffer.N();
+                return partBuffer.ToArray();
             }
             finally
             {

@@ -967,7 +967,7 @@ namespace App.Messaging
 					LogDebug("Closing output stream");
 					if (outputStream is MemoryOutputStream)
 					{
-						outputMessage.E(((MemoryOutputStream)outputStream).N());
+						outputMessage.E(((MemoryOutputStream)outputStream).ToArray());
 					}
 					outputStream.Close();
 					outputStream = null;
