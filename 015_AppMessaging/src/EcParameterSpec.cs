@@ -1,7 +1,7 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// Elliptic curve domain parameters: k() the curve, c() the base point, u() its order; the
+	/// Elliptic curve domain parameters: the curve, the base point (the generator) and its order; the
 	/// cofactor is kept beside them.
 	/// </summary>
 	internal sealed class EcParameterSpec
@@ -19,17 +19,17 @@ namespace App.Messaging
 			this.cofactor = cofactor;
 		}
 
-		public EllipticCurve k()
+		public EllipticCurve GetCurve()
 		{
 			return curve;
 		}
 
-		public EcCurve c()
+		public EcCurve GetGenerator()
 		{
 			return generator;
 		}
 
-		public BigNumber2 u()
+		public BigNumber2 GetOrder()
 		{
 			return order;
 		}

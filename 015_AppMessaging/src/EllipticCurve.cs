@@ -1,8 +1,8 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// An elliptic curve y^2 = x^3 + ax + b over a prime field: w() the field, j() a, Q() b, O()
-	/// the field size in bits; the seed it was generated from may be null.
+	/// An elliptic curve y^2 = x^3 + ax + b over a prime field: GetField(), GetA() and GetB(), and
+	/// GetFieldSize() the field size in bits; the seed it was generated from may be null.
 	/// </summary>
 	internal sealed class EllipticCurve
 	{
@@ -19,22 +19,22 @@ namespace App.Messaging
 			this.seed = seed;
 		}
 
-		public EcPrimeField w()
+		public EcPrimeField GetField()
 		{
 			return field;
 		}
 
-		public BigNumber2 j()
+		public BigNumber2 GetA()
 		{
 			return a;
 		}
 
-		public BigNumber2 Q()
+		public BigNumber2 GetB()
 		{
 			return b;
 		}
 
-		public int O()
+		public int GetFieldSize()
 		{
 			return field.y().BitLength();
 		}
