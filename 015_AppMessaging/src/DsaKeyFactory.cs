@@ -7,7 +7,7 @@ namespace App.Messaging
 	{
 		private const string DsaOid = "1.2.840.10040.4.1";
 
-		public override CertificateObject lC(KeyParameters spec)
+		public override CertificateObject GeneratePublic(KeyParameters spec)
 		{
 			if (!(spec is DsaPublicKeySpec))
 			{
@@ -16,7 +16,7 @@ namespace App.Messaging
 			return new PublicKey((DsaPublicKeySpec)spec);
 		}
 
-		public override IPrivateKey lI(KeyParameters spec)
+		public override IPrivateKey GeneratePrivate(KeyParameters spec)
 		{
 			if (!(spec is DsaKeyParameters2))
 			{

@@ -45,12 +45,12 @@ namespace App.Messaging
                 KeyFactory kpg = CreateEngine("DSA", provider);
                 if (this.PublicValue != null)
 				{
-                    this.PublicKey = kpg.lC(new DsaPublicKeySpec(this.PublicValue, PrimeP, PrimeQ, this.GeneratorG));
+                    this.PublicKey = kpg.GeneratePublic(new DsaPublicKeySpec(this.PublicValue, PrimeP, PrimeQ, this.GeneratorG));
 				}
 
                 if (PrivateValue != null)
 				{
-                    PrivateKey = kpg.lI(new DsaKeyParameters2(PrivateValue, PrimeP, PrimeQ, this.GeneratorG));
+                    PrivateKey = kpg.GeneratePrivate(new DsaKeyParameters2(PrivateValue, PrimeP, PrimeQ, this.GeneratorG));
 				}
 			}
 			catch (System.Exception ex)

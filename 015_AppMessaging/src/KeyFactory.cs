@@ -1,25 +1,25 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// Builds public keys (lC) and private keys (lI) from their values: RSA from RsaPublicKeySpec, RsaPrivateKeySpec or the
+	/// Builds public keys (GeneratePublic) and private keys (GeneratePrivate) from their values: RSA from RsaPublicKeySpec, RsaPrivateKeySpec or the
 	/// CRT values of global::RsaKeyParameters, DSA from DsaPublicKeySpec or DsaKeyParameters2.
 	/// </summary>
 	internal abstract class KeyFactory
 	{
-		public abstract CertificateObject lC(KeyParameters spec);
+		public abstract CertificateObject GeneratePublic(KeyParameters spec);
 
-		public abstract IPrivateKey lI(KeyParameters spec);
+		public abstract IPrivateKey GeneratePrivate(KeyParameters spec);
 
-		public static KeyFactory w(string algorithm)
+		public static KeyFactory GetInstance(string algorithm)
 		{
-			return w(algorithm, null);
+			return GetInstance(algorithm, null);
 		}
 
 		/// <summary>
 		/// Names are matched exactly. There is one implementation of each algorithm, so the provider
 		/// name selects nothing.
 		/// </summary>
-		public static KeyFactory w(string algorithm, string provider)
+		public static KeyFactory GetInstance(string algorithm, string provider)
 		{
 			if (algorithm.Equals("RSA"))
 			{

@@ -37,10 +37,10 @@ namespace App.Messaging
 		{
 			if (provider != null && provider.Length > 0)
 			{
-                return KeyFactory.w(algorithm, provider);
+                return KeyFactory.GetInstance(algorithm, provider);
 			}
 
-            return KeyFactory.w(algorithm);
+            return KeyFactory.GetInstance(algorithm);
 		}
 
 		/// <summary>

@@ -555,7 +555,7 @@ BigNumber2 exponent1 = new BigNumber2(1, rsaKey.Exponent1.Content);
 BigNumber2 exponent2 = new BigNumber2(1, rsaKey.Exponent2.Content);
 BigNumber2 coefficient = new BigNumber2(1, rsaKey.Coefficient.Content);
 KeyParameters rsaParameters = new global::RsaKeyParameters(modulus, publicExponent, privateExponent, prime1, prime2, exponent1, exponent2, coefficient);
-return KeyFactory.w("RSA").lI(rsaParameters);
+return KeyFactory.GetInstance("RSA").GeneratePrivate(rsaParameters);
 }
 else
 {
@@ -572,7 +572,7 @@ BigNumber2 p = new BigNumber2(1, domain.Prime.RawContent);
 BigNumber2 q = new BigNumber2(1, domain.SubPrime.RawContent);
 BigNumber2 g = new BigNumber2(1, domain.Generator.RawContent);
 KeyParameters dsaParameters = new DsaKeyParameters2(x, p, q, g);
-return KeyFactory.w("DSA").lI(dsaParameters);
+return KeyFactory.GetInstance("DSA").GeneratePrivate(dsaParameters);
 }
 else
 {

@@ -8,7 +8,7 @@ namespace App.Messaging
 	{
 		private const string RsaEncryptionOid = "1.2.840.113549.1.1.1";
 
-		public override CertificateObject lC(KeyParameters spec)
+		public override CertificateObject GeneratePublic(KeyParameters spec)
 		{
 			if (!(spec is RsaPublicKeySpec))
 			{
@@ -17,7 +17,7 @@ namespace App.Messaging
 			return new PublicKey((RsaPublicKeySpec)spec);
 		}
 
-		public override IPrivateKey lI(KeyParameters spec)
+		public override IPrivateKey GeneratePrivate(KeyParameters spec)
 		{
 			if (spec is global::RsaKeyParameters)
 			{

@@ -45,7 +45,7 @@ namespace App.Messaging
                 KeyFactory kpg = CreateEngine("RSA", provider);
                 if (PublicExponent != null)
 				{
-                    PublicKey = kpg.lC(new RsaPublicKeySpec(Modulus, PublicExponent));
+                    PublicKey = kpg.GeneratePublic(new RsaPublicKeySpec(Modulus, PublicExponent));
 				}
                 if (PrivateExponent != null)
 				{
@@ -68,11 +68,11 @@ namespace App.Messaging
                             // still build a CRT key.
                             Coefficient = Prime2.Ge(Prime1);
 						}
-                        PrivateKey = kpg.lI(new global::RsaKeyParameters(Modulus, PublicExponent, PrivateExponent, Prime1, Prime2, Exponent1, Exponent2, Coefficient));
+                        PrivateKey = kpg.GeneratePrivate(new global::RsaKeyParameters(Modulus, PublicExponent, PrivateExponent, Prime1, Prime2, Exponent1, Exponent2, Coefficient));
 					}
 					else
 					{
-                        PrivateKey = kpg.lI(new RsaPrivateKeySpec(Modulus, PrivateExponent));
+                        PrivateKey = kpg.GeneratePrivate(new RsaPrivateKeySpec(Modulus, PrivateExponent));
 					}
 				}
 			}

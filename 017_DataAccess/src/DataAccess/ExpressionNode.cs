@@ -1,8 +1,8 @@
 namespace DataAccess
 {
 	/// <summary>
-	/// 015's App.Messaging.KeyFactory under 017's names: Parse is its w (an algorithm name, RSA or
-	/// DSA), ConvertToPair its lC (a public key) and ConvertToTuple its lI (a private key). The keys
+	/// 015's App.Messaging.KeyFactory under 017's names: Parse is its GetInstance (an algorithm name, RSA or
+	/// DSA), ConvertToPair its GeneratePublic (a public key) and ConvertToTuple its GeneratePrivate (a private key). The keys
 	/// it gives are 015's keys seen through 017's key interfaces, with their parts as BigNumber.
 	/// </summary>
 	internal sealed class ExpressionNode
@@ -16,17 +16,17 @@ namespace DataAccess
 
 		public static ExpressionNode Parse(string algorithm)
 		{
-			return new ExpressionNode(App.Messaging.KeyFactory.w(algorithm));
+			return new ExpressionNode(App.Messaging.KeyFactory.GetInstance(algorithm));
 		}
 
 		public static ExpressionNode ParseWithType(string algorithm, string provider)
 		{
-			return new ExpressionNode(App.Messaging.KeyFactory.w(algorithm, provider));
+			return new ExpressionNode(App.Messaging.KeyFactory.GetInstance(algorithm, provider));
 		}
 
 		public ComparableValue ConvertToPair(ITypedNode spec)
 		{
-			App.Messaging.CertificateObject key = factory.lC(spec.GetSpec());
+			App.Messaging.CertificateObject key = factory.GeneratePublic(spec.GetSpec());
 			if (key is App.Messaging.RsaKey)
 			{
 				return new RsaPublicKey((App.Messaging.RsaKey)key);
@@ -36,7 +36,7 @@ namespace DataAccess
 
 		public ValueReader ConvertToTuple(ITypedNode spec)
 		{
-			App.Messaging.IPrivateKey key = factory.lI(spec.GetSpec());
+			App.Messaging.IPrivateKey key = factory.GeneratePrivate(spec.GetSpec());
 			if (key is App.Messaging.RsaPrivateKeyExtended)
 			{
 				return new RsaCrtPrivateKey((App.Messaging.RsaPrivateKeyExtended)key);
