@@ -265,12 +265,12 @@ namespace App.Messaging
 
 		public void ImportParameters(DhPublicParameters key, bool includePrivate)
 		{
-			SetPrime(key.c);
-			SetSubprime(key.y);
-			SetGenerator(key.o);
-			SetPublicKey(key.n);
+			SetPrime(key.P);
+			SetSubprime(key.Q);
+			SetGenerator(key.G);
+			SetPublicKey(key.Y);
 			if (includePrivate)
-				SetPrivateKey(key.A);
+				SetPrivateKey(key.X);
 			// Leading zero bytes are stripped from every component after import, so a getter may
 			// return fewer bytes than were passed in.
 			SignatureHelpers.TrimLeadingZeros(prime);
@@ -288,18 +288,18 @@ namespace App.Messaging
 		public void ExportParameters(ref DhPublicParameters key, bool includePrivate)
 		{
 			if (prime.w() > 0)
-				key.c = GetPrime();
+				key.P = GetPrime();
 			if (subprime.w() > 0)
-				key.y = GetSubprime();
+				key.Q = GetSubprime();
 			if (generator.w() > 0)
-				key.o = GetGenerator();
+				key.G = GetGenerator();
 			if (publicKey.w() > 0)
-				key.n = GetPublicKey();
+				key.Y = GetPublicKey();
 			// Without includePrivate the private component is never copied out, even when this key
 			// holds one.
 			if (includePrivate)
 				if (privateKey.w() > 0)
-					key.A = GetPrivateKey();
+					key.X = GetPrivateKey();
 			// The parameter block is handed to KeyCodec.s after the fields are filled; fields
 			// whose component is empty are left as the caller supplied them.
 			KeyCodec.s (ref key);

@@ -222,29 +222,29 @@ namespace App.Messaging
 		{
 			try
 			{
-                if (dp.c != null && dp.c.Length != 0)
+                if (dp.P != null && dp.P.Length != 0)
 				{
-                    PrimeP = new BigNumber2(1, dp.c);
+                    PrimeP = new BigNumber2(1, dp.P);
 				}
 
-                if (dp.y != null && dp.y.Length != 0)
+                if (dp.Q != null && dp.Q.Length != 0)
 				{
-                    PrimeQ = new BigNumber2(1, dp.y);
+                    PrimeQ = new BigNumber2(1, dp.Q);
 				}
 
-                if (dp.o != null && dp.o.Length != 0)
+                if (dp.G != null && dp.G.Length != 0)
 				{
-                    this.GeneratorG = new BigNumber2(1, dp.o);
+                    this.GeneratorG = new BigNumber2(1, dp.G);
 				}
 
-                if (dp.n != null && dp.n.Length != 0)
+                if (dp.Y != null && dp.Y.Length != 0)
 				{
-                    this.PublicValue = new BigNumber2(1, dp.n);
+                    this.PublicValue = new BigNumber2(1, dp.Y);
 				}
 
-                if (dp.A != null && dp.A.Length != 0)
+                if (dp.X != null && dp.X.Length != 0)
 				{
-                    PrivateValue = new BigNumber2(1, dp.A);
+                    PrivateValue = new BigNumber2(1, dp.X);
 				}
 			}
 			catch (System.Exception e)

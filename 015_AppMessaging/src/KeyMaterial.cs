@@ -40,11 +40,11 @@ namespace App.Messaging
 
 				case 2:
 					// DSA needs all five values, including the private one.
-					return this.DsaParameters.c != null && this.DsaParameters.c.Length != 0
-						&& this.DsaParameters.y != null && this.DsaParameters.y.Length != 0
-						&& this.DsaParameters.o != null && this.DsaParameters.o.Length != 0
-						&& this.DsaParameters.n != null && this.DsaParameters.n.Length != 0
-						&& this.DsaParameters.A != null && this.DsaParameters.A.Length != 0;
+					return this.DsaParameters.P != null && this.DsaParameters.P.Length != 0
+						&& this.DsaParameters.Q != null && this.DsaParameters.Q.Length != 0
+						&& this.DsaParameters.G != null && this.DsaParameters.G.Length != 0
+						&& this.DsaParameters.Y != null && this.DsaParameters.Y.Length != 0
+						&& this.DsaParameters.X != null && this.DsaParameters.X.Length != 0;
 
 				case 3:
 					return EcParameters.privateValue != null && EcParameters.privateValue.Length != 0;

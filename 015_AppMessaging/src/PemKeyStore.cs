@@ -227,19 +227,19 @@ namespace App.Messaging {
 					for (int index = 0; index < node.GetChildTotal(); index++) {
 						XmlNode2 child = node.GetChildAt(index);
 						if (child.MatchesName("P")) {
-							parameters.c = StringUtil2.H(child.GetText());
+							parameters.P = StringUtil2.H(child.GetText());
 						}
 						else if (child.MatchesName("Q")) {
-							parameters.y = StringUtil2.H(child.GetText());
+							parameters.Q = StringUtil2.H(child.GetText());
 						}
 						else if (child.MatchesName("G")) {
-							parameters.o = StringUtil2.H(child.GetText());
+							parameters.G = StringUtil2.H(child.GetText());
 						}
 						else if (child.MatchesName("Y")) {
-							parameters.n = StringUtil2.H(child.GetText());
+							parameters.Y = StringUtil2.H(child.GetText());
 						}
 						else if (child.MatchesName("X")) {
-							parameters.A = StringUtil2.H(child.GetText());
+							parameters.X = StringUtil2.H(child.GetText());
 						}
 					}
 					keys.Add(new DsaParametersKeyReader(parameters, password));
@@ -514,7 +514,7 @@ namespace App.Messaging {
 				}
 				else if (StringUtil2.EqualsIgnoreCase(keyType, "ssh-dss")) {
 					key = new DsaParametersKeyReader(new DhPublicParameters() {
-						c = reader.ReadPrefixedBytes(), y = reader.ReadPrefixedBytes(), o = reader.ReadPrefixedBytes(), n = reader.ReadPrefixedBytes(), A = reader.ReadPrefixedBytes()
+						P = reader.ReadPrefixedBytes(), Q = reader.ReadPrefixedBytes(), G = reader.ReadPrefixedBytes(), Y = reader.ReadPrefixedBytes(), X = reader.ReadPrefixedBytes()
 					}, password);
 				}
 				else if (keyType.StartsWith("ecdsa-sha2-")) {

@@ -382,13 +382,13 @@ namespace App.Messaging
                 DhPublicParameters parameters = (DhPublicParameters)key;
                 // The key's y length sets the required hash length; a shorter hash is rejected and
                 // a longer one truncated to that length.
-                if (parameters.y.Length > hashLength)
+                if (parameters.Q.Length > hashLength)
                 {
-                    throw new CodedException(120, "Incorrect hash size for DSA.  Requires a " + (parameters.y.Length * 8) + " bit or larger hash.");
+                    throw new CodedException(120, "Incorrect hash size for DSA.  Requires a " + (parameters.Q.Length * 8) + " bit or larger hash.");
                 }
-                else if (parameters.y.Length < hashLength)
+                else if (parameters.Q.Length < hashLength)
                 {
-                    hashLength = parameters.y.Length;
+                    hashLength = parameters.Q.Length;
                     hash = StringUtil2.v(hash, 0, hashLength);
                 }
 
@@ -423,18 +423,18 @@ namespace App.Messaging
             else if (key is DhPublicParameters)
             {
                 DhPublicParameters parameters = (DhPublicParameters)key;
-                if (parameters.y.Length > hashLength)
+                if (parameters.Q.Length > hashLength)
                 {
                     ByteBuffer2 message = new ByteBuffer2();
                     message.y("Incorrect hash size for DSA.  Requires a ");
-                    message.M(parameters.y.Length * 8);
+                    message.M(parameters.Q.Length * 8);
                     message.w(" bit or larger hash.");
                     throw new CodedException(120, message.B());
                 }
-                else if (parameters.y.Length < hashLength)
+                else if (parameters.Q.Length < hashLength)
                 {
-                    hash = StringUtil2.v(hash, 0, parameters.y.Length);
-                    hashLength = parameters.y.Length;
+                    hash = StringUtil2.v(hash, 0, parameters.Q.Length);
+                    hashLength = parameters.Q.Length;
                 }
             }
             output.d(CryptographyHelper.SignDataWithName(key, hash, hashName));

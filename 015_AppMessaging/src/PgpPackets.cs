@@ -1044,10 +1044,10 @@ internal class PublicKeyPacket : PgpPacket {
             };
         case 17:
             return new DhPublicParameters {
-                n = GetSixthMpi(),
-                c = GetThirdMpi(),
-                o = GetFifthMpi(),
-                y = GetFourthMpi()
+                Y = GetSixthMpi(),
+                P = GetThirdMpi(),
+                G = GetFifthMpi(),
+                Q = GetFourthMpi()
             };
         case 16:
             return new ElGamalParameters {
@@ -1082,10 +1082,10 @@ internal class PublicKeyPacket : PgpPacket {
             IsPartialLengthByte(1);
         } else if (keyParameters is DhPublicParameters) {
             DhPublicParameters dhParameters = (DhPublicParameters)keyParameters;
-            SetSixthMpi(dhParameters.n, dhParameters.n.Length);
-            SetThirdMpi(dhParameters.c, dhParameters.c.Length);
-            SetFifthMpi(dhParameters.o, dhParameters.o.Length);
-            SetFourthMpi(dhParameters.y, dhParameters.y.Length);
+            SetSixthMpi(dhParameters.Y, dhParameters.Y.Length);
+            SetThirdMpi(dhParameters.P, dhParameters.P.Length);
+            SetFifthMpi(dhParameters.G, dhParameters.G.Length);
+            SetFourthMpi(dhParameters.Q, dhParameters.Q.Length);
             IsPartialLengthByte(17);
         } else if (keyParameters is ElGamalParameters) {
             ElGamalParameters elGamalParameters = (ElGamalParameters)keyParameters;

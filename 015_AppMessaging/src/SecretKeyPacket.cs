@@ -203,7 +203,7 @@ namespace App.Messaging
 					return RSAPrivateKeyParameters;
 				case 17: 
 					DhPublicParameters DSAPrivateKeyParameters = (DhPublicParameters) privateKey;
-					DSAPrivateKeyParameters.A = GetXValue();
+					DSAPrivateKeyParameters.X = GetXValue();
 					return DSAPrivateKeyParameters;
 				
 				case 16: 
@@ -249,7 +249,7 @@ namespace App.Messaging
 			else if (privateKey is DhPublicParameters)
 			{
                 DhPublicParameters kp = (DhPublicParameters) privateKey;
-                SetBody(kp.A, kp.A.Length);
+                SetBody(kp.X, kp.X.Length);
                 base.IsPartialLengthByte((byte) 17);
 			}
 			else if (privateKey is ElGamalParameters)
