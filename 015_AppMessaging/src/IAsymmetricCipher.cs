@@ -8,8 +8,6 @@ namespace App.Messaging
 	/// The RSA algorithm of the AsymmetricAlgorithmBase family, in the manner of
 	/// System.Security.Cryptography.RSA: key import and export as RSAParameters, the raw private
 	/// and public key operations, and the key size through KeySizeValue and LegalKeySizesValue.
-	/// The PGP and TLS code calls it under short names: ln imports a key, lR and lU are the public
-	/// and private operations, lD exports the key, y is the key size.
 	/// </summary>
 	internal abstract class IAsymmetricCipher : AsymmetricAlgorithmBase
 	{
@@ -89,32 +87,6 @@ namespace App.Messaging
 		protected override void ReleaseResources(bool disposing)
 		{
 			Dispose(disposing);
-		}
-
-		public void ln(RSAParameters parameters)
-		{
-			ImportParameters(parameters);
-		}
-
-		public byte[] lR(byte[] data)
-		{
-			return EncryptKey(data);
-		}
-
-		public byte[] lU(byte[] data)
-		{
-			return DecryptKey(data);
-		}
-
-		public RSAParameters lD(bool includePrivateParameters)
-		{
-			return ExportParameters(includePrivateParameters);
-		}
-
-		public int y
-		{
-			get { return KeySize; }
-			set { KeySize = value; }
 		}
 	}
 }

@@ -567,8 +567,8 @@ namespace App.Messaging
                 algorithm == 3)
             {
                 IAsymmetricCipher rsa = (IAsymmetricCipher)CryptographyHelper.CreateAsymmetricAlgorithm("RSA");
-                rsa.y = keySize;
-                result = rsa.lD(true);
+                rsa.KeySize = keySize;
+                result = rsa.ExportParameters(true);
             }
             else if (algorithm == 17)
             {

@@ -528,8 +528,8 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
                 throw new CodedException(508, "Mismatch key and algorithm, should not happen!");
             }
             IAsymmetricCipher rsa = (IAsymmetricCipher)CryptographyHelper.CreateAsymmetricAlgorithm("RSA");
-            rsa.ln((System.Security.Cryptography.RSAParameters)key);
-            decrypted.E(rsa.lU(GetBodyLength()));
+            rsa.ImportParameters((System.Security.Cryptography.RSAParameters)key);
+            decrypted.E(rsa.DecryptKey(GetBodyLength()));
         } else {
             throw new CodedException(508, "Unsupported asymmetric algorithm, should not happen!");
         }
@@ -577,9 +577,9 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
                 throw new CodedException(508, "Mismatch key and algorithm, should not happen!");
             }
             IAsymmetricCipher rsa = (IAsymmetricCipher)CryptographyHelper.CreateAsymmetricAlgorithm("RSA");
-            rsa.ln((System.Security.Cryptography.RSAParameters)key);
+            rsa.ImportParameters((System.Security.Cryptography.RSAParameters)key);
             ByteBuffer2 encrypted = new ByteBuffer2();
-            encrypted.E(rsa.lR(plain.F()));
+            encrypted.E(rsa.EncryptKey(plain.F()));
             SetEncryptedValue1(encrypted.F(), encrypted.w());
             SetEncryptedValue2(EmptyArrays.Bytes, 0);
             return;

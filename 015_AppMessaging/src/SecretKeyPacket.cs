@@ -619,14 +619,14 @@ namespace App.Messaging
 					signer = (IAsymmetricCipher) CryptographyHelper.CreateAsymmetricAlgorithm("RSA");
 				// The test key is built from d, the base exponent from base.Reset() and the first
 				// public MPI as modulus.
-				signer.ln(new System.Security.Cryptography.RSAParameters() {D = dData, Exponent = base.Reset(), Modulus = GetFirstMpi()});
+				signer.ImportParameters(new System.Security.Cryptography.RSAParameters() {D = dData, Exponent = base.Reset(), Modulus = GetFirstMpi()});
 				Byte[] testMsg;
 				
 				ByteBuffer2 tmp0 = new ByteBuffer2();
 				tmp0.y("Hello Kitty");
 				testMsg = tmp0.F();
-				Byte[] signed = signer.lR(testMsg);
-				Byte[] recover = signer.lU(signed);
+				Byte[] signed = signer.EncryptKey(testMsg);
+				Byte[] recover = signer.DecryptKey(signed);
 				// The key is usable only if the recovered bytes equal the test message; a
 				// CryptoException counts as unusable.
 				return tmp0.wu(recover);
