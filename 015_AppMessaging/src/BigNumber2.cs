@@ -5,15 +5,13 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// An immutable integer of any size in the manner of java.math.BigInteger, over
-	/// System.Numerics.BigInteger. The short names are the ones callers use: u Subtract, F Add, O
-	/// Multiply, c Divide, v Mod, Ge ModInverse, s ModPow, Gt CompareTo, H BitLength, t IntValue,
-	/// L the magnitude as unsigned big-endian bytes; p is ValueOf and bfo is One.
+	/// System.Numerics.BigInteger. The short names are the ones callers use: c Divide, L the
+	/// magnitude as unsigned big-endian bytes.
 	/// </summary>
 	internal sealed class BigNumber2 : IComparable
 	{
 		public static readonly BigNumber2 Zero = new BigNumber2(BigInteger.Zero);
 		public static readonly BigNumber2 One = new BigNumber2(BigInteger.One);
-		public static readonly BigNumber2 bfo = One;
 
 		private readonly BigInteger value;
 
@@ -86,19 +84,9 @@ namespace App.Messaging
 			return new BigNumber2(new BigInteger(number));
 		}
 
-		public static BigNumber2 p(long number)
-		{
-			return ValueOf(number);
-		}
-
 		public BigNumber2 Add(BigNumber2 other)
 		{
 			return new BigNumber2(value + other.value);
-		}
-
-		public BigNumber2 F(BigNumber2 other)
-		{
-			return Add(other);
 		}
 
 		public BigNumber2 Subtract(BigNumber2 other)
@@ -106,19 +94,9 @@ namespace App.Messaging
 			return new BigNumber2(value - other.value);
 		}
 
-		public BigNumber2 u(BigNumber2 other)
-		{
-			return Subtract(other);
-		}
-
 		public BigNumber2 Multiply(BigNumber2 other)
 		{
 			return new BigNumber2(value * other.value);
-		}
-
-		public BigNumber2 O(BigNumber2 other)
-		{
-			return Multiply(other);
 		}
 
 		public BigNumber2 c(BigNumber2 other)
@@ -135,11 +113,6 @@ namespace App.Messaging
 			return new BigNumber2(remainder.Sign < 0 ? remainder + modulus.value : remainder);
 		}
 
-		public BigNumber2 v(BigNumber2 modulus)
-		{
-			return Mod(modulus);
-		}
-
 		public BigNumber2 Pow(int exponent)
 		{
 			return new BigNumber2(BigInteger.Pow(value, exponent));
@@ -152,11 +125,6 @@ namespace App.Messaging
 				return ModInverse(modulus).ModPow(new BigNumber2(-exponent.value), modulus);
 			}
 			return new BigNumber2(BigInteger.ModPow(Mod(modulus).value, exponent.value, modulus.value));
-		}
-
-		public BigNumber2 s(BigNumber2 exponent, BigNumber2 modulus)
-		{
-			return ModPow(exponent, modulus);
 		}
 
 		/// <summary>
@@ -184,11 +152,6 @@ namespace App.Messaging
 			return new BigNumber2(oldS).Mod(modulus);
 		}
 
-		public BigNumber2 Ge(BigNumber2 modulus)
-		{
-			return ModInverse(modulus);
-		}
-
 		public BigNumber2 Gcd(BigNumber2 other)
 		{
 			return new BigNumber2(BigInteger.GreatestCommonDivisor(value, other.value));
@@ -207,11 +170,6 @@ namespace App.Messaging
 		public int CompareTo(object other)
 		{
 			return CompareTo((BigNumber2)other);
-		}
-
-		public int Gt(BigNumber2 other)
-		{
-			return CompareTo(other);
 		}
 
 		public int Signum()
@@ -239,22 +197,12 @@ namespace App.Messaging
 			return bits;
 		}
 
-		public int H()
-		{
-			return BitLength();
-		}
-
 		/// <summary>
 		/// The low 32 bits.
 		/// </summary>
 		public int IntValue()
 		{
 			return (int)(uint)(value & uint.MaxValue);
-		}
-
-		public int t()
-		{
-			return IntValue();
 		}
 
 		/// <summary>

@@ -37,7 +37,7 @@ namespace App.Messaging
             if (this.PublicValue == null)
 			{
                 // y = g^x mod p; for example g=2, x=5, p=11 gives 32 mod 11 = 10.
-                this.PublicValue = this.GeneratorG.s(PrivateValue, PrimeP);
+                this.PublicValue = this.GeneratorG.ModPow(PrivateValue, PrimeP);
 			}
 			
 			try
@@ -66,7 +66,7 @@ namespace App.Messaging
 			{
 				return 0;
 			}
-            return PrimeP.H();
+            return PrimeP.BitLength();
 		}
 	}
 }

@@ -78,12 +78,12 @@ namespace App.Messaging
 		{
 			if (this.PrivateKeyValue != null)
 			{
-				return this.PrivateKeyValue.H();
+				return this.PrivateKeyValue.BitLength();
 			}
 
 			if (this.PointX != null)
 			{
-				return this.PointX.H();
+				return this.PointX.BitLength();
 			}
 
 			return 0;

@@ -543,7 +543,7 @@ namespace App.Messaging
 				ImportEdDsaParameters(parameters);
 				return;
 			}
-			if(parameters.publicX == null || new BigNumber2(1, parameters.publicX).t() == 0 || parameters.publicY == null || new BigNumber2(1, parameters.publicY).t() == 0)
+			if(parameters.publicX == null || new BigNumber2(1, parameters.publicX).IntValue() == 0 || parameters.publicY == null || new BigNumber2(1, parameters.publicY).IntValue() == 0)
 			{
 				throw new CryptoException("Specified ECC parameters are invalid.");
 			}

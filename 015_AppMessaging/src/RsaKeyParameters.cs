@@ -56,17 +56,17 @@ namespace App.Messaging
                         if (Exponent1 == null)
 						{
                             // dP = d mod (p-1); for example d=7, p=5 gives 7 mod 4 = 3.
-                            Exponent1 = PrivateExponent.v(Prime1.u(BigNumber2.bfo));
+                            Exponent1 = PrivateExponent.Mod(Prime1.Subtract(BigNumber2.One));
 						}
                         if (Exponent2 == null)
 						{
-                            Exponent2 = PrivateExponent.v(Prime2.u(BigNumber2.bfo));
+                            Exponent2 = PrivateExponent.Mod(Prime2.Subtract(BigNumber2.One));
 						}
                         if (Coefficient == null)
 						{
                             // Any missing CRT value is filled in before use, so a partial set can
                             // still build a CRT key.
-                            Coefficient = Prime2.Ge(Prime1);
+                            Coefficient = Prime2.ModInverse(Prime1);
 						}
                         PrivateKey = kpg.GeneratePrivate(new global::RsaKeyParameters(Modulus, PublicExponent, PrivateExponent, Prime1, Prime2, Exponent1, Exponent2, Coefficient));
 					}
@@ -90,7 +90,7 @@ namespace App.Messaging
 			{
 				return 0;
 			}
-            return Modulus.H();
+            return Modulus.BitLength();
 		}
 	}
 }

@@ -16,13 +16,13 @@ namespace App.Messaging
 
 		private static byte[] DecryptCore(byte[] data, BigNumber2 modulus, BigNumber2 exponent)
 		{
-			int keyLength = (modulus.H() + 7) / 8;
+			int keyLength = (modulus.BitLength() + 7) / 8;
 			BigNumber2 input = new BigNumber2(1, data);
-			if (input.Gt(modulus) != -1)
+			if (input.CompareTo(modulus) != -1)
 			{
 				throw new CodedException(220, "RSA Error: Encrypted data is greater than modulus.");
 			}
-			byte[] block = input.s(exponent, modulus).L();
+			byte[] block = input.ModPow(exponent, modulus).L();
 			if (block.Length != keyLength - 1)
 			{
 				if (block.Length > keyLength - 11)
@@ -62,7 +62,7 @@ namespace App.Messaging
 
 		private static byte[] EncryptCore(byte[] data, BigNumber2 modulus, BigNumber2 exponent, bool signing)
 		{
-			int keyLength = (modulus.H() + 7) / 8;
+			int keyLength = (modulus.BitLength() + 7) / 8;
 			int paddingLength = keyLength - 3 - data.Length;
 			if (paddingLength < 8)
 			{
@@ -90,7 +90,7 @@ namespace App.Messaging
 			block[2 + paddingLength] = 0;
 			ArrayUtil.u(data, 0, block, 3 + paddingLength, data.Length);
 			BigNumber2 input = new BigNumber2(1, block);
-			byte[] result = input.s(exponent, modulus).L();
+			byte[] result = input.ModPow(exponent, modulus).L();
 			if (result.Length == keyLength + 1)
 			{
 				if (result[0] == 0)

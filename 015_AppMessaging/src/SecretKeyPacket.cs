@@ -239,7 +239,7 @@ namespace App.Messaging
 				
 				// Computes u as the inverse of p modulo q from the stored p and q, and stores its
 				// encoded MPI bytes.
-				mpi_u_pq.E(PgpHelper.GetEncodedKey((new BigNumber2(1, GetThirdMpi())).Ge(new BigNumber2(1, GetFourthMpi()))));
+				mpi_u_pq.E(PgpHelper.GetEncodedKey((new BigNumber2(1, GetThirdMpi())).ModInverse(new BigNumber2(1, GetFourthMpi()))));
 				
 				SetUValue(mpi_u_pq.F(), mpi_u_pq.w());
 				// Sets the algorithm byte on the base packet to match the parameter type: 1 for

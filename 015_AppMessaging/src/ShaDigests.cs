@@ -1100,8 +1100,8 @@ namespace App.Messaging {
             if (sieveIndex == sieve.Length) {
                 // Once the window is used up, current moves forward by sieve.Length steps and the
                 // sieve is rebuilt; returns null only after passing upperBound.
-                current = current.F(step.O(BigNumber2.p(sieve.Length)));
-                if (current.Gt(upperBound) > 0) {
+                current = current.Add(step.Multiply(BigNumber2.ValueOf(sieve.Length)));
+                if (current.CompareTo(upperBound) > 0) {
                     return null;
                 }
                 sieveIndex = 0;
@@ -1111,7 +1111,7 @@ namespace App.Messaging {
             sieveIndex++;
             // sieveIndex has already been advanced, so the candidate for the slot just found is at
             // sieveIndex - 1.
-            return current.F(step.O(BigNumber2.p(sieveIndex - 1)));
+            return current.Add(step.Multiply(BigNumber2.ValueOf(sieveIndex - 1)));
         }
         private void BuildSieve() {
             // A zero step would make every candidate equal current and turn the inverse
@@ -1121,28 +1121,28 @@ namespace App.Messaging {
             }
             // The sieve covers the candidates between current and upperBound in units of step,
             // capped at MaxSieveSize slots per window.
-            int size = upperBound.u(current).c(step).F(BigNumber2.bfo).t();
+            int size = upperBound.Subtract(current).c(step).Add(BigNumber2.One).IntValue();
             size = ((size < MaxSieveSize) ? size : MaxSieveSize);
             sieve = new bool[size];
             int i = 0;
             while (i < SmallPrimeCount) {
-                BigNumber2 stepInverse = step.Ge(BigNumber2.p(smallPrimes[i]));
-                MarkMultiples(sieve, smallPrimes[i], current, step, stepInverse.t());
+                BigNumber2 stepInverse = step.ModInverse(BigNumber2.ValueOf(smallPrimes[i]));
+                MarkMultiples(sieve, smallPrimes[i], current, step, stepInverse.IntValue());
                 i++;
             }
         }
         private void MarkMultiples(bool[] marks, int prime, BigNumber2 start, BigNumber2 stepSize, int inverse) {
-            // A zero inverse from Ge means step shares a factor with prime, so no fixed residue
+            // A zero inverse from ModInverse means step shares a factor with prime, so no fixed residue
             // class exists and nothing is marked.
             if (inverse > 0) {
-                BigNumber2 remainder = start.v(BigNumber2.p(prime));
+                BigNumber2 remainder = start.Mod(BigNumber2.ValueOf(prime));
                 // index solves start + index*step ≡ 0 (mod prime) using inverse as step⁻¹ mod
                 // prime. Example: prime 7, start ≡ 3, inverse 5 gives (7-3)*5 % 7 = 6.
-                int index = (prime - remainder.t()) * inverse % prime;
+                int index = (prime - remainder.IntValue()) * inverse % prime;
                 // For a start of at most one 32-bit word, the first marked index can equal the
                 // prime itself; it is moved on by one prime so the prime is not struck out of the
                 // sieve.
-                if ((start.H() + 31) / 32 <= 1 && start.F(stepSize.O(BigNumber2.p(index))).t() == prime) {
+                if ((start.BitLength() + 31) / 32 <= 1 && start.Add(stepSize.Multiply(BigNumber2.ValueOf(index))).IntValue() == prime) {
                     index += prime;
                 }
                 while (index < sieve.Length) {
