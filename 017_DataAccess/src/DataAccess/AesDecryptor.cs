@@ -60,13 +60,13 @@ namespace DataAccess
 
     internal sealed class DecryptorState
     {
-      internal int Ⴄ;
+      internal int Ready;
       internal int Count;
-      internal ByteBuffer6 Ⴐ;
-      internal ByteWriter Ⴍ;
+      internal ByteBuffer6 Seed;
+      internal ByteWriter Blocks;
       internal int Result;
       internal int OutputLength;
-      internal Rc4RandomGenerator Ⴈ;
+      internal Rc4RandomGenerator Rc4Generator;
       internal RNGCryptoServiceProvider RandomProvider;
 
       internal DecryptorState()

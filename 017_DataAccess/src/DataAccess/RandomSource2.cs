@@ -20,8 +20,8 @@ namespace DataAccess
       : base(b)
     {
       this.state = new AesDecryptor.DecryptorState();
-      this.state.Ⴐ = (ByteBuffer6) new ByteBuffer6();
-      this.state.Ⴍ = new ByteWriter() as ByteWriter;
+      this.state.Seed = (ByteBuffer6) new ByteBuffer6();
+      this.state.Blocks = new ByteWriter() as ByteWriter;
       this.output = new ByteWriter();
       this.events = (IEzrandEvents) null;
       if (a is IEzrandEvents)
@@ -59,17 +59,17 @@ namespace DataAccess
     {
       // New seed material marks the generator stale, so the next draw rebuilds it from this seed.
       this.Invalidate();
-      this.state.Ⴐ.AppendBytes(a);
+      this.state.Seed.AppendBytes(a);
     }
 
-    public byte[] Drain() => this.state.Ⴐ.GetBytes() as byte[];
+    public byte[] Drain() => this.state.Seed.GetBytes() as byte[];
 
     public int GetResult() => this.state.Result;
 
     public byte[] Generate()
     {
       this.output.Flush();
-      RecordWriter6.CopyBlocksChecked(this.state.Ⴍ, this.blockCount, this.output);
+      RecordWriter6.CopyBlocksChecked(this.state.Blocks, this.blockCount, this.output);
       return this.output.ReadBytes() as byte[];
     }
 
@@ -80,37 +80,37 @@ namespace DataAccess
       {
         // The generator is built lazily on the first draw after any reset, seed or algorithm
         // change, then marked ready.
-        if (this.state.Ⴄ == 0)
+        if (this.state.Ready == 0)
         {
           this.InitializeGenerator();
-          this.state.Ⴄ = 1;
+          this.state.Ready = 1;
         }
         // The block buffer is resized only when its length differs from the requested count, so
         // repeated draws of the same size reuse it.
-        if (this.state.Ⴍ.ReadCount() != this.state.Count)
-          this.state.Ⴍ.ႣႠႼ(this.state.Count);
-        byte[] a = this.state.Ⴍ.ReadBytes();
+        if (this.state.Blocks.ReadCount() != this.state.Count)
+          this.state.Blocks.ႣႠႼ(this.state.Count);
+        byte[] a = this.state.Blocks.ReadBytes();
         switch (this.algorithm)
         {
           case 0:
             this.hasher.AppendBytes(ref a);
-            this.state.Ⴍ.WriteFrame(a);
+            this.state.Blocks.WriteFrame(a);
             break;
           case 1:
             CryptoHelpers.CopyRandom(this.rng, a, 0, a.Length);
-            this.state.Ⴍ.WriteSegment(a, a.Length);
+            this.state.Blocks.WriteSegment(a, a.Length);
             break;
           case 2:
             RandomFillWriter.FillRandom<Random>(this.random, a, 681, 703);
-            this.state.Ⴍ.WriteFrame(a);
+            this.state.Blocks.WriteFrame(a);
             break;
           case 3:
             NestedTableNameNormalizer.FillRandomBytes<RandomNumberGenerator>(this.state.Ⴀ, a, 134, 246);
-            this.state.Ⴍ.WriteFrame(a);
+            this.state.Blocks.WriteFrame(a);
             break;
           case 4:
-            NestedTableNameNormalizer.FillRandomBytes<RandomNumberGenerator>(this.state.Ⴈ, a, 367, 287);
-            this.state.Ⴍ.WriteFrame(a);
+            NestedTableNameNormalizer.FillRandomBytes<RandomNumberGenerator>(this.state.Rc4Generator, a, 367, 287);
+            this.state.Blocks.WriteFrame(a);
             break;
           default:
             throw new AppException(101, DaemonDataSourceFactory.ResolveName('\x0014', 2, 1485158711, typeof (LookupTables.FixedBlock64)));
@@ -122,10 +122,10 @@ namespace DataAccess
 
     public void InitializeSources()
     {
-      if (this.state.Ⴄ == 0)
+      if (this.state.Ready == 0)
       {
         this.InitializeGenerator();
-        this.state.Ⴄ = 1;
+        this.state.Ready = 1;
       }
       // Four bytes give one 32-bit value for the byte-based algorithms.
       byte[] a = new byte[4];
@@ -146,7 +146,7 @@ namespace DataAccess
           this.state.Result = RecordWriter6.HashBytes(a, 0, a.Length);
           break;
         case 4:
-          NestedTableNameNormalizer.FillRandomBytes<RandomNumberGenerator>(this.state.Ⴈ, a, 231, 151);
+          NestedTableNameNormalizer.FillRandomBytes<RandomNumberGenerator>(this.state.Rc4Generator, a, 231, 151);
           this.state.Result = RecordWriter6.HashBytes(a, 0, a.Length);
           break;
         default:
@@ -199,16 +199,16 @@ namespace DataAccess
       this.state.OutputLength = 100;
       this.state.Count = 16;
       this.state.Result = 0;
-      this.state.Ⴐ.Clear();
-      this.state.Ⴍ.Flush();
+      this.state.Seed.Clear();
+      this.state.Blocks.Flush();
     }
 
     private void EnsureSeed()
     {
       // Keeps appending until the seed buffer holds at least one byte, so every algorithm always
       // gets a non-empty seed.
-      while (this.state.Ⴐ.GetLength() <= 0)
-        RecordWriter6.WriteIntValue(this.state.Ⴐ, 256);
+      while (this.state.Seed.GetLength() <= 0)
+        RecordWriter6.WriteIntValue(this.state.Seed, 256);
     }
 
     private void InitializeGenerator()
@@ -222,16 +222,16 @@ namespace DataAccess
       {
         if (this.hasher == null)
           this.hasher = new BigEndianHasher();
-        this.hasher.ProcessInput(this.state.Ⴐ.GetBytes());
+        this.hasher.ProcessInput(this.state.Seed.GetBytes());
       }
       else if (this.algorithm == 2)
-        this.random = new Random(this.state.Ⴐ.ႠႷ() != 0 ? this.state.Ⴐ.ႠႷ() : StringDecoder.ReadUInt32(this.state.Ⴐ.GetBytes(), 0, this.state.Ⴐ.GetLength()));
+        this.random = new Random(this.state.Seed.ႠႷ() != 0 ? this.state.Seed.ႠႷ() : StringDecoder.ReadUInt32(this.state.Seed.GetBytes(), 0, this.state.Seed.GetLength()));
       else if (this.algorithm == 3)
         this.state.Ⴀ = new RNGCryptoServiceProvider();
       else if (this.algorithm == 4)
       {
-        this.state.Ⴈ = new Rc4RandomGenerator() as Rc4RandomGenerator;
-        this.state.Ⴈ.ScheduleKey(this.state.Ⴐ.GetBytes());
+        this.state.Rc4Generator = new Rc4RandomGenerator() as Rc4RandomGenerator;
+        this.state.Rc4Generator.ScheduleKey(this.state.Seed.GetBytes());
       }
       else if (this.algorithm == 1)
         this.rng = CryptoHelpers.TryCreateRng(ResponseParser.DecodeStringFromTable(2, 851925190, '\x0092'));
@@ -248,7 +248,7 @@ namespace DataAccess
       return a >= c || a < b ? (a < 0 ? -a : a) % (c - b) + b : a;
     }
 
-    private void Invalidate() => this.state.Ⴄ = 0;
+    private void Invalidate() => this.state.Ready = 0;
 
     private void WriteGeneratorState(ByteBuffer6 a)
     {
@@ -260,13 +260,13 @@ namespace DataAccess
       Rc4RandomGenerator rc4 = new Rc4RandomGenerator();
       // A ready generator reports its live state; otherwise a fresh instance is keyed from the
       // current seed so the state can be read without touching the active one.
-      if (this.state.Ⴄ != 0)
+      if (this.state.Ready != 0)
       {
-        obj = this.state.Ⴈ.GetState();
+        obj = this.state.Rc4Generator.GetState();
       }
       else
       {
-        rc4.ScheduleKey(this.state.Ⴐ.GetBytes());
+        rc4.ScheduleKey(this.state.Seed.GetBytes());
         obj = rc4.GetState();
       }
       if (!(obj is int[]))
