@@ -13,8 +13,8 @@ namespace DataAccess
 			/// </summary>
 			internal sealed class Ⴈ
 			{
-				internal object bar;
-				internal int Ⴍ;
+				internal object Query;
+				internal int Behavior;
 			}
 		}
 	}

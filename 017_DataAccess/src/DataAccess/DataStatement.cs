@@ -15,15 +15,15 @@ namespace DataAccess
 
 		public void Bind(SqlParser query, QueryParameterCollection pc, int behavior)
 		{
-			this.statementState.bar = query;
+			this.statementState.Query = query;
 			base.boundParameters = pc;
-			this.statementState.Ⴍ = behavior;
+			this.statementState.Behavior = behavior;
 		}
 
 		public SqlParser GetQuery()
 		{
 			// Returns null if Bind has not been called yet.
-			return this.statementState.bar as SqlParser;
+			return this.statementState.Query as SqlParser;
 		}
 
 		public int GetCommandType()
@@ -33,7 +33,7 @@ namespace DataAccess
 
 		public int GetBehavior()
 		{
-			return this.statementState.Ⴍ;
+			return this.statementState.Behavior;
 		}
 
 		public QueryParameterCollection GetCommandParameters()
