@@ -21,7 +21,7 @@ namespace DataAccess
 			{
 				return;
 			}
-			string text = (string)a.ResultState.Ⴄ;
+			string text = (string)a.ResultState.Format;
 			if (text == null)
 			{
 				return;

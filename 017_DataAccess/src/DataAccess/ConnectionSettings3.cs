@@ -50,9 +50,9 @@ namespace DataAccess
 		public bool avy = false;
 		public string awa = null;
 		public bool awc = false;
-		public string Ⴄ = null;
+		public string Format = null;
 		public string Ⴍ = null;
-		public string ႷႨ = null;
+		public string RootPath = null;
 
 		public PageStack Pages { get { return this.Scopes; } }
 		public PageStack Options { get { return this.Scopes; } }

@@ -154,7 +154,7 @@ namespace DataAccess
 			if (state.Listener != null || context.InputStream == null)
 				return;
 
-			object value = context.ResultState.Ⴄ;
+			object value = context.ResultState.Format;
 			string format = value as string;
 
 			// One format name means no writer at all: the method returns before the fallback and
@@ -253,7 +253,7 @@ namespace DataAccess
 			if (state.Listener == null)
 			{
 				state.Listener = new SessionWriter();
-				context.ResultState.Ⴄ = TDS.Core.TDS_Token.DecodeCachedString(typeof(ProxyFormula), 6, 1094182883);
+				context.ResultState.Format = TDS.Core.TDS_Token.DecodeCachedString(typeof(ProxyFormula), 6, 1094182883);
 			}
 
 			ConfigParser.ApplyConnectionSettings(context);

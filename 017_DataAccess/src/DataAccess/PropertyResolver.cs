@@ -70,7 +70,7 @@ namespace DataAccess
 					// With no provider, the canonical folder is returned without any trimming.
 					if (provider != null)
 					{
-						System.String root = (System.String) (System.Object) ConfigParser.ႠႷ(holder.Node.ResultState.ႷႨ);
+						System.String root = (System.String) (System.Object) ConfigParser.ႠႷ(holder.Node.ResultState.RootPath);
 						// The root must occur inside the folder and be strictly shorter than it.
 						// Equal lengths leave the full folder unchanged, so an empty relative path
 						// is never produced.

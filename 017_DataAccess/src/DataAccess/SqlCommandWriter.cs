@@ -229,7 +229,7 @@ namespace DataAccess
 		public override void ParseValues(FeedContext context)
 		{
 			base.ParseValues(context);
-			string format = context.ResultState.Ⴄ;
+			string format = context.ResultState.Format;
 			if (ConfigParser.ContainsValue(DaemonDataSourceFactory.ResolveName('è', 6, 1485124112, typeof(SeekableCursor)), context.ResultState))
 			{
 				state.IsQuoted = true;
