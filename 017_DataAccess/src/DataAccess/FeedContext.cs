@@ -389,7 +389,7 @@ namespace DataAccess
 		/// <summary>Runs the script or resource at path (resolved against the current directory).</summary>
 		public void RunCommand(string path, ConfigNode input, IEventSink sink, ConfigNode output, ConfigNode meta)
 		{
-			IPacketSink target = ConfigParser.ResolveConnection(this, (string)this.Options.ႠႠ(), path);
+			IPacketSink target = ConfigParser.ResolveConnection(this, (string)this.Options.Peek(), path);
 			this.Run(target, input, sink, output, meta, path);
 		}
 

@@ -55,7 +55,7 @@ namespace DataAccess
 			}
 			if (SmpSessionTable.KeysEqual<string, string>(name, ReturnValueCommand.DecodeTableEntry(1079494061, 30, 0, 8L), 'l', '\u0002'))
 			{
-				PageNode page = (PageNode) holder.Node.ResultState.Ⴅ.ႠႠ();
+				PageNode page = (PageNode) holder.Node.ResultState.Scopes.Peek();
 				// Session hosts return their folder path as it stands. Other pages get a
 				// canonicalized path, trimmed against the root below.
 				if (page is ISessionHost)

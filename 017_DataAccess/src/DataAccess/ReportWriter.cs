@@ -214,9 +214,9 @@ namespace DataAccess
             }
             // Paged results take precedence. The named collection in the session is consulted only
             // when there are no pages.
-            if (context.ResultState.Ⴅ.ႠႷ() > 0)
+            if (context.ResultState.Scopes.Count() > 0)
             {
-                PageNode page = (PageNode)context.ResultState.Ⴅ.ႠႠ();
+                PageNode page = (PageNode)context.ResultState.Scopes.Peek();
                 // A null page leaves the previously assigned builder in place.
                 if (page != null)
                 {

@@ -225,9 +225,9 @@ namespace DataAccess
 			{
 				this.Channel = context.GetFirstEntry();
 			}
-			if (context.ResultState.Ⴅ.ႠႷ() > 0)
+			if (context.ResultState.Scopes.Count() > 0)
 			{
-				PageNode page = (PageNode)context.ResultState.Ⴅ.ႠႠ();
+				PageNode page = (PageNode)context.ResultState.Scopes.Peek();
 				if (page != null)
 				{
 					this.output.Ⴓ = (QueryBuilder)page.GetPage();

@@ -24,7 +24,7 @@ namespace DataAccess {
             // When the result state holds no pages, the query is looked up by a name read from the
             // first config entry; otherwise it comes from the current page. Either way query may
             // stay null and the decoded default name is kept.
-            if (a.ResultState.Ⴅ.ႠႷ() <= 0)
+            if (a.ResultState.Scopes.Count() <= 0)
             {
                 string key = this.state.Ⴃ.TryGetValue(DaemonDataSourceFactory.ResolveName('û', 6, 1485127329, typeof(NullFunction)), false);
                 if (key != null)
@@ -35,7 +35,7 @@ namespace DataAccess {
             }
             else
             {
-                PageNode page = (PageNode)a.ResultState.Ⴅ.ႠႠ();
+                PageNode page = (PageNode)a.ResultState.Scopes.Peek();
                 if (page != null)
                     query = page.GetPage();
             }

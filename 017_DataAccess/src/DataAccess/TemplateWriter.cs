@@ -76,8 +76,8 @@ namespace DataAccess {
 				Record = context.GetFirstEntry();
 			}
 			contentMode = Record.GetString(StringResolver.DecodeString(2L, null, 994165844, 5));
-			if (context.ResultState.Options.ႠႷ() > 0) {
-				PageNode page = (PageNode)context.ResultState.Options.ႠႠ();
+			if (context.ResultState.Options.Count() > 0) {
+				PageNode page = (PageNode)context.ResultState.Options.Peek();
 				if (page != null) {
 					CurrentEntry = page.GetPage();
 				}
