@@ -28,11 +28,6 @@ namespace DataAccess
             set { stream = value; }
         }
 
-        public Stream Ⴄ
-        {
-            get { return stream; }
-        }
-
         /// <summary>
         /// The bytes written so far when the base stream is in memory; otherwise null.
         /// </summary>

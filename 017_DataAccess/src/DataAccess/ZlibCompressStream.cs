@@ -116,7 +116,7 @@ namespace DataAccess
 			this.WriteStreamBytes(null, 0, 0);
 			// Names and Offsets grow in step, so one index refers to the same entry in both lists.
 			this.Names.Add(name);
-			this.Offsets.Add(Pkcs1Padder.GetStreamOffset<Stream>(this.output.Ⴄ, 612, 599));
+			this.Offsets.Add(Pkcs1Padder.GetStreamOffset<Stream>(this.output.BaseStream, 612, 599));
 		}
 
 		public bool HasStreamText(string name)
@@ -125,20 +125,20 @@ namespace DataAccess
 			{
 				return false;
 			}
-			bool canSeek = this.output != null && DefaultEXMLpEvents.CheckStreamCapability<Stream>(this.output.Ⴄ, 24, 101);
+			bool canSeek = this.output != null && DefaultEXMLpEvents.CheckStreamCapability<Stream>(this.output.BaseStream, 24, 101);
 			if (!canSeek)
 			{
 				return false;
 			}
 			this.WriteStreamBytes(null, 0, 0);
 			// Remembers where writing stood so that CloseStream can return there.
-			this.SavedPosition = Pkcs1Padder.GetStreamOffset<Stream>(this.output.Ⴄ, 602, 617);
+			this.SavedPosition = Pkcs1Padder.GetStreamOffset<Stream>(this.output.BaseStream, 602, 617);
 			// Searches backwards, so when a name is recorded twice the latest offset wins.
 			for (int index = this.Names.CountItems() - 1; index >= 0; index--)
 			{
 				if (SmpSessionTable.KeysEqual<string, string>((string)this.Names.GetValueAt(index), name, '\u0261', '\u020f'))
 				{
-					AesManagedCipher.SeekPosition<Stream>(this.output.Ⴄ, (long)this.Offsets.GetValueAt(index), SeekOrigin.Begin, 71, 87);
+					AesManagedCipher.SeekPosition<Stream>(this.output.BaseStream, (long)this.Offsets.GetValueAt(index), SeekOrigin.Begin, 71, 87);
 					return true;
 				}
 			}
@@ -151,13 +151,13 @@ namespace DataAccess
 			{
 				return;
 			}
-			bool canSeek = this.output != null && DefaultEXMLpEvents.CheckStreamCapability<Stream>(this.output.Ⴄ, 77, 48);
+			bool canSeek = this.output != null && DefaultEXMLpEvents.CheckStreamCapability<Stream>(this.output.BaseStream, 77, 48);
 			if (canSeek)
 			{
 				this.WriteStreamBytes(null, 0, 0);
 				// Returns to the position saved by the last successful HasStreamText, or to 0 if
 				// none was saved.
-				this.output.Ⴄ.Seek(this.SavedPosition, SeekOrigin.Begin);
+				this.output.BaseStream.Seek(this.SavedPosition, SeekOrigin.Begin);
 			}
 		}
 
@@ -167,7 +167,7 @@ namespace DataAccess
 			{
 				return true;
 			}
-			return !DefaultEXMLpEvents.CheckStreamCapability<Stream>(this.output.Ⴄ, 479, 418);
+			return !DefaultEXMLpEvents.CheckStreamCapability<Stream>(this.output.BaseStream, 479, 418);
 		}
 
 		private bool streamFlag;
