@@ -280,7 +280,7 @@ namespace App.Messaging
         {
             string current = pCont.GetSubjectName();
             string cName = pCont.GetIssuerName();
-            string org = pCont.GetKeyParams();
+            string org = pCont.GetSerialNumberHex();
             if (pSubject.Equals(current) && pIssuer.Equals(cName) && pKeyParams.Equals(org))
             {
                 string curHash = pCont.GetMd5Fingerprint();

@@ -723,7 +723,7 @@ namespace App.Messaging {
             return entry.GetRevision();
         }
 
-        public string GetKeyParams() {
+        public string GetSerialNumberHex() {
             if (entry == null) return "";
             return entry.GetSubject();
         }
@@ -733,15 +733,15 @@ namespace App.Messaging {
             return entry.GetOwner();
         }
 
-        public string GetSerialNumber() {
+        public string GetThumbprintMD5() {
             return entry.GetCategory();
         }
 
-        public string GetPublicKeyText() {
+        public string GetThumbprintSHA1() {
             return entry.GetVersion();
         }
 
-        public string GetSignatureHashText() {
+        public string GetThumbprintSHA256() {
             return entry.GetLocation();
         }
 

@@ -1039,7 +1039,7 @@ namespace App.Messaging
 			usageFlags = 0;
 			foreach (CertificateHolder entry in certificate.GetChain())
 			{
-				WriteListEntry(entry.GetCertificateData(), entry.GetSubjectName(), entry.GetIssuerName(), entry.GetKeyParams(), keyFlags, usageFlags);
+				WriteListEntry(entry.GetCertificateData(), entry.GetSubjectName(), entry.GetIssuerName(), entry.GetSerialNumberHex(), keyFlags, usageFlags);
 			}
 			return output.ToString();
 		}

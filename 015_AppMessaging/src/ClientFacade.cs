@@ -2780,7 +2780,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
 
     public string GetDataUri()
     {
-        return engine.GetSystemType().GetKeyParams();
+        return engine.GetSystemType().GetSerialNumberHex();
     }
 
     public string GetDataPath()
@@ -3037,17 +3037,17 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
 
     public string GetDataSubject()
     {
-        return engine.GetSystemType().GetSerialNumber();
+        return engine.GetSystemType().GetThumbprintMD5();
     }
 
     public string GetDataIssuer()
     {
-        return engine.GetSystemType().GetPublicKeyText();
+        return engine.GetSystemType().GetThumbprintSHA1();
     }
 
     public string GetDataSerial()
     {
-        return engine.GetSystemType().GetSignatureHashText();
+        return engine.GetSystemType().GetThumbprintSHA256();
     }
 
     public string GetDataThumbprint()
@@ -3786,7 +3786,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
 
     public string GetKeyUri()
     {
-        return engine.GetDestinationAddress().GetKeyParams();
+        return engine.GetDestinationAddress().GetSerialNumberHex();
     }
 
     public string GetKeyPath()
@@ -4037,17 +4037,17 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
 
     public string GetKeySubject()
     {
-        return engine.GetDestinationAddress().GetSerialNumber();
+        return engine.GetDestinationAddress().GetThumbprintMD5();
     }
 
     public string GetKeyIssuer()
     {
-        return engine.GetDestinationAddress().GetPublicKeyText();
+        return engine.GetDestinationAddress().GetThumbprintSHA1();
     }
 
     public string GetKeySerial()
     {
-        return engine.GetDestinationAddress().GetSignatureHashText();
+        return engine.GetDestinationAddress().GetThumbprintSHA256();
     }
 
     public string GetKeyThumbprint()

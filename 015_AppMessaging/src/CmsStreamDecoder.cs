@@ -366,7 +366,7 @@ namespace App.Messaging
                     decryptor.AddRecipient(rolloverCert);
 
                 // DEBUG: Output cert information
-                LogText(InputLogCategory, "==Decryptor==\r\n   Cert         : " + (recipientCert == null ? "Null" : "Issuer(" + recipientCert.GetIssuerName() + ") SeriNum(" + recipientCert.GetKeyParams() + ") Subject(" + recipientCert.GetSubjectName() + ")") + "\r\n   RecipientCert: " + recipientCertPath + "\r\n   RecipCertFile: " + recipientCertFile + "\r\n   RolloverCert : " + (rolloverCert == null ? "Null" : "Issuer(" + rolloverCert.GetIssuerName() + ") SeriNum(" + rolloverCert.GetKeyParams() + ") Subject(" + rolloverCert.GetSubjectName() + ")"));
+                LogText(InputLogCategory, "==Decryptor==\r\n   Cert         : " + (recipientCert == null ? "Null" : "Issuer(" + recipientCert.GetIssuerName() + ") SeriNum(" + recipientCert.GetSerialNumberHex() + ") Subject(" + recipientCert.GetSubjectName() + ")") + "\r\n   RecipientCert: " + recipientCertPath + "\r\n   RecipCertFile: " + recipientCertFile + "\r\n   RolloverCert : " + (rolloverCert == null ? "Null" : "Issuer(" + rolloverCert.GetIssuerName() + ") SeriNum(" + rolloverCert.GetSerialNumberHex() + ") Subject(" + rolloverCert.GetSubjectName() + ")"));
 
                 // The envelope's own headers are used up here. The inner headers are read from the
                 // decrypted stream by ConsumeHeaders.

@@ -1034,7 +1034,7 @@ namespace App.Messaging
 
 		public string GetClientKeyCurve()
 		{
-			return this.client.GetClientCertificate().GetKeyParams();
+			return this.client.GetClientCertificate().GetSerialNumberHex();
 		}
 
 		public string GetClientKeyUsage()
@@ -1121,17 +1121,17 @@ namespace App.Messaging
 
 		public string GetClientKeySubjectName()
 		{
-			return this.client.GetClientCertificate().GetSerialNumber();
+			return this.client.GetClientCertificate().GetThumbprintMD5();
 		}
 
 		public string GetClientKeyNotes()
 		{
-			return this.client.GetClientCertificate().GetPublicKeyText();
+			return this.client.GetClientCertificate().GetThumbprintSHA1();
 		}
 
 		public string GetClientKeyOwner()
 		{
-			return this.client.GetClientCertificate().GetSignatureHashText();
+			return this.client.GetClientCertificate().GetThumbprintSHA256();
 		}
 
 		public string GetClientKeyContainer()

@@ -180,7 +180,7 @@ namespace App.Messaging
 				throw new CodedException(222, "No digital id was specified." );
 
 			// Make sure that there is something to match the recipient with.
-			string certSDN = key.GetKeyParams();
+			string certSDN = key.GetSerialNumberHex();
 			if ((certText == null || certText.Length == 0) &&
 				(subjectName == null || subjectName.Length == 0) &&
 				(null == certSDN || 0 == certSDN.Length))
@@ -409,13 +409,13 @@ namespace App.Messaging
 					CertificateHolder recipientInfo = new CertificateHolder( 7, this.recipientCertText, "", "*" );
 
 					compSubjectString = recipientInfo.GetIssuerName();
-					compSKI = StringUtil2.kJ(recipientInfo.GetKeyParams());
+					compSKI = StringUtil2.kJ(recipientInfo.GetSerialNumberHex());
 					certSDNBytes = recipientInfo.GetSubjectKeyId();
 				} else if ( null != subjectName && subjectName.Length > 0 ) {
 					CertificateHolder recipientInfo = new CertificateHolder(6, subjectName, "", "*");
 
 					compSubjectString = recipientInfo.GetIssuerName();
-					compSKI = StringUtil2.kJ(recipientInfo.GetKeyParams());
+					compSKI = StringUtil2.kJ(recipientInfo.GetSerialNumberHex());
 					certSDNBytes = recipientInfo.GetSubjectKeyId();
 				} else {
 					bool certSDNHasSKI = true;
@@ -424,7 +424,7 @@ namespace App.Messaging
 						CertificateHolder key = (CertificateHolder)keys.s( i );
 						if ( certSDNHasSKI ) {
 							// Stop testing once a key with an SKI is found.
-							certSDNHasSKI = StringUtil2.PG( key.GetKeyParams() );
+							certSDNHasSKI = StringUtil2.PG( key.GetSerialNumberHex() );
 						}
 						if ( certSDNHasSN ) {
 							// Stop testing once a key with a serial number is found.
@@ -519,7 +519,7 @@ namespace App.Messaging
 					} else {
 						for ( int m = 0; m < keys.F(); m++ ) {
 							CertificateHolder rsaPrivateKey = (CertificateHolder)keys.s( m );
-							string keyID = rsaPrivateKey.GetKeyParams();
+							string keyID = rsaPrivateKey.GetSerialNumberHex();
 							keyID = keyID.Length % 2 == 1 ? "0" + keyID : keyID;
 
 							if ( !StringUtil2.PG( keyID ) ) {

@@ -959,7 +959,7 @@ namespace App.Messaging {
 		}
 
 		public String ClientCertificateProviderName() {
-			return ((ChannelHost)session).GetSystemType().GetKeyParams();
+			return ((ChannelHost)session).GetSystemType().GetSerialNumberHex();
 		}
 
 		public String ClientCertificateProviderType() {
@@ -1217,15 +1217,15 @@ namespace App.Messaging {
 		}
 
 		public String ClientCertificateServer() {
-			return ((ChannelHost)session).GetSystemType().GetSerialNumber();
+			return ((ChannelHost)session).GetSystemType().GetThumbprintMD5();
 		}
 
 		public String ClientCertificateSerial() {
-			return ((ChannelHost)session).GetSystemType().GetPublicKeyText();
+			return ((ChannelHost)session).GetSystemType().GetThumbprintSHA1();
 		}
 
 		public String ClientCertificateVersion() {
-			return ((ChannelHost)session).GetSystemType().GetSignatureHashText();
+			return ((ChannelHost)session).GetSystemType().GetThumbprintSHA256();
 		}
 
 		public String ClientCertificateComment() {
@@ -1867,7 +1867,7 @@ namespace App.Messaging {
 		}
 
 		public String CaCertificateProviderName() {
-			return ((ChannelHost)session).GetDestinationAddress().GetKeyParams();
+			return ((ChannelHost)session).GetDestinationAddress().GetSerialNumberHex();
 		}
 
 		public String CaCertificateProviderType() {
@@ -2123,15 +2123,15 @@ namespace App.Messaging {
 		}
 
 		public String CaCertificateServer() {
-			return ((ChannelHost)session).GetDestinationAddress().GetSerialNumber();
+			return ((ChannelHost)session).GetDestinationAddress().GetThumbprintMD5();
 		}
 
 		public String CaCertificateSerial() {
-			return ((ChannelHost)session).GetDestinationAddress().GetPublicKeyText();
+			return ((ChannelHost)session).GetDestinationAddress().GetThumbprintSHA1();
 		}
 
 		public String CaCertificateVersion() {
-			return ((ChannelHost)session).GetDestinationAddress().GetSignatureHashText();
+			return ((ChannelHost)session).GetDestinationAddress().GetThumbprintSHA256();
 		}
 
 		public String CaCertificateComment() {

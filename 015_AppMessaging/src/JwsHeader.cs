@@ -242,14 +242,14 @@ namespace App.Messaging
 			{
 				CertificateHolder mje = new CertificateHolder(7, ireq.Get(0), "", "*");
 
-				v(mje.GetPublicKeyText());
+				v(mje.GetThumbprintSHA1());
 			}
 
 			if(IncludeThumbprint() == true)
 			{
 				CertificateHolder mje = new CertificateHolder(7, ireq.Get(0), "", "*");
 
-				j(mje.GetSignatureHashText());
+				j(mje.GetThumbprintSHA256());
 			}
 
 			if(IncludeJwk() == true)

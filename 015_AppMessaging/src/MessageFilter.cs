@@ -119,7 +119,7 @@ namespace App.Messaging
                 {
                     CertificateHolder certificate = new CertificateHolder(body);
 
-                    if (this.filterBodyElement.Equals(certificate.GetSerialNumber()) == false)
+                    if (this.filterBodyElement.Equals(certificate.GetThumbprintMD5()) == false)
                     {
                         return;
                     }

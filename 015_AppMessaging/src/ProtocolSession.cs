@@ -2758,7 +2758,7 @@ namespace App.Messaging
 
         public string GetResponseDate()
         {
-            return this.document.GetSystemType().GetKeyParams();
+            return this.document.GetSystemType().GetSerialNumberHex();
         }
 
         public string GetResponseTag()
@@ -3010,17 +3010,17 @@ namespace App.Messaging
 
         public string GetResponseTitle()
         {
-            return this.document.GetSystemType().GetSerialNumber();
+            return this.document.GetSystemType().GetThumbprintMD5();
         }
 
         public string GetResponseSummary()
         {
-            return this.document.GetSystemType().GetPublicKeyText();
+            return this.document.GetSystemType().GetThumbprintSHA1();
         }
 
         public string GetResponseNotes()
         {
-            return this.document.GetSystemType().GetSignatureHashText();
+            return this.document.GetSystemType().GetThumbprintSHA256();
         }
 
         public string GetResponseRemarks()
@@ -3733,7 +3733,7 @@ namespace App.Messaging
 
         public string GetCertificateValidityText()
         {
-            return this.document.GetDestinationAddress().GetKeyParams();
+            return this.document.GetDestinationAddress().GetSerialNumberHex();
         }
 
         public string GetCertificateFilePath()
@@ -3977,17 +3977,17 @@ namespace App.Messaging
 
         public string GetCertificateDetailText()
         {
-            return this.document.GetDestinationAddress().GetSerialNumber();
+            return this.document.GetDestinationAddress().GetThumbprintMD5();
         }
 
         public string GetCertificateChainText()
         {
-            return this.document.GetDestinationAddress().GetPublicKeyText();
+            return this.document.GetDestinationAddress().GetThumbprintSHA1();
         }
 
         public string GetCertificateRootText()
         {
-            return this.document.GetDestinationAddress().GetSignatureHashText();
+            return this.document.GetDestinationAddress().GetThumbprintSHA256();
         }
 
         public string GetCertificateTrustText()

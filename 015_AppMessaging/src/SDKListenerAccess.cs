@@ -636,7 +636,7 @@ namespace App.Messaging {
 	}
 	
 	public string getSslAcceptServerCertKeyParams() {
-		return client.GetSystemType().GetKeyParams();
+		return client.GetSystemType().GetSerialNumberHex();
 	}
 	
 	public string getSslAcceptServerCertSignatureAlgorithm() {
@@ -854,15 +854,15 @@ namespace App.Messaging {
 	}
 	
 	public string getSslAcceptServerCertSerialNumber() {
-		return client.GetSystemType().GetSerialNumber();
+		return client.GetSystemType().GetThumbprintMD5();
 	}
 	
 	public string getSslAcceptServerCertPublicKey() {
-		return client.GetSystemType().GetPublicKeyText();
+		return client.GetSystemType().GetThumbprintSHA1();
 	}
 	
 	public string getSslAcceptServerCertSignatureHash() {
-		return client.GetSystemType().GetSignatureHashText();
+		return client.GetSystemType().GetThumbprintSHA256();
 	}
 	
 	public string getSslAcceptServerCertKeyUsage() {
@@ -1429,7 +1429,7 @@ namespace App.Messaging {
 	}
 	
 	public string getSslServerCertKeyParams() {
-		return client.GetDestinationAddress().GetKeyParams();
+		return client.GetDestinationAddress().GetSerialNumberHex();
 	}
 	
 	public string getSslServerCertSignatureAlgorithm() {
@@ -1637,15 +1637,15 @@ namespace App.Messaging {
 	}
 	
 	public string getSslServerCertSerialNumber() {
-		return client.GetDestinationAddress().GetSerialNumber();
+		return client.GetDestinationAddress().GetThumbprintMD5();
 	}
 	
 	public string getSslServerCertPublicKey() {
-		return client.GetDestinationAddress().GetPublicKeyText();
+		return client.GetDestinationAddress().GetThumbprintSHA1();
 	}
 	
 	public string getSslServerCertSignatureHash() {
-		return client.GetDestinationAddress().GetSignatureHashText();
+		return client.GetDestinationAddress().GetThumbprintSHA256();
 	}
 	
 	public string getSslServerCertKeyUsage() {

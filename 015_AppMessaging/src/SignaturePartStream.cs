@@ -343,7 +343,7 @@ internal sealed class SignaturePartStream:ByteStream
         }
         catch(Exception)
         {
-            throw new CodedException(10280,"Unable to parse certificate.(Issuer="+holder.GetIssuerName()+", SerialNum="+holder.GetKeyParams()+")");
+            throw new CodedException(10280,"Unable to parse certificate.(Issuer="+holder.GetIssuerName()+", SerialNum="+holder.GetSerialNumberHex()+")");
         }
         return certificate;
     }

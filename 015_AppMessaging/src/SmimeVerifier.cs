@@ -461,7 +461,7 @@ namespace App.Messaging
 					for (int i = 0; i < this.certificates.F(); i++)
 					{
 						holder = (CertificateHolder)this.certificates.s(i);
-						if (holder != null && KeyCodec.NormalizeSubjectName(holder.GetIssuerName()).Equals(KeyCodec.NormalizeSubjectName(issuer)) && KeyCodec.IntegerBytesEqual(StringUtil2.kJ(holder.GetKeyParams()), serialNumber))
+						if (holder != null && KeyCodec.NormalizeSubjectName(holder.GetIssuerName()).Equals(KeyCodec.NormalizeSubjectName(issuer)) && KeyCodec.IntegerBytesEqual(StringUtil2.kJ(holder.GetSerialNumberHex()), serialNumber))
 						{
 							break;
 						}

@@ -331,7 +331,7 @@ namespace DataAccess
         {
             string subject = A_4.GetTableName();
             string issuer = A_4.GetDescription();
-            string serialNumber = A_4.GetKeyParams();
+            string serialNumber = A_4.GetSerialNumberHex();
             if (!SmpSessionTable.KeysEqual<string, string>(A_1, subject, '\u022F', '\u0241')
                 || !SmpSessionTable.KeysEqual<string, string>(A_2, issuer, '\u00E6', '\u0088')
                 || !SmpSessionTable.KeysEqual<string, string>(A_3, serialNumber, '\u0370', '\u031E'))

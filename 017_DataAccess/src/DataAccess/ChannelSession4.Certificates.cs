@@ -50,7 +50,7 @@ namespace DataAccess {
                         object entries = ConfigTables.SplitTokens(Suffix);
                         for (int index = 0; index < (entries as string[]).Length; index++) {
                             Certificate candidate = new Certificate(7, (entries as string[])[index], ResponseParser.DecodeStringAlternate(6, 333513044, '*'), ResponseParser.DecodeStringFromTable(2, 851956682, '/'));
-                            // A candidate counts only when two split-field values and the serial number
+                            // A candidate counts only when two split-field values and the MD5 thumbprint
                             // all match ordinal-ignore-case. The first full match ends the
                             // search and clears the result.
                             if (!ByteConverter.EqualsOrdinalIgnoreCase(ConfigTables.SplitFields(candidate.GetSubjectName()), ConfigTables.SplitFields((last as Certificate).GetSubjectName()))) {
@@ -61,7 +61,7 @@ namespace DataAccess {
                                 continue;
                             }
 
-                            bool differs = !ByteConverter.EqualsOrdinalIgnoreCase(candidate.GetSerialNumber(), ((Certificate)last).GetSerialNumber());
+                            bool differs = !ByteConverter.EqualsOrdinalIgnoreCase(candidate.GetThumbprintMD5(), ((Certificate)last).GetThumbprintMD5());
                             if (!differs) {
                                 trusted = true;
                                 break;

@@ -684,13 +684,13 @@ namespace DataAccess
                         if (logger != null && logger.GetCMSLogEnabled())
                         {
                             ByteBuffer6 logText = new ByteBuffer6();
-                            logText.AppendFormat(ResponseParser.DecodeStringAlternate(8, 333565056, 'O'), new object[] { ConfigTables.SplitFields(certificate.GetDescription()), certificate.GetSerialNumber() });
+                            logText.AppendFormat(ResponseParser.DecodeStringAlternate(8, 333565056, 'O'), new object[] { ConfigTables.SplitFields(certificate.GetDescription()), certificate.GetThumbprintMD5() });
                             logText.AppendLineFormat(MelmeTro.Formatters.toitalic.DecodeString(991508184, '¤', 1), new object[] { ConfigTables.SplitFields(issuer), serialText });
                             logger.AppendCMSLog(MelmeTro.core.ConnectionOption.DecodeString(10, 1116075860, 3), logText.GetBuffer(), 0, logText.GetLength());
                         }
                         if (certificate != null
                             && SmpSessionTable.KeysEqual<string, string>(ConfigTables.SplitFields(certificate.GetDescription()), ConfigTables.SplitFields(issuer), 'ʔ', '˺')
-                            && KeyExporter.BytesEqual(StringDecoder.HexToBytes(certificate.GetSerialNumber()), serialNumber))
+                            && KeyExporter.BytesEqual(StringDecoder.HexToBytes(certificate.GetThumbprintMD5()), serialNumber))
                         {
                             break;
                         }

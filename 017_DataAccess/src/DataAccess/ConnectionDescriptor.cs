@@ -78,7 +78,7 @@ namespace DataAccess
 
 		public string GetSubject()
 		{
-			return GetKeyParams();
+			return GetSerialNumberHex();
 		}
 
 		public string GetText()
@@ -303,17 +303,17 @@ namespace DataAccess
 		/// </summary>
 		public string GetVersion()
 		{
-			return base.GetSerialNumber();
+			return base.GetThumbprintMD5();
 		}
 
 		public string GetLocation()
 		{
-			return GetPublicKeyText();
+			return GetThumbprintSHA1();
 		}
 
 		public string GetSummary()
 		{
-			return GetSignatureHashText();
+			return GetThumbprintSHA256();
 		}
 
 		/// <summary>

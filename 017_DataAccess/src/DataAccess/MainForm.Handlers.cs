@@ -35,9 +35,9 @@ namespace DataAccess
             foreach (ListViewItem item in MelmeTro.MIRORELException.GetListItems<ListView>(list, 945, 'Ϭ'))
             {
                 Certificate entry = (Certificate)item.Tag;
-                // Entries match by case-insensitive ordinal comparison of GetPublicKeyText(). If several match,
+                // Entries match by case-insensitive ordinal comparison of GetThumbprintSHA1(). If several match,
                 // the last one becomes current.
-                if (ByteConverter.EqualsOrdinalIgnoreCase(certificate.GetPublicKeyText(), entry.GetPublicKeyText()))
+                if (ByteConverter.EqualsOrdinalIgnoreCase(certificate.GetThumbprintSHA1(), entry.GetThumbprintSHA1()))
                 {
                     MelmeTro.Formatters.tobool.SetItemSelected<ListViewItem>(item, true, '^', 27);
                     MelmeTro.Formatters.getfilesize.SetItemFocused<ListViewItem>(item, true, 40, 'W');
@@ -96,7 +96,7 @@ namespace DataAccess
         {
             this.passwordTextBox.Text = ByteConverter.ႠႣ(item.GetStoreBytes());
             this.controls.DetailsPasswordTextBox.Text = item.GetPassword();
-            this.controls.DetailsTextBox.Text = item.GetKeyParams();
+            this.controls.DetailsTextBox.Text = item.GetSerialNumberHex();
             string extra = ByteConverter.ႠႣ(item.GetEncoded());
             // The GetEncoded() part is added to the box only when it is not empty.
             if (extra.Length > 0)
@@ -112,7 +112,7 @@ namespace DataAccess
         {
             this.hostTextBox2.Text = ByteConverter.ႠႣ(item.GetStoreBytes());
             this.controls.ServerPasswordTextBox.Text = item.GetPassword();
-            this.controls.ServerTextBox.Text = item.GetKeyParams();
+            this.controls.ServerTextBox.Text = item.GetSerialNumberHex();
             string extra = ByteConverter.ႠႣ(item.GetEncoded());
             if (extra.Length > 0)
             {

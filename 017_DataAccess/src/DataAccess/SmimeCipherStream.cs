@@ -75,7 +75,7 @@ namespace DataAccess
 				throw new AppException(222, nsoftware.IPWorks.ECertMgr.GetText(4, 1, 675239826));
 			}
 
-			string serialNumber = certificate.GetSerialNumber();
+			string serialNumber = certificate.GetThumbprintMD5();
 			bool hasSource = (certificateFile != null && execmodel.ExistsExecutor.GetLength<string>(certificateFile, '̅', '̱') != 0)
 				|| (certificateStore != null && execmodel.ExistsExecutor.GetLength<string>(certificateStore, 'ò', 'Æ') != 0)
 				|| (serialNumber != null && execmodel.ExistsExecutor.GetLength<string>(serialNumber, '\u0010', '$') != 0);
@@ -285,14 +285,14 @@ namespace DataAccess
 				{
 					ConnectionDescriptor loaded = new ConnectionDescriptor(7, certificatePath, ResponseParser.DecodeStringAlternate(7, 333513045, '('), ResponseParser.DecodeStringFromTable(6, 851956686, 'é'));
 					recipientName = loaded.GetDescription();
-					serialBytes = StringDecoder.HexToBytes(loaded.GetSerialNumber());
+					serialBytes = StringDecoder.HexToBytes(loaded.GetThumbprintMD5());
 					keyIdentifier = loaded.GetBlob();
 				}
 				else if (state.Url != null && execmodel.ExistsExecutor.GetLength<string>(state.Url, '\u007F', 'K') > 0)
 				{
 					ConnectionDescriptor loaded = new ConnectionDescriptor(6, state.Url, ResponseParser.DecodeStringAlternate(2, 333513040, 'K'), ResponseParser.DecodeStringFromTable(1, 851956681, '¬'));
 					recipientName = loaded.GetDescription();
-					serialBytes = StringDecoder.HexToBytes(loaded.GetSerialNumber());
+					serialBytes = StringDecoder.HexToBytes(loaded.GetThumbprintMD5());
 					keyIdentifier = loaded.GetBlob();
 				}
 				else
@@ -306,7 +306,7 @@ namespace DataAccess
 						ConnectionDescriptor candidate = (ConnectionDescriptor)certificates.GetValueAt(index);
 						if (noSerials)
 						{
-							noSerials = StringDecoder.IsNullOrEmpty(candidate.GetSerialNumber());
+							noSerials = StringDecoder.IsNullOrEmpty(candidate.GetThumbprintMD5());
 						}
 						if (noIdentifiers)
 						{
@@ -423,7 +423,7 @@ namespace DataAccess
 						for (int candidateIndex = 0; candidateIndex < certificates.CountItems(); candidateIndex++)
 						{
 							ConnectionDescriptor candidate = (ConnectionDescriptor)certificates.GetValueAt(candidateIndex);
-							string candidateSerial = candidate.GetSerialNumber();
+							string candidateSerial = candidate.GetThumbprintMD5();
 							if (execmodel.ExistsExecutor.GetLength<string>(candidateSerial, '̃', '̷') % 2 == 1)
 							{
 								candidateSerial = QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.ConnectionOption.DecodeString(8, 1116023730, 2), candidateSerial, 913, 903);

@@ -451,7 +451,7 @@ namespace nsoftware.IPWorks {
 		///   This field contains the certificate serial number assigned by the certificate authority.
 		/// </summary>
 		public string GetSSLCert_SerialNumber() {
-			object retVal = handlers.filter.GetCounter().GetSerialNumber();
+			object retVal = handlers.filter.GetCounter().GetThumbprintMD5();
 			return (string)retVal;
 		}
 
