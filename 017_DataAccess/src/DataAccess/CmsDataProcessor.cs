@@ -906,7 +906,7 @@ namespace DataAccess
                 else
                 {
                     object verificationKey;
-                    if (EvdeFen.Functions.ACOS.MatchesText<string, string>(KeyExporter.NormalizeValue(signerKey.SignatureAlgorithm.Identifier.Title), MelmeTro.Formatters.toitalic.DecodeString(991500399, '\u0084', 7), ')', 93))
+                    if (EvdeFen.Functions.ACOS.Contains<string, string>(KeyExporter.NormalizeValue(signerKey.SignatureAlgorithm.Identifier.Title), MelmeTro.Formatters.toitalic.DecodeString(991500399, '\u0084', 7), ')', 93))
                     {
                         CipherTransform2 curveKey = new CipherTransform2();
                         curveKey.Position = NCryptKeyStore.AlgorithmNameToId(((TextBlock)signerKey.Content.PublicKeyInfo.Prefix.Parameters).Title);

@@ -35,7 +35,7 @@ namespace DataAccess
 					string value = ParseConnectionTokens(charSource);
 					// Only names that pass the first test and are keys of LookupTable are
 					// replaced; other names are kept as read.
-					if (EvdeFen.Functions.ACOS.Matches<string, string>(name, TDS_Token.DecodeCachedString(typeof(MelmeTro.core.WinCharsetMap), 7, 1094158633), '\u0087', 243) && EvdeFen.Functions.ABS.ContainsKey<object, Hashtable>(LookupTable, name, 926, 935))
+					if (EvdeFen.Functions.ACOS.Contains<string, string>(name, TDS_Token.DecodeCachedString(typeof(MelmeTro.core.WinCharsetMap), 7, 1094158633), '\u0087', 243) && EvdeFen.Functions.ABS.ContainsKey<object, Hashtable>(LookupTable, name, 926, 935))
 					{
 						name = LookupValue(name);
 					}

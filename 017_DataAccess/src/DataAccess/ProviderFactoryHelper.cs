@@ -241,7 +241,7 @@ namespace DataAccess
         public static DbConnectionStringBuilder BuildConnectionStringBuilder(string scope, string dataSourceName)
         {
             int mode = 2;
-            if (!CipherAlgorithm.IsKeyEmpty<string>(scope, 1001, 973) && ACOS.TextEquals<string, string>(scope, ResponseParser.DecodeStringFromTable(3, 851941835, 'O'), 'ȏ', 635))
+            if (!CipherAlgorithm.IsKeyEmpty<string>(scope, 1001, 973) && ACOS.Contains<string, string>(scope, ResponseParser.DecodeStringFromTable(3, 851941835, 'O'), 'ȏ', 635))
             {
                 mode = 1;
             }

@@ -77,7 +77,7 @@ namespace DataAccess
                     continue;
                 }
 
-                if (EvdeFen.Functions.ACOS.Matches(name, ReturnValueCommand.DecodeTableEntry(1079453601, 25, 3, 10L), 'ˑ', 677))
+                if (EvdeFen.Functions.ACOS.Contains(name, ReturnValueCommand.DecodeTableEntry(1079453601, 25, 3, 10L), 'ˑ', 677))
                 {
                     ConnectionState2 handler = (ConnectionState2)ConfigParser.FindHandler(name);
                     name = handler.Label;

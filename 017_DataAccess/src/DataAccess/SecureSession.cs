@@ -499,8 +499,8 @@ namespace DataAccess
 
 		public bool IsValidName(string name)
 		{
-			// One specific name is never treated as resolvable.
-			if (EvdeFen.Functions.ACOS.TextEquals<string, string>(name, ResponseParser.DecodeStringFromTable(4, 851956690, '½'), 'ɗ', 547))
+			// A name containing one specific text is never treated as resolvable.
+			if (EvdeFen.Functions.ACOS.Contains<string, string>(name, ResponseParser.DecodeStringFromTable(4, 851956690, '½'), 'ɗ', 547))
 			{
 				return false;
 			}

@@ -12,21 +12,6 @@ namespace EvdeFen.Functions
 			return ((string)(object)text).Contains((string)(object)value);
 		}
 
-		internal static bool Matches<T0, T1>(T0 text, T1 value, char key1, int key2) where T0 : class where T1 : class
-		{
-			return ((string)(object)text).Contains((string)(object)value);
-		}
-
-		internal static bool TextEquals<T0, T1>(T0 text, T1 value, char key1, int key2) where T0 : class where T1 : class
-		{
-			return ((string)(object)text).Contains((string)(object)value);
-		}
-
-		internal static bool MatchesText<T0, T1>(T0 text, T1 value, char key1, int key2) where T0 : class where T1 : class
-		{
-			return ((string)(object)text).Contains((string)(object)value);
-		}
-
 		internal static bool Contains<T0, T1>(T0 text, T1 value, char key1, int key2) where T0 : class where T1 : class
 		{
 			return ((string)(object)text).Contains((string)(object)value);
