@@ -86,13 +86,13 @@ namespace App.Messaging
 		}
 
 		/// <summary>The MAC key (the finished key in TLS 1.3).</summary>
-		public void SetVerifyData(byte[] macKey)
+		public void SetMacKey(byte[] macKey)
 		{
 			cipherSuite.SetMacKey(macKey);
 		}
 
 		/// <summary>The implicit AEAD nonce (the IV in TLS 1.3).</summary>
-		public void SetFinishedHash(byte[] iv)
+		public void SetIv(byte[] iv)
 		{
 			cipherSuite.SetSalt(iv);
 		}

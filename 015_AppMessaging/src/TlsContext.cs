@@ -166,13 +166,13 @@ internal sealed class TlsContext
 	{
 		if (UseClientKeys)
 		{
-			ClientCipherState.SetVerifyData(second);
-			ServerCipherState.SetVerifyData(first);
+			ClientCipherState.SetMacKey(second);
+			ServerCipherState.SetMacKey(first);
 		}
 		else
 		{
-			ClientCipherState.SetVerifyData(first);
-			ServerCipherState.SetVerifyData(second);
+			ClientCipherState.SetMacKey(first);
+			ServerCipherState.SetMacKey(second);
 		}
 	}
 
@@ -180,13 +180,13 @@ internal sealed class TlsContext
 	{
 		if (UseClientKeys)
 		{
-			ClientCipherState.SetFinishedHash(second);
-			ServerCipherState.SetFinishedHash(first);
+			ClientCipherState.SetIv(second);
+			ServerCipherState.SetIv(first);
 		}
 		else
 		{
-			ClientCipherState.SetFinishedHash(first);
-			ServerCipherState.SetFinishedHash(second);
+			ClientCipherState.SetIv(first);
+			ServerCipherState.SetIv(second);
 		}
 	}
 
