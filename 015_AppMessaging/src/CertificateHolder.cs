@@ -806,7 +806,7 @@ namespace App.Messaging {
             }
         }
 
-        public string GetThumbprintHex() {
+        public string GetCertificateVersion() {
             if (entry == null) return "";
             return entry.GetTimestamp();
         }

@@ -3086,7 +3086,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
 
     public string GetDataNotes()
     {
-        return engine.GetSystemType().GetThumbprintHex();
+        return engine.GetSystemType().GetCertificateVersion();
     }
 
     /// <summary>
@@ -4086,7 +4086,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
 
     public string GetKeyNotes()
     {
-        return engine.GetDestinationAddress().GetThumbprintHex();
+        return engine.GetDestinationAddress().GetCertificateVersion();
     }
 
     /// <summary>

@@ -1158,7 +1158,7 @@ namespace App.Messaging
 
 		public string GetClientKeySalt()
 		{
-			return this.client.GetClientCertificate().GetThumbprintHex();
+			return this.client.GetClientCertificate().GetCertificateVersion();
 		}
 
 		public int GetSslMode()

@@ -1255,7 +1255,7 @@ namespace App.Messaging {
 		}
 
 		public String ClientCertificateDescription() {
-			return ((ChannelHost)session).GetSystemType().GetThumbprintHex();
+			return ((ChannelHost)session).GetSystemType().GetCertificateVersion();
 		}
 
 		/// <summary>
@@ -2161,7 +2161,7 @@ namespace App.Messaging {
 		}
 
 		public String CaCertificateDescription() {
-			return ((ChannelHost)session).GetDestinationAddress().GetThumbprintHex();
+			return ((ChannelHost)session).GetDestinationAddress().GetCertificateVersion();
 		}
 
 		public int TlsMode() {

@@ -3059,7 +3059,7 @@ namespace App.Messaging
 
         public string GetResponseRevision()
         {
-            return this.document.GetSystemType().GetThumbprintHex();
+            return this.document.GetSystemType().GetCertificateVersion();
         }
 
         /// <summary>
@@ -4026,7 +4026,7 @@ namespace App.Messaging
 
         public string GetCertificateSerialValue()
         {
-            return this.document.GetDestinationAddress().GetThumbprintHex();
+            return this.document.GetDestinationAddress().GetCertificateVersion();
         }
 
         public int GetProtocolVersion()

@@ -894,7 +894,7 @@ namespace App.Messaging {
 	}
 	
 	public string getSslAcceptServerCertThumbprint() {
-		return client.GetSystemType().GetThumbprintHex();
+		return client.GetSystemType().GetCertificateVersion();
 	}
 	
 	/// <summary>
@@ -1673,7 +1673,7 @@ namespace App.Messaging {
 	}
 	
 	public string getSslServerCertThumbprint() {
-		return client.GetDestinationAddress().GetThumbprintHex();
+		return client.GetDestinationAddress().GetCertificateVersion();
 	}
 	
 	public int getSslStartMode() {

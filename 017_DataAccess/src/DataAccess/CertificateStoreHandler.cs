@@ -646,7 +646,7 @@ namespace DataAccess
             {
                 byte[] certData = ByteConverter.LoadBytesFromSource(certStore.Certificates[i].RawData, ResponseParser.DecodeStringFromTable(6, 851946228, 'T'));
                 Certificate certBlob = new Certificate(certData);
-                builder.AddEntry(certData, certBlob.GetSubject(), certBlob.GetIssuer(), certBlob.GetThumbprintMD5(), certBlob.GetThumbprintHex());
+                builder.AddEntry(certData, certBlob.GetSubject(), certBlob.GetIssuer(), certBlob.GetThumbprintMD5(), certBlob.GetCertificateVersion());
             }
         }
 

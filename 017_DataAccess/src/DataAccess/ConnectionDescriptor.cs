@@ -344,7 +344,7 @@ namespace DataAccess
 		/// </summary>
 		public string GetHeaderText()
 		{
-			return GetThumbprintHex();
+			return GetCertificateVersion();
 		}
 
 		public ConnectionDescriptor[] GetRecords()
