@@ -212,7 +212,7 @@ namespace DataAccess
 
 		private byte[] GetBufferBytes(ByteBuffer6 A_0)
 		{
-			return (byte[])A_0.ToArray();
+			return (byte[])A_0.GetBytes();
 		}
 
 		private void SetBuffer(ByteBuffer6 A_0, byte[] A_1, int A_2, int A_3)
@@ -247,7 +247,7 @@ namespace DataAccess
 				RecordWriter6.WriteRangePair(buffer, this.fourthBuffer);
 			}
 			A_1.Clear();
-			RecordWriter6.WriteKeyedBytes((byte[])buffer.ToArray(), buffer.GetLength(), A_0 ? TDS.Core.TDS_Token.DecodeCachedString(typeof(FileSink), 4, 1094150854) : TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.VariableBoundary.GreaterThanLessThan), 0, 1094150879), A_1);
+			RecordWriter6.WriteKeyedBytes((byte[])buffer.GetBytes(), buffer.GetLength(), A_0 ? TDS.Core.TDS_Token.DecodeCachedString(typeof(FileSink), 4, 1094150854) : TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.VariableBoundary.GreaterThanLessThan), 0, 1094150879), A_1);
 		}
 
 		private void ParseText(string A_0, bool A_1)

@@ -164,7 +164,7 @@ namespace DataAccess
 			}
 			position += 2;
 			currentTag = tag;
-			return collected.ToArray();
+			return collected.GetBytes();
 		}
 
 		public byte[] GetOctets()

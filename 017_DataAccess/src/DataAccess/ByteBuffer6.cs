@@ -21,42 +21,12 @@ namespace DataAccess
             return count;
         }
 
-        public int Length()
-        {
-            return count;
-        }
-
         public byte[] GetBytes()
         {
             return CopyFrom(0);
         }
 
-        public byte[] GetBuffer()
-        {
-            return CopyFrom(0);
-        }
-
-        public byte[] GetData()
-        {
-            return CopyFrom(0);
-        }
-
-        public byte[] ToArray()
-        {
-            return CopyFrom(0);
-        }
-
-        public byte[] ToBytes()
-        {
-            return CopyFrom(0);
-        }
-
         public byte[] GetBytesFrom(int index)
-        {
-            return CopyFrom(index);
-        }
-
-        public byte[] GetDataFrom(int index)
         {
             return CopyFrom(index);
         }
@@ -85,29 +55,9 @@ namespace DataAccess
             return encoding.GetString(data, 0, count);
         }
 
-        public string GetString()
-        {
-            return GetText();
-        }
-
-        public string GetValue()
-        {
-            return GetText();
-        }
-
-        public string ToText()
-        {
-            return GetText();
-        }
-
         public override string ToString()
         {
             return GetText();
-        }
-
-        public string GetTextFrom(int index)
-        {
-            return GetText().Substring(index);
         }
 
         public string Substring(int index)

@@ -112,8 +112,8 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
     string result;
     // An empty Subject falls back to the UserId text. An explicitly set empty Subject cannot be
     // told apart from an unset one.
-    if (this.Subject.Length() > 0) {
-      result = this.Subject.GetString();
+    if (this.Subject.GetLength() > 0) {
+      result = this.Subject.GetText();
     } else {
       result = this.ReadPlainText();
     }
@@ -124,7 +124,7 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
   // ReadPlainText
   public string ReadPlainText() {
     string result;
-    result = this.UserId.GetString();
+    result = this.UserId.GetText();
     return result;
   }
 
@@ -152,7 +152,7 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
   // ReadCloneText
   public string ReadCloneText() {
     string result;
-    result = ((string)(this.Passphrase.GetString()));
+    result = ((string)(this.Passphrase.GetText()));
     return result;
   }
 
@@ -167,8 +167,8 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
   public string ReadLinkedText() {
     string result;
     // An empty Input falls back to the shared text held in state.
-    if (this.Input.Length() > 0) {
-      result = this.Input.GetString();
+    if (this.Input.GetLength() > 0) {
+      result = this.Input.GetText();
     } else {
       result = ReadSharedText();
     }
@@ -364,7 +364,7 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
   // ReadExtraText
   public string ReadExtraText() {
     string result;
-    result = ((string)(this.Filename.GetString()));
+    result = ((string)(this.Filename.GetText()));
     return result;
   }
 
@@ -393,8 +393,8 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
   public string ReadCompositeText() {
     string result;
     // An empty Output falls back to the label text held in state.
-    if (this.Output.Length() > 0) {
-      result = this.Output.GetString();
+    if (this.Output.GetLength() > 0) {
+      result = this.Output.GetText();
     } else {
       result = this.ReadLabelText();
     }
@@ -410,7 +410,7 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
     this.buffer.SetString(value);
     // A value shorter than two characters is always encoded. This also keeps the CharAt(1) check
     // below within range, and covers null or empty input as far as SetString yields a zero length.
-    if (this.buffer.Length() < 2) {
+    if (this.buffer.GetLength() < 2) {
       encode = true;
     } else if (!CryptoHelpers2.IsIdentifierChar(this.buffer.CharAt(0))) {
       encode = true;
@@ -419,7 +419,7 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
     } else {
       // Once both leading characters pass IsIdentifierChar, the outcome depends only on
       // IsStrictlyValid, which is given the whole stored string.
-      encode = !CryptoHelpers2.IsStrictlyValid(this.buffer.GetString());
+      encode = !CryptoHelpers2.IsStrictlyValid(this.buffer.GetText());
     }
     if (encode) {
       // Clearing first keeps the raw text from staying in front of the encoded form. Encoding

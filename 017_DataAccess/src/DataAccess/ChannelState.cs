@@ -92,7 +92,7 @@ namespace DataAccess
 		public byte[] GetMode()
 		{
 			base.Process();
-			return base.Scratch.ToArray();
+			return base.Scratch.GetBytes();
 		}
 
 		public void WritePayload(byte[] data, int length)
@@ -138,7 +138,7 @@ namespace DataAccess
 			{
 				throw new AppException(114, CryptoHelpers2.LookupTypeName(114));
 			}
-			Envelope2.WriteBytesChecked(buffer, base.Scratch.ToArray(), base.Scratch.GetLength());
+			Envelope2.WriteBytesChecked(buffer, base.Scratch.GetBytes(), base.Scratch.GetLength());
 			// The flag is inverted on the wire: ready is written as 0 and not ready as 1. OnStart
 			// maps it back the same way.
 			Envelope2.WriteInt(buffer, this.ready ? 0 : 1, 1);

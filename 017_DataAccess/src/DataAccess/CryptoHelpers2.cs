@@ -332,7 +332,7 @@ namespace DataAccess
 				}
 				lines.WriteByte(data[index]);
 			}
-			output.AppendBytes(lines.ToArray());
+			output.AppendBytes(lines.GetBytes());
 		}
 
 		/// <summary>

@@ -106,7 +106,7 @@ namespace DataAccess {
 			} else {
 				ExportPublicTo(false, m_kPublicText);
 			}
-			return m_kPublicText.GetString();
+			return m_kPublicText.GetText();
 		}
 
 		public void ImportText(string text) {
@@ -138,7 +138,7 @@ namespace DataAccess {
 			} else {
 				ExportPublicTo(true, m_kPrivateText);
 			}
-			return m_kPrivateText.GetString();
+			return m_kPrivateText.GetText();
 		}
 
 		public void ImportTextSigned(string text) {
@@ -181,11 +181,11 @@ namespace DataAccess {
 		public void ExportParametersWithOptions(ref DSAParameters parms, bool includePrivate) {
 			// Only non-empty components are written, so fields already set in parms are kept when
 			// the store lacks that component.
-			if (m_kP.Length() > 0) parms.P = GetP();
-			if (m_kQ.Length() > 0) parms.Q = GetQ();
-			if (m_kG.Length() > 0) parms.G = GetQuoteString();
-			if (m_kY.Length() > 0) parms.Y = GetHeaderSeparator();
-			if (includePrivate && m_kX.Length() > 0) parms.X = GetOsMajorVersion();
+			if (m_kP.GetLength() > 0) parms.P = GetP();
+			if (m_kQ.GetLength() > 0) parms.Q = GetQ();
+			if (m_kG.GetLength() > 0) parms.G = GetQuoteString();
+			if (m_kY.GetLength() > 0) parms.Y = GetHeaderSeparator();
+			if (includePrivate && m_kX.GetLength() > 0) parms.X = GetOsMajorVersion();
 			// Padding runs after all fields are filled, so it sees the final set of values.
 			KeyExporter.PadDsaParameters(ref parms);
 		}
@@ -203,18 +203,18 @@ namespace DataAccess {
 		public bool IsPublicComplete() {
 			// Despite the name, this returns true only when every component, private X included,
 			// is empty; any stored value makes it false.
-			if (m_kP.Length() > 0) return false;
-			if (m_kQ.Length() > 0) return false;
-			if (m_kG.Length() > 0) return false;
-			if (m_kY.Length() > 0) return false;
-			if (m_kX.Length() > 0) return false;
+			if (m_kP.GetLength() > 0) return false;
+			if (m_kQ.GetLength() > 0) return false;
+			if (m_kG.GetLength() > 0) return false;
+			if (m_kY.GetLength() > 0) return false;
+			if (m_kX.GetLength() > 0) return false;
 			return true;
 		}
 
 		public bool IsPrivateComplete() {
 			// True when the store is empty or holds no X, so the private export below only runs
 			// when X is present.
-			bool hasPrivate = !IsPublicComplete() && m_kX.Length() > 0;
+			bool hasPrivate = !IsPublicComplete() && m_kX.GetLength() > 0;
 			return !hasPrivate;
 		}
 
@@ -265,7 +265,7 @@ namespace DataAccess {
 			ByteBuffer6 buffer = new ByteBuffer6();
 			buffer.SetText(text);
 			// Parsing is skipped when the text leaves the buffer empty.
-			if (buffer.Length() > 0) {
+			if (buffer.GetLength() > 0) {
 				DSAParameters parms = ParseParameters(text);
 				ImportParametersWithOptions(parms, includePrivate);
 			}

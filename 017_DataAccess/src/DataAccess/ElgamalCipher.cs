@@ -63,7 +63,7 @@ namespace DataAccess
 
     public string GetLabel()
     {
-      return state.NextKey.GetString();
+      return state.NextKey.GetText();
     }
 
     public void SetLabel(string value)
@@ -73,7 +73,7 @@ namespace DataAccess
 
     public string GetName()
     {
-      return outputFileName.GetString();
+      return outputFileName.GetText();
     }
 
     public void GetValueLength(string value)
@@ -219,7 +219,7 @@ namespace DataAccess
           // encoded bytes replace the raw input.
           if (state.IsNested)
           {
-            RecordWriter6.WriteEncodedString(input.GetString(), output);
+            RecordWriter6.WriteEncodedString(input.GetText(), output);
             input.Assign(output.GetBytes(), output.GetLength());
           }
           output.Clear();
@@ -394,7 +394,7 @@ namespace DataAccess
     {
       // A non-empty output file name that passes the IsNumeric check is rejected with error 111,
       // unless IsEnd is set or an output stream is already attached.
-      if (outputStream == null && outputFileName.GetLength() > 0 && !state.IsEnd && RecordWriter6.IsNumeric(outputFileName.GetString()))
+      if (outputStream == null && outputFileName.GetLength() > 0 && !state.IsEnd && RecordWriter6.IsNumeric(outputFileName.GetText()))
         throw new AppException(111, StringResolver.DecodeString(3L, null, 994110501, 5));
       state.IsEmpty = false;
       state.HasAttributes = false;
@@ -411,7 +411,7 @@ namespace DataAccess
         {
           try
           {
-            inputStream = new FileBuffer(state.NextKey.GetString());
+            inputStream = new FileBuffer(state.NextKey.GetText());
           }
           catch (FileNotFoundException ex)
           {
@@ -434,7 +434,7 @@ namespace DataAccess
         {
           try
           {
-            outputStream = new FileInputStream(outputFileName.GetString());
+            outputStream = new FileInputStream(outputFileName.GetText());
           }
           catch (FileNotFoundException ex)
           {

@@ -65,7 +65,7 @@ namespace DataAccess
                 OnBufferReady(buffer);
                 ResetPhase();
             }
-            return buffer.GetBuffer();
+            return buffer.GetBytes();
         }
 
         #endregion
@@ -299,11 +299,11 @@ namespace DataAccess
             EnsureAvailable(size);
             if (size == 1)
             {
-                result = (buffer.GetBuffer()[Position] & 0xFF);
+                result = (buffer.GetBytes()[Position] & 0xFF);
             }
             else
             {
-                result = CryptoHelpers2.ReadBufferChunk(buffer.GetBuffer(), Position, size);
+                result = CryptoHelpers2.ReadBufferChunk(buffer.GetBytes(), Position, size);
             }
             Position += size;
             return result;
@@ -336,7 +336,7 @@ namespace DataAccess
         protected internal long ReadMilliseconds()
         {
             EnsureAvailable(4);
-            long seconds = CryptoHelpers2.ReadBufferChunk(buffer.GetBuffer(), Position, 4);
+            long seconds = CryptoHelpers2.ReadBufferChunk(buffer.GetBytes(), Position, 4);
             Position += 4;
 
             // The wire value holds whole seconds, so 5 becomes 5000 ms. WriteMilliseconds
@@ -384,12 +384,12 @@ namespace DataAccess
             // full encoded length, so the next field stays aligned.
             if (trimZeros == true)
             {
-                while (value.GetLength() > 0 && value.GetBuffer()[0] == (byte)0)
+                while (value.GetLength() > 0 && value.GetBytes()[0] == (byte)0)
                 {
                     value.RemoveLeading(1);
                 }
             }
-            target.Write(value.GetBuffer(), value.GetLength());
+            target.Write(value.GetBytes(), value.GetLength());
             Position += length;
         }
 
@@ -495,7 +495,7 @@ namespace DataAccess
                 length = buffer.GetLength() - Position;
             }
             EnsureAvailable(length);
-            CryptoHelpers2.WriteSlice(target, buffer.GetBuffer(), Position, length);
+            CryptoHelpers2.WriteSlice(target, buffer.GetBytes(), Position, length);
             Position += length;
         }
 
@@ -544,7 +544,7 @@ namespace DataAccess
             EnsureAvailable(2);
             // The writer reports how many bytes it consumed, and Position advances by that count.
             // Two bytes must be available first.
-            Position += writer.ReadHeader(buffer.GetBuffer(), Position);
+            Position += writer.ReadHeader(buffer.GetBytes(), Position);
         }
 
         #endregion
@@ -761,7 +761,7 @@ namespace DataAccess
             Output.AppendText(activated ? CryptoHelpers2.LookupFieldTypeName(mode) : CryptoHelpers2.LookupColumnName(mode));
             Output.AppendText(StringResolver.DecodeString(12L, null, 994109424, 7));
             Output.AppendNumber(content.GetLength());
-            text = Output.ToText();
+            text = Output.GetText();
             return (string)text;
         }
 

@@ -167,7 +167,7 @@ namespace DataAccess
             {
                 builder.Append('-');
             }
-            builder.Append(buffer.GetTextFrom(index));
+            builder.Append(buffer.Substring(index));
             return builder.ToString();
         }
 

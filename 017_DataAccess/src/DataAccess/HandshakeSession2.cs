@@ -134,7 +134,7 @@ namespace DataAccess
 		public new byte[] GetQuoteString()
 		{
 			base.Process();
-			return hashPrefix.GetBuffer() as byte[];
+			return hashPrefix.GetBytes() as byte[];
 		}
 
 		public new int IsMarked()
@@ -235,7 +235,7 @@ namespace DataAccess
 			ByteBuffer6 digest = new ByteBuffer6();
 			this.HashTrailer(b, digest);
 			return VerifySignature(a,
-				(byte[])digest.GetBuffer(),
+				(byte[])digest.GetBytes(),
 				digest.GetLength());
 		}
 
@@ -244,7 +244,7 @@ namespace DataAccess
 			ByteBuffer6 digest = new ByteBuffer6();
 			this.HashSignedData(a, b, digest);
 			return VerifySignature(a,
-				(byte[])digest.GetBuffer(),
+				(byte[])digest.GetBytes(),
 				digest.GetLength());
 		}
 
@@ -253,7 +253,7 @@ namespace DataAccess
 			ByteBuffer6 digest = new ByteBuffer6();
 			this.HashSignedData(b, c, digest);
 			return VerifySignature(a,
-				(byte[])digest.GetBuffer(),
+				(byte[])digest.GetBytes(),
 				digest.GetLength());
 		}
 
@@ -267,7 +267,7 @@ namespace DataAccess
 			this.SetMode(((KeyParameterCodec)a).BeginRead());
 			this.HashTrailer(d, digest);
 			this.Sign(a, b,
-				(byte[])digest.GetBuffer(),
+				(byte[])digest.GetBytes(),
 				digest.GetLength());
 		}
 
@@ -277,7 +277,7 @@ namespace DataAccess
 			this.SetMode(((KeyParameterCodec)a).BeginRead());
 			this.HashSignedData((KeyParameterCodec)a, c, digest);
 			this.Sign(a, b,
-				(byte[])digest.GetBuffer(),
+				(byte[])digest.GetBytes(),
 				digest.GetLength());
 		}
 
@@ -287,7 +287,7 @@ namespace DataAccess
 			this.SetMode(((KeyParameterCodec)a).BeginRead());
 			this.HashSignedData(b, d, digest);
 			this.Sign(a, c,
-				(byte[])digest.GetBuffer(),
+				(byte[])digest.GetBytes(),
 				digest.GetLength());
 		}
 
@@ -690,12 +690,12 @@ namespace DataAccess
 				if (this.GetHeaderSeparator() == 17)
 				{
 					int half = signature.GetLength() / 2;
-					state.nameToken.Assign((byte[])signature.GetBuffer(), half);
+					state.nameToken.Assign((byte[])signature.GetBytes(), half);
 					state.valueToken.Assign(signature.GetBytesFrom(half), signature.GetLength() - half);
 				}
 				else
 				{
-					state.nameToken.Assign((byte[])signature.GetBuffer(), signature.GetLength());
+					state.nameToken.Assign((byte[])signature.GetBytes(), signature.GetLength());
 					state.valueToken.Clear();
 				}
 			}
@@ -705,7 +705,7 @@ namespace DataAccess
 			}
 			ByteBuffer6 keyId = new ByteBuffer6();
 			a.WriteStateTo(keyId);
-			WriteChunk((byte[])keyId.GetBuffer(), keyId.GetLength());
+			WriteChunk((byte[])keyId.GetBytes(), keyId.GetLength());
 		}
 
 		/// <summary>
@@ -737,7 +737,7 @@ namespace DataAccess
 					Envelope2.WriteInt(trailer, this.GetOsMajorVersion(), 1);
 					Envelope2.WriteMilliseconds(trailer, GetElapsedTicks());
 				}
-				CryptoHelpers2.HashBytesInto(a, (byte[])trailer.GetBuffer(), trailer.GetLength());
+				CryptoHelpers2.HashBytesInto(a, (byte[])trailer.GetBytes(), trailer.GetLength());
 				CryptoHelpers2.WriteHashResult(a, b);
 			}
 			catch (CryptographicException ex)
@@ -774,7 +774,7 @@ namespace DataAccess
 					CryptoHelpers2.ComputeHashChunk(hash, bytes, 1);
 					lengthBuffer.Clear();
 					Envelope2.WriteInt(lengthBuffer, a.GetHeaderLength(), 2);
-					CryptoHelpers2.ComputeHashChunk(hash, (byte[])lengthBuffer.GetBuffer(), lengthBuffer.GetLength());
+					CryptoHelpers2.ComputeHashChunk(hash, (byte[])lengthBuffer.GetBytes(), lengthBuffer.GetLength());
 					CryptoHelpers2.ComputeHashChunk(hash, ((Envelope2)a).GetHeaderSeparator(), a.GetHeaderLength());
 
 					int mode = b.GetMode();
@@ -793,7 +793,7 @@ namespace DataAccess
 							CryptoHelpers2.ComputeHashChunk(hash, bytes, 1);
 							lengthBuffer.Clear();
 							Envelope2.WriteInt(lengthBuffer, b.GetQuoteString(), 4);
-							CryptoHelpers2.ComputeHashChunk(hash, (byte[])lengthBuffer.GetBuffer(), lengthBuffer.GetLength());
+							CryptoHelpers2.ComputeHashChunk(hash, (byte[])lengthBuffer.GetBytes(), lengthBuffer.GetLength());
 						}
 						CryptoHelpers2.ComputeHashChunk(hash, b.GetHeaderSeparator(), b.GetQuoteString());
 					}
@@ -815,7 +815,7 @@ namespace DataAccess
 							CryptoHelpers2.ComputeHashChunk(hash, bytes, 1);
 							lengthBuffer.Clear();
 							Envelope2.WriteInt(lengthBuffer, subkey.GetHeaderLength(), 2);
-							CryptoHelpers2.ComputeHashChunk(hash, (byte[])lengthBuffer.GetBuffer(), lengthBuffer.GetLength());
+							CryptoHelpers2.ComputeHashChunk(hash, (byte[])lengthBuffer.GetBytes(), lengthBuffer.GetLength());
 							CryptoHelpers2.ComputeHashChunk(hash, ((Envelope2)subkey).GetHeaderSeparator(), subkey.GetHeaderLength());
 						}
 					}
@@ -840,7 +840,7 @@ namespace DataAccess
 					Envelope2.WriteInt(lengthBuffer, this.GetOsMajorVersion(), 1);
 					Envelope2.WriteMilliseconds(lengthBuffer, GetElapsedTicks());
 				}
-				CryptoHelpers2.HashBytesInto(hash, (byte[])lengthBuffer.GetBuffer(), lengthBuffer.GetLength());
+				CryptoHelpers2.HashBytesInto(hash, (byte[])lengthBuffer.GetBytes(), lengthBuffer.GetLength());
 				CryptoHelpers2.WriteHashResult(hash, c);
 			}
 			catch (CryptographicException ex)
@@ -896,7 +896,7 @@ namespace DataAccess
 				Offset8 = a.GetLength();
 				WriteItems(a, unhashedItems);
 			}
-			a.Append((byte[])hashPrefix.GetBuffer(), hashPrefix.GetLength());
+			a.Append((byte[])hashPrefix.GetBytes(), hashPrefix.GetLength());
 			if (state.nameToken.GetLength() > 0)
 			{
 				Envelope2.WritePaddedBits(a, (byte[])state.nameToken.GetBuffer(), state.nameToken.GetLength());
@@ -1046,10 +1046,10 @@ namespace DataAccess
 					type = (byte)(type | 0x80);
 				}
 				output.AppendByte(type);
-				output.Append((byte[])data.GetBuffer(), data.GetLength());
+				output.Append((byte[])data.GetBytes(), data.GetLength());
 			}
 			Envelope2.WriteInt(a, output.GetLength(), 2);
-			a.Append((byte[])output.GetBuffer(), output.GetLength());
+			a.Append((byte[])output.GetBytes(), output.GetLength());
 		}
 
 		/// <summary>

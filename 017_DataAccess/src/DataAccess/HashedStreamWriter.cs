@@ -131,7 +131,7 @@ namespace DataAccess {
 				// byte.
 				this.state.Output.AppendNumber(16 + (this.state.Offset & 15) << (this.state.Offset >> 4) + 6);
 			}
-			return this.state.Output.ToText() as string;
+			return this.state.Output.GetText() as string;
 		}
 	}
 }

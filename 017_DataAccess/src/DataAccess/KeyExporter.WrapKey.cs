@@ -190,7 +190,7 @@ namespace DataAccess
                 MelmeTro.Formatters.toupper.InitializeHash<HashAlgorithm>(hmac, 930, 'Φ');
                 // The hash key is itself a hash of the key material, so its length does not depend
                 // on the passphrase length.
-                CryptoHelpers.ApplyHmacKey(hmac, HashDigest.ProtectWithKey(ReturnValueCommand.DecodeTableEntry(1079448483, 25, 0, 8L), macKeyData.ToArray()));
+                CryptoHelpers.ApplyHmacKey(hmac, HashDigest.ProtectWithKey(ReturnValueCommand.DecodeTableEntry(1079448483, 25, 0, 8L), macKeyData.GetBytes()));
                 execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(hmac, macData.ToArray(), 0, macData.GetLength(), 834, 861);
                 mac = StringDecoder.BytesToHex(CryptoHelpers.ComputeHashBytes(hmac));
             }
@@ -263,7 +263,7 @@ namespace DataAccess
             // Base64 output is wrapped at 64 characters per line.
             publicEncoder.SetBufferSize(64);
             publicEncoder.PumpWorker();
-            privateEncoder.StoreSegment(privateData.ToArray(), 0, privateData.GetLength());
+            privateEncoder.StoreSegment(privateData.GetBytes(), 0, privateData.GetLength());
             privateEncoder.SetPosition(1);
             privateEncoder.SetBufferSize(64);
             privateEncoder.PumpWorker();

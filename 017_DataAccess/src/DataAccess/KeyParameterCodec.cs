@@ -129,7 +129,7 @@ namespace DataAccess
                 int index = 0;
                 // The loop has no bounds check and relies on the buffer holding at least one
                 // nonzero byte.
-                while (source.GetBuffer()[index] == 0)
+                while (source.GetBytes()[index] == 0)
                     index++;
                 return (source.GetLength() - index) * 8;
             }
@@ -139,7 +139,7 @@ namespace DataAccess
         public byte[] IsMarked()
         {
             base.Process();
-            return ModulusBuffer.GetBuffer();
+            return ModulusBuffer.GetBytes();
         }
 
         public int Reset()
@@ -157,7 +157,7 @@ namespace DataAccess
         public byte[] GetHeaderSeparator()
         {
             base.Process();
-            return ExponentBuffer.GetBuffer();
+            return ExponentBuffer.GetBytes();
         }
 
         public int GetOsMajorVersion()
@@ -175,7 +175,7 @@ namespace DataAccess
         public byte[] BeginWrite()
         {
             base.Process();
-            return PrimePBuffer.GetBuffer();
+            return PrimePBuffer.GetBytes();
         }
 
         public int GetPrimePLength()
@@ -193,7 +193,7 @@ namespace DataAccess
         public byte[] GetPrimeQ()
         {
             base.Process();
-            return PrimeQBuffer.GetBuffer();
+            return PrimeQBuffer.GetBytes();
         }
 
         public int GetPrimeQLength()
@@ -211,7 +211,7 @@ namespace DataAccess
         public byte[] GetGenerator()
         {
             base.Process();
-            return GeneratorBuffer.GetBuffer();
+            return GeneratorBuffer.GetBytes();
         }
 
         public int GetGeneratorLength()
@@ -229,7 +229,7 @@ namespace DataAccess
         public byte[] GetPublicY()
         {
             base.Process();
-            return PublicYBuffer.GetBuffer();
+            return PublicYBuffer.GetBytes();
         }
 
         public int GetPublicYLength()
@@ -353,7 +353,7 @@ namespace DataAccess
                 // For version 4 the key id is the last 8 bytes of the fingerprint. The fingerprint
                 // is trimmed from the front, leaving bytes length-8 through length-1.
                 digest.Discard(digest.GetLength() - 8);
-                output.AppendBytes(digest.GetBuffer(), 8);
+                output.AppendBytes(digest.GetBytes(), 8);
             }
             else
             {
@@ -401,7 +401,7 @@ namespace DataAccess
                         data.AppendBytes(IsMarked(), Reset());
                         data.AppendBytes(GetHeaderSeparator(), GetOsMajorVersion());
                     }
-                    CryptoHelpers2.HashBytesInto(hash, data.GetBuffer(), data.GetLength());
+                    CryptoHelpers2.HashBytesInto(hash, data.GetBytes(), data.GetLength());
                     CryptoHelpers2.WriteHashResult(hash, fingerprint);
                 }
                 catch (CryptographicException ex)
@@ -413,7 +413,7 @@ namespace DataAccess
             }
             // The fingerprint bytes are copied into the output buffer that the caller supplies,
             // and the cached buffer is left in place.
-            output.SetBuffer(fingerprint.GetBuffer(), fingerprint.GetLength());
+            output.SetBuffer(fingerprint.GetBytes(), fingerprint.GetLength());
         }
 
         private void ValidateVersion(int value)
@@ -449,19 +449,19 @@ namespace DataAccess
                 case 3:
                     // Each number is written by WritePaddedBits. The order per algorithm matches
                     // OnStart: RSA writes n, e; Elgamal writes p, g, y; DSA writes p, q, g, y.
-                    Envelope2.WritePaddedBits(output, ModulusBuffer.GetBuffer(), ModulusBuffer.GetLength());
-                    Envelope2.WritePaddedBits(output, ExponentBuffer.GetBuffer(), ExponentBuffer.GetLength());
+                    Envelope2.WritePaddedBits(output, ModulusBuffer.GetBytes(), ModulusBuffer.GetLength());
+                    Envelope2.WritePaddedBits(output, ExponentBuffer.GetBytes(), ExponentBuffer.GetLength());
                     break;
                 case 16:
-                    Envelope2.WritePaddedBits(output, PrimePBuffer.GetBuffer(), PrimePBuffer.GetLength());
-                    Envelope2.WritePaddedBits(output, GeneratorBuffer.GetBuffer(), GeneratorBuffer.GetLength());
-                    Envelope2.WritePaddedBits(output, PublicYBuffer.GetBuffer(), PublicYBuffer.GetLength());
+                    Envelope2.WritePaddedBits(output, PrimePBuffer.GetBytes(), PrimePBuffer.GetLength());
+                    Envelope2.WritePaddedBits(output, GeneratorBuffer.GetBytes(), GeneratorBuffer.GetLength());
+                    Envelope2.WritePaddedBits(output, PublicYBuffer.GetBytes(), PublicYBuffer.GetLength());
                     break;
                 case 17:
-                    Envelope2.WritePaddedBits(output, PrimePBuffer.GetBuffer(), PrimePBuffer.GetLength());
-                    Envelope2.WritePaddedBits(output, PrimeQBuffer.GetBuffer(), PrimeQBuffer.GetLength());
-                    Envelope2.WritePaddedBits(output, GeneratorBuffer.GetBuffer(), GeneratorBuffer.GetLength());
-                    Envelope2.WritePaddedBits(output, PublicYBuffer.GetBuffer(), PublicYBuffer.GetLength());
+                    Envelope2.WritePaddedBits(output, PrimePBuffer.GetBytes(), PrimePBuffer.GetLength());
+                    Envelope2.WritePaddedBits(output, PrimeQBuffer.GetBytes(), PrimeQBuffer.GetLength());
+                    Envelope2.WritePaddedBits(output, GeneratorBuffer.GetBytes(), GeneratorBuffer.GetLength());
+                    Envelope2.WritePaddedBits(output, PublicYBuffer.GetBytes(), PublicYBuffer.GetLength());
                     break;
                 default:
                     ByteBuffer6 message = new ByteBuffer6();
@@ -526,12 +526,12 @@ namespace DataAccess
             // The key id and the fingerprint both go through WriteStateTo and WriteSignature, so
             // they use the cache and the version rules from those methods.
             WriteStateTo(buffer);
-            CryptoHelpers2.WriteEncodedBlock(buffer.GetBuffer(), buffer.GetLength(), base.Output);
+            CryptoHelpers2.WriteEncodedBlock(buffer.GetBytes(), buffer.GetLength(), base.Output);
             base.Output.Append(ResponseParser.DecodeStringFromTable(2, 851905929, 'Á'));
 
             buffer.Clear();
             WriteSignature(buffer);
-            CryptoHelpers2.WriteEncodedBlock(buffer.GetBuffer(), buffer.GetLength(), base.Output);
+            CryptoHelpers2.WriteEncodedBlock(buffer.GetBytes(), buffer.GetLength(), base.Output);
             base.Output.Append(ResponseParser.DecodeStringFromTable(4, 851906399, '\u0017'));
 
             base.Output.AppendNumber(BeginRead());

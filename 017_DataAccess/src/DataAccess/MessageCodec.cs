@@ -222,7 +222,7 @@ namespace DataAccess
                 digits.Remove(-padding);
             }
 
-            this.WriteBytes(digits.ToBytes());
+            this.WriteBytes(digits.GetBytes());
         }
 
         public void WriteBlob2(byte[] a)

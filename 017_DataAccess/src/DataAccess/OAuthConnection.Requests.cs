@@ -134,7 +134,7 @@ namespace DataAccess
 			{
 				SetUser(accessToken);
 				SetPassword(clientId);
-				PostData(outputPath, buffer.ToArray(), true);
+				PostData(outputPath, buffer.GetBytes(), true);
 			}
 			finally
 			{
@@ -167,7 +167,7 @@ namespace DataAccess
 			{
 				SetUser(accessToken);
 				SetPassword(clientId);
-				PostData(outputPath, buffer.ToArray(), true);
+				PostData(outputPath, buffer.GetBytes(), true);
 			}
 			finally
 			{

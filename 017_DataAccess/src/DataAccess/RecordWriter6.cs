@@ -111,16 +111,16 @@ namespace DataAccess
 			// are truncated. For example, a 300-byte source writes the prefix bytes 0x2C, 0x01 in
 			// little-endian order.
 			ReadBytesAt(prefix, source.GetLength(), 2);
-			target.WriteRange(prefix.GetData(), prefix.GetLength());
-			target.WriteRange(source.GetData(), source.GetLength());
+			target.WriteRange(prefix.GetBytes(), prefix.GetLength());
+			target.WriteRange(source.GetBytes(), source.GetLength());
 		}
 
 		public static void WriteChecksumPair(ByteBuffer6 source, ByteBuffer6 target)
 		{
 			// Reads the two-byte prefix that WriteRangePair writes, so these two methods are a
 			// matched pair and must keep the same prefix width.
-			int count = HashBytes(source.GetData(), 0, 2);
-			target.WriteBlock(source.GetDataFrom(2), count);
+			int count = HashBytes(source.GetBytes(), 0, 2);
+			target.WriteBlock(source.GetBytesFrom(2), count);
 			// Drops the two-byte prefix along with the payload, so the next pair starts at offset
 			// 0. If the prefix claims more bytes than remain, this removes past the end of the
 			// data just written.

@@ -114,7 +114,7 @@ namespace DataAccess
 
         public virtual string GetKey()
         {
-            object key = (Builder.ToText());
+            object key = (Builder.GetText());
             return key as string;
         }
 
@@ -183,7 +183,7 @@ namespace DataAccess
             ByteBuffer6 message = new ByteBuffer6();
             message.SetText(MelmeTro.core.ConnectionOption.DecodeString(2, 1116071418, 2));
             message.ReplaceToken(MelmeTro.core.ConnectionOption.DecodeString(3, 1116023503, 8), kind);
-            throw new AppException(602, message.ToText());
+            throw new AppException(602, message.GetText());
         }
 
         /// <summary>
@@ -205,7 +205,7 @@ namespace DataAccess
                 row.ForwardOptionOne(ResponseParser.DecodeStringAlternate(2, 333513040, '4'));
             }
             base.ForwardOptionTwo(StringResolver.DecodeString(11L, null, 994108334, 8));
-            base.ForwardOptionTwo(Builder.ToText());
+            base.ForwardOptionTwo(Builder.GetText());
         }
 
         /// <summary>

@@ -35,7 +35,7 @@ namespace DataAccess
 		public byte[] GetQuoteString()
 		{
 			base.Process();
-			return (byte[])this.cookie.GetBuffer();
+			return (byte[])this.cookie.GetBytes();
 		}
 
 		public void WritePrimaryBytes(byte[] data, int length)
@@ -67,7 +67,7 @@ namespace DataAccess
 		public byte[] GetHeaderSeparator()
 		{
 			base.Process();
-			return this.Staging.GetBuffer() as byte[];
+			return this.Staging.GetBytes() as byte[];
 		}
 
 		public int GetMode()
@@ -85,7 +85,7 @@ namespace DataAccess
 		public byte[] GetCrLf()
 		{
 			base.Process();
-			return this.slot.Anchor.GetBuffer() as byte[];
+			return this.slot.Anchor.GetBytes() as byte[];
 		}
 
 		public int GetOsMajorVersion()
@@ -120,7 +120,7 @@ namespace DataAccess
 
 		public byte[] Process()
 		{
-			return this.slot.Target.GetBuffer() as byte[];
+			return this.slot.Target.GetBytes() as byte[];
 		}
 
 		public int BeginWrite()
@@ -191,7 +191,7 @@ namespace DataAccess
 			}
 			// The selector is stored before the checksum is verified, so it stays changed even
 			// when the check below throws.
-			this.slot.Flag = buffer.GetBuffer()[0];
+			this.slot.Flag = buffer.GetBytes()[0];
 			ByteBuffer6 checksum = new ByteBuffer6();
 			ByteBuffer6 data = new ByteBuffer6();
 			ByteBuffer6 computed = new ByteBuffer6();
@@ -199,8 +199,8 @@ namespace DataAccess
 			// length 10 - 3 = 7.
 			checksum.Write(buffer.GetBytesFrom(buffer.GetLength() - 2), 2);
 			data.Write(buffer.GetBytesFrom(1), buffer.GetLength() - 3);
-			CryptoHelpers2.WriteRollingChecksum(data.GetBuffer(), data.GetLength(), computed);
-			if (!computed.ContentEquals(checksum.GetBuffer(), checksum.GetLength()))
+			CryptoHelpers2.WriteRollingChecksum(data.GetBytes(), data.GetLength(), computed);
+			if (!computed.ContentEquals(checksum.GetBytes(), checksum.GetLength()))
 			{
 				throw new AppException(130, StringResolver.DecodeString(11L, null, 994114205, 3));
 			}
@@ -217,10 +217,10 @@ namespace DataAccess
 		{
 			ByteBuffer6 plain = new ByteBuffer6();
 			plain.AppendByte(this.BeginRead());
-			plain.AppendRange(this.slot.Target.GetBuffer(), this.slot.Target.GetLength());
+			plain.AppendRange(this.slot.Target.GetBytes(), this.slot.Target.GetLength());
 			// The checksum covers only the Target bytes, not the selector, which matches the range
 			// verified on decrypt.
-			CryptoHelpers2.WriteRollingChecksum(this.slot.Target.GetBuffer(), this.slot.Target.GetLength(), plain);
+			CryptoHelpers2.WriteRollingChecksum(this.slot.Target.GetBytes(), this.slot.Target.GetLength(), plain);
 			if (this.IsMarked() == 16)
 			{
 				if (CryptoHelpers2.IsEnabled())
@@ -233,7 +233,7 @@ namespace DataAccess
 				}
 				KeyAlgorithmBase keyAlgorithm = (KeyAlgorithmBase)(object)CryptoHelpers.CreateAsymmetric(TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.LimitVal), 3, 1094148984));
 				keyAlgorithm.WriteKeyBlock((KeyMaterial)key);
-				byte[][] blocks = keyAlgorithm.SplitBlocks(plain.GetBuffer());
+				byte[][] blocks = keyAlgorithm.SplitBlocks(plain.GetBytes());
 				this.WriteSecondaryBytes(blocks[0], blocks[0].Length);
 				this.WriteAnchorBytes(blocks[1], blocks[1].Length);
 				// Mode 16 writes the second block to Anchor; the RSA path below clears Anchor so
@@ -253,13 +253,13 @@ namespace DataAccess
 			ByteBuffer6 encrypted = new ByteBuffer6();
 			if (rsa is RSACryptoServiceProvider)
 			{
-				encrypted.AppendBytes(MelmeTro.Formatters.quotename.EncryptRsa<RSACryptoServiceProvider>((RSACryptoServiceProvider)rsa, plain.GetBuffer(), false, 833, 837));
+				encrypted.AppendBytes(MelmeTro.Formatters.quotename.EncryptRsa<RSACryptoServiceProvider>((RSACryptoServiceProvider)rsa, plain.GetBytes(), false, 833, 837));
 			}
 			else
 			{
-				encrypted.AppendBytes(nsoftware.IPWorks.DefaultENetCodeEvents.EncryptData<RSA>(rsa, plain.GetBuffer(), 'ɟ', 639));
+				encrypted.AppendBytes(nsoftware.IPWorks.DefaultENetCodeEvents.EncryptData<RSA>(rsa, plain.GetBytes(), 'ɟ', 639));
 			}
-			this.WriteSecondaryBytes(encrypted.GetBuffer(), encrypted.GetLength());
+			this.WriteSecondaryBytes(encrypted.GetBytes(), encrypted.GetLength());
 			this.WriteAnchorBytes(TextFormatSettings.EmptyBytes, 0);
 		}
 
@@ -269,7 +269,7 @@ namespace DataAccess
 		protected internal override void OnBufferReady(ByteBuffer6 output)
 		{
 			Envelope2.WriteInt(output, this.messageType, 1);
-			Envelope2.WriteBytesChecked(output, this.cookie.GetBuffer(), this.cookie.GetLength());
+			Envelope2.WriteBytesChecked(output, this.cookie.GetBytes(), this.cookie.GetLength());
 			Envelope2.WriteInt(output, this.slot.Offset, 1);
 			// An empty Staging means the challenge was never encrypted; this is checked before the
 			// mode, so even an unknown mode fails with 113 first.
@@ -279,19 +279,19 @@ namespace DataAccess
 			}
 			if (this.slot.Offset == 1 || this.slot.Offset == 2 || this.slot.Offset == 3)
 			{
-				Envelope2.WritePaddedBits(output, this.Staging.GetBuffer(), this.Staging.GetLength());
+				Envelope2.WritePaddedBits(output, this.Staging.GetBytes(), this.Staging.GetLength());
 			}
 			else if (this.slot.Offset == 16)
 			{
-				Envelope2.WritePaddedBits(output, this.Staging.GetBuffer(), this.Staging.GetLength());
-				Envelope2.WritePaddedBits(output, this.slot.Anchor.GetBuffer(), this.slot.Anchor.GetLength());
+				Envelope2.WritePaddedBits(output, this.Staging.GetBytes(), this.Staging.GetLength());
+				Envelope2.WritePaddedBits(output, this.slot.Anchor.GetBytes(), this.slot.Anchor.GetLength());
 			}
 			else
 			{
 				ByteBuffer6 message = new ByteBuffer6();
 				message.SetText(MelmeTro.core.ConnectionOption.DecodeString(1, 1116077100, 7));
 				message.AppendText(CryptoHelpers2.LookupCharName(this.slot.Offset));
-				throw new AppException(109, message.ToText());
+				throw new AppException(109, message.GetText());
 			}
 		}
 
@@ -352,7 +352,7 @@ namespace DataAccess
 				CryptoHelpers2.WriteEncodedBlock(this.GetCrLf(), this.GetOsMajorVersion(), this.Output);
 				this.Output.AppendText(MelmeTro.core.ConnectionOption.DecodeString(11, 1116077535, 0));
 			}
-			return (string)this.Output.ToText();
+			return (string)this.Output.GetText();
 		}
 
 		static SecureChannel2()

@@ -84,7 +84,7 @@ namespace DataAccess
 		public byte[] GetHeaderSeparator()
 		{
 			((Envelope2)this).Process();
-			return this.state.Context.ToArray();
+			return this.state.Context.GetBytes();
 		}
 
 		public int GetMode()
@@ -132,7 +132,7 @@ namespace DataAccess
 				Envelope2.WriteInt(buffer, 0, 1);
 			}
 			Envelope2.WriteMilliseconds(buffer, this.timestamp);
-			buffer.AppendBytes(this.state.Context.ToArray(), this.state.Context.GetLength());
+			buffer.AppendBytes(this.state.Context.GetBytes(), this.state.Context.GetLength());
 		}
 
 		protected internal override void OnStart()

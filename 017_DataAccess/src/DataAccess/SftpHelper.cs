@@ -218,7 +218,7 @@ namespace DataAccess {
                     // This mode receives the input as a string rather than bytes and gets the
                     // length in bytes, so the default 1024 bits becomes 128. Because Validate
                     // requires a multiple of 8, the division never drops a remainder.
-                    result.SetBytes(PasswordEncoder.DeriveKey(state.Iterations, GetAlgorithmName(state.Algorithm), input.GetString(), this.output.GetBytes(), dataLength / 8, false));
+                    result.SetBytes(PasswordEncoder.DeriveKey(state.Iterations, GetAlgorithmName(state.Algorithm), input.GetText(), this.output.GetBytes(), dataLength / 8, false));
                 }
             } catch (System.Security.Cryptography.CryptographicException b) {
                 throw new AppException(117, prirolor.FileMakerDataAccess.GetErrorText<System.Exception>(b, 'p', 121));

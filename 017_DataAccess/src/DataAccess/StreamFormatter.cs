@@ -38,7 +38,7 @@ internal class StreamFormatter : Envelope2
     // The shared buffer is cleared so text from an earlier call is not carried into this result.
     this.state.Owner.Clear();
     CryptoHelpers2.WriteSlice(this.state.Owner, base.GetHeaderSeparator() as byte[], 0, base.GetQuoteString());
-    return (string) this.state.Owner.GetString();
+    return (string) this.state.Owner.GetText();
   }
 
   public void WriteString(string value)
@@ -46,7 +46,7 @@ internal class StreamFormatter : Envelope2
     ByteBuffer6 buffer = new ByteBuffer6();
     this.ExpectType(1);
     CryptoHelpers2.WriteStringBytes(buffer, value);
-    this.AppendBytes2(buffer.GetBuffer(), buffer.GetLength());
+    this.AppendBytes2(buffer.GetBytes(), buffer.GetLength());
     // Each writer calls ResetPhase only after its bytes have been appended.
     this.ResetPhase();
   }
@@ -65,7 +65,7 @@ internal class StreamFormatter : Envelope2
     ByteBuffer6 buffer = new ByteBuffer6();
     this.ExpectType(2);
     Envelope2.WriteMilliseconds(buffer, value);
-    this.AppendBytes2(buffer.GetBuffer(), buffer.GetLength());
+    this.AppendBytes2(buffer.GetBytes(), buffer.GetLength());
     this.ResetPhase();
   }
 
@@ -82,7 +82,7 @@ internal class StreamFormatter : Envelope2
     ByteBuffer6 buffer = new ByteBuffer6();
     this.ExpectType(6);
     Envelope2.WriteInt(buffer, value, 4);
-    this.AppendBytes2(buffer.GetBuffer(), buffer.GetLength());
+    this.AppendBytes2(buffer.GetBytes(), buffer.GetLength());
     this.ResetPhase();
   }
 
@@ -134,7 +134,7 @@ internal class StreamFormatter : Envelope2
     // The flag is encoded as one byte, 1 or 0, and exactly one byte is appended.
     buffer.WriteByte(value ? (byte) 1 : (byte) 0);
     this.ExpectType(5);
-    this.AppendBytes2(buffer.GetBuffer(), 1);
+    this.AppendBytes2(buffer.GetBytes(), 1);
     this.ResetPhase();
   }
 
@@ -189,7 +189,7 @@ internal class StreamFormatter : Envelope2
         break;
     }
     // Output holds the text from the base call plus everything appended here.
-    return (string) this.Output.GetString();
+    return (string) this.Output.GetText();
   }
 
   static StreamFormatter() => QueryNormalizer2.RegisterResourceResolver();

@@ -35,9 +35,9 @@ namespace DataAccess
         /// </summary>
         protected internal bool ValidateRecord()
         {
-            return OptionParser.MatchOption(this.scratchBuffer.GetValue(), DaemonDataSourceFactory.ResolveName('\u008C', 1, 1485158974, typeof(execmodel.BaseValue.NegatedFloatOperand)))
-                || OptionParser.MatchOption(this.scratchBuffer.GetValue(), MelmeTro.core.ConnectionOption.DecodeString(2, 1116070561, 4))
-                || OptionParser.MatchOption(this.scratchBuffer.GetValue(), TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.KeyInfo), 7, 1094174929))
+            return OptionParser.MatchOption(this.scratchBuffer.GetText(), DaemonDataSourceFactory.ResolveName('\u008C', 1, 1485158974, typeof(execmodel.BaseValue.NegatedFloatOperand)))
+                || OptionParser.MatchOption(this.scratchBuffer.GetText(), MelmeTro.core.ConnectionOption.DecodeString(2, 1116070561, 4))
+                || OptionParser.MatchOption(this.scratchBuffer.GetText(), TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.KeyInfo), 7, 1094174929))
                 || this.CheckHeader();
         }
 
@@ -47,9 +47,9 @@ namespace DataAccess
         /// </summary>
         protected internal bool CheckHeader()
         {
-            return OptionParser.MatchOption(this.scratchBuffer.GetValue(), ResponseParser.DecodeStringFromTable(1, 851903702, '´'))
-                || OptionParser.MatchOption(this.scratchBuffer.GetValue(), nsoftware.IPWorks.ECertMgr.DecodeString(15, 0, 675241728))
-                || OptionParser.MatchOption(this.scratchBuffer.GetValue(), MelmeTro.core.MIMEPart.DecodeString(null, 3, 'e', 279024731));
+            return OptionParser.MatchOption(this.scratchBuffer.GetText(), ResponseParser.DecodeStringFromTable(1, 851903702, '´'))
+                || OptionParser.MatchOption(this.scratchBuffer.GetText(), nsoftware.IPWorks.ECertMgr.DecodeString(15, 0, 675241728))
+                || OptionParser.MatchOption(this.scratchBuffer.GetText(), MelmeTro.core.MIMEPart.DecodeString(null, 3, 'e', 279024731));
         }
     }
 }
