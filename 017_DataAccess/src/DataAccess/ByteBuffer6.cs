@@ -79,11 +79,6 @@ namespace DataAccess
             count = 0;
         }
 
-        public void Reset()
-        {
-            count = 0;
-        }
-
         public void SetBytes(byte[] bytes)
         {
             Set(bytes, bytes.Length);
@@ -94,47 +89,12 @@ namespace DataAccess
             Set(bytes, length);
         }
 
-        public void SetBuffer(byte[] bytes, int length)
-        {
-            Set(bytes, length);
-        }
-
-        public void SetRange(byte[] bytes, int length)
-        {
-            Set(bytes, length);
-        }
-
-        public void Assign(byte[] bytes)
-        {
-            Set(bytes, bytes.Length);
-        }
-
-        public void Assign(byte[] bytes, int length)
-        {
-            Set(bytes, length);
-        }
-
-        public void Assign(string text)
-        {
-            SetText(text);
-        }
-
-        public void Load(byte[] bytes)
-        {
-            Set(bytes, bytes.Length);
-        }
-
         /// <summary>
         /// Makes this buffer a copy of the other.
         /// </summary>
         public void Assign(ByteBuffer6 other)
         {
             Set(other.data, other.count);
-        }
-
-        public void AssignFrom(ByteBuffer6 other)
-        {
-            Assign(other);
         }
 
         public void SetText(string text)
@@ -150,16 +110,6 @@ namespace DataAccess
         {
             count = 0;
             AppendText(text, length);
-        }
-
-        public void SetString(string text)
-        {
-            SetText(text);
-        }
-
-        public void LoadText(string text)
-        {
-            SetText(text);
         }
 
         #endregion

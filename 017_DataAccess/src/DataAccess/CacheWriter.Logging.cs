@@ -26,7 +26,7 @@ namespace DataAccess
 			for (int i = 0; i < entries.CountItems(); i++)
 			{
 				Session session = (Session)entries.GetValueAt(i);
-				text.Assign(session.GetOsMajorVersion());
+				text.SetText(session.GetOsMajorVersion());
 				if (text.Contains(ResponseParser.DecodeStringFromTable(1, 851956681, 'j')))
 				{
 					Session context = session.FindContext(name) as Session;
@@ -201,7 +201,7 @@ namespace DataAccess
 		{
 			ByteBuffer6 escaped = new ByteBuffer6();
 			ByteBuffer6 message = new ByteBuffer6();
-			message.Assign(MelmeTro.core.ConnectionOption.DecodeString(8, 1116077456, 6));
+			message.SetText(MelmeTro.core.ConnectionOption.DecodeString(8, 1116077456, 6));
 			message.Append(name);
 			message.Append(MelmeTro.Formatters.toitalic.DecodeString(991506439, ':', 6));
 			message.Append(value);
@@ -209,7 +209,7 @@ namespace DataAccess
 			// The readable message goes to the log with the raw value, while the handler receives
 			// the padded copy built below.
 			WriteStageTwo(message.GetText());
-			escaped.Assign(value);
+			escaped.SetText(value);
 			CryptoHelpers2.PadBuffer(escaped);
 			ForwardKeyPassphrase(name, escaped.GetText(), values);
 		}
@@ -218,13 +218,13 @@ namespace DataAccess
 		{
 			ByteBuffer6 escaped = new ByteBuffer6();
 			ByteBuffer6 message = new ByteBuffer6();
-			message.Assign(MelmeTro.core.MIMEPart.DecodeString(null, 6, '\u00BA', 279027315));
+			message.SetText(MelmeTro.core.MIMEPart.DecodeString(null, 6, '\u00BA', 279027315));
 			message.Append(name);
 			message.Append(MelmeTro.core.MIMEPart.DecodeString(null, 6, '\u0099', 279025769));
 			message.Append(value);
 			message.Append(StringResolver.DecodeString(13L, null, 994163249, 7));
 			WriteStageTwo(message.GetText());
-			escaped.Assign(name);
+			escaped.SetText(name);
 			CryptoHelpers2.PadBuffer(escaped);
 			ForwardRecipientInfo(escaped.GetText(), value);
 		}
@@ -233,7 +233,7 @@ namespace DataAccess
 		{
 			ByteBuffer6 escaped = new ByteBuffer6();
 			ByteBuffer6 message = new ByteBuffer6();
-			message.Assign(ReturnValueCommand.DecodeTableEntry(1079318617, 12, 2, 1L));
+			message.SetText(ReturnValueCommand.DecodeTableEntry(1079318617, 12, 2, 1L));
 			message.Append(name);
 			message.Append(MelmeTro.core.MIMEPart.DecodeString(null, 8, '\u0094', 279027361));
 			message.Append(first);
@@ -241,7 +241,7 @@ namespace DataAccess
 			message.Append(second);
 			message.Append(StringResolver.DecodeString(6L, null, 994163250, 4));
 			WriteStageTwo(message.GetText());
-			escaped.Assign(name);
+			escaped.SetText(name);
 			CryptoHelpers2.PadBuffer(escaped);
 			ForwardSignatureInfo(escaped.GetText(), first, second);
 		}
@@ -250,7 +250,7 @@ namespace DataAccess
 		{
 			ByteBuffer6 escaped = new ByteBuffer6();
 			ByteBuffer6 message = new ByteBuffer6();
-			message.Assign(StringResolver.DecodeString(1L, null, 994115352, 0));
+			message.SetText(StringResolver.DecodeString(1L, null, 994115352, 0));
 			message.Append(name);
 			message.Append(MelmeTro.core.ConnectionOption.DecodeString(status, 1116027229, 2));
 			switch (status)
@@ -269,7 +269,7 @@ namespace DataAccess
 					break;
 			}
 			WriteStageTwo(message.GetText());
-			escaped.Assign(name);
+			escaped.SetText(name);
 			CryptoHelpers2.PadBuffer(escaped);
 			ForwardVerificationStatus(escaped.GetText(), status);
 		}
@@ -277,7 +277,7 @@ namespace DataAccess
 		public void RaiseError(int code, string description)
 		{
 			ByteBuffer6 message = new ByteBuffer6();
-			message.Assign(ResponseParser.DecodeStringAlternate(0, 333564674, '\u0005'));
+			message.SetText(ResponseParser.DecodeStringAlternate(0, 333564674, '\u0005'));
 			message.AppendInt(code);
 			message.Append(ResponseParser.DecodeStringFromTable(7, 851960287, '!'));
 			message.Append(description);

@@ -131,7 +131,7 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
 
   // WritePlainText
   public void WritePlainText(string value) {
-    UserId.SetString(value);
+    UserId.SetText(value);
   }
 
 
@@ -159,7 +159,7 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
 
   // WriteCloneText
   public void WriteCloneText(string value) {
-    this.Passphrase.SetString(value);
+    this.Passphrase.SetText(value);
   }
 
 
@@ -371,7 +371,7 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
 
   // WriteExtraText
   public void WriteExtraText(string value) {
-    this.Filename.SetString(value);
+    this.Filename.SetText(value);
   }
 
 
@@ -407,9 +407,9 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
     // Always stores the raw value first, so the encode checks below read the buffer rather than
     // the argument. If no encoding is needed, the raw value is what stays in the buffer.
     bool encode;
-    this.buffer.SetString(value);
+    this.buffer.SetText(value);
     // A value shorter than two characters is always encoded. This also keeps the CharAt(1) check
-    // below within range, and covers null or empty input as far as SetString yields a zero length.
+    // below within range, and covers null or empty input as far as SetText yields a zero length.
     if (this.buffer.GetLength() < 2) {
       encode = true;
     } else if (!CryptoHelpers2.IsIdentifierChar(this.buffer.CharAt(0))) {

@@ -36,7 +36,7 @@ namespace DataAccess {
             ByteBuffer6 path = new ByteBuffer6();
             ByteBuffer6 content = new ByteBuffer6();
             ByteBuffer6 message = new ByteBuffer6();
-            message.Assign(DaemonDataSourceFactory.ResolveName('\u0083', 0, 1485160046, typeof(MelmeTro.core.AWSSignatureDateTime)));
+            message.SetText(DaemonDataSourceFactory.ResolveName('\u0083', 0, 1485160046, typeof(MelmeTro.core.AWSSignatureDateTime)));
             message.Append(a);
             message.Append(StringResolver.DecodeString(14L, null, 994114027, 7));
             message.Append(c);
@@ -52,12 +52,12 @@ namespace DataAccess {
                 // A path that fails IsStrictlyValid, or that IsValidIdentifier accepts, is only
                 // traced and skipped, so a missing half of the pair is not an error here.
                 if (!CryptoHelpers2.IsStrictlyValid(path.GetText()) || CryptoHelpers2.IsValidIdentifier(path.GetText())) {
-                    message.Assign(MelmeTro.Formatters.toitalic.DecodeString(991506921, '\u0007', 0));
+                    message.SetText(MelmeTro.Formatters.toitalic.DecodeString(991506921, '\u0007', 0));
                     message.Append(path.GetText());
                     message.Append(ResponseParser.DecodeStringAlternate(5, 333563978, '~'));
                     Trace(message.GetText());
                 } else {
-                    message.Assign(nsoftware.IPWorks.ECertMgr.DecodeString(12, 7, 675240642));
+                    message.SetText(nsoftware.IPWorks.ECertMgr.DecodeString(12, 7, 675240642));
                     message.Append(path.GetText());
                     message.Append(StringResolver.DecodeString(2L, null, 994163262, 8));
                     Trace(message.GetText());
@@ -69,12 +69,12 @@ namespace DataAccess {
                 }
                 CryptoHelpers2.WriteNamedValue(a, c, path);
                 if (!CryptoHelpers2.IsStrictlyValid(path.GetText()) || CryptoHelpers2.IsValidIdentifier(path.GetText())) {
-                    message.Assign(nsoftware.IPWorks.ECertMgr.DecodeString(7, 6, 675240685));
+                    message.SetText(nsoftware.IPWorks.ECertMgr.DecodeString(7, 6, 675240685));
                     message.Append(path.GetText());
                     message.Append(ResponseParser.DecodeStringAlternate(1, 333563982, 'ê'));
                     Trace(message.GetText());
                 } else {
-                    message.Assign(ResponseParser.DecodeStringAlternate(8, 333564023, 'ñ'));
+                    message.SetText(ResponseParser.DecodeStringAlternate(8, 333564023, 'ñ'));
                     message.Append(path.GetText());
                     message.Append(StringResolver.DecodeString(2L, null, 994163252, 2));
                     Trace(message.GetText());
@@ -136,7 +136,7 @@ namespace DataAccess {
             ByteBuffer6 message = new ByteBuffer6();
             bool publicMissing = false;
             bool secretMissing = false;
-            message.Assign(TDS.Core.TDS_Token.DecodeCachedString(typeof(FormulaColumnRewriter), 6, 1094149114));
+            message.SetText(TDS.Core.TDS_Token.DecodeCachedString(typeof(FormulaColumnRewriter), 6, 1094149114));
             message.Append(a);
             message.Append(StringResolver.DecodeString(14L, null, 994114020, 8));
             message.Append(c);
@@ -148,18 +148,18 @@ namespace DataAccess {
                 CryptoHelpers2.WriteNamedValue(a, b, path);
                 if (!CryptoHelpers2.IsStrictlyValid(path.GetText()) || CryptoHelpers2.IsValidIdentifier(path.GetText()))
                     publicMissing = true;
-                message.Assign(MelmeTro.Formatters.toitalic.DecodeString(991506927, '@', 6));
+                message.SetText(MelmeTro.Formatters.toitalic.DecodeString(991506927, '@', 6));
                 message.Append(path.GetText());
                 message.Append(ResponseParser.DecodeStringFromTable(2, 851947733, '\u0019'));
                 message.Append(publicMissing ? nsoftware.IPWorks.ECertMgr.DecodeString(0, 3, 675239175) : ReturnValueCommand.DecodeTableEntry(1079453174, 27, 5, 13L));
                 this.TraceDetail(message.GetText());
                 CryptoHelpers2.WriteNamedValue(a, c, path);
-                // This text is overwritten by the next Assign before it is used.
-                message.Assign(nsoftware.IPWorks.ECertMgr.DecodeString(2, 7, 675240684));
+                // This text is overwritten by the next SetText before it is used.
+                message.SetText(nsoftware.IPWorks.ECertMgr.DecodeString(2, 7, 675240684));
                 message.Append(path.GetText());
                 if (!CryptoHelpers2.IsStrictlyValid(path.GetText()) || CryptoHelpers2.IsValidIdentifier(path.GetText()))
                     secretMissing = true;
-                message.Assign(nsoftware.IPWorks.ECertMgr.DecodeString(12, 2, 675240681));
+                message.SetText(nsoftware.IPWorks.ECertMgr.DecodeString(12, 2, 675240681));
                 message.Append(path.GetText());
                 message.Append(ResponseParser.DecodeStringFromTable(2, 851947733, 'ø'));
                 message.Append(secretMissing ? nsoftware.IPWorks.ECertMgr.DecodeString(7, 8, 675239180) : ReturnValueCommand.DecodeTableEntry(1079453172, 17, 7, 10L));
@@ -179,7 +179,7 @@ namespace DataAccess {
         /// </summary>
         public void ExportHeader(string a, string b, string c) {
             ByteBuffer6 message = new ByteBuffer6();
-            message.Assign(StringResolver.DecodeString(11L, null, 994114070, 6));
+            message.SetText(StringResolver.DecodeString(11L, null, 994114070, 6));
             message.Append(a);
             message.Append(StringResolver.DecodeString(1L, null, 994163248, 6));
             Trace(message.GetText());
@@ -207,7 +207,7 @@ namespace DataAccess {
         /// </summary>
         public void WriteRecord(string a, string b, string c, ByteBuffer6 d, bool e) {
             ByteBuffer6 message = new ByteBuffer6();
-            message.Assign(DaemonDataSourceFactory.ResolveName('Ú', 5, 1485160114, typeof(prirolor.RedShiftDataAccess)));
+            message.SetText(DaemonDataSourceFactory.ResolveName('Ú', 5, 1485160114, typeof(prirolor.RedShiftDataAccess)));
             message.Append(d.GetText());
             message.Append(nsoftware.IPWorks.ECertMgr.DecodeString(14, 5, 675239219));
             message.Append(a);
@@ -248,7 +248,7 @@ namespace DataAccess {
         /// </summary>
         public void WriteRecordBytes(byte[] a, int b, ByteBuffer6 c, bool d) {
             ByteBuffer6 message = new ByteBuffer6();
-            message.Assign(DaemonDataSourceFactory.ResolveName('£', 0, 1485160119, typeof(FormulaColumnTranslator)));
+            message.SetText(DaemonDataSourceFactory.ResolveName('£', 0, 1485160119, typeof(FormulaColumnTranslator)));
             message.Append(c.GetText());
             message.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.IESSLFilterEvents), 7, 1094149014));
             message.Append(b);
@@ -280,7 +280,7 @@ namespace DataAccess {
         /// </summary>
         public void WriteLine(string a) {
             ByteBuffer6 message = new ByteBuffer6();
-            message.Assign(MelmeTro.Formatters.toitalic.DecodeString(991506942, '2', 2));
+            message.SetText(MelmeTro.Formatters.toitalic.DecodeString(991506942, '2', 2));
             message.Append(a);
             message.Append(StringResolver.DecodeString(7L, null, 994163251, 5));
             Trace(message.GetText());
@@ -300,7 +300,7 @@ namespace DataAccess {
         public Session CreateRow(string a, string b, int c, int d, int e, string f, string g, string h, int i, bool j) {
             bool useDefault = false;
             ByteBuffer6 message = new ByteBuffer6();
-            message.Assign(MelmeTro.Formatters.toitalic.DecodeString(991506742, '\u0016', 6));
+            message.SetText(MelmeTro.Formatters.toitalic.DecodeString(991506742, '\u0016', 6));
             message.Append(a);
             message.Append(ResponseParser.DecodeStringFromTable(3, 851906376, '$'));
             message.Append(c);
@@ -327,27 +327,27 @@ namespace DataAccess {
             if ((e & 2) == 0)
                 throw new AppException(124, ResponseParser.DecodeStringAlternate(5, 333564111, 'a'));
             if (!CryptoHelpers2.ContainsByte(LookupTables2.ShortTable, 7, CryptoHelpers2.ParseStatusCode(f))) {
-                message.Assign(MelmeTro.core.ConnectionOption.DecodeString(c, 1116070356, 8));
+                message.SetText(MelmeTro.core.ConnectionOption.DecodeString(c, 1116070356, 8));
                 message.Append(f);
                 message.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(Md5Hasher2), 0, 1094158638));
                 throw new AppException(126, message.GetText());
             }
             if (!CryptoHelpers2.ContainsByte(LookupTables2.WideTable, 8, CryptoHelpers2.ParseTypeCode(g))) {
-                message.Assign(ResponseParser.DecodeStringFromTable(8, 851906400, '¹'));
+                message.SetText(ResponseParser.DecodeStringFromTable(8, 851906400, '¹'));
                 message.Append(g);
                 message.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(CodeTable), 7, 1094158633));
                 throw new AppException(125, message.GetText());
             }
             // h is compared in lower case. Only when it matches the special text is it replaced
             // and useDefault set, which Session.Create receives.
-            message.Assign(h);
+            message.SetText(h);
             message.ToLowerCase();
             if (message.IsEqualTo(StringResolver.DecodeString(6L, null, 994114168, 8))) {
                 h = nsoftware.IPWorks.ECertMgr.DecodeString(14, 1, 675227296);
                 useDefault = true;
             }
             if (!CryptoHelpers2.ContainsByte(LookupTables2.TinyTable, 3, CryptoHelpers2.ParseErrorCode(h))) {
-                message.Assign(ResponseParser.DecodeStringFromTable(6, 851906306, '~'));
+                message.SetText(ResponseParser.DecodeStringFromTable(6, 851906306, '~'));
                 message.Append(h);
                 message.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorksSSH.EPSClient), 4, 1094158634));
                 throw new AppException(109, message.GetText());
@@ -381,7 +381,7 @@ namespace DataAccess {
         private void SaveFile(string a, int b) {
             ByteBuffer6 content = new ByteBuffer6();
             ByteBuffer6 message = new ByteBuffer6();
-            message.Assign(nsoftware.IPWorks.ECertMgr.DecodeString(b, 3, 675239275));
+            message.SetText(nsoftware.IPWorks.ECertMgr.DecodeString(b, 3, 675239275));
             string kind;
             if (b == 1)
                 kind = MelmeTro.core.MIMEPart.DecodeString(null, 7, '»', 279025955);
@@ -419,7 +419,7 @@ namespace DataAccess {
             ByteBuffer6 keyId = new ByteBuffer6();
             for (int i = 0; i < state.Lookup.CountItems(); i++) {
                 Session session = (Session)state.Lookup.GetValueAt(i);
-                keyId.Assign(MelmeTro.core.ConnectionOption.DecodeString(a, 1116077255, 4));
+                keyId.SetText(MelmeTro.core.ConnectionOption.DecodeString(a, 1116077255, 4));
                 session.PullFrom(keyId);
                 Trace(keyId.GetText());
                 if ((a & 1) != 0) {
@@ -454,7 +454,7 @@ namespace DataAccess {
                     reader.WriteRecord(a, true);
                     decoded.CopyFrom(reader.ReadBlob(), reader.ReadLength());
                 } while (a.GetLength() > 0);
-                a.AssignFrom(decoded);
+                a.Assign(decoded);
             }
             ItemList items = new ItemList();
             this.TraceDetail(MelmeTro.Formatters.toitalic.DecodeString(991506617, 'Ç', 7));
@@ -560,7 +560,7 @@ namespace DataAccess {
         /// </summary>
         internal Session FindRow(string a) {
             ByteBuffer6 message = new ByteBuffer6();
-            message.Assign(MelmeTro.core.ConnectionOption.DecodeString(5, 1116076573, 2));
+            message.SetText(MelmeTro.core.ConnectionOption.DecodeString(5, 1116076573, 2));
             message.Append(a);
             message.Append(StringResolver.DecodeString(2L, null, 994163248, 6));
             Trace(message.GetText());
@@ -571,7 +571,7 @@ namespace DataAccess {
             if (CryptoHelpers2.IsNonEmptyString(a))
                 a = ResponseParser.DecodeStringFromTable(7, 851956687, 'j');
             ByteBuffer6 keyId = new ByteBuffer6();
-            keyId.Assign(a);
+            keyId.SetText(a);
             if (keyId.IsEqualTo(ResponseParser.DecodeStringFromTable(6, 851956686, '.')))
                 return (Session)state.Lookup.GetValueAt(0);
             for (int i = 0; i < state.Lookup.CountItems(); i++) {

@@ -319,7 +319,7 @@ internal sealed class DsaDataStream : DataChannelBase {
     if (state.IsDone) {
       ByteBuffer6 encoded = new ByteBuffer6();
       RecordWriter6.WriteEncodedBytes(state.Target.GetBytes(), state.Target.GetLength(), encoded);
-      state.Target.SetRange(encoded.GetBytes(), encoded.GetLength());
+      state.Target.SetBytes(encoded.GetBytes(), encoded.GetLength());
     }
   }
 
@@ -455,7 +455,7 @@ internal sealed class DsaDataStream : DataChannelBase {
     if (state.IsDone) {
       RecordWriter6.WriteEncodedString(state.Target.GetText(), hash);
     } else {
-      hash.SetRange(state.Target.GetBytes(), state.Target.GetLength());
+      hash.SetBytes(state.Target.GetBytes(), state.Target.GetLength());
     }
     signature.Clear();
     MatchHashToKeySize(hash, hash.GetLength());
@@ -487,8 +487,8 @@ internal sealed class DsaDataStream : DataChannelBase {
       RecordWriter6.WriteEncodedString(state.Target.GetText(), hash);
       RecordWriter6.WriteEncodedString(signature.GetText(), signed);
     } else {
-      hash.SetRange(state.Target.GetBytes(), state.Target.GetLength());
-      signed.SetRange(signature.GetBytes(), signature.GetLength());
+      hash.SetBytes(state.Target.GetBytes(), state.Target.GetLength());
+      signed.SetBytes(signature.GetBytes(), signature.GetLength());
     }
     MatchHashToKeySize(hash, hash.GetLength());
     bool valid;

@@ -68,7 +68,7 @@ namespace DataAccess
 
     public void SetLabel(string value)
     {
-      state.NextKey.SetString(value);
+      state.NextKey.SetText(value);
     }
 
     public string GetName()
@@ -78,7 +78,7 @@ namespace DataAccess
 
     public void GetValueLength(string value)
     {
-      outputFileName.SetString(value);
+      outputFileName.SetText(value);
     }
 
     public bool GetEnabled()
@@ -220,7 +220,7 @@ namespace DataAccess
           if (state.IsNested)
           {
             RecordWriter6.WriteEncodedString(input.GetText(), output);
-            input.Assign(output.GetBytes(), output.GetLength());
+            input.SetBytes(output.GetBytes(), output.GetLength());
           }
           output.Clear();
           // An odd input length cannot be split into two equal blocks, so it is rejected with
@@ -294,7 +294,7 @@ namespace DataAccess
             if (state.IsNested)
             {
               ByteBuffer6 encoded = new ByteBuffer6();
-              encoded.Assign(buffer.GetBytes(), buffer.GetLength());
+              encoded.SetBytes(buffer.GetBytes(), buffer.GetLength());
               buffer.Clear();
               RecordWriter6.WriteEncodedBytes(encoded.GetBytes(), encoded.GetLength(), buffer);
             }

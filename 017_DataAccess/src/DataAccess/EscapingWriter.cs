@@ -119,7 +119,7 @@ namespace DataAccess
         {
             builder.Length = 0;
             ByteBuffer6 buffer = new ByteBuffer6();
-            buffer.LoadText(text);
+            buffer.SetText(text);
             buffer.Trim();
             if (buffer.GetLength() == 0)
             {

@@ -149,7 +149,7 @@ namespace DataAccess
 		/// </summary>
 		public void WriteBuffer(byte[] a, int b)
 		{
-			hashPrefix.Assign(a, b);
+			hashPrefix.SetBytes(a, b);
 			base.BeginRead();
 		}
 
@@ -1023,7 +1023,7 @@ namespace DataAccess
 				{
 					throw new AppException(106, CryptoHelpers2.LookupTypeName(106));
 				}
-				data.Assign(item.GetHeaderSeparator(), item.GetQuoteString());
+				data.SetBytes(item.GetHeaderSeparator(), item.GetQuoteString());
 				int length = data.GetLength() + 1;
 				if (length < 192)
 				{

@@ -150,7 +150,7 @@ namespace DataAccess
 
         public void AppendModulus(byte[] data, int length)
         {
-            ModulusBuffer.SetBuffer(data, length);
+            ModulusBuffer.SetBytes(data, length);
             base.BeginRead();
         }
 
@@ -168,7 +168,7 @@ namespace DataAccess
 
         public void AppendBytes2(byte[] data, int length)
         {
-            ExponentBuffer.SetBuffer(data, length);
+            ExponentBuffer.SetBytes(data, length);
             base.BeginRead();
         }
 
@@ -186,7 +186,7 @@ namespace DataAccess
 
         public void AppendPrimeP(byte[] data, int length)
         {
-            PrimePBuffer.SetBuffer(data, length);
+            PrimePBuffer.SetBytes(data, length);
             base.BeginRead();
         }
 
@@ -204,7 +204,7 @@ namespace DataAccess
 
         public void AppendPrimeQ(byte[] data, int length)
         {
-            PrimeQBuffer.SetBuffer(data, length);
+            PrimeQBuffer.SetBytes(data, length);
             base.BeginRead();
         }
 
@@ -222,7 +222,7 @@ namespace DataAccess
 
         public void AppendGenerator(byte[] data, int length)
         {
-            GeneratorBuffer.SetBuffer(data, length);
+            GeneratorBuffer.SetBytes(data, length);
             base.BeginRead();
         }
 
@@ -240,7 +240,7 @@ namespace DataAccess
 
         public void AppendPublicY(byte[] data, int length)
         {
-            PublicYBuffer.SetBuffer(data, length);
+            PublicYBuffer.SetBytes(data, length);
             base.BeginRead();
         }
 
@@ -413,7 +413,7 @@ namespace DataAccess
             }
             // The fingerprint bytes are copied into the output buffer that the caller supplies,
             // and the cached buffer is left in place.
-            output.SetBuffer(fingerprint.GetBytes(), fingerprint.GetLength());
+            output.SetBytes(fingerprint.GetBytes(), fingerprint.GetLength());
         }
 
         private void ValidateVersion(int value)

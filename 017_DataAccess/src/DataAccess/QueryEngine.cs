@@ -48,9 +48,9 @@ namespace DataAccess
         {
             Reset();
             ByteBuffer6 text = new ByteBuffer6();
-            text.Assign(path);
+            text.SetText(path);
             text.Trim();
-            sourcePath.Assign(path);
+            sourcePath.SetText(path);
             int result = 0;
             if (text.GetLength() == 0 || text.EqualsText("/"))
             {
@@ -69,7 +69,7 @@ namespace DataAccess
                 foreach (string part in path.Split('/'))
                 {
                     ByteBuffer6 token = new ByteBuffer6();
-                    token.Assign(part);
+                    token.SetText(part);
                     token.Trim();
                     if (token.GetLength() > 0)
                     {

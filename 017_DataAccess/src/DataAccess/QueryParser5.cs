@@ -50,7 +50,7 @@ namespace DataAccess
         {
             this.FlushBuffers();
             ByteBuffer6 text = new ByteBuffer6();
-            text.Assign(query);
+            text.SetText(query);
 
             if (text.Contains(nsoftware.IPWorks.ECertMgr.GetString(12, 3, 675265717)))
             {
@@ -68,7 +68,7 @@ namespace DataAccess
                 {
                     return 1;
                 }
-                this.commandBuffer.Assign(query);
+                this.commandBuffer.SetText(query);
                 this.commandBuffer.Trim();
                 return 0;
             }
@@ -81,10 +81,10 @@ namespace DataAccess
             }
 
             ByteBuffer6 arguments = new ByteBuffer6();
-            this.commandBuffer.Assign(query);
+            this.commandBuffer.SetText(query);
             this.KeepRange(this.commandBuffer, 0, open);
             this.commandBuffer.Trim();
-            arguments.Assign(query);
+            arguments.SetText(query);
             this.KeepRange(arguments, open + 1, close);
             arguments.Trim();
             // Anything left after the closing bracket makes the whole query invalid, so the
@@ -178,7 +178,7 @@ namespace DataAccess
         private int ParseAssignment(string expression)
         {
             ByteBuffer6 text = new ByteBuffer6();
-            text.Assign(expression);
+            text.SetText(expression);
 
             if (!text.Contains(nsoftware.IPWorks.ECertMgr.GetString(14, 0, 675265718)))
             {
@@ -197,8 +197,8 @@ namespace DataAccess
                 return 1;
             }
 
-            this.nameBuffer.Assign(text.GetText());
-            this.state.Context.Assign(text.GetText());
+            this.nameBuffer.SetText(text.GetText());
+            this.state.Context.SetText(text.GetText());
             // The name is taken from index 1, not 0, so the first character of the expression is
             // skipped along with the part from the separator on.
             this.KeepRange(this.nameBuffer, 1, separator);
@@ -229,7 +229,7 @@ namespace DataAccess
         private int ParseNumber(string expression)
         {
             ByteBuffer6 text = new ByteBuffer6();
-            text.Assign(expression);
+            text.SetText(expression);
             this.number = text.ToInt32();
 
             // Positions count from 1, so zero, negatives and text that converts to a non-positive
@@ -304,7 +304,7 @@ namespace DataAccess
 
         public void ExecuteStatement(string statement)
         {
-            this.state.Statement.Assign(statement);
+            this.state.Statement.SetText(statement);
         }
 
         /// <summary>
@@ -364,7 +364,7 @@ namespace DataAccess
         private bool MatchesStatement(QueryExecutor3 record, string statement)
         {
             ByteBuffer6 text = new ByteBuffer6();
-            text.Assign(statement);
+            text.SetText(statement);
 
             if (text.EqualsText(record.ReadLabel()))
                 return true;

@@ -38,7 +38,7 @@ namespace DataAccess
             int iStart = buffer.GetPosition();
             ColumnCount = buffer.ReadInt16();
 
-            Names.Load(buffer.ReadByteArray(buffer.ReadInt16()));
+            Names.SetBytes(buffer.ReadByteArray(buffer.ReadInt16()));
             for (int iColumn = 0; iColumn < ColumnCount; iColumn++)
             {
                 // Each column name is a 16-bit length followed by that many bytes.

@@ -195,10 +195,10 @@ namespace DataAccess
 		public static bool TryLoadRecord(string text)
 		{
 			ByteBuffer6 buffer = new ByteBuffer6();
-			buffer.LoadText(text);
-			// Reset follows Decode so that the entry lookup runs from the start of the buffer.
+			buffer.SetText(text);
+			// Clear follows Decode so that the entry lookup runs from the start of the buffer.
 			buffer.Decode();
-			buffer.Reset();
+			buffer.Clear();
 			return !buffer.HasEntry(MelmeTro.Formatters.toitalic.DecodeString(991509959, '=', 4));
 		}
 

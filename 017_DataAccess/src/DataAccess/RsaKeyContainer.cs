@@ -506,7 +506,7 @@ internal sealed class RsaKeyContainer : RecordBase
 
     public static void WriteParametersTo(RSAParameters parameters, ByteBuffer6 target)
     {
-        target.SetString(KeyExporter.ExportRsaKeyString(parameters));
+        target.SetText(KeyExporter.ExportRsaKeyString(parameters));
     }
 
     public static RSAParameters ParseParameters(string text)

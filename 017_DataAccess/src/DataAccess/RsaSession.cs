@@ -167,7 +167,7 @@ namespace DataAccess
 			}
 			else
 			{
-				signed.SetRange(signature.GetBytes(), signature.GetLength());
+				signed.SetBytes(signature.GetBytes(), signature.GetLength());
 			}
 			try
 			{

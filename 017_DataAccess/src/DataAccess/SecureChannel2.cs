@@ -206,7 +206,7 @@ namespace DataAccess
 			}
 			// Target is only replaced after the checksum matches, so a failed decrypt leaves the
 			// previous data in place.
-			this.slot.Target.AssignFrom(data);
+			this.slot.Target.Assign(data);
 		}
 
 		/// <summary>
