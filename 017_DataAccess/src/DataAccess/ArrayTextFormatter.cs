@@ -15,9 +15,9 @@ namespace DataAccess
 			// Each byte is rendered by name after a separator; zero count yields only base text.
 			for (int i = 0; i < this.GetQuoteString(); i++)
 			{
-				this.Output.Append(ResponseParser.DecodeStringAlternate(2, 333517660, 'd'));
+				this.Output.AppendText(ResponseParser.DecodeStringAlternate(2, 333517660, 'd'));
 				// Throws InvalidCastException if Reset returns anything other than a byte array.
-				this.Output.Append(CryptoHelpers2.LookupNameByIndex(((byte[])b)[i]));
+				this.Output.AppendText(CryptoHelpers2.LookupNameByIndex(((byte[])b)[i]));
 			}
 			return (string)this.Output.GetText();
 		}

@@ -108,7 +108,7 @@ namespace DataAccess
             parts[2] = value;
             parts[3] = MelmeTro.core.ConnectionOption.DecodeString(value, 1116023026, 8);
 
-            frm.Append(ArrayJoiner.JoinValues(parts, 'ǝ', 'Ʒ'));
+            frm.AppendText(ArrayJoiner.JoinValues(parts, 'ǝ', 'Ʒ'));
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace DataAccess
 
             if (hasName && hasValue)
             {
-                frm.Append(string.Concat(new string[]{
+                frm.AppendText(string.Concat(new string[]{
                     ReturnValueCommand.DecodeTableEntry(1079453762, 16, 5, 13L),
                     name,
                     ResponseParser.DecodeStringFromTable(3, 851954673, 'T'),
@@ -132,12 +132,12 @@ namespace DataAccess
             }
             else if (hasName)
             {
-                frm.Append(QueryPreparationStatement.ConcatenateValues<string, string>(
+                frm.AppendText(QueryPreparationStatement.ConcatenateValues<string, string>(
                     ReturnValueCommand.DecodeTableEntry(1079453761, 21, 6, 8L), name, 677, 691));
             }
             else if (hasValue)
             {
-                frm.Append(ConditionNormalizer2.ConcatOrReplace<string, string, string>(
+                frm.AppendText(ConditionNormalizer2.ConcatOrReplace<string, string, string>(
                     MelmeTro.Formatters.toitalic.DecodeString(991511360, 'Î', 7),
                     value,
                     StringResolver.DecodeString(14L, null, 994163254, 0),

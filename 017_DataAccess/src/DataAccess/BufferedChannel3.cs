@@ -80,7 +80,7 @@ namespace DataAccess {
             // fields.
             Envelope2.WriteInt(buffer, state.ReadCount, 1);
             Envelope2.WriteInt(buffer, state.Offset, 1);
-            buffer.AppendBytes(payload.GetBytes(), payload.GetLength());
+            buffer.Append(payload.GetBytes(), payload.GetLength());
         }
 
         protected internal override void OnStart()

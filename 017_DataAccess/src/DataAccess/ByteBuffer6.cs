@@ -126,49 +126,9 @@ namespace DataAccess
             return Add(bytes, 0, bytes.Length);
         }
 
-        public ByteBuffer6 WriteBytes(byte[] bytes)
-        {
-            return AppendBytes(bytes);
-        }
-
         public void CopyFrom(byte[] bytes, int length)
         {
             Add(bytes, 0, length);
-        }
-
-        public ByteBuffer6 AppendBytes(byte[] bytes, int length)
-        {
-            return Add(bytes, 0, length);
-        }
-
-        public ByteBuffer6 AppendRange(byte[] bytes, int length)
-        {
-            return Add(bytes, 0, length);
-        }
-
-        public ByteBuffer6 AppendData(byte[] bytes)
-        {
-            return Add(bytes, 0, bytes.Length);
-        }
-
-        public ByteBuffer6 Write(byte[] bytes)
-        {
-            return Add(bytes, 0, bytes.Length);
-        }
-
-        public ByteBuffer6 Write(byte[] bytes, int length)
-        {
-            return Add(bytes, 0, length);
-        }
-
-        public ByteBuffer6 WriteBlock(byte[] bytes, int length)
-        {
-            return Add(bytes, 0, length);
-        }
-
-        public ByteBuffer6 WriteRange(byte[] bytes, int length)
-        {
-            return Add(bytes, 0, length);
         }
 
         public ByteBuffer6 AppendBuffer(ByteBuffer6 other)
@@ -183,11 +143,6 @@ namespace DataAccess
             return this;
         }
 
-        public ByteBuffer6 WriteByte(byte value)
-        {
-            return AppendByte(value);
-        }
-
         /// <summary>
         /// Appends the two bytes of value, high byte first.
         /// </summary>
@@ -195,11 +150,6 @@ namespace DataAccess
         {
             AppendByte((byte)(value >> 8));
             return AppendByte((byte)value);
-        }
-
-        public ByteBuffer6 Append(string text)
-        {
-            return AppendText(text);
         }
 
         /// <summary>
@@ -230,16 +180,6 @@ namespace DataAccess
             return Add(bytes, 0, Math.Min(length, bytes.Length));
         }
 
-        public ByteBuffer6 AppendString(string text)
-        {
-            return AppendText(text);
-        }
-
-        public ByteBuffer6 WriteValue(string text)
-        {
-            return AppendText(text);
-        }
-
         /// <summary>
         /// Appends at most the first length characters of the text.
         /// </summary>
@@ -256,11 +196,6 @@ namespace DataAccess
         public ByteBuffer6 AppendRepeated(int times, char value)
         {
             return AppendText(new string(value, Math.Max(0, times)));
-        }
-
-        public ByteBuffer6 AppendFill(int times, char value)
-        {
-            return AppendRepeated(times, value);
         }
 
         /// <summary>

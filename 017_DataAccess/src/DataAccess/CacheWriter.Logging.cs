@@ -165,7 +165,7 @@ namespace DataAccess
 			{
 				throw new AppException(508, StringResolver.DecodeString(3L, null, 994115279, 2));
 			}
-			Recipient.AppendBytes(input.GetBytes(), input.GetLength());
+			Recipient.Append(input.GetBytes(), input.GetLength());
 			bool[] flags = new bool[1];
 			// The flag is set when the incoming chunk is empty, which marks the end of the input.
 			flags[0] = input.GetLength() <= 0;
@@ -188,7 +188,7 @@ namespace DataAccess
 				int count;
 				while ((count = source.Read(chunk)) > 0)
 				{
-					target.AppendBytes(chunk, count);
+					target.Append(chunk, count);
 				}
 			}
 			catch (IOException ex)
@@ -202,10 +202,10 @@ namespace DataAccess
 			ByteBuffer6 escaped = new ByteBuffer6();
 			ByteBuffer6 message = new ByteBuffer6();
 			message.SetText(MelmeTro.core.ConnectionOption.DecodeString(8, 1116077456, 6));
-			message.Append(name);
-			message.Append(MelmeTro.Formatters.toitalic.DecodeString(991506439, ':', 6));
-			message.Append(value);
-			message.Append(MelmeTro.core.ConnectionOption.DecodeString(3, 1116023026, 8));
+			message.AppendText(name);
+			message.AppendText(MelmeTro.Formatters.toitalic.DecodeString(991506439, ':', 6));
+			message.AppendText(value);
+			message.AppendText(MelmeTro.core.ConnectionOption.DecodeString(3, 1116023026, 8));
 			// The readable message goes to the log with the raw value, while the handler receives
 			// the padded copy built below.
 			WriteStageTwo(message.GetText());
@@ -219,10 +219,10 @@ namespace DataAccess
 			ByteBuffer6 escaped = new ByteBuffer6();
 			ByteBuffer6 message = new ByteBuffer6();
 			message.SetText(MelmeTro.core.MIMEPart.DecodeString(null, 6, '\u00BA', 279027315));
-			message.Append(name);
-			message.Append(MelmeTro.core.MIMEPart.DecodeString(null, 6, '\u0099', 279025769));
-			message.Append(value);
-			message.Append(StringResolver.DecodeString(13L, null, 994163249, 7));
+			message.AppendText(name);
+			message.AppendText(MelmeTro.core.MIMEPart.DecodeString(null, 6, '\u0099', 279025769));
+			message.AppendText(value);
+			message.AppendText(StringResolver.DecodeString(13L, null, 994163249, 7));
 			WriteStageTwo(message.GetText());
 			escaped.SetText(name);
 			CryptoHelpers2.PadBuffer(escaped);
@@ -234,12 +234,12 @@ namespace DataAccess
 			ByteBuffer6 escaped = new ByteBuffer6();
 			ByteBuffer6 message = new ByteBuffer6();
 			message.SetText(ReturnValueCommand.DecodeTableEntry(1079318617, 12, 2, 1L));
-			message.Append(name);
-			message.Append(MelmeTro.core.MIMEPart.DecodeString(null, 8, '\u0094', 279027361));
-			message.Append(first);
-			message.Append(MelmeTro.core.MIMEPart.DecodeString(null, 8, '\u00D3', 279025767));
-			message.Append(second);
-			message.Append(StringResolver.DecodeString(6L, null, 994163250, 4));
+			message.AppendText(name);
+			message.AppendText(MelmeTro.core.MIMEPart.DecodeString(null, 8, '\u0094', 279027361));
+			message.AppendText(first);
+			message.AppendText(MelmeTro.core.MIMEPart.DecodeString(null, 8, '\u00D3', 279025767));
+			message.AppendText(second);
+			message.AppendText(StringResolver.DecodeString(6L, null, 994163250, 4));
 			WriteStageTwo(message.GetText());
 			escaped.SetText(name);
 			CryptoHelpers2.PadBuffer(escaped);
@@ -251,21 +251,21 @@ namespace DataAccess
 			ByteBuffer6 escaped = new ByteBuffer6();
 			ByteBuffer6 message = new ByteBuffer6();
 			message.SetText(StringResolver.DecodeString(1L, null, 994115352, 0));
-			message.Append(name);
-			message.Append(MelmeTro.core.ConnectionOption.DecodeString(status, 1116027229, 2));
+			message.AppendText(name);
+			message.AppendText(MelmeTro.core.ConnectionOption.DecodeString(status, 1116027229, 2));
 			switch (status)
 			{
 				case 0:
-					message.Append(MelmeTro.core.MIMEPart.DecodeString(null, 4, '!', 279027377));
+					message.AppendText(MelmeTro.core.MIMEPart.DecodeString(null, 4, '!', 279027377));
 					// IsTrusted is read by CheckMode for modes 6 and 7, so verification has to run
 					// before that check.
 					IsTrusted = true;
 					break;
 				case 1:
-					message.Append(ResponseParser.DecodeStringFromTable(4, 851915309, '\u00F8'));
+					message.AppendText(ResponseParser.DecodeStringFromTable(4, 851915309, '\u00F8'));
 					break;
 				case 2:
-					message.Append(ResponseParser.DecodeStringFromTable(1, 851915318, 'e'));
+					message.AppendText(ResponseParser.DecodeStringFromTable(1, 851915318, 'e'));
 					break;
 			}
 			WriteStageTwo(message.GetText());
@@ -279,8 +279,8 @@ namespace DataAccess
 			ByteBuffer6 message = new ByteBuffer6();
 			message.SetText(ResponseParser.DecodeStringAlternate(0, 333564674, '\u0005'));
 			message.AppendInt(code);
-			message.Append(ResponseParser.DecodeStringFromTable(7, 851960287, '!'));
-			message.Append(description);
+			message.AppendText(ResponseParser.DecodeStringFromTable(7, 851960287, '!'));
+			message.AppendText(description);
 			// The error is logged at level 1, so it appears whenever logging is enabled, before
 			// the error event fires.
 			WriteStageOne(message.GetText());

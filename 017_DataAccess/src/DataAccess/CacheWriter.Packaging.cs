@@ -38,7 +38,7 @@ namespace DataAccess
 			ByteBuffer6 message = new ByteBuffer6();
 			if (encrypt) {
 				message.SetText(ResponseParser.DecodeStringAlternate(2, 333564474, 'H'));
-				message.Append(ReadLinkedText());
+				message.AppendText(ReadLinkedText());
 				this.WriteStageOne(message.GetText());
 				if (!isClosed) {
 					CfbStream cfbStream = new CfbStream();
@@ -54,7 +54,7 @@ namespace DataAccess
 			}
 			if (compress) {
 				message.SetText(MelmeTro.core.ConnectionOption.DecodeString(2, 1116076162, 1));
-				message.Append(ReadBufferedText());
+				message.AppendText(ReadBufferedText());
 				this.WriteStageOne(message.GetText());
 				ResponseStream compressor = new ResponseStream();
 				compressor.SetSink(output);
@@ -67,7 +67,7 @@ namespace DataAccess
 			HashAlgorithm hash = null;
 			if (sign) {
 				message.SetText(TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.RowCache.Entry), 3, 1094149753));
-				message.Append(ReadCompositeText());
+				message.AppendText(ReadCompositeText());
 				this.WriteStageOne(message.GetText());
 				byte hashAlgorithm = CryptoHelpers2.ParseStatusCode(ReadCompositeText());
 				// Only hash codes found in the first 7 entries of ShortTable are accepted; any
@@ -75,8 +75,8 @@ namespace DataAccess
 				if (!CryptoHelpers2.ContainsByte(LookupTables2.ShortTable, 7, hashAlgorithm)) {
 					ByteBuffer6 error = new ByteBuffer6();
 					error.SetText(ReturnValueCommand.DecodeTableEntry(1079314347, 11, 7, 3L));
-					error.Append(ReadCompositeText());
-					error.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(QueryPseudoTable), 8, 1094158630));
+					error.AppendText(ReadCompositeText());
+					error.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(QueryPseudoTable), 8, 1094158630));
 					throw new AppException(126, error.GetText());
 				}
 				ByteBuffer6 packet = new ByteBuffer6();
@@ -134,7 +134,7 @@ namespace DataAccess
 			this.WriteStageOne(ResponseParser.DecodeStringAlternate(4, 333564620, 'W'));
 			if (sign) {
 				message.SetText(ResponseParser.DecodeStringAlternate(5, 333564565, ')'));
-				message.Append(ReadCompositeText());
+				message.AppendText(ReadCompositeText());
 				this.WriteStageOne(message.GetText());
 				ByteBuffer6 packet = new ByteBuffer6();
 				ItemList entries = new ItemList();
@@ -165,8 +165,8 @@ namespace DataAccess
 			if (algorithm == 0 || !CryptoHelpers2.ContainsByte(LookupTables2.WideTable, 8, algorithm)) {
 				ByteBuffer6 error = new ByteBuffer6();
 				error.SetText(ResponseParser.DecodeStringFromTable(1, 851906409, '7'));
-				error.Append(ReadLinkedText());
-				error.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.dayofyear), 5, 1094158635));
+				error.AppendText(ReadLinkedText());
+				error.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.dayofyear), 5, 1094158635));
 				throw new AppException(125, error.GetText());
 			}
 			ByteBuffer6 sessionKey = new ByteBuffer6();

@@ -10,7 +10,7 @@ namespace DataAccess
 		{
 			if (value != null && value.Length > 0)
 			{
-				builder.Append(name + ":" + value + "\r\n");
+				builder.AppendText(name + ":" + value + "\r\n");
 			}
 		}
 	}

@@ -722,7 +722,7 @@ namespace DataAccess
                     json.EmitPair(DaemonDataSourceFactory.ResolveName('\u0018', 4, 1485176179, typeof(SqlDataAccess)), signature.GetText(), 2);
                 }
                 json.RejectCloseArray();
-                output.Append(json.GetStatusMessage());
+                output.AppendText(json.GetStatusMessage());
             }
             try
             {
@@ -837,8 +837,8 @@ namespace DataAccess
                     if (header.GetOsMajorVersion())
                     {
                         ByteBuffer6 error = new ByteBuffer6();
-                        error.Append(MelmeTro.Formatters.toitalic.DecodeString(991508960, '`', 3));
-                        error.Append(value);
+                        error.AppendText(MelmeTro.Formatters.toitalic.DecodeString(991508960, '`', 3));
+                        error.AppendText(value);
                         throw new AppException(206, error.GetText());
                     }
                 }
@@ -979,9 +979,9 @@ namespace DataAccess
             if (key.Length < bits / 8)
             {
                 ByteBuffer6 error = new ByteBuffer6();
-                error.Append(MelmeTro.core.ConnectionOption.DecodeString(3, 1116071064, 7));
+                error.AppendText(MelmeTro.core.ConnectionOption.DecodeString(3, 1116071064, 7));
                 error.Append(bits);
-                error.Append(MelmeTro.Formatters.toitalic.DecodeString(991508749, '|', 7));
+                error.AppendText(MelmeTro.Formatters.toitalic.DecodeString(991508749, '|', 7));
                 throw new AppException(204, error.GetText());
             }
             message.TertiaryStore.SetBytes(ComputeHmac(message, key));

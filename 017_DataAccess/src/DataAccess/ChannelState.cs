@@ -168,20 +168,20 @@ namespace DataAccess
 		public override string ToString()
 		{
 			base.ToString();
-			this.Output.Append(ResponseParser.DecodeStringFromTable(7, 851906396, 'w'));
+			this.Output.AppendText(ResponseParser.DecodeStringFromTable(7, 851906396, 'w'));
 			this.Output.AppendNumber(this.GetCrLf());
-			this.Output.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(SocketConnection2.CallbackState), 0, 1094149031));
+			this.Output.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(SocketConnection2.CallbackState), 0, 1094149031));
 			this.Output.AppendNumber(this.GetOsMajorVersion());
-			this.Output.Append(ResponseParser.DecodeStringAlternate(1, 333517663, 'w'));
-			this.Output.Append(CryptoHelpers2.LookupTokenName(this.GetOsMajorVersion()));
-			this.Output.Append(ReturnValueCommand.DecodeTableEntry(1079313509, 29, 7, 7L));
-			this.Output.Append(CryptoHelpers2.GetCodeName(this.Process()));
-			this.Output.Append(MelmeTro.core.MIMEPart.DecodeString(null, 6, 'Ð', 279025816));
-			this.Output.Append(CryptoHelpers2.LookupCharName(this.GetHeaderSeparator()));
-			this.Output.Append(ResponseParser.DecodeStringAlternate(7, 333563941, '\u001E'));
+			this.Output.AppendText(ResponseParser.DecodeStringAlternate(1, 333517663, 'w'));
+			this.Output.AppendText(CryptoHelpers2.LookupTokenName(this.GetOsMajorVersion()));
+			this.Output.AppendText(ReturnValueCommand.DecodeTableEntry(1079313509, 29, 7, 7L));
+			this.Output.AppendText(CryptoHelpers2.GetCodeName(this.Process()));
+			this.Output.AppendText(MelmeTro.core.MIMEPart.DecodeString(null, 6, 'Ð', 279025816));
+			this.Output.AppendText(CryptoHelpers2.LookupCharName(this.GetHeaderSeparator()));
+			this.Output.AppendText(ResponseParser.DecodeStringAlternate(7, 333563941, '\u001E'));
 			CryptoHelpers2.WriteEncodedBlock(this.GetMode(), 8, this.Output);
-			this.Output.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(PageBuffer2), 3, 1094148938));
-			this.Output.Append(this.BeginRead() ? nsoftware.IPWorks.ECertMgr.DecodeString(13, 0, 675263342) : MelmeTro.core.MIMEPart.DecodeString(null, 0, 'j', 278968238));
+			this.Output.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(PageBuffer2), 3, 1094148938));
+			this.Output.AppendText(this.BeginRead() ? nsoftware.IPWorks.ECertMgr.DecodeString(13, 0, 675263342) : MelmeTro.core.MIMEPart.DecodeString(null, 0, 'j', 278968238));
 			string result = this.Output.GetText();
 			return result;
 		}

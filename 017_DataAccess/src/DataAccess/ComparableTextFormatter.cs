@@ -16,10 +16,10 @@ namespace DataAccess
 			for (int i = 0; i < this.GetQuoteString(); i++)
 			{
 				// The separator goes before every code, including the first.
-				this.Output.Append(ResponseParser.DecodeStringAlternate(5, 333517659, 'Á'));
+				this.Output.AppendText(ResponseParser.DecodeStringAlternate(5, 333517659, 'Á'));
 				// A direct cast of Reset's result would throw for non-arrays; as-cast yields null
 				// instead.
-				this.Output.Append(CryptoHelpers2.GetCodeName((b as byte[])[i]));
+				this.Output.AppendText(CryptoHelpers2.GetCodeName((b as byte[])[i]));
 			}
 			return (string)(object)this.Output.GetText();
 		}

@@ -328,9 +328,9 @@ namespace DataAccess
 			{
 				if (data[index] == 10 && (index == 0 || data[index - 1] != 13))
 				{
-					lines.WriteByte(13);
+					lines.AppendByte(13);
 				}
-				lines.WriteByte(data[index]);
+				lines.AppendByte(data[index]);
 			}
 			output.AppendBytes(lines.GetBytes());
 		}
@@ -450,9 +450,9 @@ namespace DataAccess
 					output.SetText(path);
 					if (!path.EndsWith("\\") && !path.EndsWith("/"))
 					{
-						output.Append(FileLocator.Separator());
+						output.AppendText(FileLocator.Separator());
 					}
-					output.Append(fileName);
+					output.AppendText(fileName);
 				}
 			}
 			else

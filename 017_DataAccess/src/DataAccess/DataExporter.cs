@@ -37,12 +37,12 @@ namespace DataAccess {
             ByteBuffer6 content = new ByteBuffer6();
             ByteBuffer6 message = new ByteBuffer6();
             message.SetText(DaemonDataSourceFactory.ResolveName('\u0083', 0, 1485160046, typeof(MelmeTro.core.AWSSignatureDateTime)));
-            message.Append(a);
-            message.Append(StringResolver.DecodeString(14L, null, 994114027, 7));
-            message.Append(c);
-            message.Append(ReturnValueCommand.DecodeTableEntry(1079313354, 28, 8, 12L));
-            message.Append(b);
-            message.Append(StringResolver.DecodeString(4L, null, 994163255, 1));
+            message.AppendText(a);
+            message.AppendText(StringResolver.DecodeString(14L, null, 994114027, 7));
+            message.AppendText(c);
+            message.AppendText(ReturnValueCommand.DecodeTableEntry(1079313354, 28, 8, 12L));
+            message.AppendText(b);
+            message.AppendText(StringResolver.DecodeString(4L, null, 994163255, 1));
             Trace(message.GetText());
             // The list is cleared before reading, so keys from an earlier load do not stay mixed
             // in with the new ones.
@@ -53,13 +53,13 @@ namespace DataAccess {
                 // traced and skipped, so a missing half of the pair is not an error here.
                 if (!CryptoHelpers2.IsStrictlyValid(path.GetText()) || CryptoHelpers2.IsValidIdentifier(path.GetText())) {
                     message.SetText(MelmeTro.Formatters.toitalic.DecodeString(991506921, '\u0007', 0));
-                    message.Append(path.GetText());
-                    message.Append(ResponseParser.DecodeStringAlternate(5, 333563978, '~'));
+                    message.AppendText(path.GetText());
+                    message.AppendText(ResponseParser.DecodeStringAlternate(5, 333563978, '~'));
                     Trace(message.GetText());
                 } else {
                     message.SetText(nsoftware.IPWorks.ECertMgr.DecodeString(12, 7, 675240642));
-                    message.Append(path.GetText());
-                    message.Append(StringResolver.DecodeString(2L, null, 994163262, 8));
+                    message.AppendText(path.GetText());
+                    message.AppendText(StringResolver.DecodeString(2L, null, 994163262, 8));
                     Trace(message.GetText());
                     // The same content buffer is reused for both paths; CopyStreamToBuffer is
                     // expected to refill it, because LoadKeys may replace its contents with
@@ -70,13 +70,13 @@ namespace DataAccess {
                 CryptoHelpers2.WriteNamedValue(a, c, path);
                 if (!CryptoHelpers2.IsStrictlyValid(path.GetText()) || CryptoHelpers2.IsValidIdentifier(path.GetText())) {
                     message.SetText(nsoftware.IPWorks.ECertMgr.DecodeString(7, 6, 675240685));
-                    message.Append(path.GetText());
-                    message.Append(ResponseParser.DecodeStringAlternate(1, 333563982, 'ê'));
+                    message.AppendText(path.GetText());
+                    message.AppendText(ResponseParser.DecodeStringAlternate(1, 333563982, 'ê'));
                     Trace(message.GetText());
                 } else {
                     message.SetText(ResponseParser.DecodeStringAlternate(8, 333564023, 'ñ'));
-                    message.Append(path.GetText());
-                    message.Append(StringResolver.DecodeString(2L, null, 994163252, 2));
+                    message.AppendText(path.GetText());
+                    message.AppendText(StringResolver.DecodeString(2L, null, 994163252, 2));
                     Trace(message.GetText());
                     CryptoHelpers2.CopyStreamToBuffer(path.GetText(), content);
                     LoadKeys(content);
@@ -137,32 +137,32 @@ namespace DataAccess {
             bool publicMissing = false;
             bool secretMissing = false;
             message.SetText(TDS.Core.TDS_Token.DecodeCachedString(typeof(FormulaColumnRewriter), 6, 1094149114));
-            message.Append(a);
-            message.Append(StringResolver.DecodeString(14L, null, 994114020, 8));
-            message.Append(c);
-            message.Append(ReturnValueCommand.DecodeTableEntry(1079313347, 8, 1, 13L));
-            message.Append(b);
-            message.Append(StringResolver.DecodeString(14L, null, 994163254, 0));
+            message.AppendText(a);
+            message.AppendText(StringResolver.DecodeString(14L, null, 994114020, 8));
+            message.AppendText(c);
+            message.AppendText(ReturnValueCommand.DecodeTableEntry(1079313347, 8, 1, 13L));
+            message.AppendText(b);
+            message.AppendText(StringResolver.DecodeString(14L, null, 994163254, 0));
             Trace(message.GetText());
             if (CryptoHelpers2.IsMatchingPattern(a, b, c)) {
                 CryptoHelpers2.WriteNamedValue(a, b, path);
                 if (!CryptoHelpers2.IsStrictlyValid(path.GetText()) || CryptoHelpers2.IsValidIdentifier(path.GetText()))
                     publicMissing = true;
                 message.SetText(MelmeTro.Formatters.toitalic.DecodeString(991506927, '@', 6));
-                message.Append(path.GetText());
-                message.Append(ResponseParser.DecodeStringFromTable(2, 851947733, '\u0019'));
-                message.Append(publicMissing ? nsoftware.IPWorks.ECertMgr.DecodeString(0, 3, 675239175) : ReturnValueCommand.DecodeTableEntry(1079453174, 27, 5, 13L));
+                message.AppendText(path.GetText());
+                message.AppendText(ResponseParser.DecodeStringFromTable(2, 851947733, '\u0019'));
+                message.AppendText(publicMissing ? nsoftware.IPWorks.ECertMgr.DecodeString(0, 3, 675239175) : ReturnValueCommand.DecodeTableEntry(1079453174, 27, 5, 13L));
                 this.TraceDetail(message.GetText());
                 CryptoHelpers2.WriteNamedValue(a, c, path);
                 // This text is overwritten by the next SetText before it is used.
                 message.SetText(nsoftware.IPWorks.ECertMgr.DecodeString(2, 7, 675240684));
-                message.Append(path.GetText());
+                message.AppendText(path.GetText());
                 if (!CryptoHelpers2.IsStrictlyValid(path.GetText()) || CryptoHelpers2.IsValidIdentifier(path.GetText()))
                     secretMissing = true;
                 message.SetText(nsoftware.IPWorks.ECertMgr.DecodeString(12, 2, 675240681));
-                message.Append(path.GetText());
-                message.Append(ResponseParser.DecodeStringFromTable(2, 851947733, 'ø'));
-                message.Append(secretMissing ? nsoftware.IPWorks.ECertMgr.DecodeString(7, 8, 675239180) : ReturnValueCommand.DecodeTableEntry(1079453172, 17, 7, 10L));
+                message.AppendText(path.GetText());
+                message.AppendText(ResponseParser.DecodeStringFromTable(2, 851947733, 'ø'));
+                message.AppendText(secretMissing ? nsoftware.IPWorks.ECertMgr.DecodeString(7, 8, 675239180) : ReturnValueCommand.DecodeTableEntry(1079453172, 17, 7, 10L));
                 this.TraceDetail(message.GetText());
             } else if (CryptoHelpers2.IsStrictlyValid(a) == false) {
                 secretMissing = true;
@@ -180,8 +180,8 @@ namespace DataAccess {
         public void ExportHeader(string a, string b, string c) {
             ByteBuffer6 message = new ByteBuffer6();
             message.SetText(StringResolver.DecodeString(11L, null, 994114070, 6));
-            message.Append(a);
-            message.Append(StringResolver.DecodeString(1L, null, 994163248, 6));
+            message.AppendText(a);
+            message.AppendText(StringResolver.DecodeString(1L, null, 994163248, 6));
             Trace(message.GetText());
             try {
                 if (CryptoHelpers2.IsMatchingPattern(a, b, c)) {
@@ -208,14 +208,14 @@ namespace DataAccess {
         public void WriteRecord(string a, string b, string c, ByteBuffer6 d, bool e) {
             ByteBuffer6 message = new ByteBuffer6();
             message.SetText(DaemonDataSourceFactory.ResolveName('Ú', 5, 1485160114, typeof(prirolor.RedShiftDataAccess)));
-            message.Append(d.GetText());
-            message.Append(nsoftware.IPWorks.ECertMgr.DecodeString(14, 5, 675239219));
-            message.Append(a);
-            message.Append(StringResolver.DecodeString(6L, null, 994114031, 3));
-            message.Append(c);
-            message.Append(ReturnValueCommand.DecodeTableEntry(1079313350, 2, 4, 10L));
-            message.Append(b);
-            message.Append(StringResolver.DecodeString(0L, null, 994163262, 8));
+            message.AppendText(d.GetText());
+            message.AppendText(nsoftware.IPWorks.ECertMgr.DecodeString(14, 5, 675239219));
+            message.AppendText(a);
+            message.AppendText(StringResolver.DecodeString(6L, null, 994114031, 3));
+            message.AppendText(c);
+            message.AppendText(ReturnValueCommand.DecodeTableEntry(1079313350, 2, 4, 10L));
+            message.AppendText(b);
+            message.AppendText(StringResolver.DecodeString(0L, null, 994163262, 8));
             Trace(message.GetText());
             if (!e || (d.GetLength() != 0 && !d.IsEqualTo(ResponseParser.DecodeStringFromTable(4, 851956684, 'i')))) {
                 Session session = new Session();
@@ -249,10 +249,10 @@ namespace DataAccess {
         public void WriteRecordBytes(byte[] a, int b, ByteBuffer6 c, bool d) {
             ByteBuffer6 message = new ByteBuffer6();
             message.SetText(DaemonDataSourceFactory.ResolveName('£', 0, 1485160119, typeof(FormulaColumnTranslator)));
-            message.Append(c.GetText());
-            message.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.IESSLFilterEvents), 7, 1094149014));
+            message.AppendText(c.GetText());
+            message.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.IESSLFilterEvents), 7, 1094149014));
             message.Append(b);
-            message.Append(MelmeTro.core.ConnectionOption.DecodeString(b, 1116023033, 3));
+            message.AppendText(MelmeTro.core.ConnectionOption.DecodeString(b, 1116023033, 3));
             Trace(message.GetText());
             if (!d || (c.GetLength() != 0 && !c.IsEqualTo(ResponseParser.DecodeStringFromTable(4, 851956684, '\u0083')))) {
                 Session session = new Session();
@@ -281,8 +281,8 @@ namespace DataAccess {
         public void WriteLine(string a) {
             ByteBuffer6 message = new ByteBuffer6();
             message.SetText(MelmeTro.Formatters.toitalic.DecodeString(991506942, '2', 2));
-            message.Append(a);
-            message.Append(StringResolver.DecodeString(7L, null, 994163251, 5));
+            message.AppendText(a);
+            message.AppendText(StringResolver.DecodeString(7L, null, 994163251, 5));
             Trace(message.GetText());
             Session session = this.FindRow(a);
             if (session == null)
@@ -301,23 +301,23 @@ namespace DataAccess {
             bool useDefault = false;
             ByteBuffer6 message = new ByteBuffer6();
             message.SetText(MelmeTro.Formatters.toitalic.DecodeString(991506742, '\u0016', 6));
-            message.Append(a);
-            message.Append(ResponseParser.DecodeStringFromTable(3, 851906376, '$'));
+            message.AppendText(a);
+            message.AppendText(ResponseParser.DecodeStringFromTable(3, 851906376, '$'));
             message.Append(c);
-            message.Append(DaemonDataSourceFactory.ResolveName('é', 0, 1485160169, typeof(ConnectionConfig4)));
+            message.AppendText(DaemonDataSourceFactory.ResolveName('é', 0, 1485160169, typeof(ConnectionConfig4)));
             message.Append(d);
-            message.Append(StringResolver.DecodeString(10L, null, 994114129, 4));
+            message.AppendText(StringResolver.DecodeString(10L, null, 994114129, 4));
             message.Append(e);
-            message.Append(ReturnValueCommand.DecodeTableEntry(1079313460, 10, 2, 15L));
-            message.Append(f);
-            message.Append(MelmeTro.core.MIMEPart.DecodeString(null, 1, 'ã', 279025841));
-            message.Append(g);
-            message.Append(ResponseParser.DecodeStringAlternate(1, 333563950, '\u0013'));
-            message.Append(h);
+            message.AppendText(ReturnValueCommand.DecodeTableEntry(1079313460, 10, 2, 15L));
+            message.AppendText(f);
+            message.AppendText(MelmeTro.core.MIMEPart.DecodeString(null, 1, 'ã', 279025841));
+            message.AppendText(g);
+            message.AppendText(ResponseParser.DecodeStringAlternate(1, 333563950, '\u0013'));
+            message.AppendText(h);
             message.Append(c);
-            message.Append(StringResolver.DecodeString(11L, null, 994114117, 1));
+            message.AppendText(StringResolver.DecodeString(11L, null, 994114117, 1));
             message.Append(i);
-            message.Append(ReturnValueCommand.DecodeTableEntry(1079313566, 7, 6, 10L));
+            message.AppendText(ReturnValueCommand.DecodeTableEntry(1079313566, 7, 6, 10L));
             this.TraceDetail(message.GetText());
             if (!CryptoHelpers2.IsWellFormedName(a))
                 throw new AppException(121, CryptoHelpers2.LookupTypeName(121));
@@ -328,14 +328,14 @@ namespace DataAccess {
                 throw new AppException(124, ResponseParser.DecodeStringAlternate(5, 333564111, 'a'));
             if (!CryptoHelpers2.ContainsByte(LookupTables2.ShortTable, 7, CryptoHelpers2.ParseStatusCode(f))) {
                 message.SetText(MelmeTro.core.ConnectionOption.DecodeString(c, 1116070356, 8));
-                message.Append(f);
-                message.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(Md5Hasher2), 0, 1094158638));
+                message.AppendText(f);
+                message.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(Md5Hasher2), 0, 1094158638));
                 throw new AppException(126, message.GetText());
             }
             if (!CryptoHelpers2.ContainsByte(LookupTables2.WideTable, 8, CryptoHelpers2.ParseTypeCode(g))) {
                 message.SetText(ResponseParser.DecodeStringFromTable(8, 851906400, '¹'));
-                message.Append(g);
-                message.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(CodeTable), 7, 1094158633));
+                message.AppendText(g);
+                message.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(CodeTable), 7, 1094158633));
                 throw new AppException(125, message.GetText());
             }
             // h is compared in lower case. Only when it matches the special text is it replaced
@@ -348,8 +348,8 @@ namespace DataAccess {
             }
             if (!CryptoHelpers2.ContainsByte(LookupTables2.TinyTable, 3, CryptoHelpers2.ParseErrorCode(h))) {
                 message.SetText(ResponseParser.DecodeStringFromTable(6, 851906306, '~'));
-                message.Append(h);
-                message.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorksSSH.EPSClient), 4, 1094158634));
+                message.AppendText(h);
+                message.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorksSSH.EPSClient), 4, 1094158634));
                 throw new AppException(109, message.GetText());
             }
             Session created;
@@ -389,10 +389,10 @@ namespace DataAccess {
                 kind = MelmeTro.core.MIMEPart.DecodeString(null, 1, 'û', 278968347);
             else
                 kind = MelmeTro.core.MIMEPart.DecodeString(null, 6, '|', 279025878);
-            message.Append(kind);
-            message.Append(MelmeTro.Formatters.toitalic.DecodeString(991506802, '\u0012', 1));
-            message.Append(a);
-            message.Append(StringResolver.DecodeString(11L, null, 994163254, 0));
+            message.AppendText(kind);
+            message.AppendText(MelmeTro.Formatters.toitalic.DecodeString(991506802, '\u0012', 1));
+            message.AppendText(a);
+            message.AppendText(StringResolver.DecodeString(11L, null, 994163254, 0));
             Trace(message.GetText());
             SerializeKeys(b, content);
             FileInputStream stream = null;
@@ -561,8 +561,8 @@ namespace DataAccess {
         internal Session FindRow(string a) {
             ByteBuffer6 message = new ByteBuffer6();
             message.SetText(MelmeTro.core.ConnectionOption.DecodeString(5, 1116076573, 2));
-            message.Append(a);
-            message.Append(StringResolver.DecodeString(2L, null, 994163248, 6));
+            message.AppendText(a);
+            message.AppendText(StringResolver.DecodeString(2L, null, 994163248, 6));
             Trace(message.GetText());
             if (state.Lookup == null || state.Lookup.CountItems() <= 0)
                 return null;
@@ -592,7 +592,7 @@ namespace DataAccess {
             state.Cache.Clear();
             for (int i = 0; i < state.Lookup.CountItems(); i++) {
                 Session session = (Session)state.Lookup.GetValueAt(i);
-                state.Cache.Append(session.ToString());
+                state.Cache.AppendText(session.ToString());
             }
             object text = state.Cache.GetText();
             return (string)text;

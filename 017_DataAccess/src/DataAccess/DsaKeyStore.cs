@@ -323,7 +323,7 @@ namespace DataAccess {
 		}
 
 		public static void WriteParameters(DSAParameters parms, ByteBuffer6 buffer) {
-			buffer.Append(KeyExporter.ExportDsaKeyString(parms));
+			buffer.AppendText(KeyExporter.ExportDsaKeyString(parms));
 		}
 
 		public static DSAParameters ParseParameters(string text) {

@@ -285,7 +285,7 @@ namespace DataAccess
             // 130-byte block loses its first 2 bytes.
             padding = blockSize - blocks[index].Length;
             if (padding > 0)
-              buffer.AppendFill(padding, '\0');
+              buffer.AppendRepeated(padding, '\0');
             buffer.Append(blocks[index], blocks[index].Length);
             if (padding < 0)
               buffer.RemoveStart(-padding);

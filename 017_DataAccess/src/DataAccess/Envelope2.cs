@@ -321,7 +321,7 @@ namespace DataAccess
             }
             if (size == 1)
             {
-                target.WriteByte((byte)(value & 0xFF));
+                target.AppendByte((byte)(value & 0xFF));
             }
             else
             {
@@ -389,7 +389,7 @@ namespace DataAccess
                     value.RemoveLeading(1);
                 }
             }
-            target.Write(value.GetBytes(), value.GetLength());
+            target.Append(value.GetBytes(), value.GetLength());
             Position += length;
         }
 
@@ -465,7 +465,7 @@ namespace DataAccess
             // moves it back one byte. When that byte is the first one, or the input is empty,
             // index becomes -1 before the slice is taken.
             index--;
-            target.WriteBytes(StringDecoder.SliceBytes(bytes, index, length - index));
+            target.AppendBytes(StringDecoder.SliceBytes(bytes, index, length - index));
         }
 
         #endregion
@@ -480,7 +480,7 @@ namespace DataAccess
                 length = buffer.GetLength() - Position;
             }
             EnsureAvailable(length);
-            target.Write(buffer.GetBytesFrom(Position), length);
+            target.Append(buffer.GetBytesFrom(Position), length);
             Position += length;
         }
 
@@ -532,7 +532,7 @@ namespace DataAccess
             {
                 throw new AppException(106, CryptoHelpers2.LookupTypeName(106));
             }
-            target.Write(bytes, length);
+            target.Append(bytes, length);
         }
 
         #endregion
@@ -687,25 +687,25 @@ namespace DataAccess
                 {
                     if (value < 192)
                     {
-                        target.WriteByte((byte)(value & 0xFF));
+                        target.AppendByte((byte)(value & 0xFF));
                         return;
                     }
                     // Example: 300 becomes rest 108, written as bytes 192 and 108, which
                     // DecodeLength reads back as (0 << 8) + 108 + 192 = 300.
                     rest = value - 192;
-                    target.WriteByte((byte)((rest >> 8) + 192));
-                    target.WriteByte((byte)(rest & 0xFF));
+                    target.AppendByte((byte)((rest >> 8) + 192));
+                    target.AppendByte((byte)(rest & 0xFF));
                     return;
                 }
-                target.WriteByte((byte)255);
+                target.AppendByte((byte)255);
                 CryptoHelpers2.WriteRandomBytes(target, (long)value, 4);
             }
             else
             {
                 // Only the low byte of the value follows the 241 lead, so the higher bits are not
                 // written here.
-                target.WriteByte((byte)241);
-                target.WriteByte((byte)(value & 0xFF));
+                target.AppendByte((byte)241);
+                target.AppendByte((byte)(value & 0xFF));
             }
         }
 

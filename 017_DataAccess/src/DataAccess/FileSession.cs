@@ -202,7 +202,7 @@ namespace DataAccess
             string path = inputPath.GetText();
             if (path.Length == 0)
             {
-                pendingText.Append(text);
+                pendingText.AppendText(text);
                 return;
             }
             try

@@ -60,7 +60,7 @@ namespace DataAccess {
             // of its own.
             Envelope2.WriteInt(buffer, state.Offset, 1);
             Envelope2.WriteInt(buffer, state.Length, 1);
-            buffer.AppendBytes(state.Frame.GetBytes(), state.Frame.GetLength());
+            buffer.Append(state.Frame.GetBytes(), state.Frame.GetLength());
         }
 
         protected internal override void OnStart()

@@ -621,7 +621,7 @@ namespace DataAccess
 				return;
 			}
 			ByteBuffer6 message = new ByteBuffer6();
-			message.AppendString(nsoftware.IPWorks.ECertMgr.DecodeString(15, 6, 675238964));
+			message.AppendText(nsoftware.IPWorks.ECertMgr.DecodeString(15, 6, 675238964));
 			message.AppendNumber(a);
 			message.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.core.IXmppEvents), 4, 1094149297));
 			throw new AppException(108, message.GetText());

@@ -109,24 +109,24 @@ namespace DataAccess {
 			this.state.Output.Clear();
 			this.state.Output.AppendText(ResponseParser.DecodeStringFromTable(0, 851922622, 'b'));
 			if (this.specifierType == 0) {
-				this.state.Output.AppendString(ResponseParser.DecodeStringFromTable(4, 851905827, 'P'));
+				this.state.Output.AppendText(ResponseParser.DecodeStringFromTable(4, 851905827, 'P'));
 			} else if (this.specifierType == 1) {
-				this.state.Output.AppendString(DaemonDataSourceFactory.ResolveName('L', 5, 1485156473, typeof(CriteriaVisitor)));
+				this.state.Output.AppendText(DaemonDataSourceFactory.ResolveName('L', 5, 1485156473, typeof(CriteriaVisitor)));
 			} else if (this.specifierType == 3) {
-				this.state.Output.AppendString(StringResolver.DecodeString(8L, null, 994114411, 8));
+				this.state.Output.AppendText(StringResolver.DecodeString(8L, null, 994114411, 8));
 			}
 			if (this.specifierType >= 0) {
-				this.state.Output.AppendString(ResponseParser.DecodeStringAlternate(4, 333564830, '\n'));
-				this.state.Output.AppendString(CryptoHelpers2.GetCodeName(this.hashAlgorithm));
+				this.state.Output.AppendText(ResponseParser.DecodeStringAlternate(4, 333564830, '\n'));
+				this.state.Output.AppendText(CryptoHelpers2.GetCodeName(this.hashAlgorithm));
 			}
 			if (this.specifierType >= 1) {
-				this.state.Output.AppendString(ReturnValueCommand.DecodeTableEntry(1079314161, 0, 1, 14L));
+				this.state.Output.AppendText(ReturnValueCommand.DecodeTableEntry(1079314161, 0, 1, 14L));
 				CryptoHelpers2.WriteEncodedBlock(this.state.Input.GetBytes(), this.state.Input.GetLength(), this.state.Output);
 			}
 			if (this.specifierType == 3) {
-				this.state.Output.AppendString(MelmeTro.core.ConnectionOption.DecodeString(13, 1116076687, 3));
+				this.state.Output.AppendText(MelmeTro.core.ConnectionOption.DecodeString(13, 1116076687, 3));
 				this.state.Output.AppendNumber(this.state.Offset);
-				this.state.Output.AppendString(TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Sql.SqlFrameClause), 4, 1094149160));
+				this.state.Output.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Sql.SqlFrameClause), 4, 1094149160));
 				// Shows the same byte count ComputeDigest feeds, worked out from the stored count
 				// byte.
 				this.state.Output.AppendNumber(16 + (this.state.Offset & 15) << (this.state.Offset >> 4) + 6);

@@ -172,7 +172,7 @@ namespace DataAccess
                 // The hash key is derived from a fixed string plus the passphrase when there is
                 // one, so the same key file verifies only with the same passphrase.
                 ByteBuffer6 macKeyData = new ByteBuffer6();
-                macKeyData.AppendString(MelmeTro.core.ConnectionOption.DecodeString(3, 1116068395, 8));
+                macKeyData.AppendText(MelmeTro.core.ConnectionOption.DecodeString(3, 1116068395, 8));
                 if (execmodel.ExistsExecutor.GetLength<string>(passphrase, 'Ƙ', 'Ƭ') > 0)
                 {
                     macKeyData.AppendText(passphrase);

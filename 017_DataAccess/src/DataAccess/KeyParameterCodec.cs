@@ -285,7 +285,7 @@ namespace DataAccess
                 default:
                     ByteBuffer6 message = new ByteBuffer6();
                     message.SetText(MelmeTro.core.ConnectionOption.DecodeString(14, 1116077100, 7));
-                    message.Append(CryptoHelpers2.LookupCharName(Process()));
+                    message.AppendText(CryptoHelpers2.LookupCharName(Process()));
                     throw new AppException(109, message.GetText());
             }
         }
@@ -333,7 +333,7 @@ namespace DataAccess
             {
                 ByteBuffer6 message = new ByteBuffer6();
                 message.SetText(MelmeTro.core.ConnectionOption.DecodeString(5, 1116077091, 8));
-                message.Append(CryptoHelpers2.LookupCharName(Process()));
+                message.AppendText(CryptoHelpers2.LookupCharName(Process()));
                 throw new AppException(109, message.GetText());
             }
         }
@@ -353,14 +353,14 @@ namespace DataAccess
                 // For version 4 the key id is the last 8 bytes of the fingerprint. The fingerprint
                 // is trimmed from the front, leaving bytes length-8 through length-1.
                 digest.Discard(digest.GetLength() - 8);
-                output.AppendBytes(digest.GetBytes(), 8);
+                output.Append(digest.GetBytes(), 8);
             }
             else
             {
                 base.Process();
                 // For version 2 and 3 the key id is the low 8 bytes of the RSA modulus, so it
                 // assumes the modulus holds at least 8 bytes.
-                output.AppendBytes(ModulusBuffer.GetBytesFrom(ModulusBuffer.GetLength() - 8), 8);
+                output.Append(ModulusBuffer.GetBytesFrom(ModulusBuffer.GetLength() - 8), 8);
             }
         }
 
@@ -391,15 +391,15 @@ namespace DataAccess
                 {
                     if (BeginRead() == 4)
                     {
-                        data.AppendBytes(base.GetHeaderSeparator(), GetHeaderLength());
+                        data.Append(base.GetHeaderSeparator(), GetHeaderLength());
                     }
                     else if (BeginRead() == 2 || BeginRead() == 3)
                     {
                         // For version 2/3 only the modulus and exponent bytes are hashed, with no
                         // header, so the creation time and algorithm do not affect the
                         // fingerprint.
-                        data.AppendBytes(IsMarked(), Reset());
-                        data.AppendBytes(GetHeaderSeparator(), GetOsMajorVersion());
+                        data.Append(IsMarked(), Reset());
+                        data.Append(GetHeaderSeparator(), GetOsMajorVersion());
                     }
                     CryptoHelpers2.HashBytesInto(hash, data.GetBytes(), data.GetLength());
                     CryptoHelpers2.WriteHashResult(hash, fingerprint);
@@ -426,7 +426,7 @@ namespace DataAccess
             ByteBuffer6 message = new ByteBuffer6();
             message.SetText(nsoftware.IPWorks.ECertMgr.DecodeString(7, 0, 675238962));
             message.AppendNumber(value);
-            message.Append(MelmeTro.core.MIMEPart.DecodeString(null, 5, '}', 279026228));
+            message.AppendText(MelmeTro.core.MIMEPart.DecodeString(null, 5, '}', 279026228));
             throw new AppException(108, message.GetText());
         }
 
@@ -465,8 +465,8 @@ namespace DataAccess
                     break;
                 default:
                     ByteBuffer6 message = new ByteBuffer6();
-                    message.Append(MelmeTro.core.ConnectionOption.DecodeString(6, 1116077102, 5));
-                    message.Append(CryptoHelpers2.LookupCharName(Flags6));
+                    message.AppendText(MelmeTro.core.ConnectionOption.DecodeString(6, 1116077102, 5));
+                    message.AppendText(CryptoHelpers2.LookupCharName(Flags6));
                     throw new AppException(109, message.GetText());
             }
         }
@@ -520,34 +520,34 @@ namespace DataAccess
         {
             // The base call fills base.Output first, and this method appends to it.
             base.ToString();
-            base.Output.Append(ResponseParser.DecodeStringAlternate(3, 333563937, 'ª'));
+            base.Output.AppendText(ResponseParser.DecodeStringAlternate(3, 333563937, 'ª'));
 
             ByteBuffer6 buffer = new ByteBuffer6();
             // The key id and the fingerprint both go through WriteStateTo and WriteSignature, so
             // they use the cache and the version rules from those methods.
             WriteStateTo(buffer);
             CryptoHelpers2.WriteEncodedBlock(buffer.GetBytes(), buffer.GetLength(), base.Output);
-            base.Output.Append(ResponseParser.DecodeStringFromTable(2, 851905929, 'Á'));
+            base.Output.AppendText(ResponseParser.DecodeStringFromTable(2, 851905929, 'Á'));
 
             buffer.Clear();
             WriteSignature(buffer);
             CryptoHelpers2.WriteEncodedBlock(buffer.GetBytes(), buffer.GetLength(), base.Output);
-            base.Output.Append(ResponseParser.DecodeStringFromTable(4, 851906399, '\u0017'));
+            base.Output.AppendText(ResponseParser.DecodeStringFromTable(4, 851906399, '\u0017'));
 
             base.Output.AppendNumber(BeginRead());
-            base.Output.Append(MelmeTro.Formatters.toitalic.DecodeString(991506523, 'E', 1));
+            base.Output.AppendText(MelmeTro.Formatters.toitalic.DecodeString(991506523, 'E', 1));
             CryptoHelpers2.WriteTimestampValue(GetMode(), nsoftware.IPWorks.ECertMgr.DecodeString(10, 6, 675232931), base.Output);
 
             // The validity period is shown only for version 2 and 3 packets, because version 4
             // packets do not carry it.
             if (BeginRead() == 2 || BeginRead() == 3)
             {
-                base.Output.Append(ResponseParser.DecodeStringFromTable(6, 851905938, 'Y'));
+                base.Output.AppendText(ResponseParser.DecodeStringFromTable(6, 851905938, 'Y'));
                 base.Output.AppendNumber(GetQuoteString());
             }
 
-            base.Output.Append(MelmeTro.core.MIMEPart.DecodeString(null, 0, '\u0085', 279026283));
-            base.Output.Append(CryptoHelpers2.LookupCharName(Process()));
+            base.Output.AppendText(MelmeTro.core.MIMEPart.DecodeString(null, 0, '\u0085', 279026283));
+            base.Output.AppendText(CryptoHelpers2.LookupCharName(Process()));
 
             byte algorithm = Process();
             switch (algorithm)
@@ -555,33 +555,33 @@ namespace DataAccess
                 case 1:
                 case 2:
                 case 3:
-                    base.Output.Append(ResponseParser.DecodeStringAlternate(0, 333564890, '¥'));
+                    base.Output.AppendText(ResponseParser.DecodeStringAlternate(0, 333564890, '¥'));
                     CryptoHelpers2.WriteEncodedBlock(IsMarked(), Reset(), base.Output);
-                    base.Output.Append(MelmeTro.core.MIMEPart.DecodeString(null, 5, 'X', 279026301));
+                    base.Output.AppendText(MelmeTro.core.MIMEPart.DecodeString(null, 5, 'X', 279026301));
                     CryptoHelpers2.WriteEncodedBlock(GetHeaderSeparator(), GetOsMajorVersion(), base.Output);
                     break;
                 case 16:
-                    base.Output.Append(StringResolver.DecodeString(1L, null, 994114238, 6));
+                    base.Output.AppendText(StringResolver.DecodeString(1L, null, 994114238, 6));
                     CryptoHelpers2.WriteEncodedBlock(BeginWrite(), GetPrimePLength(), base.Output);
-                    base.Output.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.SubProgram), 3, 1094149240));
+                    base.Output.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.SubProgram), 3, 1094149240));
                     CryptoHelpers2.WriteEncodedBlock(GetGenerator(), GetGeneratorLength(), base.Output);
-                    base.Output.Append(ResponseParser.DecodeStringAlternate(3, 333564864, '°'));
+                    base.Output.AppendText(ResponseParser.DecodeStringAlternate(3, 333564864, '°'));
                     CryptoHelpers2.WriteEncodedBlock(GetPublicY(), GetPublicYLength(), base.Output);
                     break;
                 case 17:
-                    base.Output.Append(StringResolver.DecodeString(13L, null, 994114233, 1));
+                    base.Output.AppendText(StringResolver.DecodeString(13L, null, 994114233, 1));
                     CryptoHelpers2.WriteEncodedBlock(BeginWrite(), GetPrimePLength(), base.Output);
-                    base.Output.Append(MelmeTro.Formatters.toitalic.DecodeString(991506810, '°', 2));
+                    base.Output.AppendText(MelmeTro.Formatters.toitalic.DecodeString(991506810, '°', 2));
                     CryptoHelpers2.WriteEncodedBlock(GetPrimeQ(), GetPrimeQLength(), base.Output);
-                    base.Output.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(ProviderOptions2), 7, 1094149244));
+                    base.Output.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(ProviderOptions2), 7, 1094149244));
                     CryptoHelpers2.WriteEncodedBlock(GetGenerator(), GetGeneratorLength(), base.Output);
-                    base.Output.Append(ResponseParser.DecodeStringAlternate(8, 333564875, '\u0013'));
+                    base.Output.AppendText(ResponseParser.DecodeStringAlternate(8, 333564875, '\u0013'));
                     CryptoHelpers2.WriteEncodedBlock(GetPublicY(), GetPublicYLength(), base.Output);
                     break;
                 // An unknown algorithm still produces a summary here, whereas serialization and
                 // ReadKeyParameters throw.
                 default:
-                    base.Output.Append(ResponseParser.DecodeStringFromTable(3, 851906176, '/'));
+                    base.Output.AppendText(ResponseParser.DecodeStringFromTable(3, 851906176, '/'));
                     break;
             }
 

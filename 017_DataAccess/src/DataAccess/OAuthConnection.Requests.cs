@@ -111,21 +111,21 @@ namespace DataAccess
 		private void ExecuteWithCleanup()
 		{
 			ByteBuffer6 buffer = new ByteBuffer6();
-			buffer.Append(StringResolver.DecodeString(9L, null, 994087881, 0));
-			buffer.Append(ECertMgr.DecodeString(4, 7, 675237471));
+			buffer.AppendText(StringResolver.DecodeString(9L, null, 994087881, 0));
+			buffer.AppendText(ECertMgr.DecodeString(4, 7, 675237471));
 			buffer.AppendEncoded(accessToken);
-			buffer.Append(ReturnValueCommand.DecodeTableEntry(1079324895, 1, 8, 8L));
+			buffer.AppendText(ReturnValueCommand.DecodeTableEntry(1079324895, 1, 8, 8L));
 			buffer.AppendEncoded(clientId);
 			if (ExistsExecutor.GetLength<string>(settings.Prefix, 'Ǩ', 'ǜ') > 0)
 			{
-				buffer.Append(ConnectionOption.DecodeString(14, 1116065883, 3));
+				buffer.AppendText(ConnectionOption.DecodeString(14, 1116065883, 3));
 				buffer.AppendEncoded(settings.Prefix);
 			}
 			for (int i = 0; i < columnValues.ReadSize(); i++)
 			{
-				buffer.Append(TDS_Token.DecodeCachedString(typeof(ICoreWriter), 6, 1094166769));
-				buffer.Append(columnValues.FormatValue(i));
-				buffer.Append(ResponseParser.DecodeStringAlternate(6, 333513749, '\\'));
+				buffer.AppendText(TDS_Token.DecodeCachedString(typeof(ICoreWriter), 6, 1094166769));
+				buffer.AppendText(columnValues.FormatValue(i));
+				buffer.AppendText(ResponseParser.DecodeStringAlternate(6, 333513749, '\\'));
 				buffer.AppendEncoded(columnNames.FormatValue(i));
 			}
 			// The token and client id are also used as the request's user and password, and are
@@ -150,17 +150,17 @@ namespace DataAccess
 		private void WriteRowValues()
 		{
 			ByteBuffer6 buffer = new ByteBuffer6();
-			buffer.Append(DaemonDataSourceFactory.ResolveName('Ê', 2, 1485155643, typeof(CommandBehaviors)));
+			buffer.AppendText(DaemonDataSourceFactory.ResolveName('Ê', 2, 1485155643, typeof(CommandBehaviors)));
 			if (ExistsExecutor.GetLength<string>(settings.Prefix, '˄', '˰') > 0)
 			{
-				buffer.Append(ConnectionOption.DecodeString(4, 1116065880, 0));
+				buffer.AppendText(ConnectionOption.DecodeString(4, 1116065880, 0));
 				buffer.AppendEncoded(settings.Prefix);
 			}
 			for (int i = 0; i < columnValues.ReadSize(); i++)
 			{
-				buffer.Append(TDS_Token.DecodeCachedString(typeof(ResourceWrapper), 2, 1094166773));
-				buffer.Append(columnValues.FormatValue(i));
-				buffer.Append(ResponseParser.DecodeStringAlternate(1, 333513746, '\u009D'));
+				buffer.AppendText(TDS_Token.DecodeCachedString(typeof(ResourceWrapper), 2, 1094166773));
+				buffer.AppendText(columnValues.FormatValue(i));
+				buffer.AppendText(ResponseParser.DecodeStringAlternate(1, 333513746, '\u009D'));
 				buffer.AppendEncoded(columnNames.FormatValue(i));
 			}
 			try

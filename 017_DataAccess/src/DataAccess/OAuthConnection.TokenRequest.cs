@@ -30,35 +30,35 @@ namespace DataAccess
 			ByteBuffer6 request = new ByteBuffer6();
 			if (this.connectionState == 5)
 			{
-				request.Append(nsoftware.IPWorks.ECertMgr.DecodeString(3, 0, 675237833));
+				request.AppendText(nsoftware.IPWorks.ECertMgr.DecodeString(3, 0, 675237833));
 				request.AppendEncoded(StringResolver.DecodeString(2L, null, 994087690, 4));
 			}
 			else if (cofIopq)
 			{
-				request.Append(nsoftware.IPWorks.ECertMgr.DecodeString(5, 5, 675237886));
+				request.AppendText(nsoftware.IPWorks.ECertMgr.DecodeString(5, 5, 675237886));
 				request.AppendEncoded(this.refreshToken);
 			}
 			else
 			{
-				request.Append(DaemonDataSourceFactory.ResolveName('6', 7, 1485154948, typeof(MelmeTro.core.JsonStreamIndexed)));
+				request.AppendText(DaemonDataSourceFactory.ResolveName('6', 7, 1485154948, typeof(MelmeTro.core.JsonStreamIndexed)));
 				request.AppendEncoded(this.redirectUri);
-				request.Append(ResponseParser.DecodeStringAlternate(0, 333559855, '\u008B'));
+				request.AppendText(ResponseParser.DecodeStringAlternate(0, 333559855, '\u008B'));
 				request.AppendEncoded(this.accessToken);
 			}
-			request.Append(ResponseParser.DecodeStringAlternate(7, 333559840, 'Ö'));
+			request.AppendText(ResponseParser.DecodeStringAlternate(7, 333559840, 'Ö'));
 			request.AppendEncoded(this.settings.Owner);
 			// The database field is sent when read-only is set, even if the name is empty.
 			if (this.databaseName.Length > 0 || this.isReadOnly)
 			{
-				request.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(CipherEncryptor3), 2, 1094147493));
+				request.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(CipherEncryptor3), 2, 1094147493));
 				request.AppendEncoded(this.databaseName);
 			}
 			if (!IsEmptyValue(this.clientId))
 			{
-				request.Append(ReturnValueCommand.DecodeTableEntry(1079324767, 31, 2, 13L));
+				request.AppendText(ReturnValueCommand.DecodeTableEntry(1079324767, 31, 2, 13L));
 				request.AppendEncoded(this.clientId);
 			}
-			request.Append(QueryPreparationStatement.ConcatenateValues<string, string>(ReturnValueCommand.DecodeTableEntry(1079324743, 13, 8, 3L), cofIopq ? MelmeTro.Formatters.toitalic.DecodeString(991506097, 'W', 1) : MelmeTro.Formatters.toitalic.DecodeString(991506092, '\u0015', 1), 849, 839));
+			request.AppendText(QueryPreparationStatement.ConcatenateValues<string, string>(ReturnValueCommand.DecodeTableEntry(1079324743, 13, 8, 3L), cofIopq ? MelmeTro.Formatters.toitalic.DecodeString(991506097, 'W', 1) : MelmeTro.Formatters.toitalic.DecodeString(991506092, '\u0015', 1), 849, 839));
 			// An entry is added only when pattern and hint are both set and no entry value exists
 			// yet, so a repeated call does not add a second one.
 			if (!IsEmptyValue(this.settings.Pattern) && !IsEmptyValue(this.settings.Hint) && IsEmptyValue(this.ReadEntryValue()))
@@ -69,9 +69,9 @@ namespace DataAccess
 			// index.
 			for (int index = 0; index < this.columnValues.ReadSize(); index++)
 			{
-				request.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(TemplateWriter.FieldBinding), 8, 1094166783));
-				request.Append(this.columnValues.FormatValue(index));
-				request.Append(ResponseParser.DecodeStringAlternate(0, 333513747, '\r'));
+				request.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(TemplateWriter.FieldBinding), 8, 1094166783));
+				request.AppendText(this.columnValues.FormatValue(index));
+				request.AppendText(ResponseParser.DecodeStringAlternate(0, 333513747, '\r'));
 				request.AppendEncoded(this.columnNames.FormatValue(index));
 			}
 			this.SendRequest(this.outputPath, request.GetBytes(), true);

@@ -167,10 +167,10 @@ namespace DataAccess
                 switch (state)
                 {
                     case 2:
-                        clearText.AppendBytes(data.GetBytes(), data.GetLength());
+                        clearText.Append(data.GetBytes(), data.GetLength());
                         break;
                     case 3:
-                        body.AppendBytes(data.GetBytes(), data.GetLength());
+                        body.Append(data.GetBytes(), data.GetLength());
                         break;
                     case 4:
                         ByteBuffer6 expected = new ByteBuffer6();
@@ -784,7 +784,7 @@ namespace DataAccess
                         firstTextLine = false;
                     else
                         b.AppendText(TextFormatSettings.NewLine);
-                    b.AppendBytes(a.GetBytes(), a.GetLength());
+                    b.Append(a.GetBytes(), a.GetLength());
                     break;
 
                 case 3:
@@ -793,7 +793,7 @@ namespace DataAccess
                     // marker.
                     if (a.StartsWith(ResponseParser.DecodeStringAlternate(4, 333513751, 'W')) && a.GetLength() == 5)
                     {
-                        b.AppendBytes(a.GetBytesFrom(1), 4);
+                        b.Append(a.GetBytesFrom(1), 4);
                         state = 4;
                     }
                     else if (a.StartsWith(MelmeTro.core.MIMEPart.DecodeString(null, 0, 'b', 278925447)))
@@ -803,7 +803,7 @@ namespace DataAccess
                     }
                     else
                     {
-                        b.AppendBytes(a.GetBytes(), a.GetLength());
+                        b.Append(a.GetBytes(), a.GetLength());
                     }
                     break;
 
@@ -967,7 +967,7 @@ namespace DataAccess
 
             // Encoded output is written in full lineWidth rows (64 after Reset). The remainder
             // stays in pending until Flush(bool) writes it with a final newline.
-            pending.AppendData(StringDecoder.ProcessBytes(dataBuffer, 0, dataLength, false));
+            pending.AppendBytes(StringDecoder.ProcessBytes(dataBuffer, 0, dataLength, false));
             dataLength = 0;
             int offset = 0;
             int remaining = pending.GetLength();

@@ -161,10 +161,10 @@ namespace DataAccess
             }
 
             ByteBuffer6 label = new ByteBuffer6();
-            label.Append(record.ReadLabel());
+            label.AppendText(record.ReadLabel());
             ByteBuffer6 prefix = new ByteBuffer6();
-            prefix.Append(ResponseParser.DecodeStringFromTable(1, 851956695, '\x008c'));
-            prefix.Append(this.commandBuffer.GetText());
+            prefix.AppendText(ResponseParser.DecodeStringFromTable(1, 851956695, '\x008c'));
+            prefix.AppendText(this.commandBuffer.GetText());
 
             // The label must be strictly longer than the prefix, so an exact prefix match with
             // nothing after it does not count.
@@ -370,11 +370,11 @@ namespace DataAccess
                 return true;
 
             ByteBuffer6 label = new ByteBuffer6();
-            label.Append(record.ReadLabel());
+            label.AppendText(record.ReadLabel());
 
             ByteBuffer6 prefix = new ByteBuffer6();
-            prefix.Append(ResponseParser.DecodeStringFromTable(1, 851956695, '\x000E'));
-            prefix.Append(text.GetText());
+            prefix.AppendText(ResponseParser.DecodeStringFromTable(1, 851956695, '\x000E'));
+            prefix.AppendText(text.GetText());
 
             // The label must be longer than the prefix for a prefix match; equal lengths were
             // already handled by the exact comparison above.

@@ -14,7 +14,7 @@ namespace DataAccess
 		{
 			byte[] bytes = new byte[size];
 			StringDecoder.WriteInt64Le(value, bytes, 0, size);
-			buffer.Write(bytes);
+			buffer.AppendBytes(bytes);
 		}
 
 		public static int HashBytes(byte[] data, int offset, int count)
@@ -24,7 +24,7 @@ namespace DataAccess
 
 		public static void WriteIntValue(ByteBuffer6 buffer, int count)
 		{
-			buffer.Write(CryptoHelpers.CreateRandomBytes(count));
+			buffer.AppendBytes(CryptoHelpers.CreateRandomBytes(count));
 		}
 
 		public static void ProcessSegments(ByteBuffer6 buffer)
@@ -47,7 +47,7 @@ namespace DataAccess
 				if (isFinal)
 				{
 					execmodel.VariableRange.ComputeHashBytes<HashAlgorithm>(hash, data, 0, length, 464, 463);
-					buffer.WriteBlock(CryptoHelpers.ComputeHashBytes(hash), CryptoHelpers.GetHashSize(hash));
+					buffer.Append(CryptoHelpers.ComputeHashBytes(hash), CryptoHelpers.GetHashSize(hash));
 				}
 				else
 				{
@@ -111,8 +111,8 @@ namespace DataAccess
 			// are truncated. For example, a 300-byte source writes the prefix bytes 0x2C, 0x01 in
 			// little-endian order.
 			ReadBytesAt(prefix, source.GetLength(), 2);
-			target.WriteRange(prefix.GetBytes(), prefix.GetLength());
-			target.WriteRange(source.GetBytes(), source.GetLength());
+			target.Append(prefix.GetBytes(), prefix.GetLength());
+			target.Append(source.GetBytes(), source.GetLength());
 		}
 
 		public static void WriteChecksumPair(ByteBuffer6 source, ByteBuffer6 target)
@@ -120,7 +120,7 @@ namespace DataAccess
 			// Reads the two-byte prefix that WriteRangePair writes, so these two methods are a
 			// matched pair and must keep the same prefix width.
 			int count = HashBytes(source.GetBytes(), 0, 2);
-			target.WriteBlock(source.GetBytesFrom(2), count);
+			target.Append(source.GetBytesFrom(2), count);
 			// Drops the two-byte prefix along with the payload, so the next pair starts at offset
 			// 0. If the prefix claims more bytes than remain, this removes past the end of the
 			// data just written.
@@ -129,17 +129,17 @@ namespace DataAccess
 
 		public static void WriteEncodedBytes(byte[] data, int count, ByteBuffer6 buffer)
 		{
-			buffer.WriteValue(StringDecoder.DecodeDefault(StringDecoder.ProcessCipherRange(8, data, 0, count, true)));
+			buffer.AppendText(StringDecoder.DecodeDefault(StringDecoder.ProcessCipherRange(8, data, 0, count, true)));
 		}
 
 		public static void WriteKeyedBytes(byte[] data, int count, string key, ByteBuffer6 buffer)
 		{
-			buffer.Write(StringDecoder.DecryptWithKey(data, key));
+			buffer.AppendBytes(StringDecoder.DecryptWithKey(data, key));
 		}
 
 		public static void WriteEncryptedString(string text, string key, ByteBuffer6 buffer)
 		{
-			buffer.Write(StringDecoder.DecodeSecured(StringDecoder.GetBytes(text), key));
+			buffer.AppendBytes(StringDecoder.DecodeSecured(StringDecoder.GetBytes(text), key));
 		}
 
 		/// <summary>
@@ -167,7 +167,7 @@ namespace DataAccess
 			// Odd-length text is skipped silently and nothing is written.
 			if (execmodel.ExistsExecutor.GetLength<string>(text, 'Ə', 'ƻ') % 2 == 0)
 			{
-				buffer.Write(StringDecoder.ApplyCipherBytes(8, StringDecoder.GetBytes(text)));
+				buffer.AppendBytes(StringDecoder.ApplyCipherBytes(8, StringDecoder.GetBytes(text)));
 			}
 		}
 
@@ -220,7 +220,7 @@ namespace DataAccess
 
 		public static void WriteByteRange(byte[] data, int offset, int count, ByteBuffer6 buffer)
 		{
-			buffer.Write(StringDecoder.ApplyCipherRange(8, data, offset, count));
+			buffer.AppendBytes(StringDecoder.ApplyCipherRange(8, data, offset, count));
 		}
 
 		public static void WriteTextBytes(string text, ByteBuffer6 buffer)
@@ -243,7 +243,7 @@ namespace DataAccess
 			catch (AppException)
 			{
 			}
-			buffer.Write(decoder.GetStopRequested());
+			buffer.AppendBytes(decoder.GetStopRequested());
 		}
 
 		public static void WriteFileBytes(string text, ByteBuffer6 buffer)
@@ -264,7 +264,7 @@ namespace DataAccess
 			catch (AppException)
 			{
 			}
-			buffer.Write(encoder.GetActive());
+			buffer.AppendBytes(encoder.GetActive());
 		}
 
 		/// <summary>

@@ -132,7 +132,7 @@ namespace DataAccess
             }
             else
             {
-                this.Builder.Append(text);
+                this.Builder.AppendText(text);
             }
         }
 

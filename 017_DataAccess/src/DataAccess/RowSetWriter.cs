@@ -46,15 +46,15 @@ namespace DataAccess {
 				CacheStatement2 current = (CacheStatement2)rows.GetValueAt(i);
 
 				if (names.GetLength() > 0) {
-					names.Append(nsoftware.IPWorks.ECertMgr.DecodeText(5, 8, 675265666));
+					names.AppendText(nsoftware.IPWorks.ECertMgr.DecodeText(5, 8, 675265666));
 				}
 
-				names.Append(current.GetText());
+				names.AppendText(current.GetText());
 			}
 
 			// With no rows configured a fixed name is used instead of an empty list.
 			if (rows.CountItems() == 0) {
-				names.Append(ResponseParser.DecodeStringAlternate(6, 333515558, 'ä'));
+				names.AppendText(ResponseParser.DecodeStringAlternate(6, 333515558, 'ä'));
 			}
 
 			ReadValue2(names.GetText());
@@ -158,9 +158,9 @@ namespace DataAccess {
 
 			if (a == 2 && found) {
 				if (infoBuffer.GetLength() > 0)
-					infoBuffer.Append(nsoftware.IPWorks.ECertMgr.DecodeText(a, 5, 675265679));
+					infoBuffer.AppendText(nsoftware.IPWorks.ECertMgr.DecodeText(a, 5, 675265679));
 
-				infoBuffer.Append(name);
+				infoBuffer.AppendText(name);
 
 				// A region closes only when the end tags seen match every name configured for the
 				// row; completedRows then marks that row so FlushSession accepts it.
@@ -433,7 +433,7 @@ namespace DataAccess {
 		/// </summary>
 		protected internal override void OnFailure(int a, string b) {
 			if (((OptionParser)this).GetTarget() != null && ((OptionParser)this).GetTarget().GetMode() == 3) {
-				outputBuffer.Append(b);
+				outputBuffer.AppendText(b);
 			}
 			base.OnFailure(a, b);
 		}

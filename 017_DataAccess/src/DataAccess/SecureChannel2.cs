@@ -44,7 +44,7 @@ namespace DataAccess
 			// does not mark the message for re-encoding.
 			if (!this.cookie.ContentEquals(data, length))
 			{
-				this.cookie.Write(data, length);
+				this.cookie.Append(data, length);
 				base.BeginRead();
 			}
 		}
@@ -78,7 +78,7 @@ namespace DataAccess
 
 		public void WriteSecondaryBytes(byte[] data, int length)
 		{
-			this.Staging.Write(data, length);
+			this.Staging.Append(data, length);
 			base.BeginRead();
 		}
 
@@ -96,7 +96,7 @@ namespace DataAccess
 
 		public void WriteAnchorBytes(byte[] data, int length)
 		{
-			this.slot.Anchor.Write(data, length);
+			this.slot.Anchor.Append(data, length);
 			base.BeginRead();
 		}
 
@@ -132,7 +132,7 @@ namespace DataAccess
 		{
 			if (!this.slot.Target.ContentEquals(data, length))
 			{
-				this.slot.Target.Write(data, length);
+				this.slot.Target.Append(data, length);
 				base.BeginRead();
 			}
 		}
@@ -197,8 +197,8 @@ namespace DataAccess
 			ByteBuffer6 computed = new ByteBuffer6();
 			// Example: a 10-byte plaintext gives checksum bytes 8-9 and data bytes 1-8, which is
 			// length 10 - 3 = 7.
-			checksum.Write(buffer.GetBytesFrom(buffer.GetLength() - 2), 2);
-			data.Write(buffer.GetBytesFrom(1), buffer.GetLength() - 3);
+			checksum.Append(buffer.GetBytesFrom(buffer.GetLength() - 2), 2);
+			data.Append(buffer.GetBytesFrom(1), buffer.GetLength() - 3);
 			CryptoHelpers2.WriteRollingChecksum(data.GetBytes(), data.GetLength(), computed);
 			if (!computed.ContentEquals(checksum.GetBytes(), checksum.GetLength()))
 			{
@@ -217,7 +217,7 @@ namespace DataAccess
 		{
 			ByteBuffer6 plain = new ByteBuffer6();
 			plain.AppendByte(this.BeginRead());
-			plain.AppendRange(this.slot.Target.GetBytes(), this.slot.Target.GetLength());
+			plain.Append(this.slot.Target.GetBytes(), this.slot.Target.GetLength());
 			// The checksum covers only the Target bytes, not the selector, which matches the range
 			// verified on decrypt.
 			CryptoHelpers2.WriteRollingChecksum(this.slot.Target.GetBytes(), this.slot.Target.GetLength(), plain);

@@ -132,7 +132,7 @@ namespace DataAccess
 				Envelope2.WriteInt(buffer, 0, 1);
 			}
 			Envelope2.WriteMilliseconds(buffer, this.timestamp);
-			buffer.AppendBytes(this.state.Context.GetBytes(), this.state.Context.GetLength());
+			buffer.Append(this.state.Context.GetBytes(), this.state.Context.GetLength());
 		}
 
 		protected internal override void OnStart()
@@ -168,19 +168,19 @@ namespace DataAccess
 		public override string ToString()
 		{
 			base.ToString();
-			base.Output.Append(MelmeTro.Formatters.toitalic.DecodeString(991506722, '$', 0));
-			base.Output.Append(CryptoHelpers2.LookupEscapeSequence(this.Reset()));
-			base.Output.Append(ResponseParser.DecodeStringFromTable(1, 851906490, 'ì'));
-			base.Output.Append(this.GetQuoteString());
-			base.Output.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(ConditionRewriter), 8, 1094149040));
+			base.Output.AppendText(MelmeTro.Formatters.toitalic.DecodeString(991506722, '$', 0));
+			base.Output.AppendText(CryptoHelpers2.LookupEscapeSequence(this.Reset()));
+			base.Output.AppendText(ResponseParser.DecodeStringFromTable(1, 851906490, 'ì'));
+			base.Output.AppendText(this.GetQuoteString());
+			base.Output.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(ConditionRewriter), 8, 1094149040));
 			CryptoHelpers2.WriteTimestampValue(this.IsMarked(), nsoftware.IPWorks.ECertMgr.DecodeString(9, 8, 675232941), base.Output);
-			base.Output.Append(nsoftware.IPWorks.ECertMgr.DecodeString(14, 8, 675239214));
+			base.Output.AppendText(nsoftware.IPWorks.ECertMgr.DecodeString(14, 8, 675239214));
 			if (this.GetOsMajorVersion() || this.Process())
 			{
-				base.Output.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(RecordWriter), 1, 1094148850));
+				base.Output.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(RecordWriter), 1, 1094148850));
 				if (this.GetOsMajorVersion())
 				{
-					base.Output.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(ErrorMessages2), 7, 1094148837));
+					base.Output.AppendText(TDS.Core.TDS_Token.DecodeCachedString(typeof(ErrorMessages2), 7, 1094148837));
 					base.Output.AppendNumber(base.GetQuoteString());
 					// For codes 116 and 117 the attached bytes go out as a plain slice; any other
 					// code uses the encoded-block form.

@@ -31,7 +31,7 @@ namespace DataAccess
 			// Chunks arriving while no sink is attached are dropped.
 			if (this.Sink != null)
 			{
-				this.Sink.Write(data);
+				this.Sink.AppendBytes(data);
 			}
 		}
 

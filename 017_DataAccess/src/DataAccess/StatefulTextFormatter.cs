@@ -20,10 +20,10 @@ namespace DataAccess
 			{
 				// A fixed separator precedes each code, so the text starts with it and has none
 				// after the last code.
-				this.Output.Append(ResponseParser.DecodeStringAlternate(2, 333517660, 'K'));
+				this.Output.AppendText(ResponseParser.DecodeStringAlternate(2, 333517660, 'K'));
 				// Reset must yield a byte array; the as-cast gives null otherwise and indexing
 				// then throws.
-				this.Output.Append(CryptoHelpers2.LookupMnemonic((b as byte[])[i]));
+				this.Output.AppendText(CryptoHelpers2.LookupMnemonic((b as byte[])[i]));
 			}
 			return this.Output.GetText() as string;
 		}

@@ -132,7 +132,7 @@ internal class StreamFormatter : Envelope2
   {
     ByteBuffer6 buffer = new ByteBuffer6();
     // The flag is encoded as one byte, 1 or 0, and exactly one byte is appended.
-    buffer.WriteByte(value ? (byte) 1 : (byte) 0);
+    buffer.AppendByte(value ? (byte) 1 : (byte) 0);
     this.ExpectType(5);
     this.AppendBytes2(buffer.GetBytes(), 1);
     this.ResetPhase();
@@ -153,7 +153,7 @@ internal class StreamFormatter : Envelope2
     // The base call writes its own description into Output first; this method appends the indented
     // value after it.
     base.ToString();
-    this.Output.Append(DaemonDataSourceFactory.ResolveName('\u009A', 0, 1485138190, typeof (SessionChannel)));
+    this.Output.AppendText(DaemonDataSourceFactory.ResolveName('\u009A', 0, 1485138190, typeof (SessionChannel)));
     int depth = this.Depth;
     // Post-decrement writes exactly Depth tabs; a zero or negative Depth writes none.
     while (depth-- > 0)
@@ -161,31 +161,31 @@ internal class StreamFormatter : Envelope2
     switch (this.state.Position)
     {
       case 1:
-        this.Output.Append(DaemonDataSourceFactory.ResolveName('×', 4, 1485160144, typeof (CursorSession)));
-        this.Output.Append(this.GetMode());
+        this.Output.AppendText(DaemonDataSourceFactory.ResolveName('×', 4, 1485160144, typeof (CursorSession)));
+        this.Output.AppendText(this.GetMode());
         break;
       case 2:
-        this.Output.Append(StringResolver.DecodeString(0L, null, 994114148, 1));
+        this.Output.AppendText(StringResolver.DecodeString(0L, null, 994114148, 1));
         CryptoHelpers2.WriteTimestampValue(this.BeginRead(), nsoftware.IPWorks.ECertMgr.DecodeString(0, 0, 675232933), this.Output);
         break;
       case 3:
-        this.Output.Append(MelmeTro.Formatters.toitalic.DecodeString(991506463, '\u000E', 6));
+        this.Output.AppendText(MelmeTro.Formatters.toitalic.DecodeString(991506463, '\u000E', 6));
         CryptoHelpers2.WriteEncodedBlock(this.IsMarked(), 8, this.Output);
         break;
       case 4:
-        this.Output.Append(ResponseParser.DecodeStringAlternate(6, 333564685, 'N'));
+        this.Output.AppendText(ResponseParser.DecodeStringAlternate(6, 333564685, 'N'));
         CryptoHelpers2.WriteEncodedBlock(this.Reset(), this.GetQuoteString(), this.Output);
         break;
       case 5:
-        this.Output.Append(nsoftware.IPWorks.ECertMgr.DecodeString(5, 1, 675239060));
-        this.Output.Append(this.GetHeaderSeparator() ? nsoftware.IPWorks.ECertMgr.DecodeString(4, 1, 675263343) : MelmeTro.core.MIMEPart.DecodeString(null, 0, '\u0098', 278968238));
+        this.Output.AppendText(nsoftware.IPWorks.ECertMgr.DecodeString(5, 1, 675239060));
+        this.Output.AppendText(this.GetHeaderSeparator() ? nsoftware.IPWorks.ECertMgr.DecodeString(4, 1, 675263343) : MelmeTro.core.MIMEPart.DecodeString(null, 0, '\u0098', 278968238));
         break;
       case 6:
-        this.Output.Append(MelmeTro.core.ConnectionOption.DecodeString(5, 1116077117, 0));
+        this.Output.AppendText(MelmeTro.core.ConnectionOption.DecodeString(5, 1116077117, 0));
         this.Output.Append(this.GetOsMajorVersion());
         break;
       default:
-        this.Output.Append(MelmeTro.core.ConnectionOption.DecodeString(14, 1116077536, 7));
+        this.Output.AppendText(MelmeTro.core.ConnectionOption.DecodeString(14, 1116077536, 7));
         break;
     }
     // Output holds the text from the base call plus everything appended here.

@@ -25,9 +25,9 @@ namespace DataAccess {
                 // A separator goes in only before the second and later names, so three columns
                 // give "a", separator, "b", separator, "c", with none leading or trailing.
                 if (names.GetLength() > 0) {
-                    names.Append(nsoftware.IPWorks.ECertMgr.DecodeString(7, 7, 675265677));
+                    names.AppendText(nsoftware.IPWorks.ECertMgr.DecodeString(7, 7, 675265677));
                 }
-                names.Append(pendingRow.FormatValue(index));
+                names.AppendText(pendingRow.FormatValue(index));
                 index++;
             }
             ReadValue2(names.GetText());
@@ -80,7 +80,7 @@ namespace DataAccess {
             // Messages are kept in the buffer only when the target's limit is 3, but every failure
             // still reaches the owning handler.
             if (((OptionParser)this).GetTarget() != null && ((OptionParser)this).GetTarget().GetLimit() == 3) {
-                buffer.Append(message);
+                buffer.AppendText(message);
             }
             holder.State.OnFailure(code, message);
         }

@@ -58,8 +58,8 @@ namespace DataAccess {
             Envelope2.WriteInt(buffer, match.Position, 4);
             Envelope2.WriteInt(buffer, ownerBuffer.GetLength(), 2);
             Envelope2.WriteInt(buffer, detailBuffer.GetLength(), 2);
-            buffer.AppendBytes(ownerBuffer.GetBytes(), ownerBuffer.GetLength());
-            buffer.AppendBytes(detailBuffer.GetBytes(), detailBuffer.GetLength());
+            buffer.Append(ownerBuffer.GetBytes(), ownerBuffer.GetLength());
+            buffer.Append(detailBuffer.GetBytes(), detailBuffer.GetLength());
         }
 
         protected internal override void OnStart()
