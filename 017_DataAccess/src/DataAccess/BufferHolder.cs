@@ -276,7 +276,7 @@ namespace DataAccess
 		{
 			ByteBuffer6 buffer = new ByteBuffer6();
 			buffer.SetText(A_0);
-			buffer.Normalize();
+			buffer.Trim();
 			string header;
 			if (A_1)
 			{

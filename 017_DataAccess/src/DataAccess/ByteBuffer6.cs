@@ -254,31 +254,6 @@ namespace DataAccess
             RemoveFront(length);
         }
 
-        public void RemoveFirst(int length)
-        {
-            RemoveFront(length);
-        }
-
-        public void RemoveLeading(int length)
-        {
-            RemoveFront(length);
-        }
-
-        public void RemoveStart(int length)
-        {
-            RemoveFront(length);
-        }
-
-        public void Discard(int length)
-        {
-            RemoveFront(length);
-        }
-
-        public void Skip(int length)
-        {
-            RemoveFront(length);
-        }
-
         public void Remove(long length)
         {
             RemoveFront((int)Math.Min(length, int.MaxValue));
@@ -304,19 +279,9 @@ namespace DataAccess
             Set(CopyRange(start, length), length);
         }
 
-        public void Truncate(int start, int length)
-        {
-            Slice(start, length);
-        }
-
         public void Trim()
         {
             SetText(GetText().Trim());
-        }
-
-        public void Normalize()
-        {
-            Trim();
         }
 
         public void ToLowerCase()
@@ -332,11 +297,6 @@ namespace DataAccess
         public void TrimEnd()
         {
             SetText(GetText().TrimEnd());
-        }
-
-        public void TrimLine()
-        {
-            TrimEnd();
         }
 
         /// <summary>
@@ -361,16 +321,6 @@ namespace DataAccess
             return GetText().IndexOf(text, StringComparison.Ordinal) >= 0;
         }
 
-        public bool HasAttribute(string name)
-        {
-            return Contains(name);
-        }
-
-        public bool HasEntry(string text)
-        {
-            return Contains(text);
-        }
-
         public int IndexOf(string text)
         {
             return GetText().IndexOf(text, StringComparison.Ordinal);
@@ -389,21 +339,6 @@ namespace DataAccess
         public bool EqualsText(string text)
         {
             return string.Equals(GetText(), text);
-        }
-
-        public bool IsEqualTo(string text)
-        {
-            return EqualsText(text);
-        }
-
-        public bool TextEquals(string text)
-        {
-            return EqualsText(text);
-        }
-
-        public bool ContentEquals(string text)
-        {
-            return EqualsText(text);
         }
 
         public bool Matches(string text)
@@ -454,11 +389,6 @@ namespace DataAccess
             SetText(GetText().Replace(oldValue, newValue));
         }
 
-        public void SetAttribute(string name, string value)
-        {
-            ReplaceToken(name, value);
-        }
-
         /// <summary>
         /// Replaces the content with the bytes its text encodes in base64.
         /// </summary>
@@ -466,11 +396,6 @@ namespace DataAccess
         {
             byte[] decoded = Convert.FromBase64String(GetText());
             Set(decoded, decoded.Length);
-        }
-
-        public void Decode()
-        {
-            DecodeBase64();
         }
 
         /// <summary>

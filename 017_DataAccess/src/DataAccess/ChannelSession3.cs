@@ -829,7 +829,7 @@ namespace DataAccess
                 int type = json.GetCount();
                 DocumentWriterBase.AddParameter(state.Mode, name.GetText(), value, type);
                 SendHeaderParam(name.GetText(), value, type);
-                if (name.TextEquals(TDS.Core.TDS_Token.DecodeCachedString(typeof(EncryptedReadStream2), 6, 1094147399)))
+                if (name.EqualsText(TDS.Core.TDS_Token.DecodeCachedString(typeof(EncryptedReadStream2), 6, 1094147399)))
                 {
                     header.AppendSeparator(value);
                     // A value rejected by the header's check aborts parsing with error 206 and the
@@ -842,31 +842,31 @@ namespace DataAccess
                         throw new AppException(206, error.GetText());
                     }
                 }
-                else if (name.TextEquals(MelmeTro.Formatters.toitalic.DecodeString(991508937, '\u009E', 1)))
+                else if (name.EqualsText(MelmeTro.Formatters.toitalic.DecodeString(991508937, '\u009E', 1)))
                 {
                     header.AppendPrimaryName(value);
                 }
-                else if (name.TextEquals(MelmeTro.core.MIMEPart.DecodeString(null, 5, '`', 279024208)))
+                else if (name.EqualsText(MelmeTro.core.MIMEPart.DecodeString(null, 5, '`', 279024208)))
                 {
                     header.AppendName(value);
                 }
-                else if (name.TextEquals(MelmeTro.Formatters.toitalic.DecodeString(991508934, 'è', 8)))
+                else if (name.EqualsText(MelmeTro.Formatters.toitalic.DecodeString(991508934, 'è', 8)))
                 {
                     header.AppendTypeText(value);
                 }
-                else if (name.TextEquals(MelmeTro.core.MIMEPart.DecodeString(null, 2, '3', 279024302)))
+                else if (name.EqualsText(MelmeTro.core.MIMEPart.DecodeString(null, 2, '3', 279024302)))
                 {
                     header.AppendValue(value);
                 }
-                else if (name.TextEquals(MelmeTro.Formatters.toitalic.DecodeString(991508934, 'F', 2)))
+                else if (name.EqualsText(MelmeTro.Formatters.toitalic.DecodeString(991508934, 'F', 2)))
                 {
                     header.AppendKey(value);
                 }
-                else if (name.TextEquals(TDS.Core.TDS_Token.DecodeCachedString(typeof(PairNode), 6, 1094147401)))
+                else if (name.EqualsText(TDS.Core.TDS_Token.DecodeCachedString(typeof(PairNode), 6, 1094147401)))
                 {
                     ((DocumentWriterBase)header).AppendSeparator(value);
                 }
-                else if (name.TextEquals(MelmeTro.Formatters.toitalic.DecodeString(991508953, 'ß', 3)))
+                else if (name.EqualsText(MelmeTro.Formatters.toitalic.DecodeString(991508953, 'ß', 3)))
                 {
                     // The first certificate of the chain, when present, is used only when no
                     // certificate has been set by the caller, so a caller-set one is kept for
@@ -879,15 +879,15 @@ namespace DataAccess
                         pendingRequest = new ConnectionDescriptor(7, first, ResponseParser.DecodeStringAlternate(3, 333513041, '\u001A'), ResponseParser.DecodeStringFromTable(4, 851956684, 'K'));
                     }
                 }
-                else if (name.TextEquals(MelmeTro.core.MIMEPart.DecodeString(null, 4, 'l', 279024290)))
+                else if (name.EqualsText(MelmeTro.core.MIMEPart.DecodeString(null, 4, 'l', 279024290)))
                 {
                     ((DocumentWriterBase)header).AppendAttribute(value);
                 }
-                else if (name.TextEquals(MelmeTro.Formatters.toitalic.DecodeString(991508948, '£', 4)))
+                else if (name.EqualsText(MelmeTro.Formatters.toitalic.DecodeString(991508948, '£', 4)))
                 {
                     header.AppendTextValue(value);
                 }
-                else if (name.TextEquals(MelmeTro.core.MIMEPart.DecodeString(null, 6, 'I', 279024318)))
+                else if (name.EqualsText(MelmeTro.core.MIMEPart.DecodeString(null, 6, 'I', 279024318)))
                 {
                     header.AppendTypeName(value);
                 }

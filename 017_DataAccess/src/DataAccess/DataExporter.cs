@@ -217,7 +217,7 @@ namespace DataAccess {
             message.AppendText(b);
             message.AppendText(StringResolver.DecodeString(0L, null, 994163262, 8));
             Trace(message.GetText());
-            if (!e || (d.GetLength() != 0 && !d.IsEqualTo(ResponseParser.DecodeStringFromTable(4, 851956684, 'i')))) {
+            if (!e || (d.GetLength() != 0 && !d.EqualsText(ResponseParser.DecodeStringFromTable(4, 851956684, 'i')))) {
                 Session session = new Session();
                 session.Configure(a, b, c, d.GetText());
                 AddSession(session, d);
@@ -232,7 +232,7 @@ namespace DataAccess {
                     Session session = (Session)records.GetValueAt(i);
                     // For an empty or wildcard d, d is cleared and refilled from each session
                     // before merging, so it ends up holding the last key's id.
-                    if (d.GetLength() == 0 || d.IsEqualTo(ResponseParser.DecodeStringFromTable(7, 851956687, 'ç'))) {
+                    if (d.GetLength() == 0 || d.EqualsText(ResponseParser.DecodeStringFromTable(7, 851956687, 'ç'))) {
                         d.Clear();
                         session.PullFrom(d);
                     }
@@ -254,7 +254,7 @@ namespace DataAccess {
             message.Append(b);
             message.AppendText(MelmeTro.core.ConnectionOption.DecodeString(b, 1116023033, 3));
             Trace(message.GetText());
-            if (!d || (c.GetLength() != 0 && !c.IsEqualTo(ResponseParser.DecodeStringFromTable(4, 851956684, '\u0083')))) {
+            if (!d || (c.GetLength() != 0 && !c.EqualsText(ResponseParser.DecodeStringFromTable(4, 851956684, '\u0083')))) {
                 Session session = new Session();
                 session.ConfigureFromBytes(a, b, c.GetText());
                 AddSession(session, c);
@@ -264,7 +264,7 @@ namespace DataAccess {
                 ItemList records = source.GetRecords();
                 for (int i = 0; i < records.CountItems(); i++) {
                     Session session = (Session)records.GetValueAt(i);
-                    if (c.GetLength() == 0 || c.IsEqualTo(ResponseParser.DecodeStringFromTable(3, 851956683, '\u0085'))) {
+                    if (c.GetLength() == 0 || c.EqualsText(ResponseParser.DecodeStringFromTable(3, 851956683, '\u0085'))) {
                         c.Clear();
                         session.PullFrom(c);
                     }
@@ -342,7 +342,7 @@ namespace DataAccess {
             // and useDefault set, which Session.Create receives.
             message.SetText(h);
             message.ToLowerCase();
-            if (message.IsEqualTo(StringResolver.DecodeString(6L, null, 994114168, 8))) {
+            if (message.EqualsText(StringResolver.DecodeString(6L, null, 994114168, 8))) {
                 h = nsoftware.IPWorks.ECertMgr.DecodeString(14, 1, 675227296);
                 useDefault = true;
             }
@@ -572,7 +572,7 @@ namespace DataAccess {
                 a = ResponseParser.DecodeStringFromTable(7, 851956687, 'j');
             ByteBuffer6 keyId = new ByteBuffer6();
             keyId.SetText(a);
-            if (keyId.IsEqualTo(ResponseParser.DecodeStringFromTable(6, 851956686, '.')))
+            if (keyId.EqualsText(ResponseParser.DecodeStringFromTable(6, 851956686, '.')))
                 return (Session)state.Lookup.GetValueAt(0);
             for (int i = 0; i < state.Lookup.CountItems(); i++) {
                 Session session = (Session)state.Lookup.GetValueAt(i);

@@ -351,7 +351,7 @@ internal sealed class DsaDataStream : DataChannelBase {
     // A hash longer than Q keeps only its first length bytes, e.g. a 32-byte digest against a
     // 20-byte Q keeps 20 bytes.
     if (length < hashLength) {
-      hash.Truncate(0, length);
+      hash.Slice(0, length);
     }
   }
 

@@ -288,7 +288,7 @@ namespace DataAccess
               buffer.AppendRepeated(padding, '\0');
             buffer.Append(blocks[index], blocks[index].Length);
             if (padding < 0)
-              buffer.RemoveStart(-padding);
+              buffer.Remove(-padding);
             // Each normalized block is encoded separately before it is written, so the two blocks
             // are encoded independently.
             if (state.IsNested)

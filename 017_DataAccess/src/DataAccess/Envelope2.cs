@@ -386,7 +386,7 @@ namespace DataAccess
             {
                 while (value.GetLength() > 0 && value.GetBytes()[0] == (byte)0)
                 {
-                    value.RemoveLeading(1);
+                    value.Remove(1);
                 }
             }
             target.Append(value.GetBytes(), value.GetLength());

@@ -352,7 +352,7 @@ namespace DataAccess
                 WriteSignature(digest);
                 // For version 4 the key id is the last 8 bytes of the fingerprint. The fingerprint
                 // is trimmed from the front, leaving bytes length-8 through length-1.
-                digest.Discard(digest.GetLength() - 8);
+                digest.Remove(digest.GetLength() - 8);
                 output.Append(digest.GetBytes(), 8);
             }
             else

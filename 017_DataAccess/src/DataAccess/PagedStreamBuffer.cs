@@ -178,7 +178,7 @@ namespace DataAccess
                         // After this point ReadBlob returns the decoded bytes.
                         body.DecodeBase64();
                         ComputeChecksum(body, expected);
-                        if (!expected.TextEquals(data.GetText()))
+                        if (!expected.EqualsText(data.GetText()))
                             throw new AppException(103, CryptoHelpers2.LookupTypeName(103));
                         break;
                     case 5:
@@ -198,7 +198,7 @@ namespace DataAccess
             // block without an end marker is an error.
             if (state == 5 || (!b && state == 0))
             {
-                a.RemoveFirst(end);
+                a.Remove(end);
                 return;
             }
             if (b)
@@ -546,7 +546,7 @@ namespace DataAccess
             {
                 CryptoHelpers2.CopyBytes(pending.GetBytes(), 0, dataBuffer, dataLength, 1572864);
                 dataLength += 1572864;
-                pending.RemoveFirst(dataLength);
+                pending.Remove(dataLength);
                 return;
             }
 
@@ -618,7 +618,7 @@ namespace DataAccess
             {
                 ByteBuffer6 actual = new ByteBuffer6();
                 FormatChecksum(checksum, actual);
-                if (!expected.TextEquals(actual.GetText()))
+                if (!expected.EqualsText(actual.GetText()))
                     throw new AppException(103, CryptoHelpers2.LookupTypeName(103));
             }
         }
@@ -628,7 +628,7 @@ namespace DataAccess
             int result = -1;
             while (true)
             {
-                // Lines end at LF (10). A CR before it is left for WriteCommandBlock and TrimLine
+                // Lines end at LF (10). A CR before it is left for WriteCommandBlock and TrimEnd
                 // to handle.
                 while (linePosition < lineLength && lineBuffer[linePosition] != 10)
                 {
@@ -675,7 +675,7 @@ namespace DataAccess
         private void ParseLine(ByteBuffer6 a, ByteBuffer6 b)
         {
             if (state != 2)
-                a.TrimLine();
+                a.TrimEnd();
 
             switch (state)
             {
@@ -685,7 +685,7 @@ namespace DataAccess
                     if (!a.StartsWith(DaemonDataSourceFactory.ResolveName('õ', 7, 1485112017, typeof(ResultSetCursor))))
                         throw new AppException(101, CryptoHelpers2.LookupTypeName(101));
 
-                    a.Skip(CryptoHelpers2.ParseIntegerToken(DaemonDataSourceFactory.ResolveName('g', 1, 1485112023, typeof(EvdeFen.Sql.IQueryEvaluation))));
+                    a.Remove(CryptoHelpers2.ParseIntegerToken(DaemonDataSourceFactory.ResolveName('g', 1, 1485112023, typeof(EvdeFen.Sql.IQueryEvaluation))));
                     for (armorType = 0; armorType < 7; armorType++)
                     {
                         if (a.StartsWith(GetArmorLabel(armorType)))
@@ -729,7 +729,7 @@ namespace DataAccess
                     // headers.
                     if (armorType == 6)
                     {
-                        if (!key.TextEquals(nsoftware.IPWorks.ECertMgr.DecodeString(9, 8, 675240188)))
+                        if (!key.EqualsText(nsoftware.IPWorks.ECertMgr.DecodeString(9, 8, 675240188)))
                             throw new AppException(104, CryptoHelpers2.LookupTypeName(104));
                         if (hashNames.GetLength() > 0)
                             hashNames.AppendText(nsoftware.IPWorks.ECertMgr.DecodeString(10, 4, 675265678));
@@ -765,7 +765,7 @@ namespace DataAccess
                     // signed section and switches back to header parsing for that block.
                     if (a.StartsWith(DaemonDataSourceFactory.ResolveName('\u0013', 8, 1485112030, typeof(HandlerRegistry.MailHandler))))
                     {
-                        a.Skip(CryptoHelpers2.ParseIntegerToken(DaemonDataSourceFactory.ResolveName('Ä', 8, 1485112030, typeof(Callback))));
+                        a.Remove(CryptoHelpers2.ParseIntegerToken(DaemonDataSourceFactory.ResolveName('Ä', 8, 1485112030, typeof(Callback))));
                         if (!a.StartsWith(GetArmorLabel(5)))
                             throw new AppException(104, CryptoHelpers2.LookupTypeName(104));
                         armorType = 5;
@@ -776,7 +776,7 @@ namespace DataAccess
                     // Strip the escape prefix that EscapeLine adds when writing, so lines that
                     // begin like markers come back unchanged.
                     if (a.StartsWith(nsoftware.IPWorks.ECertMgr.DecodeString(14, 1, 675282099)))
-                        a.Skip(CryptoHelpers2.ParseIntegerToken(nsoftware.IPWorks.ECertMgr.DecodeString(10, 3, 675282097)));
+                        a.Remove(CryptoHelpers2.ParseIntegerToken(nsoftware.IPWorks.ECertMgr.DecodeString(10, 3, 675282097)));
 
                     // Line separators are only inserted between clear-text lines. The first line
                     // gets none, so the text has no leading newline.
@@ -813,7 +813,7 @@ namespace DataAccess
                     if (!a.StartsWith(MelmeTro.core.MIMEPart.DecodeString(null, 0, 'b', 278925447)))
                         throw new AppException(101, CryptoHelpers2.LookupTypeName(101));
 
-                    a.Skip(CryptoHelpers2.ParseIntegerToken(MelmeTro.core.MIMEPart.DecodeString(null, 0, 'ÿ', 278925447)));
+                    a.Remove(CryptoHelpers2.ParseIntegerToken(MelmeTro.core.MIMEPart.DecodeString(null, 0, 'ÿ', 278925447)));
                     // The end marker must carry the same label as the begin marker, or the block
                     // is rejected.
                     if (!a.StartsWith(GetArmorLabel(armorType)))
@@ -866,7 +866,7 @@ namespace DataAccess
                         b.AppendPrefix(value.GetText(), lineWidth - key.GetLength() - CryptoHelpers2.ParseIntegerToken(MelmeTro.core.MIMEPart.DecodeString(null, 4, 'ó', 278957398)));
                         if (b.CharAt(b.GetLength() - 1) != '\n')
                             b.AppendText(TextFormatSettings.NewLine);
-                        value.Skip(lineWidth - key.GetLength() - CryptoHelpers2.ParseIntegerToken(MelmeTro.core.MIMEPart.DecodeString(null, 2, 'ð', 278957392)));
+                        value.Remove(lineWidth - key.GetLength() - CryptoHelpers2.ParseIntegerToken(MelmeTro.core.MIMEPart.DecodeString(null, 2, 'ð', 278957392)));
                     }
 
                     b.AppendText(key.GetText());
@@ -979,7 +979,7 @@ namespace DataAccess
                 offset += lineWidth;
                 remaining -= lineWidth;
             }
-            pending.RemoveFirst(offset);
+            pending.Remove(offset);
         }
 
         private void EscapeLine(ByteBuffer6 a)

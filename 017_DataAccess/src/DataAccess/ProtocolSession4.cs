@@ -529,11 +529,11 @@ namespace DataAccess
 				}
 				ByteBuffer6 data = new ByteBuffer6();
 				data.SetBytes(options.end.BuildPayload(false));
-				data.SetAttribute(DaemonDataSourceFactory.ResolveName('¯', 3, 1485138189, typeof(MelmeTro.core.BulkWriteOptions)), ResponseParser.DecodeStringAlternate(7, 333513045, '\u009A'));
+				data.ReplaceToken(DaemonDataSourceFactory.ResolveName('¯', 3, 1485138189, typeof(MelmeTro.core.BulkWriteOptions)), ResponseParser.DecodeStringAlternate(7, 333513045, '\u009A'));
 				// The payload goes into the primary slot only when the attribute is present.
 				// Otherwise it goes into the secondary slot, so only one of the two is set on each
 				// call.
-				if (data.HasAttribute(DaemonDataSourceFactory.ResolveName('6', 7, 1485159612, typeof(MelmeTro.core.MIRORELLocalizedException))))
+				if (data.Contains(DaemonDataSourceFactory.ResolveName('6', 7, 1485159612, typeof(MelmeTro.core.MIRORELLocalizedException))))
 				{
 					options.name.Writer.PrimaryData.SetText(data.GetText());
 				}

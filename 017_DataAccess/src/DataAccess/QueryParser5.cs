@@ -39,7 +39,7 @@ namespace DataAccess
         }
         private void DropPrefix(ByteBuffer6 buffer, int count)
         {
-            buffer.RemoveFirst(count);
+            buffer.Remove(count);
         }
 
         /// <summary>

@@ -196,10 +196,10 @@ namespace DataAccess
 		{
 			ByteBuffer6 buffer = new ByteBuffer6();
 			buffer.SetText(text);
-			// Clear follows Decode so that the entry lookup runs from the start of the buffer.
-			buffer.Decode();
+			// Clear follows DecodeBase64 so that the entry lookup runs from the start of the buffer.
+			buffer.DecodeBase64();
 			buffer.Clear();
-			return !buffer.HasEntry(MelmeTro.Formatters.toitalic.DecodeString(991509959, '=', 4));
+			return !buffer.Contains(MelmeTro.Formatters.toitalic.DecodeString(991509959, '=', 4));
 		}
 
 		public static AsymmetricAlgorithm LoadAsymmetricKey(string name)

@@ -61,7 +61,7 @@ namespace DataAccess
 			// BeginRead.
 			if (!CryptoHelpers2.IsNonEmptyString(value))
 			{
-				unchanged = this.text.ContentEquals(value);
+				unchanged = this.text.EqualsText(value);
 			}
 			else
 			{
