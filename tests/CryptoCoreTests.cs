@@ -192,11 +192,11 @@ namespace Tests
 			Assert.Equal(Hex("3006020101020105"), signature.Serialize());
 
 			ByteBuffer4 reader = new ByteBuffer4(signature.Serialize());
-			reader.Compact();
-			Assert.Equal(1, reader.ReadVarInt());
-			Assert.Equal(new byte[] { 5 }, reader.ReadRemaining());
-			Assert.Equal(2, reader.GetHeader());
-			Assert.False(ByteBuffer4.TryParse(Hex("3006020101")));
+			reader.ReadHeader();
+			Assert.Equal(1, reader.ReadInteger());
+			Assert.Equal(new byte[] { 5 }, reader.ReadBytes());
+			Assert.Equal(2, reader.GetTag());
+			Assert.False(ByteBuffer4.IsWellFormed(Hex("3006020101")));
 		}
 	}
 }

@@ -134,11 +134,6 @@ namespace DataAccess
 			elementIndex = 0;
 		}
 
-		public void Decode()
-		{
-			ReadHeader();
-		}
-
 		/// <summary>
 		/// Reads the next element and returns its content; an indefinite-length element gives the
 		/// joined contents of the elements inside it.
@@ -165,11 +160,6 @@ namespace DataAccess
 			position += 2;
 			currentTag = tag;
 			return collected.GetBytes();
-		}
-
-		public byte[] GetOctets()
-		{
-			return ReadBytes();
 		}
 
 		public void SkipElement()
@@ -228,11 +218,6 @@ namespace DataAccess
 			return value;
 		}
 
-		public int GetInt32()
-		{
-			return ReadInteger();
-		}
-
 		/// <summary>
 		/// Reads the next element as text: an object identifier in dotted form, anything else as
 		/// UTF-8.
@@ -241,11 +226,6 @@ namespace DataAccess
 		{
 			byte[] content = ReadBytes();
 			return currentTag == 6 ? FormatObjectId(content) : Encoding.UTF8.GetString(content);
-		}
-
-		public string GetOidText()
-		{
-			return ReadString();
 		}
 
 		public string GetText()
@@ -638,51 +618,6 @@ namespace DataAccess
 		#endregion
 
 		#region names of the record writers (BufferReader and its kinds)
-
-		public byte[] ReadRemaining()
-		{
-			return ReadBytes();
-		}
-
-		public int GetHeader()
-		{
-			return GetTag();
-		}
-
-		public void Compact()
-		{
-			ReadHeader();
-		}
-
-		public int ReadVarInt()
-		{
-			return ReadInteger();
-		}
-
-		public void ValidateLength()
-		{
-			ReadNull();
-		}
-
-		public ByteBuffer4 Slice(int index)
-		{
-			return GetChild(index);
-		}
-
-		public string ReadStringAt(int index)
-		{
-			return GetText(index);
-		}
-
-		internal byte[] Data
-		{
-			get { return Content; }
-		}
-
-		public static bool TryParse(byte[] bytes)
-		{
-			return IsWellFormed(bytes);
-		}
 
 		/// <summary>
 		/// Like StartSequence, with any tag: the bytes written, before or after, go under it.

@@ -978,7 +978,7 @@ namespace DataAccess
                 TimeHelper.CopyBlock(pContent, current.Length, rest, 0, rest.Length);
                 pContent = rest;
                 element = new ByteBuffer4(current);
-                element.Decode();
+                element.ReadHeader();
                 string name = KeyExporter.FormatName(element.GetText());
                 bool found = false;
                 for (int i = 0; i < names.CountItems(); i++)

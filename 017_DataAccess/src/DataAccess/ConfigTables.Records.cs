@@ -25,25 +25,25 @@ namespace DataAccess
                BufferReader first = (BufferReader) element.Right.GetItem(0);
                ByteBuffer4 sequence = new ByteBuffer4(first.Payload);
                int position = 0;
-               // The end of the sequence is found only by Slice throwing, so any exception, not
+               // The end of the sequence is found only by GetChild throwing, so any exception, not
                // just running past the last item, ends the loop silently.
                while (true)
                {
                   ByteBuffer4 entry;
                   try
                   {
-                     entry = sequence.Slice(position) as ByteBuffer4;
+                     entry = sequence.GetChild(position) as ByteBuffer4;
                   }
                   catch (System.Exception)
                   {
                      break;
                   }
                   // Each entry is a pair: item 0 is the name, item 1 the value bytes.
-                  string key = entry.ReadStringAt(0) as string;
-                  ByteBuffer4 value = entry.Slice(1) as ByteBuffer4;
+                  string key = entry.GetText(0) as string;
+                  ByteBuffer4 value = entry.GetChild(1) as ByteBuffer4;
                   FrameCodec codec = new FrameCodec();
                   codec.Reader.Text = key;
-                  codec.Tracker.Payload = value.Data;
+                  codec.Tracker.Payload = value.Content;
                   // Every codec built here starts with the visible flag off.
                   codec.Inner.IsVisible = false;
                   result.Add(codec);

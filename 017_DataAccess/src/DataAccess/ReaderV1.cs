@@ -16,33 +16,33 @@ namespace DataAccess
             ByteBuffer4 buffer = new ByteBuffer4(data);
             byte[] content = null;
             try {
-                buffer.Compact();
-                content = buffer.ReadRemaining();
+                buffer.ReadHeader();
+                content = buffer.ReadBytes();
             } catch(System.Exception) {
                 throw new ProtocolException(280, (string) (MelmeTro.Formatters.toitalic.DecodeString(991517213, 'å', 8)));
             }
             // Header flag 16 marks a string wrapper to skip before the key content.
-            if ((buffer.GetHeader() & 16) == 16) {
+            if ((buffer.GetTag() & 16) == 16) {
                 ByteBuffer4 header = new ByteBuffer4(content);
                 header.ReadString();
-                header.ValidateLength();
-                content = buffer.ReadRemaining();
+                header.ReadNull();
+                content = buffer.ReadBytes();
             }
             // With both flags 1 and 2 set, the first content byte is an unused-bits count and the
             // rest is parsed as a nested buffer.
-            if ((buffer.GetHeader() & 3) == 3) {
+            if ((buffer.GetTag() & 3) == 3) {
                 int unusedBits = content[0];
                 buffer = new ByteBuffer4(ByteConverter.SliceBytes(content, 1, content.Length - 1));
-                buffer.Compact();
-                content = buffer.ReadRemaining();
+                buffer.ReadHeader();
+                content = buffer.ReadBytes();
             }
-            if ((buffer.GetHeader() & 2) != 2) {
+            if ((buffer.GetTag() & 2) != 2) {
                 throw new ProtocolException(280, (string) (ReturnValueCommand.DecodeTableEntry(1079439462, 24, 4, 6L)));
             }
             // Only two values are read, so InitializeKeys can build just the Footer here.
             try {
                 PrimaryKey = new BigNumber4(1, content);
-                SecondaryKey = new BigNumber4(1, buffer.ReadRemaining());
+                SecondaryKey = new BigNumber4(1, buffer.ReadBytes());
             } catch(System.Exception) {
                 throw new ProtocolException(280, (string) (MelmeTro.Formatters.toitalic.DecodeString(991517203, '\u000E', 6)));
             }

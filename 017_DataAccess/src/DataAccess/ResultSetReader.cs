@@ -273,12 +273,12 @@ namespace DataAccess
 			{
 				ByteBuffer4 schemeParameters = new ByteBuffer4(parameters.Buffer);
 				ByteBuffer4 derivation = (ByteBuffer4)schemeParameters.GetChild(0).GetChild(1);
-				byte[] salt = derivation.GetOctets() as byte[];
-				int iterations = derivation.GetInt32();
-				string hashName = derivation.GetLastChild().GetOidText();
+				byte[] salt = derivation.ReadBytes() as byte[];
+				int iterations = derivation.ReadInteger();
+				string hashName = derivation.GetLastChild().ReadString();
 				ByteBuffer4 encryption = (ByteBuffer4)schemeParameters.GetChild(1);
-				string cipherName = encryption.GetOidText();
-				byte[] iv = encryption.GetOctets() as byte[];
+				string cipherName = encryption.ReadString();
+				byte[] iv = encryption.ReadBytes() as byte[];
 				// Only one hash identifier is accepted in this branch. Any other hash raises error
 				// 271, with the hash name in the message.
 				if (!SmpSessionTable.KeysEqual<string, string>(hashName, ResponseParser.DecodeStringFromTable(1, 851909877, '±'), 'ǻ', 'ƕ'))

@@ -207,7 +207,7 @@ namespace DataAccess
 			bool retryLocator = SmpSessionTable.KeysEqual<string, string>(Locator, ResponseParser.DecodeStringAlternate(7, 333513045, '¡'), '\u009D', 'ó')
 				|| SmpSessionTable.KeysEqual<string, string>(Locator, ResponseParser.DecodeStringFromTable(4, 851940195, 'Ú'), 'ȱ', 'ɟ');
 
-			if (retryLocator && !ByteBuffer4.TryParse(result))
+			if (retryLocator && !ByteBuffer4.IsWellFormed(result))
 			{
 				// Locator is restored in finally, so a failed or thrown retry never leaves the
 				// substitute password in place.
@@ -218,7 +218,7 @@ namespace DataAccess
 						? ResponseParser.DecodeStringFromTable(8, 851940207, 'V')
 						: ResponseParser.DecodeStringAlternate(3, 333513041, '\u0082');
 					byte[] retried = DecryptBlock(data, algorithm, parameters);
-					if (ByteBuffer4.TryParse(retried))
+					if (ByteBuffer4.IsWellFormed(retried))
 						result = retried;
 				}
 				catch (Exception)
