@@ -171,27 +171,27 @@ namespace Tests
 			Assert.Equal(Hex("A8061DC1305136C6C22B8BAF0C0127A9"), mac.GetTag());
 		}
 
-		// The record writers' names on ByteBuffer4: SetTag (like ResetKind) puts everything written
+		// SetTag on ByteBuffer4 (like StartSequence) puts everything written
 		// under its tag when the bytes are taken, whether it is called before or after the writes.
 		[Fact]
-		public void RecordWriterNamesWrapLikeTheirTwins()
+		public void SetTagWrapsLikeStartSequence()
 		{
 			ByteBuffer4 attribute = new ByteBuffer4();
-			attribute.WriteString("2.5.4.3", 6);
-			attribute.WriteBytesChecked(new byte[] { 0x41 }, 19);
-			attribute.ResetKind();
+			attribute.WriteIdentifier("2.5.4.3", 6);
+			attribute.WriteTagged(new byte[] { 0x41 }, 19);
+			attribute.StartSequence();
 			ByteBuffer4 set = new ByteBuffer4();
 			set.SetTag(49);
-			set.WriteFrom(attribute);
-			Assert.Equal(Hex("310A300806035504031301" + "41"), set.GetPayload());
+			set.Append(attribute);
+			Assert.Equal(Hex("310A300806035504031301" + "41"), set.ToArray());
 
 			ByteBuffer4 signature = new ByteBuffer4();
-			signature.WriteBytesChecked(new byte[] { 0x01 }, 2);
-			signature.WriteInt32(5, 2);
+			signature.WriteTagged(new byte[] { 0x01 }, 2);
+			signature.WriteInteger(5, 2);
 			signature.SetTag(48);
-			Assert.Equal(Hex("3006020101020105"), signature.Serialize());
+			Assert.Equal(Hex("3006020101020105"), signature.ToArray());
 
-			ByteBuffer4 reader = new ByteBuffer4(signature.Serialize());
+			ByteBuffer4 reader = new ByteBuffer4(signature.ToArray());
 			reader.ReadHeader();
 			Assert.Equal(1, reader.ReadInteger());
 			Assert.Equal(new byte[] { 5 }, reader.ReadBytes());

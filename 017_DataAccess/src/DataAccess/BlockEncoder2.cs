@@ -38,7 +38,7 @@ namespace DataAccess
 			}
 
 			result.SetTag(base.Level);
-			output.Append(result.Serialize());
+			output.Append(result.ToArray());
 		}
 
 		protected internal override int ReadTail(byte[] data, int offset)
@@ -111,7 +111,7 @@ namespace DataAccess
 			}
 
 			result.SetTag(this.Level);
-			output.Append(result.Serialize());
+			output.Append(result.ToArray());
 		}
 
 		protected internal override BufferReader CreateItem()
@@ -141,7 +141,7 @@ namespace DataAccess
 			}
 
 			result.SetTag(this.Level);
-			output.Append(result.Serialize());
+			output.Append(result.ToArray());
 		}
 
 		protected internal override BufferReader CreateItem()
@@ -181,7 +181,7 @@ namespace DataAccess
 			}
 
 			result.SetTag(this.Level);
-			output.Append(result.Serialize());
+			output.Append(result.ToArray());
 		}
 
 		protected internal override int ReadTail(byte[] data, int offset)
@@ -257,8 +257,8 @@ namespace DataAccess
 			Right.Accept(result);
 			// Unlike its siblings, this record resets its kind instead of setting tag 48 before it
 			// is serialized.
-			result.ResetKind();
-			output.Append(result.Serialize());
+			result.StartSequence();
+			output.Append(result.ToArray());
 		}
 
 		protected internal override int ReadTail(byte[] data, int offset)
@@ -309,7 +309,7 @@ namespace DataAccess
 			}
 
 			result.SetTag(base.Level);
-			output.Append(result.Serialize());
+			output.Append(result.ToArray());
 		}
 
 		protected internal override BufferReader CreateItem()

@@ -31,7 +31,7 @@ namespace DataAccess
 
 		public virtual void Accept(ByteBuffer4 buffer)
 		{
-			buffer.WriteBytesChecked(this.Payload, this.Level);
+			buffer.WriteTagged(this.Payload, this.Level);
 		}
 
 		public void ParseBlock(byte[] data)

@@ -329,11 +329,6 @@ namespace DataAccess
 			encodingTag = 48;
 		}
 
-		public void BeginSequence()
-		{
-			StartSequence();
-		}
-
 		/// <summary>
 		/// With false, later wraps write an indefinite-length header and leave the content open
 		/// for bytes that follow.
@@ -356,11 +351,6 @@ namespace DataAccess
 			encoded.WriteHeader(encodingTag, limit);
 			encoded.Append(data, 0, limit);
 			return encoded.Slice(0, encoded.limit);
-		}
-
-		public byte[] GetEncoded()
-		{
-			return ToArray();
 		}
 
 		/// <summary>
@@ -388,16 +378,6 @@ namespace DataAccess
 			Append(other.ToArray());
 		}
 
-		public void WriteNested(ByteBuffer4 other)
-		{
-			Append(other.ToArray());
-		}
-
-		public void WriteBuffer(ByteBuffer4 other)
-		{
-			Append(other.ToArray());
-		}
-
 		/// <summary>
 		/// Puts everything written so far under one header with the given tag.
 		/// </summary>
@@ -417,32 +397,7 @@ namespace DataAccess
 			Append(content);
 		}
 
-		public void Wrap(int tag)
-		{
-			WrapAs(tag);
-		}
-
-		public void WrapWithTag(int tag)
-		{
-			WrapAs(tag);
-		}
-
-		public void SetPacketType(int tag)
-		{
-			WrapAs(tag);
-		}
-
-		public void Finish()
-		{
-			WrapAs(48);
-		}
-
 		public void WrapSequence()
-		{
-			WrapAs(48);
-		}
-
-		public void WrapAsSequence()
 		{
 			WrapAs(48);
 		}
@@ -455,21 +410,6 @@ namespace DataAccess
 			}
 			WriteHeader(tag, bytes.Length);
 			Append(bytes);
-		}
-
-		public void WriteOctets(byte[] bytes, int tag)
-		{
-			WriteTagged(bytes, tag);
-		}
-
-		public void WriteBytes(byte[] bytes, int tag)
-		{
-			WriteTagged(bytes, tag);
-		}
-
-		public void WriteBytes(byte[] bytes)
-		{
-			WriteTagged(bytes, 4);
 		}
 
 		public void WriteOctetString(byte[] bytes)
@@ -522,11 +462,6 @@ namespace DataAccess
 				value <<= 8;
 			}
 			WriteTagged(content, tag);
-		}
-
-		public void WriteInt32(int value)
-		{
-			WriteInteger(value, 2);
 		}
 
 		/// <summary>
@@ -589,16 +524,6 @@ namespace DataAccess
 			WriteIdentifier(text, 6);
 		}
 
-		public void WriteString(string text)
-		{
-			WriteIdentifier(text, 6);
-		}
-
-		public void EncodeOid(string text)
-		{
-			WriteIdentifier(text, 6);
-		}
-
 		/// <summary>
 		/// An object identifier in dotted form, written under the given tag.
 		/// </summary>
@@ -625,66 +550,6 @@ namespace DataAccess
 		public void SetTag(int tag)
 		{
 			encodingTag = tag;
-		}
-
-		public void ResetKind()
-		{
-			StartSequence();
-		}
-
-		public void SetEnabled(bool value)
-		{
-			SetFinal(value);
-		}
-
-		public void SetType(int tag)
-		{
-			WrapAs(tag);
-		}
-
-		public byte[] GetPayload()
-		{
-			return ToArray();
-		}
-
-		public byte[] Serialize()
-		{
-			return ToArray();
-		}
-
-		public void AppendBytes(byte[] bytes)
-		{
-			Append(bytes);
-		}
-
-		public void WriteFrom(ByteBuffer4 other)
-		{
-			Append(other.ToArray());
-		}
-
-		public void WriteBytesChecked(byte[] bytes, int tag)
-		{
-			WriteTagged(bytes, tag);
-		}
-
-		public void WriteInt(int value)
-		{
-			WriteInteger(value, 2);
-		}
-
-		public void WriteInt32(int value, int tag)
-		{
-			WriteInteger(value, tag);
-		}
-
-		public void WriteText(string text)
-		{
-			WriteIdentifier(text, 6);
-		}
-
-		public void WriteString(string text, int tag)
-		{
-			WriteIdentifier(text, tag);
 		}
 		#endregion
 

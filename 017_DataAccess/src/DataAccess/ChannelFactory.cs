@@ -63,15 +63,15 @@ namespace DataAccess
 			public byte[] GetBytes()
 			{
 				ByteBuffer4 buffer = new ByteBuffer4();
-				buffer.WriteText(ReturnValueCommand.DecodeTableEntry(1079439699, 1, 0, 0L));
+				buffer.WriteObjectIdentifier(ReturnValueCommand.DecodeTableEntry(1079439699, 1, 0, 0L));
 				int difference = CertificateHandler.ComputeDifference(this.context);
-				buffer.WriteText(CngSignatureKey.GetAlgorithmName(difference));
-				object obj = buffer.GetPayload();
+				buffer.WriteObjectIdentifier(CngSignatureKey.GetAlgorithmName(difference));
+				object obj = buffer.ToArray();
 				buffer = new ByteBuffer4();
-				buffer.WriteBytesChecked(obj as byte[], 48);
-				buffer.WriteBytesChecked(CertificateHandler.Combine(this.state.pair.GetLeft().ToByteArray(), this.state.pair.GetRight().ToByteArray(), difference), 3);
-				buffer.ResetKind();
-				object obj2 = buffer.GetPayload();
+				buffer.WriteTagged(obj as byte[], 48);
+				buffer.WriteTagged(CertificateHandler.Combine(this.state.pair.GetLeft().ToByteArray(), this.state.pair.GetRight().ToByteArray(), difference), 3);
+				buffer.StartSequence();
+				object obj2 = buffer.ToArray();
 				return obj2 as byte[];
 			}
 

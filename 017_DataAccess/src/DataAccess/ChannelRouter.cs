@@ -75,7 +75,7 @@ namespace DataAccess
             Sender.WriteTo(b);
             // The whole body is wrapped under this element's own tag (48) before being appended to
             // the caller's buffer.
-            b.Wrap(Length);
+            b.WrapAs(Length);
             a.Append(b.ToArray());
         }
         /// <summary>
@@ -175,7 +175,7 @@ namespace DataAccess
             ByteBuffer4 b = new ByteBuffer4();
             Primary.WriteTo(b);
             Secondary.WriteTo(b);
-            b.Wrap(Length);
+            b.WrapAs(Length);
             a.Append(b.ToArray());
         }
         protected internal override int ParseBody(byte[] a, int b)
@@ -229,7 +229,7 @@ namespace DataAccess
             Primary.WriteTo(b);
             Filter.WriteTo(b);
             Secondary.WriteTo(b);
-            b.Wrap(Length);
+            b.WrapAs(Length);
             a.Append(b.ToArray());
         }
         protected internal override int ParseBody(byte[] a, int b)
@@ -285,7 +285,7 @@ namespace DataAccess
             ByteBuffer4 b = new ByteBuffer4();
             Primary.WriteTo(b);
             Secondary.WriteTo(b);
-            b.Wrap(Length);
+            b.WrapAs(Length);
             a.Append(b.ToArray());
         }
         protected internal override int ParseBody(byte[] a, int b)

@@ -164,7 +164,7 @@ namespace DataAccess
 					if (complete)
 					{
 						ByteBuffer4 pair = EncodeAttribute(ValueConverter.GetValueOr<object>(attributeName, 200, 'ÿ'), ValueConverter.GetValueOr<object>(attributeValue, 94, 'i'));
-						sequence.WriteFrom(WrapInSet(pair));
+						sequence.Append(WrapInSet(pair));
 						// Both buffers are cleared after each pair, so values do not carry over
 						// into the next attribute.
 						attributeValue.SetLength(0);
@@ -173,14 +173,14 @@ namespace DataAccess
 					}
 				}
 				sequence.SetTag(48);
-				return (byte[])(object)sequence.GetPayload();
+				return (byte[])(object)sequence.ToArray();
 			}
 
 			private ByteBuffer4 WrapInSet(ByteBuffer4 attribute)
 			{
 				ByteBuffer4 set = new ByteBuffer4();
 				set.SetTag(49);
-				set.WriteFrom(attribute);
+				set.Append(attribute);
 				return set;
 			}
 
@@ -190,9 +190,9 @@ namespace DataAccess
 				string identifier = ResolveIdentifier(name);
 				// Tag 6 is the DER OBJECT IDENTIFIER tag. Names found in settings are written as
 				// their mapped identifier, and any other name is written as given.
-				pair.WriteString(identifier, 6);
-				pair.WriteBytesChecked(ByteConverter.EncodeAsciiBytes(value), GetStringTag(identifier));
-				pair.ResetKind();
+				pair.WriteIdentifier(identifier, 6);
+				pair.WriteTagged(ByteConverter.EncodeAsciiBytes(value), GetStringTag(identifier));
+				pair.StartSequence();
 				return pair;
 			}
 

@@ -28,8 +28,8 @@ namespace DataAccess
             {
                 trailerWriter.Accept(nb);
             }
-            nb.SetType(this.Level);
-            b.AppendBytes(nb.Serialize());
+            nb.WrapAs(this.Level);
+            b.Append(nb.ToArray());
         }
 
 

@@ -9,7 +9,7 @@ namespace DataAccess
 
 		public override void Accept(ByteBuffer4 buffer)
 		{
-			buffer.WriteInt32(this.Checksum, this.Level);
+			buffer.WriteInteger(this.Checksum, this.Level);
 		}
 
 		/// <summary>

@@ -360,10 +360,10 @@ namespace DataAccess
                 TimeHelper.CopyBlock(dsaSignature, 0, r, 0, r.Length);
                 TimeHelper.CopyBlock(dsaSignature, r.Length, s, 0, s.Length);
                 ByteBuffer4 encoder = new ByteBuffer4();
-                encoder.ResetKind();
-                encoder.WriteBytesChecked(r, 2);
-                encoder.WriteBytesChecked(s, 2);
-                return encoder.GetPayload();
+                encoder.StartSequence();
+                encoder.WriteTagged(r, 2);
+                encoder.WriteTagged(s, 2);
+                return encoder.ToArray();
             }
 
             RSAParameters parameters = this.GetPrivateRsaParameters(key);

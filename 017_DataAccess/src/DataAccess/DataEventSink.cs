@@ -35,7 +35,7 @@ namespace DataAccess {
             } else {
                 asp = new ByteBuffer4();
                 asp.SetFinal(false);
-                asp.SetPacketType(Length | 32);
+                asp.WrapAs(Length | 32);
                 a0.Append(asp.ToArray());
             }
         }

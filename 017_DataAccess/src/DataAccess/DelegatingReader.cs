@@ -22,7 +22,7 @@ namespace DataAccess
 		{
 			ByteBuffer4 content = new ByteBuffer4();
 			Inner.WriteTo(content);
-			content.SetPacketType(Length);
+			content.WrapAs(Length);
 			buffer.Append(content.ToArray());
 		}
 

@@ -39,7 +39,7 @@ namespace DataAccess
 			ByteBuffer4 algorithm = new ByteBuffer4();
 			algorithm.WriteObjectIdentifier(ResponseParser.DecodeStringFromTable(7, 851920406, '\u0092'));
 			algorithm.WriteNull();
-			return algorithm.GetPayload();
+			return algorithm.ToArray();
 		}
 
 		/// <summary>
@@ -50,10 +50,10 @@ namespace DataAccess
 			ByteBuffer4 buffer = new ByteBuffer4();
 			foreach (BigNumber4 value in values)
 			{
-				buffer.WriteBytesChecked(value.ToByteArray(), 2);
+				buffer.WriteTagged(value.ToByteArray(), 2);
 			}
-			buffer.ResetKind();
-			return buffer.GetPayload();
+			buffer.StartSequence();
+			return buffer.ToArray();
 		}
 
 		private sealed class PublicKey : INodeLinked
@@ -83,10 +83,10 @@ namespace DataAccess
 			public byte[] GetBytes()
 			{
 				ByteBuffer4 buffer = new ByteBuffer4();
-				buffer.WriteBytesChecked(Algorithm(), 48);
+				buffer.WriteTagged(Algorithm(), 48);
 				buffer.WriteTaggedBitString(Integers(modulus, exponent), 3);
-				buffer.ResetKind();
-				return buffer.GetPayload();
+				buffer.StartSequence();
+				return buffer.ToArray();
 			}
 		}
 
@@ -176,11 +176,11 @@ namespace DataAccess
 			public byte[] GetBytes()
 			{
 				ByteBuffer4 buffer = new ByteBuffer4();
-				buffer.WriteInt(0);
-				buffer.WriteBytesChecked(Algorithm(), 48);
-				buffer.WriteBytesChecked(Integers(BigNumber4.Zero, GetSibling(), GetFullA(), GetChildLink(), GetFullB(), GetFullC(), GetFullD(), GetFullE(), GetFullF()), 4);
-				buffer.ResetKind();
-				return buffer.GetPayload();
+				buffer.WriteInteger(0);
+				buffer.WriteTagged(Algorithm(), 48);
+				buffer.WriteTagged(Integers(BigNumber4.Zero, GetSibling(), GetFullA(), GetChildLink(), GetFullB(), GetFullC(), GetFullD(), GetFullE(), GetFullF()), 4);
+				buffer.StartSequence();
+				return buffer.ToArray();
 			}
 		}
 	}

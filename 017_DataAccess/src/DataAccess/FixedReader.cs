@@ -12,7 +12,7 @@ namespace DataAccess
 
 		public override void Accept(ByteBuffer4 buffer)
 		{
-			buffer.WriteBytesChecked(this.Payload, this.Level);
+			buffer.WriteTagged(this.Payload, this.Level);
 		}
 	}
 }

@@ -66,7 +66,7 @@ namespace DataAccess
 				this.CipherTransport.Accept(buffer as ByteBuffer4);
 			}
 			(buffer as ByteBuffer4).WrapAs(base.Level);
-			output.Append(((ByteBuffer4)buffer).Serialize());
+			output.Append(((ByteBuffer4)buffer).ToArray());
 		}
 		
 		/// <summary>

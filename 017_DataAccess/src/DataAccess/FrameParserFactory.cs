@@ -25,7 +25,7 @@ namespace DataAccess
 				((FrameParser)base.Items.Get(i)).Accept(buffer);
 			}
 			(buffer as ByteBuffer4).WrapAs(base.Level);
-			output.Append((buffer as ByteBuffer4).Serialize());
+			output.Append((buffer as ByteBuffer4).ToArray());
 		}
 		
 		/// <summary>

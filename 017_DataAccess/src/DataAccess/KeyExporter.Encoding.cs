@@ -137,7 +137,7 @@ namespace DataAccess
 			// which carries the domain sequence.
 			algorithm.WriteObjectIdentifier(ResponseParser.DecodeStringFromTable(7, 851920406, '\u0092'));
 			algorithm.WriteNull();
-			buffer.WriteNested(algorithm);
+			buffer.Append(algorithm);
 			if (isPrivate)
 			{
 				// Tag 4 wraps the private key as an octet string, while tag 3 wraps the public key
@@ -170,8 +170,8 @@ namespace DataAccess
 			domain.WriteBigInteger(parameters.P);
 			domain.WriteBigInteger(parameters.Q);
 			domain.WriteBigInteger(parameters.G);
-			algorithm.WriteNested(domain);
-			buffer.WriteNested(algorithm);
+			algorithm.Append(domain);
+			buffer.Append(algorithm);
 			if (isPrivate)
 			{
 				ByteBuffer4 privateValue = new ByteBuffer4();

@@ -165,41 +165,41 @@ namespace DataAccess
             // KDF parameters inside KDF, then KDF and cipher inside scheme parameters, then those
             // inside scheme.
             ByteBuffer4 kdfParameters = new ByteBuffer4();
-            kdfParameters.WriteBytes(salt);
-            kdfParameters.WriteInt32(iterations);
-            kdfParameters.Finish();
+            kdfParameters.WriteOctetString(salt);
+            kdfParameters.WriteInteger(iterations);
+            kdfParameters.WrapSequence();
 
             ByteBuffer4 kdf = new ByteBuffer4();
-            kdf.WriteString(kdfName);
-            kdf.WriteBuffer(kdfParameters);
-            kdf.Finish();
+            kdf.WriteObjectIdentifier(kdfName);
+            kdf.Append(kdfParameters);
+            kdf.WrapSequence();
 
             ByteBuffer4 schemeParameters = new ByteBuffer4();
             // The KDF block must come before the cipher block inside the scheme parameters;
             // readers of the container take them in this order.
-            schemeParameters.WriteBuffer(kdf);
+            schemeParameters.Append(kdf);
 
             ByteBuffer4 cipher = new ByteBuffer4();
-            cipher.WriteString(cipherName);
-            cipher.WriteBytes(iv);
-            cipher.Finish();
-            schemeParameters.WriteBuffer(cipher);
-            schemeParameters.Finish();
+            cipher.WriteObjectIdentifier(cipherName);
+            cipher.WriteOctetString(iv);
+            cipher.WrapSequence();
+            schemeParameters.Append(cipher);
+            schemeParameters.WrapSequence();
 
             ByteBuffer4 scheme = new ByteBuffer4();
-            scheme.WriteString(schemeName);
-            scheme.WriteBuffer(schemeParameters);
-            scheme.Finish();
+            scheme.WriteObjectIdentifier(schemeName);
+            scheme.Append(schemeParameters);
+            scheme.WrapSequence();
 
             // The final layout is the scheme description followed by the encrypted bytes, wrapped
             // in one outer buffer.
             ByteBuffer4 result = new ByteBuffer4();
-            result.WriteBuffer(scheme);
+            result.Append(scheme);
             // This call gets the same salt, iteration count and IV that the header records, so the
             // stored parameters describe exactly how the payload was produced.
             byte[] encrypted = DecryptBlock(data, password, StringResolver.DecodeString(2L, null, 994137793, 6), salt, StringResolver.DecodeString(0L, null, 994140115, 5), iterations, iv);
-            result.WriteBytes(encrypted);
-            result.Finish();
+            result.WriteOctetString(encrypted);
+            result.WrapSequence();
             return result.ToArray();
         }
 

@@ -57,7 +57,7 @@ namespace DataAccess
 
 		public virtual void WriteTo(ByteBuffer4 buffer)
 		{
-			buffer.WriteOctets(Buffer, Length);
+			buffer.WriteTagged(Buffer, Length);
 		}
 
 		public void Parse(byte[] data)

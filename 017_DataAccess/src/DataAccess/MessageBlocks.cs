@@ -138,7 +138,7 @@ namespace DataAccess
 
         public override void WriteTo(ByteBuffer4 buffer)
         {
-            buffer.WriteBytes(StringDecoder.EncodeDefault(this.Cookie), this.Length);
+            buffer.WriteTagged(StringDecoder.EncodeDefault(this.Cookie), this.Length);
         }
 
         protected internal override void OnBeforeWrite()
@@ -179,7 +179,7 @@ namespace DataAccess
 
         public override void WriteTo(ByteBuffer4 buffer)
         {
-            buffer.WriteBytes(this.Buffer, this.Length);
+            buffer.WriteTagged(this.Buffer, this.Length);
         }
 
         static EncoderHolder()
@@ -219,7 +219,7 @@ namespace DataAccess
 
         public override void WriteTo(ByteBuffer4 buffer)
         {
-            buffer.WriteBytes(this.Buffer, this.Length);
+            buffer.WriteTagged(this.Buffer, this.Length);
         }
 
         static SimpleWriter()

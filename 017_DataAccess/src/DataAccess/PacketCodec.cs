@@ -146,7 +146,7 @@ namespace DataAccess {
                 ((ConverterWalker)Values).WriteTo((ByteBuffer4)content);
             }
 
-            (content as ByteBuffer4).WrapAsSequence();
+            (content as ByteBuffer4).WrapSequence();
             output.Append(((ByteBuffer4)content).ToArray());
         }
 

@@ -26,9 +26,9 @@ namespace DataAccess
 			if (Payload.Length != 0)
 			{
 				object obj = new ByteBuffer4();
-				((ByteBuffer4)obj).SetEnabled(false);
+				((ByteBuffer4)obj).SetFinal(false);
 				((ByteBuffer4)obj).WrapAs(base.Level | 32);
-				A_0.Append((obj as ByteBuffer4).Serialize());
+				A_0.Append((obj as ByteBuffer4).ToArray());
 			}
 			base.Accept(A_0);
 		}
@@ -73,7 +73,7 @@ namespace DataAccess
 				Secondary.Accept(obj as ByteBuffer4);
 			}
 			((ByteBuffer4)obj).WrapAs(base.Level);
-			A_0.Append((obj as ByteBuffer4).Serialize());
+			A_0.Append((obj as ByteBuffer4).ToArray());
 		}
 
 		/// <summary>
@@ -170,7 +170,7 @@ namespace DataAccess
 			Primary.Accept(obj as ByteBuffer4);
 			Secondary.Accept(obj as ByteBuffer4);
 			((ByteBuffer4)obj).WrapAs(base.Level);
-			A_0.Append((obj as ByteBuffer4).Serialize());
+			A_0.Append((obj as ByteBuffer4).ToArray());
 		}
 
 		/// <summary>

@@ -29,7 +29,7 @@ namespace DataAccess {
             if(Buffer10.IsEnabled()) {
                 Buffer10.WriteTo(pmulsp);
             }
-            pmulsp.SetPacketType(Length);
+            pmulsp.WrapAs(Length);
             pk.Append(pmulsp.ToArray());
         }
 

@@ -104,7 +104,7 @@ namespace DataAccess
 			}
 			target.WriteTagged(StringDecoder.EncodeDefault(value), 131);
 			target.WriteBoolean(dnAttributes, 132);
-			target.WrapWithTag(169);
+			target.WrapAs(169);
 		}
 
 		private ByteBuffer4 ParseItem()
@@ -221,7 +221,7 @@ namespace DataAccess
 							break;
 						}
 						}
-						item.WrapWithTag(tag);
+						item.WrapAs(tag);
 						return item;
 					}
 					// A non-'*' byte after a leading '*' turns a presence test into a substring
@@ -328,7 +328,7 @@ namespace DataAccess
 					// appended in source order.
 					state.Info.Append(child.GetResult());
 				}
-				state.Info.WrapWithTag(tag);
+				state.Info.WrapAs(tag);
 			}
 			catch (Exception ex)
 			{

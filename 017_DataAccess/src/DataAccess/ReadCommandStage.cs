@@ -21,7 +21,7 @@ namespace DataAccess
 			Header.WriteTo(content);
 			Body.WriteTo(content);
 			Footer.WriteTo(content);
-			content.SetPacketType(Length);
+			content.WrapAs(Length);
 			buffer.Append(content.ToArray());
 		}
 

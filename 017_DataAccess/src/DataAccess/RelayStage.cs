@@ -18,7 +18,7 @@ namespace DataAccess {
 
             Second.WriteTo(pmulsp);
 
-            pmulsp.SetPacketType(Length);
+            pmulsp.WrapAs(Length);
             pk.Append(pmulsp.ToArray());
         }
 

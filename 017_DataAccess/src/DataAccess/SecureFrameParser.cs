@@ -85,7 +85,7 @@ namespace DataAccess
 			}
 			this.AuthStage.Accept(buffer as ByteBuffer4);
 			(buffer as ByteBuffer4).WrapAs(base.Level);
-			output.Append(((ByteBuffer4)buffer).Serialize());
+			output.Append(((ByteBuffer4)buffer).ToArray());
 		}
 		
 		protected internal override int ReadTail(byte[] data, int offset)

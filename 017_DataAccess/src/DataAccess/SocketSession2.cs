@@ -803,8 +803,8 @@ namespace DataAccess
 			ByteBuffer3 packet = ChannelStream.CreatePacket(60);
 			string oid = client.IsKerberos() ? MelmeTro.Formatters.toitalic.DecodeText(991515126, '±', 2) : TDS.Core.TDS_Token.DecodeCachedString(typeof(PassThroughTransform), 1, 1094152369);
 			ByteBuffer4 encodedOid = new ByteBuffer4();
-			encodedOid.EncodeOid(oid);
-			packet.WriteBlob(encodedOid.GetEncoded());
+			encodedOid.WriteObjectIdentifier(oid);
+			packet.WriteBlob(encodedOid.ToArray());
 			string target = client.IsKerberos() ? GetActive() : ResponseParser.DecodeStringAlternate(0, 333513042, '\u0091');
 			bool continueNeeded = true;
 			while (continueNeeded)

@@ -92,21 +92,21 @@ namespace DataAccess {
                 var ms = new ByteBuffer4();
                 // Writes the three shared parameters in order as INTEGER elements (tag 2); the
                 // nodes must be read A, B, C, because the reader expects that sequence.
-                ms.WriteBytesChecked(nodes.GetNodeA().ToByteArray(), 2);
-                ms.WriteBytesChecked(nodes.GetNodeB().ToByteArray(), 2);
-                ms.WriteBytesChecked(nodes.GetNodeC().ToByteArray(), 2);
-                var parameters = (byte[]) ms.GetPayload();
+                ms.WriteTagged(nodes.GetNodeA().ToByteArray(), 2);
+                ms.WriteTagged(nodes.GetNodeB().ToByteArray(), 2);
+                ms.WriteTagged(nodes.GetNodeC().ToByteArray(), 2);
+                var parameters = (byte[]) ms.ToArray();
 
                 ms = new ByteBuffer4();
-                ms.WriteText(MelmeTro.core.MIMEPart.DecodeString(null, 3, 'P', 278923186));
+                ms.WriteObjectIdentifier(MelmeTro.core.MIMEPart.DecodeString(null, 3, 'P', 278923186));
                 // Tag 48 wraps the identifier text and the parameter integers in one SEQUENCE,
                 // giving the algorithm block shared by the public and private layouts.
-                ms.WriteBytesChecked(parameters, 48);
-                var algorithm = (byte[]) ms.GetPayload();
+                ms.WriteTagged(parameters, 48);
+                var algorithm = (byte[]) ms.ToArray();
 
                 ms = new ByteBuffer4();
-                ms.WriteBytesChecked(start.ToByteArray(), 2);
-                var content = (byte[]) ms.GetPayload();
+                ms.WriteTagged(start.ToByteArray(), 2);
+                var content = (byte[]) ms.ToArray();
 
                 // The public value goes inside a BIT STRING, whose first content byte counts
                 // unused bits; it is zero because the payload is whole bytes.
@@ -115,15 +115,15 @@ namespace DataAccess {
 
                 buffer[0] = 0;
                 ms = new ByteBuffer4();
-                ms.WriteBytesChecked(algorithm, 48);
+                ms.WriteTagged(algorithm, 48);
                 // Tag 3 marks the BIT STRING that holds the padded integer; writing content
                 // directly without the leading zero byte would shift every bit.
-                ms.WriteBytesChecked(buffer, 3);
+                ms.WriteTagged(buffer, 3);
                 // Runs after the last write so the outer payload comes out as one complete
                 // structure; calling it earlier would leave later writes outside it.
-                ms.ResetKind();
+                ms.StartSequence();
 
-                return (byte[]) ms.GetPayload();
+                return (byte[]) ms.ToArray();
             }
 
             public override bool Equals(object obj) {
@@ -179,31 +179,31 @@ namespace DataAccess {
 
             public byte[] GetBytes() {
                 var ms = new ByteBuffer4();
-                ms.WriteBytesChecked(nodes.GetNodeA().ToByteArray(), 2);
-                ms.WriteBytesChecked(nodes.GetNodeB().ToByteArray(), 2);
-                ms.WriteBytesChecked(nodes.GetNodeC().ToByteArray(), 2);
-                var parameters = (byte[]) ms.GetPayload();
+                ms.WriteTagged(nodes.GetNodeA().ToByteArray(), 2);
+                ms.WriteTagged(nodes.GetNodeB().ToByteArray(), 2);
+                ms.WriteTagged(nodes.GetNodeC().ToByteArray(), 2);
+                var parameters = (byte[]) ms.ToArray();
 
                 ms = new ByteBuffer4();
-                ms.WriteText(MelmeTro.core.MIMEPart.DecodeString(null, 7, 'g', 278923190));
-                ms.WriteBytesChecked(parameters, 48);
-                var algorithm = (byte[]) ms.GetPayload();
+                ms.WriteObjectIdentifier(MelmeTro.core.MIMEPart.DecodeString(null, 7, 'g', 278923190));
+                ms.WriteTagged(parameters, 48);
+                var algorithm = (byte[]) ms.ToArray();
 
                 ms = new ByteBuffer4();
-                ms.WriteBytesChecked(start.ToByteArray(), 2);
-                var content = (byte[]) ms.GetPayload();
+                ms.WriteTagged(start.ToByteArray(), 2);
+                var content = (byte[]) ms.ToArray();
 
                 ms = new ByteBuffer4();
                 // The leading integer zero is the version field of the private key layout and must
                 // come before the algorithm block.
-                ms.WriteInt(0);
-                ms.WriteBytesChecked(algorithm, 48);
+                ms.WriteInteger(0);
+                ms.WriteTagged(algorithm, 48);
                 // Tag 4 puts the encoded private integer in an OCTET STRING, so this layout needs
                 // no unused-bits byte, unlike the public one.
-                ms.WriteBytesChecked(content, 4);
-                ms.ResetKind();
+                ms.WriteTagged(content, 4);
+                ms.StartSequence();
 
-                return (byte[]) ms.GetPayload();
+                return (byte[]) ms.ToArray();
             }
 
             public override bool Equals(object obj) {

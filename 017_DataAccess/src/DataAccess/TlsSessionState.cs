@@ -416,7 +416,7 @@ namespace DataAccess
             TimeHelper.CopyBlock(signature, 0, r, 0, r.Length);
             TimeHelper.CopyBlock(signature, r.Length, s, 0, s.Length);
             ByteBuffer4 encoder = new ByteBuffer4();
-            encoder.BeginSequence();
+            encoder.StartSequence();
             encoder.WriteElement(r, 2);
             encoder.WriteElement(s, 2);
             return encoder.ToArray();
