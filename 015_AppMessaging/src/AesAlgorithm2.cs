@@ -22,12 +22,12 @@ namespace App.Messaging
 
 		internal static int F(byte[] key, uint[] encryptKeys, uint[] decryptKeys)
 		{
-			return AesKeySchedule.w(key, BlockBytes, encryptKeys, decryptKeys);
+			return AesKeySchedule.ExpandKey(key, BlockBytes, encryptKeys, decryptKeys);
 		}
 
 		internal static void g(byte[] block, uint[] encryptKeys, int rounds)
 		{
-			AesKeySchedule.j(block, encryptKeys, rounds, BlockBytes);
+			AesKeySchedule.EncryptBlock(block, encryptKeys, rounds, BlockBytes);
 		}
 
 		public override IBlockCodec CreateDecryptor(byte[] key, byte[] iv)
@@ -92,7 +92,7 @@ namespace App.Messaging
 				AesAlgorithm2.g(WorkBlock, encryptKeys, rounds);
 				return;
 			}
-			AesKeySchedule.F(WorkBlock, decryptKeys, rounds, 16);
+			AesKeySchedule.DecryptBlock(WorkBlock, decryptKeys, rounds, 16);
 		}
 	}
 }

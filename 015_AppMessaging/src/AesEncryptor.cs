@@ -3,7 +3,7 @@ namespace App.Messaging
     internal sealed class AesEncryptor : DecryptModeBase
     {
         private uint[] roundKeys = new uint[120];
-        private int blockBytes = AesKeySchedule.r;
+        private int blockBytes = AesKeySchedule.BlockBytes;
         private int rounds = 10;
 
         /// <summary>
@@ -13,15 +13,16 @@ namespace App.Messaging
             : base(iv, blockLength, blockLength, mode, padding, feedbackSize)
         {
             blockBytes = blockLength;
-            // In modes r and w, the first output array of w is kept, as in AesDecryptor, and later
-            // used with j. All other modes keep the second output array and use F.
+            // In modes r and w, the first output array of ExpandKey is kept, as in AesDecryptor, and
+            // later used with EncryptBlock. All other modes keep the second output array and use
+            // DecryptBlock.
             if (cipherMode == CipherMode2.r || cipherMode == CipherMode2.w)
             {
-                rounds = AesKeySchedule.w(key, blockLength, roundKeys, new uint[120]);
+                rounds = AesKeySchedule.ExpandKey(key, blockLength, roundKeys, new uint[120]);
             }
             else
             {
-                rounds = AesKeySchedule.w(key, blockLength, new uint[120], roundKeys);
+                rounds = AesKeySchedule.ExpandKey(key, blockLength, new uint[120], roundKeys);
             }
 
             reusable = true;
@@ -32,11 +33,11 @@ namespace App.Messaging
         {
             if (cipherMode == CipherMode2.r || cipherMode == CipherMode2.w)
             {
-                AesKeySchedule.j(workBlock, roundKeys, rounds, blockBytes);
+                AesKeySchedule.EncryptBlock(workBlock, roundKeys, rounds, blockBytes);
                 return;
             }
 
-            AesKeySchedule.F(workBlock, roundKeys, rounds, blockBytes);
+            AesKeySchedule.DecryptBlock(workBlock, roundKeys, rounds, blockBytes);
         }
     }
 }

@@ -2,14 +2,15 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// Rijndael (AES is its 128-bit block) with the block functions the AES transforms call:
-	/// w expands a 16, 24 or 32-byte key for a block of 16, 24 or 32 bytes into the encryption and
-	/// the decryption round keys (one word per column, first byte highest) and returns the number
-	/// of rounds; j encrypts a block in place with the encryption keys, F decrypts one with the
-	/// decryption keys. r is the AES block length in bytes.
+	/// ExpandKey expands a 16, 24 or 32-byte key for a block of 16, 24 or 32 bytes into the
+	/// encryption and the decryption round keys (one word per column, first byte highest) and
+	/// returns the number of rounds; EncryptBlock encrypts a block in place with the encryption keys,
+	/// DecryptBlock decrypts one with the decryption keys. BlockBytes is the AES block length in
+	/// bytes.
 	/// </summary>
 	internal sealed class AesKeySchedule : AesAlgorithm
 	{
-		internal const int r = 16;
+		internal const int BlockBytes = 16;
 
 		private static readonly byte[] SBox = new byte[256];
 		private static readonly byte[] InverseSBox = new byte[256];
@@ -66,7 +67,7 @@ namespace App.Messaging
 			return (uint)(SBox[word >> 24] << 24 | SBox[(word >> 16) & 0xFF] << 16 | SBox[(word >> 8) & 0xFF] << 8 | SBox[word & 0xFF]);
 		}
 
-		internal static int w(byte[] key, int blockBytes, uint[] encryptKeys, uint[] decryptKeys)
+		internal static int ExpandKey(byte[] key, int blockBytes, uint[] encryptKeys, uint[] decryptKeys)
 		{
 			int keyWords = key.Length / 4;
 			int blockWords = blockBytes / 4;
@@ -155,7 +156,7 @@ namespace App.Messaging
 			}
 		}
 
-		internal static void j(byte[] block, uint[] keys, int rounds, int blockBytes)
+		internal static void EncryptBlock(byte[] block, uint[] keys, int rounds, int blockBytes)
 		{
 			int blockWords = blockBytes / 4;
 			AddRoundKey(block, keys, 0, blockWords);
@@ -174,7 +175,7 @@ namespace App.Messaging
 			}
 		}
 
-		internal static void F(byte[] block, uint[] keys, int rounds, int blockBytes)
+		internal static void DecryptBlock(byte[] block, uint[] keys, int rounds, int blockBytes)
 		{
 			int blockWords = blockBytes / 4;
 			AddRoundKey(block, keys, rounds, blockWords);

@@ -14,17 +14,17 @@ namespace App.Messaging
 		/// </summary>
 		internal static int ExpandKey(byte[] key, int blockBytes, uint[] encryptKeys, uint[] decryptKeys)
 		{
-			return AesKeySchedule.w(key, blockBytes, encryptKeys, decryptKeys);
+			return AesKeySchedule.ExpandKey(key, blockBytes, encryptKeys, decryptKeys);
 		}
 
 		internal static void EncryptBlock(byte[] block, uint[] encryptKeys, int rounds, int blockBytes)
 		{
-			AesKeySchedule.j(block, encryptKeys, rounds, blockBytes);
+			AesKeySchedule.EncryptBlock(block, encryptKeys, rounds, blockBytes);
 		}
 
 		internal static void DecryptBlock(byte[] block, uint[] decryptKeys, int rounds, int blockBytes)
 		{
-			AesKeySchedule.F(block, decryptKeys, rounds, blockBytes);
+			AesKeySchedule.DecryptBlock(block, decryptKeys, rounds, blockBytes);
 		}
 	}
 }
