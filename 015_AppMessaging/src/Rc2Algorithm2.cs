@@ -44,14 +44,14 @@ namespace App.Messaging
 
 		internal Rc2Encryptor3(byte[] key, byte[] iv, ReportKind mode, ResultState padding) : base(iv, 8, 8, mode, padding)
 		{
-			expandedKey = Rc2KeySchedule.B(key);
+			expandedKey = Rc2KeySchedule.ExpandKey(key);
 			ReuseAllowed = true;
 			MultiBlockAllowed = true;
 		}
 
 		protected override void ProcessKeystream()
 		{
-			Rc2KeySchedule.g(WorkBlock, expandedKey);
+			Rc2KeySchedule.EncryptBlock(WorkBlock, expandedKey);
 		}
 	}
 
@@ -61,7 +61,7 @@ namespace App.Messaging
 
 		internal Rc2Decryptor3(byte[] key, byte[] iv, ReportKind mode, ResultState padding) : base(iv, 8, 8, mode, padding)
 		{
-			expandedKey = Rc2KeySchedule.B(key);
+			expandedKey = Rc2KeySchedule.ExpandKey(key);
 			ReuseAllowed = true;
 			MultiBlockAllowed = true;
 		}
@@ -73,10 +73,10 @@ namespace App.Messaging
 		{
 			if (Mode == ReportKind.Errors || Mode == ReportKind.Totals)
 			{
-				Rc2KeySchedule.g(WorkBlock, expandedKey);
+				Rc2KeySchedule.EncryptBlock(WorkBlock, expandedKey);
 				return;
 			}
-			Rc2KeySchedule.H(WorkBlock, expandedKey);
+			Rc2KeySchedule.DecryptBlock(WorkBlock, expandedKey);
 		}
 	}
 }

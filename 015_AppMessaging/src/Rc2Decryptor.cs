@@ -11,14 +11,14 @@ namespace App.Messaging
             : base(iv, 8, 8, mode, padding, feedbackSize)
         {
             // The expanded key is computed once, so the transform can be reused across blocks.
-            expandedKey = Rc2KeySchedule.B(key);
+            expandedKey = Rc2KeySchedule.ExpandKey(key);
             reusable = true;
             multiBlock = true;
         }
 
         protected override void EncryptBlock()
         {
-            Rc2KeySchedule.g(workBlock, expandedKey);
+            Rc2KeySchedule.EncryptBlock(workBlock, expandedKey);
             return;
         }
     }

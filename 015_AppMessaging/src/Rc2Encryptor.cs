@@ -13,11 +13,11 @@ namespace App.Messaging
             // Both branches build the same expanded key.
             if (cipherMode == CipherMode2.r || cipherMode == CipherMode2.w)
             {
-                expandedKey = Rc2KeySchedule.B(key);
+                expandedKey = Rc2KeySchedule.ExpandKey(key);
             }
             else
             {
-                expandedKey = Rc2KeySchedule.B(key);
+                expandedKey = Rc2KeySchedule.ExpandKey(key);
             }
 
             reusable = true;
@@ -26,15 +26,15 @@ namespace App.Messaging
 
         protected override void DecryptBlock()
         {
-            // In modes r and w, DecryptBlock applies g, the same call Rc2Decryptor uses. All other
-            // modes use H.
+            // In modes r and w, DecryptBlock applies EncryptBlock, the same call Rc2Decryptor uses. All
+            // other modes use DecryptBlock.
             if (cipherMode == CipherMode2.r || cipherMode == CipherMode2.w)
             {
-                Rc2KeySchedule.g(workBlock, expandedKey);
+                Rc2KeySchedule.EncryptBlock(workBlock, expandedKey);
                 return;
             }
 
-            Rc2KeySchedule.H(workBlock, expandedKey);
+            Rc2KeySchedule.DecryptBlock(workBlock, expandedKey);
         }
     }
 }

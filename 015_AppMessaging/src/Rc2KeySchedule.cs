@@ -1,9 +1,9 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// RC2 (RFC 2268) and its block functions, which the RC2 transforms call: B expands a key
-	/// (with as many effective bits as the key has) into 64 words, g and H encrypt and decrypt an
-	/// 8-byte block in place (four little-endian 16-bit words).
+	/// RC2 (RFC 2268) and its block functions, which the RC2 transforms call: ExpandKey expands a
+	/// key (with as many effective bits as the key has) into 64 words, EncryptBlock and DecryptBlock
+	/// encrypt and decrypt an 8-byte block in place (four little-endian 16-bit words).
 	/// </summary>
 	internal sealed class Rc2KeySchedule : Rc2Algorithm
 	{
@@ -27,7 +27,7 @@ namespace App.Messaging
 			0xC5, 0xF3, 0xDB, 0x47, 0xE5, 0xA5, 0x9C, 0x77, 0x0A, 0xA6, 0x20, 0x68, 0xFE, 0x7F, 0xC1, 0xAD
 		};
 
-		internal static int[] B(byte[] key)
+		internal static int[] ExpandKey(byte[] key)
 		{
 			byte[] expanded = new byte[128];
 			System.Array.Copy(key, expanded, key.Length);
@@ -66,7 +66,7 @@ namespace App.Messaging
 
 		private static readonly int[] Shifts = { 1, 2, 3, 5 };
 
-		internal static void g(byte[] block, int[] key)
+		internal static void EncryptBlock(byte[] block, int[] key)
 		{
 			int[] r = Read(block);
 			int j = 0;
@@ -87,7 +87,7 @@ namespace App.Messaging
 			Write(r, block);
 		}
 
-		internal static void H(byte[] block, int[] key)
+		internal static void DecryptBlock(byte[] block, int[] key)
 		{
 			int[] r = Read(block);
 			int j = 63;

@@ -9,17 +9,17 @@ namespace DataAccess
 	{
 		internal static int[] ExpandKey(byte[] key)
 		{
-			return App.Messaging.Rc2KeySchedule.B(key);
+			return App.Messaging.Rc2KeySchedule.ExpandKey(key);
 		}
 
 		internal static void EncryptBlock(byte[] block, int[] key)
 		{
-			App.Messaging.Rc2KeySchedule.g(block, key);
+			App.Messaging.Rc2KeySchedule.EncryptBlock(block, key);
 		}
 
 		internal static void DecryptBlock(byte[] block, int[] key)
 		{
-			App.Messaging.Rc2KeySchedule.H(block, key);
+			App.Messaging.Rc2KeySchedule.DecryptBlock(block, key);
 		}
 	}
 }
