@@ -1023,7 +1023,7 @@ namespace App.Messaging {
 		/// EMSA-PSS encoding (RFC 8017, 9.1.1) of the digest into emBits bits; a negative salt
 		/// length takes the length of the digest.
 		/// </summary>
-		private byte[] H(byte[] hash, object hashAlgorithm, string maskHashName, int emBits, int saltLength, RandomNumberGenerator random) {
+		private byte[] EncodePss(byte[] hash, object hashAlgorithm, string maskHashName, int emBits, int saltLength, RandomNumberGenerator random) {
 			DigestBase digest = ResolvePssHash(hash, hashAlgorithm);
 			int hashLength = hash.Length;
 			int saltBytes = (saltLength < 0) ? hashLength : saltLength;
@@ -1055,7 +1055,7 @@ namespace App.Messaging {
 		/// EMSA-PSS verification (RFC 8017, 9.1.2) of the encoded block against the digest. The
 		/// block may carry a leading zero byte when emBits is a multiple of 8.
 		/// </summary>
-		private bool B(byte[] hash, byte[] encoded, object hashAlgorithm, string maskHashName, int emBits, int saltLength) {
+		private bool VerifyPssEncoding(byte[] hash, byte[] encoded, object hashAlgorithm, string maskHashName, int emBits, int saltLength) {
 			DigestBase digest = ResolvePssHash(hash, hashAlgorithm);
 			int hashLength = hash.Length;
 			int emLength = (emBits + 7) / 8;
@@ -1119,7 +1119,7 @@ namespace App.Messaging {
 			if ((modulus == null)) {
 				throw new CipherException("RSA parameters not set.");
 			}
-			byte[] encoded = H(hash, hashAlgorithm, maskHashName, (modulus.d() - 1), saltLength, random);
+			byte[] encoded = EncodePss(hash, hashAlgorithm, maskHashName, (modulus.d() - 1), saltLength, random);
 			byte[] signature = PrivateTransform(encoded);
 			int keyLength = ((modulus.d() + 7) / 8);
 			return PadLeft(signature, keyLength);
@@ -1197,7 +1197,7 @@ namespace App.Messaging {
 				throw new CipherException("Invalid signature.");
 			}
 			byte[] decoded = PublicTransform(signature);
-			return B(hash, PadLeft(decoded, keyLength), hashAlgorithm, maskHashName, (modulus.d() - 1), saltLength);
+			return VerifyPssEncoding(hash, PadLeft(decoded, keyLength), hashAlgorithm, maskHashName, (modulus.d() - 1), saltLength);
 		}
 		
 		private bool VerifyPkcs1(byte[] hash, byte[] prefix, byte[] signature, bool strict) {
