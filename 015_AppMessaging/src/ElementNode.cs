@@ -294,7 +294,7 @@ namespace App.Messaging
 		public ElementNode ResolvePath(PathTokenizer path, bool self)
 		{
 			ElementNode result = null;
-			string step = path.Q();
+			string step = path.NextToken();
 			if (step.Equals("."))
 			{
 				result = this;
@@ -425,7 +425,7 @@ namespace App.Messaging
 			}
 			if (self)
 				result = this;
-			if (path.j() && result != null)
+			if (path.HasMoreTokens() && result != null)
 				return result.ResolvePath(path, false);
 			return result;
 		}

@@ -860,7 +860,7 @@ namespace App.Messaging
             else
                 start = currentNode;
             PathTokenizer tokens = new PathTokenizer( path, "/" );
-            if ( tokens.j() && start != null )
+            if ( tokens.HasMoreTokens() && start != null )
                 start = start.ResolvePath( tokens, absolute );
             return start;
         }

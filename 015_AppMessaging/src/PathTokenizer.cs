@@ -26,18 +26,13 @@ namespace App.Messaging
 				position++;
 		}
 
-		public bool j()
+		public bool HasMoreTokens()
 		{
 			SkipDelimiters();
 			return position < text.Length;
 		}
 
-		public bool HasMoreTokens()
-		{
-			return j();
-		}
-
-		public string Q()
+		public string NextToken()
 		{
 			SkipDelimiters();
 			if (position >= text.Length)
@@ -46,11 +41,6 @@ namespace App.Messaging
 			while (position < text.Length && delimiters.IndexOf(text[position]) < 0)
 				position++;
 			return text.Substring(start, position - start);
-		}
-
-		public string NextToken()
-		{
-			return Q();
 		}
 	}
 }

@@ -2972,7 +2972,7 @@ namespace App.Messaging
 			byte[] address = new byte[5];
 			address[0] = AddressTypeIPv4;
 			int index = 1;
-			while (tokens.j())
+			while (tokens.HasMoreTokens())
 			{
 				try
 				{
@@ -2981,7 +2981,7 @@ namespace App.Messaging
 						index = 6;
 						break;
 					}
-					address[index++] = (byte) System.Int32.Parse(tokens.Q().Trim());
+					address[index++] = (byte) System.Int32.Parse(tokens.NextToken().Trim());
 				}
 				catch (System.FormatException )
 				{
