@@ -74,12 +74,12 @@ namespace App.Messaging
 				if (this.subject == null)
 				{
 					SslCertificate certificate = new SslCertificate();
-					certificate.t(this.ResultBytes);
-					this.effectiveDate = certificate.j();
-					this.issuer = certificate.N();
-					this.serialNumber = certificate.Dx();
-					this.expirationDate = certificate.y();
-					this.subject = certificate.Dg();
+					certificate.Import(this.ResultBytes);
+					this.effectiveDate = certificate.GetEffectiveDateString();
+					this.issuer = certificate.GetIssuer();
+					this.serialNumber = certificate.GetSerialNumber();
+					this.expirationDate = certificate.GetExpirationDateString();
+					this.subject = certificate.GetSubject();
 				}
 				this.ResultWriter.SetField("ssl:effectivedate", this.effectiveDate);
 				this.ResultWriter.SetField("ssl:expirationdate", this.expirationDate);
@@ -166,14 +166,14 @@ namespace App.Messaging
 					return true;
 				}
 				SslCertificate ly = new SslCertificate();
-				ly.t(certificate);
+				ly.Import(certificate);
 				string text2 = "";
 				text2 = text.Replace(" ", "").Replace(":", "");
-				if (StringHelper.EqualsIgnoreCase(text2, ly.KI()))
+				if (StringHelper.EqualsIgnoreCase(text2, ly.GetMd5Thumbprint()))
 				{
 					flag = true;
 				}
-				else if (StringHelper.EqualsIgnoreCase(text2, ly.KD()))
+				else if (StringHelper.EqualsIgnoreCase(text2, ly.GetSha1Thumbprint()))
 				{
 					flag = true;
 				}
@@ -193,7 +193,7 @@ namespace App.Messaging
 					{
 						text3 += "\r\n";
 					}
-					if (ly.Dp().Equals(text3))
+					if (ly.GetPublicKeyPem().Equals(text3))
 					{
 						flag = true;
 					}
@@ -223,8 +223,8 @@ namespace App.Messaging
 				{
 					flag = true;
 					ly = new SslCertificate();
-					ly.j(text);
-					if (ly.x().Length != certificate.Length)
+					ly.Import(text);
+					if (ly.GetRawData().Length != certificate.Length)
 					{
 						flag = false;
 					}
@@ -232,7 +232,7 @@ namespace App.Messaging
 					{
 						for (int j = 0; j < certificate.Length; j++)
 						{
-							if (certificate[j] != ly.x()[j])
+							if (certificate[j] != ly.GetRawData()[j])
 							{
 								flag = false;
 								break;

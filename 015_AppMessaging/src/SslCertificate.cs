@@ -7,21 +7,21 @@ using System.Text;
 namespace App.Messaging
 {
 	/// <summary>
-	/// An X.509 certificate read for the SSL certificate checks: t loads it from its encoded
-	/// bytes, j(text) from a file path, a PEM text or base64; the other members give its fields,
-	/// its MD5 (KI) and SHA-1 (KD) thumbprints as hex, its RSA public key as PEM (Dp) and its
-	/// encoded bytes (x).
+	/// An X.509 certificate read for the SSL certificate checks: Import loads it from its encoded
+	/// bytes, Import(text) from a file path, a PEM text or base64; the other members give its
+	/// fields, its MD5 and SHA-1 thumbprints as hex, its RSA public key as PEM and its encoded
+	/// bytes.
 	/// </summary>
 	internal sealed class SslCertificate
 	{
 		private X509Certificate2 certificate;
 
-		public void t(byte[] encoded)
+		public void Import(byte[] encoded)
 		{
 			certificate = new X509Certificate2(encoded);
 		}
 
-		public void j(string text)
+		public void Import(string text)
 		{
 			byte[] data;
 			if (File.Exists(text))
@@ -37,7 +37,7 @@ namespace App.Messaging
 			{
 				data = DecodePem(text);
 			}
-			t(data);
+			Import(data);
 		}
 
 		private static byte[] DecodePem(string text)
@@ -53,32 +53,32 @@ namespace App.Messaging
 			return Convert.FromBase64String(base64.ToString());
 		}
 
-		public string j()
+		public string GetEffectiveDateString()
 		{
 			return certificate.GetEffectiveDateString();
 		}
 
-		public string y()
+		public string GetExpirationDateString()
 		{
 			return certificate.GetExpirationDateString();
 		}
 
-		public string N()
+		public string GetIssuer()
 		{
 			return certificate.Issuer;
 		}
 
-		public string Dg()
+		public string GetSubject()
 		{
 			return certificate.Subject;
 		}
 
-		public string Dx()
+		public string GetSerialNumber()
 		{
 			return certificate.SerialNumber;
 		}
 
-		public string KI()
+		public string GetMd5Thumbprint()
 		{
 			using (MD5 md5 = MD5.Create())
 			{
@@ -86,12 +86,12 @@ namespace App.Messaging
 			}
 		}
 
-		public string KD()
+		public string GetSha1Thumbprint()
 		{
 			return certificate.Thumbprint;
 		}
 
-		public string Dp()
+		public string GetPublicKeyPem()
 		{
 			string base64 = Convert.ToBase64String(certificate.GetPublicKey());
 			StringBuilder pem = new StringBuilder("-----BEGIN RSA PUBLIC KEY-----\r\n");
@@ -102,7 +102,7 @@ namespace App.Messaging
 			return pem.Append("-----END RSA PUBLIC KEY-----\r\n").ToString();
 		}
 
-		public byte[] x()
+		public byte[] GetRawData()
 		{
 			return certificate.RawData;
 		}
