@@ -4,8 +4,7 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// A header field of a message or an HTTP exchange: its name (matched ignoring case) and its
-	/// value, which continuation lines add to (separated by a space). The mail and HTTP classes
-	/// use short names: H/t the name, y/A the value, g a name match, N a continuation.
+	/// value, which continuation lines add to (separated by a space).
 	/// </summary>
 	internal sealed class CertificateEntry2
 	{
@@ -27,19 +26,9 @@ namespace App.Messaging
 			return name;
 		}
 
-		public string H()
-		{
-			return name;
-		}
-
 		public void SetName(string name)
 		{
 			this.name = name ?? "";
-		}
-
-		public void t(string name)
-		{
-			SetName(name);
 		}
 
 		public string GetValue()
@@ -47,19 +36,9 @@ namespace App.Messaging
 			return value;
 		}
 
-		public string y()
-		{
-			return value;
-		}
-
 		public void SetValue(string value)
 		{
 			this.value = value ?? "";
-		}
-
-		public void A(string value)
-		{
-			SetValue(value);
 		}
 
 		/// <summary>
@@ -72,11 +51,6 @@ namespace App.Messaging
 				value += " ";
 			}
 			value += text;
-		}
-
-		public void N(string text)
-		{
-			AppendValue(text);
 		}
 
 		/// <summary>
@@ -98,11 +72,6 @@ namespace App.Messaging
 		public bool NameEquals(string other)
 		{
 			return string.Equals(name, other, StringComparison.OrdinalIgnoreCase);
-		}
-
-		public bool g(string other)
-		{
-			return NameEquals(other);
 		}
 	}
 }

@@ -1611,14 +1611,14 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
 
     public string GetCertificateName(int index)
     {
-        return ((CertificateEntry2)engine.GetRequestHeaderList()[index]).H();
+        return ((CertificateEntry2)engine.GetRequestHeaderList()[index]).GetName();
     }
 
     public void SetCertificateName(int index, string value)
     {
         try
         {
-            ((CertificateEntry2)engine.GetRequestHeaderList()[index]).t(value);
+            ((CertificateEntry2)engine.GetRequestHeaderList()[index]).SetName(value);
         }
         catch (CodedException ex)
         {
@@ -1628,14 +1628,14 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
 
     public string GetCertificateData(int index)
     {
-        return ((CertificateEntry2)engine.GetRequestHeaderList()[index]).y();
+        return ((CertificateEntry2)engine.GetRequestHeaderList()[index]).GetValue();
     }
 
     public void SetCertificateData(int index, string value)
     {
         try
         {
-            ((CertificateEntry2)engine.GetRequestHeaderList()[index]).A(value);
+            ((CertificateEntry2)engine.GetRequestHeaderList()[index]).SetValue(value);
         }
         catch (CodedException ex)
         {

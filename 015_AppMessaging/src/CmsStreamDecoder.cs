@@ -906,7 +906,7 @@ namespace App.Messaging
 
             for (int fieldIndex = 0; fieldIndex < fields.F(); fieldIndex++)
             {
-                String value = ((CertificateEntry2)fields.i(fieldIndex)).H();
+                String value = ((CertificateEntry2)fields.i(fieldIndex)).GetName();
                 for (int charIndex = 0; charIndex < value.Length; charIndex++)
                 {
                     char ch = value[charIndex];

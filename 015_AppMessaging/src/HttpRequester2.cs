@@ -1235,9 +1235,9 @@ namespace App.Messaging
                     CertificateEntry2 header = (CertificateEntry2)parsed.s(index);
                     for (int fieldIndex = 0; fieldIndex < fields.Length; fieldIndex++)
                     {
-                        if (header.g(fields[fieldIndex]))
+                        if (header.NameEquals(fields[fieldIndex]))
                         {
-                            header.A("******");
+                            header.SetValue("******");
                             masked = true;
                             break;
                         }
@@ -1252,9 +1252,9 @@ namespace App.Messaging
                 for (int index = 0; index < parsed.F(); index++)
                 {
                     CertificateEntry2 header = (CertificateEntry2)parsed.s(index);
-                    result.Ka(header.H());
+                    result.Ka(header.GetName());
                     result.Ka(": ");
-                    result.Ka(header.y());
+                    result.Ka(header.GetValue());
                     result.Ka("\r\n");
                 }
                 result.Ka("\r\n");
@@ -1404,14 +1404,14 @@ namespace App.Messaging
                     // Headers that HttpClient manages itself are skipped or mapped to its typed
                     // properties. Content-Type and Content-Length are stored for the content
                     // object, since HttpClient rejects them as request headers.
-                    switch (field.H())
+                    switch (field.GetName())
                     {
                         case "Authorization":
                             if (addAuthorizationHeader)
-                                request.Headers.Add(field.H(), field.y());
+                                request.Headers.Add(field.GetName(), field.GetValue());
                             break;
                         case "Accept":
-                            string acceptValue = field.y().Trim();
+                            string acceptValue = field.GetValue().Trim();
                             if (acceptValue == null || acceptValue == "") continue;
                             string[] mediaTypes = acceptValue.Split(',');
                             for (int index = 0; index < mediaTypes.Length; index++)
@@ -1420,19 +1420,19 @@ namespace App.Messaging
                             }
                             break;
                         case "Content-Type":
-                            contentType = field.y();
+                            contentType = field.GetValue();
                             break;
                         case "Content-Length":
-                            contentLength = long.Parse(field.y());
+                            contentLength = long.Parse(field.GetValue());
                             break;
                         case "If-Modified-Since":
-                            request.Headers.IfModifiedSince = new System.DateTimeOffset(System.DateTime.Parse(field.y()));
+                            request.Headers.IfModifiedSince = new System.DateTimeOffset(System.DateTime.Parse(field.GetValue()));
                             break;
                         case "Referer":
-                            request.Headers.Referrer = new System.Uri(field.y());
+                            request.Headers.Referrer = new System.Uri(field.GetValue());
                             break;
                         case "User-Agent":
-                            request.Headers.Add(field.H(), field.y());
+                            request.Headers.Add(field.GetName(), field.GetValue());
                             break;
                         case "Connection":
                         case "Host":
@@ -1441,7 +1441,7 @@ namespace App.Messaging
                             // ignore these headers
                             break;
                         default:
-                            request.Headers.Add(field.H(), field.y());
+                            request.Headers.Add(field.GetName(), field.GetValue());
                             break;
                     }
                 }
@@ -3315,7 +3315,7 @@ namespace App.Messaging
                                 // During proxy NTLM or Negotiate, "Proxy-Connection: close" forces
                                 // a new connection. The handshake then continues on a fresh
                                 // socket.
-                                closeConnection[0] = (connectionHeader != null && StringUtil2.EqualsIgnoreCase(connectionHeader.y(), "close"));
+                                closeConnection[0] = (connectionHeader != null && StringUtil2.EqualsIgnoreCase(connectionHeader.GetValue(), "close"));
                             }
                             else
                             {
@@ -3467,7 +3467,7 @@ namespace App.Messaging
                     if (connectionKept)
                     {
                         CertificateEntry2 connectionHeader = HeaderParser.FindHeader(requestHeaders, "Connection");
-                        connectionKept = !(connectionHeader != null && StringUtil2.EqualsIgnoreCase(connectionHeader.y(), "close"));
+                        connectionKept = !(connectionHeader != null && StringUtil2.EqualsIgnoreCase(connectionHeader.GetValue(), "close"));
                     }
                     closeConnection = new bool[1] { !connectionKept };
                     retry = false;
@@ -5325,7 +5325,7 @@ namespace App.Messaging
 			{
                 if (!headerDropped && (maxHeaders == -1 || requestHeaders.F() <= maxHeaders))
 				{
-                    ((CertificateEntry2)requestHeaders.x()).N(value);
+                    ((CertificateEntry2)requestHeaders.x()).AppendValue(value);
 				}
 			}
 			else

@@ -2827,10 +2827,10 @@ namespace App.Messaging {
             for (int index = 0; index < messageHeaders.F(); ++index) {
                 CertificateEntry2 header = (CertificateEntry2) messageHeaders.i(index);
                 if (fold) {
-                    text = text + ArticleFormatter.FoldHeader(header.H() + ": ", header.y(), 72) + "\r\n";
+                    text = text + ArticleFormatter.FoldHeader(header.GetName() + ": ", header.GetValue(), 72) + "\r\n";
                 }
                 else {
-                    text = text + header.H() + ": " + header.y() + "\r\n";
+                    text = text + header.GetName() + ": " + header.GetValue() + "\r\n";
                 }
             }
 

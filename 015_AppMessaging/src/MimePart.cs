@@ -286,27 +286,27 @@ namespace App.Messaging {
 			for (int index = 0; index < headers.F(); index++) {
 				CertificateEntry2 header = (CertificateEntry2)headers.i(index);
 				bool keep = true;
-				if (header.g("Content-Type")) {
+				if (header.NameEquals("Content-Type")) {
 					if (apply) {
-						this.SetContentType(header.y());
+						this.SetContentType(header.GetValue());
 					}
 				}
-				else if (header.g("Content-ID")) {
+				else if (header.NameEquals("Content-ID")) {
 					if (apply) {
-						this.SetContentId(header.y());
+						this.SetContentId(header.GetValue());
 					}
 				}
-				else if (header.g("Content-Disposition")) {
+				else if (header.NameEquals("Content-Disposition")) {
 					if (apply) {
-						this.SetContentDisposition(header.y());
+						this.SetContentDisposition(header.GetValue());
 					}
 				}
-				else if (header.g("Content-Transfer-Encoding")) {
+				else if (header.NameEquals("Content-Transfer-Encoding")) {
 					if (apply) {
-						this.SetTransferEncoding(header.y());
+						this.SetTransferEncoding(header.GetValue());
 					}
 				}
-				else if (!header.g("MIME-Version") || keepMimeVersion) {
+				else if (!header.NameEquals("MIME-Version") || keepMimeVersion) {
 					keep = true;
 				}
 				if (keep) {

@@ -821,9 +821,9 @@ namespace App.Messaging
 				for (int vn = 0; vn < origHeaderCopy.F(); ++vn)
 				{
 					CertificateEntry2 field = (CertificateEntry2)origHeaderCopy.i(vn);
-					if (field.g("MIME-Version"))
+					if (field.NameEquals("MIME-Version"))
 					{
-						mimeVersionSoFar = field.y();
+						mimeVersionSoFar = field.GetValue();
 						// Comments in parentheses are stripped before comparing, so a value like
 						// "1.0 (generated)" still passes.
 						mimeVersionSoFar = PatternMatcher.ReplaceMatch(mimeVersionSoFar, "(\\([^\\)]*\\))", "").Trim();
@@ -990,14 +990,14 @@ namespace App.Messaging
 			for (int i = 0; i < hdrs.F(); i++)
 			{
 				CertificateEntry2 hdr = (CertificateEntry2)hdrs.i(i);
-				string hdrStr = hdr.H() + ": ";
+				string hdrStr = hdr.GetName() + ": ";
 				if (!this.dontFoldHeaders)
 				{
-					outStr.Ka(ctd.EncodeWithLanguage(hdrStr, hdr.y(), 70));
+					outStr.Ka(ctd.EncodeWithLanguage(hdrStr, hdr.GetValue(), 70));
 				}
 				else
 				{
-					outStr.Ka(hdrStr + hdr.y());
+					outStr.Ka(hdrStr + hdr.GetValue());
 				}
 				
 				outStr.Ka("\r\n");
@@ -1020,7 +1020,7 @@ namespace App.Messaging
 			for (int i = 0; i < headers.F(); i++)
 			{
 				CertificateEntry2 hdrCopy = (CertificateEntry2)headers.i(i);
-				hdrCopy.A(ctd.DecodeHeader(hdrCopy.y()));
+				hdrCopy.SetValue(ctd.DecodeHeader(hdrCopy.GetValue()));
 			}
 			
 			int bodyNum = this.parts.F();
@@ -1032,7 +1032,7 @@ namespace App.Messaging
 			for (int i = 0; i < headers.F(); i++)
 			{
 				CertificateEntry2 checkHeader = (CertificateEntry2)headers.i(i);
-				NotifyPartHeader(bodyNum, checkHeader.H(), StringUtil2.kd(checkHeader.y()));
+				NotifyPartHeader(bodyNum, checkHeader.GetName(), StringUtil2.kd(checkHeader.GetValue()));
 			}
 			
 			part.ApplyHeadersFiltered(headers, true, ReferenceEquals(part,this.rootPart));

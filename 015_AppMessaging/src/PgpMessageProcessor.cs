@@ -2614,8 +2614,8 @@ namespace App.Messaging
 				string key = null;
 				string value = null;
 				CertificateEntry2 header = (CertificateEntry2)headers.s(i);
-				key = header.H();
-				value = header.y();
+				key = header.GetName();
+				value = header.GetValue();
 				if (armor.IndexOfHeaderKey(key) < 0)
 				{
 					int count = armor.HeaderCount();

@@ -268,23 +268,23 @@ namespace App.Messaging {
 		void UpdateHeaderFields() {
 			for(int i=0;i<headers.F();i++) {
 				CertificateEntry2 vPopHeader=(CertificateEntry2)headers.s(i);
-				if(vPopHeader.g("subject")) {
-					subject=vPopHeader.y();
+				if(vPopHeader.NameEquals("subject")) {
+					subject=vPopHeader.GetValue();
 				}
-				else if(vPopHeader.g("from")) {
-					fromAddress=vPopHeader.y();
+				else if(vPopHeader.NameEquals("from")) {
+					fromAddress=vPopHeader.GetValue();
 				}
-				else if(vPopHeader.g("date")) {
-					date=vPopHeader.y();
+				else if(vPopHeader.NameEquals("date")) {
+					date=vPopHeader.GetValue();
 				}
-				else if(vPopHeader.g("cc")) {
-					cc=vPopHeader.y();
+				else if(vPopHeader.NameEquals("cc")) {
+					cc=vPopHeader.GetValue();
 				}
-				else if(vPopHeader.g("reply-to")) {
-					replyTo=vPopHeader.y();
+				else if(vPopHeader.NameEquals("reply-to")) {
+					replyTo=vPopHeader.GetValue();
 				}
-				else if(vPopHeader.g("to")) {
-					toAddress=vPopHeader.y();
+				else if(vPopHeader.NameEquals("to")) {
+					toAddress=vPopHeader.GetValue();
 				}
 			}
 		}
@@ -860,10 +860,10 @@ namespace App.Messaging {
 		public string GetLastResponse() {
 			string messageHeaders="";
 			for(int i=0;i<headers.F();i++) {
-				if(((CertificateEntry2)headers.i(i)).H().Length>0) {
-					messageHeaders+=((CertificateEntry2)headers.i(i)).H()+":";
+				if(((CertificateEntry2)headers.i(i)).GetName().Length>0) {
+					messageHeaders+=((CertificateEntry2)headers.i(i)).GetName()+":";
 				}
-				messageHeaders+=" "+((CertificateEntry2)headers.i(i)).y()+"\r\n";
+				messageHeaders+=" "+((CertificateEntry2)headers.i(i)).GetValue()+"\r\n";
 			}
 			return messageHeaders;
 		}
@@ -1039,11 +1039,11 @@ namespace App.Messaging {
 						else if(val.Length>0 && lastHeaderIndex>-1) {
 							try {
 								CertificateEntry2 header=(CertificateEntry2)headers.i(lastHeaderIndex);
-								if(StringUtil2.EqualsIgnoreCase(HeaderTo,header.H())) {
-									AddressListParser.ReplaceEntries(recipients,header.y(),0);
+								if(StringUtil2.EqualsIgnoreCase(HeaderTo,header.GetName())) {
+									AddressListParser.ReplaceEntries(recipients,header.GetValue(),0);
 								}
-								else if(StringUtil2.EqualsIgnoreCase(HeaderCc,header.H())) {
-									AddressListParser.ReplaceEntries(recipients,header.y(),1);
+								else if(StringUtil2.EqualsIgnoreCase(HeaderCc,header.GetName())) {
+									AddressListParser.ReplaceEntries(recipients,header.GetValue(),1);
 								}
 							}
 							catch(CodedException ex) {
@@ -1234,12 +1234,12 @@ namespace App.Messaging {
 					originalFieldStr=originalFieldStr.Trim();
 					// Two adjacent encoded words are joined without the folding whitespace between
 					// them, since that space is not part of the decoded text; any other
-					// continuation goes through header.N instead.
+					// continuation goes through header.AppendValue instead.
 					if(autoDecodeHeaders && lastRawHeaderValue.EndsWith("?=") && originalFieldStr.StartsWith("=?")) {
-						header.A(header.y()+fieldStr);
+						header.SetValue(header.GetValue()+fieldStr);
 					}
 					else {
-						header.N(fieldStr);
+						header.AppendValue(fieldStr);
 					}
 				}
 			}

@@ -2103,14 +2103,14 @@ namespace App.Messaging
 
         public string GetCookieName(int index)
         {
-            return ((CertificateEntry2)this.document.GetRequestHeaderList()[index]).H();
+            return ((CertificateEntry2)this.document.GetRequestHeaderList()[index]).GetName();
         }
 
         public void SetCookieName(int index, string value)
         {
             try
             {
-                ((CertificateEntry2)this.document.GetRequestHeaderList()[index]).t(value);
+                ((CertificateEntry2)this.document.GetRequestHeaderList()[index]).SetName(value);
             }
             catch (CodedException ex)
             {
@@ -2120,14 +2120,14 @@ namespace App.Messaging
 
         public string GetCookieValue(int index)
         {
-            return ((CertificateEntry2)this.document.GetRequestHeaderList()[index]).y();
+            return ((CertificateEntry2)this.document.GetRequestHeaderList()[index]).GetValue();
         }
 
         public void SetCookieValue(int index, string value)
         {
             try
             {
-                ((CertificateEntry2)this.document.GetRequestHeaderList()[index]).A(value);
+                ((CertificateEntry2)this.document.GetRequestHeaderList()[index]).SetValue(value);
             }
             catch (CodedException ex)
             {

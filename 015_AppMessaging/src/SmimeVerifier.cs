@@ -770,11 +770,11 @@ namespace App.Messaging
 			for (int i = 0; i < fields.F(); i++)
 			{
 				CertificateEntry2 field = (CertificateEntry2)fields.i(i);
-				if (field.g("Content-Type"))
+				if (field.NameEquals("Content-Type"))
 				{
 					if (micalg[0].Length <= 0 || boundaryValue[0].Length <= 0)
 					{
-						string value = field.y();
+						string value = field.GetValue();
 						int separator = value.IndexOf(';');
 						if (separator > 0)
 						{
