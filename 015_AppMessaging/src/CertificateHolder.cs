@@ -381,10 +381,10 @@ namespace App.Messaging {
 
         public byte[] GetChainBytes() {
             CertificateHolder[] certs = GetChain();
-            EncapsulatedContent baos = Pkcs12Store.y();
+            EncapsulatedContent baos = Pkcs12Store.CreateBundle();
             for (int i = 0; i < certs.Length; i++) {
                 byte[] certBytes = certs[i].GetRawCertBytes();
-                Pkcs12Store.w(baos, certBytes);
+                Pkcs12Store.AddCertificate(baos, certBytes);
             }
             return baos.GetEncodedBytes();
         }

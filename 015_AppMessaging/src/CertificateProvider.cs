@@ -927,7 +927,7 @@ namespace App.Messaging
 			{
 				Pkcs12Store pkcs7Store = new Pkcs12Store();
 				pkcs7Store.Load(12, data, "");
-				data = pkcs7Store.g();
+				data = pkcs7Store.FindRootCertificate();
 			}
 			try
 			{

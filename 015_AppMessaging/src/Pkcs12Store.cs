@@ -68,9 +68,9 @@ namespace App.Messaging
 
 		/// <summary>
 		/// An empty signed-data content (1.2.840.113549.1.7.2) over an absent data content
-		/// (1.2.840.113549.1.7.1), to which w adds certificates.
+		/// (1.2.840.113549.1.7.1), to which AddCertificate adds certificates.
 		/// </summary>
-		public static EncapsulatedContent y()
+		public static EncapsulatedContent CreateBundle()
 		{
 			EncapsulatedContent contentInfo = new EncapsulatedContent();
 			contentInfo.ContentType.Value = "1.2.840.113549.1.7.2";
@@ -78,7 +78,7 @@ namespace App.Messaging
 			return contentInfo;
 		}
 
-		public static void w(EncapsulatedContent contentInfo, byte[] certificate)
+		public static void AddCertificate(EncapsulatedContent contentInfo, byte[] certificate)
 		{
 			Asn1SignedContent signedData = (Asn1SignedContent)contentInfo.ExplicitContent.Inner;
 			if (signedData == null)
@@ -105,7 +105,7 @@ namespace App.Messaging
 		/// The certificate at the top of the bundle's chain: one that issued another entry and
 		/// was issued by none. Null with fewer than two such entries or on any failure.
 		/// </summary>
-		public byte[] g()
+		public byte[] FindRootCertificate()
 		{
 			if (Entries.F() == 0)
 			{
