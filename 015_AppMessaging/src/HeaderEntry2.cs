@@ -51,25 +51,5 @@ namespace App.Messaging
 		{
 			return string.Equals(name, other, StringComparison.OrdinalIgnoreCase);
 		}
-
-		public string j()
-		{
-			return GetName();
-		}
-
-		public void j(string text)
-		{
-			AppendValue(text);
-		}
-
-		public string Q()
-		{
-			return GetValue();
-		}
-
-		public bool v(string other)
-		{
-			return HasName(other);
-		}
 	}
 }

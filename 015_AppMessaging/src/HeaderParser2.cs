@@ -36,12 +36,12 @@ namespace App.Messaging
 
 		public string GetHeaderName(int idx)
 		{
-			return ((HeaderEntry2)headerList.Get(idx)).j();
+			return ((HeaderEntry2)headerList.Get(idx)).GetName();
 		}
 
 		public string GetHeaderValue(int idx)
 		{
-			return ((HeaderEntry2)headerList.Get(idx)).Q();
+			return ((HeaderEntry2)headerList.Get(idx)).GetValue();
 		}
 
 		public void Parse()
@@ -190,7 +190,7 @@ namespace App.Messaging
 						// an empty name.
 						if (name.Length == 0 && targetVector.Size() > 0)
 						{
-							((HeaderEntry2) targetVector.GetLast()).j(value);
+							((HeaderEntry2) targetVector.GetLast()).AppendValue(value);
 						}
 						else
 						{
@@ -208,12 +208,12 @@ namespace App.Messaging
 			for (int i = 0; i < headers.Size(); i++)
 			{
 				HeaderEntry2 header = (HeaderEntry2) headers.Get(i);
-				if (header.j().Length > 0)
+				if (header.GetName().Length > 0)
 				{
 					// Headers with an empty name are written as value only, without a colon.
-					r = r + header.j() + ":";
+					r = r + header.GetName() + ":";
 				}
-				r = r + " " + header.Q() + "\r\n";
+				r = r + " " + header.GetValue() + "\r\n";
 			}
 			return r;
 		}
@@ -223,7 +223,7 @@ namespace App.Messaging
 			// Check if a header exists
 			for (int i = 0; i < headers.Size(); i++)
 			{
-				if (((HeaderEntry2) headers.Get(i)).v(HeaderName))
+				if (((HeaderEntry2) headers.Get(i)).HasName(HeaderName))
 				{
 					return true;
 				}
@@ -241,7 +241,7 @@ namespace App.Messaging
 			for (int i = 0; i < headers.Size(); i++)
 			{
 				HeaderEntry2 aHeader = (HeaderEntry2) headers.Get(i);
-				if (aHeader.v(HeaderName))
+				if (aHeader.HasName(HeaderName))
 				{
 					return aHeader;
 				}
@@ -257,7 +257,7 @@ namespace App.Messaging
 			HeaderEntry2 aHeader = FindHeader(headers, HeaderName);
 			if (aHeader != null)
 			{
-				return aHeader.Q();
+				return aHeader.GetValue();
 			}
 			return "";
 		}
