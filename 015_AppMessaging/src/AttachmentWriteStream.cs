@@ -292,7 +292,7 @@ internal sealed class AttachmentWriteStream:ByteStream
         {
             header=StringUtil2.po(header,separator+1);
         }
-        return ContentTypeParam.t(ContentTypeParam.w(header),parameter);
+        return ContentTypeParam.FindValue(ContentTypeParam.ParseList(header),parameter);
     }
     private string GetUniquePath(string name,string extension)
     {

@@ -22,13 +22,13 @@ namespace App.Messaging
 		}
 
 		/// <summary>Whether the parameter has the name (ignoring case).</summary>
-		public bool F(string other)
+		public bool HasName(string other)
 		{
 			return string.Compare(name, other, true) == 0;
 		}
 
 		/// <summary>The value without its quotes.</summary>
-		public string c()
+		public string GetValue()
 		{
 			return value;
 		}
@@ -39,13 +39,13 @@ namespace App.Messaging
 		}
 
 		/// <summary>The parameters of a ';' separated list.</summary>
-		public static ObjectList w(string text)
+		public static ObjectList ParseList(string text)
 		{
-			return M(text, ';');
+			return ParseList(text, ';');
 		}
 
 		/// <summary>The parameters of a list with the separator; pieces without '=' are skipped.</summary>
-		public static ObjectList M(string text, char separator)
+		public static ObjectList ParseList(string text, char separator)
 		{
 			ObjectList result = new ObjectList();
 			StringBuilder piece = new StringBuilder();
@@ -74,14 +74,14 @@ namespace App.Messaging
 		}
 
 		/// <summary>The value of the named parameter, or "" when the list has none.</summary>
-		public static string t(ObjectList parameters, string parameterName)
+		public static string FindValue(ObjectList parameters, string parameterName)
 		{
 			for (int index = 0; index < parameters.F(); index++)
 			{
 				ContentTypeParam parameter = (ContentTypeParam)parameters.i(index);
-				if (parameter.F(parameterName))
+				if (parameter.HasName(parameterName))
 				{
-					return parameter.c();
+					return parameter.GetValue();
 				}
 			}
 			return "";

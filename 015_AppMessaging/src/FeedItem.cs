@@ -816,20 +816,20 @@ namespace App.Messaging
 			{
 				challenge = DecodeString(securityLevel, challenge, charset);
 			}
-			ObjectList parameters = ContentTypeParam.M(challenge, ',');
+			ObjectList parameters = ContentTypeParam.ParseList(challenge, ',');
 			if (this.step == 1)
 			{
-				charset = ContentTypeParam.t(parameters, "charset");
-				qop = ContentTypeParam.t(parameters, "qop");
-				algorithm = ContentTypeParam.t(parameters, "algorithm");
+				charset = ContentTypeParam.FindValue(parameters, "charset");
+				qop = ContentTypeParam.FindValue(parameters, "qop");
+				algorithm = ContentTypeParam.FindValue(parameters, "algorithm");
 				// A challenge that names no algorithm falls back to MD5.
 				if (algorithm.Length == 0)
 				{
 					algorithm = "MD5";
 				}
-				realm = ContentTypeParam.t(parameters, "realm");
-				nonce = ContentTypeParam.t(parameters, "nonce");
-				this.opaque = ContentTypeParam.t(parameters, "opaque");
+				realm = ContentTypeParam.FindValue(parameters, "realm");
+				nonce = ContentTypeParam.FindValue(parameters, "nonce");
+				this.opaque = ContentTypeParam.FindValue(parameters, "opaque");
 				// Keeps only the first offered qop that is "auth" or "auth-int". If neither is
 				// offered, qop ends up empty.
 				if (qop.Length > 0)
@@ -863,7 +863,7 @@ namespace App.Messaging
 			}
 			else if (this.step == 2)
 			{
-				this.rspAuth = ContentTypeParam.t(parameters, "rspauth");
+				this.rspAuth = ContentTypeParam.FindValue(parameters, "rspauth");
 			}
 			this.step++;
 		}

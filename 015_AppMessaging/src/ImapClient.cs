@@ -1610,11 +1610,11 @@ namespace App.Messaging {
                             partEncoding = parser.GetValue(index);
                         }
                         else if (StringUtil2.EqualsIgnoreCase(headerName, "Content-Type")) {
-                            ObjectList parameters = ContentTypeParam.w(parser.GetValue(index));
+                            ObjectList parameters = ContentTypeParam.ParseList(parser.GetValue(index));
                             for (int position = 0; position < parameters.F(); ++position) {
                                 ContentTypeParam parameter = (ContentTypeParam) parameters.i(position);
-                                if (parameter.F("charset")) {
-                                    partCharset = parameter.c();
+                                if (parameter.HasName("charset")) {
+                                    partCharset = parameter.GetValue();
                                 }
                             }
                         }

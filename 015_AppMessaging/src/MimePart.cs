@@ -123,15 +123,15 @@ namespace App.Messaging {
 		}
 		public void ParseDispositionParams(string text) {
 			this.DispositionParams = "";
-			ObjectList parameters = ContentTypeParam.w(text);
+			ObjectList parameters = ContentTypeParam.ParseList(text);
 			for (int index = 0; index < parameters.F(); index++) {
 				ContentTypeParam parameter = (ContentTypeParam)parameters.i(index);
-				if (parameter.F("filename")) {
-					this.FileName = HeaderParser.Unfold(parameter.c());
+				if (parameter.HasName("filename")) {
+					this.FileName = HeaderParser.Unfold(parameter.GetValue());
 					this.FileName = this.SanitizeIfRequired(this.FileName);
 				}
-				else if (parameter.F("name")) {
-					this.Name = HeaderParser.Unfold(parameter.c());
+				else if (parameter.HasName("name")) {
+					this.Name = HeaderParser.Unfold(parameter.GetValue());
 				}
 				else {
 					if (this.DispositionParams.Length > 0) {
@@ -197,22 +197,22 @@ namespace App.Messaging {
 		public void ParseContentTypeParams(string text) {
 			this.ContentTypeParams = "";
 			this.Charset = "";
-			ObjectList parameters = ContentTypeParam.w(text);
+			ObjectList parameters = ContentTypeParam.ParseList(text);
 			for (int index = 0; index < parameters.F(); index++) {
 				ContentTypeParam parameter = (ContentTypeParam)parameters.i(index);
-				if (parameter.F("name")) {
-					this.Name = HeaderParser.Unfold(parameter.c());
+				if (parameter.HasName("name")) {
+					this.Name = HeaderParser.Unfold(parameter.GetValue());
 				}
-				else if (parameter.F("boundary")) {
-					this.Boundary = parameter.c();
+				else if (parameter.HasName("boundary")) {
+					this.Boundary = parameter.GetValue();
 				}
 				else {
 					if (this.ContentTypeParams.Length > 0) {
 						this.ContentTypeParams += "; ";
 					}
 					this.ContentTypeParams += parameter.ToString();
-					if (parameter.F("charset")) {
-						this.Charset = parameter.c();
+					if (parameter.HasName("charset")) {
+						this.Charset = parameter.GetValue();
 					}
 				}
 			}

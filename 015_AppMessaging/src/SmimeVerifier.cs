@@ -778,14 +778,14 @@ namespace App.Messaging
 						int separator = value.IndexOf(';');
 						if (separator > 0)
 						{
-							ObjectList parameters = ContentTypeParam.w(StringUtil2.po(value, separator + 1).Trim());
+							ObjectList parameters = ContentTypeParam.ParseList(StringUtil2.po(value, separator + 1).Trim());
 							if (micalg[0].Length <= 0)
 							{
-								micalg[0] = ContentTypeParam.t(parameters, "micalg");
+								micalg[0] = ContentTypeParam.FindValue(parameters, "micalg");
 							}
 							if (boundaryValue[0].Length <= 0)
 							{
-								boundaryValue[0] = ContentTypeParam.t(parameters, "boundary");
+								boundaryValue[0] = ContentTypeParam.FindValue(parameters, "boundary");
 							}
 						}
 					}
