@@ -1797,9 +1797,9 @@ internal sealed class OAuthAuthenticator : HttpRequester2
   private void Split(string ae, string ag, StringList ak)
 	{
 	  QueryStringTokenizer al = new QueryStringTokenizer(ae, ag, false);
-	  while (al.N())
+	  while (al.HasMoreTokens())
 	  {
-		ak.Append(al.u());
+		ak.Append(al.NextToken());
 	  }
 	}
 

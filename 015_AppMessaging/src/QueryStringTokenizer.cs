@@ -2,8 +2,8 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// Splits text into tokens at any of the delimiter characters. Empty tokens (between two
-	/// delimiters in a row) are skipped unless w(false) is set; with returnDelimiters each
-	/// delimiter is a token of its own.
+	/// delimiters in a row) are skipped unless SetSkipEmpty(false) is set; with returnDelimiters
+	/// each delimiter is a token of its own.
 	/// </summary>
 	internal sealed class QueryStringTokenizer
 	{
@@ -20,14 +20,14 @@ namespace App.Messaging
 
 		public QueryStringTokenizer(string value, string delimiterChars, bool returnDelimiters)
 		{
-			g(value, delimiterChars);
+			Reset(value, delimiterChars);
 			this.returnDelimiters = returnDelimiters;
 		}
 
 		/// <summary>
 		/// Starts over on new text and delimiters.
 		/// </summary>
-		public void g(string value, string delimiterChars)
+		public void Reset(string value, string delimiterChars)
 		{
 			text = value ?? "";
 			delimiters = delimiterChars ?? "";
@@ -38,7 +38,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Whether empty tokens are skipped (true at first).
 		/// </summary>
-		public void w(bool skip)
+		public void SetSkipEmpty(bool skip)
 		{
 			skipEmpty = skip;
 		}
@@ -51,7 +51,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Whether another token follows.
 		/// </summary>
-		public bool N()
+		public bool HasMoreTokens()
 		{
 			if (returnDelimiters || !skipEmpty)
 			{
@@ -67,9 +67,9 @@ namespace App.Messaging
 		/// <summary>
 		/// The next token.
 		/// </summary>
-		public string F()
+		public string NextToken()
 		{
-			if (!N())
+			if (!HasMoreTokens())
 			{
 				throw new System.InvalidOperationException("No more tokens.");
 			}
@@ -96,11 +96,6 @@ namespace App.Messaging
 				pendingEmpty = position == text.Length;
 			}
 			return token;
-		}
-
-		public string u()
-		{
-			return F();
 		}
 	}
 }

@@ -917,9 +917,9 @@ namespace App.Messaging
 			ByteBuffer2 token = new ByteBuffer2();
 			QueryStringTokenizer tokenizer = new QueryStringTokenizer();
 			list.Clear();
-			tokenizer.g(text, delimiters);
-			while (tokenizer.N()) {
-				token.y(tokenizer.F());
+			tokenizer.Reset(text, delimiters);
+			while (tokenizer.HasMoreTokens()) {
+				token.y(tokenizer.NextToken());
 				token.O();
 				if (token.w() > 0)
 					list.Append(token.B());
@@ -937,10 +937,10 @@ namespace App.Messaging
 			ByteBuffer2 token = new ByteBuffer2();
 			QueryStringTokenizer tokenizer = new QueryStringTokenizer();
 			list.Clear();
-			tokenizer.g(text, delimiters);
-			tokenizer.w(false);
-			while (tokenizer.N()) {
-				token.y(tokenizer.F());
+			tokenizer.Reset(text, delimiters);
+			tokenizer.SetSkipEmpty(false);
+			while (tokenizer.HasMoreTokens()) {
+				token.y(tokenizer.NextToken());
 				token.O();
 				list.Append(token.B());
 			}

@@ -45,9 +45,9 @@ mode = ModeAttribute;
 } else if (text.wl("/")) {
 ByteBuffer2 token = new ByteBuffer2();
 QueryStringTokenizer tokenizer = new QueryStringTokenizer();
-tokenizer.g(path, "/");
-while (tokenizer.N()) {
-token.y(tokenizer.F());
+tokenizer.Reset(path, "/");
+while (tokenizer.HasMoreTokens()) {
+token.y(tokenizer.NextToken());
 token.O();
 if (token.w() > 0) {
 PathStep pathStep = new PathStep();
