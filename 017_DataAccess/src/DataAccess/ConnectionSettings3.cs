@@ -57,7 +57,6 @@ namespace DataAccess
 		public PageStack Pages { get { return this.Scopes; } }
 		public PageStack Options { get { return this.Scopes; } }
 		public JavaHashtable Properties { get { return this.Queries; } }
-		public JavaHashtable avp { get { return this.Queries; } }
 
 		/// <summary>
 		/// A copy of source; the copy gets its own item list with the same names, the pages and

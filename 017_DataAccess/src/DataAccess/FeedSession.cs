@@ -64,7 +64,7 @@ namespace DataAccess
 					object entry = context.PopPoolEntry();
 					string name = (entry as ConfigNode).TryGetValue(DaemonDataSourceFactory.ResolveName('^', 0, 1485127335, typeof(SettingsLoader)), false) as string;
 					if (name != null)
-						queryBuilder = (QueryBuilder)context.ResultState.avp.Get(name);
+						queryBuilder = (QueryBuilder)context.ResultState.Queries.Get(name);
 					if (queryBuilder != null)
 						queryBuilder.WriteMetadata(entry as ConfigNode);
 				}

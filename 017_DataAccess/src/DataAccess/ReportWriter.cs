@@ -230,7 +230,7 @@ namespace DataAccess
                 // null for a new writer.
                 if (collectionName != null)
                 {
-                    this.state.Ⴈ = (QueryBuilder)context.ResultState.avp.Get(collectionName);
+                    this.state.Ⴈ = (QueryBuilder)context.ResultState.Queries.Get(collectionName);
                 }
             }
         }

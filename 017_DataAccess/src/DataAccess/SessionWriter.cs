@@ -237,7 +237,7 @@ namespace DataAccess
 			string text = this.Channel.TryGetValue(DaemonDataSourceFactory.ResolveName('>', 6, 1485127329, typeof(TextLineFormatter)), false);
 			if (text != null)
 			{
-				this.output.Ⴓ = context.ResultState.avp.Get(text) as QueryBuilder;
+				this.output.Ⴓ = context.ResultState.Queries.Get(text) as QueryBuilder;
 			}
 		}
 

@@ -30,7 +30,7 @@ namespace DataAccess {
                 if (key != null)
                 {
                     name = key;
-                    query = (QueryBuilder)a.ResultState.avp.Get(name);
+                    query = (QueryBuilder)a.ResultState.Queries.Get(name);
                 }
             }
             else
