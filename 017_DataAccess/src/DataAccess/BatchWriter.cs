@@ -201,7 +201,7 @@ namespace DataAccess {
 				state.dlx = 1;
 			}
 
-			value = a.ResultState.avv;
+			value = a.ResultState.ColumnWidth;
 
 			if (value as string != null) {
 				int width = ConfigParser.SafeIndexOf((string)value);

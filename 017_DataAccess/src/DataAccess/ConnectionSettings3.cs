@@ -46,10 +46,10 @@ namespace DataAccess
 		public string avs = null;
 		public object avt = null;
 		public bool avu = false;
-		public object avv = null;
-		public bool avy = false;
+		public object ColumnWidth = null;
+		public bool CopyRows = false;
 		public string awa = null;
-		public bool awc = false;
+		public bool UseTransactions = false;
 		public string Format = null;
 		public string Ⴍ = null;
 		public string RootPath = null;

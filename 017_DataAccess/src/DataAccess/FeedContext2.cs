@@ -461,7 +461,7 @@ internal sealed class FeedContext2
 			ConfigNode node = this.output.GetVectorItem();
 			// When this connection flag is set, the consumer gets a shallow copy, so the clear
 			// that follows does not change the row it holds.
-			if (this.state.Sink.ResultState.avy)
+			if (this.state.Sink.ResultState.CopyRows)
 			{
 				node = ConfigNode.ShallowCopy(node, true);
 			}

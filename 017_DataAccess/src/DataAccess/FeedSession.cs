@@ -81,7 +81,7 @@ namespace DataAccess
 			object copy = null;
 			// When this flag is set, the row is copied before its values are cleared, and the copy
 			// is what gets collected or passed to the callback.
-			if (context.ResultState.avy)
+			if (context.ResultState.CopyRows)
 			{
 				copy = ConfigNode.ShallowCopy(node, false);
 				node.ClearValues(ResponseParser.DecodeStringFromTable(1, 851956681, 'ø'));

@@ -139,7 +139,7 @@ namespace DataAccess
 			// off when the context's result state flag is false, and left at the generator's
 			// default when context is null.
 			ScriptGenerator generator = new ScriptGenerator(this.output.Ⴐ, false, config);
-			if (context != null && !context.ResultState.awc)
+			if (context != null && !context.ResultState.UseTransactions)
 			{
 				generator.UseTransactions = false;
 			}
