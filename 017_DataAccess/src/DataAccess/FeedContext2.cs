@@ -388,13 +388,13 @@ internal sealed class FeedContext2
 	{
 		// Each call builds a new page from the connection's current options, so option changes
 		// between calls take effect.
-		CachedPage page = new CachedPage(this.state.Sink, (string)this.state.Sink.Options.ႠႠ(), path);
+		CachedPage page = new CachedPage(this.state.Sink, (string)this.state.Sink.Options.Peek(), path);
 		return this.FetchItems(page, input, null);
 	}
 	
 	public MelmeTro.MIRORELItem[] GetFeed (string path, MelmeTro.MIRORELItem input, MelmeTro.MIRORELItem meta)
 	{
-		CachedPage page = new CachedPage(this.state.Sink, (string)this.state.Sink.Options.ႠႠ(), path);
+		CachedPage page = new CachedPage(this.state.Sink, (string)this.state.Sink.Options.Peek(), path);
 		return this.FetchItems(page, input, meta);
 	}
 	
@@ -513,13 +513,13 @@ internal sealed class FeedContext2
 	
 	public MelmeTro.MIRORELItem[] GetFeed (MelmeTro.MIRORELOperation operation, MelmeTro.MIRORELItem input)
 	{
-		CachedPage page = new CachedPage(this.state.Sink, (string)this.state.Sink.Options.ႠႠ(), operation);
+		CachedPage page = new CachedPage(this.state.Sink, (string)this.state.Sink.Options.Peek(), operation);
 		return this.FetchItems(page, input, null);
 	}
 	
 	public MelmeTro.MIRORELItem[] GetFeed (MelmeTro.MIRORELOperation operation, MelmeTro.MIRORELItem input, MelmeTro.MIRORELItem meta)
 	{
-		CachedPage page = new CachedPage(this.state.Sink, (string)this.state.Sink.Options.ႠႠ(), operation);
+		CachedPage page = new CachedPage(this.state.Sink, (string)this.state.Sink.Options.Peek(), operation);
 		return this.FetchItems(page, input, meta);
 	}
 	
