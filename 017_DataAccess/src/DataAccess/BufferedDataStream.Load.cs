@@ -152,8 +152,8 @@ namespace DataAccess
                     throw new ProtocolException(202, string.Concat(StringResolver.DecodeString(4L, null, 994093197, 6), entries[index], nsoftware.IPWorks.ECertMgr.DecodeString(6, 1, 675254010)));
                 }
 
-                string name = StringConverter2.Convert<string>(EvdeFen.Functions.UPPER.Normalize<string>(pair[0], 354, 290), '\u0007', '\u001D');
-                string setting = StringConverter2.Convert<string>(EvdeFen.Functions.UPPER.Normalize<string>(pair[1], 306, 370), 'ȯ', 'ȵ');
+                string name = StringConverter2.Normalize<string>(EvdeFen.Functions.UPPER.Normalize<string>(pair[0], 354, 290), '\u0007', '\u001D');
+                string setting = StringConverter2.Normalize<string>(EvdeFen.Functions.UPPER.Normalize<string>(pair[1], 306, 370), 'ȯ', 'ȵ');
 
                 bool knownName =
                     SmpSessionTable.KeysEqual<string, string>(name, ResponseParser.DecodeStringFromTable(6, 851951742, '@'), 'Ϟ', 'ΰ') ||

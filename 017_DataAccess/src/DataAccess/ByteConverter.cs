@@ -580,7 +580,7 @@ namespace DataAccess
     {
       if (IsNullOrEmptyText(encodingName))
         return encodingName;
-      string name = StringConverter2.NormalizeName<string>(encodingName, '\u008C', '\u0096');
+      string name = StringConverter2.Normalize<string>(encodingName, '\u008C', '\u0096');
       if (SmpSessionTable.KeysEqual<string, string>(name, MelmeTro.core.ConnectionOption.DecodeString(3, 1116041455, 8), 'ǣ', 'ƍ'))
         return DaemonDataSourceFactory.ResolveName('Z', 2, 1485140389, typeof(MelmeTro.ODBC.Remoting.Internals.ODBCMethods));
       if (SmpSessionTable.KeysEqual<string, string>(name, MelmeTro.Formatters.toitalic.DecodeText(991541397, '\t', 3), 'ͪ', '̄')

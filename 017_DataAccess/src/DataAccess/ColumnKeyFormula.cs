@@ -62,7 +62,7 @@ internal sealed class ColumnKeyFormula : App.Messaging.SqlFunctionBase {
 				}
 				// Only the first row of the last result is read, so later rows never affect the
 				// value.
-				value = (lastResult as MelmeTro.core.j2cs.JavaArrayList<MelmeTro.MIRORELItem>).Get(0).GetAttr(StringConverter2.Convert<string>((object)columnName as string, 'Ǖ', 'Ǐ'));
+				value = (lastResult as MelmeTro.core.j2cs.JavaArrayList<MelmeTro.MIRORELItem>).Get(0).GetAttr(StringConverter2.Normalize<string>((object)columnName as string, 'Ǖ', 'Ǐ'));
 				return value;
 			}
 		}

@@ -14,7 +14,7 @@ namespace DataAccess {
 				if (separator <= 0 || separator >= execmodel.ExistsExecutor.GetLength<string>(entry, 'ǆ', 'ǲ')) {
 					throw new ProtocolException(MelmeTro.Formatters.toitalic.DecodeString(991521684, 'Æ', 6));
 				}
-				string key = (string)(object)StringConverter2.Trim<string>(MelmeTro.core.j2cs.Converter.GetSubstring(entry, 0, separator), '$', '>');
+				string key = (string)(object)StringConverter2.Normalize<string>(MelmeTro.core.j2cs.Converter.GetSubstring(entry, 0, separator), '$', '>');
 				string value = MelmeTro.core.j2cs.Converter.GetSubstring(entry, separator + 1);
 				int tag;
 				ItemHandler item = new ItemHandler();

@@ -228,7 +228,7 @@ namespace DataAccess
                 string[] items = MelmeTro.Formatters.isupper.SplitText<string>(entries, new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries, 'Ͳ', '̫');
                 for (int index = 0; index < items.Length; index++)
                 {
-                    items[index] = StringConverter2.NormalizeCase<string>(EvdeFen.Functions.UPPER.TrimText<string>(items[index], 507, 443), 'ȁ', 'ț');
+                    items[index] = StringConverter2.Normalize<string>(EvdeFen.Functions.UPPER.TrimText<string>(items[index], 507, 443), 'ȁ', 'ț');
                 }
 
                 if (items.Length == 0)
@@ -238,7 +238,7 @@ namespace DataAccess
 
                 if (protocol != null && execmodel.ExistsExecutor.GetLength<string>(EvdeFen.Functions.UPPER.TrimText<string>(protocol, 872, 808), 'ͽ', '͉') > 0)
                 {
-                    protocol = StringConverter2.NormalizeCase<string>(EvdeFen.Functions.UPPER.TrimText<string>(protocol, 788, 852), 'ʹ', 'ͮ');
+                    protocol = StringConverter2.Normalize<string>(EvdeFen.Functions.UPPER.TrimText<string>(protocol, 788, 852), 'ʹ', 'ͮ');
                     if (!StringMatcher3.EndsWithText<string, string>(protocol, MelmeTro.core.MIMEPart.DecodeString(null, 3, '2', 278958136), '̸', '͙'))
                     {
                         protocol = QueryPreparationStatement.ConcatenateValues<string, string>(protocol, MelmeTro.core.MIMEPart.DecodeString(null, 6, '±', 278958141), 610, 628);
@@ -268,10 +268,10 @@ namespace DataAccess
                     return false;
                 }
 
-                host = StringConverter2.NormalizeCase<string>(EvdeFen.Functions.UPPER.TrimText<string>(host, 75, 11), 'p', 'j');
+                host = StringConverter2.Normalize<string>(EvdeFen.Functions.UPPER.TrimText<string>(host, 75, 11), 'p', 'j');
                 for (int index = 0; index < items.Length; index++)
                 {
-                    if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.NormalizeCase<string>(items[index], '\u0378', '͢'), host, 'ǝ', 'Ƴ'))
+                    if (SmpSessionTable.KeysEqual<string, string>(StringConverter2.Normalize<string>(items[index], '\u0378', '͢'), host, 'ǝ', 'Ƴ'))
                     {
                         return true;
                     }

@@ -45,8 +45,8 @@ namespace DataAccess
 				// A partial name match is only taken while nothing has matched yet, so it never
 				// replaces an earlier match found in the loop.
 				if (match == null
-					&& (IndexEncoder.IndexOfSequence<string, string>(StringConverter2.Fold<string>(entryKey, 'Ϝ', 'φ'), StringConverter2.Fold<string>(keyName, 'ɡ', 'ɻ'), 596, 587) > -1
-						|| IndexEncoder.IndexOfSequence<string, string>(StringConverter2.Fold<string>(ConfigTables.SplitFields(entryKey), '\u034F', '͕'), ConfigTables.SplitFields(StringConverter2.Fold<string>(keyName, 'g', '}')), 410, 389) > -1))
+					&& (IndexEncoder.IndexOfSequence<string, string>(StringConverter2.Normalize<string>(entryKey, 'Ϝ', 'φ'), StringConverter2.Normalize<string>(keyName, 'ɡ', 'ɻ'), 596, 587) > -1
+						|| IndexEncoder.IndexOfSequence<string, string>(StringConverter2.Normalize<string>(ConfigTables.SplitFields(entryKey), '\u034F', '͕'), ConfigTables.SplitFields(StringConverter2.Normalize<string>(keyName, 'g', '}')), 410, 389) > -1))
 				{
 					match = entry;
 				}

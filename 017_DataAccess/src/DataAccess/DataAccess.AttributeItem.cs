@@ -58,7 +58,7 @@ namespace DataAccess
 		{  
 			object obj;
 
-			name = StringConverter2.NormalizeName<string>(name, 'Ɓ', 'ƛ');
+			name = StringConverter2.Normalize<string>(name, 'Ɓ', 'ƛ');
 			// Lookup uses the normalized name, matching how SetAttr stores it.
 			if (!ShellChannel.ContainsKeyOf<Hashtable, object>(attributes, name, 610, 624))
 			{
@@ -82,7 +82,7 @@ namespace DataAccess
 		/// <returns>number of attributes.</returns>
 		public int GetAttrCount(string name)
 		{
-			name = StringConverter2.NormalizeName<string>(name, 'Ɓ', 'ƛ');
+			name = StringConverter2.Normalize<string>(name, 'Ɓ', 'ƛ');
 			if (!ShellChannel.ContainsKeyOf<Hashtable, object>(attributes, name, 610, 624))
 			{
 				return 0;
@@ -154,7 +154,7 @@ namespace DataAccess
 
 			// The name is normalized before lookup and store, so callers reach the same entry
 			// whatever form of the name they pass.
-			name = StringConverter2.NormalizeName<string>(name, 'Ɨ', 'ƍ');
+			name = StringConverter2.Normalize<string>(name, 'Ɨ', 'ƍ');
 			objs = null;
 			if (ShellChannel.ContainsKeyOf<Hashtable, object>(attributes, name, 396, 414))
 			{

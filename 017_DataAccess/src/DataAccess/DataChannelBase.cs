@@ -333,7 +333,7 @@ namespace DataAccess {
 
     public virtual int CompareIgnoreCase(string a, string b) {
       // Both sides are lowercased first, so the comparison ignores case but stays ordinal.
-      return CompareOrdinal(StringConverter2.ToLower<string>(a, 'Ě', 'Ā'), StringConverter2.ToLower<string>(b, 'd', '~'));
+      return CompareOrdinal(StringConverter2.Normalize<string>(a, 'Ě', 'Ā'), StringConverter2.Normalize<string>(b, 'd', '~'));
     }
 
     /// <summary>
@@ -343,7 +343,7 @@ namespace DataAccess {
     public virtual int CompareSubstring(string a, string b, int c) {
       int d = TableBuilder.ComputeSlot(execmodel.ExistsExecutor.GetLength<string>(a, 'X', 'l'), c, 272, 'ű');
       int e = TableBuilder.ComputeSlot(execmodel.ExistsExecutor.GetLength<string>(b, 'Û', 'ï'), c, 713, 'ʨ');
-      return CompareOrdinal(StringDecoder.Substring(StringConverter2.ToLower<string>(a, '*', '0'), 0, d), StringDecoder.Substring(b.ToLower(), 0, e));
+      return CompareOrdinal(StringDecoder.Substring(StringConverter2.Normalize<string>(a, '*', '0'), 0, d), StringDecoder.Substring(b.ToLower(), 0, e));
     }
 
     /// <summary>

@@ -275,7 +275,7 @@ namespace DataAccess
 
         public virtual int CompareNames(string first, string second)
         {
-            return StringConverter2.Fold<string>(first, 'ˑ', 'ˋ').CompareTo(StringConverter2.Fold<string>(second, 'ǣ', 'ǹ'));
+            return StringConverter2.Normalize<string>(first, 'ˑ', 'ˋ').CompareTo(StringConverter2.Normalize<string>(second, 'ǣ', 'ǹ'));
         }
 
         /// <summary>

@@ -382,7 +382,7 @@ namespace DataAccess
 		public virtual int CompareTrimmed(string first, string second)
 		{
 			// Both strings pass through the same conversion before the ordinal comparison.
-			return CompareOrdinal(StringConverter2.ConvertText<string>(first, 'ƚ', 'ƀ'), StringConverter2.ConvertText<string>(second, 'ƫ', 'Ʊ'));
+			return CompareOrdinal(StringConverter2.Normalize<string>(first, 'ƚ', 'ƀ'), StringConverter2.Normalize<string>(second, 'ƫ', 'Ʊ'));
 		}
 
 		public virtual int CompareSubstringIgnoreCase(string first, string second, int length)
@@ -393,7 +393,7 @@ namespace DataAccess
 			int secondLength = TableBuilder.ComputeSlot(execmodel.ExistsExecutor.GetTextLength<string>(second, 'ϡ', 'ϕ'), length, 930, 'σ');
 			// The second string is lowered with the current culture's ToLower, and a null second
 			// string throws here.
-			return CompareOrdinal(ByteConverter.SubstringRange(StringConverter2.ConvertText<string>(first, '˒', 'ˈ'), 0, firstLength), ByteConverter.SubstringRange(second.ToLower(), 0, secondLength));
+			return CompareOrdinal(ByteConverter.SubstringRange(StringConverter2.Normalize<string>(first, '˒', 'ˈ'), 0, firstLength), ByteConverter.SubstringRange(second.ToLower(), 0, secondLength));
 		}
 
 		public virtual int CompareSubstring(string first, string second, int length)

@@ -440,7 +440,7 @@ namespace DataAccess
 				name = this.outputPath;
 			}
 			else if (this.CurrentFile.Length > 4
-				&& StringMatcher3.EndsWith<string, string>(StringConverter2.ToLower<string>(this.CurrentFile, '\u0001', '\u001B'), ReturnValueCommand.DecodeTableEntry(1079317022, 4, 2, 6L), '\u03EC', '\u038D'))
+				&& StringMatcher3.EndsWith<string, string>(StringConverter2.Normalize<string>(this.CurrentFile, '\u0001', '\u001B'), ReturnValueCommand.DecodeTableEntry(1079317022, 4, 2, 6L), '\u03EC', '\u038D'))
 			{
 				name = StringDecoder.Substring(this.CurrentFile, 0, this.CurrentFile.Length - 3);
 			}
@@ -462,7 +462,7 @@ namespace DataAccess
 				name = this.transferInfo.EntryName;
 			}
 			else if (this.CurrentFile.Length > 4
-				&& StringMatcher3.EndsWith<string, string>(StringConverter2.ToLower<string>(this.CurrentFile, '\u02B8', '\u02A2'), ReturnValueCommand.DecodeTableEntry(1079317017, 14, 5, 5L), '\u011B', '\u017A'))
+				&& StringMatcher3.EndsWith<string, string>(StringConverter2.Normalize<string>(this.CurrentFile, '\u02B8', '\u02A2'), ReturnValueCommand.DecodeTableEntry(1079317017, 14, 5, 5L), '\u011B', '\u017A'))
 			{
 				name = StringDecoder.Substring(this.CurrentFile, 0, this.CurrentFile.Length - 3)
 					+ (this.transferInfo.FileIndex > 0

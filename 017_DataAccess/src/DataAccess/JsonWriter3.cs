@@ -189,7 +189,7 @@ namespace DataAccess
 				throw new AppException(906, DaemonDataSourceFactory.ResolveName('A', 3, 1485155718, typeof(CryptoRandom)));
 			}
 			// Matching names lose their first five characters before being split into segments.
-			if (StringMatcher3.Matches<string, string>(StringConverter2.Convert<string>(name, 'Ϝ', 'φ'), ReturnValueCommand.DecodeTableEntry(1079453400, 28, 7, 15L), 'Q', '1'))
+			if (StringMatcher3.Matches<string, string>(StringConverter2.Normalize<string>(name, 'Ϝ', 'φ'), ReturnValueCommand.DecodeTableEntry(1079453400, 28, 7, 15L), 'Q', '1'))
 			{
 				name = StringDecoder.SubstringFrom(name, 5);
 			}

@@ -316,7 +316,7 @@ namespace DataAccess {
                 break;
             case 4:
                 kind = 7;
-                text = EvdeFen.Functions.UPPER.Apply<string>(StringConverter2.Convert<string>(text, 'ȧ', 'Ƚ'), 244, 180);
+                text = EvdeFen.Functions.UPPER.Apply<string>(StringConverter2.Normalize<string>(text, 'ȧ', 'Ƚ'), 244, 180);
                 break;
             case 5:
                 kind = 8;

@@ -254,7 +254,7 @@ namespace DataAccess
             if (column.GetParameters().Size() != 2)
                 return column;
 
-            string part = StringConverter2.ConvertText<string>(ObjectHelper.ToText<object>(column.GetParameters().Get(0), 238, 'Ù'), '̫', '̱');
+            string part = StringConverter2.Normalize<string>(ObjectHelper.ToText<object>(column.GetParameters().Get(0), 238, 'Ù'), '̫', '̱');
             SqlExpression value = column.GetParameters().Get(1);
             // Starts from a default format. If no branch below matches the part name, this value
             // remains and the column is returned unchanged at the end.

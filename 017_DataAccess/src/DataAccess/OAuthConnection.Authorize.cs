@@ -62,7 +62,7 @@ namespace DataAccess
                 {
                     continue;
                 }
-                string key = StringConverter2.Convert<string>(item.GetQuoteString(), 'Ή', 'Γ');
+                string key = StringConverter2.Normalize<string>(item.GetQuoteString(), 'Ή', 'Γ');
                 if (SmpSessionTable.KeysEqual<string, string>(key, ResponseParser.DecodeStringFromTable(6, 851908935, 'Ð'), 'Ȥ', 'Ɋ'))
                 {
                     this.GetValueLength(item.GetLabel());

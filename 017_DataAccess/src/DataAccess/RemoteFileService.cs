@@ -340,7 +340,7 @@ namespace DataAccess
 			if (file.IsFile())
 			{
 				name = VersionedData.SelectPathPart<string>(name, 'ķ', 'Ű');
-				name = StringConverter2.Clean<string>(name, 'Ż', 'ŧ');
+				name = StringConverter2.ToPathString<string>(name, 'Ż', 'ŧ');
 			}
 			return name;
 		}

@@ -37,11 +37,11 @@ namespace DataAccess
                 var setting = (ConnectionSetting)entries.NextElement();
                 var name = setting.GetName();//name
                 var value = setting.GetDescription();//value
-                if (StringMatcher3.Matches<String, String>(StringConverter2.Convert<String>((String)name, '\u0008', '\u0012'), nsoftware.IPWorks.ECertMgr.DecodeText(6, 3, 675264309), 'Ƽ', 'ǜ') || StringMatcher3.Matches<String, String>(StringConverter2.Convert<String>((String)name, 'š', 'Ż'), MelmeTro.core.MIMEPart.DecodeText(null, 1, 'x', 278967284), 'Ľ', 'ŝ'))
+                if (StringMatcher3.Matches<String, String>(StringConverter2.Normalize<String>((String)name, '\u0008', '\u0012'), nsoftware.IPWorks.ECertMgr.DecodeText(6, 3, 675264309), 'Ƽ', 'ǜ') || StringMatcher3.Matches<String, String>(StringConverter2.Normalize<String>((String)name, 'š', 'Ż'), MelmeTro.core.MIMEPart.DecodeText(null, 1, 'x', 278967284), 'Ľ', 'ŝ'))
                     tokenizer = new PathTokenizer(value as string, state.Node);
                 else if (StringMatcher3.Matches<String, String>(name as String, MelmeTro.core.ConnectionOption.DecodeString(15, 1116045113, 8), 'ϝ', 'ν'))
                 {
-                    if (SmpSessionTable.KeysEqual<String, String>(StringConverter2.Convert<String>((String)value, 'c', 'y'), ReturnValueCommand.DecodeTableEntry(1079452913, 23, 8, 15L), 'i', '\u0007'))
+                    if (SmpSessionTable.KeysEqual<String, String>(StringConverter2.Normalize<String>((String)value, 'c', 'y'), ReturnValueCommand.DecodeTableEntry(1079452913, 23, 8, 15L), 'i', '\u0007'))
                         usesDefault = true;
                 }
                 else if (StringMatcher3.Matches<String, String>(name as String, MelmeTro.Formatters.toitalic.DecodeText(991538228, '·', 6), '&', 'F'))

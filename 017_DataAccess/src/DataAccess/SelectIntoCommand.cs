@@ -285,7 +285,7 @@ internal sealed class SelectIntoCommand : QueryCommand5
 		if (location != null)
 		{
 			int index;
-			object converted = StringConverter2.Convert<string>(location, 'ô', 'î');
+			object converted = StringConverter2.Normalize<string>(location, 'ô', 'î');
 			// The separator is three characters long, so the second part starts at index + 3. For
 			// example, with the separator at index 4, the first part is characters 0 to 3 and the
 			// second starts at 7.

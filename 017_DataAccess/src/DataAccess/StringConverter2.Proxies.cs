@@ -16,59 +16,9 @@ namespace DataAccess
 			return ((string)(object)text).ToLower();
 		}
 
-		internal static string Convert<T0>(T0 text, char key1, char key2) where T0 : class
-		{
-			return ((string)(object)text).ToLower();
-		}
-
-		internal static string Fold<T0>(T0 text, char key1, char key2) where T0 : class
-		{
-			return ((string)(object)text).ToLower();
-		}
-
-		internal static string ToLower<T0>(T0 text, char key1, char key2) where T0 : class
-		{
-			return ((string)(object)text).ToLower();
-		}
-
-		internal static string ConvertText<T0>(T0 text, char key1, char key2) where T0 : class
-		{
-			return ((string)(object)text).ToLower();
-		}
-
-		internal static string NormalizeCase<T0>(T0 text, char key1, char key2) where T0 : class
-		{
-			return ((string)(object)text).ToLower();
-		}
-
-		internal static string NormalizeName<T0>(T0 text, char key1, char key2) where T0 : class
-		{
-			return ((string)(object)text).ToLower();
-		}
-
 		internal static string ToPathString<T0>(T0 text, char key1, char key2) where T0 : class
 		{
 			return System.IO.Path.GetFullPath((string)(object)text);
-		}
-
-		internal static string Clean<T0>(T0 text, char key1, char key2) where T0 : class
-		{
-			return System.IO.Path.GetFullPath((string)(object)text);
-		}
-
-		internal static string Trim<T0>(T0 text, char key1, char key2) where T0 : class
-		{
-			return ((string)(object)text).ToLower();
-		}
-
-		internal static string Transform<T0>(T0 text, char key1, char key2) where T0 : class
-		{
-			return ((string)(object)text).ToLower();
-		}
-
-		internal static string ConvertValue<T0>(T0 text, char key1, char key2) where T0 : class
-		{
-			return ((string)(object)text).ToLower();
 		}
 	}
 }

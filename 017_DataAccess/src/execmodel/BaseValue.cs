@@ -75,7 +75,7 @@ namespace execmodel
 			public override IValue ConvertValue(IValue value, int targetType)
 			{
 				string text = ValueResolver.Stringify<object>(value.GetValue(), 'Ř', 338);
-				return new Value(StringConverter2.Transform<string>(text, '̆', '̜'));
+				return new Value(StringConverter2.Normalize<string>(text, '̆', '̜'));
 			}
 		}
 
@@ -117,7 +117,7 @@ namespace execmodel
 				string text = ValueResolver.Stringify<object>(value.GetValue(), 'ɱ', 635);
 				// The converted text has its trailing end trimmed, so values compared through this
 				// path do not keep trailing padding.
-				return new Value(Utilities.TrimEnd(StringConverter2.Transform<string>(text, 'ʩ', 'ʳ')));
+				return new Value(Utilities.TrimEnd(StringConverter2.Normalize<string>(text, 'ʩ', 'ʳ')));
 			}
 		}
 

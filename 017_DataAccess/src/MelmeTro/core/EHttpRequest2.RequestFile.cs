@@ -59,7 +59,7 @@ namespace MelmeTro.core
                     string[] lineparts = Utilities.SplitString(line, ResponseParser.DecodeStringFromTable(5, 851951767, '\u0092'));
                     foreach (string linepart in lineparts)
                     {
-                        if (StringMatcher3.Matches<string, string>(StringConverter2.Convert<string>(linepart, 'ɧ', 'ɽ'), StringResolver.DecodeString(12L, null, 994163289, 3), 'ʙ', '˹'))
+                        if (StringMatcher3.Matches<string, string>(StringConverter2.Normalize<string>(linepart, 'ɧ', 'ɽ'), StringResolver.DecodeString(12L, null, 994163289, 3), 'ʙ', '˹'))
                         {
                             // The pointer can only move forward to a later line. If it names an
                             // earlier line, expectedLine is never reached again and no line is
@@ -100,7 +100,7 @@ namespace MelmeTro.core
             // unknown name throws, so nothing is written for that exchange.
             if (!Utilities.IsNullOrEmpty(settings.Sections))
             {
-                allHeaders = Utilities.SplitString(StringConverter2.Convert<string>(settings.Sections, 'Ț', 'Ȁ'), nsoftware.IPWorks.ECertMgr.DecodeString(4, 6, 675265676));
+                allHeaders = Utilities.SplitString(StringConverter2.Normalize<string>(settings.Sections, 'Ț', 'Ȁ'), nsoftware.IPWorks.ECertMgr.DecodeString(4, 6, 675265676));
             }
 
             if (allHeaders.Length != 0)

@@ -166,7 +166,7 @@ namespace MelmeTro.core
 				{
 					String name = item.GetAttr(DataAccess.ResponseParser.DecodeStringFromTable(4, 851961352, 'â')) as string;
 					if (name == null) continue;
-					name = Utilities.ReplaceWithPattern(DataAccess.StringConverter2.ConvertValue<string>(name, 'Ͷ', 'ͬ'),
+					name = Utilities.ReplaceWithPattern(DataAccess.StringConverter2.Normalize<string>(name, 'Ͷ', 'ͬ'),
 						ECertMgr.DecodeString(11, 5, 675257859),
 						DataAccess.ResponseParser.DecodeStringAlternate(3, 333513041, '.'));
 					// Options the caller already set are kept; only missing names receive the

@@ -139,7 +139,7 @@ namespace MelmeTro.core
 
     private string ResolveText(string a)
     {
-      return StringConverter2.Convert(a, '\u008D', '\u0096') as string;
+      return StringConverter2.Normalize(a, '\u008D', '\u0096') as string;
     }
 
     private bool HasEnabledEntry(QueryBuilder a)

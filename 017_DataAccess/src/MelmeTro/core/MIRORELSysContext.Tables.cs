@@ -87,7 +87,7 @@ namespace MelmeTro.core {
       
       string[] skipTablesList = ProviderOptions.Configurations.GetConfigAsStringArray(DbOptions.ReplicationSkipGetDeleted);
       for(int i=0;i<skipTablesList.Length;i++){
-        skipTables.Put(global::DataAccess.StringConverter2.ConvertValue<string>(skipTablesList[i], '̓', '̉'), true);
+        skipTables.Put(global::DataAccess.StringConverter2.Normalize<string>(skipTablesList[i], '̓', '̉'), true);
       }
 
       global::DataAccess.AttributeCollector collector = new global::DataAccess.AttributeCollector(null);
