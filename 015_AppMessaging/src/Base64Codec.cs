@@ -95,11 +95,6 @@ namespace App.Messaging
 			return plain;
 		}
 
-		public byte[] GetPort()
-		{
-			return GetPlain();
-		}
-
 		public void SetEncoded(byte[] data)
 		{
 			encoded = data ?? AuthenticatorSettings.f;
@@ -108,11 +103,6 @@ namespace App.Messaging
 		public byte[] GetEncoded()
 		{
 			return encoded;
-		}
-
-		public byte[] IsFinished()
-		{
-			return GetEncoded();
 		}
 
 		public void EncodePlain()
@@ -148,11 +138,6 @@ namespace App.Messaging
 			{
 				throw new CodedException(ex);
 			}
-		}
-
-		public void GetParseFlags()
-		{
-			EncodePlain();
 		}
 
 		public void DecodeEncoded()

@@ -994,7 +994,7 @@ namespace App.Messaging {
             codec.SetLineBreaks(false);
             codec.SetEncoded(challenge);
             codec.ResetState();
-            byte[] digest = new Md5Digest(StringUtil2.kd(secret)).ComputeHash(codec.GetPort());
+            byte[] digest = new Md5Digest(StringUtil2.kd(secret)).ComputeHash(codec.GetPlain());
             string hex = "";
             for (int i = 0; i < digest.Length; ++i) {
                 string part = StringUtil2.kc(digest[i] & 255).ToLower();
@@ -1003,8 +1003,8 @@ namespace App.Messaging {
                 hex += part.Length == 1 ? "0" + part : part;
             }
             codec.SetPlain(StringUtil2.kd(user + " " + hex));
-            codec.GetParseFlags();
-            return codec.IsFinished();
+            codec.EncodePlain();
+            return codec.GetEncoded();
         }
         protected internal bool HasPendingData() {
             if (this.destinationStream == null) {
