@@ -270,7 +270,7 @@ namespace DataAccess
 			return f as string;
 		}
 
-		internal static string ReadTokenGroups<T0>(ref long value, T0 format, int key1, char key2) where T0 : class
+		internal static string LongToString<T0>(ref long value, T0 format, int key1, char key2) where T0 : class
 		{
 			return value.ToString((string)(object)format);
 		}

@@ -300,7 +300,7 @@ namespace DataAccess
 			state.ActiveText = (string)MelmeTro.core.BasicCSVEvents.FormatDateTime<string>(ref dateTime, DaemonDataSourceFactory.ResolveName('0', 2, 1485140357, typeof(ChunkMessage)), 566, 639);
 			if (state.Validated)
 			{
-				state.ActiveText = (string)ConditionNormalizer2.ConcatOrReplace<string, string, string>(state.ActiveText, TDS.Core.TDS_Token.DecodeCachedString(typeof(TimeConversions), 3, 1094158637), BitWriter.ReadTokenGroups<string>(ref fraction, ReturnValueCommand.DecodeTableEntry(1079324700, 9, 8, 3L), 813, '\u034F'), '˙', 691);
+				state.ActiveText = (string)ConditionNormalizer2.ConcatOrReplace<string, string, string>(state.ActiveText, TDS.Core.TDS_Token.DecodeCachedString(typeof(TimeConversions), 3, 1094158637), BitWriter.LongToString<string>(ref fraction, ReturnValueCommand.DecodeTableEntry(1079324700, 9, 8, 3L), 813, '\u034F'), '˙', 691);
 			}
 			this.localTime = localValue.ToString(DaemonDataSourceFactory.ResolveName('F', 2, 1485140357, typeof(MelmeTro.core.SQLStandardDialect)));
 		}

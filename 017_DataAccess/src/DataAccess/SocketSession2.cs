@@ -839,7 +839,7 @@ namespace DataAccess
 			try
 			{
 				long handle = ClientBase.PointerToLong(ref token, 'ɓ', 'ȱ');
-				object groups = BitWriter.ReadTokenGroups<string>(ref handle, DaemonDataSourceFactory.ResolveName('\u0012', 2, 1485131877, typeof(SidList)), 235, '\u0089');
+				object groups = BitWriter.LongToString<string>(ref handle, DaemonDataSourceFactory.ResolveName('\u0012', 2, 1485131877, typeof(SidList)), 235, '\u0089');
 				ExecuteCommand(user, service, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.core.SyncBlock), 5, 1094155292), groups as string, accepted, partial, methods, ResponseParser.DecodeStringAlternate(7, 333513045, '\u001E'));
 			}
 			finally
