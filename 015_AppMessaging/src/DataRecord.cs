@@ -159,11 +159,6 @@ namespace App.Messaging
 			links.Add(item);
 		}
 
-		public void Wrap(DataRecord item)
-		{
-			links.Add(item);
-		}
-
 		public void ClearLinks()
 		{
 			links.Clear();

@@ -241,7 +241,7 @@ namespace App.Messaging {
 			}
 			
 			enumerator.enumItem.Reset();
-			enumerator.enumItem.Wrap(source);
+			enumerator.enumItem.LinkTo(source);
 			try {
 				ObjectList3 names = null;
 				bool recursive = true;
