@@ -8,7 +8,7 @@ namespace DataAccess
 		/// The evaluation state EvalContext keeps: the value comparer built from the connection's type
 		/// converter, and the connection's function resolver (null when it has none).
 		/// </summary>
-		internal sealed class mw
+		internal sealed class EvalState
 		{
 			internal ValueComparer2 Comparer;
 

@@ -13,7 +13,7 @@ namespace MelmeTro.core
 		private readonly SqlStatement statement;
 		private readonly ColumnInfo[] metadata;
 		private ValueTypeConverter converter;
-		private CellReader.mw context = new CellReader.mw();
+		private CellReader.EvalState context = new CellReader.EvalState();
 		static EvalContext()
 		{
 			QueryNormalizer2.RegisterResourceResolver();
