@@ -179,14 +179,14 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
   // ReadSharedText
   public string ReadSharedText() {
     string result;
-    result = this.state.SharedText.GetString();
+    result = this.state.SharedText.GetText();
     return result;
   }
 
 
   // WriteSharedText
   public void WriteSharedText(string value) {
-    this.state.SharedText.SetString(value);
+    this.state.SharedText.SetText(value);
   }
 
 
@@ -349,7 +349,7 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
   public string ReadStoredText() {
     string result;
     object data;
-    data = this.state.StoredText.GetString();
+    data = this.state.StoredText.GetText();
     result = ((string)(data));
     return result;
   }
@@ -357,7 +357,7 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
 
   // WriteStoredText
   public void WriteStoredText(string value) {
-    this.state.StoredText.SetString(value);
+    this.state.StoredText.SetText(value);
   }
 
 
@@ -378,14 +378,14 @@ internal sealed partial class CacheWriter : OpenpgpComponentBase, IChunkReporter
   // ReadLabelText
   public string ReadLabelText() {
     string result;
-    result = this.state.LabelText.GetString();
+    result = this.state.LabelText.GetText();
     return result;
   }
 
 
   // WriteLabelText
   public void WriteLabelText(string value) {
-    this.state.LabelText.SetString(value);
+    this.state.LabelText.SetText(value);
   }
 
 

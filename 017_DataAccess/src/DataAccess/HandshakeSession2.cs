@@ -156,7 +156,7 @@ namespace DataAccess
 		public new byte[] Reset()
 		{
 			base.Process();
-			return state.nameToken.GetBuffer() as byte[];
+			return state.nameToken.GetBytes() as byte[];
 		}
 
 		public new int BeginWrite()
@@ -168,7 +168,7 @@ namespace DataAccess
 		public byte[] GetSecondaryBytes()
 		{
 			base.Process();
-			return (byte[])state.valueToken.GetBuffer();
+			return (byte[])state.valueToken.GetBytes();
 		}
 
 		public int GetSecondaryLength()
@@ -299,7 +299,7 @@ namespace DataAccess
 		{
 			if (this.GetCrLf() == 3)
 			{
-				return state.tailToken.GetBuffer() as byte[];
+				return state.tailToken.GetBytes() as byte[];
 			}
 			DateParameterHelper item = (DateParameterHelper)this.FindItem(16);
 			if (item == null)
@@ -326,7 +326,7 @@ namespace DataAccess
 				item.WriteBytes(a, b);
 				MelmeTro.core.ValueResultSet.AddItem<object, ArrayList>(this.BeginRead(), item, 831, 782);
 			}
-			state.tailToken.Assign(a, b);
+			state.tailToken.SetBytes(a, b);
 			base.BeginRead();
 		}
 
@@ -690,12 +690,12 @@ namespace DataAccess
 				if (this.GetHeaderSeparator() == 17)
 				{
 					int half = signature.GetLength() / 2;
-					state.nameToken.Assign((byte[])signature.GetBytes(), half);
-					state.valueToken.Assign(signature.GetBytesFrom(half), signature.GetLength() - half);
+					state.nameToken.SetBytes((byte[])signature.GetBytes(), half);
+					state.valueToken.SetBytes(signature.GetBytesFrom(half), signature.GetLength() - half);
 				}
 				else
 				{
-					state.nameToken.Assign((byte[])signature.GetBytes(), signature.GetLength());
+					state.nameToken.SetBytes((byte[])signature.GetBytes(), signature.GetLength());
 					state.valueToken.Clear();
 				}
 			}
@@ -886,7 +886,7 @@ namespace DataAccess
 			if (state.start == 3)
 			{
 				Envelope2.WriteMilliseconds(a, state.offset);
-				Envelope2.WriteBytesChecked(a, (byte[])state.tailToken.GetBuffer(), state.tailToken.GetLength());
+				Envelope2.WriteBytesChecked(a, (byte[])state.tailToken.GetBytes(), state.tailToken.GetLength());
 			}
 			Envelope2.WriteInt(a, state.end, 1);
 			Envelope2.WriteInt(a, hashAlgorithm, 1);
@@ -899,11 +899,11 @@ namespace DataAccess
 			a.Append((byte[])hashPrefix.GetBytes(), hashPrefix.GetLength());
 			if (state.nameToken.GetLength() > 0)
 			{
-				Envelope2.WritePaddedBits(a, (byte[])state.nameToken.GetBuffer(), state.nameToken.GetLength());
+				Envelope2.WritePaddedBits(a, (byte[])state.nameToken.GetBytes(), state.nameToken.GetLength());
 			}
 			if (state.valueToken.GetLength() > 0)
 			{
-				Envelope2.WritePaddedBits(a, (byte[])state.valueToken.GetBuffer(), state.valueToken.GetLength());
+				Envelope2.WritePaddedBits(a, (byte[])state.valueToken.GetBytes(), state.valueToken.GetLength());
 			}
 		}
 
