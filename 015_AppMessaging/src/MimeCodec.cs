@@ -18,7 +18,7 @@ namespace App.Messaging
 
         static MimeCodec() {
             DefaultCharsets.k("");
-            DefaultCharsets.k(StringUtil2.h);
+            DefaultCharsets.k(StringUtil2.UsAscii);
         }
 
         /// <summary>
@@ -61,16 +61,16 @@ namespace App.Messaging
                     // In mode 0 both fields are null, which the getters report as empty strings.
                     language = charsetName = null;
                     charsets.k("");
-                    charsets.k(StringUtil2.h);
+                    charsets.k(StringUtil2.UsAscii);
                     break;
                 case 1:
-                    // In mode 1 the language comes from StringUtil2.X and is also added as a third
+                    // In mode 1 the language comes from StringUtil2.Iso2022Jp and is also added as a third
                     // known charset.
-                    language = StringUtil2.X;
+                    language = StringUtil2.Iso2022Jp;
                     charsetName = "";
                     charsets.k("");
-                    charsets.k(StringUtil2.h);
-                    charsets.k(StringUtil2.X);
+                    charsets.k(StringUtil2.UsAscii);
+                    charsets.k(StringUtil2.Iso2022Jp);
                     break;
             }
         }
@@ -228,7 +228,7 @@ namespace App.Messaging
             int lineLength = buffer.GetLength() - lineStart;
             // Plain ASCII text is copied word by word, splitting before each whitespace character
             // so folding can only break there.
-            if (charset.Equals("") || charset.Equals(StringUtil2.h)) {
+            if (charset.Equals("") || charset.Equals(StringUtil2.UsAscii)) {
                 TextBuffer2 word = new TextBuffer2();
                 for (int index = 0; index < text.Length; index++) {
                     char ch = text[index];
@@ -463,7 +463,7 @@ namespace App.Messaging
             string decoded = "";
             for (;;) {
                 // Raw ISO-2022-JP runs, from an ESC $@ or ESC $B to an ESC (B or ESC (J, are
-                // decoded with StringUtil2.X; an unterminated run stops the scan.
+                // decoded with StringUtil2.Iso2022Jp; an unterminated run stops the scan.
                 start = result.IndexOf("\x001b$@", segmentEnd);
                 if (start == -1)
                     start = result.IndexOf("\x001b$B", segmentEnd);
@@ -480,7 +480,7 @@ namespace App.Messaging
                 // The three-byte closing escape is included in the decoded run.
                 end += 3;
                 try {
-                    decoded += StringUtil2.GetString(StringUtil2.kL(StringUtil2.E(result, start, end)), StringUtil2.X);
+                    decoded += StringUtil2.GetString(StringUtil2.kL(StringUtil2.E(result, start, end)), StringUtil2.Iso2022Jp);
                 } catch (Exception) {}
                 segmentEnd = end;
             }

@@ -15,10 +15,10 @@ namespace App.Messaging
     internal class StringUtil2
     {
         /// <summary>The charset every mode knows.</summary>
-        public static readonly string h = "US-ASCII";
+        public static readonly string UsAscii = "US-ASCII";
 
         /// <summary>The Japanese charset known in the Japanese mode.</summary>
-        public static readonly string X = "ISO-2022-JP";
+        public static readonly string Iso2022Jp = "ISO-2022-JP";
 
         private static readonly Encoding Latin1 = Encoding.GetEncoding("iso-8859-1");
         private static readonly Encoding Utf8 = new UTF8Encoding(false);
