@@ -904,7 +904,7 @@ namespace App.Messaging {
                         algoID = 15;
                     else
                         algoID = 6;
-                    byte[] dgest = StringUtil2.H(8, StringUtil2.H(algoID, bval));
+                    byte[] dgest = StringUtil2.Encode(8, StringUtil2.Encode(algoID, bval));
                     int i = 0;
                     while (i < dgest.Length) {
                         fp += ((char)dgest[i++]).ToString();

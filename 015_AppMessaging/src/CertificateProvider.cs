@@ -68,7 +68,7 @@ namespace App.Messaging
 
 		private string EncodeBytes(byte[] data)
 		{
-			return StringUtil2.kA(StringUtil2.H(8, data));
+			return StringUtil2.kA(StringUtil2.Encode(8, data));
 		}
 
 		internal ObjectList GetPrivateKey()
@@ -186,7 +186,7 @@ namespace App.Messaging
 			{
 				value = "";
 			}
-			passwordHash = StringUtil2.M(8, value);
+			passwordHash = StringUtil2.Encode(8, value);
 		}
 
 		internal void SetHashAlgorithm(string value)
@@ -457,11 +457,11 @@ namespace App.Messaging
 																					}
 																					if (request.IsNamed("ExportedCert"))
 																					{
-																						return StringUtil2.kM(StringUtil2.ki(exportedCert) ? StringUtil2.H(8, exportedCert) : exportedCert);
+																						return StringUtil2.kM(StringUtil2.ki(exportedCert) ? StringUtil2.Encode(8, exportedCert) : exportedCert);
 																					}
 																					if (request.IsNamed("SavedCert") && request.IsRead())
 																					{
-																						return StringUtil2.kM(StringUtil2.ki(savedCert) ? StringUtil2.H(8, savedCert) : savedCert);
+																						return StringUtil2.kM(StringUtil2.ki(savedCert) ? StringUtil2.Encode(8, savedCert) : savedCert);
 																					}
 																					if (request.IsNamed("JWKAlgorithm"))
 																					{

@@ -99,7 +99,7 @@ namespace App.Messaging
 					{
 						if (pUseOaep && !StringUtil2.PG(pOaepLabel))
 						{
-							oaepLabel = StringUtil2.L(8, StringUtil2.kd(pOaepLabel));
+							oaepLabel = StringUtil2.Decode(8, StringUtil2.kd(pOaepLabel));
 						}
 						if (StringUtil2.PG(pOaepHash))
 						{

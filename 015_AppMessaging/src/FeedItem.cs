@@ -638,7 +638,7 @@ namespace App.Messaging
 			{
 				// securityLevel -1 means the credentials are returned unencoded; any other value
 				// is passed as the format to the encoder.
-				credentials = StringUtil2.M(securityLevel, credentials);
+				credentials = StringUtil2.Encode(securityLevel, credentials);
 			}
 			return credentials;
 		}

@@ -2055,7 +2055,7 @@ namespace App.Messaging
                 {
                     if (logLevel >= 3)
                     {
-                        LogVerbose(StringUtil2.kH(StringUtil2.g(8, buffer, 0, read, true)), RequestBody);
+                        LogVerbose(StringUtil2.kH(StringUtil2.Encode(8, buffer, 0, read, true)), RequestBody);
                     }
                     http2.SendData(buffer, 0, read, false); 
                 }
@@ -4046,7 +4046,7 @@ namespace App.Messaging
                     {
                         schemeName = proxy.GetAuthSchemeName();
                         LogDetail("Proxy AuthScheme: " + schemeName, LogInfoLevel);
-                        proxy.authorizationHeader = "Basic " + StringUtil2.r(1, proxy.GetUserName() + ":" + proxy.GetPassword());
+                        proxy.authorizationHeader = "Basic " + StringUtil2.Encode(1, proxy.GetUserName() + ":" + proxy.GetPassword());
                     }
 
                     break;
@@ -4126,7 +4126,7 @@ namespace App.Messaging
                         {
                             LogDetail("AuthScheme: Basic", LogInfoLevel);
                         }
-                        authorization = "Basic " + StringUtil2.r(1, user + ":" + password);
+                        authorization = "Basic " + StringUtil2.Encode(1, user + ":" + password);
                     }
                     break;
 

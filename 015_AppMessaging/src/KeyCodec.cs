@@ -92,7 +92,7 @@ namespace App.Messaging
 		{
 			if (!StringUtil2.ki(data))
 			{
-				data = StringUtil2.L(1, data);
+				data = StringUtil2.Decode(1, data);
 			}
 			return data;
 		}
@@ -123,7 +123,7 @@ namespace App.Messaging
 			catch (Exception)
 			{
 			}
-			return StringUtil2.kA(StringUtil2.H(8, hash));
+			return StringUtil2.kA(StringUtil2.Encode(8, hash));
 		}
 
 		/// <summary>True when the two INTEGER contents are the same number (leading zeros aside).</summary>
@@ -316,7 +316,7 @@ namespace App.Messaging
 			byte[] encrypted = PasswordCipher(der, password, "DES-EDE3-CBC", iv, false, null, 1, iv, true);
 			string body = StringUtil2.kA(StringUtil2.fp(encrypted, label));
 			string begin = "-----BEGIN " + label + "-----\r\n";
-			return begin + "Proc-Type: 4,ENCRYPTED\r\nDEK-Info: DES-EDE3-CBC," + StringUtil2.kA(StringUtil2.H(8, iv)) + "\r\n\r\n" + body.Substring(begin.Length);
+			return begin + "Proc-Type: 4,ENCRYPTED\r\nDEK-Info: DES-EDE3-CBC," + StringUtil2.kA(StringUtil2.Encode(8, iv)) + "\r\n\r\n" + body.Substring(begin.Length);
 		}
 
 		/// <summary>
@@ -2311,15 +2311,15 @@ namespace App.Messaging
 			}
 			string encryption = match.GetGroupValue(3);
 			string comment = match.GetGroupValue(4).Trim();
-			byte[] publicBlob = StringUtil2.L(1, StringUtil2.kd(match.GetGroupValue(6)));
-			byte[] privateBlob = StringUtil2.L(1, StringUtil2.kd(match.GetGroupValue(8)));
+			byte[] publicBlob = StringUtil2.Decode(1, StringUtil2.kd(match.GetGroupValue(6)));
+			byte[] privateBlob = StringUtil2.Decode(1, StringUtil2.kd(match.GetGroupValue(8)));
 			if (StringUtil2.EqualsIgnoreCase(encryption, "aes256-cbc"))
 			{
 				privateBlob = PuttyCipher(privateBlob, passphrase ?? "", false);
 			}
 			if (match.GetGroupValue(1) == "2")
 			{
-				string mac = StringUtil2.kA(StringUtil2.H(8, PuttyMac("ssh-" + match.GetGroupValue(2), encryption, comment, publicBlob, privateBlob, StringUtil2.EqualsIgnoreCase(encryption, "none") ? "" : passphrase)));
+				string mac = StringUtil2.kA(StringUtil2.Encode(8, PuttyMac("ssh-" + match.GetGroupValue(2), encryption, comment, publicBlob, privateBlob, StringUtil2.EqualsIgnoreCase(encryption, "none") ? "" : passphrase)));
 				if (!StringUtil2.EqualsIgnoreCase(mac, match.GetGroupValue(9)))
 				{
 					throw new CodedException(271, "Cannot open certificate store: The specified password is not correct.");
@@ -2442,7 +2442,7 @@ namespace App.Messaging
 			AppendLines(text, publicBlob);
 			text.Append("Private-Lines: ").Append((Convert.ToBase64String(storedPrivate).Length + 63) / 64).Append("\r\n");
 			AppendLines(text, storedPrivate);
-			text.Append("Private-MAC: ").Append(StringUtil2.kA(StringUtil2.H(8, mac)).ToLower()).Append("\r\n");
+			text.Append("Private-MAC: ").Append(StringUtil2.kA(StringUtil2.Encode(8, mac)).ToLower()).Append("\r\n");
 			return text.ToString();
 		}
 
@@ -2653,7 +2653,7 @@ namespace App.Messaging
 					{
 						throw new CodedException(0, "Cannot find \"" + end + "\" in the CSR string.");
 					}
-					der = StringUtil2.L(1, StringUtil2.kd(csr.Substring(start, stop - start)));
+					der = StringUtil2.Decode(1, StringUtil2.kd(csr.Substring(start, stop - start)));
 					break;
 				}
 			}

@@ -800,7 +800,7 @@ namespace App.Messaging
 
 		private string GetOrAddContentId(int index, ObjectList list, string fileName)
 		{
-			fileName = StringUtil2.i(3, fileName);
+			fileName = StringUtil2.Decode(3, fileName);
 			if (index == -1 || index >= list.F())
 			{
 				index = FindResource(fileName, list);

@@ -967,7 +967,7 @@ namespace App.Messaging
 		{
 			if (ReferenceEquals(part, this.rootPart) && GetBoundary().Length == 0)
 			{
-				SetBoundary(boundaryPrefix + StringUtil2.kM(StringUtil2.H(1, StringUtil2.PB(MultipartMessage.random.Next()))));
+				SetBoundary(boundaryPrefix + StringUtil2.kM(StringUtil2.Encode(1, StringUtil2.PB(MultipartMessage.random.Next()))));
 			}
 			
 			if (ReferenceEquals(part, this.rootPart) && part.GetContentType().Equals(""))

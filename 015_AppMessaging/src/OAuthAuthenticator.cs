@@ -133,7 +133,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  }
 	  bool ao = false;
 	  StringList ap = new StringList();
-	  Split(StringUtil2.i(3, al), "&", ap);
+	  Split(StringUtil2.Decode(3, al), "&", ap);
 	  if (!StateMatches(ap))
 	  {
 		ao = false;
@@ -663,7 +663,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  {
 		throw new CodedException(ErrorUnsupportedTokenType, "Unsupported token type. Only the Bearer token type is allowed.");
 	  }
-	  return "Bearer" + " " + StringUtil2.B(3, this.accessToken);
+	  return "Bearer" + " " + StringUtil2.Encode(3, this.accessToken);
 	}
 
   private void ResetFields()
@@ -1488,7 +1488,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  AppendJsonField("typ", "JWT", header);
 	  AppendJsonField("alg", this.jwtAlgorithm, header);
 	  EndJsonObject(header);
-	  this.jwtAssertion = StringUtil2.B(14, header.i());
+	  this.jwtAssertion = StringUtil2.Encode(14, header.i());
 	  long issuedAt = CommandEncoder.r().x() / 1000L;
 	  TextBuffer2 claims = new TextBuffer2();
 	  BeginJsonObject(claims);
@@ -1499,13 +1499,13 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  AppendJsonField("exp", issuedAt + this.jwtValidityTime, claims);
 	  AppendJsonField("sub", this.jwtSubject, claims);
 	  EndJsonObject(claims);
-	  this.jwtAssertion = this.jwtAssertion + "." + StringUtil2.B(14, claims.i());
+	  this.jwtAssertion = this.jwtAssertion + "." + StringUtil2.Encode(14, claims.i());
 	  if (IsNullOrEmpty(this.jwtAlgorithm) || !StringUtil2.EqualsIgnoreCase(this.jwtAlgorithm, AlgorithmRs256))
 	  {
 		throw new CodedException(ErrorInvalidSignatureAlgorithm, "Invalid JWT signature algorithm.");
 	  }
 	  byte[] signature = SignJwt(this.jwtAssertion, this.jwtCertStoreType, this.jwtCertStore, this.jwtCertStorePassword, this.jwtCertSubject);
-	  this.jwtAssertion = this.jwtAssertion + "." + StringUtil2.kH(StringUtil2.H(14, signature));
+	  this.jwtAssertion = this.jwtAssertion + "." + StringUtil2.kH(StringUtil2.Encode(14, signature));
 	  RequestToken(false);
 	}
 
@@ -1687,7 +1687,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  try
 	  {
 		base.IsIntermediateNotification();
-		SetAuthorizationHeader("Bearer" + " " + StringUtil2.B(3, this.accessToken));
+		SetAuthorizationHeader("Bearer" + " " + StringUtil2.Encode(3, this.accessToken));
 		SetUrl(DiscoveryServicesUrl);
 		Perform(1);
 	  }

@@ -293,7 +293,7 @@ namespace App.Messaging {
 					if (StringUtil2.EqualsIgnoreCase(name, "DEK-Info")) {
 						string[] parts = StringUtil2.A(value, ",", true);
 						cipherName = parts[0];
-						iv = StringUtil2.L(8, StringUtil2.kd(parts[1]));
+						iv = StringUtil2.Decode(8, StringUtil2.kd(parts[1]));
 					}
 				}
 			}

@@ -1436,12 +1436,12 @@ namespace App.Messaging
         /// </summary>
         static public void AppendSaltString(byte[] data, int count, ByteBuffer2 output)
         {
-            output.w(StringUtil2.kA(StringUtil2.Q(8, data, true)));
+            output.w(StringUtil2.kA(StringUtil2.FormatHex(8, data, true)));
         }
 
         static public void AppendSaltFromString(string text, ByteBuffer2 output)
         {
-            output.d(StringUtil2.L(8, StringUtil2.kd(text)));
+            output.d(StringUtil2.Decode(8, StringUtil2.kd(text)));
         }
 
         static public string GetLiteralFormatName(int format)

@@ -43,7 +43,7 @@ namespace App.Messaging
 				{
 					end--;
 				}
-				data = StringUtil2.L(1, StringUtil2.v(data, start, end - start + 1));
+				data = StringUtil2.Decode(1, StringUtil2.v(data, start, end - start + 1));
 			}
 			LoadBundle(data);
 		}

@@ -43,7 +43,7 @@ return;
 }
 if (!StringUtil2.ki(data))
 {
-data = StringUtil2.L(1, data);
+data = StringUtil2.Decode(1, data);
 }
 // Any CodedException from parsing is rethrown with one message that covers both a bad format and a
 // wrong password, because the two cannot be told apart here.

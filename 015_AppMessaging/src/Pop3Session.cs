@@ -636,7 +636,7 @@ namespace App.Messaging {
 			if(apopTimestamp==null) {
 				throw new CodedException(Pop3Session.TimeoutMilliseconds,"APOP timestamp not found.");
 			}
-			return StringUtil2.M(8,StringUtil2.M(6,apopTimestamp+password));
+			return StringUtil2.Encode(8,StringUtil2.Encode(6,apopTimestamp+password));
 		}
 
 		/*<summary>Returns the current command being executed.</summary>*/

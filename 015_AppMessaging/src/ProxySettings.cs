@@ -355,7 +355,7 @@ namespace App.Messaging {
 				case AuthTypeBasic:
 					// For example user "u" and password "p" give "Basic " followed by the encoded
 					// form of "u:p".
-					authorizationHeader="Basic "+StringUtil2.M(1,userName+":"+password);
+					authorizationHeader="Basic "+StringUtil2.Encode(1,userName+":"+password);
 					break;
 			}
 		}

@@ -138,7 +138,7 @@ namespace App.Messaging
 
 		private void UpdateAuthorization()
 		{
-			authorization = user.Length == 0 ? "" : StringUtil2.M(1, user + ":" + password);
+			authorization = user.Length == 0 ? "" : StringUtil2.Encode(1, user + ":" + password);
 		}
 	}
 }

@@ -230,7 +230,7 @@ namespace App.Messaging {
 		/// <param name="nLen">Number of bytes to return in hex representation.</param>
 		/// <param name="output">The buffer receiving the result.</param>
 		public static void ComputeHashBytes(byte[] baBuffer, int nLen, ByteBuffer2 output) {
-			output.w(StringUtil2.kA(StringUtil2.g(8, baBuffer, 0, nLen, true)));
+			output.w(StringUtil2.kA(StringUtil2.Encode(8, baBuffer, 0, nLen, true)));
 		}
 
 		/// <summary>
@@ -282,7 +282,7 @@ namespace App.Messaging {
 				return;
 			}
 
-			BinBuffer.d(StringUtil2.L(8, StringUtil2.kd(strHex)));
+			BinBuffer.d(StringUtil2.Decode(8, StringUtil2.kd(strHex)));
 		}
 
 		/// <summary>
@@ -352,7 +352,7 @@ namespace App.Messaging {
 		/// <param name="nLen">The final length of the hex string.</param>
 		/// <param name="output">The buffer receiving the result.</param>
 		public static void ComputeDigestRange(byte[] baBuffer, int nOffSet, int nLen, ByteBuffer2 output) {
-			output.d(StringUtil2.A(8, baBuffer, nOffSet, nLen));
+			output.d(StringUtil2.Encode(8, baBuffer, nOffSet, nLen));
 		}
 
 		/// <summary>

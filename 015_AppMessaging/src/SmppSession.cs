@@ -705,7 +705,7 @@ namespace App.Messaging
 				if (a.IsRead()) {
 					return "";
 				}
-				return SubmitText(StringUtil2.kA(StringUtil2.L(8, StringUtil2.kd(a.GetRawValue()))), true, true);
+				return SubmitText(StringUtil2.kA(StringUtil2.Decode(8, StringUtil2.kd(a.GetRawValue()))), true, true);
 			}
 			else if (a.IsNamed("MCReceipt")) {
 				if (a.IsRead()) {
@@ -823,7 +823,7 @@ namespace App.Messaging
 			}
 			else if (a.IsNamed("ParseIncomingMessagePDU")) {
 				if (!a.IsRead()) {
-					OnSMPPDeliver(StringUtil2.L(8, StringUtil2.kd(a.GetRawValue())));
+					OnSMPPDeliver(StringUtil2.Decode(8, StringUtil2.kd(a.GetRawValue())));
 				}
 			}
 			else if (a.IsNamed("SendSubmitPDU")) {
@@ -1363,8 +1363,8 @@ namespace App.Messaging
 			ByteBuffer2 sb = new ByteBuffer2();
 			for (int i = 0; i < msgParts.F(); i++) {
 				byte[] b = (byte[]) msgParts.i(i);
-				String s1 = StringUtil2.kM(StringUtil2.Q(8, b, 0, n));
-				String s2 = StringUtil2.kM(StringUtil2.Q(8, b, n, b.Length - n));
+				String s1 = StringUtil2.kM(StringUtil2.Encode(8, b, 0, n));
+				String s2 = StringUtil2.kM(StringUtil2.Encode(8, b, n, b.Length - n));
 				sb.w(s1 + "," + s2);
 				if (i != msgParts.F() - 1) {
 					sb.w(";");
@@ -1565,14 +1565,14 @@ namespace App.Messaging
 				outPdu.WriteBytes(udhHeader);
 			}
 			if (customTlv.Length > 0) {
-				outPdu.WriteBytes(StringUtil2.kd(StringUtil2.i(8, customTlv)));
+				outPdu.WriteBytes(StringUtil2.kd(StringUtil2.Decode(8, customTlv)));
 			}
 			if (!sendSubmitPdu) {
 				byte[] seq = outPdu.ToArray();
 				StringUtil2.M(seq.Length, seq, 0, 4);
 				StringUtil2.M(commandId, seq, 4, 4);
 				StringUtil2.M(sequenceNumber++, seq, 12, 4);
-				return StringUtil2.kA(StringUtil2.H(8, outPdu.ToArray()));
+				return StringUtil2.kA(StringUtil2.Encode(8, outPdu.ToArray()));
 			}
 			if (!synchronousSend) {
 				int seq = sequenceNumber;
@@ -1641,7 +1641,7 @@ namespace App.Messaging
 				outPdu.AppendByte(GetRegisteredDelivery());
 				outPdu.WriteByteValue(2);
 				if (customTlv.Length > 0) {
-					outPdu.WriteBytes(StringUtil2.kd(StringUtil2.i(8, customTlv)));
+					outPdu.WriteBytes(StringUtil2.kd(StringUtil2.Decode(8, customTlv)));
 				}
 				outPdu.WriteTagged(1060, mbB);
 				BinaryFrame pd = SendRequest(259, outPdu);
@@ -2069,7 +2069,7 @@ namespace App.Messaging
 				Platform.CopyBytes(encText, 0, udhdr, 0, udhdr.Length);
 				sendTxt = new byte[encText.Length - udhdr.Length];
 				Platform.CopyBytes(encText, udhdr.Length, sendTxt, 0, sendTxt.Length);
-				pd.WriteField(32, StringUtil2.H(8, udhdr));
+				pd.WriteField(32, StringUtil2.Encode(8, udhdr));
 				for (int j = 1; j < udhdr.Length; j += udhdr[j + 1] + 1, j++) {
 					if (udhdr[j] == 0) {
 						pd.ReadBytesAt(ParamMoreMessages, udhdr[j + 3] == udhdr[j + 4] ? 1 : 0);
@@ -2085,16 +2085,16 @@ namespace App.Messaging
 				asBinary = binaryDataCoding;
 			}
 			if (asBinary) {
-				pd.WriteField(ParamUserDataBinary, StringUtil2.H(8, sendTxt));
+				pd.WriteField(ParamUserDataBinary, StringUtil2.Encode(8, sendTxt));
 			}
 			else {
 				pd.WriteField(33, sendTxt);
 			}
 			if (customTlv.Length > 0) {
-				pd.WriteBytes(StringUtil2.kd(StringUtil2.i(8, customTlv)));
+				pd.WriteBytes(StringUtil2.kd(StringUtil2.Decode(8, customTlv)));
 			}
 			if (!sendSubmitPdu) {
-				return StringUtil2.kA(StringUtil2.H(8, ((PacketBuffer) pd).ToArray()));
+				return StringUtil2.kA(StringUtil2.Encode(8, ((PacketBuffer) pd).ToArray()));
 			}
 			if (!synchronousSend) {
 				int seqNum = pd.ReadBoolean();

@@ -161,34 +161,19 @@ namespace App.Messaging
             return Latin1.GetBytes(text);
         }
 
-        public static byte[] A(int format, byte[] data, int offset, int count)
+        public static byte[] Encode(int format, byte[] data, int offset, int count)
         {
             return Codec(format, data, offset, count, true, false);
         }
 
-        public static byte[] g(int format, byte[] data, int offset, int count, bool lowercase)
+        public static byte[] Encode(int format, byte[] data, int offset, int count, bool lowercase)
         {
             return Codec(format, data, offset, count, true, lowercase);
-        }
-
-        public static byte[] Q(int format, byte[] data, int offset, int count)
-        {
-            return Codec(format, data, offset, count, true, false);
-        }
-
-        public static byte[] Q(int format, byte[] data, bool lowercase)
-        {
-            return Encode(format, data, lowercase);
         }
 
         public static byte[] FormatHex(int format, byte[] data, bool lowercase)
         {
             return Encode(format, data, lowercase);
-        }
-
-        public static byte[] H(int format, byte[] data)
-        {
-            return Encode(format, data, false);
         }
 
         public static byte[] Hash(int format, byte[] data)
@@ -211,33 +196,13 @@ namespace App.Messaging
             return Latin1.GetString(Encode(format, TextBytes(text), false));
         }
 
-        public static string B(int format, string text)
-        {
-            return Encode(format, text);
-        }
-
-        public static string M(int format, string text)
-        {
-            return Encode(format, text);
-        }
-
-        public static string r(int format, string text)
-        {
-            return Encode(format, text);
-        }
-
         public static byte[] Decode(int format, byte[] data)
         {
             return Codec(format, data, 0, data.Length, false, false);
         }
 
-        public static byte[] L(int format, byte[] data)
-        {
-            return Decode(format, data);
-        }
-
         /// <summary>Decodes the text; the result carries the decoded bytes one per character.</summary>
-        public static string i(int format, string text)
+        public static string Decode(int format, string text)
         {
             return Latin1.GetString(Decode(format, TextBytes(text)));
         }

@@ -32,7 +32,7 @@ namespace App.Messaging
 
         public static byte[] ConvertBytes(int format, byte[] data, int offset, int count, bool lowercase)
         {
-            return StringUtil2.g(format, data, offset, count, lowercase);
+            return StringUtil2.Encode(format, data, offset, count, lowercase);
         }
 
         public static string Encode(int format, string text)
@@ -67,12 +67,12 @@ namespace App.Messaging
 
         public static string Decode(int format, string text)
         {
-            return StringUtil2.i(format, text);
+            return StringUtil2.Decode(format, text);
         }
 
         public static string DecodeValue(int format, string text)
         {
-            return StringUtil2.i(format, text);
+            return StringUtil2.Decode(format, text);
         }
 
         /// <summary>Base64 of the bytes with line breaks.</summary>
