@@ -873,7 +873,7 @@ namespace App.Messaging {
             if  (dataLength > 0)  {
                 // The CRC covers the raw bytes before base64 encoding.
                 crc = UpdateCrc (dataBuffer,  dataLength,  crc);
-                pending.d (StringUtil2.k (dataBuffer,  0,  dataLength,  false));
+                pending.d (StringUtil2.EncodeBase64 (dataBuffer,  0,  dataLength,  false));
                 dataLength = 0;
                 {
                     int  offset = 0;

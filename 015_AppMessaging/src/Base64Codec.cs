@@ -44,7 +44,7 @@ namespace App.Messaging
 		/// <summary>Base64 of the data, with a line break after every 76 characters when lineBreaks is set.</summary>
 		public static byte[] Encode(byte[] data, bool lineBreaks)
 		{
-			return StringUtil2.p(data, lineBreaks);
+			return StringUtil2.EncodeBase64(data, lineBreaks);
 		}
 
 		public void SetFormat(int format)
@@ -111,7 +111,7 @@ namespace App.Messaging
 			{
 				if (Format == 1)
 				{
-					encoded = StringUtil2.p(plain, lineBreaks);
+					encoded = StringUtil2.EncodeBase64(plain, lineBreaks);
 					if (!padding)
 					{
 						encoded = StringUtil2.kd(StringUtil2.kA(encoded).TrimEnd('='));
@@ -408,7 +408,7 @@ namespace App.Messaging
 		/// <summary>Encodes Input as Base64, in lines, into Output.</summary>
 		public void EncodeBase64Stream()
 		{
-			Output.WriteBytes(StringUtil2.p(ReadAll(), true));
+			Output.WriteBytes(StringUtil2.EncodeBase64(ReadAll(), true));
 		}
 
 		private byte[] ReadAll()

@@ -374,7 +374,7 @@ namespace App.Messaging {
                 if (storeType == 13 || storeType == 10)
                     privateKeyData = val;
                 else if (val.Length != 0)
-                    privateKeyData = StringUtil2.fp(val, "CERTIFICATE");
+                    privateKeyData = StringUtil2.ToPem(val, "CERTIFICATE");
             }
             return privateKeyData;
         }
@@ -406,7 +406,7 @@ namespace App.Messaging {
             }
             else {
                 str = "<X509Data><X509Certificate>";
-                str += StringUtil2.kA(StringUtil2.r(certBytes, 0, certBytes.Length, true, 72));
+                str += StringUtil2.kA(StringUtil2.EncodeBase64(certBytes, 0, certBytes.Length, true, 72));
                 str += "</X509Certificate></X509Data>";
             }
             return StringUtil2.kd(str);

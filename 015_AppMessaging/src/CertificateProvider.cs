@@ -457,11 +457,11 @@ namespace App.Messaging
 																					}
 																					if (request.IsNamed("ExportedCert"))
 																					{
-																						return StringUtil2.kM(StringUtil2.ki(exportedCert) ? StringUtil2.Encode(8, exportedCert) : exportedCert);
+																						return StringUtil2.kM(StringUtil2.IsBinary(exportedCert) ? StringUtil2.Encode(8, exportedCert) : exportedCert);
 																					}
 																					if (request.IsNamed("SavedCert") && request.IsRead())
 																					{
-																						return StringUtil2.kM(StringUtil2.ki(savedCert) ? StringUtil2.Encode(8, savedCert) : savedCert);
+																						return StringUtil2.kM(StringUtil2.IsBinary(savedCert) ? StringUtil2.Encode(8, savedCert) : savedCert);
 																					}
 																					if (request.IsNamed("JWKAlgorithm"))
 																					{
@@ -684,7 +684,7 @@ namespace App.Messaging
 						{
 							lineLength = int.Parse(outputFormats[1]);
 						}
-						savedCert = StringUtil2.s(packet.ToArray(), "SSH2 PUBLIC KEY", 4, lineLength, certComment);
+						savedCert = StringUtil2.ToSsh2Key(packet.ToArray(), "SSH2 PUBLIC KEY", 4, lineLength, certComment);
 					}
 					else
 					{
@@ -741,7 +741,7 @@ namespace App.Messaging
 								}
 							}
 						}
-						line += StringUtil2.kA(StringUtil2.d(packet.ToArray())).Replace("\r\n", "");
+						line += StringUtil2.kA(StringUtil2.EncodeBase64Lines(packet.ToArray())).Replace("\r\n", "");
 						if (certComment.Length > 0)
 						{
 							line = line + " " + certComment;

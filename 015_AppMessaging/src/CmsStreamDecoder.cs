@@ -106,14 +106,14 @@ namespace App.Messaging
         {
             if (hashAlgorithm == 0)
                 return new byte[0];
-            return StringUtil2.p(contentDigest, false);
+            return StringUtil2.EncodeBase64(contentDigest, false);
         }
 
         public byte[] GetPlainContent()
         {
             if (hashAlgorithm != 0)
                 return new byte[0];
-            return StringUtil2.p(contentDigest, false);
+            return StringUtil2.EncodeBase64(contentDigest, false);
         }
 
         public void SetHashAlgorithm(int algorithm)

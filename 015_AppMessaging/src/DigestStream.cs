@@ -68,7 +68,7 @@ namespace App.Messaging
 		{
 			if (digest != null)
 			{
-				return StringUtil2.p(digest, false);
+				return StringUtil2.EncodeBase64(digest, false);
 			}
 			return null;
 		}

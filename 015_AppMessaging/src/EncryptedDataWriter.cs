@@ -396,7 +396,7 @@ namespace App.Messaging
                 BinaryBuffer encryptedBytes = new BinaryBuffer();
                 encryptedBytes.H(cipher.GetOutputData());
 
-                cipherValue.y(StringUtil2.kM(StringUtil2.p(encryptedBytes.u(), false)));
+                cipherValue.y(StringUtil2.kM(StringUtil2.EncodeBase64(encryptedBytes.u(), false)));
 
                 this.TraceDebug("SymmetricKey encrypted.");
                 this.TraceError(this.FormatWithArg("Cipher value: {0}", cipherValue.B()));

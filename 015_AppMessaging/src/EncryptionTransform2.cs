@@ -160,7 +160,7 @@ namespace App.Messaging
                 }
 
                 block.j(pending.u(), length);
-                encoded.y(StringUtil2.kM(StringUtil2.p(block.u(), false)));
+                encoded.y(StringUtil2.kM(StringUtil2.EncodeBase64(block.u(), false)));
                 this.AdvanceCursorTo(pending, length);
                 TraceResult(encoded.B());
                 if (this.writer != null)

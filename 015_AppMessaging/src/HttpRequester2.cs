@@ -4639,7 +4639,7 @@ namespace App.Messaging
 			StringUtil2.d(delegFlag | mutualFlag | replayFlag | sequenceFlag | confFlag, checksum, 20, 4);
 			((AuthenticatorSettings)kerberosClient).L("GSSChecksum=" + StringUtil2.kF(checksum));
 			kerberosClient.E();
-			string token = StringUtil2.kA(StringUtil2.p(WrapSpnegoToken(kerberosClient.g()), false));
+			string token = StringUtil2.kA(StringUtil2.EncodeBase64(WrapSpnegoToken(kerberosClient.g()), false));
 		
 			string messageId = StringUtil2.F();
 			string contextId = StringUtil2.F();
@@ -4671,8 +4671,8 @@ namespace App.Messaging
 			string responseText = ArticleFormatter.r(GetResponseBody());
             parser.AppendText(responseText);
             parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/BinaryExchange");
-            byte[] exchange = StringUtil2.H(parser.GetCurrentNodeName());
-            ((AuthenticatorSettings)kerberosClient).L("ParseAPRep=" + StringUtil2.kA(StringUtil2.p(ExtractSpnegoToken(exchange) ,false)));
+            byte[] exchange = StringUtil2.DecodeBase64(parser.GetCurrentNodeName());
+            ((AuthenticatorSettings)kerberosClient).L("ParseAPRep=" + StringUtil2.kA(StringUtil2.EncodeBase64(ExtractSpnegoToken(exchange) ,false)));
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedProofToken/EncryptedKey/CipherData/CipherValue");
             string result = ((AuthenticatorSettings)kerberosClient).L("DecryptIssuedKey=" + parser.GetCurrentNodeName());
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
@@ -4698,7 +4698,7 @@ namespace App.Messaging
 			XmlMarkupParser parser = new XmlMarkupParser(null, ((AuthenticatorSettings)this).a);
 			parser.SetBuildDom(true);
 
-			string negotiateToken = StringUtil2.L(ntlm.GenerateToken("NTLM", user, "", password, "", AuthenticatorSettings.f, (object)null));
+			string negotiateToken = StringUtil2.ToBase64(ntlm.GenerateToken("NTLM", user, "", password, "", AuthenticatorSettings.f, (object)null));
 
 			string messageId = StringUtil2.F();
 			string contextId = StringUtil2.F();
@@ -4730,8 +4730,8 @@ namespace App.Messaging
 			string challengeText = ArticleFormatter.r(GetResponseBody());
 			parser.AppendText(challengeText);
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponse/BinaryExchange");
-            byte[] challenge = StringUtil2.H(parser.GetCurrentNodeName());
-			string authenticateToken = StringUtil2.L(ntlm.GenerateToken("NTLM", user, "", password, "", challenge, (object)null));
+            byte[] challenge = StringUtil2.DecodeBase64(parser.GetCurrentNodeName());
+			string authenticateToken = StringUtil2.ToBase64(ntlm.GenerateToken("NTLM", user, "", password, "", challenge, (object)null));
 
 			messageId = StringUtil2.F();
 			string response = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">" +
@@ -4760,8 +4760,8 @@ namespace App.Messaging
 			parser.AppendText(resultText);
 			bool[] secure = new bool[1] { StringUtil2.EqualsIgnoreCase(scheme, schemeHttps) };
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedProofToken/EncryptedKey/CipherData/CipherValue");
-            byte[] cipher = StringUtil2.H(parser.GetCurrentNodeName());
-            string result = StringUtil2.L(ntlm.UnsealMessage(cipher, 0, secure));
+            byte[] cipher = StringUtil2.DecodeBase64(parser.GetCurrentNodeName());
+            string result = StringUtil2.ToBase64(ntlm.UnsealMessage(cipher, 0, secure));
 
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
 			result = result + ";" + ((XmlAttribute2)parser.GetAttributeList().s(0)).GetRawValue();

@@ -1782,7 +1782,7 @@ namespace App.Messaging {
 
         private byte[] DecodeContent(int mode, String text) {
             if (mode == 1) {
-                return StringUtil2.H(text);
+                return StringUtil2.DecodeBase64(text);
             }
 
             codec.SetStrict(false);
@@ -2360,7 +2360,7 @@ namespace App.Messaging {
                                 if (base.received.StartsWith("+ ")) {
                                     string details = StringUtil2.po(base.received, 2);
                                     details = details.Trim();
-                                    details = StringUtil2.kM(StringUtil2.H(details));
+                                    details = StringUtil2.kM(StringUtil2.DecodeBase64(details));
                                     SendAuthLine("\r\n", false);
                                     throw new CodedException(311, "IMAP protocol error.  Invalid SASL XOAUTH2 credentials. " + details + ".");
                                 }

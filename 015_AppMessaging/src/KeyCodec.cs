@@ -90,7 +90,7 @@ namespace App.Messaging
 		/// <summary>Base64 text is decoded; bytes that are not text are taken as they are.</summary>
 		public static byte[] DecodeBase64IfText(byte[] data)
 		{
-			if (!StringUtil2.ki(data))
+			if (!StringUtil2.IsBinary(data))
 			{
 				data = StringUtil2.Decode(1, data);
 			}
@@ -217,7 +217,7 @@ namespace App.Messaging
 
 		private static string Pem(byte[] der, string label)
 		{
-			return StringUtil2.kA(StringUtil2.fp(der, label));
+			return StringUtil2.kA(StringUtil2.ToPem(der, label));
 		}
 
 		// ---- PEM body encryption ----
@@ -314,7 +314,7 @@ namespace App.Messaging
 		{
 			byte[] iv = CryptographyHelper.GenerateRandomBytes(8);
 			byte[] encrypted = PasswordCipher(der, password, "DES-EDE3-CBC", iv, false, null, 1, iv, true);
-			string body = StringUtil2.kA(StringUtil2.fp(encrypted, label));
+			string body = StringUtil2.kA(StringUtil2.ToPem(encrypted, label));
 			string begin = "-----BEGIN " + label + "-----\r\n";
 			return begin + "Proc-Type: 4,ENCRYPTED\r\nDEK-Info: DES-EDE3-CBC," + StringUtil2.kA(StringUtil2.Encode(8, iv)) + "\r\n\r\n" + body.Substring(begin.Length);
 		}

@@ -921,7 +921,7 @@ this.Oa();
 
 private void PrepareSaslToken()
 {
-string challenge = StringUtil2.L(this.saslToken == null ? AuthenticatorSettings.f : this.saslToken);
+string challenge = StringUtil2.ToBase64(this.saslToken == null ? AuthenticatorSettings.f : this.saslToken);
 string authzId = "u:" + this.GetBaseDn();
 string response = null;
 int mechanism = base.GetState();

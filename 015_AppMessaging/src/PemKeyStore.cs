@@ -121,7 +121,7 @@ namespace App.Messaging {
 				KeyCodec.ParseJwk(material, text);
 				Attributes = material.SecretKey;
 				if (!material.IsValid()) {
-					this.PublicKeyData = StringUtil2.fi(StringUtil2.kL(KeyCodec.ExportKeyPem(material)), "PUBLIC KEY");
+					this.PublicKeyData = StringUtil2.FromPem(StringUtil2.kL(KeyCodec.ExportKeyPem(material)), "PUBLIC KEY");
 				}
 				this.Key = KeyCodec.CreateKeyFromParameters(material, this.Password);
 			}
@@ -144,7 +144,7 @@ namespace App.Messaging {
 			if (Entries.F() == entryCount && Key != null && Key.GetPrivateKey() != null) {
 				CertificateEntry generated = new CertificateEntry();
 				generated.Certificate = CreateCertificateForKey(Key);
-				StringUtil2.L(GetCertificateData(generated.Certificate));
+				StringUtil2.ToBase64(GetCertificateData(generated.Certificate));
 				generated.Alias = GetSubjectName(generated.Certificate);
 				generated.HasPrivateKey = true;
 				Entries.Add(generated);
@@ -189,7 +189,7 @@ namespace App.Messaging {
 				XmlNode2 certificateNode = node.FindChild("X509Certificate");
 				if (certificateNode != null) {
 					CertificateEntry entry = new CertificateEntry();
-					entry.Certificate = ParseCertificate(StringUtil2.H(certificateNode.GetText()));
+					entry.Certificate = ParseCertificate(StringUtil2.DecodeBase64(certificateNode.GetText()));
 					entry.Alias = GetSubjectName(entry.Certificate);
 					certificates.Add(entry);
 					return;
@@ -201,22 +201,22 @@ namespace App.Messaging {
 					for (int index = 0; index < node.GetChildTotal(); index++) {
 						XmlNode2 child = node.GetChildAt(index);
 						if (child.MatchesName("Modulus")) {
-							parameters.Modulus = StringUtil2.H(child.GetText());
+							parameters.Modulus = StringUtil2.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("Exponent")) {
-							parameters.Exponent = StringUtil2.H(child.GetText());
+							parameters.Exponent = StringUtil2.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("D")) {
-							parameters.D = StringUtil2.H(child.GetText());
+							parameters.D = StringUtil2.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("P")) {
-							parameters.P = StringUtil2.H(child.GetText());
+							parameters.P = StringUtil2.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("Q")) {
-							parameters.Q = StringUtil2.H(child.GetText());
+							parameters.Q = StringUtil2.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("InverseQ")) {
-							parameters.InverseQ = StringUtil2.H(child.GetText());
+							parameters.InverseQ = StringUtil2.DecodeBase64(child.GetText());
 						}
 					}
 					keys.Add(new RsaParametersKeyReader(parameters, password));
@@ -227,19 +227,19 @@ namespace App.Messaging {
 					for (int index = 0; index < node.GetChildTotal(); index++) {
 						XmlNode2 child = node.GetChildAt(index);
 						if (child.MatchesName("P")) {
-							parameters.P = StringUtil2.H(child.GetText());
+							parameters.P = StringUtil2.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("Q")) {
-							parameters.Q = StringUtil2.H(child.GetText());
+							parameters.Q = StringUtil2.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("G")) {
-							parameters.G = StringUtil2.H(child.GetText());
+							parameters.G = StringUtil2.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("Y")) {
-							parameters.Y = StringUtil2.H(child.GetText());
+							parameters.Y = StringUtil2.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("X")) {
-							parameters.X = StringUtil2.H(child.GetText());
+							parameters.X = StringUtil2.DecodeBase64(child.GetText());
 						}
 					}
 					keys.Add(new DsaParametersKeyReader(parameters, password));
@@ -1030,16 +1030,16 @@ namespace App.Messaging {
 				keyBytes = publicKey.GetEncoded();
 			}
 			if (algorithm.Equals("RSA_RSA")) {
-				keyBytes = StringUtil2.fp(keyBytes, "RSA PUBLIC KEY");
+				keyBytes = StringUtil2.ToPem(keyBytes, "RSA PUBLIC KEY");
 			}
 			else if (algorithm.Equals("X957_DSA")) {
-				keyBytes = StringUtil2.fp(keyBytes, "DSA PUBLIC KEY");
+				keyBytes = StringUtil2.ToPem(keyBytes, "DSA PUBLIC KEY");
 			}
 			else if (algorithm.Equals("IdEcPublicKey")) {
-				keyBytes = StringUtil2.fp(keyBytes, "EC PUBLIC KEY");
+				keyBytes = StringUtil2.ToPem(keyBytes, "EC PUBLIC KEY");
 			}
 			else if (algorithm.Equals("EdDSA")) {
-				keyBytes = StringUtil2.fp(keyBytes, "PUBLIC KEY");
+				keyBytes = StringUtil2.ToPem(keyBytes, "PUBLIC KEY");
 			}
 			return StringUtil2.kA(keyBytes);
 		}
@@ -1055,19 +1055,19 @@ namespace App.Messaging {
 				}
 				switch (GetKeyType()) {
 				case 1: {
-						keyBytes = StringUtil2.fp(keyBytes, "RSA PRIVATE KEY");
+						keyBytes = StringUtil2.ToPem(keyBytes, "RSA PRIVATE KEY");
 						break;
 					}
 				case 2: {
-						keyBytes = StringUtil2.fp(keyBytes, "DSA PRIVATE KEY");
+						keyBytes = StringUtil2.ToPem(keyBytes, "DSA PRIVATE KEY");
 						break;
 					}
 				case 3: {
-						keyBytes = StringUtil2.fp(keyBytes, "EC PRIVATE KEY");
+						keyBytes = StringUtil2.ToPem(keyBytes, "EC PRIVATE KEY");
 						break;
 					}
 				case 4: {
-						keyBytes = StringUtil2.fp(keyBytes, "PRIVATE KEY");
+						keyBytes = StringUtil2.ToPem(keyBytes, "PRIVATE KEY");
 						break;
 					}
 				}
@@ -1113,7 +1113,7 @@ namespace App.Messaging {
 				certificate = ((CertificateEntry)this.Entries.s(0)).Certificate;
 			}
 			if (certificate != null) {
-				chain.Add(new CertificateHolder(StringUtil2.fp(GetCertificateData(certificate), "CERTIFICATE")));
+				chain.Add(new CertificateHolder(StringUtil2.ToPem(GetCertificateData(certificate), "CERTIFICATE")));
 				AddIssuerChain(certificate, chain);
 			}
 			return (CertificateHolder[])chain.g(typeof (CertificateHolder));
@@ -1128,7 +1128,7 @@ namespace App.Messaging {
 				CertificateEntry entry = (CertificateEntry)this.Entries.s(index);
 				string entrySubject = GetSubjectName(entry.Certificate);
 				if (issuer.Equals(entrySubject)) {
-					CertificateHolder holder = new CertificateHolder(StringUtil2.fp(GetCertificateData(entry.Certificate), "CERTIFICATE"));
+					CertificateHolder holder = new CertificateHolder(StringUtil2.ToPem(GetCertificateData(entry.Certificate), "CERTIFICATE"));
 					try {
 						if (KeyCodec.VerifyCertificateSignature(certificate.Certificate, holder)) {
 							chain.Add(holder);
@@ -1144,7 +1144,7 @@ namespace App.Messaging {
 		public virtual void ExportCertificates(CertificateProvider provider) {
 			for (int index = 0; index < this.Entries.F(); index++) {
 				CertificateChoice certificate = ((CertificateEntry)this.Entries.s(index)).Certificate;
-				provider.WriteFlagEntry(StringUtil2.fp(GetCertificateData(certificate), "CERTIFICATE"), GetSubjectName(certificate), GetIssuerName(certificate), GetKeyIdentifier(certificate), false);
+				provider.WriteFlagEntry(StringUtil2.ToPem(GetCertificateData(certificate), "CERTIFICATE"), GetSubjectName(certificate), GetIssuerName(certificate), GetKeyIdentifier(certificate), false);
 			}
 		}
 		public virtual void SaveToStore(string subject, int storeType, int keyType, int keyLength, CertificateHolder certificate, DocumentInfo info, ObjectList extensions, string password, int validityDays, string algorithm, string target) {

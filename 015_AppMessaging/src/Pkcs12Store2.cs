@@ -41,7 +41,7 @@ if (data.Length == 0)
 return;
 }
 }
-if (!StringUtil2.ki(data))
+if (!StringUtil2.IsBinary(data))
 {
 data = StringUtil2.Decode(1, data);
 }
@@ -407,19 +407,19 @@ try
 byte[] keyData = this.DecryptKeyBag(entry.KeyBag);
 if (keyAlgorithmOid.Equals("1.2.840.113549.1.1.1"))
 {
-return StringUtil2.kA(StringUtil2.fp(keyData, "RSA PRIVATE KEY"));
+return StringUtil2.kA(StringUtil2.ToPem(keyData, "RSA PRIVATE KEY"));
 }
 else
 {
 if (keyAlgorithmOid.Equals("1.2.840.10040.4.1"))
 {
-return StringUtil2.kA(StringUtil2.fp(keyData, "DSA PRIVATE KEY"));
+return StringUtil2.kA(StringUtil2.ToPem(keyData, "DSA PRIVATE KEY"));
 }
 else
 {
 if (keyAlgorithmOid.Equals("1.2.840.10045.2.1") || keyAlgorithmOid.Equals("1.3.101.112") || keyAlgorithmOid.Equals("1.3.101.113"))
 {
-return StringUtil2.kA(StringUtil2.fp(keyData, "PRIVATE KEY"));
+return StringUtil2.kA(StringUtil2.ToPem(keyData, "PRIVATE KEY"));
 }
 else
 {
@@ -603,7 +603,7 @@ public override void ExportCertificates(CertificateProvider provider)
 for (int i = 0; i < Entries.F(); i++)
 {
 CertificateChoice certificate = ((CertificateEntry)Entries.s(i)).Certificate;
-provider.WriteFlagEntry(StringUtil2.fp(GetCertificateData(certificate), "CERTIFICATE"), PemKeyStore.GetSubjectName(certificate), GetIssuerName(certificate), GetKeyIdentifier(certificate), this.HasPrivateKey(((CertificateEntry)Entries.s(i)).Alias));
+provider.WriteFlagEntry(StringUtil2.ToPem(GetCertificateData(certificate), "CERTIFICATE"), PemKeyStore.GetSubjectName(certificate), GetIssuerName(certificate), GetKeyIdentifier(certificate), this.HasPrivateKey(((CertificateEntry)Entries.s(i)).Alias));
 }
 }
 public override CertificateObject GetPublicKeyParameters(string subject, byte[] certificateData)

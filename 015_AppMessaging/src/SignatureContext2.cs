@@ -613,7 +613,7 @@ namespace App.Messaging {
 			}
 
 			byte[] data = StringUtil2.kt(signedInfo.B());		// Convert SignedInfo to byte array.
-			byte[] signature = StringUtil2.H(signatureInfo.signatureValue.B());	// Convert signature data to byte array.
+			byte[] signature = StringUtil2.DecodeBase64(signatureInfo.signatureValue.B());	// Convert signature data to byte array.
 
 			if(algorithm == 0 || algorithm == 1) {
 				// The public key methods need a key from the KeyInfo; HMAC does not, so it skips
@@ -658,7 +658,7 @@ namespace App.Messaging {
 
 				raw.O();
 
-				computed.y(StringUtil2.kM(StringUtil2.p(raw.i(), false)));
+				computed.y(StringUtil2.kM(StringUtil2.EncodeBase64(raw.i(), false)));
 
 				// The keyed-hash value is computed again and compared as text with the
 				// SignatureValue.

@@ -241,7 +241,7 @@ namespace App.Messaging {
 		/// <param name="key">The key.</param>
 		/// <param name="output">The buffer receiving the result.</param>
 		public static void ComputeMac(byte[] data, int length, string key, ByteBuffer2 output) {
-			output.d(StringUtil2.fp(StringUtil2.CopyRange(data, 0, length), key));
+			output.d(StringUtil2.ToPem(StringUtil2.CopyRange(data, 0, length), key));
 		}
 
 		/// <summary>
@@ -251,7 +251,7 @@ namespace App.Messaging {
 		/// <param name="key">The key.</param>
 		/// <param name="output">The buffer receiving the result.</param>
 		public static void ComputeKeyedHash(string value, string key, ByteBuffer2 output) {
-			output.d(StringUtil2.fi(StringUtil2.kd(value), key));
+			output.d(StringUtil2.FromPem(StringUtil2.kd(value), key));
 		}
 
 		/// <summary>

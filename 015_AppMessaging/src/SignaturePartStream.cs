@@ -128,7 +128,7 @@ internal sealed class SignaturePartStream:ByteStream
                 while(read>0);
                 chunk=this.source.RawHash();
                 byte[] signature=this.Sign(chunk);
-                this.buffer=binary?signature:StringUtil2.k(signature,0,signature.Length,true);
+                this.buffer=binary?signature:StringUtil2.EncodeBase64(signature,0,signature.Length,true);
                 length=this.buffer.Length;
                 this.state=StateDone;
                 break;
@@ -159,7 +159,7 @@ internal sealed class SignaturePartStream:ByteStream
             digest=source.RawHash();
         }
         byte[] signature=this.Sign(digest);
-        part.Append(binary?signature:StringUtil2.k(signature,0,signature.Length,true));
+        part.Append(binary?signature:StringUtil2.EncodeBase64(signature,0,signature.Length,true));
         part.Append(AuthenticatorSettings.csx);
         part.AppendString(boundary+"--");
         part.Append(AuthenticatorSettings.csw);

@@ -82,14 +82,14 @@ namespace App.Messaging
                 rsa.SetEncryptionCertificate(certificate);
                 rsa.SetInputData(data);
                 rsa.Sign();
-                signatureValue.y(StringUtil2.kM(StringUtil2.p(rsa.GetSignatureBytes(), false)));
+                signatureValue.y(StringUtil2.kM(StringUtil2.EncodeBase64(rsa.GetSignatureBytes(), false)));
             }
             else if (algorithm == 1)
             {
                 dsa.SetKey(certificate);
                 dsa.SetStreamBytes(data);
                 dsa.Sign();
-                signatureValue.y(StringUtil2.kM(StringUtil2.p(dsa.GetSignatureBytes(), false)));
+                signatureValue.y(StringUtil2.kM(StringUtil2.EncodeBase64(dsa.GetSignatureBytes(), false)));
             }
             else if (algorithm == 2)
             {
@@ -103,7 +103,7 @@ namespace App.Messaging
                 }
 
                 mac.O();
-                signatureValue.y(StringUtil2.kM(StringUtil2.p(mac.i(), false)));
+                signatureValue.y(StringUtil2.kM(StringUtil2.EncodeBase64(mac.i(), false)));
             }
 
             this.TraceDebug(this.FormatWithArg("Signature value: {0}", signatureValue.B()));

@@ -228,23 +228,23 @@ namespace App.Messaging
         }
 
         /// <summary>Base64 of the bytes; with lineBreaks a line break after every 76 characters.</summary>
-        public static byte[] p(byte[] data, bool lineBreaks)
+        public static byte[] EncodeBase64(byte[] data, bool lineBreaks)
         {
             return Latin1.GetBytes(Convert.ToBase64String(data, lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None));
         }
 
-        public static byte[] d(byte[] data)
+        public static byte[] EncodeBase64Lines(byte[] data)
         {
-            return p(data, true);
+            return EncodeBase64(data, true);
         }
 
-        public static byte[] k(byte[] data, int offset, int count, bool lineBreaks)
+        public static byte[] EncodeBase64(byte[] data, int offset, int count, bool lineBreaks)
         {
             return Latin1.GetBytes(Convert.ToBase64String(data, offset, count, lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None));
         }
 
         /// <summary>Base64 of the range, broken into lines of lineLength characters when lineBreaks is set.</summary>
-        public static byte[] r(byte[] data, int offset, int count, bool lineBreaks, int lineLength)
+        public static byte[] EncodeBase64(byte[] data, int offset, int count, bool lineBreaks, int lineLength)
         {
             return Latin1.GetBytes(Wrap(Convert.ToBase64String(data, offset, count), lineBreaks ? lineLength : 0));
         }
@@ -272,12 +272,7 @@ namespace App.Messaging
             return Convert.ToBase64String(data);
         }
 
-        public static string L(byte[] data)
-        {
-            return Convert.ToBase64String(data);
-        }
-
-        public static byte[] H(string text)
+        public static byte[] DecodeBase64(string text)
         {
             return Base64Decode(text ?? "");
         }
@@ -285,13 +280,13 @@ namespace App.Messaging
         // ---- PEM and SSH key text ----
 
         /// <summary>The bytes as a PEM block with the label, for example "RSA PRIVATE KEY".</summary>
-        public static byte[] fp(byte[] data, string label)
+        public static byte[] ToPem(byte[] data, string label)
         {
             return Latin1.GetBytes("-----BEGIN " + label + "-----\r\n" + Wrap(Convert.ToBase64String(data), 64) + "\r\n-----END " + label + "-----\r\n");
         }
 
         /// <summary>The content of the PEM block with the label; data without that block is returned as it is.</summary>
-        public static byte[] fi(byte[] data, string label)
+        public static byte[] FromPem(byte[] data, string label)
         {
             string text = Latin1.GetString(data);
             string begin = "-----BEGIN " + label + "-----";
@@ -311,7 +306,7 @@ namespace App.Messaging
         }
 
         /// <summary>A public key in the SSH2 key file format (RFC 4716) with the comment as header.</summary>
-        public static byte[] s(byte[] data, string label, int dashCount, int lineLength, string comment)
+        public static byte[] ToSsh2Key(byte[] data, string label, int dashCount, int lineLength, string comment)
         {
             string dashes = new string('-', dashCount);
             StringBuilder text = new StringBuilder();
@@ -326,7 +321,7 @@ namespace App.Messaging
         }
 
         /// <summary>Whether the data holds bytes that are not printable text.</summary>
-        public static bool ki(byte[] data)
+        public static bool IsBinary(byte[] data)
         {
             foreach (byte b in data)
             {

@@ -78,12 +78,12 @@ namespace App.Messaging
         /// <summary>Base64 of the bytes with line breaks.</summary>
         public static byte[] i(byte[] data)
         {
-            return StringUtil2.p(data, true);
+            return StringUtil2.EncodeBase64(data, true);
         }
 
         public static byte[] EncodeBase64(byte[] data, int offset, int count, bool lineBreaks, int lineLength)
         {
-            return StringUtil2.r(data, offset, count, lineBreaks, lineLength);
+            return StringUtil2.EncodeBase64(data, offset, count, lineBreaks, lineLength);
         }
 
         public static string ToBase64(byte[] data)
@@ -103,32 +103,32 @@ namespace App.Messaging
 
         public static byte[] DecodeBase64(string text)
         {
-            return StringUtil2.H(text);
+            return StringUtil2.DecodeBase64(text);
         }
 
         public static byte[] L(string text)
         {
-            return StringUtil2.H(text);
+            return StringUtil2.DecodeBase64(text);
         }
 
         public static byte[] ToPem(byte[] data, string label)
         {
-            return StringUtil2.fp(data, label);
+            return StringUtil2.ToPem(data, label);
         }
 
         public static byte[] Z(byte[] data, string label)
         {
-            return StringUtil2.fp(data, label);
+            return StringUtil2.ToPem(data, label);
         }
 
         public static byte[] t(byte[] data, string label, int dashCount, int lineLength, string comment)
         {
-            return StringUtil2.s(data, label, dashCount, lineLength, comment);
+            return StringUtil2.ToSsh2Key(data, label, dashCount, lineLength, comment);
         }
 
         public static bool TH(byte[] data)
         {
-            return StringUtil2.ki(data);
+            return StringUtil2.IsBinary(data);
         }
 
         // ---- text and bytes ----

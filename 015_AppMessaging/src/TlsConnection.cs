@@ -4044,7 +4044,7 @@ namespace App.Messaging
                 {
                     pem += "\r\n";
                 }
-                pem += StringUtil2.kM(StringUtil2.fp(rawCertificate, "CERTIFICATE"));
+                pem += StringUtil2.kM(StringUtil2.ToPem(rawCertificate, "CERTIFICATE"));
             }
             try
             {
