@@ -114,7 +114,7 @@ namespace App.Messaging
 					encoded = StringUtil2.EncodeBase64(plain, lineBreaks);
 					if (!padding)
 					{
-						encoded = StringUtil2.kd(StringUtil2.kA(encoded).TrimEnd('='));
+						encoded = StringUtil2.GetLatin1Bytes(StringUtil2.ToLatin1String(encoded).TrimEnd('='));
 					}
 				}
 				else if (Format == 2)
@@ -176,7 +176,7 @@ namespace App.Messaging
 					text.Append('%').Append(b.ToString("X2"));
 				}
 			}
-			return StringUtil2.kd(text.ToString());
+			return StringUtil2.GetLatin1Bytes(text.ToString());
 		}
 
 		/// <summary>Quoted-printable (RFC 2045): lines of at most 76 characters, soft breaks end in '='.</summary>
@@ -204,7 +204,7 @@ namespace App.Messaging
 				text.Append(piece);
 				lineLength += piece.Length;
 			}
-			return StringUtil2.kd(text.ToString());
+			return StringUtil2.GetLatin1Bytes(text.ToString());
 		}
 
 		private byte[] DecodeQuotedPrintable(byte[] data)

@@ -11,7 +11,7 @@ namespace App.Messaging
       forceGarbageCollect = value;
     }
 
-    private string encoding = StringUtil2.Q().WebName;
+    private string encoding = StringUtil2.GetDefaultEncoding().WebName;
     private byte[] buffer = null;
     private bool forceGarbageCollect = false;
     private int length = 0;
@@ -22,7 +22,7 @@ namespace App.Messaging
       this.initialCapacity = -1;
     }
 
-    internal ByteBuffer4(string value) : this(StringUtil2.kd(value))
+    internal ByteBuffer4(string value) : this(StringUtil2.GetLatin1Bytes(value))
     {
 
     }
@@ -484,17 +484,17 @@ namespace App.Messaging
 
     public string ToRawString()
     {
-      return StringUtil2.i(this.buffer, 0, length);
+      return StringUtil2.ToLatin1String(this.buffer, 0, length);
     }
 
     public string GetStringRange(int start, int end)
     {
-      return StringUtil2.B(this.buffer, start, end - start, encoding);
+      return StringUtil2.GetString(this.buffer, start, end - start, encoding);
     }
 
     public string GetEncodedString()
     {
-      return StringUtil2.B(this.buffer, 0, length, encoding);
+      return StringUtil2.GetString(this.buffer, 0, length, encoding);
     }
   }
 }

@@ -498,9 +498,9 @@ namespace App.Messaging {
             // A calendar that was fetched or imported and not changed since is sent back byte for
             // byte. Otherwise the body is regenerated from the current fields.
             if (IsSnapshotValid()) {
-                SetPostData(kt(rawCalendar));
+                SetPostData(GetUtf8Bytes(rawCalendar));
             } else {
-                SetPostData(kt(BuildCalendarText()));
+                SetPostData(GetUtf8Bytes(BuildCalendarText()));
             }
 
             SetUrl(ae);
@@ -517,9 +517,9 @@ namespace App.Messaging {
             Get2(ae);
             // The body is decoded twice, once for parsing and once for the snapshot. Parsing
             // replaces the lists, so the snapshot must be saved after it to match them.
-            calendarData = kH(GetResponseBody());
+            calendarData = DecodeUtf8(GetResponseBody());
             ParseCalendar(calendarData, 1);
-            SaveSnapshot(kH(GetResponseBody()));
+            SaveSnapshot(DecodeUtf8(GetResponseBody()));
         }
 
         public void RequestOptions(string ae) {
@@ -553,7 +553,7 @@ namespace App.Messaging {
             }
 
             SendRequest(ae, "REPORT", BuildFreeBusyQueryBody());
-            calendarData = kH(GetResponseBody());
+            calendarData = DecodeUtf8(GetResponseBody());
             ParseFreeBusyResponse(calendarData);
             UpdateEtag();
             RaiseResultEvent(GetUrl(), GetStatusLine(), GetEtag(), calendarData);
@@ -1140,7 +1140,7 @@ namespace App.Messaging {
             XmlMarkupParser ag = new XmlMarkupParser(events, new object());
             ag.SetBuildDom(true);
             ag.SetCacheContent(true);
-            ag.WriteText(kH(GetResponseBody()));
+            ag.WriteText(DecodeUtf8(GetResponseBody()));
             ag.ValidateXPath("/");
             if (ag.GetNodePrefix().IndexOf("multistatus") == -1) {
                 throw new CodedException(ErrorUnrecognizedResponse, "Unrecognized response.");
@@ -1279,7 +1279,7 @@ namespace App.Messaging {
         private void ParseCalendar(string ae, int ag) {
             var ak = ConvertToXml(ae);
             if (debugTrace) {
-                OnChunk(0, 0L, kt(ak));
+                OnChunk(0, 0L, GetUtf8Bytes(ak));
             }
 
             XmlMarkupParser al = new XmlMarkupParser(events, new object());
@@ -1657,11 +1657,11 @@ namespace App.Messaging {
 
         protected internal override string GetContentText(ConfigReader ae) {
             if (ae.Xz("FullRequest")) {
-                return kH(base.requestBytes) + kH(base.transferLog.F());
+                return DecodeUtf8(base.requestBytes) + DecodeUtf8(base.transferLog.F());
             }
 
             if (ae.Xz("FullResponse")) {
-                return GetStatusLine() + "\r\n" + GetResponseHeaders() + "\r\n" + kH(GetResponseBody());
+                return GetStatusLine() + "\r\n" + GetResponseHeaders() + "\r\n" + DecodeUtf8(GetResponseBody());
             }
 
             if (ae.Xz("Version")) {

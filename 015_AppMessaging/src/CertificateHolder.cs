@@ -18,7 +18,7 @@ namespace App.Messaging {
         public const string DateFormat = "{0:D2}-{1}-{2:D4} {3:D2}:{4:D2}:{5:D2}";
         private byte[] privateKeyData = EmptyArrays.Bytes;
         private int storeType;
-        private byte[] storeBytes = StringUtil2.kd("MY");
+        private byte[] storeBytes = StringUtil2.GetLatin1Bytes("MY");
         private string keyPassword = "";
         private DocumentInfo entry;
         private string storeAlias = "";
@@ -131,7 +131,7 @@ namespace App.Messaging {
         /// <param name="password">The password to access the store</param>
         /// <param name="subject">A string containing subject name of the certificate</param>
         public CertificateHolder(int st, string store, string password, string subject)
-        : this(st, StringUtil2.kt(store), password, subject, EmptyArrays.Bytes) {
+        : this(st, StringUtil2.GetUtf8Bytes(store), password, subject, EmptyArrays.Bytes) {
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace App.Messaging {
         /// <param name="options">A String containing the options value that control the behavior of this value
         /// The supported options value are: &#34;PersistPFXKey=Y&#34;</param>
 		public CertificateHolder(int st, string store, string password, string subject, string options)
-        : this(st, StringUtil2.kt(store), password, subject, EmptyArrays.Bytes, options) {
+        : this(st, StringUtil2.GetUtf8Bytes(store), password, subject, EmptyArrays.Bytes, options) {
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace App.Messaging {
         /// <param name="store">A String containing the certificate store</param>
         /// <param name="password">The password to access the store</param>
         public CertificateHolder(int st, string store, string password, byte[] pkeyPass)
-        : this(st, StringUtil2.kt(store), password, "", pkeyPass) {
+        : this(st, StringUtil2.GetUtf8Bytes(store), password, "", pkeyPass) {
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace App.Messaging {
         /// </summary>
         /// <param name="str">A String containing the certificate store</param>
         public CertificateHolder(string str)
-        : this(8, StringUtil2.kt(str), "", "*", EmptyArrays.Bytes) {
+        : this(8, StringUtil2.GetUtf8Bytes(str), "", "*", EmptyArrays.Bytes) {
         }
 
         private void processOptions(string options, bool loadCert) {
@@ -406,10 +406,10 @@ namespace App.Messaging {
             }
             else {
                 str = "<X509Data><X509Certificate>";
-                str += StringUtil2.kA(StringUtil2.EncodeBase64(certBytes, 0, certBytes.Length, true, 72));
+                str += StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(certBytes, 0, certBytes.Length, true, 72));
                 str += "</X509Certificate></X509Data>";
             }
-            return StringUtil2.kd(str);
+            return StringUtil2.GetLatin1Bytes(str);
         }
 
         public byte[] GetPkcs7Bytes(bool pemencoded) {
@@ -417,7 +417,7 @@ namespace App.Messaging {
             KeyMaterial pemParser = new KeyMaterial();
             KeyCodec.LoadKeyFromPem(pemParser, base64);
             pemParser.SecretKey = this.GetKeyInfo();
-            return StringUtil2.kL(KeyCodec.ToJwk(pemParser, pemencoded));
+            return StringUtil2.GetLatin1Bytes(KeyCodec.ToJwk(pemParser, pemencoded));
         }
 
         public byte[] GetPkcs7Default() {
@@ -855,7 +855,7 @@ namespace App.Messaging {
                 CertificateObject privk = this.GetAsymmetricKey();
                 if (privk == null && this.GetStoreDataText().Length > 0)  // try again
                 {
-                    CertificateHolder pki = new CertificateHolder(StringUtil2.kL(this.GetStoreDataText()));
+                    CertificateHolder pki = new CertificateHolder(StringUtil2.GetLatin1Bytes(this.GetStoreDataText()));
                     privk = pki.GetAsymmetricKey();
                 }
                 if (privk != null) {
@@ -863,7 +863,7 @@ namespace App.Messaging {
                         RsaKey rsapk = (RsaKey)privk;
                         if (rsapk == null && this.GetStoreDataText().Length > 0)  // try again
                         {
-                            CertificateHolder pki = new CertificateHolder(StringUtil2.kL(this.GetStoreDataText()));
+                            CertificateHolder pki = new CertificateHolder(StringUtil2.GetLatin1Bytes(this.GetStoreDataText()));
                             rsapk = (RsaKey)pki.GetAsymmetricKey();
                         }
                         if (rsapk != null) {

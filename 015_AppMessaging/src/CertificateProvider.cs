@@ -26,7 +26,7 @@ namespace App.Messaging
 		private string     resultText        = "";
 		private string     statusText        = "";
 		private string     cryptoProvider    = "Microsoft Base Cryptographic Provider v1.0";   // cryptographic service provider
-		private byte[]     storeBytes        = StringUtil2.kd("MY");   // X509 store name (default "MY")
+		private byte[]     storeBytes        = StringUtil2.GetLatin1Bytes("MY");   // X509 store name (default "MY")
 		private byte[]     exportedCert      = AuthenticatorSettings.f;
 		private byte[]     savedCert         = AuthenticatorSettings.f;
 		private string[]   outputFormats     = new string[] { "PEM" };  // certificate output format
@@ -68,7 +68,7 @@ namespace App.Messaging
 
 		private string EncodeBytes(byte[] data)
 		{
-			return StringUtil2.kA(StringUtil2.Encode(8, data));
+			return StringUtil2.ToLatin1String(StringUtil2.Encode(8, data));
 		}
 
 		internal ObjectList GetPrivateKey()
@@ -457,11 +457,11 @@ namespace App.Messaging
 																					}
 																					if (request.IsNamed("ExportedCert"))
 																					{
-																						return StringUtil2.kM(StringUtil2.IsBinary(exportedCert) ? StringUtil2.Encode(8, exportedCert) : exportedCert);
+																						return StringUtil2.ToLatin1String(StringUtil2.IsBinary(exportedCert) ? StringUtil2.Encode(8, exportedCert) : exportedCert);
 																					}
 																					if (request.IsNamed("SavedCert") && request.IsRead())
 																					{
-																						return StringUtil2.kM(StringUtil2.IsBinary(savedCert) ? StringUtil2.Encode(8, savedCert) : savedCert);
+																						return StringUtil2.ToLatin1String(StringUtil2.IsBinary(savedCert) ? StringUtil2.Encode(8, savedCert) : savedCert);
 																					}
 																					if (request.IsNamed("JWKAlgorithm"))
 																					{
@@ -741,12 +741,12 @@ namespace App.Messaging
 								}
 							}
 						}
-						line += StringUtil2.kA(StringUtil2.EncodeBase64Lines(packet.ToArray())).Replace("\r\n", "");
+						line += StringUtil2.ToLatin1String(StringUtil2.EncodeBase64Lines(packet.ToArray())).Replace("\r\n", "");
 						if (certComment.Length > 0)
 						{
 							line = line + " " + certComment;
 						}
-						savedCert = StringUtil2.kd(line);
+						savedCert = StringUtil2.GetLatin1Bytes(line);
 					}
 					break;
 				}
@@ -923,7 +923,7 @@ namespace App.Messaging
 		internal void WriteStore(byte[] data, string password)
 		{
 			CertificateStore store = OpenStore();
-			if (ByteBuffer4.StartsWith(data, StringUtil2.kL("-----BEGIN PKCS7-----")))
+			if (ByteBuffer4.StartsWith(data, StringUtil2.GetLatin1Bytes("-----BEGIN PKCS7-----")))
 			{
 				Pkcs12Store pkcs7Store = new Pkcs12Store();
 				pkcs7Store.Load(12, data, "");
@@ -947,7 +947,7 @@ namespace App.Messaging
 		private string ReadNullTerminated(byte[] data)
 		{
 			int length = ByteBuffer4.IndexOfFromStart(data, new byte[1]);
-			return StringUtil2.i(data, 0, length);
+			return StringUtil2.ToLatin1String(data, 0, length);
 		}
 
 		internal void ResetState()
@@ -960,7 +960,7 @@ namespace App.Messaging
 			statusText = "";
 			SetCertificate((CertificateHolder) null);
 			storeType = 0;
-			storeBytes = StringUtil2.kd("MY");
+			storeBytes = StringUtil2.GetLatin1Bytes("MY");
 			storePath = "";
 			resultText = "";
 			distinguishedName = "";
@@ -1051,25 +1051,25 @@ namespace App.Messaging
 				string format = exportFormats.Length != 0 ? exportFormats[0].ToUpper() : "";
 				if (format.Equals("PKCS1") || format.Equals("PEM"))
 				{
-					return StringUtil2.kL(KeyCodec.ConvertPrivateKeyToPem(certificate.GetStoreKeyData(), password));
+					return StringUtil2.GetLatin1Bytes(KeyCodec.ConvertPrivateKeyToPem(certificate.GetStoreKeyData(), password));
 				}
 				else
 				{
 					if (format.Equals("PKCS8"))
 					{
-						return StringUtil2.kL(KeyCodec.EncodePrivateKeyPem(certificate.GetStoreKeyData(), password));
+						return StringUtil2.GetLatin1Bytes(KeyCodec.EncodePrivateKeyPem(certificate.GetStoreKeyData(), password));
 					}
 					else
 					{
 						if (format.Equals("OPENSSHPRIVATEKEY"))
 						{
-							return StringUtil2.kL(KeyCodec.ToOpenSshPrivateKey(certificate.GetStoreKeyData(), password, certificate.GetEcdsaCurveName()));
+							return StringUtil2.GetLatin1Bytes(KeyCodec.ToOpenSshPrivateKey(certificate.GetStoreKeyData(), password, certificate.GetEcdsaCurveName()));
 						}
 						else
 						{
 							if (format.Equals("PPK"))
 							{
-								return StringUtil2.kL(KeyCodec.ConvertToPuttyKey(certificate.GetStoreKeyData(), password, certComment));
+								return StringUtil2.GetLatin1Bytes(KeyCodec.ConvertToPuttyKey(certificate.GetStoreKeyData(), password, certComment));
 							}
 							else
 							{
@@ -1079,7 +1079,7 @@ namespace App.Messaging
 									KeyMaterial keyMaterial = new KeyMaterial();
 									KeyCodec.LoadKeyFromPem(keyMaterial, keyData);
 									keyMaterial.SecretKey = certificate.GetKeyInfo();
-									return StringUtil2.kL(KeyCodec.ToJwk(keyMaterial, true));
+									return StringUtil2.GetLatin1Bytes(KeyCodec.ToJwk(keyMaterial, true));
 								}
 								else
 								{

@@ -2696,7 +2696,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     {
         try
         {
-            engine.GetSystemType().SetPrivateKey(StringUtil2.kd(value));
+            engine.GetSystemType().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
         }
         catch (CodedException ex)
         {
@@ -2825,7 +2825,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     {
         try
         {
-            engine.GetSystemType().SetStoreBytes(StringUtil2.kd(value));
+            engine.GetSystemType().SetStoreBytes(StringUtil2.GetLatin1Bytes(value));
         }
         catch (CodedException ex)
         {
@@ -3270,7 +3270,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     {
         try
         {
-            engine.qa().SetPrivateKey(StringUtil2.kd(value));
+            engine.qa().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
         }
         catch (CodedException ex)
         {
@@ -3396,7 +3396,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     {
         try
         {
-            engine.qa().SetStoreBytes(StringUtil2.kd(value));
+            engine.qa().SetStoreBytes(StringUtil2.GetLatin1Bytes(value));
         }
         catch (CodedException ex)
         {
@@ -3702,7 +3702,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     {
         try
         {
-            engine.GetDestinationAddress().SetPrivateKey(StringUtil2.kd(value));
+            engine.GetDestinationAddress().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
         }
         catch (CodedException ex)
         {
@@ -3828,7 +3828,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     {
         try
         {
-            engine.GetDestinationAddress().SetStoreBytes(StringUtil2.kd(value));
+            engine.GetDestinationAddress().SetStoreBytes(StringUtil2.GetLatin1Bytes(value));
         }
         catch (CodedException ex)
         {

@@ -639,7 +639,7 @@ namespace App.Messaging
             {
                 if (!headersHashed)
                 {
-                    HashHeaderBytes(StringUtil2.kL(currentHeaders + "\r\n\r\n"));
+                    HashHeaderBytes(StringUtil2.GetLatin1Bytes(currentHeaders + "\r\n\r\n"));
                     headersHashed = true;
                 }
 
@@ -778,15 +778,15 @@ namespace App.Messaging
 
             if (!ascii)
             {
-                string text = StringUtil2.kH(data);
-                byte[] encoded = StringUtil2.kt(text);
+                string text = StringUtil2.DecodeUtf8(data);
+                byte[] encoded = StringUtil2.GetUtf8Bytes(text);
                 if (StringUtil2.BytesEqual(data, encoded))
                 {
                     return text;
                 }
             }
 
-            return StringUtil2.kM(data);
+            return StringUtil2.ToLatin1String(data);
         }
 
         /// <summary>
@@ -881,8 +881,8 @@ namespace App.Messaging
 
             if (!ascii)
             {
-                string decoded = StringUtil2.kH(data);
-                byte[] encoded = StringUtil2.kt(decoded);
+                string decoded = StringUtil2.DecodeUtf8(data);
+                byte[] encoded = StringUtil2.GetUtf8Bytes(decoded);
                 if (StringUtil2.BytesEqual(data, encoded))
                 {
                     text = decoded;
@@ -894,7 +894,7 @@ namespace App.Messaging
             }
             else
             {
-                text = StringUtil2.kM(data);
+                text = StringUtil2.ToLatin1String(data);
             }
 
             ObjectList fields = new ObjectList();
@@ -927,7 +927,7 @@ namespace App.Messaging
         {
             if (debugLog != null && debugLog.I())
             {
-                byte[] bytes = StringUtil2.kd(text);
+                byte[] bytes = StringUtil2.GetLatin1Bytes(text);
                 debugLog.v(category, bytes, 0, bytes.Length);
             }
         }

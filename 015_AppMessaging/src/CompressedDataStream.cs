@@ -99,7 +99,7 @@ internal sealed class CompressedDataStream:ByteStream
 
             case StatePrefix:
                 state=StateBody;
-                compressed=this.compressor.CompressAll(StringUtil2.kd(prefix));
+                compressed=this.compressor.CompressAll(StringUtil2.GetLatin1Bytes(prefix));
                 if(compressed.Length!=0)
                 {
                     this.buffer=new byte[compressed.Length+6];

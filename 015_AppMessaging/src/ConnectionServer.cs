@@ -994,7 +994,7 @@ namespace App.Messaging {
             codec.SetLineBreaks(false);
             codec.SetEncoded(challenge);
             codec.ResetState();
-            byte[] digest = new Md5Digest(StringUtil2.kd(secret)).ComputeHash(codec.GetPlain());
+            byte[] digest = new Md5Digest(StringUtil2.GetLatin1Bytes(secret)).ComputeHash(codec.GetPlain());
             string hex = "";
             for (int i = 0; i < digest.Length; ++i) {
                 string part = StringUtil2.kc(digest[i] & 255).ToLower();
@@ -1002,7 +1002,7 @@ namespace App.Messaging {
                 // example, 0x0a becomes "0a".
                 hex += part.Length == 1 ? "0" + part : part;
             }
-            codec.SetPlain(StringUtil2.kd(user + " " + hex));
+            codec.SetPlain(StringUtil2.GetLatin1Bytes(user + " " + hex));
             codec.EncodePlain();
             return codec.GetEncoded();
         }
@@ -1246,7 +1246,7 @@ namespace App.Messaging {
             }
         }
         protected internal virtual string DecodeText(byte[] data, int offset, int count) {
-            return StringUtil2.r(data, offset, count);
+            return StringUtil2.ToLatin1String(data, offset, count);
         }
         /// <summary>
         /// A final chunk with an empty buffer becomes the reply as is. Otherwise a terminator is
@@ -1259,7 +1259,7 @@ namespace App.Messaging {
             } else {
                 this.lineBuffer.AppendOrAssign(data);
                 if (final) {
-                    this.lineBuffer.AppendString(StringUtil2.kA(this.GetAddressRange()));
+                    this.lineBuffer.AppendString(StringUtil2.ToLatin1String(this.GetAddressRange()));
                 }
                 if (!this.TryReadLine()) {
                     return;
@@ -1299,8 +1299,8 @@ namespace App.Messaging {
         }
         public virtual void OnFinished(int code) {
         }
-        protected internal static byte[] SpaceBytes = StringUtil2.kL(" ");
-        protected internal static byte[] DashBytes = StringUtil2.kL("-");
+        protected internal static byte[] SpaceBytes = StringUtil2.GetLatin1Bytes(" ");
+        protected internal static byte[] DashBytes = StringUtil2.GetLatin1Bytes("-");
     }
     internal class ProgressTracker {
         public void SetTotal(long value) {

@@ -78,7 +78,7 @@ namespace App.Messaging
         public void FeedBase64(string data)
         {
             Base64Codec decoder = new Base64Codec(null, ((AuthenticatorSettings)this).a);
-            decoder.SetEncoded(StringUtil2.kd(data));
+            decoder.SetEncoded(StringUtil2.GetLatin1Bytes(data));
             decoder.SetFormat(1);
             decoder.DecodeEncoded();
             pending.p(decoder.GetPlain());
@@ -201,11 +201,11 @@ namespace App.Messaging
                 TraceResult(decrypted);
                 if (writer != null)
                 {
-                    writer.ForwardEvent(0, StringUtil2.kA(decrypted));
+                    writer.ForwardEvent(0, StringUtil2.ToLatin1String(decrypted));
                 }
                 else
                 {
-                    this.result.w(StringUtil2.kA(decrypted));
+                    this.result.w(StringUtil2.ToLatin1String(decrypted));
                 }
             }
         }
@@ -214,7 +214,7 @@ namespace App.Messaging
         {
             if (GetTracer() != null && GetTracer().aY() == 3)
             {
-                traceText.w(StringUtil2.kA(data));
+                traceText.w(StringUtil2.ToLatin1String(data));
             }
         }
     }

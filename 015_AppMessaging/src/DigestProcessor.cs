@@ -152,7 +152,7 @@ namespace App.Messaging {
 		/// <param name="strQName">The qualified name of the XML element in the document.</param>
 		/// <param name="strAttrs">The XML element attributes in the document.</param>
 		protected internal override void DispatchBase(int iType, string strName, string strURI, string strQName, string strAttrs) {
-			SeekAndProcess(StringUtil2.kt(strName).Length, 0);
+			SeekAndProcess(StringUtil2.GetUtf8Bytes(strName).Length, 0);
 
 			for (int index = 0; index < this.signatureInfo.references.F(); index++) {
 				SignatureReference reference= (SignatureReference)this.signatureInfo.references.s(index);

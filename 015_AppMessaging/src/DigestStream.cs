@@ -45,7 +45,7 @@ namespace App.Messaging
 					pHeaders += "\r\n\r\n";
 				}
 			}
-			byte[] array = StringUtil2.kd(pHeaders);
+			byte[] array = StringUtil2.GetLatin1Bytes(pHeaders);
 			UpdateDigest(array);
 			ArrayUtil.u(array, 0, buffer, 0, array.Length);
 			length = array.Length;
@@ -222,7 +222,7 @@ namespace App.Messaging
 			}
 			verificationData.Ka("</AsyncMDNVerificationData>\n");
 			FileHandle verificationFile = new FileHandle(verificationDirectory, verificationFileName);
-			byte[] array = StringUtil2.kd(verificationData.i());
+			byte[] array = StringUtil2.GetLatin1Bytes(verificationData.i());
 			FileOutputStream output = null;
 			try
 			{
@@ -250,7 +250,7 @@ namespace App.Messaging
 			string text = "";
 			if (digest != null)
 			{
-				text += StringUtil2.kA(HashCopy());
+				text += StringUtil2.ToLatin1String(HashCopy());
 				if (micAlgorithm == 2)
 				{
 					text += ", md5\r\n";

@@ -30,7 +30,7 @@ namespace App.Messaging {
 
         }
         public DirectoryAttribute(string name, string text, int op)
-            : this(name, StringUtil2.kd(text), op) {
+            : this(name, StringUtil2.GetLatin1Bytes(text), op) {
             // Keeps the source text next to its encoded bytes; SetRawBytes drops it.
             stringValue = text;
         }
@@ -96,7 +96,7 @@ namespace App.Messaging {
                 if (this.connection != null && !StringUtil2.PG(this.attributeName) && bytes != null && bytes.Length != 0) {
                     if (this.connection.IsFriendlyGuidEnabled() && attributeName.EndsWith("GUID"))
                         // decode binary GUID into 36 char format
-                        result = this.connection.EncodeValue(StringUtil2.Pi(bytes));
+                        result = this.connection.EncodeValue(StringUtil2.ToGuidString(bytes));
                     else if (this.connection.IsFriendlySidEnabled() && attributeName.EndsWith("Sid") && bytes.Length >= 28) {
                         int pos = 0;
                         string sid = "S";
@@ -131,7 +131,7 @@ namespace App.Messaging {
             try {
                 if (this.connection != null && !StringUtil2.PG(this.attributeName) && bytes != null && bytes.Length != 0) {
                 if (this.connection.IsFriendlyGuidEnabled() && attributeName.EndsWith("GUID")) {
-                    result = StringUtil2.Ps(this.connection.DecodeValue(bytes));
+                    result = StringUtil2.ToGuidBytes(this.connection.DecodeValue(bytes));
                 } else if (this.connection.IsFriendlySidEnabled() && attributeName.EndsWith("Sid")) {
                     var parts = StringUtil2.L(this.connection.DecodeValue(bytes), "-", true, true);
                     if (parts != null && parts.Length >= 8 && parts[0].Equals("S")) {

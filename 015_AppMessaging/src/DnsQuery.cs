@@ -53,7 +53,7 @@ namespace App.Messaging {
 			this.mailServer = "";
 			this.statusText = "";
 			this.domain = domainName;
-			byte[] nameBytes = StringUtil2.kd(domainName);
+			byte[] nameBytes = StringUtil2.GetLatin1Bytes(domainName);
 			int labelStart = domainName.LastIndexOf('@') + 1;
 			byte[] packet = new byte[ 13 + domainName.Length - labelStart + 5];
 			int position = 0;
@@ -181,7 +181,7 @@ namespace App.Messaging {
 					if (name.S > 0) {
 						name.Ka('.');
 					}
-					name.Ka(StringUtil2.r(packet, offset + 1, labelLength));
+					name.Ka(StringUtil2.ToLatin1String(packet, offset + 1, labelLength));
 					offset += labelLength + 1;
 				}
 				if (offset >= packet.Length) {

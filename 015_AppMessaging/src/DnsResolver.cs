@@ -179,7 +179,7 @@ namespace App.Messaging
                 string message = "Invalid record index (out of range).";
                 throw new CodedException(CodeInvalidIndex, message);
             }
-            return StringUtil2.kA(((DnsResourceRecord)list.i(index)).GetFieldBytesByName(field));
+            return StringUtil2.ToLatin1String(((DnsResourceRecord)list.i(index)).GetFieldBytesByName(field));
         }
 
         public void SetRecordType(int type)
@@ -341,7 +341,7 @@ namespace App.Messaging
 
                 int position = 0;
                 int start;
-                byte[] nameBytes = StringUtil2.kd(queryName);
+                byte[] nameBytes = StringUtil2.GetLatin1Bytes(queryName);
                 while (position < nameBytes.Length)
                 {
                     start = position;

@@ -204,7 +204,7 @@ namespace App.Messaging
         /// <param name="attributes">All attributes of the XML element, attribute=value&attribute=value.</param>
         protected internal override void DispatchBase(int type, string name, string ns, string value, string attributes)
         {
-            this.SeekAndProcess(StringUtil2.kt(name).Length, 0);
+            this.SeekAndProcess(StringUtil2.GetUtf8Bytes(name).Length, 0);
             NamespaceScope scope = this.GetTopFrame();
             int index = -1;
             int method = 0;
@@ -396,7 +396,7 @@ namespace App.Messaging
                 BinaryBuffer encryptedBytes = new BinaryBuffer();
                 encryptedBytes.H(cipher.GetOutputData());
 
-                cipherValue.y(StringUtil2.kM(StringUtil2.EncodeBase64(encryptedBytes.u(), false)));
+                cipherValue.y(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(encryptedBytes.u(), false)));
 
                 this.TraceDebug("SymmetricKey encrypted.");
                 this.TraceError(this.FormatWithArg("Cipher value: {0}", cipherValue.B()));

@@ -47,7 +47,7 @@ namespace App.Messaging
 
         protected internal override void DispatchBase(int eventType, string text, string prefix, string name, string namespaceUri)
         {
-            this.SeekAndProcess(StringUtil2.kt(text).Length, 0);
+            this.SeekAndProcess(StringUtil2.GetUtf8Bytes(text).Length, 0);
             if (eventType == 2)
             {
                 if (IsNamespaceMatch(name, "EncryptedData", XmlAlgorithmMapper.XmlEncNamespace))

@@ -94,7 +94,7 @@ namespace App.Messaging
         /// <param name="attributes">All attributes of the XML element, attribute=value&attribute=value.</param>
         protected internal override void DispatchBase(int type, string name, string ns, string value, string attributes)
         {
-            this.SeekAndProcess(StringUtil2.kt(name).Length, 0);
+            this.SeekAndProcess(StringUtil2.GetUtf8Bytes(name).Length, 0);
             base.DispatchBase(type, name, ns, value, attributes);
 
             if (this.xPaths.IndexOf("/") != -1)

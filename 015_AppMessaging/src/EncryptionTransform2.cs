@@ -70,7 +70,7 @@ namespace App.Messaging
 
         public void EncryptString(string text)
         {
-            EncryptChunk(StringUtil2.kd(text), false);
+            EncryptChunk(StringUtil2.GetLatin1Bytes(text), false);
         }
 
         public void EncryptStream(ByteStream input, ByteStream output, bool writeIv)
@@ -160,7 +160,7 @@ namespace App.Messaging
                 }
 
                 block.j(pending.u(), length);
-                encoded.y(StringUtil2.kM(StringUtil2.EncodeBase64(block.u(), false)));
+                encoded.y(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(block.u(), false)));
                 this.AdvanceCursorTo(pending, length);
                 TraceResult(encoded.B());
                 if (this.writer != null)

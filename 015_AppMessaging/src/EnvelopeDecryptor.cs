@@ -377,7 +377,7 @@ namespace App.Messaging
 					if (atv.AttributeValue.x == 30)
 						value = StringUtil2.GetString(atv.AttributeValue.w, "UTF-16BE");
 					else
-						value = StringUtil2.kA(atv.AttributeValue.w);
+						value = StringUtil2.ToLatin1String(atv.AttributeValue.w);
 
 					if (searchString.IndexOf(value) == -1)
 						isRdnMatch = false;

@@ -99,7 +99,7 @@ namespace App.Messaging
 					{
 						if (pUseOaep && !StringUtil2.PG(pOaepLabel))
 						{
-							oaepLabel = StringUtil2.Decode(8, StringUtil2.kd(pOaepLabel));
+							oaepLabel = StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(pOaepLabel));
 						}
 						if (StringUtil2.PG(pOaepHash))
 						{
@@ -287,7 +287,7 @@ namespace App.Messaging
 				state = StateContent;
 				if (contentHeaders.Length > 0)
 				{
-					carryOver = StringUtil2.kd(contentHeaders);
+					carryOver = StringUtil2.GetLatin1Bytes(contentHeaders);
 				}
 				break;
 			case StateContent:

@@ -8,8 +8,8 @@ namespace App.Messaging
         /// These markers include CRLF, so a PEM header without the line break is not recognized and
         /// the input is treated as raw or bare base64.
         /// </summary>
-        private static byte[] pemBegin = StringUtil2.kL("-----BEGIN CMS-----\r\n");
-        private static byte[] pemEnd = StringUtil2.kL("-----END CMS-----\r\n");
+        private static byte[] pemBegin = StringUtil2.GetLatin1Bytes("-----BEGIN CMS-----\r\n");
+        private static byte[] pemEnd = StringUtil2.GetLatin1Bytes("-----END CMS-----\r\n");
         private CmsSettings settings;
         private EncapsulatedContent content = null;
         private bool inPem = false;
@@ -176,7 +176,7 @@ namespace App.Messaging
                             }
                             else
                             {
-                                value = StringUtil2.kA(attribute.AttributeValue.w);
+                                value = StringUtil2.ToLatin1String(attribute.AttributeValue.w);
                             }
 
                             if (Platform.GetValue(oidNames, type) != null)

@@ -658,7 +658,7 @@ namespace App.Messaging
 			string credentials = "user=" + userName + "\u0001auth=" + token + "\u0001\u0001";
 			if (securityLevel != -1)
 			{
-				credentials = StringUtil2.kM(StringUtil2.EncodeBase64(StringUtil2.kL(credentials), false));
+				credentials = StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(StringUtil2.GetLatin1Bytes(credentials), false));
 			}
 			return credentials;
 		}

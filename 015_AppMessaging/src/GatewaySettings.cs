@@ -893,7 +893,7 @@ namespace App.Messaging {
 
 		public void SetClientCertificateData(String value) {
 			try {
-				((ChannelHost)session).GetSystemType().SetPrivateKey(StringUtil2.kd(value));
+				((ChannelHost)session).GetSystemType().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
 			}
 			catch (CodedException ex) {
 				throw new AdapterException(ex);
@@ -990,7 +990,7 @@ namespace App.Messaging {
 
 		public void SetClientCertificateHash(String value) {
 			try {
-				((ChannelHost)session).GetSystemType().SetStoreBytes(StringUtil2.kd(value));
+				((ChannelHost)session).GetSystemType().SetStoreBytes(StringUtil2.GetLatin1Bytes(value));
 			}
 			catch (CodedException ex) {
 				throw new AdapterException(ex);
@@ -1389,7 +1389,7 @@ namespace App.Messaging {
 
 		public void SetServerCertificateData(String value) {
 			try {
-				session.qa().SetPrivateKey(StringUtil2.kd(value));
+				session.qa().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
 			}
 			catch (CodedException ex) {
 				throw new AdapterException(ex);
@@ -1486,7 +1486,7 @@ namespace App.Messaging {
 
 		public void SetServerCertificateHash(String value) {
 			try {
-				session.qa().SetStoreBytes(StringUtil2.kd(value));
+				session.qa().SetStoreBytes(StringUtil2.GetLatin1Bytes(value));
 			}
 			catch (CodedException ex) {
 				throw new AdapterException(ex);
@@ -1801,7 +1801,7 @@ namespace App.Messaging {
 
 		public void SetCaCertificateData(String value) {
 			try {
-				((ChannelHost)session).GetDestinationAddress().SetPrivateKey(StringUtil2.kd(value));
+				((ChannelHost)session).GetDestinationAddress().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
 			}
 			catch (CodedException ex) {
 				throw new AdapterException(ex);
@@ -1898,7 +1898,7 @@ namespace App.Messaging {
 
 		public void SetCaCertificateHash(string value) {
 			try {
-				((ChannelHost)session).GetDestinationAddress().SetStoreBytes(StringUtil2.kd(value));
+				((ChannelHost)session).GetDestinationAddress().SetStoreBytes(StringUtil2.GetLatin1Bytes(value));
 			}
 			catch (CodedException ex) {
 				throw new AdapterException(ex);

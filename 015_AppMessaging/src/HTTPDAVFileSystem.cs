@@ -372,7 +372,7 @@ namespace App.Messaging {
             SetExtraHeaders(ag.i());
 
             if (lockToken.Length == 0) {
-                SetPostData(StringUtil2.kL(BuildLockInfo()));
+                SetPostData(StringUtil2.GetLatin1Bytes(BuildLockInfo()));
             }
 
             try {
@@ -568,7 +568,7 @@ namespace App.Messaging {
             }
 
             if (copyBody.Length > 0) {
-                SetPostData(StringUtil2.kL(copyBody));
+                SetPostData(StringUtil2.GetLatin1Bytes(copyBody));
             }
 
             PrepareRequest();
@@ -732,7 +732,7 @@ namespace App.Messaging {
             SetContentType("text/xml; charset=\"utf-8\"");
             SetOverrideMethod(ag);
             SetUrl(ae);
-            SetPostData(StringUtil2.kL(ak));
+            SetPostData(StringUtil2.GetLatin1Bytes(ak));
             parseMode = 1;
             properties.r(0);
             Namespaces.Clear();
@@ -774,7 +774,7 @@ namespace App.Messaging {
                 try {
                     if (ae == 1 && parseMode == 1 && ParseStatusCode(GetStatusLine()).StartsWith("2")) {
                         try {
-                            String al = StringUtil2.kH(ak);
+                            String al = StringUtil2.DecodeUtf8(ak);
                             parser.AppendText(al);
                         }
                         catch (CodedException an) {

@@ -1718,7 +1718,7 @@ namespace App.Messaging
 
                 LogVerbose("Sending Headers", LogInfoLevel);
                 if (logLevel >= 3) {
-                    LogVerbose(MaskSecureHeaders(StringUtil2.kA(this.requestBytes), "Authorization,Proxy-Authorization"), RequestHeaders);
+                    LogVerbose(MaskSecureHeaders(StringUtil2.ToLatin1String(this.requestBytes), "Authorization,Proxy-Authorization"), RequestHeaders);
                 }
 
                 Exception sendError = null;
@@ -2007,7 +2007,7 @@ namespace App.Messaging
                     }
                     if (logLevel >= 3)
                     {
-                        LogVerbose(StringUtil2.Bv(buffer, 0, read), RequestBody);
+                        LogVerbose(StringUtil2.ToLatin1String(buffer, 0, read), RequestBody);
                     }
                     SendInChunks(buffer, 0, read, 2);
                     if (useChunked)
@@ -2055,7 +2055,7 @@ namespace App.Messaging
                 {
                     if (logLevel >= 3)
                     {
-                        LogVerbose(StringUtil2.kH(StringUtil2.Encode(8, buffer, 0, read, true)), RequestBody);
+                        LogVerbose(StringUtil2.DecodeUtf8(StringUtil2.Encode(8, buffer, 0, read, true)), RequestBody);
                     }
                     http2.SendData(buffer, 0, read, false); 
                 }
@@ -2540,7 +2540,7 @@ namespace App.Messaging
                     if (length > 0)
                     {
                         responseHeaderBytes.AssignOrAppendRange(data, 0, length).Append(AuthenticatorSettings.csw);
-                        string headerLine = StringUtil2.r(data, 0, length);
+                        string headerLine = StringUtil2.ToLatin1String(data, 0, length);
                         string headerName = HeaderParser.ExtractName(headerLine);
                         string headerValue = HeaderParser.ExtractValue(headerLine);
                         LogVerbose(headerLine, ResponseHeaders);
@@ -2642,7 +2642,7 @@ namespace App.Messaging
                             try
                             {
                                 // Ignore chunk extensions
-                                string chunkHeader = StringUtil2.r(data, 0, length).Trim();
+                                string chunkHeader = StringUtil2.ToLatin1String(data, 0, length).Trim();
                                 if (logLevel >= 3)
                                 {
                                     LogVerbose(chunkHeader, ResponseBody);
@@ -2683,7 +2683,7 @@ namespace App.Messaging
                         if (length > 0)
                         {
                             responseHeaderBytes.AssignOrAppendRange(data, 0, length).Append(AuthenticatorSettings.csw);
-                            string footerLine = StringUtil2.r(data, 0, length);
+                            string footerLine = StringUtil2.ToLatin1String(data, 0, length);
                             string footerName = HeaderParser.ExtractName(footerLine);
                             string footerValue = HeaderParser.ExtractValue(footerLine);
                             LogVerbose("Header: " + footerLine, ResponseHeaders);
@@ -2741,7 +2741,7 @@ namespace App.Messaging
                             transferredBytes += consumed;
                             if (logLevel >= 3)
                             {
-                                LogVerbose(StringUtil2.pK(data, length), ResponseBody);
+                                LogVerbose(StringUtil2.ToLatin1String(data, length), ResponseBody);
                             }
                             if (bodyMode == BodyMemory)
                             {
@@ -2796,7 +2796,7 @@ namespace App.Messaging
                             transferredBytes += length;
                             if (logLevel >= 3)
                             {
-                                LogVerbose(StringUtil2.pK(data, length), ResponseBody);
+                                LogVerbose(StringUtil2.ToLatin1String(data, length), ResponseBody);
                             }
                         }
                         this.ContinueReading();
@@ -2902,10 +2902,10 @@ namespace App.Messaging
             { // headers
                 string name = (string)((ObjectList)eventData).s(0);
                 string value = (string)((ObjectList)eventData).s(1);
-                byte[] headerBytes = StringUtil2.kt(name + ":" + value);
+                byte[] headerBytes = StringUtil2.GetUtf8Bytes(name + ":" + value);
                 responseHeaderBytes.AppendOrAssign(headerBytes).Append(AuthenticatorSettings.csw);
                 if (logLevel >= 3) {
-                    LogVerbose((StringUtil2.kH(headerBytes)), ResponseHeaders);
+                    LogVerbose((StringUtil2.DecodeUtf8(headerBytes)), ResponseHeaders);
                 }
                 HandleResponseHeader(name, value);
             }
@@ -2981,7 +2981,7 @@ namespace App.Messaging
                     }
                     if (logLevel >= 3)
                     {
-                        LogVerbose(StringUtil2.pK(content, length), ResponseBody);
+                        LogVerbose(StringUtil2.ToLatin1String(content, length), ResponseBody);
                     }
                     // The raw received size is counted, not the decompressed size, to match the
                     // HTTP/1 path.
@@ -3823,7 +3823,7 @@ namespace App.Messaging
             urlEncoder.SetUrlSafe('=', isQuery);
             urlEncoder.SetPlain(StringUtil2.GetBytes(value, qK()));
             urlEncoder.EncodePlain();
-            return StringUtil2.kA(urlEncoder.GetEncoded());
+            return StringUtil2.ToLatin1String(urlEncoder.GetEncoded());
         }
 
         /// <summary>
@@ -3983,7 +3983,7 @@ namespace App.Messaging
             {
                 return "";
             }
-            return StringUtil2.kA(transferLog.ToArray());
+            return StringUtil2.ToLatin1String(transferLog.ToArray());
         }
 
         /// <summary>
@@ -4196,7 +4196,7 @@ namespace App.Messaging
                             }
                             kerberos.v(true);
                             kerberos.E();
-                            authorization = StringUtil2.kM(kerberos.g());
+                            authorization = StringUtil2.ToLatin1String(kerberos.g());
                         }
                         else
                         {
@@ -4639,7 +4639,7 @@ namespace App.Messaging
 			StringUtil2.d(delegFlag | mutualFlag | replayFlag | sequenceFlag | confFlag, checksum, 20, 4);
 			((AuthenticatorSettings)kerberosClient).L("GSSChecksum=" + StringUtil2.kF(checksum));
 			kerberosClient.E();
-			string token = StringUtil2.kA(StringUtil2.EncodeBase64(WrapSpnegoToken(kerberosClient.g()), false));
+			string token = StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(WrapSpnegoToken(kerberosClient.g()), false));
 		
 			string messageId = StringUtil2.F();
 			string contextId = StringUtil2.F();
@@ -4672,7 +4672,7 @@ namespace App.Messaging
             parser.AppendText(responseText);
             parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/BinaryExchange");
             byte[] exchange = StringUtil2.DecodeBase64(parser.GetCurrentNodeName());
-            ((AuthenticatorSettings)kerberosClient).L("ParseAPRep=" + StringUtil2.kA(StringUtil2.EncodeBase64(ExtractSpnegoToken(exchange) ,false)));
+            ((AuthenticatorSettings)kerberosClient).L("ParseAPRep=" + StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(ExtractSpnegoToken(exchange) ,false)));
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedProofToken/EncryptedKey/CipherData/CipherValue");
             string result = ((AuthenticatorSettings)kerberosClient).L("DecryptIssuedKey=" + parser.GetCurrentNodeName());
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
@@ -4897,7 +4897,7 @@ namespace App.Messaging
             }
             else if (request.IsNamed("TransferredData") && request.IsRead())
             {
-                return StringUtil2.kA(GetResponseBody());
+                return StringUtil2.ToLatin1String(GetResponseBody());
             }
             else if (request.IsNamed("ResetTransferredData") && request.IsRead())
             {
@@ -4921,7 +4921,7 @@ namespace App.Messaging
             {
                 if (requestBytes != null)
                 {
-                    return MaskSecureHeaders(StringUtil2.kA(requestBytes), secureHeaderFields);
+                    return MaskSecureHeaders(StringUtil2.ToLatin1String(requestBytes), secureHeaderFields);
                 }
                 return "";
             }

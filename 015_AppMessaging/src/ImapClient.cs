@@ -2329,7 +2329,7 @@ namespace App.Messaging {
                             {
                                 RunCommand("AUTHENTICATE CRAM-MD5");
                                 String challenge = StringUtil2.po(base.received, base.received.IndexOf(" ") + 1);
-                                string response = StringUtil2.kM(ComputeHmac(StringUtil2.kd(challenge), user, password));
+                                string response = StringUtil2.ToLatin1String(ComputeHmac(StringUtil2.GetLatin1Bytes(challenge), user, password));
                                 SendAuthLine(response, true);
                                 break;
                             }
@@ -2360,7 +2360,7 @@ namespace App.Messaging {
                                 if (base.received.StartsWith("+ ")) {
                                     string details = StringUtil2.po(base.received, 2);
                                     details = details.Trim();
-                                    details = StringUtil2.kM(StringUtil2.DecodeBase64(details));
+                                    details = StringUtil2.ToLatin1String(StringUtil2.DecodeBase64(details));
                                     SendAuthLine("\r\n", false);
                                     throw new CodedException(311, "IMAP protocol error.  Invalid SASL XOAUTH2 credentials. " + details + ".");
                                 }

@@ -129,7 +129,7 @@ namespace App.Messaging
             // set by SetRequest must match what is sent.
             if (StringUtil2.EqualsIgnoreCase(this.qop, "auth-int"))
             {
-                ha2 = ha2 + ":" + Hash(hashType, StringUtil2.kA(body));
+                ha2 = ha2 + ":" + Hash(hashType, StringUtil2.ToLatin1String(body));
             }
             string response = this.nonce + ":";
             if (this.qop.Length > 0)
@@ -137,7 +137,7 @@ namespace App.Messaging
                 // The count is formatted the same way as the nc field in the header, so both sides
                 // hash the same text; it must be read after BuildAuthorizationHeader has
                 // incremented it.
-                string count = StringUtil2.kA(StringUtil2.Encode(8, StringUtil2.j(nonceCount, 4)));
+                string count = StringUtil2.ToLatin1String(StringUtil2.Encode(8, StringUtil2.j(nonceCount, 4)));
                 response = response + count + ":" + clientNonce + ":" + this.qop + ":";
             }
             response += Hash(hashType, ha2);
@@ -168,7 +168,7 @@ namespace App.Messaging
             int count = nonceCount + 1;
             nonceCount = count;
             byte[] countBytes = StringUtil2.Encode(8, StringUtil2.j(count, 4));
-            header.Ka(", nc=" + StringUtil2.kA(countBytes));
+            header.Ka(", nc=" + StringUtil2.ToLatin1String(countBytes));
             string clientNonce = cnonce;
             if (clientNonce.StartsWith("*"))
             {
@@ -249,10 +249,10 @@ namespace App.Messaging
         /// </summary>
         private static string Hash(int hashType, string text)
         {
-            byte[] data = StringUtil2.kd(text);
+            byte[] data = StringUtil2.GetLatin1Bytes(text);
             data = StringUtil2.Encode(hashType, data);
             data = StringUtil2.Encode(8, data);
-            return StringUtil2.kA(data);
+            return StringUtil2.ToLatin1String(data);
         }
 
         private static string KeyedHash(int hashType, string key, string data)

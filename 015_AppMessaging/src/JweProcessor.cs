@@ -1344,7 +1344,7 @@ namespace App.Messaging
 		{
 			ByteBuffer2 fullSalt = new ByteBuffer2();
 			string algorithmName = set.o.GetAlgorithmName();
-			fullSalt.d(StringUtil2.kt(algorithmName));
+			fullSalt.d(StringUtil2.GetUtf8Bytes(algorithmName));
 			fullSalt.ww(0);
 			fullSalt.y(salt, salt.Length);
 			int keyLength;
@@ -1367,7 +1367,7 @@ namespace App.Messaging
 			}
 
 			SecretKey hmac;
-			byte[] passwordBytes = StringUtil2.kt(password);
+			byte[] passwordBytes = StringUtil2.GetUtf8Bytes(password);
 			try
 			{
 				Pbkdf2Derivation pbkdf2 = new Pbkdf2Derivation();

@@ -221,7 +221,7 @@ namespace App.Messaging
 
 					for(int i = 0;i < mt.F();i++)
 					{
-						fL(StringUtil2.kA(((CertificateHolder)mt.s(i)).GetCertificateData()));
+						fL(StringUtil2.ToLatin1String(((CertificateHolder)mt.s(i)).GetCertificateData()));
 					}
 				}
 			}

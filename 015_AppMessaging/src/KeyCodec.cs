@@ -100,12 +100,12 @@ namespace App.Messaging
 		/// <summary>The body of the first PEM block in the data, or the data itself.</summary>
 		public static byte[] GetPemBody(byte[] data)
 		{
-			MatchEnumerator match = PemBlockRegex.Match(StringUtil2.kA(data));
+			MatchEnumerator match = PemBlockRegex.Match(StringUtil2.ToLatin1String(data));
 			if (!match.HasMatch())
 			{
 				return data;
 			}
-			return DecodeBase64IfText(StringUtil2.kd(match.GetGroupValue(9)));
+			return DecodeBase64IfText(StringUtil2.GetLatin1Bytes(match.GetGroupValue(9)));
 		}
 
 		/// <summary>The hash of the data in hex, "" for no data.</summary>
@@ -123,7 +123,7 @@ namespace App.Messaging
 			catch (Exception)
 			{
 			}
-			return StringUtil2.kA(StringUtil2.Encode(8, hash));
+			return StringUtil2.ToLatin1String(StringUtil2.Encode(8, hash));
 		}
 
 		/// <summary>True when the two INTEGER contents are the same number (leading zeros aside).</summary>
@@ -217,7 +217,7 @@ namespace App.Messaging
 
 		private static string Pem(byte[] der, string label)
 		{
-			return StringUtil2.kA(StringUtil2.ToPem(der, label));
+			return StringUtil2.ToLatin1String(StringUtil2.ToPem(der, label));
 		}
 
 		// ---- PEM body encryption ----
@@ -314,9 +314,9 @@ namespace App.Messaging
 		{
 			byte[] iv = CryptographyHelper.GenerateRandomBytes(8);
 			byte[] encrypted = PasswordCipher(der, password, "DES-EDE3-CBC", iv, false, null, 1, iv, true);
-			string body = StringUtil2.kA(StringUtil2.ToPem(encrypted, label));
+			string body = StringUtil2.ToLatin1String(StringUtil2.ToPem(encrypted, label));
 			string begin = "-----BEGIN " + label + "-----\r\n";
-			return begin + "Proc-Type: 4,ENCRYPTED\r\nDEK-Info: DES-EDE3-CBC," + StringUtil2.kA(StringUtil2.Encode(8, iv)) + "\r\n\r\n" + body.Substring(begin.Length);
+			return begin + "Proc-Type: 4,ENCRYPTED\r\nDEK-Info: DES-EDE3-CBC," + StringUtil2.ToLatin1String(StringUtil2.Encode(8, iv)) + "\r\n\r\n" + body.Substring(begin.Length);
 		}
 
 		/// <summary>
@@ -362,7 +362,7 @@ namespace App.Messaging
 		/// </summary>
 		private static byte[] PuttyCipher(byte[] data, string passphrase, bool encrypt)
 		{
-			byte[] passwordBytes = StringUtil2.kt(passphrase);
+			byte[] passwordBytes = StringUtil2.GetUtf8Bytes(passphrase);
 			byte[] key = new byte[32];
 			for (int round = 0; round < 2; round++)
 			{
@@ -470,7 +470,7 @@ namespace App.Messaging
 					string oid = FindOidForName(name.ToString());
 					attribute.AttributeType.Value = oid;
 					attribute.AttributeValue.Tag = GetStringTag(oid);
-					attribute.AttributeValue.Content = StringUtil2.kt(value.ToString().Trim());
+					attribute.AttributeValue.Content = StringUtil2.GetUtf8Bytes(value.ToString().Trim());
 					RelativeDistinguishedName rdn = new RelativeDistinguishedName();
 					rdn.AddChild(attribute);
 					sequence.AddChild(rdn);
@@ -503,7 +503,7 @@ namespace App.Messaging
 				{
 					AttributeTypeAndValue attribute = (AttributeTypeAndValue)rdn.GetChild(j);
 					string name = attribute.AttributeType.Value;
-					string value = attribute.AttributeValue.Tag == 30 ? StringUtil2.GetString(attribute.AttributeValue.Content, "UTF-16BE") : StringUtil2.kH(attribute.AttributeValue.Content);
+					string value = attribute.AttributeValue.Tag == 30 ? StringUtil2.GetString(attribute.AttributeValue.Content, "UTF-16BE") : StringUtil2.DecodeUtf8(attribute.AttributeValue.Content);
 					if (value.IndexOf(",") >= 0)
 					{
 						value = "\"" + value + "\"";
@@ -1628,7 +1628,7 @@ namespace App.Messaging
 				throw new CodedException(280, "No key data.");
 			}
 			MatchEnumerator match = PemBlockRegex.Match(pem);
-			byte[] der = match.HasMatch() ? DecodeBase64IfText(StringUtil2.kd(match.GetGroupValue(9))) : DecodeBase64IfText(StringUtil2.kd(pem));
+			byte[] der = match.HasMatch() ? DecodeBase64IfText(StringUtil2.GetLatin1Bytes(match.GetGroupValue(9))) : DecodeBase64IfText(StringUtil2.GetLatin1Bytes(pem));
 			ReadKeyDer(material, der, null);
 		}
 
@@ -2311,15 +2311,15 @@ namespace App.Messaging
 			}
 			string encryption = match.GetGroupValue(3);
 			string comment = match.GetGroupValue(4).Trim();
-			byte[] publicBlob = StringUtil2.Decode(1, StringUtil2.kd(match.GetGroupValue(6)));
-			byte[] privateBlob = StringUtil2.Decode(1, StringUtil2.kd(match.GetGroupValue(8)));
+			byte[] publicBlob = StringUtil2.Decode(1, StringUtil2.GetLatin1Bytes(match.GetGroupValue(6)));
+			byte[] privateBlob = StringUtil2.Decode(1, StringUtil2.GetLatin1Bytes(match.GetGroupValue(8)));
 			if (StringUtil2.EqualsIgnoreCase(encryption, "aes256-cbc"))
 			{
 				privateBlob = PuttyCipher(privateBlob, passphrase ?? "", false);
 			}
 			if (match.GetGroupValue(1) == "2")
 			{
-				string mac = StringUtil2.kA(StringUtil2.Encode(8, PuttyMac("ssh-" + match.GetGroupValue(2), encryption, comment, publicBlob, privateBlob, StringUtil2.EqualsIgnoreCase(encryption, "none") ? "" : passphrase)));
+				string mac = StringUtil2.ToLatin1String(StringUtil2.Encode(8, PuttyMac("ssh-" + match.GetGroupValue(2), encryption, comment, publicBlob, privateBlob, StringUtil2.EqualsIgnoreCase(encryption, "none") ? "" : passphrase)));
 				if (!StringUtil2.EqualsIgnoreCase(mac, match.GetGroupValue(9)))
 				{
 					throw new CodedException(271, "Cannot open certificate store: The specified password is not correct.");
@@ -2371,7 +2371,7 @@ namespace App.Messaging
 			data.WriteBlock(publicBlob);
 			data.WriteBlock(privateBlob);
 			SecretKey hmac = CryptographyHelper.CreateKeyedHashAlgorithm("hmacsha1");
-			CryptographyHelper.SetKeyedHashKey(hmac, CryptographyHelper.ComputeHashOfBytes("SHA1", StringUtil2.kt("putty-private-key-file-mac-key" + (passphrase ?? ""))));
+			CryptographyHelper.SetKeyedHashKey(hmac, CryptographyHelper.ComputeHashOfBytes("SHA1", StringUtil2.GetUtf8Bytes("putty-private-key-file-mac-key" + (passphrase ?? ""))));
 			return hmac.ComputeHash(data.ToArray());
 		}
 
@@ -2442,7 +2442,7 @@ namespace App.Messaging
 			AppendLines(text, publicBlob);
 			text.Append("Private-Lines: ").Append((Convert.ToBase64String(storedPrivate).Length + 63) / 64).Append("\r\n");
 			AppendLines(text, storedPrivate);
-			text.Append("Private-MAC: ").Append(StringUtil2.kA(StringUtil2.Encode(8, mac)).ToLower()).Append("\r\n");
+			text.Append("Private-MAC: ").Append(StringUtil2.ToLatin1String(StringUtil2.Encode(8, mac)).ToLower()).Append("\r\n");
 			return text.ToString();
 		}
 
@@ -2633,7 +2633,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					csr = StringUtil2.kA(ReadFileBytes(csr));
+					csr = StringUtil2.ToLatin1String(ReadFileBytes(csr));
 				}
 				catch (Exception ex)
 				{
@@ -2653,13 +2653,13 @@ namespace App.Messaging
 					{
 						throw new CodedException(0, "Cannot find \"" + end + "\" in the CSR string.");
 					}
-					der = StringUtil2.Decode(1, StringUtil2.kd(csr.Substring(start, stop - start)));
+					der = StringUtil2.Decode(1, StringUtil2.GetLatin1Bytes(csr.Substring(start, stop - start)));
 					break;
 				}
 			}
 			if (der == null)
 			{
-				der = StringUtil2.kd(csr);
+				der = StringUtil2.GetLatin1Bytes(csr);
 			}
 			byte[] requestInfo;
 			int version;
@@ -2723,7 +2723,7 @@ namespace App.Messaging
 					extensions = ToExtensionList(requested);
 				}
 			}
-			CertificateHolder certificate = new CertificateHolder(StringUtil2.kd(PublicKeyPem(publicKeyInfo)));
+			CertificateHolder certificate = new CertificateHolder(StringUtil2.GetLatin1Bytes(PublicKeyPem(publicKeyInfo)));
 			DocumentInfo entry = certificate.GetEntry();
 			entry.SetTimestamp("V" + (version + 1));
 			entry.SetOwner(SignatureAlgorithmName(signatureOid));

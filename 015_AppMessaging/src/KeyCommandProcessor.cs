@@ -369,27 +369,27 @@ namespace App.Messaging
                     // These three options move raw bytes through StringUtil2 conversions with a
                     // parameter of 8, and the write side appends them through the PgpHelper Add
                     // methods.
-                    return StringUtil2.kA(StringUtil2.Encode(8, PgpHelper.GetSalt()));
+                    return StringUtil2.ToLatin1String(StringUtil2.Encode(8, PgpHelper.GetSalt()));
                 }
-                byte[] array = StringUtil2.Decode(8, StringUtil2.kd(request.GetRawValue()));
+                byte[] array = StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(request.GetRawValue()));
                 PgpHelper.AddSalt(array, array.Length);
             }
             else if (request.IsNamed("PreferredHashAlgorithms"))
             {
                 if (request.IsRead())
                 {
-                    return StringUtil2.kA(StringUtil2.Encode(8, PgpHelper.GetIv()));
+                    return StringUtil2.ToLatin1String(StringUtil2.Encode(8, PgpHelper.GetIv()));
                 }
-                byte[] array2 = StringUtil2.Decode(8, StringUtil2.kd(request.GetRawValue()));
+                byte[] array2 = StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(request.GetRawValue()));
                 PgpHelper.AddIv(array2, array2.Length);
             }
             else if (request.IsNamed("PreferredCompressionAlgorithms"))
             {
                 if (request.IsRead())
                 {
-                    return StringUtil2.kA(StringUtil2.Encode(8, PgpHelper.GetKeyBytes()));
+                    return StringUtil2.ToLatin1String(StringUtil2.Encode(8, PgpHelper.GetKeyBytes()));
                 }
-                byte[] array3 = StringUtil2.Decode(8, StringUtil2.kd(request.GetRawValue()));
+                byte[] array3 = StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(request.GetRawValue()));
                 PgpHelper.AddKeyBytes(array3, array3.Length);
             }
             else if (request.IsNamed("AutoSelectDSASignatureHashAlgorithm") || request.IsNamed("EnsureValidDSASignatureHashAlgorithm"))

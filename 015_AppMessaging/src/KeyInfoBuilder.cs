@@ -113,7 +113,7 @@ namespace App.Messaging
 
                     try
                     {
-                        certificate.SetStoreBytes(StringUtil2.kd(keyData.B()));
+                        certificate.SetStoreBytes(StringUtil2.GetLatin1Bytes(keyData.B()));
                         certificate.SetStoreType(17);
                         certificate.SetAlias("*");
                     }

@@ -366,7 +366,7 @@ this.ExecuteAction(ActionUnbind);
  /// </summary>
 public void ExtendedOperation(string name, byte[] value)
 {
-this.extendedName = StringUtil2.y(name);
+this.extendedName = StringUtil2.GetUtf8Bytes(name);
 this.extendedValue = value;
 this.ExecuteAction(ActionExtended);
 }
@@ -961,7 +961,7 @@ break;
 if (response != null)
 {
 // The mechanism returns text. It is converted to bytes before being sent as the SASL credentials.
-this.saslToken = StringUtil2.M(StringUtil2.kL(response));
+this.saslToken = StringUtil2.M(StringUtil2.GetLatin1Bytes(response));
 }
 else
 {
@@ -1455,7 +1455,7 @@ Base64Codec codec = new Base64Codec(null, new System.Object());
 codec.SetPlain(data);
 codec.SetFormat(8);
 codec.EncodePlain();
-return StringUtil2.kM(codec.GetEncoded());
+return StringUtil2.ToLatin1String(codec.GetEncoded());
 }
 
 private void AppendOperation(string name, int id, ByteBuffer2 trace)
@@ -2077,11 +2077,11 @@ byte[] value = AuthenticatorSettings.f;
 // An OID without a following token gets an empty value.
 if (tokens.j())
 {
-codec.SetEncoded(StringUtil2.kL(tokens.F()));
+codec.SetEncoded(StringUtil2.GetLatin1Bytes(tokens.F()));
 codec.Perform(1);
 value = codec.GetPlain();
 }
-oids.k(StringUtil2.kL(oid));
+oids.k(StringUtil2.GetLatin1Bytes(oid));
 values.k(value);
 }
 }
@@ -2103,11 +2103,11 @@ if (i > 0)
 {
 text.Ka(' ');
 }
-text.Ka(StringUtil2.kM((byte[]) oids.i(i)));
+text.Ka(StringUtil2.ToLatin1String((byte[]) oids.i(i)));
 text.Ka(' ');
 byte[] encoded = codec.GetEncoded();
 // An empty value is written as "-" so the OID and value tokens stay paired.
-string value = encoded.Length != 0 ? StringUtil2.kM(encoded) : "-";
+string value = encoded.Length != 0 ? StringUtil2.ToLatin1String(encoded) : "-";
 text.Ka(value);
 i += 1;
 }
@@ -2484,11 +2484,11 @@ public string DecodeValue(byte[] data)
 // The protocol version chooses the string conversion, so it must be set before values are decoded.
 if (this.protocolVersion >= 3)
 {
-return StringUtil2.kH(data);
+return StringUtil2.DecodeUtf8(data);
 }
 else
 {
-return StringUtil2.kA(data);
+return StringUtil2.ToLatin1String(data);
 }
 }
 
@@ -2499,11 +2499,11 @@ public byte[] EncodeValue(string text)
 {
 if (this.protocolVersion >= 3)
 {
-return StringUtil2.kt(text);
+return StringUtil2.GetUtf8Bytes(text);
 }
 else
 {
-return StringUtil2.kd(text);
+return StringUtil2.GetLatin1Bytes(text);
 }
 }
 
@@ -3034,8 +3034,8 @@ break;
  {
  }
 
- private static byte[] PagedResultsOid = StringUtil2.kL("1.2.840.113556.1.4.319");
- private static byte[] SortControlOid = StringUtil2.kL("1.2.840.113556.1.4.473");
- private static byte[] StartTlsOid = StringUtil2.kL("1.3.6.1.4.1.1466.20037");
+ private static byte[] PagedResultsOid = StringUtil2.GetLatin1Bytes("1.2.840.113556.1.4.319");
+ private static byte[] SortControlOid = StringUtil2.GetLatin1Bytes("1.2.840.113556.1.4.473");
+ private static byte[] StartTlsOid = StringUtil2.GetLatin1Bytes("1.3.6.1.4.1.1466.20037");
 }
 }

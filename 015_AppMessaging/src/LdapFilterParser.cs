@@ -217,12 +217,12 @@ namespace App.Messaging {
             // Empty parts are left out, so only the elements present get tags 129/130; the value
             // (131) and dn flag (132) are always written.
             if (ruleValue.Length > 0) {
-                exFilter.TruncateToElement(StringUtil2.kL(ruleValue), 129);
+                exFilter.TruncateToElement(StringUtil2.GetLatin1Bytes(ruleValue), 129);
             }
             if (attrDescValue.Length > 0) {
-                exFilter.TruncateToElement(StringUtil2.kL(attrDescValue), 130);
+                exFilter.TruncateToElement(StringUtil2.GetLatin1Bytes(attrDescValue), 130);
             }
-            exFilter.TruncateToElement(StringUtil2.kL(filterValue), 131);
+            exFilter.TruncateToElement(StringUtil2.GetLatin1Bytes(filterValue), 131);
             exFilter.B(dnAttr, 132);
             exFilter.aF(EXTENSIBLE_FILTER);
         }
@@ -254,10 +254,10 @@ namespace App.Messaging {
                     case LESS_CH: exFilterType = LESS_OR_EQUAL_FILTER; break;
                     case COLON_CH: {
                         // Extensible match
-                        var filterAttr = StringUtil2.r(_expression, start, ((_current - 1) - start));
+                        var filterAttr = StringUtil2.ToLatin1String(_expression, start, ((_current - 1) - start));
                         // The value is taken from the rest of the whole expression and cut at the
                         // first ')', so an escaped ')' in an extensible value still ends it.
-                        var filterValue = StringUtil2.r(_expression, _current + 1, (_expression.Length - (_current + 1)));
+                        var filterValue = StringUtil2.ToLatin1String(_expression, _current + 1, (_expression.Length - (_current + 1)));
                         if (filterValue.IndexOf(")") > 0) {
                             filterValue = StringUtil2.E(filterValue, 0, filterValue.IndexOf(")"));
                         }

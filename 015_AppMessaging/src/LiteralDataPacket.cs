@@ -111,7 +111,7 @@ namespace App.Messaging
          }
          else
          {
-            byte[] nameBytes = StringUtil2.kt(this.fileName.B());
+            byte[] nameBytes = StringUtil2.GetUtf8Bytes(this.fileName.B());
             PgpPacket.WriteNumber(target, nameBytes.Length, 1);
             PgpPacket.WriteText(target, this.fileName.B());
          }

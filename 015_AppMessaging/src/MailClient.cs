@@ -1497,7 +1497,7 @@ namespace App.Messaging {
          try {
             // The text is converted by StringUtil2.kd before it is stored through the same setter
             // as the byte forms.
-            this.builder.GetSystemType().SetPrivateKey(StringUtil2.kd(e));
+            this.builder.GetSystemType().SetPrivateKey(StringUtil2.GetLatin1Bytes(e));
          }
          catch (CodedException l) {
             throw(new AdapterException(l));
@@ -1654,7 +1654,7 @@ namespace App.Messaging {
       */
       public void SetCertificateStoreKeyText(string e) {
          try {
-            this.builder.GetSystemType().SetStoreBytes(StringUtil2.kd(e));
+            this.builder.GetSystemType().SetStoreBytes(StringUtil2.GetLatin1Bytes(e));
          }
          catch (CodedException l) {
             throw(new AdapterException(l));
@@ -2160,7 +2160,7 @@ namespace App.Messaging {
       */
       public void SetSigningKeyDataText(string e) {
          try {
-            this.builder.qa().SetPrivateKey(StringUtil2.kd(e));
+            this.builder.qa().SetPrivateKey(StringUtil2.GetLatin1Bytes(e));
          }
          catch (CodedException l) {
             throw(new AdapterException(l));
@@ -2314,7 +2314,7 @@ namespace App.Messaging {
       */
       public void SetSigningKeyText(string e) {
          try {
-            this.builder.qa().SetStoreBytes(StringUtil2.kd(e));
+            this.builder.qa().SetStoreBytes(StringUtil2.GetLatin1Bytes(e));
          }
          catch (CodedException l) {
             throw(new AdapterException(l));
@@ -2703,7 +2703,7 @@ namespace App.Messaging {
       */
       public void SetEncryptionKeyDataText(string e) {
          try {
-            this.builder.GetDestinationAddress().SetPrivateKey(StringUtil2.kd(e));
+            this.builder.GetDestinationAddress().SetPrivateKey(StringUtil2.GetLatin1Bytes(e));
          }
          catch (CodedException l) {
             throw(new AdapterException(l));
@@ -2857,7 +2857,7 @@ namespace App.Messaging {
       */
       public void SetEncryptionKeyText(string e) {
          try {
-            this.builder.GetDestinationAddress().SetStoreBytes(StringUtil2.kd(e));
+            this.builder.GetDestinationAddress().SetStoreBytes(StringUtil2.GetLatin1Bytes(e));
          }
          catch (CodedException l) {
             throw(new AdapterException(l));

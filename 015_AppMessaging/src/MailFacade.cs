@@ -582,7 +582,7 @@ namespace App.Messaging {
 
 		public void SetPartDataFromString(int index, string value) {
 			try {
-				((InlineImage)this.builder.GetInlineImages()[index]).j(StringUtil2.kd(value));
+				((InlineImage)this.builder.GetInlineImages()[index]).j(StringUtil2.GetLatin1Bytes(value));
 			}
 			catch (CodedException e) {
 				throw new AdapterException(e);
@@ -1203,7 +1203,7 @@ namespace App.Messaging {
 
 		public void SetSigningCertificateDataFromString(string value) {
 			try {
-				this.builder.GetSystemType().SetPrivateKey(StringUtil2.kd(value));
+				this.builder.GetSystemType().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
 			}
 			catch (CodedException e) {
 				throw new AdapterException(e);
@@ -1300,7 +1300,7 @@ namespace App.Messaging {
 
 		public void SetSigningCertificateRawDataFromString(string value) {
 			try {
-				this.builder.GetSystemType().SetStoreBytes(StringUtil2.kd(value));
+				this.builder.GetSystemType().SetStoreBytes(StringUtil2.GetLatin1Bytes(value));
 			}
 			catch (CodedException e) {
 				throw new AdapterException(e);
@@ -1645,7 +1645,7 @@ namespace App.Messaging {
 
 		public void SetEncryptionCertificateDataFromString(string value) {
 			try {
-				((ChannelHost)this.builder).qa().SetPrivateKey(StringUtil2.kd(value));
+				((ChannelHost)this.builder).qa().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
 			}
 			catch (CodedException e) {
 				throw new AdapterException(e);
@@ -1742,7 +1742,7 @@ namespace App.Messaging {
 
 		public void SetEncryptionCertificateBlobFromString(string value) {
 			try {
-				((ChannelHost)this.builder).qa().SetStoreBytes(StringUtil2.kd(value));
+				((ChannelHost)this.builder).qa().SetStoreBytes(StringUtil2.GetLatin1Bytes(value));
 			}
 			catch (CodedException e) {
 				throw new AdapterException(e);
@@ -2006,7 +2006,7 @@ namespace App.Messaging {
 
 		public void SetSignatureDataFromString(string value) {
 			try {
-				this.builder.GetDestinationAddress().SetPrivateKey(StringUtil2.kd(value));
+				this.builder.GetDestinationAddress().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
 			}
 			catch (CodedException e) {
 				throw new AdapterException(e);
@@ -2103,7 +2103,7 @@ namespace App.Messaging {
 
 		public void SetSignatureRawDataFromString(string value) {
 			try {
-				this.builder.GetDestinationAddress().SetStoreBytes(StringUtil2.kd(value));
+				this.builder.GetDestinationAddress().SetStoreBytes(StringUtil2.GetLatin1Bytes(value));
 			}
 			catch (CodedException e) {
 				throw new AdapterException(e);

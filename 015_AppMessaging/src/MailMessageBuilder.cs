@@ -356,7 +356,7 @@ namespace App.Messaging
 				}
 				if (!ShouldUseTempFile())
 				{
-					Pq(hM() + StringUtil2.kA(((MemoryOutputStream)output).ToArray()));
+					Pq(hM() + StringUtil2.ToLatin1String(((MemoryOutputStream)output).ToArray()));
 				}
 				composed = true;
 			}

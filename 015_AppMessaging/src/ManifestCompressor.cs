@@ -49,7 +49,7 @@ namespace App.Messaging
 
         private byte[] GetDefaultManifest()
         {
-            return StringUtil2.kd("Manifest-Version: 1.0\n\n");
+            return StringUtil2.GetLatin1Bytes("Manifest-Version: 1.0\n\n");
         }
 
         /// <returns> the ManifestFile </returns>

@@ -36,7 +36,7 @@ namespace App.Messaging
             if (useSystemDefault) {
                 // Only code page 932 selects mode 1; every other system encoding falls back to
                 // mode 0.
-                if (StringUtil2.Q().CodePage == 932) // NB: hardcoded to Shift_JIS
+                if (StringUtil2.GetDefaultEncoding().CodePage == 932) // NB: hardcoded to Shift_JIS
                     SetMode(1);
                 else
                     SetMode(0);
@@ -233,7 +233,7 @@ namespace App.Messaging
                 for (int index = 0; index < text.Length; index++) {
                     char ch = text[index];
                     if (ch == ' ' || ch == '\t' || ch == '\r' || ch == '\n') {
-                        lineLength = AppendWord(buffer, StringUtil2.kL(word.i()), lineLength, maxLength);
+                        lineLength = AppendWord(buffer, StringUtil2.GetLatin1Bytes(word.i()), lineLength, maxLength);
                         // The whitespace character starts the next word, so it stays at the front
                         // of a folded line.
                         word = new TextBuffer2(ch.ToString() ?? "");
@@ -242,7 +242,7 @@ namespace App.Messaging
                     }
                 }
                 // now, the leftover
-                AppendWord(buffer, StringUtil2.kL(word.i()), lineLength, maxLength);
+                AppendWord(buffer, StringUtil2.GetLatin1Bytes(word.i()), lineLength, maxLength);
                 return;
             }
 
@@ -264,8 +264,8 @@ namespace App.Messaging
             } else
                 encoded.AssignAll(EmptyArrays.Space);
 
-            byte[] wordStart = StringUtil2.kL("=?" + charset + "?B?");
-            byte[] wordEnd = StringUtil2.kL("?=");
+            byte[] wordStart = StringUtil2.GetLatin1Bytes("=?" + charset + "?B?");
+            byte[] wordEnd = StringUtil2.GetLatin1Bytes("?=");
             int overhead = wordStart.Length + wordEnd.Length;
             // Converts the line limit from encoded characters to raw bytes: base64 makes 3 bytes
             // into 4, so 76 minus 4 minus the word overhead, times 3/4.
@@ -385,7 +385,7 @@ namespace App.Messaging
             // The final segment is always encoded, even when empty, so the prefix alone still
             // passes through folding.
             EncodeSegment(buffer, pending.ToString(), charset, previousCharset, maxLength);
-            return StringUtil2.kM(buffer.ToArray());
+            return StringUtil2.ToLatin1String(buffer.ToArray());
         }
 
         /// <summary>
@@ -448,7 +448,7 @@ namespace App.Messaging
                     int codecMode = StringUtil2.EqualsIgnoreCase(encoding, "b") ? 1 : 2;
                     if (codecMode == 2)
                         data = data.Replace('_', ' ');
-                    codec.SetEncoded(StringUtil2.kL(data));
+                    codec.SetEncoded(StringUtil2.GetLatin1Bytes(data));
                     codec.SetFormat(codecMode);
                     codec.Perform(1);
                     result += StringUtil2.GetString(codec.GetPlain(), charset);
@@ -480,7 +480,7 @@ namespace App.Messaging
                 // The three-byte closing escape is included in the decoded run.
                 end += 3;
                 try {
-                    decoded += StringUtil2.GetString(StringUtil2.kL(StringUtil2.E(result, start, end)), StringUtil2.Iso2022Jp);
+                    decoded += StringUtil2.GetString(StringUtil2.GetLatin1Bytes(StringUtil2.E(result, start, end)), StringUtil2.Iso2022Jp);
                 } catch (Exception) {}
                 segmentEnd = end;
             }
@@ -493,20 +493,20 @@ namespace App.Messaging
         internal string GetString(byte[] data, int offset, int length) {
             // Without a charset name, bytes are converted with the default conversion.
             if (charsetName == null || charsetName.Length == 0)
-                return StringUtil2.i(data, offset, length);
-            return StringUtil2.B(data, offset, length, charsetName);
+                return StringUtil2.ToLatin1String(data, offset, length);
+            return StringUtil2.GetString(data, offset, length, charsetName);
         }
 
         internal string DecodeBytes(byte[] data) {
             if (charsetName == null || charsetName.Length == 0)
-                return StringUtil2.kA(data);
+                return StringUtil2.ToLatin1String(data);
             return StringUtil2.GetString(data, charsetName);
         }
 
         internal byte[] GetBytes(string text) {
             // Encoding to bytes uses the language, not the charset name.
             if (language == null || language.Length == 0)
-                return StringUtil2.kd(text);
+                return StringUtil2.GetLatin1Bytes(text);
             return StringUtil2.GetBytes(text, language);
         }
 
@@ -526,7 +526,7 @@ namespace App.Messaging
                 charsetName = StringUtil2.po(charsetName, 1);
             if (charsetName.EndsWith("\"") || charsetName.EndsWith("'"))
                 charsetName = StringUtil2.E(charsetName, 0, charsetName.Length-1);
-            charsetName = StringUtil2.kq(charsetName);
+            charsetName = StringUtil2.NormalizeEncodingName(charsetName);
         }
 
         /// <summary>
@@ -535,8 +535,8 @@ namespace App.Messaging
         internal static ByteBuffer4 DotStuff(ByteBuffer4 source) {
             int position = 0;
             int found;
-            byte[] dot = StringUtil2.kL(".");
-            byte[] lineDot = StringUtil2.kL("\n.");
+            byte[] dot = StringUtil2.GetLatin1Bytes(".");
+            byte[] lineDot = StringUtil2.GetLatin1Bytes("\n.");
             ByteBuffer4 result = new ByteBuffer4();
             if (source.IndexOfAll(dot) == 0) {
                 result.Append(dot).Append(dot);

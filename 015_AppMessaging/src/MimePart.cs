@@ -535,7 +535,7 @@ namespace App.Messaging {
 			if (StringUtil2.PG(this.Charset) && this.IsEncoded()) {
 				byte[] data = this.GetData();
 				if (data != null && data.Length != 0) {
-					return StringUtil2.r(data);
+					return StringUtil2.ToLatin1String(data);
 				}
 			}
 			return this.Charset;

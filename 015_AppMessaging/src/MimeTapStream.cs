@@ -117,7 +117,7 @@ namespace App.Messaging
 					else
 						data = data + "\r\n\r\n";
 				}
-				byte[] buf = StringUtil2.kd(data);
+				byte[] buf = StringUtil2.GetLatin1Bytes(data);
 				sink.v( label, buf, 0, buf.Length );
 			}
 		}

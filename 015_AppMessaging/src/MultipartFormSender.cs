@@ -355,7 +355,7 @@ internal sealed class MultipartFormSender : HttpRequester2
 				{
 					tempFile = FileHandle.E("ipw","tmp"); 
 					
-					messageWriter.SetPartBytes(StringUtil2.kd(tempFile.N()));
+					messageWriter.SetPartBytes(StringUtil2.GetLatin1Bytes(tempFile.N()));
 					messageWriter.RunAction(3);
 					// The boundary is quoted in the Content-Type header and must match the one the
 					// writer used in the file.

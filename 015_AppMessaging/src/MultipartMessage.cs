@@ -586,14 +586,14 @@ namespace App.Messaging
 							}
 							else
 							{
-								filenameStr = StringUtil2.kA(this.sourceData);
+								filenameStr = StringUtil2.ToLatin1String(this.sourceData);
 							}
 							
 							workStream = new BufferedInput(new FileInputStream(filenameStr));
 						}
 						catch (System.IO.IOException)
 						{
-							throw new CodedException(303, "Could not open file \"" + StringUtil2.kA(this.rootPart.Data) + "\".");
+							throw new CodedException(303, "Could not open file \"" + StringUtil2.ToLatin1String(this.rootPart.Data) + "\".");
 						}
 						
 						break;
@@ -848,7 +848,7 @@ namespace App.Messaging
 				scanner.SetCheckTerminator(true);
 				// The first scan runs up to the opening boundary; everything before it is the
 				// preamble, kept as the root part's data range.
-				scanner.SetBoundary(StringUtil2.kd("--" + GetBoundary()));
+				scanner.SetBoundary(StringUtil2.GetLatin1Bytes("--" + GetBoundary()));
 				scanner.ReadAllText(ctd);
 				
 				// The range excludes the boundary line itself: its text plus the two leading
@@ -875,7 +875,7 @@ namespace App.Messaging
 					{
 						skipped = scanner.ReadAllBytes();
 						
-						if (skipped.Length != 0 && !ByteBuffer4.StartsWith(skipped, StringUtil2.kd("--")) && !ByteBuffer4.StartsWith(skipped, AuthenticatorSettings.csw))
+						if (skipped.Length != 0 && !ByteBuffer4.StartsWith(skipped, StringUtil2.GetLatin1Bytes("--")) && !ByteBuffer4.StartsWith(skipped, AuthenticatorSettings.csw))
 						{
 							ByteBuffer4 sb = new ByteBuffer4(AuthenticatorSettings.csw);
 							sb.Append(skipped);
@@ -883,7 +883,7 @@ namespace App.Messaging
 						}
 					}
 					
-					if (ByteBuffer4.StartsWith(skipped, StringUtil2.kd("--")))
+					if (ByteBuffer4.StartsWith(skipped, StringUtil2.GetLatin1Bytes("--")))
 					{
 						break;
 					}
@@ -906,7 +906,7 @@ namespace App.Messaging
 					ReadPartHeaders(p);
 					p.DataPosition = scanner.GetPosition();
 					scanner.SetCheckTerminator(true);
-					scanner.SetBoundary(StringUtil2.kL(boundary));
+					scanner.SetBoundary(StringUtil2.GetLatin1Bytes(boundary));
 					// No following boundary means the input ended inside this part; it is kept
 					// only when a missing closing boundary is allowed, otherwise parsing fails.
 					if (!scanner.ReachedFinalBoundary())
@@ -967,7 +967,7 @@ namespace App.Messaging
 		{
 			if (ReferenceEquals(part, this.rootPart) && GetBoundary().Length == 0)
 			{
-				SetBoundary(boundaryPrefix + StringUtil2.kM(StringUtil2.Encode(1, StringUtil2.PB(MultipartMessage.random.Next()))));
+				SetBoundary(boundaryPrefix + StringUtil2.ToLatin1String(StringUtil2.Encode(1, StringUtil2.PB(MultipartMessage.random.Next()))));
 			}
 			
 			if (ReferenceEquals(part, this.rootPart) && part.GetContentType().Equals(""))
@@ -1032,7 +1032,7 @@ namespace App.Messaging
 			for (int i = 0; i < headers.F(); i++)
 			{
 				CertificateEntry2 checkHeader = (CertificateEntry2)headers.i(i);
-				NotifyPartHeader(bodyNum, checkHeader.GetName(), StringUtil2.kd(checkHeader.GetValue()));
+				NotifyPartHeader(bodyNum, checkHeader.GetName(), StringUtil2.GetLatin1Bytes(checkHeader.GetValue()));
 			}
 			
 			part.ApplyHeadersFiltered(headers, true, ReferenceEquals(part,this.rootPart));
@@ -1172,7 +1172,7 @@ namespace App.Messaging
 			string hdrstring = BuildHeaderText(this.rootPart);
 			if (includeHeaders)
 			{
-				WriteBytes(stream, StringUtil2.kL(hdrstring));
+				WriteBytes(stream, StringUtil2.GetLatin1Bytes(hdrstring));
 			}
 			
 			if (this.parts.F() > 0)
@@ -1182,7 +1182,7 @@ namespace App.Messaging
 					WriteBytes(stream, AuthenticatorSettings.csw);
 				}
 				
-				byte[] boundaryStr = StringUtil2.kL("--" + GetBoundary());
+				byte[] boundaryStr = StringUtil2.GetLatin1Bytes("--" + GetBoundary());
 
 				WriteBytes(stream, boundaryStr);
 				this.progressPercent = 0;
@@ -1199,7 +1199,7 @@ namespace App.Messaging
 				{
 					MimePart p = this.GetPart(i);
 					WriteBytes(stream, AuthenticatorSettings.csw);
-					WriteBytes(stream, StringUtil2.kL(BuildHeaderText(p)));
+					WriteBytes(stream, StringUtil2.GetLatin1Bytes(BuildHeaderText(p)));
 					WriteBytes(stream, AuthenticatorSettings.csw);
 					
 					WritePartAt(stream, i);
@@ -1208,7 +1208,7 @@ namespace App.Messaging
 					WriteBytes(stream, boundaryStr);
 				}
 				
-				WriteBytes(stream, StringUtil2.kL("--\r\n"));
+				WriteBytes(stream, StringUtil2.GetLatin1Bytes("--\r\n"));
 			}
 		}
 		
@@ -1265,8 +1265,8 @@ namespace App.Messaging
 						}
 						else
 						{
-							this.headerData = StringUtil2.kd(GetBodyText());
-							fnam = StringUtil2.kA(this.sourceData);
+							this.headerData = StringUtil2.GetLatin1Bytes(GetBodyText());
+							fnam = StringUtil2.ToLatin1String(this.sourceData);
 						}
 						
 						inFile = new BufferedInput(new FileInputStream(fnam));
@@ -1291,7 +1291,7 @@ namespace App.Messaging
 						}
 						else
 						{
-							this.headerData = StringUtil2.kd(GetBodyText());
+							this.headerData = StringUtil2.GetLatin1Bytes(GetBodyText());
 						}
 						
 						inFile = new MemoryByteInputStream(this.rootPart.Data);
@@ -1314,7 +1314,7 @@ namespace App.Messaging
 						}
 						else
 						{
-							this.headerData = StringUtil2.kd(GetBodyText());
+							this.headerData = StringUtil2.GetLatin1Bytes(GetBodyText());
 						}
 						
 						inFile = this.inputStream;
@@ -1328,7 +1328,7 @@ namespace App.Messaging
 						break;
 					
 					case 3:
-						outFile = new BufferedOutput(new FileOutputStream(StringUtil2.kA(this.rootPart.Data)));
+						outFile = new BufferedOutput(new FileOutputStream(StringUtil2.ToLatin1String(this.rootPart.Data)));
 			
 						WriteMessage(outFile);
 						break;

@@ -225,7 +225,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 		be = be + "Content-Length: " + ax[0].Length + "\r\n";
 	  }
 	  be = be + "\r\n" + ax[0];
-	  this.webServer.SendBytes(ae, StringUtil2.kt(be));
+	  this.webServer.SendBytes(ae, StringUtil2.GetUtf8Bytes(be));
 	  this.webServer.CloseConnection(ae);
 	  if (!au)
 	  {
@@ -718,7 +718,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 		  ak = new FileInputStream(al);
 		  byte[] ap = new byte[ak.Available()];
 		  ak.ReadOrMinusOne(ap, 0, ap.Length);
-		  ag = StringUtil2.kH(ap);
+		  ag = StringUtil2.DecodeUtf8(ap);
 		}
 
 		JsonParser au = new JsonParser(null, new object());
@@ -1505,7 +1505,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 		throw new CodedException(ErrorInvalidSignatureAlgorithm, "Invalid JWT signature algorithm.");
 	  }
 	  byte[] signature = SignJwt(this.jwtAssertion, this.jwtCertStoreType, this.jwtCertStore, this.jwtCertStorePassword, this.jwtCertSubject);
-	  this.jwtAssertion = this.jwtAssertion + "." + StringUtil2.kH(StringUtil2.Encode(14, signature));
+	  this.jwtAssertion = this.jwtAssertion + "." + StringUtil2.DecodeUtf8(StringUtil2.Encode(14, signature));
 	  RequestToken(false);
 	}
 
@@ -1817,7 +1817,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  CodedException al = null;
 	  try
 	  {
-		SetPostData(StringUtil2.kt(ag));
+		SetPostData(StringUtil2.GetUtf8Bytes(ag));
 		SetContentType("application/x-www-form-urlencoded");
 		SetUrl(ae);
 		Perform(2);
@@ -2017,7 +2017,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  byte[] ao = null;
 	  try
 	  {
-		ao = CryptographyHelper.SignBytes(KeyCodec.N(new CertificateHolder(ag, ak, al, an)), StringUtil2.kt(ae), "sha256");
+		ao = CryptographyHelper.SignBytes(KeyCodec.N(new CertificateHolder(ag, ak, al, an)), StringUtil2.GetUtf8Bytes(ae), "sha256");
 	  }
 	  catch (System.Exception ap)
 	  {

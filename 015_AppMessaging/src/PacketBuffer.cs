@@ -306,7 +306,7 @@ namespace App.Messaging
         /// @param  value  The string to append.
         public void WriteAsciiString(string value)
         {
-            byte[] bytes = StringUtil2.kd(value);
+            byte[] bytes = StringUtil2.GetLatin1Bytes(value);
             int length = 0;
             for (; length < bytes.Length && bytes[length] != 0; ++length)
                 ;
@@ -406,7 +406,7 @@ namespace App.Messaging
         /// @param   length  The length of the data to read from the string.
         public void WriteSubstring(string str, int offset, int length)
         {
-            WriteBlock(StringUtil2.kd(StringUtil2.E(str, offset, length)));
+            WriteBlock(StringUtil2.GetLatin1Bytes(StringUtil2.E(str, offset, length)));
         }
 
         /// Append a string to the buffer. Creates a byte array that represents the
@@ -426,7 +426,7 @@ namespace App.Messaging
         /// @param  value  The string object to add to the buffer.
         public void WriteString(string value)
         {
-            WriteBlock(StringUtil2.kd(value));
+            WriteBlock(StringUtil2.GetLatin1Bytes(value));
         }
 
         /// Adds an array of bytes that are already a valid sequence of bytes.
@@ -509,7 +509,7 @@ namespace App.Messaging
                 throw (new CodedException(0, message));
             }
 
-            string text = StringUtil2.i(Buffer, ReadOffset, end - ReadOffset);
+            string text = StringUtil2.ToLatin1String(Buffer, ReadOffset, end - ReadOffset);
             ReadOffset = end + 1;
             return (text);
         }
@@ -576,7 +576,7 @@ namespace App.Messaging
         /// Return a string parsed from the buffer, preceded by a 32 bit length in bytes.
         public string ReadAsciiString()
         {
-            return (StringUtil2.kA(ReadPrefixedBytes()));
+            return (StringUtil2.ToLatin1String(ReadPrefixedBytes()));
         }
 
         /// Return a byte array parsed from the buffer containing a 32 bit length

@@ -71,7 +71,7 @@ namespace App.Messaging
 
         public override void WriteText(string value)
         {
-            this.WriteArray(StringUtil2.kd(value));
+            this.WriteArray(StringUtil2.GetLatin1Bytes(value));
         }
 
         protected internal void Emit()

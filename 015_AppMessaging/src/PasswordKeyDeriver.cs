@@ -100,7 +100,7 @@ namespace App.Messaging
                 Pbkdf2Derivation pbkdf2 = new Pbkdf2Derivation();
                 pbkdf2.SetHashName(hashName);
                 pbkdf2.SetKeyLength(length * 8);
-                pbkdf2.SetPassword(StringUtil2.kd(password));
+                pbkdf2.SetPassword(StringUtil2.GetLatin1Bytes(password));
                 pbkdf2.SetIterationCount(iterations);
                 pbkdf2.SetSalt(salt);
                 return pbkdf2.DeriveKey();
@@ -111,7 +111,7 @@ namespace App.Messaging
                 byte[] passwordBytes = empty;
                 if (password != null && password.Length > 0)
                 {
-                    passwordBytes = StringUtil2.kd(password);
+                    passwordBytes = StringUtil2.GetLatin1Bytes(password);
                 }
 
                 if (salt == null)

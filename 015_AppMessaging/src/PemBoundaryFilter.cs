@@ -16,8 +16,8 @@ namespace App.Messaging
         {
         }
 
-        public static byte[] BeginMarker = StringUtil2.kL("-----BEGIN CMS-----");
-        public static byte[] EndMarker = StringUtil2.kL("-----END CMS-----");
+        public static byte[] BeginMarker = StringUtil2.GetLatin1Bytes("-----BEGIN CMS-----");
+        public static byte[] EndMarker = StringUtil2.GetLatin1Bytes("-----END CMS-----");
 
         public byte[] GetBlockData()
         {

@@ -19,10 +19,10 @@ namespace App.Messaging {
 		public virtual void OnLoaded() {
 		}
 		private void ParseStoreData(int format, byte[] data) {
-			string text = StringUtil2.kH(data); switch (format) {
+			string text = StringUtil2.DecodeUtf8(data); switch (format) {
 			case 6: case 8: case 13: case 16: case 14: case 18: {
 					data = KeyCodec.ReadFileBytes(text);
-					text = StringUtil2.kA(data);
+					text = StringUtil2.ToLatin1String(data);
 					break;
 				}
 			default: break;}
@@ -60,13 +60,13 @@ namespace App.Messaging {
 					}
 					if (label != null && StringUtil2.EqualsIgnoreCase(label, "CERTIFICATE")) {
 						CertificateEntry entry = new CertificateEntry();
-						entry.Certificate = ParseCertificate(KeyCodec.DecodeBase64IfText(StringUtil2.kd(body)));
+						entry.Certificate = ParseCertificate(KeyCodec.DecodeBase64IfText(StringUtil2.GetLatin1Bytes(body)));
 						entry.Alias = GetSubjectName(entry.Certificate);
 						Entries.Add(entry);
 					}
 					else {
 						if (StringUtil2.EqualsIgnoreCase(keyKind, "PUBLIC")) {
-							this.PublicKeyData = StringUtil2.kd(block);
+							this.PublicKeyData = StringUtil2.GetLatin1Bytes(block);
 						}
 						this.Key = ReadKey(body, Passphrase, headers, keyKind, keyLabel, this.Password);
 					}
@@ -88,7 +88,7 @@ namespace App.Messaging {
 				match = KeyCodec.SshPublicKeyRegex.Match(text);
 				if (match.HasMatch()) {
 					text = match.GetGroupValue(6);
-					data = StringUtil2.kt(text);
+					data = StringUtil2.GetUtf8Bytes(text);
 				}
 				this.PublicKeyData = data;
 				this.Key = ReadKey(data, "", "", "PUBLIC", "SSH2 PUBLIC", this.Password);
@@ -121,7 +121,7 @@ namespace App.Messaging {
 				KeyCodec.ParseJwk(material, text);
 				Attributes = material.SecretKey;
 				if (!material.IsValid()) {
-					this.PublicKeyData = StringUtil2.FromPem(StringUtil2.kL(KeyCodec.ExportKeyPem(material)), "PUBLIC KEY");
+					this.PublicKeyData = StringUtil2.FromPem(StringUtil2.GetLatin1Bytes(KeyCodec.ExportKeyPem(material)), "PUBLIC KEY");
 				}
 				this.Key = KeyCodec.CreateKeyFromParameters(material, this.Password);
 			}
@@ -253,7 +253,7 @@ namespace App.Messaging {
 			}
 		}
 		private static KeyParameterBase ReadKey(string body, string passphrase, string headers, string kind, string type, string password) {
-			return ReadKey(StringUtil2.kd(body), passphrase, headers, kind, type, password);
+			return ReadKey(StringUtil2.GetLatin1Bytes(body), passphrase, headers, kind, type, password);
 		}
 		private static KeyParameterBase ReadKey(byte[] data, string passphrase, string headers, string kind, string type, string password) {
 			byte[] iv = null;
@@ -293,7 +293,7 @@ namespace App.Messaging {
 					if (StringUtil2.EqualsIgnoreCase(name, "DEK-Info")) {
 						string[] parts = StringUtil2.A(value, ",", true);
 						cipherName = parts[0];
-						iv = StringUtil2.Decode(8, StringUtil2.kd(parts[1]));
+						iv = StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(parts[1]));
 					}
 				}
 			}
@@ -401,7 +401,7 @@ namespace App.Messaging {
 				int total = remaining;
 				HashAlgorithmBase sha = CryptographyHelper.CreateHashAlgorithm("sha512");
 				sha.Initialize();
-				byte[] passwordBytes = StringUtil2.kd(passphrase);
+				byte[] passwordBytes = StringUtil2.GetLatin1Bytes(passphrase);
 				sha.Process(passwordBytes, 0, passwordBytes.Length);
 				byte[] passwordHash = CryptographyHelper.GetHashDigestBytes(sha);
 				byte[] countSalt = new byte[salt.Length + 4];
@@ -838,7 +838,7 @@ namespace App.Messaging {
 					info.SetSource("EdDSA");
 				}
 				byte[] keyBytes = AuthenticatorSettings.f;
-				if (!KeyCodec.PemBlockRegex.Match(StringUtil2.kM(this.PublicKeyData)).HasMatch()) {
+				if (!KeyCodec.PemBlockRegex.Match(StringUtil2.ToLatin1String(this.PublicKeyData)).HasMatch()) {
 					keyBytes = KeyCodec.DecodeBase64IfText(this.PublicKeyData);
 				}
 				else {
@@ -1041,7 +1041,7 @@ namespace App.Messaging {
 			else if (algorithm.Equals("EdDSA")) {
 				keyBytes = StringUtil2.ToPem(keyBytes, "PUBLIC KEY");
 			}
-			return StringUtil2.kA(keyBytes);
+			return StringUtil2.ToLatin1String(keyBytes);
 		}
 		public virtual string GetPrivateKeyPem(string subject, string password) {
 			try {
@@ -1071,7 +1071,7 @@ namespace App.Messaging {
 						break;
 					}
 				}
-				return StringUtil2.kA(keyBytes);
+				return StringUtil2.ToLatin1String(keyBytes);
 			}
 			catch (System.Exception) {
 			}

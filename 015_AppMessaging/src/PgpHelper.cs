@@ -1014,12 +1014,12 @@ namespace App.Messaging
 
         static public void AppendEncoded(ByteBuffer2 output, byte[] data, int offset, int length)
         {
-            output.w(StringUtil2.Bv(data, offset, length));
+            output.w(StringUtil2.ToLatin1String(data, offset, length));
         }
 
         static public void AppendParsedBytes(ByteBuffer2 output, string text)
         {
-            output.d(StringUtil2.kt(text));
+            output.d(StringUtil2.GetUtf8Bytes(text));
         }
 
         static public void AppendFileName(string path, ByteBuffer2 output)
@@ -1061,11 +1061,11 @@ namespace App.Messaging
 
             if (StringUtil2.PG(fromEncoding))
             {
-                fromEncoding = StringUtil2.Q().WebName;
+                fromEncoding = StringUtil2.GetDefaultEncoding().WebName;
             }
             if (StringUtil2.PG(toEncoding))
             {
-                toEncoding = StringUtil2.Q().WebName;
+                toEncoding = StringUtil2.GetDefaultEncoding().WebName;
             }
             if (StringUtil2.EqualsIgnoreCase(fromEncoding, toEncoding))
             {
@@ -1436,12 +1436,12 @@ namespace App.Messaging
         /// </summary>
         static public void AppendSaltString(byte[] data, int count, ByteBuffer2 output)
         {
-            output.w(StringUtil2.kA(StringUtil2.FormatHex(8, data, true)));
+            output.w(StringUtil2.ToLatin1String(StringUtil2.FormatHex(8, data, true)));
         }
 
         static public void AppendSaltFromString(string text, ByteBuffer2 output)
         {
-            output.d(StringUtil2.Decode(8, StringUtil2.kd(text)));
+            output.d(StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(text)));
         }
 
         static public string GetLiteralFormatName(int format)

@@ -20,10 +20,10 @@ namespace App.Messaging
 			RawData = StringUtil2.s(data);
 			if (format == 11)
 			{
-				data = KeyCodec.ReadFileBytes(StringUtil2.kH(data));
+				data = KeyCodec.ReadFileBytes(StringUtil2.DecodeUtf8(data));
 			}
-			byte[] beginMarker = StringUtil2.kd("-----BEGIN PKCS7-----");
-			byte[] endMarker = StringUtil2.kd("-----END PKCS7-----");
+			byte[] beginMarker = StringUtil2.GetLatin1Bytes("-----BEGIN PKCS7-----");
+			byte[] endMarker = StringUtil2.GetLatin1Bytes("-----END PKCS7-----");
 			// PEM text: the body between the markers, without the line breaks around it, is
 			// Base64; anything else is taken as DER.
 			if (ByteBuffer4.StartsWith(data, beginMarker))

@@ -27,7 +27,7 @@ RawData = StringUtil2.s(data);
 this.Format = format;
 if (format == 2)
 {
-byte[] fileData = KeyCodec.ReadFileBytes(StringUtil2.kH(data));
+byte[] fileData = KeyCodec.ReadFileBytes(StringUtil2.DecodeUtf8(data));
 if (fileData == null || fileData.Length == 0)
 {
 return;
@@ -407,19 +407,19 @@ try
 byte[] keyData = this.DecryptKeyBag(entry.KeyBag);
 if (keyAlgorithmOid.Equals("1.2.840.113549.1.1.1"))
 {
-return StringUtil2.kA(StringUtil2.ToPem(keyData, "RSA PRIVATE KEY"));
+return StringUtil2.ToLatin1String(StringUtil2.ToPem(keyData, "RSA PRIVATE KEY"));
 }
 else
 {
 if (keyAlgorithmOid.Equals("1.2.840.10040.4.1"))
 {
-return StringUtil2.kA(StringUtil2.ToPem(keyData, "DSA PRIVATE KEY"));
+return StringUtil2.ToLatin1String(StringUtil2.ToPem(keyData, "DSA PRIVATE KEY"));
 }
 else
 {
 if (keyAlgorithmOid.Equals("1.2.840.10045.2.1") || keyAlgorithmOid.Equals("1.3.101.112") || keyAlgorithmOid.Equals("1.3.101.113"))
 {
-return StringUtil2.kA(StringUtil2.ToPem(keyData, "PRIVATE KEY"));
+return StringUtil2.ToLatin1String(StringUtil2.ToPem(keyData, "PRIVATE KEY"));
 }
 else
 {
@@ -645,7 +645,7 @@ try
 byte[] storeData = KeyCodec.CreatePfx(name, type, Passphrase, keyLength, validityDays, holder, info, attributes, flags, alias, extra);
 if (this.Format == 2)
 {
-FileOutputStream output = new FileOutputStream(StringUtil2.kH(RawData));
+FileOutputStream output = new FileOutputStream(StringUtil2.DecodeUtf8(RawData));
 output.WriteBytes(storeData);
 output.Close();
 }

@@ -376,8 +376,8 @@ namespace App.Messaging {
 						// The challenge is the text after the first space of the "+ " continuation
 						// reply.
 						string challenge=StringUtil2.po(received,received.IndexOf(" ")+1);
-						byte[] hashResponse=this.ComputeHmac(StringUtil2.kd(challenge),user,password);
-						SendPopCommand(StringUtil2.kA(hashResponse));
+						byte[] hashResponse=this.ComputeHmac(StringUtil2.GetLatin1Bytes(challenge),user,password);
+						SendPopCommand(StringUtil2.ToLatin1String(hashResponse));
 						break;
 					}
 					case 2: {
@@ -1016,7 +1016,7 @@ namespace App.Messaging {
 							progressTrackers[1].w-=(rxBytes.Length+GetAddressRange().Length);
 						}
 
-						string headerLine=StringUtil2.kM(rxBytes);
+						string headerLine=StringUtil2.ToLatin1String(rxBytes);
 						string name=HeaderParser.ExtractName(headerLine);
 						string val=HeaderParser.ExtractValue(headerLine);
 
@@ -1125,7 +1125,7 @@ namespace App.Messaging {
 
 				//If CTE translation was set, decode first:
 				if(ArticleFormatter.s().Length>0) {
-					rxBytes=StringUtil2.kd(ArticleFormatter.r(rxBytes));
+					rxBytes=StringUtil2.GetLatin1Bytes(ArticleFormatter.r(rxBytes));
 				}
 
 				NotifyData(1,bodyBytesReceived,rxBytes,rxComplete);
@@ -1263,8 +1263,8 @@ namespace App.Messaging {
 		}
 
 		/*<summary>Bytes of the positive reply marker.</summary>*/
-		protected internal static byte[] TopCommandBytes=StringUtil2.kL("+");
+		protected internal static byte[] TopCommandBytes=StringUtil2.GetLatin1Bytes("+");
 		/*<summary>Bytes of the STLS command.</summary>*/
-		protected internal static byte[] StlsCommandBytes=StringUtil2.kL("STLS\r\n");
+		protected internal static byte[] StlsCommandBytes=StringUtil2.GetLatin1Bytes("STLS\r\n");
 	}
 }

@@ -2674,7 +2674,7 @@ namespace App.Messaging
             try
             {
                 // The text is converted by StringUtil2.kd before it is stored as bytes.
-                this.document.GetSystemType().SetPrivateKey(StringUtil2.kd(value));
+                this.document.GetSystemType().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
             }
             catch (CodedException ex)
             {
@@ -2799,7 +2799,7 @@ namespace App.Messaging
         {
             try
             {
-                this.document.GetSystemType().SetStoreBytes(StringUtil2.kd(value));
+                this.document.GetSystemType().SetStoreBytes(StringUtil2.GetLatin1Bytes(value));
             }
             catch (CodedException ex)
             {
@@ -3228,7 +3228,7 @@ namespace App.Messaging
         {
             try
             {
-                this.document.qa().SetPrivateKey(StringUtil2.kd(value));
+                this.document.qa().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
             }
             catch (CodedException ex)
             {
@@ -3353,7 +3353,7 @@ namespace App.Messaging
         {
             try
             {
-                this.document.qa().SetStoreBytes(StringUtil2.kd(value));
+                this.document.qa().SetStoreBytes(StringUtil2.GetLatin1Bytes(value));
             }
             catch (CodedException ex)
             {
@@ -3649,7 +3649,7 @@ namespace App.Messaging
         {
             try
             {
-                this.document.GetDestinationAddress().SetPrivateKey(StringUtil2.kd(value));
+                this.document.GetDestinationAddress().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
             }
             catch (CodedException ex)
             {
@@ -3774,7 +3774,7 @@ namespace App.Messaging
         {
             try
             {
-                this.document.GetDestinationAddress().SetStoreBytes(StringUtil2.kd(value));
+                this.document.GetDestinationAddress().SetStoreBytes(StringUtil2.GetLatin1Bytes(value));
             }
             catch (CodedException ex)
             {

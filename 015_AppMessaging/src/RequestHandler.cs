@@ -75,7 +75,7 @@ namespace App.Messaging
 			// Data arriving while not accepting, or with no bytes, is dropped.
 			if (this.accepting && data.Length > 0)
 			{
-				string text = StringUtil2.kH(data);
+				string text = StringUtil2.DecodeUtf8(data);
 				// Only GET requests are passed on. The text after "GET " up to the last space goes
 				// to the authenticator with the connection id.
 				if (text.StartsWith("GET "))

@@ -424,7 +424,7 @@ namespace App.Messaging
 
     public void ParseString(string text)
     {
-        content = StringUtil2.kd(text);
+        content = StringUtil2.GetLatin1Bytes(text);
         ParseContent();
     }
 
@@ -439,7 +439,7 @@ namespace App.Messaging
             }
             catch (CodedException error)
             {
-                content = StringUtil2.kd(error.GetText());
+                content = StringUtil2.GetLatin1Bytes(error.GetText());
             }
         }
 
@@ -996,7 +996,7 @@ namespace App.Messaging
 
         this.channel.WriteEndTag(output);
         output.Ka("");
-        content = StringUtil2.kd(output.i());
+        content = StringUtil2.GetLatin1Bytes(output.i());
         modified = false;
     }
 

@@ -612,7 +612,7 @@ namespace App.Messaging {
 				throw new CodedException(602, this.FormatWithArg("Signature algorithm '{0}' is not supported.", signatureInfo.signatureMethod.B()));
 			}
 
-			byte[] data = StringUtil2.kt(signedInfo.B());		// Convert SignedInfo to byte array.
+			byte[] data = StringUtil2.GetUtf8Bytes(signedInfo.B());		// Convert SignedInfo to byte array.
 			byte[] signature = StringUtil2.DecodeBase64(signatureInfo.signatureValue.B());	// Convert signature data to byte array.
 
 			if(algorithm == 0 || algorithm == 1) {
@@ -658,7 +658,7 @@ namespace App.Messaging {
 
 				raw.O();
 
-				computed.y(StringUtil2.kM(StringUtil2.EncodeBase64(raw.i(), false)));
+				computed.y(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(raw.i(), false)));
 
 				// The keyed-hash value is computed again and compared as text with the
 				// SignatureValue.

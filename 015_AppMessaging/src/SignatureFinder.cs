@@ -62,7 +62,7 @@ namespace App.Messaging {
 		protected internal override void DispatchBase(int iType, string strName, string strURI, string strQName, string strAttrs) {
 			// Progress advances by the byte length of each event's text, not by its character
 			// count.
-			SeekAndProcess(StringUtil2.kt(strName).Length, 0);
+			SeekAndProcess(StringUtil2.GetUtf8Bytes(strName).Length, 0);
 
 			// Type 2 is taken as the closing Signature event: the end text is appended, the
 			// finished element is stored, and the buffer is cleared for the next signature.

@@ -230,7 +230,7 @@ namespace App.Messaging {
 		/// <param name="nLen">Number of bytes to return in hex representation.</param>
 		/// <param name="output">The buffer receiving the result.</param>
 		public static void ComputeHashBytes(byte[] baBuffer, int nLen, ByteBuffer2 output) {
-			output.w(StringUtil2.kA(StringUtil2.Encode(8, baBuffer, 0, nLen, true)));
+			output.w(StringUtil2.ToLatin1String(StringUtil2.Encode(8, baBuffer, 0, nLen, true)));
 		}
 
 		/// <summary>
@@ -251,7 +251,7 @@ namespace App.Messaging {
 		/// <param name="key">The key.</param>
 		/// <param name="output">The buffer receiving the result.</param>
 		public static void ComputeKeyedHash(string value, string key, ByteBuffer2 output) {
-			output.d(StringUtil2.FromPem(StringUtil2.kd(value), key));
+			output.d(StringUtil2.FromPem(StringUtil2.GetLatin1Bytes(value), key));
 		}
 
 		/// <summary>
@@ -282,7 +282,7 @@ namespace App.Messaging {
 				return;
 			}
 
-			BinBuffer.d(StringUtil2.Decode(8, StringUtil2.kd(strHex)));
+			BinBuffer.d(StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(strHex)));
 		}
 
 		/// <summary>
@@ -363,7 +363,7 @@ namespace App.Messaging {
 		public static void ComputeSecureHash(string text, ByteBuffer2 output) {
 			byte[] bytes;
 			
-			bytes = StringUtil2.kd(text);
+			bytes = StringUtil2.GetLatin1Bytes(text);
 			ComputeSecureHashBytes(bytes, 0, bytes.Length, output);
 		}
 
@@ -401,7 +401,7 @@ namespace App.Messaging {
 		public static void ComputeEncodedDigest(string text, ByteBuffer2 output) {
 			byte[] bytes;
 			
-			bytes= StringUtil2.kd(text);
+			bytes= StringUtil2.GetLatin1Bytes(text);
 			ComputeEncodedDigestBytes(bytes, 0, bytes.Length, output);
 		}
 

@@ -100,7 +100,7 @@ internal sealed class SignaturePartStream:ByteStream
         switch(state)
         {
             case StateBoundary:
-                this.buffer=StringUtil2.kd(this.boundary+"\r\n");
+                this.buffer=StringUtil2.GetLatin1Bytes(this.boundary+"\r\n");
                 this.length=this.buffer.Length;
                 this.state=StateBody;
                 break;

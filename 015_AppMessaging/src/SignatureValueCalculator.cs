@@ -75,21 +75,21 @@ namespace App.Messaging
             else
                 throw new CodedException(602, this.FormatWithArg("Signature algorithm '{0}' is not supported.", signatureMethod));
 
-            byte[] data = StringUtil2.kt(canonicalized.B());
+            byte[] data = StringUtil2.GetUtf8Bytes(canonicalized.B());
 
             if (algorithm == 0)
             {
                 rsa.SetEncryptionCertificate(certificate);
                 rsa.SetInputData(data);
                 rsa.Sign();
-                signatureValue.y(StringUtil2.kM(StringUtil2.EncodeBase64(rsa.GetSignatureBytes(), false)));
+                signatureValue.y(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(rsa.GetSignatureBytes(), false)));
             }
             else if (algorithm == 1)
             {
                 dsa.SetKey(certificate);
                 dsa.SetStreamBytes(data);
                 dsa.Sign();
-                signatureValue.y(StringUtil2.kM(StringUtil2.EncodeBase64(dsa.GetSignatureBytes(), false)));
+                signatureValue.y(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(dsa.GetSignatureBytes(), false)));
             }
             else if (algorithm == 2)
             {
@@ -103,7 +103,7 @@ namespace App.Messaging
                 }
 
                 mac.O();
-                signatureValue.y(StringUtil2.kM(StringUtil2.EncodeBase64(mac.i(), false)));
+                signatureValue.y(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(mac.i(), false)));
             }
 
             this.TraceDebug(this.FormatWithArg("Signature value: {0}", signatureValue.B()));

@@ -907,7 +907,7 @@ namespace App.Messaging
 			} catch (CodedException) {
 			}
 			return "boundary" +
-				StringUtil2.kM(
+				StringUtil2.ToLatin1String(
 					digestSource.GetEncoded());
 		}
 	}

@@ -20,7 +20,7 @@ namespace App.Messaging
 				this.ParseContentType(headers, micalg, boundaryValue);
 				if (boundaryValue[0] != null && boundaryValue[0].Length > 0)
 				{
-					this.boundary = StringUtil2.kd("--" + boundaryValue[0]);
+					this.boundary = StringUtil2.GetLatin1Bytes("--" + boundaryValue[0]);
 				}
 				if (StringUtil2.EqualsIgnoreCase(micalg[0], "sha1") || StringUtil2.EqualsIgnoreCase(micalg[0], "sha-1"))
 				{
@@ -438,7 +438,7 @@ namespace App.Messaging
 						}
 						else
 						{
-							text = StringUtil2.kA(attribute.AttributeValue.w);
+							text = StringUtil2.ToLatin1String(attribute.AttributeValue.w);
 						}
 						if (text.IndexOf(",") >= 0)
 						{

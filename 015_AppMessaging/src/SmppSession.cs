@@ -705,7 +705,7 @@ namespace App.Messaging
 				if (a.IsRead()) {
 					return "";
 				}
-				return SubmitText(StringUtil2.kA(StringUtil2.Decode(8, StringUtil2.kd(a.GetRawValue()))), true, true);
+				return SubmitText(StringUtil2.ToLatin1String(StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(a.GetRawValue()))), true, true);
 			}
 			else if (a.IsNamed("MCReceipt")) {
 				if (a.IsRead()) {
@@ -823,7 +823,7 @@ namespace App.Messaging
 			}
 			else if (a.IsNamed("ParseIncomingMessagePDU")) {
 				if (!a.IsRead()) {
-					OnSMPPDeliver(StringUtil2.Decode(8, StringUtil2.kd(a.GetRawValue())));
+					OnSMPPDeliver(StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(a.GetRawValue())));
 				}
 			}
 			else if (a.IsNamed("SendSubmitPDU")) {
@@ -1321,7 +1321,7 @@ namespace App.Messaging
 			if (protocolMode == 1 && !raw) {
 				return toGSMCharSet(srcMsg, 0, srcMsg.Length);
 			}
-			return StringUtil2.kd(srcMsg);
+			return StringUtil2.GetLatin1Bytes(srcMsg);
 		}
 
 		private String DoSplitLargeMessages (String aMessage) {
@@ -1363,8 +1363,8 @@ namespace App.Messaging
 			ByteBuffer2 sb = new ByteBuffer2();
 			for (int i = 0; i < msgParts.F(); i++) {
 				byte[] b = (byte[]) msgParts.i(i);
-				String s1 = StringUtil2.kM(StringUtil2.Encode(8, b, 0, n));
-				String s2 = StringUtil2.kM(StringUtil2.Encode(8, b, n, b.Length - n));
+				String s1 = StringUtil2.ToLatin1String(StringUtil2.Encode(8, b, 0, n));
+				String s2 = StringUtil2.ToLatin1String(StringUtil2.Encode(8, b, n, b.Length - n));
 				sb.w(s1 + "," + s2);
 				if (i != msgParts.F() - 1) {
 					sb.w(";");
@@ -1565,14 +1565,14 @@ namespace App.Messaging
 				outPdu.WriteBytes(udhHeader);
 			}
 			if (customTlv.Length > 0) {
-				outPdu.WriteBytes(StringUtil2.kd(StringUtil2.Decode(8, customTlv)));
+				outPdu.WriteBytes(StringUtil2.GetLatin1Bytes(StringUtil2.Decode(8, customTlv)));
 			}
 			if (!sendSubmitPdu) {
 				byte[] seq = outPdu.ToArray();
 				StringUtil2.M(seq.Length, seq, 0, 4);
 				StringUtil2.M(commandId, seq, 4, 4);
 				StringUtil2.M(sequenceNumber++, seq, 12, 4);
-				return StringUtil2.kA(StringUtil2.Encode(8, outPdu.ToArray()));
+				return StringUtil2.ToLatin1String(StringUtil2.Encode(8, outPdu.ToArray()));
 			}
 			if (!synchronousSend) {
 				int seq = sequenceNumber;
@@ -1641,7 +1641,7 @@ namespace App.Messaging
 				outPdu.AppendByte(GetRegisteredDelivery());
 				outPdu.WriteByteValue(2);
 				if (customTlv.Length > 0) {
-					outPdu.WriteBytes(StringUtil2.kd(StringUtil2.Decode(8, customTlv)));
+					outPdu.WriteBytes(StringUtil2.GetLatin1Bytes(StringUtil2.Decode(8, customTlv)));
 				}
 				outPdu.WriteTagged(1060, mbB);
 				BinaryFrame pd = SendRequest(259, outPdu);
@@ -1736,7 +1736,7 @@ namespace App.Messaging
 				outPdu.WriteAsciiString("");
 				outPdu.AppendByte(GetRegisteredDelivery());
 				outPdu.WriteBoolean(false);
-				outPdu.WriteBlock(StringUtil2.kd(a));
+				outPdu.WriteBlock(StringUtil2.GetLatin1Bytes(a));
 				SendRequest(7, outPdu);
 			}
 		}
@@ -1898,10 +1898,10 @@ namespace App.Messaging
 					partTotal = body[4];
 					partSeq = body[5];
 					if (isBinary) {
-						msgInMessage = StringUtil2.i(body, 6, body.Length - 6);
+						msgInMessage = StringUtil2.ToLatin1String(body, 6, body.Length - 6);
 					}
 					else if (is16b) {
-						msgInMessage = StringUtil2.B(body, 6, body.Length - 6, "UTF-16BE");
+						msgInMessage = StringUtil2.GetString(body, 6, body.Length - 6, "UTF-16BE");
 					}
 					else {
 						msgInMessage = DecodeGsm7(body, 6, body.Length - 6, 0, isWin1252);
@@ -1910,10 +1910,10 @@ namespace App.Messaging
 			}
 			else {
 				if (isBinary) {
-					msgInMessage = StringUtil2.i(body, 0, body.Length);
+					msgInMessage = StringUtil2.ToLatin1String(body, 0, body.Length);
 				}
 				else if (is16b) {
-					msgInMessage = StringUtil2.B(body, 0, body.Length, "UTF-16BE");
+					msgInMessage = StringUtil2.GetString(body, 0, body.Length, "UTF-16BE");
 				}
 				else {
 					msgInMessage = DecodeGsm7(body, 0, body.Length, 0, isWin1252);
@@ -1923,10 +1923,10 @@ namespace App.Messaging
 				short tag = mInB.ReadInt16Next();
 				short len = mInB.ReadInt16Next();
 				if (msgInMessage.Length == 0 && tag == 1060) {
-					msgInMessage = StringUtil2.kA(mInB.ReadExactBytes(len));
+					msgInMessage = StringUtil2.ToLatin1String(mInB.ReadExactBytes(len));
 				}
 				else if (tag == 30) {
-					msgInReceiptedMessageId = StringUtil2.kA(mInB.ReadExactBytes(len));
+					msgInReceiptedMessageId = StringUtil2.ToLatin1String(mInB.ReadExactBytes(len));
 				}
 				else if (tag == 524) {
 					partRef = mInB.ReadInt16Next();
@@ -2002,7 +2002,7 @@ namespace App.Messaging
 			CheckProtocol(1);
 			if (waitForBanner != null && waitForBanner.Length > 0) {
 				Td();
-				while (cimdBuffer.IndexOfAll(StringUtil2.kL(waitForBanner)) < 0) {
+				while (cimdBuffer.IndexOfAll(StringUtil2.GetLatin1Bytes(waitForBanner)) < 0) {
 					Tc();
 				}
 			}
@@ -2091,10 +2091,10 @@ namespace App.Messaging
 				pd.WriteField(33, sendTxt);
 			}
 			if (customTlv.Length > 0) {
-				pd.WriteBytes(StringUtil2.kd(StringUtil2.Decode(8, customTlv)));
+				pd.WriteBytes(StringUtil2.GetLatin1Bytes(StringUtil2.Decode(8, customTlv)));
 			}
 			if (!sendSubmitPdu) {
-				return StringUtil2.kA(StringUtil2.Encode(8, ((PacketBuffer) pd).ToArray()));
+				return StringUtil2.ToLatin1String(StringUtil2.Encode(8, ((PacketBuffer) pd).ToArray()));
 			}
 			if (!synchronousSend) {
 				int seqNum = pd.ReadBoolean();
@@ -2347,7 +2347,7 @@ namespace App.Messaging
 						msgInMessage = StringUtil2.GetString(binaryText, "UTF-16");
 					}
 					else {
-						msgInMessage = StringUtil2.kA(binaryText);
+						msgInMessage = StringUtil2.ToLatin1String(binaryText);
 					}
 				}
 				int[] errCode = new int[1];

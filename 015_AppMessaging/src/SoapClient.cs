@@ -97,7 +97,7 @@ namespace App.Messaging
 
         public string IsOaepEnabled()
         {
-            return StringUtil2.kH(this.GetPostData());
+            return StringUtil2.DecodeUtf8(this.GetPostData());
         }
 
         protected internal override string GetContentText(ConfigRequest request)
@@ -389,12 +389,12 @@ namespace App.Messaging
         {
             byte[] body = this.GetResponseBody();
 
-            return StringUtil2.kH(body.Length != 0 ? body : this.GetPostData());
+            return StringUtil2.DecodeUtf8(body.Length != 0 ? body : this.GetPostData());
         }
 
         public void SetPayloadText(string text)
         {
-            this.SetPostData(text != null ? StringUtil2.kt(text) : AuthenticatorSettings.f);
+            this.SetPostData(text != null ? StringUtil2.GetUtf8Bytes(text) : AuthenticatorSettings.f);
         }
 
         public int GetValueMode()

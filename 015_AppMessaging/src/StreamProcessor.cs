@@ -114,9 +114,9 @@ internal sealed class WhoisClient : TransferConnection
 				// whois.iana.org takes the bare domain and replies with "refer:". Other registrars
 				// are sent "domain <name>" and reply with "Whois Server:".
 				if (m_registrarServer.ToLower().Equals("whois.iana.org"))
-					this.Write(StringUtil2.kd(domainName  + "\r\n"));
+					this.Write(StringUtil2.GetLatin1Bytes(domainName  + "\r\n"));
 				else
-					this.Write(StringUtil2.kd("domain " + domainName + "\r\n"));
+					this.Write(StringUtil2.GetLatin1Bytes("domain " + domainName + "\r\n"));
 
 
 				// Lines are read until one yields a server name. If the registrar never sends one,
@@ -192,7 +192,7 @@ internal sealed class WhoisClient : TransferConnection
 			SetIfModifiedSince(m_serverDelegate);
 
 			Abort();
-			this.Write(StringUtil2.kd(domainName  + "\r\n"));
+			this.Write(StringUtil2.GetLatin1Bytes(domainName  + "\r\n"));
 
 
 			try
@@ -406,7 +406,7 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 
 	public string GetOutputText() 
 	{
-		return StringUtil2.kH(m_xmlWriter.GetBuffer());
+		return StringUtil2.DecodeUtf8(m_xmlWriter.GetBuffer());
 	}
 
 
@@ -1352,7 +1352,7 @@ internal sealed class TreeFileWriter
 		}
 
 		// The prefix holds the byte count; the reader reads that many bytes.
-		byte [] mab = StringUtil2.kd(text);
+		byte [] mab = StringUtil2.GetLatin1Bytes(text);
 		WriteInt(InputWriter, mab.Length);
 		InputWriter.Write(mab,0,mab.Length);
 	}
@@ -1554,7 +1554,7 @@ internal sealed class TreeFileReader
 			remaining -= n;
 		}
 		byte [] buffer = collected.ToArray();
-		return StringUtil2.i(buffer,0,buffer.Length);
+		return StringUtil2.ToLatin1String(buffer,0,buffer.Length);
 	}
 
 

@@ -333,13 +333,6 @@ namespace App.Messaging
             return false;
         }
 
-        // ---- text and bytes ----
-
-        public static Encoding Q()
-        {
-            return Encoding.Default;
-        }
-
         public static Encoding GetDefaultEncoding()
         {
             return Encoding.Default;
@@ -347,73 +340,63 @@ namespace App.Messaging
 
         private static Encoding GetEncoding(string charset)
         {
-            return string.IsNullOrEmpty(charset) ? Utf8 : Encoding.GetEncoding(kq(charset));
+            return string.IsNullOrEmpty(charset) ? Utf8 : Encoding.GetEncoding(NormalizeEncodingName(charset));
         }
 
         /// <summary>The .NET name of a charset name.</summary>
-        public static string kq(string charset)
+        public static string NormalizeEncodingName(string charset)
         {
             return StringUtil.NormalizeEncodingName(charset);
         }
 
-        public static byte[] kd(string text)
+        public static byte[] GetLatin1Bytes(string text)
         {
             return Latin1.GetBytes(text ?? "");
         }
 
-        public static byte[] kL(string text)
-        {
-            return kd(text);
-        }
-
-        public static byte[] GetLatin1Bytes(string text)
-        {
-            return kd(text);
-        }
-
         public static byte[] ToRawBytes(string text)
         {
-            return kd(text);
+            return GetLatin1Bytes(text);
         }
 
         public static byte[] StrToOctArray(string text)
         {
-            return kd(text);
+            return GetLatin1Bytes(text);
         }
 
         public static byte[] FromString(string text)
         {
-            return kd(text);
+            return GetLatin1Bytes(text);
         }
 
         public static byte[] DecodeString(string text)
         {
-            return kd(text);
+            return GetLatin1Bytes(text);
         }
 
         public static byte[] ToNls(string text)
         {
-            return kd(text);
+            return GetLatin1Bytes(text);
         }
 
         public static byte[] ToByteArray(string text)
         {
-            return kd(text);
+            return GetLatin1Bytes(text);
         }
 
         public static byte[] ToBytes(string text)
         {
-            return kd(text);
+            return GetLatin1Bytes(text);
         }
 
         public static byte[] GetBytes(string text)
         {
-            return kd(text);
+            return GetLatin1Bytes(text);
         }
 
         public static byte[] GetDefaultBytes(string text)
         {
-            return kd(text);
+            return GetLatin1Bytes(text);
         }
 
         public static byte[] GetAsciiBytes(string text)
@@ -426,24 +409,14 @@ namespace App.Messaging
             return GetAsciiBytes(text);
         }
 
-        public static byte[] kt(string text)
+        public static byte[] GetUtf8Bytes(string text)
         {
             return Utf8.GetBytes(text ?? "");
         }
 
-        public static byte[] y(string text)
-        {
-            return kt(text);
-        }
-
-        public static byte[] GetUtf8Bytes(string text)
-        {
-            return kt(text);
-        }
-
         public static byte[] ToUtf8Bytes(string text)
         {
-            return kt(text);
+            return GetUtf8Bytes(text);
         }
 
         public static byte[] GetBytes(string text, string charset)
@@ -451,94 +424,64 @@ namespace App.Messaging
             return GetEncoding(charset).GetBytes(text ?? "");
         }
 
-        public static string kA(byte[] data)
+        public static string ToLatin1String(byte[] data)
         {
             return data == null ? null : Latin1.GetString(data);
         }
 
-        public static string kM(byte[] data)
-        {
-            return kA(data);
-        }
-
         public static string BytesToString(byte[] data)
         {
-            return kA(data);
+            return ToLatin1String(data);
         }
 
         public static string ToText(byte[] data)
         {
-            return kA(data);
-        }
-
-        public static string ToLatin1String(byte[] data)
-        {
-            return kA(data);
+            return ToLatin1String(data);
         }
 
         public static string ToOctetStr(byte[] data)
         {
-            return kA(data);
+            return ToLatin1String(data);
         }
 
         public static string FromBytes(byte[] data)
         {
-            return kA(data);
+            return ToLatin1String(data);
         }
 
         public static string GetString(byte[] data)
         {
-            return kA(data);
+            return ToLatin1String(data);
         }
 
         public static string GetDefaultString(byte[] data)
         {
-            return kA(data);
+            return ToLatin1String(data);
         }
 
         public static string DecodeBytes(byte[] data)
         {
-            return kA(data);
+            return ToLatin1String(data);
         }
 
-        public static string r(byte[] data)
-        {
-            return kA(data);
-        }
-
-        public static string i(byte[] data, int offset, int count)
+        public static string ToLatin1String(byte[] data, int offset, int count)
         {
             return Latin1.GetString(data, offset, count);
         }
 
-        public static string r(byte[] data, int offset, int count)
-        {
-            return i(data, offset, count);
-        }
-
-        public static string Bv(byte[] data, int offset, int count)
-        {
-            return i(data, offset, count);
-        }
-
         public static string DecodeRange(byte[] data, int offset, int count)
         {
-            return i(data, offset, count);
+            return ToLatin1String(data, offset, count);
         }
 
-        public static string pK(byte[] data, int count)
+        public static string ToLatin1String(byte[] data, int count)
         {
-            return i(data, 0, count);
-        }
-
-        public static string kH(byte[] data)
-        {
-            return data == null ? null : Utf8.GetString(data);
+            return ToLatin1String(data, 0, count);
         }
 
         public static string DecodeUtf8(byte[] data)
         {
-            return kH(data);
+            return data == null ? null : Utf8.GetString(data);
         }
 
         public static string DecodeUtf8Range(byte[] data, int offset, int count)
@@ -571,18 +514,18 @@ namespace App.Messaging
             return GetString(data, charset);
         }
 
-        public static string B(byte[] data, int offset, int count, string charset)
+        public static string GetString(byte[] data, int offset, int count, string charset)
         {
             return GetEncoding(charset).GetString(data, offset, count);
         }
 
         /// <summary>A GUID in its 36 character form.</summary>
-        public static string Pi(byte[] data)
+        public static string ToGuidString(byte[] data)
         {
             return new Guid(data).ToString();
         }
 
-        public static byte[] Ps(string text)
+        public static byte[] ToGuidBytes(string text)
         {
             return new Guid(text).ToByteArray();
         }
@@ -804,7 +747,7 @@ namespace App.Messaging
         /// <summary>Text that already holds hexadecimal digits, one byte per digit.</summary>
         public static string ToHex(byte[] data)
         {
-            return kA(data);
+            return ToLatin1String(data);
         }
 
         public static string ToHexString(int value)

@@ -135,32 +135,32 @@ namespace App.Messaging
 
         public static byte[] ToBytes(string text)
         {
-            return StringUtil2.kd(text);
+            return StringUtil2.GetLatin1Bytes(text);
         }
 
         public static byte[] GetBytes(string text)
         {
-            return StringUtil2.kd(text);
+            return StringUtil2.GetLatin1Bytes(text);
         }
 
         public static byte[] mc(string text)
         {
-            return StringUtil2.kd(text);
+            return StringUtil2.GetLatin1Bytes(text);
         }
 
         public static byte[] mF(string text)
         {
-            return StringUtil2.kd(text);
+            return StringUtil2.GetLatin1Bytes(text);
         }
 
         public static byte[] StringToBytes(string text)
         {
-            return StringUtil2.kd(text);
+            return StringUtil2.GetLatin1Bytes(text);
         }
 
         public static byte[] EncodeDefault(string text)
         {
-            return StringUtil2.kd(text);
+            return StringUtil2.GetLatin1Bytes(text);
         }
 
         public static byte[] GetAsciiBytes(string text)
@@ -170,17 +170,17 @@ namespace App.Messaging
 
         public static byte[] mg(string text)
         {
-            return StringUtil2.kt(text);
+            return StringUtil2.GetUtf8Bytes(text);
         }
 
         public static byte[] GetUtf8Bytes(string text)
         {
-            return StringUtil2.kt(text);
+            return StringUtil2.GetUtf8Bytes(text);
         }
 
         public static byte[] ToUtf8Bytes(string text)
         {
-            return StringUtil2.kt(text);
+            return StringUtil2.GetUtf8Bytes(text);
         }
 
         public static byte[] Encode(string text, string charset)
@@ -200,77 +200,77 @@ namespace App.Messaging
 
         public static string Tx(byte[] data)
         {
-            return StringUtil2.kA(data);
+            return StringUtil2.ToLatin1String(data);
         }
 
         public static string Tr(byte[] data)
         {
-            return StringUtil2.kA(data);
+            return StringUtil2.ToLatin1String(data);
         }
 
         public static string TZ(byte[] data)
         {
-            return StringUtil2.kA(data);
+            return StringUtil2.ToLatin1String(data);
         }
 
         public static string Tg(byte[] data)
         {
-            return StringUtil2.kA(data);
+            return StringUtil2.ToLatin1String(data);
         }
 
         public static string ToText(byte[] data)
         {
-            return StringUtil2.kA(data);
+            return StringUtil2.ToLatin1String(data);
         }
 
         public static string ToLine(byte[] data)
         {
-            return StringUtil2.kA(data);
+            return StringUtil2.ToLatin1String(data);
         }
 
         public static string ToDisplayText(byte[] data)
         {
-            return StringUtil2.kA(data);
+            return StringUtil2.ToLatin1String(data);
         }
 
         public static string GetString(byte[] data)
         {
-            return StringUtil2.kA(data);
+            return StringUtil2.ToLatin1String(data);
         }
 
         public static string BytesToString(byte[] data)
         {
-            return StringUtil2.kA(data);
+            return StringUtil2.ToLatin1String(data);
         }
 
         public static string DecodeDefault(byte[] data)
         {
-            return StringUtil2.kA(data);
+            return StringUtil2.ToLatin1String(data);
         }
 
         public static string GetString(byte[] data, int offset, int count)
         {
-            return StringUtil2.i(data, offset, count);
+            return StringUtil2.ToLatin1String(data, offset, count);
         }
 
         public static string DO(byte[] data, int offset, int count)
         {
-            return StringUtil2.i(data, offset, count);
+            return StringUtil2.ToLatin1String(data, offset, count);
         }
 
         public static string DQ(byte[] data, int offset, int count)
         {
-            return StringUtil2.i(data, offset, count);
+            return StringUtil2.ToLatin1String(data, offset, count);
         }
 
         public static string t(byte[] data, int offset, int count)
         {
-            return StringUtil2.i(data, offset, count);
+            return StringUtil2.ToLatin1String(data, offset, count);
         }
 
         public static string ToTextRange(byte[] data, int offset, int count)
         {
-            return StringUtil2.i(data, offset, count);
+            return StringUtil2.ToLatin1String(data, offset, count);
         }
 
         public static string GetString(byte[] data, string charset)

@@ -173,7 +173,7 @@ namespace App.Messaging
             {
                 throw new IOException("Value too large");
             }
-            ArrayUtil.u(StringUtil2.kd(octal), 0, field, length - 1 - octal.Length, octal.Length);
+            ArrayUtil.u(StringUtil2.GetLatin1Bytes(octal), 0, field, length - 1 - octal.Length, octal.Length);
             return field;
         }
 
@@ -190,7 +190,7 @@ namespace App.Messaging
             {
                 throw new IOException("Checksum too large");
             }
-            ArrayUtil.u(StringUtil2.kd(octal), 0, field, 6 - octal.Length, octal.Length);
+            ArrayUtil.u(StringUtil2.GetLatin1Bytes(octal), 0, field, 6 - octal.Length, octal.Length);
             return field;
         }
 
@@ -223,7 +223,7 @@ namespace App.Messaging
             {
                 return StringUtil2.GetBytes(name, fkr);
             }
-            return StringUtil2.kd(name);
+            return StringUtil2.GetLatin1Bytes(name);
         }
 
         private byte[] BuildHeader(FileModePermissions entry)
@@ -1174,7 +1174,7 @@ namespace App.Messaging
             {
                 return StringUtil2.GetString(data, fkr);
             }
-            return StringUtil2.kA(data);
+            return StringUtil2.ToLatin1String(data);
         }
 
         private FileModePermissions ReadHeader(long headerStart)

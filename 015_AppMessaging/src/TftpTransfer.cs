@@ -610,11 +610,11 @@ namespace App.Messaging
     /// </summary>
     private void AppendOption(string name, int value)
     {
-      byte[] bytes = StringUtil2.kd(name);
+      byte[] bytes = StringUtil2.GetLatin1Bytes(name);
       ArrayUtil.u(bytes, 0, sendBuffer, sendLength, bytes.Length);
       sendLength += bytes.Length;
       sendBuffer[sendLength++] = 0;
-      bytes = StringUtil2.kd("" + value);
+      bytes = StringUtil2.GetLatin1Bytes("" + value);
       ArrayUtil.u(bytes, 0, sendBuffer, sendLength, bytes.Length);
       sendLength += bytes.Length;
       sendBuffer[sendLength++] = 0;
@@ -628,11 +628,11 @@ namespace App.Messaging
       sendLength = 0;
       sendBuffer[sendLength++] = 0;
       sendBuffer[sendLength++] = opcode;
-      byte[] bytes = StringUtil2.kd(remoteFile);
+      byte[] bytes = StringUtil2.GetLatin1Bytes(remoteFile);
       ArrayUtil.u(bytes, 0, sendBuffer, sendLength, bytes.Length);
       sendLength += bytes.Length;
       sendBuffer[sendLength++] = 0;
-      bytes = StringUtil2.kd(GetTransferMode() == 1 ? "netascii" : "octet");
+      bytes = StringUtil2.GetLatin1Bytes(GetTransferMode() == 1 ? "netascii" : "octet");
       ArrayUtil.u(bytes, 0, sendBuffer, sendLength, bytes.Length);
       sendLength += bytes.Length;
       sendBuffer[sendLength++] = 0;
@@ -653,7 +653,7 @@ namespace App.Messaging
         int errorCode = StringUtil2.p(receiveBuffer, 2, 2);
         string message = "Server error. [" + errorCode + "] ";
         // The message length excludes the 4-byte header and the terminating zero byte.
-        message += StringUtil2.r(receiveBuffer, 4, receiveLength - 4 - 1) + ".";
+        message += StringUtil2.ToLatin1String(receiveBuffer, 4, receiveLength - 4 - 1) + ".";
         throw new CodedException(124, message);
       }
     }
@@ -680,7 +680,7 @@ namespace App.Messaging
       {
         int errorCode = StringUtil2.p(receiveBuffer, 2, 2);
         string message = "Server error. [" + errorCode + "] ";
-        message += StringUtil2.r(receiveBuffer, 4, receiveLength - 4) + ".";
+        message += StringUtil2.ToLatin1String(receiveBuffer, 4, receiveLength - 4) + ".";
         throw new CodedException(124, message);
       }
     }
@@ -774,7 +774,7 @@ namespace App.Messaging
       {
         // The option name is expected at bytes 2 to 8. Its value starts at byte 10, after the zero
         // at byte 9, and is read as up to 5 digits.
-        if (!StringUtil2.EqualsIgnoreCase(StringUtil2.i(receiveBuffer, 2, 7), BlockSizeOption))
+        if (!StringUtil2.EqualsIgnoreCase(StringUtil2.ToLatin1String(receiveBuffer, 2, 7), BlockSizeOption))
         {
           RaiseError(131, "Unknown blocksize ack package.");
           return;
@@ -794,7 +794,7 @@ namespace App.Messaging
         {
           // The server's block size replaces the local one. A value that does not parse or is out
           // of range is reported as an unknown block size.
-          int size = System.Int32.Parse(StringUtil2.i(digits, 0, digitCount));
+          int size = System.Int32.Parse(StringUtil2.ToLatin1String(digits, 0, digitCount));
           this.SetBlockSize(size);
         }
         catch (System.Exception)

@@ -109,7 +109,7 @@ namespace App.Messaging {
 					}
 				}
 				else {
-					request.Append(StringUtil2.kL("time?"));
+					request.Append(StringUtil2.GetLatin1Bytes("time?"));
 				}
 				this.SetControlActive(true);
 				this.SendPayload(request.ToArray());

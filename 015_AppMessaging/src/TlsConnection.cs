@@ -894,7 +894,7 @@ namespace App.Messaging
                         }
                         PacketBuffer alpnBuffer = new PacketBuffer((byte[])values.s(i));
                         alpnBuffer.ReadInt16Next();
-                        this.selectedApplicationProtocol = StringUtil2.kM(alpnBuffer.ReadExactBytes(alpnBuffer.ReadByte()));
+                        this.selectedApplicationProtocol = StringUtil2.ToLatin1String(alpnBuffer.ReadExactBytes(alpnBuffer.ReadByte()));
                         continue;
                     }
                     case 19:
@@ -1510,13 +1510,13 @@ namespace App.Messaging
             this.TraceBytes("context.Tls13_ServerTrafficSecret", serverSecret);
             this.activeContext.ServerWriteMac = CipherStateFactory.DeriveSecret(cipher.GetKeyScheduleHash(), this.activeContext.SessionHash, TlsConstants.ExporterMasterLabel, transcriptHash, TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ExportSecret", this.activeContext.ServerWriteMac);
-            this.activeContext.ClientWriteIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.kL("key"), AuthenticatorSettings.f, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
+            this.activeContext.ClientWriteIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.GetLatin1Bytes("key"), AuthenticatorSettings.f, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ClientTrafficKey", this.activeContext.ClientWriteIv);
-            this.activeContext.ServerWriteIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.kL("iv"), AuthenticatorSettings.f, cipher.GetIvLength(), TlsConstants.EmptyLabel);
+            this.activeContext.ServerWriteIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.GetLatin1Bytes("iv"), AuthenticatorSettings.f, cipher.GetIvLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ClientTrafficIV", this.activeContext.ServerWriteIv);
-            this.activeContext.PreMasterSecret = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.kL("key"), AuthenticatorSettings.f, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
+            this.activeContext.PreMasterSecret = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.GetLatin1Bytes("key"), AuthenticatorSettings.f, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ServerTrafficKey", this.activeContext.PreMasterSecret);
-            this.activeContext.MasterSecret = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.kL("iv"), AuthenticatorSettings.f, cipher.GetIvLength(), TlsConstants.EmptyLabel);
+            this.activeContext.MasterSecret = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.GetLatin1Bytes("iv"), AuthenticatorSettings.f, cipher.GetIvLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ServerTrafficIV", this.activeContext.MasterSecret);
         }
 
@@ -2114,13 +2114,13 @@ namespace App.Messaging
             this.TraceBytes("Tls13_ClientHandshakeTrafficSecret", clientSecret);
             byte[] serverSecret = CipherStateFactory.DeriveSecret(cipher.GetKeyScheduleHash(), handshakeSecret, TlsConstants.ServerHandshakeTrafficLabel, transcriptHash, TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ServerHandshakeTrafficSecret", serverSecret);
-            byte[] clientKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.kL("key"), AuthenticatorSettings.f, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
+            byte[] clientKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.GetLatin1Bytes("key"), AuthenticatorSettings.f, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ClientHandshakeKey", clientKey);
-            byte[] clientIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.kL("iv"), AuthenticatorSettings.f, cipher.GetIvLength(), TlsConstants.EmptyLabel);
+            byte[] clientIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.GetLatin1Bytes("iv"), AuthenticatorSettings.f, cipher.GetIvLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ClientHandshakeIV", clientIv);
-            byte[] serverKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.kL("key"), AuthenticatorSettings.f, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
+            byte[] serverKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.GetLatin1Bytes("key"), AuthenticatorSettings.f, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ServerHandshakeKey", serverKey);
-            byte[] serverIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.kL("iv"), AuthenticatorSettings.f, cipher.GetIvLength(), TlsConstants.EmptyLabel);
+            byte[] serverIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.GetLatin1Bytes("iv"), AuthenticatorSettings.f, cipher.GetIvLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ServerHandshakeIV", serverIv);
             byte[] masterDerived = CipherStateFactory.DeriveSecret(cipher.GetKeyScheduleHash(), handshakeSecret, TlsConstants.DerivedLabel, emptyHash, TlsConstants.EmptyLabel);
             this.handshakeContext.SessionHash = CipherStateFactory.HkdfExtract(cipher.GetKeyScheduleHash(), masterDerived, zeros);
@@ -2408,7 +2408,7 @@ namespace App.Messaging
                         {
                             this.selectedApplicationProtocol += ",";
                         }
-                        this.selectedApplicationProtocol = StringUtil2.kM(buf.ReadExactBytes(nameLength));
+                        this.selectedApplicationProtocol = StringUtil2.ToLatin1String(buf.ReadExactBytes(nameLength));
                         listLength -= nameLength + 1;
                     }
                 }
@@ -3263,7 +3263,7 @@ namespace App.Messaging
             }
             if (TlsConnection.IsIpAddress(this.serverName))
             {
-                byte[] hostBytes = StringUtil2.kt(this.serverName);
+                byte[] hostBytes = StringUtil2.GetUtf8Bytes(this.serverName);
                 extensions.AppendUInt16(0);
                 extensions.AppendUInt16(hostBytes.Length + 1 + 2 + 2);
                 extensions.AppendUInt16(hostBytes.Length + 1 + 2);
@@ -3324,7 +3324,7 @@ namespace App.Messaging
                         if (protocols[m].Length <= 255)
                         {
                             protocolList.AppendByte((byte)(protocols[m].Length & 255));
-                            protocolList.WriteBytes(StringUtil2.kL(protocols[m]));
+                            protocolList.WriteBytes(StringUtil2.GetLatin1Bytes(protocols[m]));
                         }
                     }
                     byte[] protocolBytes = protocolList.ToArray();
@@ -4044,7 +4044,7 @@ namespace App.Messaging
                 {
                     pem += "\r\n";
                 }
-                pem += StringUtil2.kM(StringUtil2.ToPem(rawCertificate, "CERTIFICATE"));
+                pem += StringUtil2.ToLatin1String(StringUtil2.ToPem(rawCertificate, "CERTIFICATE"));
             }
             try
             {
@@ -4172,7 +4172,7 @@ namespace App.Messaging
                 this.Log(error);
                 this.ReportStatus(280, error);
             }
-            bool accepted = this.ConfirmCertificate(StringUtil2.kL(pem), cert, status, message);
+            bool accepted = this.ConfirmCertificate(StringUtil2.GetLatin1Bytes(pem), cert, status, message);
             if (!accepted)
             {
                 this.SendAlert(2, 46);

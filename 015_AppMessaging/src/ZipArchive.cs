@@ -145,7 +145,7 @@ namespace App.Messaging
 			}
 			if (fkr.Equals(""))
 			{
-				return StringUtil2.kd(value);
+				return StringUtil2.GetLatin1Bytes(value);
 			}
 			return StringUtil2.GetBytes(value, fkr);
 		}
@@ -308,9 +308,9 @@ namespace App.Messaging
 												salt = ((ArchiveEntry)fkb.s(request.GetIndex())).RN();
 												// The salt is exchanged as text over an 8-wide unit,
 												// both when read and when written.
-												return StringUtil2.kM(StringUtil2.Encode(8, salt));
+												return StringUtil2.ToLatin1String(StringUtil2.Encode(8, salt));
 											}
-											byte[] newSalt = StringUtil2.Decode(8, StringUtil2.kL(request.GetValue()));
+											byte[] newSalt = StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(request.GetValue()));
 											((ArchiveEntry)fkb.s(request.GetIndex())).ly(newSalt);
 										}
 										else
